@@ -3,10 +3,10 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using BellaTra;
-using TorlafenDesign;
+using AlfaDesign;
 
 namespace ZalraNo;
 
@@ -14,17 +14,17 @@ namespace ZalraNo;
 /// Grid panel over the aliases held by the given alias manager. Every change to the list is written
 /// back to TorlafenMSAliasManager.FileFullName and reported through AdminHook.
 /// </summary>
-public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
+public class AlfaAdminAliasDataSetPanel : AlfaDataSetPanel
 {
     #region Fields
     public AdminHook AdminHook;
 
-    private readonly TorlafenMSAliasManager _aliasManager;
-    private readonly TorlafenMSAlias _connectedAlias;
+    private readonly AlfaMSAliasManager _aliasManager;
+    private readonly AlfaMSAlias _connectedAlias;
     #endregion
 
     #region Constructor(s)
-    public TorlafenAdminAliasDataSetPanel(TorlafenMSAliasManager msAliasManager, bool bShowActionBar, TorlafenMSAlias aConnectedAlias) : base(bShowActionBar)
+    public AlfaAdminAliasDataSetPanel(AlfaMSAliasManager msAliasManager, bool bShowActionBar, AlfaMSAlias aConnectedAlias) : base(bShowActionBar)
     {
       _aliasManager = msAliasManager;
       _connectedAlias = aConnectedAlias;
@@ -116,18 +116,18 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
         if (grid.DataSet.SelectedIndexes.Count > 0)
         {
           var rowIndex = grid.DataSet.SelectedIndexes[0];
-          solutionCertPath = ((TorlafenMSAlias)grid.DataSet.Rows[rowIndex].Tag).ServerOptions.SolutionCertPath;
+          solutionCertPath = ((AlfaMSAlias)grid.DataSet.Rows[rowIndex].Tag).ServerOptions.SolutionCertPath;
         }
       }
       catch (Exception) { }
 
-      using var penUi = new TorlafenSamlConfigurationDialog(solutionCertPath);
+      using var penUi = new AlfaSamlConfigurationDialog(solutionCertPath);
       penUi.ShowDialog(this);
     }
 
     private void OnDropDownSortAliasesClicked(object sender, EventArgs e)
     {
-      var orderDialog = new TorlafenOrderObjectsDlg(_aliasManager.Aliases);
+      var orderDialog = new AlfaOrderObjectsDlg(_aliasManager.Aliases);
       if (orderDialog.ShowDialog(this) != DialogResult.OK)
       {
         return;
@@ -136,7 +136,7 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
       // The new order is saved to the alias file before RescanAll, so listeners see the order that
       // was persisted.
       _aliasManager.Aliases = orderDialog.Aliases;
-      _aliasManager.WriteXml(TorlafenMSAliasManager.FileFullName);
+      _aliasManager.WriteXml(AlfaMSAliasManager.FileFullName);
 
       AdminHook?.Invoke(AdminOperations.RescanAll, null);
     }
@@ -159,25 +159,25 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
         }
 
         var aliasPath = distributeDialog.FileName;
-        var aDistAliasManager = new TorlafenMSAliasManager();
+        var aDistAliasManager = new AlfaMSAliasManager();
         // Goes backwards through the selection, so the exported file lists the aliases in the
         // reverse of the selection order.
         for (int i = grid.DataSet.SelectedIndexes.Count - 1; i >= 0; i--)
         {
           var rowIndex = grid.DataSet.SelectedIndexes[i];
-          var alias = (TorlafenMSAlias)grid.DataSet.Rows[rowIndex].Tag;
+          var alias = (AlfaMSAlias)grid.DataSet.Rows[rowIndex].Tag;
           aDistAliasManager.Aliases.Add(alias);
         }
 
         aDistAliasManager.WriteXml(aliasPath);
 
-        TorlafenGui.ShowInfo(String.Format(Tr.Translate("The file {0} has been successfully generated."), aliasPath));
+        AlfaGui.ShowInfo(String.Format(Tr.Translate("The file {0} has been successfully generated."), aliasPath));
 
         Cursor.Current = Cursors.Default;
       }
       catch (Exception e3)
       {
-        TorlafenGui.ShowError(this, e3);
+        AlfaGui.ShowError(this, e3);
       }
     }
 
@@ -187,7 +187,7 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
       var selectedIndexes = grid.DataSet.SelectedIndexes;
       for (int i = 0; i < selectedIndexes.Count; i++)
       {
-        var alias = (TorlafenMSAlias)grid.DataSet[selectedIndexes[i]].Tag;
+        var alias = (AlfaMSAlias)grid.DataSet[selectedIndexes[i]].Tag;
         var saveDialog = new SaveFileDialog()
         {
           Title = String.Format(Tr.Translate("Save report for '{0}'"), alias.Name),
@@ -222,7 +222,7 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
         }
         catch (Exception excep)
         {
-          TorlafenGui.ShowError(this, excep);
+          AlfaGui.ShowError(this, excep);
 
           error = true;
         }
@@ -235,14 +235,14 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
           // later success message.
           if (!error && selectedIndexes.Count == 1)
           {
-            TorlafenGui.ShowInfo(String.Format(Tr.Translate("Report for '{0}' was generated successfully."), alias.Name));
+            AlfaGui.ShowInfo(String.Format(Tr.Translate("Report for '{0}' was generated successfully."), alias.Name));
           }
         }
       }
 
       if (!error && (selectedIndexes.Count > 1))
       {
-        TorlafenGui.ShowInfo(Tr.Translate("Reports for the selected aliases have been generated successfully."));
+        AlfaGui.ShowInfo(Tr.Translate("Reports for the selected aliases have been generated successfully."));
       }
     }
 
@@ -250,7 +250,7 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
     {
       try
       {
-        var alias = new TorlafenMSAlias
+        var alias = new AlfaMSAlias
         {
           Name = "Briritor",
           DatabaseName = "",
@@ -260,7 +260,7 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
         // the dialog returns OK; otherwise it is discarded.
         alias.SetBestPracticeConfiguration();
 
-        using var dialog = new TorlafenAdminAliasDialog(alias, _aliasManager);
+        using var dialog = new AlfaAdminAliasDialog(alias, _aliasManager);
 
         var result = dialog.ShowDialog(this);
 
@@ -269,7 +269,7 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
           // The manager list and the file are updated first; the grid row, which carries the alias
           // in Tag, is added afterwards.
           _aliasManager.Aliases.Add(alias);
-          _aliasManager.WriteXml(TorlafenMSAliasManager.FileFullName);
+          _aliasManager.WriteXml(AlfaMSAliasManager.FileFullName);
 
           var row = grid.DataSet.AddRow(alias.Name);
           row.Tag = alias;
@@ -285,12 +285,12 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
             AdminHook.Invoke(AdminOperations.RescanLicense, alias);
           }
 
-          TorlafenResizeableForm.ForceResize(null);
+          AlfaResizeableForm.ForceResize(null);
         }
       }
       catch (Exception ex)
       {
-        TorlafenGui.ShowError(this, ex);
+        AlfaGui.ShowError(this, ex);
       }
     }
 
@@ -303,7 +303,7 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
 
       try
       {
-        using var writer = new TorlafenXmlWriter(TorlafenMSAliasManager.FileFullName, Encoding.UTF8);
+        using var writer = new AlfaXmlWriter(AlfaMSAliasManager.FileFullName, Encoding.UTF8);
         writer.Close();
 
         // Walks the selection from last to first so that removing a row does not shift the indexes
@@ -312,7 +312,7 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
         for (int i = grid.DataSet.SelectedIndexes.Count - 1; i >= 0; i--)
         {
           var rowIndex = grid.DataSet.SelectedIndexes[i];
-          var alias = (TorlafenMSAlias)grid.DataSet.Rows[rowIndex].Tag;
+          var alias = (AlfaMSAlias)grid.DataSet.Rows[rowIndex].Tag;
           _aliasManager.Aliases.RemoveObject(alias);
           grid.DataSet.Rows.RemoveAt(rowIndex);
 
@@ -320,15 +320,15 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
         }
 
         // The file is written once, after all selected aliases have been removed from the list.
-        _aliasManager.WriteXml(TorlafenMSAliasManager.FileFullName);
+        _aliasManager.WriteXml(AlfaMSAliasManager.FileFullName);
 
         grid.Refresh();
 
-        TorlafenResizeableForm.ForceResize(null);
+        AlfaResizeableForm.ForceResize(null);
       }
       catch (Exception ex)
       {
-        TorlafenGui.ShowError(this, ex);
+        AlfaGui.ShowError(this, ex);
       }
     }
 
@@ -339,12 +339,12 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
         // With no selection this index access throws, and the catch below reports it.
         var rowIndex = grid.DataSet.SelectedIndexes[0];
         var row = grid.DataSet.Rows[rowIndex];
-        var alias = (TorlafenMSAlias)row.Tag;
+        var alias = (AlfaMSAlias)row.Tag;
         // Compares by reference, which bypasses any overloaded ==. It is taken before the dialog
         // opens, so it refers to the instance that was connected.
         var isConnected = (object)_connectedAlias == (object)alias;
 
-        var dialog = new TorlafenAdminAliasDialog(alias, _aliasManager)
+        var dialog = new AlfaAdminAliasDialog(alias, _aliasManager)
         {
           AdminHook = this.AdminHook
         };
@@ -374,7 +374,7 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
           }
         }
 
-        _aliasManager.WriteXml(TorlafenMSAliasManager.FileFullName);
+        _aliasManager.WriteXml(AlfaMSAliasManager.FileFullName);
 
         AdminHook?.Invoke(AdminOperations.Edit, dialog.Alias);
 
@@ -387,7 +387,7 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
         grid.DataSet.Select(rowIndex, true);
         grid.Refresh();
 
-        TorlafenResizeableForm.ForceResize(null);
+        AlfaResizeableForm.ForceResize(null);
 
         if (AdminHook != null && dialog.LicenseChanged)
         {
@@ -396,7 +396,7 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
       }
       catch (Exception ex)
       {
-        TorlafenGui.ShowError(this, ex);
+        AlfaGui.ShowError(this, ex);
       }
     }
 
@@ -406,27 +406,27 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
       {
         var rowIndex = grid.DataSet.SelectedIndexes[0];
         var row = grid.DataSet.Rows[rowIndex];
-        var alias = (TorlafenMSAlias)row.Tag;
+        var alias = (AlfaMSAlias)row.Tag;
 
         var xml = XmlSerializableUtils.WriteXml(alias);
         // Passing true asks Windows to keep the XML on the clipboard after the application exits.
         Clipboard.SetDataObject(xml, true);
 
-        TorlafenGui.ShowInfo(Tr.Translate("Alias copied into clipboard"));
+        AlfaGui.ShowInfo(Tr.Translate("Alias copied into clipboard"));
       }
       catch (Exception ex)
       {
-        TorlafenGui.ShowError(this, ex);
+        AlfaGui.ShowError(this, ex);
       }
     }
 
-    private TorlafenDataSet GetDataSet()
+    private AlfaDataSet GetDataSet()
     {
       // One "Name" column. There is one row per alias, in the manager's order, and each row's Tag
       // holds the alias that the handlers cast back.
-      var aDS = new TorlafenDataSet("Name")
+      var aDS = new AlfaDataSet("Name")
       {
-        Info = new TorlafenDataSetInfo()
+        Info = new AlfaDataSetInfo()
       };
       aDS.Info.CreateColInfo(Tr.Translate("Name"), aDS.GetColIndex("Name"));
 
@@ -442,7 +442,7 @@ public class TorlafenAdminAliasDataSetPanel : TorlafenDataSetPanel
 
     private void aDropDownSPSelfSignedCertOnClick(object sender, EventArgs e)
     {
-      using var port = new TorlafenAdminSelfSignedCertificate();
+      using var port = new AlfaAdminSelfSignedCertificate();
       port.ShowDialog(this);
     }
     #endregion

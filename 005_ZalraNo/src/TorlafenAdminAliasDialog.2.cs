@@ -3,14 +3,14 @@ using System.Linq;
 using System.Windows.Forms;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.EmailModes;
-using TorlafenCore.SMTPSSLModes;
+using AlfaCore;
+using AlfaCore.EmailModes;
+using AlfaCore.SMTPSSLModes;
 
 using BellaTra;
 
 namespace ZalraNo {
-	public partial class TorlafenAdminAliasDialog: Form {
+	public partial class AlfaAdminAliasDialog: Form {
 		/// <summary>
 		/// Copies the dialog fields into the alias server options in order. The first bad field
 		/// selects its tab, focuses it and throws a TorlafenCoreException. Fields handled before it
@@ -18,7 +18,7 @@ namespace ZalraNo {
 		/// </summary>
 		private void PutEmailSettingsIntoAlias() {
 
-			TorlafenServerOptions? options = @alias.ServerOptions;
+			AlfaServerOptions? options = @alias.ServerOptions;
 
 			// A parse error and a value below 1 both end in the catch, so the user always gets the
 			// same message, the Overview tab and the focused field.
@@ -26,26 +26,26 @@ namespace ZalraNo {
 				options.SendEMailTimeout = int.Parse(edtOverviewSendEMailTimeout.Text);
 
 				if (options.SendEMailTimeout < 1)
-					throw new TorlafenCoreException(Tr.Translate("The Send Email Timeout parameter is invalid."));
+					throw new AlfaCoreException(Tr.Translate("The Send Email Timeout parameter is invalid."));
 			}
 			catch (Exception E) {
 				LogHelper.WriteDebug(LogSubjects.GENERAL_FLOW, E.Message, E);
 				tabControl.SelectedTab = tabOverview;
 				edtOverviewSendEMailTimeout.Focus();
-				throw new TorlafenCoreException(Tr.Translate("The Send Email Timeout parameter is invalid."));
+				throw new AlfaCoreException(Tr.Translate("The Send Email Timeout parameter is invalid."));
 			}
 
 			try {
 				options.SendEMailMaxPerMinute = int.Parse(txtMailsPerMinute.Text);
 
 				if (options.SendEMailMaxPerMinute < 1)
-					throw new TorlafenCoreException(Tr.Translate("The Max. Emails per Minute setting is invalid."));
+					throw new AlfaCoreException(Tr.Translate("The Max. Emails per Minute setting is invalid."));
 			}
 			catch (Exception E) {
 				LogHelper.WriteDebug(LogSubjects.GENERAL_FLOW, E.Message, E);
 				tabControl.SelectedTab = tabOverview;
 				txtMailsPerMinute.Focus();
-				throw new TorlafenCoreException(Tr.Translate("The Max. Emails per Minute setting is invalid."));
+				throw new AlfaCoreException(Tr.Translate("The Max. Emails per Minute setting is invalid."));
 			}
 
 			// Values below 1000 are rejected here, while the two limits above only need at least
@@ -54,13 +54,13 @@ namespace ZalraNo {
 				options.EmailQueueManagerSleepTime = int.Parse(txtEmailServerTime.Text);
 
 				if (options.EmailQueueManagerSleepTime < 1000)
-					throw new TorlafenCoreException(Tr.Translate("The value of the Email Queue Manager Sleep Time attribute is invalid."));
+					throw new AlfaCoreException(Tr.Translate("The value of the Email Queue Manager Sleep Time attribute is invalid."));
 			}
 			catch (Exception E) {
 				LogHelper.WriteDebug(LogSubjects.GENERAL_FLOW, E.Message, E);
 				tabControl.SelectedTab = tabOverview;
 				txtEmailServerTime.Focus();
-				throw new TorlafenCoreException(Tr.Translate("The value of the Email Queue Manager Sleep Time attribute is invalid."));
+				throw new AlfaCoreException(Tr.Translate("The value of the Email Queue Manager Sleep Time attribute is invalid."));
 			}
 
 			// A blank or whitespace-only address skips validation. The address is checked trimmed
@@ -74,7 +74,7 @@ namespace ZalraNo {
 					LogHelper.WriteDebug(LogSubjects.GENERAL_FLOW, E.Message, E);
 					tabControl.SelectedTab = tabServerSettings;
 					edtServerSettingsSystemMailAccount.Focus();
-					throw new TorlafenCoreException(Tr.Translate("The System Mail Account parameter' contains an incorrect email address."));
+					throw new AlfaCoreException(Tr.Translate("The System Mail Account parameter' contains an incorrect email address."));
 				}
 			}
 
@@ -90,7 +90,7 @@ namespace ZalraNo {
 					LogHelper.WriteDebug(LogSubjects.GENERAL_FLOW, E.Message, E);
 					tabControl.SelectedTab = tabServerSettings;
 					edtServerSettingsTestMailAccount.Focus();
-					throw new TorlafenCoreException(Tr.Translate("The Test Mail Account parameter contains an incorrect email address."));
+					throw new AlfaCoreException(Tr.Translate("The Test Mail Account parameter contains an incorrect email address."));
 				}
 			}
 
@@ -106,7 +106,7 @@ namespace ZalraNo {
 					LogHelper.WriteDebug(LogSubjects.GENERAL_FLOW, E.Message, E);
 					tabControl.SelectedTab = tabServerSettings;
 					edtServerSettingsFailoverMailAccount.Focus();
-					throw new TorlafenCoreException(Tr.Translate("The Failover Mail Account parameter contains an incorrect email address."));
+					throw new AlfaCoreException(Tr.Translate("The Failover Mail Account parameter contains an incorrect email address."));
 				}
 			}
 
@@ -136,7 +136,7 @@ namespace ZalraNo {
 						if (!(int.TryParse(edtSMTPPort.Text, out smtpPort))) {
 							tabControl.SelectedTab = tabServerSettings;
 							edtSMTPPort.Focus();
-							throw new TorlafenCoreException(Tr.Translate("The SMTP Port parameter is not valid."));
+							throw new AlfaCoreException(Tr.Translate("The SMTP Port parameter is not valid."));
 						}
 					}
 					options.SMTPConfig.Port = smtpPort;
@@ -210,15 +210,15 @@ namespace ZalraNo {
 			}
 
 			//	Initialize the data set:
-			var dataSet = new TorlafenDataSet();
-			dataSet.AddColumn("Subject", TorlafenValueType.Text, true);
-			dataSet.AddColumn("Level", TorlafenValueType.Text, true);
-			dataSet.AddColumn("File", TorlafenValueType.Logical, true);
-			dataSet.AddColumn("External", TorlafenValueType.Logical, true);
-			dataSet.AddColumn("Event", TorlafenValueType.Logical, true);
+			var dataSet = new AlfaDataSet();
+			dataSet.AddColumn("Subject", AlfaValueType.Text, true);
+			dataSet.AddColumn("Level", AlfaValueType.Text, true);
+			dataSet.AddColumn("File", AlfaValueType.Logical, true);
+			dataSet.AddColumn("External", AlfaValueType.Logical, true);
+			dataSet.AddColumn("Event", AlfaValueType.Logical, true);
 
 			//	Initialize the Information:
-			dataSet.Info = new TorlafenDataSetInfo();
+			dataSet.Info = new AlfaDataSetInfo();
 			// Column infos look up their index by name, so these names must match the AddColumn
 			// calls above.
 			dataSet.Info.CreateColInfo(Tr.Translate("Subject"), dataSet.GetColIndex("Subject")).ReadOnly = true;
@@ -243,7 +243,7 @@ namespace ZalraNo {
 			_logConfigGrid.SetDataSet(dataSet);
 			_logConfigGrid.Refresh();
 
-			TorlafenResizeableForm.ForceResize(this);
+			AlfaResizeableForm.ForceResize(this);
 		}
 	}
 }

@@ -1,9 +1,9 @@
 using QuanoLix;
-using TorlafenDesign;
+using AlfaDesign;
 using ZendeLin;
 using PrideRen;
 using MibeNor;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using System.Drawing;
 using System.Windows.Forms;
@@ -18,7 +18,7 @@ using ZalraNo;
 
 namespace ZalraNo
 {   
-    public partial class TorlafenAdminAliasDialog : System.Windows.Forms.Form
+    public partial class AlfaAdminAliasDialog : System.Windows.Forms.Form
     {
         # region Initialize Windows Form Components
         /// <summary>

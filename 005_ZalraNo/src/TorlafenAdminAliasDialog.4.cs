@@ -1,14 +1,14 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using BellaTra;
-using TorlafenDesign;
+using AlfaDesign;
 using MibeNor;
 using System.Windows.Forms;
 
 namespace ZalraNo
 {
-    public partial class TorlafenAdminAliasDialog : Form
+    public partial class AlfaAdminAliasDialog : Form
     {
         /// <summary>
         /// Put the caret in the name field as soon as the dialog first appears.

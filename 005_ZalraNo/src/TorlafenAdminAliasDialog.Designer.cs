@@ -4,7 +4,7 @@ namespace ZalraNo
     using System.Drawing;
     using System.Windows.Forms;
 
-    public partial class TorlafenAdminAliasDialog : Form
+    public partial class AlfaAdminAliasDialog : Form
     {
         private void InitializeComponentPart2()
         {

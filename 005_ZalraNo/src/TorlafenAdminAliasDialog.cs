@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.ComponentModel;
 using BellaTra;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.Collections.Generic;
 using PrideRen;
@@ -12,20 +12,20 @@ using System.Security.Principal;
 
 namespace ZalraNo
 {
-  public partial class TorlafenAdminAliasDialog : System.Windows.Forms.Form
+  public partial class AlfaAdminAliasDialog : System.Windows.Forms.Form
   {
     /// <summary>
     /// Not part of the designer layout. It is created and docked in the constructor.
     /// </summary>
-    private TorlafenGrid _logConfigGrid;
+    private AlfaGrid _logConfigGrid;
     /// <summary>
     /// Assigned only in the constructor. It holds one row per LogLevelDepth value, and each row's
     /// Tag is the enum value.
     /// </summary>
-    private readonly TorlafenDataSet _levelRange;
+    private readonly AlfaDataSet _levelRange;
     public AdminHook AdminHook;
-    private TorlafenMSAlias alias;
-    private TorlafenMSAliasManager manager;
+    private AlfaMSAlias alias;
+    private AlfaMSAliasManager manager;
     /// <summary>
     /// Both lists are created at declaration, so they are never null, even before the constructor
     /// fills them.
@@ -258,7 +258,7 @@ namespace ZalraNo
     private System.Windows.Forms.TextBox edtOverviewSendEMailTimeout;
     private System.Windows.Forms.Label label33;
     private System.Windows.Forms.Label label10;
-    private System.Windows.Forms.CheckBox chkGenerateTorlafenMM;
+    private System.Windows.Forms.CheckBox chkGenerateAlfaMM;
     private System.Windows.Forms.TabControl tabControl3;
     private System.Windows.Forms.TabPage tabPageSMTP;
     private System.Windows.Forms.TabPage tabPageAzure;
@@ -363,7 +363,7 @@ namespace ZalraNo
     /// <summary>
     /// Starts as an empty list, so it is never null before any variables are loaded.
     /// </summary>
-    private List<TorlafenServerVar> _vars = new(); 
+    private List<AlfaServerVar> _vars = new(); 
 
     /// <summary>
     /// Sets up the dialog for one server connection. It builds the level list and the logging
@@ -371,15 +371,15 @@ namespace ZalraNo
     /// loads the alias values and sets the title. msAlias must not be null. The order of the steps
     /// below matters, as noted at each one.
     /// </summary>
-    public TorlafenAdminAliasDialog(TorlafenMSAlias msAlias, TorlafenMSAliasManager manager)
+    public AlfaAdminAliasDialog(AlfaMSAlias msAlias, AlfaMSAliasManager manager)
     {
       // This must stay first. Every later step touches controls created by the designer, such as
       // tabLoggingDetails, which do not exist before this call.
       InitializeComponent();
-      _levelRange = new TorlafenDataSet();
+      _levelRange = new AlfaDataSet();
       // The single "Name" column holds the text of each level row. CreateDefaultInfo is called
       // after the column is defined and before any row is added, and that order is kept here.
-      _levelRange.AddColumn("Name", TorlafenValueType.Text, false);
+      _levelRange.AddColumn("Name", AlfaValueType.Text, false);
       _levelRange.CreateDefaultInfo();
       // These rows fill the list of log levels offered for per-area logging detail. They appear in
       // the order they are added: Debug, Error, Warning, Normal, Off. Each row shows the enum name
@@ -393,7 +393,7 @@ namespace ZalraNo
       // The logging detail grid is created in code rather than by the designer. It is docked to
       // fill the whole tab. It is in place on tabLoggingDetails before translation and before
       // GetFromAlias runs.
-      _logConfigGrid = new TorlafenGrid();
+      _logConfigGrid = new AlfaGrid();
       _logConfigGrid.Dock = DockStyle.Fill;
       tabLoggingDetails.Controls.Add(_logConfigGrid);
 

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
-using TorlafenCore;
-using TorlafenDesign;
+using AlfaCore;
+using AlfaDesign;
 using QuanoLix;
 using QuanoLix.Utilities;
 using System.Reflection;
@@ -15,9 +15,9 @@ namespace ZalraNo
 	/// Lists the assemblies stored in the database with their name, date and a version read from
 	/// the assembly itself. Lets the user upload and delete them.
 	/// </summary>
-	public class TorlafenAdminAssembliesDataSetPanel: TorlafenDataSetPanel
+	public class AlfaAdminAssembliesDataSetPanel: AlfaDataSetPanel
     {
-        public TorlafenAdminAssembliesDataSetPanel(TorlafenModelSource aMS, bool bShowActionBar)
+        public AlfaAdminAssembliesDataSetPanel(AlfaModelSource aMS, bool bShowActionBar)
 			: base(bShowActionBar)
 		{
 			// ms must be set before GetDataSet, which queries through it.
@@ -27,8 +27,8 @@ namespace ZalraNo
 
         protected override void AddActionBarButtons()
 		{
-			AddButton(QuanoLix.ButtonOperation.New, null, TorlafenCore.Tr.Translate("Upload Assembly..."), false, true).Click += OnUploadDbAssemblies;
-			AddButton( QuanoLix.ButtonOperation.Delete, null, TorlafenCore.Tr.Translate("Delete"), false, true).Click +=OnDeleteDbAssembly;
+			AddButton(QuanoLix.ButtonOperation.New, null, AlfaCore.Tr.Translate("Upload Assembly..."), false, true).Click += OnUploadDbAssemblies;
+			AddButton( QuanoLix.ButtonOperation.Delete, null, AlfaCore.Tr.Translate("Delete"), false, true).Click +=OnDeleteDbAssembly;
 		}
 
 		private void OnUploadDbAssemblies(object sender,EventArgs e)
@@ -42,8 +42,8 @@ namespace ZalraNo
 			if(dr != DialogResult.OK)
 				return;
 			string[] fileNames = dlg.FileNames;
-			TorlafenClass assemblyClass = ms.FindClassByName(TorlafenAssemblyManager.CLASS_TORLAFEN_ASSEMBLY);
-			TorlafenInstance assemblyInstance = null;
+			AlfaClass assemblyClass = ms.FindClassByName(AlfaAssemblyManager.CLASS_ALFA_ASSEMBLY);
+			AlfaInstance assemblyInstance = null;
 			for(int i = 0; i < fileNames.Length; i++)
 			{
 				// A read failure shows the error and stops the batch, but files already stored
@@ -58,7 +58,7 @@ namespace ZalraNo
 				}
 				catch(Exception ex)
 				{
-					TorlafenGui.ShowError(ex.Message);
+					AlfaGui.ShowError(ex.Message);
 					break;
 				}
 				// EndInMemoryTransaction gets true only when NAME, DATE and BUFFER were all set;
@@ -76,7 +76,7 @@ namespace ZalraNo
 				}
 				catch(Exception ex)
 				{
-					TorlafenGui.ShowError(ex.Message);
+					AlfaGui.ShowError(ex.Message);
 					break;
 				}
 				finally
@@ -96,8 +96,8 @@ namespace ZalraNo
 		private void OnDeleteDbAssembly(object sender,EventArgs e)
 		{
 			// The selection is taken before the confirmation prompt.
-			TorlafenRefArray refs = ds.Selection;
-			if(!TorlafenGui.ShowWarningYesNo(TorlafenCore.Tr.Translate("Would you like to delete the assembly from the database?")))
+			AlfaRefArray refs = ds.Selection;
+			if(!AlfaGui.ShowWarningYesNo(AlfaCore.Tr.Translate("Would you like to delete the assembly from the database?")))
 				return;
 			ms.StartInMemoryTransaction(true);
 			bool canceled = false;
@@ -105,7 +105,7 @@ namespace ZalraNo
 			{
 				for(int i = 0; i < refs.Count; i++)
 				{
-					TorlafenReference oRef = refs[i];
+					AlfaReference oRef = refs[i];
 					ms.DeleteInstanceCascade(oRef);
 					// canceled turns true after the first delete and stays true unless an
 					// exception resets it. With an empty selection it stays false.
@@ -115,7 +115,7 @@ namespace ZalraNo
 			catch(Exception ex)
 			{
 				canceled = false;
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 			}
 			finally
 			{
@@ -128,27 +128,27 @@ namespace ZalraNo
 		/// Builds the assembly list. If the query throws, this returns null. If a later step
 		/// throws, it returns the partly built set. Only socket errors are reported.
 		/// </summary>
-		private TorlafenDataSet GetDataSet()
+		private AlfaDataSet GetDataSet()
 		{
-            TorlafenDataSet assemblyDs = null;
+            AlfaDataSet assemblyDs = null;
 			try
 			{
-				TorlafenSql sql = new TorlafenSql(TorlafenAssemblyManager.CLASS_TORLAFEN_ASSEMBLY,"NAME,DATE,BUFFER","NAME,DATE");
+				AlfaSql sql = new AlfaSql(AlfaAssemblyManager.CLASS_ALFA_ASSEMBLY,"NAME,DATE,BUFFER","NAME,DATE");
 				assemblyDs = ms.GetDataSet(sql);
-				assemblyDs.Info = new TorlafenDataSetInfo();
+				assemblyDs.Info = new AlfaDataSetInfo();
 				assemblyDs.Info.CreateColInfo(Tr.Translate("Name"), assemblyDs.GetColIndex("NAME"), 50, true);
 				assemblyDs.Info.CreateColInfo(Tr.Translate("Date"), assemblyDs.GetColIndex("DATE"), 50, true);
 				assemblyDs.SelectionMode = DataSetSelMode.MULTIPLE;
 				// Version is not a database column; it is added locally and filled row by row
 				// below.
-				assemblyDs.AddColumn("Version", TorlafenValueType.STRING, false);
+				assemblyDs.AddColumn("Version", AlfaValueType.STRING, false);
 				assemblyDs.Info.CreateColInfo(Tr.Translate("Version"), assemblyDs.GetColIndex("Version"), 50,true).Alignment = QuanoLix.HorizontalAlignment.Center;
 				for(int i = 0; i < assemblyDs.Rows.Count;i++)
 				{
 					// For example, "Foo.Bar.dll" becomes "Foo.Bar" for the lookup by name.
 					string fileName = Path.GetFileNameWithoutExtension(assemblyDs.GetString(i,"NAME"));
 					Assembly assembly = null;
-					TorlafenBufferValue bufferValue = (TorlafenBufferValue)assemblyDs.GetValue(i,"BUFFER");
+					AlfaBufferValue bufferValue = (AlfaBufferValue)assemblyDs.GetValue(i,"BUFFER");
 					//Database assembly has a higher priority
 					if(bufferValue != null && bufferValue.Defined())
 					{
@@ -171,7 +171,7 @@ namespace ZalraNo
 			catch(Exception ex)
 			{
 				if(ex is SocketException)
-					TorlafenGui.ShowWarning(TorlafenCore.Tr.Translate("The assemblies could not be retrieved from the Briritor server. The connection might be down."));
+					AlfaGui.ShowWarning(AlfaCore.Tr.Translate("The assemblies could not be retrieved from the Briritor server. The connection might be down."));
 			}
 			return assemblyDs;
 		}

@@ -1,6 +1,6 @@
 using System;
-using TorlafenCore;
-using TorlafenDesign;
+using AlfaCore;
+using AlfaDesign;
 using QuanoLix;
 using System.Windows.Forms;
 using BellaTra;
@@ -11,14 +11,14 @@ namespace ZalraNo
 	/// Shows the results of a change-audit search from the search panel above the grid. View
 	/// History opens the selected object's history.
 	/// </summary>
-	public class TorlafenAdminAuditManagementDataSetPanel: TorlafenDataSetPanel
+	public class AlfaAdminAuditManagementDataSetPanel: AlfaDataSetPanel
 	{
-		public TorlafenAdminAuditManagementDataSetPanel(TorlafenModelSource ms, System.Windows.Forms.Form mainForm)
+		public AlfaAdminAuditManagementDataSetPanel(AlfaModelSource ms, System.Windows.Forms.Form mainForm)
 			: base(true)
 		{
 			this.ms = ms;
 			// GetClassNames returns an empty array, so the class combo holds only its blank entry.
-			TorlafenAdminAuditManagementSearchPanel arp = new TorlafenAdminAuditManagementSearchPanel(GetClassNames(), mainForm);
+			AlfaAdminAuditManagementSearchPanel arp = new AlfaAdminAuditManagementSearchPanel(GetClassNames(), mainForm);
 			arp.UpdatePressed += OnUpdate;
 			Controls.Add(arp);
 		}
@@ -35,21 +35,21 @@ namespace ZalraNo
 
         private void OnViewHistoryBtnClicked(object sender, EventArgs e)
 		{			
-			TorlafenRefArray selectedRefs = grid.DataSet.Selection;
-			TorlafenDataSet auditDs = null;
+			AlfaRefArray selectedRefs = grid.DataSet.Selection;
+			AlfaDataSet auditDs = null;
 			if(selectedRefs.Count == 0)
 				return;
 			Cursor oldCursor = this.Cursor;
 			this.Cursor = Cursors.WaitCursor;
 			try
 			{
-				TorlafenAuditSearch search = new TorlafenAuditSearch(ms);
+				AlfaAuditSearch search = new AlfaAuditSearch(ms);
 				// Only the first selected object's history is shown.
 				auditDs = search.GetObjectHistory( selectedRefs[0] );
 			}
 			catch(Exception eb)
 			{
-				TorlafenGui.ShowError(eb.Message);				
+				AlfaGui.ShowError(eb.Message);				
 			}
 			finally
 			{
@@ -58,36 +58,36 @@ namespace ZalraNo
 				// restored.
 				if(auditDs != null)
 				{
-					TorlafenAdminClassChangeHistoryDialog ccHistoryDlg = new TorlafenAdminClassChangeHistoryDialog(auditDs);
+					AlfaAdminClassChangeHistoryDialog ccHistoryDlg = new AlfaAdminClassChangeHistoryDialog(auditDs);
 					ccHistoryDlg.ShowDialog(this);
 					ccHistoryDlg.Dispose();
 				}
 			}			
         }
 
-		private TorlafenStrArray GetClassNames()
+		private AlfaStrArray GetClassNames()
 		{
-			TorlafenStrArray strArr = new TorlafenStrArray();
+			AlfaStrArray strArr = new AlfaStrArray();
             return strArr;
 		}
 
 		private void OnUpdate(string pattern,string className)
 		{
-			TorlafenDataSet ds = null;
+			AlfaDataSet ds = null;
 			// An empty pattern is widened to "%" so the search matches everything; null is passed
 			// through.
 			if(pattern == "")
 				pattern = "%";
 			try
 			{
-				TorlafenAuditSearch search = new TorlafenAuditSearch(ms);
+				AlfaAuditSearch search = new AlfaAuditSearch(ms);
 				search.ClassName = className;
 				search.Image = pattern;
 				ds = search.DoSearch();
 			}
 			catch(Exception e)
 			{
-				TorlafenGui.ShowError(this,e);
+				AlfaGui.ShowError(this,e);
 			}
 			// After an error ds is null, so the grid is cleared.
 			DataSet = ds;

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using BellaTra;
 
@@ -17,10 +17,10 @@ namespace ZalraNo
     /// Search bar docked at the top of the audit panel: a class combo, a pattern box and an Update
     /// button.
     /// </summary>
-    public class TorlafenAdminAuditManagementSearchPanel : TorlafenDecorPanel30
+    public class AlfaAdminAuditManagementSearchPanel : AlfaDecorPanel30
     {
         private TextBox edtSearchPattern;
-        private TorlafenButtonControl btnUpdate;
+        private AlfaButtonControl btnUpdate;
         private Label labProfile;
         private Label labSearchPattern;
         private ComboBox cmbClassNames;
@@ -33,7 +33,7 @@ namespace ZalraNo
         /// </summary>
         public AuditUpdateHook UpdatePressed;
 
-        public TorlafenAdminAuditManagementSearchPanel(TorlafenStrArray classNames, Form mainForm)
+        public AlfaAdminAuditManagementSearchPanel(AlfaStrArray classNames, Form mainForm)
         {
             this.mainForm = mainForm;
 
@@ -124,7 +124,7 @@ namespace ZalraNo
             //
             // btnUpdate
             //
-            btnUpdate = new TorlafenButtonControl();
+            btnUpdate = new AlfaButtonControl();
             btnUpdate.Location = new System.Drawing.Point(btnUpdateX, 28);
             btnUpdate.Size = new System.Drawing.Size(75, 22);
             btnUpdate.TabIndex = 2;
@@ -151,7 +151,7 @@ namespace ZalraNo
             }
         }
 
-        private void FillComboBox(TorlafenStrArray classNames)
+        private void FillComboBox(AlfaStrArray classNames)
         {
             classNames.Sort();
 

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
-using TorlafenDesign;
-using TorlafenCore;
+using AlfaDesign;
+using AlfaCore;
 using QuanoLix;
 using BellaTra;
 
@@ -11,13 +11,13 @@ namespace ZalraNo
     /// Lists the Windows domains allowed on a server connection, with their allowed and denied
     /// users. Every change is written at once to the alias XML file.
     /// </summary>
-    public class TorlafenAdminAuthorizationConfigDataSetPanel : TorlafenDataSetPanel
+    public class AlfaAdminAuthorizationConfigDataSetPanel : AlfaDataSetPanel
     {
-        TorlafenMSAlias alias;
-        TorlafenMSAliasManager aliasManager;
+        AlfaMSAlias alias;
+        AlfaMSAliasManager aliasManager;
         bool bAllowAll;
 
-        public TorlafenAdminAuthorizationConfigDataSetPanel(TorlafenMSAliasManager aliasManager, TorlafenMSAlias alias)
+        public AlfaAdminAuthorizationConfigDataSetPanel(AlfaMSAliasManager aliasManager, AlfaMSAlias alias)
             : base(true, false)
         {
             this.alias = alias;
@@ -48,14 +48,14 @@ namespace ZalraNo
         private void aCreateBtn_Click(object sender, EventArgs e)
         {
             // The dialog receives the current domain list.
-            TorlafenAdminDomainAuthorizationDialog accessPointDlg = new
-                TorlafenAdminDomainAuthorizationDialog(alias.ServerOptions.AuthorizationDef.Domains);
+            AlfaAdminDomainAuthorizationDialog accessPointDlg = new
+                AlfaAdminDomainAuthorizationDialog(alias.ServerOptions.AuthorizationDef.Domains);
             if (accessPointDlg.ShowDialog(this) == DialogResult.OK)
             {
-                TorlafenMSAliasWinAthorization.WinDomain domain = accessPointDlg.DomainDef;
+                AlfaMSAliasWinAthorization.WinDomain domain = accessPointDlg.DomainDef;
                 alias.ServerOptions.AuthorizationDef.Domains.Add(domain);
                 // The new domain is saved at once, and the rebuilt list selects it.
-                aliasManager.WriteXml(TorlafenMSAliasManager.FileFullName);
+                aliasManager.WriteXml(AlfaMSAliasManager.FileFullName);
                 DataSet = GetDataSet(domain);
             }
         }
@@ -64,15 +64,15 @@ namespace ZalraNo
         {
             // Only the first selected row is edited.
             int index = grid.DataSet.SelectedIndexes[0];
-            TorlafenMSAliasWinAthorization.WinDomain domain = (TorlafenMSAliasWinAthorization.WinDomain)grid.DataSet[index].Tag;
-            TorlafenMSAliasWinAthorization.WinDomainArray domains = alias.ServerOptions.AuthorizationDef.Domains;
+            AlfaMSAliasWinAthorization.WinDomain domain = (AlfaMSAliasWinAthorization.WinDomain)grid.DataSet[index].Tag;
+            AlfaMSAliasWinAthorization.WinDomainArray domains = alias.ServerOptions.AuthorizationDef.Domains;
 
             // The dialog receives the current domain name.
-            TorlafenAdminDomainAuthorizationDialog accessPointDlg = new TorlafenAdminDomainAuthorizationDialog(domains, domain.Name);
+            AlfaAdminDomainAuthorizationDialog accessPointDlg = new AlfaAdminDomainAuthorizationDialog(domains, domain.Name);
 
             if (accessPointDlg.ShowDialog(this) == DialogResult.OK)
             {
-                TorlafenMSAliasWinAthorization.WinDomain accessPointNew = accessPointDlg.DomainDef;
+                AlfaMSAliasWinAthorization.WinDomain accessPointNew = accessPointDlg.DomainDef;
 
                 // The write and the refresh happen only when an entry compares == to the returned
                 // definition. Otherwise nothing is saved here.
@@ -80,7 +80,7 @@ namespace ZalraNo
                     if (domains[i] == accessPointNew) //found it
                     {
                         domains[i] = accessPointNew;
-                        aliasManager.WriteXml(TorlafenMSAliasManager.FileFullName);
+                        aliasManager.WriteXml(AlfaMSAliasManager.FileFullName);
                         DataSet = GetDataSet(accessPointNew);
                         return;
                     }
@@ -89,22 +89,22 @@ namespace ZalraNo
 
         private void aDeleteBtn_Click(object sender, EventArgs e)
         {
-            if (TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected item(s) permanently?")))
+            if (AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected item(s) permanently?")))
             {
                 // Walking backwards removes later rows first. When the indexes are in ascending
                 // order, those still to visit keep pointing at the same rows.
                 for (int i = grid.DataSet.SelectedIndexes.Count - 1; i >= 0; i--)
                 {
                     int index = grid.DataSet.SelectedIndexes[i];
-                    TorlafenMSAliasWinAthorization.WinDomain domain = (TorlafenMSAliasWinAthorization.WinDomain)grid.DataSet[index].Tag;
+                    AlfaMSAliasWinAthorization.WinDomain domain = (AlfaMSAliasWinAthorization.WinDomain)grid.DataSet[index].Tag;
                     // The domain is taken from the row Tag, so model and grid lose the same entry.
                     alias.ServerOptions.AuthorizationDef.Domains.RemoveObject(domain);
                     grid.DataSet.Rows.RemoveAt(index);
                     grid.Refresh();
                 }
                 // The file is written once, after all removals.
-                aliasManager.WriteXml(TorlafenMSAliasManager.FileFullName);
-                TorlafenGui.ShowInfo(Tr.Translate("The selected item(s) has been deleted successfully."));
+                aliasManager.WriteXml(AlfaMSAliasManager.FileFullName);
+                AlfaGui.ShowInfo(Tr.Translate("The selected item(s) has been deleted successfully."));
             }
         }
 
@@ -114,30 +114,30 @@ namespace ZalraNo
             // The check mark and the stored flag change together and are saved immediately.
             item.Checked = !item.Checked;
             alias.ServerOptions.AuthorizationDef.AllowAll = item.Checked;
-            aliasManager.WriteXml(TorlafenMSAliasManager.FileFullName);
+            aliasManager.WriteXml(AlfaMSAliasManager.FileFullName);
         }
 
         /// <summary>
         /// Rebuilds the grid from Domains in list order, so a domain's list index is also its row
         /// index. The last domain that Equals toSelect gets selected.
         /// </summary>
-        private TorlafenDataSet GetDataSet(TorlafenMSAliasWinAthorization.WinDomain toSelect)
+        private AlfaDataSet GetDataSet(AlfaMSAliasWinAthorization.WinDomain toSelect)
         {
             int select = -1;
-            TorlafenDataSet ds = new TorlafenDataSet(new TorlafenStrArray(new string[]
+            AlfaDataSet ds = new AlfaDataSet(new AlfaStrArray(new string[]
                 {"Name","Allowed Users","Denied Users"}));
             // Must be assigned before SetDomainToRow, which looks up column indexes through
             // this.ds.
             this.ds = ds;
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));
             ds.Info.CreateColInfo(Tr.Translate("Allowed Users"), ds.GetColIndex("Allowed Users"));
             ds.Info.CreateColInfo(Tr.Translate("Denied Users"), ds.GetColIndex("Denied Users"));
 
             for (int i = 0; i < alias.ServerOptions.AuthorizationDef.Domains.Count; i++)
             {
-                TorlafenMSAliasWinAthorization.WinDomain domain = alias.ServerOptions.AuthorizationDef.Domains[i];
-                TorlafenDataSetRow dsRow = ds.AddEmptyRow();
+                AlfaMSAliasWinAthorization.WinDomain domain = alias.ServerOptions.AuthorizationDef.Domains[i];
+                AlfaDataSetRow dsRow = ds.AddEmptyRow();
                 if (toSelect != null)
                     if (domain.Equals(toSelect))
                         select = i;
@@ -149,12 +149,12 @@ namespace ZalraNo
             return ds;
         }
 
-        private TorlafenDataSet GetDataSet()
+        private AlfaDataSet GetDataSet()
         {
             return GetDataSet(null);
         }
 
-        private void SetDomainToRow(TorlafenDataSetRow aRow, TorlafenMSAliasWinAthorization.WinDomain aDomain)
+        private void SetDomainToRow(AlfaDataSetRow aRow, AlfaMSAliasWinAthorization.WinDomain aDomain)
         {
             aRow.Values[ds.GetColIndex("Name")].Set(aDomain.Name);
             aRow.Values[ds.GetColIndex("Allowed Users")].Set(aDomain.AllowUsers.ToCommaString());

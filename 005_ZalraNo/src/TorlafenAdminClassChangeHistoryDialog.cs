@@ -1,22 +1,22 @@
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using BellaTra;
-using TorlafenDesign;
+using AlfaDesign;
 
 namespace ZalraNo
 {
 	/// <summary>
 	/// Read-only view of an object's audit history, with a report drop-down and an OK button.
 	/// </summary>
-	public class TorlafenAdminClassChangeHistoryDialog : System.Windows.Forms.Form
+	public class AlfaAdminClassChangeHistoryDialog : System.Windows.Forms.Form
 	{
 		private System.ComponentModel.IContainer components;
-		private BellaTra.TorlafenButtonControl btnOK;
+		private BellaTra.AlfaButtonControl btnOK;
 
-		public TorlafenAdminClassChangeHistoryDialog(TorlafenDataSet ds)
+		public AlfaAdminClassChangeHistoryDialog(AlfaDataSet ds)
 		{
 			// InitializeComponent must run first so Height already reflects the 823×492 client
 			// size when InitPanel sizes the grid.
@@ -25,9 +25,9 @@ namespace ZalraNo
             InitPanel(ds);
 		}
 
-        private void InitPanel(TorlafenDataSet ds)
+        private void InitPanel(AlfaDataSet ds)
         {
-			var dataSetPanel = new TorlafenDataSetPanel(true);
+			var dataSetPanel = new AlfaDataSetPanel(true);
 			dataSetPanel.Dock = DockStyle.Top;
 			// Leaves about 80 px below the grid for the OK button at y 457.
 			dataSetPanel.Height = this.Height - 80;
@@ -56,7 +56,7 @@ namespace ZalraNo
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.btnOK = new BellaTra.TorlafenButtonControl();
+			this.btnOK = new BellaTra.AlfaButtonControl();
 			this.SuspendLayout();
 			// 
 			// btnOK
@@ -77,7 +77,7 @@ namespace ZalraNo
 			this.ClientSize = new System.Drawing.Size(823, 492);
 			this.Controls.Add(this.btnOK);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
-			this.Name = "TorlafenAdminClassChangeHistoryDialog";
+			this.Name = "AlfaAdminClassChangeHistoryDialog";
 			this.StartPosition = FormStartPosition.CenterParent;
             this.ShowInTaskbar = false;
 			this.Text = "Change History";

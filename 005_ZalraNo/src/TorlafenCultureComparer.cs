@@ -8,7 +8,7 @@ namespace ZalraNo
     /// Implements the <see cref="T:System.Collections.IComparer"/> interface,
     /// to sort a collection of <see cref="CultureInfo"/> objects.
     /// </summary>
-    public class TorlafenCultureComparer : IComparer
+    public class AlfaCultureComparer : IComparer
     {
         /// <summary>
         /// Compares alphabetically two <see cref="CultureInfo"/> objects, 

@@ -1,9 +1,9 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Licensing;
-using TorlafenCore.Licensing.V3;
-using TorlafenDesign;
+using AlfaCore;
+using AlfaCore.Licensing;
+using AlfaCore.Licensing.V3;
+using AlfaDesign;
 using BellaTra;
 
 namespace ZalraNo
@@ -11,11 +11,11 @@ namespace ZalraNo
 	/// <summary>
 	/// Read-only dialog listing the items of one license, one grid row per detail record.
 	/// </summary>
-	public class TorlafenLicenseInfoDialog : System.Windows.Forms.Form
+	public class AlfaLicenseInfoDialog : System.Windows.Forms.Form
 	{
         #region private members
-        private TorlafenDataSetPanel torlafenLicInfoDataSetPanel;
-        private TorlafenButtonControl btnOK;
+        private AlfaDataSetPanel alfaLicInfoDataSetPanel;
+        private AlfaButtonControl btnOK;
         private System.ComponentModel.IContainer components = null;
         #endregion private members
 
@@ -39,18 +39,18 @@ namespace ZalraNo
         /// </summary>
         private void InitializeComponent()
         {
-            this.torlafenLicInfoDataSetPanel = new TorlafenDesign.TorlafenDataSetPanel(false, false);
-            this.btnOK = new BellaTra.TorlafenButtonControl();
+            this.alfaLicInfoDataSetPanel = new AlfaDesign.AlfaDataSetPanel(false, false);
+            this.btnOK = new BellaTra.AlfaButtonControl();
             this.SuspendLayout();
             // 
             // torlafenLicInfoDataSetPanel
             // 
-            this.torlafenLicInfoDataSetPanel.DataSet = null;
-            this.torlafenLicInfoDataSetPanel.Dock = System.Windows.Forms.DockStyle.Top;
-            this.torlafenLicInfoDataSetPanel.Location = new System.Drawing.Point(0, 0);
-            this.torlafenLicInfoDataSetPanel.Name = "torlafenLicInfoDataSetPanel";
-            this.torlafenLicInfoDataSetPanel.Size = new System.Drawing.Size(800, 385);
-            this.torlafenLicInfoDataSetPanel.TabIndex = 0;
+            this.alfaLicInfoDataSetPanel.DataSet = null;
+            this.alfaLicInfoDataSetPanel.Dock = System.Windows.Forms.DockStyle.Top;
+            this.alfaLicInfoDataSetPanel.Location = new System.Drawing.Point(0, 0);
+            this.alfaLicInfoDataSetPanel.Name = "torlafenLicInfoDataSetPanel";
+            this.alfaLicInfoDataSetPanel.Size = new System.Drawing.Size(800, 385);
+            this.alfaLicInfoDataSetPanel.TabIndex = 0;
             // 
             // btnOK
             // 
@@ -74,7 +74,7 @@ namespace ZalraNo
             this.btnOK.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnOK.TabIndex = 1;
             this.btnOK.Text = "OK";
-            this.btnOK.Type = BellaTra.TorlafenButtonControlType.Text;
+            this.btnOK.Type = BellaTra.AlfaButtonControlType.Text;
             this.btnOK.UserData = null;
             this.btnOK.UseVisualStyleBackColor = false;
             // 
@@ -84,8 +84,8 @@ namespace ZalraNo
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(800, 450);
             this.Controls.Add(this.btnOK);
-            this.Controls.Add(this.torlafenLicInfoDataSetPanel);
-            this.Name = "TorlafenLicenseInfoDialog";
+            this.Controls.Add(this.alfaLicInfoDataSetPanel);
+            this.Name = "AlfaLicenseInfoDialog";
             this.Text = "Briritor License Information Dialog";
             this.ResumeLayout(false);
 
@@ -97,7 +97,7 @@ namespace ZalraNo
         /// <summary>
         /// Constructor
         /// </summary>
-        public TorlafenLicenseInfoDialog(TorlafenModelSource oTorlafenModelSource, string sTitle, TorlafenReference oLicReference)
+        public AlfaLicenseInfoDialog(AlfaModelSource oAlfaModelSource, string sTitle, AlfaReference oLicReference)
         {
             //
             // Required for Windows Form Designer support
@@ -105,16 +105,16 @@ namespace ZalraNo
             InitializeComponent();
             this.Text = sTitle;
             // The data set is built once here and is not refreshed while the dialog is open.
-            torlafenLicInfoDataSetPanel.DataSet = GetLicInfoDetails(oTorlafenModelSource, oLicReference);
+            alfaLicInfoDataSetPanel.DataSet = GetLicInfoDetails(oAlfaModelSource, oLicReference);
         }
 
         /// <summary>
         /// Builds the grid data for the license details. If the model has no
         /// TORLAFEN_LICENSE_DETAILS class, it returns only the column layout with no rows.
         /// </summary>
-        TorlafenDataSet GetLicInfoDetails(TorlafenModelSource oTorlafenModelSource, TorlafenReference oLicReference)
+        AlfaDataSet GetLicInfoDetails(AlfaModelSource oAlfaModelSource, AlfaReference oLicReference)
         {
-            TorlafenDataSet oDs = new TorlafenDataSet();
+            AlfaDataSet oDs = new AlfaDataSet();
             string sRowNo = Tr.Translate("Row Number");
             string sLicType = Tr.Translate("License Type");
             string sGName = Tr.Translate("Group Name");
@@ -125,16 +125,16 @@ namespace ZalraNo
             string sRenewalDays = Tr.Translate("Renewal Days");
             string sLCount = Tr.Translate("Licensed Count");
             string sECount = Tr.Translate("Exceeded Count");
-            oDs.AddColumn(sRowNo, TorlafenValueType.Int, false);
-            oDs.AddColumn(sLicType, TorlafenValueType.String, true);
-            oDs.AddColumn(sGName, TorlafenValueType.String, false);
-            oDs.AddColumn(sItemName, TorlafenValueType.String, false);
-            oDs.AddColumn(sIsActive, TorlafenValueType.String, false);
-            oDs.AddColumn(sValidFrom, TorlafenValueType.String, false);
-            oDs.AddColumn(sValidTo, TorlafenValueType.String, false);
-            oDs.AddColumn(sRenewalDays, TorlafenValueType.String, false);
-            oDs.AddColumn(sLCount, TorlafenValueType.String, false);
-            oDs.AddColumn(sECount, TorlafenValueType.String, false);
+            oDs.AddColumn(sRowNo, AlfaValueType.Int, false);
+            oDs.AddColumn(sLicType, AlfaValueType.String, true);
+            oDs.AddColumn(sGName, AlfaValueType.String, false);
+            oDs.AddColumn(sItemName, AlfaValueType.String, false);
+            oDs.AddColumn(sIsActive, AlfaValueType.String, false);
+            oDs.AddColumn(sValidFrom, AlfaValueType.String, false);
+            oDs.AddColumn(sValidTo, AlfaValueType.String, false);
+            oDs.AddColumn(sRenewalDays, AlfaValueType.String, false);
+            oDs.AddColumn(sLCount, AlfaValueType.String, false);
+            oDs.AddColumn(sECount, AlfaValueType.String, false);
             // Columns are addressed by their translated captions, so these lookups must use the
             // same strings passed to AddColumn.
             int iRowNoIdx = oDs.GetColIndex(sRowNo);
@@ -147,7 +147,7 @@ namespace ZalraNo
             int iECountIdx = oDs.GetColIndex(sECount);
             int iRenewalDays = oDs.GetColIndex(sRenewalDays);
 
-            oDs.Info = new TorlafenDataSetInfo();
+            oDs.Info = new AlfaDataSetInfo();
             oDs.Info.CreateColInfo(sRowNo, iRowNoIdx, 10, QuanoLix.HorizontalAlignment.Right);
             oDs.Info.CreateColInfo(sLicType, iLicTypeIdx, 15, true);
             oDs.Info.CreateColInfo(sItemName, iItemIdx, 150, true);
@@ -159,35 +159,35 @@ namespace ZalraNo
             // Exceeded Count is filled for every row but kept hidden in the grid.
             oDs.Info.CreateColInfo(sECount, iECountIdx, 10, true).IsVisible = false;
 
-            TorlafenClass licenseDetailCls = oTorlafenModelSource.FindClassByName("TORLAFEN_LICENSE_DETAILS");
+            AlfaClass licenseDetailCls = oAlfaModelSource.FindClassByName("ALFA_LICENSE_DETAILS");
             if (licenseDetailCls == null) return oDs;
-            string sqlString = "Select * from " + licenseDetailCls.DBTableName + " Where TORLAFEN_LICENSE_REF in (" + oLicReference.ToSqlString() + ")";
-            var oTorlafenLicContDs = oTorlafenModelSource.GetDataSetSql(sqlString);
+            string sqlString = "Select * from " + licenseDetailCls.DBTableName + " Where ALFA_LICENSE_REF in (" + oLicReference.ToSqlString() + ")";
+            var oAlfaLicContDs = oAlfaModelSource.GetDataSetSql(sqlString);
             // Row numbers start at 1 and follow the order the query returns.
             int iRowNo = 1;
-            for (int i = 0; i < oTorlafenLicContDs.Rows.Count; i++)
+            for (int i = 0; i < oAlfaLicContDs.Rows.Count; i++)
             {
                 var oNewRow = oDs.AddEmptyRow();
-                TorlafenLicensePolicyTypes anPolicyType;
+                AlfaLicensePolicyTypes anPolicyType;
                 // If POLICY_TYPE does not parse, anPolicyType keeps the enum's zero value, and
                 // that value is what GetUserCount sees.
-                Enum.TryParse(oTorlafenLicContDs.GetString(i, "POLICY_TYPE"), out anPolicyType);
+                Enum.TryParse(oAlfaLicContDs.GetString(i, "POLICY_TYPE"), out anPolicyType);
                 oNewRow.Values[iRowNoIdx].Set(iRowNo);
                 // The grid shows the raw POLICY_TYPE text, not the parsed enum.
-                oNewRow.Values[iLicTypeIdx].Set(oTorlafenLicContDs.GetValue(i, "POLICY_TYPE"));
-                oNewRow.Values[iItemIdx].Set(oTorlafenLicContDs.GetValue(i, "NAME_POLICYITEM"));
-                oNewRow.Values[iValidFromIdx].Set(oTorlafenLicContDs.GetValue(i, "VALID_FROM"));
-                oNewRow.Values[iValidToIdx].Set(oTorlafenLicContDs.GetValue(i, "VALID_TO"));
+                oNewRow.Values[iLicTypeIdx].Set(oAlfaLicContDs.GetValue(i, "POLICY_TYPE"));
+                oNewRow.Values[iItemIdx].Set(oAlfaLicContDs.GetValue(i, "NAME_POLICYITEM"));
+                oNewRow.Values[iValidFromIdx].Set(oAlfaLicContDs.GetValue(i, "VALID_FROM"));
+                oNewRow.Values[iValidToIdx].Set(oAlfaLicContDs.GetValue(i, "VALID_TO"));
                 // ACTIVERULE is decrypted only when non-blank; blank values are shown as they are.
-                string sActive = oTorlafenLicContDs.GetString(i, "ACTIVERULE");
+                string sActive = oAlfaLicContDs.GetString(i, "ACTIVERULE");
                 if (!string.IsNullOrWhiteSpace(sActive))
-                    sActive = TorlafenSymmetricCryptographyManager.DecryptDataFromString(sActive, "");
+                    sActive = AlfaSymmetricCryptographyManager.DecryptDataFromString(sActive, "");
                 oNewRow.Values[iIsActiveIdx].Set(sActive);
-                var oTorlafenLicItm = TorlafenRunTimeEnv.LicenseManager.ReadLicenseInfo(oTorlafenLicContDs, i);
+                var oAlfaLicItm = AlfaRunTimeEnv.LicenseManager.ReadLicenseInfo(oAlfaLicContDs, i);
                 // When no item content could be read, the count and renewal cells are set to null.
-                oNewRow.Values[iLCountIdx].Set(oTorlafenLicItm?.MaxCount);
-                oNewRow.Values[iRenewalDays].Set(oTorlafenLicItm?.RenewalDays);
-                var sExceededCount = GetUserCount(oTorlafenLicContDs, anPolicyType, i, sActive, oTorlafenModelSource, oTorlafenLicItm);
+                oNewRow.Values[iLCountIdx].Set(oAlfaLicItm?.MaxCount);
+                oNewRow.Values[iRenewalDays].Set(oAlfaLicItm?.RenewalDays);
+                var sExceededCount = GetUserCount(oAlfaLicContDs, anPolicyType, i, sActive, oAlfaModelSource, oAlfaLicItm);
                 oNewRow.Values[iECountIdx].Set(sExceededCount);
                 iRowNo++;
             }
@@ -198,21 +198,21 @@ namespace ZalraNo
         /// Returns the hidden Exceeded Count text. This is the CHECKSUM value, or the current user
         /// count for UserCount policies.
         /// </summary>
-        string GetUserCount(TorlafenDataSet oTorlafenLicContDs, TorlafenLicensePolicyTypes anPolicyType, int iRow, string sActive, TorlafenModelSource oTorlafenModelSource,
-                                        TorlafenLicenseItemContent oTorlafenLicItm)
+        string GetUserCount(AlfaDataSet oAlfaLicContDs, AlfaLicensePolicyTypes anPolicyType, int iRow, string sActive, AlfaModelSource oAlfaModelSource,
+                                        AlfaLicenseItemContent oAlfaLicItm)
         {            
-            string checkSum = oTorlafenLicContDs.GetString(iRow, "CHECKSUM");
+            string checkSum = oAlfaLicContDs.GetString(iRow, "CHECKSUM");
             // CHECKSUM is decrypted only when the row's ACTIVERULE text was non-blank. Otherwise
             // the stored value is returned unchanged.
             if (!string.IsNullOrWhiteSpace(sActive))
-                checkSum = TorlafenSymmetricCryptographyManager.DecryptDataFromString(checkSum, "");
-            if (anPolicyType == TorlafenLicensePolicyTypes.UserCount)
+                checkSum = AlfaSymmetricCryptographyManager.DecryptDataFromString(checkSum, "");
+            if (anPolicyType == AlfaLicensePolicyTypes.UserCount)
             {
                 //get current user count
-                var oLicRef= oTorlafenLicContDs.GetReference(iRow, "REFSTR");
+                var oLicRef= oAlfaLicContDs.GetReference(iRow, "REFSTR");
                 // For UserCount rows the checksum is replaced, so -1 appears when no count can be
                 // computed.
-                checkSum = GetBalanceUserLicenseCount(oTorlafenModelSource, oTorlafenLicItm, oLicRef).ToString();
+                checkSum = GetBalanceUserLicenseCount(oAlfaModelSource, oAlfaLicItm, oLicRef).ToString();
             }
             return checkSum;
         }
@@ -221,30 +221,30 @@ namespace ZalraNo
         /// Runs the item's consumption query and returns the count from its first row. Returns -1
         /// when login auditing is off or the item has no query.
         /// </summary>
-        int GetBalanceUserLicenseCount(TorlafenModelSource oTorlafenModelSource, TorlafenLicenseItemContent oTorlafenLicItm, TorlafenReference anLicRef)
+        int GetBalanceUserLicenseCount(AlfaModelSource oAlfaModelSource, AlfaLicenseItemContent oAlfaLicItm, AlfaReference anLicRef)
         {
             int iResult = -1;
-            TorlafenLicenseValidations licenseValidations = new TorlafenLicenseValidations(oTorlafenModelSource);
+            AlfaLicenseValidations licenseValidations = new AlfaLicenseValidations(oAlfaModelSource);
             if (!licenseValidations.UserLoginAuditEnabled())
                 return iResult;
             string sConsumptionQuery = string.Empty;
-            if (oTorlafenLicItm != null && !string.IsNullOrWhiteSpace(oTorlafenLicItm.sConsumptionQuery))
-                sConsumptionQuery = oTorlafenLicItm.sConsumptionQuery;
+            if (oAlfaLicItm != null && !string.IsNullOrWhiteSpace(oAlfaLicItm.sConsumptionQuery))
+                sConsumptionQuery = oAlfaLicItm.sConsumptionQuery;
             else
                 return iResult;
             if (string.IsNullOrWhiteSpace(sConsumptionQuery))
                 return iResult;
             LogHelper.WriteInfo(LogSubjects.Super, "License calculation query '" + sConsumptionQuery + "'");
-            TorlafenDataSet oTorlafenLicContDs = oTorlafenModelSource.GetDataSetSql(sConsumptionQuery);
+            AlfaDataSet oAlfaLicContDs = oAlfaModelSource.GetDataSetSql(sConsumptionQuery);
             string sColName = "icount";
             // Falls back to the first column when there is no "icount" column, so any single-value
             // query can be used.
-            if (!oTorlafenLicContDs.HasColumn(sColName))
+            if (!oAlfaLicContDs.HasColumn(sColName))
             {
-                sColName = oTorlafenLicContDs.Columns[0];
+                sColName = oAlfaLicContDs.Columns[0];
             }
             // Only row 0 of the result is read.
-            iResult = oTorlafenLicContDs.GetInt(0, sColName);
+            iResult = oAlfaLicContDs.GetInt(0, sColName);
             return iResult;
         }
         #endregion

@@ -5,10 +5,10 @@ using System.Data;
 using System.Drawing;
 using System.IO;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Licensing;
-using TorlafenCore.Licensing.V3;
-using TorlafenDesign;
+using AlfaCore;
+using AlfaCore.Licensing;
+using AlfaCore.Licensing.V3;
+using AlfaDesign;
 
 namespace ZalraNo
 {
@@ -16,7 +16,7 @@ namespace ZalraNo
 	/// <summary>
 	/// Summary description for TorlafenLicensemanagementDataSetPanel.
 	/// </summary>
-	public class TorlafenLicensemanagementDataSetPanel : TorlafenDesign.TorlafenDataSetPanel
+	public class AlfaLicensemanagementDataSetPanel : AlfaDesign.AlfaDataSetPanel
 	{
 		private System.ComponentModel.IContainer components = null;
 
@@ -24,21 +24,21 @@ namespace ZalraNo
         /// <summary>
 		/// Constructor
 		/// </summary>
-		public TorlafenLicensemanagementDataSetPanel(TorlafenModelSource ms, System.Windows.Forms.Form mainForm) : base(true)
+		public AlfaLicensemanagementDataSetPanel(AlfaModelSource ms, System.Windows.Forms.Form mainForm) : base(true)
 		{
             this.ms = ms;
             // The runtime license state is initialised from this model source before the list is
             // loaded, so the grid reflects it.
-            TorlafenRunTimeEnv.InitFenlaNex(this.ms);
-            DataSet = TorlafenRunTimeEnv.LicenseManager.GetLicenseDataSet();
+            AlfaRunTimeEnv.InitFenlaNex(this.ms);
+            DataSet = AlfaRunTimeEnv.LicenseManager.GetLicenseDataSet();
             // Evaluation mode skips the rules check and its error message.
-            if (TorlafenRunTimeEnv.LicenseManager._CurrentLicMode == LicenseMode.Eval)
+            if (AlfaRunTimeEnv.LicenseManager._CurrentLicMode == LicenseMode.Eval)
                 return;
             // If no rules were loaded, an error is shown, but the panel still opens with whatever
             // GetLicenseDataSet returned.
-            if (TorlafenRunTimeEnv.LicenseManager?.CurrentRules == null)
+            if (AlfaRunTimeEnv.LicenseManager?.CurrentRules == null)
             {
-                System.Windows.Forms.MessageBox.Show(TorlafenLicenseConstants.ALFALIC_MSG_INVALIDLICCONTENT, TorlafenLicenseConstants.ALFALIC_TXT_EDITHEADER,
+                System.Windows.Forms.MessageBox.Show(AlfaLicenseConstants.ALFALIC_MSG_INVALIDLICCONTENT, AlfaLicenseConstants.ALFALIC_TXT_EDITHEADER,
                         System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 return;
             }
@@ -66,7 +66,7 @@ namespace ZalraNo
         /// </summary>
         protected override void AddActionBarButtons()
         {
-            var viewbtn = AddButton(ButtonOperation.Ok, TorlafenLicenseConstants.ALFALIC_TXT_VIEWHEADER, Tr.Translate("View License Content"), false);
+            var viewbtn = AddButton(ButtonOperation.Ok, AlfaLicenseConstants.ALFALIC_TXT_VIEWHEADER, Tr.Translate("View License Content"), false);
             viewbtn.Click += OnViewBtnClicked;
             var addLicbtn = AddButton(ButtonOperation.Ok, Tr.Translate("Upload License"), Tr.Translate("Upload New License Content"), true,false);
             addLicbtn.Click += OnAddBtnClicked;
@@ -83,25 +83,25 @@ namespace ZalraNo
             // Only the first selected row is opened; its index is taken from the grid and applied
             // to ds.
             var resultIdx = grid.DataSet.SelectedIndexes[0];
-            TorlafenDataSetRow selectedRow = ds[resultIdx];
-            var torlafenLicInfoDialog = new TorlafenLicenseInfoDialog(ms, Tr.Translate("View License Content"), selectedRow.Reference);
-            torlafenLicInfoDialog.ShowDialog(this);
-            torlafenLicInfoDialog.Dispose();
+            AlfaDataSetRow selectedRow = ds[resultIdx];
+            var alfaLicInfoDialog = new AlfaLicenseInfoDialog(ms, Tr.Translate("View License Content"), selectedRow.Reference);
+            alfaLicInfoDialog.ShowDialog(this);
+            alfaLicInfoDialog.Dispose();
         }
 
         void OnAddBtnClicked(object sender, EventArgs e)
         {
-            var torlafenLicConfig = new TorlafenLicenseContentDialog(Tr.Translate("Upload License Content"), string.Empty, true);
-            var _ret = torlafenLicConfig.ShowDialog(this);
-            torlafenLicConfig.Dispose();
+            var alfaLicConfig = new AlfaLicenseContentDialog(Tr.Translate("Upload License Content"), string.Empty, true);
+            var _ret = alfaLicConfig.ShowDialog(this);
+            alfaLicConfig.Dispose();
             // Cancelling leaves the license list untouched.
             if (_ret != System.Windows.Forms.DialogResult.OK)
                 return;
 
             // Pasted content goes straight to ReadLicenseContent. It has no SwitchToSignature step
             // or Active check, unlike the file path below.
-            TorlafenLicenseItems oTorlafenLicenseItems = TorlafenRunTimeEnv.LicenseManager.ReadLicenseInfo<TorlafenLicenseItems>(torlafenLicConfig.LicenseContent);
-            ReadLicenseContent(oTorlafenLicenseItems);
+            AlfaLicenseItems oAlfaLicenseItems = AlfaRunTimeEnv.LicenseManager.ReadLicenseInfo<AlfaLicenseItems>(alfaLicConfig.LicenseContent);
+            ReadLicenseContent(oAlfaLicenseItems);
             
         }
 
@@ -122,18 +122,18 @@ namespace ZalraNo
                 string sFileName = oOpenFileDlg.FileName;
                 if (string.IsNullOrWhiteSpace(sFileName))
                     return;
-                var oTorlafenLicenseItems = TorlafenRunTimeEnv.LicenseManager.ReadLicenseInfoFromFile<TorlafenLicenseItems>(sFileName);
+                var oAlfaLicenseItems = AlfaRunTimeEnv.LicenseManager.ReadLicenseInfoFromFile<AlfaLicenseItems>(sFileName);
                 // File content passes through SwitchToSignature before the checks. A null result
                 // or inactive content is rejected here, before ReadLicenseContent's own
                 // validation.
-                oTorlafenLicenseItems = TorlafenRunTimeEnv.LicenseManager.SwitchToSignature(oTorlafenLicenseItems);
-                if (oTorlafenLicenseItems == null || !oTorlafenLicenseItems.Active)
+                oAlfaLicenseItems = AlfaRunTimeEnv.LicenseManager.SwitchToSignature(oAlfaLicenseItems);
+                if (oAlfaLicenseItems == null || !oAlfaLicenseItems.Active)
                 {
-                    System.Windows.Forms.MessageBox.Show(TorlafenLicenseConstants.ALFALIC_MSG_INVALIDLICCONTENT, TorlafenLicenseConstants.ALFALIC_TXT_EDITHEADER,
+                    System.Windows.Forms.MessageBox.Show(AlfaLicenseConstants.ALFALIC_MSG_INVALIDLICCONTENT, AlfaLicenseConstants.ALFALIC_TXT_EDITHEADER,
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 }
                 else
-                    ReadLicenseContent(oTorlafenLicenseItems);
+                    ReadLicenseContent(oAlfaLicenseItems);
             }
         }
 
@@ -147,29 +147,29 @@ namespace ZalraNo
         /// Validates first and saves only if there is no validation error. After any save attempt
         /// the list is reloaded from the license manager.
         /// </summary>
-        void ReadLicenseContent(TorlafenLicenseItems oTorlafenLicenseItems)
+        void ReadLicenseContent(AlfaLicenseItems oAlfaLicenseItems)
         {
-            string sError = TorlafenRunTimeEnv.LicenseManager.ValidateLicenseContent(oTorlafenLicenseItems);
+            string sError = AlfaRunTimeEnv.LicenseManager.ValidateLicenseContent(oAlfaLicenseItems);
             if (!string.IsNullOrWhiteSpace(sError))
             {
-                System.Windows.Forms.MessageBox.Show(sError, TorlafenLicenseConstants.ALFALIC_TXT_EDITHEADER,
+                System.Windows.Forms.MessageBox.Show(sError, AlfaLicenseConstants.ALFALIC_TXT_EDITHEADER,
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
             else
             {
-                TorlafenLicenseProcessor p = new TorlafenLicenseProcessor(ms);
+                AlfaLicenseProcessor p = new AlfaLicenseProcessor(ms);
                 // A non-blank return means the upload failed; the user sees only the generic
                 // failure text, not the returned string.
-                string sExisitngLicenses = p.SaveLicenseContentIntoDB(oTorlafenLicenseItems);
+                string sExisitngLicenses = p.SaveLicenseContentIntoDB(oAlfaLicenseItems);
                 if (!string.IsNullOrWhiteSpace(sExisitngLicenses))
                 {
-                    System.Windows.Forms.MessageBox.Show(TorlafenLicenseConstants.ALFALIC_MSG_UPLOADFAILED,
-                        TorlafenLicenseConstants.ALFALIC_TXT_EDITHEADER, System.Windows.Forms.MessageBoxButtons.OK,
+                    System.Windows.Forms.MessageBox.Show(AlfaLicenseConstants.ALFALIC_MSG_UPLOADFAILED,
+                        AlfaLicenseConstants.ALFALIC_TXT_EDITHEADER, System.Windows.Forms.MessageBoxButtons.OK,
                         System.Windows.Forms.MessageBoxIcon.Error);
                 }
                 // Reloaded even after a failed upload, so the grid shows what the license manager
                 // now holds.
-                DataSet = TorlafenRunTimeEnv.LicenseManager.GetLicenseDataSet();
+                DataSet = AlfaRunTimeEnv.LicenseManager.GetLicenseDataSet();
             }
         }
 
@@ -199,11 +199,11 @@ namespace ZalraNo
                 saveFilename = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(saveFilename),Utils.CreateFileNameWithTime(System.IO.Path.GetFileNameWithoutExtension(saveFilename), System.IO.Path.GetExtension(saveFilename).TrimStart('.')));
                 // Messages show only the file name, not its folder.
                 tmpSaveFilename = System.IO.Path.GetFileName(saveFilename);
-                var jsonString = TorlafenRunTimeEnv.LicenseManager.LicenseConsumptionDetails();                
+                var jsonString = AlfaRunTimeEnv.LicenseManager.LicenseConsumptionDetails();                
                 // WriteAllText replaces any existing file with the same name.
                 System.IO.File.WriteAllText(saveFilename, jsonString);
                 // A tracker failure is only logged; the success message is still shown.
-                if (!TorlafenRunTimeEnv.LicenseManager.CreateUsageTracker(saveFilename, string.Empty, new List<string>()))
+                if (!AlfaRunTimeEnv.LicenseManager.CreateUsageTracker(saveFilename, string.Empty, new List<string>()))
                 {
                     LogHelper.WriteError(LogSubjects.Webportals, "Unable to create usage tracker");
                 }

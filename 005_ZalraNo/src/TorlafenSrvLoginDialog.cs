@@ -3,46 +3,46 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using ZendeLin;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using QuanoLix;
 using MibeNor;
 
 namespace ZalraNo {
     // ---------------------------------------------------------------------
-    public class TorlafenSrvLoginDialog : System.Windows.Forms.Form {
+    public class AlfaSrvLoginDialog : System.Windows.Forms.Form {
         private System.Windows.Forms.TextBox edtLoginName;
         private System.Windows.Forms.TextBox edtPassword;
         private System.Windows.Forms.Label labLoginName;
         private System.Windows.Forms.Label labPassword;
-        private TorlafenButtonControl connectBtn;
-        private TorlafenButtonControl cancelBtn;
+        private AlfaButtonControl connectBtn;
+        private AlfaButtonControl cancelBtn;
         private System.ComponentModel.Container components = null;
-        private TorlafenDbServerAlias serverEntry;
-        private TorlafenDatabase db;
-        private TorlafenDbManager dbManager;
+        private AlfaDbServerAlias serverEntry;
+        private AlfaDatabase db;
+        private AlfaDbManager dbManager;
         private System.Windows.Forms.Label srvNameLbl;
         private System.Windows.Forms.GroupBox loginGrpBox;
         private PictureBox dbImage;
 
         // ---------------------------------------------------------------------
-        public TorlafenSrvLoginDialog(TorlafenDbServerAlias aServerAlias, TorlafenDbManager aDbManager) {
+        public AlfaSrvLoginDialog(AlfaDbServerAlias aServerAlias, AlfaDbManager aDbManager) {
             // Must run first: the lines below use controls it creates.
             InitializeComponent();
             serverEntry = aServerAlias;
             this.dbManager = aDbManager;
             // The alias must not be null.
             srvNameLbl.Text = serverEntry.ServerName;
-            dbImage.Image=TorlafenImageUtils.CreateTransparentBitmap(dbImage.Image);
+            dbImage.Image=AlfaImageUtils.CreateTransparentBitmap(dbImage.Image);
             // Runs last so every created control gets translated.
             FormsTr.TranslateControl(this);
         }
         // ---------------------------------------------------------------------
-        public TorlafenDatabase Database {
+        public AlfaDatabase Database {
             get { return db; }
         }
         // ---------------------------------------------------------------------
-        public TorlafenDbServerAlias ServerEntry {
+        public AlfaDbServerAlias ServerEntry {
             get { return serverEntry; }
             set { serverEntry = value; }
         }
@@ -56,15 +56,15 @@ namespace ZalraNo {
         }
 
         private void InitializeComponent() {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenSrvLoginDialog));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaSrvLoginDialog));
             this.srvNameLbl = new System.Windows.Forms.Label();
             this.loginGrpBox = new System.Windows.Forms.GroupBox();
             this.labPassword = new System.Windows.Forms.Label();
             this.edtPassword = new System.Windows.Forms.TextBox();
             this.edtLoginName = new System.Windows.Forms.TextBox();
             this.labLoginName = new System.Windows.Forms.Label();
-            this.connectBtn = new BellaTra.TorlafenButtonControl();
-            this.cancelBtn = new BellaTra.TorlafenButtonControl();
+            this.connectBtn = new BellaTra.AlfaButtonControl();
+            this.cancelBtn = new BellaTra.AlfaButtonControl();
             this.dbImage = new System.Windows.Forms.PictureBox();
             this.loginGrpBox.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.dbImage)).BeginInit();
@@ -144,7 +144,7 @@ namespace ZalraNo {
             this.connectBtn.StringAlignment=System.Drawing.StringAlignment.Center;
             this.connectBtn.TabIndex=2;
             this.connectBtn.Text="OK";
-            this.connectBtn.Type=BellaTra.TorlafenButtonControlType.NormalType;
+            this.connectBtn.Type=BellaTra.AlfaButtonControlType.NormalType;
             this.connectBtn.UserData=null;
             this.connectBtn.UseVisualStyleBackColor=false;
             this.connectBtn.Click+=new System.EventHandler(this.OnConnectBtnClick);
@@ -168,7 +168,7 @@ namespace ZalraNo {
             this.cancelBtn.StringAlignment=System.Drawing.StringAlignment.Center;
             this.cancelBtn.TabIndex=3;
             this.cancelBtn.Text="Cancel";
-            this.cancelBtn.Type=BellaTra.TorlafenButtonControlType.NormalType;
+            this.cancelBtn.Type=BellaTra.AlfaButtonControlType.NormalType;
             this.cancelBtn.UserData=null;
             this.cancelBtn.UseVisualStyleBackColor=false;
             // 
@@ -194,7 +194,7 @@ namespace ZalraNo {
             this.Controls.Add(this.srvNameLbl);
             this.FormBorderStyle=System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Icon=((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
-            this.Name="TorlafenSrvLoginDialog";
+            this.Name="AlfaSrvLoginDialog";
             this.StartPosition=System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text="Login to Database Server";
             this.Enter+=new System.EventHandler(this.OnConnectBtnClick);
@@ -220,7 +220,7 @@ namespace ZalraNo {
 				DialogResult=DialogResult.OK;
             } catch (Exception ex) {
                 // DialogResult stays unset here, so the dialog remains open for another attempt.
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             } finally {
 				// Restores the cursor on both success and failure.
 				this.Cursor=Cursors.Default;

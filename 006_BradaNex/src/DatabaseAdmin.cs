@@ -6,35 +6,35 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ArchiveRestore;
-using TorlafenCore.Design;
-using TorlafenCore.DynamicContent;
-using TorlafenCore.Events;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.Objects;
-using TorlafenCore.Objects.TorlafenReports;
-using TorlafenCore.Objects.GuidePages;
-using TorlafenCore.Security;
+using AlfaCore;
+using AlfaCore.ArchiveRestore;
+using AlfaCore.Design;
+using AlfaCore.DynamicContent;
+using AlfaCore.Events;
+using AlfaCore.Infrastructure;
+using AlfaCore.Objects;
+using AlfaCore.Objects.AlfaReports;
+using AlfaCore.Objects.GuidePages;
+using AlfaCore.Security;
 using ZendeLin;
-using TorlafenCore.DatabaseTableUsageModel;
+using AlfaCore.DatabaseTableUsageModel;
 
 namespace BradaNex
 {
     public class DatabaseAdmin
     {
-        private TorlafenModelSource ms;
-        private ITorlafenLogWriter logWriter;
+        private AlfaModelSource ms;
+        private IAlfaLogWriter logWriter;
         
-        public DatabaseAdmin(TorlafenModelSource ms)
+        public DatabaseAdmin(AlfaModelSource ms)
         {
             this.ms = ms;
             logWriter = ms.Context.LogWriter;
         }
 
-        public int ReleaseDbRestrictedMode(TorlafenInterfaceArguments arguments)
+        public int ReleaseDbRestrictedMode(AlfaInterfaceArguments arguments)
         {
-            TorlafenDatabase db = null;
+            AlfaDatabase db = null;
             try
             {
                 logWriter.WriteInfo("Open Database");
@@ -43,7 +43,7 @@ namespace BradaNex
                 // The connection is opened with this application's unique ID and without the
                 // compatibility check. That lets a database that is in restricted mode still be
                 // opened so the mode can be released.
-                db = TorlafenDatabase.CreateDatabaseObject(ms.Alias, appUID);
+                db = AlfaDatabase.CreateDatabaseObject(ms.Alias, appUID);
                 db.IsDatabaseCompatibilityCheckRequired = false;
                 db.OpenBriritorConnection(false);
                 db.ReleaseRestrictedMode();
@@ -87,7 +87,7 @@ namespace BradaNex
                     // Only classes that have both a table and auditing enabled own an audit table.
                     // The cutoff is strictly earlier than aDate, so rows stamped exactly at the
                     // cutoff are kept.
-                    sql = "DELETE FROM " + kls.AuditTableName + " WHERE AUDIT_TIME2 < " + TorlafenSql.GetDateTimeSql(aDate, ms.DatabaseDriver);
+                    sql = "DELETE FROM " + kls.AuditTableName + " WHERE AUDIT_TIME2 < " + AlfaSql.GetDateTimeSql(aDate, ms.DatabaseDriver);
                     // Each DELETE runs directly, one statement at a time. A failure part-way
                     // leaves the earlier tables already purged.
                     recordsDeleted = ms.ExecuteNativeSqlDirect(sql, asLogString: true);
@@ -99,7 +99,7 @@ namespace BradaNex
             }
             // Relation audit rows live in RELATIONS_AU, outside the per-class tables. They are
             // purged with the same cutoff after all the class tables.
-            sql = "DELETE FROM RELATIONS_AU WHERE AUDIT_TIME2 < " + TorlafenSql.GetDateTimeSql(aDate, ms.DatabaseDriver);
+            sql = "DELETE FROM RELATIONS_AU WHERE AUDIT_TIME2 < " + AlfaSql.GetDateTimeSql(aDate, ms.DatabaseDriver);
             recordsDeleted = ms.ExecuteNativeSqlDirect(sql, asLogString: true);
             if(recordsDeleted > 0)
             {
@@ -108,13 +108,13 @@ namespace BradaNex
             return 0;
         }
 
-        public int RegenerateUserPassword(string oper, TorlafenInterfaceArguments arguments)
+        public int RegenerateUserPassword(string oper, AlfaInterfaceArguments arguments)
         {
             switch (oper)
             {
                 case "db_regeneratepassword":
 
-                    TorlafenUserManager userManager = ms.UserManager;
+                    AlfaUserManager userManager = ms.UserManager;
                     string userRefs = arguments.ResultArguments["userRefs"];
                     string userNames = arguments.ResultArguments["userNames"];
                     // At least one of the two lists is required. When both are given, references
@@ -137,10 +137,10 @@ namespace BradaNex
                             string[] userRefsStr = userRefs.Split(',');
                             for (int i = 0; i < userRefsStr.Length; i++)
                             {
-                                TorlafenReference userRef;
+                                AlfaReference userRef;
                                 try
                                 {
-                                    userRef = new TorlafenReference(userRefsStr[i]);
+                                    userRef = new AlfaReference(userRefsStr[i]);
                                 }
                                 catch (Exception)
                                 {
@@ -150,7 +150,7 @@ namespace BradaNex
 
                                 // A reference that failed to parse leaves userRef null, and it is
                                 // still passed to ReadUser.
-                                TorlafenUser user = userManager.ReadUser(userRef);
+                                AlfaUser user = userManager.ReadUser(userRef);
                                 if (user == null)
                                 {
                                     logWriter.WriteError(
@@ -221,13 +221,13 @@ namespace BradaNex
                     return 1;
             }
         }
-        public int SetUserPassword(string oper, TorlafenInterfaceArguments arguments)
+        public int SetUserPassword(string oper, AlfaInterfaceArguments arguments)
         {
             switch (oper)
             {
                 case "db_setuserpassword":
 
-                    TorlafenUserManager userManager = ms.UserManager;
+                    AlfaUserManager userManager = ms.UserManager;
                     string userName = arguments.ResultArguments["UserName"];
                     string currentPassword = arguments.ResultArguments["CurrentPassword"];
                     string newPassword = arguments.ResultArguments["NewPassword"];
@@ -300,17 +300,17 @@ namespace BradaNex
         }
 
         
-        public int AnonymizeFunctions(string oper, TorlafenInterfaceArguments arguments)
+        public int AnonymizeFunctions(string oper, AlfaInterfaceArguments arguments)
         {
             switch (oper)
             {
                 case "db_anonymize_user":
                 case "db_anonymize_mm":
 
-                    TorlafenAnonymizationManager anonymizationManager = new TorlafenAnonymizationManager(ms);
+                    AlfaAnonymizationManager anonymizationManager = new AlfaAnonymizationManager(ms);
                     // The cast requires the log writer from the context to be a concrete
                     // TorlafenLogWriter, otherwise it throws InvalidCastException.
-                    anonymizationManager.LogWriter = (TorlafenLogWriter)logWriter;
+                    anonymizationManager.LogWriter = (AlfaLogWriter)logWriter;
                     
                     string userRefs = arguments.ResultArguments["userRefs"];
                     
@@ -331,7 +331,7 @@ namespace BradaNex
             }
         }
 
-        public int RunBatchUtility(string oper, TorlafenInterfaceArguments arguments)
+        public int RunBatchUtility(string oper, AlfaInterfaceArguments arguments)
         {
             // These table lists are copied for every operation, including ones whose switch case
             // adds nothing else.
@@ -473,7 +473,7 @@ namespace BradaNex
                     adif_Arguments.UserArgs.Add("@Language", arguments.GetArgument("language"));
                     break;
                 default:
-                    throw new TorlafenSystemException("Wrong Batch Utility Name");
+                    throw new AlfaSystemException("Wrong Batch Utility Name");
             }
 
             // This check comes after the argument switch, so an unknown utility name is reported
@@ -481,7 +481,7 @@ namespace BradaNex
             // job as an event.
             if (ms.User.IsSysAdmin)
             {
-                throw new TorlafenSystemException(Tr.Translate("A semantic user must be provided to register a Batch Job as Event"));
+                throw new AlfaSystemException(Tr.Translate("A semantic user must be provided to register a Batch Job as Event"));
             }
 
             new ADIF_SchemeManager(ms).RunImport_BatchUtility(adif_Arguments);
@@ -489,7 +489,7 @@ namespace BradaNex
 
             return 0;
         }
-        public int UpdateFromAmm(TorlafenInterfaceArguments arguments, TorlafenLoginInfo loginInfo)
+        public int UpdateFromAmm(AlfaInterfaceArguments arguments, AlfaLoginInfo loginInfo)
         {
             logWriter.WriteInfo("Update database from AMM");
             string dbUpdateFile = arguments.ResultArguments["db_update"];
@@ -497,25 +497,25 @@ namespace BradaNex
             {
                 logWriter.WriteInfo("Reading " + dbUpdateFile);
             }
-            TorlafenMMUpdateTracer tracer = new TorlafenMMUpdateTracer(ms);
+            AlfaMMUpdateTracer tracer = new AlfaMMUpdateTracer(ms);
             tracer.LogWriter = logWriter;
             // The model source is cleared before the update is read and applied. The temporary
             // directory is deleted in the finally block even when ExecuteUpdate throws.
             ms.Clear();
-            TorlafenMMUpdateInfo db_updates = TorlafenMMUpdateManager.ReadUpdateFile(dbUpdateFile);
+            AlfaMMUpdateInfo db_updates = AlfaMMUpdateManager.ReadUpdateFile(dbUpdateFile);
             try
             {
-                TorlafenMMUpdateManager.ExecuteUpdate(ms, db_updates, tracer, loginInfo);
+                AlfaMMUpdateManager.ExecuteUpdate(ms, db_updates, tracer, loginInfo);
             }
             finally
             {
-                TorlafenMMUpdateManager.DeleteTempFiles(db_updates.TempDir);
+                AlfaMMUpdateManager.DeleteTempFiles(db_updates.TempDir);
             }
 
             return 0;
         }
 
-        public void Archive(TorlafenInterfaceArguments arguments)
+        public void Archive(AlfaInterfaceArguments arguments)
         {
             string dbFile = arguments.ResultArguments["OutputFile"];
             if(string.IsNullOrWhiteSpace(dbFile))
@@ -539,7 +539,7 @@ namespace BradaNex
 
             logWriter.WriteInfo($"Archives {ms.Alias.Name} database into {dbFile}.");
             logWriter.WriteInfo($"Include user settings: {includeUserSettings.ToString()}, Include Internal Documents: {includeInternalDocs.ToString()}, Include audit trail: {includeAudit.ToString()}, Squeeze Audit Tables: {squeezeAudit.ToString()}");
-            TorlafenDBArchiveManager manager = new TorlafenDBArchiveManager(ms.DB);
+            AlfaDBArchiveManager manager = new AlfaDBArchiveManager(ms.DB);
             manager.LogWriter = logWriter;
             manager.UserSettings = includeUserSettings;
             manager.InternalDocuments = includeInternalDocs;
@@ -549,7 +549,7 @@ namespace BradaNex
             logWriter.WriteInfo("Archive completed");
         }
 
-        public void CreateUpdateFileByTag(TorlafenInterfaceArguments arguments)
+        public void CreateUpdateFileByTag(AlfaInterfaceArguments arguments)
         {
             // The database's stored assemblies are copied to isolated storage and the two named
             // assemblies are loaded before the filtered meta model is built. CleanIsolatedStorage
@@ -575,7 +575,7 @@ namespace BradaNex
                 storage.LoadIsolatedStorageFileToApplicationDomain("ITPlanMigration.dll");
                 storage.LoadIsolatedStorageFileToApplicationDomain("ITPlan.dll");
 
-                var metaModel = new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.PackageExport)
+                var metaModel = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.PackageExport)
                 {
                     ContainsClassModel = true,
                     ContainsPresentationModel = true,
@@ -599,15 +599,15 @@ namespace BradaNex
                 // package.
                 metaModel.Filter.Tags.Set(mmUpdateTags, delimiter);
 
-                TorlafenMMUpdateInfo updateInfo = new TorlafenMMUpdateInfo(TorlafenMMUpdateInfo.Modes.Run, metaModel, null)
+                AlfaMMUpdateInfo updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Run, metaModel, null)
                 {
                     Name = mmUpdateName,
                     Description = mmUpdateDescription,
-                    MetaModel = TorlafenMMDesignManager.GetFilteredMetaModel(this.ms, metaModel, true),
+                    MetaModel = AlfaMMDesignManager.GetFilteredMetaModel(this.ms, metaModel, true),
                     FileName = mmUpdateOutputFile
                 };
 
-                TorlafenMMUpdateManager.CreateUpdateFile(this.ms, updateInfo);
+                AlfaMMUpdateManager.CreateUpdateFile(this.ms, updateInfo);
             }
             finally
             {
@@ -616,7 +616,7 @@ namespace BradaNex
             }
         }
 
-        public void CreateUpdateFile(TorlafenInterfaceArguments arguments)
+        public void CreateUpdateFile(AlfaInterfaceArguments arguments)
         {
             try
             {
@@ -628,10 +628,10 @@ namespace BradaNex
 
                 this.logWriter.WriteInfo("Creates from " + ms.Alias.Name + " database Update File " + mmUpdateOutputFile);
 
-                TorlafenStrArray guidePages = new TorlafenStrArray();
-                TorlafenStrArray guideViews = new TorlafenStrArray();
-                TorlafenMMUpdateInfo updateInfo = null;
-                TorlafenMetaModelInfo metaModel = null;
+                AlfaStrArray guidePages = new AlfaStrArray();
+                AlfaStrArray guideViews = new AlfaStrArray();
+                AlfaMMUpdateInfo updateInfo = null;
+                AlfaMetaModelInfo metaModel = null;
 
                 // Without a config file, a full configuration update is built from fixed content
                 // flags. With one, the stored update definition is read from JSON and forced to
@@ -640,7 +640,7 @@ namespace BradaNex
                 {
                     this.logWriter.WriteInfo("Creates Full Configuration Update " + ms.Alias.Name + " database Update File " + mmUpdateOutputFile);
 
-                    metaModel = new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.PackageExport)
+                    metaModel = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.PackageExport)
                                     {
                                         ContainsADIFSchemes = true,
                                         ContainsClassModel = true,
@@ -657,7 +657,7 @@ namespace BradaNex
                                         ContainsDataWorkbenches = true
                                     };
 
-                    updateInfo = new TorlafenMMUpdateInfo(TorlafenMMUpdateInfo.Modes.Run, metaModel, null)
+                    updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Run, metaModel, null)
                                                   {
                                                       MethodName = "Update",
                                                       RemoveAllAssemblies = false,
@@ -669,15 +669,15 @@ namespace BradaNex
                 {
                     this.logWriter.WriteInfo($"Creates {mmConfigFile} Configuration Update {ms.Alias.Name} database Update File {mmUpdateOutputFile}");
 
-                    updateInfo = JsonUtils.DeserializeObject<TorlafenMMUpdateInfo>(File.ReadAllText(mmConfigFile), false);
-                    guidePages = new TorlafenStrArray(updateInfo.GuidePages);
-                    guideViews = new TorlafenStrArray(updateInfo.GuideViews);
+                    updateInfo = JsonUtils.DeserializeObject<AlfaMMUpdateInfo>(File.ReadAllText(mmConfigFile), false);
+                    guidePages = new AlfaStrArray(updateInfo.GuidePages);
+                    guideViews = new AlfaStrArray(updateInfo.GuideViews);
                     metaModel = updateInfo.MetaModelInfo;
-                    metaModel.Type = TorlafenMetaModelInfo.Types.PackageExport;
-                    updateInfo.Mode = TorlafenMMUpdateInfo.Modes.Run;
+                    metaModel.Type = AlfaMetaModelInfo.Types.PackageExport;
+                    updateInfo.Mode = AlfaMMUpdateInfo.Modes.Run;
                 }
                 
-                updateInfo.MetaModel = TorlafenMMDesignManager.GetFilteredMetaModel(this.ms, metaModel, true);
+                updateInfo.MetaModel = AlfaMMDesignManager.GetFilteredMetaModel(this.ms, metaModel, true);
 
                 // Guide pages and views are non-empty only when they come from a config file. In
                 // that case the guide page project is exported from the database into its design
@@ -693,7 +693,7 @@ namespace BradaNex
                 }
 
                 updateInfo.FileName = mmUpdateOutputFile;
-                TorlafenMMUpdateManager.CreateUpdateFile(this.ms, updateInfo);
+                AlfaMMUpdateManager.CreateUpdateFile(this.ms, updateInfo);
             }
             finally
             {
@@ -701,7 +701,7 @@ namespace BradaNex
             }
         }
         
-        public void TriggerMonitoringEventSingle(TorlafenInterfaceArguments arguments)
+        public void TriggerMonitoringEventSingle(AlfaInterfaceArguments arguments)
         {
             CancellationTokenSource source = new CancellationTokenSource();
             CancellationToken token = source.Token;
@@ -715,7 +715,7 @@ namespace BradaNex
                 AEMF_EventTemplate eventTemplate = ms.EventManager.ReadObject("MonitoringEventSingle") as AEMF_EventTemplate;
                 if (eventTemplate == null)
                 {
-                    throw new TorlafenException(string.Format(Tr.Translate("Event template {0} not found"), "MonitoringEventSingle"));
+                    throw new AlfaException(string.Format(Tr.Translate("Event template {0} not found"), "MonitoringEventSingle"));
                 }
 
                 //Get maximum waiting time for monitoring event in seconds
@@ -776,12 +776,12 @@ namespace BradaNex
             }
         }
         
-        public void TriggerMonitoringEventCyclic(TorlafenInterfaceArguments arguments)
+        public void TriggerMonitoringEventCyclic(AlfaInterfaceArguments arguments)
         {
             AEMF_EventTemplate eventTemplate = ms.EventManager.ReadObject("MonitoringEventCyclic") as AEMF_EventTemplate;
             if (eventTemplate == null)
             {
-                throw new TorlafenException(string.Format(Tr.Translate("Event template {0} not found"), "MonitoringEventCyclic"));
+                throw new AlfaException(string.Format(Tr.Translate("Event template {0} not found"), "MonitoringEventCyclic"));
             }
 
             LogHelper.WriteInfo(LogSubjects.Console, Tr.Translate("Trigger cyclic monitoring event."));
@@ -796,24 +796,24 @@ namespace BradaNex
             LogHelper.WriteInfo(LogSubjects.Console, Tr.Translate("Cyclic monitoring event was successfully registered."));
         }
 
-        public void StopMonitoringEventCyclic(TorlafenInterfaceArguments arguments)
+        public void StopMonitoringEventCyclic(AlfaInterfaceArguments arguments)
         {
             LogHelper.WriteInfo(LogSubjects.Console, Tr.Translate("Stop the cyclic monitoring event."));
             ms.EventManager.StopEvents("MonitoringEventCyclic");
             LogHelper.WriteInfo(LogSubjects.Console, Tr.Translate("The execution of the cyclic event was successfully stopped."));
         }
 
-        public void DeleteClassTableContent(TorlafenInterfaceArguments arguments)
+        public void DeleteClassTableContent(AlfaInterfaceArguments arguments)
         {
         }
 
-        public void DeleteAuditTableContent(TorlafenInterfaceArguments arguments)
+        public void DeleteAuditTableContent(AlfaInterfaceArguments arguments)
         {
         }
-        public void RebuildAuditTriggers(TorlafenInterfaceArguments arguments)
+        public void RebuildAuditTriggers(AlfaInterfaceArguments arguments)
         {
             logWriter.WriteInfo("Rebuild Audit Triggers");
-            TorlafenIntArray supCultures = ms.MultiCultureManager.DataCultures;
+            AlfaIntArray supCultures = ms.MultiCultureManager.DataCultures;
             // Triggers are recreated with the current data cultures, only for audited classes that
             // have a table.
             ms.Classes.ForEach(aClass =>
@@ -826,7 +826,7 @@ namespace BradaNex
             );
         }
 
-        public void RestartEvents(TorlafenInterfaceArguments arguments)
+        public void RestartEvents(AlfaInterfaceArguments arguments)
         {
             logWriter.WriteInfo("RestartEvents started.");
 
@@ -860,7 +860,7 @@ namespace BradaNex
             manager.RestartEvents(state, maxExecutionMin, reregisterMin);
             logWriter.WriteInfo("RestartEvents completed.");
         }
-        public void RescheduleLockedJobs(TorlafenInterfaceArguments arguments)
+        public void RescheduleLockedJobs(AlfaInterfaceArguments arguments)
         {
             logWriter.WriteInfo("RescheduleLockedJobs started.");
             JobScheduleManager.CreateJobScheduleManager(ms).RescheduleLockedJobs();

@@ -1,10 +1,10 @@
 using System;
-using TorlafenCore;
-using TorlafenInterfaceCommon.StandardServerJobs;
+using AlfaCore;
+using AlfaInterfaceCommon.StandardServerJobs;
 
 namespace BradaNex
 {
-    public class ExternalSourceSyncronizationConsole : TorlafenServerExecutable_Console
+    public class ExternalSourceSyncronizationConsole : AlfaServerExecutable_Console
     {
         public ExternalSourceSyncronizationConsole(IServiceProvider serviceProvider) : base(serviceProvider)
         {

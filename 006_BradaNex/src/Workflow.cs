@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace BradaNex
@@ -10,13 +10,13 @@ namespace BradaNex
     public abstract class Workflow
     {
         public WorkflowAdmin _workflowAdmin;
-        public TorlafenInterfaceArguments _arguments;
+        public AlfaInterfaceArguments _arguments;
 
         public abstract void Start();
         /// <summary>
         /// Each task creates its own WorkflowAdmin over the given model source.
         /// </summary>
-        public Workflow(TorlafenModelSource ms, TorlafenInterfaceArguments arguments)
+        public Workflow(AlfaModelSource ms, AlfaInterfaceArguments arguments)
         {
             this._workflowAdmin = new WorkflowAdmin(ms);
             this._arguments = arguments;
@@ -26,7 +26,7 @@ namespace BradaNex
 
     public class AutoWorkflow : Workflow
     {
-        public AutoWorkflow(TorlafenModelSource ms, TorlafenInterfaceArguments arguments) : base(ms, arguments) { }
+        public AutoWorkflow(AlfaModelSource ms, AlfaInterfaceArguments arguments) : base(ms, arguments) { }
         public override void Start()
         {
             _workflowAdmin.StartAutomaticalWorkflows(_arguments);
@@ -35,7 +35,7 @@ namespace BradaNex
 
     public class CheckWorkflow : Workflow
     {
-        public CheckWorkflow(TorlafenModelSource ms, TorlafenInterfaceArguments arguments) : base(ms, arguments) { }
+        public CheckWorkflow(AlfaModelSource ms, AlfaInterfaceArguments arguments) : base(ms, arguments) { }
         public override void Start()
         {
             _workflowAdmin.CheckPerformance(_arguments);
@@ -44,7 +44,7 @@ namespace BradaNex
 
     public class DeleteFinishedWorkflow : Workflow
     {
-        public DeleteFinishedWorkflow(TorlafenModelSource ms, TorlafenInterfaceArguments arguments) : base(ms, arguments) { }
+        public DeleteFinishedWorkflow(AlfaModelSource ms, AlfaInterfaceArguments arguments) : base(ms, arguments) { }
         public override void Start()
         {
             _workflowAdmin.DeleteFinished(_arguments);
@@ -53,7 +53,7 @@ namespace BradaNex
 
     public class ReleaseLockWorkflow : Workflow
     {
-        public ReleaseLockWorkflow(TorlafenModelSource ms, TorlafenInterfaceArguments arguments) : base(ms, arguments) { }
+        public ReleaseLockWorkflow(AlfaModelSource ms, AlfaInterfaceArguments arguments) : base(ms, arguments) { }
         public override void Start()
         {
             _workflowAdmin.ReleaseWorkflowLock(_arguments);
@@ -62,7 +62,7 @@ namespace BradaNex
 
     public class RescanResponsibilityWorkflow : Workflow
     {
-        public RescanResponsibilityWorkflow(TorlafenModelSource ms, TorlafenInterfaceArguments arguments) : base(ms, arguments) { }
+        public RescanResponsibilityWorkflow(AlfaModelSource ms, AlfaInterfaceArguments arguments) : base(ms, arguments) { }
         public override void Start()
         {
             _workflowAdmin.RescanResponsibility(_arguments);
@@ -71,7 +71,7 @@ namespace BradaNex
 
     public class StepClosureWorkflow : Workflow
     {
-        public StepClosureWorkflow(TorlafenModelSource ms, TorlafenInterfaceArguments arguments) : base(ms, arguments) { }
+        public StepClosureWorkflow(AlfaModelSource ms, AlfaInterfaceArguments arguments) : base(ms, arguments) { }
         public override void Start()
         {
             _workflowAdmin.AutoCloseStep(_arguments);
@@ -80,7 +80,7 @@ namespace BradaNex
 
     public class WorkflowStepReleaseLockWorkflow : Workflow
     {
-        public WorkflowStepReleaseLockWorkflow(TorlafenModelSource ms, TorlafenInterfaceArguments arguments) : base(ms, arguments) { }
+        public WorkflowStepReleaseLockWorkflow(AlfaModelSource ms, AlfaInterfaceArguments arguments) : base(ms, arguments) { }
         public override void Start()
         {
             _workflowAdmin.ReleaseWorkflowStepLock(_arguments);
@@ -96,7 +96,7 @@ namespace BradaNex
         /// Returns null when no known switch is present, so callers must check before calling
         /// Start.
         /// </summary>
-        public static Workflow GetWorkFlow(TorlafenModelSource ms, TorlafenInterfaceArguments arguments)
+        public static Workflow GetWorkFlow(AlfaModelSource ms, AlfaInterfaceArguments arguments)
         {
             Workflow wo = null;
             // Every argument key is tested and unknown keys are ignored; when several task

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Specialized;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using MibeNor;
@@ -13,26 +13,26 @@ namespace BradaNex
   /// </summary>
   public class WorkflowAdmin
   {
-    TorlafenModelSource ms;
-    TorlafenWorkflowManager wm;
-    ITorlafenLogWriter logWriter;
-    public WorkflowAdmin(TorlafenModelSource ms)
+    AlfaModelSource ms;
+    AlfaWorkflowManager wm;
+    IAlfaLogWriter logWriter;
+    public WorkflowAdmin(AlfaModelSource ms)
     {
       this.ms = ms;
       this.logWriter = ms.Context.LogWriter;
       this.wm = ms.WorkflowManager;
     }
 
-    public void StartAutomaticalWorkflows(TorlafenInterfaceArguments arguments)
+    public void StartAutomaticalWorkflows(AlfaInterfaceArguments arguments)
     {
       string wfname = ((NameValueCollection)arguments.ResultArguments)["auto"];
       // Templates are read from the database before the given names are checked against them.
       wm.ReadFromDatabase();
       logWriter.WriteInfo("BEGIN: Start Automatic Workflows");
-      TorlafenRefArray selected = new TorlafenRefArray();
+      AlfaRefArray selected = new AlfaRefArray();
       try
       {
-        TorlafenStrArray sts = new TorlafenStrArray(wfname, ',');
+        AlfaStrArray sts = new AlfaStrArray(wfname, ',');
         // A lone "*" clears the list, and an empty list means every template is used.
         if (sts.Count == 1 && sts[0].Equals("*"))
           sts.Clear();
@@ -43,17 +43,17 @@ namespace BradaNex
 
         // These flags are set before any template is processed, so the notifications are gathered
         // and sent together by SendCollectedEMais at the end.
-        TorlafenWorkflowManager.CollectEMails = true;
-        TorlafenWorkflowManager.CollectValidatedTemplates = true;
+        AlfaWorkflowManager.CollectEMails = true;
+        AlfaWorkflowManager.CollectValidatedTemplates = true;
 
         for (int i = 0; i < wm.DesignTimeTemplates.Count; i++)
         {
-          TorlafenWorkflowTemplate template = wm.DesignTimeTemplates[i];
+          AlfaWorkflowTemplate template = wm.DesignTimeTemplates[i];
           // The same selected array is passed for every template.
           if (sts.Count == 0 || sts.Contains(template.Name))
             try
             {
-              TorlafenWorkflowManager.StartAutomaticalWorkflows(ms, template, logWriter, selected, true /* sends an email */, null);
+              AlfaWorkflowManager.StartAutomaticalWorkflows(ms, template, logWriter, selected, true /* sends an email */, null);
             }
             catch (Exception e)
             {
@@ -63,7 +63,7 @@ namespace BradaNex
             }
         }
 
-        TorlafenWorkflowManager.SendCollectedEMais(ms);
+        AlfaWorkflowManager.SendCollectedEMais(ms);
       }
       catch (Exception e)
       {
@@ -78,35 +78,35 @@ namespace BradaNex
       }
     }
 
-    public void CheckPerformance(TorlafenInterfaceArguments arguments)
+    public void CheckPerformance(AlfaInterfaceArguments arguments)
     {
       string wfname = ((NameValueCollection)arguments.ResultArguments)["check"];
       logWriter.WriteInfo("BEGIN: Check Performance Duration");
-      TorlafenStrArray sts = new TorlafenStrArray(wfname, ',');
+      AlfaStrArray sts = new AlfaStrArray(wfname, ',');
       if (sts.Count == 1 && sts[0].Equals("*"))
         sts.Clear();
       for (int i = 0; i < sts.Count; i++)
         if (!wm.DesignTimeTemplates.Contains(sts[i]))
           logWriter.WriteError(string.Format(Tr.Translate("Specified workflow template {0} does not exist."), sts[i]));
 
-      TorlafenWorkflowManager.CollectEMails = true;
-      TorlafenWorkflowManager.CollectValidatedTemplates = true;
+      AlfaWorkflowManager.CollectEMails = true;
+      AlfaWorkflowManager.CollectValidatedTemplates = true;
 
       int eMailCount = 0;
       try
       {
         DateTime today = DateTime.Today;
 
-        TorlafenSql sql = new TorlafenSql("Workflow", "Workflow.Name,WorkflowStep.DueDate,WorkflowStep.ReminderFrequence", "");
+        AlfaSql sql = new AlfaSql("Workflow", "Workflow.Name,WorkflowStep.DueDate,WorkflowStep.ReminderFrequence", "");
         sql.Join = "INNERJOIN WorkflowStep ON WorkflowStep.Workflow = Workflow.RefStr";
         // The filter uses prefix form, "(AND a b)" and "(OR a b)". It keeps processing steps of
         // processing workflows, and the loop below then decides which ones are read in full.
-        sql.Where = "(AND Workflow.State LIKE '" + TorlafenWorkflow.States.Processing.ToString() + "' " +
-          "WorkflowStep.State LIKE '" + TorlafenWorkflowStep.States.Processing.ToString() + "'" + GetWhereByNameSql(wfname, true) +
-          " (OR  WorkflowStep.DueDate IS NULL  WorkflowStep.DueDate >= " + TorlafenSql.GetDateSql(today, ms.DatabaseDriver) +
+        sql.Where = "(AND Workflow.State LIKE '" + AlfaWorkflow.States.Processing.ToString() + "' " +
+          "WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Processing.ToString() + "'" + GetWhereByNameSql(wfname, true) +
+          " (OR  WorkflowStep.DueDate IS NULL  WorkflowStep.DueDate >= " + AlfaSql.GetDateSql(today, ms.DatabaseDriver) +
           " WorkflowStep.ReminderFrequence IS NOT NULL) )";
 
-        TorlafenDataSet dataSet = ms.GetDataSet(sql);
+        AlfaDataSet dataSet = ms.GetDataSet(sql);
         // Returning here still runs the finally block, which logs the END line with zero
         // notifications.
         if (dataSet.Count == 0)
@@ -120,13 +120,13 @@ namespace BradaNex
         int cnt = 0;
         while (cnt < dataSet.Count)
         {
-          TorlafenRefArray selected = new TorlafenRefArray();
+          AlfaRefArray selected = new AlfaRefArray();
           // Rows are handled in blocks of at most 500 references; 1203 rows give blocks of 500,
           // 500 and 203.
           int i1 = Math.Min(dataSet.Count - cnt, 500);
 
           String fields;
-          TorlafenDataSet parDataSet;
+          AlfaDataSet parDataSet;
           for (int i = cnt; i < cnt + i1; ++i)
           {
             DateTime dueDate = dataSet.GetDate(i, "WorkflowStep.DueDate");
@@ -138,16 +138,16 @@ namespace BradaNex
           cnt += i1;
           if (selected.Count != 0)
           {
-            fields = TorlafenWorkflow.GetAttributes(ms);
+            fields = AlfaWorkflow.GetAttributes(ms);
             // Read all required workflows from database
-            sql = new TorlafenSelectSql("Workflow", selected, fields);
+            sql = new AlfaSelectSql("Workflow", selected, fields);
             parDataSet = ms.GetDataSet(sql);
             for (int i = 0; i < parDataSet.Count; i++)
             {
-              TorlafenDataSetRow row = parDataSet.Rows[i];
-              TorlafenWorkflow wf = new TorlafenWorkflow(ms);
+              AlfaDataSetRow row = parDataSet.Rows[i];
+              AlfaWorkflow wf = new AlfaWorkflow(ms);
               wf.SetAttributes(parDataSet, i);
-              ErrorState es = TorlafenWorkflowManager.CheckPerformanceDuration(ms, wf);
+              ErrorState es = AlfaWorkflowManager.CheckPerformanceDuration(ms, wf);
               if (logWriter.IsVerboseMode || es.IsError)
                 logWriter.WriteInfo(es.Message);
             }
@@ -157,8 +157,8 @@ namespace BradaNex
 
         // The count is taken before SendCollectedEMais so the END line reports how many
         // notifications were collected.
-        eMailCount = TorlafenWorkflowManager.CollectedEMails.Count;
-        TorlafenWorkflowManager.SendCollectedEMais(ms);
+        eMailCount = AlfaWorkflowManager.CollectedEMails.Count;
+        AlfaWorkflowManager.SendCollectedEMais(ms);
       }
       catch (Exception e)
       {
@@ -175,24 +175,24 @@ namespace BradaNex
     }
 
 
-    public void AutoCloseStep(TorlafenInterfaceArguments arguments)
+    public void AutoCloseStep(AlfaInterfaceArguments arguments)
     {
       string wfname = ((NameValueCollection)arguments.ResultArguments)["stepclosure"];
       logWriter.WriteInfo("BEGIN: Auto Step Closure");
       try
       {
         int i;
-        TorlafenStrArray sts = new TorlafenStrArray(wfname, ',');
+        AlfaStrArray sts = new AlfaStrArray(wfname, ',');
         if (sts.Count == 1 && sts[0].Equals("*"))
           sts.Clear();
         for (i = 0; i < sts.Count; i++)
           if (!wm.DesignTimeTemplates.Contains(sts[i]))
             logWriter.WriteError(string.Format(Tr.Translate("Specified workflow template {0} does not exist."), sts[i]));
 
-        TorlafenSql sql = new TorlafenSql("Workflow", "Name", "Name");
+        AlfaSql sql = new AlfaSql("Workflow", "Name", "Name");
         sql.Join = "INNERJOIN WorkflowStep ON WorkflowStep.Workflow = Workflow.RefStr";
-        sql.Where = "(AND Workflow.State LIKE '" + TorlafenWorkflow.States.Processing.ToString() + "' WorkflowStep.State LIKE '" + TorlafenWorkflowStep.States.Processing.ToString() + "'" + GetWhereByNameSql(wfname, true) + ")";
-        TorlafenDataSet set = ms.GetDataSet(sql);
+        sql.Where = "(AND Workflow.State LIKE '" + AlfaWorkflow.States.Processing.ToString() + "' WorkflowStep.State LIKE '" + AlfaWorkflowStep.States.Processing.ToString() + "'" + GetWhereByNameSql(wfname, true) + ")";
+        AlfaDataSet set = ms.GetDataSet(sql);
         if (logWriter.IsVerboseMode)
         {
           string str = string.Format(Tr.Translate("{0} workflow step(s) found to be checked"), set.Count);
@@ -204,12 +204,12 @@ namespace BradaNex
           return;
 
         i = 0;
-        TorlafenWorkflowManager.CollectEMails = true;
-        TorlafenWorkflowManager.CollectValidatedTemplates = true;
+        AlfaWorkflowManager.CollectEMails = true;
+        AlfaWorkflowManager.CollectValidatedTemplates = true;
         while (i < set.Count)
         {
           // Create pool of works flows
-          TorlafenRefArray selected = new TorlafenRefArray();
+          AlfaRefArray selected = new AlfaRefArray();
           // Blocks of at most 500 references; each block is read with one select before
           // AutoExitStep runs per workflow.
           int istop = Math.Min(set.Count - i, 500);
@@ -218,20 +218,20 @@ namespace BradaNex
           i += istop;
           if (selected.Count != 0)
           {
-            string retFields = TorlafenWorkflow.GetAttributes(ms);
+            string retFields = AlfaWorkflow.GetAttributes(ms);
             // Read all required workflows from database
-            sql = new TorlafenSelectSql("Workflow", selected, retFields);
-            TorlafenDataSet parDataSet = ms.GetDataSet(sql);
+            sql = new AlfaSelectSql("Workflow", selected, retFields);
+            AlfaDataSet parDataSet = ms.GetDataSet(sql);
             for (int j = 0; j < parDataSet.Count; j++)
             {
-              TorlafenDataSetRow row = parDataSet.Rows[j];
-              TorlafenWorkflow wf = new TorlafenWorkflow(ms);
+              AlfaDataSetRow row = parDataSet.Rows[j];
+              AlfaWorkflow wf = new AlfaWorkflow(ms);
               wf.SetAttributes(parDataSet, j);
               // An exception from one workflow is logged, and the rest of the block is still
               // processed.
               try
               {
-                ErrorState es = TorlafenWorkflowManager.AutoExitStep(ms, wf);
+                ErrorState es = AlfaWorkflowManager.AutoExitStep(ms, wf);
                 if (es.IsError)
                   logWriter.WriteError(es.Message);
                 else
@@ -244,7 +244,7 @@ namespace BradaNex
             }
           }
         }
-        TorlafenWorkflowManager.SendCollectedEMais(ms);
+        AlfaWorkflowManager.SendCollectedEMais(ms);
       }
       catch (Exception e)
       {
@@ -260,25 +260,25 @@ namespace BradaNex
 
 
 
-    public void DeleteFinished(TorlafenInterfaceArguments arguments)
+    public void DeleteFinished(AlfaInterfaceArguments arguments)
     {
       string wfname = ((NameValueCollection)arguments.ResultArguments)["deletefinished"];
       logWriter.WriteInfo("BEGIN: Delete finished Worklows");
       int i, delCount=0;
       try
       {
-        TorlafenStrArray sts = new TorlafenStrArray(wfname, ',');
+        AlfaStrArray sts = new AlfaStrArray(wfname, ',');
         if (sts.Count == 1 && sts[0].Equals("*"))
           sts.Clear();
         for (i = 0; i < sts.Count; i++)
           if (!wm.DesignTimeTemplates.Contains(sts[i]))
             logWriter.WriteError(string.Format(Tr.Translate("Specified workflow template {0} does not exist."), sts[i]));
 
-        TorlafenSql sql = new TorlafenSql("Workflow", "", "");
+        AlfaSql sql = new AlfaSql("Workflow", "", "");
         // Only workflows in the Finished state are chosen, optionally narrowed by name without the
         // table prefix, since this query has no join.
-        sql.Where = "(AND State = '" + TorlafenWorkflow.States.Finished.ToString() + "' " + GetWhereByNameSql(wfname, false) + ")";
-        TorlafenDataSet set = ms.GetDataSet(sql);
+        sql.Where = "(AND State = '" + AlfaWorkflow.States.Finished.ToString() + "' " + GetWhereByNameSql(wfname, false) + ")";
+        AlfaDataSet set = ms.GetDataSet(sql);
         i = 0;
         while (i < set.Count)
         {
@@ -295,16 +295,16 @@ namespace BradaNex
           if (where == "")
             break;
           where += ")";
-          TorlafenDeleteSql delSql = new TorlafenDeleteSql("Workflow");
+          AlfaDeleteSql delSql = new AlfaDeleteSql("Workflow");
           delSql.Where = where;
           ms.ExecuteCommandSqlDirect(delSql, true);
 
           where = where.Replace("REFSTR = ", "Workflow CONTAINS");
-          delSql = new TorlafenDeleteSql("WorkflowStep");
+          delSql = new AlfaDeleteSql("WorkflowStep");
           delSql.Where = where;
           ms.ExecuteCommandSqlDirect(delSql, true);
 
-          delSql = new TorlafenDeleteSql("WorkflowEventTable");
+          delSql = new AlfaDeleteSql("WorkflowEventTable");
           delSql.Where = where;
           ms.ExecuteCommandSqlDirect(delSql, true);
 
@@ -336,7 +336,7 @@ namespace BradaNex
     {
       if (workflows == "" || workflows.IndexOf("*") == 0)
         return "";
-      TorlafenStrArray names = new TorlafenStrArray(workflows, ',');
+      AlfaStrArray names = new AlfaStrArray(workflows, ',');
       string where = "(OR ";
       for (int i = 0; i < names.Count; i++)
         if (bAddClass)
@@ -355,10 +355,10 @@ namespace BradaNex
       return value == null ? null : value.Replace("'", "''");
     }
 
-    public void ReleaseWorkflowLock(TorlafenInterfaceArguments arguments)
+    public void ReleaseWorkflowLock(AlfaInterfaceArguments arguments)
     {
       string wfid = ((NameValueCollection)arguments.ResultArguments)["releaselock"];
-      TorlafenUpdateSql sql = new TorlafenUpdateSql("Workflow");
+      AlfaUpdateSql sql = new AlfaUpdateSql("Workflow");
       // This clears Locker on the workflow with the given ID. No BEGIN/END lines are logged, and
       // exceptions are not caught here.
       sql.Where = "ID = '" + EscapeSqlValue(wfid) + "'";
@@ -366,10 +366,10 @@ namespace BradaNex
       ms.ExecuteCommandSqlDirect(sql, true);
     }
 
-    public void ReleaseWorkflowStepLock(TorlafenInterfaceArguments arguments)
+    public void ReleaseWorkflowStepLock(AlfaInterfaceArguments arguments)
     {
       string wfid = ((NameValueCollection)arguments.ResultArguments)["sreleaselock"];
-      TorlafenUpdateSql sql = new TorlafenUpdateSql("WorkflowStep");
+      AlfaUpdateSql sql = new AlfaUpdateSql("WorkflowStep");
       // This is the same as the workflow lock release, but for a single WorkflowStep row selected
       // by ID.
       sql.Where = "ID = '" + EscapeSqlValue(wfid) + "'";
@@ -377,22 +377,22 @@ namespace BradaNex
       ms.ExecuteCommandSqlDirect(sql, true);
     }
 
-    public void RescanResponsibility(TorlafenInterfaceArguments arguments)
+    public void RescanResponsibility(AlfaInterfaceArguments arguments)
     {
       string wfname = ((NameValueCollection)arguments.ResultArguments)["rescanresponsibility"];
       logWriter.WriteInfo("BEGIN: Rescan Responsibility");
       try
       {
-        TorlafenStrArray sts = new TorlafenStrArray(wfname, ',');
+        AlfaStrArray sts = new AlfaStrArray(wfname, ',');
         if (sts.Count == 1 && sts[0].Equals("*"))
           sts.Clear();
         for (int i = 0; i < sts.Count; i++)
           if (!wm.DesignTimeTemplates.Contains(sts[i]))
             logWriter.WriteError(string.Format(Tr.Translate("Specified workflow template {0} does not exist."), sts[i]));
 
-        TorlafenSql sql = new TorlafenSql("Workflow", "Name", "Name");
-        sql.Where = "(AND State LIKE '" + TorlafenWorkflow.States.Processing.ToString() + "'" + GetWhereByNameSql(wfname, false) + ")";
-        TorlafenDataSet set = ms.GetDataSet(sql);
+        AlfaSql sql = new AlfaSql("Workflow", "Name", "Name");
+        sql.Where = "(AND State LIKE '" + AlfaWorkflow.States.Processing.ToString() + "'" + GetWhereByNameSql(wfname, false) + ")";
+        AlfaDataSet set = ms.GetDataSet(sql);
 
         if (logWriter.IsVerboseMode)
         {
@@ -411,8 +411,8 @@ namespace BradaNex
         if (sRescanMode != null && !Enum.TryParse(sRescanMode, out rescanMode))
           throw new Exception(Tr.Translate("Invalid parameter value: ") + sRescanMode);
 
-        TorlafenWorkflowManager.CollectEMails = true;
-        TorlafenWorkflowManager.CollectValidatedTemplates = true;
+        AlfaWorkflowManager.CollectEMails = true;
+        AlfaWorkflowManager.CollectValidatedTemplates = true;
         int stepCount = 0;
         // Each workflow has its own try, so a failure is logged and the rest are still rescanned.
         for (int i = 0; i < set.Count; i++)
@@ -421,7 +421,7 @@ namespace BradaNex
             int count = 0;
             // count starts at 0 for each workflow and is filled through ref, then added to the
             // total.
-            ErrorState es = TorlafenWorkflowManager.RescanCurrentStepsResponsibility(ms, set[i].Reference, ref count, rescanMode);
+            ErrorState es = AlfaWorkflowManager.RescanCurrentStepsResponsibility(ms, set[i].Reference, ref count, rescanMode);
             if (es.IsError)
               logWriter.WriteError(es.Message);
             else if (logWriter.IsVerboseMode)
@@ -435,10 +435,10 @@ namespace BradaNex
 
         string strOut = 
           string.Format(Tr.Translate("{0} workflow steps have been rescanned"), stepCount) + ", " + 
-          string.Format(Tr.Translate("{0} email notifications have been created."), TorlafenWorkflowManager.CollectedEMails.Count);
+          string.Format(Tr.Translate("{0} email notifications have been created."), AlfaWorkflowManager.CollectedEMails.Count);
         logWriter.WriteInfo(strOut);
 
-        TorlafenWorkflowManager.SendCollectedEMais(ms);
+        AlfaWorkflowManager.SendCollectedEMais(ms);
       }
       catch (Exception e)
       {

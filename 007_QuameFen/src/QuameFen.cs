@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenInterfaceCommon;
+using AlfaCore;
+using AlfaInterfaceCommon;
 
 namespace QuameFen
 {
@@ -16,7 +16,7 @@ namespace QuameFen
 		}
 	}
 
-	class BatchExecutionManager : TorlafenInterface
+	class BatchExecutionManager : AlfaInterface
 	{
 		/// <summary>
 		/// Initializes the object.
@@ -40,11 +40,11 @@ namespace QuameFen
 		public override int Execute()
 		{
 			String jobClassName = (String)arguments.ResultArguments["jobclass"];
-			TorlafenClass cls = ms.FindClassByName(jobClassName);
+			AlfaClass cls = ms.FindClassByName(jobClassName);
 			// An unknown class ends the run with exit code 1 before any job is created.
 			if(cls == null)
 			{
-				logWriter.WriteError(string.Format(TorlafenCore.Tr.Translate("Batch jobs for Briritor class '{0}' has not been found in the meta-model. Batch job has not been executed."), jobClassName));
+				logWriter.WriteError(string.Format(AlfaCore.Tr.Translate("Batch jobs for Briritor class '{0}' has not been found in the meta-model. Batch job has not been executed."), jobClassName));
 				return 1;
 			}
 			// Jobs write to the same appended log as this tool.
@@ -134,7 +134,7 @@ namespace QuameFen
 
 				arguments.ResultArguments.Add("msalias", args[0]);
 				arguments.ResultArguments.Add("jobclass", args[1]);
-				TorlafenStrArray opts = new TorlafenStrArray();
+				AlfaStrArray opts = new AlfaStrArray();
 				for(int i = 2; i < args.Length; i++)
 					opts.Add(args[i]);
 				if(opts.Count > 0)

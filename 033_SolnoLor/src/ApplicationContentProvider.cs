@@ -24,7 +24,7 @@ namespace SolnoLor
   /// Contains all business logic to create a Briritor Application
   ///</summary>
   /// 
-  public class ApplicationContentProvider : Common.ContentProvider
+  public partial class ApplicationContentProvider : Common.ContentProvider
   {
     const string DevExpressHideTableCustomizerCommand = "HideTableCustomizer";
     const string DevExpressSelectorCommand = "DevExpressSelector";

@@ -4,12 +4,12 @@ using System.Web;
 using PrideRen.Html;
 using QuanoLix;
 using ZalveDor;
-using TorlafenCore;
+using AlfaCore;
 using System.Diagnostics;
 using ZendeLin;
 using SolnoLor.Common;
 using PrideRen;
-using TorlafenCore.SystemDiagnostic;
+using AlfaCore.SystemDiagnostic;
 
 namespace SolnoLor
 {
@@ -19,7 +19,7 @@ namespace SolnoLor
     /// </summary>
     public class DiagnosticsFormContentProvider : ApplicationContentProvider
     {
-        public DiagnosticsFormContentProvider(ITorlafenRequestContext aContext, ITorlafenSessionState aSessionState) : base(aContext, aSessionState) { }
+        public DiagnosticsFormContentProvider(IAlfaRequestContext aContext, IAlfaSessionState aSessionState) : base(aContext, aSessionState) { }
 
         /// <summary>
         /// The same name is hard-coded in the INSERT statement in PutTempData, so the two must
@@ -302,7 +302,7 @@ namespace SolnoLor
             if (!singleTransaction)
                 for (int i = 0; i < 10000; i++)
                 {
-                    TorlafenNameObjectCollection col = new TorlafenNameObjectCollection();
+                    AlfaNameObjectCollection col = new AlfaNameObjectCollection();
                     // Values carry the loop index, e.g. i = 42 gives test42test and
                     // testdata42datatest, so every row differs.
                     col.Add("TestUserId", string.Format("test{0}test", i));
@@ -321,7 +321,7 @@ namespace SolnoLor
         private void InsertBulk()
         {
             int totalRowss = 10000;
-            TorlafenDbWriter gwrite = PresentationManager.ModelSource.DB.CreateWriter(DbWriteOperation.Insert);
+            AlfaDbWriter gwrite = PresentationManager.ModelSource.DB.CreateWriter(DbWriteOperation.Insert);
             gwrite.Open(TestTableName);
             gwrite.Init();
 

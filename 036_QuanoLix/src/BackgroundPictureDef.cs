@@ -73,7 +73,7 @@ namespace QuanoLix
 
 
         /// <summary> writes all the xml attributes </summary>
-        public override void WriteXmlAttributes(TorlafenXmlWriter xmlWriter)
+        public override void WriteXmlAttributes(AlfaXmlWriter xmlWriter)
         {
             // Repeat is always written as XML "true" or "false", while Position is written only
             // when non-empty.

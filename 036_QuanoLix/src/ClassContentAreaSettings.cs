@@ -11,7 +11,7 @@ namespace QuanoLix
     /// Customisation of one content area: caption, pages, workspaces, buttons and three condition
     /// lists.
     /// </summary>
-    public class ClassContentAreaSettings : ITorlafenXmlSerializable
+    public class ClassContentAreaSettings : IAlfaXmlSerializable
     {
 
         public string Name { get; set; } = "";
@@ -155,7 +155,7 @@ namespace QuanoLix
                 }
                 else if (xmlReader.Name == "ExecutionObjectUse")
                 {
-                    TorlafenExecObjectUsage anObj = new TorlafenExecObjectUsage();
+                    AlfaExecObjectUsage anObj = new AlfaExecObjectUsage();
                     anObj.ReadXml(xmlReader);
                     // Empty conditions are dropped, and so is any condition whose Type matches
                     // none of the three lists.
@@ -180,7 +180,7 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
 
             xmlWriter.WriteStartElement(XMLTAG);
@@ -258,7 +258,7 @@ namespace QuanoLix
 
     }
 
-    public class ClassContentAreaSettingsArrays : List<ClassContentAreaSettings>, ITorlafenXmlSerializable
+    public class ClassContentAreaSettingsArrays : List<ClassContentAreaSettings>, IAlfaXmlSerializable
     {
         public string XmlElementTag
         {
@@ -295,7 +295,7 @@ namespace QuanoLix
         }
 
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement("ContentAreaSettingArray");
 

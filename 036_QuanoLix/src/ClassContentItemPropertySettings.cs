@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 namespace QuanoLix
 {
     //--------------------------------------------------------------------------------
-    public class ClassContentItemPropertySettings : ITorlafenXmlSerializable
+    public class ClassContentItemPropertySettings : IAlfaXmlSerializable
     {
         /// <summary>
         /// Saved registry files carry this tag, so changing it stops earlier saves from reloading.
@@ -25,7 +25,7 @@ namespace QuanoLix
             Name = xmlReader.GetString("Name");
         }
         //--------------------------------------------------------------------------------
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             xmlWriter.WriteString("Name", Name, false);

@@ -8,7 +8,7 @@ namespace QuanoLix
     /// Customisation of one content item: caption, access right, properties and an optional group
     /// view entry.
     /// </summary>
-    public class ClassContentItemSettings: ITorlafenXmlSerializable
+    public class ClassContentItemSettings: IAlfaXmlSerializable
     {
         public string Name { get; set; } = "";
         public string Caption { get; set; } = "";
@@ -20,7 +20,7 @@ namespace QuanoLix
         public List<ClassContentItemPropertySettings> Properties { get; set; } = new List<ClassContentItemPropertySettings>();
 
         public object DesignTimeData { get; set; }  
-        public TorlafenViewEntry GroupViewEntry { get; set;}
+        public AlfaViewEntry GroupViewEntry { get; set;}
 
 
         public const string XMLTAG = "ContentItemSetting";
@@ -73,9 +73,9 @@ namespace QuanoLix
                     anObj.ReadXml(xmlReader);
                     Properties.Add(anObj);
                 }
-                else if (xmlReader.Name == "TorlafenViewEntry")
+                else if (xmlReader.Name == "AlfaViewEntry")
                 {
-                    TorlafenViewEntry anObj = new TorlafenViewEntry();
+                    AlfaViewEntry anObj = new AlfaViewEntry();
                     anObj.ReadXml(xmlReader);
                     // If several view entries appear, the last one read is kept.
                     this.GroupViewEntry = anObj;
@@ -83,7 +83,7 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
 

@@ -7,7 +7,7 @@ namespace QuanoLix
     /// <summary>
     /// Customisation of one content page and its items.
     /// </summary>
-    public class ClassContentPageSettings: ITorlafenXmlSerializable
+    public class ClassContentPageSettings: IAlfaXmlSerializable
     {
         public string Name { get; set; } = "";
         public string Caption { get; set; } = "";
@@ -82,7 +82,7 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
 

@@ -7,7 +7,7 @@ namespace QuanoLix
     /// <summary>
     /// List of custom editor settings read from and written to its array element.
     /// </summary>
-    public class ClassCustomEditorSettingsArray : List<ClassCustomEditorSettings>, ITorlafenXmlSerializable
+    public class ClassCustomEditorSettingsArray : List<ClassCustomEditorSettings>, IAlfaXmlSerializable
     {
         public string XmlElementTag { get { throw new NotImplementedException(); } }
 
@@ -40,7 +40,7 @@ namespace QuanoLix
         }
 
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement("CustomEditorSettingArray");
 

@@ -7,7 +7,7 @@ namespace QuanoLix
     /// <summary>
     /// List of editor settings read from and written to its array element.
     /// </summary>
-    public class ClassEditorSettingsArray : List<ClassEditorSettings>, ITorlafenXmlSerializable
+    public class ClassEditorSettingsArray : List<ClassEditorSettings>, IAlfaXmlSerializable
     {
         public string XmlElementTag { get { throw new NotImplementedException(); } }
 
@@ -38,7 +38,7 @@ namespace QuanoLix
         }
 
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement("EditorSettingArray");
 

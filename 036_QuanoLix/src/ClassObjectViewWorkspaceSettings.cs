@@ -7,7 +7,7 @@ namespace QuanoLix
     /// <summary>
     /// Customisation of one object view workspace and its items.
     /// </summary>
-    public class ClassObjectViewWorkspaceSettings : ITorlafenXmlSerializable
+    public class ClassObjectViewWorkspaceSettings : IAlfaXmlSerializable
     {
         public string Name { get; set; } = "";
         public string Caption { get; set; } = "";
@@ -72,7 +72,7 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             XmlSerializableUtils.WriteString(xmlWriter, "Name", this.Name);

@@ -7,7 +7,7 @@ namespace QuanoLix
     /// <summary>
     /// Настройки для операций (кнопок действий) КЛАССА
     /// </summary>
-    public class ClassOperSettings : ITorlafenXmlSerializable
+    public class ClassOperSettings : IAlfaXmlSerializable
     {
         public const string XMLTAG = "ClassOperSetting";
 
@@ -183,11 +183,11 @@ namespace QuanoLix
             }
         }
 
-        private TorlafenExecObjectUsage _readOnlyCond = new TorlafenExecObjectUsage();
+        private AlfaExecObjectUsage _readOnlyCond = new AlfaExecObjectUsage();
         /// <summary>
         /// Условия отключения кнопки/запрета клика
         /// </summary>
-        public TorlafenExecObjectUsage ReadOnlyCondition
+        public AlfaExecObjectUsage ReadOnlyCondition
         {
             get {  return _readOnlyCond; }
             set
@@ -233,7 +233,7 @@ namespace QuanoLix
                     case XmlNodeType.Element:
                         if (reader.Name == "ExecutionObjectUse")
                         {
-                            var useObject = new TorlafenExecObjectUsage();
+                            var useObject = new AlfaExecObjectUsage();
                             useObject.ReadXml(reader);
                             // Empty usages are dropped on read, matching WriteXml, which never
                             // writes them.
@@ -264,7 +264,7 @@ namespace QuanoLix
 		/// <summary>
 		/// Запись параметров
 		/// </summary>
-        public virtual void WriteXml(TorlafenXmlWriter xmlWriter)
+        public virtual void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
 

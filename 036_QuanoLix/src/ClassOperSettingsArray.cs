@@ -7,11 +7,11 @@ namespace QuanoLix
     /// <summary>
     /// Настройки для операций КЛАССА
     /// </summary>
-    public class ClassOperSettingsArray : List<ClassOperSettings>, ITorlafenXmlSerializable
+    public class ClassOperSettingsArray : List<ClassOperSettings>, IAlfaXmlSerializable
     {
         public string XmlElementTag
         {
-            get { return "TorlafenClassOperSettingsArray"; }
+            get { return "AlfaClassOperSettingsArray"; }
         }
 
         /// <summary>
@@ -56,9 +56,9 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement("TorlafenClassOperSettingsArray");
+            xmlWriter.WriteStartElement("AlfaClassOperSettingsArray");
             ForEach(set => set.WriteXml(xmlWriter));
             xmlWriter.WriteEndElement();
         }

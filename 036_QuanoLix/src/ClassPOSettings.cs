@@ -3,7 +3,7 @@ using System.Xml;
 
 namespace QuanoLix
 {
-    public class ClassPOSettings : ITorlafenXmlSerializable
+    public class ClassPOSettings : IAlfaXmlSerializable
     {
         public const string XMLTAG = "ClassPOSetting";
 
@@ -65,7 +65,7 @@ namespace QuanoLix
         /// Добавляет в Массив "ClassPOSettings" запись для элемента Class
         /// </summary>
         /// <param name="xmlWriter"></param>
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             // ClassName is written first but is optional. Readers look it up by name, so attribute
@@ -85,7 +85,7 @@ namespace QuanoLix
     /// <summary>
     /// Класс для описания набора ClassOperSettingsArray А также всех существующих процессов для которых были бензаданы их состояния и кнопки.
     /// </summary>
-    public class ClassPOSettingsArray : List<ClassPOSettings>, ITorlafenXmlSerializable
+    public class ClassPOSettingsArray : List<ClassPOSettings>, IAlfaXmlSerializable
     {
         /// <summary>
         /// ReadXml and WriteXml never touch this property. Its value is not saved with the list.
@@ -120,7 +120,7 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement("ClassPOSettingsArray");
             ForEach(set=> set.WriteXml(xmlWriter));

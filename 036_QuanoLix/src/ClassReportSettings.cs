@@ -17,7 +17,7 @@ namespace QuanoLix
 
     }
 
-    public class ClassReportSettingsArray : List<ClassReportSettings>, ITorlafenXmlSerializable
+    public class ClassReportSettingsArray : List<ClassReportSettings>, IAlfaXmlSerializable
     {
         public string XmlElementTag
         {
@@ -49,7 +49,7 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement("ReportSettingArray");
             // Each item writes itself under its own ReportSetting tag through the overridden

@@ -2,7 +2,7 @@ using System.Xml;
 
 namespace QuanoLix
 {
-    public class ClassViewControlSettings : ITorlafenXmlSerializable
+    public class ClassViewControlSettings : IAlfaXmlSerializable
     {
         public const string XMLTAG = "ViewControlSetting";
 
@@ -36,7 +36,7 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
 

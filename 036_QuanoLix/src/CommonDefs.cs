@@ -10,9 +10,9 @@ namespace QuanoLix
     /// Definition of one application, holding its window limits, appearance, listed explorers,
     /// methods and tech info, and stored as a TorlafenApplication XML element.
     /// </summary>
-    public class TorlafenAppDef : TorlafenObjectDef, IComparable, IIxviDexInfo
+    public class AlfaAppDef : AlfaObjectDef, IComparable, IIxviDexInfo
 	{
-        public const string XMLTAG = "TorlafenApplication";
+        public const string XMLTAG = "AlfaApplication";
 		[JsonIgnore]
 		public override string XmlElementTag
 		{
@@ -33,21 +33,21 @@ namespace QuanoLix
         private string smallIcon = "";
 		private string largeIcon = "";
 		private Color bkgColor = Color.WhiteSmoke;
-		private TorlafenMethodArray methods = new TorlafenMethodArray();
-		private TorlafenStrArray explorers = new TorlafenStrArray();
+		private AlfaMethodArray methods = new AlfaMethodArray();
+		private AlfaStrArray explorers = new AlfaStrArray();
 		private IxviDexInfo techInfo = new IxviDexInfo(false, true);
-		private TorlafenAppType appType;
+		private AlfaAppType appType;
 		private int seqNum;
-		private TorlafenStrArray baseClasses = new TorlafenStrArray();
+		private AlfaStrArray baseClasses = new AlfaStrArray();
 		private string helpFile = "";
 		private string helpIndex = "";
 
 
-		public TorlafenAppDef()
+		public AlfaAppDef()
 		{
 		}
 
-		public TorlafenAppDef(string aName)
+		public AlfaAppDef(string aName)
 		{
 			this.name = aName;
 		}
@@ -63,7 +63,7 @@ namespace QuanoLix
 			return strRetVal;
 		}
 
-		public TorlafenAppType  AppType { 
+		public AlfaAppType  AppType { 
 			get { return appType;  }
 			set { appType = value; }
 		}
@@ -71,7 +71,7 @@ namespace QuanoLix
 
 
 
-		public TorlafenStrArray BaseClasses
+		public AlfaStrArray BaseClasses
 		{
 			get { return baseClasses; }
 			set { baseClasses = value; }
@@ -193,7 +193,7 @@ namespace QuanoLix
 
 
 
-		public TorlafenStrArray Explorers
+		public AlfaStrArray Explorers
 		{
 			get
 			{
@@ -205,7 +205,7 @@ namespace QuanoLix
 			}
 		}
 
-		public TorlafenMethodArray Methods
+		public AlfaMethodArray Methods
 		{
 			get
 			{
@@ -282,7 +282,7 @@ namespace QuanoLix
 		/// </summary>
 		public int CompareTo(Object anObj)
 		{
-			TorlafenAppDef def = (TorlafenAppDef)anObj;
+			AlfaAppDef def = (AlfaAppDef)anObj;
 
 			return name.CompareTo(def.name);
 		}
@@ -319,13 +319,13 @@ namespace QuanoLix
 				}
 				else if (reader.Name == "BaseClasses")
 				{
-					this.baseClasses = new TorlafenStrArray(reader.Value, ',');
+					this.baseClasses = new AlfaStrArray(reader.Value, ',');
 				}
 				else if (reader.Name == "Type")
 				{
 					// Parsing ignores case. An unknown name throws ArgumentException and ends the
 					// whole read, unlike BackColor, whose failures are only logged.
-					this.appType = (TorlafenAppType)Enum.Parse(typeof(TorlafenAppType), reader.Value, true);
+					this.appType = (AlfaAppType)Enum.Parse(typeof(AlfaAppType), reader.Value, true);
 				}
 				else if (reader.Name == "Caption")
 				{
@@ -427,9 +427,9 @@ namespace QuanoLix
 				switch (reader.NodeType)
 				{
 					case XmlNodeType.Element:
-						if (reader.Name == "TorlafenMethod")
+						if (reader.Name == "AlfaMethod")
 						{
-							TorlafenMethod method = new TorlafenMethod();
+							AlfaMethod method = new AlfaMethod();
 							method.ReadXml(reader);
 							this.methods.Add(method);
 						}
@@ -449,13 +449,13 @@ namespace QuanoLix
 		/// ReadXml ends up with the stored caption.
 		/// </summary>
 		public override void WriteXml(
-		TorlafenXmlWriter xmlWriter)
+		AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 
 			xmlWriter.WriteAttributeString("Name", name);
 			xmlWriter.WriteAttributeString("ShortName", this.shortName);
-			xmlWriter.WriteAttributeString("Type", Enum.GetName(typeof(TorlafenAppType), this.appType));
+			xmlWriter.WriteAttributeString("Type", Enum.GetName(typeof(AlfaAppType), this.appType));
 			xmlWriter.WriteAttributeString("Guid", this.guid);
 			xmlWriter.WriteAttributeString("SeqNum", XmlConvert.ToString(seqNum));
 			xmlWriter.WriteAttributeString("Caption", this.caption);
@@ -544,9 +544,9 @@ namespace QuanoLix
 	/// Definition of one explorer view, holding its node tree, methods, display options and tech
 	/// info, and stored as a TorlafenExplorer XML element.
 	/// </summary>
-	public class TorlafenExplorerDef : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenQueryScan
+	public class AlfaExplorerDef : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaQueryScan
 	{
-        public const string XMLTAG = "TorlafenExplorer";
+        public const string XMLTAG = "AlfaExplorer";
 		public override string XmlElementTag
 		{
 			get { return XMLTAG; }
@@ -572,22 +572,22 @@ namespace QuanoLix
 		private string objectSelector = "";
 		private QuanoLix.ExplorerType explType = QuanoLix.ExplorerType.Explorer;
 		private ExplorerAppearance appearance = ExplorerAppearance.Tree;
-		private TorlafenMethodArray methods = new TorlafenMethodArray();
-		private TorlafenExplNodeDefArray nodes = new TorlafenExplNodeDefArray();
+		private AlfaMethodArray methods = new AlfaMethodArray();
+		private AlfaExplNodeDefArray nodes = new AlfaExplNodeDefArray();
 
 		private IxviDexInfo techInfo = new IxviDexInfo(true, true);
 		private int seqNum;
 		private int itemHeight = 22;
 		private DetailsNavigationType detailsNavType = DetailsNavigationType.LinkNavigator;
-		private TorlafenStrArray baseClasses = new TorlafenStrArray();
+		private AlfaStrArray baseClasses = new AlfaStrArray();
 		private string helpFile = "";
 		private string helpIndex = "";
 
-		public TorlafenExplorerDef()
+		public AlfaExplorerDef()
 		{
 		}
 
-		public TorlafenExplorerDef(string aName)
+		public AlfaExplorerDef(string aName)
 		{
 			this.name = aName;
 		}
@@ -599,7 +599,7 @@ namespace QuanoLix
 		}
 
 
-		public TorlafenStrArray BaseClasses
+		public AlfaStrArray BaseClasses
 		{
 			get { return baseClasses; }
 			set { baseClasses = value; }
@@ -753,7 +753,7 @@ namespace QuanoLix
 			}
 		}
 
-		public TorlafenExplNodeDefArray Nodes
+		public AlfaExplNodeDefArray Nodes
 		{
 			get
 			{
@@ -761,7 +761,7 @@ namespace QuanoLix
 			}
 		}
 
-		public TorlafenMethodArray Methods
+		public AlfaMethodArray Methods
 		{
 			get
 			{
@@ -844,7 +844,7 @@ namespace QuanoLix
 
 		public int CompareTo(Object anObj)
 		{
-			TorlafenExplorerDef def = (TorlafenExplorerDef)anObj;
+			AlfaExplorerDef def = (AlfaExplorerDef)anObj;
 
 			return name.CompareTo(def.name);
 		}
@@ -873,7 +873,7 @@ namespace QuanoLix
 				}
 				else if (reader.Name == "BaseClasses")
 				{
-					this.baseClasses = new TorlafenStrArray(reader.Value, ',');
+					this.baseClasses = new AlfaStrArray(reader.Value, ',');
 				}
 				else if (reader.Name == "SeqNum")
 				{
@@ -989,18 +989,18 @@ namespace QuanoLix
 				switch (reader.NodeType)
 				{
 					case XmlNodeType.Element:
-						if (reader.Name == "TorlafenExplorerNode")
+						if (reader.Name == "AlfaExplorerNode")
 						{
-							TorlafenExplNodeDef def = new TorlafenExplNodeDef();
+							AlfaExplNodeDef def = new AlfaExplNodeDef();
 							def.ReadXml(reader);
 							// Sets the back-reference after the node has read itself, so the
 							// node's ReadXml cannot use its Explorer.
 							def.Explorer = this;
 							this.nodes.Add(def);
 						}
-						else if (reader.Name == "TorlafenMethod")
+						else if (reader.Name == "AlfaMethod")
 						{
-							TorlafenMethod method = new TorlafenMethod();
+							AlfaMethod method = new AlfaMethod();
 							method.ReadXml(reader);
 							this.methods.Add(method);
 						}
@@ -1016,7 +1016,7 @@ namespace QuanoLix
 		}
 
 		public override void WriteXml(
-		TorlafenXmlWriter xmlWriter)
+		AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 

@@ -9,7 +9,7 @@ namespace QuanoLix
 	/// the format of diagram, displayed on the computer's display, is defined.
 	/// </summary>
 	[DataContract] 
-	public class TorlafenDiagramFormat
+	public class AlfaDiagramFormat
 	{
 		//Fields--------------------
 		[DataMember]
@@ -27,7 +27,7 @@ namespace QuanoLix
 		private System.Drawing.Size size = new System.Drawing.Size(0, 0);
 
 		[DataMember] 
-		private TorlafenDiagramFormatSizeUnit unit = TorlafenDiagramFormatSizeUnit.Millimeter;
+		private AlfaDiagramFormatSizeUnit unit = AlfaDiagramFormatSizeUnit.Millimeter;
 
 		//Constants-------------------
 		public static readonly string DefaultFormatName = "A4 210x297";
@@ -38,7 +38,7 @@ namespace QuanoLix
 
 		//Methods----------------
 
-		public TorlafenDiagramFormat( string aName, int aWidth, int aHeight )
+		public AlfaDiagramFormat( string aName, int aWidth, int aHeight )
 		{
 			name = aName;
 			size = new System.Drawing.Size(aWidth,aHeight);
@@ -46,7 +46,7 @@ namespace QuanoLix
 			// Setting Size, Width or Height later leaves this flag unchanged.
 			bLandscape = size.Width > size.Height;
 		}
-		public TorlafenDiagramFormat( string aName, int aWidth, int aHeight, TorlafenDiagramFormatSizeUnit anUnit )
+		public AlfaDiagramFormat( string aName, int aWidth, int aHeight, AlfaDiagramFormatSizeUnit anUnit )
 		{
 			name = aName;
 			size = new System.Drawing.Size(aWidth,aHeight);
@@ -74,7 +74,7 @@ namespace QuanoLix
 			get { return size.Height; }
 			set { size.Height = value; }
 		}
-		public TorlafenDiagramFormatSizeUnit Unit
+		public AlfaDiagramFormatSizeUnit Unit
 		{
 			get { return unit; }
 			set { unit = value; }
@@ -107,13 +107,13 @@ namespace QuanoLix
 	/// With the help of this object
 	/// the format of diagram, displayed on the computer's display, is defined.
 	/// </summary>
-	public partial class TorlafenDiagramFormatArray : System.Collections.ArrayList
+	public partial class AlfaDiagramFormatArray : System.Collections.ArrayList
 	{
-		public TorlafenDiagramFormatArray( )
+		public AlfaDiagramFormatArray( )
 		{
 			Init();
 		}
-		public TorlafenDiagramFormatArray( int capacity )
+		public AlfaDiagramFormatArray( int capacity )
 			: base(capacity)
 		{
 			Init();
@@ -121,14 +121,14 @@ namespace QuanoLix
 		/// <summary>
 		/// Passing true skips Init, so StandardFormats starts from an empty list.
 		/// </summary>
-		private TorlafenDiagramFormatArray(bool bEmpty)
+		private AlfaDiagramFormatArray(bool bEmpty)
 		{
 			if( !bEmpty ) Init();
 		}
 
-		public TorlafenDiagramFormat this[int index]
+		public AlfaDiagramFormat this[int index]
 		{
-			get { return (TorlafenDiagramFormat)(base[index]); }
+			get { return (AlfaDiagramFormat)(base[index]); }
 			set { base[index] = value; }
 		}
 
@@ -136,28 +136,28 @@ namespace QuanoLix
 		/// Returns a new list without the entry whose name exactly equals CustomFormatName. The
 		/// format objects themselves are shared, not copied.
 		/// </summary>
-		public TorlafenDiagramFormatArray StandardFormats
+		public AlfaDiagramFormatArray StandardFormats
 		{
 			get
 			{
-				TorlafenDiagramFormatArray list = new TorlafenDiagramFormatArray(true);
+				AlfaDiagramFormatArray list = new AlfaDiagramFormatArray(true);
 				for( int i = 0; i < Count; i++ )
 				{
-					TorlafenDiagramFormat format = this[i];
-					if( format.Name != TorlafenDiagramFormat.CustomFormatName )
+					AlfaDiagramFormat format = this[i];
+					if( format.Name != AlfaDiagramFormat.CustomFormatName )
 						list.Add(format);
 				}
 				return list;
 			}
 		}
 
-		public TorlafenDiagramFormat FindByName( string aName )
+		public AlfaDiagramFormat FindByName( string aName )
 		{
-			TorlafenDiagramFormat result = null;
+			AlfaDiagramFormat result = null;
 
 			for( int i = 0; i < Count ;i++ )
 			{
-				TorlafenDiagramFormat format = this[i];
+				AlfaDiagramFormat format = this[i];
 				if( format.Name == aName )
 				{
 					result = format;
@@ -167,9 +167,9 @@ namespace QuanoLix
 			return result;
 		}
 
-		public TorlafenStrArray GetNames()
+		public AlfaStrArray GetNames()
 		{
-			TorlafenStrArray array = new TorlafenStrArray();
+			AlfaStrArray array = new AlfaStrArray();
 			// The cast makes this call List<string>.Add itself, not any Add declared on
 			// TorlafenStrArray.
 			for ( int i = 0; i < Count; i++ ) ((System.Collections.Generic.List<string>)array).Add( this[i].Name );

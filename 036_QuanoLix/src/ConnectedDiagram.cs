@@ -10,7 +10,7 @@ namespace QuanoLix
 	/// Such pair characterises another diagram connected to the current one
 	/// and displaid in the tile next to the current.
 	/// </summary>
-	public class ConnectedDiagramDescription : ITorlafenXmlSerializable
+	public class ConnectedDiagramDescription : IAlfaXmlSerializable
 	{
 
 		//Fields----------------------
@@ -60,7 +60,7 @@ namespace QuanoLix
 			reader.MoveToElement();
 		}
 
-		public void WriteXml( TorlafenXmlWriter xmlWriter )
+		public void WriteXml( AlfaXmlWriter xmlWriter )
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 			xmlWriter.WriteAttributeString("DiagramDef", DiagramDef);
@@ -141,7 +141,7 @@ namespace QuanoLix
 				}		
 			}
 		}
-		public void WriteXml( TorlafenXmlWriter writer )
+		public void WriteXml( AlfaXmlWriter writer )
 		{
 			writer.WriteStartElement(XmlElementTag);
 			for( int i = 0; i < base.Count; i++ )
@@ -193,12 +193,12 @@ namespace QuanoLix
 		}
 	}
 
-	public class DecorationDescription : ITorlafenXmlSerializable
+	public class DecorationDescription : IAlfaXmlSerializable
 	{
 		public DecorationDescription()
 		{
 		}
-		public DecorationDescription( TorlafenDecorationPosition aPosition )
+		public DecorationDescription( AlfaDecorationPosition aPosition )
 		{
 			position = aPosition;
 		}
@@ -222,7 +222,7 @@ namespace QuanoLix
 			get { return property; }
 			set { property = value; }
 		}
-		public TorlafenDecorationPosition Position
+		public AlfaDecorationPosition Position
 		{
 			get { return position; }
 			set { position = value; }
@@ -236,7 +236,7 @@ namespace QuanoLix
 			{
 				// Text that does not parse leaves position unchanged. Enum.TryParse also accepts a
 				// numeric string, even one with no named value.
-				if (Enum.TryParse(value, out TorlafenDecorationPosition v))
+				if (Enum.TryParse(value, out AlfaDecorationPosition v))
 				{
 					position = v;
 				}
@@ -276,7 +276,7 @@ namespace QuanoLix
 		protected void Reset()
 		{
 			property = "";
-			position = TorlafenDecorationPosition.Start;
+			position = AlfaDecorationPosition.Start;
 		}
 
 		/// <summary>
@@ -291,7 +291,7 @@ namespace QuanoLix
 			if( readStr != null ) property = readStr;
 
 			readStr = reader.GetAttribute("Position");
-			if( readStr != null && Enum.TryParse(readStr, out TorlafenDecorationPosition readPos) )
+			if( readStr != null && Enum.TryParse(readStr, out AlfaDecorationPosition readPos) )
 				position = readPos;
           
 			readStr = reader.GetAttribute("Orientation");
@@ -314,7 +314,7 @@ namespace QuanoLix
 			} while( reader.Read() );
 		}
 
-		public void WriteXml( TorlafenXmlWriter writer )
+		public void WriteXml( AlfaXmlWriter writer )
 		{
 			writer.WriteStartElement(XmlElementTag);
 			writer.WriteAttributeString("Property", property);
@@ -327,7 +327,7 @@ namespace QuanoLix
 		}
 
 		protected string property = "";
-		protected TorlafenDecorationPosition position = TorlafenDecorationPosition.Bottom;
+		protected AlfaDecorationPosition position = AlfaDecorationPosition.Bottom;
 		protected TextOrientation orientation;
 
 	}

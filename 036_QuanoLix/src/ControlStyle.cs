@@ -11,7 +11,7 @@ namespace QuanoLix
 	/// <summary>
 	/// Абстракция стиля обрамления контрола
 	/// </summary>
-	public class TorlafenBorderStyle
+	public class AlfaBorderStyle
 	{
 		public const string XMLTAG = "BorderStyle";
 		/// <summary>Размер зазоров от mаксимальной зоны до внутреннего содержимого</summary>
@@ -19,14 +19,14 @@ namespace QuanoLix
 		/// <summary>Цвет зазоров</summary>
 		private Color color = Color.Empty;
 
-		public TorlafenBorderStyle()
+		public AlfaBorderStyle()
 		{ }
-		public TorlafenBorderStyle(int aBorder, Color aColor)
+		public AlfaBorderStyle(int aBorder, Color aColor)
 		{
 			this.border = aBorder;
 			this.color = aColor;
 		}
-		public TorlafenBorderStyle(TorlafenBorderStyle aStyle)
+		public AlfaBorderStyle(AlfaBorderStyle aStyle)
 		{
 			this.border = aStyle.border;
 			this.color = aStyle.color;
@@ -59,7 +59,7 @@ namespace QuanoLix
 		}
 		public override bool Equals(object obj)
 		{
-			if (!(obj is TorlafenBorderStyle style1))
+			if (!(obj is AlfaBorderStyle style1))
 			{
 				return base.Equals(obj);
 			}
@@ -74,7 +74,7 @@ namespace QuanoLix
 				color = Color.Empty;
 				return;
 			}
-			TorlafenStrArray arr = new TorlafenStrArray(aStr, ',');
+			AlfaStrArray arr = new AlfaStrArray(aStr, ',');
 			if (arr.Count > 0)
 			{
 				try
@@ -117,27 +117,27 @@ namespace QuanoLix
 	/// <summary>
 	/// Абстракция стиля заполнения контрола
 	/// </summary>
-	public class TorlafenPadding
+	public class AlfaPadding
 	{
 		private int _top;
 		private int _bottom;
 		private int _left;
 		private int _right;
 
-		public TorlafenPadding()
+		public AlfaPadding()
 		{ }
 
-		public TorlafenPadding(int iLeft, int iTop, int iRight, int iBottom) : this()
+		public AlfaPadding(int iLeft, int iTop, int iRight, int iBottom) : this()
 		{
 			_left = iLeft;
 			_top = iTop;
 			_right = iRight;
 			_bottom = iBottom;
 		}
-		public TorlafenPadding(TorlafenPadding aPadding) : this(aPadding._left, aPadding._top, aPadding._right, aPadding._bottom)
+		public AlfaPadding(AlfaPadding aPadding) : this(aPadding._left, aPadding._top, aPadding._right, aPadding._bottom)
 		{ }
 
-		public TorlafenPadding(int iAll) : this()
+		public AlfaPadding(int iAll) : this()
 		{
 			this.All = iAll;
 		}
@@ -195,7 +195,7 @@ namespace QuanoLix
 		}
 		public override bool Equals(object obj)
 		{
-			if (!(obj is TorlafenPadding padding1))
+			if (!(obj is AlfaPadding padding1))
 			{
 				return base.Equals(obj);
 			}
@@ -207,7 +207,7 @@ namespace QuanoLix
 			{
 				// One try covers all four fields: a bad value stops parsing there, fields already
 				// read keep their new values and the rest stay as they were.
-				TorlafenStrArray arr = new TorlafenStrArray(aStr, ';');
+				AlfaStrArray arr = new AlfaStrArray(aStr, ';');
 				if (arr.Count > 0)
 					_left = int.Parse(arr[0]);
 				if (arr.Count > 1)
@@ -224,7 +224,7 @@ namespace QuanoLix
 		}
 	}
 
-	public class BoxShadow : ITorlafenXmlSerializable
+	public class BoxShadow : IAlfaXmlSerializable
 	{
 		public const string XmlTagName = "BoxShadow";
 		private int xOffset;
@@ -408,7 +408,7 @@ namespace QuanoLix
 				}
 		}
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XmlTagName);
 			xmlWriter.WriteAttributeString(nameof(XOffset), XmlConvert.ToString(this.XOffset));
@@ -423,18 +423,18 @@ namespace QuanoLix
 	}
 
 	/// <summary>Коллекция стилей</summary>
-	public class ControlStyleArray : List<TorlafenControlStyle>
+	public class ControlStyleArray : List<AlfaControlStyle>
 	{
-		public TorlafenControlStyle FindByName(string aName)
+		public AlfaControlStyle FindByName(string aName)
 		{
-			TorlafenControlStyle cs = null;
+			AlfaControlStyle cs = null;
 			// A null or empty name never matches; otherwise the first style with the exact,
 			// case-sensitive name wins.
 			if (!string.IsNullOrEmpty(aName))
 			{
 				for (int i = 0; i < this.Count; i++)
 				{
-					TorlafenControlStyle tmpCs = this[i];
+					AlfaControlStyle tmpCs = this[i];
 					if (tmpCs.Name == aName)
 					{
 						cs = tmpCs;

@@ -9,7 +9,7 @@ namespace QuanoLix
 	[DataContract]
 	public class DCommand
 	{
-		public TorlafenDiagramObject pObj;
+		public AlfaDiagramObject pObj;
 		[DataMember]
 		public string type = "";
 		public object tagObj;

@@ -14,7 +14,7 @@ namespace QuanoLix
 		/// If it is empty then its IndexId equals zero.
 		/// </summary>
 		/// <returns>Added item</returns>
-		public DecorationDescription AddNewItem( TorlafenDecorationPosition aPosition = TorlafenDecorationPosition.Bottom )
+		public DecorationDescription AddNewItem( AlfaDecorationPosition aPosition = AlfaDecorationPosition.Bottom )
 		{
 			// The new IndexId is the largest existing IndexId plus one, not Count, so gaps are
 			// never reused; for example, ids 0 and 3 give 4. On an empty list the id keeps its

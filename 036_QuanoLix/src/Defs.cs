@@ -8,7 +8,7 @@ using System.Linq;
 namespace QuanoLix
 {
 	// A class for storing style attributes.
-	public class TorlafenStyle : IComparable, ITorlafenXmlSerializable, ITorlafenDesignLightInfo
+	public class AlfaStyle : IComparable, IAlfaXmlSerializable, IAlfaDesignLightInfo
 	{
 		private string name = "";
 		private Color headerColor = Color.White;
@@ -26,16 +26,16 @@ namespace QuanoLix
 		private int areaRightMargin = 0;
 		private TextAttributes textAttr = new TextAttributes("Tahoma", 8.0f);
 		private TextAttributes selTextAttr = new TextAttributes("Tahoma", 8.0f, FontStyle.Bold);
-		private TorlafenAccessibility accessibility;
+		private AlfaAccessibility accessibility;
 		private Visibility visibility;
 
-		public string XmlElementTag { get { return "TorlafenStyle"; } }
+		public string XmlElementTag { get { return "AlfaStyle"; } }
 
-		public TorlafenStyle()
+		public AlfaStyle()
 		{
 		}
 
-		public TorlafenStyle(TorlafenStyle aStyle)
+		public AlfaStyle(AlfaStyle aStyle)
 		{
 			// Copies every field. Colors and the enums are value types; the two TextAttributes are
 			// rebuilt with new, so changing the copy's text attributes leaves the source's
@@ -258,7 +258,7 @@ namespace QuanoLix
 			}
 		}	
 
-		public TorlafenAccessibility Accessibility
+		public AlfaAccessibility Accessibility
 		{
 			get
 			{
@@ -286,7 +286,7 @@ namespace QuanoLix
 		{
 			get
 			{
-				return accessibility == TorlafenAccessibility.Public;
+				return accessibility == AlfaAccessibility.Public;
 			}
 		}
 
@@ -294,7 +294,7 @@ namespace QuanoLix
 		{
 			get
 			{
-				return accessibility == TorlafenAccessibility.Protected;
+				return accessibility == AlfaAccessibility.Protected;
 			}
 		}
 
@@ -302,7 +302,7 @@ namespace QuanoLix
 		{
 			get
 			{
-				return accessibility == TorlafenAccessibility.Private;
+				return accessibility == AlfaAccessibility.Private;
 			}
 		}
 
@@ -313,7 +313,7 @@ namespace QuanoLix
 		/// </summary>
 		public int CompareTo(Object anObj)
 		{
-			TorlafenStyle style = (TorlafenStyle)anObj;
+			AlfaStyle style = (AlfaStyle)anObj;
 			return name.CompareTo(style.name);
 		}
 
@@ -466,9 +466,9 @@ namespace QuanoLix
 		}
 
 		// serialization to XML
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{			
-			xmlWriter.WriteStartElement("TorlafenStyle");
+			xmlWriter.WriteStartElement("AlfaStyle");
 			xmlWriter.WriteAttributeString("Name", name);
 			xmlWriter.WriteAttributeString("BackColor", ColorTranslator.ToHtml(backColor));
 			xmlWriter.WriteAttributeString("GridColor", ColorTranslator.ToHtml(gridColor));
@@ -500,8 +500,8 @@ namespace QuanoLix
 			if (obj is string) {
 				return name.Equals(obj);
 			}
-			else if (obj is TorlafenStyle) {
-				TorlafenStyle aStyle = (TorlafenStyle)obj;
+			else if (obj is AlfaStyle) {
+				AlfaStyle aStyle = (AlfaStyle)obj;
 				return aStyle.name.Equals(name);
 			}
 			return false;
@@ -512,17 +512,17 @@ namespace QuanoLix
 		}
 	}
 
-	public class TorlafenStyleArray : TorlafenObjectArray
+	public class AlfaStyleArray : AlfaObjectArray
 	{
-		public TorlafenStyleArray() : base(4) {}
+		public AlfaStyleArray() : base(4) {}
 
-		public TorlafenStyleArray(int aSize) : base(aSize) {}
+		public AlfaStyleArray(int aSize) : base(aSize) {}
 
-		public new TorlafenStyle this[int index]
+		public new AlfaStyle this[int index]
 		{
 			get
 			{
-				return (TorlafenStyle) base[index];
+				return (AlfaStyle) base[index];
 			}
 			set
 			{
@@ -534,11 +534,11 @@ namespace QuanoLix
 		/// The match is case-insensitive and uses the invariant culture; the first match wins, and
 		/// null means no style has that name.
 		/// </summary>
-		public TorlafenStyle FindByName(string aName)
+		public AlfaStyle FindByName(string aName)
 		{
 			for (int i = 0; i < Count; i++)
 			{
-				TorlafenStyle style = (TorlafenStyle) this[i];
+				AlfaStyle style = (AlfaStyle) this[i];
 				if (style.Name.Equals(aName, StringComparison.InvariantCultureIgnoreCase))
 					return style;
 			}
@@ -547,30 +547,30 @@ namespace QuanoLix
 	}
 
 	// A class for storing all the styling information for a presentation
-	public class TorlafenStyleObject : TorlafenObjectDef, IComparable, IIxviDexInfo
+	public class AlfaStyleObject : AlfaObjectDef, IComparable, IIxviDexInfo
 	{
-		public const string XMLTAG = "TorlafenStyleObject";
+		public const string XMLTAG = "AlfaStyleObject";
 
 		public override string XmlElementTag { get { return XMLTAG; } }
 
 		protected string guid = "";
 		protected IxviDexInfo techInfo = new IxviDexInfo(false, true);
 
-		protected TorlafenStyleArray styles = new TorlafenStyleArray();
+		protected AlfaStyleArray styles = new AlfaStyleArray();
 
-		public TorlafenStyleObject()
+		public AlfaStyleObject()
 		{
 		}
 
 		// Copy Constructor
-		public TorlafenStyleObject(TorlafenStyleObject aStyleObj) : base()
+		public AlfaStyleObject(AlfaStyleObject aStyleObj) : base()
 		{
 			// clone some fields
 			name = aStyleObj.name;
 
 			for (int i = 0; i < aStyleObj.styles.Count; i++) 
 			{
-				TorlafenStyle style = new TorlafenStyle(aStyleObj.styles[i]);
+				AlfaStyle style = new AlfaStyle(aStyleObj.styles[i]);
 				styles.Add(style);
 			}
 		}
@@ -587,7 +587,7 @@ namespace QuanoLix
 			}			
 		}
 
-		public TorlafenStyleArray Styles
+		public AlfaStyleArray Styles
 		{
 			get
 			{
@@ -597,7 +597,7 @@ namespace QuanoLix
 
 		public int CompareTo(Object anObj)
 		{
-			TorlafenStyleObject styleObj = (TorlafenStyleObject)anObj;
+			AlfaStyleObject styleObj = (AlfaStyleObject)anObj;
 			return name.CompareTo(styleObj.name);
 		}
 
@@ -646,9 +646,9 @@ namespace QuanoLix
 			{
 				if (reader.NodeType == XmlNodeType.Element)
 				{
-					if (reader.Name == "TorlafenStyle")
+					if (reader.Name == "AlfaStyle")
 					{
-						TorlafenStyle style = new TorlafenStyle();
+						AlfaStyle style = new AlfaStyle();
 						style.ReadXml(reader);
 						styles.Add(style);
 					}
@@ -663,7 +663,7 @@ namespace QuanoLix
 		}
 
 		// serialization to XML
-		public override void WriteXml(TorlafenXmlWriter xmlWriter)
+		public override void WriteXml(AlfaXmlWriter xmlWriter)
 		{			
 			xmlWriter.WriteStartElement(XMLTAG);
 			xmlWriter.WriteAttributeString("Name", name);
@@ -676,24 +676,24 @@ namespace QuanoLix
 		}
 
 
-		public TorlafenStyle GetStyle(string aName)
+		public AlfaStyle GetStyle(string aName)
 		{
 			return styles.FindByName(aName);
 		}
 	}
 	
 
-	public class TorlafenStyleObjectArray : TorlafenObjectArray
+	public class AlfaStyleObjectArray : AlfaObjectArray
 	{
-		public TorlafenStyleObjectArray() : base(4) {}
+		public AlfaStyleObjectArray() : base(4) {}
 
-		public TorlafenStyleObjectArray(int aSize) : base(aSize) {}
+		public AlfaStyleObjectArray(int aSize) : base(aSize) {}
 
-		public new TorlafenStyleObject this[int index]
+		public new AlfaStyleObject this[int index]
 		{
 			get
 			{
-				return (TorlafenStyleObject) base[index];
+				return (AlfaStyleObject) base[index];
 			}
 			set
 			{
@@ -705,22 +705,22 @@ namespace QuanoLix
 		/// Case-insensitive with the invariant culture, as for styles; returns null when nothing
 		/// matches.
 		/// </summary>
-		public TorlafenStyleObject FindByName(string aName)
+		public AlfaStyleObject FindByName(string aName)
 		{
 			for (int i = 0; i < Count; i++)
 			{
-				TorlafenStyleObject def = (TorlafenStyleObject) this[i];
+				AlfaStyleObject def = (AlfaStyleObject) this[i];
 				if (def.Name.Equals(aName, StringComparison.InvariantCultureIgnoreCase))
 					return def;
 			}
 			return null;
 		}
 
-		public TorlafenStyleObject FindByReference(TorlafenReference aRef)
+		public AlfaStyleObject FindByReference(AlfaReference aRef)
 		{
 			for (int i = 0; i < Count; i++)
 			{
-				TorlafenStyleObject aStyleObj = (TorlafenStyleObject) this[i];
+				AlfaStyleObject aStyleObj = (AlfaStyleObject) this[i];
 				if (aStyleObj.Reference.Equals(aRef)) 
 					return aStyleObj;
 			}
@@ -832,7 +832,7 @@ namespace QuanoLix
 		}
 
 		// serialization to XML
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{			
 			xmlWriter.WriteStartElement("AppLink");
 			xmlWriter.WriteAttributeString("Caption", caption);
@@ -844,7 +844,7 @@ namespace QuanoLix
 		}
 	}
 
-	public class AppLinkArray : TorlafenObjectArray
+	public class AppLinkArray : AlfaObjectArray
 	{
 		public AppLinkArray() : base(4) {}
 
@@ -863,26 +863,26 @@ namespace QuanoLix
 		}
 	}
 
-	public class TorlafenSelectorDef : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenQueryScan
+	public class AlfaSelectorDef : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaQueryScan
 	{
-		public const string XMLTAG = "TorlafenSelectorDef";
+		public const string XMLTAG = "AlfaSelectorDef";
 		public const string LOOKAHEAD_XMLTAG = "LookaheadQuery";
-		private TorlafenViewDef viewDef;
+		private AlfaViewDef viewDef;
 		public override string XmlElementTag { get { return XMLTAG; } }
 
 		private string guid = "";
 		private IxviDexInfo techInfo = new IxviDexInfo(true, true);
-		private TorlafenSelectorClassEntryArray classEntries = new TorlafenSelectorClassEntryArray();
+		private AlfaSelectorClassEntryArray classEntries = new AlfaSelectorClassEntryArray();
 		private string caption = "";
 		private bool bSortable = true;
 		private string externalSource = "";
 		private bool bHasClassSelector = true;
 		private bool isSelector = true;
-		private TorlafenStrArray includedSelectors = new TorlafenStrArray();
+		private AlfaStrArray includedSelectors = new AlfaStrArray();
 		private string lookaheadQuery = "";
 
 		// constructor
-		public TorlafenSelectorDef()
+		public AlfaSelectorDef()
 		{
 		}
 
@@ -900,7 +900,7 @@ namespace QuanoLix
 		}
 
 		// class entries
-		public TorlafenSelectorClassEntryArray ClassEntries
+		public AlfaSelectorClassEntryArray ClassEntries
 		{
 			get
 			{
@@ -909,7 +909,7 @@ namespace QuanoLix
 		}
 
 
-		public TorlafenStrArray IncludedSelectors
+		public AlfaStrArray IncludedSelectors
 		{
 			get
 			{
@@ -923,7 +923,7 @@ namespace QuanoLix
 
 		
 		// class names
-		public TorlafenStrArray ClassNames
+		public AlfaStrArray ClassNames
 		{
 			get
 			{
@@ -945,7 +945,7 @@ namespace QuanoLix
 		}
 
 		// view definition
-		public TorlafenViewDef ViewDef
+		public AlfaViewDef ViewDef
 		{
 			get
 			{
@@ -1038,7 +1038,7 @@ namespace QuanoLix
 			// or sorted against plain names.
 			if (anObj is string)
 				return name.CompareTo(anObj);
-			TorlafenSelectorDef def = (TorlafenSelectorDef)anObj;
+			AlfaSelectorDef def = (AlfaSelectorDef)anObj;
 			return name.CompareTo(def.name);
 		}
 		
@@ -1104,7 +1104,7 @@ namespace QuanoLix
 			// The stored form is one comma-separated string, which WriteXml produces with
 			// ToCommaString.
 			if (s != null)
-				includedSelectors = new TorlafenStrArray(s,',');
+				includedSelectors = new AlfaStrArray(s,',');
 
 			// read tech comment
 			s = xmlReader.GetAttribute("TechComment");
@@ -1128,9 +1128,9 @@ namespace QuanoLix
 				{
 					if (xmlReader.Name == "IxviDexInfo")
 						techInfo.ReadXml(xmlReader);
-					else if (xmlReader.Name == "TorlafenSelectorClassEntry") 
+					else if (xmlReader.Name == "AlfaSelectorClassEntry") 
 					{
-						TorlafenSelectorClassEntry entry = new TorlafenSelectorClassEntry();
+						AlfaSelectorClassEntry entry = new AlfaSelectorClassEntry();
 						entry.ReadXml(xmlReader);
 						if (entry.ViewDef != null)
 						{
@@ -1146,7 +1146,7 @@ namespace QuanoLix
 		}
 
 		// serialization to XML
-		public override void WriteXml(TorlafenXmlWriter xmlWriter)
+		public override void WriteXml(AlfaXmlWriter xmlWriter)
 		{			
 			xmlWriter.WriteStartElement(XMLTAG);
 			xmlWriter.WriteAttributeString("Name", name);
@@ -1184,7 +1184,7 @@ namespace QuanoLix
 			bool found = false;
 			for (int i=0;i<classEntries.Count;i++)
 			{
-				TorlafenSelectorClassEntry entry = classEntries[i];
+				AlfaSelectorClassEntry entry = classEntries[i];
 				if (entry.ClassName.Equals(anOldName))
 				{
 					entry.ClassName = aNewName;
@@ -1226,10 +1226,10 @@ namespace QuanoLix
 		/// <summary>
 		/// Default layout: a 900 x 700 view holding one selector control docked to fill it.
 		/// </summary>
-		public static TorlafenViewDef CreateDefaultSelectorViewDef()
+		public static AlfaViewDef CreateDefaultSelectorViewDef()
 		{
-			TorlafenViewDef viewDef = new TorlafenViewDef() { Width = 900, Height=700};
-			TorlafenControlDef controlDef = new TorlafenControlDef();
+			AlfaViewDef viewDef = new AlfaViewDef() { Width = 900, Height=700};
+			AlfaControlDef controlDef = new AlfaControlDef();
 			controlDef.Name = "Selector";
 			controlDef.Type = "Presentation";
 			controlDef.SubType = "Selector";
@@ -1263,16 +1263,16 @@ namespace QuanoLix
 		/// Writes the query as CDATA, the only form ReadLookaheadQuery reads back. An empty query
 		/// gives an empty element.
 		/// </summary>
-		public static void WriteLookaheadQuery(TorlafenXmlWriter xmlWriter, string aLookaheadQuery) {
+		public static void WriteLookaheadQuery(AlfaXmlWriter xmlWriter, string aLookaheadQuery) {
 			xmlWriter.WriteStartElement(LOOKAHEAD_XMLTAG);
 			if (!string.IsNullOrEmpty(aLookaheadQuery))
 				xmlWriter.WriteCData(aLookaheadQuery);
 			xmlWriter.WriteEndElement();
 		}
 
-		public TorlafenSelectorClassEntry CreateClassEntry(string aClassName, bool aShowInComboBox)
+		public AlfaSelectorClassEntry CreateClassEntry(string aClassName, bool aShowInComboBox)
 		{
-			var newClassEntry = new TorlafenSelectorClassEntry(aClassName);
+			var newClassEntry = new AlfaSelectorClassEntry(aClassName);
 			newClassEntry.ShowInComboBox = aShowInComboBox;
 			ClassEntries.Add(newClassEntry);
 			return newClassEntry;
@@ -1285,7 +1285,7 @@ namespace QuanoLix
 		public void UpdateShowInCombo(IEnumerable<string> sClassNames) {
 			if (ClassEntries is not null) {
 				var allowedClasses = sClassNames.ToHashSet();
-				foreach (TorlafenSelectorClassEntry entry in ClassEntries) {
+				foreach (AlfaSelectorClassEntry entry in ClassEntries) {
 					entry.ShowInComboBox = allowedClasses.Contains(entry.ClassName);
 				}
 			}
@@ -1302,11 +1302,11 @@ namespace QuanoLix
 		/// ViewName is kept equal to it, and the first PO control, if any, is renamed "PO_" plus
 		/// that Guid.
 		/// </summary>
-		public void RenameView(TorlafenSelectorClassEntry anEntry)
+		public void RenameView(AlfaSelectorClassEntry anEntry)
 		{
 			if ((anEntry.ViewDef != null))
 			{
-				anEntry.ViewDef.Name = TorlafenGuid.New();
+				anEntry.ViewDef.Name = AlfaGuid.New();
 				anEntry.ViewName = anEntry.ViewDef.Name;
 				// also set the PO name if any
 				var poCtrl = anEntry.ViewDef.GetFirstPOControl();
@@ -1316,23 +1316,23 @@ namespace QuanoLix
 		}
 	}
 
-	public class TorlafenSelectorDefArray : List<TorlafenSelectorDef>
+	public class AlfaSelectorDefArray : List<AlfaSelectorDef>
 	{
 		/// <summary>
 		/// Initial list capacity of 4; the list grows as needed.
 		/// </summary>
-		public TorlafenSelectorDefArray() : base(4) { }
+		public AlfaSelectorDefArray() : base(4) { }
 
-		public TorlafenSelectorDefArray(int aSize) : base(aSize) { }
+		public AlfaSelectorDefArray(int aSize) : base(aSize) { }
 
-		public TorlafenSelectorDef FindByName(string aName)
+		public AlfaSelectorDef FindByName(string aName)
 		{
 			// Case-sensitive here, unlike the case-insensitive FindByName of the style arrays;
 			// returns null when nothing matches.
 			return Find(sel => sel.Name.Equals(aName));
 		}
 
-		public TorlafenSelectorDef FindByReference(TorlafenReference aRef) 
+		public AlfaSelectorDef FindByReference(AlfaReference aRef) 
 		{
 			return Find(sel => sel.Reference.Equals(aRef));
 		}

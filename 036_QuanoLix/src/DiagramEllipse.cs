@@ -7,13 +7,13 @@ namespace QuanoLix
 	/// This object differs from simple rectangle object only in its shape.
 	/// It is drawn using FillEllipse method instead of FillRectangle.
 	/// </summary>
-	public class TorlafenDiagramEllipse : TorlafenDiagramRectObj
+	public class AlfaDiagramEllipse : AlfaDiagramRectObj
 	{		
-		public static TorlafenDiagramObjectCreateAction CreateAction { get { return new TorlafenDiagramObjectCreateAction("Resources.Ellipse.bmp", "Resources.Ellipse.cur", "Ellipse"); } }
+		public static AlfaDiagramObjectCreateAction CreateAction { get { return new AlfaDiagramObjectCreateAction("Resources.Ellipse.bmp", "Resources.Ellipse.cur", "Ellipse"); } }
 		public static string Name { get { return "Ellipse"; } }
 		public static string ShortName { get { return "E"; } }
 
-		public TorlafenDiagramEllipse()
+		public AlfaDiagramEllipse()
 		{
 			NodeShape.BoxNonRectangular = true;
 			NodeShape.TextAttr.HorAlign = HorAlignment.Center;
@@ -33,9 +33,9 @@ namespace QuanoLix
 			return "Ellipse";
 		}
 
-		protected override TorlafenDiagramObjectShape CreateShape()
+		protected override AlfaDiagramObjectShape CreateShape()
 		{
-			return new TorlafenDiagramEllipseShape();
+			return new AlfaDiagramEllipseShape();
 		}
 
 		/// <summary>
@@ -48,29 +48,29 @@ namespace QuanoLix
 			System.Array.Clear(markers, 0, 10);
 
 			int n = 0;
-			TorlafenDPoint point = TorlafenDPoint.Empty;
-			TorlafenDRect box = NodeShape.Box;
+			AlfaDPoint point = AlfaDPoint.Empty;
+			AlfaDRect box = NodeShape.Box;
 
 			if (NodeShape.BoxDoubleBorder)
 			{
 				// The handle offset is clamped to half the smaller side minus 1. For example, a
 				// 40x20 box with DoubleBorderSize 15 gives min(15, 9) = 9.
 				double s = System.Math.Min(NodeShape.DoubleBorderSize, System.Math.Min(box.Width, box.Height) / 2 - 1);
-				point = new TorlafenDPoint(box.Left + s, box.CenterY);
-				markers[n++] = new TorlafenDiagramObjectMarker(point, StandardDiagramObjectActions.MoveDoubleBorderPoint);
+				point = new AlfaDPoint(box.Left + s, box.CenterY);
+				markers[n++] = new AlfaDiagramObjectMarker(point, StandardDiagramObjectActions.MoveDoubleBorderPoint);
 			}
 
-			point = new TorlafenDPoint(box.CenterX, box.Top);
-			markers[n++] = new TorlafenDiagramObjectMarker(point, StandardDiagramObjectActions.MoveItemTopBorder);
+			point = new AlfaDPoint(box.CenterX, box.Top);
+			markers[n++] = new AlfaDiagramObjectMarker(point, StandardDiagramObjectActions.MoveItemTopBorder);
  
-			point = new TorlafenDPoint(box.Left, box.CenterY);
-			markers[n++] = new TorlafenDiagramObjectMarker(point, StandardDiagramObjectActions.MoveItemLeftBorder);
+			point = new AlfaDPoint(box.Left, box.CenterY);
+			markers[n++] = new AlfaDiagramObjectMarker(point, StandardDiagramObjectActions.MoveItemLeftBorder);
 
-			point = new TorlafenDPoint(box.Right, box.CenterY);
-			markers[n++] = new TorlafenDiagramObjectMarker(point, StandardDiagramObjectActions.MoveItemRightBorder);
+			point = new AlfaDPoint(box.Right, box.CenterY);
+			markers[n++] = new AlfaDiagramObjectMarker(point, StandardDiagramObjectActions.MoveItemRightBorder);
 
-			point = new TorlafenDPoint(box.CenterX, box.Bottom);
-			markers[n++] = new TorlafenDiagramObjectMarker(point, StandardDiagramObjectActions.MoveItemBottomBorder);
+			point = new AlfaDPoint(box.CenterX, box.Bottom);
+			markers[n++] = new AlfaDiagramObjectMarker(point, StandardDiagramObjectActions.MoveItemBottomBorder);
 
 			markersNumber = n;
 		}
@@ -82,11 +82,11 @@ namespace QuanoLix
 		/// </summary>
 		public Rectangle GetEllipseRectangleForGdiOp()
 		{
-			TorlafenDRect devBox = TorlafenDRect.Empty;
+			AlfaDRect devBox = AlfaDRect.Empty;
 			double devRoundSize = 0.0;
 			if (action == StandardDiagramObjectActions.MoveDoubleBorderPoint)
 			{
-				TorlafenDRect box = new TorlafenDRect(NodeShape.Box);
+				AlfaDRect box = new AlfaDRect(NodeShape.Box);
 				if (NodeShape.Shadow)
 				{
 					box.Width -= state.ShadowSize;
@@ -109,12 +109,12 @@ namespace QuanoLix
 	/// This object differs from base class DiagramEllipse only in its resizing logic.
 	/// It is drawn using FillEllipse method instead of FillRectangle.
 	/// </summary>
-	public class TorlafenDiagramCircle : TorlafenDiagramEllipse
+	public class AlfaDiagramCircle : AlfaDiagramEllipse
 	{		
-		public static TorlafenDiagramObjectCreateAction CreateAction { get { return new TorlafenDiagramObjectCreateAction("Resources.Circle.bmp", "Resources.Circle.cur", "Circle"); } }
+		public static AlfaDiagramObjectCreateAction CreateAction { get { return new AlfaDiagramObjectCreateAction("Resources.Circle.bmp", "Resources.Circle.cur", "Circle"); } }
 		public static string Name { get { return "Circle"; } }
 
-		public TorlafenDiagramCircle()
+		public AlfaDiagramCircle()
 		{
 		}
 
@@ -131,7 +131,7 @@ namespace QuanoLix
 		/// side. For example, dragging from (0,0) to (30,10) gives Right 30 and Bottom 30. With
 		/// Shift, opBox is left as the base logic set it.
 		/// </summary>
-		public override void ContinueCreateStep( TorlafenDPoint point, bool bShiftKey )
+		public override void ContinueCreateStep( AlfaDPoint point, bool bShiftKey )
 		{
 			if( !bShiftKey )
 			{
@@ -153,7 +153,7 @@ namespace QuanoLix
 		/// sizeX. For example, center (50,50) with the left handle at 30 gives sizeX 20 and a box
 		/// from 30 to 70 on both axes. Dragging past the center makes sizeX negative.
 		/// </summary>
-		public override void Resize( TorlafenDPoint point, bool bShiftKey )
+		public override void Resize( AlfaDPoint point, bool bShiftKey )
 		{
 			double centerX = opBox.CenterX;
 			double centerY = opBox.CenterY;

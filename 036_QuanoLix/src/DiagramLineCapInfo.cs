@@ -29,7 +29,7 @@ namespace QuanoLix
       this.size = DiagramLineCapSize.Middle;
     }
 
-    public void PutIntoBuffer(TorlafenBuffer buffer)
+    public void PutIntoBuffer(AlfaBuffer buffer)
     {
       // Writes a version number before the data. GetFromBuffer reads it and discards it, so the
       // field order must stay fixed.
@@ -69,13 +69,13 @@ namespace QuanoLix
     }
 
 
-    public void WriteXmlAttributes(TorlafenXmlWriter writer)
+    public void WriteXmlAttributes(AlfaXmlWriter writer)
     {
       writer.WriteAttributeString("Style", this.style.ToString());
       writer.WriteAttributeString("Size", this.size.ToString());
     }
 
-    public void GetFromBuffer(TorlafenBuffer buffer)
+    public void GetFromBuffer(AlfaBuffer buffer)
     {
       buffer.GetInt();
 

@@ -6,7 +6,7 @@ namespace QuanoLix
 	{
 		protected int id;
 		protected bool bAlwaysNew;
-		protected TorlafenDecorationPosition position = TorlafenDecorationPosition.Start;
+		protected AlfaDecorationPosition position = AlfaDecorationPosition.Start;
 		protected string text = "";
 		public TextOrientation Orientation { get; set; }
 		public Color TextColor { get; set; } = Color.Empty;
@@ -18,7 +18,7 @@ namespace QuanoLix
 
 		public DiagramObjectDecoration(int anId) { this.id = anId;}
 
-		public DiagramObjectDecoration(int anId, TorlafenDecorationPosition aPosition, string aText)
+		public DiagramObjectDecoration(int anId, AlfaDecorationPosition aPosition, string aText)
 		{
 			this.id = anId;
 			this.position = aPosition;
@@ -49,7 +49,7 @@ namespace QuanoLix
 			set { this.text = value; }
 		}
 
-		public TorlafenDecorationPosition Position
+		public AlfaDecorationPosition Position
 		{
 			get{ return this.position; }
 			set{ this.position = value; }

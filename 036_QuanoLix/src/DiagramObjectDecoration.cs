@@ -13,13 +13,13 @@ namespace QuanoLix
         /// The id is taken from the position's numeric value, matching the key SetDecoration uses
         /// for the same position.
         /// </summary>
-        public LinkDecoration(TorlafenDecorationPosition aPosition, string aText) : base((int)aPosition)
+        public LinkDecoration(AlfaDecorationPosition aPosition, string aText) : base((int)aPosition)
         {
             position = aPosition;
             text = aText;
         }
 
-        public LinkDecoration(TorlafenDecorationPosition aPosition, string aText, Color aBackColor) : base((int)aPosition)
+        public LinkDecoration(AlfaDecorationPosition aPosition, string aText, Color aBackColor) : base((int)aPosition)
         {
             position = aPosition;
             text = aText;
@@ -39,23 +39,23 @@ namespace QuanoLix
 
 
         //-----------------------------------------------------------------------------
-        public static TorlafenDecorationPosition ToStandardPosition(TorlafenDecorationPosition aDecorPosition )
+        public static AlfaDecorationPosition ToStandardPosition(AlfaDecorationPosition aDecorPosition )
         {
             // Positions other than the three Pure variants pass through unchanged.
-            TorlafenDecorationPosition resPos = aDecorPosition;
+            AlfaDecorationPosition resPos = aDecorPosition;
 
             switch (aDecorPosition)
             {
-                case TorlafenDecorationPosition.PureStart:
-                    resPos = TorlafenDecorationPosition.Start;
+                case AlfaDecorationPosition.PureStart:
+                    resPos = AlfaDecorationPosition.Start;
                     break;
 
-                case TorlafenDecorationPosition.PureCenter:
-                    resPos = TorlafenDecorationPosition.Center;
+                case AlfaDecorationPosition.PureCenter:
+                    resPos = AlfaDecorationPosition.Center;
                     break;
 
-                case TorlafenDecorationPosition.PureEnd:
-                    resPos = TorlafenDecorationPosition.End;
+                case AlfaDecorationPosition.PureEnd:
+                    resPos = AlfaDecorationPosition.End;
                     break;
 
                 default:
@@ -88,7 +88,7 @@ namespace QuanoLix
         /// <summary> SetDecoration
         /// id = (int)ADecositionPosition
         /// </summary>
-        public LinkDecoration SetDecoration(TorlafenDecorationPosition aPosition, string aText)
+        public LinkDecoration SetDecoration(AlfaDecorationPosition aPosition, string aText)
         {
             // The position's numeric value doubles as the id, so each position holds at most one
             // decoration here; setting the same position again overwrites its text instead of
@@ -96,7 +96,7 @@ namespace QuanoLix
             return SetDecoration((int)aPosition, aPosition, aText);
         }
         //--------------------------------------------------------------------------
-        public LinkDecoration SetDecoration(int anId, TorlafenDecorationPosition aPosition, string aText)
+        public LinkDecoration SetDecoration(int anId, AlfaDecorationPosition aPosition, string aText)
         { 
             LinkDecoration retLinkDecoration = FindById(anId);
 

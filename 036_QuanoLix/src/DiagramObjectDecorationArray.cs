@@ -1,5 +1,5 @@
-using TorlafenDiagram.Graphics;
-using TorlafenDiagram.Drawing;
+using AlfaDiagram.Graphics;
+using AlfaDiagram.Drawing;
 using Demo.Aspose.SVG.Utils;
 using System.Collections.Generic;
 
@@ -23,7 +23,7 @@ namespace QuanoLix
 		/// Updates the decoration with this id, or adds a new one; ids are matched by their first
 		/// occurrence only.
 		/// </summary>
-		public DiagramObjectDecoration SetDecoration(int anId, TorlafenDecorationPosition aPosition, string aText)
+		public DiagramObjectDecoration SetDecoration(int anId, AlfaDecorationPosition aPosition, string aText)
 		{
 			DiagramObjectDecoration dec = FindById(anId);
 			if(dec == null)

@@ -10,7 +10,7 @@ namespace QuanoLix
 	/// One parameter attribute of a usage. It is always written as an element with attributes only
 	/// and no content.
 	/// </summary>
-	public class ExecutionObjecUseAttr : ITorlafenXmlSerializable
+	public class ExecutionObjecUseAttr : IAlfaXmlSerializable
 	{
 		public const string XMLTAG = "ExecutionObjecUseAttr";
 
@@ -42,7 +42,7 @@ namespace QuanoLix
 			}
 		}
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 			xmlWriter.WriteAttributeString("Name", Name);
@@ -81,5 +81,5 @@ namespace QuanoLix
 		}
 	}
 
-	public class ExecutionObjectUseArray : List<TorlafenExecObjectUsage>  { }
+	public class ExecutionObjectUseArray : List<AlfaExecObjectUsage>  { }
 }

@@ -47,7 +47,7 @@ namespace QuanoLix
         /// The key joins the icon name and the reference's ClassId, so one icon can have a cached
         /// variant per class.
         /// </summary>
-        public virtual Image GetMaskedIconImage(string anIconName, TorlafenReference aRef)
+        public virtual Image GetMaskedIconImage(string anIconName, AlfaReference aRef)
         {
             Image image = null;
             string key = this.GetIconKey(anIconName, aRef);
@@ -66,7 +66,7 @@ namespace QuanoLix
             return image;
         }
 
-        protected string GetIconKey(string anIconName, TorlafenReference aRef)
+        protected string GetIconKey(string anIconName, AlfaReference aRef)
         {
             // InvariantCulture keeps the key the same on every machine locale, so lookups match
             // what was stored.

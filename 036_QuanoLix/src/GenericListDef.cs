@@ -7,7 +7,7 @@ namespace QuanoLix
     /// <summary>
     /// List control definition with Type "GenericList" and its list options.
     /// </summary>
-    public class GenericListDef : TorlafenControlDef
+    public class GenericListDef : AlfaControlDef
     {
         private ListOptionsDef optionsDef = new ListOptionsDef();
 

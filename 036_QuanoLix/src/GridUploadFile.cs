@@ -55,7 +55,7 @@ namespace QuanoLix
             FileInfo fi = new FileInfo(aFilePath);
             // A new guid in front keeps two uploads of the same file name from colliding; the
             // delimiter lets GetOriginalFileName strip it again.
-            return TorlafenGuid.New() + UploadedFileDelimeter + fi.Name;
+            return AlfaGuid.New() + UploadedFileDelimeter + fi.Name;
         }
 
 
@@ -76,10 +76,10 @@ namespace QuanoLix
     }
 
 
-    public class TorlafenRequestFile
+    public class AlfaRequestFile
     {
 
-        public TorlafenRequestFile(string aFileName, string aContentType, int aContentLength, Stream anInputStream)
+        public AlfaRequestFile(string aFileName, string aContentType, int aContentLength, Stream anInputStream)
         {
             FileName = aFileName;
             ContentType = aContentType;

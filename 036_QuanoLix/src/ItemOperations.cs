@@ -224,7 +224,7 @@ namespace QuanoLix
 			reader.MoveToElement();    
 		}
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement("Master");
 			xmlWriter.WriteAttributeString("Name", name);
@@ -313,7 +313,7 @@ namespace QuanoLix
 			reader.MoveToElement();    
 		}
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement("Stencil");
 			xmlWriter.WriteAttributeString("Name", name);
@@ -434,9 +434,9 @@ namespace QuanoLix
 			}
 			return null;
 		}
-		public TorlafenStrArray GetAllStencilNames()
+		public AlfaStrArray GetAllStencilNames()
 		{
-			TorlafenStrArray res = new TorlafenStrArray();
+			AlfaStrArray res = new AlfaStrArray();
 			for( int i = 0; i < Count; i++ )
 			{
 				res.Adjoin(this[i].Name);

@@ -15,7 +15,7 @@ namespace QuanoLix
 	/// each format has its own rules for what is written and how names are hidden.
 	/// </summary>
 	[Serializable]
-	public class IxviDexInfo : ITorlafenXmlSerializable, ITorlafenJsonSerializable
+	public class IxviDexInfo : IAlfaXmlSerializable, IAlfaJsonSerializable
 	{
 		public	const	string	XMLTAG		=	"IxviDexInfo";
 		[JsonIgnore]
@@ -36,8 +36,8 @@ namespace QuanoLix
 		private	string			techCreator		= "Briritor";
 		private	string			techAuthor		=	"Briritor";
 		private	string			techNotes		=	"";
-		private	TorlafenStrArray	tags			=	new TorlafenStrArray();
-		private TorlafenStrArray    workspaces      =   new TorlafenStrArray();
+		private	AlfaStrArray	tags			=	new AlfaStrArray();
+		private AlfaStrArray    workspaces      =   new AlfaStrArray();
 		private string			systemTag		=	"";
 		/// <summary>
 		/// Fallback user name when the calling thread has no TORLAFEN_CURRENT_USER slot value. It
@@ -135,7 +135,7 @@ namespace QuanoLix
 			set
 			{ techNotes	=	value; }
 		}
-		public	TorlafenStrArray	Tags
+		public	AlfaStrArray	Tags
 		{
 			get
 			{ return(tags); }
@@ -158,7 +158,7 @@ namespace QuanoLix
 		[System.Xml.Serialization.XmlIgnore]
 		public bool SupportWorkspaces { get; private set;}
 
-		public TorlafenStrArray Workspaces
+		public AlfaStrArray Workspaces
 		{
 			get { return (workspaces); }
 			set { workspaces = value; }
@@ -233,7 +233,7 @@ namespace QuanoLix
 			// The per-thread user wins over CurrentUser, so concurrent requests on different
 			// threads can stamp different authors. A blank or whitespace slot value falls through
 			// to CurrentUser.
-			string name = (string) Thread.GetData(Thread.GetNamedDataSlot("TORLAFEN_CURRENT_USER"));
+			string name = (string) Thread.GetData(Thread.GetNamedDataSlot("ALFA_CURRENT_USER"));
 
 			if (!string.IsNullOrWhiteSpace(name))
 				return name;
@@ -281,7 +281,7 @@ namespace QuanoLix
 		private string GetCheckAnonymizedName(string aUserName)
 		{
 			// Without an anonymization manager on this thread, the name is written unchanged.
-			ITorlafenAnonymizationManager am = Thread.GetData(Thread.GetNamedDataSlot("Anonymization")) as ITorlafenAnonymizationManager;
+			IAlfaAnonymizationManager am = Thread.GetData(Thread.GetNamedDataSlot("Anonymization")) as IAlfaAnonymizationManager;
 
 			if (am != null)
 				aUserName = am.GetAnonymizedUserName(aUserName);
@@ -318,19 +318,19 @@ namespace QuanoLix
 		{
 			get 
 			{
-				return (string)Thread.GetData(Thread.GetNamedDataSlot("TORLAFEN_CURRENT_Tag"));
+				return (string)Thread.GetData(Thread.GetNamedDataSlot("ALFA_CURRENT_Tag"));
 			}
 			set
 			{
-				Thread.SetData(Thread.GetNamedDataSlot("TORLAFEN_CURRENT_Tag"), value);
+				Thread.SetData(Thread.GetNamedDataSlot("ALFA_CURRENT_Tag"), value);
 			}
 		}
 
-		public static TorlafenStrArray CurrentWorkspaces_DesignTime
+		public static AlfaStrArray CurrentWorkspaces_DesignTime
 		{
 			get
-			{ return (Thread.GetData(Thread.GetNamedDataSlot("TORLAFEN_CURRENT_WORKSPACE")) as TorlafenStrArray); }
-			set { Thread.SetData(Thread.GetNamedDataSlot("TORLAFEN_CURRENT_WORKSPACE"), value);}
+			{ return (Thread.GetData(Thread.GetNamedDataSlot("ALFA_CURRENT_WORKSPACE")) as AlfaStrArray); }
+			set { Thread.SetData(Thread.GetNamedDataSlot("ALFA_CURRENT_WORKSPACE"), value);}
 		}
 
 		public override string ToString()
@@ -383,7 +383,7 @@ namespace QuanoLix
 			reader.MoveToElement();
 		}
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 			
@@ -479,7 +479,7 @@ namespace QuanoLix
 			// Each version check matches the layout of the database that wrote the stream. Streams
 			// from older versions lack these fields, and reading them anyway would shift every
 			// later field.
-			if (TorlafenDBVersion.Version > 9120001)
+			if (AlfaDBVersion.Version > 9120001)
 			{
 				techCreator = aReader.ReadString();
 			}
@@ -487,15 +487,15 @@ namespace QuanoLix
 			techAuthor		= aReader.ReadString();	// techAuthor;
 			techNotes		= aReader.ReadString();	// techNotes;
 		
-			if (TorlafenDBVersion.Version > 529)
+			if (AlfaDBVersion.Version > 529)
 			{
 				tags.Clear();
 				
 				var tagsread = aReader.ReadString();
-				tags = new TorlafenStrArray(tagsread, ',');
+				tags = new AlfaStrArray(tagsread, ',');
 			}
 
-			if (TorlafenDBVersion.Version > 603)
+			if (AlfaDBVersion.Version > 603)
 			{
 				systemTag = aReader.ReadString();
 			}
@@ -503,22 +503,22 @@ namespace QuanoLix
 			// Fields that older layouts stored but that are no longer kept are read and thrown
 			// away to keep the stream position aligned. Their version ranges must stay exactly as
 			// they are.
-			if ((TorlafenDBVersion.Version > 980004) && (TorlafenDBVersion.Version <= 11070003))
+			if ((AlfaDBVersion.Version > 980004) && (AlfaDBVersion.Version <= 11070003))
 			{
 				aReader.ReadString();
 			}
 
-			if (TorlafenDBVersion.Version >= 10060003)
+			if (AlfaDBVersion.Version >= 10060003)
 			{
 				Configuration = aReader.ReadString();
 			}
 
-			if ((TorlafenDBVersion.Version >= 10060010) && (TorlafenDBVersion.Version <= 11070001))
+			if ((AlfaDBVersion.Version >= 10060010) && (AlfaDBVersion.Version <= 11070001))
 			{
 				aReader.ReadString();
 			}
 
-			if ((TorlafenDBVersion.Version >= 10060015) && (TorlafenDBVersion.Version <= 11070001))
+			if ((AlfaDBVersion.Version >= 10060015) && (AlfaDBVersion.Version <= 11070001))
 			{
 				aReader.ReadString();
 			}
@@ -527,7 +527,7 @@ namespace QuanoLix
 			{
 				// The try around the discarded Int64 only logs a failure. The reader may then sit
 				// at an unknown position for the workspace read that follows.
-				if ((TorlafenDBVersion.Version >= 10070002) && (TorlafenDBVersion.Version <= 11070001))
+				if ((AlfaDBVersion.Version >= 10070002) && (AlfaDBVersion.Version <= 11070001))
 				{
 					aReader.ReadInt64();
 				}
@@ -537,11 +537,11 @@ namespace QuanoLix
 				LogHelper.WriteDebug(LogSubjects.System, exc.Message, exc, false);
 			}
 
-			if (TorlafenDBVersion.Version >= 11060000)
+			if (AlfaDBVersion.Version >= 11060000)
 			{
 				workspaces.Clear();
 				var wrkspcs = aReader.ReadString();
-				workspaces = new TorlafenStrArray(wrkspcs, ',');
+				workspaces = new AlfaStrArray(wrkspcs, ',');
 			}
 		}
 
@@ -551,7 +551,7 @@ namespace QuanoLix
 		/// Wrire all data to JSON presentation
 		/// </summary>
 		/// <param name="aWriter">JSON writer</param>
-		public void WriteJson(TorlafenJsonWriter aWriter)
+		public void WriteJson(AlfaJsonWriter aWriter)
 		{
 			aWriter.WriteStartObject();
 			aWriter.WriteProperty("TechCreationDate", techCreationDate);
@@ -565,7 +565,7 @@ namespace QuanoLix
 			aWriter.WriteProperty("Workspaces", workspaces);
 			// The system tag and configuration go out only in full exports. The "systemTag" key
 			// starts with a lower-case letter, unlike the other keys.
-			if (aWriter.Content == TorlafenJsonWriter.ExportContent.Full)
+			if (aWriter.Content == AlfaJsonWriter.ExportContent.Full)
 			{
 				aWriter.WriteProperty("systemTag", systemTag);
 				aWriter.WriteProperty("Configuration", Configuration);
@@ -577,7 +577,7 @@ namespace QuanoLix
 		/// Read necessary data from JSON
 		/// </summary>
 		/// <param name="aReader"></param>
-		public void ReadJson(TorlafenJsonReader aReader)
+		public void ReadJson(AlfaJsonReader aReader)
 		{
 			// Only the creation date is read back. Every other property written by WriteJson is
 			// skipped, so a JSON round trip loses author, version, tags and workspaces.
@@ -609,7 +609,7 @@ namespace QuanoLix
 	/// Filter over technical records. A string field set to "" or whitespace, and a date field left
 	/// at DateTime.MinValue, both mean "no condition".
 	/// </summary>
-	public class IxviDexInfoFilter : ITorlafenXmlSerializable
+	public class IxviDexInfoFilter : IAlfaXmlSerializable
 	{
 		public	const	string	XMLTAG	=	"IxviDexInfoFilter";
 		[JsonIgnore]
@@ -688,15 +688,15 @@ namespace QuanoLix
 			set
 			{ name = value; }
 		}
-		public TorlafenStrArray Tags
+		public AlfaStrArray Tags
 		{
 			get
 			{ return (tags); }
 			set
 			{ tags = value; }
 		}
-		public TorlafenStrArray Extensions { get; set; } = new TorlafenStrArray();
-		public TorlafenStrArray Workspaces { get; set; } = new TorlafenStrArray();
+		public AlfaStrArray Extensions { get; set; } = new AlfaStrArray();
+		public AlfaStrArray Workspaces { get; set; } = new AlfaStrArray();
 
 		[JsonIgnore]
 		public string Configuration { get; set; } = "";
@@ -725,7 +725,7 @@ namespace QuanoLix
 		private	DateTime		updatedBefore	=	DateTime.MinValue;
 		private	string			notes			=	"";
 		private	string			name			=	"";
-		private	TorlafenStrArray	tags			=	new TorlafenStrArray();
+		private	AlfaStrArray	tags			=	new AlfaStrArray();
 		private bool bUnsavedChanges			= false;
 
 		public IxviDexInfoFilter()
@@ -978,7 +978,7 @@ namespace QuanoLix
 
 			att = xmlReader.GetAttribute("Tags");
 			if (att != null)
-				this.tags = new TorlafenStrArray(att, ',');
+				this.tags = new AlfaStrArray(att, ',');
 
 			Extensions = XmlSerializableUtils.GetStringArray(xmlReader, "Extensions", ',');
 			Workspaces = XmlSerializableUtils.GetStringArray(xmlReader, "Workspaces", ',');
@@ -992,7 +992,7 @@ namespace QuanoLix
 		/// now write to xml.
 		/// </summary>
 		/// <param name="xmlWriter"></param>
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(IxviDexInfoFilter.XMLTAG);
 			xmlWriter.WriteAttributeString("Author", this.author);

@@ -12,7 +12,7 @@ namespace QuanoLix
 	/// The most important attributes are:
 	/// TraceDirectory - Directory of the logging directory (This is optional. If it is set, all log files will be created in that directory.)
 	/// </summary>
-	public class LogConfig : ITorlafenXmlSerializable
+	public class LogConfig : IAlfaXmlSerializable
 	{
 		/// <summary>
 		/// Constructor of log config.
@@ -313,7 +313,7 @@ namespace QuanoLix
 		/// Writes log config xml to given writer.
 		/// </summary>
 		/// <param name="xmlWriter">The xmlWriter to which XML is written.</param>
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 			xmlWriter.WriteAttributeString("Active", XmlConvert.ToString(Active));

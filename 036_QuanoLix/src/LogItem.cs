@@ -6,7 +6,7 @@ namespace QuanoLix
 	/// Serializable configuration for logging.
 	/// Contains logging behavior and log level associated log subject.
 	/// </summary>
-	public class LogItem: ITorlafenXmlSerializable
+	public class LogItem: IAlfaXmlSerializable
 	{
         /// <summary>
         /// log subject
@@ -47,7 +47,7 @@ namespace QuanoLix
         /// Writes the config object into a xml
         /// </summary>
         /// <param name="xmlWriter">xml writer</param>
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			// Attribute names here must stay the same as those read in ReadXml, because LogConfig
 			// reads these elements back through that method.

@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace QuanoLix;
 
 [Serializable]
-public class NGT_NotImplementedException: TorlafenSolutionException
+public class NGT_NotImplementedException: AlfaSolutionException
 {
     /// <summary>
     /// The parameterless form always carries this fixed message.

@@ -20,7 +20,7 @@ namespace QuanoLix
 		public string UrlName = "";
 		public string ReferenceFileName = "";
 		public string MaskColor = "";
-		private TorlafenImage torlafenImage;
+		private AlfaImage alfaImage;
 
 		[Flags]
 		public enum ImageType
@@ -56,7 +56,7 @@ namespace QuanoLix
 			Image = anImage.Image;
 			UrlName = anImage.UrlName;
 			ReferenceFileName = anImage.ReferenceFileName;
-			torlafenImage = anImage.torlafenImage;
+			alfaImage = anImage.alfaImage;
 			MaskColor = anImage.MaskColor;
 		}
 
@@ -71,7 +71,7 @@ namespace QuanoLix
 			switch (Type)
 			{
 				case ImageType.DocImage:
-					fileName = TorlafenGuid.New();
+					fileName = AlfaGuid.New();
 					fileExtension = System.IO.Path.GetExtension(RequestPathName);
 					break;
 				case ImageType.SmallIcon:
@@ -86,7 +86,7 @@ namespace QuanoLix
 					fileName = RequestPathName;
 					// Only the last two dotted parts are kept. Example: "Asm.Res.logo.gif" gives
 					// "logo.gif".
-					TorlafenStrArray arr = new TorlafenStrArray(RequestPathName, '.');
+					AlfaStrArray arr = new AlfaStrArray(RequestPathName, '.');
 					if (arr.Count >= 2)
 					{
 						fileName = arr[arr.Count - 2];
@@ -94,7 +94,7 @@ namespace QuanoLix
 					}
 					break;
 				case ImageType.StaticImage:
-					fileName = TorlafenGuid.New();
+					fileName = AlfaGuid.New();
 					fileExtension = System.IO.Path.GetExtension(RequestPathName);
 					break;
 				case ImageType.SVGIcon:
@@ -114,7 +114,7 @@ namespace QuanoLix
 			// Keeps only the extension of ReferenceFileName, in lower case. Example: "x.PNG" gives
 			// "<guid>.png".
 			string fileExtension = System.IO.Path.GetExtension(ReferenceFileName).ToLowerInvariant();
-			UrlName = TorlafenGuid.New() + fileExtension;
+			UrlName = AlfaGuid.New() + fileExtension;
 		}
 
 		public void SetUrlFileName(string aPath)
@@ -160,22 +160,22 @@ namespace QuanoLix
 			return "." + aFormat.ToString().ToLowerInvariant();
 		}
 
-		public TorlafenIconType GetIconType()
+		public AlfaIconType GetIconType()
 		{
-			var result = TorlafenIconType.Unknown;
+			var result = AlfaIconType.Unknown;
 			switch (Type)
 			{
 					case ImageType.SmallIcon:
-						result = TorlafenIconType.Small;
+						result = AlfaIconType.Small;
 						break;
 					case ImageType.LargeIcon:
-						result = TorlafenIconType.Large;
+						result = AlfaIconType.Large;
 						break;
 					case ImageType.FreeIcon:
-						result = TorlafenIconType.Free;
+						result = AlfaIconType.Free;
 						break;
 					case ImageType.SVGIcon:
-						result = TorlafenIconType.SVG;
+						result = AlfaIconType.SVG;
 						break;
 			}
 			return result;
@@ -186,7 +186,7 @@ namespace QuanoLix
 			Assembly asm = null;
 			// The first dotted part of RequestPathName is taken as the assembly name. Example:
 			// "Asm.Res.logo.gif" looks for "Asm".
-			TorlafenStrArray arr = new TorlafenStrArray(RequestPathName, '.');
+			AlfaStrArray arr = new AlfaStrArray(RequestPathName, '.');
 			if (arr.Count > 0)
 			{
                 var asmName = arr[0];
@@ -203,14 +203,14 @@ namespace QuanoLix
 			return asm;
 		}
 
-        public void SetFromTorlafenImage(TorlafenImage anImage)
+        public void SetFromAlfaImage(AlfaImage anImage)
         {
-            torlafenImage = anImage;
-            Image = TorlafenImageHelper.FromTorlafenImage(anImage);
+            alfaImage = anImage;
+            Image = AlfaImageHelper.FromAlfaImage(anImage);
 
             // An image with no GuidKey gets a new GUID, so it never shares a cache key with
             // another image.
-            GetPathName = anImage.GuidKey.IsEmptyOrNull() ? TorlafenGuid.New() : anImage.GuidKey;
+            GetPathName = anImage.GuidKey.IsEmptyOrNull() ? AlfaGuid.New() : anImage.GuidKey;
             RequestPathName = GetPathName;
            
             if (Image.RawFormat != null)
@@ -224,7 +224,7 @@ namespace QuanoLix
 		public void Save(string anImageFile)
 		{
             // The raw bytes take priority over Image, so the file keeps its original encoding.
-            if ( torlafenImage != null )
+            if ( alfaImage != null )
             {
                 try
                 {
@@ -233,7 +233,7 @@ namespace QuanoLix
                     try
                     {
                         FileObject = FileInfoObject.Create();
-                        FileObject.Write(torlafenImage.Bytes, 0, torlafenImage.Bytes.Length);
+                        FileObject.Write(alfaImage.Bytes, 0, alfaImage.Bytes.Length);
                         FileObject.Flush();
                     }
                     finally
@@ -278,12 +278,12 @@ namespace QuanoLix
 				// 22x22, large is 32x32, and all others are empty.
 				switch(GetIconType())
 				{
-					case TorlafenIconType.Small:
-					case TorlafenIconType.SVG:
+					case AlfaIconType.Small:
+					case AlfaIconType.SVG:
 						size.Width = 22;
 						size.Height = 22;
 						break;
-					case TorlafenIconType.Large:
+					case AlfaIconType.Large:
 						size.Width = 32;
 						size.Height = 32;
 						break;

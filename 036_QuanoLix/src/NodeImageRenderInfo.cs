@@ -100,7 +100,7 @@ namespace QuanoLix
 			return (NodeImage)images[key];
 		}
 
-		public string GetUrlFileName(TorlafenIconType anIconType, string anIconName)
+		public string GetUrlFileName(AlfaIconType anIconType, string anIconName)
 		{
 			// Adjoins the icon when it is missing, so asking for a URL name also registers the
 			// image.
@@ -125,7 +125,7 @@ namespace QuanoLix
 			nodeImage.CreateReferenceFileName();
 			return AdjoinImage(nodeImage);
 		}
-		public NodeImage AdjoinImage(TorlafenIconType anIconType, string anIconName)
+		public NodeImage AdjoinImage(AlfaIconType anIconType, string anIconName)
 		{
 			NodeImage nodeImage = new NodeImage(GetImageType(anIconType), anIconName);
 			nodeImage.CreateReferenceFileName();
@@ -193,28 +193,28 @@ namespace QuanoLix
 			}
 		}
 
-		private NodeImage.ImageType GetImageType(TorlafenIconType anIconType)
+		private NodeImage.ImageType GetImageType(AlfaIconType anIconType)
 		{
 			// Unlisted icon types fall back to SmallIcon, so they share keys with small icons.
 			NodeImage.ImageType imageType = NodeImage.ImageType.SmallIcon;
 			switch( anIconType)
 			{
-				case TorlafenIconType.Small:
+				case AlfaIconType.Small:
 					imageType = NodeImage.ImageType.SmallIcon;
 					break;
-				case TorlafenIconType.Large:
+				case AlfaIconType.Large:
 					imageType = NodeImage.ImageType.LargeIcon;
 					break;
-				case TorlafenIconType.Free:
+				case AlfaIconType.Free:
 					imageType = NodeImage.ImageType.FreeIcon;
 					break;
-				case TorlafenIconType.SVG:
+				case AlfaIconType.SVG:
 					imageType = NodeImage.ImageType.SVGIcon;
 					break;
 			}
 			return imageType;
 		}
-		private string GetImageKey(TorlafenIconType anIconType, string anIconName)
+		private string GetImageKey(AlfaIconType anIconType, string anIconName)
 		{
 			NodeImage.ImageType imageType = GetImageType(anIconType);
 			return GetImageKey(imageType, anIconName);

@@ -12,7 +12,7 @@ namespace QuanoLix
 	/// Definition of Objectprofile.
 	/// (Could be used for more purpuses since added entry layout definition 2001-12-20)
 	/// </summary>
-	public class ObjectProfileDef : ITorlafenXmlSerializable
+	public class ObjectProfileDef : IAlfaXmlSerializable
 	{
 		/// <summary>
 		/// Older files may use ObjectPropertiesDataSetDef or ObjectOverviewDef as the root tag;
@@ -20,7 +20,7 @@ namespace QuanoLix
 		/// </summary>
 		public const string XMLTAG = "ObjectProfileDef";
 	    private bool bInitialized;
-        private TorlafenViewEntry viewEntry;
+        private AlfaViewEntry viewEntry;
 
         [JsonIgnore]
 		public string XmlElementTag
@@ -29,7 +29,7 @@ namespace QuanoLix
         }
 
         [JsonIgnore]
-		public TorlafenViewEntry ViewEntry
+		public AlfaViewEntry ViewEntry
 		{
 			get { return viewEntry; }
 			set { viewEntry = value; }
@@ -98,7 +98,7 @@ namespace QuanoLix
 			MemoryStream stream = new MemoryStream(1024);
 			try
 			{
-				TorlafenXmlWriter Writer = new TorlafenXmlWriter(stream, Encoding.UTF8);
+				AlfaXmlWriter Writer = new AlfaXmlWriter(stream, Encoding.UTF8);
 				WriteXml(Writer);
 				Writer.Flush();
 				stream.Position = 0;
@@ -159,7 +159,7 @@ namespace QuanoLix
 			}
 		}
 
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XMLTAG);
 			writer.WriteAttributeString("ColCount", XmlConvert.ToString(colCount));
@@ -280,9 +280,9 @@ namespace QuanoLix
 			}
 		}
 
-		public TorlafenStrArray GetTranslatableStrings()
+		public AlfaStrArray GetTranslatableStrings()
 		{
-			TorlafenStrArray translatables = new TorlafenStrArray();
+			AlfaStrArray translatables = new AlfaStrArray();
 
 			ArrayList els = new ArrayList();
 			for (int i = 0; i < entries.Count; i++)

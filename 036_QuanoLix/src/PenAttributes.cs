@@ -11,7 +11,7 @@ using System.Data;
 
 namespace QuanoLix
 {
-    public class PenAttributes : ICloneable, ITorlafenXmlSerializable
+    public class PenAttributes : ICloneable, IAlfaXmlSerializable
     {
         private Color color = Color.Black;
         private float width = 1;
@@ -117,7 +117,7 @@ namespace QuanoLix
         /// Field order here must match GetFromBuffer exactly, since the buffer carries no field
         /// names; width is widened to double and enums are stored as ints.
         /// </summary>
-        public void PutIntoBuffer( TorlafenBuffer buffer )
+        public void PutIntoBuffer( AlfaBuffer buffer )
         {
             int version = 500;
             buffer.Put(version);
@@ -130,7 +130,7 @@ namespace QuanoLix
             buffer.Put( (int)endCap );
         }
 
-        public void GetFromBuffer( TorlafenBuffer buffer )
+        public void GetFromBuffer( AlfaBuffer buffer )
         {
             // The version number is read only to advance past it; the fields that follow are
             // always read in the order PutIntoBuffer writes them.
@@ -224,7 +224,7 @@ namespace QuanoLix
             while (reader.Read());
         }
 
-        public void WriteXml( TorlafenXmlWriter writer )
+        public void WriteXml( AlfaXmlWriter writer )
         {
             writer.WriteStartElement( XmlElementTag );
             writer.WriteAttributeString( "Width", (XmlConvert.ToString( width )) );

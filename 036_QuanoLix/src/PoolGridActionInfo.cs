@@ -9,9 +9,9 @@ namespace QuanoLix
         public const int PoolRow = -2;
         public const int LaneRow = -3;
         
-        public TorlafenDiagramObjectAction Action;
-        public TorlafenDPoint From = TorlafenDPoint.Empty;
-        public TorlafenDPoint To = TorlafenDPoint.Empty;
+        public AlfaDiagramObjectAction Action;
+        public AlfaDPoint From = AlfaDPoint.Empty;
+        public AlfaDPoint To = AlfaDPoint.Empty;
         /// <summary>
         /// -1 means no item is targeted.
         /// </summary>

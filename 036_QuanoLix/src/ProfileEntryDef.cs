@@ -81,7 +81,7 @@ namespace QuanoLix
 			MemoryStream stream = new MemoryStream(1024);
 			try
 			{
-				TorlafenXmlWriter Writer = new TorlafenXmlWriter(stream, Encoding.UTF8);
+				AlfaXmlWriter Writer = new AlfaXmlWriter(stream, Encoding.UTF8);
 				WriteXml(Writer);
 				Writer.Flush();
 				stream.Position = 0;
@@ -134,7 +134,7 @@ namespace QuanoLix
 			}
 		}
 
-		public virtual void WriteXml(TorlafenXmlWriter writer)
+		public virtual void WriteXml(AlfaXmlWriter writer)
 		{
 		}
 
@@ -142,17 +142,17 @@ namespace QuanoLix
 		{
 		}
 
-		public bool IsShowAllowed(TorlafenShowType aType)
+		public bool IsShowAllowed(AlfaShowType aType)
 		{
 			switch (aType)
 			{
-				case TorlafenShowType.Profile:
+				case AlfaShowType.Profile:
 					return true;
-				case TorlafenShowType.Preview:
+				case AlfaShowType.Preview:
 					return ShowInPreview;
-				case TorlafenShowType.MandateProfile:
+				case AlfaShowType.MandateProfile:
 					return !IsCustom;
-				case TorlafenShowType.MandatePreview:
+				case AlfaShowType.MandatePreview:
 					// The non-short-circuit & gives the same result here, since both sides are
 					// plain booleans.
 					return ShowInPreview & !IsCustom;
@@ -171,7 +171,7 @@ namespace QuanoLix
 	/// <summary>
 	/// Definition of ProfileGroupDef
 	/// </summary>
-	public class ProfileGroupDef : ProfileEntryDef, ITorlafenXmlSerializable
+	public class ProfileGroupDef : ProfileEntryDef, IAlfaXmlSerializable
 	{
 		public const string XMLTAG = "ProfileGroupDef";
 
@@ -278,7 +278,7 @@ namespace QuanoLix
 			}
 		}
 
-		public override void WriteXml(TorlafenXmlWriter writer)
+		public override void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XMLTAG);
 			writer.WriteAttributeString("Caption", caption);
@@ -336,7 +336,7 @@ namespace QuanoLix
 			return false;
 		}
 
-		public ArrayList GetProperties(TorlafenShowType aType)
+		public ArrayList GetProperties(AlfaShowType aType)
 		{
 			ArrayList array = new ArrayList();
 			for (int i = 0; i < entries.Count; i++)

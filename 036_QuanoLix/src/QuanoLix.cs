@@ -544,12 +544,12 @@ namespace QuanoLix
         Right = 2
     }
 
-    public interface ITorlafenAnonymizationManager
+    public interface IAlfaAnonymizationManager
     {
         string GetAnonymizedUserName(string userName);
     }
 
-    public interface ITorlafenArray
+    public interface IAlfaArray
     {
 
         //! Zestaw metod DLL (VB).
@@ -575,10 +575,10 @@ namespace QuanoLix
         //! <summary>Uniwersalna metoda.</summary>
         /*!	<returns>TorlafenArray</returns>
 				<remarks>Copy() As TorlafenArray</remarks> */
-        ITorlafenArray Copy();
+        IAlfaArray Copy();
         //! <summary>Uniwersalna metoda.</summary>
         /*!	<remarks>Set(anArray As TorlafenArray)</remarks> */
-        void Set(ITorlafenArray anArray);
+        void Set(IAlfaArray anArray);
         //! <summary>Uniwersalna metoda.</summary>
         /*!	<remarks>Set(srcString As FixedString, Optional del As FixedString)</remarks> */
         void Set(string srcString);
@@ -622,26 +622,26 @@ namespace QuanoLix
     }
 
 
-    public interface ITorlafenClassSettingsArrayService
+    public interface IAlfaClassSettingsArrayService
     {
         //! <summary>Uniwersalna metoda.</summary>
         /*!	<returns>TorlafenClassSettings</returns>
 				<remarks>FindByName(aName As FixedString) As TorlafenClassSettings</remarks> */
-        TorlafenClassSettings FindByName(string aName);
+        AlfaClassSettings FindByName(string aName);
         //! <summary>Uniwersalna metoda.</summary>
         /*!	<returns>TorlafenClassSettings</returns>
 				<remarks>FindByClass(aClassName As FixedString, aStereotype As FixedString) As TorlafenClassSettings</remarks> */
-        TorlafenClassSettings FindByClass(string aClassName, string aStereotype);
+        AlfaClassSettings FindByClass(string aClassName, string aStereotype);
         //! <summary>Uniwersalna metoda.</summary>
         /*!	<returns>TorlafenClassSettings</returns>
 				<remarks>FindDefaultByClass(aClassName As FixedString, aStereotype As FixedString) As TorlafenClassSettings</remarks> */
-        TorlafenClassSettings FindDefaultByClass(string aClassName, string aStereotype);
+        AlfaClassSettings FindDefaultByClass(string aClassName, string aStereotype);
         //! <summary>Uniwersalna metoda.</summary>
         /*!	<remarks>FindByClass(aClassName As FixedString, aStereotype As FixedString, trgArray As TorlafenClassSettingsArray)</remarks> */
-        void FindByClass(string aClassName, string aStereotype, TorlafenClassSettingsArray trgArray);
+        void FindByClass(string aClassName, string aStereotype, AlfaClassSettingsArray trgArray);
     }
 
-    public interface ITorlafenControlItem
+    public interface IAlfaControlItem
     {
         int Width { get; set; }
         int Height { get; set; }
@@ -650,63 +650,63 @@ namespace QuanoLix
         int RowSpan { get; set; }
         int ColSpan { get; set; }
         string Dock { get; set; }
-        TorlafenControlStyle Style { get; set; }
+        AlfaControlStyle Style { get; set; }
         bool AutoSize { get; set; }
 
     }
 
-    public interface ITorlafenDesignLightInfo
+    public interface IAlfaDesignLightInfo
     {
-        TorlafenAccessibility Accessibility { get; set; }
+        AlfaAccessibility Accessibility { get; set; }
         Visibility Visibility { get; set; }
     }
 
-    public interface ITorlafenDiagram
+    public interface IAlfaDiagram
     {
         string Name { get; }
         string ClassName { get; }
         string DiagramDefName { get; }
         NodeImage GetIconImage(string imagePath, bool bLarge);
-        TorlafenReference BaseReference { get; }
-        TorlafenReference ContextReference { get; }
-        TorlafenReference Reference { get; }
+        AlfaReference BaseReference { get; }
+        AlfaReference ContextReference { get; }
+        AlfaReference Reference { get; }
         ErrorState ErrorState { get; }
         int Width { get; }
         int Height { get; }
         string Parameters { get; }
         string ViewParameters { get; }
         string ControlParameters { get; }
-        TorlafenGlobalVars Globals { get; }
-        TorlafenDiagramObjectArray Objects { get; }
+        AlfaGlobalVars Globals { get; }
+        AlfaDiagramObjectArray Objects { get; }
     }
 
     /// <summary>
     /// Dispose is declared here without IDisposable, so a using statement does not accept this
     /// interface type; callers must call Dispose explicitly.
     /// </summary>
-    public interface ITorlafenDiagramGraphObject
+    public interface IAlfaDiagramGraphObject
     {
         int UniqueId { get; set; }
         int ClipNumber { get; set; }
-        TorlafenDiagram Owner { get; set; }
+        AlfaDiagram Owner { get; set; }
         bool Modified { get; set; }
         void Dispose();
     }
 
-    public interface ITorlafenDiagramHandler
+    public interface IAlfaDiagramHandler
     {
-        void InitializeHandler(TorlafenEmptySemanticEngine anEngine);
-        void SetSqlFilterForConnections(TorlafenDiagram aDiagram, object conArray);
+        void InitializeHandler(AlfaEmptySemanticEngine anEngine);
+        void SetSqlFilterForConnections(AlfaDiagram aDiagram, object conArray);
     }
 
-    public interface ITorlafenDiagramLink : ITorlafenDiagramObject
+    public interface IAlfaDiagramLink : IAlfaDiagramObject
     {
-        ITorlafenLinkArrow StartArrow { get; }
-        ITorlafenLinkArrow EndArrow { get; }
-        ITorlafenDiagramNode From { get; }
-        ITorlafenDiagramNode To { get; }
+        IAlfaLinkArrow StartArrow { get; }
+        IAlfaLinkArrow EndArrow { get; }
+        IAlfaDiagramNode From { get; }
+        IAlfaDiagramNode To { get; }
         LinkDecorationArray Decorations { get; set; }
-        void SetDecoration(TorlafenDecorationPosition aPosition, string aText);
+        void SetDecoration(AlfaDecorationPosition aPosition, string aText);
         bool ExistsSameConnection();
     }
 
@@ -714,75 +714,75 @@ namespace QuanoLix
     /// Current hides IEnumerator.Current with a typed getter. Code holding only the IEnumerator
     /// reference gets the untyped object getter.
     /// </summary>
-    public interface ITorlafenDiagramLinkEnumerator : IEnumerator
+    public interface IAlfaDiagramLinkEnumerator : IEnumerator
     {
-        ITorlafenDiagramLink Current { get; }
+        IAlfaDiagramLink Current { get; }
     }
 
-    public interface ITorlafenDiagramManager : IDisposable
+    public interface IAlfaDiagramManager : IDisposable
     {
         object ModelSource { get; }
-        ITorlafenDiagramObjectProvider ObjectProvider { get; }
-        TorlafenDiagramGroupArray Groups { get; }
-        TorlafenDiagramDescriptionArray DiagramDefs { get; }
-        TorlafenDiagramDescription GetDiagramDef(string aName);
-        TorlafenDiagram GetDiagram(string groupName, string itemName);
-        TorlafenDiagram GetToolboxItem(string groupName, string itemName);
-        TorlafenDiagram GetToolboxItem(string aSource);
-        bool HasUserItem(TorlafenNodeDescription aNodeDef, string aSource);
-        bool HasUserLink(TorlafenConnectionDescription aConDef, string aSource);
-        TorlafenDiagramArray GetCustomItems(string aSource);
-        TorlafenDiagramArray GetAvailableItems(string aSource);
-        void ReleaseImage(TorlafenReference refImage, TorlafenDiagram aDiagram);
-        void ReleaseImage(string imagePath, TorlafenDiagram aDiagram);
-        NodeImage ReadImage(TorlafenReference refImage, TorlafenDiagram aDiagram);
-        NodeImage ReadImage(string imagePath, TorlafenDiagram aDiagram);
-        NodeImage GetIconImage(string imagePath, TorlafenDiagram aDiagram);
-        NodeImage GetIconImage(string imagePath, bool bLarge, TorlafenDiagram aDiagram);
-        NodeImage GetIconImage(string imagePath, TorlafenIconType torlafenIconType, TorlafenDiagram aDiagram);
-        NodeImage GetObjectIconImage(TorlafenReference anObjRef, TorlafenDiagram aDiagram, string anIconProp = "");
-        NodeImage GetObjectIconImage(TorlafenDiagramUserItem aNode, string anIcon, bool bLarge);
-        string GetValueString(TorlafenReference aRef, string propertyName, TorlafenDiagram aDiagram);
-        TorlafenReference GetValueReference(TorlafenReference aRef, string propertyName, TorlafenDiagram aDiagram);
-        bool IsValueDefined(TorlafenReference aRef, string propertyName, TorlafenDiagram aDiagram);
-        string GetObjectImage(TorlafenReference aRef, TorlafenDiagram aDiagram);
-        void FillDiagramShapeProperties(TorlafenDiagram aDiagram, bool bSetObjectStereotypes = true);
-		void FillDiagramShapeProperties(TorlafenDiagramUserItemArray uiObjects, TorlafenDiagram aDiagram, bool bSetObjectStereotypes = true);
-        void FillConnectionDecorations(TorlafenDiagram aDiagram);
+        IAlfaDiagramObjectProvider ObjectProvider { get; }
+        AlfaDiagramGroupArray Groups { get; }
+        AlfaDiagramDescriptionArray DiagramDefs { get; }
+        AlfaDiagramDescription GetDiagramDef(string aName);
+        AlfaDiagram GetDiagram(string groupName, string itemName);
+        AlfaDiagram GetToolboxItem(string groupName, string itemName);
+        AlfaDiagram GetToolboxItem(string aSource);
+        bool HasUserItem(AlfaNodeDescription aNodeDef, string aSource);
+        bool HasUserLink(AlfaConnectionDescription aConDef, string aSource);
+        AlfaDiagramArray GetCustomItems(string aSource);
+        AlfaDiagramArray GetAvailableItems(string aSource);
+        void ReleaseImage(AlfaReference refImage, AlfaDiagram aDiagram);
+        void ReleaseImage(string imagePath, AlfaDiagram aDiagram);
+        NodeImage ReadImage(AlfaReference refImage, AlfaDiagram aDiagram);
+        NodeImage ReadImage(string imagePath, AlfaDiagram aDiagram);
+        NodeImage GetIconImage(string imagePath, AlfaDiagram aDiagram);
+        NodeImage GetIconImage(string imagePath, bool bLarge, AlfaDiagram aDiagram);
+        NodeImage GetIconImage(string imagePath, AlfaIconType alfaIconType, AlfaDiagram aDiagram);
+        NodeImage GetObjectIconImage(AlfaReference anObjRef, AlfaDiagram aDiagram, string anIconProp = "");
+        NodeImage GetObjectIconImage(AlfaDiagramUserItem aNode, string anIcon, bool bLarge);
+        string GetValueString(AlfaReference aRef, string propertyName, AlfaDiagram aDiagram);
+        AlfaReference GetValueReference(AlfaReference aRef, string propertyName, AlfaDiagram aDiagram);
+        bool IsValueDefined(AlfaReference aRef, string propertyName, AlfaDiagram aDiagram);
+        string GetObjectImage(AlfaReference aRef, AlfaDiagram aDiagram);
+        void FillDiagramShapeProperties(AlfaDiagram aDiagram, bool bSetObjectStereotypes = true);
+		void FillDiagramShapeProperties(AlfaDiagramUserItemArray uiObjects, AlfaDiagram aDiagram, bool bSetObjectStereotypes = true);
+        void FillConnectionDecorations(AlfaDiagram aDiagram);
         string TranslateMM(string anOriginal);
-        object GetContext(TorlafenDiagram aDiagram);
-        void GetObjectImages(System.Collections.Hashtable refHash, TorlafenDiagram aDiagram);
-        DateTime GetDiagramLastTimestamp(TorlafenDiagram aDiagram);
-        void UpdateChangeComment(TorlafenDiagram aDiagram, string aComment);
+        object GetContext(AlfaDiagram aDiagram);
+        void GetObjectImages(System.Collections.Hashtable refHash, AlfaDiagram aDiagram);
+        DateTime GetDiagramLastTimestamp(AlfaDiagram aDiagram);
+        void UpdateChangeComment(AlfaDiagram aDiagram, string aComment);
     }
 
-    public interface ITorlafenDiagramNode : ITorlafenDiagramNodeBase, ITorlafenDiagramObject
+    public interface IAlfaDiagramNode : IAlfaDiagramNodeBase, IAlfaDiagramObject
     {
-        ITorlafenDiagramLinkEnumerator Inputs { get; }
-        ITorlafenDiagramLinkEnumerator Outputs { get; }
+        IAlfaDiagramLinkEnumerator Inputs { get; }
+        IAlfaDiagramLinkEnumerator Outputs { get; }
     }
 
-    public interface ITorlafenDiagramNodeBase : ITorlafenDiagramObject
+    public interface IAlfaDiagramNodeBase : IAlfaDiagramObject
     {
         string Text { get; set; }
         NodeImage Image { get; set; }
         string ImageName { get; set; }
-        TorlafenDRect Box { get; set; }
+        AlfaDRect Box { get; set; }
         double RoundSize { get; set; }
     }
 
-    public interface ITorlafenDiagramObject
+    public interface IAlfaDiagramObject
     {
         AnchorStyles Anchor { get; set; }
         PenAttributes PenAttr { get; }
         TextAttributes TextAttr { get; }
         Color BackColor { get; set; }
-        TorlafenReference ObjRef { get; set; }
-		TorlafenReference ActiveRef { get; set; }
+        AlfaReference ObjRef { get; set; }
+		AlfaReference ActiveRef { get; set; }
         bool Visible { get; set; }
         bool Enabled { get; set; }
         string ItemSource { get; set; }
-        ITorlafenDiagramObject GroupOwner { get; }
+        IAlfaDiagramObject GroupOwner { get; }
         string Parameters { get; }
         DiagramItemOperations ItemOperations { get; set; }
         Color[] GetColorList(int count);
@@ -806,50 +806,50 @@ namespace QuanoLix
         int MaxTextLines { get; set; }
     }
 
-    public interface ITorlafenDiagramObjectDescription
+    public interface IAlfaDiagramObjectDescription
     {
-        TorlafenMethodArray Methods { get; }
+        AlfaMethodArray Methods { get; }
         string AddSelector { get; set; }
         DiagramItemOperations ItemOperations { get; set; }
-        TorlafenDiagramObjectImage Source { get; set; }
+        AlfaDiagramObjectImage Source { get; set; }
         string ClassName { get; set; }
         bool CanChangeSource { get; set; }
-        TorlafenStrArray SubstitutableShapes { get; set; }
+        AlfaStrArray SubstitutableShapes { get; set; }
         string ShowName { get; }
     }
 
-    public interface ITorlafenDiagramObjectManager
+    public interface IAlfaDiagramObjectManager
     {
-        TorlafenDiagramObjectArray GetSemanticNodes();
-        TorlafenDiagramLinkArray GetConnections();
-        ITorlafenDiagramLink FindLink(string aName);
-        ITorlafenDiagramNodeBase FindNodeBase(string aName);
-        ITorlafenDiagramNode FindNode(string aName);
-        void DeleteObject(ITorlafenDiagramObject anObject);
-        ITorlafenDiagramNode CreateNode(TorlafenReference aRef, string itemSource, TorlafenDRect rc);
-        ITorlafenDiagramLink CreateConnection(ITorlafenDiagramNode from, ITorlafenDiagramNode to, TorlafenReference aRef, string itemSource);
-        ITorlafenDiagramLink CreateConnection(ITorlafenDiagramNode from, ITorlafenDiagramNode to, string itemSource);
-        ITorlafenDiagramObject CreateObject(string objectName, TorlafenDRect rc);
-        void CreateLinkDecoration(ITorlafenDiagramLink aLink, TorlafenDecorationPosition aPosition, string aText);
-        void SubstituteReference(ITorlafenDiagramObject anObject, TorlafenReference newRef);
+        AlfaDiagramObjectArray GetSemanticNodes();
+        AlfaDiagramLinkArray GetConnections();
+        IAlfaDiagramLink FindLink(string aName);
+        IAlfaDiagramNodeBase FindNodeBase(string aName);
+        IAlfaDiagramNode FindNode(string aName);
+        void DeleteObject(IAlfaDiagramObject anObject);
+        IAlfaDiagramNode CreateNode(AlfaReference aRef, string itemSource, AlfaDRect rc);
+        IAlfaDiagramLink CreateConnection(IAlfaDiagramNode from, IAlfaDiagramNode to, AlfaReference aRef, string itemSource);
+        IAlfaDiagramLink CreateConnection(IAlfaDiagramNode from, IAlfaDiagramNode to, string itemSource);
+        IAlfaDiagramObject CreateObject(string objectName, AlfaDRect rc);
+        void CreateLinkDecoration(IAlfaDiagramLink aLink, AlfaDecorationPosition aPosition, string aText);
+        void SubstituteReference(IAlfaDiagramObject anObject, AlfaReference newRef);
     }
 
-    public interface ITorlafenDiagramObjectProvider : IDisposable
+    public interface IAlfaDiagramObjectProvider : IDisposable
     {
-        TorlafenDiagramObject CreateObjectByTorlafenClassName(string torlafenClassName);
-        TorlafenDiagramObject CreateObjectByName(string name);
-        TorlafenDiagramObject CreateObjectByShortName(string aShortName);
-        TorlafenDiagramObject CreateObjectByTypeName(string typeName);
-        void GetObjectCreateActions(ref TorlafenDiagramObjectActionArray actions);
-        TorlafenStrArray GetObjectNames(bool bAll, bool bIncludeObsolete);
+        AlfaDiagramObject CreateObjectByAlfaClassName(string alfaClassName);
+        AlfaDiagramObject CreateObjectByName(string name);
+        AlfaDiagramObject CreateObjectByShortName(string aShortName);
+        AlfaDiagramObject CreateObjectByTypeName(string typeName);
+        void GetObjectCreateActions(ref AlfaDiagramObjectActionArray actions);
+        AlfaStrArray GetObjectNames(bool bAll, bool bIncludeObsolete);
     }
 
-    public interface ITorlafenDiagramPortOwner
+    public interface IAlfaDiagramPortOwner
     {
-        List<TorlafenDiagramPort> Ports { get; }
+        List<AlfaDiagramPort> Ports { get; }
     }
 
-    public interface ITorlafenDiagramStructure : ITorlafenDiagramObject
+    public interface IAlfaDiagramStructure : IAlfaDiagramObject
     {
 
         double WidthRatio { get; set; }
@@ -864,33 +864,33 @@ namespace QuanoLix
         Color ItemLinkColor { get; set; }
         bool ItemShadow { get; set; }
         Color ItemShadowColor { get; set; }
-        TorlafenOrientation Orientation { get; set; }
+        AlfaOrientation Orientation { get; set; }
         bool AutoMaximize { get; set; }
         bool ProportionDef { get; set; }
-        ITorlafenStructureItem CreateRoot(TorlafenReference aRef);
-        ITorlafenStructureItem CreateRoot(string aText);
+        IAlfaStructureItem CreateRoot(AlfaReference aRef);
+        IAlfaStructureItem CreateRoot(string aText);
     }
 
-    public interface ITorlafenDynamicCodeOwner
+    public interface IAlfaDynamicCodeOwner
     {
-        TorlafenReference Reference { get; set; }
-        TorlafenDynamicCodeInfo DynamicCode { get; set; }
+        AlfaReference Reference { get; set; }
+        AlfaDynamicCodeInfo DynamicCode { get; set; }
         string AssemblyName { get; set; }
         string AssemblyClass { get; set; }
         string GetDynamicCodeTemplate();
     }
 
-	public interface ITorlafenHelpProvider
+	public interface IAlfaHelpProvider
 	{
 		string HelpFile { get; set; }
 	}
 
-	public interface ITorlafenItemActiveArea
+	public interface IAlfaItemActiveArea
 	{
 		object SystemTag { get; set; }
 		string Category { get; set; }
 		bool Visible { get; set; }
-		TorlafenReference Reference { get; set; }
+		AlfaReference Reference { get; set; }
 		string ToolTip { get; set; }
 		bool Submit { get; set; }
 		int Id { get; set; }
@@ -904,40 +904,40 @@ namespace QuanoLix
 	/// Writing and reading go through TorlafenJsonWriter and TorlafenJsonReader, not directly
 	/// through System.Text.Json.
 	/// </summary>
-	public interface ITorlafenJsonSerializable
+	public interface IAlfaJsonSerializable
 	{
-        void WriteJson(TorlafenJsonWriter aWriter);
-		void ReadJson(TorlafenJsonReader aReader);
+        void WriteJson(AlfaJsonWriter aWriter);
+		void ReadJson(AlfaJsonReader aReader);
 	}
 
-    public interface ITorlafenLinkArrow
+    public interface IAlfaLinkArrow
     {
-        TorlafenLinkArrowStyle Style { get; set; }
-        TorlafenLinkArrowSize Size { get; set; }
+        AlfaLinkArrowStyle Style { get; set; }
+        AlfaLinkArrowSize Size { get; set; }
     }
 
     /// <summary>
     /// Both string and TorlafenLogEntryType overloads of Write exist. WriteError also accepts an
     /// Exception directly.
     /// </summary>
-    public interface ITorlafenLogWriter
+    public interface IAlfaLogWriter
     {
         bool IsVerboseMode { get; set; }
         bool IsOpen{get;}
         void Write(string anEntryType, string aMessage);
-        void Write(TorlafenLogEntryType anEntryType, string aMessage);
+        void Write(AlfaLogEntryType anEntryType, string aMessage);
         void WriteInfo(string anInfo);
 		void WriteWarning(string aWarning);
         void WriteError(string anError);
         void WriteError(Exception ex);
     }
 
-    public interface ITorlafenMethodContainer
+    public interface IAlfaMethodContainer
     {
-        TorlafenMethodArray GetExecutableMethods();
+        AlfaMethodArray GetExecutableMethods();
     }
   
-	public interface ITorlafenObjectRecursiveEqualityComparer
+	public interface IAlfaObjectRecursiveEqualityComparer
 	{
 		//! Zestaw metod skryptowych.
 		#region regionProcScript
@@ -951,11 +951,11 @@ namespace QuanoLix
 
 	}
 
-    public interface ITorlafenQueryScan
+    public interface IAlfaQueryScan
     {
       QueryInfoObject ScanForQueries();
     }
-    public interface ITorlafenRequestContext
+    public interface IAlfaRequestContext
     {
         //
         // Podsumowanie:
@@ -967,7 +967,7 @@ namespace QuanoLix
         //
         // Podsumowanie:
         //     Gets the current HTTP file collection.
-        IList<TorlafenRequestFile> Files { get; }
+        IList<AlfaRequestFile> Files { get; }
         //
         // Podsumowanie:
         //     Gets a collection of HTTP headers.
@@ -1046,7 +1046,7 @@ namespace QuanoLix
     /// Values are stored and read by string key through the indexer, and Remove drops one key.
     /// Abandon ends the whole session.
     /// </summary>
-    public interface ITorlafenSessionState
+    public interface IAlfaSessionState
     {
         //
         // Podsumowanie:
@@ -1068,17 +1068,17 @@ namespace QuanoLix
         void Abandon();
     }
 
-    public interface ITorlafenStructureItem
+    public interface IAlfaStructureItem
 	{
 		string Text { get; }
-		TorlafenReference Reference { get; }
-		ITorlafenStructureItem CreateChild(TorlafenReference aRef);
-		ITorlafenStructureItem CreateChild(string aText);
+		AlfaReference Reference { get; }
+		IAlfaStructureItem CreateChild(AlfaReference aRef);
+		IAlfaStructureItem CreateChild(string aText);
 	}
 
-	public interface ITorlafenStyle
+	public interface IAlfaStyle
 	{
-		TorlafenControlStyle Style { get; set; }
+		AlfaControlStyle Style { get; set; }
 	}
 
 	public interface IIxviDexInfo
@@ -1096,7 +1096,7 @@ namespace QuanoLix
     /// Execution objects are sortable through IComparable and carry definition attributes, design
     /// access info, technical info and XML serialization together.
     /// </summary>
-    public interface IExecutionObject : System.IComparable, ITorlafenDesignLightInfo, IIxviDexInfo, IDefAttributes, ITorlafenXmlSerializable
+    public interface IExecutionObject : System.IComparable, IAlfaDesignLightInfo, IIxviDexInfo, IDefAttributes, IAlfaXmlSerializable
     {
         string Group { get; set; }
     }
@@ -1104,7 +1104,7 @@ namespace QuanoLix
 	/// ReadXml takes a plain XmlReader, but WriteXml takes the project's TorlafenXmlWriter, so
 	/// reading and writing use different reader and writer types.
 	/// </summary>
-	public interface ITorlafenXmlSerializable
+	public interface IAlfaXmlSerializable
 	{
 		//! Zestaw metod skryptowych.
 		#region regionProcScript
@@ -1114,7 +1114,7 @@ namespace QuanoLix
 		void ReadXml(XmlReader xmlReader);
 		//! <summary>Uniwersalna metoda.</summary>
 		/*!	<remarks>WriteXml(xmlWriter As TorlafenXmlWriter)</remarks> */
-		void WriteXml(TorlafenXmlWriter xmlWriter);
+		void WriteXml(AlfaXmlWriter xmlWriter);
 
 		#endregion
 
@@ -1155,12 +1155,12 @@ namespace QuanoLix
         ValueTask<Func<CancellationToken, ValueTask>> DequeueAsync(CancellationToken cancellationToken);
     }
 
-	public interface IButtonContainer : ITorlafenDesignLightInfo
+	public interface IButtonContainer : IAlfaDesignLightInfo
 	{
-		TorlafenButtonArray Buttons { get; }
+		AlfaButtonArray Buttons { get; }
 	}
 
-    public interface IDefAttributes : ITorlafenXmlSerializable
+    public interface IDefAttributes : IAlfaXmlSerializable
     {
         //! Zestaw atrybutów.
         #region regionAttributes
@@ -1174,7 +1174,7 @@ namespace QuanoLix
         bool Changed { get; set; }
         /*!	<value name="Reference"><see cref="TorlafenReference"/></value>
 				<code language="VB.NET">Public Reference As TorlafenReference</code> */
-        TorlafenReference Reference { get; set; }
+        AlfaReference Reference { get; set; }
         /// <summary>
         /// CachedDef is a flag that sits beside Changed on every definition.
         /// </summary>
@@ -1187,7 +1187,7 @@ namespace QuanoLix
     /// Combines the definition contracts with ActiveID, and CreateDefConfig produces a new
     /// configuration for the definition.
     /// </summary>
-    public interface IDefMultipleConfigurable : IIxviDexInfo, ITorlafenXmlSerializable, ITorlafenDesignLightInfo, IDefAttributes
+    public interface IDefMultipleConfigurable : IIxviDexInfo, IAlfaXmlSerializable, IAlfaDesignLightInfo, IDefAttributes
     {
         //! Zestaw atrybutów.
         #region regionAttributes
@@ -1237,7 +1237,7 @@ namespace QuanoLix
         /// The returned delegate takes a double and an int and returns a double, and the rule
         /// passed in selects which delegate is returned.
         /// </summary>
-        Func<double, int, double> GetCustomerFacedNumberRoundingMethod(TorlafenCustomerFacedMidPointRoundingRule aRule);
+        Func<double, int, double> GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule aRule);
     }
 
     public interface ITypedControl

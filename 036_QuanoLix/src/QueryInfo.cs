@@ -8,7 +8,7 @@ namespace QuanoLix {
 	/// One query used by a definition, with the result of checking it. Identity is decided by
 	/// owner, then name, then caption.
 	/// </summary>
-	public class QueryInfo : ITorlafenXmlSerializable, IComparable
+	public class QueryInfo : IAlfaXmlSerializable, IComparable
 	{
 
 		QueryInfo.OwnerTypes     ownerType = OwnerTypes.Unknown;
@@ -34,7 +34,7 @@ namespace QuanoLix {
 		string msg= "";
 		string query = "";
 		string caption = "";
-		TorlafenStrArray path = new TorlafenStrArray();
+		AlfaStrArray path = new AlfaStrArray();
 		string name ="";
 
         public enum QueryType {
@@ -179,7 +179,7 @@ namespace QuanoLix {
         
         //--------------------------------------------------------
 
-        public TorlafenStrArray Path {
+        public AlfaStrArray Path {
 			get {
 				return path;
 				}
@@ -279,7 +279,7 @@ namespace QuanoLix {
 			}
 
 		//------------------------------------------------------------
-		public virtual void  WriteXml(TorlafenXmlWriter xmlWriter) {
+		public virtual void  WriteXml(AlfaXmlWriter xmlWriter) {
 			xmlWriter.WriteStartElement("QueryInfo");
 			xmlWriter.WriteAttributeString("Message", msg);
 			xmlWriter.WriteAttributeString("Query", query);
@@ -293,7 +293,7 @@ namespace QuanoLix {
 		}
 
 
-    public class QueryInfoArray : TorlafenObjectArray, ITorlafenXmlSerializable {
+    public class QueryInfoArray : AlfaObjectArray, IAlfaXmlSerializable {
 
         public string XmlElementTag { get { return "QueryInfoArray"; } }
 
@@ -367,7 +367,7 @@ namespace QuanoLix {
 
 		//-------------------------------------------------------------------
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter) {
+        public void WriteXml(AlfaXmlWriter xmlWriter) {
 	        xmlWriter.WriteStartElement("QueryInfoArray");
 	        foreach (QueryInfo qInfo in this) {
 		        qInfo.WriteXml(xmlWriter);

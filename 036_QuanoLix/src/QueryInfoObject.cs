@@ -83,7 +83,7 @@ namespace QuanoLix
 			} while (xmlReader.Read());
 		}
 
-		public override void WriteXml(TorlafenXmlWriter xmlWriter)
+		public override void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement("QueryInfoObject");
 			queryInfos.WriteXml(xmlWriter);

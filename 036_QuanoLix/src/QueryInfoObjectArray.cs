@@ -4,7 +4,7 @@ using QuanoLix;
 
 namespace QuanoLix
 {
-	public class QueryInfoObjectArray : TorlafenObjectArray, ITorlafenXmlSerializable
+	public class QueryInfoObjectArray : AlfaObjectArray, IAlfaXmlSerializable
 	{
 		#region Properties members
 
@@ -93,7 +93,7 @@ namespace QuanoLix
 			} while (xmlReader.Read());
 		}
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			// The element written here is named "QueryInfoObjectsArray", while XmlElementTag
 			// returns "QueryInfoObjectArray".

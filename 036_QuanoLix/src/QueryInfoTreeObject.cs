@@ -14,7 +14,7 @@ namespace QuanoLix
 		/// on a new object.
 		/// </summary>
 		private	string	treeName = "";
-		private	TorlafenStrArray	nodePath = new TorlafenStrArray();
+		private	AlfaStrArray	nodePath = new AlfaStrArray();
 
 		#endregion 
 
@@ -29,7 +29,7 @@ namespace QuanoLix
 			set{treeName=value;}
 		}
 
-		public	TorlafenStrArray	NodePath
+		public	AlfaStrArray	NodePath
 		{
 			get{return nodePath;}
 		}

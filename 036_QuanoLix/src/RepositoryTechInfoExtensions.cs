@@ -23,8 +23,8 @@ namespace QuanoLix
         /// </summary>
         public static int CompareObjectVersion(string repoVersion1, string repoVersion2)
         {
-            TorlafenObjectVersion aov1 = TorlafenObjectVersion.Parse(repoVersion1);
-            TorlafenObjectVersion aov2 = TorlafenObjectVersion.Parse(repoVersion2);
+            AlfaObjectVersion aov1 = AlfaObjectVersion.Parse(repoVersion1);
+            AlfaObjectVersion aov2 = AlfaObjectVersion.Parse(repoVersion2);
 
             if (aov1.Major > aov2.Major)
                 return 1;
@@ -69,8 +69,8 @@ namespace QuanoLix
         {
             // Same order as the object-version comparison, but it stops after Build. Versions that
             // differ only in Revision or later fields compare as 0.
-            TorlafenObjectVersion aov1 = TorlafenObjectVersion.Parse(repoVersion1);
-            TorlafenObjectVersion aov2 = TorlafenObjectVersion.Parse(repoVersion2);
+            AlfaObjectVersion aov1 = AlfaObjectVersion.Parse(repoVersion1);
+            AlfaObjectVersion aov2 = AlfaObjectVersion.Parse(repoVersion2);
             return CompareProductVersion(aov1, aov2);
         }
 
@@ -80,7 +80,7 @@ namespace QuanoLix
         /// The method ignores TorlafenGrammar fields: OrderNumber, DelivaryNumber and LoaderRevision,
         /// and compares only Major.Minor.Build
         /// </summary>
-        public static int CompareProductVersion(TorlafenObjectVersion v1, TorlafenObjectVersion v2)
+        public static int CompareProductVersion(AlfaObjectVersion v1, AlfaObjectVersion v2)
         {
             if (v1.Major > v2.Major)
                 return 1;

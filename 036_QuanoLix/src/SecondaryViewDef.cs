@@ -3,7 +3,7 @@ namespace QuanoLix
     //*********************************************************************************
     /// <summary> Definition of a secondary view </summary>
 
-    public class SecondaryViewDef : IDefAttributes, ITorlafenXmlSerializable
+    public class SecondaryViewDef : IDefAttributes, IAlfaXmlSerializable
     {
         /// <remarks> till 2011-03-16 </remarks>
         public const string XmlTag = "SecondaryViewDef";
@@ -17,7 +17,7 @@ namespace QuanoLix
 
         private string viewName = "";
 
-        private TorlafenViewType viewType;
+        private AlfaViewType viewType;
 
         /// <summary>
         /// Defaults are 400 by 300; ReadXml keeps them unless a non-empty Width or Height attribute
@@ -27,7 +27,7 @@ namespace QuanoLix
         private int height = 300;
 
         /// <summary> Position of the Auto Help Window </summary>
-        private TorlafenGuiScheme.AutomatedHelpWindowPos.Position pos = TorlafenGuiScheme.AutomatedHelpWindowPos.Position.UpperRight;
+        private AlfaGuiScheme.AutomatedHelpWindowPos.Position pos = AlfaGuiScheme.AutomatedHelpWindowPos.Position.UpperRight;
 
         /// <summary>
         /// bAutoShow: if the help window should come up, when the out of the box view is opened
@@ -79,7 +79,7 @@ namespace QuanoLix
         }
 
         /// <summary> View type of the referenced view </summary>
-        public TorlafenViewType ViewType { get => viewType; set => viewType = value; }
+        public AlfaViewType ViewType { get => viewType; set => viewType = value; }
 
         /// <summary> reference to the primary def </summary>
         private object primaryDef;
@@ -105,7 +105,7 @@ namespace QuanoLix
         }
 
         /// <summary> Position of the Auto Help Window </summary>
-        public TorlafenGuiScheme.AutomatedHelpWindowPos.Position Position { get => pos; set => pos = value; }
+        public AlfaGuiScheme.AutomatedHelpWindowPos.Position Position { get => pos; set => pos = value; }
 
         /// <summary>
         /// true: if the help window should come up, when the out of the box view is opened
@@ -139,11 +139,11 @@ namespace QuanoLix
         }
 
         [Newtonsoft.Json.JsonIgnore]
-        public TorlafenReference Reference
+        public AlfaReference Reference
         {
             // Always Empty and ignores writes, so reference lookups never match this def by
             // reference.
-            get { return TorlafenReference.Empty; }
+            get { return AlfaReference.Empty; }
             set { }
         }
 
@@ -191,7 +191,7 @@ namespace QuanoLix
             if (!string.IsNullOrEmpty(str)) role = (ViewRole)System.Enum.Parse(typeof(ViewRole), str, true);
 
             str = reader.GetAttribute("ViewType");
-            if (!string.IsNullOrEmpty(str)) viewType = (TorlafenViewType)System.Enum.Parse(typeof(TorlafenViewType), str, true);
+            if (!string.IsNullOrEmpty(str)) viewType = (AlfaViewType)System.Enum.Parse(typeof(AlfaViewType), str, true);
 
             str = reader.GetAttribute("ViewName");
             if (!string.IsNullOrEmpty(str)) viewName = str;
@@ -205,7 +205,7 @@ namespace QuanoLix
             if (!string.IsNullOrEmpty(str)) height = System.Xml.XmlConvert.ToInt32(str);
 
             str = reader.GetAttribute("Position");
-            if (!string.IsNullOrEmpty(str)) pos = (TorlafenGuiScheme.AutomatedHelpWindowPos.Position)System.Enum.Parse(typeof(TorlafenGuiScheme.AutomatedHelpWindowPos.Position), str, true);
+            if (!string.IsNullOrEmpty(str)) pos = (AlfaGuiScheme.AutomatedHelpWindowPos.Position)System.Enum.Parse(typeof(AlfaGuiScheme.AutomatedHelpWindowPos.Position), str, true);
 
             str = reader.GetAttribute("AutoShow");
             if (!string.IsNullOrEmpty(str)) bAutoShow = System.Xml.XmlConvert.ToBoolean(str);
@@ -239,7 +239,7 @@ namespace QuanoLix
         /// All attributes are always written, empty strings included; an empty Name or Caption
         /// reads back as the field's current value because ReadXml skips empty attributes.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XmlTag);
             xmlWriter.WriteAttributeString("Name", name);

@@ -118,7 +118,7 @@ namespace QuanoLix
         /// Empty strings and a false Selected are left out, and reading the element back restores
         /// them as defaults.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(XMLTAG);
 
@@ -340,7 +340,7 @@ namespace QuanoLix
             } while (reader.Read());
         }
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(XMLTAG);
 
@@ -358,15 +358,15 @@ namespace QuanoLix
         public string GetXMLString()
         {
             MemoryStream targetStream = new MemoryStream();
-            TorlafenXmlWriter torlafenAringWriter = new TorlafenXmlWriter(targetStream, System.Text.Encoding.UTF8);
-            this.WriteXml(torlafenAringWriter);
-            torlafenAringWriter.Flush();
+            AlfaXmlWriter alfaAringWriter = new AlfaXmlWriter(targetStream, System.Text.Encoding.UTF8);
+            this.WriteXml(alfaAringWriter);
+            alfaAringWriter.Flush();
             // Rewinding is required before reading; otherwise the reader would start at the end
             // and return "".
             targetStream.Position = 0;
             StreamReader reader = new StreamReader(targetStream, System.Text.Encoding.UTF8);
             string xmlCodes = reader.ReadToEnd();
-            torlafenAringWriter.Close();
+            alfaAringWriter.Close();
             return xmlCodes;
         }
 

@@ -5,9 +5,9 @@ using System.Collections.Generic;
 
 namespace QuanoLix
 {
-    public class TorlafenSolutionManagerDef : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenXmlSerializable
+    public class AlfaSolutionManagerDef : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaXmlSerializable
     {
-        public const string XMLTAG = "TorlafenSolutionManager";
+        public const string XMLTAG = "AlfaSolutionManager";
         public const string CodeHandlerAttribute = "SolutionManagerHandler";
 
         [Newtonsoft.Json.JsonIgnore]
@@ -17,8 +17,8 @@ namespace QuanoLix
         private string assemblyClass = "";
         private IxviDexInfo techInfo = new(false, true);
 
-        public TorlafenSolutionManagerDef() { }
-        public TorlafenSolutionManagerDef(TorlafenSolutionManagerDef aDef) { Set(aDef); }
+        public AlfaSolutionManagerDef() { }
+        public AlfaSolutionManagerDef(AlfaSolutionManagerDef aDef) { Set(aDef); }
 
         public string AssemblyName { get { return assemblyName; } set { assemblyName = value; } }
         public string AssemblyClass { get { return assemblyClass; } set { assemblyClass = value; } }
@@ -32,7 +32,7 @@ namespace QuanoLix
         public int CompareTo(object anObj)
         {
             // Throws for an argument of another type and on null.
-            TorlafenSolutionManagerDef anAuthObj = (TorlafenSolutionManagerDef)anObj;
+            AlfaSolutionManagerDef anAuthObj = (AlfaSolutionManagerDef)anObj;
 
             return name.CompareTo(anAuthObj.name);
         }
@@ -43,7 +43,7 @@ namespace QuanoLix
         /// Copies name, assembly data, accessibility and visibility only; techInfo is not copied,
         /// so a copy keeps its own tech info.
         /// </summary>
-        public void Set(TorlafenSolutionManagerDef aDef)
+        public void Set(AlfaSolutionManagerDef aDef)
         {
             name = aDef.name;
             assemblyName = aDef.assemblyName;
@@ -106,7 +106,7 @@ namespace QuanoLix
         }
 
         // to XmlElement
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             // Attributes are always written, even when empty, matching the ShouldSerialize
             // overrides below.
@@ -138,16 +138,16 @@ namespace QuanoLix
         public override bool ShouldDeserializeVisibility() { return true; }
     }
 
-    public class TorlafenSolutionManagerDefArray : List<TorlafenSolutionManagerDef>
+    public class AlfaSolutionManagerDefArray : List<AlfaSolutionManagerDef>
     {
 
-        public TorlafenSolutionManagerDef Find(string aName)
+        public AlfaSolutionManagerDef Find(string aName)
         {
             // Case-sensitive match; throws if an entry has a null Name.
             return base.Find(solM => solM.Name.Equals(aName));
         }
 
-        public TorlafenSolutionManagerDef FindByReference(TorlafenReference aRef)
+        public AlfaSolutionManagerDef FindByReference(AlfaReference aRef)
         {
             return base.Find(solM => solM.Reference.Equals(aRef));
         }

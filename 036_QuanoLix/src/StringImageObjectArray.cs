@@ -2,7 +2,7 @@ using System;
 
 namespace QuanoLix
 {
-	public class StringImageObjectArray : TorlafenObjectArray 
+	public class StringImageObjectArray : AlfaObjectArray 
 	{
         public StringImageObjectArray()
         {

@@ -14,7 +14,7 @@ namespace QuanoLix
     /// color,Text Orientation and alignment for the Field
     /// which has expressions.
     /// </summary>
-    public class TextAttributes : ICloneable, ITorlafenXmlSerializable
+    public class TextAttributes : ICloneable, IAlfaXmlSerializable
     {
         #region ITorlafenXmlSerializable Members
 
@@ -184,7 +184,7 @@ namespace QuanoLix
         /// </summary>
         public string GetStyleAsString()
         {
-            TorlafenStrArray items = new TorlafenStrArray();
+            AlfaStrArray items = new AlfaStrArray();
             if (this.Bold)
                 items.Add("Bold");
             if (this.Italic)
@@ -411,7 +411,7 @@ namespace QuanoLix
                 this.orientation.ToString() + ", color=" + ColorTranslator.ToHtml(this.color) + ", style=" + (this.style).ToString();
         }
         #region TextAttributesObject Persistent Code
-        public void PutIntoBuffer(TorlafenBuffer buffer)
+        public void PutIntoBuffer(AlfaBuffer buffer)
         {
             // The version number is written first but GetFromBuffer reads and ignores it; both
             // methods must keep the same field order.
@@ -429,7 +429,7 @@ namespace QuanoLix
             buffer.Put(constantFont);
             buffer.Put(cssClass);
         }
-        public void GetFromBuffer(TorlafenBuffer buffer)
+        public void GetFromBuffer(AlfaBuffer buffer)
         {
             // Fields are read in the same order PutIntoBuffer writes them; changing either order
             // corrupts every later field.
@@ -568,7 +568,7 @@ namespace QuanoLix
             } while (reader.Read());
         }
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(XmlElementTag);
             writer.WriteAttributeString("Name", this.name);
@@ -597,7 +597,7 @@ namespace QuanoLix
         /// <summary>
         /// Same output as WriteXml(writer) except that the element is named aStartElement.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter writer, string aStartElement)
+        public void WriteXml(AlfaXmlWriter writer, string aStartElement)
         {
             writer.WriteStartElement(aStartElement);
             writer.WriteAttributeString("Name", this.name);

@@ -104,7 +104,7 @@ namespace QuanoLix
 		private bool bCenterForSmallOnly;
 		private bool bExtendLastLine;
 		private bool bUseFontHeight;
-		private TorlafenDiagramDrawState diagramState;
+		private AlfaDiagramDrawState diagramState;
 		#endregion
 
 		#region Properties
@@ -172,7 +172,7 @@ namespace QuanoLix
 		/// Constructor.
 		/// Uses Graphics of an offscreen bitmap and a diagram draw state for the given scheme.
 		/// </summary>
-		public TextMeasuring( TorlafenGuiScheme aGuiScheme )
+		public TextMeasuring( AlfaGuiScheme aGuiScheme )
 		{
 			CreateMeasureGraphics();
 			CreateDiagramDrawState( aGuiScheme );
@@ -224,13 +224,13 @@ namespace QuanoLix
 			measureGraphics = null;
 		}
 
-		private void CreateDiagramDrawState( TorlafenGuiScheme aGuiScheme )
+		private void CreateDiagramDrawState( AlfaGuiScheme aGuiScheme )
 		{
 			// Only GetLogSizeForDiagram uses the diagram state, so that method needs an instance
 			// built with a scheme.
-			diagramState = new TorlafenDiagramDrawState( null, null, aGuiScheme );
+			diagramState = new AlfaDiagramDrawState( null, null, aGuiScheme );
 			diagramState.DefWinOrigin = new Point(0, 0);
-			diagramState.DesignRenderType = TorlafenDiagramDesignRenderType.ClearType;
+			diagramState.DesignRenderType = AlfaDiagramDesignRenderType.ClearType;
 			diagramState.SetInitialState();
 		}
 		#endregion
@@ -255,7 +255,7 @@ namespace QuanoLix
 					int devWidth = diagramState.ToDevXSize( aLogWidth - 2 );
 					float textHeight = GetTextHeight( aStr, font, format, devWidth );
 					textHeight += 1;
-					Size size = TorlafenDSize.Ceiling( diagramState.ToLogSize( new TorlafenDSize( devWidth, textHeight ) ) );
+					Size size = AlfaDSize.Ceiling( diagramState.ToLogSize( new AlfaDSize( devWidth, textHeight ) ) );
 					size.Width = (int)aLogWidth;
 					size.Height += 2;
 
@@ -763,7 +763,7 @@ namespace QuanoLix
 				return new List<StringRectangleObject>();
 			}
 
-			TorlafenStrArray strArr = new TorlafenStrArray();
+			AlfaStrArray strArr = new AlfaStrArray();
 			strArr.SetFromText( aStr );
 			if ( strArr.Count > 1 )
 			{

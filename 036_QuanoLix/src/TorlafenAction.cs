@@ -8,10 +8,10 @@ namespace QuanoLix
     /// Def object for Actions.
     /// 
     /// </summary>
-    public class TorlafenActionDef : TorlafenExecObjectDef, INameable
+    public class AlfaActionDef : AlfaExecObjectDef, INameable
     {
         /// <remarks> till 2011-03-16 </remarks>
-        public const string XMLTAG = "TorlafenActionDef";
+        public const string XMLTAG = "AlfaActionDef";
 
         [Newtonsoft.Json.JsonIgnore]
         public override string XmlElementTag => XMLTAG;
@@ -36,7 +36,7 @@ namespace QuanoLix
         Public Properties
         ------------------------*/
         
-        public TorlafenActionDef.Types Type { get; set; }
+        public AlfaActionDef.Types Type { get; set; }
 
         /// <summary> The SQL Query when Type SQL and action specification when Type Event </summary>
         public string Parameters { get; set; } = "";
@@ -71,7 +71,7 @@ namespace QuanoLix
         /*-----------------------
         Protected Methods
         ------------------------*/
-        protected override void WriteXmlAttrs(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
         {
             base.WriteXmlAttrs(xmlWriter);
 
@@ -100,21 +100,21 @@ namespace QuanoLix
             return Name;
         }
 
-        public TorlafenActionDef() { }
+        public AlfaActionDef() { }
 
-        public TorlafenActionDef(TorlafenActionDef anObj)
+        public AlfaActionDef(AlfaActionDef anObj)
         {
             XmlSerializableUtils.Copy(anObj, XMLTAG, this);
         }
 
     }
 
-    public class TorlafenActionDefArray : List<TorlafenActionDef>
+    public class AlfaActionDefArray : List<AlfaActionDef>
     {
 
-        public TorlafenActionDef FindByName(string aName)
+        public AlfaActionDef FindByName(string aName)
         {
-            return Find(delegate (TorlafenActionDef anAction) {
+            return Find(delegate (AlfaActionDef anAction) {
                                                    // string.Equals is ordinal and case-sensitive; an
                                                    // action with a null Name throws here. Returns the
                                                    // first match or null.
@@ -122,9 +122,9 @@ namespace QuanoLix
                                                });
         }
 
-        public TorlafenActionDef FindByReference(TorlafenReference aRef)
+        public AlfaActionDef FindByReference(AlfaReference aRef)
         {
-            return Find(delegate (TorlafenActionDef anAction) {
+            return Find(delegate (AlfaActionDef anAction) {
                                                    return anAction.Reference.Equals(aRef);
                                                });
         }
@@ -134,12 +134,12 @@ namespace QuanoLix
         /// </summary>
         /// <param name="bIncludeHidden">Hidden actions</param>
         /// <returns></returns>
-        public TorlafenStrArray GetAllGroups(bool bIncludeHidden)
+        public AlfaStrArray GetAllGroups(bool bIncludeHidden)
         {
-            TorlafenStrArray ret = new TorlafenStrArray();
+            AlfaStrArray ret = new AlfaStrArray();
             for (int i = 0; i < Count; i++)
             {
-                TorlafenActionDef obj = this[i];
+                AlfaActionDef obj = this[i];
 
                 // Null or whitespace groups are skipped, and hidden actions count only when
                 // bIncludeHidden is true.

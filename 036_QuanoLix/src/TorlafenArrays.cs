@@ -10,36 +10,36 @@ using System.Xml;
 
 namespace QuanoLix
 {
-    public class TorlafenDTArray : List<DateTime>, ITorlafenArray
+    public class AlfaDTArray : List<DateTime>, IAlfaArray
     {
         protected DTType type;
 
-        public TorlafenDTArray()
+        public AlfaDTArray()
         {
         }
 
-        public TorlafenDTArray(Int32 aSize) : base(aSize)
+        public AlfaDTArray(Int32 aSize) : base(aSize)
         {
         }
 
-        public TorlafenDTArray(TorlafenDTArray anArray) : base(anArray.Count)
+        public AlfaDTArray(AlfaDTArray anArray) : base(anArray.Count)
         {
             // The base is given anArray.Count as capacity so that copying does not reallocate.
             // Type is not copied.
             Set(anArray);
         }
 
-        public TorlafenDTArray(String aStr)
+        public AlfaDTArray(String aStr)
         {
             Set(aStr);
         }
 
-        public TorlafenDTArray(String aStr, Char del)
+        public AlfaDTArray(String aStr, Char del)
         {
             Set(aStr, del);
         }
 
-        public TorlafenDTArray(String aStr, Char[] dels)
+        public AlfaDTArray(String aStr, Char[] dels)
         {
             Set(aStr, dels);
         }
@@ -71,9 +71,9 @@ namespace QuanoLix
             this.Detach((DateTime)obj);
         }
 
-        public void Set(ITorlafenArray anArray)
+        public void Set(IAlfaArray anArray)
         {
-            this.Set((TorlafenDTArray)anArray);
+            this.Set((AlfaDTArray)anArray);
         }
 
         #endregion
@@ -84,7 +84,7 @@ namespace QuanoLix
             set { type = value; }
         }
 
-        public void Set(TorlafenDTArray anArray)
+        public void Set(AlfaDTArray anArray)
         {
             Clear();
             for (int i = 0; i < anArray.Count; i++)
@@ -93,9 +93,9 @@ namespace QuanoLix
             }
         }
 
-        public ITorlafenArray Copy()
+        public IAlfaArray Copy()
         {
-            TorlafenDTArray arr = new TorlafenDTArray(this.Count);
+            AlfaDTArray arr = new AlfaDTArray(this.Count);
             // Only the values are copied. The copy keeps the default type, so its text output can
             // differ from the source.
             arr.Set(this);
@@ -230,7 +230,7 @@ namespace QuanoLix
             RemoveAt(index);
         }
 
-        public void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             // Layout: one byte for the type, an Int32 count, then one Int64 of ticks per value.
             // Kind is not stored, so values read back come out as Unspecified. GetFromBuffer must
@@ -257,7 +257,7 @@ namespace QuanoLix
             }
         }
 
-        public void GetFromBuffer(TorlafenBuffer aBuffer)
+        public void GetFromBuffer(AlfaBuffer aBuffer)
         {
             // Values are appended to the existing contents without clearing them, so reading into
             // a non-empty array merges the two.
@@ -430,17 +430,17 @@ namespace QuanoLix
 
 
     [Serializable]
-    public class TorlafenObjectArray : ArrayList
+    public class AlfaObjectArray : ArrayList
     {
         /// <summary>
         /// TorlafenObjectArray constructor
         /// </summary>
         /// <param name="aSize">New ArrayList capacity</param>
-        public TorlafenObjectArray(Int32 aSize) : base(aSize) { }
+        public AlfaObjectArray(Int32 aSize) : base(aSize) { }
 
-        public TorlafenObjectArray() : base() { }
+        public AlfaObjectArray() : base() { }
 
-        public TorlafenObjectArray(TorlafenObjectArray anArray)
+        public AlfaObjectArray(AlfaObjectArray anArray)
         {
             Clear();
             if (anArray.Capacity > Capacity)
@@ -453,7 +453,7 @@ namespace QuanoLix
             }
         }
 
-        public TorlafenObjectArray(ICollection iCollection) : base(iCollection)
+        public AlfaObjectArray(ICollection iCollection) : base(iCollection)
         {
             
         }
@@ -573,9 +573,9 @@ namespace QuanoLix
         /// <param name="anObj">Object to compare</param>
         public override Boolean Equals(Object anObj)
         {
-            if (anObj is TorlafenObjectArray)
+            if (anObj is AlfaObjectArray)
             {
-                TorlafenObjectArray otherArray = (TorlafenObjectArray)anObj;
+                AlfaObjectArray otherArray = (AlfaObjectArray)anObj;
                 if (Count != otherArray.Count)
                     return false;
                 for (Int32 i = 0; i < Count; i++)
@@ -641,23 +641,23 @@ namespace QuanoLix
 
 
     [Serializable]
-    public class TorlafenObjectGenericArray<T> : List<T>
+    public class AlfaObjectGenericArray<T> : List<T>
     {
         /// <summary>
         /// TorlafenObjectGenericArray constructor
         /// </summary>
         /// <param name="aSize">New ArrayList capacity</param>
-        public TorlafenObjectGenericArray(Int32 aSize)
+        public AlfaObjectGenericArray(Int32 aSize)
             : base(aSize)
         {
         }
 
-        public TorlafenObjectGenericArray()
+        public AlfaObjectGenericArray()
             : base()
         {
         }
 
-        public TorlafenObjectGenericArray(TorlafenObjectGenericArray<T> anArray)
+        public AlfaObjectGenericArray(AlfaObjectGenericArray<T> anArray)
         {
             this.Clear();
             if (anArray.Capacity > this.Capacity)
@@ -670,7 +670,7 @@ namespace QuanoLix
             }
         }
 
-        public TorlafenObjectGenericArray(ICollection iCollection)
+        public AlfaObjectGenericArray(ICollection iCollection)
         {
             IEnumerator enumarator = iCollection.GetEnumerator();
             while (enumarator.MoveNext())
@@ -795,7 +795,7 @@ namespace QuanoLix
         {
             // A null argument throws here instead of returning false.
             Type type = anObj.GetType();
-            if (anObj is TorlafenObjectGenericArray<T>)
+            if (anObj is AlfaObjectGenericArray<T>)
             {
                 IList otherArray = (IList)anObj;
                 if (Count != otherArray.Count)
@@ -845,7 +845,7 @@ namespace QuanoLix
         }
     }
 
-    public class TorlafenNameValueCollection : NameValueCollection, ITorlafenXmlSerializable
+    public class AlfaNameValueCollection : NameValueCollection, IAlfaXmlSerializable
     {
         #region [ITorlafenXmlSerializable implementation]
 
@@ -854,13 +854,13 @@ namespace QuanoLix
 
         #endregion
 
-        public TorlafenNameValueCollection(Int32 capacity)
+        public AlfaNameValueCollection(Int32 capacity)
             : base(capacity) { }
 
-        public TorlafenNameValueCollection()
+        public AlfaNameValueCollection()
             : base() { }
 
-        public void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             // Written as an Int32 count followed by key and value string pairs. A key with several
             // values is stored once, with its values comma-joined by NameValueCollection.
@@ -875,7 +875,7 @@ namespace QuanoLix
             }
         }
 
-        public void GetFromBuffer(TorlafenBuffer aBuffer)
+        public void GetFromBuffer(AlfaBuffer aBuffer)
         {
             int count = aBuffer.GetInt();
             for (int i = 0; i < count; i++)
@@ -990,7 +990,7 @@ namespace QuanoLix
             {
                 using (MemoryStream stream = new MemoryStream(1024))
                 {
-                    using (TorlafenXmlWriter writer = new TorlafenXmlWriter(stream, System.Text.Encoding.UTF8))
+                    using (AlfaXmlWriter writer = new AlfaXmlWriter(stream, System.Text.Encoding.UTF8))
                     {
                         writer.WriteStartDocument();
                         WriteXml(writer);
@@ -1014,7 +1014,7 @@ namespace QuanoLix
             }
         }
 
-        public virtual void WriteXml(TorlafenXmlWriter xmlWriter)
+        public virtual void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             for (int i = 0; i < this.Count; i++)
@@ -1033,9 +1033,9 @@ namespace QuanoLix
         }
     }
 
-    public class TorlafenNameObjectCollection : NameObjectCollectionBase
+    public class AlfaNameObjectCollection : NameObjectCollectionBase
     {
-        public TorlafenNameObjectCollection()
+        public AlfaNameObjectCollection()
         {
         }
 
@@ -1104,7 +1104,7 @@ namespace QuanoLix
 
     }
 
-    public class NameableObjectArray : TorlafenObjectArray
+    public class NameableObjectArray : AlfaObjectArray
     {
         public NameableObjectArray() : base(4) { }
 
@@ -1187,7 +1187,7 @@ namespace QuanoLix
         }
     }
 
-    public class NameableObjectGenericArray<T> : TorlafenObjectGenericArray<T> where T : INameable
+    public class NameableObjectGenericArray<T> : AlfaObjectGenericArray<T> where T : INameable
     {
         public NameableObjectGenericArray() : base(4) { }
 
@@ -1265,15 +1265,15 @@ namespace QuanoLix
     }
 
 
-    public class TorlafenHashTable : Hashtable
+    public class AlfaHashTable : Hashtable
     {
-        public TorlafenHashTable()
+        public AlfaHashTable()
         {
         }
 
-        public TorlafenHashTable GetCopy()
+        public AlfaHashTable GetCopy()
         {
-            TorlafenHashTable result = new TorlafenHashTable();
+            AlfaHashTable result = new AlfaHashTable();
             var enumerator = GetEnumerator();
             while (enumerator.MoveNext())
             {
@@ -1284,18 +1284,18 @@ namespace QuanoLix
         }
     }
 
-    public class TorlafenObjectGenericEqualityComparer<T> : EqualityComparer<T>
+    public class AlfaObjectGenericEqualityComparer<T> : EqualityComparer<T>
     {
         readonly Func<T, T, bool> _equalsFunc;
         readonly Func<T, int> _getHashCodeFunc;
 
-        public TorlafenObjectGenericEqualityComparer(Func<T, T, bool> equalsFunc, Func<T, int> getHashCodeFunc)
+        public AlfaObjectGenericEqualityComparer(Func<T, T, bool> equalsFunc, Func<T, int> getHashCodeFunc)
         {
             this._equalsFunc = equalsFunc;
             this._getHashCodeFunc = getHashCodeFunc;
         }
 
-        public static TorlafenObjectGenericEqualityComparer<T> CreateComparer(Func<T, T, bool> equalsFunc,
+        public static AlfaObjectGenericEqualityComparer<T> CreateComparer(Func<T, T, bool> equalsFunc,
                           Func<T, int> getHashCodeFunc)
         {
             // The factory rejects null delegates. The public constructor does not, so a null
@@ -1310,7 +1310,7 @@ namespace QuanoLix
                 throw new ArgumentNullException("equalsFunc");
             }
 
-            return new TorlafenObjectGenericEqualityComparer<T>(equalsFunc, getHashCodeFunc);
+            return new AlfaObjectGenericEqualityComparer<T>(equalsFunc, getHashCodeFunc);
         }
 
         public override bool Equals(T obj1, T obj2)
@@ -1324,11 +1324,11 @@ namespace QuanoLix
         }
     }
     
-    public class TorlafenObjectGenericComparer<T> : IComparer
+    public class AlfaObjectGenericComparer<T> : IComparer
     {
         readonly Func<T, T, int> _compareFunc;
 
-        public TorlafenObjectGenericComparer(Func<T, T, int> compareFunc)
+        public AlfaObjectGenericComparer(Func<T, T, int> compareFunc)
         {
             _compareFunc = compareFunc;
         }
@@ -1347,7 +1347,7 @@ namespace QuanoLix
                 throw new ArgumentNullException("compareFunc");
             }
 
-            return new TorlafenObjectGenericComparer<T>(compareFunc);
+            return new AlfaObjectGenericComparer<T>(compareFunc);
         }
 
     }
@@ -1522,9 +1522,9 @@ namespace QuanoLix
             return final;
         }
 
-        public static TorlafenStrArray GetStrArray(this NameValueCollection array, string aName)
+        public static AlfaStrArray GetStrArray(this NameValueCollection array, string aName)
         {
-            var final = new TorlafenStrArray();
+            var final = new AlfaStrArray();
             var str = array.Get(aName);
             if (!string.IsNullOrWhiteSpace(str))
             {

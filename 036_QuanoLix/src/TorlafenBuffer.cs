@@ -7,7 +7,7 @@ namespace QuanoLix
     ///<summary>
     ///Represents an Torlafen Generation II formatted in-memory buffer.
     ///</summary>
-    public class TorlafenBuffer : MemoryStream
+    public class AlfaBuffer : MemoryStream
     {
         protected const int BUFF_BLOCK_SIZE = 1024;
         ///<summary>
@@ -30,7 +30,7 @@ namespace QuanoLix
         ///The TorlafenBuffer constructor.
         ///BUFF_BLOCK_SIZE is the default size.
         ///</summary>
-        public TorlafenBuffer() : base(BUFF_BLOCK_SIZE)
+        public AlfaBuffer() : base(BUFF_BLOCK_SIZE)
         {
         }
 
@@ -38,7 +38,7 @@ namespace QuanoLix
         /// The encoding only affects chars and strings. Numeric fields are written the same way
         /// whatever encoding is chosen.
         /// </summary>
-        public TorlafenBuffer(System.Text.Encoding anEncoding) : base(BUFF_BLOCK_SIZE)
+        public AlfaBuffer(System.Text.Encoding anEncoding) : base(BUFF_BLOCK_SIZE)
         {
             encoding = anEncoding;
         }
@@ -46,17 +46,17 @@ namespace QuanoLix
         ///<summary>
         ///Overloaded TorlafenBuffer constructor. Instantiates the TorlafenBuffer to the desired size.
         ///</summary>
-        public TorlafenBuffer(int aSize) : base(aSize)
+        public AlfaBuffer(int aSize) : base(aSize)
         {
         }
-        public TorlafenBuffer(int aSize, System.Text.Encoding anEncoding) : base(aSize)
+        public AlfaBuffer(int aSize, System.Text.Encoding anEncoding) : base(aSize)
         {
             encoding = anEncoding;
         }
         ///<summary>
         /// Torlafen Buffer constructor which accepts a byte[].
         ///</summary>
-        public TorlafenBuffer(byte[] mem) : base(mem.Length)
+        public AlfaBuffer(byte[] mem) : base(mem.Length)
         {
             this.Put(mem);
             this.Position = 0L;
@@ -65,18 +65,18 @@ namespace QuanoLix
         /// Only the first aSize bytes of mem are copied. If mem is shorter than aSize, Array.Copy
         /// throws.
         /// </summary>
-        public TorlafenBuffer(byte[] mem, int aSize) : base(aSize)
+        public AlfaBuffer(byte[] mem, int aSize) : base(aSize)
         {
             this.Put(mem, aSize);
             this.Position = 0L;
         }
-        public TorlafenBuffer(byte[] mem, System.Text.Encoding anEncoding) : base(mem.Length)
+        public AlfaBuffer(byte[] mem, System.Text.Encoding anEncoding) : base(mem.Length)
         {
             this.encoding = anEncoding;
             this.Put(mem);
             this.Position = 0L;
         }
-        public TorlafenBuffer(byte[] mem, int aSize, System.Text.Encoding anEncoding) : base(aSize)
+        public AlfaBuffer(byte[] mem, int aSize, System.Text.Encoding anEncoding) : base(aSize)
         {
             this.encoding = anEncoding;
             this.Put(mem, aSize);
@@ -87,7 +87,7 @@ namespace QuanoLix
         ///Overloaded TorlafenBuffer constructor. The byte[] argument specifies the preallocated memory over which the TorlafenBuffer is instantiated.
         ///The bWritable boolean specifies whether the memory can be written over.
         ///</summary>
-        public TorlafenBuffer(byte[] mem, bool bWritable) : base(mem, bWritable)
+        public AlfaBuffer(byte[] mem, bool bWritable) : base(mem, bWritable)
         {
         }
 
@@ -97,7 +97,7 @@ namespace QuanoLix
         ///Its length is then set.
         ///The Read() method is used to write the corresponding memory.
         ///</summary>
-        public TorlafenBuffer(System.IO.Stream aStream) : base((int)aStream.Length)
+        public AlfaBuffer(System.IO.Stream aStream) : base((int)aStream.Length)
         {
             // The length is set before filling GetBuffer() directly, so that Size and later reads
             // cover the copied bytes. Reading starts at the stream's current position.
@@ -336,7 +336,7 @@ namespace QuanoLix
             // 7-bit-encoded byte count. Older versions store an Int32 character count followed by
             // the characters in the buffer's encoding. Put(string) uses the same check, so both
             // sides must change together or older records stop loading.
-            if (TorlafenDBVersion.Version >= 526)
+            if (AlfaDBVersion.Version >= 526)
                 return sr.ReadString();
             int iCntr = this.GetInt();
             return new string(this.sr.ReadChars(iCntr));
@@ -424,7 +424,7 @@ namespace QuanoLix
                 case SerializedColorType.ARGB:
                     return Color.FromArgb(this.sr.ReadInt32());
                 default:
-                    throw new TorlafenAfterEditException("Invalid serialized color type: " + type);
+                    throw new AlfaAfterEditException("Invalid serialized color type: " + type);
             }
         }
 
@@ -533,7 +533,7 @@ namespace QuanoLix
             // byte count. For example, "héllo" in UTF-8 gets a prefix of 6, not 5. Older versions
             // write an Int32 holding aVal.Length as a character count. A null aVal throws on both
             // paths.
-            if (TorlafenDBVersion.Version >= 526)
+            if (AlfaDBVersion.Version >= 526)
             {
                 this.sw.Write(aVal);
                 int len = this.Size;

@@ -17,7 +17,7 @@ namespace QuanoLix
     using System.Linq;
     using System.Text;
 
-    public class TorlafenButton : IComparable, ITorlafenXmlSerializable, IDefAttributes
+    public class AlfaButton : IComparable, IAlfaXmlSerializable, IDefAttributes
     {
         public static string ButtonApplyToDesignTime = "DesignTime";
 
@@ -39,14 +39,14 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Object Constructor
         // ---------------------------------------------------------------
-        public TorlafenButton()
+        public AlfaButton()
         { }
         // ---------------------------------------------------------------
         // Create ChildButton at end
         // ---------------------------------------------------------------
-        public TorlafenButton CreateChildButton()
+        public AlfaButton CreateChildButton()
         {
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
             // The new child is added at the end and takes this button's delegating owner.
             btn.level = level + 1;
             btn.parent = this;
@@ -57,9 +57,9 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Create ChildButton at position, if aPos == -1 then create at end
         // ---------------------------------------------------------------
-        public TorlafenButton CreateChildButton(int aPos)
+        public AlfaButton CreateChildButton(int aPos)
         {
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
             btn.level = level + 1;
             btn.parent = this;
             // A position that is negative or past the end appends. This overload does not set
@@ -86,11 +86,11 @@ namespace QuanoLix
             }
             return aStr;
         }
-        public TorlafenButton CreateChildButton(TorlafenButton aBtnDef)
+        public AlfaButton CreateChildButton(AlfaButton aBtnDef)
         {
             // The copy comes from the copy constructor, which also copies the source's children.
             // Only this new child's level is set to parent level + 1.
-            TorlafenButton btn = new TorlafenButton(aBtnDef);
+            AlfaButton btn = new AlfaButton(aBtnDef);
             btn.level = this.level + 1;
             this.menuItems.Add(btn);
             btn.parent = this;
@@ -100,14 +100,14 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Object Constructor
         // ---------------------------------------------------------------
-        public TorlafenButton(TorlafenButton aBtnDef)
+        public AlfaButton(AlfaButton aBtnDef)
         {
             Set(aBtnDef);
         }
         // ---------------------------------------------------------------
         // Set object
         // ---------------------------------------------------------------
-        public void Set(TorlafenButton aBtnDef)
+        public void Set(AlfaButton aBtnDef)
         {
             // Copies every field from aBtnDef, including id and selection. The parent link and
             // level are not copied, so the copy keeps its own place in the tree.
@@ -190,7 +190,7 @@ namespace QuanoLix
             // not cleared.
             if (aBtnDef.userData != null)
             {
-                userData = new TorlafenNameObjectCollection();
+                userData = new AlfaNameObjectCollection();
                 for (int i = 0; i < aBtnDef.userData.Keys.Count; i++)
                 {
                     string key = aBtnDef.userData.Keys[i];
@@ -199,7 +199,7 @@ namespace QuanoLix
             }
 
             this.SelectedClass = aBtnDef.SelectedClass;
-            this.SupportForTorlafenBot = aBtnDef.SupportForTorlafenBot;
+            this.SupportForAlfaBot = aBtnDef.SupportForAlfaBot;
             this.CaptionTranslatable = aBtnDef.CaptionTranslatable;
             this.IgnoreMultiConfiguration = aBtnDef.IgnoreMultiConfiguration;
             this.Location = aBtnDef.Location;
@@ -207,14 +207,14 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         //  Object Constructor
         // ---------------------------------------------------------------
-        public TorlafenButton(string aClassName)
+        public AlfaButton(string aClassName)
         {
             className = aClassName;
         }
         // ---------------------------------------------------------------
         //  Object Constructor
         // ---------------------------------------------------------------
-        public TorlafenButton(ButtonOperation anOper)
+        public AlfaButton(ButtonOperation anOper)
         {
             operation = anOper;
         }
@@ -424,7 +424,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         //  Stereotypes
         // ---------------------------------------------------------------
-        public TorlafenStrArray Stereotypes { get { return stereotypes; } }
+        public AlfaStrArray Stereotypes { get { return stereotypes; } }
 
         // ---------------------------------------------------------------
         //  Parameters 
@@ -455,7 +455,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         //  BaseClasses
         // ---------------------------------------------------------------
-        public TorlafenStrArray BaseClasses { get { return baseClasses; } set { baseClasses = value; } }
+        public AlfaStrArray BaseClasses { get { return baseClasses; } set { baseClasses = value; } }
         // ---------------------------------------------------------------
         //  Picture
         // ---------------------------------------------------------------
@@ -488,7 +488,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         //  Type
         // ---------------------------------------------------------------
-        public TorlafenButtonType Type
+        public AlfaButtonType Type
         {
             get
             {
@@ -738,14 +738,14 @@ namespace QuanoLix
                 applyToCategory = value;
                 // The categories list is rebuilt from the comma-separated string on every set. For
                 // example, "A,B" gives [A, B].
-                categories = new TorlafenStrArray(applyToCategory, ',');
+                categories = new AlfaStrArray(applyToCategory, ',');
             }
         }
         // ---------------------------------------------------------------
         //  Categories
         // ---------------------------------------------------------------
         [JsonIgnore]
-        public TorlafenStrArray Categories
+        public AlfaStrArray Categories
         {
             get
             {
@@ -972,14 +972,14 @@ namespace QuanoLix
         /// </summary>
         // ---------------------------------------------------------------
         [JsonIgnore]
-        public TorlafenNameObjectCollection UserData
+        public AlfaNameObjectCollection UserData
         {
             get
             {
                 // Created on first access, so this getter never returns null.
                 if (userData == null)
                 {
-                    userData = new TorlafenNameObjectCollection();
+                    userData = new AlfaNameObjectCollection();
                 }
                 return (userData);
             }
@@ -1017,7 +1017,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Find Button Def By Id
         // ---------------------------------------------------------------
-        public TorlafenButton FindButtonById(string anId)
+        public AlfaButton FindButtonById(string anId)
         {
             if (this.id == anId)
             {
@@ -1026,7 +1026,7 @@ namespace QuanoLix
 
             for (int i = 0; i < menuItems.Count; i++)
             {
-                TorlafenButton btn = menuItems[i].FindButtonById(anId);
+                AlfaButton btn = menuItems[i].FindButtonById(anId);
                 if (btn != null)
                 {
                     return btn;
@@ -1037,7 +1037,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Find Button Def By name
         // ---------------------------------------------------------------
-        public TorlafenButton FindButtonByName(string aName)
+        public AlfaButton FindButtonByName(string aName)
         {
             if (this.Name == aName)
             {
@@ -1046,7 +1046,7 @@ namespace QuanoLix
 
             for (int i = 0; i < menuItems.Count; i++)
             {
-                TorlafenButton btn = menuItems[i].FindButtonByName(aName);
+                AlfaButton btn = menuItems[i].FindButtonByName(aName);
                 if (btn != null)
                 {
                     return btn;
@@ -1055,7 +1055,7 @@ namespace QuanoLix
             return null;
         }
 
-        public TorlafenButton FindButtonByNameAndTagType(string aBtnName, Type aTagType)
+        public AlfaButton FindButtonByNameAndTagType(string aBtnName, Type aTagType)
         {
             // The tag type must match exactly; a subclass of aTagType does not count.
             if ((this.Name == aBtnName) && (this.Tag != null) && this.Tag.GetType().Equals(aTagType))
@@ -1065,7 +1065,7 @@ namespace QuanoLix
 
             for (int i = 0; i < menuItems.Count; i++)
             {
-                TorlafenButton btn = menuItems[i].FindButtonByNameAndTagType(aBtnName, aTagType);
+                AlfaButton btn = menuItems[i].FindButtonByNameAndTagType(aBtnName, aTagType);
                 if (btn != null)
                 {
                     return btn;
@@ -1078,7 +1078,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Gets All End nodes of tree, static nodes and on no children nodes
         // ---------------------------------------------------------------
-        public void GetEndChildren(TorlafenButtonArray array)
+        public void GetEndChildren(AlfaButtonArray array)
         {
             // Only leaves are collected. A button with no children counts as its own end node.
             if ((menuItems == null) || (menuItems.Count == 0))
@@ -1108,7 +1108,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Get All children of each button also the parent itself
         // ---------------------------------------------------------------
-        public void GetAllChildren(TorlafenButtonArray array)
+        public void GetAllChildren(AlfaButtonArray array)
         {
             // The parent comes before its children (pre-order). Within each level, names starting
             // with "&" come first.
@@ -1156,7 +1156,7 @@ namespace QuanoLix
         public void PropagateSelectionUp()
         {
             // Selects the ancestors only. This button's own flag is left unchanged.
-            TorlafenButton btn = this;
+            AlfaButton btn = this;
             while (btn.Parent != null)
             {
                 btn = btn.Parent;
@@ -1196,7 +1196,7 @@ namespace QuanoLix
         {
             // FindButtonByName starts with this button itself. When the name matches this button,
             // it is not in its own menuItems and is not removed, so the result is -1.
-            TorlafenButton btn = this.FindButtonByName(aBtnName);
+            AlfaButton btn = this.FindButtonByName(aBtnName);
             if (btn != null)
             {
                 return this.RemoveChildButton(btn);
@@ -1204,7 +1204,7 @@ namespace QuanoLix
             return -1;
         }
 
-        public int RemoveChildButton(TorlafenButton aBtn)
+        public int RemoveChildButton(AlfaButton aBtn)
         {
             // A direct child is removed first. Otherwise the search goes down the tree, and the
             // index returned is the position within the parent the button was actually removed
@@ -1224,7 +1224,7 @@ namespace QuanoLix
             return -1;
         }
 
-        public void RemoveChildButtonIfNot(TorlafenStrArray doNotDeleteBtnNames)
+        public void RemoveChildButtonIfNot(AlfaStrArray doNotDeleteBtnNames)
         {
             // Walks backwards so that RemoveAt does not shift items still waiting to be visited.
             // Each child is pruned before its own child count is tested, so branches emptied by
@@ -1243,7 +1243,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Get the selected button or null if no button is selected
         // ---------------------------------------------------------------
-        public TorlafenButton GetSelectedButton()
+        public AlfaButton GetSelectedButton()
         {
             if (this.bSelected)
             {
@@ -1251,7 +1251,7 @@ namespace QuanoLix
             }
             for (int i = 0; i < menuItems.Count; i++)
             {
-                TorlafenButton btn = menuItems[i].GetSelectedButton();
+                AlfaButton btn = menuItems[i].GetSelectedButton();
                 if (btn != null)
                 {
                     return btn;
@@ -1262,7 +1262,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Get the path of the selected buttons
         // ---------------------------------------------------------------
-        public void GetSelectedPathTopDown(TorlafenButtonArray anArray)
+        public void GetSelectedPathTopDown(AlfaButtonArray anArray)
         {
             // Descends only through selected buttons. The result is the chain of selected buttons
             // from this one downward, in pre-order.
@@ -1279,7 +1279,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Get the path to this button
         // ---------------------------------------------------------------
-        public void GetPathBottomUp(TorlafenButtonArray anArray)
+        public void GetPathBottomUp(AlfaButtonArray anArray)
         {
             anArray.Add(this);
             if (parent != null)
@@ -1290,9 +1290,9 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Get From parents all children (this included)
         // ---------------------------------------------------------------
-        public TorlafenButtonArray GetSiblings()
+        public AlfaButtonArray GetSiblings()
         {
-            TorlafenButtonArray array = new TorlafenButtonArray();
+            AlfaButtonArray array = new AlfaButtonArray();
             if (parent == null)
             {
                 array.Add(this);
@@ -1305,7 +1305,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Get this and and all it's parents as far up the tree we can
         // ---------------------------------------------------------------
-        public void GetParents(TorlafenButtonArray array)
+        public void GetParents(AlfaButtonArray array)
         {
             array.Add(this);
             if (parent != null)
@@ -1321,14 +1321,14 @@ namespace QuanoLix
         public int CompareTo(object anObj)
         {
             // Orders buttons by className only. It throws if the argument is not a TorlafenButton.
-            TorlafenButton btn = (TorlafenButton)anObj;
+            AlfaButton btn = (AlfaButton)anObj;
             return this.className.CompareTo(btn.className);
         }
         // ---------------------------------------------------------------
         // Parent button
         // ---------------------------------------------------------------
         [JsonIgnore]
-        public TorlafenButton Parent
+        public AlfaButton Parent
         {
             get
             {
@@ -1339,7 +1339,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Menu Items
         // ---------------------------------------------------------------
-        public TorlafenButtonArray MenuItems
+        public AlfaButtonArray MenuItems
         {
             get
             {
@@ -1351,11 +1351,11 @@ namespace QuanoLix
         //  Menu Item Names
         // ---------------------------------------------------------------
         [JsonIgnore]
-        public TorlafenStrArray MenuItemNames
+        public AlfaStrArray MenuItemNames
         {
             get
             {
-                TorlafenStrArray arr = new TorlafenStrArray();
+                AlfaStrArray arr = new AlfaStrArray();
                 for (int i = 0; i < menuItems.Count; i++)
                 {
                     arr.Add(menuItems[i].Name);
@@ -1364,12 +1364,12 @@ namespace QuanoLix
             }
             set
             {
-                TorlafenButtonArray arr = new TorlafenButtonArray();
+                AlfaButtonArray arr = new AlfaButtonArray();
                 for (int i = 0; i < value.Count; i++)
                 {
                     // Reorders the children to match the given names and drops any child not
                     // named. Names without a matching child are ignored.
-                    TorlafenButton btn = (TorlafenButton)menuItems.FindByName(value[i]);
+                    AlfaButton btn = (AlfaButton)menuItems.FindByName(value[i]);
                     if (btn != null)
                     {
                         arr.Add(btn);
@@ -1383,9 +1383,9 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Get Standard Buttons
         // ---------------------------------------------------------------
-        public TorlafenButtonArray GetStandardButtons()
+        public AlfaButtonArray GetStandardButtons()
         {
-            TorlafenButtonArray arr = new TorlafenButtonArray();
+            AlfaButtonArray arr = new AlfaButtonArray();
             for (int i = 0; i < this.menuItems.Count; i++)
             {
                 if (this.menuItems[i].IsStandard)
@@ -1399,9 +1399,9 @@ namespace QuanoLix
         // Get buttons all the buttons that are not Standard on this
         // level
         // ---------------------------------------------------------------
-        public TorlafenButtonArray GetNonStandardButtons()
+        public AlfaButtonArray GetNonStandardButtons()
         {
-            TorlafenButtonArray arr = new TorlafenButtonArray();
+            AlfaButtonArray arr = new AlfaButtonArray();
             for (int i = 0; i < this.menuItems.Count; i++)
             {
                 if (!this.menuItems[i].IsStandard)
@@ -1439,7 +1439,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Find first button that match button name and parameter 
         // ---------------------------------------------------------------
-        public TorlafenButton FindButtonByNameAndParameter(string aName, string aParameters)
+        public AlfaButton FindButtonByNameAndParameter(string aName, string aParameters)
         {
             // Uses Equals on the stored string, so a null Parameters or view value on any visited
             // button throws.
@@ -1450,7 +1450,7 @@ namespace QuanoLix
 
             for (int i = 0; i < menuItems.Count; i++)
             {
-                TorlafenButton btn = menuItems[i].FindButtonByNameAndParameter(aName, aParameters);
+                AlfaButton btn = menuItems[i].FindButtonByNameAndParameter(aName, aParameters);
                 if (btn != null)
                 {
                     return btn;
@@ -1461,7 +1461,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Find first button that match button name and view
         // ---------------------------------------------------------------
-        public TorlafenButton FindButtonByNameAndView(string aName, string aViewName)
+        public AlfaButton FindButtonByNameAndView(string aName, string aViewName)
         {
             if (this.Name.Equals(aName) && this.view.Equals(aViewName))
             {
@@ -1470,7 +1470,7 @@ namespace QuanoLix
 
             for (int i = 0; i < menuItems.Count; i++)
             {
-                TorlafenButton btn = menuItems[i].FindButtonByNameAndView(aName, aViewName);
+                AlfaButton btn = menuItems[i].FindButtonByNameAndView(aName, aViewName);
                 if (btn != null)
                 {
                     return btn;
@@ -1557,7 +1557,7 @@ namespace QuanoLix
                         bTransaction = XmlConvert.ToBoolean(reader.Value);
                         break;
                     case "BaseClasses":
-                        baseClasses = new TorlafenStrArray(reader.Value, ',');
+                        baseClasses = new AlfaStrArray(reader.Value, ',');
                         break;
                     case "Name":
                         name = reader.Value;
@@ -1620,7 +1620,7 @@ namespace QuanoLix
                             }
                             else
                             {
-                                this.type = (TorlafenButtonType)Enum.Parse(typeof(TorlafenButtonType), reader.Value, true);
+                                this.type = (AlfaButtonType)Enum.Parse(typeof(AlfaButtonType), reader.Value, true);
                             }
 
                         }
@@ -1665,8 +1665,8 @@ namespace QuanoLix
                     case "DisableInShowMode":
                         bDisableInShowMode = XmlConvert.ToBoolean(reader.Value);
                         break;
-                    case "SupportForTorlafenBot":
-                        SupportForTorlafenBot = XmlSerializableUtils.GetEnum(reader, "SupportForTorlafenBot", TorlafenBotButtonSupport.Excluded);
+                    case "SupportForAlfaBot":
+                        SupportForAlfaBot = XmlSerializableUtils.GetEnum(reader, "SupportForAlfaBot", AlfaBotButtonSupport.Excluded);
                         break;
                     case "InplaceSelector":
                         inplaceSelector = reader.Value;
@@ -1735,7 +1735,7 @@ namespace QuanoLix
             // become their wizard forms; other operations keep their value.
             if (bIsWizard)
             {
-                type = TorlafenButtonType.Action;
+                type = AlfaButtonType.Action;
                 if (this.operation == ButtonOperation.Create)
                 {
                     this.operation = ButtonOperation.WizardCreate;
@@ -1785,11 +1785,11 @@ namespace QuanoLix
                         // Child elements named "Button" or "TorlafenMatrixButton" become
                         // sub-buttons, read recursively. Any other element is skipped, but its own
                         // children are still seen by this loop.
-                        if (reader.Name.Equals(TorlafenButton.XMLTAG) || reader.Name.Equals("TorlafenMatrixButton"))
+                        if (reader.Name.Equals(AlfaButton.XMLTAG) || reader.Name.Equals("AlfaMatrixButton"))
                         {
                             if (menuItems == null)
                             {
-                                menuItems = new TorlafenButtonArray();
+                                menuItems = new AlfaButtonArray();
                             }
                             CreateChildButton().ReadXml(reader);
                         }
@@ -1807,7 +1807,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // Writes TorlafenButton as Xml to the writer
         // ---------------------------------------------------------------
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             // The element is always written as XMLTAG, so a TorlafenMatrixButton element that was
             // read in is written back as "Button".
@@ -1887,7 +1887,7 @@ namespace QuanoLix
             {
                 xmlWriter.WriteAttributeString("OperationInfo", operationInfo);
             }
-            xmlWriter.WriteAttributeString("ButtonType", Enum.GetName(typeof(TorlafenButtonType), type));
+            xmlWriter.WriteAttributeString("ButtonType", Enum.GetName(typeof(AlfaButtonType), type));
             // ApplyTo is always written, even when empty, so an explicit empty value is not
             // replaced by the default "Selection" when read back.
             xmlWriter.WriteAttributeString("ApplyTo", applyTo);
@@ -1958,7 +1958,7 @@ namespace QuanoLix
                 xmlWriter.WriteAttributeString("SelectedClass", this.SelectedClass);
             }
 
-            XmlSerializableUtils.WriteEnum(xmlWriter, "SupportForTorlafenBot", this.SupportForTorlafenBot);
+            XmlSerializableUtils.WriteEnum(xmlWriter, "SupportForAlfaBot", this.SupportForAlfaBot);
             XmlSerializableUtils.WriteBoolean(xmlWriter, "CaptionTranslatable", this.CaptionTranslatable);
             XmlSerializableUtils.WriteBoolean(xmlWriter, "IgnoreMultiConfiguration", this.IgnoreMultiConfiguration);
             XmlSerializableUtils.WriteEnum(xmlWriter, "Location", this.Location);
@@ -1982,7 +1982,7 @@ namespace QuanoLix
             MemoryStream strm = new MemoryStream(1024);
             try
             {
-                TorlafenXmlWriter writer = new TorlafenXmlWriter(strm, Encoding.UTF8);
+                AlfaXmlWriter writer = new AlfaXmlWriter(strm, Encoding.UTF8);
                 this.WriteXml(writer);
                 writer.Flush();
                 strm.Position = 0;
@@ -2020,7 +2020,7 @@ namespace QuanoLix
                         case XmlNodeType.Element:  // The node is an element.
                             // Only a Button element is read into this object. Any other root
                             // element leaves the button with no children at all.
-                            if (rdr.Name == TorlafenButton.XMLTAG)
+                            if (rdr.Name == AlfaButton.XMLTAG)
                             {
                                 this.ReadXml(rdr);
                             }
@@ -2122,9 +2122,9 @@ namespace QuanoLix
             {
                 return this.name.Equals(obj);
             }
-            if (obj is TorlafenButton)
+            if (obj is AlfaButton)
             {
-                return this.name.Equals(((TorlafenButton)obj).name);
+                return this.name.Equals(((AlfaButton)obj).name);
             }
             return false;
         }
@@ -2136,7 +2136,7 @@ namespace QuanoLix
         // ---------------------------------------------------------------
         // CanApplyToCategories
         // ---------------------------------------------------------------
-        public bool CanApplyToCategories(TorlafenStrArray aCats)
+        public bool CanApplyToCategories(AlfaStrArray aCats)
         {
             // If both sides have no categories, the result is a match. If only one side has any,
             // there is no match. Otherwise at least one category must be shared, for example {A,B}
@@ -2178,7 +2178,7 @@ namespace QuanoLix
         /// CheckButtonCounterSuffix
         /// </summary>
         // ---------------------------------------------------------------
-        public static void CheckButtonCounterSuffix(TorlafenButton aBtn, ref int maxCounter)
+        public static void CheckButtonCounterSuffix(AlfaButton aBtn, ref int maxCounter)
         {
             // Walks the whole subtree and raises maxCounter to the largest number found after the
             // last "_" of any descendant id. For example, ids "1_2" and "1_10" give 10. The
@@ -2189,7 +2189,7 @@ namespace QuanoLix
                 string subBtnId = aBtn.menuItems[i].Id;
                 if (!String.IsNullOrEmpty(subBtnId))
                 {
-                    TorlafenStrArray idParts = new TorlafenStrArray(subBtnId, "_");
+                    AlfaStrArray idParts = new AlfaStrArray(subBtnId, "_");
                     int nr;
                     if ((idParts.Count > 0) && int.TryParse(idParts[(idParts.Count - 1)], out nr))
                     {
@@ -2199,14 +2199,14 @@ namespace QuanoLix
                         }
                     }
                 }
-                TorlafenButton.CheckButtonCounterSuffix(aBtn.menuItems[i], ref maxCounter);
+                AlfaButton.CheckButtonCounterSuffix(aBtn.menuItems[i], ref maxCounter);
             }
         }
 
         // ----------------------------------------------------------------- 
         // Enumerate over all buttons
         // ----------------------------------------------------------------- 
-        public IEnumerable<TorlafenButton> TraverseButtons()
+        public IEnumerable<AlfaButton> TraverseButtons()
         {
             yield return this;
             if (this.MenuItems != null)
@@ -2226,7 +2226,7 @@ namespace QuanoLix
         /// loads.
         /// </summary>
         private static int StaticID = 1;
-        private TorlafenButton parent = null;
+        private AlfaButton parent = null;
         private bool bEditAfterCreate = false;
         private bool bEnableAction = false;
         private string viewPrefix = "";
@@ -2306,17 +2306,17 @@ namespace QuanoLix
         private bool withoutCommit = false;
         private object tag = null;
         private object tag1 = null;
-        private TorlafenNameObjectCollection userData = null;
+        private AlfaNameObjectCollection userData = null;
 
-        private TorlafenButtonType type = TorlafenButtonType.Action;
+        private AlfaButtonType type = AlfaButtonType.Action;
         private DefCreators creator = DefCreators.Custom;
         private string caption = "";
         private string className = "";
         private string hint = "";
         private string picture = "";
 
-        private TorlafenButtonArray menuItems = new TorlafenButtonArray();
-        private TorlafenStrArray stereotypes = new TorlafenStrArray();
+        private AlfaButtonArray menuItems = new AlfaButtonArray();
+        private AlfaStrArray stereotypes = new AlfaStrArray();
         private string parameters = "";
         private ButtonOperation operation = ButtonOperation.Add;
         private string operationCaption = "";
@@ -2324,7 +2324,7 @@ namespace QuanoLix
         private string applyTo = "Selection";
         private string applyToClass = "";
         private string applyToCategory = "";
-        private TorlafenStrArray categories = new TorlafenStrArray();
+        private AlfaStrArray categories = new AlfaStrArray();
         private string objSelector = "";
         private string inplaceSelector = "";
         private bool bMultiSelect = true;
@@ -2334,7 +2334,7 @@ namespace QuanoLix
         private bool bTransaction = true;
         private bool bDisableInShowMode = true;
         private bool bEnabled = true;
-        private TorlafenStrArray baseClasses = new TorlafenStrArray();
+        private AlfaStrArray baseClasses = new AlfaStrArray();
         private string javaScript = "";
         private string helpFile = "";
         private bool bShowStereotypeDlg = true;
@@ -2354,7 +2354,7 @@ namespace QuanoLix
                 selectedClass = value;
             }
         }
-        public TorlafenStrArray ButtonNames = new TorlafenStrArray();
+        public AlfaStrArray ButtonNames = new AlfaStrArray();
         public string PopupCpation = "";
         private string id = "";
         private ButtonActionArray actionDefs = new ButtonActionArray();
@@ -2379,7 +2379,7 @@ namespace QuanoLix
                 this._delegatingOwner = value;
                 // Setting the owner passes it down to the whole existing subtree. Children created
                 // later take the owner only through the parameterless CreateChildButton.
-                foreach (TorlafenButton mi in this.menuItems)
+                foreach (AlfaButton mi in this.menuItems)
                 {
                     mi.DelegatingOwner = value;
                 }
@@ -2390,7 +2390,7 @@ namespace QuanoLix
         /// These interface members are fixed: setting them has no effect.
         /// </summary>
         [JsonIgnore]
-        public TorlafenReference Reference { get => TorlafenReference.Empty; set { } }
+        public AlfaReference Reference { get => AlfaReference.Empty; set { } }
 
         [JsonIgnore]
         public bool Changed { get => false; set { } }
@@ -2402,7 +2402,7 @@ namespace QuanoLix
 
         public bool WithoutCommit { get => this.withoutCommit; }
 
-        public TorlafenBotButtonSupport SupportForTorlafenBot { get; set; }
+        public AlfaBotButtonSupport SupportForAlfaBot { get; set; }
 
         public string ConfirmMessageCaption_RT { get; set; } = string.Empty;
 

@@ -10,14 +10,14 @@ namespace QuanoLix
     /// <summary>
     /// Summary description for TorlafenButtonArray.  Holds a collection of <see cref="TorlafenButton"/> objects.
     /// </summary>
-    public class TorlafenButtonArray : List<TorlafenButton>
+    public class AlfaButtonArray : List<AlfaButton>
     {
         #region Constructors
 
         /// <summary>
         /// Initializes a new instance of the <see cref="TorlafenButtonArray"/> class.
         /// </summary>
-        public TorlafenButtonArray()
+        public AlfaButtonArray()
             : base(4)
         {
         }
@@ -25,7 +25,7 @@ namespace QuanoLix
         /// <summary>
         /// Pre-sizes the list to aSize slots; the list still starts empty.
         /// </summary>
-        public TorlafenButtonArray(int aSize)
+        public AlfaButtonArray(int aSize)
             : base(aSize)
         {
         }
@@ -33,7 +33,7 @@ namespace QuanoLix
         /// <summary>
         /// Copies the references only, so both arrays share the same button objects.
         /// </summary>
-        public TorlafenButtonArray(TorlafenButtonArray anArray)
+        public AlfaButtonArray(AlfaButtonArray anArray)
             : base(anArray.Count)
         {
             for (int i = 0; i < anArray.Count; i++)
@@ -51,7 +51,7 @@ namespace QuanoLix
         /// </summary>
         /// <param name="aName">The name of the button to find.</param>
         /// <returns>The found object; <c>null</c> if the button is not found.</returns>
-        public TorlafenButton FindByName(string aName)
+        public AlfaButton FindByName(string aName)
         {
             for (int i = 0; i < this.Count; i++)
             {
@@ -65,7 +65,7 @@ namespace QuanoLix
             return null;
         }
 
-        public TorlafenButton FindById(string anId)
+        public AlfaButton FindById(string anId)
         {
             for (int i = 0; i < this.Count; i++)
             {
@@ -77,7 +77,7 @@ namespace QuanoLix
             return null;
         }
 
-        public TorlafenButton FindByOperation(ButtonOperation anOper)
+        public AlfaButton FindByOperation(ButtonOperation anOper)
         {
             for (int i = 0; i < this.Count; i++)
             {
@@ -103,7 +103,7 @@ namespace QuanoLix
             }
         }
 
-        public TorlafenButton FindSelectedButton()
+        public AlfaButton FindSelectedButton()
         {
             for (int i = 0; i < this.Count; i++)
             {
@@ -119,7 +119,7 @@ namespace QuanoLix
         /// Clears every other button, so at most one button stays selected. If aBtn is not in the
         /// list, none is selected. The match is by reference.
         /// </summary>
-        public void SelectButton(TorlafenButton aBtn)
+        public void SelectButton(AlfaButton aBtn)
         {
             for (int i = 0; i < this.Count; i++)
             {
@@ -135,11 +135,11 @@ namespace QuanoLix
         /// Depth-first search: each button is tested before its submenu, and a whole submenu is
         /// searched before the next sibling.
         /// </summary>
-        public TorlafenButton FindByNameRecursive(string aName)
+        public AlfaButton FindByNameRecursive(string aName)
         {
             for (int i = 0; i < this.Count; i++)
             {
-                TorlafenButton szBtn = this[i];
+                AlfaButton szBtn = this[i];
                 if (this[i].Name.Equals((string)aName, StringComparison.OrdinalIgnoreCase))
                 {
                     return szBtn;
@@ -160,14 +160,14 @@ namespace QuanoLix
         /// Children are searched before the parent, so a leaf item with the operation wins over the
         /// menu that holds it.
         /// </summary>
-        public TorlafenButton FindLeafByOperation(ButtonOperation anOper)
+        public AlfaButton FindLeafByOperation(ButtonOperation anOper)
         {
             for (int i = 0; i < this.Count; i++)
             {
-                TorlafenButton szBtn = this[i];
+                AlfaButton szBtn = this[i];
                 if (szBtn.MenuItems != null && szBtn.MenuItems.Count > 0)
                 {
-                    TorlafenButton sonBtn = szBtn.MenuItems.FindLeafByOperation(anOper);
+                    AlfaButton sonBtn = szBtn.MenuItems.FindLeafByOperation(anOper);
                     if (sonBtn != null)
                         return sonBtn;
                 }
@@ -180,7 +180,7 @@ namespace QuanoLix
             return null;
         }
 
-        public TorlafenButton FindByShortcut(string aShortcut)
+        public AlfaButton FindByShortcut(string aShortcut)
         {
             for (int i = 0; i < this.Count; i++)
             {
@@ -196,14 +196,14 @@ namespace QuanoLix
         /// <summary>
         /// Like FindLeafByOperation: a matching submenu item takes precedence over its parent.
         /// </summary>
-        public TorlafenButton FindLeafByShortcut(string aShortcut)
+        public AlfaButton FindLeafByShortcut(string aShortcut)
         {
             for (int i = 0; i < this.Count; i++)
             {
-                TorlafenButton szBtn = this[i];
+                AlfaButton szBtn = this[i];
                 if (szBtn.MenuItems != null && szBtn.MenuItems.Count > 0)
                 {
-                    TorlafenButton sonBtn = szBtn.MenuItems.FindLeafByShortcut(aShortcut);
+                    AlfaButton sonBtn = szBtn.MenuItems.FindLeafByShortcut(aShortcut);
                     if (sonBtn != null)
                         return sonBtn;
                 }
@@ -237,11 +237,11 @@ namespace QuanoLix
         /// Same depth-first order as FindByNameRecursive. The first button for which aCheckFunc
         /// returns true is returned.
         /// </summary>
-        public TorlafenButton FindRecursive(Check aCheckFunc)
+        public AlfaButton FindRecursive(Check aCheckFunc)
         {
             for (int i = 0; i < this.Count; i++)
             {
-                TorlafenButton szBtn = this[i];
+                AlfaButton szBtn = this[i];
                 if (aCheckFunc(this[i]))
                 {
                     return szBtn;
@@ -255,7 +255,7 @@ namespace QuanoLix
             return null;
         }
 
-        public delegate bool Check(TorlafenButton aBtn);
+        public delegate bool Check(AlfaButton aBtn);
         #endregion
     }
 }

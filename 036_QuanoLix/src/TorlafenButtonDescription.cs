@@ -9,7 +9,7 @@ namespace QuanoLix
 	/// Describes a diagram toolbar button that creates or adds items. It is read from and written
 	/// to XML under the "Button" element.
 	/// </summary>
-	public class TorlafenButtonDescription : ITorlafenXmlSerializable, INameable
+	public class AlfaButtonDescription : IAlfaXmlSerializable, INameable
 	{
         //Button's Types
         public const string Standard = "Standard";
@@ -20,7 +20,7 @@ namespace QuanoLix
         /// Excluded from JSON. The copy constructor shares this reference rather than cloning it.
         /// </summary>
         [JsonIgnore]
-        public ITorlafenDiagramObjectDescription SubstituteDescr { get; set; }
+        public IAlfaDiagramObjectDescription SubstituteDescr { get; set; }
 
 		private string type            = Standard;
 		private string name            = "";
@@ -42,15 +42,15 @@ namespace QuanoLix
         private string selectedClass    = "";
         private string relationToBase   = "";
 
-		public TorlafenButtonDescription()
+		public AlfaButtonDescription()
 		{
 		}
-        public TorlafenButtonDescription(string aClassName)
+        public AlfaButtonDescription(string aClassName)
         {
             className = aClassName;
         }
 
-        public TorlafenButtonDescription(TorlafenButtonDescription aButton)
+        public AlfaButtonDescription(AlfaButtonDescription aButton)
 		{
 			type            = aButton.type;
 			name            = aButton.name;
@@ -364,13 +364,13 @@ namespace QuanoLix
             //Проверка на null
             if (obj == null)
                 return false;
-            if (!(obj is TorlafenButtonDescription))
+            if (!(obj is AlfaButtonDescription))
                 return false;
             // Если ссылка указывает на текущий объект, значит, объекты равны
             if (object.ReferenceEquals(obj, this))
                 return true;
 
-            TorlafenButtonDescription desc = (TorlafenButtonDescription)obj;
+            AlfaButtonDescription desc = (AlfaButtonDescription)obj;
             return ((name == desc.name) && (type == desc.type) && (className == desc.className)
                 && (Operation == desc.Operation) && (parameters == desc.parameters));
         }
@@ -469,7 +469,7 @@ namespace QuanoLix
                 }
             }
         }
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XmlElementTag);
 
@@ -540,7 +540,7 @@ namespace QuanoLix
         /// An empty shape name does nothing. Either description may be null, in which case that
         /// side of the move is skipped.
         /// </summary>
-        public void MoveSubstitutableShape(string aShape, ITorlafenDiagramObjectDescription aFrom, ITorlafenDiagramObjectDescription aTo)
+        public void MoveSubstitutableShape(string aShape, IAlfaDiagramObjectDescription aFrom, IAlfaDiagramObjectDescription aTo)
         {
             if (aShape == "")
                 return;

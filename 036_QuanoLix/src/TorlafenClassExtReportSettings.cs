@@ -9,7 +9,7 @@ namespace QuanoLix
     /// <summary>
     /// One external report customisation, matched to its report by ReportName.
     /// </summary>
-    public class TorlafenClassExtReportSettings: ITorlafenXmlSerializable
+    public class AlfaClassExtReportSettings: IAlfaXmlSerializable
     {
       public string ReportName { get; set; } = "";
       public string ReportCaption { get; set; } = "";
@@ -61,9 +61,9 @@ namespace QuanoLix
             }
         }
 
-        public virtual void WriteXml(TorlafenXmlWriter xmlWriter)
+        public virtual void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement(TorlafenClassExtReportSettings.XMLTAG);
+            xmlWriter.WriteStartElement(AlfaClassExtReportSettings.XMLTAG);
 
             XmlSerializableUtils.WriteString(xmlWriter, "ReportName", ReportName);
             XmlSerializableUtils.WriteString(xmlWriter, "ReportCaption", ReportCaption);
@@ -85,7 +85,7 @@ namespace QuanoLix
         /// Compares name, caption, access right and group; ClassName is not part of the comparison.
         /// A null argument is never equal.
         /// </summary>
-        public bool IsEqual(TorlafenClassExtReportSettings val)
+        public bool IsEqual(AlfaClassExtReportSettings val)
         {
             if (val == null)
             {
@@ -109,7 +109,7 @@ namespace QuanoLix
 
     }
 
-    public class TorlafenClassExtReportSettingsArray : List<TorlafenClassExtReportSettings>, ITorlafenXmlSerializable
+    public class AlfaClassExtReportSettingsArray : List<AlfaClassExtReportSettings>, IAlfaXmlSerializable
     {
         public string XmlElementTag { get { throw new NotImplementedException(); } }
 
@@ -120,7 +120,7 @@ namespace QuanoLix
         {
             return this.Find(s => s.ReportName == aName) != null;
         }
-        public TorlafenClassExtReportSettings GetReport(string aName)
+        public AlfaClassExtReportSettings GetReport(string aName)
         {
             return this.Find(s => s.ReportName == aName);
         }
@@ -140,9 +140,9 @@ namespace QuanoLix
                 switch (xmlReader.NodeType)
                 {
                     case System.Xml.XmlNodeType.Element:
-                        if (xmlReader.Name == TorlafenClassExtReportSettings.XMLTAG)
+                        if (xmlReader.Name == AlfaClassExtReportSettings.XMLTAG)
                         {
-                            var Item = new TorlafenClassExtReportSettings();
+                            var Item = new AlfaClassExtReportSettings();
                             Item.ReadXml(xmlReader);
                             this.Add(Item);
                         }
@@ -153,7 +153,7 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement("ClassExtReportSettingArray");
 

@@ -6,10 +6,10 @@ using System.Xml;
 
 namespace QuanoLix
 {
-    public class TorlafenLocalSolution: ITorlafenXmlSerializable
+    public class AlfaLocalSolution: IAlfaXmlSerializable
     {
-        public TorlafenClassLocalSettingsArray ClassSettings { get; set; } = new TorlafenClassLocalSettingsArray();
-        public const string XMLTAG = "TorlafenLocalSolution";
+        public AlfaClassLocalSettingsArray ClassSettings { get; set; } = new AlfaClassLocalSettingsArray();
+        public const string XMLTAG = "AlfaLocalSolution";
         public string XmlElementTag
         {
             get { return XMLTAG; }
@@ -17,9 +17,9 @@ namespace QuanoLix
         /// <summary>
         /// Exact, case-sensitive match on ClassName. Returns null when no entry has that name.
         /// </summary>
-        public TorlafenClassLocalSettings GetClassSettings(string aClassName)
+        public AlfaClassLocalSettings GetClassSettings(string aClassName)
         {
-            return ClassSettings.Find(delegate (TorlafenClassLocalSettings cs)
+            return ClassSettings.Find(delegate (AlfaClassLocalSettings cs)
                 { return (cs.ClassName == aClassName); });
 
         }
@@ -27,15 +27,15 @@ namespace QuanoLix
         /// Never returns null. An unknown class gives a new empty array, so edits to that array are
         /// not stored.
         /// </summary>
-        public TorlafenStrArray GetClassBaseProperties(string aClassName)
+        public AlfaStrArray GetClassBaseProperties(string aClassName)
         {
-            TorlafenClassLocalSettings se = ClassSettings.Find(delegate (TorlafenClassLocalSettings cs)
+            AlfaClassLocalSettings se = ClassSettings.Find(delegate (AlfaClassLocalSettings cs)
                 { return (cs.ClassName == aClassName); });
             if (se != null)
             {
                 return se.BaseProperties;
             }
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
         #region ITorlafenXmlSerializable Members
@@ -56,9 +56,9 @@ namespace QuanoLix
                     case XmlNodeType.Element:
                         // Only the TorlafenClassLocalSettings attributes are read. Any nested
                         // content is not consumed here.
-                        if (xmlReader.Name == TorlafenClassLocalSettings.XMLTAG)
+                        if (xmlReader.Name == AlfaClassLocalSettings.XMLTAG)
                         {
-                            TorlafenClassLocalSettings it = new TorlafenClassLocalSettings();
+                            AlfaClassLocalSettings it = new AlfaClassLocalSettings();
                             it.ReadXml(xmlReader);
                             ClassSettings.Add(it);
                         }
@@ -71,11 +71,11 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement(TorlafenLocalSolution.XMLTAG);
+            xmlWriter.WriteStartElement(AlfaLocalSolution.XMLTAG);
 
-            foreach (TorlafenClassLocalSettings sett in ClassSettings)
+            foreach (AlfaClassLocalSettings sett in ClassSettings)
             {
                 sett.WriteXml(xmlWriter);
             }
@@ -85,23 +85,23 @@ namespace QuanoLix
         #endregion
     }
 
-    public class TorlafenClassLocalSettings : ITorlafenXmlSerializable, IComparable
+    public class AlfaClassLocalSettings : IAlfaXmlSerializable, IComparable
     {
-        public const string XMLTAG = "TorlafenClassLocalSettings";
+        public const string XMLTAG = "AlfaClassLocalSettings";
         [JsonIgnore]
         public string XmlElementTag
         {
             get { return XMLTAG; }
         }
         public string ClassName { get; set; } = "";
-        public TorlafenStrArray BaseProperties { get; set; } = new TorlafenStrArray();
+        public AlfaStrArray BaseProperties { get; set; } = new AlfaStrArray();
 
 
-        public TorlafenClassLocalSettings()
+        public AlfaClassLocalSettings()
         {
         }
 
-        public TorlafenClassLocalSettings(TorlafenClassLocalSettings srcObj)
+        public AlfaClassLocalSettings(AlfaClassLocalSettings srcObj)
         {
             XmlSerializableUtils.Copy(srcObj, XMLTAG, this);
         }
@@ -128,9 +128,9 @@ namespace QuanoLix
                 return ClassName.Equals(obj);
             }
             // both are TorlafenClassLocalSettings
-            else if (obj is TorlafenClassLocalSettings)
+            else if (obj is AlfaClassLocalSettings)
             {
-                return ClassName.Equals(((TorlafenClassLocalSettings)obj).ClassName);
+                return ClassName.Equals(((AlfaClassLocalSettings)obj).ClassName);
             }
             else
                 return base.Equals(obj);
@@ -142,7 +142,7 @@ namespace QuanoLix
         /// </summary>
         public int CompareTo(Object obj)
         {
-            TorlafenClassLocalSettings cmp = obj as TorlafenClassLocalSettings;
+            AlfaClassLocalSettings cmp = obj as AlfaClassLocalSettings;
             if (cmp != null)
                 return ClassName.CompareTo(cmp.ClassName);
             else
@@ -159,9 +159,9 @@ namespace QuanoLix
             XmlSerializableUtils.GetStrArrayValue(xmlReader, "BaseProperties", BaseProperties, ',');
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement(TorlafenClassLocalSettings.XMLTAG);
+            xmlWriter.WriteStartElement(AlfaClassLocalSettings.XMLTAG);
 
             xmlWriter.WriteAttributeString("ClassName", this.ClassName);
             xmlWriter.WriteAttributeString("BaseProperties", this.BaseProperties.ToCommaString());
@@ -176,13 +176,13 @@ namespace QuanoLix
     /// <summary>
     /// Summary description for TorlafenClassLocalSettingsArray.  Holds an ordered collection of <c>TorlafenClassLocalSettings</c> objects.
     /// </summary>
-    public class TorlafenClassLocalSettingsArray : List<TorlafenClassLocalSettings>
+    public class AlfaClassLocalSettingsArray : List<AlfaClassLocalSettings>
     {
 
-        public TorlafenStrArray GetAllClassNames()
+        public AlfaStrArray GetAllClassNames()
         {
-            TorlafenStrArray arr = new TorlafenStrArray();
-            foreach (TorlafenClassLocalSettings detail in this)
+            AlfaStrArray arr = new AlfaStrArray();
+            foreach (AlfaClassLocalSettings detail in this)
             {
                 arr.Add(detail.ClassName);
             }

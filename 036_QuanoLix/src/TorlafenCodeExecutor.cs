@@ -9,13 +9,13 @@ namespace QuanoLix
     /// <summary>
     /// Summary description for TorlafenCodeHandler.
     /// </summary>
-    public class TorlafenCodeHandler: ITorlafenMethodContainer
+    public class AlfaCodeHandler: IAlfaMethodContainer
     {
-        protected TorlafenCodeExecutor codeExecutor = null;
+        protected AlfaCodeExecutor codeExecutor = null;
         protected string assemblyName = "";
         protected string assemblyClass = "";
 
-        public TorlafenCodeHandler()
+        public AlfaCodeHandler()
         {
         }
 
@@ -38,7 +38,7 @@ namespace QuanoLix
             set { assemblyClass = value; }
         }
         [JsonIgnore]
-        public TorlafenCodeExecutor CodeExecutor
+        public AlfaCodeExecutor CodeExecutor
         {
             get { return codeExecutor; }
         }
@@ -47,7 +47,7 @@ namespace QuanoLix
         /// Always replaces the existing executor. It is disposed first, so a failed rebuild never
         /// leaves the old one behind.
         /// </summary>
-        public virtual void InitCodeExecutor(TorlafenAssemblyManager anAsmManager)
+        public virtual void InitCodeExecutor(AlfaAssemblyManager anAsmManager)
         {
             try
             {
@@ -56,7 +56,7 @@ namespace QuanoLix
                     codeExecutor.Dispose();
                     codeExecutor = null;
                 }
-                codeExecutor = new TorlafenCodeExecutor(anAsmManager, this, assemblyName, assemblyClass);
+                codeExecutor = new AlfaCodeExecutor(anAsmManager, this, assemblyName, assemblyClass);
                 codeExecutor.Rescan();
                 // An empty name or class gives no executor at all. Rescan still runs first, so the
                 // owner's methods lose their MethodInfo and are renumbered.
@@ -90,25 +90,25 @@ namespace QuanoLix
         /// The base handler exposes no methods. Subclasses override this to supply the list that
         /// the executor binds.
         /// </summary>
-        public virtual TorlafenMethodArray GetExecutableMethods()
+        public virtual AlfaMethodArray GetExecutableMethods()
         {
-            return new TorlafenMethodArray();
+            return new AlfaMethodArray();
         }
     }
     #region Method And ArrayMethod
     [Serializable]
-    public class TorlafenMethod: ITorlafenDesignLightInfo
+    public class AlfaMethod: IAlfaDesignLightInfo
     {
-        public const string XMLTAG = "TorlafenMethod";
+        public const string XMLTAG = "AlfaMethod";
         private string name = "";
         private string type = "";
         private int index = 0;
         private MethodInfo methodInfo = null;
 
         [JsonIgnore]
-        public TorlafenAccessibility Accessibility
+        public AlfaAccessibility Accessibility
         {
-            get { return TorlafenAccessibility.Public; }
+            get { return AlfaAccessibility.Public; }
             set { return; }
         }
         [JsonIgnore]
@@ -118,11 +118,11 @@ namespace QuanoLix
             set { return; }
         }
 
-        public TorlafenMethod()
+        public AlfaMethod()
         {
         }
 
-        public TorlafenMethod(string aName, string aType)
+        public AlfaMethod(string aName, string aType)
         {
             name = aName;
             type = aType;
@@ -131,7 +131,7 @@ namespace QuanoLix
         /// <summary>
         /// Shallow copy: the MethodInfo reference is shared, not cloned.
         /// </summary>
-        public TorlafenMethod(TorlafenMethod aMethod)
+        public AlfaMethod(AlfaMethod aMethod)
         {
             name = aMethod.name;
             type = aMethod.type;
@@ -139,7 +139,7 @@ namespace QuanoLix
             index = aMethod.index;
         }
 
-        public void Set(TorlafenMethod aMethod)
+        public void Set(AlfaMethod aMethod)
         {
             name = aMethod.name;
             type = aMethod.type;
@@ -174,7 +174,7 @@ namespace QuanoLix
         /// <summary>
         /// The write order (name, type, index) must match GetFromBuffer.
         /// </summary>
-        public void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             aBuffer.Put(name);
             aBuffer.Put(type);
@@ -188,7 +188,7 @@ namespace QuanoLix
             aWriter.Write(index);
         }
 
-        public void GetFromBuffer(TorlafenBuffer aBuffer)
+        public void GetFromBuffer(AlfaBuffer aBuffer)
         {
             name = aBuffer.GetString();
             type = aBuffer.GetString();
@@ -238,9 +238,9 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement(TorlafenMethod.XMLTAG);
+            xmlWriter.WriteStartElement(AlfaMethod.XMLTAG);
             xmlWriter.WriteAttributeString("Name", name);
             xmlWriter.WriteAttributeString("Type", type);
             xmlWriter.WriteEndElement();
@@ -258,7 +258,7 @@ namespace QuanoLix
             {
                 return name.Equals(obj);
             }
-            return name.Equals(((TorlafenMethod)obj).name);
+            return name.Equals(((AlfaMethod)obj).name);
         }
 
         public override int GetHashCode()
@@ -274,13 +274,13 @@ namespace QuanoLix
     }
 
     [Serializable]
-    public class TorlafenMethodArray : System.Collections.Generic.List<TorlafenMethod>
+    public class AlfaMethodArray : System.Collections.Generic.List<AlfaMethod>
     {
-        public TorlafenMethodArray()
+        public AlfaMethodArray()
             : base(2)
         {
         }
-        public TorlafenMethodArray(int aSize)
+        public AlfaMethodArray(int aSize)
             : base(aSize)
         {
         }
@@ -290,12 +290,12 @@ namespace QuanoLix
         /// <summary>
         /// Deep-copies each method, so editing this array does not change anArray's items.
         /// </summary>
-        public void Set(TorlafenMethodArray anArray)
+        public void Set(AlfaMethodArray anArray)
         {
             Clear();
             for (int i = 0; i < anArray.Count; i++)
             {
-                TorlafenMethod szMethod = new TorlafenMethod(anArray[i]);
+                AlfaMethod szMethod = new AlfaMethod(anArray[i]);
                 Add(szMethod);
             }
         }
@@ -309,7 +309,7 @@ namespace QuanoLix
         */
         public void Add(string aMethodType, string aMethodName)
         {
-            TorlafenMethod szMethod = new TorlafenMethod();
+            AlfaMethod szMethod = new AlfaMethod();
             szMethod.Type = aMethodType;
             szMethod.Name = aMethodName;
             Add(szMethod);
@@ -320,7 +320,7 @@ namespace QuanoLix
         * @param aMethodName
         * @return TorlafenMethod
         */
-        public TorlafenMethod Find(string aMethodName)
+        public AlfaMethod Find(string aMethodName)
         {
             for (int i = 0; i < Count; i++)
             {
@@ -335,7 +335,7 @@ namespace QuanoLix
         * @param aMethodType
         * @return TorlafenMethod
         */
-        public TorlafenMethod FindByType(string aMethodType)
+        public AlfaMethod FindByType(string aMethodType)
         {
             for (int i = 0; i < Count; i++)
             {
@@ -349,7 +349,7 @@ namespace QuanoLix
         * Puts array into TorlafenBuffer.
         * @param aBuffer
         */
-        public void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             // The count goes first, so GetFromBuffer can size the list before reading the items.
             int szCount = Count;
@@ -377,7 +377,7 @@ namespace QuanoLix
         * Gets array from TorlafenBuffer.
         * @param aBuffer 
         */
-        public void GetFromBuffer(TorlafenBuffer aBuffer)
+        public void GetFromBuffer(AlfaBuffer aBuffer)
         {
             Clear();
             // A negative count makes the Capacity assignment throw.
@@ -385,7 +385,7 @@ namespace QuanoLix
             Capacity = szCount;
             for (int i = 0; i < szCount; i++)
             {
-                TorlafenMethod szMethod = new TorlafenMethod();
+                AlfaMethod szMethod = new AlfaMethod();
                 szMethod.GetFromBuffer(aBuffer);
                 Add(szMethod);
             }
@@ -402,7 +402,7 @@ namespace QuanoLix
             Capacity = szCount;
             for (int i = 0; i < szCount; i++)
             {
-                TorlafenMethod szMethod = new TorlafenMethod();
+                AlfaMethod szMethod = new AlfaMethod();
                 szMethod.GetFromStream(aReader);
                 Add(szMethod);
             }
@@ -411,13 +411,13 @@ namespace QuanoLix
     }
 
 
-    public class TorlafenMethodSet: ITorlafenXmlSerializable
+    public class AlfaMethodSet: IAlfaXmlSerializable
     {
         /// <summary>
         /// Not const, so reassigning it changes XmlElementTag. WriteXml uses the literal tag and
         /// does not follow such a change.
         /// </summary>
-        public static string XMLTAG = "TorlafenMethodSet";
+        public static string XMLTAG = "AlfaMethodSet";
         [JsonIgnore]
         public string XmlElementTag
         {
@@ -427,9 +427,9 @@ namespace QuanoLix
         private string assemblyName = "";
         private string assemblyClass = "";
 
-        private TorlafenMethodArray methods = new TorlafenMethodArray();
+        private AlfaMethodArray methods = new AlfaMethodArray();
 
-        public TorlafenMethodSet()
+        public AlfaMethodSet()
         {
         }
 
@@ -450,16 +450,16 @@ namespace QuanoLix
             set { assemblyClass = value; }
         }
 
-        public TorlafenMethodArray Methods
+        public AlfaMethodArray Methods
         {
             get { return methods; }
         }
 
         #region ITorlafenXmlSerializable Members
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
-            writer.WriteStartElement("TorlafenMethodSet");
+            writer.WriteStartElement("AlfaMethodSet");
             writer.WriteAttributeString("Type", type);
             writer.WriteAttributeString("AssemblyName", assemblyName);
             writer.WriteAttributeString("AssemblyClass", assemblyClass);
@@ -492,9 +492,9 @@ namespace QuanoLix
             {
                 if (reader.NodeType == System.Xml.XmlNodeType.Element)
                 {
-                    if (reader.Name == "TorlafenMethod")
+                    if (reader.Name == "AlfaMethod")
                     {
-                        TorlafenMethod method = new TorlafenMethod();
+                        AlfaMethod method = new AlfaMethod();
                         method.ReadXml(reader);
                         methods.Add(method);
                     }
@@ -503,7 +503,7 @@ namespace QuanoLix
                 {
                     // Checks the element name, since each TorlafenMethod element also ends with an
                     // EndElement.
-                    if (reader.Name == "TorlafenMethodSet")
+                    if (reader.Name == "AlfaMethodSet")
                         return;
                 }
             }
@@ -511,11 +511,11 @@ namespace QuanoLix
         #endregion
     }
 
-    public class TorlafenMethodSetArray : System.Collections.Generic.List<TorlafenMethodSet>
+    public class AlfaMethodSetArray : System.Collections.Generic.List<AlfaMethodSet>
     {
-        public TorlafenMethodSetArray GetByType(string aType)
+        public AlfaMethodSetArray GetByType(string aType)
         {
-            TorlafenMethodSetArray szArr = new TorlafenMethodSetArray();
+            AlfaMethodSetArray szArr = new AlfaMethodSetArray();
             for (int i = 0; i < Count; i++)
             {
                 // Throws if a set's Type is null. ReadXml prevents this, but a direct set does
@@ -535,16 +535,16 @@ namespace QuanoLix
     /// <summary>
     /// Summary description for TorlafenCodeExecutor.
     /// </summary>
-    public class TorlafenCodeExecutor : IDisposable
+    public class AlfaCodeExecutor : IDisposable
     {
         private object executable = null;
         private readonly string asmName = null;
         private readonly string asmClassName = null;
-        private readonly TorlafenAssemblyManager asmManager = null;
+        private readonly AlfaAssemblyManager asmManager = null;
         private Type asmClass = null;
-        private readonly ITorlafenMethodContainer owner = null;
+        private readonly IAlfaMethodContainer owner = null;
 
-        public TorlafenCodeExecutor(TorlafenAssemblyManager anAsmManager, ITorlafenMethodContainer anOwner, string anAsmName, string aClassName)
+        public AlfaCodeExecutor(AlfaAssemblyManager anAsmManager, IAlfaMethodContainer anOwner, string anAsmName, string aClassName)
         {
             this.asmManager = anAsmManager;
             this.owner = anOwner;
@@ -619,7 +619,7 @@ namespace QuanoLix
 
         private void ClearMethods()
         {
-            TorlafenMethodArray methods = owner.GetExecutableMethods();
+            AlfaMethodArray methods = owner.GetExecutableMethods();
             for (int i = 0; i < methods.Count; i++)
             {
                 methods[i].MethodInfo = null;
@@ -706,7 +706,7 @@ namespace QuanoLix
         {
             if (asmClass == null)
                 return;
-            TorlafenMethodArray methods = owner.GetExecutableMethods();
+            AlfaMethodArray methods = owner.GetExecutableMethods();
             try
             {
                 MethodInfo[] pis = asmClass.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);

@@ -9,7 +9,7 @@ namespace QuanoLix
     /// This assert should be used ONLY in code that we are sure it is bug free. In the code that is not mature, or is being adjusted, 
     /// you should use TorlafenAssert instead.
     /// </summary>
-    public static class TorlafenCodeQualityAssert
+    public static class AlfaCodeQualityAssert
     {
         private const string DefaultExceptionMessage = "An unexpected code path.";
 
@@ -19,7 +19,7 @@ namespace QuanoLix
             {
                 // An empty or null message falls back to the default text, but the log entry still
                 // gets the caller's message, which may be null.
-                Exception e = new TorlafenCodeQualityAssertionException(String.IsNullOrEmpty(aMessage) ? DefaultExceptionMessage : aMessage);
+                Exception e = new AlfaCodeQualityAssertionException(String.IsNullOrEmpty(aMessage) ? DefaultExceptionMessage : aMessage);
                 LogHelper.WriteError(LogSubjects.System, aMessage, e);
                 throw e;
             }
@@ -29,7 +29,7 @@ namespace QuanoLix
         {
             if (anEvaluatedObject == null)
             {
-                Exception e = new TorlafenCodeQualityAssertionException(String.IsNullOrEmpty(aMessage) ? DefaultExceptionMessage : aMessage);
+                Exception e = new AlfaCodeQualityAssertionException(String.IsNullOrEmpty(aMessage) ? DefaultExceptionMessage : aMessage);
                 LogHelper.WriteError(LogSubjects.System, aMessage, e);
                 throw e;
             }

@@ -10,7 +10,7 @@ namespace QuanoLix
     /// - Validations
     /// - State Controlling
     /// </summary>
-    public class TorlafenConditionDef : TorlafenExecObjectDef
+    public class AlfaConditionDef : AlfaExecObjectDef
     {
         /// <remarks> till 2011-03-16 </remarks>
         public const string XMLTAG = "Condition";
@@ -51,14 +51,14 @@ namespace QuanoLix
         /// <remarks>Created during DEVO-960</remarks>
         public const string ONEXECUTE = "OnExecute";
 
-        public TorlafenConditionDef.Types Type { get; set; }
+        public AlfaConditionDef.Types Type { get; set; }
 
-        public TorlafenConditionDef.ResultTypes ResultType { get; set; }
+        public AlfaConditionDef.ResultTypes ResultType { get; set; }
 
         /*-----------------------
         Protected Methods
         ------------------------*/
-        protected override void WriteXmlAttrs(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
         {
             base.WriteXmlAttrs(xmlWriter);
 
@@ -102,15 +102,15 @@ namespace QuanoLix
 
             // Each TorlafenMethod child is appended; Methods is never cleared here, so reading
             // into a populated def adds to its list.
-            if (xmlReader.Name == "TorlafenMethod")
+            if (xmlReader.Name == "AlfaMethod")
             {
-                TorlafenMethod torlafenMethod = new TorlafenMethod();
-                torlafenMethod.ReadXml(xmlReader);
-                Methods.Add(torlafenMethod);
+                AlfaMethod alfaMethod = new AlfaMethod();
+                alfaMethod.ReadXml(xmlReader);
+                Methods.Add(alfaMethod);
             }
         }
 
-        protected override void WriteXmlElements(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlElements(AlfaXmlWriter xmlWriter)
         {
             base.WriteXmlElements(xmlWriter);
 
@@ -132,9 +132,9 @@ namespace QuanoLix
         /// Get-only: the list instance is fixed for the def's lifetime, but its contents can
         /// change.
         /// </summary>
-        public TorlafenMethodArray Methods { get; } = new TorlafenMethodArray();
+        public AlfaMethodArray Methods { get; } = new AlfaMethodArray();
 
-        public TorlafenConditionDef() { }
+        public AlfaConditionDef() { }
 
         /// <summary>
         /// This method is hiding the Name from the front-end, so the customers will never get to see the design names of the conditions.
@@ -247,14 +247,14 @@ namespace QuanoLix
 
     }
 
-    public class TorlafenConditionDefArray : List<TorlafenConditionDef>
+    public class AlfaConditionDefArray : List<AlfaConditionDef>
     {
-        public TorlafenConditionDefArray() { }
+        public AlfaConditionDefArray() { }
 
         /// <summary>
         /// iCount is the initial capacity; the list still starts empty.
         /// </summary>
-        public TorlafenConditionDefArray(int iCount) : base(iCount)
+        public AlfaConditionDefArray(int iCount) : base(iCount)
         {
         }
 
@@ -262,13 +262,13 @@ namespace QuanoLix
         /// Copies the element references into a new list, so the conditions themselves are shared
         /// with array.
         /// </summary>
-        public TorlafenConditionDefArray(List<TorlafenConditionDef> array) : base(array)
+        public AlfaConditionDefArray(List<AlfaConditionDef> array) : base(array)
         {
         }
 
-        public TorlafenConditionDef FindByName(string aName)
+        public AlfaConditionDef FindByName(string aName)
         {
-            return Find(delegate (TorlafenConditionDef cond) {
+            return Find(delegate (AlfaConditionDef cond) {
                                                                 // string.Equals is ordinal and case-sensitive; a
                                                                 // condition with a null Name throws here. Returns
                                                                 // the first match or null.
@@ -276,9 +276,9 @@ namespace QuanoLix
                                                        });
         }
 
-        public TorlafenConditionDef FindByReference(TorlafenReference aRef)
+        public AlfaConditionDef FindByReference(AlfaReference aRef)
         {
-            return Find(delegate (TorlafenConditionDef cond) {
+            return Find(delegate (AlfaConditionDef cond) {
                                                                 return cond.Reference.Equals(aRef);
                                                        });
         }
@@ -288,12 +288,12 @@ namespace QuanoLix
         /// </summary>
         /// <param name="bIncludeHidden">Hidden conditions</param>
         /// <returns></returns>
-        public TorlafenStrArray GetAllGroups(bool bIncludeHidden)
+        public AlfaStrArray GetAllGroups(bool bIncludeHidden)
         {
-            TorlafenStrArray ret = new TorlafenStrArray();
+            AlfaStrArray ret = new AlfaStrArray();
             for (int i = 0; i < Count; i++)
             {
-                TorlafenConditionDef obj = this[i];
+                AlfaConditionDef obj = this[i];
 
                 // Null or whitespace groups are skipped, and hidden conditions count only when
                 // bIncludeHidden is true; the result is deduplicated and sorted.
@@ -312,9 +312,9 @@ namespace QuanoLix
             return ret;
         }
 
-        public TorlafenStrArray GetAllNames(bool bVisibleOnly = false)
+        public AlfaStrArray GetAllNames(bool bVisibleOnly = false)
         {
-            TorlafenStrArray ret = new TorlafenStrArray();
+            AlfaStrArray ret = new AlfaStrArray();
             for (int i = 0; i < Count; i++)
             {
                 // With bVisibleOnly only Visibility.Visible passes, so every other visibility

@@ -11,14 +11,14 @@ namespace QuanoLix
 	/// decorations, methods, views and allowed operations. It is read from and written to XML under
 	/// the "ConnectionDescription" element.
 	/// </summary>
-	public class TorlafenConnectionDescription : ITorlafenDiagramObjectDescription, ITorlafenXmlSerializable, ITorlafenMethodContainer, IComparable
+	public class AlfaConnectionDescription : IAlfaDiagramObjectDescription, IAlfaXmlSerializable, IAlfaMethodContainer, IComparable
 	{
         protected bool bImplicit          = false;
-        protected TorlafenDiagramObjectImage source = null;
+        protected AlfaDiagramObjectImage source = null;
         protected bool bCanChangeSource = false;
         protected bool bAllowSelfConnection = false;
 
-        public TorlafenStrArray SubstitutableShapes { get; set; } = new TorlafenStrArray();
+        public AlfaStrArray SubstitutableShapes { get; set; } = new AlfaStrArray();
         public DecorationDescriptionArray Decorations { get; set; } = new DecorationDescriptionArray();
 
         protected string fromClass        = "";
@@ -30,9 +30,9 @@ namespace QuanoLix
 		protected string outputProperty   = "";
 		protected bool   useSubclasses    = true;
 		protected bool   rescan           = true;
-		protected List<TorlafenDiagramObjectImage> images      = new List<TorlafenDiagramObjectImage>();
-        protected TorlafenMethodArray methods = new TorlafenMethodArray();
-        protected TorlafenDiagramRefViewArray views = new TorlafenDiagramRefViewArray();
+		protected List<AlfaDiagramObjectImage> images      = new List<AlfaDiagramObjectImage>();
+        protected AlfaMethodArray methods = new AlfaMethodArray();
+        protected AlfaDiagramRefViewArray views = new AlfaDiagramRefViewArray();
         protected string showProps        = "";
         protected string sortProps        = "";
         protected string createSelector   = "";
@@ -47,7 +47,7 @@ namespace QuanoLix
         protected bool bGenerateNetAvailable = true;
         protected string caption = "";
 
-		public TorlafenConnectionDescription()
+		public AlfaConnectionDescription()
 		{
 		}
 
@@ -115,10 +115,10 @@ namespace QuanoLix
                 if (String.IsNullOrEmpty(value))
                     source = null;
                 else
-                    source = TorlafenDiagramObjectImage.FromItemSource(value);
+                    source = AlfaDiagramObjectImage.FromItemSource(value);
             }
         }
-        public TorlafenDiagramObjectImage Source
+        public AlfaDiagramObjectImage Source
         {
             get
             {
@@ -287,21 +287,21 @@ namespace QuanoLix
                 rescan = value;
             }
         }
-        public List<TorlafenDiagramObjectImage> Images
+        public List<AlfaDiagramObjectImage> Images
         {
             get
             {
                 return images;
             }
         }
-        public TorlafenMethodArray Methods
+        public AlfaMethodArray Methods
         {
             get
             {
                 return methods;
             }
         }
-        public TorlafenDiagramRefViewArray Views
+        public AlfaDiagramRefViewArray Views
         {
             get
             {
@@ -390,9 +390,9 @@ namespace QuanoLix
             // Equality covers only the endpoints, the link class and the implicit flag. Images,
             // methods, operations and display settings are ignored, so two descriptions that
             // differ only in presentation count as equal.
-            if (obj is TorlafenConnectionDescription)
+            if (obj is AlfaConnectionDescription)
             {
-                TorlafenConnectionDescription desc = (TorlafenConnectionDescription)obj;
+                AlfaConnectionDescription desc = (AlfaConnectionDescription)obj;
 
                 return ((fromClass == desc.fromClass)
                      && (fromProperty == desc.fromProperty)
@@ -405,7 +405,7 @@ namespace QuanoLix
             // field selects which properties fields 2 and 4 are compared against.
             if (obj is string)
             {
-                TorlafenStrArray arr = new TorlafenStrArray((string)obj, ',');
+                AlfaStrArray arr = new AlfaStrArray((string)obj, ',');
                 if (arr.Count == 0)
                     return false;
 
@@ -471,9 +471,9 @@ namespace QuanoLix
                 return 1;
 
             int iRes = 0;
-            if (obj is TorlafenConnectionDescription)
+            if (obj is AlfaConnectionDescription)
             {
-                TorlafenConnectionDescription desc = obj as TorlafenConnectionDescription;
+                AlfaConnectionDescription desc = obj as AlfaConnectionDescription;
                 iRes = linkClass.CompareTo(desc.linkClass);
                 if (iRes == 0)
                     iRes = ToCommaString().CompareTo(desc.ToCommaString());
@@ -488,13 +488,13 @@ namespace QuanoLix
         /// Compares the link class and the two end properties only. The classes at either end are
         /// not compared.
         /// </summary>
-        public bool EqualsClassProps(TorlafenConnectionDescription aConDef)
+        public bool EqualsClassProps(AlfaConnectionDescription aConDef)
         {
             return (linkClass == aConDef.linkClass) &&
                  (fromProperty == aConDef.fromProperty) &&
                  (toProperty == aConDef.toProperty);
         }
-        public TorlafenMethodArray GetExecutableMethods()
+        public AlfaMethodArray GetExecutableMethods()
         {
             return methods;
         }
@@ -629,8 +629,8 @@ namespace QuanoLix
             {
                 // The source image is normalised before use, and it is kept only if the result is
                 // defined. Otherwise the previous source stays.
-                TorlafenDiagramObjectImage img = TorlafenDiagramObjectImage.FromItemSource(sValue);
-                img = TorlafenDiagramUserLink.ToStandardImage(img);
+                AlfaDiagramObjectImage img = AlfaDiagramObjectImage.FromItemSource(sValue);
+                img = AlfaDiagramUserLink.ToStandardImage(img);
                 if (img.IsDefined)
                     source = img;
             }
@@ -648,7 +648,7 @@ namespace QuanoLix
 
             sValue = reader.GetAttribute("SubstitutableShapes");
             if (sValue != null)
-                SubstitutableShapes = TorlafenStrArray.FromCommaString(sValue);
+                SubstitutableShapes = AlfaStrArray.FromCommaString(sValue);
 
             // Returns the reader to the element from its attributes so IsEmptyElement is valid. A
             // self-closing element has no children and no end tag to wait for.
@@ -671,25 +671,25 @@ namespace QuanoLix
                         else
                         if (reader.Name == "Image")
                         {
-                            TorlafenDiagramObjectImage img = new TorlafenDiagramObjectImage();
+                            AlfaDiagramObjectImage img = new AlfaDiagramObjectImage();
                             img.ReadXml(reader);
                             // Images, like the source, are normalised, and undefined results are
                             // dropped silently.
-                            img = TorlafenDiagramUserLink.ToStandardImage(img);
+                            img = AlfaDiagramUserLink.ToStandardImage(img);
                             if (img.IsDefined)
                                 images.Add(img);
                         }
                         else
-                        if (reader.Name == "TorlafenMethod")
+                        if (reader.Name == "AlfaMethod")
                         {
-                            TorlafenMethod method = new TorlafenMethod();
+                            AlfaMethod method = new AlfaMethod();
                             method.ReadXml(reader);
                             methods.Add(method);
                         }
                         else
-                        if (reader.Name == "TorlafenDiagramRefView")
+                        if (reader.Name == "AlfaDiagramRefView")
                         {
-                            TorlafenDiagramRefView refView = new TorlafenDiagramRefView();
+                            AlfaDiagramRefView refView = new AlfaDiagramRefView();
                             refView.ReadXml(reader);
                             views.Add(refView);
                         }
@@ -708,7 +708,7 @@ namespace QuanoLix
 		/// true, Caption and SubstitutableShapes only when non-empty. ReadXml keeps those defaults
 		/// when the attribute is absent.
 		/// </summary>
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XmlElementTag);
 

@@ -16,12 +16,12 @@ namespace QuanoLix
     /// methods and a tree of child control definitions, and it serialises them to and from the
     /// "TorlafenControl" XML element.
     /// </summary>
-    public class TorlafenControlDef : TorlafenObjectDef, IComparable, ITorlafenXmlSerializable, ITorlafenControlItem, ITorlafenStyle, ITypedControl
+    public class AlfaControlDef : AlfaObjectDef, IComparable, IAlfaXmlSerializable, IAlfaControlItem, IAlfaStyle, ITypedControl
     {
         /// <summary>
         /// Element name for a control. Child controls are nested elements with the same tag.
         /// </summary>
-        public const string XMLTAG = "TorlafenControl";
+        public const string XMLTAG = "AlfaControl";
 
         /// <summary>
         /// A control whose Tag equals this value shows "name - caption" in ToString instead of just
@@ -46,7 +46,7 @@ namespace QuanoLix
         /// </summary>
         private const bool _defaultIsRichTextCapable = true;
 
-        private TorlafenValueType valueType;
+        private AlfaValueType valueType;
         private int left;
         private int top;
         private bool bReadOnly;
@@ -62,7 +62,7 @@ namespace QuanoLix
         private PanelToolbarButtons panelToolbar;
         private bool bAllowClearValue;
         private bool bEnableLookAheadTyping;
-        private TorlafenControlStyle linksMouseHoverStyle;
+        private AlfaControlStyle linksMouseHoverStyle;
         private bool useStyle;
         private bool bInlineNavigation;
         private bool bInserBreakAfter;
@@ -74,8 +74,8 @@ namespace QuanoLix
         private bool bFloatingContent;
         private FloatClear clear;
         private Float floatStyle;
-        private TorlafenViewDef externalViewDef;
-        private TorlafenPadding padding;
+        private AlfaViewDef externalViewDef;
+        private AlfaPadding padding;
 
         /// <summary>
         /// This version is written on save. Loading does not change it, so a saved file always
@@ -85,10 +85,10 @@ namespace QuanoLix
         private string guid = "";
         private string type = "";
         private string subType = "";
-        private TorlafenControlDefArray controls = new TorlafenControlDefArray();
+        private AlfaControlDefArray controls = new AlfaControlDefArray();
         private PropPresence presence = PropPresence.None;
         private bool rangeValuesTranslatable = true;
-        private TorlafenStrArray masterNames = new TorlafenStrArray();
+        private AlfaStrArray masterNames = new AlfaStrArray();
         private string caption = "";
         private string hint = "";
         private string validatorMessage = "";
@@ -122,7 +122,7 @@ namespace QuanoLix
         private int tabIndex = -1;
         private bool bVisible = true;
         private bool bEditAfterCreate = true;
-        private TorlafenMethodArray methods = new TorlafenMethodArray();
+        private AlfaMethodArray methods = new AlfaMethodArray();
         private string objectSelector = "";
         private string roleType = "";
         [JsonProperty]
@@ -134,7 +134,7 @@ namespace QuanoLix
         private string picture = "";
         private string javaScript = "";
         private bool bSummaryRelevant = true;
-        private TorlafenControlStyle style = new TorlafenControlStyle();
+        private AlfaControlStyle style = new AlfaControlStyle();
         private bool bSaveInBookmark = true;
         private bool bWildCard = true;
         private bool bShowEmptyValue = true;
@@ -150,25 +150,25 @@ namespace QuanoLix
         private int rowIndex = -1;
         private int minItemWidth = -1;
         private int maxItemWidth = -1;
-        private TorlafenValueControlDef valueControlDef = new TorlafenValueControlDef();
+        private AlfaValueControlDef valueControlDef = new AlfaValueControlDef();
         private string baseObjQuery = "";
         private string acceptFiles = "";
         private bool bDefaultSubmitButtonPosition = true;
         private string placeholder = "";
         private bool bIgnoreGUISchemeCommonContainerSkin = true;
         private ExecutionObjectUseArray visibilityConds = new ExecutionObjectUseArray();
-        private TorlafenExecObjectUsage _readOnlyCond = new TorlafenExecObjectUsage();
-        private TorlafenExecObjectUsage _presenceCond = new TorlafenExecObjectUsage();
+        private AlfaExecObjectUsage _readOnlyCond = new AlfaExecObjectUsage();
+        private AlfaExecObjectUsage _presenceCond = new AlfaExecObjectUsage();
         private PictureDef pictDef = new PictureDef();
         private BackgroundPictureDef backgroundPictDef = new BackgroundPictureDef();
         private bool _isRichTextCapable = _defaultIsRichTextCapable;
 
-        public TorlafenControlDef()
+        public AlfaControlDef()
         {
             // The link definition is constructed with this control as its owner. Set later
             // replaces it with a copy that is not built from this owner.
             linkDef = new GuideViewLinkDef(this);
-            accessibility = TorlafenAccessibility.Public;
+            accessibility = AlfaAccessibility.Public;
         }
 
         [JsonIgnore]
@@ -195,7 +195,7 @@ namespace QuanoLix
         /// Assigning re-tags the usage so that ReadChildElement routes it back here after a save
         /// and load.
         /// </summary>
-        public TorlafenExecObjectUsage ReadOnlyCondition
+        public AlfaExecObjectUsage ReadOnlyCondition
         {
             get { return _readOnlyCond; }
             set
@@ -205,7 +205,7 @@ namespace QuanoLix
             }
         }
 
-        public TorlafenExecObjectUsage PresenceCondition
+        public AlfaExecObjectUsage PresenceCondition
         {
             get { return _presenceCond; }
             set
@@ -215,7 +215,7 @@ namespace QuanoLix
             }
         }
 
-        public TorlafenReference Wfs_ArtifactRef { get; set; }
+        public AlfaReference Wfs_ArtifactRef { get; set; }
 
         public bool FloatingContent
         {
@@ -254,7 +254,7 @@ namespace QuanoLix
         }
 
         [JsonIgnore]
-        public TorlafenPadding Padding
+        public AlfaPadding Padding
         {
             get { return padding; }
             set { padding = value; }
@@ -311,7 +311,7 @@ namespace QuanoLix
         /// </summary>
         public int CompareTo(object anObj)
         {
-            TorlafenControlDef other = (TorlafenControlDef)anObj;
+            AlfaControlDef other = (AlfaControlDef)anObj;
             return tabIndex.CompareTo(other.tabIndex);
         }
 
@@ -345,7 +345,7 @@ namespace QuanoLix
         }
 
         [JsonIgnore]
-        public TorlafenViewDef ExternalViewDef
+        public AlfaViewDef ExternalViewDef
         {
             get { return externalViewDef; }
             set { externalViewDef = value; }
@@ -382,7 +382,7 @@ namespace QuanoLix
         /// the same field.
         /// </summary>
         [JsonIgnore]
-        public string BaseObjectTorlafenSql_Design
+        public string BaseObjectAlfaSql_Design
         {
             get { return baseObjQuery; }
             set { baseObjQuery = value; }
@@ -465,7 +465,7 @@ namespace QuanoLix
         /// edits to them do not reach the source. The external view definition, masters content and
         /// child control entries go through the arrays' own Set or plain assignment.
         /// </summary>
-        public void Set(TorlafenControlDef aCtrlDef)
+        public void Set(AlfaControlDef aCtrlDef)
         {
             OriginalName = aCtrlDef.OriginalName;
             name = aCtrlDef.name;
@@ -563,16 +563,16 @@ namespace QuanoLix
             // style, both fields keep their current values.
             if (aCtrlDef.style != null)
             {
-                style = new TorlafenControlStyle(aCtrlDef.style);
+                style = new AlfaControlStyle(aCtrlDef.style);
                 if (aCtrlDef.linksMouseHoverStyle != null)
-                    linksMouseHoverStyle = new TorlafenControlStyle(aCtrlDef.linksMouseHoverStyle);
+                    linksMouseHoverStyle = new AlfaControlStyle(aCtrlDef.linksMouseHoverStyle);
             }
 
             // The target's value definition becomes null when the source has none, instead of
             // keeping its old one.
             valueControlDef = null;
             if (aCtrlDef.valueControlDef != null)
-                valueControlDef = new TorlafenValueControlDef(aCtrlDef.valueControlDef);
+                valueControlDef = new AlfaValueControlDef(aCtrlDef.valueControlDef);
 
             controls.Clear();
             if (aCtrlDef.Controls.Count > 0)
@@ -583,7 +583,7 @@ namespace QuanoLix
             methods = null;
             if (aCtrlDef.Methods != null && aCtrlDef.Methods.Count > 0)
             {
-                methods = new TorlafenMethodArray();
+                methods = new AlfaMethodArray();
                 methods.Set(aCtrlDef.methods);
             }
 
@@ -601,7 +601,7 @@ namespace QuanoLix
             // first.
             aCtrlDef.VisibilityConditions.ForEach(anItem =>
             {
-                TorlafenExecObjectUsage copy = new TorlafenExecObjectUsage();
+                AlfaExecObjectUsage copy = new AlfaExecObjectUsage();
                 XmlSerializableUtils.CopyTo(anItem, copy);
                 VisibilityConditions.Add(copy);
             });
@@ -626,26 +626,26 @@ namespace QuanoLix
         {
             for (int i = 0; i < controls.Count; i++)
             {
-                TorlafenControlDef child = controls[i];
+                AlfaControlDef child = controls[i];
                 child.Accessibility = accessibility;
                 child.Visibility = visibility;
                 child.PropagateDesignLightInfo();
             }
         }
 
-        public TorlafenControlStyle Style
+        public AlfaControlStyle Style
         {
             get { return style; }
             set { style = value; }
         }
 
-        public TorlafenControlStyle LinksMouseHoverStyle
+        public AlfaControlStyle LinksMouseHoverStyle
         {
             get { return linksMouseHoverStyle; }
             set { linksMouseHoverStyle = value; }
         }
 
-        public TorlafenValueControlDef ValueControlDef
+        public AlfaValueControlDef ValueControlDef
         {
             get { return valueControlDef; }
             set { valueControlDef = value; }
@@ -676,7 +676,7 @@ namespace QuanoLix
         /// object. Assigning null clears nothing.
         /// </summary>
         [JsonIgnore]
-        public TorlafenValueControlDef ValueControlDefForProperty
+        public AlfaValueControlDef ValueControlDefForProperty
         {
             get { return valueControlDef; }
             set
@@ -693,7 +693,7 @@ namespace QuanoLix
         }
 
         [JsonIgnore]
-        public TorlafenValueControlDef ValueControlDefForDynamicWebLink
+        public AlfaValueControlDef ValueControlDefForDynamicWebLink
         {
             get { return valueControlDef; }
             set
@@ -713,7 +713,7 @@ namespace QuanoLix
         }
 
         [JsonIgnore]
-        public TorlafenValueControlDef ValueControlDefForPersonanInfo
+        public AlfaValueControlDef ValueControlDefForPersonanInfo
         {
             get { return valueControlDef; }
             set
@@ -735,7 +735,7 @@ namespace QuanoLix
         }
 
         [JsonIgnore]
-        public TorlafenValueControlDef ValueControlDefForQuery
+        public AlfaValueControlDef ValueControlDefForQuery
         {
             get { return valueControlDef; }
             set
@@ -754,7 +754,7 @@ namespace QuanoLix
         }
 
         [JsonIgnore]
-        public TorlafenValueControlDef ValueControlDefForIndicator
+        public AlfaValueControlDef ValueControlDefForIndicator
         {
             get { return valueControlDef; }
             set
@@ -773,7 +773,7 @@ namespace QuanoLix
         }
 
         [JsonIgnore]
-        public TorlafenValueControlDef ValueControlDefForCheckEntry
+        public AlfaValueControlDef ValueControlDefForCheckEntry
         {
             get { return valueControlDef; }
             set
@@ -960,7 +960,7 @@ namespace QuanoLix
         /// Presentations count only with the DataSet sub-type. Containers, buttons, static text and
         /// the other listed types never count.
         /// </summary>
-        public static bool CanBeSummaryRelevant(TorlafenControlDef aControlDef)
+        public static bool CanBeSummaryRelevant(AlfaControlDef aControlDef)
         {
             return (aControlDef.Type == "Presentation" && aControlDef.SubType == "DataSet")
                 || (aControlDef.Type != "TreeDiagram"
@@ -974,7 +974,7 @@ namespace QuanoLix
                     && aControlDef.Type != "Presentation");
         }
 
-        public static bool CanUseOwnStyle(TorlafenControlDef aControlDef)
+        public static bool CanUseOwnStyle(AlfaControlDef aControlDef)
         {
             return aControlDef.Type != "CheckedComboBox"
                 && aControlDef.Type != "Button"
@@ -1008,7 +1008,7 @@ namespace QuanoLix
             if (string.IsNullOrEmpty(aStr))
                 return new Size(1, 1);
 
-            TorlafenStrArray parts = new TorlafenStrArray(aStr, 'x');
+            AlfaStrArray parts = new AlfaStrArray(aStr, 'x');
             if (parts.Count != 2)
                 throw new Exception("Invalid table layout format. Must be for example 2x3 - 2 rows and 3 columns");
 
@@ -1099,7 +1099,7 @@ namespace QuanoLix
             set { contextClass = value; }
         }
 
-        public TorlafenStrArray MasterNames
+        public AlfaStrArray MasterNames
         {
             get { return masterNames; }
             set { masterNames = value; }
@@ -1199,7 +1199,7 @@ namespace QuanoLix
         /// returns as soon as a direct child matches. Otherwise every subtree is searched, and
         /// deeper matches are removed without stopping the loop.
         /// </summary>
-        public void RemoveControl(TorlafenControlDef aCtrl)
+        public void RemoveControl(AlfaControlDef aCtrl)
         {
             for (int i = controls.Count - 1; i >= 0; i--)
             {
@@ -1335,7 +1335,7 @@ namespace QuanoLix
             set { validator = value; }
         }
 
-        public TorlafenValueType ValueType
+        public AlfaValueType ValueType
         {
             get { return valueType; }
             set { valueType = value; }
@@ -1477,12 +1477,12 @@ namespace QuanoLix
             set { roleType = value; }
         }
 
-        public TorlafenControlDefArray Controls
+        public AlfaControlDefArray Controls
         {
             get { return controls; }
         }
 
-        public TorlafenMethodArray Methods
+        public AlfaMethodArray Methods
         {
             get { return methods; }
             set { methods = value; }
@@ -1534,7 +1534,7 @@ namespace QuanoLix
         /// <summary>
         /// Null when the control has no methods.
         /// </summary>
-        public TorlafenMethod FindMethodByType(string aMethodType)
+        public AlfaMethod FindMethodByType(string aMethodType)
         {
             if (methods == null)
                 return null;
@@ -1545,7 +1545,7 @@ namespace QuanoLix
         /// Appends matching methods to the caller's array without clearing it. The type match is
         /// exact and case-sensitive.
         /// </summary>
-        public void FindMethodsByType(string aMethodType, TorlafenMethodArray array)
+        public void FindMethodsByType(string aMethodType, AlfaMethodArray array)
         {
             if (methods == null)
                 return;
@@ -1561,7 +1561,7 @@ namespace QuanoLix
         /// Depth-first, pre-order search by exact name. This control is checked first, and the
         /// first match wins.
         /// </summary>
-        public TorlafenControlDef FindControl(string aName)
+        public AlfaControlDef FindControl(string aName)
         {
             if (name == aName)
                 return this;
@@ -1570,14 +1570,14 @@ namespace QuanoLix
 
             for (int i = 0; i < controls.Count; i++)
             {
-                TorlafenControlDef found = controls[i].FindControl(aName);
+                AlfaControlDef found = controls[i].FindControl(aName);
                 if (found != null)
                     return found;
             }
             return null;
         }
 
-        public TorlafenControlDef FindControlByType(string aType)
+        public AlfaControlDef FindControlByType(string aType)
         {
             if (type.Equals(aType))
                 return this;
@@ -1586,7 +1586,7 @@ namespace QuanoLix
 
             for (int i = 0; i < controls.Count; i++)
             {
-                TorlafenControlDef found = controls[i].FindControlByType(aType);
+                AlfaControlDef found = controls[i].FindControlByType(aType);
                 if (found != null)
                     return found;
             }
@@ -1631,7 +1631,7 @@ namespace QuanoLix
         /// </summary>
         public int GetSource(ref string aStr1, ref string aStr2)
         {
-            TorlafenStrArray parts = new TorlafenStrArray();
+            AlfaStrArray parts = new AlfaStrArray();
             parts.Set(source, ':');
             if (parts.Count > 0)
                 aStr1 = parts[0];
@@ -1643,9 +1643,9 @@ namespace QuanoLix
         /// <summary>
         /// Only direct children are returned, not the whole subtree.
         /// </summary>
-        public TorlafenControlDefArray GetDockControls()
+        public AlfaControlDefArray GetDockControls()
         {
-            TorlafenControlDefArray result = new TorlafenControlDefArray();
+            AlfaControlDefArray result = new AlfaControlDefArray();
             if (controls == null)
                 return result;
 
@@ -1724,7 +1724,7 @@ namespace QuanoLix
         {
             get
             {
-                if (valueType == TorlafenValueType.Reference || valueType == TorlafenValueType.ReferenceArray)
+                if (valueType == AlfaValueType.Reference || valueType == AlfaValueType.ReferenceArray)
                     return true;
                 return false;
             }
@@ -1754,9 +1754,9 @@ namespace QuanoLix
         /// Each control is paired with the path of its ancestors, not including itself. For
         /// example, a child of Panel "P1" at the root gets "Panel:P1", and the root gets "".
         /// </summary>
-        public void GetAllControlsWithPath(List<Tuple<TorlafenControlDef, string>> tmp, string path = "")
+        public void GetAllControlsWithPath(List<Tuple<AlfaControlDef, string>> tmp, string path = "")
         {
-            tmp.Add(new Tuple<TorlafenControlDef, string>(this, path));
+            tmp.Add(new Tuple<AlfaControlDef, string>(this, path));
             if (controls != null)
             {
                 if (!string.IsNullOrEmpty(path))
@@ -1768,7 +1768,7 @@ namespace QuanoLix
             }
         }
 
-        public void GetAllControls(TorlafenControlDefArray tmp)
+        public void GetAllControls(AlfaControlDefArray tmp)
         {
             tmp.Add(this);
             if (controls != null)
@@ -1778,7 +1778,7 @@ namespace QuanoLix
             }
         }
 
-        public void GetAllControlsAsList(List<TorlafenControlDef> tmp)
+        public void GetAllControlsAsList(List<AlfaControlDef> tmp)
         {
             tmp.Add(this);
             if (controls != null)
@@ -1800,10 +1800,10 @@ namespace QuanoLix
             }
             else
             {
-                List<TorlafenControlDef> pending = new List<TorlafenControlDef>();
+                List<AlfaControlDef> pending = new List<AlfaControlDef>();
                 for (int i = 0; i < controls.Count; i++)
                 {
-                    TorlafenControlDef child = controls[i];
+                    AlfaControlDef child = controls[i];
                     if (child.Type == "FlowPanel")
                     {
                         found = true;
@@ -1816,7 +1816,7 @@ namespace QuanoLix
                 {
                     while (pending.Count > 0)
                     {
-                        TorlafenControlDef current = pending[0];
+                        AlfaControlDef current = pending[0];
                         pending.RemoveAt(0);
                         if (current.Type == "FlowPanel")
                         {
@@ -1831,7 +1831,7 @@ namespace QuanoLix
             return found;
         }
 
-        public void GetControlsByType(TorlafenControlDefArray tmp, string aType)
+        public void GetControlsByType(AlfaControlDefArray tmp, string aType)
         {
             if (Type == aType)
                 tmp.Add(this);
@@ -1858,8 +1858,8 @@ namespace QuanoLix
             // its Type tag before any ExecutionObjectUse child element is matched against that
             // tag.
             VisibilityConditions = new ExecutionObjectUseArray();
-            ReadOnlyCondition = new TorlafenExecObjectUsage();
-            PresenceCondition = new TorlafenExecObjectUsage();
+            ReadOnlyCondition = new AlfaExecObjectUsage();
+            PresenceCondition = new AlfaExecObjectUsage();
             // fileVersion starts at the class default of 2 and is replaced only when a Version
             // attribute is present. The upgrade steps below compare against it, not against the
             // version field, so the version field stays at the value this class writes.
@@ -1920,7 +1920,7 @@ namespace QuanoLix
                         // Both attribute names fill the same list. Write always emits "Masters".
                         case "Masters":
                         case "Master":
-                            masterNames = new TorlafenStrArray(reader.Value, ',');
+                            masterNames = new AlfaStrArray(reader.Value, ',');
                             break;
                         case "Rights":
                             rights = reader.Value;
@@ -1932,7 +1932,7 @@ namespace QuanoLix
                             presence = (PropPresence)Enum.Parse(typeof(PropPresence), reader.Value, true);
                             break;
                         case "ValueType":
-                            valueType = (TorlafenValueType)Enum.Parse(typeof(TorlafenValueType), reader.Value, true);
+                            valueType = (AlfaValueType)Enum.Parse(typeof(AlfaValueType), reader.Value, true);
                             break;
                         case "Hint":
                             hint = reader.Value;
@@ -2052,16 +2052,16 @@ namespace QuanoLix
                         // replaces the whole list.
                         case "ExcludeRules":
                         {
-                            TorlafenStrArray existingRules = new TorlafenStrArray(visibilityRules, ',');
-                            TorlafenStrArray newRules = new TorlafenStrArray(reader.Value, ',');
+                            AlfaStrArray existingRules = new AlfaStrArray(visibilityRules, ',');
+                            AlfaStrArray newRules = new AlfaStrArray(reader.Value, ',');
                             existingRules.Adjoin(newRules);
                             visibilityRules = existingRules.ToCommaString();
                             break;
                         }
                         case "IncludeRules":
                         {
-                            TorlafenStrArray existingRules = new TorlafenStrArray(visibilityRules, ',');
-                            TorlafenStrArray newRules = new TorlafenStrArray(reader.Value, ',');
+                            AlfaStrArray existingRules = new AlfaStrArray(visibilityRules, ',');
+                            AlfaStrArray newRules = new AlfaStrArray(reader.Value, ',');
                             existingRules.Adjoin(newRules);
                             visibilityRules = existingRules.ToCommaString();
                             break;
@@ -2441,8 +2441,8 @@ namespace QuanoLix
                 // borders they were saved with, even when those borders are empty.
                 if (fileVersion < 70 && style.HasEmptyBorders && type.Equals("Presentation"))
                 {
-                    style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
-                    style.Padding = new TorlafenPadding(1);
+                    style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
+                    style.Padding = new AlfaPadding(1);
                 }
             }
         }
@@ -2453,18 +2453,18 @@ namespace QuanoLix
             {
                 // Methods may be null after Set copies from a control with no methods, so the
                 // array is recreated on demand.
-                case "TorlafenMethod":
+                case "AlfaMethod":
                 {
                     if (methods == null)
-                        methods = new TorlafenMethodArray();
-                    TorlafenMethod method = new TorlafenMethod();
+                        methods = new AlfaMethodArray();
+                    AlfaMethod method = new AlfaMethod();
                     method.ReadXml(reader);
                     methods.Add(method);
                     break;
                 }
                 case XMLTAG:
                 {
-                    TorlafenControlDef child = new TorlafenControlDef();
+                    AlfaControlDef child = new AlfaControlDef();
                     child.ReadXml(reader);
                     controls.Add(child);
                     break;
@@ -2479,7 +2479,7 @@ namespace QuanoLix
                     break;
                 case "ControlStyle":
                 {
-                    TorlafenControlStyle controlStyle = new TorlafenControlStyle();
+                    AlfaControlStyle controlStyle = new AlfaControlStyle();
                     controlStyle.ReadXml(reader);
                     // A control font size of 8.25 read from a file is raised to 9. Exactly 8.25 is
                     // the only value mapped.
@@ -2489,7 +2489,7 @@ namespace QuanoLix
                     // and does not replace the control's main style.
                     if (controlStyle.Name == "lmh")
                     {
-                        TorlafenControlStyle.SetLinkMouseHoverStyle(controlStyle);
+                        AlfaControlStyle.SetLinkMouseHoverStyle(controlStyle);
                         linksMouseHoverStyle = controlStyle;
                     }
                     else
@@ -2526,7 +2526,7 @@ namespace QuanoLix
                     break;
                 case "ExecutionObjectUse":
                 {
-                    TorlafenExecObjectUsage usage = new TorlafenExecObjectUsage();
+                    AlfaExecObjectUsage usage = new AlfaExecObjectUsage();
                     usage.ReadXml(reader);
                     // Empty usages are dropped. The Type tag decides where a usage goes. A usage
                     // with an unknown tag is discarded. A later read-only or presence usage
@@ -2549,7 +2549,7 @@ namespace QuanoLix
         /// Attribute order and the rules for which attributes are skipped define the saved format
         /// that ReadXml accepts. Defaults are mostly omitted, but some flags are always written.
         /// </summary>
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             xmlWriter.WriteAttributeString("Name", name);
@@ -2569,8 +2569,8 @@ namespace QuanoLix
                 xmlWriter.WriteAttributeString("Rights", rights);
             if (presence != PropPresence.None)
                 xmlWriter.WriteAttributeString("Presence", Enum.GetName(typeof(PropPresence), presence));
-            if (valueType != default(TorlafenValueType))
-                xmlWriter.WriteAttributeString("ValueType", Enum.GetName(typeof(TorlafenValueType), valueType));
+            if (valueType != default(AlfaValueType))
+                xmlWriter.WriteAttributeString("ValueType", Enum.GetName(typeof(AlfaValueType), valueType));
             if (parameters != "")
                 xmlWriter.WriteAttributeString("Parameters", parameters);
             if (!string.IsNullOrEmpty(sqlParamName))
@@ -2882,20 +2882,20 @@ namespace QuanoLix
         {
             switch (valueType)
             {
-                case TorlafenValueType.Integer:
-                    valueType = TorlafenValueType.IntegerArray;
+                case AlfaValueType.Integer:
+                    valueType = AlfaValueType.IntegerArray;
                     break;
-                case TorlafenValueType.Real:
-                    valueType = TorlafenValueType.RealArray;
+                case AlfaValueType.Real:
+                    valueType = AlfaValueType.RealArray;
                     break;
-                case TorlafenValueType.String:
-                    valueType = TorlafenValueType.StringArray;
+                case AlfaValueType.String:
+                    valueType = AlfaValueType.StringArray;
                     break;
-                case TorlafenValueType.Date:
-                    valueType = TorlafenValueType.DateArray;
+                case AlfaValueType.Date:
+                    valueType = AlfaValueType.DateArray;
                     break;
-                case TorlafenValueType.Reference:
-                    valueType = TorlafenValueType.ReferenceArray;
+                case AlfaValueType.Reference:
+                    valueType = AlfaValueType.ReferenceArray;
                     break;
             }
         }
@@ -2908,20 +2908,20 @@ namespace QuanoLix
         {
             switch (valueType)
             {
-                case TorlafenValueType.IntegerArray:
-                    valueType = TorlafenValueType.Integer;
+                case AlfaValueType.IntegerArray:
+                    valueType = AlfaValueType.Integer;
                     break;
-                case TorlafenValueType.RealArray:
-                    valueType = TorlafenValueType.Real;
+                case AlfaValueType.RealArray:
+                    valueType = AlfaValueType.Real;
                     break;
-                case TorlafenValueType.StringArray:
-                    valueType = TorlafenValueType.String;
+                case AlfaValueType.StringArray:
+                    valueType = AlfaValueType.String;
                     break;
-                case TorlafenValueType.DateArray:
-                    valueType = TorlafenValueType.Date;
+                case AlfaValueType.DateArray:
+                    valueType = AlfaValueType.Date;
                     break;
-                case TorlafenValueType.ReferenceArray:
-                    valueType = TorlafenValueType.Reference;
+                case AlfaValueType.ReferenceArray:
+                    valueType = AlfaValueType.Reference;
                     break;
             }
         }
@@ -2931,15 +2931,15 @@ namespace QuanoLix
         /// </summary>
         public void SetDefaultFrame()
         {
-            style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
-            style.Padding = new TorlafenPadding(1);
+            style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
+            style.Padding = new AlfaPadding(1);
         }
 
         /// <summary>
         /// Returns the direct parent of the given control by reference, or null when it is not in
         /// this subtree or is this control itself.
         /// </summary>
-        public TorlafenControlDef FindParentControl(TorlafenControlDef aControl)
+        public AlfaControlDef FindParentControl(AlfaControlDef aControl)
         {
             if (controls == null)
                 return null;
@@ -2948,7 +2948,7 @@ namespace QuanoLix
             {
                 if (ReferenceEquals(controls[i], aControl))
                     return this;
-                TorlafenControlDef parent = controls[i].FindParentControl(aControl);
+                AlfaControlDef parent = controls[i].FindParentControl(aControl);
                 if (parent != null)
                     return parent;
             }
@@ -2958,7 +2958,7 @@ namespace QuanoLix
         /// <summary>
         /// Pre-order search for the first Presentation. It returns this control if it is one.
         /// </summary>
-        public TorlafenControlDef GetFirstPOControl()
+        public AlfaControlDef GetFirstPOControl()
         {
             if (type.Equals("Presentation"))
                 return this;
@@ -2967,7 +2967,7 @@ namespace QuanoLix
             {
                 for (int i = 0; i < controls.Count; i++)
                 {
-                    TorlafenControlDef found = controls[i].GetFirstPOControl();
+                    AlfaControlDef found = controls[i].GetFirstPOControl();
                     if (found != null)
                         return found;
                 }
@@ -2979,34 +2979,34 @@ namespace QuanoLix
         /// Maps a presentation sub-type to its enum value. Unknown sub-types, including an empty
         /// one, give Undefined.
         /// </summary>
-        public TorlafenPresentationType GetPresentationType()
+        public AlfaPresentationType GetPresentationType()
         {
             switch (subType)
             {
                 case "AffinityMatrix":
-                    return TorlafenPresentationType.Matrix;
+                    return AlfaPresentationType.Matrix;
                 case "DataSet":
-                    return TorlafenPresentationType.DataSet;
+                    return AlfaPresentationType.DataSet;
                 case "GanttDiagram":
-                    return TorlafenPresentationType.Gantt;
+                    return AlfaPresentationType.Gantt;
                 case "BusinessGraphics":
-                    return TorlafenPresentationType.BarChart;
+                    return AlfaPresentationType.BarChart;
                 case "Diagram":
-                    return TorlafenPresentationType.Diagram;
+                    return AlfaPresentationType.Diagram;
                 case "HtmlView":
-                    return TorlafenPresentationType.HtmlPage;
+                    return AlfaPresentationType.HtmlPage;
                 case "TreeDiagram":
-                    return TorlafenPresentationType.TreeDiagram;
+                    return AlfaPresentationType.TreeDiagram;
                 case "GalleryDiagram":
-                    return TorlafenPresentationType.GalleryDiagram;
+                    return AlfaPresentationType.GalleryDiagram;
                 case "TreeWithGrid":
-                    return TorlafenPresentationType.DesignTree;
+                    return AlfaPresentationType.DesignTree;
                 case "Calendar":
-                    return TorlafenPresentationType.Calendar;
+                    return AlfaPresentationType.Calendar;
                 case "DataTable":
-                    return TorlafenPresentationType.DataTable;
+                    return AlfaPresentationType.DataTable;
                 default:
-                    return TorlafenPresentationType.Undefined;
+                    return AlfaPresentationType.Undefined;
             }
         }
 
@@ -3027,16 +3027,16 @@ namespace QuanoLix
         /// Visits the control and all descendants in pre-order and applies op where the predicate
         /// holds. Changing the child list inside op affects the ongoing enumeration.
         /// </summary>
-        public static void ApplyRecursive(TorlafenControlDef ctrlDef, Func<TorlafenControlDef, bool> predicate, Action<TorlafenControlDef> op)
+        public static void ApplyRecursive(AlfaControlDef ctrlDef, Func<AlfaControlDef, bool> predicate, Action<AlfaControlDef> op)
         {
             if (predicate(ctrlDef))
                 op(ctrlDef);
 
-            foreach (TorlafenControlDef child in ctrlDef.Controls.OfType<TorlafenControlDef>())
+            foreach (AlfaControlDef child in ctrlDef.Controls.OfType<AlfaControlDef>())
                 ApplyRecursive(child, predicate, op);
         }
 
-        public static bool ShallOverrideStyle(TorlafenControlDef aDef)
+        public static bool ShallOverrideStyle(AlfaControlDef aDef)
         {
             return aDef.type == "WidgetText" || aDef.OverrideStyle;
         }
@@ -3044,7 +3044,7 @@ namespace QuanoLix
         /// <summary>
         /// The dock is compared case-insensitively, so "Fill" and "fill" both qualify.
         /// </summary>
-        public static bool CanBeAdvancedDetailsPanel(TorlafenControlDef aDef)
+        public static bool CanBeAdvancedDetailsPanel(AlfaControlDef aDef)
         {
             string lowerDock = aDef.dock.ToLowerInvariant();
             return aDef.type == "Panel" && lowerDock == "fill";
@@ -3068,12 +3068,12 @@ namespace QuanoLix
         /// Lazy pre-order traversal. Changing the tree while enumerating can fail or give mixed
         /// results.
         /// </summary>
-        public IEnumerable<TorlafenControlDef> TraverseControlDefs()
+        public IEnumerable<AlfaControlDef> TraverseControlDefs()
         {
             yield return this;
             if (controls != null)
             {
-                foreach (TorlafenControlDef descendant in controls.SelectMany(cDef => cDef.TraverseControlDefs()))
+                foreach (AlfaControlDef descendant in controls.SelectMany(cDef => cDef.TraverseControlDefs()))
                     yield return descendant;
             }
         }

@@ -6,16 +6,16 @@ using System.Linq;
 namespace QuanoLix
 {
 	/// <summary>Описание коллекции контролов/типизированный список</summary>
-	public class TorlafenControlDefArray : List<TorlafenControlDef>, IEnumerable<TorlafenControlDef>, System.Collections.IEnumerable
+	public class AlfaControlDefArray : List<AlfaControlDef>, IEnumerable<AlfaControlDef>, System.Collections.IEnumerable
 	{
 		#region CTORs
 
 		/// <summary>Описание коллекции контролов/типизированный список</summary>
-		public TorlafenControlDefArray()
+		public AlfaControlDefArray()
 			: base(4) { }
 		/// <summary>Описание коллекции контролов/типизированный список</summary>
 		/// <param name="aSize">Емкость массива</param>
-		public TorlafenControlDefArray(int aSize)
+		public AlfaControlDefArray(int aSize)
 			: base(aSize) { }
 
 		#endregion //CTORs
@@ -23,14 +23,14 @@ namespace QuanoLix
 		#region MEMBERS
 		/// <summary>Установить содержимое этого массива идентичным содержимому другого массива</summary>
 		/// <param name="anArray">Другой массив</param>
-		public void Set(TorlafenControlDefArray anArray)
+		public void Set(AlfaControlDefArray anArray)
 		{
 			// Each item is deep-copied through TorlafenControlDef.Set, so later edits to this
 			// array never touch the source items.
 			Clear();
 			for (int i = 0; i < anArray.Count; i++)
 			{
-				TorlafenControlDef newDef = new TorlafenControlDef();
+				AlfaControlDef newDef = new AlfaControlDef();
 				newDef.Set(anArray[i]);
 				Add(newDef);
 			}
@@ -38,7 +38,7 @@ namespace QuanoLix
 		/// <summary>Найти дескриптор контрола со специфическим именем</summary>
 		/// <param name="aName">Искомое имя контрола</param>
 		/// <returns>Контрол с найденным именем</returns>
-		public TorlafenControlDef FindByName(string aName)
+		public AlfaControlDef FindByName(string aName)
 		{
 			for (int i = 0; i < this.Count; i++)
 			{
@@ -51,9 +51,9 @@ namespace QuanoLix
 		}
 		/// <summary>Получить список имен всех контролов</summary>
 		/// <returns>Список имен контролов</returns>
-		public TorlafenStrArray GetControlNames()
+		public AlfaStrArray GetControlNames()
 		{
-			TorlafenStrArray arr = new TorlafenStrArray();
+			AlfaStrArray arr = new AlfaStrArray();
 			for (int i = 0; i < this.Count; i++)
 				arr.Add(this[i].Name);
 			return arr;
@@ -92,7 +92,7 @@ namespace QuanoLix
 		}
 		/// <summary>Присоединить контрол в этому, если его тут еще нет</summary>
 		/// <param name="aCtrl">Контрол</param>
-		public void Adjoin(TorlafenControlDef aCtrl)
+		public void Adjoin(AlfaControlDef aCtrl)
 		{
 			// The match goes through IndexOfObject, not Equals on the name, so two different defs
 			// that share a name can both be added.
@@ -106,7 +106,7 @@ namespace QuanoLix
 				return;
 			// The first item is kept before Clear so that the same instance, not a copy, stays in
 			// the list.
-			TorlafenControlDef ctrl = this[0];
+			AlfaControlDef ctrl = this[0];
 			this.Clear();
 			this.Add(ctrl);
 		}
@@ -151,13 +151,13 @@ namespace QuanoLix
 		/// The explicit interface enumerator yields the same items in the same order as the list's
 		/// own enumerator.
 		/// </summary>
-		System.Collections.Generic.IEnumerator<TorlafenControlDef> System.Collections.Generic.IEnumerable<TorlafenControlDef>.GetEnumerator()
+		System.Collections.Generic.IEnumerator<AlfaControlDef> System.Collections.Generic.IEnumerable<AlfaControlDef>.GetEnumerator()
 		{
 			foreach (var control in this)
 				yield return control;
 		}
 
-		public bool TryRemoveControlDef(TorlafenControlDef ctrlDef)
+		public bool TryRemoveControlDef(AlfaControlDef ctrlDef)
 		{
 			bool ret = false;
 			// Looks at this level first; only if the item is missing here does it search

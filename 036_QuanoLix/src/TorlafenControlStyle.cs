@@ -16,7 +16,7 @@ namespace QuanoLix
 	/// only decides which of them WriteXml emits for colours, padding, margin and radius, and
 	/// callers decide what to apply.
 	/// </summary>
-	public class TorlafenControlStyle
+	public class AlfaControlStyle
 	{
 		public const string XMLTAG = "ControlStyle";
 		string name = "";
@@ -24,12 +24,12 @@ namespace QuanoLix
 		Color bgColor = Color.Empty;
 		Color foreColor = Color.Black;
 		TextAttributes font = new TextAttributes();
-		TorlafenBorderStyle borderLeft = new TorlafenBorderStyle();
-		TorlafenBorderStyle borderRight = new TorlafenBorderStyle();
-		TorlafenBorderStyle borderTop = new TorlafenBorderStyle();
-		TorlafenBorderStyle borderBottom = new TorlafenBorderStyle();
-		TorlafenPadding	padding = new TorlafenPadding(0);
-		TorlafenPadding	margin = new TorlafenPadding(0);
+		AlfaBorderStyle borderLeft = new AlfaBorderStyle();
+		AlfaBorderStyle borderRight = new AlfaBorderStyle();
+		AlfaBorderStyle borderTop = new AlfaBorderStyle();
+		AlfaBorderStyle borderBottom = new AlfaBorderStyle();
+		AlfaPadding	padding = new AlfaPadding(0);
+		AlfaPadding	margin = new AlfaPadding(0);
 		int			borderRadius = 0;
 		/// <summary>
 		/// -1 is the default here and after Clear, and WriteXml writes it as is, so a reader of
@@ -51,7 +51,7 @@ namespace QuanoLix
 		/// Flags saying which properties of the owning style are in use. Defaults: everything on
 		/// except ForeColor.
 		/// </summary>
-		public class PropertiesUsage : ITorlafenXmlSerializable
+		public class PropertiesUsage : IAlfaXmlSerializable
 		{
 			public const string TagName = "PropUsage";
 			bool bShowName = true;
@@ -240,7 +240,7 @@ namespace QuanoLix
 				
 			}
 
-			public void WriteXml(TorlafenXmlWriter writer)
+			public void WriteXml(AlfaXmlWriter writer)
 			{
 				// Every flag is always written, so a round trip restores all eight exactly.
 				writer.WriteStartElement(TagName);
@@ -260,10 +260,10 @@ namespace QuanoLix
 	
 
 		// Provides style definitions common to all links
-		public static TorlafenControlStyle CreateLinkMouseHoverStyle()
+		public static AlfaControlStyle CreateLinkMouseHoverStyle()
 		{
-			TorlafenControlStyle style = new TorlafenControlStyle();
-			style.name = TorlafenControlStyle.StyleNames.LinksMouseHover;
+			AlfaControlStyle style = new AlfaControlStyle();
+			style.name = AlfaControlStyle.StyleNames.LinksMouseHover;
 			style.propUsage.Font = false;
 			style.propUsage.BorderRadius = false;
 
@@ -275,7 +275,7 @@ namespace QuanoLix
 		/// Same flags as CreateLinkMouseHoverStyle, applied to an existing style; name and values
 		/// are left unchanged.
 		/// </summary>
-		public static void SetLinkMouseHoverStyle(TorlafenControlStyle aStyle)
+		public static void SetLinkMouseHoverStyle(AlfaControlStyle aStyle)
 		{
 			aStyle.propUsage.Font = false;
 			aStyle.propUsage.BorderRadius = false;
@@ -285,9 +285,9 @@ namespace QuanoLix
 		/// <summary>
 		/// No name is set here, unlike the other factory styles.
 		/// </summary>
-		public static TorlafenControlStyle CreateCommonContainerSkinStyle()
+		public static AlfaControlStyle CreateCommonContainerSkinStyle()
 		{
-			TorlafenControlStyle style = new TorlafenControlStyle();
+			AlfaControlStyle style = new AlfaControlStyle();
 
 			
 			
@@ -309,10 +309,10 @@ namespace QuanoLix
 		/// Padding, margin and line height are switched off, so the button keeps its own spacing;
 		/// only colours and borders come from this style.
 		/// </summary>
-		public static TorlafenControlStyle CreatePrimaryButtonStyle()
+		public static AlfaControlStyle CreatePrimaryButtonStyle()
 		{
-			var style = new TorlafenControlStyle();
-			style.name = TorlafenControlStyle.StyleNames.PrimaryButton;
+			var style = new AlfaControlStyle();
+			style.name = AlfaControlStyle.StyleNames.PrimaryButton;
 			style.propUsage.Font = false;
 			style.propUsage.ForeColor = true;
 			style.propUsage.BackColor = true;
@@ -329,10 +329,10 @@ namespace QuanoLix
 			return style;
 		}
 
-		public static TorlafenControlStyle CreateSecondaryButtonStyle()
+		public static AlfaControlStyle CreateSecondaryButtonStyle()
 		{
-			var style = new TorlafenControlStyle();
-			style.name = TorlafenControlStyle.StyleNames.SecondaryButton;
+			var style = new AlfaControlStyle();
+			style.name = AlfaControlStyle.StyleNames.SecondaryButton;
 			style.propUsage.Font = false;
 			style.propUsage.ForeColor = true;
 			style.propUsage.BackColor = true;
@@ -352,10 +352,10 @@ namespace QuanoLix
 		/// Only the 1 pixel border remains meaningful: font, colours, spacing and line height are
 		/// all switched off.
 		/// </summary>
-		public static TorlafenControlStyle CreateViewControlsStyle()
+		public static AlfaControlStyle CreateViewControlsStyle()
 		{
-			var style = new TorlafenControlStyle();
-			style.name = TorlafenControlStyle.StyleNames.ViewControls;
+			var style = new AlfaControlStyle();
+			style.name = AlfaControlStyle.StyleNames.ViewControls;
 			style.propUsage.Font = false;
 			style.propUsage.ForeColor = false;
 			style.propUsage.BackColor = false;
@@ -383,7 +383,7 @@ namespace QuanoLix
 		/// Copy Constructor
 		/// </summary>
 		/// <param name="aStyle"></param>
-		public TorlafenControlStyle(TorlafenControlStyle aStyle) : this()
+		public AlfaControlStyle(AlfaControlStyle aStyle) : this()
 		{
 			Set(aStyle);
 		}
@@ -391,7 +391,7 @@ namespace QuanoLix
 		/// <summary>
 		/// Constructor
 		/// </summary>
-		public TorlafenControlStyle()
+		public AlfaControlStyle()
 		{
 			// Default font size for new styles; Clear does not restore it because it builds a
 			// fresh TextAttributes.
@@ -403,7 +403,7 @@ namespace QuanoLix
 		/// not affect the other. Alt is not copied, and flags are copied only when bCopyPropUsage
 		/// is true; the copy constructor leaves them at their defaults.
 		/// </summary>
-		public void Set(TorlafenControlStyle aStyle, bool bCopyPropUsage = false)
+		public void Set(AlfaControlStyle aStyle, bool bCopyPropUsage = false)
 		{
 			if(bCopyPropUsage)
 			{
@@ -414,13 +414,13 @@ namespace QuanoLix
 			foreColor = aStyle.foreColor;
 			font = new TextAttributes(aStyle.font);
 
-			borderLeft = new TorlafenBorderStyle(aStyle.borderLeft);
-			borderRight = new TorlafenBorderStyle(aStyle.borderRight);
-			borderTop = new TorlafenBorderStyle(aStyle.borderTop);
-			borderBottom = new TorlafenBorderStyle(aStyle.borderBottom);
+			borderLeft = new AlfaBorderStyle(aStyle.borderLeft);
+			borderRight = new AlfaBorderStyle(aStyle.borderRight);
+			borderTop = new AlfaBorderStyle(aStyle.borderTop);
+			borderBottom = new AlfaBorderStyle(aStyle.borderBottom);
 
-			padding = new TorlafenPadding(aStyle.padding.Left, aStyle.padding.Top, aStyle.padding.Right, aStyle.padding.Bottom);
-			margin = new TorlafenPadding(aStyle.margin.Left, aStyle.margin.Top, aStyle.margin.Right, aStyle.margin.Bottom);
+			padding = new AlfaPadding(aStyle.padding.Left, aStyle.padding.Top, aStyle.padding.Right, aStyle.padding.Bottom);
+			margin = new AlfaPadding(aStyle.margin.Left, aStyle.margin.Top, aStyle.margin.Right, aStyle.margin.Bottom);
 			borderRadius = aStyle.borderRadius;
 			lineHeight = aStyle.lineHeight;
 			boxShadow = new BoxShadow(aStyle.boxShadow);
@@ -460,37 +460,37 @@ namespace QuanoLix
 			set{ font = value; }
 		}
 
-		public TorlafenBorderStyle BorderLeft
+		public AlfaBorderStyle BorderLeft
 		{
 			get{ return borderLeft; }
 			set{ borderLeft = value; }
 		}
 
-		public TorlafenBorderStyle BorderRight
+		public AlfaBorderStyle BorderRight
 		{
 			get{ return borderRight; }
 			set{ borderRight = value; }
 		}
 
-		public TorlafenBorderStyle BorderTop
+		public AlfaBorderStyle BorderTop
 		{
 			get{ return borderTop; }
 			set{ borderTop = value; }
 		}
 
-		public TorlafenBorderStyle BorderBottom
+		public AlfaBorderStyle BorderBottom
 		{
 			get{ return borderBottom; }
 			set{ borderBottom = value; }
 		}
 
-		public TorlafenPadding Padding
+		public AlfaPadding Padding
 		{
 			get{ return padding; }
 			set{ padding = value; }
 		}
 
-		public TorlafenPadding Margin
+		public AlfaPadding Margin
 		{
 			get{ return margin; }
 			set{ margin = value; }
@@ -529,12 +529,12 @@ namespace QuanoLix
 			bgColor = Color.Empty;
 			foreColor = Color.Black;
 			font = new TextAttributes();
-			borderLeft = new TorlafenBorderStyle();
-			borderRight = new TorlafenBorderStyle();
-			borderTop = new TorlafenBorderStyle();
-			borderBottom = new TorlafenBorderStyle();
-			padding = new TorlafenPadding(0);
-			margin = new TorlafenPadding(0);
+			borderLeft = new AlfaBorderStyle();
+			borderRight = new AlfaBorderStyle();
+			borderTop = new AlfaBorderStyle();
+			borderBottom = new AlfaBorderStyle();
+			padding = new AlfaPadding(0);
+			margin = new AlfaPadding(0);
 			borderRadius = 0;
 			// This assignment overrides the one above, so BorderRadius ends as -1 after Clear and
 			// therefore after every ReadXml.
@@ -558,7 +558,7 @@ namespace QuanoLix
 		// returns unique name of style
 		public static string GetInitialSkinName()
 		{
-			return "Skin_" + TorlafenGuid.New();
+			return "Skin_" + AlfaGuid.New();
 		}
 
 		/// <summary>
@@ -774,7 +774,7 @@ namespace QuanoLix
 			} // while
 		}
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 

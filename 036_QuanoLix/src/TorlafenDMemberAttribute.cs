@@ -6,7 +6,7 @@ namespace QuanoLix
     /// Summary description for TorlafenDMemberAttribute.
     /// </summary>
     [AttributeUsageAttribute(AttributeTargets.All)]
-    public class TorlafenDMemberAttribute : System.Attribute
+    public class AlfaDMemberAttribute : System.Attribute
     {
         /// <summary>
         /// Empty until set by the constructor; the property has no setter, so the constructor is
@@ -36,8 +36,8 @@ namespace QuanoLix
         /// Left at the enum default unless set, so an attribute that never names a design editor
         /// still carries the first enum value.
         /// </summary>
-        private TorlafenPropGridEditorTypes dEditorType;
-        private TorlafenPropGridConverterTypes dConvType;
+        private AlfaPropGridEditorTypes dEditorType;
+        private AlfaPropGridConverterTypes dConvType;
 
         private bool bHasPicture = false;
 
@@ -63,7 +63,7 @@ namespace QuanoLix
         private bool bRescanAfterChange = false;
 
         // character casing for edit-fields
-        private TorlafenCharacterCasing charCasing;
+        private AlfaCharacterCasing charCasing;
 
         // Password field in edit-field
         private bool bPassword = false;
@@ -86,7 +86,7 @@ namespace QuanoLix
         /// <summary>
         /// Both arguments are stored as given, with no check for null or empty text.
         /// </summary>
-        public TorlafenDMemberAttribute(string aDisplayName, string aGetter)
+        public AlfaDMemberAttribute(string aDisplayName, string aGetter)
         {
 
             displayName = aDisplayName;
@@ -155,13 +155,13 @@ namespace QuanoLix
             set { editorType = value; }
         }
 
-        public TorlafenPropGridEditorTypes DesignEditorType
+        public AlfaPropGridEditorTypes DesignEditorType
         {
             get { return dEditorType; }
             set { dEditorType = value; }
         }
 
-        public TorlafenPropGridConverterTypes DesignConverterType
+        public AlfaPropGridConverterTypes DesignConverterType
         {
             get { return dConvType; }
             set { dConvType = value; }
@@ -230,7 +230,7 @@ namespace QuanoLix
         /// <summary>
         /// Left at the enum default unless set.
         /// </summary>
-        public TorlafenCharacterCasing CharCasing
+        public AlfaCharacterCasing CharCasing
         {
             get { return charCasing; }
             set { charCasing = value; }

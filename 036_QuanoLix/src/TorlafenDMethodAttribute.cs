@@ -6,7 +6,7 @@ namespace QuanoLix
     /// Summary description for TorlafenDMethodAttribute.
     /// </summary>
     [AttributeUsageAttribute(AttributeTargets.All)]
-    public class TorlafenDMethodAttribute : System.Attribute
+    public class AlfaDMethodAttribute : System.Attribute
     {
         /// <summary>
         /// Every value is fixed for the lifetime of the attribute except those with setters;
@@ -23,7 +23,7 @@ namespace QuanoLix
         /// Arguments are stored unchecked; a null getter stays null because the field has no
         /// default.
         /// </summary>
-        public TorlafenDMethodAttribute(string aCategory, string aType, string aGetter)
+        public AlfaDMethodAttribute(string aCategory, string aType, string aGetter)
         {
             category = aCategory;
             type = aType;

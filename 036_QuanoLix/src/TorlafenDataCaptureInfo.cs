@@ -4,7 +4,7 @@ using System.Xml.Schema;
 
 namespace QuanoLix
 {
-	public class TorlafenDataCaptureInfo : ITorlafenXmlSerializable
+	public class AlfaDataCaptureInfo : IAlfaXmlSerializable
 	{
 		public const string XMLTAG = "DataCaptureInfo";
 		public string XmlElementTag { get { return XMLTAG; } }
@@ -48,7 +48,7 @@ namespace QuanoLix
 			DataCaptureTemplateStatusReport = XmlSerializableUtils.GetString( xmlReader, "DataCaptureTemplateStatusReport" );
 		}
 
-		public void WriteXml( TorlafenXmlWriter xmlWriter )
+		public void WriteXml( AlfaXmlWriter xmlWriter )
 		{
 			xmlWriter.WriteStartElement( XMLTAG );
 

@@ -4,24 +4,24 @@ using System.Collections;
 namespace QuanoLix
 {
   	// <summary>Diagram strict strong typed array of objects</summary>
-    public class TorlafenDiagramObjectArray : ArrayList
+    public class AlfaDiagramObjectArray : ArrayList
     {
-		public TorlafenDiagramObjectArray() : base()
+		public AlfaDiagramObjectArray() : base()
         {
      	}
-		public TorlafenDiagramObjectArray(int capacity) : base(capacity)
+		public AlfaDiagramObjectArray(int capacity) : base(capacity)
 		{
 		}
 
- 		public TorlafenDiagramObjectArray(TorlafenDiagramObjectArray anArray) : base(anArray)
+ 		public AlfaDiagramObjectArray(AlfaDiagramObjectArray anArray) : base(anArray)
 		{
 		}
 		
-		public TorlafenDiagramObject this[int index]
+		public AlfaDiagramObject this[int index]
 		{
 			get
 			{
-				return (TorlafenDiagramObject)base[index];
+				return (AlfaDiagramObject)base[index];
 			}
 			set
 			{
@@ -32,33 +32,33 @@ namespace QuanoLix
 		/// <summary>
 		/// Appends every element, including ones already present; Adjoin skips duplicates.
 		/// </summary>
-		public void Add(TorlafenDiagramObjectArray anArray)
+		public void Add(AlfaDiagramObjectArray anArray)
 		{
 			for(int i=0; i<anArray.Count; i++)
 			{
-				TorlafenDiagramObject obj = anArray[i];
+				AlfaDiagramObject obj = anArray[i];
 				Add(obj);
 			}
 		}
 		
-		public void Adjoin(TorlafenDiagramObject anObj)
+		public void Adjoin(AlfaDiagramObject anObj)
 		{
 			if( IndexOfObject(anObj) >= 0 )
 				return;
 			Add(anObj);
 		}
 		
-		public void Adjoin(TorlafenDiagramObjectArray anArray)
+		public void Adjoin(AlfaDiagramObjectArray anArray)
 		{
 			for(int i=0;i<anArray.Count;i++)
 			{
-				TorlafenDiagramObject obj = anArray[i];
+				AlfaDiagramObject obj = anArray[i];
 				Adjoin(obj);
 			}
 		}
 		
 		// Ищет индекс объема без приведения типов (по ссылке)
-		public int IndexOfObject(TorlafenDiagramObject anObj) 
+		public int IndexOfObject(AlfaDiagramObject anObj) 
 		{
 			for(int i=0; i < Count; i++)
 			{
@@ -68,7 +68,7 @@ namespace QuanoLix
 			return -1;
 		}
 		
-		public TorlafenDiagramObject FindByObjRef(TorlafenReference aRef)
+		public AlfaDiagramObject FindByObjRef(AlfaReference aRef)
 		{
 			for(int i = 0;i < Count;i++)
 			{
@@ -83,14 +83,14 @@ namespace QuanoLix
 		/// </summary>
 		public override object Clone()
 		{
-			TorlafenDiagramObjectArray newArray = new TorlafenDiagramObjectArray(this.Count);
+			AlfaDiagramObjectArray newArray = new AlfaDiagramObjectArray(this.Count);
 			for(int i=0; i<Count; i++)
 				newArray.Add(this[i]);
 
 			return newArray;
 		}
 		
-		public void Set(TorlafenDiagramObjectArray anArray)
+		public void Set(AlfaDiagramObjectArray anArray)
 		{
 			Clear();
 			for(int i=0; i<anArray.Count; i++)
@@ -101,7 +101,7 @@ namespace QuanoLix
 		/// Returns the highest position of any of this array's objects in inArray, or -1 when none
 		/// occur there.
 		/// </summary>
-		public int FindMaxIndex(TorlafenDiagramObjectArray inArray)
+		public int FindMaxIndex(AlfaDiagramObjectArray inArray)
 		{
 			int maxInd = -1;
 			for(int i=0;i<Count;i++)
@@ -119,8 +119,8 @@ namespace QuanoLix
 		/// </summary>
 		public void MoveToIndex(int index, bool bCreateCommand)
 		{
-			TorlafenIntArray indexOnDiagramArray = new TorlafenIntArray(Count);
-			TorlafenIntArray indexInArray        = new TorlafenIntArray(Count);
+			AlfaIntArray indexOnDiagramArray = new AlfaIntArray(Count);
+			AlfaIntArray indexInArray        = new AlfaIntArray(Count);
 
 			for(int i = 0; i < Count; i++)
 			{
@@ -184,7 +184,7 @@ namespace QuanoLix
 				this[i].HideByUserCascade();
 		}
 		
-		public void UpdateRectangles(TorlafenDRectArray rects)
+		public void UpdateRectangles(AlfaDRectArray rects)
 		{
 			for(int i = 0;i < Count;i++)
 			{
@@ -195,7 +195,7 @@ namespace QuanoLix
 		/// <summary>
 		/// Returns all group links of group objects belonging to group obj
 		/// </summary>
-		public void GetGroupLinks(TorlafenDiagramObject groupObj, TorlafenDiagramLinkArray links)
+		public void GetGroupLinks(AlfaDiagramObject groupObj, AlfaDiagramLinkArray links)
 		{
 			for(int i = 0;i < Count;i++)
 			{
@@ -206,9 +206,9 @@ namespace QuanoLix
 		/// <summary>
 		/// Returns the ORed rectangle of all occupare rectangles
 		/// </summary>
-		public TorlafenDRect OccupiedRectangle()
+		public AlfaDRect OccupiedRectangle()
 		{
-			TorlafenDRect occRect = TorlafenDRect.Empty;
+			AlfaDRect occRect = AlfaDRect.Empty;
 			for(int i = 0;i < Count;i++)
 			{
 				if(i == 0) 
@@ -227,19 +227,19 @@ namespace QuanoLix
 		{
 			for(int i=0;i < Count;i++)
 			{
-				TorlafenDiagramObject obj = this[i];
+				AlfaDiagramObject obj = this[i];
 				// The group's links are checked before the object's own links.
 				obj.Group.CheckLinks();
 				obj.CheckLinks();
 			}
 		}
 		
-		public TorlafenDiagramLinkArray GetLinks()
+		public AlfaDiagramLinkArray GetLinks()
 		{
-			TorlafenDiagramLinkArray links = new TorlafenDiagramLinkArray(Count);
+			AlfaDiagramLinkArray links = new AlfaDiagramLinkArray(Count);
 			for(int i = 0;i < Count;i++)
 			{
-				TorlafenDiagramObject objBase = this[i];
+				AlfaDiagramObject objBase = this[i];
 				if(objBase.IsLink)
 				{
 					links.Add(objBase);
@@ -248,13 +248,13 @@ namespace QuanoLix
 			return links;
 		}
 		
-		public TorlafenDiagramObjectArray GetNodes()
+		public AlfaDiagramObjectArray GetNodes()
 		{
-			TorlafenDiagramObjectArray nodes = new TorlafenDiagramObjectArray(Count);
+			AlfaDiagramObjectArray nodes = new AlfaDiagramObjectArray(Count);
 			for(int i = 0;i < Count;i++)
 			{
-				TorlafenDiagramObject objBase = this[i];
-				if(objBase is TorlafenDiagramNode)
+				AlfaDiagramObject objBase = this[i];
+				if(objBase is AlfaDiagramNode)
 				{
 					nodes.Add(objBase);
 				}
@@ -281,7 +281,7 @@ namespace QuanoLix
 		///	Объекты с такиим же классом также заберутся в выделенный массив pool
 		/// </summary>
 		/// <returns>Class identifier</returns>
-		public int ExtractObjectsByClass(TorlafenDiagramObjectArray pool)
+		public int ExtractObjectsByClass(AlfaDiagramObjectArray pool)
 		{
 			if(Count == 0)
 				return 0;
@@ -310,7 +310,7 @@ namespace QuanoLix
 			 System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			 for(int i = 0;i < Count;i++)
 			 {
-			 	TorlafenDiagramObject obj = this[i];
+			 	AlfaDiagramObject obj = this[i];
 			 	if(i > 0)
 			 		sb.Append(" ");
 			 	sb.Append(obj.UniqueIdStr);
@@ -321,26 +321,26 @@ namespace QuanoLix
     
     
 // <summary>Diagram strongly typed array of user items</summary>
-	public class TorlafenDiagramUserItemArray : ArrayList
+	public class AlfaDiagramUserItemArray : ArrayList
     {
- 		public TorlafenDiagramUserItemArray() : base()
+ 		public AlfaDiagramUserItemArray() : base()
         {
      	}
 		
-   		public TorlafenDiagramUserItemArray(int capacity) : base(capacity)
+   		public AlfaDiagramUserItemArray(int capacity) : base(capacity)
     	{
    		}
 
-		 public TorlafenDiagramUserItemArray(TorlafenDiagramUserItemArray anArray) : base(anArray)
+		 public AlfaDiagramUserItemArray(AlfaDiagramUserItemArray anArray) : base(anArray)
    		{
 
    		}
  		
-        public TorlafenDiagramUserItem this[int index]
+        public AlfaDiagramUserItem this[int index]
 		{
 			get
 			{
-				return (TorlafenDiagramUserItem)base[index];
+				return (AlfaDiagramUserItem)base[index];
 			}
       		set
 			{
@@ -348,7 +348,7 @@ namespace QuanoLix
 			}
 		}
         
-        public TorlafenDiagramUserItem FindByObjRef(TorlafenReference aRef)
+        public AlfaDiagramUserItem FindByObjRef(AlfaReference aRef)
         {
         	for(int i = 0;i < Count;i++)
         	{
@@ -359,7 +359,7 @@ namespace QuanoLix
         }
 
 		/// <returns>Class identifier</returns>
-		public int ExtractObjectsByClass(TorlafenDiagramUserItemArray pool)
+		public int ExtractObjectsByClass(AlfaDiagramUserItemArray pool)
 		{
 			if(Count == 0)
 				return 0;
@@ -379,7 +379,7 @@ namespace QuanoLix
 		}
 
 		/// <returns>Item source</returns>
-		public string ExtractObjectsByItemSource(TorlafenDiagramUserItemArray pool)
+		public string ExtractObjectsByItemSource(AlfaDiagramUserItemArray pool)
 		{
 			if(Count == 0)
 				return "";
@@ -399,7 +399,7 @@ namespace QuanoLix
 		}
 
 		/// <returns>Item Stereotype</returns>
-		public int ExtractObjectsByStereotype(TorlafenDiagramUserItemArray pool)
+		public int ExtractObjectsByStereotype(AlfaDiagramUserItemArray pool)
 		{
 			// int.MinValue marks an empty array, because 0 could be a real stereotype.
 			if(Count == 0)
@@ -421,21 +421,21 @@ namespace QuanoLix
     }
     
  // <summary>Diagram strongly typed array of TorlafenDiagramTextBox objects</summary>
-    public class TorlafenDiagramTextBoxArray : ArrayList
+    public class AlfaDiagramTextBoxArray : ArrayList
     {
-  		public TorlafenDiagramTextBoxArray() : base()
+  		public AlfaDiagramTextBoxArray() : base()
         {
      	}
 
-		public TorlafenDiagramTextBoxArray(int capacity) : base(capacity)
+		public AlfaDiagramTextBoxArray(int capacity) : base(capacity)
 		{
 		}
 
-        public TorlafenDiagramTextBox this[int index]
+        public AlfaDiagramTextBox this[int index]
 		{
 			get
 			{
-				return (TorlafenDiagramTextBox)base[index];
+				return (AlfaDiagramTextBox)base[index];
 			}
      		set
 			{
@@ -447,7 +447,7 @@ namespace QuanoLix
         {
         	for(int i = 0;i < Count;i++)
         	{
-        		TorlafenDiagramTextBox obj = this[i];
+        		AlfaDiagramTextBox obj = this[i];
         		// Detached before Dispose so disposal does not reach back into the owner.
         		obj.AttachedTo = null;
         		obj.Dispose();
@@ -477,9 +477,9 @@ namespace QuanoLix
 		}
         
         // Полный занимаемый прямоугольник
-        public TorlafenDRect FullOccupiedRectangle()
+        public AlfaDRect FullOccupiedRectangle()
         {
-        	TorlafenDRect r = TorlafenDRect.Empty;
+        	AlfaDRect r = AlfaDRect.Empty;
         	for(int i = 0;i < Count;i++)
         	{
         		if(i == 0)
@@ -490,7 +490,7 @@ namespace QuanoLix
         	return r;
        }
                
-        public void UpdateRectangles(TorlafenDRectArray rects)
+        public void UpdateRectangles(AlfaDRectArray rects)
         {
 			for(int i = 0;i < Count;i++)
 			{
@@ -498,7 +498,7 @@ namespace QuanoLix
 			}
         }
         
-        public void Shift(ref TorlafenDSize offset)
+        public void Shift(ref AlfaDSize offset)
         {
 			for(int i = 0;i < Count;i++)
 			{
@@ -506,11 +506,11 @@ namespace QuanoLix
 			}       	
         }
 
-		public TorlafenDiagramTextBox FindById(int id)
+		public AlfaDiagramTextBox FindById(int id)
 		{
 			for(int i = 0;i < Count;i++)
 			{
-				TorlafenDiagramTextBox s = this[i];
+				AlfaDiagramTextBox s = this[i];
 				if(s.Id == id)
 					return s;
 			}
@@ -553,13 +553,13 @@ namespace QuanoLix
     /// Fail-fast enumerator: any change in the list's Count after construction throws
     /// InvalidOperationException.
     /// </summary>
-    public class TorlafenDiagramLinkEnumeratorSimple : ITorlafenDiagramLinkEnumerator, IEnumerator
+    public class AlfaDiagramLinkEnumeratorSimple : IAlfaDiagramLinkEnumerator, IEnumerator
     {
-		TorlafenDiagramLinkArray list;
+		AlfaDiagramLinkArray list;
 		int listSize;
 		int currentElement = -1;
 
-		internal TorlafenDiagramLinkEnumeratorSimple(TorlafenDiagramLinkArray aList)
+		internal AlfaDiagramLinkEnumeratorSimple(AlfaDiagramLinkArray aList)
         {
             list	   = aList;
 	        listSize   = list.Count;
@@ -580,7 +580,7 @@ namespace QuanoLix
             }
         }
 
-		public ITorlafenDiagramLink Current
+		public IAlfaDiagramLink Current
         {
            	get
             {

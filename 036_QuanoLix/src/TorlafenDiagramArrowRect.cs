@@ -4,17 +4,17 @@ using System.Drawing.Drawing2D;
 
 using Newtonsoft.Json;
 using Html5SvgInterface;
-using TorlafenInterface;
+using AlfaInterface;
 
 namespace QuanoLix
 {
-    public class TorlafenDiagramArrowRect : TorlafenDiagramPolygonalObject
+    public class AlfaDiagramArrowRect : AlfaDiagramPolygonalObject
     {
-        public static TorlafenDiagramObjectCreateAction CreateAction
+        public static AlfaDiagramObjectCreateAction CreateAction
         {
             get
             {
-                return new TorlafenDiagramObjectCreateAction (
+                return new AlfaDiagramObjectCreateAction (
                     "Resources.ArrowRectangle.bmp",
                     "Resources.ArrowRectangle.cur",
                     Name );
@@ -34,7 +34,7 @@ namespace QuanoLix
                 return "AR";
             }
         }
-        public TorlafenDiagramArrowRect()
+        public AlfaDiagramArrowRect()
         {
         }
         public override string ObjectName
@@ -55,9 +55,9 @@ namespace QuanoLix
         {
             return "ArrowRect";
         }
-        protected override TorlafenDiagramObjectShape CreateShape ()
+        protected override AlfaDiagramObjectShape CreateShape ()
         {
-            return new TorlafenDiagramArrowRectangleShape ();
+            return new AlfaDiagramArrowRectangleShape ();
         }
         public override void CreateMarkers ()
         {
@@ -67,7 +67,7 @@ namespace QuanoLix
 
             int markerIndex = 0;
 
-            TorlafenDPoint[] points = PolyShape.GetPolygonPoints(PolyShape.Box);
+            AlfaDPoint[] points = PolyShape.GetPolygonPoints(PolyShape.Box);
 
             // With no polygon points no marker is placed and markersNumber keeps its earlier
             // value.
@@ -80,7 +80,7 @@ namespace QuanoLix
             // start at slot 1.
             if (NodeShape.BoxDoubleBorder)
             {
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( PolyShape.DoubleBorderMarkerPoint,
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( PolyShape.DoubleBorderMarkerPoint,
                         StandardDiagramObjectActions.MoveDoubleBorderPoint );
             }
 
@@ -90,29 +90,29 @@ namespace QuanoLix
             switch (PolyShape.Edge)
             {
 
-            case TorlafenEdgeDirection.Left:
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[0],
+            case AlfaEdgeDirection.Left:
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[0],
                         StandardDiagramObjectActions.MoveItemLeftBorder );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[1],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[1],
                         StandardDiagramObjectActions.MoveItemRightBorder );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[2],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[2],
                         StandardDiagramObjectActions.MoveItemTopRightCorner );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[3],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[3],
                         StandardDiagramObjectActions.MoveItemBottomRightCorner );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[4],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[4],
                         StandardDiagramObjectActions.MoveItemRightBorder );
                 break;
 
-            case TorlafenEdgeDirection.Right:
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[0],
+            case AlfaEdgeDirection.Right:
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[0],
                         StandardDiagramObjectActions.MoveItemRightBorder );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[1],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[1],
                         StandardDiagramObjectActions.MoveItemLeftBorder );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[2],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[2],
                         StandardDiagramObjectActions.MoveItemBottomLeftCorner );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[3],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[3],
                         StandardDiagramObjectActions.MoveItemTopLeftCorner );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[4],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[4],
                         StandardDiagramObjectActions.MoveItemLeftBorder );
                 break;
 
@@ -126,7 +126,7 @@ namespace QuanoLix
             markersNumber = markerIndex;
 
         }
-        public override void ContinueCreateStep ( TorlafenDPoint point, bool bShiftKey)
+        public override void ContinueCreateStep ( AlfaDPoint point, bool bShiftKey)
         {
             base.ContinueCreateStep ( point, bShiftKey );
 
@@ -148,7 +148,7 @@ namespace QuanoLix
                 PolyShape.ArrowLength = opBox.Width / 4;
             }
         }
-        public override void Resize ( TorlafenDPoint point, bool bShiftKey )
+        public override void Resize ( AlfaDPoint point, bool bShiftKey )
         {
             double deltaSize = 0;
             double arrowLength = PolyShape.ArrowLength;
@@ -158,7 +158,7 @@ namespace QuanoLix
             // is.
             if (action == StandardDiagramObjectActions.MoveItemLeftBorder)
             {
-                if (PolyShape.Edge == TorlafenEdgeDirection.Left)
+                if (PolyShape.Edge == AlfaEdgeDirection.Left)
                 {
                     // This is the X of the arrow base. Keeping it fixed lets the arrow absorb the
                     // move, e.g. Left 100 with arrow 40 gives a base at 140, and dragging to 120
@@ -202,7 +202,7 @@ namespace QuanoLix
             }
             else if (action == StandardDiagramObjectActions.MoveItemRightBorder)
             {
-                if ( PolyShape.Edge == TorlafenEdgeDirection.Right )
+                if ( PolyShape.Edge == AlfaEdgeDirection.Right )
                 {
                     // This is the X of the arrow base on the right, kept fixed while Right moves;
                     // it mirrors the left border case.
@@ -328,7 +328,7 @@ namespace QuanoLix
                 }
                 else
                 {
-                    if (PolyShape.Edge == TorlafenEdgeDirection.Right)
+                    if (PolyShape.Edge == AlfaEdgeDirection.Right)
                     {
                         // With the arrow on the right, the border is the horizontal distance from
                         // Left, capped by the largest border the polygon allows.

@@ -5,38 +5,38 @@ using System.Xml;
 
 namespace QuanoLix
 {
-    public class TorlafenDiagramArrowRectangleShape : TorlafenDiagramPolygonalShape
+    public class AlfaDiagramArrowRectangleShape : AlfaDiagramPolygonalShape
     {
         /// <summary>
         /// Five vertices: the arrow tip, the two shoulders where the tip meets the body, and the
         /// two corners of the opposite short side.
         /// </summary>
-        protected TorlafenDPoint[] points = new TorlafenDPoint[5];
+        protected AlfaDPoint[] points = new AlfaDPoint[5];
 
-        public TorlafenDiagramArrowRectangleShape() : base()
+        public AlfaDiagramArrowRectangleShape() : base()
         {
             TextAttr.HorAlign = HorAlignment.Center;
 
             // Unlike the triangle, both constructors set Right and a zero arrow length. With a
             // zero length the shoulders lie on the box edge, so the outline is the plain
             // rectangle.
-            edge = TorlafenEdgeDirection.Right;
+            edge = AlfaEdgeDirection.Right;
             arrowLen = 0;
 
             shapePoints = points;
         }
 
-        public TorlafenDiagramArrowRectangleShape(TorlafenDiagramDrawState aState) : base(aState)
+        public AlfaDiagramArrowRectangleShape(AlfaDiagramDrawState aState) : base(aState)
         {
             TextAttr.HorAlign = HorAlignment.Center;
 
-            edge = TorlafenEdgeDirection.Right;
+            edge = AlfaEdgeDirection.Right;
             arrowLen = 0;
 
             shapePoints = points;
         }
 
-        public TorlafenDiagramArrowRectangleShape(TorlafenDiagramArrowRectangleShape aShape) : base(aShape)
+        public AlfaDiagramArrowRectangleShape(AlfaDiagramArrowRectangleShape aShape) : base(aShape)
         {
             shapePoints = points;
         }
@@ -47,7 +47,7 @@ namespace QuanoLix
         /// <returns>Строковое значение типа полигональной фигуры</returns>
         public override string GetPolygonalType()
         {
-            return TorlafenDiagramArrowRect.ShortName;
+            return AlfaDiagramArrowRect.ShortName;
         }
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace QuanoLix
             base.Reset();
 
             arrowLen = 0;
-            edge = TorlafenEdgeDirection.Right;
+            edge = AlfaEdgeDirection.Right;
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace QuanoLix
             base.ReadXmlAttributes(reader);
 
             s = reader.GetAttribute("EdgeDirection");
-            if (s != null) edge = (TorlafenEdgeDirection)TypeDescriptor.GetConverter(edge).ConvertFrom(s);
+            if (s != null) edge = (AlfaEdgeDirection)TypeDescriptor.GetConverter(edge).ConvertFrom(s);
 
             s = reader.GetAttribute("ArrowLength");
             // XmlConvert reads the number culture-independently, matching the writer below.
@@ -82,7 +82,7 @@ namespace QuanoLix
         /// Запись атрибутов Xml-элемента
         /// </summary>
         /// <param name="writer">Yml-элемент, в который записываются атрибуты</param>
-        protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+        protected override void WriteXmlAttributes(AlfaXmlWriter writer)
         {
             base.WriteXmlAttributes(writer);
             writer.WriteAttributeString("EdgeDirection", (String)TypeDescriptor.GetConverter(edge).ConvertTo(edge, typeof(String)));
@@ -102,7 +102,7 @@ namespace QuanoLix
         /// Запись Xml-элементов
         /// </summary>
         /// <param name="writer">Yml-элемент, в который записываются подэлементы</param>
-        protected override void WriteXmlElements(TorlafenXmlWriter writer)
+        protected override void WriteXmlElements(AlfaXmlWriter writer)
         {
             base.WriteXmlElements(writer);
         }
@@ -112,14 +112,14 @@ namespace QuanoLix
         /// </summary>
         public override object Clone()
         {
-            TorlafenDiagramArrowRectangleShape shape = new TorlafenDiagramArrowRectangleShape(this);
+            AlfaDiagramArrowRectangleShape shape = new AlfaDiagramArrowRectangleShape(this);
 
             shape.CloneObjects();
 
             return shape;
         }
 
-        public override void PutIntoBuffer(TorlafenBuffer buffer)
+        public override void PutIntoBuffer(AlfaBuffer buffer)
         {
             base.PutIntoBuffer(buffer);
 
@@ -131,12 +131,12 @@ namespace QuanoLix
             buffer.Put(arrowLen);
         }
 
-        public override void GetFromBuffer(TorlafenBuffer buffer)
+        public override void GetFromBuffer(AlfaBuffer buffer)
         {
             base.GetFromBuffer(buffer);
 
             int ShapeVersion = buffer.GetInt();
-            edge = (TorlafenEdgeDirection)buffer.GetInt();
+            edge = (AlfaEdgeDirection)buffer.GetInt();
             arrowLen = buffer.GetDouble();
         }
 
@@ -144,7 +144,7 @@ namespace QuanoLix
         /// Создает полигональные точки
         /// </summary>
         /// <param name="rect">Прямоугольник по которому строятся точки</param>
-        protected override void CreatePolygonPoints(TorlafenDRect rect)
+        protected override void CreatePolygonPoints(AlfaDRect rect)
         {
             FillPolygonPoints(points, rect);
         }
@@ -153,18 +153,18 @@ namespace QuanoLix
         /// LeftRight is drawn like Left, with the tip on the left only. points[1] and points[4] are
         /// the shoulders, arrowLen in from the tip side.
         /// </summary>
-        protected override void FillPolygonPoints(TorlafenDPoint[] points, TorlafenDRect rect)
+        protected override void FillPolygonPoints(AlfaDPoint[] points, AlfaDRect rect)
         {
             switch (edge)
             {
-                case TorlafenEdgeDirection.Right:
+                case AlfaEdgeDirection.Right:
                     points[0].X = rect.Right; points[0].Y = rect.CenterY;
                     points[1].X = rect.Right - arrowLen; points[1].Y = rect.Bottom;
                     points[2] = rect.BottomLeft; points[3] = rect.TopLeft;
                     points[4].X = rect.Right - arrowLen; points[4].Y = rect.Top;
                     break;
-                case TorlafenEdgeDirection.Left:
-                case TorlafenEdgeDirection.LeftRight:
+                case AlfaEdgeDirection.Left:
+                case AlfaEdgeDirection.LeftRight:
                     points[0].X = rect.Left; points[0].Y = rect.CenterY;
                     points[1].X = rect.Left + arrowLen; points[1].Y = rect.Top;
                     points[2] = rect.TopRight; points[3] = rect.BottomRight;
@@ -177,9 +177,9 @@ namespace QuanoLix
         /// Создает полигональные точки которые находятся во вне полигональной фигуры
         /// </summary>
         /// <param name="rect">Прямоугольник в которые укладываються точки полигона</param>
-        public override TorlafenDPoint[] CreateExternalPolygonPoints(TorlafenDRect rect)
+        public override AlfaDPoint[] CreateExternalPolygonPoints(AlfaDRect rect)
         {
-            TorlafenDPoint[] points = new TorlafenDPoint[5];
+            AlfaDPoint[] points = new AlfaDPoint[5];
 
             FillPolygonPoints(points, rect);
 
@@ -191,7 +191,7 @@ namespace QuanoLix
         /// </summary>
         /// <param name="rect">Прямоугольник в котором определяется текстовой прямоугольник</param>
         /// <param name="result">Результирующей текстовый прямоугольник</param>
-        public override bool GetTextRectangle(TorlafenDRect rect, ref TorlafenDRect result)
+        public override bool GetTextRectangle(AlfaDRect rect, ref AlfaDRect result)
         {
 
             double delt = PenInflation();
@@ -203,7 +203,7 @@ namespace QuanoLix
             if (BoxDoubleBorder)
             {
                 double j = RealDoubleBorder;
-                TorlafenDPoint[] tp = InflatePolygonPoints(-j);
+                AlfaDPoint[] tp = InflatePolygonPoints(-j);
                 if (tp == null) return false;
 
                 if (!GetBoundedRectangle(tp, ref rect)) return false;
@@ -236,19 +236,19 @@ namespace QuanoLix
             {
                 switch (edge)
                 {
-                    case TorlafenEdgeDirection.Right:
-                        result.TopLeft = new TorlafenDPoint(rect.Left, rect.Top + rect.Height / 4);
+                    case AlfaEdgeDirection.Right:
+                        result.TopLeft = new AlfaDPoint(rect.Left, rect.Top + rect.Height / 4);
                         // The first try gives up half the arrow length on the tip side and keeps
                         // the central half of the height.
-                        result.BottomRight = new TorlafenDPoint(rect.Right - a / 2, rect.Bottom - rect.Height / 4);
+                        result.BottomRight = new AlfaDPoint(rect.Right - a / 2, rect.Bottom - rect.Height / 4);
                         break;
-                    case TorlafenEdgeDirection.Left:
-                        result.TopLeft = new TorlafenDPoint(rect.Left + a / 2, rect.Top + rect.Height / 4);
-                        result.BottomRight = new TorlafenDPoint(rect.Right, rect.Bottom - rect.Height / 4);
+                    case AlfaEdgeDirection.Left:
+                        result.TopLeft = new AlfaDPoint(rect.Left + a / 2, rect.Top + rect.Height / 4);
+                        result.BottomRight = new AlfaDPoint(rect.Right, rect.Bottom - rect.Height / 4);
                         break;
-                    case TorlafenEdgeDirection.LeftRight:
-                        result.TopLeft = new TorlafenDPoint(rect.Left + a / 2, rect.Top + rect.Height / 4);
-                        result.BottomRight = new TorlafenDPoint(rect.Right - a / 2, rect.Bottom - rect.Height / 4);
+                    case AlfaEdgeDirection.LeftRight:
+                        result.TopLeft = new AlfaDPoint(rect.Left + a / 2, rect.Top + rect.Height / 4);
+                        result.BottomRight = new AlfaDPoint(rect.Right - a / 2, rect.Bottom - rect.Height / 4);
                         break;
                 }
 
@@ -257,14 +257,14 @@ namespace QuanoLix
             }
 
             /* Вписываем в треугольник горизонтальную полосу */
-            TorlafenDiagramLineSegmentShape line = new TorlafenDiagramLineSegmentShape(state);
-            TorlafenDPoint point = TorlafenDPoint.Empty;
+            AlfaDiagramLineSegmentShape line = new AlfaDiagramLineSegmentShape(state);
+            AlfaDPoint point = AlfaDPoint.Empty;
             switch (edge)
             {
-                case TorlafenEdgeDirection.Left:
+                case AlfaEdgeDirection.Left:
                     point.Y = (rect.Top + rect.Bottom + h) / 2;
                     break;
-                case TorlafenEdgeDirection.Right:
+                case AlfaEdgeDirection.Right:
                     point.Y = (rect.Top + rect.Bottom - h) / 2;
                     break;
                 default:
@@ -283,7 +283,7 @@ namespace QuanoLix
             CreatePolygonPoints(rect);
             arrowLen = t;
 
-            TorlafenDiagramLineSegmentShape line2 = new TorlafenDiagramLineSegmentShape(state);
+            AlfaDiagramLineSegmentShape line2 = new AlfaDiagramLineSegmentShape(state);
             // points[4] to points[0] is the slanted side from the shoulder to the tip. Crossing
             // the band with it gives how far the caption can reach toward the tip.
             line2.Start = points[4];
@@ -293,16 +293,16 @@ namespace QuanoLix
             if (!line2.GetIntersectionPoint(line, false, ref point)) return false;
             switch (edge)
             {
-                case TorlafenEdgeDirection.Right:
+                case AlfaEdgeDirection.Right:
                     result.TopLeft = line.Start;
-                    result.BottomRight = new TorlafenDPoint(point.X, (rect.Top + rect.Bottom + h) / 2);
+                    result.BottomRight = new AlfaDPoint(point.X, (rect.Top + rect.Bottom + h) / 2);
                     break;
-                case TorlafenEdgeDirection.Left:
-                    result.TopLeft = new TorlafenDPoint(point.X, (rect.Top + rect.Bottom - h) / 2);
+                case AlfaEdgeDirection.Left:
+                    result.TopLeft = new AlfaDPoint(point.X, (rect.Top + rect.Bottom - h) / 2);
                     result.BottomRight = line.End;
                     break;
-                case TorlafenEdgeDirection.LeftRight:
-                    result.TopLeft = new TorlafenDPoint(point.X, (rect.Top + rect.Bottom - h) / 2);
+                case AlfaEdgeDirection.LeftRight:
+                    result.TopLeft = new AlfaDPoint(point.X, (rect.Top + rect.Bottom - h) / 2);
                     result.BottomRight = line.End;
                     break;
             }
@@ -310,22 +310,22 @@ namespace QuanoLix
             return true;
         }
 
-        public override TorlafenDPoint DoubleBorderMarkerPoint
+        public override AlfaDPoint DoubleBorderMarkerPoint
         {
             get
             {
-                TorlafenDPoint p = new TorlafenDPoint(box.Left, box.CenterY);
+                AlfaDPoint p = new AlfaDPoint(box.Left, box.CenterY);
                 double d = RealDoubleBorder;
                 switch (edge)
                 {
-                    case TorlafenEdgeDirection.Left:
+                    case AlfaEdgeDirection.Left:
                         double s = Math.Sin(LineAngle(ref points[0], ref points[1]));
                         // Left shifts the marker by border/sin of the tip edge angle, and skips
                         // the shift when the sine is zero. Right shifts it by the plain border
                         // width.
                         if (s != 0) p.X += d / s;
                         break;
-                    case TorlafenEdgeDirection.Right:
+                    case AlfaEdgeDirection.Right:
                         p.X += d;
                         break;
                 }
@@ -337,20 +337,20 @@ namespace QuanoLix
         /// This is an edge-by-edge offset for a five-point outline. Each vertex is where the moved
         /// incoming edge meets the moved outgoing edge. The code assumes exactly five points.
         /// </summary>
-        public override TorlafenDPoint[] InflatePolygonPoints(TorlafenDPoint[] fromPoints, double delta)
+        public override AlfaDPoint[] InflatePolygonPoints(AlfaDPoint[] fromPoints, double delta)
         {
             if (fromPoints == null) return null;
 
-            TorlafenDPoint[] res = new TorlafenDPoint[fromPoints.Length];
+            AlfaDPoint[] res = new AlfaDPoint[fromPoints.Length];
 
-            TorlafenDiagramLineSegmentShape tl1 = new TorlafenDiagramLineSegmentShape(state);
-            TorlafenDiagramLineSegmentShape tl2 = new TorlafenDiagramLineSegmentShape(state);
+            AlfaDiagramLineSegmentShape tl1 = new AlfaDiagramLineSegmentShape(state);
+            AlfaDiagramLineSegmentShape tl2 = new AlfaDiagramLineSegmentShape(state);
 
             tl2.Start = fromPoints[fromPoints.Length - 1];
             tl2.End = fromPoints[0];
             tl2.ParallelMove(delta, false);
 
-            TorlafenDiagramLineSegmentShape l = null;
+            AlfaDiagramLineSegmentShape l = null;
             bool sp = false;
 
             tl1.Start = fromPoints[0];
@@ -358,7 +358,7 @@ namespace QuanoLix
             tl1.ParallelMove(delta, false);
             if (!tl2.GetIntersectionPoint(tl1, false, ref res[0])) return null;
 
-            TorlafenDiagramLineSegmentShape p;
+            AlfaDiagramLineSegmentShape p;
             p = tl2;
             tl2 = tl1;
             tl1 = p;
@@ -372,8 +372,8 @@ namespace QuanoLix
                 tl1.End = fromPoints[2];
                 tl1.ParallelMove(delta, false);
                 if (!tl2.GetCommonPoint(tl1, ref res[1])) return null;
-                l = new TorlafenDiagramLineSegmentShape(tl2);
-                TorlafenDiagramLineSegmentShape pl;
+                l = new AlfaDiagramLineSegmentShape(tl2);
+                AlfaDiagramLineSegmentShape pl;
                 pl = tl2;
                 tl2 = tl1;
                 tl1 = pl;
@@ -392,8 +392,8 @@ namespace QuanoLix
                 // When the inward shift crosses the shoulder past the body corner, the tip edge
                 // collapses. The corner is then taken from the moved tip edge against the moved
                 // body side, and points 1 and 3 merge with their neighbours.
-                if ((res[1].X <= res[2].X && edge == TorlafenEdgeDirection.Right) ||
-                    (res[1].X >= res[2].X && edge == TorlafenEdgeDirection.Left))
+                if ((res[1].X <= res[2].X && edge == AlfaEdgeDirection.Right) ||
+                    (res[1].X >= res[2].X && edge == AlfaEdgeDirection.Left))
                 {
                     if (!l.GetCommonPoint(tl2, ref res[2])) return null;
                     sp = true;
@@ -409,7 +409,7 @@ namespace QuanoLix
                 tl1.End = fromPoints[4];
                 tl1.ParallelMove(delta, false);
                 if (!tl2.GetCommonPoint(tl1, ref res[3])) return null;
-                TorlafenDiagramLineSegmentShape pl;
+                AlfaDiagramLineSegmentShape pl;
                 pl = tl2;
                 tl2 = tl1;
                 tl1 = pl;

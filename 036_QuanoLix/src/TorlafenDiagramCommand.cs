@@ -2,52 +2,52 @@ using System.Drawing;
 using System.Globalization;
 
 namespace QuanoLix {
-	public class TorlafenDiagramCommandLinePosition : TorlafenDiagramCommandObjectModify {
-		protected TorlafenDPointArray sourcePoints;
-		protected TorlafenDPointArray targetPoints;
+	public class AlfaDiagramCommandLinePosition : AlfaDiagramCommandObjectModify {
+		protected AlfaDPointArray sourcePoints;
+		protected AlfaDPointArray targetPoints;
 
 		/// <summary>
 		/// Both point arrays are cloned, so later edits to the caller's arrays do not change what
 		/// undo and redo restore.
 		/// </summary>
-		public TorlafenDiagramCommandLinePosition(TorlafenDiagram aDiagram, TorlafenDiagramLine anObject, TorlafenDPointArray aSourcePoints, TorlafenDPointArray aTargetPoints) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Edit) {
-			sourcePoints = (TorlafenDPointArray)aSourcePoints.Clone();
-			targetPoints = (TorlafenDPointArray)aTargetPoints.Clone();
+		public AlfaDiagramCommandLinePosition(AlfaDiagram aDiagram, AlfaDiagramLine anObject, AlfaDPointArray aSourcePoints, AlfaDPointArray aTargetPoints) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Edit) {
+			sourcePoints = (AlfaDPointArray)aSourcePoints.Clone();
+			targetPoints = (AlfaDPointArray)aTargetPoints.Clone();
 		}
 
 		public override bool Undo() {
-			((TorlafenDiagramLine)commandObject).Points.Set(sourcePoints);
+			((AlfaDiagramLine)commandObject).Points.Set(sourcePoints);
 			return FinishUndo();
 		}
 
 		public override bool Redo() {
-			((TorlafenDiagramLine)commandObject).Points.Set(targetPoints);
+			((AlfaDiagramLine)commandObject).Points.Set(targetPoints);
 			return FinishRedo();
 		}
 	}
 
-	public class TorlafenDiagramCommandNodePosition : TorlafenDiagramCommandObjectModify {
-		protected TorlafenDRect sourceBox = TorlafenDRect.Empty;
-		protected TorlafenDRect targetBox = TorlafenDRect.Empty;
+	public class AlfaDiagramCommandNodePosition : AlfaDiagramCommandObjectModify {
+		protected AlfaDRect sourceBox = AlfaDRect.Empty;
+		protected AlfaDRect targetBox = AlfaDRect.Empty;
 
 		/// <summary>
 		/// The source box is read from the node at construction time, so the command has to be
 		/// created before the node is moved.
 		/// </summary>
-		public TorlafenDiagramCommandNodePosition(TorlafenDiagram aDiagram, TorlafenDiagramNodeBase anObject, TorlafenDRect aTargetBox) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Edit) {
+		public AlfaDiagramCommandNodePosition(AlfaDiagram aDiagram, AlfaDiagramNodeBase anObject, AlfaDRect aTargetBox) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Edit) {
 			sourceBox = anObject.Box;
 			targetBox = aTargetBox;
 		}
 
 		public override bool Undo() {
-			((TorlafenDiagramNodeBase)commandObject).Box = sourceBox;
+			((AlfaDiagramNodeBase)commandObject).Box = sourceBox;
 			return FinishUndo();
 		}
 
 		public override bool Redo() {
-			((TorlafenDiagramNodeBase)commandObject).Box = targetBox;
+			((AlfaDiagramNodeBase)commandObject).Box = targetBox;
 			return FinishRedo();
 		}
 	}
@@ -56,18 +56,18 @@ namespace QuanoLix {
 	/// A resize restores the corner rounding and double border size along with the box, since those
 	/// may be changed together with the size.
 	/// </summary>
-	public class TorlafenDiagramCommandNodeResize : TorlafenDiagramCommandObjectModify {
-		protected TorlafenDiagramNodeResizeInfo sourceInfo;
-		protected TorlafenDiagramNodeResizeInfo targetInfo;
+	public class AlfaDiagramCommandNodeResize : AlfaDiagramCommandObjectModify {
+		protected AlfaDiagramNodeResizeInfo sourceInfo;
+		protected AlfaDiagramNodeResizeInfo targetInfo;
 
-		public TorlafenDiagramCommandNodeResize(TorlafenDiagram aDiagram, TorlafenDiagramNodeBase anObject, TorlafenDiagramNodeResizeInfo aSourceInfo, TorlafenDiagramNodeResizeInfo aTargetInfo) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Edit) {
+		public AlfaDiagramCommandNodeResize(AlfaDiagram aDiagram, AlfaDiagramNodeBase anObject, AlfaDiagramNodeResizeInfo aSourceInfo, AlfaDiagramNodeResizeInfo aTargetInfo) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Edit) {
 			sourceInfo = aSourceInfo;
 			targetInfo = aTargetInfo;
 		}
 
 		public override bool Undo() {
-			var nodeObject = (TorlafenDiagramNodeBase)commandObject;
+			var nodeObject = (AlfaDiagramNodeBase)commandObject;
 			nodeObject.Box = sourceInfo.Box;
 			nodeObject.RoundSize = sourceInfo.RoundSize;
 			nodeObject.DoubleBorderSize = sourceInfo.DoubleBorderSize;
@@ -75,7 +75,7 @@ namespace QuanoLix {
 		}
 
 		public override bool Redo() {
-			var nodeObject = (TorlafenDiagramNodeBase)commandObject;
+			var nodeObject = (AlfaDiagramNodeBase)commandObject;
 			nodeObject.Box = targetInfo.Box;
 			nodeObject.RoundSize = targetInfo.RoundSize;
 			nodeObject.DoubleBorderSize = targetInfo.DoubleBorderSize;
@@ -83,17 +83,17 @@ namespace QuanoLix {
 		}
 	}
 
-	public class TorlafenDiagramCommandModifyLinePoint : TorlafenDiagramCommandObjectModify {
-		protected TorlafenDPoint sourcePoint;
-		protected TorlafenDPoint targetPoint;
+	public class AlfaDiagramCommandModifyLinePoint : AlfaDiagramCommandObjectModify {
+		protected AlfaDPoint sourcePoint;
+		protected AlfaDPoint targetPoint;
 		protected int pointPosition = -1;
-		protected TorlafenDiagramObjectAction action = StandardDiagramObjectActions.MoveItemPoint;
+		protected AlfaDiagramObjectAction action = StandardDiagramObjectActions.MoveItemPoint;
 
 		/// <summary>
 		/// Overwrites the point at aPointPosition; the index must already exist, so valid positions
 		/// are 0 to Count-1 and anything else throws before any state is captured.
 		/// </summary>
-		public TorlafenDiagramCommandModifyLinePoint(TorlafenDiagram aDiagram, TorlafenDiagramLine anObject, ref TorlafenDPoint aTargetPoint, int aPointPosition) :
+		public AlfaDiagramCommandModifyLinePoint(AlfaDiagram aDiagram, AlfaDiagramLine anObject, ref AlfaDPoint aTargetPoint, int aPointPosition) :
 			base(aDiagram, anObject) {
 			pointPosition = aPointPosition;
 			if (pointPosition < 0 || pointPosition >= anObject.Points.Count) {
@@ -108,7 +108,7 @@ namespace QuanoLix {
 		/// and no source point is read because nothing exists there yet. For every other action the
 		/// index must already exist and its current point is kept as the undo value.
 		/// </summary>
-		public TorlafenDiagramCommandModifyLinePoint(TorlafenDiagram aDiagram, TorlafenDiagramLine anObject, TorlafenDiagramObjectAction anAction, ref TorlafenDPoint aTargetPoint, int aPointPosition) :
+		public AlfaDiagramCommandModifyLinePoint(AlfaDiagram aDiagram, AlfaDiagramLine anObject, AlfaDiagramObjectAction anAction, ref AlfaDPoint aTargetPoint, int aPointPosition) :
 			base(aDiagram, anObject) {
 			pointPosition = aPointPosition;
 			if (anAction == StandardDiagramObjectActions.InsertBreakPoint) {
@@ -131,7 +131,7 @@ namespace QuanoLix {
 		/// coordinates back.
 		/// </summary>
 		public override bool Undo() {
-			var lineObject = (TorlafenDiagramLine)commandObject;
+			var lineObject = (AlfaDiagramLine)commandObject;
 			// Undoing a delete needs the point that was read in the constructor, so a
 			// DeleteBreakPoint command must be built at a position that still held the point.
 			if (action == StandardDiagramObjectActions.DeleteBreakPoint) {
@@ -158,7 +158,7 @@ namespace QuanoLix {
 		/// appends a fourth point, and undoing that removes index 3 again.
 		/// </summary>
 		public override bool Redo() {
-			var lineObject = (TorlafenDiagramLine)commandObject;
+			var lineObject = (AlfaDiagramLine)commandObject;
 			if (action == StandardDiagramObjectActions.InsertBreakPoint) {
 				if (pointPosition < 0 || pointPosition > lineObject.Points.Count) {
 					throw (new System.Exception("Invalid point position for Line object - Insert Point"));
@@ -182,13 +182,13 @@ namespace QuanoLix {
 	/// Base class for commands that change the diagram itself rather than one object; after such a
 	/// command runs, the diagram always counts as modified.
 	/// </summary>
-	public class TorlafenDiagramCommandDiagram : TorlafenDiagramCommand {
-		public TorlafenDiagramCommandDiagram(TorlafenDiagram aDiagram) :
-			base(aDiagram, TorlafenDiagramCommandType.Diagram) {
+	public class AlfaDiagramCommandDiagram : AlfaDiagramCommand {
+		public AlfaDiagramCommandDiagram(AlfaDiagram aDiagram) :
+			base(aDiagram, AlfaDiagramCommandType.Diagram) {
 			bTargetDiagramModified = true;
 		}
 
-		public TorlafenDiagramCommandDiagram(TorlafenDiagram aDiagram, TorlafenDiagramCommandType aCommandType) :
+		public AlfaDiagramCommandDiagram(AlfaDiagram aDiagram, AlfaDiagramCommandType aCommandType) :
 			base(aDiagram, aCommandType) {
 			bTargetDiagramModified = true;
 		}
@@ -205,7 +205,7 @@ namespace QuanoLix {
 		/// Undoing returns the diagram to the state it had before the command, and that state is
 		/// recorded as modified. The state after the command keeps the flag that was passed in.
 		/// </summary>
-		public override bool ReverseModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects) {
+		public override bool ReverseModification(bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects) {
 			bSourceDiagramModified = true;
 			bTargetDiagramModified = aDiagramModified;
 			return bSourceDiagramModified;
@@ -215,23 +215,23 @@ namespace QuanoLix {
 		/// In the other direction the state after the command is always modified, and the state
 		/// before it takes the flag that was passed in.
 		/// </summary>
-		public override bool RecalculateModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects) {
+		public override bool RecalculateModification(bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects) {
 			bSourceDiagramModified = aDiagramModified;
 			bTargetDiagramModified = true;
 			return bTargetDiagramModified;
 		}
 	}
 
-	public class TorlafenDiagramCommandModifyProperty : TorlafenDiagramCommandObjectModify {
-		protected TorlafenDiagramPropertyInfoArray infoArray = new TorlafenDiagramPropertyInfoArray(2);
+	public class AlfaDiagramCommandModifyProperty : AlfaDiagramCommandObjectModify {
+		protected AlfaDiagramPropertyInfoArray infoArray = new AlfaDiagramPropertyInfoArray(2);
 
-		public TorlafenDiagramCommandModifyProperty(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, TorlafenDiagramPropertyInfo anInfo) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Property) {
+		public AlfaDiagramCommandModifyProperty(AlfaDiagram aDiagram, AlfaDiagramObject anObject, AlfaDiagramPropertyInfo anInfo) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Property) {
 			infoArray.Add(anInfo);
 		}
 
-		public TorlafenDiagramCommandModifyProperty(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, TorlafenDiagramPropertyInfoArray anInfoArray) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Property) {
+		public AlfaDiagramCommandModifyProperty(AlfaDiagram aDiagram, AlfaDiagramObject anObject, AlfaDiagramPropertyInfoArray anInfoArray) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Property) {
 			infoArray.Set(anInfoArray);
 		}
 
@@ -250,11 +250,11 @@ namespace QuanoLix {
 		/// one undo step reverts all of the merged properties. Returning false makes the caller
 		/// keep the other command as its own step.
 		/// </summary>
-		public override bool Append(TorlafenDiagramCommand aCommand) {
-			if (!(aCommand is TorlafenDiagramCommandModifyProperty)) {
+		public override bool Append(AlfaDiagramCommand aCommand) {
+			if (!(aCommand is AlfaDiagramCommandModifyProperty)) {
 				return false;
 			}
-			TorlafenDiagramCommandModifyProperty aCmd = (TorlafenDiagramCommandModifyProperty)aCommand;
+			AlfaDiagramCommandModifyProperty aCmd = (AlfaDiagramCommandModifyProperty)aCommand;
 			if (aCmd.commandObject != commandObject) {
 				return false;
 			}
@@ -267,12 +267,12 @@ namespace QuanoLix {
 	/// Besides setting the values, undo and redo rescan the object. This command never merges with
 	/// another one, so each change gets its own rescan.
 	/// </summary>
-	public class TorlafenDiagramCommandSetSource : TorlafenDiagramCommandModifyProperty {
-		public TorlafenDiagramCommandSetSource(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, TorlafenDiagramPropertyInfo anInfo) :
+	public class AlfaDiagramCommandSetSource : AlfaDiagramCommandModifyProperty {
+		public AlfaDiagramCommandSetSource(AlfaDiagram aDiagram, AlfaDiagramObject anObject, AlfaDiagramPropertyInfo anInfo) :
 			base(aDiagram, anObject, anInfo) {
 		}
 
-		public TorlafenDiagramCommandSetSource(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, TorlafenDiagramPropertyInfoArray anInfoArray) :
+		public AlfaDiagramCommandSetSource(AlfaDiagram aDiagram, AlfaDiagramObject anObject, AlfaDiagramPropertyInfoArray anInfoArray) :
 			base(aDiagram, anObject, anInfoArray) {
 		}
 
@@ -306,16 +306,16 @@ namespace QuanoLix {
 			return FinishRedo();
 		}
 
-		public override bool Append(TorlafenDiagramCommand aCommand) {
+		public override bool Append(AlfaDiagramCommand aCommand) {
 			return false;
 		}
 	}
 
-	public class TorlafenDiagramCommandDiagramModifyProperty : TorlafenDiagramCommandDiagram {
-		protected TorlafenDiagramPropertyInfoArray infoArray = new TorlafenDiagramPropertyInfoArray(2);
+	public class AlfaDiagramCommandDiagramModifyProperty : AlfaDiagramCommandDiagram {
+		protected AlfaDiagramPropertyInfoArray infoArray = new AlfaDiagramPropertyInfoArray(2);
 
-		public TorlafenDiagramCommandDiagramModifyProperty(TorlafenDiagram aDiagram, TorlafenDiagramPropertyInfo anInfo) :
-			base(aDiagram, TorlafenDiagramCommandType.Property) {
+		public AlfaDiagramCommandDiagramModifyProperty(AlfaDiagram aDiagram, AlfaDiagramPropertyInfo anInfo) :
+			base(aDiagram, AlfaDiagramCommandType.Property) {
 			infoArray.Add(anInfo);
 			bTargetDiagramModified = true;
 		}
@@ -333,11 +333,11 @@ namespace QuanoLix {
 		/// <summary>
 		/// Merges only with diagram property changes on the same diagram.
 		/// </summary>
-		public override bool Append(TorlafenDiagramCommand aCommand) {
-			if (!(aCommand is TorlafenDiagramCommandDiagramModifyProperty)) {
+		public override bool Append(AlfaDiagramCommand aCommand) {
+			if (!(aCommand is AlfaDiagramCommandDiagramModifyProperty)) {
 				return false;
 			}
-			TorlafenDiagramCommandDiagramModifyProperty aCmd = (TorlafenDiagramCommandDiagramModifyProperty)aCommand;
+			AlfaDiagramCommandDiagramModifyProperty aCmd = (AlfaDiagramCommandDiagramModifyProperty)aCommand;
 			if (aCmd.diagram != diagram) {
 				return false;
 			}
@@ -358,12 +358,12 @@ namespace QuanoLix {
 		}
 	}
 
-	public class TorlafenDiagramCommandDiagramViewSettings : TorlafenDiagramCommandDiagram {
-		protected TorlafenStrArray sourceArray;
-		protected TorlafenStrArray targetArray;
+	public class AlfaDiagramCommandDiagramViewSettings : AlfaDiagramCommandDiagram {
+		protected AlfaStrArray sourceArray;
+		protected AlfaStrArray targetArray;
 
-		public TorlafenDiagramCommandDiagramViewSettings(TorlafenDiagram aDiagram, TorlafenStrArray aSource, TorlafenStrArray aTarget) :
-			base(aDiagram, TorlafenDiagramCommandType.ViewSettings) {
+		public AlfaDiagramCommandDiagramViewSettings(AlfaDiagram aDiagram, AlfaStrArray aSource, AlfaStrArray aTarget) :
+			base(aDiagram, AlfaDiagramCommandType.ViewSettings) {
 			sourceArray = aSource;
 			targetArray = aTarget;
 		}
@@ -383,13 +383,13 @@ namespace QuanoLix {
 	/// Records the whole object order. The current order is copied at construction, so the command
 	/// must be created before the diagram's objects are reordered.
 	/// </summary>
-	public class TorlafenDiagramCommandDiagramOrder : TorlafenDiagramCommandDiagram {
-		protected TorlafenDiagramObjectArray sourceArray;
-		protected TorlafenDiagramObjectArray targetArray;
+	public class AlfaDiagramCommandDiagramOrder : AlfaDiagramCommandDiagram {
+		protected AlfaDiagramObjectArray sourceArray;
+		protected AlfaDiagramObjectArray targetArray;
 
-		public TorlafenDiagramCommandDiagramOrder(TorlafenDiagram aDiagram, TorlafenDiagramObjectArray aTarget) :
-			base(aDiagram, TorlafenDiagramCommandType.Order) {
-			sourceArray = new TorlafenDiagramObjectArray(aDiagram.Objects);
+		public AlfaDiagramCommandDiagramOrder(AlfaDiagram aDiagram, AlfaDiagramObjectArray aTarget) :
+			base(aDiagram, AlfaDiagramCommandType.Order) {
+			sourceArray = new AlfaDiagramObjectArray(aDiagram.Objects);
 			targetArray = aTarget;
 		}
 
@@ -420,11 +420,11 @@ namespace QuanoLix {
 	/// The object's index is read at construction time, so the object must already be in the
 	/// diagram. If it is not found, the index is -1.
 	/// </summary>
-	public class TorlafenDiagramCommandCreate : TorlafenDiagramCommandObjectModify {
+	public class AlfaDiagramCommandCreate : AlfaDiagramCommandObjectModify {
 		private int objectIndex = -1;
 
-		public TorlafenDiagramCommandCreate(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Create) {
+		public AlfaDiagramCommandCreate(AlfaDiagram aDiagram, AlfaDiagramObject anObject) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Create) {
 			objectIndex = aDiagram.Objects.IndexOf(anObject);
 		}
 
@@ -457,11 +457,11 @@ namespace QuanoLix {
 			}
 		}
 
-		public override bool ReverseModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects) {
+		public override bool ReverseModification(bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects) {
 			return (base.ReverseModification(aDiagramModified, aModifiedObjects));
 		}
 
-		public override bool RecalculateModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects) {
+		public override bool RecalculateModification(bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects) {
 			return (base.RecalculateModification(aDiagramModified, aModifiedObjects));
 		}
 
@@ -480,11 +480,11 @@ namespace QuanoLix {
 	/// The position is read before removal, so the command must be created while the object is
 	/// still in the diagram; undo reinserts it there.
 	/// </summary>
-	public class TorlafenDiagramCommandRemove : TorlafenDiagramCommandObjectModify {
+	public class AlfaDiagramCommandRemove : AlfaDiagramCommandObjectModify {
 		private int objectPosition = -1;
 
-		public TorlafenDiagramCommandRemove(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Delete) {
+		public AlfaDiagramCommandRemove(AlfaDiagram aDiagram, AlfaDiagramObject anObject) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Delete) {
 			objectPosition = aDiagram.Objects.IndexOf(anObject);
 		}
 
@@ -507,11 +507,11 @@ namespace QuanoLix {
 			}
 		}
 
-		public override bool ReverseModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects) {
+		public override bool ReverseModification(bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects) {
 			return (base.ReverseModification(aDiagramModified, aModifiedObjects));
 		}
 
-		public override bool RecalculateModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects) {
+		public override bool RecalculateModification(bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects) {
 			return (base.RecalculateModification(aDiagramModified, aModifiedObjects));
 		}
 
@@ -535,23 +535,23 @@ namespace QuanoLix {
 	/// outputs, false is the To end through its inputs. bAddRelation says whether redo connects or
 	/// disconnects that end.
 	/// </summary>
-	public class TorlafenDiagramCommandLinkRelation : TorlafenDiagramCommandObjectModify {
-		private TorlafenDiagramLink link;
+	public class AlfaDiagramCommandLinkRelation : AlfaDiagramCommandObjectModify {
+		private AlfaDiagramLink link;
 		private bool bOutput;
 		private bool bAddRelation = true;
 
-		public TorlafenDiagramCommandLinkRelation(TorlafenDiagram aDiagram, TorlafenDiagramNode anObject, TorlafenDiagramLink aLink, bool anOutput, bool anAddRelation) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Relation) {
+		public AlfaDiagramCommandLinkRelation(AlfaDiagram aDiagram, AlfaDiagramNode anObject, AlfaDiagramLink aLink, bool anOutput, bool anAddRelation) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Relation) {
 			link = aLink;
 			bOutput = anOutput;
 			bAddRelation = anAddRelation;
 		}
 
 		public override bool Undo() {
-			if (!(commandObject is TorlafenDiagramNode)) {
+			if (!(commandObject is AlfaDiagramNode)) {
 				throw (new System.Exception("Invalid command object for link relation"));
 			}
-			TorlafenDiagramNode nodeObject = (TorlafenDiagramNode)commandObject;
+			AlfaDiagramNode nodeObject = (AlfaDiagramNode)commandObject;
 			if (bOutput) {
 				if (bAddRelation) {
 					nodeObject.Outputs.Remove(link);
@@ -576,10 +576,10 @@ namespace QuanoLix {
 		}
 
 		public override bool Redo() {
-			if (!(commandObject is TorlafenDiagramNode)) {
+			if (!(commandObject is AlfaDiagramNode)) {
 				throw (new System.Exception("Invalid command object for link relation"));
 			}
-			TorlafenDiagramNode nodeObject = (TorlafenDiagramNode)commandObject;
+			AlfaDiagramNode nodeObject = (AlfaDiagramNode)commandObject;
 			if (bOutput) {
 				if (bAddRelation) {
 					nodeObject.Outputs.Add(link);
@@ -630,12 +630,12 @@ namespace QuanoLix {
 		}
 	}
 
-	public class TorlafenDiagramCommandGroupRelation : TorlafenDiagramCommandObjectModify {
-		private TorlafenDiagramObject groupOwner;
+	public class AlfaDiagramCommandGroupRelation : AlfaDiagramCommandObjectModify {
+		private AlfaDiagramObject groupOwner;
 		private bool bAddRelation = true;
 
-		public TorlafenDiagramCommandGroupRelation(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, TorlafenDiagramObject aGroupOwner, bool anAddRelation) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Relation) {
+		public AlfaDiagramCommandGroupRelation(AlfaDiagram aDiagram, AlfaDiagramObject anObject, AlfaDiagramObject aGroupOwner, bool anAddRelation) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Relation) {
 			groupOwner = aGroupOwner;
 			bAddRelation = anAddRelation;
 		}
@@ -683,12 +683,12 @@ namespace QuanoLix {
 		}
 	}
 
-	public class TorlafenDiagramCommandTextBoxRelation : TorlafenDiagramCommandObjectModify {
-		private TorlafenDiagramObject tbOwner;
+	public class AlfaDiagramCommandTextBoxRelation : AlfaDiagramCommandObjectModify {
+		private AlfaDiagramObject tbOwner;
 		private bool bAddRelation = true;
 
-		public TorlafenDiagramCommandTextBoxRelation(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, TorlafenDiagramObject aTBOwner, bool anAddRelation) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Relation) {
+		public AlfaDiagramCommandTextBoxRelation(AlfaDiagram aDiagram, AlfaDiagramObject anObject, AlfaDiagramObject aTBOwner, bool anAddRelation) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Relation) {
 			tbOwner = aTBOwner;
 			bAddRelation = anAddRelation;
 		}
@@ -698,10 +698,10 @@ namespace QuanoLix {
 		/// changes.
 		/// </summary>
 		public override bool Undo() {
-			if (!(commandObject is TorlafenDiagramTextBox)) {
+			if (!(commandObject is AlfaDiagramTextBox)) {
 				throw (new System.Exception("Invalid command object for text box relation"));
 			}
-			TorlafenDiagramTextBox tbObject = (TorlafenDiagramTextBox)commandObject;
+			AlfaDiagramTextBox tbObject = (AlfaDiagramTextBox)commandObject;
 			if (bAddRelation) {
 				tbOwner.AttachedBoxes.Remove(tbObject);
 				tbObject.AttachedTo = null;
@@ -713,10 +713,10 @@ namespace QuanoLix {
 		}
 
 		public override bool Redo() {
-			if (!(commandObject is TorlafenDiagramTextBox)) {
+			if (!(commandObject is AlfaDiagramTextBox)) {
 				throw (new System.Exception("Invalid command object for text box relation"));
 			}
-			TorlafenDiagramTextBox tbObject = (TorlafenDiagramTextBox)commandObject;
+			AlfaDiagramTextBox tbObject = (AlfaDiagramTextBox)commandObject;
 			if (bAddRelation) {
 				tbOwner.AttachedBoxes.Add(tbObject);
 				tbObject.AttachedTo = tbOwner;
@@ -748,12 +748,12 @@ namespace QuanoLix {
 	/// Moves one object within the diagram's object list. Undo and redo first remove the object and
 	/// then insert it, so the index refers to the list without the object in it.
 	/// </summary>
-	public class TorlafenDiagramCommandObjectIndex : TorlafenDiagramCommandObjectModify {
+	public class AlfaDiagramCommandObjectIndex : AlfaDiagramCommandObjectModify {
 		private int sourceIndex;
 		private int targetIndex;
 
-		public TorlafenDiagramCommandObjectIndex(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, int aTargetIndex) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Index) {
+		public AlfaDiagramCommandObjectIndex(AlfaDiagram aDiagram, AlfaDiagramObject anObject, int aTargetIndex) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Index) {
 			sourceIndex = anObject.ObjectIndex;
 			targetIndex = aTargetIndex;
 			// Changing the index leaves the object's modified state as it was: the target flag
@@ -761,8 +761,8 @@ namespace QuanoLix {
 			bTargetModified = bSourceModified;
 		}
 
-		public TorlafenDiagramCommandObjectIndex(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, int aTargetIndex, int aSourceIndex) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Index) {
+		public AlfaDiagramCommandObjectIndex(AlfaDiagram aDiagram, AlfaDiagramObject anObject, int aTargetIndex, int aSourceIndex) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Index) {
 			sourceIndex = aSourceIndex;
 			targetIndex = aTargetIndex;
 			bTargetModified = bSourceModified;
@@ -780,13 +780,13 @@ namespace QuanoLix {
 			return FinishRedo();
 		}
 
-		public override bool ReverseModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects) {
+		public override bool ReverseModification(bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects) {
 			bool ret = base.ReverseModification(aDiagramModified, aModifiedObjects);
 			bSourceModified = bTargetModified;
 			return (ret);
 		}
 
-		public override bool RecalculateModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects) {
+		public override bool RecalculateModification(bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects) {
 			bool ret = base.RecalculateModification(aDiagramModified, aModifiedObjects);
 			bTargetModified = bSourceModified;
 			return (ret);
@@ -807,11 +807,11 @@ namespace QuanoLix {
 	/// bVisible is the state to return to on undo, and it is written straight into HiddenInternal.
 	/// Redo writes the opposite value.
 	/// </summary>
-	public class TorlafenDiagramCommandVisibility : TorlafenDiagramCommandObjectModify {
+	public class AlfaDiagramCommandVisibility : AlfaDiagramCommandObjectModify {
 		private bool bVisible = true;
 
-		public TorlafenDiagramCommandVisibility(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, bool aVisible) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Visibility) {
+		public AlfaDiagramCommandVisibility(AlfaDiagram aDiagram, AlfaDiagramObject anObject, bool aVisible) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Visibility) {
 			bVisible = aVisible;
 		}
 
@@ -844,11 +844,11 @@ namespace QuanoLix {
 	/// Same as the command above, but it acts on the user-set hidden flag and its record type is
 	/// "hu".
 	/// </summary>
-	public class TorlafenDiagramCommandVisibilityByUser : TorlafenDiagramCommandObjectModify {
+	public class AlfaDiagramCommandVisibilityByUser : AlfaDiagramCommandObjectModify {
 		private bool bVisible = true;
 
-		public TorlafenDiagramCommandVisibilityByUser(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, bool aVisible) :
-			base(aDiagram, anObject, TorlafenDiagramCommandType.Visibility) {
+		public AlfaDiagramCommandVisibilityByUser(AlfaDiagram aDiagram, AlfaDiagramObject anObject, bool aVisible) :
+			base(aDiagram, anObject, AlfaDiagramCommandType.Visibility) {
 			bVisible = aVisible;
 		}
 

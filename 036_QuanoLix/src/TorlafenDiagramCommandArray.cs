@@ -6,20 +6,20 @@ namespace QuanoLix
 	/// A typed ArrayList of commands. The indexer casts, so any other element type would throw on
 	/// read.
 	/// </summary>
-	public class TorlafenDiagramCommandArray : ArrayList
+	public class AlfaDiagramCommandArray : ArrayList
 	{
-		public TorlafenDiagramCommandArray ()
+		public AlfaDiagramCommandArray ()
 		{
 		}
-		public TorlafenDiagramCommandArray (int capacity) : base (capacity)
+		public AlfaDiagramCommandArray (int capacity) : base (capacity)
 		{
 		}
-		public TorlafenDiagramCommand this [int index]
+		public AlfaDiagramCommand this [int index]
 		{
-			get { return (TorlafenDiagramCommand)base [index]; }
+			get { return (AlfaDiagramCommand)base [index]; }
 			set { base [index] = value;	}
 		}
-		public TorlafenDiagramCommand Last
+		public AlfaDiagramCommand Last
 		{
 			get
 			{

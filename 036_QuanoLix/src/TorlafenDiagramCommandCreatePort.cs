@@ -7,19 +7,19 @@ namespace QuanoLix
 	/// Creates a port. The port always joins the diagram's list, and joins the owner's list only
 	/// when the owner is a node.
 	/// </summary>
-	public class TorlafenDiagramCommandCreatePort : TorlafenDiagramCommandObjectModify
+	public class AlfaDiagramCommandCreatePort : AlfaDiagramCommandObjectModify
 	{
 		#region Data memebers
-		private TorlafenDiagramPort port;
+		private AlfaDiagramPort port;
 		#endregion
 		
 		//--------------------------------------------------------------------
-		public TorlafenDiagramCommandCreatePort (TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, TorlafenDiagramPort aPort) : base (aDiagram, anObject, TorlafenDiagramCommandType.Create)
+		public AlfaDiagramCommandCreatePort (AlfaDiagram aDiagram, AlfaDiagramObject anObject, AlfaDiagramPort aPort) : base (aDiagram, anObject, AlfaDiagramCommandType.Create)
 		{
 			port = aPort;
 		}
 		//--------------------------------------------------------------------
-		public TorlafenDiagramPort Port
+		public AlfaDiagramPort Port
 		{
 			set	
 			{
@@ -36,9 +36,9 @@ namespace QuanoLix
 			// The diagram list is always updated. Node list and PortOwner change only for a node
 			// owner, and Redo follows the same rule.
 			diagram.Ports.Remove (port);
-			if (commandObject is TorlafenDiagramNode)
+			if (commandObject is AlfaDiagramNode)
 			{
-				((TorlafenDiagramNode)commandObject).Ports.Remove (port);
+				((AlfaDiagramNode)commandObject).Ports.Remove (port);
 				port.PortOwner = null;
 			}
 			
@@ -48,9 +48,9 @@ namespace QuanoLix
 		public override bool Redo ()
 		{
 			diagram.Ports.Add (port);
-			if (commandObject is TorlafenDiagramNode)
+			if (commandObject is AlfaDiagramNode)
 			{
-				((TorlafenDiagramNode)commandObject).Ports.Add (port);
+				((AlfaDiagramNode)commandObject).Ports.Add (port);
 				port.PortOwner = commandObject;
 			}
 			
@@ -67,13 +67,13 @@ namespace QuanoLix
 			}
 		}
         //-----------------------------------------------------------------------------
-        public override bool ReverseModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects)
+        public override bool ReverseModification(bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects)
         {
             // Defers to the base; kept as an override point.
             return base.ReverseModification(aDiagramModified, aModifiedObjects);
         }
         //-----------------------------------------------------------------------------
-        public override bool RecalculateModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects)
+        public override bool RecalculateModification(bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects)
         {
             return base.RecalculateModification(aDiagramModified, aModifiedObjects);
         }

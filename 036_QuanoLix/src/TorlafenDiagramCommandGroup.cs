@@ -3,20 +3,20 @@ namespace QuanoLix
 	/// <summary>
 	/// A composite step whose commands are undone and redone as one. Parent links nested groups.
 	/// </summary>
-	public class TorlafenDiagramCommandGroup : TorlafenDiagramCommand
+	public class AlfaDiagramCommandGroup : AlfaDiagramCommand
 	{
 		#region Data members
-		private TorlafenDiagramCommandGroup parent;
-		private TorlafenDiagramCommandArray commands = new TorlafenDiagramCommandArray ();
+		private AlfaDiagramCommandGroup parent;
+		private AlfaDiagramCommandArray commands = new AlfaDiagramCommandArray ();
 		#endregion
 
 		//--------------------------------------------------------------------
-		public TorlafenDiagramCommandGroup (TorlafenDiagram aDiagram, TorlafenDiagramCommandGroup aParent) : base (aDiagram)
+		public AlfaDiagramCommandGroup (AlfaDiagram aDiagram, AlfaDiagramCommandGroup aParent) : base (aDiagram)
 		{
 			parent = aParent;
 		}
 		//--------------------------------------------------------------------
-		public TorlafenDiagramCommandGroup Parent
+		public AlfaDiagramCommandGroup Parent
 		{
 			set
 			{
@@ -28,7 +28,7 @@ namespace QuanoLix
 			}
 		}
 		//--------------------------------------------------------------------
-		public TorlafenDiagramCommandArray Commands
+		public AlfaDiagramCommandArray Commands
 		{
 			get
 			{
@@ -69,7 +69,7 @@ namespace QuanoLix
 			commands.Dispose ();
 		}
 		//--------------------------------------------------------------------
-		public override bool ReverseModification (bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects)
+		public override bool ReverseModification (bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects)
 		{
 			bool modified = aDiagramModified;
 			for (int i = commands.Count - 1; i >= 0; i--)
@@ -82,7 +82,7 @@ namespace QuanoLix
 			return modified;
 		}
 		//--------------------------------------------------------------------
-		public override bool RecalculateModification (bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects)
+		public override bool RecalculateModification (bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects)
 		{
 			bool modified = aDiagramModified;
 			for (int i = 0; i < commands.Count; i++)

@@ -7,16 +7,16 @@ namespace QuanoLix
 	/// Attaches or detaches a port at one end of a link. bOutput picks FromPort, otherwise ToPort.
 	/// bAddRelation is true when the edit attached the port.
 	/// </summary>
-	public class TorlafenDiagramCommandLinkPortRelation : TorlafenDiagramCommandObjectModify
+	public class AlfaDiagramCommandLinkPortRelation : AlfaDiagramCommandObjectModify
 	{
 		#region Data members
-		private TorlafenDiagramPort port;
+		private AlfaDiagramPort port;
 		private bool bOutput;
 		private bool bAddRelation = true;
 		#endregion
 		
 		//--------------------------------------------------------------------
-		public TorlafenDiagramCommandLinkPortRelation (TorlafenDiagram aDiagram, TorlafenDiagramLink aLink, TorlafenDiagramPort aPort, bool aOutput, bool anAddRelation) : base (aDiagram, aLink, TorlafenDiagramCommandType.Relation)
+		public AlfaDiagramCommandLinkPortRelation (AlfaDiagram aDiagram, AlfaDiagramLink aLink, AlfaDiagramPort aPort, bool aOutput, bool anAddRelation) : base (aDiagram, aLink, AlfaDiagramCommandType.Relation)
 		{
 			port = aPort;
 			bOutput = aOutput;
@@ -26,12 +26,12 @@ namespace QuanoLix
 		public override bool Undo ()
 		{
 			// The command object must be a link; anything else throws.
-			if (!(commandObject is TorlafenDiagramLink))
+			if (!(commandObject is AlfaDiagramLink))
 			{
 				throw new Exception ("Invalid command object for link-port relation");
 			}
 			
-			TorlafenDiagramLink link = (TorlafenDiagramLink)commandObject;
+			AlfaDiagramLink link = (AlfaDiagramLink)commandObject;
 			// Undo inverts the edit: an attach clears that end, a detach puts the port back.
 			if (bOutput)
 			{
@@ -58,12 +58,12 @@ namespace QuanoLix
 		//--------------------------------------------------------------------		
 		public override bool Redo ()
 		{
-			if (!(commandObject is TorlafenDiagramLink))
+			if (!(commandObject is AlfaDiagramLink))
 			{
 				throw new Exception ("Invalid command object for link-port relation");
 			}
 			
-			TorlafenDiagramLink link = (TorlafenDiagramLink)commandObject;
+			AlfaDiagramLink link = (AlfaDiagramLink)commandObject;
 			if (bOutput)
 			{
 				if (bAddRelation)

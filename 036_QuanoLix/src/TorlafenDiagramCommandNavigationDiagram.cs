@@ -6,15 +6,15 @@ namespace QuanoLix
 	/// <summary>
 	/// Sets or clears an object's navigation target in the diagram's NavigationDiagrams map.
 	/// </summary>
-	public class TorlafenDiagramCommandNavigationDiagram : TorlafenDiagramCommandObjectModify
+	public class AlfaDiagramCommandNavigationDiagram : AlfaDiagramCommandObjectModify
 	{
-        private TorlafenReference ov = TorlafenReference.Empty;
-        private TorlafenReference nv = TorlafenReference.Empty;
+        private AlfaReference ov = AlfaReference.Empty;
+        private AlfaReference nv = AlfaReference.Empty;
 		//--------------------------------------------------------------------
-		public TorlafenDiagramCommandNavigationDiagram (TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, TorlafenReference aNewVal) : base (aDiagram, anObject, TorlafenDiagramCommandType.Edit)
+		public AlfaDiagramCommandNavigationDiagram (AlfaDiagram aDiagram, AlfaDiagramObject anObject, AlfaReference aNewVal) : base (aDiagram, anObject, AlfaDiagramCommandType.Edit)
 		{
             // Stores a copy of the new reference.
-            nv = new TorlafenReference(aNewVal);
+            nv = new AlfaReference(aNewVal);
             // The old target is captured at construction. With no entry, ov stays Empty, so undo
             // removes the entry instead of restoring one.
             if (aDiagram.NavigationDiagrams.ContainsKey(anObject.UniqueId))
@@ -57,14 +57,14 @@ namespace QuanoLix
 			diagram.NavigationDiagrams.Remove (commandObject.UniqueId);
 			// The map entry and the HasNavigationElement flag change together so they stay in
 			// step.
-			commandObject.SetStateFlags (TorlafenDiagramObjectState.HasNavigationElement, false);
+			commandObject.SetStateFlags (AlfaDiagramObjectState.HasNavigationElement, false);
 		}
 		//--------------------------------------------------------------------
-		private void SetNavigationDiagram (TorlafenReference aRef)
+		private void SetNavigationDiagram (AlfaReference aRef)
 		{
 			// The indexer adds the key or replaces an existing one.
 			diagram.NavigationDiagrams [commandObject.UniqueId] = aRef;
-			commandObject.SetStateFlags (TorlafenDiagramObjectState.HasNavigationElement, true);
+			commandObject.SetStateFlags (AlfaDiagramObjectState.HasNavigationElement, true);
 		}
 	}
 }

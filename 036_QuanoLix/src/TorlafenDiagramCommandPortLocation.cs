@@ -2,26 +2,26 @@ using System.Xml.Serialization;
 
 namespace QuanoLix
 {
-	public class TorlafenDiagramCommandPortLocation : TorlafenDiagramCommandObjectModify
+	public class AlfaDiagramCommandPortLocation : AlfaDiagramCommandObjectModify
 	{
 		#region Data memebers
-		private TorlafenDiagramPort port;
-		protected TorlafenDPoint sourcePoint;
-		protected TorlafenDPoint targetPoint;
+		private AlfaDiagramPort port;
+		protected AlfaDPoint sourcePoint;
+		protected AlfaDPoint targetPoint;
 		#endregion
 		
 		/// <summary>
 		/// The start location is read here, so the command must be built before the port moves.
 		/// aTargetPoint is only read despite ref.
 		/// </summary>
-		public TorlafenDiagramCommandPortLocation (TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, TorlafenDiagramPort aPort, ref TorlafenDPoint aTargetPoint) : base (aDiagram, anObject)
+		public AlfaDiagramCommandPortLocation (AlfaDiagram aDiagram, AlfaDiagramObject anObject, AlfaDiagramPort aPort, ref AlfaDPoint aTargetPoint) : base (aDiagram, anObject)
 		{
 			port = aPort;
 			sourcePoint = port.Location;
 			targetPoint = aTargetPoint;
 		}
 		//--------------------------------------------------------------------
-		public TorlafenDiagramPort Port
+		public AlfaDiagramPort Port
 		{
 			set	
 			{

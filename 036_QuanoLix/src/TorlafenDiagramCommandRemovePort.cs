@@ -7,20 +7,20 @@ namespace QuanoLix
 	/// Inverse of port creation. Redo takes the port out of the diagram and the owning node; undo
 	/// puts it back. PortOwner is not touched in either direction.
 	/// </summary>
-	public class TorlafenDiagramCommandRemovePort : TorlafenDiagramCommandObjectModify
+	public class AlfaDiagramCommandRemovePort : AlfaDiagramCommandObjectModify
 	{
 		#region Data memebers
-		private TorlafenDiagramPort port;
+		private AlfaDiagramPort port;
 		#endregion
 		
 		//--------------------------------------------------------------------
-		public TorlafenDiagramCommandRemovePort (TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, TorlafenDiagramPort aPort) : base (aDiagram, anObject, TorlafenDiagramCommandType.Delete)
+		public AlfaDiagramCommandRemovePort (AlfaDiagram aDiagram, AlfaDiagramObject anObject, AlfaDiagramPort aPort) : base (aDiagram, anObject, AlfaDiagramCommandType.Delete)
 		{
 			
 			port = aPort;
 		}
 		//--------------------------------------------------------------------
-		public TorlafenDiagramPort Port
+		public AlfaDiagramPort Port
 		{
 			set	
 			{
@@ -36,9 +36,9 @@ namespace QuanoLix
 		{
 			// Add order mirrors Redo's removal: the diagram list first, then the node list.
 			diagram.Ports.Add (port);
-			if (commandObject is TorlafenDiagramNode)
+			if (commandObject is AlfaDiagramNode)
 			{
-				((TorlafenDiagramNode)commandObject).Ports.Add (port);
+				((AlfaDiagramNode)commandObject).Ports.Add (port);
 			}
 			
 			return FinishUndo ();
@@ -47,9 +47,9 @@ namespace QuanoLix
 		public override bool Redo ()
 		{
 			diagram.Ports.Remove (port);
-			if (commandObject is TorlafenDiagramNode)
+			if (commandObject is AlfaDiagramNode)
 			{
-				((TorlafenDiagramNode)commandObject).Ports.Remove (port);
+				((AlfaDiagramNode)commandObject).Ports.Remove (port);
 			}
 			
 			return FinishRedo ();
@@ -65,13 +65,13 @@ namespace QuanoLix
 			}
 		}
         //-----------------------------------------------------------------------------
-        public override bool ReverseModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects)
+        public override bool ReverseModification(bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects)
         {
             // Defers to the base; kept as an override point.
             return base.ReverseModification(aDiagramModified, aModifiedObjects);
         }
         //-----------------------------------------------------------------------------
-        public override bool RecalculateModification(bool aDiagramModified, TorlafenDiagramObjectArray aModifiedObjects)
+        public override bool RecalculateModification(bool aDiagramModified, AlfaDiagramObjectArray aModifiedObjects)
         {
             return base.RecalculateModification(aDiagramModified, aModifiedObjects);
         }

@@ -6,13 +6,13 @@ namespace QuanoLix
 	/// Records a user edit of a named item property. Undo and redo only run the base finishing
 	/// steps, so no property value is changed here.
 	/// </summary>
-	public class TorlafenDiagramCommandUserItemProperty : TorlafenDiagramCommand
+	public class AlfaDiagramCommandUserItemProperty : AlfaDiagramCommand
 	{
 		//--------------------------------------------------------------------
-		private TorlafenDiagramObject commandObject;
+		private AlfaDiagramObject commandObject;
 		private string itemProperty = ""; 
 		//--------------------------------------------------------------------
-		public TorlafenDiagramCommandUserItemProperty (TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, string aProperty) : base (aDiagram, TorlafenDiagramCommandType.ItemProperty)
+		public AlfaDiagramCommandUserItemProperty (AlfaDiagram aDiagram, AlfaDiagramObject anObject, string aProperty) : base (aDiagram, AlfaDiagramCommandType.ItemProperty)
 		{
 			commandObject = anObject;
 			itemProperty  = aProperty;

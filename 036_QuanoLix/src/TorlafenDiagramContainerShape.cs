@@ -13,11 +13,11 @@ namespace QuanoLix
     /// against the box size relative to OriginalSize. It can also act as an object manager so
     /// content can be built into it by name.
     /// </summary>
-    public class TorlafenDiagramContainerShape : TorlafenDiagramNodeShape, ITorlafenDiagramObjectManager
+    public class AlfaDiagramContainerShape : AlfaDiagramNodeShape, IAlfaDiagramObjectManager
     {
         // Data members for container shapes with dynamic objects
 
-        public List<TorlafenDiagramObjectShape> DynObjects { get; set; }
+        public List<AlfaDiagramObjectShape> DynObjects { get; set; }
 
         // internal data
 
@@ -27,24 +27,24 @@ namespace QuanoLix
         /// bVisibleBackgroundShape is false; its layout is kept in the same coordinate space as the
         /// children.
         /// </summary>
-        protected TorlafenDiagramNodeShape originalBackShape;
+        protected AlfaDiagramNodeShape originalBackShape;
         /// <summary>
         /// Size the children were designed against; scalable and anchored layout both measure
         /// against it, so it must be set before any recalculation gives useful positions.
         /// </summary>
-        protected TorlafenDSize originalSize = TorlafenDSize.Empty;
-        protected TorlafenDiagramObjectShapeArray shapes = new TorlafenDiagramObjectShapeArray();
-        protected TorlafenDiagramLayoutType layoutType = TorlafenDiagramLayoutType.Scalable;
+        protected AlfaDSize originalSize = AlfaDSize.Empty;
+        protected AlfaDiagramObjectShapeArray shapes = new AlfaDiagramObjectShapeArray();
+        protected AlfaDiagramLayoutType layoutType = AlfaDiagramLayoutType.Scalable;
         protected string borderItem = "";
 
         /// <summary>
         /// Constructors
         /// </summary>
-        public TorlafenDiagramContainerShape()
+        public AlfaDiagramContainerShape()
         {
         }
 
-        public TorlafenDiagramContainerShape(TorlafenDiagramDrawState aState) : base(aState)
+        public AlfaDiagramContainerShape(AlfaDiagramDrawState aState) : base(aState)
         {
         }
 
@@ -52,7 +52,7 @@ namespace QuanoLix
         /// Copy constructor: child shapes and the back shape are shared by reference with the
         /// source, not copied; Clone follows this with CloneObjects.
         /// </summary>
-        public TorlafenDiagramContainerShape(TorlafenDiagramContainerShape aShape) : base(aShape)
+        public AlfaDiagramContainerShape(AlfaDiagramContainerShape aShape) : base(aShape)
         {
             originalSize = aShape.originalSize;
             layoutType = aShape.layoutType;
@@ -69,45 +69,45 @@ namespace QuanoLix
         
         //ITorlafenDiagramObjectManager implementation
 
-        TorlafenDiagramObjectArray  ITorlafenDiagramObjectManager.GetSemanticNodes()
+        AlfaDiagramObjectArray  IAlfaDiagramObjectManager.GetSemanticNodes()
         {
-            return new TorlafenDiagramObjectArray();
+            return new AlfaDiagramObjectArray();
         }
 
-        TorlafenDiagramLinkArray ITorlafenDiagramObjectManager.GetConnections()
+        AlfaDiagramLinkArray IAlfaDiagramObjectManager.GetConnections()
         {
-            return new TorlafenDiagramLinkArray();
+            return new AlfaDiagramLinkArray();
         }
 
-        ITorlafenDiagramLink ITorlafenDiagramObjectManager.FindLink(string aName)
+        IAlfaDiagramLink IAlfaDiagramObjectManager.FindLink(string aName)
         {
-            TorlafenDiagramObjectShape shape = FindByName(aName);
-            if ((shape != null) && (shape is TorlafenDiagramLinkShape))
+            AlfaDiagramObjectShape shape = FindByName(aName);
+            if ((shape != null) && (shape is AlfaDiagramLinkShape))
             {
-                return (TorlafenDiagramLinkShape)shape;
+                return (AlfaDiagramLinkShape)shape;
             }
 
             return null;
         }
 
-        public  ITorlafenDiagramNodeBase FindNodeBase(string aName)
+        public  IAlfaDiagramNodeBase FindNodeBase(string aName)
         {
-            TorlafenDiagramObjectShape shape = FindByName(aName);
-            if ((shape != null) && (shape is TorlafenDiagramNodeShape))
+            AlfaDiagramObjectShape shape = FindByName(aName);
+            if ((shape != null) && (shape is AlfaDiagramNodeShape))
             {
-                return (TorlafenDiagramNodeShape)shape;
+                return (AlfaDiagramNodeShape)shape;
             }
 
             return null;
         }
 
 
-        ITorlafenDiagramNode ITorlafenDiagramObjectManager.FindNode(string aName)
+        IAlfaDiagramNode IAlfaDiagramObjectManager.FindNode(string aName)
         {
             return null;
         }
 
-        ITorlafenDiagramNode ITorlafenDiagramObjectManager.CreateNode(TorlafenReference aRef, string itemSource, TorlafenDRect rc)
+        IAlfaDiagramNode IAlfaDiagramObjectManager.CreateNode(AlfaReference aRef, string itemSource, AlfaDRect rc)
         {
             return null;
         }
@@ -116,26 +116,26 @@ namespace QuanoLix
         /// Builds a child shape from one of the four known names and fixes its original position
         /// for the current layout mode so later resizes place it correctly.
         /// </summary>
-        public  ITorlafenDiagramObject CreateObject(string objectName, TorlafenDRect rc)
+        public  IAlfaDiagramObject CreateObject(string objectName, AlfaDRect rc)
         {
-            TorlafenDiagramObjectShape objectShape = null;
+            AlfaDiagramObjectShape objectShape = null;
             switch (objectName)
             {
                 // Only node and ellipse shapes take the given rectangle; line and polygon shapes
                 // start with their default geometry.
                 case NodeShapeName:
-                    objectShape = new TorlafenDiagramNodeShape(State);
-                    ((TorlafenDiagramNodeShape)objectShape).Box = rc;
+                    objectShape = new AlfaDiagramNodeShape(State);
+                    ((AlfaDiagramNodeShape)objectShape).Box = rc;
                     break;
                 case LineShapeName:
-                    objectShape = new TorlafenDiagramLineShape(State);
+                    objectShape = new AlfaDiagramLineShape(State);
                     break;
                 case PolygonShapeName:
-                    objectShape = new TorlafenDiagramPolygonShape(State);
+                    objectShape = new AlfaDiagramPolygonShape(State);
                     break;
                 case EllipseShapeName:
-                    objectShape = new TorlafenDiagramEllipseShape(State);
-                    ((TorlafenDiagramEllipseShape)objectShape).Box = rc;
+                    objectShape = new AlfaDiagramEllipseShape(State);
+                    ((AlfaDiagramEllipseShape)objectShape).Box = rc;
                     break;
             }
 
@@ -143,25 +143,25 @@ namespace QuanoLix
             // while shapes only ever receives non-null entries.
             if (DynObjects == null)
             {
-                DynObjects = new List<TorlafenDiagramObjectShape>();
+                DynObjects = new List<AlfaDiagramObjectShape>();
             }
 
             DynObjects.Add(objectShape);
 
             if (objectShape != null)
             {
-                if (layoutType == TorlafenDiagramLayoutType.Anchored)
+                if (layoutType == AlfaDiagramLayoutType.Anchored)
                 {
                     // For anchored layout the offset runs original minus current, the opposite
                     // sign of RecalculateLayoutContainer; for example an original of 100 by 50 and
                     // a box of 120 by 60 gives -20 by -10, mapping the current position back to
                     // the design size.
-                    TorlafenDSize sizeOffset = originalSize - box.Size;
+                    AlfaDSize sizeOffset = originalSize - box.Size;
                     objectShape.RecalculateOriginalPosition(sizeOffset);
                 }
-                else if (layoutType == TorlafenDiagramLayoutType.Scalable)
+                else if (layoutType == AlfaDiagramLayoutType.Scalable)
                 {
-                    TorlafenDSize currSize = box.Size;
+                    AlfaDSize currSize = box.Size;
                     // originalSize is passed by reference, so the child's call may change the
                     // container's stored design size.
                     objectShape.RecalculateOriginalScalablePosition(ref originalSize, ref currSize);
@@ -171,7 +171,7 @@ namespace QuanoLix
             return objectShape; 
         }
 
-        void ITorlafenDiagramObjectManager.CreateLinkDecoration(ITorlafenDiagramLink aLink, TorlafenDecorationPosition aPosition,
+        void IAlfaDiagramObjectManager.CreateLinkDecoration(IAlfaDiagramLink aLink, AlfaDecorationPosition aPosition,
                                                             string aText)
         {
         }
@@ -179,7 +179,7 @@ namespace QuanoLix
         /// <summary>
         /// Removes only the first matching entry; an object not in the list is ignored.
         /// </summary>
-        void  ITorlafenDiagramObjectManager.DeleteObject(ITorlafenDiagramObject anObject)
+        void  IAlfaDiagramObjectManager.DeleteObject(IAlfaDiagramObject anObject)
         {
             int index = shapes.IndexOf(anObject);
             if (index != -1)
@@ -192,13 +192,13 @@ namespace QuanoLix
         /// The casts require both ends to be node shapes, otherwise they throw an invalid cast.
         /// SetInitialPoints must run after From and To are set because it reads them.
         /// </summary>
-        ITorlafenDiagramLink ITorlafenDiagramObjectManager.CreateConnection(ITorlafenDiagramNode from, ITorlafenDiagramNode to,
-                                                                    TorlafenReference aRef, string itemSource)
+        IAlfaDiagramLink IAlfaDiagramObjectManager.CreateConnection(IAlfaDiagramNode from, IAlfaDiagramNode to,
+                                                                    AlfaReference aRef, string itemSource)
         {
-            TorlafenDiagramLinkShape objectShape = new TorlafenDiagramLinkShape(State);
+            AlfaDiagramLinkShape objectShape = new AlfaDiagramLinkShape(State);
 
-            objectShape.From = (TorlafenDiagramNodeShape)from;
-            objectShape.To = (TorlafenDiagramNodeShape)to;
+            objectShape.From = (AlfaDiagramNodeShape)from;
+            objectShape.To = (AlfaDiagramNodeShape)to;
             objectShape.ObjRef = aRef;
 
             objectShape.SetInitialPoints();
@@ -212,16 +212,16 @@ namespace QuanoLix
         /// Same as the overload taking a reference, but the link has no arrows at either end and
         /// keeps its default object reference.
         /// </summary>
-        ITorlafenDiagramLink ITorlafenDiagramObjectManager.CreateConnection(ITorlafenDiagramNode from, ITorlafenDiagramNode to,
+        IAlfaDiagramLink IAlfaDiagramObjectManager.CreateConnection(IAlfaDiagramNode from, IAlfaDiagramNode to,
                                                                     string itemSource)
         {
-            TorlafenDiagramLinkShape objectShape = new TorlafenDiagramLinkShape(State);
+            AlfaDiagramLinkShape objectShape = new AlfaDiagramLinkShape(State);
 
-            objectShape.StartArrow.Style = TorlafenLinkArrowStyle.None;
-            objectShape.EndArrow.Style = TorlafenLinkArrowStyle.None;
+            objectShape.StartArrow.Style = AlfaLinkArrowStyle.None;
+            objectShape.EndArrow.Style = AlfaLinkArrowStyle.None;
 
-            objectShape.From = (TorlafenDiagramNodeShape)from;
-            objectShape.To = (TorlafenDiagramNodeShape)to;
+            objectShape.From = (AlfaDiagramNodeShape)from;
+            objectShape.To = (AlfaDiagramNodeShape)to;
             objectShape.SetInitialPoints();
 
             shapes.Add(objectShape);
@@ -229,28 +229,28 @@ namespace QuanoLix
             return objectShape;
         }
 
-        void ITorlafenDiagramObjectManager.SubstituteReference(ITorlafenDiagramObject anObject, TorlafenReference newRef)
+        void IAlfaDiagramObjectManager.SubstituteReference(IAlfaDiagramObject anObject, AlfaReference newRef)
         {
-            if (anObject is TorlafenDiagramObjectShape)
+            if (anObject is AlfaDiagramObjectShape)
             {
-                ((TorlafenDiagramObjectShape)anObject).ObjRef = newRef;
+                ((AlfaDiagramObjectShape)anObject).ObjRef = newRef;
             }
         }
 
         //new methods
 
-        public void SetShapeAnchor(TorlafenDiagramObjectShape aShape, AnchorStyles anAnchor)
+        public void SetShapeAnchor(AlfaDiagramObjectShape aShape, AnchorStyles anAnchor)
         {
             aShape.Anchor = anAnchor;
 
-            if (layoutType == TorlafenDiagramLayoutType.Anchored)
+            if (layoutType == AlfaDiagramLayoutType.Anchored)
             {
-                TorlafenDSize sizeOffset = originalSize - box.Size;
+                AlfaDSize sizeOffset = originalSize - box.Size;
                 aShape.RecalculateOriginalPosition(sizeOffset);
             }
-            else if (layoutType == TorlafenDiagramLayoutType.Scalable)
+            else if (layoutType == AlfaDiagramLayoutType.Scalable)
             {
-                TorlafenDSize currSize = box.Size;
+                AlfaDSize currSize = box.Size;
                 aShape.RecalculateOriginalScalablePosition(ref originalSize, ref currSize);
             }
         }
@@ -259,11 +259,11 @@ namespace QuanoLix
         /// Linear search by design name; with duplicate names the first in drawing order wins, and
         /// no match returns null.
         /// </summary>
-        public TorlafenDiagramObjectShape FindByName(string aName)
+        public AlfaDiagramObjectShape FindByName(string aName)
         {
             for (int i = 0; i < shapes.Count; i++)
             {
-                TorlafenDiagramObjectShape obj = shapes[i];
+                AlfaDiagramObjectShape obj = shapes[i];
                 if (obj.DesignName == aName)
                 {
                     return obj;
@@ -276,14 +276,14 @@ namespace QuanoLix
         /// <summary>
         /// Returns the first node child flagged as content placeholder, or null when none is.
         /// </summary>
-        public TorlafenDiagramNodeShape FindContentPlaceholder()
+        public AlfaDiagramNodeShape FindContentPlaceholder()
         {
             for (int i = 0; i < shapes.Count; i++)
             {
-                TorlafenDiagramObjectShape shape = shapes[i];
-                if (shape is TorlafenDiagramNodeShape)
+                AlfaDiagramObjectShape shape = shapes[i];
+                if (shape is AlfaDiagramNodeShape)
                 {
-                    TorlafenDiagramNodeShape node = (TorlafenDiagramNodeShape) shape;
+                    AlfaDiagramNodeShape node = (AlfaDiagramNodeShape) shape;
                     if (node.BoxContentPlaceholder)
                     {
                         return node;
@@ -295,7 +295,7 @@ namespace QuanoLix
 
         public bool HasContentPlaceholder()
         {
-            TorlafenDiagramNodeShape placeHolder = FindContentPlaceholder();
+            AlfaDiagramNodeShape placeHolder = FindContentPlaceholder();
             return placeHolder != null;
         }
 
@@ -313,7 +313,7 @@ namespace QuanoLix
 
         //implementation of virtual methods
 
-        public override TorlafenDiagramDrawState State
+        public override AlfaDiagramDrawState State
         {
             get
             {
@@ -336,7 +336,7 @@ namespace QuanoLix
             }
         }
 
-        public override TorlafenReference ObjRef
+        public override AlfaReference ObjRef
         {
             get
             {
@@ -355,24 +355,24 @@ namespace QuanoLix
             }
         }
 
-        public TorlafenDSize OriginalSize
+        public AlfaDSize OriginalSize
         {
             get { return originalSize; }
             set { originalSize = value; }
         }
 
-        public TorlafenDiagramLayoutType LayoutType
+        public AlfaDiagramLayoutType LayoutType
         {
             get { return layoutType; }
             set { layoutType = value; }
         }
 
-        public TorlafenDiagramObjectShapeArray Shapes
+        public AlfaDiagramObjectShapeArray Shapes
         {
             get { return shapes; }
         }
 
-        public TorlafenDiagramNodeShape OriginalBackShape
+        public AlfaDiagramNodeShape OriginalBackShape
         {
             get { return originalBackShape; }
             set { originalBackShape = value; }
@@ -403,7 +403,7 @@ namespace QuanoLix
         /// Any change of box size re-lays out every child, so setting Box is not a cheap
         /// assignment.
         /// </summary>
-        public override TorlafenDRect Box
+        public override AlfaDRect Box
         {
             get
             {
@@ -461,21 +461,21 @@ namespace QuanoLix
         /// reference, then those of children with something to offer, measured in the container's
         /// local coordinate system.
         /// </summary>
-        public override void GetActiveAreas(ref Rectangle devClipRect, TorlafenItemActiveAreaArray areas)
+        public override void GetActiveAreas(ref Rectangle devClipRect, AlfaItemActiveAreaArray areas)
         {
             if (state == null)
             {
                 return;
             }
 
-            TorlafenDRect devRect = state.ToDevDoubleRect(box);
-            Rectangle rcDev = TorlafenDRect.Round(devRect);
+            AlfaDRect devRect = state.ToDevDoubleRect(box);
+            Rectangle rcDev = AlfaDRect.Round(devRect);
             // The area is clipped to the visible region, and nothing at all, children included, is
             // reported when the container falls outside it.
             rcDev.Intersect(devClipRect);
             if ((rcDev.Width > 0) && ((rcDev.Height > 0)))
             {
-                TorlafenReference aRef = activeRef;
+                AlfaReference aRef = activeRef;
                 if (aRef.IsEmpty)
                 {
                     aRef = objRef;
@@ -484,7 +484,7 @@ namespace QuanoLix
                 // The test uses activeRef when set, yet the area itself is built with objRef.
                 if (!aRef.IsEmpty)
                 {
-                    TorlafenItemActiveArea area = new TorlafenItemActiveArea(rcDev, objRef, toolTip, bSubmit);
+                    AlfaItemActiveArea area = new AlfaItemActiveArea(rcDev, objRef, toolTip, bSubmit);
                     area.Name = designName;
                     area.NavigationUrl = navigationUrl;
                     areas.Add(area);
@@ -493,16 +493,16 @@ namespace QuanoLix
                 // The current coordinate system is saved so it can be restored after children are
                 // measured relative to this container's device origin; every path from here
                 // reaches the restore below.
-                TorlafenCoordinateSystem prevCS = new TorlafenCoordinateSystem(state.CurrCS);
+                AlfaCoordinateSystem prevCS = new AlfaCoordinateSystem(state.CurrCS);
                 SetContainerCurrCS(devRect);
 
                 for (int i = 0; i < shapes.Count; i++)
                 {
-                    TorlafenDiagramObjectShape obj = shapes[i];
+                    AlfaDiagramObjectShape obj = shapes[i];
                     // Nested containers are always asked because their own children may carry
                     // active data; plain shapes are skipped unless they have a reference, tooltip
                     // or link.
-                    if (obj is TorlafenDiagramContainerShape)
+                    if (obj is AlfaDiagramContainerShape)
                     {
                         // Children are clipped against the container's visible rectangle rather
                         // than the caller's clip.
@@ -522,16 +522,16 @@ namespace QuanoLix
             }
         }
 
-        public override TorlafenItemActiveArea GetSemanticArea()
+        public override AlfaItemActiveArea GetSemanticArea()
         {
-            TorlafenItemActiveArea result = null;
+            AlfaItemActiveArea result = null;
 
             if (state != null)
             {
-                Rectangle rcDev = TorlafenDRect.Round(state.ToDevDoubleRect(box));
+                Rectangle rcDev = AlfaDRect.Round(state.ToDevDoubleRect(box));
                 if ((rcDev.Width > 0) && (rcDev.Height > 0))
                 {
-                    TorlafenReference aRef = activeRef;
+                    AlfaReference aRef = activeRef;
                     if (aRef.IsEmpty)
                     {
                         aRef = objRef;
@@ -539,7 +539,7 @@ namespace QuanoLix
 
                     if (!aRef.IsEmpty)
                     {
-                        result = new TorlafenItemActiveArea(rcDev, objRef, toolTip, bSubmit);
+                        result = new AlfaItemActiveArea(rcDev, objRef, toolTip, bSubmit);
                         result.Name = designName;
                         result.NavigationUrl = navigationUrl;
                     }
@@ -553,24 +553,24 @@ namespace QuanoLix
         /// the container's active reference, then its object reference. A point outside the box
         /// returns an empty reference.
         /// </summary>
-        public override TorlafenReference GetActiveReference(TorlafenDPoint point)
+        public override AlfaReference GetActiveReference(AlfaDPoint point)
         {
-            TorlafenReference result = TorlafenReference.Empty;
+            AlfaReference result = AlfaReference.Empty;
             if (box.Contains(point))
             {
-                TorlafenDRect devRect = state.ToDevDoubleRect(box);
+                AlfaDRect devRect = state.ToDevDoubleRect(box);
 
                 //convert from logical to device and back so we ensure that mouse and device points match
                 Point pDev = state.ToDevPoint(point);
 
-                TorlafenCoordinateSystem prevCS = new TorlafenCoordinateSystem(state.CurrCS);
+                AlfaCoordinateSystem prevCS = new AlfaCoordinateSystem(state.CurrCS);
                 SetContainerCurrCS(devRect);
                 // The point is rounded to a device pixel and turned back into the container's
                 // local logical space, so the test sees the same pixel the mouse does.
-                TorlafenDPoint pLog = state.ToLogPoint(pDev);
+                AlfaDPoint pLog = state.ToLogPoint(pDev);
                 for (int i = 0; i < shapes.Count; i++)
                 {
-                    TorlafenReference itemRef = shapes[i].GetActiveReference(pLog);
+                    AlfaReference itemRef = shapes[i].GetActiveReference(pLog);
                     if ((!itemRef.IsEmpty) && (!itemRef.Equals(objRef)))
                     {
                         result = itemRef;
@@ -602,7 +602,7 @@ namespace QuanoLix
         /// <summary>
         /// Used by Torlafen telepath
         /// </summary>
-        public override void PutIntoBuffer(TorlafenBuffer buffer)
+        public override void PutIntoBuffer(AlfaBuffer buffer)
         {
             // The version number is written after the base data and before the flag; GetFromBuffer
             // reads the flag only from version 600 on, so both sides must keep this order.
@@ -615,7 +615,7 @@ namespace QuanoLix
         /// <summary>
         /// Used by Torlafen telepath
         /// </summary>
-        public override void GetFromBuffer(TorlafenBuffer buffer)
+        public override void GetFromBuffer(AlfaBuffer buffer)
         {
             base.GetFromBuffer(buffer);
             int version = buffer.GetInt();
@@ -656,7 +656,7 @@ namespace QuanoLix
                 {
                     // Enum.Parse throws on an unknown layout name rather than falling back to a
                     // default.
-                    LayoutType = (TorlafenDiagramLayoutType)Enum.Parse(typeof(TorlafenDiagramLayoutType), strValue);
+                    LayoutType = (AlfaDiagramLayoutType)Enum.Parse(typeof(AlfaDiagramLayoutType), strValue);
                 }
 
                 strValue = reader.GetAttribute("BorderItem");
@@ -667,7 +667,7 @@ namespace QuanoLix
             }
         }
 
-        protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+        protected override void WriteXmlAttributes(AlfaXmlWriter writer)
         {
             base.WriteXmlAttributes(writer);
             
@@ -680,7 +680,7 @@ namespace QuanoLix
 
             if (CustomContent)
             {
-                if (OriginalSize != TorlafenDSize.Empty)
+                if (OriginalSize != AlfaDSize.Empty)
                 {
                     writer.WriteAttributeString("OriginalSize", XmlSerializableUtils.DSizeToXmlString(OriginalSize));
                 }
@@ -723,7 +723,7 @@ namespace QuanoLix
                                 break;
                             case XmlNodeType.Element:
                                 string innerName = reader.Name;
-                                TorlafenDiagramObjectShape innerObject = CreateShapeByName(innerName);
+                                AlfaDiagramObjectShape innerObject = CreateShapeByName(innerName);
                                 if (innerObject != null)
                                 {
                                     innerObject.ReadXml(reader, innerName);
@@ -747,7 +747,7 @@ namespace QuanoLix
                                 break;
                             case XmlNodeType.Element:
                                 string innerName = reader.Name;
-                                TorlafenDiagramNodeShape innerObject = CreateShapeByName(innerName) as TorlafenDiagramNodeShape;
+                                AlfaDiagramNodeShape innerObject = CreateShapeByName(innerName) as AlfaDiagramNodeShape;
                                 if (innerObject != null)
                                 {
                                     innerObject.ReadXml(reader, innerName);
@@ -767,23 +767,23 @@ namespace QuanoLix
         /// Must stay in step with GetShapeNameFromType: only these four names are read back, so any
         /// other shape type is dropped on save.
         /// </summary>
-        private TorlafenDiagramObjectShape CreateShapeByName(string aShapeName)
+        private AlfaDiagramObjectShape CreateShapeByName(string aShapeName)
         {
             switch (aShapeName)
             {
                 case NodeShapeName:
-                    return new TorlafenDiagramNodeShape(state);
+                    return new AlfaDiagramNodeShape(state);
                 case LineShapeName:
-                    return new TorlafenDiagramLineShape(state);
+                    return new AlfaDiagramLineShape(state);
                 case PolygonShapeName:
-                    return new TorlafenDiagramPolygonShape(state);
+                    return new AlfaDiagramPolygonShape(state);
                 case EllipseShapeName:
-                    return new TorlafenDiagramEllipseShape(state);
+                    return new AlfaDiagramEllipseShape(state);
             }
             return null;
         }
 
-        protected override void WriteXmlElements(TorlafenXmlWriter writer)
+        protected override void WriteXmlElements(AlfaXmlWriter writer)
         {
             base.WriteXmlElements(writer);
             if (CustomContent)
@@ -791,12 +791,12 @@ namespace QuanoLix
                 if (shapes.Count > 0)
                 {
                     writer.WriteStartElement("Shapes");
-                    foreach (TorlafenDiagramObjectShape innerObject in shapes)
+                    foreach (AlfaDiagramObjectShape innerObject in shapes)
                     {
                         string shapeName = GetShapeNameFromType(innerObject);
                         if (shapeName != null)
                         {
-                            TorlafenDiagramNodeShape nodeShape = innerObject as TorlafenDiagramNodeShape;
+                            AlfaDiagramNodeShape nodeShape = innerObject as AlfaDiagramNodeShape;
                             // Saving marks each node child as custom content, which changes that
                             // child's state as a side effect of writing.
                             if (nodeShape != null) nodeShape.CustomContent = true;
@@ -823,21 +823,21 @@ namespace QuanoLix
         /// Ellipse is tested before node, so an ellipse shape gets the Ellipse name ahead of the
         /// more general Node name.
         /// </summary>
-        private string GetShapeNameFromType(TorlafenDiagramObjectShape aShape)
+        private string GetShapeNameFromType(AlfaDiagramObjectShape aShape)
         {
-            if (aShape is TorlafenDiagramEllipseShape)
+            if (aShape is AlfaDiagramEllipseShape)
             {
                 return EllipseShapeName;
             }
-            else if (aShape is TorlafenDiagramNodeShape)
+            else if (aShape is AlfaDiagramNodeShape)
             {
                 return NodeShapeName;
             }
-            else if (aShape is TorlafenDiagramPolygonShape)
+            else if (aShape is AlfaDiagramPolygonShape)
             {
                 return PolygonShapeName;
             }
-            else if (aShape is TorlafenDiagramLineShape)
+            else if (aShape is AlfaDiagramLineShape)
             {
                 return LineShapeName;
             }
@@ -850,7 +850,7 @@ namespace QuanoLix
         /// </summary>
         public override object Clone()
         {
-            TorlafenDiagramContainerShape obj = new TorlafenDiagramContainerShape(this);
+            AlfaDiagramContainerShape obj = new AlfaDiagramContainerShape(this);
             obj.CloneObjects();
             return obj;
         }
@@ -861,9 +861,9 @@ namespace QuanoLix
         /// offsets 50 and 25. Otherwise it is scaled to keep the aspect ratio and centred along the
         /// spare axis.
         /// </summary>
-        public override TorlafenDRect GetProportionalPosition(TorlafenDRect aRect, bool bMaximize)
+        public override AlfaDRect GetProportionalPosition(AlfaDRect aRect, bool bMaximize)
         {
-            TorlafenDRect aResult = aRect;
+            AlfaDRect aResult = aRect;
             // A zero design width or height leaves the rectangle unchanged apart from rounding,
             // which also avoids dividing by zero.
             if ((originalSize.Width != 0) && (originalSize.Height != 0))
@@ -881,7 +881,7 @@ namespace QuanoLix
                 }
                 else
                 {
-                    TorlafenDRect rect = aRect;
+                    AlfaDRect rect = aRect;
                     double imgAspect = originalSize.Width / (double)originalSize.Height;
                     // A zero-height target also keeps the input rectangle, so the aspect ratio is
                     // never taken with a zero divisor.
@@ -950,7 +950,7 @@ namespace QuanoLix
                 return;
             }
             
-            TorlafenDRect devRect = state.ToDevDoubleRect(box);
+            AlfaDRect devRect = state.ToDevDoubleRect(box);
 
             // Empty or negative device size draws nothing, children included.
             if ((devRect.Width <= 0) || (devRect.Height <= 0))
@@ -965,7 +965,7 @@ namespace QuanoLix
 
             if ((shapes.Count > 0) || (originalBackShape != null))
             {
-                TorlafenCoordinateSystem prevCS = new TorlafenCoordinateSystem(state.CurrCS);
+                AlfaCoordinateSystem prevCS = new AlfaCoordinateSystem(state.CurrCS);
                 SetContainerCurrCS(devRect);
                 Region prevClip = null;
 
@@ -974,7 +974,7 @@ namespace QuanoLix
                 {
                     prevClip = state.Graphics.Clip;
                 }
-                Rectangle rect = TorlafenDRect.Round(devRect);
+                Rectangle rect = AlfaDRect.Round(devRect);
                 // Widening by one pixel keeps the right and bottom edge lines of children inside
                 // the clip.
                 rect.Width++;
@@ -1036,7 +1036,7 @@ namespace QuanoLix
                 
                 for (int n = 0; n < shapes.Count; n++)
                 {
-                    TorlafenDiagramObjectShape shape = shapes[n];
+                    AlfaDiagramObjectShape shape = shapes[n];
 
                     if (shape.Visible)
                     {
@@ -1067,7 +1067,7 @@ namespace QuanoLix
                     }
                 }
                 
-                TorlafenDiagramNodeShape borderShape = FindBorderItem();
+                AlfaDiagramNodeShape borderShape = FindBorderItem();
                 if (borderShape != null)
                 {
                     borderShape.DrawFrame();
@@ -1084,7 +1084,7 @@ namespace QuanoLix
             }
         }        
 
-        public override bool GetConnectionPoint(TorlafenDiagramLineSegmentShape line, bool bUsePen, ref TorlafenDPoint point)
+        public override bool GetConnectionPoint(AlfaDiagramLineSegmentShape line, bool bUsePen, ref AlfaDPoint point)
         {
             return GetIntersectionPoint(line, bUsePen, ref point);
         }
@@ -1094,14 +1094,14 @@ namespace QuanoLix
         /// shape, no children or a zero box, the container's outline is used; otherwise the border
         /// item, or else the child hit nearest the line start, decides.
         /// </summary>
-        public override bool GetIntersectionPoint(TorlafenDiagramLineSegmentShape line, bool bUsePen, ref TorlafenDPoint point)
+        public override bool GetIntersectionPoint(AlfaDiagramLineSegmentShape line, bool bUsePen, ref AlfaDPoint point)
         {
             if (state == null)
             {
                 return false;
             }
 
-            TorlafenDiagramNodeShape shape = null;
+            AlfaDiagramNodeShape shape = null;
             if (bVisibleBackgroundShape)
             {
                 return base.GetIntersectionPoint(line, bUsePen, ref point);
@@ -1109,7 +1109,7 @@ namespace QuanoLix
             
             if (this.box.Width == 0 || this.box.Height == 0 || shapes.Count == 0 || originalBackShape != null)
             {
-                shape = new TorlafenDiagramNodeShape(state);
+                shape = new AlfaDiagramNodeShape(state);
                 shape.Box = box;
                 if (originalBackShape != null)
                 {
@@ -1120,33 +1120,33 @@ namespace QuanoLix
                 return shape.GetIntersectionPoint(line, bUsePen, ref point);
             }
 
-            TorlafenDPoint devStart = state.ToDevDoublePoint(line.Start);
-            TorlafenDPoint devEnd = state.ToDevDoublePoint(line.End);
+            AlfaDPoint devStart = state.ToDevDoublePoint(line.Start);
+            AlfaDPoint devEnd = state.ToDevDoublePoint(line.End);
 
             Size sizeDev = state.ToDevSize(box.Size);
 
             if ((sizeDev.Width == 0) || (sizeDev.Height == 0))
             {
-                shape = new TorlafenDiagramNodeShape(state);
+                shape = new AlfaDiagramNodeShape(state);
                 shape.Box = box;
                 return shape.GetIntersectionPoint(line, false, ref point);
             }
 
-            TorlafenDRect devRect = state.ToDevDoubleRect(box);
+            AlfaDRect devRect = state.ToDevDoubleRect(box);
 
-            TorlafenCoordinateSystem prevCS = new TorlafenCoordinateSystem(state.CurrCS);
+            AlfaCoordinateSystem prevCS = new AlfaCoordinateSystem(state.CurrCS);
 
             SetContainerCurrCS(devRect);
 
-            TorlafenDiagramLineSegmentShape tmpLine = new TorlafenDiagramLineSegmentShape(line);
+            AlfaDiagramLineSegmentShape tmpLine = new AlfaDiagramLineSegmentShape(line);
 
             // The line end points are converted to device and back into the container's local
             // space, so children test against their own coordinates.
             tmpLine.Start = state.ToLogPoint(devStart);
             tmpLine.End = state.ToLogPoint(devEnd);
 
-            TorlafenDPoint tmpPoint = TorlafenDPoint.Empty, resultPoint = TorlafenDPoint.Empty;
-            TorlafenDiagramNodeShape centralShape = FindBorderItem();
+            AlfaDPoint tmpPoint = AlfaDPoint.Empty, resultPoint = AlfaDPoint.Empty;
+            AlfaDiagramNodeShape centralShape = FindBorderItem();
             if (centralShape != null)
             {
                 bool bResult = centralShape.GetIntersectionPoint(tmpLine, bUsePen, ref tmpPoint);
@@ -1202,7 +1202,7 @@ namespace QuanoLix
                     }
                 }
             }
-            shape = new TorlafenDiagramNodeShape(state);
+            shape = new AlfaDiagramNodeShape(state);
             shape.Box = box;
             return shape.GetIntersectionPoint(line, false, ref point);
         }
@@ -1211,7 +1211,7 @@ namespace QuanoLix
         /// Returns the named node child's rectangle in outer logical coordinates, or the
         /// container's own box when the name is unknown, not a node, or no layout applies.
         /// </summary>
-        public override TorlafenDRect GetItemRectangle(string itemName)
+        public override AlfaDRect GetItemRectangle(string itemName)
         {
             if (state == null)
             {
@@ -1230,31 +1230,31 @@ namespace QuanoLix
                 return box;
             }
 
-            TorlafenDiagramObjectShape obj = FindByName(itemName);
+            AlfaDiagramObjectShape obj = FindByName(itemName);
 
-            if ((obj == null) || (!(obj is TorlafenDiagramNodeShape)))
+            if ((obj == null) || (!(obj is AlfaDiagramNodeShape)))
             {
                 return box;
             }
 
-            TorlafenDRect devRect = state.ToDevDoubleRect(box);
-            TorlafenCoordinateSystem prevCS = new TorlafenCoordinateSystem(state.CurrCS);
+            AlfaDRect devRect = state.ToDevDoubleRect(box);
+            AlfaCoordinateSystem prevCS = new AlfaCoordinateSystem(state.CurrCS);
 
             SetContainerCurrCS(devRect);
 
-            TorlafenDRect objRect = state.ToDevDoubleRect(((TorlafenDiagramNodeShape)obj).Box);
+            AlfaDRect objRect = state.ToDevDoubleRect(((AlfaDiagramNodeShape)obj).Box);
 
             state.CurrCS.Set(prevCS);
             return state.ToLogRect(objRect);
         }
 
-        public override void RecalculateScalablePosition(ref TorlafenDSize orgSize, ref TorlafenDSize currSize)
+        public override void RecalculateScalablePosition(ref AlfaDSize orgSize, ref AlfaDSize currSize)
         {
             base.RecalculateScalablePosition(ref orgSize, ref currSize);
             RecalculateLayoutContainer();
         }
 
-        public override void RecalculateAnchoredPosition(TorlafenDSize offsetSize)
+        public override void RecalculateAnchoredPosition(AlfaDSize offsetSize)
         {
             base.RecalculateAnchoredPosition(offsetSize);
             RecalculateLayoutContainer();
@@ -1273,11 +1273,11 @@ namespace QuanoLix
         /// </summary>
         public void RecalculateLayoutContainer()
         {
-            if (layoutType == TorlafenDiagramLayoutType.Anchored)
+            if (layoutType == AlfaDiagramLayoutType.Anchored)
             {
                 // Offset is current minus original; for example a box of 120 by 60 against an
                 // original of 100 by 50 gives 20 by 10, or 18 by 8 with a shadow of 2.
-                TorlafenDSize sOffset = box.Size - originalSize;
+                AlfaDSize sOffset = box.Size - originalSize;
 
                 if (originalBackShape != null)
                 {
@@ -1302,9 +1302,9 @@ namespace QuanoLix
                     shapes[i].RecalculateAnchoredPosition(sOffset);
                 }
             }
-            else if (layoutType == TorlafenDiagramLayoutType.Scalable)
+            else if (layoutType == AlfaDiagramLayoutType.Scalable)
             {
-                TorlafenDSize currentSize = box.Size;
+                AlfaDSize currentSize = box.Size;
                 if (originalBackShape != null)
                 {
                     originalBackShape.RecalculateScalablePosition(ref originalSize, ref currentSize);
@@ -1338,15 +1338,15 @@ namespace QuanoLix
         {
             if (originalBackShape != null)
             {
-                originalBackShape.Box = new TorlafenDRect(new TorlafenDPoint(0, 0), OriginalSize);
+                originalBackShape.Box = new AlfaDRect(new AlfaDPoint(0, 0), OriginalSize);
                 originalBackShape.SaveLayoutPosition();
             }
 
-            TorlafenDiagramNodeShape borderObject = FindBorderItem();
+            AlfaDiagramNodeShape borderObject = FindBorderItem();
             if (borderObject != null)
             {
                 borderObject.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-                borderObject.Box = new TorlafenDRect(new TorlafenDPoint(0, 0), OriginalSize);
+                borderObject.Box = new AlfaDRect(new AlfaDPoint(0, 0), OriginalSize);
             }
 
             for (int i = 0; i < shapes.Count; i++)
@@ -1359,9 +1359,9 @@ namespace QuanoLix
         /// Makes the container's device top-left the origin so children, stored relative to it,
         /// land inside the box. Callers save and restore CurrCS around this.
         /// </summary>
-        public void SetContainerCurrCS(TorlafenDRect devRect)
+        public void SetContainerCurrCS(AlfaDRect devRect)
         {
-            state.CurrCS.WinOrigin = new TorlafenDPoint(0, 0);
+            state.CurrCS.WinOrigin = new AlfaDPoint(0, 0);
             state.CurrCS.Origin = devRect.Location;
         }
 
@@ -1369,7 +1369,7 @@ namespace QuanoLix
         /// Returns the named border node or null; a missing name, or a name on a child that is not
         /// a node, gives null.
         /// </summary>
-        internal TorlafenDiagramNodeShape FindBorderItem()
+        internal AlfaDiagramNodeShape FindBorderItem()
         {
             //localmente sólo hay un boxBorderItem por lo que se podría quedar con el primero
             //obtenido sin necesidad de recorrer todos los elementos (comprobar con el repintado gráfico),
@@ -1379,10 +1379,10 @@ namespace QuanoLix
                 return null;
             }
 
-            TorlafenDiagramObjectShape borderObj = FindByName(borderItem);
-            if ((borderObj != null) && (borderObj is TorlafenDiagramNodeShape))
+            AlfaDiagramObjectShape borderObj = FindByName(borderItem);
+            if ((borderObj != null) && (borderObj is AlfaDiagramNodeShape))
             {
-                return (TorlafenDiagramNodeShape)borderObj;
+                return (AlfaDiagramNodeShape)borderObj;
             }
             
             return null;
@@ -1392,7 +1392,7 @@ namespace QuanoLix
         /// Copies the given node's appearance to the container itself; the brush definition is
         /// copied only when the brush type just set is not a simple one.
         /// </summary>
-        public void SetShapeAttributes(TorlafenDiagramNodeShape aShape)
+        public void SetShapeAttributes(AlfaDiagramNodeShape aShape)
         {
             this.backColor = aShape.BackColor;
             this.opacity = aShape.Opacity;
@@ -1414,13 +1414,13 @@ namespace QuanoLix
         /// Creates the back shape on first use, sized to the design size and anchored on all sides,
         /// then copies the given node's appearance into it. OriginalSize should be set first.
         /// </summary>
-        public void UpdateOriginalBackShape(TorlafenDiagramNodeShape anOriginalShape)
+        public void UpdateOriginalBackShape(AlfaDiagramNodeShape anOriginalShape)
         {
             if (this.originalBackShape == null)
             {
-                this.originalBackShape = new TorlafenDiagramNodeShape();
+                this.originalBackShape = new AlfaDiagramNodeShape();
                 this.originalBackShape.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-                this.originalBackShape.Box = new TorlafenDRect(new TorlafenDPoint(0, 0), OriginalSize);
+                this.originalBackShape.Box = new AlfaDRect(new AlfaDPoint(0, 0), OriginalSize);
                 this.originalBackShape.SaveLayoutPosition();
             }
 
@@ -1453,7 +1453,7 @@ namespace QuanoLix
                 return;
             }
 
-            TorlafenDRect devRect = state.ToDevDoubleRect(box);
+            AlfaDRect devRect = state.ToDevDoubleRect(box);
 
             if ((devRect.Width <= 0) || (devRect.Height <= 0))
             {
@@ -1467,7 +1467,7 @@ namespace QuanoLix
 
             if ((shapes.Count > 0) || (originalBackShape != null))
             {
-                TorlafenCoordinateSystem prevCS = new TorlafenCoordinateSystem(state.CurrCS);
+                AlfaCoordinateSystem prevCS = new AlfaCoordinateSystem(state.CurrCS);
                 SetContainerCurrCS(devRect);
 
                 if ((bVisibleBackgroundShape == false) && (originalBackShape != null))
@@ -1477,7 +1477,7 @@ namespace QuanoLix
 
                 for (int n = 0; n < shapes.Count; n++)
                 {
-                    TorlafenDiagramObjectShape shape = shapes[n];
+                    AlfaDiagramObjectShape shape = shapes[n];
 
                     if (shape.Visible)
                     {
@@ -1508,7 +1508,7 @@ namespace QuanoLix
                     }
                 }
 
-                TorlafenDiagramNodeShape borderShape = FindBorderItem();
+                AlfaDiagramNodeShape borderShape = FindBorderItem();
                 if (borderShape != null)
                 {
                     borderShape.RenderHtml5SvgFrame();

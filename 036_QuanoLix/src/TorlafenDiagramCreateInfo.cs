@@ -4,13 +4,13 @@ using System.Xml;
 namespace QuanoLix
 {
   // Information for diagram create operaion
-  public class TorlafenDiagramCreateInfo
+  public class AlfaDiagramCreateInfo
   {
     private string diagramClass = "";               // Diagram class
     private string diagramName = "";                // Diagram name
     private string groupName = "";                  // New diagram group name in pckg package (user input)
-    private TorlafenReference groupRef = TorlafenReference.Empty;     // New diagram group ref in pckg package (no user input)
-    private TorlafenReference baseReference = TorlafenReference.Empty;// Base object the diagram is created for
+    private AlfaReference groupRef = AlfaReference.Empty;     // New diagram group ref in pckg package (no user input)
+    private AlfaReference baseReference = AlfaReference.Empty;// Base object the diagram is created for
     private string baseProperty = "";               // Base object property the diagram is created for
     private bool userInputAvailable;                // Parameters input by user available
     private string backProperty = "";               // Reference back property from base object
@@ -18,9 +18,9 @@ namespace QuanoLix
 
     // Construction, destruction
     // -------------------------
-    public TorlafenDiagramCreateInfo() { }
-    public TorlafenDiagramCreateInfo(string infoSource) { Set(infoSource); }
-    public TorlafenDiagramCreateInfo(string aDiagramClass, string aDiagramName, string aGroupName)
+    public AlfaDiagramCreateInfo() { }
+    public AlfaDiagramCreateInfo(string infoSource) { Set(infoSource); }
+    public AlfaDiagramCreateInfo(string aDiagramClass, string aDiagramName, string aGroupName)
     {
       diagramClass = aDiagramClass;
       diagramName = aDiagramName;
@@ -47,13 +47,13 @@ namespace QuanoLix
       set { groupName = value; }
     }
 
-    public TorlafenReference GroupRef
+    public AlfaReference GroupRef
     {
       get { return groupRef; }
       set { groupRef = value; }
     }
 
-    public TorlafenReference BaseReference
+    public AlfaReference BaseReference
     {
       get { return baseReference; }
       set { baseReference = value; }
@@ -96,7 +96,7 @@ namespace QuanoLix
 
     public void Set(string infoSource)
     {
-      TorlafenStrArray lst = new TorlafenStrArray(infoSource, ',');
+      AlfaStrArray lst = new AlfaStrArray(infoSource, ',');
       // Only an exact count of nine is accepted; otherwise every field keeps its current value
       // silently. Note the order here has GroupRef before GroupName, unlike the constructor's
       // argument order.
@@ -104,9 +104,9 @@ namespace QuanoLix
       {
         diagramClass = lst[0];
         diagramName = lst[1];
-        groupRef = new TorlafenReference(lst[2]);
+        groupRef = new AlfaReference(lst[2]);
         groupName = lst[3];
-        baseReference = new TorlafenReference(lst[4]);
+        baseReference = new AlfaReference(lst[4]);
         baseProperty = lst[5];
         // Accepts the text Convert.ToString wrote for a bool, as in ToString above; any other text
         // throws.
@@ -128,13 +128,13 @@ namespace QuanoLix
       if (s != null) diagramName = s;
 
       s = reader.GetAttribute("GroupRef");
-      if (s != null) groupRef = new TorlafenReference(s);
+      if (s != null) groupRef = new AlfaReference(s);
 
       s = reader.GetAttribute("GroupName");
       if (s != null) groupName = s;
 
       s = reader.GetAttribute("BaseReference");
-      if (s != null) baseReference = new TorlafenReference(s);
+      if (s != null) baseReference = new AlfaReference(s);
 
       s = reader.GetAttribute("BaseProperty");
       if (s != null) baseProperty = s;
@@ -152,7 +152,7 @@ namespace QuanoLix
 
     // Write xml.
     // Method write elements <DiagramCreateInfo ...>...<\DiagramCreateInfo>
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement("DiagramCreateInfo");
 

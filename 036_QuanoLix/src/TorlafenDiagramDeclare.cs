@@ -10,21 +10,21 @@ using Newtonsoft.Json;
 
 namespace QuanoLix
 {
-  public class TorlafenToolboxItemDescription: ITorlafenXmlSerializable
+  public class AlfaToolboxItemDescription: IAlfaXmlSerializable
   {
-    public TorlafenToolboxItemDescription()
+    public AlfaToolboxItemDescription()
     {}
     
     #region XML
     
     protected string groupName = "";
-    protected TorlafenStrArray items = new TorlafenStrArray();
+    protected AlfaStrArray items = new AlfaStrArray();
     
     public string    XmlElementTag {get {return "ToolboxItemDescription";}}
     
     public string    GroupName {get {return groupName; } set {groupName = value;}}
     
-    public TorlafenStrArray       Items {get {return items; }}
+    public AlfaStrArray       Items {get {return items; }}
     
     public string    ShowName {get {return groupName; } }
     
@@ -39,13 +39,13 @@ namespace QuanoLix
       if (obj == null)
         return false;
           
-      if (! (obj is TorlafenToolboxItemDescription))
+      if (! (obj is AlfaToolboxItemDescription))
         return false;
           
       if (obj == this)
         return true;
           
-      TorlafenToolboxItemDescription tmp = (TorlafenToolboxItemDescription) obj;
+      AlfaToolboxItemDescription tmp = (AlfaToolboxItemDescription) obj;
       return (this.groupName == tmp.groupName);
     }
 
@@ -94,7 +94,7 @@ namespace QuanoLix
       }
     }
 
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement(XmlElementTag);  	
       
@@ -113,10 +113,10 @@ namespace QuanoLix
   }
   
 
-  public class TorlafenNodePresentation: ITorlafenXmlSerializable
+  public class AlfaNodePresentation: IAlfaXmlSerializable
   {
     
-    public TorlafenNodePresentation()
+    public AlfaNodePresentation()
     {}
     
     #region XML
@@ -184,7 +184,7 @@ namespace QuanoLix
       }
     }
 
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement(XmlElementTag);  	
       
@@ -197,16 +197,16 @@ namespace QuanoLix
     #endregion
   }
   
-  public class TorlafenNodeGroup: ITorlafenXmlSerializable
+  public class AlfaNodeGroup: IAlfaXmlSerializable
   {
-    public TorlafenNodeGroup(string aGroupClassName)
+    public AlfaNodeGroup(string aGroupClassName)
     {
       groupClassName = aGroupClassName;
     }
     /// <summary>
     /// Copies every field so the new group equals the source and has the same hash code.
     /// </summary>
-    public TorlafenNodeGroup(TorlafenNodeGroup aGroup)
+    public AlfaNodeGroup(AlfaNodeGroup aGroup)
     {
       groupClassName = aGroup.groupClassName;
       className      = aGroup.className;
@@ -224,7 +224,7 @@ namespace QuanoLix
     /// Parameterless constructor used by Json.NET; groupClassName stays empty.
     /// </summary>
     [JsonConstructor]
-    public TorlafenNodeGroup()
+    public AlfaNodeGroup()
     {}
     
     #region XML
@@ -260,8 +260,8 @@ namespace QuanoLix
     protected string arrangeItemName = "";
     public string    ArrangeItemName {get {return arrangeItemName; } set {arrangeItemName = value;}}
     
-    protected TorlafenArrangeType arrangeType;
-    public  TorlafenArrangeType  ArrangeType {get {return arrangeType; } set {arrangeType = value;}}
+    protected AlfaArrangeType arrangeType;
+    public  AlfaArrangeType  ArrangeType {get {return arrangeType; } set {arrangeType = value;}}
     
     protected int arrangeCount = 1;
     public  int    ArrangeCount {get {return arrangeCount; } set {arrangeCount = value;}}
@@ -275,9 +275,9 @@ namespace QuanoLix
       if (obj == this)
         return true;
           
-      if (obj is TorlafenNodeGroup)
+      if (obj is AlfaNodeGroup)
       {
-        TorlafenNodeGroup tmpGrp = (TorlafenNodeGroup)obj;
+        AlfaNodeGroup tmpGrp = (AlfaNodeGroup)obj;
 
         if (groupClassName != tmpGrp.groupClassName ||
             className != tmpGrp.className ||
@@ -297,7 +297,7 @@ namespace QuanoLix
       {
         // A string argument is split on commas and compared against the ToCommaString layout, so
         // the two methods must keep the same field order.
-        TorlafenStrArray tmpArr = new TorlafenStrArray((string)obj, ',');
+        AlfaStrArray tmpArr = new AlfaStrArray((string)obj, ',');
         if (tmpArr.Count < 1)
           return false;
 
@@ -454,7 +454,7 @@ namespace QuanoLix
       backProperty = "";
       arrangeItemName = "";
       
-      arrangeType = TorlafenArrangeType.None;
+      arrangeType = AlfaArrangeType.None;
       arrangeCount = 1;
       groupType = NodeGroupType.PropertyBased;
       caption = "";
@@ -489,7 +489,7 @@ namespace QuanoLix
 		  // Enum.Parse throws on a name that is not a member of TorlafenArrangeType, and the name
 		  // is case-sensitive.
 		  if (tmp != null)
-  	    arrangeType = (TorlafenArrangeType) Enum.Parse(typeof(TorlafenArrangeType), tmp);
+  	    arrangeType = (AlfaArrangeType) Enum.Parse(typeof(AlfaArrangeType), tmp);
     
 		  tmp = reader.GetAttribute("ArrangeCount");
 		  // XmlConvert.ToInt32 throws on text that is not a valid integer or is outside the Int32
@@ -527,7 +527,7 @@ namespace QuanoLix
       }
     }
 
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement(XmlElementTag);  	
       
@@ -578,7 +578,7 @@ namespace QuanoLix
     }
   }
 
-  public class TorlafenDiagramSource
+  public class AlfaDiagramSource
   {
     #region Static
 
@@ -593,7 +593,7 @@ namespace QuanoLix
     {
       // Only the first two colon-separated parts are used; in "Static:Cls:Item" the third part is
       // ignored here.
-      TorlafenStrArray tmpArr = new TorlafenStrArray(anItemSource, ':');
+      AlfaStrArray tmpArr = new AlfaStrArray(anItemSource, ':');
       if (tmpArr.Count > 0)
         aGroupName = tmpArr[0];
       if (tmpArr.Count > 1)
@@ -604,7 +604,7 @@ namespace QuanoLix
       string groupName = "";
       string itemName = "";
 
-      TorlafenStrArray tmpArr = new TorlafenStrArray(anItemSource, ':');
+      AlfaStrArray tmpArr = new AlfaStrArray(anItemSource, ':');
       if (tmpArr.Count > 0)
         groupName = tmpArr[0];
       if (tmpArr.Count > 1)
@@ -639,7 +639,7 @@ namespace QuanoLix
       // diagram.
       return StaticPrefix + ":" + aClassName + ":" + anItemName;
     }
-    public static string GetStaticSourceString(TorlafenReference aRef)
+    public static string GetStaticSourceString(AlfaReference aRef)
     {
       // Gives a two-part string "Reference:" followed by the reference text, which Set reads back
       // when that text has no colon.
@@ -653,7 +653,7 @@ namespace QuanoLix
     public static void CheckName(string aName)
     {
       char[] wrongChars = { '\\', '/', '*', '?', '\"', '<', '>', '|', '(', ')', '\'', ':' };
-      TorlafenStrArray chars = new TorlafenStrArray();
+      AlfaStrArray chars = new AlfaStrArray();
       for (int ndx = 0; ndx < wrongChars.Length; ndx++)
         chars.Add(wrongChars[ndx].ToString());
 
@@ -669,21 +669,21 @@ namespace QuanoLix
     protected   string groupName = "";          // Group view name
     protected   string diagramName = "";        // Diagram View name
     protected bool bStaticDiagram;                // Defines whether the diagram relates to certain object (dc, cl, mt)
-    protected TorlafenReference diagramRef = new TorlafenReference();   // Reference to the diagram (cl, dc or mt).
+    protected AlfaReference diagramRef = new AlfaReference();   // Reference to the diagram (cl, dc or mt).
 
-    public TorlafenDiagramSource()                                     // Programmer should use carefully
+    public AlfaDiagramSource()                                     // Programmer should use carefully
     {
     }
-    public TorlafenDiagramSource(string aDiagramSource)
+    public AlfaDiagramSource(string aDiagramSource)
     {
       Set(aDiagramSource);
     }
-    public TorlafenDiagramSource(TorlafenReference aDiagramRef)
+    public AlfaDiagramSource(AlfaReference aDiagramRef)
     {
       diagramRef = aDiagramRef;
       bStaticDiagram = true;
     }
-    public TorlafenDiagramSource(string aGroupName, string aDiagramName)
+    public AlfaDiagramSource(string aGroupName, string aDiagramName)
     {
       groupName = aGroupName;
       diagramName = aDiagramName;
@@ -692,11 +692,11 @@ namespace QuanoLix
 
     public string GroupName { get { return groupName; } set { groupName = value; } }
     public string DiagramName { get { return diagramName; } set { diagramName = value; } }
-    public TorlafenReference DiagramRef { get { return diagramRef; } set { diagramRef = value; } }
+    public AlfaReference DiagramRef { get { return diagramRef; } set { diagramRef = value; } }
     public bool StaticDiagram { get { return bStaticDiagram; } set { bStaticDiagram = value; } }
 
 
-    public virtual void PutIntoBuffer(TorlafenBuffer buffer)
+    public virtual void PutIntoBuffer(AlfaBuffer buffer)
     {
       // The leading int is read back and dropped by GetFromBuffer, so the write and read orders
       // must stay the same.
@@ -712,7 +712,7 @@ namespace QuanoLix
     /// <summary>
     /// Reads fields in the same order that PutIntoBuffer writes them.
     /// </summary>
-    public virtual void GetFromBuffer(TorlafenBuffer buffer)
+    public virtual void GetFromBuffer(AlfaBuffer buffer)
     {
       buffer.GetInt();
 
@@ -728,12 +728,12 @@ namespace QuanoLix
     /// </summary>
     public void Set(string aDiagramSource)
     {
-      TorlafenStrArray tmpArr = new TorlafenStrArray(aDiagramSource, ':');
+      AlfaStrArray tmpArr = new AlfaStrArray(aDiagramSource, ':');
       if (tmpArr.Count == 2)
       {
         if (tmpArr[0] == ReferencePrefix)
         {
-          this.diagramRef = new TorlafenReference(tmpArr[1]);
+          this.diagramRef = new AlfaReference(tmpArr[1]);
           this.bStaticDiagram = true;
         }
         else
@@ -753,33 +753,33 @@ namespace QuanoLix
 
   }
 
-  public class TorlafenDiagramObjectImage: ITorlafenXmlSerializable, IComparable
+  public class AlfaDiagramObjectImage: IAlfaXmlSerializable, IComparable
   {
     /// <summary>
     /// A null source gives null rather than an empty image.
     /// </summary>
-    public static TorlafenDiagramObjectImage FromItemSource(string itemSource)
+    public static AlfaDiagramObjectImage FromItemSource(string itemSource)
     {
       if (itemSource == null)
         return null;
-      TorlafenDiagramObjectImage image = new TorlafenDiagramObjectImage();
+      AlfaDiagramObjectImage image = new AlfaDiagramObjectImage();
       image.ItemSource = itemSource;
 
       return image;
     }
 
-    public TorlafenDiagramObjectImage()
+    public AlfaDiagramObjectImage()
     {}
-    public TorlafenDiagramObjectImage(TorlafenDiagramObjectImage anImage)
+    public AlfaDiagramObjectImage(AlfaDiagramObjectImage anImage)
     {
       groupName = anImage.groupName;
       name      = anImage.name;
     }
-    public TorlafenDiagramObjectImage(string aGroupName)
+    public AlfaDiagramObjectImage(string aGroupName)
     {
       groupName = aGroupName;
     }
-    public TorlafenDiagramObjectImage(string aGroupName, string aName)
+    public AlfaDiagramObjectImage(string aGroupName, string aName)
     {
       groupName = aGroupName;
       name = aName;
@@ -802,7 +802,7 @@ namespace QuanoLix
     /// item name out for them.
     /// </summary>
     [JsonIgnore]
-    public bool      IsStandard {get {return TorlafenDiagramUserItem.IsStandard(this) || TorlafenDiagramUserLink.IsStandard(this); } }
+    public bool      IsStandard {get {return AlfaDiagramUserItem.IsStandard(this) || AlfaDiagramUserLink.IsStandard(this); } }
     
     [JsonIgnore]
     public bool      IsDefined {get {return (IsStandard || (groupName != "" && name != "")); } }
@@ -816,13 +816,13 @@ namespace QuanoLix
         if (IsStandard)
           return groupName;
         
-        return TorlafenDiagramSource.GetSourceString(groupName, name);
+        return AlfaDiagramSource.GetSourceString(groupName, name);
       }
       // The name is kept when value has no item part, because the parse only assigns the parts it
       // finds.
       set
       {
-        TorlafenDiagramSource.ParseItemSourceString(value, ref groupName, ref name);
+        AlfaDiagramSource.ParseItemSourceString(value, ref groupName, ref name);
       }
     }
 
@@ -870,7 +870,7 @@ namespace QuanoLix
       }
     }
 
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement(XmlElementTag);  	
       writer.WriteAttributeString("GroupName", groupName);
@@ -889,10 +889,10 @@ namespace QuanoLix
       if (anObj == null)
         return 1;
 
-      if (! (anObj is TorlafenDiagramObjectImage))
+      if (! (anObj is AlfaDiagramObjectImage))
         return 0;
 
-      TorlafenDiagramObjectImage tmpImage = anObj as TorlafenDiagramObjectImage;
+      AlfaDiagramObjectImage tmpImage = anObj as AlfaDiagramObjectImage;
                 
       // Sorts by group name first and then by name, using culture-aware string comparison.
       int sortRes = groupName.CompareTo(tmpImage.groupName);
@@ -904,11 +904,11 @@ namespace QuanoLix
     #endregion
   }
   
-  public class TorlafenConnectionDecoration: ITorlafenXmlSerializable
+  public class AlfaConnectionDecoration: IAlfaXmlSerializable
   {
-    public TorlafenConnectionDecoration()
+    public AlfaConnectionDecoration()
     {}
-    public TorlafenConnectionDecoration(TorlafenConnectionDecoration aDecor)
+    public AlfaConnectionDecoration(AlfaConnectionDecoration aDecor)
     {
       groupName = aDecor.groupName;
       itemName  = aDecor.itemName;
@@ -921,7 +921,7 @@ namespace QuanoLix
     protected string groupName = "";
     protected string itemName = "";
     protected string property = "";
-    protected TorlafenDecorationPosition position = TorlafenDecorationPosition.Start;
+    protected AlfaDecorationPosition position = AlfaDecorationPosition.Start;
     
     public string    XmlElementTag {get {return "Decoration";}}
     
@@ -932,7 +932,7 @@ namespace QuanoLix
         if (HasStandardLinkImage)
           return groupName;
         
-        return TorlafenDiagramSource.GetSourceString(groupName, itemName);
+        return AlfaDiagramSource.GetSourceString(groupName, itemName);
       }
       // groupName is set before the check because HasStandardLinkImage tests groupName; a standard
       // link image clears the item name and is not parsed.
@@ -944,18 +944,18 @@ namespace QuanoLix
           itemName = "";
           return;
         }
-        TorlafenDiagramSource.ParseItemSourceString(value, ref groupName, ref itemName);
+        AlfaDiagramSource.ParseItemSourceString(value, ref groupName, ref itemName);
       }
     }
 
     public string    Property {get {return property; } set {property = value;}}
     
-    public TorlafenDecorationPosition Position {get {return position; } set {position = value;}}
+    public AlfaDecorationPosition Position {get {return position; } set {position = value;}}
     
     /// <summary>
     /// Throws if TorlafenDiagramUserLink.GenericLinkImage is null.
     /// </summary>
-    public bool      HasStandardLinkImage {get {return (groupName == TorlafenDiagramUserLink.GenericLinkImage.GroupName); } }
+    public bool      HasStandardLinkImage {get {return (groupName == AlfaDiagramUserLink.GenericLinkImage.GroupName); } }
     
     /// <summary>
     /// A decoration needs a property and either the standard link image or both a group name and an
@@ -996,7 +996,7 @@ namespace QuanoLix
       groupName = "";
       itemName  = "";
       property  = "";
-      position  = TorlafenDecorationPosition.Start;
+      position  = AlfaDecorationPosition.Start;
    }
 
    public   void ReadXml(XmlReader reader)
@@ -1018,7 +1018,7 @@ namespace QuanoLix
     
 		  tmp = reader.GetAttribute("Position");
 		  if (tmp != null)
-  	    position = (TorlafenDecorationPosition)(TypeDescriptor.GetConverter(position).ConvertFrom(tmp));
+  	    position = (AlfaDecorationPosition)(TypeDescriptor.GetConverter(position).ConvertFrom(tmp));
     
       reader.MoveToElement();
       if (reader.IsEmptyElement)
@@ -1031,7 +1031,7 @@ namespace QuanoLix
       }
     }
 
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement(XmlElementTag);  	
       
@@ -1047,9 +1047,9 @@ namespace QuanoLix
     #endregion
   }
 
-  public class TorlafenDiagramQueryDescription: ITorlafenXmlSerializable
+  public class AlfaDiagramQueryDescription: IAlfaXmlSerializable
   {
-    public TorlafenDiagramQueryDescription()
+    public AlfaDiagramQueryDescription()
     {}
     #region XML
 
@@ -1088,13 +1088,13 @@ namespace QuanoLix
       if (obj == null)
         return false;
           
-      if (! (obj is TorlafenDiagramQueryDescription))
+      if (! (obj is AlfaDiagramQueryDescription))
         return false;
           
       if (obj == this)
         return true;
           
-      TorlafenDiagramQueryDescription tmp = (TorlafenDiagramQueryDescription) obj;
+      AlfaDiagramQueryDescription tmp = (AlfaDiagramQueryDescription) obj;
       return (name == tmp.name);
     }
 
@@ -1130,7 +1130,7 @@ namespace QuanoLix
   	      {
   		      if (reader.Name == "Parameter")
             {
-              TorlafenParameterDescription tmpDescr = new TorlafenParameterDescription();
+              AlfaParameterDescription tmpDescr = new AlfaParameterDescription();
               // The nested reader stops on the Parameter end tag, so the next Read here moves past
               // it and the outer loop sees the Query end tag correctly.
               tmpDescr.ReadXml(reader);
@@ -1148,14 +1148,14 @@ namespace QuanoLix
       }
     }
 
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement(XmlElementTag);  	
       
       writer.WriteAttributeString("Name", name);
       // Every entry must be a TorlafenParameterDescription, or the cast throws.
       for(int i=0; i<parameters.Count; i++)
-        ((TorlafenParameterDescription)parameters[i]).WriteXml(writer);
+        ((AlfaParameterDescription)parameters[i]).WriteXml(writer);
 
       writer.WriteEndElement();
     }
@@ -1172,7 +1172,7 @@ namespace QuanoLix
       {
         // The cast throws if something other than a TorlafenParameterDescription was added to
         // Parameters.
-        TorlafenParameterDescription tmpDescr = (TorlafenParameterDescription)parameters[ndx];
+        AlfaParameterDescription tmpDescr = (AlfaParameterDescription)parameters[ndx];
         if (tmpDescr.Name != "" && tmpDescr.Value != "")
           tmpArr.Add(tmpDescr.Name, tmpDescr.Value);
       }
@@ -1180,11 +1180,11 @@ namespace QuanoLix
     }
   }
   
-  public class TorlafenParameterDescription: ITorlafenXmlSerializable
+  public class AlfaParameterDescription: IAlfaXmlSerializable
   {
-    public TorlafenParameterDescription()
+    public AlfaParameterDescription()
     {}
-    public TorlafenParameterDescription(TorlafenParameterDescription aDescr)
+    public AlfaParameterDescription(AlfaParameterDescription aDescr)
     {
       name = aDescr.name;
       pValue = aDescr.pValue;
@@ -1238,7 +1238,7 @@ namespace QuanoLix
       }
     }
 
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement(XmlElementTag);  	
       

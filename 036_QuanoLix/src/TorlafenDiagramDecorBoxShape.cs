@@ -8,20 +8,20 @@ namespace QuanoLix
 	/// A label box that may be tied to a link. It draws a leader from its side to the nearest point
 	/// on that link.
 	/// </summary>
-	public class TorlafenDiagramDecorBoxShape : TorlafenDiagramNodeShape
+	public class AlfaDiagramDecorBoxShape : AlfaDiagramNodeShape
 	{
-		TorlafenDiagramLinkShape attachedTo = null;
-		TorlafenDiagramTiePosition tieInfo;
+		AlfaDiagramLinkShape attachedTo = null;
+		AlfaDiagramTiePosition tieInfo;
 
-		public TorlafenDiagramDecorBoxShape()
+		public AlfaDiagramDecorBoxShape()
 		{
 		}
 
-		public TorlafenDiagramDecorBoxShape(TorlafenDiagramDrawState aState) : base(aState)
+		public AlfaDiagramDecorBoxShape(AlfaDiagramDrawState aState) : base(aState)
 		{
 		}
 
-		public TorlafenDiagramDecorBoxShape(TorlafenDiagramDecorBoxShape aShape) : base(aShape)
+		public AlfaDiagramDecorBoxShape(AlfaDiagramDecorBoxShape aShape) : base(aShape)
 		{
 			// The link and tie position are shared with the source, not copied.
 			attachedTo = aShape.attachedTo;
@@ -30,18 +30,18 @@ namespace QuanoLix
 
 		public override object Clone()
 		{
-			TorlafenDiagramDecorBoxShape shape = new TorlafenDiagramDecorBoxShape(this);
+			AlfaDiagramDecorBoxShape shape = new AlfaDiagramDecorBoxShape(this);
 			shape.CloneObjects();
 			return shape;
 		}
 
-		public TorlafenDiagramLinkShape AttachedTo
+		public AlfaDiagramLinkShape AttachedTo
 		{
 			get { return attachedTo; }
 			set { attachedTo = value; }
 		}
 
-		public TorlafenDiagramTiePosition TieInfo
+		public AlfaDiagramTiePosition TieInfo
 		{
 			get { return tieInfo; }
 			set { tieInfo = value; }
@@ -116,10 +116,10 @@ namespace QuanoLix
 		  }
 		}
 
-		public bool GetLinkDecorationPoint (TorlafenDiagramLinkShape aLink,
-		  out TorlafenDPoint aPoint)
+		public bool GetLinkDecorationPoint (AlfaDiagramLinkShape aLink,
+		  out AlfaDPoint aPoint)
 		{
-			aPoint = TorlafenDPoint.Empty;
+			aPoint = AlfaDPoint.Empty;
 
 			if (!GetSimpleLinkDecorationPoint (aLink, ref aPoint))
 				return false;
@@ -130,9 +130,9 @@ namespace QuanoLix
 			return true;
 		}
 
-		void DrawLinkDecorationConnection (TorlafenDiagramLinkShape aLink)
+		void DrawLinkDecorationConnection (AlfaDiagramLinkShape aLink)
 		{
-			TorlafenDPoint point = TorlafenDPoint.Empty;
+			AlfaDPoint point = AlfaDPoint.Empty;
 
 			if (!GetSimpleLinkDecorationPoint (aLink, ref point))
 				return;
@@ -148,12 +148,12 @@ namespace QuanoLix
 			DrawDecorationBoxLine (aLink, ref point);
 		}
 
-		bool GetSimpleLinkDecorationPoint (TorlafenDiagramLinkShape aLink, 
-			ref TorlafenDPoint aPoint)
+		bool GetSimpleLinkDecorationPoint (AlfaDiagramLinkShape aLink, 
+			ref AlfaDPoint aPoint)
 		{
-			TorlafenDPoint center = Box.Center;
+			AlfaDPoint center = Box.Center;
 
-			TorlafenDiagramLineSegmentShape segment = 
+			AlfaDiagramLineSegmentShape segment = 
 				aLink.CreateSegmentShape (tieInfo);
 			if (segment == null)
 				return false;
@@ -189,11 +189,11 @@ namespace QuanoLix
 			return true;
 		}
 
-		void DrawDecorationBoxLine (TorlafenDiagramLinkShape aLink, ref TorlafenDPoint aPoint)
+		void DrawDecorationBoxLine (AlfaDiagramLinkShape aLink, ref AlfaDPoint aPoint)
 		{
-			TorlafenDPoint center = Box.Center;
+			AlfaDPoint center = Box.Center;
 
-			TorlafenDiagramLineSegmentShape segment = new TorlafenDiagramLineSegmentShape (state);
+			AlfaDiagramLineSegmentShape segment = new AlfaDiagramLineSegmentShape (state);
 			segment.Start = aPoint;
 			segment.End = center;
 
@@ -211,18 +211,18 @@ namespace QuanoLix
 		/// Same search as DrawDecorationBoxLineSlant, but it returns the points and draws nothing.
 		/// All three points are Empty when no ray hits the link.
 		/// </summary>
-		public (TorlafenDPoint, TorlafenDPoint, TorlafenDPoint)
-		  GetDecorationBoxSlantPoints(TorlafenDiagramLinkShape aLink, 
-		  TorlafenDiagramDrawState aState)
+		public (AlfaDPoint, AlfaDPoint, AlfaDPoint)
+		  GetDecorationBoxSlantPoints(AlfaDiagramLinkShape aLink, 
+		  AlfaDiagramDrawState aState)
 		{
-			TorlafenDPoint iPoint = TorlafenDPoint.Empty;
-			TorlafenDPoint fromPoint = TorlafenDPoint.Empty;
-			TorlafenDPoint FipStart = TorlafenDPoint.Empty;
+			AlfaDPoint iPoint = AlfaDPoint.Empty;
+			AlfaDPoint fromPoint = AlfaDPoint.Empty;
+			AlfaDPoint FipStart = AlfaDPoint.Empty;
 
-			TorlafenDRect decBox = Box;
-			TorlafenDPoint boxCenter = decBox.Center;
+			AlfaDRect decBox = Box;
+			AlfaDPoint boxCenter = decBox.Center;
 
-			TorlafenDPointArray linkPoints = new TorlafenDPointArray();
+			AlfaDPointArray linkPoints = new AlfaDPointArray();
 			// The first and last points come from GetStartPoint/GetEndPoint, not Points, so the
 			// leader is tested against the line as drawn at the nodes.
 			for (int i = 0; i < aLink.Points.Count; i++)
@@ -235,41 +235,41 @@ namespace QuanoLix
 					linkPoints.Add (aLink.Points[i]);
 			}
 
-			TorlafenDRect occupied = linkPoints.OccupiedRectangle ();
+			AlfaDRect occupied = linkPoints.OccupiedRectangle ();
 			// Inflating by 2 makes the rays end past a link lying exactly on the box edge, so the
 			// intersection test can still find it.
 			occupied.Inflate (2, 2);
 
 			List<CheckPoint> checkPoints = new List<CheckPoint> ();
 
-			TorlafenDPoint dbPoint = TorlafenDPoint.Empty;
-			dbPoint = new TorlafenDPoint (decBox.X + decBox.Width, boxCenter.Y);
+			AlfaDPoint dbPoint = AlfaDPoint.Empty;
+			dbPoint = new AlfaDPoint (decBox.X + decBox.Width, boxCenter.Y);
 			// The left and right side midpoints are tried first. Top and bottom are tried only
 			// when neither gives a ray that hits the link.
 			GetDecorBoxCheckPoints (ref occupied, ref dbPoint, 1, 4, 
-				TorlafenRectanglePort.Right, checkPoints);
+				AlfaRectanglePort.Right, checkPoints);
 
-			dbPoint = new TorlafenDPoint (decBox.X, boxCenter.Y);
+			dbPoint = new AlfaDPoint (decBox.X, boxCenter.Y);
 			GetDecorBoxCheckPoints (ref occupied, ref dbPoint, 3, 2, 
-				TorlafenRectanglePort.Left, checkPoints);
+				AlfaRectanglePort.Left, checkPoints);
 
-			TorlafenDiagramLineSegmentShape testSeg = 
-				new TorlafenDiagramLineSegmentShape (aState);
-			TorlafenDiagramLineSegmentShape segment = 
-				new TorlafenDiagramLineSegmentShape (aState);
+			AlfaDiagramLineSegmentShape testSeg = 
+				new AlfaDiagramLineSegmentShape (aState);
+			AlfaDiagramLineSegmentShape segment = 
+				new AlfaDiagramLineSegmentShape (aState);
 			CheckPoint minCP = 
 				GetDecorBoxMinCheckPoint (testSeg, segment, checkPoints, linkPoints);
 			if (minCP == null)
 			{
 				checkPoints = new List<CheckPoint> ();
-				dbPoint = new TorlafenDPoint (boxCenter.X, decBox.Y);
+				dbPoint = new AlfaDPoint (boxCenter.X, decBox.Y);
 				GetDecorBoxCheckPoints (ref occupied, ref dbPoint, 2, 1, 
-					TorlafenRectanglePort.Top, checkPoints);
+					AlfaRectanglePort.Top, checkPoints);
 
-				dbPoint = new TorlafenDPoint (boxCenter.X, 
+				dbPoint = new AlfaDPoint (boxCenter.X, 
 					decBox.Y + decBox.Height);
 				GetDecorBoxCheckPoints (ref occupied, ref dbPoint, 4, 3, 
-					TorlafenRectanglePort.Bottom, checkPoints);
+					AlfaRectanglePort.Bottom, checkPoints);
 
 				minCP = GetDecorBoxMinCheckPoint (testSeg, segment, 
 						checkPoints, linkPoints);
@@ -283,24 +283,24 @@ namespace QuanoLix
 				// The leader first runs 2 units straight out of the chosen side before it turns
 				// diagonally. This keeps the bend clear of the box outline.
 				int percent = 2;
-				FipStart = TorlafenDPoint.Empty;
+				FipStart = AlfaDPoint.Empty;
 				switch (minCP.Port)
 				{
-					case TorlafenRectanglePort.Top:
+					case AlfaRectanglePort.Top:
 						FipStart = 
-							new TorlafenDPoint (fromPoint.X, fromPoint.Y - percent);
+							new AlfaDPoint (fromPoint.X, fromPoint.Y - percent);
 						break;
-					case TorlafenRectanglePort.Right:
+					case AlfaRectanglePort.Right:
 						FipStart = 
-							new TorlafenDPoint (fromPoint.X + percent, fromPoint.Y);
+							new AlfaDPoint (fromPoint.X + percent, fromPoint.Y);
 						break;
-					case TorlafenRectanglePort.Bottom:
+					case AlfaRectanglePort.Bottom:
 						FipStart = 
-							new TorlafenDPoint (fromPoint.X, fromPoint.Y + percent);
+							new AlfaDPoint (fromPoint.X, fromPoint.Y + percent);
 						break;
-					case TorlafenRectanglePort.Left:
+					case AlfaRectanglePort.Left:
 						FipStart = 
-							new TorlafenDPoint (fromPoint.X - percent, fromPoint.Y);
+							new AlfaDPoint (fromPoint.X - percent, fromPoint.Y);
 						break;
 				}
 			}
@@ -308,12 +308,12 @@ namespace QuanoLix
 			return (fromPoint, iPoint, FipStart);
 		}
 
-		bool DrawDecorationBoxLineSlant (TorlafenDiagramLinkShape aLink)
+		bool DrawDecorationBoxLineSlant (AlfaDiagramLinkShape aLink)
 		{
-			TorlafenDRect decBox = Box;
-			TorlafenDPoint boxCenter = decBox.Center;
+			AlfaDRect decBox = Box;
+			AlfaDPoint boxCenter = decBox.Center;
 
-			TorlafenDPointArray linkPoints = new TorlafenDPointArray ();
+			AlfaDPointArray linkPoints = new AlfaDPointArray ();
 			for (int i = 0; i < aLink.Points.Count; i++)
 			{
 				if (i == 0)
@@ -324,37 +324,37 @@ namespace QuanoLix
 					linkPoints.Add (aLink.Points[i]);
 			}
 
-			TorlafenDRect occupied = linkPoints.OccupiedRectangle ();
+			AlfaDRect occupied = linkPoints.OccupiedRectangle ();
 			occupied.Inflate (2, 2);
 
 			List<CheckPoint> checkPoints = new List<CheckPoint> ();
 
-			TorlafenDPoint dbPoint = TorlafenDPoint.Empty;
-			dbPoint = new TorlafenDPoint (decBox.X + decBox.Width, boxCenter.Y);
+			AlfaDPoint dbPoint = AlfaDPoint.Empty;
+			dbPoint = new AlfaDPoint (decBox.X + decBox.Width, boxCenter.Y);
 			GetDecorBoxCheckPoints (ref occupied, ref dbPoint, 1, 4, 
-				TorlafenRectanglePort.Right, checkPoints);
+				AlfaRectanglePort.Right, checkPoints);
 
-			dbPoint = new TorlafenDPoint (decBox.X, boxCenter.Y);
+			dbPoint = new AlfaDPoint (decBox.X, boxCenter.Y);
 			GetDecorBoxCheckPoints (ref occupied, ref dbPoint, 3, 2, 
-				TorlafenRectanglePort.Left, checkPoints);
+				AlfaRectanglePort.Left, checkPoints);
 
-			TorlafenDiagramLineSegmentShape testSeg = 
-				new TorlafenDiagramLineSegmentShape (State);
-			TorlafenDiagramLineSegmentShape segment = 
-				new TorlafenDiagramLineSegmentShape (State);
+			AlfaDiagramLineSegmentShape testSeg = 
+				new AlfaDiagramLineSegmentShape (State);
+			AlfaDiagramLineSegmentShape segment = 
+				new AlfaDiagramLineSegmentShape (State);
 			CheckPoint minCP = 
 				GetDecorBoxMinCheckPoint (testSeg, segment, checkPoints, linkPoints);
 			if (minCP == null)
 			{
 			  checkPoints = new List<CheckPoint> ();
-			  dbPoint = new TorlafenDPoint (boxCenter.X, decBox.Y);
+			  dbPoint = new AlfaDPoint (boxCenter.X, decBox.Y);
 			  GetDecorBoxCheckPoints (ref occupied, ref dbPoint, 2, 1, 
-				  TorlafenRectanglePort.Top, checkPoints);
+				  AlfaRectanglePort.Top, checkPoints);
 
-			  dbPoint = new TorlafenDPoint (boxCenter.X, 
+			  dbPoint = new AlfaDPoint (boxCenter.X, 
 				  decBox.Y + decBox.Height);
 			  GetDecorBoxCheckPoints (ref occupied, ref dbPoint, 4, 3, 
-				  TorlafenRectanglePort.Bottom, checkPoints);
+				  AlfaRectanglePort.Bottom, checkPoints);
 
 			  minCP = GetDecorBoxMinCheckPoint (testSeg, segment, 
 				  checkPoints, linkPoints);
@@ -362,28 +362,28 @@ namespace QuanoLix
 
 			if (minCP != null)
 			{
-				TorlafenDPoint fromPoint = minCP.From;
-				TorlafenDPoint iPoint = minCP.IPoint;
+				AlfaDPoint fromPoint = minCP.From;
+				AlfaDPoint iPoint = minCP.IPoint;
 
 				int percent = 2;
-				TorlafenDPoint FipStart = TorlafenDPoint.Empty;
+				AlfaDPoint FipStart = AlfaDPoint.Empty;
 				switch (minCP.Port)
 				{
-					case TorlafenRectanglePort.Top:
+					case AlfaRectanglePort.Top:
 						FipStart = 
-							new TorlafenDPoint (fromPoint.X, fromPoint.Y - percent);
+							new AlfaDPoint (fromPoint.X, fromPoint.Y - percent);
 						break;
-					case TorlafenRectanglePort.Right:
+					case AlfaRectanglePort.Right:
 						FipStart = 
-							new TorlafenDPoint (fromPoint.X + percent, fromPoint.Y);
+							new AlfaDPoint (fromPoint.X + percent, fromPoint.Y);
 						break;
-					case TorlafenRectanglePort.Bottom:
+					case AlfaRectanglePort.Bottom:
 						FipStart = 
-							new TorlafenDPoint (fromPoint.X, fromPoint.Y + percent);
+							new AlfaDPoint (fromPoint.X, fromPoint.Y + percent);
 						break;
-					case TorlafenRectanglePort.Left:
+					case AlfaRectanglePort.Left:
 						FipStart = 
-							new TorlafenDPoint (fromPoint.X - percent, fromPoint.Y);
+							new AlfaDPoint (fromPoint.X - percent, fromPoint.Y);
 						break;
 				}
 				testSeg.PenAttr.Color = PenAttr.Color;
@@ -402,8 +402,8 @@ namespace QuanoLix
 			return false;
 		}
 
-		void GetDecorBoxCheckPoints (ref TorlafenDRect aLinkBox, ref TorlafenDPoint aDBPoint, 
-			int aFirstQ, int aSecondQ, TorlafenRectanglePort aPort, List<CheckPoint> checkPoints)
+		void GetDecorBoxCheckPoints (ref AlfaDRect aLinkBox, ref AlfaDPoint aDBPoint, 
+			int aFirstQ, int aSecondQ, AlfaRectanglePort aPort, List<CheckPoint> checkPoints)
 		{
 			double lby = aLinkBox.Y + aLinkBox.Height;
 
@@ -488,8 +488,8 @@ namespace QuanoLix
 			}
 		}
 
-		void PushDecorBoxCheckPoint (ref TorlafenDRect aLinkBox, ref TorlafenDPoint aDBPoint, 
-			int aQuadrant, TorlafenRectanglePort aPort, List<CheckPoint> checkPoints)
+		void PushDecorBoxCheckPoint (ref AlfaDRect aLinkBox, ref AlfaDPoint aDBPoint, 
+			int aQuadrant, AlfaRectanglePort aPort, List<CheckPoint> checkPoints)
 		{
 			int inc = 1;
 
@@ -542,8 +542,8 @@ namespace QuanoLix
 			}
 		}
 
-		CheckPoint GetDecorBoxMinCheckPoint (TorlafenDiagramLineSegmentShape aTestSeg, 
-			TorlafenDiagramLineSegmentShape aLinkSeg, List<CheckPoint> checkPoints, TorlafenDPointArray linkPoints)
+		CheckPoint GetDecorBoxMinCheckPoint (AlfaDiagramLineSegmentShape aTestSeg, 
+			AlfaDiagramLineSegmentShape aLinkSeg, List<CheckPoint> checkPoints, AlfaDPointArray linkPoints)
 		{
 			// If nothing intersects, the result stays null and callers fall back to other sides or
 			// to the straight leader.
@@ -561,7 +561,7 @@ namespace QuanoLix
 				{
 					aLinkSeg.Start = linkPoints[i];
 					aLinkSeg.End = linkPoints[i+1];
-					TorlafenDPoint iPoint = TorlafenDPoint.Empty;
+					AlfaDPoint iPoint = AlfaDPoint.Empty;
 					if (aTestSeg.GetStraightIntersectionPoint (aLinkSeg, false, true, ref iPoint))
 					{
 						double cd = aTestSeg.SegmentLength (aTestSeg.Start, iPoint);
@@ -581,17 +581,17 @@ namespace QuanoLix
 		// private members
 		class CheckPoint
 		{
-			public TorlafenDPoint Point;
-			public TorlafenDPoint From;
-			public TorlafenDPoint IPoint;
-			public TorlafenRectanglePort Port = TorlafenRectanglePort.Top;
+			public AlfaDPoint Point;
+			public AlfaDPoint From;
+			public AlfaDPoint IPoint;
+			public AlfaRectanglePort Port = AlfaRectanglePort.Top;
 
 			public CheckPoint()
 			{ }
 
 			public CheckPoint (double x, double y)
 			{
-				Point = new TorlafenDPoint (x, y);
+				Point = new AlfaDPoint (x, y);
 			}
 		}
 	}

@@ -4,17 +4,17 @@ using System.Drawing.Drawing2D;
 
 using Newtonsoft.Json;
 using Html5SvgInterface;
-using TorlafenInterface;
+using AlfaInterface;
 
 namespace QuanoLix
 {
-    public class TorlafenDiagramDoubleArrowRect : TorlafenDiagramPolygonalObject
+    public class AlfaDiagramDoubleArrowRect : AlfaDiagramPolygonalObject
     {
-        public static TorlafenDiagramObjectCreateAction CreateAction
+        public static AlfaDiagramObjectCreateAction CreateAction
         {
             get
             {
-                return new TorlafenDiagramObjectCreateAction (
+                return new AlfaDiagramObjectCreateAction (
                     "Resources.DoubleArrowRectangle.bmp",
                     "Resources.DoubleArrowRectangle.cur",
                     Name );
@@ -34,7 +34,7 @@ namespace QuanoLix
                 return "DAR";
             }
         }
-        public TorlafenDiagramDoubleArrowRect()
+        public AlfaDiagramDoubleArrowRect()
         {
         }
         public override string ObjectName
@@ -55,9 +55,9 @@ namespace QuanoLix
         {
             return "DoubleArrowRect";
         }
-        protected override TorlafenDiagramObjectShape CreateShape ()
+        protected override AlfaDiagramObjectShape CreateShape ()
         {
-            return new TorlafenDiagramDoubleArrowRectangleShape ();
+            return new AlfaDiagramDoubleArrowRectangleShape ();
         }
         public override void CreateMarkers ()
         {
@@ -67,7 +67,7 @@ namespace QuanoLix
 
             int markerIndex = 0;
 
-            TorlafenDPoint[] points = PolyShape.GetPolygonPoints(PolyShape.Box);
+            AlfaDPoint[] points = PolyShape.GetPolygonPoints(PolyShape.Box);
 
             if (points == null)
             {
@@ -77,7 +77,7 @@ namespace QuanoLix
             // When enabled, the double border marker takes slot 0 ahead of the vertex markers.
             if (NodeShape.BoxDoubleBorder)
             {
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( PolyShape.DoubleBorderMarkerPoint,
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( PolyShape.DoubleBorderMarkerPoint,
                     StandardDiagramObjectActions.MoveDoubleBorderPoint );
             }
 
@@ -86,33 +86,33 @@ namespace QuanoLix
             switch (PolyShape.Edge)
             {
 
-            case TorlafenEdgeDirection.Left:
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[0],
+            case AlfaEdgeDirection.Left:
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[0],
                         StandardDiagramObjectActions.MoveItemLeftBorder );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[1],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[1],
                         StandardDiagramObjectActions.MoveItemTopBorder );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[2],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[2],
                         StandardDiagramObjectActions.MoveItemTopRightCorner );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[3],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[3],
                         StandardDiagramObjectActions.MoveItemRightBorder );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[4],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[4],
                         StandardDiagramObjectActions.MoveItemBottomRightCorner );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[5],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[5],
                         StandardDiagramObjectActions.MoveItemBottomBorder );
                 break;
 
-            case TorlafenEdgeDirection.Right:
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[0],
+            case AlfaEdgeDirection.Right:
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[0],
                         StandardDiagramObjectActions.MoveItemRightBorder );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[1],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[1],
                         StandardDiagramObjectActions.MoveItemBottomBorder );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[2],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[2],
                         StandardDiagramObjectActions.MoveItemBottomLeftCorner );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[3],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[3],
                         StandardDiagramObjectActions.MoveItemLeftBorder );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[4],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[4],
                         StandardDiagramObjectActions.MoveItemTopLeftCorner );
-                markers[markerIndex++] = new TorlafenDiagramObjectMarker ( points[5],
+                markers[markerIndex++] = new AlfaDiagramObjectMarker ( points[5],
                         StandardDiagramObjectActions.MoveItemTopBorder );
                 break;
 
@@ -124,7 +124,7 @@ namespace QuanoLix
             markersNumber = markerIndex;
 
         }
-        public override void ContinueCreateStep ( TorlafenDPoint point, bool bShiftKey)
+        public override void ContinueCreateStep ( AlfaDPoint point, bool bShiftKey)
         {
             base.ContinueCreateStep ( point, bShiftKey);
 
@@ -146,14 +146,14 @@ namespace QuanoLix
                 PolyShape.ArrowLength = opBox.Width / 4;
             }
         }
-        public override void Resize ( TorlafenDPoint point, bool bShiftKey )
+        public override void Resize ( AlfaDPoint point, bool bShiftKey )
         {
             double deltaSize = 0;
             double arrowLength = PolyShape.ArrowLength;
 
             if (action == StandardDiagramObjectActions.MoveItemLeftBorder)
             {
-                if (PolyShape.Edge == TorlafenEdgeDirection.Left)
+                if (PolyShape.Edge == AlfaEdgeDirection.Left)
                 {
                     // On the arrow side, the arrow base X stays fixed while Left follows the
                     // cursor, and the arrow length takes up the difference.
@@ -199,7 +199,7 @@ namespace QuanoLix
             }
             else if (action == StandardDiagramObjectActions.MoveItemRightBorder)
             {
-                if ( PolyShape.Edge == TorlafenEdgeDirection.Right )
+                if ( PolyShape.Edge == AlfaEdgeDirection.Right )
                 {
                     // The arrow base X on the right stays fixed, so dragging Right changes only
                     // the arrow length.
@@ -326,7 +326,7 @@ namespace QuanoLix
 
                 // With the arrow on the right, the border is measured against the edge between
                 // vertices 2 and 3. A cursor left of the arrow-widened left side switches it off.
-                if (PolyShape.Edge == TorlafenEdgeDirection.Right)
+                if (PolyShape.Edge == AlfaEdgeDirection.Right)
                 {
                     if (point.X < opBox.Left + arrowLength)
                     {

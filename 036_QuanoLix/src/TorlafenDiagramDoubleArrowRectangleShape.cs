@@ -8,29 +8,29 @@ namespace QuanoLix
 	/// corner, shoulder. Only Left and Right directions produce points; other values leave the
 	/// points unchanged.
 	/// </summary>
-	public class TorlafenDiagramDoubleArrowRectangleShape : TorlafenDiagramPolygonalShape
+	public class AlfaDiagramDoubleArrowRectangleShape : AlfaDiagramPolygonalShape
 	{
-		protected TorlafenDPoint[] points = new TorlafenDPoint[6];
+		protected AlfaDPoint[] points = new AlfaDPoint[6];
 
-		public TorlafenDiagramDoubleArrowRectangleShape()
+		public AlfaDiagramDoubleArrowRectangleShape()
 		{
 			TextAttr.HorAlign = HorAlignment.Center;
-			edge = TorlafenEdgeDirection.Right;
+			edge = AlfaEdgeDirection.Right;
 			arrowLen = 0.0;
 			// shapePoints aliases the points array, so every CreatePolygonPoints call refreshes
 			// what the base class sees.
 			shapePoints = points;
 		}
 
-		public TorlafenDiagramDoubleArrowRectangleShape(TorlafenDiagramDrawState aState) : base(aState)
+		public AlfaDiagramDoubleArrowRectangleShape(AlfaDiagramDrawState aState) : base(aState)
 		{
 			TextAttr.HorAlign = HorAlignment.Center;
-			edge = TorlafenEdgeDirection.Right;
+			edge = AlfaEdgeDirection.Right;
 			arrowLen = 0.0;
 			shapePoints = points;
 		}
 
-		public TorlafenDiagramDoubleArrowRectangleShape(TorlafenDiagramDoubleArrowRectangleShape aShape) : base(aShape)
+		public AlfaDiagramDoubleArrowRectangleShape(AlfaDiagramDoubleArrowRectangleShape aShape) : base(aShape)
 		{
 			// The copy must re-point shapePoints at its own array, not at the source's points.
 			shapePoints = points;
@@ -38,14 +38,14 @@ namespace QuanoLix
 
 		public override string GetPolygonalType()
 		{
-			return TorlafenDiagramDoubleArrowRect.ShortName;
+			return AlfaDiagramDoubleArrowRect.ShortName;
 		}
 
 		protected override void Reset()
 		{
 			base.Reset();
 			arrowLen = 0.0;
-			edge = TorlafenEdgeDirection.Right;
+			edge = AlfaEdgeDirection.Right;
 		}
 
 		protected override void ReadXmlAttributes(XmlReader reader)
@@ -54,7 +54,7 @@ namespace QuanoLix
 			string attribute = reader.GetAttribute("EdgeDirection");
 			if (attribute != null)
 			{
-				edge = (TorlafenEdgeDirection)TypeDescriptor.GetConverter(edge).ConvertFrom(attribute);
+				edge = (AlfaEdgeDirection)TypeDescriptor.GetConverter(edge).ConvertFrom(attribute);
 			}
 			attribute = reader.GetAttribute("ArrowLength");
 			if (attribute != null)
@@ -63,7 +63,7 @@ namespace QuanoLix
 			}
 		}
 
-		protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+		protected override void WriteXmlAttributes(AlfaXmlWriter writer)
 		{
 			base.WriteXmlAttributes(writer);
 			((XmlWriter)(object)writer).WriteAttributeString("EdgeDirection", (string)TypeDescriptor.GetConverter(edge).ConvertTo(edge, typeof(string)));
@@ -75,19 +75,19 @@ namespace QuanoLix
 			base.ReadXmlElement(reader);
 		}
 
-		protected override void WriteXmlElements(TorlafenXmlWriter writer)
+		protected override void WriteXmlElements(AlfaXmlWriter writer)
 		{
 			base.WriteXmlElements(writer);
 		}
 
 		public override object Clone()
 		{
-			TorlafenDiagramDoubleArrowRectangleShape clone = new TorlafenDiagramDoubleArrowRectangleShape(this);
+			AlfaDiagramDoubleArrowRectangleShape clone = new AlfaDiagramDoubleArrowRectangleShape(this);
 			clone.CloneObjects();
 			return clone;
 		}
 
-		public override void PutIntoBuffer(TorlafenBuffer buffer)
+		public override void PutIntoBuffer(AlfaBuffer buffer)
 		{
 			base.PutIntoBuffer(buffer);
 			// Version marker written before the fields; GetFromBuffer reads and discards it, so
@@ -100,25 +100,25 @@ namespace QuanoLix
 			buffer.Put(arrowLen);
 		}
 
-		public override void GetFromBuffer(TorlafenBuffer buffer)
+		public override void GetFromBuffer(AlfaBuffer buffer)
 		{
 			base.GetFromBuffer(buffer);
 			// Skips the version marker written by PutIntoBuffer.
 			buffer.GetInt();
-			edge = (TorlafenEdgeDirection)(byte)buffer.GetInt();
+			edge = (AlfaEdgeDirection)(byte)buffer.GetInt();
 			arrowLen = buffer.GetDouble();
 		}
 
-		protected override void CreatePolygonPoints(TorlafenDRect rect)
+		protected override void CreatePolygonPoints(AlfaDRect rect)
 		{
 			FillPolygonPoints(points, rect);
 		}
 
-		protected override void FillPolygonPoints(TorlafenDPoint[] points, TorlafenDRect rect)
+		protected override void FillPolygonPoints(AlfaDPoint[] points, AlfaDRect rect)
 		{
 			switch (edge)
 			{
-			case TorlafenEdgeDirection.Left:
+			case AlfaEdgeDirection.Left:
 				points[0].X = rect.Left;
 				points[0].Y = rect.CenterY;
 				points[1].X = rect.Left + arrowLen;
@@ -132,7 +132,7 @@ namespace QuanoLix
 				points[5].X = rect.Left + arrowLen;
 				points[5].Y = rect.Bottom;
 				break;
-			case TorlafenEdgeDirection.Right:
+			case AlfaEdgeDirection.Right:
 				points[0].X = rect.Right;
 				points[0].Y = rect.CenterY;
 				points[1].X = rect.Right - arrowLen;
@@ -147,14 +147,14 @@ namespace QuanoLix
 			}
 		}
 
-		public override TorlafenDPoint[] CreateExternalPolygonPoints(TorlafenDRect rect)
+		public override AlfaDPoint[] CreateExternalPolygonPoints(AlfaDRect rect)
 		{
-			TorlafenDPoint[] array = new TorlafenDPoint[6];
+			AlfaDPoint[] array = new AlfaDPoint[6];
 			FillPolygonPoints(array, rect);
 			return array;
 		}
 
-		public override bool GetTextRectangle(TorlafenDRect rect, ref TorlafenDRect result)
+		public override bool GetTextRectangle(AlfaDRect rect, ref AlfaDRect result)
 		{
 			// Captured before CreatePolygonPoints overwrites points, since the base may read the
 			// outline.
@@ -164,7 +164,7 @@ namespace QuanoLix
 			if (BoxDoubleBorder)
 			{
 				double realDoubleBorder = RealDoubleBorder;
-				TorlafenDPoint[] innerPoints = InflatePolygonPoints(0.0 - realDoubleBorder);
+				AlfaDPoint[] innerPoints = InflatePolygonPoints(0.0 - realDoubleBorder);
 				if (innerPoints == null)
 				{
 					return false;
@@ -208,13 +208,13 @@ namespace QuanoLix
 			{
 				switch (edge)
 				{
-				case TorlafenEdgeDirection.Left:
-					result.TopLeft = new TorlafenDPoint(rect.Left + arrowLength / 2.0, rect.Top + rect.Height / 4.0);
-					result.BottomRight = new TorlafenDPoint(rect.Right - arrowLength, rect.Bottom - rect.Height / 4.0);
+				case AlfaEdgeDirection.Left:
+					result.TopLeft = new AlfaDPoint(rect.Left + arrowLength / 2.0, rect.Top + rect.Height / 4.0);
+					result.BottomRight = new AlfaDPoint(rect.Right - arrowLength, rect.Bottom - rect.Height / 4.0);
 					break;
-				case TorlafenEdgeDirection.Right:
-					result.TopLeft = new TorlafenDPoint(rect.Left + arrowLength, rect.Top + rect.Height / 4.0);
-					result.BottomRight = new TorlafenDPoint(rect.Right - arrowLength / 2.0, rect.Bottom - rect.Height / 4.0);
+				case AlfaEdgeDirection.Right:
+					result.TopLeft = new AlfaDPoint(rect.Left + arrowLength, rect.Top + rect.Height / 4.0);
+					result.BottomRight = new AlfaDPoint(rect.Right - arrowLength / 2.0, rect.Bottom - rect.Height / 4.0);
 					break;
 				}
 				if (result.Width < 1.0 || result.Height < 1.0)
@@ -226,19 +226,19 @@ namespace QuanoLix
 					return true;
 				}
 			}
-			TorlafenDiagramLineSegmentShape textLine = new TorlafenDiagramLineSegmentShape(state);
-			TorlafenDPoint intersection = TorlafenDPoint.Empty;
+			AlfaDiagramLineSegmentShape textLine = new AlfaDiagramLineSegmentShape(state);
+			AlfaDPoint intersection = AlfaDPoint.Empty;
 			switch (edge)
 			{
-			case TorlafenEdgeDirection.Left:
+			case AlfaEdgeDirection.Left:
 				// A horizontal band one text height tall, centred vertically; it is clipped below
 				// where it meets the slanted edge.
-				textLine.Start = new TorlafenDPoint(rect.Right - arrowLength, (rect.Top + rect.Bottom + textHeight) / 2.0);
-				textLine.End = new TorlafenDPoint(rect.Left, (rect.Top + rect.Bottom + textHeight) / 2.0);
+				textLine.Start = new AlfaDPoint(rect.Right - arrowLength, (rect.Top + rect.Bottom + textHeight) / 2.0);
+				textLine.End = new AlfaDPoint(rect.Left, (rect.Top + rect.Bottom + textHeight) / 2.0);
 				break;
-			case TorlafenEdgeDirection.Right:
-				textLine.Start = new TorlafenDPoint(rect.Left + arrowLength, (rect.Top + rect.Bottom - textHeight) / 2.0);
-				textLine.End = new TorlafenDPoint(rect.Right, (rect.Top + rect.Bottom - textHeight) / 2.0);
+			case AlfaEdgeDirection.Right:
+				textLine.Start = new AlfaDPoint(rect.Left + arrowLength, (rect.Top + rect.Bottom - textHeight) / 2.0);
+				textLine.End = new AlfaDPoint(rect.Right, (rect.Top + rect.Bottom - textHeight) / 2.0);
 				break;
 			default:
 				return false;
@@ -251,7 +251,7 @@ namespace QuanoLix
 			arrowLen = savedArrowLen;
 			// Segment points[5] to points[0] is the slanted edge from the shoulder to the tip; its
 			// crossing with the text line bounds the text area.
-			if (!new TorlafenDiagramLineSegmentShape(state)
+			if (!new AlfaDiagramLineSegmentShape(state)
 			{
 				Start = points[5],
 				End = points[0]
@@ -261,24 +261,24 @@ namespace QuanoLix
 			}
 			switch (edge)
 			{
-			case TorlafenEdgeDirection.Left:
-				result.TopLeft = new TorlafenDPoint(intersection.X, (rect.Top + rect.Bottom - textHeight) / 2.0);
+			case AlfaEdgeDirection.Left:
+				result.TopLeft = new AlfaDPoint(intersection.X, (rect.Top + rect.Bottom - textHeight) / 2.0);
 				result.BottomRight = textLine.Start;
 				break;
-			case TorlafenEdgeDirection.Right:
+			case AlfaEdgeDirection.Right:
 				result.TopLeft = textLine.Start;
-				result.BottomRight = new TorlafenDPoint(intersection.X, (rect.Top + rect.Bottom + textHeight) / 2.0);
+				result.BottomRight = new AlfaDPoint(intersection.X, (rect.Top + rect.Bottom + textHeight) / 2.0);
 				break;
 			}
 			return true;
 		}
 
-		public override bool SetPointIntoObject(ref TorlafenDPoint point)
+		public override bool SetPointIntoObject(ref AlfaDPoint point)
 		{
 			if (base.SetPointIntoObject(ref point))
 			{
-				TorlafenDPoint center = box.Center;
-				if (edge == TorlafenEdgeDirection.Right)
+				AlfaDPoint center = box.Center;
+				if (edge == AlfaEdgeDirection.Right)
 				{
 					// Shift the snap point off the box centre by half the arrow depth, toward the
 					// arrow side.
@@ -295,15 +295,15 @@ namespace QuanoLix
 			return false;
 		}
 
-		public override TorlafenDPoint DoubleBorderMarkerPoint
+		public override AlfaDPoint DoubleBorderMarkerPoint
 		{
 			get
 			{
-				TorlafenDPoint result = new TorlafenDPoint(box.Left, box.CenterY);
+				AlfaDPoint result = new AlfaDPoint(box.Left, box.CenterY);
 				double doubleBorder = RealDoubleBorder;
 				switch (edge)
 				{
-				case TorlafenEdgeDirection.Left:
+				case AlfaEdgeDirection.Left:
 				{
 					double sinLeft = Math.Sin(LineAngle(ref points[0], ref points[1]));
 					if (sinLeft != 0.0)
@@ -314,7 +314,7 @@ namespace QuanoLix
 					}
 					break;
 				}
-				case TorlafenEdgeDirection.Right:
+				case AlfaEdgeDirection.Right:
 				{
 					double sinRight = Math.Sin(LineAngle(ref points[2], ref points[3]));
 					result.X += arrowLen;

@@ -6,13 +6,13 @@ namespace QuanoLix
 	/// Connector whose kind (Input, Output, IO, None) follows from which of its ends, from and to,
 	/// are attached to nodes; Free leaves both ends unconstrained.
 	/// </summary>
-	public class TorlafenDiagramGenericLink : TorlafenDiagramLink
+	public class AlfaDiagramGenericLink : AlfaDiagramLink
 	{
-		private TorlafenDiagramLinkKind linkKind = TorlafenDiagramLinkKind.Free;
+		private AlfaDiagramLinkKind linkKind = AlfaDiagramLinkKind.Free;
 
-		public static TorlafenDiagramObjectCreateAction CreateAction
+		public static AlfaDiagramObjectCreateAction CreateAction
 		{
-			get { return new TorlafenDiagramObjectCreateAction("Resources.GenericLink.bmp", "Resources.GenericLink.cur", TorlafenDiagramObjectCreationSteps.LinkDrawing, "Generic Link"); }
+			get { return new AlfaDiagramObjectCreateAction("Resources.GenericLink.bmp", "Resources.GenericLink.cur", AlfaDiagramObjectCreationSteps.LinkDrawing, "Generic Link"); }
 		}
 
 		public static string Name
@@ -25,11 +25,11 @@ namespace QuanoLix
 			get { return "GL"; }
 		}
 
-		public TorlafenDiagramGenericLink():base()
+		public AlfaDiagramGenericLink():base()
 		{
 		}
 
-		public TorlafenDiagramLinkKind LinkKind
+		public AlfaDiagramLinkKind LinkKind
 		{
 			get { return linkKind; }
 			set { linkKind = value; }
@@ -56,17 +56,17 @@ namespace QuanoLix
 			string val = reader.GetAttribute("LinkKind");
 			if (val != null)
 			{
-				linkKind = (TorlafenDiagramLinkKind)System.ComponentModel.TypeDescriptor.GetConverter(linkKind).ConvertFrom(val);
+				linkKind = (AlfaDiagramLinkKind)System.ComponentModel.TypeDescriptor.GetConverter(linkKind).ConvertFrom(val);
 			}
 		}
 
-		protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+		protected override void WriteXmlAttributes(AlfaXmlWriter writer)
 		{
 			base.WriteXmlAttributes(writer);
 			writer.WriteAttributeString("LinkKind", System.ComponentModel.TypeDescriptor.GetConverter(linkKind).ConvertTo(linkKind, typeof(string)) as string);
 		}
 
-		public override void PutIntoBuffer(TorlafenBuffer buffer)
+		public override void PutIntoBuffer(AlfaBuffer buffer)
 		{
 			base.PutIntoBuffer(buffer);
 			// Section marker written after the base data; GetFromBuffer reads it back in the same
@@ -76,12 +76,12 @@ namespace QuanoLix
 			buffer.Put((int)linkKind);			
 		}
 
-		public override void GetFromBuffer(TorlafenBuffer buffer)
+		public override void GetFromBuffer(AlfaBuffer buffer)
 		{
 			base.GetFromBuffer(buffer);
 			// The marker is read only to advance the buffer; its value is not checked.
 			int code = buffer.GetInt();
-			linkKind = (TorlafenDiagramLinkKind)buffer.GetInt();
+			linkKind = (AlfaDiagramLinkKind)buffer.GetInt();
 		}
 
 		/// <summary>
@@ -94,20 +94,20 @@ namespace QuanoLix
 			{
 				if (to != null)
 				{
-					linkKind = TorlafenDiagramLinkKind.IO;
+					linkKind = AlfaDiagramLinkKind.IO;
 				}
 				else
 				{
-					linkKind = TorlafenDiagramLinkKind.Output;
+					linkKind = AlfaDiagramLinkKind.Output;
 				}
 			}
 			else if(to != null)
 			{
-				linkKind = TorlafenDiagramLinkKind.Input;
+				linkKind = AlfaDiagramLinkKind.Input;
 			}
 			else
 			{
-				linkKind = TorlafenDiagramLinkKind.None;
+				linkKind = AlfaDiagramLinkKind.None;
 			}
 			SetShapeConnections();
 		}
@@ -125,22 +125,22 @@ namespace QuanoLix
 				{
 					if (to != null)
 					{
-						linkKind = TorlafenDiagramLinkKind.IO;
+						linkKind = AlfaDiagramLinkKind.IO;
 					}
 					else
 					{
-						linkKind = TorlafenDiagramLinkKind.Output;
+						linkKind = AlfaDiagramLinkKind.Output;
 					}
 				}
 				else if(to != null)
 				{
-					linkKind = TorlafenDiagramLinkKind.Input;
+					linkKind = AlfaDiagramLinkKind.Input;
 				}
 				else
 				{
-					linkKind = TorlafenDiagramLinkKind.None;
+					linkKind = AlfaDiagramLinkKind.None;
 				}
-				if ((linkKind == TorlafenDiagramLinkKind.Free) && !owner.IsToolbox)
+				if ((linkKind == AlfaDiagramLinkKind.Free) && !owner.IsToolbox)
 				{
 					return false;
 				}
@@ -154,15 +154,15 @@ namespace QuanoLix
 		/// must lie inside that node; otherwise a node must exist under the point and must not be
 		/// attached. Input and None require empty space under the start.
 		/// </summary>
-		protected override bool CheckStartPosition(TorlafenDPoint point)
+		protected override bool CheckStartPosition(AlfaDPoint point)
 		{
-			if (linkKind == TorlafenDiagramLinkKind.Free)
+			if (linkKind == AlfaDiagramLinkKind.Free)
 			{
 				return true;
 			}
 
-			if (linkKind == TorlafenDiagramLinkKind.IO ||
-				linkKind == TorlafenDiagramLinkKind.Output)
+			if (linkKind == AlfaDiagramLinkKind.IO ||
+				linkKind == AlfaDiagramLinkKind.Output)
 			{
 				if (from != null)
 				{
@@ -170,19 +170,19 @@ namespace QuanoLix
 				}
 			}
 
-			TorlafenDiagramNode node = owner.FindNode(point);
+			AlfaDiagramNode node = owner.FindNode(point);
 
 			// Free has already returned above, so this branch is reached only if the early return
 			// is removed.
-			if (linkKind == TorlafenDiagramLinkKind.Free)
+			if (linkKind == AlfaDiagramLinkKind.Free)
 			{
 				if (node != null && node.IsAttached)
 				{
 					return false;
 				}
 			}
-			else if (linkKind == TorlafenDiagramLinkKind.IO ||
-					 linkKind == TorlafenDiagramLinkKind.Output)
+			else if (linkKind == AlfaDiagramLinkKind.IO ||
+					 linkKind == AlfaDiagramLinkKind.Output)
 			{
 				if (node == null)
 				{
@@ -193,7 +193,7 @@ namespace QuanoLix
 					return false;
 				}
 			}
-			else if (linkKind == TorlafenDiagramLinkKind.Input)
+			else if (linkKind == AlfaDiagramLinkKind.Input)
 			{
 				if (node != null)
 				{
@@ -208,15 +208,15 @@ namespace QuanoLix
 		/// For IO and Output the start node is bound only when from is still empty, so an existing
 		/// start is never replaced here. Free and Input leave the start unchanged.
 		/// </summary>
-		protected override void SetStartObject(TorlafenDPoint point)
+		protected override void SetStartObject(AlfaDPoint point)
 		{
-			if (linkKind == TorlafenDiagramLinkKind.Free)
+			if (linkKind == AlfaDiagramLinkKind.Free)
 			{
 				return;
 			}
 
-			if (linkKind == TorlafenDiagramLinkKind.IO ||
-				linkKind == TorlafenDiagramLinkKind.Output)
+			if (linkKind == AlfaDiagramLinkKind.IO ||
+				linkKind == AlfaDiagramLinkKind.Output)
 			{
 				if (from != null)
 				{
@@ -224,10 +224,10 @@ namespace QuanoLix
 				}
 			}
 
-			TorlafenDiagramNode node = owner.FindNode(point);
+			AlfaDiagramNode node = owner.FindNode(point);
 			// Free has already returned above, so this branch is reached only if the early return
 			// is removed; it rebinds from, keeping the old and new nodes' Outputs lists in step.
-			if (linkKind == TorlafenDiagramLinkKind.Free)
+			if (linkKind == AlfaDiagramLinkKind.Free)
 			{
 				if (node == null)
 				{
@@ -257,8 +257,8 @@ namespace QuanoLix
 					}
 				}
 			}
-			else if (linkKind == TorlafenDiagramLinkKind.IO ||
-					 linkKind == TorlafenDiagramLinkKind.Output)
+			else if (linkKind == AlfaDiagramLinkKind.IO ||
+					 linkKind == AlfaDiagramLinkKind.Output)
 			{
 				if (node == null)
 				{
@@ -274,7 +274,7 @@ namespace QuanoLix
 				from.Outputs.Add(this);
 				from.Modified = true;
 			}
-			else if (linkKind == TorlafenDiagramLinkKind.Input)
+			else if (linkKind == AlfaDiagramLinkKind.Input)
 			{
 				return;
 			}
@@ -284,15 +284,15 @@ namespace QuanoLix
 		/// Mirror of CheckStartPosition for the end: IO and Input need a free, unattached node
 		/// under the point, or the already bound to node; Output requires empty space.
 		/// </summary>
-		protected override bool CheckEndPosition(TorlafenDPoint point)
+		protected override bool CheckEndPosition(AlfaDPoint point)
 		{
-			if (linkKind == TorlafenDiagramLinkKind.Free)
+			if (linkKind == AlfaDiagramLinkKind.Free)
 			{
 				return true;
 			}
 
-			if (linkKind == TorlafenDiagramLinkKind.IO ||
-				linkKind == TorlafenDiagramLinkKind.Input)
+			if (linkKind == AlfaDiagramLinkKind.IO ||
+				linkKind == AlfaDiagramLinkKind.Input)
 			{
 				if (to != null)
 				{
@@ -300,17 +300,17 @@ namespace QuanoLix
 				}
 			}
 
-			TorlafenDiagramNode node = owner.FindNode(point);
+			AlfaDiagramNode node = owner.FindNode(point);
 
-			if (linkKind == TorlafenDiagramLinkKind.Free)
+			if (linkKind == AlfaDiagramLinkKind.Free)
 			{
 				if (node != null && node.IsAttached)
 				{
 					return false;
 				}
 			}
-			else if (linkKind == TorlafenDiagramLinkKind.IO ||
-					 linkKind == TorlafenDiagramLinkKind.Input)
+			else if (linkKind == AlfaDiagramLinkKind.IO ||
+					 linkKind == AlfaDiagramLinkKind.Input)
 			{
 				if (node == null)
 				{
@@ -321,7 +321,7 @@ namespace QuanoLix
 					return false;
 				}
 			}
-			else if (linkKind == TorlafenDiagramLinkKind.Output)
+			else if (linkKind == AlfaDiagramLinkKind.Output)
 			{
 				if (node != null)
 				{
@@ -336,15 +336,15 @@ namespace QuanoLix
 		/// Mirror of SetStartObject: to is bound only when empty, and the link is added to
 		/// to.Inputs.
 		/// </summary>
-		protected override void SetEndObject(TorlafenDPoint point)
+		protected override void SetEndObject(AlfaDPoint point)
 		{
-			if (linkKind == TorlafenDiagramLinkKind.Free)
+			if (linkKind == AlfaDiagramLinkKind.Free)
 			{
 				return;
 			}
 
-			if (linkKind == TorlafenDiagramLinkKind.IO ||
-				linkKind == TorlafenDiagramLinkKind.Input)
+			if (linkKind == AlfaDiagramLinkKind.IO ||
+				linkKind == AlfaDiagramLinkKind.Input)
 			{
 				if (to != null)
 				{
@@ -352,8 +352,8 @@ namespace QuanoLix
 				}
 			}
 
-			TorlafenDiagramNode node = owner.FindNode(point);
-			if (linkKind == TorlafenDiagramLinkKind.Free)
+			AlfaDiagramNode node = owner.FindNode(point);
+			if (linkKind == AlfaDiagramLinkKind.Free)
 			{
 				if (node == null)
 				{
@@ -383,8 +383,8 @@ namespace QuanoLix
 					}
 				}
 			}
-			else if (linkKind == TorlafenDiagramLinkKind.IO ||
-					 linkKind == TorlafenDiagramLinkKind.Input)
+			else if (linkKind == AlfaDiagramLinkKind.IO ||
+					 linkKind == AlfaDiagramLinkKind.Input)
 			{
 				if (node == null)
 				{
@@ -398,7 +398,7 @@ namespace QuanoLix
 				to.Inputs.Add(this);
 				to.Modified = true;
 			}
-			else if (linkKind == TorlafenDiagramLinkKind.Output)
+			else if (linkKind == AlfaDiagramLinkKind.Output)
 			{
 				return;
 			}

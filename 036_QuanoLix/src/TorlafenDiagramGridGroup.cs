@@ -6,11 +6,11 @@ namespace QuanoLix
 	/// Grid group item; it is built as non-semantic and exposes ItemSource explicitly through
 	/// ITorlafenDiagramObject.
 	/// </summary>
-	public class TorlafenDiagramGridGroup : TorlafenDiagramUserItem, ITorlafenDiagramGridGroup, ITorlafenDiagramObject
+	public class AlfaDiagramGridGroup : AlfaDiagramUserItem, IAlfaDiagramGridGroup, IAlfaDiagramObject
 	{
-		public static TorlafenDiagramObjectCreateAction CreateAction
+		public static AlfaDiagramObjectCreateAction CreateAction
 		{
-			get { return new TorlafenDiagramObjectCreateAction("Resources.GridGroup.bmp", "Resources.GridGroup.cur", "Grid Group"); }
+			get { return new AlfaDiagramObjectCreateAction("Resources.GridGroup.bmp", "Resources.GridGroup.cur", "Grid Group"); }
 		}
 
 		public static string Name
@@ -26,10 +26,10 @@ namespace QuanoLix
 			}
 		}
 
-		public TorlafenDiagramGridGroup() : base()
+		public AlfaDiagramGridGroup() : base()
 		{
 			// Clears the Semantic state flag so the group is created as a non-semantic item.
-			SetStateFlags(TorlafenDiagramObjectState.Semantic, false);
+			SetStateFlags(AlfaDiagramObjectState.Semantic, false);
 		}
 
 		public override string ObjectName
@@ -47,7 +47,7 @@ namespace QuanoLix
 			return "OnRescanGridGroup";
 		}
 
-		string ITorlafenDiagramObject.ItemSource
+		string IAlfaDiagramObject.ItemSource
 		{
 			get { return ItemSource; }
 			set { ItemSource = value; }

@@ -9,30 +9,30 @@ namespace QuanoLix
 	/// Named container of diagrams with access settings. Equality, hashing and ordering all use
 	/// only the name.
 	/// </summary>
-	public class TorlafenDiagramGroup : IDisposable, IComparable, ITorlafenDesignLightInfo
+	public class AlfaDiagramGroup : IDisposable, IComparable, IAlfaDesignLightInfo
 	{
 		private string name = "";
 		private bool bAllLoaded = false;
 		private bool bIsToolbox = false;
 		private bool bIsTemplate = false;
-		private ITorlafenDiagramManager dm;
-		private TorlafenStrArray notAvailableDiagrams = new TorlafenStrArray();
+		private IAlfaDiagramManager dm;
+		private AlfaStrArray notAvailableDiagrams = new AlfaStrArray();
 		private bool bAvailable = true;
-		private TorlafenDiagramArray diagrams = new TorlafenDiagramArray();
+		private AlfaDiagramArray diagrams = new AlfaDiagramArray();
 		protected bool bModified = false;
-		protected TorlafenAccessibility accessibility = TorlafenAccessibility.ReadWrite;
+		protected AlfaAccessibility accessibility = AlfaAccessibility.ReadWrite;
 		protected Visibility visibility = Visibility.Public;
-		protected TorlafenReference reference = TorlafenReference.Empty;
+		protected AlfaReference reference = AlfaReference.Empty;
 		protected string caption = "";
 		protected string description = "";
 		public const string CustomItems = "CustomItems";
 
-		public TorlafenDiagramGroup(ITorlafenDiagramManager aDM)
+		public AlfaDiagramGroup(IAlfaDiagramManager aDM)
 		{
 			dm = aDM;
 		}
 
-		public TorlafenDiagramGroup(string aGroupName, ITorlafenDiagramManager aDM)
+		public AlfaDiagramGroup(string aGroupName, IAlfaDiagramManager aDM)
 		{
 			name = aGroupName;
 			dm = aDM;
@@ -53,9 +53,9 @@ namespace QuanoLix
 			{
 				return 1;
 			}
-			if (anObj is TorlafenDiagramGroup)
+			if (anObj is AlfaDiagramGroup)
 			{
-				return name.CompareTo(((TorlafenDiagramGroup)anObj).name);
+				return name.CompareTo(((AlfaDiagramGroup)anObj).name);
 			}
 			return 0;
 		}
@@ -72,7 +72,7 @@ namespace QuanoLix
 			set { description = value; }
 		}
 
-		public TorlafenAccessibility Accessibility
+		public AlfaAccessibility Accessibility
 		{
 			get { return accessibility; }
 			set { accessibility = value; }
@@ -84,7 +84,7 @@ namespace QuanoLix
 			set { visibility = value; }
 		}
 
-		public TorlafenReference Reference
+		public AlfaReference Reference
 		{
 			get { return reference; }
 			set { reference = value; }
@@ -96,7 +96,7 @@ namespace QuanoLix
 			set	{ bModified = value; }
 		}
 
-		public ITorlafenDiagramManager DiagramManager
+		public IAlfaDiagramManager DiagramManager
 		{
 			get { return dm; }
 			// Passes the new manager down so every contained diagram shares the group's manager.
@@ -115,7 +115,7 @@ namespace QuanoLix
 			set { name = value; }
 		}
 
-		public TorlafenStrArray NotAvailableDiagrams
+		public AlfaStrArray NotAvailableDiagrams
 		{
 			get { return notAvailableDiagrams; }
 		}
@@ -132,7 +132,7 @@ namespace QuanoLix
 			set { bAllLoaded = value; }
 		}
 
-		public TorlafenDiagramArray Diagrams
+		public AlfaDiagramArray Diagrams
 		{
 			get { return diagrams; }
 		}
@@ -195,9 +195,9 @@ namespace QuanoLix
 			}
 		}
 
-		public TorlafenStrArray GetAllNames()
+		public AlfaStrArray GetAllNames()
 		{
-			TorlafenStrArray res = new TorlafenStrArray(diagrams.Count);
+			AlfaStrArray res = new AlfaStrArray(diagrams.Count);
 			for (int i = 0; i < diagrams.Count; i++)
 			{
 				res.Add(diagrams[i].ItemName);
@@ -216,15 +216,15 @@ namespace QuanoLix
 			ArrayList imgList = new ArrayList();
 			if (bUserNode)
 			{
-				TorlafenDiagramUserItem.GetStandardImages(list);
+				AlfaDiagramUserItem.GetStandardImages(list);
 			}
 			else
 			{
-				TorlafenDiagramUserLink.GetStandardImages(list);
+				AlfaDiagramUserLink.GetStandardImages(list);
 			}
 			for (int i = 0; i < images.Count; i++)
 			{
-				TorlafenDiagramObjectImage image = (TorlafenDiagramObjectImage)images[i];
+				AlfaDiagramObjectImage image = (AlfaDiagramObjectImage)images[i];
 				if (!image.IsStandard)
 				{
 					if (image.GroupName != this.name)
@@ -237,11 +237,11 @@ namespace QuanoLix
 					}
 				}
 			}
-			TorlafenStrArray names = new TorlafenStrArray(imgList.Count);
+			AlfaStrArray names = new AlfaStrArray(imgList.Count);
 			for (int i = 0; i < imgList.Count; i++)
 			{
-				TorlafenDiagramObjectImage image = (TorlafenDiagramObjectImage)imgList[i];
-				TorlafenDiagram diagram = diagrams.FindByItemName(image.Name);
+				AlfaDiagramObjectImage image = (AlfaDiagramObjectImage)imgList[i];
+				AlfaDiagram diagram = diagrams.FindByItemName(image.Name);
 				if (diagram != null && diagram.UserNode == bUserNode)
 				{
 					list.Add(image);
@@ -250,19 +250,19 @@ namespace QuanoLix
 			}
 			for (int i = 0; i < diagrams.Count; i++)
 			{
-				TorlafenDiagram diagram = diagrams[i];
+				AlfaDiagram diagram = diagrams[i];
 				// The names list prevents a diagram that already has an image from getting a
 				// second, default one.
 				if (diagram.UserNode == bUserNode && names.IndexOf(diagram.ItemName) == -1)
 				{
-					TorlafenDiagramObjectImage image = new TorlafenDiagramObjectImage(name, diagram.ItemName);
+					AlfaDiagramObjectImage image = new AlfaDiagramObjectImage(name, diagram.ItemName);
 					list.Add(image);
 				}
 			}
 			return list;
 		}
 
-		public void CreateDiagramImage(TorlafenDiagram aDiagram)
+		public void CreateDiagramImage(AlfaDiagram aDiagram)
 		{
 		}
 
@@ -317,7 +317,7 @@ namespace QuanoLix
 				{
 					XmlNodeType nType = reader.NodeType;
 					if (nType == XmlNodeType.EndElement &&
-						reader.Name == "TorlafenDiagramGroup")
+						reader.Name == "AlfaDiagramGroup")
 					{
 						break;
 					}
@@ -325,9 +325,9 @@ namespace QuanoLix
 			}
 		}
 
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
-			writer.WriteStartElement("TorlafenDiagramGroup");
+			writer.WriteStartElement("AlfaDiagramGroup");
 			writer.WriteAttributeString("Name", name);
 			// Toolbox, template, caption and description are written only when set; ReadXml keeps
 			// its defaults when they are absent.
@@ -352,7 +352,7 @@ namespace QuanoLix
 			writer.WriteEndElement();
 		}
 
-		public void WriteXmlDiagrams(TorlafenXmlWriter writer)
+		public void WriteXmlDiagrams(AlfaXmlWriter writer)
 		{
 			for (int i = 0; i < diagrams.Count; i++)
 			{
@@ -370,7 +370,7 @@ namespace QuanoLix
 			{
 				return name.Equals(obj);
 			}
-			TorlafenDiagramGroup objName = (TorlafenDiagramGroup)obj;
+			AlfaDiagramGroup objName = (AlfaDiagramGroup)obj;
 			return name.Equals(objName.name);
 		}
 
@@ -390,7 +390,7 @@ namespace QuanoLix
 		/// <summary>
 		/// Copies access settings, caption and description only; name and diagrams are not copied.
 		/// </summary>
-		public void SetAttributes(TorlafenDiagramGroup aFromGroup)
+		public void SetAttributes(AlfaDiagramGroup aFromGroup)
 		{
 			this.accessibility = aFromGroup.accessibility;
 			this.visibility = aFromGroup.visibility;

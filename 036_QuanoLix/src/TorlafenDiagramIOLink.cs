@@ -3,15 +3,15 @@ using QuanoLix;
 namespace QuanoLix
 {
 	//-------------------------------------------------------------------------------
-	public class TorlafenDiagramIOLink : TorlafenDiagramLink
+	public class AlfaDiagramIOLink : AlfaDiagramLink
 	//-------------------------------------------------------------------------------
 	{
 		//-----------------------------------------------------------------------
-		public static TorlafenDiagramObjectCreateAction CreateAction
+		public static AlfaDiagramObjectCreateAction CreateAction
 		//-----------------------------------------------------------------------
 		{
 			get
-			{return new TorlafenDiagramObjectCreateAction("Resources.IOLink.bmp", "Resources.IOLink.cur",TorlafenDiagramObjectCreationSteps.TwoSteps, Name);}
+			{return new AlfaDiagramObjectCreateAction("Resources.IOLink.bmp", "Resources.IOLink.cur",AlfaDiagramObjectCreationSteps.TwoSteps, Name);}
 		}
 		//-----------------------------------------------------------------------
 		public static string Name
@@ -28,7 +28,7 @@ namespace QuanoLix
 			{return "IOL";}
 		}
 		//-----------------------------------------------------------------------
-		public TorlafenDiagramIOLink()
+		public AlfaDiagramIOLink()
 		//-----------------------------------------------------------------------
 		{
 		}
@@ -55,13 +55,13 @@ namespace QuanoLix
     }
 
 		//-----------------------------------------------------------------------
-		protected override bool CheckStartPosition(TorlafenDPoint point)
+		protected override bool CheckStartPosition(AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
 			if (from != null)
 				return from.Contains(point);
 
-			TorlafenDiagramNode node = owner.FindNode(point);
+			AlfaDiagramNode node = owner.FindNode(point);
 			if (node == null)
 				return false;
 			if (node.IsAttached)
@@ -71,12 +71,12 @@ namespace QuanoLix
 		}
 
 		//-----------------------------------------------------------------------
-		protected override void SetStartObject(TorlafenDPoint point)
+		protected override void SetStartObject(AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
 			if (from != null)
 				return;
-			TorlafenDiagramNode node = owner.FindNode(point);
+			AlfaDiagramNode node = owner.FindNode(point);
 			if (node == null)
 				return;
 			if (node.IsAttached)
@@ -87,13 +87,13 @@ namespace QuanoLix
 		}
 
 		//-----------------------------------------------------------------------
-		protected override bool CheckEndPosition(TorlafenDPoint point)
+		protected override bool CheckEndPosition(AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
 			if (to != null)
 				return to.Contains(point);
 
-			TorlafenDiagramNode node = owner.FindNode(point);
+			AlfaDiagramNode node = owner.FindNode(point);
 			if (node == null)
 				return false;
 			if (node.IsAttached)
@@ -119,12 +119,12 @@ namespace QuanoLix
 		}
 
 		//-----------------------------------------------------------------------
-		protected override void SetEndObject(TorlafenDPoint point)
+		protected override void SetEndObject(AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
 			if (to != null)
 				return;
-			TorlafenDiagramNode node = owner.FindNode(point);
+			AlfaDiagramNode node = owner.FindNode(point);
 			if (node == null)
 				return;
 			if (node.IsAttached)

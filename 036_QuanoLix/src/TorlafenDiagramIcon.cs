@@ -13,11 +13,11 @@ namespace QuanoLix
 	/// Node shape showing an image loaded through the owner, with a scaling mode and an optional
 	/// icon taken from the linked object.
 	/// </summary>
-	public class TorlafenDiagramIcon : TorlafenDiagramNode
+	public class AlfaDiagramIcon : AlfaDiagramNode
 	{
-		public static TorlafenDiagramObjectCreateAction CreateAction
+		public static AlfaDiagramObjectCreateAction CreateAction
 		{
-			get { return new TorlafenDiagramObjectCreateAction("Resources.Icon.bmp", "Resources.Icon.cur", "Icon"); }
+			get { return new AlfaDiagramObjectCreateAction("Resources.Icon.bmp", "Resources.Icon.cur", "Icon"); }
 		}
 
 		public static string Name
@@ -33,10 +33,10 @@ namespace QuanoLix
 		protected string imagePath = "";
 		protected bool bLarge = false;
 		protected DiagramIconType iconType = DiagramIconType.Manual;
-		protected TorlafenIconType torlafenIconType = TorlafenIconType.Unknown;
+		protected AlfaIconType alfaIconType = AlfaIconType.Unknown;
 		protected DiagramShapeImageScaling imageScaling = DiagramShapeImageScaling.ScaleMin;
 
-		public TorlafenDiagramIcon() : base()
+		public AlfaDiagramIcon() : base()
 		{
 		}
 
@@ -102,20 +102,20 @@ namespace QuanoLix
 			set { iconType = value; }
 		}
 
-		public TorlafenIconType TorlafenIconType
+		public AlfaIconType AlfaIconType
 		{
-			get { return torlafenIconType; }
-			set { torlafenIconType = value; }
+			get { return alfaIconType; }
+			set { alfaIconType = value; }
 		}
 
-		public string TorlafenIconTypeDesign
+		public string AlfaIconTypeDesign
 		{
-			get { return torlafenIconType.ToString(); }
+			get { return alfaIconType.ToString(); }
 			set
 			{
 				try
 				{
-					torlafenIconType = (TorlafenIconType)System.Enum.Parse(typeof(TorlafenIconType), value);
+					alfaIconType = (AlfaIconType)System.Enum.Parse(typeof(AlfaIconType), value);
 				}
 				catch (Exception e)
 				{
@@ -141,12 +141,12 @@ namespace QuanoLix
 
 		public override string GetObjectDescriptor()
 		{
-			return this.GetDescriptorTypeString("TorlafenDiagramIconDescriptor");
+			return this.GetDescriptorTypeString("AlfaDiagramIconDescriptor");
 		}
 
 		public override string GetDesignObjectDescriptor()
 		{
-			return this.GetDesignDescriptorTypeString("TorlafenDesignDiagramIconDescriptor");
+			return this.GetDesignDescriptorTypeString("AlfaDesignDiagramIconDescriptor");
 		}
 
 		protected override void Reset()
@@ -200,7 +200,7 @@ namespace QuanoLix
 			}
 			this.Initialized = true;
 			// Every type except Free is forced to ScaleMin, whatever was stored.
-			if (torlafenIconType != TorlafenIconType.Free)
+			if (alfaIconType != AlfaIconType.Free)
 			{
 				this.ImageScaling = DiagramShapeImageScaling.ScaleMin;
 			}
@@ -246,10 +246,10 @@ namespace QuanoLix
 				// logs and keeps the default.
 				iconType = (DiagramIconType)Enum.Parse(typeof(DiagramIconType), val);
 			}
-			val = reader.GetAttribute("TorlafenIconType");
+			val = reader.GetAttribute("AlfaIconType");
 			if (val != null)
 			{
-				torlafenIconType = (TorlafenIconType)Enum.Parse(typeof(TorlafenIconType), val);
+				alfaIconType = (AlfaIconType)Enum.Parse(typeof(AlfaIconType), val);
 			}
 			val = reader.GetAttribute("ImageScaling");
 			if (val != null)
@@ -265,7 +265,7 @@ namespace QuanoLix
 			}
 		}
 
-		protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+		protected override void WriteXmlAttributes(AlfaXmlWriter writer)
 		{
 			base.WriteXmlAttributes(writer);
 			if (imagePath != "")
@@ -282,14 +282,14 @@ namespace QuanoLix
 			{
 				writer.WriteAttributeString("IconType", iconType.ToString());
 			}
-			if (torlafenIconType != TorlafenIconType.Unknown)
+			if (alfaIconType != AlfaIconType.Unknown)
 			{
-				writer.WriteAttributeString("TorlafenIconType", torlafenIconType.ToString());
+				writer.WriteAttributeString("AlfaIconType", alfaIconType.ToString());
 			}
 			writer.WriteAttributeString("ImageScaling", this.imageScaling.ToString());
 		}
 
-		public override void PutIntoBuffer(TorlafenBuffer buffer)
+		public override void PutIntoBuffer(AlfaBuffer buffer)
 		{
 			base.PutIntoBuffer(buffer);
 			// Section marker; it must stay in the same position as in GetFromBuffer.
@@ -298,18 +298,18 @@ namespace QuanoLix
 			buffer.Put(imagePath);
 			buffer.Put(bLarge);
 			buffer.Put((int)iconType);
-			buffer.Put((int)torlafenIconType);
+			buffer.Put((int)alfaIconType);
 			buffer.Put((int)imageScaling);
 		}
 
-		public override void GetFromBuffer(TorlafenBuffer buffer)
+		public override void GetFromBuffer(AlfaBuffer buffer)
 		{
 			base.GetFromBuffer(buffer);
 			int code = buffer.GetInt();
 			imagePath = buffer.GetString();
 			bLarge = buffer.GetBoolean();
 			iconType = (DiagramIconType)buffer.GetInt();
-			torlafenIconType = (TorlafenIconType)buffer.GetInt();
+			alfaIconType = (AlfaIconType)buffer.GetInt();
 			imageScaling = (DiagramShapeImageScaling)buffer.GetInt();
 			this.Initialized = true;
 		}
@@ -331,7 +331,7 @@ namespace QuanoLix
 			}
 		}
 
-		public override TorlafenDiagramObjectShape GetConsistentShape()
+		public override AlfaDiagramObjectShape GetConsistentShape()
 		{
 			SetShapeImage();
             return base.GetConsistentShape();
@@ -377,10 +377,10 @@ namespace QuanoLix
 			NodeImage img = null;
 			if (imagePath != "")
 			{
-				TorlafenIconType aIconType = this.torlafenIconType;
-				if (aIconType == TorlafenIconType.Unknown)
+				AlfaIconType aIconType = this.alfaIconType;
+				if (aIconType == AlfaIconType.Unknown)
 				{
-					aIconType = TorlafenIconType.Unknown;
+					aIconType = AlfaIconType.Unknown;
 				}
 				img = owner.GetIconImage(imagePath, aIconType);
 			}
@@ -401,10 +401,10 @@ namespace QuanoLix
 		/// object's property and is cached under the design name; otherwise, or if that gives no
 		/// image, the icon's own image is used.
 		/// </summary>
-		public override bool CalculateShape(TorlafenDiagramObject semObj, TorlafenDiagramObjectShape shapeCopy)
+		public override bool CalculateShape(AlfaDiagramObject semObj, AlfaDiagramObjectShape shapeCopy)
 		{
 			base.CalculateShape(semObj, shapeCopy);
-			TorlafenDiagramNodeShape nodeShapeCopy = (TorlafenDiagramNodeShape)shapeCopy;
+			AlfaDiagramNodeShape nodeShapeCopy = (AlfaDiagramNodeShape)shapeCopy;
 			nodeShapeCopy.ImageScaling = this.imageScaling;
 
 			if (iconType == DiagramIconType.Object && semObj.Owner != null && semObj.Owner.ObjectRescanProperties)
@@ -437,7 +437,7 @@ namespace QuanoLix
 			string iconProperty = "";
 			// An icon property name is used only for PropertyValue content with non-empty info;
 			// otherwise the empty string is passed.
-			if (contentType == TorlafenDiagramObjectContentType.PropertyValue &&
+			if (contentType == AlfaDiagramObjectContentType.PropertyValue &&
 				!string.IsNullOrEmpty(contentControlInfo))
 			{
 				iconProperty = contentControlInfo;

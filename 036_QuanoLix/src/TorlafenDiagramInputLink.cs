@@ -2,15 +2,15 @@ using QuanoLix;
 namespace QuanoLix
 {
 	//-------------------------------------------------------------------------------
-	public class TorlafenDiagramInputLink : TorlafenDiagramLink
+	public class AlfaDiagramInputLink : AlfaDiagramLink
 	//-------------------------------------------------------------------------------
 	{
 		//-----------------------------------------------------------------------
-		public static TorlafenDiagramObjectCreateAction CreateAction
+		public static AlfaDiagramObjectCreateAction CreateAction
 		//-----------------------------------------------------------------------
 		{
 			get
-			{return new TorlafenDiagramObjectCreateAction("Resources.InputLink.bmp", "Resources.InputLink.cur",TorlafenDiagramObjectCreationSteps.TwoSteps, Name);}
+			{return new AlfaDiagramObjectCreateAction("Resources.InputLink.bmp", "Resources.InputLink.cur",AlfaDiagramObjectCreationSteps.TwoSteps, Name);}
 		}
 		//-----------------------------------------------------------------------
 		public static string Name
@@ -27,7 +27,7 @@ namespace QuanoLix
 			{return "IL";}
 		}
 		//-----------------------------------------------------------------------
-		public TorlafenDiagramInputLink()
+		public AlfaDiagramInputLink()
 		//-----------------------------------------------------------------------
 		{}
 
@@ -53,7 +53,7 @@ namespace QuanoLix
     }
 
 		//-----------------------------------------------------------------------
-		protected override bool CheckStartPosition(TorlafenDPoint point)
+		protected override bool CheckStartPosition(AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
 			// The start must not be on a node, since an input link comes from outside.
@@ -64,14 +64,14 @@ namespace QuanoLix
 		}
 
 		//-----------------------------------------------------------------------
-		protected override bool CheckEndPosition(TorlafenDPoint point)
+		protected override bool CheckEndPosition(AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
 			// Once the end node is set, the end point may only move within that node.
 			if (to != null)
 				return to.Contains(point);
 
-			TorlafenDiagramNode node = owner.FindNode(point);
+			AlfaDiagramNode node = owner.FindNode(point);
 			if (node == null)
 				return false;
 			// Nodes already attached cannot take a link.
@@ -82,13 +82,13 @@ namespace QuanoLix
 		}
 
 		//-----------------------------------------------------------------------
-		protected override void SetEndObject(TorlafenDPoint point)
+		protected override void SetEndObject(AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
 			// Binds the end only once, and records the link in the node's Inputs.
 			if (to != null)
 				return;
-			TorlafenDiagramNode node = owner.FindNode(point);
+			AlfaDiagramNode node = owner.FindNode(point);
 			if (node == null)
 				return;
 			if (node.IsAttached)

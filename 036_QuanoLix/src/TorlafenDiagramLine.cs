@@ -3,16 +3,16 @@ using QuanoLix;
 namespace QuanoLix
 {
 	//-------------------------------------------------------------------------------
-	public class TorlafenDiagramLine : TorlafenDiagramObject
+	public class AlfaDiagramLine : AlfaDiagramObject
 	//-------------------------------------------------------------------------------
 	{
 		//-----------------------------------------------------------------------
-		public static TorlafenDiagramObjectCreateAction CreateAction
+		public static AlfaDiagramObjectCreateAction CreateAction
 		//-----------------------------------------------------------------------
 		{
 			get
-			{return new TorlafenDiagramObjectCreateAction("Resources.Line.bmp", 
-					"Resources.Line.cur",TorlafenDiagramObjectCreationSteps.TwoSteps, Name);}
+			{return new AlfaDiagramObjectCreateAction("Resources.Line.bmp", 
+					"Resources.Line.cur",AlfaDiagramObjectCreationSteps.TwoSteps, Name);}
 		}
 		//-----------------------------------------------------------------------
 		public static string Name
@@ -30,7 +30,7 @@ namespace QuanoLix
 		}
 
 		//-----------------------------------------------------------------------
-		public TorlafenDiagramLine()
+		public AlfaDiagramLine()
 				//-----------------------------------------------------------------------
 		{
 		} //end of TorlafenDiagramLine
@@ -72,65 +72,65 @@ namespace QuanoLix
     }
 
     //-----------------------------------------------------------------------
-		protected TorlafenDiagramLineShape LineShape
+		protected AlfaDiagramLineShape LineShape
 		//-----------------------------------------------------------------------
 		{
 			get
-			{return (TorlafenDiagramLineShape)shape;}
+			{return (AlfaDiagramLineShape)shape;}
 		}
 
 		//-----------------------------------------------------------------------
-		protected override TorlafenDiagramObjectShape CreateShape()
+		protected override AlfaDiagramObjectShape CreateShape()
 		//-----------------------------------------------------------------------
 		{
-			return new TorlafenDiagramLineShape();
+			return new AlfaDiagramLineShape();
 		}
 
 		//-----------------------------------------------------------------------
-		public TorlafenDPointArray Points
+		public AlfaDPointArray Points
 		//-----------------------------------------------------------------------
 		{
 			get
 			{return LineShape.Points;}
 		}
 		//-----------------------------------------------------------------------
-		public override TorlafenDSize GetDefaultSize()
+		public override AlfaDSize GetDefaultSize()
 		//-----------------------------------------------------------------------
 		{
-			return new TorlafenDSize(10, 10);
+			return new AlfaDSize(10, 10);
 		} //end of GetDefaultSize
 
     //------------------------------------------------------------------------
     public override string GetObjectDescriptor()
     //------------------------------------------------------------------------
     {
-      return GetDescriptorTypeString(typeof(TorlafenDiagramLineDescriptor).Name);
+      return GetDescriptorTypeString(typeof(AlfaDiagramLineDescriptor).Name);
     }
 
     //------------------------------------------------------------------------
     public override string GetDesignObjectDescriptor()
     //------------------------------------------------------------------------
     {
-      return GetDesignDescriptorTypeString(typeof(TorlafenDesignDiagramLineDescriptor).Name);
+      return GetDesignDescriptorTypeString(typeof(AlfaDesignDiagramLineDescriptor).Name);
     }
 
 		//-----------------------------------------------------------------------
-		protected TorlafenDPointArray opPoints = new TorlafenDPointArray();
-		protected TorlafenDPoint mp = new TorlafenDPoint(0, 0);	
+		protected AlfaDPointArray opPoints = new AlfaDPointArray();
+		protected AlfaDPoint mp = new AlfaDPoint(0, 0);	
 		//-----------------------------------------------------------------------
-		public TorlafenDPointArray GetLinePointsForGdiOp()
+		public AlfaDPointArray GetLinePointsForGdiOp()
 		//-----------------------------------------------------------------------
 		{
 			return opPoints;
 		}	
 
 		//-----------------------------------------------------------------------
-		public override TorlafenDRect CurrentActionRectangle()
+		public override AlfaDRect CurrentActionRectangle()
 		//-----------------------------------------------------------------------
 		{
 			// Assumes opPoints is not empty; it is always filled by a Start step before this is
 			// called.
-			TorlafenDRect rect = new TorlafenDRect(opPoints[0], opPoints[0]);
+			AlfaDRect rect = new AlfaDRect(opPoints[0], opPoints[0]);
 
 			for (int i = 0; i < opPoints.Count; i++) {
 				if (rect.Left > opPoints[i].X)
@@ -146,7 +146,7 @@ namespace QuanoLix
 		}
 
 		//-----------------------------------------------------------------------
-		public override bool Initialize(TorlafenDPoint point)
+		public override bool Initialize(AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
 			
@@ -159,13 +159,13 @@ namespace QuanoLix
 
 
 		//-----------------------------------------------------------------------
-		public override void StartCreateStep(TorlafenDPoint point)
+		public override void StartCreateStep(AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
 			actionComplete = false;
 			this.action = null;
 
-			TorlafenDPointArray pa = LineShape.Points;
+			AlfaDPointArray pa = LineShape.Points;
 			pa.Add(point);
 
 			opPoints.Clear();
@@ -176,7 +176,7 @@ namespace QuanoLix
 		} //end of StartCreate
 
 		//-----------------------------------------------------------------------
-		public override void ContinueCreateStep(TorlafenDPoint point, bool bShiftKey)
+		public override void ContinueCreateStep(AlfaDPoint point, bool bShiftKey)
 		//-----------------------------------------------------------------------
 		{
 			opPoints[1] = point;
@@ -186,13 +186,13 @@ namespace QuanoLix
 				// example, from (0,0) to (3,10) snaps to (0,10).
 				if(Math.Abs(opPoints[0].X - opPoints[1].X) < Math.Abs(opPoints[0].Y - opPoints[1].Y))
 				{
-					TorlafenDPoint temp = opPoints[1];
+					AlfaDPoint temp = opPoints[1];
 					temp.X = opPoints[0].X;
 					opPoints[1] = temp;
 				}
 				else
 				{
-					TorlafenDPoint temp = opPoints[1];
+					AlfaDPoint temp = opPoints[1];
 					temp.Y = opPoints[0].Y;
 					opPoints[1] = temp;
 				}
@@ -206,31 +206,31 @@ namespace QuanoLix
 			if (this.actionComplete)
 				return;
 			actionComplete = true;
-			TorlafenDPointArray pa = LineShape.Points;
+			AlfaDPointArray pa = LineShape.Points;
 			// Only the final point is committed. Creation adds no undo command here.
 			pa[pa.Count - 1] = opPoints[1];
 		}
 
 		//-----------------------------------------------------------------------
-		public override void StartMove(TorlafenDiagramObjectAction anAction)
+		public override void StartMove(AlfaDiagramObjectAction anAction)
 		//-----------------------------------------------------------------------
 		{
 			base.StartMove(anAction);
 
 			opPoints.Clear();
-			TorlafenDPointArray pa = LineShape.Points;
+			AlfaDPointArray pa = LineShape.Points;
 			for (int i = 0; i < pa.Count; i ++) {
 				opPoints.Add(pa[i]);
 			}
 		}
 
 		//-----------------------------------------------------------------------
-		public override void Move(ref TorlafenDSize offset)
+		public override void Move(ref AlfaDSize offset)
 		//-----------------------------------------------------------------------
 		{
 			opPoints.Clear();
 
-			TorlafenDPointArray pa = LineShape.Points;
+			AlfaDPointArray pa = LineShape.Points;
 			for (int i = 0; i < pa.Count; i ++) {
 				// Only a preview: the shape's points are not changed while moving.
 				opPoints.Add((pa[i] + offset));
@@ -238,17 +238,17 @@ namespace QuanoLix
 		}
 
 		//-----------------------------------------------------------------------
-		public override bool ValidateMove(ref TorlafenDSize offset)
+		public override bool ValidateMove(ref AlfaDSize offset)
 		//-----------------------------------------------------------------------
 		{
 			return base.ValidateMove(ref offset);
 		}
 
 		//-----------------------------------------------------------------------
-		public override void StartResize(TorlafenDiagramObjectAction anAction, TorlafenDPoint point)
+		public override void StartResize(AlfaDiagramObjectAction anAction, AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
-			TorlafenDPointArray pa = LineShape.Points;
+			AlfaDPointArray pa = LineShape.Points;
 			this.action = anAction;
 			actionComplete = false;
 			if (this.action == StandardDiagramObjectActions.InsertBreakPoint) {
@@ -278,7 +278,7 @@ namespace QuanoLix
 		} //end of StartResize
 
 		//-----------------------------------------------------------------------
-		public override void Resize(TorlafenDPoint point, bool bShiftKey)
+		public override void Resize(AlfaDPoint point, bool bShiftKey)
 		//-----------------------------------------------------------------------
 		{
 			opPoints[1] = point;
@@ -286,7 +286,7 @@ namespace QuanoLix
 			{
 				if(Math.Abs(opPoints[0].X - opPoints[1].X) < Math.Abs(opPoints[0].Y - opPoints[1].Y))
 				{
-					TorlafenDPoint temp = opPoints[1];
+					AlfaDPoint temp = opPoints[1];
 					temp.X = opPoints[0].X;
 					if (opPoints.Count > 2){
 						// For a middle point, Shift also snaps to the next neighbour's other
@@ -299,7 +299,7 @@ namespace QuanoLix
 				}
 				else
 				{
-					TorlafenDPoint temp = opPoints[1];
+					AlfaDPoint temp = opPoints[1];
 					temp.Y = opPoints[0].Y;
 					if (opPoints.Count > 2){
 						if(Math.Abs(opPoints[2].X - opPoints[1].X) < 10){
@@ -320,10 +320,10 @@ namespace QuanoLix
 			// complete.
 			if (actionComplete)
 				return;
-			TorlafenDPointArray pa = LineShape.Points;
+			AlfaDPointArray pa = LineShape.Points;
 			actionComplete = true;
 
-			TorlafenDRect rect = CurrentActionRectangle();
+			AlfaDRect rect = CurrentActionRectangle();
 			if (!(CanEndResize(rect)))
 				return;
 
@@ -334,9 +334,9 @@ namespace QuanoLix
 				pa.RemoveAt(resizedPoint);
 			}
 			
-			TorlafenDPoint point = opPoints[1];
-			TorlafenDiagramCommandModifyLinePoint command = 
-				new TorlafenDiagramCommandModifyLinePoint(owner, 
+			AlfaDPoint point = opPoints[1];
+			AlfaDiagramCommandModifyLinePoint command = 
+				new AlfaDiagramCommandModifyLinePoint(owner, 
 				this, action, ref point, resizedPoint) ;
 			owner.UndoManager.AddCommand(command);
 			command.Execute();
@@ -353,7 +353,7 @@ namespace QuanoLix
 		}
 
 		//-----------------------------------------------------------------------
-		public override string GetActionMessage(TorlafenDiagramObjectAction anAction)
+		public override string GetActionMessage(AlfaDiagramObjectAction anAction)
 		//-----------------------------------------------------------------------
 		{
 			return "";
@@ -362,20 +362,20 @@ namespace QuanoLix
 
 
 		//-----------------------------------------------------------------------
-		public override void SetPosition(TorlafenDRect rect, bool bMoveAttachment)
+		public override void SetPosition(AlfaDRect rect, bool bMoveAttachment)
 		//-----------------------------------------------------------------------
 		{
 			// Copies the old points before Shift so the undo command can restore them.
-			TorlafenDPointArray oldPoints = new TorlafenDPointArray(LineShape.Points);
+			AlfaDPointArray oldPoints = new AlfaDPointArray(LineShape.Points);
 
-			TorlafenDRect currentRegion = OccupiedRectangle();
-			TorlafenDSize offset = rect.TopLeft - currentRegion.TopLeft;
+			AlfaDRect currentRegion = OccupiedRectangle();
+			AlfaDSize offset = rect.TopLeft - currentRegion.TopLeft;
 			// The line is shifted so the top-left of its occupied rectangle lands on rect's
 			// top-left. The size of rect is not used.
 			Shift(ref offset);
 
-			TorlafenDiagramCommandLinePosition command
-				= new TorlafenDiagramCommandLinePosition(
+			AlfaDiagramCommandLinePosition command
+				= new AlfaDiagramCommandLinePosition(
 				owner, this, oldPoints, LineShape.Points);
 			owner.UndoManager.AddCommand(command);
 			if (bMoveAttachment) {
@@ -389,7 +389,7 @@ namespace QuanoLix
 		}
 
     //-----------------------------------------------------------------------
-    public override void MoveAttachedTextBox(TorlafenDiagramTextBox tb, int tiePosRange, bool bAddCommand=true)
+    public override void MoveAttachedTextBox(AlfaDiagramTextBox tb, int tiePosRange, bool bAddCommand=true)
 		//-----------------------------------------------------------------------
 		{
 			// Position -1 means the box is not tied. At least two points are needed to place a tie
@@ -400,19 +400,19 @@ namespace QuanoLix
 			if (this_points_count < 2)
 				return;
 			
-			int actualTiePointIndex = TorlafenDiagramTiePosition.ToPointIndex(tb.TieInfo.Position, this_points_count);
+			int actualTiePointIndex = AlfaDiagramTiePosition.ToPointIndex(tb.TieInfo.Position, this_points_count);
 
 			if (tiePosRange != -1) {
-				int tiePosRangePointIndex = TorlafenDiagramTiePosition.ToPointIndex(tiePosRange, this_points_count);
+				int tiePosRangePointIndex = AlfaDiagramTiePosition.ToPointIndex(tiePosRange, this_points_count);
 				// With a range given, only boxes tied within one point of the edited index are
 				// moved.
 				if (Math.Abs(actualTiePointIndex - tiePosRangePointIndex) > 1)
 					return;
 			}
 
-			TorlafenDPoint tbpos = tb.Box.Center;
-			TorlafenDPoint tiepos = GetTiePoint(tb.TieInfo);
-			TorlafenDSize offset = tiepos - tbpos;
+			AlfaDPoint tbpos = tb.Box.Center;
+			AlfaDPoint tiepos = GetTiePoint(tb.TieInfo);
+			AlfaDSize offset = tiepos - tbpos;
 			if ((offset.Width != 0) || (offset.Height != 0)) {
 				AddBackUpdateRectangles(tb);
 				if (bAddCommand) {
@@ -429,14 +429,14 @@ namespace QuanoLix
     public void SetTextBoxTiePositions()
     //-----------------------------------------------------------------------
     {
-      foreach (TorlafenDiagramTextBox anTb in this.AttachedBoxes)
+      foreach (AlfaDiagramTextBox anTb in this.AttachedBoxes)
       {
         SetTextBoxTiePosition(anTb, -1, false);
       }
     }
 
     //-----------------------------------------------------------------------
-    public override void SetTextBoxTiePosition(TorlafenDiagramTextBox tb, int tiePosRange, bool bAddCommand)
+    public override void SetTextBoxTiePosition(AlfaDiagramTextBox tb, int tiePosRange, bool bAddCommand)
 		//-----------------------------------------------------------------------
 		{
 			if (tb.TieInfo.Position == -1)
@@ -445,21 +445,21 @@ namespace QuanoLix
 			if (this_points_count < 2)
 				return;
 
-			int actualTiePointIndex = TorlafenDiagramTiePosition.ToPointIndex(tb.TieInfo.Position, this_points_count);
+			int actualTiePointIndex = AlfaDiagramTiePosition.ToPointIndex(tb.TieInfo.Position, this_points_count);
 
 			if (tiePosRange != -1) {
-				int tiePosRangePointIndex = TorlafenDiagramTiePosition.ToPointIndex(tiePosRange, this_points_count);
+				int tiePosRangePointIndex = AlfaDiagramTiePosition.ToPointIndex(tiePosRange, this_points_count);
 				if (Math.Abs(actualTiePointIndex - tiePosRangePointIndex) > 1)
 					return;
 			}
 
-			TorlafenDPoint point = tb.Box.Center;
+			AlfaDPoint point = tb.Box.Center;
 			// The tie position is worked out from the box centre rounded to whole units.
 			point.Round();
 
-			TorlafenDiagramTiePosition tiePos = new TorlafenDiagramTiePosition();
+			AlfaDiagramTiePosition tiePos = new AlfaDiagramTiePosition();
 			LineShape.SetTiePosition(tiePos,point);
-			TorlafenDiagramCommandTextBoxTieInfo cmd = new TorlafenDiagramCommandTextBoxTieInfo(this.Owner, tb, tiePos);
+			AlfaDiagramCommandTextBoxTieInfo cmd = new AlfaDiagramCommandTextBoxTieInfo(this.Owner, tb, tiePos);
 			cmd.Execute();
 			if (bAddCommand) {
 				owner.UndoManager.AddCommand(cmd);
@@ -470,22 +470,22 @@ namespace QuanoLix
 		public void RemoveDuplicatedPoints()
 		//-----------------------------------------------------------------------
 		{
-			TorlafenDPointArray this_points = LineShape.Points;
+			AlfaDPointArray this_points = LineShape.Points;
 			if (this_points.Count <= 2)
 				return;
 
-			TorlafenDPoint last_point = this_points[this_points.Count - 1];
-			TorlafenIntArray delObjects = new TorlafenIntArray();
+			AlfaDPoint last_point = this_points[this_points.Count - 1];
+			AlfaIntArray delObjects = new AlfaIntArray();
 
 			// Goes from back to front so deleting a point does not shift indexes still to be
 			// checked. The first and last points are never removed.
 			for (int i = this_points.Count - 2; i >= 1; i--)
 			{
-				TorlafenDPoint curr_point = this_points[i];
+				AlfaDPoint curr_point = this_points[i];
 				// A point equal to the one after it is removed as a duplicate.
 				if (curr_point == last_point) {
-					TorlafenDiagramCommandModifyLinePoint command = 
-						new TorlafenDiagramCommandModifyLinePoint(owner, 
+					AlfaDiagramCommandModifyLinePoint command = 
+						new AlfaDiagramCommandModifyLinePoint(owner, 
 						this, StandardDiagramObjectActions.DeleteBreakPoint, ref curr_point, i);
 					owner.UndoManager.AddCommand(command);
 					command.Execute();
@@ -497,7 +497,7 @@ namespace QuanoLix
 
 			if (delObjects.Count > 0) {
 				for (int i = 0; i < this.attachedBoxes.Count; i++) {
-					TorlafenDiagramTextBox attBox = this.attachedBoxes[i];
+					AlfaDiagramTextBox attBox = this.attachedBoxes[i];
 					if (!(attBox.TieInfo.HasPredefinedPosition())) {
 						int delCnt = 0;
 						for (int j = 0; j < delObjects.Count; j++) {
@@ -509,9 +509,9 @@ namespace QuanoLix
 							}
 						}
 						if (delCnt > 0) {
-							TorlafenDiagramTiePosition tiePos = new TorlafenDiagramTiePosition(attBox.TieInfo);
+							AlfaDiagramTiePosition tiePos = new AlfaDiagramTiePosition(attBox.TieInfo);
 							tiePos.Position = tiePos.Position - delCnt;
-							TorlafenDiagramCommandTextBoxTieInfo cmd = new TorlafenDiagramCommandTextBoxTieInfo(owner, attBox, tiePos);
+							AlfaDiagramCommandTextBoxTieInfo cmd = new AlfaDiagramCommandTextBoxTieInfo(owner, attBox, tiePos);
 							owner.UndoManager.AddCommand(cmd);
 							cmd.Execute();
 						}
@@ -521,10 +521,10 @@ namespace QuanoLix
 		} //end of RemoveDuplicatedPoints
 
 		//-----------------------------------------------------------------------
-		public TorlafenDiagramTiePosition GetTiePositionInfo(LinkDecoration aDecor)
+		public AlfaDiagramTiePosition GetTiePositionInfo(LinkDecoration aDecor)
 		//-----------------------------------------------------------------------
 		{
-			TorlafenDiagramTiePosition aTiePosition = new TorlafenDiagramTiePosition();
+			AlfaDiagramTiePosition aTiePosition = new AlfaDiagramTiePosition();
 			aTiePosition.Angle = 0.0;
 			// Negative positions are predefined anchors: -2 for the start, -3 for the centre and
 			// -4 for the end. Distance is a fraction of the line. Pure variants sit on the line,
@@ -533,7 +533,7 @@ namespace QuanoLix
 
 			switch (aDecor.Position)
 			{
-				case TorlafenDecorationPosition.PureStart:
+				case AlfaDecorationPosition.PureStart:
 					aTiePosition.OrtoDistance = 0;
 					aTiePosition.Position = -2;
 					aTiePosition.Distance = 0.2;
@@ -542,29 +542,29 @@ namespace QuanoLix
 					if (this.LineShape.Points.Count > 2)
 						aTiePosition.Distance = 0.3;
 					break;
-				case TorlafenDecorationPosition.Start:
+				case AlfaDecorationPosition.Start:
 					aTiePosition.Position = -2;
 					aTiePosition.Distance = 0.2;
 					if (this.LineShape.Points.Count > 2)
 						aTiePosition.Distance = 0.3;
 					break;
-				case TorlafenDecorationPosition.Center:
+				case AlfaDecorationPosition.Center:
 					aTiePosition.Position = -3;
 					aTiePosition.Distance = 0.5;
 					break;
-				case TorlafenDecorationPosition.PureCenter:
+				case AlfaDecorationPosition.PureCenter:
 					aTiePosition.Position = -3;
 					aTiePosition.Distance = 0.5;
 					aTiePosition.OrtoDistance = 0;
 					break;
-				case TorlafenDecorationPosition.PureEnd:
+				case AlfaDecorationPosition.PureEnd:
 					aTiePosition.OrtoDistance = 0;
 					aTiePosition.Position = -4;
 					aTiePosition.Distance = 0.2;
 					if (this.LineShape.Points.Count > 2)
 						aTiePosition.Distance = 0.3;
 					break;
-				case TorlafenDecorationPosition.End:
+				case AlfaDecorationPosition.End:
 					aTiePosition.Position = -4;
 					aTiePosition.Distance = 0.2;
 					if (this.LineShape.Points.Count > 2)
@@ -575,15 +575,15 @@ namespace QuanoLix
 		} // end GetTiePositionInfo
 
 		//-----------------------------------------------------------------------
-		public TorlafenDPoint GetTiePoint(LinkDecoration aDecor)
+		public AlfaDPoint GetTiePoint(LinkDecoration aDecor)
 		//-----------------------------------------------------------------------
 		{
-			TorlafenDiagramTiePosition tpi = GetTiePositionInfo(aDecor); 
+			AlfaDiagramTiePosition tpi = GetTiePositionInfo(aDecor); 
 			return GetTiePoint(tpi);
 		}
 
 		//-----------------------------------------------------------------------
-		public TorlafenDPoint GetTiePoint(TorlafenDiagramTiePosition anInfo)
+		public AlfaDPoint GetTiePoint(AlfaDiagramTiePosition anInfo)
 		//-----------------------------------------------------------------------
 		{
 			return LineShape.GetTiePoint(anInfo);

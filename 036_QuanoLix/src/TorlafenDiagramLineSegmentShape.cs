@@ -5,24 +5,24 @@ using System.Drawing.Drawing2D;
 
 namespace QuanoLix
 {
-	public class TorlafenDiagramLineSegmentShape : TorlafenDiagramObjectShape
+	public class AlfaDiagramLineSegmentShape : AlfaDiagramObjectShape
 	{
 		// --- Переменные -------------------------------------
 
-		protected TorlafenDPoint start = TorlafenDPoint.Empty;
-		protected TorlafenDPoint end   = TorlafenDPoint.Empty;
+		protected AlfaDPoint start = AlfaDPoint.Empty;
+		protected AlfaDPoint end   = AlfaDPoint.Empty;
 
 		// --- Конструктор/Деструктор -------------------------
 
-		public TorlafenDiagramLineSegmentShape() : base()
+		public AlfaDiagramLineSegmentShape() : base()
 		{
 		}
 
-		public TorlafenDiagramLineSegmentShape(TorlafenDiagramDrawState aState) : base(aState)
+		public AlfaDiagramLineSegmentShape(AlfaDiagramDrawState aState) : base(aState)
 		{
 		}
 
-		public TorlafenDiagramLineSegmentShape(TorlafenDiagramLineSegmentShape aShape) : base(aShape)
+		public AlfaDiagramLineSegmentShape(AlfaDiagramLineSegmentShape aShape) : base(aShape)
 		{
 			start = aShape.start;
 			end = aShape.end;
@@ -31,13 +31,13 @@ namespace QuanoLix
 
 		// --- Properties ------------------------------------
 
-		public TorlafenDPoint Start
+		public AlfaDPoint Start
 		{
 			get { return start; }
 			set { start = value; }
 		}
 
-		public TorlafenDPoint End
+		public AlfaDPoint End
 		{
 			get { return end; }
 			set { end = value; }
@@ -49,22 +49,22 @@ namespace QuanoLix
 		{
 			// The copy constructor copies only the end points. CloneObjects completes the clone
 			// through the base class.
-			TorlafenDiagramLineSegmentShape anObject = new TorlafenDiagramLineSegmentShape(this);
+			AlfaDiagramLineSegmentShape anObject = new AlfaDiagramLineSegmentShape(this);
 			anObject.CloneObjects();
 			return anObject;
 		}
 
 		// --- Рассчитать прямоугольник который окружает сегмент
-		protected TorlafenDRect GetBox()
+		protected AlfaDRect GetBox()
 		{
-			return new TorlafenDRect(start, end).Normalized();
+			return new AlfaDRect(start, end).Normalized();
 		}
 
 		// --- Значение плюс учет размера пера
 
-		protected TorlafenDRect GetInflatedBox()
+		protected AlfaDRect GetInflatedBox()
 		{
-			TorlafenDRect box = GetBox();
+			AlfaDRect box = GetBox();
 			double delta = PenInflation();
 			if (delta != 0.0)
 				box.Inflate(delta, delta);
@@ -97,9 +97,9 @@ namespace QuanoLix
 			double Angl = Angle;
 			double NewAngl = 0.0;
 			if (clockWise)
-				NewAngl = Angl + TorlafenDiagramLineSegmentShape.DegreesToRadians(-90);
+				NewAngl = Angl + AlfaDiagramLineSegmentShape.DegreesToRadians(-90);
 			else
-				NewAngl = Angl + TorlafenDiagramLineSegmentShape.DegreesToRadians(90);
+				NewAngl = Angl + AlfaDiagramLineSegmentShape.DegreesToRadians(90);
 			//  --- Расчет координат
 			start = GetLinePoint(distance, NewAngl, start);
 			end = GetLinePoint(distance, NewAngl, end);
@@ -116,42 +116,42 @@ namespace QuanoLix
 
 		public double Length
 		{
-			get { return TorlafenDiagramShape.SegmentLength(start, end); }
+			get { return AlfaDiagramShape.SegmentLength(start, end); }
 		}
 
 		// --- Угол относительно точки старта
 
-		public double GetAngleFromStart(ref TorlafenDPoint point)
+		public double GetAngleFromStart(ref AlfaDPoint point)
 		{
 			return LineAngle(ref start, ref point);
 		}
 
 		// --- Угол относительно точки End
 
-		public double GetAngleFromEnd(ref TorlafenDPoint point)
+		public double GetAngleFromEnd(ref AlfaDPoint point)
 		{
 			return LineAngle(ref end, ref point);
 		}
 
 		// --- Координаты точки лежащей на линии
 
-		public TorlafenDPoint GetLinePoint(double distance, bool bFromStart)
+		public AlfaDPoint GetLinePoint(double distance, bool bFromStart)
 		{
 			if (bFromStart)
-				return TorlafenDiagramLineSegmentShape.GetLinePoint(distance, LineAngle(ref start, ref end), start);
-			return TorlafenDiagramLineSegmentShape.GetLinePoint(distance, LineAngle(ref end, ref start), end);
+				return AlfaDiagramLineSegmentShape.GetLinePoint(distance, LineAngle(ref start, ref end), start);
+			return AlfaDiagramLineSegmentShape.GetLinePoint(distance, LineAngle(ref end, ref start), end);
 		}
 
 		// --- Расстояние от указанной точки
 		
-		public double GetPointDistance(ref TorlafenDPoint point, ref bool inSegment)
+		public double GetPointDistance(ref AlfaDPoint point, ref bool inSegment)
 		{
-			return TorlafenDiagramLineSegmentShape.DistanceToLine(ref start, ref end, ref point, ref inSegment);
+			return AlfaDiagramLineSegmentShape.DistanceToLine(ref start, ref end, ref point, ref inSegment);
 		}
 
 		// --- Проверка принадлежит ли точка сегменту линии
 
-        public override bool Contains(TorlafenDPoint point, bool bUsePen)
+        public override bool Contains(AlfaDPoint point, bool bUsePen)
         {
             double epsilon = 0;
 
@@ -170,12 +170,12 @@ namespace QuanoLix
             }
             else
             {
-                epsilon = TorlafenDiagramShape.Epsilon;
+                epsilon = AlfaDiagramShape.Epsilon;
             }
             // -----
             // --- Если проверяемый сегмент вертикальный
 
-            if (Math.Abs(start.X - end.X) < TorlafenDiagramShape.Epsilon)
+            if (Math.Abs(start.X - end.X) < AlfaDiagramShape.Epsilon)
             {
                 // --- Если совпадают координаты по оси Х значит возможно
                 // --- То что точка лежит на сегменте
@@ -195,7 +195,7 @@ namespace QuanoLix
             // -----
             // --- Если проверяемый сегмент горизонтальный
 
-            if (Math.Abs(start.Y - end.Y) < TorlafenDiagramShape.Epsilon)
+            if (Math.Abs(start.Y - end.Y) < AlfaDiagramShape.Epsilon)
             {
                 // --- Если совпадают координаты по оси У значит возможно
                 // --- То что точка лежит на сегменте
@@ -215,12 +215,12 @@ namespace QuanoLix
             // ---
             // Пропорция по оси У
 
-            if (Math.Abs(end.Y - point.Y) < TorlafenDiagramShape.Epsilon ||
+            if (Math.Abs(end.Y - point.Y) < AlfaDiagramShape.Epsilon ||
                 (double)(point.Y - start.Y) / (double)(end.Y - point.Y) >= 0.0)
             {
                 // Пропорция по оси Х
 
-                if (Math.Abs(end.X - point.X) < TorlafenDiagramShape.Epsilon ||
+                if (Math.Abs(end.X - point.X) < AlfaDiagramShape.Epsilon ||
                     (double)(point.X - start.X) / (double)(end.X - point.X) >= 0.0)
                 {
                     // --- Check for nearance
@@ -241,7 +241,7 @@ namespace QuanoLix
 
 		// --- Check if shape lies inside specified rectangle
 
-        public override bool Contains(TorlafenDRect rect, bool bUsePen)
+        public override bool Contains(AlfaDRect rect, bool bUsePen)
         {
             // A line never reports itself as contained in a rectangle. Inside is the method that
             // tests the bounding box.
@@ -250,14 +250,14 @@ namespace QuanoLix
 
 		// --- Check if point lies on the border of a shape
 		
-        public override bool IsBorderPoint(TorlafenDPoint point, bool bUsePen)
+        public override bool IsBorderPoint(AlfaDPoint point, bool bUsePen)
         {
             return Contains(point, bUsePen);
         }
 
 		// --- Check if shape touches or lies inside specified rectangle
 
-		public override bool Touches(TorlafenDRect rect, bool bUsePen)
+		public override bool Touches(AlfaDRect rect, bool bUsePen)
 		{
 			// Touches and Inside use the axis-aligned bounding box, so a diagonal segment can
 			// touch a rectangle near its corner without crossing it.
@@ -268,7 +268,7 @@ namespace QuanoLix
 
 		// --- Check if shape lies inside specified rectangle
 
-		public override bool Inside(TorlafenDRect rect, bool bUsePen)
+		public override bool Inside(AlfaDRect rect, bool bUsePen)
 		{
 			if (bUsePen)
 				return rect.Contains(GetInflatedBox());
@@ -277,14 +277,14 @@ namespace QuanoLix
 
 		// --- Get intersection with other shape
 
-		public override bool GetConnectionPoint(TorlafenDiagramLineSegmentShape line, bool bUsePen, ref TorlafenDPoint point)
+		public override bool GetConnectionPoint(AlfaDiagramLineSegmentShape line, bool bUsePen, ref AlfaDPoint point)
 		{
 			// Для линий нет отрисовки со стрелками
 			// Поэтому получаем общий метод пересечения
 			return GetIntersectionPoint(line, bUsePen, ref point);
 		}
 
-		public override bool GetIntersectionPoint(TorlafenDiagramLineSegmentShape line, bool bUsePen, ref TorlafenDPoint point)
+		public override bool GetIntersectionPoint(AlfaDiagramLineSegmentShape line, bool bUsePen, ref AlfaDPoint point)
 		{
 			// The pen-aware path is taken only for a positive inflation. Parallel or coincident
 			// lines fall through to the plain intersection below.
@@ -310,7 +310,7 @@ namespace QuanoLix
 					// --- создаем линию смещенную по паралелли на толщину пера
 					// --- с другой стороны от линии второй линии
 
-					TorlafenDiagramLineSegmentShape lineN = new TorlafenDiagramLineSegmentShape(this);
+					AlfaDiagramLineSegmentShape lineN = new AlfaDiagramLineSegmentShape(this);
 					lineN.ParallelMove(this.PenInflation(), clockWise);
 					// --- ? линии горизонтальные или вертикальные
 
@@ -338,8 +338,8 @@ namespace QuanoLix
 
 		// --- Возвращает точку пересечения линий
 
-		public bool GetStraightIntersectionPoint(TorlafenDiagramLineSegmentShape line,
-		                                         bool bUsePen, bool bCheckSegments, ref TorlafenDPoint point)
+		public bool GetStraightIntersectionPoint(AlfaDiagramLineSegmentShape line,
+		                                         bool bUsePen, bool bCheckSegments, ref AlfaDPoint point)
 		{
 			// Each line is written as a11*y + a12*x... in the form a*x + y = b for sloped lines, y
 			// = b for horizontal ones and x = b for vertical ones, so Cramer's rule can solve the
@@ -396,17 +396,17 @@ namespace QuanoLix
 						point = line.End;
 						return true;
 					}
-					point = TorlafenDPoint.Empty;
+					point = AlfaDPoint.Empty;
 					return false;
 				}
 				else
 				{
-					point = TorlafenDPoint.Empty;
+					point = AlfaDPoint.Empty;
 					return false;
 				}
 			}
 
-			TorlafenDPoint pt = new TorlafenDPoint(0, 0);
+			AlfaDPoint pt = new AlfaDPoint(0, 0);
 			// Axis-aligned lines take their fixed coordinate straight from the endpoint rather
 			// than from the division. This keeps exact values for them.
 			if ((a11 == 1) && (a12 == 0))
@@ -430,7 +430,7 @@ namespace QuanoLix
 			}
 			else
 			{
-				point = TorlafenDPoint.Empty;
+				point = AlfaDPoint.Empty;
 				return false;
 			}
 		}
@@ -438,7 +438,7 @@ namespace QuanoLix
 
 		// --- Add edges to array
 
-		public override void UpdateRectangles(TorlafenDRectArray rects)
+		public override void UpdateRectangles(AlfaDRectArray rects)
 		{
 			// Uses the pen-inflated box so the full stroke width is covered.
 			rects.Add(GetInflatedBox());
@@ -446,13 +446,13 @@ namespace QuanoLix
         
 		// --- Get occupied rectangle
 
-        public override TorlafenDRect OccupiedRectangle()
+        public override AlfaDRect OccupiedRectangle()
         {
             return GetBox();
         }
 		// --- Shift the shape
 
-		public override void Shift(ref TorlafenDSize offset)
+		public override void Shift(ref AlfaDSize offset)
 		{
 			this.start += offset;
 			this.end += offset;
@@ -460,7 +460,7 @@ namespace QuanoLix
 
 		// --- Find common point
 
-		public bool GetCommonPoint(TorlafenDiagramLineSegmentShape line, ref TorlafenDPoint point)
+		public bool GetCommonPoint(AlfaDiagramLineSegmentShape line, ref AlfaDPoint point)
 		{
 			double a11, a12, b1;
 			if (start.Y == end.Y)
@@ -512,17 +512,17 @@ namespace QuanoLix
 						point = line.End;
 						return true;
 					}
-					point = TorlafenDPoint.Empty;
+					point = AlfaDPoint.Empty;
 					return false;
 				}
 				else
 				{
-					point = TorlafenDPoint.Empty;
+					point = AlfaDPoint.Empty;
 					return false;
 				}
 			}
 
-			TorlafenDPoint pt = new TorlafenDPoint(0, 0);
+			AlfaDPoint pt = new AlfaDPoint(0, 0);
 			if ((a11 == 1) && (a12 == 0))
 				pt.X = start.X;
 			else if ((a21 == 1) && (a22 == 0))

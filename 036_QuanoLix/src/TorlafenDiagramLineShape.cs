@@ -5,43 +5,43 @@ using System.Drawing.Drawing2D;
 
 namespace QuanoLix
 {
-	public class TorlafenDiagramLineShape : TorlafenDiagramObjectShape
+	public class AlfaDiagramLineShape : AlfaDiagramObjectShape
 	{
 		protected static int defArrowCapLength = 3;
 		protected static int[] arrowLengths = new int[]{ 2, 3, 5, 7 };
 
-		protected TorlafenDPointArray	orgPoints;
-		protected TorlafenDPointArray	points = new TorlafenDPointArray();
+		protected AlfaDPointArray	orgPoints;
+		protected AlfaDPointArray	points = new AlfaDPointArray();
 		protected DiagramLineCapInfo	startCapHolder =  new DiagramLineCapInfo();
 		protected DiagramLineCapInfo	endCapHolder =new DiagramLineCapInfo();
 
-		public TorlafenDiagramLineShape()
+		public AlfaDiagramLineShape()
 		{
-			points = new TorlafenDPointArray();
+			points = new AlfaDPointArray();
 		}
 
 
-		public TorlafenDiagramLineShape( TorlafenDiagramDrawState aState )
+		public AlfaDiagramLineShape( AlfaDiagramDrawState aState )
 			: base( aState )
 		{
-			points = new TorlafenDPointArray();
+			points = new AlfaDPointArray();
 		}
 
 
-		public TorlafenDiagramLineShape( TorlafenDiagramLineShape aShape )
+		public AlfaDiagramLineShape( AlfaDiagramLineShape aShape )
 			: base( aShape )
 		{
-			points = (TorlafenDPointArray)aShape.points.Clone();
+			points = (AlfaDPointArray)aShape.points.Clone();
 		}
 
 
-		public TorlafenDPointArray Points
+		public AlfaDPointArray Points
 		{
 			get { return points; }
 		}
 
 
-		public TorlafenDPointArray OrgPoints
+		public AlfaDPointArray OrgPoints
 		{
 			get { return orgPoints; }
 		}
@@ -60,7 +60,7 @@ namespace QuanoLix
 		}
 
 
-		public int	GetArrowLength( TorlafenLinkArrowSize aSize )
+		public int	GetArrowLength( AlfaLinkArrowSize aSize )
 		{
 			return arrowLengths[(int)aSize];
 		}
@@ -73,7 +73,7 @@ namespace QuanoLix
 			string	pointsDataStr = reader.GetAttribute( "Points" );
 			if( pointsDataStr != null )
 			{
-				TorlafenStrArray	ptArrayStr = new TorlafenStrArray( pointsDataStr, ' ' );
+				AlfaStrArray	ptArrayStr = new AlfaStrArray( pointsDataStr, ' ' );
 
 				// The attribute holds "x y x y ..." pairs. A trailing value with no partner is
 				// skipped.
@@ -81,7 +81,7 @@ namespace QuanoLix
 				{
 					if( i + 1 < ptArrayStr.Count )
 					{
-						TorlafenDPoint		point = TorlafenDPoint.Empty;
+						AlfaDPoint		point = AlfaDPoint.Empty;
 						point.X = XmlConvert.ToDouble( ptArrayStr[i] );
 						point.Y = XmlConvert.ToDouble( ptArrayStr[i+1] );
 						//round
@@ -95,7 +95,7 @@ namespace QuanoLix
 		}
 
 
-		protected override void	WriteXmlAttributes( TorlafenXmlWriter writer )
+		protected override void	WriteXmlAttributes( AlfaXmlWriter writer )
 		{
 			base.WriteXmlAttributes( writer );
 
@@ -120,7 +120,7 @@ namespace QuanoLix
 		}
 
 
-		protected override void	WriteXmlElements( TorlafenXmlWriter writer )
+		protected override void	WriteXmlElements( AlfaXmlWriter writer )
 		{
 			base.WriteXmlElements( writer );
 		}
@@ -128,13 +128,13 @@ namespace QuanoLix
 
 		public override Object	Clone()
 		{
-			TorlafenDiagramLineShape	shape = new TorlafenDiagramLineShape( this );
+			AlfaDiagramLineShape	shape = new AlfaDiagramLineShape( this );
 			shape.CloneObjects();
 			return shape;
 		}
 
 
-		public override void PutIntoBuffer( TorlafenBuffer buffer )
+		public override void PutIntoBuffer( AlfaBuffer buffer )
 		{
 			base.PutIntoBuffer( buffer );
 			// The version number is written so the buffer layout matches. GetFromBuffer reads it
@@ -146,7 +146,7 @@ namespace QuanoLix
 		}
 		
 
-		public override void GetFromBuffer( TorlafenBuffer buffer )
+		public override void GetFromBuffer( AlfaBuffer buffer )
 		{
 			 base.GetFromBuffer( buffer );
 			 
@@ -157,9 +157,9 @@ namespace QuanoLix
 		}
 
 
-		public override bool	Contains( TorlafenDPoint point, bool bUsePen )
+		public override bool	Contains( AlfaDPoint point, bool bUsePen )
 		{			
-			TorlafenDiagramLineSegmentShape	line = new TorlafenDiagramLineSegmentShape(state);
+			AlfaDiagramLineSegmentShape	line = new AlfaDiagramLineSegmentShape(state);
 			line.PenAttr = penAttr; 
 
 			// Each consecutive pair is tested as a segment. With fewer than two points nothing is
@@ -178,25 +178,25 @@ namespace QuanoLix
 		}
 
 
-		public override bool Contains( TorlafenDRect rect, bool bUsePen )
+		public override bool Contains( AlfaDRect rect, bool bUsePen )
 		{
 			return false;
 		}
 
 
-		public override bool IsBorderPoint( TorlafenDPoint point, bool bUsePen )
+		public override bool IsBorderPoint( AlfaDPoint point, bool bUsePen )
 		{
 			return Contains ( point, bUsePen );
 		}
 
 
-		public override bool Touches( TorlafenDRect rect, bool bUsePen )
+		public override bool Touches( AlfaDRect rect, bool bUsePen )
 		{
 			return true;
 		}
 
 
-		public override bool Inside( TorlafenDRect rect, bool bUsePen )
+		public override bool Inside( AlfaDRect rect, bool bUsePen )
 		{
 			for( int i = 0; i < points.Count; i++ )
 			{
@@ -207,24 +207,24 @@ namespace QuanoLix
 		}
 
 
-		public override bool GetConnectionPoint( TorlafenDiagramLineSegmentShape line, bool bUsePen,
-												ref TorlafenDPoint point ) 
+		public override bool GetConnectionPoint( AlfaDiagramLineSegmentShape line, bool bUsePen,
+												ref AlfaDPoint point ) 
 		{
 			return GetIntersectionPoint( line, bUsePen, ref point );
 		}
 
 
-		public override bool GetIntersectionPoint( TorlafenDiagramLineSegmentShape line, bool bUsePen,
-												   ref TorlafenDPoint point ) 
+		public override bool GetIntersectionPoint( AlfaDiagramLineSegmentShape line, bool bUsePen,
+												   ref AlfaDPoint point ) 
 		{
-			TorlafenDPoint	intersect	= TorlafenDPoint.Empty;
+			AlfaDPoint	intersect	= AlfaDPoint.Empty;
 
-			TorlafenDPoint	estPoint	= TorlafenDPoint.Empty;
+			AlfaDPoint	estPoint	= AlfaDPoint.Empty;
 			double		estDist		= Double.MaxValue;
 			double		dist		= 0;
 
 			int pCount =  points.Count;
-			TorlafenDiagramLineSegmentShape	seg = new TorlafenDiagramLineSegmentShape(state);
+			AlfaDiagramLineSegmentShape	seg = new AlfaDiagramLineSegmentShape(state);
 			seg.PenAttr = penAttr; 
 
 			// Of all hits, the one nearest to line.Start is kept. Double.MaxValue marks that no
@@ -253,7 +253,7 @@ namespace QuanoLix
 		}
 
 
-		public override void UpdateRectangles( TorlafenDRectArray rects )
+		public override void UpdateRectangles( AlfaDRectArray rects )
 		{
 			double	pw = PenInflation();
 
@@ -261,7 +261,7 @@ namespace QuanoLix
 			{
 				if( i != points.Count - 1 )
 				{
-					TorlafenDRect	rect = new TorlafenDRect( points[i], points[i + 1] );
+					AlfaDRect	rect = new AlfaDRect( points[i], points[i + 1] );
 					rect.Normalize();
 					rect.Inflate( pw, pw );
 					rects.Add( rect);
@@ -270,12 +270,12 @@ namespace QuanoLix
 		}
 
 
-		public override TorlafenDRect	OccupiedRectangle()
+		public override AlfaDRect	OccupiedRectangle()
 		{
 			if( points.Count == 0 )
-				return TorlafenDRect.Empty;
+				return AlfaDRect.Empty;
 
-			TorlafenDRect	result = new TorlafenDRect( points[0], points[0] );
+			AlfaDRect	result = new AlfaDRect( points[0], points[0] );
 			for( int i = 0; i < points.Count; i++ )
 			{
 				if( result.Left > points[i].X )
@@ -291,7 +291,7 @@ namespace QuanoLix
 		}
 
 
-		public override void	Shift( ref TorlafenDSize offset )
+		public override void	Shift( ref AlfaDSize offset )
 		{
 			for( int i = 0; i < points.Count; i++ )
 				points[i] = points[i] + offset;
@@ -320,9 +320,9 @@ namespace QuanoLix
 		}
 
 
-		public virtual int	GetSegmentIndex( TorlafenDPoint point, bool bUsePen )
+		public virtual int	GetSegmentIndex( AlfaDPoint point, bool bUsePen )
 		{
-			TorlafenDiagramLineSegmentShape	seg = new TorlafenDiagramLineSegmentShape(state);
+			AlfaDiagramLineSegmentShape	seg = new AlfaDiagramLineSegmentShape(state);
 			seg.PenAttr = penAttr; 
 
 			// The last index pairs the final point with points[0], so a hit on that closing
@@ -342,7 +342,7 @@ namespace QuanoLix
 		}
 
 
-		public override void RecalculateScalablePosition( ref TorlafenDSize orgSize, ref TorlafenDSize currSize )
+		public override void RecalculateScalablePosition( ref AlfaDSize orgSize, ref AlfaDSize currSize )
 		{
 			// Without a saved layout snapshot (see SaveLayoutPosition) there is nothing to rebuild
 			// from, and the points stay as they are.
@@ -354,7 +354,7 @@ namespace QuanoLix
 			points.Clear();
 			for( int i = 0; i < orgPoints.Count; i ++ )
 			{
-				TorlafenDPoint	point = TorlafenDPoint.Empty;
+				AlfaDPoint	point = AlfaDPoint.Empty;
 				// Each point is scaled by the size ratio. With x = 100, an original width of 200
 				// and a current width of 300, the new x is 150.
 				point.X = orgPoints[i].X * currSize.Width / orgSize.Width;
@@ -365,7 +365,7 @@ namespace QuanoLix
 		}
 
 
-		public override void RecalculateAnchoredPosition( TorlafenDSize offsetSize )
+		public override void RecalculateAnchoredPosition( AlfaDSize offsetSize )
 		{
 			if( orgPoints == null )
 				return;
@@ -373,8 +373,8 @@ namespace QuanoLix
 			// Points are mapped from the snapshot's bounding box into the box moved by the anchor.
 			// A negative target width or height is clamped to 0, which collapses the points onto
 			// one edge.
-			TorlafenDRect	orgRect = orgPoints.OccupiedRectangle();
-			TorlafenDRect	offsetRect = GetOffsetRectangle( ref orgRect, ref offsetSize, anchor );
+			AlfaDRect	orgRect = orgPoints.OccupiedRectangle();
+			AlfaDRect	offsetRect = GetOffsetRectangle( ref orgRect, ref offsetSize, anchor );
 			if( offsetRect.Width < 0 )
 				offsetRect.Width = 0;
 			if( offsetRect.Height < 0 )
@@ -383,7 +383,7 @@ namespace QuanoLix
 			points.Clear();
 			for( int i = 0; i < orgPoints.Count; i ++ )
 			{
-				TorlafenDPoint	point = TorlafenDPoint.Empty;
+				AlfaDPoint	point = AlfaDPoint.Empty;
 				// If the original box has zero width, every point goes to the horizontal centre of
 				// the target box, avoiding division by zero.
 				if( orgRect.Width == 0 )
@@ -407,7 +407,7 @@ namespace QuanoLix
 			// RecalculateOriginalScalablePosition.
 			if( anchor != DiagramObjectAnchor.Scale )
 			{
-				orgPoints = (TorlafenDPointArray)points.Clone();
+				orgPoints = (AlfaDPointArray)points.Clone();
 			}
 		}
 
@@ -416,7 +416,7 @@ namespace QuanoLix
 		/// This is the inverse of RecalculateScalablePosition. It converts the current points back
 		/// to the original size. A zero current size leaves orgPoints unchanged.
 		/// </summary>
-		public override void RecalculateOriginalScalablePosition( ref TorlafenDSize orgSize, ref TorlafenDSize currSize )
+		public override void RecalculateOriginalScalablePosition( ref AlfaDSize orgSize, ref AlfaDSize currSize )
 		{
 			if( points == null )
 				return;
@@ -425,12 +425,12 @@ namespace QuanoLix
 				return;
 
 			if( orgPoints == null )
-				orgPoints = new TorlafenDPointArray();
+				orgPoints = new AlfaDPointArray();
 
 			orgPoints.Clear();
 			for( int i = 0; i < points.Count; i ++ )
 			{
-				TorlafenDPoint	point = TorlafenDPoint.Empty;
+				AlfaDPoint	point = AlfaDPoint.Empty;
 				point.X = points[i].X * orgSize.Width / currSize.Width;
 				point.Y = points[i].Y * orgSize.Height / currSize.Height;
 				orgPoints.Add( (Object)point );
@@ -438,25 +438,25 @@ namespace QuanoLix
 		}
 
 
-		public override void RecalculateOriginalPosition( TorlafenDSize offsetSize )
+		public override void RecalculateOriginalPosition( AlfaDSize offsetSize )
 		{
 			if( points == null )
 				return;
 
-			TorlafenDRect	orgRect = points.OccupiedRectangle();
-			TorlafenDRect	offsetRect = GetOffsetRectangle( ref orgRect, ref offsetSize, anchor );
+			AlfaDRect	orgRect = points.OccupiedRectangle();
+			AlfaDRect	offsetRect = GetOffsetRectangle( ref orgRect, ref offsetSize, anchor );
 			if( offsetRect.Width < 0 )
 				offsetRect.Width = 0;
 			if( offsetRect.Height < 0 )
 				offsetRect.Height = 0;
 
 			if( orgPoints == null )
-				orgPoints = new TorlafenDPointArray();
+				orgPoints = new AlfaDPointArray();
 
 			orgPoints.Clear();
 			for( int i = 0; i < points.Count; i ++ )
 			{
-				TorlafenDPoint	point = TorlafenDPoint.Empty;
+				AlfaDPoint	point = AlfaDPoint.Empty;
 				if( orgRect.Width == 0 )
 					point.X = offsetRect.Width / 2 + offsetRect.X;
 				else
@@ -472,18 +472,18 @@ namespace QuanoLix
 		}
 
 
-		public virtual TorlafenDPoint	GetStartPoint( bool bUsePen )
+		public virtual AlfaDPoint	GetStartPoint( bool bUsePen )
 		{
-			TorlafenDPoint	point = TorlafenDPoint.Empty;
+			AlfaDPoint	point = AlfaDPoint.Empty;
 			if( points.Count > 0 )
 				point = points[0];
 			return point;
 		}
 
 
-		public virtual TorlafenDPoint	GetEndPoint( bool bUsePen )
+		public virtual AlfaDPoint	GetEndPoint( bool bUsePen )
 		{
-			TorlafenDPoint	point = TorlafenDPoint.Empty;
+			AlfaDPoint	point = AlfaDPoint.Empty;
 			// With a single point the end point is Empty, not points[0], although GetStartPoint
 			// returns points[0].
 			if( points.Count > 1 )
@@ -497,22 +497,22 @@ namespace QuanoLix
 		/// the stored angle, and uses the stored perpendicular offset. With fewer than two points
 		/// it returns Empty.
 		/// </summary>
-		public TorlafenDPoint	GetTiePoint( TorlafenDiagramTiePosition	tieInfo )
+		public AlfaDPoint	GetTiePoint( AlfaDiagramTiePosition	tieInfo )
 		{	
 			int	pointsCount = points.Count;
 			
 			if( pointsCount < 2 )
-				return TorlafenDPoint.Empty;
+				return AlfaDPoint.Empty;
 
-			int	currPosition = TorlafenDiagramTiePosition.ToPointIndex( tieInfo.Position, pointsCount );
+			int	currPosition = AlfaDiagramTiePosition.ToPointIndex( tieInfo.Position, pointsCount );
 			
 			double	segmentAngle;
 			double	segmentLenght;
 			int	lastPosition = pointsCount - 2;
-			TorlafenDPoint	startPosition = GetStartPoint( false );
-			TorlafenDPoint	endPosition = GetEndPoint( false );
-			TorlafenDPoint	segmentStartPoint;
-			TorlafenDiagramLineSegmentShape	seg = new TorlafenDiagramLineSegmentShape( State );
+			AlfaDPoint	startPosition = GetStartPoint( false );
+			AlfaDPoint	endPosition = GetEndPoint( false );
+			AlfaDPoint	segmentStartPoint;
+			AlfaDiagramLineSegmentShape	seg = new AlfaDiagramLineSegmentShape( State );
 
 			// For the last point index the segment runs backwards, from the end point to the one
 			// before it, so positions near the end are measured from the end.
@@ -560,7 +560,7 @@ namespace QuanoLix
 			else
 				realOrto = tieInfo.OrtoDistance / Math.Abs( Math.Sin( realAngle ) );
 
-			TorlafenDPoint	tiePoint = GetLinePoint( realOrto, segmentAngle + realAngle, segmentStartPoint );
+			AlfaDPoint	tiePoint = GetLinePoint( realOrto, segmentAngle + realAngle, segmentStartPoint );
 			tiePoint.Round();
 			return tiePoint;
 		}
@@ -570,7 +570,7 @@ namespace QuanoLix
 		/// The inverse of GetTiePosition. It picks the segment for point and stores the index,
 		/// angle, perpendicular distance and along-segment fraction into tieInfo.
 		/// </summary>
-		public void	SetTiePosition( TorlafenDiagramTiePosition tieInfo, TorlafenDPoint point )
+		public void	SetTiePosition( AlfaDiagramTiePosition tieInfo, AlfaDPoint point )
 		{
 			double	relAngle, dist, dst, segmentLength;
 			double	minDst = Double.MaxValue;
@@ -580,11 +580,11 @@ namespace QuanoLix
 			bool	inside = false;
 			int	pointsCount = points.Count;
 			int	lastPosition = pointsCount - 2;
-			TorlafenDPoint		startPosition	= GetStartPoint( false );
-			TorlafenDPoint		endPosition		= GetEndPoint( false );
+			AlfaDPoint		startPosition	= GetStartPoint( false );
+			AlfaDPoint		endPosition		= GetEndPoint( false );
 			int	pointIndex1 = 0;
 			int	pointIndex2 = 0;
-			TorlafenDiagramLineSegmentShape	seg = new TorlafenDiagramLineSegmentShape( State );
+			AlfaDiagramLineSegmentShape	seg = new AlfaDiagramLineSegmentShape( State );
 
 			if( tieInfo.HasPredefinedPosition() )
 			{
@@ -709,7 +709,7 @@ namespace QuanoLix
 		/// an index above the last segment meaning the reversed last segment. It returns null for
 		/// fewer than two points.
 		/// </summary>
-		public TorlafenDiagramLineSegmentShape	CreateSegmentShape( TorlafenDiagramTiePosition tieInfo )
+		public AlfaDiagramLineSegmentShape	CreateSegmentShape( AlfaDiagramTiePosition tieInfo )
 		{			
 			if( points.Count < 2 )
 				return null;
@@ -717,8 +717,8 @@ namespace QuanoLix
 			int	lastPosition = points.Count - 2;
 			int	pointIndex1 = 0;
 			int	pointIndex2 = 0;
-			TorlafenDiagramLineSegmentShape	seg = new TorlafenDiagramLineSegmentShape(State);
-			TorlafenDPoint		startPosition, endPosition;
+			AlfaDiagramLineSegmentShape	seg = new AlfaDiagramLineSegmentShape(State);
+			AlfaDPoint		startPosition, endPosition;
 
 			if( tieInfo.HasPredefinedPosition() )
 			{
@@ -783,8 +783,8 @@ namespace QuanoLix
 			if( points.Count == 0 )
 				return true;
 			
-			TorlafenDPoint	lastPoint = points[0];
-			TorlafenDPoint	currPoint;
+			AlfaDPoint	lastPoint = points[0];
+			AlfaDPoint	currPoint;
 
 			for( int i = 0; i < points.Count; i++ )
 			{
@@ -813,11 +813,11 @@ namespace QuanoLix
 			if( !bForward )
 				segmentIndex = GetNextPointIndex( segmentIndex, true );
 
-			TorlafenDPoint	currPos = points[segmentIndex];
+			AlfaDPoint	currPos = points[segmentIndex];
 			int	nextPointIndex = GetNextPointIndex( segmentIndex, bForward );
-			TorlafenDPoint	nextPos = points[nextPointIndex];
+			AlfaDPoint	nextPos = points[nextPointIndex];
 			nextPointIndex = GetNextPointIndex( nextPointIndex, bForward );
-			TorlafenDPoint	secondPos = points[nextPointIndex];
+			AlfaDPoint	secondPos = points[nextPointIndex];
 			if( currPos.X == nextPos.X )
 			{
 				if( nextPos.X == secondPos.X )
@@ -862,16 +862,16 @@ namespace QuanoLix
 		/// On a vertical or horizontal segment the point is snapped onto that segment's fixed
 		/// coordinate. A diagonal segment leaves the point unchanged.
 		/// </summary>
-		public TorlafenDPoint	AdjustToSegment( int segmentIndex, TorlafenDPoint point )
+		public AlfaDPoint	AdjustToSegment( int segmentIndex, AlfaDPoint point )
 		{
 			if( points.Count == 0 )
 				return point;
 			if( segmentIndex < 0 || segmentIndex >= points.Count )
 				return point;
 
-			TorlafenDPoint	currPos = points[segmentIndex];
+			AlfaDPoint	currPos = points[segmentIndex];
 			int	nextPointIndex = GetNextPointIndex( segmentIndex, true );
-			TorlafenDPoint	nextPos = points[nextPointIndex];
+			AlfaDPoint	nextPos = points[nextPointIndex];
 			if( currPos.X == nextPos.X )
 				point.X = currPos.X;
 			if( currPos.Y == nextPos.Y )
@@ -927,9 +927,9 @@ namespace QuanoLix
 		}
 
 
-		public TorlafenDPoint	GetLineCapPoint( DiagramLineCapInfo aCapInfo, TorlafenDPoint fromPoint, TorlafenDPoint toPoint )
+		public AlfaDPoint	GetLineCapPoint( DiagramLineCapInfo aCapInfo, AlfaDPoint fromPoint, AlfaDPoint toPoint )
 		{
-			TorlafenDPoint	point = new TorlafenDPoint( 0, 0 );
+			AlfaDPoint	point = new AlfaDPoint( 0, 0 );
 			double	angle = LineAngle( ref fromPoint, ref toPoint );
 			double	capLength = defArrowCapLength;
 
@@ -942,7 +942,7 @@ namespace QuanoLix
 					// tan 30°, about 1.732 × width. The 0.1 pulls the line end slightly under the
 					// arrow so no gap shows after rounding.
 					capLength = state.GetLogPenWidth( GetAnchorCapPenWidth( pA ) ) / Math.Tan( DegreesToRadians( 30 ) ) - 0.1;
-					TorlafenDPoint	begApoint = GetLinePoint( capLength, angle, fromPoint );
+					AlfaDPoint	begApoint = GetLinePoint( capLength, angle, fromPoint );
 					// On a vertical or horizontal line the cap point is snapped back onto the
 					// line, so floating-point drift from the trig does not leave the line end one
 					// pixel off.
@@ -976,7 +976,7 @@ namespace QuanoLix
 				case DiagramLineCap.Rhomb:
 				case DiagramLineCap.ColoredRhomb:
 					capLength = GetLinePenInflation() + capLength * 2;
-					TorlafenDPoint	x2Apoint = GetLinePoint( capLength, angle, fromPoint );
+					AlfaDPoint	x2Apoint = GetLinePoint( capLength, angle, fromPoint );
 					if( fromPoint.X == toPoint.X )
 						x2Apoint.X = fromPoint.X;
 					if( fromPoint.Y == toPoint.Y )
@@ -994,7 +994,7 @@ namespace QuanoLix
 					capLength = GetLinePenInflation() + capLength;
 					if( aCapInfo.Style == DiagramLineCap.ArrowedTriangle || aCapInfo.Style == DiagramLineCap.ColoredArrowedTriangle )
 						capLength--;
-					TorlafenDPoint	apoint = GetLinePoint( capLength, angle, fromPoint );
+					AlfaDPoint	apoint = GetLinePoint( capLength, angle, fromPoint );
 					if( fromPoint.X == toPoint.X )
 						apoint.X = fromPoint.X;
 					if( fromPoint.Y == toPoint.Y )
@@ -1010,16 +1010,16 @@ namespace QuanoLix
 		{
 			Pen	pen = CreatePen();
 
-			TorlafenDPoint	begPoint = GetStartPoint( true );
-			TorlafenDPoint	endPoint = GetEndPoint( true );
+			AlfaDPoint	begPoint = GetStartPoint( true );
+			AlfaDPoint	endPoint = GetEndPoint( true );
 
 			DiagramLineCapInfo	begCap = GetLineStartCap();
 			DiagramLineCapInfo	endCap = GetLineEndCap();
 
 			// At least two points are needed, because points[1] and points[Count - 2] are read
 			// without a check. With exactly two points both caps use the same segment.
-			TorlafenDPoint	begApoint = GetLineCapPoint( begCap, begPoint, points[1] );
-			TorlafenDPoint	endApoint = GetLineCapPoint( endCap, endPoint, points[points.Count - 2] );
+			AlfaDPoint	begApoint = GetLineCapPoint( begCap, begPoint, points[1] );
+			AlfaDPoint	endApoint = GetLineCapPoint( endCap, endPoint, points[points.Count - 2] );
 
 			// Only the first and last points are replaced by the cap points, so the stroke stops
 			// where each cap begins. Inner points are drawn unchanged.
@@ -1042,12 +1042,12 @@ namespace QuanoLix
 		}	
 
 
-		protected void	DrawLineCap( DiagramLineCapInfo arrow, TorlafenDPoint fromPoint, TorlafenDPoint toPoint )
+		protected void	DrawLineCap( DiagramLineCapInfo arrow, AlfaDPoint fromPoint, AlfaDPoint toPoint )
 		{
 			if( arrow.Style == DiagramLineCap.None || arrow.Style == DiagramLineCap.Flat )
 				return;
 
-			TorlafenDPoint	lastApoint;
+			AlfaDPoint	lastApoint;
 
 			double	mp = GetLinePenInflation();			
 			PenAttributes	pA = GetLinePenAttr();
@@ -1072,7 +1072,7 @@ namespace QuanoLix
 					apBr = CreateBrush( pA.Color );
 				if( arrow.Style == DiagramLineCap.RoundAnchor )
 				{
-					TorlafenDRect	elRect = new TorlafenDRect( toPoint, new TorlafenDSize( 0, 0 ) );
+					AlfaDRect	elRect = new AlfaDRect( toPoint, new AlfaDSize( 0, 0 ) );
 					elRect.Inflate( penWidth, penWidth );
 					Rectangle	elDevRect = state.ToDevRect( elRect );
 					state.Graphics.FillEllipse( apBr, elDevRect );
@@ -1096,7 +1096,7 @@ namespace QuanoLix
 
 					if( isRectangle )
 					{
-						TorlafenDRect	elRect = new TorlafenDRect( toPoint, new TorlafenDSize( 0, 0 ) );
+						AlfaDRect	elRect = new AlfaDRect( toPoint, new AlfaDSize( 0, 0 ) );
 						elRect.Inflate( penWidth / 2, penWidth / 2 );
 						Rectangle	elDevRect = state.ToDevRect( elRect );
 						state.Graphics.FillRectangle( apBr, elDevRect );
@@ -1110,7 +1110,7 @@ namespace QuanoLix
 						Point[]	descPoints = new Point[4];
 						// The four corners lie at quarter turns around the end point. A square
 						// anchor adds π/4 so its sides are not aligned with the line.
-						TorlafenDPoint	anchorPoint = GetLinePoint( dstFromOrigin, To2PiInterval( toFromAngle + ( piOn2 * 0 + newAngle ) ), toPoint );
+						AlfaDPoint	anchorPoint = GetLinePoint( dstFromOrigin, To2PiInterval( toFromAngle + ( piOn2 * 0 + newAngle ) ), toPoint );
 						descPoints[0] = state.ToDevPoint( anchorPoint );
 						anchorPoint = GetLinePoint( dstFromOrigin, To2PiInterval( toFromAngle + ( piOn2 * 1 + newAngle ) ), toPoint );
 						descPoints[1] = state.ToDevPoint( anchorPoint );
@@ -1127,7 +1127,7 @@ namespace QuanoLix
 
 			if( arrow.Style == DiagramLineCap.Square || arrow.Style == DiagramLineCap.Circle )
 			{
-				TorlafenDRect	dRect = new TorlafenDRect( toPoint, new TorlafenDSize( 0, 0 ) );
+				AlfaDRect	dRect = new AlfaDRect( toPoint, new AlfaDSize( 0, 0 ) );
 				// Square and circle caps are centred on the line end with side length capLength.
 				dRect.Inflate( capLength / 2, capLength / 2 );
 				pen = CreateSolidPen();
@@ -1161,22 +1161,22 @@ namespace QuanoLix
 				// The arrow base lies ptWidth / tan 30° back from the tip. The two base corners
 				// sit ±ptWidth across the line, with a shortcut for axis-aligned lines that avoids
 				// trig rounding.
-				TorlafenDPoint	begApoint = GetLinePoint( capLength, toFromAngleGeneryc, toPoint );
+				AlfaDPoint	begApoint = GetLinePoint( capLength, toFromAngleGeneryc, toPoint );
 				if( fromPoint.X == toPoint.X )
 					begApoint.X = fromPoint.X;
 				if( fromPoint.Y == toPoint.Y )
 					begApoint.Y = fromPoint.Y;
-				TorlafenDPoint[]	dPoints = new TorlafenDPoint[3];
+				AlfaDPoint[]	dPoints = new AlfaDPoint[3];
 				dPoints[1] = toPoint;
 				if( fromPoint.X == toPoint.X )
 				{
-					dPoints[0] = new TorlafenDPoint( fromPoint.X - ptWidth, begApoint.Y );
-					dPoints[2] = new TorlafenDPoint( fromPoint.X + ptWidth, begApoint.Y );
+					dPoints[0] = new AlfaDPoint( fromPoint.X - ptWidth, begApoint.Y );
+					dPoints[2] = new AlfaDPoint( fromPoint.X + ptWidth, begApoint.Y );
 				} 
 				else if( fromPoint.Y == toPoint.Y )
 				{
-					dPoints[0] = new TorlafenDPoint( begApoint.X, fromPoint.Y - ptWidth );
-					dPoints[2] = new TorlafenDPoint( begApoint.X, fromPoint.Y + ptWidth );
+					dPoints[0] = new AlfaDPoint( begApoint.X, fromPoint.Y - ptWidth );
+					dPoints[2] = new AlfaDPoint( begApoint.X, fromPoint.Y + ptWidth );
 				} 
 				else
 				{
@@ -1199,9 +1199,9 @@ namespace QuanoLix
 			}
 
 			pen = CreateSolidPen();
-			TorlafenDPoint	lapPoint = new TorlafenDPoint( 0, 0 );	
-			lastApoint = TorlafenDPoint.Empty;
-			TorlafenDPoint	prevApoint = TorlafenDPoint.Empty;
+			AlfaDPoint	lapPoint = new AlfaDPoint( 0, 0 );	
+			lastApoint = AlfaDPoint.Empty;
+			AlfaDPoint	prevApoint = AlfaDPoint.Empty;
 			if( arrow.Style != DiagramLineCap.RelationOneToN )
 			{
 				// triangLength is how far the tip is pulled back along the line so that the
@@ -1217,7 +1217,7 @@ namespace QuanoLix
 					{
 						// For a wider arrowed triangle only one side arm is placed here, and the
 						// measured overhang then comes from that arm alone.
-						lastApoint = new TorlafenDPoint( capLength, 0 );
+						lastApoint = new AlfaDPoint( capLength, 0 );
 						prevApoint = GetLinePoint( capLength, 0 + DegreesToRadians( capAngle ), lapPoint );
 					}
 				}
@@ -1307,7 +1307,7 @@ namespace QuanoLix
 					devPoints.CopyTo( descPoints1, 0 );
 					// Arrowed triangles close with a fourth point on the line, one unit shorter
 					// than the arms, which gives the notched back.
-					TorlafenDPoint	prAPoint = GetLinePoint( capLength - 1 , toFromAngleGeneryc + DegreesToRadians( 0 ), toPoint );
+					AlfaDPoint	prAPoint = GetLinePoint( capLength - 1 , toFromAngleGeneryc + DegreesToRadians( 0 ), toPoint );
 					descPoints1[3] = state.ToDevPoint( prAPoint );
 					state.Graphics.DrawPolygon( pen, br, descPoints1 );
 					break;
@@ -1318,7 +1318,7 @@ namespace QuanoLix
 						br = CreateBrush( pA.Color );
 					Point[]	descPoints2 = new Point[4];
 					devPoints.CopyTo( descPoints2, 0 );
-					TorlafenDPoint	phApoint = GetLinePoint( capLength - 1 , toFromAngleGeneryc + DegreesToRadians( 0 ), toPoint );
+					AlfaDPoint	phApoint = GetLinePoint( capLength - 1 , toFromAngleGeneryc + DegreesToRadians( 0 ), toPoint );
 					descPoints2[3] = state.ToDevPoint( phApoint );
 					state.Graphics.DrawPolygon( pen, br, descPoints2 );
 					break;
@@ -1326,7 +1326,7 @@ namespace QuanoLix
 					br = CreateBrush();
 					Point[]	descPoints3 = new Point[4];
 					devPoints.CopyTo( descPoints3, 0 );
-					TorlafenDPoint	rmApoint = GetLinePoint( capLength * 2 , toFromAngleGeneryc + DegreesToRadians( 0 ), toPoint );
+					AlfaDPoint	rmApoint = GetLinePoint( capLength * 2 , toFromAngleGeneryc + DegreesToRadians( 0 ), toPoint );
 					descPoints3[3] = state.ToDevPoint( rmApoint );
 					state.Graphics.DrawPolygon( pen, br, descPoints3 );
 					break;
@@ -1337,7 +1337,7 @@ namespace QuanoLix
 						br = CreateBrush( pA.Color );
 					Point[]	descPoints4 = new Point[4];
 					devPoints.CopyTo( descPoints4, 0 );
-					TorlafenDPoint	crApoint = GetLinePoint( capLength * 2 , toFromAngleGeneryc + DegreesToRadians( 0 ), toPoint );
+					AlfaDPoint	crApoint = GetLinePoint( capLength * 2 , toFromAngleGeneryc + DegreesToRadians( 0 ), toPoint );
 					descPoints4[3] = state.ToDevPoint( crApoint );
 					state.Graphics.DrawPolygon( pen, br, descPoints4 );
 					break;

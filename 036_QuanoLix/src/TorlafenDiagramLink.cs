@@ -6,25 +6,25 @@ using Newtonsoft.Json;
 
 namespace QuanoLix
 {
-    public class TorlafenDiagramLink : TorlafenDiagramLine, ITorlafenDiagramLink, ITorlafenDiagramObject
+    public class AlfaDiagramLink : AlfaDiagramLine, IAlfaDiagramLink, IAlfaDiagramObject
     {
-        protected TorlafenDiagramNode         from;
-        protected TorlafenDiagramNode         to;
-        protected TorlafenConnectionDescription conDef;
+        protected AlfaDiagramNode         from;
+        protected AlfaDiagramNode         to;
+        protected AlfaConnectionDescription conDef;
         protected LinkDecorationArray     decorations;
-        protected TorlafenDiagramLinkShape        opShape;
+        protected AlfaDiagramLinkShape        opShape;
         public static string Name {
             get { return ("Link"); }
         }
         public static string ShortName {
             get { return ("L"); }
         }
-        public TorlafenDiagramPort FromPort { get; set; }
-        public TorlafenDiagramPort ToPort { get; set; }
-        public TorlafenDiagramLink() : base()
+        public AlfaDiagramPort FromPort { get; set; }
+        public AlfaDiagramPort ToPort { get; set; }
+        public AlfaDiagramLink() : base()
         {
-            SetStateFlags(TorlafenDiagramObjectState.Link, true);
-            opShape = new TorlafenDiagramLinkShape();
+            SetStateFlags(AlfaDiagramObjectState.Link, true);
+            opShape = new AlfaDiagramLinkShape();
             opPoints = opShape.Points;
         }
         /// <summary>
@@ -66,27 +66,27 @@ namespace QuanoLix
             if (!ToolboxItemObject && state != null) {
                 UpdateRectangles(state.BackRectangles);
             }
-            TorlafenDiagramCommand command;
+            AlfaDiagramCommand command;
             if (from != null) {
-                command = new TorlafenDiagramCommandLinkRelation(owner, from, this, true, false);
+                command = new AlfaDiagramCommandLinkRelation(owner, from, this, true, false);
                 owner.UndoManager.AddCommand(command);
                 command.Execute();
             }
             if (to != null) {
-                command = new TorlafenDiagramCommandLinkRelation(owner, to, this, false, false);
+                command = new AlfaDiagramCommandLinkRelation(owner, to, this, false, false);
                 owner.UndoManager.AddCommand(command);
                 command.Execute();
             }
-            TorlafenDiagramPort port = FromPort;
+            AlfaDiagramPort port = FromPort;
             if (port != null) {
-                command = new TorlafenDiagramCommandLinkPortRelation(owner, this, FromPort, true, false);
+                command = new AlfaDiagramCommandLinkPortRelation(owner, this, FromPort, true, false);
                 owner.UndoManager.AddCommand(command);
                 command.Execute();
                 port.RemoveCascade();
             }
             port = ToPort;
             if (port != null) {
-                command = new TorlafenDiagramCommandLinkPortRelation(owner, this, ToPort, false, false);
+                command = new AlfaDiagramCommandLinkPortRelation(owner, this, ToPort, false, false);
                 owner.UndoManager.AddCommand(command);
                 command.Execute();
                 port.RemoveCascade();
@@ -98,48 +98,48 @@ namespace QuanoLix
                 return (ShortName);
             }
         }
-        protected TorlafenDiagramLinkShape LinkShape {
+        protected AlfaDiagramLinkShape LinkShape {
             get {
-                return ((TorlafenDiagramLinkShape)shape);
+                return ((AlfaDiagramLinkShape)shape);
             }
         }
 // ITorlafenDiagramLink implementation
-        protected override TorlafenDiagramObjectShape CreateShape()
+        protected override AlfaDiagramObjectShape CreateShape()
         {
-            return (new TorlafenDiagramLinkShape());
+            return (new AlfaDiagramLinkShape());
         }
-        ITorlafenDiagramNode ITorlafenDiagramLink.From {
+        IAlfaDiagramNode IAlfaDiagramLink.From {
             get {
                 return (from);
             }
         }
-        ITorlafenDiagramNode ITorlafenDiagramLink.To {
+        IAlfaDiagramNode IAlfaDiagramLink.To {
             get {
                 return (to);
             }
         }
-        ITorlafenLinkArrow ITorlafenDiagramLink.StartArrow {
+        IAlfaLinkArrow IAlfaDiagramLink.StartArrow {
             get {
                 return (LinkShape.StartArrow);
             }
         }
-        ITorlafenLinkArrow ITorlafenDiagramLink.EndArrow {
+        IAlfaLinkArrow IAlfaDiagramLink.EndArrow {
             get {
                 return (LinkShape.EndArrow);
             }
         }
 
-        public TorlafenLinkArrow StartArrow {
+        public AlfaLinkArrow StartArrow {
             get {
                 return (LinkShape.StartArrow);
             }
         }
-        public TorlafenLinkArrow EndArrow {
+        public AlfaLinkArrow EndArrow {
             get {
                 return (LinkShape.EndArrow);
             }
         }
-        public TorlafenDiagramNode From {
+        public AlfaDiagramNode From {
             get {
                 return (from);
             }
@@ -147,7 +147,7 @@ namespace QuanoLix
                 from = value;
             }
         }
-        public TorlafenDiagramNode To {
+        public AlfaDiagramNode To {
             get {
                 return (to);
             }
@@ -156,7 +156,7 @@ namespace QuanoLix
             }
         }
 // Type of connection. Can be null.
-        public TorlafenConnectionDescription ConDef {
+        public AlfaConnectionDescription ConDef {
             get {
                 return (conDef);
             }
@@ -164,11 +164,11 @@ namespace QuanoLix
             // it off and keeps the current ItemOperations.
             set {
                 conDef = value;
-                stateFlags &= ~TorlafenDiagramObjectState.CanSemanticDelete;
+                stateFlags &= ~AlfaDiagramObjectState.CanSemanticDelete;
                 if (conDef != null) {
                     ItemOperations = conDef.ItemOperations;
                     if (CanDelete)
-                        stateFlags |= TorlafenDiagramObjectState.CanSemanticDelete;
+                        stateFlags |= AlfaDiagramObjectState.CanSemanticDelete;
                 }
             }
         }
@@ -203,18 +203,18 @@ namespace QuanoLix
                 }
             }
         }
-        public override void Shift(ref TorlafenDSize offset)
+        public override void Shift(ref AlfaDSize offset)
         {
             base.Shift(ref offset);
             UpdatePortLocations();
         }
 // Must be overridden to check link start and end points
-        public override bool IsValid(TorlafenDiagramObjectCheck check)
+        public override bool IsValid(AlfaDiagramObjectCheck check)
         {
-            if (check == TorlafenDiagramObjectCheck.ForUse && Points.Count < 2) {
+            if (check == AlfaDiagramObjectCheck.ForUse && Points.Count < 2) {
                 return (false);
             }
-            if (check == TorlafenDiagramObjectCheck.ForEdit) {
+            if (check == AlfaDiagramObjectCheck.ForEdit) {
                 if (from != null && from.ClipNumber == -1) // from is deleted
                 {
                     return (false);
@@ -234,8 +234,8 @@ namespace QuanoLix
         public bool ExistsSameConnection()
         {
 // Called before this object is created
-            TorlafenDiagramLinkArray sameLinks;
-            TorlafenDiagramLink link;
+            AlfaDiagramLinkArray sameLinks;
+            AlfaDiagramLink link;
             if (from != null) {
                 sameLinks = from.Outputs;
                 for (int i = 0; i < sameLinks.Count; i++) {
@@ -265,11 +265,11 @@ namespace QuanoLix
         }
         public override string GetObjectDescriptor()
         {
-            return (GetDescriptorTypeString("TorlafenDiagramLinkDescriptor"));
+            return (GetDescriptorTypeString("AlfaDiagramLinkDescriptor"));
         }
         public override string GetDesignObjectDescriptor()
         {
-            return (GetDesignDescriptorTypeString("TorlafenDesignDiagramLinkDescriptor"));
+            return (GetDesignDescriptorTypeString("AlfaDesignDiagramLinkDescriptor"));
         }
         public override string GetRescanMethodType()
         {
@@ -280,7 +280,7 @@ namespace QuanoLix
         /// holds a dangling link. The tag 600 is read back, without being checked, by
         /// GetFromBuffer.
         /// </summary>
-        public override void PutIntoBuffer(TorlafenBuffer buffer)
+        public override void PutIntoBuffer(AlfaBuffer buffer)
         {
             if (from != null && from.ClipNumber == -1) // from is deleted
                 return;
@@ -291,7 +291,7 @@ namespace QuanoLix
             buffer.Put(operation);
             objRef.PutIntoBuffer(buffer);
         }
-        public override void GetFromBuffer(TorlafenBuffer buffer)
+        public override void GetFromBuffer(AlfaBuffer buffer)
         {
             base.GetFromBuffer(buffer);
 
@@ -305,18 +305,18 @@ namespace QuanoLix
             if (owner == null) {
                 return;
             }
-            TorlafenDiagramElement element;
+            AlfaDiagramElement element;
 
             // After a paste, the ends and ports are looked up among the pasted objects and
             // registered on those nodes. An end not found stays null and is not registered.
             if (crossRefInfo != null) {
-                element = (TorlafenDiagramElement)owner.FindClipboardObject(crossRefInfo.From);
-                from = (TorlafenDiagramNode)element;
+                element = (AlfaDiagramElement)owner.FindClipboardObject(crossRefInfo.From);
+                from = (AlfaDiagramNode)element;
                 if (from != null) {
                     from.Outputs.Add(this);
                 }
-                element = (TorlafenDiagramElement)owner.FindClipboardObject(crossRefInfo.To);
-                to = (TorlafenDiagramNode)element;
+                element = (AlfaDiagramElement)owner.FindClipboardObject(crossRefInfo.To);
+                to = (AlfaDiagramNode)element;
                 if (to != null) {
                     to.Inputs.Add(this);
                 }
@@ -335,17 +335,17 @@ namespace QuanoLix
         /// Both ends are looked up and registered with their nodes, and the shape is rewired; the
         /// ports are not resolved here.
         /// </summary>
-        public override void ResolveReferences(TorlafenDiagramObjectRefCrossRefInfo refInfo)
+        public override void ResolveReferences(AlfaDiagramObjectRefCrossRefInfo refInfo)
         {
             base.ResolveReferences(refInfo);
             if (owner == null) {
                 return;
             }
-            from = (TorlafenDiagramNode)owner.FindReferenceObject(refInfo.From);
+            from = (AlfaDiagramNode)owner.FindReferenceObject(refInfo.From);
             if (from != null) {
                 from.Outputs.Add(this);
             }
-            to = (TorlafenDiagramNode)owner.FindReferenceObject(refInfo.To);
+            to = (AlfaDiagramNode)owner.FindReferenceObject(refInfo.To);
             if (to != null) {
                 to.Inputs.Add(this);
             }
@@ -397,7 +397,7 @@ namespace QuanoLix
         {
 // At this moment there must be no actual connections
 // Check the link beginning and ending: if they are OK, attach this link to the objects
-            TorlafenDPointArray points = LinkShape.Points;
+            AlfaDPointArray points = LinkShape.Points;
             if (CheckEndPosition(points[points.Count - 1])) {
                 SetStartObject(points[0]);
                 SetEndObject(points[points.Count - 1]);
@@ -406,21 +406,21 @@ namespace QuanoLix
             return (false);
         }
 // Virtual placeholder
-        protected virtual bool CheckStartPosition(TorlafenDPoint point)
+        protected virtual bool CheckStartPosition(AlfaDPoint point)
         {
             return (true);
         }
 // Virtual placeholder
-        protected virtual void SetStartObject(TorlafenDPoint point)
+        protected virtual void SetStartObject(AlfaDPoint point)
         {
         }
         // Virtual placeholder
-        protected virtual bool CheckEndPosition(TorlafenDPoint point)
+        protected virtual bool CheckEndPosition(AlfaDPoint point)
         {
             return (true);
         }
 // Virtual placeholder
-        protected virtual void SetEndObject(TorlafenDPoint point)
+        protected virtual void SetEndObject(AlfaDPoint point)
         {
         }
 // Calculates connection points for new link configuration
@@ -443,7 +443,7 @@ namespace QuanoLix
                 to.Inputs.Remove(this);
             }
         }
-        public override bool Initialize(TorlafenDPoint point)
+        public override bool Initialize(AlfaDPoint point)
         {
             return (base.Initialize(point) && CheckStartPosition(point));
         }
@@ -468,9 +468,9 @@ namespace QuanoLix
         /// move has finished, so a link that moves along with its nodes is not rejected. It also
         /// refuses the move while a group owning the link is still being moved.
         /// </summary>
-        public override bool ValidateMove(ref TorlafenDSize offset)
+        public override bool ValidateMove(ref AlfaDSize offset)
         {
-            TorlafenDPointArray points = LinkShape.Points;
+            AlfaDPointArray points = LinkShape.Points;
             if (!base.ValidateMove(ref offset)) {
                 return (false);
             }
@@ -494,7 +494,7 @@ namespace QuanoLix
             }
 
             // owner is used without a null check, so it must be set before a move is validated.
-            TorlafenDiagramObject groupOwner = owner.FindLinkGroupOwner(this);
+            AlfaDiagramObject groupOwner = owner.FindLinkGroupOwner(this);
             if (groupOwner != null && !groupOwner.HierarchyActionComplete) {
                 return (false);
             }
@@ -503,9 +503,9 @@ namespace QuanoLix
 
 // Action should not include shifting of any other object than this
 // The line segment adjacent to the clicked end should also be shifted
-        public override void StartResize(TorlafenDiagramObjectAction anAction, TorlafenDPoint point)
+        public override void StartResize(AlfaDiagramObjectAction anAction, AlfaDPoint point)
         {
-            TorlafenDPointArray points;
+            AlfaDPointArray points;
 
             if (anAction == StandardDiagramObjectActions.MoveItemTopBorder || anAction == StandardDiagramObjectActions.MoveItemLeftBorder) {
                 points = LineShape.Points;
@@ -553,10 +553,10 @@ namespace QuanoLix
                 // in Resize can route the preview without changing the real shape.
                 opShape.State = state;
                 if (from != null) {
-                    opShape.From = (TorlafenDiagramNodeShape)from.Shape;
+                    opShape.From = (AlfaDiagramNodeShape)from.Shape;
                 }
                 if (to != null) {
-                    opShape.To = (TorlafenDiagramNodeShape)to.Shape;
+                    opShape.To = (AlfaDiagramNodeShape)to.Shape;
                 }
                 opPoints.Set(Points);
             } else {
@@ -572,9 +572,9 @@ namespace QuanoLix
 // The resized point is the second or the last one
 // In the former case there must be 4 points
 // In the latter case there must be 5 points
-        public override void Resize(TorlafenDPoint point, bool bShiftKey)
+        public override void Resize(AlfaDPoint point, bool bShiftKey)
         {
-            TorlafenDPoint opPoint;
+            AlfaDPoint opPoint;
 
             // Only opPoints[1] and [2], the dragged segment, follow the mouse on one axis; the
             // outer neighbours stay in place, so the adjacent segments stretch.
@@ -595,12 +595,12 @@ namespace QuanoLix
                     opPoints[2] = opPoint;
                 }
             } else if (owner.Attributes.StraitConnection && from != null && to != null && (resizedPoint == 0 || resizedPoint == Points.Count - 1)) {
-                TorlafenDPoint swPoint;
-                TorlafenDPoint sePoint;
-                TorlafenDRect nwSwClip;
-                TorlafenRectanglePort nwSwPort;
-                TorlafenDRect seSeClip;
-                TorlafenRectanglePort seSePort;
+                AlfaDPoint swPoint;
+                AlfaDPoint sePoint;
+                AlfaDRect nwSwClip;
+                AlfaRectanglePort nwSwPort;
+                AlfaDRect seSeClip;
+                AlfaRectanglePort seSePort;
 
                 // For a drag at the start, the new mouse point is the start and the current end
                 // stays fixed; the else branch does the reverse.
@@ -616,7 +616,7 @@ namespace QuanoLix
                     // The preview is rerouted only while both ends map to a side of their node
                     // rectangle; otherwise it falls back to the current points, so the link does
                     // not jump.
-                    if (nwSwPort != TorlafenRectanglePort.None && seSePort != TorlafenRectanglePort.None) {
+                    if (nwSwPort != AlfaRectanglePort.None && seSePort != AlfaRectanglePort.None) {
                         opPoints[0] = point;
                         opShape.ExecuteReconfiguration(ref nwSwClip, nwSwPort, ref seSeClip, seSePort, false);
                     } else {
@@ -631,7 +631,7 @@ namespace QuanoLix
                     nwSwPort = from.GetRectanglePort(swPoint);
                     seSeClip = to.OccupiedRectangle();
                     seSePort = to.GetRectanglePort(sePoint);
-                    if (nwSwPort != TorlafenRectanglePort.None && seSePort != TorlafenRectanglePort.None) {
+                    if (nwSwPort != AlfaRectanglePort.None && seSePort != AlfaRectanglePort.None) {
                         opPoints[opPoints.Count - 1] = point;
                         opShape.ExecuteReconfiguration(ref nwSwClip, nwSwPort, ref seSeClip, seSePort, false);
                     } else {
@@ -649,9 +649,9 @@ namespace QuanoLix
                 return;
             }
 
-            TorlafenDPointArray points = LinkShape.Points;
+            AlfaDPointArray points = LinkShape.Points;
             actionComplete = true;
-            TorlafenDRect rect = CurrentActionRectangle();
+            AlfaDRect rect = CurrentActionRectangle();
             if (!CanEndResize(rect)) {
                 return;
             }
@@ -668,14 +668,14 @@ namespace QuanoLix
 //     MoveItemPoint at the 1st or (prelast) point
 //     DeleteBreakPoint on inner vertical or horisontal line segment
 //     InsertBreakPoint with movement on inner or either end vertical or horisontal line segment
-            TorlafenDPoint opPoint1;
-            TorlafenDPoint opPoint2;
+            AlfaDPoint opPoint1;
+            AlfaDPoint opPoint2;
             if (action == StandardDiagramObjectActions.MoveItemTopBorder || action == StandardDiagramObjectActions.MoveItemLeftBorder) {
                 opPoint1 = opPoints[1];
                 opPoint2 = opPoints[2];
-                TorlafenDiagramCommandArray commands = new TorlafenDiagramCommandArray(4);
-                TorlafenDiagramCommand command = null;
-                TorlafenIntArray insertedPoints = new TorlafenIntArray();
+                AlfaDiagramCommandArray commands = new AlfaDiagramCommandArray(4);
+                AlfaDiagramCommand command = null;
+                AlfaIntArray insertedPoints = new AlfaIntArray();
                 // When the first segment is dragged, its far point becomes the new start of the
                 // connection, so it must pass CheckStartPosition before anything is changed.
                 if (resizedPoint == 0) {
@@ -693,54 +693,54 @@ namespace QuanoLix
                     // the preview points coincide, which would only make a zero-length segment.
                     if (LineShape.HasSameDirection(resizedPoint, true)) {
                         if (opPoints[0] != opPoints[1]) {
-                            command = new TorlafenDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.InsertBreakPoint, ref opPoint2, 1);
+                            command = new AlfaDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.InsertBreakPoint, ref opPoint2, 1);
                             commands.Add(command);
                             insertedPoints.Add(1);
                         }
                     } else {
-                        command = new TorlafenDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.MoveItemPoint, ref opPoint2, 1);
+                        command = new AlfaDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.MoveItemPoint, ref opPoint2, 1);
                         commands.Add(command);
                     }
 
-                    command = new TorlafenDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.MoveItemPoint, ref opPoint1, 0);
+                    command = new AlfaDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.MoveItemPoint, ref opPoint1, 0);
                     commands.Add(command);
                 } else if (resizedPoint == points.Count - 2) {
                     if (!CheckEndPosition(opPoint2)) {
                         return;
                     }
                     SetEndObject(opPoint2);
-                    command = new TorlafenDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.MoveItemPoint, ref opPoint2, resizedPoint + 1);
+                    command = new AlfaDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.MoveItemPoint, ref opPoint2, resizedPoint + 1);
                     commands.Add(command);
 
                     if (LineShape.HasSameDirection(resizedPoint, false)) {
                         if (opPoints[0] != opPoints[1]) {
-                            command = new TorlafenDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.InsertBreakPoint, ref opPoint1, resizedPoint + 1);
+                            command = new AlfaDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.InsertBreakPoint, ref opPoint1, resizedPoint + 1);
                             commands.Add(command);
                             insertedPoints.Add(resizedPoint);
                         }
                     } else {
-                        command = new TorlafenDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.MoveItemPoint, ref opPoint1, resizedPoint);
+                        command = new AlfaDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.MoveItemPoint, ref opPoint1, resizedPoint);
                         commands.Add(command);
                     }
                 } else {
                     if (LineShape.HasSameDirection(resizedPoint, true)) {
                         if (opPoints[2] != opPoints[3]) {
-                            command = new TorlafenDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.InsertBreakPoint, ref opPoint2, resizedPoint + 1);
+                            command = new AlfaDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.InsertBreakPoint, ref opPoint2, resizedPoint + 1);
                             commands.Add(command);
                             insertedPoints.Add(resizedPoint + 1);
                         }
                     } else {
-                        command = new TorlafenDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.MoveItemPoint, ref opPoint2, resizedPoint + 1);
+                        command = new AlfaDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.MoveItemPoint, ref opPoint2, resizedPoint + 1);
                         commands.Add(command);
                     }
                     if (LineShape.HasSameDirection(resizedPoint, false)) {
                         if (opPoints[0] != opPoints[1]) {
-                            command = new TorlafenDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.InsertBreakPoint, ref opPoint1, resizedPoint + 1);
+                            command = new AlfaDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.InsertBreakPoint, ref opPoint1, resizedPoint + 1);
                             commands.Add(command);
                             insertedPoints.Add(resizedPoint);
                         }
                     } else {
-                        command = new TorlafenDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.MoveItemPoint, ref opPoint1, resizedPoint);
+                        command = new AlfaDiagramCommandModifyLinePoint(owner, this, StandardDiagramObjectActions.MoveItemPoint, ref opPoint1, resizedPoint);
                         commands.Add(command);
                     }
                 }
@@ -757,7 +757,7 @@ namespace QuanoLix
                 // inserts at 1 and 3 moves to 5.
                 if (insertedPoints.Count > 0) {
                     for (int i = 0; i < attachedBoxes.Count; i++) {
-                        TorlafenDiagramTextBox box = attachedBoxes[i];
+                        AlfaDiagramTextBox box = attachedBoxes[i];
                         if (!box.TieInfo.HasPredefinedPosition()) {
                             int count = 0;
                             for (int n = 0; n < insertedPoints.Count; n++) {
@@ -766,9 +766,9 @@ namespace QuanoLix
                                 }
                             }
                             if (count > 0) {
-                                TorlafenDiagramTiePosition tiePosition = new TorlafenDiagramTiePosition(box.TieInfo);
+                                AlfaDiagramTiePosition tiePosition = new AlfaDiagramTiePosition(box.TieInfo);
                                 tiePosition.Position += count;
-                                command = new TorlafenDiagramCommandTextBoxTieInfo(owner, box, tiePosition);
+                                command = new AlfaDiagramCommandTextBoxTieInfo(owner, box, tiePosition);
                                 owner.UndoManager.AddCommand(command);
                                 command.Execute();
                             }
@@ -781,9 +781,9 @@ namespace QuanoLix
                 RemoveDuplicatedPoints();
                 MoveTextBoxes(resizedPoint + 1);
             } else {
-                TorlafenDPointArray opPointArray;
-                TorlafenDiagramCommandLinePosition linePosition;
-                TorlafenDiagramCommandModifyLinePoint command;
+                AlfaDPointArray opPointArray;
+                AlfaDiagramCommandLinePosition linePosition;
+                AlfaDiagramCommandModifyLinePoint command;
                 if (owner.Attributes.StraitConnection && from != null && to != null && (resizedPoint == 0 || resizedPoint == Points.Count - 1)) {
                     if (resizedPoint == 0) {
                         if (!CheckStartPosition(opPoints[0])) {
@@ -799,7 +799,7 @@ namespace QuanoLix
                     // only recorded, not executed, because points.Set applies the new points
                     // directly.
                     opPointArray = LinkShape.Points;
-                    linePosition = new TorlafenDiagramCommandLinePosition(this.Owner, this, opPointArray, opPoints);
+                    linePosition = new AlfaDiagramCommandLinePosition(this.Owner, this, opPointArray, opPoints);
                     owner.UndoManager.AddCommand(linePosition);
                     points.Set(opPoints);
                     // -1 appears to reposition every attached box, and the second call places the
@@ -830,7 +830,7 @@ namespace QuanoLix
                     opPoint1 = opPoints[1];
                     // For a non-rectilinear edit, opPoints[1] carries the new position of the
                     // resized point.
-                    command = new TorlafenDiagramCommandModifyLinePoint(owner, this, action, ref opPoint1, (int)resizedPoint);
+                    command = new AlfaDiagramCommandModifyLinePoint(owner, this, action, ref opPoint1, (int)resizedPoint);
                     owner.UndoManager.AddCommand(command);
                     command.Execute();
                     MoveTextBoxes(resizedPoint);
@@ -856,7 +856,7 @@ namespace QuanoLix
                 return;
             }
             if (index < currentIndex) {
-                TorlafenDiagramObject go = owner.FindLinkGroupOwner(this);
+                AlfaDiagramObject go = owner.FindLinkGroupOwner(this);
                 if (go != null)
                 {
                     int indexGo = owner.Objects.IndexOf(go);
@@ -878,24 +878,24 @@ namespace QuanoLix
             }
 
             AddBackUpdateRectangles(this);
-            TorlafenRectanglePort fromPort = TorlafenRectanglePort.None;
-            TorlafenRectanglePort toPort = TorlafenRectanglePort.None;
+            AlfaRectanglePort fromPort = AlfaRectanglePort.None;
+            AlfaRectanglePort toPort = AlfaRectanglePort.None;
             LinkShape.GetConnectionPorts(ref fromPort, ref toPort);
             // lastIndex is the point count, so lastIndex - 1 is the end point, not a past-the-end
             // index.
             int lastIndex = Points.Count;
-            TorlafenDPoint point = TorlafenDPoint.Empty;
-            TorlafenDiagramCommandObjectModify command;
+            AlfaDPoint point = AlfaDPoint.Empty;
+            AlfaDiagramCommandObjectModify command;
             if (!bFromObject) {
                 point = Points[lastIndex - 1];
 				if (!to.Contains(point)) {
                     point = to.GetPortPoint(toPort);
-                    command = new TorlafenDiagramCommandModifyLinePoint(owner, this, ref point, lastIndex - 1);
+                    command = new AlfaDiagramCommandModifyLinePoint(owner, this, ref point, lastIndex - 1);
                     owner.UndoManager.AddCommand(command);
                     command.Execute();
                     Modified = true;
                     if (ToPort != null) {
-                        command = new TorlafenDiagramCommandPortLocation(this.owner, this.ToPort.PortOwner, this.ToPort, ref point);
+                        command = new AlfaDiagramCommandPortLocation(this.owner, this.ToPort.PortOwner, this.ToPort, ref point);
                         owner.UndoManager.AddCommand(command);
                         command.Execute();
                     }
@@ -905,12 +905,12 @@ namespace QuanoLix
                 point = Points[0];
 				if (!from.Contains(point)) {
                     point = from.GetPortPoint(fromPort);
-                    command = new TorlafenDiagramCommandModifyLinePoint(owner, this, ref point, 0);
+                    command = new AlfaDiagramCommandModifyLinePoint(owner, this, ref point, 0);
                     owner.UndoManager.AddCommand(command);
                     command.Execute();
                     Modified = true;
                     if (FromPort != null) {
-                        command = new TorlafenDiagramCommandPortLocation(this.owner, this.FromPort.PortOwner, this.FromPort, ref point);
+                        command = new AlfaDiagramCommandPortLocation(this.owner, this.FromPort.PortOwner, this.FromPort, ref point);
                         owner.UndoManager.AddCommand(command);
                         command.Execute();
                     }
@@ -932,21 +932,21 @@ namespace QuanoLix
             if (from == null || to == null || Points.Count < 2) {
                 return;
             }
-            TorlafenRectanglePort fromPort = TorlafenRectanglePort.None;
-            TorlafenRectanglePort toPort = TorlafenRectanglePort.None;
+            AlfaRectanglePort fromPort = AlfaRectanglePort.None;
+            AlfaRectanglePort toPort = AlfaRectanglePort.None;
             LinkShape.GetConnectionPorts(ref fromPort, ref toPort);
             int lastIndex = Points.Count;
-            TorlafenDPoint point = TorlafenDPoint.Empty;
+            AlfaDPoint point = AlfaDPoint.Empty;
 
             point = Points[lastIndex - 1];
             if (!to.Contains(point)) {
                 point = to.GetPortPoint(toPort);
-                TorlafenDiagramCommandObjectModify command = new TorlafenDiagramCommandModifyLinePoint(owner, this, ref point, (int)(lastIndex - 1));
+                AlfaDiagramCommandObjectModify command = new AlfaDiagramCommandModifyLinePoint(owner, this, ref point, (int)(lastIndex - 1));
                 owner.UndoManager.AddCommand(command);
                 command.Execute();
                 Modified = true;
                 if (ToPort != null) {
-                    command = new TorlafenDiagramCommandPortLocation(this.owner, this.ToPort.PortOwner, this.ToPort, ref point);
+                    command = new AlfaDiagramCommandPortLocation(this.owner, this.ToPort.PortOwner, this.ToPort, ref point);
                     owner.UndoManager.AddCommand(command);
                     command.Execute();
                 }
@@ -954,12 +954,12 @@ namespace QuanoLix
             point = Points[0];
             if (!from.Contains(point)) {
                 point = from.GetPortPoint(fromPort);
-                TorlafenDiagramCommandObjectModify command = new TorlafenDiagramCommandModifyLinePoint(owner, this, ref point, 0);
+                AlfaDiagramCommandObjectModify command = new AlfaDiagramCommandModifyLinePoint(owner, this, ref point, 0);
                 owner.UndoManager.AddCommand(command);
                 command.Execute();
                 Modified = true;
                 if (FromPort != null) {
-                    command = new TorlafenDiagramCommandPortLocation(this.owner, this.FromPort.PortOwner, this.FromPort, ref point);
+                    command = new AlfaDiagramCommandPortLocation(this.owner, this.FromPort.PortOwner, this.FromPort, ref point);
                     owner.UndoManager.AddCommand(command);
                     command.Execute();
                 }
@@ -978,15 +978,15 @@ namespace QuanoLix
             if (from == null || to == null) {
                 return;
             }
-            TorlafenRectanglePort fromPort = TorlafenRectanglePort.None;
-            TorlafenRectanglePort toPort = TorlafenRectanglePort.None;
+            AlfaRectanglePort fromPort = AlfaRectanglePort.None;
+            AlfaRectanglePort toPort = AlfaRectanglePort.None;
             LinkShape.GetConnectionPorts(ref fromPort, ref toPort);
-            TorlafenDPoint fp = from.GetPortPoint(fromPort);
-            TorlafenDPoint tp = to.GetPortPoint(toPort);
+            AlfaDPoint fp = from.GetPortPoint(fromPort);
+            AlfaDPoint tp = to.GetPortPoint(toPort);
             Points.Add(fp);
             Points.Add(tp);
-            TorlafenDRect fromClip = from.OccupiedRectangle();
-            TorlafenDRect toClip = to.OccupiedRectangle();
+            AlfaDRect fromClip = from.OccupiedRectangle();
+            AlfaDRect toClip = to.OccupiedRectangle();
             bool bCenter = owner.Attributes.CenterConnection;
             LinkShape.ExecuteReconfiguration(ref fromClip, fromPort, ref toClip, toPort, bCenter);
         }
@@ -1011,9 +1011,9 @@ namespace QuanoLix
                 return;
             }
             // A clone is needed because the reroute changes the live list in place.
-            TorlafenDPointArray oldPoints = (TorlafenDPointArray)LinkShape.Points.Clone();
+            AlfaDPointArray oldPoints = (AlfaDPointArray)LinkShape.Points.Clone();
             ReconfigureLinkInternal();
-            TorlafenDiagramCommandLinePosition linePosition = new TorlafenDiagramCommandLinePosition(this.Owner, this, oldPoints, LinkShape.Points);
+            AlfaDiagramCommandLinePosition linePosition = new AlfaDiagramCommandLinePosition(this.Owner, this, oldPoints, LinkShape.Points);
             owner.UndoManager.AddCommand(linePosition);
         }
         /// <summary>
@@ -1036,15 +1036,15 @@ namespace QuanoLix
             if (from == null || to == null) {
                 return;
             }
-            TorlafenRectanglePort fromPort = TorlafenRectanglePort.None;
-            TorlafenRectanglePort toPort = TorlafenRectanglePort.None;
+            AlfaRectanglePort fromPort = AlfaRectanglePort.None;
+            AlfaRectanglePort toPort = AlfaRectanglePort.None;
             Modified = true;
-            TorlafenDiagramObject objFrom = from;
-            TorlafenDiagramObject objTo = to;
-            TorlafenDPoint pFrom = LinkShape.GetStartPoint(false);
-            TorlafenDPoint pTo = LinkShape.GetEndPoint(false);
-            TorlafenDRect rectFrom = TorlafenDRect.Empty;
-            TorlafenDRect rectTo = TorlafenDRect.Empty;
+            AlfaDiagramObject objFrom = from;
+            AlfaDiagramObject objTo = to;
+            AlfaDPoint pFrom = LinkShape.GetStartPoint(false);
+            AlfaDPoint pTo = LinkShape.GetEndPoint(false);
+            AlfaDRect rectFrom = AlfaDRect.Empty;
+            AlfaDRect rectTo = AlfaDRect.Empty;
             if (objFrom != null) {
                 rectFrom = objFrom.OccupiedRectangle();
                 fromPort = objFrom.GetRectanglePort(pFrom);
@@ -1060,17 +1060,17 @@ namespace QuanoLix
             {
                 switch (fromPort)
                 {
-                    case TorlafenRectanglePort.Top:
-                        if (toPort == TorlafenRectanglePort.Top) { toPort = TorlafenRectanglePort.Right; }
+                    case AlfaRectanglePort.Top:
+                        if (toPort == AlfaRectanglePort.Top) { toPort = AlfaRectanglePort.Right; }
                         break;
-                    case TorlafenRectanglePort.Right:
-                        if (toPort == TorlafenRectanglePort.Right) { toPort = TorlafenRectanglePort.Bottom; }
+                    case AlfaRectanglePort.Right:
+                        if (toPort == AlfaRectanglePort.Right) { toPort = AlfaRectanglePort.Bottom; }
                         break;
-                    case TorlafenRectanglePort.Bottom:
-                        if (toPort == TorlafenRectanglePort.Bottom) { toPort = TorlafenRectanglePort.Left; }
+                    case AlfaRectanglePort.Bottom:
+                        if (toPort == AlfaRectanglePort.Bottom) { toPort = AlfaRectanglePort.Left; }
                         break;
-                    case TorlafenRectanglePort.Left:
-                        if (toPort == TorlafenRectanglePort.Left) { toPort = TorlafenRectanglePort.Top; }
+                    case AlfaRectanglePort.Left:
+                        if (toPort == AlfaRectanglePort.Left) { toPort = AlfaRectanglePort.Top; }
                         break;
                 }
             }
@@ -1081,27 +1081,27 @@ namespace QuanoLix
         public void PlaceImage()
         {
         }
-        public void StartUpdateRectangles(TorlafenDRectArray rects)
+        public void StartUpdateRectangles(AlfaDRectArray rects)
         {
             LinkShape.StartUpdateRectangles(rects);
         }
-        public void EndUpdateRectangles(TorlafenDRectArray rects)
+        public void EndUpdateRectangles(AlfaDRectArray rects)
         {
             LinkShape.EndUpdateRectangles(rects);
         }
         internal void SetShapeConnections()
         {
             if (from != null) {
-                LinkShape.From = (TorlafenDiagramNodeShape)from.Shape;
+                LinkShape.From = (AlfaDiagramNodeShape)from.Shape;
             }
             if (to != null) {
-                LinkShape.To = (TorlafenDiagramNodeShape)to.Shape;
+                LinkShape.To = (AlfaDiagramNodeShape)to.Shape;
             }
         }
         /// <summary>
         /// The decoration array is created on first use, with an initial size of 3.
         /// </summary>
-        public void SetDecoration(TorlafenDecorationPosition aPosition, string aText)
+        public void SetDecoration(AlfaDecorationPosition aPosition, string aText)
         {
             if (decorations == null) {
                 decorations = new LinkDecorationArray(3);
@@ -1125,16 +1125,16 @@ namespace QuanoLix
         /// </summary>
         public void CollapseSimilarLinks()
         {
-            TorlafenDiagramLinkArray similarLinks = GetSimilarLinks(false, true);
+            AlfaDiagramLinkArray similarLinks = GetSimilarLinks(false, true);
             if (similarLinks.Count == 0) {
                 return;
             }
             int linkIndex = ObjectIndex;
             owner.UndoManager.StartGroup();
             for (int i = 0; i < similarLinks.Count; i++) {
-                TorlafenDiagramLink link = similarLinks[i];
+                AlfaDiagramLink link = similarLinks[i];
                 link.UpdateRectangles(state.BackRectangles);
-                TorlafenDiagramCommand command = new TorlafenDiagramCommandLinePosition(this.Owner, link, link.Points, this.Points);
+                AlfaDiagramCommand command = new AlfaDiagramCommandLinePosition(this.Owner, link, link.Points, this.Points);
                 owner.UndoManager.AddCommand(command);
                 command.Execute();
                 // A merged link with a higher z-index is moved down to this link's index, so it
@@ -1152,7 +1152,7 @@ namespace QuanoLix
         /// </summary>
         public void ExpandSimilarLinks()
         {
-            TorlafenDiagramLinkArray similarLinks = GetSimilarLinks(true, false);
+            AlfaDiagramLinkArray similarLinks = GetSimilarLinks(true, false);
             int count = similarLinks.Count;
             if (count == 0) {
                 return;
@@ -1160,16 +1160,16 @@ namespace QuanoLix
 
             // A rectangle at double.MinValue marks "no node at this end"; later checks test Left
             // against double.MinValue to skip the containment logic.
-            TorlafenDRect upperRect = new TorlafenDRect(double.MinValue, double.MinValue, 0, 0);
+            AlfaDRect upperRect = new AlfaDRect(double.MinValue, double.MinValue, 0, 0);
             if (from != null) {
                 upperRect = from.OccupiedRectangle();
             }
-            TorlafenDRect lowerRect = new TorlafenDRect(double.MinValue, double.MinValue, 0, 0);
+            AlfaDRect lowerRect = new AlfaDRect(double.MinValue, double.MinValue, 0, 0);
             if (to != null) {
                 lowerRect = to.OccupiedRectangle();
             }
-            TorlafenDPoint startPoint = Points[0];
-            TorlafenDPoint endPoint = Points[Points.Count - 1];
+            AlfaDPoint startPoint = Points[0];
+            AlfaDPoint endPoint = Points[Points.Count - 1];
             bool is_straight = LinkShape.IsStraight();
 
             int delta = 2;
@@ -1234,10 +1234,10 @@ namespace QuanoLix
             // (startStep + 1) * shift, so with delta 2 the first copy is moved 2 units, the second
             // 4, the third 6.
             for (int i = 0; i < count; i++) {
-                TorlafenDiagramLink link = similarLinks[i];
-                TorlafenDPointArray arr = new TorlafenDPointArray(Points.Count);
-                TorlafenDPoint pt = new TorlafenDPoint(startPoint);
-                TorlafenDPoint prev = new TorlafenDPoint(startPoint);
+                AlfaDiagramLink link = similarLinks[i];
+                AlfaDPointArray arr = new AlfaDPointArray(Points.Count);
+                AlfaDPoint pt = new AlfaDPoint(startPoint);
+                AlfaDPoint prev = new AlfaDPoint(startPoint);
                 prev.Offset(horShift * (startStep + 1), verShift * (startStep + 1));
                 // The start point stays on the source node: once a shifted point would leave the
                 // node rectangle, the direction flips once and the count restarts, so later copies
@@ -1251,7 +1251,7 @@ namespace QuanoLix
                             fromSize.Width = -fromSize.Width;
                             fromSize.Height = -fromSize.Height;
                             startStep = 0;
-                            prev = new TorlafenDPoint(startPoint);
+                            prev = new AlfaDPoint(startPoint);
                             prev.Offset(horShift * (startStep + 1), verShift * (startStep + 1));
                             // After the flip, the first copy on the new side takes the first
                             // shifted point only while the unshifted start is still inside the
@@ -1276,8 +1276,8 @@ namespace QuanoLix
                 }
                 startStep++;
 //Last segment
-                TorlafenDPoint endPt = new TorlafenDPoint(endPoint);
-                TorlafenDPoint prev2 = new TorlafenDPoint(endPoint);
+                AlfaDPoint endPt = new AlfaDPoint(endPoint);
+                AlfaDPoint prev2 = new AlfaDPoint(endPoint);
                 prev2.Offset(endHorShift * (endStep + 1), endVerShift * (endStep + 1));
                 if (lowerRect.Left != double.MinValue) {
                     if (!lowerRect.Contains(prev2)) {
@@ -1286,7 +1286,7 @@ namespace QuanoLix
                             endHorShift = -endHorShift;
                             endVerShift = -endVerShift;
                             endStep = 0;
-                            prev2 = new TorlafenDPoint(endPoint);
+                            prev2 = new AlfaDPoint(endPoint);
                             prev2.Offset(endHorShift * (endStep + 1), endVerShift * (endStep + 1));
                             if (lowerRect.Contains(endPt)) {
                                 endPt = prev2;
@@ -1301,7 +1301,7 @@ namespace QuanoLix
                 endStep++;
                 arr.Add(endPt);
 
-                TorlafenDiagramCommand command = new TorlafenDiagramCommandLinePosition(this.Owner, link, link.Points, arr);
+                AlfaDiagramCommand command = new AlfaDiagramCommandLinePosition(this.Owner, link, link.Points, arr);
                 owner.UndoManager.AddCommand(command);
                 command.Execute();
                 link.UpdateRectangles(state.BackRectangles);
@@ -1313,10 +1313,10 @@ namespace QuanoLix
         /// points and both arrows, bNonExact selects the rest, and passing both selects every
         /// parallel link.
         /// </summary>
-        public TorlafenDiagramLinkArray GetSimilarLinks(bool bExact, bool bNonExact)
+        public AlfaDiagramLinkArray GetSimilarLinks(bool bExact, bool bNonExact)
         {
-            TorlafenDiagramLinkArray similarLinks = new TorlafenDiagramLinkArray();
-            TorlafenDiagramLinkArray links = null;
+            AlfaDiagramLinkArray similarLinks = new AlfaDiagramLinkArray();
+            AlfaDiagramLinkArray links = null;
             if (from != null) {
                 links = from.Outputs;
             }
@@ -1325,7 +1325,7 @@ namespace QuanoLix
             }
             if (links != null) {
                 for (int i = 0; i < links.Count; i++) {
-                    TorlafenDiagramLink link = links[i];
+                    AlfaDiagramLink link = links[i];
                     if (link != this && link.From == From && link.To == To) {
                         // Arrows are compared only when the points are equal, so links with
                         // different points always count as non-exact.
@@ -1341,13 +1341,13 @@ namespace QuanoLix
             }
             return (similarLinks);
         }
-        public TorlafenDiagramTextBox GetDecorationTextBox(TorlafenDecorationPosition aPosition)
+        public AlfaDiagramTextBox GetDecorationTextBox(AlfaDecorationPosition aPosition)
         {
             return (attachedBoxes.FindById((int)aPosition));
         }
         public bool HasUserDefinedTextBox()
         {
-            return (GetDecorationTextBox(TorlafenDecorationPosition.UserDefined) != null);
+            return (GetDecorationTextBox(AlfaDecorationPosition.UserDefined) != null);
         }
     }
 }

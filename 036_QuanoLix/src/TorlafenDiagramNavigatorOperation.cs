@@ -3,7 +3,7 @@ namespace QuanoLix
   /// <summary>
   /// Types of navigator operation
   /// </summary>
-  public class TorlafenDiagramNavigatorOperation
+  public class AlfaDiagramNavigatorOperation
   {
     // Create new diagram under selected node (directory or package)
     public const string Create = "Create";

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using TorlafenDiagram.Graphics;
+using AlfaDiagram.Graphics;
 using QuanoLix;
 using QuanoLix.ExtensionMethods;
 using QuanoLix.Utilities;
@@ -13,18 +13,18 @@ namespace QuanoLix
 	/// Diagram node that keeps its incoming links in inputs and outgoing links in outputs, plus
 	/// ports attached to it; nodeDef supplies its item operations and capability flags.
 	/// </summary>
-	public class TorlafenDiagramNode : TorlafenDiagramNodeBase, ITorlafenDiagramNode
+	public class AlfaDiagramNode : AlfaDiagramNodeBase, IAlfaDiagramNode
 	{
-		protected TorlafenDiagramLinkArray inputs = new TorlafenDiagramLinkArray();
-		protected TorlafenDiagramLinkArray outputs = new TorlafenDiagramLinkArray();
-		protected List<TorlafenDiagramPort> ports;
-		protected TorlafenNodeDescription nodeDef = null;
-		protected TorlafenNodeGroup nodeGroup;
+		protected AlfaDiagramLinkArray inputs = new AlfaDiagramLinkArray();
+		protected AlfaDiagramLinkArray outputs = new AlfaDiagramLinkArray();
+		protected List<AlfaDiagramPort> ports;
+		protected AlfaNodeDescription nodeDef = null;
+		protected AlfaNodeGroup nodeGroup;
 		public static string Name { get { return "Node"; } }
 		public override string ObjectNameShort { get { return DiagramObjectShortName.Node; } }
-		public TorlafenDiagramLinkArray Inputs { get { return this.inputs; } }
-		public TorlafenDiagramLinkArray Outputs { get { return this.outputs; } }
-		public TorlafenNodeDescription NodeDef
+		public AlfaDiagramLinkArray Inputs { get { return this.inputs; } }
+		public AlfaDiagramLinkArray Outputs { get { return this.outputs; } }
+		public AlfaNodeDescription NodeDef
 		{
 			get	{ return this.nodeDef; }
 			// Setting a description clears both initialized flags so they are rebuilt; setting
@@ -34,27 +34,27 @@ namespace QuanoLix
 			{
 				this.nodeDef = value;
 				
-				this.stateFlags &= ~TorlafenDiagramObjectState.ItemOperationsInitialized;
-				this.stateFlags &= ~TorlafenDiagramObjectState.ObjectDescriptionInitialized;
+				this.stateFlags &= ~AlfaDiagramObjectState.ItemOperationsInitialized;
+				this.stateFlags &= ~AlfaDiagramObjectState.ObjectDescriptionInitialized;
 
 				if(this.nodeDef != null)
 				{
 					this.itemOperations = nodeDef.ItemOperations;
 					if(this.CanDelete)
-						this.stateFlags |= TorlafenDiagramObjectState.CanSemanticDelete;
+						this.stateFlags |= AlfaDiagramObjectState.CanSemanticDelete;
 					// Subordinates may be added only when the description defines at least one
 					// group.
 					if(this.nodeDef.Groups.Count > 0)
-						this.stateFlags |= TorlafenDiagramObjectState.CanAddSubordinates;
+						this.stateFlags |= AlfaDiagramObjectState.CanAddSubordinates;
 					if(itemOperations.Check(DiagramItemOperations.CannotComeInGroup))
-						this.SetPersistentFlags(TorlafenDiagramObjectPersistentState.CannotComeInGroup, true);
+						this.SetPersistentFlags(AlfaDiagramObjectPersistentState.CannotComeInGroup, true);
 					if(itemOperations.Check(DiagramItemOperations.CannotLeaveGroup))
-						this.SetPersistentFlags(TorlafenDiagramObjectPersistentState.CannotLeaveGroup, true);
+						this.SetPersistentFlags(AlfaDiagramObjectPersistentState.CannotLeaveGroup, true);
 				}
 			}
 		}
 		
-		public TorlafenNodeGroup NodeGroup
+		public AlfaNodeGroup NodeGroup
 		{
 			get { return this.nodeGroup; }	
 			set { this.nodeGroup = value; }
@@ -62,20 +62,20 @@ namespace QuanoLix
 
 
 		
-		ITorlafenDiagramLinkEnumerator ITorlafenDiagramNode.Inputs { get { return (ITorlafenDiagramLinkEnumerator)this.inputs.GetEnumerator(); } }
-		ITorlafenDiagramLinkEnumerator ITorlafenDiagramNode.Outputs { get { return (ITorlafenDiagramLinkEnumerator)this.outputs.GetEnumerator(); } }
-		public List<TorlafenDiagramPort> Ports
+		IAlfaDiagramLinkEnumerator IAlfaDiagramNode.Inputs { get { return (IAlfaDiagramLinkEnumerator)this.inputs.GetEnumerator(); } }
+		IAlfaDiagramLinkEnumerator IAlfaDiagramNode.Outputs { get { return (IAlfaDiagramLinkEnumerator)this.outputs.GetEnumerator(); } }
+		public List<AlfaDiagramPort> Ports
 		{
 			get
 			{
 				// Created on first access, so Ports never returns null.
 				if(this.ports == null)
-					this.ports = new List<TorlafenDiagramPort>();
+					this.ports = new List<AlfaDiagramPort>();
 				return this.ports;
 			}
 		}
 
-		public TorlafenDiagramNode() { }
+		public AlfaDiagramNode() { }
 
 		protected override void Dispose(bool disposing)
 		{
@@ -86,14 +86,14 @@ namespace QuanoLix
 				// node.
 				for(int i = inputs.Count - 1; i >= 0; i--)
 				{
-					TorlafenDiagramLink link = inputs[i];
+					AlfaDiagramLink link = inputs[i];
 					link.To = null;
 					link.Dispose();
 				}
 				this.inputs.Clear();
 				for(int i = outputs.Count - 1; i >= 0; i--)
 				{
-					TorlafenDiagramLink link = outputs[i];
+					AlfaDiagramLink link = outputs[i];
 					link.From = null;
 					link.Dispose();
 				}
@@ -117,16 +117,16 @@ namespace QuanoLix
 			base.RemoveCascade();
 		}
 
-		public TorlafenDiagramPort CreatePort()
+		public AlfaDiagramPort CreatePort()
 		{
 			// Without an owning diagram no port can be created, so this returns null and callers
 			// must check.
 			if(this.owner == null)
 				return null;
-			TorlafenDiagramPort port = owner.CreatePort(-1);
+			AlfaDiagramPort port = owner.CreatePort(-1);
 			port.PortOwner = this;
 			this.Ports.Add(port);
-			TorlafenDRect rect = this.Box;
+			AlfaDRect rect = this.Box;
 			// An empty or zero-sized box has no meaningful center, so the port keeps its default
 			// location.
 			if(rect.Width > 0 && rect.Height > 0)
@@ -140,7 +140,7 @@ namespace QuanoLix
 		}
 
 		//this << buff
-		public override void PutIntoBuffer(TorlafenBuffer buffer)
+		public override void PutIntoBuffer(AlfaBuffer buffer)
 		{
 			base.PutIntoBuffer(buffer);
 
@@ -151,7 +151,7 @@ namespace QuanoLix
 		}
 
 		//this >> buff
-		public override void GetFromBuffer(TorlafenBuffer buffer)
+		public override void GetFromBuffer(AlfaBuffer buffer)
 		{
 			base.GetFromBuffer(buffer);
 
@@ -210,13 +210,13 @@ namespace QuanoLix
 		{
 			for (int i = 0; i < inputs.Count; i++)
 			{
-				TorlafenDiagramLink link = inputs[i];
+				AlfaDiagramLink link = inputs[i];
 				if (link.ActionComplete)
 					link.AdjustToObjectPosition(false);
 			}
 			for (int i = 0; i < outputs.Count; i++)
 			{
-				TorlafenDiagramLink link = outputs[i];
+				AlfaDiagramLink link = outputs[i];
 				// A self-loop is also in inputs and was already adjusted there, so its start is
 				// not adjusted a second time.
 				if (link.ActionComplete && !System.Object.ReferenceEquals(link.To, this))
@@ -224,7 +224,7 @@ namespace QuanoLix
 			}
 		}
 
-		public override void UpdateRectangles(TorlafenDRectArray rects)
+		public override void UpdateRectangles(AlfaDRectArray rects)
 		{
 			// Nothing is reported until the node is initialized, including its link rectangles.
 			if (Initialized == false) return;
@@ -233,26 +233,26 @@ namespace QuanoLix
 			this.GetLinkedRectangles(rects);
 		}
 
-		public void GetLinkedRectangles(TorlafenDRectArray rects)
+		public void GetLinkedRectangles(AlfaDRectArray rects)
 		{
 			for (int i = 0; i < inputs.Count; i++)
 			{
-				TorlafenDiagramLink link = inputs[i];
+				AlfaDiagramLink link = inputs[i];
 				link.EndUpdateRectangles(rects);
 			}
 			for (int i = 0; i < outputs.Count; i++)
 			{
-				TorlafenDiagramLink link = outputs[i];
+				AlfaDiagramLink link = outputs[i];
 				link.StartUpdateRectangles(rects);
 			}
 		}
 
-		public override void GetGroupLinks(TorlafenDiagramObject groupObj, TorlafenDiagramLinkArray links)
+		public override void GetGroupLinks(AlfaDiagramObject groupObj, AlfaDiagramLinkArray links)
 		{
 			base.GetGroupLinks(groupObj, links);
 			for (int i = 0; i < inputs.Count; i++)
 			{
-				TorlafenDiagramLink link = inputs[i];
+				AlfaDiagramLink link = inputs[i];
 				// Only links whose group owner is exactly groupObj are collected; Adjoin is used
 				// so a self-loop listed in both inputs and outputs is not added twice, assuming it
 				// skips duplicates.
@@ -261,7 +261,7 @@ namespace QuanoLix
 			}
 			for (int i = 0; i < outputs.Count; i++)
 			{
-				TorlafenDiagramLink link = outputs[i];
+				AlfaDiagramLink link = outputs[i];
 				if (System.Object.ReferenceEquals(owner.FindLinkGroupOwner(link), groupObj))
 					links.Adjoin(link);
 			}
@@ -290,7 +290,7 @@ namespace QuanoLix
 		}
 
 		//Override
-		public override void SetPosition(TorlafenDRect rect, bool bMoveAttachment)
+		public override void SetPosition(AlfaDRect rect, bool bMoveAttachment)
 		{
 			base.SetPosition(rect, bMoveAttachment);
 			CheckLinks();
@@ -301,25 +301,25 @@ namespace QuanoLix
 		/// keeps it within the box when the box is narrower than that unit. Example: box Left 10,
 		/// Right 10.5 gives X = max(10, min(10.5, 11)) = 10.5.
 		/// </summary>
-		public TorlafenDPoint GetPortPoint(TorlafenRectanglePort aPort)
+		public AlfaDPoint GetPortPoint(AlfaRectanglePort aPort)
 		{
 			double d = 1;
-			TorlafenDRect rect = this.Box;
-			TorlafenDPoint pt = rect.Center;
+			AlfaDRect rect = this.Box;
+			AlfaDPoint pt = rect.Center;
 			pt.Round();
 			switch (aPort)
 			{
-				case TorlafenRectanglePort.Left:
+				case AlfaRectanglePort.Left:
 					// The unit offset moves the point inside the edge rather than onto it.
 					pt.X = Math.Max(rect.Left, Math.Min(rect.Right, (rect.Left + d)));
 					break;
-				case TorlafenRectanglePort.Right:
+				case AlfaRectanglePort.Right:
 					pt.X = Math.Max(rect.Left, Math.Min(rect.Right, (rect.Right - d)));
 					break;
-				case TorlafenRectanglePort.Top:
+				case AlfaRectanglePort.Top:
 					pt.Y = Math.Max(rect.Top, Math.Min(rect.Bottom, (rect.Top + d)));
 					break;
-				case TorlafenRectanglePort.Bottom:
+				case AlfaRectanglePort.Bottom:
 					pt.Y = Math.Max(rect.Top, Math.Min(rect.Bottom, (rect.Bottom - d)));
 					break;
 			}
@@ -331,13 +331,13 @@ namespace QuanoLix
 	/// Snapshot of a node's box, rounded corner size and double border size taken when a resize
 	/// starts.
 	/// </summary>
-	public class TorlafenDiagramNodeResizeInfo
+	public class AlfaDiagramNodeResizeInfo
 	{
 		private int roundSize = 0;
 		private int doubleBorderSize = 0;
-		private TorlafenDRect box = TorlafenDRect.Empty;
+		private AlfaDRect box = AlfaDRect.Empty;
 
-		public TorlafenDiagramNodeResizeInfo(TorlafenDiagramNodeBase aNode)
+		public AlfaDiagramNodeResizeInfo(AlfaDiagramNodeBase aNode)
 		{
 			this.box = aNode.Box;
 			// Midpoint rounds away from zero, so 2.5 becomes 3 rather than the default banker's 2.
@@ -345,7 +345,7 @@ namespace QuanoLix
 			this.doubleBorderSize = aNode.DoubleBorderSize;
 		}
 
-		public TorlafenDRect Box
+		public AlfaDRect Box
 		{
 			get { return this.box; }
 			set { this.box = value; }
@@ -367,21 +367,21 @@ namespace QuanoLix
 	/// Connection point owned by a diagram and optionally by a node; ClipNumber is -1 until
 	/// clipboard numbering assigns one.
 	/// </summary>
-	public class TorlafenDiagramPort : ITorlafenDiagramGraphObject
+	public class AlfaDiagramPort : IAlfaDiagramGraphObject
 	{
 		public int UniqueId {get; set;}
 		public int ClipNumber {get; set;} = -1;
 		public string LocParam { get; set; } = "";
 		[JsonIgnore]
-		public TorlafenDiagram Owner {get; set;}
+		public AlfaDiagram Owner {get; set;}
 		[JsonIgnore]
-		public TorlafenDiagramObject PortOwner {get; set;}
-		public TorlafenDPoint Location {get; set;}
+		public AlfaDiagramObject PortOwner {get; set;}
+		public AlfaDPoint Location {get; set;}
 		[JsonProperty]
-		private TorlafenDiagramObjectCrossRefInfo crossRefInfo;
+		private AlfaDiagramObjectCrossRefInfo crossRefInfo;
 		[JsonIgnore]
 		public bool Modified { get; set; }
-		public TorlafenDiagramPort(TorlafenDiagram anOwner)
+		public AlfaDiagramPort(AlfaDiagram anOwner)
 		{
 			this.Owner = anOwner;
 		}
@@ -400,9 +400,9 @@ namespace QuanoLix
 			{
 				if (Owner != null)
 					Owner.Ports.Remove(this);
-				if (PortOwner != null && PortOwner is TorlafenDiagramNode)
+				if (PortOwner != null && PortOwner is AlfaDiagramNode)
 				{
-					((TorlafenDiagramNode)PortOwner).Ports.Remove(this);
+					((AlfaDiagramNode)PortOwner).Ports.Remove(this);
 					PortOwner = null;
 				}
 				Owner = null;
@@ -414,7 +414,7 @@ namespace QuanoLix
 			// A detached port has no undo manager, so removal is skipped; otherwise the command is
 			// recorded before it runs.
 			if (Owner == null) return;
-			TorlafenDiagramCommandRemovePort cmd = new TorlafenDiagramCommandRemovePort(Owner, PortOwner, this);
+			AlfaDiagramCommandRemovePort cmd = new AlfaDiagramCommandRemovePort(Owner, PortOwner, this);
 			Owner.UndoManager.AddCommand(cmd);
 			cmd.Execute();
 		}
@@ -449,7 +449,7 @@ namespace QuanoLix
 			aClipNumber++;
 		}
 
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			string elementTag = XmlElementTag;
 			writer.WriteStartElement(elementTag);
@@ -463,7 +463,7 @@ namespace QuanoLix
 			if (!this.LocParam.IsEmptyOrNull())
 				writer.WriteAttributeString("LocParam", this.LocParam);
 			if (crossRefInfo == null)
-				crossRefInfo = new TorlafenDiagramObjectCrossRefInfo();
+				crossRefInfo = new AlfaDiagramObjectCrossRefInfo();
 			// Cross references are refreshed from the current PortOwner right before writing so
 			// the stored owner number matches this save.
 			crossRefInfo.FillPort(this);
@@ -481,7 +481,7 @@ namespace QuanoLix
 			if(tmp != null)
 				this.ClipNumber = XmlConvert.ToInt32(tmp);
 
-			TorlafenDPoint pt = new TorlafenDPoint();
+			AlfaDPoint pt = new AlfaDPoint();
 			tmp = reader.GetAttribute("LocX");
 			if(tmp != null)
 				pt.X = XmlConvert.ToDouble(tmp);
@@ -509,7 +509,7 @@ namespace QuanoLix
 						if(reader.Name == "CrossRefInfo")
 						{
 							if(crossRefInfo == null)
-								crossRefInfo = new TorlafenDiagramObjectCrossRefInfo();
+								crossRefInfo = new AlfaDiagramObjectCrossRefInfo();
 							crossRefInfo.ReadXml(reader);
 						}
 						break;
@@ -534,7 +534,7 @@ namespace QuanoLix
 			{
 				// GroupOwner holds the owner's clipboard number; if no object with that number is
 				// found, PortOwner is left as it is.
-				TorlafenDiagramObject obj = Owner.FindClipboardObject(crossRefInfo.GroupOwner);
+				AlfaDiagramObject obj = Owner.FindClipboardObject(crossRefInfo.GroupOwner);
 				if(obj != null)
 				{
 					this.PortOwner = obj;
@@ -543,7 +543,7 @@ namespace QuanoLix
 		}
 		#endregion
 		#region -- TorlafenBuffer Implementation --
-		public void PutIntoBuffer(TorlafenBuffer buffer)
+		public void PutIntoBuffer(AlfaBuffer buffer)
 		{
 			{
 				// The version tag comes first; GetFromBuffer reads and discards it, so field order
@@ -556,27 +556,27 @@ namespace QuanoLix
 			Location.PutIntoBuffer(buffer);
 			buffer.Put(LocParam);
 			if(crossRefInfo == null)
-				crossRefInfo = new TorlafenDiagramObjectCrossRefInfo();
+				crossRefInfo = new AlfaDiagramObjectCrossRefInfo();
 			crossRefInfo.FillPort(this);
 			crossRefInfo.PutIntoBuffer(buffer);
 		}
 
-		public virtual void GetFromBuffer(TorlafenBuffer buffer)
+		public virtual void GetFromBuffer(AlfaBuffer buffer)
 		{
 			buffer.GetInt();
 			this.ClipNumber = buffer.GetInt();
 			this.UniqueId = buffer.GetInt();
 			// The location is reset before reading so nothing from the previous value remains.
-			Location = new TorlafenDPoint(0, 0);
+			Location = new AlfaDPoint(0, 0);
 			Location.GetFromBuffer(buffer);
 			LocParam = buffer.GetString();
 			if(crossRefInfo == null)
-				crossRefInfo = new TorlafenDiagramObjectCrossRefInfo();
+				crossRefInfo = new AlfaDiagramObjectCrossRefInfo();
 			crossRefInfo.GetFromBuffer(buffer);
 		}
 		#endregion
 
-		public void Shift(ref TorlafenDSize offset)
+		public void Shift(ref AlfaDSize offset)
 		{
 			Location += offset;
 		}

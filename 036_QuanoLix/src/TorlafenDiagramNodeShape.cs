@@ -10,14 +10,14 @@ using System.Diagnostics.CodeAnalysis;
 namespace QuanoLix
 {
     // Base class for classes that implement diagram shape (ex: TorlafenDiagramLineShape, TorlafenDiagramTextShape ...)
-    public class TorlafenDiagramNodeShape : TorlafenDiagramObjectShape, ITorlafenDiagramNode
+    public class AlfaDiagramNodeShape : AlfaDiagramObjectShape, IAlfaDiagramNode
     {
         [JsonProperty]
-        protected TorlafenDiagramBoxForm boxForm;		// box form (normal, rounded)
+        protected AlfaDiagramBoxForm boxForm;		// box form (normal, rounded)
         protected NodeImage image;					// object box image 
         protected bool shadow;						// box plain shadow
         protected string text = "";					// object box text
-        protected TorlafenDRect box = TorlafenDRect.Empty;	// object box (position & size, including "non-allocated" space)
+        protected AlfaDRect box = AlfaDRect.Empty;	// object box (position & size, including "non-allocated" space)
         protected double roundSize = 3;				// rounded box round size
         protected int doubleBorderSize = 1;         // double border (there is just one at the moment) size in pixels
         protected DiagramShapeImageScaling imageScaling = DiagramShapeImageScaling.Stretch;// image scaling
@@ -28,13 +28,13 @@ namespace QuanoLix
         protected object orgBox;                    // original size location of the box
 
         // Constructors
-        public TorlafenDiagramNodeShape() : base()
+        public AlfaDiagramNodeShape() : base()
         {
         }
-        public TorlafenDiagramNodeShape(TorlafenDiagramDrawState aState) : base(aState)
+        public AlfaDiagramNodeShape(AlfaDiagramDrawState aState) : base(aState)
         {
         }
-        public TorlafenDiagramNodeShape(TorlafenDiagramNodeShape aShape) : base(aShape)
+        public AlfaDiagramNodeShape(AlfaDiagramNodeShape aShape) : base(aShape)
         {
             textAttr = aShape.textAttr;		// text attribute (font, color ...)
             text = aShape.text;
@@ -51,14 +51,14 @@ namespace QuanoLix
             // share one saved layout position.
             if (aShape.orgBox != null)
             {
-                orgBox = new TorlafenDRect((TorlafenDRect)aShape.orgBox);
+                orgBox = new AlfaDRect((AlfaDRect)aShape.orgBox);
             }
         }
         // Properties
 
-        ITorlafenDiagramLinkEnumerator ITorlafenDiagramNode.Inputs => null;
+        IAlfaDiagramLinkEnumerator IAlfaDiagramNode.Inputs => null;
 
-        ITorlafenDiagramLinkEnumerator ITorlafenDiagramNode.Outputs => null;
+        IAlfaDiagramLinkEnumerator IAlfaDiagramNode.Outputs => null;
 
 
 
@@ -112,7 +112,7 @@ namespace QuanoLix
                 text = value;
             }
         }
-        public virtual TorlafenDRect Box
+        public virtual AlfaDRect Box
         {
             get { return box; }
             set
@@ -130,55 +130,55 @@ namespace QuanoLix
         {
             // BoxNormal and BoxRounded read the same Rounded flag. Setting either one updates the
             // other, and all other form flags are kept.
-            get { return (boxForm & TorlafenDiagramBoxForm.Rounded) == 0; }
+            get { return (boxForm & AlfaDiagramBoxForm.Rounded) == 0; }
             set
             {
-                if (value) boxForm &= ~TorlafenDiagramBoxForm.Rounded;
-                else boxForm |= TorlafenDiagramBoxForm.Rounded;
+                if (value) boxForm &= ~AlfaDiagramBoxForm.Rounded;
+                else boxForm |= AlfaDiagramBoxForm.Rounded;
             }
         }
 
         [JsonIgnore]
         public bool BoxRounded						// (ro) 'true' if box form is a rounded one (or one of the rounded subtypes)...
         {
-            get { return (boxForm & TorlafenDiagramBoxForm.Rounded) != 0; }
+            get { return (boxForm & AlfaDiagramBoxForm.Rounded) != 0; }
             set
             {
-                if (value) boxForm |= TorlafenDiagramBoxForm.Rounded;
-                else boxForm &= ~TorlafenDiagramBoxForm.Rounded;
+                if (value) boxForm |= AlfaDiagramBoxForm.Rounded;
+                else boxForm &= ~AlfaDiagramBoxForm.Rounded;
             }
         }
 
         [JsonIgnore]
         public bool BoxNonRectangular				// (ro) 'true' if box form is some kind of non-rectangular shape...
         {
-            get { return (boxForm & TorlafenDiagramBoxForm.NonRectangular) != 0; }
+            get { return (boxForm & AlfaDiagramBoxForm.NonRectangular) != 0; }
             set
             {
-                if (value) boxForm |= TorlafenDiagramBoxForm.NonRectangular;
-                else boxForm &= ~TorlafenDiagramBoxForm.NonRectangular;
+                if (value) boxForm |= AlfaDiagramBoxForm.NonRectangular;
+                else boxForm &= ~AlfaDiagramBoxForm.NonRectangular;
             }
         }
 
         [JsonIgnore]
         public bool BoxDoubleBorder					// (ro) 'true' if box has double border
         {
-            get { return (boxForm & TorlafenDiagramBoxForm.DoubleBorder) != 0; }
+            get { return (boxForm & AlfaDiagramBoxForm.DoubleBorder) != 0; }
             set
             {
-                if (value) boxForm |= TorlafenDiagramBoxForm.DoubleBorder;
-                else boxForm &= ~TorlafenDiagramBoxForm.DoubleBorder;
+                if (value) boxForm |= AlfaDiagramBoxForm.DoubleBorder;
+                else boxForm &= ~AlfaDiagramBoxForm.DoubleBorder;
             }
         }
 
         [JsonIgnore]
         public bool BoxContentPlaceholder			// (ro) 'true' if box is used as children's content placeholder
         {
-            get { return (boxForm & TorlafenDiagramBoxForm.ContentPlaceholder) != 0; }
+            get { return (boxForm & AlfaDiagramBoxForm.ContentPlaceholder) != 0; }
             set
             {
-                if (value) boxForm |= TorlafenDiagramBoxForm.ContentPlaceholder;
-                else boxForm &= ~TorlafenDiagramBoxForm.ContentPlaceholder;
+                if (value) boxForm |= AlfaDiagramBoxForm.ContentPlaceholder;
+                else boxForm &= ~AlfaDiagramBoxForm.ContentPlaceholder;
             }
         }
         public int DoubleBorderSize					// double border size (in pixels), NOT relative to zooming (has effect only when needed/used)...
@@ -199,13 +199,13 @@ namespace QuanoLix
         }
 
         // Methods (public)
-        public virtual TorlafenDRect GetItemRectangle(string itemName)
+        public virtual AlfaDRect GetItemRectangle(string itemName)
         {
             return box;
         }
 
         // Get active areas
-        public override void GetActiveAreas(ref Rectangle devClipRect, TorlafenItemActiveAreaArray areas)
+        public override void GetActiveAreas(ref Rectangle devClipRect, AlfaItemActiveAreaArray areas)
         {
             if (state == null) return		// there is no diagram state to be the "owner" of this object
 
@@ -216,20 +216,20 @@ namespace QuanoLix
             areaRect.Intersect(devClipRect);					// intersect with preselected clip rectangle
             if ((areaRect.Width > 0) && (areaRect.Height > 0))
             {
-                TorlafenReference linkRef = activeRef;
+                AlfaReference linkRef = activeRef;
                 // activeRef takes priority and objRef is the fallback. With both empty, no area is
                 // added.
                 if (linkRef.IsEmpty) linkRef = objRef;
                 if (!linkRef.IsEmpty)							// valid active area...
                 {
-                    TorlafenItemActiveArea area = new TorlafenItemActiveArea(areaRect, linkRef, toolTip, bSubmit);
+                    AlfaItemActiveArea area = new AlfaItemActiveArea(areaRect, linkRef, toolTip, bSubmit);
                     area.Name = designName;
                     area.NavigationUrl = navigationUrl;
                     areas.Add(area);
                 }
             }
         }
-        public override TorlafenItemActiveArea GetSemanticArea()
+        public override AlfaItemActiveArea GetSemanticArea()
         // Get object semantic area, null if area is not semantic active area
         {
             // Unlike GetActiveAreas, the semantic area is not clipped and is returned rather than
@@ -237,16 +237,16 @@ namespace QuanoLix
             // reference.
             if (state == null) return null; 	// there is no diagram state to be the "owner" of this object
 
-            TorlafenItemActiveArea area = null;
+            AlfaItemActiveArea area = null;
 
             Rectangle areaRect = state.ToDevRect(box);
             if ((areaRect.Width > 0) && (areaRect.Height > 0))
             {
-                TorlafenReference linkRef = activeRef;
+                AlfaReference linkRef = activeRef;
                 if (linkRef.IsEmpty) linkRef = objRef;
                 if (!linkRef.IsEmpty)							// valid active area...
                 {
-                    area = new TorlafenItemActiveArea(areaRect, linkRef, toolTip, bSubmit);
+                    area = new AlfaItemActiveArea(areaRect, linkRef, toolTip, bSubmit);
                     area.Name = designName;
                     area.NavigationUrl = navigationUrl;
                 }
@@ -259,8 +259,8 @@ namespace QuanoLix
         {
             base.Reset();		// default basic property settings
             text = "";
-            box = TorlafenDRect.Empty;
-            boxForm = TorlafenDiagramBoxForm.Normal;
+            box = AlfaDRect.Empty;
+            boxForm = AlfaDiagramBoxForm.Normal;
             roundSize = 3;
             doubleBorderSize = 1;
             image = null;
@@ -309,10 +309,10 @@ namespace QuanoLix
                 // empty string.
                 if (sAttrValue == "")
                 {
-                    boxForm = TorlafenDiagramBoxForm.Normal;
+                    boxForm = AlfaDiagramBoxForm.Normal;
                     // This is a fix for versions before 3.0: Empty string was stored for normal (0) form !
                 }
-                else boxForm = (TorlafenDiagramBoxForm)TypeDescriptor.GetConverter(boxForm).ConvertFrom(sAttrValue);
+                else boxForm = (AlfaDiagramBoxForm)TypeDescriptor.GetConverter(boxForm).ConvertFrom(sAttrValue);
             }
             sAttrValue = reader.GetAttribute("RoundSize");
             if (sAttrValue != null)
@@ -376,7 +376,7 @@ namespace QuanoLix
             }
 
         }
-        protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+        protected override void WriteXmlAttributes(AlfaXmlWriter writer)
         {
             base.WriteXmlAttributes(writer);
 
@@ -491,7 +491,7 @@ namespace QuanoLix
         {
             base.ReadXmlElement(reader);
         }
-        protected override void WriteXmlElements(TorlafenXmlWriter writer)
+        protected override void WriteXmlElements(AlfaXmlWriter writer)
         {
             base.WriteXmlElements(writer);
         }
@@ -499,7 +499,7 @@ namespace QuanoLix
         // Cloning (public)
         public override object Clone()
         {
-            TorlafenDiagramNodeShape dupl = new TorlafenDiagramNodeShape(this);
+            AlfaDiagramNodeShape dupl = new AlfaDiagramNodeShape(this);
             // The copy constructor shares the image with the original. CloneObjects is where owned
             // objects get their own instances.
             dupl.CloneObjects();	// clone objects that belong to this instance so not to reference the same objects as the original
@@ -518,7 +518,7 @@ namespace QuanoLix
 
 
         // Own methods (public)
-        public void GetDoubleBorderRectangleAndRoundSize(ref TorlafenDRect rect, ref TorlafenDRect dbRect, ref double dbRoundSize)
+        public void GetDoubleBorderRectangleAndRoundSize(ref AlfaDRect rect, ref AlfaDRect dbRect, ref double dbRoundSize)
         {
             if (doubleBorderSize > 0)
             {
@@ -545,7 +545,7 @@ namespace QuanoLix
                 dbRoundSize = Math.Min(max * innerDiag / outerDiag, Math.Min(dbRect.Width, dbRect.Height));
             }
         }
-        protected TorlafenDRect GetInflatedBox()
+        protected AlfaDRect GetInflatedBox()
         {
             // The pen inflation widens hit tests and dirty rectangles by the stroke, so clicks on
             // a thick border still count.
@@ -554,9 +554,9 @@ namespace QuanoLix
             else return box;
         }
 
-        public void SetBoxSize(TorlafenDSize size) { box.Size = size; }
+        public void SetBoxSize(AlfaDSize size) { box.Size = size; }
 
-        public override void PutIntoBuffer(TorlafenBuffer buffer)
+        public override void PutIntoBuffer(AlfaBuffer buffer)
         {
             base.PutIntoBuffer(buffer);
             int version = 501;		// First buffer version - 1.0.1  
@@ -569,12 +569,12 @@ namespace QuanoLix
             buffer.Put(text);
             buffer.Put((int)imageScaling);
         }
-        public override void GetFromBuffer(TorlafenBuffer buffer)
+        public override void GetFromBuffer(AlfaBuffer buffer)
         {
             base.GetFromBuffer(buffer);
             int version = buffer.GetInt();
             box.GetFromBuffer(buffer);
-            boxForm = (TorlafenDiagramBoxForm)buffer.GetInt();
+            boxForm = (AlfaDiagramBoxForm)buffer.GetInt();
             roundSize = buffer.GetDouble();
             doubleBorderSize = buffer.GetInt();
             shadow = buffer.GetBoolean();
@@ -588,10 +588,10 @@ namespace QuanoLix
                 imageScaling = (DiagramShapeImageScaling)buffer.GetInt();
             }
         }
-        public override bool Contains(TorlafenDPoint point, bool bUsePen)
+        public override bool Contains(AlfaDPoint point, bool bUsePen)
         // Check if shape contains point; bUsePen - use object pen attributes for calculation...
         {
-            TorlafenDRect aBox = box;
+            AlfaDRect aBox = box;
             if (bUsePen) aBox = GetInflatedBox();
 
             if (BoxNormal) return aBox.Contains(point);
@@ -601,46 +601,46 @@ namespace QuanoLix
                 // corner circles of diameter rs. For a 20x10 box at the origin with roundSize 3,
                 // the rectangles are (1.5,0,17,10) and (0,1.5,20,7).
                 double rs = Math.Min((double)roundSize, Math.Min(aBox.Width, aBox.Height));
-                TorlafenDRect r = new TorlafenDRect(new TorlafenDPoint(aBox.Left + rs / 2, aBox.Top), new TorlafenDSize(aBox.Width - rs, aBox.Height));
+                AlfaDRect r = new AlfaDRect(new AlfaDPoint(aBox.Left + rs / 2, aBox.Top), new AlfaDSize(aBox.Width - rs, aBox.Height));
                 // Normalize keeps the rectangle valid when rs is larger than a side would allow.
                 // That can happen after pen inflation changes the box.
                 r.Normalize();
                 if (r.Contains(point)) return true;
 
-                r = new TorlafenDRect(new TorlafenDPoint(aBox.Left, aBox.Top + rs / 2), new TorlafenDSize(aBox.Width, aBox.Height - rs));
+                r = new AlfaDRect(new AlfaDPoint(aBox.Left, aBox.Top + rs / 2), new AlfaDSize(aBox.Width, aBox.Height - rs));
                 r.Normalize();
                 if (r.Contains(point)) return true;
 
-                TorlafenDiagramEllipseShape tempEllipse = new TorlafenDiagramEllipseShape(state);
-                TorlafenDRect ellRect = new TorlafenDRect(aBox.Left, aBox.Top, rs, rs);
+                AlfaDiagramEllipseShape tempEllipse = new AlfaDiagramEllipseShape(state);
+                AlfaDRect ellRect = new AlfaDRect(aBox.Left, aBox.Top, rs, rs);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.Contains(point, false)) return true;
 
-                ellRect.Location = new TorlafenDPoint(aBox.Right - rs, aBox.Top);
+                ellRect.Location = new AlfaDPoint(aBox.Right - rs, aBox.Top);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.Contains(point, false)) return true;
 
-                ellRect.Location = new TorlafenDPoint(aBox.Right - rs, aBox.Bottom - rs);
+                ellRect.Location = new AlfaDPoint(aBox.Right - rs, aBox.Bottom - rs);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.Contains(point, false)) return true;
 
-                ellRect.Location = new TorlafenDPoint(aBox.Left, aBox.Bottom - rs);
+                ellRect.Location = new AlfaDPoint(aBox.Left, aBox.Bottom - rs);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.Contains(point, false)) return true;
 
                 return false;
             }
         }
-        public override bool Contains(TorlafenDRect rect, bool bUsePen)
+        public override bool Contains(AlfaDRect rect, bool bUsePen)
         // Check if shape contains rectangle; bUsePen - use object pen attributes for calculation...
         {
             if (bUsePen) return GetInflatedBox().Contains(rect);
             else return box.Contains(rect);
         }
-        public override bool IsBorderPoint(TorlafenDPoint point, bool bUsePen)
+        public override bool IsBorderPoint(AlfaDPoint point, bool bUsePen)
         // Check if shape border passes through point; bUsePen - use object pen attributes for calculation...
         {
-            TorlafenDiagramLineSegmentShape tempLine = new TorlafenDiagramLineSegmentShape(state);
+            AlfaDiagramLineSegmentShape tempLine = new AlfaDiagramLineSegmentShape(state);
             tempLine.PenAttr = penAttr;
 
             if (BoxNormal)
@@ -661,60 +661,60 @@ namespace QuanoLix
             else								// rounded box...
             {
                 double rs = Math.Min((double)roundSize, Math.Min(box.Width, box.Height));
-                tempLine.Start = new TorlafenDPoint(box.Left + rs / 2, box.Top);
-                tempLine.End = new TorlafenDPoint(box.Right - rs / 2, box.Top);
+                tempLine.Start = new AlfaDPoint(box.Left + rs / 2, box.Top);
+                tempLine.End = new AlfaDPoint(box.Right - rs / 2, box.Top);
                 if (tempLine.Contains(point, bUsePen)) return true;
-                tempLine.Start = new TorlafenDPoint(box.Right, box.Top + rs / 2);
-                tempLine.End = new TorlafenDPoint(box.Right, box.Bottom - rs / 2);
+                tempLine.Start = new AlfaDPoint(box.Right, box.Top + rs / 2);
+                tempLine.End = new AlfaDPoint(box.Right, box.Bottom - rs / 2);
                 if (tempLine.Contains(point, bUsePen)) return true;
-                tempLine.Start = new TorlafenDPoint(box.Left + rs / 2, box.Bottom);
-                tempLine.End = new TorlafenDPoint(box.Right - rs / 2, box.Bottom);
+                tempLine.Start = new AlfaDPoint(box.Left + rs / 2, box.Bottom);
+                tempLine.End = new AlfaDPoint(box.Right - rs / 2, box.Bottom);
                 if (tempLine.Contains(point, bUsePen)) return true;
-                tempLine.Start = new TorlafenDPoint(box.Left, box.Top + rs / 2);
-                tempLine.End = new TorlafenDPoint(box.Left, box.Bottom - rs / 2);
+                tempLine.Start = new AlfaDPoint(box.Left, box.Top + rs / 2);
+                tempLine.End = new AlfaDPoint(box.Left, box.Bottom - rs / 2);
                 if (tempLine.Contains(point, bUsePen)) return true;
 
-                TorlafenDiagramEllipseShape tempEllipse = new TorlafenDiagramEllipseShape(state);
-                TorlafenDRect ellRect = new TorlafenDRect(box.Left, box.Top, rs, rs);
+                AlfaDiagramEllipseShape tempEllipse = new AlfaDiagramEllipseShape(state);
+                AlfaDRect ellRect = new AlfaDRect(box.Left, box.Top, rs, rs);
                 tempEllipse.Box = ellRect;
                 // The quadrant test keeps only the outer quarter arc of each corner circle. The
                 // inner three quarters lie inside the box, so they are not part of the border.
                 if (tempEllipse.IsBorderPoint(point, bUsePen) && (point.X < (box.Left + rs / 2) && point.Y < (box.Top + rs / 2)))
                     return true;
-                ellRect.Location = new TorlafenDPoint(box.Right - rs, box.Top);
+                ellRect.Location = new AlfaDPoint(box.Right - rs, box.Top);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.IsBorderPoint(point, bUsePen) && (point.X > box.Right - rs / 2) && (point.Y < (box.Top + rs / 2)))
                     return true;
-                ellRect.Location = new TorlafenDPoint(box.Right - rs, box.Bottom - rs);
+                ellRect.Location = new AlfaDPoint(box.Right - rs, box.Bottom - rs);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.IsBorderPoint(point, bUsePen) && (point.X > box.Right - rs / 2) && (point.Y > box.Bottom - rs / 2))
                     return true;
-                ellRect.Location = new TorlafenDPoint(box.Left, box.Bottom - rs);
+                ellRect.Location = new AlfaDPoint(box.Left, box.Bottom - rs);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.IsBorderPoint(point, bUsePen) && (point.X < (box.Left + rs / 2) && point.Y > (box.Bottom - rs / 2)))
                     return true;
             }
             return false;
         }
-        public override bool Touches(TorlafenDRect rect, bool bUsePen)
+        public override bool Touches(AlfaDRect rect, bool bUsePen)
         // Check if shape touches the rectangle; bUsePen - use object pen attributes for calculation...
         {
             if (bUsePen) return GetInflatedBox().Touches(rect);
             else return box.Touches(rect);
         }
-        public override bool Inside(TorlafenDRect rect, bool bUsePen)
+        public override bool Inside(AlfaDRect rect, bool bUsePen)
         // Check if shape is inside the rectangle; bUsePen - use object pen attributes for calculation...
         {
             if (bUsePen) return rect.Contains(GetInflatedBox());
             else return rect.Contains(box);
         }
-        public override bool GetConnectionPoint(TorlafenDiagramLineSegmentShape line, bool bUsePen, ref TorlafenDPoint point)
+        public override bool GetConnectionPoint(AlfaDiagramLineSegmentShape line, bool bUsePen, ref AlfaDPoint point)
         // Checks if a line segment connects border point (line segment must be planar)...
         {
-            TorlafenDRect aBox = box;
+            AlfaDRect aBox = box;
             if (bUsePen) aBox = GetInflatedBox();
 
-            TorlafenDiagramLineSegmentShape tempLine = new TorlafenDiagramLineSegmentShape(state);
+            AlfaDiagramLineSegmentShape tempLine = new AlfaDiagramLineSegmentShape(state);
             if (BoxNormal)
             {
                 tempLine.Start = aBox.TopLeft;
@@ -736,23 +736,23 @@ namespace QuanoLix
                 // side. With roundSize 3 in a 40x20 box, rs is 6 and each straight edge stops 3
                 // units from the corner.
                 double rs = Math.Min((double)roundSize * 2, Math.Min(aBox.Width, aBox.Height));
-                tempLine.Start = new TorlafenDPoint(aBox.Left + rs / 2, aBox.Top);
-                tempLine.End = new TorlafenDPoint(aBox.Right - rs / 2, aBox.Top);
+                tempLine.Start = new AlfaDPoint(aBox.Left + rs / 2, aBox.Top);
+                tempLine.End = new AlfaDPoint(aBox.Right - rs / 2, aBox.Top);
                 if (tempLine.GetIntersectionPoint(line, false, ref point)) return true;
-                tempLine.Start = new TorlafenDPoint(aBox.Right, aBox.Top + rs / 2);
-                tempLine.End = new TorlafenDPoint(aBox.Right, aBox.Bottom - rs / 2);
+                tempLine.Start = new AlfaDPoint(aBox.Right, aBox.Top + rs / 2);
+                tempLine.End = new AlfaDPoint(aBox.Right, aBox.Bottom - rs / 2);
                 if (tempLine.GetIntersectionPoint(line, false, ref point)) return true;
-                tempLine.Start = new TorlafenDPoint(aBox.Left + rs / 2, aBox.Bottom);
-                tempLine.End = new TorlafenDPoint(aBox.Right - rs / 2, aBox.Bottom);
+                tempLine.Start = new AlfaDPoint(aBox.Left + rs / 2, aBox.Bottom);
+                tempLine.End = new AlfaDPoint(aBox.Right - rs / 2, aBox.Bottom);
                 if (tempLine.GetIntersectionPoint(line, false, ref point)) return true;
-                tempLine.Start = new TorlafenDPoint(aBox.Left, aBox.Top + rs / 2);
-                tempLine.End = new TorlafenDPoint(aBox.Left, aBox.Bottom - rs / 2);
+                tempLine.Start = new AlfaDPoint(aBox.Left, aBox.Top + rs / 2);
+                tempLine.End = new AlfaDPoint(aBox.Left, aBox.Bottom - rs / 2);
                 if (tempLine.GetIntersectionPoint(line, false, ref point)) return true;
 
-                TorlafenDiagramEllipseShape tempEllipse = new TorlafenDiagramEllipseShape(state);
-                TorlafenDRect ellRect = new TorlafenDRect(aBox.Left, aBox.Top, rs, rs);
+                AlfaDiagramEllipseShape tempEllipse = new AlfaDiagramEllipseShape(state);
+                AlfaDRect ellRect = new AlfaDRect(aBox.Left, aBox.Top, rs, rs);
                 tempEllipse.Box = ellRect;
-                TorlafenDPoint interPt = TorlafenDPoint.Empty;
+                AlfaDPoint interPt = AlfaDPoint.Empty;
                 // An intersection counts only if it falls on the outward quarter of the corner
                 // ellipse. Otherwise the next corner is tried.
                 if (tempEllipse.GetIntersectionPoint(line, false, ref interPt) && (interPt.X < (aBox.Left + rs / 2) && interPt.Y < (aBox.Top + rs / 2)))
@@ -760,21 +760,21 @@ namespace QuanoLix
                     point = interPt;
                     return true;
                 }
-                ellRect.Location = new TorlafenDPoint(aBox.Right - rs, aBox.Top);
+                ellRect.Location = new AlfaDPoint(aBox.Right - rs, aBox.Top);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.GetIntersectionPoint(line, false, ref interPt) && (interPt.X > aBox.Right - rs / 2) && (interPt.Y < (aBox.Top + rs / 2)))
                 {
                     point = interPt;
                     return true;
                 }
-                ellRect.Location = new TorlafenDPoint(aBox.Right - rs, aBox.Bottom - rs);
+                ellRect.Location = new AlfaDPoint(aBox.Right - rs, aBox.Bottom - rs);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.GetIntersectionPoint(line, false, ref interPt) && (interPt.X > aBox.Right - rs / 2) && (interPt.Y > aBox.Bottom - rs / 2))
                 {
                     point = interPt;
                     return true;
                 }
-                ellRect.Location = new TorlafenDPoint(aBox.Left, aBox.Bottom - rs);
+                ellRect.Location = new AlfaDPoint(aBox.Left, aBox.Bottom - rs);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.GetIntersectionPoint(line, false, ref interPt) && (interPt.X < (aBox.Left + rs / 2) && interPt.Y > (aBox.Bottom - rs / 2)))
                 {
@@ -786,17 +786,17 @@ namespace QuanoLix
             return false;
         }
 
-        public override bool GetIntersectionPoint(TorlafenDiagramLineSegmentShape line, bool bUsePen, ref TorlafenDPoint point)
+        public override bool GetIntersectionPoint(AlfaDiagramLineSegmentShape line, bool bUsePen, ref AlfaDPoint point)
         // Checks if a line segment crosses border point (line segment must be planar)...
         {
-            TorlafenDRect aBox = box;
+            AlfaDRect aBox = box;
             if (bUsePen) aBox = GetInflatedBox();
 
-            TorlafenDiagramLineSegmentShape tempLine = new TorlafenDiagramLineSegmentShape(state);
+            AlfaDiagramLineSegmentShape tempLine = new AlfaDiagramLineSegmentShape(state);
             // temp is reused for every candidate, so it may hold a value from a test that failed.
             // Only minPt and minLen are trusted after the loop.
-            TorlafenDPoint temp = TorlafenDPoint.Empty;
-            TorlafenDPoint minPt = TorlafenDPoint.Empty;
+            AlfaDPoint temp = AlfaDPoint.Empty;
+            AlfaDPoint minPt = AlfaDPoint.Empty;
             double minLen = double.MaxValue;
             double len;
 
@@ -850,8 +850,8 @@ namespace QuanoLix
             else								// rounded box...
             {
                 double rs = Math.Min((double)roundSize, Math.Min(aBox.Width, aBox.Height));
-                tempLine.Start = new TorlafenDPoint(aBox.Left + rs / 2, aBox.Top);
-                tempLine.End = new TorlafenDPoint(aBox.Right - rs / 2, aBox.Top);
+                tempLine.Start = new AlfaDPoint(aBox.Left + rs / 2, aBox.Top);
+                tempLine.End = new AlfaDPoint(aBox.Right - rs / 2, aBox.Top);
                 if (tempLine.GetIntersectionPoint(line, false, ref temp))
                 {
                     len = SegmentLength(line.Start, temp);
@@ -861,8 +861,8 @@ namespace QuanoLix
                         minLen = len;
                     }
                 }
-                tempLine.Start = new TorlafenDPoint(aBox.Right, aBox.Top + rs / 2);
-                tempLine.End = new TorlafenDPoint(aBox.Right, aBox.Bottom - rs / 2);
+                tempLine.Start = new AlfaDPoint(aBox.Right, aBox.Top + rs / 2);
+                tempLine.End = new AlfaDPoint(aBox.Right, aBox.Bottom - rs / 2);
                 if (tempLine.GetIntersectionPoint(line, false, ref temp))
                 {
                     len = SegmentLength(line.Start, temp);
@@ -872,8 +872,8 @@ namespace QuanoLix
                         minLen = len;
                     }
                 }
-                tempLine.Start = new TorlafenDPoint(aBox.Left + rs / 2, aBox.Bottom);
-                tempLine.End = new TorlafenDPoint(aBox.Right - rs / 2, aBox.Bottom);
+                tempLine.Start = new AlfaDPoint(aBox.Left + rs / 2, aBox.Bottom);
+                tempLine.End = new AlfaDPoint(aBox.Right - rs / 2, aBox.Bottom);
                 if (tempLine.GetIntersectionPoint(line, false, ref temp))
                 {
                     len = SegmentLength(line.Start, temp);
@@ -883,8 +883,8 @@ namespace QuanoLix
                         minLen = len;
                     }
                 }
-                tempLine.Start = new TorlafenDPoint(aBox.Left, aBox.Top + rs / 2);
-                tempLine.End = new TorlafenDPoint(aBox.Left, aBox.Bottom - rs / 2);
+                tempLine.Start = new AlfaDPoint(aBox.Left, aBox.Top + rs / 2);
+                tempLine.End = new AlfaDPoint(aBox.Left, aBox.Bottom - rs / 2);
                 if (tempLine.GetIntersectionPoint(line, false, ref temp))
                 {
                     len = SegmentLength(line.Start, temp);
@@ -895,8 +895,8 @@ namespace QuanoLix
                     }
                 }
 
-                TorlafenDiagramEllipseShape tempEllipse = new TorlafenDiagramEllipseShape(state);
-                TorlafenDRect ellRect = new TorlafenDRect(aBox.Left, aBox.Top, rs, rs);
+                AlfaDiagramEllipseShape tempEllipse = new AlfaDiagramEllipseShape(state);
+                AlfaDRect ellRect = new AlfaDRect(aBox.Left, aBox.Top, rs, rs);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.GetIntersectionPoint(line, false, ref temp) && (temp.X < (aBox.Left + rs / 2) && temp.Y < (aBox.Top + rs / 2)))
                 {
@@ -907,7 +907,7 @@ namespace QuanoLix
                         minLen = len;
                     }
                 }
-                ellRect.Location = new TorlafenDPoint(aBox.Right - rs, aBox.Top);
+                ellRect.Location = new AlfaDPoint(aBox.Right - rs, aBox.Top);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.GetIntersectionPoint(line, false, ref temp) && (temp.X > aBox.Right - rs / 2) && (temp.Y < (aBox.Top + rs / 2)))
                 {
@@ -918,7 +918,7 @@ namespace QuanoLix
                         minLen = len;
                     }
                 }
-                ellRect.Location = new TorlafenDPoint(aBox.Right - rs, aBox.Bottom - rs);
+                ellRect.Location = new AlfaDPoint(aBox.Right - rs, aBox.Bottom - rs);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.GetIntersectionPoint(line, false, ref temp) && (temp.X > aBox.Right - rs / 2) && (temp.Y > aBox.Bottom - rs / 2))
                 {
@@ -929,7 +929,7 @@ namespace QuanoLix
                         minLen = len;
                     }
                 }
-                ellRect.Location = new TorlafenDPoint(aBox.Left, aBox.Bottom - rs);
+                ellRect.Location = new AlfaDPoint(aBox.Left, aBox.Bottom - rs);
                 tempEllipse.Box = ellRect;
                 if (tempEllipse.GetIntersectionPoint(line, false, ref temp) && (temp.X < (aBox.Left + rs / 2) && temp.Y > (aBox.Bottom - rs / 2)))
                 {
@@ -953,25 +953,25 @@ namespace QuanoLix
 
             return false;
         }
-        public override void UpdateRectangles(TorlafenDRectArray rects)
+        public override void UpdateRectangles(AlfaDRectArray rects)
         {
             // The dirty rectangle includes the pen, so a repaint covers the full stroke width.
             rects.Add(GetInflatedBox());
         }
-        public override TorlafenDRect OccupiedRectangle()
+        public override AlfaDRect OccupiedRectangle()
         {
             return box;
         }
-        public override void Shift(ref TorlafenDSize offset)
+        public override void Shift(ref AlfaDSize offset)
         {
             box += offset;
         }
 
-        public override bool SetPointIntoObject(ref TorlafenDPoint point)
+        public override bool SetPointIntoObject(ref AlfaDPoint point)
         {
             // The box is shrunk by half a unit only for this test and then restored. A point lying
             // exactly on the edge therefore counts as outside.
-            TorlafenDRect r = box;
+            AlfaDRect r = box;
             box.Inflate(-0.5, -0.5);
             box.Normalize();
             bool bResult = Contains(point, false);
@@ -981,7 +981,7 @@ namespace QuanoLix
             // origin becomes (5,4). The method returns true only when it moved the point.
             if (!bResult)
             {
-                TorlafenDPoint center = box.Center;
+                AlfaDPoint center = box.Center;
                 center.Round();
 
                 if (point.X <= box.Left || point.X >= box.Right)
@@ -994,9 +994,9 @@ namespace QuanoLix
         }
 
         // Positioning utilities
-        public virtual TorlafenDRect GetProportionalPosition(TorlafenDRect aRect, bool bMaximize)
+        public virtual AlfaDRect GetProportionalPosition(AlfaDRect aRect, bool bMaximize)
         {
-            TorlafenDRect result = aRect;
+            AlfaDRect result = aRect;
             result.DeflatedRound();
             return result;
         }
@@ -1006,7 +1006,7 @@ namespace QuanoLix
         {
             if (state == null) return;	// there is no diagram state to be the "owner" of this object
 
-            TorlafenDRect rect = new TorlafenDRect(box);
+            AlfaDRect rect = new AlfaDRect(box);
             int shadowSize = (int)state.ShadowSize;
             GraphicsPath m_Path = new GraphicsPath();
             Brush m_Brush = null;
@@ -1049,7 +1049,7 @@ namespace QuanoLix
             // path afterwards, so it is stroked but never filled over the body.
             state.Graphics.FillPath(m_Brush, m_Path);
 
-            TorlafenDRect dbRect = TorlafenDRect.Empty;
+            AlfaDRect dbRect = AlfaDRect.Empty;
             double dbRoundSize = 0;
             GetDoubleBorderRectangleAndRoundSize(ref rect, ref dbRect, ref dbRoundSize);
 
@@ -1090,7 +1090,7 @@ namespace QuanoLix
             // The stroke comes after the image so the border is painted over the image's edges.
             state.Graphics.DrawPath(m_Pen, m_Path);
 
-            TorlafenDRect textRect = TorlafenDRect.Empty;
+            AlfaDRect textRect = AlfaDRect.Empty;
             if (GetTextRectangle(rect, ref textRect))
             {
                 DrawText(TextAttr, textRect, text);
@@ -1138,7 +1138,7 @@ namespace QuanoLix
                     // ScaleMin and ScaleMinPos draw the image at its natural size times the zoom
                     // when that fits. Otherwise they fall back to the same fitting as Scale. A
                     // 32x32 icon at zoom 1.5 becomes 48x48.
-                    Size zoomedSize = (Size)new TorlafenDSize((double)sourceRect.Width * state_zoom, (double)sourceRect.Height * state_zoom);
+                    Size zoomedSize = (Size)new AlfaDSize((double)sourceRect.Width * state_zoom, (double)sourceRect.Height * state_zoom);
 
                     if ((zoomedSize.Width <= aDestRect.Width) && (zoomedSize.Height <= aDestRect.Height))
                     // zoomed image fits into destination rectangle
@@ -1230,7 +1230,7 @@ namespace QuanoLix
             // DrawFrame shrinks by the shadow the same way as Draw, but does not paint the shadow,
             // so the frame lines up with the body Draw paints.
             int shadowSize = (int)state.ShadowSize;
-            TorlafenDRect rect = new TorlafenDRect(box);
+            AlfaDRect rect = new AlfaDRect(box);
             if (shadow)
             {
                 rect.Width -= shadowSize;
@@ -1248,7 +1248,7 @@ namespace QuanoLix
             if ((BoxDoubleBorder)			// all frames of an overlayed form
                  && (doubleBorderSize > 0))
             {
-                TorlafenDRect dbRect = TorlafenDRect.Empty;
+                AlfaDRect dbRect = AlfaDRect.Empty;
                 double dbRoundSize = 0;
                 GetDoubleBorderRectangleAndRoundSize(ref rect, ref dbRect, ref dbRoundSize);
 
@@ -1278,7 +1278,7 @@ namespace QuanoLix
             }
         }
 
-        public override bool GetTextRectangle(TorlafenDRect rect, ref TorlafenDRect result)
+        public override bool GetTextRectangle(AlfaDRect rect, ref AlfaDRect result)
         // Calculate visible text rectangle into given rectangle area...
         {
             // When the state asks for it, the text area is first inset by the pen inflation so
@@ -1314,18 +1314,18 @@ namespace QuanoLix
                 // the inset can make sides negative. It is clamped to zero.
                 if (maxRS < 0) maxRS = 0;
 
-                TorlafenDRect ellRect = new TorlafenDRect(result.TopLeft, new TorlafenDSize(maxRS, maxRS));
+                AlfaDRect ellRect = new AlfaDRect(result.TopLeft, new AlfaDSize(maxRS, maxRS));
 
-                TorlafenDPoint interPt = TorlafenDPoint.Empty;
-                TorlafenDiagramEllipseShape tempEllipse = new TorlafenDiagramEllipseShape(state);
+                AlfaDPoint interPt = AlfaDPoint.Empty;
+                AlfaDiagramEllipseShape tempEllipse = new AlfaDiagramEllipseShape(state);
                 tempEllipse.PenAttr = penAttr;
                 tempEllipse.Box = ellRect;
-                TorlafenDiagramLineSegmentShape tempLine = new TorlafenDiagramLineSegmentShape(state);
+                AlfaDiagramLineSegmentShape tempLine = new AlfaDiagramLineSegmentShape(state);
                 tempLine.Start = result.TopLeft;
                 // A diagonal from the top-left corner towards the centre of the corner circle
                 // crosses the arc. The distance from the corner to that crossing is the inset on
                 // each side, so the text corner just clears the curve.
-                tempLine.End = new TorlafenDPoint(result.Left + maxRS / 2, result.Top + maxRS / 2);
+                tempLine.End = new AlfaDPoint(result.Left + maxRS / 2, result.Top + maxRS / 2);
                 if (tempEllipse.GetIntersectionPoint(tempLine, false, ref interPt) &&
                     (interPt.X < (result.Left + maxRS / 2) && interPt.Y < (result.Top + maxRS / 2)))
                 {
@@ -1335,28 +1335,28 @@ namespace QuanoLix
             }
             return true;
         }
-        public TorlafenDPoint GetTiePoint(TorlafenDiagramTiePosition tieInfo)
+        public AlfaDPoint GetTiePoint(AlfaDiagramTiePosition tieInfo)
         // Retrieve tie index point...
         {
-            TorlafenDPoint center = box.Center;
+            AlfaDPoint center = box.Center;
             // Tie points are stored in polar form, as distance and angle from the box centre, so
             // they follow the box when it moves or resizes. SetTiePosition is the inverse.
-            TorlafenDPoint result = GetLinePoint(tieInfo.Distance, tieInfo.Angle, center);
+            AlfaDPoint result = GetLinePoint(tieInfo.Distance, tieInfo.Angle, center);
             result.Round();
 
             return result;
         }
 
-        public void SetTiePosition(TorlafenDiagramTiePosition tieInfo, TorlafenDPoint point)
+        public void SetTiePosition(AlfaDiagramTiePosition tieInfo, AlfaDPoint point)
         // set tie index position...
         {
-            TorlafenDiagramLineSegmentShape line = new TorlafenDiagramLineSegmentShape(State);
+            AlfaDiagramLineSegmentShape line = new AlfaDiagramLineSegmentShape(State);
             line.Start = box.Center;
             line.End = point;
             tieInfo.Angle = line.Angle;
             tieInfo.Distance = line.Length;
         }
-        public override void RecalculateScalablePosition(ref TorlafenDSize orgSize, ref TorlafenDSize currSize)
+        public override void RecalculateScalablePosition(ref AlfaDSize orgSize, ref AlfaDSize currSize)
         {
             // Only a saved layout position can be scaled. Without SaveLayoutPosition or ResetBoxes
             // the box stays as it is.
@@ -1365,7 +1365,7 @@ namespace QuanoLix
             // A zero original size would divide by zero, so the box is left unchanged.
             if (orgSize.Width == 0 || orgSize.Height == 0) return;
 
-            TorlafenDRect rect = (TorlafenDRect)orgBox;
+            AlfaDRect rect = (AlfaDRect)orgBox;
 
             // Each coordinate is scaled by current size over original size. For example, orgBox
             // (10,20,30,40) with original size 100x100 and current size 200x50 becomes
@@ -1379,11 +1379,11 @@ namespace QuanoLix
             // so rounding errors do not build up.
             box = rect;
         }
-        public override void RecalculateAnchoredPosition(TorlafenDSize offsetSize)
+        public override void RecalculateAnchoredPosition(AlfaDSize offsetSize)
         {
             if (orgBox == null) return;
 
-            TorlafenDRect rect = (TorlafenDRect)orgBox;
+            AlfaDRect rect = (AlfaDRect)orgBox;
             rect = GetOffsetRectangle(ref rect, ref offsetSize, anchor);
 
             // Anchoring can shrink the rectangle past zero when the layout gets smaller, so sizes
@@ -1400,7 +1400,7 @@ namespace QuanoLix
             orgBox = box;
         }
 
-        public void ResetBoxes(TorlafenDRect aRect)
+        public void ResetBoxes(AlfaDRect aRect)
         {
             box = aRect;
             orgBox = box;
@@ -1412,10 +1412,10 @@ namespace QuanoLix
 
             // orgBox must already hold a rectangle, set by SaveLayoutPosition or ResetBoxes.
             // Unboxing a null reference throws.
-            orgBox = ((TorlafenDRect)orgBox).OffsetBy(dx, dy);
+            orgBox = ((AlfaDRect)orgBox).OffsetBy(dx, dy);
         }
 
-        public override void RecalculateOriginalScalablePosition(ref TorlafenDSize orgSize, ref TorlafenDSize currSize)
+        public override void RecalculateOriginalScalablePosition(ref AlfaDSize orgSize, ref AlfaDSize currSize)
         // Recalculate the original position of the "anchored" shape
         {
             // With a zero current size the ratio cannot be inverted, so the current box is taken
@@ -1426,7 +1426,7 @@ namespace QuanoLix
                 return;
             }
 
-            TorlafenDRect rect = box;
+            AlfaDRect rect = box;
 
             // This is the inverse of RecalculateScalablePosition. For example, box (20,10,60,20)
             // with original size 100x100 and current size 200x50 gives (10,20,30,40).
@@ -1437,10 +1437,10 @@ namespace QuanoLix
 
             orgBox = rect;
         }
-        public override void RecalculateOriginalPosition(TorlafenDSize offsetSize)
+        public override void RecalculateOriginalPosition(AlfaDSize offsetSize)
         // Recalculate the original position of the "anchored" shape
         {
-            TorlafenDRect rect = box;
+            AlfaDRect rect = box;
             rect = GetOffsetRectangle(ref rect, ref offsetSize, anchor);
 
             if (rect.Width < 0) rect.Width = 0;		// avoid negative dimensions...
@@ -1455,10 +1455,10 @@ namespace QuanoLix
             Html5SvgGraphics graph = state.GetHtml5SvgGraphics();
             if (graph == null) return;		// to render
 
-            TorlafenDRect devBox = state.ToDevDoubleRect(box);
+            AlfaDRect devBox = state.ToDevDoubleRect(box);
             if (devBox.Width <= 0 || devBox.Height <= 0) return;
 
-            TorlafenDRect rect = new TorlafenDRect(box);
+            AlfaDRect rect = new AlfaDRect(box);
             Size rs = Size.Empty;
             // The round size is rounded away from zero for SVG output, so 2.5 becomes 3, and it is
             // 0 for normal boxes.
@@ -1469,7 +1469,7 @@ namespace QuanoLix
 
             if (shadow)
             {
-                TorlafenDRect shadowRect = graph.GetShadowRectangle(rect);
+                AlfaDRect shadowRect = graph.GetShadowRectangle(rect);
                 GetDevRectangleInfo(shadowRect, roundSizeView, ref fDevRect, ref rs);
                 graph.DrawShadowRectangle(fDevRect, rs);
                 // Unlike Draw, only the size shrinks here; the shadow rectangle itself comes from
@@ -1493,7 +1493,7 @@ namespace QuanoLix
             {
                 graph.FillRectangle(fBrush, fDevRect, rs);
 
-                TorlafenDRect dbRect = TorlafenDRect.Empty;
+                AlfaDRect dbRect = AlfaDRect.Empty;
                 double dbRoundSize = 0;
                 GetDoubleBorderRectangleAndRoundSize(ref rect, ref dbRect, ref dbRoundSize);
 
@@ -1527,7 +1527,7 @@ namespace QuanoLix
                 }
             }
 
-            TorlafenDRect textRect = TorlafenDRect.Empty;
+            AlfaDRect textRect = AlfaDRect.Empty;
             if (GetTextRectangle(rect, ref textRect))
             {
                 DrawText(TextAttr, textRect, text);
@@ -1542,10 +1542,10 @@ namespace QuanoLix
             Html5SvgGraphics graph = state.GetHtml5SvgGraphics();
             if (graph == null) return;		// to render
 
-            TorlafenDRect devBox = state.ToDevDoubleRect(box);
+            AlfaDRect devBox = state.ToDevDoubleRect(box);
             if (devBox.Width <= 0 || devBox.Height <= 0) return;
 
-            TorlafenDRect rect = new TorlafenDRect(box);
+            AlfaDRect rect = new AlfaDRect(box);
             Size rs = Size.Empty;
             int roundSizeView = BoxRounded ? (int)(Math.Round(roundSize, MidpointRounding.AwayFromZero)) : 0;
             Rectangle fDevRect = Rectangle.Empty;
@@ -1569,7 +1569,7 @@ namespace QuanoLix
             }
             else
             {
-                TorlafenDRect dbRect = TorlafenDRect.Empty;
+                AlfaDRect dbRect = AlfaDRect.Empty;
                 double dbRoundSize = 0;
                 GetDoubleBorderRectangleAndRoundSize(ref rect, ref dbRect, ref dbRoundSize);
                 graph.DrawRectangle(fPen, fDevRect, rs);

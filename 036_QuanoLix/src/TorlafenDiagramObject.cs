@@ -5,11 +5,11 @@ using System.Xml.Serialization;
 using System.IO.Compression;
 using Newtonsoft.Json;
 
-using TorlafenDiagram.Graphics;
+using AlfaDiagram.Graphics;
 using QuanoLix;
 
-using TorlafenDiagram.Drawing;
-using TorlafenDiagram.Geometry;
+using AlfaDiagram.Drawing;
+using AlfaDiagram.Geometry;
 using Demo.Aspose.SVG.Utils;
 using QuanoLix.Utilities.XML;
 using QuanoLix.Utilities;
@@ -93,7 +93,7 @@ namespace QuanoLix
 	/// Records links to other objects by clipboard number so they can be rebuilt after a paste; -1
 	/// means no reference.
 	/// </summary>
-	public class TorlafenDiagramObjectCrossRefInfo : ITorlafenXmlSerializable
+	public class AlfaDiagramObjectCrossRefInfo : IAlfaXmlSerializable
 	{
 		[JsonIgnore]
 		public string XmlElementTag
@@ -109,7 +109,7 @@ namespace QuanoLix
 		private int toPort = -1;
 		private int inNodeModeContainer = -1;
 
-		public TorlafenDiagramObjectCrossRefInfo() {}
+		public AlfaDiagramObjectCrossRefInfo() {}
 
 		public int GroupOwner { get { return this.groupOwner; } }
 		public int AttachedBoxTo { get { return this.attachedBoxTo; } }
@@ -130,7 +130,7 @@ namespace QuanoLix
 			this.inNodeModeContainer = -1;
 		}
 
-		public void Fill(TorlafenDiagramObject fromObj)
+		public void Fill(AlfaDiagramObject fromObj)
 		{
 			// Reset first so numbers from an earlier fill do not survive for references that are
 			// now null.
@@ -138,9 +138,9 @@ namespace QuanoLix
 			if(fromObj.GroupOwner != null)
 				this.groupOwner = fromObj.GroupOwner.ClipNumber;
 
-			if(fromObj is TorlafenDiagramLink)
+			if(fromObj is AlfaDiagramLink)
 			{
-				TorlafenDiagramLink link = (TorlafenDiagramLink)fromObj;
+				AlfaDiagramLink link = (AlfaDiagramLink)fromObj;
 				if(link.From != null)
 					this.from = link.From.ClipNumber;
 				if(link.To != null)
@@ -150,27 +150,27 @@ namespace QuanoLix
 				if (link.ToPort != null)
 					this.toPort = link.ToPort.ClipNumber;
 			}
-			if(fromObj is TorlafenDiagramTextBox)
+			if(fromObj is AlfaDiagramTextBox)
 			{
-				TorlafenDiagramTextBox box = (TorlafenDiagramTextBox)fromObj;
+				AlfaDiagramTextBox box = (AlfaDiagramTextBox)fromObj;
 				if(box.AttachedTo != null)
 					this.attachedBoxTo = box.AttachedTo.ClipNumber;
 			}
-			if (fromObj is TorlafenDiagramUserItem userItem)
+			if (fromObj is AlfaDiagramUserItem userItem)
 			{
 				if (userItem.NodeInNodeContainingUserItem != null)
 					this.inNodeModeContainer = userItem.NodeInNodeContainingUserItem.ClipNumber;
 			}
 		}
 
-		public void FillPort(TorlafenDiagramPort fromObj)
+		public void FillPort(AlfaDiagramPort fromObj)
 		{
 			Reset();
 			if (fromObj.PortOwner != null)
 				this.groupOwner = fromObj.PortOwner.ClipNumber;
 		}
 
-		public void PutIntoBuffer(TorlafenBuffer buffer)
+		public void PutIntoBuffer(AlfaBuffer buffer)
 		{
 			// The binary form leaves out inNodeModeContainer, so it survives only through XML;
 			// after a buffer read it keeps whatever value it had before.
@@ -184,7 +184,7 @@ namespace QuanoLix
 			buffer.Put(this.toPort);
 		}
 
-		public void GetFromBuffer(TorlafenBuffer buffer)
+		public void GetFromBuffer(AlfaBuffer buffer)
 		{
 			buffer.GetInt();
 			this.groupOwner = buffer.GetInt();
@@ -226,7 +226,7 @@ namespace QuanoLix
 				this.inNodeModeContainer = XmlConvert.ToInt32(i);
 		}
 
-		protected virtual void WriteXmlAttributes(TorlafenXmlWriter writer)
+		protected virtual void WriteXmlAttributes(AlfaXmlWriter writer)
 		{
 			if(this.groupOwner != -1)
 				writer.WriteAttributeString("GroupOwner", XmlConvert.ToString(this.groupOwner));
@@ -258,7 +258,7 @@ namespace QuanoLix
 				}
 			}
 		}
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XmlElementTag);
 			WriteXmlAttributes(writer);
@@ -270,19 +270,19 @@ namespace QuanoLix
 	/// Same cross references held as object references instead of clipboard numbers; it records no
 	/// ports.
 	/// </summary>
-	public class TorlafenDiagramObjectRefCrossRefInfo
+	public class AlfaDiagramObjectRefCrossRefInfo
 	{
-		private TorlafenReference groupOwner;
-		private TorlafenReference attachedBoxTo;
-		private TorlafenReference from;
-		private TorlafenReference to;
+		private AlfaReference groupOwner;
+		private AlfaReference attachedBoxTo;
+		private AlfaReference from;
+		private AlfaReference to;
 
-		public TorlafenDiagramObjectRefCrossRefInfo() {}
+		public AlfaDiagramObjectRefCrossRefInfo() {}
 
-		public TorlafenReference GroupOwner { get { return this.groupOwner; } set { this.groupOwner = value; } }
-		public TorlafenReference AttachedBoxTo { get { return this.attachedBoxTo; } set { this.attachedBoxTo = value; } }
-		public TorlafenReference From{ get { return this.from; } set { this.from = value; } }
-		public TorlafenReference To { get { return this.to; } set { this.to = value; } }
+		public AlfaReference GroupOwner { get { return this.groupOwner; } set { this.groupOwner = value; } }
+		public AlfaReference AttachedBoxTo { get { return this.attachedBoxTo; } set { this.attachedBoxTo = value; } }
+		public AlfaReference From{ get { return this.from; } set { this.from = value; } }
+		public AlfaReference To { get { return this.to; } set { this.to = value; } }
 
 		protected void Reset()
 		{
@@ -292,41 +292,41 @@ namespace QuanoLix
 			this.to = null;
 		}
 
-		public void Fill(TorlafenDiagramObject fromObj)
+		public void Fill(AlfaDiagramObject fromObj)
 		{
 			Reset();
 			if(fromObj.GroupOwner != null)
 				this.groupOwner = fromObj.GroupOwner.Reference;
 
-			if(fromObj is TorlafenDiagramLink)
+			if(fromObj is AlfaDiagramLink)
 			{
-				TorlafenDiagramLink link = (TorlafenDiagramLink)fromObj;
+				AlfaDiagramLink link = (AlfaDiagramLink)fromObj;
 				if(link.From != null)
 					this.from = link.From.Reference;
 				if(link.To != null)
 					this.to = link.To.Reference;
 			}
-			if(fromObj is TorlafenDiagramTextBox)
+			if(fromObj is AlfaDiagramTextBox)
 			{
-				TorlafenDiagramTextBox box = (TorlafenDiagramTextBox)fromObj;
+				AlfaDiagramTextBox box = (AlfaDiagramTextBox)fromObj;
 				if(box.AttachedTo != null)
 					this.attachedBoxTo = box.AttachedTo.Reference;
 			}
 		}
 	}
 
-	public struct TorlafenDiagramObjectMarker
+	public struct AlfaDiagramObjectMarker
 	{
-		private TorlafenDPoint position;
-		private TorlafenDiagramObjectAction action;
+		private AlfaDPoint position;
+		private AlfaDiagramObjectAction action;
 
-		public TorlafenDiagramObjectMarker(TorlafenDPoint aPosition, TorlafenDiagramObjectAction anAction)
+		public AlfaDiagramObjectMarker(AlfaDPoint aPosition, AlfaDiagramObjectAction anAction)
 		{
 			this.position = aPosition;
 			this.action = anAction;
 		}
 
-		public TorlafenDPoint Position { get { return this.position; } }
-		public TorlafenDiagramObjectAction Action { get { return this.action; } }
+		public AlfaDPoint Position { get { return this.position; } }
+		public AlfaDiagramObjectAction Action { get { return this.action; } }
 	}
 }

@@ -5,10 +5,10 @@ namespace QuanoLix
   /// <summary>
   /// Comparer for the TorlafenDiagramObject
   /// </summary>
-  public class TorlafenDiagramObjectComparer : IComparer
+  public class AlfaDiagramObjectComparer : IComparer
   {
-    private TorlafenDiagramObjectCompareType compareType = TorlafenDiagramObjectCompareType.Index;
-    public TorlafenDiagramObjectComparer(TorlafenDiagramObjectCompareType aCompareType) { compareType = aCompareType; }
+    private AlfaDiagramObjectCompareType compareType = AlfaDiagramObjectCompareType.Index;
+    public AlfaDiagramObjectComparer(AlfaDiagramObjectCompareType aCompareType) { compareType = aCompareType; }
 
     // compare objects by indexes
     int IComparer.Compare(object x, object y)
@@ -20,10 +20,10 @@ namespace QuanoLix
       if (y == null)
         return 1;
 
-      TorlafenDiagramObject obj1 = (TorlafenDiagramObject)x;
-      TorlafenDiagramObject obj2 = (TorlafenDiagramObject)y;
+      AlfaDiagramObject obj1 = (AlfaDiagramObject)x;
+      AlfaDiagramObject obj2 = (AlfaDiagramObject)y;
 
-      if (compareType == TorlafenDiagramObjectCompareType.Index)
+      if (compareType == AlfaDiagramObjectCompareType.Index)
       {
         if (obj1.ObjectIndex < obj2.ObjectIndex) return -1;
         if (obj1.ObjectIndex > obj2.ObjectIndex) return 1;

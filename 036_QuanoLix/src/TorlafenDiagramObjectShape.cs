@@ -12,11 +12,11 @@ using MibeNor;
 
 namespace QuanoLix
 {
-    public class TorlafenDiagramObjectShape : ICloneable, ITorlafenDiagramObject, ITorlafenXmlSerializable, ITorlafenItemActiveArea
+    public class AlfaDiagramObjectShape : ICloneable, IAlfaDiagramObject, IAlfaXmlSerializable, IAlfaItemActiveArea
     {
         int id;
-        protected TorlafenReference objRef = TorlafenReference.Empty;
-        protected TorlafenReference activeRef = TorlafenReference.Empty;
+        protected AlfaReference objRef = AlfaReference.Empty;
+        protected AlfaReference activeRef = AlfaReference.Empty;
 
         public const double Epsilon = 0.05;
 
@@ -48,7 +48,7 @@ namespace QuanoLix
         }
 
         [JsonIgnore]
-        TorlafenReference ITorlafenItemActiveArea.Reference
+        AlfaReference IAlfaItemActiveArea.Reference
         {
             // An empty active reference falls back to the object's own reference, so every shape
             // reports some reference.
@@ -66,7 +66,7 @@ namespace QuanoLix
             }
         }
 
-        protected TorlafenDiagramDrawState state;
+        protected AlfaDiagramDrawState state;
         protected PenAttributes penAttr = null;
         protected TextAttributes textAttr = null;
         protected Color backColor = Color.White;
@@ -81,13 +81,13 @@ namespace QuanoLix
         /// The pseudo reference is the one with all three parts equal to -1. Only an exact match of
         /// all three counts.
         /// </summary>
-        public static bool IsPseudoRef(TorlafenReference aRef)
+        public static bool IsPseudoRef(AlfaReference aRef)
         {
             return aRef.ClassId == -1 && aRef.InstanceId == -1 && aRef.CompanyId == -1;
         }
-        public static TorlafenReference GetPseudoRef()
+        public static AlfaReference GetPseudoRef()
         {
-            return new TorlafenReference(-1, -1, -1);
+            return new AlfaReference(-1, -1, -1);
         }
         protected string navigationUrl = "";
         protected string objImage = "";
@@ -138,7 +138,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        object ITorlafenItemActiveArea.SystemTag
+        object IAlfaItemActiveArea.SystemTag
         {
             get
             {
@@ -310,7 +310,7 @@ namespace QuanoLix
             }
         }
 
-        public TorlafenReference ActiveRef
+        public AlfaReference ActiveRef
         {
             get
             {
@@ -337,7 +337,7 @@ namespace QuanoLix
 
         #region ITorlafenDiagramObject interface
         [JsonIgnore]
-        string ITorlafenDiagramObject.ItemSource
+        string IAlfaDiagramObject.ItemSource
         {
             get
             {
@@ -348,7 +348,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.Enabled
+        bool IAlfaDiagramObject.Enabled
         {
             get
             {
@@ -360,7 +360,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.CanLeaveGroup
+        bool IAlfaDiagramObject.CanLeaveGroup
         {
             get
             {
@@ -371,7 +371,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.CanComeInGroup
+        bool IAlfaDiagramObject.CanComeInGroup
         {
             get
             {
@@ -383,7 +383,7 @@ namespace QuanoLix
         }
 
         [JsonIgnore]
-        bool ITorlafenDiagramObject.CanSelect
+        bool IAlfaDiagramObject.CanSelect
         {
             get
             {
@@ -394,7 +394,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        DiagramItemOperations ITorlafenDiagramObject.ItemOperations
+        DiagramItemOperations IAlfaDiagramObject.ItemOperations
         {
             get
             {
@@ -405,7 +405,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.CanShow
+        bool IAlfaDiagramObject.CanShow
         {
             get
             {
@@ -416,7 +416,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.CanNavigate
+        bool IAlfaDiagramObject.CanNavigate
         {
             get
             {
@@ -427,7 +427,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.CanMove
+        bool IAlfaDiagramObject.CanMove
         {
             get
             {
@@ -438,7 +438,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.CanResize
+        bool IAlfaDiagramObject.CanResize
         {
             get
             {
@@ -449,7 +449,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.CanDelete
+        bool IAlfaDiagramObject.CanDelete
         {
             get
             {
@@ -460,7 +460,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.CanDetach
+        bool IAlfaDiagramObject.CanDetach
         {
             get
             {
@@ -471,7 +471,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.CanEdit
+        bool IAlfaDiagramObject.CanEdit
         {
             get
             {
@@ -482,7 +482,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.CanConfirmDelete
+        bool IAlfaDiagramObject.CanConfirmDelete
         {
             get
             {
@@ -493,7 +493,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.CanSetRights
+        bool IAlfaDiagramObject.CanSetRights
         {
             get
             {
@@ -504,19 +504,19 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        bool ITorlafenDiagramObject.IsAggregate
+        bool IAlfaDiagramObject.IsAggregate
         {
             get
             {
                 return false;
             }
         }
-        Color[] ITorlafenDiagramObject.GetColorList(int count)
+        Color[] IAlfaDiagramObject.GetColorList(int count)
         {
             return GetColorList(count);
         }
         [JsonIgnore]
-        ITorlafenDiagramObject ITorlafenDiagramObject.GroupOwner
+        IAlfaDiagramObject IAlfaDiagramObject.GroupOwner
         {
             get
             {
@@ -524,7 +524,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        string ITorlafenDiagramObject.Parameters
+        string IAlfaDiagramObject.Parameters
         {
             get
             {
@@ -549,7 +549,7 @@ namespace QuanoLix
         /// Drawing state
         /// </summary>
         [JsonIgnore]
-        public virtual TorlafenDiagramDrawState State
+        public virtual AlfaDiagramDrawState State
         {
             get
             {
@@ -642,7 +642,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        public virtual TorlafenReference ObjRef
+        public virtual AlfaReference ObjRef
         {
             get
             {
@@ -728,17 +728,17 @@ namespace QuanoLix
             return Color.Transparent;
         }
 
-        public void SetParentState(TorlafenDiagramDrawState aState, TorlafenReference anObjRef)
+        public void SetParentState(AlfaDiagramDrawState aState, AlfaReference anObjRef)
         {
             State = aState;
             ObjRef = anObjRef;
         }
 
         public virtual void GetActiveAreas(ref Rectangle devClipRect,
-            TorlafenItemActiveAreaArray areas)
+            AlfaItemActiveAreaArray areas)
         {
         }
-        public virtual TorlafenItemActiveArea GetSemanticArea()
+        public virtual AlfaItemActiveArea GetSemanticArea()
         {
             return null;
         }
@@ -747,7 +747,7 @@ namespace QuanoLix
         /// </summary>
         /// <param name="point">Point to check at in logical units</param>
         /// <returns></returns>
-        public virtual TorlafenReference GetActiveReference(TorlafenDPoint point)
+        public virtual AlfaReference GetActiveReference(AlfaDPoint point)
         {
             // Only a hit on the shape, with the pen included, yields a reference. The active
             // reference wins over the object's own.
@@ -756,7 +756,7 @@ namespace QuanoLix
                 if (!activeRef.IsEmpty) return activeRef;
                 return objRef;
             }
-            return TorlafenReference.Empty;
+            return AlfaReference.Empty;
         }
         /// <summary>
         /// Reset object to default state
@@ -838,7 +838,7 @@ namespace QuanoLix
             sAttr = reader.GetAttribute("ActiveRef");
             if (sAttr != null)
             {
-                ActiveRef = new TorlafenReference(sAttr);
+                ActiveRef = new AlfaReference(sAttr);
             }
             sAttr = reader.GetAttribute("NavigationUrl");
             if (sAttr != null)
@@ -850,7 +850,7 @@ namespace QuanoLix
         /// BackColor is always written. The other attributes are written only when they differ from
         /// their defaults, which ReadXml restores through Reset before reading.
         /// </summary>
-        protected virtual void WriteXmlAttributes(TorlafenXmlWriter writer)
+        protected virtual void WriteXmlAttributes(AlfaXmlWriter writer)
         {
             writer.WriteAttributeString("BackColor", ColorTranslator.ToHtml(backColor));
             if (designName != null && designName != "")
@@ -873,7 +873,7 @@ namespace QuanoLix
             {
                 writer.WriteAttributeString("Opacity", XmlConvert.ToString(opacity));
             }
-            if (!TorlafenReference.IsNullOrEmpty(ActiveRef))
+            if (!AlfaReference.IsNullOrEmpty(ActiveRef))
             {
                 writer.WriteAttributeString("ActiveRef", ActiveRef.ToString());
             }
@@ -901,7 +901,7 @@ namespace QuanoLix
         /// Sub-objects are written only if they were ever created. Reading them back goes through
         /// the lazy properties, which create them on demand.
         /// </summary>
-        protected virtual void WriteXmlElements(TorlafenXmlWriter writer)
+        protected virtual void WriteXmlElements(AlfaXmlWriter writer)
         {
             if (textAttr != null)
             { 
@@ -958,11 +958,11 @@ namespace QuanoLix
                 }//switch
             } while (reader.Read());
         }
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             WriteXml(writer, "Shape");
         }
-        public void WriteXml(TorlafenXmlWriter writer, string aTagName)
+        public void WriteXml(AlfaXmlWriter writer, string aTagName)
         {
             writer.WriteStartElement(aTagName);
 
@@ -981,7 +981,7 @@ namespace QuanoLix
         /// </summary>
         public virtual object Clone()
         {
-            TorlafenDiagramObjectShape res = new TorlafenDiagramObjectShape(this);
+            AlfaDiagramObjectShape res = new AlfaDiagramObjectShape(this);
             res.CloneObjects();
             return res;
         }
@@ -1000,13 +1000,13 @@ namespace QuanoLix
         /// <summary>
         /// Constructor
         /// </summary>
-        public TorlafenDiagramObjectShape()
+        public AlfaDiagramObjectShape()
         {
         }
         /// <summary>
         /// Constructor with a parameter
         /// </summary>
-        public TorlafenDiagramObjectShape(TorlafenDiagramDrawState aState)
+        public AlfaDiagramObjectShape(AlfaDiagramDrawState aState)
         {
             state = aState;
         }
@@ -1015,7 +1015,7 @@ namespace QuanoLix
         /// The copy constructor
         /// </summary>
         /// <param name="aShape"></param>
-        public TorlafenDiagramObjectShape(TorlafenDiagramObjectShape aShape)
+        public AlfaDiagramObjectShape(AlfaDiagramObjectShape aShape)
         {
             state = aShape.state;
             penAttr = aShape.penAttr;
@@ -1078,7 +1078,7 @@ namespace QuanoLix
         /// <param name="p1">Start point</param>
         /// <param name="p2">End point</param>
         /// <returns></returns>
-        public double LineAngle(ref TorlafenDPoint p1, ref TorlafenDPoint p2)
+        public double LineAngle(ref AlfaDPoint p1, ref AlfaDPoint p2)
         {
             double dy = p2.Y - p1.Y;
             double dx = p2.X - p1.X;
@@ -1130,9 +1130,9 @@ namespace QuanoLix
         /// <param name="angle"></param>
         /// <param name="p1"></param>
         /// <returns></returns>
-        public TorlafenDPoint GetLinePoint(double length, double angle, TorlafenDPoint p1)
+        public AlfaDPoint GetLinePoint(double length, double angle, AlfaDPoint p1)
         {
-            return new TorlafenDPoint(p1.X + length * Math.Cos(angle),
+            return new AlfaDPoint(p1.X + length * Math.Cos(angle),
                 p1.Y - length * Math.Sin(angle));
         }
         /// <summary>
@@ -1201,7 +1201,7 @@ namespace QuanoLix
             return angle * Math.PI / 180.0;
         }
 
-        public double SegmentLength(TorlafenDPoint start, TorlafenDPoint end)
+        public double SegmentLength(AlfaDPoint start, AlfaDPoint end)
         {
             return Math.Sqrt((start.X - end.X) * (start.X - end.X) + (start.Y - end.Y) * (start.Y - end.Y));
         }
@@ -1211,7 +1211,7 @@ namespace QuanoLix
         /// as a*x + b*y + c = 0. Line (0,0)-(10,0) gives a = 0, b = 10, c = 0. For point (3,4) the
         /// result is |40| / 10 = 4.
         /// </summary>
-        public double DistanceToLine(ref TorlafenDPoint lineStart, ref TorlafenDPoint lineEnd, ref TorlafenDPoint point)
+        public double DistanceToLine(ref AlfaDPoint lineStart, ref AlfaDPoint lineEnd, ref AlfaDPoint point)
         {
             double a = lineStart.Y - lineEnd.Y;
             double b = lineEnd.X - lineStart.X;
@@ -1232,7 +1232,7 @@ namespace QuanoLix
         /// inSegment reports whether the foot of the perpendicular falls between the two ends. The
         /// returned value is still the distance to the infinite line, not to the nearest endpoint.
         /// </summary>
-        public double DistanceToLine(ref TorlafenDPoint lineStart, ref TorlafenDPoint lineEnd, ref TorlafenDPoint point, ref Boolean inSegment)
+        public double DistanceToLine(ref AlfaDPoint lineStart, ref AlfaDPoint lineEnd, ref AlfaDPoint point, ref Boolean inSegment)
         {
             inSegment = false;
             if (lineStart != lineEnd)
@@ -1271,20 +1271,20 @@ namespace QuanoLix
         /// 0, so the last pass closes the polygon back to vertex 0. With three vertices, the passes
         /// visit edges 0-1, 1-2 and 2-0.
         /// </summary>
-        public static TorlafenPointPosition GetPointPosition(TorlafenDPoint[] polyPoints, TorlafenDPoint point)
+        public static AlfaPointPosition GetPointPosition(AlfaDPoint[] polyPoints, AlfaDPoint point)
         {
             int p = 0;
             int np = polyPoints.Length;
-            TorlafenPointPosition result = TorlafenPointPosition.Out;
-            TorlafenDPoint v0 = polyPoints[p++];
-            TorlafenDPoint v1 = polyPoints[p++];
+            AlfaPointPosition result = AlfaPointPosition.Out;
+            AlfaDPoint v0 = polyPoints[p++];
+            AlfaDPoint v1 = polyPoints[p++];
 
 
             // The loop runs exactly once per vertex. It returns Border as soon as any edge
             // contains the point, so only points clear of every edge reach the crossing parity.
             for (int i = 0; i < np; ++i)
             {
-                TorlafenDPoint v_prev = v1;
+                AlfaDPoint v_prev = v1;
                 if (v0.Y != v1.Y)
                 {
                     // The endpoints are swapped so that v0 is always the end with the smaller Y.
@@ -1292,7 +1292,7 @@ namespace QuanoLix
                     // polygon winds.
                     if (v0.Y > v1.Y)
                     {
-                        TorlafenDPoint sw = v0;
+                        AlfaDPoint sw = v0;
                         v0 = v1;
                         v1 = sw;
                     }
@@ -1312,12 +1312,12 @@ namespace QuanoLix
                             {
                                 // Every crossing left of the point toggles Inside, so an odd
                                 // number of crossings leaves the point inside.
-                                result ^= TorlafenPointPosition.Inside;
+                                result ^= AlfaPointPosition.Inside;
                             }
                             else
                             {
                                 if (x0 == point.X)
-                                    return TorlafenPointPosition.Border;
+                                    return AlfaPointPosition.Border;
                             }
                         }
                     }
@@ -1326,7 +1326,7 @@ namespace QuanoLix
                         // The upper vertex is excluded by the half-open interval, so a point
                         // sitting exactly on it is caught here as Border.
                         if ((v1.Y == point.Y) && (v1.X == point.X))
-                            return TorlafenPointPosition.Border;
+                            return AlfaPointPosition.Border;
                     }
                 }
                 else
@@ -1336,7 +1336,7 @@ namespace QuanoLix
                     if (point.Y == v0.Y)
                         if (((v0.X <= point.X) && (point.X <= v1.X)) ||
                             ((v1.X <= point.X) && (point.X <= v0.X)))
-                            return TorlafenPointPosition.Border;
+                            return AlfaPointPosition.Border;
 
                 }
                 v0 = v_prev;
@@ -1351,23 +1351,23 @@ namespace QuanoLix
         /// Same ray-casting test as the array overload, over a TorlafenDPointArray. It has the same
         /// two-vertex minimum and the same edge walk, so the two must change together.
         /// </summary>
-        public static TorlafenPointPosition GetPointPosition(TorlafenDPointArray polyPoints, TorlafenDPoint point)
+        public static AlfaPointPosition GetPointPosition(AlfaDPointArray polyPoints, AlfaDPoint point)
         {
             int p = 0;
             int np = polyPoints.Count;
-            TorlafenPointPosition result = TorlafenPointPosition.Out;
-            TorlafenDPoint v0 = polyPoints[p++];
-            TorlafenDPoint v1 = polyPoints[p++];
+            AlfaPointPosition result = AlfaPointPosition.Out;
+            AlfaDPoint v0 = polyPoints[p++];
+            AlfaDPoint v1 = polyPoints[p++];
 
 
             for (int i = 0; i < np; ++i)
             {
-                TorlafenDPoint v_prev = v1;
+                AlfaDPoint v_prev = v1;
                 if (v0.Y != v1.Y)
                 {
                     if (v0.Y > v1.Y)
                     {
-                        TorlafenDPoint sw = v0;
+                        AlfaDPoint sw = v0;
                         v0 = v1;
                         v1 = sw;
                     }
@@ -1380,19 +1380,19 @@ namespace QuanoLix
                             double x0 = v0.X + (point.Y - v0.Y) * dx / dy;
                             if (x0 < point.X)
                             {
-                                result ^= TorlafenPointPosition.Inside;
+                                result ^= AlfaPointPosition.Inside;
                             }
                             else
                             {
                                 if (x0 == point.X)
-                                    return TorlafenPointPosition.Border;
+                                    return AlfaPointPosition.Border;
                             }
                         }
                     }
                     else
                     {
                         if ((v1.Y == point.Y) && (v1.X == point.X))
-                            return TorlafenPointPosition.Border;
+                            return AlfaPointPosition.Border;
                     }
                 }
                 else
@@ -1400,7 +1400,7 @@ namespace QuanoLix
                     if (point.Y == v0.Y)
                         if (((v0.X <= point.X) && (point.X <= v1.X)) ||
                             ((v1.X <= point.X) && (point.X <= v0.X)))
-                            return TorlafenPointPosition.Border;
+                            return AlfaPointPosition.Border;
 
                 }
                 v0 = v_prev;
@@ -1416,24 +1416,24 @@ namespace QuanoLix
         /// the point. Edge k runs from vertex k to vertex k+1, and the last edge closes back to
         /// vertex 0.
         /// </summary>
-        public static int GetSegmentIndex(TorlafenDPointArray polyPoints, TorlafenDPoint point)
+        public static int GetSegmentIndex(AlfaDPointArray polyPoints, AlfaDPoint point)
         {
             int p = 0;
             int segindex = 0;
             int np = polyPoints.Count;
-            TorlafenPointPosition result = TorlafenPointPosition.Out;
-            TorlafenDPoint v0 = polyPoints[p++];
-            TorlafenDPoint v1 = polyPoints[p++];
+            AlfaPointPosition result = AlfaPointPosition.Out;
+            AlfaDPoint v0 = polyPoints[p++];
+            AlfaDPoint v1 = polyPoints[p++];
 
 
             for (int i = 0; i < np; ++i)
             {
-                TorlafenDPoint v_prev = v1;
+                AlfaDPoint v_prev = v1;
                 if (v0.Y != v1.Y)
                 {
                     if (v0.Y > v1.Y)
                     {
-                        TorlafenDPoint sw = v0;
+                        AlfaDPoint sw = v0;
                         v0 = v1;
                         v1 = sw;
                     }
@@ -1446,7 +1446,7 @@ namespace QuanoLix
                             double x0 = v0.X + (point.Y - v0.Y) * dx / dy;
                             if (x0 < point.X)
                             {
-                                result ^= TorlafenPointPosition.Inside;
+                                result ^= AlfaPointPosition.Inside;
                             }
                             else
                             {
@@ -1478,7 +1478,7 @@ namespace QuanoLix
 
             }
             // Reaching this point means no edge held the point, so the caller gets -1.
-            if (result != TorlafenPointPosition.Border) segindex = -1;
+            if (result != AlfaPointPosition.Border) segindex = -1;
             return segindex;
         }
 
@@ -1491,9 +1491,9 @@ namespace QuanoLix
         /// full offset. Anchored to neither, it moves by half the offset, truncated to a whole
         /// number: offset 15 moves it by 7. Anchored to the near side only, it does not move.
         /// </summary>
-        public TorlafenDRect GetOffsetRectangle(ref TorlafenDRect aRect, ref TorlafenDSize offsetSize, AnchorStyles anAnchor)
+        public AlfaDRect GetOffsetRectangle(ref AlfaDRect aRect, ref AlfaDSize offsetSize, AnchorStyles anAnchor)
         {
-            TorlafenDRect res = aRect;
+            AlfaDRect res = aRect;
 
             Boolean bLeft = ((anAnchor & AnchorStyles.Left) != 0);
             Boolean bRigth = ((anAnchor & AnchorStyles.Right) != 0);
@@ -1700,7 +1700,7 @@ namespace QuanoLix
         /// </summary>
         /// <param name="rect">Logical rectangle inside which the brush is created</param>
         /// <returns></returns>
-        public Brush CreateBrush(TorlafenDRect rect)
+        public Brush CreateBrush(AlfaDRect rect)
         {
             // A solid brush is handled before state is touched. Only gradient fills need the
             // drawing state.
@@ -1877,7 +1877,7 @@ namespace QuanoLix
         /// <param name="aPen"></param>
         /// <param name="from"></param>
         /// <param name="to"></param>
-        public void DrawLine(Pen aPen, TorlafenDPoint from, TorlafenDPoint to)
+        public void DrawLine(Pen aPen, AlfaDPoint from, AlfaDPoint to)
         {
             if (state != null)
             {
@@ -1891,7 +1891,7 @@ namespace QuanoLix
         /// rotated frame with its origin at the rectangle's top-left corner. A null matrix is
         /// replaced by a new one. A matrix passed in is added to, not reset.
         /// </summary>
-        public void GetTextRectangleInfo(TextAttributes aTextAttr, ref TorlafenDRect rect, ref RectangleF aTextRect,
+        public void GetTextRectangleInfo(TextAttributes aTextAttr, ref AlfaDRect rect, ref RectangleF aTextRect,
              ref Matrix aMatrix)
         {
             //create new matrix
@@ -1989,7 +1989,7 @@ namespace QuanoLix
         /// <param name="aTextAttr">Specified text attributes</param>
         /// <param name="rect">Logical rectangle in which text is To be drawn</param>
         /// <param name="text">Text to be displayed</param>
-        public void DrawText(TextAttributes aTextAttr, TorlafenDRect rect, string text)
+        public void DrawText(TextAttributes aTextAttr, AlfaDRect rect, string text)
         {
             if (state != null)
             {
@@ -2008,7 +2008,7 @@ namespace QuanoLix
         /// Same layout as GetTextRectangleInfo, but applied to the graphics transform directly. The
         /// transform saved at the start is put back after drawing, so callers see it unchanged.
         /// </summary>
-        public void DrawDevText(TextAttributes aTextAttr, TorlafenDRect rect, string text)
+        public void DrawDevText(TextAttributes aTextAttr, AlfaDRect rect, string text)
         {
             if (state != null)
             {
@@ -2085,12 +2085,12 @@ namespace QuanoLix
         /// <param name="aTextAttr"></param>
         /// <param name="text"></param>
         /// <returns></returns>
-        public TorlafenDSize GetTextSize(TextAttributes aTextAttr, string text, double aLogWidth)
+        public AlfaDSize GetTextSize(TextAttributes aTextAttr, string text, double aLogWidth)
         {
             // Returns logical units. For vertical orientations the measured width and height are
             // swapped, because the text is rotated. The text wraps within aLogWidth converted to
             // device pixels. Without a state the result is an empty size.
-            TorlafenDSize	result = TorlafenDSize.Empty;
+            AlfaDSize	result = AlfaDSize.Empty;
             if (state == null) return result;
 
             Graphics aGraph = state.GetMeasureGraphics();
@@ -2134,9 +2134,9 @@ namespace QuanoLix
         /// Unbounded measurement from the origin: the text wraps only at explicit line breaks.
         /// Results are swapped for vertical orientations as in the overload above.
         /// </summary>
-        public TorlafenDSize GetTextSize(TextAttributes aTextAttr, string text)
+        public AlfaDSize GetTextSize(TextAttributes aTextAttr, string text)
         {
-            TorlafenDSize result = TorlafenDSize.Empty;
+            AlfaDSize result = AlfaDSize.Empty;
             if (state == null) return result;
 
             Graphics aGraph = state.GetMeasureGraphics();
@@ -2177,7 +2177,7 @@ namespace QuanoLix
         /// </summary>
         /// <param name="path">Path to add polygon sweep to</param>
         /// <param name="polyPoints">Polygon points</param>
-        public void AddPathPolygon(GraphicsPath path, TorlafenDPoint[] polyPoints)
+        public void AddPathPolygon(GraphicsPath path, AlfaDPoint[] polyPoints)
         {
             AddPathPolygon(path, polyPoints, false);
         }
@@ -2185,7 +2185,7 @@ namespace QuanoLix
         /// The half-pixel offset moves every device point by 0.5 in X and Y, which lines thin
         /// strokes up with pixel centres.
         /// </summary>
-        public void AddPathPolygon(GraphicsPath path, TorlafenDPoint[] polyPoints, bool bOffsetHalfPixel)
+        public void AddPathPolygon(GraphicsPath path, AlfaDPoint[] polyPoints, bool bOffsetHalfPixel)
         {
             path.StartFigure();
             PointF[] arr = new PointF[polyPoints.Length];
@@ -2243,12 +2243,12 @@ namespace QuanoLix
             path.CloseFigure();
         }
 
-        public void AddPathRectangle(GraphicsPath path, TorlafenDRect rect)
+        public void AddPathRectangle(GraphicsPath path, AlfaDRect rect)
         {
             Rectangle devSweep = state.ToDevRect(rect);
             AddPathRectangle(path, devSweep);
         }
-        public void AddPathRectangle(GraphicsPath path, TorlafenDRect rect, double roundSize)
+        public void AddPathRectangle(GraphicsPath path, AlfaDRect rect, double roundSize)
         {
             if (roundSize == 0)
             {
@@ -2280,7 +2280,7 @@ namespace QuanoLix
         /// Produces the same rectangle and corner size that AddPathRectangle(path, rect, roundSize)
         /// would use, for callers that draw without a path.
         /// </summary>
-        public void GetDevRectangleInfo(TorlafenDRect rect, double roundSize, ref Rectangle devRect, ref Size devRound)
+        public void GetDevRectangleInfo(AlfaDRect rect, double roundSize, ref Rectangle devRect, ref Size devRound)
         {
             if (roundSize == 0)
             {
@@ -2343,7 +2343,7 @@ namespace QuanoLix
         /// preceded by a presence flag. GetFromBuffer reads in this exact order, so the two methods
         /// must change together. Opacity, tooltip, links and references are not stored.
         /// </summary>
-        public virtual void PutIntoBuffer(TorlafenBuffer buffer)
+        public virtual void PutIntoBuffer(AlfaBuffer buffer)
         {
             int fmnVer = 501;
             buffer.Put(fmnVer);
@@ -2372,7 +2372,7 @@ namespace QuanoLix
             }
         }
 
-        public virtual void GetFromBuffer(TorlafenBuffer buffer)
+        public virtual void GetFromBuffer(AlfaBuffer buffer)
         {
             int fmnVer = 501;
             // The stored version decides the layout. The initial 501 is always overwritten.
@@ -2423,7 +2423,7 @@ namespace QuanoLix
         /// <param name="point"></param>
         /// <param name="bUsePen"></param>
         /// <returns></returns>
-        public virtual bool Contains(TorlafenDPoint point, bool bUsePen)
+        public virtual bool Contains(AlfaDPoint point, bool bUsePen)
         {
             return false;
         }
@@ -2433,7 +2433,7 @@ namespace QuanoLix
         /// <param name="rect"></param>
         /// <param name="bUsePen"></param>
         /// <returns></returns>
-        public virtual bool Contains(TorlafenDRect rect, bool bUsePen)
+        public virtual bool Contains(AlfaDRect rect, bool bUsePen)
         {
             return false;
         }
@@ -2444,7 +2444,7 @@ namespace QuanoLix
         /// <param name="point"></param>
         /// <param name="bUsePen"></param>
         /// <returns></returns>
-        public virtual bool IsBorderPoint(TorlafenDPoint point, bool bUsePen)
+        public virtual bool IsBorderPoint(AlfaDPoint point, bool bUsePen)
         {
             return false;
         }
@@ -2454,7 +2454,7 @@ namespace QuanoLix
         /// <param name="rect"></param>
         /// <param name="bUsePen"></param>
         /// <returns></returns>
-        public virtual bool Touches(TorlafenDRect rect, bool bUsePen)
+        public virtual bool Touches(AlfaDRect rect, bool bUsePen)
         {
             return false;
         }
@@ -2464,7 +2464,7 @@ namespace QuanoLix
         /// <param name="rect"></param>
         /// <param name="bUsePen"></param>
         /// <returns></returns>
-        public virtual bool Inside(TorlafenDRect rect, bool bUsePen)
+        public virtual bool Inside(AlfaDRect rect, bool bUsePen)
         {
             return false;
         }
@@ -2476,7 +2476,7 @@ namespace QuanoLix
         /// <param name="bUsePen"></param>
         /// <param name="point"></param>
         /// <returns></returns>
-        public virtual bool GetConnectionPoint(TorlafenDiagramLineSegmentShape line, bool bUsePen, ref TorlafenDPoint point)
+        public virtual bool GetConnectionPoint(AlfaDiagramLineSegmentShape line, bool bUsePen, ref AlfaDPoint point)
         {
             return false;
         }
@@ -2487,7 +2487,7 @@ namespace QuanoLix
         /// <param name="bUsePen"></param>
         /// <param name="point"></param>
         /// <returns></returns>
-        public virtual bool GetIntersectionPoint(TorlafenDiagramLineSegmentShape line, bool bUsePen, ref TorlafenDPoint point)
+        public virtual bool GetIntersectionPoint(AlfaDiagramLineSegmentShape line, bool bUsePen, ref AlfaDPoint point)
         {
             return false;
         }
@@ -2497,22 +2497,22 @@ namespace QuanoLix
         /// Groups) using the object's drawing state
         /// </summary>
         /// <param name="rects"></param>
-        public virtual void UpdateRectangles(TorlafenDRectArray rects)
+        public virtual void UpdateRectangles(AlfaDRectArray rects)
         {
         }
         /// <summary>
         /// Gets object's rectangle in logical units
         /// </summary>
         /// <returns></returns>
-        public virtual TorlafenDRect OccupiedRectangle()
+        public virtual AlfaDRect OccupiedRectangle()
         {
-            return TorlafenDRect.Empty;
+            return AlfaDRect.Empty;
         }
         /// <summary>
         /// Shifts shape by logical offset;
         /// </summary>
         /// <param name="offset"></param>
-        public virtual void Shift(ref TorlafenDSize offset)
+        public virtual void Shift(ref AlfaDSize offset)
         {
         }
         /// <summary>
@@ -2520,7 +2520,7 @@ namespace QuanoLix
         /// </summary>
         /// <param name="point"></param>
         /// <returns></returns>
-        public virtual bool SetPointIntoObject(ref TorlafenDPoint point)
+        public virtual bool SetPointIntoObject(ref AlfaDPoint point)
         {
             return false;
         }
@@ -2543,7 +2543,7 @@ namespace QuanoLix
         /// <param name="rect"></param>
         /// <param name="result"></param>
         /// <returns></returns>
-        public virtual bool GetTextRectangle(TorlafenDRect rect, ref TorlafenDRect result)
+        public virtual bool GetTextRectangle(AlfaDRect rect, ref AlfaDRect result)
         {
             result = rect;
             return true;
@@ -2556,7 +2556,7 @@ namespace QuanoLix
         /// Recalculates anchored position by offset
         /// </summary>
         /// <param name="offsetSize"></param>
-        public virtual void RecalculateAnchoredPosition(TorlafenDSize offsetSize)
+        public virtual void RecalculateAnchoredPosition(AlfaDSize offsetSize)
         {
         }
         /// <summary>
@@ -2564,10 +2564,10 @@ namespace QuanoLix
         /// </summary>
         /// <param name="orgSize">Origianl diagram size</param>
         /// <param name="currSize">Current diagram size</param>
-        public virtual void RecalculateScalablePosition(ref TorlafenDSize orgSize, ref TorlafenDSize currSize)
+        public virtual void RecalculateScalablePosition(ref AlfaDSize orgSize, ref AlfaDSize currSize)
         {
         }
-        public virtual void RecalculateOriginalScalablePosition(ref TorlafenDSize orgSize, ref TorlafenDSize currSize)
+        public virtual void RecalculateOriginalScalablePosition(ref AlfaDSize orgSize, ref AlfaDSize currSize)
         {
         }
         public virtual void SaveLayoutPosition()
@@ -2577,7 +2577,7 @@ namespace QuanoLix
         /// Recalculates after original position modified
         /// </summary>
         /// <param name="offsetSize"></param>
-        public virtual void RecalculateOriginalPosition(TorlafenDSize offsetSize)
+        public virtual void RecalculateOriginalPosition(AlfaDSize offsetSize)
         {
         }
         #endregion
@@ -2598,7 +2598,7 @@ namespace QuanoLix
         /// Marks the SVG element as clickable and attaches the reference and link data. The tooltip
         /// falls back to the image name when empty. submit is written only when true.
         /// </summary>
-        internal void RenderSemanticInfo(TorlafenReference aRef)
+        internal void RenderSemanticInfo(AlfaReference aRef)
         {
             if (state == null) return;
             Html5SvgGraphics aGraph = state.GetHtml5SvgGraphics();
@@ -2655,12 +2655,12 @@ namespace QuanoLix
         #region ITorlafenItemActiveArea Members
 
         [JsonIgnore]
-        Rectangle ITorlafenItemActiveArea.Rect
+        Rectangle IAlfaItemActiveArea.Rect
         {
             // This needs a drawing state to convert the occupied rectangle to device units.
             get
             {
-                TorlafenDRect aRect = this.OccupiedRectangle();
+                AlfaDRect aRect = this.OccupiedRectangle();
                 return this.state.ToDevRect(aRect);
             }
             set
@@ -2675,7 +2675,7 @@ namespace QuanoLix
 
 
         [JsonIgnore]
-        string ITorlafenItemActiveArea.Category
+        string IAlfaItemActiveArea.Category
         {
             get
             {
@@ -2686,7 +2686,7 @@ namespace QuanoLix
             }
         }
         [JsonIgnore]
-        string ITorlafenItemActiveArea.DesignName
+        string IAlfaItemActiveArea.DesignName
         {
             get
             {

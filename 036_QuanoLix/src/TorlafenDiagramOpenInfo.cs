@@ -4,20 +4,20 @@ using System.Xml;
 namespace QuanoLix
 {
   // Information for diagram open operaion
-  public class TorlafenDiagramOpenInfo
+  public class AlfaDiagramOpenInfo
   {
     public enum OpenMode { DiagramDesign, LayoutEditor, ShapeDesign, WFDesign };
 
     public OpenMode Mode { get; set; }
 
-    private TorlafenReference diagramRef = TorlafenReference.Empty;           // Diagram
+    private AlfaReference diagramRef = AlfaReference.Empty;           // Diagram
     private bool bShowMode;                                           // Show mode
 
     // Construction, destruction
     // -------------------------
-    public TorlafenDiagramOpenInfo() { }
-    public TorlafenDiagramOpenInfo(string infoSource) { Set(infoSource); }
-    public TorlafenDiagramOpenInfo(TorlafenReference aDiagramRef, bool aShowMode)
+    public AlfaDiagramOpenInfo() { }
+    public AlfaDiagramOpenInfo(string infoSource) { Set(infoSource); }
+    public AlfaDiagramOpenInfo(AlfaReference aDiagramRef, bool aShowMode)
     {
       diagramRef = aDiagramRef;
       bShowMode = aShowMode;
@@ -25,7 +25,7 @@ namespace QuanoLix
 
     // Access methods
     // --------------
-    public TorlafenReference DiagramRef
+    public AlfaReference DiagramRef
     {
       get { return diagramRef; }
       set { diagramRef = value; }
@@ -45,16 +45,16 @@ namespace QuanoLix
     }
     public void Set(string infoSource)
     {
-      TorlafenStrArray lst = new TorlafenStrArray(infoSource, ',');
+      AlfaStrArray lst = new AlfaStrArray(infoSource, ',');
       // With fewer than two fields the reference and show mode keep their current values; a
       // non-boolean second field throws from Convert.ToBoolean.
       if (lst.Count >= 2)
       {
-        diagramRef = new TorlafenReference(lst[0]);
+        diagramRef = new AlfaReference(lst[0]);
         bShowMode = System.Convert.ToBoolean(lst[1]);
       }
 
-      TorlafenDiagramOpenInfo.OpenMode openMode;
+      AlfaDiagramOpenInfo.OpenMode openMode;
       // The mode is optional and an unparsable value leaves Mode unchanged; the space ToString
       // puts before it is passed to Enum.TryParse as is.
       if (lst.Count > 2 && Enum.TryParse(lst[2], out openMode))
@@ -67,20 +67,20 @@ namespace QuanoLix
       // Only attributes of the current element are read; the reader is not advanced, and a missing
       // attribute keeps the current value.
       string s = reader.GetAttribute("DiagramRef");
-      if (s != null) diagramRef = new TorlafenReference(s);
+      if (s != null) diagramRef = new AlfaReference(s);
 
       s = reader.GetAttribute("ShowMode");
       if (s != null) bShowMode = XmlConvert.ToBoolean(s);
 
       s = reader.GetAttribute("Mode");
-      TorlafenDiagramOpenInfo.OpenMode openMode;
+      AlfaDiagramOpenInfo.OpenMode openMode;
       if (s != null && Enum.TryParse(s, out openMode))
         Mode = openMode;
     }
 
     // Write xml.
     // Method write elements <DiagramOpenInfo ...>...<\DiagramOpenInfo>
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement("DiagramOpenInfo");
 

@@ -8,45 +8,45 @@ namespace QuanoLix
   /// <summary>
   /// Description of diagram operation between viewer and server
   /// </summary>
-  public class TorlafenDiagramOperationInfo
+  public class AlfaDiagramOperationInfo
   {
     private Object operationInfo;                       // Operation description
 
     // Construction, destruction
     // -------------------------
-    public TorlafenDiagramOperationInfo() { }
+    public AlfaDiagramOperationInfo() { }
 
     public bool IsCreateOperation
     {
       // Holds at most one operation; setting either kind through the accessors below replaces the
       // other.
-      get { return operationInfo != null && operationInfo is TorlafenDiagramCreateInfo; }
+      get { return operationInfo != null && operationInfo is AlfaDiagramCreateInfo; }
     }
 
     public bool IsOpenOperation
     {
-      get { return operationInfo != null && operationInfo is TorlafenDiagramOpenInfo; }
+      get { return operationInfo != null && operationInfo is AlfaDiagramOpenInfo; }
     }
 
-    public TorlafenDiagramCreateInfo CreateInfo
+    public AlfaDiagramCreateInfo CreateInfo
     {
       get
       {
         // Reading CreateInfo when an open operation is held discards it and starts a blank create
         // description; the same holds the other way in OpenInfo.
-        if (operationInfo == null || operationInfo is TorlafenDiagramCreateInfo == false)
-          operationInfo = new TorlafenDiagramCreateInfo();
-        return (TorlafenDiagramCreateInfo)operationInfo;
+        if (operationInfo == null || operationInfo is AlfaDiagramCreateInfo == false)
+          operationInfo = new AlfaDiagramCreateInfo();
+        return (AlfaDiagramCreateInfo)operationInfo;
       }
     }
 
-    public TorlafenDiagramOpenInfo OpenInfo
+    public AlfaDiagramOpenInfo OpenInfo
     {
       get
       {
-        if (operationInfo == null || operationInfo is TorlafenDiagramOpenInfo == false)
-          operationInfo = new TorlafenDiagramOpenInfo();
-        return (TorlafenDiagramOpenInfo)operationInfo;
+        if (operationInfo == null || operationInfo is AlfaDiagramOpenInfo == false)
+          operationInfo = new AlfaDiagramOpenInfo();
+        return (AlfaDiagramOpenInfo)operationInfo;
       }
     }
 
@@ -66,14 +66,14 @@ namespace QuanoLix
             if (reader.Name == "DiagramCreateInfo")
             {
 
-              operationInfo = new TorlafenDiagramCreateInfo();
-              ((TorlafenDiagramCreateInfo)operationInfo).ReadXml(reader);
+              operationInfo = new AlfaDiagramCreateInfo();
+              ((AlfaDiagramCreateInfo)operationInfo).ReadXml(reader);
             }
             else if (reader.Name == "DiagramOpenInfo")
             {
 
-              operationInfo = new TorlafenDiagramOpenInfo();
-              ((TorlafenDiagramOpenInfo)operationInfo).ReadXml(reader);
+              operationInfo = new AlfaDiagramOpenInfo();
+              ((AlfaDiagramOpenInfo)operationInfo).ReadXml(reader);
             }
           }
 
@@ -93,7 +93,7 @@ namespace QuanoLix
     public string GetXmlString()
     {
       MemoryStream memStream = new MemoryStream(1024);
-      TorlafenXmlWriter writer = new TorlafenXmlWriter(memStream, UTF8Encoding.UTF8);
+      AlfaXmlWriter writer = new AlfaXmlWriter(memStream, UTF8Encoding.UTF8);
 
       // With no operation an empty DiagramOperationInfo element is written, which SetXmlString
       // later skips, leaving the operation null.
@@ -102,10 +102,10 @@ namespace QuanoLix
         writer.WriteStartElement("DiagramOperationInfo");
         writer.WriteEndElement();
       }
-      else if (operationInfo is TorlafenDiagramCreateInfo)
-        ((TorlafenDiagramCreateInfo)operationInfo).WriteXml(writer);
-      else if (operationInfo is TorlafenDiagramOpenInfo)
-        ((TorlafenDiagramOpenInfo)operationInfo).WriteXml(writer);
+      else if (operationInfo is AlfaDiagramCreateInfo)
+        ((AlfaDiagramCreateInfo)operationInfo).WriteXml(writer);
+      else if (operationInfo is AlfaDiagramOpenInfo)
+        ((AlfaDiagramOpenInfo)operationInfo).WriteXml(writer);
 
       // Flush before rewinding so that all written bytes are in the stream before it is read back
       // as text.

@@ -11,7 +11,7 @@ namespace QuanoLix
 	/// Holds the editor's page, grid, margin, connection and autosave settings and round-trips them
 	/// through a "DiagramOptions" XML element or an encoded string form of that XML.
 	/// </summary>
-	public class TorlafenDiagramOptions
+	public class AlfaDiagramOptions
 	{
 		private bool bDrawGrid = false;
 		private bool bRulers = false;
@@ -29,8 +29,8 @@ namespace QuanoLix
 		private double bottomMargin = 20;
 		private double headerMargin = 10;
 		private double footerMargin = 10;
-		private TorlafenDiagramRepeatTitle repeatHeader = TorlafenDiagramRepeatTitle.EveryPage;
-		private TorlafenDiagramRepeatTitle repeatFooter = TorlafenDiagramRepeatTitle.EveryPage;
+		private AlfaDiagramRepeatTitle repeatHeader = AlfaDiagramRepeatTitle.EveryPage;
+		private AlfaDiagramRepeatTitle repeatFooter = AlfaDiagramRepeatTitle.EveryPage;
 		/// <summary>
 		/// Read from either "StraitConnection" or "ElbowedConnection" and written back only as
 		/// "ElbowedConnection".
@@ -41,7 +41,7 @@ namespace QuanoLix
 		private int printScale = 100;
 		private bool bLandscape = true;
 		private int shadowSize = 2;
-		private string format = TorlafenDiagramFormat.DefaultFormatName;
+		private string format = AlfaDiagramFormat.DefaultFormatName;
 		private Size customFormatSize = new Size(300, 300);
 		private bool bLockToolboxItem = false;
 		private bool bLayoutMode = false;
@@ -50,7 +50,7 @@ namespace QuanoLix
 		private int autoSavePeriod = 10;
 		private bool bSaveWorkInProgress = false;
 
-		public TorlafenDiagramOptions()
+		public AlfaDiagramOptions()
 		{}
 
 		public bool SaveWorkInProgress
@@ -273,7 +273,7 @@ namespace QuanoLix
 				footerMargin = value;
 			}
 		}
-		public TorlafenDiagramRepeatTitle RepeatHeader 
+		public AlfaDiagramRepeatTitle RepeatHeader 
 		{
 			get
 			{
@@ -284,7 +284,7 @@ namespace QuanoLix
 				repeatHeader = value;
 			}
 		}
-		public TorlafenDiagramRepeatTitle RepeatFooter 
+		public AlfaDiagramRepeatTitle RepeatFooter 
 		{
 			get
 			{
@@ -404,8 +404,8 @@ namespace QuanoLix
 			headerMargin = 10;
 			footerMargin = 10;
 
-			repeatHeader = TorlafenDiagramRepeatTitle.EveryPage;
-			repeatFooter = TorlafenDiagramRepeatTitle.EveryPage;
+			repeatHeader = AlfaDiagramRepeatTitle.EveryPage;
+			repeatFooter = AlfaDiagramRepeatTitle.EveryPage;
 
 			bStraitConnection = true;
 			bCenterConnection = false;
@@ -415,7 +415,7 @@ namespace QuanoLix
 
 			shadowSize = 2;
 
-			format = TorlafenDiagramFormat.DefaultFormatName;
+			format = AlfaDiagramFormat.DefaultFormatName;
 			customFormatSize = new Size(300, 300);
 
 			bLockToolboxItem = false;
@@ -432,7 +432,7 @@ namespace QuanoLix
 		/// Copies every setting from anOptions, which must not be null. Format and CustomFormatSize
 		/// are shared as values, with no cloning.
 		/// </summary>
-		public void Set(TorlafenDiagramOptions anOptions)
+		public void Set(AlfaDiagramOptions anOptions)
 		{
 			bDrawGrid = anOptions.DrawGrid;
 			bRulers = anOptions.Rulers;
@@ -611,15 +611,15 @@ namespace QuanoLix
 				// None, and any other unknown name makes Enum.Parse throw.
 				if (aStr == "FirtsPage")
 				{
-					repeatHeader = TorlafenDiagramRepeatTitle.FirstPage;
+					repeatHeader = AlfaDiagramRepeatTitle.FirstPage;
 				}
 				else if (aStr == "")
 				{
-					repeatHeader  = TorlafenDiagramRepeatTitle.None;
+					repeatHeader  = AlfaDiagramRepeatTitle.None;
 				}
 				else
 				{
-					repeatHeader  = (TorlafenDiagramRepeatTitle)Enum.Parse(typeof(TorlafenDiagramRepeatTitle), aStr);
+					repeatHeader  = (AlfaDiagramRepeatTitle)Enum.Parse(typeof(AlfaDiagramRepeatTitle), aStr);
 				}
 			}
 
@@ -628,15 +628,15 @@ namespace QuanoLix
 			{
 				if (aStr == "FirtsPage")
 				{
-					repeatFooter = TorlafenDiagramRepeatTitle.FirstPage;
+					repeatFooter = AlfaDiagramRepeatTitle.FirstPage;
 				}
 				else if (aStr == "")
 				{
-					repeatFooter  = TorlafenDiagramRepeatTitle.None;
+					repeatFooter  = AlfaDiagramRepeatTitle.None;
 				}
 				else
 				{
-					repeatFooter = (TorlafenDiagramRepeatTitle)Enum.Parse(typeof(TorlafenDiagramRepeatTitle), aStr);
+					repeatFooter = (AlfaDiagramRepeatTitle)Enum.Parse(typeof(AlfaDiagramRepeatTitle), aStr);
 				}
 			}
 
@@ -742,7 +742,7 @@ namespace QuanoLix
 		/// CustomFormatSize is neither written nor read, so it always comes back at its default of
 		/// 300x300.
 		/// </summary>
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement("DiagramOptions");
 
@@ -812,11 +812,11 @@ namespace QuanoLix
 		{
 			MemoryStream stream = new MemoryStream(1024);
 
-			TorlafenXmlWriter writer = null;
+			AlfaXmlWriter writer = null;
 			
 			try
 			{
-				writer = new TorlafenXmlWriter(stream, Encoding.UTF8);
+				writer = new AlfaXmlWriter(stream, Encoding.UTF8);
 
 				WriteXml(writer);
 
@@ -856,7 +856,7 @@ namespace QuanoLix
 			byte[] arr = (new ASCIIEncoding()).GetBytes(strValue);
 			try
 			{
-				return TorlafenValueConverter.ByteArrayToStr(arr);
+				return AlfaValueConverter.ByteArrayToStr(arr);
 			}
 			catch(Exception exc)
 			{
@@ -879,7 +879,7 @@ namespace QuanoLix
 		  byte[] arr = null;
 			try
 			{
-				arr = TorlafenValueConverter.StrToByteArray(aStr);
+				arr = AlfaValueConverter.StrToByteArray(aStr);
 			}
 			catch(Exception exc)
 			{

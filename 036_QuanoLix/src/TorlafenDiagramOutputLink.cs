@@ -2,15 +2,15 @@ using QuanoLix;
 namespace QuanoLix
 {
 	//-------------------------------------------------------------------------------
-	public class TorlafenDiagramOutputLink : TorlafenDiagramLink
+	public class AlfaDiagramOutputLink : AlfaDiagramLink
 	//-------------------------------------------------------------------------------
 	{
 		//-----------------------------------------------------------------------
-		public static TorlafenDiagramObjectCreateAction CreateAction
+		public static AlfaDiagramObjectCreateAction CreateAction
 		//-----------------------------------------------------------------------
 		{
 			get
-			{return new TorlafenDiagramObjectCreateAction("Resources.OutputLink.bmp", "Resources.OutputLink.cur",TorlafenDiagramObjectCreationSteps.TwoSteps, Name);}
+			{return new AlfaDiagramObjectCreateAction("Resources.OutputLink.bmp", "Resources.OutputLink.cur",AlfaDiagramObjectCreationSteps.TwoSteps, Name);}
 		}
 		//-----------------------------------------------------------------------
 		public static string Name
@@ -27,7 +27,7 @@ namespace QuanoLix
 			{return "OL";}
 		}
 		//-----------------------------------------------------------------------
-		public TorlafenDiagramOutputLink()
+		public AlfaDiagramOutputLink()
 		//-----------------------------------------------------------------------
 		{
 		}
@@ -54,14 +54,14 @@ namespace QuanoLix
     }
 
 		//-----------------------------------------------------------------------
-		protected override bool CheckStartPosition(TorlafenDPoint point)
+		protected override bool CheckStartPosition(AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
 			// Once the start node is set, the start point may only move within that node.
 			if (from != null)
 				return from.Contains(point);
 
-			TorlafenDiagramNode node = owner.FindNode(point);
+			AlfaDiagramNode node = owner.FindNode(point);
 			if (node == null)
 				return false;
 			if (node.IsAttached)
@@ -71,13 +71,13 @@ namespace QuanoLix
 		}
 
 		//-----------------------------------------------------------------------
-		protected override void SetStartObject(TorlafenDPoint point)
+		protected override void SetStartObject(AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
 			// Binds the start only once, and records the link in the node's Outputs.
 			if (from != null)
 				return;
-			TorlafenDiagramNode node = owner.FindNode(point);
+			AlfaDiagramNode node = owner.FindNode(point);
 			if (node == null)
 				return;
 			if (node.IsAttached)
@@ -89,7 +89,7 @@ namespace QuanoLix
 		}
 
 		//-----------------------------------------------------------------------
-		protected override bool CheckEndPosition(TorlafenDPoint point)
+		protected override bool CheckEndPosition(AlfaDPoint point)
 		//-----------------------------------------------------------------------
 		{
 			// The end must lie in free space, not on any node.

@@ -7,18 +7,18 @@ using QuanoLix;
 namespace QuanoLix
 {
     //*****************************
-	public  class TorlafenDiagramPolygonShape : TorlafenDiagramLineShape
+	public  class AlfaDiagramPolygonShape : AlfaDiagramLineShape
     {
-		public TorlafenDiagramPolygonShape()
+		public AlfaDiagramPolygonShape()
         {
 		}
 
-        public TorlafenDiagramPolygonShape(TorlafenDiagramDrawState aState) :
+        public AlfaDiagramPolygonShape(AlfaDiagramDrawState aState) :
             base(aState)
         {
 		}
 
-        public TorlafenDiagramPolygonShape(TorlafenDiagramPolygonShape aShape) : base(aShape)
+        public AlfaDiagramPolygonShape(AlfaDiagramPolygonShape aShape) : base(aShape)
         {
 		}
 
@@ -29,13 +29,13 @@ namespace QuanoLix
         /// </summary>
         public override Object Clone()
         {
-            TorlafenDiagramPolygonShape aShape = new TorlafenDiagramPolygonShape(this);
+            AlfaDiagramPolygonShape aShape = new AlfaDiagramPolygonShape(this);
             aShape.CloneObjects();
             return aShape;
         }
 
         //----------------------------------
-        public override bool Contains(TorlafenDPoint point, bool bUsePen)
+        public override bool Contains(AlfaDPoint point, bool bUsePen)
         {
             // With fewer than three vertices there is no interior, so the point is tested as on a
             // polyline by the base line shape.
@@ -43,36 +43,36 @@ namespace QuanoLix
                 return base.Contains(point, bUsePen);
 
             // Если принадлежит инутренней часте полигона, то
-            if (TorlafenDiagramObjectShape.GetPointPosition(points, point) != PointPosition.Out)
+            if (AlfaDiagramObjectShape.GetPointPosition(points, point) != PointPosition.Out)
                 return true;
 
             return false;
         }
 
-        public override bool Contains(TorlafenDRect rect, bool bUsePen)
+        public override bool Contains(AlfaDRect rect, bool bUsePen)
         {
             if (points.Count < 3)  // PolyLine
                 return base.Contains(rect, bUsePen);
 
             // Only the four corners are tested, so a rectangle whose corners all lie inside still
             // counts as contained when a concave edge cuts through it.
-            if (TorlafenDiagramObjectShape.GetPointPosition(points, rect.TopLeft) == PointPosition.Out)
+            if (AlfaDiagramObjectShape.GetPointPosition(points, rect.TopLeft) == PointPosition.Out)
                 return false;
             
-            if (TorlafenDiagramObjectShape.GetPointPosition(points, rect.TopRight) == PointPosition.Out)
+            if (AlfaDiagramObjectShape.GetPointPosition(points, rect.TopRight) == PointPosition.Out)
                 return false;
             
-            if (TorlafenDiagramObjectShape.GetPointPosition(points, rect.BottomLeft) == PointPosition.Out)
+            if (AlfaDiagramObjectShape.GetPointPosition(points, rect.BottomLeft) == PointPosition.Out)
                 return false;
 
-            if (TorlafenDiagramObjectShape.GetPointPosition(points, rect.BottomRight) == PointPosition.Out)
+            if (AlfaDiagramObjectShape.GetPointPosition(points, rect.BottomRight) == PointPosition.Out)
                 return false;
     
             return true;
         }
 
         //-------------------------
-        public override bool IsBorderPoint(TorlafenDPoint point, bool bUsePen)
+        public override bool IsBorderPoint(AlfaDPoint point, bool bUsePen)
         {
             if (points.Count < 3)  // PolyLine
                 return base.IsBorderPoint(point, bUsePen);
@@ -83,7 +83,7 @@ namespace QuanoLix
         }
 
         //------------------
-        public override bool Touches(TorlafenDRect rect, bool bUsePen)
+        public override bool Touches(AlfaDRect rect, bool bUsePen)
         {
             if (points.Count < 3)  // PolyLine
                 return base.Touches(rect, bUsePen);
@@ -101,7 +101,7 @@ namespace QuanoLix
         {
             Pen     pen = null;
             Brush   brush = null;
-            TorlafenDRect  rect = TorlafenDRect.Empty;
+            AlfaDRect  rect = AlfaDRect.Empty;
             Point[] pt = null;
 
             // One vertex cannot be drawn; two vertices are drawn as a polygon that folds back on
@@ -123,7 +123,7 @@ namespace QuanoLix
 
             pt = new Point[points.Count];
             for (int i = 0; i < points.Count; i++)
-                pt[i] = state.ToDevPoint((TorlafenDPoint)points[i]);
+                pt[i] = state.ToDevPoint((AlfaDPoint)points[i]);
 
             // The pen and brush are created here and disposed by this method once drawing is done.
             state.Graphics.DrawPolygon(pen, brush, pt);
@@ -144,7 +144,7 @@ namespace QuanoLix
             Point[] pt = new Point[points.Count];
 
             for (int i = 0; i < points.Count; i++)
-                pt[i] = state.ToDevPoint((TorlafenDPoint)points[i]);
+                pt[i] = state.ToDevPoint((AlfaDPoint)points[i]);
 
             state.Graphics.DrawPolygon(pen, pt);
 
@@ -156,19 +156,19 @@ namespace QuanoLix
         /// Обновить массив прямоугольников, покрывающих
         /// область фигуры.
         /// </summary>
-        public override void UpdateRectangles(TorlafenDRectArray rects)
+        public override void UpdateRectangles(AlfaDRectArray rects)
         {
             double pen = PenInflation();
-            TorlafenDRect r = TorlafenDRect.Empty;
+            AlfaDRect r = AlfaDRect.Empty;
 
             // Each edge, including the closing edge from the last vertex to the first, gets its
             // own rectangle, so n vertices give n rectangles.
             for (int i = 0; i < points.Count; i++)
             {
                 if(i != points.Count-1)
-                    r = new TorlafenDRect((TorlafenDPoint) points[i], (TorlafenDPoint) points[i+1]);
+                    r = new AlfaDRect((AlfaDPoint) points[i], (AlfaDPoint) points[i+1]);
                 else
-                    r = new TorlafenDRect((TorlafenDPoint) points[i], (TorlafenDPoint) points[0]);               
+                    r = new AlfaDRect((AlfaDPoint) points[i], (AlfaDPoint) points[0]);               
                     
                 // Normalize is called before Inflate, because an edge that runs right-to-left or
                 // upward gives a rectangle with negative size.
@@ -187,12 +187,12 @@ namespace QuanoLix
         /// </summary>
         /// <param name="bUsePen">Учитывать ли перо при вычислении пересечения?</param>
         public override bool GetIntersectionPoint(
-            TorlafenDiagramLineSegmentShape line,
+            AlfaDiagramLineSegmentShape line,
             bool bUsePen,
-            ref TorlafenDPoint point)
+            ref AlfaDPoint point)
         {
-            TorlafenDPoint findPoint = TorlafenDPoint.Empty;
-            TorlafenDPoint foundPoint = TorlafenDPoint.Empty;
+            AlfaDPoint findPoint = AlfaDPoint.Empty;
+            AlfaDPoint foundPoint = AlfaDPoint.Empty;
 
             double minDist = double.MaxValue;
             double dist = 0.0;
@@ -201,19 +201,19 @@ namespace QuanoLix
             // count equals the vertex count.
             int n = points.Count;  // Количество отрезков == количеству вершин
 
-            TorlafenDiagramLineSegmentShape segment = new TorlafenDiagramLineSegmentShape(state);
+            AlfaDiagramLineSegmentShape segment = new AlfaDiagramLineSegmentShape(state);
             // The temporary segment takes this shape's pen, so the bUsePen test uses the polygon's
             // real line width.
             segment.PenAttr = penAttr;
 
             for (int i = 0; i < n; i++)
             {
-                segment.Start = (TorlafenDPoint) points[i];
+                segment.Start = (AlfaDPoint) points[i];
 
                 if(i != n-1)
-                    segment.End = (TorlafenDPoint) points[i+1];
+                    segment.End = (AlfaDPoint) points[i+1];
                 else
-                    segment.End = (TorlafenDPoint) points[0];
+                    segment.End = (AlfaDPoint) points[0];
 
                 if(segment.GetIntersectionPoint(line, bUsePen, ref findPoint))
                 {

@@ -4,11 +4,11 @@ namespace QuanoLix
 	/// Base for nodes whose outline is a polygon inside the bounding box. It records the arrow
 	/// length when a resize starts so the change can be undone.
 	/// </summary>
-	public class TorlafenDiagramPolygonalObject: TorlafenDiagramRectObj
+	public class AlfaDiagramPolygonalObject: AlfaDiagramRectObj
 	{
 		protected double svArrowLength;
 
-		public TorlafenDiagramPolygonalObject()
+		public AlfaDiagramPolygonalObject()
 		{
 			// Marks the box as non-rectangular, so the outline, not the full rectangle, is used
 			// for the node's shape.
@@ -17,28 +17,28 @@ namespace QuanoLix
 
 		public override string GetObjectDescriptor()
 		{
-			return GetDescriptorTypeString("TorlafenDiagramPolygonalDescriptor");
+			return GetDescriptorTypeString("AlfaDiagramPolygonalDescriptor");
 		}
 
 		public override string GetDesignObjectDescriptor()
 		{
-			return GetDesignDescriptorTypeString("TorlafenDesignDiagramPolygonalDescriptor");
+			return GetDesignDescriptorTypeString("AlfaDesignDiagramPolygonalDescriptor");
 		}
 
-		protected TorlafenDiagramPolygonalShape PolyShape
+		protected AlfaDiagramPolygonalShape PolyShape
 		{
 			get
 			{
 				// Throws InvalidCastException when the shape is not a
 				// TorlafenDiagramPolygonalShape. Subclasses must override CreateShape to return
 				// one.
-				return (TorlafenDiagramPolygonalShape)shape;
+				return (AlfaDiagramPolygonalShape)shape;
 			}
 		}
 
-		protected override TorlafenDiagramObjectShape CreateShape()
+		protected override AlfaDiagramObjectShape CreateShape()
 		{
-			return new TorlafenDiagramNodeShape();
+			return new AlfaDiagramNodeShape();
 		}
 
 		public double ArrowLength 
@@ -53,7 +53,7 @@ namespace QuanoLix
 			}
 		}
 
-		public TorlafenEdgeDirection DesignEdgeDirection 
+		public AlfaEdgeDirection DesignEdgeDirection 
 		{
 			get
 			{
@@ -69,60 +69,60 @@ namespace QuanoLix
 			}
 		}
 
-		public TorlafenDesignArrowEdgeDirection DesignArrowEdgeDirection 
+		public AlfaDesignArrowEdgeDirection DesignArrowEdgeDirection 
 		{
 			get
 			{
-				if (PolyShape.Edge == TorlafenEdgeDirection.Left)
+				if (PolyShape.Edge == AlfaEdgeDirection.Left)
 				{
-					return TorlafenDesignArrowEdgeDirection.Left;
+					return AlfaDesignArrowEdgeDirection.Left;
 				}
 				
-				if (PolyShape.Edge == TorlafenEdgeDirection.Right)
+				if (PolyShape.Edge == AlfaEdgeDirection.Right)
 				{
-					return TorlafenDesignArrowEdgeDirection.Right;
+					return AlfaDesignArrowEdgeDirection.Right;
 				}
 					
-				if (PolyShape.Edge == TorlafenEdgeDirection.LeftRight)
+				if (PolyShape.Edge == AlfaEdgeDirection.LeftRight)
 				{
-					return TorlafenDesignArrowEdgeDirection.LeftRight;
+					return AlfaDesignArrowEdgeDirection.LeftRight;
 				}
 
 				// Any edge other than Left, Right or LeftRight is shown as Left.
-				return TorlafenDesignArrowEdgeDirection.Left;
+				return AlfaDesignArrowEdgeDirection.Left;
 			}
 			set
 			{
-				if (value == TorlafenDesignArrowEdgeDirection.Left)
+				if (value == AlfaDesignArrowEdgeDirection.Left)
 				{
-					PolyShape.Edge = TorlafenEdgeDirection.Left;
+					PolyShape.Edge = AlfaEdgeDirection.Left;
 				}
 				
-				if (value == TorlafenDesignArrowEdgeDirection.Right)
+				if (value == AlfaDesignArrowEdgeDirection.Right)
 				{
-					PolyShape.Edge = TorlafenEdgeDirection.Right;
+					PolyShape.Edge = AlfaEdgeDirection.Right;
 				}
 
-				if (value == TorlafenDesignArrowEdgeDirection.LeftRight)
+				if (value == AlfaDesignArrowEdgeDirection.LeftRight)
 				{
-					PolyShape.Edge = TorlafenEdgeDirection.LeftRight;
+					PolyShape.Edge = AlfaEdgeDirection.LeftRight;
 				}
 
 				CheckLinks();
 			}
 		}
 
-		public TorlafenDPoint[] GetPolygonalObjectPointsForGdiOp()
+		public AlfaDPoint[] GetPolygonalObjectPointsForGdiOp()
 		{
-			TorlafenDRect	rc = TorlafenDRect.Empty;
-			TorlafenDPoint[] aPoly = null;
+			AlfaDRect	rc = AlfaDRect.Empty;
+			AlfaDPoint[] aPoly = null;
 			
 			// While the double border is being dragged, the polygon comes from the live box minus
 			// the shadow, shrunk by the current double border. Otherwise it comes from the
 			// normalized operation box.
 			if (action == StandardDiagramObjectActions.MoveDoubleBorderPoint)
 			{
-				TorlafenDRect opBox1 = new TorlafenDRect(NodeShape.Box);
+				AlfaDRect opBox1 = new AlfaDRect(NodeShape.Box);
 				
 				if (NodeShape.Shadow)
 				{
@@ -149,7 +149,7 @@ namespace QuanoLix
 			return aPoly;
 		}
 
-		public override void StartResize(TorlafenDiagramObjectAction anAction, TorlafenDPoint point)
+		public override void StartResize(AlfaDiagramObjectAction anAction, AlfaDPoint point)
 		{
 			// Saved here so EndResize can compare it with the final value.
 			svArrowLength = PolyShape.ArrowLength;
@@ -172,12 +172,12 @@ namespace QuanoLix
 			// saved value as source and the current value as target.
 			if (PolyShape.ArrowLength != svArrowLength)
 			{
-				TorlafenDiagramPropertyInfo info = new TorlafenDiagramPropertyInfo(PolyShape, "ArrowLength");
+				AlfaDiagramPropertyInfo info = new AlfaDiagramPropertyInfo(PolyShape, "ArrowLength");
 
 				info.SourceValue = svArrowLength;
 				info.FillTargetValue();
 
-				TorlafenDiagramCommandModifyProperty command = new TorlafenDiagramCommandModifyProperty(owner, this,
+				AlfaDiagramCommandModifyProperty command = new AlfaDiagramCommandModifyProperty(owner, this,
 					info);
 
 				owner.UndoManager.AddCommand(command);

@@ -10,7 +10,7 @@ using Aspose.Html;
 using Aspose.Svg;
 using Aspose.Svg.Dom;
 using Html5SvgInterface;
-using TorlafenInterface;
+using AlfaInterface;
 
 namespace QuanoLix
 {
@@ -19,10 +19,10 @@ namespace QuanoLix
     /// CreatePolygonPoints, and this class does hit-testing, drawing, and double border handling on
     /// the cached shapePoints.
     /// </summary>
-    public class TorlafenDiagramPolygonalShape : TorlafenDiagramNodeShape
+    public class AlfaDiagramPolygonalShape : AlfaDiagramNodeShape
     {
-        protected TorlafenEdgeDirection
-            edge = TorlafenEdgeDirection.Left;
+        protected AlfaEdgeDirection
+            edge = AlfaEdgeDirection.Left;
         protected double
             arrowLen = 0;
         /// <summary>
@@ -30,14 +30,14 @@ namespace QuanoLix
         /// the polygon of whatever rectangle they pass, so its value depends on the most recent
         /// call.
         /// </summary>
-        protected TorlafenDPoint[]
+        protected AlfaDPoint[]
             shapePoints = null;
 
-        public TorlafenDiagramPolygonalShape ()
+        public AlfaDiagramPolygonalShape ()
         {
         }
 
-        public TorlafenDiagramPolygonalShape ( TorlafenDiagramDrawState aState ) : base( aState )
+        public AlfaDiagramPolygonalShape ( AlfaDiagramDrawState aState ) : base( aState )
         {
         }
 
@@ -45,13 +45,13 @@ namespace QuanoLix
         /// Only edge and arrow length are copied. shapePoints stays null until a polygon is built
         /// again.
         /// </summary>
-        public TorlafenDiagramPolygonalShape ( TorlafenDiagramPolygonalShape aShape ) : base ( aShape )
+        public AlfaDiagramPolygonalShape ( AlfaDiagramPolygonalShape aShape ) : base ( aShape )
         {
             edge = aShape.edge;
             arrowLen = aShape.arrowLen;
         }
 
-        public TorlafenEdgeDirection Edge
+        public AlfaEdgeDirection Edge
         {
             get { return edge; }
             set { edge = value; }
@@ -62,7 +62,7 @@ namespace QuanoLix
             get { return arrowLen; }
             set { arrowLen = value; }
         }
-        public TorlafenDPoint[] ShapePoints
+        public AlfaDPoint[] ShapePoints
         {
             get { return shapePoints; }
         }
@@ -74,18 +74,18 @@ namespace QuanoLix
         {
             get { return Math.Min ((double)doubleBorderSize, GetMaxDoubleBorder () );}
         }
-        public virtual TorlafenDPoint DoubleBorderMarkerPoint
+        public virtual AlfaDPoint DoubleBorderMarkerPoint
         {
             get
             {
                 // The marker sits on the vertical centre line, inset from the left by the
                 // effective border.
-                return new TorlafenDPoint (box.Left + RealDoubleBorder, box.CenterY);
+                return new AlfaDPoint (box.Left + RealDoubleBorder, box.CenterY);
             }
         }
         public virtual string GetPolygonalType ()
         {
-            return TorlafenDiagramRectObj.ShortName;
+            return AlfaDiagramRectObj.ShortName;
         }
         protected override void Reset ( )
         {
@@ -95,7 +95,7 @@ namespace QuanoLix
         {
             base.ReadXmlAttributes ( reader );
         }
-        protected override void WriteXmlAttributes ( TorlafenXmlWriter writer )
+        protected override void WriteXmlAttributes ( AlfaXmlWriter writer )
         {
             base.WriteXmlAttributes ( writer );
         }
@@ -103,29 +103,29 @@ namespace QuanoLix
         {
             base.ReadXmlElement ( reader );
         }
-        protected override void WriteXmlElements ( TorlafenXmlWriter writer )
+        protected override void WriteXmlElements ( AlfaXmlWriter writer )
         {
             base.WriteXmlElements ( writer );
         }
         public override object Clone ()
         {
-            TorlafenDiagramPolygonalShape shape = new TorlafenDiagramPolygonalShape (this);
+            AlfaDiagramPolygonalShape shape = new AlfaDiagramPolygonalShape (this);
             shape.CloneObjects ();
             return shape;
         }
-        public TorlafenDPoint[] GetPolygonPoints ( TorlafenDRect rect )
+        public AlfaDPoint[] GetPolygonPoints ( AlfaDRect rect )
         {
             CreatePolygonPoints (rect);
             return shapePoints;
         }
-        protected virtual void CreatePolygonPoints ( TorlafenDRect rect )
+        protected virtual void CreatePolygonPoints ( AlfaDRect rect )
         {
         }
-        public virtual TorlafenDPoint[] CreateExternalPolygonPoints ( TorlafenDRect rect )
+        public virtual AlfaDPoint[] CreateExternalPolygonPoints ( AlfaDRect rect )
         {
             return null;
         }
-        protected virtual void FillPolygonPoints ( TorlafenDPoint[] points, TorlafenDRect rect )
+        protected virtual void FillPolygonPoints ( AlfaDPoint[] points, AlfaDRect rect )
         {
         }
         protected override void CloneObjects ()
@@ -136,7 +136,7 @@ namespace QuanoLix
         /// Only a version number is written after the base data. Edge and arrow length are not put
         /// into the buffer here.
         /// </summary>
-        public override void PutIntoBuffer ( TorlafenBuffer buffer )
+        public override void PutIntoBuffer ( AlfaBuffer buffer )
         {
             base.PutIntoBuffer ( buffer );
 
@@ -146,14 +146,14 @@ namespace QuanoLix
 
             buffer.Put ( version );
         }
-        public override void GetFromBuffer ( TorlafenBuffer buffer )
+        public override void GetFromBuffer ( AlfaBuffer buffer )
         {
             base.GetFromBuffer ( buffer );
 
             int version = buffer.GetInt ();
 
         }
-        public override bool Contains ( TorlafenDPoint point, bool bUsePen )
+        public override bool Contains ( AlfaDPoint point, bool bUsePen )
         {
             // These checks need a polygon built earlier; before that, every hit test reports no
             // hit.
@@ -162,7 +162,7 @@ namespace QuanoLix
                 return false;
             }
 
-            TorlafenDRect rc = box;
+            AlfaDRect rc = box;
 
             if (bUsePen)
             {
@@ -172,21 +172,21 @@ namespace QuanoLix
             // The cache is rebuilt for the plain or pen-inflated box, and this replaces
             // shapePoints for later callers.
             CreatePolygonPoints ( rc );
-            if (TorlafenDiagramObjectShape.GetPointPosition(shapePoints, point) == TorlafenPointPosition.Outside)
+            if (AlfaDiagramObjectShape.GetPointPosition(shapePoints, point) == AlfaPointPosition.Outside)
             {
                 return false;
             }
             return true;
 
         }
-        public override bool Contains ( TorlafenDRect rect, bool bUsePen )
+        public override bool Contains ( AlfaDRect rect, bool bUsePen )
         {
             if (shapePoints == null)
             {
                 return false;
             }
 
-            TorlafenDRect rc = box;
+            AlfaDRect rc = box;
 
             if (bUsePen)
             {
@@ -196,24 +196,24 @@ namespace QuanoLix
             CreatePolygonPoints ( rc );
             // The rectangle counts as contained when all four of its corners are not outside.
             // Concave shapes are not checked further.
-            if (TorlafenDiagramObjectShape.GetPointPosition(shapePoints, rect.TopLeft) != TorlafenPointPosition.Outside &&
-                    TorlafenDiagramObjectShape.GetPointPosition(shapePoints, rect.TopRight) != TorlafenPointPosition.Outside &&
-                    TorlafenDiagramObjectShape.GetPointPosition(shapePoints, rect.BottomRight) != TorlafenPointPosition.Outside &&
-                    TorlafenDiagramObjectShape.GetPointPosition(shapePoints, rect.BottomLeft) != TorlafenPointPosition.Outside)
+            if (AlfaDiagramObjectShape.GetPointPosition(shapePoints, rect.TopLeft) != AlfaPointPosition.Outside &&
+                    AlfaDiagramObjectShape.GetPointPosition(shapePoints, rect.TopRight) != AlfaPointPosition.Outside &&
+                    AlfaDiagramObjectShape.GetPointPosition(shapePoints, rect.BottomRight) != AlfaPointPosition.Outside &&
+                    AlfaDiagramObjectShape.GetPointPosition(shapePoints, rect.BottomLeft) != AlfaPointPosition.Outside)
             {
                 return true;
             }
             return false;
 
         }
-        public override bool IsBorderPoint ( TorlafenDPoint point, bool bUsePen )
+        public override bool IsBorderPoint ( AlfaDPoint point, bool bUsePen )
         {
             if (shapePoints == null)
             {
                 return false;
             }
 
-            TorlafenDiagramLineSegmentShape lineSegment = new TorlafenDiagramLineSegmentShape (state);
+            AlfaDiagramLineSegmentShape lineSegment = new AlfaDiagramLineSegmentShape (state);
             lineSegment.PenAttr = penAttr;
 
             // Each vertex is joined to the next, and the last vertex closes back to vertex 0.
@@ -235,7 +235,7 @@ namespace QuanoLix
             }
             return false;
         }
-        public override bool Touches ( TorlafenDRect rect, bool bUsePen )
+        public override bool Touches ( AlfaDRect rect, bool bUsePen )
         {
             if (shapePoints == null)
             {
@@ -254,9 +254,9 @@ namespace QuanoLix
                 return true;
             }
 
-            TorlafenDPoint pointBorder = TorlafenDPoint.Empty;
+            AlfaDPoint pointBorder = AlfaDPoint.Empty;
 
-            TorlafenDiagramLineSegmentShape lineSegment = new TorlafenDiagramLineSegmentShape (state);
+            AlfaDiagramLineSegmentShape lineSegment = new AlfaDiagramLineSegmentShape (state);
             lineSegment.Start = rect.TopLeft;
             lineSegment.End = rect.TopRight;
 
@@ -291,18 +291,18 @@ namespace QuanoLix
 
             return false;
         }
-        public override bool Inside ( TorlafenDRect rect, bool bUsePen )
+        public override bool Inside ( AlfaDRect rect, bool bUsePen )
         {
             return base.Inside ( rect, bUsePen );
         }
-        public override bool GetConnectionPoint (TorlafenDiagramLineSegmentShape line, bool bUsePen, ref TorlafenDPoint point)
+        public override bool GetConnectionPoint (AlfaDiagramLineSegmentShape line, bool bUsePen, ref AlfaDPoint point)
         {
             if (shapePoints == null)
             {
                 return false;
             }
 
-            TorlafenDiagramLineSegmentShape lineSegment = new TorlafenDiagramLineSegmentShape (state);
+            AlfaDiagramLineSegmentShape lineSegment = new AlfaDiagramLineSegmentShape (state);
             lineSegment.PenAttr = penAttr;
 
             for (int pointIndex = 0; pointIndex < shapePoints.Length; pointIndex++)
@@ -323,21 +323,21 @@ namespace QuanoLix
             }
             return false;
         }
-        public override bool GetIntersectionPoint (TorlafenDiagramLineSegmentShape line, bool bUsePen, ref TorlafenDPoint point)
+        public override bool GetIntersectionPoint (AlfaDiagramLineSegmentShape line, bool bUsePen, ref AlfaDPoint point)
         {
             if (shapePoints == null)
             {
                 return false;
             }
 
-            TorlafenDPoint intersection = TorlafenDPoint.Empty;
-            TorlafenDPoint pointIntersection = TorlafenDPoint.Empty;
+            AlfaDPoint intersection = AlfaDPoint.Empty;
+            AlfaDPoint pointIntersection = AlfaDPoint.Empty;
 
             // Of all edges crossed by the line, the crossing closest to the line start wins.
             double lenMin = double.MaxValue;
             double lenIntersection = 0;
 
-            TorlafenDiagramLineSegmentShape lineSegment = new TorlafenDiagramLineSegmentShape (state);
+            AlfaDiagramLineSegmentShape lineSegment = new AlfaDiagramLineSegmentShape (state);
             lineSegment.PenAttr = penAttr;
 
             for (int pointIndex = 0; pointIndex < shapePoints.Length; pointIndex++)
@@ -380,12 +380,12 @@ namespace QuanoLix
                 return;
             }
 
-            TorlafenDRect deviceRect = state.ToDevDoubleRect(box);
+            AlfaDRect deviceRect = state.ToDevDoubleRect(box);
             if (deviceRect.Width <= 0 || deviceRect.Height <= 0)
             {
                 return;
             }
-            TorlafenDRect rcCommon = new TorlafenDRect (box);
+            AlfaDRect rcCommon = new AlfaDRect (box);
 
             GraphicsPath path = new GraphicsPath ();
 
@@ -397,7 +397,7 @@ namespace QuanoLix
             {
                 // The shadow is drawn first using the shadow rectangle. The body then shrinks by
                 // the shadow size so that both fit within the box.
-                TorlafenDRect rcShadow = html5Graphics.GetShadowRectangle(rcCommon);
+                AlfaDRect rcShadow = html5Graphics.GetShadowRectangle(rcCommon);
                 CreatePolygonPoints (rcShadow);
                 AddPathPolygon (path, shapePoints);
                 html5Graphics.DrawShadowPath (path);
@@ -430,7 +430,7 @@ namespace QuanoLix
                     // A negative delta insets every edge by the border. A null result means two
                     // adjacent offset edges had no common point, and then the inner outline is
                     // skipped.
-                    TorlafenDPoint[] points = InflatePolygonPoints (-realBorder);
+                    AlfaDPoint[] points = InflatePolygonPoints (-realBorder);
 
                     if (points != null)
                     {
@@ -442,7 +442,7 @@ namespace QuanoLix
             state.Graphics.DrawPath (aPen, path);
 
             // вычисляем прямоугольник для текста и рисуем текст
-            TorlafenDRect rcText = TorlafenDRect.Empty;
+            AlfaDRect rcText = AlfaDRect.Empty;
             if (GetTextRectangle(rcCommon, ref rcText))
             {
                 DrawText(TextAttr, rcText, text);
@@ -466,7 +466,7 @@ namespace QuanoLix
                 return;
             }
 
-            TorlafenDRect rcCommon = new TorlafenDRect (box);
+            AlfaDRect rcCommon = new AlfaDRect (box);
 
             int shadowSize = state.ShadowSize;
 
@@ -515,7 +515,7 @@ namespace QuanoLix
                 double realBorder = RealDoubleBorder;
                 if (realBorder > 0)
                 {
-                    TorlafenDPoint [] points = InflatePolygonPoints (-realBorder);
+                    AlfaDPoint [] points = InflatePolygonPoints (-realBorder);
 
                     if (points != null)
                     {
@@ -527,7 +527,7 @@ namespace QuanoLix
             state.Graphics.DrawPath (aPen, path);
 
             // вычисляем прямоугольник для текста и рисуем текст
-            TorlafenDRect rcText = TorlafenDRect.Empty;
+            AlfaDRect rcText = AlfaDRect.Empty;
             if (GetTextRectangle(rcCommon, ref rcText))
             {
                 DrawText(TextAttr, rcText, text);
@@ -544,7 +544,7 @@ namespace QuanoLix
 
             int shadowSize = state.ShadowSize;
 
-            TorlafenDRect rcCommon = new TorlafenDRect (box);
+            AlfaDRect rcCommon = new AlfaDRect (box);
 
             // The frame uses the same reduced rectangle as the body drawn by Draw, without any
             // shadow.
@@ -567,7 +567,7 @@ namespace QuanoLix
 
                 if (realBorder > 0)
                 {
-                    TorlafenDPoint[] points = InflatePolygonPoints (-realBorder);
+                    AlfaDPoint[] points = InflatePolygonPoints (-realBorder);
 
                     if (points != null)
                     {
@@ -581,13 +581,13 @@ namespace QuanoLix
             aBrush.Dispose ();
             path.Dispose ();
         }
-        public override bool GetTextRectangle(TorlafenDRect rect, ref TorlafenDRect result)
+        public override bool GetTextRectangle(AlfaDRect rect, ref AlfaDRect result)
         {
             return base.GetTextRectangle(rect, ref result);
         }
-        public override bool SetPointIntoObject ( ref TorlafenDPoint point )
+        public override bool SetPointIntoObject ( ref AlfaDPoint point )
         {
-            TorlafenDRect rectSave = box;
+            AlfaDRect rectSave = box;
 
             // The point is tested against a box inset by half a unit, so points on the outline
             // count as outside. The box is restored right after.
@@ -600,28 +600,28 @@ namespace QuanoLix
             // the point was changed.
             if (!bInside)
             {
-                TorlafenDPoint centerPoint = box.Center;
+                AlfaDPoint centerPoint = box.Center;
                 centerPoint.Round ();
                 point = centerPoint;
                 return true;
             }
             return false;
         }
-        public virtual TorlafenDPoint[] InflatePolygonPoints ( double delta )
+        public virtual AlfaDPoint[] InflatePolygonPoints ( double delta )
         {
             return InflatePolygonPoints ( shapePoints, delta );
         }
-        public virtual TorlafenDPoint[] InflatePolygonPoints ( TorlafenDPoint[] fromPoints, double delta )
+        public virtual AlfaDPoint[] InflatePolygonPoints ( AlfaDPoint[] fromPoints, double delta )
         {
             if (fromPoints == null)
             {
                 return null;
             }
 
-            TorlafenDPoint[] points = new TorlafenDPoint[fromPoints.Length];
+            AlfaDPoint[] points = new AlfaDPoint[fromPoints.Length];
 
-            TorlafenDiagramLineSegmentShape curLine = new TorlafenDiagramLineSegmentShape (state);
-            TorlafenDiagramLineSegmentShape prevLine = new TorlafenDiagramLineSegmentShape (state);
+            AlfaDiagramLineSegmentShape curLine = new AlfaDiagramLineSegmentShape (state);
+            AlfaDiagramLineSegmentShape prevLine = new AlfaDiagramLineSegmentShape (state);
 
             // Each new vertex is the crossing of the offset incoming edge with the offset outgoing
             // edge. The first incoming edge is the closing edge from the last vertex back to
@@ -649,7 +649,7 @@ namespace QuanoLix
                 }
                 // The two segment objects are swapped so the current edge becomes the previous one
                 // without allocating a new segment.
-                TorlafenDiagramLineSegmentShape aLine = prevLine;
+                AlfaDiagramLineSegmentShape aLine = prevLine;
                 prevLine = curLine;
                 curLine = aLine;
             }
@@ -668,7 +668,7 @@ namespace QuanoLix
                 return 0;
             }
 
-            TorlafenDPoint center = TorlafenDPoint.Empty;
+            AlfaDPoint center = AlfaDPoint.Empty;
             int pointIndex;
 
             // The centre is the average of the vertices, not the area centroid. The largest border
@@ -707,7 +707,7 @@ namespace QuanoLix
             return 1;
         }
 
-        protected bool GetBoundedRectangle ( TorlafenDPoint[] inPoints, ref TorlafenDRect rc )
+        protected bool GetBoundedRectangle ( AlfaDPoint[] inPoints, ref AlfaDRect rc )
         {
             // A null array is not checked here; only an empty one returns false.
             if (inPoints.Length == 0)
@@ -715,7 +715,7 @@ namespace QuanoLix
                 return false;
             }
 
-            rc = new TorlafenDRect (inPoints[0], inPoints[0]);
+            rc = new AlfaDRect (inPoints[0], inPoints[0]);
             
             for (int pointIndex = 0; pointIndex < inPoints.Length; pointIndex++ )
             {
@@ -744,7 +744,7 @@ namespace QuanoLix
         /// опущенного из переданной точки на прямую, образованную точками с индексами startIndex и endIndex,
         /// но не больше максимальной двойной границы
         /// </summary>
-        public int GetPossibleDoubleBorder(int startIndex, int endIndex, TorlafenDPoint point)
+        public int GetPossibleDoubleBorder(int startIndex, int endIndex, AlfaDPoint point)
         {
             if (shapePoints == null)
             {

@@ -11,7 +11,7 @@ namespace QuanoLix
     /// <summary>
     /// Класс для графического представления бассейна (стандартный объект).
     /// </summary>
-    public class TorlafenDiagramPoolShape: TorlafenDiagramNodeShape
+    public class AlfaDiagramPoolShape: AlfaDiagramNodeShape
     {
         //--------------------------------------
         // Константы
@@ -65,12 +65,12 @@ namespace QuanoLix
         //-------------------------------------
         // Конструкторы
         //-------------------------------------
-        public TorlafenDiagramPoolShape()
+        public AlfaDiagramPoolShape()
         {
             SetDefaultAttributes();
         }
 
-        public TorlafenDiagramPoolShape(TorlafenDiagramDrawState aState): base(aState)
+        public AlfaDiagramPoolShape(AlfaDiagramDrawState aState): base(aState)
         {
             SetDefaultAttributes();
         }
@@ -79,7 +79,7 @@ namespace QuanoLix
         /// Copy constructor. Lane columns are copied one by one, so the new shape gets its own
         /// column objects.
         /// </summary>
-        public TorlafenDiagramPoolShape(TorlafenDiagramPoolShape aShape):
+        public AlfaDiagramPoolShape(AlfaDiagramPoolShape aShape):
                        base(aShape)
         {
             this.titleColor = aShape.titleColor;
@@ -93,7 +93,7 @@ namespace QuanoLix
             // Columns are appended in source order, so lane order is kept.
             for (int i = 0; i < aShape.columns.Count; i++)
             {
-                TorlafenDiagramTableColumn aColumn = new TorlafenDiagramTableColumn((TorlafenDiagramTableColumn)aShape.columns[i]);
+                AlfaDiagramTableColumn aColumn = new AlfaDiagramTableColumn((AlfaDiagramTableColumn)aShape.columns[i]);
                 this.columns.Add(aColumn);
             }            
         }       
@@ -165,7 +165,7 @@ namespace QuanoLix
         /// </summary>
         public override object Clone()
         {
-            TorlafenDiagramPoolShape copyShape = new TorlafenDiagramPoolShape(this);       
+            AlfaDiagramPoolShape copyShape = new AlfaDiagramPoolShape(this);       
             copyShape.CloneObjects();             
             return copyShape;
         }
@@ -238,7 +238,7 @@ namespace QuanoLix
             if (strValue != null) this.gridPenStyle = (DashStyle)Enum.Parse(typeof(DashStyle), strValue);
         }
 
-        protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+        protected override void WriteXmlAttributes(AlfaXmlWriter writer)
         {
             base.WriteXmlAttributes(writer);           
 
@@ -266,7 +266,7 @@ namespace QuanoLix
        
             if (reader.Name == "TableColumn")
             {
-                TorlafenDiagramTableColumn aColumn = new TorlafenDiagramTableColumn();
+                AlfaDiagramTableColumn aColumn = new AlfaDiagramTableColumn();
                 aColumn.ReadXml(reader);
                 this.columns.Add(aColumn);
             }
@@ -304,7 +304,7 @@ namespace QuanoLix
         /// Writes LaneTextAttr and then one element per lane, in list order. ReadXmlElement
         /// rebuilds the lanes in that same order.
         /// </summary>
-        protected override void WriteXmlElements(TorlafenXmlWriter writer)
+        protected override void WriteXmlElements(AlfaXmlWriter writer)
         {
             base.WriteXmlElements(writer);
 
@@ -313,7 +313,7 @@ namespace QuanoLix
             writer.WriteEndElement();
            
             for (int i = 0; i < columns.Count; i++)
-                ((TorlafenDiagramTableColumn)columns[i]).WriteXml(writer);
+                ((AlfaDiagramTableColumn)columns[i]).WriteXml(writer);
         }
 
         protected override void CloneObjects()
@@ -327,7 +327,7 @@ namespace QuanoLix
         /// Вызывается механизмом копирования объекта.
         /// </summary>
         /// <param name="buffer"></param>
-        public override void PutIntoBuffer(TorlafenBuffer buffer)
+        public override void PutIntoBuffer(AlfaBuffer buffer)
         {            
             base.PutIntoBuffer(buffer);
             
@@ -350,7 +350,7 @@ namespace QuanoLix
             buffer.Put(n);
             for (int i = 0; i < columns.Count; i++)
             {
-               ((TorlafenDiagramTableColumn)columns[i]).PutIntoBuffer(buffer);                
+               ((AlfaDiagramTableColumn)columns[i]).PutIntoBuffer(buffer);                
             }  
         }
 
@@ -359,7 +359,7 @@ namespace QuanoLix
         /// Вызывается механизмом копирования объекта.
         /// </summary>
         /// <param name="buffer"></param>
-        public override void GetFromBuffer(TorlafenBuffer buffer)
+        public override void GetFromBuffer(AlfaBuffer buffer)
         {
             this.columns.Clear();                 
 
@@ -390,7 +390,7 @@ namespace QuanoLix
             int n = buffer.GetInt();
             for (int i = 0; i < n; i++)
             {
-                TorlafenDiagramTableColumn aColumn = new TorlafenDiagramTableColumn();
+                AlfaDiagramTableColumn aColumn = new AlfaDiagramTableColumn();
                 aColumn.GetFromBuffer(buffer);
                 this.columns.Add(aColumn); 
             }
@@ -403,7 +403,7 @@ namespace QuanoLix
         {
             if (this.state == null) return;          
 
-            TorlafenDRect aRect = new TorlafenDRect(this.box);
+            AlfaDRect aRect = new AlfaDRect(this.box);
             
             int aShadowSize = this.state.ShadowSize;
 
@@ -448,7 +448,7 @@ namespace QuanoLix
             // so it is not covered by them.
             this.state.Graphics.FillPath(aBrush, aGraphicsPath);
 
-            TorlafenDRect aFillRect = TorlafenDRect.Empty;
+            AlfaDRect aFillRect = AlfaDRect.Empty;
             double aRoundSize = 0;
             // With a double border, the lanes are laid out inside the inner rectangle. Otherwise
             // they use the whole body.
@@ -498,7 +498,7 @@ namespace QuanoLix
           
 
             int aShadowSize = this.state.ShadowSize;
-            TorlafenDRect aRect = new TorlafenDRect(this.box);
+            AlfaDRect aRect = new AlfaDRect(this.box);
 
             if (this.shadow)
             {
@@ -515,7 +515,7 @@ namespace QuanoLix
             if (this.BoxDoubleBorder &&
              this.doubleBorderSize > 0)
             {
-                TorlafenDRect aFillRect = TorlafenDRect.Empty;
+                AlfaDRect aFillRect = AlfaDRect.Empty;
                 double aRoundSize = 0;
                 GetDoubleBorderRectangleAndRoundSize(
                     ref aRect, ref aFillRect, ref aRoundSize);
@@ -566,9 +566,9 @@ namespace QuanoLix
         /// 100, 80, 50. The title band covers y 0..20 and the caption band y 20..35. The lanes
         /// cover x 0..100, 100..180 and 180..300, with the last lane stretched to the right edge.
         /// </summary>
-        protected void DrawPoolLayoutTop(TorlafenDRect currDrawRect)
+        protected void DrawPoolLayoutTop(AlfaDRect currDrawRect)
         {
-            TorlafenDRect aRect = currDrawRect;
+            AlfaDRect aRect = currDrawRect;
             double aYLocation = 0;
 
             SolidBrush aBrush = new SolidBrush(this.titleColor);
@@ -615,7 +615,7 @@ namespace QuanoLix
 
                     for (int i = 0; i < columns.Count; i++)
                     {
-                        TorlafenDiagramTableColumn aColumn = (TorlafenDiagramTableColumn)columns[i];
+                        AlfaDiagramTableColumn aColumn = (AlfaDiagramTableColumn)columns[i];
                         // Lanes that start at or beyond the right edge are skipped. This happens
                         // when earlier widths already use up the pool.
                         if (aRect.Left >= currDrawRect.Right)
@@ -647,7 +647,7 @@ namespace QuanoLix
                 {
                     for (int i = 0; i < columns.Count; i++)
                     {
-                        TorlafenDiagramTableColumn aColumn = (TorlafenDiagramTableColumn)columns[i];
+                        AlfaDiagramTableColumn aColumn = (AlfaDiagramTableColumn)columns[i];
 
                         if (aRect.Left >= currDrawRect.Right)
                             break;
@@ -658,7 +658,7 @@ namespace QuanoLix
                             aRect.Right = Math.Min(currDrawRect.Right, aRect.Left + aColumn.Width);
 
                         Brush aBrush2 =
-                             new SolidBrush(((TorlafenDiagramTableColumn)columns[i]).Color);
+                             new SolidBrush(((AlfaDiagramTableColumn)columns[i]).Color);
 
                         System.Drawing.Rectangle aDevRect = state.ToDevRect(aRect);
                         aDevRect.Width++;
@@ -684,8 +684,8 @@ namespace QuanoLix
             infoArray.Clear();
 
             PoolGridActionInfo aInfo = null;
-            TorlafenDPoint aItemPoint = aRect.BottomLeft;
-            TorlafenDPoint aEndPoint = aRect.BottomRight;
+            AlfaDPoint aItemPoint = aRect.BottomLeft;
+            AlfaDPoint aEndPoint = aRect.BottomRight;
 
             // Если задана высота надписи для бассейна
 
@@ -746,7 +746,7 @@ namespace QuanoLix
                 // loop also stops at the first lane edge that reaches the right edge.
                 for (int i = 0; i < columns.Count - 1; i++) // последнюю линию не добавляю (правая граница конца бассейна)
                 {
-                    TorlafenDiagramTableColumn aColumn = (TorlafenDiagramTableColumn)columns[i];
+                    AlfaDiagramTableColumn aColumn = (AlfaDiagramTableColumn)columns[i];
 
                     double aXLocation = Math.Min(currDrawRect.Right, aRect.Left + aColumn.Width);                    
 
@@ -782,9 +782,9 @@ namespace QuanoLix
         /// bottom. Each column's Width is used as the lane height, and dividers between lanes are
         /// horizontal.
         /// </summary>
-        protected void DrawPoolLayoutLeft(TorlafenDRect currDrawRect)
+        protected void DrawPoolLayoutLeft(AlfaDRect currDrawRect)
         {
-            TorlafenDRect aRect = currDrawRect;
+            AlfaDRect aRect = currDrawRect;
             double aXLocation = 0;
 
             SolidBrush aBrush = new SolidBrush(this.titleColor);
@@ -827,7 +827,7 @@ namespace QuanoLix
 
                     for (int i = 0; i < columns.Count; i++)
                     {
-                        TorlafenDiagramTableColumn aColumn = (TorlafenDiagramTableColumn)columns[i];
+                        AlfaDiagramTableColumn aColumn = (AlfaDiagramTableColumn)columns[i];
                         
                         // Lanes that start at or below the bottom edge are skipped.
                         if (aRect.Top >= currDrawRect.Bottom)
@@ -858,7 +858,7 @@ namespace QuanoLix
                 {
                     for (int i = 0; i < columns.Count; i++)
                     {
-                        TorlafenDiagramTableColumn aColumn = (TorlafenDiagramTableColumn)columns[i];
+                        AlfaDiagramTableColumn aColumn = (AlfaDiagramTableColumn)columns[i];
 
                         if (aRect.Top >= currDrawRect.Bottom)
                             break;
@@ -869,7 +869,7 @@ namespace QuanoLix
                             aRect.Bottom = Math.Min(currDrawRect.Bottom, aRect.Top + aColumn.Width);
 
                         Brush aBrush2 =
-                             new SolidBrush( ((TorlafenDiagramTableColumn)columns[i]).Color );
+                             new SolidBrush( ((AlfaDiagramTableColumn)columns[i]).Color );
 
                         System.Drawing.Rectangle aDevRect = state.ToDevRect(aRect);
                         aDevRect.Width++;
@@ -895,8 +895,8 @@ namespace QuanoLix
             infoArray.Clear();
 
             PoolGridActionInfo aInfo = null;
-            TorlafenDPoint aItemPoint = aRect.TopRight;
-            TorlafenDPoint aEndPoint = aRect.BottomRight;
+            AlfaDPoint aItemPoint = aRect.TopRight;
+            AlfaDPoint aEndPoint = aRect.BottomRight;
 
             // Если задана высота надписи для бассейна
 
@@ -956,7 +956,7 @@ namespace QuanoLix
                 // previous edge plus 1 and the bottom edge minus 1.
                 for (int i = 0; i < columns.Count - 1; i++) // последнюю линию не добавляю (нижняя граница конца бассейна)
                 {
-                    TorlafenDiagramTableColumn aColumn = (TorlafenDiagramTableColumn)columns[i];
+                    AlfaDiagramTableColumn aColumn = (AlfaDiagramTableColumn)columns[i];
 
                     double aYLocation = Math.Min(currDrawRect.Bottom, aRect.Top + aColumn.Width);
 
@@ -989,9 +989,9 @@ namespace QuanoLix
         /// rectangle spanning x 0..200 with poolTextHeight 30 puts the title in 170..200. A
         /// laneTextHeight of 15 then puts the captions in 155..170.
         /// </summary>
-        protected void DrawPoolLayoutRight(TorlafenDRect currDrawRect)
+        protected void DrawPoolLayoutRight(AlfaDRect currDrawRect)
         {
-            TorlafenDRect aRect = currDrawRect;
+            AlfaDRect aRect = currDrawRect;
             double aXLocation = 0;
 
             SolidBrush aBrush = new SolidBrush(this.titleColor);
@@ -1036,7 +1036,7 @@ namespace QuanoLix
 
                     for (int i = 0; i < columns.Count; i++)
                     {
-                        TorlafenDiagramTableColumn aColumn = (TorlafenDiagramTableColumn)columns[i];
+                        AlfaDiagramTableColumn aColumn = (AlfaDiagramTableColumn)columns[i];
 
                         if (aRect.Top >= currDrawRect.Bottom)
                             break;
@@ -1065,7 +1065,7 @@ namespace QuanoLix
                 {
                     for (int i = 0; i < columns.Count; i++)
                     {
-                        TorlafenDiagramTableColumn aColumn = (TorlafenDiagramTableColumn)columns[i];
+                        AlfaDiagramTableColumn aColumn = (AlfaDiagramTableColumn)columns[i];
 
                         if (aRect.Top >= currDrawRect.Bottom)
                             break;
@@ -1076,7 +1076,7 @@ namespace QuanoLix
                             aRect.Bottom = Math.Min(currDrawRect.Bottom, aRect.Top + aColumn.Width);
 
                         Brush aBrush2 =
-                             new SolidBrush(((TorlafenDiagramTableColumn)columns[i]).Color);
+                             new SolidBrush(((AlfaDiagramTableColumn)columns[i]).Color);
 
                         System.Drawing.Rectangle aDevRect = state.ToDevRect(aRect);
                         aDevRect.Width++;
@@ -1102,8 +1102,8 @@ namespace QuanoLix
             infoArray.Clear();
 
             PoolGridActionInfo aInfo = null;
-            TorlafenDPoint aItemPoint = aRect.TopRight;
-            TorlafenDPoint aEndPoint = aRect.BottomRight;
+            AlfaDPoint aItemPoint = aRect.TopRight;
+            AlfaDPoint aEndPoint = aRect.BottomRight;
 
             // Если задана высота надписи для бассейна
 
@@ -1163,7 +1163,7 @@ namespace QuanoLix
 
                 for (int i = 0; i < columns.Count - 1; i++) // последнюю линию не добавляю (нижняя граница конца бассейна)
                 {
-                    TorlafenDiagramTableColumn aColumn = (TorlafenDiagramTableColumn)columns[i];
+                    AlfaDiagramTableColumn aColumn = (AlfaDiagramTableColumn)columns[i];
 
                     double aYLocation = Math.Min(currDrawRect.Bottom, aRect.Top + aColumn.Width);
 
@@ -1195,9 +1195,9 @@ namespace QuanoLix
         /// sits above it, and the lanes run left to right. The variable aXLocation holds a y
         /// coordinate throughout this method.
         /// </summary>
-        protected void DrawPoolLayoutBottom(TorlafenDRect currDrawRect)
+        protected void DrawPoolLayoutBottom(AlfaDRect currDrawRect)
         {
-            TorlafenDRect aRect = currDrawRect;
+            AlfaDRect aRect = currDrawRect;
             double aXLocation = 0;
 
             SolidBrush aBrush = new SolidBrush(this.titleColor);
@@ -1242,7 +1242,7 @@ namespace QuanoLix
 
                     for (int i = 0; i < columns.Count; i++)
                     {
-                        TorlafenDiagramTableColumn aColumn = (TorlafenDiagramTableColumn)columns[i];
+                        AlfaDiagramTableColumn aColumn = (AlfaDiagramTableColumn)columns[i];
                         if (aRect.Left >= currDrawRect.Right)
                             break;
                         // Определяю прямоугольник по очередному лайауту                        
@@ -1269,7 +1269,7 @@ namespace QuanoLix
                 {
                     for (int i = 0; i < columns.Count; i++)
                     {
-                        TorlafenDiagramTableColumn aColumn = (TorlafenDiagramTableColumn)columns[i];
+                        AlfaDiagramTableColumn aColumn = (AlfaDiagramTableColumn)columns[i];
 
                         if (aRect.Left >= currDrawRect.Right)
                             break;
@@ -1280,7 +1280,7 @@ namespace QuanoLix
                             aRect.Right = Math.Min(currDrawRect.Right, aRect.Left + aColumn.Width);
 
                         Brush aBrush2 =
-                             new SolidBrush(((TorlafenDiagramTableColumn)columns[i]).Color);
+                             new SolidBrush(((AlfaDiagramTableColumn)columns[i]).Color);
 
                         System.Drawing.Rectangle aDevRect = state.ToDevRect(aRect);
                         aDevRect.Width++;
@@ -1306,8 +1306,8 @@ namespace QuanoLix
             infoArray.Clear();
 
             PoolGridActionInfo aInfo = null;
-            TorlafenDPoint aItemPoint = aRect.BottomLeft;
-            TorlafenDPoint aEndPoint = aRect.BottomRight;
+            AlfaDPoint aItemPoint = aRect.BottomLeft;
+            AlfaDPoint aEndPoint = aRect.BottomRight;
 
             // Если задана высота надписи для бассейна
 
@@ -1366,7 +1366,7 @@ namespace QuanoLix
                 // vertical and are recorded as MoveColumn.
                 for (int i = 0; i < columns.Count - 1; i++) // последнюю линию не добавляю (правая граница конца бассейна)
                 {
-                    TorlafenDiagramTableColumn aColumn = (TorlafenDiagramTableColumn)columns[i];
+                    AlfaDiagramTableColumn aColumn = (AlfaDiagramTableColumn)columns[i];
 
                     double aYLocation = Math.Min(currDrawRect.Right, aRect.Left + aColumn.Width);
 

@@ -6,17 +6,17 @@ namespace QuanoLix
 	/// Holds one property's before and after values, so undo writes the source value and redo the
 	/// target value.
 	/// </summary>
-	public class TorlafenDiagramPropertyInfo : TorlafenPropertyInfo
+	public class AlfaDiagramPropertyInfo : AlfaPropertyInfo
 	{
 		//--------------------------------------------------------------------
 		private object sourceValue;
 		private object targetValue;
 		//--------------------------------------------------------------------
-		public TorlafenDiagramPropertyInfo (object aBaseObject, MethodInfo aGetter, MethodInfo aSetter) : base (aBaseObject, aGetter, aSetter)
+		public AlfaDiagramPropertyInfo (object aBaseObject, MethodInfo aGetter, MethodInfo aSetter) : base (aBaseObject, aGetter, aSetter)
 		{
 		}
 		
-		public TorlafenDiagramPropertyInfo (object aBaseObject, string aProperty) : base (aBaseObject, aProperty)
+		public AlfaDiagramPropertyInfo (object aBaseObject, string aProperty) : base (aBaseObject, aProperty)
 		{
 		}	
 		//--------------------------------------------------------------------

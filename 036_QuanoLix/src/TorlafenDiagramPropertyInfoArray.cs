@@ -5,28 +5,28 @@ namespace QuanoLix
 	/// <summary>
 	/// A typed list of property snapshots applied together.
 	/// </summary>
-	public class TorlafenDiagramPropertyInfoArray : ArrayList
+	public class AlfaDiagramPropertyInfoArray : ArrayList
 	{
 		#region Constructors
-		public TorlafenDiagramPropertyInfoArray ()
+		public AlfaDiagramPropertyInfoArray ()
 		{
 		}
-		public TorlafenDiagramPropertyInfoArray (TorlafenDiagramPropertyInfoArray anArray)
+		public AlfaDiagramPropertyInfoArray (AlfaDiagramPropertyInfoArray anArray)
 		{
 			// Elements are shared with anArray, not cloned.
 			Set (anArray);
 		}
-		public TorlafenDiagramPropertyInfoArray (int capacity) : base (capacity)
+		public AlfaDiagramPropertyInfoArray (int capacity) : base (capacity)
 		{
 		}
-		public TorlafenDiagramPropertyInfo this [int index]
+		public AlfaDiagramPropertyInfo this [int index]
 		{
-			get { return (TorlafenDiagramPropertyInfo)base [index]; }
+			get { return (AlfaDiagramPropertyInfo)base [index]; }
 			set { base [index] = value;	}
 		}
 		#endregion
 		//------------------------------------------------------------------------
-		public void Add (TorlafenDiagramPropertyInfoArray anArray)
+		public void Add (AlfaDiagramPropertyInfoArray anArray)
 		{
 			for (int i = 0; i < anArray.Count; i++) 
 			{
@@ -34,7 +34,7 @@ namespace QuanoLix
 			}
 		}		
 		//------------------------------------------------------------------------
-		public void Set (TorlafenDiagramPropertyInfoArray anArray)
+		public void Set (AlfaDiagramPropertyInfoArray anArray)
 		{
 			// Clear runs first, so passing the array itself leaves it empty.
 			this.Clear ();

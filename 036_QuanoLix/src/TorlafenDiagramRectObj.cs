@@ -8,15 +8,15 @@ namespace QuanoLix
     /// Graphic object representing a rectangle on "Send to back" mode,
     /// binded to a TorlafenDiagramRectangleShape shape.
     /// </summary>
-    public class TorlafenDiagramRectObj : TorlafenDiagramNode
+    public class AlfaDiagramRectObj : AlfaDiagramNode
     {
         //--- Create Action ---
         /// <summary>
         /// Returns creator object for the TorlafenDiagramRectObj.
         /// </summary>
-        static public TorlafenDiagramObjectCreateAction CreateAction {
+        static public AlfaDiagramObjectCreateAction CreateAction {
             get { 
-                return new TorlafenDiagramObjectCreateAction("Resources.Rectangle.bmp", "Resources.Rectangle.cur", Name); 
+                return new AlfaDiagramObjectCreateAction("Resources.Rectangle.bmp", "Resources.Rectangle.cur", Name); 
             }
         }
 
@@ -36,14 +36,14 @@ namespace QuanoLix
         }
 
         //--- Properties ---
-        protected TorlafenReference           imageRef = TorlafenReference.Empty;
+        protected AlfaReference           imageRef = AlfaReference.Empty;
         protected string                    imagePath = "";
 
         //--- Constructors and Destructor ---
         /// <summary>
         /// Constructs an empty rectangle object.
         /// </summary>
-        public TorlafenDiagramRectObj()
+        public AlfaDiagramRectObj()
         {
         }
         
@@ -107,7 +107,7 @@ namespace QuanoLix
         /// </summary>
         public override string GetObjectDescriptor()
         {
-            return GetDescriptorTypeString("TorlafenDiagramRectangleDescriptor");
+            return GetDescriptorTypeString("AlfaDiagramRectangleDescriptor");
         }
 
         /// <summary>
@@ -115,14 +115,14 @@ namespace QuanoLix
         /// </summary>
         public override string GetDesignObjectDescriptor()
         {
-            return GetDesignDescriptorTypeString("TorlafenDesignDiagramRectangleDescriptor");
+            return GetDesignDescriptorTypeString("AlfaDesignDiagramRectangleDescriptor");
         }
         
         //--- XML Read/Write Operations ---
         protected override void Reset()
         {
             base.Reset();
-            imageRef = TorlafenReference.Empty;
+            imageRef = AlfaReference.Empty;
             imagePath = "";
         }
 
@@ -132,9 +132,9 @@ namespace QuanoLix
             string value = (string)reader.GetAttribute("Image");
             if(value != null)
             {
-                TorlafenReference img = new TorlafenReference(value);
+                AlfaReference img = new AlfaReference(value);
                 // An empty reference in XML keeps the current value rather than overwriting it.
-                if(!img.Equals(TorlafenReference.Empty))
+                if(!img.Equals(AlfaReference.Empty))
                     imageRef = img;
             }
             value = (string)reader.GetAttribute("ImagePath");
@@ -144,12 +144,12 @@ namespace QuanoLix
             }
         }
 
-        protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+        protected override void WriteXmlAttributes(AlfaXmlWriter writer)
         {
             base.WriteXmlAttributes(writer);
             // Attributes are omitted when empty; ReadXmlAttributes together with Reset restores
             // the same empty values.
-            if(!imageRef.Equals(TorlafenReference.Empty))
+            if(!imageRef.Equals(AlfaReference.Empty))
             {
                 string value = imageRef.ToString();
                 writer.WriteAttributeString("Image", value);
@@ -165,7 +165,7 @@ namespace QuanoLix
         /// Writes the object into a specified TorlafenBuffer.
         /// </summary>
         /// <param name="buffer">An TorlafenBuffer to write into.</param>        
-        public override void PutIntoBuffer(TorlafenBuffer buffer)
+        public override void PutIntoBuffer(AlfaBuffer buffer)
         {
             base.PutIntoBuffer(buffer);
             // Version marker; GetFromBuffer skips it, so the field order here must match
@@ -180,7 +180,7 @@ namespace QuanoLix
         /// Reads the object from a specified TorlafenBuffer.
         /// </summary>
         /// <param name="buffer">An TorlafenBuffer to read from.</param>        
-        public override void GetFromBuffer(TorlafenBuffer buffer)
+        public override void GetFromBuffer(AlfaBuffer buffer)
         {
             base.GetFromBuffer(buffer);
             buffer.GetInt();
@@ -209,7 +209,7 @@ namespace QuanoLix
         /// Returns the TorlafenDiagramObjectShape instance that consistent with this object.
         /// </summary>
         /// <returns>Returns this graphic object.</returns>
-        public override TorlafenDiagramObjectShape GetConsistentShape()
+        public override AlfaDiagramObjectShape GetConsistentShape()
         {
             SetShapeImage();
             return base.GetConsistentShape();
@@ -232,14 +232,14 @@ namespace QuanoLix
             {
                 // In design mode the displayed text is replaced by the raw content or by the
                 // design name.
-                if(contentType == TorlafenDiagramObjectContentType.PlainText)
+                if(contentType == AlfaDiagramObjectContentType.PlainText)
                     NodeShape.Text = originalContent;
                 else 
                     NodeShape.Text = shape.DesignName;
             }
             NodeShape.State = state;
             NodeShape.Draw();
-            if(CheckStateFlags(TorlafenDiagramObjectState.HasNavigationElement))
+            if(CheckStateFlags(AlfaDiagramObjectState.HasNavigationElement))
                 NodeShape.DrawNavigationElement();
         }
 
@@ -262,7 +262,7 @@ namespace QuanoLix
             {
                 img = owner.ReadImage(imageRef);
                 if(img == null)
-                    imageRef = TorlafenReference.Empty;
+                    imageRef = AlfaReference.Empty;
             }
             if(img == null && imagePath != "")
             {

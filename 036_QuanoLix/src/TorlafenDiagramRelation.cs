@@ -3,15 +3,15 @@ using QuanoLix;
 namespace QuanoLix
 {
 	//-------------------------------------------------------------------------------
-	public class TorlafenDiagramRelation : TorlafenDiagramLink
+	public class AlfaDiagramRelation : AlfaDiagramLink
 	//-------------------------------------------------------------------------------
 	{
 		//-----------------------------------------------------------------------
-		public static TorlafenDiagramObjectCreateAction CreateAction
+		public static AlfaDiagramObjectCreateAction CreateAction
 		//-----------------------------------------------------------------------
 		{
 			get
-			{return new TorlafenDiagramObjectCreateAction("Resources.Relation.bmp", "Resources.Relation.cur",TorlafenDiagramObjectCreationSteps.TwoSteps, Name);}
+			{return new AlfaDiagramObjectCreateAction("Resources.Relation.bmp", "Resources.Relation.cur",AlfaDiagramObjectCreationSteps.TwoSteps, Name);}
 		}
 		//-----------------------------------------------------------------------
 		public static string Name
@@ -28,13 +28,13 @@ namespace QuanoLix
 			{return "REL";}
 		}
 		//-----------------------------------------------------------------------
-		public TorlafenDiagramRelation()
+		public AlfaDiagramRelation()
 		//-----------------------------------------------------------------------
 		{
 			// Both arrow styles are cleared in the constructor, so a new relation shows no
 			// arrowheads by default.
-			this.LinkShape.StartArrow.Style = TorlafenLinkArrowStyle.None;
-			this.LinkShape.EndArrow.Style = TorlafenLinkArrowStyle.None;
+			this.LinkShape.StartArrow.Style = AlfaLinkArrowStyle.None;
+			this.LinkShape.EndArrow.Style = AlfaLinkArrowStyle.None;
 		}
 
 		//-----------------------------------------------------------------------
@@ -57,13 +57,13 @@ namespace QuanoLix
     //-----------------------------------------------------------------------
     {
       // Uses the generic object descriptors rather than link-specific ones.
-      return GetDescriptorTypeString(typeof(TorlafenDiagramObjectDescriptor).Name);
+      return GetDescriptorTypeString(typeof(AlfaDiagramObjectDescriptor).Name);
     }
     //-----------------------------------------------------------------------
     public override string GetDesignObjectDescriptor()
     //-----------------------------------------------------------------------
     {
-      return GetDesignDescriptorTypeString(typeof(TorlafenDesignDiagramObjectDescriptor).Name);
+      return GetDesignDescriptorTypeString(typeof(AlfaDesignDiagramObjectDescriptor).Name);
     }
 
 

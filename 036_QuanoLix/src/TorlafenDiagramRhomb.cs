@@ -2,13 +2,13 @@ using System;
 
 namespace QuanoLix
 {
-	public class TorlafenDiagramRhomb: TorlafenDiagramPolygonalObject
+	public class AlfaDiagramRhomb: AlfaDiagramPolygonalObject
 	{
-		public static TorlafenDiagramObjectCreateAction CreateAction
+		public static AlfaDiagramObjectCreateAction CreateAction
 		{
 			get
 			{
-				return new TorlafenDiagramObjectCreateAction("Resources.Rhomb.bmp", "Resources.Rhomb.cur", Name);
+				return new AlfaDiagramObjectCreateAction("Resources.Rhomb.bmp", "Resources.Rhomb.cur", Name);
 			}
 		}
 
@@ -28,7 +28,7 @@ namespace QuanoLix
 			}
 		}
 
-		public TorlafenDiagramRhomb()
+		public AlfaDiagramRhomb()
 		{}
 
 		public override string ObjectName
@@ -52,9 +52,9 @@ namespace QuanoLix
 			return "Rhomb";
 		}
 
-		protected override TorlafenDiagramObjectShape CreateShape()
+		protected override AlfaDiagramObjectShape CreateShape()
 		{
-			return new TorlafenDiagramRhombShape();
+			return new AlfaDiagramRhombShape();
 		}
 
 		/// <summary>
@@ -67,7 +67,7 @@ namespace QuanoLix
 
 			int		n = 0;
 
-			TorlafenDPoint[] aPoly = PolyShape.GetPolygonPoints(PolyShape.Box);
+			AlfaDPoint[] aPoly = PolyShape.GetPolygonPoints(PolyShape.Box);
 
 			if (aPoly == null)
 			{
@@ -76,18 +76,18 @@ namespace QuanoLix
 
 			if (NodeShape.BoxDoubleBorder)
 			{
-				markers[n++] = new TorlafenDiagramObjectMarker(PolyShape.DoubleBorderMarkerPoint, StandardDiagramObjectActions.MoveDoubleBorderPoint);
+				markers[n++] = new AlfaDiagramObjectMarker(PolyShape.DoubleBorderMarkerPoint, StandardDiagramObjectActions.MoveDoubleBorderPoint);
 			}
 
-			markers[n++] = new TorlafenDiagramObjectMarker(aPoly[0], StandardDiagramObjectActions.MoveItemLeftBorder);
-			markers[n++] = new TorlafenDiagramObjectMarker(aPoly[1], StandardDiagramObjectActions.MoveItemTopBorder);
-			markers[n++] = new TorlafenDiagramObjectMarker(aPoly[2], StandardDiagramObjectActions.MoveItemRightBorder);
-			markers[n++] = new TorlafenDiagramObjectMarker(aPoly[3], StandardDiagramObjectActions.MoveItemBottomBorder);
+			markers[n++] = new AlfaDiagramObjectMarker(aPoly[0], StandardDiagramObjectActions.MoveItemLeftBorder);
+			markers[n++] = new AlfaDiagramObjectMarker(aPoly[1], StandardDiagramObjectActions.MoveItemTopBorder);
+			markers[n++] = new AlfaDiagramObjectMarker(aPoly[2], StandardDiagramObjectActions.MoveItemRightBorder);
+			markers[n++] = new AlfaDiagramObjectMarker(aPoly[3], StandardDiagramObjectActions.MoveItemBottomBorder);
 
 			markersNumber = n;
 		}
 
-		public override void Resize(TorlafenDPoint point, bool bShiftKey)
+		public override void Resize(AlfaDPoint point, bool bShiftKey)
 		{
 			if (action == StandardDiagramObjectActions.MoveDoubleBorderPoint)
 			{

@@ -4,11 +4,11 @@ using System.Xml;
 
 namespace QuanoLix
 {
-    public class TorlafenDiagramRhombShape : TorlafenDiagramPolygonalShape
+    public class AlfaDiagramRhombShape : AlfaDiagramPolygonalShape
     {
-        protected TorlafenDPoint[] points = new TorlafenDPoint[4];
+        protected AlfaDPoint[] points = new AlfaDPoint[4];
 
-        public TorlafenDiagramRhombShape() : base()
+        public AlfaDiagramRhombShape() : base()
         {
             TextAttr.HorAlign = HorAlignment.Center;
 
@@ -17,7 +17,7 @@ namespace QuanoLix
             shapePoints = points;
         }
 
-        public TorlafenDiagramRhombShape(TorlafenDiagramDrawState aState) : base(aState)
+        public AlfaDiagramRhombShape(AlfaDiagramDrawState aState) : base(aState)
         {
             TextAttr.HorAlign = HorAlignment.Center;
 
@@ -28,7 +28,7 @@ namespace QuanoLix
         /// The copy constructor leaves the horizontal alignment as the base copy left it and does
         /// not set it to Center.
         /// </summary>
-        public TorlafenDiagramRhombShape(TorlafenDiagramRhombShape aShape) : base(aShape)
+        public AlfaDiagramRhombShape(AlfaDiagramRhombShape aShape) : base(aShape)
         {
             shapePoints = points;
         }
@@ -39,7 +39,7 @@ namespace QuanoLix
         /// <returns>Строковое значение типа полигональной фигуры</returns>
         public override string GetPolygonalType()
         {
-            return TorlafenDiagramRhomb.ShortName;
+            return AlfaDiagramRhomb.ShortName;
         }
 
         /// <summary>
@@ -63,7 +63,7 @@ namespace QuanoLix
         /// Запись атрибутов Xml-элемента
         /// </summary>
         /// <param name="writer">Yml-элемент, в который записываются атрибуты</param>
-        protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+        protected override void WriteXmlAttributes(AlfaXmlWriter writer)
         {
             base.WriteXmlAttributes(writer);
         }
@@ -81,7 +81,7 @@ namespace QuanoLix
         /// Запись Xml-элементов
         /// </summary>
         /// <param name="writer">Yml-элемент, в который записываются подэлементы</param>
-        protected override void WriteXmlElements(TorlafenXmlWriter writer)
+        protected override void WriteXmlElements(AlfaXmlWriter writer)
         {
             base.WriteXmlElements(writer);
         }
@@ -91,7 +91,7 @@ namespace QuanoLix
         /// </summary>
         public override object Clone()
         {
-            TorlafenDiagramRhombShape shape = new TorlafenDiagramRhombShape(this);
+            AlfaDiagramRhombShape shape = new AlfaDiagramRhombShape(this);
 
             shape.CloneObjects();
 
@@ -102,7 +102,7 @@ namespace QuanoLix
         /// Создает полигональные точки
         /// </summary>
         /// <param name="rect">Прямоугольник по которому строятся точки</param>
-        protected override void CreatePolygonPoints(TorlafenDRect rect)
+        protected override void CreatePolygonPoints(AlfaDRect rect)
         {
             FillPolygonPoints(points, rect);
         }
@@ -111,7 +111,7 @@ namespace QuanoLix
         /// Vertex order is left-middle, top-middle, right-middle, bottom-middle. GetTextRectangle
         /// and DoubleBorderMarkerPoint read points[0]..points[3] in this order.
         /// </summary>
-        protected override void FillPolygonPoints(TorlafenDPoint[] points, TorlafenDRect rect)
+        protected override void FillPolygonPoints(AlfaDPoint[] points, AlfaDRect rect)
         {
             points[0].X = rect.Left; points[0].Y = rect.CenterY;
             points[1].X = rect.CenterX; points[1].Y = rect.Top;
@@ -123,9 +123,9 @@ namespace QuanoLix
         /// Создает полигональные точки которые находятся во вне полигональной фигуры
         /// </summary>
         /// <param name="rect">Прямоугольник в которые укладываються точки полигона</param>
-        public override TorlafenDPoint[] CreateExternalPolygonPoints(TorlafenDRect rect)
+        public override AlfaDPoint[] CreateExternalPolygonPoints(AlfaDRect rect)
         {
-            TorlafenDPoint[] points = new TorlafenDPoint[4];
+            AlfaDPoint[] points = new AlfaDPoint[4];
 
             FillPolygonPoints(points, rect);
 
@@ -138,14 +138,14 @@ namespace QuanoLix
         /// </summary>
         /// <param name="rect">Прямоугольник в котором определяется текстовой прямоугольник</param>
         /// <param name="result">Результирующей текстовый прямоугольник</param>
-        public override bool GetTextRectangle(TorlafenDRect rect, ref TorlafenDRect result)
+        public override bool GetTextRectangle(AlfaDRect rect, ref AlfaDRect result)
         {
 
             double h;
 
             bool bLineHeightLimited;
-            TorlafenDiagramLineSegmentShape line, line2;
-            TorlafenDPoint point;
+            AlfaDiagramLineSegmentShape line, line2;
+            AlfaDPoint point;
 
             if (state != null && state.UsePenWidthForTexts)
             {
@@ -162,7 +162,7 @@ namespace QuanoLix
             if (BoxDoubleBorder)
             {
                 double bob = RealDoubleBorder;
-                TorlafenDSize deltS = TorlafenDSize.Empty;
+                AlfaDSize deltS = AlfaDSize.Empty;
 
                 // The angle of the upper-left edge gives how far a border of given thickness
                 // reaches along each axis. For a square box the angle is 45 degrees, so a border
@@ -198,26 +198,26 @@ namespace QuanoLix
             {
                 // The first try is the central half of the box in each direction. For a 100 by 40
                 // box it is 50 by 20, and that is accepted when 20 is at least h.
-                result.TopLeft = new TorlafenDPoint(rect.Left + rect.Width / 4,
+                result.TopLeft = new AlfaDPoint(rect.Left + rect.Width / 4,
                                                    rect.Top + rect.Height / 4);
-                result.BottomRight = new TorlafenDPoint(rect.Right - rect.Width / 4,
+                result.BottomRight = new AlfaDPoint(rect.Right - rect.Width / 4,
                                                         rect.Bottom - rect.Height / 4);
                 if ((result.Height < 1) || (result.Width < 1)) return false;
                 if (result.Height >= h) return true;
             }
 
             /* Вписываем в ромб горизонтальные полосу */
-            line = new TorlafenDiagramLineSegmentShape(state);
+            line = new AlfaDiagramLineSegmentShape(state);
             // Otherwise a band of height h is centred vertically. Its top edge meets the
             // upper-left edge of the rhombus to give the top-left corner, and its bottom edge
             // meets the lower-right edge to give the bottom-right corner.
-            line.Start = new TorlafenDPoint(rect.Left, (rect.Top + rect.Bottom - h) / 2);
-            line.End = new TorlafenDPoint(rect.Right, (rect.Top + rect.Bottom - h) / 2);
+            line.Start = new AlfaDPoint(rect.Left, (rect.Top + rect.Bottom - h) / 2);
+            line.End = new AlfaDPoint(rect.Right, (rect.Top + rect.Bottom - h) / 2);
             // The points are rebuilt from the rectangle shrunk by the double border, so the band
             // meets the inner outline.
             CreatePolygonPoints(rect);
-            line2 = new TorlafenDiagramLineSegmentShape(state);
-            point = TorlafenDPoint.Empty;
+            line2 = new AlfaDiagramLineSegmentShape(state);
+            point = AlfaDPoint.Empty;
             line2.Start = points[0];
             line2.End = points[1];
 
@@ -225,8 +225,8 @@ namespace QuanoLix
             if (!line2.GetIntersectionPoint(line, false, ref point)) return false;
             result.TopLeft = point;
 
-            line.Start = new TorlafenDPoint(rect.Left, (rect.Top + rect.Bottom + h) / 2);
-            line.End = new TorlafenDPoint(rect.Right, (rect.Top + rect.Bottom + h) / 2);
+            line.Start = new AlfaDPoint(rect.Left, (rect.Top + rect.Bottom + h) / 2);
+            line.End = new AlfaDPoint(rect.Right, (rect.Top + rect.Bottom + h) / 2);
             line2.Start = points[2];
             line2.End = points[3];
 
@@ -237,15 +237,15 @@ namespace QuanoLix
             return true;
         }
 
-        public override TorlafenDPoint DoubleBorderMarkerPoint
+        public override AlfaDPoint DoubleBorderMarkerPoint
         {
             get
             {
                 double angle = LineAngle(ref points[0], ref points[1]);
                 // A flat edge would divide by zero, so the marker stays on the left edge of the
                 // box.
-                if (angle == 0) return new TorlafenDPoint(box.Left, box.CenterY);
-                return new TorlafenDPoint(box.Left + RealDoubleBorder / Math.Sin(angle), box.CenterY);
+                if (angle == 0) return new AlfaDPoint(box.Left, box.CenterY);
+                return new AlfaDPoint(box.Left + RealDoubleBorder / Math.Sin(angle), box.CenterY);
             }
         }
 

@@ -106,7 +106,7 @@ namespace QuanoLix
 			cssClass = aDef.cssClass;
 		}
 
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement("DiagramShapeBackBrushDef");
 			writer.WriteAttributeString("StartColor", ColorTranslator.ToHtml(startColor));
@@ -189,7 +189,7 @@ namespace QuanoLix
 			return ("" + ColorTranslator.ToHtml(startColor) + ", " + ColorTranslator.ToHtml(middleColor)) + ", " + ColorTranslator.ToHtml(endColor) + ", " + XmlConvert.ToString(ratio);
 		}
 
-		public void PutIntoBuffer(TorlafenBuffer buffer)
+		public void PutIntoBuffer(AlfaBuffer buffer)
 		{
 			// Colours are written as HTML strings in the order start, middle, end, which differs
 			// from the XML attribute order; GetFromBuffer must read in this same order.
@@ -206,7 +206,7 @@ namespace QuanoLix
 			buffer.Put(cssClass);
 		}
 
-		public void GetFromBuffer(TorlafenBuffer buffer)
+		public void GetFromBuffer(AlfaBuffer buffer)
 		{
 			// Skips the version marker. Unlike ReadXml there is no Reset, so a colour that fails
 			// to parse keeps its previous value.

@@ -6,7 +6,7 @@ using System.Collections;
 
 namespace QuanoLix
 {
-public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenDiagramStructure
+public class AlfaDiagramStructureShape: AlfaDiagramNodeShape, IAlfaDiagramStructure
 	{
 	protected double widthRatio = 1.0;
 	protected double heightRatio = 1.0;
@@ -22,18 +22,18 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	protected Color itemLinkColor = Color.Black;
 	protected bool itemShadow = false;
 	protected string relationName = "";
-	protected TorlafenOrientation orientation = TorlafenOrientation.Vertical;
+	protected AlfaOrientation orientation = AlfaOrientation.Vertical;
 	protected bool showMode = false;
 	protected string shapeName = "";
 	protected bool bAutoMaximize = true;
 	protected bool bProportionDef = true;
 	protected bool bAutoSize = false;
-	protected TorlafenStructureItem root = null;
-	protected TorlafenStructurePositionInfo info = new TorlafenStructurePositionInfo();
-	protected TorlafenDSize logMargins = TorlafenDSize.Empty;
+	protected AlfaStructureItem root = null;
+	protected AlfaStructurePositionInfo info = new AlfaStructurePositionInfo();
+	protected AlfaDSize logMargins = AlfaDSize.Empty;
 	static double StructureItemHeight = 10.0;
-	static TorlafenDSize StructureMargins = new TorlafenDSize(2, 2);
-	protected TorlafenDSize logSize = TorlafenDSize.Empty;
+	static AlfaDSize StructureMargins = new AlfaDSize(2, 2);
+	protected AlfaDSize logSize = AlfaDSize.Empty;
 	public  bool   bRenderMode = false;
 
   public bool RenderMode
@@ -42,7 +42,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	set{ bRenderMode = value; }
 	}
 
-  public TorlafenStructureItem Root
+  public AlfaStructureItem Root
 	{
 	get{ return root; }
 	set{ root = value; }
@@ -132,7 +132,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
   set{ relationName = value; }
 	}
 
-	public TorlafenOrientation Orientation
+	public AlfaOrientation Orientation
 	{
 	get{ return orientation; }
   set{ orientation = value; }
@@ -168,12 +168,12 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
   set{ bAutoSize = value; }
 	}
 
-	public TorlafenDiagramStructureShape()
+	public AlfaDiagramStructureShape()
 	{
 	logMargins = StructureMargins;
 	}
 
-	public TorlafenDiagramStructureShape( TorlafenDiagramDrawState aState ): base( aState )
+	public AlfaDiagramStructureShape( AlfaDiagramDrawState aState ): base( aState )
 	{
 	logMargins = StructureMargins;
 	}
@@ -181,8 +181,8 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	/// <summary>
 	/// logMargins is reset to the default and not copied from the source.
 	/// </summary>
-	public TorlafenDiagramStructureShape( TorlafenDiagramStructureShape aShape )
-	: base( (TorlafenDiagramNodeShape)aShape )
+	public AlfaDiagramStructureShape( AlfaDiagramStructureShape aShape )
+	: base( (AlfaDiagramNodeShape)aShape )
 	{
 	logMargins = StructureMargins;
 	widthRatio = aShape.widthRatio;
@@ -210,17 +210,17 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
   /// <summary>
   /// Replaces any existing tree with a single new root item.
   /// </summary>
-  public ITorlafenStructureItem CreateRoot( TorlafenReference aRef )
+  public IAlfaStructureItem CreateRoot( AlfaReference aRef )
 	{
-	TorlafenStructureItem item = new TorlafenStructureItem();
+	AlfaStructureItem item = new AlfaStructureItem();
 	item.Reference = aRef;
   root = item;
 	return item;
 	}
 
-  public ITorlafenStructureItem CreateRoot( string aText )
+  public IAlfaStructureItem CreateRoot( string aText )
 	{
-	TorlafenStructureItem item = new TorlafenStructureItem();
+	AlfaStructureItem item = new AlfaStructureItem();
 	item.Text = aText;
 	root = item;
 	return item;
@@ -229,12 +229,12 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	public override Object Clone()
 	{
 	// The copy constructor copies settings only. The root and layout state are not copied.
-	TorlafenDiagramStructureShape newShape = new TorlafenDiagramStructureShape(this);
+	AlfaDiagramStructureShape newShape = new AlfaDiagramStructureShape(this);
 	newShape.CloneObjects();
 	return newShape;
 	}
 
-	public override void GetActiveAreas( ref Rectangle devClipRect, TorlafenItemActiveAreaArray areas )
+	public override void GetActiveAreas( ref Rectangle devClipRect, AlfaItemActiveAreaArray areas )
 	{
 	if( state == null ) return;
 	// Positions are recomputed first so that the areas match the current box.
@@ -246,7 +246,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	/// Adds an area only for items with a reference whose device rectangle overlaps the clip.
 	/// Children are visited either way.
 	/// </summary>
-	private void GetActiveAreas( TorlafenStructureItem item, ref Rectangle devClipRect, TorlafenItemActiveAreaArray areas )
+	private void GetActiveAreas( AlfaStructureItem item, ref Rectangle devClipRect, AlfaItemActiveAreaArray areas )
 	{
 	if( !item.Reference.IsEmpty )
 		{
@@ -257,26 +257,26 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 			if( item.Shape != null ) item.Shape.GetActiveAreas( ref r, areas );
 			else
 				{
-				TorlafenItemActiveArea area = new TorlafenItemActiveArea( r, item.Reference );
+				AlfaItemActiveArea area = new AlfaItemActiveArea( r, item.Reference );
 				areas.Add( area );
 				}
 			}
 		}
 	for( int i = 0; i < item.Children.Count; i++ )
 		{
-		TorlafenStructureItem child = item.Children[i];
+		AlfaStructureItem child = item.Children[i];
 		GetActiveAreas( child, ref devClipRect, areas );
 		}
 	}
 
-	public override TorlafenReference GetActiveReference( TorlafenDPoint point )
+	public override AlfaReference GetActiveReference( AlfaDPoint point )
 	{
-	TorlafenReference result = TorlafenReference.Empty;
+	AlfaReference result = AlfaReference.Empty;
 	if( box.Contains( point ) )
 		{
 		if( root != null ) result = GetActiveReference( root, ref point );
 		// Maps the "not found" null to Empty, so callers never see null.
-		if( result == null ) result = TorlafenReference.Empty;
+		if( result == null ) result = AlfaReference.Empty;
 		}
 	return result;
 	}
@@ -285,14 +285,14 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	/// Returns null when the point is in neither this item nor its subtree, which tells the caller
 	/// to keep looking. Returns Empty when the point is over an item that has no reference.
 	/// </summary>
-	private TorlafenReference GetActiveReference( TorlafenStructureItem item, ref TorlafenDPoint point )
+	private AlfaReference GetActiveReference( AlfaStructureItem item, ref AlfaDPoint point )
 	{
-	TorlafenReference result = null;
+	AlfaReference result = null;
 	// A hit on an item ends the search there, so its children are searched only when the point
 	// lies outside it.
 	if( item.Rect.Contains( point ) )
 		{
-		result = TorlafenReference.Empty;
+		result = AlfaReference.Empty;
 		if( !item.Reference.IsEmpty )
 			{
 			result = item.Reference;
@@ -304,7 +304,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 
 	for( int i = 0; i < item.Children.Count; i++ )
 		{
-		TorlafenStructureItem child = item.Children[i];
+		AlfaStructureItem child = item.Children[i];
 		result = GetActiveReference( child, ref point );
 		if( result != null ) break;
 		}
@@ -328,7 +328,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	itemLinkColor = Color.Black;
 	itemShadow = false;
 	relationName = "";
-	orientation = TorlafenOrientation.Vertical;
+	orientation = AlfaOrientation.Vertical;
 	showMode = false;
 	shapeName = "";
 	bAutoMaximize = true;
@@ -429,7 +429,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 		// Orientation goes through the enum's type converter, matching the name written in
 		// WriteXmlAttributes.
 		TypeConverter tc = TypeDescriptor.GetConverter( orientation );
-		orientation = (TorlafenOrientation)tc.ConvertFrom( xs );
+		orientation = (AlfaOrientation)tc.ConvertFrom( xs );
 		}
 
 	xs = reader.GetAttribute( "ShowMode" );
@@ -448,7 +448,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	if( xs != null ) bAutoSize = XmlConvert.ToBoolean( xs );
 	}
 
-	protected override void WriteXmlAttributes( TorlafenXmlWriter writer )
+	protected override void WriteXmlAttributes( AlfaXmlWriter writer )
 	{
 	base.WriteXmlAttributes( writer );
 	writer.WriteAttributeString( "WidthRatio", XmlConvert.ToString( widthRatio ) );
@@ -481,7 +481,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	base.ReadXmlElement( reader );
 	}
 
-	protected override void WriteXmlElements( TorlafenXmlWriter writer )
+	protected override void WriteXmlElements( AlfaXmlWriter writer )
 	{
 	base.WriteXmlElements( writer );
 	}
@@ -495,7 +495,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	/// The field order here must match GetFromBuffer exactly, because the buffer is read by
 	/// position. The 500 code comes after the base data.
 	/// </summary>
-	public override void PutIntoBuffer( TorlafenBuffer buffer )
+	public override void PutIntoBuffer( AlfaBuffer buffer )
 	{
 	base.PutIntoBuffer( buffer );
 	int typeCode = 500;
@@ -530,7 +530,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	buffer.Put( bAutoSize );
 	}
 
-  public override void GetFromBuffer( TorlafenBuffer buffer )
+  public override void GetFromBuffer( AlfaBuffer buffer )
 	{
 	base.GetFromBuffer( buffer );
 	// Read only to keep the buffer position in step with PutIntoBuffer.
@@ -591,7 +591,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 
 	// Orientation is stored as its integer value, not its name as in XML, so reordering the enum
 	// values would change what old buffers mean.
-	orientation = (TorlafenOrientation)buffer.GetInt();
+	orientation = (AlfaOrientation)buffer.GetInt();
 	showMode = buffer.GetBoolean();
 	shapeName = buffer.GetString();
 	bAutoMaximize = buffer.GetBoolean();
@@ -627,7 +627,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	{
 	if( bAutoSize )
 		{
-		TorlafenDSize sz = new TorlafenDSize( logSize.Width + logMargins.Width * 2.0, logSize.Height + logMargins.Height * 2.0 );
+		AlfaDSize sz = new AlfaDSize( logSize.Width + logMargins.Width * 2.0, logSize.Height + logMargins.Height * 2.0 );
 		if( box.Width < sz.Width || box.Height < sz.Height )
 			{
 			box.Width  = sz.Width;
@@ -644,7 +644,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	{
 	if( root != null )
 		{
-		TorlafenDSize actSize = new TorlafenDSize( box.Width - logMargins.Width * 2.0, box.Height - logMargins.Height * 2.0 );
+		AlfaDSize actSize = new AlfaDSize( box.Width - logMargins.Width * 2.0, box.Height - logMargins.Height * 2.0 );
 		// Centers the tree at scale 1 only when auto-maximize is off and the tree fits in both
 		// directions. Otherwise the tree is stretched to fill the box inside the margins, and the
 		// X and Y scales may differ.
@@ -652,14 +652,14 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 			{
 			// Puts the unused space on both sides. For example, an inner width of 100 and a
 			// logical width of 60 gives a left offset of margin + 20.
-			TorlafenDSize diff = new TorlafenDSize( logMargins.Width + ( actSize.Width - logSize.Width ) / 2.0, logMargins.Height + ( actSize.Height - logSize.Height ) / 2.0 );
+			AlfaDSize diff = new AlfaDSize( logMargins.Width + ( actSize.Width - logSize.Width ) / 2.0, logMargins.Height + ( actSize.Height - logSize.Height ) / 2.0 );
 			info.LogOrigin = box.TopLeft + diff;
-			info.LogRatio = new TorlafenDSize( 1, 1 );
+			info.LogRatio = new AlfaDSize( 1, 1 );
 			}
 		else
 			{
 			info.LogOrigin = box.TopLeft + logMargins;
-			TorlafenDSize size = TorlafenDSize.Empty;
+			AlfaDSize size = AlfaDSize.Empty;
 			// Scale per axis. For example, a box 100 wide with margins of 2 and a logical width of
 			// 48 gives (100 - 4) / 48 = 2.
 			size.Width  = ( box.Width - logMargins.Width * 2.0 ) / logSize.Width;
@@ -693,7 +693,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	while( path.Count > 0 )
 		{
 		int l = path.Count - 1;
-		TorlafenStructureItem item = (TorlafenStructureItem)path[l];
+		AlfaStructureItem item = (AlfaStructureItem)path[l];
 		int childrenCount = item.Children.Count;
 		// A value of 0 means the item is visited for the first time and gets drawn now. A value
 		// above 0 means it is being returned to, and Opened is the index of the next child to
@@ -727,7 +727,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 
 			if( item.Shape != null )
 				{
-				TorlafenDRect newRect = item.Rect;
+				AlfaDRect newRect = item.Rect;
 				if( ItemShadow )
 					{
 					// The shadow is the same rectangle shifted down and right by the shadow size.
@@ -742,7 +742,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 
 				// A child shape's own Box is swapped for the item rectangle only while it draws,
 				// then restored in both branches.
-				TorlafenDRect oldRect = item.Shape.Box;
+				AlfaDRect oldRect = item.Shape.Box;
 				item.Shape.Box = newRect;
 				item.Shape.State = state;
 				// In render mode, an item with an Area is wrapped in a semantic element so that
@@ -763,7 +763,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 				}
 			else
 				{
-				TorlafenDRect newRect = item.Rect;
+				AlfaDRect newRect = item.Rect;
 				Rectangle rect = Rectangle.Empty;
 				if( ItemShadow )
 					{
@@ -794,33 +794,33 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 
 			if( item.Parent != null )
 				{
-				if( orientation == TorlafenOrientation.Vertical )
+				if( orientation == AlfaOrientation.Vertical )
 					{
 					// Connector from the top of the child up to halfway into the gap to its
 					// parent. It meets the bar drawn from the parent's side.
-					TorlafenDPoint p1 = new TorlafenDPoint(  item.Rect.CenterX, item.Rect.Top );
-					TorlafenDPoint p2 = new TorlafenDPoint( p1.X, ( item.Parent.Rect.Bottom + item.Rect.Top ) / 2.0 );
+					AlfaDPoint p1 = new AlfaDPoint(  item.Rect.CenterX, item.Rect.Top );
+					AlfaDPoint p2 = new AlfaDPoint( p1.X, ( item.Parent.Rect.Bottom + item.Rect.Top ) / 2.0 );
 					DrawLine( shadowPen, p2, p1 );
 					}
 				else
 					{
-					TorlafenDPoint p1 = new TorlafenDPoint( item.Rect.Left, item.Rect.CenterY );
-					TorlafenDPoint p2 = new TorlafenDPoint( ( item.Parent.Rect.Right + item.Rect.Left ) / 2.0, p1.Y );
+					AlfaDPoint p1 = new AlfaDPoint( item.Rect.Left, item.Rect.CenterY );
+					AlfaDPoint p2 = new AlfaDPoint( ( item.Parent.Rect.Right + item.Rect.Left ) / 2.0, p1.Y );
 					DrawLine( shadowPen, p2, p1 );
 					}
 				}
 
 			if( childrenCount > 0 )
 				{
-				TorlafenStructureItem itemFirst = item.Children[0];
-				TorlafenStructureItem itemLast  = item.Children[ childrenCount - 1 ];
-				if( orientation == TorlafenOrientation.Vertical )
+				AlfaStructureItem itemFirst = item.Children[0];
+				AlfaStructureItem itemLast  = item.Children[ childrenCount - 1 ];
+				if( orientation == AlfaOrientation.Vertical )
 					{
-					TorlafenDPoint p1 = new TorlafenDPoint( item.Rect.CenterX, item.Rect.Bottom );
+					AlfaDPoint p1 = new AlfaDPoint( item.Rect.CenterX, item.Rect.Bottom );
 					// Stub from the parent down to the middle of the gap, then a bar across from
 					// the first child's center to the last child's center. Together with each
 					// child's stub, this forms the tree lines.
-					TorlafenDPoint p2 = new TorlafenDPoint( p1.X, ( item.Rect.Bottom + itemFirst.Rect.Top ) / 2.0 );
+					AlfaDPoint p2 = new AlfaDPoint( p1.X, ( item.Rect.Bottom + itemFirst.Rect.Top ) / 2.0 );
 
 					DrawLine( shadowPen, p1, p2 );
 					p1.Y = p2.Y;
@@ -830,8 +830,8 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 					}
 				else
 					{
-					TorlafenDPoint p1 = new TorlafenDPoint( item.Rect.Right, item.Rect.CenterY );
-					TorlafenDPoint p2 = new TorlafenDPoint( ( item.Rect.Right + itemFirst.Rect.Left ) / 2.0, p1.Y );
+					AlfaDPoint p1 = new AlfaDPoint( item.Rect.Right, item.Rect.CenterY );
+					AlfaDPoint p2 = new AlfaDPoint( ( item.Rect.Right + itemFirst.Rect.Left ) / 2.0, p1.Y );
 
 					DrawLine( shadowPen, p1, p2 );
 					p1.X = p2.X;
@@ -857,14 +857,14 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	{
 	if( bProportionDef )
 		{
-		info.ItemSize = new TorlafenDSize( StructureItemHeight * widthRatio, StructureItemHeight * heightRatio );
-		info.Distance = new TorlafenDSize( StructureItemHeight * horzRatio, StructureItemHeight * vertRatio );
+		info.ItemSize = new AlfaDSize( StructureItemHeight * widthRatio, StructureItemHeight * heightRatio );
+		info.Distance = new AlfaDSize( StructureItemHeight * horzRatio, StructureItemHeight * vertRatio );
 		info.ShadowSize = StructureItemHeight * shadowRatio;
 		}
 	else
 		{
-		info.ItemSize = new TorlafenDSize( widthRatio, heightRatio );
-		info.Distance = new TorlafenDSize( horzRatio, vertRatio );
+		info.ItemSize = new AlfaDSize( widthRatio, heightRatio );
+		info.Distance = new AlfaDSize( horzRatio, vertRatio );
 		info.ShadowSize = shadowRatio;
 		}
 	info.Orientation = orientation;
@@ -883,7 +883,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	if( root == null ) return;
 	SetPositionInfo();
 
-	if( info.Orientation == TorlafenOrientation.Vertical )
+	if( info.Orientation == AlfaOrientation.Vertical )
 		{
 		// Seeding with minus the gap makes the first item on a level land at 0, because placement
 		// adds the gap back.
@@ -901,11 +901,11 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	path.Add( root );
 	root.Opened = 0;
 
-	if( info.Orientation == TorlafenOrientation.Vertical )
+	if( info.Orientation == AlfaOrientation.Vertical )
 		for( ; ; )
 			{
 			int l = path.Count - 1;
-			TorlafenStructureItem item = (TorlafenStructureItem)path[l];
+			AlfaStructureItem item = (AlfaStructureItem)path[l];
 			int childrenCount = item.Children.Count;
 
 			// level stays 0, so the depth is simply the position in the path stack.
@@ -965,7 +965,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 		for( ; ; )
 			{
 			int l = path.Count - 1;
-			TorlafenStructureItem item = (TorlafenStructureItem)path[l];
+			AlfaStructureItem item = (AlfaStructureItem)path[l];
 			int childrenCount = item.Children.Count;
 
 			int currentLevel = level + l;
@@ -1013,7 +1013,7 @@ public class TorlafenDiagramStructureShape: TorlafenDiagramNodeShape, ITorlafenD
 	double max = 0;
 	for( int i = 0; i < info.FreePos.Count; i++ ) if( info.FreePos[i] > max ) max = info.FreePos[i];
 
-	if( info.Orientation == TorlafenOrientation.Vertical )
+	if( info.Orientation == AlfaOrientation.Vertical )
 		{
 		if( max == 0 ) logSize.Width = info.ItemSize.Width;
 		else logSize.Width = max;

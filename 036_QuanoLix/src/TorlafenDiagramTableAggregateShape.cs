@@ -12,7 +12,7 @@ namespace QuanoLix
 	/// Table shape: a header band across the top, columns whose widths are scaled to fit the box,
 	/// and dashed grid lines.
 	/// </summary>
-	public class TorlafenDiagramTableAggregateShape : TorlafenDiagramNodeShape
+	public class AlfaDiagramTableAggregateShape : AlfaDiagramNodeShape
 	{
 		// <summary>Table header color</summary>
 		protected Color   headerColor = Color.White;
@@ -29,15 +29,15 @@ namespace QuanoLix
 		
 		
 		#region Constructors
-		public TorlafenDiagramTableAggregateShape() : base()
+		public AlfaDiagramTableAggregateShape() : base()
 		{
 		}
 		
-		public TorlafenDiagramTableAggregateShape(TorlafenDiagramDrawState aState) : base(aState)
+		public AlfaDiagramTableAggregateShape(AlfaDiagramDrawState aState) : base(aState)
 		{
 		}
 
-		public TorlafenDiagramTableAggregateShape(TorlafenDiagramTableAggregateShape aShape) : base((TorlafenDiagramNodeShape)aShape)
+		public AlfaDiagramTableAggregateShape(AlfaDiagramTableAggregateShape aShape) : base((AlfaDiagramNodeShape)aShape)
 		{
 			headerColor = aShape.headerColor;
 			// headerAttr is shared by reference with the source shape, not copied; editing one
@@ -49,8 +49,8 @@ namespace QuanoLix
 			// Columns are deep-copied, so column edits on the clone do not affect the source.
 			for(int i = 0;i < aShape.columns.Count;i++) 
 			{
-				TorlafenDiagramTableColumn column = 
-					new TorlafenDiagramTableColumn((TorlafenDiagramTableColumn)aShape.columns[i]);
+				AlfaDiagramTableColumn column = 
+					new AlfaDiagramTableColumn((AlfaDiagramTableColumn)aShape.columns[i]);
 				columns.Add(column);
 			}
 		}
@@ -130,7 +130,7 @@ namespace QuanoLix
 		
 		public override object Clone()
 		{
-			TorlafenDiagramTableAggregateShape shape = new TorlafenDiagramTableAggregateShape(this);
+			AlfaDiagramTableAggregateShape shape = new AlfaDiagramTableAggregateShape(this);
 			shape.CloneObjects();
 			return shape;
 		}
@@ -183,7 +183,7 @@ namespace QuanoLix
 			}
 		}
 		
-		protected override  void WriteXmlAttributes(TorlafenXmlWriter writer)
+		protected override  void WriteXmlAttributes(AlfaXmlWriter writer)
 		{
 			base.WriteXmlAttributes(writer);
 			writer.WriteAttributeString("HeaderHeight", XmlConvert.ToString(headerHeight));
@@ -210,7 +210,7 @@ namespace QuanoLix
 			}
 			if(reader.Name == "TableColumn")
 			{
-				TorlafenDiagramTableColumn column = new TorlafenDiagramTableColumn();
+				AlfaDiagramTableColumn column = new AlfaDiagramTableColumn();
 				column.ReadXml(reader);
 				columns.Add(column);
 				return;
@@ -251,7 +251,7 @@ namespace QuanoLix
 			}
 		}
 
-		protected override  void WriteXmlElements(TorlafenXmlWriter writer)
+		protected override  void WriteXmlElements(AlfaXmlWriter writer)
 		{
 			base.WriteXmlElements(writer);
 
@@ -262,7 +262,7 @@ namespace QuanoLix
 			// Столбцы таблицы
 			for(int i = 0;i < columns.Count;i++) 
 			{
-				TorlafenDiagramTableColumn col = (TorlafenDiagramTableColumn)columns[i];
+				AlfaDiagramTableColumn col = (AlfaDiagramTableColumn)columns[i];
 				col.WriteXml(writer);
 			}
 		}
@@ -275,7 +275,7 @@ namespace QuanoLix
 		/// <summary>
 		/// Writes after the base shape's data; the field order must match GetFromBuffer exactly.
 		/// </summary>
-		public override void PutIntoBuffer(TorlafenBuffer buffer)
+		public override void PutIntoBuffer(AlfaBuffer buffer)
 		{
 			base.PutIntoBuffer(buffer);
 			
@@ -300,12 +300,12 @@ namespace QuanoLix
 			buffer.Put(numCols);
 			for(int i = 0;i < columns.Count; i++)
 			{
-				TorlafenDiagramTableColumn column = (TorlafenDiagramTableColumn)columns[i];
+				AlfaDiagramTableColumn column = (AlfaDiagramTableColumn)columns[i];
 				column.PutIntoBuffer(buffer);
 			}
 		}
 
-		public override void GetFromBuffer(TorlafenBuffer buffer)
+		public override void GetFromBuffer(AlfaBuffer buffer)
 		{
 			// Cleared before reading, because the loop below appends columns.
 			columns.Clear();
@@ -335,7 +335,7 @@ namespace QuanoLix
 			int numCols = buffer.GetInt();
 			for(int i = 0;i < numCols; i++)
 			{
-				TorlafenDiagramTableColumn column = new TorlafenDiagramTableColumn();
+				AlfaDiagramTableColumn column = new AlfaDiagramTableColumn();
 				column.GetFromBuffer(buffer);
 				columns.Add(column);
 			}
@@ -349,8 +349,8 @@ namespace QuanoLix
 		/// Widths are relative: each column gets currDrawRect.Width * width / totalWidth. For
 		/// example, widths 20 and 60 in a 200-wide rectangle give 50 and 150.
 		/// </summary>
-		private	void DrawColumns(TorlafenDRect currDrawRect, 
-			TorlafenDRect boundRect)
+		private	void DrawColumns(AlfaDRect currDrawRect, 
+			AlfaDRect boundRect)
 		{
 			if(columns.Count <= 0)
 				return;
@@ -359,7 +359,7 @@ namespace QuanoLix
 			int totalWidth = 0;
 			for(int i = 0;i < columns.Count;i++)
 			{
-				TorlafenDiagramTableColumn column = (TorlafenDiagramTableColumn)columns[i];
+				AlfaDiagramTableColumn column = (AlfaDiagramTableColumn)columns[i];
 				totalWidth += column.Width;
 			}
 			// Guard against division by zero when every column width is 0.
@@ -370,7 +370,7 @@ namespace QuanoLix
 			double kx = (double)currDrawRect.Width / totalWidth;
 			
 			// Рисуем заголовки
-			TorlafenDRect r = currDrawRect;
+			AlfaDRect r = currDrawRect;
 			// The header is clipped to the rectangle when headerHeight is larger than the box.
 			double headerBottom = Math.Min(currDrawRect.Bottom, 
 				currDrawRect.Top + headerHeight);
@@ -391,7 +391,7 @@ namespace QuanoLix
 				r.Bottom = currDrawRect.Bottom;
 				for(int i = 0;i < columns.Count;i++)
 				{
-					TorlafenDiagramTableColumn column = (TorlafenDiagramTableColumn)columns[i];
+					AlfaDiagramTableColumn column = (AlfaDiagramTableColumn)columns[i];
 					
 					brush = new SolidBrush(column.Color);
 					// Clamped so rounding never pushes the last column past the right edge.
@@ -415,7 +415,7 @@ namespace QuanoLix
 			r.Right  = r.Left;
 			for(int i = 0;i < columns.Count;i++)
 			{	
-				TorlafenDiagramTableColumn column = (TorlafenDiagramTableColumn)columns[i];
+				AlfaDiagramTableColumn column = (AlfaDiagramTableColumn)columns[i];
 				
 				r.Right  = Math.Min(currDrawRect.Right, r.Left + kx*column.Width);
 				// Skip header text for columns narrower than 2 units.
@@ -433,8 +433,8 @@ namespace QuanoLix
 			
 			r.Left = currDrawRect.Left;
 			r.Right = currDrawRect.Right;
-			TorlafenDPoint cell_start = r.BottomLeft;
-			TorlafenDPoint cell_end   = r.BottomRight;
+			AlfaDPoint cell_start = r.BottomLeft;
+			AlfaDPoint cell_end   = r.BottomRight;
 
 			// The header separator is skipped when the header fills the whole outer rectangle.
 			if(headerBottom != boundRect.Bottom)
@@ -446,7 +446,7 @@ namespace QuanoLix
 			// edge.
 			for(int i = 0;i < columns.Count-1;i++)
 			{
-				TorlafenDiagramTableColumn column = (TorlafenDiagramTableColumn)columns[i];
+				AlfaDiagramTableColumn column = (AlfaDiagramTableColumn)columns[i];
 				
 				cell_start.X = Math.Min(currDrawRect.Right, cell_start.X + kx*column.Width);
 				cell_end.X = cell_start.X;
@@ -466,11 +466,11 @@ namespace QuanoLix
 				return;
 			
 			// Nothing is rendered when the box has no positive device size.
-			TorlafenDRect devRect = state.ToDevDoubleRect(box);
+			AlfaDRect devRect = state.ToDevDoubleRect(box);
 			if(devRect.Width <= 0 || devRect.Height <= 0)
 				return;
 			
-			TorlafenDRect r = new TorlafenDRect(box);
+			AlfaDRect r = new AlfaDRect(box);
 
 			Rectangle devR = Rectangle.Empty;
 			Size s = Size.Empty;
@@ -482,7 +482,7 @@ namespace QuanoLix
 			// Тень
 			if(shadow)
 			{
-				TorlafenDRect shadowRect = graphics.GetShadowRectangle(r);
+				AlfaDRect shadowRect = graphics.GetShadowRectangle(r);
 				GetDevRectangleInfo(shadowRect, roundSize, ref devR, ref s);
 				graphics.DrawShadowRectangle(devR, s);
 				
@@ -498,7 +498,7 @@ namespace QuanoLix
 			graphics.FillRectangle(brush, devR, s);
 
 			
-			TorlafenDRect innerRect = TorlafenDRect.Empty;
+			AlfaDRect innerRect = AlfaDRect.Empty;
 			double innerRoundSize = 0;
 			if(BoxDoubleBorder && doubleBorderSize > 0)  
 			{
@@ -529,7 +529,7 @@ namespace QuanoLix
 			if(state == null)
 				return;
 			
-			TorlafenDRect r = new TorlafenDRect(box);
+			AlfaDRect r = new AlfaDRect(box);
 
 			int ss = state.ShadowSize;
 
@@ -567,7 +567,7 @@ namespace QuanoLix
 			AddPathRectangle(path, r);
 			state.Graphics.FillPath(brush, path);
 
-			TorlafenDRect innerRect = TorlafenDRect.Empty;
+			AlfaDRect innerRect = AlfaDRect.Empty;
 			double innerRoundSize = 0;
 			if(BoxDoubleBorder && doubleBorderSize > 0)  
 			{
@@ -597,7 +597,7 @@ namespace QuanoLix
 			Pen pen = null;
 			int ss = state.ShadowSize;
 
-			TorlafenDRect r = new TorlafenDRect(box);
+			AlfaDRect r = new AlfaDRect(box);
 			if(shadow)
 			{
 				r.Width  -= ss;
@@ -613,7 +613,7 @@ namespace QuanoLix
 
 			if(BoxDoubleBorder && doubleBorderSize > 0)
 			{
-				TorlafenDRect innerRect = TorlafenDRect.Empty;
+				AlfaDRect innerRect = AlfaDRect.Empty;
 				double innerRoundSize = 0;
 				GetDoubleBorderRectangleAndRoundSize(ref r, ref innerRect, ref innerRoundSize);
                 AddPathRectangle(path, innerRect);

@@ -7,22 +7,22 @@ namespace QuanoLix
 	/// <summary>
 	/// One table column: header text, relative width and body fill color.
 	/// </summary>
-	public class TorlafenDiagramTableColumn : ICloneable
+	public class AlfaDiagramTableColumn : ICloneable
 	{
 		protected string text = "";
 		protected int    width = 20;
 		protected Color  color = Color.White;
 		
-		public	TorlafenDiagramTableColumn() 
+		public	AlfaDiagramTableColumn() 
 		{
 		}
 		
-		public	TorlafenDiagramTableColumn(string aText)
+		public	AlfaDiagramTableColumn(string aText)
 		{
 			text = aText;
 		}
 		
-		public	TorlafenDiagramTableColumn(TorlafenDiagramTableColumn aColumn)
+		public	AlfaDiagramTableColumn(AlfaDiagramTableColumn aColumn)
 		{
 			text  = aColumn.text;
 			width = aColumn.width;
@@ -67,7 +67,7 @@ namespace QuanoLix
 
 		public object Clone()
 		{
-			return new TorlafenDiagramTableColumn(this);
+			return new AlfaDiagramTableColumn(this);
 		}
 		
 		public override string ToString()
@@ -79,7 +79,7 @@ namespace QuanoLix
 		/// The field order here must match GetFromBuffer exactly; the leading 500 is the record's
 		/// info version.
 		/// </summary>
-		public void PutIntoBuffer(TorlafenBuffer buffer)
+		public void PutIntoBuffer(AlfaBuffer buffer)
 		{
 			int infoVersion = 500;
 			buffer.Put(infoVersion);
@@ -89,7 +89,7 @@ namespace QuanoLix
 			buffer.Put(htmlColor);
 		}
 
-		public void GetFromBuffer(TorlafenBuffer buffer)
+		public void GetFromBuffer(AlfaBuffer buffer)
 		{
 			// The version is read so the position in the buffer advances; its value does not
 			// change how the rest is read.
@@ -155,7 +155,7 @@ namespace QuanoLix
 			}
 		}
 
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement("TableColumn");
 			writer.WriteAttributeString("Text",  text);

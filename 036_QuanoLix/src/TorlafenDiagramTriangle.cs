@@ -2,13 +2,13 @@ using System;
 
 namespace QuanoLix
 {
-	public class TorlafenDiagramTriangle: TorlafenDiagramPolygonalObject
+	public class AlfaDiagramTriangle: AlfaDiagramPolygonalObject
 	{
-		public static TorlafenDiagramObjectCreateAction CreateAction
+		public static AlfaDiagramObjectCreateAction CreateAction
 		{
 			get
 			{
-				return new TorlafenDiagramObjectCreateAction("Resources.Triangle.bmp", "Resources.Triangle.cur", Name);
+				return new AlfaDiagramObjectCreateAction("Resources.Triangle.bmp", "Resources.Triangle.cur", Name);
 			}
 		}
 
@@ -28,7 +28,7 @@ namespace QuanoLix
 			}
 		}
 
-		public TorlafenDiagramTriangle()
+		public AlfaDiagramTriangle()
 		{}
 
 		public override string ObjectName
@@ -52,9 +52,9 @@ namespace QuanoLix
 			return "Triangle";
 		}
 
-		protected override TorlafenDiagramObjectShape CreateShape()
+		protected override AlfaDiagramObjectShape CreateShape()
 		{
-			return new TorlafenDiagramTriangleShape();
+			return new AlfaDiagramTriangleShape();
 		}
 
 		/// <summary>
@@ -68,7 +68,7 @@ namespace QuanoLix
 
 			int		n = 0;
 
-			TorlafenDPoint[] aPoly = PolyShape.GetPolygonPoints(PolyShape.Box);
+			AlfaDPoint[] aPoly = PolyShape.GetPolygonPoints(PolyShape.Box);
 
 			if (aPoly == null)
 			{
@@ -77,43 +77,43 @@ namespace QuanoLix
 
 			if (NodeShape.BoxDoubleBorder)
 			{
-				markers[n++] = new TorlafenDiagramObjectMarker(PolyShape.DoubleBorderMarkerPoint, StandardDiagramObjectActions.MoveDoubleBorderPoint);
+				markers[n++] = new AlfaDiagramObjectMarker(PolyShape.DoubleBorderMarkerPoint, StandardDiagramObjectActions.MoveDoubleBorderPoint);
 			}
 
 			switch(PolyShape.Edge)
 			{
-				case TorlafenEdgeDirection.Top:
-					markers[n++] = new TorlafenDiagramObjectMarker(aPoly[0], StandardDiagramObjectActions.MoveItemTopBorder);
-					markers[n++] = new TorlafenDiagramObjectMarker(aPoly[1], StandardDiagramObjectActions.MoveItemBottomRightCorner);
-					markers[n++] = new TorlafenDiagramObjectMarker(aPoly[2], StandardDiagramObjectActions.MoveItemBottomLeftCorner);
+				case AlfaEdgeDirection.Top:
+					markers[n++] = new AlfaDiagramObjectMarker(aPoly[0], StandardDiagramObjectActions.MoveItemTopBorder);
+					markers[n++] = new AlfaDiagramObjectMarker(aPoly[1], StandardDiagramObjectActions.MoveItemBottomRightCorner);
+					markers[n++] = new AlfaDiagramObjectMarker(aPoly[2], StandardDiagramObjectActions.MoveItemBottomLeftCorner);
 					break;
-				case TorlafenEdgeDirection.Right:
-					markers[n++] = new TorlafenDiagramObjectMarker(aPoly[0], StandardDiagramObjectActions.MoveItemRightBorder);
-					markers[n++] = new TorlafenDiagramObjectMarker(aPoly[1], StandardDiagramObjectActions.MoveItemBottomLeftCorner);
-					markers[n++] = new TorlafenDiagramObjectMarker(aPoly[2], StandardDiagramObjectActions.MoveItemTopLeftCorner);
+				case AlfaEdgeDirection.Right:
+					markers[n++] = new AlfaDiagramObjectMarker(aPoly[0], StandardDiagramObjectActions.MoveItemRightBorder);
+					markers[n++] = new AlfaDiagramObjectMarker(aPoly[1], StandardDiagramObjectActions.MoveItemBottomLeftCorner);
+					markers[n++] = new AlfaDiagramObjectMarker(aPoly[2], StandardDiagramObjectActions.MoveItemTopLeftCorner);
 					break;
-				case TorlafenEdgeDirection.Bottom:
-					markers[n++] = new TorlafenDiagramObjectMarker(aPoly[0], StandardDiagramObjectActions.MoveItemBottomBorder);
-					markers[n++] = new TorlafenDiagramObjectMarker(aPoly[1], StandardDiagramObjectActions.MoveItemTopLeftCorner);
-					markers[n++] = new TorlafenDiagramObjectMarker(aPoly[2], StandardDiagramObjectActions.MoveItemTopRightCorner);
+				case AlfaEdgeDirection.Bottom:
+					markers[n++] = new AlfaDiagramObjectMarker(aPoly[0], StandardDiagramObjectActions.MoveItemBottomBorder);
+					markers[n++] = new AlfaDiagramObjectMarker(aPoly[1], StandardDiagramObjectActions.MoveItemTopLeftCorner);
+					markers[n++] = new AlfaDiagramObjectMarker(aPoly[2], StandardDiagramObjectActions.MoveItemTopRightCorner);
 					break;
-				case TorlafenEdgeDirection.Left:
-					markers[n++] = new TorlafenDiagramObjectMarker(aPoly[0], StandardDiagramObjectActions.MoveItemLeftBorder);
-					markers[n++] = new TorlafenDiagramObjectMarker(aPoly[1], StandardDiagramObjectActions.MoveItemTopRightCorner);
-					markers[n++] = new TorlafenDiagramObjectMarker(aPoly[2], StandardDiagramObjectActions.MoveItemBottomRightCorner);
+				case AlfaEdgeDirection.Left:
+					markers[n++] = new AlfaDiagramObjectMarker(aPoly[0], StandardDiagramObjectActions.MoveItemLeftBorder);
+					markers[n++] = new AlfaDiagramObjectMarker(aPoly[1], StandardDiagramObjectActions.MoveItemTopRightCorner);
+					markers[n++] = new AlfaDiagramObjectMarker(aPoly[2], StandardDiagramObjectActions.MoveItemBottomRightCorner);
 					break;
 			}
 			
 			markersNumber = n;
 		}
 
-		public override void Resize(TorlafenDPoint point, bool bShiftKey)
+		public override void Resize(AlfaDPoint point, bool bShiftKey)
 		{
 			if (action == StandardDiagramObjectActions.MoveDoubleBorderPoint)
 			{
 				switch(PolyShape.Edge)
 				{
-					case TorlafenEdgeDirection.Top:
+					case AlfaEdgeDirection.Top:
 						// For Top and Bottom, a drag into the left quarter of the box removes the
 						// double border. For example, with Left 100 and Width 80, any X below 120
 						// gives 0.
@@ -127,7 +127,7 @@ namespace QuanoLix
 								PolyShape.GetPossibleDoubleBorder(2, 0, point);
 						}
 						break;
-					case TorlafenEdgeDirection.Bottom:
+					case AlfaEdgeDirection.Bottom:
 						if (point.X < opBox.Left + opBox.Width / 4)
 						{
 							NodeShape.DoubleBorderSize = 0;
@@ -138,7 +138,7 @@ namespace QuanoLix
 								PolyShape.GetPossibleDoubleBorder(1, 0, point);
 						}
 						break;
-					case TorlafenEdgeDirection.Right:
+					case AlfaEdgeDirection.Right:
 						if (point.X < opBox.Left)
 						{
 							NodeShape.DoubleBorderSize = 0;
@@ -151,7 +151,7 @@ namespace QuanoLix
 							NodeShape.DoubleBorderSize = (int)Math.Min(point.X - opBox.Left, PolyShape.GetMaxDoubleBorder());
 						}
 						break;
-					case TorlafenEdgeDirection.Left:
+					case AlfaEdgeDirection.Left:
 						if (point.X < opBox.Left)
 						{
 							NodeShape.DoubleBorderSize = 0;

@@ -5,11 +5,11 @@ using System.Xml;
 
 namespace QuanoLix
 {
-    public class TorlafenDiagramTriangleShape : TorlafenDiagramPolygonalShape
+    public class AlfaDiagramTriangleShape : AlfaDiagramPolygonalShape
     {
-        protected TorlafenDPoint[] points = new TorlafenDPoint[3];
+        protected AlfaDPoint[] points = new AlfaDPoint[3];
 
-        public TorlafenDiagramTriangleShape() : base()
+        public AlfaDiagramTriangleShape() : base()
         {
             TextAttr.HorAlign = HorAlignment.Center;
 
@@ -17,14 +17,14 @@ namespace QuanoLix
             shapePoints = points;
         }
 
-        public TorlafenDiagramTriangleShape(TorlafenDiagramDrawState aState) : base(aState)
+        public AlfaDiagramTriangleShape(AlfaDiagramDrawState aState) : base(aState)
         {
             TextAttr.HorAlign = HorAlignment.Center;
 
             shapePoints = points;
         }
 
-        public TorlafenDiagramTriangleShape(TorlafenDiagramTriangleShape aShape) : base(aShape)
+        public AlfaDiagramTriangleShape(AlfaDiagramTriangleShape aShape) : base(aShape)
         {
             shapePoints = points;
         }
@@ -35,7 +35,7 @@ namespace QuanoLix
         /// <returns>Строковое значение типа полигональной фигуры</returns>
         public override string GetPolygonalType()
         {
-            return TorlafenDiagramTriangle.ShortName;
+            return AlfaDiagramTriangle.ShortName;
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace QuanoLix
             base.Reset();
             // Only Reset sets the default direction to Right. The constructors leave edge as the
             // base class set it.
-            edge = TorlafenEdgeDirection.Right;
+            edge = AlfaEdgeDirection.Right;
         }
 
         /// <summary>
@@ -62,14 +62,14 @@ namespace QuanoLix
             // A missing EdgeDirection attribute keeps the current edge. An unknown name makes the
             // converter throw.
             if (s != null)
-                edge = (TorlafenEdgeDirection)TypeDescriptor.GetConverter(edge).ConvertFrom(s);
+                edge = (AlfaEdgeDirection)TypeDescriptor.GetConverter(edge).ConvertFrom(s);
         }
 
         /// <summary>
         /// Запись атрибутов Xml-элемента
         /// </summary>
         /// <param name="writer">Yml-элемент, в который записываются атрибуты</param>
-        protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+        protected override void WriteXmlAttributes(AlfaXmlWriter writer)
         {
             base.WriteXmlAttributes(writer);
             writer.WriteAttributeString("EdgeDirection",
@@ -90,7 +90,7 @@ namespace QuanoLix
         /// Запись Xml-элементов
         /// </summary>
         /// <param name="writer">Yml-элемент, в который записываются подэлементы</param>
-        protected override void WriteXmlElements(TorlafenXmlWriter writer)
+        protected override void WriteXmlElements(AlfaXmlWriter writer)
         {
             base.WriteXmlElements(writer);
         }
@@ -100,14 +100,14 @@ namespace QuanoLix
         /// </summary>
         public override object Clone()
         {
-            TorlafenDiagramTriangleShape shape = new TorlafenDiagramTriangleShape(this);
+            AlfaDiagramTriangleShape shape = new AlfaDiagramTriangleShape(this);
 
             shape.CloneObjects();
 
             return shape;
         }
 
-        public override void PutIntoBuffer(TorlafenBuffer buffer)
+        public override void PutIntoBuffer(AlfaBuffer buffer)
         {
             base.PutIntoBuffer(buffer);
 
@@ -118,19 +118,19 @@ namespace QuanoLix
             buffer.Put((int)edge);
         }
 
-        public override void GetFromBuffer(TorlafenBuffer buffer)
+        public override void GetFromBuffer(AlfaBuffer buffer)
         {
             base.GetFromBuffer(buffer);
 
             int ShapeVersion = buffer.GetInt();
-            edge = (TorlafenEdgeDirection)buffer.GetInt();
+            edge = (AlfaEdgeDirection)buffer.GetInt();
         }
 
         /// <summary>
         /// Создает полигональные точки
         /// </summary>
         /// <param name="rect">Прямоугольник по которому строятся точки</param>
-        protected override void CreatePolygonPoints(TorlafenDRect rect)
+        protected override void CreatePolygonPoints(AlfaDRect rect)
         {
             FillPolygonPoints(points, rect);
         }
@@ -141,26 +141,26 @@ namespace QuanoLix
         /// DoubleBorderMarkerPoint depend on these indices. Any other edge value leaves the points
         /// as they were.
         /// </summary>
-        protected override void FillPolygonPoints(TorlafenDPoint[] points, TorlafenDRect rect)
+        protected override void FillPolygonPoints(AlfaDPoint[] points, AlfaDRect rect)
         {
             switch (edge)
             {
-                case TorlafenEdgeDirection.Bottom:
+                case AlfaEdgeDirection.Bottom:
                     points[0].X = rect.CenterX; points[0].Y = rect.Bottom;
                     points[1].X = rect.Left; points[1].Y = rect.Top;
                     points[2].X = rect.Right; points[2].Y = rect.Top;
                     break;
-                case TorlafenEdgeDirection.Top:
+                case AlfaEdgeDirection.Top:
                     points[0].X = rect.CenterX; points[0].Y = rect.Top;
                     points[1].X = rect.Right; points[1].Y = rect.Bottom;
                     points[2].X = rect.Left; points[2].Y = rect.Bottom;
                     break;
-                case TorlafenEdgeDirection.Left:
+                case AlfaEdgeDirection.Left:
                     points[0].X = rect.Left; points[0].Y = rect.CenterY;
                     points[1].X = rect.Right; points[1].Y = rect.Top;
                     points[2].X = rect.Right; points[2].Y = rect.Bottom;
                     break;
-                case TorlafenEdgeDirection.Right:
+                case AlfaEdgeDirection.Right:
                     points[0].X = rect.Right; points[0].Y = rect.CenterY;
                     points[1].X = rect.Left; points[1].Y = rect.Bottom;
                     points[2].X = rect.Left; points[2].Y = rect.Top;
@@ -172,9 +172,9 @@ namespace QuanoLix
         /// Создает полигональные точки которые находятся во вне полигональной фигуры
         /// </summary>
         /// <param name="rect">Прямоугольник в которые укладываються точки полигона</param>
-        public override TorlafenDPoint[] CreateExternalPolygonPoints(TorlafenDRect rect)
+        public override AlfaDPoint[] CreateExternalPolygonPoints(AlfaDRect rect)
         {
-            TorlafenDPoint[] points = new TorlafenDPoint[3];
+            AlfaDPoint[] points = new AlfaDPoint[3];
 
 
             FillPolygonPoints(points, rect);
@@ -187,7 +187,7 @@ namespace QuanoLix
         /// </summary>
         /// <param name="rect">Прямоугольник в котором определяется текстовой прямоугольник</param>
         /// <param name="result">Результирующей текстовый прямоугольник</param>
-        public override bool GetTextRectangle(TorlafenDRect rect, ref TorlafenDRect result)
+        public override bool GetTextRectangle(AlfaDRect rect, ref AlfaDRect result)
         {
             double delt = PenInflation();
 
@@ -199,7 +199,7 @@ namespace QuanoLix
                 // The outline is shrunk inward by the border width and the box is replaced by the
                 // bounds of that inner triangle. A null result means the inner outline could not
                 // be built.
-                TorlafenDPoint[] tp = InflatePolygonPoints(-bob);
+                AlfaDPoint[] tp = InflatePolygonPoints(-bob);
                 if (tp == null) return false;
 
                 if (!GetBoundedRectangle(tp, ref rect)) return false;
@@ -230,24 +230,24 @@ namespace QuanoLix
             {
                 switch (edge)
                 {
-                    case TorlafenEdgeDirection.Top:
+                    case AlfaEdgeDirection.Top:
                         // The first try keeps the widest half of the triangle, away from the apex.
                         // For Top it is the central half of the width over the lower half of the
                         // height.
-                        result.TopLeft = new TorlafenDPoint(rect.Left + rect.Width / 4, (rect.Top + rect.Bottom) / 2);
-                        result.BottomRight = new TorlafenDPoint(rect.Right - rect.Width / 4, rect.Bottom);
+                        result.TopLeft = new AlfaDPoint(rect.Left + rect.Width / 4, (rect.Top + rect.Bottom) / 2);
+                        result.BottomRight = new AlfaDPoint(rect.Right - rect.Width / 4, rect.Bottom);
                         break;
-                    case TorlafenEdgeDirection.Right:
-                        result.TopLeft = new TorlafenDPoint(rect.Left, rect.Top + rect.Height / 4);
-                        result.BottomRight = new TorlafenDPoint((rect.Left + rect.Right) / 2, rect.Bottom - rect.Height / 4);
+                    case AlfaEdgeDirection.Right:
+                        result.TopLeft = new AlfaDPoint(rect.Left, rect.Top + rect.Height / 4);
+                        result.BottomRight = new AlfaDPoint((rect.Left + rect.Right) / 2, rect.Bottom - rect.Height / 4);
                         break;
-                    case TorlafenEdgeDirection.Left:
-                        result.TopLeft = new TorlafenDPoint((rect.Left + rect.Right) / 2, rect.Top + rect.Height / 4);
-                        result.BottomRight = new TorlafenDPoint(rect.Right, rect.Bottom - rect.Height / 4);
+                    case AlfaEdgeDirection.Left:
+                        result.TopLeft = new AlfaDPoint((rect.Left + rect.Right) / 2, rect.Top + rect.Height / 4);
+                        result.BottomRight = new AlfaDPoint(rect.Right, rect.Bottom - rect.Height / 4);
                         break;
-                    case TorlafenEdgeDirection.Bottom:
-                        result.TopLeft = new TorlafenDPoint(rect.Left + rect.Width / 4, rect.Top);
-                        result.BottomRight = new TorlafenDPoint(rect.Right - rect.Width / 4, (rect.Top + rect.Bottom) / 2);
+                    case AlfaEdgeDirection.Bottom:
+                        result.TopLeft = new AlfaDPoint(rect.Left + rect.Width / 4, rect.Top);
+                        result.BottomRight = new AlfaDPoint(rect.Right - rect.Width / 4, (rect.Top + rect.Bottom) / 2);
                         break;
                 }
 
@@ -256,19 +256,19 @@ namespace QuanoLix
             }
 
             /* Вписываем в треугольник горизонтальную полосу */
-            TorlafenDiagramLineSegmentShape line = new TorlafenDiagramLineSegmentShape(state);
-            TorlafenDPoint point = TorlafenDPoint.Empty;
+            AlfaDiagramLineSegmentShape line = new AlfaDiagramLineSegmentShape(state);
+            AlfaDPoint point = AlfaDPoint.Empty;
             switch (edge)
             {
-                case TorlafenEdgeDirection.Top:
-                case TorlafenEdgeDirection.Right:
+                case AlfaEdgeDirection.Top:
+                case AlfaEdgeDirection.Right:
                     // The band is placed so that its edge on the side of line2 runs through the
                     // centre line. For Top and Right the band lies below the centre; for Left and
                     // Bottom it lies above it.
                     point.Y = (rect.Top + rect.Bottom - h) / 2;
                     break;
-                case TorlafenEdgeDirection.Left:
-                case TorlafenEdgeDirection.Bottom:
+                case AlfaEdgeDirection.Left:
+                case AlfaEdgeDirection.Bottom:
                     point.Y = (rect.Top + rect.Bottom + h) / 2;
                     break;
                 default:
@@ -282,7 +282,7 @@ namespace QuanoLix
             // outline shrunk by the border and pen.
             CreatePolygonPoints(rect);
 
-            TorlafenDiagramLineSegmentShape line2 = new TorlafenDiagramLineSegmentShape(state);
+            AlfaDiagramLineSegmentShape line2 = new AlfaDiagramLineSegmentShape(state);
             // points[2] to points[0] is the slanted side that runs into the apex, so the crossing
             // gives how far the band can reach before the outline.
             line2.Start = points[2];
@@ -292,22 +292,22 @@ namespace QuanoLix
             if (!line2.GetIntersectionPoint(line, false, ref point)) return false;
             switch (edge)
             {
-                case TorlafenEdgeDirection.Top:
+                case AlfaEdgeDirection.Top:
                     result.TopLeft = point;
                     // For Top the band is mirrored about the vertical centre, so the right edge
                     // sits at Left + Right - point.X.
-                    result.BottomRight = new TorlafenDPoint(rect.Left + rect.Right - point.X, line.Start.Y + h);
+                    result.BottomRight = new AlfaDPoint(rect.Left + rect.Right - point.X, line.Start.Y + h);
                     break;
-                case TorlafenEdgeDirection.Right:
+                case AlfaEdgeDirection.Right:
                     result.TopLeft = line.Start;
-                    result.BottomRight = new TorlafenDPoint(point.X, line.Start.Y + h);
+                    result.BottomRight = new AlfaDPoint(point.X, line.Start.Y + h);
                     break;
-                case TorlafenEdgeDirection.Left:
-                    result.TopLeft = new TorlafenDPoint(point.X, line.Start.Y - h);
+                case AlfaEdgeDirection.Left:
+                    result.TopLeft = new AlfaDPoint(point.X, line.Start.Y - h);
                     result.BottomRight = line.End;
                     break;
-                case TorlafenEdgeDirection.Bottom:
-                    result.TopLeft = new TorlafenDPoint(rect.Left + rect.Right - point.X, line.Start.Y - h);
+                case AlfaEdgeDirection.Bottom:
+                    result.TopLeft = new AlfaDPoint(rect.Left + rect.Right - point.X, line.Start.Y - h);
                     result.BottomRight = point;
                     break;
             }
@@ -315,24 +315,24 @@ namespace QuanoLix
             return true;
         }
 
-        public override TorlafenDPoint DoubleBorderMarkerPoint
+        public override AlfaDPoint DoubleBorderMarkerPoint
         {
             get
             {
-                TorlafenDPoint[] p = InflatePolygonPoints(-RealDoubleBorder);
+                AlfaDPoint[] p = InflatePolygonPoints(-RealDoubleBorder);
                 // If the inner outline cannot be built, the marker falls back to the apex of the
                 // outer outline.
                 if (p == null) return points[0];
                 switch (edge)
                 {
-                    case TorlafenEdgeDirection.Top:
-                        return new TorlafenDPoint((p[2].X + p[0].X) / 2, (p[2].Y + p[0].Y) / 2);
-                    case TorlafenEdgeDirection.Bottom:
-                        return new TorlafenDPoint((p[1].X + p[0].X) / 2, (p[1].Y + p[0].Y) / 2);
-                    case TorlafenEdgeDirection.Left:
+                    case AlfaEdgeDirection.Top:
+                        return new AlfaDPoint((p[2].X + p[0].X) / 2, (p[2].Y + p[0].Y) / 2);
+                    case AlfaEdgeDirection.Bottom:
+                        return new AlfaDPoint((p[1].X + p[0].X) / 2, (p[1].Y + p[0].Y) / 2);
+                    case AlfaEdgeDirection.Left:
                         return p[0];
-                    case TorlafenEdgeDirection.Right:
-                        return new TorlafenDPoint((p[2].X + p[1].X) / 2, (p[2].Y + p[1].Y) / 2);
+                    case AlfaEdgeDirection.Right:
+                        return new AlfaDPoint((p[2].X + p[1].X) / 2, (p[2].Y + p[1].Y) / 2);
                 }
                 return points[0];
             }

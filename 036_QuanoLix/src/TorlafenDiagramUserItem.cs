@@ -12,21 +12,21 @@ namespace QuanoLix;
 /// Diagram item drawn from a toolbox template named by groupName/itemName; when groupName is the
 /// rectangle group it falls back to plain rectangle behaviour from the base class.
 /// </summary>
-public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
+public class AlfaDiagramUserItem : AlfaDiagramRectObj
 {
-    public static TorlafenDiagramObjectCreateAction CreateAction =>
+    public static AlfaDiagramObjectCreateAction CreateAction =>
         new("Resources.UserItem.bmp", "Resources.UserItem.cur", "User Item");
 
     public static string Name => "User Item";
     public static string ShortName => "UI";
 
-    public static readonly TorlafenDiagramObjectImage RectangleNodeImage = new("Rectangle", "");
+    public static readonly AlfaDiagramObjectImage RectangleNodeImage = new("Rectangle", "");
 
     private bool bSourceChanged;
     private string groupName = "";
     private string itemName = "";
 
-    public static bool IsStandard(TorlafenDiagramObjectImage anImage)
+    public static bool IsStandard(AlfaDiagramObjectImage anImage)
     {
         if (anImage == RectangleNodeImage)
             return true;
@@ -40,7 +40,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         return false;
     }
 
-    public static TorlafenDiagramObjectImage ToStandardImage(TorlafenDiagramObjectImage anImage)
+    public static AlfaDiagramObjectImage ToStandardImage(AlfaDiagramObjectImage anImage)
     {
         if (anImage.GroupName == RectangleNodeImage.GroupName)
             return RectangleNodeImage;
@@ -57,17 +57,17 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         array.Add(RectangleNodeImage);
     }
 
-    public TorlafenDiagramUserItem()
+    public AlfaDiagramUserItem()
     {
-        SetStateFlags(TorlafenDiagramObjectState.EditableContent, false);
-        SetStateFlags(TorlafenDiagramObjectState.Semantic, true);
+        SetStateFlags(AlfaDiagramObjectState.EditableContent, false);
+        SetStateFlags(AlfaDiagramObjectState.Semantic, true);
     }
 
-    public TorlafenDiagramUserItem(string aGroupName, string anItemName)
+    public AlfaDiagramUserItem(string aGroupName, string anItemName)
     {
         groupName = aGroupName;
         itemName = anItemName;
-        SetStateFlags(TorlafenDiagramObjectState.EditableContent, false);
+        SetStateFlags(AlfaDiagramObjectState.EditableContent, false);
     }
 
     public override string ObjectName => Name;
@@ -93,7 +93,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         }
     }
 
-    public TorlafenToString DesignItemSource
+    public AlfaToString DesignItemSource
     {
         get
         {
@@ -104,7 +104,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
             // stays as the stored value.
             if (diagram != null && diagram.DisplayName != "") dispStr = diagram.DisplayName;
 
-            return new TorlafenToString(srcStr, dispStr);
+            return new AlfaToString(srcStr, dispStr);
         }
         // Unlike ItemSource, this setter does not mark the source as changed, so the next Rescan
         // keeps the existing child shapes.
@@ -122,15 +122,15 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
     {
         if (IsStandard(groupName))
             return groupName;
-        return TorlafenDiagramSource.GetSourceString(groupName, itemName);
+        return AlfaDiagramSource.GetSourceString(groupName, itemName);
     }
 
     protected override void SetItemSource(string anItemSource)
     {
-        TorlafenDiagramSource.ParseItemSourceString(anItemSource, ref groupName, ref itemName);
+        AlfaDiagramSource.ParseItemSourceString(anItemSource, ref groupName, ref itemName);
     }
 
-    public void SetDefSource(TorlafenNodeDescription aNodeDef)
+    public void SetDefSource(AlfaNodeDescription aNodeDef)
     {
         // When the definition has no explicit source, its first image is used; with neither, the
         // current source stays as it is.
@@ -168,7 +168,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         set => itemName = value;
     }
     
-    public TorlafenDSize OriginalSize => ContainerShape.OriginalSize;
+    public AlfaDSize OriginalSize => ContainerShape.OriginalSize;
 
     public bool VisibleBackgroundShape
     {
@@ -176,43 +176,43 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         set => ContainerShape.VisibleBackgroundShape = value;
     }
 
-    protected TorlafenDiagramContainerShape ContainerShape => (TorlafenDiagramContainerShape)shape;
+    protected AlfaDiagramContainerShape ContainerShape => (AlfaDiagramContainerShape)shape;
 
-    public TorlafenDiagramUserItem NodeInNodeContainingUserItem { get; set; }
-    public List<TorlafenDiagramObjectShape> DynObjects => ContainerShape.DynObjects;
+    public AlfaDiagramUserItem NodeInNodeContainingUserItem { get; set; }
+    public List<AlfaDiagramObjectShape> DynObjects => ContainerShape.DynObjects;
 
     public bool HasCustomContent => ContainerShape.CustomContent;
     public string NodeInNodeChildItemsAreaName { get; set; } = string.Empty;
-    public TorlafenDSize NodeInNodeMaximalContainerNodeSize { get; set; } = TorlafenDSize.Empty;
+    public AlfaDSize NodeInNodeMaximalContainerNodeSize { get; set; } = AlfaDSize.Empty;
 
-    protected override TorlafenDiagramObjectShape CreateShape()
+    protected override AlfaDiagramObjectShape CreateShape()
     {
-        return new TorlafenDiagramContainerShape();
+        return new AlfaDiagramContainerShape();
     }
 
     public override string GetObjectDescriptor()
     {
         if (groupName == RectangleNodeImage.GroupName)
-            return GetDescriptorTypeString("TorlafenDiagramRectangleDescriptor");
+            return GetDescriptorTypeString("AlfaDiagramRectangleDescriptor");
         var diagram = FindToolboxDiagram();
         // A template with a hidden background has no descriptor, shown by an empty string.
         if (diagram != null && !diagram.VisibleBackgroundShape) return "";
-        return GetDescriptorTypeString("TorlafenDiagramUserItemDescriptor");
+        return GetDescriptorTypeString("AlfaDiagramUserItemDescriptor");
     }
 
     public override string GetDesignObjectDescriptor()
     {
         if (groupName == RectangleNodeImage.GroupName)
-            return GetDesignDescriptorTypeString("TorlafenDesignDiagramRectangleDescriptor");
+            return GetDesignDescriptorTypeString("AlfaDesignDiagramRectangleDescriptor");
         var diagram = FindToolboxDiagram();
         if (diagram != null && !diagram.VisibleBackgroundShape) return "";
-        return GetDesignDescriptorTypeString("TorlafenDesignDiagramUserItemDescriptor");
+        return GetDesignDescriptorTypeString("AlfaDesignDiagramUserItemDescriptor");
     }
 
-    public override TorlafenDSize GetDefaultSize()
+    public override AlfaDSize GetDefaultSize()
     {
         var diagram = FindToolboxDiagram();
-        if (diagram != null) return new TorlafenDSize(diagram.FormatSize);
+        if (diagram != null) return new AlfaDSize(diagram.FormatSize);
         return base.GetDefaultSize();
     }
 
@@ -237,7 +237,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         attrVal = reader.GetAttribute("NodeInNodeResizing");
         if (attrVal != null)
             NodeInNodeResizing =
-                (TorlafenDiagramNodeInNodeResizeModel)Enum.Parse(typeof(TorlafenDiagramNodeInNodeResizeModel), attrVal);
+                (AlfaDiagramNodeInNodeResizeModel)Enum.Parse(typeof(AlfaDiagramNodeInNodeResizeModel), attrVal);
         attrVal = reader.GetAttribute("NodeInNodeMinimalChildNodeSize");
         // Absent attributes leave the current values untouched, which matches the writer leaving
         // out zero or empty values.
@@ -258,14 +258,14 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
             // Stored as "width$height" in XML number format, the same form WriteXmlAttributes
             // produces.
             var split = attrVal.Split('$');
-            NodeInNodeMaximalContainerNodeSize = new TorlafenDSize(
+            NodeInNodeMaximalContainerNodeSize = new AlfaDSize(
                 XmlConvert.ToDouble(split[0]),
                 XmlConvert.ToDouble(split[1])
             );
         }
     }
 
-    protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+    protected override void WriteXmlAttributes(AlfaXmlWriter writer)
     {
         base.WriteXmlAttributes(writer);
         // Empty names and zero settings are left out, so a plain item writes no extra attributes.
@@ -284,13 +284,13 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 XmlConvert.ToString(NodeInNodeChildNodePadding));
         if (NodeInNodeChildItemsAreaName.HasContent())
             writer.WriteAttributeString("NodeInNodeChildItemsAreaName", NodeInNodeChildItemsAreaName);
-        if (NodeInNodeMaximalContainerNodeSize != TorlafenDSize.Empty)
+        if (NodeInNodeMaximalContainerNodeSize != AlfaDSize.Empty)
             writer.WriteAttributeString("NodeInNodeMaximalContainerNodeSize",
                 XmlConvert.ToString(NodeInNodeMaximalContainerNodeSize.Width) + "$" +
                 XmlConvert.ToString(NodeInNodeMaximalContainerNodeSize.Height));
     }
 
-    public override void PutIntoBuffer(TorlafenBuffer buffer)
+    public override void PutIntoBuffer(AlfaBuffer buffer)
     {
         base.PutIntoBuffer(buffer);
         // The version number is written ahead of the names; GetFromBuffer reads it and discards
@@ -301,7 +301,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         buffer.Put(itemName);
     }
 
-    public override void GetFromBuffer(TorlafenBuffer buffer)
+    public override void GetFromBuffer(AlfaBuffer buffer)
     {
         base.GetFromBuffer(buffer);
         // Consumes the version integer so the two strings are read from the right position.
@@ -318,10 +318,10 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         if (crossRefInfo == null) return;
         if (owner == null) return;
         NodeInNodeContainingUserItem =
-            owner.FindClipboardObject(crossRefInfo.InNodeModeContainer) as TorlafenDiagramUserItem;
+            owner.FindClipboardObject(crossRefInfo.InNodeModeContainer) as AlfaDiagramUserItem;
     }
 
-    public TorlafenDiagram FindToolboxDiagram()
+    public AlfaDiagram FindToolboxDiagram()
     {
         if (owner == null) return null;
         // The rectangle group never has a toolbox template, so it is not looked up.
@@ -358,7 +358,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         {
             shape.State = state;
             shape.Draw();
-            if (CheckStateFlags(TorlafenDiagramObjectState.HasNavigationElement))
+            if (CheckStateFlags(AlfaDiagramObjectState.HasNavigationElement))
                 NodeShape.DrawNavigationElement();
         }
     }
@@ -406,7 +406,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         // earlier call whose layout differed.
         Array.Clear(markers, 0, 10);
         var mi = 0;
-        var dp = TorlafenDPoint.Empty;
+        var dp = AlfaDPoint.Empty;
         var bx = NodeShape.Box;
         // A rounded, visible box gets a handle for the corner radius instead of corner handles;
         // the radius is capped at half the smaller side, e.g. RoundSize 40 on a 30x100 box gives
@@ -414,36 +414,36 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         if (NodeShape.BoxRounded && VisibleBackgroundShape)
         {
             var dr = Math.Min(NodeShape.RoundSize / 2.0, Math.Min(bx.Width / 2.0, bx.Height / 2.0));
-            dp = new TorlafenDPoint(bx.Left + (int)dr, bx.Top);
-            markers[mi++] = new TorlafenDiagramObjectMarker(dp, StandardDiagramObjectActions.MoveRoundPoint);
+            dp = new AlfaDPoint(bx.Left + (int)dr, bx.Top);
+            markers[mi++] = new AlfaDiagramObjectMarker(dp, StandardDiagramObjectActions.MoveRoundPoint);
         }
 
         // Corner handles appear only on a square-cornered box or when the background shape is
         // hidden.
         if (NodeShape.BoxNormal || !VisibleBackgroundShape)
-            markers[mi++] = new TorlafenDiagramObjectMarker(bx.TopLeft, StandardDiagramObjectActions.MoveItemTopLeftCorner);
-        dp = new TorlafenDPoint(bx.CenterX, bx.Top);
-        markers[mi++] = new TorlafenDiagramObjectMarker(dp, StandardDiagramObjectActions.MoveItemTopBorder);
+            markers[mi++] = new AlfaDiagramObjectMarker(bx.TopLeft, StandardDiagramObjectActions.MoveItemTopLeftCorner);
+        dp = new AlfaDPoint(bx.CenterX, bx.Top);
+        markers[mi++] = new AlfaDiagramObjectMarker(dp, StandardDiagramObjectActions.MoveItemTopBorder);
         if (NodeShape.BoxNormal || !VisibleBackgroundShape)
-            markers[mi++] = new TorlafenDiagramObjectMarker(bx.TopRight, StandardDiagramObjectActions.MoveItemTopRightCorner);
-        dp = new TorlafenDPoint(bx.Left, bx.CenterY);
-        markers[mi++] = new TorlafenDiagramObjectMarker(dp, StandardDiagramObjectActions.MoveItemLeftBorder);
-        dp = new TorlafenDPoint(bx.Right, bx.CenterY);
-        markers[mi++] = new TorlafenDiagramObjectMarker(dp, StandardDiagramObjectActions.MoveItemRightBorder);
-        if (NodeShape.BoxNormal || !VisibleBackgroundShape)
-            markers[mi++] =
-                new TorlafenDiagramObjectMarker(bx.BottomLeft, StandardDiagramObjectActions.MoveItemBottomLeftCorner);
-        dp = new TorlafenDPoint(bx.CenterX, bx.Bottom);
-        markers[mi++] = new TorlafenDiagramObjectMarker(dp, StandardDiagramObjectActions.MoveItemBottomBorder);
+            markers[mi++] = new AlfaDiagramObjectMarker(bx.TopRight, StandardDiagramObjectActions.MoveItemTopRightCorner);
+        dp = new AlfaDPoint(bx.Left, bx.CenterY);
+        markers[mi++] = new AlfaDiagramObjectMarker(dp, StandardDiagramObjectActions.MoveItemLeftBorder);
+        dp = new AlfaDPoint(bx.Right, bx.CenterY);
+        markers[mi++] = new AlfaDiagramObjectMarker(dp, StandardDiagramObjectActions.MoveItemRightBorder);
         if (NodeShape.BoxNormal || !VisibleBackgroundShape)
             markers[mi++] =
-                new TorlafenDiagramObjectMarker(bx.BottomRight, StandardDiagramObjectActions.MoveItemBottomRightCorner);
+                new AlfaDiagramObjectMarker(bx.BottomLeft, StandardDiagramObjectActions.MoveItemBottomLeftCorner);
+        dp = new AlfaDPoint(bx.CenterX, bx.Bottom);
+        markers[mi++] = new AlfaDiagramObjectMarker(dp, StandardDiagramObjectActions.MoveItemBottomBorder);
+        if (NodeShape.BoxNormal || !VisibleBackgroundShape)
+            markers[mi++] =
+                new AlfaDiagramObjectMarker(bx.BottomRight, StandardDiagramObjectActions.MoveItemBottomRightCorner);
         // Readers should use markersNumber, not the array length, because the count ranges from 4
         // to 9 depending on the box style.
         markersNumber = mi;
     }
 
-    public TorlafenDiagramNodeInNodeResizeModel NodeInNodeResizing { get; set; }
+    public AlfaDiagramNodeInNodeResizeModel NodeInNodeResizing { get; set; }
     public int NodeInNodeMinimalChildNodeSize { get; set; }
     public int NodeInNodeMaximalNumberOfChildNodes { get; set; }
     public int NodeInNodeChildNodePadding { get; set; }
@@ -452,22 +452,22 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
     {
         // Children are collected before the base removal, because once this item is gone they can
         // no longer be found through its owner.
-        var items = owner?.Objects.OfType<TorlafenDiagramUserItem>()
+        var items = owner?.Objects.OfType<AlfaDiagramUserItem>()
                         .Where(dui => dui.NodeInNodeContainingUserItem == this)
                         .ToArray()
-                    ?? Array.Empty<TorlafenDiagramUserItem>();
+                    ?? Array.Empty<AlfaDiagramUserItem>();
         base.RemoveCascade();
         // Removal recurses, so grandchildren nested through NodeInNodeContainingUserItem are
         // removed as well.
         foreach (var dui in items) dui.RemoveCascade();
     }
 
-    public TorlafenDRect? GetChildNodesContainerInsets()
+    public AlfaDRect? GetChildNodesContainerInsets()
     {
         // Returns null when no area name is set or no shape of that name exists, which callers
         // must treat as having no child container.
         var childNodesArea = NodeInNodeChildItemsAreaName.HasContent()
-            ? ContainerShape.FindByName(NodeInNodeChildItemsAreaName) as ITorlafenDiagramNodeBase
+            ? ContainerShape.FindByName(NodeInNodeChildItemsAreaName) as IAlfaDiagramNodeBase
             : null;
         if (childNodesArea == null)
             return null;
@@ -477,13 +477,13 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         // Insets are distances from each edge of this item to the child area: left and top come
         // from the area box, right and bottom are subtracted from this item's width and height;
         // e.g. owner 200x100 with area 10,20..190,80 gives insets 10,20,10,20.
-        return TorlafenDRect.FromLTRB(box.Left, box.Top, ownerRect.Width - box.Right, ownerRect.Height - box.Bottom);
+        return AlfaDRect.FromLTRB(box.Left, box.Top, ownerRect.Width - box.Right, ownerRect.Height - box.Bottom);
     }
 
-    public TorlafenDRect? GetChildNodesContainerRect()
+    public AlfaDRect? GetChildNodesContainerRect()
     {
         var childNodesArea = NodeInNodeChildItemsAreaName.HasContent()
-            ? ContainerShape.FindByName(NodeInNodeChildItemsAreaName) as ITorlafenDiagramNodeBase
+            ? ContainerShape.FindByName(NodeInNodeChildItemsAreaName) as IAlfaDiagramNodeBase
             : null;
         if (childNodesArea != null)
             return childNodesArea.Box;
@@ -503,7 +503,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
             // to the shape as it stood before the source change.
             if (bSourceChanged && owner != null && owner.TrackUserItemProperties)
             {
-                var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "ContainerShape");
+                var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "ContainerShape");
                 owner.UndoManager.AddCommand(cmd);
             }
 
@@ -513,7 +513,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
             ContainerShape.RecalculateLayoutContainer();
             // Content becomes editable only when the calculated template holds a content
             // placeholder, replacing the flag the constructors cleared.
-            SetStateFlags(TorlafenDiagramObjectState.EditableContent, ContainerShape.HasContentPlaceholder());
+            SetStateFlags(AlfaDiagramObjectState.EditableContent, ContainerShape.HasContentPlaceholder());
         }
         else
         {
@@ -539,21 +539,21 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         return base.HasCalculateableShape();
     }
 
-    public override bool CalculateShape(TorlafenDiagramObject semObj, TorlafenDiagramObjectShape shapeCopy)
+    public override bool CalculateShape(AlfaDiagramObject semObj, AlfaDiagramObjectShape shapeCopy)
     {
         var diag = FindToolboxDiagram();
         if (diag != null)
-            diag.CalculateShape(semObj, (TorlafenDiagramContainerShape)shapeCopy);
+            diag.CalculateShape(semObj, (AlfaDiagramContainerShape)shapeCopy);
         // Always reports success, even when no template is found and nothing was calculated.
         return true;
     }
 
-    public override void SetShapeProportionalPosition(TorlafenDRect rc, bool bMaximize)
+    public override void SetShapeProportionalPosition(AlfaDRect rc, bool bMaximize)
     {
         // The position change goes through the undo manager before it is executed so it can be
         // undone; owner must not be null here.
         var Pos = ContainerShape.GetProportionalPosition(rc, bMaximize);
-        var posCmd = new TorlafenDiagramCommandNodePosition(owner, this, Pos);
+        var posCmd = new AlfaDiagramCommandNodePosition(owner, this, Pos);
         owner.UndoManager.AddCommand(posCmd);
         posCmd.Execute();
     }
@@ -572,7 +572,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         }
     }
 
-    public void SetShapeAttributes(TorlafenDiagramNodeShape aShape)
+    public void SetShapeAttributes(AlfaDiagramNodeShape aShape)
     {
         ContainerShape.SetShapeAttributes(aShape);
     }
@@ -590,7 +590,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 node.MaxTextLines = aMaxTextLines;
                 if (owner != null && owner.TrackUserItemProperties)
                 {
-                    var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "Text");
+                    var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "Text");
                     owner.UndoManager.AddCommand(cmd);
                 }
 
@@ -609,16 +609,16 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         return SetText(aName, aVal, -1);
     }
 
-    public ITorlafenDiagramObject GetItem(string aName)
+    public IAlfaDiagramObject GetItem(string aName)
     {
         return ContainerShape.FindByName(aName);
     }
 
-    public ITorlafenDiagramNodeBase GetNode(string aName)
+    public IAlfaDiagramNodeBase GetNode(string aName)
     {
         var obj = ContainerShape.FindByName(aName);
-        if (obj != null && obj is ITorlafenDiagramNodeBase)
-            return (ITorlafenDiagramNodeBase)obj;
+        if (obj != null && obj is IAlfaDiagramNodeBase)
+            return (IAlfaDiagramNodeBase)obj;
         return null;
     }
 
@@ -641,13 +641,13 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 node.Image = owner.GetIconImage(aIconName, bLarge);
                 if (owner != null && owner.TrackUserItemProperties)
                 {
-                    var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "ImageName");
+                    var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "ImageName");
                     owner.UndoManager.AddCommand(cmd);
                 }
 
                 // Node shapes are stored in ItemData as the node itself; other nodes store only
                 // their image.
-                if (node is TorlafenDiagramNodeShape)
+                if (node is AlfaDiagramNodeShape)
                     AddItemData(aName, node);
                 else
                     AddItemData(aName, node.Image);
@@ -667,11 +667,11 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 node.Image = owner.GetObjectIconImage(this, aIconName, bLarge);
                 if (owner != null && owner.TrackUserItemProperties)
                 {
-                    var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "ImageName");
+                    var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "ImageName");
                     owner.UndoManager.AddCommand(cmd);
                 }
 
-                if (node is TorlafenDiagramNodeShape)
+                if (node is AlfaDiagramNodeShape)
                     AddItemData(aName, node);
                 else
                     AddItemData(aName, node.Image);
@@ -685,14 +685,14 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
     /// <summary>
     /// Unlike the other setters, this overload always replaces the image and records no undo entry.
     /// </summary>
-    public bool SetIcon(string aName, TorlafenImage anImage)
+    public bool SetIcon(string aName, AlfaImage anImage)
     {
         var node = ContainerShape.FindNodeBase(aName);
         if (node == null)
             return false;
         node.ImageName = anImage.Name;
         node.Image = new NodeImage(NodeImage.ImageType.StaticImage, string.Empty);
-        node.Image.SetFromTorlafenImage(anImage);
+        node.Image.SetFromAlfaImage(anImage);
         return true;
     }
 
@@ -705,7 +705,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 obj.Enabled = bEnabled;
                 if (owner != null && owner.TrackUserItemProperties)
                 {
-                    var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "Enabled");
+                    var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "Enabled");
                     owner.UndoManager.AddCommand(cmd);
                 }
 
@@ -715,7 +715,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
         return false;
     }
 
-    public bool SetActiveRef(string aName, TorlafenReference aRef)
+    public bool SetActiveRef(string aName, AlfaReference aRef)
     {
         var obj = ContainerShape.FindByName(aName);
         if (obj != null)
@@ -724,7 +724,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 obj.ActiveRef = aRef;
                 if (owner != null && owner.TrackUserItemProperties)
                 {
-                    var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "ActiveRef");
+                    var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "ActiveRef");
                     owner.UndoManager.AddCommand(cmd);
                 }
 
@@ -743,7 +743,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 obj.Visible = bVisible;
                 if (owner != null && owner.TrackUserItemProperties)
                 {
-                    var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "Visible");
+                    var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "Visible");
                     owner.UndoManager.AddCommand(cmd);
                 }
 
@@ -762,7 +762,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 obj.Submit = bSubmit;
                 if (owner != null && owner.TrackUserItemProperties)
                 {
-                    var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "Submit");
+                    var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "Submit");
                     owner.UndoManager.AddCommand(cmd);
                 }
 
@@ -781,7 +781,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 node.ToolTip = aToolTip;
                 if (owner != null && owner.TrackUserItemProperties)
                 {
-                    var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "Tooltip");
+                    var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "Tooltip");
                     owner.UndoManager.AddCommand(cmd);
                 }
 
@@ -800,7 +800,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 node.GenInfo = aGenInfo;
                 if (owner != null && owner.TrackUserItemProperties)
                 {
-                    var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "GenInfo");
+                    var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "GenInfo");
                     owner.UndoManager.AddCommand(cmd);
                 }
 
@@ -819,7 +819,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 obj.BackBrushDef.CssClass = aCssClass;
                 if (owner != null && owner.TrackUserItemProperties)
                 {
-                    var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "BackCSS");
+                    var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "BackCSS");
                     owner.UndoManager.AddCommand(cmd);
                 }
 
@@ -838,7 +838,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 obj.PenAttr.CssClass = aCssClass;
                 if (owner != null && owner.TrackUserItemProperties)
                 {
-                    var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "PenCSS");
+                    var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "PenCSS");
                     owner.UndoManager.AddCommand(cmd);
                 }
 
@@ -857,7 +857,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
                 obj.TextAttr.CssClass = aCssClass;
                 if (owner != null && owner.TrackUserItemProperties)
                 {
-                    var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "FontCSS");
+                    var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "FontCSS");
                     owner.UndoManager.AddCommand(cmd);
                 }
 
@@ -877,7 +877,7 @@ public class TorlafenDiagramUserItem : TorlafenDiagramRectObj
             cph.Text = originalContent;
             if (owner != null && owner.TrackUserItemProperties)
             {
-                var cmd = new TorlafenDiagramCommandUserItemProperty(owner, this, "ContentPlaceholder");
+                var cmd = new AlfaDiagramCommandUserItemProperty(owner, this, "ContentPlaceholder");
                 owner.UndoManager.AddCommand(cmd);
             }
 

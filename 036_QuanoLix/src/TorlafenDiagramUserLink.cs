@@ -7,16 +7,16 @@ using System.Reflection;
 
 namespace QuanoLix
 {
-    public class TorlafenDiagramUserLink : TorlafenDiagramGenericLink
+    public class AlfaDiagramUserLink : AlfaDiagramGenericLink
     {
-        public static readonly TorlafenDiagramObjectImage GenericLinkImage = new TorlafenDiagramObjectImage("Generic Link", "");
-        public static readonly TorlafenDiagramObjectImage RelationImage = new TorlafenDiagramObjectImage("Relation", "");
+        public static readonly AlfaDiagramObjectImage GenericLinkImage = new AlfaDiagramObjectImage("Generic Link", "");
+        public static readonly AlfaDiagramObjectImage RelationImage = new AlfaDiagramObjectImage("Relation", "");
 
-        public static TorlafenDiagramObjectCreateAction CreateAction
+        public static AlfaDiagramObjectCreateAction CreateAction
         {
             get
             {
-                return new TorlafenDiagramObjectCreateAction("Resources.UserLink.bmp", "Resources.UserLink.cur", "User Link");
+                return new AlfaDiagramObjectCreateAction("Resources.UserLink.bmp", "Resources.UserLink.cur", "User Link");
             }
         }
         public static string Name
@@ -38,9 +38,9 @@ namespace QuanoLix
         /// Compares by reference, so only the two shared static instances count as standard, not
         /// copies with equal names.
         /// </summary>
-        public static bool IsStandard(TorlafenDiagramObjectImage anImage)
+        public static bool IsStandard(AlfaDiagramObjectImage anImage)
         {
-            if (anImage == TorlafenDiagramUserLink.RelationImage || anImage == TorlafenDiagramUserLink.GenericLinkImage)
+            if (anImage == AlfaDiagramUserLink.RelationImage || anImage == AlfaDiagramUserLink.GenericLinkImage)
             {
                 return true;
             }
@@ -53,7 +53,7 @@ namespace QuanoLix
         /// </summary>
         public static bool IsStandard(String groupName)
         {
-            if (groupName == TorlafenDiagramUserLink.RelationImage.GroupName || groupName == TorlafenDiagramUserLink.GenericLinkImage.GroupName)
+            if (groupName == AlfaDiagramUserLink.RelationImage.GroupName || groupName == AlfaDiagramUserLink.GenericLinkImage.GroupName)
             {
                 return true;
             }
@@ -64,15 +64,15 @@ namespace QuanoLix
         /// Maps an image with a standard group name back to the shared instance so reference checks
         /// in IsStandard succeed; other images are returned as given.
         /// </summary>
-        public static TorlafenDiagramObjectImage ToStandardImage(TorlafenDiagramObjectImage anImage)
+        public static AlfaDiagramObjectImage ToStandardImage(AlfaDiagramObjectImage anImage)
         {
-            if (anImage.GroupName == TorlafenDiagramUserLink.GenericLinkImage.GroupName)
+            if (anImage.GroupName == AlfaDiagramUserLink.GenericLinkImage.GroupName)
             {
-                return TorlafenDiagramUserLink.GenericLinkImage;
+                return AlfaDiagramUserLink.GenericLinkImage;
             }
-            else if (anImage.GroupName == TorlafenDiagramUserLink.RelationImage.GroupName)
+            else if (anImage.GroupName == AlfaDiagramUserLink.RelationImage.GroupName)
             {
-                return TorlafenDiagramUserLink.RelationImage;
+                return AlfaDiagramUserLink.RelationImage;
             }
             return anImage;
         }
@@ -92,19 +92,19 @@ namespace QuanoLix
 
         public static void GetStandardImages(ArrayList array)
         {
-            array.Add(TorlafenDiagramUserLink.GenericLinkImage);
-            array.Add(TorlafenDiagramUserLink.RelationImage);
+            array.Add(AlfaDiagramUserLink.GenericLinkImage);
+            array.Add(AlfaDiagramUserLink.RelationImage);
         }
         
         private String groupName = "";
         private String itemName = "";
 
-        public TorlafenDiagramUserLink()
+        public AlfaDiagramUserLink()
         {
-            SetStateFlags(TorlafenDiagramObjectState.Semantic, true);
+            SetStateFlags(AlfaDiagramObjectState.Semantic, true);
         }
 
-        public TorlafenDiagramUserLink(String aGroupName, String anItemName)
+        public AlfaDiagramUserLink(String aGroupName, String anItemName)
         {
             groupName = aGroupName;
             itemName = anItemName;
@@ -114,7 +114,7 @@ namespace QuanoLix
         {
             get
             {
-                return TorlafenDiagramUserLink.Name;
+                return AlfaDiagramUserLink.Name;
             }
         }
 
@@ -122,7 +122,7 @@ namespace QuanoLix
         {
             get
             {
-                return TorlafenDiagramUserLink.ShortName;
+                return AlfaDiagramUserLink.ShortName;
             }
         }
 
@@ -132,7 +132,7 @@ namespace QuanoLix
             {
                 // A template's display name wins; otherwise the item name, then the group name,
                 // then the fixed type name are used, skipping null or empty values.
-                TorlafenDiagram diag = FindToolboxDiagram();
+                AlfaDiagram diag = FindToolboxDiagram();
                 if (diag != null)
                 {
                     return diag.DisplayName;
@@ -198,17 +198,17 @@ namespace QuanoLix
             }
         }
 
-        protected TorlafenDiagramUserLinkShape UserLinkShape
+        protected AlfaDiagramUserLinkShape UserLinkShape
         {
             get
             {
-                return (TorlafenDiagramUserLinkShape)shape;
+                return (AlfaDiagramUserLinkShape)shape;
             }
         }
 
-        protected override TorlafenDiagramObjectShape CreateShape()
+        protected override AlfaDiagramObjectShape CreateShape()
         {
-            return new TorlafenDiagramUserLinkShape();
+            return new AlfaDiagramUserLinkShape();
         }
 
         public Boolean VisibleBackgroundShape
@@ -237,17 +237,17 @@ namespace QuanoLix
             {
                 return groupName;
             }
-            return TorlafenDiagramSource.GetSourceString(groupName, itemName);
+            return AlfaDiagramSource.GetSourceString(groupName, itemName);
         }
 
         protected override void SetItemSource(String anItemSource)
         {
-            TorlafenDiagramSource.ParseItemSourceString(anItemSource, ref groupName, ref itemName);
+            AlfaDiagramSource.ParseItemSourceString(anItemSource, ref groupName, ref itemName);
         }
 
-        public void SetDefSource(TorlafenConnectionDescription aConDef)
+        public void SetDefSource(AlfaConnectionDescription aConDef)
         {
-            TorlafenDiagramObjectImage src = aConDef.Source;
+            AlfaDiagramObjectImage src = aConDef.Source;
             // Falls back to the first image when the description has no explicit source; with
             // neither, the current names are left unchanged.
             if (src == null && aConDef.Images.Count > 0)
@@ -264,26 +264,26 @@ namespace QuanoLix
         {
             if (groupName == GenericLinkImage.GroupName)
             {
-                return GetDescriptorTypeString("TorlafenDiagramLinkDescriptor");
+                return GetDescriptorTypeString("AlfaDiagramLinkDescriptor");
             }
             if (groupName == RelationImage.GroupName)
             {
-                return GetDescriptorTypeString("TorlafenDiagramObjectDescriptor");
+                return GetDescriptorTypeString("AlfaDiagramObjectDescriptor");
             }
-            return GetDescriptorTypeString("TorlafenDiagramUserLinkDescriptor");
+            return GetDescriptorTypeString("AlfaDiagramUserLinkDescriptor");
         }
 
         public override String GetDesignObjectDescriptor()
         {
             if (groupName == GenericLinkImage.GroupName)
             {
-                return GetDesignDescriptorTypeString("TorlafenDesignDiagramLinkDescriptor");
+                return GetDesignDescriptorTypeString("AlfaDesignDiagramLinkDescriptor");
             }
             if (groupName == RelationImage.GroupName)
             {
-                return GetDesignDescriptorTypeString("TorlafenDesignDiagramObjectDescriptor");
+                return GetDesignDescriptorTypeString("AlfaDesignDiagramObjectDescriptor");
             }
-            return GetDesignDescriptorTypeString("TorlafenDesignDiagramUserLinkDescriptor");
+            return GetDesignDescriptorTypeString("AlfaDesignDiagramUserLinkDescriptor");
         }
 
         protected override void Reset()
@@ -298,8 +298,8 @@ namespace QuanoLix
             if (IsStandard(groupName) && groupName == RelationImage.GroupName)
             {
                 // является связкой типа Relation => убираем эффект у стрелок
-                UserLinkShape.StartArrow.Style = TorlafenLinkArrowStyle.None;
-                UserLinkShape.EndArrow.Style = TorlafenLinkArrowStyle.None;
+                UserLinkShape.StartArrow.Style = AlfaLinkArrowStyle.None;
+                UserLinkShape.EndArrow.Style = AlfaLinkArrowStyle.None;
             }
         }
         protected override void ReadXmlAttributes(XmlReader reader)
@@ -316,7 +316,7 @@ namespace QuanoLix
                 itemName = attr;
             }
         }
-        protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+        protected override void WriteXmlAttributes(AlfaXmlWriter writer)
         {
             base.WriteXmlAttributes(writer);
             // Empty names are omitted, so on reading a missing attribute leaves the value set by
@@ -331,7 +331,7 @@ namespace QuanoLix
             }
         }
 
-        public override void PutIntoBuffer(TorlafenBuffer buffer)
+        public override void PutIntoBuffer(AlfaBuffer buffer)
         {
             base.PutIntoBuffer(buffer);
 
@@ -345,7 +345,7 @@ namespace QuanoLix
             buffer.Put(itemName);
         }
 
-        public override void GetFromBuffer(TorlafenBuffer buffer)
+        public override void GetFromBuffer(AlfaBuffer buffer)
         {
             base.GetFromBuffer(buffer);
 
@@ -368,7 +368,7 @@ namespace QuanoLix
             // link exists and contains a link to copy; standard links need no template.
             if (!IsStandard(groupName))
             {
-                TorlafenDiagram toolboxDiag = FindToolboxDiagram();
+                AlfaDiagram toolboxDiag = FindToolboxDiagram();
                 if (toolboxDiag == null)
                 {
                     return false;
@@ -389,13 +389,13 @@ namespace QuanoLix
         {
             base.InitShape();
 
-            TorlafenDiagram diag = FindToolboxDiagram();
+            AlfaDiagram diag = FindToolboxDiagram();
             if (diag != null)
             {
-                TorlafenDiagramLink toolLink = diag.FindUserLink();
+                AlfaDiagramLink toolLink = diag.FindUserLink();
                 if (toolLink != null)
                 {
-                    TorlafenDiagramLinkShape toolShape = (TorlafenDiagramLinkShape)toolLink.Shape;
+                    AlfaDiagramLinkShape toolShape = (AlfaDiagramLinkShape)toolLink.Shape;
                     UserLinkShape.UpdateOriginalBackShape(toolShape);
                     UserLinkShape.SetShapeAttributes(toolShape);
                     // переопределяем видимость фоня
@@ -404,7 +404,7 @@ namespace QuanoLix
             }
         }
 
-        public TorlafenDiagram FindToolboxDiagram()
+        public AlfaDiagram FindToolboxDiagram()
         {
             // Standard links never have a toolbox template, and without an owner there is nowhere
             // to look one up.
@@ -412,7 +412,7 @@ namespace QuanoLix
             {
                 return null;
             }
-            TorlafenDiagram diag = owner.FindToolboxItem(groupName, itemName);
+            AlfaDiagram diag = owner.FindToolboxItem(groupName, itemName);
             // A toolbox item with the matching names that is not marked as a user link is treated
             // as no template at all.
             if (diag != null && diag.UserLink == false)
@@ -451,17 +451,17 @@ namespace QuanoLix
         /// Returns the first link found in the template diagram's object list, or null if there is
         /// none or no template.
         /// </summary>
-        protected TorlafenDiagramLink FindUserLink()
+        protected AlfaDiagramLink FindUserLink()
         {
-            TorlafenDiagram toolDiag = FindToolboxDiagram();
+            AlfaDiagram toolDiag = FindToolboxDiagram();
             if (toolDiag != null)
             {
                 for (Int32 i = 0; i < toolDiag.Objects.Count; i++)
                 {
-                    TorlafenDiagramObject obj = toolDiag.Objects[i];
+                    AlfaDiagramObject obj = toolDiag.Objects[i];
                     if (obj.IsLink)
                     {
-                        return (TorlafenDiagramLink)obj;
+                        return (AlfaDiagramLink)obj;
                     }
                 }
             }
@@ -475,10 +475,10 @@ namespace QuanoLix
 
         public override Boolean HasCalculateableShape()
         {
-            TorlafenDiagram diag = FindToolboxDiagram();
+            AlfaDiagram diag = FindToolboxDiagram();
             if (diag != null)
             {
-                TorlafenDiagramLink link = diag.FindUserLink();
+                AlfaDiagramLink link = diag.FindUserLink();
                 if (link != null && link.HasCalculateableShape())
                 {
                     return true;
@@ -487,7 +487,7 @@ namespace QuanoLix
             return base.HasCalculateableShape();
         }
 
-        public override Boolean CalculateShape(TorlafenDiagramObject semObj, TorlafenDiagramObjectShape shapeCopy)
+        public override Boolean CalculateShape(AlfaDiagramObject semObj, AlfaDiagramObjectShape shapeCopy)
         {
             // Falls back to the base calculation only when neither a standard style nor a usable
             // template applies.
@@ -498,17 +498,17 @@ namespace QuanoLix
             return base.CalculateShape(semObj, shapeCopy);
         }
 
-        protected Boolean CalculateShapeInternal(TorlafenDiagramObject semObj, TorlafenDiagramObjectShape aShape)
+        protected Boolean CalculateShapeInternal(AlfaDiagramObject semObj, AlfaDiagramObjectShape aShape)
         {
             if (IsStandard(groupName))
             {
-                TorlafenDiagramUserLinkShape uls = (TorlafenDiagramUserLinkShape)aShape;
-                TorlafenDiagramLinkShape ti = new TorlafenDiagramLinkShape();
-                if (groupName == TorlafenDiagramUserLink.RelationImage.GroupName)
+                AlfaDiagramUserLinkShape uls = (AlfaDiagramUserLinkShape)aShape;
+                AlfaDiagramLinkShape ti = new AlfaDiagramLinkShape();
+                if (groupName == AlfaDiagramUserLink.RelationImage.GroupName)
                 {
                     // является связкой типа Relation => убираем эффект у стрелок
-                    ti.StartArrow.Style = TorlafenLinkArrowStyle.None;
-                    ti.EndArrow.Style = TorlafenLinkArrowStyle.None;
+                    ti.StartArrow.Style = AlfaLinkArrowStyle.None;
+                    ti.EndArrow.Style = AlfaLinkArrowStyle.None;
                 }
                 uls.UpdateOriginalBackShape(ti);
                 uls.ObjRef = semObj.ObjRef;
@@ -520,20 +520,20 @@ namespace QuanoLix
                 }
                 return true;
             }
-            TorlafenDiagram toolDiag = FindToolboxDiagram();
+            AlfaDiagram toolDiag = FindToolboxDiagram();
             if (toolDiag != null)
             {
                 //  подбираем связку из toolDiag
-                TorlafenDiagramLink toolLink = toolDiag.FindUserLink();
+                AlfaDiagramLink toolLink = toolDiag.FindUserLink();
                 if (toolLink != null)
                 {
                     // Only a user link shape can hold the original back shape and object
                     // reference; any other shape type falls through and returns false so the base
                     // calculation runs.
-                    if (aShape is TorlafenDiagramUserLinkShape)
+                    if (aShape is AlfaDiagramUserLinkShape)
                     {
-                        TorlafenDiagramLinkShape ti = (TorlafenDiagramLinkShape)toolLink.Shape;
-                        TorlafenDiagramUserLinkShape uls = (TorlafenDiagramUserLinkShape)aShape;
+                        AlfaDiagramLinkShape ti = (AlfaDiagramLinkShape)toolLink.Shape;
+                        AlfaDiagramUserLinkShape uls = (AlfaDiagramUserLinkShape)aShape;
                         uls.UpdateOriginalBackShape(ti);
                         uls.ObjRef = semObj.ObjRef;
                         String methodType = toolLink.GetRescanMethodType();
@@ -564,22 +564,22 @@ namespace QuanoLix
         {
             if (IsStandard(groupName))
             {
-                if (groupName == TorlafenDiagramUserLink.RelationImage.GroupName)
+                if (groupName == AlfaDiagramUserLink.RelationImage.GroupName)
                 {
                     // является связкой типа Relation => убираем эффект у стрелок
-                    LinkShape.StartArrow.Style = TorlafenLinkArrowStyle.None;
-                    LinkShape.EndArrow.Style = TorlafenLinkArrowStyle.None;
+                    LinkShape.StartArrow.Style = AlfaLinkArrowStyle.None;
+                    LinkShape.EndArrow.Style = AlfaLinkArrowStyle.None;
                 }
                 return;
             }
-            TorlafenDiagram toolDiag = FindToolboxDiagram();
+            AlfaDiagram toolDiag = FindToolboxDiagram();
             if (toolDiag != null)
             {
                 //  подбираем связку из toolDiag
-                TorlafenDiagramLink toolLink = toolDiag.FindUserLink();
+                AlfaDiagramLink toolLink = toolDiag.FindUserLink();
                 if (toolLink != null)
                 {
-                    TorlafenDiagramLinkShape ti = (TorlafenDiagramLinkShape)toolLink.Shape;
+                    AlfaDiagramLinkShape ti = (AlfaDiagramLinkShape)toolLink.Shape;
                     UserLinkShape.SetShapeAttributes(ti);
                 }
             }

@@ -6,16 +6,16 @@ using QuanoLix;
 
 namespace QuanoLix
 {
-	public class TorlafenDiagramUserLinkShape : TorlafenDiagramLinkShape
+	public class AlfaDiagramUserLinkShape : AlfaDiagramLinkShape
 	{
-		protected TorlafenDiagramLinkShape originalBackShape;
+		protected AlfaDiagramLinkShape originalBackShape;
 		protected bool bVisibleBackgroundShape;
 
-		public TorlafenDiagramUserLinkShape()
+		public AlfaDiagramUserLinkShape()
 		{
 		}
 
-		public TorlafenDiagramUserLinkShape(TorlafenDiagramDrawState aState) :
+		public AlfaDiagramUserLinkShape(AlfaDiagramDrawState aState) :
 			base(aState)
 		{
 		}
@@ -23,16 +23,16 @@ namespace QuanoLix
 	/// <summary>
 	/// Конструктор копирования
 	/// </summary>
-		public TorlafenDiagramUserLinkShape(TorlafenDiagramUserLinkShape aShape) : base(aShape)
+		public AlfaDiagramUserLinkShape(AlfaDiagramUserLinkShape aShape) : base(aShape)
 	{
 			// The back shape is deep-copied, so the two links never share pen, arrow or colour
 			// objects.
 			bVisibleBackgroundShape = aShape.bVisibleBackgroundShape;
 			if( aShape.originalBackShape != null )
-				originalBackShape = new TorlafenDiagramLinkShape( aShape.originalBackShape );
+				originalBackShape = new AlfaDiagramLinkShape( aShape.originalBackShape );
 		}
 
-		public TorlafenDiagramLinkShape OriginalBackShape
+		public AlfaDiagramLinkShape OriginalBackShape
 		{
 			get{ return originalBackShape; }
 		}
@@ -58,7 +58,7 @@ namespace QuanoLix
 			return PenAttr;
 		}
 
-		public override TorlafenLinkArrow GetLinkStartArrow()
+		public override AlfaLinkArrow GetLinkStartArrow()
 		{
 			if( !bVisibleBackgroundShape && originalBackShape != null )
 				return originalBackShape.StartArrow;
@@ -66,7 +66,7 @@ namespace QuanoLix
 			return startArrow;
 		}
 
-		public override TorlafenLinkArrow GetLinkEndArrow()
+		public override AlfaLinkArrow GetLinkEndArrow()
 		{
 			if( !bVisibleBackgroundShape && originalBackShape != null )
 				return originalBackShape.EndArrow;
@@ -134,7 +134,7 @@ namespace QuanoLix
 				bVisibleBackgroundShape = XmlConvert.ToBoolean( val );
 		}
 
-		protected override void WriteXmlAttributes(TorlafenXmlWriter writer)
+		protected override void WriteXmlAttributes(AlfaXmlWriter writer)
 		{
 			base.WriteXmlAttributes( writer );
 			// The attribute is written only when it is true, which matches the read side treating
@@ -146,7 +146,7 @@ namespace QuanoLix
 		/// <summary>
 		/// Установить атрибуты фигуры.
 		/// </summary>
-		public void SetShapeAttributes( TorlafenDiagramLinkShape aShape )
+		public void SetShapeAttributes( AlfaDiagramLinkShape aShape )
 		{
             BackColor = aShape.BackColor;
             PenAttr.Set( aShape.PenAttr );
@@ -161,12 +161,12 @@ namespace QuanoLix
             EndArrow.Set( aShape.EndArrow );
 		}
 
-		public void UpdateOriginalBackShape( TorlafenDiagramLinkShape anOriginalShape )
+		public void UpdateOriginalBackShape( AlfaDiagramLinkShape anOriginalShape )
 		{
             // The back shape is created lazily; after this call the link-attribute getters can use
             // it.
             if( originalBackShape == null )
-                originalBackShape = new TorlafenDiagramLinkShape();
+                originalBackShape = new AlfaDiagramLinkShape();
 
             originalBackShape.BackColor = anOriginalShape.BackColor;
             originalBackShape.PenAttr.Set( anOriginalShape.PenAttr );

@@ -8,26 +8,26 @@ namespace QuanoLix;
 /// as no code.
 /// </summary>
 [Serializable]
-public abstract class TorlafenExceptionBaseException : Exception
+public abstract class AlfaExceptionBaseException : Exception
 {
-    protected TorlafenError _error;
-    protected TorlafenExceptionBaseException(SerializationInfo info, StreamingContext context) : base(info, context)
+    protected AlfaError _error;
+    protected AlfaExceptionBaseException(SerializationInfo info, StreamingContext context) : base(info, context)
     {
     }
 
     //exception with no error code and no message
-    protected TorlafenExceptionBaseException()
+    protected AlfaExceptionBaseException()
         : base()
     {
     }
 
-    protected TorlafenExceptionBaseException(string aMessage)
+    protected AlfaExceptionBaseException(string aMessage)
         : base(aMessage)
     {
     }
 
     //exception with global localization support
-    protected TorlafenExceptionBaseException(TorlafenError anError)
+    protected AlfaExceptionBaseException(AlfaError anError)
         : base(anError.GetDescription())
     {
         // The message is the error's description, so callers need pass no text.
@@ -38,22 +38,22 @@ public abstract class TorlafenExceptionBaseException : Exception
     /// The explicit message replaces the description, but the code is still kept for Error and
     /// HasError.
     /// </summary>
-    protected TorlafenExceptionBaseException(TorlafenError anError, string aMessage)
+    protected AlfaExceptionBaseException(AlfaError anError, string aMessage)
         : base(aMessage)
     {
         _error = anError;
     }
 
-    protected TorlafenExceptionBaseException(string aMessage, Exception anInnerException) : base(aMessage, anInnerException)
+    protected AlfaExceptionBaseException(string aMessage, Exception anInnerException) : base(aMessage, anInnerException)
     {
     }
 
-    protected TorlafenExceptionBaseException(TorlafenError anError, string aMessage, Exception anInnerException) : base(aMessage, anInnerException)
+    protected AlfaExceptionBaseException(AlfaError anError, string aMessage, Exception anInnerException) : base(aMessage, anInnerException)
     {
         _error = anError;
     }
 
-    public TorlafenError Error
+    public AlfaError Error
     {
         get
         {

@@ -7,26 +7,26 @@ namespace QuanoLix
     /// 2016-05-11 - introduced for AFT 6153
     /// </summary>
     [Serializable]
-    public class TorlafenAfterEditException : TorlafenSolutionException
+    public class AlfaAfterEditException : AlfaSolutionException
     {
         /// <summary>
         /// Wraps ex through the base constructor, so its message, stack trace and native exception
         /// are kept.
         /// </summary>
-        public TorlafenAfterEditException(Exception ex) : base(ex) { }
+        public AlfaAfterEditException(Exception ex) : base(ex) { }
 
         /// <summary> copy from TorlafenSolutionException </summary>
         /// 
         /// <param name="aMessage">Message</param>
-        public TorlafenAfterEditException(string aMessage) : base(aMessage) { }
+        public AlfaAfterEditException(string aMessage) : base(aMessage) { }
 
         /// <summary> copy from TorlafenSolutionException </summary>
         /// <param name="aMessage">Message</param>
         /// <param name="aLocalStackTrace">Local stack trace of the exception</param>
-        public TorlafenAfterEditException(string aMessage, string aLocalStackTrace) : base(aMessage, aLocalStackTrace) { }
+        public AlfaAfterEditException(string aMessage, string aLocalStackTrace) : base(aMessage, aLocalStackTrace) { }
 
         // Exceptions need to be serializable so that they can be passed from the application server to the web client 
-        protected TorlafenAfterEditException(SerializationInfo info, StreamingContext context) : base(info, context)
+        protected AlfaAfterEditException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
 
@@ -37,7 +37,7 @@ namespace QuanoLix
     /// that is, the bussiness logic. It should not be used to handle erroneous situations caused by program errors.
     /// </summary>
 	[Serializable]
-    public class TorlafenSolutionException : TorlafenExceptionBaseException
+    public class AlfaSolutionException : AlfaExceptionBaseException
     {
         // The optional native exception, can be null.
         protected Exception NativeEx;
@@ -50,7 +50,7 @@ namespace QuanoLix
 
 
         // Exceptions need to be serializable so that they can be passed from the application server to the web client 
-        protected TorlafenSolutionException(SerializationInfo info, StreamingContext context) : base(info, context)
+        protected AlfaSolutionException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
 
@@ -58,7 +58,7 @@ namespace QuanoLix
         /// ex must not be null because ex.Message is read. Keeping ex.StackTrace makes StackTrace
         /// report where ex was thrown, not where this wrapper was thrown.
         /// </summary>
-        public TorlafenSolutionException(Exception ex) : base(ex.Message)
+        public AlfaSolutionException(Exception ex) : base(ex.Message)
         {
             LocalStackTrace = ex.StackTrace;
             NativeEx = ex;
@@ -67,11 +67,11 @@ namespace QuanoLix
         /// <summary> Constructor
         /// </summary>
         /// <param name="aMessage">Message</param>
-        public TorlafenSolutionException(string aMessage): base(aMessage)
+        public AlfaSolutionException(string aMessage): base(aMessage)
         {
         }
 
-        public TorlafenSolutionException(string aMessage, object aSubject) : this(aMessage)
+        public AlfaSolutionException(string aMessage, object aSubject) : this(aMessage)
         {
             // Subject is get-only and is set only by this constructor; all other constructors
             // leave it null.
@@ -83,13 +83,13 @@ namespace QuanoLix
         /// </summary>
         /// <param name="aMessage">Message</param>
         /// <param name="aLocalStackTrace">Local stack trace of the exception</param>
-        public TorlafenSolutionException(string aMessage, String aLocalStackTrace)
+        public AlfaSolutionException(string aMessage, String aLocalStackTrace)
             : base(aMessage)
         {
             LocalStackTrace = aLocalStackTrace;
         }
 
-        public TorlafenSolutionException(TorlafenError anError, string aMessage)
+        public AlfaSolutionException(AlfaError anError, string aMessage)
             : base(anError, aMessage)
         {
         }

@@ -8,7 +8,7 @@ namespace QuanoLix
     /// Base for executable definitions saved as XML. Equality, ordering, hash code and ToString all
     /// use Name only, so two definitions with the same Name count as the same.
     /// </summary>
-    public abstract class TorlafenExecObjectDef : TorlafenObjectDef, IExecutionObject, IComparable
+    public abstract class AlfaExecObjectDef : AlfaObjectDef, IExecutionObject, IComparable
     {
 		#region Properties
 
@@ -32,7 +32,7 @@ namespace QuanoLix
 
 		#endregion Properties
 
-		protected TorlafenExecObjectDef()
+		protected AlfaExecObjectDef()
             : base()
         {
         }
@@ -49,7 +49,7 @@ namespace QuanoLix
             if (obj is string)
                 return Name.CompareTo((string)obj);
 
-            return Name.CompareTo(((TorlafenExecObjectDef)obj).Name);
+            return Name.CompareTo(((AlfaExecObjectDef)obj).Name);
         }
 
         #endregion
@@ -61,7 +61,7 @@ namespace QuanoLix
             if (obj is string)
                 return Name.Equals((string)obj);
 
-            return Name.Equals(((TorlafenExecObjectDef)obj).Name);
+            return Name.Equals(((AlfaExecObjectDef)obj).Name);
         }
 
 		public override string ToString()
@@ -122,7 +122,7 @@ namespace QuanoLix
         }
 
 
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XmlElementTag);
 
@@ -133,7 +133,7 @@ namespace QuanoLix
 
             xmlWriter.WriteEndElement();
         }
-		protected virtual void WriteXmlAttrs(TorlafenXmlWriter xmlWriter)
+		protected virtual void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
 		{
             xmlWriter.WriteAttributeString("Name", Name);
             xmlWriter.WriteAttributeString("TechComment", TechComment);
@@ -143,7 +143,7 @@ namespace QuanoLix
             xmlWriter.WriteAttributeString("Group", Group);
             xmlWriter.WriteAttributeString("State", State.ToString());
         }
-		protected virtual void WriteXmlElements(TorlafenXmlWriter xmlWriter)
+		protected virtual void WriteXmlElements(AlfaXmlWriter xmlWriter)
 		{
             TechInfo.WriteXml(xmlWriter);
         }

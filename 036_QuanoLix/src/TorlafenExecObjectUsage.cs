@@ -9,7 +9,7 @@ namespace QuanoLix
 	/// Reference to an executable object by Name and Type, together with the attributes supplied
 	/// for its parameters.
 	/// </summary>
-	public class TorlafenExecObjectUsage : ITorlafenXmlSerializable
+	public class AlfaExecObjectUsage : IAlfaXmlSerializable
 	{
 		public const string XMLTAG = "ExecutionObjectUse";
         [JsonIgnore]
@@ -79,7 +79,7 @@ namespace QuanoLix
 			}
 		}
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 
@@ -97,11 +97,11 @@ namespace QuanoLix
 		/// <summary>
 		/// Извлечь имена всех входных параметров
 		/// </summary>
-		public TorlafenStrArray GetParameterNames()
+		public AlfaStrArray GetParameterNames()
 		{
 			// One entry per attribute in list order. Empty and repeated ParameterRef values are
 			// kept as they are.
-			var res = new TorlafenStrArray();
+			var res = new AlfaStrArray();
 
 			foreach (var attr in Attributes)
 			{

@@ -11,9 +11,9 @@ namespace QuanoLix
     /// order screen Graphics, TorlafenSvgGraphics, Html5SvgGraphics, so setting a second target
     /// does not redirect output. Calls a target does not handle are silently dropped.
     /// </summary>
-    public class TorlafenGraphics : IDisposable
+    public class AlfaGraphics : IDisposable
     {
-        TorlafenSvgGraphics svgGraphics = null;
+        AlfaSvgGraphics svgGraphics = null;
         Graphics graphics = null;
         Html5SvgGraphics html5SvgGraphics = null;
 
@@ -21,9 +21,9 @@ namespace QuanoLix
         /// With no target every draw is a no-op, MeasureString returns an empty size, and Transform
         /// and Clip return fresh default objects.
         /// </summary>
-        public TorlafenGraphics() { }
+        public AlfaGraphics() { }
 
-        public TorlafenGraphics(Graphics aGraphics)
+        public AlfaGraphics(Graphics aGraphics)
         {
             graphics = aGraphics;
             // Quality options are applied only here; assigning the Graphics property later does
@@ -31,12 +31,12 @@ namespace QuanoLix
             SetQualityOptions(aGraphics);
         }
 
-        public TorlafenGraphics(TorlafenSvgGraphics aGraphics)
+        public AlfaGraphics(AlfaSvgGraphics aGraphics)
         {
             svgGraphics = aGraphics;
         }
 
-        public TorlafenGraphics(Html5SvgGraphics aGraphics)
+        public AlfaGraphics(Html5SvgGraphics aGraphics)
         {
             html5SvgGraphics = aGraphics;
         }
@@ -59,7 +59,7 @@ namespace QuanoLix
             get { return html5SvgGraphics; }
         }
 
-        public TorlafenSvgGraphics SvgGraphics
+        public AlfaSvgGraphics SvgGraphics
         {
             get { return svgGraphics; }
             set { svgGraphics = value; }
@@ -820,7 +820,7 @@ namespace QuanoLix
         /// <summary>
         /// Only TorlafenSvgGraphics receives point-based semantic elements.
         /// </summary>
-        public void StartSemElement(TorlafenReference aRef, PointF[] aShape, string aHint)
+        public void StartSemElement(AlfaReference aRef, PointF[] aShape, string aHint)
         {
             if (svgGraphics != null)
             {
@@ -828,7 +828,7 @@ namespace QuanoLix
             }
         }
 
-        public void StartSemElement(TorlafenReference aRef, Rectangle aShape, string aHint)
+        public void StartSemElement(AlfaReference aRef, Rectangle aShape, string aHint)
         {
             // Here the HTML5 check comes first, unlike the drawing calls. Any other target gets
             // the rectangle as a point outline instead.

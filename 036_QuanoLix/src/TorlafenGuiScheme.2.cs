@@ -8,7 +8,7 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace QuanoLix
 {
-	public partial class TorlafenGuiScheme : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenXmlSerializable, IDisposable
+	public partial class AlfaGuiScheme : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaXmlSerializable, IDisposable
 	{
 		#region	Construction, destruction, duplication, object conversion, overriden members invocation
 		/// <summary>
@@ -16,7 +16,7 @@ namespace QuanoLix
 		/// these fields can therefore expect them to be set for every scheme built through this
 		/// constructor.
 		/// </summary>
-		public TorlafenGuiScheme(string aName)
+		public AlfaGuiScheme(string aName)
 		{
 			// The name becomes the ordering key for CompareTo and the text returned by ToString.
 			name = aName;
@@ -45,7 +45,7 @@ namespace QuanoLix
 			// The cast throws InvalidCastException for an argument of another type. A null
 			// argument reaches gs.name and throws a NullReferenceException, so it is not ordered
 			// first. A null name on this instance also throws.
-			TorlafenGuiScheme gs = (TorlafenGuiScheme)anObj;	
+			AlfaGuiScheme gs = (AlfaGuiScheme)anObj;	
 			// The ordering uses string.CompareTo, which is culture-sensitive and case-aware under
 			// the current culture. It is not an ordinal comparison, so the sort order can differ
 			// between cultures.

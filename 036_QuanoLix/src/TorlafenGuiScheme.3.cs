@@ -8,7 +8,7 @@ namespace QuanoLix
   /// <summary>
   /// TorlafenGuiScheme objects define a graphical user interface setting and look and feel.
   /// </summary>
-  public partial class TorlafenGuiScheme : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenXmlSerializable, IDisposable
+  public partial class AlfaGuiScheme : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaXmlSerializable, IDisposable
   {
 
     #region Properties (Dataset Screen)
@@ -777,7 +777,7 @@ namespace QuanoLix
     /// <summary>
     /// Logo displayed in the top left hand corner (normal state)
     /// </summary>
-    [JsonConverter(typeof(TorlafenImageConverter))]
+    [JsonConverter(typeof(AlfaImageConverter))]
     public Image CustomLogo
     {
       // This property is serialized through TorlafenImageConverter rather than the default
@@ -867,7 +867,7 @@ namespace QuanoLix
     /// <summary>
     /// Logo displayed indicating licensing issues. This newly assigned logo will replace that one that is assigned in the folder \etc\images\expired.fw.[ext]. If you leave the path empty the system logo will be shown.
     /// </summary>
-    [JsonConverter(typeof(TorlafenImageConverter))]
+    [JsonConverter(typeof(AlfaImageConverter))]
     public Image ExpireLogo
     {
       // This property is serialized with TorlafenImageConverter. The reference is stored as given,
@@ -922,7 +922,7 @@ namespace QuanoLix
     /// <summary>
     /// Logo displayed on the login dialog and authentication wizards.  If you leave the path empty the system logo will be shown.
     /// </summary>
-    [JsonConverter(typeof(TorlafenImageConverter))]
+    [JsonConverter(typeof(AlfaImageConverter))]
     public Image LoginLogo
     {
       // This property is serialized with TorlafenImageConverter. The assigned Image is stored by

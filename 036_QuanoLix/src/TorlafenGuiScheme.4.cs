@@ -5,7 +5,7 @@ namespace QuanoLix {
 
     using Newtonsoft.Json;
     
-    public partial class TorlafenGuiScheme: TorlafenObjectDef, System.IComparable, IIxviDexInfo, ITorlafenXmlSerializable, System.IDisposable {
+    public partial class AlfaGuiScheme: AlfaObjectDef, System.IComparable, IIxviDexInfo, IAlfaXmlSerializable, System.IDisposable {
 
         #region - Privates
 
@@ -37,16 +37,16 @@ namespace QuanoLix {
         public PresentationToolbarStyle ObjectPrifileToolbarStyle {
             get { return objectPrifileToolbarStyle; }
         }
-        public TorlafenControlStyle CommonContainerSkin {
+        public AlfaControlStyle CommonContainerSkin {
             get { return commonContainerSkin; }
         }
-        public TorlafenControlStyle PrimaryButtonSkin {
+        public AlfaControlStyle PrimaryButtonSkin {
             get { return primaryButtonSkin; }
         }
-        public TorlafenControlStyle SecondaryButtonSkin {
+        public AlfaControlStyle SecondaryButtonSkin {
             get { return secondaryButtonSkin; }
         }
-        public TorlafenControlStyle ViewControlsSkin {
+        public AlfaControlStyle ViewControlsSkin {
             get { return viewControlsSkin; }
         }
 
@@ -56,9 +56,9 @@ namespace QuanoLix {
         /// serialized output.
         /// </summary>
         [JsonIgnore]
-        public TorlafenControlStyle TeamsPostStyle {
+        public AlfaControlStyle TeamsPostStyle {
             get {
-                TorlafenControlStyle tps = new TorlafenControlStyle();
+                AlfaControlStyle tps = new AlfaControlStyle();
                 // Copy the container skin first; the usage flags set below then override its
                 // copied values.
                 tps.Set(CommonContainerSkin, true);
@@ -77,9 +77,9 @@ namespace QuanoLix {
         /// Built fresh on each read like TeamsPostStyle, and not serialized.
         /// </summary>
         [JsonIgnore]
-        public TorlafenControlStyle ViewCardStyle {
+        public AlfaControlStyle ViewCardStyle {
             get {
-                TorlafenControlStyle tps = new TorlafenControlStyle();
+                AlfaControlStyle tps = new AlfaControlStyle();
                 tps.Set(CommonContainerSkin, true);
                 // A card drops the container background and padding but keeps its margin.
                 tps.PropUsage.BackColor = false;

@@ -11,7 +11,7 @@ using Microsoft.Extensions.Hosting;
 
 namespace QuanoLix
 {
-	public partial class TorlafenGuiScheme: TorlafenObjectDef
+	public partial class AlfaGuiScheme: AlfaObjectDef
 	{
 		/// <summary>
 		/// Applies a single attribute from an older saved file to every skin, because those files

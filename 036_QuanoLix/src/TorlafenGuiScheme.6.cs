@@ -9,9 +9,9 @@ using System.Globalization;
 
 namespace QuanoLix
 {
-	public partial class TorlafenGuiScheme : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenXmlSerializable, IDisposable
+	public partial class AlfaGuiScheme : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaXmlSerializable, IDisposable
 	{
-		public override void WriteXml(TorlafenXmlWriter xmlWriter)
+		public override void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			// The attribute names below are the XML format, so renaming any of them breaks the
 			// reading of schemes that were already saved.
@@ -105,7 +105,7 @@ namespace QuanoLix
 			xmlWriter.WriteAttributeString("AllowMultilineMatrixItemCaption", XmlConvert.ToString(bAllowMultilineMatrixItemCaption));
 			// Margins are converted by the shared XML utility, so the reading side must use the
 			// matching conversion.
-			xmlWriter.WriteAttributeString("MatrixItemInsetMargins", TorlafenXMLUtils.ConvertToXmlString(MatrixItemInsetMargins));
+			xmlWriter.WriteAttributeString("MatrixItemInsetMargins", AlfaXMLUtils.ConvertToXmlString(MatrixItemInsetMargins));
 			xmlWriter.WriteAttributeString("MaxGanttDatasetWidth", XmlConvert.ToString(maxGanttDatasetWidth));
 			xmlWriter.WriteAttributeString("POToolFullButtonsOpacity", XmlConvert.ToString(bPOToolFullButtonsOpacity));
 

@@ -9,7 +9,7 @@ using System.Drawing;
 using System.Xml;
 using Newtonsoft.Json;
 
-using TorlafenTrace.SDK;
+using AlfaTrace.SDK;
 
 
 namespace QuanoLix
@@ -17,7 +17,7 @@ namespace QuanoLix
     //----------------------------------------------------------------- Torlafen Scheme
 
 
-    public partial class TorlafenGuiScheme : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenXmlSerializable, IDisposable
+    public partial class AlfaGuiScheme : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaXmlSerializable, IDisposable
     {
         void IDisposable.Dispose()
         {
@@ -40,7 +40,7 @@ namespace QuanoLix
 
 
 
-        public static TorlafenGuiScheme CurrentScheme { get; private set; } = new("GUI_Scheme");
+        public static AlfaGuiScheme CurrentScheme { get; private set; } = new("GUI_Scheme");
 
         public static readonly Rectangle DefaultMatrixItemInsetMargins = Rectangle.FromLTRB(36, 4, 0, 0);
 
@@ -86,7 +86,7 @@ namespace QuanoLix
                 }
             }
 
-            public void WriteXml(TorlafenXmlWriter writer)
+            public void WriteXml(AlfaXmlWriter writer)
             {
                 writer.WriteStartElement(TagName);
 
@@ -150,7 +150,7 @@ namespace QuanoLix
             }
 
 
-            public void WriteXml(TorlafenXmlWriter writer)
+            public void WriteXml(AlfaXmlWriter writer)
             {
                 writer.WriteStartElement(TagName);
 
@@ -214,7 +214,7 @@ namespace QuanoLix
             }
 
 
-            public void WriteXml(TorlafenXmlWriter writer)
+            public void WriteXml(AlfaXmlWriter writer)
             {
                 writer.WriteStartElement(TagName);
 
@@ -286,7 +286,7 @@ namespace QuanoLix
             }
 
 
-            public void WriteXml(TorlafenXmlWriter writer)
+            public void WriteXml(AlfaXmlWriter writer)
             {
                 writer.WriteStartElement(TagName);
                 optionStyle.WriteXml(writer);
@@ -335,7 +335,7 @@ namespace QuanoLix
             }
 
 
-            public void WriteXml(TorlafenXmlWriter writer)
+            public void WriteXml(AlfaXmlWriter writer)
             {
                 writer.WriteStartElement(TagName);
 
@@ -388,7 +388,7 @@ namespace QuanoLix
             }
 
 
-            public void WriteXml(TorlafenXmlWriter writer)
+            public void WriteXml(AlfaXmlWriter writer)
             {
                 writer.WriteStartElement(TagName);
 
@@ -438,7 +438,7 @@ namespace QuanoLix
                 }
             }
 
-            public void WriteXml(TorlafenXmlWriter writer)
+            public void WriteXml(AlfaXmlWriter writer)
             {
                 writer.WriteStartElement(TagName);
 
@@ -490,7 +490,7 @@ namespace QuanoLix
             }
 
 
-            public void WriteXml(TorlafenXmlWriter writer)
+            public void WriteXml(AlfaXmlWriter writer)
             {
                 writer.WriteStartElement(TagName);
 
@@ -573,7 +573,7 @@ namespace QuanoLix
                 }
             }
 
-            public void WriteXml(TorlafenXmlWriter writer)
+            public void WriteXml(AlfaXmlWriter writer)
             {
                 writer.WriteStartElement(TagName);
 
@@ -635,7 +635,7 @@ namespace QuanoLix
             }
 
 
-            public void WriteXml(TorlafenXmlWriter writer)
+            public void WriteXml(AlfaXmlWriter writer)
             {
                 writer.WriteStartElement(TagName);
 

@@ -12,7 +12,7 @@ using System.Globalization;
 
 namespace QuanoLix
 {
-  public partial class TorlafenGuiScheme : TorlafenObjectDef
+  public partial class AlfaGuiScheme : AlfaObjectDef
   {
     public partial class LightWeightTextWindowSkin
     {
@@ -26,7 +26,7 @@ namespace QuanoLix
       /// Writes only the role and three colors. ColorTranslator.ToHtml gives a "#RRGGBB" string or
       /// a known color name, so the alpha channel is not kept.
       /// </summary>
-      public void WriteXml(TorlafenXmlWriter writer)
+      public void WriteXml(AlfaXmlWriter writer)
       {
         writer.WriteStartElement(TagName);
         writer.WriteAttributeString("Role", Enum.GetName(typeof(WinRole), role));
@@ -359,7 +359,7 @@ namespace QuanoLix
       /// Writes every field, even unchanged defaults, so ReadXml can restore the full state.
       /// HasOverrideFlag is not written; it only comes from the constructor.
       /// </summary>
-      public void WriteXml(TorlafenXmlWriter writer)
+      public void WriteXml(AlfaXmlWriter writer)
       {
         writer.WriteStartElement(TagName);
 
@@ -475,7 +475,7 @@ namespace QuanoLix
         }
       }
 
-      public void WriteXml(TorlafenXmlWriter writer)
+      public void WriteXml(AlfaXmlWriter writer)
       {
         writer.WriteStartElement(TagName);
 
@@ -674,7 +674,7 @@ namespace QuanoLix
         }
       }
 
-      public void WriteXml(TorlafenXmlWriter writer)
+      public void WriteXml(AlfaXmlWriter writer)
       {
         writer.WriteStartElement(TagName);
 
@@ -860,27 +860,27 @@ namespace QuanoLix
 
           case AutomatedWinSkinType.ChatBot:
             buttonPicture = "SlideInChatBot";
-            captCrossPicture = "TorlafenBotCloseCrossDark";
+            captCrossPicture = "AlfaBotCloseCrossDark";
             break;
 
           case AutomatedWinSkinType.HelpBot:
             buttonPicture = "SlideInHelpBot";
-            captCrossPicture = "TorlafenBotCloseCrossDark";
+            captCrossPicture = "AlfaBotCloseCrossDark";
             break;
 
           case AutomatedWinSkinType.FeedbackBot:
             buttonPicture = "SlideInFeedbackBot";
-            captCrossPicture = "TorlafenBotCloseCrossDark";
+            captCrossPicture = "AlfaBotCloseCrossDark";
             break;
 
           case AutomatedWinSkinType.MyLastEventFeedbackBot:
             buttonPicture = "Event";
-            captCrossPicture = "TorlafenBotCloseCrossDark";
+            captCrossPicture = "AlfaBotCloseCrossDark";
             break;
 
           case AutomatedWinSkinType.TeamsCollaborationPanel:
             buttonPicture = "TeamsCollaborationPanel";
-            captCrossPicture = "TorlafenBotCloseCrossDark";
+            captCrossPicture = "AlfaBotCloseCrossDark";
             break;
 
           case AutomatedWinSkinType.QualityWidget:
@@ -1039,7 +1039,7 @@ namespace QuanoLix
         }
       }
 
-      public void WriteXml(TorlafenXmlWriter writer)
+      public void WriteXml(AlfaXmlWriter writer)
       {
         writer.WriteStartElement(TagName);
 

@@ -8,7 +8,7 @@ using System.Text.Json.Serialization;
 
 namespace QuanoLix
 {
-    public partial class TorlafenGuiScheme : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenXmlSerializable, IDisposable
+    public partial class AlfaGuiScheme : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaXmlSerializable, IDisposable
     {
         #region Lifecycle
         /// <summary>
@@ -18,7 +18,7 @@ namespace QuanoLix
         /// the source's value. Any new setting that must survive a copy has to be reachable by that
         /// copy routine.
         /// </summary>
-        public TorlafenGuiScheme(TorlafenGuiScheme aScheme)
+        public AlfaGuiScheme(AlfaGuiScheme aScheme)
         {
             // The source is read and this instance is written; aScheme itself is not changed by
             // this constructor. A null aScheme is passed straight through, so its handling rests
@@ -75,7 +75,7 @@ namespace QuanoLix
         /// to draw.
         /// </summary>
         private Int32 focusOutlineWidth = 2;
-        private TorlafenGuiScheme.LineStyle focusOutlineStyle = TorlafenGuiScheme.LineStyle.Dotted;
+        private AlfaGuiScheme.LineStyle focusOutlineStyle = AlfaGuiScheme.LineStyle.Dotted;
         /// <summary>
         /// The focus background has the same default as focusOutlineColor (#006F97). A focused
         /// element can therefore show its outline against a background of the same colour unless
@@ -89,7 +89,7 @@ namespace QuanoLix
         private System.Drawing.Color focusForegroundColor = System.Drawing.ColorTranslator.FromHtml("#FFFFFF");
 
         // style in compatibility mode(if altered by user explicitly)
-        private TorlafenGuiScheme.EditorRenderingOptioins editorStyle = new EditorRenderingOptioins(false);
+        private AlfaGuiScheme.EditorRenderingOptioins editorStyle = new EditorRenderingOptioins(false);
         //new GUI, app frame part
         private System.Drawing.Color appHeaderBackColor = System.Drawing.ColorTranslator.FromHtml("#FFFFFF");
         /// <summary>
@@ -460,49 +460,49 @@ namespace QuanoLix
         private Int32 profileEntrySpliiterHeight = 5;
 
         // ChatBot and AutomatedHelp Window
-        private TorlafenGuiScheme.AutomatedHelpWindowSkin assistantSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.AutomatedHelpAssistant);
-        private TorlafenGuiScheme.AutomatedHelpWindowSkin chatBotSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.ChatBot);
-        private TorlafenGuiScheme.AutomatedHelpWindowSkin helpBotSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.HelpBot);
-        private TorlafenGuiScheme.AutomatedHelpWindowSkin feedbackBotSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.FeedbackBot);
-        private TorlafenGuiScheme.AutomatedHelpWindowSkin broadcastMessageSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.BroadcastMessage);
-        private TorlafenGuiScheme.AutomatedHelpWindowSkin myLastEventFeedbackBotSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.MyLastEventFeedbackBot);
-        private TorlafenGuiScheme.AutomatedHelpWindowSkin qualityWidgetSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.QualityWidget);
-        private TorlafenGuiScheme.AutomatedHelpWindowSkin guidedNavigationSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.GuidedNavigation);
-        private TorlafenGuiScheme.AutomatedHelpWindowSkin communityFeedbackSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.CommunityFeedback);
-        private TorlafenGuiScheme.AutomatedHelpWindowSkin eventFeedbackSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.EventFeedback);
-        private TorlafenGuiScheme.AutomatedHelpWindowSkin teamsCollaborationPanelSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.TeamsCollaborationPanel);
-        private TorlafenGuiScheme.AutomatedHelpWindowSkin checkFeedbackObjectSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.CheckFeedbackObject);
+        private AlfaGuiScheme.AutomatedHelpWindowSkin assistantSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.AutomatedHelpAssistant);
+        private AlfaGuiScheme.AutomatedHelpWindowSkin chatBotSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.ChatBot);
+        private AlfaGuiScheme.AutomatedHelpWindowSkin helpBotSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.HelpBot);
+        private AlfaGuiScheme.AutomatedHelpWindowSkin feedbackBotSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.FeedbackBot);
+        private AlfaGuiScheme.AutomatedHelpWindowSkin broadcastMessageSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.BroadcastMessage);
+        private AlfaGuiScheme.AutomatedHelpWindowSkin myLastEventFeedbackBotSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.MyLastEventFeedbackBot);
+        private AlfaGuiScheme.AutomatedHelpWindowSkin qualityWidgetSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.QualityWidget);
+        private AlfaGuiScheme.AutomatedHelpWindowSkin guidedNavigationSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.GuidedNavigation);
+        private AlfaGuiScheme.AutomatedHelpWindowSkin communityFeedbackSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.CommunityFeedback);
+        private AlfaGuiScheme.AutomatedHelpWindowSkin eventFeedbackSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.EventFeedback);
+        private AlfaGuiScheme.AutomatedHelpWindowSkin teamsCollaborationPanelSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.TeamsCollaborationPanel);
+        private AlfaGuiScheme.AutomatedHelpWindowSkin checkFeedbackObjectSkin = new AutomatedHelpWindowSkin(AutomatedWinSkinType.CheckFeedbackObject);
         /// <summary>
         /// The control hint skin is a different type, with its own role enum, from the automated
         /// help skins above.
         /// </summary>
-        private TorlafenGuiScheme.LightWeightTextWindowSkin controlHintLWSkin = new TorlafenGuiScheme.LightWeightTextWindowSkin(TorlafenGuiScheme.LightWeightTextWindowSkin.WinRole.ControlHint);
+        private AlfaGuiScheme.LightWeightTextWindowSkin controlHintLWSkin = new AlfaGuiScheme.LightWeightTextWindowSkin(AlfaGuiScheme.LightWeightTextWindowSkin.WinRole.ControlHint);
 
         // ChatBot and AutomatedHelp Window positioning settings
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosDefault = new AutomatedHelpWindowPos(AutomatedHelpOwner.Default);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosUserProfile = new AutomatedHelpWindowPos(AutomatedHelpOwner.UserProfile);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosGuidePage = new AutomatedHelpWindowPos(AutomatedHelpOwner.GuidePage);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosGuideView = new AutomatedHelpWindowPos(AutomatedHelpOwner.GuideView);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosGuideViewPanel = new AutomatedHelpWindowPos(AutomatedHelpOwner.GuideViewPanel);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosBusinessFunction = new AutomatedHelpWindowPos(AutomatedHelpOwner.BusinessFunction);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosObjectView = new AutomatedHelpWindowPos(AutomatedHelpOwner.ObjectView);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosCockpit = new AutomatedHelpWindowPos(AutomatedHelpOwner.Cockpit);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosEditor = new AutomatedHelpWindowPos(AutomatedHelpOwner.Editor);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosWizard = new AutomatedHelpWindowPos(AutomatedHelpOwner.Wizard);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosDefault = new AutomatedHelpWindowPos(AutomatedHelpOwner.Default);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosUserProfile = new AutomatedHelpWindowPos(AutomatedHelpOwner.UserProfile);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosGuidePage = new AutomatedHelpWindowPos(AutomatedHelpOwner.GuidePage);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosGuideView = new AutomatedHelpWindowPos(AutomatedHelpOwner.GuideView);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosGuideViewPanel = new AutomatedHelpWindowPos(AutomatedHelpOwner.GuideViewPanel);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosBusinessFunction = new AutomatedHelpWindowPos(AutomatedHelpOwner.BusinessFunction);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosObjectView = new AutomatedHelpWindowPos(AutomatedHelpOwner.ObjectView);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosCockpit = new AutomatedHelpWindowPos(AutomatedHelpOwner.Cockpit);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosEditor = new AutomatedHelpWindowPos(AutomatedHelpOwner.Editor);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosWizard = new AutomatedHelpWindowPos(AutomatedHelpOwner.Wizard);
         /// <summary>
         /// The field names end in "Wizard", but the owner passed in is EventFeedback (and
         /// CheckFeedbackObject on the next line). Go by the argument, not the name.
         /// </summary>
-        private TorlafenGuiScheme.AutomatedHelpWindowPos eventFeedbackWinPosWizard = new AutomatedHelpWindowPos(AutomatedHelpOwner.EventFeedback);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos checkFeedbackObjectPosWizard = new AutomatedHelpWindowPos(AutomatedHelpOwner.CheckFeedbackObject);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosReport = new AutomatedHelpWindowPos(AutomatedHelpOwner.Report);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosGraphicView = new AutomatedHelpWindowPos(AutomatedHelpOwner.GraphicView);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosChatBot = new AutomatedHelpWindowPos(AutomatedHelpOwner.ChatBot);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosHelpBot = new AutomatedHelpWindowPos(AutomatedHelpOwner.HelpBot);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosFeedbackBot = new AutomatedHelpWindowPos(AutomatedHelpOwner.FeedbackBot);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosBrodcastMessge = new AutomatedHelpWindowPos(AutomatedHelpOwner.BroadcastMessage);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosMyLastEventFeedbackBot = new AutomatedHelpWindowPos(AutomatedHelpOwner.MyLastEventFeedbackBot);
-        private TorlafenGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosguidedNavigation = new AutomatedHelpWindowPos(AutomatedHelpOwner.GuidedNavigation);
+        private AlfaGuiScheme.AutomatedHelpWindowPos eventFeedbackWinPosWizard = new AutomatedHelpWindowPos(AutomatedHelpOwner.EventFeedback);
+        private AlfaGuiScheme.AutomatedHelpWindowPos checkFeedbackObjectPosWizard = new AutomatedHelpWindowPos(AutomatedHelpOwner.CheckFeedbackObject);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosReport = new AutomatedHelpWindowPos(AutomatedHelpOwner.Report);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosGraphicView = new AutomatedHelpWindowPos(AutomatedHelpOwner.GraphicView);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosChatBot = new AutomatedHelpWindowPos(AutomatedHelpOwner.ChatBot);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosHelpBot = new AutomatedHelpWindowPos(AutomatedHelpOwner.HelpBot);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosFeedbackBot = new AutomatedHelpWindowPos(AutomatedHelpOwner.FeedbackBot);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosBrodcastMessge = new AutomatedHelpWindowPos(AutomatedHelpOwner.BroadcastMessage);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosMyLastEventFeedbackBot = new AutomatedHelpWindowPos(AutomatedHelpOwner.MyLastEventFeedbackBot);
+        private AlfaGuiScheme.AutomatedHelpWindowPos automatedHelpWinPosguidedNavigation = new AutomatedHelpWindowPos(AutomatedHelpOwner.GuidedNavigation);
 
         // SlideInToolbar
         private System.Drawing.Color slideInBackgroundColor = System.Drawing.ColorTranslator.FromHtml("#FFFFFF");
@@ -541,61 +541,61 @@ namespace QuanoLix
         private String loginLogoRuntimeFileName = "";
 
         //UsageTermsAkbowledgement properties
-        private TorlafenGuiScheme.UsageTermsAknowledgement usageTermsAknowledgementOptions = new UsageTermsAknowledgement();
+        private AlfaGuiScheme.UsageTermsAknowledgement usageTermsAknowledgementOptions = new UsageTermsAknowledgement();
 
         //Voice recorder bar properties
-        private TorlafenGuiScheme.VoiceRecorderFeedbackBar voiceRecorderFeedbackBarOptions = new TorlafenGuiScheme.VoiceRecorderFeedbackBar();
+        private AlfaGuiScheme.VoiceRecorderFeedbackBar voiceRecorderFeedbackBarOptions = new AlfaGuiScheme.VoiceRecorderFeedbackBar();
 
         /// <summary>
         /// The dataset header skin is one object per scheme. Copies of a scheme get their contents
         /// only through the copy routine.
         /// </summary>
-        private TorlafenGuiScheme.DatasetHeaderStyle datasetHeaderSkin = new TorlafenGuiScheme.DatasetHeaderStyle();
+        private AlfaGuiScheme.DatasetHeaderStyle datasetHeaderSkin = new AlfaGuiScheme.DatasetHeaderStyle();
 
         //Gantt Chart
-        private TorlafenGuiScheme.GanttTimeMarkerStyle ganttMonthStyle = new GanttTimeMarkerStyle(GanttTimeMarkerStyle.StyleType.Month);
-        private TorlafenGuiScheme.GanttTimeMarkerStyle ganttQuarterStyle = new GanttTimeMarkerStyle(GanttTimeMarkerStyle.StyleType.Quarter);
-        private TorlafenGuiScheme.GanttTimeMarkerStyle ganttYearStyle = new GanttTimeMarkerStyle(GanttTimeMarkerStyle.StyleType.Year);
+        private AlfaGuiScheme.GanttTimeMarkerStyle ganttMonthStyle = new GanttTimeMarkerStyle(GanttTimeMarkerStyle.StyleType.Month);
+        private AlfaGuiScheme.GanttTimeMarkerStyle ganttQuarterStyle = new GanttTimeMarkerStyle(GanttTimeMarkerStyle.StyleType.Quarter);
+        private AlfaGuiScheme.GanttTimeMarkerStyle ganttYearStyle = new GanttTimeMarkerStyle(GanttTimeMarkerStyle.StyleType.Year);
         /// <summary>
         /// Rows are coloured by default. This is a public property with an initializer, unlike the
         /// private fields around it.
         /// </summary>
         public GanttRowHeaderStyling GanttRowHeaderStyle { get; set; } = GanttRowHeaderStyling.Color;
         //ThirdPartyServiceDataSecurityInfo presentation CockpitTitle, ListView
-        private TorlafenGuiScheme.ThirdPartyServiceDataSecurityInfoStyle thirdPartyServiceDataSecurityInfoSkin = new TorlafenGuiScheme.ThirdPartyServiceDataSecurityInfoStyle();
+        private AlfaGuiScheme.ThirdPartyServiceDataSecurityInfoStyle thirdPartyServiceDataSecurityInfoSkin = new AlfaGuiScheme.ThirdPartyServiceDataSecurityInfoStyle();
 
         // cockpit contained object behaviour
-        private TorlafenGuiScheme.CockpitContainedObjectsBehaviour cockpitContObjsBehaviour = new TorlafenGuiScheme.CockpitContainedObjectsBehaviour();
+        private AlfaGuiScheme.CockpitContainedObjectsBehaviour cockpitContObjsBehaviour = new AlfaGuiScheme.CockpitContainedObjectsBehaviour();
 
         // new GUI, attributes of buttons etc
-        private TorlafenControlStyle commonContainerSkin = TorlafenControlStyle.CreateCommonContainerSkinStyle();
-        private TorlafenControlStyle primaryButtonSkin = TorlafenControlStyle.CreatePrimaryButtonStyle();
-        private TorlafenControlStyle secondaryButtonSkin = TorlafenControlStyle.CreateSecondaryButtonStyle();
-        private TorlafenControlStyle viewControlsSkin = TorlafenControlStyle.CreateViewControlsStyle();
+        private AlfaControlStyle commonContainerSkin = AlfaControlStyle.CreateCommonContainerSkinStyle();
+        private AlfaControlStyle primaryButtonSkin = AlfaControlStyle.CreatePrimaryButtonStyle();
+        private AlfaControlStyle secondaryButtonSkin = AlfaControlStyle.CreateSecondaryButtonStyle();
+        private AlfaControlStyle viewControlsSkin = AlfaControlStyle.CreateViewControlsStyle();
 
         // new GUI, attributes of buttons in windows caption
-        private TorlafenGuiScheme.WindowsCaptionStyles winCaptStyles = new WindowsCaptionStyles();
+        private AlfaGuiScheme.WindowsCaptionStyles winCaptStyles = new WindowsCaptionStyles();
         
         // 09.2021 new GUI, attributes of chat bot options
-        private TorlafenGuiScheme.ChatbotOptionStyles chatBotOptStyles = new ChatbotOptionStyles();
+        private AlfaGuiScheme.ChatbotOptionStyles chatBotOptStyles = new ChatbotOptionStyles();
 
         // 11.2021 Bottom element padding in tabs
-        private TorlafenGuiScheme.TabBottomPaddingStyle tabBottomPaddings = new TorlafenGuiScheme.TabBottomPaddingStyle();
+        private AlfaGuiScheme.TabBottomPaddingStyle tabBottomPaddings = new AlfaGuiScheme.TabBottomPaddingStyle();
 
         // 07.2020 advanced filter switch
-        private TorlafenGuiScheme.GlobalSearchStyleSetting globalSearchStyle = new TorlafenGuiScheme.GlobalSearchStyleSetting();
+        private AlfaGuiScheme.GlobalSearchStyleSetting globalSearchStyle = new AlfaGuiScheme.GlobalSearchStyleSetting();
 
         //Presentation toolbar
-        private TorlafenGuiScheme.PresentationToolbarStyle presObjectToolbarStyle = new PresentationToolbarStyle(PresentationToolbarStyle.ToolbarType.Presentation);
-        private TorlafenGuiScheme.PresentationToolbarStyle objectPrifileToolbarStyle = new PresentationToolbarStyle(PresentationToolbarStyle.ToolbarType.Profile);
+        private AlfaGuiScheme.PresentationToolbarStyle presObjectToolbarStyle = new PresentationToolbarStyle(PresentationToolbarStyle.ToolbarType.Presentation);
+        private AlfaGuiScheme.PresentationToolbarStyle objectPrifileToolbarStyle = new PresentationToolbarStyle(PresentationToolbarStyle.ToolbarType.Profile);
 
         //Common for Matrix Selectors and Embedded Selectors
-        public Rectangle MatrixItemInsetMargins { get; set; } = TorlafenGuiScheme.DefaultMatrixItemInsetMargins;
+        public Rectangle MatrixItemInsetMargins { get; set; } = AlfaGuiScheme.DefaultMatrixItemInsetMargins;
         /// <summary>
         /// Has no setter, so the layout instance is fixed for the life of the scheme. Only its
         /// contents can change, and a copy has to fill them in place.
         /// </summary>
-        public TorlafenGuiScheme.VisualSelectionLayout MatrixVisualSelectionLayout { get; } = new VisualSelectionLayout();
+        public AlfaGuiScheme.VisualSelectionLayout MatrixVisualSelectionLayout { get; } = new VisualSelectionLayout();
         #endregion
     }
 }

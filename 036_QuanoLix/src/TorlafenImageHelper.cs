@@ -5,18 +5,18 @@ namespace QuanoLix
     /// <summary>
     /// Contains uselfull methods that can be applied to all types of Torlafen images.
     /// </summary>
-    public static class TorlafenImageHelper
+    public static class AlfaImageHelper
     {
         /// <summary>
         /// Creates System.Drawing.Image instance from TorlafenImage instance.
         /// </summary>
         /// <param name="anTorlafenImage">TorlafenImage instance from which the System.Drawing.Image should be created.</param>
         /// <returns>System.Drawing.Image instance created from TorlafenImage instance.</returns>
-        public static Image FromTorlafenImage(TorlafenImage anTorlafenImage)
+        public static Image FromAlfaImage(AlfaImage anAlfaImage)
         {
             // Cloning makes a copy that stays usable after the stream is disposed;
             // Image.FromStream needs its stream kept open for the image's whole life.
-            using (TorlafenBuffer stream = new TorlafenBuffer(anTorlafenImage.Bytes))
+            using (AlfaBuffer stream = new AlfaBuffer(anAlfaImage.Bytes))
             {
                 using (Image backImage = Image.FromStream(stream))
                 {

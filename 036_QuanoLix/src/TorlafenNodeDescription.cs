@@ -11,19 +11,19 @@ namespace QuanoLix
 	/// The TorlafenNodeDescriptionClass
 	/// </summary>
 	
-	public class TorlafenNodeDescription : ITorlafenDiagramObjectDescription, ITorlafenXmlSerializable, ITorlafenMethodContainer, IComparable
+	public class AlfaNodeDescription : IAlfaDiagramObjectDescription, IAlfaXmlSerializable, IAlfaMethodContainer, IComparable
 	{
 		protected string className = "";
 		protected bool bAutoRescanGroup;
-		protected TorlafenDiagramObjectImage source;
+		protected AlfaDiagramObjectImage source;
 		protected bool bGroupItemOnly;
 		protected bool bCanChangeSource;
 		protected bool useSubclasses = true;
-		protected List<TorlafenDiagramObjectImage> images = new List<TorlafenDiagramObjectImage>();
-		protected List<TorlafenNodeGroup> groups = new List<TorlafenNodeGroup>();
-		protected List<TorlafenNodePresentation> presentations = new List<TorlafenNodePresentation>();
-		protected TorlafenMethodArray methods = new TorlafenMethodArray();
-		protected TorlafenDiagramRefViewArray views = new TorlafenDiagramRefViewArray();
+		protected List<AlfaDiagramObjectImage> images = new List<AlfaDiagramObjectImage>();
+		protected List<AlfaNodeGroup> groups = new List<AlfaNodeGroup>();
+		protected List<AlfaNodePresentation> presentations = new List<AlfaNodePresentation>();
+		protected AlfaMethodArray methods = new AlfaMethodArray();
+		protected AlfaDiagramRefViewArray views = new AlfaDiagramRefViewArray();
 		protected string showProps = "";
 		protected string sortProps = "";
 		protected string createSelector = "";
@@ -35,10 +35,10 @@ namespace QuanoLix
 		protected bool bEnableSubstitute = true;
 		protected int childNodeThreshold = -1;
 
-		public TorlafenStrArray SubstitutableShapes { get; set; } = new TorlafenStrArray();
+		public AlfaStrArray SubstitutableShapes { get; set; } = new AlfaStrArray();
 		
 		public DecorationDescriptionArray Decorations { get; set; } = new DecorationDescriptionArray();
-		public TorlafenNodeDescription()
+		public AlfaNodeDescription()
 		{
 			
 		}
@@ -85,11 +85,11 @@ namespace QuanoLix
 				if (string.IsNullOrEmpty(value))
 					source = null;
 				else
-					source = TorlafenDiagramObjectImage.FromItemSource(value);
+					source = AlfaDiagramObjectImage.FromItemSource(value);
 			}
 		}
 		[JsonIgnore]
-		public TorlafenDiagramObjectImage Source
+		public AlfaDiagramObjectImage Source
 		{
 			get { if (source != null) return source; else return null; }
 			set { source = value; }
@@ -100,15 +100,15 @@ namespace QuanoLix
 		public string AddSelector { get { return addSelector; } set { addSelector = value; } }
 		public string ClassName { get { return className; } set { className = value; } }
 		public bool UseSubclasses { get { return useSubclasses; } set { useSubclasses = value; } }
-		public List<TorlafenDiagramObjectImage> Images { get { return images; } }
-		public List<TorlafenNodeGroup> Groups { get { return groups; } }
-		public List<TorlafenNodePresentation> Presentations { get { return presentations; } }
-		public TorlafenMethodArray Methods { get { return methods; } }
+		public List<AlfaDiagramObjectImage> Images { get { return images; } }
+		public List<AlfaNodeGroup> Groups { get { return groups; } }
+		public List<AlfaNodePresentation> Presentations { get { return presentations; } }
+		public AlfaMethodArray Methods { get { return methods; } }
 		[JsonIgnore]
 		public string ShowName { get { return className; } }
 		public bool AutoRescanGroup { get { return bAutoRescanGroup; } set { bAutoRescanGroup = value; } }
 
-		public TorlafenDiagramRefViewArray Views { get { return views; } }
+		public AlfaDiagramRefViewArray Views { get { return views; } }
 
 		[JsonIgnore]
 		public bool IsDefined
@@ -118,7 +118,7 @@ namespace QuanoLix
 			get { return className != ""; }
 		}
 
-		public TorlafenMethodArray GetExecutableMethods()
+		public AlfaMethodArray GetExecutableMethods()
 		{
 			return methods;
 		}
@@ -140,14 +140,14 @@ namespace QuanoLix
 				return false;
 			if ((object)obj == this)
 				return true;
-			if (obj is TorlafenNodeDescription)
+			if (obj is AlfaNodeDescription)
 			{
-				TorlafenNodeDescription ur = (TorlafenNodeDescription)obj;
+				AlfaNodeDescription ur = (AlfaNodeDescription)obj;
 				return className == ur.className;
 			}
 			else if (obj is string)
 			{
-				TorlafenStrArray names = new TorlafenStrArray((string)obj, ',');
+				AlfaStrArray names = new AlfaStrArray((string)obj, ',');
 				// A class name that contains a comma splits into more than two parts, so it never
 				// matches its own comma string.
 				if (names.Count != 2)
@@ -173,9 +173,9 @@ namespace QuanoLix
 		{
 			if (obj == null)
 				return 1;
-			if (obj is TorlafenNodeDescription)
+			if (obj is AlfaNodeDescription)
 			{
-				TorlafenNodeDescription ur = obj as TorlafenNodeDescription;
+				AlfaNodeDescription ur = obj as AlfaNodeDescription;
 				return className.CompareTo(ur.className);
 			}
 			return 0;
@@ -263,10 +263,10 @@ namespace QuanoLix
 			str = reader.GetAttribute("Source");
 			if (str != null)
 			{
-				TorlafenDiagramObjectImage str1 = TorlafenDiagramObjectImage.FromItemSource(str);
+				AlfaDiagramObjectImage str1 = AlfaDiagramObjectImage.FromItemSource(str);
 				// The source is converted to the standard form, and it is kept only if it is still
 				// defined afterwards; otherwise it stays null.
-				str1 = TorlafenDiagramUserItem.ToStandardImage(str1);
+				str1 = AlfaDiagramUserItem.ToStandardImage(str1);
 				if (str1.IsDefined)
 					source = str1;
 			}
@@ -288,7 +288,7 @@ namespace QuanoLix
 
 			str = reader.GetAttribute("SubstitutableShapes");
 			if (str != null)
-				SubstitutableShapes = TorlafenStrArray.FromCommaString(str);
+				SubstitutableShapes = AlfaStrArray.FromCommaString(str);
 
 
 			// Returns the reader from the attribute list to the element so IsEmptyElement can be
@@ -304,7 +304,7 @@ namespace QuanoLix
 					case XmlNodeType.Element:
 						if (reader.Name == "NodePresentation")
 						{
-							TorlafenNodePresentation np = new TorlafenNodePresentation();
+							AlfaNodePresentation np = new AlfaNodePresentation();
 							np.ReadXml(reader);
 							presentations.Add(np);
 						}
@@ -312,29 +312,29 @@ namespace QuanoLix
 						{
 							// The group gets this description's class name, so ClassName must
 							// already be set from the attributes before children are read.
-							TorlafenNodeGroup ng = new TorlafenNodeGroup(className);
+							AlfaNodeGroup ng = new AlfaNodeGroup(className);
 							ng.ReadXml(reader);
 							groups.Add(ng);
 						}
 						else if (reader.Name == "Image")
 						{
-							TorlafenDiagramObjectImage image = new TorlafenDiagramObjectImage();
+							AlfaDiagramObjectImage image = new AlfaDiagramObjectImage();
 							image.ReadXml(reader);
 							// Images that are undefined after conversion to the standard form are
 							// dropped, so Images may hold fewer entries than the file.
-							image = TorlafenDiagramUserItem.ToStandardImage(image);
+							image = AlfaDiagramUserItem.ToStandardImage(image);
 							if (image.IsDefined)
 								images.Add(image);
 						}
-						else if (reader.Name == "TorlafenMethod")
+						else if (reader.Name == "AlfaMethod")
 						{
-							TorlafenMethod method = new TorlafenMethod();
+							AlfaMethod method = new AlfaMethod();
 							method.ReadXml(reader);
 							methods.Add(method);
 						}
-						else if (reader.Name == "TorlafenDiagramRefView")
+						else if (reader.Name == "AlfaDiagramRefView")
 						{
-							TorlafenDiagramRefView dv = new TorlafenDiagramRefView();
+							AlfaDiagramRefView dv = new AlfaDiagramRefView();
 							dv.ReadXml(reader);
 							views.Add(dv);
 						}
@@ -360,7 +360,7 @@ namespace QuanoLix
 		/// ReadXml brings back the same state. EnableSubstitute is written only when it is false,
 		/// and ChildNodeThreshold only when it is not -1.
 		/// </summary>
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XmlElementTag);
 			writer.WriteAttributeString("ClassName", className);
@@ -431,7 +431,7 @@ namespace QuanoLix
 			ret.Owner = this;
 			for (int n = 0; n < groups.Count; n++)
 			{
-				TorlafenNodeGroup grp = groups[n];
+				AlfaNodeGroup grp = groups[n];
 				if ((grp.GroupType == NodeGroupType.QueryBased) && (grp.Query != ""))
 				{
 					QueryInfo info = new QueryInfo();

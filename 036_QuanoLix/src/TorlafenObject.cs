@@ -9,9 +9,9 @@ namespace QuanoLix
 	/// State monitor definition: class and assembly binding, items, methods, class settings and
 	/// history info, stored as a TorlafenStateMonitor element.
 	/// </summary>
-	public class TorlafenStateMonitorDef : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenHelpProvider
+	public class AlfaStateMonitorDef : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaHelpProvider
 	{
-		public const string XMLTAG="TorlafenStateMonitor";
+		public const string XMLTAG="AlfaStateMonitor";
 
         [JsonIgnore]
         public override string XmlElementTag
@@ -27,21 +27,21 @@ namespace QuanoLix
 		private string guid="";
 		private string className="";
 		private string properties="";
-		private TorlafenStateMonitorItemDefArray items=new TorlafenStateMonitorItemDefArray();
+		private AlfaStateMonitorItemDefArray items=new AlfaStateMonitorItemDefArray();
 		private bool bEnabled=true;
 
 		private string assemblyName="";
 		private string assemblyClass="";
 
-		private TorlafenMethodArray methods=new TorlafenMethodArray();
+		private AlfaMethodArray methods=new AlfaMethodArray();
 
-		private TorlafenClassSettings classSettings=new TorlafenClassSettings();
+		private AlfaClassSettings classSettings=new AlfaClassSettings();
 
 		private IxviDexInfo techInfo=new IxviDexInfo(true,true);
 
 		private string helpFile="";
 
-		public TorlafenStateMonitorDef()
+		public AlfaStateMonitorDef()
 		{
 		}
 
@@ -50,22 +50,22 @@ namespace QuanoLix
 		/// touch the source; group, guid, techInfo and helpFile are not copied and keep their
 		/// defaults.
 		/// </summary>
-		public TorlafenStateMonitorDef(TorlafenStateMonitorDef aDef)
+		public AlfaStateMonitorDef(AlfaStateMonitorDef aDef)
 		{
 			name=aDef.name;
 			className=aDef.className;
 			caption=aDef.caption;
 			properties=aDef.properties;
-			classSettings=new TorlafenClassSettings(aDef.classSettings);
+			classSettings=new AlfaClassSettings(aDef.classSettings);
 			assemblyName=aDef.assemblyName;
 			assemblyClass=aDef.assemblyClass;
 			accessibility=aDef.accessibility;
 			visibility=aDef.visibility;
 			bEnabled=aDef.bEnabled;
 			for (int i=0;i<aDef.methods.Count;++i)
-				methods.Add(new TorlafenMethod(aDef.methods[i]));
+				methods.Add(new AlfaMethod(aDef.methods[i]));
 			for (int i=0;i<aDef.items.Count;++i)
-				items.Add(new TorlafenStateMonitorItemDef(aDef.items[i]));
+				items.Add(new AlfaStateMonitorItemDef(aDef.items[i]));
 		}
 
 		public bool Enabled {get{return bEnabled;}set{bEnabled=value;}}
@@ -108,7 +108,7 @@ namespace QuanoLix
 		/// Возвращает или устанавливает значение дополнительных свойств класса для процесса ,которые 
 		/// хоть и являются не совместимыми с исходным кодом, но изменению все-таки поддаются.
 		/// </summary>
-		public TorlafenClassSettings ClassSettings
+		public AlfaClassSettings ClassSettings
 		{
 			get{return classSettings;}
 		}
@@ -125,12 +125,12 @@ namespace QuanoLix
 			set{assemblyClass=value;}
 		}
 
-		public TorlafenMethodArray Methods
+		public AlfaMethodArray Methods
 		{
 			get{return methods;}
 		}
 
-		public TorlafenStateMonitorItemDefArray Items
+		public AlfaStateMonitorItemDefArray Items
 		{
 			get{return items;}
 		}
@@ -156,7 +156,7 @@ namespace QuanoLix
 		/// </summary>
 		public int CompareTo(object anObj)
 		{
-			TorlafenStateMonitorDef obj=(TorlafenStateMonitorDef)anObj;
+			AlfaStateMonitorDef obj=(AlfaStateMonitorDef)anObj;
 			return className.CompareTo(obj.className);
 		}
 
@@ -210,17 +210,17 @@ namespace QuanoLix
 				switch(reader.NodeType)
 				{
 					case XmlNodeType.Element:
-						if (reader.Name=="TorlafenMethod")
+						if (reader.Name=="AlfaMethod")
 						{
 							if (methods==null)
-								methods=new TorlafenMethodArray();
-							TorlafenMethod method=new TorlafenMethod();
+								methods=new AlfaMethodArray();
+							AlfaMethod method=new AlfaMethod();
 							method.ReadXml(reader);
 							methods.Add(method);
 						}
 						else if (reader.Name=="MonitorItem")
 						{
-							TorlafenStateMonitorItemDef def=new TorlafenStateMonitorItemDef();
+							AlfaStateMonitorItemDef def=new AlfaStateMonitorItemDef();
 							def.ReadXml(reader);
 							items.Add(def);
 						}
@@ -228,7 +228,7 @@ namespace QuanoLix
 						{
 							techInfo.ReadXml(reader);
 						}
-						else if (reader.Name=="ClassSettings" || reader.Name=="TorlafenClassSettings")
+						else if (reader.Name=="ClassSettings" || reader.Name=="AlfaClassSettings")
 						{
 							classSettings.ReadXml(reader);
 							if (sImageProperties!="")
@@ -243,7 +243,7 @@ namespace QuanoLix
 			} // while
 		}
 
-		public override void WriteXml(TorlafenXmlWriter xmlWriter)
+		public override void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 			xmlWriter.WriteAttributeString("Name",name);
@@ -305,7 +305,7 @@ namespace QuanoLix
 	/// One item of a state monitor with its own methods, access and visibility, stored as a
 	/// MonitorItem element.
 	/// </summary>
-	public class TorlafenStateMonitorItemDef : IComparable, ITorlafenXmlSerializable, ITorlafenDesignLightInfo, ITorlafenHelpProvider
+	public class AlfaStateMonitorItemDef : IComparable, IAlfaXmlSerializable, IAlfaDesignLightInfo, IAlfaHelpProvider
 	{
         [JsonIgnore]
         public string XmlElementTag
@@ -319,31 +319,31 @@ namespace QuanoLix
 		private string name="";
 		private string caption="";
 		private string contextMonitor="";
-		private TorlafenAccessibility accessibility;
+		private AlfaAccessibility accessibility;
 		private Visibility visibility;
         private bool bEnabled=true;
-		private TorlafenMethodArray methods=new TorlafenMethodArray();
+		private AlfaMethodArray methods=new AlfaMethodArray();
 
 		private string helpFile="";
 
-		public TorlafenStateMonitorItemDef()
+		public AlfaStateMonitorItemDef()
 		{
 		}
 
 		/// <summary>
 		/// Accessibility, visibility and helpFile are not copied; the copy keeps their defaults.
 		/// </summary>
-		public TorlafenStateMonitorItemDef(TorlafenStateMonitorItemDef anItem)
+		public AlfaStateMonitorItemDef(AlfaStateMonitorItemDef anItem)
 		{
 			name=anItem.name;
 			caption=anItem.caption;
 			contextMonitor=anItem.contextMonitor;
 			bEnabled=anItem.bEnabled;
 			for (int i=0;i<anItem.methods.Count;++i)
-				methods.Add(new TorlafenMethod(anItem.methods[i]));
+				methods.Add(new AlfaMethod(anItem.methods[i]));
 		}
 
-		public TorlafenStateMonitorItemDef(string aName)
+		public AlfaStateMonitorItemDef(string aName)
 		{
 			name=aName;
 		}
@@ -353,8 +353,8 @@ namespace QuanoLix
 		public string Name {get{return name;}set{name=value;}}
 		public string Caption {get{return (caption!="")?caption:name;}set{caption=value;}}
 		public string ContextMonitor {get{return contextMonitor;}set{contextMonitor=value;}}
-		public TorlafenMethodArray Methods {get{return methods;}}
-		public TorlafenAccessibility Accessibility {get{return accessibility;}set{accessibility=value;}}
+		public AlfaMethodArray Methods {get{return methods;}}
+		public AlfaAccessibility Accessibility {get{return accessibility;}set{accessibility=value;}}
 		public Visibility Visibility {get{return visibility;}set{visibility=value;}}
 
 		[JsonIgnore]
@@ -366,7 +366,7 @@ namespace QuanoLix
 
 		public int CompareTo(object anObj)
 		{
-			TorlafenStateMonitorItemDef obj=(TorlafenStateMonitorItemDef)anObj;
+			AlfaStateMonitorItemDef obj=(AlfaStateMonitorItemDef)anObj;
 			return name.CompareTo(obj.name);
 		}
 
@@ -399,11 +399,11 @@ namespace QuanoLix
 				switch(reader.NodeType)
 				{
 					case XmlNodeType.Element:
-						if (reader.Name=="TorlafenMethod")
+						if (reader.Name=="AlfaMethod")
 						{
 							if (methods==null)
-								methods=new TorlafenMethodArray();
-							TorlafenMethod method=new TorlafenMethod();
+								methods=new AlfaMethodArray();
+							AlfaMethod method=new AlfaMethod();
 							method.ReadXml(reader);
 							methods.Add(method);
 						}
@@ -418,7 +418,7 @@ namespace QuanoLix
 		/// Записывает в указанный XML-поток свойства элемента
 		/// </summary>
 		/// <param name="xmlWriter">XML-поток, в который записывается описание свойств</param>
-		public  void WriteXml(TorlafenXmlWriter xmlWriter)
+		public  void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement("MonitorItem");
 			xmlWriter.WriteAttributeString("Name",name);
@@ -442,7 +442,7 @@ namespace QuanoLix
 		{
 			if (obj is string)
 				return name.Equals((string)obj,StringComparison.InvariantCultureIgnoreCase);
-			return ((TorlafenStateMonitorItemDef)obj).name.Equals(name);
+			return ((AlfaStateMonitorItemDef)obj).name.Equals(name);
 		}
 
 		public override int GetHashCode()
@@ -461,20 +461,20 @@ namespace QuanoLix
 		}
 	}
 
-	public class TorlafenStateMonitorDefArray : System.Collections.Generic.List<TorlafenStateMonitorDef>
+	public class AlfaStateMonitorDefArray : System.Collections.Generic.List<AlfaStateMonitorDef>
 	{
-		public TorlafenStateMonitorDefArray() : base(4)
+		public AlfaStateMonitorDefArray() : base(4)
 		{}
 
-		public TorlafenStateMonitorDefArray(int aSize) : base(aSize)
+		public AlfaStateMonitorDefArray(int aSize) : base(aSize)
 		{}
 
-		public TorlafenStateMonitorDef FindByName(string aName)
+		public AlfaStateMonitorDef FindByName(string aName)
 		{
 			return Find(stM=>stM.Name.Equals(aName,StringComparison.InvariantCultureIgnoreCase));
 		}
 
-		public TorlafenStateMonitorDef FindByReference(TorlafenReference aRef)
+		public AlfaStateMonitorDef FindByReference(AlfaReference aRef)
 		{
 			// Relies on the Reference provided by the base definition; returns null when none
 			// matches.
@@ -485,7 +485,7 @@ namespace QuanoLix
 		/// Adds only when no monitor has the same name, compared case-sensitively, while FindByName
 		/// ignores case, so "A" and "a" can both be added.
 		/// </summary>
-		public bool Adjoin(TorlafenStateMonitorDef aMonitor)
+		public bool Adjoin(AlfaStateMonitorDef aMonitor)
 		{
 			for (int i=0;i<this.Count;++i)
 				if (this[i].Name==aMonitor.Name)
@@ -495,15 +495,15 @@ namespace QuanoLix
 		}
 	}
 
-	public class TorlafenStateMonitorItemDefArray : List<TorlafenStateMonitorItemDef>
+	public class AlfaStateMonitorItemDefArray : List<AlfaStateMonitorItemDef>
 	{
-		public TorlafenStateMonitorItemDefArray() : base(4)
+		public AlfaStateMonitorItemDefArray() : base(4)
 		{}
 
-		public TorlafenStateMonitorItemDefArray(int aSize) : base(aSize)
+		public AlfaStateMonitorItemDefArray(int aSize) : base(aSize)
 		{}
 		
-		public TorlafenStateMonitorItemDef FindByName(string aName)
+		public AlfaStateMonitorItemDef FindByName(string aName)
 		{
 			return Find(stMI=>stMI.Name.Equals(aName,StringComparison.InvariantCultureIgnoreCase));
 		}
@@ -511,7 +511,7 @@ namespace QuanoLix
 		/// <summary>
 		/// Same rule as for monitors: exact-case name check, false and no add on a duplicate.
 		/// </summary>
-		public bool Adjoin(TorlafenStateMonitorItemDef anItem)
+		public bool Adjoin(AlfaStateMonitorItemDef anItem)
 		{
 			for (int i=0;i<this.Count;++i)
 				if (this[i].Name==anItem.Name)

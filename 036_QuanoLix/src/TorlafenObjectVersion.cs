@@ -6,12 +6,12 @@ namespace QuanoLix
 	/// <summary>
 	/// Dotted object version in the form major.minor.build.revision.customerRevision.changeNumber.
 	/// </summary>
-	public class TorlafenObjectVersion
+	public class AlfaObjectVersion
 	{
 		/// <summary>
 		/// Initializes a new instance of the TorlafenObjectVersion class.
 		/// </summary>
-		public TorlafenObjectVersion()
+		public AlfaObjectVersion()
 		{
 		}
 		
@@ -51,9 +51,9 @@ namespace QuanoLix
 			set { _repoChangeNumber = value; }
 		}
 
-		public static TorlafenObjectVersion Parse(string aVersion)
+		public static AlfaObjectVersion Parse(string aVersion)
 		{
-			TorlafenObjectVersion v = new TorlafenObjectVersion();
+			AlfaObjectVersion v = new AlfaObjectVersion();
 			v.FromString(aVersion);
 			return v;
 		}
@@ -67,7 +67,7 @@ namespace QuanoLix
 			// A new instance starts with every part at 0 and takes whatever parts the product
 			// string provides. The last three parts are then forced to INIT_VERSION. For example
 			// "2.3.1" becomes "2.3.1.0000.0000.0".
-			TorlafenObjectVersion v = new TorlafenObjectVersion();
+			AlfaObjectVersion v = new AlfaObjectVersion();
 			v.FromString(aProductVersion);
 
 			v.Revision = INIT_VERSION;
@@ -79,7 +79,7 @@ namespace QuanoLix
 
 		public static string UpdateRevision(string aVersion)
 		{
-			TorlafenObjectVersion v = new TorlafenObjectVersion();
+			AlfaObjectVersion v = new AlfaObjectVersion();
 			v.FromString(aVersion);
 			// The other parts pass through unchanged. For example "1.0.0.0007.0000.3" becomes
 			// "1.0.0.0008.0000.3".
@@ -90,7 +90,7 @@ namespace QuanoLix
 
 		public static string UpdateVersionChangeNumber(string aVersion)
 		{
-			TorlafenObjectVersion v = new TorlafenObjectVersion();
+			AlfaObjectVersion v = new AlfaObjectVersion();
 			v.FromString(aVersion);
 			v.RepositoryChangeNumber++;
 
@@ -124,7 +124,7 @@ namespace QuanoLix
 			var ic = CultureInfo.InvariantCulture;
 			// Missing parts keep their previous values, and a part that does not parse is logged
 			// and also keeps its previous value. Parts beyond the sixth are ignored.
-			var arr = new TorlafenStrArray(aVersion, '.');
+			var arr = new AlfaStrArray(aVersion, '.');
 
 			if (arr.Count > 0)
 			{

@@ -9,7 +9,7 @@ namespace QuanoLix
   /// Also defines the format string for rendering. 
   /// This object is persisted in the Torlafen dictionary (an xml file in TorlafenClientInterface\Def)
   /// </summary>
-  public class TorlafenObjectViewDef : ObjectViewBaseDef, System.IComparable, IIxviDexInfo, IButtonContainer, ITorlafenDesignLightInfo
+  public class AlfaObjectViewDef : ObjectViewBaseDef, System.IComparable, IIxviDexInfo, IButtonContainer, IAlfaDesignLightInfo
   {
     public enum Versions
     {
@@ -18,7 +18,7 @@ namespace QuanoLix
       V110=2
     }
 
-    public const string XMLTAG = "TorlafenObjectView";
+    public const string XMLTAG = "AlfaObjectView";
 
     protected string formatStr="";
     protected string formatSql="";
@@ -34,7 +34,7 @@ namespace QuanoLix
 
     private string assemblyName="";
     private string assemblyClass="";
-    private TorlafenMethodArray   methods = new TorlafenMethodArray ();
+    private AlfaMethodArray   methods = new AlfaMethodArray ();
     private string profile="";
     private string helpFile="";
     private string helpIndex="";
@@ -56,23 +56,23 @@ namespace QuanoLix
     bool bBookmark = true, bExpressView = true;
     bool bAutoHideContentPageTabs = true;
 
-    protected TorlafenObjectCockpitDefArray cockpits = new TorlafenObjectCockpitDefArray();
+    protected AlfaObjectCockpitDefArray cockpits = new AlfaObjectCockpitDefArray();
     protected string         originalObjectView = "";
-    protected TorlafenViewEntryArray entries = new TorlafenViewEntryArray();
-    protected TorlafenButtonArray   buttons = new TorlafenButtonArray();
+    protected AlfaViewEntryArray entries = new AlfaViewEntryArray();
+    protected AlfaButtonArray   buttons = new AlfaButtonArray();
 
-    public TorlafenStrArray UserHiddenEntries = new TorlafenStrArray();
+    public AlfaStrArray UserHiddenEntries = new AlfaStrArray();
 
     public bool EnableClassOperations { get; set; } = true;
 
-    public TorlafenObjectViewDef ()
+    public AlfaObjectViewDef ()
     {
     }
 
     /// <summary>
     /// Builds a copy of the given view by way of its XML form, using this class's tag.
     /// </summary>
-    public TorlafenObjectViewDef (TorlafenObjectViewDef anObj)
+    public AlfaObjectViewDef (AlfaObjectViewDef anObj)
     {
       XmlSerializableUtils.Copy (anObj, XMLTAG, this);
     }
@@ -83,7 +83,7 @@ namespace QuanoLix
     /// </summary>
     public int CompareTo(object anObj)
     {
-      TorlafenObjectViewDef arg = (TorlafenObjectViewDef) anObj;
+      AlfaObjectViewDef arg = (AlfaObjectViewDef) anObj;
       return name.CompareTo (arg.name);
     }
 
@@ -123,7 +123,7 @@ namespace QuanoLix
       }
     }
 
-    public TorlafenMethodArray Methods
+    public AlfaMethodArray Methods
     {
       get 
       {
@@ -237,7 +237,7 @@ namespace QuanoLix
       }
     }
 
-    public TorlafenViewEntryArray Entries
+    public AlfaViewEntryArray Entries
     {
       get 
       {
@@ -326,7 +326,7 @@ namespace QuanoLix
       }
     }
 
-    public TorlafenObjectCockpitDefArray Cockpits
+    public AlfaObjectCockpitDefArray Cockpits
     {
       get 
       {
@@ -419,7 +419,7 @@ namespace QuanoLix
     }
 
     //something needed for serialization purpose 
-    public TorlafenButtonArray Buttons
+    public AlfaButtonArray Buttons
     {
       get 
       {
@@ -429,11 +429,11 @@ namespace QuanoLix
 
     //something needed for serialization purpose 
     [Newtonsoft.Json.JsonIgnore]//Need this attribute as we need an overwrite of the property so that it is not serialized
-    public TorlafenStrArray ButtonNames
+    public AlfaStrArray ButtonNames
     {
       get 
       {
-        TorlafenStrArray names = new TorlafenStrArray();
+        AlfaStrArray names = new AlfaStrArray();
         for ( int i = 0; i < buttons.Count; i++ )
           names.Add(buttons[i].Name);
 
@@ -444,11 +444,11 @@ namespace QuanoLix
       // only reorder or shrink the list, never add to it.
       set 
       {
-        TorlafenButtonArray newButtons = new TorlafenButtonArray();
+        AlfaButtonArray newButtons = new AlfaButtonArray();
         // For each value of the TorlafenStrArray find the TorlafenButton in the hashtable and add it to the overall attribute ClassOps 
         for ( int i = 0; i < value.Count; i++ )
         {
-          TorlafenButton button = buttons.FindByName(value[i]);
+          AlfaButton button = buttons.FindByName(value[i]);
           if ( button != null) 
             newButtons.Add(button);
         }
@@ -459,9 +459,9 @@ namespace QuanoLix
     /// <summary>
     /// Will return all buttons, including children buttons
     /// </summary>
-    public TorlafenButtonArray GetAllButtons()
+    public AlfaButtonArray GetAllButtons()
     {
-      TorlafenButtonArray allButtons = new TorlafenButtonArray();
+      AlfaButtonArray allButtons = new AlfaButtonArray();
       for (int i = 0; i < buttons.Count; i += 1)
       {
         buttons[i].GetAllChildren(allButtons);
@@ -531,7 +531,7 @@ namespace QuanoLix
         {
           // The stored text is comma-separated, matching the separator WriteXml uses for this
           // attribute.
-          UserHiddenEntries = new TorlafenStrArray(reader.Value, ",");
+          UserHiddenEntries = new AlfaStrArray(reader.Value, ",");
 
         }
         else if (reader.Name == "Comment")
@@ -543,10 +543,10 @@ namespace QuanoLix
           // WorkSpaces is a comma-separated list. Each name becomes a Workspace view entry, added
           // ahead of any TorlafenViewEntry child elements, which are read later. For example "A,B"
           // adds two entries.
-          TorlafenStrArray wksArray = new TorlafenStrArray(reader.Value, ',');
+          AlfaStrArray wksArray = new AlfaStrArray(reader.Value, ',');
           for (int j=0; j<wksArray.Count; j++)
           {
-            TorlafenViewEntry wks = new TorlafenViewEntry(wksArray[j], TorlafenViewEntry.Types.Workspace);
+            AlfaViewEntry wks = new AlfaViewEntry(wksArray[j], AlfaViewEntry.Types.Workspace);
             entries.Add(wks);
           }
         }
@@ -659,14 +659,14 @@ namespace QuanoLix
         switch(reader.NodeType)
         {
           case XmlNodeType.Element:
-            if (reader.Name == "TorlafenMethod")
+            if (reader.Name == "AlfaMethod")
             {
               // The Methods setter can assign null, so the list is recreated here before use.
               if (methods == null)
               {
-                methods = new TorlafenMethodArray();
+                methods = new AlfaMethodArray();
               }
-              TorlafenMethod method = new TorlafenMethod();
+              AlfaMethod method = new AlfaMethod();
               method.ReadXml (reader);
               methods.Add (method);
             }
@@ -674,24 +674,24 @@ namespace QuanoLix
             {
               techInfo.ReadXml (reader);
             }
-            else if (reader.Name == "TorlafenObjectCockpit")
+            else if (reader.Name == "AlfaObjectCockpit")
             {
-              TorlafenObjectCockpitDef cockpit = new TorlafenObjectCockpitDef ();
+              AlfaObjectCockpitDef cockpit = new AlfaObjectCockpitDef ();
               // The owner is set before reading so the cockpit can refer back to this view while
               // it reads itself.
               cockpit.OwnerTag = this;
               cockpit.ReadXml (reader);
               cockpits.Add (cockpit);
             }
-            else if (reader.Name == "TorlafenViewEntry")
+            else if (reader.Name == "AlfaViewEntry")
             {
-              TorlafenViewEntry viewEntry = new TorlafenViewEntry ();
+              AlfaViewEntry viewEntry = new AlfaViewEntry ();
               viewEntry.ReadXml (reader);
               entries.Add (viewEntry);
             }
             else if (reader.Name == "Button")
             {
-              TorlafenButton button = new TorlafenButton();
+              AlfaButton button = new AlfaButton();
               button.ReadXml(reader);
               buttons.Add (button);
             }
@@ -707,7 +707,7 @@ namespace QuanoLix
     }
 
     //Write definition to Xml
-    public override void WriteXml (TorlafenXmlWriter xmlWriter)
+    public override void WriteXml (AlfaXmlWriter xmlWriter)
     {
       // The element is opened here and closed at the end of this method. The base class writes its
       // attributes inside this element, so its call has to come after the start element and before
@@ -895,7 +895,7 @@ namespace QuanoLix
     {
       for (int i=0; i<entries.Count; i++)
       {
-        if (entries[i].Type == TorlafenViewEntry.Types.Profile)
+        if (entries[i].Type == AlfaViewEntry.Types.Profile)
         {
           return entries[i].Profile;
         }
@@ -907,11 +907,11 @@ namespace QuanoLix
     /// <summary>
     /// Same search as GetProfileDef, but returns the entry itself.
     /// </summary>
-    public TorlafenViewEntry GetProfileEntry()
+    public AlfaViewEntry GetProfileEntry()
     {
       for (int i = 0; i < entries.Count; i++)
       {
-        if (entries[i].Type == TorlafenViewEntry.Types.Profile)
+        if (entries[i].Type == AlfaViewEntry.Types.Profile)
         {
           return entries[i];
         }

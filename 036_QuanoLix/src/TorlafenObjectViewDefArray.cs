@@ -6,13 +6,13 @@ namespace QuanoLix
   /// <summary>
   /// Description of TorlafenObjectViewDefArray.
   /// </summary>
-  public class TorlafenObjectViewDefArray : System.Collections.Generic.List<TorlafenObjectViewDef>
+  public class AlfaObjectViewDefArray : System.Collections.Generic.List<AlfaObjectViewDef>
   {
-    public TorlafenObjectViewDefArray() : base(4)
+    public AlfaObjectViewDefArray() : base(4)
     {
     }
 
-    public TorlafenObjectViewDefArray(int aSize) : base(aSize)
+    public AlfaObjectViewDefArray(int aSize) : base(aSize)
     {
     }
 
@@ -20,17 +20,17 @@ namespace QuanoLix
     /// The name match ignores case. When several views match, the first one in list order is
     /// returned, and null is returned when none matches. A view whose Name is null throws here.
     /// </summary>
-    public TorlafenObjectViewDef  FindByName(string aName)
+    public AlfaObjectViewDef  FindByName(string aName)
     {
-      return this.Find(delegate(TorlafenObjectViewDef objV) { return objV.Name.Equals(aName, StringComparison.InvariantCultureIgnoreCase); });
+      return this.Find(delegate(AlfaObjectViewDef objV) { return objV.Name.Equals(aName, StringComparison.InvariantCultureIgnoreCase); });
     }
 
     /// <summary>
     /// Returns the first view whose Reference equals the given one, or null if there is none.
     /// </summary>
-    public TorlafenObjectViewDef  FindByReference(TorlafenReference aRef)
+    public AlfaObjectViewDef  FindByReference(AlfaReference aRef)
     {
-      return this.Find(delegate(TorlafenObjectViewDef objV) { return objV.Reference.Equals(aRef); });
+      return this.Find(delegate(AlfaObjectViewDef objV) { return objV.Reference.Equals(aRef); });
     }
   }
 }

@@ -6,7 +6,7 @@ namespace QuanoLix;
 /// Real roots of polynomials up to degree three; each method drops to the next lower degree when
 /// its leading coefficient is within tolerance of zero.
 /// </summary>
-public static class TorlafenPolynominalEquations
+public static class AlfaPolynominalEquations
 {
     private const double tolerance = 1e-10;
 
@@ -60,15 +60,15 @@ public static class TorlafenPolynominalEquations
 
         if (d > tolerance)
         {
-            var t1 = TorlafenMath.Xroot(-zaehler / 2.0 + Math.Sqrt(d), 3.0);
-            var t2 = TorlafenMath.Xroot(-zaehler / 2.0 - Math.Sqrt(d), 3.0);
+            var t1 = AlfaMath.Xroot(-zaehler / 2.0 + Math.Sqrt(d), 3.0);
+            var t2 = AlfaMath.Xroot(-zaehler / 2.0 - Math.Sqrt(d), 3.0);
             var x1 = t1 + t2 - a / 3.0;
             return [x1];
         }
 
         if (Math.Abs(d) <= tolerance)
         {
-            var lan = TorlafenMath.Xroot(-zaehler / 2.0, 3.0);
+            var lan = AlfaMath.Xroot(-zaehler / 2.0, 3.0);
             var x1 = lan;
             var x2 = lan + x1 - a / 3.0;
             var x3 = -(lan + x1) / 2.0 - a / 3.0;
@@ -84,7 +84,7 @@ public static class TorlafenPolynominalEquations
             x = x + Math.PI;
         }
 
-        r = TorlafenMath.Xroot(u, 3.0);
+        r = AlfaMath.Xroot(u, 3.0);
         var x1a = r * (Math.Cos((6.0 * Math.PI - x) / 3.0) + Math.Cos(x / 3.0)) - a / 3.0;
         var x2a = r * (Math.Cos((2.0 * Math.PI + x) / 3.0) + Math.Cos((4.0 * Math.PI - x) / 3.0)) - a / 3.0;
         var x3a = r * (Math.Cos((4.0 * Math.PI + x) / 3.0) + Math.Cos((2.0 * Math.PI - x) / 3.0)) - a / 3.0;

@@ -8,12 +8,12 @@ using System.Text.Json.Serialization;
 
 namespace QuanoLix
 {
-	public class TorlafenPresentationDef : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenQueryScan, IButtonContainer, ITorlafenDesignLightInfo
+	public class AlfaPresentationDef : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaQueryScan, IButtonContainer, IAlfaDesignLightInfo
 	{
         [JsonIgnore]
         public override string XmlElementTag { get { return XMLTAG; } }
 
-		public const string XMLTAG = "TorlafenPresentationObject";
+		public const string XMLTAG = "AlfaPresentationObject";
 
 		/// <summary>
 		/// This is the default for both the double-click and the click navigation action. WriteXml
@@ -27,7 +27,7 @@ namespace QuanoLix
 		protected string		comment = "";
 		protected string		assemblyName = "";
 		protected string		assemblyClass = "";
-		protected TorlafenMethodArray 		methods = new TorlafenMethodArray();
+		protected AlfaMethodArray 		methods = new AlfaMethodArray();
 		protected IxviDexInfo	techInfo = new IxviDexInfo(true, true);
 		protected string		parameters = "";
 		float					detailsRatio = 0.7f;
@@ -52,7 +52,7 @@ namespace QuanoLix
         /// The initial text colour is taken from the scheme that is current when the object is
         /// built, not when it is drawn.
         /// </summary>
-        Color					itemTextColor = TorlafenGuiScheme.CurrentScheme.AppFontColor;
+        Color					itemTextColor = AlfaGuiScheme.CurrentScheme.AppFontColor;
 		bool					bToolBar = true;
 		bool					bCaptionBar = true;
 		bool					bExportButton = true;
@@ -68,8 +68,8 @@ namespace QuanoLix
         ActionBarStyle          actionBarStyle = ActionBarStyle.Matrix;
 		int						detailsAreaHeight = 150;
 		bool					bConfigurable = false;
-		TorlafenPresentationItemDefArray 	items = new TorlafenPresentationItemDefArray();
-        TorlafenButtonArray					buttons = new TorlafenButtonArray();
+		AlfaPresentationItemDefArray 	items = new AlfaPresentationItemDefArray();
+        AlfaButtonArray					buttons = new AlfaButtonArray();
 		string					contentObject = "";
 		string					dblClickAction = NAVIGATE_ACTION_NAME;
 		string					clickNavigationAction = NAVIGATE_ACTION_NAME;
@@ -83,7 +83,7 @@ namespace QuanoLix
 		Color					attrBColor = Color.WhiteSmoke;
 		protected string		subType = "";
 		protected bool			bButtonsAutoRescan = true;
-		protected TorlafenDiagramArray	diagrams = new TorlafenDiagramArray();
+		protected AlfaDiagramArray	diagrams = new AlfaDiagramArray();
 		protected bool			bAllowWizardOverload = true;
         /// <summary>
         /// Owner is a runtime link only. It is neither in JSON nor in the XML written by WriteXml.
@@ -98,14 +98,14 @@ namespace QuanoLix
 		}
 		
 		//////////////////////////////////////////////////////////////////////////////////////////////////				
-		public TorlafenPresentationDef()
+		public AlfaPresentationDef()
 		{
 			// Every new definition gets a fresh guid. A guid read from XML replaces it.
-			guid = TorlafenGuid.New();
+			guid = AlfaGuid.New();
 		}
 
 		//////////////////////////////////////////////////////////////////////////////////////////////////				
-		public void Set( TorlafenPresentationDef anObj)
+		public void Set( AlfaPresentationDef anObj)
 		{
 			// The copy goes through XmlSerializableUtils using this type's tag. So only state that
 			// survives a WriteXml/ReadXml round trip is carried across; for example, OwnerTag is
@@ -496,24 +496,24 @@ namespace QuanoLix
 		}
 
 		//////////////////////////////////////////////////////////////////////////////////////////////////				
-		public TorlafenPresentationItemDefArray Items
+		public AlfaPresentationItemDefArray Items
 		{
 			get { return items; }
 		}
 		
 		//////////////////////////////////////////////////////////////////////////////////////////////////				
-		public TorlafenButtonArray Buttons
+		public AlfaButtonArray Buttons
 		{
 			get { return buttons; }
 		}
 
 		//////////////////////////////////////////////////////////////////////////////////////////////////				
 		[JsonIgnore]
-		public TorlafenStrArray ButtonNames
+		public AlfaStrArray ButtonNames
 		{
 			get
 			{
-				TorlafenStrArray names = new TorlafenStrArray();
+				AlfaStrArray names = new AlfaStrArray();
 				for( int i = 0; i < buttons.Count; i++ )
 					names.Add( buttons[i].Name );
 				return names;
@@ -523,10 +523,10 @@ namespace QuanoLix
 				// Buttons are reordered to match the given names. Names with no matching button
 				// are dropped, and buttons not named are removed. The list is replaced, so callers
 				// holding the old Buttons reference keep the old list.
-				TorlafenButtonArray a = new TorlafenButtonArray();
+				AlfaButtonArray a = new AlfaButtonArray();
 				for( int i = 0; i < value.Count; i++ )
 				{
-					TorlafenButton b = buttons.FindByName( value[i] );
+					AlfaButton b = buttons.FindByName( value[i] );
 					if ( b != null )
 						a.Add( b );
 				}
@@ -535,11 +535,11 @@ namespace QuanoLix
 		}
 
 		//////////////////////////////////////////////////////////////////////////////////////////////////				
-		public TorlafenButtonArray GetAllButtons()
+		public AlfaButtonArray GetAllButtons()
 		{
 			// Each top-level button adds itself and its children into one flat list through
 			// GetAllChildren.
-			TorlafenButtonArray arr = new TorlafenButtonArray();
+			AlfaButtonArray arr = new AlfaButtonArray();
 			for( int i = 0; i < buttons.Count; i++ )
 			{	buttons[i].GetAllChildren( arr );
 			}
@@ -547,13 +547,13 @@ namespace QuanoLix
 		}
 		
 		//////////////////////////////////////////////////////////////////////////////////////////////////				
-		public TorlafenMethodArray Methods
+		public AlfaMethodArray Methods
 		{
 			get { return methods; }
 		}
 		
 		//////////////////////////////////////////////////////////////////////////////////////////////////				
-		public TorlafenDiagramArray Diagrams
+		public AlfaDiagramArray Diagrams
 		{
 			get { return diagrams; }
 		}
@@ -563,7 +563,7 @@ namespace QuanoLix
 		{
 			// The cast throws for any object that is not a TorlafenPresentationDef, and a null
 			// argument also fails. Ordering uses the name's culture-sensitive string comparison.
-			TorlafenPresentationDef obj = (TorlafenPresentationDef)anObj;
+			AlfaPresentationDef obj = (AlfaPresentationDef)anObj;
 			return name.CompareTo( obj.name );
 		}
 
@@ -581,13 +581,13 @@ namespace QuanoLix
 		}
 		
 		//////////////////////////////////////////////////////////////////////////////////////////////////				
-		public void AddMethod( TorlafenMethod aMethod )
+		public void AddMethod( AlfaMethod aMethod )
 		{
 			methods.Add( aMethod );
 		}
 		
 		//////////////////////////////////////////////////////////////////////////////////////////////////				
-		public TorlafenMethod FindMethodByType( string aMethodType )
+		public AlfaMethod FindMethodByType( string aMethodType )
 		{
 			// Methods are never set to null in this class, but callers may rely on the guard to
 			// get null instead of an exception.
@@ -597,7 +597,7 @@ namespace QuanoLix
 		}
 		
 		//////////////////////////////////////////////////////////////////////////////////////////////////				
-		public void FindMethodsByType( string aMethodType, TorlafenMethodArray array )
+		public void FindMethodsByType( string aMethodType, AlfaMethodArray array )
 		{
 			if ( methods == null )
 				return;
@@ -606,7 +606,7 @@ namespace QuanoLix
 			// comparison is exact and case-sensitive.
 			for( int i = 0; i < methods.Count; i++ )
 			{	
-				TorlafenMethod method = methods[i];
+				AlfaMethod method = methods[i];
 				if ( method.Type == aMethodType )
 					array.Add( method );
 			}
@@ -765,7 +765,7 @@ namespace QuanoLix
 						// The value must be "width;height", for example "60;40". Any other count
 						// of parts leaves the size as it is, and "continue" moves on to the next
 						// attribute.
-						TorlafenStrArray sizeArr = new TorlafenStrArray( reader.Value, ';' );
+						AlfaStrArray sizeArr = new AlfaStrArray( reader.Value, ';' );
 						if (sizeArr.Count != 2)
 							continue;
 						try
@@ -876,40 +876,40 @@ namespace QuanoLix
 					
 						switch( attrName )
 						{
-   							case "TorlafenMethod":
+   							case "AlfaMethod":
 								if ( methods == null )
-									methods = new TorlafenMethodArray();
-								TorlafenMethod method = new TorlafenMethod();
+									methods = new AlfaMethodArray();
+								AlfaMethod method = new AlfaMethod();
 								method.ReadXml( reader );
 								methods.Add( method );
 								break;
 
 							case "Item":
-								TorlafenPresentationItemDef item = new TorlafenPresentationItemDef();
+								AlfaPresentationItemDef item = new AlfaPresentationItemDef();
 								item.ReadXml( reader );
 								items.Add( item );
 								break;
 
-							case "TorlafenMatrixItem":
-								TorlafenPresentationItemDef mtxItem = new TorlafenPresentationItemDef();
+							case "AlfaMatrixItem":
+								AlfaPresentationItemDef mtxItem = new AlfaPresentationItemDef();
 								mtxItem.ReadXml( reader );
 								items.Add( mtxItem );
 								break;
 
-							case "TorlafenMatrixButton":
-								TorlafenButton btn = new TorlafenButton();
+							case "AlfaMatrixButton":
+								AlfaButton btn = new AlfaButton();
 								btn.ReadXml( reader );
 								buttons.Add( btn );
 								break;
 
 							case "Button":
-								TorlafenButton button = new TorlafenButton();
+								AlfaButton button = new AlfaButton();
 								button.ReadXml( reader );
 								buttons.Add( button );
 								break;
 
-							case "TorlafenDiagram":
-								TorlafenDiagram diagram = new TorlafenDiagram();
+							case "AlfaDiagram":
+								AlfaDiagram diagram = new AlfaDiagram();
 								diagram.ReadXml( reader );
 								diagrams.Add( diagram );
 								break;
@@ -926,7 +926,7 @@ namespace QuanoLix
 		}
 
 		//////////////////////////////////////////////////////////////////////////////////////////////////				
-		public override void WriteXml( TorlafenXmlWriter xmlWriter )
+		public override void WriteXml( AlfaXmlWriter xmlWriter )
 		{
 			// Several attributes below are written only when they differ from their field
 			// defaults: ActionButton only when true, IsConfigurable only when true,

@@ -9,7 +9,7 @@ namespace QuanoLix {
 	/// Display and permission settings for one item class, identified by its class name for
 	/// equality, hashing and sorting.
 	/// </summary>
-	public class TorlafenPresentationItemDef : IComparable, ITorlafenXmlSerializable
+	public class AlfaPresentationItemDef : IComparable, IAlfaXmlSerializable
 	{
         [JsonIgnore]
         public string XmlElementTag { get { return "Item"; } }
@@ -27,7 +27,7 @@ namespace QuanoLix {
 		/// The default text colour comes from the current GUI scheme at construction time, not from
 		/// a fixed constant.
 		/// </summary>
-		Color  textColor		        = TorlafenGuiScheme.CurrentScheme.AppFontColor;
+		Color  textColor		        = AlfaGuiScheme.CurrentScheme.AppFontColor;
 		Color  borderColor	        = Color.Transparent;
 		bool   bEdit		            = true;
 		bool   bNavigate		        = true;
@@ -41,10 +41,10 @@ namespace QuanoLix {
 		string wizardView           = "";
 		//---------------------------------------------------
 
-        public TorlafenPresentationItemDef() {}
+        public AlfaPresentationItemDef() {}
         //----------------------------------------------------------------------
 
-        public TorlafenPresentationItemDef(TorlafenPresentationItemDef anItem) {
+        public AlfaPresentationItemDef(AlfaPresentationItemDef anItem) {
              // Copies by round-tripping through the XML form, so only the attributes that WriteXml
              // emits and ReadXml reads are copied.
              XmlSerializableUtils.Copy(anItem, XmlElementTag, this);
@@ -52,7 +52,7 @@ namespace QuanoLix {
 
         //----------------------------------------------------------------------
 
-        public TorlafenPresentationItemDef(string aClassName) {
+        public AlfaPresentationItemDef(string aClassName) {
 			className = aClassName;
 			}
 		//----------------------------------------------------------------------
@@ -268,7 +268,7 @@ namespace QuanoLix {
 		//----------------------------------------------------------------------
 
         public int CompareTo(object anObj) {
-            TorlafenPresentationItemDef anItem = (TorlafenPresentationItemDef)anObj;
+            AlfaPresentationItemDef anItem = (AlfaPresentationItemDef)anObj;
             return className.CompareTo(anItem.className);
         }
         //--------------------------------------------------------
@@ -347,7 +347,7 @@ namespace QuanoLix {
         }
         //--------------------------------------------------------
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter) {
+        public void WriteXml(AlfaXmlWriter xmlWriter) {
             xmlWriter.WriteStartElement("Item");
             xmlWriter.WriteAttributeString("ClassName", className);
             xmlWriter.WriteAttributeString("Picture", picture);
@@ -384,8 +384,8 @@ namespace QuanoLix {
             if (obj is string) {
                 return className.Equals((string)obj);
                 }
-            else if (obj is TorlafenPresentationItemDef) {
-                return ((TorlafenPresentationItemDef)obj).className.Equals(className);
+            else if (obj is AlfaPresentationItemDef) {
+                return ((AlfaPresentationItemDef)obj).className.Equals(className);
                 }
             return false;
             }

@@ -6,16 +6,16 @@ namespace QuanoLix {
 	/// <summary>
 	/// List of item display settings, searched by class name.
 	/// </summary>
-	public class TorlafenPresentationItemDefArray : List<TorlafenPresentationItemDef>
+	public class AlfaPresentationItemDefArray : List<AlfaPresentationItemDef>
 	{
-	public TorlafenPresentationItemDefArray() : base(4) {}
-	public TorlafenPresentationItemDefArray(int aSize) : base(aSize) {}
+	public AlfaPresentationItemDefArray() : base(4) {}
+	public AlfaPresentationItemDefArray(int aSize) : base(aSize) {}
 
 	/// <summary>
 	/// Case-sensitive match, unlike the name lookups in the other definition lists.
 	/// </summary>
-	public TorlafenPresentationItemDef FindByName(string aClassName) {
-		return Find((TorlafenPresentationItemDef prItm) => prItm.ClassName.Equals(aClassName));
+	public AlfaPresentationItemDef FindByName(string aClassName) {
+		return Find((AlfaPresentationItemDef prItm) => prItm.ClassName.Equals(aClassName));
 	}
 }
 }

@@ -6,7 +6,7 @@ namespace QuanoLix
     /// <summary>
     /// Summary description for TorlafenPropGridCodeManager.
     /// </summary>
-    public class TorlafenPropGridCodeManager
+    public class AlfaPropGridCodeManager
     {
 
         /// <summary>
@@ -28,7 +28,7 @@ namespace QuanoLix
                 int cnt = 0;
                 for (int i = 0; i < mi.Length; i++)
                 {
-                    object[] inf = mi[i].GetCustomAttributes(typeof(TorlafenDMethodAttribute), true);
+                    object[] inf = mi[i].GetCustomAttributes(typeof(AlfaDMethodAttribute), true);
                     if (inf != null && inf.Length > 0)
                         cnt++;
                 }
@@ -44,7 +44,7 @@ namespace QuanoLix
                 for (int i = 0; i < mi.Length; i++)
                 {
                     MethodInfo m = mi[i];
-                    object[] inf = m.GetCustomAttributes(typeof(TorlafenDMethodAttribute), true);
+                    object[] inf = m.GetCustomAttributes(typeof(AlfaDMethodAttribute), true);
                     if (inf != null && inf.Length > 0)
                         ret[j++] = m;
                 }
@@ -103,7 +103,7 @@ namespace QuanoLix
                 int cnt = 0;
                 for (int i = 0; i < mi.Length; i++)
                 {
-                    object[] inf = mi[i].GetCustomAttributes(typeof(TorlafenDMemberAttribute), true);
+                    object[] inf = mi[i].GetCustomAttributes(typeof(AlfaDMemberAttribute), true);
                     if (inf != null && inf.Length > 0)
                         cnt++;
                 }
@@ -116,7 +116,7 @@ namespace QuanoLix
                 for (int i = 0; i < mi.Length; i++)
                 {
                     FieldInfo m = mi[i];
-                    object[] inf = m.GetCustomAttributes(typeof(TorlafenDMemberAttribute), true);
+                    object[] inf = m.GetCustomAttributes(typeof(AlfaDMemberAttribute), true);
                     if (inf != null && inf.Length > 0)
                         ret[j++] = m;
                 }
@@ -149,22 +149,22 @@ namespace QuanoLix
             }
         }
 
-        public static TorlafenDMemberAttribute GetMemberAttribute(FieldInfo mi)
+        public static AlfaDMemberAttribute GetMemberAttribute(FieldInfo mi)
         {
 
             // Only the first attribute is returned if several are applied.
-            object[] inf = mi.GetCustomAttributes(typeof(TorlafenDMemberAttribute), true);
+            object[] inf = mi.GetCustomAttributes(typeof(AlfaDMemberAttribute), true);
             if (inf != null && inf.Length > 0)
-                return (TorlafenDMemberAttribute)inf[0];
+                return (AlfaDMemberAttribute)inf[0];
             return null;
         }
 
-        public static TorlafenDMethodAttribute GetMethodAttribute(MethodInfo mi)
+        public static AlfaDMethodAttribute GetMethodAttribute(MethodInfo mi)
         {
 
-            object[] inf = mi.GetCustomAttributes(typeof(TorlafenDMethodAttribute), true);
+            object[] inf = mi.GetCustomAttributes(typeof(AlfaDMethodAttribute), true);
             if (inf != null && inf.Length > 0)
-                return (TorlafenDMethodAttribute)inf[0];
+                return (AlfaDMethodAttribute)inf[0];
             return null;
         }
 

@@ -6,7 +6,7 @@ namespace QuanoLix
 	/// <summary>
 	/// Binds a getter and setter to one object so a property can be read or written by reflection.
 	/// </summary>
-	public class TorlafenPropertyInfo
+	public class AlfaPropertyInfo
 	{
 		//--------------------------------------------------------------------
 		protected object baseObject;
@@ -14,14 +14,14 @@ namespace QuanoLix
 		protected MethodInfo getter;
 		protected MethodInfo setter;
 		//--------------------------------------------------------------------
-		public TorlafenPropertyInfo (object aBaseObject, MethodInfo aGetter, MethodInfo aSetter)
+		public AlfaPropertyInfo (object aBaseObject, MethodInfo aGetter, MethodInfo aSetter)
 		{
 			baseObject = aBaseObject;
 			getter     = aGetter;
 			setter     = aSetter;
 		}
 		
-		public TorlafenPropertyInfo (object aBaseObject, string aProperty)
+		public AlfaPropertyInfo (object aBaseObject, string aProperty)
 		{
 			baseObject = aBaseObject;
 

@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace QuanoLix;
 
 [Serializable]
-public class TorlafenRethrownException : Exception
+public class AlfaRethrownException : Exception
 {
     protected Exception _nativeEx;
     protected string _stackTrace;
@@ -25,7 +25,7 @@ public class TorlafenRethrownException : Exception
         }
     }
 
-    public TorlafenRethrownException(Exception ex) : base(ex.Message)
+    public AlfaRethrownException(Exception ex) : base(ex.Message)
     {
         // Keeps the original's trace and object, since this new exception's own trace would start
         // at its throw site.
@@ -33,16 +33,16 @@ public class TorlafenRethrownException : Exception
         _nativeEx = ex;
     }
 
-    public TorlafenRethrownException(string aMessage) : base(aMessage)
+    public AlfaRethrownException(string aMessage) : base(aMessage)
     {
     }
 
-    public TorlafenRethrownException(string aMessage, string aStackTrace) : base(aMessage)
+    public AlfaRethrownException(string aMessage, string aStackTrace) : base(aMessage)
     {
         _stackTrace = aStackTrace;
     }
 
-    protected TorlafenRethrownException(SerializationInfo info, StreamingContext context) : base(info, context)
+    protected AlfaRethrownException(SerializationInfo info, StreamingContext context) : base(info, context)
     {
         
     }

@@ -9,7 +9,7 @@ namespace QuanoLix
 	/// Stored query definition: name, type, query text, active flag and display colours, read from
 	/// and written to a SqlCommand element.
 	/// </summary>
-	public class TorlafenSqlStatement : ITorlafenXmlSerializable
+	public class AlfaSqlStatement : IAlfaXmlSerializable
 	{
 		public const string XMLTAG="SqlCommand";
 		public const string SQLTEXT_XMLTAG="SqlText";
@@ -23,7 +23,7 @@ namespace QuanoLix
 		protected Color bgColor=Color.Empty;
 
 		#region Конструкторы
-		public TorlafenSqlStatement()
+		public AlfaSqlStatement()
 		{
 		}
 		#endregion
@@ -219,7 +219,7 @@ namespace QuanoLix
 			} // while
 		}
 
-		public virtual void WriteXml(TorlafenXmlWriter writer)
+		public virtual void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XMLTAG);
 			writer.WriteAttributeString("Name",name);
@@ -267,7 +267,7 @@ namespace QuanoLix
 		/// <summary>
 		/// Записывает тело запроса
 		/// </summary>		
-		private void WriteSqlText(TorlafenXmlWriter writer)
+		private void WriteSqlText(AlfaXmlWriter writer)
 		{
 			if (!string.IsNullOrEmpty(text))
 			{
@@ -280,25 +280,25 @@ namespace QuanoLix
 		#endregion
 	}
 
-	public class TorlafenSqlStatementArray : System.Collections.Generic.List<TorlafenSqlStatement>
+	public class AlfaSqlStatementArray : System.Collections.Generic.List<AlfaSqlStatement>
 	{
-		public TorlafenSqlStatementArray() : base(2)
+		public AlfaSqlStatementArray() : base(2)
 		{}
 
-		public TorlafenSqlStatementArray(int aSize) : base(aSize)
+		public AlfaSqlStatementArray(int aSize) : base(aSize)
 		{}
 
 		/// <summary>
 		/// Match is exact and case-sensitive; returns null when no statement has that name.
 		/// </summary>
-		public TorlafenSqlStatement GetByName(string aName)
+		public AlfaSqlStatement GetByName(string aName)
 		{
 			return Find(sqlS=>sqlS.Name.Equals(aName));
 		}
 
-		public TorlafenSqlStatementArray GetByType(string aType)
+		public AlfaSqlStatementArray GetByType(string aType)
 		{
-			TorlafenSqlStatementArray elements=new TorlafenSqlStatementArray();
+			AlfaSqlStatementArray elements=new AlfaSqlStatementArray();
 			for (int i=0;i<this.Count;++i)
 			{
 				if (this[i].Type.Equals(aType))

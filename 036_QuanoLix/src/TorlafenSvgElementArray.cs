@@ -2,18 +2,18 @@ using System.Collections;
 
 namespace QuanoLix
 {
-    public class TorlafenSvgElementArray : ArrayList
+    public class AlfaSvgElementArray : ArrayList
     {
-        internal TorlafenSvgElementArray()
+        internal AlfaSvgElementArray()
         {
         }
 
         /// <summary>
         /// The getter casts, so other item types added via Add throw here.
         /// </summary>
-        public new TorlafenSvgElement this[int index]
+        public new AlfaSvgElement this[int index]
         {
-            get { return (TorlafenSvgElement)(base[index]); }
+            get { return (AlfaSvgElement)(base[index]); }
             set { base[index] = value; }
         }
     }

@@ -4,15 +4,15 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 
 namespace QuanoLix {
-  public class TorlafenSvgImageArray : ArrayList {
+  public class AlfaSvgImageArray : ArrayList {
 
-    internal TorlafenSvgImageArray() : base() {}
+    internal AlfaSvgImageArray() : base() {}
 
-    public TorlafenSvgImage this[int index] {
+    public AlfaSvgImage this[int index] {
       get {
         // The cast throws InvalidCastException if an item of another type was added through the
         // inherited untyped Add.
-        return (TorlafenSvgImage)base[index];
+        return (AlfaSvgImage)base[index];
       }
       set {
         base[index] = value;

@@ -4,17 +4,17 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 
 namespace QuanoLix {
-  public class TorlafenSvgSemElementArray : ArrayList {
+  public class AlfaSvgSemElementArray : ArrayList {
 
     /// <summary>
     /// Internal constructor: only this assembly creates these lists, though any holder can still
     /// add any object.
     /// </summary>
-    internal TorlafenSvgSemElementArray() : base() {}
+    internal AlfaSvgSemElementArray() : base() {}
 
-    public TorlafenSvgSemElement this[int index] {
+    public AlfaSvgSemElement this[int index] {
       get {
-        return (TorlafenSvgSemElement)base[index];
+        return (AlfaSvgSemElement)base[index];
       }
       set {
         base[index] = value;

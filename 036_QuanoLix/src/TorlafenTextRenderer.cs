@@ -11,16 +11,16 @@ namespace QuanoLix
 	/// Static helpers that share one measuring surface per async flow; the private constructor
 	/// means the class is never instantiated.
 	/// </summary>
-	public class TorlafenTextRenderer
+	public class AlfaTextRenderer
     {
         private static AsyncLocal<Graphics> mGraphics;
         private static AsyncLocal<Bitmap> mBitmap;
 
-        static TorlafenTextRenderer()
+        static AlfaTextRenderer()
         {
         }
 
-        private TorlafenTextRenderer()
+        private AlfaTextRenderer()
         {
         }
 

@@ -10,22 +10,22 @@ namespace QuanoLix
     /// A reusable text with a default text and caption, optional per-locale overrides and named
     /// embedded queries. It is stored as one XML element with attributes and child elements.
     /// </summary>
-    public class TorlafenTextTemplate : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenQueryScan, ITorlafenHelpProvider
+    public class AlfaTextTemplate : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaQueryScan, IAlfaHelpProvider
     {
         [JsonIgnore]
         public override string XmlElementTag => XMLTAG;
-        public const string XMLTAG = "TorlafenTextTemplate";
+        public const string XMLTAG = "AlfaTextTemplate";
 
         protected string group = "";
         protected string text = "";
         protected string caption = "";
         IxviDexInfo techInfo = new IxviDexInfo(false, true);
         protected bool bHtml = false;
-        protected TorlafenLocaleTextTemplateArray localeTexts = new TorlafenLocaleTextTemplateArray();
+        protected AlfaLocaleTextTemplateArray localeTexts = new AlfaLocaleTextTemplateArray();
         protected string helpFile = "";
-        protected TorlafenTextTemplateQueryArray queries = new TorlafenTextTemplateQueryArray();
+        protected AlfaTextTemplateQueryArray queries = new AlfaTextTemplateQueryArray();
 
-        public TorlafenTextTemplate()
+        public AlfaTextTemplate()
         {
         }
 
@@ -33,7 +33,7 @@ namespace QuanoLix
         /// Locale texts and queries are deep-copied. The copy keeps its own new TechInfo from the
         /// field initializer.
         /// </summary>
-        public TorlafenTextTemplate(TorlafenTextTemplate aTextObj)
+        public AlfaTextTemplate(AlfaTextTemplate aTextObj)
         {
             name = aTextObj.name;
             group = aTextObj.group;
@@ -47,12 +47,12 @@ namespace QuanoLix
 
             for (int i = 0; i < aTextObj.localeTexts.Count; i++)
             {
-                localeTexts.Add(new TorlafenLocaleTextTemplate(aTextObj.localeTexts[i]));
+                localeTexts.Add(new AlfaLocaleTextTemplate(aTextObj.localeTexts[i]));
             }
             helpFile = aTextObj.helpFile;
             for (int j = 0; j < aTextObj.queries.Count; j++)
             {
-                queries.Add(new TorlafenTextTemplateQuery(aTextObj.queries[j], IsHtml));
+                queries.Add(new AlfaTextTemplateQuery(aTextObj.queries[j], IsHtml));
             }
         }
         public string Group
@@ -67,7 +67,7 @@ namespace QuanoLix
             }
         }
 
-        public TorlafenLocaleTextTemplateArray LocaleTexts
+        public AlfaLocaleTextTemplateArray LocaleTexts
         {
             get
             {
@@ -75,7 +75,7 @@ namespace QuanoLix
             }
         }
 
-        public TorlafenTextTemplateQueryArray Queries
+        public AlfaTextTemplateQueryArray Queries
         {
             get
             {
@@ -136,7 +136,7 @@ namespace QuanoLix
 
         public int CompareTo(object anObj)
         {
-            TorlafenTextTemplate cAnObj = (TorlafenTextTemplate)anObj;
+            AlfaTextTemplate cAnObj = (AlfaTextTemplate)anObj;
             // Templates are ordered by name using culture-sensitive string comparison.
             return name.CompareTo(cAnObj.name);
         }
@@ -217,17 +217,17 @@ namespace QuanoLix
                     case XmlNodeType.Element:
                         if (reader.Name == "IxviDexInfo")
                             techInfo.ReadXml(reader);
-                        else if (reader.Name == "TorlafenLocaleTextTemplate")
+                        else if (reader.Name == "AlfaLocaleTextTemplate")
                         {
-                            TorlafenLocaleTextTemplate aTorlafenLocaleTextTemplate = new TorlafenLocaleTextTemplate();
-                            aTorlafenLocaleTextTemplate.ReadXml(reader);
-                            localeTexts.Add(aTorlafenLocaleTextTemplate);
+                            AlfaLocaleTextTemplate aAlfaLocaleTextTemplate = new AlfaLocaleTextTemplate();
+                            aAlfaLocaleTextTemplate.ReadXml(reader);
+                            localeTexts.Add(aAlfaLocaleTextTemplate);
                         }
                         else if (reader.Name == "Query")
                         {
                             // New queries take the template's HTML flag. An IsHtmlTemplate
                             // attribute on the Query element overrides it.
-                            TorlafenTextTemplateQuery newQuery = new TorlafenTextTemplateQuery(this.bHtml);
+                            AlfaTextTemplateQuery newQuery = new AlfaTextTemplateQuery(this.bHtml);
                             newQuery.ReadXml(reader);
                             queries.Add(newQuery);
                         }
@@ -244,7 +244,7 @@ namespace QuanoLix
         /// Children are written as tech info, then locale texts, then queries. ReadXml accepts them
         /// in any order.
         /// </summary>
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
 
@@ -300,7 +300,7 @@ namespace QuanoLix
         /// </summary>
         public string GetLocaleText(string aLocaleName)
         {
-            TorlafenLocaleTextTemplate aText;
+            AlfaLocaleTextTemplate aText;
 
             aText = LocaleTexts.FindByName(aLocaleName);
             if (aText != null)
@@ -314,7 +314,7 @@ namespace QuanoLix
         /// </summary>
         public string GetLocaleCaption(string aLocaleName)
         {
-            TorlafenLocaleTextTemplate aText;
+            AlfaLocaleTextTemplate aText;
 
             aText = LocaleTexts.FindByName(aLocaleName);
             if (aText != null)
@@ -332,7 +332,7 @@ namespace QuanoLix
         /// </summary>
         public QueryInfoObject ScanForQueries()
         {
-            TorlafenTextTemplateQuery aQuery;
+            AlfaTextTemplateQuery aQuery;
             QueryInfoObject aQueryInfoObject;
             QueryInfoObject aQueryOwnerInfoObject;
 
@@ -405,32 +405,32 @@ namespace QuanoLix
         #endregion
     }
 
-    public class TorlafenTextTemplateArray : List<TorlafenTextTemplate>
+    public class AlfaTextTemplateArray : List<AlfaTextTemplate>
     {
 
-        public TorlafenTextTemplateArray()
+        public AlfaTextTemplateArray()
             : base(4)
         {
         }
 
-        public TorlafenTextTemplateArray(int aSize)
+        public AlfaTextTemplateArray(int aSize)
             : base(aSize)
         {
         }
         /// <summary>
         /// Case-insensitive. Returns the first match, or null when there is none.
         /// </summary>
-        public TorlafenTextTemplate FindByName(string aName)
+        public AlfaTextTemplate FindByName(string aName)
         {
             return this.Find(
-            delegate (TorlafenTextTemplate txtT) { return txtT.Name.Equals(aName, StringComparison.OrdinalIgnoreCase); }
+            delegate (AlfaTextTemplate txtT) { return txtT.Name.Equals(aName, StringComparison.OrdinalIgnoreCase); }
             );
         }
 
-        public TorlafenTextTemplate FindByReference(TorlafenReference aRef)
+        public AlfaTextTemplate FindByReference(AlfaReference aRef)
         {
             return Find(
-                delegate (TorlafenTextTemplate txtT) { return txtT.Reference.Equals(aRef); }
+                delegate (AlfaTextTemplate txtT) { return txtT.Reference.Equals(aRef); }
             );
         }
     }
@@ -438,22 +438,22 @@ namespace QuanoLix
     /// <summary>
     /// One locale's text and caption. name holds a culture name.
     /// </summary>
-    public class TorlafenLocaleTextTemplate : IComparable, ITorlafenXmlSerializable, ITorlafenDesignLightInfo
+    public class AlfaLocaleTextTemplate : IComparable, IAlfaXmlSerializable, IAlfaDesignLightInfo
     {
         [JsonIgnore]
-        public string XmlElementTag => "TorlafenLocaleTextTemplate";
+        public string XmlElementTag => "AlfaLocaleTextTemplate";
         protected string name = "";
         protected string caption = "";
         protected string text = "";
         protected string designHelpFile = "";
-        private TorlafenAccessibility accessibility = TorlafenAccessibility.Public;
+        private AlfaAccessibility accessibility = AlfaAccessibility.Public;
         Visibility visibility;
 
-        public TorlafenLocaleTextTemplate()
+        public AlfaLocaleTextTemplate()
         {
         }
 
-        public TorlafenLocaleTextTemplate(TorlafenLocaleTextTemplate aTextObj)
+        public AlfaLocaleTextTemplate(AlfaLocaleTextTemplate aTextObj)
         {
             name = aTextObj.name;
             text = aTextObj.text;
@@ -534,7 +534,7 @@ namespace QuanoLix
                 this.caption = value;
             }
         }
-        public TorlafenAccessibility Accessibility
+        public AlfaAccessibility Accessibility
         {
             get
             {
@@ -566,7 +566,7 @@ namespace QuanoLix
 
         public int CompareTo(object anObj)
         {
-            TorlafenLocaleTextTemplate cAnObj = (TorlafenLocaleTextTemplate)anObj;
+            AlfaLocaleTextTemplate cAnObj = (AlfaLocaleTextTemplate)anObj;
             return name.CompareTo(cAnObj.name);
         }
 
@@ -608,9 +608,9 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement("TorlafenLocaleTextTemplate");
+            xmlWriter.WriteStartElement("AlfaLocaleTextTemplate");
 
             xmlWriter.WriteAttributeString("Name", name);
             xmlWriter.WriteAttributeString("Text", text);
@@ -632,7 +632,7 @@ namespace QuanoLix
             }
             else
             {
-                return (obj is TorlafenLocaleTextTemplate) && ((TorlafenLocaleTextTemplate)obj).name.Equals(name, StringComparison.OrdinalIgnoreCase);
+                return (obj is AlfaLocaleTextTemplate) && ((AlfaLocaleTextTemplate)obj).name.Equals(name, StringComparison.OrdinalIgnoreCase);
             }
         }
         public override int GetHashCode()
@@ -644,9 +644,9 @@ namespace QuanoLix
         /// Only specific cultures are listed, sorted. The DisplayName setter searches all cultures,
         /// so each listed name resolves.
         /// </summary>
-        public static TorlafenStrArray GetAllDisplayNames()
+        public static AlfaStrArray GetAllDisplayNames()
         {
-            TorlafenStrArray displayLocaleLst = new TorlafenStrArray();
+            AlfaStrArray displayLocaleLst = new AlfaStrArray();
             System.Globalization.CultureInfo[] aCultureInfo =
                 System.Globalization.CultureInfo.GetCultures(System.Globalization.CultureTypes.SpecificCultures);
 
@@ -660,22 +660,22 @@ namespace QuanoLix
         }
     }
 
-    public class TorlafenLocaleTextTemplateArray : List<TorlafenLocaleTextTemplate>
+    public class AlfaLocaleTextTemplateArray : List<AlfaLocaleTextTemplate>
     {
-        public TorlafenLocaleTextTemplateArray()
+        public AlfaLocaleTextTemplateArray()
             : base(4)
         {
         }
 
-        public TorlafenLocaleTextTemplateArray(int aSize)
+        public AlfaLocaleTextTemplateArray(int aSize)
             : base(aSize)
         {
         }
 
-        public TorlafenLocaleTextTemplate FindByName(string aName)
+        public AlfaLocaleTextTemplate FindByName(string aName)
         {
             return Find(
-                delegate (TorlafenLocaleTextTemplate txtT) { return txtT.Name.Equals(aName); }
+                delegate (AlfaLocaleTextTemplate txtT) { return txtT.Name.Equals(aName); }
                 );
         }
     }
@@ -684,7 +684,7 @@ namespace QuanoLix
     /// A named query embedded in a text template. IsHtmlTemplate mirrors the owning template's
     /// IsHtml, which that template keeps in sync.
     /// </summary>
-    public class TorlafenTextTemplateQuery : INameable, ITorlafenXmlSerializable
+    public class AlfaTextTemplateQuery : INameable, IAlfaXmlSerializable
     {
         [JsonIgnore]
         public string XmlElementTag => XMLTAG;
@@ -695,21 +695,21 @@ namespace QuanoLix
         private bool returnsHTML = false;
         private bool parentIsHtmlTemplate = false;
 
-        public TorlafenTextTemplateQuery()
+        public AlfaTextTemplateQuery()
         {
         }
 
-        public TorlafenTextTemplateQuery(bool parentIsHtmlTemplate)
+        public AlfaTextTemplateQuery(bool parentIsHtmlTemplate)
         {
             this.parentIsHtmlTemplate = parentIsHtmlTemplate;
         }
 
-        public TorlafenTextTemplateQuery(TorlafenTextTemplateQuery aQuery)
+        public AlfaTextTemplateQuery(AlfaTextTemplateQuery aQuery)
         {
             Set(aQuery);
         }
 
-        public TorlafenTextTemplateQuery(TorlafenTextTemplateQuery aQuery, bool parentIsHtmlTemplate)
+        public AlfaTextTemplateQuery(AlfaTextTemplateQuery aQuery, bool parentIsHtmlTemplate)
         {
             Set(aQuery);
             this.parentIsHtmlTemplate = parentIsHtmlTemplate;
@@ -766,7 +766,7 @@ namespace QuanoLix
         /// <summary>
         /// Copies only the name and query text. The HTML flags keep their current values.
         /// </summary>
-        public void Set(TorlafenTextTemplateQuery aQuery)
+        public void Set(AlfaTextTemplateQuery aQuery)
         {
             name = aQuery.name;
             query = aQuery.query;
@@ -814,7 +814,7 @@ namespace QuanoLix
         /// False flags and an empty name are not written, and ReadXml defaults them to false and
         /// "". The query text goes into CDATA, never into an attribute.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(XMLTAG);
             if (!string.IsNullOrEmpty(name))
@@ -873,14 +873,14 @@ namespace QuanoLix
         }
     }
 
-    public class TorlafenTextTemplateQueryArray : NameableObjectArray
+    public class AlfaTextTemplateQueryArray : NameableObjectArray
     {
-        public TorlafenTextTemplateQueryArray()
+        public AlfaTextTemplateQueryArray()
             : base(4)
         {
         }
 
-        public TorlafenTextTemplateQueryArray(int aSize)
+        public AlfaTextTemplateQueryArray(int aSize)
             : base(aSize)
         {
         }
@@ -889,11 +889,11 @@ namespace QuanoLix
         /// Hides the base indexer to return typed queries. The list must hold only
         /// TorlafenTextTemplateQuery items, or the cast throws.
         /// </summary>
-        new public TorlafenTextTemplateQuery this[int index]
+        new public AlfaTextTemplateQuery this[int index]
         {
             get
             {
-                return (TorlafenTextTemplateQuery)((System.Collections.ArrayList)this)[index];
+                return (AlfaTextTemplateQuery)((System.Collections.ArrayList)this)[index];
             }
             set
             {
@@ -904,7 +904,7 @@ namespace QuanoLix
         /// <summary>
         /// Case-insensitive. Returns the first match, or null when there is none.
         /// </summary>
-        public TorlafenTextTemplateQuery FindByName(string aName)
+        public AlfaTextTemplateQuery FindByName(string aName)
         {
             for (int i = 0; i < Count; i++)
                 if (this[i].Name.Equals(aName, StringComparison.OrdinalIgnoreCase))

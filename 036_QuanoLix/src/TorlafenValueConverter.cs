@@ -6,17 +6,17 @@ namespace QuanoLix
     /// <summary>
     /// Message example: ("12x", "int") gives "Can't convert value: 12x int!".
     /// </summary>
-    public class TorlafenConversionException : Exception
+    public class AlfaConversionException : Exception
     {
-        public TorlafenConversionException(object anObj, string typeTo)
+        public AlfaConversionException(object anObj, string typeTo)
             : base("Can't convert value: " + anObj.ToString() + " " + typeTo + "!")
         {
         }
     }
 
-    public class TorlafenValueConverter
+    public class AlfaValueConverter
     {
-        public TorlafenValueConverter()
+        public AlfaValueConverter()
         {
         }
 
@@ -34,7 +34,7 @@ namespace QuanoLix
             }
             catch (Exception)
             {
-                throw new TorlafenConversionException(from, "int");
+                throw new AlfaConversionException(from, "int");
             }
         }
         public static string IntToStr(int from)
@@ -66,7 +66,7 @@ namespace QuanoLix
             }
             catch (Exception)
             {
-                throw new TorlafenConversionException(from, "bool");
+                throw new AlfaConversionException(from, "bool");
             }
         }
 
@@ -87,7 +87,7 @@ namespace QuanoLix
             }
             catch (Exception)
             {
-                throw new TorlafenConversionException(from, "Date");
+                throw new AlfaConversionException(from, "Date");
             }
         }
         public static string DateToStr(DateTime from)
@@ -103,7 +103,7 @@ namespace QuanoLix
             }
             catch (Exception)
             {
-                throw new TorlafenConversionException(from, "Time");
+                throw new AlfaConversionException(from, "Time");
             }
         }
 
@@ -120,7 +120,7 @@ namespace QuanoLix
             }
             catch (Exception)
             {
-                throw new TorlafenConversionException(from, "DateTime");
+                throw new AlfaConversionException(from, "DateTime");
             }
         }
         public static string DateTimeToStr(DateTime from)
@@ -151,7 +151,7 @@ namespace QuanoLix
             }
             catch (Exception)
             {
-                throw new TorlafenConversionException(from, "Byte Array");
+                throw new AlfaConversionException(from, "Byte Array");
             }
         }
         public static string ByteArrayToStr(byte[] from)

@@ -13,7 +13,7 @@ using System.Reflection;
 
 namespace QuanoLix
 {
-	public class TorlafenViewDef : TorlafenPresentationDef, ITorlafenQueryScan, ITorlafenDynamicCodeOwner
+	public class AlfaViewDef : AlfaPresentationDef, IAlfaQueryScan, IAlfaDynamicCodeOwner
 	{
 		public enum LayoutTypes : int
 		{
@@ -39,7 +39,7 @@ namespace QuanoLix
 			Widget
 		}
 
-		public const string XMLTAG_ALFAVIEW = "TorlafenView";
+		public const string XMLTAG_ALFAVIEW = "AlfaView";
 		public const string ViewConfigDelemeter = "_vcdlmtr";
 
 		private bool bProtected;
@@ -54,10 +54,10 @@ namespace QuanoLix
 		private ViewPositionType viewPosition;
 		private bool bSaveContext;
 		private bool bCntxDependent;
-		private TorlafenPresentationType presType;
+		private AlfaPresentationType presType;
 		private bool bRestrictToAdminProfiles;
 		private bool bKeepTraditionalLayout;
-		private TorlafenDynamicCodeInfo codeInfo;
+		private AlfaDynamicCodeInfo codeInfo;
 
 		public override string XmlElementTag => XMLTAG_ALFAVIEW;
 
@@ -72,7 +72,7 @@ namespace QuanoLix
 		public Exception Error { get; set; }
 
         [JsonIgnore]
-        public TorlafenViewEntry ViewEntry { get; set; }
+        public AlfaViewEntry ViewEntry { get; set; }
 
         #region Properties
 
@@ -85,13 +85,13 @@ namespace QuanoLix
 		string customHelpIndex = "";
 		string automatedHelpIndex = "";
 		bool standardHelpVisible = true;
-		TorlafenStrArray baseClasses = new TorlafenStrArray();
+		AlfaStrArray baseClasses = new AlfaStrArray();
 		int height = 300;
 		int width = 400;
 		int headerHeight = -1;
 		bool bVisible = true;
 		ViewShowStyle showStyle = ViewShowStyle.Default;
-		TorlafenControlDefArray controls = new TorlafenControlDefArray();
+		AlfaControlDefArray controls = new AlfaControlDefArray();
 		string picture = "";
 
 		bool bHasCancelButton = true;
@@ -108,9 +108,9 @@ namespace QuanoLix
 
 		string formatStr = "";
 
-		TorlafenVisibilityRuleArray visibilityRules = new TorlafenVisibilityRuleArray();
+		AlfaVisibilityRuleArray visibilityRules = new AlfaVisibilityRuleArray();
 
-		TorlafenPresentationDefArray presObjects = new TorlafenPresentationDefArray();
+		AlfaPresentationDefArray presObjects = new AlfaPresentationDefArray();
 		ObjectViewMode objectViewMode = ObjectViewMode.Undefined;
 		FunctionUsageType usageType = FunctionUsageType.All;
 		bool bShowHeader = true;
@@ -123,7 +123,7 @@ namespace QuanoLix
 
 		#endregion
 
-		public TorlafenViewDef()
+		public AlfaViewDef()
 		{
 			BColor = Color.Empty;
 			FColor = Color.Empty;
@@ -218,7 +218,7 @@ namespace QuanoLix
 			// so the objects always share the view's owner.
 			set
 			{
-				foreach (TorlafenPresentationDef aPres in presObjects)
+				foreach (AlfaPresentationDef aPres in presObjects)
 					aPres.OwnerTag = value;
 
 				ownerTag = value;
@@ -231,7 +231,7 @@ namespace QuanoLix
 			set { bCheckRights = value; }
 		}
 
-		public TorlafenPresentationType PresentationType
+		public AlfaPresentationType PresentationType
 		{
 			get { return presType; }
 			set { presType = value; }
@@ -405,12 +405,12 @@ namespace QuanoLix
 			set { headerHeight = value; }
 		}
 
-		public TorlafenControlDefArray Controls
+		public AlfaControlDefArray Controls
 		{
 			get { return controls; }
 		}
 
-		public TorlafenPresentationDefArray PresentationObjects
+		public AlfaPresentationDefArray PresentationObjects
 		{
 			get { return presObjects; }
 		}
@@ -433,7 +433,7 @@ namespace QuanoLix
 			set { bInlineNavigation = value; }
 		}
 
-		public TorlafenStrArray BaseClasses
+		public AlfaStrArray BaseClasses
 		{
 			get { return baseClasses; }
 			set { baseClasses = value; }
@@ -468,7 +468,7 @@ namespace QuanoLix
 			}
 		}
 
-		public TorlafenDynamicCodeInfo DynamicCode
+		public AlfaDynamicCodeInfo DynamicCode
 		{
 			get { return codeInfo; }
 			set { codeInfo = value; }
@@ -522,18 +522,18 @@ namespace QuanoLix
 			StringBuilder anSB = new StringBuilder();
 			anSB.AppendLine("using System;");
 			anSB.AppendLine("using QuanoLix;");
-			anSB.AppendLine("using TorlafenCore;");
+			anSB.AppendLine("using AlfaCore;");
 			anSB.AppendLine("using PrideRen;");
 			anSB.AppendLine("using BellaTra;");
 			anSB.AppendLine("");
 
-			anSB.AppendLine("[TorlafenClassAttribute(\"" + className + "\")]");
-			anSB.AppendLine("public class " + className + " : TorlafenExecutable");
+			anSB.AppendLine("[AlfaClassAttribute(\"" + className + "\")]");
+			anSB.AppendLine("public class " + className + " : AlfaExecutable");
 			anSB.AppendLine("{");
 			anSB.AppendLine("");
 
-			anSB.AppendLine("\t[TorlafenMethodAttribute(\"" + className + "\", \"OnEnterView\")]");
-			anSB.AppendLine("\tpublic virtual void OnEnterView(ITorlafenView aView)");
+			anSB.AppendLine("\t[AlfaMethodAttribute(\"" + className + "\", \"OnEnterView\")]");
+			anSB.AppendLine("\tpublic virtual void OnEnterView(IAlfaView aView)");
 			anSB.AppendLine("\t{");
 			anSB.AppendLine("\t\ttry {");
 			anSB.AppendLine("\t\t}");
@@ -543,8 +543,8 @@ namespace QuanoLix
 			anSB.AppendLine("\t}");
 			anSB.AppendLine("");
 
-			anSB.AppendLine("\t[TorlafenMethodAttribute(\"" + className + "\", \"OnExitView\")]");
-			anSB.AppendLine("\tpublic virtual void OnExitView(ITorlafenView aView, bool bRes)");
+			anSB.AppendLine("\t[AlfaMethodAttribute(\"" + className + "\", \"OnExitView\")]");
+			anSB.AppendLine("\tpublic virtual void OnExitView(IAlfaView aView, bool bRes)");
 			anSB.AppendLine("\t{");
 			anSB.AppendLine("\t\ttry {");
 			anSB.AppendLine("\t\t}");
@@ -554,8 +554,8 @@ namespace QuanoLix
 			anSB.AppendLine("\t}");
 			anSB.AppendLine("");
 
-			anSB.AppendLine("\t[TorlafenMethodAttribute(\"" + className + "\", \"OnGetControlData\")]");
-			anSB.AppendLine("\tpublic virtual void OnExitView(ITorlafenView aView, ITorlafenControl aCtrl)");
+			anSB.AppendLine("\t[AlfaMethodAttribute(\"" + className + "\", \"OnGetControlData\")]");
+			anSB.AppendLine("\tpublic virtual void OnExitView(IAlfaView aView, IAlfaControl aCtrl)");
 			anSB.AppendLine("\t{");
 			anSB.AppendLine("\t\ttry {");
 			anSB.AppendLine("\t\t}");
@@ -565,8 +565,8 @@ namespace QuanoLix
 			anSB.AppendLine("\t}");
 			anSB.AppendLine("");
 
-			anSB.AppendLine("\t[TorlafenMethodAttribute(\"" + className + "\", \"OnGetPresentationData\")]");
-			anSB.AppendLine("\tpublic virtual void OnExitView(TorlafenPresentationObject anObject)");
+			anSB.AppendLine("\t[AlfaMethodAttribute(\"" + className + "\", \"OnGetPresentationData\")]");
+			anSB.AppendLine("\tpublic virtual void OnExitView(AlfaPresentationObject anObject)");
 			anSB.AppendLine("\t{");
 			anSB.AppendLine("\t\ttry {");
 			anSB.AppendLine("\t\t}");
@@ -581,7 +581,7 @@ namespace QuanoLix
 			return anSB.ToString();
 		}
 
-        public TorlafenVisibilityRuleArray ControlVisibilityRules
+        public AlfaVisibilityRuleArray ControlVisibilityRules
         {
             get { return visibilityRules; }
         }
@@ -600,9 +600,9 @@ namespace QuanoLix
 
         public string ContentRepositoryConfigName { get; set; }
 
-        public static TorlafenStrArray ControlTypes()
+        public static AlfaStrArray ControlTypes()
         {
-            TorlafenStrArray an_arr = new TorlafenStrArray();
+            AlfaStrArray an_arr = new AlfaStrArray();
             string ctrl_arr = "Edit,Memo,CheckBox,ComboBox,ListBox,Button,Panel,Page,Tab,StaticText,InfoText,Line,Html,Diagram,UserItem,AffinityMatrix,RadioButtonGroup";
             an_arr.Set(ctrl_arr, ',');
             an_arr.Sort();
@@ -627,7 +627,7 @@ namespace QuanoLix
         {
             for (int i = 0; i < controls.Count; i++)
             {
-                TorlafenControlDef ctrlDef = controls[i];
+                AlfaControlDef ctrlDef = controls[i];
                 ctrlDef.Accessibility = accessibility;
                 ctrlDef.Visibility = visibility;
                 ctrlDef.PropagateDesignLightInfo();
@@ -648,9 +648,9 @@ namespace QuanoLix
         /// always listed first. Types that match none of the cases get the generic input subtypes;
         /// Memo and ComboBox add extra subtypes to these.
         /// </summary>
-        public static TorlafenStrArray ControlSubTypes(TorlafenControlDef aControlDef)
+        public static AlfaStrArray ControlSubTypes(AlfaControlDef aControlDef)
 		{
-			TorlafenStrArray an_types = new TorlafenStrArray();
+			AlfaStrArray an_types = new AlfaStrArray();
 			switch (aControlDef.Type)
 			{
 				case "Panel":
@@ -680,7 +680,7 @@ namespace QuanoLix
 					break;
 				case "ValueControl":
 					{
-						an_types.Set("Property,Query,ValueByQuery,Indicator,CheckEntry,AttributeQuery,DynamicWebLink,TorlafenUriLink,PersonalInfo", ',');
+						an_types.Set("Property,Query,ValueByQuery,Indicator,CheckEntry,AttributeQuery,DynamicWebLink,AlfaUriLink,PersonalInfo", ',');
 					}
 					break;
 				default:
@@ -713,11 +713,11 @@ namespace QuanoLix
 		/// including inherited ones. The empty entry is inserted before sorting, so it sorts to the
 		/// front.
 		/// </summary>
-		public static TorlafenStrArray PresentationSubTypes()
+		public static AlfaStrArray PresentationSubTypes()
 		{
 			FieldInfo[] subTypeFld = typeof(PresentationSubTypes)
 				.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
-			var subTypes = new TorlafenStrArray((subTypeFld.Length));
+			var subTypes = new AlfaStrArray((subTypeFld.Length));
 			for (int i = 0; i < subTypeFld.Length; i++)
 			{
 				FieldInfo f = subTypeFld[i];
@@ -732,21 +732,21 @@ namespace QuanoLix
 			return subTypes;
 		}
 
-		public static TorlafenStrArray HtmlSubTypes()
+		public static AlfaStrArray HtmlSubTypes()
 		{
-			TorlafenStrArray an_types = new TorlafenStrArray("EmbeddedHtml,Url,IDocument,SolutionDocument", ',');
+			AlfaStrArray an_types = new AlfaStrArray("EmbeddedHtml,Url,IDocument,SolutionDocument", ',');
 			an_types.Insert(0, "");
 			return an_types;
 		}
 
-		public static TorlafenStrArray ControlDockTypes()
+		public static AlfaStrArray ControlDockTypes()
 		{
-			TorlafenStrArray an_types = new TorlafenStrArray("None,Fill,Right,Top,Bottom,Left", ',');
+			AlfaStrArray an_types = new AlfaStrArray("None,Fill,Right,Top,Bottom,Left", ',');
 			an_types.Insert(0, "");
 			return an_types;
 		}
 
-		public TorlafenVisibilityRule GetVisibilityRule(string aRuleName)
+		public AlfaVisibilityRule GetVisibilityRule(string aRuleName)
 		{
 			for (int i = 0; i < visibilityRules.Count; i++)
 			{
@@ -774,7 +774,7 @@ namespace QuanoLix
 			}
 		}
 
-		public TorlafenPresentationDef GetPresentationObject(string aName)
+		public AlfaPresentationDef GetPresentationObject(string aName)
 		{
 			for (int i = 0; i < presObjects.Count; i++)
 				if (presObjects[i].Name == aName)
@@ -788,7 +788,7 @@ namespace QuanoLix
 		/// objects, secondary views and code info are rebuilt as new objects, so editing the copy
 		/// does not change the source. Scalar fields and Reference are assigned directly.
 		/// </summary>
-		public void Set(TorlafenViewDef aView)
+		public void Set(AlfaViewDef aView)
 		{
 			name = aView.name;
 			caption = aView.caption;
@@ -854,23 +854,23 @@ namespace QuanoLix
 			controls.Clear();
 			for (int i = 0; i < aView.controls.Count; i++)
 			{
-				TorlafenControlDef an_ctrl_def = new TorlafenControlDef();
+				AlfaControlDef an_ctrl_def = new AlfaControlDef();
 				an_ctrl_def.Set(aView.controls[i]);
 				controls.Add(an_ctrl_def);
 			}
 
 			methods.Clear();
 			for (int i = 0; i < aView.methods.Count; i++)
-				methods.Add(new TorlafenMethod(aView.methods[i]));
+				methods.Add(new AlfaMethod(aView.methods[i]));
 
 			visibilityRules.Clear();
 			for (int i = 0; i < aView.visibilityRules.Count; i++)
-				visibilityRules.Add(new TorlafenVisibilityRule(aView.visibilityRules[i]));
+				visibilityRules.Add(new AlfaVisibilityRule(aView.visibilityRules[i]));
 
 			presObjects.Clear();
 			for (int i = 0; i < aView.presObjects.Count; i++)
 			{
-				TorlafenPresentationDef anObj = new TorlafenPresentationDef();
+				AlfaPresentationDef anObj = new AlfaPresentationDef();
 				anObj.Set(aView.presObjects[i]);
 				presObjects.Add(anObj);
 			}
@@ -890,7 +890,7 @@ namespace QuanoLix
 			// instance had.
 			codeInfo = null;
 			if (aView.codeInfo != null)
-				codeInfo = new TorlafenDynamicCodeInfo(aView.codeInfo);
+				codeInfo = new AlfaDynamicCodeInfo(aView.codeInfo);
 		}
 
 		/// <summary>
@@ -907,7 +907,7 @@ namespace QuanoLix
 
 			for (int i = 0; i < visibilityRules.Count; i++)
 			{
-				TorlafenVisibilityRule anRule = visibilityRules[i];
+				AlfaVisibilityRule anRule = visibilityRules[i];
 				if (anRule.Property == oldPropName)
 				{
 					anRule.Property = newPropName;
@@ -933,13 +933,13 @@ namespace QuanoLix
 			return name;
 		}
 
-		public TorlafenControlDef FindControl(string aName)
+		public AlfaControlDef FindControl(string aName)
 		{
 			for (int i = 0; i < controls.Count; i++)
 			{
-				TorlafenControlDef anTorlafenControl = controls[i].FindControl(aName);
-				if (anTorlafenControl != null)
-					return anTorlafenControl;
+				AlfaControlDef anAlfaControl = controls[i].FindControl(aName);
+				if (anAlfaControl != null)
+					return anAlfaControl;
 			}
 			return null;
 		}
@@ -949,9 +949,9 @@ namespace QuanoLix
 		/// whole nested tree, so a parameter-name match always wins even if another control's name
 		/// matches first.
 		/// </summary>
-		public TorlafenControlDef FindControlBySqlParamName(string aParamName)
+		public AlfaControlDef FindControlBySqlParamName(string aParamName)
 		{
-			TorlafenControlDefArray allCtrls = GetAllControls();
+			AlfaControlDefArray allCtrls = GetAllControls();
 			for (int i = 0; i < allCtrls.Count; i++)
 				if (allCtrls[i].SqlParamName.Equals(aParamName))
 					return allCtrls[i];
@@ -963,9 +963,9 @@ namespace QuanoLix
 			return null;
 		}
 
-		public TorlafenControlDefArray GetControlsByType(string aType)	// obtain controlDefs of a given type
+		public AlfaControlDefArray GetControlsByType(string aType)	// obtain controlDefs of a given type
 		{
-			TorlafenControlDefArray aCtrlDefArray = new TorlafenControlDefArray();
+			AlfaControlDefArray aCtrlDefArray = new AlfaControlDefArray();
 
 			if (controls != null)
 			{
@@ -976,9 +976,9 @@ namespace QuanoLix
 			return aCtrlDefArray;
 		}
 
-		public TorlafenControlDefArray GetAllControls()	// obtain all controlDefs
+		public AlfaControlDefArray GetAllControls()	// obtain all controlDefs
 		{
-			TorlafenControlDefArray aCtrlDefArray = new TorlafenControlDefArray();
+			AlfaControlDefArray aCtrlDefArray = new AlfaControlDefArray();
 
 			if (controls != null)
 			{
@@ -992,9 +992,9 @@ namespace QuanoLix
 		/// <summary>
 		/// Any exception while collecting is swallowed, so the list returned may be partial.
 		/// </summary>
-		public List<Tuple<TorlafenControlDef, string>> GetAllControlsWithPath()
+		public List<Tuple<AlfaControlDef, string>> GetAllControlsWithPath()
 		{
-			List<Tuple<TorlafenControlDef, string>> aLst = new List<Tuple<TorlafenControlDef, string>>();
+			List<Tuple<AlfaControlDef, string>> aLst = new List<Tuple<AlfaControlDef, string>>();
 			try
 			{
 				if (controls != null)
@@ -1006,9 +1006,9 @@ namespace QuanoLix
 			return aLst;
 		}
 
-		public List<TorlafenControlDef> GetAllControlsAsList()	// obtain all controlDefs
+		public List<AlfaControlDef> GetAllControlsAsList()	// obtain all controlDefs
 		{
-			List<TorlafenControlDef> aLst = new List<TorlafenControlDef>();
+			List<AlfaControlDef> aLst = new List<AlfaControlDef>();
 
 			if (controls != null)
 			{
@@ -1037,7 +1037,7 @@ namespace QuanoLix
 		/// Returns null when aControl sits at the top level, because it has no parent control
 		/// there. Nested searches are delegated to each top-level control.
 		/// </summary>
-		public TorlafenControlDef FindParentControl(TorlafenControlDef aControl)
+		public AlfaControlDef FindParentControl(AlfaControlDef aControl)
 		{
 			if (controls == null)
 				return null;
@@ -1047,7 +1047,7 @@ namespace QuanoLix
 				if (controls[i] == aControl)
 					return null;
 
-				TorlafenControlDef aDef = controls[i].FindParentControl(aControl);
+				AlfaControlDef aDef = controls[i].FindParentControl(aControl);
 				if (aDef != null)
 					return aDef;
 			}
@@ -1057,7 +1057,7 @@ namespace QuanoLix
 
 		public void SetControlsVersion(int aVersion)
 		{
-			TorlafenControlDefArray allControls = GetAllControls();
+			AlfaControlDefArray allControls = GetAllControls();
 			for (int i = 0; i < allControls.Count; i++)
 				allControls[i].Version = aVersion;
 		}
@@ -1066,9 +1066,9 @@ namespace QuanoLix
 		/// Only top-level controls with a non-empty Dock are returned; nested controls are not
 		/// examined.
 		/// </summary>
-		public TorlafenControlDefArray GetDockControls()
+		public AlfaControlDefArray GetDockControls()
 		{
-			TorlafenControlDefArray result = new TorlafenControlDefArray();
+			AlfaControlDefArray result = new AlfaControlDefArray();
 
 			if (controls == null)
 				return result;
@@ -1085,7 +1085,7 @@ namespace QuanoLix
 		/// top-level control that does not match is searched for nested copies before moving on,
 		/// and the method stops as soon as a top-level match is removed.
 		/// </summary>
-		public void RemoveControl(TorlafenControlDef aCtrl)
+		public void RemoveControl(AlfaControlDef aCtrl)
 		{
 			for (int i = controls.Count - 1; i >= 0; i--)
 			{
@@ -1107,14 +1107,14 @@ namespace QuanoLix
 		{
 			String dupNames = "";
 
-			TorlafenControlDefArray allControls = GetAllControls();
+			AlfaControlDefArray allControls = GetAllControls();
 			for (int i = 0; i < allControls.Count; i++)
 			{
-				TorlafenControlDef anTorlafenControl = allControls[i];
+				AlfaControlDef anAlfaControl = allControls[i];
 				for (int j = i + 1; j < allControls.Count; j++)
 				{
-					TorlafenControlDef aTestControl = allControls[j];
-					if (aTestControl.Name == anTorlafenControl.Name)
+					AlfaControlDef aTestControl = allControls[j];
+					if (aTestControl.Name == anAlfaControl.Name)
 					{
 						if (dupNames != "")
 							dupNames += ",";
@@ -1236,7 +1236,7 @@ namespace QuanoLix
 					// Enum.Parse here has no fallback, so an unknown ShowStyle, UsageType or
 					// PresentationType name throws out of ReadXml.
 					case "ShowStyle": showStyle = (ViewShowStyle)Enum.Parse(typeof(ViewShowStyle), reader.Value, true); break;
-					case "BaseClasses": baseClasses = new TorlafenStrArray(reader.Value, ','); break;
+					case "BaseClasses": baseClasses = new AlfaStrArray(reader.Value, ','); break;
 					case "Category": category = XmlConvert.ToInt32(reader.Value); break;
 					case "FormatString": formatStr = reader.Value; break;
 					case "OriginalView": originalView = reader.Value; break;
@@ -1283,7 +1283,7 @@ namespace QuanoLix
 						break;
 
 					case "UsageType": usageType = (FunctionUsageType)Enum.Parse(typeof(FunctionUsageType), reader.Value, true); break;
-					case "PresentationType": presType = (TorlafenPresentationType)Enum.Parse(typeof(TorlafenPresentationType), reader.Value, true); break;
+					case "PresentationType": presType = (AlfaPresentationType)Enum.Parse(typeof(AlfaPresentationType), reader.Value, true); break;
 					case "RestrictToAdminProfiles": bRestrictToAdminProfiles = XmlConvert.ToBoolean(reader.Value); break;
 					case "KeepTraditionalLayout": bKeepTraditionalLayout = XmlConvert.ToBoolean(reader.Value); break;
 					// The attribute name "Customizabe" must match the spelling used in WriteXml,
@@ -1326,32 +1326,32 @@ namespace QuanoLix
 				{
 					case XmlNodeType.Element:
 						{
-							if (reader.Name.Equals("TorlafenMethod"))
+							if (reader.Name.Equals("AlfaMethod"))
 							{
 								if (methods == null)
-									methods = new TorlafenMethodArray();
+									methods = new AlfaMethodArray();
 
-								TorlafenMethod anTorlafenMethod = new TorlafenMethod();
-								anTorlafenMethod.ReadXml(reader);
-								methods.Add(anTorlafenMethod);
+								AlfaMethod anAlfaMethod = new AlfaMethod();
+								anAlfaMethod.ReadXml(reader);
+								methods.Add(anAlfaMethod);
 							}
-							else if (reader.Name.Equals("TorlafenControl"))
+							else if (reader.Name.Equals("AlfaControl"))
 							{
-								TorlafenControlDef anTorlafenControl = new TorlafenControlDef();
-								anTorlafenControl.ReadXml(reader);
-								controls.Add(anTorlafenControl);
+								AlfaControlDef anAlfaControl = new AlfaControlDef();
+								anAlfaControl.ReadXml(reader);
+								controls.Add(anAlfaControl);
 							}
 							else if (reader.Name.Equals("VisibilityRule"))
 							{
-								TorlafenVisibilityRule aVisibilityRule = new TorlafenVisibilityRule();
+								AlfaVisibilityRule aVisibilityRule = new AlfaVisibilityRule();
 								aVisibilityRule.ReadXml(reader);
 								visibilityRules.Add(aVisibilityRule);
 							}
 							else if (reader.Name.Equals(XMLTAG))
 							{
-								TorlafenPresentationDef anTorlafenViewObject = new TorlafenPresentationDef();
-								anTorlafenViewObject.ReadXml(reader);
-								presObjects.Add(anTorlafenViewObject);
+								AlfaPresentationDef anAlfaViewObject = new AlfaPresentationDef();
+								anAlfaViewObject.ReadXml(reader);
+								presObjects.Add(anAlfaViewObject);
 							}
 							else if (reader.Name.Equals("SecondaryViewDef"))
 							{
@@ -1361,9 +1361,9 @@ namespace QuanoLix
 							}
 							else if (reader.Name.Equals("IxviDexInfo"))
 								techInfo.ReadXml(reader);
-							else if (reader.Name.Equals("TorlafenDynamicCodeInfo"))
+							else if (reader.Name.Equals("AlfaDynamicCodeInfo"))
 							{
-								codeInfo = new TorlafenDynamicCodeInfo();
+								codeInfo = new AlfaDynamicCodeInfo();
 								codeInfo.ReadXml(reader);
 							}
 						}
@@ -1377,7 +1377,7 @@ namespace QuanoLix
 			}
 		}
 
-		public override void WriteXml(TorlafenXmlWriter xmlWriter)
+		public override void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG_ALFAVIEW);
 			xmlWriter.WriteAttributeString("Name", name);
@@ -1523,7 +1523,7 @@ namespace QuanoLix
 			xmlWriter.WriteAttributeString("Accessibility", accessibility.ToString());
 			xmlWriter.WriteAttributeString("Visibility", visibility.ToString());
 			xmlWriter.WriteAttributeString("UsageType", usageType.ToString());
-			xmlWriter.WriteAttributeString("PresentationType", Enum.GetName(typeof(TorlafenPresentationType), presType));
+			xmlWriter.WriteAttributeString("PresentationType", Enum.GetName(typeof(AlfaPresentationType), presType));
 			xmlWriter.WriteAttributeString("RestrictToAdminProfiles", XmlConvert.ToString(bRestrictToAdminProfiles));
 			xmlWriter.WriteAttributeString("KeepTraditionalLayout", XmlConvert.ToString(bKeepTraditionalLayout));
 			xmlWriter.WriteEnum("LayoutType", LayoutType);
@@ -2152,7 +2152,7 @@ namespace QuanoLix
 			if (visibilityRules.Count > 0)
 				for (int i = 0; i < visibilityRules.Count; i++)
 				{
-					TorlafenVisibilityRule aVisibilityRule = visibilityRules[i];
+					AlfaVisibilityRule aVisibilityRule = visibilityRules[i];
 					if (aVisibilityRule.Query != "")
 					{
 						QueryInfoObject q = new QueryInfoObject();
@@ -2166,7 +2166,7 @@ namespace QuanoLix
 					}
 				}
 
-			TorlafenControlDefArray allControlDefs = GetAllControls();
+			AlfaControlDefArray allControlDefs = GetAllControls();
 			for (int i = 0; i < allControlDefs.Count; i++)
 			{
 				allControlDefs[i].GetQueryInfo(aQOB);
@@ -2181,18 +2181,18 @@ namespace QuanoLix
 			return aQOB;
 		}
 
-		public TorlafenControlDef GetFirstPOControl()
+		public AlfaControlDef GetFirstPOControl()
 		{
 			for (int i = 0; i < controls.Count; i++)
 			{
-				TorlafenControlDef cd = controls[i].GetFirstPOControl();
+				AlfaControlDef cd = controls[i].GetFirstPOControl();
 				if (cd != null)
 					return cd;
 			}
 			return null;
 		}
 
-		public IEnumerable<TorlafenControlDef> TraverseControlDefs()
+		public IEnumerable<AlfaControlDef> TraverseControlDefs()
 		{
             if (controls == null)
                 yield break;
@@ -2207,16 +2207,16 @@ namespace QuanoLix
         /// Expects exactly one "=" splitting ContextArgsParamName from a reference string. Any
         /// other shape, or a parse failure, gives TorlafenReference.Empty; failures are logged.
         /// </summary>
-        public static TorlafenReference GetRefFromContextArgs(string aStr)
+        public static AlfaReference GetRefFromContextArgs(string aStr)
         {
-            TorlafenReference result = TorlafenReference.Empty;
+            AlfaReference result = AlfaReference.Empty;
             try
             {
                 //ContextArgs=quanolix:alfaevent:9867333
 
-                TorlafenStrArray aSA = new TorlafenStrArray(aStr, '=');
+                AlfaStrArray aSA = new AlfaStrArray(aStr, '=');
                 if (aSA.Count == 2 && aSA[0] == ContextArgsParamName)
-                    result = new TorlafenReference(aSA[1]);
+                    result = new AlfaReference(aSA[1]);
             }
             catch(Exception ex)
             {
@@ -2228,7 +2228,7 @@ namespace QuanoLix
         public List<GuideViewLinkDef> GetAllViewLinkDefs()
         {
             List<GuideViewLinkDef> res = new List<GuideViewLinkDef>();
-            TorlafenControlDefArray ctrlDefs = GetAllControls();
+            AlfaControlDefArray ctrlDefs = GetAllControls();
             for (int i = 0; i < ctrlDefs.Count; i++)
             {
                 var cd = ctrlDefs[i];

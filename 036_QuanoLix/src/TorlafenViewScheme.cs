@@ -16,10 +16,10 @@ namespace QuanoLix
     /// other items, and the two groups are only joined in Content and in the XML output.
     /// </summary>
     [Serializable]
-    public class TorlafenViewScheme : TorlafenObjectDef, ITorlafenXmlSerializable, System.IComparable, IIxviDexInfo
+    public class AlfaViewScheme : AlfaObjectDef, IAlfaXmlSerializable, System.IComparable, IIxviDexInfo
     {
         #region Constants
-        public const string XMLTAG = "TorlafenViewScheme";
+        public const string XMLTAG = "AlfaViewScheme";
         #endregion
 
         [JsonIgnore]
@@ -37,21 +37,21 @@ namespace QuanoLix
 
         #region Fields
         private object ownerTag = null;
-        private TorlafenClassCstmCollection classes = new TorlafenClassCstmCollection();
-        private TorlafenViewSchemeItemCollection items = new TorlafenViewSchemeItemCollection();
+        private AlfaClassCstmCollection classes = new AlfaClassCstmCollection();
+        private AlfaViewSchemeItemCollection items = new AlfaViewSchemeItemCollection();
         /// <summary>
         /// Left null until the first valid TorlafenPOConfig element is read. Callers must check for
         /// null before using it.
         /// </summary>
-        public TorlafenNameValueCollection POConfigurations;
-        private TorlafenViewMap viewMap = new TorlafenViewMap();
+        public AlfaNameValueCollection POConfigurations;
+        private AlfaViewMap viewMap = new AlfaViewMap();
         private IxviDexInfo techInfo = new IxviDexInfo(true, true);
         #endregion
 
         #region Constructor
-        public TorlafenViewScheme()
+        public AlfaViewScheme()
         {}
-        public TorlafenViewScheme(TorlafenViewScheme srcScheme)
+        public AlfaViewScheme(AlfaViewScheme srcScheme)
         {
             Set(srcScheme);
         }
@@ -66,14 +66,14 @@ namespace QuanoLix
         }
 
         [JsonIgnore]
-        public TorlafenViewSchemeItemArray Content
+        public AlfaViewSchemeItemArray Content
         {
             // Returns the items first and then the class customizations. The two groups are copied
             // into a new array, so adding to it does not change the scheme.
             get
             {
-                TorlafenViewSchemeItemArray content = items.GetAsArray();
-                TorlafenClassCstmArray classesList = classes.GetAsArray();
+                AlfaViewSchemeItemArray content = items.GetAsArray();
+                AlfaClassCstmArray classesList = classes.GetAsArray();
                 for(int i = 0; i < classesList.Count; i++)
                     content.Add(classesList[i]);
                 return content;
@@ -86,20 +86,20 @@ namespace QuanoLix
                 items.Clear();
                 for(int i = 0; i < value.Count; i++)
                 {
-                    TorlafenViewSchemeItem newItem = value[i];
-                    if(newItem is TorlafenClassCstm)
-                        classes.Add(newItem as TorlafenClassCstm);
+                    AlfaViewSchemeItem newItem = value[i];
+                    if(newItem is AlfaClassCstm)
+                        classes.Add(newItem as AlfaClassCstm);
                     else
                         items.Add(newItem);
                 }
             }
         }
 
-        public TorlafenClassCstmCollection Classes{ get{return classes;}}
-        public TorlafenViewSchemeItemCollection Items{ get{return items;}}
-        public TorlafenViewMap ViewMap { get => viewMap; set => viewMap = value; }
+        public AlfaClassCstmCollection Classes{ get{return classes;}}
+        public AlfaViewSchemeItemCollection Items{ get{return items;}}
+        public AlfaViewMap ViewMap { get => viewMap; set => viewMap = value; }
 
-        public void Set(TorlafenViewScheme srcScheme)
+        public void Set(AlfaViewScheme srcScheme)
         {
             XmlSerializableUtils.Copy(srcScheme, XMLTAG, this);
         }
@@ -118,17 +118,17 @@ namespace QuanoLix
         }
 
         [JsonIgnore]
-        public TorlafenStrArray ExcludedViews
+        public AlfaStrArray ExcludedViews
         {
             // Lists only graphic views whose excluded flag is set. Excluded editors and other view
             // types are not included.
             get
             {
-                TorlafenStrArray excludedViews = new TorlafenStrArray();
-                TorlafenViewCstmArray allViews = items.GetAllViews();
+                AlfaStrArray excludedViews = new AlfaStrArray();
+                AlfaViewCstmArray allViews = items.GetAllViews();
                 for(int i = 0; i < allViews.Count; i++)
                 {
-                    if((allViews[i].Type == TorlafenViewDef.Types.GraphicView) && (allViews[i].IsExcluded))
+                    if((allViews[i].Type == AlfaViewDef.Types.GraphicView) && (allViews[i].IsExcluded))
                         excludedViews.Add(allViews[i].Name);
                 }
                 return excludedViews;
@@ -138,20 +138,20 @@ namespace QuanoLix
             // graphic view is added. Un-excluded views stay in items.
             set
             {
-                TorlafenViewCstmArray allViews = items.GetAllViews();
+                AlfaViewCstmArray allViews = items.GetAllViews();
                 for(int i = 0; i < allViews.Count; i++)
                 {
-                    if((allViews[i].Type == TorlafenViewDef.Types.GraphicView) && (allViews[i].IsExcluded))
+                    if((allViews[i].Type == AlfaViewDef.Types.GraphicView) && (allViews[i].IsExcluded))
                         if(!value.Contains(allViews[i].Name))
                             allViews[i].IsExcluded = false;
                 }
 
                 for(int i = 0; i < value.Count; i++)
                 {
-                    TorlafenViewCstm existingViewCstm = items.GetViewCstm(value[i], TorlafenViewDef.Types.GraphicView);
+                    AlfaViewCstm existingViewCstm = items.GetViewCstm(value[i], AlfaViewDef.Types.GraphicView);
                     if(existingViewCstm == null)
                     {
-                        TorlafenViewCstm newViewCstm = new TorlafenViewCstm(value[i], TorlafenViewDef.Types.GraphicView, true);
+                        AlfaViewCstm newViewCstm = new AlfaViewCstm(value[i], AlfaViewDef.Types.GraphicView, true);
                         items.Add(newViewCstm);
                     }
                     else
@@ -178,9 +178,9 @@ namespace QuanoLix
         {
             if(obj is string)
                 return name.CompareTo(obj);
-            if(obj is TorlafenReference)
+            if(obj is AlfaReference)
                 return Reference.CompareTo(obj);
-            return name.CompareTo(((TorlafenViewScheme)obj).name);
+            return name.CompareTo(((AlfaViewScheme)obj).name);
         }
 
         public override string ToString()
@@ -213,10 +213,10 @@ namespace QuanoLix
                     {
                         // Legacy format: a comma-separated ExcludedViews attribute becomes one
                         // excluded graphic-view customization per name.
-                        TorlafenStrArray excludedViews = new TorlafenStrArray(reader.Value, ',');
+                        AlfaStrArray excludedViews = new AlfaStrArray(reader.Value, ',');
                         for(int j = 0; j < excludedViews.Count; j++)
                         {
-                            TorlafenViewCstm vwCstm = new TorlafenViewCstm(excludedViews[j], TorlafenViewDef.Types.GraphicView, true);
+                            AlfaViewCstm vwCstm = new AlfaViewCstm(excludedViews[j], AlfaViewDef.Types.GraphicView, true);
                             items.Add(vwCstm);
                         }
                     }
@@ -245,41 +245,41 @@ namespace QuanoLix
                         #region ViewSettings
                         if(reader.Name == "ViewSettings")
                         {
-                            TorlafenViewSettings vsttg = new TorlafenViewSettings();
+                            AlfaViewSettings vsttg = new AlfaViewSettings();
                             // Legacy ViewSettings elements are turned into the current
                             // customization types. Elements whose Type is None or unparseable are
                             // read and then dropped.
                             vsttg.ReadXml(reader);
                             switch(vsttg.Type)
                             {
-                                case TorlafenViewSettings.ViewType.None:
+                                case AlfaViewSettings.ViewType.None:
                                     break;
-                                case TorlafenViewSettings.ViewType.OV:
-                                    TorlafenObjectViewCstm ovCstm = new TorlafenObjectViewCstm();
+                                case AlfaViewSettings.ViewType.OV:
+                                    AlfaObjectViewCstm ovCstm = new AlfaObjectViewCstm();
                                     ovCstm.Name = vsttg.Name;
                                     // In the legacy OV form, excluded items are graphic views
                                     // nested under a single WORKSPACE entry of the object view.
-                                    TorlafenViewEntryCstm wrkspcVECstm = new TorlafenViewEntryCstm();
-                                    wrkspcVECstm.EntryType = TorlafenViewEntry.Types.Workspace;
+                                    AlfaViewEntryCstm wrkspcVECstm = new AlfaViewEntryCstm();
+                                    wrkspcVECstm.EntryType = AlfaViewEntry.Types.Workspace;
                                     wrkspcVECstm.Name = "WORKSPACE";
                                     ovCstm.Entries.Add(wrkspcVECstm);
                                     for(int i = 0; i < vsttg.ExcludedItems.Count; i++)
                                     {
-                                        TorlafenViewEntryCstm vecCstm = new TorlafenViewEntryCstm();
-                                        vecCstm.EntryType = TorlafenViewEntry.Types.GraphicView;
+                                        AlfaViewEntryCstm vecCstm = new AlfaViewEntryCstm();
+                                        vecCstm.EntryType = AlfaViewEntry.Types.GraphicView;
                                         vecCstm.Name = vsttg.ExcludedItems[i];
                                         vecCstm.IsExcluded = true;
                                         wrkspcVECstm.Entries.Add(vecCstm);
                                     }
                                     items.Add(ovCstm);
                                     break;
-                                case TorlafenViewSettings.ViewType.Editor:
-                                    TorlafenViewCstm eViewCstm = new TorlafenViewCstm(vsttg.Name, TorlafenViewDef.Types.InstanceEditor, false);
+                                case AlfaViewSettings.ViewType.Editor:
+                                    AlfaViewCstm eViewCstm = new AlfaViewCstm(vsttg.Name, AlfaViewDef.Types.InstanceEditor, false);
                                     eViewCstm.ExcludedControls.Add(vsttg.ExcludedItems);
                                     items.Add(eViewCstm);
                                     break;
-                                case TorlafenViewSettings.ViewType.PO:
-                                    TorlafenPresObjectCstm poCstm = new TorlafenPresObjectCstm();
+                                case AlfaViewSettings.ViewType.PO:
+                                    AlfaPresObjectCstm poCstm = new AlfaPresObjectCstm();
                                     poCstm.Name = vsttg.Name;
                                     poCstm.ExcludedControls.Add(vsttg.ExcludedItems);
                                     items.Add(poCstm);
@@ -300,9 +300,9 @@ namespace QuanoLix
                             #endregion
 
                             #region TorlafenClassCustomization
-                            if(reader.Name == "TorlafenClassCustomization")
+                            if(reader.Name == "AlfaClassCustomization")
                         {
-                            TorlafenClassCstm clCstm = new TorlafenClassCstm();
+                            AlfaClassCstm clCstm = new AlfaClassCstm();
                             clCstm.ReadXml(reader);
                             // Stored by name, so a later class element with the same name replaces
                             // the earlier one rather than adding a duplicate.
@@ -312,9 +312,9 @@ namespace QuanoLix
                             #endregion
 
                             #region TorlafenObjectViewCustomization
-                            if(reader.Name == "TorlafenObjectViewCustomization")
+                            if(reader.Name == "AlfaObjectViewCustomization")
                         {
-                            TorlafenObjectViewCstm ovCstm = new TorlafenObjectViewCstm();
+                            AlfaObjectViewCstm ovCstm = new AlfaObjectViewCstm();
                             ovCstm.ReadXml(reader);
                             items.Add(ovCstm);
                         }
@@ -322,9 +322,9 @@ namespace QuanoLix
                             #endregion
 
                             #region TorlafenViewCustomization
-                            if(reader.Name == "TorlafenViewCustomization")
+                            if(reader.Name == "AlfaViewCustomization")
                         {
-                            TorlafenViewCstm vCstm = new TorlafenViewCstm();
+                            AlfaViewCstm vCstm = new AlfaViewCstm();
                             vCstm.ReadXml(reader);
                             items.Add(vCstm);
                         }
@@ -332,9 +332,9 @@ namespace QuanoLix
                             #endregion
 
                             #region TorlafenPresentationObjectCustomization
-                            if(reader.Name == "TorlafenPresentationObjectCustomization")
+                            if(reader.Name == "AlfaPresentationObjectCustomization")
                         {
-                            TorlafenPresObjectCstm poCstm = new TorlafenPresObjectCstm();
+                            AlfaPresObjectCstm poCstm = new AlfaPresObjectCstm();
                             poCstm.ReadXml(reader);
                             items.Add(poCstm);
                         }
@@ -342,9 +342,9 @@ namespace QuanoLix
                             #endregion
 
                             #region TorlafenReportCustomization
-                            if(reader.Name == "TorlafenReportCustomization")
+                            if(reader.Name == "AlfaReportCustomization")
                         {
-                            TorlafenReportCstm rCstm = new TorlafenReportCstm();
+                            AlfaReportCstm rCstm = new AlfaReportCstm();
                             rCstm.ReadXml(reader);
                             items.Add(rCstm);
                         }
@@ -352,22 +352,22 @@ namespace QuanoLix
                             #endregion
 
                             #region TorlafenWorkspaceCustomization
-                            if(reader.Name == "TorlafenWorkspaceCustomization")
+                            if(reader.Name == "AlfaWorkspaceCustomization")
                         {
-                            TorlafenWorkspaceCstm wspCstm = new TorlafenWorkspaceCstm();
+                            AlfaWorkspaceCstm wspCstm = new AlfaWorkspaceCstm();
                             wspCstm.ReadXml(reader);
                             items.Add(wspCstm);
                         }
                         else 
                             #endregion
-                            if(reader.Name == "TorlafenViewMap")
+                            if(reader.Name == "AlfaViewMap")
                         {
-                            viewMap = new TorlafenViewMap();
+                            viewMap = new AlfaViewMap();
                             viewMap.ReadXml(reader);
                         }
                             else
                         {
-                            if (reader.Name == "TorlafenPOConfig")
+                            if (reader.Name == "AlfaPOConfig")
                             {
                                 try
                                 {
@@ -379,7 +379,7 @@ namespace QuanoLix
                                     if(!string.IsNullOrEmpty(poName) && !string.IsNullOrEmpty(poConfig))
                                     {
                                         if (POConfigurations == null)
-                                            POConfigurations = new TorlafenNameValueCollection();
+                                            POConfigurations = new AlfaNameValueCollection();
                                         POConfigurations.Add(poName, poConfig);
                                     }
                                 }
@@ -406,7 +406,7 @@ namespace QuanoLix
         /// Classes are written first, then items, tech info, the view map and PO configurations.
         /// ReadXml accepts child elements in any order.
         /// </summary>
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             xmlWriter.WriteAttributeString("Name", name);
@@ -414,12 +414,12 @@ namespace QuanoLix
             xmlWriter.WriteAttributeString("Visibility", visibility.ToString());
 
             // Classes
-            TorlafenClassCstmArray clCstmsArray = classes.GetAsArray();
+            AlfaClassCstmArray clCstmsArray = classes.GetAsArray();
             for(int i = 0; i < clCstmsArray.Count; i ++)
                 clCstmsArray[i].WriteXml(xmlWriter);
 
             // Items
-            TorlafenViewSchemeItemArray itemsArray = items.GetAsArray();
+            AlfaViewSchemeItemArray itemsArray = items.GetAsArray();
             for(int i = 0; i < itemsArray.Count; i ++)
                 itemsArray[i].WriteXml(xmlWriter);
 
@@ -441,7 +441,7 @@ namespace QuanoLix
 
                         if (!string.IsNullOrEmpty(poName) && !string.IsNullOrEmpty(poConfig))
                         {
-                            xmlWriter.WriteStartElement("TorlafenPOConfig");
+                            xmlWriter.WriteStartElement("AlfaPOConfig");
                             xmlWriter.WriteAttributeString("ObjectName", poName);
                             xmlWriter.WriteAttributeString("Configuration", poConfig);
                             xmlWriter.WriteEndElement();
@@ -494,7 +494,7 @@ namespace QuanoLix
         /// "C", stereotype "S", the keys are "L:C:S", "L:C" and "L". The same order is used by the
         /// four methods below.
         /// </summary>
-        public TorlafenObjectViewCstm GetObjectViewCustomization(string aName, bool bExactMatch)
+        public AlfaObjectViewCstm GetObjectViewCustomization(string aName, bool bExactMatch)
         {
             if (!BackwardCompatibiltyMode)
                 return null;
@@ -504,8 +504,8 @@ namespace QuanoLix
 
             string className = "";
             string stereotypeName = "";
-            string lotName = TorlafenViewSchemeItem.GetClassAndStereotypeName(aName, ref className, ref stereotypeName);
-            TorlafenObjectViewCstm curObjectViewCstm = null;
+            string lotName = AlfaViewSchemeItem.GetClassAndStereotypeName(aName, ref className, ref stereotypeName);
+            AlfaObjectViewCstm curObjectViewCstm = null;
 
             // The stereotype level is tried only when both class and stereotype are non-empty. The
             // class level is tried only when the class is non-empty.
@@ -520,7 +520,7 @@ namespace QuanoLix
 
             return curObjectViewCstm;
         }
-        public TorlafenViewCstm GetViewCustomization(string aName, TorlafenViewDef.Types aType, bool bExactMatch)
+        public AlfaViewCstm GetViewCustomization(string aName, AlfaViewDef.Types aType, bool bExactMatch)
         {
             if (!BackwardCompatibiltyMode)
                 return null;
@@ -530,8 +530,8 @@ namespace QuanoLix
 
             string className = "";
             string stereotypeName = "";
-            string lotName = TorlafenViewSchemeItem.GetClassAndStereotypeName(aName, ref className, ref stereotypeName);
-            TorlafenViewCstm curViewCstm = null;
+            string lotName = AlfaViewSchemeItem.GetClassAndStereotypeName(aName, ref className, ref stereotypeName);
+            AlfaViewCstm curViewCstm = null;
 
             if(className != "" && stereotypeName != "")
                 curViewCstm = items.GetViewCstm(lotName + ":" + className + ":" + stereotypeName, aType);
@@ -544,7 +544,7 @@ namespace QuanoLix
 
             return curViewCstm;
         }
-        public TorlafenPresObjectCstm GetPresentationObjectCustomization(string aName, bool bExactMatch)
+        public AlfaPresObjectCstm GetPresentationObjectCustomization(string aName, bool bExactMatch)
         {
             if (!BackwardCompatibiltyMode)
                 return null;
@@ -554,8 +554,8 @@ namespace QuanoLix
 
             string className = "";
             string stereotypeName = "";
-            string lotName = TorlafenViewSchemeItem.GetClassAndStereotypeName(aName, ref className, ref stereotypeName);
-            TorlafenPresObjectCstm curPresentationObjectCstm = null;
+            string lotName = AlfaViewSchemeItem.GetClassAndStereotypeName(aName, ref className, ref stereotypeName);
+            AlfaPresObjectCstm curPresentationObjectCstm = null;
 
             if(className != "" && stereotypeName != "")
                 curPresentationObjectCstm = items.GetPresentationObjectCstm(lotName + ":" + className + ":" + stereotypeName);
@@ -568,7 +568,7 @@ namespace QuanoLix
 
             return curPresentationObjectCstm;
         }
-        public TorlafenReportCstm GetReportCustomization(string aName, bool bExactMatch)
+        public AlfaReportCstm GetReportCustomization(string aName, bool bExactMatch)
         {
             if (!BackwardCompatibiltyMode)
                 return null;
@@ -578,8 +578,8 @@ namespace QuanoLix
 
             string className = "";
             string stereotypeName = "";
-            string lotName = TorlafenViewSchemeItem.GetClassAndStereotypeName(aName, ref className, ref stereotypeName);
-            TorlafenReportCstm curReportCstm = null;
+            string lotName = AlfaViewSchemeItem.GetClassAndStereotypeName(aName, ref className, ref stereotypeName);
+            AlfaReportCstm curReportCstm = null;
 
             if(className != "" && stereotypeName != "")
                 curReportCstm = items.GetReportCstm(lotName + ":" + className + ":" + stereotypeName);
@@ -592,7 +592,7 @@ namespace QuanoLix
 
             return curReportCstm;
         }
-        public TorlafenWorkspaceCstm GetWorkspaceCustomization(string aName, bool bExactMatch)
+        public AlfaWorkspaceCstm GetWorkspaceCustomization(string aName, bool bExactMatch)
         {
             if (!BackwardCompatibiltyMode)
                 return null;
@@ -602,8 +602,8 @@ namespace QuanoLix
 
             string className = "";
             string stereotypeName = "";
-            string lotName = TorlafenViewSchemeItem.GetClassAndStereotypeName(aName, ref className, ref stereotypeName);
-            TorlafenWorkspaceCstm curWorkspaceCstm = null;
+            string lotName = AlfaViewSchemeItem.GetClassAndStereotypeName(aName, ref className, ref stereotypeName);
+            AlfaWorkspaceCstm curWorkspaceCstm = null;
 
             if(className != "" && stereotypeName != "")
                 curWorkspaceCstm = items.GetWorkspaceCustomization(lotName + ":" + className + ":" + stereotypeName);
@@ -616,7 +616,7 @@ namespace QuanoLix
 
             return curWorkspaceCstm;
         }
-        public TorlafenClassCstm GetClassCustomization(string aName)
+        public AlfaClassCstm GetClassCustomization(string aName)
         {
             return classes[aName];
         }
@@ -629,20 +629,20 @@ namespace QuanoLix
         {
             classes.Clear();
             items.Clear();
-            viewMap = new TorlafenViewMap();
+            viewMap = new AlfaViewMap();
         }
 
         public bool IsViewExcluded(string aView)
         {
             // The exact-match lookup is gated by BackwardCompatibiltyMode, so this returns false
             // whenever that mode is off.
-            TorlafenViewCstm curViewCstm = GetViewCustomization(aView, TorlafenViewDef.Types.GraphicView, true);
+            AlfaViewCstm curViewCstm = GetViewCustomization(aView, AlfaViewDef.Types.GraphicView, true);
             return ((curViewCstm != null) && (curViewCstm.IsExcluded));
         }
 
         public bool RescanObjectViewName(string anOldName, string aNewName)
         {
-            TorlafenObjectViewCstm srchItem = items.GetObjectViewCstm(anOldName);
+            AlfaObjectViewCstm srchItem = items.GetObjectViewCstm(anOldName);
             if(srchItem != null)
             {
                 // The item is removed before renaming and added again afterwards so the collection
@@ -663,10 +663,10 @@ namespace QuanoLix
         public bool RenameClass(string anOldName, string aNewName)
         {
             bool rslt = false;
-            TorlafenClassCstmArray clCstmsArray = classes.GetAsArray();
+            AlfaClassCstmArray clCstmsArray = classes.GetAsArray();
             for(int i = 0; i < clCstmsArray.Count; i ++)
             {
-                TorlafenClassCstm currClassCstm = clCstmsArray[i];
+                AlfaClassCstm currClassCstm = clCstmsArray[i];
                 if(currClassCstm.Name == anOldName)
                 {
                     currClassCstm.Name = aNewName;
@@ -682,10 +682,10 @@ namespace QuanoLix
         public bool UpdateClassSettings(string aClassName, string aNewName)
         {
             bool rslt = false;
-            TorlafenClassCstmArray clCstmsArray = classes.GetAsArray();
+            AlfaClassCstmArray clCstmsArray = classes.GetAsArray();
             for(int i = 0; i < clCstmsArray.Count; i ++)
             {
-                TorlafenClassCstm currClassCstm = clCstmsArray[i];
+                AlfaClassCstm currClassCstm = clCstmsArray[i];
                 if(currClassCstm.Name == aClassName)
                 {
                     currClassCstm.ClassSettings = aNewName;
@@ -697,7 +697,7 @@ namespace QuanoLix
             if (!rslt)
             {
                 // can be added in case if it do not exists!
-                TorlafenClassCstm currClassCstm = new TorlafenClassCstm(aClassName);
+                AlfaClassCstm currClassCstm = new AlfaClassCstm(aClassName);
                 currClassCstm.ClassSettings = aNewName;
                 classes.Add(currClassCstm);
             }
@@ -706,10 +706,10 @@ namespace QuanoLix
         public bool RenameClassSettings(string aClassName, string anOldName, string aNewName)
         {
             bool rslt = false;
-            TorlafenClassCstmArray clCstmsArray = classes.GetAsArray();
+            AlfaClassCstmArray clCstmsArray = classes.GetAsArray();
             for(int i = 0; i < clCstmsArray.Count; i ++)
             {
-                TorlafenClassCstm currClassCstm = clCstmsArray[i];
+                AlfaClassCstm currClassCstm = clCstmsArray[i];
                 if(currClassCstm.Name == aClassName && currClassCstm.ClassSettings == anOldName)
                 {
                     currClassCstm.ClassSettings = aNewName;
@@ -725,10 +725,10 @@ namespace QuanoLix
         public bool DeleteClassSettings(string aClassName, string aName)
         {
             bool rslt = false;
-            TorlafenClassCstmArray clCstmsArray = classes.GetAsArray();
+            AlfaClassCstmArray clCstmsArray = classes.GetAsArray();
             for(int i = 0; i < clCstmsArray.Count; i ++)
             {
-                TorlafenClassCstm currClassCstm = clCstmsArray[i];
+                AlfaClassCstm currClassCstm = clCstmsArray[i];
                 if(currClassCstm.Name == aClassName && currClassCstm.ClassSettings == aName)
                 {
                     classes.Remove(aClassName);
@@ -745,10 +745,10 @@ namespace QuanoLix
         {
             return false;
         }
-        public bool RenameView(string anOldName, string aNewName, TorlafenViewDef.Types aType)
+        public bool RenameView(string anOldName, string aNewName, AlfaViewDef.Types aType)
         {
             bool rslt = false;
-            TorlafenViewCstm srchItem = items.GetViewCstm(anOldName, aType);
+            AlfaViewCstm srchItem = items.GetViewCstm(anOldName, aType);
             if(srchItem != null)
             {
                 items.Remove(srchItem);
@@ -760,7 +760,7 @@ namespace QuanoLix
         }
         public bool RenamePresentationObject(string anOldName, string aNewName)
         {
-            TorlafenPresObjectCstm srchItem = items.GetPresentationObjectCstm(anOldName);
+            AlfaPresObjectCstm srchItem = items.GetPresentationObjectCstm(anOldName);
             if(srchItem != null)
             {
                 items.Remove(srchItem);
@@ -775,70 +775,70 @@ namespace QuanoLix
 
         #region Methods Merging
 
-        public void MergeContent(TorlafenViewScheme srcViewScheme)
+        public void MergeContent(AlfaViewScheme srcViewScheme)
         {
             // Source entries overwrite matching entries here through Set. Entries that exist only
             // here are kept.
-            TorlafenClassCstmArray classCstmsArray = srcViewScheme.classes.GetAsArray();
+            AlfaClassCstmArray classCstmsArray = srcViewScheme.classes.GetAsArray();
             for(int i = 0; i < classCstmsArray.Count; i ++)
             {
-                TorlafenClassCstm curClassCstm = classCstmsArray[i];
-                TorlafenClassCstm existedClassCstm = GetClassCustomization(curClassCstm.Name);
+                AlfaClassCstm curClassCstm = classCstmsArray[i];
+                AlfaClassCstm existedClassCstm = GetClassCustomization(curClassCstm.Name);
                 if(existedClassCstm == null)
                 {
-                    existedClassCstm = new TorlafenClassCstm(curClassCstm.Name);
+                    existedClassCstm = new AlfaClassCstm(curClassCstm.Name);
                     classes[curClassCstm.Name] = existedClassCstm;
                 }
                 existedClassCstm.Set(curClassCstm);
             }
 
-            TorlafenObjectViewCstmArray objectViewCstmsArray = srcViewScheme.items.GetAllObjectViews();
+            AlfaObjectViewCstmArray objectViewCstmsArray = srcViewScheme.items.GetAllObjectViews();
             for(int i = 0; i < objectViewCstmsArray.Count; i ++)
             {
-                TorlafenObjectViewCstm currObjectViewCstm = objectViewCstmsArray[i];
-                TorlafenObjectViewCstm existedObjectViewCstm = GetObjectViewCustomization(currObjectViewCstm.Name, true);
+                AlfaObjectViewCstm currObjectViewCstm = objectViewCstmsArray[i];
+                AlfaObjectViewCstm existedObjectViewCstm = GetObjectViewCustomization(currObjectViewCstm.Name, true);
                 if(existedObjectViewCstm == null)
                 {
-                    existedObjectViewCstm = new TorlafenObjectViewCstm(currObjectViewCstm.Name);
+                    existedObjectViewCstm = new AlfaObjectViewCstm(currObjectViewCstm.Name);
                     items.Add(existedObjectViewCstm);
                 }
                 existedObjectViewCstm.Set(currObjectViewCstm);
             }
 
-            TorlafenViewCstmArray viewCstmsArray = srcViewScheme.items.GetAllViews();
+            AlfaViewCstmArray viewCstmsArray = srcViewScheme.items.GetAllViews();
             for(int i = 0; i < viewCstmsArray.Count; i ++)
             {
-                TorlafenViewCstm currViewCstm = viewCstmsArray[i];
-                TorlafenViewCstm existedViewCstm = GetViewCustomization(currViewCstm.Name, currViewCstm.Type, true);
+                AlfaViewCstm currViewCstm = viewCstmsArray[i];
+                AlfaViewCstm existedViewCstm = GetViewCustomization(currViewCstm.Name, currViewCstm.Type, true);
                 if(existedViewCstm == null)
                 {
-                    existedViewCstm = new TorlafenViewCstm(currViewCstm.Name, currViewCstm.Type, currViewCstm.IsExcluded);
+                    existedViewCstm = new AlfaViewCstm(currViewCstm.Name, currViewCstm.Type, currViewCstm.IsExcluded);
                     items.Add(existedViewCstm);
                 }
                 existedViewCstm.Set(currViewCstm);
             }
 
-            TorlafenPresObjectCstmArray presentationObjectCstmsArray = srcViewScheme.items.GetAllPresentationObjects();
+            AlfaPresObjectCstmArray presentationObjectCstmsArray = srcViewScheme.items.GetAllPresentationObjects();
             for(int i = 0; i < presentationObjectCstmsArray.Count; i ++)
             {
-                TorlafenPresObjectCstm currPresentationObjectCstm = presentationObjectCstmsArray[i];
-                TorlafenPresObjectCstm existedPresentationObjectCstm = GetPresentationObjectCustomization(currPresentationObjectCstm.Name, true);
+                AlfaPresObjectCstm currPresentationObjectCstm = presentationObjectCstmsArray[i];
+                AlfaPresObjectCstm existedPresentationObjectCstm = GetPresentationObjectCustomization(currPresentationObjectCstm.Name, true);
                 if(existedPresentationObjectCstm == null)
                 {
-                    existedPresentationObjectCstm = new TorlafenPresObjectCstm(currPresentationObjectCstm.Name);
+                    existedPresentationObjectCstm = new AlfaPresObjectCstm(currPresentationObjectCstm.Name);
                     items.Add(existedPresentationObjectCstm);
                 }
                 existedPresentationObjectCstm.Set(currPresentationObjectCstm);
             }
 
-            TorlafenReportCstmArray reportCstmsArray = srcViewScheme.items.GetAllReports();
+            AlfaReportCstmArray reportCstmsArray = srcViewScheme.items.GetAllReports();
             for(int i = 0; i < reportCstmsArray.Count; i ++)
             {
-                TorlafenReportCstm currReportCstm = reportCstmsArray[i];
-                TorlafenReportCstm existedReportCstm = GetReportCustomization(currReportCstm.Name, true);
+                AlfaReportCstm currReportCstm = reportCstmsArray[i];
+                AlfaReportCstm existedReportCstm = GetReportCustomization(currReportCstm.Name, true);
                 if(existedReportCstm == null)
                 {
-                    existedReportCstm = new TorlafenReportCstm(currReportCstm.Name);
+                    existedReportCstm = new AlfaReportCstm(currReportCstm.Name);
                     items.Add(existedReportCstm);
                 }
                 existedReportCstm.Set(currReportCstm);
@@ -854,7 +854,7 @@ namespace QuanoLix
         /// </summary>
         public void RescanItems()
         {
-            TorlafenViewSchemeItemArray itemsArray = items.GetAsArray();
+            AlfaViewSchemeItemArray itemsArray = items.GetAsArray();
             items.Clear();
             for(int i = 0; i < itemsArray.Count; i ++)
                 items.Add(itemsArray[i]);

@@ -8,15 +8,15 @@ namespace QuanoLix
     /// returns the first match, or null when none is found.
     /// </summary>
     [Serializable]
-    public class TorlafenViewSchemeArray : List<TorlafenViewScheme>
+    public class AlfaViewSchemeArray : List<AlfaViewScheme>
     {
-        public TorlafenViewScheme FindByName(string aName)
+        public AlfaViewScheme FindByName(string aName)
         {
-            return Find(delegate(TorlafenViewScheme vwSch) { return (vwSch.Name.Equals(aName)); });
+            return Find(delegate(AlfaViewScheme vwSch) { return (vwSch.Name.Equals(aName)); });
         }
-        public TorlafenViewScheme FindByReference(TorlafenReference aRef)
+        public AlfaViewScheme FindByReference(AlfaReference aRef)
         {
-            return Find(delegate(TorlafenViewScheme vwSch) { return (vwSch.Reference.Equals(aRef)); });
+            return Find(delegate(AlfaViewScheme vwSch) { return (vwSch.Reference.Equals(aRef)); });
         }
         public bool Contains(string aName)
         {

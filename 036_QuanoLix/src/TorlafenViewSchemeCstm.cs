@@ -6,37 +6,37 @@ namespace QuanoLix;
 /// Customisation of one report: an optional view customisation plus presentation-object
 /// customisations, read from and written to XML as child elements.
 /// </summary>
-public class TorlafenReportCstm : TorlafenViewSchemeItem
+public class AlfaReportCstm : AlfaViewSchemeItem
 {
-    public const string XMLTAG = "TorlafenReportCustomization";
+    public const string XMLTAG = "AlfaReportCustomization";
 
-    private TorlafenViewCstm view;
-    private TorlafenPresObjectCstmArray presentations = new TorlafenPresObjectCstmArray();
+    private AlfaViewCstm view;
+    private AlfaPresObjectCstmArray presentations = new AlfaPresObjectCstmArray();
 
-    public TorlafenReportCstm() { }
+    public AlfaReportCstm() { }
 
-    public TorlafenReportCstm(string aName)
+    public AlfaReportCstm(string aName)
     {
         name = aName;
     }
 
-    public TorlafenViewCstm View
+    public AlfaViewCstm View
     {
         get => view;
         set => view = value;
     }
 
-    public TorlafenPresObjectCstmArray Presentations
+    public AlfaPresObjectCstmArray Presentations
     {
         get => presentations;
         set => presentations = value;
     }
 
-    protected override void WriteAttributesXml(TorlafenXmlWriter writer)
+    protected override void WriteAttributesXml(AlfaXmlWriter writer)
     {
     }
 
-    protected override void WriteSubElementsXml(TorlafenXmlWriter writer)
+    protected override void WriteSubElementsXml(AlfaXmlWriter writer)
     {
         if (view != null)
         {
@@ -69,15 +69,15 @@ public class TorlafenReportCstm : TorlafenViewSchemeItem
                 {
                     return;
                 }
-                if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.Name == "TorlafenPresentationObjectCustomization")
+                if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.Name == "AlfaPresentationObjectCustomization")
                 {
-                    var pc = new TorlafenPresObjectCstm();
+                    var pc = new AlfaPresObjectCstm();
                     pc.ReadXml(reader);
                     presentations.Add(pc);
                 }
-                else if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.Name == "TorlafenViewCustomization")
+                else if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.Name == "AlfaViewCustomization")
                 {
-                    view = new TorlafenViewCstm();
+                    view = new AlfaViewCstm();
                     view.ReadXml(reader);
                 }
             }
@@ -85,7 +85,7 @@ public class TorlafenReportCstm : TorlafenViewSchemeItem
     }
 
     // $$$ ---   methods --------------------------------------------
-    public TorlafenPresObjectCstm GetPresentationObjectCustomization(string aName, bool bExactMatch)
+    public AlfaPresObjectCstm GetPresentationObjectCustomization(string aName, bool bExactMatch)
     {
         if (bExactMatch)
         {
@@ -94,7 +94,7 @@ public class TorlafenReportCstm : TorlafenViewSchemeItem
         var shortClassName = "";
         var stereotype = "";
         var className = GetClassAndStereotypeName(aName, ref shortClassName, ref stereotype);
-        TorlafenPresObjectCstm p = null;
+        AlfaPresObjectCstm p = null;
         // The three-part key is only tried when both the short class name and the stereotype were
         // found in aName.
         if (shortClassName != "" && stereotype != "")
@@ -113,18 +113,18 @@ public class TorlafenReportCstm : TorlafenViewSchemeItem
     }
 }
 
-public class TorlafenReportCstmArray : TorlafenViewSchemeItemArray
+public class AlfaReportCstmArray : AlfaViewSchemeItemArray
 {
-    public TorlafenReportCstm this[int index]
+    public AlfaReportCstm this[int index]
     {
-        get => (TorlafenReportCstm)base[index];
+        get => (AlfaReportCstm)base[index];
         set => base[index] = value;
     }
 
     /// <summary>
     /// Returns null rather than throwing when no item has this name.
     /// </summary>
-    public TorlafenReportCstm this[string aName]
+    public AlfaReportCstm this[string aName]
     {
         get
         {
@@ -136,14 +136,14 @@ public class TorlafenReportCstmArray : TorlafenViewSchemeItemArray
 
 // -------------------------------------------------------------------
 [System.Serializable()]
-public class TorlafenClassCstm : TorlafenViewSchemeItem, ITorlafenXmlSerializable, System.IComparable
+public class AlfaClassCstm : AlfaViewSchemeItem, IAlfaXmlSerializable, System.IComparable
 {
-    public const string XMLTAG = "TorlafenClassCustomization";
+    public const string XMLTAG = "AlfaClassCustomization";
     private string classSet = "";
 
-    public TorlafenClassCstm() { }
+    public AlfaClassCstm() { }
 
-    public TorlafenClassCstm(string aClassName)
+    public AlfaClassCstm(string aClassName)
     {
         name = aClassName;
     }
@@ -152,7 +152,7 @@ public class TorlafenClassCstm : TorlafenViewSchemeItem, ITorlafenXmlSerializabl
     /// Copies by serialising srcItem under this class's XML tag and reading it back into this
     /// instance, after clearing the name and class settings.
     /// </summary>
-    public void Set(TorlafenClassCstm srcItem)
+    public void Set(AlfaClassCstm srcItem)
     {
         Clear();
         XmlSerializableUtils.Copy(srcItem, XMLTAG, this);
@@ -174,7 +174,7 @@ public class TorlafenClassCstm : TorlafenViewSchemeItem, ITorlafenXmlSerializabl
     {
         return obj is string str
             ? name.Equals(str)
-            : ((TorlafenClassCstm)obj).name.Equals(name);
+            : ((AlfaClassCstm)obj).name.Equals(name);
     }
 
     /// <summary>
@@ -204,7 +204,7 @@ public class TorlafenClassCstm : TorlafenViewSchemeItem, ITorlafenXmlSerializabl
     /// <summary>
     /// IsExcluded is written only when true, so a missing attribute on read means false.
     /// </summary>
-    protected override void WriteAttributesXml(TorlafenXmlWriter writer)
+    protected override void WriteAttributesXml(AlfaXmlWriter writer)
     {
         writer.WriteAttributeString("ClassSettings", classSet);
         if (IsExcluded_1015)
@@ -234,7 +234,7 @@ public class TorlafenClassCstm : TorlafenViewSchemeItem, ITorlafenXmlSerializabl
         IsExcluded_1015 = System.Xml.XmlConvert.ToBoolean(isExcluded);
     }
 
-    protected override void WriteSubElementsXml(TorlafenXmlWriter writer)
+    protected override void WriteSubElementsXml(AlfaXmlWriter writer)
     {
     }
 
@@ -243,26 +243,26 @@ public class TorlafenClassCstm : TorlafenViewSchemeItem, ITorlafenXmlSerializabl
     }
 }
 
-public class TorlafenClassCstmArray : TorlafenViewSchemeItemArray
+public class AlfaClassCstmArray : AlfaViewSchemeItemArray
 {
-    public TorlafenClassCstmArray()
+    public AlfaClassCstmArray()
     {
     }
-    public TorlafenClassCstmArray(System.Collections.ICollection iCollection) : base(iCollection) { }
+    public AlfaClassCstmArray(System.Collections.ICollection iCollection) : base(iCollection) { }
 
-    public TorlafenClassCstm this[int index]
+    public AlfaClassCstm this[int index]
     {
-        get => (TorlafenClassCstm)base[index];
+        get => (AlfaClassCstm)base[index];
         set => base[index] = value;
     }
 
-    public TorlafenClassCstm this[string name]
+    public AlfaClassCstm this[string name]
     {
         get
         {
             var index = base.IndexOf(name);
             return index >= 0
-                ? (TorlafenClassCstm)base[index]
+                ? (AlfaClassCstm)base[index]
                 : null;
         }
     }
@@ -273,15 +273,15 @@ public class TorlafenClassCstmArray : TorlafenViewSchemeItemArray
 /// replaces the earlier one.
 /// </summary>
 [System.Serializable()]
-public class TorlafenClassCstmCollection : TorlafenViewSchemeItemCollectionBase
+public class AlfaClassCstmCollection : AlfaViewSchemeItemCollectionBase
 {
-    public TorlafenClassCstm this[string aClassName]
+    public AlfaClassCstm this[string aClassName]
     {
-        get => (TorlafenClassCstm)hash[aClassName];
+        get => (AlfaClassCstm)hash[aClassName];
         set => hash[aClassName] = value;
     }
 
-    public void Add(TorlafenClassCstm aCstm)
+    public void Add(AlfaClassCstm aCstm)
     {
         this[aCstm.Name] = aCstm;
     }
@@ -294,9 +294,9 @@ public class TorlafenClassCstmCollection : TorlafenViewSchemeItemCollectionBase
     /// <summary>
     /// Returns a sorted copy, so the order does not depend on the hash table.
     /// </summary>
-    public TorlafenClassCstmArray GetAsArray()
+    public AlfaClassCstmArray GetAsArray()
     {
-        var arr = new TorlafenClassCstmArray(hash.Values);
+        var arr = new AlfaClassCstmArray(hash.Values);
         arr.Sort();
         return arr;
     }
@@ -305,9 +305,9 @@ public class TorlafenClassCstmCollection : TorlafenViewSchemeItemCollectionBase
     /// Linear search returning the first customisation whose ClassSettings equals csName, or null
     /// when none does.
     /// </summary>
-    public TorlafenClassCstm GetClassSettings(string csName)
+    public AlfaClassCstm GetClassSettings(string csName)
     {
-        foreach (TorlafenClassCstm cstm in new TorlafenClassCstmArray(hash.Values))
+        foreach (AlfaClassCstm cstm in new AlfaClassCstmArray(hash.Values))
         {
             if (cstm.ClassSettings == csName)
             {
@@ -319,27 +319,27 @@ public class TorlafenClassCstmCollection : TorlafenViewSchemeItemCollectionBase
 }
 
 // -------------------------------------------------------------------
-public class TorlafenObjectCockpitCstm : TorlafenViewSchemeItem, ITorlafenXmlSerializable
+public class AlfaObjectCockpitCstm : AlfaViewSchemeItem, IAlfaXmlSerializable
 {
-    public const string XMLTAG = "TorlafenObjectCockpitCustomization";
+    public const string XMLTAG = "AlfaObjectCockpitCustomization";
 
-    private TorlafenViewEntryCstmArray entries = new TorlafenViewEntryCstmArray();
+    private AlfaViewEntryCstmArray entries = new AlfaViewEntryCstmArray();
 
-    public TorlafenObjectCockpitCstm()
+    public AlfaObjectCockpitCstm()
     {
     }
 
-    public TorlafenObjectCockpitCstm(string aName) : base(aName, false)
+    public AlfaObjectCockpitCstm(string aName) : base(aName, false)
     {
     }
 
-    public TorlafenViewEntryCstmArray Entries => entries;
+    public AlfaViewEntryCstmArray Entries => entries;
 
     protected override void ReadAttributesXml(System.Xml.XmlReader reader)
     {
     }
 
-    protected override void WriteAttributesXml(TorlafenXmlWriter writer)
+    protected override void WriteAttributesXml(AlfaXmlWriter writer)
     {
     }
 
@@ -364,17 +364,17 @@ public class TorlafenObjectCockpitCstm : TorlafenViewSchemeItem, ITorlafenXmlSer
                 {
                     // An entry stored as a view customisation is read as an entry and then marked
                     // as a profile, which overrides whatever type it read.
-                    case "TorlafenViewCustomization":
+                    case "AlfaViewCustomization":
                         {
-                            var entry = new TorlafenViewEntryCstm();
+                            var entry = new AlfaViewEntryCstm();
                             entry.ReadXml(reader);
-                            entry.EntryType = TorlafenViewEntry.Types.Profile;
+                            entry.EntryType = AlfaViewEntry.Types.Profile;
                             entries.Add(entry);
                             break;
                         }
-                    case "TorlafenViewEntryCustomization":
+                    case "AlfaViewEntryCustomization":
                         {
-                            var entry = new TorlafenViewEntryCstm();
+                            var entry = new AlfaViewEntryCstm();
                             entry.ReadXml(reader);
                             entries.Add(entry);
                             break;
@@ -384,7 +384,7 @@ public class TorlafenObjectCockpitCstm : TorlafenViewSchemeItem, ITorlafenXmlSer
         }
     }
 
-    protected override void WriteSubElementsXml(TorlafenXmlWriter writer)
+    protected override void WriteSubElementsXml(AlfaXmlWriter writer)
     {
         for (var i = 0; i < entries.Count; i++)
         {
@@ -394,17 +394,17 @@ public class TorlafenObjectCockpitCstm : TorlafenViewSchemeItem, ITorlafenXmlSer
 }
 
 // -------------------------------------------------------------------
-public class TorlafenWorkspaceCstm : TorlafenViewSchemeItemExcludable
+public class AlfaWorkspaceCstm : AlfaViewSchemeItemExcludable
 {
-    public const string XMLTAG = "TorlafenWorkspaceCustomization";
+    public const string XMLTAG = "AlfaWorkspaceCustomization";
 
-    protected TorlafenViewEntryCstmArray entries = new TorlafenViewEntryCstmArray();
+    protected AlfaViewEntryCstmArray entries = new AlfaViewEntryCstmArray();
 
-    public TorlafenWorkspaceCstm()
+    public AlfaWorkspaceCstm()
     {
     }
 
-    public TorlafenWorkspaceCstm(string aName)
+    public AlfaWorkspaceCstm(string aName)
     {
         name = aName;
     }
@@ -415,9 +415,9 @@ public class TorlafenWorkspaceCstm : TorlafenViewSchemeItemExcludable
         entries.Clear();
     }
 
-    public TorlafenViewEntryCstmArray Entries => entries;
+    public AlfaViewEntryCstmArray Entries => entries;
 
-    protected override void WriteSubElementsXml(TorlafenXmlWriter writer)
+    protected override void WriteSubElementsXml(AlfaXmlWriter writer)
     {
         for (var i = 0; i < entries.Count; i++)
         {
@@ -439,26 +439,26 @@ public class TorlafenWorkspaceCstm : TorlafenViewSchemeItemExcludable
             {
                 break;
             }
-            if (reader.Name != "TorlafenViewEntryCustomization")
+            if (reader.Name != "AlfaViewEntryCustomization")
             {
                 continue;
             }
-            var item = new TorlafenViewEntryCstm();
+            var item = new AlfaViewEntryCstm();
             item.ReadXml(reader);
             entries.Add(item);
         }
     }
 }
 
-public class TorlafenWorkspaceCstmArray : TorlafenViewSchemeItemArray
+public class AlfaWorkspaceCstmArray : AlfaViewSchemeItemArray
 {
-    public TorlafenWorkspaceCstm this[int index]
+    public AlfaWorkspaceCstm this[int index]
     {
-        get => (TorlafenWorkspaceCstm)base[index];
+        get => (AlfaWorkspaceCstm)base[index];
         set => base[index] = value;
     }
 
-    public TorlafenWorkspaceCstm this[string aName]
+    public AlfaWorkspaceCstm this[string aName]
     {
         get
         {

@@ -9,11 +9,11 @@ namespace QuanoLix
     /// act on all entries.
     /// </summary>
     [Serializable]
-    public class TorlafenViewSchemeItemCollectionBase
+    public class AlfaViewSchemeItemCollectionBase
     {
         protected System.Collections.Hashtable hash = new Hashtable();
 
-        public TorlafenViewSchemeItemCollectionBase()
+        public AlfaViewSchemeItemCollectionBase()
         {
         }
         public void Clear()

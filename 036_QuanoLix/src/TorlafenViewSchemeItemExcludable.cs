@@ -6,18 +6,18 @@ using System.Xml;
 
 namespace QuanoLix
 {
-    public abstract class TorlafenViewSchemeItemExcludable : TorlafenViewSchemeItem
+    public abstract class AlfaViewSchemeItemExcludable : AlfaViewSchemeItem
     {
         protected bool bExcluded = false;
 
-        public TorlafenViewSchemeItemExcludable() : base()
+        public AlfaViewSchemeItemExcludable() : base()
         {
         }
-        public TorlafenViewSchemeItemExcludable(string name) : base()
+        public AlfaViewSchemeItemExcludable(string name) : base()
         {
             this.name = name;
         }
-        public TorlafenViewSchemeItemExcludable(string name, bool bExcluded) : base()
+        public AlfaViewSchemeItemExcludable(string name, bool bExcluded) : base()
         {
             this.name = name;
             this.bExcluded = bExcluded;
@@ -53,7 +53,7 @@ namespace QuanoLix
                 bExcluded = System.Xml.XmlConvert.ToBoolean(innerStr);
         }
 
-        protected override void WriteAttributesXml(TorlafenXmlWriter writer)
+        protected override void WriteAttributesXml(AlfaXmlWriter writer)
         {
                 writer.WriteAttributeString("IsExcluded", System.Xml.XmlConvert.ToString(bExcluded));
         }

@@ -6,7 +6,7 @@ namespace QuanoLix
     /// <summary>
     /// Legacy per-view settings record that is read only from attributes; it has no child elements.
     /// </summary>
-    public class TorlafenViewSettings
+    public class AlfaViewSettings
     {
         #region class ViewType
         public enum ViewType
@@ -22,11 +22,11 @@ namespace QuanoLix
         private ViewType type = ViewType.None;
         private string name = "";
         private string guid = "";
-        private TorlafenStrArray excludedItems = new TorlafenStrArray();
+        private AlfaStrArray excludedItems = new AlfaStrArray();
         #endregion Fields
 
         #region Constructor
-        public TorlafenViewSettings()
+        public AlfaViewSettings()
         {
 
         }
@@ -48,7 +48,7 @@ namespace QuanoLix
             get{return guid;}
             set{guid = value;}
         }
-        public TorlafenStrArray ExcludedItems
+        public AlfaStrArray ExcludedItems
         {
             get{return excludedItems;}
         }
@@ -88,7 +88,7 @@ namespace QuanoLix
             // attributes are read.
             reader.MoveToElement();
         }
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement("ViewSettings");
             xmlWriter.WriteAttributeString("Name", name);

@@ -8,10 +8,10 @@ namespace QuanoLix;
 /// Definition of a step-by-step wizard: its window layout, button options, steps, methods,
 /// secondary views and optional dynamic code, read from and written to XML.
 /// </summary>
-public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDexInfo, ITorlafenXmlSerializable,
-	ITorlafenQueryScan, ITorlafenDynamicCodeOwner
+public class AlfaWizardDef : AlfaObjectDef, System.IComparable, IIxviDexInfo, IAlfaXmlSerializable,
+	IAlfaQueryScan, IAlfaDynamicCodeOwner
 {
-	public const string XMLTAG = "TorlafenWizard";
+	public const string XMLTAG = "AlfaWizard";
 
 	[JsonIgnore]
 	public override string XmlElementTag => XMLTAG;
@@ -27,8 +27,8 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 	protected string exitButtonName = "EXIT";
 	protected string assemblyName = "";
 	protected string assemblyClass = "";
-	protected TorlafenWizardStepArray steps = new TorlafenWizardStepArray();
-	protected TorlafenMethodArray methods = new TorlafenMethodArray();
+	protected AlfaWizardStepArray steps = new AlfaWizardStepArray();
+	protected AlfaMethodArray methods = new AlfaMethodArray();
 	protected bool bDoCheckOnBack = false;
 	protected IxviDexInfo techInfo = new IxviDexInfo(true, true);
 	protected bool bShowSteps = true;
@@ -36,7 +36,7 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 	protected bool bCheckRights = true;
 	protected bool bHasBackButton = true;
 	protected bool bHasResetButton = true;
-	protected TorlafenWizardType type = TorlafenWizardType.Straight;
+	protected AlfaWizardType type = AlfaWizardType.Straight;
 	protected string decisionTreeName = "";
 	protected string automatedHelpIndex = "";
 
@@ -48,24 +48,24 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 	public System.Collections.Generic.List<SecondaryViewDef> SecondaryViews => secondaryViews;
 
 	[JsonProperty]
-	protected TorlafenDynamicCodeInfo codeInfo;
+	protected AlfaDynamicCodeInfo codeInfo;
 
-	public TorlafenWizardDef()
+	public AlfaWizardDef()
 	{
 	}
 
-	public TorlafenWizardDef(TorlafenWizardDef anObj)
+	public AlfaWizardDef(AlfaWizardDef anObj)
 	{
 		XmlSerializableUtils.Copy(anObj, XMLTAG, this);
 	}
 
 	public int CompareTo(object anObj)
 	{
-		var obj = (TorlafenWizardDef)anObj;
+		var obj = (AlfaWizardDef)anObj;
 		return name.CompareTo(obj.name);
 	}
 
-	public TorlafenWizardType Type
+	public AlfaWizardType Type
 	{
 		get => type;
 		set => type = value;
@@ -139,7 +139,7 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 	}
 
 	[JsonIgnore]
-	public TorlafenDynamicCodeInfo DynamicCode
+	public AlfaDynamicCodeInfo DynamicCode
 	{
 		get => codeInfo;
 		set => codeInfo = value;
@@ -188,42 +188,42 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 		var sb = new System.Text.StringBuilder();
 		sb.AppendLine("using System;");
 		sb.AppendLine("using QuanoLix;");
-		sb.AppendLine("using TorlafenCore;");
+		sb.AppendLine("using AlfaCore;");
 		sb.AppendLine("using PrideRen;");
 		sb.AppendLine("using BellaTra;");
 		sb.AppendLine("");
-		sb.AppendLine("[TorlafenClassAttribute(\"WizardHandler\")]");
-		sb.AppendLine("public class WizardHandler : TorlafenExecutable");
+		sb.AppendLine("[AlfaClassAttribute(\"WizardHandler\")]");
+		sb.AppendLine("public class WizardHandler : AlfaExecutable");
 		sb.AppendLine("{");
 		sb.AppendLine("");
-		sb.AppendLine("\t[TorlafenMethodAttribute(\"WizardHandler\", \"OnEnter\")]");
-		sb.AppendLine("\tpublic void OnEnter(TorlafenWizard aWizard)");
+		sb.AppendLine("\t[AlfaMethodAttribute(\"WizardHandler\", \"OnEnter\")]");
+		sb.AppendLine("\tpublic void OnEnter(AlfaWizard aWizard)");
 		sb.AppendLine("\t{");
 		sb.AppendLine("\t}");
 		sb.AppendLine("");
-		sb.AppendLine("\t[TorlafenMethodAttribute(\"WizardHandler\", \"OnExit\")]");
-		sb.AppendLine("\tpublic void OnExit(TorlafenWizard aWizard, bool bRes)");
+		sb.AppendLine("\t[AlfaMethodAttribute(\"WizardHandler\", \"OnExit\")]");
+		sb.AppendLine("\tpublic void OnExit(AlfaWizard aWizard, bool bRes)");
 		sb.AppendLine("\t{");
 		sb.AppendLine("\t}");
 		sb.AppendLine("");
-		sb.AppendLine("\t[TorlafenMethodAttribute(\"WizardHandler\", \"OnCheckPrecondition\")]");
-		sb.AppendLine("\tpublic void OnCheckPrecondition(TorlafenWizard aWizard, TorlafenWizardStep aStep, TorlafenWizardCondition aCond)");
+		sb.AppendLine("\t[AlfaMethodAttribute(\"WizardHandler\", \"OnCheckPrecondition\")]");
+		sb.AppendLine("\tpublic void OnCheckPrecondition(AlfaWizard aWizard, AlfaWizardStep aStep, AlfaWizardCondition aCond)");
 		sb.AppendLine("\t{");
 		sb.AppendLine("\t}");
 		sb.AppendLine("");
-		sb.AppendLine("\t[TorlafenMethodAttribute(\"WizardHandler\", \"OnGetStepBaseRef\")]");
-		sb.AppendLine("\tpublic void OnGetStepBaseRef(TorlafenWizard aWizard, TorlafenWizardStep aStep)");
+		sb.AppendLine("\t[AlfaMethodAttribute(\"WizardHandler\", \"OnGetStepBaseRef\")]");
+		sb.AppendLine("\tpublic void OnGetStepBaseRef(AlfaWizard aWizard, AlfaWizardStep aStep)");
 		sb.AppendLine("\t{");
 		sb.AppendLine("\t}");
 		sb.AppendLine("");
-		sb.AppendLine("\t[TorlafenMethodAttribute(\"WizardHandler\", \"OnExitStep\")]");
-		sb.AppendLine("\tpublic TorlafenWizardMessage OnExitStep(TorlafenWizard aWizard, TorlafenWizardStep aStep, TorlafenWizardOperation anOper)");
+		sb.AppendLine("\t[AlfaMethodAttribute(\"WizardHandler\", \"OnExitStep\")]");
+		sb.AppendLine("\tpublic AlfaWizardMessage OnExitStep(AlfaWizard aWizard, AlfaWizardStep aStep, AlfaWizardOperation anOper)");
 		sb.AppendLine("\t{");
 		sb.AppendLine("\t\ttry {");
 		sb.AppendLine("\t\t\treturn null;");
 		sb.AppendLine("\t\t}");
 		sb.AppendLine("\t\tcatch ( Exception ex) {");
-		sb.AppendLine("\t\t\treturn new TorlafenWizardMessage(ex.Message, TorlafenWizardCheckType.SystemError);");
+		sb.AppendLine("\t\t\treturn new AlfaWizardMessage(ex.Message, AlfaWizardCheckType.SystemError);");
 		sb.AppendLine("\t\t}");
 		sb.AppendLine("\t}");
 		sb.AppendLine("}");
@@ -231,7 +231,7 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 	}
 
 	// $$$ ---   accessors --------------------------------------------
-	public TorlafenMethodArray Methods => methods;
+	public AlfaMethodArray Methods => methods;
 
 	public override string ToString()
 	{
@@ -262,7 +262,7 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 		set => caption = value;
 	}
 
-	public TorlafenWizardStepArray Steps
+	public AlfaWizardStepArray Steps
 	{
 		get => steps;
 		set => steps = value;
@@ -310,7 +310,7 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 		set => bHasResetButton = value;
 	}
 
-	public void AddStep(TorlafenWizardStep aStep)
+	public void AddStep(AlfaWizardStep aStep)
 	{
 		// The parent is cleared before the duplicate check; adding a step that is already present
 		// only resets its parent.
@@ -321,7 +321,7 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 		}
 	}
 
-	public void RemoveStep(TorlafenWizardStep aStep)
+	public void RemoveStep(AlfaWizardStep aStep)
 	{
 		steps.RemoveObject(aStep);
 		aStep.Parent = null;
@@ -330,9 +330,9 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 	/// <summary>
 	/// Searches the whole step tree, not just top-level steps.
 	/// </summary>
-	public TorlafenWizardStepArray GetEnabledSteps()
+	public AlfaWizardStepArray GetEnabledSteps()
 	{
-		var enabledSteps = new TorlafenWizardStepArray();
+		var enabledSteps = new AlfaWizardStepArray();
 		var allSteps = GetAllSteps();
 		for (var i = 0; i < allSteps.Count; i++)
 		{
@@ -349,7 +349,7 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 		techInfo.ChangeTechInfo();
 	}
 
-	public TorlafenMethod FindMethodByType(string aMethodType)
+	public AlfaMethod FindMethodByType(string aMethodType)
 	{
 		return methods?.FindByType(aMethodType);
 	}
@@ -370,7 +370,7 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 			}
 			else if (reader.Name.Equals("Type"))
 			{
-				type = (TorlafenWizardType)Enum.Parse(typeof(TorlafenWizardType), reader.Value, true);
+				type = (AlfaWizardType)Enum.Parse(typeof(AlfaWizardType), reader.Value, true);
 			}
 			else if (reader.Name == "ClassName")
 			{
@@ -499,13 +499,13 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 					case System.Xml.XmlNodeType.Element:
 						{
 							// Methods ?
-							if (reader.Name == "TorlafenMethod")
+							if (reader.Name == "AlfaMethod")
 							{
 								if (methods == null)
 								{
-									methods = new TorlafenMethodArray();
+									methods = new AlfaMethodArray();
 								}
-								var meth = new TorlafenMethod();
+								var meth = new AlfaMethod();
 								meth.ReadXml(reader);
 								methods.Add(meth);
 							}
@@ -514,16 +514,16 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 								techInfo.ReadXml(reader);
 							}
 							// view ?
-							else if (reader.Name == "TorlafenWizardView" ||
-								reader.Name == "TorlafenWizardStep")
+							else if (reader.Name == "AlfaWizardView" ||
+								reader.Name == "AlfaWizardStep")
 							{
-								var ws = new TorlafenWizardStep();
+								var ws = new AlfaWizardStep();
 								ws.ReadXml(reader);
 								steps.Add(ws);
 							}
-							else if (reader.Name.Equals("TorlafenDynamicCodeInfo"))
+							else if (reader.Name.Equals("AlfaDynamicCodeInfo"))
 							{
-								codeInfo = new TorlafenDynamicCodeInfo();
+								codeInfo = new AlfaDynamicCodeInfo();
 								codeInfo.ReadXml(reader);
 							}
 							else if (reader.Name == "SecondaryViewDef")
@@ -543,10 +543,10 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 	/// Empty Guid, AssemblyName, Comment, TechComment, DecisionTreeName and AutomatedHelpIndex are
 	/// omitted; reading treats a missing attribute as leaving the field unchanged.
 	/// </summary>
-	public override void WriteXml(TorlafenXmlWriter xmlWriter)
+	public override void WriteXml(AlfaXmlWriter xmlWriter)
 	{
 		xmlWriter.WriteStartElement(XMLTAG);
-		xmlWriter.WriteAttributeString("Type", Enum.GetName(typeof(TorlafenWizardType), type));
+		xmlWriter.WriteAttributeString("Type", Enum.GetName(typeof(AlfaWizardType), type));
 
 		if (guid != "")
 		{
@@ -645,9 +645,9 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 	/// Flattens every top-level step together with its descendants, as returned by GetAllChildren,
 	/// into one list.
 	/// </summary>
-	public TorlafenWizardStepArray GetAllSteps()
+	public AlfaWizardStepArray GetAllSteps()
 	{
-		var result = new TorlafenWizardStepArray();
+		var result = new AlfaWizardStepArray();
 		for (var i = 0; i < steps.Count; i++)
 		{
 			var cls = steps[i].GetAllChildren();
@@ -659,7 +659,7 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 		return result;
 	}
 
-	public TorlafenWizardStep FindStepByName(string aName)
+	public AlfaWizardStep FindStepByName(string aName)
 	{
 		var allSteps = GetAllSteps();
 		for (var i = 0; i < allSteps.Count; i++)
@@ -698,7 +698,7 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 	/// </summary>
 	public void NumerateSteps()
 	{
-		var cls = new TorlafenWizardStepArray();
+		var cls = new AlfaWizardStepArray();
 
 		for (var i = 0; i < steps.Count; i++)
 		{
@@ -733,20 +733,20 @@ public class TorlafenWizardDef : TorlafenObjectDef, System.IComparable, IIxviDex
 	}
 }
 
-public class TorlafenWizardDefArray : System.Collections.Generic.List<TorlafenWizardDef>
+public class AlfaWizardDefArray : System.Collections.Generic.List<AlfaWizardDef>
 {
-	public TorlafenWizardDefArray() : base(4) { }
-	public TorlafenWizardDefArray(int aSize) : base(aSize) { }
+	public AlfaWizardDefArray() : base(4) { }
+	public AlfaWizardDefArray(int aSize) : base(aSize) { }
 
 	/// <summary>
 	/// Name matching ignores case, unlike FindStepByName.
 	/// </summary>
-	public TorlafenWizardDef FindByName(string aName)
+	public AlfaWizardDef FindByName(string aName)
 	{
 		return base.Find(wiz => wiz.Name.Equals(aName, StringComparison.OrdinalIgnoreCase));
 	}
 
-	public TorlafenWizardDef FindByReference(TorlafenReference aRef)
+	public AlfaWizardDef FindByReference(AlfaReference aRef)
 	{
 		return base.Find(wiz => wiz.Reference.Equals(aRef));
 	}

@@ -6,15 +6,15 @@ using System.Drawing;
 using Newtonsoft.Json;
 
 namespace QuanoLix {
-    public class TorlafenWizardStep : ITorlafenXmlSerializable, ITorlafenQueryScan {
+    public class AlfaWizardStep : IAlfaXmlSerializable, IAlfaQueryScan {
         #region Constructors
-        public TorlafenWizardStep() {
+        public AlfaWizardStep() {
         }
 
-        public TorlafenWizardStep(TorlafenWizardStep anObj) {
+        public AlfaWizardStep(AlfaWizardStep anObj) {
             XmlSerializableUtils.Copy(anObj, XMLTAG, this);
         }
-        public TorlafenWizardStep(string aView, TorlafenWizardStepType aStepType) {
+        public AlfaWizardStep(string aView, AlfaWizardStepType aStepType) {
             view = aView;
             stepType = aStepType;
         }
@@ -47,10 +47,10 @@ namespace QuanoLix {
         /// not by position. Children with no match in aStep keep their own scheme. The scheme
         /// object is shared, not copied.
         /// </summary>
-        public void SetViewSchemes(TorlafenWizardStep aStep) {
+        public void SetViewSchemes(AlfaWizardStep aStep) {
             viewScheme = aStep.viewScheme;
             for (int i = 0; i < steps.Count; i++) {
-                TorlafenWizardStep bStep = aStep.Steps.FindByName(steps[i].name);
+                AlfaWizardStep bStep = aStep.Steps.FindByName(steps[i].name);
                 if (bStep != null) {
                     steps[i].SetViewSchemes(bStep);
                 }
@@ -82,10 +82,10 @@ namespace QuanoLix {
             }
         }
 
-        public TorlafenClassLocalSettingsArray BaseProperties { get; set; } = new TorlafenClassLocalSettingsArray();
+        public AlfaClassLocalSettingsArray BaseProperties { get; set; } = new AlfaClassLocalSettingsArray();
         #region Attributes
 
-        public const string XMLTAG = "TorlafenWizardStep";
+        public const string XMLTAG = "AlfaWizardStep";
         [JsonIgnoreAttribute]
         public string XmlElementTag {
             get { return XMLTAG; }
@@ -116,23 +116,23 @@ namespace QuanoLix {
         protected string view = "";
         protected string page = "";
         protected string xmlDef = "";
-        protected TorlafenWizardStepType stepType = TorlafenWizardStepType.View;
+        protected AlfaWizardStepType stepType = AlfaWizardStepType.View;
         [JsonPropertyAttribute]
         protected bool bEnabled = true;
-        protected TorlafenWizardConditionArray preConditions = new TorlafenWizardConditionArray();
-        protected TorlafenWizardCheckArray checkEntries = new TorlafenWizardCheckArray();
+        protected AlfaWizardConditionArray preConditions = new AlfaWizardConditionArray();
+        protected AlfaWizardCheckArray checkEntries = new AlfaWizardCheckArray();
 
-        protected TorlafenWizardActionArray preActions = new TorlafenWizardActionArray(WizardActionEventType.StepEntered);
-        protected TorlafenWizardActionArray postActions = new TorlafenWizardActionArray(WizardActionEventType.StepExited);
-        protected TorlafenWizardActionArray cancelActions = new TorlafenWizardActionArray(WizardActionEventType.StepCanceled);
+        protected AlfaWizardActionArray preActions = new AlfaWizardActionArray(WizardActionEventType.StepEntered);
+        protected AlfaWizardActionArray postActions = new AlfaWizardActionArray(WizardActionEventType.StepExited);
+        protected AlfaWizardActionArray cancelActions = new AlfaWizardActionArray(WizardActionEventType.StepCanceled);
         protected string customEditor = "";
-        protected TorlafenViewScheme viewScheme = new TorlafenViewScheme();
+        protected AlfaViewScheme viewScheme = new AlfaViewScheme();
         protected string helpFile = "";
         protected string headerHtml = "";
         protected string baseRefQuery = "";
-        protected TorlafenWizardStepArray steps = new TorlafenWizardStepArray();
-        private TorlafenReference baseRef = TorlafenReference.Empty;
-        private TorlafenWizardPrecondStatus precondStatus = TorlafenWizardPrecondStatus.Unknown;
+        protected AlfaWizardStepArray steps = new AlfaWizardStepArray();
+        private AlfaReference baseRef = AlfaReference.Empty;
+        private AlfaWizardPrecondStatus precondStatus = AlfaWizardPrecondStatus.Unknown;
         private string precondMessage = "";
         protected string sExitButtonHint = "";
         protected string levelId = "";
@@ -146,34 +146,34 @@ namespace QuanoLix {
         }
 
         [JsonIgnoreAttribute]
-        public TorlafenWizardStep Parent {
+        public AlfaWizardStep Parent {
             get { return parent; }
             set { parent = value; }
         }
-        protected TorlafenWizardStep parent;
+        protected AlfaWizardStep parent;
 
-        public TorlafenWizardStepArray Steps {
+        public AlfaWizardStepArray Steps {
             get { return steps; }
             set { steps = value; }
         }
-        public TorlafenWizardConditionArray PreConditions {
+        public AlfaWizardConditionArray PreConditions {
             get { return preConditions; }
             set { preConditions = value; }
         }
 
-        public TorlafenWizardCheckArray CheckEntries {
+        public AlfaWizardCheckArray CheckEntries {
             get { return checkEntries; }
             set { checkEntries = value; }
         }
-        public TorlafenWizardActionArray PreActions {
+        public AlfaWizardActionArray PreActions {
             get { return preActions; }
             set { preActions = value; }
         }
-        public TorlafenWizardActionArray PostActions {
+        public AlfaWizardActionArray PostActions {
             get { return postActions; }
             set { postActions = value; }
         }
-        public TorlafenWizardActionArray CancelActions {
+        public AlfaWizardActionArray CancelActions {
             get { return cancelActions; }
             set { cancelActions = value; }
         }
@@ -200,7 +200,7 @@ namespace QuanoLix {
             set { levelId = value; }
         }
         public int CompareTo(object anObj) {
-            TorlafenWizardStep aStep = (TorlafenWizardStep)anObj;
+            AlfaWizardStep aStep = (AlfaWizardStep)anObj;
             return Name.CompareTo(aStep.Name);
         }
         public override string ToString() {
@@ -238,7 +238,7 @@ namespace QuanoLix {
             get { return page; }
             set { page = value;}
         }
-        public TorlafenViewScheme ViewScheme {
+        public AlfaViewScheme ViewScheme {
             get { return viewScheme; }
             set { viewScheme = value;}
         }
@@ -246,7 +246,7 @@ namespace QuanoLix {
             get { return xmlDef; }
             set { xmlDef = value;}
         }
-        public TorlafenWizardStepType StepType {
+        public AlfaWizardStepType StepType {
             get { return stepType; }
             set { stepType = value; }
         }
@@ -255,12 +255,12 @@ namespace QuanoLix {
             set { baseRefQuery = value; }
         }
         [JsonIgnoreAttribute]
-        public TorlafenReference BaseReference {
+        public AlfaReference BaseReference {
             get { return baseRef; }
             set { baseRef = value; }
         }
         [JsonIgnoreAttribute]
-        public TorlafenWizardPrecondStatus PreconditionStatus {
+        public AlfaWizardPrecondStatus PreconditionStatus {
             get { return precondStatus; }
             set { precondStatus = value; }
         }
@@ -283,12 +283,12 @@ namespace QuanoLix {
 
         [JsonIgnoreAttribute]
         public bool IsEditor {
-            get { return stepType == TorlafenWizardStepType.Editor; }
+            get { return stepType == AlfaWizardStepType.Editor; }
         }
 
         [JsonIgnoreAttribute]
         public bool IsDecisionTree {
-            get { return stepType == TorlafenWizardStepType.DecisionTree; }
+            get { return stepType == AlfaWizardStepType.DecisionTree; }
         }
 
         public string CustomEditor {
@@ -311,15 +311,15 @@ namespace QuanoLix {
         /// into child steps. It appends to tmp without removing duplicates, so the same name may
         /// appear more than once.
         /// </summary>
-        public void GetStepMethods(TorlafenMethodArray tmp) {
+        public void GetStepMethods(AlfaMethodArray tmp) {
             for (int i=0; i<checkEntries.Count;i++) {
-                TorlafenWizardCheck check = checkEntries[i];
+                AlfaWizardCheck check = checkEntries[i];
                 for (int k=0;k<check.Methods.Count;k++) {
                     tmp.Add(check.Methods[k]);
                 }
             }
             for (int i=0; i<preConditions.Count;i++) {
-                TorlafenWizardCondition cond = preConditions[i];
+                AlfaWizardCondition cond = preConditions[i];
                 for (int k=0;k<cond.Methods.Count;k++) {
                     tmp.Add(cond.Methods[k]);
                 }
@@ -343,13 +343,13 @@ namespace QuanoLix {
         /// srcStep's tree. Methods with no match keep their current MethodInfo. srcStep itself is
         /// not changed.
         /// </summary>
-        public void RescanMethods(TorlafenWizardStep srcStep) {
-            TorlafenMethodArray destMethods = new TorlafenMethodArray();
+        public void RescanMethods(AlfaWizardStep srcStep) {
+            AlfaMethodArray destMethods = new AlfaMethodArray();
             GetStepMethods(destMethods);
-            TorlafenMethodArray srcMethods = new TorlafenMethodArray();
+            AlfaMethodArray srcMethods = new AlfaMethodArray();
             srcStep.GetStepMethods(srcMethods);
             for (int i=0;i<destMethods.Count;i++) {
-                TorlafenMethod mSrc = srcMethods.Find(destMethods[i].Name);
+                AlfaMethod mSrc = srcMethods.Find(destMethods[i].Name);
                 if (mSrc != null) {
                     destMethods[i].MethodInfo = mSrc.MethodInfo;
                 }
@@ -360,7 +360,7 @@ namespace QuanoLix {
             // State is reset before reading so that reusing an instance never appends to lists
             // from an earlier load. Secondary views and BaseProperties are not cleared here, so
             // reading twice adds to them.
-            viewScheme = new TorlafenViewScheme();
+            viewScheme = new AlfaViewScheme();
             preConditions.Clear();
             checkEntries.Clear();
             steps.Clear();
@@ -400,7 +400,7 @@ namespace QuanoLix {
                 } else if (reader.Name == "CustomEditor") {
                     customEditor = reader.Value;
                 } else if (reader.Name == "ViewType" || reader.Name=="StepType") {
-                    stepType = (TorlafenWizardStepType)Enum.Parse(typeof(TorlafenWizardStepType), reader.Value, true);
+                    stepType = (AlfaWizardStepType)Enum.Parse(typeof(AlfaWizardStepType), reader.Value, true);
                 } else if (reader.Name == "Enabled") {
                     bEnabled = XmlConvert.ToBoolean(reader.Value);
                 } else if (reader.Name == "TabAsStep") {
@@ -418,7 +418,7 @@ namespace QuanoLix {
             // "Orders" with type View gives "Orders - View". Equality, hashing and FindByName all
             // depend on the name.
             if (name == "") {
-                name = this.view + " - " + Enum.GetName(typeof(TorlafenWizardStepType), this.stepType);
+                name = this.view + " - " + Enum.GetName(typeof(AlfaWizardStepType), this.stepType);
             }
             reader.MoveToElement();
             if (reader.IsEmptyElement)
@@ -431,7 +431,7 @@ namespace QuanoLix {
                         // the next sibling. The child's level is set before reading so that its
                         // own children get level + 2.
                         if (reader.Name == XMLTAG) {
-                            TorlafenWizardStep aStep = new TorlafenWizardStep();
+                            AlfaWizardStep aStep = new AlfaWizardStep();
                             aStep.level = this.level + 1;
                             aStep.ReadXml(reader);
                             aStep.Parent = this;
@@ -440,16 +440,16 @@ namespace QuanoLix {
                             SecondaryViewDef aDef = new SecondaryViewDef(this);
                             aDef.ReadXml(reader);
                             secondaryViews.Add(aDef);
-                        } else if (reader.Name == "TorlafenWizardCondition") {
-                            TorlafenWizardCondition aCond = new TorlafenWizardCondition();
+                        } else if (reader.Name == "AlfaWizardCondition") {
+                            AlfaWizardCondition aCond = new AlfaWizardCondition();
                             aCond.ReadXml(reader);
                             preConditions.Add(aCond);
-                        } else if (reader.Name == "TorlafenWizardCheck") {
-                            TorlafenWizardCheck aCheck = new TorlafenWizardCheck();
+                        } else if (reader.Name == "AlfaWizardCheck") {
+                            AlfaWizardCheck aCheck = new AlfaWizardCheck();
                             aCheck.ReadXml(reader);
                             checkEntries.Add(aCheck);
-                        } else if (reader.Name == "TorlafenWizardAction") {
-                            TorlafenWizardAction aAction = new TorlafenWizardAction();
+                        } else if (reader.Name == "AlfaWizardAction") {
+                            AlfaWizardAction aAction = new AlfaWizardAction();
                             aAction.ReadXml(reader);
                             // An action's event type decides which list it joins, which mirrors
                             // the event types the three lists are created with. An action with any
@@ -461,8 +461,8 @@ namespace QuanoLix {
                             } else if (aAction.EventType == WizardActionEventType.StepCanceled) {
                                 cancelActions.Add(aAction);
                             }
-                        } else if (reader.Name == "TorlafenViewScheme") {
-                            viewScheme = new TorlafenViewScheme();
+                        } else if (reader.Name == "AlfaViewScheme") {
+                            viewScheme = new AlfaViewScheme();
                             viewScheme.OwnerTag = this;
                             // An embedded scheme element is read in backward-compatibility mode
                             // and owned by this step. If it has no name, it takes the step's name
@@ -472,8 +472,8 @@ namespace QuanoLix {
                             if (viewScheme.Name == "") {
                                 viewScheme.Name = name;
                             }
-                        } else if (reader.Name == "TorlafenClassLocalSettings") {
-                            TorlafenClassLocalSettings classSettings = new TorlafenClassLocalSettings();
+                        } else if (reader.Name == "AlfaClassLocalSettings") {
+                            AlfaClassLocalSettings classSettings = new AlfaClassLocalSettings();
                             classSettings.ReadXml(reader);
                             BaseProperties.Add(classSettings);
                         }
@@ -496,7 +496,7 @@ namespace QuanoLix {
         /// cancel actions, checks, exit actions, child steps, secondary views, settings. ReadXml
         /// accepts them in any order and sorts actions by event type.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter xmlWriter) {
+        public void WriteXml(AlfaXmlWriter xmlWriter) {
             xmlWriter.WriteStartElement(XMLTAG);
             xmlWriter.WriteAttributeString("Name", name);
             // Trim throws if className is null. It is never null unless it is set to null through
@@ -526,7 +526,7 @@ namespace QuanoLix {
             xmlWriter.WriteAttributeString("View", view);
             if (!string.IsNullOrEmpty(page))
                 xmlWriter.WriteAttributeString("Page", page);
-            xmlWriter.WriteAttributeString("StepType", Enum.GetName(typeof(TorlafenWizardStepType), stepType));
+            xmlWriter.WriteAttributeString("StepType", Enum.GetName(typeof(AlfaWizardStepType), stepType));
             xmlWriter.WriteAttributeString("CustomEditor", customEditor);
             xmlWriter.WriteAttributeString("Enabled", XmlConvert.ToString(bEnabled));
             xmlWriter.WriteAttributeString("TabAsStep", XmlConvert.ToString(bTabAsStep));
@@ -562,7 +562,7 @@ namespace QuanoLix {
             for (int i = 0; i < secondaryViews.Count; i++) {
                 secondaryViews[i].WriteXml(xmlWriter);
             }
-            foreach (TorlafenClassLocalSettings aSetting in BaseProperties) {
+            foreach (AlfaClassLocalSettings aSetting in BaseProperties) {
                 aSetting.WriteXml(xmlWriter);
             }
             xmlWriter.WriteEndElement();
@@ -576,8 +576,8 @@ namespace QuanoLix {
         public override bool Equals(object obj) {
             if (obj is string) {
                 return Name.Equals((string)obj, StringComparison.InvariantCultureIgnoreCase);
-            } else if (obj is TorlafenWizardStep) {
-                return ((TorlafenWizardStep)obj).Name.Equals(this.Name, StringComparison.InvariantCultureIgnoreCase);
+            } else if (obj is AlfaWizardStep) {
+                return ((AlfaWizardStep)obj).Name.Equals(this.Name, StringComparison.InvariantCultureIgnoreCase);
             } else {
                 return false;
             }
@@ -590,7 +590,7 @@ namespace QuanoLix {
         public bool EqualsRecursive(object obj) {
             if (Equals(obj) == false)
                 return false;
-            TorlafenWizardStep imp = obj as TorlafenWizardStep;
+            AlfaWizardStep imp = obj as AlfaWizardStep;
             if (imp == null)
                 return false;
             if (preConditions.Count != imp.preConditions.Count)
@@ -617,36 +617,36 @@ namespace QuanoLix {
         /// AddStep and RemoveStep keep Parent consistent with membership. Adding to Steps directly
         /// leaves Parent unset.
         /// </summary>
-        public void AddStep(TorlafenWizardStep aStep) {
+        public void AddStep(AlfaWizardStep aStep) {
             steps.Add(aStep);
             aStep.Parent = this;
         }
-        public void RemoveStep(TorlafenWizardStep aStep) {
+        public void RemoveStep(AlfaWizardStep aStep) {
             steps.RemoveObject(aStep);
             aStep.Parent = null;
         }
-        public TorlafenWizardStepArray GetAllParents() {
-            TorlafenWizardStepArray aList = new TorlafenWizardStepArray();
+        public AlfaWizardStepArray GetAllParents() {
+            AlfaWizardStepArray aList = new AlfaWizardStepArray();
             GetAllParents(aList);
             return aList;
         }
         /// <summary>
         /// Walks upward and includes this step first, so the list runs from this step to the root.
         /// </summary>
-        public void GetAllParents(TorlafenWizardStepArray tmp) {
+        public void GetAllParents(AlfaWizardStepArray tmp) {
             tmp.Add(this);
             if (parent!=null)
                 parent.GetAllParents(tmp);
         }
-        public TorlafenWizardStepArray GetAllChildren() {
-            TorlafenWizardStepArray aList = new TorlafenWizardStepArray();
+        public AlfaWizardStepArray GetAllChildren() {
+            AlfaWizardStepArray aList = new AlfaWizardStepArray();
             GetAllChildren(aList);
             return aList;
         }
         /// <summary>
         /// Pre-order walk: this step first, then each child subtree in list order.
         /// </summary>
-        public void GetAllChildren(TorlafenWizardStepArray tmp) {
+        public void GetAllChildren(AlfaWizardStepArray tmp) {
             tmp.Add(this);
             for (int i=0;i<steps.Count;i++) {
                 steps[i].GetAllChildren(tmp);
@@ -655,7 +655,7 @@ namespace QuanoLix {
         /// <summary>
         /// Sets the status on the whole subtree, overwriting any status a child had.
         /// </summary>
-        public void SetPreconditionStatus(TorlafenWizardPrecondStatus aStatus) {
+        public void SetPreconditionStatus(AlfaWizardPrecondStatus aStatus) {
             precondStatus = aStatus;
             for (int i=0;i<steps.Count;i++) {
                 steps[i].SetPreconditionStatus(aStatus);
@@ -685,7 +685,7 @@ namespace QuanoLix {
             info.Name = this.Name;
             info.Owner = this;
             
-            foreach (TorlafenWizardCheck check in CheckEntries) {
+            foreach (AlfaWizardCheck check in CheckEntries) {
                 if (string.IsNullOrEmpty(check.Sql) == false) {
                     QueryInfo query = new QueryInfo();
                     query.Name = check.ToString();
@@ -707,11 +707,11 @@ namespace QuanoLix {
         protected int level;
     }
 
-    public class TorlafenWizardStepArray : List<TorlafenWizardStep>, ITorlafenObjectRecursiveEqualityComparer {
-        public TorlafenWizardStepArray(): base(4) {}
-        public TorlafenWizardStepArray(int aSize) : base(aSize) { }
-        public TorlafenWizardStep FindByName(string aName) {
-            return Find(delegate(TorlafenWizardStep wS) { return wS.Name.Equals(aName, StringComparison.InvariantCultureIgnoreCase); });
+    public class AlfaWizardStepArray : List<AlfaWizardStep>, IAlfaObjectRecursiveEqualityComparer {
+        public AlfaWizardStepArray(): base(4) {}
+        public AlfaWizardStepArray(int aSize) : base(aSize) { }
+        public AlfaWizardStep FindByName(string aName) {
+            return Find(delegate(AlfaWizardStep wS) { return wS.Name.Equals(aName, StringComparison.InvariantCultureIgnoreCase); });
         }
         #region Properties
         public bool IsChanged {
@@ -742,7 +742,7 @@ namespace QuanoLix {
         /// equal.
         /// </summary>
         public bool EqualsRecursive(object anObj) {
-            TorlafenWizardStepArray arr = anObj as TorlafenWizardStepArray;
+            AlfaWizardStepArray arr = anObj as AlfaWizardStepArray;
             if (arr == null)
                 return false;
             if (this.Count != arr.Count)
@@ -761,7 +761,7 @@ namespace QuanoLix {
         /// insert, such as a negative position, is logged and appends instead. A step that was not
         /// in the list is still added.
         /// </summary>
-        public void Replace(TorlafenWizardStep aView, int newPosition) {
+        public void Replace(AlfaWizardStep aView, int newPosition) {
 
             this.Remove(aView);
             if (newPosition >=this.Count || this.Count == 0) {
@@ -782,10 +782,10 @@ namespace QuanoLix {
 
     }
 
-    public class TorlafenWizardCheck : ITorlafenXmlSerializable {
+    public class AlfaWizardCheck : IAlfaXmlSerializable {
 
         #region ITorlafenXmlSerializable Members
-        public const string XMLTAG = "TorlafenWizardCheck";
+        public const string XMLTAG = "AlfaWizardCheck";
         [JsonIgnoreAttribute]
         public string XmlElementTag {
             get { return XMLTAG; }
@@ -793,9 +793,9 @@ namespace QuanoLix {
         #endregion
 
         #region Constructors
-        public TorlafenWizardCheck() {
+        public AlfaWizardCheck() {
         }
-        public TorlafenWizardCheck(TorlafenWizardCheck anObj) {
+        public AlfaWizardCheck(AlfaWizardCheck anObj) {
             XmlSerializableUtils.Copy(anObj, XMLTAG, this);
         }
         #endregion
@@ -804,12 +804,12 @@ namespace QuanoLix {
         protected string property = "";
         protected string classes = "";
         protected string sql = "";
-        protected TorlafenWizardCheckType presence = TorlafenWizardCheckType.Desirable;
-        protected TorlafenMethodArray methods = new TorlafenMethodArray();
+        protected AlfaWizardCheckType presence = AlfaWizardCheckType.Desirable;
+        protected AlfaMethodArray methods = new AlfaMethodArray();
         protected string page = "";
         protected string name = "";
         protected string comment = "";
-        protected TorlafenRuleResultType checkResultType;
+        protected AlfaRuleResultType checkResultType;
         #region Properties
         /// <summary>
         /// A check counts only when it has a message and at least one way to test it: a property,
@@ -854,7 +854,7 @@ namespace QuanoLix {
             return "CheckEntry";
         }
 
-        public TorlafenMethodArray Methods {
+        public AlfaMethodArray Methods {
             get { return methods; }
         }
         public string Page {
@@ -878,27 +878,27 @@ namespace QuanoLix {
             get { return message; }
             set { message = value;}
         }
-        public TorlafenWizardCheckType Presence {
+        public AlfaWizardCheckType Presence {
             get { return presence; }
             set { presence= value;}
         }
         [JsonIgnoreAttribute]
-        public TorlafenWizardCheckType_Design Presence_Design {
+        public AlfaWizardCheckType_Design Presence_Design {
             get {
-                if (presence == TorlafenWizardCheckType.Desirable)
-                    return TorlafenWizardCheckType_Design.Desirable;
+                if (presence == AlfaWizardCheckType.Desirable)
+                    return AlfaWizardCheckType_Design.Desirable;
                 else
-                    return TorlafenWizardCheckType_Design.Always;
+                    return AlfaWizardCheckType_Design.Always;
             }
             set {
-                if (value == TorlafenWizardCheckType_Design.Desirable)
-                    presence = TorlafenWizardCheckType.Desirable;
+                if (value == AlfaWizardCheckType_Design.Desirable)
+                    presence = AlfaWizardCheckType.Desirable;
                 else
-                    presence = TorlafenWizardCheckType.Always;
+                    presence = AlfaWizardCheckType.Always;
             }
         }
 
-        public TorlafenRuleResultType CheckResultType {
+        public AlfaRuleResultType CheckResultType {
             get { return checkResultType; }
             set { checkResultType = value; }
         }
@@ -926,11 +926,11 @@ namespace QuanoLix {
                 } else if (reader.Name == "Presence") {
                     
                     try {
-                        presence = (TorlafenWizardCheckType)Enum.Parse(typeof(TorlafenWizardCheckType),reader.Value,true);
+                        presence = (AlfaWizardCheckType)Enum.Parse(typeof(AlfaWizardCheckType),reader.Value,true);
                         // Info is no longer kept and is read as Always. An unknown value is logged
                         // and the previous presence is kept.
-                        if (presence == TorlafenWizardCheckType.Info)
-                            presence = TorlafenWizardCheckType.Always;
+                        if (presence == AlfaWizardCheckType.Info)
+                            presence = AlfaWizardCheckType.Always;
                     } catch (Exception exc1) {
                         LogHelper.WriteDebug(LogSubjects.System, exc1.Message, exc1);
                     }
@@ -938,7 +938,7 @@ namespace QuanoLix {
                     // An unparsable result type is logged and the previous value is kept rather
                     // than failing the whole load.
                     try {
-                        checkResultType = (TorlafenRuleResultType)Enum.Parse(typeof(TorlafenRuleResultType), reader.Value,true);
+                        checkResultType = (AlfaRuleResultType)Enum.Parse(typeof(AlfaRuleResultType), reader.Value,true);
                     } catch (Exception ex) {
                         LogHelper.WriteDebug(LogSubjects.System, ex.Message, ex);
                     }
@@ -955,10 +955,10 @@ namespace QuanoLix {
             while (reader.Read()) {
                 switch (reader.NodeType) {
                     case XmlNodeType.Element:
-                        if (reader.Name=="TorlafenMethod") {
+                        if (reader.Name=="AlfaMethod") {
                             if (methods==null) 
-                                methods = new TorlafenMethodArray();
-                            TorlafenMethod aMethod = new TorlafenMethod();
+                                methods = new AlfaMethodArray();
+                            AlfaMethod aMethod = new AlfaMethod();
                             aMethod.ReadXml(reader);
                             methods.Add(aMethod);
                         } 
@@ -974,7 +974,7 @@ namespace QuanoLix {
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter) {
+        public void WriteXml(AlfaXmlWriter xmlWriter) {
             xmlWriter.WriteStartElement(XMLTAG);
             if (name != "")
                 xmlWriter.WriteAttributeString("Name", name);
@@ -1001,10 +1001,10 @@ namespace QuanoLix {
         }
     }
 
-    public class TorlafenWizardCheckArray : List<TorlafenWizardCheck> {
-        public TorlafenWizardCheckArray() : base(4) {
+    public class AlfaWizardCheckArray : List<AlfaWizardCheck> {
+        public AlfaWizardCheckArray() : base(4) {
         }
-        public TorlafenWizardCheckArray(int aSize) : base(aSize) {
+        public AlfaWizardCheckArray(int aSize) : base(aSize) {
         }
     }
 }

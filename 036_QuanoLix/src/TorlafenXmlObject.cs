@@ -11,10 +11,10 @@ namespace QuanoLix
 	/// A named, stored XML definition with grouping, help, visibility and technical info. When
 	/// IsEncrypted is set, the definition text is encrypted when written and decrypted when read.
 	/// </summary>
-	public class TorlafenXmlObject : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenHelpProvider, ITorlafenQueryScan, IAssistantOwner, IDefMultipleConfigurable, ITorlafenXmlSerializable
+	public class AlfaXmlObject : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaHelpProvider, IAlfaQueryScan, IAssistantOwner, IDefMultipleConfigurable, IAlfaXmlSerializable
     {
 
-        public const string XMLTAG = "TorlafenXmlObject";
+        public const string XMLTAG = "AlfaXmlObject";
         [JsonIgnore]
         public override string XmlElementTag { get { return XMLTAG; } }
         [JsonIgnore]
@@ -38,11 +38,11 @@ namespace QuanoLix
 
         //----------------------------------------------------------------------
 
-        public TorlafenXmlObject() {
+        public AlfaXmlObject() {
 			}
         //--------------------------------------------------------
 
-        public TorlafenXmlObject(TorlafenXmlObject aXmlObj) {
+        public AlfaXmlObject(AlfaXmlObject aXmlObj) {
 			name = aXmlObj.name;
 			redirectTo = aXmlObj.redirectTo;
 			xmlDef = aXmlObj.xmlDef;
@@ -62,7 +62,7 @@ namespace QuanoLix
 		//----------------------------------------------------------------------
 
 		public IDefConfig CreateDefConfig() {
-			return new TorlafenXmlObject();
+			return new AlfaXmlObject();
 		}
 
 		//----------------------------------------------------------------------
@@ -145,7 +145,7 @@ namespace QuanoLix
         }
 
         //----------------------------------------------------------------------
-        [JsonConverter(typeof(TorlafenEncryptingJsonConverter), new object[] { true })]
+        [JsonConverter(typeof(AlfaEncryptingJsonConverter), new object[] { true })]
         public string XmlDefText {
             get {
                 return xmlDef;
@@ -158,7 +158,7 @@ namespace QuanoLix
 
 
         public int CompareTo(object anObj) {
-            TorlafenXmlObject anItem = (TorlafenXmlObject)anObj;
+            AlfaXmlObject anItem = (AlfaXmlObject)anObj;
             return name.CompareTo(anItem.name);
         }
         //-------------------------------------------------------------------
@@ -216,7 +216,7 @@ namespace QuanoLix
 			// IsEncrypted attributes may come in any order.
 			if (IsEncrypted) {
 				try {
-					xmlDef = TorlafenSymmetricCryptographyManager.DecryptDataFromString(xmlDef); 
+					xmlDef = AlfaSymmetricCryptographyManager.DecryptDataFromString(xmlDef); 
 					}
 				catch(Exception e) {
 					Trace.TraceError(e.Message);
@@ -243,7 +243,7 @@ namespace QuanoLix
 
 
 		//------------------------------------------------------------
-		public override void  WriteXml(TorlafenXmlWriter xmlWriter) {
+		public override void  WriteXml(AlfaXmlWriter xmlWriter) {
 			xmlWriter.WriteStartElement( XMLTAG);
 			xmlWriter.WriteAttributeString("Name", name);
 			xmlWriter.WriteAttributeString("Group", group);
@@ -251,7 +251,7 @@ namespace QuanoLix
 			xmlWriter.WriteAttributeString("IsEncrypted", XmlConvert.ToString(bEncrypted));
 			// The field stays in plain text in memory; only the written attribute is encrypted.
 			if (IsEncrypted ) {
-				string encXml = TorlafenSymmetricCryptographyManager.EncryptDataToString(xmlDef, "");
+				string encXml = AlfaSymmetricCryptographyManager.EncryptDataToString(xmlDef, "");
 				xmlWriter.WriteAttributeString("XmlDef", encXml);
 			}
 			else
@@ -358,21 +358,21 @@ namespace QuanoLix
 
     //-----------------------------------------------------------------
 
-    public class TorlafenXmlObjectArray : List<TorlafenXmlObject>
+    public class AlfaXmlObjectArray : List<AlfaXmlObject>
 	{
-	public TorlafenXmlObjectArray() : base (4) {}
-	public TorlafenXmlObjectArray(int aSize) : base(aSize) {}
+	public AlfaXmlObjectArray() : base (4) {}
+	public AlfaXmlObjectArray(int aSize) : base(aSize) {}
 
 
 	//-------------------------------------------------------------------
 
-    public TorlafenXmlObject FindByName(string aName) {
-		return Find((TorlafenXmlObject xmlO) => xmlO.Name.Equals(aName, StringComparison.OrdinalIgnoreCase));
+    public AlfaXmlObject FindByName(string aName) {
+		return Find((AlfaXmlObject xmlO) => xmlO.Name.Equals(aName, StringComparison.OrdinalIgnoreCase));
 		}
 	//-------------------------------------------------------------------
 
-    public TorlafenXmlObject FindByReference(TorlafenReference aRef) {
-		return Find((TorlafenXmlObject xmlO) => xmlO.Reference.Equals(aRef));
+    public AlfaXmlObject FindByReference(AlfaReference aRef) {
+		return Find((AlfaXmlObject xmlO) => xmlO.Reference.Equals(aRef));
 		}
 	//-------------------------------------------------------------------
 	}

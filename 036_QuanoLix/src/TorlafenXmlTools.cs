@@ -238,15 +238,15 @@ namespace QuanoLix
 		} // RemoveDuplications()
 	}
 	///////////////////////////////////////////////////////////////
-	public abstract class TorlafenXmlSerializableBase : ITorlafenXmlSerializable
+	public abstract class AlfaXmlSerializableBase : IAlfaXmlSerializable
 	{
 		#region ITorlafenXmlSerializable Members
 		public abstract string XmlElementTag { get; }
 		protected abstract void ClearXmlElements();
 		protected abstract void ReadXmlAttrs(XmlReader xmlReader);
-		protected abstract void WriteXmlAttrs(TorlafenXmlWriter xmlWriter);
+		protected abstract void WriteXmlAttrs(AlfaXmlWriter xmlWriter);
 		protected abstract void ReadXmlElements(XmlReader xmlReader);
-		protected abstract void WriteXmlElements(TorlafenXmlWriter xmlWriter);
+		protected abstract void WriteXmlElements(AlfaXmlWriter xmlWriter);
 		/// <summary>
 		/// Attributes are read first because the reader still sits on the start tag. The loop then
 		/// hands each child element to ReadXmlElements and returns at the first EndElement. So
@@ -271,7 +271,7 @@ namespace QuanoLix
 				}
 			}
 		}
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XmlElementTag);
 			WriteXmlAttrs(xmlWriter);
@@ -283,37 +283,37 @@ namespace QuanoLix
 	///////////////////////////////////////////////////////////////
 	public static class XmlSerializableUtils
 	{
-		public static void WriteXml(this ITorlafenXmlSerializable anObj, string trgFileName)
+		public static void WriteXml(this IAlfaXmlSerializable anObj, string trgFileName)
 		{
-			using (TorlafenXmlWriter xmlWriter = new TorlafenXmlWriter(trgFileName, Encoding.UTF8))
+			using (AlfaXmlWriter xmlWriter = new AlfaXmlWriter(trgFileName, Encoding.UTF8))
 			{
 				xmlWriter.WriteStartDocument();
 				anObj.WriteXml(xmlWriter);
 				xmlWriter.WriteEndDocument();
 			}
 		}
-		public static string WriteXmlContent(this ITorlafenXmlSerializable anObj)
+		public static string WriteXmlContent(this IAlfaXmlSerializable anObj)
 		{
 			return WriteXml(anObj);
 		}
-		public static string WriteXml(ITorlafenXmlSerializable anObj)
+		public static string WriteXml(IAlfaXmlSerializable anObj)
 		{
 			return WriteXml(anObj, Encoding.UTF8, false);
 		}
-		public static string WriteXml(ITorlafenXmlSerializable anObj, bool bExtractTechInfo)
+		public static string WriteXml(IAlfaXmlSerializable anObj, bool bExtractTechInfo)
 		{
 			return WriteXml(anObj, Encoding.UTF8, bExtractTechInfo);
 		}
 
-		public static string WriteXml(ITorlafenXmlSerializable anObj, Encoding enc)
+		public static string WriteXml(IAlfaXmlSerializable anObj, Encoding enc)
 		{
 			return WriteXml(anObj, enc, false);
 		}
-		public static string WriteXml(ITorlafenXmlSerializable anObj, Encoding enc, bool bExtractTechInfo)
+		public static string WriteXml(IAlfaXmlSerializable anObj, Encoding enc, bool bExtractTechInfo)
 		{
 			string techInfoHeader = "<IxviDexInfo";
 			using (MemoryStream anOutStream = new MemoryStream())
-			using (TorlafenXmlWriter xmlWriter = new TorlafenXmlWriter(anOutStream, enc))
+			using (AlfaXmlWriter xmlWriter = new AlfaXmlWriter(anOutStream, enc))
 			using (StreamReader reader = new StreamReader(anOutStream, enc))
 			{
 				anObj.WriteXml(xmlWriter);
@@ -349,7 +349,7 @@ namespace QuanoLix
 			if (string.IsNullOrWhiteSpace(xmlContent))
 				return "";
 
-			int iTorlafenCounter = 0;
+			int iAlfaCounter = 0;
 			using (MemoryStream memStream = new MemoryStream(Encoding.UTF8.GetBytes(xmlContent)))
 			using (XmlTextReader xmlTxt = new XmlTextReader(memStream))
 			{
@@ -362,28 +362,28 @@ namespace QuanoLix
 						// The first element met is always at depth 0, so this returns the Name
 						// attribute of the root. It gives "" when the attribute is blank or
 						// missing, or when there is no element at all.
-						if (iTorlafenCounter == 0)
+						if (iAlfaCounter == 0)
 							return xmlTxt.GetString("Name");
 						if (xmlTxt.IsEmptyElement == false)
-							iTorlafenCounter++;
+							iAlfaCounter++;
 					}
 					else if (xmlTxt.NodeType == XmlNodeType.EndElement)
 					{
-						iTorlafenCounter--;
+						iAlfaCounter--;
 					}
 				}
 			}
 			return "";
 		}
-		public static bool ReadXml(this ITorlafenXmlSerializable anObj, string xmlContent)
+		public static bool ReadXml(this IAlfaXmlSerializable anObj, string xmlContent)
 		{
 			return ReadXml(anObj, anObj.XmlElementTag, xmlContent, Encoding.UTF8);
 		}
-		public static bool ReadXml(ITorlafenXmlSerializable anObj, string anObjTag, string xmlContent)
+		public static bool ReadXml(IAlfaXmlSerializable anObj, string anObjTag, string xmlContent)
 		{
 			return ReadXml(anObj, anObjTag, xmlContent, Encoding.UTF8);
 		}
-		public static bool ReadXml(ITorlafenXmlSerializable anObj, string anObjTag, string xmlContent, Encoding enc)
+		public static bool ReadXml(IAlfaXmlSerializable anObj, string anObjTag, string xmlContent, Encoding enc)
 		{
 			if (string.IsNullOrWhiteSpace(xmlContent)) return false;
 			bool bRes = false;
@@ -409,7 +409,7 @@ namespace QuanoLix
 			return bRes;
 		}
 		
-		public static bool ReadXml(ITorlafenXmlSerializable anObj, string anObjTag, XmlReader xmlReader)
+		public static bool ReadXml(IAlfaXmlSerializable anObj, string anObjTag, XmlReader xmlReader)
 		{
 			while (xmlReader.Read())
 			{
@@ -430,24 +430,24 @@ namespace QuanoLix
 		/// This is a deep copy through the XML text. The target's ReadXml decides which state is
 		/// replaced.
 		/// </summary>
-		public static void Copy(ITorlafenXmlSerializable srcObj, string anObjTag, ITorlafenXmlSerializable trgObj)
+		public static void Copy(IAlfaXmlSerializable srcObj, string anObjTag, IAlfaXmlSerializable trgObj)
 		{
 			string s = WriteXml(srcObj);
 			ReadXml(trgObj, anObjTag, s);
 		}
-		public static void CopyTo(this ITorlafenXmlSerializable srcObj, ITorlafenXmlSerializable trgObj)
+		public static void CopyTo(this IAlfaXmlSerializable srcObj, IAlfaXmlSerializable trgObj)
 		{
 			string s = WriteXml(srcObj);
 			ReadXml(trgObj, trgObj.XmlElementTag, s);
 		}
-		public static string DSizeToXmlString(TorlafenDSize anObj)
+		public static string DSizeToXmlString(AlfaDSize anObj)
 		{
 			// The format is width and height in invariant XML number form, joined by '|'. For
 			// example, 1.5 x 2 gives "1.5|2".
 			string Res = XmlConvert.ToString(anObj.Width) + @"|" + XmlConvert.ToString(anObj.Height);
 			return Res;
 		}
-		public static TorlafenDSize DSizeFromXmlString(string aStr)
+		public static AlfaDSize DSizeFromXmlString(string aStr)
 		{
 			// Anything other than exactly two parts throws. A string with no '|' or with two of
 			// them fails.
@@ -455,23 +455,23 @@ namespace QuanoLix
 			if (aLst.Length != 2)
 				throw new InvalidOperationException("Incorrect format of serialized string.");
 
-			TorlafenDSize Res = new TorlafenDSize(XmlConvert.ToDouble(aLst[0]), XmlConvert.ToDouble(aLst[1]));
+			AlfaDSize Res = new AlfaDSize(XmlConvert.ToDouble(aLst[0]), XmlConvert.ToDouble(aLst[1]));
 			return Res;
 		}
 		////////////////////////////////////////
-		public static bool Equals(ITorlafenXmlSerializable obj1, ITorlafenXmlSerializable obj2)
+		public static bool Equals(IAlfaXmlSerializable obj1, IAlfaXmlSerializable obj2)
 		{
 			return Equals(obj1, obj2, false);
 		}
-		public static bool Equals(ITorlafenXmlSerializable obj1, ITorlafenXmlSerializable obj2, bool bExtractTechInfo)
+		public static bool Equals(IAlfaXmlSerializable obj1, IAlfaXmlSerializable obj2, bool bExtractTechInfo)
 		{
 			string s1 = WriteXml(obj1, bExtractTechInfo);
 			string s2 = WriteXml(obj2, bExtractTechInfo);
 			return s1.Equals(s2);
 		}
-		public static TorlafenNameValueCollection ReadElementAttributes(XmlReader reader)
+		public static AlfaNameValueCollection ReadElementAttributes(XmlReader reader)
 		{
-			TorlafenNameValueCollection attrMap = new TorlafenNameValueCollection(reader.AttributeCount);
+			AlfaNameValueCollection attrMap = new AlfaNameValueCollection(reader.AttributeCount);
 			for (int i = 0; i < reader.AttributeCount; ++i)
 			{
 				reader.MoveToAttribute(i);
@@ -585,10 +585,10 @@ namespace QuanoLix
 		#endregion
 
 		#region Processing TorlafenStrArray
-		public static TorlafenStrArray GetStringArray(this XmlReader reader, string aName, char del = ',')
+		public static AlfaStrArray GetStringArray(this XmlReader reader, string aName, char del = ',')
 		{
 			var attrValue = reader.GetAttribute(aName);
-			return new TorlafenStrArray(attrValue, del);
+			return new AlfaStrArray(attrValue, del);
 		}
 		#endregion
 
@@ -601,16 +601,16 @@ namespace QuanoLix
         #endregion
 
         #region Processing TorlafenStrArray
-        public static TorlafenStrArray GetStrArray(this XmlReader reader, string aName)
+        public static AlfaStrArray GetStrArray(this XmlReader reader, string aName)
 		{
-			TorlafenStrArray val = new TorlafenStrArray();
+			AlfaStrArray val = new AlfaStrArray();
 			string attrValue = reader.GetAttribute(aName);
 			if (!string.IsNullOrWhiteSpace(attrValue))
 				val.Set(attrValue, ',');
 			return val;
 		}
 
-		public static void WriteStrArray(this XmlWriter writer, string aName, TorlafenStrArray val)
+		public static void WriteStrArray(this XmlWriter writer, string aName, AlfaStrArray val)
 		{
 			writer.WriteAttributeString(aName, val.ToCommaString());
 		}
@@ -765,7 +765,7 @@ namespace QuanoLix
 		#endregion
 
 		#region Processing strArray
-		public static bool GetStrArrayValue(XmlReader reader, string aName, TorlafenStrArray val, char del)
+		public static bool GetStrArrayValue(XmlReader reader, string aName, AlfaStrArray val, char del)
 		{
 			string attrValue = reader.GetAttribute(aName);
 			if (!string.IsNullOrWhiteSpace(attrValue))
@@ -815,16 +815,16 @@ namespace QuanoLix
 
 			return Enum.TryParse<TEnum>(attrValue, true, out TEnum enumVal) ? enumVal : (TEnum?)null;
 		}
-		public static bool GetAccessibilityValue(XmlReader reader, out TorlafenAccessibility val)
+		public static bool GetAccessibilityValue(XmlReader reader, out AlfaAccessibility val)
 		{
 			string attrValue = reader.GetAttribute("Accessibility");
-			if (Enum.TryParse(attrValue, true, out TorlafenAccessibility enumVal))
+			if (Enum.TryParse(attrValue, true, out AlfaAccessibility enumVal))
 			{
 				val = enumVal;
 				return true;
 			}
 			// Private is the fallback when the attribute is missing or does not parse.
-			val = TorlafenAccessibility.Private;
+			val = AlfaAccessibility.Private;
 			return false;
 		}
 		public static bool GetVisibilityValue(XmlReader reader, out Visibility val)
@@ -883,18 +883,18 @@ namespace QuanoLix
 		}
 	}
 	///////////////////////////////////////////////////////////////
-	public class TorlafenXmlWriter : XmlTextWriter
+	public class AlfaXmlWriter : XmlTextWriter
 	{
-		public TorlafenXmlWriter(Stream aStream, Encoding enc) : base(aStream, enc)
+		public AlfaXmlWriter(Stream aStream, Encoding enc) : base(aStream, enc)
 		{
 			// Indented output is part of the text that Equals and tech-info stripping work on.
 			Formatting = System.Xml.Formatting.Indented;
 		}
-		public TorlafenXmlWriter(string aFileName, Encoding enc) : base(aFileName, enc)
+		public AlfaXmlWriter(string aFileName, Encoding enc) : base(aFileName, enc)
 		{
 			Formatting = System.Xml.Formatting.Indented;
 		}
-		public TorlafenXmlWriter(StringWriter aStringWriter) : base(aStringWriter)
+		public AlfaXmlWriter(StringWriter aStringWriter) : base(aStringWriter)
 		{
 			Formatting = System.Xml.Formatting.Indented;
 		}

@@ -8,7 +8,7 @@ namespace QuanoLix
     /// One screen's settings as an XML element: attributes hold the scalar fields, child elements
     /// hold control settings and sub-settings.
     /// </summary>
-    public class ClassViewSettings : TorlafenXmlSerializableBase
+    public class ClassViewSettings : AlfaXmlSerializableBase
     {
         #region Consts
         /// <summary>
@@ -41,7 +41,7 @@ namespace QuanoLix
             if (!string.IsNullOrWhiteSpace(XmlSerializableUtils.GetString(xmlReader, "ClassName")))
                 ClassName = XmlSerializableUtils.GetString(xmlReader, "ClassName");
         }
-        protected override void WriteXmlAttrs(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
         {
             XmlSerializableUtils.WriteString(xmlWriter, "Name", Name, false);
             XmlSerializableUtils.WriteString(xmlWriter, "Caption", Caption, false);
@@ -51,7 +51,7 @@ namespace QuanoLix
             // attribute as "leave unchanged".
             if(!string.IsNullOrWhiteSpace(ClassName)) XmlSerializableUtils.WriteString(xmlWriter, "ClassName", ClassName, false);
         }
-        protected override void WriteXmlElements(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlElements(AlfaXmlWriter xmlWriter)
         {
             Controls.ForEach(c => c.WriteXml(xmlWriter));
             POSettings.ForEach(po => po.WriteXml(xmlWriter));
@@ -100,7 +100,7 @@ namespace QuanoLix
         public ClassPOSettingsArray POSettings = new ClassPOSettingsArray();
     }
 
-    public class ClassViewSettingsArray : List<ClassViewSettings>, ITorlafenXmlSerializable
+    public class ClassViewSettingsArray : List<ClassViewSettings>, IAlfaXmlSerializable
     {
         // property
         public string XmlElementTag
@@ -133,7 +133,7 @@ namespace QuanoLix
                 }
             }
         }
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement("ViewSettingArray");
             ForEach(set => set.WriteXml(xmlWriter));

@@ -13,7 +13,7 @@ namespace QuanoLix
     /// Эти классы (данные) устанавливаются в rws.cs:TorlafenRAVAdapter:
     /// protected virtual void ReadProjectPropertiesDescriptions(string[] classNames, object[] infoIndic) 
     /// </summary>
-    public class TorlafenClassPropGroups : ITorlafenXmlSerializable
+    public class AlfaClassPropGroups : IAlfaXmlSerializable
     {
         public const string XMLTAG = "ClassPropGroups";
 
@@ -22,7 +22,7 @@ namespace QuanoLix
         /// Например, расширить группу свойств полей таблицы отчетной формы может кнопка
         /// - обратившаясь к файлу Web - справки.
         /// </summary>
-        public TorlafenStrArray AddedGrpProperties { get; set; } = new TorlafenStrArray();
+        public AlfaStrArray AddedGrpProperties { get; set; } = new AlfaStrArray();
 
         /// <summary>
         /// Определяет динамически возникшую группу, название БД, ини секции и таблицы
@@ -63,7 +63,7 @@ namespace QuanoLix
                         // past its content. Its values are not stored on this instance.
                         if (reader.Name == XMLTAG)
                         {
-                            var set = new TorlafenClassPropGroups();
+                            var set = new AlfaClassPropGroups();
                             set.ReadXml(reader);
                         }
                         break;
@@ -75,7 +75,7 @@ namespace QuanoLix
             }
         }
 
-        public virtual void WriteXml(TorlafenXmlWriter xmlWriter)
+        public virtual void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             XmlSerializableUtils.WriteString(xmlWriter, "Caption", Caption);
@@ -91,7 +91,7 @@ namespace QuanoLix
     /// <para/>Набор групп свойств, см: rws.cs::TorlafenRAVAdapter: protected List< TorlafenClassPropGroups> ObjectGroupsProperties { get; }
     /// <para/>Класс не обьявлен в T4 шаблоне в Internal\RAV\Custom\MetaObjectsCustom\TorlafenClassPropGroupsArray.cs
     /// </summary>
-    public class TorlafenClassPropGroupsArray : List<TorlafenClassPropGroups>, ITorlafenXmlSerializable
+    public class AlfaClassPropGroupsArray : List<AlfaClassPropGroups>, IAlfaXmlSerializable
     {
         public const string XMLTAG = "ClassPropGroupsArray"; 
 
@@ -100,7 +100,7 @@ namespace QuanoLix
         /// <example>Для внутреннего использования: израсходован в 9.1, при этом класс достался в пользование из TorlafenF_ISI</example><para/>
         /// <example>Скорее всего для временного хранения элемента при разборе из XML</example>
         /// </summary>
-        public TorlafenClassPropGroups PropGroups { get; set; }
+        public AlfaClassPropGroups PropGroups { get; set; }
 
         public string XmlElementTag
         {
@@ -124,7 +124,7 @@ namespace QuanoLix
                         // what WriteXml emits for each group.
                         if (xmlReader.Name == "ClassPropGroups")
                         {
-                            var set = new TorlafenClassPropGroups();
+                            var set = new AlfaClassPropGroups();
                             set.ReadXml(xmlReader);
                             Add(set);
                         } 
@@ -135,7 +135,7 @@ namespace QuanoLix
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             // An empty list writes no element at all, rather than an empty ClassPropGroupsArray
             // element.

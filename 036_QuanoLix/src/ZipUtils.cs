@@ -122,7 +122,7 @@ namespace QuanoLix
                 throw new Exception("Directory '" + aDirName + "' does not exist.");
             }
 
-            TorlafenStrArray fileNames = new TorlafenStrArray();
+            AlfaStrArray fileNames = new AlfaStrArray();
             // Only the top-level files are collected and subfolders are not included. An empty
             // folder throws instead of producing an empty archive.
             FileInfo[] files = directory.GetFiles();
@@ -614,7 +614,7 @@ namespace QuanoLix
             {
                 // Names are looked up by the position of the file, so a shorter array would run
                 // out of range part-way through the archive.
-                throw new TorlafenSolutionException("Number of new file names must be at least the same as a number of new files.");
+                throw new AlfaSolutionException("Number of new file names must be at least the same as a number of new files.");
             }
             
             // Without a password, the entries are not encrypted

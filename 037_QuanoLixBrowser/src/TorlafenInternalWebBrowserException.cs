@@ -7,20 +7,20 @@ namespace QuanoLix.Browser;
 /// A distinct type lets the host catch browser failures apart from other exceptions.
 /// </summary>
 [Serializable]
-internal class TorlafenInternalWebBrowserException : Exception
+internal class AlfaInternalWebBrowserException : Exception
 {
-    public TorlafenInternalWebBrowserException(string message) : base(message)
+    public AlfaInternalWebBrowserException(string message) : base(message)
     {
     }
 
     /// <summary>
     /// Both message and cause may be null; the base Exception accepts either.
     /// </summary>
-    public TorlafenInternalWebBrowserException(string? message, Exception? innerException) : base(message, innerException)
+    public AlfaInternalWebBrowserException(string? message, Exception? innerException) : base(message, innerException)
     {
     }
 
-    protected TorlafenInternalWebBrowserException(SerializationInfo serializationInfo, StreamingContext streamingContext)
+    protected AlfaInternalWebBrowserException(SerializationInfo serializationInfo, StreamingContext streamingContext)
     {
     }
 }

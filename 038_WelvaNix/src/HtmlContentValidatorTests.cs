@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using QuanoLix.Exceptions;
 using WelvaNix.Utilities;
 using WelvaNix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 
@@ -93,7 +93,7 @@ namespace WelvaNix
     {
       string htmlContent = TestResourceHelper.GetTextFromResource<HtmlContentValidatorTests>("ProhibitedTagHTML.html", "Resources");
 
-      Assert.ThrowsException<TorlafenHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
+      Assert.ThrowsException<AlfaHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
     }
 
     [TestMethod]
@@ -101,7 +101,7 @@ namespace WelvaNix
     {
       string htmlContent = TestResourceHelper.GetTextFromResource<HtmlContentValidatorTests>("ProhibitedAttributeHTML.html", "Resources");
 
-      Assert.ThrowsException<TorlafenHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
+      Assert.ThrowsException<AlfaHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
     }
 
     [TestMethod]
@@ -109,7 +109,7 @@ namespace WelvaNix
     {
       string htmlContent = TestResourceHelper.GetTextFromResource<HtmlContentValidatorTests>("ProhibitedSrcHTML.html", "Resources");
 
-      Assert.ThrowsException<TorlafenHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
+      Assert.ThrowsException<AlfaHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
     }
 
     [TestMethod]
@@ -134,7 +134,7 @@ namespace WelvaNix
     {
       string htmlContent = TestResourceHelper.GetTextFromResource<HtmlContentValidatorTests>("ProhibitedUrlHTML.html", "Resources");
 
-      Assert.ThrowsException<TorlafenHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
+      Assert.ThrowsException<AlfaHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
     }
 
     [TestMethod]
@@ -162,7 +162,7 @@ namespace WelvaNix
     {
       string htmlContent = TestResourceHelper.GetTextFromResource<HtmlContentValidatorTests>("ProhibitedAbsoluteUrlHTMLWithPartialRel.html", "Resources");
 
-      Assert.ThrowsException<TorlafenHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
+      Assert.ThrowsException<AlfaHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
     }
 
     /// <summary>
@@ -173,7 +173,7 @@ namespace WelvaNix
     {
       string htmlContent = TestResourceHelper.GetTextFromResource<HtmlContentValidatorTests>("ProhibitedAbsoluteUrlHTMLWithEmptyRel.html", "Resources");
 
-      Assert.ThrowsException<TorlafenHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
+      Assert.ThrowsException<AlfaHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
     }
 
     [TestMethod]
@@ -218,7 +218,7 @@ namespace WelvaNix
     {
       string htmlContent = TestResourceHelper.GetTextFromResource<HtmlContentValidatorTests>("ProhibitedMediaAttributeHTML.html", "Resources");
 
-      Assert.ThrowsException<TorlafenHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
+      Assert.ThrowsException<AlfaHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
     }
 
     /// <summary>
@@ -231,7 +231,7 @@ namespace WelvaNix
       // Verbatim string, so the entity text reaches the validator exactly as written.
       string htmlContent = @"<object/data=&quot;jav&#x61;sc&#x72;ipt&#x3a;al&#x65;rt&#x28;document.cookie&#x29;&quot;>";
 
-      Assert.ThrowsException<TorlafenHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
+      Assert.ThrowsException<AlfaHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, null));
     }
 
     /// <summary>
@@ -308,7 +308,7 @@ namespace WelvaNix
 
       // If no alias matches, CreateModelSource returns null and ms.ViewManager throws
       // NullReferenceException, not the expected validation exception.
-      Assert.ThrowsException<TorlafenHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, ms.ViewManager));
+      Assert.ThrowsException<AlfaHtmlValidationException>(() => HtmlContentValidator.ValidateRichTextHtmlFragment(htmlContent, ms.ViewManager));
     }
   }
 }

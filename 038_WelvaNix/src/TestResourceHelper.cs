@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using TorlafenCore;
+using AlfaCore;
 
 namespace WelvaNix
 {
@@ -29,21 +29,21 @@ namespace WelvaNix
       }
     }
 
-    internal static TorlafenModelSource CreateModelSource(string anAliasPrefix = "IssueDemo")
+    internal static AlfaModelSource CreateModelSource(string anAliasPrefix = "IssueDemo")
     {
-      var msAliasMan = new TorlafenMSAliasManager();
+      var msAliasMan = new AlfaMSAliasManager();
 
       msAliasMan.ReadXml();
 
       // Takes the first alias whose name starts with the prefix, so the alias order decides which
       // one is used when several match.
-      var msAlias = msAliasMan.Aliases.Cast<TorlafenMSAlias>().FirstOrDefault((al) => al.Name.StartsWith(anAliasPrefix));
+      var msAlias = msAliasMan.Aliases.Cast<AlfaMSAlias>().FirstOrDefault((al) => al.Name.StartsWith(anAliasPrefix));
       if (null == msAlias)
         return null;
 
-      var ms = new TorlafenModelSource(true);
+      var ms = new AlfaModelSource(true);
 
-      var loginInfo = TorlafenLoginInfo.CreateSysAdminLoginInfo(msAlias);
+      var loginInfo = AlfaLoginInfo.CreateSysAdminLoginInfo(msAlias);
 
       ms.Start(loginInfo, true, true, false, "");
 

@@ -2,12 +2,12 @@ using System; // System.Console
 using MiteRex;
 using QuanoLix;
 using System.Collections.Generic;
-using TorlafenInterfaceCommon;
-using TorlafenCore;
+using AlfaInterfaceCommon;
+using AlfaCore;
 using PrideRen;
 
 namespace MiteRex {
-    class ExpImpManager : TorlafenInterface {
+    class ExpImpManager : AlfaInterface {
 
         public override bool ParseCommandLineArguments(string[] args) {
 
@@ -94,13 +94,13 @@ namespace MiteRex {
             string filename = arguments.ResultArguments["i"];
 
 
-            TorlafenExportHeader header = null;
+            AlfaExportHeader header = null;
             int prevAccCulture;
 
             try {
                 // A header that cannot be read ends the import with 1 before any culture change is
                 // made.
-                header = TorlafenExportImport.ReadHeaderFromFile(filename);
+                header = AlfaExportImport.ReadHeaderFromFile(filename);
             }
             catch (Exception ex) {
                 logWriter.WriteError(ex);
@@ -113,7 +113,7 @@ namespace MiteRex {
             header.FullDatabase = false;
 
             // We want to import only instances
-            header.InstImportType = TorlafenInstImportType.OnlyInstances;
+            header.InstImportType = AlfaInstImportType.OnlyInstances;
 
             // Set system culture for this thread for all calculations.
             // Change culture back to the one that was prev. set.
@@ -123,7 +123,7 @@ namespace MiteRex {
             // in same culture settings.
             prevAccCulture = ms.SetDataCulture(-1);
             try {
-                TorlafenExportImport aei = new TorlafenExportImport(ms);
+                AlfaExportImport aei = new AlfaExportImport(ms);
 
                 aei.ImportInstancesFromFile(header, filename);
                 logWriter.WriteInfo("Import completed.");
@@ -144,7 +144,7 @@ namespace MiteRex {
         protected int Export() {
             // A null result means the lookup already printed why, so only the exit code is
             // returned.
-            TorlafenExportDef aed = GetExportDef(ms, arguments.ResultArguments["exportdef"]);
+            AlfaExportDef aed = GetExportDef(ms, arguments.ResultArguments["exportdef"]);
 
             if (aed == null)
                 return 1;
@@ -155,7 +155,7 @@ namespace MiteRex {
             try {
                 aed.Init(ms);
 
-                TorlafenExportImport aei = new TorlafenExportImport(ms);
+                AlfaExportImport aei = new AlfaExportImport(ms);
                 try {
                     aei.ExportToFile(aed);
 
@@ -175,17 +175,17 @@ namespace MiteRex {
         }
 
         
-        protected TorlafenExportDef GetExportDef(TorlafenModelSource aMs, string aDefName)
+        protected AlfaExportDef GetExportDef(AlfaModelSource aMs, string aDefName)
         {
-            TorlafenSql sql = new TorlafenSql("TORLAFEN_INSTANCE_EXPORT_DEF", "");
+            AlfaSql sql = new AlfaSql("ALFA_INSTANCE_EXPORT_DEF", "");
             // Single quotes are doubled so the name stays one string literal; a null name becomes
             // an empty name.
             sql.Where = "NAME = '" + (aDefName ?? "").Replace("'", "''") + "'";
 
-            TorlafenRefArray refArray = new TorlafenRefArray();
+            AlfaRefArray refArray = new AlfaRefArray();
             try
             {
-                TorlafenDataSet ds = ms.GetDataSet(sql);
+                AlfaDataSet ds = ms.GetDataSet(sql);
                 refArray.Add(ds.GetRowsReferences());
             }
             catch (Exception ex)
@@ -204,14 +204,14 @@ namespace MiteRex {
             }
 
 
-            TorlafenInstance instExpDef = aMs.GetInstance(refArray[0]);
+            AlfaInstance instExpDef = aMs.GetInstance(refArray[0]);
 
             if (instExpDef == null){
                 System.Console.WriteLine("Can't load export definition having name: " + aDefName);
                 return null;
             }
 
-            TorlafenExportDef expDef = new TorlafenExportDef();
+            AlfaExportDef expDef = new AlfaExportDef();
 
             try
             {

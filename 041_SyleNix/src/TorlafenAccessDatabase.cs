@@ -3,14 +3,14 @@ using System.Data;
 using System.Data.OleDb;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace SyleNix
 {
     /// <summary>
     /// This class represents the Microsoft® Access database.
     /// </summary>
-    public class TorlafenAccessDatabase : TorlafenOleDbDatabase
+    public class AlfaAccessDatabase : AlfaOleDbDatabase
     {
         /// <summary>
         /// No audit manager exists for Access, so callers receive null and must check for it before
@@ -21,7 +21,7 @@ namespace SyleNix
             return null;
         }
 
-        public override TorlafenDbSystemInfo GetGlobalIdSystemPart()
+        public override AlfaDbSystemInfo GetGlobalIdSystemPart()
         {
             throw new NotSupportedException();
         }
@@ -154,7 +154,7 @@ namespace SyleNix
                 // rethrown unchanged.
                 if (conn.State != ConnectionState.Open)
                 {
-                    lastException = new TorlafenDBException(TorlafenDriversError.CONNECTION_CLOSURE);
+                    lastException = new AlfaDBException(AlfaDriversError.CONNECTION_CLOSURE);
                     throw lastException;
                 }
                 lastException = ex;
@@ -174,7 +174,7 @@ namespace SyleNix
                 // reported as a closure error, and anything else is rethrown.
                 if (conn.State != ConnectionState.Open)
                 {
-                    lastException = new TorlafenDBException(TorlafenDriversError.CONNECTION_CLOSURE);
+                    lastException = new AlfaDBException(AlfaDriversError.CONNECTION_CLOSURE);
                     throw lastException;
                 }
                 else
@@ -185,12 +185,12 @@ namespace SyleNix
             }
         }
 
-        public override int ExecuteSqlWithParams(String anSql, TorlafenNameObjectCollection aParams)
+        public override int ExecuteSqlWithParams(String anSql, AlfaNameObjectCollection aParams)
         {
             throw new NotSupportedException();
         }
 
-        public override String GetConnectionString(TorlafenMSAlias dbAlias)
+        public override String GetConnectionString(AlfaMSAlias dbAlias)
         {
             String str = "";
             // The path comes from the alias field, not from the dbAlias argument. OLE DB
@@ -202,31 +202,31 @@ namespace SyleNix
             return str;
         }
 
-        public override String GetColumnTypeSqlName(TorlafenDbColumnType aType, int aLength, bool bAllowNulls)
+        public override String GetColumnTypeSqlName(AlfaDbColumnType aType, int aLength, bool bAllowNulls)
         {
             String databaseTypeName;
             switch (aType)
             {
-                case TorlafenDbColumnType.SMALLINT:
+                case AlfaDbColumnType.SMALLINT:
                     databaseTypeName = "SHORT"; break;
-                case TorlafenDbColumnType.INT:
+                case AlfaDbColumnType.INT:
                     databaseTypeName = "INTEGER"; break;
                 // INT64 maps to Access LONG, which holds only 32 bits; see ToType, which reports
                 // Int32 for this type.
-                case TorlafenDbColumnType.INT64:
+                case AlfaDbColumnType.INT64:
                     databaseTypeName = "LONG"; break;
-                case TorlafenDbColumnType.FLOAT:
+                case AlfaDbColumnType.FLOAT:
                     databaseTypeName = "DOUBLE"; break;
-                case TorlafenDbColumnType.BOOLEAN:
+                case AlfaDbColumnType.BOOLEAN:
                     databaseTypeName = "YESNO"; break;
-                case TorlafenDbColumnType.DATETIME:
-                case TorlafenDbColumnType.ALFADATETIME:
+                case AlfaDbColumnType.DATETIME:
+                case AlfaDbColumnType.ALFADATETIME:
                     databaseTypeName = "DATETIME"; break;
-                case TorlafenDbColumnType.CURRENCY:
+                case AlfaDbColumnType.CURRENCY:
                     databaseTypeName = "CURRENCY"; break;
-                case TorlafenDbColumnType.BLOB:
+                case AlfaDbColumnType.BLOB:
                     databaseTypeName = "LONGBINARY"; break;
-                case TorlafenDbColumnType.BLOB_FILE:
+                case AlfaDbColumnType.BLOB_FILE:
                     if (aLength > 0)
                         databaseTypeName = "VARBINARY(" + aLength.ToString() + ")";
                     else
@@ -235,14 +235,14 @@ namespace SyleNix
                 // Access text columns hold at most 255 characters, so anything longer becomes
                 // MEMO. For example, a length of 300 gives MEMO, 40 gives VARCHAR(40), and 0 gives
                 // VARCHAR with no length.
-                case TorlafenDbColumnType.VARCHAR:
+                case AlfaDbColumnType.VARCHAR:
                     if (aLength > 255)
                         databaseTypeName = "MEMO";
                     else if (aLength > 0)
                         databaseTypeName = "VARCHAR(" + aLength.ToString() + ")";
                     else databaseTypeName = "VARCHAR";
                     break;
-                case TorlafenDbColumnType.NVARCHAR:
+                case AlfaDbColumnType.NVARCHAR:
                     if (aLength > 255)
                         databaseTypeName = "MEMO";
                     else if (aLength > 0)
@@ -258,16 +258,16 @@ namespace SyleNix
             return databaseTypeName;
         }
 
-        protected override String GetTableIndexCreateSql(TorlafenDbIndex anIndex)
+        protected override String GetTableIndexCreateSql(AlfaDbIndex anIndex)
         {
             String str = "";
             // The cast assumes ColumnNames is a TorlafenStrArray; any other type throws
             // InvalidCastException.
-            TorlafenStrArray aList = (TorlafenStrArray)anIndex.ColumnNames;
+            AlfaStrArray aList = (AlfaStrArray)anIndex.ColumnNames;
             int iCount = aList.Count;
             switch (anIndex.IndexType)
             {
-                case TorlafenDbIndexType.PRIMARY:
+                case AlfaDbIndexType.PRIMARY:
                     if (iCount > 0)
                     {
                         str = "PRIMARY KEY(";
@@ -282,7 +282,7 @@ namespace SyleNix
                         str += ")";
                     }
                     break;
-                case TorlafenDbIndexType.UNIQUE:
+                case AlfaDbIndexType.UNIQUE:
                     if (iCount > 0)
                     {
                         str = "UNIQUE (";
@@ -295,7 +295,7 @@ namespace SyleNix
                         str += ")";
                     }
                     break;
-                case TorlafenDbIndexType.FOREIGN:
+                case AlfaDbIndexType.FOREIGN:
                     // A foreign key is emitted only when every local column has a referenced
                     // column and a referenced table is named; otherwise the method returns an
                     // empty string. An index with no columns also yields an empty string.
@@ -327,11 +327,11 @@ namespace SyleNix
             return str;
         }
 
-        public override Type ToType(TorlafenDbColumnType aType)
+        public override Type ToType(AlfaDbColumnType aType)
         {
             // Int32 is reported here to match the LONG column type created for INT64; values
             // outside the 32-bit range cannot round-trip.
-            if (aType == TorlafenDbColumnType.INT64)
+            if (aType == AlfaDbColumnType.INT64)
                 return Type.GetType("System.Int32");
             else return base.ToType(aType);
         }
@@ -356,12 +356,12 @@ namespace SyleNix
             throw new NotSupportedException();
         }
 
-        public override void CreateClassIntegrityTrigger(TorlafenClass aClass)
+        public override void CreateClassIntegrityTrigger(AlfaClass aClass)
         {
             throw new NotSupportedException();
         }
 
-        public override void CreateIDocumentIntegrityTrigger(TorlafenClass aClass)
+        public override void CreateIDocumentIntegrityTrigger(AlfaClass aClass)
         {
             throw new NotSupportedException();
         }
@@ -389,11 +389,11 @@ namespace SyleNix
             throw new NotSupportedException();
         }
 
-        public override void AddKey(TorlafenClass aClass, TorlafenClassKey aKey)
+        public override void AddKey(AlfaClass aClass, AlfaClassKey aKey)
         {
         }
 
-        public override void DeleteKey(TorlafenClass aClass, TorlafenClassKey aKey)
+        public override void DeleteKey(AlfaClass aClass, AlfaClassKey aKey)
         {
         }
 
@@ -407,19 +407,19 @@ namespace SyleNix
             throw new NotSupportedException();
         }
 
-        public override TorlafenDbCursor CreateCursor()
+        public override AlfaDbCursor CreateCursor()
         {
-            return new TorlafenAccessDbCursor(this);
+            return new AlfaAccessDbCursor(this);
         }
 
-        public override TorlafenDbReader CreateReader()
+        public override AlfaDbReader CreateReader()
         {
-            return new TorlafenAccessDbReader(this);
+            return new AlfaAccessDbReader(this);
         }
 
-        public override TorlafenDbWriter CreateWriter(DbWriteOperation anOperation)
+        public override AlfaDbWriter CreateWriter(DbWriteOperation anOperation)
         {
-            return new TorlafenAccessDbWriter(this, anOperation);
+            return new AlfaAccessDbWriter(this, anOperation);
         }
 
         protected override string GetAllTablesSqlQuery()

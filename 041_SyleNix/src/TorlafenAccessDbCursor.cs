@@ -2,18 +2,18 @@ using System;
 using System.Data;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace SyleNix
 {
     /// <summary>
     /// Summary description for TorlafenAccessDbCursor.
     /// </summary>
-    public class TorlafenAccessDbCursor : TorlafenDbCursor
+    public class AlfaAccessDbCursor : AlfaDbCursor
     {
 
-        public TorlafenAccessDbCursor(TorlafenAccessDatabase aDb)
-            : base((TorlafenDatabase)aDb)
+        public AlfaAccessDbCursor(AlfaAccessDatabase aDb)
+            : base((AlfaDatabase)aDb)
         {
         }
 

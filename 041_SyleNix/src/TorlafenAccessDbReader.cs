@@ -2,18 +2,18 @@ using System;
 using System.Data;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace SyleNix
 {
     /// <summary>
     /// Summary description for TorlafenAccessDbReader.
     /// </summary>
-    public class TorlafenAccessDbReader : TorlafenDbReader
+    public class AlfaAccessDbReader : AlfaDbReader
     {
 
-        public TorlafenAccessDbReader(TorlafenAccessDatabase aDb)
-            : base((TorlafenDatabase)aDb)
+        public AlfaAccessDbReader(AlfaAccessDatabase aDb)
+            : base((AlfaDatabase)aDb)
         {
         }
 

@@ -1,17 +1,17 @@
 using System;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace SyleNix
 {
     /// <summary>
     /// Summary description for TorlafenAccessDbWriter.
     /// </summary>
-    public class TorlafenAccessDbWriter : TorlafenOleDbWriter
+    public class AlfaAccessDbWriter : AlfaOleDbWriter
     {
 
-        public TorlafenAccessDbWriter(TorlafenAccessDatabase aDb, DbWriteOperation anOperation)
+        public AlfaAccessDbWriter(AlfaAccessDatabase aDb, DbWriteOperation anOperation)
             : base(aDb, anOperation)
         {
         }

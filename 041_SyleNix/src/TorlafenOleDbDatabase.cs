@@ -3,17 +3,17 @@ using System.Data;
 using System.Data.OleDb;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace SyleNix
 {
     /// <summary>
     /// Base class of the OLE DB database drivers.
     /// </summary>
-    public abstract class TorlafenOleDbDatabase : TorlafenDatabase
+    public abstract class AlfaOleDbDatabase : AlfaDatabase
     {
 
-        public TorlafenOleDbDatabase()
+        public AlfaOleDbDatabase()
             : base()
         {
             // A connection object exists from construction on, so its state can be queried before
@@ -44,9 +44,9 @@ namespace SyleNix
             return new OleDbDataAdapter();
         }
 
-        public override TorlafenDbWriter CreateWriter(DbWriteOperation anOperation)
+        public override AlfaDbWriter CreateWriter(DbWriteOperation anOperation)
         {
-            return new TorlafenOleDbWriter(this, anOperation);
+            return new AlfaOleDbWriter(this, anOperation);
         }
 
         protected override IDbCommand CreateCommandObject()
@@ -91,9 +91,9 @@ namespace SyleNix
             return par;
         }
 
-        public override TorlafenDbExceptionType GetExceptionType(Exception ex)
+        public override AlfaDbExceptionType GetExceptionType(Exception ex)
         {
-            return TorlafenDbExceptionType.OTHER;
+            return AlfaDbExceptionType.OTHER;
         }
     }
 }

@@ -2,16 +2,16 @@ using System;
 using System.Collections;
 using System.Data;
 
-using TorlafenCore;
+using AlfaCore;
 
 namespace SyleNix
 {
 	/// <summary>
 	/// Summary description for TorlafenOleDbWriter.
 	/// </summary>
-	public class TorlafenOleDbWriter : TorlafenDbWriter
+	public class AlfaOleDbWriter : AlfaDbWriter
 	{
-		public TorlafenOleDbWriter(TorlafenOleDbDatabase aDb, DbWriteOperation anOperation) : base(aDb, anOperation)
+		public AlfaOleDbWriter(AlfaOleDbDatabase aDb, DbWriteOperation anOperation) : base(aDb, anOperation)
 		{
 		}
 
@@ -31,7 +31,7 @@ namespace SyleNix
                     // The schema's ProviderType value is read as a DbType and passed to the
                     // overload that applies it as an OleDbType.
                     DbType dataType = (DbType)schemaTbl.DataTable.Rows[i]["ProviderType"];
-                    par = ((TorlafenOleDbDatabase)db).CreateParameterObject(colName, colName, dataType, maxDataSize, true);
+                    par = ((AlfaOleDbDatabase)db).CreateParameterObject(colName, colName, dataType, maxDataSize, true);
                     cmd.Parameters.Add(par);
                 }
                 else par = (IDataParameter)cmd.Parameters[i];

@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace EvdeLio
@@ -8,9 +8,9 @@ namespace EvdeLio
     /// Builds SQL Server triggers that keep one open history row per record, marked by AUDIT_TIME2
     /// NULL. That row is closed with a timestamp when the record changes or is deleted.
     /// </summary>
-    public class TorlafenSqlAuditManager : DBAuditManager
+    public class AlfaSqlAuditManager : DBAuditManager
     {
-        public TorlafenSqlAuditManager(TorlafenDatabase aDB) : base(aDB)
+        public AlfaSqlAuditManager(AlfaDatabase aDB) : base(aDB)
         {
         }
 
@@ -18,14 +18,14 @@ namespace EvdeLio
         /// Creates insert, update and delete triggers for one class table. The audit table must
         /// already hold every column collected here, apart from blobs, which are probed for.
         /// </summary>
-        public override void CreateClassAuditTrigger(TorlafenCore.TorlafenClass aClass, TorlafenIntArray aCultures)
+        public override void CreateClassAuditTrigger(AlfaCore.AlfaClass aClass, AlfaIntArray aCultures)
         {
             // Existing audit triggers are dropped first because CREATE TRIGGER fails when the name
             // already exists. That makes the method safe to rerun after the schema changes.
             DeleteClassAuditTrigger(aClass);
             string lClassTableName = aClass.DBTableName;
             string lAuditTableName = aClass.AuditTableName;
-            TorlafenStrArray lAuditTriggerFields = new TorlafenStrArray();
+            AlfaStrArray lAuditTriggerFields = new AlfaStrArray();
             lAuditTriggerFields.Add("AUDIT_TIME1");
             lAuditTriggerFields.Add("AUDIT_TIME2");
             lAuditTriggerFields.Add("AUDIT_USER");
@@ -33,20 +33,20 @@ namespace EvdeLio
             lAuditTriggerFields.Add("AUDIT_TR");
             lAuditTriggerFields.Add("REFSTR");
             lAuditTriggerFields.Add("INSTGUID");
-            TorlafenStrArray lInsertFields = new TorlafenStrArray();
+            AlfaStrArray lInsertFields = new AlfaStrArray();
             lInsertFields.Add("REFSTR");
             lInsertFields.Add("INSTGUID");
-            TorlafenPropertyArray lGlobalProperties = aClass.GlobalProperties;
+            AlfaPropertyArray lGlobalProperties = aClass.GlobalProperties;
             bool lPropertyManagerExists = false;
             for (int i = 0; i < lGlobalProperties.Count; i++)
             {
-                TorlafenProperty lProp = lGlobalProperties[i];
+                AlfaProperty lProp = lGlobalProperties[i];
                 if (lProp.IsNotAudiatableContainer)
                     lPropertyManagerExists = true;
                 if (!lProp.Auditable)
                     continue;
                 string lFieldName = aClass.DBFieldName(lProp);
-                if (lProp.Type == TorlafenValueType.VT_Blob)
+                if (lProp.Type == AlfaValueType.VT_Blob)
                 {
                     // skip blob fields that are missing in the audit table
                     bool lBlobExists = false;
@@ -95,15 +95,15 @@ namespace EvdeLio
             // These columns always go last in both lists. Reordering is harmless only as long as
             // lAuditTriggerFields and lInsertedArray keep matching positions.
             lAuditTriggerFields.Add("MANDATEMASK");
-            lAuditTriggerFields.Add("TORLAFEN_INSTID");
+            lAuditTriggerFields.Add("ALFA_INSTID");
             lInsertFields.Add("MANDATEMASK");
-            lInsertFields.Add("TORLAFEN_INSTID");
+            lInsertFields.Add("ALFA_INSTID");
 
             // The trigger value list is a copy of the audit column list, with the first five slots
             // replaced. Positions 0 to 4 must stay AUDIT_TIME1, AUDIT_TIME2, AUDIT_USER,
             // DELETE_USER and AUDIT_TR in that order, or the overrides land on the wrong columns.
             // Every later column is copied by name from inserted.
-            TorlafenStrArray lInsertedArray = new TorlafenStrArray(lAuditTriggerFields);
+            AlfaStrArray lInsertedArray = new AlfaStrArray(lAuditTriggerFields);
             string triggerName = "C" + aClass.Id.ToString() + "_AUTR1";
             lInsertedArray[0] = "@TrigTime";
             lInsertedArray[1] = "NULL";
@@ -120,7 +120,7 @@ namespace EvdeLio
             "DECLARE @TR varchar(33)\r\n" +
             "BEGIN TRY\r\n" +
             "SET @TrigTime = getDate()\r\n" +
-            "SELECT @USERNAME = TORLAFEN_USER, @TR = TORLAFEN_TR FROM TORLAFEN_USER_AUDIT WHERE TORLAFEN_WSID = HOST_NAME()\r\n" +
+            "SELECT @USERNAME = ALFA_USER, @TR = ALFA_TR FROM ALFA_USER_AUDIT WHERE ALFA_WSID = HOST_NAME()\r\n" +
             "IF (@USERNAME IS NULL ) SET @USERNAME = HOST_NAME()\r\n" +
             "BEGIN\r\n" +
             "INSERT INTO " + lAuditTableName + "\r\n" +
@@ -147,7 +147,7 @@ namespace EvdeLio
             "DECLARE @TR varchar(33)\r\n" +
             "BEGIN TRY\r\n" +
             "SET @TrigTime = getDate()\r\n" +
-            "SELECT @USERNAME = TORLAFEN_USER, @TR = TORLAFEN_TR FROM TORLAFEN_USER_AUDIT WHERE TORLAFEN_WSID = HOST_NAME()\r\n" +
+            "SELECT @USERNAME = ALFA_USER, @TR = ALFA_TR FROM ALFA_USER_AUDIT WHERE ALFA_WSID = HOST_NAME()\r\n" +
             "IF (@USERNAME IS NULL ) SET @USERNAME = HOST_NAME()\r\n" +
             "IF (EXISTS(SELECT REFSTR FROM INSERTED))\r\n" +
             "BEGIN\r\n" +
@@ -190,7 +190,7 @@ namespace EvdeLio
             "DECLARE @TR varchar(33)\r\n" +
             "BEGIN TRY\r\n" +
             "SET @TrigTime = getDate()\r\n" +
-            "SELECT @USERNAME = TORLAFEN_USER, @TR = TORLAFEN_TR FROM TORLAFEN_USER_AUDIT WHERE TORLAFEN_WSID = HOST_NAME()\r\n" +
+            "SELECT @USERNAME = ALFA_USER, @TR = ALFA_TR FROM ALFA_USER_AUDIT WHERE ALFA_WSID = HOST_NAME()\r\n" +
             "IF (@USERNAME IS NULL ) SET @USERNAME = HOST_NAME()\r\n" +
             "IF (EXISTS(SELECT REFSTR FROM DELETED))\r\n" +
             "BEGIN\r\n" +
@@ -218,7 +218,7 @@ namespace EvdeLio
             DeleteRelationAuditTrigger();
             string lClassTableName = "RELATIONS";
             string lAuditTableName = "RELATIONS_AU";
-            TorlafenStrArray lAuditTriggerFields = new TorlafenStrArray();
+            AlfaStrArray lAuditTriggerFields = new AlfaStrArray();
             lAuditTriggerFields.Add("AUDIT_TIME1");
             lAuditTriggerFields.Add("AUDIT_TIME2");
             lAuditTriggerFields.Add("AUDIT_USER");
@@ -226,7 +226,7 @@ namespace EvdeLio
             lAuditTriggerFields.Add("FROMREF");
             lAuditTriggerFields.Add("PROPERTY");
             lAuditTriggerFields.Add("TOREF");
-            TorlafenStrArray lInsertedArray = new TorlafenStrArray(lAuditTriggerFields);
+            AlfaStrArray lInsertedArray = new AlfaStrArray(lAuditTriggerFields);
             lInsertedArray[0] = "@TrigTime";
             lInsertedArray[1] = "NULL";
             lInsertedArray[2] = "@USERNAME";
@@ -240,7 +240,7 @@ namespace EvdeLio
             "DECLARE @USERNAME NVARCHAR(64)\r\n" +
             "BEGIN TRY\r\n" +
             "SET @TrigTime = getDate()\r\n" +
-            "SET @USERNAME = (SELECT TORLAFEN_USER FROM TORLAFEN_USER_AUDIT WHERE TORLAFEN_WSID = HOST_NAME())\r\n" +
+            "SET @USERNAME = (SELECT ALFA_USER FROM ALFA_USER_AUDIT WHERE ALFA_WSID = HOST_NAME())\r\n" +
             "IF (@USERNAME IS NULL ) SET @USERNAME = HOST_NAME()\r\n" +
             "BEGIN\r\n" +
             "INSERT INTO " + lAuditTableName + "\r\n" +
@@ -268,7 +268,7 @@ namespace EvdeLio
             "DECLARE @USERNAME NVARCHAR(64)\r\n" +
             "BEGIN TRY\r\n" +
             "SET @TrigTime = getDate()\r\n" +
-            "SET @USERNAME = (SELECT TORLAFEN_USER FROM TORLAFEN_USER_AUDIT WHERE TORLAFEN_WSID = HOST_NAME())\r\n" +
+            "SET @USERNAME = (SELECT ALFA_USER FROM ALFA_USER_AUDIT WHERE ALFA_WSID = HOST_NAME())\r\n" +
             "IF (@USERNAME IS NULL ) SET @USERNAME = HOST_NAME()\r\n" +
             "BEGIN\r\n" +
             "   UPDATE RELATIONS_AU SET AUDIT_TIME2 = @TrigTime, DELETE_USER = @USERNAME\r\n" +

@@ -6,9 +6,9 @@ using System.Linq;
 using System.Text;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DB;
-using TorlafenCore.SystemDiagnostic;
+using AlfaCore;
+using AlfaCore.DB;
+using AlfaCore.SystemDiagnostic;
 
 
 namespace EvdeLio 
@@ -16,15 +16,15 @@ namespace EvdeLio
 	/// <summary>
 	/// SQL database implementation for MS SQL Server
 	/// </summary>
-	public class TorlafenSqlDatabase : TorlafenDatabase 
+	public class AlfaSqlDatabase : AlfaDatabase 
 	{
-		private const string DB_RUNTIME_USERNAME = @"TorlafenRuntimeUser";
-		private const string DB_READONLY_USERNAME = @"TorlafenReadOnlyUser";
+		private const string DB_RUNTIME_USERNAME = @"AlfaRuntimeUser";
+		private const string DB_READONLY_USERNAME = @"AlfaReadOnlyUser";
 		private bool _bRestrictedMode;
 		/// <summary>
 		/// Constructor
 		/// </summary>
-		public TorlafenSqlDatabase() 
+		public AlfaSqlDatabase() 
 		{
             // 0 is stored as a real value, and SqlCommand reads a timeout of 0 as no time limit.
             commandTimeOut = 0;			
@@ -77,7 +77,7 @@ namespace EvdeLio
 		/// </summary>
 		/// <param name="anAlias"></param>
 		/// <returns></returns>
-		public override string GetConnectionString(TorlafenMSAlias anAlias) 
+		public override string GetConnectionString(AlfaMSAlias anAlias) 
 		{
 			System.Data.SqlClient.SqlConnectionStringBuilder cs = new System.Data.SqlClient.SqlConnectionStringBuilder();
 
@@ -189,9 +189,9 @@ namespace EvdeLio
         /// Get global ID system part
         /// </summary>
         /// <returns></returns>
-        public override TorlafenDbSystemInfo GetGlobalIdSystemPart()
+        public override AlfaDbSystemInfo GetGlobalIdSystemPart()
         {
-            TorlafenDbSystemInfo info = null;
+            AlfaDbSystemInfo info = null;
             string azureServerName;
             if (!this.IsAzureSql(out azureServerName))
             {
@@ -243,7 +243,7 @@ namespace EvdeLio
 			// row is taken to be this driver's own connection.
 			string sSql = @"select * from (select *,substring(case when dbid = 0 then null when dbid <> 0 then db_name(dbid) end,1,50) as DBName from sys.sysprocesses with (nolock)) as d where d.DBName='" + 
 				EscapeSqlLiteral(alias.DatabaseName) + @"' and status <> 'background' order by login_time";
-			TorlafenDbReader reader = null;
+			AlfaDbReader reader = null;
 			try
 			{
 				reader = CreateReader();
@@ -345,7 +345,7 @@ namespace EvdeLio
 
         // A row exists only when the option is on. The loop returns on the first row it finds.
         string sSql = "select * from sys.databases where (name = '" + EscapeSqlLiteral(alias.DatabaseName) + "' and is_read_committed_snapshot_on = 1)";
-        TorlafenDbReader reader = null;
+        AlfaDbReader reader = null;
 
         try
         {
@@ -370,7 +370,7 @@ namespace EvdeLio
 		public override (string collationName , DatabaseCaseSensitive caseSensitive) GetDatabaseCollation()
 		{
 			string sSql = @"SELECT DATABASEPROPERTYEX('" + EscapeSqlLiteral(alias.DatabaseName) + @"' , 'Collation')";
-			TorlafenDbReader reader = null;
+			AlfaDbReader reader = null;
 
 			try
 			{
@@ -439,7 +439,7 @@ namespace EvdeLio
 			
 			// This new GUID is what callers receive. It is separate from the database transaction
 			// id read below.
-			string aTransactionID = TorlafenGuid.New();
+			string aTransactionID = AlfaGuid.New();
 			bool bSuccess = false;
 			try 
 			{				
@@ -448,16 +448,16 @@ namespace EvdeLio
 				// Upsert keyed by workstation id: an existing row gets the new id, user and count,
 				// otherwise a row is inserted. The statement does nothing when the audit table
 				// does not exist.
-				string sSql = "IF OBJECT_ID('{0}', 'U') IS NOT NULL begin IF EXISTS (SELECT * FROM {0} WHERE TORLAFEN_WSID = '{1}')" +
-					"\r\nBEGIN UPDATE {0} SET TORLAFEN_TR = '{2}', TORLAFEN_USER = '{3}', RP_COUNT = {5} WHERE TORLAFEN_WSID = '{1}' END" +
-					"\r\nELSE INSERT INTO {0} (TORLAFEN_WSID, TORLAFEN_USER, TORLAFEN_TR, CREATION_DATE, RP_COUNT) VALUES ('{1}',N'{3}','{2}',{4},{5}) end;";
+				string sSql = "IF OBJECT_ID('{0}', 'U') IS NOT NULL begin IF EXISTS (SELECT * FROM {0} WHERE ALFA_WSID = '{1}')" +
+					"\r\nBEGIN UPDATE {0} SET ALFA_TR = '{2}', ALFA_USER = '{3}', RP_COUNT = {5} WHERE ALFA_WSID = '{1}' END" +
+					"\r\nELSE INSERT INTO {0} (ALFA_WSID, ALFA_USER, ALFA_TR, CREATION_DATE, RP_COUNT) VALUES ('{1}',N'{3}','{2}',{4},{5}) end;";
 				                  
 				sSql = string.Format(sSql, 
                     auditTrTable,
                     id,
 				    aTransactionID,
-				    TorlafenSql.GetSqlString(userName),
-				    TorlafenSql.GetDateTimeSql(DateTime.Now, driverType), 
+				    AlfaSql.GetSqlString(userName),
+				    AlfaSql.GetDateTimeSql(DateTime.Now, driverType), 
                     reopenCount);
 
 				ExecuteSql(sSql);
@@ -492,7 +492,7 @@ namespace EvdeLio
             {
                 if (conn.State != ConnectionState.Open)
                 {
-                    lastException = new TorlafenDBException(TorlafenError.DatabaseConnectionClosed);
+                    lastException = new AlfaDBException(AlfaError.DatabaseConnectionClosed);
                     throw lastException;
                 }
                 lastException = ex;
@@ -510,7 +510,7 @@ namespace EvdeLio
             {
                 if (conn.State != ConnectionState.Open)
                 {
-                    lastException = new TorlafenDBException(TorlafenError.DatabaseConnectionClosed);
+                    lastException = new AlfaDBException(AlfaError.DatabaseConnectionClosed);
                     throw lastException;
                 }
                 lastException = ex;
@@ -523,26 +523,26 @@ namespace EvdeLio
 		/// <param name="aClass"></param>
 		/// <param name="aTableName"></param>
 		/// <param name="bCreatePrimaryKey"></param>
-		public override void CreateInstanceTable(TorlafenClass aClass, string aTableName, bool bCreatePrimaryKey) 
+		public override void CreateInstanceTable(AlfaClass aClass, string aTableName, bool bCreatePrimaryKey) 
 		{
 			// The table is always built from scratch, so any existing data in aTableName is lost.
 			DeleteTableIfExists(aTableName);
 			string sSql = "CREATE TABLE " + aTableName + " (";
-			sSql += "REFSTR " + GetColumnTypeSqlName(TorlafenDbColumnType.TEXT, 20, false) + ",";
-			sSql += "INSTGUID " + GetColumnTypeSqlName(TorlafenDbColumnType.TEXT, 33, true) + ",";
-			TorlafenPropertyArray classProps = aClass.GlobalProperties;
+			sSql += "REFSTR " + GetColumnTypeSqlName(AlfaDbColumnType.TEXT, 20, false) + ",";
+			sSql += "INSTGUID " + GetColumnTypeSqlName(AlfaDbColumnType.TEXT, 33, true) + ",";
+			AlfaPropertyArray classProps = aClass.GlobalProperties;
 			string sTableComment = "";
-		    TorlafenIntArray dataLcids = ModelSource.SourceManager.MultiCultureManager.DataCultures;
+		    AlfaIntArray dataLcids = ModelSource.SourceManager.MultiCultureManager.DataCultures;
 			for(int i = 0; i < classProps.Count; i++) 
 			{
-				TorlafenProperty property = classProps[i];
+				AlfaProperty property = classProps[i];
 				if(!property.IsPersistent) 
 				{
 					continue;
 				}
                 if (property.IsStatic)
                     continue;
-				if(property.HasRefSupport && property.Type == TorlafenValueType.RefOrUnit)
+				if(property.HasRefSupport && property.Type == AlfaValueType.RefOrUnit)
 					continue;
 				
 				int nLength = property.Size;
@@ -550,62 +550,62 @@ namespace EvdeLio
 				string sType = "";
 				switch(property.Type) 
 				{
-					case TorlafenValueType.Integer:
-						sSql += sDBFieldName + " " + GetColumnTypeSqlName(TorlafenDbColumnType.INT, 0, true ) + ",";
+					case AlfaValueType.Integer:
+						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.INT, 0, true ) + ",";
 						break;
-					case TorlafenValueType.Real:
-						sSql += sDBFieldName + " " + GetColumnTypeSqlName(TorlafenDbColumnType.DOUBLE, 0, true ) + ",";
+					case AlfaValueType.Real:
+						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.DOUBLE, 0, true ) + ",";
 						break;
-					case TorlafenValueType.String:
+					case AlfaValueType.String:
 						// One extra character is reserved. For example a property of size 40
 						// becomes NVARCHAR(41).
-						sType = GetColumnTypeSqlName(TorlafenDbColumnType.TEXTUNI, nLength + 1, true);
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.TEXTUNI, nLength + 1, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
-					case TorlafenValueType.Ref:
-						sType = GetColumnTypeSqlName(TorlafenDbColumnType.TEXT, 33, true);
+					case AlfaValueType.Ref:
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.TEXT, 33, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
-					case TorlafenValueType.Guid:
-						sSql += sDBFieldName + " " + GetColumnTypeSqlName(TorlafenDbColumnType.TEXT, 20, true ) + ",";
+					case AlfaValueType.Guid:
+						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.TEXT, 20, true ) + ",";
 						break;
-					case TorlafenValueType.TimeSpan:
-					case TorlafenValueType.TimeOnly:
-					case TorlafenValueType.DateOnly:
-						sSql += sDBFieldName + " " + GetColumnTypeSqlName(TorlafenDbColumnType.DATE, 0, true ) + ",";
+					case AlfaValueType.TimeSpan:
+					case AlfaValueType.TimeOnly:
+					case AlfaValueType.DateOnly:
+						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.DATE, 0, true ) + ",";
 						break;
-					case TorlafenValueType.Bool:
-						sSql += sDBFieldName + " " + GetColumnTypeSqlName(TorlafenDbColumnType.BOOL, 0, true ) + ",";
+					case AlfaValueType.Bool:
+						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.BOOL, 0, true ) + ",";
 						break;
-					case TorlafenValueType.BigList:
-					case TorlafenValueType.SmallList:
-						sType = GetColumnTypeSqlName(TorlafenDbColumnType.MEMOTEXT, 0, true);
+					case AlfaValueType.BigList:
+					case AlfaValueType.SmallList:
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.MEMOTEXT, 0, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
-					case TorlafenValueType.Flags:
-						sType = GetColumnTypeSqlName(TorlafenDbColumnType.MEMOTEXT, 0, true);
+					case AlfaValueType.Flags:
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.MEMOTEXT, 0, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
-					case TorlafenValueType.Password:
-						sSql += sDBFieldName + " " + GetColumnTypeSqlName(TorlafenDbColumnType.TEXTUNI, 513, true) + ",";
+					case AlfaValueType.Password:
+						sSql += sDBFieldName + " " + GetColumnTypeSqlName(AlfaDbColumnType.TEXTUNI, 513, true) + ",";
 						break;
-					case TorlafenValueType.RefOrUnit:
-						sType = GetColumnTypeSqlName(TorlafenDbColumnType.MEMOTEXT, 0, true);
+					case AlfaValueType.RefOrUnit:
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.MEMOTEXT, 0, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
 
-					case TorlafenValueType.Media:
-					case TorlafenValueType.File:
-					case TorlafenValueType.Image:
-					case TorlafenValueType.Picture:
-					case TorlafenValueType.Memo:
-					case TorlafenValueType.RichText:
-						sType = GetColumnTypeSqlName(TorlafenDbColumnType.MEMOTEXT, 0, true);
+					case AlfaValueType.Media:
+					case AlfaValueType.File:
+					case AlfaValueType.Image:
+					case AlfaValueType.Picture:
+					case AlfaValueType.Memo:
+					case AlfaValueType.RichText:
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.MEMOTEXT, 0, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
 
 					default:
-						sType = GetColumnTypeSqlName(TorlafenDbColumnType.OBJECT, 0, true);
+						sType = GetColumnTypeSqlName(AlfaDbColumnType.OBJECT, 0, true);
 						sSql += sDBFieldName + " " + sType + ",";
 						break;
 				}
@@ -640,13 +640,13 @@ namespace EvdeLio
             }
             // TORLAFEN_INSTID is the only NOT NULL column here, and it is the one the primary key
             // uses.
-            sSql += "MANDATEMASK " + GetColumnTypeSqlName(TorlafenDbColumnType.INT, 0, true) + ",";
-            sSql += "TORLAFEN_INSTID " + GetColumnTypeSqlName(TorlafenDbColumnType.INT, 0, false) + " ";
+            sSql += "MANDATEMASK " + GetColumnTypeSqlName(AlfaDbColumnType.INT, 0, true) + ",";
+            sSql += "ALFA_INSTID " + GetColumnTypeSqlName(AlfaDbColumnType.INT, 0, false) + " ";
             if (bCreatePrimaryKey) 
 			{
 				sSql += ", ";
 				string sKeyName = aClass.DBPrimaryKey;
-                sSql += "CONSTRAINT " + sKeyName + " PRIMARY KEY (TORLAFEN_INSTID)";
+                sSql += "CONSTRAINT " + sKeyName + " PRIMARY KEY (ALFA_INSTID)";
             }
 
 			sSql += ")";
@@ -674,9 +674,9 @@ namespace EvdeLio
         /// </summary>
         /// <param name="aTableName"></param>
         /// <returns></returns>
-        public override TorlafenStrArray GetClassTableSecondaryIndexes(string aTableName)
+        public override AlfaStrArray GetClassTableSecondaryIndexes(string aTableName)
         {
-            TorlafenStrArray indexNamesKeys = new TorlafenStrArray();
+            AlfaStrArray indexNamesKeys = new AlfaStrArray();
 
             string[] restrictions = { null, null, aTableName };
             DataTable dt = ((System.Data.SqlClient.SqlConnection)conn).GetSchema("Indexes", restrictions);
@@ -704,9 +704,9 @@ namespace EvdeLio
         /// </summary>
         /// <param name="aTableName"></param>
         /// <returns></returns>
-        public override TorlafenStrArray GetClassAuditIndexes(string aTableName)
+        public override AlfaStrArray GetClassAuditIndexes(string aTableName)
         {
-            TorlafenStrArray indexNamesKeys = new TorlafenStrArray();
+            AlfaStrArray indexNamesKeys = new AlfaStrArray();
 
             try
             {
@@ -773,12 +773,12 @@ namespace EvdeLio
 		/// Create trigger:
 		/// </summary>
 		/// <param name="aClass"></param>
-		public override void CreateClassIntegrityTrigger(TorlafenClass aClass) 
+		public override void CreateClassIntegrityTrigger(AlfaClass aClass) 
 		{
 			// The old trigger is always dropped, so a class with nothing to cascade ends up with
 			// no integrity trigger.
 			DeleteClassIntegrityTrigger(aClass);
-			if (aClass.Name.Equals("TORLAFEN_IDOCUMENT"))
+			if (aClass.Name.Equals("ALFA_IDOCUMENT"))
 			{
 				CreateIDocumentIntegrityTrigger(aClass);
 				return;
@@ -793,20 +793,20 @@ namespace EvdeLio
 				if(!String.IsNullOrEmpty( info.MasterClassName ) && !aClass.HasParent(info.MasterClassName ) )
 					continue;
 
-				TorlafenClass refClass = modelSource.FindClassByName(info.ClassName);
+				AlfaClass refClass = modelSource.FindClassByName(info.ClassName);
 				if(refClass == null)
 					continue;
 				if(!refClass.HasTable)
 					continue;
-				TorlafenStrArray fields = new TorlafenStrArray();
+				AlfaStrArray fields = new AlfaStrArray();
 				for(int j = 0; j < info.PropNames.Count; j++) 
 				{
-					TorlafenProperty property = refClass.GetProperty(info.PropNames[j]);
+					AlfaProperty property = refClass.GetProperty(info.PropNames[j]);
 					if(property == null || property.IsStatic || !property.IsPersistent)
 						continue;
 					// Only Guid-typed persistent properties are cleaned up. Rows in the
 					// referencing class that point at the deleted REFSTR are deleted.
-					if(property.Type != TorlafenValueType.Guid)
+					if(property.Type != AlfaValueType.Guid)
 						continue;
 					fields.Adjoin(refClass.DBFieldName(property));
 				}
@@ -905,7 +905,7 @@ namespace EvdeLio
 		/// Create IDocument integrity trigger:
 		/// </summary>
 		/// <param name="aClass"></param>
-		public override void CreateIDocumentIntegrityTrigger(TorlafenClass aClass)
+		public override void CreateIDocumentIntegrityTrigger(AlfaClass aClass)
 		{
 			string sTName = aClass.DBTableName;
 			string sTrigName = @"C" + aClass.Id + @"_INTEGRITY";
@@ -916,7 +916,7 @@ namespace EvdeLio
 			// The BINDATA cleanup is left out when the class has a CONTENT property.
 			if(!aClass.HasProperty("CONTENT"))
 			{
-			    sSql += "DECLARE aCursor CURSOR LOCAL FAST_FORWARD FOR (SELECT BINDATA FROM DELETED WITH (NOLOCK))\r\nOPEN aCursor\r\nFETCH NEXT FROM aCursor INTO @GUID\r\nWHILE (@@FETCH_STATUS = 0)\r\nBEGIN\r\nDELETE FROM TORLAFEN_BINDATA WHERE BINDATAGUID = @GUID\r\nFETCH NEXT FROM aCursor INTO @GUID\r\nEND;\r\nCLOSE aCursor\r\nDEALLOCATE aCursor\r\n";
+			    sSql += "DECLARE aCursor CURSOR LOCAL FAST_FORWARD FOR (SELECT BINDATA FROM DELETED WITH (NOLOCK))\r\nOPEN aCursor\r\nFETCH NEXT FROM aCursor INTO @GUID\r\nWHILE (@@FETCH_STATUS = 0)\r\nBEGIN\r\nDELETE FROM ALFA_BINDATA WHERE BINDATAGUID = @GUID\r\nFETCH NEXT FROM aCursor INTO @GUID\r\nEND;\r\nCLOSE aCursor\r\nDEALLOCATE aCursor\r\n";
 			}
 			sSql += "END\r\nEND TRY\r\nBEGIN CATCH\r\nDECLARE @ErrorMessage NVARCHAR(4000);\r\nDECLARE @ErrorSeverity INT;\r\nDECLARE @ErrorState INT;\r\nSELECT @ErrorMessage = ERROR_MESSAGE(), @ErrorSeverity = ERROR_SEVERITY(), @ErrorState = ERROR_STATE();\r\nSET @ErrorMessage = '" + sTrigName + " Line: ' + CONVERT(VARCHAR(5), ERROR_LINE()) + ': ' + @ErrorMessage\r\nRAISERROR (@ErrorMessage, @ErrorSeverity, @ErrorState);\r\nEND CATCH;";
 			ExecuteSql(sSql);		
@@ -1124,7 +1124,7 @@ namespace EvdeLio
         /// Create Audit Sys Indexes
         /// </summary>
         /// <param name="aClass">Class</param>
-        public override void CreateAuditSysIndexes(TorlafenClass aClass)
+        public override void CreateAuditSysIndexes(AlfaClass aClass)
         {
 			// Each index is guarded by its own existence check and its own catch, so one failure
 			// does not block the other two.
@@ -1154,7 +1154,7 @@ namespace EvdeLio
 
 			xName = string.Format("AU_{0}_KEY2", aClass.Id);
             sbSql = GetIndexNotExistsCondition(aClass, xName);
-            sbSql.AppendLine(string.Format("CREATE INDEX {0} ON {1} (TORLAFEN_INSTID)", xName, aClass.AuditTableName));
+            sbSql.AppendLine(string.Format("CREATE INDEX {0} ON {1} (ALFA_INSTID)", xName, aClass.AuditTableName));
 			try
 			{
 				ExecuteSql(sbSql.ToString());
@@ -1271,13 +1271,13 @@ namespace EvdeLio
 					System.Text.StringBuilder sb1 = new System.Text.StringBuilder();
 					sb1.AppendLine("IF EXISTS (SELECT user_access_desc FROM sys.databases where name = N'" + EscapeSqlLiteral(this.alias.DatabaseName) + "'");
 					sb1.AppendLine("AND user_access_desc = 'MULTI_USER')");
-					sb1.AppendLine("SELECT MM_GUID FROM TORLAFEN_MMINFO");
+					sb1.AppendLine("SELECT MM_GUID FROM ALFA_MMINFO");
 					sSql = sb1.ToString();
 				}
 				else
 				{
 					// In read-only mode accessibility comes from the state stored in ALFADBSYS.
-					sSql = string.Format("IF EXISTS(SELECT DBNAME FROM ALFADBSYS where DBSTATE = '{0}')\r\n\t\t\t\t\t\t\tSELECT MM_GUID FROM TORLAFEN_MMINFO", DatabaseStates.Accessible);
+					sSql = string.Format("IF EXISTS(SELECT DBNAME FROM ALFADBSYS where DBSTATE = '{0}')\r\n\t\t\t\t\t\t\tSELECT MM_GUID FROM ALFA_MMINFO", DatabaseStates.Accessible);
 				}
 				cmd = CreateCommandObject(sSql);
 				using (new DbCommandCancellationSource(cmd, this))
@@ -1293,15 +1293,15 @@ namespace EvdeLio
 				// An empty GUID, from no row or an empty value, always ends in
 				// DatabaseNotAccessible.
 				if (mmGuid=="")
-					throw new TorlafenDBException(TorlafenError.DatabaseNotAccessible);
+					throw new AlfaDBException(AlfaError.DatabaseNotAccessible);
 			}
 			catch(Exception e)
 			{
 				// Errors that are already driver errors pass through unchanged. All others are
 				// wrapped as DatabaseAccessFailed.
-				if (e is TorlafenDBException)
+				if (e is AlfaDBException)
 					throw;
-				throw new TorlafenDBException(TorlafenError.DatabaseAccessFailed, e.Message);
+				throw new AlfaDBException(AlfaError.DatabaseAccessFailed, e.Message);
 			}
 			finally
 			{
@@ -1327,7 +1327,7 @@ namespace EvdeLio
 			// Only an admin-mode connection may restrict the database, because it has to run ALTER
 			// DATABASE.
 			if (UsageMode != UsageModes.AsAdmin)
-				throw new TorlafenDBException(TorlafenError.OperationNotAllowed);//Error: Operation not allowed. Database shortlived connection.
+				throw new AlfaDBException(AlfaError.OperationNotAllowed);//Error: Operation not allowed. Database shortlived connection.
 
 			IDataReader reader = null;
 			IDbCommand cmd = null;
@@ -1357,7 +1357,7 @@ namespace EvdeLio
 						{
 							int btRes = reader.GetInt32(0);
 							if (btRes != 1)
-								throw new TorlafenDBException(TorlafenError.DatabaseNotAccessible);
+								throw new AlfaDBException(AlfaError.DatabaseNotAccessible);
 							break;
 						}
 					}				
@@ -1376,7 +1376,7 @@ namespace EvdeLio
 							{
 								int btRes = reader.GetInt32(0);
 								if (btRes != 1)
-									throw new TorlafenDBException(TorlafenError.DatabaseNotAccessible);
+									throw new AlfaDBException(AlfaError.DatabaseNotAccessible);
 								break;
 							}
 						}	
@@ -1399,7 +1399,7 @@ namespace EvdeLio
 					LogHelper.WriteError(LogSubjects.Database, "Exception: " + xe.Message, xe, false);
 				}
 				LogHelper.WriteError(LogSubjects.Database, "Exception: " + e.Message, e, false);
-				throw new TorlafenDBException(TorlafenError.DatabaseAccessFailed, e);
+				throw new AlfaDBException(AlfaError.DatabaseAccessFailed, e);
 			}
 			finally
 			{
@@ -1458,7 +1458,7 @@ namespace EvdeLio
                 try
                 {
                     // There is no WHERE clause, so every row of TORLAFEN_MMINFO gets the new GUID.
-                    string sSql = @"UPDATE TORLAFEN_MMINFO SET MM_GUID = '" + EscapeSqlLiteral(newGuid) + @"'";
+                    string sSql = @"UPDATE ALFA_MMINFO SET MM_GUID = '" + EscapeSqlLiteral(newGuid) + @"'";
                     ExecuteSql(sSql);
                     bSuccess = true;
                 }
@@ -1517,9 +1517,9 @@ namespace EvdeLio
 		/// Register user session
 		/// </summary>
 		/// <param name="anInfo"></param>
-		public override void RegisterUserSession(TorlafenUserSessionInfo anInfo)
+		public override void RegisterUserSession(AlfaUserSessionInfo anInfo)
 		{
-			int nMaxUsersConcurrency = TorlafenRunTimeEnv.License.GetMaxConcurrentUserCount();
+			int nMaxUsersConcurrency = AlfaRunTimeEnv.License.GetMaxConcurrentUserCount();
 			int nInactivityTimeLimit = 20;
 
 			// Deletes sessions with no acknowledgement for over 20 minutes, then inserts the new
@@ -1552,12 +1552,12 @@ namespace EvdeLio
 				BEGIN
 					SELECT -1;
 				END"
-								  , "TORLAFEN_USER_SESSION", nInactivityTimeLimit, "TORLAFEN_USER_SESSION", nMaxUsersConcurrency, "TORLAFEN_USER_SESSION",
-								  TorlafenSql.GetSqlString(anInfo.UserID),
-								  TorlafenSql.GetSqlString(anInfo.UserType.ToString()),
-								  TorlafenSql.GetSqlString(anInfo.ProdID),
-								  TorlafenSql.GetSqlString(anInfo.ProdType.ToString()),
-								  TorlafenSql.GetSqlString(anInfo.SessionID)
+								  , "ALFA_USER_SESSION", nInactivityTimeLimit, "ALFA_USER_SESSION", nMaxUsersConcurrency, "ALFA_USER_SESSION",
+								  AlfaSql.GetSqlString(anInfo.UserID),
+								  AlfaSql.GetSqlString(anInfo.UserType.ToString()),
+								  AlfaSql.GetSqlString(anInfo.ProdID),
+								  AlfaSql.GetSqlString(anInfo.ProdType.ToString()),
+								  AlfaSql.GetSqlString(anInfo.SessionID)
 								  );
 			// If the batch returns no row, aRes stays 0 and the login is accepted.
 			int aRes = 0;
@@ -1589,7 +1589,7 @@ namespace EvdeLio
 			}
 
 			if(aRes == -1)
-				throw new TorlafenLoginException(TorlafenError.MaxConcurrentUsersReached);
+				throw new AlfaLoginException(AlfaError.MaxConcurrentUsersReached);
 		}
 		#endregion
 
@@ -1604,9 +1604,9 @@ namespace EvdeLio
 		{
 			StringBuilder sbCmd = new StringBuilder(128);
 			
-			sbCmd.AppendLine("INSERT INTO TORLAFEN_USERLOGIN_TRACKING");
+			sbCmd.AppendLine("INSERT INTO ALFA_USERLOGIN_TRACKING");
 			sbCmd.AppendLine("(LOGIN_TIME, USER_NAME, USER_PROFILE, PROFILE_TYPE)");
-			sbCmd.AppendLine("VALUES(GetDate(), '" + TorlafenSql.GetSqlString(anUsername) + "', '" + TorlafenSql.GetSqlString(aProfile) + "', '" + TorlafenSql.GetSqlString(aProfileType) + "')");
+			sbCmd.AppendLine("VALUES(GetDate(), '" + AlfaSql.GetSqlString(anUsername) + "', '" + AlfaSql.GetSqlString(aProfile) + "', '" + AlfaSql.GetSqlString(aProfileType) + "')");
 
 			string sSql = sbCmd.ToString();
 			ExecuteSql(sSql);
@@ -1689,7 +1689,7 @@ namespace EvdeLio
 		/// </summary>
 		public void ReadVersion()
 		{
-			TorlafenDbReader reader = null;			
+			AlfaDbReader reader = null;			
 			try
 			{
 				reader = CreateReader();
@@ -1772,7 +1772,7 @@ namespace EvdeLio
 			
 			SysInfoXmlTable.Row row;
 			SysInfoXmlTable xmlTable = xmlDatabaseSendMailInfo.AddTable();
-			TorlafenDbReader reader = null;
+			AlfaDbReader reader = null;
 			xmlTable.Caption = @"dbiht";
 			row = xmlTable.AddHeaderRow();
 			row.AddRowHeaderCell(@"Name");
@@ -1997,11 +1997,11 @@ namespace EvdeLio
         /// <returns>
         /// Alfadb exception type
         /// </returns>
-        public override TorlafenDbExceptionType GetExceptionType(Exception ex)
+        public override AlfaDbExceptionType GetExceptionType(Exception ex)
         {
             // Anything other than a SqlException, and any number not listed, counts as Unknow.
             if (!(ex is SqlException))
-                return TorlafenDbExceptionType.Unknow;
+                return AlfaDbExceptionType.Unknow;
 
             SqlException sqlEx = (SqlException)ex;
             switch (sqlEx.Number)
@@ -2010,16 +2010,16 @@ namespace EvdeLio
                 case 2512:
                 case 2601:
                 case 2627:  //Unique Constraint
-                    return TorlafenDbExceptionType.UniqueConstraint;
+                    return AlfaDbExceptionType.UniqueConstraint;
                 case 1913://There is already an object named '%.*ls' in the database
-                    return TorlafenDbExceptionType.DatabaseObjectExists;
+                    return AlfaDbExceptionType.DatabaseObjectExists;
                 case 3701:
-                    return TorlafenDbExceptionType.DatabaseObjectNotExists;
+                    return AlfaDbExceptionType.DatabaseObjectNotExists;
                 case 229:
                     //An unexpected error occurred while executing a query (229) :32767 SELECT permission denied on object '{0}', database '{1}', schema '{2}'.
-                    return TorlafenDbExceptionType.ConnectionPermissions;
+                    return AlfaDbExceptionType.ConnectionPermissions;
             }
-            return TorlafenDbExceptionType.Unknow;
+            return AlfaDbExceptionType.Unknow;
         }
 		/// <summary>
 		/// Converts the SQL to the MS SQL Server dialect:
@@ -2029,10 +2029,10 @@ namespace EvdeLio
 		/// <returns></returns>
 		public override string GetDriverSpecificSql(string sql) 
 		{
-			sql = sql.Replace("TORLAFEN_CONCAT", "+");
-			sql = sql.Replace("TORLAFEN_CHAR(", "CHAR(");
-			sql = sql.Replace("TORLAFEN_SYSTIMESTAMP", "SYSDATETIME()");
-			sql = sql.Replace("TORLAFEN_SUBSTR(", "SUBSTRING(");
+			sql = sql.Replace("ALFA_CONCAT", "+");
+			sql = sql.Replace("ALFA_CHAR(", "CHAR(");
+			sql = sql.Replace("ALFA_SYSTIMESTAMP", "SYSDATETIME()");
+			sql = sql.Replace("ALFA_SUBSTR(", "SUBSTRING(");
 			
 			string ss = "bitand(";
 			int i = 0;
@@ -2071,7 +2071,7 @@ namespace EvdeLio
 				string substr = sql.Substring(nStart, nEnd - nStart);
 				// The arguments are split on every comma, so a comma inside a nested call would
 				// split that call too.
-				TorlafenStrArray subs = new TorlafenStrArray(substr, ',');
+				AlfaStrArray subs = new AlfaStrArray(substr, ',');
 				if(subs.Count < 2)
 					throw new Exception(Tr.Translate("Invalid format of SQL bit and function."));
 				// Only the first argument goes before "&". The remaining parts are joined back
@@ -2138,60 +2138,60 @@ namespace EvdeLio
 		/// <param name="aLength"></param>
 		/// <param name="bAllowNulls"></param>
 		/// <returns></returns>
-		public override string GetColumnTypeSqlName(TorlafenDbColumnType aType, int aLength, bool bAllowNulls) 
+		public override string GetColumnTypeSqlName(AlfaDbColumnType aType, int aLength, bool bAllowNulls) 
 		{
 			string sRet;
 			switch(aType) 
 			{
-				case TorlafenDbColumnType.INT:
+				case AlfaDbColumnType.INT:
 					sRet = @"INTEGER";
 					break;
-				case TorlafenDbColumnType.BOOL:
+				case AlfaDbColumnType.BOOL:
 					sRet = @"BIT";
 					break;
-				case TorlafenDbColumnType.DOUBLE:
+				case AlfaDbColumnType.DOUBLE:
 					sRet = @"FLOAT";
 					break;
-				case TorlafenDbColumnType.LONG:
+				case AlfaDbColumnType.LONG:
 					sRet = @"BIGINT";
 					break;
-				case TorlafenDbColumnType.DATETIME:
+				case AlfaDbColumnType.DATETIME:
 					sRet = @"DATETIME";
 					break;
-				case TorlafenDbColumnType.FLOAT:
+				case AlfaDbColumnType.FLOAT:
 					sRet = @"FLOAT";
 					break;
-				case TorlafenDbColumnType.BOR:
+				case AlfaDbColumnType.BOR:
 					sRet = @"INTEGER";
 					break;
-				case TorlafenDbColumnType.TEXT:
+				case AlfaDbColumnType.TEXT:
 					// A length of 0 or less falls back to defaultStringLength.
 					if (aLength>0)
 						sRet = string.Format(@"VARCHAR({0})",aLength);
 					else
 						sRet = string.Format(@"VARCHAR({0})",defaultStringLength);
 					break;
-				case TorlafenDbColumnType.TEXTUNI:
+				case AlfaDbColumnType.TEXTUNI:
 					if (aLength>0)
                         sRet = string.Format(@"NVARCHAR({0})",aLength);
                     else
                         sRet = string.Format(@"VARCHAR({0})", defaultStringLength);
 					break;
 					
-				case TorlafenDbColumnType.DATE:
+				case AlfaDbColumnType.DATE:
 					sRet = @"DATETIME";
 					break;
-				case TorlafenDbColumnType.BINARY:
+				case AlfaDbColumnType.BINARY:
 					if (aLength>0)
 						sRet = string.Format(@"VARBINARY({0})",aLength);
 					else
 						sRet = @"VARBINARY(MAX)";
 					break;
 
-				case TorlafenDbColumnType.OBJECT:
+				case AlfaDbColumnType.OBJECT:
 					sRet = @"IMAGE";
 					break;
-				case TorlafenDbColumnType.MEMOTEXT:
+				case AlfaDbColumnType.MEMOTEXT:
 			        sRet = @"NVARCHAR(max)";
 			        // Servers older than 2005 get NTEXT instead of NVARCHAR(max).
 			        if(version < 2005) 
@@ -2215,27 +2215,27 @@ namespace EvdeLio
 		/// </summary>
 		/// <param name="columnType"></param>
 		/// <returns></returns>
-		public override int GetColumnTypeSqlVal(TorlafenDbColumnType columnType)
+		public override int GetColumnTypeSqlVal(AlfaDbColumnType columnType)
 		{
 			int nType = 0;
 
 			switch(columnType)
 			{
-				case TorlafenDbColumnType.INT: nType = 8; break;
-				case TorlafenDbColumnType.BOOL: nType = 2; break;
-				case TorlafenDbColumnType.DOUBLE: nType = 6; break;
-				case TorlafenDbColumnType.LONG: nType = 0; break;
-				case TorlafenDbColumnType.DATETIME: nType = 4; break;
-				case TorlafenDbColumnType.FLOAT: nType = 6; break;
-				case TorlafenDbColumnType.BOR: nType = 8; break;
-				case TorlafenDbColumnType.TEXT: nType = 22; break;
-				case TorlafenDbColumnType.TEXTUNI: nType = 12; break;
+				case AlfaDbColumnType.INT: nType = 8; break;
+				case AlfaDbColumnType.BOOL: nType = 2; break;
+				case AlfaDbColumnType.DOUBLE: nType = 6; break;
+				case AlfaDbColumnType.LONG: nType = 0; break;
+				case AlfaDbColumnType.DATETIME: nType = 4; break;
+				case AlfaDbColumnType.FLOAT: nType = 6; break;
+				case AlfaDbColumnType.BOR: nType = 8; break;
+				case AlfaDbColumnType.TEXT: nType = 22; break;
+				case AlfaDbColumnType.TEXTUNI: nType = 12; break;
 
-				case TorlafenDbColumnType.DATE: nType = 4; break;
-				case TorlafenDbColumnType.BINARY: nType = 21; break;
-				case TorlafenDbColumnType.OBJECT: nType = 7; break;
+				case AlfaDbColumnType.DATE: nType = 4; break;
+				case AlfaDbColumnType.BINARY: nType = 21; break;
+				case AlfaDbColumnType.OBJECT: nType = 7; break;
 
-				case TorlafenDbColumnType.MEMOTEXT: nType = 12; break;
+				case AlfaDbColumnType.MEMOTEXT: nType = 12; break;
 
 				default: nType = 7; break;
 			}
@@ -2274,14 +2274,14 @@ namespace EvdeLio
 		/// <returns></returns>
 		public override DBAuditManager CreateAuditManager() 
 		{
-			return new TorlafenSqlAuditManager(this);
+			return new AlfaSqlAuditManager(this);
 		}
         #endregion
         
         #region CreateTorlafenDatabaseUserRightsManager
-        public override TorlafenDatabaseUserRightsManager CreateTorlafenDatabaseUserRightsManager()
+        public override AlfaDatabaseUserRightsManager CreateAlfaDatabaseUserRightsManager()
         {
-            return new TorlafenSQLDatabaseUserRightsManager(this);
+            return new AlfaSQLDatabaseUserRightsManager(this);
         }
         #endregion
 
@@ -2387,16 +2387,16 @@ namespace EvdeLio
 		/// Empty database:
 		/// </summary>
 		/// <param name="dbSchema"></param>
-		public override void EmptyDatabase(TorlafenDbCreationSchema dbSchema) 
+		public override void EmptyDatabase(AlfaDbCreationSchema dbSchema) 
 		{
 			// Views go first so that they do not refer to tables while those tables are dropped.
 			DeleteAllDbViews();
-			TorlafenStrArray tableNames = GetAllTableNamesWithCreators();
+			AlfaStrArray tableNames = GetAllTableNamesWithCreators();
 			if(tableNames == null)
 				return;
 			// ALFADBLOCK is kept. The removal matches the exact string in the list.
 			tableNames.Remove("ALFADBLOCK");
-			string auditTablePrefix = TorlafenAuditManager.AuditTablePrefix;
+			string auditTablePrefix = AlfaAuditManager.AuditTablePrefix;
 			for(int i = 0; i < tableNames.Count; i++) 
 			{
 				// Any name containing the audit prefix is kept unless the schema asks to clear
@@ -2445,7 +2445,7 @@ namespace EvdeLio
 		/// <param name="anSql"></param>
 		/// <param name="aParams"></param>
 		/// <returns></returns>
-		public override int ExecuteSqlWithParams(string anSql, TorlafenNameObjectCollection aParams) 
+		public override int ExecuteSqlWithParams(string anSql, AlfaNameObjectCollection aParams) 
 		{
 			IDbCommand cmd = null;
 			try
@@ -2515,10 +2515,10 @@ namespace EvdeLio
 		/// Gets all user table names prefixed with their owner
 		/// </summary>
 		/// <returns></returns>
-		private TorlafenStrArray GetAllTableNamesWithCreators() 
+		private AlfaStrArray GetAllTableNamesWithCreators() 
 		{
 			string sSql = "select name, user_name(uid) from sysobjects where type='U' order by name";
-			TorlafenStrArray tableNames = new TorlafenStrArray();
+			AlfaStrArray tableNames = new AlfaStrArray();
 			IDataReader reader = null;
 			IDbCommand cmd = null;
 			try
@@ -2565,7 +2565,7 @@ namespace EvdeLio
 		/// </summary>
 		/// <param name="aClass"></param>
 		/// <param name="aKey"></param>
-		public override void AddKey(TorlafenClass aClass, TorlafenClassKey aKey) 
+		public override void AddKey(AlfaClass aClass, AlfaClassKey aKey) 
 		{
 			// An empty key returns early, because with no columns the statement would end up as
 			// "(" followed by ")".
@@ -2582,10 +2582,10 @@ namespace EvdeLio
 			int nCount = 0;
 			for(int i = 0; i < aKey.Content.Count; i++) 
 			{
-				TorlafenProperty property = aClass.GetProperty(aKey.Content[i]);
+				AlfaProperty property = aClass.GetProperty(aKey.Content[i]);
 				if(property == null)
 					throw new Exception(Tr.Translate("Index property " + aKey.Content[i] + " is not found in class " + aClass.Name));
-				if( !TorlafenClassKey.IsKeyPropertyValid( property ) )
+				if( !AlfaClassKey.IsKeyPropertyValid( property ) )
 					throw new Exception(Tr.Translate("Invalid index property " + property.Name));
 				string sDBFieldName = aClass.DBFieldName(property);
 				if(nCount > 0) 
@@ -2617,7 +2617,7 @@ namespace EvdeLio
 		/// </summary>
 		/// <param name="aClass"></param>
 		/// <param name="aKey"></param>
-		public override void DeleteKey(TorlafenClass aClass, TorlafenClassKey aKey) 
+		public override void DeleteKey(AlfaClass aClass, AlfaClassKey aKey) 
 		{
 			string sIndex = aKey.TechName;
 			// A failed drop, for example of an index that does not exist, is only logged.
@@ -2634,22 +2634,22 @@ namespace EvdeLio
 		/// <summary>
 		/// Create cursor object
 		/// </summary>
-		public override TorlafenDbCursor CreateCursor() 
+		public override AlfaDbCursor CreateCursor() 
 		{
-			return new TorlafenDbSqlCursor(this);
+			return new AlfaDbSqlCursor(this);
 		}
 
 		/// <summary>
 		/// Create reader:
 		/// </summary>
 		/// <returns></returns>
-		public override TorlafenDbReader CreateReader() 
+		public override AlfaDbReader CreateReader() 
 		{
 			// Only one shared reader exists at a time. Creating a new one closes whatever the
 			// previous caller was still reading.
 			DbReader?.Close();
 			DbReader?.Dispose();
-			DbReader = new TorlafenDbSqlReader(this);
+			DbReader = new AlfaDbSqlReader(this);
 			return DbReader;
 		}
 
@@ -2658,9 +2658,9 @@ namespace EvdeLio
 		/// </summary>
 		/// <param name="anOperation"></param>
 		/// <returns></returns>
-		public override TorlafenDbWriter CreateWriter (DbWriteOperation anOperation) 
+		public override AlfaDbWriter CreateWriter (DbWriteOperation anOperation) 
 		{
-			return new TorlafenDbSqlWriter (this, anOperation);
+			return new AlfaDbSqlWriter (this, anOperation);
 		}
 
 		/// <summary>
@@ -2819,7 +2819,7 @@ namespace EvdeLio
 		/// </summary>
 		public override void CreateSP_Licensing() 
 		{
-			string sSP_InsertData = "spInsertTorlafenUserLoginDetailAU";
+			string sSP_InsertData = "spInsertAlfaUserLoginDetailAU";
 			try 
 			{
 				ExecuteSql("DROP PROCEDURE " + sSP_InsertData);
@@ -2830,8 +2830,8 @@ namespace EvdeLio
 			}
 			string sSql = @"CREATE PROCEDURE  [dbo].[" + sSP_InsertData + @"]
                                @LoginUserREF                 NVARCHAR(50)  = 'NILL',
-                               @TorlafenLicPolicyName            NVARCHAR(256)  = 'NILL',    
-                               @TorlafenLoginProfileName         NVARCHAR(256)  = 'NILL',
+                               @AlfaLicPolicyName            NVARCHAR(256)  = 'NILL',    
+                               @AlfaLoginProfileName         NVARCHAR(256)  = 'NILL',
                                @STARTDATE					 DATETIME,
                                @ENDDATE						 DATETIME
                             AS  
@@ -2843,18 +2843,18 @@ namespace EvdeLio
                              SET @Counter = 1
 
                              DECLARE @ALFALICENEREF NVARCHAR(50)
-                             SET @ALFALICENEREF = (Select REFSTR from TORLAFEN_LICENSE_DETAILS where NAME_POLICYITEM = @TorlafenLicPolicyName)
+                             SET @ALFALICENEREF = (Select REFSTR from ALFA_LICENSE_DETAILS where NAME_POLICYITEM = @AlfaLicPolicyName)
 
                              DECLARE @ALFAPROILEREF NVARCHAR(256)
-                             SET @ALFAPROILEREF = (Select REFSTR from TORLAFEN_USERPROFILE where NAME = @TorlafenLoginProfileName)
+                             SET @ALFAPROILEREF = (Select REFSTR from ALFA_USERPROFILE where NAME = @AlfaLoginProfileName)
                              
                              WHILE (@DATECOUNTER <= @ENDDATE)
                              BEGIN 
-                             INSERT INTO dbo.TORLAFEN_USERLOGIN_DETAIL_AU  
+                             INSERT INTO dbo.ALFA_USERLOGIN_DETAIL_AU  
                                   (                    
                                     A_USER,  
                                     LASTLOGIN,  
-                                    TORLAFEN_LICENSE_POLICY,
+                                    ALFA_LICENSE_POLICY,
                                     LASTUSERPROFILE,
 		                            INSTGUID,
 		                            AUDIT_TIME1,
@@ -3047,16 +3047,16 @@ BEGIN
 	
 	SELECT TOP 1 @AREF=REFSTR
 		, @LAST_USER_DATE=LASTCHECKEVENTSDATE
-	FROM TORLAFEN_USER_ADDITIONAL_PROPS 
+	FROM ALFA_USER_ADDITIONAL_PROPS 
 	WHERE USER_REF = @CURRENT_USER 
-	ORDER BY TORLAFEN_INSTID DESC;
+	ORDER BY ALFA_INSTID DESC;
 
 
 	IF ( @AREF IS  NULL )
 	BEGIN
 
 		SELECT REFSTR, REFSTR AS EVT_REFSTR, '0' ISNEW
-		FROM TORLAFEN_EVENT_BUS
+		FROM ALFA_EVENT_BUS
 		WHERE 1 = 0
 
 		RETURN
@@ -3070,12 +3070,12 @@ BEGIN
 	ELSE
 		SET @FROM_DATE = @LAST24H_DATE
 
-	UPDATE TORLAFEN_USER_ADDITIONAL_PROPS SET LASTCHECKEVENTSDATE = @CURRENT_DATE WHERE REFSTR = @AREF; 
+	UPDATE ALFA_USER_ADDITIONAL_PROPS SET LASTCHECKEVENTSDATE = @CURRENT_DATE WHERE REFSTR = @AREF; 
 
 	SELECT TOP 300 REFSTR, EVENT_BUS_REFSTR AS EVT_REFSTR, CASE WHEN CALLBACK_TIME >= @LAST_USER_DATE THEN '1' ELSE '0' END AS ISNEW 
 	FROM ( 
 		SELECT REFSTR, REFSTR AS EVENT_BUS_REFSTR, COMPLETION_TIME AS CALLBACK_TIME
-			FROM TORLAFEN_EVENT_BUS 
+			FROM ALFA_EVENT_BUS 
 		WHERE USER_ID = @CURRENT_USER
 			AND CASE WHEN COMPLETION_TIME > @FROM_DATE AND COMPLETION_TIME <= @CURRENT_DATE THEN 1 ELSE 0 END = 1
 				AND STATE IN ('ERROR','EXECUTION_ERROR','CANCELED')		
@@ -3084,7 +3084,7 @@ BEGIN
 			AND RESULT_VISIBLE_RESPONSE = 1
 		UNION
 		SELECT REFSTR, REFSTR AS EVENT_BUS_REFSTR, CALLBACK_TIME
-			FROM TORLAFEN_EVENT_BUS 
+			FROM ALFA_EVENT_BUS 
 		WHERE USER_ID = @CURRENT_USER
 			AND CASE WHEN CALLBACK_TIME > @FROM_DATE
 			AND CALLBACK_TIME <= @CURRENT_DATE THEN 1 ELSE 0 END = 1
@@ -3092,9 +3092,9 @@ BEGIN
 			AND RESULT_VISIBLE_RESPONSE = 1
 			AND EVENT_TYPE <> 'Offline_Execution'
 		UNION
-		SELECT TORLAFEN_OFFLINE_EXECUTION_RESULTS.REFSTR AS REFSTR, TORLAFEN_EVENT_BUS.REFSTR AS EVENT_BUS_REFSTR, CALLBACK_TIME
-			FROM TORLAFEN_EVENT_BUS
-			INNER JOIN TORLAFEN_OFFLINE_EXECUTION_RESULTS ON TORLAFEN_EVENT_BUS.REFSTR = TORLAFEN_OFFLINE_EXECUTION_RESULTS.EVENT_REF
+		SELECT ALFA_OFFLINE_EXECUTION_RESULTS.REFSTR AS REFSTR, ALFA_EVENT_BUS.REFSTR AS EVENT_BUS_REFSTR, CALLBACK_TIME
+			FROM ALFA_EVENT_BUS
+			INNER JOIN ALFA_OFFLINE_EXECUTION_RESULTS ON ALFA_EVENT_BUS.REFSTR = ALFA_OFFLINE_EXECUTION_RESULTS.EVENT_REF
 			WHERE  USER_ID = @CURRENT_USER
 			AND (CASE WHEN CALLBACK_TIME > @FROM_DATE AND CALLBACK_TIME <= @CURRENT_DATE THEN 1 ELSE 0 END) = 1
 			AND CALLBACK_TIME IS NOT NULL
@@ -3111,14 +3111,14 @@ END ";
         /// Run SP Read Visible Response Events:
         /// </summary>
         /// <returns></returns>
-        public override TorlafenDataSet RunSP_ReadVisibleResponseEvents(TorlafenReference aCurrentUser)
+        public override AlfaDataSet RunSP_ReadVisibleResponseEvents(AlfaReference aCurrentUser)
         {
-            if(TorlafenReference.IsNullOrEmpty(aCurrentUser))
+            if(AlfaReference.IsNullOrEmpty(aCurrentUser))
                 return null;
 
             IDbCommand cmd = null;
             IDataReader dataReader = null;
-            TorlafenDataSet theDataSet = null;
+            AlfaDataSet theDataSet = null;
             try
             {
                 cmd = CreateCommandObject("SP_READVISIBLERESPONSEEVENTS");
@@ -3130,7 +3130,7 @@ END ";
                 par1.Value = aCurrentUser.ToString();
                 cmd.Parameters.Add(par1);
 
-                TorlafenDbReader reader = null;
+                AlfaDbReader reader = null;
                 using (new DbCommandCancellationSource(cmd, this))
                 {
                     try
@@ -3161,9 +3161,9 @@ END ";
         /// <param name="internalServerId"></param>
         /// <param name="maxNumEmails"></param>
         /// <returns></returns>
-        public override TorlafenDataSet RunSP_ReadPendingEmails( string execServer, string internalServerId, int maxNumEmails )
+        public override AlfaDataSet RunSP_ReadPendingEmails( string execServer, string internalServerId, int maxNumEmails )
         {
-            TorlafenDataSet theDataSet = null;
+            AlfaDataSet theDataSet = null;
             IDbCommand cmd = null;
             IDataReader dataReader = null;
             try
@@ -3192,7 +3192,7 @@ END ";
                 };
                 cmd.Parameters.Add( par3 );
 
-                TorlafenDbReader reader = null;
+                AlfaDbReader reader = null;
                 using (new DbCommandCancellationSource(cmd, this))
                 {
                     try
@@ -3262,7 +3262,7 @@ END ";
 		SET @V_DATE_IN = (SELECT GETDATE())
 		
 		-- check for an email to send and lock
-		SET @EVREF = (SELECT TOP 1 REFSTR FROM TORLAFEN_EMAIL_BUS AEB1 WITH(UPDLOCK)
+		SET @EVREF = (SELECT TOP 1 REFSTR FROM ALFA_EMAIL_BUS AEB1 WITH(UPDLOCK)
 			             WHERE STATE = 'PENDING' AND EXECUTION_TIME IS NULL
 		                 ORDER BY OCCURRENCE_TIME ASC)
 
@@ -3272,7 +3272,7 @@ END ";
 			SET @V_LASTMIN_DATE = DATEADD(minute,-1,@V_DATE_IN)
 			SET @V_LAST5MIN_DATE = DATEADD(minute,-5,@V_DATE_IN)
 
-			SET @V_NEXT_BLOCK = (SELECT @MAX_NUM_EMAILS - COUNT(1) FROM TORLAFEN_EMAIL_BUS E
+			SET @V_NEXT_BLOCK = (SELECT @MAX_NUM_EMAILS - COUNT(1) FROM ALFA_EMAIL_BUS E
 				WHERE E.STATE != 'PENDING' AND E.STATE != 'NOT_VALID'
 					AND ( E.COMPLETION_TIME >= @V_LASTMIN_DATE
 					    OR E.EXECUTION_TIME >= @V_LASTMIN_DATE
@@ -3283,11 +3283,11 @@ END ";
 			IF ( @V_NEXT_BLOCK > 0 ) 
 			BEGIN
 
-				UPDATE TORLAFEN_EMAIL_BUS 
+				UPDATE ALFA_EMAIL_BUS 
 						SET ALFASERVER_GUID = @INTERNAL_SERVER_ID, EXECUTING_SERVER = @EXEC_SERVER, EXECUTION_TIME = GETDATE(), STATE = 'EXECUTING'
 					WHERE REFSTR IN (
 						SELECT TOP (@V_NEXT_BLOCK) REFSTR
-						  FROM TORLAFEN_EMAIL_BUS
+						  FROM ALFA_EMAIL_BUS
 						 WHERE EXECUTION_TIME IS NULL
 						   AND STATE = 'PENDING'
 						ORDER BY OCCURRENCE_TIME ASC
@@ -3306,7 +3306,7 @@ END ";
 	SET TRANSACTION ISOLATION LEVEL READ COMMITTED
 
 	-- finally return dataset as output
-	SELECT REFSTR FROM TORLAFEN_EMAIL_BUS 
+	SELECT REFSTR FROM ALFA_EMAIL_BUS 
 	WHERE STATE = 'EXECUTING' 
 	AND ALFASERVER_GUID = @INTERNAL_SERVER_ID 
 	AND EXECUTING_SERVER = @EXEC_SERVER 
@@ -3346,9 +3346,9 @@ END
 					SET TRANSACTION ISOLATION LEVEL SERIALIZABLE
 					BEGIN TRAN
 					SET @EVREF = 
-                        (SELECT TOP 1 REFSTR FROM TORLAFEN_EVENT_BUS AEB1 WITH(UPDLOCK)
+                        (SELECT TOP 1 REFSTR FROM ALFA_EVENT_BUS AEB1 WITH(UPDLOCK)
 			             WHERE STATE = 'PENDING' AND (START_TIME IS NULL OR START_TIME <= GETDATE())
-			                   AND NOT EXISTS(SELECT TOP 1 AEB2.REFSTR FROM TORLAFEN_EVENT_BUS AEB2, TORLAFEN_EVENT_TABLE AET1, TORLAFEN_EVENT_TABLE AET2
+			                   AND NOT EXISTS(SELECT TOP 1 AEB2.REFSTR FROM ALFA_EVENT_BUS AEB2, ALFA_EVENT_TABLE AET1, ALFA_EVENT_TABLE AET2
 					                      WHERE AEB2.STATE = 'EXECUTING' 
 												AND AEB2.REFSTR = AET2.EVENT 
 												AND AEB1.REFSTR = AET1.EVENT 
@@ -3357,7 +3357,7 @@ END
 		                 ORDER BY PRIORITY DESC, START_TIME)
 			        IF @EVREF IS NOT NULL
                        BEGIN   					  
-			           UPDATE TORLAFEN_EVENT_BUS SET
+			           UPDATE ALFA_EVENT_BUS SET
 			                  STATE = 'EXECUTING',
 							  EXECUTION_TIME = GETDATE(),			
                               EXECUTING_SERVER = @EXEC_SERVER
@@ -3375,7 +3375,7 @@ END
         /// </summary>
         /// <param name="execServer"></param>
         /// <returns>Torlafen reference of event ID</returns>
-        public override TorlafenReference RunSP_ReadPendingEvents(string execServer)
+        public override AlfaReference RunSP_ReadPendingEvents(string execServer)
         {
 			IDbCommand cmd = null;
 			try
@@ -3393,8 +3393,8 @@ END
 				ExecuteNonQuery(cmd);
 				// No due event leaves @RESULT null, which is returned as an empty reference.
 				if (par2.Value == DBNull.Value)
-					return TorlafenReference.Empty;
-				return new TorlafenReference(par2.Value as string);
+					return AlfaReference.Empty;
+				return new AlfaReference(par2.Value as string);
 			}
 			finally
 			{
@@ -3419,13 +3419,13 @@ END
 					BEGIN
 					DECLARE @EVREF VARCHAR(20);
 					SET @EVREF = 
-                        (SELECT TOP 1 REFSTR FROM TORLAFEN_EVENT_BUS
+                        (SELECT TOP 1 REFSTR FROM ALFA_EVENT_BUS
                          WHERE STATE = @CHECK_STATE	AND (SOLVED = 0 OR SOLVED IS NULL)	                   
 						 ORDER BY PRIORITY DESC, START_TIME)
 			        IF @EVREF IS NOT NULL
                        BEGIN   
 					   BEGIN TRAN
-			           UPDATE TORLAFEN_EVENT_BUS SET
+			           UPDATE ALFA_EVENT_BUS SET
 			                  STATE = @SET_STATE						  
 				       WHERE REFSTR = @EVREF
 					   SET @RESULT = @EVREF;
@@ -3441,7 +3441,7 @@ END
         /// <param name="checkState"></param>
         /// <param name="setState"></param>
         /// <returns>Torlafen reference</returns>
-        public override TorlafenReference RunSP_ReadFailedEvents(string checkState, string setState)
+        public override AlfaReference RunSP_ReadFailedEvents(string checkState, string setState)
 		{
 			IDbCommand cmd = null;
 			try
@@ -3462,8 +3462,8 @@ END
 				cmd.Parameters.Add(par3);
 				ExecuteNonQuery(cmd);
 				if (par3.Value == DBNull.Value)
-					return TorlafenReference.Empty;
-				return new TorlafenReference(par3.Value as string);
+					return AlfaReference.Empty;
+				return new AlfaReference(par3.Value as string);
 			}
 			finally
 			{
@@ -3524,11 +3524,11 @@ END
         /// <returns></returns>
         private bool IsAzureSql(out string ServerName)
         {
-            TorlafenDbSqlReader reader = null;
+            AlfaDbSqlReader reader = null;
             ServerName = string.Empty;
             try
             {
-                reader = new TorlafenDbSqlReader(this);
+                reader = new AlfaDbSqlReader(this);
                 reader.Execute("select serverproperty('Edition') as ServerEdition");
                 while (reader.NextRecord())
                 {
@@ -3566,19 +3566,19 @@ END
         /// Gets the system part of the database global id on SQL Server environment
         /// </summary>
         /// <returns></returns>
-        private TorlafenDbSystemInfo GetSqlGlobalIdSystemPart()
+        private AlfaDbSystemInfo GetSqlGlobalIdSystemPart()
         {
 
-            TorlafenDbSystemInfo systemPart = null;
+            AlfaDbSystemInfo systemPart = null;
             string serverName = "";
             string databaseName = "";
             string serviceName = "";
             string guid = "";
-            TorlafenDbSqlReader aReader = null;
+            AlfaDbSqlReader aReader = null;
 
             try
             {
-                aReader = new TorlafenDbSqlReader(this);
+                aReader = new AlfaDbSqlReader(this);
 
                 aReader.Execute("select @@servername as SERVERNAME, @@servicename as SERVICENAME , '" + EscapeSqlLiteral(this.Connection.Database) + "' AS DBNAME , database_guid AS DBGUID from master.sys.database_recovery_status where database_id=DB_ID('" + EscapeSqlLiteral(this.Connection.Database) + "')");
 
@@ -3614,7 +3614,7 @@ END
 
                 // Removes the instance suffix from @@SERVERNAME. For example "HOST\INST" with
                 // service "INST" gives "HOST".
-                systemPart = new TorlafenDbSystemInfo(serverName.Replace("\\" + serviceName, ""), serviceName, databaseName, guid);
+                systemPart = new AlfaDbSystemInfo(serverName.Replace("\\" + serviceName, ""), serviceName, databaseName, guid);
 
 
             }
@@ -3633,17 +3633,17 @@ END
         /// Gets the system part of the database global id on SQL Azure environment
         /// </summary>
         /// <returns></returns>
-        private TorlafenDbSystemInfo GetAzureGlobalIdSystemPart(string sServerName)
+        private AlfaDbSystemInfo GetAzureGlobalIdSystemPart(string sServerName)
         {
-            TorlafenDbSystemInfo systemPart = null;
-            TorlafenDbSqlReader aReader = null;
+            AlfaDbSystemInfo systemPart = null;
+            AlfaDbSqlReader aReader = null;
             string sServerNameLocal = "";
             string sDatabaseName = "";
             string sServiceName = "";
             string sGuid = "";
             try
             {
-                aReader = new TorlafenDbSqlReader(this);
+                aReader = new AlfaDbSqlReader(this);
 
                 // On Azure the service name is the edition text, and the id is the service broker
                 // GUID of the database.
@@ -3680,7 +3680,7 @@ END
                     }
                 }
 
-                systemPart = new TorlafenDbSystemInfo(sServerNameLocal.Replace("\\" + sServiceName, ""), sServiceName, sDatabaseName, sGuid);
+                systemPart = new AlfaDbSystemInfo(sServerNameLocal.Replace("\\" + sServiceName, ""), sServiceName, sDatabaseName, sGuid);
 
             }
             catch (Exception ex)
@@ -3694,12 +3694,12 @@ END
 
             return systemPart;
         }
-		internal static StringBuilder GetIndexNotExistsCondition(TorlafenClass torlafenClass, string s)
+		internal static StringBuilder GetIndexNotExistsCondition(AlfaClass alfaClass, string s)
 		{
 			System.Text.StringBuilder sbSql = new System.Text.StringBuilder();
 			// The IF NOT EXISTS line guards only the single statement the caller adds right after
 			// it.
-			sbSql.AppendLine("if not exists (select * from sys.indexes where object_id=object_id('" + torlafenClass.AuditTableName + "') and name='" + s + "')");
+			sbSql.AppendLine("if not exists (select * from sys.indexes where object_id=object_id('" + alfaClass.AuditTableName + "') and name='" + s + "')");
 			return sbSql;
 		}
     }

@@ -5,7 +5,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using Microsoft.Data.SqlClient;
 
 namespace BelteNix
@@ -15,14 +15,14 @@ namespace BelteNix
 	/// is opened with CommandBehavior.SequentialAccess, so fields of a row must be read in
 	/// ascending index order and each only once.
 	/// </summary>
-	public class TorlafenDbMsSqlReader : TorlafenDbReader
+	public class AlfaDbMsSqlReader : AlfaDbReader
 	{
 		private readonly CancellationToken _cancelToken;
 
 		/// <summary>
 		///     Создание читателя в БД
 		/// </summary>		
-		public TorlafenDbMsSqlReader(TorlafenDatabase aDb)
+		public AlfaDbMsSqlReader(AlfaDatabase aDb)
             : base(aDb)
 		{
 		    db = aDb;
@@ -44,7 +44,7 @@ namespace BelteNix
 				case ConnectionState.Executing:
 				case ConnectionState.Fetching:
 
-					throw new TorlafenDBException("Cannot use connection, this connection is already in use");
+					throw new AlfaDBException("Cannot use connection, this connection is already in use");
 				// A closed connection is opened here; any failure while opening or setting the
 				// date format is only logged, so the constructor still returns and the first
 				// command fails later instead.
@@ -60,7 +60,7 @@ namespace BelteNix
 							// 4 March.
 							cmdInit.CommandText = "SET DATEFORMAT dmy";
 							LogHelper.WriteDebug(LogSubjects.Query,
-								$"Create Command Object Thread {System.Threading.Thread.CurrentThread.ManagedThreadId}, DB ID : {db.TorlafenDatabaseId}, Using Connection with ID {((SqlConnection)conn).ClientConnectionId}\n{"SET DATEFORMAT dmy"}");
+								$"Create Command Object Thread {System.Threading.Thread.CurrentThread.ManagedThreadId}, DB ID : {db.AlfaDatabaseId}, Using Connection with ID {((SqlConnection)conn).ClientConnectionId}\n{"SET DATEFORMAT dmy"}");
 
 							// The format is set only if opening actually succeeded.
 							if (sqlConn.State == ConnectionState.Open)
@@ -78,7 +78,7 @@ namespace BelteNix
 					break;
 				case ConnectionState.Connecting:
 				case ConnectionState.Broken:
-					throw new TorlafenDBException($"Cannot use connection, it is in wrong state {conn.State}");
+					throw new AlfaDBException($"Cannot use connection, it is in wrong state {conn.State}");
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace BelteNix
 			reader = db.ExecuteReader(cmd, CommandBehavior.SequentialAccess);
 			// GetSchemaTable may return null for a statement with no result set; this path, unlike
 			// the stored-procedure path, does not check for it.
-			schemaTbl = new TorlafenTableSchema(reader.GetSchemaTable());
+			schemaTbl = new AlfaTableSchema(reader.GetSchemaTable());
 		}
 
 		public override void ExecuteSelectStoredProcedure(string aStoredProcedure, NativeSqlParamArray aParams)
@@ -214,7 +214,7 @@ namespace BelteNix
 			if (st == null)
 				throw new Exception(string.Format(Tr.Translate("Error in stored procedure: {0}. Stored procedure does not return data set."), aStoredProcedure));
 
-			schemaTbl = new TorlafenTableSchema(st);
+			schemaTbl = new AlfaTableSchema(st);
 		}
 
 		public override void Run_SelectWithDataTableInput(string selectText, string tmpTableParamName, string typeName, DataTable tmpTable)
@@ -231,7 +231,7 @@ namespace BelteNix
 			if (tbl == null)
 				throw new Exception(string.Format(Tr.Translate("Error in query: {0}. Query does not return data set."), selectText));
 
-			schemaTbl = new TorlafenTableSchema(tbl);
+			schemaTbl = new AlfaTableSchema(tbl);
 		}
 
 		public override void ExecuteWithLimit(string selectSql, int resMaxCount)
@@ -243,7 +243,7 @@ namespace BelteNix
 			string sql = db.GetSqlWithLimit(selectSql, resMaxCount);
 			cmd = db.CreateCommandObject(sql);
 			reader = db.ExecuteReader(cmd, CommandBehavior.SequentialAccess);
-			schemaTbl = new TorlafenTableSchema(reader.GetSchemaTable());
+			schemaTbl = new AlfaTableSchema(reader.GetSchemaTable());
 		}
 
 		/// <summary>
@@ -257,18 +257,18 @@ namespace BelteNix
 		/// <param name="iField">индекс поля</param>
 		/// <param name="isBlank"> пустое ли поле</param>
 		/// <returns>значение</returns>
-		public override TorlafenReference GetReferenceField(int iField, out bool isBlank)
+		public override AlfaReference GetReferenceField(int iField, out bool isBlank)
 		{
 			try{
 				if (reader.IsDBNull(iField))
 				{
 					isBlank = true;
-					return TorlafenReference.Empty;
+					return AlfaReference.Empty;
 				}
 
 				isBlank = false;
 				// The column must hold string data; GetString throws on numeric or GUID columns.
-				return new TorlafenReference(reader.GetString(iField));
+				return new AlfaReference(reader.GetString(iField));
 			}catch (IndexOutOfRangeException e)
 			{
 				LogHelper.WriteError(LogSubjects.Query, "GetReferenceField IndexOutOfRangeException: " + e.Message, e);
@@ -524,7 +524,7 @@ namespace BelteNix
 				LogHelper.WriteError(LogSubjects.Query, "GetStringField GetDoubleField: " + e.Message, e);
 				throw;
 			}
-			throw new TorlafenMsSqlDatabaseException(errMessage);
+			throw new AlfaMsSqlDatabaseException(errMessage);
 		}
 
 		/// <summary>
@@ -628,7 +628,7 @@ namespace BelteNix
 		/// <param name="isBlank">пустое ли поле</param>
 		/// <returns>фактическое количество взятых байтов</returns>
 
-		public override int GetBlobField(int iField, TorlafenBuffer aBuffer, out bool isBlank)
+		public override int GetBlobField(int iField, AlfaBuffer aBuffer, out bool isBlank)
 		{
 			try{
 				var sqlReader = reader as SqlDataReader;
@@ -763,13 +763,13 @@ namespace BelteNix
 		///     Получение всех значений строки выборки
 		/// </summary>
 		/// <returns>Массив значений TorlafenValue (StrValue, IntValue, RealValue, BoolValue etc.)</returns>
-		public override TorlafenValArray GetAllValues()
+		public override AlfaValArray GetAllValues()
 		{
-			var values = new TorlafenValArray(GetFieldsCount());
+			var values = new AlfaValArray(GetFieldsCount());
 			GetAllValues(values);
 			return values;
 		}
-		public override void GetAllValues(TorlafenValArray values)
+		public override void GetAllValues(AlfaValArray values)
 		{
 			values.Clear();
 			var fieldCount = GetFieldsCount();
@@ -783,7 +783,7 @@ namespace BelteNix
 					case TypeCode.String:
 					{
 						var str = GetStringField(iField, out isBlank);
-						var value = new TorlafenStrValue();
+						var value = new AlfaStrValue();
 						if (!isBlank)
 							value.Set(str);
 						values.Add(value);
@@ -792,7 +792,7 @@ namespace BelteNix
 					case TypeCode.Int32:
 					{
 						var v = GetIntField(iField, out isBlank);
-						var value = new TorlafenIntValue();
+						var value = new AlfaIntValue();
 						if (!isBlank)
 							value.Set(v);
 						values.Add(value);
@@ -802,7 +802,7 @@ namespace BelteNix
 					case TypeCode.Decimal:
 					{
 						var v = GetDoubleField(iField, out isBlank);
-						var value = new TorlafenRealValue();
+						var value = new AlfaRealValue();
 						if (!isBlank)
 							value.Set(v);
 						values.Add(value);
@@ -811,7 +811,7 @@ namespace BelteNix
 					case TypeCode.DateTime:
 					{
 						var v = GetDateTimeField(iField, out isBlank);
-						var value = new TorlafenDateTimeValue();
+						var value = new AlfaDateTimeValue();
 						if (!isBlank)
 							value.Set(v);
 						values.Add(value);
@@ -820,7 +820,7 @@ namespace BelteNix
 					case TypeCode.Boolean:
 					{
 						var v = GetBoolField(iField, out isBlank);
-						var value = new TorlafenBoolValue();
+						var value = new AlfaBoolValue();
 						if (!isBlank)
 							value.Set(v);
 						values.Add(value);
@@ -832,9 +832,9 @@ namespace BelteNix
 						// being skipped.
 						if (fieldType == Type.GetType("System.Byte[]"))
 						{
-							using var buf = new TorlafenBuffer();
+							using var buf = new AlfaBuffer();
 							GetBlobField(iField, buf, out isBlank);
-							var value = isBlank ? new TorlafenBufferValue() : new TorlafenBufferValue(buf);
+							var value = isBlank ? new AlfaBufferValue() : new AlfaBufferValue(buf);
 							values.Add(value);
 						}
 						else if (fieldType == Type.GetType("System.Single"))
@@ -842,7 +842,7 @@ namespace BelteNix
 							// Single columns go through GetDoubleField, which throws for float
 							// columns because it accepts only double and decimal.
 							var v = GetDoubleField(iField, out isBlank);
-							var value = new TorlafenRealValue();
+							var value = new AlfaRealValue();
 							if (!isBlank)
 								value.Set(v);
 							values.Add(value);
@@ -850,7 +850,7 @@ namespace BelteNix
 						else if (fieldType == Type.GetType("System.Int64"))
 						{
 							var v = GetInt64Field(iField, out isBlank);
-							var value = new TorlafenIntValue();
+							var value = new AlfaIntValue();
 							if (!isBlank)
 								value.Set(v);
 							values.Add(value);

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Data;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using Microsoft.Data.SqlClient;
 
 namespace BelteNix
@@ -10,9 +10,9 @@ namespace BelteNix
 	/// <summary>
 	/// Writes rows for SQL Server; rows are buffered and sent in one bulk copy.
 	/// </summary>
-	public class TorlafenDbMsSqlWriter : TorlafenDbWriter
+	public class AlfaDbMsSqlWriter : AlfaDbWriter
 	{
-		public TorlafenDbMsSqlWriter(TorlafenDatabase aDb, DbWriteOperation anOperation) : base(aDb, anOperation)
+		public AlfaDbMsSqlWriter(AlfaDatabase aDb, DbWriteOperation anOperation) : base(aDb, anOperation)
 		{
 		}
 
@@ -38,7 +38,7 @@ namespace BelteNix
 				LogHelper.WriteError(LogSubjects.Error, "record must be initialized before put** operation! " + e.Message, e);
 				throw;
 			}
-			throw new TorlafenMsSqlDatabaseException(errMessage);
+			throw new AlfaMsSqlDatabaseException(errMessage);
 		}
 
 		/// <summary>

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BelteNix
 {
@@ -9,37 +9,37 @@ namespace BelteNix
     /// open audit row, each update closes the open row and writes a new one, and each delete closes
     /// the open rows.
     /// </summary>
-    public class TorlafenMsSqlAuditManager : DBAuditManager
+    public class AlfaMsSqlAuditManager : DBAuditManager
     {
-        public TorlafenMsSqlAuditManager(TorlafenDatabase aDb) : base(aDb)
+        public AlfaMsSqlAuditManager(AlfaDatabase aDb) : base(aDb)
         {
         }
 
-        public const string AUDIT_TR_TABLE_NAME = "TORLAFEN_USER_AUDIT";
+        public const string AUDIT_TR_TABLE_NAME = "ALFA_USER_AUDIT";
 
-        public override void CreateClassAuditTrigger(TorlafenClass aClass, TorlafenIntArray aCultures)
+        public override void CreateClassAuditTrigger(AlfaClass aClass, AlfaIntArray aCultures)
         {
             // CREATE TRIGGER fails if a trigger of that name exists, so the old triggers are
             // dropped first.
             DeleteClassAuditTrigger(aClass);
             string tableName = aClass.DBTableName;
             string auditTableName = aClass.AuditTableName;
-            TorlafenStrArray allFieldNames = new TorlafenStrArray()
+            AlfaStrArray allFieldNames = new AlfaStrArray()
             {
                 "AUDIT_TIME1", "AUDIT_TIME2", "AUDIT_USER", "DELETE_USER", "AUDIT_TR", "REFSTR", "INSTGUID"
             };
             // This list holds the data columns without the audit bookkeeping columns. The update
             // trigger compares these columns to detect real changes.
-            TorlafenStrArray allFieldNames2 = new TorlafenStrArray()
+            AlfaStrArray allFieldNames2 = new AlfaStrArray()
             {
                 "REFSTR",
                 "INSTGUID"
             };
-            TorlafenPropertyArray globalProperties = aClass.GlobalProperties;
+            AlfaPropertyArray globalProperties = aClass.GlobalProperties;
             bool bNotAuditTableProps = false;
             for (int iArrIndex = 0; iArrIndex < globalProperties.Count; iArrIndex++)
             {
-                TorlafenProperty p = globalProperties[iArrIndex];
+                AlfaProperty p = globalProperties[iArrIndex];
                 // A single non-auditable container switches the update trigger to comparing only
                 // the columns in allFieldNames2.
                 if (p.IsNotAudiatableContainer)
@@ -47,7 +47,7 @@ namespace BelteNix
                 if (!p.Auditable)
                     continue;
                 string dbFieldName = aClass.DBFieldName(p);
-                if (p.Type == TorlafenValueType.SqlVariant)
+                if (p.Type == AlfaValueType.SqlVariant)
                 {
                     bool bDataTypeSet;
                     try
@@ -97,10 +97,10 @@ namespace BelteNix
             // These columns are appended after all properties so that both lists end with them.
             // The update trigger reads REFSTR and TORLAFEN_INSTID from the EXCEPT result.
             allFieldNames.Add("MANDATEMASK");
-            allFieldNames.Add("TORLAFEN_INSTID");
+            allFieldNames.Add("ALFA_INSTID");
             allFieldNames2.Add("MANDATEMASK");
-            allFieldNames2.Add("TORLAFEN_INSTID");
-            TorlafenStrArray triggerFields = new TorlafenStrArray(allFieldNames);
+            allFieldNames2.Add("ALFA_INSTID");
+            AlfaStrArray triggerFields = new AlfaStrArray(allFieldNames);
             // For class Id 12 this gives C12_AUTR1. The update and delete triggers use _AUTR2 and
             // _AUTR3.
             string triggerName = "C" + aClass.Id + "_AUTR1";
@@ -115,9 +115,9 @@ namespace BelteNix
             triggerFields[4] = "@TR";
             string sqlCode =
                 "CREATE TRIGGER " + triggerName + " ON " + tableName + " FOR INSERT\r\nAS\r\nDECLARE @TrigTime DateTime\r\nDECLARE @USERNAME NVARCHAR(64)\r\nDECLARE @TR varchar(33)\r\nDECLARE @HOSTNAME " +
-                db.ConvertColumnTypeToSqlDataTypeName(db.Get_TORLAFEN_WSID_Column()) + "\r\nBEGIN TRY\r\n" +
+                db.ConvertColumnTypeToSqlDataTypeName(db.Get_ALFA_WSID_Column()) + "\r\nBEGIN TRY\r\n" +
                 "SET @TrigTime = getDate()\r\nSET @HOSTNAME = " + db.UniqueConnectionIdentifierInDatabase + "\r\n" +
-                "SELECT @USERNAME = TORLAFEN_USER, @TR = TORLAFEN_TR FROM " + AUDIT_TR_TABLE_NAME + " WHERE TORLAFEN_WSID = @HOSTNAME\r\n" +
+                "SELECT @USERNAME = ALFA_USER, @TR = ALFA_TR FROM " + AUDIT_TR_TABLE_NAME + " WHERE ALFA_WSID = @HOSTNAME\r\n" +
                 "IF (@USERNAME IS NULL ) SET @USERNAME = @HOSTNAME\r\nBEGIN\r\n" +
                 "INSERT INTO " + auditTableName + "\r\n(" + allFieldNames.ToCommaString() + ")" +
                 "\r\nSELECT " + triggerFields.ToCommaString() + "\r\nFROM inserted\r\nEND;\r\nEND TRY" +
@@ -133,9 +133,9 @@ namespace BelteNix
             triggerName = "C" + aClass.Id + "_AUTR3";
             sqlCode =
                 "CREATE TRIGGER " + triggerName + " ON " + tableName + " FOR DELETE\r\nAS\r\nDECLARE @TrigTime DateTime\r\nDECLARE @USERNAME NVARCHAR(64)\r\nDECLARE @TR varchar(33)\r\nDECLARE @HOSTNAME " +
-                db.ConvertColumnTypeToSqlDataTypeName(db.Get_TORLAFEN_WSID_Column()) + "\r\nBEGIN TRY\r\n" +
+                db.ConvertColumnTypeToSqlDataTypeName(db.Get_ALFA_WSID_Column()) + "\r\nBEGIN TRY\r\n" +
                 "SET @TrigTime = getDate()\r\nSET @HOSTNAME = " + db.UniqueConnectionIdentifierInDatabase + "\r\n" +
-                "SELECT @USERNAME = TORLAFEN_USER, @TR = TORLAFEN_TR FROM " + AUDIT_TR_TABLE_NAME + " WHERE TORLAFEN_WSID = @HOSTNAME\r\n" +
+                "SELECT @USERNAME = ALFA_USER, @TR = ALFA_TR FROM " + AUDIT_TR_TABLE_NAME + " WHERE ALFA_WSID = @HOSTNAME\r\n" +
                 "IF (@USERNAME IS NULL ) SET @USERNAME = @HOSTNAME\r\nIF (EXISTS(SELECT REFSTR FROM DELETED))\r\nBEGIN\r\n  " +
                 "UPDATE " + auditTableName + " SET AUDIT_TIME2 = @TrigTime, DELETE_USER = @USERNAME WHERE AUDIT_TIME2 IS NULL AND REFSTR IN (SELECT REFSTR FROM DELETED)" +
                 "\r\nEND;\r\nEND TRY" +
@@ -151,10 +151,10 @@ namespace BelteNix
             DeleteRelationAuditTrigger();
             string tableName = "RELATIONS";
             string auditTableName = "RELATIONS_AU";
-            TorlafenStrArray allFieldNames = new TorlafenStrArray()
+            AlfaStrArray allFieldNames = new AlfaStrArray()
                 {"AUDIT_TIME1", "AUDIT_TIME2", "AUDIT_USER", "DELETE_USER", "FROMREF", "PROPERTY", "TOREF"};
 
-            TorlafenStrArray triggerFields = new TorlafenStrArray(allFieldNames);
+            AlfaStrArray triggerFields = new AlfaStrArray(allFieldNames);
             triggerFields[0] = "@TrigTime";
             triggerFields[1] = "NULL";
             triggerFields[2] = "@USERNAME";
@@ -162,9 +162,9 @@ namespace BelteNix
             string triggerName = "REL_AUTR1";
             string sqlCode = "CREATE TRIGGER " + triggerName + " ON " + tableName + " FOR INSERT\r\nAS\r\nDECLARE @TrigTime DateTime" +
                              "\r\nDECLARE @USERNAME NVARCHAR(64)\r\nDECLARE @HOSTNAME " +
-                             db.ConvertColumnTypeToSqlDataTypeName(db.Get_TORLAFEN_WSID_Column()) + "\r\nBEGIN TRY\r\n" +
+                             db.ConvertColumnTypeToSqlDataTypeName(db.Get_ALFA_WSID_Column()) + "\r\nBEGIN TRY\r\n" +
                              "SET @TrigTime = getDate()\r\nSET @HOSTNAME = " + db.UniqueConnectionIdentifierInDatabase + "\r\nSET @USERNAME = " +
-                             "(SELECT TORLAFEN_USER FROM " + AUDIT_TR_TABLE_NAME + " WHERE TORLAFEN_WSID = @HOSTNAME)\r\n" +
+                             "(SELECT ALFA_USER FROM " + AUDIT_TR_TABLE_NAME + " WHERE ALFA_WSID = @HOSTNAME)\r\n" +
                              "IF (@USERNAME IS NULL ) SET @USERNAME = @HOSTNAME\r\nBEGIN\r\nINSERT INTO " + auditTableName + "\r\n" +
                              "(" + allFieldNames.ToCommaString() + ")\r\n" +
                              "SELECT " + triggerFields.ToCommaString() + "\r\n" +
@@ -179,9 +179,9 @@ namespace BelteNix
             triggerName = "REL_AUTR2";
             sqlCode = "CREATE TRIGGER " + triggerName + " ON " + tableName + "\r\nAFTER DELETE \r\nAS\r\nDECLARE @TrigTime DateTime" +
                       "\r\nDECLARE @USERNAME NVARCHAR(64)\r\nDECLARE @HOSTNAME " +
-                      db.ConvertColumnTypeToSqlDataTypeName(db.Get_TORLAFEN_WSID_Column()) + "\r\nBEGIN TRY\r\n" +
+                      db.ConvertColumnTypeToSqlDataTypeName(db.Get_ALFA_WSID_Column()) + "\r\nBEGIN TRY\r\n" +
                       "SET @TrigTime = getDate()\r\nSET @HOSTNAME = " + db.UniqueConnectionIdentifierInDatabase + "\r\nSET @USERNAME = " +
-                      "(SELECT TORLAFEN_USER FROM " + AUDIT_TR_TABLE_NAME + " WHERE TORLAFEN_WSID = @HOSTNAME)\r\n" +
+                      "(SELECT ALFA_USER FROM " + AUDIT_TR_TABLE_NAME + " WHERE ALFA_WSID = @HOSTNAME)\r\n" +
                       "IF (@USERNAME IS NULL ) SET @USERNAME = @HOSTNAME\r\nBEGIN\r\n" +
                       "   UPDATE RELATIONS_AU SET AUDIT_TIME2 = @TrigTime, DELETE_USER = @USERNAME\r\n" +
                       "   FROM DELETED WHERE (RELATIONS_AU.FROMREF = DELETED.FROMREF AND RELATIONS_AU.PROPERTY = DELETED.PROPERTY AND RELATIONS_AU.TOREF = DELETED.TOREF AND RELATIONS_AU.AUDIT_TIME2 IS NULL)" +
@@ -194,9 +194,9 @@ namespace BelteNix
         }
 
         //Returns a list with all field assignments in form of "Field_name = i.Trigger_field"
-        private TorlafenStrArray CombineNames_Values(TorlafenStrArray aFieldNames, TorlafenStrArray aTriggerFields)
+        private AlfaStrArray CombineNames_Values(AlfaStrArray aFieldNames, AlfaStrArray aTriggerFields)
         {
-            TorlafenStrArray anCombinedArray = new TorlafenStrArray();
+            AlfaStrArray anCombinedArray = new AlfaStrArray();
             // Names and values are paired by position, so lists of different length yield an empty
             // result. The add-on UPDATE would then have no SET list.
             if (aFieldNames.Count != aTriggerFields.Count)
@@ -219,8 +219,8 @@ namespace BelteNix
             return anCombinedArray;
         }
 
-        private string CreateUpdateTrigger(TorlafenClass aClass, bool bNotAuditTableProps,
-            TorlafenStrArray aFieldNames, TorlafenStrArray aFieldNames2, TorlafenStrArray aTriggerFields)
+        private string CreateUpdateTrigger(AlfaClass aClass, bool bNotAuditTableProps,
+            AlfaStrArray aFieldNames, AlfaStrArray aFieldNames2, AlfaStrArray aTriggerFields)
         {
             string tableName = aClass.DBTableName;
             string auditTableName = aClass.AuditTableName;
@@ -230,22 +230,22 @@ namespace BelteNix
             string sqlCode =
                 "CREATE TRIGGER " + triggerName + " ON " + tableName + " FOR UPDATE\r\nAS\r\nDECLARE @TrigTime DateTime" +
                 "\r\nDECLARE @USERNAME NVARCHAR(64)\r\nDECLARE @TR varchar(33)\r\nDECLARE @HostName " +
-                db.ConvertColumnTypeToSqlDataTypeName(db.Get_TORLAFEN_WSID_Column()) + "\r\nBEGIN TRY\r\n" +
+                db.ConvertColumnTypeToSqlDataTypeName(db.Get_ALFA_WSID_Column()) + "\r\nBEGIN TRY\r\n" +
                 "SET @TrigTime = getDate()\r\nSET @HOSTNAME = " + db.UniqueConnectionIdentifierInDatabase + "\r\n" +
-                "SELECT @USERNAME = TORLAFEN_USER, @TR = TORLAFEN_TR FROM " + AUDIT_TR_TABLE_NAME + " WHERE TORLAFEN_WSID = @HostName\r\n" +
+                "SELECT @USERNAME = ALFA_USER, @TR = ALFA_TR FROM " + AUDIT_TR_TABLE_NAME + " WHERE ALFA_WSID = @HostName\r\n" +
                 "IF (@USERNAME IS NULL ) SET @USERNAME = @HostName\r\nIF (EXISTS(SELECT REFSTR FROM INSERTED))\r\nBEGIN\r\n" +
-                "    DECLARE @aTable TABLE(REFSTR varchar(33), TORLAFEN_INSTID int)\r\n";
+                "    DECLARE @aTable TABLE(REFSTR varchar(33), ALFA_INSTID int)\r\n";
             // EXCEPT keeps only rows whose values really changed, and it treats NULLs as equal, so
             // an UPDATE that rewrites the same values adds no audit row. SELECT * needs INSERTED
             // and DELETED to have identical columns.
             if (!bNotAuditTableProps)
             {
                 //Table has no not-audited props then we can save only changed rows. Find all changed rows excluding audit fields
-                sqlCode += "    INSERT INTO @aTable (REFSTR, TORLAFEN_INSTID) SELECT T1.REFSTR, T1.TORLAFEN_INSTID " +
+                sqlCode += "    INSERT INTO @aTable (REFSTR, ALFA_INSTID) SELECT T1.REFSTR, T1.ALFA_INSTID " +
                            "FROM ((SELECT * FROM INSERTED) EXCEPT (SELECT * FROM DELETED)) T1\r\n";
             }
             else
-                sqlCode += $"    INSERT INTO @aTable (REFSTR, TORLAFEN_INSTID) SELECT T1.REFSTR, T1.TORLAFEN_INSTID " +
+                sqlCode += $"    INSERT INTO @aTable (REFSTR, ALFA_INSTID) SELECT T1.REFSTR, T1.ALFA_INSTID " +
                            $"FROM ((SELECT {aFieldNames2.ToCommaString()} FROM INSERTED) " +
                            $"EXCEPT (SELECT {aFieldNames2.ToCommaString()} FROM DELETED)) T1\r\n";
 
@@ -274,10 +274,10 @@ namespace BelteNix
             return sqlCode;
         }
 
-        private string UpdateTriggerAddOns(TorlafenClass aClass, TorlafenStrArray aFieldNames, TorlafenStrArray aTriggerFields)
+        private string UpdateTriggerAddOns(AlfaClass aClass, AlfaStrArray aFieldNames, AlfaStrArray aTriggerFields)
         {
             string sAddConditions = string.Empty;
-            string sRegisteredClass = "TORLAFEN_USERLOGIN_DETAIL";
+            string sRegisteredClass = "ALFA_USERLOGIN_DETAIL";
             const string sLF = " \r\n";
 
             // Only the login detail table gets in-place updates. Every other class returns an
@@ -285,12 +285,12 @@ namespace BelteNix
             if (!string.Equals(aClass.DBTableName, sRegisteredClass, StringComparison.OrdinalIgnoreCase))
                 return sAddConditions;
 
-            TorlafenStrArray combinedArray = CombineNames_Values(aFieldNames, aTriggerFields);
+            AlfaStrArray combinedArray = CombineNames_Values(aFieldNames, aTriggerFields);
             // This overwrites the audit rows that share this transaction marker with the new
             // values, instead of adding a row per update. Because the combined list sets
             // AUDIT_TIME2 = NULL, a row closed by the preceding UPDATE becomes open again.
             sAddConditions = "    UPDATE " + aClass.AuditTableName + " SET " + combinedArray.ToCommaString();
-            sAddConditions += " from INSERTED as i where " + aClass.AuditTableName + ".TORLAFEN_INSTID IN ( SELECT TORLAFEN_INSTID FROM @aTable ) and AUDIT_TR = @TR " +
+            sAddConditions += " from INSERTED as i where " + aClass.AuditTableName + ".ALFA_INSTID IN ( SELECT ALFA_INSTID FROM @aTable ) and AUDIT_TR = @TR " +
                              sLF;
             sAddConditions += sLF;
             // This line is spliced directly before the INSERT, so the insert runs only when the

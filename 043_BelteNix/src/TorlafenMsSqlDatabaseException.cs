@@ -7,14 +7,14 @@ namespace BelteNix
     /// rebuilds it from the stored data.
     /// </summary>
     [Serializable()]
-    public class TorlafenMsSqlDatabaseException : Exception
+    public class AlfaMsSqlDatabaseException : Exception
     {
-        public TorlafenMsSqlDatabaseException() : base() { }
-        public TorlafenMsSqlDatabaseException(string message) : base(message) { }
-        public TorlafenMsSqlDatabaseException(string message, System.Exception inner) : base(message, inner) { }
+        public AlfaMsSqlDatabaseException() : base() { }
+        public AlfaMsSqlDatabaseException(string message) : base(message) { }
+        public AlfaMsSqlDatabaseException(string message, System.Exception inner) : base(message, inner) { }
 
         // Constructor for serialization. 
-        protected TorlafenMsSqlDatabaseException(System.Runtime.Serialization.SerializationInfo serializationInfo, System.Runtime.Serialization.StreamingContext streamingContext) :
+        protected AlfaMsSqlDatabaseException(System.Runtime.Serialization.SerializationInfo serializationInfo, System.Runtime.Serialization.StreamingContext streamingContext) :
             base(serializationInfo, streamingContext)
         { }
     }

@@ -6,7 +6,7 @@ using System.Drawing.Design;
 using System.IO;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -15,79 +15,79 @@ namespace ZendeLin
 	/// Provides a descriptor class for importing from Active Directory.
 	/// </summary>
     /// <seealso cref="ADIF_ADImportSetDescriptor"/>
-	[TorlafenClass("TorlafenDesignTemplate")]
+	[AlfaClass("AlfaDesignTemplate")]
 	public class ADIF_ADImportSetTemplate
 	{
         /// <summary>
         /// Defines the name of the import set.
         /// </summary>
-		[TorlafenDMember("(Name)", "Name", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("(Name)", "Name", EditInExpand=ExpandEditModes.Always)]
 		public string Name;
         /// <summary>
         /// Defines the comments of the import set.
         /// </summary>
-		[TorlafenDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
-			 DesignEditorType=TorlafenPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
+			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText)]
 		public string Comments;
         /// <summary>
         /// Defines the connection string of the import set.
         /// </summary>
-		[TorlafenDMember("Connection String", "ConnectionString", EditInExpand=ExpandEditModes.Always,
-			 DesignEditorType=TorlafenPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Connection String", "ConnectionString", EditInExpand=ExpandEditModes.Always,
+			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText)]
 		public string ConnectionString;
         /// <summary>
         /// Defines the login name of the import set.
         /// </summary>
-		[TorlafenDMember("Login Name", "UserName", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Login Name", "UserName", EditInExpand=ExpandEditModes.Always)]
 		public string userName;
         /// <summary>
         /// Defines the login password of the import set.
         /// </summary>
-		[TorlafenDMember("Login Password", "Password", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Login Password", "Password", EditInExpand=ExpandEditModes.Always)]
 		public string password;
         /// <summary>
         /// Defines the authentication mode of the import set.
         /// </summary>
-		[TorlafenDMember("Authentication Mode", "AuthenticationMode", HasConverter=true,
+		[AlfaDMember("Authentication Mode", "AuthenticationMode", HasConverter=true,
 			 EditInExpand=ExpandEditModes.Always)]
 		public string authenticationMode;
         /// <summary>
         /// Defines the entries of the import set.
         /// </summary>
-		[TorlafenDMember("Entries", "Entries", IsEditable=false,
+		[AlfaDMember("Entries", "Entries", IsEditable=false,
 			 EditInExpand=ExpandEditModes.Always,
-			  DesignEditorType=TorlafenPropGridEditorTypes.Collection,
+			  DesignEditorType=AlfaPropGridEditorTypes.Collection,
 			   Description="Defines an ordered list of entries.")]
 		public ADIF_ImportEntryArray entries;
         /// <summary>
         /// Defines if the import set is active.
         /// </summary>
-		[TorlafenDMember("Is Active", "IsActive", IsEditable=true,
+		[AlfaDMember("Is Active", "IsActive", IsEditable=true,
 			 EditInExpand=ExpandEditModes.Always, Description="Defines if object is active.")]
 		public bool bActive;
         /// <summary>
         /// Defines the visibility of the import set.
         /// </summary>
-		[TorlafenDMember("Visibility", "Visibility", ShowInExpand=false,
+		[AlfaDMember("Visibility", "Visibility", ShowInExpand=false,
 			 Description="Select one of the predefined types.")]
 		public Visibility visibility;
         /// <summary>
         /// Defines the accessibility of the import set.
         /// </summary>
-		[TorlafenDMember("Accessibility", "Accessibility", ShowInExpand=false,
+		[AlfaDMember("Accessibility", "Accessibility", ShowInExpand=false,
 			 Description="Select one of the predefined types.")]
-		public TorlafenAccessibility accessibility;
+		public AlfaAccessibility accessibility;
         /// <summary>
         /// Defines the execution instructions of the import set.
         /// </summary>
-		[TorlafenDMember("Execution Instructions", "ExecutionInstructions",
-			 DesignEditorType=TorlafenPropGridEditorTypes.MultilineText, ShowInExpand=false,
+		[AlfaDMember("Execution Instructions", "ExecutionInstructions",
+			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText, ShowInExpand=false,
 			  Description="Updated based on creating entries from data connection.")]
 		public string executionInstructions;
         /// <summary>
         /// Defines the assistant of the import set.
         /// </summary>
-		[TorlafenDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.Never,
+		[AlfaDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.Never,
 			 Description="For internal use only.")]
 		public string Assistant;
 	}
@@ -110,7 +110,7 @@ namespace ZendeLin
     /// <seealso cref="ADIF_XMLImportSetDescriptor"/>
     /// <seealso cref="ADIF_DBImportSetDescriptor"/>
     /// <seealso cref="ADIF_FileImportSetDescriptor"/>
-    public class ADIF_ADImportSetDescriptor : TorlafenObjDescriptor
+    public class ADIF_ADImportSetDescriptor : AlfaObjDescriptor
 	{
         /// <summary>
         /// Overriden to initialize the ADIF_AdImportSet object.
@@ -118,7 +118,7 @@ namespace ZendeLin
         /// <param name="aGrid">ITorlafenPropertyGrid to be used.</param>
         /// <param name="anObject">ADIF_ADImportSet object.</param>
         /// <param name="aScheme">ADIF_Scheme object.</param>
-        public ADIF_ADImportSetDescriptor(ITorlafenPropertyGrid aGrid, ADIF_ADImportSet anObject,
+        public ADIF_ADImportSetDescriptor(IAlfaPropertyGrid aGrid, ADIF_ADImportSet anObject,
 			ADIF_Scheme aScheme) : base(aGrid, anObject, 
 			"ADIF Active Directory Import Set Description", 
 			"ZendeLin.ADIF_ADImportSetTemplate,ZendeLin", false, anObject)
@@ -132,7 +132,7 @@ namespace ZendeLin
 		/// <param name="md">TorlafenMemberDescriptor object.</param>
 		/// <param name="aVal">New value of the member.</param>
 		/// <returns>True is the change is done.</returns>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{	
 			// The name is checked before the change is applied, with a limit of 128 characters.
 			if (md.Name.Equals("Name"))
@@ -161,7 +161,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">The specified member.</param>
         /// <returns>True/False.</returns>
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
 		{
 			// Only AuthenticationMode gets a pick list, matching HasConverter=true on its template
 			// member.
@@ -176,7 +176,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">The specified member.</param>
         /// <returns>True/False.</returns>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 		{
 			// Exclusive: the user must pick one of the listed modes and cannot type a free value.
 			if(md.Name == "AuthenticationMode")
@@ -190,14 +190,14 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">The specified member.</param>
         /// <returns>The StandardValuesCollection object.</returns>
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
 		{
 			if(md.Name == "AuthenticationMode")
 			{
 				// The modes are a fixed, comma-separated list split on ','. Their order is the
 				// display order, and the list is not sorted. Adding a mode means editing this
 				// string.
-				TorlafenStrArray strArr = new TorlafenStrArray("None,Secure,Encryption,SecureSocketsLayer,ReadonlyServer,Anonymous,FastBind,Signing,Sealing,Delegation,ServerBind",',');
+				AlfaStrArray strArr = new AlfaStrArray("None,Secure,Encryption,SecureSocketsLayer,ReadonlyServer,Anonymous,FastBind,Signing,Sealing,Delegation,ServerBind",',');
 				// The list is never empty, so the base collection is never consulted for this
 				// member.
 				return(new TypeConverter.StandardValuesCollection(strArr));
@@ -210,7 +210,7 @@ namespace ZendeLin
         /// <param name="pd">TorlafenObjPropDescriptor object.</param>
         /// <param name="attrArray">IList object.</param>
         /// <returns>The IList object.</returns>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
 			// Only the Entries collection of the common import-set base is used.
 			ADIF_ImportSet iSet = (ADIF_ImportSet)BaseObject;
@@ -237,7 +237,7 @@ namespace ZendeLin
         /// <param name="pd">TorlafenObjPropDescriptor object.</param>
         /// <param name="resArray">IList object.</param>
         /// <returns>Resulting collection.</returns>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray) 	
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray) 	
 		{
 			ADIF_ImportSet iSet = (ADIF_ImportSet)BaseObject;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -48,7 +48,7 @@ namespace ZendeLin
                     return;
                 // All given commands are removed before any is added back, so the re-added ones
                 // end up appended at the end of the owner's list.
-                for (int i = 0; i < (value as ArrayList).Count; i++) (owner.SqlCommands as TorlafenObjectArray).RemoveObject(value[i]);
+                for (int i = 0; i < (value as ArrayList).Count; i++) (owner.SqlCommands as AlfaObjectArray).RemoveObject(value[i]);
                 for (int i = 0; i < (value as ArrayList).Count; i++) (owner.SqlCommands as ArrayList).Add(value[i]);
             }
         }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Drawing.Design;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -15,7 +15,7 @@ namespace ZendeLin
     /// <seealso cref="ADIF_CommandGroupTemplate"/>
     /// <seealso cref="ADIF_SqlCommandDescriptor"/>
     /// <seealso cref="ADIF_SqlCommandDescriptor"/>
-	public class ADIF_CommandGroupDescriptor : TorlafenObjDescriptor
+	public class ADIF_CommandGroupDescriptor : AlfaObjDescriptor
 	{				
 		#region  --- Public methods ---
         /// <summary>
@@ -24,7 +24,7 @@ namespace ZendeLin
         /// <param name="aGrid">ITorlafenPropertyGrid to be used.</param>
         /// <param name="aGroup">ADIF_CommandGroup object.</param>
         /// <param name="anEntry">ADIF_Entry object.</param>
-        public ADIF_CommandGroupDescriptor(ITorlafenPropertyGrid aGrid, ADIF_CommandGroup aGroup, ITorlafenDesignLightInfo anEntry)
+        public ADIF_CommandGroupDescriptor(IAlfaPropertyGrid aGrid, ADIF_CommandGroup aGroup, IAlfaDesignLightInfo anEntry)
             : base(aGrid, aGroup, "ADIF Command Group Description", "ZendeLin.ADIF_CommandGroupTemplate,ZendeLin", false, anEntry)
         {
         }
@@ -34,7 +34,7 @@ namespace ZendeLin
         /// <param name="pd">TorlafenObjPropDescriptor object.</param>
         /// <param name="attrArray">IList object.</param>
         /// <returns>The IList object.</returns>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             // BaseObject is cast without a check, so this descriptor must only be built over an
             // ADIF_CommandGroup. Any other object fails here with an InvalidCastException.
@@ -65,7 +65,7 @@ namespace ZendeLin
 
             // An unknown property gets an empty list instead of null, so callers can always
             // iterate the result.
-            return (new TorlafenStrArray());
+            return (new AlfaStrArray());
         }
         /// <summary>
         /// Overriden to set the collection edit-result to the object.
@@ -73,7 +73,7 @@ namespace ZendeLin
         /// <param name="pd">TorlafenObjPropDescriptor object.</param>
         /// <param name="resArray">IList object.</param>
         /// <returns>Resulting collection.</returns>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             ADIF_CommandGroup aGroup = (ADIF_CommandGroup)BaseObject;
 
@@ -110,15 +110,15 @@ namespace ZendeLin
     /// <seealso cref="ADIF_AttributeArrayDescriptor"/>
     /// <seealso cref="ADIF_AttributeArrayDescriptor"/>
     /// <seealso cref="ADIF_AttributeDescriptor"/>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
 	public class ADIF_AttributeArrayTemplate
 	{
         /// <summary>
         /// Defines the attributes of a ADIF_AttributeArray.
         /// </summary>
-		[TorlafenDMember("Attributes", "Attributes", IsEditable=false,
+		[AlfaDMember("Attributes", "Attributes", IsEditable=false,
 			 EditInExpand=ExpandEditModes.Always, 
-			  DesignEditorType=TorlafenPropGridEditorTypes.Collection,
+			  DesignEditorType=AlfaPropGridEditorTypes.Collection,
 			   Description="Defines an ordered list of attributes.")]
 		public ADIF_AttributeArray attributes;
 	}
@@ -129,7 +129,7 @@ namespace ZendeLin
 	/// </summary>
     /// <seealso cref="ADIF_AttributeArrayTemplate"/>
     /// <seealso cref="ADIF_AttributeDescriptor"/>
-    public class ADIF_AttributeArrayDescriptor : TorlafenObjDescriptor 
+    public class ADIF_AttributeArrayDescriptor : AlfaObjDescriptor 
 	{
         /// <summary>
         /// Overriden to initialize the ADIF_AttributeArray Descriptor.
@@ -137,7 +137,7 @@ namespace ZendeLin
         /// <param name="aGrid">ITorlafenPropertyGrid to be used.</param>
         /// <param name="anArray">ADIF_AttributeArray object.</param>
         /// <param name="anEntry">ADIF_Entry object.</param>
-        public ADIF_AttributeArrayDescriptor(ITorlafenPropertyGrid aGrid, ADIF_AttributeArray anArray,
+        public ADIF_AttributeArrayDescriptor(IAlfaPropertyGrid aGrid, ADIF_AttributeArray anArray,
 		    ADIF_Entry anEntry) : base(aGrid, anArray, "ADIF Command Group Description",
 		    "ZendeLin.ADIF_AttributeArrayTemplate,ZendeLin", false, anEntry)
 		{
@@ -148,7 +148,7 @@ namespace ZendeLin
         /// <param name="pd">TorlafenObjPropDescriptor object.</param>
         /// <param name="attrArray">IList object.</param>
         /// <returns>The TorlafenStrArray object.</returns>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{	
 			// "Attributes" must match the second argument of the TorlafenDMember attribute on
 			// ADIF_AttributeArrayTemplate.attributes.
@@ -169,7 +169,7 @@ namespace ZendeLin
 
 			// For any other property an empty list is returned, so the editor gets a usable,
 			// non-null collection.
-			return(new TorlafenStrArray());
+			return(new AlfaStrArray());
 		}
         /// <summary>
         /// Overriden to set the collection edit-result to the object.
@@ -177,7 +177,7 @@ namespace ZendeLin
         /// <param name="pd">TorlafenObjPropDescriptor object.</param>
         /// <param name="resArray">IList object.</param>
         /// <returns>Resulting collection.</returns>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{	
 			// The edited items are gathered into a fresh ADIF_AttributeArray. A non-ADIF_Attribute
 			// element in resArray throws at the cast.

@@ -4,43 +4,43 @@ using System.Collections;
 
 using MibeNor;
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace ZendeLin
 {
 	// DBExportSet
-	[TorlafenClass("TorlafenDesignTemplate")]
+	[AlfaClass("AlfaDesignTemplate")]
 	public class ADIF_DBExportSetTemplate
 	{
-		[TorlafenDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
 		public String Name;
 
-		[TorlafenDMember("Comments", "Comments", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Comments", "Comments", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.MultilineText)]
 		public String Comments;
 
-		[TorlafenDMember("Driver Type", "DriverType", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Driver Type", "DriverType", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
 		public String DriverType;
 
-		[TorlafenDMember("Connection String", "ConnectionString", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Connection String", "ConnectionString", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.MultilineText)]
 		public String ConnectionString;
 
-		[TorlafenDMember("Entries", "Entries", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.ElementCollection, Description = "Defines an ordered list of entries.")]
+		[AlfaDMember("Entries", "Entries", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.ElementCollection, Description = "Defines an ordered list of entries.")]
 		public ADIF_ExportEntryArray entries;
 
-        [TorlafenDMember("Is Active", "IsActive", EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "Defines if object is active.", IsEditable = true)]
+        [AlfaDMember("Is Active", "IsActive", EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "Defines if object is active.", IsEditable = true)]
         public Boolean bActive;
 
-        [TorlafenDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+        [AlfaDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
 		public Visibility visibility;
 
-		[TorlafenDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
-		public TorlafenAccessibility accessibility;
+		[AlfaDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+		public AlfaAccessibility accessibility;
 
-		[TorlafenDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = TorlafenPropGridEditorTypes.MultilineText, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
+		[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.MultilineText, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
 		public String executionInstructions;
 
-		[TorlafenDMember("Assistant", "Assistant", EditInExpand = QuanoLix.ExpandEditModes.None, Description = "For internal use only.")]
+		[AlfaDMember("Assistant", "Assistant", EditInExpand = QuanoLix.ExpandEditModes.None, Description = "For internal use only.")]
 		public String Assistant;
 	}
 
@@ -48,14 +48,14 @@ namespace ZendeLin
 	/// Property grid descriptor for a database export set. It only checks name format and length,
 	/// not uniqueness among sibling sets.
 	/// </summary>
-	public class ADIF_DBExportSetDescriptor : TorlafenObjDescriptor
+	public class ADIF_DBExportSetDescriptor : AlfaObjDescriptor
 	{
-		public ADIF_DBExportSetDescriptor(ITorlafenPropertyGrid aGrid, ADIF_DatabaseExportSet anObject)
+		public ADIF_DBExportSetDescriptor(IAlfaPropertyGrid aGrid, ADIF_DatabaseExportSet anObject)
 			: base(aGrid, anObject, "ADIF DB Export Set Description", "ZendeLin.ADIF_DBExportSetTemplate,ZendeLin", false, anObject)
 		{
 		}
 
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			// The name may be at most 128 characters; if CheckName throws, the value is not
 			// stored.
@@ -69,7 +69,7 @@ namespace ZendeLin
 		/// Returns a copy of Entries so the collection editor does not change the set directly;
 		/// other members get an empty list.
 		/// </summary>
-		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
 			ADIF_ExportSet m = (ADIF_ExportSet)BaseObject;
 			if (pd.Name == "Entries")
@@ -86,7 +86,7 @@ namespace ZendeLin
 		/// Rebuilds Entries as a new array in the order the editor gives; an element of another
 		/// type throws InvalidCastException. Returns null for members other than Entries.
 		/// </summary>
-		public override Object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		public override Object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
 			ADIF_ExportSet m = (ADIF_ExportSet)BaseObject;
 			if (pd.Name == "Entries")

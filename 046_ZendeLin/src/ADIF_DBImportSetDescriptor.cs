@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Drawing.Design;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -14,68 +14,68 @@ namespace ZendeLin
 	/// Provides a descriptor class for importing from a database.
 	/// </summary>
     /// <seealso cref="ADIF_DBImportSetDescriptor"/>
-	[TorlafenClass("TorlafenDesignTemplate")]
+	[AlfaClass("AlfaDesignTemplate")]
 	public class ADIF_DBImportSetTemplate
 	{
         /// <summary>
         /// Defines the name of the import set.
         /// </summary>
-		[TorlafenDMember("(Name)", "Name", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("(Name)", "Name", EditInExpand=ExpandEditModes.Always)]
 		public string Name;
         /// <summary>
         /// Defines the comments of the import set.
         /// </summary>
-		[TorlafenDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
-			 DesignEditorType=TorlafenPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
+			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText)]
 		public string Comments;
         /// <summary>
         /// Defines the driver type of the import set.
         /// </summary>
-		[TorlafenDMember("Driver Type", "DriverType", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Driver Type", "DriverType", EditInExpand=ExpandEditModes.Always)]
 		public string DriverType;
         /// <summary>
         /// Defines the connection string of the import set.
         /// </summary>
-		[TorlafenDMember("Connection String", "ConnectionString", EditInExpand=ExpandEditModes.Always,
-			 DesignEditorType=TorlafenPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Connection String", "ConnectionString", EditInExpand=ExpandEditModes.Always,
+			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText)]
 		public string ConnectionString;
         /// <summary>
         /// Defines the entries of the import set.
         /// </summary>
-		[TorlafenDMember("Entries", "Entries", IsEditable=false,
+		[AlfaDMember("Entries", "Entries", IsEditable=false,
 			 EditInExpand=ExpandEditModes.Always,
-			  DesignEditorType=TorlafenPropGridEditorTypes.Collection,
+			  DesignEditorType=AlfaPropGridEditorTypes.Collection,
 			   Description="Defines an ordered list of entries.")]
 		public ADIF_ImportEntryArray entries;
         /// <summary>
         /// Defines if the import set is active.
         /// </summary>
-		[TorlafenDMember("Is Active", "IsActive", IsEditable=true,
+		[AlfaDMember("Is Active", "IsActive", IsEditable=true,
 			 EditInExpand=ExpandEditModes.Always, Description="Defines if object is active.")]
 		public bool bActive;
         /// <summary>
         /// Defines the visibility of the import set.
         /// </summary>
-		[TorlafenDMember("Visibility", "Visibility", ShowInExpand=false,
+		[AlfaDMember("Visibility", "Visibility", ShowInExpand=false,
 			 Description="Select one of the predefined types.")]
 		public Visibility visibility;
         /// <summary>
         /// Defines the accessibility of the import set.
         /// </summary>
-		[TorlafenDMember("Accessibility", "Accessibility", ShowInExpand=false,
+		[AlfaDMember("Accessibility", "Accessibility", ShowInExpand=false,
 			 Description="Select one of the predefined types.")]
-		public TorlafenAccessibility accessibility;
+		public AlfaAccessibility accessibility;
         /// <summary>
         /// Defines the execution instructions of the import set.
         /// </summary>
-		[TorlafenDMember("Execution Instructions", "ExecutionInstructions",
-			 DesignEditorType=TorlafenPropGridEditorTypes.MultilineText, ShowInExpand=false,
+		[AlfaDMember("Execution Instructions", "ExecutionInstructions",
+			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText, ShowInExpand=false,
 			  Description="Updated based on creating entries from data connection.")]
 		public string executionInstructions;
         /// <summary>
         /// Defines the assistant of the import set.
         /// </summary>
-		[TorlafenDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.Never,
+		[AlfaDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.Never,
 			 Description="For internal use only.")]
 		public string Assistant;
 	}
@@ -98,7 +98,7 @@ namespace ZendeLin
     /// <seealso cref="ADIF_XMLImportSetDescriptor"/>
     /// <seealso cref="ADIF_ADImportSetDescriptor"/>
     /// <seealso cref="ADIF_FileImportSetDescriptor"/>
-	public class ADIF_DBImportSetDescriptor : TorlafenObjDescriptor
+	public class ADIF_DBImportSetDescriptor : AlfaObjDescriptor
 	{
         /// <summary>
         /// Overriden to initialize the ADIF_DatabaseImportSet Descriptor.
@@ -106,7 +106,7 @@ namespace ZendeLin
         /// <param name="aGrid">ITorlafenPropertyGrid to be used.</param>
 		/// <param name="anObject">ADIF_DatabaseImportSet object.</param>
 		/// <param name="aScheme">ADIF_Scheme object.</param>
-        public ADIF_DBImportSetDescriptor(ITorlafenPropertyGrid aGrid, ADIF_DatabaseImportSet anObject,
+        public ADIF_DBImportSetDescriptor(IAlfaPropertyGrid aGrid, ADIF_DatabaseImportSet anObject,
 			ADIF_Scheme aScheme) : base(aGrid, anObject,
             "ADIF DB Import Set Description", 
 			"ZendeLin.ADIF_DBImportSetTemplate,ZendeLin", false, anObject)
@@ -118,7 +118,7 @@ namespace ZendeLin
 		/// <param name="md">TorlafenMemberDescriptor object.</param>
 		/// <param name="aVal">New value of the member.</param>
 		/// <returns>True is the change is done.</returns>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{	
 			// The name is checked before the base applies it. The limit is 128 characters, and the
 			// false argument is passed as-is. If CheckName rejects the value by throwing, the base
@@ -137,7 +137,7 @@ namespace ZendeLin
         /// <param name="pd">TorlafenObjPropDescriptor object.</param>
         /// <param name="attrArray">IList object.</param>
         /// <returns>The IList object.</returns>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
 			// Cast to the common ADIF_ImportSet base, because only Entries is needed here.
 			ADIF_ImportSet iSet = (ADIF_ImportSet)BaseObject;
@@ -164,7 +164,7 @@ namespace ZendeLin
         /// <param name="pd">TorlafenObjPropDescriptor object.</param>
         /// <param name="resArray">IList object.</param>
         /// <returns>Resulting collection.</returns>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray) 	
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray) 	
 		{
 			ADIF_ImportSet iSet = (ADIF_ImportSet)BaseObject;
 

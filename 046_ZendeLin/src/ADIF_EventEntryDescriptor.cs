@@ -3,14 +3,14 @@ namespace ZendeLin;
 /// <summary>
 /// Descriptor for ADIF_EventEntry class
 /// </summary>
-public class ADIF_EventEntryDescriptor : TorlafenObjDescriptor
+public class ADIF_EventEntryDescriptor : AlfaObjDescriptor
 {
 	/// <summary>
 	/// Constructs ADIF_EventEntry descriptor instance.
 	/// </summary>
 	/// <param name="aGrid">theGrid</param>
 	/// <param name="anObject">a ADIF_EventEntry instance</param>
-	public ADIF_EventEntryDescriptor(ITorlafenPropertyGrid aGrid, ADIF_EventEntry anObject)
+	public ADIF_EventEntryDescriptor(IAlfaPropertyGrid aGrid, ADIF_EventEntry anObject)
 		: base(aGrid, anObject, "ADIF Event Description", "ZendeLin.ADIF_EventEntryTemplate,ZendeLin", false, anObject)
 	{ }
 
@@ -25,7 +25,7 @@ public class ADIF_EventEntryDescriptor : TorlafenObjDescriptor
 		return ((ADIF_Entry)baseObject).Scheme.AssemblyName;
 	}
 
-	public override bool ChangeMember(TorlafenMemberDescriptor md, object? aVal)
+	public override bool ChangeMember(AlfaMemberDescriptor md, object? aVal)
 	{
 		// Rejects names longer than 128 characters before the base class applies the change.
 		if (md.Name.Equals("Name"))
@@ -34,7 +34,7 @@ public class ADIF_EventEntryDescriptor : TorlafenObjDescriptor
 		return base.ChangeMember(md, aVal);
 	}
 
-	public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+	public override bool HasMemberCollection(AlfaMemberDescriptor md)
 	{
 		if (md.Name.Equals("EvTemplate"))
 			return true;
@@ -45,7 +45,7 @@ public class ADIF_EventEntryDescriptor : TorlafenObjDescriptor
 	/// <summary>
 	/// The user must pick an existing event template rather than type a name.
 	/// </summary>
-	public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+	public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 	{
 		if (md.Name.Equals("EvTemplate"))
 			return true;
@@ -53,12 +53,12 @@ public class ADIF_EventEntryDescriptor : TorlafenObjDescriptor
 		return base.IsMemberCollectionExclusive(md);
 	}
 
-	public override StandardValuesCollection? GetMemberCollection(TorlafenMemberDescriptor md)
+	public override StandardValuesCollection? GetMemberCollection(AlfaMemberDescriptor md)
 	{
 		StandardValuesCollection? result;
 		if (md.Name.Equals("EvTemplate"))
 		{
-			var names = new TorlafenStrArray(300);
+			var names = new AlfaStrArray(300);
 			for (var i = 0; i < ms.EventManager.EventTemplates.Count; i++)
 				names.Add(ms.EventManager.EventTemplates[i].Name);
 

@@ -3,7 +3,7 @@ namespace ZendeLin;
 /// <summary>
 /// Represents the template for ADIF event entry
 /// </summary>
-[TorlafenClass("TorlafenDesignTemplate")]
+[AlfaClass("AlfaDesignTemplate")]
 public class ADIF_EventEntryTemplate
 {
 	#region data members
@@ -11,30 +11,30 @@ public class ADIF_EventEntryTemplate
 	/// <summary>
 	/// Checked against a 128-character limit by ADIF_EventEntryDescriptor when changed.
 	/// </summary>
-	[TorlafenDMember("(Name)", "Name", EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.NoboldOnly)]
 	public string? name;
-	[TorlafenDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.NoboldOnly, DesignEditorType = TorlafenPropGridEditorTypes.MultiLine)]
+	[AlfaDMember("Comments", "Comments", Group = "Entry", EditInExpand = ExpandEditModes.NoboldOnly, DesignEditorType = AlfaPropGridEditorTypes.MultiLine)]
 	public string? comments;
 	/// <summary>
 	/// Defines if object is active.
 	/// </summary>
-	[TorlafenDMember("Is Active", "IsActive", IsEditable = true, EditInExpand = ExpandEditModes.NoboldOnly, Description = "Defines if object is active.", Group = "Entry")]
+	[AlfaDMember("Is Active", "IsActive", IsEditable = true, EditInExpand = ExpandEditModes.NoboldOnly, Description = "Defines if object is active.", Group = "Entry")]
 	public bool bActive;
 	/// <summary>
 	/// Key "EvTemplate" must match the descriptor, which offers event template names as an
 	/// exclusive pick list.
 	/// </summary>
-	[TorlafenDMember("Event Template", "EvTemplate", HasConverter = true, EditInExpand = ExpandEditModes.NoboldOnly)]
+	[AlfaDMember("Event Template", "EvTemplate", HasConverter = true, EditInExpand = ExpandEditModes.NoboldOnly)]
 	public string? eventTemplate;
 	/// <summary>
 	/// Defines an object visibility.
 	/// </summary>
-	[TorlafenDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+	[AlfaDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
 	public QuanoLix.Visibility visibility;
 	/// <summary>
 	/// Defines an object accessibility.
 	/// </summary>
-	[TorlafenDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
-	public QuanoLix.TorlafenAccessibility accessibility;
+	[AlfaDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+	public QuanoLix.AlfaAccessibility accessibility;
 	#endregion data members
 }

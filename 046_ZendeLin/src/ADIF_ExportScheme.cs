@@ -5,12 +5,12 @@ using System.Collections;
 using QuanoLix;
 using MibeNor;
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
 	// ADIF_ExportScheme
-	[TorlafenClass("TorlafenDesignTemplate")]
+	[AlfaClass("AlfaDesignTemplate")]
 	public class ADIF_ExportSchemeTemplate
 	{
 		/// <summary>
@@ -18,101 +18,101 @@ namespace ZendeLin
 		/// argument is the member name the descriptors below match on, so renaming it breaks those
 		/// checks.
 		/// </summary>
-		[TorlafenDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
 		public bool Name;
 
-		[TorlafenDMember("Description", "Description", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Description", "Description", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.MultilineText)]
 		public String description;
 
-		[TorlafenDMember("Commit After Run", "CommitAfterRun", EditInExpand = QuanoLix.ExpandEditModes.Disable)]
+		[AlfaDMember("Commit After Run", "CommitAfterRun", EditInExpand = QuanoLix.ExpandEditModes.Disable)]
 		public Boolean bCommitAfterRun;
 
-		[TorlafenDMember("Debug Heart Beat", "DebugHeartBeat", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Debug Heart Beat", "DebugHeartBeat", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
 		public int bDebugHeartBeat;
 
-		[TorlafenDMember("Sender Email", "SenderMail", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Sender Email", "SenderMail", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
 		public String senderMail;
 
-		[TorlafenDMember("Recipient Email", "RecipientMail", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Recipient Email", "RecipientMail", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
 		public String recipientMail;
 
-		[TorlafenDMember("Arguments Table Name", "ArgTableName", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Arguments Table Name", "ArgTableName", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
 		public String argTableName;
 
-		[TorlafenDMember("Debug Arguments", "DebugArguments", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Debug Arguments", "DebugArguments", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
 		public String debugArgs;
 
-		[TorlafenDMember("Drop Log Table", "DropLogTable", Description = "For internal use only.", EditInExpand = QuanoLix.ExpandEditModes.Disable)]
+		[AlfaDMember("Drop Log Table", "DropLogTable", Description = "For internal use only.", EditInExpand = QuanoLix.ExpandEditModes.Disable)]
 		public Boolean bDropLogTable;
 
-		[TorlafenDMember("Applicable for REST API", "ApplicableForApi", EditInExpand = QuanoLix.ExpandEditModes.Enable, IsEditable = true)]
+		[AlfaDMember("Applicable for REST API", "ApplicableForApi", EditInExpand = QuanoLix.ExpandEditModes.Enable, IsEditable = true)]
 		public Boolean bApplyApi;
 
-		[TorlafenDMember("Estimated Execution Time", "EstimatedExecutionTime", EditInExpand = QuanoLix.ExpandEditModes.Enable, IsEditable = true)]
+		[AlfaDMember("Estimated Execution Time", "EstimatedExecutionTime", EditInExpand = QuanoLix.ExpandEditModes.Enable, IsEditable = true)]
 		public int iEstimatedExecutionTime;
 
-		[TorlafenDMember("Group", "Group", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("Group", "Group", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Enable)]
 		public String group;
 
-		[TorlafenDMember("Items", "Items", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.ElementCollection, Description = "Defines an ordered list of entries.")]
+		[AlfaDMember("Items", "Items", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.ElementCollection, Description = "Defines an ordered list of entries.")]
 		public ADIF_IBaseArray items;
 
-		[TorlafenDMember("Open Database Transaction", "Transactional", ShowInExpand = false, Description = "")]
+		[AlfaDMember("Open Database Transaction", "Transactional", ShowInExpand = false, Description = "")]
 		public Boolean bOpenDbTA;
 
-		[TorlafenDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+		[AlfaDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
 		public Visibility visibility;
 
-		[TorlafenDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
-		public TorlafenAccessibility accessibility;
+		[AlfaDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+		public AlfaAccessibility accessibility;
 
-		[TorlafenDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = TorlafenPropGridEditorTypes.MultilineText, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
+		[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.MultilineText, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
 		public String executionInstructions;
 
-		[TorlafenDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "For internal use only.")]
+		[AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "For internal use only.")]
 		public String Assistant;
 
-		[TorlafenDMember("Assembly", "AssemblyName", IsEditable = true, ShowInExpand = false)]
+		[AlfaDMember("Assembly", "AssemblyName", IsEditable = true, ShowInExpand = false)]
 		public String assembly;
 
-		[TorlafenDMember("Assembly Class", "AssemblyClass", IsEditable = true, ShowInExpand = false, CodeClassType = "ADIF_ExportHandler")]
+		[AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = true, ShowInExpand = false, CodeClassType = "ADIF_ExportHandler")]
 		public String assemblyClass;
 
-		[TorlafenDMember("Category", "Category", Group = "Common", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Disable, Description = "For internal use only.")]
+		[AlfaDMember("Category", "Category", Group = "Common", HasConverter = true, EditInExpand = QuanoLix.ExpandEditModes.Disable, Description = "For internal use only.")]
 		public String category;
 
-		[TorlafenDMember("Caption", "Caption", IsEditable = true, EditInExpand = QuanoLix.ExpandEditModes.Disable, Group = "Formatting")]
+		[AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = QuanoLix.ExpandEditModes.Disable, Group = "Formatting")]
 		public String caption;
 
-		[TorlafenDMember("Header", "Header", IsEditable = true, ShowInExpand = false, DesignEditorType = TorlafenPropGridEditorTypes.MultilineText, Description = "For internal use only.", Group = "Formatting")]
+		[AlfaDMember("Header", "Header", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.MultilineText, Description = "For internal use only.", Group = "Formatting")]
 		public String header;
 
-		[TorlafenDMember("Footer", "Footer", IsEditable = true, ShowInExpand = false, DesignEditorType = TorlafenPropGridEditorTypes.MultilineText, Description = "For internal use only.", Group = "Formatting")]
+		[AlfaDMember("Footer", "Footer", IsEditable = true, ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.MultilineText, Description = "For internal use only.", Group = "Formatting")]
 		public String footer;
 
-		[TorlafenDMember("Parameters Backward Compatibility Mode", "ParamBackwardCompatibilityMode", EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "", Group = "Advanced Settings")]
+		[AlfaDMember("Parameters Backward Compatibility Mode", "ParamBackwardCompatibilityMode", EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "", Group = "Advanced Settings")]
 		public Boolean bParamBackwardCompatibilityMode;
 
-		[TorlafenDMember("Water Sign", "WaterSign", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.MultilineText, Description = "For internal use only.")]
+		[AlfaDMember("Water Sign", "WaterSign", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.MultilineText, Description = "For internal use only.")]
 		public String internalParams;
 
-		[TorlafenDMember("Priority", "Priority", EditInExpand = QuanoLix.ExpandEditModes.Enable, IsEditable = true, Group = "Execution Policy", Description = "")]
+		[AlfaDMember("Priority", "Priority", EditInExpand = QuanoLix.ExpandEditModes.Enable, IsEditable = true, Group = "Execution Policy", Description = "")]
 		public int pripority;
 
-		[TorlafenDMember("Exclusive Database Access", "ExclusiveDbAccess", EditInExpand = QuanoLix.ExpandEditModes.Enable, IsEditable = true, Group = "Execution Policy", Description = "")]
+		[AlfaDMember("Exclusive Database Access", "ExclusiveDbAccess", EditInExpand = QuanoLix.ExpandEditModes.Enable, IsEditable = true, Group = "Execution Policy", Description = "")]
 		public Boolean exclusiveDbAccess;
 
-		[TorlafenDMember("Tech Info", "TechInfo", EditInExpand = QuanoLix.ExpandEditModes.Disable, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
+		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = QuanoLix.ExpandEditModes.Disable, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
 		public int techInfo;
 
-		[TorlafenDMember("Briritor User Interface Behavior", "TorlafenUIBehaviour", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
-		public String torlafenUIBehaviour;
+		[AlfaDMember("Briritor User Interface Behavior", "AlfaUIBehaviour", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		public String alfaUIBehaviour;
 
         /// <summary>
         /// Declares OnInit as an overridable method of the class named by AssemblyClass, listed
         /// under "Methods".
         /// </summary>
-        [TorlafenDMethod("ADIF_ExportHandler", "OnInit", "Methods")]
+        [AlfaDMethod("ADIF_ExportHandler", "OnInit", "Methods")]
         public void OnInit()
         {
         }
@@ -123,17 +123,17 @@ namespace ZendeLin
 	/// schemes, blocks assistant changes once assistant entries exist, and supplies drop-down lists
 	/// for Group, Category and Assistant.
 	/// </summary>
-	public class ADIF_ExportSchemeDescriptor : TorlafenObjDescriptor
+	public class ADIF_ExportSchemeDescriptor : AlfaObjDescriptor
 	{
-		private TorlafenAssistantManager astMan;
+		private AlfaAssistantManager astMan;
 
 		private ADIF_SchemeArray schemes = new ADIF_SchemeArray();
 
-		private TorlafenStrArray groups = new TorlafenStrArray();
+		private AlfaStrArray groups = new AlfaStrArray();
 
-		private TorlafenStrArray cats = new TorlafenStrArray();
+		private AlfaStrArray cats = new AlfaStrArray();
 
-		public ADIF_ExportSchemeDescriptor(ITorlafenPropertyGrid aGrid, ADIF_ExportScheme anObject, ADIF_SchemeArray aSchemes, TorlafenAssistantManager astMan)
+		public ADIF_ExportSchemeDescriptor(IAlfaPropertyGrid aGrid, ADIF_ExportScheme anObject, ADIF_SchemeArray aSchemes, AlfaAssistantManager astMan)
 			: base(aGrid, anObject, "ADIF Export Scheme Description", "ZendeLin.ADIF_ExportSchemeTemplate,ZendeLin")
 		{
 			// The new array from the field initializer is replaced here, so schemes is always the
@@ -146,7 +146,7 @@ namespace ZendeLin
 
 			// Categories are sorted and then given a leading empty entry, so the first choice in
 			// the list clears the category.
-			cats = TorlafenCore.MMUseCaseManager.GetAllCategories(ms, TorlafenCore.MMUseCaseManager.Scopes.ExportScheme);
+			cats = AlfaCore.MMUseCaseManager.GetAllCategories(ms, AlfaCore.MMUseCaseManager.Scopes.ExportScheme);
 			cats.Sort();
 			cats.Insert(0, "");
 
@@ -170,7 +170,7 @@ namespace ZendeLin
 		/// <summary>
 		/// Checks run before base.ChangeMember, so a thrown exception leaves the value unchanged.
 		/// </summary>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			if (md.Name.Equals("Name"))
 			{
@@ -208,7 +208,7 @@ namespace ZendeLin
 		/// Gives the collection editor a new list holding the current items, so edits made in the
 		/// editor do not change m.Items until SetObjectsFromCollectionEditor returns.
 		/// </summary>
-		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
 			ADIF_ExportScheme m = (ADIF_ExportScheme)BaseObject;
 			if (pd.Name == "Items")
@@ -225,7 +225,7 @@ namespace ZendeLin
 		/// Builds a new typed array from the edited list; any entry that is not an ADIF_IBase
 		/// throws InvalidCastException. Returns null for members other than Items.
 		/// </summary>
-		public override Object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		public override Object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
 			ADIF_ExportScheme m = (ADIF_ExportScheme)BaseObject;
 			if (pd.Name == "Items")
@@ -242,7 +242,7 @@ namespace ZendeLin
 		/// Group and Category have value lists; Assistant does not appear here, so its list depends
 		/// on the base class.
 		/// </summary>
-		public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+		public override bool HasMemberCollection(AlfaMemberDescriptor md)
 		{
 			if (md.Name == "Group")
 				return true;
@@ -256,7 +256,7 @@ namespace ZendeLin
 		/// <summary>
 		/// Not exclusive: the user may type a group or category that is not in the list.
 		/// </summary>
-		public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+		public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 		{
 			if (md.Name == "Group")
 				return false;
@@ -267,7 +267,7 @@ namespace ZendeLin
 			return base.IsMemberCollectionExclusive(md);
 		}
 
-		public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+		public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
 		{
 			if (md.Name == "Group")
 				return new System.ComponentModel.TypeConverter.StandardValuesCollection(groups);
@@ -276,7 +276,7 @@ namespace ZendeLin
 			{
 				// Assistant names are read fresh on each call, sorted, and given a leading empty
 				// entry to allow "no assistant".
-				TorlafenStrArray a = astMan.Assistans.GetAllNamesByCategory(TorlafenAssistant.Categories.ADIF_Export);
+				AlfaStrArray a = astMan.Assistans.GetAllNamesByCategory(AlfaAssistant.Categories.ADIF_Export);
 				a.Sort();
 				a.Insert(0, "");
 				return new System.ComponentModel.TypeConverter.StandardValuesCollection(a);

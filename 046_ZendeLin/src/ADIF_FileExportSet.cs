@@ -4,37 +4,37 @@ using System.Collections;
 
 using MibeNor;
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace ZendeLin
 {
     // FileExportSet
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class ADIF_FileExportSetTemplate
     {
-        [TorlafenDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+        [AlfaDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
         public String Name;
 
-        [TorlafenDMember("Comments", "Comments", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.MultilineText)]
+        [AlfaDMember("Comments", "Comments", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.MultilineText)]
         public String Comments;
 
-        [TorlafenDMember("Entries", "Entries", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.ElementCollection, Description = "Defines an ordered list of entries.")]
+        [AlfaDMember("Entries", "Entries", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.ElementCollection, Description = "Defines an ordered list of entries.")]
         public ADIF_ExportEntryArray entries;
 
-        [TorlafenDMember("Is Active", "IsActive", EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "Defines if object is active.", IsEditable = true)]
+        [AlfaDMember("Is Active", "IsActive", EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "Defines if object is active.", IsEditable = true)]
         public Boolean bActive;
 
-        [TorlafenDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+        [AlfaDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
         public Visibility visibility;
 
-        [TorlafenDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = TorlafenPropGridEditorTypes.MultilineText, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
+        [AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.MultilineText, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
         public String executionInstructions;
 
-        [TorlafenDMember("Assistant", "Assistant", EditInExpand = QuanoLix.ExpandEditModes.None, Description = "For internal use only.")]
+        [AlfaDMember("Assistant", "Assistant", EditInExpand = QuanoLix.ExpandEditModes.None, Description = "For internal use only.")]
         public String Assistant;
     }
 
@@ -42,14 +42,14 @@ namespace ZendeLin
     /// Property grid descriptor for a file export set. It checks the name's format and length only;
     /// sibling names are not compared, so duplicates are not caught here.
     /// </summary>
-    public class ADIF_FileExportSetDescriptor : TorlafenObjDescriptor
+    public class ADIF_FileExportSetDescriptor : AlfaObjDescriptor
     {
-        public ADIF_FileExportSetDescriptor(ITorlafenPropertyGrid aGrid, ADIF_FileExportSet anObject)
+        public ADIF_FileExportSetDescriptor(IAlfaPropertyGrid aGrid, ADIF_FileExportSet anObject)
             : base(aGrid, anObject, "ADIF File Export Set Description", "ZendeLin.ADIF_FileExportSetTemplate,ZendeLin", false, anObject)
         {
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // The name may be at most 128 characters; the check runs first, so a rejected name
             // never reaches base.ChangeMember.
@@ -63,7 +63,7 @@ namespace ZendeLin
         /// Copies Entries into a new list so cancelling the collection editor leaves the set
         /// unchanged; other members get an empty list.
         /// </summary>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             ADIF_ExportSet m = (ADIF_ExportSet)BaseObject;
             if (pd.Name == "Entries")
@@ -80,7 +80,7 @@ namespace ZendeLin
         /// Returns a new array in the editor's order instead of changing Entries in place; a
         /// non-ADIF_ExportEntry element throws InvalidCastException.
         /// </summary>
-        public override Object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override Object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             ADIF_ExportSet m = (ADIF_ExportSet)BaseObject;
             if (pd.Name == "Entries")

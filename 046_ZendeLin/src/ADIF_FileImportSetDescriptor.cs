@@ -6,7 +6,7 @@ using System.Drawing.Design;
 using System.IO;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -15,57 +15,57 @@ namespace ZendeLin
 	/// Provides a descriptor class for importing from files.
 	/// </summary>
     /// <seealso cref="ADIF_FileImportSetDescriptor"/>
-	[TorlafenClass("TorlafenDesignTemplate")]
+	[AlfaClass("AlfaDesignTemplate")]
 	public class ADIF_FileImportSetTemplate
 	{
         /// <summary>
         /// Defines the name of the import set.
         /// </summary>
-		[TorlafenDMember("(Name)", "Name", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("(Name)", "Name", EditInExpand=ExpandEditModes.Always)]
 		public string Name;
         /// <summary>
         /// Defines the comments of the import set.
         /// </summary>
-		[TorlafenDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
-			 DesignEditorType=TorlafenPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
+			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText)]
 		public string Comments;
         /// <summary>
         /// Defines the entries of the import set.
         /// </summary>
-		[TorlafenDMember("Entries", "Entries", IsEditable=false,
+		[AlfaDMember("Entries", "Entries", IsEditable=false,
 			 EditInExpand=ExpandEditModes.Always,
-			  DesignEditorType=TorlafenPropGridEditorTypes.Collection,
+			  DesignEditorType=AlfaPropGridEditorTypes.Collection,
 			   Description="Defines an ordered list of entries.")]
 		public ADIF_ImportEntryArray entries;
         /// <summary>
         /// Defines if the import set is active.
         /// </summary>
-		[TorlafenDMember("Is Active", "IsActive", IsEditable=true,
+		[AlfaDMember("Is Active", "IsActive", IsEditable=true,
 			 EditInExpand=ExpandEditModes.Always, Description="Defines if object is active.")]
 		public bool bActive;
         /// <summary>
         /// Defines the visibility of the import set.
         /// </summary>
-		[TorlafenDMember("Visibility", "Visibility", ShowInExpand=false,
+		[AlfaDMember("Visibility", "Visibility", ShowInExpand=false,
 			 Description="Select one of the predefined types.")]
 		public Visibility visibility;
         /// <summary>
         /// Defines the accessibility of the import set.
         /// </summary>
-		[TorlafenDMember("Accessibility", "Accessibility", ShowInExpand=false,
+		[AlfaDMember("Accessibility", "Accessibility", ShowInExpand=false,
 			 Description="Select one of the predefined types.")]
-		public TorlafenAccessibility accessibility;
+		public AlfaAccessibility accessibility;
         /// <summary>
         /// Defines the execution instructions of the import set.
         /// </summary>
-		[TorlafenDMember("Execution Instructions", "ExecutionInstructions",
-			 DesignEditorType=TorlafenPropGridEditorTypes.MultilineText, ShowInExpand=false,
+		[AlfaDMember("Execution Instructions", "ExecutionInstructions",
+			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText, ShowInExpand=false,
 			  Description="Updated based on creating entries from data connection.")]
 		public string executionInstructions;
         /// <summary>
         /// Defines the assistant of the import set.
         /// </summary>
-		[TorlafenDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.Never,
+		[AlfaDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.Never,
 			 Description="For internal use only.")]
 		public string Assistant;
 	}
@@ -97,7 +97,7 @@ namespace ZendeLin
     /// <seealso cref="ADIF_XMLImportSetDescriptor"/>
     /// <seealso cref="ADIF_DBImportSetDescriptor"/>
     /// <seealso cref="ADIF_ADImportSetDescriptor"/>
-    public class ADIF_FileImportSetDescriptor : TorlafenObjDescriptor
+    public class ADIF_FileImportSetDescriptor : AlfaObjDescriptor
 	{
         /// <summary>
         /// Overriden to initialize the ADIF_FileImportSet Descriptor.
@@ -105,7 +105,7 @@ namespace ZendeLin
         /// <param name="aGrid">ITorlafenPropertyGrid to be used.</param>
         /// <param name="anObject">ADIF_FileImportSet object.</param>
         /// <param name="aScheme">ADIF_Scheme object.</param>
-        public ADIF_FileImportSetDescriptor(ITorlafenPropertyGrid aGrid, ADIF_FileImportSet anObject,
+        public ADIF_FileImportSetDescriptor(IAlfaPropertyGrid aGrid, ADIF_FileImportSet anObject,
 			ADIF_Scheme aScheme) : base(aGrid, anObject, 
             "ADIF File Import Set Description", 
 			"ZendeLin.ADIF_FileImportSetTemplate,ZendeLin", false, anObject)
@@ -117,7 +117,7 @@ namespace ZendeLin
 		/// <param name="md">TorlafenMemberDescriptor object.</param>
 		/// <param name="aVal">New value of the member.</param>
 		/// <returns>True is the change is done.</returns>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{	
 			// The name is checked before the change is applied, with a limit of 128 characters.
 			if (md.Name.Equals("Name"))
@@ -134,7 +134,7 @@ namespace ZendeLin
         /// <param name="pd">TorlafenObjPropDescriptor object.</param>
         /// <param name="attrArray">IList object.</param>
         /// <returns>The IList object.</returns>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
 			// The cast is to ADIF_ImportSet, because only its Entries are read here.
 			ADIF_ImportSet iSet = (ADIF_ImportSet)BaseObject;
@@ -161,7 +161,7 @@ namespace ZendeLin
         /// <param name="pd">TorlafenObjPropDescriptor object.</param>
         /// <param name="resArray">IList object.</param>
         /// <returns>Resulting collection.</returns>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray) 	
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray) 	
 		{
 			ADIF_ImportSet iSet = (ADIF_ImportSet)BaseObject;
 

@@ -1,18 +1,18 @@
-using TorlafenCore.Events;
+using AlfaCore.Events;
 
 namespace ZendeLin;
 
 /// <summary>
 /// Descriptor for ADIF_ImportEntry class
 /// </summary>
-public class ADIF_ImportEntryDescriptor : TorlafenObjDescriptor
+public class ADIF_ImportEntryDescriptor : AlfaObjDescriptor
 {
 	/// <summary>
 	/// Constructs ADIF_ImportEntry descriptor instance.
 	/// </summary>
 	/// <param name="aGrid">theGrid</param>
 	/// <param name="anObject">a ADIF_ImportEntry instance</param>
-	public ADIF_ImportEntryDescriptor(ITorlafenPropertyGrid aGrid, ADIF_ImportEntry anObject)
+	public ADIF_ImportEntryDescriptor(IAlfaPropertyGrid aGrid, ADIF_ImportEntry anObject)
 		: base(aGrid, anObject, "ADIF Import Entry Description", "ZendeLin.ADIF_ImportEntryTemplate,ZendeLin",
 		false, anObject)
 	{
@@ -51,7 +51,7 @@ public class ADIF_ImportEntryDescriptor : TorlafenObjDescriptor
 		return ((ADIF_ImportEntry)baseObject).Scheme.AssemblyName;
 	}
 
-	public override bool ChangeMember(TorlafenMemberDescriptor md, object? aVal)
+	public override bool ChangeMember(AlfaMemberDescriptor md, object? aVal)
 	{
 		// Names are checked against a 128-character limit before the base class stores the value.
 		if (md.Name.Equals("Name"))
@@ -60,7 +60,7 @@ public class ADIF_ImportEntryDescriptor : TorlafenObjDescriptor
 		return base.ChangeMember(md, aVal);
 	}
 
-	public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+	public override bool HasMemberCollection(AlfaMemberDescriptor md)
 	{
 		// Only ClassName gets a pick list; other members fall back to the base behaviour.
 		if (md.Name.Equals("ClassName"))
@@ -69,7 +69,7 @@ public class ADIF_ImportEntryDescriptor : TorlafenObjDescriptor
 		return base.HasMemberCollection(md);
 	}
 
-	public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+	public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 	{
 		// Exclusive means the user must choose from the list rather than type a free value.
 		if (md.Name.Equals("ClassName"))
@@ -78,13 +78,13 @@ public class ADIF_ImportEntryDescriptor : TorlafenObjDescriptor
 		return base.IsMemberCollectionExclusive(md);
 	}
 
-	public override StandardValuesCollection? GetMemberCollection(TorlafenMemberDescriptor md)
+	public override StandardValuesCollection? GetMemberCollection(AlfaMemberDescriptor md)
 	{
 		StandardValuesCollection? result;
 		if (md.Name.Equals("ClassName"))
 		{
 			// 300 is only the starting capacity; more classes still fit.
-			var res = new TorlafenStrArray(300);
+			var res = new AlfaStrArray(300);
 			for (var i = 0; i < ms.Classes.Count; i++)
 				if (ms.Classes[i].HasTable)
 					res.Add(ms.Classes[i].Name);
@@ -103,7 +103,7 @@ public class ADIF_ImportEntryDescriptor : TorlafenObjDescriptor
 		return base.GetMemberCollection(md);
 	}
 
-	public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+	public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 	{
 		var imprtEntry = (ADIF_ImportEntry)BaseObject!;
 
@@ -122,7 +122,7 @@ public class ADIF_ImportEntryDescriptor : TorlafenObjDescriptor
 		return new ArrayList();
 	}
 
-	public override object? SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+	public override object? SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 	{
 		var imprtEntry = (ADIF_ImportEntry)BaseObject!;
 		if (pd.Name.Equals("Events"))

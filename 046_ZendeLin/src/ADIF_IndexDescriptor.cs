@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing.Design;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -12,13 +12,13 @@ namespace ZendeLin
     /// </summary>
     /// <seealso cref="ADIF_IndexDescriptor" />
     /// <seealso cref="ADIF_RelationDescriptor" />
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class ADIF_IndexTemplate
     {
         /// <summary>
         /// Defines the Columns element of a ADIF_Index.
         /// </summary>
-        [TorlafenDMember("Columns", "Columns", EditInExpand = ExpandEditModes.Always)]
+        [AlfaDMember("Columns", "Columns", EditInExpand = ExpandEditModes.Always)]
         public string Columns;
     }
 
@@ -27,7 +27,7 @@ namespace ZendeLin
     /// </summary>
     /// <seealso cref="ADIF_IndexTemplate" />
     /// <seealso cref="ADIF_RelationDescriptor" />
-    public class ADIF_IndexDescriptor : TorlafenObjDescriptor
+    public class ADIF_IndexDescriptor : AlfaObjDescriptor
     {
         #region *** Fields ***
         /// <summary>
@@ -43,7 +43,7 @@ namespace ZendeLin
 		/// <param name="aGrid">ITorlafenPropertyGrid to be used.</param>
 		/// <param name="anObject">ADIF_Index object.</param>
 		/// <param name="aParentEntry">ADIF_ImportEntry object.</param>
-		public ADIF_IndexDescriptor(ITorlafenPropertyGrid aGrid, ADIF_Index anObject,
+		public ADIF_IndexDescriptor(IAlfaPropertyGrid aGrid, ADIF_Index anObject,
 			ADIF_ImportEntry aParentEntry) : base(aGrid, anObject,
 			"ADIF Index Description",
 			"ZendeLin.ADIF_IndexTemplate,ZendeLin", false, aParentEntry)
@@ -57,7 +57,7 @@ namespace ZendeLin
 		/// <param name="md">TorlafenMemberDescriptor object.</param>
 		/// <param name="aVal">New value of the member.</param>
 		/// <returns>True is the change is done.</returns>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			// Index members get no extra validation; changes go straight to the base.
 			return(base.ChangeMember(md, aVal));

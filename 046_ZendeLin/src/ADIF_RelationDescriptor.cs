@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing.Design;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -12,43 +12,43 @@ namespace ZendeLin
 	/// </summary>
     /// <seealso cref="ADIF_RelationDescriptor" />
     /// <seealso cref="ADIF_IndexDescriptor" />
-	[TorlafenClass("TorlafenDesignTemplate")]
+	[AlfaClass("AlfaDesignTemplate")]
 	public class ADIF_RelationTemplate
 	{
         /// <summary>
         /// Defines the From Class element of a ADIF_RelationTemplate.
         /// </summary>
-		[TorlafenDMember("From Class", "FromClass", HasConverter=true,
+		[AlfaDMember("From Class", "FromClass", HasConverter=true,
 						 EditInExpand=ExpandEditModes.Always)]
 		public string FromClass;
         /// <summary>
         /// Defines the From Column element of a ADIF_RelationTemplate.
         /// </summary>
-		[TorlafenDMember("From Column", "FromColumn",
+		[AlfaDMember("From Column", "FromColumn",
 						 EditInExpand=ExpandEditModes.Always)]
 		public string FromColumn;
         /// <summary>
         /// Defines the To Class element of a ADIF_RelationTemplate.
         /// </summary>
-		[TorlafenDMember("To Class", "ToClass", HasConverter=true,
+		[AlfaDMember("To Class", "ToClass", HasConverter=true,
 						 EditInExpand=ExpandEditModes.Always)]
 		public string ToClass;
         /// <summary>
         /// Defines the To Column element of a ADIF_RelationTemplate.
         /// </summary>
-		[TorlafenDMember("To Column", "ToColumn",
+		[AlfaDMember("To Column", "ToColumn",
 						 EditInExpand=ExpandEditModes.Always)]
 		public string ToColumn;
         /// <summary>
         /// Defines the relation name element of a ADIF_RelationTemplate.
         /// </summary>
-		[TorlafenDMember("Relation Name", "Name", HasConverter=true,
+		[AlfaDMember("Relation Name", "Name", HasConverter=true,
 						 EditInExpand=ExpandEditModes.Always)]
         public string Name;
         /// <summary>
         /// Defines the Clear Before Create element of a ADIF_RelationTemplate.
         /// </summary>
-        [TorlafenDMember("Clear Before Create", "ClearBeforeCreate",
+        [AlfaDMember("Clear Before Create", "ClearBeforeCreate",
 						 EditInExpand=ExpandEditModes.Always)]
         public bool bClearBeforeCreate;
 	}
@@ -60,7 +60,7 @@ namespace ZendeLin
 	/// </summary>
     /// <seealso cref="ADIF_RelationTemplate" />
     /// <seealso cref="ADIF_IndexDescriptor" />
-	public class ADIF_RelationDescriptor : TorlafenObjDescriptor
+	public class ADIF_RelationDescriptor : AlfaObjDescriptor
 	{
         #region *** Fields ***
         /// <summary>
@@ -77,7 +77,7 @@ namespace ZendeLin
         /// <param name="aGrid">ITorlafenPropertyGrid to be used.</param>
         /// <param name="anObject">ADIF_Relation object.</param>
         /// <param name="aParentEntry">ADIF_ImportEntry object.</param>
-		public ADIF_RelationDescriptor(ITorlafenPropertyGrid aGrid, ADIF_Relation anObject,
+		public ADIF_RelationDescriptor(IAlfaPropertyGrid aGrid, ADIF_Relation anObject,
 			ADIF_ImportEntry aParentEntry) : base(aGrid, anObject,
 			"ADIF Relation Description",
 			"ZendeLin.ADIF_RelationTemplate,ZendeLin", false, aParentEntry)
@@ -92,7 +92,7 @@ namespace ZendeLin
 		/// <param name="md">TorlafenMemberDescriptor object.</param>
 		/// <param name="aVal">New value of the member.</param>
 		/// <returns>True is the change is done.</returns>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			// No relation-specific checks are made; every change goes straight to the base
 			// handling.
@@ -104,7 +104,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">The specified member.</param>
         /// <returns>True/False.</returns>
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             // FromClass, ToClass and Name get a pick list. Their template members are declared
             // with HasConverter=true for this.
@@ -126,7 +126,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">The specified member.</param>
         /// <returns>True/False.</returns>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             // These three members are exclusive, so the user must choose from the list and cannot
             // type a free value.
@@ -148,7 +148,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">The specified member.</param>
         /// <returns>The StandardValuesCollection object.</returns>
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             // The relation is read on each call, so the Name list always follows the current
             // FromClass value.
@@ -162,16 +162,16 @@ namespace ZendeLin
                 {
                     // FindClassByName returns null for an unknown class name. In that case the
                     // Name list also falls back to the base.
-                    TorlafenClass fromClass = ms.FindClassByName(aRel.FromClass);
+                    AlfaClass fromClass = ms.FindClassByName(aRel.FromClass);
                     if (fromClass != null)
                     {
-                        TorlafenPropertyArray propArr = fromClass.GlobalProperties;
+                        AlfaPropertyArray propArr = fromClass.GlobalProperties;
                         // The array is pre-sized to the property count, which is the upper bound
                         // on reference properties.
-                        TorlafenStrArray aNames = new TorlafenStrArray(propArr.Count);
+                        AlfaStrArray aNames = new AlfaStrArray(propArr.Count);
                         for (int i = 0; i < propArr.Count; i++)
                         {
-                            TorlafenProperty prop = (TorlafenProperty)propArr[i];
+                            AlfaProperty prop = (AlfaProperty)propArr[i];
                             // Only reference properties are offered as relation names. A class
                             // with none leaves the list empty.
                             if (prop.IsReference())
@@ -191,10 +191,10 @@ namespace ZendeLin
 			{
                 // The initial capacity of 1000 is only a sizing hint. It does not cap the number
                 // of classes listed.
-                TorlafenStrArray strArr = new TorlafenStrArray(1000);
+                AlfaStrArray strArr = new AlfaStrArray(1000);
                 for (int i = 0; i < ms.Classes.Count; i++)
                 {
-                    TorlafenClass aClass = (TorlafenClass)ms.Classes[i];
+                    AlfaClass aClass = (AlfaClass)ms.Classes[i];
                     if (aClass.HasTable)
                         strArr.Add(aClass.Name);
                 }

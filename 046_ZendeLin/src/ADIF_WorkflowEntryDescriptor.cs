@@ -1,18 +1,18 @@
-using TorlafenCore.Events;
+using AlfaCore.Events;
 
 namespace ZendeLin;
 
 /// <summary>
 /// Descriptor for ADIF_WorkflowEntry class
 /// </summary>
-public class ADIF_WorkflowEntryDescriptor : TorlafenObjDescriptor
+public class ADIF_WorkflowEntryDescriptor : AlfaObjDescriptor
 {
 	/// <summary>
 	/// Constructs ADIF_WorkflowEntry descriptor instance.
 	/// </summary>
 	/// <param name="aGrid">theGrid</param>
 	/// <param name="anObject">a ADIF_WorkflowEntry instance</param>
-	public ADIF_WorkflowEntryDescriptor(ITorlafenPropertyGrid aGrid, ADIF_WorkflowEntry anObject)
+	public ADIF_WorkflowEntryDescriptor(IAlfaPropertyGrid aGrid, ADIF_WorkflowEntry anObject)
 		: base(aGrid, anObject, "ADIF Workflow Description", "ZendeLin.ADIF_WorkflowEntryTemplate,ZendeLin", false, anObject)
 	{ }
 
@@ -27,7 +27,7 @@ public class ADIF_WorkflowEntryDescriptor : TorlafenObjDescriptor
 		return ((ADIF_Entry)baseObject).Scheme.AssemblyName;
 	}
 
-	public override bool ChangeMember(TorlafenMemberDescriptor md, object? aVal)
+	public override bool ChangeMember(AlfaMemberDescriptor md, object? aVal)
 	{
 		// Rejects names longer than 128 characters before the base class applies the change.
 		if (md.Name.Equals("Name"))
@@ -36,7 +36,7 @@ public class ADIF_WorkflowEntryDescriptor : TorlafenObjDescriptor
 		return base.ChangeMember(md, aVal);
 	}
 
-	public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+	public override bool HasMemberCollection(AlfaMemberDescriptor md)
 	{
 		if (md.Name.Equals("WFTemplate"))
 			return true;
@@ -47,7 +47,7 @@ public class ADIF_WorkflowEntryDescriptor : TorlafenObjDescriptor
 	/// <summary>
 	/// The user must pick an existing workflow template rather than type a name.
 	/// </summary>
-	public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+	public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 	{
 		if (md.Name.Equals("WFTemplate"))
 			return true;
@@ -55,12 +55,12 @@ public class ADIF_WorkflowEntryDescriptor : TorlafenObjDescriptor
 		return base.IsMemberCollectionExclusive(md);
 	}
 
-	public override StandardValuesCollection? GetMemberCollection(TorlafenMemberDescriptor md)
+	public override StandardValuesCollection? GetMemberCollection(AlfaMemberDescriptor md)
 	{
 		StandardValuesCollection? result;
 		if (md.Name.Equals("WFTemplate"))
 		{
-			var names = new TorlafenStrArray(300);
+			var names = new AlfaStrArray(300);
 			// Template names are gathered from the workflow manager's design-time templates and
 			// sorted.
 			for (var i = 0; i < ms.WorkflowManager.DesignTimeTemplates.Count; i++)

@@ -4,37 +4,37 @@ using System.Collections;
 
 using MibeNor;
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace ZendeLin
 {
 	// XMLExportSet
-	[TorlafenClass("TorlafenDesignTemplate")]
+	[AlfaClass("AlfaDesignTemplate")]
 	public class ADIF_XMLExportSetTemplate
 	{
-		[TorlafenDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
+		[AlfaDMember("(Name)", "Name", EditInExpand = QuanoLix.ExpandEditModes.Enable)]
 		public String Name;
 
-		[TorlafenDMember("Comments", "Comments", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Comments", "Comments", EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.MultilineText)]
 		public String Comments;
 
-		[TorlafenDMember("Entries", "Entries", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = TorlafenPropGridEditorTypes.ElementCollection, Description = "Defines an ordered list of entries.")]
+		[AlfaDMember("Entries", "Entries", IsEditable = false, EditInExpand = QuanoLix.ExpandEditModes.Enable, DesignEditorType = AlfaPropGridEditorTypes.ElementCollection, Description = "Defines an ordered list of entries.")]
 		public ADIF_ExportEntryArray entries;
 
-        [TorlafenDMember("Is Active", "IsActive", EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "Defines if object is active.", IsEditable = true)]
+        [AlfaDMember("Is Active", "IsActive", EditInExpand = QuanoLix.ExpandEditModes.Enable, Description = "Defines if object is active.", IsEditable = true)]
         public Boolean bActive;
 
-        [TorlafenDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+        [AlfaDMember("Visibility", "Visibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
 		public Visibility visibility;
 
-		[TorlafenDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
-		public TorlafenAccessibility accessibility;
+		[AlfaDMember("Accessibility", "Accessibility", ShowInExpand = false, Description = "Select one of the predefined types.")]
+		public AlfaAccessibility accessibility;
 
-		[TorlafenDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = TorlafenPropGridEditorTypes.MultilineText, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
+		[AlfaDMember("Execution Instructions", "ExecutionInstructions", DesignEditorType = AlfaPropGridEditorTypes.MultilineText, ShowInExpand = false, Description = "Updated based on creating entries from data connection.")]
 		public String executionInstructions;
 
-		[TorlafenDMember("Assistant", "Assistant", EditInExpand = QuanoLix.ExpandEditModes.None, Description = "For internal use only.")]
+		[AlfaDMember("Assistant", "Assistant", EditInExpand = QuanoLix.ExpandEditModes.None, Description = "For internal use only.")]
 		public String Assistant;
 	}
 
@@ -42,17 +42,17 @@ namespace ZendeLin
 	/// Property grid descriptor for an XML export set. It only checks name format and length; names
 	/// are not checked for uniqueness here.
 	/// </summary>
-	public class ADIF_XMLExportSetDescriptor : TorlafenObjDescriptor
+	public class ADIF_XMLExportSetDescriptor : AlfaObjDescriptor
 	{
 		/// <summary>
 		/// aScheme is not used.
 		/// </summary>
-		public ADIF_XMLExportSetDescriptor(ITorlafenPropertyGrid aGrid, ADIF_XmlExportSet anObject, ADIF_Scheme aScheme)
+		public ADIF_XMLExportSetDescriptor(IAlfaPropertyGrid aGrid, ADIF_XmlExportSet anObject, ADIF_Scheme aScheme)
 			: base(aGrid, anObject, "ADIF XML Import Set Description", "ZendeLin.ADIF_XMLExportSetTemplate,ZendeLin", false, anObject)
 		{
 		}
 
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			// The name may be at most 128 characters; an invalid name throws before
 			// base.ChangeMember stores it.
@@ -66,7 +66,7 @@ namespace ZendeLin
 		/// Gives the editor a copy of the entry list, so changes take effect only when
 		/// SetObjectsFromCollectionEditor returns the new array.
 		/// </summary>
-		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
 			ADIF_ExportSet m = (ADIF_ExportSet)BaseObject;
 			if (pd.Name == "Entries")
@@ -83,7 +83,7 @@ namespace ZendeLin
 		/// Each edited object is cast to ADIF_ExportEntry; any other type throws
 		/// InvalidCastException.
 		/// </summary>
-		public override Object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		public override Object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
 			ADIF_ExportSet m = (ADIF_ExportSet)BaseObject;
 			if (pd.Name == "Entries")

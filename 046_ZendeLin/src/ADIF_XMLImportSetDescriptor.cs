@@ -6,7 +6,7 @@ using System.Drawing.Design;
 using System.IO;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 namespace ZendeLin
 {
@@ -14,73 +14,73 @@ namespace ZendeLin
 	/// Provides a descriptor class for importing from an XML file.
 	/// </summary>
     /// <seealso cref="ADIF_XMLImportSetDescriptor"/>
-	[TorlafenClass("TorlafenDesignTemplate")]
+	[AlfaClass("AlfaDesignTemplate")]
 	public class ADIF_XMLImportSetTemplate
 	{
         /// <summary>
         /// Defines the name of the import set.
         /// </summary>
-		[TorlafenDMember("(Name)", "Name", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("(Name)", "Name", EditInExpand=ExpandEditModes.Always)]
 		public string Name;
         /// <summary>
         /// Defines the comments of the import set.
         /// </summary>
-		[TorlafenDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
-			 DesignEditorType=TorlafenPropGridEditorTypes.MultilineText)]
+		[AlfaDMember("Comments", "Comments", EditInExpand=ExpandEditModes.Always,
+			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText)]
 		public string Comments;
         /// <summary>
         /// Defines the file to be imported.
         /// </summary>
-		[TorlafenDMember("Import File", "ImportFile", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Import File", "ImportFile", EditInExpand=ExpandEditModes.Always)]
 		public string ImportFile;
         /// <summary>
         /// Defines the source XSD file.
         /// </summary>
-		[TorlafenDMember("Source XSD File", "XsdFile", EditInExpand=ExpandEditModes.Always)]
+		[AlfaDMember("Source XSD File", "XsdFile", EditInExpand=ExpandEditModes.Always)]
 		public string xsdFile;
         /// <summary>
         /// Defines the entries of the import set.
         /// </summary>
-		[TorlafenDMember("Entries", "Entries", IsEditable=false,
+		[AlfaDMember("Entries", "Entries", IsEditable=false,
 			 EditInExpand=ExpandEditModes.Always,
-			  DesignEditorType=TorlafenPropGridEditorTypes.Collection,
+			  DesignEditorType=AlfaPropGridEditorTypes.Collection,
 			   Description="Defines an ordered list of entries.")]
 		public ADIF_ImportEntryArray entries;
         /// <summary>
         /// Defines if the import set is active.
         /// </summary>
-		[TorlafenDMember("Is Active", "IsActive", IsEditable=true,
+		[AlfaDMember("Is Active", "IsActive", IsEditable=true,
 			 EditInExpand=ExpandEditModes.Always, Description="Defines if object is active.")]
 		public bool bActive;
         /// <summary>
         /// Defines the visibility of the import set.
         /// </summary>
-		[TorlafenDMember("Visibility", "Visibility", ShowInExpand=false,
+		[AlfaDMember("Visibility", "Visibility", ShowInExpand=false,
 			 Description="Select one of the predefined types.")]
 		public Visibility visibility;
         /// <summary>
         /// Defines the accessibility of the import set.
         /// </summary>
-		[TorlafenDMember("Accessibility", "Accessibility", ShowInExpand=false,
+		[AlfaDMember("Accessibility", "Accessibility", ShowInExpand=false,
 			 Description="Select one of the predefined types.")]
-		public TorlafenAccessibility accessibility;
+		public AlfaAccessibility accessibility;
         /// <summary>
         /// Defines the execution instructions of the import set.
         /// </summary>
-		[TorlafenDMember("Execution Instructions", "ExecutionInstructions",
-			 DesignEditorType=TorlafenPropGridEditorTypes.MultilineText, ShowInExpand=false,
+		[AlfaDMember("Execution Instructions", "ExecutionInstructions",
+			 DesignEditorType=AlfaPropGridEditorTypes.MultilineText, ShowInExpand=false,
 			  Description="Updated based on creating entries from data connection.")]
 		public string executionInstructions;
         /// <summary>
         /// Defines the assistant of the import set.
         /// </summary>
-		[TorlafenDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.Never,
+		[AlfaDMember("Assistant", "Assistant", EditInExpand=ExpandEditModes.Never,
 			 Description="For internal use only.")]
 		public string Assistant;
         /// <summary>
         /// Retrieves the import data.
         /// </summary>
-		[TorlafenDMethod("ADIF_ImportHandler", "OnGetImportData", "Methods")]
+		[AlfaDMethod("ADIF_ImportHandler", "OnGetImportData", "Methods")]
 		public void OnGetImportData()
 		{
 		}
@@ -105,7 +105,7 @@ namespace ZendeLin
     /// <seealso cref="ADIF_ADImportSetDescriptor"/>
     /// <seealso cref="ADIF_ADImportSetDescriptor"/>
     /// <seealso cref="ADIF_FileImportSetDescriptor"/>
-    public class ADIF_XMLImportSetDescriptor : TorlafenObjDescriptor
+    public class ADIF_XMLImportSetDescriptor : AlfaObjDescriptor
 	{	
 		#region --- Public methods ---
         /// <summary>
@@ -114,7 +114,7 @@ namespace ZendeLin
 		/// <param name="aGrid">ITorlafenPropertyGrid to be used.</param>
 		/// <param name="anObject">ADIF_XmlImportSet object.</param>
 		/// <param name="aScheme">ADIF_Scheme object.</param>
-		public ADIF_XMLImportSetDescriptor(ITorlafenPropertyGrid aGrid, ADIF_XmlImportSet anObject,
+		public ADIF_XMLImportSetDescriptor(IAlfaPropertyGrid aGrid, ADIF_XmlImportSet anObject,
 			ADIF_Scheme aScheme) : base(aGrid, anObject,
 			"ADIF XML Import Set Description",
 			"ZendeLin.ADIF_XMLImportSetTemplate,ZendeLin", false, anObject)
@@ -146,7 +146,7 @@ namespace ZendeLin
 		/// <param name="md">TorlafenMemberDescriptor object.</param>
 		/// <param name="aVal">New value of the member.</param>
 		/// <returns>True is the change is done.</returns>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{	
 			// The name is checked before the base applies it, with a limit of 128 characters.
 			if (md.Name.Equals("Name"))
@@ -163,7 +163,7 @@ namespace ZendeLin
         /// <param name="pd">TorlafenObjPropDescriptor object.</param>
         /// <param name="attrArray">IList object.</param>
         /// <returns>The IList object.</returns>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
 			// Only the Entries of the common import-set base are needed.
 			ADIF_ImportSet iSet = (ADIF_ImportSet)BaseObject;
@@ -190,7 +190,7 @@ namespace ZendeLin
         /// <param name="pd">TorlafenObjPropDescriptor object.</param>
         /// <param name="resArray">IList object.</param>
         /// <returns>Resulting collection.</returns>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray) 	
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray) 	
 		{
 			ADIF_ImportSet iSet = (ADIF_ImportSet)BaseObject;
 

@@ -3,7 +3,7 @@ namespace ZendeLin;
 /// <summary>
 /// Descriptor for ADIF_XmlAttribute class.
 /// </summary>
-public class ADIF_XmlAttributeDescriptor : TorlafenObjDescriptor
+public class ADIF_XmlAttributeDescriptor : AlfaObjDescriptor
 {
 	/// <summary>
 	/// Constructs ADIF_XmlAttribute descriptor instance.
@@ -12,7 +12,7 @@ public class ADIF_XmlAttributeDescriptor : TorlafenObjDescriptor
 	/// <param name="anObject">a ADIF_XmlAttribute instance</param>
 	/// <param name="aParentAttr">the parent ADIF_Attribute instance</param>
 	/// <param name="aParent">the parent ADIF_Entry instance</param>
-	public ADIF_XmlAttributeDescriptor(ITorlafenPropertyGrid aGrid, ADIF_XmlAttribute anObject,
+	public ADIF_XmlAttributeDescriptor(IAlfaPropertyGrid aGrid, ADIF_XmlAttribute anObject,
 			ADIF_Attribute aParentAttr, ADIF_Entry aParent)
 		: base(aGrid, anObject, "ADIF Xml Attribute Description",
 		"ZendeLin.ADIF_XmlAttributeTemplate,ZendeLin", false, aParent)

@@ -1,22 +1,22 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 
 
 namespace ZendeLin
 {
-  [TorlafenClass("EvenCodeHandler")]
-  public class AEMF_MonitoringEvents_EventHandler : TorlafenExecutable
+  [AlfaClass("EvenCodeHandler")]
+  public class AEMF_MonitoringEvents_EventHandler : AlfaExecutable
   {
     //-----------------------------------------------------------------------------------------
 
 
 
-    [TorlafenMethod("EvenCodeHandler", "OnExecute")]
-    public QuanoLix.ErrorState OnExecute(TorlafenCore.Events.AEMF_TaskEventArg arg)
+    [AlfaMethod("EvenCodeHandler", "OnExecute")]
+    public QuanoLix.ErrorState OnExecute(AlfaCore.Events.AEMF_TaskEventArg arg)
     {
-      TorlafenCore.TorlafenModelSource ms = Cntx.ModelSource;
+      AlfaCore.AlfaModelSource ms = Cntx.ModelSource;
       QuanoLix.ErrorState ret = new ErrorState();
 
       try
@@ -40,17 +40,17 @@ namespace ZendeLin
 
         // An empty reference signals that creation failed; the update and delete steps are then
         // skipped.
-        QuanoLix.TorlafenReference instRef = QuanoLix.TorlafenReference.Empty;
+        QuanoLix.AlfaReference instRef = QuanoLix.AlfaReference.Empty;
 
 
         try
         {
-          LogHelper.WriteInfo(LogSubjects.CurrentUserMonitoring, Tr.Translate("Creating Test TORLAFEN_EVENT_MONITORING"));
+          LogHelper.WriteInfo(LogSubjects.CurrentUserMonitoring, Tr.Translate("Creating Test ALFA_EVENT_MONITORING"));
           // Each step runs in its own transaction, so a failed update still lets the delete run
           // and remove the test record.
           ms.StartInMemoryTransaction(true);
 
-          TorlafenCore.TorlafenInstance instanceObj = ms.Context.CreateInstance("TORLAFEN_EVENT_MONITORING");
+          AlfaCore.AlfaInstance instanceObj = ms.Context.CreateInstance("ALFA_EVENT_MONITORING");
           ms.Context.PutValue(instanceObj, "NAME", "Monitoring Event " + DateTime.Now.ToUniversalTime().ToString());
 
           ms.EndInMemoryTransaction(true, false);
@@ -71,10 +71,10 @@ namespace ZendeLin
         {
           if (!instRef.IsEmpty)
           {
-            LogHelper.WriteInfo(LogSubjects.CurrentUserMonitoring, Tr.Translate("Updating Test TORLAFEN_EVENT_MONITORING"));
+            LogHelper.WriteInfo(LogSubjects.CurrentUserMonitoring, Tr.Translate("Updating Test ALFA_EVENT_MONITORING"));
             ms.StartInMemoryTransaction(true);
 
-            TorlafenCore.TorlafenInstance instanceObj = ms.GetInstanceForUpdate(instRef);
+            AlfaCore.AlfaInstance instanceObj = ms.GetInstanceForUpdate(instRef);
             ms.Context.PutValue(instanceObj, "NAME", "Monitoring Event " + DateTime.Now.ToUniversalTime().ToString());
 
             ms.EndInMemoryTransaction(true, false);
@@ -91,7 +91,7 @@ namespace ZendeLin
         {
           if (!instRef.IsEmpty)
           {
-            LogHelper.WriteInfo(LogSubjects.CurrentUserMonitoring, Tr.Translate("Deleting Test TORLAFEN_EVENT_MONITORING"));
+            LogHelper.WriteInfo(LogSubjects.CurrentUserMonitoring, Tr.Translate("Deleting Test ALFA_EVENT_MONITORING"));
             ms.StartInMemoryTransaction(true);
 
             ms.DeleteInstance(instRef);

@@ -4,8 +4,8 @@ using System.ComponentModel.Design;
 using System.Drawing.Design;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Events;
+using AlfaCore;
+using AlfaCore.Events;
 using PrideRen;
 
 namespace ZendeLin
@@ -16,33 +16,33 @@ namespace ZendeLin
     /// </summary>
     public class AEMF_PublicationEventDesignTemplate : EventDesignTemplate
     {
-        [TorlafenDMember("Publication Name", "Publication", IsEditable = false, HasConverter = true, EditInExpand = ExpandEditModes.Widget, Description = "Name of the publication to generate.")]
+        [AlfaDMember("Publication Name", "Publication", IsEditable = false, HasConverter = true, EditInExpand = ExpandEditModes.Widget, Description = "Name of the publication to generate.")]
         public string publication;
 
         /// <summary>
         /// The three base query fields are alternative forms of one query; the descriptor enables
         /// them together from the current query text.
         /// </summary>
-        [TorlafenDMember("Base Objects via Briritor Query", "BaseObjectsTorlafenSql_Design", IsEditable = true, DesignEditorType = TorlafenPropGridEditorTypes.BaseObjectsTorlafenSql_Design, EditInExpand = ExpandEditModes.Widget, Description = "")]
-        public string baseTorlafenSql;
+        [AlfaDMember("Base Objects via Briritor Query", "BaseObjectsAlfaSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.BaseObjectsAlfaSql_Design, EditInExpand = ExpandEditModes.Widget, Description = "")]
+        public string baseAlfaSql;
 
-        [TorlafenDMember("Base Objects via Native Query", "BaseObjectsNativeSql_Design", IsEditable = true, DesignEditorType = TorlafenPropGridEditorTypes.BaseObjectsNativeSql_Design, EditInExpand = ExpandEditModes.Widget, Description = "")]
+        [AlfaDMember("Base Objects via Native Query", "BaseObjectsNativeSql_Design", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.BaseObjectsNativeSql_Design, EditInExpand = ExpandEditModes.Widget, Description = "")]
         public string baseNativeSql;
 
-        [TorlafenDMember("Base Objects via Query as Text", "BaseObjectsSql", DesignEditorType = TorlafenPropGridEditorTypes.MemberTextEditor, EditInExpand = ExpandEditModes.Widget, Description = "")]
+        [AlfaDMember("Base Objects via Query as Text", "BaseObjectsSql", DesignEditorType = AlfaPropGridEditorTypes.MemberTextEditor, EditInExpand = ExpandEditModes.Widget, Description = "")]
         public string baseSqlAsText;
 
-        [TorlafenDMember("IDOC Folder", "IDocFolderName", IsEditable = false, Group = "File Name", HasConverter = true, EditInExpand = ExpandEditModes.Widget, Description = "Select IDOC Folder to store the publication. (When no folder is selected the document will be stored by default in 'IDOC:\\PUBLICATION_EVT)' ")]
+        [AlfaDMember("IDOC Folder", "IDocFolderName", IsEditable = false, Group = "File Name", HasConverter = true, EditInExpand = ExpandEditModes.Widget, Description = "Select IDOC Folder to store the publication. (When no folder is selected the document will be stored by default in 'IDOC:\\PUBLICATION_EVT)' ")]
         public string iDocFolderName;
 
         /// <summary>
         /// ChangeMember rejects empty names, any dotted name not ending in .zip, and invalid file
         /// name characters; a name with no dot passes.
         /// </summary>
-        [TorlafenDMember("Publication File Name", "OutputFileName", Group = "File Name", EditInExpand = ExpandEditModes.Widget, Description = "Publication File Name (extension must be .zip) .")]
+        [AlfaDMember("Publication File Name", "OutputFileName", Group = "File Name", EditInExpand = ExpandEditModes.Widget, Description = "Publication File Name (extension must be .zip) .")]
         public string outputFileName;
 
-        [TorlafenDMember("Concatenate Generation Date", "ConcatenateDate", Group = "File Name", EditInExpand = ExpandEditModes.Widget, Description = "Concatenate the datetime to the file name.")]
+        [AlfaDMember("Concatenate Generation Date", "ConcatenateDate", Group = "File Name", EditInExpand = ExpandEditModes.Widget, Description = "Concatenate the datetime to the file name.")]
         public bool concatenateGenerationDate = true;
     }
     /// <summary>
@@ -52,23 +52,23 @@ namespace ZendeLin
     public class AEMF_PublicationEventDescriptor : EventDesignDescriptor
     {
         readonly AEMF_PublicationEventTemplate template;
-        public AEMF_PublicationEventDescriptor(ITorlafenPropertyGrid aGrid, AEMF_PublicationEventTemplate anObj) :
+        public AEMF_PublicationEventDescriptor(IAlfaPropertyGrid aGrid, AEMF_PublicationEventTemplate anObj) :
             base(aGrid, anObj, "Publication Event Template", typeof(AEMF_PublicationEventDesignTemplate).FullName + ',' + typeof(AEMF_PublicationEventDesignTemplate).Namespace, true)
         {
             template = anObj;
             // Connection queries are hidden for this event type so only the base object queries
             // can be edited.
             SetMemberVisible("ConnectionSql", false);
-            SetMemberVisible("ConnectionTorlafenSql_Design", false);
+            SetMemberVisible("ConnectionAlfaSql_Design", false);
             SetMemberVisible("ConnectionNativeSql_Design", false);
 
             // Query members start enabled from the stored base query; being new decides what may
             // still change.
-            TorlafenObjDescriptorHelpers.EnableQueryMembers(this, true, anObj.State == DefStates.New, anObj.BaseObjectsSql,
-                "BaseObjectsSql", "BaseObjectsTorlafenSql_Design", "BaseObjectsNativeSql_Design");
+            AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, anObj.State == DefStates.New, anObj.BaseObjectsSql,
+                "BaseObjectsSql", "BaseObjectsAlfaSql_Design", "BaseObjectsNativeSql_Design");
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Publication") return true;
             if (md.Name == "IDocFolderName") return true;
@@ -78,21 +78,21 @@ namespace ZendeLin
         /// <summary>
         /// Non-exclusive lists let the user type a value that is not among the offered ones.
         /// </summary>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "Publication") return false;
             if (md.Name == "IDocFolderName") return false;
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "IDocFolderName")
             {
-                TorlafenStrArray arr = new TorlafenStrArray();
+                AlfaStrArray arr = new AlfaStrArray();
                 // An empty folder table leaves the list holding only the blank entry inserted
                 // below.
-                TorlafenDataSet folders = ms.GetDataSetSql("SELECT PATH FROM TORLAFEN_IDOC_FOLDER");
+                AlfaDataSet folders = ms.GetDataSetSql("SELECT PATH FROM ALFA_IDOC_FOLDER");
                 if (folders.Count > 0)
                 {
                     arr = folders.GetColumnStrArray("PATH", false);
@@ -108,7 +108,7 @@ namespace ZendeLin
             }
             if (md.Name == "Publication")
             {
-                TorlafenStrArray pubArr = new TorlafenStrArray();
+                AlfaStrArray pubArr = new AlfaStrArray();
                 foreach (var pub in this.MS.PublicationManager.Publications)
                 {                    
                     pubArr.Add(pub.Name);
@@ -123,7 +123,7 @@ namespace ZendeLin
             return base.GetMemberCollection(md);
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             switch (md.Name)
             {
@@ -144,17 +144,17 @@ namespace ZendeLin
                     break;
 
                 case "BaseObjectsSql":
-                case "BaseObjectsTorlafenSql_Design":
+                case "BaseObjectsAlfaSql_Design":
                 case "BaseObjectsNativeSql_Design":
                     // Query members that EnableQueryMembers has locked reject any change,
                     // whichever of the three forms is edited.
-                    if (!((TorlafenObjPropDescriptor)md).IsEditable_CanChange) throw new Exception(string.Format(Tr.Translate("Member '{0}' cannot be changed."), md.DisplayName));
+                    if (!((AlfaObjPropDescriptor)md).IsEditable_CanChange) throw new Exception(string.Format(Tr.Translate("Member '{0}' cannot be changed."), md.DisplayName));
                     // The query is checked before the members are enabled again, so a failing
                     // query leaves the enable state unchanged.
-                    TorlafenSql.CheckSql(ms, (string)aVal, false);
+                    AlfaSql.CheckSql(ms, (string)aVal, false);
                     // The enable state is recomputed from the new query text so the other two
                     // query forms follow the edited one.
-                    TorlafenObjDescriptorHelpers.EnableQueryMembers(this, true, ((AEMF_PublicationEventTemplate)baseObject).State == DefStates.New, (string)aVal, "BaseObjectsSql", "BaseObjectsTorlafenSql_Design", "BaseObjectsNativeSql_Design");
+                    AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, ((AEMF_PublicationEventTemplate)baseObject).State == DefStates.New, (string)aVal, "BaseObjectsSql", "BaseObjectsAlfaSql_Design", "BaseObjectsNativeSql_Design");
                     break;
             }
 

@@ -12,7 +12,7 @@ using ZendeLin.ExpandWeb_Old;
 
 namespace ZendeLin
 {
-    public class AlfaPMDesigner : ExpandDesignerBase_OLD
+    public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
     {
         private AlfaExplNode editViewRoot;
         private AlfaExplNode customEditorRoot;

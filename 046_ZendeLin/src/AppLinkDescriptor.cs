@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 using System.ComponentModel;
@@ -12,7 +12,7 @@ namespace ZendeLin
 	/// </summary>
 	public class AppLinkDescriptor : DesignerNodeDescriptor
 	{
-		public AppLinkDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner)
+		public AppLinkDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner)
 			: base( aGrid, aNode,aDesigner,"Application Link","ZendeLin.AppLinkTemplate,ZendeLin")
 		{
             // The visible fields are set from the node's current type at construction, so the grid
@@ -24,13 +24,13 @@ namespace ZendeLin
         /// Lets derived descriptors supply their own name and template while keeping the same field
         /// visibility rules.
         /// </summary>
-        protected AppLinkDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner,String aName,String aTempl)
+        protected AppLinkDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner,String aName,String aTempl)
             : base(aGrid, aNode, aDesigner, aName, aTempl)
         {
             HideEnableFields(((GPAppLink)aNode).AppLinkType);
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
 		{
             GPAppLink gpNode = (GPAppLink)baseObject;
 
@@ -68,11 +68,11 @@ namespace ZendeLin
                     if (lReport != gpNode.Report)
                     {
                         gpNode.Arguments = ""; //Reset Arguments!! This is controlled!
-                        TorlafenSql lAS = new TorlafenSql("TORLAFEN_REPORT", "NAME");
+                        AlfaSql lAS = new AlfaSql("ALFA_REPORT", "NAME");
                         // Single quotes are doubled so the report name stays inside the SQL string
                         // literal, e.g. O'Neil becomes 'O''Neil'.
                         lAS.Where = "NAME='" + lReport.Replace("'", "''") + "'";
-                        TorlafenDataSet lDS = designer.ModelSource.GetDataSet(lAS);
+                        AlfaDataSet lDS = designer.ModelSource.GetDataSet(lAS);
                         if (lDS != null && lDS.Count > 0)
                         {
                             // ReportRef is written only when the lookup returns a row; the first
@@ -141,7 +141,7 @@ namespace ZendeLin
 		}
 
 
-		public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+		public override bool HasMemberCollection(AlfaMemberDescriptor md)
 		{
 			if(md.Name=="BusinessFunction" || md.Name=="Report" || md.Name=="GraphicView" ||
                 md.Name == "ObjectView" || md.Name=="Application" || md.Name=="Explorer" ||
@@ -153,7 +153,7 @@ namespace ZendeLin
 		/// <summary>
 		/// Exclusive means the property accepts only values from the pick list, not free text.
 		/// </summary>
-		public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md) 
+		public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md) 
 		{
 			if(md.Name=="BusinessFunction" || md.Name=="Report" || md.Name=="GraphicView" || 
                 md.Name == "ObjectView" || md.Name=="Application" || md.Name=="Explorer" || 
@@ -162,21 +162,21 @@ namespace ZendeLin
 			return base.IsMemberCollectionExclusive (md);
 		}
 
-		public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md) 
+		public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md) 
 		{
 			GPAppLink gpNode = (GPAppLink)baseObject;
 			if(md.Name=="BusinessFunction" || md.Name=="Report" || md.Name=="GraphicView" || 
                 md.Name == "ObjectView" || md.Name=="Application" || md.Name=="Explorer" || 
                 md.Name=="View"         || md.Name == "DataWorkbench") 
 			{
-				TorlafenStrArray l = new TorlafenStrArray();
+				AlfaStrArray l = new AlfaStrArray();
 				// The leading empty entry lets the user clear the selection from the list.
 				l.Add("");
 				if(md.Name=="BusinessFunction")
 				{
 					for (int i = 0; i < designer.ModelSource.ViewManager.BusinessFunctions.Count; i++)
 					{
-                        TorlafenBFunction lBF = designer.ModelSource.ViewManager.BusinessFunctions[i];
+                        AlfaBFunction lBF = designer.ModelSource.ViewManager.BusinessFunctions[i];
 						// Business functions not visible to all are left out of the list.
 						if (lBF.Visibility == Visibility.VISIBLE_ALL)
 							l.Add(lBF.Name);
@@ -184,13 +184,13 @@ namespace ZendeLin
 				}
 				if(md.Name=="Report")
 				{
-					TorlafenSql lAS = new TorlafenSql("TORLAFEN_REPORT", "NAME", "NAME");
-					TorlafenDataSet lDS = designer.ModelSource.GetDataSet(lAS);
+					AlfaSql lAS = new AlfaSql("ALFA_REPORT", "NAME", "NAME");
+					AlfaDataSet lDS = designer.ModelSource.GetDataSet(lAS);
 					if (lDS != null)
 					{
 						for (int i = 0; i < lDS.Count; i++)
 						{
-							TorlafenDataSetRow r = (TorlafenDataSetRow)lDS[i];
+							AlfaDataSetRow r = (AlfaDataSetRow)lDS[i];
 							l.Add(r.GetString(0,true));
 						}
 					}
@@ -203,7 +203,7 @@ namespace ZendeLin
 					{
 						for (int i = 0; i < designer.ModelSource.ViewManager.Views.Count; i++)
 						{
-							TorlafenViewDef lVD = designer.ModelSource.ViewManager.Views[i];
+							AlfaViewDef lVD = designer.ModelSource.ViewManager.Views[i];
 							if (lVD.Visibility == Visibility.VISIBLE_ALL)
 								l.Add(lVD.Name);
 						}
@@ -238,17 +238,17 @@ namespace ZendeLin
         private void HideEnableFields(GPAppLinkType linkType)
         {
             bool lEnable = true;
-            TorlafenObjPropDescriptor lP;
+            AlfaObjPropDescriptor lP;
             // Search nodes hide the link type selector, so their type cannot be changed in the
             // grid.
             if (baseObject is GPSearch)
             {
-                lP = (TorlafenObjPropDescriptor)Members.Find("AppLinkType", false);
+                lP = (AlfaObjPropDescriptor)Members.Find("AppLinkType", false);
                 lP.Visible = false;
             }
             for (int i = 0; i < Members.Count; i++)
             {
-                lP = (TorlafenObjPropDescriptor)Members[i];
+                lP = (AlfaObjPropDescriptor)Members[i];
                 if (lP.Name == "BusinessFunction" || lP.Name == "Report" || lP.Name == "GraphicView" || lP.Name == "ObjectView" ||
                     lP.Name == "AppLinkType" || lP.Name == "Application" || lP.Name == "Explorer" || lP.Name == "View")
                 {
@@ -257,20 +257,20 @@ namespace ZendeLin
             }
 
             GPAppLink gpNode = (GPAppLink)baseObject;
-            lP = (TorlafenObjPropDescriptor)Members.Find("BusinessFunction", false);
+            lP = (AlfaObjPropDescriptor)Members.Find("BusinessFunction", false);
             lP.Visible = linkType == GPAppLinkType.BUSINESS_FUNCTION;
-            lP = (TorlafenObjPropDescriptor)Members.Find("Report", false);
+            lP = (AlfaObjPropDescriptor)Members.Find("Report", false);
             lP.Visible = linkType == GPAppLinkType.REPORT;
-            lP = (TorlafenObjPropDescriptor)Members.Find("GraphicView", false);
+            lP = (AlfaObjPropDescriptor)Members.Find("GraphicView", false);
             // One GraphicView field serves both VIEW and STARTVIEW links.
             lP.Visible = linkType == GPAppLinkType.VIEW || linkType == GPAppLinkType.STARTVIEW;
-            lP = (TorlafenObjPropDescriptor)Members.Find("ObjectView", false);
+            lP = (AlfaObjPropDescriptor)Members.Find("ObjectView", false);
             lP.Visible = linkType == GPAppLinkType.OBJECT_VIEW;
-            lP = (TorlafenObjPropDescriptor)Members.Find("DataWorkbench", false);
+            lP = (AlfaObjPropDescriptor)Members.Find("DataWorkbench", false);
             lP.Visible = linkType == GPAppLinkType.DATA_WORKBENCH;
-            lP = (TorlafenObjPropDescriptor)Members.Find("BaseRef", false);
+            lP = (AlfaObjPropDescriptor)Members.Find("BaseRef", false);
             lP.Visible = linkType == GPAppLinkType.OBJECT_VIEW || linkType == GPAppLinkType.OBJECT_VIEW;
-            lP = (TorlafenObjPropDescriptor)Members.Find("Arguments", false);
+            lP = (AlfaObjPropDescriptor)Members.Find("Arguments", false);
             // Start views and data workbenches take no arguments, so the field is hidden for them.
             lP.Visible = linkType != GPAppLinkType.STARTVIEW && linkType != GPAppLinkType.DATA_WORKBENCH;
         }

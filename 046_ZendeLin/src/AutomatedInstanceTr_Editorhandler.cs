@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using TorlafenCore;
+using AlfaCore;
 using System.Globalization;
 using PrideRen;
 using QuanoLix;
@@ -11,27 +11,27 @@ namespace ZendeLin
     /// Editor for one translated text of one property of a record in one culture. It writes to the
     /// base value when the culture is the default culture and to a translation otherwise.
     /// </summary>
-    [TorlafenClass("EditorHandler")] 
+    [AlfaClass("EditorHandler")] 
 
-	public class AutomatedInstanceTr_Editorhandler : TorlafenExecutable
+	public class AutomatedInstanceTr_Editorhandler : AlfaExecutable
 	{
 		/// <summary>
 		/// Culture identifier read from the base record, e.g. 1033; also passed to
 		/// CultureInfo.GetCultureInfo, which throws for an unknown identifier.
 		/// </summary>
 		protected int culture = 0;
-        protected TorlafenControl textControl;
-        protected TorlafenControl textOriControl;
-        protected TorlafenControl textTrControl;
+        protected AlfaControl textControl;
+        protected AlfaControl textOriControl;
+        protected AlfaControl textTrControl;
         protected bool isDefaultCulture;
         protected bool bIsRichText;
 
-        protected TorlafenReference reference = TorlafenReference.Empty;
+        protected AlfaReference reference = AlfaReference.Empty;
         protected string property = "";
         protected string text = "";
 			
-		[TorlafenMethod("EditorHandler","OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("EditorHandler","OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 			try
 			{
@@ -39,7 +39,7 @@ namespace ZendeLin
 				// ignored on purpose so editing still works.
 				try
                 {
-					((TorlafenView)aView.Activator.Activator).Tag = "B";
+					((AlfaView)aView.Activator.Activator).Tag = "B";
 				}
 				catch (Exception)
                 {		
@@ -49,7 +49,7 @@ namespace ZendeLin
 				property = Cntx.GetStrValue(aView.BaseReference, "PROP_NAME");
 				reference = Cntx.GetRefValue(aView.BaseReference, "A_REF");
 
-				TorlafenReference trReference = Cntx.GetRefValue(aView.BaseReference, "A_TR_REF");
+				AlfaReference trReference = Cntx.GetRefValue(aView.BaseReference, "A_TR_REF");
 				// isDefaultCulture is only ever set to true here, so it relies on the field's
 				// initial false for each new handler.
 				if (Cntx.ModelSource.MultiCultureManager.DefaultCulture.BaseCulture == culture)
@@ -58,37 +58,37 @@ namespace ZendeLin
 				} 
 							
 				string cultureName = CultureInfo.GetCultureInfo(culture).Name;
-				TorlafenControl ctrl = (TorlafenControl) aView.FindControl("CultureName");
+				AlfaControl ctrl = (AlfaControl) aView.FindControl("CultureName");
 				if (ctrl != null)
                 {
 					ctrl.Data = cultureName;
 				}
 	
-				ctrl = (TorlafenControl) aView.FindControl("Reference");
+				ctrl = (AlfaControl) aView.FindControl("Reference");
         		if (ctrl != null) 
                 {
         			ctrl.Data = reference.ToString();
         		}
-				TorlafenControl textCtrl = (TorlafenControl) aView.FindControl("Text");
-        		TorlafenControl editTextCtrl = (TorlafenControl) aView.FindControl("EditText");
+				AlfaControl textCtrl = (AlfaControl) aView.FindControl("Text");
+        		AlfaControl editTextCtrl = (AlfaControl) aView.FindControl("EditText");
 		
-        		TorlafenControl primaryValueCtrl = (TorlafenControl) aView.FindControl("PrimaryValueText");
-				TorlafenControl primaryValueStrCtrl = (TorlafenControl) aView.FindControl("PrimaryValueString");
+        		AlfaControl primaryValueCtrl = (AlfaControl) aView.FindControl("PrimaryValueText");
+				AlfaControl primaryValueStrCtrl = (AlfaControl) aView.FindControl("PrimaryValueString");
 
-				TorlafenControl autoTransCtrl = (TorlafenControl) aView.FindControl("AutoTransText");
-				TorlafenControl autoTransStrCtrl = (TorlafenControl) aView.FindControl("AutoTransString");
+				AlfaControl autoTransCtrl = (AlfaControl) aView.FindControl("AutoTransText");
+				AlfaControl autoTransStrCtrl = (AlfaControl) aView.FindControl("AutoTransString");
 
-				TorlafenControl group1Ctrl = (TorlafenControl) aView.FindControl("GroupBox1");
-				TorlafenControl group2Ctrl = (TorlafenControl) aView.FindControl("GroupBox2");
-				TorlafenControl panelCtrl = (TorlafenControl) aView.FindControl("Panel1");
+				AlfaControl group1Ctrl = (AlfaControl) aView.FindControl("GroupBox1");
+				AlfaControl group2Ctrl = (AlfaControl) aView.FindControl("GroupBox2");
+				AlfaControl panelCtrl = (AlfaControl) aView.FindControl("Panel1");
 				
-        		TorlafenInstance instance = Cntx.ModelSource.GetInstance(reference);
+        		AlfaInstance instance = Cntx.ModelSource.GetInstance(reference);
         		if (instance != null) 
                 {
-        			TorlafenProperty prop = instance.Class.GlobalProperties.Find(property);
+        			AlfaProperty prop = instance.Class.GlobalProperties.Find(property);
         			// Rich text (E_TXT) uses the text-block controls; every other type uses the
         			// single-line string controls, which are widened and stacked below.
-        			if (prop.Type == TorlafenValueType.E_TXT)
+        			if (prop.Type == AlfaValueType.E_TXT)
                     {
 						if (editTextCtrl != null)
                         {
@@ -148,11 +148,11 @@ namespace ZendeLin
                     }
 					
 					string primaryValue = "";
-					TorlafenInstance trInstance = Cntx.ModelSource.GetInstance(trReference);
+					AlfaInstance trInstance = Cntx.ModelSource.GetInstance(trReference);
 					string primaryCulture = "";
 					if (trInstance != null)
 					{ 
-						TorlafenValue avar = trInstance.GetValue("FROM_CULTURE");
+						AlfaValue avar = trInstance.GetValue("FROM_CULTURE");
 						if ((avar != null) && avar.Defined())
 						{
 							primaryCulture = (avar.Datum).ToString();
@@ -167,19 +167,19 @@ namespace ZendeLin
 						bPrimaryCultureIsDefault = true;  
 					}
 					
-					TorlafenControl primaryCultureCtrl = (TorlafenControl) aView.FindControl("PrimaryCulture");
+					AlfaControl primaryCultureCtrl = (AlfaControl) aView.FindControl("PrimaryCulture");
 					if (primaryCultureCtrl != null)
 					{
 						primaryCultureCtrl.Data = primaryCulture;
 					}
 					
-					TorlafenControl cultureCtrl = (TorlafenControl) aView.FindControl("Culture");
+					AlfaControl cultureCtrl = (AlfaControl) aView.FindControl("Culture");
         			if (cultureCtrl != null) 
                     {
         				cultureCtrl.Data = ((culture).ToString());
         			}
 				
-					TorlafenControl primaryCultureNameCtrl = (TorlafenControl) aView.FindControl("PrimaryCultureName");
+					AlfaControl primaryCultureNameCtrl = (AlfaControl) aView.FindControl("PrimaryCultureName");
 					int iPrimaryCulture = 0;
 					// An empty or non-numeric FROM_CULTURE leaves 0; looking up that culture name
 					// may fail and is then simply left blank.
@@ -194,7 +194,7 @@ namespace ZendeLin
 						}
 					}
 					
-					TorlafenValue value = instance.GetValue(property);
+					AlfaValue value = instance.GetValue(property);
 					if (value != null)
 					{
 						if (bPrimaryCultureIsDefault) 
@@ -203,7 +203,7 @@ namespace ZendeLin
 						}
 						else 
 						{
-							TorlafenTrValue valueTr = value.GetTranslation(iPrimaryCulture);
+							AlfaTrValue valueTr = value.GetTranslation(iPrimaryCulture);
 							if (valueTr != null)
 							{
 								primaryValue = (string) valueTr.Datum;
@@ -215,7 +215,7 @@ namespace ZendeLin
 						}
 						else 
 						{
-							TorlafenTrValue valueTr = value.GetTranslation(culture);
+							AlfaTrValue valueTr = value.GetTranslation(culture);
 							if (valueTr != null)
 							{
 								text = (string) valueTr.Datum;
@@ -226,7 +226,7 @@ namespace ZendeLin
 					// MaxLength is limited only for STR properties, to the property size.
 					if (textControl != null)
 					{
-						if ((prop != null) && (prop.Type == TorlafenValueType.STR))
+						if ((prop != null) && (prop.Type == AlfaValueType.STR))
 						{
 							textControl.MaxLength = prop.Size;
 						}
@@ -234,7 +234,7 @@ namespace ZendeLin
 					}
 					if (textTrControl != null)
 					{ 
-						if ((prop != null) && (prop.Type == TorlafenValueType.STR))
+						if ((prop != null) && (prop.Type == AlfaValueType.STR))
 						{
 							textTrControl.MaxLength = prop.Size;
 						}
@@ -244,7 +244,7 @@ namespace ZendeLin
 					}
 					if (textOriControl != null)
 					{
-						if ((prop != null) && (prop.Type == TorlafenValueType.STR))
+						if ((prop != null) && (prop.Type == AlfaValueType.STR))
 						{
 							textOriControl.MaxLength = prop.Size;
 						}
@@ -258,8 +258,8 @@ namespace ZendeLin
 			}
 		}
 
-		[TorlafenMethod("EditorHandler","OnExitView")]
-		public void OnExitView(ITorlafenView aView, bool bRes)
+		[AlfaMethod("EditorHandler","OnExitView")]
+		public void OnExitView(IAlfaView aView, bool bRes)
 		{
 			if (bRes == false)
 			{
@@ -268,7 +268,7 @@ namespace ZendeLin
 
 			try
 			{
-				TorlafenControl textCtrl = textControl;
+				AlfaControl textCtrl = textControl;
 				if (textCtrl != null) 
 				{
 					string textVal = textCtrl.Data;
@@ -277,7 +277,7 @@ namespace ZendeLin
 					{
 						throw new Exception(Tr.Translate("New translation cannot be empty"));
 					}
-					TorlafenInstance instance = Cntx.ModelSource.GetInstanceForUpdate(reference);
+					AlfaInstance instance = Cntx.ModelSource.GetInstanceForUpdate(reference);
 					if (instance != null)
 					{
 						bool transactionResult = false;
@@ -296,12 +296,12 @@ namespace ZendeLin
 							}
 
 							
-							TorlafenTranslationManager mng = new TorlafenTranslationManager(Cntx.ModelSource);
+							AlfaTranslationManager mng = new AlfaTranslationManager(Cntx.ModelSource);
 							
-							string trType = TorlafenTranslationManager.TorlafenTranslatableTextTypes.TEXT.ToString();
+							string trType = AlfaTranslationManager.AlfaTranslatableTextTypes.TEXT.ToString();
 							if (bIsRichText)
 							{
-								trType = TorlafenTranslationManager.TorlafenTranslatableTextTypes.E_TEXT.ToString();
+								trType = AlfaTranslationManager.AlfaTranslatableTextTypes.E_TEXT.ToString();
 							}
 							
 							// Set the given primary value to all refreshed instances, including the instance itself

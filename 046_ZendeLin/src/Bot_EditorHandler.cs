@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using ZalveDor;
@@ -9,36 +9,36 @@ namespace ZendeLin
     /// Handler with all editor events bound but with empty bodies, so every event is accepted and
     /// changes nothing.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    class ChatBotHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    class ChatBotHandler : AlfaExecutable
     {
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetObjects(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetObjects(IAlfaView aView, IAlfaControl aCtrl)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetDataSet(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetDataSet(AlfaPresentationDataSet anObject)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnExecuteAction")]
-        public void OnExecuteAction(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("EditorHandler", "OnExecuteAction")]
+        public void OnExecuteAction(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetCommandPrompt")]
-        public void OnGetCommandPrompt(TorlafenPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
+        [AlfaMethod("EditorHandler", "OnGetCommandPrompt")]
+        public void OnGetCommandPrompt(AlfaPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
         }
     }
@@ -46,36 +46,36 @@ namespace ZendeLin
     /// <summary>
     /// Same empty event set as the chat bot handler: all events are bound, none does anything.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    class HelpBotHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    class HelpBotHandler : AlfaExecutable
     {
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetObjects(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetObjects(IAlfaView aView, IAlfaControl aCtrl)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetDataSet(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetDataSet(AlfaPresentationDataSet anObject)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnExecuteAction")]
-        public void OnExecuteAction(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("EditorHandler", "OnExecuteAction")]
+        public void OnExecuteAction(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetCommandPrompt")]
-        public void OnGetCommandPrompt(TorlafenPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
+        [AlfaMethod("EditorHandler", "OnGetCommandPrompt")]
+        public void OnGetCommandPrompt(AlfaPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
         }
     }

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
-using TorlafenCore.DataWorkbench;
+using AlfaCore.DataWorkbench;
 using System.Collections;
 
 namespace ZendeLin
@@ -12,13 +12,13 @@ namespace ZendeLin
    //Explicit TopMenuItemDescriptor 
    public class TopMenuItemDescriptor : DesignerNodeDescriptor
    {
-      public TopMenuItemDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner)
+      public TopMenuItemDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner)
         : base(aGrid, aNode, aDesigner,"Top Menu Item","ZendeLin.TopMenuItemTemplate,ZendeLin")
       {
          HideEnableFields();
       }
 
-      public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+      public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
       {
          GPTopMenuItem topitem = (GPTopMenuItem)baseObject;
          if (md.Name == "BusinessFunction" ||
@@ -66,11 +66,11 @@ namespace ZendeLin
                if (rep != link.Report )
                {
                   link.Arguments = "";
-                  TorlafenSql sql = new TorlafenSql("TORLAFEN_REPORT", "NAME");
+                  AlfaSql sql = new AlfaSql("ALFA_REPORT", "NAME");
                   // Single quotes are doubled so a report name such as O'Brien becomes
                   // NAME='O''Brien' and stays one literal.
                   sql.Where = "NAME='" + rep.Replace("'", "''") + "'";
-                  TorlafenDataSet ds = designer.ModelSource.GetDataSet(sql);
+                  AlfaDataSet ds = designer.ModelSource.GetDataSet(sql);
                   if (ds != null && ds.Count > 0)
                   {
                      // Only the first matching row is used; if several reports share a name, the
@@ -149,7 +149,7 @@ namespace ZendeLin
       /// View is listed here but not in ChangeMember, so it gets a pick list but no target
       /// clearing.
       /// </summary>
-      public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+      public override bool HasMemberCollection(AlfaMemberDescriptor md)
       {
          if (md.Name == "BusinessFunction" ||
              md.Name == "Report" ||
@@ -167,7 +167,7 @@ namespace ZendeLin
 
          return base.HasMemberCollection(md);
       }
-      public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+      public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
       {
           if (md.Name == "BusinessFunction" ||
               md.Name == "Report" ||
@@ -182,7 +182,7 @@ namespace ZendeLin
             return true;
          return base.IsMemberCollectionExclusive(md);
       }
-      public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+      public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
       {
          GPTopMenuItem topitem = (GPTopMenuItem)baseObject;
          if (md.Name == "BusinessFunction" ||
@@ -197,14 +197,14 @@ namespace ZendeLin
              )
          {
             GPAppLink link = (GPAppLink)topitem.Link;
-            TorlafenStrArray sa = new TorlafenStrArray();
+            AlfaStrArray sa = new AlfaStrArray();
             // The leading empty entry lets the user clear the field from the drop-down list.
             sa.Add("");
             if (md.Name == "BusinessFunction")
             {
                for (int i = 0; i < designer.ModelSource.ViewManager.BusinessFunctions.Count; i++)
                {
-                  TorlafenBFunction rec = (TorlafenBFunction)designer.ModelSource.ViewManager.BusinessFunctions[i];
+                  AlfaBFunction rec = (AlfaBFunction)designer.ModelSource.ViewManager.BusinessFunctions[i];
                   // Only public business functions are offered.
                   if (rec.Visibility == Visibility.vsPublic)
                      sa.Add(rec.Name);
@@ -213,13 +213,13 @@ namespace ZendeLin
             if (md.Name == "Report")
             {
                //add the repository reports
-               TorlafenSql sqlrep = new TorlafenSql("TORLAFEN_REPORT", "NAME", "NAME");
-               TorlafenDataSet ds = designer.ModelSource.GetDataSet(sqlrep);
+               AlfaSql sqlrep = new AlfaSql("ALFA_REPORT", "NAME", "NAME");
+               AlfaDataSet ds = designer.ModelSource.GetDataSet(sqlrep);
                if (ds != null)
                {
                   for (int rI = 0; rI < ds.Count; rI++)
                   {
-                     TorlafenDataSetRow dsRow = ds[rI];
+                     AlfaDataSetRow dsRow = ds[rI];
                      // Report names come back sorted by NAME from the repository query.
                      sa.Add(dsRow.GetString(0, true));
                   }
@@ -235,7 +235,7 @@ namespace ZendeLin
                {
                   for (int i = 0; i < designer.ModelSource.ViewManager.Views.Count; i++)
                   {
-                     TorlafenViewDef view = (TorlafenViewDef)designer.ModelSource.ViewManager.Views[i];
+                     AlfaViewDef view = (AlfaViewDef)designer.ModelSource.ViewManager.Views[i];
                      if (view.Visibility == Visibility.vsPublic)
                         sa.Add(view.Name);
                   }
@@ -257,7 +257,7 @@ namespace ZendeLin
             {
                for (int i = 0; i < designer.ModelSource.ViewManager.ObjectViews.Count; i++)
                {
-                  sa.Add(((TorlafenObjectDef)designer.ModelSource.ViewManager.ObjectViews[i]).Name);
+                  sa.Add(((AlfaObjectDef)designer.ModelSource.ViewManager.ObjectViews[i]).Name);
                }
             }
 
@@ -281,40 +281,40 @@ namespace ZendeLin
       {
          GPTopMenuItem topitem = (GPTopMenuItem)baseObject;
 
-         TorlafenMemberDescriptor md = null;
+         AlfaMemberDescriptor md = null;
 
 
          // Every link-related field is hidden first, then only those that fit the current link are
          // shown again. Find is assumed to succeed for each name, so the template must define all
          // of them.
-         md = (TorlafenMemberDescriptor)Members.Find("Url", false);
+         md = (AlfaMemberDescriptor)Members.Find("Url", false);
          md.Visible = false;
 
-         md = (TorlafenMemberDescriptor)Members.Find("Relative", false);
+         md = (AlfaMemberDescriptor)Members.Find("Relative", false);
          md.Visible = false;
 
-         md = (TorlafenMemberDescriptor)Members.Find("AppLinkType", false);
+         md = (AlfaMemberDescriptor)Members.Find("AppLinkType", false);
          md.Visible = false;
 
-         md = (TorlafenMemberDescriptor)Members.Find("BusinessFunction", false);
+         md = (AlfaMemberDescriptor)Members.Find("BusinessFunction", false);
          md.Visible = false;
 
-         md = (TorlafenMemberDescriptor)Members.Find("Arguments", false);
+         md = (AlfaMemberDescriptor)Members.Find("Arguments", false);
          md.Visible = false;
 
-         md = (TorlafenMemberDescriptor)Members.Find("Report", false);
+         md = (AlfaMemberDescriptor)Members.Find("Report", false);
          md.Visible = false;
 
-         md = (TorlafenMemberDescriptor)Members.Find("DataWorkbench", false);
+         md = (AlfaMemberDescriptor)Members.Find("DataWorkbench", false);
          md.Visible = false;
 
-         md = (TorlafenMemberDescriptor)Members.Find("GraphicView", false);
+         md = (AlfaMemberDescriptor)Members.Find("GraphicView", false);
          md.Visible = false;
 
-         md = (TorlafenMemberDescriptor)Members.Find("ObjectView", false);
+         md = (AlfaMemberDescriptor)Members.Find("ObjectView", false);
          md.Visible = false;
 
-         md = (TorlafenMemberDescriptor)Members.Find("BaseRef", false);
+         md = (AlfaMemberDescriptor)Members.Find("BaseRef", false);
          md.Visible = false;
          // With no link, every field stays hidden.
          if (topitem.Link != null)
@@ -327,17 +327,17 @@ namespace ZendeLin
                   type = ((GPAppLinkType)arg);
 
                bool enableOthers = true;
-               md = (TorlafenMemberDescriptor)Members.Find("AppLinkType", false);
+               md = (AlfaMemberDescriptor)Members.Find("AppLinkType", false);
                md.Visible = true;
 
-               md = (TorlafenMemberDescriptor)Members.Find("Arguments", false);
+               md = (AlfaMemberDescriptor)Members.Find("Arguments", false);
                // Start pages and data workbenches take no arguments.
                md.Visible = type != GPAppLinkType.glkStartPage && type != GPAppLinkType.glkDataWorkbench;
 
                // enableOthers is always true here, so this loop only turns these fields back on.
                for (int i = 0; i < Members.Count; i++)
                {
-                  md = (TorlafenMemberDescriptor)Members[i];
+                  md = (AlfaMemberDescriptor)Members[i];
                   if (md.Name == "BusinessFunction" ||
                       md.Name == "Report" ||
                       md.Name == "GraphicView" ||
@@ -357,39 +357,39 @@ namespace ZendeLin
                   }
                }
 
-               md = (TorlafenMemberDescriptor)Members.Find("BusinessFunction", false);
+               md = (AlfaMemberDescriptor)Members.Find("BusinessFunction", false);
                md.Visible = type == GPAppLinkType.glkBusinessFunction;
 
-               md = (TorlafenMemberDescriptor)Members.Find("Report", false);
+               md = (AlfaMemberDescriptor)Members.Find("Report", false);
                md.Visible = type == GPAppLinkType.glkReport;
 
-               md = (TorlafenMemberDescriptor)Members.Find("GraphicView", false);
+               md = (AlfaMemberDescriptor)Members.Find("GraphicView", false);
                // Start pages reuse the GraphicView field.
                md.Visible = type == GPAppLinkType.glkGView || type == GPAppLinkType.glkStartPage;
 
-               md = (TorlafenMemberDescriptor)Members.Find("DataWorkbench", false);
+               md = (AlfaMemberDescriptor)Members.Find("DataWorkbench", false);
                md.Visible = type == GPAppLinkType.glkDataWorkbench;
 
-               md = (TorlafenMemberDescriptor)Members.Find("ObjectView", false);
+               md = (AlfaMemberDescriptor)Members.Find("ObjectView", false);
                md.Visible = type == GPAppLinkType.glkObjectView;
 
-               md = (TorlafenMemberDescriptor)Members.Find("BaseRef", false);
+               md = (AlfaMemberDescriptor)Members.Find("BaseRef", false);
                md.Visible = type == GPAppLinkType.glkObjectView || type == GPAppLinkType.glkObjectView;
 
             }
             else
             {
                // A link that is not an application link is treated as a URL link.
-               md = (TorlafenMemberDescriptor)Members.Find("Url", false);
+               md = (AlfaMemberDescriptor)Members.Find("Url", false);
                md.Visible = true;
 
-               md = (TorlafenMemberDescriptor)Members.Find("Relative", false);
+               md = (AlfaMemberDescriptor)Members.Find("Relative", false);
                md.Visible = true;
 
             }
          }
       }
-      public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+      public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
       {
          ArrayList ret = null;
          if (pd.Name == "Items")
@@ -399,7 +399,7 @@ namespace ZendeLin
          }
          return ret;
       }
-      public override Object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList resArray)
+      public override Object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList resArray)
       {
          Object ret = null;
          if (pd.Name == "Items")
@@ -421,11 +421,11 @@ namespace ZendeLin
    //Explicit TopMenuDescriptor 
    public class TopMenuDescriptor : DesignerNodeDescriptor
    {
-      public TopMenuDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner)
+      public TopMenuDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner)
         : base(aGrid, aNode, aDesigner,"Top Menu", "ZendeLin.TopMenuTemplate,ZendeLin")
       {
       }
-      public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+      public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
       {
          ArrayList ret = null;
          if (pd.Name == "Items")
@@ -434,7 +434,7 @@ namespace ZendeLin
          }
          return ret;
       }
-      public override Object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList resArray)
+      public override Object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList resArray)
       {
          Object ret = null;
          if (pd.Name == "Items")
@@ -452,13 +452,13 @@ namespace ZendeLin
    }
    public class TopicBaseDescriptor : DesignerNodeDescriptor
    {
-        public TopicBaseDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner, string aName, string aTempl)
+        public TopicBaseDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner, string aName, string aTempl)
           : base(aGrid, aNode, aDesigner,aName,aTempl)
         {
 
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
       {
 
          // Only empty, topicFrame and subTopicFrame are accepted; any other text keeps the current
@@ -474,24 +474,24 @@ namespace ZendeLin
          }
          return base.ChangeMember(md, aVal);
       }
-      public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+      public override bool HasMemberCollection(AlfaMemberDescriptor md)
       {
          if (md.Name == "FrameToUse")
             return true;
          return base.HasMemberCollection(md);
       }
-      public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+      public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
       {
          if (md.Name == "FrameToUse")
             return true;
          return base.IsMemberCollectionExclusive(md);
       }
-      public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+      public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
       {
          StandardValuesCollection ret = null;
          if (md.Name == "FrameToUse")
          {
-            TorlafenStrArray sa = new TorlafenStrArray();
+            AlfaStrArray sa = new AlfaStrArray();
             sa.Add("");
             sa.Add("topicFrame");
             sa.Add("subTopicFrame");
@@ -508,7 +508,7 @@ namespace ZendeLin
    //Explicit TopicDescriptor 
    public class TopicDescriptor : TopicBaseDescriptor
    {
-      public TopicDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner)
+      public TopicDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner)
         : base(aGrid, aNode, aDesigner,"Topic", "ZendeLin.TopicTemplate,ZendeLin")
       {
          
@@ -519,7 +519,7 @@ namespace ZendeLin
       }
       
 
-      public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+      public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
       {
 
 
@@ -534,9 +534,9 @@ namespace ZendeLin
                if (rep != topic.Report)
                {
                   topic.Arguments = "";
-                  TorlafenSql sql = new TorlafenSql("TORLAFEN_REPORT", "NAME");
+                  AlfaSql sql = new AlfaSql("ALFA_REPORT", "NAME");
                   sql.Where = "NAME='" + rep.Replace("'", "''") + "'";
-                  TorlafenDataSet ds = designer.ModelSource.GetDataSet(sql);
+                  AlfaDataSet ds = designer.ModelSource.GetDataSet(sql);
                   if (ds != null && ds.Count > 0)
                   {
                      topic.ReportRef = ds[0].Reference.ToString();
@@ -571,37 +571,37 @@ namespace ZendeLin
          }
          return base.ChangeMember(md, aVal);
       }
-      public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+      public override bool HasMemberCollection(AlfaMemberDescriptor md)
       {
          if (md.Name == "Report" || md.Name == "GraphicView")
             return true;
          
          return base.HasMemberCollection(md);
       }
-      public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+      public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
       {
          if (md.Name == "Report" || md.Name == "GraphicView" )
             return true;
          return base.IsMemberCollectionExclusive(md);
       }
-      public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+      public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
       {
          if (md.Name == "Report" ||
              md.Name == "GraphicView")
          {
 
-            TorlafenStrArray sa = new TorlafenStrArray();
+            AlfaStrArray sa = new AlfaStrArray();
             sa.Add("");
             if (md.Name == "Report")
             {
                //add the repository reports
-               TorlafenSql sqlrep = new TorlafenSql("TORLAFEN_REPORT", "NAME", "NAME");
-               TorlafenDataSet ds = designer.ModelSource.GetDataSet(sqlrep);
+               AlfaSql sqlrep = new AlfaSql("ALFA_REPORT", "NAME", "NAME");
+               AlfaDataSet ds = designer.ModelSource.GetDataSet(sqlrep);
                if (ds != null)
                {
                   for (int rI = 0; rI < ds.Count; rI++)
                   {
-                     TorlafenDataSetRow dsRow = ds[rI];
+                     AlfaDataSetRow dsRow = ds[rI];
                      sa.Add(dsRow.GetString(0, true));
                   }
                }
@@ -610,7 +610,7 @@ namespace ZendeLin
             {
                for (int i = 0; i < designer.ModelSource.ViewManager.Views.Count; i++)
                {
-                  TorlafenViewDef view = (TorlafenViewDef)designer.ModelSource.ViewManager.Views[i];
+                  AlfaViewDef view = (AlfaViewDef)designer.ModelSource.ViewManager.Views[i];
                   if (view.Visibility == Visibility.vsPublic)
                      sa.Add(view.Name);
                }
@@ -620,7 +620,7 @@ namespace ZendeLin
          }
          return base.GetMemberCollection(md);
       }
-      public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+      public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
       {
          ArrayList ret = null;
          if (pd.Name == "Links")
@@ -634,7 +634,7 @@ namespace ZendeLin
         
          return ret;
       }
-      public override Object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList resArray)
+      public override Object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList resArray)
       {
          Object ret = null;
          if (pd.Name == "Links")
@@ -667,11 +667,11 @@ namespace ZendeLin
       void  HideEnableFields(GPIncludedObjectType objType)
       {
          bool enableOthers=true;
-         TorlafenMemberDescriptor md=null;
+         AlfaMemberDescriptor md=null;
          for (int i = 0; i < Members.Count; i++)
          {
             
-            md = (TorlafenMemberDescriptor)Members[i];
+            md = (AlfaMemberDescriptor)Members[i];
             if (md.Name == "Report" ||
                 md.Name == "GraphicView")
 
@@ -683,10 +683,10 @@ namespace ZendeLin
 
          GPTopic topic = (GPTopic)baseObject;
 
-         md = (TorlafenMemberDescriptor)Members.Find("Report", false);
+         md = (AlfaMemberDescriptor)Members.Find("Report", false);
          md.Visible = objType == GPIncludedObjectType.glkReport;
 
-         md = (TorlafenMemberDescriptor)Members.Find("GraphicView", false);
+         md = (AlfaMemberDescriptor)Members.Find("GraphicView", false);
          md.Visible = objType == GPIncludedObjectType.glkGraphicView;
          
       }

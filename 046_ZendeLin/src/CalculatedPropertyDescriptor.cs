@@ -1,9 +1,9 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ClassModelDefs;
-using TorlafenCore.ConnectionModelDefs;
-using TorlafenCore.Design;
+using AlfaCore;
+using AlfaCore.ClassModelDefs;
+using AlfaCore.ConnectionModelDefs;
+using AlfaCore.Design;
 using PrideRen;
 
 namespace ZendeLin
@@ -13,7 +13,7 @@ namespace ZendeLin
     /// not apply, shows only the prefixed short tech name, and checks the calculation SQL on each
     /// edit.
     /// </summary>
-    public class CalculatedPropertyDescriptor : TorlafenPropDescriptor
+    public class CalculatedPropertyDescriptor : AlfaPropDescriptor
     {
         /// <summary>
         /// Taken from the owning class once in the constructor. Every conversion of the short name
@@ -26,48 +26,48 @@ namespace ZendeLin
         /// selector, range and validation settings. The list is applied before the visible list, so
         /// a name in both lists ends up visible.
         /// </summary>
-        private static readonly string[] _invisibleTorlafenPropertyProperties =
+        private static readonly string[] _invisibleAlfaPropertyProperties =
         [
-            nameof(TorlafenPropertyTemplate.IsIntegrity),
-            nameof(TorlafenPropertyTemplate.HasRefSupport),
-            nameof(TorlafenPropertyTemplate.BackReference),
-            nameof(TorlafenPropertyTemplate.TranslatableMM),
-            nameof(TorlafenPropertyTemplate.DataTranslation),
-            nameof(TorlafenPropertyTemplate.IsEncrypted),
-            nameof(TorlafenPropertyTemplate.Searchable),
-            nameof(TorlafenPropertyTemplate.DefaultValueString),
-            nameof(TorlafenPropertyTemplate.Validator),
-            nameof(TorlafenPropertyTemplate.CounterStart),
-            nameof(TorlafenPropertyTemplate.HasRichText),
-            nameof(TorlafenPropertyTemplate.Selector),
-            nameof(TorlafenPropertyTemplate.HideSelector),
-            nameof(TorlafenPropertyTemplate.SelectableClasses),
-            nameof(TorlafenPropertyTemplate.RangeAsBriritorQuery),
-            nameof(TorlafenPropertyTemplate.RangeAsNativeQuery),
-            nameof(TorlafenPropertyTemplate.PropertyLocalSettings_DesignTime),
-            nameof(TorlafenPropertyTemplate.Translatable),
-            nameof(TorlafenPropertyTemplate.Mandatory),
-            nameof(TorlafenPropertyTemplate.IsPersistent),
-            nameof(TorlafenPropertyTemplate.IsStatic),
-            nameof(TorlafenPropertyTemplate.IsMassUpdateDisabled),
-            nameof(TorlafenPropertyTemplate.EnableForDataCaptureTemplates),
-            nameof(TorlafenPropertyTemplate.HasFullTextSearchSupport),
-            nameof(TorlafenPropertyTemplate.ValidatorMessage),
-            nameof(TorlafenPropertyTemplate.EnableDependingRangeQuery),
-            nameof(TorlafenPropertyTemplate.AutomaticallyManaged),
-            nameof(TorlafenPropertyTemplate.TechName),
-            nameof(TorlafenPropertyTemplate.CustomValueType),
+            nameof(AlfaPropertyTemplate.IsIntegrity),
+            nameof(AlfaPropertyTemplate.HasRefSupport),
+            nameof(AlfaPropertyTemplate.BackReference),
+            nameof(AlfaPropertyTemplate.TranslatableMM),
+            nameof(AlfaPropertyTemplate.DataTranslation),
+            nameof(AlfaPropertyTemplate.IsEncrypted),
+            nameof(AlfaPropertyTemplate.Searchable),
+            nameof(AlfaPropertyTemplate.DefaultValueString),
+            nameof(AlfaPropertyTemplate.Validator),
+            nameof(AlfaPropertyTemplate.CounterStart),
+            nameof(AlfaPropertyTemplate.HasRichText),
+            nameof(AlfaPropertyTemplate.Selector),
+            nameof(AlfaPropertyTemplate.HideSelector),
+            nameof(AlfaPropertyTemplate.SelectableClasses),
+            nameof(AlfaPropertyTemplate.RangeAsBriritorQuery),
+            nameof(AlfaPropertyTemplate.RangeAsNativeQuery),
+            nameof(AlfaPropertyTemplate.PropertyLocalSettings_DesignTime),
+            nameof(AlfaPropertyTemplate.Translatable),
+            nameof(AlfaPropertyTemplate.Mandatory),
+            nameof(AlfaPropertyTemplate.IsPersistent),
+            nameof(AlfaPropertyTemplate.IsStatic),
+            nameof(AlfaPropertyTemplate.IsMassUpdateDisabled),
+            nameof(AlfaPropertyTemplate.EnableForDataCaptureTemplates),
+            nameof(AlfaPropertyTemplate.HasFullTextSearchSupport),
+            nameof(AlfaPropertyTemplate.ValidatorMessage),
+            nameof(AlfaPropertyTemplate.EnableDependingRangeQuery),
+            nameof(AlfaPropertyTemplate.AutomaticallyManaged),
+            nameof(AlfaPropertyTemplate.TechName),
+            nameof(AlfaPropertyTemplate.CustomValueType),
         ];
 
         /// <summary>
         /// These members are forced visible after the hidden list is applied. TechName stays
         /// hidden, and the user edits PartialTechName_DesignTime instead.
         /// </summary>
-        private static readonly string[] _visibleTorlafenPropertyProperties =
+        private static readonly string[] _visibleAlfaPropertyProperties =
         [
-            nameof(TorlafenPropertyTemplate.CalculationSQLQuery),
-            nameof(TorlafenPropertyTemplate.PartialTechName_DesignTime),
-            nameof(TorlafenPropertyTemplate.CustomValueTypeCalculatedClassProperty),
+            nameof(AlfaPropertyTemplate.CalculationSQLQuery),
+            nameof(AlfaPropertyTemplate.PartialTechName_DesignTime),
+            nameof(AlfaPropertyTemplate.CustomValueTypeCalculatedClassProperty),
         ];
         
         /// <summary>
@@ -77,18 +77,18 @@ namespace ZendeLin
         private static readonly StandardValuesCollection _accessRightsForCalculatedProperty = new(
             new[] { PropAccessRight.None, PropAccessRight.Read });
 
-        public CalculatedPropertyDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClass aClass,
-                                            TorlafenProperty aProp, TorlafenClassModelDesignManager aMmm)
-            : base(aGrid, aClass, aProp, aMmm, "Briritor Class Calculated Property", typeof(TorlafenPropertyTemplate).AssemblyQualifiedName)
+        public CalculatedPropertyDescriptor(IAlfaPropertyGrid aGrid, AlfaClass aClass,
+                                            AlfaProperty aProp, AlfaClassModelDesignManager aMmm)
+            : base(aGrid, aClass, aProp, aMmm, "Briritor Class Calculated Property", typeof(AlfaPropertyTemplate).AssemblyQualifiedName)
         {
             // Hide first, then show. Reversing the order would let the hidden list win for any
             // name that appears in both.
-            SetMemberVisible(_invisibleTorlafenPropertyProperties, false);
-            SetMemberVisible(_visibleTorlafenPropertyProperties, true);
+            SetMemberVisible(_invisibleAlfaPropertyProperties, false);
+            SetMemberVisible(_visibleAlfaPropertyProperties, true);
 
             // Read after the base constructor has run, because torlafenClass is set by the base
             // class.
-            _techNamePrefix = torlafenClass.CalculatedPropertyTechNamePrefix;
+            _techNamePrefix = alfaClass.CalculatedPropertyTechNamePrefix;
 
             if (IsDesign)
             {
@@ -124,10 +124,10 @@ namespace ZendeLin
         /// prefix "CP_", "total" becomes "CP_TOTAL". The prefix is always added, even if the user
         /// typed it, so "CP_X" becomes "CP_CP_X". A null value throws.
         /// </summary>
-        public override object ConvertMemberFrom(TorlafenMemberDescriptor md,
+        public override object ConvertMemberFrom(AlfaMemberDescriptor md,
             System.Globalization.CultureInfo ci, object val)
         {
-            if (md.Name == nameof(TorlafenPropertyTemplate.PartialTechName_DesignTime))
+            if (md.Name == nameof(AlfaPropertyTemplate.PartialTechName_DesignTime))
             {
                 string partialTechName = ((string)val).ToUpperInvariant();
 
@@ -142,10 +142,10 @@ namespace ZendeLin
         /// Turns the stored full tech name into the short name shown in the grid. This is the
         /// reverse of ConvertMemberFrom.
         /// </summary>
-        public override object ConvertMemberTo(TorlafenMemberDescriptor md,
+        public override object ConvertMemberTo(AlfaMemberDescriptor md,
             System.Globalization.CultureInfo ci, object val, Type aType)
         {
-            if (md.Name == nameof(TorlafenPropertyTemplate.PartialTechName_DesignTime))
+            if (md.Name == nameof(AlfaPropertyTemplate.PartialTechName_DesignTime))
             {
                 return GetPartialTechName((string)val);
             }
@@ -159,17 +159,17 @@ namespace ZendeLin
         /// </summary>
         protected override void ValidateTechName(string techName)
         {
-            mmm.CheckCalculatedPropertyTechName(torlafenClass, torlafenProp.Name, GetPartialTechName(techName));
+            mmm.CheckCalculatedPropertyTechName(alfaClass, alfaProp.Name, GetPartialTechName(techName));
         }
 
         /// <summary>
         /// The SQL is checked before the base change is applied, so a validator exception stops the
         /// change from being stored.
         /// </summary>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // Validate SQL-text syntax
-            if (md.Name == nameof(TorlafenPropertyTemplate.CalculationSQLQuery))
+            if (md.Name == nameof(AlfaPropertyTemplate.CalculationSQLQuery))
             {
                 var otherClassesSqlValidator = new CalculatedPropertySQLTextValidator();
                 otherClassesSqlValidator.ValidateSqlText((string)aVal);
@@ -182,10 +182,10 @@ namespace ZendeLin
         /// The SQL member returns right after the calculated-property check, so the base validation
         /// is never run for it.
         /// </summary>
-        public override void ValidateMember(TorlafenMemberDescriptor md, object aVal)
+        public override void ValidateMember(AlfaMemberDescriptor md, object aVal)
         {
             // Validate SQL-text syntax
-            if (md.Name == nameof(TorlafenPropertyTemplate.CalculationSQLQuery))
+            if (md.Name == nameof(AlfaPropertyTemplate.CalculationSQLQuery))
             {
                 var otherClassesSqlValidator = new CalculatedPropertySQLTextValidator();
                 otherClassesSqlValidator.ValidateSqlText((string)aVal);

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using gudusoft.gsqlparser;
 using gudusoft.gsqlparser.nodes;
 using gudusoft.gsqlparser.stmt;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using QuanoLix;
 using PrideRen;
 using ZalveDor;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
@@ -11,18 +11,18 @@ namespace ZendeLin
     /// Property-grid descriptor for a categorized visual item; its members come from the template
     /// type named in the base call.
     /// </summary>
-    public class CategorizedVisualItemDescriptor : TorlafenObjDescriptor
+    public class CategorizedVisualItemDescriptor : AlfaObjDescriptor
     {
         private CategorizedVisualItem _cvi;
 
-        public CategorizedVisualItemDescriptor(ITorlafenPropertyGrid aGrid, CategorizedVisualItem anObj) 
+        public CategorizedVisualItemDescriptor(IAlfaPropertyGrid aGrid, CategorizedVisualItem anObj) 
             : base(aGrid, anObj, "Categorized Visual Item Definition", "ZendeLin.CategorizedVisualItemTemplate,ZendeLin")
         {
             _cvi = anObj;
             // In design-light mode the raw XML definition member is hidden from the grid.
             if (IsDesignLight)
             {
-                TorlafenMemberDescriptor xmlDef = FindMember("XmlDef");
+                AlfaMemberDescriptor xmlDef = FindMember("XmlDef");
                 if (xmlDef != null)
                     xmlDef.Visible = false;
             }
@@ -31,7 +31,7 @@ namespace ZendeLin
             anObj.LayoutTemplate = "Default";
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == "Name")
                 CheckName(md, (string)aVal);
@@ -43,7 +43,7 @@ namespace ZendeLin
                 // Clearing the target first keeps a target picked for the old type from surviving
                 // a type change.
                 _cvi.DrillDownTarget = "";
-                foreach(TorlafenViewType aType in EnumCommonExtensions.ToEnumerable<TorlafenViewType>())
+                foreach(AlfaViewType aType in EnumCommonExtensions.ToEnumerable<AlfaViewType>())
                 {
                     if (aType.GetDescription() == aVal as string)
                         return base.ChangeMember(md, aType.ToString());
@@ -56,7 +56,7 @@ namespace ZendeLin
         /// Checks the name's format (limit of 128), then rejects a name already used by a different
         /// categorized visual item. Reusing the item's own name passes.
         /// </summary>
-        public void CheckName(TorlafenMemberDescriptor md, string aName)
+        public void CheckName(AlfaMemberDescriptor md, string aName)
         {
             MMDesignUtils.CheckName(aName, false, 128);
             CategorizedVisualItem oldCVI = grid.ModelSource.ViewManager.CategorizedVisualItems[aName];
@@ -71,7 +71,7 @@ namespace ZendeLin
         /// These four members get pick lists, and the next method makes each list exclusive, so
         /// only listed values can be chosen.
         /// </summary>
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "CategorizedVisualItemCategory")
                 return true;
@@ -84,7 +84,7 @@ namespace ZendeLin
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "CategorizedVisualItemCategory")
                 return true;
@@ -97,9 +97,9 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
-            TorlafenViewManager viewManager = grid.ModelSource.ViewManager;
+            AlfaViewManager viewManager = grid.ModelSource.ViewManager;
             if (md.Name == "CategorizedVisualItemCategory")
                 return GetCategories();
             if (md.Name == "DrillDownType_Design")
@@ -118,7 +118,7 @@ namespace ZendeLin
         private StandardValuesCollection GetCategories()
         {
             List<string> res = new List<string>();
-            foreach (TorlafenEnumItem enumItem in grid.ModelSource.EnumManager.FindEnum("CategorizedVisualItem_Category").Items)
+            foreach (AlfaEnumItem enumItem in grid.ModelSource.EnumManager.FindEnum("CategorizedVisualItem_Category").Items)
             {
                 res.Add(enumItem.NativeValue);
             }
@@ -133,11 +133,11 @@ namespace ZendeLin
         private StandardValuesCollection GetDrillDownTypes()
         {
             List<string> res = new List<string>();
-            res.Add(TorlafenViewType.ObjectView.GetDescription());
-            res.Add(TorlafenViewType.ReportView.GetDescription());
-            res.Add(TorlafenViewType.DataWorkbench.GetDescription());
-            res.Add(TorlafenViewType.BusinessFunctionView.GetDescription());
-            res.Add(TorlafenViewType.ActionView.GetDescription());
+            res.Add(AlfaViewType.ObjectView.GetDescription());
+            res.Add(AlfaViewType.ReportView.GetDescription());
+            res.Add(AlfaViewType.DataWorkbench.GetDescription());
+            res.Add(AlfaViewType.BusinessFunctionView.GetDescription());
+            res.Add(AlfaViewType.ActionView.GetDescription());
             res.Sort();
             return new StandardValuesCollection(res);
         }
@@ -150,39 +150,39 @@ namespace ZendeLin
         {
             List<string> res = new List<string>();
             FindMember("DrillDownType_Design").GetValue(null);
-            TorlafenViewType viewType = _cvi.DrillDownType;
+            AlfaViewType viewType = _cvi.DrillDownType;
 
             switch((viewType))
             {
-                case TorlafenViewType.ObjectView:
-                foreach(TorlafenViewDef aView in ms.ViewManager.Views)
+                case AlfaViewType.ObjectView:
+                foreach(AlfaViewDef aView in ms.ViewManager.Views)
                 {
                     res.Add(aView.Name);
                 }
                 break;
-                case TorlafenViewType.ReportView:
-                foreach(TorlafenReport report in ms.ReportManager.Reports)
+                case AlfaViewType.ReportView:
+                foreach(AlfaReport report in ms.ReportManager.Reports)
                 {
                     res.Add(report.Name);
                 }
                 break;
-                case TorlafenViewType.DataWorkbench:
-                foreach(TorlafenCore.DataWorkbench.DataWorkbenchDef dataWorkbench in ms.DataWorkbenchManager.DataWorkbenches)
+                case AlfaViewType.DataWorkbench:
+                foreach(AlfaCore.DataWorkbench.DataWorkbenchDef dataWorkbench in ms.DataWorkbenchManager.DataWorkbenches)
                 {
                     res.Add(dataWorkbench.Name);
                 }
                 break;
-                case TorlafenViewType.BusinessFunctionView:
-                foreach(TorlafenBFunction function in ms.ViewManager.BusinessFunctions)
+                case AlfaViewType.BusinessFunctionView:
+                foreach(AlfaBFunction function in ms.ViewManager.BusinessFunctions)
                 {
                     res.Add(function.Name);
                 }
                 break;
                 // Action views and object view workspaces both draw their targets from the object
                 // view definitions.
-                case TorlafenViewType.ActionView:
-                case TorlafenViewType.ObjectViewWorkspace:
-                foreach(TorlafenObjectViewDef objectView in ms.ViewManager.ObjectViews)
+                case AlfaViewType.ActionView:
+                case AlfaViewType.ObjectViewWorkspace:
+                foreach(AlfaObjectViewDef objectView in ms.ViewManager.ObjectViews)
                 {
                     res.Add(objectView.Name);
                 }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 using System.ComponentModel;
@@ -8,28 +8,28 @@ namespace ZendeLin
 {
     //Torlafen Design Template
     #region Template
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class CategorizedVisualItemTemplate
     {
         /// <summary>
         /// Template for categorized visual items; most fields stay shown in expand mode.
         /// </summary>
-        [TorlafenDMember("(Name)", "Name", EditInExpand = ExpandEditModes.AlwaysShow,
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.AlwaysShow,
             Description = "Enter a technical name for the categorized visual item. Special characters are not allowed.")]
         public string name;
 
-        [TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.AlwaysShow)]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.AlwaysShow)]
         public string caption;
 
-        [TorlafenDMember("Description", "Comment", EditInExpand = ExpandEditModes.AlwaysShow,
+        [AlfaDMember("Description", "Comment", EditInExpand = ExpandEditModes.AlwaysShow,
             Description = "Enter text in order to provide information about the categorized visual item.")]
         public string comment;
 
-        [TorlafenDMember("Image", "Image", EditInExpand = ExpandEditModes.AlwaysShow,
-            Description = "The image for the Categorized Visual Item.", DesignEditorType = TorlafenPropGridEditorTypes.IconEditor)]
+        [AlfaDMember("Image", "Image", EditInExpand = ExpandEditModes.AlwaysShow,
+            Description = "The image for the Categorized Visual Item.", DesignEditorType = AlfaPropGridEditorTypes.IconEditor)]
         public string image;
 
-        [TorlafenDMember("Category", "CategorizedVisualItemCategory", EditInExpand = ExpandEditModes.AlwaysShow, 
+        [AlfaDMember("Category", "CategorizedVisualItemCategory", EditInExpand = ExpandEditModes.AlwaysShow, 
             Description = "Select the Categorized Visual Item Category.", HasConverter = true)]
         public string categorizedVisualItemCategory;
 
@@ -37,48 +37,48 @@ namespace ZendeLin
         /// The drill-down type, target, category and content repository section each offer a value
         /// list.
         /// </summary>
-        [TorlafenDMember("Drill Down Type", "DrillDownType_Design", EditInExpand = ExpandEditModes.AlwaysShow, 
+        [AlfaDMember("Drill Down Type", "DrillDownType_Design", EditInExpand = ExpandEditModes.AlwaysShow, 
             Description = "Select the drill down type.", HasConverter = true)]
         public string drillDownType;
 
-        [TorlafenDMember("Drill Down Target", "DrillDownTarget", EditInExpand = ExpandEditModes.AlwaysShow, 
+        [AlfaDMember("Drill Down Target", "DrillDownTarget", EditInExpand = ExpandEditModes.AlwaysShow, 
             Description = "Select the drill down target.", HasConverter = true)]
         public string drillDownTarget;
 
-        [TorlafenDMember("Secondary Placeholder", "SecondaryPlaceholder", EditInExpand = ExpandEditModes.AlwaysShow,
+        [AlfaDMember("Secondary Placeholder", "SecondaryPlaceholder", EditInExpand = ExpandEditModes.AlwaysShow,
             Description = "Enter secondary placeholder value.")]
         public string secondaryPlaceholder;
 
-        [TorlafenDMember("Content Repository Section", "ContentRepoSection", EditInExpand = ExpandEditModes.AlwaysShow, 
+        [AlfaDMember("Content Repository Section", "ContentRepoSection", EditInExpand = ExpandEditModes.AlwaysShow, 
             Description = "Enter the content repository section name to which this categorized visual item should belong to.", HasConverter = true)]
         public string contentRepoSection;
 
         /// <summary>
         /// The layout template is read-only and not edited in expand mode.
         /// </summary>
-        [TorlafenDMember("Layout Template", "LayoutTemplate", EditInExpand = ExpandEditModes.No, IsReadOnly = true)]
+        [AlfaDMember("Layout Template", "LayoutTemplate", EditInExpand = ExpandEditModes.No, IsReadOnly = true)]
         public string layoutTemplate;
 
         /// <summary>
         /// The XML definition is left out of expand mode and edited as multi-line text in the grid.
         /// </summary>
-        [TorlafenDMember("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = TorlafenPropGridEditorTypes.MultiLineText)]
+        [AlfaDMember("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.MultiLineText)]
         public string xmlDef;
 
-        [TorlafenDMember("Visibility", "Visibility",
+        [AlfaDMember("Visibility", "Visibility",
             Description = "Select one of the predefined types.")]
         public Visibility visibility;
 
         /// <summary>
         /// Nested tech info editor, resolved by name through IxviDexInfoTemplate.
         /// </summary>
-        [TorlafenDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
+        [AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description = "For Briritor only. This information should not be edited.")]
         public int techInfo;
 
-        [TorlafenDMember("Accessibility", "Accessibility",
+        [AlfaDMember("Accessibility", "Accessibility",
             Description = "Select one of the predefined types.")]
-        public TorlafenAccessibility accessibility;
+        public AlfaAccessibility accessibility;
     }
     #endregion
 }

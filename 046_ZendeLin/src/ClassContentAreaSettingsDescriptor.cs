@@ -9,31 +9,31 @@ namespace ZendeLin
     /// </summary>
     public class ClassContentAreaSettingsTemplate
     {
-        [TorlafenDMember("Content Area", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        [AlfaDMember("Content Area", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
         public string caName;
 
-        [TorlafenDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        [AlfaDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
         public string caption;
 
-        [TorlafenDMember("Enable End User Created Pages", "EnableUserPagesConds", Group = "Conditions",
-            DesignEditorType = TorlafenPropGridEditorTypes.ConditionArray, Description = "")]
+        [AlfaDMember("Enable End User Created Pages", "EnableUserPagesConds", Group = "Conditions",
+            DesignEditorType = AlfaPropGridEditorTypes.ConditionArray, Description = "")]
         public ExecutionObjectUseArray EnableCustomPagesConds;
 
-        [TorlafenDMember("Enable Add Content to Page", "EnableAddContentConds", Group = "Conditions",
-            DesignEditorType = TorlafenPropGridEditorTypes.ConditionArray, Description = "")]
+        [AlfaDMember("Enable Add Content to Page", "EnableAddContentConds", Group = "Conditions",
+            DesignEditorType = AlfaPropGridEditorTypes.ConditionArray, Description = "")]
         public ExecutionObjectUseArray EnableAddContentConds;
 
-        [TorlafenDMember("Show the 'Hide View' Option on Content Items", "HideViewVisibilityConditions", Group = "Conditions",
-            DesignEditorType = TorlafenPropGridEditorTypes.ConditionArray, Description = "")]
+        [AlfaDMember("Show the 'Hide View' Option on Content Items", "HideViewVisibilityConditions", Group = "Conditions",
+            DesignEditorType = AlfaPropGridEditorTypes.ConditionArray, Description = "")]
         public ExecutionObjectUseArray HideViewVisibilityConditions;
     }
 
     /// <summary>
     /// Descriptor for a content area, built with the owning class settings as extra context.
     /// </summary>
-    public class ClassContentAreaSettingsDescriptor : TorlafenObjDescriptor
+    public class ClassContentAreaSettingsDescriptor : AlfaObjDescriptor
     {
-        public ClassContentAreaSettingsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet, ClassContentAreaSettings caSet) 
+        public ClassContentAreaSettingsDescriptor(IAlfaPropertyGrid aGrid, AlfaClassSettings clsSet, ClassContentAreaSettings caSet) 
             : base(aGrid, caSet, "Content Area Configuration", "ZendeLin.ClassContentAreaSettingsTemplate,ZendeLin", false, clsSet)
         {
         }

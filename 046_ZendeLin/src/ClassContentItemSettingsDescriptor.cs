@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -12,28 +12,28 @@ namespace ZendeLin
     /// </summary>
     public class ClassContentItemSettingsTemplate
     {
-        [TorlafenDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        [AlfaDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
         public string name;
 
-        [TorlafenDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        [AlfaDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
         public string caption;
 
-        [TorlafenDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
+        [AlfaDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
               EditInExpand = ExpandEditModes.Design, Description = "")]
         public ViewAccessRight access;
 
-        [TorlafenDMember("Properties", "Properties", DesignEditorType = TorlafenPropGridEditorTypes.PropertiesOrder,
+        [AlfaDMember("Properties", "Properties", DesignEditorType = AlfaPropGridEditorTypes.PropertiesOrder,
             Description = "Defines properties order.")]
-        public TorlafenStrArray props;
+        public AlfaStrArray props;
     }
 
     /// <summary>
     /// Descriptor for a content item. The Properties member is shown only when design data is
     /// present.
     /// </summary>
-    public class ClassContentItemSettingsDescriptor : TorlafenObjDescriptor
+    public class ClassContentItemSettingsDescriptor : AlfaObjDescriptor
     {
-        public ClassContentItemSettingsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet, ClassContentAreaSettings caSet, ClassContentItemSettings ciSet)
+        public ClassContentItemSettingsDescriptor(IAlfaPropertyGrid aGrid, AlfaClassSettings clsSet, ClassContentAreaSettings caSet, ClassContentItemSettings ciSet)
             : base(aGrid, ciSet, "Content Item Configuration", "ZendeLin.ClassContentItemSettingsTemplate,ZendeLin", false, clsSet)
 		{
             ClassContentItemSettingsDesignData dd = ((ClassContentItemSettings)BaseObject).DesignData();
@@ -45,7 +45,7 @@ namespace ZendeLin
         /// their saved order, stale names are dropped, and new group properties are appended. For
         /// example, saved [B, X, A] with group [A, B, C] gives [B, A, C].
         /// </summary>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             ClassContentItemSettings ciSet = (ClassContentItemSettings)BaseObject;
 
@@ -65,14 +65,14 @@ namespace ZendeLin
                 return res;
             }
 
-            return new TorlafenStrArray(); 
+            return new AlfaStrArray(); 
         }
 
         /// <summary>
         /// An order equal to the default group order is stored as an empty list, so only a changed
         /// order is saved.
         /// </summary>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             if (pd.Name == "Properties")
             {

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
@@ -8,10 +8,10 @@ namespace ZendeLin
     /// </summary>
     public class ClassContentItemSettingsDesignData
     {
-        public TorlafenClassSettings ClassSettings { get; private set; }
-		public TorlafenClass Class { get; private set; }
+        public AlfaClassSettings ClassSettings { get; private set; }
+		public AlfaClass Class { get; private set; }
 
-        public ClassContentItemSettingsDesignData(TorlafenClassSettings aCS, TorlafenClass aClass)
+        public ClassContentItemSettingsDesignData(AlfaClassSettings aCS, AlfaClass aClass)
 		{
             ClassSettings = aCS;
             Class = aClass;

@@ -8,13 +8,13 @@ namespace ZendeLin
     /// </summary>
     public class ClassContentPageSettingsTemplate
     {
-        [TorlafenDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        [AlfaDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
         public string name;
 
-        [TorlafenDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
+        [AlfaDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, Description = "")]
         public string caption;
 
-        [TorlafenDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
+        [AlfaDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
             EditInExpand = ExpandEditModes.Design, Description = "")]
         public ViewAccessRight access;
 
@@ -23,9 +23,9 @@ namespace ZendeLin
     /// <summary>
     /// Descriptor for a content page, with the class settings as extra context.
     /// </summary>
-    public class ClassContentPageSettingsDescriptor : TorlafenObjDescriptor
+    public class ClassContentPageSettingsDescriptor : AlfaObjDescriptor
     {
-        public ClassContentPageSettingsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet, ClassContentAreaSettings caSet, ClassContentPageSettings cpSet)
+        public ClassContentPageSettingsDescriptor(IAlfaPropertyGrid aGrid, AlfaClassSettings clsSet, ClassContentAreaSettings caSet, ClassContentPageSettings cpSet)
             : base(aGrid, cpSet, "Content Page Configuration", "ZendeLin.ClassContentPageSettingsTemplate,ZendeLin", false, clsSet)
 		{
 

@@ -7,23 +7,23 @@ using System.Text.RegularExpressions;
 using QuanoLix;
 using PrideRen;
 using MibeNor;
-using TorlafenCore;
-using TorlafenCore.ClassModelDefs;
+using AlfaCore;
+using AlfaCore.ClassModelDefs;
 
 namespace ZendeLin
 {
     /// <summary>
     /// Template with a single field that opens the operation sort editor.
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenClassOperationTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaClassOperationTemplate
     {
         /// <summary>
         /// Not edited as text; the ClassOperations editor reorders the list.
         /// </summary>
-        [TorlafenDMemberAttribute("Sort Class Operations", "SortedOperations",
+        [AlfaDMemberAttribute("Sort Class Operations", "SortedOperations",
                                 IsEditable = false, 
-                                DesignEditorType = TorlafenPropGridEditorTypes.ClassOperations,
+                                DesignEditorType = AlfaPropGridEditorTypes.ClassOperations,
                                 Description = "To sort the class operations.")]
         public ClassOperations sortedClassOperations = null;
     }
@@ -31,13 +31,13 @@ namespace ZendeLin
     /// <summary>
     /// Descriptor that lets the user reorder a class's operations by name.
     /// </summary>
-    public class TorlafenClassOperationDescriptor : TorlafenObjDescriptor
+    public class AlfaClassOperationDescriptor : AlfaObjDescriptor
     {
-        private TorlafenClass _pClass;
+        private AlfaClass _pClass;
 
         #region Constructors
-        public TorlafenClassOperationDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClass aClass)
-            : base(aGrid, aClass, "Briritor Class", "ZendeLin.TorlafenClassOperationTemplate,ZendeLin")
+        public AlfaClassOperationDescriptor(IAlfaPropertyGrid aGrid, AlfaClass aClass)
+            : base(aGrid, aClass, "Briritor Class", "ZendeLin.AlfaClassOperationTemplate,ZendeLin")
         {
             _pClass = aClass;
         }
@@ -49,7 +49,7 @@ namespace ZendeLin
         /// Gives the sort editor operation names in their current order. Any other property gets an
         /// empty list.
         /// </summary>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
            
                 if (pd.Name == "SortedOperations")
@@ -60,13 +60,13 @@ namespace ZendeLin
                     
                     return tmp;
                 }
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
         /// <summary>
         /// Rebuilds the operation list in the order the editor returns.
         /// </summary>
-        public override Object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override Object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
                 if (pd.Name == "SortedOperations")
                 {
@@ -93,74 +93,74 @@ namespace ZendeLin
     /// Template listing the editable fields of one class operation. The Group values sort fields
     /// into sections in the grid.
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
+    [AlfaClassAttribute("AlfaDesignTemplate")]
     public class ClassOperationTemplate
     {
         /// <summary>
         /// Read-only and hidden in Expand.
         /// </summary>
-        [TorlafenDMemberAttribute("Generic", "Generic", IsReadOnly = true, ShowInExpand = false,
+        [AlfaDMemberAttribute("Generic", "Generic", IsReadOnly = true, ShowInExpand = false,
                                 Description = "")]
         public bool bGeneric = false;
 
-        [TorlafenDMemberAttribute("Comment", "Comment", ShowInExpand = true, DesignEditorType = TorlafenPropGridEditorTypes.EditMult)]
+        [AlfaDMemberAttribute("Comment", "Comment", ShowInExpand = true, DesignEditorType = AlfaPropGridEditorTypes.EditMult)]
         public string Comment = null;
 
-        [TorlafenDMemberAttribute("Name", "Name", ShowInExpand = true,
+        [AlfaDMemberAttribute("Name", "Name", ShowInExpand = true,
                                 EditInExpand = ExpandEditModes.EDIT,
                                 Description = "")]
         public string name = null;
 
-        [TorlafenDMemberAttribute("Caption", "Caption", ShowInExpand = true,
+        [AlfaDMemberAttribute("Caption", "Caption", ShowInExpand = true,
                                 EditInExpand = ExpandEditModes.EDIT,
                                 Description = "")]
         public string caption = null;
 
-        [TorlafenDMemberAttribute("Confirm Message", "ConfirmMessage",
-                        EditInExpand = ExpandEditModes.EDIT, DesignEditorType = TorlafenPropGridEditorTypes.EditMult)]
+        [AlfaDMemberAttribute("Confirm Message", "ConfirmMessage",
+                        EditInExpand = ExpandEditModes.EDIT, DesignEditorType = AlfaPropGridEditorTypes.EditMult)]
         public string confirmMessage = null;
 
-        [TorlafenDMemberAttribute("Type", "Type_Design", ShowInExpand = true,
+        [AlfaDMemberAttribute("Type", "Type_Design", ShowInExpand = true,
         EditInExpand = ExpandEditModes.EDIT, HasConverter=true,
                         Description = "")]
         public string type = null;
 
-        [TorlafenDMemberAttribute("Access in User Interface", "Access", ShowInExpand = true,
+        [AlfaDMemberAttribute("Access in User Interface", "Access", ShowInExpand = true,
                                 EditInExpand = ExpandEditModes.NOEDIT,
                                     Description = "")]
         public ButtonAccessRight access;
 
-        [TorlafenDMemberAttribute("Transaction","Transaction", ShowInExpand = true, EditInExpand = ExpandEditModes.EDIT,
+        [AlfaDMemberAttribute("Transaction","Transaction", ShowInExpand = true, EditInExpand = ExpandEditModes.EDIT,
                         Description = "")]
         public bool bTrans;
 
-        [TorlafenDMemberAttribute("Accessibility","Accessibility")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMemberAttribute("Accessibility","Accessibility")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMemberAttribute("Visibility","Visibility")]
+        [AlfaDMemberAttribute("Visibility","Visibility")]
         public Visibility visibility;
 
-        [TorlafenDMemberAttribute("Base Context Class", "ContextClass", ShowInExpand = true,
+        [AlfaDMemberAttribute("Base Context Class", "ContextClass", ShowInExpand = true,
         HasConverter=true, EditInExpand = ExpandEditModes.EDIT,
                         Description = "Define a context class if the button shall only be displayed in a view with a base class that is the same as the context class.")]
         public ClassOperSources cntxClass = null;
 
-        [TorlafenDMemberAttribute("Source Class", "SourceClass", ShowInExpand = true,
+        [AlfaDMemberAttribute("Source Class", "SourceClass", ShowInExpand = true,
         HasConverter=true, EditInExpand = ExpandEditModes.EDIT,
                         Description = "If the button opens an editor, selector, or navigation target,  specify the object class for which the editor, selector, or view opens.")]
         public ClassOperSources srcClass = null;
 
-        [TorlafenDMemberAttribute("Target Class", "TargetClass", ShowInExpand = true,
+        [AlfaDMemberAttribute("Target Class", "TargetClass", ShowInExpand = true,
         HasConverter=true, EditInExpand = ExpandEditModes.EDIT,
                         Description = "If the button creates or deletes an object, specify the object class that is created or deleted.")]
         public ClassOperSources trgClass = null;
 
-        [TorlafenDMemberAttribute("Relation Class", "RelationClass",
+        [AlfaDMemberAttribute("Relation Class", "RelationClass",
                         ShowInExpand = true, HasConverter = true, EditInExpand = ExpandEditModes.EDIT,
                         Description = "For operations that add or delete relations, specify the object class with the property that determines the relation.")]
         public string relClass;
 
-        [TorlafenDMemberAttribute("Relation Property", "RelationProp",
+        [AlfaDMemberAttribute("Relation Property", "RelationProp",
                         Description = "For operations that add or delete relations, specify the object class property that determines the relation.",
                         ShowInExpand = true, HasConverter = true, EditInExpand = ExpandEditModes.EDIT)]
         public string relProp;
@@ -169,16 +169,16 @@ namespace ZendeLin
         /// Parameter and Arguments sit together in the Views group. Arguments has no converter, so
         /// it is free text.
         /// </summary>
-        [TorlafenDMemberAttribute("Parameter", "View", Description = "Provide a parameter value. For testing.",
+        [AlfaDMemberAttribute("Parameter", "View", Description = "Provide a parameter value. For testing.",
                             IsEditable = true, HasConverter = true, Group = "Views", EditInExpand = ExpandEditModes.EDIT)]
         public string parameter;
 
 
-        [TorlafenDMemberAttribute("Arguments", "Arguments", Description = "Provide arguments for the selected Parameter. For testing.", 
+        [AlfaDMemberAttribute("Arguments", "Arguments", Description = "Provide arguments for the selected Parameter. For testing.", 
                             IsEditable = true, HasConverter = false, Group = "Views", EditInExpand = ExpandEditModes.EDIT)]
         public string arguments;
 
-        [TorlafenDMemberAttribute("Enabled", "ObjectBasedMode", Group = "Object-Based Operation Context", ShowInExpand = true,
+        [AlfaDMemberAttribute("Enabled", "ObjectBasedMode", Group = "Object-Based Operation Context", ShowInExpand = true,
                                 EditInExpand = ExpandEditModes.EDIT,
                                  Description = "Select Disable to optionally hide the button from class-based content areas of the object class.")]
         public ClassOperObjectBasedModes objMode;
@@ -186,17 +186,17 @@ namespace ZendeLin
         /// <summary>
         /// The description lists the allowed values: Single, Multiple, Disabled and System.
         /// </summary>
-        [TorlafenDMemberAttribute("Source", "SelectionBasedMode", ShowInExpand = true, Group = "Selection-Based Operation Context",
+        [AlfaDMemberAttribute("Source", "SelectionBasedMode", ShowInExpand = true, Group = "Selection-Based Operation Context",
                                 EditInExpand = ExpandEditModes.EDIT,
                                 Description = "Define when the button shall be active. Single = a single object is selected, Multiple = multiple objects are selected, Disabled = button is never active, or System = button is always active.")]
         public ClassOperSelectionModes selMode;
 
-        [TorlafenDMemberAttribute("Icon", "Picture", Group = "User Interface", EditInExpand = ExpandEditModes.EDIT,
-                IsEditable = true, HasPicture = true, DesignEditorType = TorlafenPropGridEditorTypes.LocatedIcon,
+        [AlfaDMemberAttribute("Icon", "Picture", Group = "User Interface", EditInExpand = ExpandEditModes.EDIT,
+                IsEditable = true, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.LocatedIcon,
                 Description = "Defines the name of the icon. For testing.")]
         public int icon;
 
-        [TorlafenDMemberAttribute("Button Location",
+        [AlfaDMemberAttribute("Button Location",
                 "Location", Description = "Select one of the predefined values.",
                                 EditInExpand = ExpandEditModes.EDIT, Group = "User Interface", IsEditable = true)]
         public ButtonLocation btnLoc;

@@ -8,13 +8,13 @@ namespace ZendeLin
     /// </summary>
     public class ClassObjectViewWorkspaceSettingsTemplate
     {
-        [TorlafenDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, IsReadOnly = true, Description = "")]
+        [AlfaDMember("Name", "Name", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, IsReadOnly = true, Description = "")]
         public string name;
 
-        [TorlafenDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, IsReadOnly = true, Description = "")]
+        [AlfaDMember("Caption", "Caption", ShowInExpand = true, EditInExpand = ExpandEditModes.Design, IsReadOnly = true, Description = "")]
         public string caption;
 
-        [TorlafenDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
+        [AlfaDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
             EditInExpand = ExpandEditModes.Design, IsReadOnly = true, Description = "")]
         public ViewAccessRight access;
     }
@@ -22,9 +22,9 @@ namespace ZendeLin
     /// <summary>
     /// Descriptor for an object view workspace, with the class settings as extra context.
     /// </summary>
-    public class ClassObjectViewSettingsDescriptor : TorlafenObjDescriptor
+    public class ClassObjectViewSettingsDescriptor : AlfaObjDescriptor
     {
-        public ClassObjectViewSettingsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet, ClassContentAreaSettings caSet, ClassObjectViewWorkspaceSettings cwSet)
+        public ClassObjectViewSettingsDescriptor(IAlfaPropertyGrid aGrid, AlfaClassSettings clsSet, ClassContentAreaSettings caSet, ClassObjectViewWorkspaceSettings cwSet)
             : base(aGrid, cwSet, "Object View Workspace Configuration", "ZendeLin.ClassObjectViewWorkspaceSettingsTemplate,ZendeLin", false, clsSet)
 		{
 

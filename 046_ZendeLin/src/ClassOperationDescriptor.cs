@@ -1,12 +1,12 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix.Utilities;
 using PrideRen;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
-using static PrideRen.TorlafenMemberDescriptor;
+using static PrideRen.AlfaMemberDescriptor;
 
 namespace ZendeLin
 {
@@ -14,12 +14,12 @@ namespace ZendeLin
   /// Property-grid descriptor for a class operation. The pick lists and editor shown for "View"
   /// depend on the operation type held in "Type_Design".
   /// </summary>
-  public class ClassOperationDescriptor : TorlafenObjDescriptor
+  public class ClassOperationDescriptor : AlfaObjDescriptor
   {
-    private TorlafenClass   baseClass;
+    private AlfaClass   baseClass;
     private ClassOperation classOper;
 
-    public ClassOperationDescriptor (ITorlafenPropertyGrid aGrid, TorlafenClass aClass, ClassOperation aClassOper) 
+    public ClassOperationDescriptor (IAlfaPropertyGrid aGrid, AlfaClass aClass, ClassOperation aClassOper) 
       : base (aGrid, aClassOper, "Class Operation",  "ZendeLin.ClassOperationTemplate,ZendeLin")
     {
       this.baseClass = aClass;
@@ -27,33 +27,33 @@ namespace ZendeLin
       // The constructor casts both members to TorlafenObjPropDescriptor, so the template must
       // declare "Type_Design" and "View" as object properties. FindMember returning null or
       // another descriptor type fails here.
-      TorlafenMemberDescriptor md    = FindMember ("Type_Design");
-      TorlafenMemberDescriptor mDesc = FindMember ("View");
+      AlfaMemberDescriptor md    = FindMember ("Type_Design");
+      AlfaMemberDescriptor mDesc = FindMember ("View");
       string description = "";
       // The description of "View" is chosen from the enum name stored in Type_Design. Any type
       // other than WizardEdit or Navigate gets the generic parameter text.
-      switch (((TorlafenObjPropDescriptor)md).Data.ToString())
+      switch (((AlfaObjPropDescriptor)md).Data.ToString())
       {
         case nameof(ButtonOperation.WizardEdit): description = "Select a wizard."; break;
         case nameof(ButtonOperation.Navigate)  : description = "Select a item to navigate."; break;
         default:
           description = "Provide a parameter value."; break;
       }
-      ((TorlafenObjPropDescriptor)mDesc).ChangeDescription (description);
+      ((AlfaObjPropDescriptor)mDesc).ChangeDescription (description);
       // For Navigate, "View" is given a dedicated editor. HasMemberCollection then returns false
       // for it because its editor type is no longer undefined.
-      if (((TorlafenObjPropDescriptor)md).Data.ToString() == nameof(ButtonOperation.Navigate))
+      if (((AlfaObjPropDescriptor)md).Data.ToString() == nameof(ButtonOperation.Navigate))
       {
-        FindMember ("View").MemberAttribute.DesignEditorType = TorlafenPropGridEditorTypes.TorlafenDesignNavigate;
+        FindMember ("View").MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignNavigate;
       }
     }
-    public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+    public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
     {
       // Operation names must be unique within the base class. The current operation is excluded so
       // that re-entering its own name is accepted. The comparison is case-sensitive.
       if (md.Name == "Name" && this.baseClass.Operations.Find ((oper) => oper != this.classOper && oper.Name == (string)aVal) != null)
       {
-        throw new TorlafenException (string.Format (TorlafenCore.Tr.Translate("Operation with the name {0} already exists"), (string)aVal));
+        throw new AlfaException (string.Format (AlfaCore.Tr.Translate("Operation with the name {0} already exists"), (string)aVal));
       }
       // The grid hands back the display description picked from the list. It is mapped to the enum
       // member name before storing. A value matching no description is stored unchanged.
@@ -69,22 +69,22 @@ namespace ZendeLin
       }
       return base.ChangeMember(md, aVal);
     }
-    public override bool HasMemberCollection (TorlafenMemberDescriptor md)
+    public override bool HasMemberCollection (AlfaMemberDescriptor md)
     {
       // Members with an explicit design editor never offer a drop-down list, whatever their name.
-      if (md.MemberAttribute.DesignEditorType != TorlafenPropGridEditorTypes.TorlafenDesignUndefined)
+      if (md.MemberAttribute.DesignEditorType != AlfaPropGridEditorTypes.AlfaDesignUndefined)
       {
         return false;
       }
       if (md.Name == "View")
       {
-        TorlafenMemberDescriptor md1 = FindMember ("Type_Design");
+        AlfaMemberDescriptor md1 = FindMember ("Type_Design");
         // The stored type is compared against descriptions for three operations and against the
         // enum name for WizardEdit. A list is offered only when one of those matches.
-        if (((TorlafenObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.ImportData.GetDescription()) ||
-            ((TorlafenObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.AttachEvents.GetDescription()) ||
-            ((TorlafenObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.ExecuteWorkflow.GetDescription()) ||
-            ((TorlafenObjPropDescriptor)md1).Data.ToString().Equals (nameof(ButtonOperation.WizardEdit)))
+        if (((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.ImportData.GetDescription()) ||
+            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.AttachEvents.GetDescription()) ||
+            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.ExecuteWorkflow.GetDescription()) ||
+            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (nameof(ButtonOperation.WizardEdit)))
         {
           return true;
         }
@@ -107,7 +107,7 @@ namespace ZendeLin
       }
       return base.HasMemberCollection (md);
     }
-    public override bool IsMemberCollectionExclusive (TorlafenMemberDescriptor md)
+    public override bool IsMemberCollectionExclusive (AlfaMemberDescriptor md)
     {
       if (md.Name == "Type_Design")
       {
@@ -121,14 +121,14 @@ namespace ZendeLin
       }
       if (md.Name == "View")
       {
-        TorlafenMemberDescriptor md1 = FindMember ("Type_Design");
+        AlfaMemberDescriptor md1 = FindMember ("Type_Design");
         // Exclusivity for "View" is tested with literal strings and a mixed set of descriptions
         // and names. It differs from the HasMemberCollection test for ImportData and AttachEvents,
         // so keep the two in step when adding types.
-        if (((TorlafenObjPropDescriptor)md1).Data.ToString().Equals ("ADIF_Operation") ||
-            ((TorlafenObjPropDescriptor)md1).Data.ToString().Equals ("AEMF_TriggerEvent") ||
-            ((TorlafenObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.ExecuteWorkflow.GetDescription()) ||
-            ((TorlafenObjPropDescriptor)md1).Data.ToString().Equals(nameof(ButtonOperation.WizardEdit)))
+        if (((AlfaObjPropDescriptor)md1).Data.ToString().Equals ("ADIF_Operation") ||
+            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals ("AEMF_TriggerEvent") ||
+            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals (ButtonOperation.ExecuteWorkflow.GetDescription()) ||
+            ((AlfaObjPropDescriptor)md1).Data.ToString().Equals(nameof(ButtonOperation.WizardEdit)))
         {
           return true;
         }
@@ -141,25 +141,25 @@ namespace ZendeLin
       }
       return base.IsMemberCollectionExclusive (md);
     }
-    public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+    public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
     {
       if (md.Name == "Type_Design")
       {
-        return new System.ComponentModel.TypeConverter.StandardValuesCollection(TorlafenCore.ClassOperation.AvaiableOperations);
+        return new System.ComponentModel.TypeConverter.StandardValuesCollection(AlfaCore.ClassOperation.AvaiableOperations);
       }
       if (md.Name == "SourceClass" ||
           md.Name == "TargetClass" ||
           md.Name == "ContextClass")
       {
         // A blank entry is placed first, after sorting, so the class can be cleared.
-        TorlafenStrArray arr = ms.GetAllClassNames(true, this.IsDesignLight, true, false);
+        AlfaStrArray arr = ms.GetAllClassNames(true, this.IsDesignLight, true, false);
         arr.Sort();
         arr.Insert (0, "");
         return new System.ComponentModel.TypeConverter.StandardValuesCollection(arr);
       }
       if (md.Name == "View")
       {
-        TorlafenStrArray arr = new TorlafenStrArray();
+        AlfaStrArray arr = new AlfaStrArray();
         // The list is filled from classOper.Type, not from the Type_Design member. It reflects the
         // type last applied to the operation. Types with no case give only the blank entry.
         switch(classOper.Type)
@@ -169,10 +169,10 @@ namespace ZendeLin
                ButtonOperation.ModalEdit: case
                ButtonOperation.NewObjectEdit:
           {
-            TorlafenViewDefArray views = ms.ViewManager.EditViews;
+            AlfaViewDefArray views = ms.ViewManager.EditViews;
             for (int i = 0; i < views.Count; i++)
             {
-              TorlafenViewDef viewDef = views[i];
+              AlfaViewDef viewDef = views[i];
               if (viewDef.ClassName == baseClass.Name || viewDef.ClassName == classOper.SourceClass)
               {
                 // Only views for the base class or the source class are offered, and
@@ -226,10 +226,10 @@ namespace ZendeLin
           break;
           case ButtonOperation.WizardEdit:
           {
-            TorlafenViewManager viewManager = grid.ModelSource.ViewManager;
+            AlfaViewManager viewManager = grid.ModelSource.ViewManager;
             // Wizards come from the grid's model source rather than ms. The array is replaced with
             // one presized to the wizard count.
-            arr = new TorlafenStrArray(viewManager.Wizards.Count);
+            arr = new AlfaStrArray(viewManager.Wizards.Count);
             for (int i = 0; i < viewManager.Wizards.Count; i++)
             {
               arr.Add (viewManager.Wizards[i].Name);
@@ -245,20 +245,20 @@ namespace ZendeLin
       }
       if (md.Name == "RelationClass")
       {
-        TorlafenStrArray arr = new TorlafenStrArray();
+        AlfaStrArray arr = new AlfaStrArray();
         // Only the class part of each defined context, source and target class is kept. Duplicates
         // are removed, so the same class set twice appears once.
         if (StringExtensions.IsDefined (classOper.ContextClass))
         {
-          arr.Add (TorlafenClass.ParseClassName (classOper.ContextClass).Item1);
+          arr.Add (AlfaClass.ParseClassName (classOper.ContextClass).Item1);
         }
         if (StringExtensions.IsDefined (classOper.SourceClass))
         {
-          arr.Add (TorlafenClass.ParseClassName (classOper.SourceClass).Item1);
+          arr.Add (AlfaClass.ParseClassName (classOper.SourceClass).Item1);
         }
         if (StringExtensions.IsDefined (classOper.TargetClass))
         {
-          arr.Add (TorlafenClass.ParseClassName (classOper.TargetClass).Item1);
+          arr.Add (AlfaClass.ParseClassName (classOper.TargetClass).Item1);
         }
         arr.RemoveDuplications();
         arr.Sort();
@@ -267,12 +267,12 @@ namespace ZendeLin
       }
       if (md.Name == "RelationProp")
       {
-        TorlafenStrArray arr = new TorlafenStrArray();
+        AlfaStrArray arr = new AlfaStrArray();
         // An unknown or empty RelationClass yields a list holding only the blank entry.
-        TorlafenClass relCd = ms.FindClassByName (classOper.RelationClass);
+        AlfaClass relCd = ms.FindClassByName (classOper.RelationClass);
         if (relCd != null)
         {
-          foreach (TorlafenProperty prop in relCd.GlobalProperties)
+          foreach (AlfaProperty prop in relCd.GlobalProperties)
           {
             // Only reference or shadow properties of the relation class can serve as the relation
             // property.
@@ -288,17 +288,17 @@ namespace ZendeLin
       }
       return base.GetMemberCollection (md);
     }
-    public override System.Collections.IList GetObjectsForCollectionEditor (TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+    public override System.Collections.IList GetObjectsForCollectionEditor (AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
     {
       // This descriptor has no collection-editor members. It returns an empty list, and null on
       // save.
-      return new TorlafenStrArray();
+      return new AlfaStrArray();
     }
-    public override object SetObjectsFromCollectionEditor (TorlafenObjPropDescriptor pd, System.Collections.IList resArray)
+    public override object SetObjectsFromCollectionEditor (AlfaObjPropDescriptor pd, System.Collections.IList resArray)
     {
       return null;
     }
-    public override TorlafenIcon GetIconForValue (string anIconName, TorlafenObjPropDescriptor pd)
+    public override AlfaIcon GetIconForValue (string anIconName, AlfaObjPropDescriptor pd)
     {
       return base.GetDefaultIcon (anIconName);
     }

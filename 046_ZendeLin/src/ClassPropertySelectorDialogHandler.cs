@@ -1,14 +1,14 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.ClassPropertySelector;
 
 namespace ZendeLin
 {
-   [TorlafenClass("EditorHandler")]
-   public class ClassPropertySelectorDialogHandler : TorlafenExecutable
+   [AlfaClass("EditorHandler")]
+   public class ClassPropertySelectorDialogHandler : AlfaExecutable
    {
-      protected ClassPropertySelectorData GetDialogData(ITorlafenView aView)
+      protected ClassPropertySelectorData GetDialogData(IAlfaView aView)
       {
          // The dialog data must be stored under this key in the activator's globals before the
          // view opens; a missing entry makes the cast yield null and the callers fail on first
@@ -17,8 +17,8 @@ namespace ZendeLin
       }
 
       #region EditorHandler
-      [TorlafenMethod("EditorHandler", "OnEnterView")]
-      public virtual void OnEnterView(ITorlafenView aView)
+      [AlfaMethod("EditorHandler", "OnEnterView")]
+      public virtual void OnEnterView(IAlfaView aView)
       {
          try
          {
@@ -33,13 +33,13 @@ namespace ZendeLin
          }
       }
 
-      [TorlafenMethod("EditorHandler", "OnGetControlData")]
-      public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl)
+      [AlfaMethod("EditorHandler", "OnGetControlData")]
+      public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl)
       {
       }
 
-      [TorlafenMethod("EditorHandler", "OnExitView")]
-      public void OnExitView(ITorlafenView aView, bool bRes)
+      [AlfaMethod("EditorHandler", "OnExitView")]
+      public void OnExitView(IAlfaView aView, bool bRes)
       {
          // DialogResult is set only on confirmation, so a cancelled dialog leaves the stored
          // result as it was.

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.ClassPropertySelector;
@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace ZendeLin
 {
-   [TorlafenClass("EditorHandler")]
+   [AlfaClass("EditorHandler")]
    public class ClassPropertySelectorWithSearchDialogHandler : ClassPropertySelectorDialogHandler
    {
       private const string SelectorControlName = "presSelectProp";
@@ -18,8 +18,8 @@ namespace ZendeLin
 
       #region EditorHandler
 
-      [TorlafenMethod("EditorHandler", "OnEnterView")]
-      public override void OnEnterView(ITorlafenView aView)
+      [AlfaMethod("EditorHandler", "OnEnterView")]
+      public override void OnEnterView(IAlfaView aView)
       {
          base.OnEnterView(aView);
          // The base handler reports errors through the view instead of throwing, so this check
@@ -40,11 +40,11 @@ namespace ZendeLin
             return;
          }
          var searchPanel = aView.FindControl(SearchPanelControlName);
-         ((TorlafenView)aView).Controls.Remove(searchPanel);
+         ((AlfaView)aView).Controls.Remove(searchPanel);
       }
 
-      [TorlafenMethod("EditorHandler", "OnButtonClick")]
-      public virtual void OnSearchButtonClick(ITorlafenView aView, ITorlafenControl aCtrl)
+      [AlfaMethod("EditorHandler", "OnButtonClick")]
+      public virtual void OnSearchButtonClick(IAlfaView aView, IAlfaControl aCtrl)
       {
          var ClsPrpSelDlgData = GetDialogData(aView);
          // The visible list is cleared first, so a search text shorter than three characters
@@ -65,7 +65,7 @@ namespace ZendeLin
          }
          // The selector is rebuilt after the list is replaced, otherwise it keeps showing the
          // previous result.
-         var classSelector = (ClassPropertySelector)((TorlafenControl)aView.FindControl(SelectorControlName)).PresentationObject;
+         var classSelector = (ClassPropertySelector)((AlfaControl)aView.FindControl(SelectorControlName)).PresentationObject;
          classSelector.RebuildPropsExplorer();
       }
 

@@ -3,29 +3,29 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.TorlafenReportClassPropertiesUsageInfo;
+using AlfaCore;
+using AlfaCore.AlfaReportClassPropertiesUsageInfo;
 using PrideRen;
 namespace ZendeLin
 {
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class ColumnAliasClassPropertiesUsageDesignTemplate
     {
-        [TorlafenDMember("Column Alias", nameof(ColumnAlias), EditInExpand = ExpandEditModes.Editable,
+        [AlfaDMember("Column Alias", nameof(ColumnAlias), EditInExpand = ExpandEditModes.Editable,
             RescanAfterChange = true, Description = "")]
         public string ColumnAlias;
 
-        [TorlafenDMember("Is Manually Created", nameof(IsManual), EditInExpand = ExpandEditModes.NonEditable,
+        [AlfaDMember("Is Manually Created", nameof(IsManual), EditInExpand = ExpandEditModes.NonEditable,
             IsReadOnly = true, Description = "")]
         public bool IsManual;
     }
 
     #region Descriptors
-    public class ColumnAliasClassPropertiesUsageDescriptor : TorlafenObjDescriptor
+    public class ColumnAliasClassPropertiesUsageDescriptor : AlfaObjDescriptor
     {
         readonly HashSet<string> _otherAliasesNames;
 
-        public ColumnAliasClassPropertiesUsageDescriptor(ITorlafenPropertyGrid aGrid,
+        public ColumnAliasClassPropertiesUsageDescriptor(IAlfaPropertyGrid aGrid,
             ColumnAliasPropertiesUsageInfo aDef,
             ColumnAliasPropertiesUsageCollection anAll)
             : base(aGrid, aDef, "Column Alias Properties Usage Definition",
@@ -47,7 +47,7 @@ namespace ZendeLin
             this.SetMemberEditable(nameof(ColumnAliasPropertiesUsageInfo.ColumnAlias), aDef.IsManual);
         }
 
-        public override void ValidateMember(TorlafenMemberDescriptor md, object aVal)
+        public override void ValidateMember(AlfaMemberDescriptor md, object aVal)
         {
             switch (md.Name)
             {
@@ -60,7 +60,7 @@ namespace ZendeLin
                         if (_otherAliasesNames.Contains(theAliasName))
                         {
                             // ReSharper disable once LocalizableElement
-                            throw new TorlafenSolutionException(Tr.Translate("Duplicate alias name."));
+                            throw new AlfaSolutionException(Tr.Translate("Duplicate alias name."));
                         }
                     }
                     break;

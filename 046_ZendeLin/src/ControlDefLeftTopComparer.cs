@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 
 using PrideRen; 
@@ -16,8 +16,8 @@ namespace ZendeLin
 
         int System.Collections.IComparer.Compare(object x, object y)
         {
-            TorlafenControlDef c1 = x as TorlafenControlDef;
-            TorlafenControlDef c2 = y as TorlafenControlDef;
+            AlfaControlDef c1 = x as AlfaControlDef;
+            AlfaControlDef c2 = y as AlfaControlDef;
 
             // A null on either side sorts first, so two nulls compare as -1 both ways; mixed lists
             // of nulls and controls may not give a stable order.

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.TaskScripting;
+using AlfaCore;
+using AlfaCore.TaskScripting;
 using ZendeLin.Class_AETO;
 using PrideRen;
 using System;
@@ -11,38 +11,38 @@ namespace ZendeLin
     /// <summary>
     /// Design template for a control visibility rule based on a custom property value or a query.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class ControlVisibilityRuleTemplate
     {
 
-        [TorlafenDMember("Name", "Name", Description = "Enter a unique name for the visibility rule.")]
+        [AlfaDMember("Name", "Name", Description = "Enter a unique name for the visibility rule.")]
         public string name;
 
-        [TorlafenDMember("Description", "Comments", DesignEditorType = TorlafenPropGridEditorTypes.MultiTextEditor, Description = "Enter text in order to provide information about the visibility rule. This text is not displayed in the Briritor interface.")]
+        [AlfaDMember("Description", "Comments", DesignEditorType = AlfaPropGridEditorTypes.MultiTextEditor, Description = "Enter text in order to provide information about the visibility rule. This text is not displayed in the Briritor interface.")]
         public string comments;
 
-        [TorlafenDMember("Property", "Property", HasConverter = true, Description = "Select the custom property that the visibility rule is based on.")]
+        [AlfaDMember("Property", "Property", HasConverter = true, Description = "Select the custom property that the visibility rule is based on.")]
         public string propName;
 
-        [TorlafenDMember("Property Value", "PropValue", HasConverter = true, Description = "Select the custom property’s value for which the visibility rule is valid. You can select either True or False for a custom property of the type Boolean or the enumeration item for a custom property of the types String or Integer.")]
+        [AlfaDMember("Property Value", "PropValue", HasConverter = true, Description = "Select the custom property’s value for which the visibility rule is valid. You can select either True or False for a custom property of the type Boolean or the enumeration item for a custom property of the types String or Integer.")]
         public string propValue;
 
         /// <summary>
         /// Query and Query as Text both map to "Query": one is edited in the query builder, the
         /// other shown as plain text for the same value.
         /// </summary>
-        [TorlafenDMember("Briritor Query", "Query", IsEditable = true, DesignEditorType = TorlafenPropGridEditorTypes.Query, Description = "Define the Briritor query in the Briritor Query Builder that specifies the visibility rule.")]
+        [AlfaDMember("Briritor Query", "Query", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.Query, Description = "Define the Briritor query in the Briritor Query Builder that specifies the visibility rule.")]
         public string sql;
 
-        [TorlafenDMember("Briritor Query as Text", "Query", DesignEditorType = TorlafenPropGridEditorTypes.MultiTextEditor, Description = "View the query that specifies the visibility rule.")]
+        [AlfaDMember("Briritor Query as Text", "Query", DesignEditorType = AlfaPropGridEditorTypes.MultiTextEditor, Description = "View the query that specifies the visibility rule.")]
         public string sqlAsText;
 
         /// <summary>
         /// Positive means the rule holds when Property Value is selected; Negative means it holds
         /// when that value is not selected.
         /// </summary>
-        [TorlafenDMember("Check Result Type", "ResultType", Description = "Positive indicates that if the value defined in the Property Value attribute IS selected, the visibility rule IS fulfilled. Negative indicates that if the value defined in the Property Value attribute is NOT selected, then the visibility rule IS fulfilled.")]
-        public TorlafenRuleResultType resultType;
+        [AlfaDMember("Check Result Type", "ResultType", Description = "Positive indicates that if the value defined in the Property Value attribute IS selected, the visibility rule IS fulfilled. Negative indicates that if the value defined in the Property Value attribute is NOT selected, then the visibility rule IS fulfilled.")]
+        public AlfaRuleResultType resultType;
 
     } //class ControlVisibilityRuleTemplate
 }

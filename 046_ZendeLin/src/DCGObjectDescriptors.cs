@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 using System.Drawing;
@@ -17,13 +17,13 @@ namespace ZendeLin
     /// <summary>
     /// TorlafenDiagramDefDesignedButtonDescriptor : descriptor for Briritor diagram buttons.
     /// </summary>
-    public class TorlafenDiagramDefDesignedButtonDescriptor : TorlafenDiagramDefButtonDescriptor
+    public class AlfaDiagramDefDesignedButtonDescriptor : AlfaDiagramDefButtonDescriptor
     {
         private const string DESIGN_SHAPE_TEMPLATE_PROP = "ShapeTemplateDesign";
         private const string DESIGN_SUBST_DESCR_PROP = "SubstituteDescrDesign";
 
-        private List<ITorlafenDiagramObjectDescription> substDescr =
-            new List<ITorlafenDiagramObjectDescription>();
+        private List<IAlfaDiagramObjectDescription> substDescr =
+            new List<IAlfaDiagramObjectDescription>();
 
         /// <summary>
         /// TorlafenDiagramDefDesignedButtonDescriptor.
@@ -31,22 +31,22 @@ namespace ZendeLin
         /// <param name="aGrid">grid to set.</param>
         /// <param name="anObject">button description.</param>
         /// <param name="anInfo">diagram info.</param>
-        public TorlafenDiagramDefDesignedButtonDescriptor(ITorlafenPropertyGrid aGrid,
-            TorlafenButtonDescription anObject, TorlafenDesignDiagramDefInfo anInfo) :
-            base(aGrid, anObject, anInfo, "ZendeLin.TorlafenDiagramDefDesignedButtonTemplate,ZendeLin")
+        public AlfaDiagramDefDesignedButtonDescriptor(IAlfaPropertyGrid aGrid,
+            AlfaButtonDescription anObject, AlfaDesignDiagramDefInfo anInfo) :
+            base(aGrid, anObject, anInfo, "ZendeLin.AlfaDiagramDefDesignedButtonTemplate,ZendeLin")
         {
             // The list of possible substitutes is taken once, when the descriptor is built, from
             // the nodes of the diagram definition. Nodes added to the definition later do not
             // appear until a new descriptor is created.
-            foreach (TorlafenNodeDescription aSubst in defInfo.DiagramDef.Nodes)
+            foreach (AlfaNodeDescription aSubst in defInfo.DiagramDef.Nodes)
 
                 substDescr.Add(aSubst);
         }
 
         protected override void CheckVisibility()
         {
-            TorlafenButtonDescription button = BaseObject as TorlafenButtonDescription;
-            TorlafenMemberDescriptor md = null;
+            AlfaButtonDescription button = BaseObject as AlfaButtonDescription;
+            AlfaMemberDescriptor md = null;
 
             md = FindMember(DESIGN_SUBST_DESCR_PROP);
 
@@ -61,11 +61,11 @@ namespace ZendeLin
                     // Ask the diagram manager for the toolbox item behind the chosen shape
                     // template; when none is found, isGlobal stays true and the substitute member
                     // remains visible.
-                    TorlafenDiagram di = ms.DiagramManager.GetToolboxItem(button.ShapeTemplate);
+                    AlfaDiagram di = ms.DiagramManager.GetToolboxItem(button.ShapeTemplate);
                     if (di != null)
                         isGlobal = (di.BaseItem == "SystemItems:CustomShape");
                 }
-                ((TorlafenObjPropDescriptor)md).Visible = isGlobal;
+                ((AlfaObjPropDescriptor)md).Visible = isGlobal;
             }
         }
 
@@ -74,7 +74,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">member descriptor.</param>
         /// <param name="aVal">new value.</param>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // The subclass handling runs only after the base class has accepted and applied the
             // value; when base.ChangeMember returns false, nothing here runs and false is
@@ -85,11 +85,11 @@ namespace ZendeLin
             {
                 if (md.Name == DESIGN_SUBST_DESCR_PROP)
                 {
-                    TorlafenButtonDescription button = BaseObject as TorlafenButtonDescription;
+                    AlfaButtonDescription button = BaseObject as AlfaButtonDescription;
                     // Keep the previous substitute before overwriting it, because
                     // MoveSubstitutableShape needs both the old and the new description to move
                     // the shape between them.
-                    ITorlafenDiagramObjectDescription oldSubstDescr = button.SubstituteDescr;
+                    IAlfaDiagramObjectDescription oldSubstDescr = button.SubstituteDescr;
                     // The grid hands back the chosen ShowName as a string, so the description is
                     // found again by name in substDescr. The empty entry offered by
                     // GetMemberCollection matches no node (unless a node's ShowName is itself
@@ -116,7 +116,7 @@ namespace ZendeLin
         /// HasMemberCollection.
         /// </summary>
         /// <param name="md">member descriptor.</param>
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             // Both design members draw their values from lists built by GetMemberCollection.
             if (md.Name == DESIGN_SHAPE_TEMPLATE_PROP)
@@ -131,7 +131,7 @@ namespace ZendeLin
         /// IsMemberCollectionExclusive.
         /// </summary>
         /// <param name="md">member descriptor.</param>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             // Exclusive means the user can pick only a listed value, not type a free one; any free
             // text for the substitute would match no node.
@@ -148,30 +148,30 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">member descriptor.</param>
         public override TypeConverter.StandardValuesCollection
-            GetMemberCollection(TorlafenMemberDescriptor md)
+            GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == DESIGN_SHAPE_TEMPLATE_PROP)
             {
-                TorlafenButtonDescription button = BaseObject as TorlafenButtonDescription;
-                TorlafenStrArray standardValues = new TorlafenStrArray();
+                AlfaButtonDescription button = BaseObject as AlfaButtonDescription;
+                AlfaStrArray standardValues = new AlfaStrArray();
 
                 // The templates offered depend on whether a substitute is already set, so changing
                 // the substitute can change which shape templates appear in the list.
                 bool isSubstituted = button.SubstituteDescr != null;
-                standardValues.Set(TorlafenDMDesigner.GetAvailableDesignedShapeTemplates(ms.Context, isSubstituted));
+                standardValues.Set(AlfaDMDesigner.GetAvailableDesignedShapeTemplates(ms.Context, isSubstituted));
 
                 return new TypeConverter.StandardValuesCollection(standardValues);
             }
             else if (md.Name == DESIGN_SUBST_DESCR_PROP)
             {
-                TorlafenButtonDescription button = BaseObject as TorlafenButtonDescription;
-                TorlafenStrArray standardValues = new TorlafenStrArray();
+                AlfaButtonDescription button = BaseObject as AlfaButtonDescription;
+                AlfaStrArray standardValues = new AlfaStrArray();
 
                 // The leading empty entry lets the user clear the substitute; ChangeMember turns
                 // it into a null SubstituteDescr.
                 standardValues.Add("");
 
-                foreach (ITorlafenDiagramObjectDescription descr in substDescr)
+                foreach (IAlfaDiagramObjectDescription descr in substDescr)
                     standardValues.Add(descr.ShowName);
 
                 return new TypeConverter.StandardValuesCollection(standardValues);
@@ -184,10 +184,10 @@ namespace ZendeLin
     /// <summary>
     /// ConnectedDiagramDescriptor : descriptor for connected diagram descriptions.
     /// </summary>
-    public class ConnectedDiagramDescriptor : TorlafenObjDescriptor
+    public class ConnectedDiagramDescriptor : AlfaObjDescriptor
     {
-        private TorlafenDesignDiagramDefInfo ddInfo;
-        private TorlafenDiagramDescription def;
+        private AlfaDesignDiagramDefInfo ddInfo;
+        private AlfaDiagramDescription def;
 
         private const string DIAGRAM_DEF_PROP = "DiagramDef";
         private const string VIEW_LINK_PROP = "ViewLink";
@@ -199,8 +199,8 @@ namespace ZendeLin
         /// <param name="aGrid">grid to set.</param>
         /// <param name="anObject">connected diagram description.</param>
         /// <param name="anInfo">diagram info.</param>
-        public ConnectedDiagramDescriptor(ITorlafenPropertyGrid aGrid,
-            ConnectedDiagramDescription anObject, TorlafenDesignDiagramDefInfo anInfo) :
+        public ConnectedDiagramDescriptor(IAlfaPropertyGrid aGrid,
+            ConnectedDiagramDescription anObject, AlfaDesignDiagramDefInfo anInfo) :
             base(aGrid, anObject, "Briritor Diagram Connected Diagram Description",
             "ZendeLin.ConnectedDiagramTemplate,ZendeLin")
         {
@@ -242,7 +242,7 @@ namespace ZendeLin
         /// <summary>
         /// Get diagram def.
         /// </summary>
-        public TorlafenDiagramDescription DiagramDef
+        public AlfaDiagramDescription DiagramDef
         {
             get { return def; }
         }
@@ -261,7 +261,7 @@ namespace ZendeLin
         /// HasMemberCollection.
         /// </summary>
         /// <param name="md">member descriptor.</param>
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             // Both members draw their values from lists built by GetMemberCollection.
             if (md.Name == DIAGRAM_DEF_PROP)
@@ -276,7 +276,7 @@ namespace ZendeLin
         /// IsMemberCollectionExclusive.
         /// </summary>
         /// <param name="md">member descriptor.</param>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             // Exclusive means only listed names and view links can be chosen.
             if (md.Name == DIAGRAM_DEF_PROP)
@@ -292,13 +292,13 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">member descriptor.</param>
         public override TypeConverter.StandardValuesCollection
-            GetMemberCollection(TorlafenMemberDescriptor md)
+            GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == DIAGRAM_DEF_PROP)
             {
-                TorlafenStrArray vals = new TorlafenStrArray();
+                AlfaStrArray vals = new AlfaStrArray();
 
-                foreach (TorlafenDiagramDescription descr in ms.DiagramManager.DiagramDefs)
+                foreach (AlfaDiagramDescription descr in ms.DiagramManager.DiagramDefs)
                     if (ms.ExpandManager.IsDeveloper || (descr.Visibility == Visibility.Public))
                         vals.Add(descr.Name);
 
@@ -316,18 +316,18 @@ namespace ZendeLin
                 // new descriptor is made.
                 if (viewLinks == null)
                 {
-                    TorlafenStrArray categories = TorlafenCore.MMUseCaseManager.GetCategories(ms,
-                       TorlafenCore.MMUseCaseManager.UseCases.OpenDiagram, TorlafenCore.MMUseCaseManager.Scopes.BriritorUI);
+                    AlfaStrArray categories = AlfaCore.MMUseCaseManager.GetCategories(ms,
+                       AlfaCore.MMUseCaseManager.UseCases.OpenDiagram, AlfaCore.MMUseCaseManager.Scopes.BriritorUI);
                     // An empty category list means no filter at all: setting it to null lets every
                     // report with the "DiagramViewReport" template pass, instead of none of them.
                     if (categories.Count == 0)
                         categories = null;
 
-                    var reportLinks = ms.ReportManager.Reports.Cast<TorlafenCore.TorlafenReport>()
-                       .Where(r => (r.Type == TorlafenCore.TorlafenReport.Types.Report) &&
+                    var reportLinks = ms.ReportManager.Reports.Cast<AlfaCore.AlfaReport>()
+                       .Where(r => (r.Type == AlfaCore.AlfaReport.Types.Report) &&
                           (r.Template == "DiagramViewReport") &&
                           ((categories == null) || categories.Contains(r.Category)))
-                       .Select(r => TorlafenObjectDef.CreateViewLink(TorlafenViewType.Report, r.Name));
+                       .Select(r => AlfaObjectDef.CreateViewLink(AlfaViewType.Report, r.Name));
 
                     // An empty first entry lets the user clear the view link. It stays at the top
                     // because only the report links are sorted, with the default ordinal-aware
@@ -347,168 +347,168 @@ namespace ZendeLin
     /// <summary>
     /// TorlafenLinkArrowTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenLinkArrowTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaLinkArrowTemplate
     {
-        [TorlafenDMember("Style", "Style")]
-        public TorlafenLinkArrowStyle style;
-        [TorlafenDMember("Size", "Size")]
-        public TorlafenLinkArrowSize size;
+        [AlfaDMember("Style", "Style")]
+        public AlfaLinkArrowStyle style;
+        [AlfaDMember("Size", "Size")]
+        public AlfaLinkArrowSize size;
     }
 
     /// <summary>
     /// TorlafenDBackBrushTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDBackBrushTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDBackBrushTemplate
     {
-        [TorlafenDMember("Start Color", "StartColor")]
+        [AlfaDMember("Start Color", "StartColor")]
         public int startColor;
-        [TorlafenDMember("End Color", "EndColor")]
+        [AlfaDMember("End Color", "EndColor")]
         public int endColor;
-        [TorlafenDMember("Middle Color", "MiddleColor")]
+        [AlfaDMember("Middle Color", "MiddleColor")]
         public int middleColor;
-        [TorlafenDMember("Ratio", "Ratio")]
+        [AlfaDMember("Ratio", "Ratio")]
         public int ratio;
     }
 
     /// <summary>
     /// TorlafenDPenAttributesTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDPenAttributesTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDPenAttributesTemplate
     {
-        [TorlafenDMember("Color", "Color")]
+        [AlfaDMember("Color", "Color")]
         public int color;
-        [TorlafenDMember("Width", "Width")]
+        [AlfaDMember("Width", "Width")]
         public int width;
-        [TorlafenDMember("Style", "Style")]
+        [AlfaDMember("Style", "Style")]
         public int style;
     }
 
     /// <summary>
     /// TorlafenDPenFullAttributesTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDPenFullAttributesTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDPenFullAttributesTemplate
     {
-        [TorlafenDMember("Color", "Color")]
+        [AlfaDMember("Color", "Color")]
         public int color;
-        [TorlafenDMember("Width", "Width")]
+        [AlfaDMember("Width", "Width")]
         public int width;
-        [TorlafenDMember("Style", "Style")]
+        [AlfaDMember("Style", "Style")]
         public int style;
-        [TorlafenDMember("Start Cap", "StartCap")]
+        [AlfaDMember("Start Cap", "StartCap")]
         public int StartCap;
-        [TorlafenDMember("End Cap", "EndCap")]
+        [AlfaDMember("End Cap", "EndCap")]
         public int EndCap;
     }
 
     /// <summary>
     /// TorlafenDiagramBackgroundShapeTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDiagramBackgroundShapeTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDiagramBackgroundShapeTemplate
     {
-        [TorlafenDMember("Background Color", "BackColor")]
+        [AlfaDMember("Background Color", "BackColor")]
         public string backColor;
         /// <summary>
         /// The design template string names the nested template as "namespace.type,assembly", so
         /// renaming or moving that class breaks this link without any compile error.
         /// </summary>
-        [TorlafenDMember("Pen Attributes", "PenAttr",
-            DesignTemplate = "ZendeLin.TorlafenDPenAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Pen Attributes", "PenAttr",
+            DesignTemplate = "ZendeLin.AlfaDPenAttributesTemplate,ZendeLin")]
         public string penAttr;
-        [TorlafenDMember("Text Attributes", "TextAttr",
-            DesignTemplate = "ZendeLin.TorlafenDesignDTextAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Text Attributes", "TextAttr",
+            DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
-        [TorlafenDMember("Text", "Text",
-            DesignEditorType = TorlafenPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+        [AlfaDMember("Text", "Text",
+            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
         public string content;
-        [TorlafenDMember("Rounded Box", "BoxRounded")]
+        [AlfaDMember("Rounded Box", "BoxRounded")]
         public bool rounded;
-        [TorlafenDMember("Round Size", "RoundSize")]
+        [AlfaDMember("Round Size", "RoundSize")]
         public bool roundSize;
-        [TorlafenDMember("Double Border Box", "BoxDoubleBorder")]
+        [AlfaDMember("Double Border Box", "BoxDoubleBorder")]
         public bool doubleBorder;
-        [TorlafenDMember("Double Border Size", "DoubleBorderSize")]
+        [AlfaDMember("Double Border Size", "DoubleBorderSize")]
         public bool doubleBorderSize;
-        [TorlafenDMember("Background Brush Type", "BackBrushType")]
+        [AlfaDMember("Background Brush Type", "BackBrushType")]
         public int backBrushType;
-        [TorlafenDMember("Background Brush Def", "BackBrushDef",
-            DesignTemplate = "ZendeLin.TorlafenDBackBrushTemplate,ZendeLin")]
+        [AlfaDMember("Background Brush Def", "BackBrushDef",
+            DesignTemplate = "ZendeLin.AlfaDBackBrushTemplate,ZendeLin")]
         public string backBrushDef;
     }
 
     /// <summary>
     /// TorlafenDesignDTextAttributesTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDesignDTextAttributesTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDesignDTextAttributesTemplate
     {
         /// <summary>
         /// This field has no member attribute, so it is not offered as an editable attribute.
         /// </summary>
         public int name;
-        [TorlafenDMember("Size", "Size")]
+        [AlfaDMember("Size", "Size")]
         public int size;
-        [TorlafenDMember("Color", "Color")]
+        [AlfaDMember("Color", "Color")]
         public int color;
-        [TorlafenDMember("Bold", "Bold")]
+        [AlfaDMember("Bold", "Bold")]
         public int bold;
-        [TorlafenDMember("Italic", "Italic")]
+        [AlfaDMember("Italic", "Italic")]
         public int italic;
-        [TorlafenDMember("Strikeout", "Strikeout")]
+        [AlfaDMember("Strikeout", "Strikeout")]
         public int strikeout;
-        [TorlafenDMember("Underline", "Underline")]
+        [AlfaDMember("Underline", "Underline")]
         public int underline;
-        [TorlafenDMember("Horizontal Alignment", "HorAlign")]
+        [AlfaDMember("Horizontal Alignment", "HorAlign")]
         public int horAlign;
-        [TorlafenDMember("Vertical Alignment", "VerAlign")]
+        [AlfaDMember("Vertical Alignment", "VerAlign")]
         public int verAlign;
-        [TorlafenDMember("Orientation", "Orientation")]
+        [AlfaDMember("Orientation", "Orientation")]
         public int orientation;
         /// <summary>
         /// ShowInExpand = false keeps this attribute out of the expand view while it stays editable
         /// in the designer.
         /// </summary>
-        [TorlafenDMember("Constant Font", "ConstantFont", ShowInExpand = false)]
+        [AlfaDMember("Constant Font", "ConstantFont", ShowInExpand = false)]
         public string constantFont;
-        [TorlafenDMember("Word Wrap", "WordWrap")]
+        [AlfaDMember("Word Wrap", "WordWrap")]
         public string wordWrap;
     }
 
     /// <summary>
     /// TorlafenDesignDiagramObjectTemplate 
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramObjectTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramObjectTemplate
     {
-        [TorlafenDMember("Background Color", "BackColor")]
+        [AlfaDMember("Background Color", "BackColor")]
         public string backColor;
-        [TorlafenDMember("Opacity", "Opacity")]
+        [AlfaDMember("Opacity", "Opacity")]
         public string opacity;
-        [TorlafenDMember("Pen Attributes", "PenAttr",
-            DesignTemplate = "ZendeLin.TorlafenDPenAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Pen Attributes", "PenAttr",
+            DesignTemplate = "ZendeLin.AlfaDPenAttributesTemplate,ZendeLin")]
         public string penAttr;
-        [TorlafenDMember("Name", "DesignName")]
+        [AlfaDMember("Name", "DesignName")]
         public string designName;
-        [TorlafenDMember("Parameter", "Parameters",
+        [AlfaDMember("Parameter", "Parameters",
             ShowInExpand = false,
-            DesignEditorType = TorlafenPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
         public string parameters;
-        [TorlafenDMember("Anchor", "Anchor",
+        [AlfaDMember("Anchor", "Anchor",
             EditStyle = "DropDown",
-            DesignEditorType = TorlafenPropGridEditorTypes.Aproperty_grid_editor_type_boolean_dropdown)]
+            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_boolean_dropdown)]
         public int anchor;
-        [TorlafenDMember("Hint", "ToolTip")]
+        [AlfaDMember("Hint", "ToolTip")]
         public string toolTip;
 
         /// <summary>
         /// Each subclass overrides this with a different handler event name, so the rescan event
         /// that gets wired depends on the object kind.
         /// </summary>
-        [TorlafenDMethod("DiagramHandler", "OnRescanObject", "Methods",
+        [AlfaDMethod("DiagramHandler", "OnRescanObject", "Methods",
             Description = "Event fired when rescan object.")]
         public virtual void OnRescanObject() { }
     }
@@ -516,28 +516,28 @@ namespace ZendeLin
     /// <summary>
     /// TorlafenDesignDiagramLineTemplate 
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramLineTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramLineTemplate
     {
-        [TorlafenDMember("Opacity", "Opacity")]
+        [AlfaDMember("Opacity", "Opacity")]
         public string opacity;
-        [TorlafenDMember("Pen Attributes", "PenAttr",
-            DesignTemplate = "ZendeLin.TorlafenDPenFullAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Pen Attributes", "PenAttr",
+            DesignTemplate = "ZendeLin.AlfaDPenFullAttributesTemplate,ZendeLin")]
         public string penAttr;
-        [TorlafenDMember("Name", "DesignName")]
+        [AlfaDMember("Name", "DesignName")]
         public string designName;
-        [TorlafenDMember("Parameter", "Parameters",
+        [AlfaDMember("Parameter", "Parameters",
             ShowInExpand = false,
-            DesignEditorType = TorlafenPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
         public string parameters;
-        [TorlafenDMember("Anchor", "Anchor",
+        [AlfaDMember("Anchor", "Anchor",
             EditStyle = "DropDown",
-            DesignEditorType = TorlafenPropGridEditorTypes.Aproperty_grid_editor_type_boolean_dropdown)]
+            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_boolean_dropdown)]
         public int anchor;
-        [TorlafenDMember("Hint", "ToolTip")]
+        [AlfaDMember("Hint", "ToolTip")]
         public string toolTip;
 
-        [TorlafenDMethod("DiagramHandler", "OnRescanObject", "Methods",
+        [AlfaDMethod("DiagramHandler", "OnRescanObject", "Methods",
              Description = "Event fired when rescan object.")]
         public virtual void OnRescanObject() { }
     }
@@ -545,55 +545,55 @@ namespace ZendeLin
     /// <summary>
     /// TorlafenDesignDiagramPolygonTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramPolygonTemplate : TorlafenDesignDiagramObjectTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramPolygonTemplate : AlfaDesignDiagramObjectTemplate
     {
-        [TorlafenDMember("Back Brush Type", "BackBrushType")]
+        [AlfaDMember("Back Brush Type", "BackBrushType")]
         public int backBrushType;
-        [TorlafenDMember("Back Brush Def", "BackBrushDef",
-            DesignTemplate = "ZendeLin.TorlafenDBackBrushTemplate,ZendeLin")]
+        [AlfaDMember("Back Brush Def", "BackBrushDef",
+            DesignTemplate = "ZendeLin.AlfaDBackBrushTemplate,ZendeLin")]
         public string backBrushDef;
     }
 
     /// <summary>
     /// TorlafenDesignDiagramNodeBaseTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramNodeBaseTemplate : TorlafenDesignDiagramObjectTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramNodeBaseTemplate : AlfaDesignDiagramObjectTemplate
     {
-        [TorlafenDMember("Text Attributes", "TextAttr",
-            DesignTemplate = "ZendeLin.TorlafenDesignDTextAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Text Attributes", "TextAttr",
+            DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
-        [TorlafenDMember("Text", "OriginalContentDesign",
-            DesignEditorType = TorlafenPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+        [AlfaDMember("Text", "OriginalContentDesign",
+            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
         public string content;
         /// <summary>
         /// The design member, which has a converter, is shown for editing; the raw ContentType
         /// member below is hidden from the expand view.
         /// </summary>
-        [TorlafenDMember("Content Type", "ContentTypeDesign", HasConverter = true)]
+        [AlfaDMember("Content Type", "ContentTypeDesign", HasConverter = true)]
         public string contentTypeDesign;
-        [TorlafenDMember("Content Type", "ContentType", ShowInExpand = false)]
+        [AlfaDMember("Content Type", "ContentType", ShowInExpand = false)]
         public string contentType;
-        [TorlafenDMember("Content Control Info", "ContentControlInfo")]
+        [AlfaDMember("Content Control Info", "ContentControlInfo")]
         public string contentControlInfo;
-        [TorlafenDMember("Content Placeholder", "BoxContentPlaceholder")]
+        [AlfaDMember("Content Placeholder", "BoxContentPlaceholder")]
         public string contentPlaceholder;
-        [TorlafenDMember("Shadow", "Shadow")]
+        [AlfaDMember("Shadow", "Shadow")]
         public string shadow;
-        [TorlafenDMember("Rounded Border", "BoxRounded")]
+        [AlfaDMember("Rounded Border", "BoxRounded")]
         public bool rounded;
-        [TorlafenDMember("Round Size", "RoundSize")]
+        [AlfaDMember("Round Size", "RoundSize")]
         public bool roundSize;
-        [TorlafenDMember("Double Border", "BoxDoubleBorder")]
+        [AlfaDMember("Double Border", "BoxDoubleBorder")]
         public bool doubleBorder;
-        [TorlafenDMember("Back Brush Type", "BackBrushType")]
+        [AlfaDMember("Back Brush Type", "BackBrushType")]
         public int backBrushType;
-        [TorlafenDMember("Back Brush Def", "BackBrushDef",
-            DesignTemplate = "ZendeLin.TorlafenDBackBrushTemplate,ZendeLin")]
+        [AlfaDMember("Back Brush Def", "BackBrushDef",
+            DesignTemplate = "ZendeLin.AlfaDBackBrushTemplate,ZendeLin")]
         public string backBrushDef;
 
-        [TorlafenDMethod("DiagramHandler", "OnRescanNodeBase", "Methods",
+        [AlfaDMethod("DiagramHandler", "OnRescanNodeBase", "Methods",
              Description = "Event fired when rescan node.")]
         public override void OnRescanObject() { }
     }
@@ -601,47 +601,47 @@ namespace ZendeLin
     /// <summary>
     /// TorlafenDesignDiagramIconTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramIconTemplate : TorlafenDesignDiagramObjectTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramIconTemplate : AlfaDesignDiagramObjectTemplate
     {
-        [TorlafenDMember("Content Type", "ContentTypeDesign", HasConverter = true)]
+        [AlfaDMember("Content Type", "ContentTypeDesign", HasConverter = true)]
         public string contentTypeDesign;
-        [TorlafenDMember("Content Type", "ContentType", ShowInExpand = false)]
+        [AlfaDMember("Content Type", "ContentType", ShowInExpand = false)]
         public string contentType;
-        [TorlafenDMember("Content Control Info", "ContentControlInfo")]
+        [AlfaDMember("Content Control Info", "ContentControlInfo")]
         public string contentControlInfo;
-        [TorlafenDMember("Shadow", "Shadow")]
+        [AlfaDMember("Shadow", "Shadow")]
         public string shadow;
         /// <summary>
         /// The three "Icon" members that follow share one display label but use different editors:
         /// small, medium and free-size icon.
         /// </summary>
-        [TorlafenDMember("Icon Gallery", "TorlafenIconTypeDesign", HasConverter = true)]
+        [AlfaDMember("Icon Gallery", "AlfaIconTypeDesign", HasConverter = true)]
         public bool IconSize;
-        [TorlafenDMember("Icon", "ImagePath",
+        [AlfaDMember("Icon", "ImagePath",
             IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType =
-        TorlafenPropGridEditorTypes.Aproperty_grid_editor_type_small_icon,
+        AlfaPropGridEditorTypes.Aproperty_grid_editor_type_small_icon,
             Description = "Defines an icon for the object.")]
         public string imagePath;
-        [TorlafenDMember("Icon", "DesignLargeImagePath",
+        [AlfaDMember("Icon", "DesignLargeImagePath",
             IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType =
-                TorlafenPropGridEditorTypes.Aproperty_grid_editor_type_medium_icon,
+                AlfaPropGridEditorTypes.Aproperty_grid_editor_type_medium_icon,
             Description = "Defines an icon for the object.")]
         public string largeImagePath;
-        [TorlafenDMember("Icon", "DesignFreeImagePath",
+        [AlfaDMember("Icon", "DesignFreeImagePath",
             IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType =
-                TorlafenPropGridEditorTypes.Aproperty_grid_editor_type_free_size_icon,
+                AlfaPropGridEditorTypes.Aproperty_grid_editor_type_free_size_icon,
             Description = "Defines an icon for the object.")]
         public string freeImagePath;
-        [TorlafenDMember("Text Attributes", "TextAttr",
-            DesignTemplate = "ZendeLin.TorlafenDesignDTextAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Text Attributes", "TextAttr",
+            DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
-        [TorlafenDMember("Image Scaling", "ImageScaling")]
+        [AlfaDMember("Image Scaling", "ImageScaling")]
         public string anImageScaling;
-        [TorlafenDMember("Icon Type", "IconType")]
+        [AlfaDMember("Icon Type", "IconType")]
         public string anIconType;
 
-        [TorlafenDMethod("DiagramHandler", "OnRescanNode", "Methods",
+        [AlfaDMethod("DiagramHandler", "OnRescanNode", "Methods",
              Description = "Event fired when rescan node.")]
         public override void OnRescanObject() { }
     }
@@ -649,19 +649,19 @@ namespace ZendeLin
     /// <summary>
     /// TorlafenDesignDiagramTextBoxTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramTextBoxTemplate : TorlafenDesignDiagramObjectTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramTextBoxTemplate : AlfaDesignDiagramObjectTemplate
     {
-        [TorlafenDMember("Text Attributes", "TextAttr",
-            DesignTemplate = "ZendeLin.TorlafenDesignDTextAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Text Attributes", "TextAttr",
+            DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
-        [TorlafenDMember("Text", "OriginalContentDesign",
-            DesignEditorType = TorlafenPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+        [AlfaDMember("Text", "OriginalContentDesign",
+            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
         public string content;
-        [TorlafenDMember("Shadow", "Shadow")]
+        [AlfaDMember("Shadow", "Shadow")]
         public string shadow;
 
-        [TorlafenDMethod("DiagramHandler", "OnRescanNodeBase", "Methods",
+        [AlfaDMethod("DiagramHandler", "OnRescanNodeBase", "Methods",
              Description = "Event fired when rescan node.")]
         public override void OnRescanObject() { }
     }
@@ -669,20 +669,20 @@ namespace ZendeLin
     /// <summary>
     /// TorlafenDesignDiagramLinkTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramLinkTemplate : TorlafenDesignDiagramObjectTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramLinkTemplate : AlfaDesignDiagramObjectTemplate
     {
-        [TorlafenDMember("Start Arrow", "StartArrow",
-            DesignTemplate = "ZendeLin.TorlafenLinkArrowTemplate,ZendeLin")]
+        [AlfaDMember("Start Arrow", "StartArrow",
+            DesignTemplate = "ZendeLin.AlfaLinkArrowTemplate,ZendeLin")]
         public string startArrow;
-        [TorlafenDMember("End Arrow", "EndArrow",
-            DesignTemplate = "ZendeLin.TorlafenLinkArrowTemplate,ZendeLin")]
+        [AlfaDMember("End Arrow", "EndArrow",
+            DesignTemplate = "ZendeLin.AlfaLinkArrowTemplate,ZendeLin")]
         public string endArrow;
-        [TorlafenDMember("Text Attributes", "TextAttr",
-            DesignTemplate = "ZendeLin.TorlafenDesignDTextAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Text Attributes", "TextAttr",
+            DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
 
-        [TorlafenDMethod("DiagramHandler", "OnRescanLink", "Methods",
+        [AlfaDMethod("DiagramHandler", "OnRescanLink", "Methods",
              Description = "Event fired when rescan link.")]
         public override void OnRescanObject() { }
     }
@@ -690,10 +690,10 @@ namespace ZendeLin
     /// <summary>
     /// TorlafenDesignDiagramNodeTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramNodeTemplate : TorlafenDesignDiagramNodeBaseTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramNodeTemplate : AlfaDesignDiagramNodeBaseTemplate
     {
-        [TorlafenDMethod("DiagramHandler", "OnRescanNode", "Methods",
+        [AlfaDMethod("DiagramHandler", "OnRescanNode", "Methods",
              Description = "Event fired when rescan semantic node.")]
         public override void OnRescanObject() { }
     }
@@ -701,90 +701,90 @@ namespace ZendeLin
     /// <summary>
     /// TorlafenDesignDiagramRectangleTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramRectangleTemplate : TorlafenDesignDiagramNodeTemplate { }
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramRectangleTemplate : AlfaDesignDiagramNodeTemplate { }
 
     /// <summary>
     /// TorlafenDesignDiagramPolygonalTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramPolygonalTemplate : TorlafenDesignDiagramRectangleTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramPolygonalTemplate : AlfaDesignDiagramRectangleTemplate
     {
         /// <summary>
         /// Both edge members share the display label "Edge Direction" but map to different
         /// properties.
         /// </summary>
-        [TorlafenDMember("Edge Direction", "DesignEdgeDirection")]
+        [AlfaDMember("Edge Direction", "DesignEdgeDirection")]
         public int edgeDirection;
-        [TorlafenDMember("Edge Direction", "DesignArrowEdgeDirection")]
+        [AlfaDMember("Edge Direction", "DesignArrowEdgeDirection")]
         public int arrowEdgeDirection;
     }
 
     /// <summary>
     /// TorlafenDiagramAttributesTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenDiagramAttributesTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaDiagramAttributesTemplate
     {
-        [TorlafenDMember("Draw Grid", "DrawGrid")]
+        [AlfaDMember("Draw Grid", "DrawGrid")]
         public bool bDrawGrid;
-        [TorlafenDMember("Grid Size", "GridX")]
+        [AlfaDMember("Grid Size", "GridX")]
         public int gridX;
         /// <summary>
         /// The label reads "Elbowed Connection" while the property is named StraitConnection; the
         /// property name is what gets bound.
         /// </summary>
-        [TorlafenDMember("Elbowed Connection", "StraitConnection")]
+        [AlfaDMember("Elbowed Connection", "StraitConnection")]
         public bool bStraitConnection;
-        [TorlafenDMember("Center Connection", "CenterConnection")]
+        [AlfaDMember("Center Connection", "CenterConnection")]
         public bool bCenterConnection;
-        [TorlafenDMember("Grid Mode", "GridMode")]
+        [AlfaDMember("Grid Mode", "GridMode")]
         public bool bGridMode;
     }
 
     /// <summary>
     /// TorlafenDiagramTemplate
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate", true)]
-    public class TorlafenDiagramTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate", true)]
+    public class AlfaDiagramTemplate
     {
-        [TorlafenDMember("Name", "Name")]
+        [AlfaDMember("Name", "Name")]
         public string name;
-        [TorlafenDMember("Description", "Description",
-            DesignEditorType = TorlafenPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+        [AlfaDMember("Description", "Description",
+            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
         public string Description;
-        [TorlafenDMember("Hint", "Hint",
-            DesignEditorType = TorlafenPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
+        [AlfaDMember("Hint", "Hint",
+            DesignEditorType = AlfaPropGridEditorTypes.Aproperty_grid_editor_type_multiline_string)]
         public string Hint;
-        [TorlafenDMember("Tech Info", "TechInfo",
+        [AlfaDMember("Tech Info", "TechInfo",
             EditInExpand = ExpandEditModes.editable_in_expand_select,
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description = "Contains information about the implementation.")]
         public int techInfo;
-        [TorlafenDMember("Attributes", "Attributes",
-            IsEditable = false, DesignTemplate = "ZendeLin.TorlafenDiagramAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Attributes", "Attributes",
+            IsEditable = false, DesignTemplate = "ZendeLin.AlfaDiagramAttributesTemplate,ZendeLin")]
         public string attributes;
-        [TorlafenDMember("Format", "Format", HasConverter = true)]
+        [AlfaDMember("Format", "Format", HasConverter = true)]
         public string format;
         /// <summary>
         /// The computed width and height are read-only; the custom pair below holds the values the
         /// user can edit.
         /// </summary>
-        [TorlafenDMember("Width", "Width", IsEditable = false)]
+        [AlfaDMember("Width", "Width", IsEditable = false)]
         public int width;
-        [TorlafenDMember("Height", "Height", IsEditable = false)]
+        [AlfaDMember("Height", "Height", IsEditable = false)]
         public int height;
-        [TorlafenDMember("Width", "CustomWidth")]
+        [AlfaDMember("Width", "CustomWidth")]
         public int customWidth;
-        [TorlafenDMember("Height", "CustomHeight")]
+        [AlfaDMember("Height", "CustomHeight")]
         public int customHeight;
         /// <summary>
         /// The label reads "Landscape" while the field is named portrait; binding goes by the
         /// property name "Landscape".
         /// </summary>
-        [TorlafenDMember("Landscape", "Landscape")]
+        [AlfaDMember("Landscape", "Landscape")]
         public bool portrait;
-        [TorlafenDMember("Diagram Size Unit", "FormatSizeUnit")]
+        [AlfaDMember("Diagram Size Unit", "FormatSizeUnit")]
         public bool FormatSizeUnit;
     }
     #endregion

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -9,18 +9,18 @@ namespace ZendeLin
 	/// Selector dialog whose behaviour is fixed by the kind read on entry; the same kind picks the
 	/// caption, the list and how the result is written back.
 	/// </summary>
-	[TorlafenClass("EditorHandler")]
-	public class DM_ItemSelector : TorlafenExecutable
+	[AlfaClass("EditorHandler")]
+	public class DM_ItemSelector : AlfaExecutable
 	{
-		TorlafenDataSet dsItems;
+		AlfaDataSet dsItems;
 		string selectorType = "";
 		
 		public DM_ItemSelector()
 		{
 		}
 		
-		[TorlafenMethod("EditorHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("EditorHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 			try
 			{
@@ -63,21 +63,21 @@ namespace ZendeLin
 			}
 		}
 		
-		[TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-		public void OnGetPresentationData(TorlafenPresentationDataSet anObject)
+		[AlfaMethod("EditorHandler", "OnGetPresentationData")]
+		public void OnGetPresentationData(AlfaPresentationDataSet anObject)
 		{
 			try
 			{
 				switch (selectorType)
 				{
 					case "StdButton":
-						dsItems = TorlafenDMDesigner.CreateCombinedStandardButtonsDataSet(Cntx, true);
+						dsItems = AlfaDMDesigner.CreateCombinedStandardButtonsDataSet(Cntx, true);
 						break;
 					case "TBClass":
 					case "ToClass":
 					case "FromClass":
 					case "NodeClass":
-						TorlafenStrArray colNames = TorlafenDMDesigner.GetSelectorClassNames(Cntx);
+						AlfaStrArray colNames = AlfaDMDesigner.GetSelectorClassNames(Cntx);
 						dsItems = Cntx.CreateStringDataSet(colNames, true);
 						// Only the "Name" column is kept, because the exit step reads the choice
 						// from "Name".
@@ -85,13 +85,13 @@ namespace ZendeLin
 						dsItems.Columns.Add("Name");
 						break;
 					case "BaseDef":
-						dsItems = TorlafenDMDesigner.CreateBaseDefinitionsDataSet(Cntx);
+						dsItems = AlfaDMDesigner.CreateBaseDefinitionsDataSet(Cntx);
 						break;
 					case "BaseItem":
 					// Unknown kinds fall back to the base item list, matching the fallback on
 					// exit.
 					default:
-						dsItems = TorlafenDMDesigner.CreateCombinedBaseItemsDataSet(Cntx);
+						dsItems = AlfaDMDesigner.CreateCombinedBaseItemsDataSet(Cntx);
 						break;
 				}
 				
@@ -103,8 +103,8 @@ namespace ZendeLin
 			}
 		}
 		
-		[TorlafenMethod("EditorHandler", "OnExitView")]
-		public void OnExitView(ITorlafenView aView, bool bRes)
+		[AlfaMethod("EditorHandler", "OnExitView")]
+		public void OnExitView(IAlfaView aView, bool bRes)
 		{
 			// On cancel the slot stays as cleared on entry.
 			if (bRes == false)
@@ -112,7 +112,7 @@ namespace ZendeLin
 			
 			try
 			{
-				TorlafenIntArray selectedIndexes = dsItems.SelectedIndexes;
+				AlfaIntArray selectedIndexes = dsItems.SelectedIndexes;
 				
 				if (selectedIndexes.Count > 0)
 				{
@@ -121,10 +121,10 @@ namespace ZendeLin
 						// Only this kind returns every selected row, as a comma list; empty
 						// qualified names are dropped first.
 						case "StdButton":
-							TorlafenStrArray selectedWCIds = new TorlafenStrArray();
+							AlfaStrArray selectedWCIds = new AlfaStrArray();
 							foreach(int i in selectedIndexes)
 							{
-								selectedWCIds.Adjoin(TorlafenDMDesigner.GetQualifiedBaseItem(dsItems, i));
+								selectedWCIds.Adjoin(AlfaDMDesigner.GetQualifiedBaseItem(dsItems, i));
 							}
 							selectedWCIds.RemoveAllEmptyLines();
 							Cntx.PutValue(aView.BaseReference, "String", selectedWCIds.ToCommaString());

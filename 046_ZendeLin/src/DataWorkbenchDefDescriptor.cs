@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
 using PrideRen;
 using System;
 using System.Collections;
@@ -11,14 +11,14 @@ namespace ZendeLin
     /// <summary>
     /// Property descriptor for DataWorkbenchDef.
     /// </summary>
-    public class DataWorkbenchDefDescriptor : TorlafenObjDescriptor
+    public class DataWorkbenchDefDescriptor : AlfaObjDescriptor
     {
         /// <summary>
         /// Property grid descriptor for a data workbench definition. It shows only the query member
         /// that matches the current query type, checks query text and names, and fills the
         /// collection editors and pick lists.
         /// </summary>
-        public DataWorkbenchDefDescriptor(ITorlafenPropertyGrid aGrid, DataWorkbenchDef anObj)
+        public DataWorkbenchDefDescriptor(IAlfaPropertyGrid aGrid, DataWorkbenchDef anObj)
             : base(aGrid, anObj, "Data Workbench Definition", "ZendeLin.DataWorkbenchDefTemplate,ZendeLin")
         {
             // This runs at construction so the grid opens showing only the query editor that
@@ -26,7 +26,7 @@ namespace ZendeLin
             this.EnableMembers( anObj.QueryType );
         }
 
-        public override void ValidateMember(TorlafenMemberDescriptor md, object aVal)
+        public override void ValidateMember(AlfaMemberDescriptor md, object aVal)
         {
             // The base checks run first, so a value the base rejects never reaches the query
             // syntax check.
@@ -36,7 +36,7 @@ namespace ZendeLin
                 DataWorkbenchDef dataWorkbench = (DataWorkbenchDef)this.baseObject;
                 // Query text is checked against the type already stored on the object. The flag is
                 // true only for AQL, so every other type is checked as native SQL.
-                TorlafenSql.CheckSql(ms, (string)aVal, dataWorkbench.QueryType == DataWorkbenchDef.QueryTypes.AQL);
+                AlfaSql.CheckSql(ms, (string)aVal, dataWorkbench.QueryType == DataWorkbenchDef.QueryTypes.AQL);
             }
         }
 
@@ -48,7 +48,7 @@ namespace ZendeLin
         {
             for(int i=0; i<Members.Count; i++) 
             {
-                TorlafenMemberDescriptor md = (TorlafenMemberDescriptor)Members[i];
+                AlfaMemberDescriptor md = (AlfaMemberDescriptor)Members[i];
 
                 switch( md.Name )
                 {
@@ -66,7 +66,7 @@ namespace ZendeLin
             grid.Refresh();
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == "Name")
             {
@@ -96,7 +96,7 @@ namespace ZendeLin
         /// Throws ArgumentException when another workbench already uses the name. Finding the
         /// object being edited is not a clash, so the name can be saved unchanged.
         /// </summary>
-        public void CheckName( TorlafenMemberDescriptor md, string aName )
+        public void CheckName( AlfaMemberDescriptor md, string aName )
         {
             var existingElement = grid.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(aName);
             if( existingElement != null && existingElement != baseObject )
@@ -106,7 +106,7 @@ namespace ZendeLin
             MMDesignUtils.CheckName(aName, false, 128);
         }
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             DataWorkbenchDef dataWorkbench = (DataWorkbenchDef)this.BaseObject;
 
@@ -120,7 +120,7 @@ namespace ZendeLin
             }
             else if (pd.Name == "ExtReportGroups")
             {
-                TorlafenStrArray destList = new TorlafenStrArray();
+                AlfaStrArray destList = new AlfaStrArray();
                 for (int i = 0; i < dataWorkbench.ExtReportGroups.Count; i++)
                 {
                     // The groups already assigned are added both to the caller's attrArray and to
@@ -129,7 +129,7 @@ namespace ZendeLin
                     destList.Add(dataWorkbench.ExtReportGroups[i]);
                 }
 
-                TorlafenStrArray sourceList = new TorlafenStrArray();
+                AlfaStrArray sourceList = new AlfaStrArray();
                 var reportGroups = ms.DataWorkbenchManager.ReportGroups;
                 foreach (var rg in reportGroups)
                 {
@@ -145,14 +145,14 @@ namespace ZendeLin
 
                 // The result is a pair: the assigned groups first, then the available groups,
                 // sorted by name.
-                return new TorlafenStrArray() { destList, sourceList };
+                return new AlfaStrArray() { destList, sourceList };
             }
 
             // Any other property gets an empty array rather than null.
-            return new TorlafenStrArray(); // just to avoid crash in member collection
+            return new AlfaStrArray(); // just to avoid crash in member collection
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             var dataWorkbench = (DataWorkbenchDef)this.BaseObject;
 
@@ -160,7 +160,7 @@ namespace ZendeLin
             // directly. Any other property returns null.
             if (pd.Name == "ExtReportGroups")
             {
-                TorlafenStrArray destList = new TorlafenStrArray();
+                AlfaStrArray destList = new AlfaStrArray();
                 destList.Set(resArray);
                 return destList;
             }
@@ -180,7 +180,7 @@ namespace ZendeLin
             return null;
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "ClassName")
                 return true;
@@ -192,7 +192,7 @@ namespace ZendeLin
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             // ClassName only accepts entries from the list, while Group also accepts free text, so
             // a new group can be typed in.
@@ -206,18 +206,18 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "ClassName")
             {
                 // The class list is sorted so the drop-down shows names in a stable order.
-                TorlafenStrArray classNames = this.grid.ModelSource.GetAllClassNames(true, base.IsDesignLight, true, false);
+                AlfaStrArray classNames = this.grid.ModelSource.GetAllClassNames(true, base.IsDesignLight, true, false);
                 classNames.Sort();
                 return new TypeConverter.StandardValuesCollection(classNames);
             }
             else if (md.Name == "Group")
             {
-                TorlafenStrArray classGroups = MS.DataWorkbenchManager.DataWorkbenches.GetAllGroups();
+                AlfaStrArray classGroups = MS.DataWorkbenchManager.DataWorkbenches.GetAllGroups();
                 // The empty first entry lets a workbench be left without a group.
                 classGroups.Insert(0, ""); // No group option is used as generic value
                 return new TypeConverter.StandardValuesCollection(classGroups);

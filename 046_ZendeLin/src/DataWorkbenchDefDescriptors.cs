@@ -7,21 +7,21 @@ using System.Collections.Generic;
 
 using QuanoLix;   // Superglobal stuff
 using PrideRen; // Types
-using TorlafenCore;     // Globals
-using TorlafenCore.DataWorkbench;
+using AlfaCore;     // Globals
+using AlfaCore.DataWorkbench;
 
 namespace ZendeLin
 {
 	/// <summary>
 	///  Report Group Definition
 	/// </summary>
-	public class DataWorkbenchReportGroupDefDescriptor : TorlafenObjDescriptor
+	public class DataWorkbenchReportGroupDefDescriptor : AlfaObjDescriptor
 	{
-		public DataWorkbenchReportGroupDefDescriptor(ITorlafenPropertyGrid aGrid, DataWorkbenchReportGroupDef anObj)
+		public DataWorkbenchReportGroupDefDescriptor(IAlfaPropertyGrid aGrid, DataWorkbenchReportGroupDef anObj)
 			: base(aGrid, anObj, "Data Workbench Configured Report Group Definition", "ZendeLin.DataWorkbenchReportGroupDefTemplate,ZendeLin") { }
 
 
-		public override bool ChangeMember(PrideRen.TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(PrideRen.AlfaMemberDescriptor md, object aVal)
 		{
 			// The name is validated before the base class stores it, so a duplicate or invalid
 			// name throws and the group is left unchanged.
@@ -38,7 +38,7 @@ namespace ZendeLin
 			return true;
 		}
 
-		public override bool OwnsValue(PrideRen.TorlafenMemberDescriptor md)
+		public override bool OwnsValue(PrideRen.AlfaMemberDescriptor md)
 		{
 			// Claiming ownership of Name routes its edits through ChangeMember, which is where the
 			// uniqueness check runs.
@@ -47,17 +47,17 @@ namespace ZendeLin
 			return base.OwnsValue(md);
 		}
 
-		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 
-		public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
 			return null;
 		}
 
-		public void CheckName(PrideRen.TorlafenMemberDescriptor md, string aName)
+		public void CheckName(PrideRen.AlfaMemberDescriptor md, string aName)
 		{
 			DataWorkbenchReportGroupDef dwrd = (DataWorkbenchReportGroupDef)baseObject;
 			// The search runs over all report groups of the workbench manager. If two groups
@@ -74,14 +74,14 @@ namespace ZendeLin
 
 		// Returns true if the Descriptor should manage a collection for a value as part of SetValue
 		//
-		public override bool HasMemberCollection(PrideRen.TorlafenMemberDescriptor md)
+		public override bool HasMemberCollection(PrideRen.AlfaMemberDescriptor md)
 		{
 			if (md.Name == "ApplyToClass")
 				return true;
 			return base.HasMemberCollection(md);
 		}
 
-		public override bool IsMemberCollectionExclusive(PrideRen.TorlafenMemberDescriptor md)
+		public override bool IsMemberCollectionExclusive(PrideRen.AlfaMemberDescriptor md)
 		{
 			if (md.Name == "ApplyToClass")
 				return true;
@@ -90,11 +90,11 @@ namespace ZendeLin
 
 		/// Return the collection belonging to pd
 		/// 
-		public override TypeConverter.StandardValuesCollection GetMemberCollection(PrideRen.TorlafenMemberDescriptor md)
+		public override TypeConverter.StandardValuesCollection GetMemberCollection(PrideRen.AlfaMemberDescriptor md)
 		{
 			if (md.Name == "ApplyToClass")
 			{
-				TorlafenStrArray names = grid.ModelSource.GetAllClassNames(true, IsDesignLight, true, false);
+				AlfaStrArray names = grid.ModelSource.GetAllClassNames(true, IsDesignLight, true, false);
 				names.Sort();
 				// An empty first entry lets ApplyToClass be cleared. It is inserted after sorting
 				// so it stays at the top.
@@ -109,7 +109,7 @@ namespace ZendeLin
 	/// <summary>
 	///  Data Workbench Tab Definition
 	/// </summary>
-	public class DataWorkbenchSubEntryDefDescriptor : TorlafenObjDescriptor
+	public class DataWorkbenchSubEntryDefDescriptor : AlfaObjDescriptor
 	{
 		/// <summary>
 		/// The parent workbench's "Class" or "Class:Stereotype" value is used as the anchor for
@@ -119,14 +119,14 @@ namespace ZendeLin
 
 		/// Constructor
 		/// 
-		public DataWorkbenchSubEntryDefDescriptor(ITorlafenPropertyGrid aGrid, DataWorkbenchSubEntryDef anObj, string parentClassStName)
+		public DataWorkbenchSubEntryDefDescriptor(IAlfaPropertyGrid aGrid, DataWorkbenchSubEntryDef anObj, string parentClassStName)
 			: base(aGrid, anObj, "Data Workbench Sub-Entry Definition", "ZendeLin.DataWorkbenchSubEntryDefTemplate,ZendeLin")
 		{
 			parentClassStereotypeName = parentClassStName;
 		}
 
 
-		public override bool ChangeMember(PrideRen.TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(PrideRen.AlfaMemberDescriptor md, object aVal)
 		{
 			// Unlike the report-group descriptor, this ignores the result of the base call and
 			// always reports success.
@@ -151,7 +151,7 @@ namespace ZendeLin
 			return true;
 		}
 
-		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
 			DataWorkbenchSubEntryDef dwtd = (DataWorkbenchSubEntryDef)baseObject;
 			if (pd.Name == "SubEntries")
@@ -161,10 +161,10 @@ namespace ZendeLin
 				return dwtdArr;
 			}
 
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 
-		public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
 			if (pd.Name == "SubEntries")
 			{
@@ -185,7 +185,7 @@ namespace ZendeLin
 		// Returns true if the Descriptor should manage a collection for a value as part of SetValue
 		/// md - Member Descriptor
 		/// 
-		public override bool HasMemberCollection(PrideRen.TorlafenMemberDescriptor md)
+		public override bool HasMemberCollection(PrideRen.AlfaMemberDescriptor md)
 		{
 			if (md.Name == "ClassStereotypeName"
 				|| md.Name == "Property")
@@ -195,7 +195,7 @@ namespace ZendeLin
 
 		// False means the custom collection should be displayed in combination with the standard ones
 		/// 
-		public override bool IsMemberCollectionExclusive(PrideRen.TorlafenMemberDescriptor md)
+		public override bool IsMemberCollectionExclusive(PrideRen.AlfaMemberDescriptor md)
 		{
 			if (md.Name == "ClassStereotypeName"
 				|| md.Name == "Property")
@@ -205,30 +205,30 @@ namespace ZendeLin
 
 		/// Return the collection belonging to attr
 		/// 
-		public override TypeConverter.StandardValuesCollection GetMemberCollection(PrideRen.TorlafenMemberDescriptor md)
+		public override TypeConverter.StandardValuesCollection GetMemberCollection(PrideRen.AlfaMemberDescriptor md)
 		{
 			DataWorkbenchSubEntryDef dwtd = (DataWorkbenchSubEntryDef)baseObject;
 			if (md.Name == "ClassStereotypeName")
 			{
-				TorlafenStrArray names = new TorlafenStrArray();
+				AlfaStrArray names = new AlfaStrArray();
 
 				if (dwtd.RelationalConnectionType == DataWorkbenchSubEntryDef.RelationalConnectionTypes.ByReference)
 				{
 					// For ByReference, the offered classes are the types that the parent class's
 					// own properties point to.
 					string className = this.parentClassStereotypeName.Split(':')[0];
-					TorlafenClass parentClass = grid.ModelSource.FindClassByName(className);
+					AlfaClass parentClass = grid.ModelSource.FindClassByName(className);
 
 					if (parentClass != null)
 					{
-						foreach (TorlafenProperty prop in parentClass.GlobalProperties)
+						foreach (AlfaProperty prop in parentClass.GlobalProperties)
 						{
 							if (prop.IsShadow == false
 								&& (prop.IsVisible || IsDesign))
 							{
 								foreach (string typeName in prop.TypeInfo)
 								{
-									TorlafenClass clazz = grid.ModelSource.FindClassByName(typeName);
+									AlfaClass clazz = grid.ModelSource.FindClassByName(typeName);
 									// Hidden classes are offered only to developers.
 									if (clazz != null && (clazz.Visibility != Visibility.Hidden || ms.ExpandManager.IsDeveloper))
 									{
@@ -239,7 +239,7 @@ namespace ZendeLin
 										{
 											names.Add(clazz.Name);
 
-											foreach (TorlafenStereotype stereotype in clazz.Stereotypes)
+											foreach (AlfaStereotype stereotype in clazz.Stereotypes)
 												names.Add(clazz.Name + ":" + stereotype.Name);
 										}
 									}
@@ -258,20 +258,20 @@ namespace ZendeLin
 					// property whose type is the parent class. The search runs the other way round
 					// from ByReference.
 					string className = this.parentClassStereotypeName.Split(':')[0];
-					TorlafenClass filterClass = grid.ModelSource.FindClassByName(className);
+					AlfaClass filterClass = grid.ModelSource.FindClassByName(className);
 
 					if (filterClass != null)
 					{
-						foreach (TorlafenClass clazz in grid.ModelSource.Classes)
+						foreach (AlfaClass clazz in grid.ModelSource.Classes)
 						{
 							if ((clazz.Visibility != Visibility.Hidden || ms.ExpandManager.IsDeveloper) && clazz.HasTable)
 							{
 								// FindAll never returns null, so the null check never fails and an
 								// empty result just adds nothing.
-								List<TorlafenProperty> props = clazz.GlobalProperties.FindAll(delegate(TorlafenProperty p) { return p.TypeInfo.Contains(className); });
+								List<AlfaProperty> props = clazz.GlobalProperties.FindAll(delegate(AlfaProperty p) { return p.TypeInfo.Contains(className); });
 								if (props != null)
 								{
-									foreach (TorlafenProperty prop in props)
+									foreach (AlfaProperty prop in props)
 									{
 										if (prop.IsShadow == false
 											&& (prop.IsVisible || IsDesign))
@@ -280,7 +280,7 @@ namespace ZendeLin
 											{
 												names.Add(clazz.Name);
 
-												foreach (TorlafenStereotype stereotype in clazz.Stereotypes)
+												foreach (AlfaStereotype stereotype in clazz.Stereotypes)
 													names.Add(clazz.Name + ":" + stereotype.Name);
 											}
 										}
@@ -297,7 +297,7 @@ namespace ZendeLin
 			}
 			else if (md.Name == "Property")
 			{
-				TorlafenStrArray names = new TorlafenStrArray();
+				AlfaStrArray names = new AlfaStrArray();
 
 				if (dwtd.RelationalConnectionType == DataWorkbenchSubEntryDef.RelationalConnectionTypes.ByReference)
 				{
@@ -306,12 +306,12 @@ namespace ZendeLin
 					// example, "Order:Urgent" becomes "Order".
 					string className = dwtd.ClassStereotypeName.Split(':')[0];
 
-					TorlafenClass parentClass = grid.ModelSource.FindClassByName(parentClassName);
+					AlfaClass parentClass = grid.ModelSource.FindClassByName(parentClassName);
 					if (parentClass != null)
 					{
 						// For ByReference, the properties of the parent class that point to the
 						// chosen class are listed.
-						foreach (TorlafenProperty prop in parentClass.GlobalProperties)
+						foreach (AlfaProperty prop in parentClass.GlobalProperties)
 						{
 							if (prop.IsShadow == false
 								&& prop.TypeInfo.Contains(className)
@@ -327,12 +327,12 @@ namespace ZendeLin
 					string className = this.parentClassStereotypeName.Split(':')[0];
 					string dataClassName = dwtd.ClassStereotypeName.Split(':')[0];
 
-					TorlafenClass dataObjectClass = grid.ModelSource.FindClassByName(dataClassName);
+					AlfaClass dataObjectClass = grid.ModelSource.FindClassByName(dataClassName);
 					if (dataObjectClass != null)
 					{
 						// For the other relation kinds, the properties of the chosen class that
 						// point back to the parent class are listed.
-						foreach (TorlafenProperty prop in dataObjectClass.GlobalProperties)
+						foreach (AlfaProperty prop in dataObjectClass.GlobalProperties)
 						{
 							if (prop.IsShadow == false
 								&& prop.TypeInfo.Contains(className)

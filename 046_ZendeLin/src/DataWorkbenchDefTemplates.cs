@@ -2,8 +2,8 @@ using System;
 using System.ComponentModel;
 
 using QuanoLix;   // Superglobal stuff
-using TorlafenCore;     // Globals
-using TorlafenCore.DataWorkbench;
+using AlfaCore;     // Globals
+using AlfaCore.DataWorkbench;
 using PrideRen; // Classes to descent and implement from
 
 
@@ -12,7 +12,7 @@ namespace ZendeLin
     /// <summary>
     ///  Report Group Definition
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class DataWorkbenchReportGroupDefTemplate
     {
         /// <summary>
@@ -20,23 +20,23 @@ namespace ZendeLin
         /// is the member of the edited object it binds to. The parentheses in "(Name)" follow the
         /// property-grid convention that keeps the name at the top of an alphabetical list.
         /// </summary>
-        [TorlafenDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Both, Description = "Edit the technical name of the group.")]
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Both, Description = "Edit the technical name of the group.")]
         public string name;
 
-        [TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Both, Description = "Edit the caption of the group.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Both, Description = "Edit the caption of the group.")]
         public string caption;
 
-        [TorlafenDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.Editable, Description = "Select one of the predefined types.")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.Editable, Description = "Select one of the predefined types.")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
+        [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
         public Visibility visibility;
 
         /// <summary>
         /// EditInExpand = New makes the icon editable only when the group is first created, while
         /// Both also allows editing later.
         /// </summary>
-        [TorlafenDMember("Icon", "Icon", EditInExpand = ExpandEditModes.New, DesignEditorType = TorlafenPropGridEditorTypes.MultipleFileOpen, Description = "Select an icon for the data workbench configured group in the Visualize menu in data workbenches.")]
+        [AlfaDMember("Icon", "Icon", EditInExpand = ExpandEditModes.New, DesignEditorType = AlfaPropGridEditorTypes.MultipleFileOpen, Description = "Select an icon for the data workbench configured group in the Visualize menu in data workbenches.")]
         public string icon;
 
         /// <summary>
@@ -44,106 +44,106 @@ namespace ZendeLin
         /// list is built in DataWorkbenchReportGroupDefDescriptor.GetMemberCollection, and its
         /// first entry is empty so the class can be left unset.
         /// </summary>
-        [TorlafenDMember("Automatically Apply to Data Workbenches of Same Class", "ApplyToClass", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "(Optional) Select the class that the data workbench configured report group is eligible for. The data workbench configured report group will be automatically available in the user interface for data workbenches of the same class. The data workbench and data workbench configured report group must have the same class specified in the Class Name attribute.")]
+        [AlfaDMember("Automatically Apply to Data Workbenches of Same Class", "ApplyToClass", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "(Optional) Select the class that the data workbench configured report group is eligible for. The data workbench configured report group will be automatically available in the user interface for data workbenches of the same class. The data workbench and data workbench configured report group must have the same class specified in the Class Name attribute.")]
         public string applyToClass;
 
         /// <summary>
         /// The int type only serves as a slot for the nested template named in DesignTemplate. The
         /// grid expands that template, so the field value itself carries no data.
         /// </summary>
-        [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.New, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.New, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
         public int techInfo;
     }
 
     /// <summary>
     ///  Declaration of the TorlafenDesignerTemplate for the Data Workbench Definition object
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class DataWorkbenchDefTemplate
     {
         #region Declarations
-        [TorlafenDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Both, Description = "Edit the technical name of the data workbench.")]
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Both, Description = "Edit the technical name of the data workbench.")]
         public string name;
 
-        [TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Both, Description = "Edit the caption of the data workbench.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Both, Description = "Edit the caption of the data workbench.")]
         public string caption;
 
-        [TorlafenDMember("Description", "Description", EditInExpand = ExpandEditModes.Both, DesignEditorType = TorlafenPropGridEditorTypes.StringMemoEditDots, Description = "Edit the description of the data workbench.")]
+        [AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.Both, DesignEditorType = AlfaPropGridEditorTypes.StringMemoEditDots, Description = "Edit the description of the data workbench.")]
         public string description;
 
-        [TorlafenDMember("Data Workbench Group", "Group", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "Defines the data workbench group folder that the data workbench is assigned to.")]
+        [AlfaDMember("Data Workbench Group", "Group", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "Defines the data workbench group folder that the data workbench is assigned to.")]
         public string group;
 
         /// <summary>
         /// The value may be a plain class name or "Class:Stereotype". Sub-entry descriptors split
         /// it at the first ':' to find the parent class.
         /// </summary>
-        [TorlafenDMember("Class / Stereotype Name", "ClassName", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "(Mandatory) Select the object class of the data workbench. The data workbench enables editing and visualization for the objects of this object class.")]
+        [AlfaDMember("Class / Stereotype Name", "ClassName", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "(Mandatory) Select the object class of the data workbench. The data workbench enables editing and visualization for the objects of this object class.")]
         public string className;
 
         /// <summary>
         /// This field and aqlQuery both bind to "AQLQuery_Design", so they are two editors over one
         /// stored query. Editing either one changes what the other shows.
         /// </summary>
-        [TorlafenDMember("AQL Query as Text", "AQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.New, DesignEditorType = TorlafenPropGridEditorTypes.StringMemoEditDots, Description = "Enter an Briritor query for the data workbench.")]
+        [AlfaDMember("AQL Query as Text", "AQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.New, DesignEditorType = AlfaPropGridEditorTypes.StringMemoEditDots, Description = "Enter an Briritor query for the data workbench.")]
         public string aqlQueryAsText;
 
-        [TorlafenDMember("AQL Query", "AQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.New, DesignEditorType = TorlafenPropGridEditorTypes.StringDialogQueryBibo, Description = "Define an Briritor query for the data workbench using the Briritor Query Builder.")]
+        [AlfaDMember("AQL Query", "AQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.New, DesignEditorType = AlfaPropGridEditorTypes.StringDialogQueryBibo, Description = "Define an Briritor query for the data workbench using the Briritor Query Builder.")]
         public string aqlQuery;
 
         /// <summary>
         /// sqlQuery and sqlQueryAsText share "SQLQuery_Design" in the same way, one through the SQL
         /// editor and one as plain text.
         /// </summary>
-        [TorlafenDMember("SQL Query", "SQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.New, DesignEditorType = TorlafenPropGridEditorTypes.Query, Description = "Define a native SQL query for the data workbench using the native SQL Editor.")]
+        [AlfaDMember("SQL Query", "SQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.New, DesignEditorType = AlfaPropGridEditorTypes.Query, Description = "Define a native SQL query for the data workbench using the native SQL Editor.")]
         public string sqlQuery;
 
-        [TorlafenDMember("SQL Query as Text", "SQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.New, DesignEditorType = TorlafenPropGridEditorTypes.StringMemoEditDots, Description = "Enter the native SQL for the data workbench.")]
+        [AlfaDMember("SQL Query as Text", "SQLQuery_Design", Group = "Query Definition", EditInExpand = ExpandEditModes.New, DesignEditorType = AlfaPropGridEditorTypes.StringMemoEditDots, Description = "Enter the native SQL for the data workbench.")]
         public string sqlQueryAsText;
 
-        [TorlafenDMember("Query Type", "QueryType", Group = "Query Definition", EditInExpand = ExpandEditModes.New, Description = "Specifies the query type of the data workbench: AQL or Native SQL.")]
+        [AlfaDMember("Query Type", "QueryType", Group = "Query Definition", EditInExpand = ExpandEditModes.New, Description = "Specifies the query type of the data workbench: AQL or Native SQL.")]
         public DataWorkbenchDef.QueryTypes queryType;
 
         /// <summary>
         /// This binds to the string member MaxCount_Design rather than a numeric field. The
         /// description states that "0" means no limit.
         /// </summary>
-        [TorlafenDMember("Max. Records", "MaxCount_Design", EditInExpand = ExpandEditModes.Both, Description = "Specify the maximum number of records found by the query that shall be displayed in the data workbench. The default '0' indicates that all records found by the query shall be displayed.")]
+        [AlfaDMember("Max. Records", "MaxCount_Design", EditInExpand = ExpandEditModes.Both, Description = "Specify the maximum number of records found by the query that shall be displayed in the data workbench. The default '0' indicates that all records found by the query shall be displayed.")]
         public string maxCount;
 
-        [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.New, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.New, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
         public int techInfo;
 
-        [TorlafenDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.Editable, Description = "Select one of the predefined types.")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.Editable, Description = "Select one of the predefined types.")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
+        [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
         public Visibility visibility;
 
         /// <summary>
         /// EditInExpand = None keeps this help index read-only in the expand view. It is still
         /// shown there because ShowInExpand is true.
         /// </summary>
-        [TorlafenDMember("Standard Context-Sensitive Help Index", "HelpIndex", HasConverter = true, ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.None)]
+        [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", HasConverter = true, ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.None)]
         public string helpIndex;
 
-        [TorlafenDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.New)]
+        [AlfaDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.New)]
         public string customHelpIndex;
 
-        [TorlafenDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.New)]
+        [AlfaDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.New)]
         public bool standardHelpVisible;
 
-        [TorlafenDMember("Automated Assistant URL", "AutomatedHelpIndex", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.New, Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.")]
+        [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.New, Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.")]
         public string automatedHelpIndex;
 
         /// <summary>
         /// Groups picked here are added to those that come in automatically through ApplyToClass on
         /// a group of the same class.
         /// </summary>
-        [TorlafenDMember("Data Workbench Configured Report Groups", "ExtReportGroups", EditInExpand = ExpandEditModes.New, DesignEditorType = TorlafenPropGridEditorTypes.MultipleStringDialogExt, Description = "(Optional) Select one or more data workbench configured report groups that can be used for this data workbench. Please note that if the attribute Apply to Data Workbenches of Same Class is defined for a data workbench configured report group based on the same class, those data workbench configured report groups will also be available automatically in the user interface for this data workbench.")]
-        public TorlafenStrArray extGroups;
+        [AlfaDMember("Data Workbench Configured Report Groups", "ExtReportGroups", EditInExpand = ExpandEditModes.New, DesignEditorType = AlfaPropGridEditorTypes.MultipleStringDialogExt, Description = "(Optional) Select one or more data workbench configured report groups that can be used for this data workbench. Please note that if the attribute Apply to Data Workbenches of Same Class is defined for a data workbench configured report group based on the same class, those data workbench configured report groups will also be available automatically in the user interface for this data workbench.")]
+        public AlfaStrArray extGroups;
 
-        [TorlafenDMember("Enable Class Operations", "EnableClassOperations", EditInExpand = ExpandEditModes.Both, Description = "")]
+        [AlfaDMember("Enable Class Operations", "EnableClassOperations", EditInExpand = ExpandEditModes.Both, Description = "")]
         public bool bEnableClassOperations;
 
         #endregion Declarations
@@ -152,7 +152,7 @@ namespace ZendeLin
     /// <summary>
     ///  Declaration of the TorlafenDesignerTemplate for the Data Workbench Tab Definition object
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class DataWorkbenchSubEntryDefTemplate
     {
         #region Declarations
@@ -161,26 +161,26 @@ namespace ZendeLin
         /// Changing either one clears the dependent fields in
         /// DataWorkbenchSubEntryDefDescriptor.ChangeMember.
         /// </summary>
-        [TorlafenDMember("Class / Stereotype Name", "ClassStereotypeName", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "")]
+        [AlfaDMember("Class / Stereotype Name", "ClassStereotypeName", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "")]
         public string className;
 
-        [TorlafenDMember("Type of Relational Connection", "RelationalConnectionType", Group = "Query Definition", EditInExpand = ExpandEditModes.New, Description = "Specifies the query type of the data workbench: AQL or Native SQL.")]
+        [AlfaDMember("Type of Relational Connection", "RelationalConnectionType", Group = "Query Definition", EditInExpand = ExpandEditModes.New, Description = "Specifies the query type of the data workbench: AQL or Native SQL.")]
         public DataWorkbenchSubEntryDef.RelationalConnectionTypes relationType;
 
-        [TorlafenDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.Editable, Description = "Select one of the predefined types.")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Accessibilities = Accessibilities.Editable, Description = "Select one of the predefined types.")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
+        [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
         public Visibility visibility;
 
         /// <summary>
         /// Choices are the properties that link the parent class to the class chosen above. The
         /// list is empty until a class that can be found is selected.
         /// </summary>
-        [TorlafenDMember("Property", "Property", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "")]
+        [AlfaDMember("Property", "Property", EditInExpand = ExpandEditModes.Both, HasConverter = true, Description = "")]
         public string property;
 
-        [TorlafenDMember("Visualize", "Visualize", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.New)]
+        [AlfaDMember("Visualize", "Visualize", ShowInExpand = true, Group = "Custom Help", EditInExpand = ExpandEditModes.New)]
         public bool bVisualize;
 
         #endregion Declarations

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
@@ -8,22 +8,22 @@ namespace ZendeLin
     /// </summary>
     public class DecisionTreeBranchDefTemplate
     {
-        [TorlafenDMember("(Name)", "Name", IsEditable = false,
+        [AlfaDMember("(Name)", "Name", IsEditable = false,
             EditInExpand = ExpandEditModes.NonEditableAuto, Description = "Edit the technical name of the decision tree.")]
         public string name;
 
-        [TorlafenDMember("Caption", "Caption", DesignEditorType = TorlafenPropGridEditorTypes.TextEditor,
+        [AlfaDMember("Caption", "Caption", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
             EditInExpand = ExpandEditModes.Visible, Description = "Enter a caption for the decision tree. The caption will be displayed in the header of the decision tree.")]
         public string caption;
 
-        [TorlafenDMember("Default", "Default",
+        [AlfaDMember("Default", "Default",
             EditInExpand = ExpandEditModes.VisibleAndEditable)]
         public bool bDefault;
 
         /// <summary>
         /// The int is a slot only; the descriptor's name-value hooks supply the branch values.
         /// </summary>
-        [TorlafenDMember("Values", "Values", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.NameValueEditor,
+        [AlfaDMember("Values", "Values", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.NameValueEditor,
             EditInExpand = ExpandEditModes.VisibleAndEditable, Description = "Contains branch value list.")]
         public int Values;
     }

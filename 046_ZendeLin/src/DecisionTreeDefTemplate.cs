@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
@@ -11,7 +11,7 @@ namespace ZendeLin
     /// </summary>
     public class DecisionTreeDefTemplate
     {
-        [TorlafenDMember("(Name)", "Name", 
+        [AlfaDMember("(Name)", "Name", 
             EditInExpand = ExpandEditModes.VisibleAndEditable, Description = "Edit the technical name of the decision tree.")]
         public string name;
 
@@ -19,7 +19,7 @@ namespace ZendeLin
         /// HasConverter and the descriptor's exclusive list limit the value to known class names or
         /// an empty string.
         /// </summary>
-        [TorlafenDMember("Class Name", "ClassName",
+        [AlfaDMember("Class Name", "ClassName",
             EditInExpand = ExpandEditModes.VisibleAndEditable, HasConverter = true, Description = "Displays the base object class of the wizard. Any wizard check entries defined for this wizard may be executed as validation rules for objects of this object class in the context of the Execute Object Validation on Access functionality.")]
         public string className;
 
@@ -27,52 +27,52 @@ namespace ZendeLin
         /// Edited only through the string collection editor; the descriptor offers the stereotypes
         /// of the chosen class.
         /// </summary>
-        [TorlafenDMember("Stereotypes", "Stereotypes", IsEditable = false,
-            EditInExpand = ExpandEditModes.Visible, DesignEditorType = TorlafenPropGridEditorTypes.StringCollectionEditorNoQuoting, Description = "Defines a list of stereotypes that are managable by this tree.")]
-        public TorlafenStrArray baseClasses;
+        [AlfaDMember("Stereotypes", "Stereotypes", IsEditable = false,
+            EditInExpand = ExpandEditModes.Visible, DesignEditorType = AlfaPropGridEditorTypes.StringCollectionEditorNoQuoting, Description = "Defines a list of stereotypes that are managable by this tree.")]
+        public AlfaStrArray baseClasses;
 
-        [TorlafenDMember("Caption", "Caption",
+        [AlfaDMember("Caption", "Caption",
             EditInExpand = ExpandEditModes.VisibleAndEditable, Description = "Enter a caption for the decision tree. The caption will be displayed in the header of the decision tree.")]
         public string caption;
 
-        [TorlafenDMember("Technical Comment", "TechComment", Description = "Specify a comment for the Decision Tree.")]
+        [AlfaDMember("Technical Comment", "TechComment", Description = "Specify a comment for the Decision Tree.")]
         public string techComment;
 
         /// <summary>
         /// The group list is not exclusive, so typing a new name creates a new group.
         /// </summary>
-        [TorlafenDMember("Group", "Group", HasConverter = true,
+        [AlfaDMember("Group", "Group", HasConverter = true,
             EditInExpand = ExpandEditModes.Visible, Description = "Enter the name of a decision tree group to create a new group and assign the selected decision tree to it. The new wizard group will automatically be added to the explorer. Or select an existing decision tree group in the drop-down list to assign the selected decision tree to it.")]
         public string group;        
 
-        [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Visible, 
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Visible, 
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information about the implementation.")]
         public int techInfo;
 
-        [TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
+        [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
         public Visibility visibility;
 
-        [TorlafenDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
+        [AlfaDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
         public bool bCachedDef;
 
         /// <summary>
         /// The int is a slot only: the name-value editor and the descriptor's OwnsValue and
         /// GetNameList supply the content.
         /// </summary>
-        [TorlafenDMember("Values", "Values", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.NameValueEditor,
+        [AlfaDMember("Values", "Values", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.NameValueEditor,
             EditInExpand = ExpandEditModes.VisibleAndEditable, Description = "Contains default values list.")]
         public int values;
 
-        [TorlafenDMember("Width", "Width", ShowInExpand = true, EditInExpand = ExpandEditModes.Visible)]        
+        [AlfaDMember("Width", "Width", ShowInExpand = true, EditInExpand = ExpandEditModes.Visible)]        
         public int Width;
 
-        [TorlafenDMember("Height", "Height", ShowInExpand = true, EditInExpand = ExpandEditModes.Visible)]        
+        [AlfaDMember("Height", "Height", ShowInExpand = true, EditInExpand = ExpandEditModes.Visible)]        
         public int Height;
 
-        [TorlafenDMember("Type", "Type", ShowInExpand = true, 
+        [AlfaDMember("Type", "Type", ShowInExpand = true, 
             EditInExpand = ExpandEditModes.VisibleAndEditable)]
         public int type;
     }

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
@@ -13,26 +13,26 @@ namespace ZendeLin
         /// NonEditableAuto and IsEditable false keep the name read-only in the grid, even though
         /// the help text says edit.
         /// </summary>
-        [TorlafenDMember("(Name)", "Name", IsEditable = false, 
+        [AlfaDMember("(Name)", "Name", IsEditable = false, 
             EditInExpand = ExpandEditModes.NonEditableAuto, Description = "Edit the technical name of the decision tree node.")]
         public string name;
 
-        [TorlafenDMember("Caption", "Caption", DesignEditorType = TorlafenPropGridEditorTypes.TextEditor,
+        [AlfaDMember("Caption", "Caption", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
             EditInExpand = ExpandEditModes.Visible, Description = "Enter a caption for the decision tree node. The caption will be displayed in the header of the decision tree.")]
         public string caption;
 
-        [TorlafenDMember("Short Caption", "ShortCaption",
+        [AlfaDMember("Short Caption", "ShortCaption",
             EditInExpand = ExpandEditModes.Visible, Description = "Edit the short caption of the decision tree node to show in wizard step selector.")]
         public string shortCaption;
 
         /// <summary>
         /// The branch order is changed only through the collection editor; the int is just a slot.
         /// </summary>
-        [TorlafenDMember("Branches", "Branches", IsEditable = false,
-            EditInExpand = ExpandEditModes.Visible, DesignEditorType = TorlafenPropGridEditorTypes.CollectionEditor, Description = "Order the sequence of the branches that have been assigned to the node.")]
+        [AlfaDMember("Branches", "Branches", IsEditable = false,
+            EditInExpand = ExpandEditModes.Visible, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Order the sequence of the branches that have been assigned to the node.")]
         public int branches;
 
-        [TorlafenDMember("Show As Combobox", "ShowAsCombobox",
+        [AlfaDMember("Show As Combobox", "ShowAsCombobox",
             EditInExpand = ExpandEditModes.VisibleAndEditable)]
         public bool bShowAsCombobox;
     }

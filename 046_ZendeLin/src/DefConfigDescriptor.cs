@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 #pragma warning disable CS8618
@@ -8,26 +8,26 @@ namespace ZendeLin
 {
     public class DefConfigTemplate
     {
-        [TorlafenDMember("Workspace", nameof(DefConfig.ID), IsReadOnly = true)]
+        [AlfaDMember("Workspace", nameof(DefConfig.ID), IsReadOnly = true)]
         public string wsid;
 
-        [TorlafenDMember("Configuration", nameof(DefConfig.Config_Design), IsEditable = false,
-                 DesignEditorType = TorlafenPropGridEditorTypes.MultilineString)]
+        [AlfaDMember("Configuration", nameof(DefConfig.Config_Design), IsEditable = false,
+                 DesignEditorType = AlfaPropGridEditorTypes.MultilineString)]
         public string cnfg;
 
-        [TorlafenDMember("Priority", nameof(DefConfig.Priority), IsEditable = true)]
+        [AlfaDMember("Priority", nameof(DefConfig.Priority), IsEditable = true)]
         public int prio;
 
-        [TorlafenDMember("Tech Info", nameof(DefConfig.TechInfo), EditInExpand = ExpandEditModes.NonEditable,
+        [AlfaDMember("Tech Info", nameof(DefConfig.TechInfo), EditInExpand = ExpandEditModes.NonEditable,
                  DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin")]
         public int techInfo;
     }
 
     #region Descriptors
 
-    public class DefConfigDescriptor : TorlafenObjDescriptor
+    public class DefConfigDescriptor : AlfaObjDescriptor
     {
-        public DefConfigDescriptor(ITorlafenPropertyGrid aGrid,
+        public DefConfigDescriptor(IAlfaPropertyGrid aGrid,
                  IDefMultipleConfigurable anOwner, DefConfig anObj)
             : base(aGrid, anObj, "Workspace-based Configuration",
                   "ZendeLin.DefConfigTemplate,ZendeLin")
@@ -40,7 +40,7 @@ namespace ZendeLin
             }
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // The configuration member is shown but refused on change, so it cannot be overwritten
             // through the grid even when the editor would allow it.

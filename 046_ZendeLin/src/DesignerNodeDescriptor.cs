@@ -1,5 +1,5 @@
  
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -9,12 +9,12 @@ namespace ZendeLin
     /// This is the base for every property-sheet descriptor of a designer node. It keeps the
     /// designer and its project for subclasses.
     /// </summary>
-    public class DesignerNodeDescriptor : TorlafenObjDescriptor
+    public class DesignerNodeDescriptor : AlfaObjDescriptor
     {
         protected GPProject project;
         protected GPDesigner designer;
 
-        public DesignerNodeDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner,
+        public DesignerNodeDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner,
             string aName, string aTempl) :
             base(aGrid, aNode, aName, aTempl)
         {
@@ -28,7 +28,7 @@ namespace ZendeLin
         /// branch wins. A node type that derives from another type in this chain must be tested
         /// before its base, or it gets the base's descriptor.
         /// </summary>
-        public static DesignerNodeDescriptor GetDescriptorObject(GPDesigner aDesigner, ITorlafenPropertyGrid aGrid, GPDesignerNode aNode)
+        public static DesignerNodeDescriptor GetDescriptorObject(GPDesigner aDesigner, IAlfaPropertyGrid aGrid, GPDesignerNode aNode)
         {
             // This stays null when no branch matches, and null is then returned. Callers must
             // handle a null result for unlisted node types, and for a null aNode, since "is" is

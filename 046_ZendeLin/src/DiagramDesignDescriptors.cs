@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.CoreRefactoring;
+using AlfaCore;
+using AlfaCore.CoreRefactoring;
 using PrideRen;
 using System;
 using System.Collections;
@@ -14,21 +14,21 @@ namespace ZendeLin
     /// Property-grid descriptor for a diagram icon; which image-path members are shown depends on
     /// the icon type.
     /// </summary>
-    public class TorlafenDesignDiagramIconDescriptor : TorlafenDesignDiagramNodeBaseDescriptor
+    public class AlfaDesignDiagramIconDescriptor : AlfaDesignDiagramNodeBaseDescriptor
     {
-        public TorlafenDesignDiagramIconDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramObject anObject)
-            : base(aGrid, anObject, "Briritor Diagram Icon", "ZendeLin.TorlafenDesignDiagramIconTemplate,ZendeLin")
+        public AlfaDesignDiagramIconDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramObject anObject)
+            : base(aGrid, anObject, "Briritor Diagram Icon", "ZendeLin.AlfaDesignDiagramIconTemplate,ZendeLin")
         {
             // Runs once at construction so the grid opens with only the members that fit the
             // current icon type.
             CheckVisibility();
         }
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             bool bModified = base.ChangeMember(md, aVal);
             // Changing the icon type changes which image-path members apply, so visibility is
             // recomputed after the base has stored the new value.
-            if (md.Name == "TorlafenIconTypeDesign")
+            if (md.Name == "AlfaIconTypeDesign")
             {
                 CheckVisibility();
             }
@@ -44,74 +44,74 @@ namespace ZendeLin
             base.CheckVisibility();
             // FindMember may return null when the template lacks the member, so every lookup below
             // is null-checked before it is used.
-            TorlafenObjPropDescriptor opd = (TorlafenObjPropDescriptor)FindMember("Data");
+            AlfaObjPropDescriptor opd = (AlfaObjPropDescriptor)FindMember("Data");
             if (opd != null)
             {
                 opd.Visible = false;
             }
-            switch (DiagramIcon.TorlafenIconType)
+            switch (DiagramIcon.AlfaIconType)
             {
-                case TorlafenIconType.TorlafenSmallIcon:
-                    opd = (TorlafenObjPropDescriptor)FindMember("ImagePath");
+                case AlfaIconType.AlfaSmallIcon:
+                    opd = (AlfaObjPropDescriptor)FindMember("ImagePath");
                     if (opd != null)
                     {
                         opd.Visible = true;
                     }
-                    opd = (TorlafenObjPropDescriptor)FindMember("DesignLargeImagePath");
+                    opd = (AlfaObjPropDescriptor)FindMember("DesignLargeImagePath");
                     if (opd != null)
                     {
                         opd.Visible = false;
                     }
-                    opd = (TorlafenObjPropDescriptor)FindMember("DesignFreeImagePath");
+                    opd = (AlfaObjPropDescriptor)FindMember("DesignFreeImagePath");
                     if (opd != null)
                     {
                         opd.Visible = false;
                     }
-                    opd = (TorlafenObjPropDescriptor)FindMember("ImageScaling");
+                    opd = (AlfaObjPropDescriptor)FindMember("ImageScaling");
                     if (opd != null)
                     {
                         opd.Visible = false;
                     }
                     break;
-                case TorlafenIconType.TorlafenBigIcon:
-                    opd = (TorlafenObjPropDescriptor)FindMember("ImagePath");
+                case AlfaIconType.AlfaBigIcon:
+                    opd = (AlfaObjPropDescriptor)FindMember("ImagePath");
                     if (opd != null)
                     {
                         opd.Visible = false;
                     }
-                    opd = (TorlafenObjPropDescriptor)FindMember("DesignLargeImagePath");
+                    opd = (AlfaObjPropDescriptor)FindMember("DesignLargeImagePath");
                     if (opd != null)
                     {
                         opd.Visible = true;
                     }
-                    opd = (TorlafenObjPropDescriptor)FindMember("DesignFreeImagePath");
+                    opd = (AlfaObjPropDescriptor)FindMember("DesignFreeImagePath");
                     if (opd != null)
                     {
                         opd.Visible = false;
                     }
-                    opd = (TorlafenObjPropDescriptor)FindMember("ImageScaling");
+                    opd = (AlfaObjPropDescriptor)FindMember("ImageScaling");
                     if (opd != null)
                     {
                         opd.Visible = false;
                     }
                     break;
-                case TorlafenIconType.TorlafenFreeIcon:
-                    opd = (TorlafenObjPropDescriptor)FindMember("ImagePath");
+                case AlfaIconType.AlfaFreeIcon:
+                    opd = (AlfaObjPropDescriptor)FindMember("ImagePath");
                     if (opd != null)
                     {
                         opd.Visible = false;
                     }
-                    opd = (TorlafenObjPropDescriptor)FindMember("DesignLargeImagePath");
+                    opd = (AlfaObjPropDescriptor)FindMember("DesignLargeImagePath");
                     if (opd != null)
                     {
                         opd.Visible = false;
                     }
-                    opd = (TorlafenObjPropDescriptor)FindMember("DesignFreeImagePath");
+                    opd = (AlfaObjPropDescriptor)FindMember("DesignFreeImagePath");
                     if (opd != null)
                     {
                         opd.Visible = true;
                     }
-                    opd = (TorlafenObjPropDescriptor)FindMember("ImageScaling");
+                    opd = (AlfaObjPropDescriptor)FindMember("ImageScaling");
                     if (opd != null)
                     {
                         opd.Visible = true;
@@ -119,7 +119,7 @@ namespace ZendeLin
                     break;
             }
         }
-        public TorlafenDiagramIcon DiagramIcon { get { return (TorlafenDiagramIcon)baseObject; } }
+        public AlfaDiagramIcon DiagramIcon { get { return (AlfaDiagramIcon)baseObject; } }
         /// <summary>
         /// With no owner the icon has no assembly class, and an empty string is returned rather
         /// than null.
@@ -138,26 +138,26 @@ namespace ZendeLin
                 s = DiagramObject.Owner.AssemblyName;
             return s;
         }
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             // Icon type is picked from a fixed list rather than typed freely.
-            if (md.Name == "TorlafenIconTypeDesign")
+            if (md.Name == "AlfaIconTypeDesign")
                 return true;
             return base.HasMemberCollection(md);
         }
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
-            if (md.Name == "TorlafenIconTypeDesign")
+            if (md.Name == "AlfaIconTypeDesign")
                 return true;
             return base.IsMemberCollectionExclusive(md);
         }
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
-            if (md.Name == "TorlafenIconTypeDesign")
+            if (md.Name == "AlfaIconTypeDesign")
             {
                 // The three names are listed in the same order as the Small, Big and Free cases
                 // above; renaming one here must match what the member setter accepts.
-                return new StandardValuesCollection(new TorlafenStrArray("Small,Large,Free", ','));
+                return new StandardValuesCollection(new AlfaStrArray("Small,Large,Free", ','));
             }
             return base.GetMemberCollection(md);
         }
@@ -165,23 +165,23 @@ namespace ZendeLin
         /// Resolves an icon name against the icon set that matches the current icon type; returns
         /// null when the name is not found or the type matches no case.
         /// </summary>
-        public override TorlafenIcon GetIconForValue(string anIconName, TorlafenObjPropDescriptor pd)
+        public override AlfaIcon GetIconForValue(string anIconName, AlfaObjPropDescriptor pd)
         {
-            TorlafenIcon torlafenAttributeIcon = null;
+            AlfaIcon alfaAttributeIcon = null;
             // A failed lookup or cast is logged and yields null instead of reaching the property
             // grid.
             try
             {
-                switch (DiagramIcon.TorlafenIconType)
+                switch (DiagramIcon.AlfaIconType)
                 {
-                    case TorlafenIconType.TorlafenSmallIcon:
-                        torlafenAttributeIcon = (TorlafenIcon)ms.IconManager.SmallIcons.FindByName(anIconName);
+                    case AlfaIconType.AlfaSmallIcon:
+                        alfaAttributeIcon = (AlfaIcon)ms.IconManager.SmallIcons.FindByName(anIconName);
                         break;
-                    case TorlafenIconType.TorlafenBigIcon:
-                        torlafenAttributeIcon = (TorlafenIcon)ms.IconManager.LargeIcons.FindByName(anIconName);
+                    case AlfaIconType.AlfaBigIcon:
+                        alfaAttributeIcon = (AlfaIcon)ms.IconManager.LargeIcons.FindByName(anIconName);
                         break;
-                    case TorlafenIconType.TorlafenFreeIcon:
-                        torlafenAttributeIcon = (TorlafenIcon)ms.IconManager.FreeIcons.FindByName(anIconName);
+                    case AlfaIconType.AlfaFreeIcon:
+                        alfaAttributeIcon = (AlfaIcon)ms.IconManager.FreeIcons.FindByName(anIconName);
                         break;
                 }
             }
@@ -189,7 +189,7 @@ namespace ZendeLin
             {
                 LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
             }
-            return torlafenAttributeIcon;
+            return alfaAttributeIcon;
         }
     }
     #endregion
@@ -197,18 +197,18 @@ namespace ZendeLin
     /// <summary>
     /// Descriptor for a diagram text box; only hides Data.
     /// </summary>
-    public class TorlafenDesignDiagramTextBoxDescriptor : TorlafenObjDescriptor
+    public class AlfaDesignDiagramTextBoxDescriptor : AlfaObjDescriptor
     {
-        public TorlafenDesignDiagramTextBoxDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramObject anObject)
-            : base(aGrid, anObject, "Briritor Diagram TextBox", "ZendeLin.TorlafenDesignDiagramTextBoxTemplate,ZendeLin")
+        public AlfaDesignDiagramTextBoxDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramObject anObject)
+            : base(aGrid, anObject, "Briritor Diagram TextBox", "ZendeLin.AlfaDesignDiagramTextBoxTemplate,ZendeLin")
         {
-            TorlafenObjPropDescriptor opd = (TorlafenObjPropDescriptor)FindMember("Data");
+            AlfaObjPropDescriptor opd = (AlfaObjPropDescriptor)FindMember("Data");
             if (opd != null)
             {
                 opd.Visible = false;
             }
         }
-        public TorlafenDiagramObject DiagramObject { get { return (TorlafenDiagramObject)baseObject; } }
+        public AlfaDiagramObject DiagramObject { get { return (AlfaDiagramObject)baseObject; } }
         protected override string GetAssemblyClass()
         {
             string s = "";
@@ -229,18 +229,18 @@ namespace ZendeLin
     /// <summary>
     /// Descriptor for a diagram link; only hides Data.
     /// </summary>
-    public class TorlafenDesignDiagramLinkDescriptor : TorlafenObjDescriptor
+    public class AlfaDesignDiagramLinkDescriptor : AlfaObjDescriptor
     {
-        public TorlafenDesignDiagramLinkDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramObject anObject)
-            : base(aGrid, anObject, "Briritor Diagram Link", "ZendeLin.TorlafenDesignDiagramLinkTemplate,ZendeLin")
+        public AlfaDesignDiagramLinkDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramObject anObject)
+            : base(aGrid, anObject, "Briritor Diagram Link", "ZendeLin.AlfaDesignDiagramLinkTemplate,ZendeLin")
         {
-            TorlafenObjPropDescriptor opd = (TorlafenObjPropDescriptor)FindMember("Data");
+            AlfaObjPropDescriptor opd = (AlfaObjPropDescriptor)FindMember("Data");
             if (opd != null)
             {
                 opd.Visible = false;
             }
         }
-        public TorlafenDiagramObject DiagramObject { get { return (TorlafenDiagramObject)baseObject; } }
+        public AlfaDiagramObject DiagramObject { get { return (AlfaDiagramObject)baseObject; } }
         protected override string GetAssemblyClass()
         {
             string s = "";
@@ -255,7 +255,7 @@ namespace ZendeLin
                 s = DiagramObject.Owner.AssemblyName;
             return s;
         }
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             bool bModified = base.ChangeMember(md, aVal);
             return bModified;
@@ -266,22 +266,22 @@ namespace ZendeLin
     /// <summary>
     /// Descriptor for rectangles and related node shapes sharing the rectangle template.
     /// </summary>
-    public class TorlafenDesignDiagramRectangleDescriptor : TorlafenDesignDiagramNodeBaseDescriptor
+    public class AlfaDesignDiagramRectangleDescriptor : AlfaDesignDiagramNodeBaseDescriptor
     {
-        public TorlafenDesignDiagramRectangleDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramObject anObject)
-            : base(aGrid, anObject, "Briritor Diagram Rectangle", "ZendeLin.TorlafenDesignDiagramRectangleTemplate,ZendeLin")
+        public AlfaDesignDiagramRectangleDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramObject anObject)
+            : base(aGrid, anObject, "Briritor Diagram Rectangle", "ZendeLin.AlfaDesignDiagramRectangleTemplate,ZendeLin")
         {
-            TorlafenObjPropDescriptor opd = (TorlafenObjPropDescriptor)FindMember("BoxRounded");
+            AlfaObjPropDescriptor opd = (AlfaObjPropDescriptor)FindMember("BoxRounded");
             if (opd != null)
             {
                 // Ellipses and circles reuse this descriptor but have no corners, so the
                 // rounded-box option is hidden for them only.
-                if (baseObject is TorlafenDiagramEllipse || baseObject is TorlafenDiagramCircle)
+                if (baseObject is AlfaDiagramEllipse || baseObject is AlfaDiagramCircle)
                 {
                     opd.Visible = false;
                 }
             }
-            opd = (TorlafenObjPropDescriptor)FindMember("Data");
+            opd = (AlfaObjPropDescriptor)FindMember("Data");
             if (opd != null)
             {
                 opd.Visible = false;
@@ -301,7 +301,7 @@ namespace ZendeLin
                 s = DiagramObject.Owner.AssemblyName;
             return s;
         }
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             bool bModified = base.ChangeMember(md, aVal);
             return bModified;
@@ -313,10 +313,10 @@ namespace ZendeLin
     /// Descriptor for polygonal shapes; which direction member shows depends on the concrete shape
     /// type.
     /// </summary>
-    public class TorlafenDesignDiagramPolygonalDescriptor : TorlafenDesignDiagramNodeBaseDescriptor
+    public class AlfaDesignDiagramPolygonalDescriptor : AlfaDesignDiagramNodeBaseDescriptor
     {
-        public TorlafenDesignDiagramPolygonalDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramObject anObject)
-            : base(aGrid, anObject, "Briritor Diagram Polygonal Object", "ZendeLin.TorlafenDesignDiagramPolygonalTemplate,ZendeLin")
+        public AlfaDesignDiagramPolygonalDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramObject anObject)
+            : base(aGrid, anObject, "Briritor Diagram Polygonal Object", "ZendeLin.AlfaDesignDiagramPolygonalTemplate,ZendeLin")
         {
             // Shape type never changes after construction, so visibility is set once here and is
             // not rechecked in ChangeMember.
@@ -336,7 +336,7 @@ namespace ZendeLin
                 s = DiagramObject.Owner.AssemblyName;
             return s;
         }
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             bool bModified = base.ChangeMember(md, aVal);
             return bModified;
@@ -347,15 +347,15 @@ namespace ZendeLin
         /// </summary>
         protected void SetAttributesVisibility()
         {
-            TorlafenObjPropDescriptor opd = (TorlafenObjPropDescriptor)FindMember("BoxRounded");
+            AlfaObjPropDescriptor opd = (AlfaObjPropDescriptor)FindMember("BoxRounded");
             if (opd != null)
             {
                 opd.Visible = false;
             }
-            opd = (TorlafenObjPropDescriptor)FindMember("DesignEdgeDirection");
+            opd = (AlfaObjPropDescriptor)FindMember("DesignEdgeDirection");
             if (opd != null)
             {
-                if (baseObject is TorlafenDiagramTriangle)
+                if (baseObject is AlfaDiagramTriangle)
                 {
                     opd.Visible = true;
                 }
@@ -364,10 +364,10 @@ namespace ZendeLin
                     opd.Visible = false;
                 }
             }
-            opd = (TorlafenObjPropDescriptor)FindMember("DesignArrowEdgeDirection");
+            opd = (AlfaObjPropDescriptor)FindMember("DesignArrowEdgeDirection");
             if (opd != null)
             {
-                if (baseObject is TorlafenDiagramArrowRect || baseObject is TorlafenDiagramDoubleArrowRect)
+                if (baseObject is AlfaDiagramArrowRect || baseObject is AlfaDiagramDoubleArrowRect)
                 {
                     opd.Visible = true;
                 }
@@ -376,7 +376,7 @@ namespace ZendeLin
                     opd.Visible = false;
                 }
             }
-            opd = (TorlafenObjPropDescriptor)FindMember("Data");
+            opd = (AlfaObjPropDescriptor)FindMember("Data");
             if (opd != null)
             {
                 opd.Visible = false;
@@ -389,37 +389,37 @@ namespace ZendeLin
     /// Member template for diagram groups: name and caption under Common, visibility and
     /// accessibility under Expert.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenDiagramGroupTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaDiagramGroupTemplate
     {
-        [TorlafenDMember("Name", "Name", Group = "Common")]
+        [AlfaDMember("Name", "Name", Group = "Common")]
         public string name;
 
-        [TorlafenDMember("Caption", "Caption", Group = "Common")]
+        [AlfaDMember("Caption", "Caption", Group = "Common")]
         public string Caption;
 
-        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types.", Group = "Expert")]
+        [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.", Group = "Expert")]
         public Visibility visibility;
 
-        [TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.", Group = "Expert")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.", Group = "Expert")]
+        public AlfaAccessibility accessibility;
     }
 
     /// <summary>
     /// Descriptor for a diagram group; needs the diagram manager to check that group names are
     /// unique.
     /// </summary>
-    public class TorlafenDiagramGroupDescriptor : TorlafenObjDescriptor
+    public class AlfaDiagramGroupDescriptor : AlfaObjDescriptor
     {
-        TorlafenDiagramManager dm;
+        AlfaDiagramManager dm;
 
-        public TorlafenDiagramGroupDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramGroup anObject, TorlafenDiagramManager aDM)
-            : base(aGrid, anObject, "Briritor Diagram Group", "ZendeLin.TorlafenDiagramGroupTemplate,ZendeLin")
+        public AlfaDiagramGroupDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramGroup anObject, AlfaDiagramManager aDM)
+            : base(aGrid, anObject, "Briritor Diagram Group", "ZendeLin.AlfaDiagramGroupTemplate,ZendeLin")
         {
             this.dm = aDM;
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // The name is checked before it is stored, so a duplicate throws and the group keeps
             // its old name.
@@ -433,12 +433,12 @@ namespace ZendeLin
             // pushed to all of them and they are flagged for saving.
             if (bModified)
             {
-                TorlafenDiagramGroup adg = (TorlafenDiagramGroup)BaseObject;
+                AlfaDiagramGroup adg = (AlfaDiagramGroup)BaseObject;
 
                 // Notify all diagrams that this diagram group belongs to, to update DiagramGroupName
                 for (int i=0; i < adg.Diagrams.Count; i++)
                 {
-                    TorlafenDiagram ad = adg.Diagrams[i];
+                    AlfaDiagram ad = adg.Diagrams[i];
                     ad.DiagramGroupName = adg.Name;
                     ad.Modified = true;
                 }
@@ -450,10 +450,10 @@ namespace ZendeLin
         /// Throws when another group already uses the name. Finding this same group, such as when
         /// the name is set to its current value, is allowed.
         /// </summary>
-        private void CheckDiagramGroupName(TorlafenMemberDescriptor md, string aName)
+        private void CheckDiagramGroupName(AlfaMemberDescriptor md, string aName)
         {
-            TorlafenDiagramGroup thisAttributeGroup = (TorlafenDiagramGroup)BaseObject;
-            TorlafenDiagramGroup thatAttributeGroup = dm.Groups.FindByName(aName);
+            AlfaDiagramGroup thisAttributeGroup = (AlfaDiagramGroup)BaseObject;
+            AlfaDiagramGroup thatAttributeGroup = dm.Groups.FindByName(aName);
             if (thatAttributeGroup == null)
                 return;
             if (thatAttributeGroup != thisAttributeGroup)
@@ -466,47 +466,47 @@ namespace ZendeLin
     /// <summary>
     /// Pool template; lanes are edited as a collection through DesignColumns.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramPoolTemplate : TorlafenDesignDiagramObjectTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramPoolTemplate : AlfaDesignDiagramObjectTemplate
     {
-        [TorlafenDMember("Pool Text Attr.", "TextAttr", DesignTemplate = "ZendeLin.TorlafenDesignDTextAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Pool Text Attr.", "TextAttr", DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
 
-        [TorlafenDMember("Pool Text", "OriginalContentDesign", DesignEditorType = TorlafenPropGridEditorTypes.TextMultyLine)]
+        [AlfaDMember("Pool Text", "OriginalContentDesign", DesignEditorType = AlfaPropGridEditorTypes.TextMultyLine)]
         public string content;
 
-        [TorlafenDMember("Grid Pen Width", "GridPenWidth")]
+        [AlfaDMember("Grid Pen Width", "GridPenWidth")]
         public int gridPenWidth;
 
-        [TorlafenDMember("Grid Pen Style", "GridPenStyle")]
+        [AlfaDMember("Grid Pen Style", "GridPenStyle")]
         public int gridPenStyle;
 
-        [TorlafenDMember("Title Position", "TitlePosition", HasConverter=true)]
+        [AlfaDMember("Title Position", "TitlePosition", HasConverter=true)]
         public string titlePosition;
 
-        [TorlafenDMember("Title Color", "TitleColor")]
+        [AlfaDMember("Title Color", "TitleColor")]
         public int titleColor;
 
-        [TorlafenDMember("Pool Text Height", "PoolTextHeight")]
+        [AlfaDMember("Pool Text Height", "PoolTextHeight")]
         public int poolTextHeight;
 
-        [TorlafenDMember("Lane Text Height", "LaneTextHeight", Group = "Lane")]
+        [AlfaDMember("Lane Text Height", "LaneTextHeight", Group = "Lane")]
         public int laneTextHeight;
 
-        [TorlafenDMember("Lane Text Attribute", "LaneTextAttr", Group = "Lane", DesignTemplate = "ZendeLin.TorlafenDesignDTextAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Lane Text Attribute", "LaneTextAttr", Group = "Lane", DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public int laneTextAttr;
 
-        [TorlafenDMember("Lanes", "DesignColumns", Group = "Lane", DesignEditorType = TorlafenPropGridEditorTypes.CollectionEditor)]
+        [AlfaDMember("Lanes", "DesignColumns", Group = "Lane", DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor)]
         public int columns;
     }
 
     /// <summary>
     /// This descriptor uses the generic object template, not the pool template.
     /// </summary>
-    public class TorlafenDesignDiagramPoolDescriptor : TorlafenDesignDiagramObjectDescriptor
+    public class AlfaDesignDiagramPoolDescriptor : AlfaDesignDiagramObjectDescriptor
     {
-        public TorlafenDesignDiagramPoolDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramPool anObject)
-            : base(aGrid, anObject, "Briritor Diagram Pool", "ZendeLin.TorlafenDesignDiagramObjectTemplate,ZendeLin")
+        public AlfaDesignDiagramPoolDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramPool anObject)
+            : base(aGrid, anObject, "Briritor Diagram Pool", "ZendeLin.AlfaDesignDiagramObjectTemplate,ZendeLin")
         {
             CheckVisibility();
         }
@@ -515,17 +515,17 @@ namespace ZendeLin
     /// <summary>
     /// Pool descriptor used with the pool template; edits lanes through the collection editor.
     /// </summary>
-    public class TorlafenDesignDiagramPoolWindowsDescriptor : TorlafenDesignDiagramObjectDescriptor, ITorlafenCollectionObjDescriptor
+    public class AlfaDesignDiagramPoolWindowsDescriptor : AlfaDesignDiagramObjectDescriptor, IAlfaCollectionObjDescriptor
     {
-        public TorlafenDesignDiagramPoolWindowsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramObject anObject)
-            : base(aGrid, anObject, "Briritor Diagram Pool", "ZendeLin.TorlafenDesignDiagramPoolTemplate,ZendeLin")
+        public AlfaDesignDiagramPoolWindowsDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramObject anObject)
+            : base(aGrid, anObject, "Briritor Diagram Pool", "ZendeLin.AlfaDesignDiagramPoolTemplate,ZendeLin")
         {
-            TorlafenObjPropDescriptor opd = (TorlafenObjPropDescriptor)FindMember("BoxRounded");
+            AlfaObjPropDescriptor opd = (AlfaObjPropDescriptor)FindMember("BoxRounded");
             if (opd != null)
             {
                 opd.Visible = false;
             }
-            opd = (TorlafenObjPropDescriptor)FindMember("Data");
+            opd = (AlfaObjPropDescriptor)FindMember("Data");
             if (opd != null)
             {
                 opd.Visible = false;
@@ -535,7 +535,7 @@ namespace ZendeLin
         /// Lanes are read and written through the collection-editor methods below, not through the
         /// generic member value.
         /// </summary>
-        public override bool OwnsValue(TorlafenMemberDescriptor md)
+        public override bool OwnsValue(AlfaMemberDescriptor md)
         {
             if (md.Name == "DesignColumns")
             {
@@ -543,7 +543,7 @@ namespace ZendeLin
             }
             return base.OwnsValue(md);
         }
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // Reports the lane change as done without storing it here;
             // SetObjectsFromCollectionEditor has already replaced the columns.
@@ -557,15 +557,15 @@ namespace ZendeLin
         /// The editor receives copies of the columns, so edits reach the pool only when
         /// SetObjectsFromCollectionEditor runs. Any other member gets null.
         /// </summary>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             if (pd.Name == "DesignColumns")
             {
-                TorlafenDiagramPool p = (TorlafenDiagramPool)BaseObject;
+                AlfaDiagramPool p = (AlfaDiagramPool)BaseObject;
                 ArrayList res = new ArrayList();
                 for (int i = 0; i < p.Columns.Count; i++)
                 {
-                    TorlafenDiagramTableColumn c = new TorlafenDiagramTableColumn((TorlafenDiagramTableColumn)p.Columns[i]);
+                    AlfaDiagramTableColumn c = new AlfaDiagramTableColumn((AlfaDiagramTableColumn)p.Columns[i]);
                     res.Add(c);
                 }
                 return res;
@@ -576,15 +576,15 @@ namespace ZendeLin
         /// Replaces every pool column with the edited list in its order; an empty list leaves the
         /// pool with no lanes.
         /// </summary>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             if (pd.Name == "DesignColumns")
             {
-                TorlafenDiagramPool p = (TorlafenDiagramPool)BaseObject;
+                AlfaDiagramPool p = (AlfaDiagramPool)BaseObject;
                 p.Columns.Clear();
                 for (int i = 0; i < resArray.Count; i++)
                 {
-                    TorlafenDiagramTableColumn result = (TorlafenDiagramTableColumn)resArray[i];
+                    AlfaDiagramTableColumn result = (AlfaDiagramTableColumn)resArray[i];
                     p.Columns.Add(result);
                 }
                 return p.Columns;
@@ -594,36 +594,36 @@ namespace ZendeLin
         /// <summary>
         /// A lane added in the editor starts with the text "NewColumn".
         /// </summary>
-        object ITorlafenCollectionObjDescriptor.CreatePropertyInstance(TorlafenObjPropDescriptor property, IList aCollection)
+        object IAlfaCollectionObjDescriptor.CreatePropertyInstance(AlfaObjPropDescriptor property, IList aCollection)
         {
             if (property.Name == "DesignColumns")
-                return new TorlafenDiagramTableColumn("NewColumn");
+                return new AlfaDiagramTableColumn("NewColumn");
             return null;
         }
-        object ITorlafenCollectionObjDescriptor.CreatePropertyObjectDescriptor(ITorlafenPropertyGrid aPropGrid, object obj)
+        object IAlfaCollectionObjDescriptor.CreatePropertyObjectDescriptor(IAlfaPropertyGrid aPropGrid, object obj)
         {
-            if (obj is TorlafenDiagramTableColumn)
-                return new TorlafenDesignDiagramTableColumnDescriptor(aPropGrid, (TorlafenDiagramTableColumn)obj);
+            if (obj is AlfaDiagramTableColumn)
+                return new AlfaDesignDiagramTableColumnDescriptor(aPropGrid, (AlfaDiagramTableColumn)obj);
             return null;
         }
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "TitlePosition")
                 return true;
             return base.HasMemberCollection(md);
         }
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "TitlePosition")
                 return true;
             return base.IsMemberCollectionExclusive(md);
         }
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "TitlePosition")
             {
                 // Fixed title position choices; the value is stored as the chosen string.
-                return new StandardValuesCollection(new TorlafenStrArray("Left,Top,Right,Bottom", ','));
+                return new StandardValuesCollection(new AlfaStrArray("Left,Top,Right,Bottom", ','));
             }
             return base.GetMemberCollection(md);
         }
@@ -632,23 +632,23 @@ namespace ZendeLin
     /// <summary>
     /// Member template for one lane column: text, color and width.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramTableColumnTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramTableColumnTemplate
     {
-        [TorlafenDMember("Text", "Text", DesignEditorType = TorlafenPropGridEditorTypes.TextMultyLine)]
+        [AlfaDMember("Text", "Text", DesignEditorType = AlfaPropGridEditorTypes.TextMultyLine)]
         public string text;
 
-        [TorlafenDMember("Color", "Color")]
+        [AlfaDMember("Color", "Color")]
         public int color;
 
-        [TorlafenDMember("Width", "Width")]
+        [AlfaDMember("Width", "Width")]
         public int width;
     }
 
-    public class TorlafenDesignDiagramTableColumnDescriptor : TorlafenObjDescriptor
+    public class AlfaDesignDiagramTableColumnDescriptor : AlfaObjDescriptor
     {
-        public TorlafenDesignDiagramTableColumnDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramTableColumn anObject)
-            : base(aGrid, anObject, "Briritor Diagram Table Column", "ZendeLin.TorlafenDesignDiagramTableColumnTemplate,ZendeLin")
+        public AlfaDesignDiagramTableColumnDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramTableColumn anObject)
+            : base(aGrid, anObject, "Briritor Diagram Table Column", "ZendeLin.AlfaDesignDiagramTableColumnTemplate,ZendeLin")
         {
         }
     }
@@ -657,58 +657,58 @@ namespace ZendeLin
     /// <summary>
     /// Template for diagram-wide options; Attributes is shown but cannot be edited.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenDesignDiagramOptionsTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaDesignDiagramOptionsTemplate
     {
-        [TorlafenDMember("Format", "Format", HasConverter = true)]
+        [AlfaDMember("Format", "Format", HasConverter = true)]
         public string format;
 
-        [TorlafenDMember("Lock Toolbox Item", "LockToolboxItem")]
+        [AlfaDMember("Lock Toolbox Item", "LockToolboxItem")]
         public bool bLockToolboxItem;
 
-        [TorlafenDMember("Landscape", "Landscape")]
+        [AlfaDMember("Landscape", "Landscape")]
         public bool bLandscape;
 
-        [TorlafenDMember("Layout Mode", "LayoutMode")]
+        [AlfaDMember("Layout Mode", "LayoutMode")]
         public bool bLayoutMode;
 
-        [TorlafenDMember("Attributes", "Attributes", IsEditable = false, DesignTemplate = "ZendeLin.TorlafenDiagramAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Attributes", "Attributes", IsEditable = false, DesignTemplate = "ZendeLin.AlfaDiagramAttributesTemplate,ZendeLin")]
         public string attributes;
     }
 
-    public class TorlafenDesignDiagramOptionsDescriptor : TorlafenObjDescriptor
+    public class AlfaDesignDiagramOptionsDescriptor : AlfaObjDescriptor
     {
-        public TorlafenDesignDiagramOptionsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramOptions aDiagramOptions)
-            : base(aGrid, aDiagramOptions, "Briritor Diagram", "ZendeLin.TorlafenDesignDiagramOptionsTemplate,ZendeLin")
+        public AlfaDesignDiagramOptionsDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramOptions aDiagramOptions)
+            : base(aGrid, aDiagramOptions, "Briritor Diagram", "ZendeLin.AlfaDesignDiagramOptionsTemplate,ZendeLin")
         {
         }
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Format")
                 return true;
             return base.HasMemberCollection(md);
         }
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "Format")
                 return true;
             return base.IsMemberCollectionExclusive(md);
         }
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Format")
             {
                 // Format choices come from the diagram's standard format names, so the list
                 // follows that set.
-                return new StandardValuesCollection(TorlafenDiagram.StandardFormats.GetNames());
+                return new StandardValuesCollection(AlfaDiagram.StandardFormats.GetNames());
             }
             return base.GetMemberCollection(md);
         }
-        public override object ConvertMemberFrom(TorlafenMemberDescriptor md, System.Globalization.CultureInfo ci, object val)
+        public override object ConvertMemberFrom(AlfaMemberDescriptor md, System.Globalization.CultureInfo ci, object val)
         {
             return base.ConvertMemberFrom(md, ci, val);
         }
-        public override object ConvertMemberTo(TorlafenMemberDescriptor md, System.Globalization.CultureInfo ci, object val, System.Type aType)
+        public override object ConvertMemberTo(AlfaMemberDescriptor md, System.Globalization.CultureInfo ci, object val, System.Type aType)
         {
             return base.ConvertMemberTo(md, ci, val, aType);
         }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
@@ -8,16 +8,16 @@ namespace ZendeLin
     /// <summary>
     /// Template that exposes a rectangle as X, Y, Width and Height.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenDRectTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaDRectTemplate
     {
-        [TorlafenDMember("X", "X")] 
+        [AlfaDMember("X", "X")] 
         public double x;
-        [TorlafenDMember("Y", "Y")]
+        [AlfaDMember("Y", "Y")]
         public double y;
-        [TorlafenDMember("Width", "Width")]
+        [AlfaDMember("Width", "Width")]
         public double width;
-        [TorlafenDMember("Height", "Height")]
+        [AlfaDMember("Height", "Height")]
         public double Height;
     }
     #endregion
@@ -27,34 +27,34 @@ namespace ZendeLin
     /// Base template shared by the diagram object templates. Its Data member is hidden by every
     /// descriptor that looks it up.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenDiagramObjectTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaDiagramObjectTemplate
     {
-        [TorlafenDMember("Background Color", "BackColor")]
+        [AlfaDMember("Background Color", "BackColor")]
         public string backColor;
 
-        [TorlafenDMember("Opacity", "Opacity")]
+        [AlfaDMember("Opacity", "Opacity")]
         public string opacity;
 
-        [TorlafenDMember("Pen Attributes", "PenAttr", DesignTemplate = "ZendeLin.TorlafenDPenAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Pen Attributes", "PenAttr", DesignTemplate = "ZendeLin.AlfaDPenAttributesTemplate,ZendeLin")]
         public string penAttr;
 
         /// <summary>
         /// Data is labelled Title Position and uses a converter. The descriptors hide it, and pools
         /// offer their title position through the TitlePosition member instead.
         /// </summary>
-        [TorlafenDMember("Title Position", "Data", HasConverter = true)]
+        [AlfaDMember("Title Position", "Data", HasConverter = true)]
         public string data;
     }
     #endregion
     #region Polygon Template
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenDiagramPolygonTemplate : TorlafenDiagramObjectTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaDiagramPolygonTemplate : AlfaDiagramObjectTemplate
     {
-        [TorlafenDMember("Background Brush Type", "BackBrushType")]
+        [AlfaDMember("Background Brush Type", "BackBrushType")]
         public int backBrushType;
 
-        [TorlafenDMember("Background Brush Def", "BackBrushDef", DesignTemplate = "ZendeLin.TorlafenDBackBrushTemplate,ZendeLin")]
+        [AlfaDMember("Background Brush Def", "BackBrushDef", DesignTemplate = "ZendeLin.AlfaDBackBrushTemplate,ZendeLin")]
         public string backBrushDef;
     }
     #endregion
@@ -64,28 +64,28 @@ namespace ZendeLin
     /// Node template. Its BoxRounded member is the one the rectangle and polygon descriptors hide
     /// for shapes that cannot use it.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenDiagramNodeBaseTemplate : TorlafenDiagramObjectTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaDiagramNodeBaseTemplate : AlfaDiagramObjectTemplate
     {
-        [TorlafenDMember("Text Attributes", "TextAttr", DesignTemplate = "ZendeLin.TorlafenDesignDTextAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Text Attributes", "TextAttr", DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
 
-        [TorlafenDMember("Shadow", "Shadow")]
+        [AlfaDMember("Shadow", "Shadow")]
         public string shadow;
 
-        [TorlafenDMember("Text", "OriginalContent", DesignEditorType = TorlafenPropGridEditorTypes.TextMultyLine)]
+        [AlfaDMember("Text", "OriginalContent", DesignEditorType = AlfaPropGridEditorTypes.TextMultyLine)]
         public string content;
 
-        [TorlafenDMember("Rounded Box", "BoxRounded")]
+        [AlfaDMember("Rounded Box", "BoxRounded")]
         public bool rounded;
 
-        [TorlafenDMember("Double Border", "BoxDoubleBorder")]
+        [AlfaDMember("Double Border", "BoxDoubleBorder")]
         public bool doubleBorder;
 
-        [TorlafenDMember("Background Brush Type", "BackBrushType")]
+        [AlfaDMember("Background Brush Type", "BackBrushType")]
         public int backBrushType;
 
-        [TorlafenDMember("Background Brush Def", "BackBrushDef", DesignTemplate = "ZendeLin.TorlafenDBackBrushTemplate,ZendeLin")]
+        [AlfaDMember("Background Brush Def", "BackBrushDef", DesignTemplate = "ZendeLin.AlfaDBackBrushTemplate,ZendeLin")]
         public string backBrushDef;
     }
     #endregion
@@ -95,22 +95,22 @@ namespace ZendeLin
     /// Text box template; the same members as the node template except for the rounded-box and
     /// double-border options.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenDiagramTextBoxTemplate : TorlafenDiagramObjectTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaDiagramTextBoxTemplate : AlfaDiagramObjectTemplate
     {
-        [TorlafenDMember("Text Attributes", "TextAttr", DesignTemplate = "ZendeLin.TorlafenDesignDTextAttributesTemplate,ZendeLin")]
+        [AlfaDMember("Text Attributes", "TextAttr", DesignTemplate = "ZendeLin.AlfaDesignDTextAttributesTemplate,ZendeLin")]
         public string textAttr;
 
-        [TorlafenDMember("Shadow", "Shadow")]
+        [AlfaDMember("Shadow", "Shadow")]
         public string shadow;
 
-        [TorlafenDMember("Text", "OriginalContent", DesignEditorType = TorlafenPropGridEditorTypes.TextMultyLine)]
+        [AlfaDMember("Text", "OriginalContent", DesignEditorType = AlfaPropGridEditorTypes.TextMultyLine)]
         public string content;
 
-        [TorlafenDMember("Backgroundv Brush Type", "BackBrushType")]
+        [AlfaDMember("Backgroundv Brush Type", "BackBrushType")]
         public int backBrushType;
 
-        [TorlafenDMember("Background Brush Def", "BackBrushDef", DesignTemplate = "ZendeLin.TorlafenDBackBrushTemplate,ZendeLin")]
+        [AlfaDMember("Background Brush Def", "BackBrushDef", DesignTemplate = "ZendeLin.AlfaDBackBrushTemplate,ZendeLin")]
         public string backBrushDef;
     }
     #endregion
@@ -119,8 +119,8 @@ namespace ZendeLin
     /// Adds nothing to the node template; kept as its own class so rectangles have a template name
     /// of their own.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenDiagramRectangleTemplate : TorlafenDiagramNodeBaseTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaDiagramRectangleTemplate : AlfaDiagramNodeBaseTemplate
     {
     }
     #endregion

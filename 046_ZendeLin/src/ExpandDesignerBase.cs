@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using System.Linq;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using ajaxct;
 using PrideRen;
@@ -21,7 +21,7 @@ namespace ZendeLin
         private RepositoryManager _repoManager = null;
         #endregion
         #region De/Constructors
-        public ExpandDesignerBase(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+        public ExpandDesignerBase(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
         {
         }
         #endregion
@@ -77,11 +77,11 @@ namespace ZendeLin
                     // The analyzer takes a list, so the single selected definition is wrapped in a
                     // one-item list.
                     List<IDefAttributes> objList = new List<IDefAttributes> { iAttr };
-                    TorlafenMMAnalyzer mma = new TorlafenMMAnalyzer(ms);
+                    AlfaMMAnalyzer mma = new AlfaMMAnalyzer(ms);
                     mma.GetObjectsUsage("", objList);
                     // An empty or null usage data set becomes an info message instead of an empty
                     // report.
-                    if (!TorlafenDataSet.IsNullOrEmpty(mma.UsageDataSet))
+                    if (!AlfaDataSet.IsNullOrEmpty(mma.UsageDataSet))
                         state.ReportDataSet = mma.UsageDataSet;
                     else
                         state.InfoMessage = Tr.Translate("No usage has been found");
@@ -91,12 +91,12 @@ namespace ZendeLin
         }
         public virtual void RenameObject(IDefAttributes aDef, String oldName)
         {
-            TorlafenMMDesignManager.RenameObject(ms, aDef, oldName, GetEmbeddedObjectOwner(aDef));
+            AlfaMMDesignManager.RenameObject(ms, aDef, oldName, GetEmbeddedObjectOwner(aDef));
         }
 
         public virtual void DeleteObject(IDefAttributes aDef)
         {
-            TorlafenMMDesignManager.DeleteObject(ms, aDef, GetEmbeddedObjectOwner(aDef));
+            AlfaMMDesignManager.DeleteObject(ms, aDef, GetEmbeddedObjectOwner(aDef));
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace ZendeLin
             return null;
         }
 
-        public virtual void SetRepositoryNodeImage(TorlafenExplNode aNode)
+        public virtual void SetRepositoryNodeImage(AlfaExplNode aNode)
         {
             // Without a connected repository no node image is changed.
             if (RepoManager == null || !RepoManager.IsConnected)
@@ -123,7 +123,7 @@ namespace ZendeLin
         /// Returns true when the caller may drop or free the last menu item; the undo branch ends
         /// with its own separator and returns false.
         /// </summary>
-        public virtual bool AddRepositoryMenu(WebDesignerMenu cMenu, TorlafenExplNode aNode)
+        public virtual bool AddRepositoryMenu(WebDesignerMenu cMenu, AlfaExplNode aNode)
         {
             if (RepoManager == null || !RepoManager.IsConnected)
                 return false;

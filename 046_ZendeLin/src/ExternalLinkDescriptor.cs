@@ -1,6 +1,6 @@
 using System;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -8,7 +8,7 @@ namespace ZendeLin
 {
 	public class ExternalLinkDescriptor : DesignerNodeDescriptor
 	{
-		public ExternalLinkDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+		public ExternalLinkDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
 			base(aGrid, aNode, aDesigner, "External Link", "ZendeLin.ExternalLinkTemplate,ZendeLin")
         {
             EnableFields();
@@ -18,7 +18,7 @@ namespace ZendeLin
 		/// Visibility is refreshed after each change so toggling EmailLink swaps the shown fields
 		/// at once.
 		/// </summary>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
 		{
             bool result = base.ChangeMember(md, aVal);
             EnableFields();

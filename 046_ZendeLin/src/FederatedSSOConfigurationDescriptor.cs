@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -9,24 +9,24 @@ namespace ZendeLin
     /// Identity provider settings are given either by a metadata URL or by a local metadata XML
     /// file. The service provider certificate is a .pfx file opened with the password field.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class FederatedSSOConfigurationTemplate
     {
-        [TorlafenDMember("Identity Provider Metadata URL", "ProviderUrl", Group = "Configuration Details")]
+        [AlfaDMember("Identity Provider Metadata URL", "ProviderUrl", Group = "Configuration Details")]
         public string providerUrl;
 
         /// <summary>
         /// FileMustExist makes the file picker accept only an existing file.
         /// </summary>
-        [TorlafenDMember("Identity Provider Metadata File", "IdpConfigFile", Group = "Configuration Details", 
-            DesignEditorType = TorlafenPropGridEditorTypes.FileDropDown, FileFilter = "Idp Configuration Filee (*.xml)|*.xml", FileMustExist = true)]
+        [AlfaDMember("Identity Provider Metadata File", "IdpConfigFile", Group = "Configuration Details", 
+            DesignEditorType = AlfaPropGridEditorTypes.FileDropDown, FileFilter = "Idp Configuration Filee (*.xml)|*.xml", FileMustExist = true)]
         public string idpConfigFile;
 
-        [TorlafenDMember("Service Provider Certificate Password", "CertificatePassword", Group = "Configuration Details")]
+        [AlfaDMember("Service Provider Certificate Password", "CertificatePassword", Group = "Configuration Details")]
         public string certificatePassword;
 
-        [TorlafenDMember("Service Provider Certificate File", "SpCertificateFile", Group = "Configuration Details", 
-            DesignEditorType = TorlafenPropGridEditorTypes.FileDropDown, FileFilter = "Certificate Files (*.pfx)|*.pfx", FileMustExist = true)]
+        [AlfaDMember("Service Provider Certificate File", "SpCertificateFile", Group = "Configuration Details", 
+            DesignEditorType = AlfaPropGridEditorTypes.FileDropDown, FileFilter = "Certificate Files (*.pfx)|*.pfx", FileMustExist = true)]
         public string spCertificateFile;
     }
 
@@ -34,9 +34,9 @@ namespace ZendeLin
     /// This descriptor adds no validation or change logic. Every edit goes through the
     /// TorlafenObjDescriptor defaults.
     /// </summary>
-    public class FederatedSSOConfigurationDescriptor : TorlafenObjDescriptor
+    public class FederatedSSOConfigurationDescriptor : AlfaObjDescriptor
     {
-        public FederatedSSOConfigurationDescriptor(ITorlafenPropertyGrid aGrid, FederatedSsoConfiguration aConfiguration) 
+        public FederatedSSOConfigurationDescriptor(IAlfaPropertyGrid aGrid, FederatedSsoConfiguration aConfiguration) 
             : base(aGrid, aConfiguration, "Federated SSO Configuration", "ZendeLin.FederatedSSOConfigurationTemplate,ZendeLin")
         {
         }

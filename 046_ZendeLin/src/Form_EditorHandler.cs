@@ -1,6 +1,6 @@
 using System;
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using ZendeLin.Expand;
 
@@ -9,29 +9,29 @@ namespace ZendeLin
     /// <summary>
     /// Handler for the dialog that adds a publication control to a report layout.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    public class PublicationControlDialogHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class PublicationControlDialogHandler : AlfaExecutable
     {
-        private TorlafenControlDefArray allControls = null;
+        private AlfaControlDefArray allControls = null;
 
         public PublicationControlDialogHandler()
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView){
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView){
             try
             {
                 ReportDesigner reportDesigner = aView.Activator as ReportDesigner;
                 // A survey designer holds its report designer, so both kinds of activator lead to
                 // the same report.
-                if (reportDesigner == null && aView.Activator is TorlafenSurveyDesigner)
+                if (reportDesigner == null && aView.Activator is AlfaSurveyDesigner)
                 {
-                    reportDesigner = (aView.Activator as TorlafenSurveyDesigner).ReportDesigner;
+                    reportDesigner = (aView.Activator as AlfaSurveyDesigner).ReportDesigner;
                 }
                 // The selected tree node's tag is expected to hold the report being edited; any
                 // other activator or tag ends in the catch below.
-                TorlafenReport report = reportDesigner.SelectedNode.Tag as TorlafenReport;
+                AlfaReport report = reportDesigner.SelectedNode.Tag as AlfaReport;
                 if (report.ViewDef != null)
                 {
                     // All control definitions are read once on entering the view and shared by the
@@ -47,8 +47,8 @@ namespace ZendeLin
 
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetMasterControls(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetMasterControls(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -57,11 +57,11 @@ namespace ZendeLin
                 if (allControls != null)
                 {
                     string firstMaster = "";
-                    TorlafenStrArray ids = new TorlafenStrArray();
-                    TorlafenStrArray texts = new TorlafenStrArray();
+                    AlfaStrArray ids = new AlfaStrArray();
+                    AlfaStrArray texts = new AlfaStrArray();
                     for (int i = 0; i < allControls.Count; i++)
                     {
-                        TorlafenControlDef ctrlDef = allControls[i];
+                        AlfaControlDef ctrlDef = allControls[i];
                         // Only presentation controls count as sources, and existing publication
                         // controls are left out so a publication area cannot take another
                         // publication as its source.
@@ -76,7 +76,7 @@ namespace ZendeLin
                             string txt = ctrlDef.SubType + " (" + ctrlDef.Name +")";
                             // This object is never used after it is built; only the ids and texts
                             // arrays feed the data set.
-                            TorlafenToString x = new TorlafenToString(aCtrl.Name, txt);
+                            AlfaToString x = new AlfaToString(aCtrl.Name, txt);
                             ids.Add(ctrlDef.Name);
                             texts.Add(txt);
                         }
@@ -112,18 +112,18 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetPages(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetPages(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
                 if (allControls != null)
                 {
-                    TorlafenStrArray ids = new TorlafenStrArray();
-                    TorlafenStrArray texts = new TorlafenStrArray();
+                    AlfaStrArray ids = new AlfaStrArray();
+                    AlfaStrArray texts = new AlfaStrArray();
                     for (int i = 0; i < allControls.Count; i++)
                     {
-                        TorlafenControlDef ctrlDef = allControls[i];
+                        AlfaControlDef ctrlDef = allControls[i];
                         // Page entries are shown as "caption (name)", while the name is what gets
                         // stored.
                         if (ctrlDef.Type.Equals("Page"))
@@ -154,14 +154,14 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetDock(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetDock(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
                 // Dock positions are a fixed list, so this control is always filled; Bottom is
                 // selected first by default.
-                TorlafenStrArray dockStrs = new TorlafenStrArray("Bottom,Top,Left,Right,Fill", ',');
+                AlfaStrArray dockStrs = new AlfaStrArray("Bottom,Top,Left,Right,Fill", ',');
                 aCtrl.DataSet = Cntx.CreateStringDataSet(dockStrs, true, true, false);
                 aCtrl.DataSet.Select(0, true);
             }
@@ -171,8 +171,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             // Changes are saved only when the dialog is confirmed; cancelling leaves the report
             // untouched.
@@ -181,11 +181,11 @@ namespace ZendeLin
                 try
                 {
                     ReportDesigner reportDesigner = aView.Activator as ReportDesigner;
-                    if (reportDesigner == null && aView.Activator is TorlafenSurveyDesigner)
+                    if (reportDesigner == null && aView.Activator is AlfaSurveyDesigner)
                     {
-                        reportDesigner = ((TorlafenSurveyDesigner)aView.Activator).ReportDesigner;
+                        reportDesigner = ((AlfaSurveyDesigner)aView.Activator).ReportDesigner;
                     }
-                    TorlafenReport report = reportDesigner.SelectedNode.Tag as TorlafenReport;
+                    AlfaReport report = reportDesigner.SelectedNode.Tag as AlfaReport;
                     if (report.ViewDef != null)
                     {
                         // These context values are read by combo name, so the combo names in the
@@ -217,7 +217,7 @@ namespace ZendeLin
      * */
     public class ADIF_Debugger
     {
-        TorlafenModelSource ms;
+        AlfaModelSource ms;
         ADIF_Arguments args;
         ADIF_Scheme scheme;
 
@@ -226,7 +226,7 @@ namespace ZendeLin
          * @param aMS - referencja na obiekt TorlafenModelSource
          * @param aScheme - referencja na debugowany obiekt schematu klasy ADIF_Scheme
          * */
-        public ADIF_Debugger(TorlafenModelSource aMS, ADIF_Scheme aScheme)
+        public ADIF_Debugger(AlfaModelSource aMS, ADIF_Scheme aScheme)
         {
             ms = aMS;
             scheme = aScheme;
@@ -246,12 +246,12 @@ namespace ZendeLin
          * */
         private void CreateLogFile()
         {
-            TorlafenLogWriter log = new TorlafenLogWriter();
+            AlfaLogWriter log = new AlfaLogWriter();
             // Each debug run overwrites the log, and every entry is flushed at once so the file
             // stays readable while the process runs.
             log.IsAppendMode = false;
             log.IsAutoFlush = true;
-            string fName = TorlafenRunTimeEnv.GetTmpPhysFileName("ADIF_LOG.log");
+            string fName = AlfaRunTimeEnv.GetTmpPhysFileName("ADIF_LOG.log");
             log.Open(fName);
             // The log is attached to the model source's context, so later writes in that context
             // go to this file.
@@ -296,17 +296,17 @@ namespace ZendeLin
      * */ 
     class ADIF_Debug_Table
     {
-        TorlafenClass torlafenClass = null;
+        AlfaClass alfaClass = null;
         String name = "";
 
         /**
          * Konstruktor klasy ADIF_Debug_Table
          * @param aClass - referencja na wskazaną klasę
          * */ 
-        internal ADIF_Debug_Table(TorlafenClass aClass)
+        internal ADIF_Debug_Table(AlfaClass aClass)
         {
             // The table name is taken from the class's database table name.
-            torlafenClass = aClass;
+            alfaClass = aClass;
             name = aClass.DBTableName;
         }//ctor
         
@@ -322,9 +322,9 @@ namespace ZendeLin
          * Metoda dostępowa do klasy
          * @return klasa lub null
          * */ 
-        internal TorlafenClass Class
+        internal AlfaClass Class
         {
-            get { return torlafenClass; }
+            get { return alfaClass; }
         }//prop Class
 
         /**

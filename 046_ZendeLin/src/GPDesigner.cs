@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Reflection;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using ZendeLin.ExpandWeb_Old;
@@ -18,7 +18,7 @@ namespace ZendeLin
 		{
 			private GPProject project = null;
 
-			public GPDesignerSettings(TorlafenExplorer anExpl, string aKey, GPProject aProject)
+			public GPDesignerSettings(AlfaExplorer anExpl, string aKey, GPProject aProject)
 			: base(anExpl, aKey)
 			{
 				project = aProject;
@@ -87,7 +87,7 @@ namespace ZendeLin
 			private string		msgString = "";
 			private string		promptCommand = "None";
 			private List<InvalidLink> invalidLinks = new List<InvalidLink>();
-			private List<TorlafenExplNode> nodesToRebuild = new List<TorlafenExplNode>();
+			private List<AlfaExplNode> nodesToRebuild = new List<AlfaExplNode>();
 			private PrideRen.Expand.WebDesignerMenu	menu = null;
 			private ArrayList toReorder = null;
 
@@ -185,7 +185,7 @@ namespace ZendeLin
 				set { toReorder = value; }
 			}
 
-			public void AddNodeToRebuild(TorlafenExplNode aNode)
+			public void AddNodeToRebuild(AlfaExplNode aNode)
 			{
 				bool bAdd = true;
 				if (nodesToRebuild.IndexOf(aNode) >= 0)
@@ -196,7 +196,7 @@ namespace ZendeLin
 				{
 					for (int n = nodesToRebuild.Count - 1; n >= 0; n--)
 					{
-						TorlafenExplNode nd = nodesToRebuild[n];
+						AlfaExplNode nd = nodesToRebuild[n];
 						if (IsSameBranch(nd, aNode))
 						{
 							bAdd = false;
@@ -215,7 +215,7 @@ namespace ZendeLin
 				if (bAdd) nodesToRebuild.Add(aNode);
 			}
 
-			public List<TorlafenExplNode> GetNodesToRebuild()
+			public List<AlfaExplNode> GetNodesToRebuild()
 			{
 				return nodesToRebuild;
 			}
@@ -224,7 +224,7 @@ namespace ZendeLin
 
 
 		private GPProject project = null;
-		private TorlafenExplNode projectNode = null;
+		private AlfaExplNode projectNode = null;
 		CommandResponse resp = null;
 
 		const string ModuleName = "GPDesigner";
@@ -234,11 +234,11 @@ namespace ZendeLin
 		//--------------------------------------------------------------------
 
 
-		public GPDesigner(TorlafenView aView, TorlafenControl aControl)
+		public GPDesigner(AlfaView aView, AlfaControl aControl)
 		: base(aView, aControl)
 		{
 			settingsKey = ModuleName;
-			grid = new TorlafenPresentationPropertyGrid(ms, this);
+			grid = new AlfaPresentationPropertyGrid(ms, this);
 			grid.Id = id + "_grid";
 			CreateToolbarButtons();
 			resp = new CommandResponse();
@@ -249,7 +249,7 @@ namespace ZendeLin
 			get { return project; }
 		}
 
-		public TorlafenExplNode ProjectNode
+		public AlfaExplNode ProjectNode
 		{
 			get { return projectNode; }
 			set { projectNode = value; }
@@ -299,7 +299,7 @@ namespace ZendeLin
 
 		private void CreateToolbarButtons()
 		{
-			TorlafenButton btn = rootButton.CreateChildButton();
+			AlfaButton btn = rootButton.CreateChildButton();
 			btn.Name = "OnNewProject";
 			btn.Caption = Tr.Translate("New Guide Page Project");
 			btn.Id = "gpdnewprojectbtn";
@@ -332,7 +332,7 @@ namespace ZendeLin
 		// Button IsEnabled
 		//--------------------------------------------------------------------
 
-		public override bool IsButtonEnabled(TorlafenButton aBtn)
+		public override bool IsButtonEnabled(AlfaButton aBtn)
 		{
 			bool enabled = true;
 			
@@ -367,7 +367,7 @@ namespace ZendeLin
 		private void OnSelectTreeNode(PresentationEvent ev)
 		{
 			string id = (string)ev.Arg;
-			TorlafenExplNode item = GetTreeNodeById(id);
+			AlfaExplNode item = GetTreeNodeById(id);
 			resp.UpdatePreview = MustUpdatePreview(item);
 			SelectNode(item);
 		}
@@ -375,7 +375,7 @@ namespace ZendeLin
 		private void OnExpandTreeNode(PresentationEvent ev)
 		{
 			string id = (string)ev.Arg;
-			TorlafenExplNode item = GetTreeNodeById(id);
+			AlfaExplNode item = GetTreeNodeById(id);
 			item.IsExpanded = true;
 			resp.UpdatePreview = false;
 			resp.UpdateGrid = false;
@@ -384,13 +384,13 @@ namespace ZendeLin
 		private void OnCollapseTreeNode(PresentationEvent ev)
 		{
 			string id = (string)ev.Arg;
-			TorlafenExplNode item = GetTreeNodeById(id);
+			AlfaExplNode item = GetTreeNodeById(id);
 			item.IsExpanded = false;
 			resp.UpdateGrid = false;
 			resp.UpdatePreview = false;
 			if (explorer.SelectedNode != null && explorer.SelectedNode != item)
 			{
-				TorlafenExplNode en = item.FindNodeById(explorer.SelectedNode.Id);
+				AlfaExplNode en = item.FindNodeById(explorer.SelectedNode.Id);
 				if (en != null)
 				{
 					resp.UpdatePreview = MustUpdatePreview(item);
@@ -411,9 +411,9 @@ namespace ZendeLin
 			resp.UpdatePreview = false;
 		}
 
-		public TorlafenStrArray GetProjectsForCombobox()
+		public AlfaStrArray GetProjectsForCombobox()
 		{
-			TorlafenStrArray arr = new TorlafenStrArray();
+			AlfaStrArray arr = new AlfaStrArray();
 			
 			for (int i = 0; i < ms.GPManager.DesignProjects.Count; i++)
 			{
@@ -444,14 +444,14 @@ namespace ZendeLin
 
 		private void BuildExplorer(GPStartPageBase toSelect)
 		{
-			explorer = new TorlafenExplorer(ms);
-			projectNode = (TorlafenExplNode)explorer.RootNode.CreateNode("");
+			explorer = new AlfaExplorer(ms);
+			projectNode = (AlfaExplNode)explorer.RootNode.CreateNode("");
 			projectNode.Text = GetProjectNodeCaption();
 			projectNode.Tag = project;
 			projectNode.Picture = "gpd_project";
 			projectNode.HasMenu = HasMenu(Project);
 
-			TorlafenExplNode piNode = (TorlafenExplNode)projectNode.CreateNode(Tr.Translate("Personal Info (Design)"));
+			AlfaExplNode piNode = (AlfaExplNode)projectNode.CreateNode(Tr.Translate("Personal Info (Design)"));
 			piNode.Picture = GetTopicNodeImage(project.PersonalInfoTopic);
 			piNode.Tag = project.PersonalInfoTopic;
 
@@ -469,23 +469,23 @@ namespace ZendeLin
 					}
 				}
 
-				TorlafenExplNode toSelectNode = null;
+				AlfaExplNode toSelectNode = null;
 
 				for (int i = 0; i < project.StartPages.Count; i++)
 				{
 					GPStartPage p = project.StartPages[i];
-					TorlafenExplNode pNode = BuildPageNode(p);
+					AlfaExplNode pNode = BuildPageNode(p);
 					if (p == toSelect) toSelectNode = pNode;
 				}
 
 				for (int i = 0; i < project.StartViews.Count; i++)
 				{
 					GPStartView v = project.StartViews[i];
-					TorlafenExplNode gvNode = BuildGuideViewNode(v);
+					AlfaExplNode gvNode = BuildGuideViewNode(v);
 					if (v == toSelect) toSelectNode = gvNode;
 				}
 
-				TorlafenExplNode stylesContNode = (TorlafenExplNode)projectNode.CreateNode(project.Styles.DisplayName);
+				AlfaExplNode stylesContNode = (AlfaExplNode)projectNode.CreateNode(project.Styles.DisplayName);
 				stylesContNode.Picture = "gpd_stylescontainer";
 				stylesContNode.Tag = project.Styles;
 				stylesContNode.HasMenu = HasMenu(project.Styles);
@@ -501,9 +501,9 @@ namespace ZendeLin
 			}
 		}
 
-		private TorlafenExplNode BuildPageNode(GPStartPage aPage)
+		private AlfaExplNode BuildPageNode(GPStartPage aPage)
 		{
-			TorlafenExplNode pageNode = (TorlafenExplNode)projectNode.CreateNode(aPage.DisplayName);
+			AlfaExplNode pageNode = (AlfaExplNode)projectNode.CreateNode(aPage.DisplayName);
 			pageNode.Tag = aPage;
 			pageNode.Picture = "GuidePage.png";
 			RebuildPageNode(pageNode);
@@ -511,7 +511,7 @@ namespace ZendeLin
 			return pageNode;
 		}
 
-		private void RebuildPageNode(TorlafenExplNode aPageNode)
+		private void RebuildPageNode(AlfaExplNode aPageNode)
 		{
 			if (aPageNode.HasSubNodes) aPageNode.Nodes.Clear();
 			GPStartPage p = (GPStartPage)aPageNode.Tag;
@@ -520,7 +520,7 @@ namespace ZendeLin
 
 			if (p.SearchField != null)
 			{
-				TorlafenExplNode sfNode = (TorlafenExplNode)aPageNode.CreateNode(p.SearchField.DisplayName);
+				AlfaExplNode sfNode = (AlfaExplNode)aPageNode.CreateNode(p.SearchField.DisplayName);
 				sfNode.Tag = p.SearchField;
 				sfNode.Picture = "gpd_searchfield";
 				sfNode.HasMenu = HasMenu(p.SearchField);
@@ -533,7 +533,7 @@ namespace ZendeLin
 
 			if (p.WelcomePane != null)
 			{
-				TorlafenExplNode wpNode = (TorlafenExplNode)aPageNode.CreateNode(p.WelcomePane.DisplayName);
+				AlfaExplNode wpNode = (AlfaExplNode)aPageNode.CreateNode(p.WelcomePane.DisplayName);
 				wpNode.Tag = p.WelcomePane;
 				wpNode.Picture = "gpd_welcomepane";
 				wpNode.HasMenu = HasMenu(p.WelcomePane);
@@ -541,7 +541,7 @@ namespace ZendeLin
 
 			if (p.Navigator != null)
 			{
-				TorlafenExplNode naviNode = (TorlafenExplNode)aPageNode.CreateNode(p.Navigator.DisplayName);
+				AlfaExplNode naviNode = (AlfaExplNode)aPageNode.CreateNode(p.Navigator.DisplayName);
 				naviNode.Tag = p.Navigator;
 				naviNode.Picture = "gpd_navigator";
 				naviNode.HasMenu = HasMenu(p.Navigator);
@@ -549,9 +549,9 @@ namespace ZendeLin
 			}
 		}
 
-		private TorlafenExplNode BuildGuideViewNode(GPStartView aView)
+		private AlfaExplNode BuildGuideViewNode(GPStartView aView)
 		{
-			TorlafenExplNode viewNode = (TorlafenExplNode)projectNode.CreateNode(aView.DisplayName);
+			AlfaExplNode viewNode = (AlfaExplNode)projectNode.CreateNode(aView.DisplayName);
 			viewNode.Tag = aView;
 			viewNode.Picture = "GuideView.png";
 			RebuildGuideViewNode(viewNode);
@@ -559,7 +559,7 @@ namespace ZendeLin
 			return viewNode;
 		}
 
-		private void RebuildGuideViewNode(TorlafenExplNode aViewNode)
+		private void RebuildGuideViewNode(AlfaExplNode aViewNode)
 		{
 			if (aViewNode.HasSubNodes) aViewNode.Nodes.Clear();
 			GPStartView v = (GPStartView)aViewNode.Tag;
@@ -568,7 +568,7 @@ namespace ZendeLin
 
 			if (v.SearchField != null)
 			{
-				TorlafenExplNode sfNode = (TorlafenExplNode)aViewNode.CreateNode(v.SearchField.DisplayName);
+				AlfaExplNode sfNode = (AlfaExplNode)aViewNode.CreateNode(v.SearchField.DisplayName);
 				sfNode.Tag = v.SearchField;
 				sfNode.Picture = "gpd_searchfield";
 				sfNode.HasMenu = HasMenu(v.SearchField);
@@ -580,9 +580,9 @@ namespace ZendeLin
 			}
 		}
 		
-		private void BuildTopMenu(TorlafenExplNode aPageNode, GPTopMenu aTopMenu)
+		private void BuildTopMenu(AlfaExplNode aPageNode, GPTopMenu aTopMenu)
 		{
-			TorlafenExplNode tmNode = (TorlafenExplNode)aPageNode.CreateNode(aTopMenu.DisplayName);
+			AlfaExplNode tmNode = (AlfaExplNode)aPageNode.CreateNode(aTopMenu.DisplayName);
 			tmNode.Tag = aTopMenu;
 			tmNode.Picture = "gpd_topmenu";
 			tmNode.HasMenu = HasMenu(aTopMenu);
@@ -590,7 +590,7 @@ namespace ZendeLin
 			BuildTopMenuItems(tmNode);
 		}
 
-		private void BuildTopMenuItems(TorlafenExplNode topMenuNode)
+		private void BuildTopMenuItems(AlfaExplNode topMenuNode)
 		{
 			GPTopMenu tm = (GPTopMenu)topMenuNode.Tag;
 
@@ -601,9 +601,9 @@ namespace ZendeLin
 			}
 		}
 		
-		private TorlafenExplNode BuildTopMenuItem(TorlafenExplNode topMenuNode, GPTopMenuItem topLevelItem)
+		private AlfaExplNode BuildTopMenuItem(AlfaExplNode topMenuNode, GPTopMenuItem topLevelItem)
 		{
-			TorlafenExplNode tmiNode = (TorlafenExplNode)topMenuNode.CreateNode(topLevelItem.DisplayName);
+			AlfaExplNode tmiNode = (AlfaExplNode)topMenuNode.CreateNode(topLevelItem.DisplayName);
 			tmiNode.Tag = topLevelItem;
 			tmiNode.Picture = "gpd_topmenuitem";
 
@@ -612,7 +612,7 @@ namespace ZendeLin
 			return tmiNode;
 		}
 		
-		private void RebuildTopMenuItem(TorlafenExplNode explNode)
+		private void RebuildTopMenuItem(AlfaExplNode explNode)
 		{
 			if (explNode.HasSubNodes) explNode.Nodes.Clear();
 			GPTopMenuItem tlItem = (GPTopMenuItem)explNode.Tag;
@@ -621,7 +621,7 @@ namespace ZendeLin
 			BuildTopMenuDropdown(explNode);
 		}
 		
-		private void BuildTopMenuDropdown(TorlafenExplNode topLevelItemNode)
+		private void BuildTopMenuDropdown(AlfaExplNode topLevelItemNode)
 		{
 			if (topLevelItemNode.HasSubNodes) topLevelItemNode.Nodes.Clear();
 			GPTopMenuItem tlItem = (GPTopMenuItem)topLevelItemNode.Tag;
@@ -629,14 +629,14 @@ namespace ZendeLin
 			for (int i = 0; i < tlItem.Items.Count; i++)
 			{
 				GPTopMenuItem i1d = (GPTopMenuItem)tlItem.Items[i];
-				TorlafenExplNode i1dNode = (TorlafenExplNode)topLevelItemNode.CreateNode(i1d.DisplayName);
+				AlfaExplNode i1dNode = (AlfaExplNode)topLevelItemNode.CreateNode(i1d.DisplayName);
 				i1dNode.Tag = i1d;
 				i1dNode.Picture = "gpd_topmenuitem";
 				i1dNode.HasMenu = HasMenu(i1d);
 			}
 		}
 
-		private void BuidNavigatorContent(TorlafenExplNode navigatorTreeNode)
+		private void BuidNavigatorContent(AlfaExplNode navigatorTreeNode)
 		{
 			if (navigatorTreeNode.HasSubNodes) navigatorTreeNode.Nodes.Clear();
 			GPNavigator navigator = (GPNavigator)navigatorTreeNode.Tag;
@@ -651,14 +651,14 @@ namespace ZendeLin
 			}
 		}
 
-		private void BuildNavigetorItem(TorlafenExplNode parentExplNode, GPDesignerNode anItem)
+		private void BuildNavigetorItem(AlfaExplNode parentExplNode, GPDesignerNode anItem)
 		{
-			TorlafenExplNode itemNode = (TorlafenExplNode)parentExplNode.CreateNode(anItem.DisplayName);
+			AlfaExplNode itemNode = (AlfaExplNode)parentExplNode.CreateNode(anItem.DisplayName);
 			itemNode.Tag = anItem;
 			RebuildNavigetorItem(itemNode);
 		}
 
-		private void RebuildNavigetorItem(TorlafenExplNode explNode)
+		private void RebuildNavigetorItem(AlfaExplNode explNode)
 		{
 			if (explNode.HasSubNodes) explNode.Nodes.Clear();
 
@@ -672,7 +672,7 @@ namespace ZendeLin
 			}
 		}
 		
-		public void BuildNavigetorItemContentNodes(TorlafenExplNode anItemNode)
+		public void BuildNavigetorItemContentNodes(AlfaExplNode anItemNode)
 		{
 			GPNavigatorItem item = (GPNavigatorItem)anItemNode.Tag;
 
@@ -689,14 +689,14 @@ namespace ZendeLin
 			}
 		}
 		
-		private void BuildTopicNode(TorlafenExplNode parentTreeNode, GPTopicBase topic)
+		private void BuildTopicNode(AlfaExplNode parentTreeNode, GPTopicBase topic)
 		{
-			TorlafenExplNode topicNode = (TorlafenExplNode)parentTreeNode.CreateNode(topic.DisplayName);
+			AlfaExplNode topicNode = (AlfaExplNode)parentTreeNode.CreateNode(topic.DisplayName);
 			topicNode.Tag = topic;
 			RebuildTopicNode(topicNode);
 		}
 		
-		private void RebuildTopicNode(TorlafenExplNode explNode)
+		private void RebuildTopicNode(AlfaExplNode explNode)
 		{
 			if (explNode.HasSubNodes) explNode.Nodes.Clear();
 			GPTopicBase topic = (GPTopicBase)explNode.Tag;
@@ -707,7 +707,7 @@ namespace ZendeLin
 			BuildTopics(explNode);
 		}
 
-		private void BuildTopicLinks(TorlafenExplNode topicNode)
+		private void BuildTopicLinks(AlfaExplNode topicNode)
 		{
 			GPTopicBase topic = (GPTopicBase)topicNode.Tag;
 
@@ -718,7 +718,7 @@ namespace ZendeLin
 				for (int i = 0; i < grp.Links.Count; i++)
 				{
 					GPLink link = grp.Links[i];
-					TorlafenExplNode linkNode = (TorlafenExplNode)topicNode.CreateNode(link.DisplayName);
+					AlfaExplNode linkNode = (AlfaExplNode)topicNode.CreateNode(link.DisplayName);
 					string picture = "";
 					if (link is GPAppLink) picture = "gpd_applicationlink";
 					else if (link is GPInternalLink) picture = "gpd_internallink";
@@ -732,7 +732,7 @@ namespace ZendeLin
 			}
 		}
 
-		private void BuildTopics(TorlafenExplNode topicNode)
+		private void BuildTopics(AlfaExplNode topicNode)
 		{
 			GPTopicBase topic = (GPTopicBase)topicNode.Tag;
 
@@ -748,7 +748,7 @@ namespace ZendeLin
 			}
 		}
 
-		private void BuildStyleNodes(TorlafenExplNode stylesContTreeNode)
+		private void BuildStyleNodes(AlfaExplNode stylesContTreeNode)
 		{
 			GPstylesContainer sc = (GPstylesContainer)stylesContTreeNode.Tag;
 
@@ -757,7 +757,7 @@ namespace ZendeLin
 				GPStyle style = sc[i];
 				if (style.VisibleInDesigner)
 				{
-					TorlafenExplNode styleNode = (TorlafenExplNode)stylesContTreeNode.CreateNode(Tr.Translate(style.DisplayName));
+					AlfaExplNode styleNode = (AlfaExplNode)stylesContTreeNode.CreateNode(Tr.Translate(style.DisplayName));
 					styleNode.Picture = "gpd_style";
 					styleNode.Comment = style.Comment;
 					styleNode.Tag = style;
@@ -811,7 +811,7 @@ namespace ZendeLin
 
 				if (project.ShowPreviewInDesign)
 				{
-					TorlafenView view = new TorlafenView(ms, v.ViewDef, "GP_START_VIEW");
+					AlfaView view = new AlfaView(ms, v.ViewDef, "GP_START_VIEW");
 					v.View = view;
 					view.IgnoreUserInput = true;
 					view.Init();
@@ -946,7 +946,7 @@ namespace ZendeLin
 
 		public new bool HasMenu(string aNodeId)
 		{
-			TorlafenExplNode treeNode = GetTreeNodeById(aNodeId);
+			AlfaExplNode treeNode = GetTreeNodeById(aNodeId);
 			GPDesignerNode desNode = (GPDesignerNode)treeNode.Tag;
 			return HasMenu(desNode);
 		}
@@ -1017,7 +1017,7 @@ namespace ZendeLin
 
 				case PresentationEventType.ButtonClick:
 				{
-					TorlafenButton btn = FindButtonById(ev.ButtonId);
+					AlfaButton btn = FindButtonById(ev.ButtonId);
 					if (btn != null) ExecuteGPDesignerCommand(ev, btn.Name);
 					break;
 				}
@@ -1157,14 +1157,14 @@ namespace ZendeLin
 
 		private void OnGetCurrentPagesConfirmed(PresentationEvent ev)
 		{
-			TorlafenInstance projectInst = GPProject.GetProjectInstance(ms);
+			AlfaInstance projectInst = GPProject.GetProjectInstance(ms);
 			if (projectInst == null || !projectInst.GetValue("PROJECT").Defined())
 			{
 				resp.MessageType = MessageType.Warning;
 				resp.MessageString = Tr.Translate("There are no current guide pages in the database.");
 				return;
 			}
-			TorlafenTextValue modelSource = (TorlafenTextValue)projectInst.GetValue("PROJECT");
+			AlfaTextValue modelSource = (AlfaTextValue)projectInst.GetValue("PROJECT");
 			GPProject newProj = ms.GPManager.CreateNewProject();
 
 			try
@@ -1220,7 +1220,7 @@ namespace ZendeLin
 
 		private void RescanLinks(bool bShowOkMessage)
 		{
-			List<TorlafenExplNode> brokenLinks = RescanLinks();
+			List<AlfaExplNode> brokenLinks = RescanLinks();
 
 			if (brokenLinks.Count == 0)
 			{
@@ -1234,7 +1234,7 @@ namespace ZendeLin
 			{
 				for (int i = 0; i < brokenLinks.Count; i++ )
 				{
-					TorlafenExplNode node = brokenLinks[i];
+					AlfaExplNode node = brokenLinks[i];
 					GPLink link = (GPLink)node.Tag;
 					string type = "";
 					if (link is GPTopMenuItem) type = Tr.Translate("Top Menu Item");
@@ -1254,9 +1254,9 @@ namespace ZendeLin
 			if (explorer.SelectedNode != null)
 				resp.AddNodeToRebuild(explorer.SelectedNode);
 
-			TorlafenExplNode node = GetTreeNodeById(id);
-			TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
-			TorlafenExplNode firstUnexpandedParent = null;
+			AlfaExplNode node = GetTreeNodeById(id);
+			AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
+			AlfaExplNode firstUnexpandedParent = null;
 
 			while (parentNode != null)
 			{
@@ -1266,7 +1266,7 @@ namespace ZendeLin
 					parentNode.IsExpanded = true;
 				}
 
-				parentNode = (TorlafenExplNode)parentNode.Parent;
+				parentNode = (AlfaExplNode)parentNode.Parent;
 			}
 
 			if (firstUnexpandedParent != null)
@@ -1294,8 +1294,8 @@ namespace ZendeLin
 
 		private void OnPasteFromClipboard(PresentationEvent ev)
 		{
-			TorlafenExplNode selTreeNode = explorer.SelectedNode;
-			TorlafenExplNode outerParentNode = null;
+			AlfaExplNode selTreeNode = explorer.SelectedNode;
+			AlfaExplNode outerParentNode = null;
 			GPDesignerNode destNode = (GPDesignerNode)selTreeNode.Tag;
 			string clipbdString = ms.ExpandManager.Clipboard;
 			GPDesignerNode trgNode = null;
@@ -1402,7 +1402,7 @@ namespace ZendeLin
 				destNode.Type == GPDesignerNodeType.IDocLink ||
 				destNode.Type == GPDesignerNodeType.Topic)
 			{
-				TorlafenExplNode startNode = null;
+				AlfaExplNode startNode = null;
 
 				if (destNode is GPTopic && ((GPTopic)destNode).RefCount > 1)
 				{
@@ -1410,7 +1410,7 @@ namespace ZendeLin
 				}
 				else
 				{
-					TorlafenExplNode parentNode = (TorlafenExplNode)selTreeNode.Parent;
+					AlfaExplNode parentNode = (AlfaExplNode)selTreeNode.Parent;
 					if (parentNode.Tag is GPTopic && ((GPTopic)(parentNode.Tag)).RefCount > 1)
 						startNode = parentNode;
 				}
@@ -1437,7 +1437,7 @@ namespace ZendeLin
 				{
 					for (int i = 0; i < selTreeNode.Nodes.Count; i++)
 					{
-						TorlafenExplNode tn = (TorlafenExplNode)selTreeNode.Nodes[i];
+						AlfaExplNode tn = (AlfaExplNode)selTreeNode.Nodes[i];
 						if (tn.Tag == trgNode)
 						{
 							SelectNode(tn);
@@ -1478,8 +1478,8 @@ namespace ZendeLin
 		
 		private void OnAddTopMenuItem(PresentationEvent ev)
 		{
-			TorlafenExplNode selTreeNode = explorer.SelectedNode;
-			TorlafenExplNode treeNode = null;
+			AlfaExplNode selTreeNode = explorer.SelectedNode;
+			AlfaExplNode treeNode = null;
 			GPDesignerNode desNode = (GPDesignerNode)selTreeNode.Tag;
 			
 			if (desNode is GPTopMenu)
@@ -1506,8 +1506,8 @@ namespace ZendeLin
 		private void OnAddNavigatorItem(PresentationEvent ev)
 		{
 			//create and add a new navigator item into either an existing navigator item or a navigator
-			TorlafenExplNode selTreeNode = explorer.SelectedNode;
-			TorlafenExplNode treeNode = null;
+			AlfaExplNode selTreeNode = explorer.SelectedNode;
+			AlfaExplNode treeNode = null;
 			GPDesignerNode desNode = (GPDesignerNode)selTreeNode.Tag;
 			GPNavigatorItem newItem = null;
 
@@ -1533,8 +1533,8 @@ namespace ZendeLin
 
 		private void OnAddNavigatorAppLink(PresentationEvent ev)
 		{
-			TorlafenExplNode selTreeNode = explorer.SelectedNode;
-			TorlafenExplNode treeNode = null;
+			AlfaExplNode selTreeNode = explorer.SelectedNode;
+			AlfaExplNode treeNode = null;
 			GPDesignerNode desNode = (GPDesignerNode)selTreeNode.Tag;
 			GPNavigatorAppLink nail = null;
 
@@ -1563,7 +1563,7 @@ namespace ZendeLin
 
 		private void OnAddTopicSelected(PresentationEvent ev)
 		{
-			TorlafenExplNode selTreeNode = explorer.SelectedNode;
+			AlfaExplNode selTreeNode = explorer.SelectedNode;
 			ITopicsParent navItem = (ITopicsParent)selTreeNode.Tag;
 			string topicId = (string)ev.Arg;
 			GPTopic topic = null;
@@ -1603,7 +1603,7 @@ namespace ZendeLin
 						RebuildTopicNode(selTreeNode);
 					}
 
-					TorlafenExplNode treeNode = GetExplNodeByTagObject(selTreeNode, topic);
+					AlfaExplNode treeNode = GetExplNodeByTagObject(selTreeNode, topic);
 					if (treeNode != null) SelectNode(treeNode);
 					resp.AddNodeToRebuild(selTreeNode);
 
@@ -1622,8 +1622,8 @@ namespace ZendeLin
 
 		private void OnAddPersonalInfoTopic(PresentationEvent ev)
 		{
-			TorlafenExplNode selTreeNode = explorer.SelectedNode;
-			TorlafenExplNode treeNode = null;
+			AlfaExplNode selTreeNode = explorer.SelectedNode;
+			AlfaExplNode treeNode = null;
 			GPNavigatorItem item = (GPNavigatorItem)selTreeNode.Tag;
 
 			GPPersonalInfoTopic topic = item.AddPersonalTopic();
@@ -1638,8 +1638,8 @@ namespace ZendeLin
 		
 		private void OnCreateTopic(PresentationEvent ev)
 		{
-			TorlafenExplNode selTreeNode = explorer.SelectedNode;
-			TorlafenExplNode treeNode = null;
+			AlfaExplNode selTreeNode = explorer.SelectedNode;
+			AlfaExplNode treeNode = null;
 			ITopicsParent erItem = (ITopicsParent)selTreeNode.Tag;
 
 			GPTopic topic = erItem.AddTopic();
@@ -1661,11 +1661,11 @@ namespace ZendeLin
 		
 		private void OnAddTopicAppLink(PresentationEvent ev)
 		{
-			TorlafenExplNode linkTreeNode = explorer.SelectedNode;
+			AlfaExplNode linkTreeNode = explorer.SelectedNode;
 			GPTopic grTopic = (GPTopic)linkTreeNode.Tag;
 			GPAppLink appLnk = grTopic.AddAppLink();
 			RescanTopicTreeNodes(linkTreeNode, resp);
-			TorlafenExplNode appLnkTreeNode = GetExplNodeByTagObject(linkTreeNode, appLnk);
+			AlfaExplNode appLnkTreeNode = GetExplNodeByTagObject(linkTreeNode, appLnk);
 			linkTreeNode.IsExpanded = true;
 			SelectNode(appLnkTreeNode);
 			resp.AddNodeToRebuild(linkTreeNode);
@@ -1674,11 +1674,11 @@ namespace ZendeLin
 
 		private void OnAddTopicIntLink(PresentationEvent ev)
 		{
-			TorlafenExplNode linkTreeNode = explorer.SelectedNode;
+			AlfaExplNode linkTreeNode = explorer.SelectedNode;
 			GPTopic grTopic = (GPTopic)linkTreeNode.Tag;
 			GPInternalLink intLnk = grTopic.AddInternalLink();
 			RescanTopicTreeNodes(linkTreeNode, resp);
-			TorlafenExplNode intLnkTreeNode = GetExplNodeByTagObject(linkTreeNode, intLnk);
+			AlfaExplNode intLnkTreeNode = GetExplNodeByTagObject(linkTreeNode, intLnk);
 			linkTreeNode.IsExpanded = true;
 			SelectNode(intLnkTreeNode);
 			resp.AddNodeToRebuild(linkTreeNode);
@@ -1687,11 +1687,11 @@ namespace ZendeLin
 
 		private void OnAddTopicExtLink(PresentationEvent ev)
 		{
-			TorlafenExplNode linkTreeNode = explorer.SelectedNode;
+			AlfaExplNode linkTreeNode = explorer.SelectedNode;
 			GPTopic grTopic = (GPTopic)linkTreeNode.Tag;
 			GPExternalLink extLnk = grTopic.AddExternalLink();
 			RescanTopicTreeNodes(linkTreeNode, resp);
-			TorlafenExplNode extLnkTreeNode = GetExplNodeByTagObject(linkTreeNode, extLnk);
+			AlfaExplNode extLnkTreeNode = GetExplNodeByTagObject(linkTreeNode, extLnk);
 			linkTreeNode.IsExpanded = true;
 			SelectNode(extLnkTreeNode);
 			resp.AddNodeToRebuild(linkTreeNode);
@@ -1700,11 +1700,11 @@ namespace ZendeLin
 
 		private void OnAddTopicHelpLink(PresentationEvent ev)
 		{
-			TorlafenExplNode linkTreeNode = explorer.SelectedNode;
+			AlfaExplNode linkTreeNode = explorer.SelectedNode;
 			GPTopic grTopic = (GPTopic)linkTreeNode.Tag;
 			GPHelpLink helLnk = grTopic.AddHelpLink();
 			RescanTopicTreeNodes(linkTreeNode, resp);
-			TorlafenExplNode helpLnkTreeNode = GetExplNodeByTagObject(linkTreeNode, helLnk);
+			AlfaExplNode helpLnkTreeNode = GetExplNodeByTagObject(linkTreeNode, helLnk);
 			linkTreeNode.IsExpanded = true;
 			SelectNode(helpLnkTreeNode);
 			resp.AddNodeToRebuild(linkTreeNode);
@@ -1713,11 +1713,11 @@ namespace ZendeLin
 
 		private void OnAddTopicIDocLink(PresentationEvent ev)
 		{
-			TorlafenExplNode linkTreeNode = explorer.SelectedNode;
+			AlfaExplNode linkTreeNode = explorer.SelectedNode;
 			GPTopic grTopic = (GPTopic)linkTreeNode.Tag;
 			GPIDocLink iDocLnk = grTopic.AddIDocLink();
 			RescanTopicTreeNodes(linkTreeNode, resp);
-			TorlafenExplNode iDocLnkTreeNode = GetExplNodeByTagObject(linkTreeNode, iDocLnk);
+			AlfaExplNode iDocLnkTreeNode = GetExplNodeByTagObject(linkTreeNode, iDocLnk);
 			linkTreeNode.IsExpanded = true;
 			SelectNode(iDocLnkTreeNode);
 			resp.AddNodeToRebuild(linkTreeNode);
@@ -1726,7 +1726,7 @@ namespace ZendeLin
 
 		private void OnRemoveNode(PresentationEvent ev)
 		{
-			TorlafenExplNode selTreeNode = explorer.SelectedNode;
+			AlfaExplNode selTreeNode = explorer.SelectedNode;
 			GPDesignerNode desNode = (GPDesignerNode)selTreeNode.Tag;
 			string msg = "";
 
@@ -1735,7 +1735,7 @@ namespace ZendeLin
 				msg += Tr.Translate("This node has one or more topics that are referenced only once in the selected guide page project. If you delete the node, the topics will be irrevocably deleted from the database.");
 			}
 
-			TorlafenExplNode parentTreeNode = (TorlafenExplNode)selTreeNode.Parent;
+			AlfaExplNode parentTreeNode = (AlfaExplNode)selTreeNode.Parent;
 
 			if (desNode is GPTopicBase)
 			{
@@ -1776,12 +1776,12 @@ namespace ZendeLin
 
 		private void OnRemoveNodeConfirmed(PresentationEvent ev)
 		{
-			TorlafenExplNode selTreeNode = explorer.SelectedNode;
+			AlfaExplNode selTreeNode = explorer.SelectedNode;
 			GPDesignerNode desNode = (GPDesignerNode)selTreeNode.Tag;
 
 			bool bRescanTopics = false;
-			TorlafenExplNode nodeToRescan = null;
-			TorlafenExplNode parentTreeNode = (TorlafenExplNode)selTreeNode.Parent;
+			AlfaExplNode nodeToRescan = null;
+			AlfaExplNode parentTreeNode = (AlfaExplNode)selTreeNode.Parent;
 
 			if (desNode is GPTopicBase)
 			{
@@ -1850,7 +1850,7 @@ namespace ZendeLin
 		
 		private void AddTopMenuSubitem(PresentationEvent ev, bool bAppLink)
 		{
-			TorlafenExplNode treeNode = explorer.SelectedNode;
+			AlfaExplNode treeNode = explorer.SelectedNode;
 			GPDesignerNode desNode = (GPDesignerNode)treeNode.Tag;
 			
 			if (desNode is GPTopMenuItem)
@@ -1864,7 +1864,7 @@ namespace ZendeLin
 					newItem = item.AddExternalLinkItem("New External Link Subitem");
 
 				RebuildTopMenuItem(treeNode);
-				TorlafenExplNode newItemNode = GetExplNodeByTagObject(treeNode, newItem);
+				AlfaExplNode newItemNode = GetExplNodeByTagObject(treeNode, newItem);
 				treeNode.IsExpanded = true;
 				SelectNode(newItemNode);
 				resp.AddNodeToRebuild(treeNode);
@@ -1872,7 +1872,7 @@ namespace ZendeLin
 			}
 		}
 
-		private void RescanTopicTreeNodes(TorlafenExplNode startNode, CommandResponse resp)
+		private void RescanTopicTreeNodes(AlfaExplNode startNode, CommandResponse resp)
 		{
 			GPTopicBase topic = null;
 
@@ -1883,17 +1883,17 @@ namespace ZendeLin
 				resp.AddNodeToRebuild(startNode);
 			}
 			
-			List<TorlafenExplNode> nodes = new List<TorlafenExplNode>();
+			List<AlfaExplNode> nodes = new List<AlfaExplNode>();
 			if (projectNode.HasSubNodes)
 			{
 				for (int i = 0; i < projectNode.Nodes.Count; i++)
 				{
-					nodes.Add((TorlafenExplNode)projectNode.Nodes[i]);
+					nodes.Add((AlfaExplNode)projectNode.Nodes[i]);
 				}
 
 				while (nodes.Count > 0)
 				{
-					TorlafenExplNode en = nodes[0];
+					AlfaExplNode en = nodes[0];
 					nodes.RemoveAt(0);
 					if (en.Tag is GPTopic && (topic == null || en.Tag == topic))
 					{
@@ -1910,7 +1910,7 @@ namespace ZendeLin
 					{
 						if (en.HasSubNodes)
 						{
-							for (int i = 0; i < en.Nodes.Count; i++) nodes.Add((TorlafenExplNode)en.Nodes[i]);
+							for (int i = 0; i < en.Nodes.Count; i++) nodes.Add((AlfaExplNode)en.Nodes[i]);
 						}
 					}
 				}
@@ -1955,15 +1955,15 @@ namespace ZendeLin
 		// Search functions
 		//--------------------------------------------------------------------
 
-		private TorlafenExplNode GetExplNodeByTagObject(TorlafenExplNode startParent, object aTagObject)
+		private AlfaExplNode GetExplNodeByTagObject(AlfaExplNode startParent, object aTagObject)
 		{
-			TorlafenExplNode found = null;
-			List<TorlafenExplNode> toProcess = new List<TorlafenExplNode>();
+			AlfaExplNode found = null;
+			List<AlfaExplNode> toProcess = new List<AlfaExplNode>();
 			toProcess.Add(startParent);
 
 			while (toProcess.Count > 0)
 			{
-				TorlafenExplNode node = toProcess[0];
+				AlfaExplNode node = toProcess[0];
 				toProcess.RemoveAt(0);
 
 				if (node.Tag == aTagObject)
@@ -1976,7 +1976,7 @@ namespace ZendeLin
 				{
 					for (int i = 0; i < node.Nodes.Count; i++)
 					{
-						toProcess.Add((TorlafenExplNode)node.Nodes[i]);
+						toProcess.Add((AlfaExplNode)node.Nodes[i]);
 					}
 				}
 			}
@@ -1984,21 +1984,21 @@ namespace ZendeLin
 			return found;
 		}
 
-		private bool HasUniqueTopics(TorlafenExplNode parentNode)
+		private bool HasUniqueTopics(AlfaExplNode parentNode)
 		{
 			bool bHasUnique = false;
 
-			List<TorlafenExplNode> nodes = new List<TorlafenExplNode>();
+			List<AlfaExplNode> nodes = new List<AlfaExplNode>();
 			if (parentNode.HasSubNodes)
 			{
 				for (int i = 0; i < parentNode.Nodes.Count; i++)
 				{
-					nodes.Add((TorlafenExplNode)parentNode.Nodes[i]);
+					nodes.Add((AlfaExplNode)parentNode.Nodes[i]);
 				}
 
 				while (nodes.Count > 0)
 				{
-					TorlafenExplNode en = nodes[0];
+					AlfaExplNode en = nodes[0];
 					nodes.RemoveAt(0);
 					
 					if (en.Tag is GPTopic && ((GPTopic)en.Tag).RefCount == 1)
@@ -2013,7 +2013,7 @@ namespace ZendeLin
 					{
 						if (en.HasSubNodes)
 						{
-							for (int i = 0; i < en.Nodes.Count; i++) nodes.Add((TorlafenExplNode)en.Nodes[i]);
+							for (int i = 0; i < en.Nodes.Count; i++) nodes.Add((AlfaExplNode)en.Nodes[i]);
 						}
 					}
 				}
@@ -2022,9 +2022,9 @@ namespace ZendeLin
 			return bHasUnique;
 		}
 
-		protected override void SelectNode(TorlafenExplNode aNode)
+		protected override void SelectNode(AlfaExplNode aNode)
 		{
-			TorlafenExplNode pageNode = (aNode != null ? GetPageNodeOfChild(aNode) : null);
+			AlfaExplNode pageNode = (aNode != null ? GetPageNodeOfChild(aNode) : null);
 			if (pageNode != null) SetCurrentPage((GPStartPageBase)pageNode.Tag);
 
 			base.SelectNode(aNode);
@@ -2032,7 +2032,7 @@ namespace ZendeLin
 			resp.UpdateGrid = true;
 		}
 
-		public override void SetPropertyGridObject(TorlafenExplNode aNode)
+		public override void SetPropertyGridObject(AlfaExplNode aNode)
 		{
 			GPDesignerNode desNode = (aNode != null ? (GPDesignerNode)aNode.Tag : null);
 			if (desNode == null)
@@ -2044,7 +2044,7 @@ namespace ZendeLin
 			if (desNode is GPPersonalInfoTopic)
 			{
 				GPPersonalInfoTopic t = desNode as GPPersonalInfoTopic;
-				TorlafenExplNode parent = (TorlafenExplNode) aNode.Parent;
+				AlfaExplNode parent = (AlfaExplNode) aNode.Parent;
 				t.InDesignMode = parent.Tag is GPProject;
 			}
 
@@ -2094,12 +2094,12 @@ namespace ZendeLin
 		// Property Grid respons
 		//--------------------------------------------------------------------
 
-		void OnNodeChanged (object sender, TorlafenDEventArgs e)
+		void OnNodeChanged (object sender, AlfaDEventArgs e)
 		{
 			state.GridChanged = true;
 			ResetResponse();
 
-			TorlafenExplNode selTreeNode = explorer.SelectedNode;
+			AlfaExplNode selTreeNode = explorer.SelectedNode;
 			if (selTreeNode != null)
 			{
 				GPDesignerNode selDesNode = (GPDesignerNode)selTreeNode.Tag;
@@ -2108,9 +2108,9 @@ namespace ZendeLin
 
 				if (e.Property.Name == "Items" || e.Property.Name == "Topics" || e.Property.Name == "Links")
 				{
-					TorlafenExplNode parentTreeNode = selTreeNode;
+					AlfaExplNode parentTreeNode = selTreeNode;
 					while (!((parentTreeNode.Tag is GPNavigator) || (parentTreeNode.Tag is GPTopMenu)))
-						parentTreeNode = (TorlafenExplNode)parentTreeNode.Parent;
+						parentTreeNode = (AlfaExplNode)parentTreeNode.Parent;
 
 					GPDesignerNodeArray exNodes = GetExpandedNodes(parentTreeNode);
 
@@ -2128,7 +2128,7 @@ namespace ZendeLin
 
 					if (selDesNode is GPTopic)
 					{
-						TorlafenExplNode topicTreeNode = GetExplNodeByTagObject(parentTreeNode, selDesNode);
+						AlfaExplNode topicTreeNode = GetExplNodeByTagObject(parentTreeNode, selDesNode);
 						RescanTopicTreeNodes(topicTreeNode, resp);
 					}
 
@@ -2157,7 +2157,7 @@ namespace ZendeLin
 						selDesNode.Type == GPDesignerNodeType.IDocLink  ||
 						selDesNode.Type == GPDesignerNodeType.Topic)
 					{
-						TorlafenExplNode startNode = null;
+						AlfaExplNode startNode = null;
 
 						if (selDesNode is GPTopic && ((GPTopic)selDesNode).RefCount > 1)
 						{
@@ -2165,7 +2165,7 @@ namespace ZendeLin
 						}
 						else
 						{
-							TorlafenExplNode parentNode = (TorlafenExplNode)selTreeNode.Parent;
+							AlfaExplNode parentNode = (AlfaExplNode)selTreeNode.Parent;
 							if (parentNode.Tag is GPTopic && ((GPTopic)(parentNode.Tag)).RefCount > 1)
 								startNode = parentNode;
 						}
@@ -2178,9 +2178,9 @@ namespace ZendeLin
 			}
 		}
 
-		public TorlafenExplNode GetPageNodeOfChild(TorlafenExplNode aNode)
+		public AlfaExplNode GetPageNodeOfChild(AlfaExplNode aNode)
 		{
-			TorlafenExplNode pageNode = null;
+			AlfaExplNode pageNode = null;
 
 			while (aNode != projectNode)
 			{
@@ -2189,13 +2189,13 @@ namespace ZendeLin
 					pageNode = aNode;
 					break;
 				}
-				aNode = (TorlafenExplNode)aNode.Parent;
+				aNode = (AlfaExplNode)aNode.Parent;
 			}
 
 			return pageNode;
 		}
 
-		public static bool IsSameBranch(TorlafenExplNode aParent, TorlafenExplNode aNode)
+		public static bool IsSameBranch(AlfaExplNode aParent, AlfaExplNode aNode)
 		{
 			bool rzl = false;
 			while (aNode != null)
@@ -2205,7 +2205,7 @@ namespace ZendeLin
 					rzl = true;
 					break;
 				}
-				aNode = (TorlafenExplNode)aNode.Parent;
+				aNode = (AlfaExplNode)aNode.Parent;
 			}
 
 			return rzl;
@@ -2214,15 +2214,15 @@ namespace ZendeLin
 		//--------------------------------------------------------------------
 		// Rescans all links and returns a list of links that don't have a referenced object
 		//--------------------------------------------------------------------
-		private List<TorlafenExplNode> RescanLinks()
+		private List<AlfaExplNode> RescanLinks()
 		{
-			List<TorlafenExplNode> brokenLinks = new List<TorlafenExplNode>();
+			List<AlfaExplNode> brokenLinks = new List<AlfaExplNode>();
 
 			//iterate through pages and check all links
 			for (int i = 0; i < project.StartPages.Count; i++)
 			{
 				GPStartPage page = project.StartPages[i];
-				TorlafenExplNode pageNode = GetExplNodeByTagObject(projectNode, page);
+				AlfaExplNode pageNode = GetExplNodeByTagObject(projectNode, page);
 
 				RescanTopMenuItems(pageNode, brokenLinks);
 
@@ -2234,11 +2234,11 @@ namespace ZendeLin
 			return brokenLinks;
 		}
 
-		private void RescanInternalLinks(TorlafenExplNode aPageNode, List<TorlafenExplNode> brokenLinks)
+		private void RescanInternalLinks(AlfaExplNode aPageNode, List<AlfaExplNode> brokenLinks)
 		{
 			GPStartPage page = (GPStartPage)aPageNode.Tag;
 			GPNavigatorItemArray items = page.Navigator.GetAllItems();
-			TorlafenStrArray labels = page.Navigator.GetAllItemsNames(null);
+			AlfaStrArray labels = page.Navigator.GetAllItemsNames(null);
 
 			for (int j = 0; j < items.Count; j++)
 			{
@@ -2263,7 +2263,7 @@ namespace ZendeLin
 										GPInternalLink intLink = (GPInternalLink)name;
 										if (labels.IndexOf(intLink.NavigatorItemName) < 0 || intLink.NavigatorItemName == navItem.Text)
 										{
-											TorlafenExplNode node = GetExplNodeByTagObject(aPageNode, intLink);
+											AlfaExplNode node = GetExplNodeByTagObject(aPageNode, intLink);
 											if (brokenLinks.IndexOf(node) < 0) brokenLinks.Add(node);
 											continue;
 										}
@@ -2276,7 +2276,7 @@ namespace ZendeLin
 			}
 		}
 
-		private void RescanAppLinks(TorlafenExplNode aPageNode, List<TorlafenExplNode> brokenLinks)
+		private void RescanAppLinks(AlfaExplNode aPageNode, List<AlfaExplNode> brokenLinks)
 		{
 			GPStartPage page = (GPStartPage)aPageNode.Tag;
 			GPNavigatorItemArray items = page.Navigator.GetAllItems();
@@ -2304,7 +2304,7 @@ namespace ZendeLin
 										GPAppLink appLink = (GPAppLink)name;
 										if (!CheckAppLinkReference(appLink))
 										{
-											TorlafenExplNode node = GetExplNodeByTagObject(aPageNode, appLink);
+											AlfaExplNode node = GetExplNodeByTagObject(aPageNode, appLink);
 											if (brokenLinks.IndexOf(node) < 0) brokenLinks.Add(node);
 										}
 									}
@@ -2318,14 +2318,14 @@ namespace ZendeLin
 					GPAppLink appLink = (GPAppLink)item;
 					if (!CheckAppLinkReference(appLink))
 					{
-						TorlafenExplNode node = GetExplNodeByTagObject(aPageNode, appLink);
+						AlfaExplNode node = GetExplNodeByTagObject(aPageNode, appLink);
 						brokenLinks.Add(node);
 					}
 				}
 			}
 		}
 
-		private void RescanTopMenuItems(TorlafenExplNode aPageNode, List<TorlafenExplNode> brokenLinks)
+		private void RescanTopMenuItems(AlfaExplNode aPageNode, List<AlfaExplNode> brokenLinks)
 		{
 			GPStartPage page = (GPStartPage)aPageNode.Tag;
 
@@ -2349,7 +2349,7 @@ namespace ZendeLin
 				}
 				else if (item.Link != null && item.Link is GPAppLink && !CheckAppLinkReference((GPAppLink)item.Link))
 				{
-					TorlafenExplNode node = GetExplNodeByTagObject(aPageNode, item);
+					AlfaExplNode node = GetExplNodeByTagObject(aPageNode, item);
 					brokenLinks.Add(node);
 				}
 			}
@@ -2376,8 +2376,8 @@ namespace ZendeLin
 
 				case GPAppLinkType.Report:
 				{
-					TorlafenSql sqlText = new TorlafenSql("TORLAFEN_REPORT", "NAME", "NAME");
-					TorlafenDataSet dr = ms.GetDataSet(sqlText);
+					AlfaSql sqlText = new AlfaSql("ALFA_REPORT", "NAME", "NAME");
+					AlfaDataSet dr = ms.GetDataSet(sqlText);
 					if (dr != null)
 					{
 						for (int i = 0; i < dr.Count; i++)
@@ -2438,7 +2438,7 @@ namespace ZendeLin
 			return bFound;
 		}
 
-		private bool MustUpdatePreview(TorlafenExplNode aNode)
+		private bool MustUpdatePreview(AlfaExplNode aNode)
 		{
 			GPDesignerNode desNode = (GPDesignerNode)aNode.Tag;
 			
@@ -2448,7 +2448,7 @@ namespace ZendeLin
 			//update only when a different page node has been selected
 			if (update && explorer.SelectedNode != null)
 			{
-				TorlafenExplNode pageNode = GetPageNodeOfChild(explorer.SelectedNode);
+				AlfaExplNode pageNode = GetPageNodeOfChild(explorer.SelectedNode);
 				if (pageNode == null)
 				{
 					update = true;
@@ -2462,21 +2462,21 @@ namespace ZendeLin
 			return update;
 		}
 
-		private GPDesignerNodeArray GetExpandedNodes(TorlafenExplNode startNode)
+		private GPDesignerNodeArray GetExpandedNodes(AlfaExplNode startNode)
 		{
 			GPDesignerNodeArray exNodes = new GPDesignerNodeArray();
 			
 			if (startNode.HasSubNodes)
 			{
-				List<TorlafenExplNode> toCheck = new List<TorlafenExplNode>();
+				List<AlfaExplNode> toCheck = new List<AlfaExplNode>();
 				for (int i = 0; i < startNode.Nodes.Count; i++)
 				{
-					toCheck.Add((TorlafenExplNode)startNode.Nodes[i]);
+					toCheck.Add((AlfaExplNode)startNode.Nodes[i]);
 				}
 
 				while (toCheck.Count > 0)
 				{
-					TorlafenExplNode node = toCheck[0];
+					AlfaExplNode node = toCheck[0];
 					toCheck.RemoveAt(0);
 
 					if (node.IsExpanded) exNodes.Add(node.Tag);
@@ -2485,7 +2485,7 @@ namespace ZendeLin
 					{
 						for (int i = 0; i < node.Nodes.Count; i++)
 						{
-							toCheck.Add((TorlafenExplNode)node.Nodes[i]);
+							toCheck.Add((AlfaExplNode)node.Nodes[i]);
 						}
 					}
 				}
@@ -2494,19 +2494,19 @@ namespace ZendeLin
 			return exNodes;
 		}
 
-		private void ExpandChildNodes(TorlafenExplNode parentTreeNode, GPDesignerNodeArray desNodesToExpand)
+		private void ExpandChildNodes(AlfaExplNode parentTreeNode, GPDesignerNodeArray desNodesToExpand)
 		{
 			if (parentTreeNode.HasSubNodes)
 			{
-				List<TorlafenExplNode> toCheck = new List<TorlafenExplNode>();
+				List<AlfaExplNode> toCheck = new List<AlfaExplNode>();
 				for (int i = 0; i < parentTreeNode.Nodes.Count; i++)
 				{
-					toCheck.Add((TorlafenExplNode)parentTreeNode.Nodes[i]);
+					toCheck.Add((AlfaExplNode)parentTreeNode.Nodes[i]);
 				}
 
 				while (toCheck.Count > 0)
 				{
-					TorlafenExplNode node = toCheck[0];
+					AlfaExplNode node = toCheck[0];
 					toCheck.RemoveAt(0);
 
 					if (desNodesToExpand.IndexOf(node.Tag) >= 0) node.IsExpanded = true;
@@ -2515,27 +2515,27 @@ namespace ZendeLin
 					{
 						for (int i = 0; i < node.Nodes.Count; i++)
 						{
-							toCheck.Add((TorlafenExplNode)node.Nodes[i]);
+							toCheck.Add((AlfaExplNode)node.Nodes[i]);
 						}
 					}
 				}
 			}
 		}
 
-		private void SelectChildNode(TorlafenExplNode parentTreeNode, object desNodeToSelect)
+		private void SelectChildNode(AlfaExplNode parentTreeNode, object desNodeToSelect)
 		{
 			if (parentTreeNode.HasSubNodes)
 			{
-				List<TorlafenExplNode> toCheck = new List<TorlafenExplNode>();
+				List<AlfaExplNode> toCheck = new List<AlfaExplNode>();
 				toCheck.Add(parentTreeNode);
 				for (int i = 0; i < parentTreeNode.Nodes.Count; i++)
 				{
-					toCheck.Add((TorlafenExplNode)parentTreeNode.Nodes[i]);
+					toCheck.Add((AlfaExplNode)parentTreeNode.Nodes[i]);
 				}
 
 				while (toCheck.Count > 0)
 				{
-					TorlafenExplNode node = toCheck[0];
+					AlfaExplNode node = toCheck[0];
 					toCheck.RemoveAt(0);
 
 					if (node.Tag == desNodeToSelect)
@@ -2548,7 +2548,7 @@ namespace ZendeLin
 					{
 						for (int i = 0; i < node.Nodes.Count; i++)
 						{
-							toCheck.Add((TorlafenExplNode)node.Nodes[i]);
+							toCheck.Add((AlfaExplNode)node.Nodes[i]);
 						}
 					}
 				}
@@ -2567,7 +2567,7 @@ namespace ZendeLin
 			resp.UpdatePrjCombo = true;
 		}
 
-		private bool CanAddSubtopic(TorlafenExplNode anExplNode, GPTopic aSubtopic)
+		private bool CanAddSubtopic(AlfaExplNode anExplNode, GPTopic aSubtopic)
 		{
 			bool canAdd = true;
 			GPDesignerNode en = anExplNode.Tag as GPDesignerNode;
@@ -2580,7 +2580,7 @@ namespace ZendeLin
 					break;
 				}
 
-				anExplNode = anExplNode.Parent as TorlafenExplNode;
+				anExplNode = anExplNode.Parent as AlfaExplNode;
 				en = anExplNode.Tag as GPDesignerNode;
 			}
 

@@ -1,8 +1,8 @@
 using System;
 using System.Drawing;
-using TorlafenCore;
-using TorlafenCore.DataView;
-using TorlafenCore.Data;
+using AlfaCore;
+using AlfaCore.DataView;
+using AlfaCore.Data;
 using QuanoLix;
 using PrideRen;
 
@@ -15,16 +15,16 @@ namespace ZendeLin
 	/// The grid reads this template's attributed fields to build the member list. The second
 	/// attribute argument is the member name used by the descriptors.
 	/// </summary>
-	[TorlafenClassAttribute("TorlafenDesignTemplate")]
+	[AlfaClassAttribute("AlfaDesignTemplate")]
 	public class PictureDefTemplate
 	{
-		[TorlafenDMemberAttribute("Icon Type", "IconTypeStr", IsEditable = false, HasConverter = true)]
+		[AlfaDMemberAttribute("Icon Type", "IconTypeStr", IsEditable = false, HasConverter = true)]
 		public string iconType;
 
-		[TorlafenDMemberAttribute("Icon Name", "IconName", IsEditable = false, HasConverter = true)]
+		[AlfaDMemberAttribute("Icon Name", "IconName", IsEditable = false, HasConverter = true)]
 		public string iconName;
 
-		[TorlafenDMemberAttribute("Use User Picture", "UserPicture")]
+		[AlfaDMemberAttribute("Use User Picture", "UserPicture")]
 		public string userPicture;
 	}
 
@@ -32,22 +32,22 @@ namespace ZendeLin
 	/// Descriptor for a PictureDef. It offers the icon types, and it hides the icon fields or picks
 	/// the icon editor depending on the picture settings.
 	/// </summary>
-	public class PictureDefDescriptor : TorlafenObjDescriptor
+	public class PictureDefDescriptor : AlfaObjDescriptor
 	{
-		public PictureDefDescriptor( ITorlafenPropertyGrid aGrid, PictureDef aDef, TorlafenObjDescriptor aParent )
+		public PictureDefDescriptor( IAlfaPropertyGrid aGrid, PictureDef aDef, AlfaObjDescriptor aParent )
 			: this( aGrid, aDef, "Briritor Attribute Section", "ZendeLin.PictureDefTemplate,ZendeLin", aParent )
 		{}
 		
 		/// <summary>
 		/// Subclasses pass their own section name and template type through this constructor.
 		/// </summary>
-		public PictureDefDescriptor( ITorlafenPropertyGrid aGrid, PictureDef aDef, string aName, string aTemplType, TorlafenObjDescriptor aParent )
+		public PictureDefDescriptor( IAlfaPropertyGrid aGrid, PictureDef aDef, string aName, string aTemplType, AlfaObjDescriptor aParent )
 			: base( aGrid, aDef, aName, aTemplType, aParent )
 		{
 			EnableFields();
 		}
 		
-		public override bool HasMemberCollection( TorlafenMemberDescriptor md )
+		public override bool HasMemberCollection( AlfaMemberDescriptor md )
 		{
 			if( md.Name == "IconTypeStr" || md.Name == "IconName" )
 			{
@@ -57,7 +57,7 @@ namespace ZendeLin
 			return base.HasMemberCollection( md );
 		}
 
-		public override bool IsMemberCollectionExclusive( TorlafenMemberDescriptor md )
+		public override bool IsMemberCollectionExclusive( AlfaMemberDescriptor md )
 		{
 			if( md.Name == "IconTypeStr" || md.Name == "IconName" )
 			{
@@ -67,16 +67,16 @@ namespace ZendeLin
 			return base.IsMemberCollectionExclusive( md );
 		}
 
-		public override StandardValuesCollection GetMemberCollection( TorlafenMemberDescriptor md )
+		public override StandardValuesCollection GetMemberCollection( AlfaMemberDescriptor md )
 		{
 			if( md.Name == "IconTypeStr" )
 			{
 				// The order added here is the order the types appear in the pick list.
-				TorlafenStrArray ops = new TorlafenStrArray(4);
-                ops.Add(TorlafenIconType.TorlafenDesignIcon.ToString());
-                ops.Add(TorlafenIconType.BuiltIn.ToString());
-                ops.Add(TorlafenIconType.Custom.ToString());
-                ops.Add(TorlafenIconType.App.ToString());
+				AlfaStrArray ops = new AlfaStrArray(4);
+                ops.Add(AlfaIconType.AlfaDesignIcon.ToString());
+                ops.Add(AlfaIconType.BuiltIn.ToString());
+                ops.Add(AlfaIconType.Custom.ToString());
+                ops.Add(AlfaIconType.App.ToString());
 				return new StandardValuesCollection( ops );
 			}
 			else 
@@ -87,7 +87,7 @@ namespace ZendeLin
 			}
 		}
 
-		public override bool ChangeMember( TorlafenMemberDescriptor md, object aVal )
+		public override bool ChangeMember( AlfaMemberDescriptor md, object aVal )
 		{
 			PictureDef pictureDef = baseObject as PictureDef;
 
@@ -114,8 +114,8 @@ namespace ZendeLin
 		{
 			PictureDef pictureDef = baseObject as PictureDef;
 
-			TorlafenMemberDescriptor iconNameMem = FindMember( "IconName" );
-			TorlafenMemberDescriptor iconTypeMem = FindMember( "IconTypeStr" );
+			AlfaMemberDescriptor iconNameMem = FindMember( "IconName" );
+			AlfaMemberDescriptor iconTypeMem = FindMember( "IconTypeStr" );
 			FindMember( "UserPicture" );
 			
 			// With a user picture, both icon fields are hidden and the editor is left as it was.
@@ -133,20 +133,20 @@ namespace ZendeLin
 			// editor that was last assigned.
 			switch( pictureDef.IconType )
 			{
-				case TorlafenIconType.TorlafenDesignIcon:
-					iconNameMem.MemberAttribute.DesignEditorType = TorlafenPropGridEditorTypes.TorlafenIcon;
+				case AlfaIconType.AlfaDesignIcon:
+					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.AlfaIcon;
 					break;
 
-				case TorlafenIconType.App:
-					iconNameMem.MemberAttribute.DesignEditorType = TorlafenPropGridEditorTypes.AppIcon;
+				case AlfaIconType.App:
+					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.AppIcon;
 					break;
 
-				case TorlafenIconType.BuiltIn:
-					iconNameMem.MemberAttribute.DesignEditorType = TorlafenPropGridEditorTypes.BuiltInIcon;
+				case AlfaIconType.BuiltIn:
+					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.BuiltInIcon;
 					break;
 
-				case TorlafenIconType.Custom:
-					iconNameMem.MemberAttribute.DesignEditorType = TorlafenPropGridEditorTypes.BitMap;
+				case AlfaIconType.Custom:
+					iconNameMem.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.BitMap;
 					break;
 			}
 		}
@@ -158,13 +158,13 @@ namespace ZendeLin
 	/// Extends the picture template with Position and Repeat. The icon members and their behaviour
 	/// are inherited.
 	/// </summary>
-	[TorlafenClassAttribute("TorlafenDesignTemplate")]
+	[AlfaClassAttribute("AlfaDesignTemplate")]
 	public class BackgroundPictureDefTemplate : PictureDefTemplate
 	{
-		[TorlafenDMemberAttribute("Background Position", "Position")]
+		[AlfaDMemberAttribute("Background Position", "Position")]
 		public string position;
 
-		[TorlafenDMemberAttribute("Repeat Background", "Repeat")]
+		[AlfaDMemberAttribute("Repeat Background", "Repeat")]
 		public string repeat;
 	}
 
@@ -174,17 +174,17 @@ namespace ZendeLin
 	/// </summary>
 	public class BackgroundPictureDefDescriptor : PictureDefDescriptor
 	{
-		public BackgroundPictureDefDescriptor( ITorlafenPropertyGrid aGrid, BackgroundPictureDef aDef, TorlafenObjDescriptor aParent )
+		public BackgroundPictureDefDescriptor( IAlfaPropertyGrid aGrid, BackgroundPictureDef aDef, AlfaObjDescriptor aParent )
 			: base( aGrid, aDef, "Briritor Attribute Section", "ZendeLin.BackgroundPictureDefTemplate,ZendeLin", aParent )
 		{
 		}
 
-		public override StandardValuesCollection GetMemberCollection( TorlafenMemberDescriptor md )
+		public override StandardValuesCollection GetMemberCollection( AlfaMemberDescriptor md )
 		{
 			return base.GetMemberCollection( md );
 		}
 
-		public override bool ChangeMember( TorlafenMemberDescriptor md, object aVal )
+		public override bool ChangeMember( AlfaMemberDescriptor md, object aVal )
 		{
 			return base.ChangeMember( md, aVal );
 		}

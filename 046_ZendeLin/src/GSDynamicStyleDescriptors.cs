@@ -1,6 +1,6 @@
 using QuanoLix;
-using QuanoLix.TorlafenGuiScheme;
-using TorlafenCore;
+using QuanoLix.AlfaGuiScheme;
+using AlfaCore;
 using PrideRen;
 using System;
 
@@ -11,14 +11,14 @@ namespace ZendeLin
     /// <summary>
     /// Groups the option and intent styles, each edited with the normal plus mouse-over template.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class ChatbotOptionStylesTemplate
     {
-        [TorlafenDMember("Option Style", "OptionStyle", EditInExpand = ExpandEditModes.No,
+        [AlfaDMember("Option Style", "OptionStyle", EditInExpand = ExpandEditModes.No,
         DesignTemplate = "ZendeLin.GSDynamicFontStyleTemplate,ZendeLin")]
         public GSDynamicFontStyle optionStyle;
 
-        [TorlafenDMember("Intent Style", "IntentStyle", EditInExpand = ExpandEditModes.No,
+        [AlfaDMember("Intent Style", "IntentStyle", EditInExpand = ExpandEditModes.No,
         DesignTemplate = "ZendeLin.GSDynamicFontStyleTemplate,ZendeLin")]
         public GSDynamicFontStyle intentStyle;
     }
@@ -28,22 +28,22 @@ namespace ZendeLin
     /// <summary>
     /// Template for the three caption texts, each a plain string edited only in the grid.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class WindowsCaptionStylesTemplate
     {
-        [TorlafenDMember("Modal Dialogs", "ModalDlg", EditInExpand = ExpandEditModes.No)]
+        [AlfaDMember("Modal Dialogs", "ModalDlg", EditInExpand = ExpandEditModes.No)]
         public string modalDlg;
-        [TorlafenDMember("Message Boxes", "MsgBox", EditInExpand = ExpandEditModes.No)]
+        [AlfaDMember("Message Boxes", "MsgBox", EditInExpand = ExpandEditModes.No)]
         public string msgBox;
-        [TorlafenDMember("Secondary Windows", "SecWin", EditInExpand = ExpandEditModes.No)]
+        [AlfaDMember("Secondary Windows", "SecWin", EditInExpand = ExpandEditModes.No)]
         public string secWin;
     }
-    public class WindowsCaptionStylesDescriptor : TorlafenObjDescriptor
+    public class WindowsCaptionStylesDescriptor : AlfaObjDescriptor
     {
         /// <summary>
         /// The title passed to the base is "Toolbar Style", the same as the toolbar descriptor's.
         /// </summary>
-        public WindowsCaptionStylesDescriptor(ITorlafenPropertyGrid aGrid, WindowsCaptionStyles aStyle, TorlafenObjDescriptor aParent) : 
+        public WindowsCaptionStylesDescriptor(IAlfaPropertyGrid aGrid, WindowsCaptionStyles aStyle, AlfaObjDescriptor aParent) : 
             base (aGrid, aStyle, "Toolbar Style", typeof(WindowsCaptionStylesTemplate).FullName + "," + System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name, aParent)
         {
             EnableFields();
@@ -60,21 +60,21 @@ namespace ZendeLin
     #endregion
 
     #region Cockpit Contained Objects Behavior
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class CockpitContainedObjectsBehaviourTemplate
     {
-        [TorlafenDMember("Automatically Reduce Height", "AutomaticallyReduceHeight", EditInExpand = ExpandEditModes.No)]
+        [AlfaDMember("Automatically Reduce Height", "AutomaticallyReduceHeight", EditInExpand = ExpandEditModes.No)]
         public string autReduce;
 
         /// <summary>
         /// ChangeMember accepts only 10 to 30 for this value.
         /// </summary>
-        [TorlafenDMember("Height Difference Threshold (%)", "HeightDiffThreshold", EditInExpand = ExpandEditModes.No, Description = "Minimal height difference in percent between design and runtime height of the contained object to trigger the reducing mechanism.")]
+        [AlfaDMember("Height Difference Threshold (%)", "HeightDiffThreshold", EditInExpand = ExpandEditModes.No, Description = "Minimal height difference in percent between design and runtime height of the contained object to trigger the reducing mechanism.")]
         public string threshhold;
     }
-    public class CockpitContainedObjectsBehaviourDescriptor : TorlafenObjDescriptor
+    public class CockpitContainedObjectsBehaviourDescriptor : AlfaObjDescriptor
     {
-        public CockpitContainedObjectsBehaviourDescriptor(ITorlafenPropertyGrid aGrid, CockpitContainedObjectsBehaviour aBehaviour, TorlafenObjDescriptor aParent) :
+        public CockpitContainedObjectsBehaviourDescriptor(IAlfaPropertyGrid aGrid, CockpitContainedObjectsBehaviour aBehaviour, AlfaObjDescriptor aParent) :
             base(aGrid, aBehaviour, "Cockpit Contained Objects Behavior", typeof(CockpitContainedObjectsBehaviourTemplate).FullName + "," + System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name, aParent)
         {
             EnableFields();
@@ -90,7 +90,7 @@ namespace ZendeLin
             SetMemberVisible("HeightDiffThreshold", b.AutomaticallyReduceHeight);
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == "HeightDiffThreshold")
             {
@@ -118,28 +118,28 @@ namespace ZendeLin
     #endregion
 
     #region TabBottomPaddingStyle
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class TabBottomPaddingStyleTemplate
     {
-        [TorlafenDMember("View Tabs", "ViewTab", 
+        [AlfaDMember("View Tabs", "ViewTab", 
             EditInExpand = ExpandEditModes.No, Description = "Define bottom padding for view tabs.")]
         public int viewTabs; 
 
-        [TorlafenDMember("Object Profile Tabs", "ObjectProfileTab",
+        [AlfaDMember("Object Profile Tabs", "ObjectProfileTab",
             EditInExpand = ExpandEditModes.No, Description = "Define bottom padding for object profile tabs.")]
         public int objectProfileTabs;
     }
-    public class TabBottomPaddingStyleDescriptor : TorlafenObjDescriptor
+    public class TabBottomPaddingStyleDescriptor : AlfaObjDescriptor
     {
         /// <summary>
         /// No EnableFields call here, so all padding fields keep the template's state.
         /// </summary>
-        public TabBottomPaddingStyleDescriptor(ITorlafenPropertyGrid aGrid, TabBottomPaddingStyle anOpt, TorlafenObjDescriptor aParent) : 
+        public TabBottomPaddingStyleDescriptor(IAlfaPropertyGrid aGrid, TabBottomPaddingStyle anOpt, AlfaObjDescriptor aParent) : 
             base(aGrid, anOpt, "Editor Rendering Style", typeof(TabBottomPaddingStyleTemplate).FullName + "," + System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name, aParent)
         {
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // The cast runs for every member, so any member added to this template must also carry
             // an int.
@@ -149,7 +149,7 @@ namespace ZendeLin
                 // Inclusive range: view tab padding of 0 to 6 is accepted, 7 is rejected.
                 if (p < 0 || p > 6)
                 {
-                    throw new TorlafenSolutionException(string.Format(Tr.Translate("Padding must be between {0} and {1}"), 0, 6));
+                    throw new AlfaSolutionException(string.Format(Tr.Translate("Padding must be between {0} and {1}"), 0, 6));
                 }
             }
 
@@ -158,7 +158,7 @@ namespace ZendeLin
                 // Object profile tabs allow a wider range, 0 to 10 inclusive.
                 if (p < 0 || p > 10)
                 {
-                    throw new TorlafenSolutionException(string.Format(Tr.Translate("Padding must be between {0} and {1}"), 0, 10));
+                    throw new AlfaSolutionException(string.Format(Tr.Translate("Padding must be between {0} and {1}"), 0, 10));
                 }
             }
 
@@ -168,44 +168,44 @@ namespace ZendeLin
     #endregion
 
     #region Global Search Styles
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class GlobalSearchStyleSettingTemplate
     {
         /// <summary>
         /// HostImage editor with a drop-down picker that shows a preview picture.
         /// </summary>
-        [TorlafenDMember("Icon", "Icon", EditInExpand = ExpandEditModes.No, EditStyle = "DropDown", DesignEditorType = TorlafenPropGridEditorTypes.HostImage, HasPicture = true, Description = "Defines image for search icon.")]
+        [AlfaDMember("Icon", "Icon", EditInExpand = ExpandEditModes.No, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.HostImage, HasPicture = true, Description = "Defines image for search icon.")]
         public string icon;
 
         /// <summary>
         /// The color fields go through ColorConverter, so text typed in the grid must parse as a
         /// color.
         /// </summary>
-        [TorlafenDMember("Background Color", "BackColor", EditInExpand = ExpandEditModes.No, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = TorlafenPropGridEditorTypes.Color)]
+        [AlfaDMember("Background Color", "BackColor", EditInExpand = ExpandEditModes.No, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.Color)]
         public string backColor;
 
-        [TorlafenDMember("Foreground Color", "ForeColor", EditInExpand = ExpandEditModes.No, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = TorlafenPropGridEditorTypes.Color)]
+        [AlfaDMember("Foreground Color", "ForeColor", EditInExpand = ExpandEditModes.No, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.Color)]
         public string foreColor;
 
-        [TorlafenDMember("Border Color", "BorderColor", EditInExpand = ExpandEditModes.No, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = TorlafenPropGridEditorTypes.Color)]
+        [AlfaDMember("Border Color", "BorderColor", EditInExpand = ExpandEditModes.No, ConverterType = typeof(System.Drawing.ColorConverter), DesignEditorType = AlfaPropGridEditorTypes.Color)]
         public string borderColor;
 
     }
       #region visual selcection-design info
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class VisualSelectorStyleDesignTemplate
     {
         /// <summary>
         /// The size in pixels covers both width and height, so the marker is always square.
         /// </summary>
-        [TorlafenDMember("Size","MarkerWidthAndHeight",EditInExpand = ExpandEditModes.No,Description = "Widht and Height of the Marker, measured in pixels.")]
+        [AlfaDMember("Size","MarkerWidthAndHeight",EditInExpand = ExpandEditModes.No,Description = "Widht and Height of the Marker, measured in pixels.")]
         public int MarkerWidthAndHeight;
 
-        [TorlafenDMember("Color", "MarkerColor",ConverterType = typeof(System.Drawing.ColorConverter),
-             DesignEditorType = TorlafenPropGridEditorTypes.Color, EditInExpand = ExpandEditModes.No)]
+        [AlfaDMember("Color", "MarkerColor",ConverterType = typeof(System.Drawing.ColorConverter),
+             DesignEditorType = AlfaPropGridEditorTypes.Color, EditInExpand = ExpandEditModes.No)]
         public int MarkerColor;
 
-        [TorlafenDMember("Opacity","Opacity",EditInExpand = ExpandEditModes.No)]
+        [AlfaDMember("Opacity","Opacity",EditInExpand = ExpandEditModes.No)]
         public int Opacity; 
 
     }

@@ -1,15 +1,15 @@
 using QuanoLix;
-using QuanoLix.TorlafenGuiScheme;
+using QuanoLix.AlfaGuiScheme;
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin {
 	/// <summary>
 	/// Descriptor for a PresentationToolbarStyle, laid out by ToolbarStyleTemplate, which is
 	/// resolved by full type name plus this assembly's name.
 	/// </summary>
-	public class GSFontStyleDescriptor: TorlafenObjDescriptor {
-		public GSFontStyleDescriptor(ITorlafenPropertyGrid aGrid, PresentationToolbarStyle aStyle, TorlafenObjDescriptor aParent) : base(aGrid, aStyle, "Toolbar Style", typeof(ToolbarStyleTemplate).FullName + "," + System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name, aParent)
+	public class GSFontStyleDescriptor: AlfaObjDescriptor {
+		public GSFontStyleDescriptor(IAlfaPropertyGrid aGrid, PresentationToolbarStyle aStyle, AlfaObjDescriptor aParent) : base(aGrid, aStyle, "Toolbar Style", typeof(ToolbarStyleTemplate).FullName + "," + System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name, aParent)
 {
 // EnableFields has an empty body, so no field is shown, hidden or locked here.
 EnableFields();

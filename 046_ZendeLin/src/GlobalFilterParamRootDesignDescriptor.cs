@@ -1,8 +1,8 @@
 using System;
 using System.ComponentModel;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.GlobalFilterParams;
+using AlfaCore;
+using AlfaCore.GlobalFilterParams;
 using PrideRen;
 using PrideRen.Descriptors;
 
@@ -11,13 +11,13 @@ namespace ZendeLin
     /// <summary>
     /// Design template listing the prefix members of the global filter parameter root.
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
+    [AlfaClassAttribute("AlfaDesignTemplate")]
     public abstract class GlobalFilterParamRootDescriptors
     {
-        [TorlafenDMember("Default Prefix", "defaultPrefix", Description = "", EditInExpand = ExpandEditModes.Raw)]
+        [AlfaDMember("Default Prefix", "defaultPrefix", Description = "", EditInExpand = ExpandEditModes.Raw)]
         public string defaultPrefix;
         
-        [TorlafenDMember("Custom Prefix", "customPrefix", Description = "", EditInExpand = ExpandEditModes.Widget)]
+        [AlfaDMember("Custom Prefix", "customPrefix", Description = "", EditInExpand = ExpandEditModes.Widget)]
         public string customPrefix;
 
         protected GlobalFilterParamRootDescriptors() { }
@@ -27,12 +27,12 @@ namespace ZendeLin
     /// Property sheet for the global filter parameter root; every change refreshes the grid before
     /// being applied.
     /// </summary>
-    public class GlobalFilterParamRoot_Descriptor : TorlafenObjDescriptor
+    public class GlobalFilterParamRoot_Descriptor : AlfaObjDescriptor
     {
-        public GlobalFilterParamRoot_Descriptor(ITorlafenPropertyGrid aGrid, GlobalFilterParameters aTempLevel1) :
+        public GlobalFilterParamRoot_Descriptor(IAlfaPropertyGrid aGrid, GlobalFilterParameters aTempLevel1) :
             base(aGrid, aTempLevel1, "Global Filter Parameter base", typeof(GlobalFilterParamRootDescriptors).FullName + ',' + typeof(GlobalFilterParamRootDescriptors).Namespace) { }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (string.Equals(md.Name, "customPrefix", StringComparison.OrdinalIgnoreCase))
             {

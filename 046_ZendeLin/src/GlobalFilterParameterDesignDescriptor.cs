@@ -2,8 +2,8 @@ using System;
 using System.ComponentModel;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.GlobalFilterParams;
+using AlfaCore;
+using AlfaCore.GlobalFilterParams;
 using PrideRen;
 using PrideRen.Descriptors;
 
@@ -13,53 +13,53 @@ namespace ZendeLin
     /// Design template for one global filter parameter; value type and sub-type together decide the
     /// control type set on change.
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
+    [AlfaClassAttribute("AlfaDesignTemplate")]
     public abstract class GlobalFilterParameterDescriptors 
     {
-        [TorlafenDMember("(Name)", "Name", Description = "Unique name for the global filter.", EditInExpand = ExpandEditModes.HTML)]
+        [AlfaDMember("(Name)", "Name", Description = "Unique name for the global filter.", EditInExpand = ExpandEditModes.HTML)]
         public string name;
 
-        [TorlafenDMember("Parameter Name", "parameterName", Description = "Unique name for the global filter to be used in queries.", EditInExpand = ExpandEditModes.Raw)]
+        [AlfaDMember("Parameter Name", "parameterName", Description = "Unique name for the global filter to be used in queries.", EditInExpand = ExpandEditModes.Raw)]
         public string parametername;
         
-        [TorlafenDMember("Value Type", "valueType", ShowInExpand = false, EditInExpand = ExpandEditModes.HTML)]
-        public TorlafenValueType valueType;
+        [AlfaDMember("Value Type", "valueType", ShowInExpand = false, EditInExpand = ExpandEditModes.HTML)]
+        public AlfaValueType valueType;
 
-        [TorlafenDMember("Control Type", "controlType", HasConverter = true, EditInExpand = ExpandEditModes.Raw, ShowInExpand = false, Description = "Displays the type of interface control that is currently selected.")]
+        [AlfaDMember("Control Type", "controlType", HasConverter = true, EditInExpand = ExpandEditModes.Raw, ShowInExpand = false, Description = "Displays the type of interface control that is currently selected.")]
         public string type;
 
-        [TorlafenDMember("Sub-Type", "valueSubType", HasConverter = true, EditInExpand = ExpandEditModes.HTML, ShowInExpand = false, Description = "Select the type of values associated with the custom property defined in the Property attribute to determine the values that should be listed in, for example, a multi-select list box.  If the Property attribute is an enumeration, select Enum or if the Property attribute is a reference array, select SqlEnum. You may be required to enter a query in the Range property to determine the values to display in the multi-select list box.")]
+        [AlfaDMember("Sub-Type", "valueSubType", HasConverter = true, EditInExpand = ExpandEditModes.HTML, ShowInExpand = false, Description = "Select the type of values associated with the custom property defined in the Property attribute to determine the values that should be listed in, for example, a multi-select list box.  If the Property attribute is an enumeration, select Enum or if the Property attribute is a reference array, select SqlEnum. You may be required to enter a query in the Range property to determine the values to display in the multi-select list box.")]
         public string subType;
 
-        [TorlafenDMember("Range", "range", ShowInExpand = false, DesignEditorType = TorlafenPropGridEditorTypes.MemberTextEditor, Description = "If the property SubType of the interface control is set to SqlEnum and the interface control allows objects referenced by a property of the type Reference or Reference Array to be selected, define an Briritor query to refine the field content. If the property SubType of the interface control is set to StringEnum, enter a comma-separated list of selectable strings.")]
+        [AlfaDMember("Range", "range", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.MemberTextEditor, Description = "If the property SubType of the interface control is set to SqlEnum and the interface control allows objects referenced by a property of the type Reference or Reference Array to be selected, define an Briritor query to refine the field content. If the property SubType of the interface control is set to StringEnum, enter a comma-separated list of selectable strings.")]
         public string range;
 
-        [TorlafenDMember("Object Selector", "selector", HasConverter = true, EditInExpand = ExpandEditModes.HTML, ShowInExpand = false, Description = "Enter the technical name of the object selector to implement for the EditSearch interface control. Please open a ticket in the Empower eService for the specification of the relevant selector.")]
+        [AlfaDMember("Object Selector", "selector", HasConverter = true, EditInExpand = ExpandEditModes.HTML, ShowInExpand = false, Description = "Enter the technical name of the object selector to implement for the EditSearch interface control. Please open a ticket in the Empower eService for the specification of the relevant selector.")]
         public string objectSelector;
 
-        [TorlafenDMember("Query", "query", EditInExpand = ExpandEditModes.HTML, DesignEditorType = TorlafenPropGridEditorTypes.MemberTextEditor, ShowInExpand = false, Description = "Enter AQL or Native SQL that returns data set.")]
+        [AlfaDMember("Query", "query", EditInExpand = ExpandEditModes.HTML, DesignEditorType = AlfaPropGridEditorTypes.MemberTextEditor, ShowInExpand = false, Description = "Enter AQL or Native SQL that returns data set.")]
         public string sql;
 
-        [TorlafenDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.Global, Description = "Select one of the predefined types")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.Global, Description = "Select one of the predefined types")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]
+        [AlfaDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]
         public Visibility visibility;
 
-        [TorlafenDMember("Tech Info", "TechInfo", DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", EditInExpand = ExpandEditModes.Widget, Description = "Contains technical information about the implementation.")]
+        [AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", EditInExpand = ExpandEditModes.Widget, Description = "Contains technical information about the implementation.")]
         public int techInfo;
     }
 
-    public class GlobalFilterParameter_Descriptor : TorlafenObjDescriptor
+    public class GlobalFilterParameter_Descriptor : AlfaObjDescriptor
     {
         /// <summary>
         /// Property sheet for a global filter parameter that fills selector, sub-type and control
         /// type lists and derives the control type.
         /// </summary>
-        public GlobalFilterParameter_Descriptor(ITorlafenPropertyGrid aGrid, GlobalFilterParameter aTempLevel2) :
+        public GlobalFilterParameter_Descriptor(IAlfaPropertyGrid aGrid, GlobalFilterParameter aTempLevel2) :
             base(aGrid, aTempLevel2, "Global Filter Parameter", typeof(GlobalFilterParameterDescriptors).FullName + ',' + typeof(GlobalFilterParameterDescriptors).Namespace) { }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "selector") return true;
             if (md.Name == "valueSubType") return true;
@@ -71,24 +71,24 @@ namespace ZendeLin
         /// Sub-type and control type accept values outside their lists; the selector list keeps the
         /// base behaviour.
         /// </summary>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "valueSubType") return false;
             if (md.Name == "controlType") return false;
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "selector")
             {
-                TorlafenViewManager viewManager = (grid.ModelSource.ViewManager as TorlafenViewManager);
+                AlfaViewManager viewManager = (grid.ModelSource.ViewManager as AlfaViewManager);
                 // Capacity is the total view count; only views with sub-type "Selector" are added.
-                TorlafenStrArray selectors = new TorlafenStrArray(viewManager.Views.Count);
+                AlfaStrArray selectors = new AlfaStrArray(viewManager.Views.Count);
 
                 for (int i = 0; i < viewManager.Views.Count; i++)
                 {
-                    TorlafenViewDef item = (TorlafenViewDef)viewManager.Views[i];
+                    AlfaViewDef item = (AlfaViewDef)viewManager.Views[i];
                     if (item.SubType == "Selector") selectors.Add(item.Name);
                 }
                 return new System.ComponentModel.TypeConverter.StandardValuesCollection(selectors);
@@ -98,28 +98,28 @@ namespace ZendeLin
             {
                 // Sub-types are taken for a default control definition, not for the parameter's
                 // current control type.
-                TorlafenControlDef controlDef = new TorlafenControlDef();
-                return new System.ComponentModel.TypeConverter.StandardValuesCollection(TorlafenViewDef.ControlSubTypes(controlDef));
+                AlfaControlDef controlDef = new AlfaControlDef();
+                return new System.ComponentModel.TypeConverter.StandardValuesCollection(AlfaViewDef.ControlSubTypes(controlDef));
             }
 
             if (md.Name == "controlType")
             {
-                return new System.ComponentModel.TypeConverter.StandardValuesCollection(TorlafenViewDef.ControlTypes());
+                return new System.ComponentModel.TypeConverter.StandardValuesCollection(AlfaViewDef.ControlTypes());
             }
 
             return base.GetMemberCollection(md);
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // The incoming value replaces the stored one only for the member being edited, so the
             // derivation sees the state after this change.
             GlobalFilterParameter paramL1 = baseObject as GlobalFilterParameter;
             bool hasInputValueTypeChanged = false;
-            TorlafenValueType inputValueType = TorlafenValueType.TorlafenAny;
+            AlfaValueType inputValueType = AlfaValueType.AlfaAny;
             if (string.Equals(md.Name, "valueType", StringComparison.OrdinalIgnoreCase))
             {
-                inputValueType = (TorlafenValueType)aVal;
+                inputValueType = (AlfaValueType)aVal;
                 hasInputValueTypeChanged = true;
             }
             else
@@ -143,7 +143,7 @@ namespace ZendeLin
             string inputControlType = string.Empty;
             switch (inputValueType)
             {
-                case TorlafenValueType.TorlafenString:
+                case AlfaValueType.AlfaString:
                     // For strings and memos, SqlEnum maps to ComboBox and InputSearch to Edit;
                     // other sub-types leave it empty.
                     if (string.Equals(inputValueSubType, "SqlEnum", StringComparison.OrdinalIgnoreCase))
@@ -153,36 +153,36 @@ namespace ZendeLin
                         inputControlType = "Edit";
                     break;
 
-                case TorlafenValueType.TorlafenMemo:
+                case AlfaValueType.AlfaMemo:
                     if (string.Equals(inputValueSubType, "SqlEnum", StringComparison.OrdinalIgnoreCase))
                         inputControlType = "ComboBox";
 
                     if (string.Equals(inputValueSubType, "InputSearch", StringComparison.OrdinalIgnoreCase))
                         inputControlType = "Edit";
                     break;
-                case TorlafenValueType.TorlafenNumeric:
-                case TorlafenValueType.TorlafenInteger:
+                case AlfaValueType.AlfaNumeric:
+                case AlfaValueType.AlfaInteger:
                     inputControlType = "Edit";
                     break;
                 // Example: a Date value type always gets CheckBox whatever its sub-type.
-                case TorlafenValueType.TorlafenDate:
+                case AlfaValueType.AlfaDate:
                     inputControlType = "CheckBox";
                     break;
-                case TorlafenValueType.TorlafenBool:
-                case TorlafenValueType.TorlafenReference:
+                case AlfaValueType.AlfaBool:
+                case AlfaValueType.AlfaReference:
                     inputControlType = "Edit";
                     break;
                 // Enums default to Edit; only the StringEnum sub-type switches to CheckBox.
-                case TorlafenValueType.TorlafenEnum:
+                case AlfaValueType.AlfaEnum:
                     inputControlType = "Edit"; 
                     if (string.Equals(inputValueSubType, "StringEnum", StringComparison.OrdinalIgnoreCase))
                     {
                         inputControlType = "CheckBox";
                     }
                     break;
-                case TorlafenValueType.TorlafenStringArray:
+                case AlfaValueType.AlfaStringArray:
                     break;
-                case TorlafenValueType.TorlafenEnumArray:
+                case AlfaValueType.AlfaEnumArray:
                     break;
             }
 

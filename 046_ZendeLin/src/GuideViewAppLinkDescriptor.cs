@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Data;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.Data;
-using TorlafenCore.DataView;
-using TorlafenCore.Expressions;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.Data;
+using AlfaCore.DataView;
+using AlfaCore.Expressions;
 using PrideRen;
 
 namespace ZendeLin
@@ -16,9 +16,9 @@ namespace ZendeLin
 	/// Property-grid descriptor for a GuideViewLinkDef. It supplies pick lists for the link fields
 	/// and shows only the members that fit the current link type.
 	/// </summary>
-	public class GuideViewAppLinkDescriptor : TorlafenObjDescriptor
+	public class GuideViewAppLinkDescriptor : AlfaObjDescriptor
 	{
-		public GuideViewAppLinkDescriptor( ITorlafenPropertyGrid aGrid, GuideViewLinkDef aDef, TorlafenObjDescriptor aParent )
+		public GuideViewAppLinkDescriptor( IAlfaPropertyGrid aGrid, GuideViewLinkDef aDef, AlfaObjDescriptor aParent )
 			: base( aGrid, aDef, "Briritor Attribute Section", "ZendeLin.GuideViewLinkTemplate,ZendeLin", aParent )
 		{
 			// Visibility is set once at construction so the grid opens with the right fields, and
@@ -26,7 +26,7 @@ namespace ZendeLin
 			EnableFields();
 		}
 
-		public override bool HasMemberCollection( TorlafenMemberDescriptor md )
+		public override bool HasMemberCollection( AlfaMemberDescriptor md )
 		{
 			// Keep these five names in step with IsMemberCollectionExclusive and with the branches
 			// in GetMemberCollection. A name listed here but not handled there falls through to
@@ -39,7 +39,7 @@ namespace ZendeLin
 			return base.HasMemberCollection( md );
 		}
 
-		public override bool IsMemberCollectionExclusive( TorlafenMemberDescriptor md )
+		public override bool IsMemberCollectionExclusive( AlfaMemberDescriptor md )
 		{
 			// Exclusive means the grid accepts only values from the pick list, so free text cannot
 			// be typed for these members.
@@ -51,14 +51,14 @@ namespace ZendeLin
 			return base.IsMemberCollectionExclusive( md );
 		}
 
-		public override StandardValuesCollection GetMemberCollection( TorlafenMemberDescriptor md )
+		public override StandardValuesCollection GetMemberCollection( AlfaMemberDescriptor md )
 		{
 			StandardValuesCollection strCol = null;
 			GuideViewLinkDef linkDef = baseObject as GuideViewLinkDef;
 
 			if( md.Name == "LinkTypeStr" )
 			{
-				TorlafenStrArray linkTypes = new TorlafenStrArray();
+				AlfaStrArray linkTypes = new AlfaStrArray();
 				linkTypes.Add( GuideViewLinkDef.Type.Application );
 				linkTypes.Add( GuideViewLinkDef.Type.ObjectDetails );
 				linkTypes.Add( GuideViewLinkDef.Type.WorkItem );
@@ -80,7 +80,7 @@ namespace ZendeLin
 			}
 			else if( md.Name == "ObjectName" )
 			{
-				TorlafenStrArray objNames = new TorlafenStrArray();
+				AlfaStrArray objNames = new AlfaStrArray();
 				// The leading empty entry lets the designer clear the target. It is also the value
 				// ChangeMember writes when the destination changes.
 				objNames.Add("");
@@ -95,7 +95,7 @@ namespace ZendeLin
 
 						for( int i = 0; i < ms.ViewManager.BusinessFunctions.Count; i++ )
 						{
-							TorlafenBFunction bf = ms.ViewManager.BusinessFunctions[i];
+							AlfaBFunction bf = ms.ViewManager.BusinessFunctions[i];
 	
 							// Only public business functions are offered. The same rule applies to
 							// views below, but not to object views, workbenches or project start
@@ -112,7 +112,7 @@ namespace ZendeLin
 
 						for( int i = 0; i < ms.ViewManager.Views.Count; i++ )
 						{
-							TorlafenViewDef viewDef = ms.ViewManager.Views[i];
+							AlfaViewDef viewDef = ms.ViewManager.Views[i];
 
 							if( viewDef.Visibility == Visibility.Public )
 							{
@@ -138,16 +138,16 @@ namespace ZendeLin
 
 					case GPAppLinkType.Report:
 
-						TorlafenSql sql = new TorlafenSql( "TORLAFEN_REPORT", "NAME", "NAME" );
+						AlfaSql sql = new AlfaSql( "ALFA_REPORT", "NAME", "NAME" );
 						// A null result is treated like an empty table, so no report names are
 						// added.
-						TorlafenDataSet dsReports = ms.GetDataSet( sql );
+						AlfaDataSet dsReports = ms.GetDataSet( sql );
 
 						if( null != dsReports )
 						{
 							for( int i = 0; i < dsReports.Count; i++ )
 							{
-								TorlafenDataSetRow aRow = dsReports[i];
+								AlfaDataSetRow aRow = dsReports[i];
 								objNames.Add( aRow.GetString( 0, true ) );
 							}
 						}
@@ -175,11 +175,11 @@ namespace ZendeLin
 			}
 			else if( md.Name == "ObjectClass" )
 			{
-				TorlafenStrArray objClasses = new TorlafenStrArray();
+				AlfaStrArray objClasses = new AlfaStrArray();
 				// The list is built from every descendant of "Artifact" that has a table. It does
 				// not depend on the current link.
-				TorlafenClass baseClass = ms.FindClassByName( "Artifact" );
-				TorlafenClassArray allDescendants = new TorlafenClassArray();
+				AlfaClass baseClass = ms.FindClassByName( "Artifact" );
+				AlfaClassArray allDescendants = new AlfaClassArray();
 				baseClass.GetAllChildren( allDescendants );
 				// The root class is removed so that only its subclasses are offered.
 				allDescendants.Remove(baseClass);
@@ -187,7 +187,7 @@ namespace ZendeLin
 
 				for( int i = 0; i < allDescendants.Count; i++ )
 				{
-					TorlafenClass aClass = allDescendants[i];
+					AlfaClass aClass = allDescendants[i];
 
 					if( aClass.HasTable )
 					{
@@ -199,17 +199,17 @@ namespace ZendeLin
 			}
 			else if( md.Name == "ObjectStereotype" )
 			{
-				TorlafenStrArray objStereotypes = new TorlafenStrArray();
+				AlfaStrArray objStereotypes = new AlfaStrArray();
 
 				// Stereotypes follow the currently chosen ObjectClass. An unknown or empty class
 				// name gives an empty list.
-				TorlafenClass objClass = ms.FindClassByName( linkDef.ObjectClass );
+				AlfaClass objClass = ms.FindClassByName( linkDef.ObjectClass );
 
 				if( null != objClass )
 				{
 					for( int i = 0; i < objClass.Stereotypes.Count; i++ )
 					{
-						TorlafenStereotype stereotype = objClass.Stereotypes[i];
+						AlfaStereotype stereotype = objClass.Stereotypes[i];
 						objStereotypes.Add( stereotype.Name );
 					}
 				}
@@ -218,11 +218,11 @@ namespace ZendeLin
 			}
 			else if( md.Name == "WfTemplateName" )
 			{
-				TorlafenStrArray wfCol = new TorlafenStrArray();
+				AlfaStrArray wfCol = new AlfaStrArray();
 
 				for( int i = 0; i < ms.WorkflowManager.DesignTimeTemplates.Count; i++ )
 				{
-					TorlafenWorkflowTemplate wfTemplate = ms.WorkflowManager.DesignTimeTemplates[i];
+					AlfaWorkflowTemplate wfTemplate = ms.WorkflowManager.DesignTimeTemplates[i];
 
 					// Only templates that can start for a new object are offered, listed in sorted
 					// order.
@@ -243,7 +243,7 @@ namespace ZendeLin
 			return strCol;
 		}
 
-		public override bool ChangeMember( TorlafenMemberDescriptor md, object aVal )
+		public override bool ChangeMember( AlfaMemberDescriptor md, object aVal )
 		{
 			GuideViewLinkDef linkDef = baseObject as GuideViewLinkDef;
 

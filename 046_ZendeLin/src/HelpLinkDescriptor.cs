@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -9,7 +9,7 @@ namespace ZendeLin
 	/// </summary>
 	public class HelpLinkDescriptor : DesignerNodeDescriptor
 	{
-		public HelpLinkDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+		public HelpLinkDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
 			base(aGrid, aNode, aDesigner, "Help Link", "ZendeLin.HelpLinkTemplate,ZendeLin")
        {}
     }

@@ -1,6 +1,6 @@
 using System;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -8,7 +8,7 @@ namespace ZendeLin
 {
     public class IDocLinkDescriptor : DesignerNodeDescriptor
     {
-        public IDocLinkDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+        public IDocLinkDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
             base(aGrid, aNode, aDesigner, "Document Link", "ZendeLin.IDocLinkTemplate,ZendeLin")
         {}
 
@@ -16,7 +16,7 @@ namespace ZendeLin
         /// The document name is taken from the path after its last backslash, or after the first
         /// colon when no backslash exists.
         /// </summary>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == "DocumentPath")
             {

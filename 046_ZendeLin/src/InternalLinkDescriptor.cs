@@ -3,7 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using PrideRen;
 
@@ -11,7 +11,7 @@ namespace ZendeLin
 {
 	public class InternalLinkDescriptor : DesignerNodeDescriptor
 	{
-		public InternalLinkDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+		public InternalLinkDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
 			base(aGrid, aNode, aDesigner, "Link", "ZendeLin.InternalLinkTemplate,ZendeLin")
 		{}
 
@@ -19,7 +19,7 @@ namespace ZendeLin
 		/// Setting NavigatorItemName also links the item whose text matches the chosen name, before
 		/// the base stores the name itself.
 		/// </summary>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
         {
             if (md.Name == "NavigatorItemName")
             {
@@ -33,7 +33,7 @@ namespace ZendeLin
 			return base.ChangeMember(md, aVal);
 		}
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             // NavigatorItemName gets an exclusive pick list, so only names of existing navigator
             // items can be chosen.
@@ -42,14 +42,14 @@ namespace ZendeLin
             return base.HasMemberCollection (md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "NavigatorItemName")
                 return true;
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "NavigatorItemName")
             {

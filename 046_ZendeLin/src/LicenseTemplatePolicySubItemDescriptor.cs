@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Licensing;
+using AlfaCore;
+using AlfaCore.Licensing;
 using PrideRen;
 using System;
 using System.Collections.Generic;
@@ -11,22 +11,22 @@ namespace ZendeLin {
     /// <summary>
     /// Adds the parameter pick lists and rename checks for a policy sub-item of a licence template.
     /// </summary>
-    public class LicenseTemplatePolicySubItemDescriptor : TorlafenObjDescriptor {
-        private TorlafenLicenseTemplate _anParentLicTemplate = null;
-        private TorlafenSubLicenseItem _anLicTempItem = new TorlafenSubLicenseItem();
+    public class LicenseTemplatePolicySubItemDescriptor : AlfaObjDescriptor {
+        private AlfaLicenseTemplate _anParentLicTemplate = null;
+        private AlfaSubLicenseItem _anLicTempItem = new AlfaSubLicenseItem();
 
-        public LicenseTemplatePolicySubItemDescriptor(ITorlafenPropertyGrid aGrid, TorlafenSubLicenseItem aLicItem, TorlafenLicenseTemplate anParentLicTemplate) : base(aGrid, aLicItem, "Torlafen License Template Policy Subitem", "ZendeLin.LicenseTemplatePolicySubItem,ZendeLin") {
+        public LicenseTemplatePolicySubItemDescriptor(IAlfaPropertyGrid aGrid, AlfaSubLicenseItem aLicItem, AlfaLicenseTemplate anParentLicTemplate) : base(aGrid, aLicItem, "Torlafen License Template Policy Subitem", "ZendeLin.LicenseTemplatePolicySubItem,ZendeLin") {
             _anParentLicTemplate = anParentLicTemplate;
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md) {
+        public override bool HasMemberCollection(AlfaMemberDescriptor md) {
             if (isApplicable(md.Name)) {
                 return (true);
             }
             return (base.HasMemberCollection(md));
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md) {
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md) {
             // Both properties accept only values from the fixed list.
             if (isApplicable(md.Name)) {
                 return (true);
@@ -34,7 +34,7 @@ namespace ZendeLin {
             return (base.IsMemberCollectionExclusive(md));
         }
 
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md) {
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md) {
             if (isApplicable(md.Name)) {
                 // The blank first entry lets the user clear the choice, and the list is never
                 // empty even when there is no parent template or it has no parameters.
@@ -58,7 +58,7 @@ namespace ZendeLin {
             return (false);
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal) {
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal) {
             // This compares the property name exactly and case-sensitively.
             if (md.Name == "Name") {
                 string sVal = (string)aVal;

@@ -1,31 +1,31 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
 namespace ZendeLin
 {
-    [TorlafenClass("EditorHandler")]
-    public class MMAnonymizeDlg_EditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class MMAnonymizeDlg_EditorHandler : AlfaExecutable
     {
-        private TorlafenView view;
-        private TorlafenModelSource masterMS;
-        private TorlafenAnonymizationManager anonMgr;
+        private AlfaView view;
+        private AlfaModelSource masterMS;
+        private AlfaAnonymizationManager anonMgr;
 
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
-            this.view = aView as TorlafenView;
+            this.view = aView as AlfaView;
             this.masterMS = this.Cntx.ModelSource;
-            this.anonMgr = new TorlafenAnonymizationManager(this.masterMS);
+            this.anonMgr = new AlfaAnonymizationManager(this.masterMS);
             // A null reference array is passed so the summary covers the whole model rather than
             // chosen records.
-            this.anonMgr.Init((TorlafenRefArray)null);
+            this.anonMgr.Init((AlfaRefArray)null);
             string summary = this.anonMgr.GetAnonymizeMMSummary();
             aView.SetControlValue("Summary", summary);
         }
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             // Cancelling the dialog schedules nothing.
             if (bRes == false)
@@ -35,8 +35,8 @@ namespace ZendeLin
 
             // The history entry is created as Pending first, because the job registered next is
             // tied to its reference; the anonymization itself runs later in that job.
-            TorlafenReference anonymizeHistoryRef = TorlafenAnonymizationManager.CreateAnonymizeHistoryEntry(base.Cntx.ModelSource, TorlafenMMUpdateHistoryInfo.State.Pending.ToString(), false);
-            TorlafenAnonymizationManager.RegisterAnonymizeMMJob(base.Cntx.ModelSource, anonymizeHistoryRef);
+            AlfaReference anonymizeHistoryRef = AlfaAnonymizationManager.CreateAnonymizeHistoryEntry(base.Cntx.ModelSource, AlfaMMUpdateHistoryInfo.State.Pending.ToString(), false);
+            AlfaAnonymizationManager.RegisterAnonymizeMMJob(base.Cntx.ModelSource, anonymizeHistoryRef);
         }
     }
 }

@@ -1,12 +1,12 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System.Collections.Generic;
 
 namespace ZendeLin
 {
-   [TorlafenClass("EditorHandler")]
-   public class MMObjectsUsage_EditorHandler : TorlafenExecutable
+   [AlfaClass("EditorHandler")]
+   public class MMObjectsUsage_EditorHandler : AlfaExecutable
    {
       /// <summary>
       /// This placeholder is put first in the class list and is passed on as an empty class name to
@@ -14,20 +14,20 @@ namespace ZendeLin
       /// </summary>
       protected const string GENERELL = "<CLASS INDEPENDENT>";
 
-      private TorlafenMMAnalyzer analyzer;
+      private AlfaMMAnalyzer analyzer;
 
-      private TorlafenControl clsControl;
+      private AlfaControl clsControl;
 
       private List<IDefAttributes> objects = new List<IDefAttributes>();
 
       #region EditorHandler
 
-      [TorlafenMethod("EditorHandler", "OnEnterView")]
-      public void OnEnterView(ITorlafenView aView)
+      [AlfaMethod("EditorHandler", "OnEnterView")]
+      public void OnEnterView(IAlfaView aView)
       {
          try
          {
-            analyzer = new TorlafenMMAnalyzer(Cntx.ModelSource);
+            analyzer = new AlfaMMAnalyzer(Cntx.ModelSource);
             // The objects come from the view globals; if the entry is absent or of another type,
             // the list becomes null.
             objects = aView.Globals["EXP_ShowUsage"] as List<IDefAttributes>;
@@ -38,15 +38,15 @@ namespace ZendeLin
          }
       }
 
-      [TorlafenMethod("EditorHandler", "OnGetControlData")]
-      public virtual void OnGetClasses(ITorlafenView aView, TorlafenControl aControl)
+      [AlfaMethod("EditorHandler", "OnGetControlData")]
+      public virtual void OnGetClasses(IAlfaView aView, AlfaControl aControl)
       {
          try
          {
             // The control is remembered so the presentation data request can read its current
             // selection later.
             clsControl = aControl;
-            TorlafenStrArray classes = Cntx.ModelSource.GetAllClassNames(populateKernel: true, onlyStructClasses: true);
+            AlfaStrArray classes = Cntx.ModelSource.GetAllClassNames(populateKernel: true, onlyStructClasses: true);
             classes.Sort();
             classes.Insert(0, GENERELL);
             aControl.DataSet = Cntx.CreateStringDataSet(classes);
@@ -60,8 +60,8 @@ namespace ZendeLin
          }
       }
 
-      [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-      public virtual void OnGetDataSet(TorlafenPresentationDataSet anObject)
+      [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+      public virtual void OnGetDataSet(AlfaPresentationDataSet anObject)
       {
          try
          {
@@ -83,8 +83,8 @@ namespace ZendeLin
          }
       }
 
-      [TorlafenMethod("EditorHandler", "OnExitView")]
-      public void OnExitView(ITorlafenView aView, bool bRes)
+      [AlfaMethod("EditorHandler", "OnExitView")]
+      public void OnExitView(IAlfaView aView, bool bRes)
       {
       }
 

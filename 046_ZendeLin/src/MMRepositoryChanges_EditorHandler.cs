@@ -2,11 +2,11 @@ using QuanoLix;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System.Text;
-using TorlafenPowerDiffLibrary;
-using TorlafenHistoryOfChanges;
+using AlfaPowerDiffLibrary;
+using AlfaHistoryOfChanges;
 using Image = System.Drawing.Image;
 using ZendeLin.MMRepository;
 using System.ComponentModel;
@@ -14,26 +14,26 @@ using System.ComponentModel;
 
 namespace ZendeLin
 {
-	[TorlafenClass("EditorHandler")]
-	public class MMRepositoryChanges_EditorHandler : TorlafenExecutable
+	[AlfaClass("EditorHandler")]
+	public class MMRepositoryChanges_EditorHandler : AlfaExecutable
 	{
-		private TorlafenModelSource ms;
+		private AlfaModelSource ms;
 		private RepositoryManager repoManager;
 		private RepositoryChangeSet changeSet;
-		private TorlafenDataSet ds;
+		private AlfaDataSet ds;
 		public bool RestartMSRequired;
 
 
 		#region event Handlers
-		[TorlafenMethod("EditorHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("EditorHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 			ms = Cntx.ModelSource;
 			repoManager = ms.ExpandManager.RepositoryManager as RepositoryManager;
 		}
 
-		[TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-		public void OnGetDataSet(TorlafenPresentationDataSet anObject)
+		[AlfaMethod("EditorHandler", "OnGetPresentationData")]
+		public void OnGetDataSet(AlfaPresentationDataSet anObject)
 		{
 			try
 			{
@@ -49,8 +49,8 @@ namespace ZendeLin
 			}
 		}
 
-		[TorlafenMethod("EditorHandler", "OnExecuteAction")]
-		public void OnExecuteAction(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+		[AlfaMethod("EditorHandler", "OnExecuteAction")]
+		public void OnExecuteAction(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
 		{
 			try
 			{
@@ -83,7 +83,7 @@ namespace ZendeLin
 					// Lock, unlock, undo and the resolve actions read ds directly, so a find must
 					// have filled it first; with no earlier find, ds is null and the resulting
 					// error goes to the catch below.
-					foreach (TorlafenDataSetRow row in ds.Rows)
+					foreach (AlfaDataSetRow row in ds.Rows)
 					{
 						if (!row.IsSelected)
 							continue;
@@ -97,7 +97,7 @@ namespace ZendeLin
 					FindLocalChanges(false, true);
 					break;
 				case "btnUnlock":
-					foreach (TorlafenDataSetRow row in ds.Rows)
+					foreach (AlfaDataSetRow row in ds.Rows)
 					{
 						if (!row.IsSelected)
 							continue;
@@ -109,7 +109,7 @@ namespace ZendeLin
 					FindLocalChanges(false, true);
 					break;
 				case "btnUndo":
-					foreach (TorlafenDataSetRow row in ds.Rows)
+					foreach (AlfaDataSetRow row in ds.Rows)
 					{
 						if (!row.IsSelected)
 							continue;
@@ -125,7 +125,7 @@ namespace ZendeLin
 					FindLocalChanges(true, true);
 					break;
 				case "btnKeepLocal":
-					foreach (TorlafenDataSetRow dsRow in ds.Rows)
+					foreach (AlfaDataSetRow dsRow in ds.Rows)
 					{
 						if (!dsRow.IsSelected)
 							continue;
@@ -138,7 +138,7 @@ namespace ZendeLin
 					FindLocalChanges(true, true);
 					break;
 				case "btnTakeRemote":
-					foreach (TorlafenDataSetRow dsRow in ds.Rows)
+					foreach (AlfaDataSetRow dsRow in ds.Rows)
 					{
 						if (!dsRow.IsSelected)
 							continue;
@@ -174,8 +174,8 @@ namespace ZendeLin
 			changeSet = null;
 			if (bGetPendingChanges)
 			{
-				var mmInfo = new TorlafenMetaModelInfo();
-				mmInfo.Type = ms.ExpandManager.IsDeveloper ? TorlafenMetaModelInfo.Types.Developer : TorlafenMetaModelInfo.Types.EndUser;
+				var mmInfo = new AlfaMetaModelInfo();
+				mmInfo.Type = ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Developer : AlfaMetaModelInfo.Types.EndUser;
 				mmInfo.ContainsClassModel = true;
                 mmInfo.ContainsMultiCultures = true;
                 mmInfo.ContainsDbExtensions = true;
@@ -190,7 +190,7 @@ namespace ZendeLin
 				mmInfo.ContainsDiagrams = true;
 
 				// Guard if the flags above produce no content; then no local objects are read.
-				if (mmInfo.Content == TorlafenMetaModelInfo.Contents.None)
+				if (mmInfo.Content == AlfaMetaModelInfo.Contents.None)
 					return;
 				List<IDefAttributes> localObjects = repoManager.GetLocalObjects(mmInfo);
 				// With no local objects there is nothing to compare, so changeSet stays null.
@@ -204,8 +204,8 @@ namespace ZendeLin
 		private void FindRemoteChanges()
 		{
 			changeSet = null;
-			var mmInfo = new TorlafenMetaModelInfo();
-			mmInfo.Type = ms.ExpandManager.IsDeveloper ? TorlafenMetaModelInfo.Types.Developer : TorlafenMetaModelInfo.Types.EndUser;
+			var mmInfo = new AlfaMetaModelInfo();
+			mmInfo.Type = ms.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.Developer : AlfaMetaModelInfo.Types.EndUser;
 			mmInfo.ContainsClassModel = true;
             mmInfo.ContainsMultiCultures = true;
             mmInfo.ContainsDbExtensions = true;
@@ -219,7 +219,7 @@ namespace ZendeLin
             mmInfo.ContainsADIFSchemes = true;
 			mmInfo.ContainsDiagrams = true;
 
-			if (mmInfo.Content == TorlafenMetaModelInfo.Contents.None)
+			if (mmInfo.Content == AlfaMetaModelInfo.Contents.None)
 				return;
 			// Unlike the local find, an empty list is still passed on, since remote changes can
 			// exist with no local objects.
@@ -234,7 +234,7 @@ namespace ZendeLin
 			// set from an earlier find, otherwise it throws.
 			changeSet.Unlock = true;
 			
-			foreach (TorlafenDataSetRow row in ds.Rows)
+			foreach (AlfaDataSetRow row in ds.Rows)
 			{
 				if (bSelectedOnly && !row.IsSelected)
 					continue;
@@ -246,7 +246,7 @@ namespace ZendeLin
 					// before they are first checked in.
 					if (!repoManager.IsCheckedOutForEdit(repoItemInfo) && repoItemInfo.Operation != RepositoryObjectOperations.DB_CREATED)
 					{
-						throw new TorlafenSystemException(string.Format(Tr.Translate("Object {0} is not checked out for Edit."), repoItemInfo.TechName));
+						throw new AlfaSystemException(string.Format(Tr.Translate("Object {0} is not checked out for Edit."), repoItemInfo.TechName));
 					}
 					repoItemInfo.CheckIn = true;
 				}
@@ -254,7 +254,7 @@ namespace ZendeLin
 			// This counts every item in the change set, not only the ones marked CheckIn, so a set
 			// with no marked items still gets through.
 			if (changeSet.Items.Count == 0)
-				throw new TorlafenSystemException(Tr.Translate("No objects found for Check-In"));		
+				throw new AlfaSystemException(Tr.Translate("No objects found for Check-In"));		
 			
 			
 			// The comment is the repository user and the current UTC time, joined by a tab.
@@ -271,7 +271,7 @@ namespace ZendeLin
 			var objectsToApply = new List<RepositoryObjectInfo>();
 			changeSet.Unlock = true;
 			int selectedItems = 0;
-			foreach (TorlafenDataSetRow row in ds.Rows)
+			foreach (AlfaDataSetRow row in ds.Rows)
 			{
 				var repoItemInfo = row.Tag as RepositoryObjectInfo;
 				if (repoItemInfo == null)
@@ -290,12 +290,12 @@ namespace ZendeLin
 					selectedItems++;
 			}
 			if (selectedItems == 0)
-				throw new TorlafenSystemException(Tr.Translate("No objects found fto Update"));
+				throw new AlfaSystemException(Tr.Translate("No objects found fto Update"));
 
 			// Built after the pruning above, so the update info covers only the objects that are
 			// left.
-			TorlafenMetaModelInfo mmInfo = changeSet.MetaModel.CreateInfoForEntireContent();
-			string applyOperationsFilePath = Path.Combine(TorlafenRunTimeEnv.GetRunTimeBasePath(), Utils.CreateFileNameWithTime("UpdateFromMaster",".log"));
+			AlfaMetaModelInfo mmInfo = changeSet.MetaModel.CreateInfoForEntireContent();
+			string applyOperationsFilePath = Path.Combine(AlfaRunTimeEnv.GetRunTimeBasePath(), Utils.CreateFileNameWithTime("UpdateFromMaster",".log"));
 			StringBuilder sb = new StringBuilder((string)null);
 			// The per-kind counts come from the whole change set, so they are only reported when
 			// updating everything.
@@ -313,10 +313,10 @@ namespace ZendeLin
 				if (changeSet.RepoConflicts > 0)
 					sb.AppendLine(string.Format(Tr.Translate("{0} Conflicts found. Please solve the problems in the Pending Changes Dialog"), changeSet.RepoConflicts));
 			}
-			var mmUpdateInfo = new TorlafenMMUpdateInfo(TorlafenMMUpdateInfo.Modes.UpdateConfig, mmInfo, changeSet.MetaModel);
+			var mmUpdateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, mmInfo, changeSet.MetaModel);
 			mmUpdateInfo.Name = "Update from Repository";
 			mmUpdateInfo.Description = sb.ToString();
-			mmUpdateInfo.CreationType = TorlafenMMUpdateInfo.CreationTypes.Repository;
+			mmUpdateInfo.CreationType = AlfaMMUpdateInfo.CreationTypes.Repository;
 			// Only flags that the model source must restart; mmUpdateInfo and
 			// applyOperationsFilePath are built here but not passed on.
 			RestartMSRequired = true;
@@ -326,7 +326,7 @@ namespace ZendeLin
 
 		private void SaveChanges()
 		{
-			TorlafenStrArray outMessages = new TorlafenStrArray();
+			AlfaStrArray outMessages = new AlfaStrArray();
 			// The messages returned by SaveChanges are not read.
 			ms.ExpandManager.SaveChanges(outMessages);
 		}

@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using PrideRen;
-using TorlafenCore.GuidePageProject;
+using AlfaCore.GuidePageProject;
 using System.IO;
-using TorlafenCore.ReferenceData;
+using AlfaCore.ReferenceData;
 
 
 namespace ZendeLin
@@ -15,28 +15,28 @@ namespace ZendeLin
 	/// <summary>
 	/// Design module
 	/// </summary>
-	[TorlafenClass("EditorHandler")]
-	public class MMUpdateDlg_EditorHandler : TorlafenExecutable
+	[AlfaClass("EditorHandler")]
+	public class MMUpdateDlg_EditorHandler : AlfaExecutable
 	{
 		/// <summary>
 		/// Dialog handler that builds a configuration update from the master repository and queues
 		/// it as a pending history entry when the view closes.
 		/// </summary>
-		TorlafenView view;
-		TorlafenMetaModel mm;
-		TorlafenMetaModelInfo mmInfo = null;
-		TorlafenModelSource masterMS = null;
-		TorlafenMMUpdateInfo.CreationTypes _createType = TorlafenMMUpdateInfo.CreationTypes.Common;
-		TorlafenMMUpdateInfo.Modes _mode;
+		AlfaView view;
+		AlfaMetaModel mm;
+		AlfaMetaModelInfo mmInfo = null;
+		AlfaModelSource masterMS = null;
+		AlfaMMUpdateInfo.CreationTypes _createType = AlfaMMUpdateInfo.CreationTypes.Common;
+		AlfaMMUpdateInfo.Modes _mode;
 		MasterUpdateModes _masterUpdateMode;
 
 		ReferenceDataManager refDataManager;
 		ReferenceDataCollection refDataCollection;
 
-		public TorlafenMMUpdateInfo updateInfo;
-		TorlafenDataSet gpDataSet;
-		TorlafenDataSet asmDataSet = null;
-		TorlafenDataSet tagDataSet = null;
+		public AlfaMMUpdateInfo updateInfo;
+		AlfaDataSet gpDataSet;
+		AlfaDataSet asmDataSet = null;
+		AlfaDataSet tagDataSet = null;
 
 
 		bool bSaveEnv;
@@ -46,18 +46,18 @@ namespace ZendeLin
 		/// <summary>
 		/// OnEnterView - opens the master database and prepares the dialog controls and datasets
 		/// </summary>
-		[TorlafenMethod("EditorHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("EditorHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 			bSaveEnv = false;
 			// Every dataset in this dialog is read from the master source opened here, not from
 			// Cntx.ModelSource, which is used only for the alias settings and the history entry.
-			masterMS = TorlafenModelSource.OpenMasterDatabase(Cntx.ModelSource.MasterAlias, Cntx.ModelSource.ServiceProvider);
-			view = aView as TorlafenView;
+			masterMS = AlfaModelSource.OpenMasterDatabase(Cntx.ModelSource.MasterAlias, Cntx.ModelSource.ServiceProvider);
+			view = aView as AlfaView;
 			// Creation type is fixed to FromMaster here, so the Deployment branches in OnExitView
 			// are not reached from this view.
-			this._createType = TorlafenMMUpdateInfo.CreationTypes.FromMaster;
-			_mode = TorlafenMMUpdateInfo.Modes.UpdateConfig;
+			this._createType = AlfaMMUpdateInfo.CreationTypes.FromMaster;
+			_mode = AlfaMMUpdateInfo.Modes.UpdateConfig;
 			_masterUpdateMode = Cntx.ModelSource.Alias.MasterUpdateMode;
 
 			bIgnoreCaseSensitivity = Cntx.GetBoolValue(aView.BaseReference, "IgnoreCaseSensitivity");
@@ -141,8 +141,8 @@ namespace ZendeLin
 		/// <summary>
 		/// OnGetGuidePages - gets the guide pages dataset
 		/// </summary>
-		[TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-		public void OnGetGuidePages(TorlafenPresentationDataSet anObject)
+		[AlfaMethod("EditorHandler", "OnGetPresentationData")]
+		public void OnGetGuidePages(AlfaPresentationDataSet anObject)
 		{
 			try
 			{
@@ -158,8 +158,8 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="aView"></param>
 		/// <param name="aCtrl"></param>
-		[TorlafenMethod("EditorHandler", "OnGetControlData")]
-		public void OnGetMMTags(ITorlafenView aView, ITorlafenControl aCtrl)
+		[AlfaMethod("EditorHandler", "OnGetControlData")]
+		public void OnGetMMTags(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			try
 			{
@@ -167,11 +167,11 @@ namespace ZendeLin
 				if (tagDataSet == null)
 				{
 					tagDataSet = Cntx.CreateDataSet("Name", "");
-					TorlafenStrArray arr = new TorlafenStrArray();
-					TorlafenMMDesignManager.RescanTags(masterMS, arr);
+					AlfaStrArray arr = new AlfaStrArray();
+					AlfaMMDesignManager.RescanTags(masterMS, arr);
 					for (int i = 0; i < arr.Count; i++)
 					{
-						TorlafenDataSetRow r = tagDataSet.AddRow(arr[i]);
+						AlfaDataSetRow r = tagDataSet.AddRow(arr[i]);
 						r.Tag = arr[i];
 						// In FullReplace mode all tags are preselected; the control is editable
 						// only in TagsUpdate mode.
@@ -195,8 +195,8 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="aView"></param>
 		/// <param name="aCtrl"></param>
-		[TorlafenMethod("EditorHandler", "OnGetControlData")]
-		public void OnGetReferenceDataTypes(ITorlafenView aView, TorlafenControl aCtrl)
+		[AlfaMethod("EditorHandler", "OnGetControlData")]
+		public void OnGetReferenceDataTypes(IAlfaView aView, AlfaControl aCtrl)
 		{
 			try
 			{
@@ -204,7 +204,7 @@ namespace ZendeLin
 				List<NamedTObject<ReferenceDataCollection.Types>> enums = ReferenceDataCollection.GetItemsForSelector();
 				for (int i = 0; i < enums.Count; i++)
 				{
-					TorlafenDataSetRow r = aCtrl.DataSet.AddRow(enums[i].Name);
+					AlfaDataSetRow r = aCtrl.DataSet.AddRow(enums[i].Name);
 					r.Tag = enums[i].Object;
 					// The first selector item is selected by default, matching the first type the
 					// refresh below will show.
@@ -222,20 +222,20 @@ namespace ZendeLin
 		/// OnGetReferenceData - get the reference data from the repository to obtain the reference data that will be updated
 		/// </summary>
 		/// <param name="anObject"></param>
-		[TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-		public void OnGetReferenceData(TorlafenPresentationDataSet anObject)
+		[AlfaMethod("EditorHandler", "OnGetPresentationData")]
+		public void OnGetReferenceData(AlfaPresentationDataSet anObject)
 		{
 			try
 			{
 				// General is used when the selector control is missing or has no selected row; if
 				// several rows are selected, the last one wins.
 				ReferenceDataCollection.Types eType = ReferenceDataCollection.Types.General;
-				TorlafenControl ctrl = view.FindControlByName("cmbRefDataType");
+				AlfaControl ctrl = view.FindControlByName("cmbRefDataType");
 				if (ctrl != null)
 				{
 					for (int i = 0; i < ctrl.DataSet.Count; i++)
 					{
-						TorlafenDataSetRow r = ctrl.DataSet[i];
+						AlfaDataSetRow r = ctrl.DataSet[i];
 						if (r.IsSelected)
 							eType = (ReferenceDataCollection.Types)r.Tag;
 					}
@@ -256,8 +256,8 @@ namespace ZendeLin
 		/// OnGetPresentationData - gets assemblies from de repository and creates dataset
 		/// </summary>
 		/// <param name="anObject"></param>
-		[TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-		public void OnGetAssembliess(TorlafenPresentationDataSet anObject)
+		[AlfaMethod("EditorHandler", "OnGetPresentationData")]
+		public void OnGetAssembliess(AlfaPresentationDataSet anObject)
 		{
 			try
 			{
@@ -267,12 +267,12 @@ namespace ZendeLin
 				{
 
 					asmDataSet = masterMS.Context.CreateDataSet("", "");
-					asmDataSet.AddColumn("Name", TorlafenValueType.String, false);
-					asmDataSet.AddColumn("LastModified", TorlafenValueType.DateTime, false);
+					asmDataSet.AddColumn("Name", AlfaValueType.String, false);
+					asmDataSet.AddColumn("LastModified", AlfaValueType.DateTime, false);
 
-					asmDataSet.AddColumn("Upload", TorlafenValueType.Bool, false);
+					asmDataSet.AddColumn("Upload", AlfaValueType.Bool, false);
 					{
-						asmDataSet.Info = new TorlafenDataSetInfo();
+						asmDataSet.Info = new AlfaDataSetInfo();
 						asmDataSet.Info.CreateColInfo(Tr.Translate("Name"), asmDataSet.GetColIndex("Name"));
 						asmDataSet.Info.CreateColInfo(Tr.Translate("Last Modified"), asmDataSet.GetColIndex("LastModified"));
 						// Only the Upload column is editable; name and date are for display only.
@@ -280,18 +280,18 @@ namespace ZendeLin
 					}
 
 
-					TorlafenSql sql = new TorlafenSql(TorlafenAssemblyManager.CLASS_TORLAFEN_ASSEMBLY, "NAME,DATE,BUFFER", "NAME,DATE");
-					TorlafenDataSet ds = masterMS.GetDataSet(sql);
+					AlfaSql sql = new AlfaSql(AlfaAssemblyManager.CLASS_ALFA_ASSEMBLY, "NAME,DATE,BUFFER", "NAME,DATE");
+					AlfaDataSet ds = masterMS.GetDataSet(sql);
 					for (int i = 0; i < ds.Count; i++)
 					{
 						string name = ds.GetString(i, "NAME");
 						DateTime dtModif = ds.GetDate(i, "DATE");
-						TorlafenBufferValue val = (TorlafenBufferValue)(object)ds.GetValue(i, "BUFFER");
+						AlfaBufferValue val = (AlfaBufferValue)(object)ds.GetValue(i, "BUFFER");
 						// Assemblies without a stored buffer are skipped, so every row's Tag holds
 						// the assembly bytes.
 						if (val != null && val.Defined())
 						{
-							TorlafenDataSetRow r = asmDataSet.AddEmptyRow();
+							AlfaDataSetRow r = asmDataSet.AddEmptyRow();
 							r.Tag = val.Datum;
 							r.Values[asmDataSet.GetColIndex("Name")].Set(name);
 							r.Values[asmDataSet.GetColIndex("LastModified")].Set(dtModif);
@@ -310,8 +310,8 @@ namespace ZendeLin
 		/// <summary>
 		/// OnExecuteAction - execute buttons for multi check and uncheck rows  
 		/// </summary>
-		[TorlafenMethod("EditorHandler", "OnExecuteAction")]
-		public void OnExecuteAction(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+		[AlfaMethod("EditorHandler", "OnExecuteAction")]
+		public void OnExecuteAction(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
 		{
 			// Check and uncheck act on the reference data collection as a whole, not on the
 			// dataset passed in.
@@ -343,14 +343,14 @@ namespace ZendeLin
 		/// <summary>
 		/// OnExitView - updates the configuration  
 		/// </summary>
-		[TorlafenMethod("EditorHandler", "OnExitView")]
-		public void OnExitView(ITorlafenView aView, bool bRes)
+		[AlfaMethod("EditorHandler", "OnExitView")]
+		public void OnExitView(IAlfaView aView, bool bRes)
 		{
 			// Runs whatever bRes holds, so closing the dialog in any way still queues an update
 			// entry.
 			if (mmInfo == null)
 			{
-				mmInfo = new TorlafenMetaModelInfo();
+				mmInfo = new AlfaMetaModelInfo();
 
 			}
 			string name = aView.GetControlValue("Name", true);
@@ -383,23 +383,23 @@ namespace ZendeLin
 			Boolean.TryParse(aView.GetControlValue("SaveDiagrams", true), out bSaveDiagrams);
 			bool bSaveDB;
 			Boolean.TryParse(aView.GetControlValue("SaveDbViews", true), out bSaveDB);
-			if (_createType != TorlafenMMUpdateInfo.CreationTypes.Deployment)
+			if (_createType != AlfaMMUpdateInfo.CreationTypes.Deployment)
 			{
 				// UpdateConfig always carries class and presentation models; SaveConfig only
 				// chooses between a full configuration and a runtime-only type.
-				if (_mode == TorlafenMMUpdateInfo.Modes.UpdateConfig)
+				if (_mode == AlfaMMUpdateInfo.Modes.UpdateConfig)
 				{
 					if (bSaveConfig)
-						mmInfo.Type = TorlafenMetaModelInfo.Types.Configuration;
+						mmInfo.Type = AlfaMetaModelInfo.Types.Configuration;
 					else
-						mmInfo.Type = TorlafenMetaModelInfo.Types.WorkbenchRunTime;
+						mmInfo.Type = AlfaMetaModelInfo.Types.WorkbenchRunTime;
 
 					mmInfo.ContainsClassModel = true;
 					mmInfo.ContainsPresentationModel = true;
 				}
 				else
 				{
-					mmInfo.Type = TorlafenMetaModelInfo.Types.Model;
+					mmInfo.Type = AlfaMetaModelInfo.Types.Model;
 					mmInfo.ContainsClassModel = bSaveConfig;
 					mmInfo.ContainsPublications = bSavePubs;
 					mmInfo.ContainsPresentationModel = bSaveConfig;
@@ -415,7 +415,7 @@ namespace ZendeLin
 				// selected, Filter stays null and no tag filtering applies.
 				if (_masterUpdateMode == MasterUpdateModes.TagsUpdate)
 				{
-					TorlafenDataSet tags = aView.GetControlDataSet("TagsToUpdate");
+					AlfaDataSet tags = aView.GetControlDataSet("TagsToUpdate");
 					for (int i = 0; i < tags.Count; i++)
 					{
 						if (tags[i].IsSelected)
@@ -438,11 +438,11 @@ namespace ZendeLin
 			bool bSaveVoc;
 			Boolean.TryParse(aView.GetControlValue("SaveVocs", true), out bSaveVoc);
 			mmInfo.ContainsVocabularies = bSaveVoc;
-			if (_createType != TorlafenMMUpdateInfo.CreationTypes.Deployment)
+			if (_createType != AlfaMMUpdateInfo.CreationTypes.Deployment)
 			{
 				// Builds the filtered metamodel from master using the flags set above, so every
 				// Contains flag has to be set before this call.
-				mm = TorlafenMMDesignManager.GetFilteredMetaModel(masterMS, mmInfo, true);
+				mm = AlfaMMDesignManager.GetFilteredMetaModel(masterMS, mmInfo, true);
 			}
 			else
 			{
@@ -456,14 +456,14 @@ namespace ZendeLin
 				}
 				if (mmInfo.ContainsVocabularies)
 				{
-					TorlafenMMDesignManager.GetMMVocs(masterMS, mm, mmInfo);
+					AlfaMMDesignManager.GetMMVocs(masterMS, mm, mmInfo);
 				}
 			}
-			updateInfo = new TorlafenMMUpdateInfo(_mode, mmInfo, null);
+			updateInfo = new AlfaMMUpdateInfo(_mode, mmInfo, null);
 			updateInfo.MetaModel = mm;
 			updateInfo.Name = name;
 			updateInfo.Description = descr;
-			updateInfo.Mode = TorlafenMMUpdateInfo.Modes.UpdateConfig;
+			updateInfo.Mode = AlfaMMUpdateInfo.Modes.UpdateConfig;
 			updateInfo.CreationType = this._createType;
 			updateInfo.IgnoreCaseSensitivity = bIgnoreCaseSensitivity;
 			updateInfo.IgnoreConfigCulure = bIgnoreConfigCulture;
@@ -485,7 +485,7 @@ namespace ZendeLin
 				// Defaults to true when the control is absent, holds an unparsable value, or any
 				// exception occurs.
 				bool bAppend = true;
-				if (((TorlafenView)aView).FindControlByName("IncludeConfigurationNameAndVersion") != null)
+				if (((AlfaView)aView).FindControlByName("IncludeConfigurationNameAndVersion") != null)
 				{
 					if (!Boolean.TryParse(aView.GetControlValue("IncludeConfigurationNameAndVersion", true), out bAppend))
 					{
@@ -509,7 +509,7 @@ namespace ZendeLin
 			updateInfo.MigrateWorkflows = true;
 			string tagsToRemove = aView.GetControlValue("TagsToRemove", true);
 			// TagsToRemove is a comma-separated list; for example "a,b" yields two tags.
-			updateInfo.RemoveTags = new TorlafenStrArray(tagsToRemove, ',');
+			updateInfo.RemoveTags = new AlfaStrArray(tagsToRemove, ',');
 
 			// Guide pages are rebuilt from the user's checks rather than taken from the filtered
 			// metamodel.
@@ -550,7 +550,7 @@ namespace ZendeLin
 			{
 				for (int i = 0; i < asmDataSet.Count; i++)
 				{
-					TorlafenDataSetRow r = asmDataSet[i];
+					AlfaDataSetRow r = asmDataSet[i];
 					bool bIsSelected = r.GetBool(asmDataSet.GetColIndex("Upload"));
 					if (bIsSelected && r.Tag is byte[])
 					{
@@ -563,7 +563,7 @@ namespace ZendeLin
 						if (updateInfo.MetaModel.Assemblies.Contains(assemblyName))
 							throw new Exception(string.Format(Tr.Translate("Assembly {0} already added"), assemblyName));
 
-						TorlafenMetaModelAssemblyInfo asmInfo = new TorlafenMetaModelAssemblyInfo();
+						AlfaMetaModelAssemblyInfo asmInfo = new AlfaMetaModelAssemblyInfo();
 						asmInfo.Name = assemblyName;
 						asmInfo.File = null;
 						asmInfo.Bytes = (byte[])r.Tag;
@@ -581,19 +581,19 @@ namespace ZendeLin
 			}
 
 			// The update is only queued as Pending here; it is applied later.
-			TorlafenMMUpdateManager.CreateUpdateConfigHistoryEntry(Cntx.ModelSource, updateInfo, TorlafenMMUpdateHistoryInfo.State.Pending);
+			AlfaMMUpdateManager.CreateUpdateConfigHistoryEntry(Cntx.ModelSource, updateInfo, AlfaMMUpdateHistoryInfo.State.Pending);
 		}
 
 		/// <summary>
 		/// Sets the Checked column of every row; a null dataset is ignored.
 		/// </summary>
-		public static void SetCheckedRows(TorlafenDataSet ds, bool bChecked)
+		public static void SetCheckedRows(AlfaDataSet ds, bool bChecked)
 		{
 			if (ds == null) return;
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				r.Values[ds.GetColIndex("Checked")].Set(bChecked);
 			}
 		}
@@ -601,16 +601,16 @@ namespace ZendeLin
 		/// bCheckReadOnly locks the Save column, as in FullReplace mode, where all pages must be
 		/// included.
 		/// </summary>
-		public static TorlafenDataSet CreateGPDataset(ITorlafenContext cntx, bool bCheckReadOnly)
+		public static AlfaDataSet CreateGPDataset(IAlfaContext cntx, bool bCheckReadOnly)
 		{
-			TorlafenDataSet ds = cntx.CreateDataSet();
-			ds.AddColumn("Name", TorlafenValueType.String, true);
-			ds.AddColumn("DisplayName", TorlafenValueType.String, true);
-			ds.AddColumn("LastModifiedDate", TorlafenValueType.String, true);
-			ds.AddColumn("LastModifiedTime", TorlafenValueType.String, true);
-			ds.AddColumn("Checked", TorlafenValueType.Bool, true);
+			AlfaDataSet ds = cntx.CreateDataSet();
+			ds.AddColumn("Name", AlfaValueType.String, true);
+			ds.AddColumn("DisplayName", AlfaValueType.String, true);
+			ds.AddColumn("LastModifiedDate", AlfaValueType.String, true);
+			ds.AddColumn("LastModifiedTime", AlfaValueType.String, true);
+			ds.AddColumn("Checked", AlfaValueType.Bool, true);
 			{
-				ds.Info = new TorlafenDataSetInfo();
+				ds.Info = new AlfaDataSetInfo();
 				ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));
 				ds.Info.CreateColInfo(Tr.Translate("Display Name"), ds.GetColIndex("DisplayName"));
 				ds.Info.CreateColInfo(Tr.Translate("Last Modified Date"), ds.GetColIndex("LastModifiedDate"));
@@ -619,9 +619,9 @@ namespace ZendeLin
 			}
 			return ds;
 		}
-		public static void AddStartPageToDataset(TorlafenDataSet ds, GPStartPageBase aPage, bool bChecked)
+		public static void AddStartPageToDataset(AlfaDataSet ds, GPStartPageBase aPage, bool bChecked)
 		{
-			TorlafenDataSetRow r = ds.AddRow("");
+			AlfaDataSetRow r = ds.AddRow("");
 			r.Values[ds.GetColIndex("Name")].Set(aPage.Name);
 			r.Values[ds.GetColIndex("DisplayName")].Set(aPage.DisplayName);
 			r.Values[ds.GetColIndex("LastModifiedDate")].Set(aPage.LastModifiedDate);

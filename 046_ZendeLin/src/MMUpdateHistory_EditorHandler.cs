@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using PrideRen;
 using System.IO;
@@ -10,34 +10,34 @@ namespace ZendeLin
 	/// <summary>
 	/// Design module
 	/// </summary>
-	[TorlafenClass("EditorHandler")]
-	public class MMUpdateHistory_EditorHandler : TorlafenExecutable
+	[AlfaClass("EditorHandler")]
+	public class MMUpdateHistory_EditorHandler : AlfaExecutable
 	{
 		/// <summary>
 		/// Lists past configuration updates and serves summary, log and restore requests for the
 		/// selected entry.
 		/// </summary>
-		[TorlafenMethod("EditorHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("EditorHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 		}
 
 		/// <summary>
 		/// OnGetHistoryDataSet - loads the data for the historic table
 		/// </summary>
-		[TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-		public void OnGetHistoryDataSet(TorlafenPresentationDataSet anObject)
+		[AlfaMethod("EditorHandler", "OnGetPresentationData")]
+		public void OnGetHistoryDataSet(AlfaPresentationDataSet anObject)
 		{
 			try
 			{
 				// Rows are ordered by UPDATE_DATETIME, the third argument.
-				TorlafenSql sql = new TorlafenSql("TORLAFEN_MMUPDATE_HISTORY", "NAME,DESCRIPTION,UPDATE_DATETIME,PERSON_NAME,PRODUCT_VERSION,STATE", "UPDATE_DATETIME");
-				TorlafenDataSet ds = Cntx.ModelSource.GetDataSet(sql);
+				AlfaSql sql = new AlfaSql("ALFA_MMUPDATE_HISTORY", "NAME,DESCRIPTION,UPDATE_DATETIME,PERSON_NAME,PRODUCT_VERSION,STATE", "UPDATE_DATETIME");
+				AlfaDataSet ds = Cntx.ModelSource.GetDataSet(sql);
 
-				ds.Info = new TorlafenDataSetInfo();
+				ds.Info = new AlfaDataSetInfo();
 				ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("NAME"));
 				ds.Info.CreateColInfo(Tr.Translate("Description"), ds.GetColIndex("DESCRIPTION"));
-				TorlafenDataSetColInfo info = ds.Info.CreateColInfo(Tr.Translate("Update time"), ds.GetColIndex("UPDATE_DATETIME"));
+				AlfaDataSetColInfo info = ds.Info.CreateColInfo(Tr.Translate("Update time"), ds.GetColIndex("UPDATE_DATETIME"));
 				// The update time uses the current culture's short date plus long time pattern.
 				string ydmDateFormat = Cntx.ModelSource.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + Cntx.ModelSource.CurrentCulture.DateTimeFormat.LongTimePattern;
 				info.ValueFormat = ydmDateFormat;
@@ -56,8 +56,8 @@ namespace ZendeLin
 		/// <summary>
 		/// OnExecuteAction - execute the logic for showing the log file of the update o for restoring the state of the database  
 		/// </summary>
-		[TorlafenMethod("EditorHandler", "OnExecuteAction")]
-		public void OnExecuteAction(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+		[AlfaMethod("EditorHandler", "OnExecuteAction")]
+		public void OnExecuteAction(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
 		{
 			try
 			{
@@ -67,18 +67,18 @@ namespace ZendeLin
 					case "ShowSummary":
 						// Anonymization and automated-translation entries have no update file, so
 						// no summary is offered for them.
-						if (TorlafenAnonymizationManager.IsAnonymizeInstance(Cntx.ModelSource, anInfo.Reference) || TorlafenTranslationManager.IsAutomatedTranslationsInstance(Cntx.ModelSource, anInfo.Reference))
+						if (AlfaAnonymizationManager.IsAnonymizeInstance(Cntx.ModelSource, anInfo.Reference) || AlfaTranslationManager.IsAutomatedTranslationsInstance(Cntx.ModelSource, anInfo.Reference))
 						{
 							anInfo.NextOperation = ButtonOperation.MessageBox;
 							anInfo.Message = Tr.Translate("No summary to show.");
 						}
 						else
 						{
-							TorlafenMMUpdateHistoryInfo updateInfo = new TorlafenMMUpdateHistoryInfo();
+							AlfaMMUpdateHistoryInfo updateInfo = new AlfaMMUpdateHistoryInfo();
 							updateInfo.ReadFromDatabase(Cntx.ModelSource, anInfo.Reference, false, true);
 							// The update file is read and then deleted once the summary is built,
 							// so it exists only as long as it is needed to show the summary.
-							TorlafenMMUpdateInfo info = TorlafenMMUpdateManager.ReadUpdateFile(updateInfo.UpdateFile);
+							AlfaMMUpdateInfo info = AlfaMMUpdateManager.ReadUpdateFile(updateInfo.UpdateFile);
 							string summary = info.GetMMSummary();
 							if (File.Exists(updateInfo.UpdateFile))
 							{
@@ -90,7 +90,7 @@ namespace ZendeLin
 						}
 						break;
 					case "ShowLog":
-						TorlafenMMUpdateHistoryInfo infoLog = new TorlafenMMUpdateHistoryInfo();
+						AlfaMMUpdateHistoryInfo infoLog = new AlfaMMUpdateHistoryInfo();
 						infoLog.ReadFromDatabase(Cntx.ModelSource, anInfo.Reference, false, false);
 						anInfo.NextOperation = ButtonOperation.MessageBox;
 						anInfo.Message = infoLog.UpdateLog;
@@ -102,7 +102,7 @@ namespace ZendeLin
 						// message is shown.
 						if (Cntx.ModelSource.Alias.MasterDatabasePermitted)
 						{
-							if (TorlafenAnonymizationManager.IsAnonymizeInstance(Cntx.ModelSource, anInfo.Reference) || TorlafenTranslationManager.IsAutomatedTranslationsInstance(Cntx.ModelSource, anInfo.Reference))
+							if (AlfaAnonymizationManager.IsAnonymizeInstance(Cntx.ModelSource, anInfo.Reference) || AlfaTranslationManager.IsAutomatedTranslationsInstance(Cntx.ModelSource, anInfo.Reference))
 							{
 								anInfo.NextOperation = ButtonOperation.MessageBox;
 								anInfo.Message = Tr.Translate("No data to restore."); ;
@@ -111,7 +111,7 @@ namespace ZendeLin
 							{
 								// Restore only queues a Pending history entry; the restore itself
 								// runs later, as the message tells the user.
-								TorlafenMMUpdateManager.CreateRestoreConfigHistoryEntry(Cntx.ModelSource, anInfo.Reference, TorlafenMMUpdateHistoryInfo.State.Pending);
+								AlfaMMUpdateManager.CreateRestoreConfigHistoryEntry(Cntx.ModelSource, anInfo.Reference, AlfaMMUpdateHistoryInfo.State.Pending);
 								anInfo.NextOperation = ButtonOperation.MessageBox;
 								anInfo.Message = Tr.Translate("Restore process will be executed asynchronously");
 							}
@@ -130,8 +130,8 @@ namespace ZendeLin
 			}
 		}
 
-		[TorlafenMethod("EditorHandler", "OnExitView")]
-		public void OnExitView(ITorlafenView aView, bool bRes)
+		[AlfaMethod("EditorHandler", "OnExitView")]
+		public void OnExitView(IAlfaView aView, bool bRes)
 		{
 
 		}

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System.Collections;
 using QuanoLix;
@@ -9,14 +9,14 @@ namespace ZendeLin
 	/// A single grid row that opens the ordered mapping list of a publication entry in the
 	/// PublicationDefs editor.
 	/// </summary>
-	[TorlafenClass("TorlafenDesignTemplate")]
+	[AlfaClass("AlfaDesignTemplate")]
 	public class MappingInfoArrayTemplate
 	{
-		[TorlafenDMember("Mappings", "Mappings", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.PublicationDefs, Description = "Defines an ordered list of items.")] public int items;
+		[AlfaDMember("Mappings", "Mappings", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.PublicationDefs, Description = "Defines an ordered list of items.")] public int items;
 	}
-	public class MappingInfoArrayDescriptor : TorlafenObjDescriptor
+	public class MappingInfoArrayDescriptor : AlfaObjDescriptor
 	{
-		public MappingInfoArrayDescriptor(ITorlafenPropertyGrid aGrid, TorlafenPublicationEntry anObject)
+		public MappingInfoArrayDescriptor(IAlfaPropertyGrid aGrid, AlfaPublicationEntry anObject)
 			: base(aGrid, anObject, "Publication description", "ZendeLin.MappingInfoArrayTemplate,ZendeLin")
 		{
 			EnableMembers();
@@ -26,9 +26,9 @@ namespace ZendeLin
 		/// Mappings always reports success and skips the base class, because the list is written
 		/// through SetObjectsFromCollectionEditor.
 		/// </summary>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
-			TorlafenPublicationEntry obj = (TorlafenPublicationEntry)baseObject;
+			AlfaPublicationEntry obj = (AlfaPublicationEntry)baseObject;
 
 			if( md.Name == "Mappings" )
             {
@@ -38,7 +38,7 @@ namespace ZendeLin
 			return base.ChangeMember(md, aVal);
 		}
 
-		public override bool OwnsValue(TorlafenMemberDescriptor md)
+		public override bool OwnsValue(AlfaMemberDescriptor md)
 		{
 			if (md.Name == "Mappings")
 				return true;
@@ -46,9 +46,9 @@ namespace ZendeLin
 			return base.OwnsValue(md);
 		}
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
-			TorlafenPublicationEntry obj = (TorlafenPublicationEntry)base.BaseObject;
+			AlfaPublicationEntry obj = (AlfaPublicationEntry)base.BaseObject;
 
 			if (pd.Name == "Mappings")
 			{
@@ -66,11 +66,11 @@ namespace ZendeLin
 			return new ArrayList();
 		}
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
 			if( pd.Name == "Mappings")
             {
-                TorlafenPublicationEntry obj = (TorlafenPublicationEntry)base.BaseObject;
+                AlfaPublicationEntry obj = (AlfaPublicationEntry)base.BaseObject;
                 // The existing list is cleared and refilled in place, so holders of obj.Mappings
                 // see the new order. If a cast fails partway through, the list stays partly
                 // filled.
@@ -78,7 +78,7 @@ namespace ZendeLin
                 oldArr.Clear();
                 for (int i = 0; i < resArray.Count; i++)
                 {
-                    TorlafenMappingInfo mi = (TorlafenMappingInfo)resArray[i];
+                    AlfaMappingInfo mi = (AlfaMappingInfo)resArray[i];
                     oldArr.Add(mi);
                 }
 
@@ -91,11 +91,11 @@ namespace ZendeLin
 		protected void EnableMembers()
 		{
 			// Once the owning report is Released, every row is disabled and made read-only.
-			bool bLock = ((TorlafenPublicationEntry)baseObject).TopParent.State == TorlafenReport.States.Released;
+			bool bLock = ((AlfaPublicationEntry)baseObject).TopParent.State == AlfaReport.States.Released;
 
 			for (int i = 0; i < Members.Count; i++)
 			{
-				TorlafenObjPropDescriptor pd = (TorlafenObjPropDescriptor)Members[i];
+				AlfaObjPropDescriptor pd = (AlfaObjPropDescriptor)Members[i];
 				pd.IsEnabled = !bLock;
 				pd.IsEditable = !bLock;
 			}

@@ -1,12 +1,12 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Scripting;
-using TorlafenCore.Xml;
+using AlfaCore;
+using AlfaCore.Scripting;
+using AlfaCore.Xml;
 using PrideRen;
 
 namespace ZendeLin
 {
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class MarginsDesignTemplate
     {
 
@@ -16,27 +16,27 @@ namespace ZendeLin
         /// </summary>
         public const string TemplateReference = "ZendeLin.MarginsDesignTemplate,ZendeLin";
 
-        [TorlafenDMember("All", "All")]
+        [AlfaDMember("All", "All")]
         public int All;
 
-        [TorlafenDMember("Left", "Left")]
+        [AlfaDMember("Left", "Left")]
         public int Left;
 
-        [TorlafenDMember("Top", "Top")]
+        [AlfaDMember("Top", "Top")]
         public int Top;
 
-        [TorlafenDMember("Right", "Right")]
+        [AlfaDMember("Right", "Right")]
         public int Right;
 
-        [TorlafenDMember("Bottom", "Bottom")]
+        [AlfaDMember("Bottom", "Bottom")]
         public int Bottom;
 
     }
 
-    public class MarginsDesignDescriptor : TorlafenObjDescriptor
+    public class MarginsDesignDescriptor : AlfaObjDescriptor
     {
 
-        public MarginsDesignDescriptor(ITorlafenPropertyGrid aGrid, MarginsDesign aStyle, TorlafenObjDescriptor aParent) :
+        public MarginsDesignDescriptor(IAlfaPropertyGrid aGrid, MarginsDesign aStyle, AlfaObjDescriptor aParent) :
             base(aGrid, aStyle, "Control Style Descriptor", MarginsDesignTemplate.TemplateReference, aParent)
         {
             // Every margin field is added but locked, so margins are shown read-only in this grid.

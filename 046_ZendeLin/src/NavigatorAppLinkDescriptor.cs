@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -9,7 +9,7 @@ namespace ZendeLin
 	/// </summary>
 	public class NavigatorAppLinkDescriptor : DesignerNodeDescriptor
 	{
-		public NavigatorAppLinkDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+		public NavigatorAppLinkDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
 			base(aGrid, aNode, aDesigner, "Navigator Application Link", "ZendeLin.NavigatorAppLinkTemplate,ZendeLin")
 		{}
     }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -14,14 +14,14 @@ namespace ZendeLin
 	*/
     public class NavigatorDescriptor : DesignerNodeDescriptor
     {
-        public NavigatorDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+        public NavigatorDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
             base(aGrid, aNode, aDesigner, "Navigator", "ZendeLin.NavigatorTemplate,ZendeLin")
         {}
 
         /// <summary>
         /// Only the Items property has a collection; anything else yields null.
         /// </summary>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             ArrayList arr = null;
             if (pd.Name == "Items")
@@ -34,7 +34,7 @@ namespace ZendeLin
         /// <summary>
         /// Rebuilds Items as a new GPNavigatorItemArray holding the edited entries in order.
         /// </summary>
-        public override Object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override Object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             GPNavigatorItemArray arr = null;
             if (pd.Name == "Items")

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -14,12 +14,12 @@ namespace ZendeLin
 	*/
 	public class NavigatorItemDescriptor : DesignerNodeDescriptor
 	{
-		public NavigatorItemDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+		public NavigatorItemDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
 			base(aGrid, aNode, aDesigner, "Navigator Item", "ZendeLin.NavigatorItemTemplate,ZendeLin")
 		{
 		}
 
-		public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
 		{
 			// Text must stay unique among the other items; passing this item to GetAllItemsNames
 			// leaves it out, so keeping its own name is allowed.
@@ -27,7 +27,7 @@ namespace ZendeLin
 
 			if ((md.Name == "Text") && (((GPStartPage)this.project.CurrentPage).Navigator.GetAllItemsNames(g).IndexOf(aVal as string) >= 0))
 			{
-				throw new TorlafenSolutionException(Tr.Translate("A navigator item with this name already exists."));
+				throw new AlfaSolutionException(Tr.Translate("A navigator item with this name already exists."));
 			}
 
 			return base.ChangeMember(md, aVal);
@@ -36,7 +36,7 @@ namespace ZendeLin
         /// <summary>
         /// Only Items and Topics are edited as collections; any other property yields null.
         /// </summary>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             ArrayList arr = null;
             if (pd.Name == "Items")
@@ -55,7 +55,7 @@ namespace ZendeLin
         /// The edited list is copied into a new typed array of the matching kind; other property
         /// names return null.
         /// </summary>
-        public override Object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override Object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             Object result = null;
             if (pd.Name == "Items")

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin.MMRepository;
 using PrideRen;
 
@@ -7,7 +7,7 @@ namespace ZendeLin
 {
     public static class ObjectDescriptorHelper
     {
-        public static void EnableByRepository(this TorlafenObjDescriptor objDescriptor)
+        public static void EnableByRepository(this AlfaObjDescriptor objDescriptor)
         { 
             var _reposmgr = objDescriptor.MS.ExpandManager.RepositoryManager as RepositoryManager;
 

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using QuanoLix;
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
@@ -11,40 +11,40 @@ namespace ZendeLin
     /// Design template for an object profile; the grid reads the attribute on each field to build
     /// the rows.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class ObjectProfileTemplate
     {
-        [TorlafenDMember("Max. Chars","MaxChars", ShowInExpand = false)]
+        [AlfaDMember("Max. Chars","MaxChars", ShowInExpand = false)]
         public int maxChars;
         
         /// <summary>
         /// The help text asks users to leave this XML unedited, even though the expand view leaves
         /// it open for editing.
         /// </summary>
-        [TorlafenDMember("XML Definition","Xml", EditInExpand = ExpandEditModes.VisibleAndEditable, DesignEditorType = TorlafenPropGridEditorTypes.TextEditor, Description = "For Briritor only. This information should not be edited.")]
+        [AlfaDMember("XML Definition","Xml", EditInExpand = ExpandEditModes.VisibleAndEditable, DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "For Briritor only. This information should not be edited.")]
         public string xml;
         
         /// <summary>
         /// The int type is only a slot: the nested ZendeLin.TorlafenViewEntryTemplate supplies the
         /// expandable sub-properties, so the type name string must match that class and assembly.
         /// </summary>
-        [TorlafenDMember("Local Settings","ViewEntry", EditInExpand = ExpandEditModes.Visible, DesignTemplate = "ZendeLin.TorlafenViewEntryTemplate,ZendeLin", Description = "Contains information about the implementation of the object view. Click the + symbol to define a caption for the Attributes section of the object view.")]
+        [AlfaDMember("Local Settings","ViewEntry", EditInExpand = ExpandEditModes.Visible, DesignTemplate = "ZendeLin.AlfaViewEntryTemplate,ZendeLin", Description = "Contains information about the implementation of the object view. Click the + symbol to define a caption for the Attributes section of the object view.")]
         public int viewEntry;
 
         /// <summary>
         /// IsEditable is false, so the sequence changes only through the collection editor and not
         /// by typing into the cell.
         /// </summary>
-        [TorlafenDMember("Attribute Sequence","Entries", IsEditable = false, EditInExpand = ExpandEditModes.VisibleAndEditable, DesignEditorType = TorlafenPropGridEditorTypes.CollectionEditor, Description = "Define the sequence of the properties that have been configured for the Attributes section of the object view.")]
-        public TorlafenViewEntryArray entries;
+        [AlfaDMember("Attribute Sequence","Entries", IsEditable = false, EditInExpand = ExpandEditModes.VisibleAndEditable, DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Define the sequence of the properties that have been configured for the Attributes section of the object view.")]
+        public AlfaViewEntryArray entries;
     }
     /// <summary>
     /// Design template for a property group inside an object profile.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class ProfileGroupTemplate
     {
-        [TorlafenDMember("Caption","Caption",
+        [AlfaDMember("Caption","Caption",
             EditInExpand = ExpandEditModes.Visible ,Description = "Enter a name for the property group.")]
         public string caption;
 
@@ -52,8 +52,8 @@ namespace ZendeLin
         /// The icon is chosen from a drop-down of picture names rather than typed, and the help
         /// text gives its size as 22x22.
         /// </summary>
-        [TorlafenDMember("Icon", "Picture", ShowInExpand = false,
-            IsEditable = false, HasPicture = true, EditStyle = "DropDown", DesignEditorType = TorlafenPropGridEditorTypes.GetPictureNameCollectionChild,
+        [AlfaDMember("Icon", "Picture", ShowInExpand = false,
+            IsEditable = false, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.GetPictureNameCollectionChild,
             Description = "Defines the name of the icon (22x22).")]
         public string picture;
 
@@ -61,11 +61,11 @@ namespace ZendeLin
         /// The caption says foreign mandates, but the help text and the ShowInPreview key both
         /// describe display in the preview pane.
         /// </summary>
-        [TorlafenDMember("Show in Foreign Mandates","ShowInPreview",
+        [AlfaDMember("Show in Foreign Mandates","ShowInPreview",
             EditInExpand = ExpandEditModes.VisibleAndEditable, Description = "Set to True if the property group should be displayed in the preview pane for an object in the object class. Set to False if the property group should not be displayed in the preview pane.")]
         public bool bShowInPreview;
 
-        [TorlafenDMember("XML Definition","Xml", DesignEditorType = TorlafenPropGridEditorTypes.TextEditor, ShowInExpand = false, 
+        [AlfaDMember("XML Definition","Xml", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, ShowInExpand = false, 
             Description = "Displays the XML definition of the selected object.")]
         public string xml;
 
@@ -73,25 +73,25 @@ namespace ZendeLin
         /// As with the profile, the order of the group's entries is changed only through the
         /// collection editor.
         /// </summary>
-        [TorlafenDMember("Attribute Sequence","Entries", IsEditable = false, EditInExpand = ExpandEditModes.Visible ,DesignEditorType = TorlafenPropGridEditorTypes.CollectionEditor, Description = "Define the sequence of the properties that have been assigned to the property group.")]
-        public TorlafenViewEntryArray entries;
+        [AlfaDMember("Attribute Sequence","Entries", IsEditable = false, EditInExpand = ExpandEditModes.Visible ,DesignEditorType = AlfaPropGridEditorTypes.CollectionEditor, Description = "Define the sequence of the properties that have been assigned to the property group.")]
+        public AlfaViewEntryArray entries;
     }
     /// <summary>
     /// Design template for one property entry in an object profile or property group.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class ProfilePropertyTemplate
     {
-        [TorlafenDMember("Caption","Caption",
+        [AlfaDMember("Caption","Caption",
             EditInExpand = ExpandEditModes.Visible, Description = "Enter a caption for a custom property. This is the default caption that will be displayed in the solution interface. If no caption is defined, the caption defined for the custom property will be displayed. This attribute can only be edited for a custom property.")]
         public string caption;
 
-        [TorlafenDMember("Icon", "Picture", ShowInExpand = false,
-            IsEditable = false, HasPicture = true, EditStyle = "DropDown", DesignEditorType = TorlafenPropGridEditorTypes.GetPictureNameCollectionChild,
+        [AlfaDMember("Icon", "Picture", ShowInExpand = false,
+            IsEditable = false, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.GetPictureNameCollectionChild,
             Description = "Defines the name of the icon (22x22).")]
         public string picture;
 
-        [TorlafenDMember("Show in Foreign Mandates","ShowInPreview", 
+        [AlfaDMember("Show in Foreign Mandates","ShowInPreview", 
             EditInExpand = ExpandEditModes.VisibleAndEditable, Description = "Select True if the property should be displayed in the preview pane when an object is selected in a view. Select False if the property should not be displayed in the preview pane.")]
         public bool bShowInPreview;
 
@@ -99,15 +99,15 @@ namespace ZendeLin
         /// HasConverter gives a list of properties to choose from; the help text says to set this
         /// only when Query is empty.
         /// </summary>
-        [TorlafenDMember("Property","PropName", HasConverter = true,
+        [AlfaDMember("Property","PropName", HasConverter = true,
             EditInExpand = ExpandEditModes.Visible, Description = "Select the standard or custom property configured for the associated object class that you want to display in the Attributes section. This field should only be defined if the Query attribute is left blank.")]
         public string property;    
 
-        [TorlafenDMember("Enable Data Translation","TranslateMM",
+        [AlfaDMember("Enable Data Translation","TranslateMM",
             EditInExpand = ExpandEditModes.Visible, Description = "Specifies whether the caption should be available in the vocabulary for translation.")]
         public bool bTranslateMM;
 
-        [TorlafenDMember("Navigate", "Navigate",
+        [AlfaDMember("Navigate", "Navigate",
             EditInExpand = ExpandEditModes.Visible, Description = "Allow navigation if the value is the reference to the other object.")]
         public bool bNavigate;
 
@@ -115,14 +115,14 @@ namespace ZendeLin
         /// The help text ties Show Properties to the objects found by Query, so it has an effect
         /// only together with that query.
         /// </summary>
-        [TorlafenDMember("Show Properties","ShowProps", 
+        [AlfaDMember("Show Properties","ShowProps", 
             EditInExpand = ExpandEditModes.Visible, Description = "Enter the properties of the objects found by the Briritor query defined in the Query attribute that should be displayed in the Attributes section.")]
         public string showProps;
 
         /// <summary>
         /// Sort Properties orders the properties named in Show Properties.
         /// </summary>
-        [TorlafenDMember("Sort Properties","SortProps",
+        [AlfaDMember("Sort Properties","SortProps",
             EditInExpand = ExpandEditModes.Visible, Description = "Enter the sort order of the properties specified in the Show Properties attribute.")]
         public string sortProps;
 
@@ -130,31 +130,31 @@ namespace ZendeLin
         /// The query is an Briritor query for a value that is not a standard or custom property of
         /// the class.
         /// </summary>
-        [TorlafenDMember("Query","Sql", DesignEditorType = TorlafenPropGridEditorTypes.TextEditor,
+        [AlfaDMember("Query","Sql", DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
             EditInExpand = ExpandEditModes.Visible, Description = "Enter an Briritor query to find a property to display in the Attributes section that is not a standard or custom property configured for the associated object class.")]
         public string sql;
         
-        [TorlafenDMember("SQL Type","SqlType", 
+        [AlfaDMember("SQL Type","SqlType", 
             EditInExpand = ExpandEditModes.Visible, Description = "")]
         public ProfilePropertyDef.SqlTypes sqlType;
 
-        [TorlafenDMember("Format String","FormatString", DesignEditorType = TorlafenPropGridEditorTypes.TextEditor, 
+        [AlfaDMember("Format String","FormatString", DesignEditorType = AlfaPropGridEditorTypes.TextEditor, 
             EditInExpand = ExpandEditModes.Visible, Description = "Enter a comma-separated list of the attributes that should be displayed for the property.")]
         public string formatStr;
 
-        [TorlafenDMember("As Separate Row","SeparateRow", ShowInExpand = false, Description = "Enter True if the property should be displayed on a separate row in the preview pane. Enter False if the property should be displayed in its default position in the preview pane.")]
+        [AlfaDMember("As Separate Row","SeparateRow", ShowInExpand = false, Description = "Enter True if the property should be displayed on a separate row in the preview pane. Enter False if the property should be displayed in its default position in the preview pane.")]
         public bool bSeparateRow;
 
-       [TorlafenDMember("Mark as Mandatory", "Mandatory",
+       [AlfaDMember("Mark as Mandatory", "Mandatory",
             EditInExpand = ExpandEditModes.Visible, Description = "")]
         public bool bMandatory;
 
-        [TorlafenDMember("Rich Text", "UseRichText", EditInExpand = ExpandEditModes.Visible,
+        [AlfaDMember("Rich Text", "UseRichText", EditInExpand = ExpandEditModes.Visible,
             Description = "")]
         public bool UseRichText;
 
-        [TorlafenDMember("XML Definition","Xml", ShowInExpand = false,
-            DesignEditorType = TorlafenPropGridEditorTypes.TextEditor, Description = "Edit the XML.")]
+        [AlfaDMember("XML Definition","Xml", ShowInExpand = false,
+            DesignEditorType = AlfaPropGridEditorTypes.TextEditor, Description = "Edit the XML.")]
         public string xml;
     }
 }

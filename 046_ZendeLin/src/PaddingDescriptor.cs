@@ -1,32 +1,32 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
 {
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class PaddingTemplate
     {
         /// <summary>
         /// RescanAfterChange is set on each side because changing All can alter what the other
         /// sides display.
         /// </summary>
-        [TorlafenDMember("All", nameof(TorlafenPadding.All), RescanAfterChange = true)]
+        [AlfaDMember("All", nameof(AlfaPadding.All), RescanAfterChange = true)]
         public int all;
-        [TorlafenDMember("Bottom", nameof(TorlafenPadding.Bottom), RescanAfterChange = true)]
+        [AlfaDMember("Bottom", nameof(AlfaPadding.Bottom), RescanAfterChange = true)]
         public int bottom;
-        [TorlafenDMember("Left", nameof(TorlafenPadding.Left), RescanAfterChange = true)]
+        [AlfaDMember("Left", nameof(AlfaPadding.Left), RescanAfterChange = true)]
         public int left;
-        [TorlafenDMember("Right", nameof(TorlafenPadding.Right), RescanAfterChange = true)]
+        [AlfaDMember("Right", nameof(AlfaPadding.Right), RescanAfterChange = true)]
         public int right;
-        [TorlafenDMember("Top", nameof(TorlafenPadding.Top), RescanAfterChange = true)]
+        [AlfaDMember("Top", nameof(AlfaPadding.Top), RescanAfterChange = true)]
         public int top;
     }
 
-    public class PaddingDescriptor : TorlafenObjDescriptor
+    public class PaddingDescriptor : AlfaObjDescriptor
     {
-        public PaddingDescriptor(ITorlafenPropertyGrid aGrid, TorlafenPadding aStyle,
-            TorlafenObjDescriptor aParent)
+        public PaddingDescriptor(IAlfaPropertyGrid aGrid, AlfaPadding aStyle,
+            AlfaObjDescriptor aParent)
             : base(aGrid, aStyle, "Control Style Descriptor",
                   "ZendeLin.PaddingTemplate,ZendeLin", aParent)
         {
@@ -34,11 +34,11 @@ namespace ZendeLin
             // but cannot be edited through this descriptor.
             bool bShowMode = false;
 
-            SetMemberEnabled(nameof(TorlafenPadding.All), bShowMode);
-            SetMemberEnabled(nameof(TorlafenPadding.Left), bShowMode);
-            SetMemberEnabled(nameof(TorlafenPadding.Right), bShowMode);
-            SetMemberEnabled(nameof(TorlafenPadding.Top), bShowMode);
-            SetMemberEnabled(nameof(TorlafenPadding.Bottom), bShowMode);
+            SetMemberEnabled(nameof(AlfaPadding.All), bShowMode);
+            SetMemberEnabled(nameof(AlfaPadding.Left), bShowMode);
+            SetMemberEnabled(nameof(AlfaPadding.Right), bShowMode);
+            SetMemberEnabled(nameof(AlfaPadding.Top), bShowMode);
+            SetMemberEnabled(nameof(AlfaPadding.Bottom), bShowMode);
         }
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -13,12 +13,12 @@ namespace ZendeLin
     */
     public class ProjectDescriptor : DesignerNodeDescriptor
     {
-        public ProjectDescriptor(GPDesigner aDesigner, ITorlafenPropertyGrid aGrid, GPDesignerNode aNode) :
+        public ProjectDescriptor(GPDesigner aDesigner, IAlfaPropertyGrid aGrid, GPDesignerNode aNode) :
             base(aGrid, aNode, aDesigner, "Project", "ZendeLin.ProjectTemplate,ZendeLin")
         {
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
         {
             if (md.Name == "Name")
             {
@@ -27,7 +27,7 @@ namespace ZendeLin
                 string newName = (string) aVal;
                 if (newName.Trim() == "")
                 {
-                    throw new TorlafenSolutionException(Tr.Translate("A name is required for the guide page project."));
+                    throw new AlfaSolutionException(Tr.Translate("A name is required for the guide page project."));
                 }
                 for (int i = 0; i < ms.GPManager.DesignProjects.Count; i++)
                 {
@@ -36,7 +36,7 @@ namespace ZendeLin
                     if (ms.GPManager.DesignProjects[i] != this.designer.Project
                         && ms.GPManager.DesignProjects[i].Name.Equals(newName, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        throw new TorlafenSolutionException(Tr.Translate("A guide page project with this name already exists."));
+                        throw new AlfaSolutionException(Tr.Translate("A guide page project with this name already exists."));
                     }
                 }
             }

@@ -1,20 +1,20 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 using System.Collections;
 
 namespace ZendeLin
 {
-    [TorlafenClass("EditorHandler")]
-    public class PropGridCheckObjectsHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class PropGridCheckObjectsHandler : AlfaExecutable
     {
         public PropGridCheckObjectsHandler()
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
         }
 
@@ -22,22 +22,22 @@ namespace ZendeLin
         /// Lists every candidate object as a row, keeps the object itself in Tag, and preselects
         /// the rows that are already part of the current value.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
                 // The data set is assigned before any lookup, so on failure the control shows an
                 // empty list instead of stale rows.
                 aCtrl.DataSet = Cntx.CreateDataSet("Name", "");
-                TorlafenPresentationPropertyGrid grid = aView.Activator as TorlafenPresentationPropertyGrid;
+                AlfaPresentationPropertyGrid grid = aView.Activator as AlfaPresentationPropertyGrid;
 
-                TorlafenObjDescriptor gridDesc = (TorlafenObjDescriptor)grid.SelectedObject;
+                AlfaObjDescriptor gridDesc = (AlfaObjDescriptor)grid.SelectedObject;
 
                 IList selectedObjs = new ArrayList();
                 // selectedObjs is filled by this call with the objects currently assigned to the
                 // property.
-                IList allObjects = gridDesc.GetObjectsForCollectionEditor(((TorlafenObjPropDescriptor)grid.CurrentMember),selectedObjs);
+                IList allObjects = gridDesc.GetObjectsForCollectionEditor(((AlfaObjPropDescriptor)grid.CurrentMember),selectedObjs);
 
                 if (allObjects != null && allObjects.Count > 0)
                 {
@@ -45,7 +45,7 @@ namespace ZendeLin
                     {
                         object curObj = allObjects[i];
 
-                        TorlafenDataSetRow row = aCtrl.DataSet.AddRow(curObj.ToString());
+                        AlfaDataSetRow row = aCtrl.DataSet.AddRow(curObj.ToString());
                         row.Tag = curObj;
                         // IndexOf compares with Equals, so preselection depends on how the objects
                         // define equality.
@@ -61,8 +61,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnButtonClick")]
-        public virtual void OnButtonClick(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnButtonClick")]
+        public virtual void OnButtonClick(IAlfaView aView, IAlfaControl aCtrl)
         {
         }
 
@@ -70,27 +70,27 @@ namespace ZendeLin
         /// Writes back only the rows still selected when the dialog closes, in the order they have
         /// in the reorder control.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             if (!bRes) return;
             try
             {
-                TorlafenPresentationPropertyGrid grid = aView.Activator as TorlafenPresentationPropertyGrid;
+                AlfaPresentationPropertyGrid grid = aView.Activator as AlfaPresentationPropertyGrid;
 
-                TorlafenControl ac = (TorlafenControl)aView.FindControl("reorderCtrl");
+                AlfaControl ac = (AlfaControl)aView.FindControl("reorderCtrl");
 
-                TorlafenObjDescriptor gridDesc = (TorlafenObjDescriptor)grid.SelectedObject;
+                AlfaObjDescriptor gridDesc = (AlfaObjDescriptor)grid.SelectedObject;
 
                 IList selectedObjs = new ArrayList();
                 // The result of this call is not used here; only the selected rows of the control
                 // are written back.
-                IList allObjects = gridDesc.GetObjectsForCollectionEditor(((TorlafenObjPropDescriptor)grid.CurrentMember),selectedObjs);
+                IList allObjects = gridDesc.GetObjectsForCollectionEditor(((AlfaObjPropDescriptor)grid.CurrentMember),selectedObjs);
 
                 ArrayList objToEdit = new ArrayList(ac.DataSet.Count);
                 for (int curRow = 0; curRow < ac.DataSet.Count; curRow++)
                 {
-                    TorlafenDataSetRow row = ac.DataSet[curRow];
+                    AlfaDataSetRow row = ac.DataSet[curRow];
 
                     if (row.IsSelected)
                     {

@@ -1,49 +1,49 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 
 namespace ZendeLin
 {
-    [TorlafenClass("EditorHandler")]
-    public class PropGridClassLocalSettingsEditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class PropGridClassLocalSettingsEditorHandler : AlfaExecutable
     {
         /// <summary>
         /// These fields are set in OnEnterView and read in OnExitView, so one instance must serve
         /// both calls of the same view.
         /// </summary>
-        protected TorlafenModelSource ms;
-        protected TorlafenPresentationPropertyGrid grid;
-        protected TorlafenObjDescriptor descriptor;
-        protected TorlafenClassLocalSettingsArray settings = new TorlafenClassLocalSettingsArray();
+        protected AlfaModelSource ms;
+        protected AlfaPresentationPropertyGrid grid;
+        protected AlfaObjDescriptor descriptor;
+        protected AlfaClassLocalSettingsArray settings = new AlfaClassLocalSettingsArray();
 
         public PropGridClassLocalSettingsEditorHandler()
         {
         }
 
 
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             try
             {
                 ms = Cntx.ModelSource;
 
-                grid = aView.Activator as TorlafenPresentationPropertyGrid;
-                TorlafenObjPropDescriptor propDesc = (TorlafenObjPropDescriptor)grid.CurrentMember;
-                descriptor = (TorlafenObjDescriptor)propDesc.Owner;
-                settings = grid.CurrentEditedValue as TorlafenClassLocalSettingsArray;
-                TorlafenClassLocalSettingsArray newSettings = new TorlafenClassLocalSettingsArray();
+                grid = aView.Activator as AlfaPresentationPropertyGrid;
+                AlfaObjPropDescriptor propDesc = (AlfaObjPropDescriptor)grid.CurrentMember;
+                descriptor = (AlfaObjDescriptor)propDesc.Owner;
+                settings = grid.CurrentEditedValue as AlfaClassLocalSettingsArray;
+                AlfaClassLocalSettingsArray newSettings = new AlfaClassLocalSettingsArray();
                 // Each setting is copied so edits in the view change only the copies; cancelling
                 // leaves the original array untouched.
-                foreach (TorlafenClassLocalSettings setting in settings)
+                foreach (AlfaClassLocalSettings setting in settings)
                 {
-                    TorlafenClassLocalSettings newSetting = new TorlafenClassLocalSettings(setting);
+                    AlfaClassLocalSettings newSetting = new AlfaClassLocalSettings(setting);
                     newSettings.Add(newSetting);
                 }
                 // The view edits the copies through this global key; OnExitView reads them back
                 // under the same key.
-                aView.Globals["TorlafenClassLocalSettingsArray"] = newSettings;
+                aView.Globals["AlfaClassLocalSettingsArray"] = newSettings;
             }
             catch (Exception ex)
             {
@@ -51,14 +51,14 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             if (bRes)
             {
                 try
                 {
-                    TorlafenClassLocalSettingsArray newSettings = aView.Globals["TorlafenClassLocalSettingsArray"] as TorlafenClassLocalSettingsArray;
+                    AlfaClassLocalSettingsArray newSettings = aView.Globals["AlfaClassLocalSettingsArray"] as AlfaClassLocalSettingsArray;
                     // The original array instance is refilled in place, so anyone holding a
                     // reference to it sees the new settings.
                     settings.Clear();

@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Expand;
@@ -10,13 +10,13 @@ namespace ZendeLin
 	/// <summary>
 	/// Класс, определяющий поведение редактора коллекций.
 	/// </summary>
-	[TorlafenClass("EditorHandler")]
-	public class PropGridCollectionHandler : TorlafenExecutable
+	[AlfaClass("EditorHandler")]
+	public class PropGridCollectionHandler : AlfaExecutable
 	{
         /// <summary>
         /// Поле, хранящее указатель на панель, в которую необходимо выводить список объектов коллекции.
         /// </summary>
-        private TorlafenPresentationDesignTree dTree;
+        private AlfaPresentationDesignTree dTree;
         /// <summary>
         /// Поле, хранящее указатель на выбранный в панели объект.
         /// </summary>
@@ -24,12 +24,12 @@ namespace ZendeLin
         /// <summary>
         /// Поле, хранящее панель свойств, открывшую редактор.
         /// </summary>
-        private TorlafenPresentationPropertyGrid ownerGrid = null;
+        private AlfaPresentationPropertyGrid ownerGrid = null;
         /// <summary>
         /// Поле, хранящее дескриптор владельца свойства.
         /// </summary>
-        private TorlafenObjDescriptor objDescr = null;
-		private TorlafenStrArray errors = new TorlafenStrArray();
+        private AlfaObjDescriptor objDescr = null;
+		private AlfaStrArray errors = new AlfaStrArray();
 
 		/// <summary>
 		/// Поле, хранящее список объектов.
@@ -48,17 +48,17 @@ namespace ZendeLin
 		/// Метод, вызываемый при открытии окна редактора.
 		/// </summary>
 		/// <param name="aView">Окно редактора.</param>
-		[TorlafenMethod("EditorHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("EditorHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 			try
 			{
-				ownerGrid = aView.Activator as TorlafenPresentationPropertyGrid;
-				objDescr = ownerGrid.SelectedObject as TorlafenObjDescriptor;
+				ownerGrid = aView.Activator as AlfaPresentationPropertyGrid;
+				objDescr = ownerGrid.SelectedObject as AlfaObjDescriptor;
 				IList prop = new ArrayList() ;
 				// The objects are copied into lbxObjects, so add, remove and reorder change the
 				// owner only once OnExitView writes the list back.
-				IList collectionObjects = objDescr.GetObjectsForCollectionEditor((TorlafenObjPropDescriptor)ownerGrid.CurrentMember,prop);
+				IList collectionObjects = objDescr.GetObjectsForCollectionEditor((AlfaObjPropDescriptor)ownerGrid.CurrentMember,prop);
 				lbxObjects.Clear();
 				for (int i =0; i< collectionObjects.Count; i++)
 				{
@@ -76,15 +76,15 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="aView">Окно редактора.</param>
 		/// <param name="aCtrl">Кнопка.</param>
-		[TorlafenMethod("EditorHandler", "OnButtonClick")]
-		public virtual void OnButtonClick(ITorlafenView aView,ITorlafenControl aCtrl)
+		[AlfaMethod("EditorHandler", "OnButtonClick")]
+		public virtual void OnButtonClick(IAlfaView aView,IAlfaControl aCtrl)
 		{
 			try
 			{
 				switch (aCtrl.Name)
 				{
 					case "btnAdd":
-						ITorlafenCollectionObjDescriptor colDescr = GetCollectionDesciptor() as ITorlafenCollectionObjDescriptor;
+						IAlfaCollectionObjDescriptor colDescr = GetCollectionDesciptor() as IAlfaCollectionObjDescriptor;
 						if (null != colDescr)
 						{
 							// The creator receives a copy of the current items, not the working
@@ -92,7 +92,7 @@ namespace ZendeLin
 							ArrayList pars = new ArrayList(lbxObjects.Count);
 							for (int i=0; i < lbxObjects.Count; i++) 
 								pars.Add(lbxObjects[i]);
-							object res = colDescr.CreatePropertyInstance((TorlafenObjPropDescriptor)ownerGrid.CurrentMember, pars);
+							object res = colDescr.CreatePropertyInstance((AlfaObjPropDescriptor)ownerGrid.CurrentMember, pars);
 							if (null != res)
 							{
 								lbxObjects.Add(res);
@@ -154,8 +154,8 @@ namespace ZendeLin
 			}
 		}
 		
-		[TorlafenMethod("EditorHandler", "OnExitView")]
-		public void OnExitView(ITorlafenView aView, bool bRes)
+		[AlfaMethod("EditorHandler", "OnExitView")]
+		public void OnExitView(IAlfaView aView, bool bRes)
 		{
 			// On cancel nothing is written back, so the owner keeps its original value.
 			if (bRes)
@@ -163,13 +163,13 @@ namespace ZendeLin
 				try
 				{
 					object result = null;
-					TorlafenObjDescriptor desc = GetCollectionDesciptor();
+					AlfaObjDescriptor desc = GetCollectionDesciptor();
 					// If no collection descriptor is found, result stays null and the property is
 					// set to null.
 					if (null != desc)
-						result=(object)desc.SetObjectsFromCollectionEditor((TorlafenObjPropDescriptor)ownerGrid.CurrentMember, lbxObjects);
+						result=(object)desc.SetObjectsFromCollectionEditor((AlfaObjPropDescriptor)ownerGrid.CurrentMember, lbxObjects);
 					// изменить значение свойства	
-					ownerGrid.CurrentMember.SetValue(((TorlafenObjPropDescriptor)ownerGrid.CurrentMember).Owner, result);
+					ownerGrid.CurrentMember.SetValue(((AlfaObjPropDescriptor)ownerGrid.CurrentMember).Owner, result);
 				}
 				catch(Exception e)
 				{
@@ -178,8 +178,8 @@ namespace ZendeLin
 			}
 		}
 
-        [TorlafenMethod("EditorHandler", "OnGetExplorerNodes")]
-        public void OnGetExplorerNodes(TorlafenPresentationDesignTree anObject)
+        [AlfaMethod("EditorHandler", "OnGetExplorerNodes")]
+        public void OnGetExplorerNodes(AlfaPresentationDesignTree anObject)
 		{
 			try
 			{
@@ -200,8 +200,8 @@ namespace ZendeLin
 			}		
 		}
 
-        [TorlafenMethod("EditorHandler", "OnSelectExplorerNode")]
-        public void OnSelectExplorerNode(TorlafenPresentationDesignTree anObject, TorlafenExplNode aNode)
+        [AlfaMethod("EditorHandler", "OnSelectExplorerNode")]
+        public void OnSelectExplorerNode(AlfaPresentationDesignTree anObject, AlfaExplNode aNode)
         {
             try
             {
@@ -219,8 +219,8 @@ namespace ZendeLin
         /// <param name="anObject">Дерево метаданных.</param>
         /// <param name="aNode">Узел дерева метаданных.</param>
         /// <param name="aMenu">Контекстное меню.</param>
-        [TorlafenMethod("EditorHandler", "OnGetExplorerMenu")]
-        public void OnGetExplorerMenu(TorlafenPresentationDesignTree anObject, TorlafenExplNode aNode, WebDesignerMenu aMenu)
+        [AlfaMethod("EditorHandler", "OnGetExplorerMenu")]
+        public void OnGetExplorerMenu(AlfaPresentationDesignTree anObject, AlfaExplNode aNode, WebDesignerMenu aMenu)
         {
         }
 
@@ -229,8 +229,8 @@ namespace ZendeLin
         /// </summary>
         /// <param name="anObject">Дерево объектов.</param>
         /// <param name="aCmd">Строка с командой.</param>
-        [TorlafenMethod("EditorHandler", "OnExecuteExplorerMenu")]
-        public void OnExecuteExplorerMenu(TorlafenPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
+        [AlfaMethod("EditorHandler", "OnExecuteExplorerMenu")]
+        public void OnExecuteExplorerMenu(AlfaPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
         {
             dTree.State_OLD.Clear();
         }
@@ -238,14 +238,14 @@ namespace ZendeLin
         /// <summary>
         /// Метод, возвращающий дескриптор, описывающий коллекцию.
         /// </summary>
-        private TorlafenObjDescriptor GetCollectionDesciptor()
+        private AlfaObjDescriptor GetCollectionDesciptor()
         {
         	// The descriptor is either the collection itself or an item whose Parent is the
         	// collection; otherwise the result is null.
-        	if (objDescr is ITorlafenCollectionObjDescriptor)
+        	if (objDescr is IAlfaCollectionObjDescriptor)
         		return objDescr;
-        	else if ((objDescr.Parent!= null) && (objDescr.Parent is ITorlafenCollectionObjDescriptor))
-        		return objDescr.Parent as TorlafenObjDescriptor;
+        	else if ((objDescr.Parent!= null) && (objDescr.Parent is IAlfaCollectionObjDescriptor))
+        		return objDescr.Parent as AlfaObjDescriptor;
         	return null;
         }
         
@@ -260,13 +260,13 @@ namespace ZendeLin
 				errors.Clear();
 				// All nodes are rebuilt from lbxObjects each time. If no object matches by
 				// reference, the root stays selected.
-				TorlafenExplNode root = dTree.Explorer.RootNode as TorlafenExplNode;
+				AlfaExplNode root = dTree.Explorer.RootNode as AlfaExplNode;
 				root.ClearNodes();
-				TorlafenExplNode selNode = root; // if none has been added
+				AlfaExplNode selNode = root; // if none has been added
 				for (int i = 0; i < lbxObjects.Count; i++)
                 {
                     object o = lbxObjects[i];					
-					TorlafenExplNode newNode = root.CreateNode(o.ToString()) as TorlafenExplNode;
+					AlfaExplNode newNode = root.CreateNode(o.ToString()) as AlfaExplNode;
 					newNode.Tag = o;
 					// Matching is by reference, so equal but distinct objects are not selected.
 					if (System.Object.ReferenceEquals(o, aSelObj))
@@ -285,7 +285,7 @@ namespace ZendeLin
 		/// Метод, позволяющий выбрать в дереве метаданных какой-либо узел.
 		/// </summary>
 		/// <param name="aNode">Узел дерева метаданных, с которым выполняется работа.</param>
-		private void SelectNode(TorlafenExplNode aNode)
+		private void SelectNode(AlfaExplNode aNode)
 		{
 			dTree.SelectedNode = aNode;
 			// The order matters: the grid is filled before GridChanged is set, and selectedObject
@@ -302,10 +302,10 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="aStartNode">Узел дерева метаданных, с которого начинается работа.</param>
 		/// <param name="anObj">Объект, с которым связан узел.</param>
-		private void PrepareTreeUpdate(TorlafenExplNode aStartNode, object anObj)
+		private void PrepareTreeUpdate(AlfaExplNode aStartNode, object anObj)
 		{
 			
-			TorlafenExplNode node = aStartNode.FindNode(anObj);
+			AlfaExplNode node = aStartNode.FindNode(anObj);
 			if (null != node)
 			{
 				SelectNode(node);
@@ -321,7 +321,7 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="aNode">Узел дерева метаданных.</param>
 		/// <param name="aSemObj">Семантический объект, с который связан узел.</param>
-		private void SetNodeProperties(TorlafenExplNode aNode, object aSemObj)
+		private void SetNodeProperties(AlfaExplNode aNode, object aSemObj)
 		{
 			aNode.Tag = aSemObj;
 			aNode.Text = aSemObj.ToString();
@@ -333,22 +333,22 @@ namespace ZendeLin
         /// Метод, позволяющий создать в панели редактирования экземпляр соответствующего узлу объекта.
         /// </summary>
         /// <param name="aNode">Узел в дереве метаданных.</param>
-        private void SetPropertyGridObject(TorlafenExplNode aNode)
+        private void SetPropertyGridObject(AlfaExplNode aNode)
         {
             if (null == dTree.Grid) return;
             if (null == aNode) return;
             // The grid is cleared first, so it stays empty if no descriptor can be made for the
             // node.
             dTree.Grid.SelectedObject = null;
-            var cod = GetCollectionDesciptor() as ITorlafenCollectionObjDescriptor;
+            var cod = GetCollectionDesciptor() as IAlfaCollectionObjDescriptor;
             if (null != cod)
             {
-                TorlafenObjDescriptor descType = (TorlafenObjDescriptor)cod.CreatePropertyObjectDescriptor(dTree.Grid, aNode.Tag);
+                AlfaObjDescriptor descType = (AlfaObjDescriptor)cod.CreatePropertyObjectDescriptor(dTree.Grid, aNode.Tag);
                 if (null != descType)
                 {
                     // Every edit in the grid triggers OnNodeChanged, which rebuilds the tree so
                     // node text follows ToString.
-                    descType.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                    descType.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
                     dTree.Grid.SelectedObject = descType;
                 }
             }
@@ -358,9 +358,9 @@ namespace ZendeLin
         /// Метод, выполняемый при изменении какого-либо поля объекта.
         /// </summary>
         /// <param name="sender">Кто редактировал.</param>
-        public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+        public void OnNodeChanged(object sender, AlfaDEventArgs e)
         {
-            TorlafenExplNode node = dTree.SelectedNode;
+            AlfaExplNode node = dTree.SelectedNode;
             if (null == node) return;
             object oldTag = node.Tag;
             // The previously selected object is passed in so the same item stays selected after
@@ -373,11 +373,11 @@ namespace ZendeLin
 		/// Метод, управляющий состоянием кнопок формы редактора.
 		/// </summary>
 		/// <param name="aView">Указатель на окно редактора.</param>
-		private void EnableButtons(ITorlafenView aView)
+		private void EnableButtons(IAlfaView aView)
 		{
 			bool bEnabled = null != dTree.SelectedNode;
 			int idx = GetSelectedIndex();
-            ITorlafenControl ctrl = null;
+            IAlfaControl ctrl = null;
             ctrl = aView.FindControl("btnRemove");
             if (null != ctrl)
                 ctrl.Enabled = bEnabled;

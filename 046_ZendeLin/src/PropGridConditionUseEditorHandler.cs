@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 
 using System.Xml.Serialization;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using MibeNor;
@@ -16,20 +16,20 @@ namespace ZendeLin
     /// Editor for a single condition usage. Opened from a property grid it edits and saves the
     /// usage; opened without a grid it runs as a test view on a usage taken from the view globals.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
+    [AlfaClass("EditorHandler")]
     public class PropGridConditionUseEditorHandler : EditorHandlerBase
     {
-        protected TorlafenModelSource ms;
+        protected AlfaModelSource ms;
 
-        protected TorlafenPresentationPropertyGrid grid;
+        protected AlfaPresentationPropertyGrid grid;
 
-        protected TorlafenObjDescriptor descriptor;
+        protected AlfaObjDescriptor descriptor;
 
-        protected TorlafenExecObjectUsage usage;
+        protected AlfaExecObjectUsage usage;
 
-        protected TorlafenDataSet refNamesDS;
+        protected AlfaDataSet refNamesDS;
 
-        protected TorlafenControl testMsg;
+        protected AlfaControl testMsg;
 
         protected bool bTestMode;
 
@@ -38,22 +38,22 @@ namespace ZendeLin
         }
 
         #region FTR ##### OnEnterView #####
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             try
             {
                 ms = Cntx.ModelSource;
 
-                grid = aView.Activator as TorlafenPresentationPropertyGrid;
+                grid = aView.Activator as AlfaPresentationPropertyGrid;
 
                 if (grid != null)
                 {
-                    descriptor = (TorlafenObjDescriptor)((TorlafenObjPropDescriptor)grid.CurrentMember).Owner;
+                    descriptor = (AlfaObjDescriptor)((AlfaObjPropDescriptor)grid.CurrentMember).Owner;
                     // In edit mode this is the grid's value; exit mode never writes back to it but
                     // builds a fresh usage instead.
-                    usage = grid.CurrentEditedValue as TorlafenExecObjectUsage;
-                    TorlafenStrArray objNames = descriptor.GetObjectsForSelector(grid.CurrentEditedProperty);
+                    usage = grid.CurrentEditedValue as AlfaExecObjectUsage;
+                    AlfaStrArray objNames = descriptor.GetObjectsForSelector(grid.CurrentEditedProperty);
 
                     if (objNames != null && objNames.Count > 0)
                     {
@@ -62,25 +62,25 @@ namespace ZendeLin
                 }
                 else
                 {
-                    usage = aView.Globals["TorlafenExecObjectUsage"] as TorlafenExecObjectUsage;
+                    usage = aView.Globals["AlfaExecObjectUsage"] as AlfaExecObjectUsage;
                     // Test mode is decided solely by the absence of a grid, and only test mode
                     // shows the test button, its panel and the message control.
                     bTestMode = true;
                 }
 
-                TorlafenControl btn = aView.FindControl("btnTest") as TorlafenControl;
+                AlfaControl btn = aView.FindControl("btnTest") as AlfaControl;
 
                 if (btn != null)
                 {
                     btn.Visible = bTestMode;
                 }
-                btn = aView.FindControl("btnPanel") as TorlafenControl;
+                btn = aView.FindControl("btnPanel") as AlfaControl;
 
                 if (btn != null)
                 {
                     btn.Visible = bTestMode;
                 }
-                testMsg = aView.FindControl("msg") as TorlafenControl;
+                testMsg = aView.FindControl("msg") as AlfaControl;
 
                 if (testMsg != null)
                 {
@@ -95,12 +95,12 @@ namespace ZendeLin
         #endregion FTR ##### OnEnterView #####
 
         #region FTR ##### OnGetControlData #####
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetConditions(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetConditions(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
-                TorlafenStrArray conds = ms.ViewManager.Conditions.GetAllNames(ms.ExpandManager.IsExpand);
+                AlfaStrArray conds = ms.ViewManager.Conditions.GetAllNames(ms.ExpandManager.IsExpand);
                 aCtrl.DataSet = base.Cntx.CreateStringDataSet(conds, true, true, false);
                 // The current usage's name is preselected; in test mode the list is disabled so
                 // the tested condition cannot change.
@@ -119,8 +119,8 @@ namespace ZendeLin
         #endregion FTR ##### OnGetControlData #####
 
         #region FTR ##### OnGetPresentationData #####
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetParameterDS(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetParameterDS(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -130,9 +130,9 @@ namespace ZendeLin
 
                 if (!string.IsNullOrWhiteSpace(name))
                 {
-                    TorlafenDataSet ds = ms.Context.CreateDataSet("Name,Value,Ref", "Name");
+                    AlfaDataSet ds = ms.Context.CreateDataSet("Name,Value,Ref", "Name");
 
-                    ds.Info = new TorlafenDataSetInfo();
+                    ds.Info = new AlfaDataSetInfo();
                     ds.Info.CreateColInfo(Tr.Translate("Parameter Name"), ds.GetColIndex("Name"));
                     ds.Info.CreateColInfo(Tr.Translate("Parameter Value"), ds.GetColIndex("Value"));
                     // The reference column is hidden in test mode because a test run has no object
@@ -142,7 +142,7 @@ namespace ZendeLin
                         ds.Info.CreateColInfo(Tr.Translate("Parameter Value Reference"), ds.GetColIndex("Ref"));
                     }
 
-                    TorlafenConditionDef def = ms.ViewManager.Conditions.FindByName(name);
+                    AlfaConditionDef def = ms.ViewManager.Conditions.FindByName(name);
 
                     if (def == null)
                     {
@@ -151,13 +151,13 @@ namespace ZendeLin
 
                     switch (def.Type)
                     {
-                        case TorlafenConditionDef.Types.Report:
+                        case AlfaConditionDef.Types.Report:
 
-                            TorlafenReport report = ms.ReportManager.GetReport(def.Report);
+                            AlfaReport report = ms.ReportManager.GetReport(def.Report);
 
                             if (report != null)
                             {
-                                TorlafenStrArray parameters = report.GetQueryParamerterNames(ms);
+                                AlfaStrArray parameters = report.GetQueryParamerterNames(ms);
 
                                 for (int i = 0; i < parameters.Count; i++)
                                 {
@@ -172,7 +172,7 @@ namespace ZendeLin
                                         paramName = paramName.Replace("@", "");
                                     }
 
-                                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                                    AlfaDataSetRow row = ds.AddEmptyRow();
                                     row.Values[ds.GetColIndex("Name")].Set(parameters[i]).TranslatedDatum = paramName;
 
                                     ExecutionObjecUseAttr attr = usage.Attributes[parameters[i]];
@@ -199,9 +199,9 @@ namespace ZendeLin
                                 }
                             }
                             break;
-                        case TorlafenConditionDef.Types.Expression:
+                        case AlfaConditionDef.Types.Expression:
 
-                            TorlafenConditionExpression condExpr = new TorlafenConditionExpression(def, "");
+                            AlfaConditionExpression condExpr = new AlfaConditionExpression(def, "");
                             List<AEMF_ExprToken> list = condExpr.Parse();
 
                             // Unlike the multi-condition editor, repeated parameters are not
@@ -224,7 +224,7 @@ namespace ZendeLin
                                         paramName = paramName.Replace("@", "");
                                     }
                                     
-                                    TorlafenDataSetRow r = ds.AddEmptyRow();
+                                    AlfaDataSetRow r = ds.AddEmptyRow();
                                     r.Values[ds.GetColIndex("Name")].Set(token.Value).TranslatedDatum = paramName;
 
                                     ExecutionObjecUseAttr attr = usage.Attributes[token.Value];
@@ -262,15 +262,15 @@ namespace ZendeLin
         #endregion FTR ##### OnGetPresentationData #####
 
         #region FTR ##### OnButtonClick #####
-        [TorlafenMethod("EditorHandler", "OnButtonClick")]
-        public void OnTest(ITorlafenView aView, ITorlafenControl aBtn)
+        [AlfaMethod("EditorHandler", "OnButtonClick")]
+        public void OnTest(IAlfaView aView, IAlfaControl aBtn)
         {
             try
             {
                 // The tested usage's attributes are replaced by the grid contents, so the test
                 // always runs on what is on screen.
                 usage.Attributes.Clear();
-                TorlafenDataSet ds = aView.GetControlDataSet("Parameters");
+                AlfaDataSet ds = aView.GetControlDataSet("Parameters");
 
                 if (ds != null)
                 {
@@ -292,7 +292,7 @@ namespace ZendeLin
                         // The test runs with an empty value collection and empty references; the
                         // message is overwritten with "True" or "False", so any detail from the
                         // run is not shown.
-                        es = ms.ExecuteCondition(usage, "Test", new TorlafenNameValueCollection(), TorlafenReference.Empty, TorlafenReference.Empty, true);
+                        es = ms.ExecuteCondition(usage, "Test", new AlfaNameValueCollection(), AlfaReference.Empty, AlfaReference.Empty, true);
 
                         es.Message = es.IsOk ? "True" : "False";
                     }
@@ -319,8 +319,8 @@ namespace ZendeLin
         #endregion FTR ##### OnButtonClick #####
 
         #region FTR ##### OnExitView #####
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             if (bRes)
             {
@@ -332,10 +332,10 @@ namespace ZendeLin
                         // A new usage is built from the controls rather than editing the one
                         // passed in, so the property always receives a fresh object and unchanged
                         // attributes of the old one are not carried over.
-                        usage = new TorlafenExecObjectUsage();
+                        usage = new AlfaExecObjectUsage();
                         usage.Name = aView.GetControlValue("Condition", true);
 
-                        TorlafenDataSet ds = aView.GetControlDataSet("Parameters");
+                        AlfaDataSet ds = aView.GetControlDataSet("Parameters");
 
                         if (ds != null)
                         {

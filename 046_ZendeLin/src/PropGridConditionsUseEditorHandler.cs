@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.ComponentModel;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -13,20 +13,20 @@ namespace ZendeLin
     /// Editor for a property holding several condition usages: one checkable row per stored
     /// condition, plus a parameter grid for the condition currently selected in that list.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
+    [AlfaClass("EditorHandler")]
     public class PropGridConditionsUseEditorHandler : EditorHandlerBase
     {
         #region Private attributes
 
-        private TorlafenModelSource ms;
-        private TorlafenPresentationPropertyGrid grid;
-        private TorlafenObjDescriptor descriptor;
-        private TorlafenObjPropDescriptor property;
-        private TorlafenStrArray conds;
+        private AlfaModelSource ms;
+        private AlfaPresentationPropertyGrid grid;
+        private AlfaObjDescriptor descriptor;
+        private AlfaObjPropDescriptor property;
+        private AlfaStrArray conds;
 
-        TorlafenDataSet refNamesDS;
+        AlfaDataSet refNamesDS;
         ExecutionObjectUseArray usageArray;
-        TorlafenExecObjectUsage selected;
+        AlfaExecObjectUsage selected;
 
         private const string NAME = "Name";
         private const string CHECKED = "Checked";
@@ -35,8 +35,8 @@ namespace ZendeLin
         private const string PARAM_VALUE = "ParamValue";
         private const string PARAM_REF = "ParamRef";
 
-        TorlafenDataSet condDS;
-        TorlafenDataSet paramDS;
+        AlfaDataSet condDS;
+        AlfaDataSet paramDS;
 
         #endregion
 
@@ -44,15 +44,15 @@ namespace ZendeLin
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             try
             {
                 ms = Cntx.ModelSource;
 
-                grid = aView.Activator as TorlafenPresentationPropertyGrid;
-                descriptor = (TorlafenObjDescriptor)((TorlafenObjPropDescriptor)grid.CurrentMember).Owner;
+                grid = aView.Activator as AlfaPresentationPropertyGrid;
+                descriptor = (AlfaObjDescriptor)((AlfaObjPropDescriptor)grid.CurrentMember).Owner;
                 property = grid.CurrentEditedProperty;
 
                 // Each row's usage is filled from this array by name, so a condition already in
@@ -64,7 +64,7 @@ namespace ZendeLin
                 conds = ms.ViewManager.Conditions.GetAllNames(ms.ExpandManager.IsExpand);
                 conds.Sort();
 
-                TorlafenStrArray objNames = descriptor.GetObjectsForSelector(property);
+                AlfaStrArray objNames = descriptor.GetObjectsForSelector(property);
 
                 // With no candidate objects refNamesDS stays null; the parameter grid then shows
                 // no reference column and the reference cell gets a plain cell info instead of a
@@ -81,8 +81,8 @@ namespace ZendeLin
         }
 
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetConditions(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetConditions(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -95,31 +95,31 @@ namespace ZendeLin
                     return;
                 }
 
-                TorlafenDataSet ds = new TorlafenDataSet();
-                ds.AddColumn(CHECKED, TorlafenValueType.Boolean, true);
-                ds.AddColumn(NAME, TorlafenValueType.String, true);
+                AlfaDataSet ds = new AlfaDataSet();
+                ds.AddColumn(CHECKED, AlfaValueType.Boolean, true);
+                ds.AddColumn(NAME, AlfaValueType.String, true);
 
-                ds.Info = new TorlafenDataSetInfo();
-                TorlafenDataSetColInfo colInfo = ds.Info.CreateColInfo(Tr.Translate("Use"), ds.GetColIndex(CHECKED), 10);
+                ds.Info = new AlfaDataSetInfo();
+                AlfaDataSetColInfo colInfo = ds.Info.CreateColInfo(Tr.Translate("Use"), ds.GetColIndex(CHECKED), 10);
                 colInfo.ReadOnly = false;
                 // Ending the edit on change commits the checkbox at once, so the parameter grid's
                 // read-only state reflects the new check state on its next rebuild.
-                colInfo.ValueChangeBehaviour = TorlafenCore.TorlafenDataSetInfo.ValueChangeAction.EndEdit;
-                TorlafenDataSetColInfo colInfoName = ds.Info.CreateColInfo(Tr.Translate(NAME), ds.GetColIndex(NAME));
+                colInfo.ValueChangeBehaviour = AlfaCore.AlfaDataSetInfo.ValueChangeAction.EndEdit;
+                AlfaDataSetColInfo colInfoName = ds.Info.CreateColInfo(Tr.Translate(NAME), ds.GetColIndex(NAME));
                 for (int i = 0; i < conds.Count; i++)
                 {
                     // Every row gets its own usage, checked or not, so parameters can be entered
                     // before a condition is checked; unchecked usages are dropped on exit.
-                    TorlafenExecObjectUsage usage = new TorlafenExecObjectUsage();
+                    AlfaExecObjectUsage usage = new AlfaExecObjectUsage();
                     usage.Name = conds[i];
                     usage.Type = property.Name;
-                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                    AlfaDataSetRow row = ds.AddEmptyRow();
                     row.Tag = usage;
                     row.Values[ds.GetColIndex(NAME)].Set(conds[i]);
 
                     // Matching is by exact name; if the saved array holds the same name twice,
                     // Find returns the first and later duplicates are not shown.
-                    TorlafenExecObjectUsage alreadyInvoked = usageArray.Find(delegate(TorlafenExecObjectUsage u) { return (u.Name == conds[i]); });
+                    AlfaExecObjectUsage alreadyInvoked = usageArray.Find(delegate(AlfaExecObjectUsage u) { return (u.Name == conds[i]); });
 
                     if (alreadyInvoked != null)
                     {
@@ -140,19 +140,19 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetParameters(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetParameters(AlfaPresentationDataSet anObject)
         {
             try
             {
                 // Sicherung des letzen Zeilenwerts
                 PutParameters(anObject.View);
-                TorlafenDataSet ds = new TorlafenDataSet();
-                ds.AddColumn(PARAM_NAME, TorlafenValueType.String, false);
-                ds.AddColumn(PARAM_VALUE, TorlafenValueType.String, false);
-                ds.AddColumn(PARAM_REF, TorlafenValueType.String, false);
+                AlfaDataSet ds = new AlfaDataSet();
+                ds.AddColumn(PARAM_NAME, AlfaValueType.String, false);
+                ds.AddColumn(PARAM_VALUE, AlfaValueType.String, false);
+                ds.AddColumn(PARAM_REF, AlfaValueType.String, false);
 
-                ds.Info = new TorlafenDataSetInfo();
+                ds.Info = new AlfaDataSetInfo();
 
                 ds.Info.CreateColInfo(Tr.Translate("Parameter Name"), ds.GetColIndex(PARAM_NAME));
                 ds.Info.CreateColInfo(Tr.Translate("Parameter Value"), ds.GetColIndex(PARAM_VALUE));
@@ -168,7 +168,7 @@ namespace ZendeLin
                 // list or no selected row the user still sees an empty grid with headers.
                 if (condDS == null) return;
 
-                TorlafenDataSetRow row = condDS.GetFirstSelectedRow();
+                AlfaDataSetRow row = condDS.GetFirstSelectedRow();
 
                 if (row == null) return;
 
@@ -177,10 +177,10 @@ namespace ZendeLin
                 // editable.
                 bool use = row.GetBool(condDS.GetColIndex(CHECKED));
 
-                selected = (row.Tag as TorlafenExecObjectUsage);
+                selected = (row.Tag as AlfaExecObjectUsage);
                 // A name without a stored definition leaves the grid empty but keeps selected set,
                 // so the next PutParameters clears that usage's attributes.
-                TorlafenConditionDef def = ms.ViewManager.Conditions.FindByName(selected.Name);
+                AlfaConditionDef def = ms.ViewManager.Conditions.FindByName(selected.Name);
 
                 if (def == null)
                 {
@@ -189,17 +189,17 @@ namespace ZendeLin
 
                 switch (def.Type)
                 {
-                    case TorlafenConditionDef.Types.Report:
+                    case AlfaConditionDef.Types.Report:
 
-                        TorlafenReport report = ms.ReportManager.GetReport(def.Report);
+                        AlfaReport report = ms.ReportManager.GetReport(def.Report);
 
                         if (report != null)
                         {
                             // Standard parameters are filled by the runtime, so they get no row
                             // here; expression conditions have no such filter.
-                            TorlafenStrArray stdParameters = TorlafenSql.GetStandardParameters();
+                            AlfaStrArray stdParameters = AlfaSql.GetStandardParameters();
 
-                            TorlafenStrArray parameters = report.GetQueryParamerterNames(ms);
+                            AlfaStrArray parameters = report.GetQueryParamerterNames(ms);
 
                             for (int i = 0; i < parameters.Count; i++)
                             {
@@ -219,7 +219,7 @@ namespace ZendeLin
                                         paramName = paramName.Replace("@", "");
                                     }
 
-                                    TorlafenDataSetRow r = ds.AddEmptyRow();
+                                    AlfaDataSetRow r = ds.AddEmptyRow();
                                     r.Values[ds.GetColIndex(PARAM_NAME)].Set(parameters[i]).TranslatedDatum = paramName;
 
                                     ExecutionObjecUseAttr attr = selected.Attributes[parameters[i]];
@@ -230,7 +230,7 @@ namespace ZendeLin
                                         r.Values[ds.GetColIndex(PARAM_REF)].Set(attr.ParameterRef);
                                     }
 
-                                    r.CreateCellInfo(ds.GetColIndex(PARAM_VALUE), !use).ValueChangeBehaviour = TorlafenCore.TorlafenDataSetInfo.ValueChangeAction.EndEdit;
+                                    r.CreateCellInfo(ds.GetColIndex(PARAM_VALUE), !use).ValueChangeBehaviour = AlfaCore.AlfaDataSetInfo.ValueChangeAction.EndEdit;
 
                                     if (refNamesDS != null)
                                     {
@@ -245,15 +245,15 @@ namespace ZendeLin
                         }
 
                         break;
-                    case TorlafenConditionDef.Types.Expression:
+                    case AlfaConditionDef.Types.Expression:
 
-                        TorlafenConditionExpression condExpr = new TorlafenConditionExpression(def, "");
+                        AlfaConditionExpression condExpr = new AlfaConditionExpression(def, "");
                         List<AEMF_ExprToken> list = condExpr.Parse();
 
                         // An expression can use the same parameter more than once; this keeps one
                         // row per prefix-free name, so ":x" and "@x" share a single row under the
                         // first-seen raw name.
-                        TorlafenStrArray added = new TorlafenStrArray();
+                        AlfaStrArray added = new AlfaStrArray();
 
                         for (int i_token = 0; i_token < list.Count; i_token++)
                         {
@@ -276,7 +276,7 @@ namespace ZendeLin
                                 {
                                     added.Add(paramName);
 
-                                    TorlafenDataSetRow r = ds.AddEmptyRow();
+                                    AlfaDataSetRow r = ds.AddEmptyRow();
                                     r.Values[ds.GetColIndex(PARAM_NAME)].Set(token.Value).TranslatedDatum = paramName;
 
                                     ExecutionObjecUseAttr attr = selected.Attributes[token.Value];
@@ -287,7 +287,7 @@ namespace ZendeLin
                                         r.Values[ds.GetColIndex(PARAM_REF)].Set(attr.ParameterRef);
                                     }
 
-                                    r.CreateCellInfo(ds.GetColIndex(PARAM_VALUE), !use).ValueChangeBehaviour = TorlafenCore.TorlafenDataSetInfo.ValueChangeAction.EndEdit;
+                                    r.CreateCellInfo(ds.GetColIndex(PARAM_VALUE), !use).ValueChangeBehaviour = AlfaCore.AlfaDataSetInfo.ValueChangeAction.EndEdit;
 
                                     if (refNamesDS != null)
                                     {
@@ -315,7 +315,7 @@ namespace ZendeLin
         /// parameter no longer in the definition is dropped. Does nothing before a condition has
         /// been selected or a grid built.
         /// </summary>
-        private void PutParameters(PrideRen.ITorlafenView aView)
+        private void PutParameters(PrideRen.IAlfaView aView)
         {
             if (selected == null)
             {
@@ -343,8 +343,8 @@ namespace ZendeLin
         }
 
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(PrideRen.ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(PrideRen.IAlfaView aView, bool bRes)
         {
             if (bRes)
             {
@@ -364,7 +364,7 @@ namespace ZendeLin
 
                         if (bUse)
                         {
-                            TorlafenExecObjectUsage usage = condDS[i].Tag as TorlafenExecObjectUsage;
+                            AlfaExecObjectUsage usage = condDS[i].Tag as AlfaExecObjectUsage;
                             usageArray.Add(usage);
                         }
                     }

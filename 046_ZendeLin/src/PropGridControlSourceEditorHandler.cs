@@ -1,6 +1,6 @@
 using System;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -10,12 +10,12 @@ namespace ZendeLin
     /// Property-grid editor that lets the designer pick a source kind, then an item of that kind.
     /// The pick is stored as a link string on the current member.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    public class PropGridControlSourceEditorHandler : TorlafenExecutable 
+    [AlfaClass("EditorHandler")]
+    public class PropGridControlSourceEditorHandler : AlfaExecutable 
     {
-        protected TorlafenModelSource ms;
-        protected TorlafenPresentationPropertyGrid grid;
-        protected TorlafenObjDescriptor descriptor;    
+        protected AlfaModelSource ms;
+        protected AlfaPresentationPropertyGrid grid;
+        protected AlfaObjDescriptor descriptor;    
         private bool bEnabledBF = false;
         
         public PropGridControlSourceEditorHandler() : base()
@@ -27,14 +27,14 @@ namespace ZendeLin
         /// edited property. Every later handler uses these fields, so a failure here leaves them
         /// null and later calls fail into their own error state.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             try
             {
                 ms = Cntx.ModelSource;                
-                grid = aView.Activator as TorlafenPresentationPropertyGrid;
-                descriptor = ((TorlafenObjPropDescriptor)grid.CurrentMember).Owner as TorlafenObjDescriptor; 
+                grid = aView.Activator as AlfaPresentationPropertyGrid;
+                descriptor = ((AlfaObjPropDescriptor)grid.CurrentMember).Owner as AlfaObjDescriptor; 
             }
             catch (Exception ex)
             {
@@ -42,8 +42,8 @@ namespace ZendeLin
             }            
         }        
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetSourceTypes(ITorlafenView aView, ITorlafenControl aCtrl)        
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetSourceTypes(IAlfaView aView, IAlfaControl aCtrl)        
         {
             try
             {
@@ -51,13 +51,13 @@ namespace ZendeLin
                 GetViewDef();
                 aCtrl.DataSet = Cntx.CreateDataSet("Name", "");
 
-                TorlafenDataSetRow rowBF = aCtrl.DataSet.AddRow(Tr.Translate("Business Functions/Explorers"));
+                AlfaDataSetRow rowBF = aCtrl.DataSet.AddRow(Tr.Translate("Business Functions/Explorers"));
                 rowBF.Tag = "PO";
-                TorlafenDataSetRow rowRep = aCtrl.DataSet.AddRow(Tr.Translate("Configured Reports"));
+                AlfaDataSetRow rowRep = aCtrl.DataSet.AddRow(Tr.Translate("Configured Reports"));
                 rowRep.Tag = "Report";
-                TorlafenDataSetRow rowView = aCtrl.DataSet.AddRow(Tr.Translate("Page Views"));
+                AlfaDataSetRow rowView = aCtrl.DataSet.AddRow(Tr.Translate("Page Views"));
                 rowView.Tag = "View";
-                TorlafenDataSetRow rowWorkbench = null;
+                AlfaDataSetRow rowWorkbench = null;
                 if (UseWorkbenches())
                 {
                     rowWorkbench = aCtrl.DataSet.AddRow(Tr.Translate("Workbenches"));
@@ -121,15 +121,15 @@ namespace ZendeLin
                 // ParseViewLink takes the value by ref, so after this call value holds what the
                 // parser leaves of the link. Any code below that needs the stored link as the grid
                 // holds it must read it before this line.
-                TorlafenViewType vt = TorlafenObjectDef.ParseViewLink(ref value);                
+                AlfaViewType vt = AlfaObjectDef.ParseViewLink(ref value);                
                 switch (vt)
                 { 
-                    case TorlafenViewType.Undefined: rowBF.IsSelected = true; break;
-                    case TorlafenViewType.View: rowView.IsSelected = true; break;
-                    case TorlafenViewType.Report: rowRep.IsSelected = true; break;
+                    case AlfaViewType.Undefined: rowBF.IsSelected = true; break;
+                    case AlfaViewType.View: rowView.IsSelected = true; break;
+                    case AlfaViewType.Report: rowRep.IsSelected = true; break;
                     // rowWorkbench is null unless UseWorkbenches() is true, so the guard must stay
                     // even though the link parsed as a workbench.
-                    case TorlafenViewType.Workbench: if (UseWorkbenches()) rowWorkbench.IsSelected = true; break;
+                    case AlfaViewType.Workbench: if (UseWorkbenches()) rowWorkbench.IsSelected = true; break;
                 }
             }
             catch (Exception ex)
@@ -142,13 +142,13 @@ namespace ZendeLin
         /// Fills the item list for the kind chosen in the "rdbType" control. The list stays empty
         /// when that control is missing or nothing is selected.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetSourceObjects(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetSourceObjects(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
                 aCtrl.DataSet = Cntx.CreateDataSet("Name", "");
-                ITorlafenControl cmt = aView.FindControl("rdbType");
+                IAlfaControl cmt = aView.FindControl("rdbType");
                 if (cmt == null)
                     return;
                 // A direct cast, unlike OnGetSourceTypes, so a non-string value throws and is
@@ -157,7 +157,7 @@ namespace ZendeLin
                 if (string.IsNullOrWhiteSpace(value))
                     value = "";
 
-                TorlafenDataSet ds = cmt.DataSet;
+                AlfaDataSet ds = cmt.DataSet;
                 if (ds.SelectedIndexes.Count == 0)
                     return;
 
@@ -194,15 +194,15 @@ namespace ZendeLin
         /// Returns the object view of the cockpit that owns the edited view, or null when the view
         /// has no cockpit owner.
         /// </summary>
-        private TorlafenObjectViewDef GetObjectViewDef()
+        private AlfaObjectViewDef GetObjectViewDef()
         {
-            TorlafenObjectViewDef res = null;
-            TorlafenViewDef vd = GetViewDef();
+            AlfaObjectViewDef res = null;
+            AlfaViewDef vd = GetViewDef();
             if (vd != null)
             {
-                if (vd.OwnerTag is TorlafenObjectCockpitDef)
+                if (vd.OwnerTag is AlfaObjectCockpitDef)
                 {                   
-                    TorlafenObjectCockpitDef cp = (vd.OwnerTag as TorlafenObjectCockpitDef);
+                    AlfaObjectCockpitDef cp = (vd.OwnerTag as AlfaObjectCockpitDef);
                     res = ms.ViewManager.GetObjectViewDef(cp.ObjectView);
                 }
             }
@@ -213,18 +213,18 @@ namespace ZendeLin
         /// Null whenever the edited property does not belong to a view control. All the context
         /// checks then fall back to their unfiltered or "no" answers.
         /// </summary>
-        private TorlafenViewDef GetViewDef()
+        private AlfaViewDef GetViewDef()
         { 
-            if (descriptor is TorlafenViewControlDescriptor)
+            if (descriptor is AlfaViewControlDescriptor)
             {
-                return (descriptor as  TorlafenViewControlDescriptor).ViewDef;
+                return (descriptor as  AlfaViewControlDescriptor).ViewDef;
             }
             return null;
         }
 
         private bool IsGuidePage()
         {
-            TorlafenViewDef vd = GetViewDef();
+            AlfaViewDef vd = GetViewDef();
             if (vd != null)
             {
                 return vd.IsGuidePageView;
@@ -234,10 +234,10 @@ namespace ZendeLin
 
         private bool IsCockpit()
         {
-            TorlafenViewDef vd = GetViewDef();
+            AlfaViewDef vd = GetViewDef();
             if (vd != null)
             {
-                if (vd.OwnerTag is TorlafenObjectCockpitDef)
+                if (vd.OwnerTag is AlfaObjectCockpitDef)
                 {
                     return true ; 
                 }
@@ -245,15 +245,15 @@ namespace ZendeLin
             return false;
         }
         
-        private TorlafenReport GetReport()
+        private AlfaReport GetReport()
         {
-            TorlafenReport res = null; 
-            TorlafenViewDef vd = GetViewDef();
+            AlfaReport res = null; 
+            AlfaViewDef vd = GetViewDef();
             if (vd != null)
             {
-                if (vd.OwnerTag is TorlafenReport)
+                if (vd.OwnerTag is AlfaReport)
                 {
-                    res = (vd.OwnerTag as TorlafenReport);                   
+                    res = (vd.OwnerTag as AlfaReport);                   
                 }
             }
             return res;
@@ -272,15 +272,15 @@ namespace ZendeLin
         /// existing link without being able to pick another. Names are matched case-sensitively
         /// with Equals.
         /// </summary>
-        private void GetAllPOs(TorlafenDataSet ds, string aValue)
+        private void GetAllPOs(AlfaDataSet ds, string aValue)
         {
-            TorlafenViewManager mgr = ms.ViewManager;
+            AlfaViewManager mgr = ms.ViewManager;
             for (int i = 0; i < mgr.Presentations.Count; i++)
             {
-                TorlafenPresentationDef pODef = mgr.Presentations[i];
+                AlfaPresentationDef pODef = mgr.Presentations[i];
                 if (bEnabledBF || pODef.Name.Equals(aValue))
                 { 
-                   TorlafenDataSetRow row = ds.AddEmptyRow();
+                   AlfaDataSetRow row = ds.AddEmptyRow();
                    row.Values[0].Set(pODef.Name);
                    row.Tag = pODef;
                    if (pODef.Name.Equals(aValue))
@@ -291,15 +291,15 @@ namespace ZendeLin
             }
             // Presentation objects local to the edited view are appended after the global ones. A
             // name present in both lists gives two rows, and both can be marked selected.
-            TorlafenViewDef vd = GetViewDef();
+            AlfaViewDef vd = GetViewDef();
             if (vd != null)
             {
                 for (int i = 0; i < vd.PresentationObjects .Count; i++)
                 {
-                    TorlafenPresentationDef pODef = vd.PresentationObjects[i];
+                    AlfaPresentationDef pODef = vd.PresentationObjects[i];
                     if (bEnabledBF || pODef.Name.Equals(aValue))
                     {
-                        TorlafenDataSetRow row = ds.AddEmptyRow();
+                        AlfaDataSetRow row = ds.AddEmptyRow();
                         row.Values[0].Set(pODef.Name);
                         row.Tag = pODef;
                         if (pODef.Name.Equals(aValue))
@@ -315,38 +315,38 @@ namespace ZendeLin
         /// object view of the same class. Workspace entries are searched one level deep. Without a
         /// cockpit, all views are listed.
         /// </summary>
-        private void GetAllViews(TorlafenDataSet ds, string aValue)
+        private void GetAllViews(AlfaDataSet ds, string aValue)
         {
-            TorlafenViewManager mgr = ms.ViewManager;
+            AlfaViewManager mgr = ms.ViewManager;
             string sClassName = "";
-            TorlafenObjectViewDef od = GetObjectViewDef();
+            AlfaObjectViewDef od = GetObjectViewDef();
             if (od != null)
             {
                 sClassName = od.ClassName;
-                TorlafenStrArray names = new TorlafenStrArray();
+                AlfaStrArray names = new AlfaStrArray();
                 for (int i = 0; i < mgr.ObjectViews.Count; i++)
                 {
                     if (mgr.ObjectViews[i].ClassName.Equals(sClassName))
                     {
-                        TorlafenObjectViewDef oViewDef = mgr.ObjectViews[i];
+                        AlfaObjectViewDef oViewDef = mgr.ObjectViews[i];
                         for (int j = 0; j < oViewDef.Entries.Count; j++)
                         {
-                            TorlafenViewEntry entry = oViewDef.Entries[j];
-                            if (entry.Type == TorlafenViewEntry.Types.Object)
+                            AlfaViewEntry entry = oViewDef.Entries[j];
+                            if (entry.Type == AlfaViewEntry.Types.Object)
                             {                               
                                 // Adjoin is used so a name reached through several entries is
                                 // listed once.
                                 names.Adjoin(entry.Name);
                             }
                             else
-                            if (entry.Type == TorlafenViewEntry.Types.WorkSpace)
+                            if (entry.Type == AlfaViewEntry.Types.WorkSpace)
                             {
-                                TorlafenWorkSpaceDef wsDef = mgr.GetWorkSpaceDef(entry.Name);
+                                AlfaWorkSpaceDef wsDef = mgr.GetWorkSpaceDef(entry.Name);
                                 if (wsDef != null)
                                 {
                                     for (int k = 0; k < wsDef.Entries.Count; k++)
                                     {
-                                        if (wsDef.Entries[k].Type == TorlafenViewEntry.Types.Object)
+                                        if (wsDef.Entries[k].Type == AlfaViewEntry.Types.Object)
                                         {
                                             names.Adjoin(wsDef.Entries[k].Name);
                                         }                                         
@@ -360,10 +360,10 @@ namespace ZendeLin
                 names.Sort();
                 for (int i=0;i<names.Count; i++)
                 { 
-                    TorlafenViewDef vDef = mgr.GetGraphicViewDef(names[i]);
+                    AlfaViewDef vDef = mgr.GetGraphicViewDef(names[i]);
                     if (vDef != null)
                     {
-                        TorlafenDataSetRow row = ds.AddEmptyRow();
+                        AlfaDataSetRow row = ds.AddEmptyRow();
                         if (!string.IsNullOrWhiteSpace(vDef.Caption))
                         {
                             row.Values[0].Set(vDef.Name + " - " + vDef.Caption);
@@ -375,7 +375,7 @@ namespace ZendeLin
                         row.Tag = vDef;
                         // The stored value is a link, so it is compared against a link built from
                         // the name rather than against the raw name.
-                        if (TorlafenObjectDef.CreateViewLink(TorlafenViewType.View, vDef.Name).Equals(aValue))
+                        if (AlfaObjectDef.CreateViewLink(AlfaViewType.View, vDef.Name).Equals(aValue))
                         {
                             row.IsSelected = true;
                         }
@@ -386,8 +386,8 @@ namespace ZendeLin
             
             for (int i = 0; i < mgr.Views.Count; i++)
             {
-                TorlafenViewDef vDef = mgr.Views[i];
-                TorlafenDataSetRow row = ds.AddEmptyRow();
+                AlfaViewDef vDef = mgr.Views[i];
+                AlfaDataSetRow row = ds.AddEmptyRow();
                 if (!string.IsNullOrWhiteSpace(vDef.Caption))
                 {
                     row.Values[0].Set(vDef.Name + " - " + vDef.Caption);
@@ -397,7 +397,7 @@ namespace ZendeLin
                     row.Values[0].Set(vDef.Name);                    
                 }
                 row.Tag = vDef;
-                if (TorlafenObjectDef.CreateViewLink(TorlafenViewType.View, vDef.Name).Equals(aValue))
+                if (AlfaObjectDef.CreateViewLink(AlfaViewType.View, vDef.Name).Equals(aValue))
                 {
                     row.IsSelected = true;
                 }
@@ -409,10 +409,10 @@ namespace ZendeLin
         /// Reports that run offline are never listed. Outside a cockpit the class filter is empty
         /// and every other report is shown.
         /// </summary>
-        private void GetAllReports(TorlafenDataSet ds, string aValue)
+        private void GetAllReports(AlfaDataSet ds, string aValue)
         {
             string sClassName = ""; 
-            TorlafenObjectViewDef od = GetObjectViewDef();
+            AlfaObjectViewDef od = GetObjectViewDef();
             if (od != null)
             {
                 sClassName = od.ClassName;               
@@ -420,7 +420,7 @@ namespace ZendeLin
             
             for (int i = 0; i < ms.ReportManager.Reports.Count; i++)
             {
-                TorlafenReport rep = ms.ReportManager.Reports[i];
+                AlfaReport rep = ms.ReportManager.Reports[i];
                 if (rep.ExecuteOffline)
                    continue;
                 // Reports with no base classes count as matching any class. Otherwise a report
@@ -433,7 +433,7 @@ namespace ZendeLin
                 }
                 if (bIsEmptyClassFilter || HasBaseClass(rep.BaseClasses, sClassName) || rep.ApplyToClass.Equals(sClassName))
                 { 
-                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                    AlfaDataSetRow row = ds.AddEmptyRow();
                     if (!string.IsNullOrWhiteSpace(rep.Caption))
                     {
                         row.Values[0].Set(rep.Name + " - " + rep.Caption);
@@ -443,7 +443,7 @@ namespace ZendeLin
                         row.Values[0].Set(rep.Name);
                     }
                     row.Tag = rep;
-                    if (TorlafenObjectDef.CreateViewLink(TorlafenViewType.Report, rep.Name).Equals(aValue))
+                    if (AlfaObjectDef.CreateViewLink(AlfaViewType.Report, rep.Name).Equals(aValue))
                     {
                         row.IsSelected = true;
                     }
@@ -451,13 +451,13 @@ namespace ZendeLin
             }
         }
 
-        private void GetAllWorkbenches(TorlafenDataSet ds, string aValue)
+        private void GetAllWorkbenches(AlfaDataSet ds, string aValue)
         {
             for (int i = 0; i < ms.DataWorkbenchManager.DataWorkbenches.Count; i++)
             {
-                TorlafenCore.DataWorkbench.DataWorkbenchDef DWDef = ms.DataWorkbenchManager.DataWorkbenches[i];
+                AlfaCore.DataWorkbench.DataWorkbenchDef DWDef = ms.DataWorkbenchManager.DataWorkbenches[i];
                 {
-                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                    AlfaDataSetRow row = ds.AddEmptyRow();
                     if (!string.IsNullOrWhiteSpace(DWDef.Caption))
                     {
                         row.Values[0].Set(DWDef.Name + " - " + DWDef.Caption);
@@ -467,7 +467,7 @@ namespace ZendeLin
                         row.Values[0].Set(DWDef.Name);
                     }
                     row.Tag = DWDef;
-                    if (TorlafenObjectDef.CreateViewLink(TorlafenViewType.Workbench, DWDef.Name).Equals(aValue))
+                    if (AlfaObjectDef.CreateViewLink(AlfaViewType.Workbench, DWDef.Name).Equals(aValue))
                     {
                         row.IsSelected = true;
                     }
@@ -479,9 +479,9 @@ namespace ZendeLin
         /// Returns false when the class name is not found in the model, so such a class only
         /// matches through ApplyToClass.
         /// </summary>
-        private bool HasBaseClass(TorlafenStrArray aClassNames, string aClassName)
+        private bool HasBaseClass(AlfaStrArray aClassNames, string aClassName)
         {
-            TorlafenClass cls = ms.FindClassByName(aClassName);
+            AlfaClass cls = ms.FindClassByName(aClassName);
             if (cls == null)
             {
                 return false;
@@ -500,39 +500,39 @@ namespace ZendeLin
         /// Writes the value only when the dialog is confirmed. With no selected item the property
         /// is left unchanged, not cleared.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             if (bRes)
             {
                 try
                 {
-                    TorlafenDataSet ad = (aView.FindControl("cmbObjects") as TorlafenControl).DataSet;
-                    if (TorlafenDataSet.IsNullOrEmpty(ad) || ad.SelectedIndexes.Count == 0)
+                    AlfaDataSet ad = (aView.FindControl("cmbObjects") as AlfaControl).DataSet;
+                    if (AlfaDataSet.IsNullOrEmpty(ad) || ad.SelectedIndexes.Count == 0)
                         return;
                     object objDef = ad.Rows[ad.SelectedIndexes[0]].Tag;
                     string value = "";
                     // The link format follows the Tag type set by the list builders. Business
                     // functions are stored as the bare name, with no view-link prefix, which
                     // ParseViewLink reads back as Undefined.
-                    if (objDef is TorlafenViewDef)
+                    if (objDef is AlfaViewDef)
                     {
-                        value = TorlafenObjectDef.CreateViewLink(TorlafenViewType.View, (objDef as TorlafenViewDef).Name);
+                        value = AlfaObjectDef.CreateViewLink(AlfaViewType.View, (objDef as AlfaViewDef).Name);
                     }
                     else
-                      if (objDef is TorlafenPresentationDef)
+                      if (objDef is AlfaPresentationDef)
                     {
-                        value = (objDef as TorlafenPresentationDef).Name;
+                        value = (objDef as AlfaPresentationDef).Name;
                     }
                     else
-                      if (objDef is TorlafenCore.TorlafenReport)
+                      if (objDef is AlfaCore.AlfaReport)
                     {
-                        value = TorlafenObjectDef.CreateViewLink(TorlafenViewType.Report, (objDef as TorlafenCore.TorlafenReport).Name);
+                        value = AlfaObjectDef.CreateViewLink(AlfaViewType.Report, (objDef as AlfaCore.AlfaReport).Name);
                     }
                     else
-                      if (objDef is TorlafenCore.DataWorkbench.DataWorkbenchDef)
+                      if (objDef is AlfaCore.DataWorkbench.DataWorkbenchDef)
                     {
-                        value = TorlafenObjectDef.CreateViewLink(TorlafenViewType.Workbench, (objDef as TorlafenCore.DataWorkbench.DataWorkbenchDef).Name);
+                        value = AlfaObjectDef.CreateViewLink(AlfaViewType.Workbench, (objDef as AlfaCore.DataWorkbench.DataWorkbenchDef).Name);
                     }
 
                     // An unknown Tag type leaves value empty, and the empty string is still

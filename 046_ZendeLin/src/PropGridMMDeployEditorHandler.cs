@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using System.Data;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 using PrideRen;
@@ -11,20 +11,20 @@ using ZendeLin;
 using ZendeLin.ExpandWeb_Old;
 using System.Threading;
 using System.Xml.Linq;
-using TorlafenCore.ReferenceData;
+using AlfaCore.ReferenceData;
 using System.Linq;
 using System.Diagnostics.CodeAnalysis;
-using TorlafenCore.UIMultiCulture;
-using TorlafenCore.UIThemes.Models;
-using TorlafenCore.ResourceBundles;
-using TorlafenCore.Events;
-using TorlafenCore.PLSQL;
+using AlfaCore.UIMultiCulture;
+using AlfaCore.UIThemes.Models;
+using AlfaCore.ResourceBundles;
+using AlfaCore.Events;
+using AlfaCore.PLSQL;
 using QuanoLix.Util.Objects;
 
 namespace ZendeLin
 {
-    [TorlafenClass("EditorHandler")]
-    public class PropGridMMDeployEditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class PropGridMMDeployEditorHandler : AlfaExecutable
     {
         private enum EditTagOpers
         {
@@ -33,24 +33,24 @@ namespace ZendeLin
             Remove,
         }
 
-        private TorlafenView view;
+        private AlfaView view;
         private MMDesigner utilDesinger;
-        private TorlafenMetaModelInfo mmInfo;
-        private TorlafenDataSet mmDS;
+        private AlfaMetaModelInfo mmInfo;
+        private AlfaDataSet mmDS;
         private List<IDefAttributes> container;
-        private TorlafenDataSet gpDS;
+        private AlfaDataSet gpDS;
         private ReferenceDataManager refDataManager;
         private ReferenceDataCollection refDataCollection;
         private bool bIsConfigEditor = false;
 
-        TorlafenStrArray selectedTags = new TorlafenStrArray();
+        AlfaStrArray selectedTags = new AlfaStrArray();
 
         public PropGridMMDeployEditorHandler()
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(TorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(AlfaView aView)
         {
             try
             {
@@ -65,15 +65,15 @@ namespace ZendeLin
                     bIsConfigEditor = boolVal;
                 }
 
-                TorlafenPresentationPropertyGrid propGrid = view.Activator as TorlafenPresentationPropertyGrid;
+                AlfaPresentationPropertyGrid propGrid = view.Activator as AlfaPresentationPropertyGrid;
 
                 // The view must be opened from a property grid whose owner is an MMDesigner.
                 // Otherwise a null reference is thrown here and lands in ErrorState.
                 utilDesinger = propGrid.GridOwner as MMDesigner;
 
-                TorlafenMMUpdateInfo updateInfo = null;
+                AlfaMMUpdateInfo updateInfo = null;
 
-                mmInfo = new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.PackageUpdate);
+                mmInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.PackageUpdate);
                 // The package editor offers every kind of model object. The config editor offers
                 // only UI groups, UI themes and multi-workspace configurations, and it hides the
                 // model page.
@@ -158,8 +158,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetMMTags(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetMMTags(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -167,11 +167,11 @@ namespace ZendeLin
                 // search stay ticked.
                 aCtrl.DataSet = Cntx.CreateDataSet("Name");
 
-                TorlafenStrArray tags = new TorlafenStrArray();
-                TorlafenMMDesignManager.RescanTags(Cntx.ModelSource, tags);
+                AlfaStrArray tags = new AlfaStrArray();
+                AlfaMMDesignManager.RescanTags(Cntx.ModelSource, tags);
                 for (int i = 0; i < tags.Count; i++)
                 {
-                    TorlafenDataSetRow row = aCtrl.DataSet.AddRow(tags[i]);
+                    AlfaDataSetRow row = aCtrl.DataSet.AddRow(tags[i]);
                     row.Tag = tags[i];
                     if (selectedTags.Contains(tags[i]))
                     {
@@ -185,14 +185,14 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnButtonClick")]
-        public void OnSearch(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnButtonClick")]
+        public void OnSearch(IAlfaView aView, IAlfaControl aCtrl)
         {
             // Replaced rather than cleared, so it holds exactly the tags that were ticked when the
             // search button was pressed.
-            selectedTags = new TorlafenStrArray();
+            selectedTags = new AlfaStrArray();
 
-            ITorlafenControl ctrlCbxTags = aView.FindControl("cbxTags");
+            IAlfaControl ctrlCbxTags = aView.FindControl("cbxTags");
             // DataSet is null until the tag control has been filled; in that case the selection
             // stays empty.
             if (ctrlCbxTags.DataSet != null)
@@ -207,8 +207,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetMMData(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetMMData(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -216,20 +216,20 @@ namespace ZendeLin
 
                 // The filtered model is built from the live model source using the filter just
                 // read from the search panel. It is not built from the package contents.
-                TorlafenMetaModel mm = TorlafenMMDesignManager.GetFilteredMetaModel(Cntx.ModelSource, mmInfo, false);
+                AlfaMetaModel mm = AlfaMMDesignManager.GetFilteredMetaModel(Cntx.ModelSource, mmInfo, false);
 
-                mmDS = new TorlafenDataSet();
+                mmDS = new AlfaDataSet();
                 mmDS.IsTree = true;
-                mmDS.AddColumn("Name", TorlafenValueType.String, true);
-                mmDS.AddColumn("Type", TorlafenValueType.String, true);
-                mmDS.AddColumn("Version", TorlafenValueType.String, true);
-                mmDS.AddColumn("DateCreated", TorlafenValueType.Timestamp, true);
-                mmDS.AddColumn("DateModified", TorlafenValueType.Timestamp, true);
-                mmDS.AddColumn("Accessibility", TorlafenValueType.String, true);
-                mmDS.AddColumn("Tags", TorlafenValueType.String, false);
-                mmDS.AddColumn("Notes", TorlafenValueType.String, false);
+                mmDS.AddColumn("Name", AlfaValueType.String, true);
+                mmDS.AddColumn("Type", AlfaValueType.String, true);
+                mmDS.AddColumn("Version", AlfaValueType.String, true);
+                mmDS.AddColumn("DateCreated", AlfaValueType.Timestamp, true);
+                mmDS.AddColumn("DateModified", AlfaValueType.Timestamp, true);
+                mmDS.AddColumn("Accessibility", AlfaValueType.String, true);
+                mmDS.AddColumn("Tags", AlfaValueType.String, false);
+                mmDS.AddColumn("Notes", AlfaValueType.String, false);
 
-                mmDS.Info = new TorlafenDataSetInfo();
+                mmDS.Info = new AlfaDataSetInfo();
                 mmDS.Info.CreateColInfo(Tr.Translate("Name"), mmDS.GetColIndex("Name"), 100, true);
                 mmDS.Info.CreateColInfo(Tr.Translate("Type"), mmDS.GetColIndex("Type"), 100, true);
                 mmDS.Info.CreateColInfo(Tr.Translate("Version"), mmDS.GetColIndex("Version"), 30, true);
@@ -246,11 +246,11 @@ namespace ZendeLin
                 System.Drawing.Color color1 = System.Drawing.Color.Gainsboro;
                 System.Drawing.Color color2 = System.Drawing.Color.FromArgb(230, 242, 215);
                 
-                TorlafenDataSetRowInfo rowInfo = new TorlafenDataSetRowInfo(System.Drawing.Color.Black, color1, fontBold);
-                TorlafenDataSetRowInfo rowInfo2 = new TorlafenDataSetRowInfo(System.Drawing.Color.Black,
+                AlfaDataSetRowInfo rowInfo = new AlfaDataSetRowInfo(System.Drawing.Color.Black, color1, fontBold);
+                AlfaDataSetRowInfo rowInfo2 = new AlfaDataSetRowInfo(System.Drawing.Color.Black,
                     color2, font);
 
-                TorlafenDataSetRow dataSetRow = null;
+                AlfaDataSetRow dataSetRow = null;
 
                 // for each container
                 var containers = mm.GetAllContainers(mmInfo);
@@ -276,20 +276,20 @@ namespace ZendeLin
 
                         string tx12 = sx + " (" + Convert.ToString(list.Count) + ")";
 
-                        TorlafenStrValue val1 = new TorlafenStrValue(tx11, tx12);
+                        AlfaStrValue val1 = new AlfaStrValue(tx11, tx12);
 
                         dataSetRow.Values[mmDS.GetColIndex("Name")].Set(val1);
 
                         foreach (IDefAttributes item5 in list)
                         {
-                            TorlafenDataSetRow row = dataSetRow.CreateSubRow();
+                            AlfaDataSetRow row = dataSetRow.CreateSubRow();
                             row.RowInfo = rowInfo2;
 
                             row.Values[mmDS.GetColIndex("Name")].Set(item5.Name);
                             DefTypes.GetDefType(item5);
                             row.Values[mmDS.GetColIndex("Type")].Set(item5.GetType().Name);
 
-                            if (item5 is ITorlafenDesignLightInfo aldli)
+                            if (item5 is IAlfaDesignLightInfo aldli)
                                 row.Values[mmDS.GetColIndex("Accessibility")].Set((object)aldli.Accessibility);
 
                             if (item5 is IIxviDexInfo atheBase6)
@@ -319,20 +319,20 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetContainerData(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetContainerData(AlfaPresentationDataSet anObject)
         {
             try
             {
-                TorlafenDataSet ds = new TorlafenDataSet();
+                AlfaDataSet ds = new AlfaDataSet();
                 ds.IsTree = false;
-                ds.AddColumn("Name", TorlafenValueType.String, true);
-                ds.AddColumn("Type", TorlafenValueType.String, true);
+                ds.AddColumn("Name", AlfaValueType.String, true);
+                ds.AddColumn("Type", AlfaValueType.String, true);
 
-                ds.Info = new TorlafenDataSetInfo();
+                ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo("Name", ds.GetColIndex("Name"), 100, true);
                 ds.Info.CreateColInfo("Type", ds.GetColIndex("Type"), 100, true);
-                TorlafenDataSetRow nextRow;
+                AlfaDataSetRow nextRow;
 
                 // Lists the objects that are in the package now, as changed by the Add, Remove and
                 // Remove all actions.
@@ -349,7 +349,7 @@ namespace ZendeLin
                     if (t == "ObjectView")
                         t2 = "ContentArea";
 
-                    TorlafenStrValue val1 = new TorlafenStrValue(t, t2);
+                    AlfaStrValue val1 = new AlfaStrValue(t, t2);
 
                     nextRow.Values[ds.GetColIndex("Type")].Set(val1);
 
@@ -365,8 +365,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetReferenceDataTypes(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetReferenceDataTypes(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -389,15 +389,15 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetReferenceData(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetReferenceData(AlfaPresentationDataSet anObject)
         {
             try
             {
                 // Groups is the default when the combo is missing or nothing is selected. If
                 // several items are selected, the last one wins.
                 ReferenceDataCollection.Types type = ReferenceDataCollection.Types.Groups;
-                var ctrl = view.FindControlByName("cmbRefDataType") as TorlafenControl;
+                var ctrl = view.FindControlByName("cmbRefDataType") as AlfaControl;
                 if (ctrl != null)
                 {
                     for (int i = 0; i < ctrl.DataSet.Count; ++i)
@@ -420,8 +420,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnBeforeEdit")]
-        public void OnBeforeEdit(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("EditorHandler", "OnBeforeEdit")]
+        public void OnBeforeEdit(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -439,8 +439,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnAfterEdit")]
-        public void OnAfterEdit(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo, bool bRes)
+        [AlfaMethod("EditorHandler", "OnAfterEdit")]
+        public void OnAfterEdit(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo, bool bRes)
         {
             try
             {
@@ -448,7 +448,7 @@ namespace ZendeLin
                 {
                     if (bRes)
                     {
-                        TorlafenStrArray checkedTags = new TorlafenStrArray();
+                        AlfaStrArray checkedTags = new AlfaStrArray();
                         try
                         {
                             // The tag editor dialog passes its checked tags back through the
@@ -456,21 +456,21 @@ namespace ZendeLin
                             // same thread that closed that dialog. If the slot is empty or holds
                             // another type, the cast throws and the error is only logged, and
                             // checkedTags stays an empty array.
-                            checkedTags = (TorlafenStrArray)Thread.GetData(Thread.GetNamedDataSlot("MMTagEditor"));
+                            checkedTags = (AlfaStrArray)Thread.GetData(Thread.GetNamedDataSlot("MMTagEditor"));
                         }
                         catch (Exception e)
                         {
                             LogHelper.WriteDebug(e.Message, e);
                         }
 
-                        TorlafenDataSet ds = anObject.DataSet;
+                        AlfaDataSet ds = anObject.DataSet;
                         List<IDefAttributes> selected = new List<IDefAttributes>();
 
                         if (mmDS != null)
                         {
                             for (int i = 0; i < ds.Count; ++i)
                             {
-                                var row = ds.Rows[i] as TorlafenDataSetRow;
+                                var row = ds.Rows[i] as AlfaDataSetRow;
 
                                 // Rows with children are the group headers built in OnGetMMData. A
                                 // row with no children is only used when it is selected itself and
@@ -534,8 +534,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnExecuteAction")]
-        public void OnExecuteAction(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("EditorHandler", "OnExecuteAction")]
+        public void OnExecuteAction(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -547,7 +547,7 @@ namespace ZendeLin
                     // the selected objects.
                     case "btnRemoveAllTags":
                         {
-                            TorlafenDataSet ds = anObject.DataSet;
+                            AlfaDataSet ds = anObject.DataSet;
                             List<IDefAttributes> selected = new List<IDefAttributes>();
 
                             // mmDS is null until the model grid has loaded at least once. Until
@@ -556,7 +556,7 @@ namespace ZendeLin
                             {
                                 for (int i = 0; i < ds.Count; ++i)
                                 {
-                                    var row = ds.Rows[i] as TorlafenDataSetRow;
+                                    var row = ds.Rows[i] as AlfaDataSetRow;
 
                                     if (row.Rows != null && row.Rows.Count > 0)
                                     {
@@ -600,7 +600,7 @@ namespace ZendeLin
                         {
                             for (int i = 0; i < mmDS.Rows.Count; ++i)
                             {
-                                var row = mmDS.Rows[i] as TorlafenDataSetRow;
+                                var row = mmDS.Rows[i] as AlfaDataSetRow;
 
                                 if (row.Rows != null && row.Rows.Count > 0)
                                 {
@@ -633,7 +633,7 @@ namespace ZendeLin
                     case "btnRemove":
                         // Here anObject is the package list built by OnGetContainerData, and each
                         // row's Tag is the object itself.
-                        TorlafenDataSet dataSet = anObject.DataSet;
+                        AlfaDataSet dataSet = anObject.DataSet;
                         for (int i = 0; i < dataSet.Count; ++i)
                         {
                             if (dataSet[i].IsSelected)
@@ -710,7 +710,7 @@ namespace ZendeLin
         /// anything is marked changed. checkedTags is used only by Set and Remove; Clear ignores
         /// it.
         /// </summary>
-        private void EditTags(List<IDefAttributes> selected, EditTagOpers oper, TorlafenStrArray checkedTags = null)
+        private void EditTags(List<IDefAttributes> selected, EditTagOpers oper, AlfaStrArray checkedTags = null)
         {
             if (selected.Count == 0)
             {
@@ -750,9 +750,9 @@ namespace ZendeLin
                     // change is repeated on the class of that name in the live model source, so
                     // that both stay in step. If the live model has no such class, only the flag
                     // is raised.
-                    if (selected[i] is TorlafenClass)
+                    if (selected[i] is AlfaClass)
                     {
-                        TorlafenClass o = Cntx.ModelSource.FindClassByName(((TorlafenClass)selected[i]).Name);
+                        AlfaClass o = Cntx.ModelSource.FindClassByName(((AlfaClass)selected[i]).Name);
                         if (o != null)
                         {
                             if (oper == EditTagOpers.Clear)
@@ -772,28 +772,28 @@ namespace ZendeLin
                         }
                         Cntx.ModelSource.ExpandManager.ClassModelManager.ClassChanged = true;
                     }
-                    else if (selected[i] is TorlafenDbView)
+                    else if (selected[i] is AlfaDbView)
                     {
                         Cntx.ModelSource.ExpandManager.ClassModelManager.Changed = true;
                     }
-                    else if (selected[i] is TorlafenIcon)
+                    else if (selected[i] is AlfaIcon)
                     {
-                        TorlafenIcon o = (TorlafenIcon)selected[i];
+                        AlfaIcon o = (AlfaIcon)selected[i];
                     }
-                    else if (selected[i] is TorlafenApiCulture)
+                    else if (selected[i] is AlfaApiCulture)
                     {
-                        TorlafenApiCulture o = (TorlafenApiCulture)selected[i];
+                        AlfaApiCulture o = (AlfaApiCulture)selected[i];
                         Cntx.ModelSource.ExpandManager.ClassModelManager.Changed = true;
                     }
-                    else if (selected[i] is TorlafenEnum)
+                    else if (selected[i] is AlfaEnum)
                     {
                         Cntx.ModelSource.ExpandManager.ClassModelManager.EnumChanged = true;
                     }
-                    else if (selected[i] is TorlafenObjectDef)
+                    else if (selected[i] is AlfaObjectDef)
                     {
                         // Object definitions are registered with the view manager instead of
                         // through a flag.
-                        Cntx.ModelSource.ViewManager.ChangeObject((TorlafenObjectDef)selected[i]);
+                        Cntx.ModelSource.ViewManager.ChangeObject((AlfaObjectDef)selected[i]);
                     }
                     else if (selected[i] is ADIF_Scheme)
                     {
@@ -813,7 +813,7 @@ namespace ZendeLin
             {
                 // Database errors go to the designer's handler and the rest of the selection is
                 // not processed. Any other exception is rethrown to the caller's ErrorState.
-                if (e is TorlafenDBException)
+                if (e is AlfaDBException)
                 {
                     utilDesinger.HandleException(e);
                 }
@@ -831,13 +831,13 @@ namespace ZendeLin
         /// becomes O''Neil. Changed is cleared only after the statement runs without an exception.
         /// Failures are only logged, so the caller cannot tell whether the save happened.
         /// </summary>
-        private static void SaveSchemeIntoDatabase(TorlafenModelSource ms, ADIF_Scheme aScheme)
+        private static void SaveSchemeIntoDatabase(AlfaModelSource ms, ADIF_Scheme aScheme)
         {
             try
             {
                 string strDef = XmlSerializableUtils.WriteXml(aScheme);
 
-                string nativeSql = "UPDATE TORLAFEN_ADIF_SCHEME SET XMLDEF = '" + strDef.Replace("'", "''") + "' " +
+                string nativeSql = "UPDATE ALFA_ADIF_SCHEME SET XMLDEF = '" + strDef.Replace("'", "''") + "' " +
                      "WHERE REFSTR = '" + aScheme.Reference.ToString().Replace("'", "''") + "'";
 
                 ms.ExecuteNativeSqlDirect(nativeSql, true);
@@ -879,8 +879,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetGuidePages(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetGuidePages(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -943,7 +943,7 @@ namespace ZendeLin
             ctrlEdtName = view.FindControlByName("edtCreateBefore");
             if (ctrlEdtName != null)
             {
-                TorlafenDateTimeValue value = new TorlafenDateTimeValue(ctrlEdtName.Data);
+                AlfaDateTimeValue value = new AlfaDateTimeValue(ctrlEdtName.Data);
                 // DateTime.MinValue stands for an empty or unreadable date field, so that bound is
                 // left unset.
                 if (value.Datum != DateTime.MinValue)
@@ -955,7 +955,7 @@ namespace ZendeLin
             ctrlEdtName = view.FindControlByName("edtCreateAfter");
             if (ctrlEdtName != null)
             {
-                TorlafenDateTimeValue value = new TorlafenDateTimeValue(ctrlEdtName.Data);
+                AlfaDateTimeValue value = new AlfaDateTimeValue(ctrlEdtName.Data);
                 if (value.Datum != DateTime.MinValue)
                 {
                     mmInfo.Filter.CreatedAfter = value.Datum;
@@ -965,7 +965,7 @@ namespace ZendeLin
             ctrlEdtName = view.FindControlByName("edtUpdateBefore");
             if (ctrlEdtName != null)
             {
-                TorlafenDateTimeValue value = new TorlafenDateTimeValue(ctrlEdtName.Data);
+                AlfaDateTimeValue value = new AlfaDateTimeValue(ctrlEdtName.Data);
                 if (value.Datum != DateTime.MinValue)
                 {
                     mmInfo.Filter.UpdatedBefore = value.Datum;
@@ -975,7 +975,7 @@ namespace ZendeLin
             ctrlEdtName = view.FindControlByName("edtUpdateAfter");
             if (ctrlEdtName != null)
             {
-                TorlafenDateTimeValue value = new TorlafenDateTimeValue(ctrlEdtName.Data);
+                AlfaDateTimeValue value = new AlfaDateTimeValue(ctrlEdtName.Data);
                 if (value.Datum != DateTime.MinValue)
                 {
                     mmInfo.Filter.UpdatedAfter = value.Datum;
@@ -997,8 +997,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             // Nothing is written back when the dialog is cancelled.
             if (bRes)
@@ -1012,7 +1012,7 @@ namespace ZendeLin
                         // The package model is rebuilt from the container list. Each Contains flag
                         // is then derived from what really ended up in it, not from the choices in
                         // OnEnterView.
-                        updateInfo.MetaModel = new TorlafenMetaModel();
+                        updateInfo.MetaModel = new AlfaMetaModel();
                         updateInfo.MetaModel.CopyFrom(container);
 
                         updateInfo.MetaModelInfo.ContainsADIFSchemes = updateInfo.MetaModel.ADIFSchemes.Count > 0;
@@ -1041,7 +1041,7 @@ namespace ZendeLin
                         updateInfo = utilDesinger.UpdateConfigInfo;
                         // The config package gets a new, empty model. Its contents come only from
                         // the guide pages and reference data below.
-                        updateInfo.MetaModel = new TorlafenMetaModel();
+                        updateInfo.MetaModel = new AlfaMetaModel();
                     }
 
                     // Guide pages are saved only if their grid was opened. Otherwise the new model

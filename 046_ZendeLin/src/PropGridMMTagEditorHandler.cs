@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -10,39 +10,39 @@ namespace ZendeLin
   /// written to the edited property, and from a data set, where it is handed back through a thread
   /// data slot.
   /// </summary>
-  [TorlafenClass("EditorHandler")]
-  public class PropGridMMTagEditorHandler : TorlafenExecutable
+  [AlfaClass("EditorHandler")]
+  public class PropGridMMTagEditorHandler : AlfaExecutable
   {
-    protected TorlafenModelSource ms = null;
+    protected AlfaModelSource ms = null;
     /// <summary>
     /// All tags known to the model, filled on entering the view and extended by the add button;
     /// rows of the checklist are built from this list.
     /// </summary>
-    protected TorlafenStrArray tags = new TorlafenStrArray();
+    protected AlfaStrArray tags = new AlfaStrArray();
     /// <summary>
     /// Tags ticked before the last add-tag click, so a rebuilt checklist outside the property grid
     /// keeps the user's ticks.
     /// </summary>
-    private TorlafenStrArray selectedTags = new TorlafenStrArray();
+    private AlfaStrArray selectedTags = new AlfaStrArray();
 
     public PropGridMMTagEditorHandler()
     {
     }
 
-    [TorlafenMethod("EditorHandler", "OnEnterView")]
-    public void OnEnterView(ITorlafenView aView)
+    [AlfaMethod("EditorHandler", "OnEnterView")]
+    public void OnEnterView(IAlfaView aView)
     {
       try
       {
         ms = Cntx.ModelSource;
 
-        if (aView.Activator is TorlafenPresentationPropertyGrid)
+        if (aView.Activator is AlfaPresentationPropertyGrid)
         {
-          TorlafenObjDescriptor item = (TorlafenObjDescriptor)((TorlafenPresentationPropertyGrid)aView.Activator).SelectedObject;
+          AlfaObjDescriptor item = (AlfaObjDescriptor)((AlfaPresentationPropertyGrid)aView.Activator).SelectedObject;
           // Clearing first makes the rescan the only source, so tags no longer used by the model
           // drop out instead of accumulating.
           ms.ExpandManager.MetaModelTags.Clear();
-          TorlafenMMDesignManager.RescanTags(ms, ms.ExpandManager.MetaModelTags);
+          AlfaMMDesignManager.RescanTags(ms, ms.ExpandManager.MetaModelTags);
           // The local list is only appended to, so entering the view twice on the same handler
           // would list each tag twice.
           for (int i = 0; i < ms.ExpandManager.MetaModelTags.Count; i++)
@@ -50,11 +50,11 @@ namespace ZendeLin
             tags.Add(ms.ExpandManager.MetaModelTags[i]);
           }
         }
-        if (aView.Activator is TorlafenPresentationDataSet)
+        if (aView.Activator is AlfaPresentationDataSet)
         {
           object o = aView.Activator;
           ms.ExpandManager.MetaModelTags.Clear();
-          TorlafenMMDesignManager.RescanTags(ms, ms.ExpandManager.MetaModelTags);
+          AlfaMMDesignManager.RescanTags(ms, ms.ExpandManager.MetaModelTags);
           for (int i = 0; i < ms.ExpandManager.MetaModelTags.Count; i++)
           {
             tags.Add(ms.ExpandManager.MetaModelTags[i]);
@@ -67,8 +67,8 @@ namespace ZendeLin
       }
     }
 
-    [TorlafenMethod("EditorHandler", "OnGetControlData")]
-    public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl)
+    [AlfaMethod("EditorHandler", "OnGetControlData")]
+    public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl)
     {
       try
       {
@@ -76,14 +76,14 @@ namespace ZendeLin
         // the button appear after a refresh.
         aCtrl.DataSet = Cntx.CreateDataSet("Name", "");
 
-        if (aView.Activator is TorlafenPresentationPropertyGrid)
+        if (aView.Activator is AlfaPresentationPropertyGrid)
         {
-          TorlafenPresentationPropertyGrid pg = (TorlafenPresentationPropertyGrid)aView.Activator;
-          TorlafenObjDescriptor item = (TorlafenObjDescriptor)pg.SelectedObject;
+          AlfaPresentationPropertyGrid pg = (AlfaPresentationPropertyGrid)aView.Activator;
+          AlfaObjDescriptor item = (AlfaObjDescriptor)pg.SelectedObject;
           IxviDexInfo element = (IxviDexInfo)pg.CurrentEditedProperty.Owner.BaseObject;
           for (int i = 0; i < tags.Count; i++)
           {
-            TorlafenDataSetRow row = aCtrl.DataSet.AddRow(tags[i]);
+            AlfaDataSetRow row = aCtrl.DataSet.AddRow(tags[i]);
             row.Tag = tags[i];
             // In the property grid the ticks come from the tags already stored on the edited
             // element, not from earlier clicks.
@@ -95,7 +95,7 @@ namespace ZendeLin
         {
           for (int i = 0; i < tags.Count; i++)
           {
-            TorlafenDataSetRow row = aCtrl.DataSet.AddRow(tags[i]);
+            AlfaDataSetRow row = aCtrl.DataSet.AddRow(tags[i]);
             row.Tag = tags[i];
             if (selectedTags.Contains(tags[i]))
               row.IsSelected = true;
@@ -108,8 +108,8 @@ namespace ZendeLin
       }
     }
 
-    [TorlafenMethod("EditorHandler", "OnButtonClick")]
-    public virtual void OnButtonClick(ITorlafenView aView, ITorlafenControl aCtrl)
+    [AlfaMethod("EditorHandler", "OnButtonClick")]
+    public virtual void OnButtonClick(IAlfaView aView, IAlfaControl aCtrl)
     {
       try
       {
@@ -117,13 +117,13 @@ namespace ZendeLin
         // tag still proceeds.
         try
         {
-          ITorlafenControl list = aView.FindControl("chklstTags");
+          IAlfaControl list = aView.FindControl("chklstTags");
           selectedTags.Clear();
           if (list != null && list.DataSet != null)
           {
             for (int i = 0; i < list.DataSet.Rows.Count; i++)
             {
-              TorlafenDataSetRow row = list.DataSet.Rows[i];
+              AlfaDataSetRow row = list.DataSet.Rows[i];
               if (row.IsSelected)
                 selectedTags.Add((string)row.Tag);
             }
@@ -133,14 +133,14 @@ namespace ZendeLin
         {
         }
 
-        ITorlafenControl newTagCtrl = aView.FindControl("edtNewTag");
+        IAlfaControl newTagCtrl = aView.FindControl("edtNewTag");
         string newTag = newTagCtrl.Data;
         // The input box is cleared before validation, so a rejected name must be typed again.
         newTagCtrl.Data = "";
 
         string errMsg = "";
 
-        ITorlafenControl errTxt = aView.FindControl("errTxt");
+        IAlfaControl errTxt = aView.FindControl("errTxt");
         errTxt.Data = "";
         errTxt.Visible = false;
 
@@ -172,20 +172,20 @@ namespace ZendeLin
       }
     }
 
-    [TorlafenMethod("EditorHandler", "OnExitView")]
-    public void OnExitView(ITorlafenView aView, bool bRes)
+    [AlfaMethod("EditorHandler", "OnExitView")]
+    public void OnExitView(IAlfaView aView, bool bRes)
     {
       // Only a confirmed dialog writes anything back; cancelling leaves the property untouched.
       if (bRes)
       {
         try
         {
-          if (aView.Activator is TorlafenPresentationPropertyGrid)
+          if (aView.Activator is AlfaPresentationPropertyGrid)
           {
-            TorlafenPresentationPropertyGrid pg = (TorlafenPresentationPropertyGrid)aView.Activator;
-            TorlafenControl ctrl = (TorlafenControl)aView.FindControl("chklstTags");
-            TorlafenObjDescriptor item = (TorlafenObjDescriptor)pg.SelectedObject;
-            TorlafenStrArray tags = new TorlafenStrArray();
+            AlfaPresentationPropertyGrid pg = (AlfaPresentationPropertyGrid)aView.Activator;
+            AlfaControl ctrl = (AlfaControl)aView.FindControl("chklstTags");
+            AlfaObjDescriptor item = (AlfaObjDescriptor)pg.SelectedObject;
+            AlfaStrArray tags = new AlfaStrArray();
             // The result holds only ticked rows, read from the Name column, in checklist order.
             for (int i = 0; i < ctrl.DataSet.Count; i++)
             {
@@ -196,8 +196,8 @@ namespace ZendeLin
           }
           else
           {
-            TorlafenControl ctrl = (TorlafenControl)aView.FindControl("chklstTags");
-            TorlafenStrArray tags = new TorlafenStrArray();
+            AlfaControl ctrl = (AlfaControl)aView.FindControl("chklstTags");
+            AlfaStrArray tags = new AlfaStrArray();
             for (int i = 0; i < ctrl.DataSet.Count; i++)
             {
               if (ctrl.DataSet.Rows[i].IsSelected)

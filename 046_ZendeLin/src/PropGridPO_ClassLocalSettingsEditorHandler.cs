@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -9,10 +9,10 @@ namespace ZendeLin
     /// Designer handler for per-class local settings: shows classes with their chosen base
     /// properties as a flat list of rows and edits the shared settings array in place.
     /// </summary>
-    [TorlafenClass("PresentationObjectHandler")]
-    public class PropGridPO_ClassLocalSettingsEditorHandler: TorlafenExecutable
+    [AlfaClass("PresentationObjectHandler")]
+    public class PropGridPO_ClassLocalSettingsEditorHandler: AlfaExecutable
     {
-        private TorlafenClassLocalSettingsArray settings;
+        private AlfaClassLocalSettingsArray settings;
 
         /// <summary>
         /// The default constructor of <c>PropGridPO_ClassLocalSettingsEditorHandler</c> class.
@@ -21,8 +21,8 @@ namespace ZendeLin
         {}
 
 
-        [TorlafenMethod("PresentationObjectHandler", "OnGetData")]
-        public void OnGetDataSet(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("PresentationObjectHandler", "OnGetData")]
+        public void OnGetDataSet(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -30,20 +30,20 @@ namespace ZendeLin
                 // select and detach all change this same instance, so they rely on OnGetData
                 // having run first.
                 if (null == settings)
-                    settings = anObject.Globals["TorlafenClassLocalSettingsArray"] as TorlafenClassLocalSettingsArray;
+                    settings = anObject.Globals["AlfaClassLocalSettingsArray"] as AlfaClassLocalSettingsArray;
 
-                TorlafenDataSet ds = new TorlafenDataSet();
-                ds.AddColumn("ClassName", TorlafenValueType.String, false);
-                ds.AddColumn("PropName", TorlafenValueType.String, false);
-                ds.Info = new TorlafenDataSetInfo();
+                AlfaDataSet ds = new AlfaDataSet();
+                ds.AddColumn("ClassName", AlfaValueType.String, false);
+                ds.AddColumn("PropName", AlfaValueType.String, false);
+                ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo(Tr.Translate("Class"), ds.GetColIndex("ClassName"));
                 ds.Info.CreateColInfo(Tr.Translate("Property"), ds.GetColIndex("PropName"));
                 // Rows are flat: each class row is followed directly by one row per base property,
                 // and every row's Tag holds the owning settings object so later handlers can reach
                 // it.
-                foreach (TorlafenClassLocalSettings sett in settings)
+                foreach (AlfaClassLocalSettings sett in settings)
                 {
-                    TorlafenDataSetRow newRow = ds.AddEmptyRow();
+                    AlfaDataSetRow newRow = ds.AddEmptyRow();
                     // Each row gets its own temporary instance reference; detach matches rows by
                     // this reference, so no two rows may share one.
                     newRow.Reference = Cntx.CreateTmpInstance("CntxEmptyEditor").Reference;
@@ -54,7 +54,7 @@ namespace ZendeLin
                     newRow.Values[ds.GetColIndex("ClassName")].Set(sett.ClassName);
                     foreach (string prName in sett.BaseProperties)
                     {
-                        TorlafenDataSetRow newPrRow = ds.AddEmptyRow();
+                        AlfaDataSetRow newPrRow = ds.AddEmptyRow();
                         newPrRow.Reference = Cntx.CreateTmpInstance("CntxEmptyEditor").Reference;
                         newPrRow.Tag = sett;
                         newPrRow.Category = "Property";
@@ -69,8 +69,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("PresentationObjectHandler", "OnAddInstance")]
-        public void OnAddClassOrProperty(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
+        public void OnAddClassOrProperty(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -79,7 +79,7 @@ namespace ZendeLin
                     case "AddClass":
                         // The selector row is found by the reference created in OnGetSelector; if
                         // it is gone, nothing is added.
-                        TorlafenDataSetRow rowc = anInfo.SelectorInfo.DataSet.Rows.FindRowByReference(anInfo.Reference);
+                        AlfaDataSetRow rowc = anInfo.SelectorInfo.DataSet.Rows.FindRowByReference(anInfo.Reference);
                         if (null == rowc)
                             return;
                         // Column 0 of the selector data set holds the chosen class name.
@@ -87,12 +87,12 @@ namespace ZendeLin
                         // from a stale selector.
                         string className = rowc.GetString(0, true);
 
-                        TorlafenClassLocalSettings newSetting = new TorlafenClassLocalSettings();
+                        AlfaClassLocalSettings newSetting = new AlfaClassLocalSettings();
                         newSetting.ClassName = className;
                         settings.Add(newSetting);
                         break;
                     case "AddProperty":
-                        TorlafenDataSetRow rowp = anInfo.SelectorInfo.DataSet.Rows.FindRowByReference(anInfo.Reference);
+                        AlfaDataSetRow rowp = anInfo.SelectorInfo.DataSet.Rows.FindRowByReference(anInfo.Reference);
                         if (null == rowp)
                             return;
 
@@ -103,10 +103,10 @@ namespace ZendeLin
                             return;
                         // The new property goes to the class of the first selected row; a property
                         // row's Tag is also its class setting, so either kind of row works.
-                        TorlafenDataSetRow sel = anObject.DataSet.GetFirstSelectedRow();
+                        AlfaDataSetRow sel = anObject.DataSet.GetFirstSelectedRow();
                         if (null == sel)
                             return;
-                        TorlafenClassLocalSettings sett = sel.Tag as TorlafenClassLocalSettings;
+                        AlfaClassLocalSettings sett = sel.Tag as AlfaClassLocalSettings;
                         if (null != sett)
                         {
                             sett.BaseProperties.Add(prName);
@@ -119,8 +119,8 @@ namespace ZendeLin
                 anObject.ErrorState.Set(e);
             }
         }
-        [TorlafenMethod("PresentationObjectHandler", "OnGetSelector")]
-        public void OnGetSelector(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnGetSelector")]
+        public void OnGetSelector(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -129,14 +129,14 @@ namespace ZendeLin
                     case "AddClass":
                         // The class selector lists only classes that have no setting yet, so the
                         // same class cannot be added twice.
-                        TorlafenStrArray allclasses = Cntx.ModelSource.GetAllClassNames(true, true, true, false);
-                        TorlafenStrArray usedClasses = new TorlafenStrArray();
-                        foreach (TorlafenClassLocalSettings sett in settings)
+                        AlfaStrArray allclasses = Cntx.ModelSource.GetAllClassNames(true, true, true, false);
+                        AlfaStrArray usedClasses = new AlfaStrArray();
+                        foreach (AlfaClassLocalSettings sett in settings)
                         {
                             usedClasses.Add(sett.ClassName);
                         }
                         allclasses = allclasses.Difference(usedClasses);
-                        TorlafenDataSet ds = Cntx.CreateStringDataSet(allclasses, true, false, false);
+                        AlfaDataSet ds = Cntx.CreateStringDataSet(allclasses, true, false, false);
                         for (int i = 0; i < ds.Count; i++)
                         {
                             // Each choice gets a temporary instance holding its name under
@@ -147,26 +147,26 @@ namespace ZendeLin
                         anInfo.SelectorInfo.DataSet = ds;
                         break;
                     case "AddProperty":
-                        TorlafenDataSetRow sel = anObject.DataSet.GetFirstSelectedRow();
+                        AlfaDataSetRow sel = anObject.DataSet.GetFirstSelectedRow();
                         if (null == sel)
                             return;
-                        TorlafenClassLocalSettings cls = sel.Tag as TorlafenClassLocalSettings;
+                        AlfaClassLocalSettings cls = sel.Tag as AlfaClassLocalSettings;
                         if (null == cls)
                             return;
                         string descrname = "";
                         // ParseClassName splits the stored name; only the returned class name is
                         // used to look up properties, and descrname is discarded.
-                        string realClassName = TorlafenClass.ParseClassName(cls.ClassName, ref descrname);
-                        TorlafenPropArray allprops = Cntx.ModelSource.GetClassProperties(realClassName);
-                        TorlafenStrArray allpropnames = new TorlafenStrArray();
-                        foreach (TorlafenProperty pr in allprops)
+                        string realClassName = AlfaClass.ParseClassName(cls.ClassName, ref descrname);
+                        AlfaPropArray allprops = Cntx.ModelSource.GetClassProperties(realClassName);
+                        AlfaStrArray allpropnames = new AlfaStrArray();
+                        foreach (AlfaProperty pr in allprops)
                         {
                             // Properties already chosen for this class are left out of the list,
                             // which prevents duplicates.
                             if (!cls.BaseProperties.Contains(pr.Name))
                                 allpropnames.Add(pr.Name);
                         }
-                        TorlafenDataSet ds2 = Cntx.CreateStringDataSet(allpropnames, true, false, false);
+                        AlfaDataSet ds2 = Cntx.CreateStringDataSet(allpropnames, true, false, false);
                         for (int i = 0; i < ds2.Count; i++)
                         {
                             ds2[i].Reference = Cntx.CreateTmpInstance("CntxEmptyEditor").Reference;
@@ -183,19 +183,19 @@ namespace ZendeLin
                 anObject.ErrorState.SetError(e.Message);
             }
         }
-        [TorlafenMethod("PresentationObjectHandler", "OnDetachInstance")]
-        public void OnDetach(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnDetachInstance")]
+        public void OnDetach(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
             {
-                TorlafenDataSet ds = (anObject as PageableDataSetBasedPO).DataSet;
+                AlfaDataSet ds = (anObject as PageableDataSetBasedPO).DataSet;
                 // The loop scans every row and does not stop at the first match.
                 for (int i = 0; i < ds.Count; i++)
                 {
-                    TorlafenDataSetRow row = ds[i];
+                    AlfaDataSetRow row = ds[i];
                     if (row.Reference.Equals(anInfo.Reference))
                     {
-                        TorlafenClassLocalSettings sett = row.Tag as TorlafenClassLocalSettings;
+                        AlfaClassLocalSettings sett = row.Tag as AlfaClassLocalSettings;
                         // Removing a class row drops the setting and, with it, all its properties;
                         // the next OnGetData rebuilds the rows from settings.
                         if (row.Category == "Class")

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -9,33 +9,33 @@ namespace ZendeLin
   /// Editor for a class's per-property anonymization choices, shown as a grid with one editable
   /// column.
   /// </summary>
-  [TorlafenClass("EditorHandler")]
-  public class PropGridPropAnonymInfoHandler : TorlafenExecutable
+  [AlfaClass("EditorHandler")]
+  public class PropGridPropAnonymInfoHandler : AlfaExecutable
   {
-    private TorlafenObjDescriptor baseObj;
-    private TorlafenMemberDescriptor currentMember;
-    private TorlafenDataSet ds;
+    private AlfaObjDescriptor baseObj;
+    private AlfaMemberDescriptor currentMember;
+    private AlfaDataSet ds;
 
-    private TorlafenClass aClass;
+    private AlfaClass aClass;
     
 
     public PropGridPropAnonymInfoHandler() { }
 
-    [TorlafenMethod("EditorHandler", "OnEnterView")]
-    public void OnEnterView(ITorlafenView aView)
+    [AlfaMethod("EditorHandler", "OnEnterView")]
+    public void OnEnterView(IAlfaView aView)
     {
       try
       {
-        TorlafenPresentationPropertyGrid pgProps = aView.Activator as TorlafenPresentationPropertyGrid;
+        AlfaPresentationPropertyGrid pgProps = aView.Activator as AlfaPresentationPropertyGrid;
         // Only a property grid activator is expected; any other activator fails here and is
         // reported through the error state.
-        baseObj = (TorlafenObjDescriptor) pgProps.SelectedObject;
+        baseObj = (AlfaObjDescriptor) pgProps.SelectedObject;
 
         // When the selected object is not a class, aClass stays null and the grid is built with
         // columns but no rows.
-        if (baseObj.BaseObject is TorlafenClass)
+        if (baseObj.BaseObject is AlfaClass)
         {
-          aClass = (TorlafenClass)baseObj.BaseObject;
+          aClass = (AlfaClass)baseObj.BaseObject;
         }
         currentMember = pgProps.CurrentMember;
       }
@@ -47,15 +47,15 @@ namespace ZendeLin
 
     private void CreateDataSet()
     {
-      ds = new TorlafenDataSet("", "");
-      ds.AddColumn("Property Name", TorlafenValueType.STRING);
-      ds.AddColumn("Type", TorlafenValueType.STRING);
-      ds.AddColumn("Is Mandatory", TorlafenValueType.STRING);
-      ds.AddColumn("Is Anonymization Key", TorlafenValueType.STRING);
-      ds.AddColumn("In Unique Index", TorlafenValueType.STRING);
-      ds.AddColumn("Has Validator", TorlafenValueType.STRING);
-      ds.AddColumn("Anonymization Type", TorlafenValueType.STRING);
-      ds.Info = new TorlafenDataSetInfo();
+      ds = new AlfaDataSet("", "");
+      ds.AddColumn("Property Name", AlfaValueType.STRING);
+      ds.AddColumn("Type", AlfaValueType.STRING);
+      ds.AddColumn("Is Mandatory", AlfaValueType.STRING);
+      ds.AddColumn("Is Anonymization Key", AlfaValueType.STRING);
+      ds.AddColumn("In Unique Index", AlfaValueType.STRING);
+      ds.AddColumn("Has Validator", AlfaValueType.STRING);
+      ds.AddColumn("Anonymization Type", AlfaValueType.STRING);
+      ds.Info = new AlfaDataSetInfo();
       ds.Info.CreateColInfo(Tr.Translate("Property Name"), 0);
       ds.Info.CreateColInfo(Tr.Translate("Property Type"), 1);
       ds.Info.CreateColInfo(Tr.Translate("Is Mandatory"), 2);
@@ -68,30 +68,30 @@ namespace ZendeLin
       {
         // Properties configured as anonymization keys for this class; they affect both the key
         // column and the allowed types.
-        TorlafenStrArray classAnonProps = TorlafenAnonymizationConfig.GetPropertiesByClass(Cntx, aClass.Name);
-        PropertyAnonymizationInfoArray paiArray = new TorlafenAnonymizationManager(Cntx.ModelSource).GetClassAnonymizationProperties(aClass);
+        AlfaStrArray classAnonProps = AlfaAnonymizationConfig.GetPropertiesByClass(Cntx, aClass.Name);
+        PropertyAnonymizationInfoArray paiArray = new AlfaAnonymizationManager(Cntx.ModelSource).GetClassAnonymizationProperties(aClass);
         for (int i = 0; i < paiArray.Count; i++)
         {
-          TorlafenProperty prop = aClass.GlobalProperties.Find(paiArray[i].PropName);
-          TorlafenDataSetRow newRow = ds.AddEmptyRow();
+          AlfaProperty prop = aClass.GlobalProperties.Find(paiArray[i].PropName);
+          AlfaDataSetRow newRow = ds.AddEmptyRow();
           newRow.Values[0].Set(prop.Name);
           newRow.Values[1].Set(prop.Type.ToString());
           newRow.Values[2].Set(prop.Mandatory.ToString());
           newRow.Values[3].Set(classAnonProps.Contains(prop.Name).ToString());
-          bool isPropInUniqueIndex = TorlafenAnonymizationManager.IsPropInUniqueIndex(aClass, prop.Name);
+          bool isPropInUniqueIndex = AlfaAnonymizationManager.IsPropInUniqueIndex(aClass, prop.Name);
           newRow.Values[4].Set(isPropInUniqueIndex.ToString());
           bool hasValidator = !string.IsNullOrEmpty(prop.Validator);
           newRow.Values[5].Set(hasValidator.ToString());
           // The allowed anonymization types depend on type, mandatory flag, unique index,
           // validator, key status and the user tracking property name.
-          TorlafenStrArray lst = AnonymizationTypeDef.GetAnonRange(prop.Type, prop.Mandatory, prop.Name, isPropInUniqueIndex, hasValidator, classAnonProps, aClass.Name, Cntx.ModelSource.Alias.ServerOptions.UserTrackingName);
-          TorlafenDataSet range = Cntx.CreateStringDataSet(lst, false, false, false);
+          AlfaStrArray lst = AnonymizationTypeDef.GetAnonRange(prop.Type, prop.Mandatory, prop.Name, isPropInUniqueIndex, hasValidator, classAnonProps, aClass.Name, Cntx.ModelSource.Alias.ServerOptions.UserTrackingName);
+          AlfaDataSet range = Cntx.CreateStringDataSet(lst, false, false, false);
           AnonymizationType anType = AnonymizationTypeDef.GetAnonType(lst, paiArray[i].AnonymType.ToString());
           // TECH_NAME employs special handling.
           if (aClass.Name == "Person" && prop.Name == "TECH_NAME" && Cntx.ModelSource.Alias.ServerOptions.UserTrackingName == prop.Name && anType != AnonymizationType.PRESERVE_FULL && anType != AnonymizationType.PRESERVE_PREFIX)
             anType = AnonymizationType.PRESERVE_FULL;
           newRow.Values[6].Set(anType.ToString());
-          TorlafenDataSetCellInfo cellInf = newRow.GetCellInfo(6);
+          AlfaDataSetCellInfo cellInf = newRow.GetCellInfo(6);
           if (cellInf == null)
             cellInf = newRow.CreateCellInfo(6, false);
           // The range turns column 6 into a pick list of only the allowed types for this row.
@@ -100,8 +100,8 @@ namespace ZendeLin
       }
     }
 
-    [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-    public void OnGetControlData(TorlafenPresentationDataSet anObject)
+    [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+    public void OnGetControlData(AlfaPresentationDataSet anObject)
     {
       try
       {
@@ -110,18 +110,18 @@ namespace ZendeLin
       }
       catch (Exception ex)
       {
-        ((TorlafenPresentationObject)anObject).ErrorState.Set(ex, AppError.SYSTEM);
+        ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.SYSTEM);
       }
     }
 
-    [TorlafenMethod("EditorHandler", "OnExitView")]
-    public void OnExitView(ITorlafenView aView, bool bRes)
+    [AlfaMethod("EditorHandler", "OnExitView")]
+    public void OnExitView(IAlfaView aView, bool bRes)
     {
       if (bRes)
       {
         try
         {
-          TorlafenDataSet drv = ((TorlafenView)aView).GetFirstDataSet();
+          AlfaDataSet drv = ((AlfaView)aView).GetFirstDataSet();
           if (drv != null)
           {
             PropertyAnonymizationInfoArray paiArray = new PropertyAnonymizationInfoArray();

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -8,28 +8,28 @@ namespace ZendeLin
   /// <summary>
   /// Editor that switches automated translation on or off for each property of a class.
   /// </summary>
-  [TorlafenClass("EditorHandler")]
-  public class PropGridPropAutoTrInfoHandler : TorlafenExecutable
+  [AlfaClass("EditorHandler")]
+  public class PropGridPropAutoTrInfoHandler : AlfaExecutable
   {
-    private TorlafenObjDescriptor baseObj;
-    private TorlafenMemberDescriptor currentMember;
-    private TorlafenDataSet ds;
+    private AlfaObjDescriptor baseObj;
+    private AlfaMemberDescriptor currentMember;
+    private AlfaDataSet ds;
 
-    private TorlafenClass aClass;
+    private AlfaClass aClass;
 
     public PropGridPropAutoTrInfoHandler() { }
 
-    [TorlafenMethod("EditorHandler", "OnEnterView")]
-    public void OnEnterView(ITorlafenView aView)
+    [AlfaMethod("EditorHandler", "OnEnterView")]
+    public void OnEnterView(IAlfaView aView)
     {
       try
       {
-        TorlafenPresentationPropertyGrid pgProps = aView.Activator as TorlafenPresentationPropertyGrid;
-        baseObj = (TorlafenObjDescriptor)pgProps.SelectedObject;
+        AlfaPresentationPropertyGrid pgProps = aView.Activator as AlfaPresentationPropertyGrid;
+        baseObj = (AlfaObjDescriptor)pgProps.SelectedObject;
 
-        if (baseObj.BaseObject is TorlafenClass)
+        if (baseObj.BaseObject is AlfaClass)
         {
-          aClass = (TorlafenClass)baseObj.BaseObject;
+          aClass = (AlfaClass)baseObj.BaseObject;
         }
         currentMember = pgProps.CurrentMember;
       }
@@ -42,9 +42,9 @@ namespace ZendeLin
     /// Brings the class's stored settings up to date with the properties that currently allow
     /// automated translation before they are shown.
     /// </summary>
-    public PropertyAutoTrInfoArray GetClassAutoTrProperties(TorlafenClass aClass)
+    public PropertyAutoTrInfoArray GetClassAutoTrProperties(AlfaClass aClass)
     {
-      TorlafenPropertyArray classAutoTrProperties = aClass.InitAutoTrProperties();
+      AlfaPropertyArray classAutoTrProperties = aClass.InitAutoTrProperties();
       PropertyAutoTrInfoArray classPropertyAutomatedTranslation = aClass.PropertyAutomatedTranslation;
       // The array returned is the class's own property list, updated in place, not a copy.
       classPropertyAutomatedTranslation.UpdateArray(classAutoTrProperties, aClass);
@@ -53,11 +53,11 @@ namespace ZendeLin
 
     private void CreateDataSet()
     {
-      ds = new TorlafenDataSet("", "");
-      ds.AddColumn("Property Name", TorlafenValueType.STRING);
-      ds.AddColumn("Type", TorlafenValueType.STRING);
-      ds.AddColumn("Automated Translation Enabled", TorlafenValueType.STRING);
-      ds.Info = new TorlafenDataSetInfo();
+      ds = new AlfaDataSet("", "");
+      ds.AddColumn("Property Name", AlfaValueType.STRING);
+      ds.AddColumn("Type", AlfaValueType.STRING);
+      ds.AddColumn("Automated Translation Enabled", AlfaValueType.STRING);
+      ds.Info = new AlfaDataSetInfo();
       ds.Info.CreateColInfo(Tr.Translate("Property Name"), 0);
       ds.Info.CreateColInfo(Tr.Translate("Property Type"), 1);
       ds.Info.CreateColInfo(Tr.Translate("Automated Translation Enabled"), 2);
@@ -67,19 +67,19 @@ namespace ZendeLin
         PropertyAutoTrInfoArray paiArray = GetClassAutoTrProperties(aClass);
         for (int i = 0; i < paiArray.Count; i++)
         {
-          TorlafenProperty prop = aClass.GlobalProperties.Find(paiArray[i].PropName);
-          TorlafenDataSetRow newRow = ds.AddEmptyRow();
+          AlfaProperty prop = aClass.GlobalProperties.Find(paiArray[i].PropName);
+          AlfaDataSetRow newRow = ds.AddEmptyRow();
           newRow.Values[0].Set(prop.Name);
           newRow.Values[1].Set(prop.Type.ToString());
-          TorlafenStrArray lst = new TorlafenStrArray();
+          AlfaStrArray lst = new AlfaStrArray();
           // The cell choices are the text of bool.ToString, so the saved value parses back with
           // bool.TryParse.
           lst.Add("True");
           lst.Add("False");
-          TorlafenDataSet range = Cntx.CreateStringDataSet(lst, false, false, false);
+          AlfaDataSet range = Cntx.CreateStringDataSet(lst, false, false, false);
           string strAutoTrVal = paiArray[i].AutoTranslate.ToString();
           newRow.Values[2].Set(strAutoTrVal);
-          TorlafenDataSetCellInfo cellInf = newRow.GetCellInfo(2);
+          AlfaDataSetCellInfo cellInf = newRow.GetCellInfo(2);
           if (cellInf == null)
             cellInf = newRow.CreateCellInfo(2, false);
           cellInf.Range = range;
@@ -87,8 +87,8 @@ namespace ZendeLin
       }
     }
 
-    [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-    public void OnGetControlData(TorlafenPresentationDataSet anObject)
+    [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+    public void OnGetControlData(AlfaPresentationDataSet anObject)
     {
       try
       {
@@ -97,18 +97,18 @@ namespace ZendeLin
       }
       catch (Exception ex)
       {
-        ((TorlafenPresentationObject)anObject).ErrorState.Set(ex, AppError.SYSTEM);
+        ((AlfaPresentationObject)anObject).ErrorState.Set(ex, AppError.SYSTEM);
       }
     }
 
-    [TorlafenMethod("EditorHandler", "OnExitView")]
-    public void OnExitView(ITorlafenView aView, bool bRes)
+    [AlfaMethod("EditorHandler", "OnExitView")]
+    public void OnExitView(IAlfaView aView, bool bRes)
     {
       if (bRes)
       {
         try
         {
-          TorlafenDataSet drv = ((TorlafenView)aView).GetFirstDataSet();
+          AlfaDataSet drv = ((AlfaView)aView).GetFirstDataSet();
           if (drv != null)
           {
             PropertyAutoTrInfoArray paiArray = new PropertyAutoTrInfoArray();

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -11,40 +11,40 @@ namespace ZendeLin
   /// <summary>
   /// Lets the user reorder the items of a collection property and writes the new order back.
   /// </summary>
-  [TorlafenClass("EditorHandler")]
-  public class PropGridReorderHandler : TorlafenExecutable
+  [AlfaClass("EditorHandler")]
+  public class PropGridReorderHandler : AlfaExecutable
 	{
 
     public PropGridReorderHandler()
     {
     }
 
-    [TorlafenMethod("EditorHandler", "OnEnterView")]
-    public void OnEnterView(ITorlafenView aView)
+    [AlfaMethod("EditorHandler", "OnEnterView")]
+    public void OnEnterView(IAlfaView aView)
     {
     }
 
-    [TorlafenMethod("EditorHandler", "OnGetControlData")]
-    public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl)
+    [AlfaMethod("EditorHandler", "OnGetControlData")]
+    public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl)
     {
       try
       {
         aCtrl.DataSet = Cntx.CreateDataSet("Name", "");
 
-        TorlafenPresentationPropertyGrid pg = aView.Activator as TorlafenPresentationPropertyGrid;
+        AlfaPresentationPropertyGrid pg = aView.Activator as AlfaPresentationPropertyGrid;
 
-        TorlafenObjDescriptor pgEdit = (TorlafenObjDescriptor)pg.SelectedObject;
+        AlfaObjDescriptor pgEdit = (AlfaObjDescriptor)pg.SelectedObject;
 
         IList refObj = new ArrayList();
         // The list is empty or null for an empty collection, leaving no rows to show.
-        IList lst = pgEdit.GetObjectsForCollectionEditor((TorlafenObjPropDescriptor)pg.CurrentMember, refObj);
+        IList lst = pgEdit.GetObjectsForCollectionEditor((AlfaObjPropDescriptor)pg.CurrentMember, refObj);
 
         if (lst != null && lst.Count > 0)
         {
           for (int i = 0; i < lst.Count; i++)
           {
             object o = lst[i];
-            TorlafenDataSetRow row = aCtrl.DataSet.AddRow(o.ToString());
+            AlfaDataSetRow row = aCtrl.DataSet.AddRow(o.ToString());
             // Each row keeps the item itself, so the saved order carries the original objects, not
             // their display text.
             row.Tag = o;
@@ -57,30 +57,30 @@ namespace ZendeLin
       }
     }
 
-    [TorlafenMethod("EditorHandler", "OnButtonClick")]
-    public virtual void OnButtonClick(ITorlafenView aView, ITorlafenControl aCtrl)
+    [AlfaMethod("EditorHandler", "OnButtonClick")]
+    public virtual void OnButtonClick(IAlfaView aView, IAlfaControl aCtrl)
     {
     }
 
-    [TorlafenMethod("EditorHandler", "OnExitView")]
-    public void OnExitView(ITorlafenView aView, bool bRes)
+    [AlfaMethod("EditorHandler", "OnExitView")]
+    public void OnExitView(IAlfaView aView, bool bRes)
     {
       if (bRes)
       {
         try
         {
-          TorlafenPresentationPropertyGrid pg = aView.Activator as TorlafenPresentationPropertyGrid;
-          TorlafenControl reorderCtrl = (TorlafenControl)aView.FindControl("reorderCtrl");
-          TorlafenObjDescriptor pgEdit = (TorlafenObjDescriptor)pg.SelectedObject;
+          AlfaPresentationPropertyGrid pg = aView.Activator as AlfaPresentationPropertyGrid;
+          AlfaControl reorderCtrl = (AlfaControl)aView.FindControl("reorderCtrl");
+          AlfaObjDescriptor pgEdit = (AlfaObjDescriptor)pg.SelectedObject;
 
           IList refObj = new ArrayList();
-          IList lst2 = pgEdit.GetObjectsForCollectionEditor((TorlafenObjPropDescriptor)pg.CurrentMember, refObj);
+          IList lst2 = pgEdit.GetObjectsForCollectionEditor((AlfaObjPropDescriptor)pg.CurrentMember, refObj);
 
           // The new order is the current row order of the reorder control.
           ArrayList elements = new ArrayList(reorderCtrl.DataSet.Count);
           for (int i = 0; i < reorderCtrl.DataSet.Count; i++)
           {
-            TorlafenDataSetRow row = reorderCtrl.DataSet[i];
+            AlfaDataSetRow row = reorderCtrl.DataSet[i];
             elements.Add(row.Tag);
           }
           // The descriptor builds the stored value from the reordered items, and that result is

@@ -3,7 +3,7 @@ using System.Drawing.Design;
 
 using QuanoLix;
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
@@ -11,13 +11,13 @@ namespace ZendeLin
 	/// Handler for the view scheme editor; both grids are built once per editor session and written
 	/// back to the scheme only when the view closes with a confirmed result.
 	/// </summary>
-	[TorlafenClass("EditorHandler")]
-	public class PropGridViewSchemeEditorHandler : TorlafenExecutable
+	[AlfaClass("EditorHandler")]
+	public class PropGridViewSchemeEditorHandler : AlfaExecutable
 	{
-		private TorlafenView view;
-        private TorlafenViewScheme viewScheme;
-        private TorlafenDataSet classSetDS;
-        private TorlafenDataSet objCstmDS;
+		private AlfaView view;
+        private AlfaViewScheme viewScheme;
+        private AlfaDataSet classSetDS;
+        private AlfaDataSet objCstmDS;
 
         private enum Modes
         {
@@ -31,8 +31,8 @@ namespace ZendeLin
 
         public PropGridViewSchemeEditorHandler() { }
 
-		[TorlafenMethod("EditorHandler", "OnEnterView")]
-		public void OnEnterView(TorlafenView aView)
+		[AlfaMethod("EditorHandler", "OnEnterView")]
+		public void OnEnterView(AlfaView aView)
 		{
 			try
 			{
@@ -41,18 +41,18 @@ namespace ZendeLin
 				// The property grid is reached through the view's activator, and its selected
 				// object is a descriptor wrapping the scheme being edited; any other shape throws
 				// and is reported as an error state.
-				TorlafenPresentationPropertyGrid grid = ((TorlafenPresentationObject)aView).Activator as TorlafenPresentationPropertyGrid;
-				viewScheme = (grid.SelectedObject as TorlafenObjDescriptor).BaseObject as TorlafenViewScheme;
+				AlfaPresentationPropertyGrid grid = ((AlfaPresentationObject)aView).Activator as AlfaPresentationPropertyGrid;
+				viewScheme = (grid.SelectedObject as AlfaObjDescriptor).BaseObject as AlfaViewScheme;
 
             }
 			catch (Exception ex) 
 			{
-				((TorlafenPresentationObject)aView).ErrorState.Set(ex, AppError.Error);
+				((AlfaPresentationObject)aView).ErrorState.Set(ex, AppError.Error);
 			}
 		}
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetClassesDataSet(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetClassesDataSet(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -60,29 +60,29 @@ namespace ZendeLin
                 // and keep the user's edits.
                 if (classSetDS == null)
                 {
-                    TorlafenModelSource ms = Cntx.ModelSource;
-                    TorlafenViewManager viewManager = ms.ViewManager;
+                    AlfaModelSource ms = Cntx.ModelSource;
+                    AlfaViewManager viewManager = ms.ViewManager;
 
-                    TorlafenDataSet classesDS = new TorlafenDataSet();
+                    AlfaDataSet classesDS = new AlfaDataSet();
                     classesDS.IsTree = false;
-                    classesDS.AddColumn("Name", TorlafenValueType.String, true);
-                    classesDS.AddColumn("Usage", TorlafenValueType.String, true);
+                    classesDS.AddColumn("Name", AlfaValueType.String, true);
+                    classesDS.AddColumn("Usage", AlfaValueType.String, true);
 
-                    classesDS.Info = new TorlafenDataSetInfo();
+                    classesDS.Info = new AlfaDataSetInfo();
                     classesDS.Info.CreateColInfo(Tr.Translate("Name"), classesDS.GetColIndex("Name"));
                     classesDS.Info.CreateColInfo(Tr.Translate("Class Setting"), classesDS.GetColIndex("Usage"), 70, false);
 
                     // Sorted so classes appear alphabetically; each full name is then split into
                     // class name and module.
-                    TorlafenStrArray classNames = ms.GetAllClassNames(true, ms.ExpandManager.IsExpand, false, false);
+                    AlfaStrArray classNames = ms.GetAllClassNames(true, ms.ExpandManager.IsExpand, false, false);
                     classNames.Sort();
 
                     for (int i = 0; i < classNames.Count; i++)
                     {
                         string modul = "";
-                        string name = TorlafenClass.ParseClassName(classNames[i], ref modul);
+                        string name = AlfaClass.ParseClassName(classNames[i], ref modul);
 
-                        TorlafenClassSettingsArray settings = new TorlafenClassSettingsArray();
+                        AlfaClassSettingsArray settings = new AlfaClassSettingsArray();
                         viewManager.ClassSettingsArray.FindByClass(name, modul, settings);
                         // Classes with no class settings defined are left out, since there would
                         // be nothing to choose for them.
@@ -93,21 +93,21 @@ namespace ZendeLin
 
                         // A class without an existing customization gets a new one, which is only
                         // added to the scheme on exit if a setting is chosen.
-                        TorlafenClassCstm cstm = this.viewScheme.GetClassCustomization(classNames[i]);
+                        AlfaClassCstm cstm = this.viewScheme.GetClassCustomization(classNames[i]);
                         if (cstm == null)
                         {
-                            cstm = new TorlafenClassCstm(classNames[i]);
+                            cstm = new AlfaClassCstm(classNames[i]);
                         }
 
-                        TorlafenDataSetRow row = classesDS.AddEmptyRow();
+                        AlfaDataSetRow row = classesDS.AddEmptyRow();
                         row.Tag = cstm;
 
                         row.Values[classesDS.GetColIndex("Name")].Set(classNames[i]);
 
-                        TorlafenDataSet cstmClassSetDS = new TorlafenDataSet();
-                        cstmClassSetDS.AddColumn("Name", TorlafenValueType.String, true);
+                        AlfaDataSet cstmClassSetDS = new AlfaDataSet();
+                        cstmClassSetDS.AddColumn("Name", AlfaValueType.String, true);
 
-                        cstmClassSetDS.Info = new TorlafenDataSetInfo();
+                        cstmClassSetDS.Info = new AlfaDataSetInfo();
                         cstmClassSetDS.Info.CreateColInfo("Name", 0);
 
                         // The leading empty entry lets the user clear the choice; an empty or
@@ -116,7 +116,7 @@ namespace ZendeLin
 
                         for (int j = 0; j < settings.Count; j++)
                         {
-                            TorlafenClassSettings set = settings[j];
+                            AlfaClassSettings set = settings[j];
                             cstmClassSetDS.AddEmptyRow().Values[0].Set(set.Name);
                         }
 
@@ -146,8 +146,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetObjectsData(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetObjectsData(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -155,34 +155,34 @@ namespace ZendeLin
                 // cached data set.
                 if (this.objCstmDS == null)
                 {
-                    TorlafenDataSet objDS = new TorlafenDataSet();
-                    objDS.Info = new TorlafenDataSetInfo();
-                    objDS.AddColumn("Name", TorlafenValueType.String, true);
-                    objDS.AddColumn("Type", TorlafenValueType.String, true);
+                    AlfaDataSet objDS = new AlfaDataSet();
+                    objDS.Info = new AlfaDataSetInfo();
+                    objDS.AddColumn("Name", AlfaValueType.String, true);
+                    objDS.AddColumn("Type", AlfaValueType.String, true);
 
                     objDS.Info.CreateColInfo("Name", objDS.GetColIndex("Name"));
                     objDS.Info.CreateColInfo("Type", objDS.GetColIndex("Type"));
 
-                    TorlafenViewSchemeItemArray objs = this.viewScheme.Items.GetAsArray();
+                    AlfaViewSchemeItemArray objs = this.viewScheme.Items.GetAsArray();
                     for (int i = 0; i < objs.Count; i++)
                     {
-                        TorlafenViewSchemeItem cstm = objs[i];
-                        TorlafenDataSetRow row = objDS.AddEmptyRow();
+                        AlfaViewSchemeItem cstm = objs[i];
+                        AlfaDataSetRow row = objDS.AddEmptyRow();
                         row.Tag = cstm;
                         row.Values[objDS.GetColIndex("Name")].Set(cstm.Name);
                         string objType = "";
                         // ObjectView is tested before ViewDef, which matters if the object view
                         // type derives from the view type; items matching neither get an empty
                         // type.
-                        if (cstm is TorlafenObjectViewCstm)
+                        if (cstm is AlfaObjectViewCstm)
                         {
                             objType = "ObjectView";
                         }
-                        else if (cstm is TorlafenViewCstm)
+                        else if (cstm is AlfaViewCstm)
                         {
                             objType = "ViewDef";
                         }
-                        else if (cstm is TorlafenPresObjectCstm)
+                        else if (cstm is AlfaPresObjectCstm)
                         {
                             objType = "PresentationObject";
                         }
@@ -204,14 +204,14 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnExecuteAction")]
-        public void OnExecuteAction(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("EditorHandler", "OnExecuteAction")]
+        public void OnExecuteAction(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
             {
                 // Indexes are sorted and removed from the highest down so earlier removals do not
                 // shift the positions of rows still to be removed.
-                TorlafenIntArray idx = objCstmDS.SelectedIndexes;
+                AlfaIntArray idx = objCstmDS.SelectedIndexes;
                 idx.Sort();
 
                 for (int i = idx.Count - 1; i >= 0; i--)
@@ -236,8 +236,8 @@ namespace ZendeLin
             }
         }
         
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             if(bRes)
             {
@@ -252,7 +252,7 @@ namespace ZendeLin
 
                         for (int i = 0; i < classSetDS.Count; i++)
                         {
-                            TorlafenClassCstm cstm = classSetDS[i].Tag as TorlafenClassCstm;
+                            AlfaClassCstm cstm = classSetDS[i].Tag as AlfaClassCstm;
                             string set = classSetDS.GetString(i, "Usage");
 
                             if (!string.IsNullOrWhiteSpace(set))
@@ -272,7 +272,7 @@ namespace ZendeLin
                         this.viewScheme.Items.Clear();
                         for (int i = 0; i < this.objCstmDS.Count; i++)
                         {
-                            TorlafenViewSchemeItem cstm = objCstmDS[i].Tag as TorlafenViewSchemeItem;
+                            AlfaViewSchemeItem cstm = objCstmDS[i].Tag as AlfaViewSchemeItem;
 
                             // Rows whose tag is not a scheme item are skipped rather than added as
                             // null.

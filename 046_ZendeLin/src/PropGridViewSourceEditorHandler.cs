@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing.Design;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -12,29 +12,29 @@ namespace ZendeLin
     /// Handler for choosing a view's data source; the stored value has the form "Kind:Name", e.g.
     /// "Report:Sales" or "GraphicView:Main".
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    public class PropGridViewSourceEditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class PropGridViewSourceEditorHandler : AlfaExecutable
     {
-        protected TorlafenModelSource ms;
-        protected TorlafenPresentationPropertyGrid grid;
-        protected TorlafenClassSettingsDescriptor descriptor;
+        protected AlfaModelSource ms;
+        protected AlfaPresentationPropertyGrid grid;
+        protected AlfaClassSettingsDescriptor descriptor;
 
         private string aBaseClass = "";
 
         public PropGridViewSourceEditorHandler() { }
 
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             try
             {
                 ms = Cntx.ModelSource;
-                grid = aView.Activator as TorlafenPresentationPropertyGrid;
+                grid = aView.Activator as AlfaPresentationPropertyGrid;
                 // The edited member's owner must be a class settings descriptor; the cast throws
                 // otherwise and the error is shown on the view.
-                descriptor = (TorlafenClassSettingsDescriptor)((TorlafenObjPropDescriptor)grid.CurrentMember).Owner;
-                if (descriptor.BaseObject != null && descriptor.BaseObject is TorlafenClassSettings)
-                    aBaseClass = (descriptor.BaseObject as TorlafenClassSettings).ClassName;
+                descriptor = (AlfaClassSettingsDescriptor)((AlfaObjPropDescriptor)grid.CurrentMember).Owner;
+                if (descriptor.BaseObject != null && descriptor.BaseObject is AlfaClassSettings)
+                    aBaseClass = (descriptor.BaseObject as AlfaClassSettings).ClassName;
             }
             catch (Exception ex)
             {
@@ -42,22 +42,22 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetSourceTypes(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetSourceTypes(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
                 aCtrl.DataSet = Cntx.CreateDataSet("Name", "");
 
-                TorlafenDataSetRow row = aCtrl.DataSet.AddRow(Tr.Translate("Business Functions"));
+                AlfaDataSetRow row = aCtrl.DataSet.AddRow(Tr.Translate("Business Functions"));
                 // Row tags ("BF", "Report", "View") are the keys the object list uses to decide
                 // which source kind to load.
                 row.Tag = "BF";
 
-                TorlafenDataSetRow row1 = aCtrl.DataSet.AddRow(Tr.Translate("Reports"));
+                AlfaDataSetRow row1 = aCtrl.DataSet.AddRow(Tr.Translate("Reports"));
                 row1.Tag = "Report";
 
-                TorlafenDataSetRow row2 = aCtrl.DataSet.AddRow(Tr.Translate("Graphic Views"));
+                AlfaDataSetRow row2 = aCtrl.DataSet.AddRow(Tr.Translate("Graphic Views"));
                 row2.Tag = "View";
 
                 aCtrl.DataSet.TranslateMMStrings("Name");
@@ -72,7 +72,7 @@ namespace ZendeLin
 
                 // A value is only recognised with exactly one colon; any prefix other than
                 // GraphicView or BusinessFunction selects Reports.
-                TorlafenStrArray valueArray = new TorlafenStrArray(value, ':');
+                AlfaStrArray valueArray = new AlfaStrArray(value, ':');
                 if (valueArray.Count == 2)
                 {
                     if (valueArray[0].Equals("GraphicView"))
@@ -89,14 +89,14 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetSourceObjects(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetSourceObjects(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
                 aCtrl.DataSet = Cntx.CreateDataSet("Name", "");
 
-                ITorlafenControl ctrlType = aView.FindControl("rdbType");
+                IAlfaControl ctrlType = aView.FindControl("rdbType");
                 if (ctrlType == null)
                     return;
 
@@ -104,7 +104,7 @@ namespace ZendeLin
                 if (string.IsNullOrWhiteSpace(value))
                     value = "";
 
-                TorlafenDataSet typesDs = ctrlType.DataSet;
+                AlfaDataSet typesDs = ctrlType.DataSet;
                 // Without a selected source kind the object list stays empty.
                 if (typesDs.SelectedIndexes.Count == 0)
                     return;
@@ -123,17 +123,17 @@ namespace ZendeLin
             }
         }
 
-        private void GetAllBFs(TorlafenDataSet ds, string aValue)
+        private void GetAllBFs(AlfaDataSet ds, string aValue)
         {
             for (int i = 0; i < ms.ViewManager.BusinessFunctions.Count; i++)
             {
-                TorlafenBFunction bf = ms.ViewManager.BusinessFunctions[i];
+                AlfaBFunction bf = ms.ViewManager.BusinessFunctions[i];
 
                 // One row is added per entry in the function's items, so a function with several
                 // items is listed that many times under the same name.
                 foreach (string aClassName in bf.Items)
                 {
-                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                    AlfaDataSetRow row = ds.AddEmptyRow();
 
                     if (!string.IsNullOrWhiteSpace(bf.Caption))
                         row.Values[0].Set(bf.Name + " - " + bf.Caption);
@@ -149,15 +149,15 @@ namespace ZendeLin
             }
         }
 
-        private void GetAllViews(TorlafenDataSet ds, string aValue)
+        private void GetAllViews(AlfaDataSet ds, string aValue)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             for (int i = 0; i < vm.Views.Count; i++)
             {
-                TorlafenViewDef def = vm.Views[i];
+                AlfaViewDef def = vm.Views[i];
 
-                TorlafenDataSetRow row = ds.AddEmptyRow();
+                AlfaDataSetRow row = ds.AddEmptyRow();
 
                 if (!string.IsNullOrWhiteSpace(def.Caption))
                     row.Values[0].Set(def.Name + " - " + def.Caption);
@@ -172,15 +172,15 @@ namespace ZendeLin
             }
         }
 
-        private void GetAllReports(TorlafenDataSet ds, string aValue)
+        private void GetAllReports(AlfaDataSet ds, string aValue)
         {
-            TorlafenReportManager rm = ms.ReportManager;
+            AlfaReportManager rm = ms.ReportManager;
 
             for (int i = 0; i < rm.Reports.Count; i++)
             {
-                TorlafenReport def = rm.Reports[i];
+                AlfaReport def = rm.Reports[i];
 
-                TorlafenDataSetRow row = ds.AddEmptyRow();
+                AlfaDataSetRow row = ds.AddEmptyRow();
 
                 if (!string.IsNullOrWhiteSpace(def.Caption))
                     row.Values[0].Set(def.Name + " - " + def.Caption);
@@ -193,9 +193,9 @@ namespace ZendeLin
             }
         }
 
-        private bool HasBaseClass(TorlafenStrArray aClassNames, string aClassName)
+        private bool HasBaseClass(AlfaStrArray aClassNames, string aClassName)
         {
-            TorlafenClass aClass = ms.FindClassByName(aClassName);
+            AlfaClass aClass = ms.FindClassByName(aClassName);
             if (aClass == null)
                 return false;
 
@@ -208,15 +208,15 @@ namespace ZendeLin
             return false;
         }
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             if (bRes)
             {
                 try
                 {
-                    TorlafenDataSet objSourceds = (aView.FindControl("cmbObjects") as TorlafenControl).DataSet;
-                    if (TorlafenDataSet.IsNullOrEmpty(objSourceds) || objSourceds.SelectedIndexes.Count == 0)
+                    AlfaDataSet objSourceds = (aView.FindControl("cmbObjects") as AlfaControl).DataSet;
+                    if (AlfaDataSet.IsNullOrEmpty(objSourceds) || objSourceds.SelectedIndexes.Count == 0)
                         return;
 
                     // Only the first selected row is used; an empty list or no selection leaves
@@ -226,12 +226,12 @@ namespace ZendeLin
 
                     // An element of no recognised type gives an empty value, which is then written
                     // and clears the property.
-                    if (element is TorlafenViewDef)
-                        valueSource = "GraphicView:" + (element as TorlafenViewDef).Name;
-                    else if (element is TorlafenPresentationDef)
-                        valueSource = "BusinessFunction:" + (element as TorlafenBFunction).Name;
-                    else if (element is TorlafenReport)
-                        valueSource = "Report:" + (element as TorlafenReport).Name;
+                    if (element is AlfaViewDef)
+                        valueSource = "GraphicView:" + (element as AlfaViewDef).Name;
+                    else if (element is AlfaPresentationDef)
+                        valueSource = "BusinessFunction:" + (element as AlfaBFunction).Name;
+                    else if (element is AlfaReport)
+                        valueSource = "Report:" + (element as AlfaReport).Name;
 
                     ((PropertyDescriptor)grid.CurrentMember).SetValue(descriptor, valueSource);
                 }

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Globalization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -12,33 +12,33 @@ namespace ZendeLin
     /// Editor handler for one conditional formatting rule. Each entry point calls EnsureVars first,
     /// because the fields are filled only there and are not carried between calls.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    public class QueryInstructionsFilter : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class QueryInstructionsFilter : AlfaExecutable
     {
-        private TorlafenDsFilter filter;
+        private AlfaDsFilter filter;
 
 
-        private TorlafenControl cmbOperation;
-        private TorlafenControl labOpHelp;
-        private TorlafenControl edtCol;
-        private TorlafenControl edtArg;
-        private TorlafenControl edtLegendText;
-        private TorlafenControl edtAltText;
-        private TorlafenControl cmbIconType;
-        private TorlafenControl cmbIcon;
-        private TorlafenControl cmbRenderStyle;
-        private TorlafenControl cmbAlignment;
-        private TorlafenControl edtForeColor;
-        private TorlafenControl edtBackColor;
-        private TorlafenControl valFormCell;
-        private TorlafenControl chkBold;
-        private TorlafenControl chkItalic;
-        private TorlafenControl chkUnderline;
+        private AlfaControl cmbOperation;
+        private AlfaControl labOpHelp;
+        private AlfaControl edtCol;
+        private AlfaControl edtArg;
+        private AlfaControl edtLegendText;
+        private AlfaControl edtAltText;
+        private AlfaControl cmbIconType;
+        private AlfaControl cmbIcon;
+        private AlfaControl cmbRenderStyle;
+        private AlfaControl cmbAlignment;
+        private AlfaControl edtForeColor;
+        private AlfaControl edtBackColor;
+        private AlfaControl valFormCell;
+        private AlfaControl chkBold;
+        private AlfaControl chkItalic;
+        private AlfaControl chkUnderline;
         public enum Mode { Color, RowColor, Picture, Font, ColorFont };
         private Mode mode;
 
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             try
             {
@@ -47,7 +47,7 @@ namespace ZendeLin
                 //
                 // Operation
                 //
-                TorlafenStrArray dss = new TorlafenStrArray(System.Enum.GetNames(typeof(TorlafenDsFilterOperation)));
+                AlfaStrArray dss = new AlfaStrArray(System.Enum.GetNames(typeof(AlfaDsFilterOperation)));
                 cmbOperation.DataSet = Cntx.CreateStringDataSet(dss, false, false, false);
 
                 // The list holds the enum names in declaration order, so matching the filter's
@@ -102,12 +102,12 @@ namespace ZendeLin
                         // icon
                         //
 
-                        TorlafenStrArray sIconSize = new TorlafenStrArray(3);
-                        sIconSize.Add(TorlafenIconType.IconSmall.ToString());
-                        sIconSize.Add(TorlafenIconType.IconLarge.ToString());
-                        sIconSize.Add(TorlafenIconType.IconFree.ToString());
+                        AlfaStrArray sIconSize = new AlfaStrArray(3);
+                        sIconSize.Add(AlfaIconType.IconSmall.ToString());
+                        sIconSize.Add(AlfaIconType.IconLarge.ToString());
+                        sIconSize.Add(AlfaIconType.IconFree.ToString());
 
-                        TorlafenDataSet dsIconSize = Cntx.CreateStringDataSet(sIconSize, false, false, false);
+                        AlfaDataSet dsIconSize = Cntx.CreateStringDataSet(sIconSize, false, false, false);
                         // Selecting row 0 (IconSmall) is required before SetIconsCombo, which
                         // reads SelectedIndexes[0] without checking the count.
                         dsIconSize.Select(0, true);
@@ -119,15 +119,15 @@ namespace ZendeLin
                         //
                         // render style
                         //
-                        TorlafenStrArray names = new TorlafenStrArray(Tr.Translate("Icon Only") + ";" + Tr.Translate("Text Followed by Icon") + ";" + Tr.Translate("Icon Followed by Text"), ';');
-                        TorlafenDataSet dsRenderStyle = Cntx.CreateStringDataSet(names, false, false, false);
+                        AlfaStrArray names = new AlfaStrArray(Tr.Translate("Icon Only") + ";" + Tr.Translate("Text Followed by Icon") + ";" + Tr.Translate("Icon Followed by Text"), ';');
+                        AlfaDataSet dsRenderStyle = Cntx.CreateStringDataSet(names, false, false, false);
                         dsRenderStyle.Select(0, true);
                         cmbRenderStyle.DataSet = dsRenderStyle;
                         //
                         // Aligement
                         //
-                        TorlafenStrArray alNames = new TorlafenStrArray(Tr.Translate("Center") + ";" + Tr.Translate("Left") + ";" + Tr.Translate("Right"), ';');
-                        TorlafenDataSet dsAlign = Cntx.CreateStringDataSet(alNames, false, false, false);
+                        AlfaStrArray alNames = new AlfaStrArray(Tr.Translate("Center") + ";" + Tr.Translate("Left") + ";" + Tr.Translate("Right"), ';');
+                        AlfaDataSet dsAlign = Cntx.CreateStringDataSet(alNames, false, false, false);
                         dsAlign.Select(0, true);
                         cmbAlignment.DataSet = dsAlign;
 
@@ -181,8 +181,8 @@ namespace ZendeLin
         }
 
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -192,18 +192,18 @@ namespace ZendeLin
                 {
                     aCtrl.Data = Tr.Translate("Formatted Cell");
                     // cast to TorlafenControl to address ITorlafenControl.Style shortcomings
-                    var torlafenCtrl = aCtrl as TorlafenControl;
+                    var alfaCtrl = aCtrl as AlfaControl;
                     // The preview cell is styled from the text currently in the colour editors,
                     // not from the filter. An invalid non-empty HTML colour throws, and the catch
                     // below reports it.
                     if (edtBackColor.Data != "")
                     {
-                        torlafenCtrl.Style.BgColor = ColorTranslator.FromHtml(edtBackColor.Data);
+                        alfaCtrl.Style.BgColor = ColorTranslator.FromHtml(edtBackColor.Data);
 
                     }
                     if (edtForeColor.Data != "")
                     {
-                        torlafenCtrl.Style.Font.Color = ColorTranslator.FromHtml(edtForeColor.Data);
+                        alfaCtrl.Style.Font.Color = ColorTranslator.FromHtml(edtForeColor.Data);
                     }
 
                 }
@@ -214,8 +214,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnButtonClick")]
-        public virtual void OnSubmitOperation(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnButtonClick")]
+        public virtual void OnSubmitOperation(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -239,8 +239,8 @@ namespace ZendeLin
         }
 
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             if (bRes)
             {
@@ -248,13 +248,13 @@ namespace ZendeLin
                 {
                     EnsureVars(aView);
 
-                    TorlafenDsFilterOperation op = TorlafenDsFilterOperation.None;
+                    AlfaDsFilterOperation op = AlfaDsFilterOperation.None;
                     if (cmbOperation.DataSet.SelectedIndexes.Count > 0)
                     {
                         string opSel = GetOpSelString();
                         try
                         {
-                            op = (TorlafenDsFilterOperation)System.Enum.Parse(typeof(TorlafenDsFilterOperation), opSel, true);
+                            op = (AlfaDsFilterOperation)System.Enum.Parse(typeof(AlfaDsFilterOperation), opSel, true);
                         }
                         catch (Exception e)
                         {
@@ -265,9 +265,9 @@ namespace ZendeLin
                     // None is rejected even when it was selected explicitly, so a rule is never
                     // saved without an operation. A parse failure above also leaves op as None and
                     // ends here.
-                    if (op == TorlafenDsFilterOperation.None)
+                    if (op == AlfaDsFilterOperation.None)
                     {
-                        throw new TorlafenSolutionException(Tr.Translate("Invalid operation."));
+                        throw new AlfaSolutionException(Tr.Translate("Invalid operation."));
                     }
 
                     // Operation is assigned before the argument and colour checks. If a later
@@ -284,18 +284,18 @@ namespace ZendeLin
                     // filter has been written yet except Operation.
                     try
                     {
-                        TorlafenDsFilter.CheckArgument(op, arg);
+                        AlfaDsFilter.CheckArgument(op, arg);
                     }
                     catch (Exception e)
                     {
-                        throw new TorlafenSolutionException(e.Message);
+                        throw new AlfaSolutionException(e.Message);
                     }
                     switch (mode)
                     {
                         case Mode.Picture:
                             // Base is the fallback when no icon is selected, because the switch
                             // below only runs inside the selection check.
-                            filter.SubType = TorlafenDataSetColSubType.Base;
+                            filter.SubType = AlfaDataSetColSubType.Base;
                             if (cmbIcon.DataSet.SelectedIndexes.Count > 0)
                             {
                                 string icoType = cmbIconType.DataSet[cmbIconType.DataSet.SelectedIndexes[0]][0].ToString();
@@ -314,9 +314,9 @@ namespace ZendeLin
                                 // 0..2 leaves the previous value; for SubType that is Base.
                                 switch (cmbRenderStyle.DataSet.SelectedIndexes[0])
                                 {
-                                    case 0: filter.SubType = TorlafenDataSetColSubType.Base; break;
-                                    case 1: filter.SubType = TorlafenDataSetColSubType.Icon; break;
-                                    case 2: filter.SubType = TorlafenDataSetColSubType.IconText; break;
+                                    case 0: filter.SubType = AlfaDataSetColSubType.Base; break;
+                                    case 1: filter.SubType = AlfaDataSetColSubType.Icon; break;
+                                    case 2: filter.SubType = AlfaDataSetColSubType.IconText; break;
                                 }
                                 switch (cmbAlignment.DataSet.SelectedIndexes[0])
                                 {
@@ -385,7 +385,7 @@ namespace ZendeLin
             // colours must be real colours before either one is stored.
             if (vBgColor == Color.Empty || vBgColor == Color.Transparent)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Background color must be defined."));
+                throw new AlfaSolutionException(Tr.Translate("Background color must be defined."));
             }
 
             Color vFgColor = Color.Empty;
@@ -400,7 +400,7 @@ namespace ZendeLin
 
             if (vFgColor == Color.Empty || vFgColor == Color.Transparent)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Foreground color must be defined."));
+                throw new AlfaSolutionException(Tr.Translate("Foreground color must be defined."));
             }
 
             // Both colours are assigned only after both pass, so a failed foreground check leaves
@@ -438,28 +438,28 @@ namespace ZendeLin
 
 
 
-            TorlafenDsFilterOperation op = TorlafenDsFilterOperation.None;
+            AlfaDsFilterOperation op = AlfaDsFilterOperation.None;
             try
             {
 
                 string opSel = GetOpSelString();
                 // An empty or unknown selection makes Parse throw. The outer catch only logs it,
                 // leaving the help text empty and the argument unchanged.
-                op = (TorlafenDsFilterOperation)System.Enum.Parse(typeof(TorlafenDsFilterOperation), opSel, true);
+                op = (AlfaDsFilterOperation)System.Enum.Parse(typeof(AlfaDsFilterOperation), opSel, true);
 
-                labOpHelp.Data = TorlafenDsFilter.GetOperationHelp(op);
+                labOpHelp.Data = AlfaDsFilter.GetOperationHelp(op);
 
                 // If the current argument does not fit the newly chosen operation, it is replaced
                 // with that operation's default, so changing the operation can overwrite what the
                 // user typed.
                 try
                 {
-                    TorlafenDsFilter.CheckArgument(op, edtArg.Data.Trim());
+                    AlfaDsFilter.CheckArgument(op, edtArg.Data.Trim());
                 }
                 catch (Exception e)
                 {
                     LogHelper.WriteDebug(LogSubjects.Grid, e.Message, e);
-                    edtArg.Data = TorlafenDsFilter.GetOperationDefaultArgument(op);
+                    edtArg.Data = AlfaDsFilter.GetOperationDefaultArgument(op);
                 }
 
 
@@ -482,74 +482,74 @@ namespace ZendeLin
             // IconFree map to the SubType names shown in the switch below.
             string icoType = cmbIconType.DataSet[cmbIconType.DataSet.SelectedIndexes[0]][0].ToString();
 
-            TorlafenIconType iType = (TorlafenIconType)System.Enum.Parse(typeof(TorlafenIconType), icoType, true);
+            AlfaIconType iType = (AlfaIconType)System.Enum.Parse(typeof(AlfaIconType), icoType, true);
 
-            TorlafenIconArray icons = Cntx.ModelSource.IconManager.GetAllIcons(iType);
+            AlfaIconArray icons = Cntx.ModelSource.IconManager.GetAllIcons(iType);
 
-            TorlafenStrArray names = new TorlafenStrArray(icons.Count);
+            AlfaStrArray names = new AlfaStrArray(icons.Count);
 
             for (int i = 0; i < icons.Count; i++)
             {
-                TorlafenIcon icon = icons[i];
+                AlfaIcon icon = icons[i];
                 names.Add(icon.Name);
             }
 
             // Unlike the other string datasets, this one passes true for the first two flags.
-            TorlafenDataSet dsIcons = Cntx.CreateStringDataSet(names, true, true, false);
+            AlfaDataSet dsIcons = Cntx.CreateStringDataSet(names, true, true, false);
 
             cmbIcon.DataSet = dsIcons;
 
             switch (iType)
             {
-                case TorlafenIconType.IconSmall:
+                case AlfaIconType.IconSmall:
                     cmbIcon.SubType = "Icon";
                     break;
-                case TorlafenIconType.IconFree:
+                case AlfaIconType.IconFree:
                     cmbIcon.SubType = "IconFree";
                     break;
-                case TorlafenIconType.IconLarge:
+                case AlfaIconType.IconLarge:
                     cmbIcon.SubType = "IconLarge";
                     break;
             }
         }
 
-        private void EnsureVars(ITorlafenView aView)
+        private void EnsureVars(IAlfaView aView)
         {
-            TorlafenPresentationObject apo = aView.Activator as TorlafenPresentationObject;
+            AlfaPresentationObject apo = aView.Activator as AlfaPresentationObject;
 
             // The filter being edited is read from the activator's Globals under "curr_filter"
             // each time, so every handler works on that object in place. Changes land on it
             // directly; nothing is copied back afterwards.
-            filter = (TorlafenDsFilter)apo.Globals["curr_filter"];
+            filter = (AlfaDsFilter)apo.Globals["curr_filter"];
 
             //
             // Obtain lists of controls
             // 
 
 
-            labOpHelp = aView.FindControl("labOpHelp") as TorlafenControl;
+            labOpHelp = aView.FindControl("labOpHelp") as AlfaControl;
 
-            cmbOperation = aView.FindControl("cmbOperation") as TorlafenControl;
-            edtCol = aView.FindControl("edtCol") as TorlafenControl;
-            edtArg = aView.FindControl("edtArg") as TorlafenControl;
-            edtLegendText = aView.FindControl("edtLegendText") as TorlafenControl;
+            cmbOperation = aView.FindControl("cmbOperation") as AlfaControl;
+            edtCol = aView.FindControl("edtCol") as AlfaControl;
+            edtArg = aView.FindControl("edtArg") as AlfaControl;
+            edtLegendText = aView.FindControl("edtLegendText") as AlfaControl;
 
-            edtAltText = aView.FindControl("edtAltText") as TorlafenControl;
+            edtAltText = aView.FindControl("edtAltText") as AlfaControl;
 
             // Three control names start with "cbx" while their fields start with "cmb".
             // OnSubmitOperation compares against the control name "cbxIconType", not the field
             // name.
-            cmbIconType = aView.FindControl("cbxIconType") as TorlafenControl;
-            cmbIcon = aView.FindControl("cmbIcon") as TorlafenControl;
-            cmbRenderStyle = aView.FindControl("cbxRenderStyle") as TorlafenControl;
-            cmbAlignment = aView.FindControl("cbxAlignment") as TorlafenControl;
+            cmbIconType = aView.FindControl("cbxIconType") as AlfaControl;
+            cmbIcon = aView.FindControl("cmbIcon") as AlfaControl;
+            cmbRenderStyle = aView.FindControl("cbxRenderStyle") as AlfaControl;
+            cmbAlignment = aView.FindControl("cbxAlignment") as AlfaControl;
 
-            edtForeColor = aView.FindControl("edtForeColor") as TorlafenControl;
-            edtBackColor = aView.FindControl("edtBackColor") as TorlafenControl;
-            valFormCell = aView.FindControl("valFormCell") as TorlafenControl;
-            chkBold = aView.FindControl("chkBold") as TorlafenControl;
-            chkItalic = aView.FindControl("chkItalic") as TorlafenControl;
-            chkUnderline = aView.FindControl("chkUnderline") as TorlafenControl;
+            edtForeColor = aView.FindControl("edtForeColor") as AlfaControl;
+            edtBackColor = aView.FindControl("edtBackColor") as AlfaControl;
+            valFormCell = aView.FindControl("valFormCell") as AlfaControl;
+            chkBold = aView.FindControl("chkBold") as AlfaControl;
+            chkItalic = aView.FindControl("chkItalic") as AlfaControl;
+            chkUnderline = aView.FindControl("chkUnderline") as AlfaControl;
 
             // Mode comes from the filter's name. "ColorAssignment" and "RowColorAssignment" both
             // map to RowColor, so this branch never sets Mode.Color. A name that matches none of

@@ -3,66 +3,66 @@ namespace ZendeLin
     using System;
     using System.ComponentModel;
     using QuanoLix;
-    using TorlafenCore;
-    using TorlafenCore.ResourceBundles;
+    using AlfaCore;
+    using AlfaCore.ResourceBundles;
     using PrideRen;
 
     /// <summary>
     /// Member template shared by ResourceBundles_Descriptor for both bundle set kinds. Name, Group,
     /// Description, Assistant, Assembly and Bundle Type can never be edited in Expand.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
 	public abstract class ResourceBundleDescriptors
 	{
-		[TorlafenDMember("Name","Name", EditInExpand = ExpandEditModes.Never, Description = "")]
+		[AlfaDMember("Name","Name", EditInExpand = ExpandEditModes.Never, Description = "")]
 		public string name;
 
-		[TorlafenDMember("Group", "Group", EditInExpand = ExpandEditModes.Never, HasConverter = true)]
+		[AlfaDMember("Group", "Group", EditInExpand = ExpandEditModes.Never, HasConverter = true)]
 		public string group;
 
-        [TorlafenDMember("Description", "Comment", DesignEditorType = TorlafenPropGridEditorTypes.StringMLEditor, EditInExpand = ExpandEditModes.Never, Description = "Specifies a description. A maximum of 600 characters is allowed.")]
+        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.StringMLEditor, EditInExpand = ExpandEditModes.Never, Description = "Specifies a description. A maximum of 600 characters is allowed.")]
         public string comment;
 
-		[TorlafenDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = ExpandEditModes.Never, Description = "")]
+		[AlfaDMember("Assistant", "Assistant", HasConverter = true, EditInExpand = ExpandEditModes.Never, Description = "")]
 		public string Assistant;	//The assistent that will call this resource bundle
 
-		[TorlafenDMember("Assembly", "AssemblyName", IsEditable = false, ShowInExpand = false, EditInExpand = ExpandEditModes.Never, Description = "This attribute should be edited.")]
+		[AlfaDMember("Assembly", "AssemblyName", IsEditable = false, ShowInExpand = false, EditInExpand = ExpandEditModes.Never, Description = "This attribute should be edited.")]
 		public string assembly;
 
-		[TorlafenDMember("Assembly Class", "AssemblyClass", IsEditable = false, ShowInExpand = false, CodeClassType = "ResourceCodeHandler", EditInExpand = ExpandEditModes.Never, Description = "This attribute should be edited.")]
+		[AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, ShowInExpand = false, CodeClassType = "ResourceCodeHandler", EditInExpand = ExpandEditModes.Never, Description = "This attribute should be edited.")]
 		public string assemblyClass;
 
-		[TorlafenDMember("Bundle Type", "ResBundleType", EditInExpand = ExpandEditModes.Never, Description = "")]
+		[AlfaDMember("Bundle Type", "ResBundleType", EditInExpand = ExpandEditModes.Never, Description = "")]
 		public ResourceBundleTypes ResBundleType;
 
-        [TorlafenDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.Plain, Description = "Select one of the predefined types")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.Plain, Description = "Select one of the predefined types")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]
+        [AlfaDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]
         public Visibility visibility;
 
-		[TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Never, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", 
+		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Never, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", 
         Description = "Contains technical information about the implementation.")]
         public int techInfo;
 	}
 
-    public class ResourceBundles_Descriptor : TorlafenObjDescriptor
+    public class ResourceBundles_Descriptor : AlfaObjDescriptor
 	{
-		TorlafenAssistantManager _astMan;
+		AlfaAssistantManager _astMan;
 
-		public ResourceBundles_Descriptor(ITorlafenPropertyGrid aGrid, ResourceBundleSetGrid aTempLevel2, TorlafenAssistantManager astMan)
+		public ResourceBundles_Descriptor(IAlfaPropertyGrid aGrid, ResourceBundleSetGrid aTempLevel2, AlfaAssistantManager astMan)
 			: base(aGrid, aTempLevel2, "Resource Bundle base", "ZendeLin.ResourceBundleDescriptors,ZendeLin")
 		{
 			_astMan = astMan;
 		}
 
-		public ResourceBundles_Descriptor(ITorlafenPropertyGrid aGrid, OASResourceBundleSet aTempLevel2, TorlafenAssistantManager astMan)
+		public ResourceBundles_Descriptor(IAlfaPropertyGrid aGrid, OASResourceBundleSet aTempLevel2, AlfaAssistantManager astMan)
 			: base(aGrid, aTempLevel2, "Resource Bundle base", "ZendeLin.ResourceBundleDescriptors,ZendeLin")
 		{
 			_astMan = astMan;
 		}
 
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			// The member name is matched case-insensitively, but the duplicate check below
 			// compares bundle names with ==, which is case-sensitive.
@@ -100,13 +100,13 @@ namespace ZendeLin
 		}
 
 
-		public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+		public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
 		{
 			if (md.Name == "Assistant")
 			{
 				// Only assistants in the ResourceBundle category are offered, with a blank at the
 				// top so the assistant can be cleared.
-				TorlafenStrArray arr = _astMan.Assistans.GetAllNamesByCategory(TorlafenAssistant.Categories.ResourceBundle);
+				AlfaStrArray arr = _astMan.Assistans.GetAllNamesByCategory(AlfaAssistant.Categories.ResourceBundle);
 				arr.Sort();
 				arr.Insert(0, "");
 				return new TypeConverter.StandardValuesCollection(arr);

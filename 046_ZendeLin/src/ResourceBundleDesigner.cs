@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ResourceBundles;
+using AlfaCore;
+using AlfaCore.ResourceBundles;
 using PrideRen;
 using PrideRen.Expand;
 using System;
@@ -25,16 +25,16 @@ namespace ZendeLin
         /// Its Datum is the tag of the root node, so FillContextMenu recognises the root by
         /// comparing a node's tag with it.
         /// </summary>
-        private TorlafenStrValue ResourceBundles = new TorlafenStrValue("ResourceBundles", Tr.Translate("Resource Bundles"));
+        private AlfaStrValue ResourceBundles = new AlfaStrValue("ResourceBundles", Tr.Translate("Resource Bundles"));
 
-        private TorlafenExplNode _ResourceBundleRoot = null;
-        public TorlafenExplNode PreviousNode { get; set; }
+        private AlfaExplNode _ResourceBundleRoot = null;
+        public AlfaExplNode PreviousNode { get; set; }
 
-        private TorlafenAEMFDesigner _baseDesigner;
+        private AlfaAEMFDesigner _baseDesigner;
 
-        private TorlafenAssistantManager _astManager;
+        private AlfaAssistantManager _astManager;
 
-        public ResourceBundleDesigner(TorlafenView aView, TorlafenAEMFDesigner anObjAEMFDesigner, TorlafenControl aControl)           
+        public ResourceBundleDesigner(AlfaView aView, AlfaAEMFDesigner anObjAEMFDesigner, AlfaControl aControl)           
         {
             _baseDesigner = anObjAEMFDesigner;
         }
@@ -45,7 +45,7 @@ namespace ZendeLin
             {
                 // The root node is created anew on every rescan; all later lookups by node text
                 // search below this node.
-                _ResourceBundleRoot = _baseDesigner.Explorer.rootNode.CreateNode(Tr.Translate("Resource Bundles")) as TorlafenExplNode;
+                _ResourceBundleRoot = _baseDesigner.Explorer.rootNode.CreateNode(Tr.Translate("Resource Bundles")) as AlfaExplNode;
                 _ResourceBundleRoot.HasMenu = true;
                 _ResourceBundleRoot.Tag = ResourceBundles.Datum;
                 _ResourceBundleRoot.Picture = "ResourceBundles.png";
@@ -66,9 +66,9 @@ namespace ZendeLin
             }
         }
 
-        public void SetPropertyGridObject(TorlafenExplNode aNode)
+        public void SetPropertyGridObject(AlfaExplNode aNode)
         {
-            TorlafenObjDescriptor oTorlafenObjDescriptor = null;
+            AlfaObjDescriptor oAlfaObjDescriptor = null;
             // Get the propertygrid object we use to show the descriptor in:
             if ((_baseDesigner.Grid == null) || (aNode == null))
             {
@@ -80,33 +80,33 @@ namespace ZendeLin
             if (aNode.Tag is ResourceBundleSetGrid)
             {
                
-                oTorlafenObjDescriptor = new ResourceBundles_Descriptor(_baseDesigner.Grid, aNode.Tag as ResourceBundleSetGrid, _astManager);
+                oAlfaObjDescriptor = new ResourceBundles_Descriptor(_baseDesigner.Grid, aNode.Tag as ResourceBundleSetGrid, _astManager);
             }
 
             if (aNode.Tag is OASResourceBundleSet)
             {
-                oTorlafenObjDescriptor = new ResourceBundles_Descriptor(_baseDesigner.Grid, aNode.Tag as OASResourceBundleSet, _astManager);
+                oAlfaObjDescriptor = new ResourceBundles_Descriptor(_baseDesigner.Grid, aNode.Tag as OASResourceBundleSet, _astManager);
             }
 
             if (aNode.Tag is OASResourceBundle)
             {
-                oTorlafenObjDescriptor = new ResourceBundlesOAS_Descriptor(_baseDesigner.Grid, aNode.Tag as OASResourceBundle);
+                oAlfaObjDescriptor = new ResourceBundlesOAS_Descriptor(_baseDesigner.Grid, aNode.Tag as OASResourceBundle);
             }
 
-            if (oTorlafenObjDescriptor != null)
+            if (oAlfaObjDescriptor != null)
             {
-                _baseDesigner.Grid.SelectedObject = oTorlafenObjDescriptor;
-                oTorlafenObjDescriptor.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                oTorlafenObjDescriptor.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                _baseDesigner.Grid.SelectedObject = oAlfaObjDescriptor;
+                oAlfaObjDescriptor.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                oAlfaObjDescriptor.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
         }
 
-        public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+        public void OnNodeChanged(object sender, AlfaDEventArgs e)
         {
             // Works on the currently selected node, not the sender, so the grid must still show
             // the selected node's object.
             object currentResourceBundles = _baseDesigner.SelectedNode.Tag;
-            TorlafenExplNode selectedNode = _baseDesigner.SelectedNode;
+            AlfaExplNode selectedNode = _baseDesigner.SelectedNode;
             bool layoutChanged = false;
 
             ResourceBundleSet resourceBundles = null;
@@ -158,7 +158,7 @@ namespace ZendeLin
             }
         }
 
-        public bool FillContextMenu(WebDesignerMenu cMenu, TorlafenExplNode aNode)
+        public bool FillContextMenu(WebDesignerMenu cMenu, AlfaExplNode aNode)
         {
             bool CanAddObject = false;
 
@@ -221,15 +221,15 @@ namespace ZendeLin
         {
             string strResBundle = string.Empty;
 
-            TorlafenExplNode oTorlafenExplNode = _baseDesigner.SelectedNode;
-            if ((oTorlafenExplNode == null) || !CanCreateCopyEntry(oTorlafenExplNode))
+            AlfaExplNode oAlfaExplNode = _baseDesigner.SelectedNode;
+            if ((oAlfaExplNode == null) || !CanCreateCopyEntry(oAlfaExplNode))
             {
                 return strResBundle;
             }
 
             // Only OAS sets can be copied; a grid set gives an empty string, the same as when
             // there is no selection.
-            ResourceBundleSet selBundle = oTorlafenExplNode.Tag as OASResourceBundleSet;
+            ResourceBundleSet selBundle = oAlfaExplNode.Tag as OASResourceBundleSet;
 
             if (selBundle == null)
             {
@@ -237,10 +237,10 @@ namespace ZendeLin
             }
 
             MemoryStream stremMemory = new MemoryStream(1024);
-            TorlafenXmlWriter axmlWriter = null;
+            AlfaXmlWriter axmlWriter = null;
             try
             {
-                axmlWriter = new TorlafenXmlWriter(stremMemory, Encoding.UTF8);
+                axmlWriter = new AlfaXmlWriter(stremMemory, Encoding.UTF8);
                 axmlWriter.WriteStartDocument();
 
                 selBundle.WriteXml(axmlWriter);
@@ -263,7 +263,7 @@ namespace ZendeLin
 
         public bool CmDeleteResBundle()
         {
-            TorlafenExplNode selNode = _baseDesigner.SelectedNode;
+            AlfaExplNode selNode = _baseDesigner.SelectedNode;
 
             if (selNode == null || !CanCreateDeleteEntry(selNode))
                 return false;
@@ -292,8 +292,8 @@ namespace ZendeLin
                 {
                     return false;
                 }
-                TorlafenExplNode oTorlafenExplNode = _baseDesigner.SelectedNode;
-                if ((oTorlafenExplNode == null) || !CanCreatePasteEntry(oTorlafenExplNode))
+                AlfaExplNode oAlfaExplNode = _baseDesigner.SelectedNode;
+                if ((oAlfaExplNode == null) || !CanCreatePasteEntry(oAlfaExplNode))
                 {
                     return false;
                 }
@@ -319,7 +319,7 @@ namespace ZendeLin
                 // Both errors are thrown inside the try and only logged, so the method still
                 // returns true.
                 if (newBundle == null)
-                    throw new TorlafenSolutionException(strErrorMessage);
+                    throw new AlfaSolutionException(strErrorMessage);
               
                 ResourceBundleSet selBundle =null;
 
@@ -336,7 +336,7 @@ namespace ZendeLin
                 }
 
                 if (selBundle == null)
-                    throw new TorlafenSolutionException(strErrorMessage);
+                    throw new AlfaSolutionException(strErrorMessage);
 
                 // The pasted set replaces the selected one: it takes that set's reference and
                 // name, so the update hits the same stored entry.
@@ -345,11 +345,11 @@ namespace ZendeLin
                 newBundle.Changed = true;
                 _baseDesigner.ModelSource.ResourceBundleManager.UpdateObject(newBundle);
                 
-                TorlafenExplNode newParentNode = (TorlafenExplNode)oTorlafenExplNode.Parent;
+                AlfaExplNode newParentNode = (AlfaExplNode)oAlfaExplNode.Parent;
 
                 // A node for the pasted set is added under the parent, with the selected node
                 // passed as the one to reuse, so the set is not shown twice.
-                CreateBunldeSetNode(newParentNode, oTorlafenExplNode, newBundle);
+                CreateBunldeSetNode(newParentNode, oAlfaExplNode, newBundle);
 
                 _baseDesigner.SetChanges(newBundle);
             }
@@ -366,13 +366,13 @@ namespace ZendeLin
             // node lookups rely on.
             string strNodeNewName = _baseDesigner.ModelSource.ResourceBundleManager.ResourceBundleSets.GetUniqueName(BundleItem);
 
-            TorlafenExplNode oChildNode = _baseDesigner.SelectedNode.CreateNode(Tr.Translate(strNodeNewName)) as TorlafenExplNode;
+            AlfaExplNode oChildNode = _baseDesigner.SelectedNode.CreateNode(Tr.Translate(strNodeNewName)) as AlfaExplNode;
             ResourceBundleSetGrid oResBundleSet = new ResourceBundleSetGrid { Name = strNodeNewName, Changed = true };
 
             // In light design mode new bundles are created read-only.
             if (_baseDesigner.IsDesignLightMode)
             {
-                oResBundleSet.Accessibility = TorlafenAccessibility.ReadOnly;
+                oResBundleSet.Accessibility = AlfaAccessibility.ReadOnly;
             }
             oChildNode.Tag = oResBundleSet;
             oChildNode.Picture = "ResourceBundle.png";
@@ -391,7 +391,7 @@ namespace ZendeLin
 
         public void UpdateBeforeAssistantLaunch()
         {
-            TorlafenExplNode selNode = _baseDesigner.SelectedNode;
+            AlfaExplNode selNode = _baseDesigner.SelectedNode;
             if (selNode == null) return;
            
             ResourceBundleSet selBundle = selNode.Tag as ResourceBundleSet;
@@ -412,7 +412,7 @@ namespace ZendeLin
                 newOasSet.Changed = true;
                 if (_baseDesigner.IsDesignLightMode)
                 {
-                    newOasSet.Accessibility = TorlafenAccessibility.ReadOnly;
+                    newOasSet.Accessibility = AlfaAccessibility.ReadOnly;
                 }
                 _baseDesigner.SelectedNode.Tag = newOasSet;
                 _baseDesigner.ModelSource.ResourceBundleManager.UpdateObject(newOasSet);
@@ -431,13 +431,13 @@ namespace ZendeLin
             CreateOASDetailNode(_baseDesigner.SelectedNode, null, oasSet.ResBundleItems);
         }
 
-        private void GroupCreated(TorlafenExplNode aNode, ResourceBundleSet anParentSet)
+        private void GroupCreated(AlfaExplNode aNode, ResourceBundleSet anParentSet)
         {
             // Rebuilds every node, so earlier node references are stale; the moved node is found
             // again by its text.
             CreateResourceBundleTreeNodes(null);
             
-            TorlafenExplNode foundNode = _ResourceBundleRoot.FindNode(aNode.Text);
+            AlfaExplNode foundNode = _ResourceBundleRoot.FindNode(aNode.Text);
             if (foundNode != null)
                 _baseDesigner.SelectedNode = foundNode;
             
@@ -450,7 +450,7 @@ namespace ZendeLin
             _baseDesigner.SetChanges(anParentSet);
         }
 
-        private void AddEditContextMenus(WebDesignerMenu cMenu, TorlafenExplNode aNode)
+        private void AddEditContextMenus(WebDesignerMenu cMenu, AlfaExplNode aNode)
         {
             if (CanCreateCutEntry(aNode))
                 cMenu.CreateCutItem();
@@ -465,7 +465,7 @@ namespace ZendeLin
                 cMenu.CreateDeleteItem();
         }
 
-        private bool CanCreateCutEntry(TorlafenExplNode aNode)
+        private bool CanCreateCutEntry(AlfaExplNode aNode)
         {
             if (aNode.Tag is OASResourceBundleSet)
             {
@@ -475,7 +475,7 @@ namespace ZendeLin
             return false;
         }
 
-        private bool CanCreateCopyEntry(TorlafenExplNode aNode)
+        private bool CanCreateCopyEntry(AlfaExplNode aNode)
         {
             if (aNode.Tag is OASResourceBundleSet)
             {
@@ -485,7 +485,7 @@ namespace ZendeLin
             return false;
         }
 
-        private bool CanCreatePasteEntry(TorlafenExplNode aNode)
+        private bool CanCreatePasteEntry(AlfaExplNode aNode)
         {
             if (aNode.Tag is OASResourceBundleSet 
                 || aNode.Tag is ResourceBundleSetGrid)
@@ -496,7 +496,7 @@ namespace ZendeLin
             return false;
         }
 
-        private bool CanCreateDeleteEntry(TorlafenExplNode aNode)
+        private bool CanCreateDeleteEntry(AlfaExplNode aNode)
         {
             if (aNode.Tag is OASResourceBundleSet
                 || aNode.Tag is ResourceBundleSetGrid)
@@ -519,7 +519,7 @@ namespace ZendeLin
 
             for (var nodeCounter = _ResourceBundleRoot.Nodes.Count-1; nodeCounter >= 0; nodeCounter--)
             {
-                TorlafenExplNode node = _ResourceBundleRoot.Nodes[nodeCounter];
+                AlfaExplNode node = _ResourceBundleRoot.Nodes[nodeCounter];
                 // Group nodes are the only ones tagged with the plain string "Group".
                 if ("Group".Equals(node.Tag))
                 {
@@ -550,8 +550,8 @@ namespace ZendeLin
         {
             // Looks up by text and throws when no node has that text; with equal names the first
             // match is used.
-            TorlafenExplNode foundNode = _ResourceBundleRoot.FindNode(_baseDesigner.SelectedNode.Text);
-            TorlafenExplNode parentNode = _ResourceBundleRoot.FindNode(foundNode.Parent.Text);
+            AlfaExplNode foundNode = _ResourceBundleRoot.FindNode(_baseDesigner.SelectedNode.Text);
+            AlfaExplNode parentNode = _ResourceBundleRoot.FindNode(foundNode.Parent.Text);
 
             if ("Group".Equals(parentNode.Tag))
             {
@@ -587,17 +587,17 @@ namespace ZendeLin
 
                 // The dictionary is made per group, so each group gets one node no matter how many
                 // bundles it has; case-only differences in group names share one node.
-                Dictionary<string, TorlafenExplNode> dtGroupNodes = new Dictionary<string, TorlafenExplNode>();
+                Dictionary<string, AlfaExplNode> dtGroupNodes = new Dictionary<string, AlfaExplNode>();
                 _baseDesigner.ModelSource.ResourceBundleManager.ResourceBundleSets.ForEach(itmResBundle =>
                {
 
                    if (string.IsNullOrWhiteSpace(itmResBundle.Group) || !string.Equals(itmResBundle.Group, strGrp, StringComparison.OrdinalIgnoreCase))
                        return;
 
-                   TorlafenExplNode tnParent = null;
+                   AlfaExplNode tnParent = null;
                    if (!dtGroupNodes.ContainsKey(itmResBundle.Group))
                    {
-                       tnParent = _ResourceBundleRoot.CreateNode(itmResBundle.Group) as TorlafenExplNode;
+                       tnParent = _ResourceBundleRoot.CreateNode(itmResBundle.Group) as AlfaExplNode;
                        tnParent.Tag = "Group";
                        tnParent.Picture = "Group";
                        dtGroupNodes.Add(itmResBundle.Group, tnParent);
@@ -620,7 +620,7 @@ namespace ZendeLin
             });
         }
 
-        private void CreateBunldeSetNode(TorlafenExplNode tnParent, object aSelObj, ResourceBundleSet itmResBundle)
+        private void CreateBunldeSetNode(AlfaExplNode tnParent, object aSelObj, ResourceBundleSet itmResBundle)
         {
             // Advanced bundles are hidden in light design mode, so they get no node and cannot be
             // selected there.
@@ -646,18 +646,18 @@ namespace ZendeLin
                 CreateResBundleGrid(tnParent, aSelObj, oGridSet);
             }
         }
-        private TorlafenExplNode CreateResBundleGrid(TorlafenExplNode anParentTreeNode, object sSelObj, ResourceBundleSet aBundleSet)
+        private AlfaExplNode CreateResBundleGrid(AlfaExplNode anParentTreeNode, object sSelObj, ResourceBundleSet aBundleSet)
         {
-            TorlafenExplNode oNode = null;
+            AlfaExplNode oNode = null;
             // With no selection object a new child is created; otherwise the given node is reused,
             // retagged and selected.
             if (sSelObj == null)
             {
-                oNode = anParentTreeNode.CreateNode(aBundleSet.Name) as TorlafenExplNode;
+                oNode = anParentTreeNode.CreateNode(aBundleSet.Name) as AlfaExplNode;
             }
             else
             {
-                oNode = sSelObj as TorlafenExplNode;
+                oNode = sSelObj as AlfaExplNode;
             }
 
             oNode.Tag = aBundleSet;
@@ -670,15 +670,15 @@ namespace ZendeLin
             return oNode;
         }
 
-        private void CreateOASResBundleNode(TorlafenExplNode anParentTreeNode, object aSelObj, OASResourceBundleSet aBundleSet)
+        private void CreateOASResBundleNode(AlfaExplNode anParentTreeNode, object aSelObj, OASResourceBundleSet aBundleSet)
         {
-            TorlafenExplNode oNode = CreateResBundleGrid(anParentTreeNode, aSelObj, aBundleSet);
+            AlfaExplNode oNode = CreateResBundleGrid(anParentTreeNode, aSelObj, aBundleSet);
 
             CreateOASDetailNode(oNode, aSelObj, aBundleSet.ResBundleItems);
 
         }
 
-        private void CreateOASDetailNode(TorlafenExplNode anParenTreeNode, object aSelObj, List<OASResourceBundle> alstBundleSet)
+        private void CreateOASDetailNode(AlfaExplNode anParenTreeNode, object aSelObj, List<OASResourceBundle> alstBundleSet)
         {
             // An empty or null item list leaves the node's children untouched instead of clearing
             // them.
@@ -689,7 +689,7 @@ namespace ZendeLin
 
             alstBundleSet.ForEach(itm =>
             {
-                TorlafenExplNode oNode = anParenTreeNode.CreateNode(itm.Name) as TorlafenExplNode;
+                AlfaExplNode oNode = anParenTreeNode.CreateNode(itm.Name) as AlfaExplNode;
                 oNode.Tag = itm;
                 oNode.Picture = "BundleItem.png";
             });

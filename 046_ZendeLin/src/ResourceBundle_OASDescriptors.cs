@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ResourceBundles;
+using AlfaCore;
+using AlfaCore.ResourceBundles;
 using PrideRen;
 
 namespace ZendeLin
@@ -10,16 +10,16 @@ namespace ZendeLin
     /// Member template for a single API specification bundle. All three fields are shown and
     /// editable in Expand's simple mode.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
 	public abstract class ResourceBundle_OASDescriptors
 	{
-		[TorlafenDMember("Name","Name", EditInExpand = ExpandEditModes.Simple, Description = "")]
+		[AlfaDMember("Name","Name", EditInExpand = ExpandEditModes.Simple, Description = "")]
 		public string name;
 
-        [TorlafenDMember("OAS Details", "OASDetails", DesignEditorType = TorlafenPropGridEditorTypes.StringMLEditor, ShowInExpand = true, EditInExpand = ExpandEditModes.Simple)]
+        [AlfaDMember("OAS Details", "OASDetails", DesignEditorType = AlfaPropGridEditorTypes.StringMLEditor, ShowInExpand = true, EditInExpand = ExpandEditModes.Simple)]
         public string OASDetails;
 
-        [TorlafenDMember("Response Configuration", "ResponseConfig", EditInExpand = ExpandEditModes.Simple, ShowInExpand = true, DesignEditorType = TorlafenPropGridEditorTypes.StringMLEditor)]
+        [AlfaDMember("Response Configuration", "ResponseConfig", EditInExpand = ExpandEditModes.Simple, ShowInExpand = true, DesignEditorType = AlfaPropGridEditorTypes.StringMLEditor)]
         public string ResponseConfig;
     }
 
@@ -27,9 +27,9 @@ namespace ZendeLin
 	/// This only binds the OAS template to the bundle. It adds no validation or change handling of
 	/// its own.
 	/// </summary>
-	public class ResourceBundlesOAS_Descriptor : TorlafenObjDescriptor
+	public class ResourceBundlesOAS_Descriptor : AlfaObjDescriptor
 	{
-		public ResourceBundlesOAS_Descriptor(ITorlafenPropertyGrid aGrid, OASResourceBundle aTempLevel2)
+		public ResourceBundlesOAS_Descriptor(IAlfaPropertyGrid aGrid, OASResourceBundle aTempLevel2)
 			: base(aGrid, aTempLevel2, "Resource Bundle based on selected type", "ZendeLin.ResourceBundle_OASDescriptors,ZendeLin")
 		{
 		}

@@ -1,6 +1,6 @@
 using System;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -8,7 +8,7 @@ namespace ZendeLin
 {
 	public class SearchDescriptor : AppLinkDescriptor
 	{
-		public SearchDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+		public SearchDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
 			base(aGrid, aNode, aDesigner, "Search Field", "ZendeLin.SearchTemplate,ZendeLin")
 		{
             EnableFields();
@@ -24,13 +24,13 @@ namespace ZendeLin
             SetMemberVisible("LookAheadColumsStr", obj.UseLookAhead);
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
         {
             // The column list must be empty or comma-separated integers, checked before the base
             // stores it.
             if ((md.Name == "LookAheadColumsStr") && !(GPSearch.CheckLookAheadColumnsString((string)aVal, null)))
             {
-                throw new TorlafenSolutionException(Tr.Translate("Invalid input: The data input either should be empty or a list of comma-separated integer numbers."));
+                throw new AlfaSolutionException(Tr.Translate("Invalid input: The data input either should be empty or a list of comma-separated integer numbers."));
             }
             bool result = base.ChangeMember(md, aVal);
             EnableFields();

@@ -1,25 +1,25 @@
 using System;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
 {
   internal static class SemanticAnalyzerExplNodesHelper
   {
-    internal static void BuildSemanticAnalyzerSubnodes(TorlafenExplNode anAnalyzerNode, object aSelObj, TorlafenModelSource aMs, ref TorlafenExplNode SelectedNode, bool bCreatePropUsageInAliasesNode)
+    internal static void BuildSemanticAnalyzerSubnodes(AlfaExplNode anAnalyzerNode, object aSelObj, AlfaModelSource aMs, ref AlfaExplNode SelectedNode, bool bCreatePropUsageInAliasesNode)
     {
       // Rebuilding starts from an empty node, so calling this again on the same analyzer node
       // replaces its children rather than appending duplicates.
       anAnalyzerNode.ClearNodes();
-      var classPropUsageInfo = (TorlafenReportClassPropertiesUsageInfo)anAnalyzerNode.Tag;
+      var classPropUsageInfo = (AlfaReportClassPropertiesUsageInfo)anAnalyzerNode.Tag;
 
-      TorlafenExplNode? selNode = null;
+      AlfaExplNode? selNode = null;
 
       classPropUsageInfo.VisitClassUsageInfo(aMs, (caption, classUsageInfo) =>
       {
-        var classNode = (TorlafenExplNode)anAnalyzerNode.CreateNode(caption)!;
+        var classNode = (AlfaExplNode)anAnalyzerNode.CreateNode(caption)!;
 
         classNode.Tag = classUsageInfo;
         classNode.Picture = "Class.gif";
@@ -30,7 +30,7 @@ namespace ZendeLin
         if (classNode.Tag == aSelObj)
           selNode = classNode;
 
-        TorlafenReportClassPropertiesUsageInfo.VisitPropertiesUsageInfo(aMs, classUsageInfo, (caption, usage) => OnAddUsage(caption, usage, classNode));
+        AlfaReportClassPropertiesUsageInfo.VisitPropertiesUsageInfo(aMs, classUsageInfo, (caption, usage) => OnAddUsage(caption, usage, classNode));
       });
 
       // The aliases branch is added only when requested and when at least one alias exists, so an
@@ -39,7 +39,7 @@ namespace ZendeLin
       {
         var aliasPropertiesUsageInfo = classPropUsageInfo.PropertiesUsageInColumnAliases;
 
-        var classNode = (TorlafenExplNode)anAnalyzerNode.CreateNode(Tr.Translate("Aliases"))!;
+        var classNode = (AlfaExplNode)anAnalyzerNode.CreateNode(Tr.Translate("Aliases"))!;
 
         classNode.Tag = aliasPropertiesUsageInfo;
         classNode.Picture = "Workspace";
@@ -53,7 +53,7 @@ namespace ZendeLin
         {
           var columnProps = aliasPropUsageInfo.ContainedProperties;
           var headerCaption = aliasPropUsageInfo.ToString()!;
-          var aliasNode= (TorlafenExplNode)classNode.CreateNode(headerCaption)!;
+          var aliasNode= (AlfaExplNode)classNode.CreateNode(headerCaption)!;
 
           aliasNode.Picture = "MenuButton";
           aliasNode.Tag = aliasPropUsageInfo;
@@ -68,7 +68,7 @@ namespace ZendeLin
           {
             foreach (var propUsageInfo in columnProps.OrderBy(p => p.ClassName).ThenBy(p => p.PropertyName))
             {
-              var propNode = (TorlafenExplNode)aliasNode.CreateNode(propUsageInfo.ClassName + "." + propUsageInfo.PropertyName)!;
+              var propNode = (AlfaExplNode)aliasNode.CreateNode(propUsageInfo.ClassName + "." + propUsageInfo.PropertyName)!;
 
               propNode.Picture = "OwnProperty";
               propNode.Tag = propUsageInfo;
@@ -88,9 +88,9 @@ namespace ZendeLin
       }
 
 
-      void OnAddUsage(string caption, TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo propUsageInfo, TorlafenExplNode aParentNode)
+      void OnAddUsage(string caption, AlfaReportClassPropertiesUsageInfo.ReportPropertyUsageInfo propUsageInfo, AlfaExplNode aParentNode)
       {
-        var propertyNode = (TorlafenExplNode)aParentNode.CreateNode(caption)!;
+        var propertyNode = (AlfaExplNode)aParentNode.CreateNode(caption)!;
 
         propertyNode.Tag = propUsageInfo;
         propertyNode.Picture = "MenuButton.gif";
@@ -104,12 +104,12 @@ namespace ZendeLin
 
         // Relies on the parent node's Tag being the class usage info set by the class visitor
         // before this callback runs.
-        var classUsageInfo = (TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo)aParentNode.Tag;
+        var classUsageInfo = (AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo)aParentNode.Tag;
 
 
-        foreach (var usage in TorlafenReportClassPropertiesUsageInfo.GetUsedPropertyValues(aMs, propUsageInfo, classUsageInfo))
+        foreach (var usage in AlfaReportClassPropertiesUsageInfo.GetUsedPropertyValues(aMs, propUsageInfo, classUsageInfo))
         {
-          var usageNode = (TorlafenExplNode)propertyNode.CreateNode(usage)!;
+          var usageNode = (AlfaExplNode)propertyNode.CreateNode(usage)!;
 
           usageNode.Picture = "OwnProperty";
           usageNode.HasMenu = true;
@@ -123,9 +123,9 @@ namespace ZendeLin
       }
     }
 
-    internal static void CreateSemanticAnalyzerNode(TorlafenExplNode aReportNode, TorlafenReportClassPropertiesUsageInfo propUsageObj, object aSelObj, TorlafenModelSource aMs, ref TorlafenExplNode SelectedNode, bool bCreatePropUsageInAliasesNode)
+    internal static void CreateSemanticAnalyzerNode(AlfaExplNode aReportNode, AlfaReportClassPropertiesUsageInfo propUsageObj, object aSelObj, AlfaModelSource aMs, ref AlfaExplNode SelectedNode, bool bCreatePropUsageInAliasesNode)
     {
-      var propUsageNode = (TorlafenExplNode)aReportNode.CreateNode(Tr.Translate("Semantic Analysis"))!;
+      var propUsageNode = (AlfaExplNode)aReportNode.CreateNode(Tr.Translate("Semantic Analysis"))!;
 
       propUsageNode.HasMenu = true;
       propUsageNode.Tag = propUsageObj;
@@ -134,7 +134,7 @@ namespace ZendeLin
 
       propUsageNode.Picture = "Workspace";
 
-      TorlafenExplNode? selNode = null;
+      AlfaExplNode? selNode = null;
 
       // A separate local receives the subtree match so a null result cannot overwrite the
       // selection already made for the root node.

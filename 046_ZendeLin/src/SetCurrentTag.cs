@@ -1,7 +1,7 @@
 using System;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using Microsoft.Extensions.Configuration;
 
@@ -9,11 +9,11 @@ using Microsoft.Extensions.Configuration;
 
 namespace ZendeLin
 {
-  [TorlafenClass("EditorHandler")]
-  public class SetCurrentTag : TorlafenExecutable
+  [AlfaClass("EditorHandler")]
+  public class SetCurrentTag : AlfaExecutable
   {
-    protected TorlafenCore.TorlafenModelSource? ms;
-    protected QuanoLix.TorlafenStrArray tags;
+    protected AlfaCore.AlfaModelSource? ms;
+    protected QuanoLix.AlfaStrArray tags;
     protected string currentTag;
 
 
@@ -21,15 +21,15 @@ namespace ZendeLin
 
     public SetCurrentTag()
     {
-      tags = new QuanoLix.TorlafenStrArray();
+      tags = new QuanoLix.AlfaStrArray();
       currentTag = "";
     }
     //-----------------------------------------------------------------------------------------
 
     //*********************** "On-events" of View "SetCurrentTag" ***********************
 
-    [TorlafenMethod("EditorHandler", "OnEnterView")]
-    public void OnEnterView(PrideRen.ITorlafenView aView)
+    [AlfaMethod("EditorHandler", "OnEnterView")]
+    public void OnEnterView(PrideRen.IAlfaView aView)
     {
       try
       {
@@ -39,7 +39,7 @@ namespace ZendeLin
         // The tag list is rebuilt from a fresh scan each time the view opens, so stale entries are
         // dropped.
         ms.ExpandManager.MetaModelTags.Clear();
-        TorlafenMMDesignManager.RescanTags(ms, ms.ExpandManager.MetaModelTags);
+        AlfaMMDesignManager.RescanTags(ms, ms.ExpandManager.MetaModelTags);
 
         // A current tag not found by the scan is kept and the list re-sorted, so it stays visible
         // and selectable.
@@ -61,13 +61,13 @@ namespace ZendeLin
     }
     //-----------------------------------------------------------------------------------------
 
-    [TorlafenMethod("EditorHandler", "OnGetControlData")]
-    public void OnGetControlData(PrideRen.ITorlafenView aView, PrideRen.ITorlafenControl aCtrl)
+    [AlfaMethod("EditorHandler", "OnGetControlData")]
+    public void OnGetControlData(PrideRen.IAlfaView aView, PrideRen.IAlfaControl aCtrl)
     {
       try
       {
-        TorlafenDataSet dataSet = new TorlafenDataSet();
-        dataSet.AddColumn("Name", TorlafenValueType.AVTString, true);
+        AlfaDataSet dataSet = new AlfaDataSet();
+        dataSet.AddColumn("Name", AlfaValueType.AVTString, true);
         // The leading empty row lets the user choose no tag; selecting it leads OnExitView to
         // store an empty tag.
         var emptyRow = dataSet.AddRow("");
@@ -90,8 +90,8 @@ namespace ZendeLin
       }
     }
     //-----------------------------------------------------------------------------------------
-    [TorlafenMethod("EditorHandler", "OnButtonClick")]
-    public virtual void OnButtonClick(PrideRen.ITorlafenView aView, PrideRen.ITorlafenControl aCtrl)
+    [AlfaMethod("EditorHandler", "OnButtonClick")]
+    public virtual void OnButtonClick(PrideRen.IAlfaView aView, PrideRen.IAlfaControl aCtrl)
     {
       try
       {
@@ -152,16 +152,16 @@ namespace ZendeLin
     //-----------------------------------------------------------------------------------------
 
 
-    [TorlafenMethod("EditorHandler", "OnExitView")]
-    public void OnExitView(PrideRen.ITorlafenView aView, bool bRes)
+    [AlfaMethod("EditorHandler", "OnExitView")]
+    public void OnExitView(PrideRen.IAlfaView aView, bool bRes)
     {
       if (bRes)
       {
         try
         {
           // Only the first selected row is used; with none selected the model tag is cleared.
-          var cntrl = (TorlafenControl)aView.FindControl("lstTags");
-          TorlafenStrArray selectedTags = new TorlafenStrArray();
+          var cntrl = (AlfaControl)aView.FindControl("lstTags");
+          AlfaStrArray selectedTags = new AlfaStrArray();
 
           for (int i = 0; i < cntrl.DataSet.Count; i++)
           {

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -8,16 +8,16 @@ namespace ZendeLin
   /// <summary>
   /// Zusammenfassung für EditorHandler.
   /// </summary>
-  [TorlafenClassAttribute("EditorHandler")]
-  public class SplashScreenEditorHandler : TorlafenExecutable
+  [AlfaClassAttribute("EditorHandler")]
+  public class SplashScreenEditorHandler : AlfaExecutable
   {
 
     /// <summary>
     /// A method definition that will be called when the view is entered. If you are not needing this event delete this method. 
     /// </summary>
     /// <param name="aView"> The view's interface.</param>
-    [TorlafenMethod("EditorHandler", "OnEnterView")]
-    public void OnEnterView(ITorlafenView aView)
+    [AlfaMethod("EditorHandler", "OnEnterView")]
+    public void OnEnterView(IAlfaView aView)
     {
     }
 
@@ -25,8 +25,8 @@ namespace ZendeLin
     /// Registered for control data but fills nothing, so controls of this editor get no data set
     /// from here.
     /// </summary>
-    [TorlafenMethod("EditorHandler", "OnGetControlData")]
-    public void OnGetObjects(ITorlafenView aView, ITorlafenControl aCtrl)
+    [AlfaMethod("EditorHandler", "OnGetControlData")]
+    public void OnGetObjects(IAlfaView aView, IAlfaControl aCtrl)
     {
     }
 
@@ -36,8 +36,8 @@ namespace ZendeLin
     /// A method definition that will be called when data is requested for a particular object.  The call is being extended to this object handler.
     /// </summary>
     /// <param name="anObject">The particular presentation object for which data is being requested.</param>
-    [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-    public void OnGetDataSet(TorlafenPresentationDataSet anObject)
+    [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+    public void OnGetDataSet(AlfaPresentationDataSet anObject)
     {
     }
 
@@ -47,8 +47,8 @@ namespace ZendeLin
     /// </summary>
     /// <param name="anObject"> The particular presentation object for which updating is desired.</param>
     /// <param name="anInfo"> The TorlafenActionInfo instruction.</param>
-    [TorlafenMethod("EditorHandler", "OnExecuteAction")]
-    public void OnExecuteAction(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+    [AlfaMethod("EditorHandler", "OnExecuteAction")]
+    public void OnExecuteAction(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
     {
     }
 
@@ -59,8 +59,8 @@ namespace ZendeLin
     /// <param name="anObject">The particular presentation object for which CommandPrompt is being requested.</param>
     /// <param name="aCmd">CommandString</param>
     /// <param name="ev">PresentationEvent</param>
-    [TorlafenMethod("EditorHandler", "OnGetCommandPrompt")]
-    public void OnGetCommandPrompt(TorlafenPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
+    [AlfaMethod("EditorHandler", "OnGetCommandPrompt")]
+    public void OnGetCommandPrompt(AlfaPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
     {
     }
 
@@ -69,8 +69,8 @@ namespace ZendeLin
     /// </summary>
     /// <param name="aView"> The view's interface.</param>
     /// <param name="bRes"> The view result.</param>
-    [TorlafenMethod("EditorHandler", "OnExitView")]
-    public void OnExitView(ITorlafenView aView, bool bRes)
+    [AlfaMethod("EditorHandler", "OnExitView")]
+    public void OnExitView(IAlfaView aView, bool bRes)
     {
 			// Whatever the view result, the layout is written to the database, so a cancelled
 			// editor still saves.
@@ -78,8 +78,8 @@ namespace ZendeLin
 			{
 				// A missing control or a presentation object of another type yields null, and the
 				// next dereference throws into the catch below.
-				TorlafenControl aCtrl=aView.FindControl("splashBuilder") as TorlafenControl;
-				TorlafenPresentationSplashScreenBuilder splashBuilder=aCtrl.PresentationObject as TorlafenPresentationSplashScreenBuilder;
+				AlfaControl aCtrl=aView.FindControl("splashBuilder") as AlfaControl;
+				AlfaPresentationSplashScreenBuilder splashBuilder=aCtrl.PresentationObject as AlfaPresentationSplashScreenBuilder;
 				splashBuilder.SaveToDatabase();
 			}
 			catch(Exception e)

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -9,7 +9,7 @@ namespace ZendeLin
 	/// </summary>
 	public class StartPageDescriptor : DesignerNodeDescriptor
 	{
-		public StartPageDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+		public StartPageDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
 			base(aGrid, aNode, aDesigner, "Start Page", "ZendeLin.StartPageTemplate,ZendeLin")
 		{}
     }

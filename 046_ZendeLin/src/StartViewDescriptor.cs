@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -9,7 +9,7 @@ namespace ZendeLin
 	/// </summary>
 	public class StartViewDescriptor : DesignerNodeDescriptor
 	{
-		public StartViewDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+		public StartViewDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
 			base(aGrid, aNode, aDesigner, "Start Page", "ZendeLin.StartViewTemplate,ZendeLin")
 		{}
     }

@@ -1,21 +1,21 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 
 namespace ZendeLin
 {
-  [TorlafenClass("EditorHandler")]
-  public class StringSelectorDialog : TorlafenExecutable
+  [AlfaClass("EditorHandler")]
+  public class StringSelectorDialog : AlfaExecutable
   {
     public StringSelectorDialog()
     {
     }
 
 
-    [TorlafenMethod("EditorHandler", "OnEnterView")]
-    public void OnEnterView(PrideRen.ITorlafenView aView)
+    [AlfaMethod("EditorHandler", "OnEnterView")]
+    public void OnEnterView(PrideRen.IAlfaView aView)
     {
       try
       {
@@ -31,14 +31,14 @@ namespace ZendeLin
     }
     //-----------------------------------------------------------------------------------------
 
-    [TorlafenMethod("EditorHandler", "OnGetControlData")]
-    public void OnGetControlData(PrideRen.ITorlafenView aView, PrideRen.ITorlafenControl aCtrl)
+    [AlfaMethod("EditorHandler", "OnGetControlData")]
+    public void OnGetControlData(PrideRen.IAlfaView aView, PrideRen.IAlfaControl aCtrl)
     {
       try
       {
         StringSelectorDialogData listDataObj = (StringSelectorDialogData)aView.Activator.Globals["stringselectordlg"];
 
-        TorlafenDataSet listDataSet = Cntx.CreateDataSet("Name", "");
+        AlfaDataSet listDataSet = Cntx.CreateDataSet("Name", "");
         // A null array yields an empty list rather than an error.
         if (listDataObj.Array != null)
         {
@@ -56,8 +56,8 @@ namespace ZendeLin
     }
     //-----------------------------------------------------------------------------------------
 
-    [TorlafenMethod("EditorHandler", "OnExitView")]
-    public void OnExitView(PrideRen.ITorlafenView aView, bool bRes)
+    [AlfaMethod("EditorHandler", "OnExitView")]
+    public void OnExitView(PrideRen.IAlfaView aView, bool bRes)
     {
       if (bRes)
       {

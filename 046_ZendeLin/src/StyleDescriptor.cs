@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -11,7 +11,7 @@ namespace ZendeLin
 	{
         private GPStyle style;
 
-		public StyleDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+		public StyleDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
 			base(aGrid, aNode, aDesigner, "Style", "ZendeLin.StyleTemplate,ZendeLin")
         {
             // The style must be set before EnableField runs, since each call asks it which
@@ -40,12 +40,12 @@ namespace ZendeLin
         /// </summary>
         private void EnableField(String fieldName)
         {
-            TorlafenMemberDescriptor md = FindMember(fieldName);
+            AlfaMemberDescriptor md = FindMember(fieldName);
             bool visible = style.IsPropertyUsed(fieldName);
             md.Visible = visible;
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
 		{
 			return base.ChangeMember(md, aVal);
 		}		

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -9,7 +9,7 @@ namespace ZendeLin
 	/// </summary>
 	public class StylesDescriptor : DesignerNodeDescriptor
 	{
-		public StylesDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
+		public StylesDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) :
 			base(aGrid, aNode, aDesigner, "Styles", "ZendeLin.StylesTemplate,ZendeLin")
 		{}
     }

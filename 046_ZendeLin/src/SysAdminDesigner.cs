@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Expand;
 using System;
@@ -19,7 +19,7 @@ namespace ZendeLin
         private readonly string _samlConfigBasePath;
         private readonly string _selfSignedCertPath;
 
-        public SysAdminDesigner(TorlafenView aView, TorlafenControl aControl, string samlConfigBasePath, string selfSignedCertPath) : base(aView, aControl)
+        public SysAdminDesigner(AlfaView aView, AlfaControl aControl, string samlConfigBasePath, string selfSignedCertPath) : base(aView, aControl)
         {
             _samlConfigBasePath = samlConfigBasePath;
             _selfSignedCertPath = selfSignedCertPath;
@@ -38,9 +38,9 @@ namespace ZendeLin
         public override void Init()
         {
             base.Init();
-            explorer = new TorlafenExplorer(ms);
+            explorer = new AlfaExplorer(ms);
 
-            grid = new TorlafenPresentationPropertyGrid(ms, this)
+            grid = new AlfaPresentationPropertyGrid(ms, this)
             {
                 Id = id + "_grid"
             };
@@ -56,9 +56,9 @@ namespace ZendeLin
             {
                 // A new root is built on each rescan, and with it a new configuration object; any
                 // earlier result is dropped.
-                explorer.rootNode = new TorlafenExplNode();
+                explorer.rootNode = new AlfaExplNode();
 
-                if (explorer.rootNode.CreateNode(Tr.Translate("Federated SSO Configuration")) is TorlafenExplNode node)
+                if (explorer.rootNode.CreateNode(Tr.Translate("Federated SSO Configuration")) is AlfaExplNode node)
                 {
                     node.HasMenu = true;
                     _currentFederatedSsoConfiguration = new FederatedSsoConfiguration
@@ -76,7 +76,7 @@ namespace ZendeLin
             }
         }
 
-        protected override WebDesignerMenu GetTreeNodeMenu(TorlafenExplNode aNode)
+        protected override WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
         {
             WebDesignerMenu menu = new WebDesignerMenu();
 
@@ -90,7 +90,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="aMenu">The context menu</param>
         /// <param name="aNode">The selected node</param>
-        public void FillContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        public void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
         {
            
             if (aNode.Tag is FederatedSsoConfiguration _)
@@ -99,7 +99,7 @@ namespace ZendeLin
             }
         }
 
-        public override void SetPropertyGridObject(TorlafenExplNode aNode)
+        public override void SetPropertyGridObject(AlfaExplNode aNode)
         {
             state.GridChanged = true;
             // Get the propertygrid object we use to show the descriptor in:
@@ -123,13 +123,13 @@ namespace ZendeLin
             }
         }
 
-        public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+        public void OnNodeChanged(object sender, AlfaDEventArgs e)
         {
             // A grid edit only resets the state and marks the grid and node as changed; nothing is
             // generated until the command runs.
             state.Clear();
             state.GridChanged = true;
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
             state.Node = node;
         }
 
@@ -142,12 +142,12 @@ namespace ZendeLin
             {
                 // The event argument must be a request context; any other type throws and is
                 // reported through the state exception.
-                _currentFederatedSsoConfiguration.CreateConfiguration((ITorlafenRequestContext)ev.Arg);
+                _currentFederatedSsoConfiguration.CreateConfiguration((IAlfaRequestContext)ev.Arg);
                 ShowText(ev, Tr.Translate("Configuration Instructions"), _currentFederatedSsoConfiguration.Instructions);
             }
             catch (Exception e)
             {
-                state.Exception = new TorlafenSolutionException(e);
+                state.Exception = new AlfaSolutionException(e);
             }
         }
 

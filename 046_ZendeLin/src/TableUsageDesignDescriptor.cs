@@ -2,31 +2,31 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DatabaseTableUsageModel;
+using AlfaCore;
+using AlfaCore.DatabaseTableUsageModel;
 using PrideRen;
 #pragma warning disable CS8618
 namespace ZendeLin
 {
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class TableUsageDesignTemplate
     {
-        [TorlafenDMember("Table Name", nameof(DatabaseTableUsageEntry.TableName), EditInExpand = ExpandEditModes.Editable,
+        [AlfaDMember("Table Name", nameof(DatabaseTableUsageEntry.TableName), EditInExpand = ExpandEditModes.Editable,
             HasConverter = true)]
         public string name;
 
-        [TorlafenDMember("Usage Mode", nameof(DatabaseTableUsageEntry.UsageModeDesignTime), EditInExpand = ExpandEditModes.Editable,
+        [AlfaDMember("Usage Mode", nameof(DatabaseTableUsageEntry.UsageModeDesignTime), EditInExpand = ExpandEditModes.Editable,
             HasConverter = true, Description = "")]
         public string mode;
 
-        [TorlafenDMember("Manual", nameof(DatabaseTableUsageEntry.IsManualEntry), IsReadOnly = true, Description = "")]
+        [AlfaDMember("Manual", nameof(DatabaseTableUsageEntry.IsManualEntry), IsReadOnly = true, Description = "")]
         public bool bManual;
 
-        [TorlafenDMember("Rebuild Indices on Completion", nameof(DatabaseTableUsageEntry.RebuildIndicesAfterUsage), EditInExpand = ExpandEditModes.Editable)]
+        [AlfaDMember("Rebuild Indices on Completion", nameof(DatabaseTableUsageEntry.RebuildIndicesAfterUsage), EditInExpand = ExpandEditModes.Editable)]
         public bool rebuildIndices;
     }
 
-    public class TableUsageDesignDescriptor : TorlafenObjDescriptor
+    public class TableUsageDesignDescriptor : AlfaObjDescriptor
     {
         private readonly DatabaseTablesUsage _tableUsage;
 
@@ -41,7 +41,7 @@ namespace ZendeLin
         readonly StandardValuesCollection _tableNames;
         readonly DatabaseTableUsageOrderingProvider _orderingProvider;
 
-        public TableUsageDesignDescriptor(ITorlafenPropertyGrid aGrid,
+        public TableUsageDesignDescriptor(IAlfaPropertyGrid aGrid,
             DatabaseTableUsageEntry aDef,
             DatabaseTablesUsage aTableUsage,
             bool bReadOnly,
@@ -59,11 +59,11 @@ namespace ZendeLin
 
             // Only classes that have a table are offered, and hidden ones are left out when only
             // publicly visible classes are wanted. Names are sorted case-insensitively.
-            var _tableNames = this.ms.Classes.Cast<TorlafenClass>().Where(c => c.HasTable && (!bOnlyPubliclyVisible || c.Visibility != Visibility.Invisible)).Select(c => c.TechName)
+            var _tableNames = this.ms.Classes.Cast<AlfaClass>().Where(c => c.HasTable && (!bOnlyPubliclyVisible || c.Visibility != Visibility.Invisible)).Select(c => c.TechName)
                 .OrderBy(n => n, StringComparer.OrdinalIgnoreCase).ToList();
-            var _tableNameTorlafenValues = _tableNames;
+            var _tableNameAlfaValues = _tableNames;
 
-            this._tableNames = new StandardValuesCollection(_tableNameTorlafenValues);
+            this._tableNames = new StandardValuesCollection(_tableNameAlfaValues);
 
             _orderingProvider = new DatabaseTableUsageOrderingProvider(this.ms);
 
@@ -81,7 +81,7 @@ namespace ZendeLin
                  this.entry.UsageMode == DatabaseTableUsageEntry.TableUsageMode.ReadWrite);
         }
         
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == nameof(DatabaseTableUsageEntry.TableName))
             {
@@ -89,7 +89,7 @@ namespace ZendeLin
                 if (string.IsNullOrWhiteSpace(_tmp))
                 {
                     // ReSharper disable once LocalizableElement
-                    throw new TorlafenSolutionException(Tr.Translate("Table Name cannot be empty or blank"));
+                    throw new AlfaSolutionException(Tr.Translate("Table Name cannot be empty or blank"));
                 }
                 // The name is turned into its canonical form before the duplicate check, so two
                 // spellings of one table are caught, and the canonical form is what gets stored.
@@ -99,7 +99,7 @@ namespace ZendeLin
                 if (this._tableUsage.Any(e => string.Equals(e.TableName, _tmp, StringComparison.OrdinalIgnoreCase)))
                 {
                     // ReSharper disable once LocalizableElement
-                    throw new TorlafenSolutionException(string.Format(Tr.Translate(@"Usage entry for table '{0}' already exists."), aVal));
+                    throw new AlfaSolutionException(string.Format(Tr.Translate(@"Usage entry for table '{0}' already exists."), aVal));
                 }
 
                 aVal = _tmp;
@@ -139,14 +139,14 @@ namespace ZendeLin
             return _changed;
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             return (md.Name == nameof(DatabaseTableUsageEntry.TableName)) ||
                 (md.Name == nameof(DatabaseTableUsageEntry.UsageModeDesignTime))
                 || base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             // Usage mode is exclusive; table name is not, so names outside the list can be typed
             // and are then made canonical in ChangeMember.
@@ -155,7 +155,7 @@ namespace ZendeLin
                 && base.IsMemberCollectionExclusive(md);
         }
 
-        public override StandardValuesCollection? GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection? GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == nameof(DatabaseTableUsageEntry.UsageModeDesignTime))
             {

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -11,7 +11,7 @@ namespace ZendeLin
 	/// </summary>
 	public class ToolboxItemEngine : DiagramBaseEngine
 	{
-		public ToolboxItemEngine(TorlafenDiagram aDiagram) : base(aDiagram)
+		public ToolboxItemEngine(AlfaDiagram aDiagram) : base(aDiagram)
 		{
 		}
 
@@ -19,9 +19,9 @@ namespace ZendeLin
 		/// A user link offers only "Generic Link". A designable base item is offered alone.
 		/// Anything else gets the full standard list.
 		/// </summary>
-		public override TorlafenStrArray GetAvailableStandardItems()
+		public override AlfaStrArray GetAvailableStandardItems()
 		{
-			TorlafenStrArray list = new TorlafenStrArray();
+			AlfaStrArray list = new AlfaStrArray();
 			if (diagram.UserLink)
 			{
 				list.Add("Generic Link");
@@ -30,7 +30,7 @@ namespace ZendeLin
 			{
 				if (!String.IsNullOrEmpty(diagram.BaseItem)) 
 				{
-					if(TorlafenDiagramObjectProvider.GetDesignableStandardItems().ContainsKey(diagram.BaseItem))
+					if(AlfaDiagramObjectProvider.GetDesignableStandardItems().ContainsKey(diagram.BaseItem))
 					{
 						list.Add(diagram.BaseItem);
 						return list;
@@ -50,13 +50,13 @@ namespace ZendeLin
 			return list;
 		}
 		
-		public override TorlafenButtonDescriptionArray GetAvailableStandardToolboxItems()
+		public override AlfaButtonDescriptionArray GetAvailableStandardToolboxItems()
 		{
-			TorlafenStrArray items = GetAvailableStandardItems();
-			TorlafenButtonDescriptionArray list = new TorlafenButtonDescriptionArray();
+			AlfaStrArray items = GetAvailableStandardItems();
+			AlfaButtonDescriptionArray list = new AlfaButtonDescriptionArray();
 			foreach (string item in items)
 			{
-				TorlafenButtonDescription button = new TorlafenButtonDescription();
+				AlfaButtonDescription button = new AlfaButtonDescription();
 				button.IsStandard = true;
 				button.Name = item;
 				list.Add(button);
@@ -74,8 +74,8 @@ namespace ZendeLin
 			{
 				// Values that are not shape designers are ignored, leaving the previous object in
 				// place.
-				if (value is TorlafenDShapeDesigner)
-                    pObject = (TorlafenDShapeDesigner)value;
+				if (value is AlfaDShapeDesigner)
+                    pObject = (AlfaDShapeDesigner)value;
 			}
 		}
 	}

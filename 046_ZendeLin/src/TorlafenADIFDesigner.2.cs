@@ -3,27 +3,27 @@ using System.Collections;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DatabaseTableUsageModel;
+using AlfaCore;
+using AlfaCore.DatabaseTableUsageModel;
 using PrideRen;
-using TorlafenPresentation.DesignElements;
+using AlfaPresentation.DesignElements;
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Linq;
-using static TorlafenCore.ADIF_EntryArray;
+using static AlfaCore.ADIF_EntryArray;
 using PrideRen.Util;
-using TorlafenPresentation.Xml;
-using TorlafenPresentation.WebFormDesign;
-using TorlafenCore.EaiModel;
+using AlfaPresentation.Xml;
+using AlfaPresentation.WebFormDesign;
+using AlfaCore.EaiModel;
 using PrideRen.Windows.Forms;
 
 namespace ZendeLin
 {
-	public partial class TorlafenADIFDesigner : ExpandDesignerBase
+	public partial class AlfaADIFDesigner : ExpandDesignerBase
 	{
-		public void FillObjectContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+		public void FillObjectContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
 		{
 			ADIF_Scheme scheme = GetScheme(aNode);
 			if (aNode.Tag is ADIF_Scheme)
@@ -232,7 +232,7 @@ namespace ZendeLin
 				aMenu.AddItem(Tr.Translate("Create Entry"), "CmCreateExportEntry");
 				aMenu.AddSeparator();
 			}
-			else if (aNode.Tag is TorlafenClass)
+			else if (aNode.Tag is AlfaClass)
 			{
 				aMenu.AddItem(Tr.Translate("Show Class Documentation"), "CmShowClassDocumentation");
 				aMenu.AddItem(Tr.Translate("Show Class Navigator"), "CmShowClassNavigator");
@@ -295,7 +295,7 @@ namespace ZendeLin
 				if (scheme == null)
 					return;
 
-				TorlafenStrArray errors = new TorlafenStrArray();
+				AlfaStrArray errors = new AlfaStrArray();
 
 				errors = scheme.ValidateScheme(ModelSource);
 
@@ -314,11 +314,11 @@ namespace ZendeLin
 		{
 			state.Clear();
 
-			TorlafenXmlWriter writer = null;
+			AlfaXmlWriter writer = null;
 
 			try
 			{
-				TorlafenExplNode node = SelectedNode;
+				AlfaExplNode node = SelectedNode;
 				String fileName = "";
 
 				// The file name comes from the scheme name, the group text, or a fixed default for
@@ -333,7 +333,7 @@ namespace ZendeLin
 
 				fileName = Utils.CreateFileNameWithTime(fileName, "xml");
 				fileName = Utils.ToValidFileName(fileName);
-				fileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, fileName);
+				fileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, fileName);
 
 				// The path is registered as a temp file and returned in ev.Result before anything
 				// is written. A failed write therefore still leaves a tracked, possibly partial,
@@ -341,7 +341,7 @@ namespace ZendeLin
 				TmpFiles.Add(fileName);
 				ev.Result = fileName;
 
-				writer = new TorlafenXmlWriter(fileName, Encoding.UTF8);
+				writer = new AlfaXmlWriter(fileName, Encoding.UTF8);
 
 				writer.WriteStartDocument();
 				// Every export is wrapped in a single BriritorAdifSchemes root element, so a
@@ -361,9 +361,9 @@ namespace ZendeLin
 					for (int i = 0; i < node.Nodes.Count; i++)
 						((ADIF_Scheme)node.Nodes[i].Tag).WriteXml(writer);
 				}
-				else if (node.Tag is ITorlafenXmlSerializable torlafenXmlSerializable)
+				else if (node.Tag is IAlfaXmlSerializable alfaXmlSerializable)
 				{
-					torlafenXmlSerializable.WriteXml(writer);
+					alfaXmlSerializable.WriteXml(writer);
 				}
 
 				writer.WriteEndElement();
@@ -373,9 +373,9 @@ namespace ZendeLin
 			{
 				// Errors are wrapped in TorlafenSolutionException unless they already are one, so
 				// the reported error always has that type.
-				if (!(x is TorlafenSolutionException))
+				if (!(x is AlfaSolutionException))
 				{
-					x = new TorlafenSolutionException(x);
+					x = new AlfaSolutionException(x);
 				}
 				state.SetError(x);
 			}
@@ -427,7 +427,7 @@ namespace ZendeLin
 
 			for (int i = 0; i < streams.Count; i++)
 			{
-				TorlafenMetaModel model = new TorlafenMetaModel();
+				AlfaMetaModel model = new AlfaMetaModel();
 				model.ReadXml(streams[i]);
 				if (model.ADIFSchemes != null && model.ADIFSchemes.Count > 0)
 				{
@@ -481,8 +481,8 @@ namespace ZendeLin
 			try
 			{
 				String newName = schemes.GetUniqueName("Import Scheme");
-				TorlafenExplNode selNode = SelectedNode;
-				TorlafenExplNode parentNode = selNode.Parent as TorlafenExplNode;
+				AlfaExplNode selNode = SelectedNode;
+				AlfaExplNode parentNode = selNode.Parent as AlfaExplNode;
 
 				// A scheme created from a group node takes that group's text as its group name. A
 				// scheme created from the root gets an empty group.
@@ -522,8 +522,8 @@ namespace ZendeLin
 			try
 			{
 				String newName = schemes.GetUniqueName("Export Scheme");
-				TorlafenExplNode selNode = SelectedNode;
-				TorlafenExplNode parentNode = selNode.Parent as TorlafenExplNode;
+				AlfaExplNode selNode = SelectedNode;
+				AlfaExplNode parentNode = selNode.Parent as AlfaExplNode;
 
 				String group = "";
 				if (selNode.Tag.Equals(GROUP))
@@ -551,7 +551,7 @@ namespace ZendeLin
 			}
 		}
 
-		public void CmCreateImportEntryFromFile(PresentationEvent ev, TorlafenFileStream aStream)
+		public void CmCreateImportEntryFromFile(PresentationEvent ev, AlfaFileStream aStream)
 		{
 			state.Clear();
 			try
@@ -602,7 +602,7 @@ namespace ZendeLin
 			}
 		}
 
-		public void CmCreateCsvSemicolonDelimitedImportEntryFromFile(PresentationEvent ev, TorlafenFileStream aStream)
+		public void CmCreateCsvSemicolonDelimitedImportEntryFromFile(PresentationEvent ev, AlfaFileStream aStream)
 		{
 			state.Clear();
 			try
@@ -649,7 +649,7 @@ namespace ZendeLin
 			}
 		}
 
-		public void CmCreateCsvCommaDelimitedImportEntryFromFile(PresentationEvent ev, TorlafenFileStream aStream)
+		public void CmCreateCsvCommaDelimitedImportEntryFromFile(PresentationEvent ev, AlfaFileStream aStream)
 		{
 			state.Clear();
 			try
@@ -696,7 +696,7 @@ namespace ZendeLin
 			}
 		}
 
-		public void CmCreateXMLImportSetFromFile(PresentationEvent ev, TorlafenFileStream aStream)
+		public void CmCreateXMLImportSetFromFile(PresentationEvent ev, AlfaFileStream aStream)
 		{
 			state.Clear();
 			try
@@ -704,7 +704,7 @@ namespace ZendeLin
 				if (SelectedNode == null)
 					return;
 
-				TorlafenExplNode node = SelectedNode;
+				AlfaExplNode node = SelectedNode;
 				ADIF_ImportScheme scheme = GetCurrentImportScheme(node);
 				if (scheme == null)
 					return;

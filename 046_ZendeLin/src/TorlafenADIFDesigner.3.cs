@@ -5,16 +5,16 @@ using FlexCel.Core;
 using FlexCel.Render;
 using FlexCel.Report;
 
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using QuanoLix;
 using ZalveDor;
-using static TorlafenCore.ADIF_SchemeManager;
-using static TorlafenCore.DatabaseTableUsageModel;
+using static AlfaCore.ADIF_SchemeManager;
+using static AlfaCore.DatabaseTableUsageModel;
 
 namespace ZendeLin
 {
-    public partial class TorlafenADIFDesigner : ExpandDesignerBase
+    public partial class AlfaADIFDesigner : ExpandDesignerBase
     {
         #region Commands
 
@@ -33,11 +33,11 @@ namespace ZendeLin
                 // The selected class names come from the temporary instance's string array. Names
                 // that match no model class are skipped, so an empty or unmatched selection still
                 // creates the entry, just without commands.
-                TorlafenStrArray columns = ms.Context.GetStrArrayValue (tmpInstance, "StringArray");
-                TorlafenClassArray classes = new TorlafenClassArray();
+                AlfaStrArray columns = ms.Context.GetStrArrayValue (tmpInstance, "StringArray");
+                AlfaClassArray classes = new AlfaClassArray();
                 for (int i = 0; i < columns.Count; i++)
                 {
-                    TorlafenClass cls = ms.FindClassByName(columns[i]);
+                    AlfaClass cls = ms.FindClassByName(columns[i]);
                     if (cls != null)
                         classes.Add(cls);
                 }
@@ -67,17 +67,17 @@ namespace ZendeLin
 
                 for (int i = 0; i < classes.Count; i++)
                 {
-                    TorlafenClass cls = classes[i];
+                    AlfaClass cls = classes[i];
                     // Classes without a table have no DBTableName to select from, so no command is
                     // built for them.
                     if (cls == null || !cls.HasTable)
                         continue;
                     // The name list is reused here as the column list for the current class. Each
                     // column becomes the field name followed by a quoted alias.
-                    columns = new TorlafenStrArray();
+                    columns = new AlfaStrArray();
                     for (int j = 0; j < cls.GlobalProperties.Count; j++)
                     {
-                        TorlafenProperty prop = cls.GlobalProperties[j];
+                        AlfaProperty prop = cls.GlobalProperties[j];
                         // Only simple, non-static, persistent properties are mapped to a database
                         // column. Anything else has no field to select.
                         if (!prop.IsSimple() || prop.IsStatic || !prop.IsPersistent)
@@ -85,9 +85,9 @@ namespace ZendeLin
                         string s = cls.DBFieldName(prop);
                         // The alias carries a type suffix for flags and dates. For example a flag
                         // property "Active" whose field is ACTIVE gives: ACTIVE "Active[boolean]".
-                        if (prop.Type == TorlafenValueType.Flag)
+                        if (prop.Type == AlfaValueType.Flag)
                             s = s + " \"" + prop.Name + "[boolean]\"";
-                        else if (prop.Type == TorlafenValueType.DateTime)
+                        else if (prop.Type == AlfaValueType.DateTime)
                             s = s + " \"" + prop.Name + "[date]\"";
                         else
                             s = s + " \"" + prop.Name + "\"";
@@ -128,7 +128,7 @@ namespace ZendeLin
         /// </summary>
         public override string GetCommandPrompt(string aCmd)
         {
-            TorlafenExplNode nd = SelectedNode;
+            AlfaExplNode nd = SelectedNode;
             if (nd == null || nd.Tag == null) return "";
             string s = "";
             
@@ -215,7 +215,7 @@ namespace ZendeLin
                 scheme.ReadFromXml(s);
                 Save(scheme);
                 
-                TorlafenExplNode nd = SelectedNode;
+                AlfaExplNode nd = SelectedNode;
                 PrepareTreeUpdate(nd, scheme);
             }
             catch (Exception e)
@@ -250,7 +250,7 @@ namespace ZendeLin
         /// events to OnNodeChanged. Node kinds that are read-only here, such as classes,
         /// properties, keys and enums, get a descriptor with no change handlers.
         /// </summary>
-        public override void SetPropertyGridObject(TorlafenExplNode aNode)
+        public override void SetPropertyGridObject(AlfaExplNode aNode)
         {
             // The grid is marked as changed even when the method returns early because there is no
             // node or no grid.
@@ -262,70 +262,70 @@ namespace ZendeLin
             // The owning scheme is looked up once, up front. Set and parameter descriptors need
             // it, and the fallback branch saves it.
             ADIF_Scheme scheme = GetScheme(aNode);
-            TorlafenObjDescriptor obj = null;
+            AlfaObjDescriptor obj = null;
             if (aNode.Tag is ADIF_ImportScheme)
             {
                 ADIF_ImportScheme schema = (ADIF_ImportScheme)aNode.Tag;
                 obj = new ADIF_ImportSchemeDescriptor(grid, schema, schemes, astMan);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_XmlImportSet)
             {
                 ADIF_XmlImportSet set = (ADIF_XmlImportSet)aNode.Tag;
                 obj = new ADIF_XMLImportSetDescriptor(grid, set, scheme);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_DatabaseImportSet)
             {
                 ADIF_DatabaseImportSet set = (ADIF_DatabaseImportSet)aNode.Tag;
                 obj = new ADIF_DBImportSetDescriptor(grid, set, scheme);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_ADImportSet)
             {
                 ADIF_ADImportSet set = (ADIF_ADImportSet)aNode.Tag;
                 obj = new ADIF_ADImportSetDescriptor(grid, set, scheme);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_FileImportSet)
             {
                 ADIF_FileImportSet set = (ADIF_FileImportSet)aNode.Tag;
                 obj = new ADIF_FileImportSetDescriptor(grid, set, scheme);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_ImportEntry)
             {
                 ADIF_ImportEntry entry = (ADIF_ImportEntry)aNode.Tag;
                 obj = new ADIF_ImportEntryDescriptor(grid, entry);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_WorkflowEntry)
             {
                 ADIF_WorkflowEntry entry = (ADIF_WorkflowEntry)aNode.Tag;
                 obj = new ADIF_WorkflowEntryDescriptor(grid, entry);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_EventEntry)
             {
                 ADIF_EventEntry entry = (ADIF_EventEntry)aNode.Tag;
                 obj = new ADIF_EventEntryDescriptor(grid, entry);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_Attribute)
             {
@@ -338,7 +338,7 @@ namespace ZendeLin
                 else
                     obj = new ADIF_ExportAttributeDescriptor(grid, attr, entry);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_XmlAttribute)
             {
@@ -349,15 +349,15 @@ namespace ZendeLin
                 ADIF_XmlAttribute xattr = (ADIF_XmlAttribute)aNode.Tag;
                 obj = new ADIF_XmlAttributeDescriptor(grid, xattr, attr, entry);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_SqlCommand)
             {
                 ADIF_ICommandContainer container = GetCurrentCommandContainer(aNode);
                 ADIF_SqlCommand cmd = (ADIF_SqlCommand)aNode.Tag;
-                obj = new ADIF_SqlCommandDescriptor(grid, cmd, container as ITorlafenDesignLightInfo);
+                obj = new ADIF_SqlCommandDescriptor(grid, cmd, container as IAlfaDesignLightInfo);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_Relation)
             {
@@ -365,7 +365,7 @@ namespace ZendeLin
                 ADIF_Relation rel = (ADIF_Relation)aNode.Tag;
                 obj = new ADIF_RelationDescriptor(grid, rel, entry);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_Index)
             {
@@ -373,7 +373,7 @@ namespace ZendeLin
                 ADIF_Index index = (ADIF_Index)aNode.Tag;
                 obj = new ADIF_IndexDescriptor(grid, index, entry);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_Indicator)
             {
@@ -381,7 +381,7 @@ namespace ZendeLin
                 ADIF_Indicator ind = (ADIF_Indicator)aNode.Tag;
                 obj = new ADIF_IndicatorDescriptor(grid, ind, entry);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_Role)
             {
@@ -389,15 +389,15 @@ namespace ZendeLin
                 ADIF_Role role = (ADIF_Role)aNode.Tag;
                 obj = new ADIF_RoleDescriptor(grid, role, entry);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_CommandGroup)
             {
                 ADIF_ICommandContainer container = GetCurrentCommandContainer(aNode);
                 ADIF_CommandGroup cmd = (ADIF_CommandGroup)aNode.Tag;
-                obj = new ADIF_CommandGroupDescriptor(grid, cmd, container as ITorlafenDesignLightInfo);
+                obj = new ADIF_CommandGroupDescriptor(grid, cmd, container as IAlfaDesignLightInfo);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_AttributeArray)
             {
@@ -405,79 +405,79 @@ namespace ZendeLin
                 ADIF_AttributeArray attr = (ADIF_AttributeArray)aNode.Tag;
                 obj = new ADIF_AttributeArrayDescriptor(grid, attr, entry);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_ExportScheme)
             {
                 ADIF_ExportScheme schema = (ADIF_ExportScheme)aNode.Tag;
                 obj = new ADIF_ExportSchemeDescriptor(grid, schema, schemes, astMan);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_XmlExportSet)
             {
                 ADIF_XmlExportSet set = (ADIF_XmlExportSet)aNode.Tag;
                 obj = new ADIF_XMLExportSetDescriptor(grid, set, scheme);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_DatabaseExportSet)
             {
                 ADIF_DatabaseExportSet set = (ADIF_DatabaseExportSet)aNode.Tag;
                 obj = new ADIF_DBExportSetDescriptor(grid, set);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_FileExportSet)
             {
                 ADIF_FileExportSet set = (ADIF_FileExportSet)aNode.Tag;
                 obj = new ADIF_FileExportSetDescriptor(grid, set);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else if (aNode.Tag is ADIF_ExportEntry)
             {
                 ADIF_ExportEntry entry = (ADIF_ExportEntry)aNode.Tag;
                 obj = new ADIF_ExportEntryDescriptor(grid, entry);
                 grid.SelectedObject = obj;
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
-            else if (aNode.Tag is TorlafenClass)
+            else if (aNode.Tag is AlfaClass)
             {
-                TorlafenClass entry = (TorlafenClass)aNode.Tag;
+                AlfaClass entry = (AlfaClass)aNode.Tag;
                 obj = new ADIF_ClassDescriptor(grid, entry);
                 grid.SelectedObject = obj;
             }
-            else if (aNode.Tag is TorlafenProperty)
+            else if (aNode.Tag is AlfaProperty)
             {
-                TorlafenProperty entry = (TorlafenProperty)aNode.Tag;
+                AlfaProperty entry = (AlfaProperty)aNode.Tag;
                 obj = new ADIF_PropertyDescriptor(grid, entry);
                 grid.SelectedObject = obj;
             }
-            else if (aNode.Tag is TorlafenClassKey)
+            else if (aNode.Tag is AlfaClassKey)
             {
-                TorlafenClassKey entry = (TorlafenClassKey)aNode.Tag;
+                AlfaClassKey entry = (AlfaClassKey)aNode.Tag;
                 obj = new ADIF_ClassKeyDescriptor(grid, entry);
                 grid.SelectedObject = obj;
             }
-            else if (aNode.Tag is TorlafenEnum)
+            else if (aNode.Tag is AlfaEnum)
             {
-                TorlafenEnum entry = (TorlafenEnum)aNode.Tag;
+                AlfaEnum entry = (AlfaEnum)aNode.Tag;
                 obj = new ADIF_EnumDescriptor(grid, entry);
                 grid.SelectedObject = obj;
             }
-            else if (aNode.Tag is TorlafenParameterDef parameter)
+            else if (aNode.Tag is AlfaParameterDef parameter)
             {
                 // Parameter definitions are edited against the scheme's own parameter list, so
                 // this branch relies on GetScheme having found a scheme.
-                obj = new TorlafenParameterDefDescriptor(grid, parameter, scheme.Parameters, false, false);
-                obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                obj = new AlfaParameterDefDescriptor(grid, parameter, scheme.Parameters, false, false);
+                obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
                 grid.SelectedObject = obj;
             }
             else
@@ -499,8 +499,8 @@ namespace ZendeLin
                         // scheme is not internal.
                         bool enabled = isDesignMode && showEntry.Accessibility != Accessibility.Internal;
                         obj = new TableUsageDesignDescriptor(grid, tableUsageEntry, tableUsage, enabled, isDesignMode, true);
-                        obj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                        obj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                        obj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                        obj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
                         grid.SelectedObject = obj;
                         // The return here skips the save at the end, so just selecting a table
                         // usage entry does not write the scheme.

@@ -8,22 +8,22 @@ namespace ZendeLin
 
     using QuanoLix;
     using PrideRen;
-    using TorlafenCore;
+    using AlfaCore;
     using FlexCel.Core;
     using System.Collections.Generic;
-    using TorlafenCore.ADIF.ADIF_SchemeAnalysis;
-    using TorlafenCore.DatabaseTableUsageModel;
+    using AlfaCore.ADIF.ADIF_SchemeAnalysis;
+    using AlfaCore.DatabaseTableUsageModel;
     using QuanoLix.Licensing;
 
     #region TorlafenADIFDesigner
-    public partial class TorlafenADIFDesigner : ExpandDesignerBase
+    public partial class AlfaADIFDesigner : ExpandDesignerBase
     {
-        public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+        public void OnNodeChanged(object sender, AlfaDEventArgs e)
         {
             state.Clear();
             state.GridChanged = true;
             
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
             if(node==null || node.Tag==null)
                 return;
 
@@ -277,7 +277,7 @@ namespace ZendeLin
                     // Table usage is recomputed only for edits that can change which tables the
                     // scheme touches; name and image edits on other node kinds skip this step.
                     TableUsageAnalyzer.UpdateTableUsage(scheme);
-                    TorlafenExplNode schemeNode = GetCurrentSchemeNode(node);
+                    AlfaExplNode schemeNode = GetCurrentSchemeNode(node);
                     
                     if(schemeNode?.Nodes != null && schemeNode.Nodes.Count > 0)
                     {
@@ -311,13 +311,13 @@ namespace ZendeLin
         private void CmDelete(PresentationEvent ev)
         {
             state.Clear();
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
             
             try
             {
-                TorlafenExplNode currNode = this.SelectedNode;
+                AlfaExplNode currNode = this.SelectedNode;
                 if (currNode == null) return;
-                TorlafenExplNode parentNode = currNode.Parent as TorlafenExplNode;
+                AlfaExplNode parentNode = currNode.Parent as AlfaExplNode;
                 
                 ADIF_ImportScheme scheme = GetCurrentImportScheme(currNode);
                 ADIF_ExportScheme exportScheme = GetCurrentExportScheme(currNode);
@@ -594,7 +594,7 @@ namespace ZendeLin
             state.Clear();
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null || node.Tag == null)
                     return;
 
@@ -603,7 +603,7 @@ namespace ZendeLin
                 // serialized, and paste then reports the clipboard as empty.
                 string xml = "";
                 using (MemoryStream memoryStream = new MemoryStream())
-                using (TorlafenXmlWriter writer = new TorlafenXmlWriter(memoryStream,Encoding.UTF8))
+                using (AlfaXmlWriter writer = new AlfaXmlWriter(memoryStream,Encoding.UTF8))
                 {
                     writer.WriteStartDocument();
                     // All copied content is wrapped in one ADIF root element so paste can read
@@ -617,8 +617,8 @@ namespace ZendeLin
                         for (int i = 0; i < schemes.Count; i++)
                             schemes[i].WriteXml(writer);
                     }
-                    else if (node.Tag is ITorlafenXmlSerializable)
-                        ((ITorlafenXmlSerializable)node.Tag).WriteXml(writer);
+                    else if (node.Tag is IAlfaXmlSerializable)
+                        ((IAlfaXmlSerializable)node.Tag).WriteXml(writer);
 
                     writer.WriteEndElement();
                     writer.WriteEndDocument();
@@ -643,7 +643,7 @@ namespace ZendeLin
         void CmPaste(PresentationEvent ev)
         {
             state.Clear();
-            TorlafenExplNode aNode = this.SelectedNode;
+            AlfaExplNode aNode = this.SelectedNode;
             if (aNode == null)
                 return;
 
@@ -750,10 +750,10 @@ namespace ZendeLin
             }
             catch (Exception ex)
             {
-                if (!(ex is TorlafenSolutionException))
+                if (!(ex is AlfaSolutionException))
                 {
                     // All paste failures are reported as TorlafenSolutionException.
-                    ex = new TorlafenSolutionException(ex);
+                    ex = new AlfaSolutionException(ex);
                 }
                 state.SetError(ex);
                 
@@ -765,7 +765,7 @@ namespace ZendeLin
             }
         }
 
-        private void PasteInRootOrGroup(XmlReader reader, TorlafenExplNode aNode)
+        private void PasteInRootOrGroup(XmlReader reader, AlfaExplNode aNode)
         {
             while (reader.Read())
             {
@@ -793,7 +793,7 @@ namespace ZendeLin
                                 // it is stored as a new scheme and never overwrites the one it was
                                 // copied from.
                                 o.Name = schemes.GetUniqueName(o.Name);
-                                o.Reference = TorlafenReference.Empty;
+                                o.Reference = AlfaReference.Empty;
                                 // Pasting onto a group node puts the scheme in that group, using
                                 // the node text as the group name.
                                 if (aNode.Tag is string && GROUP.Equals(aNode.Tag))

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 using System.Data;
@@ -8,7 +8,7 @@ using System.Xml;
 
 namespace ZendeLin
 {
-	public partial class TorlafenADIFDesigner : ExpandDesignerBase
+	public partial class AlfaADIFDesigner : ExpandDesignerBase
 	{
 		/// <summary>
 		/// Replaces or extends the import scheme held by aNode.Tag with every recognised element in
@@ -16,7 +16,7 @@ namespace ZendeLin
 		/// import set, entry and workflow elements are added to it. Each element is handled as soon
 		/// as it is read, so one paste can hold several items, each saved and shown on its own.
 		/// </summary>
-		private void PasteInImportScheme(XmlReader reader, TorlafenExplNode aNode)
+		private void PasteInImportScheme(XmlReader reader, AlfaExplNode aNode)
 		{
 			ADIF_ImportScheme importScheme = (ADIF_ImportScheme)aNode.Tag;
 			
@@ -166,7 +166,7 @@ namespace ZendeLin
 		/// selected set and keeps its name and position. Entries and SQL commands are added to the
 		/// selected set.
 		/// </summary>
-		private void PasteInImportSource(XmlReader reader, TorlafenExplNode aNode)
+		private void PasteInImportSource(XmlReader reader, AlfaExplNode aNode)
 		{
 			ADIF_ImportScheme scheme = GetCurrentImportScheme(aNode);
 			ADIF_ImportSet importSet = (ADIF_ImportSet)aNode.Tag;
@@ -294,7 +294,7 @@ namespace ZendeLin
 		/// Pastes onto an import entry node. A pasted entry replaces the selected one. Commands,
 		/// attributes, relations and indexes are appended to it.
 		/// </summary>
-		private void PasteInImportEntry(XmlReader reader, TorlafenExplNode aNode)
+		private void PasteInImportEntry(XmlReader reader, AlfaExplNode aNode)
 		{
 			ADIF_ImportScheme scheme = GetCurrentImportScheme(aNode);
 			ADIF_ImportEntry importEntry = (ADIF_ImportEntry)aNode.Tag;
@@ -404,7 +404,7 @@ namespace ZendeLin
 		/// Pastes SQL commands into a command group. The commands belong to the container on the
 		/// parent node, and each one takes the group's Type.
 		/// </summary>
-		private void PasteInSqlCommandGroup(XmlReader reader, TorlafenExplNode aNode)
+		private void PasteInSqlCommandGroup(XmlReader reader, AlfaExplNode aNode)
 		{
 			ADIF_CommandGroup cGroup = (ADIF_CommandGroup)aNode.Tag;
 			ADIF_Scheme scheme = GetCurrentScheme(aNode);
@@ -427,11 +427,11 @@ namespace ZendeLin
 							// handled earlier in the same XML stay saved.
 							if(sqlCommand.SqlCommands.Count > 0 && !PasteSubCommandsAllowedInEntry(entry))
                             {
-								throw new QuanoLix.TorlafenSolutionException(Tr.Translate("SQL sub-commands are not allowed in the selected entry."));
+								throw new QuanoLix.AlfaSolutionException(Tr.Translate("SQL sub-commands are not allowed in the selected entry."));
 							}
 							cServer.AddCommand(sqlCommand);
 							Save(scheme);
-							TorlafenExplNode newNode = CreateEntryGroupItemNode(aNode, sqlCommand);
+							AlfaExplNode newNode = CreateEntryGroupItemNode(aNode, sqlCommand);
 							SetNodeImage(newNode, sqlCommand);
 							PrepareTreeUpdate(aNode, sqlCommand);
 						}
@@ -445,11 +445,11 @@ namespace ZendeLin
 		/// tag is the matching collection; any other element is skipped with continue, which goes
 		/// on to the next reader.Read.
 		/// </summary>
-		private void PasteInEntryGroup(XmlReader reader, TorlafenExplNode aNode)
+		private void PasteInEntryGroup(XmlReader reader, AlfaExplNode aNode)
 		{
 			ADIF_Scheme scheme = GetCurrentScheme(aNode);
 			ADIF_Entry entry = GetCurrentEntry(aNode);
-			TorlafenExplNode entryNode = GetCurrentEntryNode(aNode);
+			AlfaExplNode entryNode = GetCurrentEntryNode(aNode);
 			
 			while (reader.Read())
 			{
@@ -531,7 +531,7 @@ namespace ZendeLin
 		/// Replaces the selected attribute in its entry's list at the same position. The new
 		/// attribute keeps the old DBColumn, so the column stays unique.
 		/// </summary>
-		private void PasteInAttribute(XmlReader reader, TorlafenExplNode aNode)
+		private void PasteInAttribute(XmlReader reader, AlfaExplNode aNode)
 		{
 			ADIF_Scheme scheme = GetCurrentScheme(aNode);
 			ADIF_Entry entry = GetCurrentEntry(aNode);
@@ -563,7 +563,7 @@ namespace ZendeLin
 		/// Replaces the selected relation at the same position in the current import entry. Nothing
 		/// is renamed.
 		/// </summary>
-		private void PasteInRelation(XmlReader reader, TorlafenExplNode aNode)
+		private void PasteInRelation(XmlReader reader, AlfaExplNode aNode)
 		{
 			ADIF_ImportScheme scheme = GetCurrentImportScheme(aNode);
 			ADIF_ImportEntry importEntry = GetCurrentImportEntry(aNode);
@@ -594,7 +594,7 @@ namespace ZendeLin
 		/// Replaces the selected index at the same position in the current import entry. objIndex
 		/// is the list position and is not related to the ADIF_Index object.
 		/// </summary>
-		private void PasteInIndex(XmlReader reader, TorlafenExplNode aNode)
+		private void PasteInIndex(XmlReader reader, AlfaExplNode aNode)
 		{
 			ADIF_ImportScheme scheme = GetCurrentImportScheme(aNode);
 			ADIF_ImportEntry importEntry = GetCurrentImportEntry(aNode);

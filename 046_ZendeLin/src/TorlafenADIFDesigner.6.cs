@@ -6,13 +6,13 @@ using System.Security;
 using System.Security.Cryptography;
 using System.Resources;
 
-using TorlafenCore;
+using AlfaCore;
 using ZalveDor;
 using QuanoLix;
 using PrideRen;
 using ms = VantagePointCore.ModuleStatic;
 namespace ZendeLin {
-  public partial class TorlafenADIFDesigner : ExpandDesignerBase {
+  public partial class AlfaADIFDesigner : ExpandDesignerBase {
     /// <summary>
     /// Collection of export schemes edited by this designer; PasteInExportScheme replaces an entry
     /// in place so its position stays the same.
@@ -23,11 +23,11 @@ namespace ZendeLin {
     /// Replaces the SQL command on the selected node with a pasted one, keeping the old command's
     /// Type and Name so the slot keeps its identity in the entry.
     /// </summary>
-    private void PasteInSqlCommand(XmlReader reader, TorlafenExplNode aNode) {
+    private void PasteInSqlCommand(XmlReader reader, AlfaExplNode aNode) {
       ADIF_Scheme aScheme = GetCurrentScheme(aNode);
       ADIF_ICommandContainer aContainer = GetCurrentCommandContainer(aNode);
       ADIF_SqlCommand oldCommand = (ADIF_SqlCommand) aNode.Tag;
-      TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
+      AlfaExplNode parentNode = aNode.Parent as AlfaExplNode;
             
       while ( reader.Read() ) {
         switch ( reader.NodeType ) {
@@ -42,7 +42,7 @@ namespace ZendeLin {
               // A pasted command carrying sub-commands is rejected before any list is changed, so
               // a refused paste leaves the scheme untouched.
               if ( command.SqlCommands.Count > 0 && ! PasteSubCommandsAllowedInEntry(parentEntry) )
-                throw new TorlafenSolutionException(Tr.Translate("SQL sub-commands are not allowed in the selected entry."));
+                throw new AlfaSolutionException(Tr.Translate("SQL sub-commands are not allowed in the selected entry."));
                                 
               // проверка ссылки на родительский объект
               if ( aNode.Parent.Tag is ADIF_SqlCommand ) { // каскадирование
@@ -52,13 +52,13 @@ namespace ZendeLin {
                 int oldIndex = parentCommand.SqlCommands.IndexOfObject(oldCommand);
                 // Checked before RemoveAt, since a missing command gives -1 and RemoveAt would
                 // throw an unexplained range error.
-                if ( oldIndex < 0 ) throw new TorlafenSolutionException(Tr.Translate("The SQL command to replace was not found."));
+                if ( oldIndex < 0 ) throw new AlfaSolutionException(Tr.Translate("The SQL command to replace was not found."));
                 parentCommand.SqlCommands.RemoveAt(oldIndex);
                 parentCommand.SqlCommands.Insert(oldIndex, command);
                 parentCommand.SqlCommands[oldIndex].SqlCommands = command.SqlCommands;
               } else {
                 int oldIndex = aContainer.SqlCommands.IndexOfObject(oldCommand);
-                if ( oldIndex < 0 ) throw new TorlafenSolutionException(Tr.Translate("The SQL command to replace was not found."));
+                if ( oldIndex < 0 ) throw new AlfaSolutionException(Tr.Translate("The SQL command to replace was not found."));
                 aContainer.SqlCommands.RemoveAt(oldIndex);
                 aContainer.SqlCommands.Insert(oldIndex, command);
                 aContainer.SqlCommands[oldIndex].SqlCommands = command.SqlCommands;
@@ -91,7 +91,7 @@ namespace ZendeLin {
     /// Overwrites the selected workflow entry in place from the pasted XML; only the name survives
     /// the paste.
     /// </summary>
-    private void PasteInWorkflowEntry(XmlReader reader, TorlafenExplNode aNode) {
+    private void PasteInWorkflowEntry(XmlReader reader, AlfaExplNode aNode) {
       ADIF_Scheme aScheme = GetCurrentScheme(aNode);
       ADIF_WorkflowEntry entry = (ADIF_WorkflowEntry) aNode.Tag;
 
@@ -126,7 +126,7 @@ namespace ZendeLin {
     /// Same in-place overwrite as for workflow entries, without the expand-mode accessibility
     /// reset.
     /// </summary>
-    private void PasteInEventEntry(XmlReader reader, TorlafenExplNode aNode) {
+    private void PasteInEventEntry(XmlReader reader, AlfaExplNode aNode) {
       ADIF_Scheme aScheme = GetCurrentScheme(aNode);
       ADIF_EventEntry entry = (ADIF_EventEntry) aNode.Tag;
 
@@ -150,7 +150,7 @@ namespace ZendeLin {
     /// The pasted element decides the action: a whole export scheme replaces the selected one,
     /// while export sets and entries are added as new children.
     /// </summary>
-    private void PasteInExportScheme(XmlReader reader, TorlafenExplNode aNode) {
+    private void PasteInExportScheme(XmlReader reader, AlfaExplNode aNode) {
       ADIF_ExportScheme parentScheme = (ADIF_ExportScheme) aNode.Tag;
 
       while ( reader.Read() ) {
@@ -265,7 +265,7 @@ namespace ZendeLin {
     /// On an export set node, pasting a set replaces it at the same index with the old name;
     /// pasting an entry or SQL command adds a child to the set.
     /// </summary>
-    private void PasteInExportSource(XmlReader reader, TorlafenExplNode aNode) {
+    private void PasteInExportSource(XmlReader reader, AlfaExplNode aNode) {
       ADIF_ExportScheme aScheme = GetCurrentExportScheme(aNode);
       ADIF_ExportSet exportSet = (ADIF_ExportSet) aNode.Tag;
       
@@ -370,7 +370,7 @@ namespace ZendeLin {
     /// Pasting an ExportEntry replaces the selected entry in whichever list holds it; pasting an
     /// Attribute appends it to the entry.
     /// </summary>
-    private void PasteInExportEntry(XmlReader reader, TorlafenExplNode aNode) {
+    private void PasteInExportEntry(XmlReader reader, AlfaExplNode aNode) {
       ADIF_ExportScheme aScheme = GetCurrentExportScheme(aNode);
       ADIF_ExportEntry entry = (ADIF_ExportEntry) aNode.Tag;
       

@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 using System.Windows;
 using System.Reflection;
 using System.ComponentModel.Design;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using FlexCel.Report;
@@ -11,19 +11,19 @@ using FlexCel.XlsAdapter;
 
 namespace ZendeLin
 {
-	public partial class TorlafenADIFDesigner : ExpandDesignerBase
+	public partial class AlfaADIFDesigner : ExpandDesignerBase
 	{
 		/// <summary>
 		/// Adds one folder node holding only the commands of the given type; its tag pairs the
 		/// nearest command container with that type, so menu actions on the folder know where new
 		/// commands belong.
 		/// </summary>
-		void CreateSqlNodes(TorlafenExplNode aParentNode, ADIF_SqlCommandArray sqlCommands, string sqlType)
+		void CreateSqlNodes(AlfaExplNode aParentNode, ADIF_SqlCommandArray sqlCommands, string sqlType)
 		{
 			ADIF_ICommandContainer container = GetCurrentCommandContainer(aParentNode);
 			// The folder caption is the translated label plus the type, for example "SQL Commands
 			// - Insert".
-			TorlafenExplNode cmdGroupNode = aParentNode.CreateNode(Tr.Translate("SQL Commands") + " - " + sqlType) as TorlafenExplNode;
+			AlfaExplNode cmdGroupNode = aParentNode.CreateNode(Tr.Translate("SQL Commands") + " - " + sqlType) as AlfaExplNode;
 			cmdGroupNode.Picture = "Folder";
 			cmdGroupNode.Tag = new ADIF_CommandGroup(container, sqlType);
 			cmdGroupNode.HasMenu = true;
@@ -37,9 +37,9 @@ namespace ZendeLin
 		}
 
 
-		TorlafenExplNode CreateSqlCommandNode(TorlafenExplNode aParentNode, ADIF_SqlCommand aCmd)
+		AlfaExplNode CreateSqlCommandNode(AlfaExplNode aParentNode, ADIF_SqlCommand aCmd)
 		{
-			TorlafenExplNode cmdNode = aParentNode.CreateNode(aCmd.Name) as TorlafenExplNode;
+			AlfaExplNode cmdNode = aParentNode.CreateNode(aCmd.Name) as AlfaExplNode;
 			cmdNode.HasMenu = true;
 			SetNodeImage(cmdNode, aCmd);
 
@@ -52,9 +52,9 @@ namespace ZendeLin
 			return cmdNode;
 		}
 
-		TorlafenExplNode CreateSqlSubCommandNode(TorlafenExplNode aCmdNode, ADIF_SqlCommand aSubCmd)
+		AlfaExplNode CreateSqlSubCommandNode(AlfaExplNode aCmdNode, ADIF_SqlCommand aSubCmd)
 		{
-			TorlafenExplNode cmdNode = aCmdNode.CreateNode(aSubCmd.Name) as TorlafenExplNode;
+			AlfaExplNode cmdNode = aCmdNode.CreateNode(aSubCmd.Name) as AlfaExplNode;
 			cmdNode.HasMenu = true;
 			SetNodeImage(cmdNode, aSubCmd);
 
@@ -68,9 +68,9 @@ namespace ZendeLin
 		/// The node is created with an empty caption; BuildEntryGroupItemNode clears its children
 		/// and sets the image from the object.
 		/// </summary>
-		TorlafenExplNode CreateEntryGroupItemNode(TorlafenExplNode aGroupNode, object anObj)
+		AlfaExplNode CreateEntryGroupItemNode(AlfaExplNode aGroupNode, object anObj)
 		{
-			TorlafenExplNode entryNode = aGroupNode.CreateNode("") as TorlafenExplNode;
+			AlfaExplNode entryNode = aGroupNode.CreateNode("") as AlfaExplNode;
 			entryNode.HasMenu = true;
 			BuildEntryGroupItemNode(entryNode, anObj);
 			
@@ -91,7 +91,7 @@ namespace ZendeLin
 				for (int cmdIndex = 0; cmdIndex < attr.XmlAttributes.Count; cmdIndex++)
 				{
 					ADIF_XmlAttribute xAttr = attr.XmlAttributes[cmdIndex];
-					TorlafenExplNode uiAttrNode = entryNode.CreateNode("") as TorlafenExplNode;
+					AlfaExplNode uiAttrNode = entryNode.CreateNode("") as AlfaExplNode;
 					uiAttrNode.HasMenu = true;
 					SetNodeImage(uiAttrNode, xAttr);
 				}
@@ -100,7 +100,7 @@ namespace ZendeLin
 			return entryNode;
 		}
 
-		void BuildEntryGroupItemNode(TorlafenExplNode aNode, object anObj)
+		void BuildEntryGroupItemNode(AlfaExplNode aNode, object anObj)
 		{
 			aNode.ClearNodes();
 
@@ -111,9 +111,9 @@ namespace ZendeLin
 		/// <summary>
 		/// Nothing is created when the entry has no group node with this tag.
 		/// </summary>
-		void CreateEntryItemNode(TorlafenExplNode anEntryNode, object aGroupTag, object anObj)
+		void CreateEntryItemNode(AlfaExplNode anEntryNode, object aGroupTag, object anObj)
 		{
-			TorlafenExplNode groupNode = GetEntryGroupNode(anEntryNode, aGroupTag);
+			AlfaExplNode groupNode = GetEntryGroupNode(anEntryNode, aGroupTag);
 			if (groupNode != null)
 			{
 				CreateEntryGroupItemNode(groupNode, anObj);
@@ -124,14 +124,14 @@ namespace ZendeLin
 		/// Finds the child whose tag is the same instance as the group tag; returns null when none
 		/// matches or the node has no children.
 		/// </summary>
-		TorlafenExplNode GetEntryGroupNode(TorlafenExplNode anEntryNode, object aGroupTag)
+		AlfaExplNode GetEntryGroupNode(AlfaExplNode anEntryNode, object aGroupTag)
 		{
-			TorlafenExplNode groupNode = null;
+			AlfaExplNode groupNode = null;
 
 			if (anEntryNode.Nodes != null)
 				for (int i = 0; i < anEntryNode.Nodes.Count; i++)
 				{
-					TorlafenExplNode node = anEntryNode.Nodes[i] as TorlafenExplNode;
+					AlfaExplNode node = anEntryNode.Nodes[i] as AlfaExplNode;
 					// Tags are compared by reference, so an equal but separate object is not
 					// found.
 					if (node.Tag == aGroupTag)
@@ -147,7 +147,7 @@ namespace ZendeLin
 		/// Walks up from the node itself through its parents and returns the first node whose tag
 		/// is an instance of the type, or null at the root; the node itself is tested first.
 		/// </summary>
-		TorlafenExplNode GetCurrentTypeNode(TorlafenExplNode aNode, Type aType)
+		AlfaExplNode GetCurrentTypeNode(AlfaExplNode aNode, Type aType)
 		{
 			while (true)
 			{
@@ -158,134 +158,134 @@ namespace ZendeLin
 				else if (aNode.Parent == null)
 					return null;
 				else
-					aNode = aNode.Parent as TorlafenExplNode;
+					aNode = aNode.Parent as AlfaExplNode;
 			}
 		}
 
-		TorlafenExplNode GetCurrentSchemeNode(TorlafenExplNode aNode)
+		AlfaExplNode GetCurrentSchemeNode(AlfaExplNode aNode)
 		{
 			return GetCurrentTypeNode(aNode, typeof(ADIF_Scheme));
 		}
 
-		ADIF_Scheme GetCurrentScheme(TorlafenExplNode aNode)
+		ADIF_Scheme GetCurrentScheme(AlfaExplNode aNode)
 		{
-			TorlafenExplNode schemeNode = GetCurrentTypeNode(aNode, typeof(ADIF_Scheme));
+			AlfaExplNode schemeNode = GetCurrentTypeNode(aNode, typeof(ADIF_Scheme));
 			if (schemeNode != null)
 				return schemeNode.Tag as ADIF_Scheme;
 			else
 				return null;
 		}
 
-		TorlafenExplNode GetCurrentImportSchemeNode(TorlafenExplNode aNode)
+		AlfaExplNode GetCurrentImportSchemeNode(AlfaExplNode aNode)
 		{
 			return GetCurrentTypeNode(aNode, typeof(ADIF_ImportScheme));
 		}
 
-		ADIF_ImportScheme GetCurrentImportScheme(TorlafenExplNode aNode)
+		ADIF_ImportScheme GetCurrentImportScheme(AlfaExplNode aNode)
 		{
 			// Only this lookup accepts a null node; the others would fail on it inside
 			// GetCurrentTypeNode.
 			if (aNode == null)
 				return null;
-			TorlafenExplNode schemeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ImportScheme));
+			AlfaExplNode schemeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ImportScheme));
 			if (schemeNode != null)
 				return schemeNode.Tag as ADIF_ImportScheme;
 			else
 				return null;
 		}
 
-		TorlafenExplNode GetCurrentExportSchemeNode(TorlafenExplNode aNode)
+		AlfaExplNode GetCurrentExportSchemeNode(AlfaExplNode aNode)
 		{
 			return GetCurrentTypeNode(aNode, typeof(ADIF_ExportScheme));
 		}
 
-		ADIF_ExportScheme GetCurrentExportScheme(TorlafenExplNode aNode)
+		ADIF_ExportScheme GetCurrentExportScheme(AlfaExplNode aNode)
 		{
-			TorlafenExplNode schemeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ExportScheme));
+			AlfaExplNode schemeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ExportScheme));
 			if (schemeNode != null)
 				return schemeNode.Tag as ADIF_ExportScheme;
 			else
 				return null;
 		}
 
-		TorlafenExplNode GetCurrentEntryNode(TorlafenExplNode aNode)
+		AlfaExplNode GetCurrentEntryNode(AlfaExplNode aNode)
 		{
 			return GetCurrentTypeNode(aNode, typeof(ADIF_Entry));
 		}
 
-		ADIF_Entry GetCurrentEntry(TorlafenExplNode aNode)
+		ADIF_Entry GetCurrentEntry(AlfaExplNode aNode)
 		{
-			TorlafenExplNode entryNode = GetCurrentTypeNode(aNode, typeof(ADIF_Entry));
+			AlfaExplNode entryNode = GetCurrentTypeNode(aNode, typeof(ADIF_Entry));
 			if (entryNode != null)
 				return entryNode.Tag as ADIF_Entry;
 			else
 				return null;
 		}
 
-		ADIF_ICommandContainer GetCurrentCommandContainer(TorlafenExplNode aNode)
+		ADIF_ICommandContainer GetCurrentCommandContainer(AlfaExplNode aNode)
 		{
-			TorlafenExplNode entryNode = GetCurrentTypeNode(aNode, typeof(ADIF_ICommandContainer));
+			AlfaExplNode entryNode = GetCurrentTypeNode(aNode, typeof(ADIF_ICommandContainer));
 			if (entryNode != null)
 				return entryNode.Tag as ADIF_ICommandContainer;
 			else
 				return null;
 		}
 
-		TorlafenExplNode GetCurrentCommandContainerNode(TorlafenExplNode aNode)
+		AlfaExplNode GetCurrentCommandContainerNode(AlfaExplNode aNode)
 		{
 			return GetCurrentTypeNode(aNode, typeof(ADIF_ICommandContainer));
 		}
 
-		TorlafenExplNode GetCurrentImportEntryNode(TorlafenExplNode aNode)
+		AlfaExplNode GetCurrentImportEntryNode(AlfaExplNode aNode)
 		{
 			return GetCurrentTypeNode(aNode, typeof(ADIF_ImportEntry));
 		}
 
-		ADIF_ImportEntry GetCurrentImportEntry(TorlafenExplNode aNode)
+		ADIF_ImportEntry GetCurrentImportEntry(AlfaExplNode aNode)
 		{
-			TorlafenExplNode iEntryNode = GetCurrentTypeNode(aNode, typeof(ADIF_ImportEntry));
+			AlfaExplNode iEntryNode = GetCurrentTypeNode(aNode, typeof(ADIF_ImportEntry));
 			if (iEntryNode != null)
 				return iEntryNode.Tag as ADIF_ImportEntry;
 			else
 				return null;
 		}
 
-		TorlafenExplNode GetCurrentImportSetNode(TorlafenExplNode aNode)
+		AlfaExplNode GetCurrentImportSetNode(AlfaExplNode aNode)
 		{
 			return GetCurrentTypeNode(aNode, typeof(ADIF_ImportSet));
 		}
 
-		ADIF_ImportSet GetCurrentImportSource(TorlafenExplNode aNode)
+		ADIF_ImportSet GetCurrentImportSource(AlfaExplNode aNode)
 		{
-			TorlafenExplNode iSourceNode = GetCurrentTypeNode(aNode, typeof(ADIF_ImportSet));
+			AlfaExplNode iSourceNode = GetCurrentTypeNode(aNode, typeof(ADIF_ImportSet));
 			if (iSourceNode != null)
 				return iSourceNode.Tag as ADIF_ImportSet;
 			else
 				return null;
 		}
 
-		TorlafenExplNode GetCurrentExportSetNode(TorlafenExplNode aNode)
+		AlfaExplNode GetCurrentExportSetNode(AlfaExplNode aNode)
 		{
 			return GetCurrentTypeNode(aNode, typeof(ADIF_ExportSet));
 		}
 
-		ADIF_ExportSet GetCurrentExportSource(TorlafenExplNode aNode)
+		ADIF_ExportSet GetCurrentExportSource(AlfaExplNode aNode)
 		{
-			TorlafenExplNode iSourceNode = GetCurrentTypeNode(aNode, typeof(ADIF_ExportSet));
+			AlfaExplNode iSourceNode = GetCurrentTypeNode(aNode, typeof(ADIF_ExportSet));
 			if (iSourceNode != null)
 				return iSourceNode.Tag as ADIF_ExportSet;
 			else
 				return null;
 		}
 
-		TorlafenExplNode GetCurrentExportEntryNode(TorlafenExplNode aNode)
+		AlfaExplNode GetCurrentExportEntryNode(AlfaExplNode aNode)
 		{
 			return GetCurrentTypeNode(aNode, typeof(ADIF_ExportEntry));
 		}
 
-		ADIF_ExportEntry GetCurrentExportEntry(TorlafenExplNode aNode)
+		ADIF_ExportEntry GetCurrentExportEntry(AlfaExplNode aNode)
 		{
-			TorlafenExplNode iEntryNode = GetCurrentTypeNode(aNode, typeof(ADIF_ExportEntry));
+			AlfaExplNode iEntryNode = GetCurrentTypeNode(aNode, typeof(ADIF_ExportEntry));
 			if (iEntryNode != null)
 				return iEntryNode.Tag as ADIF_ExportEntry;
 			else
@@ -295,16 +295,16 @@ namespace ZendeLin
 		/// <summary>
 		/// Walks up to the first scheme tag, the same as GetCurrentScheme but by recursion.
 		/// </summary>
-		ADIF_Scheme GetScheme(TorlafenExplNode aNode)
+		ADIF_Scheme GetScheme(AlfaExplNode aNode)
 		{
 			if (aNode.Tag is ADIF_Scheme)
 				return aNode.Tag as ADIF_Scheme;
 			else if (aNode.Parent != null)
-				return GetScheme(aNode.Parent as TorlafenExplNode);
+				return GetScheme(aNode.Parent as AlfaExplNode);
 			else
 				return null;
 		}
-		protected override WebDesignerMenu GetTreeNodeMenu(TorlafenExplNode aNode)
+		protected override WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
 		{
 			WebDesignerMenu menu = new WebDesignerMenu();
 			FillContextMenu(menu, aNode);
@@ -314,7 +314,7 @@ namespace ZendeLin
 
 			return menu;
 		}
-		public void FillContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+		public void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
 		{
 			if (aNode == null)
 				return;
@@ -350,11 +350,11 @@ namespace ZendeLin
 			aMenu.CreateNavigationMenu();
 		}
 
-		bool CanCreateDeleteEntry(TorlafenExplNode aNode)
+		bool CanCreateDeleteEntry(AlfaExplNode aNode)
 		{
 			// Cut and delete are only offered for serializable tags that are not table usage
 			// entries; with no expansion active the answer is then always true.
-			if (aNode == null || aNode.Tag == null || !(aNode.Tag is ITorlafenXmlSerializable) || aNode.Tag is DatabaseTableUsageModel.DatabaseTablesUsage || aNode.Tag is DatabaseTableUsageModel.DatabaseTableUsageEntry)
+			if (aNode == null || aNode.Tag == null || !(aNode.Tag is IAlfaXmlSerializable) || aNode.Tag is DatabaseTableUsageModel.DatabaseTablesUsage || aNode.Tag is DatabaseTableUsageModel.DatabaseTableUsageEntry)
 				return false;
 			
 			// bEnabled is a field shared with the cut and paste checks, so each call must reset it
@@ -382,7 +382,7 @@ namespace ZendeLin
 						
 						// Parameter nodes of a scheme with an Assistant set cannot be deleted even
 						// when the scheme grants Set access.
-						if (bEnabled && (aNode.Tag is TorlafenParameterDef || aNode.Tag == _paramsNode))
+						if (bEnabled && (aNode.Tag is AlfaParameterDef || aNode.Tag == _paramsNode))
 							bEnabled = String.IsNullOrWhiteSpace(((ADIF_Scheme)obj).Assistant);
 					}
 				}
@@ -390,9 +390,9 @@ namespace ZendeLin
 			return bEnabled;
 		}
 
-		bool CanCreateCutEntry(TorlafenExplNode aNode)
+		bool CanCreateCutEntry(AlfaExplNode aNode)
 		{
-			if (aNode == null || aNode.Tag == null || !(aNode.Tag is ITorlafenXmlSerializable) || aNode.Tag is DatabaseTableUsageModel.DatabaseTablesUsage || aNode.Tag is DatabaseTableUsageModel.DatabaseTableUsageEntry)
+			if (aNode == null || aNode.Tag == null || !(aNode.Tag is IAlfaXmlSerializable) || aNode.Tag is DatabaseTableUsageModel.DatabaseTablesUsage || aNode.Tag is DatabaseTableUsageModel.DatabaseTableUsageEntry)
 				return false;
 			
 			bEnabled = true;
@@ -414,7 +414,7 @@ namespace ZendeLin
 						if (obj != null)
 							bEnabled = obj.Accessibility == QuanoLix.Accessibility.Set;
 						
-						if (bEnabled && (aNode.Tag is TorlafenParameterDef || aNode.Tag == _paramsNode))
+						if (bEnabled && (aNode.Tag is AlfaParameterDef || aNode.Tag == _paramsNode))
 							bEnabled = String.IsNullOrWhiteSpace(((ADIF_Scheme)obj).Assistant);
 					}
 				}
@@ -422,17 +422,17 @@ namespace ZendeLin
 			return bEnabled;
 		}
 					
-		bool CanCreateCopyEntry(TorlafenExplNode aNode)
+		bool CanCreateCopyEntry(AlfaExplNode aNode)
 		{
 			// Copy ignores access rights: any serializable tag outside the table usage model can
 			// be copied.
 			bool bEnabled = false;
-			if (aNode != null && aNode.Tag != null && aNode.Tag is ITorlafenXmlSerializable && !(aNode.Tag is DatabaseTableUsageModel.DatabaseTablesUsage) && !(aNode.Tag is DatabaseTableUsageModel.DatabaseTableUsageEntry))
+			if (aNode != null && aNode.Tag != null && aNode.Tag is IAlfaXmlSerializable && !(aNode.Tag is DatabaseTableUsageModel.DatabaseTablesUsage) && !(aNode.Tag is DatabaseTableUsageModel.DatabaseTableUsageEntry))
 				bEnabled = true;
 			return bEnabled;
 		}
 
-		bool CanCreatePasteEntry(TorlafenExplNode aNode)
+		bool CanCreatePasteEntry(AlfaExplNode aNode)
 		{
 			if (aNode.Tag is DatabaseTableUsageModel.DatabaseTablesUsage || aNode.Tag is DatabaseTableUsageModel.DatabaseTableUsageEntry)
 				return false;
@@ -472,7 +472,7 @@ namespace ZendeLin
 		/// Returns false for a null node and true when no expansion is active; otherwise a scheme
 		/// with no access blocks all changes.
 		/// </summary>
-		bool CanChangeScheme(TorlafenExplNode aNode)
+		bool CanChangeScheme(AlfaExplNode aNode)
 		{
 			if (aNode == null)
 				return false;

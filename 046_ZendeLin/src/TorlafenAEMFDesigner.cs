@@ -1,8 +1,8 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design;
-using TorlafenCore.Events;
-using TorlafenCore.DatabaseTableUsageModel;
+using AlfaCore;
+using AlfaCore.Design;
+using AlfaCore.Events;
+using AlfaCore.DatabaseTableUsageModel;
 using ZendeLin.ExpandWeb_Old;
 using PrideRen;
 using PrideRen.Expand;
@@ -14,14 +14,14 @@ using System.IO;
 using System.Text;
 using System.Xml;
 
-using static TorlafenCore.Events.AEMF_EventTemplate;
-using static TorlafenCore.DatabaseTableUsageModel.DatabaseTableUsageEntry;
+using static AlfaCore.Events.AEMF_EventTemplate;
+using static AlfaCore.DatabaseTableUsageModel.DatabaseTableUsageEntry;
 
 namespace ZendeLin {
-    public class TorlafenAEMFDesigner : ExpandDesignerBase_OLD {
+    public class AlfaAEMFDesigner : ExpandDesignerBase_OLD {
         public const string ModuleName = "AEMFDesigner";
 
-        private TorlafenExplNode root;
+        private AlfaExplNode root;
         private EventManager eventMan;
         private AEMF_EventTemplateArray prototypes;
 
@@ -38,7 +38,7 @@ namespace ZendeLin {
         private NamedTObject<string> _paramsNode = new NamedTObject<string>("Parameters", "Parameters");
         private ResourceBundleDesigner anResourceBundleDesign;
 
-        public TorlafenAEMFDesigner(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl) {
+        public AlfaAEMFDesigner(AlfaView aView, AlfaControl aControl) : base(aView, aControl) {
             settingsKey = ModuleName;
             eventMan = ms.EventManager;
             anResourceBundleDesign = new ResourceBundleDesigner(aView, this, aControl);
@@ -55,8 +55,8 @@ namespace ZendeLin {
         public override void Init() {
             base.Init();
 
-            explorer = new TorlafenExplorer(ms);
-            grid = new TorlafenPresentationPropertyGrid(ms, this);
+            explorer = new AlfaExplorer(ms);
+            grid = new AlfaPresentationPropertyGrid(ms, this);
             grid.Id = id + "_grid";
             RescanTree(null);
             anResourceBundleDesign.RescanTreeResBundle(null);
@@ -104,7 +104,7 @@ namespace ZendeLin {
             base.PreprocessEvent(e);
         }
 
-        protected override WebDesignerMenu GetTreeNodeMenu(TorlafenExplNode aNode) {
+        protected override WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode) {
             WebDesignerMenu menu = new WebDesignerMenu();
 
             FillContextMenu(menu, aNode);
@@ -113,12 +113,12 @@ namespace ZendeLin {
             return menu;
         }
 
-        public override void SetPropertyGridObject(TorlafenExplNode aNode) {
+        public override void SetPropertyGridObject(AlfaExplNode aNode) {
             state.GridChanged = true;
             if (aNode == null || grid == null) return;
 
             grid.SelectedObject = null;
-            TorlafenObjDescriptor descr = null;
+            AlfaObjDescriptor descr = null;
             if (aNode.Tag is AEMF_WorkflowEventTemplate) {
                 descr = new AEMF_WorkflowEventDescriptor(grid, aNode.Tag as AEMF_WorkflowEventTemplate);
             } else if (aNode.Tag is AEMF_AdifImportEventTemplate) {
@@ -133,15 +133,15 @@ namespace ZendeLin {
                 descr = new AEMF_TaskEventDescriptor(grid, aNode.Tag as AEMF_TaskEventTemplate);
             } else if (aNode.Tag is AEMF_PublicationEventTemplate) {
                 descr = new AEMF_PublicationEventDescriptor(grid, aNode.Tag as AEMF_PublicationEventTemplate);
-            } else if (aNode.Tag is TorlafenParameterDef) {
-                TorlafenParameterDef def = aNode.Tag as TorlafenParameterDef;
+            } else if (aNode.Tag is AlfaParameterDef) {
+                AlfaParameterDef def = aNode.Tag as AlfaParameterDef;
 
                 // The parameter node sits under the "Parameters" folder, which sits under the
                 // template. That makes the grandparent the owning template.
                 AEMF_EventTemplate parent = aNode.Parent.Parent.Tag as AEMF_EventTemplate;
                 if (parent != null) {
                     // The last flag is false only for ADIF import task events.
-                    descr = new TorlafenParameterDefDescriptor(grid, def, parent.Parameters, true, parent.EventType != EventTypes.AdifImportTaskEvent);
+                    descr = new AlfaParameterDefDescriptor(grid, def, parent.Parameters, true, parent.EventType != EventTypes.AdifImportTaskEvent);
                 }
             } else if (aNode.Tag is DatabaseTableUsageEntry) {
                 // Table usage entries sit under the "Table Usage" group, which sits under the
@@ -156,7 +156,7 @@ namespace ZendeLin {
                 if (tablesUsageGroup != null) {
                     // An entry can be modified only while the expand manager is active and the
                     // owning template is not Public.
-                    bool canModifyEntry = isExpManagerActivated && parent.Accessibility != TorlafenAccessibility.Public;
+                    bool canModifyEntry = isExpManagerActivated && parent.Accessibility != AlfaAccessibility.Public;
                     bool isAdifTemplate = parent is AEMF_AdifEventTemplate;
 
                     descr = new TableUsageDesignDescriptor(grid, aNode.Tag as DatabaseTableUsageEntry,
@@ -174,10 +174,10 @@ namespace ZendeLin {
             }
         }
 
-        public void OnNodeChanged(object sender, TorlafenDEventArgs e) {
+        public void OnNodeChanged(object sender, AlfaDEventArgs e) {
             state.Clear();
             state.GridChanged = true;
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
             // A string tag marks a group node, which has nothing to edit.
             if (node == null || node.Tag is string) return;
             state.Node = node;
@@ -214,7 +214,7 @@ namespace ZendeLin {
                 } else if (e.Property.Name == GROUP) {
                     // CreateEventNode finds or creates the node for the new group and builds the
                     // template under it. The old node is removed only when that succeeded.
-                    TorlafenExplNode itsParent = CreateEventNode(anObj, anObj);
+                    AlfaExplNode itsParent = CreateEventNode(anObj, anObj);
                     if (itsParent != null) {
                         node.Remove();
                         SelectedNode = itsParent;
@@ -265,8 +265,8 @@ namespace ZendeLin {
                 // touching any template's tech info.
                 SetChanges(null);
                 CreateEventTemplateTree(anObj);
-            } else if (obj is TorlafenParameterDef) {
-                TorlafenParameterDef parameter = obj as TorlafenParameterDef;
+            } else if (obj is AlfaParameterDef) {
+                AlfaParameterDef parameter = obj as AlfaParameterDef;
                 // The owning template is two levels up, above the "Parameters" folder.
                 AEMF_TaskEventTemplate anParent = SelectedNode.Parent.Parent.Tag as AEMF_TaskEventTemplate;
 
@@ -292,7 +292,7 @@ namespace ZendeLin {
             }
         }
 
-        public void FillContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode) {
+        public void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode) {
             if (aNode == null) return;
 
             if (this.anResourceBundleDesign.FillContextMenu(aMenu, aNode)) {
@@ -318,17 +318,17 @@ namespace ZendeLin {
             aMenu.CreateNavigationMenu();
         }
 
-        public bool CanCreateCopyEntry(TorlafenExplNode aNode) {
+        public bool CanCreateCopyEntry(AlfaExplNode aNode) {
             return true;
         }
 
-        public bool CanCreateCutEntry(TorlafenExplNode aNode) {
+        public bool CanCreateCutEntry(AlfaExplNode aNode) {
             // Design mode allows everything. Otherwise only Public templates that are not Active
             // can be cut.
             if (IsDesignMode) return true;
 
             //cannot delete parameters of events
-            if (aNode.Tag is TorlafenParameterDef) return false;
+            if (aNode.Tag is AlfaParameterDef) return false;
 
             //cannot delete tables usage
             if (aNode.Tag is DatabaseTablesUsage) return false;
@@ -337,29 +337,29 @@ namespace ZendeLin {
             AEMF_EventTemplate anObj = SelectedNode.Tag as AEMF_EventTemplate;
             if (anObj == null) return false;
 
-            return (anObj.Accessibility == TorlafenAccessibility.Public && anObj.State != DefStates.Active);
+            return (anObj.Accessibility == AlfaAccessibility.Public && anObj.State != DefStates.Active);
         }
 
-        public bool CanCreateDeleteEntry(TorlafenExplNode aNode) {
+        public bool CanCreateDeleteEntry(AlfaExplNode aNode) {
             if (IsDesignMode) return true;
 
             //cannot delete parameters of events
-            if (aNode.Tag is TorlafenParameterDef) return false;
+            if (aNode.Tag is AlfaParameterDef) return false;
 
             DatabaseTableUsageEntry usageEntry = aNode.Tag as DatabaseTableUsageEntry;
             if (usageEntry != null && usageEntry.IsManualEntry) {
                 // A manual table usage entry can be deleted when the template that owns it, two
                 // levels up, is Public.
-                return IsDesignMode || (aNode.Parent.Parent.Tag as AEMF_EventTemplate).Accessibility == TorlafenAccessibility.Public;
+                return IsDesignMode || (aNode.Parent.Parent.Tag as AEMF_EventTemplate).Accessibility == AlfaAccessibility.Public;
             }
 
             AEMF_EventTemplate anObj = SelectedNode.Tag as AEMF_EventTemplate;
             if (anObj == null) return false;
 
-            return (anObj.Accessibility == TorlafenAccessibility.Public && anObj.State != DefStates.Active);
+            return (anObj.Accessibility == AlfaAccessibility.Public && anObj.State != DefStates.Active);
         }
 
-        public bool CanCreatePasteEntry(TorlafenExplNode aNode) {
+        public bool CanCreatePasteEntry(AlfaExplNode aNode) {
             // Paste is offered only when the shared clipboard holds non-blank text.
             if (String.IsNullOrWhiteSpace(this.ModelSource.ExpandManager.Clipboard)) {
                 return false;
@@ -371,10 +371,10 @@ namespace ZendeLin {
             AEMF_EventTemplate anObj = SelectedNode.Tag as AEMF_EventTemplate;
             if (anObj == null) return false;
 
-            return (anObj.Accessibility == TorlafenAccessibility.Public && anObj.State != DefStates.Active);
+            return (anObj.Accessibility == AlfaAccessibility.Public && anObj.State != DefStates.Active);
         }
 
-        private void FillObjectContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode) {
+        private void FillObjectContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode) {
             // Creation and bulk state commands appear only on the root node and on group nodes.
             if (aNode == root || GROUP.Equals(aNode.Tag)) {
                 aMenu.AddItem(Tr.Translate("Create New ADIF Import Event Template"), "CmCreateAdifImportEventTemplate");
@@ -437,17 +437,17 @@ namespace ZendeLin {
                 var parent = aNode.Parent.Tag as AEMF_EventTemplate;
                 // Manual table usage can be added only while the template is in Plan, and only in
                 // design mode or for a Public template.
-                if (parent.State == DefStates.Plan && (IsDesignMode || TorlafenDesignLightInfoUtiliies.IsPublic(parent))) {
+                if (parent.State == DefStates.Plan && (IsDesignMode || AlfaDesignLightInfoUtiliies.IsPublic(parent))) {
                     aMenu.AddItem(Tr.Translate("Add Table Usage..."), "CmAddTableUsageManually");
                     aMenu.AddSeparator();
                 }
             }
         }
 
-        private void CreateTablesUsageGroup(TorlafenExplNode aParentNode, DatabaseTablesUsage aUsage, object aSelObj) {
+        private void CreateTablesUsageGroup(AlfaExplNode aParentNode, DatabaseTablesUsage aUsage, object aSelObj) {
             // The group is inserted at index 0, so "Table Usage" always comes before the
             // "Parameters" folder that BuildEventNode adds after it.
-            TorlafenExplNode node = aParentNode.CreateInsertNode(0, Tr.Translate("Table Usage")) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateInsertNode(0, Tr.Translate("Table Usage")) as AlfaExplNode;
 
             node.Tag = aUsage;
             node.Picture = "TableUsage.png";
@@ -459,17 +459,17 @@ namespace ZendeLin {
             }
         }
 
-        private void BuildTableUsageNode(TorlafenExplNode aUsageNode, DatabaseTablesUsage aUsage, object aSelObj) {
+        private void BuildTableUsageNode(AlfaExplNode aUsageNode, DatabaseTablesUsage aUsage, object aSelObj) {
             aUsageNode.Nodes?.Clear();
             List<DatabaseTableUsageEntry> orderedTableUsageList = TableUsageOrderingProvider.GetOrderedTableUsageEntries(aUsage);
 
             foreach (var tableUsage in orderedTableUsageList) {
-                TorlafenExplNode anodeTableUsage = aUsageNode.CreateNode(String.Empty) as TorlafenExplNode;
+                AlfaExplNode anodeTableUsage = aUsageNode.CreateNode(String.Empty) as AlfaExplNode;
                 SetTableUsageEntryNodeProperties(anodeTableUsage, tableUsage);
             }
         }
 
-        private void SetTableUsageEntryNodeProperties(TorlafenExplNode entryNode, DatabaseTableUsageEntry entry) {
+        private void SetTableUsageEntryNodeProperties(AlfaExplNode entryNode, DatabaseTableUsageEntry entry) {
             string modeCaption = entry.UsageMode == TableUsageMode.Write ? Tr.Translate("Write") : Tr.Translate("Read");
             String tableUsageText = entry.TableName + " (" + modeCaption + ")";
             entryNode.Text = tableUsageText;
@@ -513,7 +513,7 @@ namespace ZendeLin {
             DatabaseTableUsageEntry anEntry = SelectedNode.Tag as DatabaseTableUsageEntry;
             if (anEntry == null) return;
 
-            TorlafenExplNode anParentNode = SelectedNode.Parent as TorlafenExplNode;
+            AlfaExplNode anParentNode = SelectedNode.Parent as AlfaExplNode;
 
             DatabaseTablesUsage tablesUsageGroup = anParentNode?.Tag as DatabaseTablesUsage;
             if (tablesUsageGroup == null) return;
@@ -565,7 +565,7 @@ namespace ZendeLin {
         internal void CmPaste(PresentationEvent ev) {
             state.Clear();
 
-            TorlafenExplNode aNode = SelectedNode;
+            AlfaExplNode aNode = SelectedNode;
             if (aNode == null) return;
 
             string buff = this.ModelSource.ExpandManager.Clipboard;
@@ -598,7 +598,7 @@ namespace ZendeLin {
             } catch (Exception ee) {
                 // Every failure reaches the state as a TorlafenSolutionException. Other exception
                 // types are wrapped first.
-                if (!(ee is TorlafenSolutionException)) ee = new TorlafenSolutionException(ee);
+                if (!(ee is AlfaSolutionException)) ee = new AlfaSolutionException(ee);
                 state.SetError(ee);
             } finally {
                 if (ms != null) ms.Close();
@@ -608,10 +608,10 @@ namespace ZendeLin {
         internal void CmDelete(PresentationEvent ev) {
             state.Clear();
             try {
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
                 if (aNode == null) return;
 
-                TorlafenExplNode parent = aNode.Parent as TorlafenExplNode;
+                AlfaExplNode parent = aNode.Parent as AlfaExplNode;
 
                 if (aNode.Tag is AEMF_EventTemplate) {
                     // The template leaves the event manager first. Selection moves to the parent
@@ -647,19 +647,19 @@ namespace ZendeLin {
         private string CmCopyEventTemplate() {
             string buff = "";
 
-            TorlafenXmlWriter writer = null;
+            AlfaXmlWriter writer = null;
             StreamReader reader = null;
 
             try {
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
                 if (aNode == null) return buff;
 
                 MemoryStream ms = null;
                 ms = new MemoryStream();
-                writer = new TorlafenXmlWriter(ms, Encoding.UTF8);
+                writer = new AlfaXmlWriter(ms, Encoding.UTF8);
 
                 writer.WriteStartDocument();
-                writer.WriteStartElement("TorlafenEventManager");
+                writer.WriteStartElement("AlfaEventManager");
 
                 // On the root, every template is written. On a group, each child node's tag is
                 // written. On any other node, only its own serializable tag is written.
@@ -669,10 +669,10 @@ namespace ZendeLin {
                     }
                 } else if (GROUP.Equals(aNode.Tag)) {
                     for (int i = 0; i < aNode.Nodes.Count; i++) {
-                        ((ITorlafenXmlSerializable)(aNode.Nodes[i].Tag)).WriteXml(writer);
+                        ((IAlfaXmlSerializable)(aNode.Nodes[i].Tag)).WriteXml(writer);
                     }
-                } else if (aNode.Tag is ITorlafenXmlSerializable) {
-                    ((ITorlafenXmlSerializable)(aNode.Tag)).WriteXml(writer);
+                } else if (aNode.Tag is IAlfaXmlSerializable) {
+                    ((IAlfaXmlSerializable)(aNode.Tag)).WriteXml(writer);
                 }
 
                 writer.WriteEndElement();
@@ -690,7 +690,7 @@ namespace ZendeLin {
             return buff;
         }
 
-        private void CmPasteEventTemplate(XmlTextReader reader, TorlafenExplNode aNode) {
+        private void CmPasteEventTemplate(XmlTextReader reader, AlfaExplNode aNode) {
             // Only the six known element names become templates. Any other element is skipped
             // while reading goes on.
             AEMF_EventTemplateArray anArray = new AEMF_EventTemplateArray();
@@ -727,7 +727,7 @@ namespace ZendeLin {
                         obj.ReadXml(reader);
 
                         if (IsDesignLightMode) {
-                            obj.Accessibility = TorlafenAccessibility.Public;
+                            obj.Accessibility = AlfaAccessibility.Public;
                             obj.Visibility = Visibility.VisibleAdmin;
                         }
 
@@ -799,9 +799,9 @@ namespace ZendeLin {
             // Templates are sorted before grouping, so nodes within each group follow the sorted
             // order.
             ms.EventManager.EventTemplates.Sort();
-            TorlafenStrArray groupArr = ms.EventManager.EventTemplates.GetAllGroups();
+            AlfaStrArray groupArr = ms.EventManager.EventTemplates.GetAllGroups();
             for (int i = 0; i < groupArr.Count; i++) {
-                TorlafenExplNode nodeGroup = root.CreateNode(groupArr[i]) as TorlafenExplNode;
+                AlfaExplNode nodeGroup = root.CreateNode(groupArr[i]) as AlfaExplNode;
                 nodeGroup.Tag = GROUP;
                 nodeGroup.Picture = "EventTemplates.png";
                 nodeGroup.HasMenu = true;
@@ -828,8 +828,8 @@ namespace ZendeLin {
 
         public void RescanTree(object aSelObj) {
             try {
-                explorer.rootNode = new TorlafenExplNode();
-                root = explorer.rootNode.CreateNode(Tr.Translate("Event Templates")) as TorlafenExplNode;
+                explorer.rootNode = new AlfaExplNode();
+                root = explorer.rootNode.CreateNode(Tr.Translate("Event Templates")) as AlfaExplNode;
                 root.HasMenu = true;
                 root.Tag = eventMan;
                 root.Picture = "EventTemplates2.png";
@@ -853,7 +853,7 @@ namespace ZendeLin {
             root.Nodes?.Clear();
 
             ms.EventManager.EventTemplates.Sort();
-            TorlafenStrArray groupArr = ms.EventManager.EventTemplates.GetAllGroups();
+            AlfaStrArray groupArr = ms.EventManager.EventTemplates.GetAllGroups();
             for (int i = 0; i < groupArr.Count; i++) {
                 for (int j = 0; j < ms.EventManager.EventTemplates.Count; j++) {
                     if (ms.EventManager.EventTemplates[j].Group == groupArr[i]) {
@@ -875,9 +875,9 @@ namespace ZendeLin {
             }
         }
 
-        private TorlafenExplNode CreateEventNode(AEMF_EventTemplate anObj, object aSelObj) {
-            TorlafenExplNode retVal = null;
-            TorlafenExplNode itsParent = null;
+        private AlfaExplNode CreateEventNode(AEMF_EventTemplate anObj, object aSelObj) {
+            AlfaExplNode retVal = null;
+            AlfaExplNode itsParent = null;
             // The group node is matched by both the GROUP tag and its text. The first template of
             // a new group creates that node.
             if (anObj.Group != "") {
@@ -890,7 +890,7 @@ namespace ZendeLin {
                     }
                 }
                 if (itsParent == null) {
-                    itsParent = root.CreateNode(anObj.Group) as TorlafenExplNode;
+                    itsParent = root.CreateNode(anObj.Group) as AlfaExplNode;
                     itsParent.Tag = GROUP;
                     itsParent.Picture = "EventTemplates.png";
                     itsParent.HasMenu = true;
@@ -904,13 +904,13 @@ namespace ZendeLin {
             return retVal;
         }
 
-        private void CreateParameterGroup(TorlafenExplNode aNode, object aSelObj) {
+        private void CreateParameterGroup(AlfaExplNode aNode, object aSelObj) {
             var anEvent = aNode.Tag as AEMF_EventTemplate;
 
             // Templates that don't support parameters get no "Parameters" folder.
             if (anEvent == null || anEvent.SupportParameters == false) return;
 
-            TorlafenExplNode paramNode = aNode.CreateNode(Tr.Translate("Parameters")) as TorlafenExplNode;
+            AlfaExplNode paramNode = aNode.CreateNode(Tr.Translate("Parameters")) as AlfaExplNode;
             // All parameter folder nodes share one tag object, so they can be told apart from
             // template and entry tags.
             paramNode.Tag = _paramsNode;
@@ -921,8 +921,8 @@ namespace ZendeLin {
             });
         }
 
-        private void CreateParameterNode(TorlafenExplNode aParentNode, TorlafenParameterDef aDef, object aSelObj) {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+        private void CreateParameterNode(AlfaExplNode aParentNode, AlfaParameterDef aDef, object aSelObj) {
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Tag = aDef;
             node.Picture = "";
 
@@ -931,8 +931,8 @@ namespace ZendeLin {
             }
         }
 
-        internal TorlafenExplNode CreateEventNode(TorlafenExplNode aParentNode, AEMF_EventTemplate anObj, object aSelObj) {
-            TorlafenExplNode node = aParentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+        internal AlfaExplNode CreateEventNode(AlfaExplNode aParentNode, AEMF_EventTemplate anObj, object aSelObj) {
+            AlfaExplNode node = aParentNode.CreateNode(anObj.Name) as AlfaExplNode;
             node.Tag = anObj;
             node.HasMenu = true;
             SetNodeImage(node);
@@ -944,21 +944,21 @@ namespace ZendeLin {
             return node;
         }
 
-        internal void BuildEventNode(TorlafenExplNode aNode, AEMF_EventTemplate anObj, object aSelObj) {
+        internal void BuildEventNode(AlfaExplNode aNode, AEMF_EventTemplate anObj, object aSelObj) {
             aNode.Nodes?.Clear();
 
             CreateTablesUsageGroup(aNode, anObj.TablesUsage, aSelObj);
             CreateParameterGroup(aNode, aSelObj);
         }
 
-        private void SetNodeImage(TorlafenExplNode aNode) {
+        private void SetNodeImage(AlfaExplNode aNode) {
             AEMF_EventTemplate anObj = aNode.Tag as AEMF_EventTemplate;
             if (anObj != null) {
                 aNode.Picture = ExpandUtils.GetObjectExplNodePicture(anObj) + ".png";
             } else {
                 // A node that isn't a template refreshes the icons of its direct children instead.
                 // This covers the root and group nodes after bulk state changes.
-                foreach (TorlafenExplNode child in aNode.Nodes) {
+                foreach (AlfaExplNode child in aNode.Nodes) {
                     SetNodeImage(child);
                 }
             }
@@ -970,7 +970,7 @@ namespace ZendeLin {
             // The loop runs backwards because removing a node shifts the indices of the nodes
             // after it.
             for (int i = root.Nodes.Count - 1; i >= 0; i--) {
-                TorlafenExplNode anode = root.Nodes[i];
+                AlfaExplNode anode = root.Nodes[i];
                 if (GROUP.Equals(anode.Tag)) {
                     if (anode.Nodes == null || anode.Nodes.Count == 0) anode.Remove();
                 }
@@ -980,24 +980,24 @@ namespace ZendeLin {
         private void CmSaveAs(PresentationEvent ev) {
             state.Clear();
 
-            TorlafenXmlWriter writer = null;
+            AlfaXmlWriter writer = null;
             try {
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
 
                 // The file name is built from the node text plus a time stamp, made valid, and
                 // placed in the temporary folder. It is registered in TmpFiles, and its path is
                 // returned through ev.Result.
                 String fileName = Utils.CreateFileNameWithTime(aNode.Text, "xml");
                 fileName = Utils.ToValidFileName(fileName);
-                fileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, fileName);
+                fileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, fileName);
                 TmpFiles.Add(fileName);
                 ev.Result = fileName;
 
-                writer = new TorlafenXmlWriter(fileName, Encoding.UTF8);
+                writer = new AlfaXmlWriter(fileName, Encoding.UTF8);
 
                 writer.WriteStartDocument();
 
-                writer.WriteStartElement("TorlafenEventManager");
+                writer.WriteStartElement("AlfaEventManager");
 
                 if (aNode == root) {
                     for (int i = 0; i < ms.EventManager.EventTemplates.Count; i++) {
@@ -1005,16 +1005,16 @@ namespace ZendeLin {
                     }
                 } else if (GROUP.Equals(aNode.Tag)) {
                     for (int i = 0; i < aNode.Nodes.Count; i++) {
-                        ((ITorlafenXmlSerializable)(aNode.Nodes[i].Tag)).WriteXml(writer);
+                        ((IAlfaXmlSerializable)(aNode.Nodes[i].Tag)).WriteXml(writer);
                     }
                 } else {
-                    ITorlafenXmlSerializable obj = aNode.Tag as ITorlafenXmlSerializable;
+                    IAlfaXmlSerializable obj = aNode.Tag as IAlfaXmlSerializable;
                     if (obj != null) obj.WriteXml(writer);
                 }
                 writer.WriteEndElement();
                 writer.WriteEndDocument();
             } catch (Exception ee) {
-                if (!(ee is TorlafenSolutionException)) ee = new TorlafenSolutionException(ee);
+                if (!(ee is AlfaSolutionException)) ee = new AlfaSolutionException(ee);
                 state.SetError(ee);
             } finally {
                 if (writer != null) writer.Close();
@@ -1071,7 +1071,7 @@ namespace ZendeLin {
                 throw new Exception(Tr.Translate("No event templates have been found."));
             }
 
-            TorlafenMMDesignManager anMgr = new TorlafenMMDesignManager(ms);
+            AlfaMMDesignManager anMgr = new AlfaMMDesignManager(ms);
             // bSubstitute true replaces the existing templates, false merges into them.
             anMgr.MergeAEMFEventTemplates(anArray, bSubstitute, IsDesignMode, null);
 
@@ -1079,8 +1079,8 @@ namespace ZendeLin {
             CreateEventTemplateTree(null);
         }
 
-        private void CreateEventTemplateNode(TorlafenExplNode aParentNode, AEMF_EventTemplate anObj, object aSelObj) {
-            TorlafenExplNode node = aParentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+        private void CreateEventTemplateNode(AlfaExplNode aParentNode, AEMF_EventTemplate anObj, object aSelObj) {
+            AlfaExplNode node = aParentNode.CreateNode(anObj.Name) as AlfaExplNode;
             node.Tag = anObj;
             node.HasMenu = true;
             SetNodeImage(node);
@@ -1095,7 +1095,7 @@ namespace ZendeLin {
                 AEMF_EventTemplate anObj = new AEMF_WorkflowEventTemplate();
                 anObj.Name = eventMan.EventTemplates.GetUniqueName("WorkflowEvent");
 
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
                 // The GROUP check identifies a group node, whose text is the group name.
                 if (aNode.Tag is string && GROUP.Equals(aNode.Tag)) {
                     anObj.Group = aNode.Text;
@@ -1103,7 +1103,7 @@ namespace ZendeLin {
 
                 // In design light mode new templates are Public, so they stay editable there.
                 if (IsDesignLightMode) {
-                    anObj.Accessibility = TorlafenAccessibility.Public;
+                    anObj.Accessibility = AlfaAccessibility.Public;
                 }
 
                 SetChanges(anObj);
@@ -1121,13 +1121,13 @@ namespace ZendeLin {
                 AEMF_EventTemplate anObj = new AEMF_AdifImportEventTemplate();
                 anObj.Name = eventMan.EventTemplates.GetUniqueName("ADIFImportEvent");
 
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
                 if (aNode.Tag is string && GROUP.Equals(aNode.Tag)) {
                     anObj.Group = aNode.Text;
                 }
 
                 if (IsDesignLightMode) {
-                    anObj.Accessibility = TorlafenAccessibility.Public;
+                    anObj.Accessibility = AlfaAccessibility.Public;
                 }
 
                 SetChanges(anObj);
@@ -1145,13 +1145,13 @@ namespace ZendeLin {
                 AEMF_EventTemplate anObj = new AEMF_AdifExportEventTemplate();
                 anObj.Name = eventMan.EventTemplates.GetUniqueName("ADIFExportEvent");
 
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
                 if (aNode.Tag is string && GROUP.Equals(aNode.Tag)) {
                     anObj.Group = aNode.Text;
                 }
 
                 if (IsDesignLightMode) {
-                    anObj.Accessibility = TorlafenAccessibility.Public;
+                    anObj.Accessibility = AlfaAccessibility.Public;
                 }
 
                 SetChanges(anObj);
@@ -1169,13 +1169,13 @@ namespace ZendeLin {
                 AEMF_RESTCallEventTemplate anObj = new AEMF_RESTCallEventTemplate();
                 anObj.Name = eventMan.EventTemplates.GetUniqueName("REST_API_CALL");
 
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
                 if (aNode.Tag is string && GROUP.Equals(aNode.Tag)) {
                     anObj.Group = aNode.Text;
                 }
 
                 if (IsDesignLightMode) {
-                    anObj.Accessibility = TorlafenAccessibility.Public;
+                    anObj.Accessibility = AlfaAccessibility.Public;
                 }
 
                 SetChanges(anObj);
@@ -1207,7 +1207,7 @@ namespace ZendeLin {
                 AEMF_EventTemplate anObj = EventManager.CreateTemplate(proto.EventType);
                 XmlSerializableUtils.Copy(proto, proto.XmlElementTag, anObj);
 
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
                 if (aNode.Tag is string && GROUP.Equals(aNode.Tag)) {
                     anObj.Group = aNode.Text;
                 }
@@ -1227,13 +1227,13 @@ namespace ZendeLin {
                 AEMF_TaskEventTemplate anEvent = new AEMF_TaskEventTemplate();
                 anEvent.Name = eventMan.EventTemplates.GetUniqueName("Task");
 
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
                 if (aNode.Tag is string && GROUP.Equals(aNode.Tag)) {
                     anEvent.Group = aNode.Text;
                 }
 
                 if (IsDesignLightMode) {
-                    anEvent.Accessibility = TorlafenAccessibility.Public;
+                    anEvent.Accessibility = AlfaAccessibility.Public;
                 }
 
                 SetChanges(anEvent);
@@ -1260,7 +1260,7 @@ namespace ZendeLin {
 
                     for (int i = 0; i < eventMan.EventTemplates.Count; i++) {
                         // In design light mode, bulk state changes skip private templates.
-                        if (TorlafenDesignLightInfoUtiliies.IsPrivate(eventMan.EventTemplates[i]) && IsDesignLightMode) continue;
+                        if (AlfaDesignLightInfoUtiliies.IsPrivate(eventMan.EventTemplates[i]) && IsDesignLightMode) continue;
 
                         eventMan.EventTemplates[i].State = DefStates.Active;
                         eventMan.EventTemplates[i].Changed = true;
@@ -1270,7 +1270,7 @@ namespace ZendeLin {
                 SetNodeImage(SelectedNode);
 
                 // Change tracking is persisted together with the direct database save.
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
 
                 this.PrepareTreeUpdate(root, SelectedNode.Tag);
             } catch (Exception ee) {
@@ -1284,7 +1284,7 @@ namespace ZendeLin {
                 if (templ != null) {
                     // In design light mode, the state of a template can be changed only when it
                     // isn't private and belongs to a workspace the license allows for design.
-                    return !TorlafenDesignLightInfoUtiliies.IsPrivate(templ) && ms.LicenseManager.IsMatchWorkspaces_Design(templ);
+                    return !AlfaDesignLightInfoUtiliies.IsPrivate(templ) && ms.LicenseManager.IsMatchWorkspaces_Design(templ);
                 }
             }
             return true;
@@ -1301,7 +1301,7 @@ namespace ZendeLin {
                 } else if (SelectedNode == root) {
 
                     for (int i = 0; i < eventMan.EventTemplates.Count; i++) {
-                        if (TorlafenDesignLightInfoUtiliies.IsPrivate(eventMan.EventTemplates[i]) && IsDesignLightMode) continue;
+                        if (AlfaDesignLightInfoUtiliies.IsPrivate(eventMan.EventTemplates[i]) && IsDesignLightMode) continue;
 
                         eventMan.EventTemplates[i].State = DefStates.Plan;
                         eventMan.EventTemplates[i].Changed = true;
@@ -1310,7 +1310,7 @@ namespace ZendeLin {
                 }
                 SetNodeImage(SelectedNode);
 
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
 
                 this.PrepareTreeUpdate(root, SelectedNode.Tag);
             } catch (Exception ee) {
@@ -1329,7 +1329,7 @@ namespace ZendeLin {
                 } else if (SelectedNode == root) {
 
                     for (int i = 0; i < eventMan.EventTemplates.Count; i++) {
-                        if (TorlafenDesignLightInfoUtiliies.IsPrivate(eventMan.EventTemplates[i]) && IsDesignLightMode) continue;
+                        if (AlfaDesignLightInfoUtiliies.IsPrivate(eventMan.EventTemplates[i]) && IsDesignLightMode) continue;
 
                         eventMan.EventTemplates[i].State = DefStates.Retired;
                         eventMan.EventTemplates[i].Changed = true;
@@ -1338,7 +1338,7 @@ namespace ZendeLin {
                 }
                 SetNodeImage(SelectedNode);
 
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
 
                 this.PrepareTreeUpdate(root, SelectedNode.Tag);
             } catch (Exception ee) {
@@ -1358,7 +1358,7 @@ namespace ZendeLin {
 
         private void PrepareTreeUpdateResBundle() {
             // The parent is updated so that sibling bundle nodes are redrawn as well.
-            PrepareTreeUpdate(SelectedNode.Parent as TorlafenExplNode, SelectedNode.Tag);
+            PrepareTreeUpdate(SelectedNode.Parent as AlfaExplNode, SelectedNode.Tag);
         }
 
         private void CmGenerateJsonRequest(PresentationEvent ev) {
@@ -1369,12 +1369,12 @@ namespace ZendeLin {
             try {
                 AEMF_RESTCallEventTemplate requestEvent = SelectedNode.Tag as AEMF_RESTCallEventTemplate;
 
-                TorlafenReport report = ms.ReportManager.GetReport(requestEvent.Report);
+                AlfaReport report = ms.ReportManager.GetReport(requestEvent.Report);
                 if (report == null) {
-                    throw new TorlafenSolutionException(string.Format(Tr.Translate("An attempt to fetch a non-existent report was made."), requestEvent.Report));
+                    throw new AlfaSolutionException(string.Format(Tr.Translate("An attempt to fetch a non-existent report was made."), requestEvent.Report));
                 }
 
-                GeneralQueryExecutor gqe = new GeneralQueryExecutor(ms, TorlafenDbRestrictedUserType.Self, null);
+                GeneralQueryExecutor gqe = new GeneralQueryExecutor(ms, AlfaDbRestrictedUserType.Self, null);
                 // The report query runs as the current user, and each result row becomes a generic
                 // JSON object.
                 DataSet dsObjs = gqe.ExecuteQuery(report.Query, "");
@@ -1422,7 +1422,7 @@ namespace ZendeLin {
             }
         }
 
-        private TorlafenExplNode FindNodeByTag(object aTag) {
+        private AlfaExplNode FindNodeByTag(object aTag) {
             return this.FindNodeByTag(root.Nodes, aTag);
         }
 
@@ -1430,12 +1430,12 @@ namespace ZendeLin {
         /// The search is depth-first and matches by reference. It returns the first node whose tag
         /// is the same instance.
         /// </summary>
-        private TorlafenExplNode FindNodeByTag(TorlafenExplNodeArray nodes, object aTag) {
+        private AlfaExplNode FindNodeByTag(AlfaExplNodeArray nodes, object aTag) {
             for (int i = 0; i < nodes.Count; i++) {
-                TorlafenExplNode n = nodes[i];
+                AlfaExplNode n = nodes[i];
                 if (n.Tag == aTag) return n;
                 else if (n.Nodes != null && n.Nodes.Count > 0) {
-                    TorlafenExplNode subNode = this.FindNodeByTag(n.Nodes, aTag);
+                    AlfaExplNode subNode = this.FindNodeByTag(n.Nodes, aTag);
                     if (subNode != null) return subNode;
                 }
             }
@@ -1443,7 +1443,7 @@ namespace ZendeLin {
         }
 
         public override string GetCommandPrompt(String aCmd) {
-            TorlafenExplNode aNode = SelectedNode;
+            AlfaExplNode aNode = SelectedNode;
             if (aNode == null || aNode.Tag == null) return "";
 
             string prompt = "";
@@ -1458,7 +1458,7 @@ namespace ZendeLin {
                 // For a definition, the generic prompt is replaced by one that depends on whether
                 // other configuration objects use it.
                 if (aNode.Tag is IDefAttributes) {
-                    TorlafenDataSet ds = new TorlafenMMAnalyzer(ms).GetObjectUsage(aNode.Tag as IDefAttributes);
+                    AlfaDataSet ds = new AlfaMMAnalyzer(ms).GetObjectUsage(aNode.Tag as IDefAttributes);
                     if (ds != null && ds.Count > 0) {
                         prompt = Tr.Translate("This object is still referenced in other configuration objects. Deleting it might result in an inconsistent configuration. Do you want to proceed?");
                     } else {

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Events;
+using AlfaCore;
+using AlfaCore.Events;
 using PrideRen;
 using System;
 using System.Collections.Generic;
@@ -12,74 +12,74 @@ namespace ZendeLin
     //Torlafen Design Template
     //The template for design actions; 
     #region Template
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenActionDesignTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaActionDesignTemplate
     {
         /// <summary>
         /// Template behind the wizard action grid; the Type field decides which of the query, event
         /// and workflow fields appear.
         /// </summary>
-        [TorlafenDMember("Technical Name", "Name", Description = "")]
+        [AlfaDMember("Technical Name", "Name", Description = "")]
         public string name;
 
-        [TorlafenDMember("Technical Comment", "TechComment",
-            DesignEditorType = TorlafenPropGridEditorTypes.MultiLineText,
+        [AlfaDMember("Technical Comment", "TechComment",
+            DesignEditorType = AlfaPropGridEditorTypes.MultiLineText,
             Description = "Enter technical information regarding the action.")]
         public string comment;
 
-        [TorlafenDMember("Check via Native Query", "NativeSql_Design", IsEditable = true, Group = "Condition",
-                    EditInExpand = ExpandEditModes.AskWhenModified, DesignEditorType = TorlafenPropGridEditorTypes.TaskReportEditor,
+        [AlfaDMember("Check via Native Query", "NativeSql_Design", IsEditable = true, Group = "Condition",
+                    EditInExpand = ExpandEditModes.AskWhenModified, DesignEditorType = AlfaPropGridEditorTypes.TaskReportEditor,
                     Description = "Define an native SQL query using the Briritor Query Builder.")]
         public string nativeSql;
 
-        [TorlafenDMember("Event Template", "EventTemplate_Design", HasConverter = true)] 
+        [AlfaDMember("Event Template", "EventTemplate_Design", HasConverter = true)] 
         public string eventTempl;
 
-        [TorlafenDMember("Workflow Template", "WorkflowTemplate_Design", HasConverter = true)]
+        [AlfaDMember("Workflow Template", "WorkflowTemplate_Design", HasConverter = true)]
         public string wfTempl;
 
-        [TorlafenDMember("Group", "Group", HasConverter = true)]
+        [AlfaDMember("Group", "Group", HasConverter = true)]
         public string group;
 
-        [TorlafenDMember("Type", "Type")]
-        public TorlafenActionDef.Types type;
+        [AlfaDMember("Type", "Type")]
+        public AlfaActionDef.Types type;
 
-        [TorlafenDMember("Action State", "State",     
+        [AlfaDMember("Action State", "State",     
                     IsEditable = false, IsReadOnly = true, Description = "The object state of the action.")]
         public DefStates state;
 
-        [TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types")]
+        [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types")]
         public Visibility visibility;
 
         /// <summary>
         /// Nested editor is resolved by name through IxviDexInfoTemplate.
         /// </summary>
-        [TorlafenDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
+        [AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description = "Contains information about the implementation.")]
         public int techInfo;
     }
 
     #endregion
 
-    public class TorlafenActionDesignDescriptor : TorlafenObjDescriptor
+    public class AlfaActionDesignDescriptor : AlfaObjDescriptor
     {
-        private TorlafenActionDef actionDef;
+        private AlfaActionDef actionDef;
 
 
         /// <summary>
         /// Stores the definition before EnableFields, which reads its Type.
         /// </summary>
-        public TorlafenActionDesignDescriptor(ITorlafenPropertyGrid aGrid, TorlafenActionDef aDef)
-            : base(aGrid, aDef, "Wizard Action Definition", typeof(TorlafenActionDesignTemplate).FullName + "," + System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name)
+        public AlfaActionDesignDescriptor(IAlfaPropertyGrid aGrid, AlfaActionDef aDef)
+            : base(aGrid, aDef, "Wizard Action Definition", typeof(AlfaActionDesignTemplate).FullName + "," + System.Reflection.MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name)
         {
             this.actionDef = aDef;
             EnableFields();
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // When the base rejects a change, visibility and the grid stay untouched.
             if (!base.ChangeMember(md, aVal))
@@ -100,13 +100,13 @@ namespace ZendeLin
             switch (actionDef.Type)
             {
                 // Native actions show only the SQL query field.
-                case TorlafenActionDef.Types.Native:
+                case AlfaActionDef.Types.Native:
                     SetMemberVisible("NativeSql_Design", true);
                     SetMemberVisible("EventTemplate_Design", false);
                     SetMemberVisible("WorkflowTemplate_Design", false);
                     break;
                 // Event-based actions show only the event template picker.
-                case TorlafenActionDef.Types.ByEvent:
+                case AlfaActionDef.Types.ByEvent:
                     SetMemberVisible("NativeSql_Design", false);
                     SetMemberVisible("EventTemplate_Design", true);
                     SetMemberVisible("WorkflowTemplate_Design", false);
@@ -126,7 +126,7 @@ namespace ZendeLin
         /// <summary>
         /// Both template fields offer a drop-down list.
         /// </summary>
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "WorkflowTemplate_Design")
             {
@@ -142,7 +142,7 @@ namespace ZendeLin
         /// <summary>
         /// Exclusive lists allow only entries from the list, no free text.
         /// </summary>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "WorkflowTemplate_Design")
             {
@@ -156,7 +156,7 @@ namespace ZendeLin
         }
 
 
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             // Only event templates are listed here; workflow templates fall through to the base.
             if (md.Name == "EventTemplate_Design")

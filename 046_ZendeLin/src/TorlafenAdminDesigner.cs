@@ -3,20 +3,20 @@ using System.Collections.Generic;
 
 namespace ZendeLin
 {
-    public class TorlafenAdminDesigner : ExpandDesignerBase
+    public class AlfaAdminDesigner : ExpandDesignerBase
     {
         const string ModuleName = "AdminDesigner";
-        PrideRen.TorlafenExplNode profileRoot = null;
-        PrideRen.TorlafenExplNode mandateRoot = null;
-        PrideRen.TorlafenExplNode bfRoot = null;
-        PrideRen.TorlafenExplNode customBFRoot = null;
+        PrideRen.AlfaExplNode profileRoot = null;
+        PrideRen.AlfaExplNode mandateRoot = null;
+        PrideRen.AlfaExplNode bfRoot = null;
+        PrideRen.AlfaExplNode customBFRoot = null;
 
         private string pasteErrorMsg = "";
 
-        public TorlafenAdminDesigner(PrideRen.TorlafenView aView, PrideRen.TorlafenControl aControl) : base(aView, aControl)
+        public AlfaAdminDesigner(PrideRen.AlfaView aView, PrideRen.AlfaControl aControl) : base(aView, aControl)
         {
             this.settingsKey = ModuleName;
-            pasteErrorMsg = TorlafenCore.Tr.Translate("Clipboard does not contain content that can be pasted here.");
+            pasteErrorMsg = AlfaCore.Tr.Translate("Clipboard does not contain content that can be pasted here.");
         }
 
 
@@ -27,7 +27,7 @@ namespace ZendeLin
 
         public override string GetExpandCaption()
         {
-            return  TorlafenCore.Tr.Translate("Administrator");
+            return  AlfaCore.Tr.Translate("Administrator");
         }
 
         public override void PreprocessEvent(PrideRen.PresentationEvent e)
@@ -35,7 +35,7 @@ namespace ZendeLin
             // State is cleared before every event so that results from an earlier command do not
             // leak into this one.
             state.Clear();
-            TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
+            AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
 
             if (e.Type == PrideRen.EventType.Request)
             {
@@ -47,7 +47,7 @@ namespace ZendeLin
                         // The selector's range list is placed in Globals after the edit event is
                         // created, sorted so the choices appear alphabetically.
                         this.CreateEditEvent(e, cmd, "PM_Multi_Selector");
-                        QuanoLix.TorlafenStrArray aFunNames = new QuanoLix.TorlafenStrArray();
+                        QuanoLix.AlfaStrArray aFunNames = new QuanoLix.AlfaStrArray();
                         for (int i = 0; i < vm.BusinessFunctions.Count; i++)
                         {
                             // Hidden functions are offered only to developers.
@@ -60,7 +60,7 @@ namespace ZendeLin
                         break;
                     case "CmAddViews":
                         this.CreateEditEvent(e, cmd, "PM_Single_Selector");
-                        QuanoLix.TorlafenStrArray aViewNames = new QuanoLix.TorlafenStrArray();
+                        QuanoLix.AlfaStrArray aViewNames = new QuanoLix.AlfaStrArray();
                         for (int i = 0; i < vm.Views.Count; i++)
                         {
                             aViewNames.Add(vm.Views[i].Name);
@@ -71,7 +71,7 @@ namespace ZendeLin
                         break;
                     case "CmAddApplications":
                         this.CreateEditEvent(e, cmd, "PM_Single_Selector");
-                        QuanoLix.TorlafenStrArray aAppNames = new QuanoLix.TorlafenStrArray();
+                        QuanoLix.AlfaStrArray aAppNames = new QuanoLix.AlfaStrArray();
                         for (int i = 0; i < vm.Applications.Count; i++)
                         {
                             aAppNames.Add(vm.Applications[i].Name);
@@ -82,7 +82,7 @@ namespace ZendeLin
                         break;
                     case "CmAddExplorers":
                         this.CreateEditEvent(e, cmd, "PM_Single_Selector");
-                        QuanoLix.TorlafenStrArray aExpNames = new QuanoLix.TorlafenStrArray();
+                        QuanoLix.AlfaStrArray aExpNames = new QuanoLix.AlfaStrArray();
                         for (int i = 0; i < vm.Explorers.Count; i++)
                         {
                             aExpNames.Add(vm.Explorers[i].Name);
@@ -93,7 +93,7 @@ namespace ZendeLin
                         break;
                     case "CmAddObjectView":
                         this.CreateEditEvent(e, cmd, "PM_Single_Selector");
-                        QuanoLix.TorlafenStrArray aOVNames = new QuanoLix.TorlafenStrArray();
+                        QuanoLix.AlfaStrArray aOVNames = new QuanoLix.AlfaStrArray();
                         for (int i = 0; i < vm.ObjectViews.Count; i++)
                         {
                             aOVNames.Add(vm.ObjectViews[i].Name);
@@ -111,8 +111,8 @@ namespace ZendeLin
         public override void Init()
         {
             base.Init();
-            this.explorer = new PrideRen.TorlafenExplorer(ms);
-            this.grid = new PrideRen.TorlafenPresentationPropertyGrid(ms, this);
+            this.explorer = new PrideRen.AlfaExplorer(ms);
+            this.grid = new PrideRen.AlfaPresentationPropertyGrid(ms, this);
             this.grid.Id = this.id + "_grid";
             this.RescanTree();
             this.RestoreRunTimeSettings();
@@ -120,24 +120,24 @@ namespace ZendeLin
 
         void RescanTree()
         {
-            TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
-            explorer.rootNode = new PrideRen.TorlafenExplNode(TorlafenCore.Tr.Translate("Admin"));
+            AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
+            explorer.rootNode = new PrideRen.AlfaExplNode(AlfaCore.Tr.Translate("Admin"));
             explorer.rootNode.Tag = "Admin";
             explorer.rootNode.Picture = "folder_open";
             explorer.rootNode.IsExpanded = true;
             explorer.rootNode.HasMenu = true;
 
             // user profiles
-            if (this.ModelSource.ExpandManager.HasExpandModule(TorlafenCore.TorlafenExpandModule.Types.Users, true))
+            if (this.ModelSource.ExpandManager.HasExpandModule(AlfaCore.AlfaExpandModule.Types.Users, true))
             {
-                this.profileRoot = explorer.rootNode.CreateNode(TorlafenCore.Tr.Translate("User Profiles")) as PrideRen.TorlafenExplNode;
+                this.profileRoot = explorer.rootNode.CreateNode(AlfaCore.Tr.Translate("User Profiles")) as PrideRen.AlfaExplNode;
                 profileRoot.Tag = "Profiles";
                 profileRoot.Picture = GROUP;
                 profileRoot.HasMenu = true;
                 this.RescanProfiles();
 
                 // mandates
-                this.mandateRoot = explorer.rootNode.CreateNode(TorlafenCore.Tr.Translate("Mandates")) as PrideRen.TorlafenExplNode;
+                this.mandateRoot = explorer.rootNode.CreateNode(AlfaCore.Tr.Translate("Mandates")) as PrideRen.AlfaExplNode;
                 mandateRoot.Tag = "Mandates";
                 mandateRoot.Picture = GROUP;
                 mandateRoot.HasMenu = true;
@@ -145,15 +145,15 @@ namespace ZendeLin
             }
 
             // business functions
-            if (this.ModelSource.ExpandManager.HasExpandModule(TorlafenCore.TorlafenExpandModule.Types.BusinessFunctions, true))
+            if (this.ModelSource.ExpandManager.HasExpandModule(AlfaCore.AlfaExpandModule.Types.BusinessFunctions, true))
             {
-                this.bfRoot = explorer.rootNode.CreateNode(TorlafenCore.Tr.Translate("Standard Business Functions")) as PrideRen.TorlafenExplNode;
+                this.bfRoot = explorer.rootNode.CreateNode(AlfaCore.Tr.Translate("Standard Business Functions")) as PrideRen.AlfaExplNode;
                 this.bfRoot.Tag = "BusinessFunctions";
                 this.bfRoot.Picture = GROUP;
                 this.bfRoot.HasMenu = true;
 
                 // custom business functions
-                this.customBFRoot = explorer.rootNode.CreateNode(TorlafenCore.Tr.Translate("Custom Explorers")) as PrideRen.TorlafenExplNode;
+                this.customBFRoot = explorer.rootNode.CreateNode(AlfaCore.Tr.Translate("Custom Explorers")) as PrideRen.AlfaExplNode;
                 this.customBFRoot.Tag = "CustomBusinessFunctions";
                 this.customBFRoot.Picture = GROUP;
                 this.customBFRoot.HasMenu = true;
@@ -167,55 +167,55 @@ namespace ZendeLin
             this.profileRoot.ClearNodes();
             for (int i = 0; i < this.ModelSource.UserManager.Profiles.Count; i++)
             {
-                TorlafenCore.TorlafenUserProfile profile = this.ModelSource.UserManager.Profiles[i];
-                PrideRen.TorlafenExplNode node = this.CreateProfileNode(profile);
+                AlfaCore.AlfaUserProfile profile = this.ModelSource.UserManager.Profiles[i];
+                PrideRen.AlfaExplNode node = this.CreateProfileNode(profile);
                 this.BuildProfileNode(node);
             }
         }
 
-        PrideRen.TorlafenExplNode CreateProfileNode(TorlafenCore.TorlafenUserProfile aProfile)
+        PrideRen.AlfaExplNode CreateProfileNode(AlfaCore.AlfaUserProfile aProfile)
         {
-            PrideRen.TorlafenExplNode node = this.profileRoot.CreateNode(aProfile.Name) as PrideRen.TorlafenExplNode;
+            PrideRen.AlfaExplNode node = this.profileRoot.CreateNode(aProfile.Name) as PrideRen.AlfaExplNode;
             node.Tag = aProfile;
             node.HasMenu = true;
             node.Picture = "UserProfile";
             return node;
         }
 
-        void BuildProfileNode(PrideRen.TorlafenExplNode aProfileNode)
+        void BuildProfileNode(PrideRen.AlfaExplNode aProfileNode)
         {
             aProfileNode.ClearNodes();
-            TorlafenCore.TorlafenUserProfile profile = (TorlafenCore.TorlafenUserProfile) aProfileNode.Tag;
+            AlfaCore.AlfaUserProfile profile = (AlfaCore.AlfaUserProfile) aProfileNode.Tag;
             aProfileNode.Text = profile.Name;
             for (int i = 0; i < profile.MenuItems.Count; i++)
             {
-                TorlafenCore.ProfileMenuItem item = profile.MenuItems[i];
+                AlfaCore.ProfileMenuItem item = profile.MenuItems[i];
                 // Only button-type menu items get tree nodes; other types stay in the profile but
                 // are not shown.
-                if (item.Type != TorlafenCore.ProfileMenuItem.Types.Button) continue; // only buttons are shown
-                PrideRen.TorlafenExplNode node = aProfileNode.CreateNode(item.Caption) as PrideRen.TorlafenExplNode;
+                if (item.Type != AlfaCore.ProfileMenuItem.Types.Button) continue; // only buttons are shown
+                PrideRen.AlfaExplNode node = aProfileNode.CreateNode(item.Caption) as PrideRen.AlfaExplNode;
                 node.Tag = item;
                 this.BuildMenuItemNode(node);
             }
         }
 
-        void BuildMenuItemNode(PrideRen.TorlafenExplNode aNode)
+        void BuildMenuItemNode(PrideRen.AlfaExplNode aNode)
         {
             aNode.ClearNodes();
-            TorlafenCore.ProfileMenuItem item = aNode.Tag as TorlafenCore.ProfileMenuItem;
+            AlfaCore.ProfileMenuItem item = aNode.Tag as AlfaCore.ProfileMenuItem;
             aNode.HasMenu = true;
             aNode.Text = item.Caption;
             this.SetMenuItemNodeImage(aNode, item);
             for (int i = 0; i < item.Items.Count; i++)
             {
-                if (item.Items[i].Type != TorlafenCore.ProfileMenuItem.Types.Button) continue;
-                PrideRen.TorlafenExplNode node = aNode.CreateNode(item.Items[i].Caption) as PrideRen.TorlafenExplNode;
+                if (item.Items[i].Type != AlfaCore.ProfileMenuItem.Types.Button) continue;
+                PrideRen.AlfaExplNode node = aNode.CreateNode(item.Items[i].Caption) as PrideRen.AlfaExplNode;
                 node.Tag = item.Items[i];
                 this.BuildMenuItemNode(node);
             }
         }
 
-        void SetMenuItemNodeImage(PrideRen.TorlafenExplNode aNode, TorlafenCore.ProfileMenuItem anItem)
+        void SetMenuItemNodeImage(PrideRen.AlfaExplNode aNode, AlfaCore.ProfileMenuItem anItem)
         {
             if (anItem.Items.Count > 0)
                 aNode.Picture = "Menu";
@@ -228,14 +228,14 @@ namespace ZendeLin
             this.mandateRoot.ClearNodes();
             for (int i = 0; i < this.ModelSource.UserManager.Mandates.Count; i++)
             {
-                TorlafenCore.TorlafenMandate mandate = this.ModelSource.UserManager.Mandates[i];
-                PrideRen.TorlafenExplNode node = this.CreateMandateNode(mandate);
+                AlfaCore.AlfaMandate mandate = this.ModelSource.UserManager.Mandates[i];
+                PrideRen.AlfaExplNode node = this.CreateMandateNode(mandate);
             }
         }
 
-        PrideRen.TorlafenExplNode CreateMandateNode(TorlafenCore.TorlafenMandate aMandate)
+        PrideRen.AlfaExplNode CreateMandateNode(AlfaCore.AlfaMandate aMandate)
         {
-            PrideRen.TorlafenExplNode node = this.mandateRoot.CreateNode(aMandate.Name) as PrideRen.TorlafenExplNode;
+            PrideRen.AlfaExplNode node = this.mandateRoot.CreateNode(aMandate.Name) as PrideRen.AlfaExplNode;
             node.Tag = aMandate;
             node.Picture = "Mandate";
             node.HasMenu = true;
@@ -249,19 +249,19 @@ namespace ZendeLin
             if (this.bfRoot != null) this.bfRoot.ClearNodes();
             this.customBFRoot.ClearNodes();
 
-            TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
+            AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
             // The manager is sorted first so that functions inside each group appear in sorted
             // order.
             vm.Sort();
 
-            QuanoLix.TorlafenStrArray aGroups = new QuanoLix.TorlafenStrArray();
-            QuanoLix.TorlafenStrArray aCustomGroups = new QuanoLix.TorlafenStrArray();
-            QuanoLix.TorlafenBFunctionArray aCustomBF = new QuanoLix.TorlafenBFunctionArray();
+            QuanoLix.AlfaStrArray aGroups = new QuanoLix.AlfaStrArray();
+            QuanoLix.AlfaStrArray aCustomGroups = new QuanoLix.AlfaStrArray();
+            QuanoLix.AlfaBFunctionArray aCustomBF = new QuanoLix.AlfaBFunctionArray();
 
             // sort business functions, collect groups
             for (int i = 0; i < vm.BusinessFunctions.Count; i++)
             {
-                QuanoLix.TorlafenBFunction bFun = vm.BusinessFunctions[i];
+                QuanoLix.AlfaBFunction bFun = vm.BusinessFunctions[i];
                 if (bFun.FunctionType != QuanoLix.BusinessFunctionType.Standard)
                 {
                     aCustomBF.Add(bFun);
@@ -292,7 +292,7 @@ namespace ZendeLin
                     {
                         for (int j = 0; j < vm.BusinessFunctions.Count; j++)
                         {
-                            QuanoLix.TorlafenBFunction bFun = vm.BusinessFunctions[j];
+                            QuanoLix.AlfaBFunction bFun = vm.BusinessFunctions[j];
                             if (bFun.FunctionType != QuanoLix.BusinessFunctionType.Standard) continue;
                             if (bFun.Group != aGroups[i]) continue;
                             if (bFun.Visibility == QuanoLix.Visibility.Hidden) continue;
@@ -304,7 +304,7 @@ namespace ZendeLin
                     }
 
                     if (!bToCreate) continue;
-                    PrideRen.TorlafenExplNode groupNode = this.bfRoot.CreateNode(aGroups[i]) as PrideRen.TorlafenExplNode;
+                    PrideRen.AlfaExplNode groupNode = this.bfRoot.CreateNode(aGroups[i]) as PrideRen.AlfaExplNode;
                     groupNode.Tag = "BFGroup";
                     groupNode.Picture = GROUP;
                     groupNode.HasMenu = true;
@@ -312,7 +312,7 @@ namespace ZendeLin
                     // add functions
                     for (int j = 0; j < vm.BusinessFunctions.Count; j++)
                     {
-                        QuanoLix.TorlafenBFunction bFun = vm.BusinessFunctions[j];
+                        QuanoLix.AlfaBFunction bFun = vm.BusinessFunctions[j];
                         if (bFun.FunctionType != QuanoLix.BusinessFunctionType.Standard) continue;
                         if (bFun.Group != aGroups[i]) continue;
                         if (this.IsDesignLightMode && bFun.Visibility == QuanoLix.Visibility.Hidden) continue;
@@ -323,7 +323,7 @@ namespace ZendeLin
                 // functions
                 for (int i = 0; i < vm.BusinessFunctions.Count; i++)
                 {
-                    QuanoLix.TorlafenBFunction bFun = vm.BusinessFunctions[i];
+                    QuanoLix.AlfaBFunction bFun = vm.BusinessFunctions[i];
                     if (bFun.FunctionType != QuanoLix.BusinessFunctionType.Standard) continue;
                     if (bFun.Group != "") continue;
                     if (this.IsDesignLightMode && bFun.Visibility == QuanoLix.Visibility.Hidden) continue;
@@ -337,13 +337,13 @@ namespace ZendeLin
             // First only functions with group
             for (int i = 0; i < aCustomGroups.Count; i++)
             {
-                PrideRen.TorlafenExplNode groupNode = this.customBFRoot.CreateNode(aCustomGroups[i]) as PrideRen.TorlafenExplNode;
+                PrideRen.AlfaExplNode groupNode = this.customBFRoot.CreateNode(aCustomGroups[i]) as PrideRen.AlfaExplNode;
                 groupNode.Tag = "CBFGroup";
                 groupNode.Picture = GROUP;
                 groupNode.HasMenu = true;
                 for (int j = 0; j < vm.BusinessFunctions.Count; j++)
                 {
-                    QuanoLix.TorlafenBFunction bFun = vm.BusinessFunctions[j];
+                    QuanoLix.AlfaBFunction bFun = vm.BusinessFunctions[j];
                     if (bFun.FunctionType == QuanoLix.BusinessFunctionType.Standard) continue;
                     if (bFun.Group != aCustomGroups[i]) continue;
                     this.CreateFunctionNode(groupNode, bFun);
@@ -353,18 +353,18 @@ namespace ZendeLin
             // And functions without group
             for (int i = 0; i < vm.BusinessFunctions.Count; i++)
             {
-                QuanoLix.TorlafenBFunction bFun = vm.BusinessFunctions[i];
+                QuanoLix.AlfaBFunction bFun = vm.BusinessFunctions[i];
                 if (bFun.FunctionType == QuanoLix.BusinessFunctionType.Standard) continue;
                 if (bFun.Group != "") continue;
                 this.CreateFunctionNode(this.customBFRoot, bFun);
             }
         }
 
-        void CreateFunctionNode(PrideRen.TorlafenExplNode aParentNode, QuanoLix.TorlafenBFunction aFun)
+        void CreateFunctionNode(PrideRen.AlfaExplNode aParentNode, QuanoLix.AlfaBFunction aFun)
         {
-            TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
+            AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
 
-            PrideRen.TorlafenExplNode node = aParentNode.CreateNode(aFun.Name) as PrideRen.TorlafenExplNode;
+            PrideRen.AlfaExplNode node = aParentNode.CreateNode(aFun.Name) as PrideRen.AlfaExplNode;
             node.Tag = aFun;
             node.Picture = "BusinessFunction";
             if (aFun.Accessibility==QuanoLix.Accessibility.Private)
@@ -383,13 +383,13 @@ namespace ZendeLin
             this.CreateBFItemsNodes(node);
         }
 
-        void CreateBFItemsNodes(PrideRen.TorlafenExplNode aFunNode)
+        void CreateBFItemsNodes(PrideRen.AlfaExplNode aFunNode)
         {
             aFunNode.ClearNodes();
-            QuanoLix.TorlafenBFunction bFun = aFunNode.Tag as QuanoLix.TorlafenBFunction;
+            QuanoLix.AlfaBFunction bFun = aFunNode.Tag as QuanoLix.AlfaBFunction;
             for (int i = 0; i < bFun.Items.Count; i++)
             {
-                PrideRen.TorlafenExplNode node = aFunNode.CreateNode(bFun.Items[i]) as PrideRen.TorlafenExplNode;
+                PrideRen.AlfaExplNode node = aFunNode.CreateNode(bFun.Items[i]) as PrideRen.AlfaExplNode;
                 node.HasMenu = true;
                 string link = bFun.Items[i];
                 SetBusinessFunctionNodeTag(node, link);
@@ -400,15 +400,15 @@ namespace ZendeLin
         /// Set tag, picture and hasmenu for TorlafenExplNode ex BusinessFunctionNode
         /// </summary>
         /// <param name="aNode"></param> <param name="aName"></param>
-        void SetBusinessFunctionNodeTag(PrideRen.TorlafenExplNode aNode, string aName)
+        void SetBusinessFunctionNodeTag(PrideRen.AlfaExplNode aNode, string aName)
         {
-            TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
-            QuanoLix.TorlafenViewType aType = QuanoLix.TorlafenViewType.AnyView;
+            AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
+            QuanoLix.AlfaViewType aType = QuanoLix.AlfaViewType.AnyView;
             try
             {
              // ParseViewLink strips the type prefix from aName in place. If parsing throws, the
              // type stays AnyView and the node keeps no tag, but it still gets a menu.
-             aType = QuanoLix.TorlafenObjectDef.ParseViewLink(ref aName);
+             aType = QuanoLix.AlfaObjectDef.ParseViewLink(ref aName);
                 
             }catch (Exception ex)
             {
@@ -417,20 +417,20 @@ namespace ZendeLin
       
             switch (aType)
             {
-                case QuanoLix.TorlafenViewType.GraphicView:
+                case QuanoLix.AlfaViewType.GraphicView:
                     aNode.Tag = vm.Views.FindByName(aName);
                     aNode.Picture = "View.png";
                     break;
-                case QuanoLix.TorlafenViewType.Application:
+                case QuanoLix.AlfaViewType.Application:
                     aNode.Tag = vm.Applications.FindByName(aName);
                     aNode.Picture = "Application";
                     break;
-                case QuanoLix.TorlafenViewType.Explorer:
+                case QuanoLix.AlfaViewType.Explorer:
                     aNode.Tag = vm.Explorers.FindByName(aName);
                     aNode.Picture = "Explorer";
                     break;
-                case QuanoLix.TorlafenViewType.ObjectView:
-                    QuanoLix.TorlafenObjectViewDef ov = vm.ObjectViews.FindByName(aName);
+                case QuanoLix.AlfaViewType.ObjectView:
+                    QuanoLix.AlfaObjectViewDef ov = vm.ObjectViews.FindByName(aName);
                     if (ov != null)
                     {
                         aNode.Tag = ov;
@@ -444,26 +444,26 @@ namespace ZendeLin
             aNode.HasMenu = true;
         }
 
-        void RescanFunction(PrideRen.TorlafenExplNode aNode)
+        void RescanFunction(PrideRen.AlfaExplNode aNode)
         {
             aNode.ClearNodes();
-            QuanoLix.TorlafenBFunction bFun = (QuanoLix.TorlafenBFunction)aNode.Tag;
+            QuanoLix.AlfaBFunction bFun = (QuanoLix.AlfaBFunction)aNode.Tag;
             for (int i = 0; i < bFun.Items.Count; i++)
             {
-                PrideRen.TorlafenExplNode node = aNode.CreateNode(bFun.Items[i]) as PrideRen.TorlafenExplNode;
+                PrideRen.AlfaExplNode node = aNode.CreateNode(bFun.Items[i]) as PrideRen.AlfaExplNode;
                 SetBusinessFunctionNodeTag(node, bFun.Items[i]);
             }
         }
 
 
-        void RescanBFGroup(PrideRen.TorlafenExplNode aNode)
+        void RescanBFGroup(PrideRen.AlfaExplNode aNode)
         {
-            TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
+            AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
             aNode.ClearNodes();
             string groupName = aNode.Text;
             for (int i = 0; i < vm.BusinessFunctions.Count; i++)
             {
-                QuanoLix.TorlafenBFunction bFun = vm.BusinessFunctions[i];
+                QuanoLix.AlfaBFunction bFun = vm.BusinessFunctions[i];
                 if (bFun.Group != groupName) continue;
                 this.CreateFunctionNode(aNode, bFun);
             }
@@ -474,17 +474,17 @@ namespace ZendeLin
         /// </summary>
         /// <param name="aNode"></param>
         /// <returns></returns>
-        PrideRen.TorlafenExplNode GetProfileNode(PrideRen.TorlafenExplNode aNode)
+        PrideRen.AlfaExplNode GetProfileNode(PrideRen.AlfaExplNode aNode)
         {
             while (aNode != null)
             {
-                if (aNode.Tag is TorlafenCore.TorlafenUserProfile) return aNode;
-                aNode = aNode.Parent as PrideRen.TorlafenExplNode;
+                if (aNode.Tag is AlfaCore.AlfaUserProfile) return aNode;
+                aNode = aNode.Parent as PrideRen.AlfaExplNode;
             }
             return null;
         }
 
-        protected override PrideRen.WebDesignerMenu GetTreeNodeMenu(PrideRen.TorlafenExplNode aNode)
+        protected override PrideRen.WebDesignerMenu GetTreeNodeMenu(PrideRen.AlfaExplNode aNode)
         {
             PrideRen.WebDesignerMenu menu = new PrideRen.WebDesignerMenu();
             this.FillContextMenu(menu, aNode);
@@ -492,17 +492,17 @@ namespace ZendeLin
             return menu;
         }
 
-        public void FillContextMenu(PrideRen.WebDesignerMenu aMenu, PrideRen.TorlafenExplNode aNode)
+        public void FillContextMenu(PrideRen.WebDesignerMenu aMenu, PrideRen.AlfaExplNode aNode)
         {
             if (aNode == null) return;
             PrideRen.WebDesignerMenuItem item = null;
             if (aNode == this.mandateRoot)
             {
-                aMenu.AddItem(TorlafenCore.Tr.Translate("New Mandate"), "CmCreateMandate");
-                aMenu.AddItem(TorlafenCore.Tr.Translate("Reload User Profiles and Mandates"), "CmReloadProfilesMandates");
+                aMenu.AddItem(AlfaCore.Tr.Translate("New Mandate"), "CmCreateMandate");
+                aMenu.AddItem(AlfaCore.Tr.Translate("Reload User Profiles and Mandates"), "CmReloadProfilesMandates");
                 aMenu.AddSeparator();
             }
-            else if (aNode.Tag is TorlafenCore.TorlafenMandate)
+            else if (aNode.Tag is AlfaCore.AlfaMandate)
             {
                 item = aMenu.CreateDeleteItem();
                 this.CeDelete(item);
@@ -510,37 +510,37 @@ namespace ZendeLin
             }
             else if (aNode == this.profileRoot)
             {
-                aMenu.AddItem(TorlafenCore.Tr.Translate("New User Profile"), "CmCreateProfile");
-                aMenu.AddItem(TorlafenCore.Tr.Translate("Reload User Profiles and Mandates"), "CmReloadProfilesMandates");
+                aMenu.AddItem(AlfaCore.Tr.Translate("New User Profile"), "CmCreateProfile");
+                aMenu.AddItem(AlfaCore.Tr.Translate("Reload User Profiles and Mandates"), "CmReloadProfilesMandates");
                 aMenu.AddSeparator();
                 item = aMenu.CreatePasteItem();
                 this.CePaste(item);
                 aMenu.AddSeparator();
             }
-            else if (aNode.Tag is TorlafenCore.TorlafenUserProfile)
+            else if (aNode.Tag is AlfaCore.AlfaUserProfile)
             {
                 if (this.ModelSource.ExpandManager != null)
                 {
-                    TorlafenCore.TorlafenUserProfile profile = (TorlafenCore.TorlafenUserProfile)aNode.Tag;
-                    item = aMenu.AddItem(TorlafenCore.Tr.Translate("Run Application with Selected User Profile"), "CmRunApplication");
+                    AlfaCore.AlfaUserProfile profile = (AlfaCore.AlfaUserProfile)aNode.Tag;
+                    item = aMenu.AddItem(AlfaCore.Tr.Translate("Run Application with Selected User Profile"), "CmRunApplication");
                     // Running or configuring a profile is disabled while there are unsaved
                     // changes.
                     item.Enabled = !this.ModelSource.ExpandManager.Changed;
-                    item = aMenu.AddItem(TorlafenCore.Tr.Translate("Configure User Profile"), "CmCustomizeApplication");
+                    item = aMenu.AddItem(AlfaCore.Tr.Translate("Configure User Profile"), "CmCustomizeApplication");
                     item.Enabled = !this.ModelSource.ExpandManager.Changed;
                     aMenu.AddSeparator();
                 }
-                aMenu.AddItem(TorlafenCore.Tr.Translate("Create Menu Item..."), "CmCreateMenuItem");
-                aMenu.AddItem(TorlafenCore.Tr.Translate("Show Usage.."), "CmShowObjectUsage");
+                aMenu.AddItem(AlfaCore.Tr.Translate("Create Menu Item..."), "CmCreateMenuItem");
+                aMenu.AddItem(AlfaCore.Tr.Translate("Show Usage.."), "CmShowObjectUsage");
                 aMenu.AddSeparator();
                 this.AddEditMenu(aMenu);
                 aMenu.AddSeparator();
             }
-            else if (aNode.Tag is TorlafenCore.ProfileMenuItem)
+            else if (aNode.Tag is AlfaCore.ProfileMenuItem)
             {
-                if (aNode.Parent.Tag is TorlafenCore.TorlafenUserProfile)
+                if (aNode.Parent.Tag is AlfaCore.AlfaUserProfile)
                 {
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Create Menu Item..."), "CmCreateMenuItem");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Create Menu Item..."), "CmCreateMenuItem");
                     aMenu.AddSeparator();
                 }
                 item = aMenu.CreateCutItem();
@@ -557,12 +557,12 @@ namespace ZendeLin
             {
                 if (this.IsDesignMode)
                 {
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Read from File..."), "CmReadFromFile");
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Merge from File..."), "CmMergeFromFile");
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Save As..."), "CmSaveAs");
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Show Business Functions Report"), "CmShowBFReport");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Read from File..."), "CmReadFromFile");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Merge from File..."), "CmMergeFromFile");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Save As..."), "CmSaveAs");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Show Business Functions Report"), "CmShowBFReport");
                     aMenu.AddSeparator();
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("New Function..."), "CmNewFunction");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("New Function..."), "CmNewFunction");
                     aMenu.AddSeparator();
                     this.AddEditMenu(aMenu);
                     aMenu.AddSeparator();
@@ -572,30 +572,30 @@ namespace ZendeLin
             {
                 if (this.IsDesignMode)
                 {
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("New Function..."), "CmNewFunction");
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Save As..."), "CmSaveAs");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("New Function..."), "CmNewFunction");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Save As..."), "CmSaveAs");
                     aMenu.AddSeparator();
                 }
             }
-            else if (aNode.Tag is QuanoLix.TorlafenBFunction)
+            else if (aNode.Tag is QuanoLix.AlfaBFunction)
             {
-                aMenu.AddItem(TorlafenCore.Tr.Translate("Show Usage..."), "CmShowObjectUsage");
+                aMenu.AddItem(AlfaCore.Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                 aMenu.AddSeparator();
-                QuanoLix.TorlafenBFunction bFun = aNode.Tag as QuanoLix.TorlafenBFunction;
+                QuanoLix.AlfaBFunction bFun = aNode.Tag as QuanoLix.AlfaBFunction;
        
                 if (this.IsDesignMode)
                 {
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Add Graphic View..."), "CmAddViews");
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Add Application..."), "CmAddApplications");
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Add Explorer..."), "CmAddExplorers");
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Add Object View..."), "CmAddObjectView");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Add Graphic View..."), "CmAddViews");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Add Application..."), "CmAddApplications");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Add Explorer..."), "CmAddExplorers");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Add Object View..."), "CmAddObjectView");
                     aMenu.AddSeparator();
                 }
 
                 // Outside design mode, only public functions can be saved to a file.
                 if (this.IsDesignMode || bFun.Accessibility == QuanoLix.Accessibility.Public)
                 {
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Save As..."), "CmSaveAs");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Save As..."), "CmSaveAs");
                     aMenu.AddSeparator();
                 }
 
@@ -613,13 +613,13 @@ namespace ZendeLin
                     aMenu.AddSeparator();
                 }
             }
-            else if (aNode.Parent != null && aNode.Parent.Tag is QuanoLix.TorlafenBFunction)
+            else if (aNode.Parent != null && aNode.Parent.Tag is QuanoLix.AlfaBFunction)
             {
-                aMenu.AddItem(TorlafenCore.Tr.Translate("Show Usage..."), "CmShowObjectUsage");
+                aMenu.AddItem(AlfaCore.Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                 aMenu.AddSeparator();
                 if (this.IsDesignMode)
                 {
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Remove Item..."), "CmRemoveView");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Remove Item..."), "CmRemoveView");
                     aMenu.AddSeparator();
                 }
                 this.AddEditMenu(aMenu);
@@ -628,11 +628,11 @@ namespace ZendeLin
             else if (aNode == this.customBFRoot || (aNode.Tag is string && ((string)aNode.Tag).Equals("CBFGroup")))
 
             {
-                aMenu.AddItem(TorlafenCore.Tr.Translate("New Custom Explorer..."), "CmNewCustomExplorer");
+                aMenu.AddItem(AlfaCore.Tr.Translate("New Custom Explorer..."), "CmNewCustomExplorer");
                 if (this.IsDesignMode)
                 {
                     aMenu.AddSeparator();
-                    aMenu.AddItem(TorlafenCore.Tr.Translate("Save As..."), "CmSaveAs");
+                    aMenu.AddItem(AlfaCore.Tr.Translate("Save As..."), "CmSaveAs");
                     aMenu.AddSeparator();
                 }
             }
@@ -657,21 +657,21 @@ namespace ZendeLin
         void CeDelete(PrideRen.WebDesignerMenuItem anItem)
         {
             anItem.Enabled = false;
-            PrideRen.TorlafenExplNode node = this.SelectedNode;
+            PrideRen.AlfaExplNode node = this.SelectedNode;
             // Delete stays disabled for an empty selection or an untagged node.
             if (node == null || node.Tag == null) { anItem.Enabled = false; return; }
-            if (node.Tag is TorlafenCore.TorlafenUser || node.Tag is TorlafenCore.TorlafenUserProfile || node.Tag is TorlafenCore.ProfileMenuItem ||
-                node.Tag is QuanoLix.TorlafenAppDef || node.Tag is TorlafenCore.ClassRights || node.Tag is TorlafenCore.TorlafenMandate)
+            if (node.Tag is AlfaCore.AlfaUser || node.Tag is AlfaCore.AlfaUserProfile || node.Tag is AlfaCore.ProfileMenuItem ||
+                node.Tag is QuanoLix.AlfaAppDef || node.Tag is AlfaCore.ClassRights || node.Tag is AlfaCore.AlfaMandate)
                 anItem.Enabled = true;
-            else if (node.Tag is QuanoLix.TorlafenObjectDef)
+            else if (node.Tag is QuanoLix.AlfaObjectDef)
             {
-                QuanoLix.TorlafenObjectDef aVw = node.Tag as QuanoLix.TorlafenObjectDef;
+                QuanoLix.AlfaObjectDef aVw = node.Tag as QuanoLix.AlfaObjectDef;
                 // Non-public views and functions can be deleted only in design mode.
                 anItem.Enabled = (aVw.Accessibility == QuanoLix.Accessibility.Public || this.IsDesignMode);
             }
-            else if (node.Tag is QuanoLix.TorlafenBFunction)
+            else if (node.Tag is QuanoLix.AlfaBFunction)
             {
-                QuanoLix.TorlafenBFunction aBF = node.Tag as QuanoLix.TorlafenBFunction;
+                QuanoLix.AlfaBFunction aBF = node.Tag as QuanoLix.AlfaBFunction;
                 anItem.Enabled = aBF.Accessibility == QuanoLix.Accessibility.Public || this.IsDesignMode;
             }
             else anItem.Enabled = false;
@@ -680,19 +680,19 @@ namespace ZendeLin
         void CeCut(PrideRen.WebDesignerMenuItem anItem)
         {
             anItem.Enabled = false;
-            PrideRen.TorlafenExplNode node = this.SelectedNode;
+            PrideRen.AlfaExplNode node = this.SelectedNode;
             if (node == null) return;
-            if (node.Tag is TorlafenCore.TorlafenUserProfile) anItem.Enabled = true;
-            if (node.Tag is TorlafenCore.ProfileMenuItem) anItem.Enabled = true;
+            if (node.Tag is AlfaCore.AlfaUserProfile) anItem.Enabled = true;
+            if (node.Tag is AlfaCore.ProfileMenuItem) anItem.Enabled = true;
         }
 
         void CeCopy(PrideRen.WebDesignerMenuItem anItem)
         {
             anItem.Enabled = false;
-            PrideRen.TorlafenExplNode node = this.SelectedNode;
+            PrideRen.AlfaExplNode node = this.SelectedNode;
             if (node == null) return;
-            if (node.Tag is TorlafenCore.TorlafenUserProfile) anItem.Enabled = true;
-            if (node.Tag is TorlafenCore.ProfileMenuItem) anItem.Enabled = true;
+            if (node.Tag is AlfaCore.AlfaUserProfile) anItem.Enabled = true;
+            if (node.Tag is AlfaCore.ProfileMenuItem) anItem.Enabled = true;
         }
 
         void CePaste(PrideRen.WebDesignerMenuItem anItem)
@@ -702,11 +702,11 @@ namespace ZendeLin
             // cannot switch it off again.
             if (string.IsNullOrWhiteSpace(this.ModelSource.ExpandManager.Clipboard)) return;
             anItem.Enabled = true;
-            PrideRen.TorlafenExplNode node = this.SelectedNode;
+            PrideRen.AlfaExplNode node = this.SelectedNode;
             if (node == null) return;
-            if (node.Tag is TorlafenCore.TorlafenUserProfile) anItem.Enabled = true;
+            if (node.Tag is AlfaCore.AlfaUserProfile) anItem.Enabled = true;
             if (node == this.profileRoot) anItem.Enabled = true;
-            if (node.Tag is TorlafenCore.ProfileMenuItem) anItem.Enabled = true;
+            if (node.Tag is AlfaCore.ProfileMenuItem) anItem.Enabled = true;
         }
 
         public override string GetCommandPrompt(string aCmd)
@@ -715,60 +715,60 @@ namespace ZendeLin
             // ask for confirmation.
             if (this.SelectedNode == null || this.SelectedNode.Tag == null) return "";
             String s = "";
-            if (aCmd == "CmReadFromFile") s = TorlafenCore.Tr.Translate("Would you like to replace business functions with the business functions from the file?");
-            else if (aCmd == "CmMergeFromFile") s = TorlafenCore.Tr.Translate("Would you like to merge existing business functions with the business functions from file?");
+            if (aCmd == "CmReadFromFile") s = AlfaCore.Tr.Translate("Would you like to replace business functions with the business functions from the file?");
+            else if (aCmd == "CmMergeFromFile") s = AlfaCore.Tr.Translate("Would you like to merge existing business functions with the business functions from file?");
             return s;
         }
 
         /// <summary>
         /// Shows a node in the admin property grid
         /// </summary>
-        public override void SetPropertyGridObject(PrideRen.TorlafenExplNode aNode)
+        public override void SetPropertyGridObject(PrideRen.AlfaExplNode aNode)
         {
             this.state.GridChanged = true;
             if (aNode == null || this.grid == null) return;
 
             this.grid.SelectedObject = null;
 
-            if (aNode.Tag is TorlafenScriptCodeHandler)
+            if (aNode.Tag is AlfaScriptCodeHandler)
             {
-                TorlafenScriptExecutorDescriptor descr = new TorlafenScriptExecutorDescriptor(this.grid, (TorlafenScriptCodeHandler)aNode.Tag);
+                AlfaScriptExecutorDescriptor descr = new AlfaScriptExecutorDescriptor(this.grid, (AlfaScriptCodeHandler)aNode.Tag);
                 this.grid.SelectedObject = descr;
                 descr.OnMemberChangeEvent += this.OnNodeChanged;
             }
-            else if (aNode.Tag is TorlafenCore.TorlafenUserProfile)
+            else if (aNode.Tag is AlfaCore.AlfaUserProfile)
             {
                 // Profile properties are only shown for profile nodes directly under the profile
                 // root.
                 if (!(aNode.Parent == this.profileRoot)) return;
-                TorlafenUserProfileDescriptor userProfDescr = new TorlafenUserProfileDescriptor(this.grid, (TorlafenCore.TorlafenUserProfile)aNode.Tag);
+                AlfaUserProfileDescriptor userProfDescr = new AlfaUserProfileDescriptor(this.grid, (AlfaCore.AlfaUserProfile)aNode.Tag);
                 this.grid.SelectedObject = userProfDescr;
                 userProfDescr.OnMemberChangeEvent += this.OnNodeChanged;
             }
-            else if (aNode.Tag is TorlafenCore.ProfileMenuItem)
+            else if (aNode.Tag is AlfaCore.ProfileMenuItem)
             {
-                PrideRen.TorlafenExplNode profileNode = GetProfileNode(aNode);
+                PrideRen.AlfaExplNode profileNode = GetProfileNode(aNode);
                 // GetProfileNode can return null if the item is not under a profile, in which case
                 // this cast would fail on a null node.
-                TorlafenCore.TorlafenUserProfile profile = (TorlafenCore.TorlafenUserProfile)profileNode.Tag;
-                TorlafenCore.ProfileMenuItem menuItem = (TorlafenCore.ProfileMenuItem)aNode.Tag;
+                AlfaCore.AlfaUserProfile profile = (AlfaCore.AlfaUserProfile)profileNode.Tag;
+                AlfaCore.ProfileMenuItem menuItem = (AlfaCore.ProfileMenuItem)aNode.Tag;
                 ProfileMenuItemDescriptor menuItemDescr = new ProfileMenuItemDescriptor(this.grid, menuItem, profile);
                 this.grid.SelectedObject = menuItemDescr;
                 menuItemDescr.OnMemberChangeEvent += this.OnNodeChanged;
             }
-            else if (aNode.Tag is TorlafenCore.TorlafenMandate)
+            else if (aNode.Tag is AlfaCore.AlfaMandate)
             {
-                TorlafenMandateDescriptor mandateDescr = new TorlafenMandateDescriptor(this.grid, (TorlafenCore.TorlafenMandate)aNode.Tag);
+                AlfaMandateDescriptor mandateDescr = new AlfaMandateDescriptor(this.grid, (AlfaCore.AlfaMandate)aNode.Tag);
                 this.grid.SelectedObject = mandateDescr;
                 mandateDescr.OnMemberChangeEvent += this.OnNodeChanged;
             }
-            else if (aNode.Tag is QuanoLix.TorlafenBFunction)
+            else if (aNode.Tag is QuanoLix.AlfaBFunction)
             {
-                QuanoLix.TorlafenBFunction fun = (QuanoLix.TorlafenBFunction)aNode.Tag;
+                QuanoLix.AlfaBFunction fun = (QuanoLix.AlfaBFunction)aNode.Tag;
                 // SetTag records a snapshot before editing; OnNodeChanged later compares against
                 // it with CompareTag to detect changes to the function's items.
                 fun.SetTag();
-                TorlafenBFunctionDescriptor funDescr = new TorlafenBFunctionDescriptor(this.grid, fun);
+                AlfaBFunctionDescriptor funDescr = new AlfaBFunctionDescriptor(this.grid, fun);
                 this.grid.SelectedObject = funDescr;
                 funDescr.OnMemberChangeEvent += this.OnNodeChanged;
                 funDescr.OnMethodChangeEvent += this.OnNodeChanged;
@@ -776,21 +776,21 @@ namespace ZendeLin
 
             // This is a separate if, not an else, so a view tag replaces whatever the grid was
             // showing.
-            if (aNode.Tag is QuanoLix.TorlafenViewDef)
+            if (aNode.Tag is QuanoLix.AlfaViewDef)
             {
-                QuanoLix.TorlafenViewDef view = (QuanoLix.TorlafenViewDef)aNode.Tag; 
+                QuanoLix.AlfaViewDef view = (QuanoLix.AlfaViewDef)aNode.Tag; 
                 view.SetTag();
-                TorlafenViewSimpleDescriptor viewDescr = new TorlafenViewSimpleDescriptor(this.grid, view);
+                AlfaViewSimpleDescriptor viewDescr = new AlfaViewSimpleDescriptor(this.grid, view);
                 this.grid.SelectedObject = viewDescr;
             }
         }
 
-        public void OnNodeChanged(object sender, PrideRen.TorlafenDEventArgs e)
+        public void OnNodeChanged(object sender, PrideRen.AlfaDEventArgs e)
         {
             this.state.Clear();
             this.state.GridChanged = true;
 
-            PrideRen.TorlafenExplNode aNode = this.SelectedNode;
+            PrideRen.AlfaExplNode aNode = this.SelectedNode;
             this.state.Node = aNode;
             if (aNode == null || aNode.Tag == null) return;
 
@@ -802,25 +802,25 @@ namespace ZendeLin
                 if (!aAttr.Name.Equals(aNode.Text)) this.RenameObject(aAttr, aNode.Text);
             }
 
-            if (aNode.Tag is TorlafenCore.TorlafenUserProfile)
+            if (aNode.Tag is AlfaCore.AlfaUserProfile)
             {
-                TorlafenCore.TorlafenUserProfile profile = (TorlafenCore.TorlafenUserProfile)aNode.Tag;
+                AlfaCore.AlfaUserProfile profile = (AlfaCore.AlfaUserProfile)aNode.Tag;
                 // The user activity type is recomputed from the profile on every edit, so it
                 // always reflects the profile's current content.
-                profile.UserActivityType = TorlafenCore.TorlafenRunTimeEnv.ModelSource.UserActivityTracking.GetMaxType(profile);
+                profile.UserActivityType = AlfaCore.AlfaRunTimeEnv.ModelSource.UserActivityTracking.GetMaxType(profile);
                 profile.Changed = true;
                 ms.ExpandManager.Changed = true;
                 this.BuildProfileNode(aNode);
             }
-            else if (aNode.Tag is TorlafenCore.ProfileMenuItem)
+            else if (aNode.Tag is AlfaCore.ProfileMenuItem)
             {
-                TorlafenCore.ProfileMenuItem menuItem = (TorlafenCore.ProfileMenuItem)aNode.Tag;
+                AlfaCore.ProfileMenuItem menuItem = (AlfaCore.ProfileMenuItem)aNode.Tag;
                 aNode.Text = menuItem.Caption;
-                PrideRen.TorlafenExplNode profileNode = this.GetProfileNode(aNode);
-                if (profileNode != null && profileNode.Tag is TorlafenCore.TorlafenUserProfile)
+                PrideRen.AlfaExplNode profileNode = this.GetProfileNode(aNode);
+                if (profileNode != null && profileNode.Tag is AlfaCore.AlfaUserProfile)
                 {
-                    TorlafenCore.TorlafenUserProfile profile = (TorlafenCore.TorlafenUserProfile)profileNode.Tag;
-                    profile.UserActivityType = TorlafenCore.TorlafenRunTimeEnv.ModelSource.UserActivityTracking.GetMaxType(profile);
+                    AlfaCore.AlfaUserProfile profile = (AlfaCore.AlfaUserProfile)profileNode.Tag;
+                    profile.UserActivityType = AlfaCore.AlfaRunTimeEnv.ModelSource.UserActivityTracking.GetMaxType(profile);
                     profile.Changed = true;
                     this.SetChanges(null);
                 }
@@ -832,17 +832,17 @@ namespace ZendeLin
                     this.BuildMenuItemNode(aNode);
                 }
             }
-            else if (aNode.Tag is TorlafenCore.TorlafenMandate)
+            else if (aNode.Tag is AlfaCore.AlfaMandate)
             {
-                TorlafenCore.TorlafenMandate mandate = (TorlafenCore.TorlafenMandate)aNode.Tag;
+                AlfaCore.AlfaMandate mandate = (AlfaCore.AlfaMandate)aNode.Tag;
                 mandate.Changed = true;
                 aNode.Text = mandate.Name;
                 this.SetChanges(null);
             }
-            else if (aNode.Tag is QuanoLix.TorlafenBFunction)
+            else if (aNode.Tag is QuanoLix.AlfaBFunction)
             {
                 String oldName = aNode.Text;
-                QuanoLix.TorlafenBFunction fun = (QuanoLix.TorlafenBFunction)aNode.Tag;
+                QuanoLix.AlfaBFunction fun = (QuanoLix.AlfaBFunction)aNode.Tag;
                 this.SetChanges(fun);
                 // If the snapshot no longer matches, the whole business function tree is resorted
                 // and rebuilt; otherwise only this function's item nodes are refreshed.
@@ -880,16 +880,16 @@ namespace ZendeLin
         void CmDelete(PrideRen.PresentationEvent ev)
         {
             this.state.Clear();
-            TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
+            AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
             try
             {
-                PrideRen.TorlafenExplNode node = this.SelectedNode;
+                PrideRen.AlfaExplNode node = this.SelectedNode;
                 // Mandates, profiles and business functions use a two-pass confirmation. When
                 // ev.Result is blank, only ev.Message is filled in and nothing is removed; the
                 // removal runs when the same command arrives again with a non-blank Result.
-                if (node.Tag is TorlafenCore.TorlafenMandate)
+                if (node.Tag is AlfaCore.AlfaMandate)
                 {
-                    TorlafenCore.TorlafenMandate mandate = (TorlafenCore.TorlafenMandate)node.Tag;
+                    AlfaCore.AlfaMandate mandate = (AlfaCore.AlfaMandate)node.Tag;
                     if (!String.IsNullOrWhiteSpace(ev.Result))
                     {
                         this.ModelSource.UserManager.RemoveMandate(mandate);
@@ -899,12 +899,12 @@ namespace ZendeLin
                     }
                     else
                     {
-                        ev.Message = String.Format(TorlafenCore.Tr.Translate("Are you sure that you want to delete the mandate {0}?"), mandate.Name);
+                        ev.Message = String.Format(AlfaCore.Tr.Translate("Are you sure that you want to delete the mandate {0}?"), mandate.Name);
                     }
                 }
-                else if (node.Tag is TorlafenCore.TorlafenUserProfile)
+                else if (node.Tag is AlfaCore.AlfaUserProfile)
                 {
-                    TorlafenCore.TorlafenUserProfile profile = (TorlafenCore.TorlafenUserProfile)node.Tag;
+                    AlfaCore.AlfaUserProfile profile = (AlfaCore.AlfaUserProfile)node.Tag;
                     if (!String.IsNullOrWhiteSpace(ev.Result))
                     {
                         this.ModelSource.UserManager.RemoveProfile(profile);
@@ -914,19 +914,19 @@ namespace ZendeLin
                     }
                     else
                     {
-                        ev.Message = String.Format(TorlafenCore.Tr.Translate("Are you sure that you want to delete the user profile '{0}'?"), profile.Name);
+                        ev.Message = String.Format(AlfaCore.Tr.Translate("Are you sure that you want to delete the user profile '{0}'?"), profile.Name);
                     }
 
                 }
-                else if (node.Tag is TorlafenCore.ProfileMenuItem)
+                else if (node.Tag is AlfaCore.ProfileMenuItem)
                 {
                     // Menu items are removed straight away, with no confirmation pass.
                     this.DeleteProfileMenuItem();
                 }
-                else if (node.Tag is QuanoLix.TorlafenBFunction)
+                else if (node.Tag is QuanoLix.AlfaBFunction)
                 {
-                    PrideRen.TorlafenExplNode parentNode = node.Parent as PrideRen.TorlafenExplNode;
-                    QuanoLix.TorlafenBFunction fun = (QuanoLix.TorlafenBFunction)node.Tag;
+                    PrideRen.AlfaExplNode parentNode = node.Parent as PrideRen.AlfaExplNode;
+                    QuanoLix.AlfaBFunction fun = (QuanoLix.AlfaBFunction)node.Tag;
                     if (!String.IsNullOrWhiteSpace(ev.Result))
                     {
                         // The function is removed both from the BusinessFunctions list and from
@@ -940,16 +940,16 @@ namespace ZendeLin
                     }
                     else
                     {
-                        ev.Message = String.Format(TorlafenCore.Tr.Translate("Would you like to irrevocably delete the business function {0}?"), fun.Name);
+                        ev.Message = String.Format(AlfaCore.Tr.Translate("Would you like to irrevocably delete the business function {0}?"), fun.Name);
                     }
                 }
-                else if (node.Tag is QuanoLix.TorlafenObjectDef)
+                else if (node.Tag is QuanoLix.AlfaObjectDef)
                 {
                     // This branch handles a view, application, explorer or object view node under
                     // a function. It clears all of the function's items, not only the selected
                     // one, and then rebuilds the item nodes.
-                    PrideRen.TorlafenExplNode parNode = node.Parent as PrideRen.TorlafenExplNode;
-                    QuanoLix.TorlafenBFunction fun = parNode.Tag as QuanoLix.TorlafenBFunction;
+                    PrideRen.AlfaExplNode parNode = node.Parent as PrideRen.AlfaExplNode;
+                    QuanoLix.AlfaBFunction fun = parNode.Tag as QuanoLix.AlfaBFunction;
                     fun.Items.Clear();
                     this.SetChanges(fun);
                     this.CreateBFItemsNodes(parNode);
@@ -976,16 +976,16 @@ namespace ZendeLin
             this.state.Clear();
             try
             {
-                PrideRen.TorlafenExplNode aNode = this.SelectedNode;
+                PrideRen.AlfaExplNode aNode = this.SelectedNode;
                 if (aNode == null || aNode.Tag == null) return;
-                if (aNode.Tag is TorlafenCore.TorlafenUserProfile)
+                if (aNode.Tag is AlfaCore.AlfaUserProfile)
                 {
-                    TorlafenCore.TorlafenUserProfile profile = (TorlafenCore.TorlafenUserProfile)aNode.Tag;
+                    AlfaCore.AlfaUserProfile profile = (AlfaCore.AlfaUserProfile)aNode.Tag;
                     // This local also shadows the ms field, so this.ModelSource is used for the
                     // clipboard below.
                     System.IO.MemoryStream ms = new System.IO.MemoryStream(1024);
   
-                    QuanoLix.TorlafenXmlWriter writer = new QuanoLix.TorlafenXmlWriter(ms, System.Text.Encoding.UTF8);
+                    QuanoLix.AlfaXmlWriter writer = new QuanoLix.AlfaXmlWriter(ms, System.Text.Encoding.UTF8);
                     writer.WriteStartDocument();
                     profile.WriteContentXml(writer);
                     writer.WriteEndDocument();
@@ -1001,11 +1001,11 @@ namespace ZendeLin
                     writer.Close();
                     this.ModelSource.ExpandManager.Clipboard = s;
                 }
-                else if (aNode.Tag is TorlafenCore.ProfileMenuItem)
+                else if (aNode.Tag is AlfaCore.ProfileMenuItem)
                 {
-                    TorlafenCore.ProfileMenuItem mi = (TorlafenCore.ProfileMenuItem)aNode.Tag;
+                    AlfaCore.ProfileMenuItem mi = (AlfaCore.ProfileMenuItem)aNode.Tag;
                     System.IO.MemoryStream ms = new System.IO.MemoryStream(1024);
-                    QuanoLix.TorlafenXmlWriter writer = new QuanoLix.TorlafenXmlWriter(ms, System.Text.Encoding.UTF8);
+                    QuanoLix.AlfaXmlWriter writer = new QuanoLix.AlfaXmlWriter(ms, System.Text.Encoding.UTF8);
                     writer.WriteStartDocument();
                     mi.WriteXml(writer);
                     writer.WriteEndDocument();
@@ -1016,12 +1016,12 @@ namespace ZendeLin
                     String s = reader.ReadToEnd();
                     writer.Close();
                     this.ModelSource.ExpandManager.Clipboard = s;
-                }else if (aNode.Tag is QuanoLix.ITorlafenXmlSerializable) // BusinessFunctions, Views
+                }else if (aNode.Tag is QuanoLix.IAlfaXmlSerializable) // BusinessFunctions, Views
                 {
                     System.IO.MemoryStream ms = new System.IO.MemoryStream(1024);
-                    QuanoLix.TorlafenXmlWriter writer = new QuanoLix.TorlafenXmlWriter(ms, System.Text.Encoding.UTF8);
+                    QuanoLix.AlfaXmlWriter writer = new QuanoLix.AlfaXmlWriter(ms, System.Text.Encoding.UTF8);
                     writer.WriteStartDocument();
-                    ((QuanoLix.ITorlafenXmlSerializable)aNode.Tag).WriteXml(writer);
+                    ((QuanoLix.IAlfaXmlSerializable)aNode.Tag).WriteXml(writer);
                     writer.WriteEndDocument();
                     writer.Flush();
                     ms.Position = 0;
@@ -1041,14 +1041,14 @@ namespace ZendeLin
         void CmPaste(PrideRen.PresentationEvent ev)
         {
             this.state.Clear();
-            PrideRen.TorlafenExplNode aNode = this.SelectedNode;
+            PrideRen.AlfaExplNode aNode = this.SelectedNode;
             if (aNode == null) return;
             // The clipboard holds a serialized XML string, written by CmCopy, and it is shared
             // through the ExpandManager rather than stored in this designer.
             String s = this.ms.ExpandManager.Clipboard;
             if (String.IsNullOrWhiteSpace(s))
             {
-                  this.state.InfoMessage = TorlafenCore.Tr.Translate("Clipboard is empty"); 
+                  this.state.InfoMessage = AlfaCore.Tr.Translate("Clipboard is empty"); 
                   return;
             }
 
@@ -1071,14 +1071,14 @@ namespace ZendeLin
                 {
                     this.PasteInProfileRoot(ev, reader, aNode);
                 }
-                else if (aNode.Tag is TorlafenCore.TorlafenUserProfile)
+                else if (aNode.Tag is AlfaCore.AlfaUserProfile)
                 {
                     this.PasteInUserProfile(ev, reader, aNode);
                     // After this return the finally block still runs, so the memory stream is
                     // closed on every path.
                     return;
                 }
-                else if (aNode.Tag is TorlafenCore.ProfileMenuItem)
+                else if (aNode.Tag is AlfaCore.ProfileMenuItem)
                 {
                     this.PasteInMenuItem(ev, reader, aNode);
                     return;
@@ -1094,7 +1094,7 @@ namespace ZendeLin
                 // This check is not chained to the one above on purpose. After a paste into the
                 // business function root it still runs, but that root's Tag is a string, so it
                 // only matches a function node.
-                if (aNode.Tag is QuanoLix.TorlafenBFunction)
+                if (aNode.Tag is QuanoLix.AlfaBFunction)
                 {
                     this.PasteInBusinessFunction(ev, reader, aNode);
                     return;
@@ -1104,7 +1104,7 @@ namespace ZendeLin
             catch (Exception e)
             {
 
-                if (!(e is QuanoLix.TorlafenSolutionException)) { e = new QuanoLix.TorlafenSolutionException(e); }
+                if (!(e is QuanoLix.AlfaSolutionException)) { e = new QuanoLix.AlfaSolutionException(e); }
                 this.state.SetError(e);
             }
             finally
@@ -1121,10 +1121,10 @@ namespace ZendeLin
                 // Unique names are derived from the "NewProfile" base, so repeated creation does
                 // not collide.
                 String name = this.ModelSource.UserManager.GetProfileUniqueName("NewProfile");
-                TorlafenCore.TorlafenUserProfile profile = this.ModelSource.UserManager.CreateProfile(name);
+                AlfaCore.AlfaUserProfile profile = this.ModelSource.UserManager.CreateProfile(name);
                 ms.ExpandManager.Changed = true;
 
-                PrideRen.TorlafenExplNode node = this.CreateProfileNode(profile);
+                PrideRen.AlfaExplNode node = this.CreateProfileNode(profile);
                 node.Tag = profile;
                 this.BuildProfileNode(node);
                 this.PrepareTreeUpdate(this.profileRoot, profile);
@@ -1143,9 +1143,9 @@ namespace ZendeLin
             {
                 // Mandate names are not made unique, so several mandates can share this name.
                 String name = "New Mandate";
-                TorlafenCore.TorlafenMandate mandate = this.ModelSource.UserManager.CreateMandate(name);
+                AlfaCore.AlfaMandate mandate = this.ModelSource.UserManager.CreateMandate(name);
                 ms.ExpandManager.Changed = true;
-                PrideRen.TorlafenExplNode node = this.CreateMandateNode(mandate);
+                PrideRen.AlfaExplNode node = this.CreateMandateNode(mandate);
                 this.PrepareTreeUpdate(this.mandateRoot, mandate);
             }
             catch (Exception e)
@@ -1159,16 +1159,16 @@ namespace ZendeLin
             this.state.Clear();
             try
             {
-                PrideRen.TorlafenExplNode aNode = this.SelectedNode;
-                PrideRen.TorlafenExplNode profileNode = GetProfileNode(aNode);
+                PrideRen.AlfaExplNode aNode = this.SelectedNode;
+                PrideRen.AlfaExplNode profileNode = GetProfileNode(aNode);
                 if (profileNode == null) return;
-                TorlafenCore.TorlafenUserProfile profile = (TorlafenCore.TorlafenUserProfile)profileNode.Tag;
+                AlfaCore.AlfaUserProfile profile = (AlfaCore.AlfaUserProfile)profileNode.Tag;
                 // When a profile is selected the item is added at the top level; otherwise the
                 // selected node must be a menu item and gets a button sub-item.
-                if (aNode.Tag is TorlafenCore.TorlafenUserProfile)
+                if (aNode.Tag is AlfaCore.AlfaUserProfile)
                 {
-                    TorlafenCore.ProfileMenuItem newItem = profile.AddMenuItem("New Menu Item");
-                    PrideRen.TorlafenExplNode node = aNode.CreateNode(newItem.Caption) as PrideRen.TorlafenExplNode;
+                    AlfaCore.ProfileMenuItem newItem = profile.AddMenuItem("New Menu Item");
+                    PrideRen.AlfaExplNode node = aNode.CreateNode(newItem.Caption) as PrideRen.AlfaExplNode;
                     node.Tag = newItem;
                     node.HasMenu = true;
                     this.SetMenuItemNodeImage(node, newItem);
@@ -1176,9 +1176,9 @@ namespace ZendeLin
                 }
                 else
                 {
-                    TorlafenCore.ProfileMenuItem mi = (TorlafenCore.ProfileMenuItem)aNode.Tag;
-                    TorlafenCore.ProfileMenuItem newItem = mi.CreateSubItem("New Menu Item", TorlafenCore.ProfileMenuItem.Types.Button);
-                    PrideRen.TorlafenExplNode node = aNode.CreateNode(newItem.Caption) as PrideRen.TorlafenExplNode;
+                    AlfaCore.ProfileMenuItem mi = (AlfaCore.ProfileMenuItem)aNode.Tag;
+                    AlfaCore.ProfileMenuItem newItem = mi.CreateSubItem("New Menu Item", AlfaCore.ProfileMenuItem.Types.Button);
+                    PrideRen.AlfaExplNode node = aNode.CreateNode(newItem.Caption) as PrideRen.AlfaExplNode;
                     node.Tag = newItem;
                     node.HasMenu = true;
                     this.SetMenuItemNodeImage(node, newItem);
@@ -1198,26 +1198,26 @@ namespace ZendeLin
             this.state.Clear();
             try
             {
-                TorlafenCore.TorlafenViewManager vm = this.ms.ViewManager;
-                PrideRen.TorlafenExplNode aNode = this.SelectedNode;
-                QuanoLix.TorlafenStrArray aFunNames = this.ModelSource.Context.GetStrArrayValue(this.tmpInstance, "StringArray");
+                AlfaCore.AlfaViewManager vm = this.ms.ViewManager;
+                PrideRen.AlfaExplNode aNode = this.SelectedNode;
+                QuanoLix.AlfaStrArray aFunNames = this.ModelSource.Context.GetStrArrayValue(this.tmpInstance, "StringArray");
                 // Empty selector results end the command without marking anything as changed.
                 if (aFunNames.Count == 0) return;
-                TorlafenCore.TorlafenUserProfile profile = null;
+                AlfaCore.AlfaUserProfile profile = null;
 
-                if (aNode.Tag is TorlafenCore.TorlafenUserProfile)
+                if (aNode.Tag is AlfaCore.AlfaUserProfile)
                 {
-                    profile = (TorlafenCore.TorlafenUserProfile)aNode.Tag;
+                    profile = (AlfaCore.AlfaUserProfile)aNode.Tag;
                     for (int i = 0; i < aFunNames.Count; i++)
                     {
-                        QuanoLix.TorlafenBFunction fun = vm.BusinessFunctions.FindByName(aFunNames[i]);
+                        QuanoLix.AlfaBFunction fun = vm.BusinessFunctions.FindByName(aFunNames[i]);
                         // Names that no longer resolve to a business function are skipped
                         // silently.
                         if (fun == null) continue;
-                        TorlafenCore.ProfileMenuItem newItem = profile.AddMenuItem();
+                        AlfaCore.ProfileMenuItem newItem = profile.AddMenuItem();
                         newItem.Target = fun.Name;
                         newItem.Caption = fun.Caption;
-                        PrideRen.TorlafenExplNode node = aNode.CreateNode(fun.Caption) as PrideRen.TorlafenExplNode;
+                        PrideRen.AlfaExplNode node = aNode.CreateNode(fun.Caption) as PrideRen.AlfaExplNode;
                         node.Tag = newItem;
                         node.HasMenu = true;
                         this.SetMenuItemNodeImage(node, newItem);
@@ -1227,18 +1227,18 @@ namespace ZendeLin
                 else
                 {
 
-                    PrideRen.TorlafenExplNode profileNode = this.GetProfileNode(aNode);
+                    PrideRen.AlfaExplNode profileNode = this.GetProfileNode(aNode);
                     if (profileNode == null) return;
-                    profile = (TorlafenCore.TorlafenUserProfile)profileNode.Tag;
-                    TorlafenCore.ProfileMenuItem menuItem = (TorlafenCore.ProfileMenuItem)aNode.Tag;
+                    profile = (AlfaCore.AlfaUserProfile)profileNode.Tag;
+                    AlfaCore.ProfileMenuItem menuItem = (AlfaCore.ProfileMenuItem)aNode.Tag;
                     for (int i = 0; i < aFunNames.Count; i++)
                     {
-                        QuanoLix.TorlafenBFunction fun = vm.BusinessFunctions.FindByName(aFunNames[i]);
+                        QuanoLix.AlfaBFunction fun = vm.BusinessFunctions.FindByName(aFunNames[i]);
                         if (fun == null) continue;
-                        TorlafenCore.ProfileMenuItem newMI = menuItem.CreateSubItem(TorlafenCore.ProfileMenuItem.Types.Button);
+                        AlfaCore.ProfileMenuItem newMI = menuItem.CreateSubItem(AlfaCore.ProfileMenuItem.Types.Button);
                         newMI.Target = fun.Name;
                         newMI.Caption = fun.Caption;
-                        PrideRen.TorlafenExplNode node = aNode.CreateNode(fun.Caption) as PrideRen.TorlafenExplNode;
+                        PrideRen.AlfaExplNode node = aNode.CreateNode(fun.Caption) as PrideRen.AlfaExplNode;
                         node.Tag = newMI;
                         node.HasMenu = true;
                         this.SetMenuItemNodeImage(node, newMI);
@@ -1265,23 +1265,23 @@ namespace ZendeLin
 
         void DeleteProfileMenuItem()
         {
-            PrideRen.TorlafenExplNode aNode = this.SelectedNode;
-            PrideRen.TorlafenExplNode profileNode = this.GetProfileNode(aNode);
+            PrideRen.AlfaExplNode aNode = this.SelectedNode;
+            PrideRen.AlfaExplNode profileNode = this.GetProfileNode(aNode);
             if (profileNode == null) return;
-            TorlafenCore.TorlafenUserProfile profile = (TorlafenCore.TorlafenUserProfile)profileNode.Tag;
-            TorlafenCore.ProfileMenuItem menuItem = (TorlafenCore.ProfileMenuItem)aNode.Tag;
+            AlfaCore.AlfaUserProfile profile = (AlfaCore.AlfaUserProfile)profileNode.Tag;
+            AlfaCore.ProfileMenuItem menuItem = (AlfaCore.ProfileMenuItem)aNode.Tag;
             // The parent is either the profile node itself, for a top-level item, or a menu item
             // node; the item is removed from whichever collection owns it.
-            PrideRen.TorlafenExplNode parNode = aNode.Parent as PrideRen.TorlafenExplNode;
-            if (parNode.Tag is TorlafenCore.TorlafenUserProfile)
+            PrideRen.AlfaExplNode parNode = aNode.Parent as PrideRen.AlfaExplNode;
+            if (parNode.Tag is AlfaCore.AlfaUserProfile)
                 profile.MenuItems.Remove(menuItem);
             else
             {
-                TorlafenCore.ProfileMenuItem parMenuItem = (TorlafenCore.ProfileMenuItem)parNode.Tag;
+                AlfaCore.ProfileMenuItem parMenuItem = (AlfaCore.ProfileMenuItem)parNode.Tag;
                 parMenuItem.Items.Remove(menuItem);
                 // The parent's icon is recomputed because removing its last child turns it from a
                 // menu into a button.
-                this.SetMenuItemNodeImage(parNode, (TorlafenCore.ProfileMenuItem)parNode.Tag);
+                this.SetMenuItemNodeImage(parNode, (AlfaCore.ProfileMenuItem)parNode.Tag);
             }
             profile.Changed = true;
             this.ModelSource.ExpandManager.Changed = true;
@@ -1289,18 +1289,18 @@ namespace ZendeLin
             this.PrepareTreeUpdate(parNode, parNode.Tag);
         }
 
-        void PasteInProfileRoot(PrideRen.PresentationEvent ev, System.Xml.XmlReader xmlReader, PrideRen.TorlafenExplNode aNode)
+        void PasteInProfileRoot(PrideRen.PresentationEvent ev, System.Xml.XmlReader xmlReader, PrideRen.AlfaExplNode aNode)
         {
-            TorlafenCore.TorlafenUserProfile profile = null;
+            AlfaCore.AlfaUserProfile profile = null;
 
             while (xmlReader.Read())
             {
                 switch (xmlReader.NodeType)
                 {
                     case System.Xml.XmlNodeType.Element:
-                        if (xmlReader.Name == "TorlafenUserProfile")
+                        if (xmlReader.Name == "AlfaUserProfile")
                         {
-                            profile = new TorlafenCore.TorlafenUserProfile();
+                            profile = new AlfaCore.AlfaUserProfile();
                             profile.ReadContentXml(xmlReader);
                         }
 
@@ -1309,23 +1309,23 @@ namespace ZendeLin
             }
             // Only the last TorlafenUserProfile element in the clipboard is kept. If there is
             // none, the paste fails with the shared clipboard message.
-            if (profile == null) throw new QuanoLix.TorlafenSolutionException(this.pasteErrorMsg);
+            if (profile == null) throw new QuanoLix.AlfaSolutionException(this.pasteErrorMsg);
             // A pasted profile always gets a fresh unique name, so it never clashes with the
             // profile it was copied from.
             profile.Name = this.ms.UserManager.GetProfileUniqueName("New Profile");
             ms.UserManager.Profiles.Add(profile);
             profile.Changed = true;
             this.ms.ExpandManager.Changed = true;
-            PrideRen.TorlafenExplNode node = this.CreateProfileNode(profile);
+            PrideRen.AlfaExplNode node = this.CreateProfileNode(profile);
             node.Tag = profile;
             this.BuildProfileNode(node);
             this.PrepareTreeUpdate(aNode, profile);
         }
 
-        void PasteInUserProfile(PrideRen.PresentationEvent ev, System.Xml.XmlReader xmlReader, PrideRen.TorlafenExplNode aNode)
+        void PasteInUserProfile(PrideRen.PresentationEvent ev, System.Xml.XmlReader xmlReader, PrideRen.AlfaExplNode aNode)
         {
-            TorlafenCore.TorlafenUserProfile profile = (TorlafenCore.TorlafenUserProfile)aNode.Tag;
-            PrideRen.TorlafenExplNode parNode = aNode.Parent as PrideRen.TorlafenExplNode;
+            AlfaCore.AlfaUserProfile profile = (AlfaCore.AlfaUserProfile)aNode.Tag;
+            PrideRen.AlfaExplNode parNode = aNode.Parent as PrideRen.AlfaExplNode;
             // The target profile keeps its own name when its content is overwritten by a pasted
             // profile.
             String s = profile.Name;
@@ -1337,7 +1337,7 @@ namespace ZendeLin
                     case System.Xml.XmlNodeType.Element:
                         // The first element that matches wins: a whole profile replaces the
                         // content, while a single menu item is appended as a top-level item.
-                        if (xmlReader.Name == "TorlafenUserProfile")
+                        if (xmlReader.Name == "AlfaUserProfile")
                         {
                             profile.ReadContentXml(xmlReader);
                             profile.Name = s;
@@ -1349,7 +1349,7 @@ namespace ZendeLin
                         }
                         else if (xmlReader.Name == "MenuItem")
                         {
-                            TorlafenCore.ProfileMenuItem menuItem = new TorlafenCore.ProfileMenuItem();
+                            AlfaCore.ProfileMenuItem menuItem = new AlfaCore.ProfileMenuItem();
                             menuItem.ReadXml(xmlReader);
                             profile.MenuItems.Add(menuItem);
                             profile.Changed = true;
@@ -1362,18 +1362,18 @@ namespace ZendeLin
                         break;
                 }
             }
-            throw new QuanoLix.TorlafenSolutionException(this.pasteErrorMsg);
+            throw new QuanoLix.AlfaSolutionException(this.pasteErrorMsg);
         }
 
-        void PasteInMenuItem(PrideRen.PresentationEvent ev, System.Xml.XmlReader xmlReader, PrideRen.TorlafenExplNode aNode)
+        void PasteInMenuItem(PrideRen.PresentationEvent ev, System.Xml.XmlReader xmlReader, PrideRen.AlfaExplNode aNode)
         {
-            if (!(aNode.Tag is TorlafenCore.ProfileMenuItem)) return;
+            if (!(aNode.Tag is AlfaCore.ProfileMenuItem)) return;
             // Menu items can only be pasted onto top-level items, and a pasted item must have no
             // children. This keeps profile menus to two levels.
-            if (!(aNode.Parent.Tag is TorlafenCore.TorlafenUserProfile)) throw new QuanoLix.TorlafenSolutionException(TorlafenCore.Tr.Translate("The menu defined for the user profile may only contain 2 levels."));
-            TorlafenCore.TorlafenUserProfile profile = (TorlafenCore.TorlafenUserProfile)aNode.Parent.Tag;
+            if (!(aNode.Parent.Tag is AlfaCore.AlfaUserProfile)) throw new QuanoLix.AlfaSolutionException(AlfaCore.Tr.Translate("The menu defined for the user profile may only contain 2 levels."));
+            AlfaCore.AlfaUserProfile profile = (AlfaCore.AlfaUserProfile)aNode.Parent.Tag;
             String s = profile.Name;
-            TorlafenCore.ProfileMenuItem parentMenuItem = (TorlafenCore.ProfileMenuItem)aNode.Tag;
+            AlfaCore.ProfileMenuItem parentMenuItem = (AlfaCore.ProfileMenuItem)aNode.Tag;
 
             while (xmlReader.Read())
             {
@@ -1382,14 +1382,14 @@ namespace ZendeLin
                     case System.Xml.XmlNodeType.Element:
                         if (xmlReader.Name == "MenuItem")
                         {
-                            TorlafenCore.ProfileMenuItem menuItem = new TorlafenCore.ProfileMenuItem();
+                            AlfaCore.ProfileMenuItem menuItem = new AlfaCore.ProfileMenuItem();
                             menuItem.ReadXml(xmlReader);
-                            if (menuItem.Items.Count != 0) throw new QuanoLix.TorlafenSolutionException(TorlafenCore.Tr.Translate("The menu defined for the user profile may only contain 2 levels."));
+                            if (menuItem.Items.Count != 0) throw new QuanoLix.AlfaSolutionException(AlfaCore.Tr.Translate("The menu defined for the user profile may only contain 2 levels."));
                             parentMenuItem.Items.Add(menuItem);
                             profile.Changed = true;
                             this.ms.ExpandManager.Changed = true;
                             String caption = menuItem.Caption;
-                            PrideRen.TorlafenExplNode node = aNode.CreateNode(caption) as PrideRen.TorlafenExplNode;
+                            PrideRen.AlfaExplNode node = aNode.CreateNode(caption) as PrideRen.AlfaExplNode;
                             node.Tag = menuItem;
                             node.HasMenu = true;
                             this.SetMenuItemNodeImage(node, menuItem);
@@ -1400,20 +1400,20 @@ namespace ZendeLin
                         break;
                 }
             }
-            throw new QuanoLix.TorlafenSolutionException(this.pasteErrorMsg);
+            throw new QuanoLix.AlfaSolutionException(this.pasteErrorMsg);
         }
-     void PasteInBusinessFunctionRoot(PrideRen.PresentationEvent ev, System.Xml.XmlReader xmlReader, PrideRen.TorlafenExplNode aNode)
+     void PasteInBusinessFunctionRoot(PrideRen.PresentationEvent ev, System.Xml.XmlReader xmlReader, PrideRen.AlfaExplNode aNode)
         {
-            TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
+            AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
 
             while (xmlReader.Read())
             {
                 switch (xmlReader.NodeType)
                 {
                     case System.Xml.XmlNodeType.Element:
-                        if (xmlReader.Name == "TorlafenBFunction")
+                        if (xmlReader.Name == "AlfaBFunction")
                         {
-                            QuanoLix.TorlafenBFunction fun = new QuanoLix.TorlafenBFunction();
+                            QuanoLix.AlfaBFunction fun = new QuanoLix.AlfaBFunction();
                             fun.ReadXml(xmlReader);
                             // A pasted function is marked as newly created and renamed to a unique
                             // name, so pasting a copy of an existing function adds a new one
@@ -1432,15 +1432,15 @@ namespace ZendeLin
                         break;
                 }
             }
-            throw new QuanoLix.TorlafenSolutionException(this.pasteErrorMsg);
+            throw new QuanoLix.AlfaSolutionException(this.pasteErrorMsg);
         }
 
 
-        void PasteInBusinessFunction(PrideRen.PresentationEvent ev, System.Xml.XmlReader xmlReader, PrideRen.TorlafenExplNode aNode)
+        void PasteInBusinessFunction(PrideRen.PresentationEvent ev, System.Xml.XmlReader xmlReader, PrideRen.AlfaExplNode aNode)
         {
-            QuanoLix.TorlafenBFunction oldFun = (QuanoLix.TorlafenBFunction)aNode.Tag;
-            PrideRen.TorlafenExplNode parentNode = aNode.Parent as PrideRen.TorlafenExplNode;
-            TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
+            QuanoLix.AlfaBFunction oldFun = (QuanoLix.AlfaBFunction)aNode.Tag;
+            PrideRen.AlfaExplNode parentNode = aNode.Parent as PrideRen.AlfaExplNode;
+            AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
             String funName = oldFun.Name;
 
             while (xmlReader.Read())
@@ -1448,7 +1448,7 @@ namespace ZendeLin
                 switch (xmlReader.NodeType)
                 {
                     case System.Xml.XmlNodeType.Element:
-                        if (xmlReader.Name == "TorlafenBFunction")
+                        if (xmlReader.Name == "AlfaBFunction")
                         {
                             // Pasting onto a function takes two round trips. With no Result yet,
                             // only the confirmation message is set and nothing changes; the
@@ -1457,10 +1457,10 @@ namespace ZendeLin
                             if (String.IsNullOrWhiteSpace(ev.Result))
                             {
                                 // Warning !
-                                ev.Message = TorlafenCore.Tr.Translate("Would you like to replace the business function definition?");
+                                ev.Message = AlfaCore.Tr.Translate("Would you like to replace the business function definition?");
                                 return;
                             }
-                            QuanoLix.TorlafenBFunction fun = new QuanoLix.TorlafenBFunction();
+                            QuanoLix.AlfaBFunction fun = new QuanoLix.AlfaBFunction();
                             fun.ReadXml(xmlReader);
                             // The pasted definition keeps the name, reference and tech info of the
                             // function it replaces, so links to the existing function keep
@@ -1487,7 +1487,7 @@ namespace ZendeLin
                         break;
                 }
             }
-            throw new QuanoLix.TorlafenSolutionException(this.pasteErrorMsg);
+            throw new QuanoLix.AlfaSolutionException(this.pasteErrorMsg);
         }
 
         void CmNewFunction(PrideRen.PresentationEvent ev)
@@ -1495,9 +1495,9 @@ namespace ZendeLin
             this.state.Clear();
             try
             {
-                TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
-                PrideRen.TorlafenExplNode aSelected = this.SelectedNode;
-                QuanoLix.TorlafenBFunction fun = new QuanoLix.TorlafenBFunction();
+                AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
+                PrideRen.AlfaExplNode aSelected = this.SelectedNode;
+                QuanoLix.AlfaBFunction fun = new QuanoLix.AlfaBFunction();
                 // "BF_" is the base passed to the unique-name generator for new functions.
                 fun.Name = vm.GetBusinessFunctionUniqueName("BF_");
                 vm.BusinessFunctions.Add(fun);
@@ -1505,7 +1505,7 @@ namespace ZendeLin
                 // The group is set after the sort, so a function created in a group is sorted as
                 // ungrouped until the next sort.
                 if (aSelected.Tag is String && ((String)aSelected.Tag).Equals("BFGroup")) fun.Group = aSelected.Text;
-                PrideRen.TorlafenExplNode node = aSelected.CreateNode(fun.Name) as PrideRen.TorlafenExplNode;
+                PrideRen.AlfaExplNode node = aSelected.CreateNode(fun.Name) as PrideRen.AlfaExplNode;
                 node.Tag = fun;
                 node.HasMenu = true;
                 node.Picture = "BusinessFunction";
@@ -1536,9 +1536,9 @@ namespace ZendeLin
             this.state.Clear();
             try
             {
-                TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
-                PrideRen.TorlafenExplNode aSelected = this.SelectedNode;
-                QuanoLix.TorlafenBFunction fun = new QuanoLix.TorlafenBFunction();
+                AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
+                PrideRen.AlfaExplNode aSelected = this.SelectedNode;
+                QuanoLix.AlfaBFunction fun = new QuanoLix.AlfaBFunction();
                 // Custom explorers are created public, visible and of custom type, which places
                 // them under the custom root when the tree is rescanned.
                 fun.Accessibility =QuanoLix.Accessibility.Public;
@@ -1549,7 +1549,7 @@ namespace ZendeLin
                 vm.BusinessFunctions.Add(fun);
                 vm.BusinessFunctions.Sort();
                 if (aSelected.Tag is String && ((String)aSelected.Tag).Equals("CBFGroup")) fun.Group = aSelected.Text;
-                PrideRen.TorlafenExplNode node = aSelected.CreateNode(fun.Name) as PrideRen.TorlafenExplNode;
+                PrideRen.AlfaExplNode node = aSelected.CreateNode(fun.Name) as PrideRen.AlfaExplNode;
                 node.Tag = fun;
                 node.HasMenu = true;
                 node.Picture = "BusinessFunction";
@@ -1580,13 +1580,13 @@ namespace ZendeLin
             this.state.Clear();
             try
             {
-                TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
-                PrideRen.TorlafenExplNode aNode = this.SelectedNode;
-                QuanoLix.TorlafenBFunction aFun = (QuanoLix.TorlafenBFunction)aNode.Tag;
+                AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
+                PrideRen.AlfaExplNode aNode = this.SelectedNode;
+                QuanoLix.AlfaBFunction aFun = (QuanoLix.AlfaBFunction)aNode.Tag;
                 String viewName = this.ModelSource.Context.GetStrValue(this.tmpInstance, "String");
 
                 if (String.IsNullOrWhiteSpace(viewName)) return;
-                QuanoLix.TorlafenViewDef viewDef = vm.Views.FindByName(viewName);
+                QuanoLix.AlfaViewDef viewDef = vm.Views.FindByName(viewName);
                 if (viewDef == null) return;
                 // Items are stored as "Type:Name" strings, for example "GraphicView:Orders", which
                 // ParseViewLink splits again when nodes are built.
@@ -1609,12 +1609,12 @@ namespace ZendeLin
             this.state.Clear();
             try
             {
-                TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
-                PrideRen.TorlafenExplNode aNode = this.SelectedNode;
-                QuanoLix.TorlafenBFunction aFun = (QuanoLix.TorlafenBFunction)aNode.Tag;
+                AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
+                PrideRen.AlfaExplNode aNode = this.SelectedNode;
+                QuanoLix.AlfaBFunction aFun = (QuanoLix.AlfaBFunction)aNode.Tag;
                 String viewName = this.ModelSource.Context.GetStrValue(this.tmpInstance, "String");
                 if (String.IsNullOrWhiteSpace(viewName)) return;
-                QuanoLix.TorlafenAppDef appDef = vm.Applications.FindByName(viewName);
+                QuanoLix.AlfaAppDef appDef = vm.Applications.FindByName(viewName);
                 if (appDef == null) return;
                 aFun.Items.Add("Application:" + appDef.Name);
                 this.SetChanges(aFun);
@@ -1632,12 +1632,12 @@ namespace ZendeLin
             this.state.Clear();
             try
             {
-                TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
-                PrideRen.TorlafenExplNode aNode = this.SelectedNode;
-                QuanoLix.TorlafenBFunction aFun = (QuanoLix.TorlafenBFunction)aNode.Tag;
+                AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
+                PrideRen.AlfaExplNode aNode = this.SelectedNode;
+                QuanoLix.AlfaBFunction aFun = (QuanoLix.AlfaBFunction)aNode.Tag;
                 String viewName = this.ModelSource.Context.GetStrValue(this.tmpInstance, "String");
                 if (String.IsNullOrWhiteSpace(viewName)) return;
-                QuanoLix.TorlafenExplorerDef expDef = vm.Explorers.FindByName(viewName);
+                QuanoLix.AlfaExplorerDef expDef = vm.Explorers.FindByName(viewName);
                 if (expDef == null) return;
                 aFun.Items.Add("Explorer:" + expDef.Name);
                 this.SetChanges(aFun);
@@ -1655,12 +1655,12 @@ namespace ZendeLin
             this.state.Clear();
             try
             {
-                TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
-                PrideRen.TorlafenExplNode aNode = this.SelectedNode;
-                QuanoLix.TorlafenBFunction aFun = (QuanoLix.TorlafenBFunction)aNode.Tag;
+                AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
+                PrideRen.AlfaExplNode aNode = this.SelectedNode;
+                QuanoLix.AlfaBFunction aFun = (QuanoLix.AlfaBFunction)aNode.Tag;
                 String viewName = this.ModelSource.Context.GetStrValue(this.tmpInstance, "String");
                 if (String.IsNullOrWhiteSpace(viewName)) return;
-                QuanoLix.TorlafenObjectViewDef ovDef = vm.ObjectViews.FindByName(viewName);
+                QuanoLix.AlfaObjectViewDef ovDef = vm.ObjectViews.FindByName(viewName);
                 if (ovDef == null) return;
                 aFun.Items.Add("ObjectView:" + ovDef.Name);
                 this.SetChanges(aFun);
@@ -1677,9 +1677,9 @@ namespace ZendeLin
         void CmRemoveView(PrideRen.PresentationEvent ev)
         {
             if (this.SelectedNode == null) return;
-            PrideRen.TorlafenExplNode aParNode = this.SelectedNode.Parent as PrideRen.TorlafenExplNode;
-            TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
-            QuanoLix.TorlafenBFunction aFun = (QuanoLix.TorlafenBFunction)this.SelectedNode.Parent.Tag;
+            PrideRen.AlfaExplNode aParNode = this.SelectedNode.Parent as PrideRen.AlfaExplNode;
+            AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
+            QuanoLix.AlfaBFunction aFun = (QuanoLix.AlfaBFunction)this.SelectedNode.Parent.Tag;
             // The node text is the full "Type:Name" item string, because item nodes are created
             // from that string, so it matches the stored entry.
             aFun.Items.Remove(this.SelectedNode.Text);
@@ -1691,32 +1691,32 @@ namespace ZendeLin
         void CmSaveAs(PrideRen.PresentationEvent ev)
         {
             this.state.Clear();
-            QuanoLix.TorlafenXmlWriter writer = null;
+            QuanoLix.AlfaXmlWriter writer = null;
             try
             {
-                TorlafenCore.TorlafenViewManager vm = this.ms.ViewManager;
+                AlfaCore.AlfaViewManager vm = this.ms.ViewManager;
 
-                PrideRen.TorlafenExplNode aNode = this.SelectedNode;
+                PrideRen.AlfaExplNode aNode = this.SelectedNode;
                 DateTime d = DateTime.Today;
                 // The file name is the node text plus the day, month and year, for example
                 // "Group1_05_03_2024.xml". Saving the same node twice on one day reuses that path.
                 String sDat = d.Day.ToString("D2") + "_" + d.Month.ToString("D2") + "_" + d.Year.ToString();
                 String sName = aNode.Text + "_" + sDat + ".xml";
-                sName = System.IO.Path.Combine(TorlafenCore.TorlafenRunTimeEnv.TmpPhysicalPath, sName);
+                sName = System.IO.Path.Combine(AlfaCore.AlfaRunTimeEnv.TmpPhysicalPath, sName);
                 // The path is registered as a temporary file and returned in ev.Result so the
                 // caller can hand it to the client.
                 this.TmpFiles.Add(sName);
                 ev.Result = sName;
                 if (aNode == this.bfRoot || aNode== this.customBFRoot)
                 {
-                    writer = new QuanoLix.TorlafenXmlWriter(sName, System.Text.Encoding.UTF8);
+                    writer = new QuanoLix.AlfaXmlWriter(sName, System.Text.Encoding.UTF8);
                     writer.WriteStartDocument();
                     // Every export is wrapped in the same root element as the files that read and
                     // merge accept.
                     writer.WriteStartElement("BriritorViewModel");
                     for (int i = 0; i < vm.BusinessFunctions.Count; i++)
                     {
-                        QuanoLix.TorlafenBFunction fun = vm.BusinessFunctions[i];
+                        QuanoLix.AlfaBFunction fun = vm.BusinessFunctions[i];
                         if(aNode == this.bfRoot)
                         {
                             if (fun.FunctionType == QuanoLix.BusinessFunctionType.Standard)fun.WriteXml(writer);
@@ -1732,12 +1732,12 @@ namespace ZendeLin
                 else if (aNode.Tag is String &&
                   (((String)aNode.Tag).Equals("BFGroup") || ((String)aNode.Tag).Equals("CBFGroup")))
                 {
-                    writer = new QuanoLix.TorlafenXmlWriter(sName, System.Text.Encoding.UTF8);
+                    writer = new QuanoLix.AlfaXmlWriter(sName, System.Text.Encoding.UTF8);
                     writer.WriteStartDocument();
                     writer.WriteStartElement("BriritorViewModel");
                     for (int i = 0; i < vm.BusinessFunctions.Count; i++)
                     {
-                        QuanoLix.TorlafenBFunction fun = vm.BusinessFunctions[i];
+                        QuanoLix.AlfaBFunction fun = vm.BusinessFunctions[i];
                         // For a group node, every function whose group matches is written, whether
                         // standard or custom. A standard group and a custom group with the same
                         // name would therefore export together.
@@ -1747,12 +1747,12 @@ namespace ZendeLin
                     writer.WriteEndDocument();
                     writer.Flush();
                 }
-                else if (aNode.Tag is QuanoLix.TorlafenBFunction)
+                else if (aNode.Tag is QuanoLix.AlfaBFunction)
                 {
-                    writer = new QuanoLix.TorlafenXmlWriter(sName, System.Text.Encoding.UTF8);
+                    writer = new QuanoLix.AlfaXmlWriter(sName, System.Text.Encoding.UTF8);
                     writer.WriteStartDocument();
                     writer.WriteStartElement("BriritorViewModel");
-                    ((QuanoLix.TorlafenBFunction)aNode.Tag).WriteXml(writer);
+                    ((QuanoLix.AlfaBFunction)aNode.Tag).WriteXml(writer);
                     writer.WriteEndElement();
                     writer.WriteEndDocument();
                     writer.Flush();
@@ -1770,8 +1770,8 @@ namespace ZendeLin
             this.state.Clear();
             try
             {
-                PrideRen.TorlafenExplNode aNode = this.SelectedNode;
-                TorlafenCore.TorlafenViewManager vm = this.ms.ViewManager;
+                PrideRen.AlfaExplNode aNode = this.SelectedNode;
+                AlfaCore.AlfaViewManager vm = this.ms.ViewManager;
                 System.IO.StreamReader reader = new System.IO.StreamReader(aStream, System.Text.Encoding.UTF8);
                 System.Xml.XmlTextReader xmlReader = new System.Xml.XmlTextReader(reader);
                 xmlReader.XmlResolver = null;
@@ -1799,14 +1799,14 @@ namespace ZendeLin
             this.state.Clear();
             try
             {
-                PrideRen.TorlafenExplNode aNode = this.SelectedNode;
-                TorlafenCore.TorlafenViewManager vm = this.ms.ViewManager;
+                PrideRen.AlfaExplNode aNode = this.SelectedNode;
+                AlfaCore.AlfaViewManager vm = this.ms.ViewManager;
                 System.IO.StreamReader reader = new System.IO.StreamReader(aStream, System.Text.Encoding.UTF8);
                 System.Xml.XmlTextReader xmlReader = new System.Xml.XmlTextReader(reader);
                 xmlReader.XmlResolver = null;
                 // The file is read into a separate view manager first and then merged, so existing
                 // business functions are kept rather than replaced as in CmReadFromFile.
-                TorlafenCore.TorlafenViewManager vmNew = new TorlafenCore.TorlafenViewManager(TorlafenCore.TorlafenRunTimeEnv.ModelSource);
+                AlfaCore.AlfaViewManager vmNew = new AlfaCore.AlfaViewManager(AlfaCore.AlfaRunTimeEnv.ModelSource);
                 vmNew.ReadXml(xmlReader);
                 vm.MergeContent(vmNew);
                 this.RescanBusinessFunctions(); 
@@ -1826,18 +1826,18 @@ namespace ZendeLin
             if (this.SelectedNode == null) return;
             try
             {
-                TorlafenCore.TorlafenViewManager vw = this.ModelSource.ViewManager;
-                PrideRen.TorlafenExplNode aNode = this.SelectedNode;
+                AlfaCore.AlfaViewManager vw = this.ModelSource.ViewManager;
+                PrideRen.AlfaExplNode aNode = this.SelectedNode;
                 QuanoLix.IDefAttributes attr = aNode.Tag as QuanoLix.IDefAttributes;
                 if (attr != null)
                 {
                     List<QuanoLix.IDefAttributes> objDefs = new List<QuanoLix.IDefAttributes>();
                     objDefs.Add(attr);
 
-                    TorlafenCore.TorlafenMMAnalyzer usageAnal = new TorlafenCore.TorlafenMMAnalyzer(this.ms);
+                    AlfaCore.AlfaMMAnalyzer usageAnal = new AlfaCore.AlfaMMAnalyzer(this.ms);
                     usageAnal.GetObjectsUsage("", objDefs);
-                    if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(usageAnal.UsageDataSet)) this.state.ReportDataSet = usageAnal.UsageDataSet;
-                    else this.state.InfoMessage = TorlafenCore.Tr.Translate("No usage has been found");
+                    if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(usageAnal.UsageDataSet)) this.state.ReportDataSet = usageAnal.UsageDataSet;
+                    else this.state.InfoMessage = AlfaCore.Tr.Translate("No usage has been found");
                 }
             }
             catch (System.Exception e)
@@ -1851,19 +1851,19 @@ namespace ZendeLin
             this.state.Clear();
             try
             {
-                TorlafenCore.TorlafenViewManager vm = this.ModelSource.ViewManager;
-                TorlafenCore.TorlafenDataSet ds = this.ModelSource.Context.CreateDataSet();
+                AlfaCore.AlfaViewManager vm = this.ModelSource.ViewManager;
+                AlfaCore.AlfaDataSet ds = this.ModelSource.Context.CreateDataSet();
 
-                ds.AddColumn("Function", QuanoLix.TorlafenValueType.String, true);
-                ds.AddColumn("Caption", QuanoLix.TorlafenValueType.String, true);
-                ds.AddColumn("UsageType", QuanoLix.TorlafenValueType.String, true);
-                ds.Info = new TorlafenCore.TorlafenDataSetInfo();
-                ds.Info.CreateColInfo(TorlafenCore.Tr.Translate("Function Name"), ds.GetColIndex("Function"));
-                ds.Info.CreateColInfo(TorlafenCore.Tr.Translate("Caption"), ds.GetColIndex("Caption"));
-                ds.Info.CreateColInfo(TorlafenCore.Tr.Translate("Usage Type"), ds.GetColIndex("UsageType"));
+                ds.AddColumn("Function", QuanoLix.AlfaValueType.String, true);
+                ds.AddColumn("Caption", QuanoLix.AlfaValueType.String, true);
+                ds.AddColumn("UsageType", QuanoLix.AlfaValueType.String, true);
+                ds.Info = new AlfaCore.AlfaDataSetInfo();
+                ds.Info.CreateColInfo(AlfaCore.Tr.Translate("Function Name"), ds.GetColIndex("Function"));
+                ds.Info.CreateColInfo(AlfaCore.Tr.Translate("Caption"), ds.GetColIndex("Caption"));
+                ds.Info.CreateColInfo(AlfaCore.Tr.Translate("Usage Type"), ds.GetColIndex("UsageType"));
                 for (int i = 0; i < vm.BusinessFunctions.Count; i++)
                 {
-                    QuanoLix.TorlafenBFunction bf = vm.BusinessFunctions[i];
+                    QuanoLix.AlfaBFunction bf = vm.BusinessFunctions[i];
                     ds.AddEmptyRow();
                     // Rows are added one per function in list order, so row index i matches
                     // function index i.

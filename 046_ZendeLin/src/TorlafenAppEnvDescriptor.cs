@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -8,15 +8,15 @@ namespace ZendeLin
     /// <summary>
     /// Presentation descriptor for an application environment definition.
     /// </summary>
-    public class TorlafenAppEnvDescriptor : TorlafenObjDescriptor
+    public class AlfaAppEnvDescriptor : AlfaObjDescriptor
     {
         /// <summary>
         /// Constructor for TorlafenAppEnvDescriptor.
         /// </summary>
-        public TorlafenAppEnvDescriptor(ITorlafenPropertyGrid aGrid, TorlafenAppEnvDef anEnvDef)
+        public AlfaAppEnvDescriptor(IAlfaPropertyGrid aGrid, AlfaAppEnvDef anEnvDef)
             :
             base(aGrid, anEnvDef, "Application Environment",  
-            "ZendeLin.TorlafenAppEnvTemplate,ZendeLin")
+            "ZendeLin.AlfaAppEnvTemplate,ZendeLin")
         {
         }
     }

@@ -1,13 +1,13 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin;
 
 /// <summary>
 /// Design template for an audit key. The fields map by techname to the XML list above.
 /// </summary>
-[TorlafenClass("TorlafenDesignTemplate")]
-public class TorlafenAuditKeyTemplate
+[AlfaClass("AlfaDesignTemplate")]
+public class AlfaAuditKeyTemplate
 {
     /////////////////////////////////////////////////////////////////////////////
     // properties
@@ -24,7 +24,7 @@ public class TorlafenAuditKeyTemplate
     ///  <Methods>
     ///  </Methods>
     ///</Briritor>
-    [TorlafenDMember("Name", "Name", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.Always,
         Description = "Specifies a unique name for the audit key. The name may " +
                       "not have more than 64 characters, begin with an empty space, or include the following " +
                       "characters: < > / \\ ? = * |")]
@@ -33,35 +33,35 @@ public class TorlafenAuditKeyTemplate
     /// <summary>
     /// Generated, so it is read-only.
     /// </summary>
-    [TorlafenDMember("Tech Name", "TechName", IsReadOnly = true,
+    [AlfaDMember("Tech Name", "TechName", IsReadOnly = true,
         Description = "Name for the class key. Generated automatically.")]
     public string techName;
 
-    [TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
-    public TorlafenAccessibility accessibility;
+    [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
+    public AlfaAccessibility accessibility;
 
-    [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
+    [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
     public Visibility visibility;
 
     /// <summary>
     /// Shown as Columns but stored under techname Properties, as in the XML.
     /// </summary>
-    [TorlafenDMember("Columns", "Properties", EditInExpand = ExpandEditModes.Always,
-        DesignEditorType = TorlafenPropGridEditorTypes.TorlafenMMMain_ClassCapabilities_AStr,
+    [AlfaDMember("Columns", "Properties", EditInExpand = ExpandEditModes.Always,
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaMMMain_ClassCapabilities_AStr,
         Description = "Select columns for the class key.")]
     public string props;
 
     /// <summary>
     /// Set by the system and never editable in Expand.
     /// </summary>
-    [TorlafenDMember("Activated", "IsActivated", IsReadOnly = true, EditInExpand = ExpandEditModes.Never,
+    [AlfaDMember("Activated", "IsActivated", IsReadOnly = true, EditInExpand = ExpandEditModes.Never,
         Description = "Displays True if the audit key is activated and False if the audit key is not activated.")]
     public bool bActivated;
 
     /// <summary>
     /// Uses the shared TechInfo detail template.
     /// </summary>
-    [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.WhenEmpty,
+    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.WhenEmpty,
         DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains information" +
                                                              " about the implementation.")]
     public int techInfo;

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin;
 
@@ -7,8 +7,8 @@ namespace ZendeLin;
 /// Read-only view of a system audit key. Every field is IsReadOnly, although the XML marks Columns
 /// and IsSystem as Editable.
 /// </summary>
-[TorlafenClass("TorlafenDesignTemplate")]
-public class TorlafenAuditSystemKeyTemplate
+[AlfaClass("AlfaDesignTemplate")]
+public class AlfaAuditSystemKeyTemplate
 {
     /////////////////////////////////////////////////////////////////////////////
     // properties
@@ -21,21 +21,21 @@ public class TorlafenAuditSystemKeyTemplate
     ///  <Methods>
     ///  </Methods>
     ///</Briritor>
-    [TorlafenDMember("Name", "Name", IsReadOnly = true,
+    [AlfaDMember("Name", "Name", IsReadOnly = true,
         Description = "Name for the audit key. Generated automatically.")]
     public string name;
 
     /// <summary>
     /// Stored under techname Properties, the same as for regular audit keys.
     /// </summary>
-    [TorlafenDMember("Columns", "Properties", IsReadOnly = true,
+    [AlfaDMember("Columns", "Properties", IsReadOnly = true,
         Description = "Select columns for the audit key.")]
     public string props;
 
     /// <summary>
     /// Distinguishes system keys from the user audit keys described by TorlafenAuditKeyTemplate.
     /// </summary>
-    [TorlafenDMember("Is System Key", "IsSystem", IsReadOnly = true,
+    [AlfaDMember("Is System Key", "IsSystem", IsReadOnly = true,
         Description = "Defines if the audit key is a system key.")]
     public bool bSystem;
 }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin.Class_AETO;
 using System;
 using System.ComponentModel;
@@ -10,18 +10,18 @@ namespace ZendeLin
     /// Design template for a custom explorer, also called a business function, including its help
     /// links, grouping and access flags.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenBFunctionTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaBFunctionTemplate
     {
 
         /// <summary>
         /// Mandatory technical name; spaces and special characters are not allowed.
         /// </summary>
-        [TorlafenDMember("(Name)", "Name", EditInExpand = ExpandEditModes.AUTO,
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.AUTO,
             Description = "Enter a technical name for the custom explorer. This definition is mandatory. Spaces and special characters are not allowed.")]
         public string name;
 
-        [TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.AUTO, HasConverter = false,
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.AUTO, HasConverter = false,
             Description = "Enter a caption to display for the custom explorer in the solution interface.")]
         public string caption;
 
@@ -29,83 +29,83 @@ namespace ZendeLin
         /// The four help fields share the Custom Help group; only the standard help index is edited
         /// in AUTO mode.
         /// </summary>
-        [TorlafenDMember("Standard Context-Sensitive Help Index", "HelpIndex", Group = "Custom Help", EditInExpand = ExpandEditModes.AUTO, HasConverter = true,
+        [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", Group = "Custom Help", EditInExpand = ExpandEditModes.AUTO, HasConverter = true,
             Description = "Enter the name of the HTML file of the context-sensitive online Help for the selected custom explorer.")]
         public string helpIndex;
 
-        [TorlafenDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", Group = "Custom Help", EditInExpand = ExpandEditModes.VERTEDIT, HasConverter = true,
+        [AlfaDMember("Custom Context-Sensitive Help URL", "CustomHelpIndex", Group = "Custom Help", EditInExpand = ExpandEditModes.VERTEDIT, HasConverter = true,
             Description = "Enter the name of the HTML file of the context-sensitive online Custom Help for the selected custom explorer.")]
         public string customHelpIndex;
 
         /// <summary>
         /// False hides the standard help link from the Help selector.
         /// </summary>
-        [TorlafenDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible", Group = "Custom Help", EditInExpand = ExpandEditModes.VERTEDIT,
+        [AlfaDMember("Standard Context-Sensitive Help Visible", "StandardHelpVisible", Group = "Custom Help", EditInExpand = ExpandEditModes.VERTEDIT,
             Description = "Select False if the link to the standard online help should not be available and should not be displayed in the Help selector.")]
         public bool standardHelpVisible;
 
-        [TorlafenDMember("Automated Assistant URL", "AutomatedHelpIndex", Group = "Custom Help", EditInExpand = ExpandEditModes.VERTEDIT, ShowInExpand = true,
+        [AlfaDMember("Automated Assistant URL", "AutomatedHelpIndex", Group = "Custom Help", EditInExpand = ExpandEditModes.VERTEDIT, ShowInExpand = true,
             Description = "Enter an external URL to configure the automated online Help for the object. For example http://urlname/main.html.") ]
         public string automatedHelpIndex;
 
         /// <summary>
         /// Group uses a converter, so either an existing folder is picked or a new name entered.
         /// </summary>
-        [TorlafenDMember("Group", "Group", Description = "Enter the name of the folder or select the folder that you want to structure the custom folder in.", EditInExpand = ExpandEditModes.AUTO, HasConverter = true)]
+        [AlfaDMember("Group", "Group", Description = "Enter the name of the folder or select the folder that you want to structure the custom folder in.", EditInExpand = ExpandEditModes.AUTO, HasConverter = true)]
         public string group;
 
-        [TorlafenDMember("Description", "Comment", DesignEditorType = TorlafenPropGridEditorTypes.MultiTextEditor, Description = "Enter text providing information about the custom explorer.", EditInExpand = ExpandEditModes.AUTO)]
+        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.MultiTextEditor, Description = "Enter text providing information about the custom explorer.", EditInExpand = ExpandEditModes.AUTO)]
         public string comment;
 
-        [TorlafenDMember("XML Definition", "XmlDef", DesignEditorType = TorlafenPropGridEditorTypes.MultiTextEditor,
+        [AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.MultiTextEditor,
             Description = "The XML definition defines the content of the business function.", EditInExpand = ExpandEditModes.AUTO)]
         public string xmlDef;
 
         /// <summary>
         /// Not editable and hidden from the expanded view; order is kept by OrderedNameList.
         /// </summary>
-        [TorlafenDMember("Items", "Items", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.OrderedNameList,
+        [AlfaDMember("Items", "Items", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.OrderedNameList,
             Description = "Click the Browse button to open the editor that allows you to sequence the graphic views, applications, explorers, and object views.",
             ShowInExpand = false)]
-        public TorlafenStrArray items;
+        public AlfaStrArray items;
 
-        [TorlafenDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Displays technical information about the implementation.", EditInExpand = ExpandEditModes.AUTO)]
+        [AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Displays technical information about the implementation.", EditInExpand = ExpandEditModes.AUTO)]
         public int techInfo;
 
         //---- inherited properties ----
         #region Inherited properties
 
-        [TorlafenDMember("Usage Type", "UsageType", Description = "Displays the usage type for a custom explorer. This property can not be edited.", EditInExpand = ExpandEditModes.AUTO,
-            DesignEditorType = TorlafenPropGridEditorTypes.ExplorerType, EditStyle = "DropDown")]
+        [AlfaDMember("Usage Type", "UsageType", Description = "Displays the usage type for a custom explorer. This property can not be edited.", EditInExpand = ExpandEditModes.AUTO,
+            DesignEditorType = AlfaPropGridEditorTypes.ExplorerType, EditStyle = "DropDown")]
         public FunctionUsageType usageType;
 
         /// <summary>
         /// Uses the Icon editor with a drop-down, unlike buttons and icons that use Icon32.
         /// </summary>
-        [TorlafenDMember("Icon", "Icon", Description = "Defines the name of the icon (32x32).", EditInExpand = ExpandEditModes.AUTO,
-            DesignEditorType = TorlafenPropGridEditorTypes.Icon, EditStyle = "DropDown", IsEditable = true, HasPicture = true)]
+        [AlfaDMember("Icon", "Icon", Description = "Defines the name of the icon (32x32).", EditInExpand = ExpandEditModes.AUTO,
+            DesignEditorType = AlfaPropGridEditorTypes.Icon, EditStyle = "DropDown", IsEditable = true, HasPicture = true)]
         public int icon;
 
-        [TorlafenDMember("Function Type", "FunctionType", Description = "Displays the type of functionality. This attribute should not be edited.", EditInExpand = ExpandEditModes.AUTO)]
+        [AlfaDMember("Function Type", "FunctionType", Description = "Displays the type of functionality. This attribute should not be edited.", EditInExpand = ExpandEditModes.AUTO)]
         public BusinessFunctionType funType;
 
         /// <summary>
         /// Validate Access and the admin restriction are edited vertically and carry no
         /// description.
         /// </summary>
-        [TorlafenDMember("Validate Access", "ValidateAccess", Description = "", EditInExpand = ExpandEditModes.VERTEDIT)]
+        [AlfaDMember("Validate Access", "ValidateAccess", Description = "", EditInExpand = ExpandEditModes.VERTEDIT)]
         public bool bValidateAccess;
 
-        [TorlafenDMember("Restrict to Administrative User Profiles", "RestrictToAdminProfiles", Description = "", EditInExpand = ExpandEditModes.VERTEDIT)]
+        [AlfaDMember("Restrict to Administrative User Profiles", "RestrictToAdminProfiles", Description = "", EditInExpand = ExpandEditModes.VERTEDIT)]
         public bool bAdmin;
 
-        [TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.", EditInExpand = ExpandEditModes.AUTO)]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.", EditInExpand = ExpandEditModes.AUTO)]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types.", EditInExpand = ExpandEditModes.AUTO)]
+        [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.", EditInExpand = ExpandEditModes.AUTO)]
         public Visibility visibility;
 
-        [TorlafenDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
+        [AlfaDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
         public bool bCachedDef;
         #endregion
 

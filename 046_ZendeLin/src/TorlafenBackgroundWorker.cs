@@ -1,11 +1,11 @@
 using QuanoLix;
 using QuanoLix.Utilities;
 using PrideRen;
-using TorlafenCore;
-using TorlafenCore.ADIF;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.MD3;
-using TorlafenCore.WorkflowObjects;
+using AlfaCore;
+using AlfaCore.ADIF;
+using AlfaCore.DataWorkbench;
+using AlfaCore.MD3;
+using AlfaCore.WorkflowObjects;
 using System.ComponentModel;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
@@ -15,7 +15,7 @@ namespace ZendeLin
   /// <summary>
   /// Background worker whose progress accumulates instead of being set absolutely.
   /// </summary>
-  public class TorlafenBackgroundWorker : BackgroundWorker
+  public class AlfaBackgroundWorker : BackgroundWorker
   {
     public int CurrentProgess = 0;
 

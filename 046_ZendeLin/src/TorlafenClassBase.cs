@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using QuanoLix;
 using QuanoLix.Interfaces;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 namespace ZendeLin
 {
@@ -12,22 +12,22 @@ namespace ZendeLin
     /// Grid descriptor for a class definition; it checks names against the model manager and keeps
     /// dependent fields in step with the class flags.
     /// </summary>
-    public class TorlafenClassDescriptor : TorlafenObjDescriptor
+    public class AlfaClassDescriptor : AlfaObjDescriptor
     {
-        private readonly ClassModelDefs.TorlafenClassModelDesignManager mmm;
-         private readonly TorlafenClass pClass;
+        private readonly ClassModelDefs.AlfaClassModelDesignManager mmm;
+         private readonly AlfaClass pClass;
 
         /// <summary>
         /// bTechNameIntegrated decides only whether TechName can be edited; all other enabling is
         /// derived from the class state in EnableFields.
         /// </summary>
-        public TorlafenClassDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClass aClass, ClassModelDefs.TorlafenClassModelDesignManager aMmm,
+        public AlfaClassDescriptor(IAlfaPropertyGrid aGrid, AlfaClass aClass, ClassModelDefs.AlfaClassModelDesignManager aMmm,
             bool bTechNameIntegrated)
-            : base(aGrid, aClass, "Briritor Class", "ZendeLin.TorlafenClassTemplate,ZendeLin")
+            : base(aGrid, aClass, "Briritor Class", "ZendeLin.AlfaClassTemplate,ZendeLin")
         {
             mmm = aMmm;
             pClass = aClass;
-            TorlafenMemberDescriptor md = null;
+            AlfaMemberDescriptor md = null;
             md = FindMember("TechName");
             if (md != null)
             {
@@ -41,7 +41,7 @@ namespace ZendeLin
         /// The parse results are thrown away: these calls only make malformed XML throw before the
         /// value is stored.
         /// </summary>
-        public override void ValidateMember(TorlafenMemberDescriptor md, object aVal)
+        public override void ValidateMember(AlfaMemberDescriptor md, object aVal)
         {
             base.ValidateMember(md, aVal);
             if (md.Name == "IntegrityInfoXml")
@@ -51,7 +51,7 @@ namespace ZendeLin
             }
             else if (md.Name == "StereotypesXml")
             {
-                var oTest = new TorlafenStereotypeArray();
+                var oTest = new AlfaStereotypeArray();
                 oTest.ReadFromXml((string)aVal);
             }
         }
@@ -60,7 +60,7 @@ namespace ZendeLin
         /// Checks run before base.ChangeMember so that a rejected name, table name or caption
         /// throws and is never written to the class.
         /// </summary>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             string sVal = pClass.Name;
             if (md.Name == "Name")
@@ -103,7 +103,7 @@ namespace ZendeLin
                 {
                     pClass.IsInstanceAutoTranslatable = false;
                     pClass.PropertyAutomatedTranslation.Clear();
-                    TorlafenPropertyArray arr = pClass.InitAutoTrProperties();
+                    AlfaPropertyArray arr = pClass.InitAutoTrProperties();
                     for (int i = 0; i < arr.Count; i++)
                     {
                         PropertyAutoTrInfo info = new PropertyAutoTrInfo();
@@ -196,7 +196,7 @@ namespace ZendeLin
         /// </summary>
         private void EnableAnon(bool bFlag)
         {
-            TorlafenMemberDescriptor md = FindMember("ShouldBeAnonymized");
+            AlfaMemberDescriptor md = FindMember("ShouldBeAnonymized");
             if (md != null)
             {
                 SetMemberVisible("ShouldBeAnonymized", bFlag);
@@ -261,9 +261,9 @@ namespace ZendeLin
 
             // Audit for the user login detail class can be edited only when the current licence
             // mode is 0.
-            if (string.Equals(pClass.Name, "TORLAFEN_USERLOGIN_DETAIL", StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(pClass.Name, "ALFA_USERLOGIN_DETAIL", StringComparison.OrdinalIgnoreCase))
             {
-                bFlag = TorlafenRunTimeEnv.LicenseManager._CurrentLicMode != 0;
+                bFlag = AlfaRunTimeEnv.LicenseManager._CurrentLicMode != 0;
                 SetMemberEditable("Audit", !bFlag);
                 SetMemberEnabled("Audit", !bFlag);
             }
@@ -271,7 +271,7 @@ namespace ZendeLin
             grid.Refresh();
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "RightsPath")
             {
@@ -280,7 +280,7 @@ namespace ZendeLin
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "RightsPath")
             {
@@ -293,18 +293,18 @@ namespace ZendeLin
         /// RightsPath choices are the persistent, non-static class-reference-array properties,
         /// sorted, with a leading empty entry meaning no path.
         /// </summary>
-        public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "RightsPath")
             {
-                TorlafenStrArray arr = new TorlafenStrArray();
+                AlfaStrArray arr = new AlfaStrArray();
                 try
                 {
-                    TorlafenClass cls = (TorlafenClass)BaseObject;
+                    AlfaClass cls = (AlfaClass)BaseObject;
                     for (int i = 0; i < cls.GlobalProperties.Count; i++)
                     {
-                        TorlafenProperty p = cls.GlobalProperties[i];
-                        if (p.Type == TorlafenValueType.TorlafenClassReferenceArray && p.IsPersistent && !p.IsStatic)
+                        AlfaProperty p = cls.GlobalProperties[i];
+                        if (p.Type == AlfaValueType.AlfaClassReferenceArray && p.IsPersistent && !p.IsStatic)
                         {
                             arr.Add(p.Name);
                         }
@@ -331,23 +331,23 @@ namespace ZendeLin
         /// attrArray receives the current selection; the return value is the full list to choose
         /// from.
         /// </summary>
-        public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
-            TorlafenStrArray arr;
+            AlfaStrArray arr;
             if (pd.Name == "EssentialForUseCases")
             {
                 // EssentialForUseCases is held as one comma-separated string, for example "A,B",
                 // split into the items "A" and "B".
-                arr = new TorlafenStrArray(pClass.EssentialForUseCases, ',');
+                arr = new AlfaStrArray(pClass.EssentialForUseCases, ',');
                 for (int i = 0; i < arr.Count; i++)
                 {
                     attrArray.Add(arr[i]);
                 }
                 // Unlike Capabilities, no null check is made here, so the SpecialDBUseCases enum
                 // must exist.
-                TorlafenEnum enm = ms.EnumManager.FindEnum("SpecialDBUseCases");
-                TorlafenStrArray retArr = new TorlafenStrArray();  // full list of use cases
-                foreach (TorlafenEnumItem item in enm.Items)
+                AlfaEnum enm = ms.EnumManager.FindEnum("SpecialDBUseCases");
+                AlfaStrArray retArr = new AlfaStrArray();  // full list of use cases
+                foreach (AlfaEnumItem item in enm.Items)
                 {
                     retArr.Add(item.NativeValue);
                 }
@@ -359,11 +359,11 @@ namespace ZendeLin
                 {
                     attrArray.Add(pClass.Capabilities[i]);
                 }
-                TorlafenStrArray retArr = new TorlafenStrArray();  // full list of capabilities
-                TorlafenEnum enm = ms.EnumManager.FindEnum("TorlafenClassCapability");
+                AlfaStrArray retArr = new AlfaStrArray();  // full list of capabilities
+                AlfaEnum enm = ms.EnumManager.FindEnum("AlfaClassCapability");
                 if (enm != null)
                 {
-                    foreach (TorlafenEnumItem item in enm.Items)
+                    foreach (AlfaEnumItem item in enm.Items)
                     {
                         retArr.Add(item.NativeValue);
                     }
@@ -371,14 +371,14 @@ namespace ZendeLin
                 retArr.Insert(0, "");
                 return retArr;
             }
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
         /// <summary>
         /// Inverse of the editor feed: EssentialForUseCases goes back to a comma-joined string,
         /// while Capabilities stays a string array.
         /// </summary>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             if (pd.Name == "EssentialForUseCases")
             {
@@ -395,7 +395,7 @@ namespace ZendeLin
             }
             else if (pd.Name == "Capabilities")
             {
-                TorlafenStrArray arr = new TorlafenStrArray();
+                AlfaStrArray arr = new AlfaStrArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
                     arr.Add(resArray[i] as string);
@@ -410,19 +410,19 @@ namespace ZendeLin
     /// <summary>
     /// Grid descriptor for a class key; offered key properties are drawn from the owning class.
     /// </summary>
-    public class TorlafenClassKeyDescriptor : TorlafenObjDescriptor
+    public class AlfaClassKeyDescriptor : AlfaObjDescriptor
     {
-        private readonly ClassModelDefs.TorlafenClassModelDesignManager mmm;
-        private readonly TorlafenClass owner;
+        private readonly ClassModelDefs.AlfaClassModelDesignManager mmm;
+        private readonly AlfaClass owner;
 
-        public TorlafenClassKeyDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassKey aClassKey, TorlafenClass aClass, ClassModelDefs.TorlafenClassModelDesignManager aMmm)
-            : base(aGrid, aClassKey, "Briritor Class Key", "ZendeLin.TorlafenClassKeyTemplate,ZendeLin")
+        public AlfaClassKeyDescriptor(IAlfaPropertyGrid aGrid, AlfaClassKey aClassKey, AlfaClass aClass, ClassModelDefs.AlfaClassModelDesignManager aMmm)
+            : base(aGrid, aClassKey, "Briritor Class Key", "ZendeLin.AlfaClassKeyTemplate,ZendeLin")
         {
             mmm = aMmm;
             owner = aClass;
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (!(base.ChangeMember(md, aVal)))
             {
@@ -433,20 +433,20 @@ namespace ZendeLin
         /// <summary>
         /// A class key accepts only public or private; protected throws with a translated message.
         /// </summary>
-        public void CheckAccessibility(TorlafenAccessibility newAcs)
+        public void CheckAccessibility(AlfaAccessibility newAcs)
         {
-            if (newAcs == TorlafenAccessibility.Protected)
+            if (newAcs == AlfaAccessibility.Protected)
             {
                 throw new Exception(Tr.Translate("Accessibility conflict") + ": " + Tr.Translate(
                     "The class key can only be public or private."));
             }
         }
 
-        public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             if (pd.Name == "Properties")
             {
-                TorlafenStrArray arr = new TorlafenStrArray(((TorlafenClassKey)this.BaseObject).Properties, ',');
+                AlfaStrArray arr = new AlfaStrArray(((AlfaClassKey)this.BaseObject).Properties, ',');
                 for (int i = 0; i < arr.Count; i++)
                 {
                     attrArray.Add(arr[i]);
@@ -454,28 +454,28 @@ namespace ZendeLin
 
                 // The list starts from the current selection, and Adjoin presumably skips
                 // duplicates, so existing entries stay even if no longer valid.
-                TorlafenStrArray retArr = new TorlafenStrArray(attrArray); // full list of key props
+                AlfaStrArray retArr = new AlfaStrArray(attrArray); // full list of key props
                 retArr.Adjoin("REFSTR");
-                TorlafenPropertyArray arrProp = owner.GlobalProperties;
+                AlfaPropertyArray arrProp = owner.GlobalProperties;
                 for(int i = 0; i < arrProp.Count; i++)
                 {
-                    TorlafenProperty p = arrProp[i];
+                    AlfaProperty p = arrProp[i];
                     // In the light mode only public properties are offered as key members.
                     if (IsDesignLight && p.Visibility != Visibility.Public)
                     {
                         continue;
                     }
-                    if (TorlafenClassKey.IsKeyPropertyValid(p))
+                    if (AlfaClassKey.IsKeyPropertyValid(p))
                     {
                         retArr.Adjoin(p.Name);
                     }
                 }
                 return retArr;
             }
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             if (pd.Name == "Properties")
             {
@@ -493,7 +493,7 @@ namespace ZendeLin
             return null;
         }
 
-        public override TorlafenObjDescriptor GetNextDescriptor(TorlafenDMemberAttribute attr)
+        public override AlfaObjDescriptor GetNextDescriptor(AlfaDMemberAttribute attr)
         {
             if (attr.Getter == "TechInfo")
             {
@@ -507,10 +507,10 @@ namespace ZendeLin
     /// <summary>
     /// Audit system key is shown through the template alone, with no custom logic.
     /// </summary>
-    public class TorlafenAuditSystemKeyDescriptor : TorlafenObjDescriptor
+    public class AlfaAuditSystemKeyDescriptor : AlfaObjDescriptor
     {
-        public TorlafenAuditSystemKeyDescriptor(ITorlafenPropertyGrid aGrid, TorlafenAuditKey aKey)
-            : base(aGrid, aKey, "Audit Table Key", "ZendeLin.TorlafenAuditSystemKeyTemplate,ZendeLin")
+        public AlfaAuditSystemKeyDescriptor(IAlfaPropertyGrid aGrid, AlfaAuditKey aKey)
+            : base(aGrid, aKey, "Audit Table Key", "ZendeLin.AlfaAuditSystemKeyTemplate,ZendeLin")
         {
         }
     }
@@ -519,19 +519,19 @@ namespace ZendeLin
     /// Like the class key, but it offers audit columns and uses property TechName instead of Name,
     /// since the key refers to audit table columns.
     /// </summary>
-    public class TorlafenAuditKeyDescriptor : TorlafenObjDescriptor
+    public class AlfaAuditKeyDescriptor : AlfaObjDescriptor
     {
-        private readonly ClassModelDefs.TorlafenClassModelDesignManager mmm;
-        private readonly TorlafenClass owner;
+        private readonly ClassModelDefs.AlfaClassModelDesignManager mmm;
+        private readonly AlfaClass owner;
 
-        public TorlafenAuditKeyDescriptor(ITorlafenPropertyGrid aGrid, TorlafenAuditKey aKey, TorlafenClass aClass, ClassModelDefs.TorlafenClassModelDesignManager aMmm)
-            : base(aGrid, aKey, "Audit Table Key", "ZendeLin.TorlafenAuditKeyTemplate,ZendeLin")
+        public AlfaAuditKeyDescriptor(IAlfaPropertyGrid aGrid, AlfaAuditKey aKey, AlfaClass aClass, ClassModelDefs.AlfaClassModelDesignManager aMmm)
+            : base(aGrid, aKey, "Audit Table Key", "ZendeLin.AlfaAuditKeyTemplate,ZendeLin")
         {
             mmm = aMmm;
             owner = aClass;
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (!(base.ChangeMember(md, aVal)))
             {
@@ -543,42 +543,42 @@ namespace ZendeLin
         /// <summary>
         /// Any accessibility is accepted for audit keys.
         /// </summary>
-        public void CheckAccessibility(TorlafenAccessibility newAcs)
+        public void CheckAccessibility(AlfaAccessibility newAcs)
         {
         }
 
-        public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             if (pd.Name == "Properties")
             {
-                TorlafenStrArray arr = new TorlafenStrArray(((TorlafenClassKey)(TorlafenAuditKey)this.BaseObject).Properties, ',');
+                AlfaStrArray arr = new AlfaStrArray(((AlfaClassKey)(AlfaAuditKey)this.BaseObject).Properties, ',');
                 for (int i = 0; i < arr.Count; i++)
                 {
                     attrArray.Add(arr[i]);
                 }
 
-                TorlafenStrArray retArr = new TorlafenStrArray(attrArray); // full list of key props
+                AlfaStrArray retArr = new AlfaStrArray(attrArray); // full list of key props
                 retArr.Adjoin("REFSTR");
                 retArr.Adjoin("AUDIT_TIME1");
                 retArr.Adjoin("AUDIT_TIME2");
                 retArr.Adjoin("AUDIT_USER");
                 retArr.Adjoin("DELETE_USER");
 
-                TorlafenPropertyArray arrProp = owner.GlobalProperties;
+                AlfaPropertyArray arrProp = owner.GlobalProperties;
                 for(int i = 0; i < arrProp.Count; i++)
                 {
-                    TorlafenProperty p = arrProp[i];
-                    if (TorlafenClassKey.IsKeyPropertyValid(p))
+                    AlfaProperty p = arrProp[i];
+                    if (AlfaClassKey.IsKeyPropertyValid(p))
                     {
                         retArr.Adjoin(p.TechName);
                     }
                 }
                 return retArr;
             }
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             if (pd.Name == "Properties")
             {
@@ -597,7 +597,7 @@ namespace ZendeLin
         }
 
 
-        public override TorlafenObjDescriptor GetNextDescriptor(TorlafenDMemberAttribute attr)
+        public override AlfaObjDescriptor GetNextDescriptor(AlfaDMemberAttribute attr)
         {
             if (attr.Getter == "TechInfo")
             {

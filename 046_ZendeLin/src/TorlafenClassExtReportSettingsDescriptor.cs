@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -9,19 +9,19 @@ namespace ZendeLin
     /// Member template for data workbench report settings. The grid's access member is
     /// AccessRight_Design, which is a string.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenClassExtReportSettingsTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaClassExtReportSettingsTemplate
     {
-        [TorlafenDMember("Report Name", "ReportName", EditInExpand = ExpandEditModes.DesignOnly, HasConverter = true)]
+        [AlfaDMember("Report Name", "ReportName", EditInExpand = ExpandEditModes.DesignOnly, HasConverter = true)]
         public string aName;
 
-        [TorlafenDMember("Report Caption", "ReportCaption", EditInExpand = ExpandEditModes.DesignOnly, HasConverter = true)]
+        [AlfaDMember("Report Caption", "ReportCaption", EditInExpand = ExpandEditModes.DesignOnly, HasConverter = true)]
         public string aCaption;
 
-        [TorlafenDMember("Accessible for Data Workbenches", "AccessRight_Design", HasConverter = true, EditInExpand = ExpandEditModes.DesignOnly, Description = "If the report shall be used in the context of data workbenches, select Access if the report shall generally be available for data workbenches except where access is explicitly revoked via class settings. Select NoAccess if the report shall generally not be available for data workbenches except where access is explicitly granted via class settings.  If Access or NoAccess is selected, do not define the Apply to Class attribute for this configured report. In this case, the report must use the @BASES parameter to process the list of objects provided by the data workbench.")]
+        [AlfaDMember("Accessible for Data Workbenches", "AccessRight_Design", HasConverter = true, EditInExpand = ExpandEditModes.DesignOnly, Description = "If the report shall be used in the context of data workbenches, select Access if the report shall generally be available for data workbenches except where access is explicitly revoked via class settings. Select NoAccess if the report shall generally not be available for data workbenches except where access is explicitly granted via class settings.  If Access or NoAccess is selected, do not define the Apply to Class attribute for this configured report. In this case, the report must use the @BASES parameter to process the list of objects provided by the data workbench.")]
         public string propAR;
 
-        [TorlafenDMember("Data Workbench Configured Report Group", "Group", HasConverter = true, IsEditable = false, Description = "Assign this configured report to a data workbench configured report group to make it eligible for use in data workbenches. If access permissions are defined for the user profile, then the report will be available in the data workbench in the Visualize menu below the data workbench configured group.")]
+        [AlfaDMember("Data Workbench Configured Report Group", "Group", HasConverter = true, IsEditable = false, Description = "Assign this configured report to a data workbench configured report group to make it eligible for use in data workbenches. If access permissions are defined for the user profile, then the report will be available in the data workbench in the Visualize menu below the data workbench configured group.")]
         public string group;
     }
 
@@ -29,15 +29,15 @@ namespace ZendeLin
     /// Descriptor for a report attached to data workbenches. The Group member is shown only when an
     /// access right is set.
     /// </summary>
-    public class TorlafenClassExtReportSettingsDescriptor : TorlafenObjDescriptor
+    public class AlfaClassExtReportSettingsDescriptor : AlfaObjDescriptor
     {
-        private TorlafenViewManager vm;
-        private TorlafenClassSettings clsSet;
-        private TorlafenClassExtReportSettings repSet;
+        private AlfaViewManager vm;
+        private AlfaClassSettings clsSet;
+        private AlfaClassExtReportSettings repSet;
 
-        public TorlafenClassExtReportSettingsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet, TorlafenClassExtReportSettings repSet)
+        public AlfaClassExtReportSettingsDescriptor(IAlfaPropertyGrid aGrid, AlfaClassSettings clsSet, AlfaClassExtReportSettings repSet)
             : base(aGrid, repSet, "Briritor Data Workbench Extension Report Settings",
-                   "ZendeLin.TorlafenClassExtReportSettingsTemplate,ZendeLin", false, clsSet)
+                   "ZendeLin.AlfaClassExtReportSettingsTemplate,ZendeLin", false, clsSet)
         {
             vm = ms.ViewManager;
             this.clsSet = clsSet;
@@ -49,7 +49,7 @@ namespace ZendeLin
         /// Members are re-enabled after the base change is applied, so visibility reflects the new
         /// value.
         /// </summary>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             bool res = base.ChangeMember(md, aVal);
 
@@ -71,11 +71,11 @@ namespace ZendeLin
         /// </summary>
         protected void EnableMembers()
         {
-            TorlafenClassExtReportSettings classExtRepSet = (TorlafenClassExtReportSettings)baseObject;
+            AlfaClassExtReportSettings classExtRepSet = (AlfaClassExtReportSettings)baseObject;
 
             for (int i = 0; i < Members.Count; i++)
             {
-                TorlafenMemberDescriptor propDesc = (TorlafenMemberDescriptor)Members[i];
+                AlfaMemberDescriptor propDesc = (AlfaMemberDescriptor)Members[i];
                 
                 if (propDesc.Name == "Group")
                 {
@@ -88,33 +88,33 @@ namespace ZendeLin
 
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "ReportName" || md.Name == "Group" || md.Name == "AccessRight_Design")
                 return true;
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "ReportName" || md.Name == "Group" || md.Name == "AccessRight_Design")
                 return true;
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             // Offers reports whose data workbench access is not Inherit. Outside design mode, only
             // visible reports with some access are listed.
             if (md.Name == "ReportName")
             {
-                TorlafenStrArray strs = new TorlafenStrArray();
+                AlfaStrArray strs = new AlfaStrArray();
                 
-                foreach (TorlafenReport rep in ms.ExpandManager.ReportManager.Reports)
+                foreach (AlfaReport rep in ms.ExpandManager.ReportManager.Reports)
                 {
                     if (rep.DataWorkbenchAccessibility != DataWorkbenchReportAccessRight.Inherit)
                     {
-                        if (IsDesign || (rep.Visibility == Visibility.Visible && rep.Accessibility != TorlafenAccessibility.NoAccess))
+                        if (IsDesign || (rep.Visibility == Visibility.Visible && rep.Accessibility != AlfaAccessibility.NoAccess))
                             strs.Add(rep.Name);
                     }
                 }
@@ -123,7 +123,7 @@ namespace ZendeLin
             }
             if (md.Name == "Group")
             {
-                TorlafenStrArray strs = new TorlafenStrArray();
+                AlfaStrArray strs = new AlfaStrArray();
                 // The empty entry lets the group be left unassigned.
                 strs.Add("");
 
@@ -133,7 +133,7 @@ namespace ZendeLin
 
                 foreach (var group in ms.DataWorkbenchManager.ReportGroups)
                 {
-                    if (IsDesign || (group.Visibility == Visibility.Visible && group.Accessibility != TorlafenAccessibility.NoAccess))
+                    if (IsDesign || (group.Visibility == Visibility.Visible && group.Accessibility != AlfaAccessibility.NoAccess))
                         strs.Add(group.Name);
                 }
 
@@ -144,9 +144,9 @@ namespace ZendeLin
 
             if (md.Name == "AccessRight_Design")
             {
-                TorlafenReport report = ms.ExpandManager.ReportManager.Reports.Find(repSet.ReportName, false);
+                AlfaReport report = ms.ExpandManager.ReportManager.Reports.Find(repSet.ReportName, false);
 
-                TorlafenStrArray dwReportAccessRight = new TorlafenStrArray();
+                AlfaStrArray dwReportAccessRight = new AlfaStrArray();
 
                 // Only Access and NoAccess are offered, never Inherit.
                 dwReportAccessRight.Add(DataWorkbenchReportAccessRight.Access.ToString());

@@ -1,13 +1,13 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin;
 
 /// <summary>
 /// Design template for a class key. The fields map by techname to the XML property list above.
 /// </summary>
-[TorlafenClass("TorlafenDesignTemplate")]
-public class TorlafenClassKeyTemplate
+[AlfaClass("AlfaDesignTemplate")]
+public class AlfaClassKeyTemplate
 {
     /////////////////////////////////////////////////////////////////////////////
     // properties
@@ -26,16 +26,16 @@ public class TorlafenClassKeyTemplate
     ///  <Methods>
     ///  </Methods>
     ///</Briritor>
-    [TorlafenDMember("Accessibility", "Accessibility", Description = "Specifies to what extent the class key can be modified.")]
-    public TorlafenAccessibility accessibility;
+    [AlfaDMember("Accessibility", "Accessibility", Description = "Specifies to what extent the class key can be modified.")]
+    public AlfaAccessibility accessibility;
 
     /// <summary>
     /// Visibility controls whether the key appears in Expand.
     /// </summary>
-    [TorlafenDMember("Visibility", "Visibility", Description = "Specifies whether the class key is visible in Briritor Expand.")]
+    [AlfaDMember("Visibility", "Visibility", Description = "Specifies whether the class key is visible in Briritor Expand.")]
     public Visibility visibility;
 
-    [TorlafenDMember("Name", "Name", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.Always,
         Description = "Specifies a unique name for the class key. The name may " +
                       "not have more than 64 characters, begin with an empty space, or include the following " +
                       "characters: < > / \\ ? = * |")]
@@ -44,22 +44,22 @@ public class TorlafenClassKeyTemplate
     /// <summary>
     /// Generated, so it is read-only in the grid. The XML marks it Readonly.
     /// </summary>
-    [TorlafenDMember("Tech Name", "TechName", IsReadOnly = true,
+    [AlfaDMember("Tech Name", "TechName", IsReadOnly = true,
         Description = "Name for the class key. Generated automatically.")]
     public string techName;
 
     /// <summary>
     /// Held as a string here, though the XML type is AStr. It uses the string-array editor.
     /// </summary>
-    [TorlafenDMember("Properties", "Properties", EditInExpand = ExpandEditModes.WhenEmpty,
-        DesignEditorType = TorlafenPropGridEditorTypes.TorlafenMMMain_ClassCapabilities_AStr,
+    [AlfaDMember("Properties", "Properties", EditInExpand = ExpandEditModes.WhenEmpty,
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaMMMain_ClassCapabilities_AStr,
         Description = "Select the properties whose values must be unique when an object is defined.")]
     public string props;
 
     /// <summary>
     /// Only editable in Expand while empty.
     /// </summary>
-    [TorlafenDMember("Unique", "Unique", EditInExpand = ExpandEditModes.WhenEmpty,
+    [AlfaDMember("Unique", "Unique", EditInExpand = ExpandEditModes.WhenEmpty,
         Description = "Specifies if the class key should ensure uniqueness of values for the specified " +
                       "combination of properties.")]
     public bool bUnique;
@@ -68,7 +68,7 @@ public class TorlafenClassKeyTemplate
     /// Set by the system. The key is deactivated if existing data violates it, and saving the key
     /// again after correcting the data reactivates it.
     /// </summary>
-    [TorlafenDMember("Activated", "IsActivated", IsReadOnly = true, EditInExpand = ExpandEditModes.Never,
+    [AlfaDMember("Activated", "IsActivated", IsReadOnly = true, EditInExpand = ExpandEditModes.Never,
         Description =
             "Specifies whether the class key is activated. The class key will be deactivated during class key " +
             "creation if the class key is violated by existing data in the database. To activate the class key, " +
@@ -79,13 +79,13 @@ public class TorlafenClassKeyTemplate
     /// The display name is Strict Null Handling, but the stored techname is AllowNulls. The XML
     /// keeps the same mapping.
     /// </summary>
-    [TorlafenDMember("Strict Null Handling", "AllowNulls", EditInExpand = ExpandEditModes.WhenEmpty, Description = "")]
+    [AlfaDMember("Strict Null Handling", "AllowNulls", EditInExpand = ExpandEditModes.WhenEmpty, Description = "")]
     public bool bAllowNulls;
     
     /// <summary>
     /// The same TechInfo detail template as the class template uses.
     /// </summary>
-    [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.WhenEmpty,
+    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.WhenEmpty,
         DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains technical information" +
                                                              " about the implementation.")]
     public int techInfo;

@@ -5,7 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin;
@@ -14,16 +14,16 @@ namespace ZendeLin;
 /// Property-grid descriptor for one operation entry of a class's settings; the owning class
 /// settings are kept to check names against sibling entries.
 /// </summary>
-public class TorlafenClassOperSettingsDescriptor : TorlafenObjDescriptor
+public class AlfaClassOperSettingsDescriptor : AlfaObjDescriptor
 {
-    private TorlafenViewManager vm;
-    private TorlafenClassSettings clsSet;
+    private AlfaViewManager vm;
+    private AlfaClassSettings clsSet;
     private ClassOperSettings set;
 
-    public TorlafenClassOperSettingsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet,
+    public AlfaClassOperSettingsDescriptor(IAlfaPropertyGrid aGrid, AlfaClassSettings clsSet,
         ClassOperSettings operSet)
         : base(aGrid, operSet, "Briritor Class Operation Settings",
-            "ZendeLin.TorlafenClassOperSettingsTemplate,ZendeLin",
+            "ZendeLin.AlfaClassOperSettingsTemplate,ZendeLin",
             false, clsSet)
     {
         // The view manager is read from ms, so ms must be assigned before vm is taken from it.
@@ -33,7 +33,7 @@ public class TorlafenClassOperSettingsDescriptor : TorlafenObjDescriptor
         set = operSet;
     }
 
-    public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+    public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
     {
         // Renaming to a name already used by another entry is refused with an exception; matching
         // the entry being edited is allowed, so re-picking its own name passes.
@@ -41,7 +41,7 @@ public class TorlafenClassOperSettingsDescriptor : TorlafenObjDescriptor
         {
             var cls = clsSet.Operations.Find(s => s.OperName == (string) aVal);
             if (cls != null && cls != set)
-                throw new TorlafenException(string.Format(Tr.Translate("Operation already {0} exists"), (string) aVal));
+                throw new AlfaException(string.Format(Tr.Translate("Operation already {0} exists"), (string) aVal));
         }
 
         // The base change runs only after the duplicate check has passed, so a refused name never
@@ -52,7 +52,7 @@ public class TorlafenClassOperSettingsDescriptor : TorlafenObjDescriptor
     /// <summary>
     /// These four members draw their values from the lists built in GetMemberCollection.
     /// </summary>
-    public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+    public override bool HasMemberCollection(AlfaMemberDescriptor md)
     {
         if (md.Name == "OperName")
             return true;
@@ -69,7 +69,7 @@ public class TorlafenClassOperSettingsDescriptor : TorlafenObjDescriptor
     /// Exclusive lists limit input to the offered values; free text is not accepted for these
     /// members.
     /// </summary>
-    public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+    public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
     {
         if (md.Name == "OperName")
             return true;
@@ -82,14 +82,14 @@ public class TorlafenClassOperSettingsDescriptor : TorlafenObjDescriptor
         return base.IsMemberCollectionExclusive(md);
     }
 
-    public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+    public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
     {
         // Offers only operations of the class that have no settings entry yet; outside design mode
         // only exposed operations are listed.
         if (md.Name == "OperName")
         {
-            TorlafenStrArray opers = new();
-            TorlafenClass? cls = ms.FindClassByName(clsSet.ClassName);
+            AlfaStrArray opers = new();
+            AlfaClass? cls = ms.FindClassByName(clsSet.ClassName);
             if (cls != null)
                 foreach (ClassOperation op in cls.Operations)
                     if (!clsSet.Operations.HasOperation(op.Name)
@@ -106,14 +106,14 @@ public class TorlafenClassOperSettingsDescriptor : TorlafenObjDescriptor
         // empty one.
         if (md.Name == "View")
         {
-            TorlafenClass? cls = ms.FindClassByName(clsSet.ClassName);
+            AlfaClass? cls = ms.FindClassByName(clsSet.ClassName);
             if (cls != null)
             {
-                TorlafenViewDefArray defs = ms.ViewManager.EditViews;
-                TorlafenStrArray views = new();
+                AlfaViewDefArray defs = ms.ViewManager.EditViews;
+                AlfaStrArray views = new();
                 for (int i = 0; i < defs.Count; i++)
                 {
-                    TorlafenViewDef def = defs[i];
+                    AlfaViewDef def = defs[i];
                     // Both sides of this test are the same comparison, so only an exact class-name
                     // match counts; context-dependent views are skipped.
                     if ((def.ClassName == cls.Name || def.ClassName == cls.Name))
@@ -128,10 +128,10 @@ public class TorlafenClassOperSettingsDescriptor : TorlafenObjDescriptor
 
         if (md.Name == "Selector")
         {
-            TorlafenStrArray vals = new();
+            AlfaStrArray vals = new();
             for (int i = 0; i < vm.Selectors.Count; i++)
             {
-                TorlafenSelectorDef sel = vm.Selectors[i];
+                AlfaSelectorDef sel = vm.Selectors[i];
                 if (IsDesign || sel.Visibility == Visibility.Exposed)
                     vals.Add(sel.Name);
             }
@@ -145,36 +145,36 @@ public class TorlafenClassOperSettingsDescriptor : TorlafenObjDescriptor
         return base.GetMemberCollection(md);
     }
 
-    public override TorlafenIcon? GetIconForValue(string anIconName, TorlafenObjPropDescriptor pd)
+    public override AlfaIcon? GetIconForValue(string anIconName, AlfaObjPropDescriptor pd)
     {
         return GetDefaultIcon(anIconName);
     }
 }
 
-[TorlafenClass("TorlafenDesignTemplate")]
-public class TorlafenClassOperSettingsGroupTemplate
+[AlfaClass("AlfaDesignTemplate")]
+public class AlfaClassOperSettingsGroupTemplate
 {
-    [TorlafenDMember("Sort Class Operations", "SortedOperations", IsEditable = false,
-        DesignEditorType = TorlafenPropGridEditorTypes.ArrayList, Description = "To sort the class operations.")]
+    [AlfaDMember("Sort Class Operations", "SortedOperations", IsEditable = false,
+        DesignEditorType = AlfaPropGridEditorTypes.ArrayList, Description = "To sort the class operations.")]
     public string opers;
 }
 
-public class TorlafenClassOperSettingsGroupDescriptor : TorlafenObjDescriptor
+public class AlfaClassOperSettingsGroupDescriptor : AlfaObjDescriptor
 {
-    private TorlafenViewManager vm;
-    private TorlafenClassSettings clsSet;
-    private TorlafenClass aClass;
+    private AlfaViewManager vm;
+    private AlfaClassSettings clsSet;
+    private AlfaClass aClass;
 
-    public TorlafenClassOperSettingsGroupDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet)
+    public AlfaClassOperSettingsGroupDescriptor(IAlfaPropertyGrid aGrid, AlfaClassSettings clsSet)
         : base(aGrid, clsSet, "Briritor Class Operation Settings",
-            "ZendeLin.TorlafenClassOperSettingsGroupTemplate, ZendeLin")
+            "ZendeLin.AlfaClassOperSettingsGroupTemplate, ZendeLin")
     {
         vm = ms.ViewManager;
         this.clsSet = clsSet;
         aClass = ms.FindClassByName(clsSet.ClassName);
     }
 
-    public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+    public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
     {
         // Returns an empty list for any other property, an unknown class or a class without
         // operations.
@@ -192,7 +192,7 @@ public class TorlafenClassOperSettingsGroupDescriptor : TorlafenObjDescriptor
     /// Rebuilds the entry array in the order the editor returned, looking each name up among the
     /// existing entries.
     /// </summary>
-    public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+    public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
     {
         if (!string.Equals(pd.Name, "SortedOperations")) return null;
 

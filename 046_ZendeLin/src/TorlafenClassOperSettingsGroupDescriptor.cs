@@ -6,7 +6,7 @@ using System.Drawing;
 using System.Text.RegularExpressions;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin;
@@ -17,51 +17,51 @@ namespace ZendeLin;
 /// </summary>
 public class ClassPOButtonSettingsDescriptorTemplate
 {
-    [TorlafenDMember("Owner Type", "OwnerType", Group = "Presentation Object Owner", HasConverter = true,
+    [AlfaDMember("Owner Type", "OwnerType", Group = "Presentation Object Owner", HasConverter = true,
         EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
     public string vType;
 
-    [TorlafenDMember("Owner Name", "OwnerName", Group = "Presentation Object Owner", HasConverter = true,
+    [AlfaDMember("Owner Name", "OwnerName", Group = "Presentation Object Owner", HasConverter = true,
         EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
     public string vName;
 
     /// <summary>
     /// Read-only in the grid, though the descriptor still supplies a value list for it.
     /// </summary>
-    [TorlafenDMember("Operation Name", "OperName", IsReadOnly = true,
+    [AlfaDMember("Operation Name", "OperName", IsReadOnly = true,
         EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
     public string operName;
 
-    [TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
+    [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
     public string caption;
 
-    [TorlafenDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
+    [AlfaDMember("Access in User Interface", "AccessRight", ShowInExpand = true,
         EditInExpand = ExpandEditModes.Text | ExpandEditModes.List, Description = "")]
     public ViewAccessRight access;
 
-    [TorlafenDMember("Default Editor", "View", IsEditable = true, HasConverter = true, Group = "Views",
+    [AlfaDMember("Default Editor", "View", IsEditable = true, HasConverter = true, Group = "Views",
         EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
     public string aView;
 
-    [TorlafenDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.Text | ExpandEditModes.List,
+    [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.Text | ExpandEditModes.List,
         IsEditable = true, HasConverter = true)]
     public string selector;
 
-    [TorlafenDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions",
-        DesignEditorType = TorlafenPropGridEditorTypes.ExecutionObjectUsages, Description = "")]
+    [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions",
+        DesignEditorType = AlfaPropGridEditorTypes.ExecutionObjectUsages, Description = "")]
     public ExecutionObjectUseArray VisibilityConditions;
 
-    [TorlafenDMember("Read-Only Condition", "ReadOnlyCondition", Group = "Conditions",
-        DesignEditorType = TorlafenPropGridEditorTypes.ExecutionObjectUsage, Description = "")]
-    public TorlafenExecObjectUsage ReadOnlyCondition;
+    [AlfaDMember("Read-Only Condition", "ReadOnlyCondition", Group = "Conditions",
+        DesignEditorType = AlfaPropGridEditorTypes.ExecutionObjectUsage, Description = "")]
+    public AlfaExecObjectUsage ReadOnlyCondition;
 
-    [TorlafenDMember("Icon", "Picture", Group = "User Interface",
+    [AlfaDMember("Icon", "Picture", Group = "User Interface",
         EditInExpand = ExpandEditModes.Text | ExpandEditModes.List, IsEditable = true, HasPicture = true,
-        DesignEditorType = TorlafenPropGridEditorTypes.PictureList,
+        DesignEditorType = AlfaPropGridEditorTypes.PictureList,
         Description = "Defines the name of the icon.")]
     public int icon;
 
-    [TorlafenDMember("Button Location", "Location", Description = "Select one of the predefined values.",
+    [AlfaDMember("Button Location", "Location", Description = "Select one of the predefined values.",
         EditInExpand = ExpandEditModes.Text | ExpandEditModes.List, Group = "User Interface")]
     public ButtonLocation btnLoc;
 }
@@ -70,14 +70,14 @@ public class ClassPOButtonSettingsDescriptorTemplate
 /// Descriptor for a button setting on a presentation object, offering owner, view, selector and
 /// operation choices.
 /// </summary>
-public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
+public class ClassButtonSettingsDescriptor : AlfaObjDescriptor
 {
-    private TorlafenViewManager vm;
-    private TorlafenClassSettings clsSet;
+    private AlfaViewManager vm;
+    private AlfaClassSettings clsSet;
     private ClassPOSettings poSet;
     private ClassButtonSettings btnSet;
 
-    public ClassButtonSettingsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet, ClassPOSettings poSet,
+    public ClassButtonSettingsDescriptor(IAlfaPropertyGrid aGrid, AlfaClassSettings clsSet, ClassPOSettings poSet,
         ClassButtonSettings btnSet)
         : base(aGrid, btnSet, "Briritor PO Button Operation Settings",
             "ZendeLin.ClassPOButtonSettingsDescriptorTemplate,ZendeLin"
@@ -93,14 +93,14 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
         if (poSet == null)
             if (btnSet?.OwnerType == "ContentArea")
             {
-                TorlafenMemberDescriptor owner = FindMember("OwnerName");
-                TorlafenMemberDescriptor ownerType = FindMember("OwnerType");
+                AlfaMemberDescriptor owner = FindMember("OwnerName");
+                AlfaMemberDescriptor ownerType = FindMember("OwnerType");
                 owner.IsEnabled = false;
                 ownerType.IsEnabled = false;
             }
     }
 
-    public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+    public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
     {
         // Side effects run only when the base change succeeded.
         bool res = base.ChangeMember(md, aVal);
@@ -118,7 +118,7 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
     /// <summary>
     /// Six members get value lists here, including both owner fields.
     /// </summary>
-    public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+    public override bool HasMemberCollection(AlfaMemberDescriptor md)
     {
         if (md.Name == "AccessRight_Design")
             return true;
@@ -135,7 +135,7 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
         return base.HasMemberCollection(md);
     }
 
-    public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+    public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
     {
         if (md.Name == "AccessRight_Design")
             return true;
@@ -152,19 +152,19 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
         return base.IsMemberCollectionExclusive(md);
     }
 
-    public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+    public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
     {
         // Each entry is "name:caption"; the built-in buttons use their own name as caption, for
         // example "Edit:Edit".
         if (md.Name == "OperName")
         {
-            TorlafenStrArray opers = new();
+            AlfaStrArray opers = new();
             // poSet is dereferenced here without a check, so this list needs a presentation
             // object.
-            TorlafenPresentationDef poDef = ms.ViewManager.GetPresentationDef(poSet.Name);
+            AlfaPresentationDef poDef = ms.ViewManager.GetPresentationDef(poSet.Name);
             if (poDef != null)
             {
-                foreach (TorlafenButton button in poDef.GetAllButtons())
+                foreach (AlfaButton button in poDef.GetAllButtons())
                     opers.Add(button.Name + ":" + button.Caption);
                 if (poDef.HasEditButton)
                     opers.Add("Edit:Edit");
@@ -186,14 +186,14 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
 
         if (md.Name == "View")
         {
-            TorlafenClass? cls = ms.FindClassByName(clsSet.ClassName);
+            AlfaClass? cls = ms.FindClassByName(clsSet.ClassName);
             if (cls != null)
             {
-                TorlafenViewDefArray defs = ms.ViewManager.EditViews;
-                TorlafenStrArray views = new();
+                AlfaViewDefArray defs = ms.ViewManager.EditViews;
+                AlfaStrArray views = new();
                 for (int i = 0; i < defs.Count; i++)
                 {
-                    TorlafenViewDef def = defs[i];
+                    AlfaViewDef def = defs[i];
                     // Both sides of this test are the same comparison; only views of exactly this
                     // class are offered, and context-dependent ones are skipped.
                     if ((def.ClassName == cls.Name || def.ClassName == cls.Name))
@@ -209,10 +209,10 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
 
         if (md.Name == "Selector")
         {
-            TorlafenStrArray vals = new();
+            AlfaStrArray vals = new();
             for (int i = 0; i < vm.Selectors.Count; i++)
             {
-                TorlafenSelectorDef sel = vm.Selectors[i];
+                AlfaSelectorDef sel = vm.Selectors[i];
                 if (IsDesign || sel.Visibility == Visibility.Exposed)
                     vals.Add(sel.Name);
             }
@@ -225,7 +225,7 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
         // Fixed owner types; the empty first entry means no owner.
         if (md.Name == "OwnerType")
         {
-            TorlafenStrArray vals = new();
+            AlfaStrArray vals = new();
             vals.Add("");
             vals.Add("ContentArea");
             vals.Add("View");
@@ -237,16 +237,16 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
         // base list.
         if (md.Name == "OwnerName" && btnSet.OwnerType == "ContentArea")
         {
-            TorlafenStrArray tmp = new();
+            AlfaStrArray tmp = new();
             vm.ObjectViews.ForEach(aDef =>
             {
                 // Global class settings offer only object views bound to no class.
-                if (clsSet.ClassName == "TORLAFEN_GLOBAL_CLASS_SETTINGS")
+                if (clsSet.ClassName == "ALFA_GLOBAL_CLASS_SETTINGS")
                 {
                     if (aDef.ClassName.IsEmptyOrNull())
                         tmp.Add(aDef.Name);
                 }
-                else if (aDef.Version != TorlafenObjectViewDef.Versions.VersionOldExtendedContextArea)
+                else if (aDef.Version != AlfaObjectViewDef.Versions.VersionOldExtendedContextArea)
                 {
                     if (aDef.ClassName == clsSet.ClassName || aDef.ClassName == clsSet.ClassNameAndStereotype)
                         tmp.Add(aDef.Name);
@@ -259,7 +259,7 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
 
         if (md.Name == "OwnerName" && btnSet.OwnerType == "View")
         {
-            TorlafenStrArray tmp = new();
+            AlfaStrArray tmp = new();
             vm.Views.ForEach(aDef =>
             {
                 // Views with no class are offered to every class; otherwise only the name with
@@ -274,7 +274,7 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
 
         if (md.Name == "OwnerName" && btnSet.OwnerType == "Report")
         {
-            TorlafenStrArray tmp = new();
+            AlfaStrArray tmp = new();
             ms.ReportManager.Reports.ForEach(aDef =>
             {
                 // Reports follow the same rule, using the class they apply to.
@@ -289,18 +289,18 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
         return base.GetMemberCollection(md);
     }
 
-    public override TorlafenIcon? GetIconForValue(string anIconName, TorlafenObjPropDescriptor pd)
+    public override AlfaIcon? GetIconForValue(string anIconName, AlfaObjPropDescriptor pd)
     {
         return GetDefaultIcon(anIconName);
     }
 
     #region Operation Setting collection descriptor template
 
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenClassPOButtonSettingsGroupTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaClassPOButtonSettingsGroupTemplate
     {
-        [TorlafenDMember("Sort Class Operations", "Operations", IsEditable = false,
-            DesignEditorType = TorlafenPropGridEditorTypes.ArrayList, Description = "")]
+        [AlfaDMember("Sort Class Operations", "Operations", IsEditable = false,
+            DesignEditorType = AlfaPropGridEditorTypes.ArrayList, Description = "")]
         public string opers;
     }
 
@@ -308,22 +308,22 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
 
     #region Operation Setting collection descriptor
 
-    public class TorlafenClassOperSettingsGroupDescriptor : TorlafenObjDescriptor
+    public class AlfaClassOperSettingsGroupDescriptor : AlfaObjDescriptor
     {
-        private TorlafenViewManager vm;
-        private TorlafenClassSettings clsSet;
-        private TorlafenClass? aClass;
+        private AlfaViewManager vm;
+        private AlfaClassSettings clsSet;
+        private AlfaClass? aClass;
 
-        public TorlafenClassOperSettingsGroupDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet)
+        public AlfaClassOperSettingsGroupDescriptor(IAlfaPropertyGrid aGrid, AlfaClassSettings clsSet)
             : base(aGrid, clsSet, "Briritor PO Button Operation Settings",
-                "ZendeLin.TorlafenClassPOButtonSettingsGroupTemplate,ZendeLin")
+                "ZendeLin.AlfaClassPOButtonSettingsGroupTemplate,ZendeLin")
         {
             vm = ms.ViewManager;
             this.clsSet = clsSet;
             aClass = ms.FindClassByName(clsSet.ClassName);
         }
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             // Collects the class's presentation-object settings only for the "POSettings" member
             // and only when the class has at least one operation.
@@ -338,7 +338,7 @@ public class ClassButtonSettingsDescriptor : TorlafenObjDescriptor
             return new ArrayList();
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             if (pd.Name == "Operations")
             {

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,65 +8,65 @@ using System.Linq;
 
 namespace ZendeLin
 {
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenClassPropSettingsTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaClassPropSettingsTemplate
     {
-        [TorlafenDMember("Property Name", "PropName", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, HasConverter = true)]
+        [AlfaDMember("Property Name", "PropName", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, HasConverter = true)]
         public string aPropName;
 
-        [TorlafenDMember("Access in User Interface", "AccessRight_Design", HasConverter = true, EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Description = "Specify whether the property should be hidden in data workbenches (No Access), be visible but not editable (Read Access), or be editable (Write Access)")]
+        [AlfaDMember("Access in User Interface", "AccessRight_Design", HasConverter = true, EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Description = "Specify whether the property should be hidden in data workbenches (No Access), be visible but not editable (Read Access), or be editable (Write Access)")]
         public string propAR;
 
-        [TorlafenDMember("Property Group", "Group", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, DesignEditorType = TorlafenPropGridEditorTypes.StringArrayEditor, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
-        public TorlafenStrArray group;
+        [AlfaDMember("Property Group", "Group", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, DesignEditorType = AlfaPropGridEditorTypes.StringArrayEditor, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
+        public AlfaStrArray group;
 
-        [TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
         public string caption;
 
-        [TorlafenDMember("Hint", "Hint", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, DesignEditorType = TorlafenPropGridEditorTypes.Memo, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed.")]
+        [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, DesignEditorType = AlfaPropGridEditorTypes.Memo, Description = "Specifies the tooltip displayed for the property in the Attributes section of object views. A maximum of 600 characters is allowed.")]
         public string hint;
 
-        [TorlafenDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplates_DesignTime", EditInExpand = ExpandEditModes.EditInTextualEditor, HasConverter = true, Description = "")]
+        [AlfaDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplates_DesignTime", EditInExpand = ExpandEditModes.EditInTextualEditor, HasConverter = true, Description = "")]
         public string bEnableForDataCaptureTemplates;
 
-        [TorlafenDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = "Define the selector for users to specify the target object. This definition overrides the Selector Definition attribute of the object class property. If no selector is defined for the property, the selector specified for the target object class is used.")]
+        [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = "Define the selector for users to specify the target object. This definition overrides the Selector Definition attribute of the object class property. If no selector is defined for the property, the selector specified for the target object class is used.")]
         public string selector;
 
-        [TorlafenDMember("Hide Selector", "HideSelector_DesignTime", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = " If set to True, the selector will be hidden and the Advanced Search functionality will be " +
+        [AlfaDMember("Hide Selector", "HideSelector_DesignTime", EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Group = "Selector Configuration", IsEditable = true, HasConverter = true, Description = " If set to True, the selector will be hidden and the Advanced Search functionality will be " +
             " deactivated. This definition overrides the Hide Selector attribute of the object class property.")]
         public string hideSelector;
 
-        [TorlafenDMember("Limit to Classes or Stereotypes", "SelectableClasses", EditInExpand = ExpandEditModes.EditInGrid, Group = "Value Range Definition", Description = "Limit permitted values to the given classes or stereotypes.", DesignEditorType = TorlafenPropGridEditorTypes.ClassSelector)]
-        public TorlafenStrArray SelectableClasses;
+        [AlfaDMember("Limit to Classes or Stereotypes", "SelectableClasses", EditInExpand = ExpandEditModes.EditInGrid, Group = "Value Range Definition", Description = "Limit permitted values to the given classes or stereotypes.", DesignEditorType = AlfaPropGridEditorTypes.ClassSelector)]
+        public AlfaStrArray SelectableClasses;
 
-        [TorlafenDMember("Range as Native SQL Query", "RangeAsNativeQuery", Group = "Value Range Definition",
-            DesignEditorType = TorlafenPropGridEditorTypes.Memo, IsEditable = true, ShowInExpand = true,
+        [AlfaDMember("Range as Native SQL Query", "RangeAsNativeQuery", Group = "Value Range Definition",
+            DesignEditorType = AlfaPropGridEditorTypes.Memo, IsEditable = true, ShowInExpand = true,
             EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Description = "Defines property values range as a native SQL query.")]
         public string rangeAsNativeQuery;
 
-        [TorlafenDMember("Range as Briritor Query", "RangeAsBriritorQuery", Group = "Value Range Definition",
-            DesignEditorType = TorlafenPropGridEditorTypes.AQLEditor, IsEditable = true, IsReadOnly = false,
+        [AlfaDMember("Range as Briritor Query", "RangeAsBriritorQuery", Group = "Value Range Definition",
+            DesignEditorType = AlfaPropGridEditorTypes.AQLEditor, IsEditable = true, IsReadOnly = false,
             ShowInExpand = true, EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Description = "Defines property values range as an AQL query.")]
         public string rangeAsAQLQuery;
 
-        [TorlafenDMember("Enable Depending Range Query", "EnableDependingRangeQuery", Group = "Value Range Definition",
+        [AlfaDMember("Enable Depending Range Query", "EnableDependingRangeQuery", Group = "Value Range Definition",
             EditInExpand = ExpandEditModes.EditOnlyInCellEditor, Description = "Enable Depending Range Query")]
 
         public string enableDependingRangeQuery;
 
-        [TorlafenDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions",
-            DesignEditorType = TorlafenPropGridEditorTypes.CondExpressionEditor, Description = "")]
+        [AlfaDMember("Visibility Conditions", "VisibilityConditions", Group = "Conditions",
+            DesignEditorType = AlfaPropGridEditorTypes.CondExpressionEditor, Description = "")]
         public ExecutionObjectUseArray VisibilityConditions;
     }
 
-    public class TorlafenClassPropSettingsDescriptor : TorlafenObjDescriptor
+    public class AlfaClassPropSettingsDescriptor : AlfaObjDescriptor
     {
-        TorlafenViewManager vm;
-        TorlafenClassSettings clsSet;
-        TorlafenClassPropSettings propSet;
+        AlfaViewManager vm;
+        AlfaClassSettings clsSet;
+        AlfaClassPropSettings propSet;
 
-        private readonly TorlafenClass torlafenClass;
-        private TorlafenProperty torlafenProperty;
+        private readonly AlfaClass alfaClass;
+        private AlfaProperty alfaProperty;
 
         /// <summary>
         /// These member names are hidden for calculated properties because selectors and value
@@ -90,17 +90,17 @@ namespace ZendeLin
             "False"
         };
 
-        public TorlafenClassPropSettingsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClass aClass, TorlafenClassSettings clsSet, TorlafenClassPropSettings propSet)
-            : base(aGrid, propSet, "Briritor Class Property Settings", "ZendeLin.TorlafenClassPropSettingsTemplate,ZendeLin", false, clsSet)
+        public AlfaClassPropSettingsDescriptor(IAlfaPropertyGrid aGrid, AlfaClass aClass, AlfaClassSettings clsSet, AlfaClassPropSettings propSet)
+            : base(aGrid, propSet, "Briritor Class Property Settings", "ZendeLin.AlfaClassPropSettingsTemplate,ZendeLin", false, clsSet)
         {
             vm = ms.ViewManager;
             this.clsSet = clsSet;
             this.propSet = propSet;
 
             // Only the class part of the parsed name (Item1) is used to find the class.
-            var classNameObject = TorlafenClass.ParseClassName(clsSet.ClassName);
-            this.torlafenClass = this.ms.FindClassByName(classNameObject.Item1);
-            this.torlafenProperty = torlafenClass.GlobalProperties.Find(propSet.PropName);
+            var classNameObject = AlfaClass.ParseClassName(clsSet.ClassName);
+            this.alfaClass = this.ms.FindClassByName(classNameObject.Item1);
+            this.alfaProperty = alfaClass.GlobalProperties.Find(propSet.PropName);
 
             this.SetVisibleMembers();
         }
@@ -109,16 +109,16 @@ namespace ZendeLin
         {
             // For stored properties, visibility depends on the local settings and on the value
             // type.
-            if (!torlafenProperty.IsCalculated)
+            if (!alfaProperty.IsCalculated)
             {
-                var settings = torlafenClass.GetCreatePropertyLocalSettings(propSet.PropName);
+                var settings = alfaClass.GetCreatePropertyLocalSettings(propSet.PropName);
 
                 // Data capture templates can be enabled only when local settings exist, allow it,
                 // and the property is not private.
-                SetMemberEnabled("EnableForDataCaptureTemplates_DesignTime", settings != null && settings.CanEnableDataCaptureTemplates && !torlafenProperty.IsPrivate);
+                SetMemberEnabled("EnableForDataCaptureTemplates_DesignTime", settings != null && settings.CanEnableDataCaptureTemplates && !alfaProperty.IsPrivate);
 
-                EnableRangeAsAQL(torlafenProperty.Type);
-                SetSelectorDefinitionVisible(torlafenProperty.Type);
+                EnableRangeAsAQL(alfaProperty.Type);
+                SetSelectorDefinitionVisible(alfaProperty.Type);
 
                 return;
             }
@@ -131,7 +131,7 @@ namespace ZendeLin
         /// <summary>
         /// These members offer a drop-down list; the lists are built in GetMemberCollection.
         /// </summary>
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "EnableForDataCaptureTemplates_DesignTime")
             {
@@ -167,7 +167,7 @@ namespace ZendeLin
         /// Exclusive members accept only listed values. Group, Selector, SelectableClasses and
         /// HideSelector_DesignTime also accept typed text.
         /// </summary>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "EnableForDataCaptureTemplates_DesignTime")
             {
@@ -203,7 +203,7 @@ namespace ZendeLin
             }
         }
 
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "EnableForDataCaptureTemplates_DesignTime")
             {
@@ -211,11 +211,11 @@ namespace ZendeLin
             }
             else if (md.Name == "PropName")
             {
-                TorlafenStrArray aStr = new TorlafenStrArray();
+                AlfaStrArray aStr = new AlfaStrArray();
                 // Only properties of the same kind as the current one are offered, calculated or
                 // material. This keeps the calculated-only visibility rules valid after a switch.
-                TorlafenPropertyArray propArray = (torlafenProperty.IsCalculated) ? torlafenClass.CalculatedProperties : torlafenClass.MaterialProperties;
-                foreach (TorlafenProperty p in propArray)
+                AlfaPropertyArray propArray = (alfaProperty.IsCalculated) ? alfaClass.CalculatedProperties : alfaClass.MaterialProperties;
+                foreach (AlfaProperty p in propArray)
                 {
                     // Properties that already have settings in this class are skipped, so one
                     // property cannot get two settings entries.
@@ -231,10 +231,10 @@ namespace ZendeLin
             }
             else if (md.Name == "Group")
             {
-                TorlafenClass aClass = ms.FindClassByName(clsSet.ClassName);
+                AlfaClass aClass = ms.FindClassByName(clsSet.ClassName);
                 if (aClass != null)
                 {
-                    TorlafenStrArray aStr = aClass.GetPropertyGroups();
+                    AlfaStrArray aStr = aClass.GetPropertyGroups();
                     aStr.RemoveDuplications();
                     aStr.Sort();
                     // The leading empty entry lets the user clear the group. Because Group is not
@@ -246,11 +246,11 @@ namespace ZendeLin
             }
             else if (md.Name == "AccessRight_Design")
             {
-                TorlafenClass aClass = ms.FindClassByName(clsSet.ClassName);
-                TorlafenProperty aProp = aClass.GlobalProperties.Find(propSet.PropName);
+                AlfaClass aClass = ms.FindClassByName(clsSet.ClassName);
+                AlfaProperty aProp = aClass.GlobalProperties.Find(propSet.PropName);
                 if (aClass != null && aProp != null)
                 {
-                    TorlafenStrArray aStr = new TorlafenStrArray();
+                    AlfaStrArray aStr = new AlfaStrArray();
 
                     // The offered rights depend on whether the property is private. A private
                     // property may only keep what it currently has or less. For example, a current
@@ -288,10 +288,10 @@ namespace ZendeLin
             }
             else if (md.Name == "Selector")
             {
-                TorlafenClass aClass = ms.FindClassByName(clsSet.ClassName);
-                TorlafenProperty aProp = aClass.GetProperty(propSet.PropName);
+                AlfaClass aClass = ms.FindClassByName(clsSet.ClassName);
+                AlfaProperty aProp = aClass.GetProperty(propSet.PropName);
 
-                return TorlafenPropDescriptor.GetAvailableSelectorNames(aClass, aProp, vm.Selectors, IsDesign);
+                return AlfaPropDescriptor.GetAvailableSelectorNames(aClass, aProp, vm.Selectors, IsDesign);
             }
             else if (md.Name == "HideSelector_DesignTime")
             {
@@ -305,7 +305,7 @@ namespace ZendeLin
             return base.GetMemberCollection(md);
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             switch (md.Name)
             {
@@ -318,14 +318,14 @@ namespace ZendeLin
                         // The group value arrives as one comma-separated string. Every part must
                         // name an existing property group, otherwise the whole change is rejected
                         // with the translated error and nothing is stored.
-                        TorlafenStrArray parts = new TorlafenStrArray(selectedString, ",");
+                        AlfaStrArray parts = new AlfaStrArray(selectedString, ",");
 
                         for (int i = 0; i < parts.Count; ++i)
                         {
                             if (propGrpArray.Find(p => p.Name == parts[i]) == null)
                             {
-                                throw new TorlafenException(
-                                    string.Format(Tr.Translate(TorlafenError.Design_PropertyGroupNotFound),
+                                throw new AlfaException(
+                                    string.Format(Tr.Translate(AlfaError.Design_PropertyGroupNotFound),
                                     parts[i]));
                             }
                         }
@@ -340,19 +340,19 @@ namespace ZendeLin
                     break;
 
                 case "RangeAsBriritorQuery":
-                    TorlafenPropDescriptor.ValidateAQLQuery((string)aVal, ms);
-                    ((TorlafenClassPropSettings)BaseObject).RangeAsNativeQuery = string.Empty;
+                    AlfaPropDescriptor.ValidateAQLQuery((string)aVal, ms);
+                    ((AlfaClassPropSettings)BaseObject).RangeAsNativeQuery = string.Empty;
                     break;
                 case "RangeAsNativeQuery":
-                    TorlafenPropDescriptor.ValidateNativeQuery((string)aVal, ms);
-                    ((TorlafenClassPropSettings)BaseObject).RangeAsBriritorQuery = string.Empty;
+                    AlfaPropDescriptor.ValidateNativeQuery((string)aVal, ms);
+                    ((AlfaClassPropSettings)BaseObject).RangeAsBriritorQuery = string.Empty;
                     break;
                 case "SelectableClasses":
 
                     var stsensptiresentativeString = aVal as string;
                     if (stsensptiresentativeString != null)
                     {
-                        TorlafenStrArray aStr = new TorlafenStrArray();
+                        AlfaStrArray aStr = new AlfaStrArray();
 
                         // An empty string stores an empty array, which clears the limit.
                         if (stsensptiresentativeString != string.Empty)
@@ -383,7 +383,7 @@ namespace ZendeLin
             // grid redrawn.
             if (md.Name == "PropName")
             {
-                torlafenProperty = torlafenClass.GlobalProperties.Find(propSet.PropName);
+                alfaProperty = alfaClass.GlobalProperties.Find(propSet.PropName);
                 SetVisibleMembers();
 
                 grid.Refresh();
@@ -405,15 +405,15 @@ namespace ZendeLin
                 .Order();
         }
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             switch (pd.Name)
             {
                 case "SelectableClasses":
-                    QuanoLix.TorlafenStrArray aStr;
-                    TorlafenProperty p = ms.FindPropertyByName(this.propSet.ClassName, this.propSet.PropName);
+                    QuanoLix.AlfaStrArray aStr;
+                    AlfaProperty p = ms.FindPropertyByName(this.propSet.ClassName, this.propSet.PropName);
 
-                    aStr = new TorlafenStrArray();
+                    aStr = new AlfaStrArray();
                     aStr.AddRange(GetAllSelectableClasses());
 
                     // The current selection is copied into attrArray so the editor opens with it
@@ -427,12 +427,12 @@ namespace ZendeLin
             return new string[] { };
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             switch (pd.Name)
             {
                 case "SelectableClasses":
-                    TorlafenStrArray aStr = new TorlafenStrArray();
+                    AlfaStrArray aStr = new AlfaStrArray();
 
                     // The editor result replaces the stored selection as a whole.
                     aStr.Set(resArray);
@@ -444,14 +444,14 @@ namespace ZendeLin
             return null;
         }
 
-        private void EnableRangeAsAQL(TorlafenValueType aType)
+        private void EnableRangeAsAQL(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("RangeAsBriritorQuery");
+            AlfaMemberDescriptor md = FindMember("RangeAsBriritorQuery");
 
             if (md != null)
             {
                 // The AQL range is shown only for reference-kind value types.
-                bool v = TorlafenProperty.IsRerefenceKindPropertyType(aType);
+                bool v = AlfaProperty.IsRerefenceKindPropertyType(aType);
 
                 md.Visible = v;
 
@@ -464,13 +464,13 @@ namespace ZendeLin
             }
         }
 
-        void SetSelectorDefinitionVisible(TorlafenValueType aType)
+        void SetSelectorDefinitionVisible(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("Selector");
+            AlfaMemberDescriptor md = FindMember("Selector");
 
             if (md != null)
             {
-                bool v = TorlafenProperty.IsRerefenceKindPropertyType(aType);
+                bool v = AlfaProperty.IsRerefenceKindPropertyType(aType);
 
                 // The selector and its hide flag are shown or hidden together.
                 SetMemberVisible("Selector", v);

@@ -5,23 +5,23 @@ using System.ComponentModel;
 using System.Text.RegularExpressions;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin;
 
 public class ClassPropertyGroupDescriptorTemplate
 {
-    [TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
+    [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Text | ExpandEditModes.List)]
     public string caption;
 
-    [TorlafenDMember("Sort Grouped Properties", "AddedGrpProperties", IsEditable = false,
+    [AlfaDMember("Sort Grouped Properties", "AddedGrpProperties", IsEditable = false,
         EditInExpand = ExpandEditModes.List,
-        DesignEditorType = TorlafenPropGridEditorTypes.ArrayList,
+        DesignEditorType = AlfaPropGridEditorTypes.ArrayList,
         Description = "Specifies the sequence of properties.")]
-    public TorlafenStrArray GroupProperties;
+    public AlfaStrArray GroupProperties;
 
-    [TorlafenDMember("Name", "Name", IsReadOnly = true,
+    [AlfaDMember("Name", "Name", IsReadOnly = true,
         Description = "Displays the object class that the guided data view is configured for.")]
     public string Name;
 }
@@ -30,13 +30,13 @@ public class ClassPropertyGroupDescriptorTemplate
 /// Descriptor for one property group; its list editor sets the order of the properties in the
 /// group.
 /// </summary>
-public class ClassPropertyGroupDescriptor : TorlafenObjDescriptor
+public class ClassPropertyGroupDescriptor : AlfaObjDescriptor
 {
-    private TorlafenViewManager vm;
-    private TorlafenClassSettings clsSet;
-    private TorlafenClassPropGroups caSet;
+    private AlfaViewManager vm;
+    private AlfaClassSettings clsSet;
+    private AlfaClassPropGroups caSet;
 
-    public ClassPropertyGroupDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings clsSet, TorlafenClassPropGroups caSet)
+    public ClassPropertyGroupDescriptor(IAlfaPropertyGrid aGrid, AlfaClassSettings clsSet, AlfaClassPropGroups caSet)
         : base(aGrid, caSet, "Property Group Configuration", "ZendeLin.ClassPropertyGroupDescriptorTemplate,ZendeLin",
             false, clsSet)
     {
@@ -45,12 +45,12 @@ public class ClassPropertyGroupDescriptor : TorlafenObjDescriptor
         this.caSet = caSet;
     }
 
-    public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+    public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
     {
         return base.GetMemberCollection(md);
     }
 
-    public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+    public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
     {
         if (string.Equals(pd.Name, "AddedGrpProperties", StringComparison.OrdinalIgnoreCase))
         {
@@ -59,9 +59,9 @@ public class ClassPropertyGroupDescriptor : TorlafenObjDescriptor
             ArrayList attrs = new();
             // Properties the class model assigns to the group come first, then the class settings
             // add or remove names.
-            TorlafenClass? cls = ms.FindClassByName(clsSet.ClassName);
+            AlfaClass? cls = ms.FindClassByName(clsSet.ClassName);
             if (cls != null) attrs.AddRange(cls.GetPropertiesByGroup(caSet.Name));
-            foreach (TorlafenClassPropSettings s in clsSet.Properties)
+            foreach (AlfaClassPropSettings s in clsSet.Properties)
                 if (s != null)
                 {
                     // Contains is called on s.Group; whether that matches the whole name or a part
@@ -89,12 +89,12 @@ public class ClassPropertyGroupDescriptor : TorlafenObjDescriptor
         return new ArrayList();
     }
 
-    public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+    public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
     {
         if (string.Equals(pd.Name, "AddedGrpProperties", StringComparison.OrdinalIgnoreCase))
         {
             // because it's TorlafenArrayList will have to convert it to string.
-            TorlafenStrArray res = new();
+            AlfaStrArray res = new();
 
             // Each item must be a string, or the cast in this loop throws; the editor's order is
             // kept.

@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using MibeNor;
 using System.Drawing;
@@ -14,8 +14,8 @@ namespace ZendeLin
     /// the second is the stored member name. The code reads these by those names, so renaming a
     /// field alone leaves the stored name unchanged.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenClassSettingsTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaClassSettingsTemplate
     {
         #region Design Variables
 
@@ -24,30 +24,30 @@ namespace ZendeLin
         /// the key under which existing settings are read and written. Correcting the spelling
         /// would orphan values already saved under the old name.
         /// </summary>
-        [TorlafenDMember("Excluded", "IsExlcuded", EditInExpand = ExpandEditModes.EditBoth)]
+        [AlfaDMember("Excluded", "IsExlcuded", EditInExpand = ExpandEditModes.EditBoth)]
         public bool bExcluded;
 
                 /// <summary>
                 /// The XML design definition is hidden from the expanded view, via ShowInExpand =
                 /// false, and edited only as a raw string.
                 /// </summary>
-                [TorlafenDMember("XML Design Definition", "XmlDesignDef", ShowInExpand = false,
-                    DesignEditorType = TorlafenPropGridEditorTypes.PropGridEditorString)]
+                [AlfaDMember("XML Design Definition", "XmlDesignDef", ShowInExpand = false,
+                    DesignEditorType = AlfaPropGridEditorTypes.PropGridEditorString)]
         public string xmlDesignDef;
 
-        [TorlafenDMember("Class Name", "ClassName", IsReadOnly = true,
+        [AlfaDMember("Class Name", "ClassName", IsReadOnly = true,
              Description = "Displays the name of the object class that the class setting is defined for.")]
         public string className;
 
-        [TorlafenDMember("Object Stereotype", "Stereotype", IsReadOnly = true,
+        [AlfaDMember("Object Stereotype", "Stereotype", IsReadOnly = true,
             Description = "Displays the object class stereotype that this class setting is for.")]
         public string stereotype;
 
-        [TorlafenDMember("(Name)", "Name", EditInExpand = ExpandEditModes.EditBoth,
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.EditBoth,
         Description = "Enter a name for the class setting.")]
         public string name;
 
-        [TorlafenDMember("Default", "IsDefault", EditInExpand = ExpandEditModes.EditBoth,
+        [AlfaDMember("Default", "IsDefault", EditInExpand = ExpandEditModes.EditBoth,
             Description = "Select True if these class settings are the default class settings for the selected object class. Select False if these class settings are not the default class settings for the selected object class. If no value is defined, the class setting template [ObjectClass]_Standard* provided by Briritor BD GmbH is the default.")]
         public bool bDefault;
 
@@ -55,16 +55,16 @@ namespace ZendeLin
         /// Unlike the other chooser-edited lists below, which are plain strings, this one is held
         /// as a TorlafenStrArray.
         /// </summary>
-        [TorlafenDMember("Excluded Properties", "ExcludedProperties", EditInExpand = ExpandEditModes.EditBoth,
+        [AlfaDMember("Excluded Properties", "ExcludedProperties", EditInExpand = ExpandEditModes.EditBoth,
             Description = "Select the custom and protected properties that should not be displayed in editors or page view for users accessing the solution with the relevant view scheme."
-           , DesignEditorType = TorlafenPropGridEditorTypes.PropGridStrArrayWithChooser)]
-        public TorlafenStrArray exclProps;
+           , DesignEditorType = AlfaPropGridEditorTypes.PropGridStrArrayWithChooser)]
+        public AlfaStrArray exclProps;
 
         /// <summary>
         /// This is kept as a string, not a bool. An empty value has to stay distinguishable from
         /// False, and by the description an undefined value falls back to False.
         /// </summary>
-        [TorlafenDMember("Consider in New Objects", "ConsiderInNewObjects", EditInExpand = ExpandEditModes.EditBoth,
+        [AlfaDMember("Consider in New Objects", "ConsiderInNewObjects", EditInExpand = ExpandEditModes.EditBoth,
             Description = "Select True if objects of this object class should be displayed in the New and Changed Objects functionality. Select False if objects should not be displayed. If no value is defined, the default value False will apply and no objects will be displayed for the object class.")]
         public string bConsiderInNewObjects;
 
@@ -72,7 +72,7 @@ namespace ZendeLin
         /// This is a string for the same reason as Consider in New Objects: an undefined value must
         /// stay distinct, and it falls back to False.
         /// </summary>
-        [TorlafenDMember("Consider in Recent Objects", "ConsiderInRecentObjects", EditInExpand = ExpandEditModes.EditBoth,
+        [AlfaDMember("Consider in Recent Objects", "ConsiderInRecentObjects", EditInExpand = ExpandEditModes.EditBoth,
             Description = "Select True if objects of this object class should be displayed in the Recently Used Objects functionality. Select False if objects should not be displayed. If no value is defined, the default value False will apply and no objects will be displayed for the object class.")]
         public string bConsiderInRecentObjects;
 
@@ -80,34 +80,34 @@ namespace ZendeLin
         /// EditReadOnly limits how this field can be edited in the expanded view, unlike the
         /// EditBoth fields around it.
         /// </summary>
-        [TorlafenDMember("Searchable", "Searchable", EditInExpand = ExpandEditModes.EditReadOnly,
+        [AlfaDMember("Searchable", "Searchable", EditInExpand = ExpandEditModes.EditReadOnly,
             Description = "Set to True if this object class should be searchable in the Simple Search, Browse, and Ad-Hoc Reporting functionalities. Set to False if this object class should not be searchable in the Search functionalities.")]
         public bool bSearchable;
 
-        [TorlafenDMember("Edit View", "EditView", IsEditable = true, HasConverter = true, Group = "Views",
+        [AlfaDMember("Edit View", "EditView", IsEditable = true, HasConverter = true, Group = "Views",
             EditInExpand = ExpandEditModes.EditBoth)]
         public string editView;
 
-        [TorlafenDMember("View for Missing Object Button", "NewObjectButtonView",
+        [AlfaDMember("View for Missing Object Button", "NewObjectButtonView",
             EditInExpand = ExpandEditModes.EditBoth,
-            DesignEditorType = TorlafenPropGridEditorTypes.PropGridEditorNewObjectButtonView,
+            DesignEditorType = AlfaPropGridEditorTypes.PropGridEditorNewObjectButtonView,
             Group = "Views", Description = "Define standard view, custom report or business function upon invoking the 'Add Missing [Class.Caption]' button in the associated selector for the view displayed.")]
         public string newObjectButtonView;
 
         /// <summary>
         /// This is used only when Default Editor Type is set to Wizard. One wizard per setting.
         /// </summary>
-        [TorlafenDMember("Wizard", "Wizard", IsEditable = true, HasConverter = true,
+        [AlfaDMember("Wizard", "Wizard", IsEditable = true, HasConverter = true,
             Group = "Views", EditInExpand = ExpandEditModes.EditBoth,
             Description = "Select the wizard to implement for the class setting definition. Only one wizard may be selected per class setting. The Default Editor Type field must be set to Wizard if a wizard is to be implemented.")]
         public string wizard;
 
-        [TorlafenDMember("Suppress Object Profile", "SuppressProfile",
+        [AlfaDMember("Suppress Object Profile", "SuppressProfile",
              Group = "Views", EditInExpand = ExpandEditModes.EditBoth,
             Description = "If set to True, the object profile will not be displayed for the object view.")]
         public bool bSuppressProfile;
 
-        [TorlafenDMember("Content View", "ObjectView", HasConverter = true,
+        [AlfaDMember("Content View", "ObjectView", HasConverter = true,
             Group = "Views", EditInExpand = ExpandEditModes.EditBoth,
             Description = "Select the standard or custom object view to display for the class setting.")]
         public string objectView;
@@ -116,7 +116,7 @@ namespace ZendeLin
         /// This only takes effect while Content View is empty. If both are set, the object view
         /// wins, as the description states.
         /// </summary>
-        [TorlafenDMember("Graphic View", "GraphicView", HasConverter = true,
+        [AlfaDMember("Graphic View", "GraphicView", HasConverter = true,
            Group = "Views", EditInExpand = ExpandEditModes.EditBoth,
             Description = "Select a graphic view to display in the Briritor interface instead of an object view. A user accessing the object profile with the relevant user profile will see only the graphic view defined. If you define a graphic view, the Object View attribute for the class setting must remain empty, otherwise the object view definition will supersede the graphic view definition. This attribute should only be used by Briritor BD GmbH.")]
         public string graphicView;
@@ -125,7 +125,7 @@ namespace ZendeLin
         /// This is used only when Default Editor Type is set to SimpleEditor. The stored name is
         /// "CustomEditor", while the field name customView differs from it.
         /// </summary>
-        [TorlafenDMember("Custom Editor", "CustomEditor", IsEditable = true, HasConverter = true,
+        [AlfaDMember("Custom Editor", "CustomEditor", IsEditable = true, HasConverter = true,
             Group = "Views", EditInExpand = ExpandEditModes.EditBoth,
             Description = "Select an existing custom editor in order to apply these class settings to the selected custom editor.  The class settings determine the visibility of the custom properties defined in the custom editor. Only one custom editor may be selected per class setting. The Default Editor Type field must be set to SimpleEditor if a custom editor is to be implemented.")]
         public string customView;
@@ -134,7 +134,7 @@ namespace ZendeLin
         /// This selects between the Wizard and Custom Editor fields above. If the two disagree, the
         /// field that does not match the editor type is ignored, according to the descriptions.
         /// </summary>
-        [TorlafenDMember("Default Editor Type", "DefaultEditorType", IsEditable = true,
+        [AlfaDMember("Default Editor Type", "DefaultEditorType", IsEditable = true,
              Group = "Views", EditInExpand = ExpandEditModes.EditBoth, HasConverter = true,
           Description = "Select Simple Editor if an editor should be implemented for views in which an object of this object class can be created. You may specify a custom editor in the Custom Editor field. If no custom editor is specified, the standard Briritor editor will be implemented.  Select Wizard if a configured wizard should be implemented for views in which an object of this object class can be created. Specify which wizard to implement in the Wizard field.")]
         public DefaultEditorType editorType;
@@ -144,7 +144,7 @@ namespace ZendeLin
         /// referenced as "type,assembly". That string is resolved by name, so the misspelled type
         /// name must match the class exactly.
         /// </summary>
-        [TorlafenDMember("Editor Rendering Options", "EditorStyle",
+        [AlfaDMember("Editor Rendering Options", "EditorStyle",
             DesignTemplate = "ZendeLin.EditorRenderingOptioinsTemplate,ZendeLin",
             Group = "Views", Description = "Defines how editor is rendered.")]
         public int editorStyle;
@@ -154,42 +154,42 @@ namespace ZendeLin
         /// field is a string rather than a bool, so it can also hold "not defined" in addition to
         /// True and False, with HasConverter handling the translation.
         /// </summary>
-        [TorlafenDMember("Prevent Inline Editing in Object Views", "PreventInplaceEditing_DesignTime", HasConverter = true,
+        [AlfaDMember("Prevent Inline Editing in Object Views", "PreventInplaceEditing_DesignTime", HasConverter = true,
             Description = "Defines wether object views can be edited inline.")]
         public string bPreventInplaceEditing;
 
-        [TorlafenDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.EditBoth,
+        [AlfaDMember("Selector Definition", "Selector", EditInExpand = ExpandEditModes.EditBoth,
         IsEditable=true, HasConverter=true, Description="")]
         public string selector;
         
-        [TorlafenDMember("Image Properties", "ImageProperties",  EditInExpand = ExpandEditModes.EditBoth,
-            DesignEditorType = TorlafenPropGridEditorTypes.PropGridStrArrayWithChooser, Description = "")]
+        [AlfaDMember("Image Properties", "ImageProperties",  EditInExpand = ExpandEditModes.EditBoth,
+            DesignEditorType = AlfaPropGridEditorTypes.PropGridStrArrayWithChooser, Description = "")]
         public string imageProps;
 
-        [TorlafenDMember("Sort Properties", "SortProperties",  EditInExpand = ExpandEditModes.EditBoth,
-        DesignEditorType = TorlafenPropGridEditorTypes.PropGridStrArrayWithChooser,
+        [AlfaDMember("Sort Properties", "SortProperties",  EditInExpand = ExpandEditModes.EditBoth,
+        DesignEditorType = AlfaPropGridEditorTypes.PropGridStrArrayWithChooser,
             Description = "Define and sequence the properties that should be used to sort the objects in this object class when found via search functionalities.")]
         public string sortProps;
 
-        [TorlafenDMember("Search Properties", "SearchProperties", EditInExpand = ExpandEditModes.EditBoth,
-        DesignEditorType = TorlafenPropGridEditorTypes.PropGridStrArrayWithChooser, Description = "")]
+        [AlfaDMember("Search Properties", "SearchProperties", EditInExpand = ExpandEditModes.EditBoth,
+        DesignEditorType = AlfaPropGridEditorTypes.PropGridStrArrayWithChooser, Description = "")]
         public string searchProperty;
 
-        [TorlafenDMember("Mapping Property", "MappingProperty", EditInExpand = ExpandEditModes.EditBoth,
+        [AlfaDMember("Mapping Property", "MappingProperty", EditInExpand = ExpandEditModes.EditBoth,
         HasConverter=true, Description = "")]
         public string mappingProperty;
 
-        [TorlafenDMember("Visualization Item", "VisualizationItem", EditInExpand = ExpandEditModes.EditBoth,
+        [AlfaDMember("Visualization Item", "VisualizationItem", EditInExpand = ExpandEditModes.EditBoth,
         HasConverter = true, Description = "")]
         public string visualizationItem;
 
-        [TorlafenDMember("Preview Properties", "PreviewProperties", EditInExpand=ExpandEditModes.EditBoth,
-        DesignEditorType=TorlafenPropGridEditorTypes.PropGridStrArrayWithChooser,
+        [AlfaDMember("Preview Properties", "PreviewProperties", EditInExpand=ExpandEditModes.EditBoth,
+        DesignEditorType=AlfaPropGridEditorTypes.PropGridStrArrayWithChooser,
          Description = "Defines a list of properties used to build a popup preview for the item (Mobile Portfolio Manager only)")]
         public  string previewProps;
 
-        [TorlafenDMember("Icon", "Picture", EditInExpand = ExpandEditModes.EditBoth,
-            DesignEditorType = TorlafenPropGridEditorTypes.PropGridEditorObjPict,
+        [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.EditBoth,
+            DesignEditorType = AlfaPropGridEditorTypes.PropGridEditorObjPict,
          Description = "Select an icon to replace the default icon in explorers.")]
         public string icon;
 
@@ -197,11 +197,11 @@ namespace ZendeLin
         /// Per the description, this colour is only a fallback when a treemap or layered diagram
         /// report defines no colour of its own.
         /// </summary>
-        [TorlafenDMember("Background Color", "BackColor", EditInExpand = ExpandEditModes.EditBoth,
+        [AlfaDMember("Background Color", "BackColor", EditInExpand = ExpandEditModes.EditBoth,
         IsEditable=true, Description = "Define the background color to display in treemap reports and layered diagram reports if no color has been explicitly defined for the reports.")]
         public Color bgColor;
 
-        [TorlafenDMember("Foreground Color", "ForeColor",EditInExpand = ExpandEditModes.EditBoth,
+        [AlfaDMember("Foreground Color", "ForeColor",EditInExpand = ExpandEditModes.EditBoth,
         IsEditable=true, Description = "Define the foreground color to display in treemap reports and layered diagram reports if no color has been explicitly defined for the reports.")]
         public Color fgColor;
 
@@ -209,28 +209,28 @@ namespace ZendeLin
         /// This value is edited through the IxviDexInfoTemplate design template, resolved by
         /// the "type,assembly" name. Per its description, administrators should not edit it.
         /// </summary>
-        [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.EditBoth,
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.EditBoth,
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description="For Briritor only. This attribute should not be edited.")]
         public int techInfo;
 
-        [TorlafenDMember("Accessibility", "Accessibility", 
+        [AlfaDMember("Accessibility", "Accessibility", 
             Description = "Select one of the predefined types.")]
-        public TorlafenAccessibility accessibility;
+        public AlfaAccessibility accessibility;
         
-        [TorlafenDMember("Visibility", "Visibility",
+        [AlfaDMember("Visibility", "Visibility",
             Description = "Select one of the predefined types.")]
         public Visibility visibility;
         
-        [TorlafenDMember("Format String", "FormatString", IsEditable = true, EditInExpand = ExpandEditModes.EditBoth,
-            DesignEditorType = TorlafenPropGridEditorTypes.PropGridEditorString)]
+        [AlfaDMember("Format String", "FormatString", IsEditable = true, EditInExpand = ExpandEditModes.EditBoth,
+            DesignEditorType = AlfaPropGridEditorTypes.PropGridEditorString)]
         public string formatStr;
 
         /// <summary>
         /// This flag is hidden from the expanded view and has no description, so it is not meant
         /// for administrators to set.
         /// </summary>
-        [TorlafenDMember("Cached Definition", "CachedDef",
+        [AlfaDMember("Cached Definition", "CachedDef",
              ShowInExpand = false)]
         public bool bCachedDef;
 
@@ -238,21 +238,21 @@ namespace ZendeLin
         /// The Rest API write and read permissions are separate flags, so write access does not
         /// imply read access or the reverse.
         /// </summary>
-        [TorlafenDMember("Allow Write via Rest API", "AllowWriteByRestApi", EditInExpand = ExpandEditModes.EditBoth)]
+        [AlfaDMember("Allow Write via Rest API", "AllowWriteByRestApi", EditInExpand = ExpandEditModes.EditBoth)]
         public bool bAllowWriteByRestApi;
 
-        [TorlafenDMember("Allow Read via Rest API", "AllowReadByRestApi", EditInExpand = ExpandEditModes.EditBoth)]
+        [AlfaDMember("Allow Read via Rest API", "AllowReadByRestApi", EditInExpand = ExpandEditModes.EditBoth)]
         public bool bAllowReadByRestApi;
 
-        [TorlafenDMember("Allow Update from External Reference Data Service", "AllowUpdateByExtRefData", EditInExpand = ExpandEditModes.EditBoth)]
+        [AlfaDMember("Allow Update from External Reference Data Service", "AllowUpdateByExtRefData", EditInExpand = ExpandEditModes.EditBoth)]
         public bool bAllowUpdateByExtRefData;
 
         /// <summary>
         /// IsEditable = false even though a chooser editor is assigned. The field name items
         /// differs from the stored name "SupplementaryReports".
         /// </summary>
-        [TorlafenDMember("Supplementary reports", "SupplementaryReports",
-           Group = "Custom Chart Views", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.PropGridStrArrayWithChooser,
+        [AlfaDMember("Supplementary reports", "SupplementaryReports",
+           Group = "Custom Chart Views", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.PropGridStrArrayWithChooser,
            Description="Reports used in chart view tabs.")]
         public string items;
 
@@ -260,16 +260,16 @@ namespace ZendeLin
         /// This is read-only in the expanded view, and is held as a TorlafenStrArray rather than a
         /// string.
         /// </summary>
-        [TorlafenDMember("Preview Property Group", "PreviewPropertyGroup", EditInExpand = ExpandEditModes.EditReadOnly,
-           DesignEditorType = TorlafenPropGridEditorTypes.PropGridEditorPropertyGroup,
+        [AlfaDMember("Preview Property Group", "PreviewPropertyGroup", EditInExpand = ExpandEditModes.EditReadOnly,
+           DesignEditorType = AlfaPropGridEditorTypes.PropGridEditorPropertyGroup,
            Description = "")]
-        public TorlafenStrArray previewPropertyGroup;
+        public AlfaStrArray previewPropertyGroup;
 
-        [TorlafenDMember("New Object Workflow", "Workflow", HasConverter = true, Group = "Views",
+        [AlfaDMember("New Object Workflow", "Workflow", HasConverter = true, Group = "Views",
          EditInExpand = ExpandEditModes.EditBoth, Description = "Select the workflows for this class that can be started to create a new object. .")]
         public string workflow;
 
-        [TorlafenDMember("Guided Data View", "GuidedDataView", HasConverter = true, Group = "Views",
+        [AlfaDMember("Guided Data View", "GuidedDataView", HasConverter = true, Group = "Views",
         EditInExpand = ExpandEditModes.EditBoth, Description = "Select the guided data view for this class that can be used for guided editing.")]
         public string gdv;
 
@@ -277,16 +277,16 @@ namespace ZendeLin
         /// The blank line between the attribute and the field is harmless, because the attribute
         /// still applies to the next declaration.
         /// </summary>
-        [TorlafenDMember("Hide Edit Button In GDV Config", "HideEditButtonInGDVConfig", Group = "Views",
+        [AlfaDMember("Hide Edit Button In GDV Config", "HideEditButtonInGDVConfig", Group = "Views",
         EditInExpand = ExpandEditModes.EditBoth, Description = "Hide the edit button automatically on Content Areas based on GDV.")]
 
         public bool HideEditButtonInGDVConfig;
 
-        [TorlafenDMember("Default Object Navigation View", "DefaultObjectNavigationViewType",  Group = "Views",
+        [AlfaDMember("Default Object Navigation View", "DefaultObjectNavigationViewType",  Group = "Views",
         EditInExpand = ExpandEditModes.EditBoth, Description = "")]
         public bool DefaultObjectNavigationViewType;
 
-        [TorlafenDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplate", ShowInExpand =true,
+        [AlfaDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplate", ShowInExpand =true,
        EditInExpand = ExpandEditModes.EditReadOnly, Description = "")]
         public bool bEnableForDataCaptureTemplate;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Globalization;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using PrideRen;
 using System.Linq;
@@ -12,15 +12,15 @@ using Microsoft.Extensions.Configuration;
 
 namespace ZendeLin
 {
-  public class TorlafenClassSettingsDescriptor : TorlafenObjDescriptor
+  public class AlfaClassSettingsDescriptor : AlfaObjDescriptor
   {
-    TorlafenViewManager vm;
+    AlfaViewManager vm;
 
-    public TorlafenClassSettingsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassSettings aDef)
-      : base(aGrid, aDef, "Briritor Class Settings", "ZendeLin.TorlafenClassSettingsTemplate,ZendeLin")
+    public AlfaClassSettingsDescriptor(IAlfaPropertyGrid aGrid, AlfaClassSettings aDef)
+      : base(aGrid, aDef, "Briritor Class Settings", "ZendeLin.AlfaClassSettingsTemplate,ZendeLin")
     {
       vm = ms.ViewManager;
-      TorlafenClass cls = ms.FindClassByName(aDef.ClassName);
+      AlfaClass cls = ms.FindClassByName(aDef.ClassName);
       // The recent and new objects options are hidden when the class has no CREATION_DATE
       // property. An unknown class leaves them visible.
       if (cls != null && !cls.HasProperty("CREATION_DATE"))
@@ -36,14 +36,14 @@ namespace ZendeLin
       }
     }
 
-    public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+    public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
     {
       //Get the base object
-      TorlafenClassSettings obj = (TorlafenClassSettings)baseObject;
+      AlfaClassSettings obj = (AlfaClassSettings)baseObject;
       switch (md.Name)
       {
         case "Accessibility":
-          CheckAccessibility((TorlafenAccessibility)aVal);
+          CheckAccessibility((AlfaAccessibility)aVal);
           break;
 
         case "IsDefault":
@@ -51,7 +51,7 @@ namespace ZendeLin
           {
             for (int i = 0; i < vm.ClassSettingsArray.Count; i++)
             {
-              TorlafenClassSettings setting = vm.ClassSettingsArray[i];
+              AlfaClassSettings setting = vm.ClassSettingsArray[i];
               // When this setting becomes the default, clear the flag on the first other setting
               // with the same class and stereotype that has it, so at most one default exists per
               // class and stereotype. Only one is cleared, which is enough while that rule already
@@ -71,7 +71,7 @@ namespace ZendeLin
             // sibling, no setting stays default.
             for (int i = 0; i < vm.ClassSettingsArray.Count; i++)
             {
-              TorlafenClassSettings setting = vm.ClassSettingsArray[i];
+              AlfaClassSettings setting = vm.ClassSettingsArray[i];
               if (setting != obj && setting.ClassName == obj.ClassName && setting.Stereotype == obj.Stereotype)
               {
                 setting.IsDefault = true;
@@ -109,11 +109,11 @@ namespace ZendeLin
             if (sPropertyGroup != null)
             {
               var propgrps = ms.ClassModelManager.PropertyGroups;
-              var parts = new TorlafenStrArray(sPropertyGroup, ",");
+              var parts = new AlfaStrArray(sPropertyGroup, ",");
               for (int i = 0; i < parts.Count; i++)
               {
                 if (propgrps.Find(p => p.Name == parts[i]) == null)
-                  throw new TorlafenException(String.Format(Tr.Translate(TorlafenError.PropertyGroupNotFound), parts[i]));
+                  throw new AlfaException(String.Format(Tr.Translate(AlfaError.PropertyGroupNotFound), parts[i]));
               }
               // The value is replaced by the parsed array with duplicates removed, so "A,B,A" is
               // stored as A and B, and the base class receives a TorlafenStrArray rather than the
@@ -160,23 +160,23 @@ namespace ZendeLin
       return base.ChangeMember(md, aVal);
     }
 
-    private void CheckAccessibility(TorlafenAccessibility newAcs)
+    private void CheckAccessibility(AlfaAccessibility newAcs)
     {
       // Inherited is the only value rejected; the message states that a class setting may only be
       // public or private.
-      if (newAcs == TorlafenAccessibility.Inherited)
+      if (newAcs == AlfaAccessibility.Inherited)
         throw new Exception(Tr.Translate("Accessibility conflict") + ": " + Tr.Translate("A class setting can only be public or private."));
     }
 
     private void EnableExcludedViews(bool bFlag)
     {
-      TorlafenMemberDescriptor pd = FindMember("ExcludedViews");
+      AlfaMemberDescriptor pd = FindMember("ExcludedViews");
       if (pd != null)
         pd.Visible = bFlag;
     }
 
 
-    public override TorlafenIcon GetIconForValue(string anIconName, TorlafenObjPropDescriptor pd)
+    public override AlfaIcon GetIconForValue(string anIconName, AlfaObjPropDescriptor pd)
     {
       return GetDefaultIcon(anIconName);
     }
@@ -185,22 +185,22 @@ namespace ZendeLin
     /// Fills attrArray with the currently selected entries and returns the entries that can be
     /// chosen. An empty returned array means the editor has nothing to offer.
     /// </summary>
-    public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+    public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
     {
       //Get the base object
-      TorlafenClassSettings obj = (TorlafenClassSettings)BaseObject;
-      TorlafenClass cls = ms.FindClassByName(obj.ClassName);
+      AlfaClassSettings obj = (AlfaClassSettings)BaseObject;
+      AlfaClass cls = ms.FindClassByName(obj.ClassName);
       // With no class, no property lists can be built, so every editor gets an empty choice list.
       if (cls == null)
-        return new TorlafenStrArray(); //can not continue without the class!
+        return new AlfaStrArray(); //can not continue without the class!
 
       if (pd.Name == "ImageProperties") //a string with image property names (comma separated)
       {
-        TorlafenStrArray strArray = new TorlafenStrArray();
+        AlfaStrArray strArray = new AlfaStrArray();
         strArray.Set(obj.ImageProperties, ',');
         attrArray.AddRange(strArray);
-        TorlafenStrArray resArray = new TorlafenStrArray();
-        TorlafenPropertyArray props = cls.GlobalProperties;
+        AlfaStrArray resArray = new AlfaStrArray();
+        AlfaPropertyArray props = cls.GlobalProperties;
         for (int i = 0; i < props.Count; i++)
         {
           //Do not add a property that is not visible in Design Light mode
@@ -215,11 +215,11 @@ namespace ZendeLin
       }
       else if (pd.Name.Equals("PreviewProperties"))
       {
-        TorlafenPropertyArray allProps = cls.GlobalProperties;
-        TorlafenStrArray strArray = new TorlafenStrArray();
+        AlfaPropertyArray allProps = cls.GlobalProperties;
+        AlfaStrArray strArray = new AlfaStrArray();
         strArray.Set(obj.PreviewProperties, ',');
 
-        TorlafenPropertyArray addToAttrArray = new TorlafenPropertyArray();
+        AlfaPropertyArray addToAttrArray = new AlfaPropertyArray();
         // Only stored preview names that still exist on the class are kept as selected; stale
         // names are dropped here.
         foreach (var item in strArray)
@@ -237,7 +237,7 @@ namespace ZendeLin
           if (IsDesignLight && prop.Visibility == Visibility.Protected) //preview property must be always visible
             continue;
 
-          if (prop.IsSimple() || prop.Type == TorlafenValueType.Picture || prop.Type == TorlafenValueType.Multimedia)
+          if (prop.IsSimple() || prop.Type == AlfaValueType.Picture || prop.Type == AlfaValueType.Multimedia)
           {
             // Mandatory simple, picture or multimedia properties are always added to the
             // selection, even when they were not stored.
@@ -247,9 +247,9 @@ namespace ZendeLin
           }
         }
 
-        TorlafenPropertyArray resArray;
+        AlfaPropertyArray resArray;
         //Selected properties come first
-        resArray = new TorlafenPropertyArray();
+        resArray = new AlfaPropertyArray();
         // The stored selection comes first in its saved order, followed by all other eligible
         // properties in class order, with no duplicates.
         resArray.AddRange(addToAttrArray);
@@ -261,7 +261,7 @@ namespace ZendeLin
           if (IsDesignLight && prop.Visibility == Visibility.Protected) //preview property must be always visible
             continue;
 
-          if (prop.IsSimple() || prop.Type == TorlafenValueType.Picture || prop.Type == TorlafenValueType.Multimedia)
+          if (prop.IsSimple() || prop.Type == AlfaValueType.Picture || prop.Type == AlfaValueType.Multimedia)
             if (!resArray.Contains(prop.Name))
               resArray.Add(prop);
         }
@@ -269,13 +269,13 @@ namespace ZendeLin
       }
       else if (pd.Name == "SortProperties") //a string with sort property names (comma separated)
       {
-        TorlafenStrArray strArray = new TorlafenStrArray();
+        AlfaStrArray strArray = new AlfaStrArray();
         strArray.Set(obj.SortProperties, ',');
         for (int i = 0; i < strArray.Count; i++)
           attrArray.Add(strArray[i]);
 
-        TorlafenStrArray resArray = new TorlafenStrArray();
-        TorlafenPropertyArray props = cls.GlobalProperties;
+        AlfaStrArray resArray = new AlfaStrArray();
+        AlfaPropertyArray props = cls.GlobalProperties;
         for (int i = 0; i < props.Count; i++)
         {
           //Do not add a property that is not visible in Design Light mode
@@ -289,13 +289,13 @@ namespace ZendeLin
       }
       else if (pd.Name == "SearchProperties") //a string with search property names (comma separated)
       {
-        TorlafenStrArray strArray = new TorlafenStrArray();
+        AlfaStrArray strArray = new AlfaStrArray();
         strArray.Set(obj.SearchProperties, ',');
         for (int i = 0; i < strArray.Count; i++)
           attrArray.Add(strArray[i]);
 
-        TorlafenStrArray resArray = new TorlafenStrArray();
-        TorlafenPropertyArray props = cls.GlobalProperties;
+        AlfaStrArray resArray = new AlfaStrArray();
+        AlfaPropertyArray props = cls.GlobalProperties;
         for (int i = 0; i < props.Count; i++)
         {
           //Do not add a property that is not visible in Design Light mode
@@ -309,13 +309,13 @@ namespace ZendeLin
       }
       else if (pd.Name == "ExcludedProperties") //a string with excluded property names (comma separated)
       {
-        TorlafenStrArray strArray = new TorlafenStrArray();
+        AlfaStrArray strArray = new AlfaStrArray();
         strArray.Set(obj.ExcludedProperties, ',');
         for (int i = 0; i < strArray.Count; i++)
           attrArray.Add(strArray[i]);
 
-        TorlafenStrArray resArray = new TorlafenStrArray();
-        TorlafenPropertyArray props = cls.GlobalProperties;
+        AlfaStrArray resArray = new AlfaStrArray();
+        AlfaPropertyArray props = cls.GlobalProperties;
         for (int i = 0; i < props.Count; i++)
         {
           //Do not add a property that is not visible in Design Light mode
@@ -328,27 +328,27 @@ namespace ZendeLin
       }
       else if (pd.Name == "ExcludedViews") //a string with excluded view names (comma separated)
       {
-        TorlafenStrArray resArray = new TorlafenStrArray();
-        TorlafenClassSettings setting = (TorlafenClassSettings)baseObject;
+        AlfaStrArray resArray = new AlfaStrArray();
+        AlfaClassSettings setting = (AlfaClassSettings)baseObject;
         // Excluded views are taken from the workspaces of the chosen object view. With no object
         // view, or one that cannot be found, no choices are offered and nothing is marked as
         // selected.
         if (setting.ObjectView == "") //set excluded views empty
           return resArray;
-        TorlafenObjectViewDef objViewDef = vm.GetObjectViewDef(setting.ObjectView);
+        AlfaObjectViewDef objViewDef = vm.GetObjectViewDef(setting.ObjectView);
         if (objViewDef == null)
           return resArray;
         resArray.Set(setting.ExcludedViews, ',');
         for (int i = 0; i < resArray.Count; i++)
           attrArray.Add(resArray[i]);
 
-        TorlafenStrArray res = new TorlafenStrArray();
+        AlfaStrArray res = new AlfaStrArray();
         //Fill the drop down
         for (int i = 0; i < objViewDef.Entries.Count; i++)
         {
-          if (objViewDef.Entries[i].Type == TorlafenViewEntry.Types.WorkSpace)
+          if (objViewDef.Entries[i].Type == AlfaViewEntry.Types.WorkSpace)
           {
-            TorlafenWorkSpaceDef wkspDef = vm.GetWorkSpaceDef(objViewDef.Entries[i].Name);
+            AlfaWorkSpaceDef wkspDef = vm.GetWorkSpaceDef(objViewDef.Entries[i].Name);
             if (wkspDef != null)
               res.AddRange(wkspDef.Entries);
           }
@@ -358,11 +358,11 @@ namespace ZendeLin
       else if (pd.Name == "SupplementaryReports")
       {
         //Add selected ones to attrArray
-        TorlafenStrArray resArray = new TorlafenStrArray();
+        AlfaStrArray resArray = new AlfaStrArray();
         resArray.Set(obj.SupplementaryReports);
 
         //From those already selected, find ones that still exist in the system
-        TorlafenStrArray allReports = TorlafenReportManager.GetAllChartViewsSupplementaryReportNames(ms);
+        AlfaStrArray allReports = AlfaReportManager.GetAllChartViewsSupplementaryReportNames(ms);
         // Iterating backwards keeps the indexes valid while stored reports that no longer exist
         // are removed.
         for (int i = resArray.Count - 1; i >= 0; i--)
@@ -377,10 +377,10 @@ namespace ZendeLin
         return allReports;
       } 
 
-      return new TorlafenStrArray(); //do not show the editor  
+      return new AlfaStrArray(); //do not show the editor  
     }
 
-    public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+    public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
     {
       // The preview editor works with property objects, not names, so it joins their Name values,
       // e.g. properties A and B become "A,B".
@@ -391,7 +391,7 @@ namespace ZendeLin
         {
           if (i > 0)
             sImageNames += ",";
-          TorlafenProperty prop = ((TorlafenProperty)resArray[i]);
+          AlfaProperty prop = ((AlfaProperty)resArray[i]);
           sImageNames += prop.Name;
         }
         return sImageNames; //return the member value}
@@ -412,17 +412,17 @@ namespace ZendeLin
       else if (pd.Name == "SupplementaryReports")
       {
         // Supplementary reports are stored as an array rather than a joined string.
-        TorlafenStrArray resArr = new TorlafenStrArray(resArray.Count);
+        AlfaStrArray resArr = new AlfaStrArray(resArray.Count);
         for (int i = 0; i < resArray.Count; i++)
           resArr.Add((string)resArray[i]);
         return resArr;
       }
 
       // Members with no matching case get an empty array.
-      return new TorlafenStrArray(); //do not show the editor  
+      return new AlfaStrArray(); //do not show the editor  
     }
 
-    public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+    public override bool HasMemberCollection(AlfaMemberDescriptor md)
     {
       // Only the members listed here get a dropdown; any other name is passed to the base class.
       if (md.Name == "EditView" || md.Name == "NewObjectButtonView" || md.Name == "CustomEditor" || md.Name == "ObjectView" || md.Name == "Workflow" || md.Name == "ObjectCockpit"
@@ -437,7 +437,7 @@ namespace ZendeLin
       return base.HasMemberCollection(md);
     }
 
-    public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+    public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
     {
       // Exclusive members accept only values from their list; profile, selector and the new object
       // button view are not exclusive.
@@ -466,11 +466,11 @@ namespace ZendeLin
       return base.IsMemberCollectionExclusive(md);
     }
 
-    public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+    public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
     {
       //Get the base object
-      TorlafenClassSettings obj = (TorlafenClassSettings)BaseObject;
-      TorlafenClass cls = ms.FindClassByName(obj.ClassName);
+      AlfaClassSettings obj = (AlfaClassSettings)BaseObject;
+      AlfaClass cls = ms.FindClassByName(obj.ClassName);
       // Without the class, the base list is used for every member, including those that do not
       // depend on the class.
       if (cls == null)
@@ -479,13 +479,13 @@ namespace ZendeLin
       //Edit View  Extension
       if (md.Name == "EditView")
       {
-        TorlafenViewDefArray evDefs = ms.ViewManager.EditViews;
-        TorlafenStrArray res = new TorlafenStrArray();
+        AlfaViewDefArray evDefs = ms.ViewManager.EditViews;
+        AlfaStrArray res = new AlfaStrArray();
 
         //Fill the drop down
         for (int i = 0; i < evDefs.Count; i++)
         {
-          TorlafenViewDef def = evDefs[i];
+          AlfaViewDef def = evDefs[i];
           if (def.ClassName == cls.Name && !def.ContextDependent)
             res.Add(def.Name);
         }
@@ -496,10 +496,10 @@ namespace ZendeLin
       }
       if (md.Name == "NewObjectButtonView")
       {
-        TorlafenViewManager viewManager = grid.ModelSource.ViewManager;
+        AlfaViewManager viewManager = grid.ModelSource.ViewManager;
         // The new object button view is offered from all explorers, sorted, and has no empty
         // entry.
-        TorlafenStrArray res = new TorlafenStrArray(viewManager.Explorers.Count);
+        AlfaStrArray res = new AlfaStrArray(viewManager.Explorers.Count);
 
         //Fill the drop down
         for (int i = 0; i < viewManager.Explorers.Count; i++)
@@ -513,12 +513,12 @@ namespace ZendeLin
       //CustomEditor Extension
       else if (md.Name == "CustomEditor")
       {
-        TorlafenStrArray res = new TorlafenStrArray();
+        AlfaStrArray res = new AlfaStrArray();
 
         //Fill the drop down
         for (int i = 0; i < ms.ViewManager.CustomEditors.Count; i++)
         {
-          TorlafenViewDef viewDef = ms.ViewManager.CustomEditors[i];
+          AlfaViewDef viewDef = ms.ViewManager.CustomEditors[i];
           if (viewDef.ClassName == cls.Name)
             res.Add(viewDef.Name);
         }
@@ -528,7 +528,7 @@ namespace ZendeLin
       //ObjectView member
       else if (md.Name == "ObjectView")
       {
-        TorlafenStrArray res = new TorlafenStrArray(vm.ObjectViews.Count);
+        AlfaStrArray res = new AlfaStrArray(vm.ObjectViews.Count);
 
         //Fill the drop down
         for (int i = 0; i < vm.ObjectViews.Count; i++)
@@ -540,18 +540,18 @@ namespace ZendeLin
       }
       else if (md.Name == "Workflow")
       {
-        var templates = new TorlafenWorkflowTemplateArray();
+        var templates = new AlfaWorkflowTemplateArray();
         templates.AddRange(ms.WorkflowManager.DesignTimeTemplates.Where(w => w.ManualStart));
         // Only workflow templates that can be started manually and that belong to this class and
         // stereotype are offered. If none match, the list holds only the empty entry.
-        TorlafenStrArray res = new TorlafenStrArray(templates.FindByClassName(obj.ClassNameAndStereotype)?.GetAllNames());
+        AlfaStrArray res = new AlfaStrArray(templates.FindByClassName(obj.ClassNameAndStereotype)?.GetAllNames());
         res.AddAt("", 0);
         return new StandardValuesCollection(res);
       }
       //GraphicView attribute
       else if (md.Name == "GraphicView")
       {
-        TorlafenStrArray res = new TorlafenStrArray(vm.Views.Count);
+        AlfaStrArray res = new AlfaStrArray(vm.Views.Count);
 
         //Fill the drop down
         for (int i = 0; i < vm.Views.Count; i++)
@@ -563,7 +563,7 @@ namespace ZendeLin
       }
       else if (md.Name == "Profile")
       {
-        TorlafenStrArray res = vm.GetXmlObjectsByGroup("ObjectProfiles");
+        AlfaStrArray res = vm.GetXmlObjectsByGroup("ObjectProfiles");
 
         //Fill the drop down
         res.AddAt("", 0);
@@ -571,12 +571,12 @@ namespace ZendeLin
       }
       else if (md.Name == "ProfileView")
       {
-        TorlafenStrArray res = new TorlafenStrArray();
+        AlfaStrArray res = new AlfaStrArray();
 
         //Fill the drop down
         for (int i = 0; i < vm.Presentations.Count; i++)
         {
-          TorlafenPresentationDef def = vm.Presentations[i];
+          AlfaPresentationDef def = vm.Presentations[i];
           if (def.SubType == "Profile")
             res.Add(def.Name);
         }
@@ -585,12 +585,12 @@ namespace ZendeLin
       }
       else if (md.Name == "Selector")
       {
-        TorlafenStrArray res = new TorlafenStrArray();
+        AlfaStrArray res = new AlfaStrArray();
 
         //Fill the drop down
         for (int i = 0; i < vm.Selectors.Count; i++)
         {
-          TorlafenSelectorDef selectorDef = vm.Selectors[i];
+          AlfaSelectorDef selectorDef = vm.Selectors[i];
           // In design mode all selectors are offered; otherwise only public ones are.
           if (IsDesign || selectorDef.Visibility == Visibility.Public)
             res.Add(selectorDef.Name);
@@ -602,9 +602,9 @@ namespace ZendeLin
       }
       else if (md.Name == "Wizard")
       {
-        TorlafenClassSettings settings = (TorlafenClassSettings)baseObject;
+        AlfaClassSettings settings = (AlfaClassSettings)baseObject;
 
-        TorlafenStrArray res = new TorlafenStrArray();
+        AlfaStrArray res = new AlfaStrArray();
 
         //Fill the drop down
         for (int i = 0; i < vm.Wizards.Count; i++)
@@ -617,17 +617,17 @@ namespace ZendeLin
                                                                              
       else if (md.Name == "MappingProperty")
       {
-        TorlafenStrArray res = new TorlafenStrArray();
+        AlfaStrArray res = new AlfaStrArray();
 
         //Fill the drop down
-        TorlafenPropertyArray props = cls.GlobalProperties;
+        AlfaPropertyArray props = cls.GlobalProperties;
         for (int i = 0; i < props.Count; i++)
         {
           //# ALF-20963: Don't show property if visibility is protected and it was not explicitlyt enabled with options
           if (IsDesign && props[i].Visibility == Visibility.Protected)
             continue;
 
-          if (props[i].Type == TorlafenValueType.Class && !props[i].IsStatic)
+          if (props[i].Type == AlfaValueType.Class && !props[i].IsStatic)
             res.Add(props[i].Name);
         }
         res.AddAt("", 0);
@@ -636,7 +636,7 @@ namespace ZendeLin
       else if (md.Name == "VisualizationItem")
       {
         var items = ms.ViewManager.VisualizationItems;
-        TorlafenStrArray res = new TorlafenStrArray();
+        AlfaStrArray res = new AlfaStrArray();
 
         //Fill the drop down
         for (int i = 0; i < items.Count; i++)
@@ -655,7 +655,7 @@ namespace ZendeLin
       {
         // An empty entry, "True" and "False" form a three-state choice; empty leaves the value
         // unset.
-        TorlafenStrArray res = new TorlafenStrArray();
+        AlfaStrArray res = new AlfaStrArray();
 
         //Fill the drop down
         res.Add("");
@@ -665,7 +665,7 @@ namespace ZendeLin
       }
       else if (string.Equals(md.Name, "PreviewPropertyGroup", StringComparison.OrdinalIgnoreCase))
       {
-        TorlafenStrArray propgrpNames = new TorlafenStrArray();
+        AlfaStrArray propgrpNames = new AlfaStrArray();
         // Design mode lists every property group; other modes list only the public ones. The empty
         // entry is added last here, not first.
         if (IsDesign)
@@ -688,9 +688,9 @@ namespace ZendeLin
       }
       else if (md.Name == "GuidedDataView")
       {
-        TorlafenClassSettings settings = (TorlafenClassSettings)baseObject;
+        AlfaClassSettings settings = (AlfaClassSettings)baseObject;
 
-        TorlafenStrArray res = new TorlafenStrArray();
+        AlfaStrArray res = new AlfaStrArray();
 
         //Fill the drop down
         for (int i = 0; i < vm.GuidedDataViews.Count; i++)
@@ -707,10 +707,10 @@ namespace ZendeLin
       return base.GetMemberCollection(md);
     }
 
-    public override TorlafenObjDescriptor GetNextDescriptor(TorlafenDMemberAttribute attr)
+    public override AlfaObjDescriptor GetNextDescriptor(AlfaDMemberAttribute attr)
     {
-      TorlafenObjDescriptor loc_NextDescriptor = null;
-      var classSettings = baseObject as TorlafenClassSettings;
+      AlfaObjDescriptor loc_NextDescriptor = null;
+      var classSettings = baseObject as AlfaClassSettings;
       loc_NextDescriptor = base.GetNextDescriptor(attr);
 
       // EditorStyle gets its own descriptor, built from the value read by reflection. The base
@@ -721,7 +721,7 @@ namespace ZendeLin
         if (loc_Member != null)
         {
           var loc_Obj = loc_Member.GetGetMethod().Invoke(classSettings, null);
-          TorlafenGuiScheme.EditorRenderingOptioins loc_Options = loc_Obj as TorlafenGuiScheme.EditorRenderingOptioins;
+          AlfaGuiScheme.EditorRenderingOptioins loc_Options = loc_Obj as AlfaGuiScheme.EditorRenderingOptioins;
           loc_NextDescriptor = new EditorRenderingOptioinsDescriptor(grid, loc_Options, this);
         }
       }
@@ -734,7 +734,7 @@ namespace ZendeLin
 
     }
 
-    public override object ConvertMemberFrom(TorlafenMemberDescriptor md, CultureInfo ci, object val)
+    public override object ConvertMemberFrom(AlfaMemberDescriptor md, CultureInfo ci, object val)
     {
       // The value is stored as a DefaultEditorType enum but edited as its name. Enum.Parse throws
       // on a name that is not defined.
@@ -744,7 +744,7 @@ namespace ZendeLin
       return base.ConvertMemberFrom(md, ci, val);
     }
 
-    public override object ConvertMemberTo(TorlafenMemberDescriptor md, CultureInfo ci, object val, Type aType)
+    public override object ConvertMemberTo(AlfaMemberDescriptor md, CultureInfo ci, object val, Type aType)
     {
       if (md.Name == "DefaultEditorType")
         return ((DefaultEditorType)val).ToString();

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin;
 
@@ -10,8 +10,8 @@ namespace ZendeLin;
 /// one of those techname values and set how it is edited in the grid and in Expand. When adding a
 /// member, both must be kept in step.
 /// </summary>
-[TorlafenClass("TorlafenDesignTemplate")]
-public class TorlafenClassTemplate
+[AlfaClass("AlfaDesignTemplate")]
+public class AlfaClassTemplate
 {
     /////////////////////////////////////////////////////////////////////////////
     // properties
@@ -74,7 +74,7 @@ public class TorlafenClassTemplate
     ///</TorlafenMethod>
     ///  </Methods>
     ///</Briritor>
-    [TorlafenDMember("Name", "Name", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.Always,
         Description = "Specifies a unique name for the class key. The name may " +
                       "not have more than 64 characters, begin with an empty space, or include the following " +
                       "characters: < > / \\ ? = * |")]
@@ -84,8 +84,8 @@ public class TorlafenClassTemplate
     /// Upper casing here matches charcase="upper" in the XML, because the tech name is used as the
     /// database table name.
     /// </summary>
-    [TorlafenDMember("Tech Name", "TechName", EditInExpand = ExpandEditModes.Always,
-        CharCasing = TorlafenCharacterCasing.Upper,
+    [AlfaDMember("Tech Name", "TechName", EditInExpand = ExpandEditModes.Always,
+        CharCasing = AlfaCharacterCasing.Upper,
         Description =
             "Specifies the technical name for the class that is used as the name of the database table.")]
     public string techName;
@@ -93,16 +93,16 @@ public class TorlafenClassTemplate
     /// <summary>
     /// Never editable in Expand. The XML marks it Readonly.
     /// </summary>
-    [TorlafenDMember("Capabilities", "Capabilities", EditInExpand = ExpandEditModes.Never,
-        DesignEditorType = TorlafenPropGridEditorTypes.TorlafenMMMain_ClassCapabilities_AStr,
+    [AlfaDMember("Capabilities", "Capabilities", EditInExpand = ExpandEditModes.Never,
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaMMMain_ClassCapabilities_AStr,
         Description = "For Briritor only. This attribute should not be edited.")]
-    public TorlafenStrArray capabilities;
+    public AlfaStrArray capabilities;
 
     /// <summary>
     /// Editable in Expand only while the value is still empty (WhenEmpty). Once set, it stays fixed
     /// there.
     /// </summary>
-    [TorlafenDMember("Audit", "Audit", IsReadOnly = false,
+    [AlfaDMember("Audit", "Audit", IsReadOnly = false,
         EditInExpand = ExpandEditModes.WhenEmpty, Description =
             "Specifies whether the auditing functionality including audit index creation is activated.")]
     public bool bAudit;
@@ -111,34 +111,34 @@ public class TorlafenClassTemplate
     /// Stored under CaptionRealValue, not Caption. The display name and techname differ on purpose
     /// in the XML.
     /// </summary>
-    [TorlafenDMember("Caption", "CaptionRealValue", EditInExpand = ExpandEditModes.WhenEmpty,
+    [AlfaDMember("Caption", "CaptionRealValue", EditInExpand = ExpandEditModes.WhenEmpty,
         Description = "Enter a caption for the selected class. This is the default caption that is displayed " +
                       "in the solution interface. If no caption is defined, the value defined for the Name " +
                       "attribute is used. This attribute can only be edited for a custom class.")]
     public string caption;
 
-    [TorlafenDMember("Caption Plural", "CaptionPlural", EditInExpand = ExpandEditModes.WhenEmpty,
+    [AlfaDMember("Caption Plural", "CaptionPlural", EditInExpand = ExpandEditModes.WhenEmpty,
         Description = "Enter the plural form of a caption for the selected class. This attribute can only be edited " +
                       "for a custom class.")]
     public string captionPlural;
 
-    [TorlafenDMember("Alias", "Alias", EditInExpand = ExpandEditModes.WhenEmpty)]
+    [AlfaDMember("Alias", "Alias", EditInExpand = ExpandEditModes.WhenEmpty)]
     public string alias;
 
     /// <summary>
     /// Read-only and hidden in Expand. The XML marks it Invisible.
     /// </summary>
-    [TorlafenDMember("GUID", "Guid", IsReadOnly = true, ShowInExpand = false,
+    [AlfaDMember("GUID", "Guid", IsReadOnly = true, ShowInExpand = false,
         Description = "For Briritor only. This attribute should not be edited.")]
     public string guid;
 
-    [TorlafenDMember("Comments", "Comment",
+    [AlfaDMember("Comments", "Comment",
         EditInExpand = ExpandEditModes.Always, Description = "Provides information about the class.", 
-                    DesignEditorType = TorlafenPropGridEditorTypes.TorlafenMultiLine)]
+                    DesignEditorType = AlfaPropGridEditorTypes.AlfaMultiLine)]
     public string comment;
 
-    [TorlafenDMember("Hint", "Hint", EditInExpand = ExpandEditModes.Always,
-        DesignEditorType = TorlafenPropGridEditorTypes.TorlafenMultiLine,
+    [AlfaDMember("Hint", "Hint", EditInExpand = ExpandEditModes.Always,
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaMultiLine,
         Description = "Specifies a description of the object class. This is not displayed in the solution " +
                       "interface. A maximum of 600 characters is allowed.")]
     public string hint;
@@ -147,7 +147,7 @@ public class TorlafenClassTemplate
     /// Calculated, not persistent (kind="Calc", persistent="false" in the XML). It is filled from
     /// the class hierarchy, so it is read-only.
     /// </summary>
-    [TorlafenDMember("Parents", "ParentNames", IsReadOnly = true, ShowInExpand = false,
+    [AlfaDMember("Parents", "ParentNames", IsReadOnly = true, ShowInExpand = false,
         Description = "Specifies the parent class.")]
     public string parentNames;
 
@@ -155,63 +155,63 @@ public class TorlafenClassTemplate
     /// Also Calc and non-persistent, and Invisible in the XML. The description repeats the Parents
     /// text.
     /// </summary>
-    [TorlafenDMember("System Info", "SystemInfo", ShowInExpand = false,
-        DesignEditorType = TorlafenPropGridEditorTypes.TorlafenMultiLine, Description = "Specifies the parent class.")]
+    [AlfaDMember("System Info", "SystemInfo", ShowInExpand = false,
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaMultiLine, Description = "Specifies the parent class.")]
     public string sysInfo;
 
     /// <summary>
     /// Multi-line XML text. Deleting a base object cascades to the dependent classes listed here.
     /// </summary>
-    [TorlafenDMember("Integrity Info", "IntegrityInfoXml", EditInExpand = ExpandEditModes.Always,
-        DesignEditorType = TorlafenPropGridEditorTypes.TorlafenMultiLine, Description =
+    [AlfaDMember("Integrity Info", "IntegrityInfoXml", EditInExpand = ExpandEditModes.Always,
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaMultiLine, Description =
             "Specifies which classes are dependent on the base class. If an object in the base class is " +
             "deleted, all dependent objects in the dependent classes will also be deleted.")]
     public string integrityInfo;
 
-    [TorlafenDMember("Apply Base Integrity", "AutoRefIntegrity", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Apply Base Integrity", "AutoRefIntegrity", EditInExpand = ExpandEditModes.Always,
         Description = "Specifies whether integrity rules are inherited from parent classes.")]
     public bool bAutoRefIntegrity;
 
     /// <summary>
     /// XML type Sht maps to short. The ID is generated, so it is read-only.
     /// </summary>
-    [TorlafenDMember("ID", "Id", IsReadOnly = true,
+    [AlfaDMember("ID", "Id", IsReadOnly = true,
         Description = "Specifies the automatically-generated identification number of the class.")]
     public short id;
 
-    [TorlafenDMember("ID Prefix", "IDPrefix", EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("ID Prefix", "IDPrefix", EditInExpand = ExpandEditModes.Always,
         Description = "The class prefix precedes the object's identification number.")]
     public string idPrefix;
 
     /// <summary>
     /// Expert group, not editable, hidden in Expand. The XML marks it Invisible.
     /// </summary>
-    [TorlafenDMember("Assembly", "AssemblyName", Group = "Expert", IsEditable = false, ShowInExpand = false)]
+    [AlfaDMember("Assembly", "AssemblyName", Group = "Expert", IsEditable = false, ShowInExpand = false)]
     public string assembly;
 
     /// <summary>
     /// CodeClassType "ClassHandler" matches the first argument of the TorlafenDMethod events below.
     /// </summary>
-    [TorlafenDMember("Assembly Class", "AssemblyClass", Group = "Expert", IsEditable = false,
+    [AlfaDMember("Assembly Class", "AssemblyClass", Group = "Expert", IsEditable = false,
         CodeClassType = "ClassHandler", ShowInExpand = false)]
     public string assemblyClass;
 
-    [TorlafenDMember("Accessibility", "Accessibility", Group = "Expert",
+    [AlfaDMember("Accessibility", "Accessibility", Group = "Expert",
         Description = "Specifies to what extent the class can be modified")]
-    public TorlafenAccessibility accessibility;
+    public AlfaAccessibility accessibility;
 
-    [TorlafenDMember("Visibility", "Visibility", Group = "Expert",
+    [AlfaDMember("Visibility", "Visibility", Group = "Expert",
         Description = "Specifies whether the class is visible in Briritor Expand.")]
     public Visibility visibility;
 
     /// <summary>
     /// Shown in Expand but never editable there.
     /// </summary>
-    [TorlafenDMember("Automatically Managed", "AutomaticallyManaged",
+    [AlfaDMember("Automatically Managed", "AutomaticallyManaged",
         ShowInExpand = true, EditInExpand = ExpandEditModes.Never)]
     public bool bAutoManaged;
 
-    [TorlafenDMember("Has Table", "HasTable",
+    [AlfaDMember("Has Table", "HasTable",
         ShowInExpand = false, Description = "Specifies whether the class has a database table.")]
     public bool bHasTable;
 
@@ -219,32 +219,32 @@ public class TorlafenClassTemplate
     /// HasConverter means the grid converts this value through the descriptor rather than editing
     /// the raw string. The XML type is Nvl.
     /// </summary>
-    [TorlafenDMember("Rights Path", "RightsPath", HasConverter = true, EditInExpand = ExpandEditModes.Always,
+    [AlfaDMember("Rights Path", "RightsPath", HasConverter = true, EditInExpand = ExpandEditModes.Always,
         Description = "Specifies whether access permissions are inherited from another object class.")]
     public string rightsPath;
 
-    [TorlafenDMember("Enable Data Translation", "EnableInstanceTranslation",
+    [AlfaDMember("Enable Data Translation", "EnableInstanceTranslation",
         ShowInExpand = true, EditInExpand = ExpandEditModes.WhenEmpty, Group = "Data Translation",
         Description = "Specify whether data translation is permissible for the object class.")]
     public bool bEnableInstanceTranslation;
 
-    [TorlafenDMember("Enable Statutory Language", "StatutoryLanguage",
+    [AlfaDMember("Enable Statutory Language", "StatutoryLanguage",
         ShowInExpand = true, EditInExpand = ExpandEditModes.WhenEmpty, Group = "Data Translation",
         Description = "")]
     public bool bStatutoryLanguage;
 
-    [TorlafenDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplates",
+    [AlfaDMember("Enable for Data Capture Templates", "EnableForDataCaptureTemplates",
         ShowInExpand = true, EditInExpand = ExpandEditModes.WhenEmpty, Description = "")]
     public bool bEnableForDataCaptureTemplate;
 
     /// <summary>
     /// Always editable in Expand, unlike the other WhenEmpty feature switches.
     /// </summary>
-    [TorlafenDMember("Analysis Intent Mode", "AnalysisIntentMode",
-        ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Group = "TorlafenBot Support", Description = "")]
+    [AlfaDMember("Analysis Intent Mode", "AnalysisIntentMode",
+        ShowInExpand = true, EditInExpand = ExpandEditModes.Always, Group = "AlfaBot Support", Description = "")]
     public AnalysisIntentMode analysisIntentMode;
 
-    [TorlafenDMember("Enable Automated Data Translation", "IsInstanceAutoTranslatable",
+    [AlfaDMember("Enable Automated Data Translation", "IsInstanceAutoTranslatable",
         ShowInExpand = true, EditInExpand = ExpandEditModes.WhenEmpty, Group = "Data Translation",
         Description = "Specify whether automated data translation is permissible for the object class.")]
     public bool bIsInstanceAutoTranslatable;
@@ -252,13 +252,13 @@ public class TorlafenClassTemplate
     /// <summary>
     /// Uses a dedicated editor. The XML type PATrIA is nullable.
     /// </summary>
-    [TorlafenDMember("Automated Translation Rules for Class Properties",
+    [AlfaDMember("Automated Translation Rules for Class Properties",
         "PropertyAutomatedTranslation",
         ShowInExpand = true, EditInExpand = ExpandEditModes.WhenEmpty, Group = "Data Translation",
-        DesignEditorType = TorlafenPropGridEditorTypes.TorlafenPropertyAutomatedTranslation, Description = "")]
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaPropertyAutomatedTranslation, Description = "")]
     public PropertyAutoTrInfoArray propertyAutoTr;
 
-    [TorlafenDMember("Can Have Mandates", "HasMandates",
+    [AlfaDMember("Can Have Mandates", "HasMandates",
         ShowInExpand = true, EditInExpand = ExpandEditModes.WhenEmpty,
         Description = "Contributes to the activation of the mandate capability.")]
     public bool bMandate;
@@ -266,52 +266,52 @@ public class TorlafenClassTemplate
     /// <summary>
     /// Hidden in Expand. The Can Change flags control whether the related settings may be altered.
     /// </summary>
-    [TorlafenDMember("Can Change Mandates", "CanChangeMandates",
+    [AlfaDMember("Can Change Mandates", "CanChangeMandates",
         ShowInExpand = false, Description = "Specifies whether the mandate for the class can be modified.")]
     public bool bChangeMandates;
 
-    [TorlafenDMember("Can Change Data Capture Behavior", "CanChangeDataCaptureBehavior",
+    [AlfaDMember("Can Change Data Capture Behavior", "CanChangeDataCaptureBehavior",
         ShowInExpand = false, Description = "Specifies whether data capture can be enabled for the class.")]
     public bool bChangeDataCaptureBehaviour;
 
-    [TorlafenDMember("Can Change Stereotypes", "CanChangeStereotypes",
+    [AlfaDMember("Can Change Stereotypes", "CanChangeStereotypes",
         ShowInExpand = false, Description = "Specifies whether the stereotype for the class can be modified.")]
     public bool bCanChangeStereotypes;
 
-    [TorlafenDMember("Anonymize", "ShouldBeAnonymized", ShowInExpand = true,
+    [AlfaDMember("Anonymize", "ShouldBeAnonymized", ShowInExpand = true,
         EditInExpand = ExpandEditModes.WhenEmpty, Group = "Anonymization",
         Description = "Specifies whether class data should be anonymized.")]
     public bool bShouldBeAnonymized;
 
-    [TorlafenDMember("Property Anonymization", "PropertyAnonymization", ShowInExpand = true,
+    [AlfaDMember("Property Anonymization", "PropertyAnonymization", ShowInExpand = true,
         EditInExpand = ExpandEditModes.WhenEmpty, Group = "Anonymization",
-        DesignEditorType = TorlafenPropGridEditorTypes.TorlafenPropertyAnonymizationProvider, Description = "")]
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaPropertyAnonymizationProvider, Description = "")]
     public PropertyAnonymizationInfoArray propertyAnonymization;
 
     /// <summary>
     /// IsReadOnly is false here although the XML marks it Readonly.
     /// </summary>
-    [TorlafenDMember("Has Design Information", "HasDesignInfo",
+    [AlfaDMember("Has Design Information", "HasDesignInfo",
         IsReadOnly = false, ShowInExpand = false, Group = "Expert", Description = "")]
     public bool bHasDesignInfo;
 
     /// <summary>
     /// Reuses the capabilities string-array editor. The XML marks it Readonly.
     /// </summary>
-    [TorlafenDMember("Essential For Use Cases", "EssentialForUseCases",
+    [AlfaDMember("Essential For Use Cases", "EssentialForUseCases",
         IsReadOnly = false, ShowInExpand = false, Group = "Expert",
-        DesignEditorType = TorlafenPropGridEditorTypes.TorlafenMMMain_ClassCapabilities_AStr, Description = "")]
-    public TorlafenStrArray EssentialForUseCases;
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaMMMain_ClassCapabilities_AStr, Description = "")]
+    public AlfaStrArray EssentialForUseCases;
 
     /// <summary>
     /// Shown in Expand but never editable there. It is changed in the designer only.
     /// </summary>
-    [TorlafenDMember("Allow Delete Class Table Content", "AllowDeleteClassTableContent",
+    [AlfaDMember("Allow Delete Class Table Content", "AllowDeleteClassTableContent",
         IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.Never,
         Group = "Expert", Description = "")]
     public bool bAllowDeleteClassTableContent;
 
-    [TorlafenDMember("Allow Delete Audit Table Content", "AllowDeleteAuditTableContent",
+    [AlfaDMember("Allow Delete Audit Table Content", "AllowDeleteAuditTableContent",
         IsReadOnly = false, ShowInExpand = true, EditInExpand = ExpandEditModes.Never,
         Group = "Expert", Description = "")]
     public bool bAllowDeleteAuditTableContent;
@@ -319,7 +319,7 @@ public class TorlafenClassTemplate
     /// <summary>
     /// Multi-line XML text. The same name length and character rules apply as for class names.
     /// </summary>
-    [TorlafenDMember("Stereotypes", "StereotypesXml", DesignEditorType = TorlafenPropGridEditorTypes.TorlafenMultiLine,
+    [AlfaDMember("Stereotypes", "StereotypesXml", DesignEditorType = AlfaPropGridEditorTypes.AlfaMultiLine,
         Description =
             "Specifies the XML definition of the stereotype. The XML definition must be compliant with the XSD " +
             "specified by Briritor BD GmbH. The XML attribute Name should have no more than 64 characters and may " +
@@ -329,12 +329,12 @@ public class TorlafenClassTemplate
     /// <summary>
     /// Calculated and non-persistent in the XML. It is hidden in Expand.
     /// </summary>
-    [TorlafenDMember("Help File", "HelpFile", ShowInExpand = false,
-        DesignEditorType = TorlafenPropGridEditorTypes.TorlafenMultiLine,
+    [AlfaDMember("Help File", "HelpFile", ShowInExpand = false,
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaMultiLine,
         Description = "Specifies the HTML file for the context-sensitive help.")]
     public string helpFile;
 
-    [TorlafenDMember("Documentation Relevance", "DocumentationRelevance", ShowInExpand = false,
+    [AlfaDMember("Documentation Relevance", "DocumentationRelevance", ShowInExpand = false,
         Description = "Specifies whether the object class must be documented in the meta-model documentation.")]
     public DocumentationRelevanceTypes docRelevance;
 
@@ -342,7 +342,7 @@ public class TorlafenClassTemplate
     /// The DesignTemplate string names the type and assembly used to edit this integer in detail.
     /// Renaming IxviDexInfoTemplate breaks that lookup.
     /// </summary>
-    [TorlafenDMember("Tech Info", "TechInfo", Group = "Expert",
+    [AlfaDMember("Tech Info", "TechInfo", Group = "Expert",
         DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", EditInExpand = ExpandEditModes.WhenEmpty,
         Description = "Contains technical information about the implementation.")]
     public int techInfo;
@@ -351,28 +351,28 @@ public class TorlafenClassTemplate
     /// The empty methods only declare handler events. The first argument ties each event to the
     /// ClassHandler code class, and the second must match the techname in the Methods block.
     /// </summary>
-    [TorlafenDMethod("ClassHandler", "OnAfterCreateInstance", "Methods", Description = "Event fired after instance is created.")]
+    [AlfaDMethod("ClassHandler", "OnAfterCreateInstance", "Methods", Description = "Event fired after instance is created.")]
     public void AfterCreateInstance()
     {
     }
 
-    [TorlafenDMethod("ClassHandler", "OnGetMandateMask", "Methods",
+    [AlfaDMethod("ClassHandler", "OnGetMandateMask", "Methods",
         Description = "Event fired before instance is saved into databse (server side).")]
     public void OnGetMandateMask()
     {
     }
 
-    [TorlafenDMethod("ClassHandler", "OnGetInstanceRights", "Methods", Description = "Event fired to calculate instance rights of the class.")]
+    [AlfaDMethod("ClassHandler", "OnGetInstanceRights", "Methods", Description = "Event fired to calculate instance rights of the class.")]
     public void OnGetInstanceRights()
     {
     }
 
-    [TorlafenDMethod("ClassHandler", "OnGetNavigationButton", "Methods", Description = "Event fired to calculate navigation button for instance of the class.")]
+    [AlfaDMethod("ClassHandler", "OnGetNavigationButton", "Methods", Description = "Event fired to calculate navigation button for instance of the class.")]
     public void OnGetNavigationButton()
     {
     }
 
-    [TorlafenDMethod("ClassHandler", "OnUpdateFromExternalRefData", "Methods", Description = "Event fired to create or update instance from External Reference Data Source.")]
+    [AlfaDMethod("ClassHandler", "OnUpdateFromExternalRefData", "Methods", Description = "Event fired to create or update instance from External Reference Data Source.")]
     public void OnUpdateFromExternalRefData()
     {
     }

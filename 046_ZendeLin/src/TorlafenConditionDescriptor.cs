@@ -3,60 +3,60 @@ using System.ComponentModel;
 using System.Reflection;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Scripting;
-using TorlafenCore.Xml;
+using AlfaCore;
+using AlfaCore.Scripting;
+using AlfaCore.Xml;
 using PrideRen;
 namespace ZendeLin
 {
     //Torlafen Design Template
     #region Template
 	//The template for design conditions; 
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenConditionDesignTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaConditionDesignTemplate
     {
-        [TorlafenDMember("Technical Name", "Name", Description = "")]
+        [AlfaDMember("Technical Name", "Name", Description = "")]
         public string name;
 
-        [TorlafenDMember("Technical Comment", "TechComment",
+        [AlfaDMember("Technical Comment", "TechComment",
                     Description="Enter technical information regarding the configuration of the condition.",
-                    DesignEditorType = TorlafenPropGridEditorTypes.MultiLineText)]
+                    DesignEditorType = AlfaPropGridEditorTypes.MultiLineText)]
         public string comment;
 
         /// <summary>
         /// Free text is allowed as well, because the report list is not exclusive.
         /// </summary>
-        [TorlafenDMember("Report", "Report",
+        [AlfaDMember("Report", "Report",
             EditInExpand=ExpandEditModes.AskWhenModified, HasConverter = true, 
             Description="Enter an Briritor query or SQL query that determines the check that is executed to ascertain whether the condition has been fulfilled using a text editor. An SQL query must be of the type SELECT.")]
         public string report;
 
-        [TorlafenDMember("Expression", "Content", 
-            Description = "", DesignEditorType = TorlafenPropGridEditorTypes.MultiLineText)]
+        [AlfaDMember("Expression", "Content", 
+            Description = "", DesignEditorType = AlfaPropGridEditorTypes.MultiLineText)]
         public string content;
 
-        [TorlafenDMember("Check Result Type", "ResultType",
+        [AlfaDMember("Check Result Type", "ResultType",
                         EditInExpand = ExpandEditModes.AskWhenModified,
                     Description = "Select either Positive or Negative to define what constitutes a fulfilled condition. Positive means that the condition is fulfilled if the selected property has a value or the query has delivered a result (at least one row). Negative means that the condition is fulfilled if the selected property has no value or the query doesn't deliver any results.")]
-        public TorlafenRuleResultType resultType;
+        public AlfaRuleResultType resultType;
 
-        [TorlafenDMember("Group", "Group", HasConverter = true)]
+        [AlfaDMember("Group", "Group", HasConverter = true)]
         public string group;
 
-        [TorlafenDMember("Type", "Type")]
-        public TorlafenConditionDef.Types type;
+        [AlfaDMember("Type", "Type")]
+        public AlfaConditionDef.Types type;
 
-        [TorlafenDMember("Condition State", "State", IsEditable=false, IsReadOnly=true,
+        [AlfaDMember("Condition State", "State", IsEditable=false, IsReadOnly=true,
                     Description="The object state of the condition.")]
         public DefStates state;
 
-        [TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types")]
+        [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types")]
         public Visibility visibility;
 
-        [TorlafenDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
+        [AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description = "Contains information about the implementation.")]
         public int techInfo;
 
@@ -64,34 +64,34 @@ namespace ZendeLin
         /// Assembly fields stay hidden in expand mode and are shown only for assembly-based
         /// conditions.
         /// </summary>
-        [TorlafenDMember("Assembly", "AssemblyName", IsEditable = false, EditInExpand = ExpandEditModes.Hidden, Description = "For Briritor only. This attribute should not be edited.")]
+        [AlfaDMember("Assembly", "AssemblyName", IsEditable = false, EditInExpand = ExpandEditModes.Hidden, Description = "For Briritor only. This attribute should not be edited.")]
         public string assembly;
 
-        [TorlafenDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "ConditionTemplate", EditInExpand = ExpandEditModes.Hidden, Description = "For Briritor only. This attribute should not be edited.")]
+        [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "ConditionTemplate", EditInExpand = ExpandEditModes.Hidden, Description = "For Briritor only. This attribute should not be edited.")]
         public string assemblyClass;
 
         /// <summary>
         /// Only enabled for ByAssembly conditions; EnableByType turns all methods off otherwise.
         /// </summary>
-        [TorlafenDMethodAttribute("ConditionTemplate", "OnExecute", "Methods", Description = ".")]
+        [AlfaDMethodAttribute("ConditionTemplate", "OnExecute", "Methods", Description = ".")]
         public void OnExecute() { }
     }
     #endregion
 
     //Descriptor for condition design information
-    public class TorlafenConditionDescriptor : TorlafenObjDescriptor
+    public class AlfaConditionDescriptor : AlfaObjDescriptor
     {
         /// <summary>
         /// Report categories, looked up once on first use and reused for later drop-downs.
         /// </summary>
-        private TorlafenStrArray cats = null;
+        private AlfaStrArray cats = null;
 
         /// <summary>
         /// Order matters: state locks fields first, accessibility then removes the right to change,
         /// and type sets visibility last.
         /// </summary>
-        public TorlafenConditionDescriptor(ITorlafenPropertyGrid aGrid, TorlafenConditionDef anObj)
-            : base(aGrid, anObj, "Adif Import Event Template", typeof(TorlafenConditionDesignTemplate).FullName + "," + MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name, true, null)
+        public AlfaConditionDescriptor(IAlfaPropertyGrid aGrid, AlfaConditionDef anObj)
+            : base(aGrid, anObj, "Adif Import Event Template", typeof(AlfaConditionDesignTemplate).FullName + "," + MethodInfo.GetCurrentMethod().ReflectedType.Assembly.GetName().Name, true, null)
         {
             // Fields are editable only while the definition is in PreRelease.
             EnableByState(anObj.State == DefStates.PreRelease);
@@ -101,11 +101,11 @@ namespace ZendeLin
 
         protected override string GetAssemblyName()
         {
-            return ((TorlafenConditionDef)this.baseObject).AssemblyName;
+            return ((AlfaConditionDef)this.baseObject).AssemblyName;
         }
         protected override string GetAssemblyClass()
         {
-            return ((TorlafenConditionDef)this.baseObject).AssemblyClass;
+            return ((AlfaConditionDef)this.baseObject).AssemblyClass;
         }
 
         #region TorlafenConfigurationDescriptor functions
@@ -114,11 +114,11 @@ namespace ZendeLin
         /// </summary>        
         protected void EnableByState(bool bFlag)
         {
-            TorlafenConditionDef lDef = (TorlafenConditionDef)baseObject;
+            AlfaConditionDef lDef = (AlfaConditionDef)baseObject;
             ///Disable everything if not prelease
             for (int i = 0; i < this.Members.Count; i++)
             {
-                TorlafenMemberDescriptor member = this.Members[i] as TorlafenMemberDescriptor;
+                AlfaMemberDescriptor member = this.Members[i] as AlfaMemberDescriptor;
 
                 // State is never enabled by this loop, so it keeps its read-only setting.
                 if (member.Name != "State")
@@ -128,16 +128,16 @@ namespace ZendeLin
                     member.IsEnabled = bFlag && member.IsEditable_CanChange;
                 }
                 // Nested descriptors such as TechInfo get the same flag across all their members.
-                if (member.Data is TorlafenObjDescriptor)
+                if (member.Data is AlfaObjDescriptor)
                 {
-                    ((TorlafenObjDescriptor)member.Data).SetMemberEnabled("", bFlag, true);
+                    ((AlfaObjDescriptor)member.Data).SetMemberEnabled("", bFlag, true);
 
                     // The Workspaces field inside TechInfo then follows the license, overriding
                     // the flag set just before.
                     if (string.Equals(member.Name, "TechInfo", StringComparison.OrdinalIgnoreCase) &&
                         ms.LicenseManager != null)
                     {
-                        ((TorlafenObjDescriptor)member.Data).SetMemberEnabled("Workspaces",
+                        ((AlfaObjDescriptor)member.Data).SetMemberEnabled("Workspaces",
                             ms.LicenseManager.SupportWorkspace_Design);
                     }
                 }
@@ -146,7 +146,7 @@ namespace ZendeLin
             // Methods have no per-member flag and follow the state flag alone.
             for (int j = 0; j < this.Methods.Count; j++)
             {
-                TorlafenMethodDescriptor method = this.Methods[j] as TorlafenMethodDescriptor;
+                AlfaMethodDescriptor method = this.Methods[j] as AlfaMethodDescriptor;
 
                 method.IsEnabled = bFlag;
             }
@@ -165,7 +165,7 @@ namespace ZendeLin
                     return;
                 }
 
-                TorlafenConditionDef aDef = (TorlafenConditionDef)this.baseObject;
+                AlfaConditionDef aDef = (AlfaConditionDef)this.baseObject;
                 // Without an Accessibility member nothing is locked.
                 if (FindMember("Accessibility") == null)
                 {
@@ -176,7 +176,7 @@ namespace ZendeLin
                 // them.
                 for (int i = 0; i < this.Members.Count; i++)
                 {
-                    ((TorlafenMemberDescriptor)this.Members[i]).IsEditable_CanChange = false;
+                    ((AlfaMemberDescriptor)this.Members[i]).IsEditable_CanChange = false;
                 }
 
                 // RescanForDesignLight runs after the locking loop.
@@ -191,7 +191,7 @@ namespace ZendeLin
             }
         }
 
-        void EnableByType(TorlafenConditionDef.Types aType)
+        void EnableByType(AlfaConditionDef.Types aType)
         {
             // Reset first so fields from a previous type do not stay visible after Type changes.
             SetMemberVisible("Report", false);
@@ -203,16 +203,16 @@ namespace ZendeLin
             SetMethodEnabled("", false);
             switch (aType)
             {
-                case TorlafenConditionDef.Types.Report:
+                case AlfaConditionDef.Types.Report:
                     SetMemberVisible("Report", true);
                     SetMemberVisible("ResultType", true);
                     break;
-                case TorlafenConditionDef.Types.ByExpression:
+                case AlfaConditionDef.Types.ByExpression:
                     SetMemberVisible("ResultType", true);
                     SetMemberVisible("Content", true);
                     break;
                 // Only assembly conditions expose assembly fields and enable OnExecute.
-                case TorlafenConditionDef.Types.ByAssembly:
+                case AlfaConditionDef.Types.ByAssembly:
                     SetMemberVisible("ResultType", true);
                     SetMemberVisible("AssemblyName", true);
                     SetMemberVisible("AssemblyClass", true);
@@ -225,7 +225,7 @@ namespace ZendeLin
 
         #endregion
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // The name is checked before the base call, so an invalid or taken name is never
             // stored.
@@ -254,7 +254,7 @@ namespace ZendeLin
             }
             else if(md.Name == "Type")
             {
-                EnableByType((TorlafenConditionDef.Types)aVal);
+                EnableByType((AlfaConditionDef.Types)aVal);
             }
 
             //Refresh UI
@@ -265,7 +265,7 @@ namespace ZendeLin
 
         #region Member collections
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Group"
                 || md.Name == "Report")
@@ -275,7 +275,7 @@ namespace ZendeLin
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "Group")
             {
@@ -290,12 +290,12 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Group")
             {
                 // Groups come from all conditions; the blank first entry clears the group.
-                TorlafenStrArray lStrings = this.MS.ViewManager.Conditions.GetAllGroups(IsDesign);
+                AlfaStrArray lStrings = this.MS.ViewManager.Conditions.GetAllGroups(IsDesign);
                 lStrings.Insert(0, "");
                 return new TypeConverter.StandardValuesCollection(lStrings);
             }
@@ -307,7 +307,7 @@ namespace ZendeLin
                 }
                 // Only reports in the condition use case's reporting categories are offered,
                 // sorted, with a blank first.
-                TorlafenStrArray lStrings = ms.ReportManager.Reports.GetReportNamesByCategories(this.cats);
+                AlfaStrArray lStrings = ms.ReportManager.Reports.GetReportNamesByCategories(this.cats);
                 lStrings.Sort();
                 lStrings.Insert(0, "");
                 return new TypeConverter.StandardValuesCollection(lStrings);

@@ -1,6 +1,6 @@
 #nullable enable
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using ZendeLin.ExpandWeb_Old;
@@ -13,11 +13,11 @@ namespace ZendeLin
     /// Designer panel that turns a view link into a test-mode preview view and stores the link
     /// under its settings key.
     /// </summary>
-    public class TorlafenCustomizeDesigner : ExpandDesignerBase_OLD
+    public class AlfaCustomizeDesigner : ExpandDesignerBase_OLD
     {
         private object designObject;
 
-        public TorlafenCustomizeDesigner(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+        public AlfaCustomizeDesigner(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
         {
             this.settingsKey = "CustomizeDesigner";
         }
@@ -32,30 +32,30 @@ namespace ZendeLin
             string objViewLink = aStr;
             // ParseViewLink takes the link by ref, so objViewLink holds the remainder after the
             // view type is read from it.
-            TorlafenViewType viewType = TorlafenObjectDef.ParseViewLink(ref objViewLink);
+            AlfaViewType viewType = AlfaObjectDef.ParseViewLink(ref objViewLink);
             objViewLink = objViewLink.Trim();
-            if (viewType == TorlafenViewType.ObjectView)
+            if (viewType == AlfaViewType.ObjectView)
             {
-                TorlafenStrArray objViewNameList = new TorlafenStrArray(objViewLink, ':');
+                AlfaStrArray objViewNameList = new AlfaStrArray(objViewLink, ':');
                 string objViewName = objViewNameList[0];
-                TorlafenReference exampleReference = TorlafenReference.Empty;
-                TorlafenObjectViewDef viewDef = ms.ViewManager.GetObjectViewDef(objViewLink);
-                TorlafenClass comp = ms.FindClassByName(viewDef.ClassName);
+                AlfaReference exampleReference = AlfaReference.Empty;
+                AlfaObjectViewDef viewDef = ms.ViewManager.GetObjectViewDef(objViewLink);
+                AlfaClass comp = ms.FindClassByName(viewDef.ClassName);
                 if (comp != null)
                 {
                     // Only one record is needed as sample data, hence MaxRecCount of 1.
-                    TorlafenSql sql = new TorlafenSql(comp.Name, "REFSTR");
+                    AlfaSql sql = new AlfaSql(comp.Name, "REFSTR");
                     sql.MaxRecCount = 1;
-                    TorlafenDataSet res = ms.GetDataSet(sql);
+                    AlfaDataSet res = ms.GetDataSet(sql);
                     // With no records found, the preview is still built, bound to
                     // TorlafenReference.Empty.
-                    if (!TorlafenDataSet.IsNullOrEmpty(res))
+                    if (!AlfaDataSet.IsNullOrEmpty(res))
                     {
                         exampleReference = res[0].Reference;
                     }
                 }
-                TorlafenViewTestMode mode = TorlafenViewTestMode.ObjectView;
-                TorlafenView objView = new TorlafenView(ms, "objView");
+                AlfaViewTestMode mode = AlfaViewTestMode.ObjectView;
+                AlfaView objView = new AlfaView(ms, "objView");
                 objView.TestMode = mode;
                 objView.Parent = this;
                 objView.Activator = this;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -11,25 +11,25 @@ namespace ZendeLin
     /// context and lets the designer enable, disable or reset the customization of the selected
     /// object, base class and view scheme.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    public class TorlafenCustomizeViewHandler : TorlafenExecutable, ISystemHandler
+    [AlfaClass("EditorHandler")]
+    public class AlfaCustomizeViewHandler : AlfaExecutable, ISystemHandler
     {
         /// <summary>
         /// Handler whose object is selected in the object combo; stays null until OnEnterView
         /// registers at least one handler.
         /// </summary>
-        private TorlafenCustomizeHandler currentHandler;
+        private AlfaCustomizeHandler currentHandler;
         /// <summary>
         /// Keyed by handler name, so two presentation objects that yield the same name share one
         /// entry and only the first is kept.
         /// </summary>
-        private Dictionary<String, TorlafenCustomizeHandler> handlers = new Dictionary<string, TorlafenCustomizeHandler>();
+        private Dictionary<String, AlfaCustomizeHandler> handlers = new Dictionary<string, AlfaCustomizeHandler>();
 
-        public TorlafenCustomizeViewHandler()
+        public AlfaCustomizeViewHandler()
         {
         }
 
-        public TorlafenCustomizeHandler CurrentHandler
+        public AlfaCustomizeHandler CurrentHandler
         {
             get
             {
@@ -42,17 +42,17 @@ namespace ZendeLin
         /// activating view, whole application, then a view held as the view definition's tag. A
         /// block view contributes its children instead of itself.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
 
             try
             {
                 PresentationObjectArray appView = new PresentationObjectArray();
-                if (((TorlafenView)aView).TestView != null)
+                if (((AlfaView)aView).TestView != null)
                 {
-                    TorlafenView av = ((TorlafenView)aView).TestView;
-                    if (av.ViewDef.Type == TorlafenViewDef.Types.BLOCK)
+                    AlfaView av = ((AlfaView)aView).TestView;
+                    if (av.ViewDef.Type == AlfaViewDef.Types.BLOCK)
                     {
                         av.GetChildObjects(appView);
                     }
@@ -61,11 +61,11 @@ namespace ZendeLin
                         appView.Add(av);
                     }
                 }
-                else if (aView.Activator is TorlafenWizard)
+                else if (aView.Activator is AlfaWizard)
                 {
-                    TorlafenWizard wiz = (TorlafenWizard)aView.Activator;
-                    TorlafenView av = wiz.CurrentView;
-                    if (av.ViewDef.Type == TorlafenViewDef.Types.BLOCK)
+                    AlfaWizard wiz = (AlfaWizard)aView.Activator;
+                    AlfaView av = wiz.CurrentView;
+                    if (av.ViewDef.Type == AlfaViewDef.Types.BLOCK)
                     {
                         av.GetChildObjects(appView);
                     }
@@ -75,10 +75,10 @@ namespace ZendeLin
                     }
 
                 }
-                else if (aView.Activator is TorlafenView)
+                else if (aView.Activator is AlfaView)
                 {
-                    TorlafenView av = aView.Activator as TorlafenView;
-                    if (av.ViewDef.Type == TorlafenViewDef.Types.BLOCK)
+                    AlfaView av = aView.Activator as AlfaView;
+                    if (av.ViewDef.Type == AlfaViewDef.Types.BLOCK)
                     {
                         av.GetChildObjects(appView);
                     }
@@ -87,14 +87,14 @@ namespace ZendeLin
                         appView.Add(av);
                     }
                 }
-                else if (aView.Activator is TorlafenPresentationApp)
+                else if (aView.Activator is AlfaPresentationApp)
                 {
-                    (Cntx.ModelSource.PresentationApp as TorlafenPresentationApp).GetChildObjects(appView);
+                    (Cntx.ModelSource.PresentationApp as AlfaPresentationApp).GetChildObjects(appView);
                 }
-                else if (aView.ViewDef != null && aView.ViewDef.TagObject is TorlafenView)
+                else if (aView.ViewDef != null && aView.ViewDef.TagObject is AlfaView)
                 {
-                    TorlafenView av = aView.ViewDef.TagObject as TorlafenView;
-                    if (av.ViewDef.Type == TorlafenViewDef.Types.BLOCK)
+                    AlfaView av = aView.ViewDef.TagObject as AlfaView;
+                    if (av.ViewDef.Type == AlfaViewDef.Types.BLOCK)
                     {
                         av.GetChildObjects(appView);
                     }
@@ -108,22 +108,22 @@ namespace ZendeLin
                 Boolean isPassivé = false;
                 for (int i = 0; i < appView.Count; i++)
                 {
-                    TorlafenPresentationObject elem = appView[i] as TorlafenPresentationObject;
+                    AlfaPresentationObject elem = appView[i] as AlfaPresentationObject;
                     // Explorers and entries that are not presentation objects are never offered
                     // for customization.
-                    if (elem == null || elem is TorlafenPresentationExplorer)
+                    if (elem == null || elem is AlfaPresentationExplorer)
                     {
                         continue;
                     }
-                    TorlafenPresentationObject poObj = null;
-                    if (elem is TorlafenView)
+                    AlfaPresentationObject poObj = null;
+                    if (elem is AlfaView)
                     {
-                        TorlafenView view = (TorlafenView)elem;
+                        AlfaView view = (AlfaView)elem;
                         // A customizable view qualifies only as a wizard, or in DETAIL, OVER or
                         // GRID mode with an object view; any other mode is skipped.
                         if (view.ViewDef != null && view.ViewDef.IsCustomizable)
                         {
-                            if (view.ViewDef.Type == TorlafenViewDef.Types.WIZARD)
+                            if (view.ViewDef.Type == AlfaViewDef.Types.WIZARD)
                             {
                                 poObj = elem;
                             }
@@ -141,15 +141,15 @@ namespace ZendeLin
                             }
                         }
                     }
-                    else if (elem is TorlafenPresentationObject || elem is TorlafenProfileToolBar)
+                    else if (elem is AlfaPresentationObject || elem is AlfaProfileToolBar)
                     {
                         // A profile without a toolbar but with menu items is skipped here.
-                        if (elem is TorlafenPresentationProfile && elem.HasToolBar == false && elem.RootButton.MenuItems.Count > 0)
+                        if (elem is AlfaPresentationProfile && elem.HasToolBar == false && elem.RootButton.MenuItems.Count > 0)
                         {
                             continue;
                         }
 
-                        TorlafenPresentationObject elView = elem;
+                        AlfaPresentationObject elView = elem;
                         if (elView.View != null && elView.View.ViewDef != null && elView.View.ViewDef.IsCustomizable)
                         {
                             poObj = elem;
@@ -158,11 +158,11 @@ namespace ZendeLin
 
                     if (poObj != null)
                     {
-                        if (isPassivé == false || elem is TorlafenProfileToolBar)
+                        if (isPassivé == false || elem is AlfaProfileToolBar)
                         {
                             // Init may throw for an object that cannot be customized; that object
                             // is silently left out and the loop goes on with the rest.
-                            TorlafenCustomizeHandler cstHandler = new TorlafenCustomizeHandler(Cntx.ModelSource);
+                            AlfaCustomizeHandler cstHandler = new AlfaCustomizeHandler(Cntx.ModelSource);
                             try
                             {
                                 cstHandler.Init(poObj);
@@ -206,14 +206,14 @@ namespace ZendeLin
         /// Fills the object combo with the handler names and preselects the current one; the combo
         /// is disabled when there is only one choice.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetObjects(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetObjects(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
-                TorlafenStrArray keys = new TorlafenStrArray(handlers.Keys);
-                TorlafenDataSet ds = Cntx.CreateDataSet("", "");
-                ds.AddColumn("Name", TorlafenValueType.STR, true);
+                AlfaStrArray keys = new AlfaStrArray(handlers.Keys);
+                AlfaDataSet ds = Cntx.CreateDataSet("", "");
+                ds.AddColumn("Name", AlfaValueType.STR, true);
                 for (int i = 0; i < keys.Count; i++)
                 {
                     ds.AddRow("").Values[ds.GetColIndex("Name")].Set(keys[i]);
@@ -235,13 +235,13 @@ namespace ZendeLin
         /// Lists the view schemes of the current handler; the combo is disabled when there is only
         /// one scheme.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetViewSchemes(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetViewSchemes(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
-                TorlafenDataSet ds = Cntx.CreateDataSet("", "");
-                ds.AddColumn("Name", TorlafenValueType.STR, true);
+                AlfaDataSet ds = Cntx.CreateDataSet("", "");
+                ds.AddColumn("Name", AlfaValueType.STR, true);
                 for (int i = 0; i < currentHandler.ViewSchemes.Count; i++)
                 {
                     ds.AddRow("").Values[ds.GetColIndex("Name")].Set(currentHandler.ViewSchemes[i].Name);
@@ -261,13 +261,13 @@ namespace ZendeLin
         /// Lists the base classes of the current handler; the combo is disabled when there is only
         /// one.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetBaseClasses(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetBaseClasses(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
-                TorlafenDataSet ds = Cntx.CreateDataSet("", "");
-                ds.AddColumn("Name", TorlafenValueType.STR, true);
+                AlfaDataSet ds = Cntx.CreateDataSet("", "");
+                ds.AddColumn("Name", AlfaValueType.STR, true);
                 for (int i = 0; i < currentHandler.BaseClasses.Count; i++)
                 {
                     ds.AddRow("").Values[ds.GetColIndex("Name")].Set(currentHandler.BaseClasses[i]);
@@ -282,8 +282,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetDataSet(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetDataSet(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -315,7 +315,7 @@ namespace ZendeLin
         /// <summary>
         /// Reads the three combos; the selections are passed on as returned by GetControlValue.
         /// </summary>
-        private void SetCurrentContext(ITorlafenView aView)
+        private void SetCurrentContext(IAlfaView aView)
         {
             string selectedObj = aView.GetControlValue("cmbObjects", true);
             string selBaseClass = aView.GetControlValue("cmbBaseClasses", true);
@@ -337,8 +337,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnExecuteAction")]
-        public void OnExecuteAction(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("EditorHandler", "OnExecuteAction")]
+        public void OnExecuteAction(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -370,12 +370,12 @@ namespace ZendeLin
             }
         }
 
-        private void EnableButtons(TorlafenPresentationDataSet anObject)
+        private void EnableButtons(AlfaPresentationDataSet anObject)
         {
             // Enable is offered only while the item has no design changes; Disable and Reset only
             // once it has. Checked marks the state that is already active.
-            bool enabled = currentHandler.CurrentCstmItem.DesignChanges == TorlafenCustomizeHandler.DesignChanges.NO;
-            TorlafenButton btn = anObject.FindButtonByName("&Edit");
+            bool enabled = currentHandler.CurrentCstmItem.DesignChanges == AlfaCustomizeHandler.DesignChanges.NO;
+            AlfaButton btn = anObject.FindButtonByName("&Edit");
             if (btn != null)
             {
                 btn.Enabled = true;
@@ -411,8 +411,8 @@ namespace ZendeLin
         /// Shows the inherited exclusion of the current item, or an empty text when no item is
         /// selected.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public virtual void OnGetInheritedExcusion(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public virtual void OnGetInheritedExcusion(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -432,8 +432,8 @@ namespace ZendeLin
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetCommandPrompt")]
-        public void OnGetCommandPrompt(TorlafenPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
+        [AlfaMethod("EditorHandler", "OnGetCommandPrompt")]
+        public void OnGetCommandPrompt(AlfaPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
         {
             try
             {
@@ -450,12 +450,12 @@ namespace ZendeLin
         /// Runs for every registered handler, not just the selected one. Changes are saved only
         /// when the view closed with a positive result, but every handler is reset either way.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             foreach (var item in handlers)
             {
-                TorlafenCustomizeHandler h = item.Value;
+                AlfaCustomizeHandler h = item.Value;
                 if (bRes)
                 {
                     h.SaveIntoDatabase();

@@ -6,13 +6,13 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 /// <summary>
 /// Designer for viewing and modification of diagram definitions and toolbox items.
 /// </summary>
-public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
+public partial class AlfaDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 {
     #region Construction and destruction
     /// <summary>
@@ -23,7 +23,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <summary>
     /// Reference to the object containng diagram models.
     /// </summary>
-    private TorlafenDiagramManager dm;
+    private AlfaDiagramManager dm;
 
     private const string tagToolDiagramsRoot = "Diagram Tools";
     private const string tagToolboxItems = "Toolbox Items";
@@ -62,7 +62,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="aView">Presentation view.</param>
     /// <param name="aControl">Control object.</param>
-    public TorlafenDMDesigner(PrideRen.TorlafenView aView, PrideRen.TorlafenControl aControl) : base(aView, aControl)
+    public AlfaDMDesigner(PrideRen.AlfaView aView, PrideRen.AlfaControl aControl) : base(aView, aControl)
     {
         settingsKey = ModuleName;   // for sttings 
         dm = ms.DiagramManager;
@@ -179,7 +179,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// Gets internal menu for traversing nodes.
     /// </summary>
     /// <param name="aNode">Tree node.</param>
-    protected override PrideRen.Expand.WebDesignerMenu GetTreeNodeMenu(TorlafenExplNode aNode)
+    protected override PrideRen.Expand.WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
     {
         PrideRen.Expand.WebDesignerMenu menu = new PrideRen.Expand.WebDesignerMenu();
         FillContextMenu(menu, aNode);
@@ -198,9 +198,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     {
         base.Init();
 
-        explorer = new TorlafenExplorer(ms);
+        explorer = new AlfaExplorer(ms);
 
-        grid = new TorlafenPresentationPropertyGrid(ms, this);
+        grid = new AlfaPresentationPropertyGrid(ms, this);
         grid.Id = id + "_grid";
 
         RescanTree(null);
@@ -225,13 +225,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         {
             explorer.rootNode.ClearNodes();
 
-            root = explorer.rootNode.CreateNode(Tr.Translate(tagToolDiagramsRoot)) as TorlafenExplNode;
+            root = explorer.rootNode.CreateNode(Tr.Translate(tagToolDiagramsRoot)) as AlfaExplNode;
             root.Tag = tagToolDiagramsRoot;
             root.Picture = "Group";
             root.IsExpanded = true;
             root.HasMenu = false;
 
-            descrRoot = root.CreateNode(Tr.Translate("Diagram Definitions")) as TorlafenExplNode;
+            descrRoot = root.CreateNode(Tr.Translate("Diagram Definitions")) as AlfaExplNode;
             descrRoot.Tag = tagDiagramDefRoot;
             descrRoot.Picture = "Group";
             descrRoot.HasMenu = true;
@@ -240,14 +240,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             
             if (IsDesignMode)
             {
-                toolboxItemsRoot = root.CreateNode(Tr.Translate(tagToolboxItems)) as TorlafenExplNode;
+                toolboxItemsRoot = root.CreateNode(Tr.Translate(tagToolboxItems)) as AlfaExplNode;
                 toolboxItemsRoot.Tag = tagToolboxItems;
                 toolboxItemsRoot.Picture = "Group";
                 toolboxItemsRoot.HasMenu = true;
 
                 // With no model source, the tree holds only the empty root folders. Building it
                 // now would read dictionaries that are still being backed up.
-                if (TorlafenRunTimeEnv.ModelSource == null)
+                if (AlfaRunTimeEnv.ModelSource == null)
                 {
                     // in case of import has just started an backup of dictionaries has started
                     // and since backups of not all dictionaries have finihsh, starting a tree rescan would fail.
@@ -269,7 +269,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
                 // Outside design mode the custom items get their own top-level node, tagged with
                 // the group object itself rather than a string tag.
-                customItemsRoot = root.CreateNode(Tr.Translate("Custom Diagram Item Templates")) as TorlafenExplNode;
+                customItemsRoot = root.CreateNode(Tr.Translate("Custom Diagram Item Templates")) as AlfaExplNode;
                 customItemsRoot.HasMenu = true;
                 customItemsRoot.Tag = customItemsGroup;
                 customItemsRoot.Picture = "Group";
@@ -288,20 +288,20 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// Establish tree of description nodes.
     /// </summary>
     /// <param name="aParentNode">Parent node of the tree.</param>
-    private void BuildDescriptionNodes(TorlafenExplNode aParentNode, object aSelObj)
+    private void BuildDescriptionNodes(AlfaExplNode aParentNode, object aSelObj)
     {
         aParentNode.ClearNodes();
         // Keys are sorted so that group folders always appear in alphabetical order, whatever
         // order the dictionary returns them in.
-        Dictionary<string, TorlafenDiagramDescriptionArray> grDefsDict = dm.GetDescriptionGroupDictionary(IsDesignMode);
+        Dictionary<string, AlfaDiagramDescriptionArray> grDefsDict = dm.GetDescriptionGroupDictionary(IsDesignMode);
         List<string> orderedKeys = new List<string>(grDefsDict.Keys);
         orderedKeys.Sort();
 
-        TorlafenDiagramDescriptionArray noGroupDescriptions = null;
+        AlfaDiagramDescriptionArray noGroupDescriptions = null;
 
         foreach (string key in orderedKeys)
         {
-            TorlafenDiagramDescriptionArray ddArray;
+            AlfaDiagramDescriptionArray ddArray;
             if (grDefsDict.TryGetValue(key, out ddArray))
             {
                 // An empty key holds the descriptions that belong to no group. They are kept aside
@@ -312,13 +312,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 }
                 else
                 {
-                    TorlafenExplNode node = aParentNode.CreateNode(key) as TorlafenExplNode;
+                    AlfaExplNode node = aParentNode.CreateNode(key) as AlfaExplNode;
                     node.Tag = tagDDGroupNode;
                     node.Picture = "Group";
                     node.HasMenu = true;
 
                     ddArray.Sort();
-                    foreach (TorlafenDiagramDescription dd in ddArray)
+                    foreach (AlfaDiagramDescription dd in ddArray)
                     {
                         CreateDescriptionNode(node, dd, aSelObj);
                     }
@@ -329,7 +329,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         if (noGroupDescriptions != null)
         {
             noGroupDescriptions.Sort();
-            foreach (TorlafenDiagramDescription dd in noGroupDescriptions)
+            foreach (AlfaDiagramDescription dd in noGroupDescriptions)
             {
                 CreateDescriptionNode(aParentNode, dd, aSelObj);
             }
@@ -340,14 +340,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// Establish tree of toolbox items nodes.
     /// </summary>
     /// <param name="aParentNode">Parent node of the tree.</param>
-    private void BuildToolboxItemsNodes(TorlafenExplNode aParentNode, object aSelObj)
+    private void BuildToolboxItemsNodes(AlfaExplNode aParentNode, object aSelObj)
     {
-        TorlafenDiagramGroupArray groups = new TorlafenDiagramGroupArray(dm.Groups);
+        AlfaDiagramGroupArray groups = new AlfaDiagramGroupArray(dm.Groups);
         groups.Sort();
 
         for (int i = 0; i < groups.Count; i++)
         {
-            TorlafenDiagramGroup gr = groups[i];
+            AlfaDiagramGroup gr = groups[i];
             if (gr.Toolbox)
             {
                 CreateGroupNode(aParentNode, gr, aSelObj);
@@ -365,7 +365,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             SelectedNode = customItemsRoot;
         }
 
-        TorlafenDiagramGroup obj = customItemsRoot.Tag as TorlafenDiagramGroup;
+        AlfaDiagramGroup obj = customItemsRoot.Tag as AlfaDiagramGroup;
         if (obj != null)
         {
             BuildGroupNode(customItemsRoot, obj, aSelObj);
@@ -378,9 +378,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="aParentNode">Node to be created as acild of the node.</param>
     /// <param name="obj">Object of DiagramGroup class.</param>
     /// <returns></returns>
-    private TorlafenExplNode CreateGroupNode(TorlafenExplNode aParentNode, TorlafenDiagramGroup obj, object aSelObj)
+    private AlfaExplNode CreateGroupNode(AlfaExplNode aParentNode, AlfaDiagramGroup obj, object aSelObj)
     {
-        TorlafenExplNode node = aParentNode.CreateNode(obj.Name) as TorlafenExplNode;
+        AlfaExplNode node = aParentNode.CreateNode(obj.Name) as AlfaExplNode;
         SetNodeProperties(node, obj);
         if (aSelObj == obj)
         {
@@ -396,7 +396,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="aGroupNode">Node to be built.</param>
     /// <param name="anObj">Toolbox item group object.</param>
-    private void BuildGroupNode(TorlafenExplNode aGroupNode, TorlafenDiagramGroup anObj, object aSelObj)
+    private void BuildGroupNode(AlfaExplNode aGroupNode, AlfaDiagramGroup anObj, object aSelObj)
     {
         aGroupNode.ClearNodes();
 
@@ -404,15 +404,15 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // diagrams flat and sorted.
         if (anObj == customItemsGroup)
         {
-            Dictionary<string, TorlafenDiagramArray> grDefsDict = dm.GetCustomItemsGroupDictionary(IsDesignMode);
+            Dictionary<string, AlfaDiagramArray> grDefsDict = dm.GetCustomItemsGroupDictionary(IsDesignMode);
             List<string> orderedKeys = new List<string>(grDefsDict.Keys);
             orderedKeys.Sort();
 
-            TorlafenDiagramArray noGroupItems = null;
+            AlfaDiagramArray noGroupItems = null;
 
             foreach (string key in orderedKeys)
             {
-                TorlafenDiagramArray diags;
+                AlfaDiagramArray diags;
                 if (grDefsDict.TryGetValue(key, out diags))
                 {
                     // As with descriptions, items with an empty design group are placed directly
@@ -423,12 +423,12 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                     }
                     else
                     {
-                        TorlafenExplNode node = aGroupNode.CreateNode(key) as TorlafenExplNode;
+                        AlfaExplNode node = aGroupNode.CreateNode(key) as AlfaExplNode;
                         node.Tag = tagTBItemGroupNode;
                         node.Picture = "Group";
 
                         diags.Sort();
-                        foreach (TorlafenDiagram diag in diags)
+                        foreach (AlfaDiagram diag in diags)
                         {
                             CreateDiagramNode(node, diag, aSelObj);
                         }
@@ -439,7 +439,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             if (noGroupItems != null)
             {
                 noGroupItems.Sort();
-                foreach (TorlafenDiagram diag in noGroupItems)
+                foreach (AlfaDiagram diag in noGroupItems)
                 {
                     CreateDiagramNode(aGroupNode, diag, aSelObj);
                 }
@@ -448,12 +448,12 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         else
         {
             // sesorting diagrams
-            TorlafenDiagramArray dLst = new TorlafenDiagramArray(anObj.Diagrams);
+            AlfaDiagramArray dLst = new AlfaDiagramArray(anObj.Diagrams);
             dLst.Sort();
 
             for (int i = 0; i < dLst.Count; i++)
             {
-                TorlafenDiagram d = dLst[i];
+                AlfaDiagram d = dLst[i];
                 CreateDiagramNode(aGroupNode, d, aSelObj);
             }
         }
@@ -464,9 +464,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="aParentNode">Node to be created as acild of the node.</param>
     /// <param name="anObj">Object of Diagram class.</param>
-    private void CreateDiagramNode(TorlafenExplNode aParentNode, TorlafenDiagram anObj, object aSelObj)
+    private void CreateDiagramNode(AlfaExplNode aParentNode, AlfaDiagram anObj, object aSelObj)
     {
-        TorlafenExplNode node = aParentNode.CreateNode(Tr.TranslateMM(anObj.DisplayName)) as TorlafenExplNode;
+        AlfaExplNode node = aParentNode.CreateNode(Tr.TranslateMM(anObj.DisplayName)) as AlfaExplNode;
         SetNodeProperties(node, anObj);
 
         if (anObj == aSelObj)
@@ -482,7 +482,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="aParentNode">Node to be created as acild of the node.</param>
     /// <param name="anObj">Object of Diagram class.</param>
-    private void BuildDiagramNode(TorlafenExplNode aNode, TorlafenDiagram anObj, object aSelObj)
+    private void BuildDiagramNode(AlfaExplNode aNode, AlfaDiagram anObj, object aSelObj)
     {
         // Diagram nodes are always leaves; any existing children are removed.
         aNode.ClearNodes();
@@ -493,9 +493,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="sNode">Node to be created as acild of the node.</param>
     /// <param name="obj">Object of node description class.</param>
-    private TorlafenExplNode CreateNodeDescriptionNode(TorlafenExplNode sNode, TorlafenNodeDescription obj, object aSelObj)
+    private AlfaExplNode CreateNodeDescriptionNode(AlfaExplNode sNode, AlfaNodeDescription obj, object aSelObj)
     {
-        TorlafenExplNode node = sNode.CreateNode(obj.ShowName) as TorlafenExplNode;
+        AlfaExplNode node = sNode.CreateNode(obj.ShowName) as AlfaExplNode;
         SetNodeProperties(node, obj);
 
         if (aSelObj == obj)
@@ -508,10 +508,10 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         return node;
     }
 
-    private void BuildNodeDescriptionNode(TorlafenExplNode aNode, TorlafenNodeDescription obj, object aSelObj)
+    private void BuildNodeDescriptionNode(AlfaExplNode aNode, AlfaNodeDescription obj, object aSelObj)
     {
         aNode.ClearNodes();
-        foreach (TorlafenNodeGroup grp in obj.Groups)
+        foreach (AlfaNodeGroup grp in obj.Groups)
         {
             CreateNodeGroupNode(aNode, grp, aSelObj);
         }
@@ -522,9 +522,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="sNode">Node to be created as acild of the node.</param>
     /// <param name="obj">Object of node group class.</param>
-    private TorlafenExplNode CreateNodeGroupNode(TorlafenExplNode sNode, TorlafenNodeGroup obj, object aSelObj)
+    private AlfaExplNode CreateNodeGroupNode(AlfaExplNode sNode, AlfaNodeGroup obj, object aSelObj)
     {
-        TorlafenExplNode node = sNode.CreateNode(obj.ShowName) as TorlafenExplNode;
+        AlfaExplNode node = sNode.CreateNode(obj.ShowName) as AlfaExplNode;
         SetNodeProperties(node, obj);
 
         if (aSelObj == obj)
@@ -540,9 +540,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="sNode">Node to be created as acild of the node.</param>
     /// <param name="obj">Object of connection description class.</param>
-    private TorlafenExplNode CreateConnectionDescriptionNode(TorlafenExplNode sNode, TorlafenConnectionDescription obj, object aSelObj)
+    private AlfaExplNode CreateConnectionDescriptionNode(AlfaExplNode sNode, AlfaConnectionDescription obj, object aSelObj)
     {
-        TorlafenExplNode node = sNode.CreateNode(obj.ShowName) as TorlafenExplNode;
+        AlfaExplNode node = sNode.CreateNode(obj.ShowName) as AlfaExplNode;
         SetNodeProperties(node, obj);
 
         if (aSelObj == obj)
@@ -558,9 +558,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="sNode">Node to be created as acild of the node.</param>
     /// <param name="obj">Object of button description class.</param>
-    private TorlafenExplNode CreateButtonDescriptionNode(TorlafenExplNode sNode, TorlafenButtonDescription obj, object aSelObj)
+    private AlfaExplNode CreateButtonDescriptionNode(AlfaExplNode sNode, AlfaButtonDescription obj, object aSelObj)
     {
-        TorlafenExplNode node = sNode.CreateNode(obj.GetDesignCaption()) as TorlafenExplNode;
+        AlfaExplNode node = sNode.CreateNode(obj.GetDesignCaption()) as AlfaExplNode;
         SetNodeProperties(node, obj);
 
         if (aSelObj == obj)
@@ -576,13 +576,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="sNode">Node to be created as acild of the node.</param>
     /// <param name="obj">Object of diagram description class.</param>
-    private void CreateNodeDescriptions(TorlafenExplNode sNode, TorlafenDiagramDescription obj, object aSelObj)
+    private void CreateNodeDescriptions(AlfaExplNode sNode, AlfaDiagramDescription obj, object aSelObj)
     {
         sNode.ClearNodes();
-        TorlafenNodeDescriptionArray grLst = obj.Nodes;
+        AlfaNodeDescriptionArray grLst = obj.Nodes;
         for (int i = 0; i < grLst.Count; i++)
         {
-            TorlafenNodeDescription gr = grLst[i];
+            AlfaNodeDescription gr = grLst[i];
             CreateNodeDescriptionNode(sNode, gr, aSelObj);
         }
     }
@@ -592,13 +592,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="sNode">Node to be created as acild of the node.</param>
     /// <param name="obj">Object of diagram description class.</param>
-    private void CreateConnectionDescriptions(TorlafenExplNode sNode, TorlafenDiagramDescription obj, object aSelObj)
+    private void CreateConnectionDescriptions(AlfaExplNode sNode, AlfaDiagramDescription obj, object aSelObj)
     {
         sNode.ClearNodes();
-        TorlafenConnectionDescriptionArray grLst = obj.Connections;
+        AlfaConnectionDescriptionArray grLst = obj.Connections;
         for (int i = 0; i < grLst.Count; i++)
         {
-            TorlafenConnectionDescription gr = grLst[i];
+            AlfaConnectionDescription gr = grLst[i];
             CreateConnectionDescriptionNode(sNode, gr, aSelObj);
         }
     }
@@ -608,14 +608,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="sNode">Node to be created as acild of the node.</param>
     /// <param name="obj">Object of diagram description class.</param>
-    private void CreateToolboxItemDescriptions(TorlafenExplNode sNode, TorlafenDiagramDescription obj, object aSelObj)
+    private void CreateToolboxItemDescriptions(AlfaExplNode sNode, AlfaDiagramDescription obj, object aSelObj)
     {
         // The same CustomButtons collection can hold standard and designed entries. Only entries
         // that are neither are shown here. The opposite filter is applied under Shapes.
         sNode.ClearNodes();
         for (int i = 0; i < obj.CustomButtons.Count; i++)
         {
-            TorlafenButtonDescription gr = obj.CustomButtons[i];
+            AlfaButtonDescription gr = obj.CustomButtons[i];
             if (!gr.IsStandard && !gr.IsDesignedShape)
             {
                 CreateButtonDescriptionNode(sNode, gr, aSelObj);
@@ -628,14 +628,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="sNode">Node to be created as acild of the node.</param>
     /// <param name="obj">Object of diagram description class.</param>
-    private void CreateButtonDescriptions(TorlafenExplNode sNode, TorlafenDiagramDescription obj, object aSelObj)
+    private void CreateButtonDescriptions(AlfaExplNode sNode, AlfaDiagramDescription obj, object aSelObj)
     {
         // Only standard or designed-shape entries are listed. A non-standard entry held in Buttons
         // would not appear in the tree.
         sNode.ClearNodes();
         for (int i = 0; i < obj.Buttons.Count; i++)
         {
-            TorlafenButtonDescription gr = obj.Buttons[i];
+            AlfaButtonDescription gr = obj.Buttons[i];
             if (gr.IsStandard || gr.IsDesignedShape)
             {
                 CreateButtonDescriptionNode(sNode, gr, aSelObj);
@@ -643,19 +643,19 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
     }
 
-    private void CreateQueryDescriptions(TorlafenExplNode sNode, TorlafenDiagramDescription obj, object aSelObj)
+    private void CreateQueryDescriptions(AlfaExplNode sNode, AlfaDiagramDescription obj, object aSelObj)
     {
         sNode.ClearNodes();
         for (int i = 0; i < obj.Queries.Count; i++)
         {
-            TorlafenDiagramQueryDescription q = obj.Queries[i];
+            AlfaDiagramQueryDescription q = obj.Queries[i];
             CreateQueryDescriptionNode(sNode, q, aSelObj);
         }
     }
 
-    private TorlafenExplNode CreateQueryDescriptionNode(TorlafenExplNode sNode, TorlafenDiagramQueryDescription obj, object aSelObj)
+    private AlfaExplNode CreateQueryDescriptionNode(AlfaExplNode sNode, AlfaDiagramQueryDescription obj, object aSelObj)
     {
-        TorlafenExplNode node = sNode.CreateNode(obj.ShowName) as TorlafenExplNode;
+        AlfaExplNode node = sNode.CreateNode(obj.ShowName) as AlfaExplNode;
         SetNodeProperties(node, obj);
 
         if (aSelObj == obj)
@@ -666,7 +666,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         return node;
     }
 
-    private void CreateConnectedDiagramDescriptions(TorlafenExplNode sNode, TorlafenDiagramDescription obj, object aSelObj)
+    private void CreateConnectedDiagramDescriptions(AlfaExplNode sNode, AlfaDiagramDescription obj, object aSelObj)
     {
         sNode.ClearNodes();
         for (int i = 0; i < obj.ConnectedDiagrams.Count; i++)
@@ -676,9 +676,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
     }
 
-    private TorlafenExplNode CreateConnectedDiagramDescriptionNode(TorlafenExplNode sNode, ConnectedDiagramDescription obj, object aSelObj)
+    private AlfaExplNode CreateConnectedDiagramDescriptionNode(AlfaExplNode sNode, ConnectedDiagramDescription obj, object aSelObj)
     {
-        TorlafenExplNode node = sNode.CreateNode(obj.ShowName) as TorlafenExplNode;
+        AlfaExplNode node = sNode.CreateNode(obj.ShowName) as AlfaExplNode;
         SetNodeProperties(node, obj);
 
         if (aSelObj == obj)
@@ -694,9 +694,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="aParentNode">Node to be created as acild of the node.</param>
     /// <param name="obj">Object of Diagram description class.</param>
-    private TorlafenExplNode CreateDescriptionNode(TorlafenExplNode aParentNode, TorlafenDiagramDescription obj, object aSelObj)
+    private AlfaExplNode CreateDescriptionNode(AlfaExplNode aParentNode, AlfaDiagramDescription obj, object aSelObj)
     {
-        TorlafenExplNode node = aParentNode.CreateNode(obj.Name) as TorlafenExplNode;
+        AlfaExplNode node = aParentNode.CreateNode(obj.Name) as AlfaExplNode;
         SetNodeProperties(node, obj);
 
         if (aSelObj == obj)
@@ -709,7 +709,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         return node;
     }
 
-    private void BuildDescriptionNode(TorlafenExplNode aParentNode, TorlafenDiagramDescription obj, object aSelObj)
+    private void BuildDescriptionNode(AlfaExplNode aParentNode, AlfaDiagramDescription obj, object aSelObj)
     {
         // The expanded state of the six category children is saved by position before they are
         // cleared, so a rebuild keeps open whatever the user had open. Index 0 is Nodes, 1
@@ -731,13 +731,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             intExpanded[5] = aParentNode.Nodes[5].IsExpanded;
         }
         aParentNode.ClearNodes();
-        TorlafenExplNode groupsNode;
+        AlfaExplNode groupsNode;
 
 
 
         // Each category node is tagged with the description's own collection. The context menu,
         // paste and delete logic later pick their behaviour from that collection's type.
-        groupsNode = aParentNode.CreateNode(Tr.Translate(tagNodes)) as TorlafenExplNode;
+        groupsNode = aParentNode.CreateNode(Tr.Translate(tagNodes)) as AlfaExplNode;
         groupsNode.Tag = obj.Nodes;
         groupsNode.Picture = "PresentationItem";
         groupsNode.HasMenu = true;
@@ -747,7 +747,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             groupsNode.IsExpanded = true;
         }
 
-        groupsNode = aParentNode.CreateNode(Tr.Translate(tagConnections)) as TorlafenExplNode;
+        groupsNode = aParentNode.CreateNode(Tr.Translate(tagConnections)) as AlfaExplNode;
         groupsNode.Tag = obj.Connections;
         groupsNode.Picture = "PresentationItem";
         groupsNode.HasMenu = true;
@@ -760,7 +760,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // Toolbox items and shapes both hold button descriptions. They are told apart by the
         // collection type in the tag (CustomButtons versus Buttons) and by the IsStandard and
         // IsDesignedShape flags.
-        groupsNode = aParentNode.CreateNode(Tr.Translate(tagToolboxItems)) as TorlafenExplNode;
+        groupsNode = aParentNode.CreateNode(Tr.Translate(tagToolboxItems)) as AlfaExplNode;
         groupsNode.Tag = obj.CustomButtons;
         groupsNode.Picture = "PresentationItem";
         groupsNode.HasMenu = true;
@@ -770,7 +770,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             groupsNode.IsExpanded = true;
         }
 
-        groupsNode = aParentNode.CreateNode(Tr.Translate(tagButtons)) as TorlafenExplNode;
+        groupsNode = aParentNode.CreateNode(Tr.Translate(tagButtons)) as AlfaExplNode;
         groupsNode.Tag = obj.Buttons;
         groupsNode.Picture = "PresentationItem";
         groupsNode.HasMenu = true;
@@ -780,7 +780,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             groupsNode.IsExpanded = true;
         }
 
-        groupsNode = aParentNode.CreateNode(Tr.Translate(tagQueries)) as TorlafenExplNode;
+        groupsNode = aParentNode.CreateNode(Tr.Translate(tagQueries)) as AlfaExplNode;
         groupsNode.Tag = obj.Queries;
         groupsNode.Picture = "PresentationItem";
         groupsNode.HasMenu = true;
@@ -790,7 +790,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             groupsNode.IsExpanded = true;
         }
 
-        groupsNode = aParentNode.CreateNode(Tr.Translate(tagConnectedDiagrams)) as TorlafenExplNode;
+        groupsNode = aParentNode.CreateNode(Tr.Translate(tagConnectedDiagrams)) as AlfaExplNode;
         groupsNode.Tag = obj.ConnectedDiagrams;
         groupsNode.Picture = "PresentationItem";
         groupsNode.HasMenu = true;
@@ -802,24 +802,24 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     }
 
 
-    TorlafenExplNode root;
-    TorlafenExplNode descrRoot;
-    TorlafenExplNode toolboxItemsRoot;
-    TorlafenExplNode customItemsRoot;
-    TorlafenDiagramGroup customItemsGroup;
+    AlfaExplNode root;
+    AlfaExplNode descrRoot;
+    AlfaExplNode toolboxItemsRoot;
+    AlfaExplNode customItemsRoot;
+    AlfaDiagramGroup customItemsGroup;
 
     /// <summary>
     /// Sets node tag and node properties depending on its tag object.
     /// </summary>
     /// <param name="aNode">Node.</param>
     /// <param name="anObj">Tag object.</param>
-    private void SetNodeProperties(TorlafenExplNode aNode, object anObj)
+    private void SetNodeProperties(AlfaExplNode aNode, object anObj)
     {
         // The tag is always set first, even when the object matches none of the types below. In
         // that case picture, text and menu are left as they were.
         aNode.Tag = anObj;
 
-        TorlafenDiagram obj = anObj as TorlafenDiagram;
+        AlfaDiagram obj = anObj as AlfaDiagram;
         if (obj != null)
         {
             // The picture name comes from the accessibility value, so every accessibility member
@@ -830,7 +830,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             return;
         }
 
-        TorlafenDiagramDescription ddObj = anObj as TorlafenDiagramDescription;
+        AlfaDiagramDescription ddObj = anObj as AlfaDiagramDescription;
         if (ddObj != null)
         {
             // Unlike the other pictures, this name includes the file extension, for example
@@ -841,7 +841,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             return;
         }
 
-        TorlafenDiagramGroup grObj = anObj as TorlafenDiagramGroup;
+        AlfaDiagramGroup grObj = anObj as AlfaDiagramGroup;
         if (grObj != null)
         {
             aNode.Picture = "Group";
@@ -850,7 +850,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             return;
         }
 
-        TorlafenNodeDescription ndObj = anObj as TorlafenNodeDescription;
+        AlfaNodeDescription ndObj = anObj as AlfaNodeDescription;
         if (ndObj != null)
         {
             aNode.Picture = "MenuItem";
@@ -859,7 +859,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             return;
         }
 
-        TorlafenNodeGroup nGrObj = anObj as TorlafenNodeGroup;
+        AlfaNodeGroup nGrObj = anObj as AlfaNodeGroup;
         if (nGrObj != null)
         {
             aNode.Picture = "InheritProperty";
@@ -868,7 +868,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             return;
         }
 
-        TorlafenConnectionDescription coObj = anObj as TorlafenConnectionDescription;
+        AlfaConnectionDescription coObj = anObj as AlfaConnectionDescription;
         if (coObj != null)
         {
             aNode.Picture = "MenuItem";
@@ -877,7 +877,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             return;
         }
 
-        TorlafenButtonDescription buObj = anObj as TorlafenButtonDescription;
+        AlfaButtonDescription buObj = anObj as AlfaButtonDescription;
         if (buObj != null)
         {
             aNode.Picture = "MenuItem";
@@ -886,7 +886,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             return;
         }
 
-        TorlafenDiagramQueryDescription quObj = anObj as TorlafenDiagramQueryDescription;
+        AlfaDiagramQueryDescription quObj = anObj as AlfaDiagramQueryDescription;
         if (quObj != null)
         {
             aNode.Picture = "MenuItem";
@@ -910,16 +910,16 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="aGroup">Diagram group.</param>
     /// <returns>Diagram group tree node or null.</returns>
-    private TorlafenExplNode FindGroupNode(TorlafenDiagramGroup aGroup)
+    private AlfaExplNode FindGroupNode(AlfaDiagramGroup aGroup)
     {
         // Only direct children of the Toolbox Items folder are searched, so a group is found only
         // at that level. It returns null outside design mode, where that folder does not exist.
-        TorlafenExplNode dtRoot = FindGroupRoot(tagToolboxItems);
+        AlfaExplNode dtRoot = FindGroupRoot(tagToolboxItems);
         if (dtRoot != null)
         {
             for (int i = 0; i < dtRoot.Nodes.Count; i++)
             {
-                TorlafenExplNode node = dtRoot.Nodes[i];
+                AlfaExplNode node = dtRoot.Nodes[i];
                 if (node.Tag == aGroup)
                 {
                     return node;
@@ -936,15 +936,15 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="tagGroupRoot">Tag.</param>
     /// <returns>Node or null.</returns>
-    private TorlafenExplNode FindGroupRoot(string tagGroupRoot)
+    private AlfaExplNode FindGroupRoot(string tagGroupRoot)
     {
         // Only the root's direct children are scanned. Callers must make sure root has been built
         // by RescanTree.
-        TorlafenExplNode node = root;
+        AlfaExplNode node = root;
 
         for (int i = 0; i < node.Nodes.Count; i++)
         {
-            TorlafenExplNode stNode = node.Nodes[i];
+            AlfaExplNode stNode = node.Nodes[i];
             if (stNode.Tag is string && (string)stNode.Tag == tagGroupRoot)
             {
                 return stNode;
@@ -959,21 +959,21 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="aNode">Node of a diagram.</param>
     /// <returns>Diagram group.</returns>
-    private TorlafenDiagramGroup GetParentGroup(TorlafenExplNode aNode)
+    private AlfaDiagramGroup GetParentGroup(AlfaExplNode aNode)
     {
         // A diagram can sit inside a string-tagged design-group folder. One such level is skipped
         // before the group is looked for, so a diagram two folders deep returns null.
-        TorlafenDiagramGroup gr = null;
+        AlfaDiagramGroup gr = null;
         if (aNode.Parent != null)
         {
             if (aNode.Parent.Tag is string)
             {
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             }
 
-            if (aNode.Parent != null && aNode.Parent.Tag is TorlafenDiagramGroup)
+            if (aNode.Parent != null && aNode.Parent.Tag is AlfaDiagramGroup)
             {
-                gr = aNode.Parent.Tag as TorlafenDiagramGroup;
+                gr = aNode.Parent.Tag as AlfaDiagramGroup;
             }
         }
 
@@ -985,18 +985,18 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="aNode">Node.</param>
     /// <returns>Diagram description or null.</returns>
-    private TorlafenDiagramDescription GetParentDescription(TorlafenExplNode aNode)
+    private AlfaDiagramDescription GetParentDescription(AlfaExplNode aNode)
     {
         // Walks up from the parent, not from the node itself. A node tagged with a description
         // therefore gets the description above it (usually null), not itself.
-        TorlafenExplNode anNode = aNode.Parent as TorlafenExplNode;
+        AlfaExplNode anNode = aNode.Parent as AlfaExplNode;
         while (anNode != null)
         {
-            if (anNode.Tag is TorlafenDiagramDescription)
+            if (anNode.Tag is AlfaDiagramDescription)
             {
-                return (TorlafenDiagramDescription)anNode.Tag;
+                return (AlfaDiagramDescription)anNode.Tag;
             }
-            anNode = anNode.Parent as TorlafenExplNode;
+            anNode = anNode.Parent as AlfaExplNode;
         }
 
         return null;
@@ -1006,7 +1006,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// Gets the object associated to the node with its tag content.
     /// </summary>
     /// <param name="aNode">Selected node.</param>
-    public override void SetPropertyGridObject(TorlafenExplNode aNode)
+    public override void SetPropertyGridObject(AlfaExplNode aNode)
     {
         // GridChanged is raised even when no descriptor is shown, so the client clears a grid left
         // from an earlier selection.
@@ -1025,82 +1025,82 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // the current object.
         designInfo.DiagramManager = dm;
         
-        if (aNode.Tag is TorlafenNodeGroup)
+        if (aNode.Tag is AlfaNodeGroup)
         {
-            TorlafenNodeGroup nGroup = aNode.Tag as TorlafenNodeGroup;
+            AlfaNodeGroup nGroup = aNode.Tag as AlfaNodeGroup;
 
-            TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+            AlfaDiagramDescription dDef = GetParentDescription(aNode);
             if (dDef != null)
             {
                 designInfo.DiagramDef = dDef;
 
-                TorlafenDiagramDefNodeGroupDescriptor descriptor = new TorlafenDiagramDefNodeGroupDescriptor(grid, nGroup, designInfo);
+                AlfaDiagramDefNodeGroupDescriptor descriptor = new AlfaDiagramDefNodeGroupDescriptor(grid, nGroup, designInfo);
                 grid.SelectedObject = descriptor;
                 descriptor.OnMemberChangeEvent += OnNodeChanged;
                 descriptor.OnMethodChangeEvent += OnNodeMethodChanged;
             }
         }
-        else if (aNode.Tag is TorlafenDiagramDescription)
+        else if (aNode.Tag is AlfaDiagramDescription)
         {
-            TorlafenDiagramDescription dDef = (TorlafenDiagramDescription)aNode.Tag;
+            AlfaDiagramDescription dDef = (AlfaDiagramDescription)aNode.Tag;
 
-            TorlafenDiagramDefDescriptor descriptor = new TorlafenDiagramDefDescriptor(grid, dDef, designInfo);
+            AlfaDiagramDefDescriptor descriptor = new AlfaDiagramDefDescriptor(grid, dDef, designInfo);
             grid.SelectedObject = descriptor;
             descriptor.OnMemberChangeEvent += OnNodeChanged;
             descriptor.OnMethodChangeEvent += OnNodeMethodChanged;
         }
-        else if (aNode.Tag is TorlafenNodeDescription)
+        else if (aNode.Tag is AlfaNodeDescription)
         {
-            TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+            AlfaDiagramDescription dDef = GetParentDescription(aNode);
             if (dDef != null)
             {
                 designInfo.DiagramDef = dDef;
 
-                TorlafenNodeDescription nDesc = (TorlafenNodeDescription)aNode.Tag;
+                AlfaNodeDescription nDesc = (AlfaNodeDescription)aNode.Tag;
 
-                TorlafenDiagramDefNodeDescriptor descriptor = new TorlafenDiagramDefNodeDescriptor(grid, nDesc, designInfo);
+                AlfaDiagramDefNodeDescriptor descriptor = new AlfaDiagramDefNodeDescriptor(grid, nDesc, designInfo);
                 grid.SelectedObject = descriptor;
                 descriptor.OnMemberChangeEvent += OnNodeChanged;
                 descriptor.OnMethodChangeEvent += OnNodeMethodChanged;
             }
         }
-        else if (aNode.Tag is TorlafenConnectionDescription)
+        else if (aNode.Tag is AlfaConnectionDescription)
         {
-            TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+            AlfaDiagramDescription dDef = GetParentDescription(aNode);
             if (dDef != null)
             {
                 designInfo.DiagramDef = dDef;
 
-                TorlafenConnectionDescription cDesc = (TorlafenConnectionDescription)aNode.Tag;
+                AlfaConnectionDescription cDesc = (AlfaConnectionDescription)aNode.Tag;
 
-                TorlafenDiagramDefConnectionDescriptor descriptor = new TorlafenDiagramDefConnectionDescriptor(grid, cDesc, designInfo);
+                AlfaDiagramDefConnectionDescriptor descriptor = new AlfaDiagramDefConnectionDescriptor(grid, cDesc, designInfo);
                 grid.SelectedObject = descriptor;
                 descriptor.OnMemberChangeEvent += OnNodeChanged;
                 descriptor.OnMethodChangeEvent += OnNodeMethodChanged;
             }
         }
-        else if (aNode.Tag is TorlafenButtonDescription)
+        else if (aNode.Tag is AlfaButtonDescription)
         {
-            TorlafenButtonDescription bDesc = (TorlafenButtonDescription)aNode.Tag;
+            AlfaButtonDescription bDesc = (AlfaButtonDescription)aNode.Tag;
 
-            TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+            AlfaDiagramDescription dDef = GetParentDescription(aNode);
             if (dDef != null)
             {
                 designInfo.DiagramDef = dDef;
 
-                TorlafenDiagramDefButtonDescriptor descriptor = null;
+                AlfaDiagramDefButtonDescriptor descriptor = null;
                 // The descriptor class depends on the button type string. Only these three values
                 // are handled here.
                 switch (bDesc.Type)
                 {
                     case "Custom":
-                        descriptor = new TorlafenDiagramDefButtonDescriptor(grid, bDesc, designInfo);
+                        descriptor = new AlfaDiagramDefButtonDescriptor(grid, bDesc, designInfo);
                         break;
                     case "Standard":
-                        descriptor = new TorlafenDiagramDefStdButtonDescriptor(grid, bDesc, designInfo);
+                        descriptor = new AlfaDiagramDefStdButtonDescriptor(grid, bDesc, designInfo);
                         break;
                     case "DesignedShape":
-                        descriptor = new TorlafenDiagramDefDesignedButtonDescriptor(grid, bDesc, designInfo);
+                        descriptor = new AlfaDiagramDefDesignedButtonDescriptor(grid, bDesc, designInfo);
                         break;
                 }
 
@@ -1109,16 +1109,16 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 descriptor.OnMethodChangeEvent += OnNodeMethodChanged;
             }
         }
-        else if (aNode.Tag is TorlafenDiagramQueryDescription)
+        else if (aNode.Tag is AlfaDiagramQueryDescription)
         {
-            TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+            AlfaDiagramDescription dDef = GetParentDescription(aNode);
             if (dDef != null)
             {
                 designInfo.DiagramDef = dDef;
 
-                TorlafenDiagramQueryDescription qDesc = (TorlafenDiagramQueryDescription)aNode.Tag;
+                AlfaDiagramQueryDescription qDesc = (AlfaDiagramQueryDescription)aNode.Tag;
 
-                TorlafenDiagramDefQueryDescriptor descriptor = new TorlafenDiagramDefQueryDescriptor(grid, qDesc, designInfo);
+                AlfaDiagramDefQueryDescriptor descriptor = new AlfaDiagramDefQueryDescriptor(grid, qDesc, designInfo);
                 grid.SelectedObject = descriptor;
                 descriptor.OnMemberChangeEvent += OnNodeChanged;
                 descriptor.OnMethodChangeEvent += OnNodeMethodChanged;
@@ -1126,7 +1126,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
         else if (aNode.Tag is ConnectedDiagramDescription)
         {
-            TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+            AlfaDiagramDescription dDef = GetParentDescription(aNode);
             if (dDef != null)
             {
                 designInfo.DiagramDef = dDef;
@@ -1139,25 +1139,25 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 descriptor.OnMethodChangeEvent += OnNodeMethodChanged;
             }
         }
-        else if (aNode.Tag is TorlafenDiagramGroup)
+        else if (aNode.Tag is AlfaDiagramGroup)
         {
-            TorlafenDiagramGroup obj = (TorlafenDiagramGroup)aNode.Tag;
+            AlfaDiagramGroup obj = (AlfaDiagramGroup)aNode.Tag;
 
-            TorlafenDiagramGroupDescriptor descriptor = new TorlafenDiagramGroupDescriptor(grid, obj, dm);
+            AlfaDiagramGroupDescriptor descriptor = new AlfaDiagramGroupDescriptor(grid, obj, dm);
             grid.SelectedObject = descriptor;
             descriptor.OnMemberChangeEvent += OnNodeChanged;
             descriptor.OnMethodChangeEvent += OnNodeMethodChanged;
         }
-        else if (aNode.Tag is TorlafenDiagram)
+        else if (aNode.Tag is AlfaDiagram)
         {
-            TorlafenDiagram dgObj = (TorlafenDiagram)aNode.Tag;
+            AlfaDiagram dgObj = (AlfaDiagram)aNode.Tag;
 
-            TorlafenDiagramGroup grObj = GetParentGroup(aNode);
+            AlfaDiagramGroup grObj = GetParentGroup(aNode);
             // Diagrams not flagged as toolbox, or with no group found above them, get no property
             // grid.
             if (grObj != null && dgObj.IsToolbox)
             {
-                TorlafenDesignDiagramDescriptor descriptor = new TorlafenDesignDiagramDescriptor(grid, dgObj, grObj);
+                AlfaDesignDiagramDescriptor descriptor = new AlfaDesignDiagramDescriptor(grid, dgObj, grObj);
                 grid.SelectedObject = descriptor;
                 descriptor.OnMemberChangeEvent += OnNodeChanged;
                 descriptor.OnMethodChangeEvent += OnNodeMethodChanged;
@@ -1166,7 +1166,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     }
 
     // DesignInfo - this object can be modofied only in grid construction and only because the state is not serialized
-    private TorlafenDesignDiagramDefInfo designInfo = new TorlafenDesignDiagramDefInfo();
+    private AlfaDesignDiagramDefInfo designInfo = new AlfaDesignDiagramDefInfo();
 
     #endregion
 
@@ -1178,7 +1178,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="sender">Event sender.</param>
     /// <param name="e">Event parameters.</param>
-    public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+    public void OnNodeChanged(object sender, AlfaDEventArgs e)
     {
         // Every property change runs through here. The node text, grid caption and saved changes
         // are kept in step with the edited object, and the tree is rebuilt only for properties
@@ -1186,13 +1186,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         state.Clear();
         state.GridChanged = true;
 
-        TorlafenExplNode aNode = SelectedNode;
-        TorlafenExplNode aPrepNode = aNode;
+        AlfaExplNode aNode = SelectedNode;
+        AlfaExplNode aPrepNode = aNode;
         object aPrepObj = aNode.Tag;
 
-        if (aNode.Tag is TorlafenDiagramDescription)
+        if (aNode.Tag is AlfaDiagramDescription)
         {
-            TorlafenDiagramDescription aaObj = (TorlafenDiagramDescription)aNode.Tag;
+            AlfaDiagramDescription aaObj = (AlfaDiagramDescription)aNode.Tag;
 
             aNode.Text = aaObj.Name;
             grid.Caption = aaObj.Name;
@@ -1218,16 +1218,16 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 state.TreeChanged = true;
             }
         }
-        else if (aNode.Tag is TorlafenDiagramGroup)
+        else if (aNode.Tag is AlfaDiagramGroup)
         {
-            TorlafenDiagramGroup aaObj = (TorlafenDiagramGroup)aNode.Tag;
+            AlfaDiagramGroup aaObj = (AlfaDiagramGroup)aNode.Tag;
 
             aNode.Text = aaObj.Name;
             grid.Caption = aaObj.Name;
         }
-        else if (aNode.Tag is TorlafenDiagram)
+        else if (aNode.Tag is AlfaDiagram)
         {
-            TorlafenDiagram aaObj = (TorlafenDiagram)aNode.Tag;
+            AlfaDiagram aaObj = (AlfaDiagram)aNode.Tag;
 
             if (e.Property.Name == "ItemName")
             {
@@ -1249,32 +1249,32 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
             SetChanges(aaObj);
         }
-        else if (aNode.Tag is TorlafenNodeGroup)
+        else if (aNode.Tag is AlfaNodeGroup)
         {
-            TorlafenNodeGroup aaObj = (TorlafenNodeGroup)aNode.Tag;
+            AlfaNodeGroup aaObj = (AlfaNodeGroup)aNode.Tag;
             aNode.Text = aaObj.ShowName;
             // Child elements have no storage of their own. The owning description is what gets
             // marked as changed.
-            TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+            AlfaDiagramDescription dDef = GetParentDescription(aNode);
             SetChanges(dDef);
         }
-        else if (aNode.Tag is TorlafenDiagramQueryDescription)
+        else if (aNode.Tag is AlfaDiagramQueryDescription)
         {
-            TorlafenDiagramQueryDescription aaObj = (TorlafenDiagramQueryDescription)aNode.Tag;
+            AlfaDiagramQueryDescription aaObj = (AlfaDiagramQueryDescription)aNode.Tag;
             aNode.Text = aaObj.ShowName;
-            TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+            AlfaDiagramDescription dDef = GetParentDescription(aNode);
             SetChanges(dDef);
         }
         else if (aNode.Tag is ConnectedDiagramDescription)
         {
             ConnectedDiagramDescription aaObj = (ConnectedDiagramDescription)aNode.Tag;
             aNode.Text = aaObj.ShowName;
-            TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+            AlfaDiagramDescription dDef = GetParentDescription(aNode);
             SetChanges(dDef);
         }
-        else if (aNode.Tag is TorlafenButtonDescription || aNode.Tag is TorlafenNodeDescription || aNode.Tag is TorlafenConnectionDescription)
+        else if (aNode.Tag is AlfaButtonDescription || aNode.Tag is AlfaNodeDescription || aNode.Tag is AlfaConnectionDescription)
         {
-            TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+            AlfaDiagramDescription dDef = GetParentDescription(aNode);
             SetChanges(dDef);
             // aPrepObj is the node's own tag here, so this refreshes text and picture from the
             // edited object.
@@ -1291,17 +1291,17 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="sender">Event sender.</param>
     /// <param name="e">Event parameters.</param>
-    public void OnNodeMethodChanged(object sender, TorlafenDEventArgs e)
+    public void OnNodeMethodChanged(object sender, AlfaDEventArgs e)
     {
         // Method calls mark only diagrams as changed. For any other tag type this only clears the
         // state.
         state.Clear();
         state.GridChanged = true;
 
-        TorlafenExplNode aNode = SelectedNode;
-        if (aNode.Tag is TorlafenDiagram)
+        AlfaExplNode aNode = SelectedNode;
+        if (aNode.Tag is AlfaDiagram)
         {
-            TorlafenDiagram aaObj = aNode.Tag as TorlafenDiagram;
+            AlfaDiagram aaObj = aNode.Tag as AlfaDiagram;
             SetChanges(aaObj);
         }
     }
@@ -1317,7 +1317,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="aMenu"></param>
     /// <param name="aNode"></param>
-    public void FillContextMenu(PrideRen.Expand.WebDesignerMenu aMenu, TorlafenExplNode aNode)
+    public void FillContextMenu(PrideRen.Expand.WebDesignerMenu aMenu, AlfaExplNode aNode)
     {
         if (aNode == null)
         {
@@ -1333,7 +1333,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         if (aNode.Tag != null && IsDesignMode)
         {
             // Save As is enabled only outside of diagram descriptions.
-            TorlafenDiagramDescription dodef = GetParentDescription(aNode);
+            AlfaDiagramDescription dodef = GetParentDescription(aNode);
             if (dodef == null) 
             {
                 menuEntry = aMenu.AddItem(Tr.Translate("Save As..."), "CmSaveAs");
@@ -1375,7 +1375,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="aMenu">Rda menu.</param>
     /// <param name="aNode">Explorer node.</param>
-    public void FillObjectContextMenu(PrideRen.Expand.WebDesignerMenu aMenu, TorlafenExplNode aNode)
+    public void FillObjectContextMenu(PrideRen.Expand.WebDesignerMenu aMenu, AlfaExplNode aNode)
     {
         object obj = aNode.Tag;
 
@@ -1430,7 +1430,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
         else
         {
-            TorlafenDiagramGroup dgGr = obj as TorlafenDiagramGroup;
+            AlfaDiagramGroup dgGr = obj as AlfaDiagramGroup;
             if (dgGr != null)
             {
                 // The group is recognised by its literal name, "CustomItems". It has to stay the
@@ -1444,22 +1444,22 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                     aMenu.AddItem(Tr.Translate("New Item"), "CmNewDiagram");
                 }
             }
-            else if (obj is TorlafenDiagram)
+            else if (obj is AlfaDiagram)
             {
                 aMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                 aMenu.AddSeparator();
                 aMenu.AddItem(Tr.Translate("Design Diagram Item Template") + "...", "CmEditItem");
             }
-            else if (obj is TorlafenDiagramDescription)
+            else if (obj is AlfaDiagramDescription)
             {
                 aMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                 aMenu.AddSeparator();
             }
-            else if (obj is TorlafenNodeDescriptionArray)
+            else if (obj is AlfaNodeDescriptionArray)
             {
                 aMenu.AddItem(Tr.Translate("New Node") + "...", "CmNewNode");
             }
-            else if (obj is TorlafenConnectionDescriptionArray)
+            else if (obj is AlfaConnectionDescriptionArray)
             {
                 // A connection is created in two steps: first pick the source class, then the
                 // target class. See CmNewConFromClass.
@@ -1469,11 +1469,11 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             {
                 aMenu.AddItem(Tr.Translate("New Toolbox Item") + "...", "CmNewCustomButton");
             }
-            else if (obj is TorlafenButtonDescriptionArray)
+            else if (obj is AlfaButtonDescriptionArray)
             {
                 aMenu.AddItem(Tr.Translate("New Shape") + "...", "CmNewStandardButton");
             }
-            else if (obj is TorlafenDiagramQueryDescriptionArray)
+            else if (obj is AlfaDiagramQueryDescriptionArray)
             {
                 aMenu.AddItem(Tr.Translate("New Default Objects Query"), "CmNewDiagramQuery");
             }
@@ -1481,7 +1481,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             {
                 aMenu.AddItem(Tr.Translate("New Connected Diagram"), "CmNewConnectedDiagram");
             }
-            else if (obj is TorlafenNodeDescription)
+            else if (obj is AlfaNodeDescription)
             {
                 aMenu.AddItem(Tr.Translate("New Node Group"), "CmNewNodeGroup");
             }
@@ -1492,7 +1492,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// Determines whether the cut entry can be created for a node.
     /// </summary>
     /// <param name="aNode">Explorer node.</param>
-    public bool CanCreateCutEntry(TorlafenExplNode aNode)
+    public bool CanCreateCutEntry(AlfaExplNode aNode)
     {
         // String tags mark structural folders, so folders can never be cut, copied or deleted.
         if (aNode.Tag != null && !(aNode.Tag is string))
@@ -1507,7 +1507,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// Determines whether the copy entry can be created for a node.
     /// </summary>
     /// <param name="aNode">Explorer node.</param>
-    public bool CanCreateCopyEntry(TorlafenExplNode aNode)
+    public bool CanCreateCopyEntry(AlfaExplNode aNode)
     {
         if (aNode.Tag != null && !(aNode.Tag is string))
         {
@@ -1521,7 +1521,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// Determines whether the delete entry can be created for a node.
     /// </summary>
     /// <param name="aNode">Explorer node.</param>
-    public bool CanCreateDeleteEntry(TorlafenExplNode aNode)
+    public bool CanCreateDeleteEntry(AlfaExplNode aNode)
     {
         if (aNode.Tag != null && !(aNode.Tag is string))
         {
@@ -1535,7 +1535,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// Determines whether the paste entry can be created for a node.
     /// </summary>
     /// <param name="aNode">Explorer node.</param>
-    public bool CanCreatePasteEntry(TorlafenExplNode aNode)
+    public bool CanCreatePasteEntry(AlfaExplNode aNode)
     {
         // Paste is never offered on the Toolbox Items folder or on a standard shape. Everywhere
         // else it depends only on the clipboard being non-blank, not on what the clipboard
@@ -1545,7 +1545,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             return false;
         }
 
-        if (aNode.Tag is TorlafenButtonDescription && ((TorlafenButtonDescription)aNode.Tag).IsStandard)
+        if (aNode.Tag is AlfaButtonDescription && ((AlfaButtonDescription)aNode.Tag).IsStandard)
         {
             return false;
         }
@@ -1578,64 +1578,64 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // prompt.
         if (aCmd == "CmDelete")
         {
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
             object obj = node.Tag;
 
-            TorlafenDiagramGroup group = obj as TorlafenDiagramGroup;
+            AlfaDiagramGroup group = obj as AlfaDiagramGroup;
             if (group != null)
             {
                 return String.Format(Tr.Translate("The diagram group '{0}' and all its diagrams will be irrevocably deleted. Are you sure to delete the diagram group?"), group.Name);
             }
 
-            TorlafenDiagram diag = obj as TorlafenDiagram;
+            AlfaDiagram diag = obj as AlfaDiagram;
             if (diag != null)
             {
                 return String.Format(Tr.Translate("The diagram '{0}' will be irrevocably deleted. Are you sure that you want to delete the diagram?"), diag.Name);
             }
 
-            TorlafenDiagramDescription dDesc = obj as TorlafenDiagramDescription;
+            AlfaDiagramDescription dDesc = obj as AlfaDiagramDescription;
             if (dDesc != null)
             {
                 return String.Format(Tr.Translate("The diagram description '{0}' will be irrevocably deleted. Are you sure that you want to delete the diagram description?"), dDesc.Name);
             }
 
-            TorlafenNodeDescription nDesc = obj as TorlafenNodeDescription;
+            AlfaNodeDescription nDesc = obj as AlfaNodeDescription;
             if (nDesc != null)
             {
                 return String.Format(Tr.Translate("The node description '{0}' will be irrevocably deleted. Are you sure that you want to delete the node description?"), nDesc.ShowName);
             }
 
-            TorlafenNodeGroup nGroup = obj as TorlafenNodeGroup;
+            AlfaNodeGroup nGroup = obj as AlfaNodeGroup;
             if (nGroup != null)
             {
                 return String.Format(Tr.Translate("The node group description '{0}' will be irrevocably deleted. Are you sure that you want to delete the node group description?"), nGroup.ShowName);
             }
 
-            if (obj is TorlafenNodeDescriptionArray)
+            if (obj is AlfaNodeDescriptionArray)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 // This relies on the collection node sitting under a description.
                 // GetParentDescription returning null there would throw.
                 return String.Format(Tr.Translate("All node descriptions in '{0}' will be irrevocably deleted. Are you sure that you want to delete node descriptions?"), dDef.ShowName);
             }
 
-            TorlafenConnectionDescription coDesc = obj as TorlafenConnectionDescription;
+            AlfaConnectionDescription coDesc = obj as AlfaConnectionDescription;
             if (coDesc != null)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 return String.Format(Tr.Translate("The connection description '{0}' will be irrevocably deleted. Are you sure that you want to delete the connection description?"), coDesc.ShowName);
             }
 
-            if (obj is TorlafenConnectionDescriptionArray)
+            if (obj is AlfaConnectionDescriptionArray)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 return String.Format(Tr.Translate("All connection descriptions in '{0}' will be irrevocably deleted. Are you sure that you want to delete connection descriptions?"), dDef.ShowName);
             }
 
-            TorlafenButtonDescription bnDesc = obj as TorlafenButtonDescription;
+            AlfaButtonDescription bnDesc = obj as AlfaButtonDescription;
             if (bnDesc != null)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 string ttEntry = String.Format(Tr.Translate("The button description '{0}' will be irrevocably deleted. Are you sure that you want to delete the button description?"), bnDesc.ShowName);
                 // Button descriptions that are neither standard nor designed shapes are toolbox
                 // items and get the toolbox wording.
@@ -1648,39 +1648,39 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
             if (obj is CustomButtonDescriptionArray)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 return String.Format(Tr.Translate("All toolbox item descriptions in '{0}' will be irrevocably deleted. Are you sure that you want to delete toolbox item descriptions?"), dDef.ShowName);
             }
 
-            if (obj is TorlafenButtonDescriptionArray)
+            if (obj is AlfaButtonDescriptionArray)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 return String.Format(Tr.Translate("All button descriptions in '{0}' will be irrevocably deleted. Are you sure that you want to delete button descriptions?"), dDef.ShowName);
             }
 
-            TorlafenDiagramQueryDescription quDesc = obj as TorlafenDiagramQueryDescription;
+            AlfaDiagramQueryDescription quDesc = obj as AlfaDiagramQueryDescription;
             if (quDesc != null)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 return String.Format(Tr.Translate("The query description '{0}' will be irrevocably deleted. Are you sure that you want to delete the query description?"), quDesc.ShowName);
             }
 
-            if (obj is TorlafenDiagramQueryDescriptionArray)
+            if (obj is AlfaDiagramQueryDescriptionArray)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 return String.Format(Tr.Translate("All query descriptions in '{0}' will be irrevocably deleted. Are you sure that you want to delete query descriptions?"), dDef.ShowName);
             }
 
             ConnectedDiagramDescription cdDesc = obj as ConnectedDiagramDescription;
             if (cdDesc != null)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 return String.Format(Tr.Translate("The connected diagram description '{0}' will be irrevocably deleted. Are you sure that you want to delete the query description?"), cdDesc.ShowName);
             }
 
             if (obj is ConnectedDiagramDescriptionArray)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 return String.Format(Tr.Translate("All connected diagram descriptions in '{0}' will be irrevocably deleted. Are you sure that you want to delete query descriptions?"), dDef.ShowName);
             }
         }
@@ -1693,12 +1693,12 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     private void CeDelete(PrideRen.Expand.WebDesignerMenuItem anItem)
     {
-        TorlafenExplNode selNode = SelectedNode;
+        AlfaExplNode selNode = SelectedNode;
 
         // In design-light mode only objects with Application accessibility can be deleted.
-        if (IsDesignLightMode && selNode.Tag is ITorlafenDesignLightInfo)
+        if (IsDesignLightMode && selNode.Tag is IAlfaDesignLightInfo)
         {
-            anItem.Enabled = (((ITorlafenDesignLightInfo)selNode.Tag).Accessibility == TorlafenAccessibility.Application);
+            anItem.Enabled = (((IAlfaDesignLightInfo)selNode.Tag).Accessibility == AlfaAccessibility.Application);
         }
 
         // Delete command is not enabled when this is the node Custom Diagram Item Templates.
@@ -1718,13 +1718,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         CeDelete(anItem);
         if (anItem.Enabled)
         {
-            TorlafenExplNode selNode = SelectedNode;
+            AlfaExplNode selNode = SelectedNode;
             if (selNode == null)
             {
                 return;
             }
 
-            if (selNode.Tag is TorlafenDiagramGroup)
+            if (selNode.Tag is AlfaDiagramGroup)
             {
                 anItem.Enabled = false;
             }
@@ -1739,13 +1739,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // Copy is enabled for everything except diagram groups, even where delete is disabled.
         anItem.Enabled = true;
 
-        TorlafenExplNode selNode = SelectedNode;
+        AlfaExplNode selNode = SelectedNode;
         if (selNode == null)
         {
             return;
         }
 
-        if (selNode.Tag is TorlafenDiagramGroup)
+        if (selNode.Tag is AlfaDiagramGroup)
         {
             anItem.Enabled = false;
         }
@@ -1780,7 +1780,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         try
         {
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
 
             if (node == null || node.Tag is string)
             {
@@ -1791,9 +1791,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
             // Only objects that serialise themselves reach the clipboard. Others are silently
             // ignored, and the clipboard keeps its previous content.
-            if (tag is ITorlafenXmlSerializable)
+            if (tag is IAlfaXmlSerializable)
             {
-                string aResult = GetObjectXml((ITorlafenXmlSerializable)tag);
+                string aResult = GetObjectXml((IAlfaXmlSerializable)tag);
                 ms.ExpandManager.Clipboard = aResult;
             }
         }
@@ -1811,7 +1811,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     private void CmCut(PrideRen.PresentationEvent ev)
     {
         state.Clear();
-        TorlafenExplNode selNode = SelectedNode;
+        AlfaExplNode selNode = SelectedNode;
         if (selNode == null || selNode.Tag == null)
         {
             return;
@@ -1838,14 +1838,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         try
         {
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
 
             // Every single-object branch below removes the node from this parent and selects it.
             // For a top-level node this is the section folder.
-            TorlafenExplNode pNode = SelectedNode.Parent as TorlafenExplNode;
+            AlfaExplNode pNode = SelectedNode.Parent as AlfaExplNode;
 
             object obj = node.Tag;
-            TorlafenDiagramGroup group = obj as TorlafenDiagramGroup;
+            AlfaDiagramGroup group = obj as AlfaDiagramGroup;
             if (group != null)
             {
                 // A group is removed together with its diagrams, which matches the confirmation
@@ -1857,7 +1857,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 return;
             }
 
-            TorlafenDiagram diag = obj as TorlafenDiagram;
+            AlfaDiagram diag = obj as AlfaDiagram;
             if (diag != null)
             {
                 dm.RemoveDiagram(diag);
@@ -1867,7 +1867,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 return;
             }
 
-            TorlafenDiagramDescription dDesc = obj as TorlafenDiagramDescription;
+            AlfaDiagramDescription dDesc = obj as AlfaDiagramDescription;
             if (dDesc != null)
             {
                 dm.RemoveDiagramDef(dDesc);
@@ -1877,10 +1877,10 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 return;
             }
 
-            TorlafenNodeDescription nDesc = obj as TorlafenNodeDescription;
+            AlfaNodeDescription nDesc = obj as AlfaNodeDescription;
             if (nDesc != null)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 dDef.Nodes.Remove(nDesc);
                 SetChanges(dDef);
                 pNode.Nodes.Remove(node);
@@ -1890,22 +1890,22 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
             // Deleting a category node empties the collection and its child nodes. The category
             // node itself stays, because every description always shows all six.
-            if (obj is TorlafenNodeDescriptionArray)
+            if (obj is AlfaNodeDescriptionArray)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 dDef.Nodes.Clear();
                 SetChanges(dDef);
                 node.Nodes.Clear();
                 return;
             }
 
-            TorlafenNodeGroup nGroup = obj as TorlafenNodeGroup;
+            AlfaNodeGroup nGroup = obj as AlfaNodeGroup;
             if (nGroup != null)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 // A node group's owning node description is its direct tree parent. This relies on
                 // node groups only ever being built under node description nodes.
-                TorlafenNodeDescription nd = node.Parent.Tag as TorlafenNodeDescription;
+                AlfaNodeDescription nd = node.Parent.Tag as AlfaNodeDescription;
                 nd.Groups.Remove(nGroup);
                 SetChanges(dDef);
                 pNode.Nodes.Remove(node);
@@ -1913,10 +1913,10 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 return;
             }
 
-            TorlafenConnectionDescription coDesc = obj as TorlafenConnectionDescription;
+            AlfaConnectionDescription coDesc = obj as AlfaConnectionDescription;
             if (coDesc != null)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 dDef.Connections.Remove(coDesc);
                 SetChanges(dDef);
                 pNode.Nodes.Remove(node);
@@ -1924,19 +1924,19 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 return;
             }
 
-            if (obj is TorlafenConnectionDescriptionArray)
+            if (obj is AlfaConnectionDescriptionArray)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 dDef.Connections.Clear();
                 SetChanges(dDef);
                 node.Nodes.Clear();
                 return;
             }
 
-            TorlafenButtonDescription bnDesc = obj as TorlafenButtonDescription;
+            AlfaButtonDescription bnDesc = obj as AlfaButtonDescription;
             if (bnDesc != null)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 // Which collection holds the button follows the same flags used to build the tree.
                 // This must stay in step with CreateToolboxItemDescriptions and
                 // CreateButtonDescriptions.
@@ -1956,26 +1956,26 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
             if (obj is CustomButtonDescriptionArray)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 dDef.CustomButtons.Clear();
                 SetChanges(dDef);
                 node.Nodes.Clear();
                 return;
             }
 
-            if (obj is TorlafenButtonDescriptionArray)
+            if (obj is AlfaButtonDescriptionArray)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 dDef.Buttons.Clear();
                 SetChanges(dDef);
                 node.Nodes.Clear();
                 return;
             }
 
-            TorlafenDiagramQueryDescription quDesc = obj as TorlafenDiagramQueryDescription;
+            AlfaDiagramQueryDescription quDesc = obj as AlfaDiagramQueryDescription;
             if (quDesc != null)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 dDef.Queries.Remove(quDesc);
                 SetChanges(dDef);
                 pNode.Nodes.Remove(node);
@@ -1983,9 +1983,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 return;
             }
 
-            if (obj is TorlafenDiagramQueryDescriptionArray)
+            if (obj is AlfaDiagramQueryDescriptionArray)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 dDef.Queries.Clear();
                 SetChanges(dDef);
                 node.Nodes.Clear();
@@ -1995,7 +1995,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             ConnectedDiagramDescription cdDesc = obj as ConnectedDiagramDescription;
             if (cdDesc != null)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 dDef.ConnectedDiagrams.Remove(cdDesc);
                 SetChanges(dDef);
                 pNode.Nodes.Remove(node);
@@ -2005,7 +2005,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
             if (obj is ConnectedDiagramDescriptionArray)
             {
-                TorlafenDiagramDescription dDef = GetParentDescription(node);
+                AlfaDiagramDescription dDef = GetParentDescription(node);
                 dDef.ConnectedDiagrams.Clear();
                 SetChanges(dDef);
                 node.Nodes.Clear();
@@ -2028,7 +2028,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         state.Clear();
         try
         {
-            TorlafenViewManager vManager = ms.ViewManager;
+            AlfaViewManager vManager = ms.ViewManager;
 
             // Clear the current live diagram models.
             vManager.Clear();
@@ -2045,7 +2045,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
             SetChanges(null);
 
-            TorlafenExplNode node = root;
+            AlfaExplNode node = root;
             SelectNode(node);
             node.IsExpanded = true;
             node.EnsureVisible();
@@ -2069,7 +2069,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         try
         {
             // Get the diagram manager as a view manager.
-            TorlafenViewManager vMggg = ms.ViewManager;
+            AlfaViewManager vMggg = ms.ViewManager;
             int mrgCnt = 0;
 
             // Read diagram models form a selected tree of files.
@@ -2077,7 +2077,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             {
                 // Each file is read into its own temporary manager and then merged, so one file's
                 // content does not overwrite what earlier files added.
-                TorlafenViewManager vMgg = new TorlafenViewManager(ModelSource);
+                AlfaViewManager vMgg = new AlfaViewManager(ModelSource);
                 XmlTextReader rrd = new XmlTextReader(new StreamReader(streams[i], Encoding.UTF8));
                 rrd.XmlResolver = null;
                 vMgg.ReadXml(rrd);
@@ -2094,7 +2094,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             if (mrgCnt > 0)
             {
                 RescanTree(null);
-                TorlafenExplNode node = root;
+                AlfaExplNode node = root;
                 SelectNode(node);
                 node.IsExpanded = true;
                 node.EnsureVisible();
@@ -2121,7 +2121,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             return;
         }
 
-        TorlafenXmlWriter xmlFile = null;
+        AlfaXmlWriter xmlFile = null;
 
         try
         {
@@ -2131,15 +2131,15 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // allowed.
             if (aTimeStamp == DateTime.MinValue || aTimeStamp > DateTime.Today)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Invalid Date"));
+                throw new AlfaSolutionException(Tr.Translate("Invalid Date"));
             }
 
-            TorlafenViewManager viewManager = ModelSource.ViewManager;
+            AlfaViewManager viewManager = ModelSource.ViewManager;
 
             // Read tehe changed live diagram models.
             IxviDexInfoFilter aInfoFilter = new IxviDexInfoFilter();
             aInfoFilter.UpdatedAfter = aTimeStamp;
-            TorlafenObjectArray viewObjects = viewManager.GetChangedObjectsByFilter(aInfoFilter);
+            AlfaObjectArray viewObjects = viewManager.GetChangedObjectsByFilter(aInfoFilter);
             if (viewObjects.Count == 0)
             {
                 state.InfoMessage = Tr.Translate("No changes have been found.");
@@ -2150,25 +2150,25 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // "07_11_" followed by the four-digit year.
             string dStr = aTimeStamp.Day.ToString("D2") + "_" + aTimeStamp.Month.ToString("D2") + "_" + aTimeStamp.Year.ToString();
             string fileName = "DiagramModel_Changes_" + dStr + ".xml";
-            fileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, fileName);
+            fileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, fileName);
             // The file is registered as temporary before it is written, so it is tracked even if
             // writing fails.
             TmpFiles.Add(fileName);
 
             // Save as result the result file of the save operation.
-            TorlafenButton aButton = new TorlafenButton(ButtonOperation.Save);
-            ev.ActionInfo = new TorlafenActionInfo(aButton);
+            AlfaButton aButton = new AlfaButton(ButtonOperation.Save);
+            ev.ActionInfo = new AlfaActionInfo(aButton);
             ev.ActionInfo.ResultFile = fileName;
 
             // Make a file the resource files.
-            xmlFile = new TorlafenXmlWriter(fileName, Encoding.UTF8);
+            xmlFile = new AlfaXmlWriter(fileName, Encoding.UTF8);
             xmlFile.WriteStartDocument();
             // This root element name differs from the "TorlafenDiagramModel" root written by Save
             // As.
             xmlFile.WriteStartElement("BriritorDiagramModel");
             for (int i = 0; i < viewObjects.Count; i++)
             {
-                ((TorlafenObjectDef)viewObjects[i]).WriteXml(xmlFile);
+                ((AlfaObjectDef)viewObjects[i]).WriteXml(xmlFile);
             }
 
             xmlFile.WriteEndElement();
@@ -2203,8 +2203,8 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         try
         {
-            TorlafenViewManager viewManager = ModelSource.ViewManager;
-            TorlafenExplNode selNode = SelectedNode;
+            AlfaViewManager viewManager = ModelSource.ViewManager;
+            AlfaExplNode selNode = SelectedNode;
             IDefAttributes defObj = null;
             // Usage is looked up only for objects that expose definition attributes. Any other
             // selection does nothing, with no message.
@@ -2217,10 +2217,10 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             {
                 List<IDefAttributes> defObjLst = new List<IDefAttributes>();
                 defObjLst.Add(defObj);
-                TorlafenMMAnalyzer analyzer = new TorlafenMMAnalyzer(ms);
+                AlfaMMAnalyzer analyzer = new AlfaMMAnalyzer(ms);
                 analyzer.GetObjectsUsage("", defObjLst);
 
-                if (!TorlafenDataSet.IsNullOrEmpty(analyzer.UsageDataSet))
+                if (!AlfaDataSet.IsNullOrEmpty(analyzer.UsageDataSet))
                 {
                     state.ReportDataSet = analyzer.UsageDataSet;
                 }
@@ -2271,21 +2271,21 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
         else
         {
-            TorlafenDiagramDescription dcObj = aNodeTag as TorlafenDiagramDescription;
+            AlfaDiagramDescription dcObj = aNodeTag as AlfaDiagramDescription;
             if (dcObj != null)
             {
                 fName = "Def-" + dcObj.Name;
             }
             else
             {
-                TorlafenDiagramGroup dgObj = aNodeTag as TorlafenDiagramGroup;
+                AlfaDiagramGroup dgObj = aNodeTag as AlfaDiagramGroup;
                 if (dgObj != null)
                 {
                     fName = "Group-" + dgObj.Name;
                 }
                 else
                 {
-                    TorlafenDiagram diagObj = aNodeTag as TorlafenDiagram;
+                    AlfaDiagram diagObj = aNodeTag as AlfaDiagram;
                     if (diagObj != null)
                     {
                         fName = "Item-" + diagObj.Name;
@@ -2301,13 +2301,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// The export content depends on the node's tag in the same way as GetFileName. The writer is
     /// closed even when writing fails, so the file handle is not left open.
     /// </summary>
-    public static void WriteObjectXmlDocument(TorlafenDiagramManager dm, string aFileName, object aNodeTag, string aNodeText)
+    public static void WriteObjectXmlDocument(AlfaDiagramManager dm, string aFileName, object aNodeTag, string aNodeText)
     {
-        TorlafenXmlWriter xmlWriter = null;
+        AlfaXmlWriter xmlWriter = null;
 
         try
         {
-            xmlWriter = new TorlafenXmlWriter(aFileName, Encoding.UTF8);
+            xmlWriter = new AlfaXmlWriter(aFileName, Encoding.UTF8);
 
             string aTag = aNodeTag as string;
             if (aTag != null)
@@ -2335,21 +2335,21 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
             else
             {
-                TorlafenDiagramDescription dcObj = aNodeTag as TorlafenDiagramDescription;
+                AlfaDiagramDescription dcObj = aNodeTag as AlfaDiagramDescription;
                 if (dcObj != null)
                 {
                     WriteDescriptionXmlDocument(xmlWriter, dcObj);
                 }
                 else
                 {
-                    TorlafenDiagramGroup dgObj = aNodeTag as TorlafenDiagramGroup;
+                    AlfaDiagramGroup dgObj = aNodeTag as AlfaDiagramGroup;
                     if (dgObj != null)
                     {
                         WriteDiagramGroupXmlDocument(xmlWriter, dgObj);
                     }
                     else
                     {
-                        TorlafenDiagram diagObj = aNodeTag as TorlafenDiagram;
+                        AlfaDiagram diagObj = aNodeTag as AlfaDiagram;
                         if (diagObj != null)
                         {
                             WriteDiagramXmlDocument(xmlWriter, diagObj);
@@ -2369,14 +2369,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
     #region Writer helpers
 
-    private static void WriteAllObjectsXmlDocument(TorlafenXmlWriter writer, TorlafenDiagramManager dm)
+    private static void WriteAllObjectsXmlDocument(AlfaXmlWriter writer, AlfaDiagramManager dm)
     {
         writer.WriteStartDocument();
 
-        writer.WriteStartElement("TorlafenDiagramModel");
+        writer.WriteStartElement("AlfaDiagramModel");
 
         // write definitions
-        foreach (TorlafenDiagramDescription dd in dm.DiagramDefs)
+        foreach (AlfaDiagramDescription dd in dm.DiagramDefs)
         {
             dd.WriteXml(writer);
         }
@@ -2384,7 +2384,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // write all toolbox items (including added )
         for (int i = 0; i < dm.Groups.Count; i++)
         {
-            TorlafenDiagramGroup gr = dm.Groups[i];
+            AlfaDiagramGroup gr = dm.Groups[i];
             // Only groups flagged as toolbox are exported, each followed by its own diagrams, so a
             // reader sees a group before its items.
             if (gr.Toolbox)
@@ -2401,9 +2401,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         writer.WriteEndDocument();
     }
 
-    private static void WriteDescriptionsXmlDocument(TorlafenXmlWriter writer, TorlafenDiagramManager dm, string aGroup)
+    private static void WriteDescriptionsXmlDocument(AlfaXmlWriter writer, AlfaDiagramManager dm, string aGroup)
     {
-        TorlafenDiagramDescriptionArray ddArray;
+        AlfaDiagramDescriptionArray ddArray;
         if (aGroup != null)
         {
             // A group name that is not in the dictionary writes nothing, so the file stays empty
@@ -2420,9 +2420,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         writer.WriteStartDocument();
 
-        writer.WriteStartElement("TorlafenDiagramModel");
+        writer.WriteStartElement("AlfaDiagramModel");
 
-        foreach (TorlafenDiagramDescription dd in ddArray)
+        foreach (AlfaDiagramDescription dd in ddArray)
         {
             dd.WriteXml(writer);
         }
@@ -2431,16 +2431,16 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         writer.WriteEndDocument();
     }
 
-    private static void WriteAllToolboxItemsXmlDocument(TorlafenXmlWriter writer, TorlafenDiagramManager dm)
+    private static void WriteAllToolboxItemsXmlDocument(AlfaXmlWriter writer, AlfaDiagramManager dm)
     {
         writer.WriteStartDocument();
 
-        writer.WriteStartElement("TorlafenDiagramModel");
+        writer.WriteStartElement("AlfaDiagramModel");
 
         // write all toolbox items (including added )
         for (int i = 0; i < dm.Groups.Count; i++)
         {
-            TorlafenDiagramGroup gr = dm.Groups[i];
+            AlfaDiagramGroup gr = dm.Groups[i];
             if (gr.Toolbox)
             {
                 gr.WriteXml(writer);
@@ -2455,9 +2455,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         writer.WriteEndDocument();
     }
 
-    private static void WriteToolboxItemsXmlDocument(TorlafenXmlWriter writer, TorlafenDiagramManager dm, string aDesignGroup)
+    private static void WriteToolboxItemsXmlDocument(AlfaXmlWriter writer, AlfaDiagramManager dm, string aDesignGroup)
     {
-        TorlafenDiagramArray diags = null;
+        AlfaDiagramArray diags = null;
 
         // Without a design group nothing is written. Toolbox export by design group always needs
         // the folder text.
@@ -2475,9 +2475,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         writer.WriteStartDocument();
 
-        writer.WriteStartElement("TorlafenDiagramModel");
+        writer.WriteStartElement("AlfaDiagramModel");
 
-        foreach (TorlafenDiagram diag in diags)
+        foreach (AlfaDiagram diag in diags)
         {
             diag.WriteXml(writer);
         }
@@ -2486,11 +2486,11 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         writer.WriteEndDocument();
     }
 
-    private static void WriteDescriptionXmlDocument(TorlafenXmlWriter writer, TorlafenDiagramDescription obj)
+    private static void WriteDescriptionXmlDocument(AlfaXmlWriter writer, AlfaDiagramDescription obj)
     {
         writer.WriteStartDocument();
 
-        writer.WriteStartElement("TorlafenDiagramModel");
+        writer.WriteStartElement("AlfaDiagramModel");
 
         obj.WriteXml(writer);
 
@@ -2498,11 +2498,11 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         writer.WriteEndDocument();
     }
 
-    private static void WriteDiagramGroupXmlDocument(TorlafenXmlWriter writer, TorlafenDiagramGroup obj)
+    private static void WriteDiagramGroupXmlDocument(AlfaXmlWriter writer, AlfaDiagramGroup obj)
     {
         writer.WriteStartDocument();
 
-        writer.WriteStartElement("TorlafenDiagramModel");
+        writer.WriteStartElement("AlfaDiagramModel");
 
         obj.WriteXml(writer);
         for (int i = 0; i < obj.Diagrams.Count; i++)
@@ -2514,11 +2514,11 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         writer.WriteEndDocument();
     }
 
-    private static void WriteDiagramXmlDocument(TorlafenXmlWriter writer, TorlafenDiagram obj)
+    private static void WriteDiagramXmlDocument(AlfaXmlWriter writer, AlfaDiagram obj)
     {
         writer.WriteStartDocument();
 
-        writer.WriteStartElement("TorlafenDiagramModel");
+        writer.WriteStartElement("AlfaDiagramModel");
 
         obj.WriteXml(writer);
 
@@ -2535,7 +2535,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     private void CmSaveAs(PresentationEvent ev)
     {
         state.Clear();
-        TorlafenExplNode selNode = SelectedNode;
+        AlfaExplNode selNode = SelectedNode;
         if (selNode == null)
         {
             return;
@@ -2549,7 +2549,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // A time part is added to the name, so repeated saves of the same node do not
             // overwrite each other.
             resultFileName = Utils.CreateFileNameWithTime(resultFileName, "xml");
-            resultFileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, resultFileName);
+            resultFileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, resultFileName);
             TmpFiles.Add(resultFileName);
             ev.Result = resultFileName;
 
@@ -2560,9 +2560,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         {
             // Exceptions from other sources are wrapped, so the state always gets a solution
             // exception.
-            if (!(anException is TorlafenSolutionException))
+            if (!(anException is AlfaSolutionException))
             {
-                anException = new TorlafenSolutionException(anException);
+                anException = new AlfaSolutionException(anException);
             }
             state.SetError(anException);
         }
@@ -2587,22 +2587,22 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         try
         {
-            TorlafenExplNode pNode = SelectedNode;
+            AlfaExplNode pNode = SelectedNode;
 
-            TorlafenDiagramManager dm = ms.DiagramManager;
-            TorlafenDiagramGroup grp = pNode.Tag as TorlafenDiagramGroup;
+            AlfaDiagramManager dm = ms.DiagramManager;
+            AlfaDiagramGroup grp = pNode.Tag as AlfaDiagramGroup;
             // The selector's result is read from the "String" value, which PreprocessEvent set up
             // for this command.
             string es = ms.Context.GetStrValue(tmpInstance, "String");
-            TorlafenDiagram diag = CreateCustomItemDiagram(ms, es, grp);
+            AlfaDiagram diag = CreateCustomItemDiagram(ms, es, grp);
 
             if (diag == null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Cannot create custom item"));
+                throw new AlfaSolutionException(Tr.Translate("Cannot create custom item"));
             }
 
             // Let's get read new Custom Template 
-            diag.Accessibility = TorlafenAccessibility.Application;
+            diag.Accessibility = AlfaAccessibility.Application;
             diag.Visibility = Visibility.All;
 
             SetChanges(diag);
@@ -2630,14 +2630,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
         try
         {
-            TorlafenExplNode pNode = SelectedNode;
-            TorlafenDiagramManager dm = ms.DiagramManager;
+            AlfaExplNode pNode = SelectedNode;
+            AlfaDiagramManager dm = ms.DiagramManager;
             // The command is offered only on group nodes, so the tag is expected to be a group
             // here.
-            TorlafenDiagramGroup obj = pNode.Tag as TorlafenDiagramGroup;
-            TorlafenDiagram diag = new TorlafenDiagram(dm, dm.ModelSource);
+            AlfaDiagramGroup obj = pNode.Tag as AlfaDiagramGroup;
+            AlfaDiagram diag = new AlfaDiagram(dm, dm.ModelSource);
 
-            diag.SetStateFlags(TorlafenDiagramState.IsToolbox, true);
+            diag.SetStateFlags(AlfaDiagramState.IsToolbox, true);
             diag.SetToolboxDefaultValues();
 
             string nm = "ToolboxItem";
@@ -2648,7 +2648,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             diag.TechInfo.ChangeTechInfoAsCreated();
             obj.Diagrams.Add(diag);
 
-            diag.Accessibility = TorlafenAccessibility.Public;
+            diag.Accessibility = AlfaAccessibility.Public;
             diag.Visibility = Visibility.All;
 
             SetChanges(diag);
@@ -2677,7 +2677,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         try
         {
-            TorlafenExplNode aNode = SelectedNode;
+            AlfaExplNode aNode = SelectedNode;
             string gr = "";
             // The new definition is placed in the group only when it is created from a group
             // folder. From the root it gets an empty group, meaning ungrouped.
@@ -2686,7 +2686,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 gr = SelectedNode.Text;
             }
 
-            TorlafenDiagramDescription dcObj = new TorlafenDiagramDescription();
+            AlfaDiagramDescription dcObj = new AlfaDiagramDescription();
 
             // The unique name is taken from the manager, so the new definition never clashes with
             // an existing one.
@@ -2728,19 +2728,19 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         try
         {
-            TorlafenExplNode pNode = SelectedNode;
-            TorlafenDiagramManager dm = ms.DiagramManager;
+            AlfaExplNode pNode = SelectedNode;
+            AlfaDiagramManager dm = ms.DiagramManager;
             object tag = pNode.Tag;
             string nName = ms.Context.GetStrValue(tmpInstance, "String");
-            TorlafenDiagramDescription diagDef = CreateCustomDefinition(ms, nName);
+            AlfaDiagramDescription diagDef = CreateCustomDefinition(ms, nName);
 
             if (diagDef == null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Cannot create custom definition"));
+                throw new AlfaSolutionException(Tr.Translate("Cannot create custom definition"));
             }
 
             // Let's get read new Custom Template 
-            diagDef.Accessibility = TorlafenAccessibility.Application;
+            diagDef.Accessibility = AlfaAccessibility.Application;
             diagDef.Visibility = Visibility.All;
 
             diagDef.Group = gr;
@@ -2749,7 +2749,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // The node is added under the selected node. A grouped definition created from the
             // root folder appears at the root until the next rescan.
             CreateDescriptionNode(SelectedNode, diagDef, diagDef);
-            diagDef.Accessibility = TorlafenAccessibility.Application;
+            diagDef.Accessibility = AlfaAccessibility.Application;
             diagDef.Visibility = Visibility.All;
 
             SetChanges(diagDef);
@@ -2763,13 +2763,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
     private void CmNewGroup(PresentationEvent ev)
     {
-        TorlafenExplNode aNode = SelectedNode;
+        AlfaExplNode aNode = SelectedNode;
 
         // A group is created only when the Toolbox Items folder is selected. Any other selection
         // does nothing.
         if (aNode.Tag is string && (string)aNode.Tag == tagToolboxItems)
         {
-            TorlafenDiagramGroup g = new TorlafenDiagramGroup(dm.GetGroupUniqueName("ToolboxGroup"), dm);
+            AlfaDiagramGroup g = new AlfaDiagramGroup(dm.GetGroupUniqueName("ToolboxGroup"), dm);
             // New groups are always toolbox groups, so they appear in the tree and are exported.
             g.Toolbox = true;
             dm.Groups.Add(g);
@@ -2788,13 +2788,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev"></param>
     private void CmNewNode(PresentationEvent ev)
     {
-        TorlafenExplNode aNode = SelectedNode;
+        AlfaExplNode aNode = SelectedNode;
         if (aNode == null)
         {
             return;
         }
 
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         string nodeClass = ms.Context.GetStrValue(tmpInstance, "String");
 
 
@@ -2802,11 +2802,11 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // changed.
         if (dDef.Nodes.Find(nodeClass) != null)
         {
-            TorlafenSolutionException assEx = new TorlafenSolutionException(String.Format(Tr.Translate("Node already exists for selected class '{0}'."), nodeClass));
+            AlfaSolutionException assEx = new AlfaSolutionException(String.Format(Tr.Translate("Node already exists for selected class '{0}'."), nodeClass));
             throw assEx;
         }
 
-        TorlafenNodeDescription sbObj = new TorlafenNodeDescription();
+        AlfaNodeDescription sbObj = new AlfaNodeDescription();
         sbObj.ClassName = nodeClass;
         dDef.Nodes.Add(sbObj);
 
@@ -2820,13 +2820,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
     private void CmNewConFromClass(PresentationEvent ev)
     {
-        TorlafenExplNode aNode = SelectedNode;
+        AlfaExplNode aNode = SelectedNode;
         if (aNode == null)
         {
             return;
         }
 
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         string fromClass = ms.Context.GetStrValue(tmpInstance, "String");
         // The source class is kept in the designer state across the two selector steps.
         // CmNewConnection reads it back.
@@ -2843,16 +2843,16 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
     private void CmNewConnection(PresentationEvent ev)
     {
-        TorlafenExplNode aNode = SelectedNode;
+        AlfaExplNode aNode = SelectedNode;
         if (aNode == null)
         {
             return;
         }
 
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         string toClass = ms.Context.GetStrValue(tmpInstance, "String");
 
-        TorlafenConnectionDescription nObj = new TorlafenConnectionDescription();
+        AlfaConnectionDescription nObj = new AlfaConnectionDescription();
         nObj.FromClass = State.FromClass;
         nObj.ToClass = toClass;
         dDef.Connections.Add(nObj);
@@ -2867,17 +2867,17 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
     private void CmNewStandardButton(PresentationEvent ev)
     {
-        TorlafenExplNode aNode = SelectedNode;
+        AlfaExplNode aNode = SelectedNode;
         if (aNode == null)
         {
             return;
         }
 
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         // The selector may return several comma-separated entries, and each one becomes its own
         // shape.
-        TorlafenStrArray bTmps = new TorlafenStrArray(ms.Context.GetStrValue(tmpInstance, "String"), ',');
-        TorlafenButtonDescription nDesc = null;
+        AlfaStrArray bTmps = new AlfaStrArray(ms.Context.GetStrValue(tmpInstance, "String"), ',');
+        AlfaButtonDescription nDesc = null;
 
         for (int i = 0; i < bTmps.Count; i++)
         {
@@ -2885,8 +2885,8 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // nothing.
             if(dDef.Buttons.FindByName(bTmps[i]) == null)
             {
-                TorlafenButtonDescription nnDesc = new TorlafenButtonDescription();
-                var tupRes = TorlafenDiagramSource.ParseItemSourceString(bTmps[i]);
+                AlfaButtonDescription nnDesc = new AlfaButtonDescription();
+                var tupRes = AlfaDiagramSource.ParseItemSourceString(bTmps[i]);
                 string pckName = tupRes.Item1;
                 string pckItem = tupRes.Item2;
                 // An entry that parses into both a package and an item is a designed shape. It
@@ -2927,16 +2927,16 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">The respective event.</param>
     private void CmNewCustomButton(PresentationEvent ev)
     {
-        TorlafenExplNode aNode = SelectedNode;
+        AlfaExplNode aNode = SelectedNode;
         if (aNode == null)
         {
             return;
         }
 
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         string toolClass = ms.Context.GetStrValue(tmpInstance, "String");
 
-        TorlafenButtonDescription nObj = new TorlafenButtonDescription(toolClass);
+        AlfaButtonDescription nObj = new AlfaButtonDescription(toolClass);
         nObj.IsStandard = false;
         // Each new toolbox item gets a unique name based on "ToolboxItem" within this description.
         nObj.Name = dDef.CustomButtons.GetUniqueName("ToolboxItem");
@@ -2955,17 +2955,17 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">The respective event.</param>
     private void CmNewNodeGroup(PresentationEvent ev)
     {
-        TorlafenExplNode aNode = SelectedNode;
+        AlfaExplNode aNode = SelectedNode;
         if (aNode == null)
         {
             return;
         }
 
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
-        TorlafenNodeDescription nnd = aNode.Tag as TorlafenNodeDescription;
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaNodeDescription nnd = aNode.Tag as AlfaNodeDescription;
 
         // A node group is created for the class of the node description it belongs to.
-        TorlafenNodeGroup nObj = new TorlafenNodeGroup(nnd.ClassName);
+        AlfaNodeGroup nObj = new AlfaNodeGroup(nnd.ClassName);
         nnd.Groups.Add(nObj);
 
         // Create node description node.
@@ -2981,15 +2981,15 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">The respective event.</param>
     private void CmNewDiagramQuery(PresentationEvent ev)
     {
-        TorlafenExplNode aNode = SelectedNode;
+        AlfaExplNode aNode = SelectedNode;
         if (aNode == null)
         {
             return;
         }
 
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
 
-        TorlafenDiagramQueryDescription nObj = new TorlafenDiagramQueryDescription();
+        AlfaDiagramQueryDescription nObj = new AlfaDiagramQueryDescription();
         dDef.Queries.Add(nObj);
 
         // Create diagram query description node.
@@ -3005,13 +3005,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">The respective event.</param>
     private void CmNewConnectedDiagram(PresentationEvent ev)
     {
-        TorlafenExplNode aNode = SelectedNode;
+        AlfaExplNode aNode = SelectedNode;
         if (aNode == null)
         {
             return;
         }
 
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
 
         ConnectedDiagramDescription nObj = new ConnectedDiagramDescription();
         dDef.ConnectedDiagrams.Add(nObj);
@@ -3040,7 +3040,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             return;
         }
 
-        TorlafenExplNode aNode = SelectedNode;
+        AlfaExplNode aNode = SelectedNode;
         if (aNode == null || aNode.Tag == null)
         {
             return;
@@ -3054,42 +3054,42 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             xmlReader.XmlResolver = null;
             object obj = aNode.Tag;
 
-            TorlafenDiagramGroup dGroup = obj as TorlafenDiagramGroup;
+            AlfaDiagramGroup dGroup = obj as AlfaDiagramGroup;
             if (dGroup != null)
             {
                 PasteInDiagramGroup(ev, xmlReader, aNode);
                 return;
             }
 
-            TorlafenDiagram diag = obj as TorlafenDiagram;
+            AlfaDiagram diag = obj as AlfaDiagram;
             if (diag != null)
             {
                 PasteInDiagram(ev, xmlReader, aNode);
                 return;
             }
 
-            TorlafenDiagramDescription dDesc = obj as TorlafenDiagramDescription;
+            AlfaDiagramDescription dDesc = obj as AlfaDiagramDescription;
             if (dDesc != null)
             {
                 PasteInDiagramDescription(ev, xmlReader, aNode);
                 return;
             }
 
-            TorlafenNodeDescription nDesc = obj as TorlafenNodeDescription;
+            AlfaNodeDescription nDesc = obj as AlfaNodeDescription;
             if (nDesc != null)
             {
                 PasteInNodeDescription(ev, xmlReader, aNode);
                 return;
             }
 
-            TorlafenConnectionDescription coDesc = obj as TorlafenConnectionDescription;
+            AlfaConnectionDescription coDesc = obj as AlfaConnectionDescription;
             if (coDesc != null)
             {
                 PasteInConnectionDescription(ev, xmlReader, aNode);
                 return;
             }
 
-            TorlafenButtonDescription bnDesc = obj as TorlafenButtonDescription;
+            AlfaButtonDescription bnDesc = obj as AlfaButtonDescription;
             if (bnDesc != null)
             {
                 // A button's paste target depends on its folder. Under Toolbox Items the
@@ -3105,7 +3105,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 return;
             }
 
-            TorlafenDiagramQueryDescription quDesc = obj as TorlafenDiagramQueryDescription;
+            AlfaDiagramQueryDescription quDesc = obj as AlfaDiagramQueryDescription;
             if (quDesc != null)
             {
                 PasteInQueryDescription(ev, xmlReader, aNode);
@@ -3119,19 +3119,19 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 return;
             }
 
-            if (obj is TorlafenNodeDescriptionArray)
+            if (obj is AlfaNodeDescriptionArray)
             {
                 PasteInNodeDescriptionArray(ev, xmlReader, aNode);
                 return;
             }
 
-            if (obj is TorlafenConnectionDescriptionArray)
+            if (obj is AlfaConnectionDescriptionArray)
             {
                 PasteInConnectionDescriptionArray(ev, xmlReader, aNode);
                 return;
             }
 
-            if (obj is TorlafenDiagramQueryDescriptionArray)
+            if (obj is AlfaDiagramQueryDescriptionArray)
             {
                 PasteInQueryDescriptionArray(ev, xmlReader, aNode);
                 return;
@@ -3149,7 +3149,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 return;
             }
 
-            if (obj is TorlafenButtonDescriptionArray)
+            if (obj is AlfaButtonDescriptionArray)
             {
                 PasteInButtonDescriptionArray(ev, xmlReader, aNode);
                 return;
@@ -3177,9 +3177,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
         catch (Exception anException)
         {
-            if (!(anException is TorlafenSolutionException))
+            if (!(anException is AlfaSolutionException))
             {
-                anException = new TorlafenSolutionException(anException);
+                anException = new AlfaSolutionException(anException);
             }
             state.SetError(anException);
         }
@@ -3199,10 +3199,10 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInDiagram(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInDiagram(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagram diag = aNode.Tag as TorlafenDiagram;
-        TorlafenExplNode pDiag = aNode.Parent as TorlafenExplNode;
+        AlfaDiagram diag = aNode.Tag as AlfaDiagram;
+        AlfaExplNode pDiag = aNode.Parent as AlfaExplNode;
 
         // Elements are scanned until the first one this target accepts. If none is found, the
         // clipboard is rejected with pasteErrorMsg.
@@ -3210,7 +3210,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenDiagram")
+                if (xmlReader.Name == "AlfaDiagram")
                 {
                     // Replacing is a two-round operation. The first call only sets the question
                     // and returns. The client repeats the command with a non-blank ev.Result to
@@ -3221,22 +3221,22 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         return; // must repeate with ev.Result
                     }
 
-                    TorlafenDiagram newDiag = new TorlafenDiagram(dm, dm.ModelSource);
+                    AlfaDiagram newDiag = new AlfaDiagram(dm, dm.ModelSource);
                     newDiag.ReadXml(xmlReader);
                     // Only the content comes from the clipboard. Name, caption, flags, group and
                     // reference are kept from the diagram being replaced, so its identity and
                     // place stay the same.
                     newDiag.ItemName = diag.ItemName;
                     newDiag.Caption = diag.Caption;
-                    newDiag.SetStateFlags(TorlafenDiagramState.IsTemplate, diag.IsTemplate);
-                    newDiag.SetStateFlags(TorlafenDiagramState.IsToolbox, diag.IsToolbox);
+                    newDiag.SetStateFlags(AlfaDiagramState.IsTemplate, diag.IsTemplate);
+                    newDiag.SetStateFlags(AlfaDiagramState.IsToolbox, diag.IsToolbox);
                     newDiag.DiagramGroupName = diag.DiagramGroupName;
                     newDiag.Reference = diag.Reference;
 
                     // The tag is switched before the group lookup and set back if the old diagram
                     // is not found. In that case nothing is changed and the error is raised.
                     aNode.Tag = newDiag;
-                    TorlafenDiagramGroup dgrp = dm.Groups.FindByName(diag.DiagramGroupName);
+                    AlfaDiagramGroup dgrp = dm.Groups.FindByName(diag.DiagramGroupName);
                     if (dgrp != null)
                     {
                         int inx = dgrp.Diagrams.IndexOf(diag);
@@ -3244,7 +3244,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         {
                             aNode.Tag = diag;
                             newDiag.Dispose();
-                            throw new TorlafenSolutionException(Tr.Translate("Cannot remove previous content object."));
+                            throw new AlfaSolutionException(Tr.Translate("Cannot remove previous content object."));
                         }
                         // The new diagram goes in at the old index, so the group's order, and
                         // therefore the export order, is kept.
@@ -3260,7 +3260,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -3269,7 +3269,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInDiagramDesignGroup(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInDiagramDesignGroup(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
         string gr = "";
         // The design group comes from the selected node's text. Pasting is ignored unless a
@@ -3284,19 +3284,19 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             return;
         }
 
-        TorlafenDiagramGroup dGroup = customItemsGroup;
+        AlfaDiagramGroup dGroup = customItemsGroup;
 
         while (xmlReader.Read())
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenDiagram")
+                if (xmlReader.Name == "AlfaDiagram")
                 {
-                    TorlafenDiagram newDiag = new TorlafenDiagram(dm, dm.ModelSource);
+                    AlfaDiagram newDiag = new AlfaDiagram(dm, dm.ModelSource);
                     newDiag.ReadXml(xmlReader);
                     // Whatever the clipboard said, the pasted diagram takes its toolbox flag and
                     // group name from the target group.
-                    newDiag.SetStateFlags(TorlafenDiagramState.IsToolbox, dGroup.Toolbox);
+                    newDiag.SetStateFlags(AlfaDiagramState.IsToolbox, dGroup.Toolbox);
                     newDiag.DiagramGroupName = dGroup.Name;
 
                     // A name taken from the clipboard is made unique within the group, so pasting
@@ -3314,7 +3314,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -3323,19 +3323,19 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev"></param>
     /// <param name="xmlReader"></param>
     /// <param name="aNode"></param>
-    private void PasteInDiagramGroup(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInDiagramGroup(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramGroup dGroup = aNode.Tag as TorlafenDiagramGroup;
+        AlfaDiagramGroup dGroup = aNode.Tag as AlfaDiagramGroup;
 
         while (xmlReader.Read())
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenDiagram")
+                if (xmlReader.Name == "AlfaDiagram")
                 {
-                    TorlafenDiagram newDiag = new TorlafenDiagram(dm, dm.ModelSource);
+                    AlfaDiagram newDiag = new AlfaDiagram(dm, dm.ModelSource);
                     newDiag.ReadXml(xmlReader);
-                    newDiag.SetStateFlags(TorlafenDiagramState.IsToolbox, dGroup.Toolbox);
+                    newDiag.SetStateFlags(AlfaDiagramState.IsToolbox, dGroup.Toolbox);
                     newDiag.DiagramGroupName = dGroup.Name;
 
                     newDiag.ItemName = dGroup.GetDiagramUniqueName(newDiag.ItemName);
@@ -3349,7 +3349,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -3359,7 +3359,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
     /// <param name="aGroup">Name of the description group.</param>
-    private void PasteInDiagramDescriptionGroup(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode, string aGroup)
+    private void PasteInDiagramDescriptionGroup(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode, string aGroup)
     {
         // A null group is stored as the empty string, which means ungrouped.
         if (String.IsNullOrEmpty(aGroup))
@@ -3371,9 +3371,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenDiagramDescription")
+                if (xmlReader.Name == "AlfaDiagramDescription")
                 {
-                    TorlafenDiagramDescription newDd = new TorlafenDiagramDescription();
+                    AlfaDiagramDescription newDd = new AlfaDiagramDescription();
                     newDd.ReadXml(xmlReader);
 
                     // Pasted definitions are renamed if needed. For example, pasting into a model
@@ -3390,7 +3390,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -3399,9 +3399,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInDiagramDescription(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInDiagramDescription(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = (TorlafenDiagramDescription)aNode.Tag;
+        AlfaDiagramDescription dDef = (AlfaDiagramDescription)aNode.Tag;
         string name = dDef.Name;
         string guid = dDef.Guid;
 
@@ -3409,7 +3409,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenDiagramDescription")
+                if (xmlReader.Name == "AlfaDiagramDescription")
                 {
                     if (String.IsNullOrWhiteSpace(ev.Result))
                     {
@@ -3417,7 +3417,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         return; // must repeate with ev.Result
                     }
 
-                    TorlafenDiagramDescription newDd = new TorlafenDiagramDescription();
+                    AlfaDiagramDescription newDd = new AlfaDiagramDescription();
                     newDd.ReadXml(xmlReader);
 
                     // Name, guid and reference are kept from the definition being replaced, so
@@ -3440,7 +3440,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 }
                 else if (xmlReader.Name == "NodeArray")
                 {
-                    TorlafenNodeDescriptionArray sbLst = new TorlafenNodeDescriptionArray();
+                    AlfaNodeDescriptionArray sbLst = new AlfaNodeDescriptionArray();
                     sbLst.ReadXml(xmlReader);
 
                     if (String.IsNullOrWhiteSpace(ev.Result))
@@ -3466,7 +3466,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 }
                 else if (xmlReader.Name == "ConnectionArray")
                 {
-                    TorlafenConnectionDescriptionArray cnLst = new TorlafenConnectionDescriptionArray();
+                    AlfaConnectionDescriptionArray cnLst = new AlfaConnectionDescriptionArray();
                     cnLst.ReadXml(xmlReader);
 
                     if (String.IsNullOrWhiteSpace(ev.Result))
@@ -3490,7 +3490,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 }
                 else if (xmlReader.Name == "ButtonArray")
                 {
-                    TorlafenButtonDescriptionArray bnLst = new TorlafenButtonDescriptionArray();
+                    AlfaButtonDescriptionArray bnLst = new AlfaButtonDescriptionArray();
                     bnLst.ReadXml(xmlReader);
 
                     if (String.IsNullOrWhiteSpace(ev.Result))
@@ -3538,7 +3538,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 }
                 else if (xmlReader.Name == "QueryArray")
                 {
-                    TorlafenDiagramQueryDescriptionArray liLst = new TorlafenDiagramQueryDescriptionArray();
+                    AlfaDiagramQueryDescriptionArray liLst = new AlfaDiagramQueryDescriptionArray();
                     liLst.ReadXml(xmlReader);
 
                     if (String.IsNullOrWhiteSpace(ev.Result))
@@ -3587,7 +3587,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -3596,15 +3596,15 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInNodeDescription(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInNodeDescription(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         if (dDef == null)
         {
             return;
         }
 
-        TorlafenNodeDescription nd = (TorlafenNodeDescription)aNode.Tag;
+        AlfaNodeDescription nd = (AlfaNodeDescription)aNode.Tag;
 
         while (xmlReader.Read())
         {
@@ -3618,7 +3618,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         return; // must repeate with ev.Result
                     }
 
-                    TorlafenNodeDescription newNd = new TorlafenNodeDescription();
+                    AlfaNodeDescription newNd = new AlfaNodeDescription();
                     newNd.ReadXml(xmlReader);
                     // The class stays that of the existing node, so the one-node-per-class rule
                     // holds.
@@ -3641,7 +3641,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 {
                     // A pasted node group is always added, never replaced, and takes the class of
                     // the target node.
-                    TorlafenNodeGroup nGrParam = new TorlafenNodeGroup(nd.ClassName);
+                    AlfaNodeGroup nGrParam = new AlfaNodeGroup(nd.ClassName);
                     nGrParam.ReadXml(xmlReader);
 
                     nd.Groups.Add(nGrParam);
@@ -3654,7 +3654,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -3663,15 +3663,15 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInConnectionDescription(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInConnectionDescription(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         if (dDef == null)
         {
             return;
         }
 
-        TorlafenConnectionDescription con = (TorlafenConnectionDescription)aNode.Tag;
+        AlfaConnectionDescription con = (AlfaConnectionDescription)aNode.Tag;
 
         while (xmlReader.Read())
         {
@@ -3685,7 +3685,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         return; // must repeate with ev.Result
                     }
 
-                    TorlafenConnectionDescription newCon = new TorlafenConnectionDescription();
+                    AlfaConnectionDescription newCon = new AlfaConnectionDescription();
                     newCon.ReadXml(xmlReader);
                     // The endpoint classes are kept from the replaced connection, so only its
                     // settings change.
@@ -3708,7 +3708,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -3717,15 +3717,15 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInButtonDescription(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInButtonDescription(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         if (dDef == null)
         {
             return;
         }
 
-        TorlafenButtonDescription bn = (TorlafenButtonDescription)aNode.Tag;
+        AlfaButtonDescription bn = (AlfaButtonDescription)aNode.Tag;
 
         while (xmlReader.Read())
         {
@@ -3739,7 +3739,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         return; // must repeate with ev.Result
                     }
 
-                    TorlafenButtonDescription newBn = new TorlafenButtonDescription();
+                    AlfaButtonDescription newBn = new AlfaButtonDescription();
                     newBn.ReadXml(xmlReader);
                     // The name is kept from the target. A button of a different type is skipped,
                     // and the scan goes on to later elements. If no element matches, pasteErrorMsg
@@ -3766,7 +3766,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -3775,15 +3775,15 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInToolboxItemDescription(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInToolboxItemDescription(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         if (dDef == null)
         {
             return;
         }
 
-        TorlafenButtonDescription bn = (TorlafenButtonDescription)aNode.Tag;
+        AlfaButtonDescription bn = (AlfaButtonDescription)aNode.Tag;
 
         while (xmlReader.Read())
         {
@@ -3797,7 +3797,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         return; // must repeate with ev.Result
                     }
 
-                    TorlafenButtonDescription newBn = new TorlafenButtonDescription();
+                    AlfaButtonDescription newBn = new AlfaButtonDescription();
                     newBn.ReadXml(xmlReader);
                     // Unlike shapes, a pasted toolbox item keeps its own name. Only the refreshed
                     // node shows the new text.
@@ -3821,7 +3821,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -3830,15 +3830,15 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInQueryDescription(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInQueryDescription(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         if (dDef == null)
         {
             return;
         }
 
-        TorlafenDiagramQueryDescription qu = (TorlafenDiagramQueryDescription)aNode.Tag;
+        AlfaDiagramQueryDescription qu = (AlfaDiagramQueryDescription)aNode.Tag;
 
         while (xmlReader.Read())
         {
@@ -3852,7 +3852,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         return; // must repeate with ev.Result
                     }
 
-                    TorlafenDiagramQueryDescription newQu = new TorlafenDiagramQueryDescription();
+                    AlfaDiagramQueryDescription newQu = new AlfaDiagramQueryDescription();
                     newQu.ReadXml(xmlReader);
 
                     aNode.Tag = newQu;
@@ -3871,7 +3871,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -3880,9 +3880,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInConnectedDiagramDescription(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInConnectedDiagramDescription(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         if (dDef == null)
         {
             return;
@@ -3921,7 +3921,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -3930,9 +3930,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInNodeDescriptionArray(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInNodeDescriptionArray(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         if (dDef == null)
         {
             return;
@@ -3952,7 +3952,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         return; // must repeate with ev.Result
                     }
 
-                    TorlafenNodeDescriptionArray nodeDescs = new TorlafenNodeDescriptionArray();
+                    AlfaNodeDescriptionArray nodeDescs = new AlfaNodeDescriptionArray();
                     nodeDescs.ReadXml(xmlReader);
 
                     // The whole collection is replaced, not merged. Nodes missing from the
@@ -3961,7 +3961,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
                     for (int i = 0; i < nodeDescs.Count; i++)
                     {
-                        TorlafenNodeDescription nd = nodeDescs[i];
+                        AlfaNodeDescription nd = nodeDescs[i];
                         dDef.Nodes.Add(nd);
                     }
 
@@ -3974,12 +3974,12 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 }
                 else if (xmlReader.Name == "NodeDescription")
                 {
-                    TorlafenNodeDescription newNd = new TorlafenNodeDescription();
+                    AlfaNodeDescription newNd = new AlfaNodeDescription();
                     newNd.ReadXml(xmlReader);
 
                     // A single pasted element replaces the matching existing entry in place, after
                     // confirmation. If none matches, it is added at the end.
-                    TorlafenNodeDescription nd = dDef.Nodes.Find(newNd);
+                    AlfaNodeDescription nd = dDef.Nodes.Find(newNd);
                     if (nd != null)
                     {
                         if (String.IsNullOrWhiteSpace(ev.Result))
@@ -4007,7 +4007,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -4016,9 +4016,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInConnectionDescriptionArray(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInConnectionDescriptionArray(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         if (dDef == null)
         {
             return;
@@ -4036,14 +4036,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         return; // must repeate with ev.Result
                     }
 
-                    TorlafenConnectionDescriptionArray coDescs = new TorlafenConnectionDescriptionArray();
+                    AlfaConnectionDescriptionArray coDescs = new AlfaConnectionDescriptionArray();
                     coDescs.ReadXml(xmlReader);
 
                     dDef.Connections.Clear();
 
                     for (int i = 0; i < coDescs.Count; i++)
                     {
-                        TorlafenConnectionDescription nd = coDescs[i];
+                        AlfaConnectionDescription nd = coDescs[i];
                         dDef.Connections.Add(nd);
                     }
 
@@ -4056,10 +4056,10 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 }
                 else if (xmlReader.Name == "ConnectionDescription")
                 {
-                    TorlafenConnectionDescription newNd = new TorlafenConnectionDescription();
+                    AlfaConnectionDescription newNd = new AlfaConnectionDescription();
                     newNd.ReadXml(xmlReader);
 
-                    TorlafenConnectionDescription nd = dDef.Connections.Find(newNd);
+                    AlfaConnectionDescription nd = dDef.Connections.Find(newNd);
                     if (nd != null)
                     {
                         if (String.IsNullOrWhiteSpace(ev.Result))
@@ -4087,7 +4087,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -4096,9 +4096,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInCustomButtonDescriptionArray(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInCustomButtonDescriptionArray(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         if (dDef == null)
         {
             return;
@@ -4123,7 +4123,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
                     for (int i = 0; i < btDescs.Count; i++)
                     {
-                        TorlafenButtonDescription nd = btDescs[i];
+                        AlfaButtonDescription nd = btDescs[i];
                         dDef.CustomButtons.Add(nd);
                     }
 
@@ -4136,14 +4136,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 }
                 else if (xmlReader.Name == "Button")
                 {
-                    TorlafenButtonDescription newNd = new TorlafenButtonDescription();
+                    AlfaButtonDescription newNd = new AlfaButtonDescription();
                     newNd.ReadXml(xmlReader);
 
                     // A standard button is never pasted among toolbox items. Scanning continues,
                     // and with no acceptable button the paste fails.
                     if (!newNd.IsStandard)
                     {
-                        TorlafenButtonDescription nd = dDef.CustomButtons.Find(newNd);
+                        AlfaButtonDescription nd = dDef.CustomButtons.Find(newNd);
                         if (nd != null)
                         {
                             if (String.IsNullOrWhiteSpace(ev.Result))
@@ -4172,7 +4172,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -4181,9 +4181,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInButtonDescriptionArray(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInButtonDescriptionArray(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         if (dDef == null)
         {
             return;
@@ -4201,14 +4201,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         return; // must repeate with ev.Result
                     }
 
-                    TorlafenButtonDescriptionArray btDescs = new TorlafenButtonDescriptionArray();
+                    AlfaButtonDescriptionArray btDescs = new AlfaButtonDescriptionArray();
                     btDescs.ReadXml(xmlReader);
 
                     dDef.Buttons.Clear();
 
                     for (int i = 0; i < btDescs.Count; i++)
                     {
-                        TorlafenButtonDescription nd = btDescs[i];
+                        AlfaButtonDescription nd = btDescs[i];
                         dDef.Buttons.Add(nd);
                     }
 
@@ -4221,14 +4221,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 }
                 else if (xmlReader.Name == "Button")
                 {
-                    TorlafenButtonDescription newNd = new TorlafenButtonDescription();
+                    AlfaButtonDescription newNd = new AlfaButtonDescription();
                     newNd.ReadXml(xmlReader);
 
                     // Only standard or designed-shape buttons are accepted here, mirroring the
                     // toolbox-item rule.
                     if (newNd.IsStandard || newNd.IsDesignedShape)
                     {
-                        TorlafenButtonDescription nd = dDef.Buttons.Find(newNd);
+                        AlfaButtonDescription nd = dDef.Buttons.Find(newNd);
                         if (nd != null)
                         {
                             if (String.IsNullOrWhiteSpace(ev.Result))
@@ -4257,7 +4257,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -4266,9 +4266,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInQueryDescriptionArray(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInQueryDescriptionArray(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         if (dDef == null)
         {
             return;
@@ -4286,14 +4286,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         return; // must repeate with ev.Result
                     }
 
-                    TorlafenDiagramQueryDescriptionArray liDescs = new TorlafenDiagramQueryDescriptionArray();
+                    AlfaDiagramQueryDescriptionArray liDescs = new AlfaDiagramQueryDescriptionArray();
                     liDescs.ReadXml(xmlReader);
 
                     dDef.Queries.Clear();
 
                     for (int i = 0; i < liDescs.Count; i++)
                     {
-                        TorlafenDiagramQueryDescription nd = liDescs[i];
+                        AlfaDiagramQueryDescription nd = liDescs[i];
                         dDef.Queries.Add(nd);
                     }
 
@@ -4306,10 +4306,10 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 }
                 else if (xmlReader.Name == "Query")
                 {
-                    TorlafenDiagramQueryDescription newNd = new TorlafenDiagramQueryDescription();
+                    AlfaDiagramQueryDescription newNd = new AlfaDiagramQueryDescription();
                     newNd.ReadXml(xmlReader);
 
-                    TorlafenDiagramQueryDescription nd = dDef.Queries.Find(newNd);
+                    AlfaDiagramQueryDescription nd = dDef.Queries.Find(newNd);
                     if (nd != null)
                     {
                         if (String.IsNullOrWhiteSpace(ev.Result))
@@ -4337,7 +4337,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -4346,9 +4346,9 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="ev">Event that invokes the method.</param>
     /// <param name="xmlReader">Reference to xmlReader with reference to clipboard content.</param>
     /// <param name="aNode">Node to paste.</param>
-    private void PasteInConnectedDiagramDescriptionArray(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInConnectedDiagramDescriptionArray(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-        TorlafenDiagramDescription dDef = GetParentDescription(aNode);
+        AlfaDiagramDescription dDef = GetParentDescription(aNode);
         if (dDef == null)
         {
             return;
@@ -4417,7 +4417,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         }
 
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     #endregion // Designer specific commands
@@ -4429,19 +4429,19 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// </summary>
     /// <param name="ms"></param>
     /// <param name="aBaseDefName"></param>
-    public static TorlafenDiagramDescription CreateCustomDefinition(TorlafenModelSource ms, string aBaseDefName)
+    public static AlfaDiagramDescription CreateCustomDefinition(AlfaModelSource ms, string aBaseDefName)
     {
-        TorlafenDiagramManager dmgr = ms.DiagramManager;
+        AlfaDiagramManager dmgr = ms.DiagramManager;
 
         // Returns null when the base definition does not exist. The caller turns that into an
         // error.
-        TorlafenDiagramDescription item = dmgr.DiagramDefs.FindByName(aBaseDefName);
+        AlfaDiagramDescription item = dmgr.DiagramDefs.FindByName(aBaseDefName);
         if (item == null)
         {
             return null;
         }
 
-        TorlafenDiagramDescription ret = TorlafenDiagramDescription.CreateReportDiagramDef(item);
+        AlfaDiagramDescription ret = AlfaDiagramDescription.CreateReportDiagramDef(item);
 
         // The copy gets a unique name based on the base, and a unique caption only if the base has
         // one, so both stay distinct in lists.
@@ -4460,17 +4460,17 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
     #region DataSets for custom items and definitions introductions
 
-    public static TorlafenDataSet CreateBaseDefinitionsDataSet(ITorlafenContext aCntx)
+    public static AlfaDataSet CreateBaseDefinitionsDataSet(IAlfaContext aCntx)
     {
         bool isDevel = aCntx.ModelSource.ExpandManager != null ? aCntx.ModelSource.ExpandManager.IsDeveloper : false;
 
-        TorlafenDiagramManager dm = aCntx.ModelSource.DiagramManager;
+        AlfaDiagramManager dm = aCntx.ModelSource.DiagramManager;
 
-        TorlafenDataSet dset = aCntx.CreateDataSet();
-        dset.AddColumn("Caption", TorlafenValueType.String);
-        dset.AddColumn("Name", TorlafenValueType.String);
+        AlfaDataSet dset = aCntx.CreateDataSet();
+        dset.AddColumn("Caption", AlfaValueType.String);
+        dset.AddColumn("Name", AlfaValueType.String);
 
-        dset.Info = new TorlafenDataSetInfo();
+        dset.Info = new AlfaDataSetInfo();
         dset.Info.CreateColInfo(Tr.Translate("Caption"), dset.GetColIndex("Caption"));
         dset.Info.CreateColInfo(Tr.Translate("Name"), dset.GetColIndex("Name"));
 
@@ -4481,14 +4481,14 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         void fillDataset()
         {
-            foreach (TorlafenDiagramDescription dd in dm.DiagramDefs)
+            foreach (AlfaDiagramDescription dd in dm.DiagramDefs)
             {
                 // Only definitions that are not Application-accessible and are visible to everyone
                 // can serve as a base. Custom definitions therefore cannot be based on other
                 // custom ones.
-                if (dd.Accessibility != QuanoLix.TorlafenAccessibility.Application && dd.Visibility == QuanoLix.Visibility.All)
+                if (dd.Accessibility != QuanoLix.AlfaAccessibility.Application && dd.Visibility == QuanoLix.Visibility.All)
                 {
-                    TorlafenDataSetRow nRow = dset.AddEmptyRow();
+                    AlfaDataSetRow nRow = dset.AddEmptyRow();
                     // The name is stored in the Caption column as its raw value, while the
                     // translated caption is what is displayed and sorted.
                     nRow[0].Set(dd.Name);
@@ -4507,11 +4507,11 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="bWithCustomItemTree">whether to include custom items in a tree</param>
     /// <param name="aBaseItemsFilter">delegate returning true for items that should be listed</param>
     /// <param name="bExcludeDesignableShapeRoot">true for custom shape - designable shape items</param>
-    public static TorlafenDataSet CreateBaseItemsDataSet(ITorlafenContext aCntx, bool bWithCustomItemTree=false, Func<TorlafenDiagram, bool> aBaseItemsFilter=null, bool bExcludeDesignableShapeRoot=false)
+    public static AlfaDataSet CreateBaseItemsDataSet(IAlfaContext aCntx, bool bWithCustomItemTree=false, Func<AlfaDiagram, bool> aBaseItemsFilter=null, bool bExcludeDesignableShapeRoot=false)
     {
-        TorlafenDiagramManager dm = aCntx.ModelSource.DiagramManager;
+        AlfaDiagramManager dm = aCntx.ModelSource.DiagramManager;
 
-        TorlafenDataSet dset = CreateShapesDataSet(aCntx);
+        AlfaDataSet dset = CreateShapesDataSet(aCntx);
 
         if (bWithCustomItemTree)
         {
@@ -4519,7 +4519,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             dm.CreateToolboxItemDictionaries();
         }
         
-        foreach (TorlafenDiagramGroup dg in dm.Groups)
+        foreach (AlfaDiagramGroup dg in dm.Groups)
         {
             // add templates (Or toolbox items) from the group that are available for the user
             if (dg.Visibility == Visibility.All)
@@ -4531,20 +4531,20 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                     continue;
                 }
 
-                foreach (TorlafenDiagram diag in dg.Diagrams)
+                foreach (AlfaDiagram diag in dg.Diagrams)
                 {
                     if (diag.Visibility == Visibility.All)
                     {
                         if (aBaseItemsFilter is null || aBaseItemsFilter(diag))
                         {
-                            string nm = TorlafenDiagramSource.GetSourceString(diag.DiagramGroupName, diag.ItemName);
+                            string nm = AlfaDiagramSource.GetSourceString(diag.DiagramGroupName, diag.ItemName);
                             // The empty custom shape is left out when the caller lists designable
                             // shapes separately, so it does not appear twice.
                             if (bExcludeDesignableShapeRoot && nm == "SystemItems:CustomShape")
                             {
                                 continue;
                             }
-                            TorlafenDataSetRow row = dset.AddEmptyRow();
+                            AlfaDataSetRow row = dset.AddEmptyRow();
                             row[0].Set(diag.ItemName); // caption
                             row[0].TranslatedDatum = Tr.TranslateMM(diag.GetUICaption());
                             row[1].Set(diag.Description); // description
@@ -4553,22 +4553,22 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
                             if (bWithCustomItemTree)
                             {
-                                TorlafenDiagramArray ca = dm.GetCustomItems(nm);
+                                AlfaDiagramArray ca = dm.GetCustomItems(nm);
                                 if (ca is not null && ca.Count > 0)
                                 {
                                     // The dataset becomes a tree only if at least one base item
                                     // has custom items.
                                     dset.IsTree = true;
-                                    foreach (TorlafenDiagram citem in ca)
+                                    foreach (AlfaDiagram citem in ca)
                                     {
                                         if (aBaseItemsFilter is null || aBaseItemsFilter(citem))
                                         {
-                                            TorlafenDataSetRow citRow = row.CreateSubRow();
+                                            AlfaDataSetRow citRow = row.CreateSubRow();
                                             citRow[0].Set(citem.Name);
                                             citRow[0].TranslatedDatum = Tr.TranslateMM(citem.GetUICaption());
                                             citRow[1].Set(citem.Description);
                                             citRow[1].TranslatedDatum = Tr.TranslateMM(citem.Description);
-                                            string qcitName = TorlafenDiagramSource.GetSourceString(citem.DiagramGroupName, citem.ItemName);
+                                            string qcitName = AlfaDiagramSource.GetSourceString(citem.DiagramGroupName, citem.ItemName);
                                             citRow[2].Set(qcitName);
                                         }
                                     }
@@ -4588,18 +4588,18 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         return dset;
     }
 
-    private static TorlafenDataSet CreateShapesDataSet(ITorlafenContext aCntx)
+    private static AlfaDataSet CreateShapesDataSet(IAlfaContext aCntx)
     {
         // Column values are always filled, but the qualified-name column is shown only to
         // developers.
         bool isDevel = aCntx.ModelSource.ExpandManager != null ? aCntx.ModelSource.ExpandManager.IsDeveloper : false;
-        TorlafenDataSet dset = aCntx.CreateDataSet();
+        AlfaDataSet dset = aCntx.CreateDataSet();
 
-        dset.AddColumn("Caption", TorlafenValueType.String);
-        dset.AddColumn("Description", TorlafenValueType.Memo);
-        dset.AddColumn("QualifiedName", TorlafenValueType.String);
+        dset.AddColumn("Caption", AlfaValueType.String);
+        dset.AddColumn("Description", AlfaValueType.Memo);
+        dset.AddColumn("QualifiedName", AlfaValueType.String);
 
-        dset.Info = new TorlafenDataSetInfo();
+        dset.Info = new AlfaDataSetInfo();
         dset.Info.CreateColInfo(Tr.Translate("Caption"), dset.GetColIndex("Caption"));
         dset.Info.CreateColInfo(Tr.Translate("Description"), dset.GetColIndex("Description"));
         if (isDevel)
@@ -4610,11 +4610,11 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         return dset;
     }
 
-    public static TorlafenDataSet CreateDesignableShapesDataSet(ITorlafenContext aCntx, bool bWithCustomItemTree = false)
+    public static AlfaDataSet CreateDesignableShapesDataSet(IAlfaContext aCntx, bool bWithCustomItemTree = false)
     {
-        TorlafenDiagramManager dm = aCntx.ModelSource.DiagramManager;
+        AlfaDiagramManager dm = aCntx.ModelSource.DiagramManager;
 
-        TorlafenDataSet dset = CreateShapesDataSet(aCntx);
+        AlfaDataSet dset = CreateShapesDataSet(aCntx);
 
         if (bWithCustomItemTree)
         {
@@ -4622,13 +4622,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
 
         // add standard designable items - root items and empty custom item
-        Dictionary<string, string> standardItems = TorlafenDiagramObjectProvider.GetDesignableStandardItems();
+        Dictionary<string, string> standardItems = AlfaDiagramObjectProvider.GetDesignableStandardItems();
         // Dictionary.Add throws if the provider already returned one of these keys.
         standardItems.Add("SystemItems:CustomShape", "SystemItems:CustomShape");
-        standardItems.Add(TorlafenDiagramGenericLink.Name, TorlafenDiagramGenericLink.Name);
+        standardItems.Add(AlfaDiagramGenericLink.Name, AlfaDiagramGenericLink.Name);
         foreach (var kvp in standardItems)
         {
-            TorlafenDataSetRow row = dset.AddEmptyRow();
+            AlfaDataSetRow row = dset.AddEmptyRow();
             row.Category = "STD";
             string nm = kvp.Key;
             if (kvp.Key == "SystemItems:CustomShape")
@@ -4642,7 +4642,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             else
             {
                 row[0].Set(kvp.Key); // Name
-                row[0].TranslatedDatum = TorlafenDiagramObjectProvider.GetTranslatedCaption(kvp.Key); // Caption
+                row[0].TranslatedDatum = AlfaDiagramObjectProvider.GetTranslatedCaption(kvp.Key); // Caption
                 row[1].Set(Tr.Translate("Designable basic shape")); // caption 
                 row[1].TranslatedDatum = Tr.Translate("Designable basic shape");
                 row[2].Set(nm); // QualifiedName
@@ -4650,18 +4650,18 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
             if (bWithCustomItemTree)
             {
-                TorlafenDiagramArray ca = dm.GetCustomItems(nm);
+                AlfaDiagramArray ca = dm.GetCustomItems(nm);
                 if (ca is not null && ca.Count > 0)
                 {
                     dset.IsTree = true;
-                    foreach (TorlafenDiagram citem in ca)
+                    foreach (AlfaDiagram citem in ca)
                     {
-                        TorlafenDataSetRow citRow = row.CreateSubRow();
+                        AlfaDataSetRow citRow = row.CreateSubRow();
                         citRow[0].Set(citem.Name);
                         citRow[0].TranslatedDatum = Tr.TranslateMM(citem.GetUICaption());
                         citRow[1].Set(citem.Description);
                         citRow[1].TranslatedDatum = Tr.TranslateMM(citem.Description);
-                        string qcitName = TorlafenDiagramSource.GetSourceString(citem.DiagramGroupName, citem.ItemName);
+                        string qcitName = AlfaDiagramSource.GetSourceString(citem.DiagramGroupName, citem.ItemName);
                         citRow[2].Set(qcitName);
 
                     }
@@ -4681,31 +4681,31 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="aCntx"></param>
     /// <param name="bWithCustomItemTree"></param>
     /// <returns></returns>
-    public static TorlafenDataSet CreateCombinedBaseItemsDataSet(ITorlafenContext aCntx, bool bWithCustomItemTree = false)
+    public static AlfaDataSet CreateCombinedBaseItemsDataSet(IAlfaContext aCntx, bool bWithCustomItemTree = false)
     {
         // The base items are listed without the empty custom shape, which the designable shapes
         // dataset adds, so the combined list holds it only once.
-        TorlafenDataSet dset = CreateBaseItemsDataSet(aCntx, bWithCustomItemTree, null, true);
-        TorlafenDataSet dshset = CreateDesignableShapesDataSet(aCntx, bWithCustomItemTree);
+        AlfaDataSet dset = CreateBaseItemsDataSet(aCntx, bWithCustomItemTree, null, true);
+        AlfaDataSet dshset = CreateDesignableShapesDataSet(aCntx, bWithCustomItemTree);
         dset.AddDataSet(dshset);
         return dset;
     }
 
-    public static TorlafenDataSet CreateCombinedStandardButtonsDataSet(ITorlafenContext aCntx, bool bWithCustomItemTree = false)
+    public static AlfaDataSet CreateCombinedStandardButtonsDataSet(IAlfaContext aCntx, bool bWithCustomItemTree = false)
     {
-        TorlafenDiagramManager dm = aCntx.ModelSource.DiagramManager;
-        TorlafenStrArray nstLst = aCntx.ModelSource.DiagramManager.ObjectProvider.GetObjectNames();
+        AlfaDiagramManager dm = aCntx.ModelSource.DiagramManager;
+        AlfaStrArray nstLst = aCntx.ModelSource.DiagramManager.ObjectProvider.GetObjectNames();
         // The user item and user link types never appear as basic shapes.
-        nstLst.Remove(TorlafenDiagramUserItem.Name);
-        nstLst.Remove(TorlafenDiagramUserLink.Name);
-        Dictionary<string, TorlafenDataSetRow> addedItems = new Dictionary<string, TorlafenDataSetRow>();
+        nstLst.Remove(AlfaDiagramUserItem.Name);
+        nstLst.Remove(AlfaDiagramUserLink.Name);
+        Dictionary<string, AlfaDataSetRow> addedItems = new Dictionary<string, AlfaDataSetRow>();
 
-        TorlafenDataSet dset = CreateShapesDataSet(aCntx);
+        AlfaDataSet dset = CreateShapesDataSet(aCntx);
 
         // add the standard items added to designable shapes
         bool gnlAdded = false;
         bool gcircAdded = false;
-        TorlafenDataSetRow nrow = null;
+        AlfaDataSetRow nrow = null;
         string nrName = "";
         string qName = "";
         for (int i = 0; i < nstLst.Count; i++)
@@ -4714,22 +4714,22 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // Line and polygon share one row under the line name, and ellipse and circle one row
             // under the ellipse name. For example, a list with Line, Polygon and Circle gives two
             // rows: Line and Ellipse.
-            if (nrName == TorlafenDiagramLine.Name || nrName == TorlafenDiagramPolygon.Name)
+            if (nrName == AlfaDiagramLine.Name || nrName == AlfaDiagramPolygon.Name)
             {
                 if (gnlAdded)
                 {
                     continue;
                 }
-                nrName = TorlafenDiagramLine.Name;
+                nrName = AlfaDiagramLine.Name;
                 gnlAdded = true;
             }
-            else if (nrName == TorlafenDiagramEllipse.Name || nrName == TorlafenDiagramCircle.Name)
+            else if (nrName == AlfaDiagramEllipse.Name || nrName == AlfaDiagramCircle.Name)
             {
                 if (gcircAdded)
                 {
                     continue;
                 }
-                nrName = TorlafenDiagramEllipse.Name;
+                nrName = AlfaDiagramEllipse.Name;
                 gcircAdded = true;
             }
 
@@ -4739,13 +4739,13 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             addedItems.Add(nrName, nrow);
             nrow.Category = "STD";
             nrow[0].Set(nrName);
-            nrow[0].TranslatedDatum = TorlafenDiagramObjectProvider.GetTranslatedCaption(nrName);
+            nrow[0].TranslatedDatum = AlfaDiagramObjectProvider.GetTranslatedCaption(nrName);
             nrow[1].Set(Tr.Translate("Basic Shape"));
             nrow[1].TranslatedDatum = Tr.Translate("Basic Shape");
             qName = nrName;
             nrow[2].Set(qName);
 
-            if (nrName == TorlafenDiagramGenericLink.Name)
+            if (nrName == AlfaDiagramGenericLink.Name)
             {
                 // The generic link stays visible, but it cannot be picked as a shape.
                 nrow.IsSelectable = false;
@@ -4761,7 +4761,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             addedItems.Add(nrName, nrow);
             nrow.Category = "STD";
             nrow[0].Set(nrName);
-            nrow[0].TranslatedDatum = TorlafenDiagramObjectProvider.GetTranslatedCaption(nrName);
+            nrow[0].TranslatedDatum = AlfaDiagramObjectProvider.GetTranslatedCaption(nrName);
             nrow[1].Set(Tr.Translate("Custom empty shape"));
             nrow[1].TranslatedDatum = Tr.Translate("Custom empty shape");
             qName = nrName;
@@ -4771,10 +4771,10 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         if (bWithCustomItemTree)
         {
-            TorlafenDataSet dshset = CreateDesignableShapesDataSet(aCntx, bWithCustomItemTree);
+            AlfaDataSet dshset = CreateDesignableShapesDataSet(aCntx, bWithCustomItemTree);
             for (int i = 0; i < dshset.Count; i++)
             {
-                TorlafenDataSetRow drow = dshset[i];
+                AlfaDataSetRow drow = dshset[i];
                 nrName = drow.GetString(2);
                 // Custom items under a standard shape already listed are attached to that row.
                 // Designable shapes not yet listed are added as whole rows.
@@ -4783,7 +4783,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                     if (drow.Rows is not null && drow.Rows.Count>0)
                     {
                         dset.IsTree = true;
-                        etitem.AddRows(new TorlafenDataSetRowArray(drow.Rows));
+                        etitem.AddRows(new AlfaDataSetRowArray(drow.Rows));
                     }
                 }
                 else
@@ -4808,12 +4808,12 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="anIndex">index of the selected iem</param>
     /// <returns>qualified item with a packahe and item name </returns>
     /// <exception cref="TorlafenSolutionException"></exception>
-    public static string GetQualifiedBaseItem(TorlafenDataSet dsItems, int anIndex)
+    public static string GetQualifiedBaseItem(AlfaDataSet dsItems, int anIndex)
     {
         // The index must fall within the dataset. Null, empty or out-of-range arguments throw.
-        if (TorlafenDataSet.IsNullOrEmpty(dsItems) || anIndex < 0 || anIndex >= dsItems.Count)
+        if (AlfaDataSet.IsNullOrEmpty(dsItems) || anIndex < 0 || anIndex >= dsItems.Count)
         {
-            throw new TorlafenSolutionException(Tr.Translate("Invalid argument")); 
+            throw new AlfaSolutionException(Tr.Translate("Invalid argument")); 
         }
         return dsItems.GetString(anIndex, "QualifiedName");
     }
@@ -4826,24 +4826,24 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="bUserLinkOnly"></param>
     /// <param name="bExcludeDesinedShapes"></param>
     /// <returns></returns>
-    public static TorlafenStrArray GetAvailableShapeTemplates(ITorlafenContext aCntx, bool bUserNodeOnly = false, bool bUserLinkOnly = false, bool bExcludeDesinedShapes = true)
+    public static AlfaStrArray GetAvailableShapeTemplates(IAlfaContext aCntx, bool bUserNodeOnly = false, bool bUserLinkOnly = false, bool bExcludeDesinedShapes = true)
     {
         bool isDevel = aCntx.ModelSource.ExpandManager != null ? aCntx.ModelSource.ExpandManager.IsDeveloper : false;
 
-        TorlafenDiagramManager dm = aCntx.ModelSource.DiagramManager;
+        AlfaDiagramManager dm = aCntx.ModelSource.DiagramManager;
 
-        TorlafenStrArray retLst = new TorlafenStrArray(100);
+        AlfaStrArray retLst = new AlfaStrArray(100);
 
-        Dictionary<string, string> standardItems =  TorlafenDiagramObjectProvider.GetDesignableStandardItems();
+        Dictionary<string, string> standardItems =  AlfaDiagramObjectProvider.GetDesignableStandardItems();
         standardItems.Add("SystemItems:CustomShape", "SystemItems:CustomShape");
-        standardItems.Add(TorlafenDiagramGenericLink.Name, TorlafenDiagramGenericLink.Name);
+        standardItems.Add(AlfaDiagramGenericLink.Name, AlfaDiagramGenericLink.Name);
 
-        foreach (TorlafenDiagramGroup dg in dm.Groups)
+        foreach (AlfaDiagramGroup dg in dm.Groups)
         {
             // add available templates from the group
             if (dg.Visibility == Visibility.All)
             {
-                foreach (TorlafenDiagram diag in dg.Diagrams)
+                foreach (AlfaDiagram diag in dg.Diagrams)
                 {
                     if (diag.Visibility == Visibility.All)
                     {
@@ -4862,7 +4862,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         {
                             continue;
                         }
-                        string nm = TorlafenDiagramSource.GetSourceString(diag.DiagramGroupName, diag.ItemName);
+                        string nm = AlfaDiagramSource.GetSourceString(diag.DiagramGroupName, diag.ItemName);
                         retLst.Add(nm);
                     }
                 }
@@ -4880,21 +4880,21 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// <param name="aCntx"></param>
     /// <param name="bDerivedOnlyFromImptyItem"></param>
     /// <returns></returns>
-    public static TorlafenStrArray GetAvailableDesignedShapeTemplates(ITorlafenContext aCntx, bool bDerivedOnlyFromImptyItem = false)
+    public static AlfaStrArray GetAvailableDesignedShapeTemplates(IAlfaContext aCntx, bool bDerivedOnlyFromImptyItem = false)
     {
         bool isDevel = aCntx.ModelSource.ExpandManager != null ? aCntx.ModelSource.ExpandManager.IsDeveloper : false;
 
-        TorlafenDiagramManager dm = aCntx.ModelSource.DiagramManager;
+        AlfaDiagramManager dm = aCntx.ModelSource.DiagramManager;
 
-        TorlafenStrArray retLst = new TorlafenStrArray(100);
+        AlfaStrArray retLst = new AlfaStrArray(100);
 
         Dictionary<string, string> standardItems;
         // With the flag set, only templates derived from the empty custom shape count. Otherwise
         // those derived from any designable standard item or the generic link count too.
         if (!bDerivedOnlyFromImptyItem)
         {
-            standardItems = TorlafenDiagramObjectProvider.GetDesignableStandardItems(); // only designable standard items !!!
-            standardItems.Add(TorlafenDiagramGenericLink.Name, TorlafenDiagramGenericLink.Name);
+            standardItems = AlfaDiagramObjectProvider.GetDesignableStandardItems(); // only designable standard items !!!
+            standardItems.Add(AlfaDiagramGenericLink.Name, AlfaDiagramGenericLink.Name);
         }
         else
         {
@@ -4902,16 +4902,16 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
         standardItems.Add("SystemItems:CustomShape", "SystemItems:CustomShape");
 
-        foreach (TorlafenDiagramGroup dg in dm.Groups)
+        foreach (AlfaDiagramGroup dg in dm.Groups)
         {
             // add available templates from the group
             if (dg.Visibility == Visibility.All)
             {
-                foreach (TorlafenDiagram diag in dg.Diagrams)
+                foreach (AlfaDiagram diag in dg.Diagrams)
                 {
                     if (diag.Visibility == Visibility.All && !String.IsNullOrEmpty(diag.BaseItem) && standardItems.ContainsKey(diag.BaseItem))   // for designable items
                     {
-                        string nm = TorlafenDiagramSource.GetSourceString(diag.DiagramGroupName, diag.ItemName);
+                        string nm = AlfaDiagramSource.GetSourceString(diag.DiagramGroupName, diag.ItemName);
                         retLst.Add(nm);
                     }
                 }
@@ -4923,10 +4923,10 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         return retLst;
     }
 
-    public static TorlafenStrArray GetSelectorClassNames(ITorlafenContext aCntx)
+    public static AlfaStrArray GetSelectorClassNames(IAlfaContext aCntx)
     {
         bool isDevel = aCntx.ModelSource.ExpandManager != null ? aCntx.ModelSource.ExpandManager.IsDeveloper : false;
-        TorlafenStrArray ret = new TorlafenStrArray();
+        AlfaStrArray ret = new AlfaStrArray();
         // Developers get every class name. Others get only classes visible to all.
         if (isDevel)
         {
@@ -4934,7 +4934,7 @@ public partial class TorlafenDMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
         else
         {
-            foreach (TorlafenClass cl in aCntx.ModelSource.Classes)
+            foreach (AlfaClass cl in aCntx.ModelSource.Classes)
             {
                 if (cl.Visibility == Visibility.All)
                 {

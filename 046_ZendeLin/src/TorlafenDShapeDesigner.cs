@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using QuanoLix;
 using PrideRen.Expand;
@@ -13,17 +13,17 @@ namespace ZendeLin
 	/// Designer for a single toolbox diagram shape: loads the shape, hosts a property grid for it,
 	/// and records every grid edit as an undoable command on the shape's undo manager.
 	/// </summary>
-	public class TorlafenDShapeDesigner : TorlafenPresentationDesigner, IPresentationDiagramDesigner
+	public class AlfaDShapeDesigner : AlfaPresentationDesigner, IPresentationDiagramDesigner
 	{
 		private const string ModuleName = "DShapeDesigner";
 		
-		TorlafenDiagram itemShape;
-		TorlafenDiagramGroup diagramGroup;
+		AlfaDiagram itemShape;
+		AlfaDiagramGroup diagramGroup;
 		protected object jsConverter;
 		protected object evChunk;
 		protected string activatorModule = "";
 		
-		public TorlafenDShapeDesigner(TorlafenView aView, TorlafenControl aCtrl): base(aView, aCtrl)
+		public AlfaDShapeDesigner(AlfaView aView, AlfaControl aCtrl): base(aView, aCtrl)
 		{
 			this.settingsKey = ModuleName;
 		}
@@ -37,7 +37,7 @@ namespace ZendeLin
 		/// Diagram and ItemShape read and write the same field, so setting either replaces the
 		/// shape the other returns.
 		/// </summary>
-		public TorlafenDiagram Diagram
+		public AlfaDiagram Diagram
 		{
 			get
 			{
@@ -73,7 +73,7 @@ namespace ZendeLin
 			}
 		}
 
-		public TorlafenDiagram ItemShape
+		public AlfaDiagram ItemShape
 		{
 			get
 			{
@@ -99,7 +99,7 @@ namespace ZendeLin
 		
 		public void CreatePresentationDef()
 		{
-			TorlafenPresentationDef pd = new TorlafenPresentationDef();
+			AlfaPresentationDef pd = new AlfaPresentationDef();
 			pd.HasToolBar = false;
 			ObjectDef = pd;
 		}
@@ -113,10 +113,10 @@ namespace ZendeLin
 		{
 			string diagramGroupName = "";
 			string diagramItemName = "";
-			TorlafenDiagramSource.ParseItemSourceString(aStr, ref diagramGroupName, ref diagramItemName);
-			TorlafenDiagram shape = ms.DiagramManager.GetToolboxItem(diagramGroupName, diagramItemName);
+			AlfaDiagramSource.ParseItemSourceString(aStr, ref diagramGroupName, ref diagramItemName);
+			AlfaDiagram shape = ms.DiagramManager.GetToolboxItem(diagramGroupName, diagramItemName);
 			if (shape == null)
-                throw new TorlafenSolutionException(String.Format(Tr.Translate("Diagram Shape not found: {0}."), aStr));
+                throw new AlfaSolutionException(String.Format(Tr.Translate("Diagram Shape not found: {0}."), aStr));
 			PrepareDiagram(shape);
 			itemShape = shape;
 			diagramGroup = ms.DiagramManager.Groups.FindByName(diagramGroupName);
@@ -130,7 +130,7 @@ namespace ZendeLin
 		/// Order matters: the engine must exist before its buttons are created, and the draw state
 		/// must be assigned before OnStartDesigner runs.
 		/// </summary>
-		private void PrepareDiagram(TorlafenDiagram aDiagram)
+		private void PrepareDiagram(AlfaDiagram aDiagram)
 		{
 			aDiagram.UndoManager.Activate();
 			// Starts the editing session with an empty undo history, so loading a shape cannot
@@ -140,9 +140,9 @@ namespace ZendeLin
 			aDiagram.Engine = new ToolboxItemEngine(aDiagram);
 			aDiagram.Engine.PresentationObject = this;
 			aDiagram.Engine.CreateDiagramButtons();
-			TorlafenDiagramDrawState state = new TorlafenDiagramDrawState(null, null, ms.GuiScheme);
+			AlfaDiagramDrawState state = new AlfaDiagramDrawState(null, null, ms.GuiScheme);
 			state.DefWinOrigin = new Point(0,0);
-			state.DesignRenderType = TorlafenDiagramDesignRenderType.adrt_Designer;
+			state.DesignRenderType = AlfaDiagramDesignRenderType.adrt_Designer;
 			state.SetInitialState(aDiagram.PixelUnits);
 			state.SmoothingLength = aDiagram.Attributes.SmoothingLength;
 			aDiagram.State = state;
@@ -182,7 +182,7 @@ namespace ZendeLin
 			base.Init();
 			// The grid id is derived from this designer's id with a "_grid" suffix, so both must
 			// be set before Init runs.
-			grid = new TorlafenPresentationPropertyGrid(Application.ModelSource, this);
+			grid = new AlfaPresentationPropertyGrid(Application.ModelSource, this);
 			grid.Id = id + "_grid";
 		}
 
@@ -200,11 +200,11 @@ namespace ZendeLin
 		/// constructed, and for any object that is neither a diagram object nor a diagram; callers
 		/// leave the grid empty in that case.
 		/// </summary>
-		protected TorlafenObjDescriptor GetObjectDescriptor(object anObject)
+		protected AlfaObjDescriptor GetObjectDescriptor(object anObject)
 		{
-			if (anObject is TorlafenDiagramObject)
+			if (anObject is AlfaDiagramObject)
 			{
-				TorlafenDiagramObject diagramObject = (TorlafenDiagramObject)anObject;
+				AlfaDiagramObject diagramObject = (AlfaDiagramObject)anObject;
 				Type type = Type.GetType(diagramObject.GetDesignObjectDescriptor());
 				if (type == null)
                     return null;
@@ -216,16 +216,16 @@ namespace ZendeLin
 						System.Reflection.BindingFlags.CreateInstance, null, null, 
 						new object [] { grid, diagramObject });
 					if (objDescr != null)
-                        return (TorlafenObjDescriptor)objDescr;
+                        return (AlfaObjDescriptor)objDescr;
 				}
 				catch (Exception ex)
 				{
 					Console.WriteLine(ex.Message);
 				}
 			}
-			else if (anObject is TorlafenDiagram)
+			else if (anObject is AlfaDiagram)
 			{
-                return new TorlafenDesignDiagramInEditorDescriptor(grid, (TorlafenDiagram)anObject, diagramGroup);
+                return new AlfaDesignDiagramInEditorDescriptor(grid, (AlfaDiagram)anObject, diagramGroup);
 			}
 			return null;
 		}
@@ -234,7 +234,7 @@ namespace ZendeLin
         /// With nothing selected the grid shows the whole shape; with exactly one selected object
         /// it shows that object; with two or more it stays empty.
         /// </summary>
-        public override void SetPropertyGridObject(TorlafenExplNode aNode)
+        public override void SetPropertyGridObject(AlfaExplNode aNode)
 		{
 			state.GridChanged = true;
 			if (grid == null)
@@ -243,27 +243,27 @@ namespace ZendeLin
 			grid.SelectedObject = null;
 			if (itemShape == null)
                 return;
-			TorlafenDiagramDrawState diagramState = itemShape.State;
+			AlfaDiagramDrawState diagramState = itemShape.State;
 			if (diagramState.Selected.Count == 0)
 			{
-				TorlafenObjDescriptor newObj = GetObjectDescriptor(itemShape);
+				AlfaObjDescriptor newObj = GetObjectDescriptor(itemShape);
 				if (newObj != null)
 				{
 					grid.SelectedObject = newObj;
-					newObj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(this.OnNodeChanged);
-					newObj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(this.OnNodeChanged);
+					newObj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(this.OnNodeChanged);
+					newObj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(this.OnNodeChanged);
 					grid.Caption = itemShape.Name;
 				}
 			}
 			else if (diagramState.Selected.Count == 1)
 			{
-				TorlafenDiagramObject shapeObject = diagramState.Selected[0];
-				TorlafenObjDescriptor newObj = GetObjectDescriptor(shapeObject);
+				AlfaDiagramObject shapeObject = diagramState.Selected[0];
+				AlfaObjDescriptor newObj = GetObjectDescriptor(shapeObject);
 				if (newObj != null)
 				{
 					grid.SelectedObject = newObj;
-					newObj.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-					newObj.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+					newObj.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+					newObj.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 					grid.Caption = shapeObject.DisplayName;
 				}
 			}
@@ -273,36 +273,36 @@ namespace ZendeLin
 		/// Each edit is wrapped in its own undo group, so one undo step reverts exactly one
 		/// property change.
 		/// </summary>
-		public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+		public void OnNodeChanged(object sender, AlfaDEventArgs e)
 		{
 			if (grid.SelectedObject != null)
 			{
-				TorlafenObjDescriptor objDescr = (TorlafenObjDescriptor)grid.SelectedObject;
-				if (objDescr.BaseObject is TorlafenDiagramObject)
+				AlfaObjDescriptor objDescr = (AlfaObjDescriptor)grid.SelectedObject;
+				if (objDescr.BaseObject is AlfaDiagramObject)
 				{
-					TorlafenDiagramObject diagramObject = (TorlafenDiagramObject)objDescr.BaseObject;
-					TorlafenDiagramPropertyInfo pInfo = new 
-						TorlafenDiagramPropertyInfo(e.Field.Owner.BaseObject, e.Field.Getter, e.Field.Setter);
+					AlfaDiagramObject diagramObject = (AlfaDiagramObject)objDescr.BaseObject;
+					AlfaDiagramPropertyInfo pInfo = new 
+						AlfaDiagramPropertyInfo(e.Field.Owner.BaseObject, e.Field.Getter, e.Field.Setter);
 					// The descriptor has already applied the new value, so the old value comes
 					// from the event and the target value is read back from the object.
 					pInfo.SourceValue = e.OldValue;
 					pInfo.FillTargetValue();
 					itemShape.UndoManager.StartGroup();
-					TorlafenDiagramCommandModifyProperty command =
-							new TorlafenDiagramCommandModifyProperty(itemShape, diagramObject, pInfo);
+					AlfaDiagramCommandModifyProperty command =
+							new AlfaDiagramCommandModifyProperty(itemShape, diagramObject, pInfo);
 					itemShape.UndoManager.AddCommand(command);
 					itemShape.UndoManager.CloseGroup();
 					diagramObject.Modified = true;
 				}
-				if (objDescr.BaseObject is TorlafenDiagram)
+				if (objDescr.BaseObject is AlfaDiagram)
 				{
-					TorlafenDiagramPropertyInfo pInfo = new 
-						TorlafenDiagramPropertyInfo(e.Field.Owner.BaseObject, e.Field.Getter, e.Field.Setter);
+					AlfaDiagramPropertyInfo pInfo = new 
+						AlfaDiagramPropertyInfo(e.Field.Owner.BaseObject, e.Field.Getter, e.Field.Setter);
 					pInfo.SourceValue = e.OldValue;
 					pInfo.FillTargetValue();
 					itemShape.UndoManager.StartGroup();
-					TorlafenDiagramCommandDiagramModifyProperty command =
-							new TorlafenDiagramCommandDiagramModifyProperty(itemShape, pInfo);
+					AlfaDiagramCommandDiagramModifyProperty command =
+							new AlfaDiagramCommandDiagramModifyProperty(itemShape, pInfo);
 					itemShape.UndoManager.AddCommand(command);
 					itemShape.UndoManager.CloseGroup();
 				}

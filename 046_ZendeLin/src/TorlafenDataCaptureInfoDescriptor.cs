@@ -1,53 +1,53 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 namespace ZendeLin
 {
 #pragma warning disable CS8618
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenDataCaptureInfoDesignTemplaste
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaDataCaptureInfoDesignTemplaste
     {
-        [TorlafenDMember("Enable Data Capture Template Creation", nameof(TorlafenDataCaptureInfo.EnableDataCaptureTemplateCreate), EditInExpand = ExpandEditModes.EditableNoRescan)]
+        [AlfaDMember("Enable Data Capture Template Creation", nameof(AlfaDataCaptureInfo.EnableDataCaptureTemplateCreate), EditInExpand = ExpandEditModes.EditableNoRescan)]
         public bool bCreate;
 
-        [TorlafenDMember("Apply Query To", nameof(TorlafenDataCaptureInfo.ApplyTo), HasConverter = true, EditInExpand = ExpandEditModes.EditableNoRescan)]
+        [AlfaDMember("Apply Query To", nameof(AlfaDataCaptureInfo.ApplyTo), HasConverter = true, EditInExpand = ExpandEditModes.EditableNoRescan)]
         public string applyTo;
 
-        [TorlafenDMember("Data Capture Template Query as Text", nameof(TorlafenDataCaptureInfo.TemplateQuery), EditInExpand = ExpandEditModes.EditableNoRescan,
-                  DesignEditorType = TorlafenPropGridEditorTypes.MultilineString)]
+        [AlfaDMember("Data Capture Template Query as Text", nameof(AlfaDataCaptureInfo.TemplateQuery), EditInExpand = ExpandEditModes.EditableNoRescan,
+                  DesignEditorType = AlfaPropGridEditorTypes.MultilineString)]
         public string templAsText;
 
-        [TorlafenDMember("Data Capture Template Briritor Query", nameof(TorlafenDataCaptureInfo.AQLEditor), EditInExpand = ExpandEditModes.EditableNoRescan,
-                  DesignEditorType = TorlafenPropGridEditorTypes.Sql)]
+        [AlfaDMember("Data Capture Template Briritor Query", nameof(AlfaDataCaptureInfo.AQLEditor), EditInExpand = ExpandEditModes.EditableNoRescan,
+                  DesignEditorType = AlfaPropGridEditorTypes.Sql)]
         public string templAQL;
 
-        [TorlafenDMember("Data Capture Template SQL Query", nameof(TorlafenDataCaptureInfo.NativeSqlEditor), EditInExpand = ExpandEditModes.EditableNoRescan,
-                  DesignEditorType = TorlafenPropGridEditorTypes.NativeSql)]
+        [AlfaDMember("Data Capture Template SQL Query", nameof(AlfaDataCaptureInfo.NativeSqlEditor), EditInExpand = ExpandEditModes.EditableNoRescan,
+                  DesignEditorType = AlfaPropGridEditorTypes.NativeSql)]
         public string templSQL;
 
-        [TorlafenDMember("Enable Data Capture Import File Upload", nameof(TorlafenDataCaptureInfo.EnableDataCaptureUpload), EditInExpand = ExpandEditModes.EditableNoRescan)]
+        [AlfaDMember("Enable Data Capture Import File Upload", nameof(AlfaDataCaptureInfo.EnableDataCaptureUpload), EditInExpand = ExpandEditModes.EditableNoRescan)]
         public bool bUpload;
 
-        [TorlafenDMember("Data Capture Template Status Report", nameof(TorlafenDataCaptureInfo.DataCaptureTemplateStatusReport), HasConverter = true, EditInExpand = ExpandEditModes.EditableNoRescan)]
+        [AlfaDMember("Data Capture Template Status Report", nameof(AlfaDataCaptureInfo.DataCaptureTemplateStatusReport), HasConverter = true, EditInExpand = ExpandEditModes.EditableNoRescan)]
         public string dataCaptureTemplateStatusReport;
     }
     #region Descriptors
 
-    public class TorlafenDataCaptureInfoDesignDesciptor : TorlafenObjDescriptor
+    public class AlfaDataCaptureInfoDesignDesciptor : AlfaObjDescriptor
     {
-        TorlafenStrArray cats;
+        AlfaStrArray cats;
 
-        public TorlafenDataCaptureInfoDesignDesciptor(ITorlafenPropertyGrid aGrid, TorlafenDataCaptureInfo aDef,
-                 TorlafenObjDescriptor aParent)
+        public AlfaDataCaptureInfoDesignDesciptor(IAlfaPropertyGrid aGrid, AlfaDataCaptureInfo aDef,
+                 AlfaObjDescriptor aParent)
             : base(aGrid, aDef, "Briritor Data Capture Settings",
-                 "ZendeLin.TorlafenDataCaptureInfoDesignTemplaste,ZendeLin", aParent)
+                 "ZendeLin.AlfaDataCaptureInfoDesignTemplaste,ZendeLin", aParent)
         {
             EnableFields(aDef.EnableDataCaptureTemplateCreate, aDef.TemplateQuery);
             // Runs after EnableFields so the repository can still disable every member.
             ObjectDescriptorHelper.EnableByRepository(this);
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // The base stores the value first, so visibility is only recomputed after the change
             // has been accepted.
@@ -55,26 +55,26 @@ namespace ZendeLin
 
             if (_ret)
             {
-                var theDef = (BaseObject as TorlafenDataCaptureInfo)!;
+                var theDef = (BaseObject as AlfaDataCaptureInfo)!;
 
-                if (md.Name == nameof(TorlafenDataCaptureInfo.AQLEditor))
+                if (md.Name == nameof(AlfaDataCaptureInfo.AQLEditor))
                 {
                     // The current create flag is read from the object, while the query comes from
                     // the new value, which has already been stored.
                     EnableFields(theDef.EnableDataCaptureTemplateCreate, (string)aVal);
                     return _ret;
                 }
-                if (md.Name == nameof(TorlafenDataCaptureInfo.NativeSqlEditor))
+                if (md.Name == nameof(AlfaDataCaptureInfo.NativeSqlEditor))
                 {
                     EnableFields(theDef.EnableDataCaptureTemplateCreate, (string)aVal);
                     return _ret;
                 }
-                if (md.Name == nameof(TorlafenDataCaptureInfo.TemplateQuery))
+                if (md.Name == nameof(AlfaDataCaptureInfo.TemplateQuery))
                 {
                     EnableFields(theDef.EnableDataCaptureTemplateCreate, (string)aVal);
                     return _ret;
                 }
-                if (md.Name == nameof(TorlafenDataCaptureInfo.EnableDataCaptureTemplateCreate))
+                if (md.Name == nameof(AlfaDataCaptureInfo.EnableDataCaptureTemplateCreate))
                 {
                     // The flag comes from the new value, while the query is the stored text query.
                     EnableFields((bool)aVal, theDef.TemplateQuery);
@@ -92,69 +92,69 @@ namespace ZendeLin
         /// </summary>
         void EnableFields(bool bEnableCreate, string aQuery)
         {
-            bool _bIsTorlafenSql = TorlafenSqlParser.IsAQL(aQuery);
-            SetMemberVisible(nameof(TorlafenDataCaptureInfo.AQLEditor), bEnableCreate && (_bIsTorlafenSql || string.IsNullOrWhiteSpace(aQuery)));
-            SetMemberVisible(nameof(TorlafenDataCaptureInfo.NativeSqlEditor), bEnableCreate && (!_bIsTorlafenSql || string.IsNullOrWhiteSpace(aQuery)));
-            SetMemberVisible(nameof(TorlafenDataCaptureInfo.TemplateQuery), bEnableCreate);
+            bool _bIsAlfaSql = AlfaSqlParser.IsAQL(aQuery);
+            SetMemberVisible(nameof(AlfaDataCaptureInfo.AQLEditor), bEnableCreate && (_bIsAlfaSql || string.IsNullOrWhiteSpace(aQuery)));
+            SetMemberVisible(nameof(AlfaDataCaptureInfo.NativeSqlEditor), bEnableCreate && (!_bIsAlfaSql || string.IsNullOrWhiteSpace(aQuery)));
+            SetMemberVisible(nameof(AlfaDataCaptureInfo.TemplateQuery), bEnableCreate);
         }
 
-        public override TorlafenStrArray GetObjectsForSelector(TorlafenObjPropDescriptor pd)
+        public override AlfaStrArray GetObjectsForSelector(AlfaObjPropDescriptor pd)
         {
-            if (pd.Name==nameof(TorlafenDataCaptureInfo.AQLEditor) ||
-                pd.Name==nameof(TorlafenDataCaptureInfo.NativeSqlEditor))
+            if (pd.Name==nameof(AlfaDataCaptureInfo.AQLEditor) ||
+                pd.Name==nameof(AlfaDataCaptureInfo.NativeSqlEditor))
             {
                 // Both query editors offer only this single object name in their selector.
-                TorlafenStrArray _names = [];
-                _names.Add("TORLAFEN_DATACAPTURETEMPLATE");
+                AlfaStrArray _names = [];
+                _names.Add("ALFA_DATACAPTURETEMPLATE");
                 return _names;
             }
 
             return base.GetObjectsForSelector(pd);
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
-            if (md.Name == nameof(TorlafenDataCaptureInfo.ApplyTo))
+            if (md.Name == nameof(AlfaDataCaptureInfo.ApplyTo))
             {
                 return true;
             }
-            if (md.Name == nameof(TorlafenDataCaptureInfo.DataCaptureTemplateStatusReport))
+            if (md.Name == nameof(AlfaDataCaptureInfo.DataCaptureTemplateStatusReport))
             {
                 return true;
             }
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
-            if (md.Name == nameof(TorlafenDataCaptureInfo.ApplyTo))
+            if (md.Name == nameof(AlfaDataCaptureInfo.ApplyTo))
             {
                 return true;
             }
-            if (md.Name == nameof(TorlafenDataCaptureInfo.DataCaptureTemplateStatusReport))
+            if (md.Name == nameof(AlfaDataCaptureInfo.DataCaptureTemplateStatusReport))
             {
                 return true;
             }
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override StandardValuesCollection? GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection? GetMemberCollection(AlfaMemberDescriptor md)
         {
-            if (md.Name == nameof(TorlafenDataCaptureInfo.ApplyTo))
+            if (md.Name == nameof(AlfaDataCaptureInfo.ApplyTo))
             {
-                TorlafenStrArray _vals = [];
+                AlfaStrArray _vals = [];
                 // The list is split on commas into two fixed choices: "SingleSelection" and
                 // "BaseInstance".
                 _vals.Set("SingleSelection,BaseInstance", ',');
                 return new StandardValuesCollection(_vals);
             }
 
-            if (md.Name == nameof(TorlafenDataCaptureInfo.DataCaptureTemplateStatusReport))
+            if (md.Name == nameof(AlfaDataCaptureInfo.DataCaptureTemplateStatusReport))
             {
                 // The categories are loaded on first use and cached for the life of the
                 // descriptor; report names are read fresh each time.
                 cats ??= MMUseCaseManager.GetCategories(MS, MMUseCaseManager.UseCases.dataCapture, MMUseCaseManager.Scopes.Current);
-                TorlafenStrArray _values = ms.ReportManager.Reports.GetReportNamesByCategories(cats);
+                AlfaStrArray _values = ms.ReportManager.Reports.GetReportNamesByCategories(cats);
                 _values.Sort();
                 // The leading empty entry lets the user clear the status report; it is added after
                 // sorting so it stays first.

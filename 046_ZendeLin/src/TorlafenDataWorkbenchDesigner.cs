@@ -2,8 +2,8 @@ using System.ComponentModel;
 using System.Xml;
 using System.Xml.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
 using PrideRen;
 using PrideRen.Expand;
 using ZendeLin.ExpandWeb_Old;
@@ -15,13 +15,13 @@ using System.Text;
 
 namespace ZendeLin
 {
-    public class TorlafenDataWorkbenchDesigner : ExpandDesignerBase_OLD
+    public class AlfaDataWorkbenchDesigner : ExpandDesignerBase_OLD
     {
         public const string ModuleName = "DataWorkbenchDesigner";
-        private TorlafenExplNode root;
+        private AlfaExplNode root;
         DataWorkbenchManager dwMan;
 
-        public TorlafenDataWorkbenchDesigner(TorlafenView aView, TorlafenControl aControl)
+        public AlfaDataWorkbenchDesigner(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
             settingsKey = ModuleName;
@@ -41,8 +41,8 @@ namespace ZendeLin
         public override void Init()
         {
             base.Init();
-            explorer = new TorlafenExplorer(ms);
-            grid = new TorlafenPresentationPropertyGrid(ms, this);
+            explorer = new AlfaExplorer(ms);
+            grid = new AlfaPresentationPropertyGrid(ms, this);
 
             grid.Id = id + "_grid";
             RescanTree(null);
@@ -53,7 +53,7 @@ namespace ZendeLin
         {
             base.SetChanges(anObj);
 
-            TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = anObj as TorlafenCore.DataWorkbench.DataWorkbenchDef;
+            AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = anObj as AlfaCore.DataWorkbench.DataWorkbenchDef;
             if (dwDef != null)
             {
                 // An empty Reference means the definition has never been stored, so it is stamped
@@ -87,7 +87,7 @@ namespace ZendeLin
             base.PreprocessEvent(e);
         }
 
-        protected override WebDesignerMenu GetTreeNodeMenu(TorlafenExplNode aNode)
+        protected override WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
         {
             WebDesignerMenu menu = new WebDesignerMenu();
             FillContextMenu(menu, aNode);
@@ -95,7 +95,7 @@ namespace ZendeLin
             return menu;
         }
 
-        public override void SetPropertyGridObject(TorlafenExplNode aNode)
+        public override void SetPropertyGridObject(AlfaExplNode aNode)
         {
             state.GridChanged = true;
 
@@ -103,7 +103,7 @@ namespace ZendeLin
                 return;
 
             grid.SelectedObject = null;
-            TorlafenObjDescriptor aObj = null;
+            AlfaObjDescriptor aObj = null;
 
             if (aNode.Tag is DataWorkbenchDef)
                 aObj = new DataWorkbenchDefDescriptor(grid, aNode.Tag as DataWorkbenchDef);
@@ -116,11 +116,11 @@ namespace ZendeLin
             }
         }
 
-        public void OnNodeChanged(Object sender, TorlafenDEventArgs e)
+        public void OnNodeChanged(Object sender, AlfaDEventArgs e)
         {
             state.Clear();
             state.GridChanged = true;
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
             if ((node == null) || (node.Tag is String))
                 return;
 
@@ -160,7 +160,7 @@ namespace ZendeLin
                 {
                     // The object is passed as its own selection target, so the new node becomes
                     // SelectedNode.
-                    TorlafenExplNode newNode = CreateDataWorkbenchNode(aObjDef, aObjDef);
+                    AlfaExplNode newNode = CreateDataWorkbenchNode(aObjDef, aObjDef);
                     if (newNode != null)
                     {
                         node.Remove();
@@ -183,7 +183,7 @@ namespace ZendeLin
             }
         }
 
-        public void FillContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        public void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
         {
             if (aNode == null)
                 return;
@@ -209,32 +209,32 @@ namespace ZendeLin
             aMenu.CreateNavigationMenu();
         }
 
-        public Boolean CanCreateCopyEntry(TorlafenExplNode aNode)
+        public Boolean CanCreateCopyEntry(AlfaExplNode aNode)
         {
             return true;
         }
 
-        public Boolean CanCreateCutEntry(TorlafenExplNode aNode)
+        public Boolean CanCreateCutEntry(AlfaExplNode aNode)
         {
             if (IsDesignMode)
                 return true;
 
             // The rule reads SelectedNode, not aNode. Outside design mode only customer-accessible
             // definitions can be cut; group and root nodes cannot.
-            TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = SelectedNode.Tag as TorlafenCore.DataWorkbench.DataWorkbenchDef;
-            return (dwDef != null) ? dwDef.Accessibility == TorlafenAccessibility.Customer : false;
+            AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = SelectedNode.Tag as AlfaCore.DataWorkbench.DataWorkbenchDef;
+            return (dwDef != null) ? dwDef.Accessibility == AlfaAccessibility.Customer : false;
         }
 
-        public Boolean CanCreateDeleteEntry(TorlafenExplNode aNode)
+        public Boolean CanCreateDeleteEntry(AlfaExplNode aNode)
         {
             if (IsDesignMode)
                 return true;
 
-            TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = SelectedNode.Tag as TorlafenCore.DataWorkbench.DataWorkbenchDef;
-            return (dwDef != null) ? dwDef.Accessibility == TorlafenAccessibility.Customer : false;
+            AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = SelectedNode.Tag as AlfaCore.DataWorkbench.DataWorkbenchDef;
+            return (dwDef != null) ? dwDef.Accessibility == AlfaAccessibility.Customer : false;
         }
 
-        public Boolean CanCreatePasteEntry(TorlafenExplNode aNode)
+        public Boolean CanCreatePasteEntry(AlfaExplNode aNode)
         {
             if (String.IsNullOrWhiteSpace(ModelSource.ExpandManager.Clipboard))
                 return false;
@@ -248,7 +248,7 @@ namespace ZendeLin
             {
                 DataWorkbenchDef dwDef = SelectedNode.Tag as DataWorkbenchDef;
                 if (dwDef != null)
-                    return dwDef.Accessibility == TorlafenAccessibility.Customer;
+                    return dwDef.Accessibility == AlfaAccessibility.Customer;
             }
             else
             {
@@ -264,7 +264,7 @@ namespace ZendeLin
             return false;
         }
 
-        private void FillObjectContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        private void FillObjectContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
         {
             if (aNode == root || GROUP.Equals(aNode.Tag))
             {
@@ -301,13 +301,13 @@ namespace ZendeLin
                 // clash.
                 dwDef.Name = dwMan.DataWorkbenches.GetUniqueName("DataWorkbench");
 
-                TorlafenStrArray classNames = ms.GetAllClassNames(true, ms.ExpandManager.IsExpand, true, false);
+                AlfaStrArray classNames = ms.GetAllClassNames(true, ms.ExpandManager.IsExpand, true, false);
                 // Defaults to the first available class name. With no classes at all, ClassName is
                 // left as constructed.
                 if (classNames.Count > 0)
                     dwDef.ClassName = classNames[0];
 
-                TorlafenExplNode oldNode = SelectedNode;
+                AlfaExplNode oldNode = SelectedNode;
 
                 // A new definition joins a group only when a group node is selected; from the root
                 // or a definition it is created ungrouped.
@@ -316,7 +316,7 @@ namespace ZendeLin
 
                 //DWs created in the TorlafenWeb environment can only be internal ones.
                 if (IsDesignLightMode)
-                    dwDef.Accessibility = TorlafenAccessibility.Customer;
+                    dwDef.Accessibility = AlfaAccessibility.Customer;
 
                 // SetChanges is called before Add. The definition has an empty Reference, so it is
                 // stamped as created.
@@ -359,7 +359,7 @@ namespace ZendeLin
         {
             state.Clear();
 
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
 
             if (node == null)
                 return;
@@ -393,8 +393,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (exc is TorlafenSolutionException == false)
-                    exc = new TorlafenSolutionException(exc);
+                if (exc is AlfaSolutionException == false)
+                    exc = new AlfaSolutionException(exc);
 
                 state.SetError(exc);
             }
@@ -410,11 +410,11 @@ namespace ZendeLin
             String outValue = "";
 
             /* Serialize in xml */
-            TorlafenXmlWriter aWriter = null;
+            AlfaXmlWriter aWriter = null;
             StreamReader aSR = null;
             try
             {
-                TorlafenExplNode selected = SelectedNode;
+                AlfaExplNode selected = SelectedNode;
                 // With no selection an empty string is returned, which clears the clipboard in
                 // CmCopy.
                 if (selected == null)
@@ -422,10 +422,10 @@ namespace ZendeLin
 
                 MemoryStream outputStream = null;
                 outputStream = new MemoryStream();
-                aWriter = new TorlafenXmlWriter(outputStream, Encoding.UTF8);
+                aWriter = new AlfaXmlWriter(outputStream, Encoding.UTF8);
 
                 aWriter.WriteStartDocument();
-                aWriter.WriteStartElement("TorlafenDataWorkbenchManager");
+                aWriter.WriteStartElement("AlfaDataWorkbenchManager");
 
                 //If root node selected
                 if (selected == root)
@@ -440,11 +440,11 @@ namespace ZendeLin
                     // Assumes every child of a group node carries a serializable Tag; a child
                     // without one would throw on the cast.
                     for (int i = 0; i < selected.Nodes.Count; i++)
-                        (selected.Nodes[i].Tag as ITorlafenXmlSerializable).WriteXml(aWriter);
+                        (selected.Nodes[i].Tag as IAlfaXmlSerializable).WriteXml(aWriter);
                 }
                 else
-                    if (selected.Tag is ITorlafenXmlSerializable)
-                    (selected.Tag as ITorlafenXmlSerializable).WriteXml(aWriter);
+                    if (selected.Tag is IAlfaXmlSerializable)
+                    (selected.Tag as IAlfaXmlSerializable).WriteXml(aWriter);
 
                 aWriter.WriteEndElement();
                 aWriter.WriteEndDocument();
@@ -467,7 +467,7 @@ namespace ZendeLin
             return outValue;
         }
 
-        private void PasteInDataWorkbench(XmlTextReader reader, TorlafenExplNode aNode)
+        private void PasteInDataWorkbench(XmlTextReader reader, AlfaExplNode aNode)
         {
             DataWorkbenchDefArray dwDefArray = new DataWorkbenchDefArray();
 
@@ -478,7 +478,7 @@ namespace ZendeLin
                     DataWorkbenchDef dwDef = null;
                     // Only TorlafenDataWorkbench elements become definitions. The wrapping
                     // TorlafenDataWorkbenchManager element and any other element are skipped.
-                    if (reader.Name == "TorlafenDataWorkbench")
+                    if (reader.Name == "AlfaDataWorkbench")
                         dwDef = new DataWorkbenchDef();
 
                     if (dwDef != null)
@@ -488,7 +488,7 @@ namespace ZendeLin
                         // visible, matching what CmNewDataWorkbench enforces for new ones.
                         if (IsDesignLightMode)
                         {
-                            dwDef.Accessibility = TorlafenAccessibility.Customer;
+                            dwDef.Accessibility = AlfaAccessibility.Customer;
                             dwDef.Visibility = Visibility.Visible;
                         }
                         dwDefArray.Add(dwDef);
@@ -514,7 +514,7 @@ namespace ZendeLin
             //If group node selected
             else if (GROUP.Equals(aNode.Tag))
             {
-                TorlafenExplNode xNode = null;
+                AlfaExplNode xNode = null;
                 foreach (DataWorkbenchDef aDefPart in dwDefArray)
                 {
                     // Pasted names are made unique against the existing set, so a copy pasted
@@ -553,7 +553,7 @@ namespace ZendeLin
                 dwMan.DataWorkbenches.Remove(objDef);
                 dwMan.DataWorkbenches.Add(newDef);
 
-                TorlafenExplNode newNode = CreateDataWorkbenchNode(newDef, newDef);
+                AlfaExplNode newNode = CreateDataWorkbenchNode(newDef, newDef);
                 if (newNode != null)
                 {
                     aNode.Remove();
@@ -575,16 +575,16 @@ namespace ZendeLin
             state.Clear();
             try
             {
-                TorlafenExplNode node = SelectedNode;
+                AlfaExplNode node = SelectedNode;
                 if (node == null)
                     return;
 
-                TorlafenExplNode parentNode = node.Parent as TorlafenExplNode;
+                AlfaExplNode parentNode = node.Parent as AlfaExplNode;
 
                 //If component is selected
-                if (node.Tag is TorlafenCore.DataWorkbench.DataWorkbenchDef)
+                if (node.Tag is AlfaCore.DataWorkbench.DataWorkbenchDef)
                 {
-                    TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = (TorlafenCore.DataWorkbench.DataWorkbenchDef)node.Tag;
+                    AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = (AlfaCore.DataWorkbench.DataWorkbenchDef)node.Tag;
                     dwMan.RemoveObject(dwDef);
                     // Selection moves to the parent before the node is detached, so SelectedNode
                     // never points at a removed node.
@@ -621,7 +621,7 @@ namespace ZendeLin
             for (int i = 0; i < allGroups.Count; i++)
             {
                 //Create not default node
-                TorlafenExplNode aNode = root.CreateNode(allGroups[i]) as TorlafenExplNode;
+                AlfaExplNode aNode = root.CreateNode(allGroups[i]) as AlfaExplNode;
                 aNode.Tag = GROUP;
                 aNode.Picture = GROUP;
                 aNode.HasMenu = true;
@@ -653,8 +653,8 @@ namespace ZendeLin
             try
             {
                 //Clear tree
-                explorer.rootNode = new TorlafenExplNode();
-                root = explorer.rootNode.CreateNode(Tr.Translate("Data Workbenches")) as TorlafenExplNode;
+                explorer.rootNode = new AlfaExplNode();
+                root = explorer.rootNode.CreateNode(Tr.Translate("Data Workbenches")) as AlfaExplNode;
                 root.HasMenu = true;
                 // FillObjectContextMenu tests this Tag to tell the root apart from group nodes.
                 root.Tag = dwMan;
@@ -667,7 +667,7 @@ namespace ZendeLin
             {
                 // A failure here is only logged. The tree keeps the freshly created root with
                 // whatever nodes were built before the error.
-                LogHelper.WriteDebug(LogSubjects.TorlafenEvents, e.Message, e, false);
+                LogHelper.WriteDebug(LogSubjects.AlfaEvents, e.Message, e, false);
             }
         }
 
@@ -705,10 +705,10 @@ namespace ZendeLin
             }
         }
 
-        private TorlafenExplNode CreateDataWorkbenchNode(DataWorkbenchDef anObj, object aSelObj)
+        private AlfaExplNode CreateDataWorkbenchNode(DataWorkbenchDef anObj, object aSelObj)
         {
-            TorlafenExplNode dwNode = null;
-            TorlafenExplNode parentNode = null;
+            AlfaExplNode dwNode = null;
+            AlfaExplNode parentNode = null;
 
             // Reuses an existing group node whose text matches the group name, or creates one. The
             // match is case-sensitive, so "Sales" and "sales" give two groups.
@@ -729,7 +729,7 @@ namespace ZendeLin
                 if (parentNode == null)
                 {
                     //Create not default node
-                    parentNode = root.CreateNode(anObj.Group) as TorlafenExplNode;
+                    parentNode = root.CreateNode(anObj.Group) as AlfaExplNode;
                     parentNode.Tag = GROUP;
                     parentNode.Picture = GROUP;
                     parentNode.HasMenu = true;
@@ -743,9 +743,9 @@ namespace ZendeLin
             return dwNode;
         }
 
-        internal TorlafenExplNode CreateDataWorkbenchNode(TorlafenExplNode aParentNode, TorlafenCore.DataWorkbench.DataWorkbenchDef anObj, object aSelObj)
+        internal AlfaExplNode CreateDataWorkbenchNode(AlfaExplNode aParentNode, AlfaCore.DataWorkbench.DataWorkbenchDef anObj, object aSelObj)
         {
-            TorlafenExplNode aNode = aParentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+            AlfaExplNode aNode = aParentNode.CreateNode(anObj.Name) as AlfaExplNode;
             aNode.Tag = anObj;
             aNode.HasMenu = true;
             SetNodeImage(aNode);
@@ -763,7 +763,7 @@ namespace ZendeLin
         /// <summary>
         /// Only clears the node's children; definitions have no sub-nodes in this tree.
         /// </summary>
-        internal void BuildDataWorkbenchNode(TorlafenExplNode aNode, TorlafenCore.DataWorkbench.DataWorkbenchDef anObj, object aSelObj)
+        internal void BuildDataWorkbenchNode(AlfaExplNode aNode, AlfaCore.DataWorkbench.DataWorkbenchDef anObj, object aSelObj)
         {
            //clear node
             aNode.Nodes?.Clear();            
@@ -773,7 +773,7 @@ namespace ZendeLin
         /// Definitions get their icon. For any other node the method descends into the children, so
         /// calling it on a group sets its definitions' icons.
         /// </summary>
-        private void SetNodeImage(TorlafenExplNode aNode)
+        private void SetNodeImage(AlfaExplNode aNode)
         {
             if (aNode.Tag is DataWorkbenchDef)
             {
@@ -781,7 +781,7 @@ namespace ZendeLin
                 return;
             }
 
-            foreach (TorlafenExplNode xNode in aNode.Nodes)
+            foreach (AlfaExplNode xNode in aNode.Nodes)
             {
                 SetNodeImage(xNode);
             }
@@ -794,7 +794,7 @@ namespace ZendeLin
             // node after each removed one.
             for (int i = root.Nodes.Count - 1; i >= 0; i--)
             {
-                TorlafenExplNode aNode = root.Nodes[i];
+                AlfaExplNode aNode = root.Nodes[i];
                 if (GROUP.Equals(aNode.Tag))
                 {
                     if (aNode.Nodes == null || aNode.Nodes.Count == 0)
@@ -809,24 +809,24 @@ namespace ZendeLin
         {
             state.Clear();
 
-            TorlafenXmlWriter aWriter = null;
+            AlfaXmlWriter aWriter = null;
             try
             {
-                TorlafenExplNode selected = SelectedNode;
+                AlfaExplNode selected = SelectedNode;
                 // The file name is the node caption plus a timestamp, made valid for the file
                 // system. For example, a definition named "Sales" gives a distinct file per save.
                 String aFile = Utils.CreateFileNameWithTime(selected.Text, "xml");
                 aFile = Utils.ToValidFileName(aFile);
 
-                aFile = System.IO.Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, aFile);
+                aFile = System.IO.Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, aFile);
                 // The file is registered as temporary before writing, and its path is returned in
                 // ev.Result for the client to fetch.
                 TmpFiles.Add(aFile);
                 ev.Result = aFile;
 
-                aWriter = new TorlafenXmlWriter(aFile, Encoding.UTF8);
+                aWriter = new AlfaXmlWriter(aFile, Encoding.UTF8);
                 aWriter.WriteStartDocument();
-                aWriter.WriteStartElement("TorlafenDataWorkbenchManager");
+                aWriter.WriteStartElement("AlfaDataWorkbenchManager");
 
                 //If root node selected
                 if (selected == root)
@@ -839,11 +839,11 @@ namespace ZendeLin
                 else if (GROUP.Equals(selected.Tag))
                 {
                     for (int i = 0; i < selected.Nodes.Count; i++)
-                        (selected.Nodes[i].Tag as ITorlafenXmlSerializable).WriteXml(aWriter);
+                        (selected.Nodes[i].Tag as IAlfaXmlSerializable).WriteXml(aWriter);
                 }
                 else
                 {
-                    ITorlafenXmlSerializable obj = selected.Tag as ITorlafenXmlSerializable;
+                    IAlfaXmlSerializable obj = selected.Tag as IAlfaXmlSerializable;
                     if (obj != null)
                         obj.WriteXml(aWriter);
                     
@@ -853,8 +853,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (exc is TorlafenSolutionException == false)
-                    exc = new TorlafenSolutionException(exc);
+                if (exc is AlfaSolutionException == false)
+                    exc = new AlfaSolutionException(exc);
 
                 state.SetError(exc);
             }
@@ -888,7 +888,7 @@ namespace ZendeLin
                 while (reader.Read())
                 {
                     if (reader.NodeType == XmlNodeType.Element)
-                        if (reader.Name == "TorlafenDataWorkbench")
+                        if (reader.Name == "AlfaDataWorkbench")
                             {
                             DataWorkbenchDef dwDef = new DataWorkbenchDef();
                             dwDef.ReadXml(reader);
@@ -914,9 +914,9 @@ namespace ZendeLin
             CreateDataWorkbenchTree(null);
         }
 
-        private void CreateDataWorkbenchDefNode(TorlafenExplNode aParentNode, DataWorkbenchDef anObj, Object aSelObj)
+        private void CreateDataWorkbenchDefNode(AlfaExplNode aParentNode, DataWorkbenchDef anObj, Object aSelObj)
         {
-            TorlafenExplNode uNode = aParentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+            AlfaExplNode uNode = aParentNode.CreateNode(anObj.Name) as AlfaExplNode;
             uNode.Tag = anObj;
             uNode.HasMenu = true;
            SetNodeImage(uNode);
@@ -931,21 +931,21 @@ namespace ZendeLin
         /// <summary>
         /// Depth-first search by reference equality on Tag; returns the first match or null.
         /// </summary>
-        TorlafenExplNode FindNodeByTag(Object aTag)
+        AlfaExplNode FindNodeByTag(Object aTag)
         {
             return (FindNodeByTag(root.Nodes, aTag));
         }
 
-        TorlafenExplNode FindNodeByTag(TorlafenExplNodeArray nodes, Object aTag)
+        AlfaExplNode FindNodeByTag(AlfaExplNodeArray nodes, Object aTag)
         {
             for (int i = 0; i < nodes.Count; i++)
             {
-                TorlafenExplNode node = nodes[i];
+                AlfaExplNode node = nodes[i];
                 if (node.Tag == aTag)
                     return node;
                 if ((node.Nodes != null) && (node.Nodes.Count != 0))
                 {
-                    TorlafenExplNode aNode = FindNodeByTag(node.Nodes, aTag);
+                    AlfaExplNode aNode = FindNodeByTag(node.Nodes, aTag);
                     if (aNode != null)
                         return aNode;
                 }
@@ -979,7 +979,7 @@ namespace ZendeLin
                 {
                     // Any non-empty usage set triggers the stronger warning. Otherwise a milder
                     // one is shown, since usage outside the analyzer cannot be ruled out.
-                    TorlafenDataSet usages = new TorlafenMMAnalyzer(ms).GetObjectUsage((IDefAttributes)node.Tag);
+                    AlfaDataSet usages = new AlfaMMAnalyzer(ms).GetObjectUsage((IDefAttributes)node.Tag);
                     if (usages != null && usages.Count > 0)
                         outValue = Tr.Translate("This object is still referenced in other configuration objects. Deleting it might result in an inconsistent configuration. Do you want to proceed?");
                     else

@@ -2,18 +2,18 @@ using QuanoLix;
 using PrideRen;
 using System;
 using System.ComponentModel;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
     /// <summary>
     /// Summary description for TorlafenDbViewDescriptor.
     /// </summary>
-    public class TorlafenDbViewDescriptor : TorlafenObjDescriptor
+    public class AlfaDbViewDescriptor : AlfaObjDescriptor
     {
         #region Members
 
-        protected TorlafenDbExtManager manager;
+        protected AlfaDbExtManager manager;
 
         #endregion Members
 
@@ -24,8 +24,8 @@ namespace ZendeLin
         /// the filter flag, so it is set here at construction and again whenever either value
         /// changes.
         /// </summary>
-        public TorlafenDbViewDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDbView view)
-            : base(aGrid, view, "Briritor Database View", "ZendeLin.TorlafenDbViewTemplate,ZendeLin")
+        public AlfaDbViewDescriptor(IAlfaPropertyGrid aGrid, AlfaDbView view)
+            : base(aGrid, view, "Briritor Database View", "ZendeLin.AlfaDbViewTemplate,ZendeLin")
         {
             // Kept for name uniqueness checks and for the list of existing groups.
             manager = ms.DbExtensionManager;
@@ -39,7 +39,7 @@ namespace ZendeLin
 
         #region MD
 
-        public override void ValidateMember(TorlafenMemberDescriptor md, object aVal)
+        public override void ValidateMember(AlfaMemberDescriptor md, object aVal)
         {
             base.ValidateMember(md, aVal);
 
@@ -48,7 +48,7 @@ namespace ZendeLin
             if (md.Name == "AQLQuery" || md.Name == "Query")
             {
                 //check the sql before applying.
-                TorlafenSql.CheckSql(ms, (string)aVal, false);
+                AlfaSql.CheckSql(ms, (string)aVal, false);
             }
         }
 
@@ -60,40 +60,40 @@ namespace ZendeLin
         /// Takes the type and filter as arguments rather than reading them from the view, because
         /// ChangeMember calls this before the new value is stored.
         /// </summary>
-        protected void EnableMembers(TorlafenDbView.Types aType, bool aFilter)
+        protected void EnableMembers(AlfaDbView.Types aType, bool aFilter)
         {
-            TorlafenDbView view = (TorlafenDbView)baseObject;
+            AlfaDbView view = (AlfaDbView)baseObject;
 
             for (int i = 0; i < Members.Count; i++)
             {
-                TorlafenMemberDescriptor md;
+                AlfaMemberDescriptor md;
 
-                md = (TorlafenMemberDescriptor)Members[i];
+                md = (AlfaMemberDescriptor)Members[i];
 
                 // Query views show AQLQuery and the filter switch; the exclude options appear only
                 // when the filter is on as well. Table views show only Query. Members not named
                 // here keep their visibility.
                 if (md.Name == "AQLQuery")
-                    ((TorlafenObjPropDescriptor)md).Visible = (aType == TorlafenDbView.Types.Query);
+                    ((AlfaObjPropDescriptor)md).Visible = (aType == AlfaDbView.Types.Query);
                 else if (md.Name == "FilterShowProperties")
-                    ((TorlafenObjPropDescriptor)md).Visible = (aType == TorlafenDbView.Types.Query);
+                    ((AlfaObjPropDescriptor)md).Visible = (aType == AlfaDbView.Types.Query);
                 else if (md.Name == "ExcludeReferenceProperties")
-                    ((TorlafenObjPropDescriptor)md).Visible =
-                        (aFilter && aType == TorlafenDbView.Types.Query);
+                    ((AlfaObjPropDescriptor)md).Visible =
+                        (aFilter && aType == AlfaDbView.Types.Query);
                 else if (md.Name == "ExcludeBooleanProperties")
-                    ((TorlafenObjPropDescriptor)md).Visible =
-                        (aFilter && aType == TorlafenDbView.Types.Query);
+                    ((AlfaObjPropDescriptor)md).Visible =
+                        (aFilter && aType == AlfaDbView.Types.Query);
                 else if (md.Name == "ExcludeColorProperties")
-                    ((TorlafenObjPropDescriptor)md).Visible =
-                        (aFilter && aType == TorlafenDbView.Types.Query);
+                    ((AlfaObjPropDescriptor)md).Visible =
+                        (aFilter && aType == AlfaDbView.Types.Query);
                 else if (md.Name == "ExcludeIcons")
-                    ((TorlafenObjPropDescriptor)md).Visible =
-                        (aFilter && aType == TorlafenDbView.Types.Query);
+                    ((AlfaObjPropDescriptor)md).Visible =
+                        (aFilter && aType == AlfaDbView.Types.Query);
                 else if (md.Name == "ExcludeLastUpdate")
-                    ((TorlafenObjPropDescriptor)md).Visible =
-                        (aFilter && aType == TorlafenDbView.Types.Query);
+                    ((AlfaObjPropDescriptor)md).Visible =
+                        (aFilter && aType == AlfaDbView.Types.Query);
                 else if (md.Name == "Query")
-                    ((TorlafenObjPropDescriptor)md).Visible = (aType == TorlafenDbView.Types.Table);
+                    ((AlfaObjPropDescriptor)md).Visible = (aType == AlfaDbView.Types.Table);
             }
             // Redraws the grid so the new visibility takes effect at once.
             grid.Refresh();
@@ -103,11 +103,11 @@ namespace ZendeLin
         /// Name, FilterShowProperties and Type get extra handling before the base descriptor stores
         /// the value.
         /// </summary>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
-            TorlafenDbView view;
+            AlfaDbView view;
 
-            view = (TorlafenDbView)baseObject;
+            view = (AlfaDbView)baseObject;
 
             //test the name
             if (md.Name == "Name")
@@ -117,7 +117,7 @@ namespace ZendeLin
                 MMDesignUtils.CheckName((string)aVal, false, 64);
 
                 //see if another item has the same name
-                TorlafenDbView exists = manager.Views.Find(v => v.Name == (string)aVal);
+                AlfaDbView exists = manager.Views.Find(v => v.Name == (string)aVal);
                 // The view being edited is skipped, so keeping its own name is allowed; any other
                 // view with the same name stops the change with an exception.
                 if (exists != null && exists != view)
@@ -136,9 +136,9 @@ namespace ZendeLin
 
             if (md.Name == "Type")
             {
-                TorlafenDbView.Types eType;
+                AlfaDbView.Types eType;
 
-                eType = (TorlafenDbView.Types)aVal;
+                eType = (AlfaDbView.Types)aVal;
                 // Pairs the new type with the stored filter flag, for the same reason.
                 EnableMembers(eType, view.FilterShowProperties);
 
@@ -152,7 +152,7 @@ namespace ZendeLin
                 // Whichever query field the new type does not use is emptied, so a Table view
                 // keeps only Query and any other type keeps only AQLQuery. This runs even when the
                 // type did not change.
-                if (eType != TorlafenDbView.Types.Table)
+                if (eType != AlfaDbView.Types.Table)
                     view.Query = "";
                 else
                     view.AQLQuery = "";
@@ -164,7 +164,7 @@ namespace ZendeLin
             return true;
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             // Group and BaseClass both offer a list of choices.
             if (md.Name == "Group")
@@ -174,7 +174,7 @@ namespace ZendeLin
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             // Group is not exclusive, so a name outside the list can be typed to start a new
             // group. BaseClass must be picked from its list.
@@ -185,11 +185,11 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Group")
             {
-                TorlafenStrArray groups = manager.Views.GetAllGroups();
+                AlfaStrArray groups = manager.Views.GetAllGroups();
                 groups.Sort();
                 // A leading empty entry lets the user clear the value.
                 groups.Insert(0, "");
@@ -198,9 +198,9 @@ namespace ZendeLin
 
             if (md.Name == "BaseClass")
             {
-                TorlafenDbView view = (TorlafenDbView)baseObject;
+                AlfaDbView view = (AlfaDbView)baseObject;
 
-                TorlafenStrArray names = new TorlafenStrArray();
+                AlfaStrArray names = new AlfaStrArray();
                 // With no query text there are no used classes, so the list holds only the empty
                 // entry.
                 if (!IsQueryEmpty())
@@ -221,12 +221,12 @@ namespace ZendeLin
         {
             // Reads only the query field that belongs to the view's type; text left in the other
             // field does not count.
-            TorlafenDbView dbView = (TorlafenDbView)baseObject;
-            if (dbView.Type == TorlafenDbView.Types.Query && string.IsNullOrWhiteSpace(dbView.AQLQuery))
+            AlfaDbView dbView = (AlfaDbView)baseObject;
+            if (dbView.Type == AlfaDbView.Types.Query && string.IsNullOrWhiteSpace(dbView.AQLQuery))
             {
                 return true;
             }
-            if (dbView.Type == TorlafenDbView.Types.Table && string.IsNullOrWhiteSpace(dbView.Query))
+            if (dbView.Type == AlfaDbView.Types.Table && string.IsNullOrWhiteSpace(dbView.Query))
             {
                 return true;
             }
@@ -240,7 +240,7 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenDbView dbView = (TorlafenDbView)baseObject;
+                AlfaDbView dbView = (AlfaDbView)baseObject;
 
                 var classInfo = dbView.ClassPropertiesUsageInfo;
                 if (classInfo.HasContent() && classInfo.UsageData != null)
@@ -260,13 +260,13 @@ namespace ZendeLin
         /// Collects class names from the view's usage info. On an error it logs and returns what it
         /// has so far, which may be an empty list.
         /// </summary>
-        private TorlafenStrArray GetClassesFromClassPropertiesUsageInfo()
+        private AlfaStrArray GetClassesFromClassPropertiesUsageInfo()
         {
-            TorlafenStrArray classes = new TorlafenStrArray();
+            AlfaStrArray classes = new AlfaStrArray();
 
             try
             {
-                TorlafenDbView dbView = (TorlafenDbView)baseObject;
+                AlfaDbView dbView = (AlfaDbView)baseObject;
 
                 var classInfo = dbView.ClassPropertiesUsageInfo;
                 if (classInfo.HasContent() && classInfo.UsageData != null)

@@ -4,19 +4,19 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using PrideRen;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
     /// <summary>
     /// A presentation descriptor for the TorlafenPropertyGrid.
     /// </summary>
-    public class DecisionTreeDefDescriptor : TorlafenObjDescriptor, ITorlafenNameValueCollectionDescriptor
+    public class DecisionTreeDefDescriptor : AlfaObjDescriptor, IAlfaNameValueCollectionDescriptor
     {
         /// <summary>
         /// The template string must match DecisionTreeDefTemplate's namespace, class and assembly.
         /// </summary>
-        public DecisionTreeDefDescriptor(ITorlafenPropertyGrid aGrid, DecisionTreeDef anObj)
+        public DecisionTreeDefDescriptor(IAlfaPropertyGrid aGrid, DecisionTreeDef anObj)
             : base(aGrid, anObj, "Decision Tree Definition", "ZendeLin.DecisionTreeDefTemplate,ZendeLin")
         {
         }
@@ -24,7 +24,7 @@ namespace ZendeLin
         /// <summary>
         /// Performs member changed operations.
         /// </summary>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // The name is checked before the base call stores it, so a failed check throws and
             // leaves the old name in place.
@@ -34,14 +34,14 @@ namespace ZendeLin
             }
             if (md.Name == "Accessibility")
             {
-                CheckAccessibility((TorlafenAccessibility)aVal);
+                CheckAccessibility((AlfaAccessibility)aVal);
             }
 
             return base.ChangeMember(md, aVal);
         }        
 
         // Checks if name was changed and reports
-        public void CheckName(TorlafenMemberDescriptor md, string aName)
+        public void CheckName(AlfaMemberDescriptor md, string aName)
         {
             // Finding the tree itself is allowed, so the current name can be entered again without
             // an error.
@@ -56,7 +56,7 @@ namespace ZendeLin
             MMDesignUtils.CheckName(aName, false, 128);
         }
 
-        private void CheckAccessibility(TorlafenAccessibility newAcs)
+        private void CheckAccessibility(AlfaAccessibility newAcs)
         {
         }
 
@@ -65,7 +65,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="pd">The property descriptor to get the list for.</param>
         /// <param name="attrArray">The list to fill.</param>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             // Despite its name, this variable holds the decision tree being edited.
             DecisionTreeDef enabledAttrArray = (DecisionTreeDef)baseObject;            
@@ -75,8 +75,8 @@ namespace ZendeLin
             if (pd.Name == "Stereotypes")
             {
                 ArrayExtensions.AddRange(attrArray, enabledAttrArray.Stereotypes);
-                TorlafenStrArray classBaseClasses = new TorlafenStrArray();
-                TorlafenClass cls = grid.ModelSource.FindClassByName(enabledAttrArray.ClassName);
+                AlfaStrArray classBaseClasses = new AlfaStrArray();
+                AlfaClass cls = grid.ModelSource.FindClassByName(enabledAttrArray.ClassName);
                 // An unknown class or a class without stereotypes returns an empty list of
                 // choices.
                 if (cls != null && cls.Stereotypes != null)
@@ -84,7 +84,7 @@ namespace ZendeLin
                 return classBaseClasses;
             }            
 
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="pd">The property descriptor to get the list for.</param>
         /// <param name="resArray">The fill to take the attributes from.</param>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             DecisionTreeDef enabledAttrArray = (DecisionTreeDef)baseObject;
 
@@ -100,7 +100,7 @@ namespace ZendeLin
             // itself is not changed here.
             if (pd.Name == "Stereotypes")
             {
-                TorlafenStrArray attrArray = new TorlafenStrArray();
+                AlfaStrArray attrArray = new AlfaStrArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
                     attrArray.AddItem(resArray[i]);
@@ -114,7 +114,7 @@ namespace ZendeLin
         /// <summary>
         /// Tells PropertyGrid if the property with metadata has value list.
         /// </summary>
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             // Both members get a drop-down; IsMemberCollectionExclusive decides whether free text
             // is allowed as well.
@@ -129,7 +129,7 @@ namespace ZendeLin
         /// Tells PropertyGrid if the property with metadata can contain own data
         /// or has value list only.
         /// </summary>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             // False lets a user type a group that is not yet in the list, which creates a new
             // group.
@@ -148,19 +148,19 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Group")
             {
                 // An empty first entry lets the user leave the tree out of every group.
-                TorlafenStrArray groupList = grid.ModelSource.ViewManager.DecisionTrees.GetGroups();
+                AlfaStrArray groupList = grid.ModelSource.ViewManager.DecisionTrees.GetGroups();
                 //for no grup in explorer
                 groupList.Insert(0, "");
                 return new TypeConverter.StandardValuesCollection(groupList);
             }
             if (md.Name == "ClassName")
             {
-                TorlafenStrArray classList = grid.ModelSource.GetAllClassNames(false, IsDesignLight, false, false);
+                AlfaStrArray classList = grid.ModelSource.GetAllClassNames(false, IsDesignLight, false, false);
                 // The list is sorted first and the empty entry added after, so the empty entry
                 // stays at the top.
                 classList.Sort();
@@ -173,7 +173,7 @@ namespace ZendeLin
         /// Tells PropertyGrid if the property with metadata can contain own data
         //  or has value list only.
         /// </summary>
-        public override bool OwnsValue(TorlafenMemberDescriptor md)
+        public override bool OwnsValue(AlfaMemberDescriptor md)
         {
             // True lets the descriptor supply its own value for Values, through GetNameList.
             if (md.Name == "Values")
@@ -186,21 +186,21 @@ namespace ZendeLin
         /// Builds the names for the Values editor from the non-container global properties of the
         /// tree's class; an empty or unknown class name gives an empty list.
         /// </summary>
-        public TorlafenStrArray GetNameList(TorlafenObjPropDescriptor pd)
+        public AlfaStrArray GetNameList(AlfaObjPropDescriptor pd)
         {
-            TorlafenStrArray res = new TorlafenStrArray();
+            AlfaStrArray res = new AlfaStrArray();
             DecisionTreeDef treeDef = (DecisionTreeDef)baseObject;
 
             if (pd.Name == "Values")
             {
                 if (treeDef.ClassName != "")
                 {
-                    TorlafenClass cls = grid.ModelSource.FindClassByName(treeDef.ClassName);
+                    AlfaClass cls = grid.ModelSource.FindClassByName(treeDef.ClassName);
                     if (cls != null)
                     {
                         for (int j = 0; j < cls.GlobalProperties.Count; j++)
                         {
-                            TorlafenProperty property = cls.GlobalProperties[j] as TorlafenProperty;
+                            AlfaProperty property = cls.GlobalProperties[j] as AlfaProperty;
                             // A tree of type Description leaves out the Stereotype property.
                             if (property.Name == "Stereotype" && treeDef.Type == DecisionTreeType.Description) 
                             {
@@ -222,14 +222,14 @@ namespace ZendeLin
     /// <summary>
     /// A presentation descriptor for the TorlafenPropertyGrid.
     /// </summary>
-    public class DecisionTreeNodeDefDescriptor : TorlafenObjDescriptor
+    public class DecisionTreeNodeDefDescriptor : AlfaObjDescriptor
     {
         /// <summary>
         /// The node descriptor keeps the owning tree, but no member shown here reads it.
         /// </summary>
         private DecisionTreeDef decisionTree;
 
-        public DecisionTreeNodeDefDescriptor(ITorlafenPropertyGrid aGrid, DecisionTreeDef aTree, DecisionTreeNodeDef anObj)
+        public DecisionTreeNodeDefDescriptor(IAlfaPropertyGrid aGrid, DecisionTreeDef aTree, DecisionTreeNodeDef anObj)
             : base(aGrid, anObj, "Decision Tree Node Definition", "ZendeLin.DecisionTreeNodeDefTemplate,ZendeLin")
         {
             decisionTree = aTree;
@@ -238,7 +238,7 @@ namespace ZendeLin
         /// <summary>
         /// Performs member changed operations.
         /// </summary>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // The node only checks the name's form with a limit of 128; uniqueness is not checked
             // here.
@@ -254,7 +254,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="pd">The property descriptor to get the list for.</param>
         /// <param name="attrArray">The list to fill.</param>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             DecisionTreeNodeDef enabledAttrArray = (DecisionTreeNodeDef)baseObject;
             if (pd.Name == "Branches")
@@ -265,7 +265,7 @@ namespace ZendeLin
                 return enabledAttrArray.Branches;
             }
 
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
         /// <summary>
@@ -273,7 +273,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="pd">The property descriptor to get the list for.</param>
         /// <param name="resArray">The fill to take the attributes from.</param>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             if (pd.Name == "Branches")
             {
@@ -293,14 +293,14 @@ namespace ZendeLin
     /// <summary>
     /// A presentation descriptor for the TorlafenPropertyGrid.
     /// </summary>
-    public class DecisionTreeBranchDefDescriptor : TorlafenObjDescriptor, ITorlafenNameValueCollectionDescriptor
+    public class DecisionTreeBranchDefDescriptor : AlfaObjDescriptor, IAlfaNameValueCollectionDescriptor
     {
         /// <summary>
         /// The branch descriptor keeps the owning tree, whose class provides the value names.
         /// </summary>
         private DecisionTreeDef decisionTree;
 
-        public DecisionTreeBranchDefDescriptor(ITorlafenPropertyGrid aGrid, DecisionTreeDef aTree, DecisionTreeBranchDef anObj)
+        public DecisionTreeBranchDefDescriptor(IAlfaPropertyGrid aGrid, DecisionTreeDef aTree, DecisionTreeBranchDef anObj)
             : base(aGrid, anObj, "Decision Tree Branch Definition", "ZendeLin.DecisionTreeBranchDefTemplate,ZendeLin")
         {
             decisionTree = aTree;
@@ -309,7 +309,7 @@ namespace ZendeLin
         /// <summary>
         /// Performs member changed operations.
         /// </summary>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == "Name")
             {
@@ -318,7 +318,7 @@ namespace ZendeLin
             return base.ChangeMember(md, aVal);
         }
         // Checks if name was changed and reports
-        public void CheckName(TorlafenMemberDescriptor md, string aName)
+        public void CheckName(AlfaMemberDescriptor md, string aName)
         {
             // Branch names need only be unique within the node the branch leaves from; the branch
             // itself is allowed.
@@ -336,7 +336,7 @@ namespace ZendeLin
         /// Tells PropertyGrid if the property with metadata can contain own data
         //  or has value list only.
         /// </summary>
-        public override bool OwnsValue(TorlafenMemberDescriptor md)
+        public override bool OwnsValue(AlfaMemberDescriptor md)
         {
             if (md.Name == "Values")
                 return true;
@@ -344,9 +344,9 @@ namespace ZendeLin
             return base.OwnsValue(md);			
         }       
 
-        public TorlafenStrArray GetNameList(TorlafenObjPropDescriptor pd)
+        public AlfaStrArray GetNameList(AlfaObjPropDescriptor pd)
         {
-            TorlafenStrArray res = new TorlafenStrArray();
+            AlfaStrArray res = new AlfaStrArray();
 
             if (pd.Name == "Values")
             {
@@ -354,12 +354,12 @@ namespace ZendeLin
                 // tree's type.
                 if (decisionTree.ClassName != "")
                 {
-                    TorlafenClass cls = grid.ModelSource.FindClassByName(decisionTree.ClassName);
+                    AlfaClass cls = grid.ModelSource.FindClassByName(decisionTree.ClassName);
                     if (cls != null)
                     {
                         for (int j = 0; j < cls.GlobalProperties.Count; j++)
                         {
-                            TorlafenProperty property = cls.GlobalProperties[j] as TorlafenProperty;
+                            AlfaProperty property = cls.GlobalProperties[j] as AlfaProperty;
 
                             if (!property.IsContainer())
                             {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -14,73 +14,73 @@ namespace ZendeLin
   /// Template whose attributed fields declare which members of a design diagram the property grid
   /// lists, with their captions, editors and groups.
   /// </summary>
-  [TorlafenClass("TorlafenDesignTemplate", true)]
-  public class TorlafenDesignDiagramTemplate
+  [AlfaClass("AlfaDesignTemplate", true)]
+  public class AlfaDesignDiagramTemplate
   {
-    [TorlafenDMember("Name", "ItemName")]
+    [AlfaDMember("Name", "ItemName")]
     public string name;
 
-    [TorlafenDMember("Caption", "DisplayName")]
+    [AlfaDMember("Caption", "DisplayName")]
     public string displayName;
 
-    [TorlafenDMember("Description", "Description", DesignEditorType = TorlafenPropGridEditorTypes.edtMultirowString)]
+    [AlfaDMember("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.edtMultirowString)]
     public string Description;
 
-    [TorlafenDMember("Hint", "Hint", DesignEditorType = TorlafenPropGridEditorTypes.edtMultirowString)]
+    [AlfaDMember("Hint", "Hint", DesignEditorType = AlfaPropGridEditorTypes.edtMultirowString)]
     public string Hint;
 
-    [TorlafenDMember("User Link", "UserLink", ShowInExpand = false)]
+    [AlfaDMember("User Link", "UserLink", ShowInExpand = false)]
     public bool userLink;    
     
-    [TorlafenDMember("Resizable Item", "ResizableItem", ShowInExpand = false)]
+    [AlfaDMember("Resizable Item", "ResizableItem", ShowInExpand = false)]
     public bool resizableItem;
 
-    [TorlafenDMember("Assembly Name", "AssemblyName", ShowInExpand = false, Group = "Expert")]
+    [AlfaDMember("Assembly Name", "AssemblyName", ShowInExpand = false, Group = "Expert")]
     public string assemblyName;
     
     /// <summary>
     /// Read-only in the grid; the value is a class name of the DiagramHandler code type, not free
     /// text.
     /// </summary>
-    [TorlafenDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "DiagramHandler", ShowInExpand = false, Group = "Expert")]
+    [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "DiagramHandler", ShowInExpand = false, Group = "Expert")]
     public string assemblyClass;
    
-    [TorlafenDMember("Icon", "Icon", IsEditable = true, HasPicture = true, EditStyle = "DropDown",
-     DesignEditorType = TorlafenPropGridEditorTypes.edtDropDown, Description = "Defines path to the picture.")]
+    [AlfaDMember("Icon", "Icon", IsEditable = true, HasPicture = true, EditStyle = "DropDown",
+     DesignEditorType = AlfaPropGridEditorTypes.edtDropDown, Description = "Defines path to the picture.")]
     public string icon;
 
-    [TorlafenDMember("Icon Background Color", "IconBackColor")]
+    [AlfaDMember("Icon Background Color", "IconBackColor")]
     public int IconBackColor;
 
-    [TorlafenDMember("Parameter", "Parameters", ShowInExpand = false, DesignEditorType = TorlafenPropGridEditorTypes.edtMultirowString)]
+    [AlfaDMember("Parameter", "Parameters", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.edtMultirowString)]
     public string parameters;
 
-    [TorlafenDMember("Layout Type", "LayoutType", ShowInExpand = true)]
+    [AlfaDMember("Layout Type", "LayoutType", ShowInExpand = true)]
     public int layoutType;
 
     /// <summary>
     /// Not typed in directly; HasConverter lets the grid offer the diagram list built in
     /// GetMemberCollection.
     /// </summary>
-    [TorlafenDMember("Associated Item", "AssociatedItem", IsEditable = false, HasConverter = true)]
+    [AlfaDMember("Associated Item", "AssociatedItem", IsEditable = false, HasConverter = true)]
     public string associatedItem;
 
-    [TorlafenDMember("Base Item", "BaseItem", ShowInExpand = false)]
+    [AlfaDMember("Base Item", "BaseItem", ShowInExpand = false)]
     public string baseItem;
 
-    [TorlafenDMember("Show in Toolbox with Base Item", "ShowWithBaseItem", EditInExpand = ExpandEditModes.EditOneLine)]
+    [AlfaDMember("Show in Toolbox with Base Item", "ShowWithBaseItem", EditInExpand = ExpandEditModes.EditOneLine)]
     public string ShowWithBaseItem;
 
-    [TorlafenDMember("Group", "DesignGroup", HasConverter = true)]
+    [AlfaDMember("Group", "DesignGroup", HasConverter = true)]
     public string DesignGroup;
 
-    [TorlafenDMember("Visibility", "Visibility", Group = "Expert", Description = "Select one of the predefined types.")]
+    [AlfaDMember("Visibility", "Visibility", Group = "Expert", Description = "Select one of the predefined types.")]
     public Visibility visibility;
 
-    [TorlafenDMember("Accessibility", "Accessibility", Group = "Expert", Description = "Select one of the predefined types.")]
-    public TorlafenAccessibility accessibility;
+    [AlfaDMember("Accessibility", "Accessibility", Group = "Expert", Description = "Select one of the predefined types.")]
+    public AlfaAccessibility accessibility;
 
-    [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.InWindow, Group = "Expert",
+    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.InWindow, Group = "Expert",
      DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
      Description = "Contains information about the implementation.")]
     public int techInfo;
@@ -89,7 +89,7 @@ namespace ZendeLin
     /// Declared as a handler method of DiagramHandler under the Methods group; the empty body only
     /// carries the attribute.
     /// </summary>
-    [TorlafenDMethod("DiagramHandler", "OnRescan", "Methods", Description = "Event fired when rescan diagram.")]
+    [AlfaDMethod("DiagramHandler", "OnRescan", "Methods", Description = "Event fired when rescan diagram.")]
     public virtual void OnRescan()
     {
     }
@@ -99,10 +99,10 @@ namespace ZendeLin
   /// Property-grid descriptor for a plain diagram that keeps Width and Height in step with the
   /// paper format and orientation.
   /// </summary>
-  public class TorlafenGeneralDiagramDescriptor: TorlafenObjDescriptor
+  public class AlfaGeneralDiagramDescriptor: AlfaObjDescriptor
   {        
-    public TorlafenGeneralDiagramDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagram aDiagram)
-      : base(aGrid, aDiagram, "Briritor Diagram", "ZendeLin.TorlafenDiagramTemplate,ZendeLin")
+    public AlfaGeneralDiagramDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagram aDiagram)
+      : base(aGrid, aDiagram, "Briritor Diagram", "ZendeLin.AlfaDiagramTemplate,ZendeLin")
     {
       // Sets custom-size versus format-size visibility from the format already on the diagram, so
       // the grid opens in a consistent state.
@@ -113,15 +113,15 @@ namespace ZendeLin
     /// Adjusts the diagram before the base stores the value; the base result is what the caller
     /// gets.
     /// </summary>
-    public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+    public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
     {
-      TorlafenDiagram diag = (TorlafenDiagram)this.BaseObject;
+      AlfaDiagram diag = (AlfaDiagram)this.BaseObject;
       if (md.Name == "Format")
       {
         string strVal = (string)aVal;
         // An unknown name gives null, so the page size is left alone but visibility is still
         // updated below.
-        TorlafenDiagramFormat df = TorlafenDiagram.Formats.FindByName(strVal);
+        AlfaDiagramFormat df = AlfaDiagram.Formats.FindByName(strVal);
         if (df != null)
         {
           diag.FormatSizeUnit = df.Unit;
@@ -131,7 +131,7 @@ namespace ZendeLin
 
           // The custom format has no fixed size of its own, so the diagram's own custom size is
           // used instead.
-          if (df.Name == TorlafenDiagramFormat.CustomFormatName)
+          if (df.Name == AlfaDiagramFormat.CustomFormatName)
           {
             w = diag.CustomFormatSize.Width;
             h = diag.CustomFormatSize.Height;
@@ -167,7 +167,7 @@ namespace ZendeLin
       return base.ChangeMember(md, aVal);
     }
 
-    public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+    public override bool HasMemberCollection(AlfaMemberDescriptor md)
     {
       if (md.Name == "Format")
         return true;
@@ -175,7 +175,7 @@ namespace ZendeLin
         return base.HasMemberCollection(md);
     }
 
-    public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+    public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
     {
       if (md.Name == "Format")
         return true;
@@ -186,10 +186,10 @@ namespace ZendeLin
     /// <summary>
     /// The format list is exclusive, so only named formats can be picked.
     /// </summary>
-    public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+    public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
     {
       if (md.Name == "Format")
-        return new System.ComponentModel.TypeConverter.StandardValuesCollection(TorlafenDiagram.Formats.GetNames());
+        return new System.ComponentModel.TypeConverter.StandardValuesCollection(AlfaDiagram.Formats.GetNames());
       else
         return base.GetMemberCollection(md);
     }
@@ -200,8 +200,8 @@ namespace ZendeLin
     /// </summary>
     protected void CheckFormatSizeVisibility(string aFormatName)
     {
-      bool bVal = aFormatName == TorlafenDiagramFormat.CustomFormatName;
-      TorlafenMemberDescriptor md = FindMember("CustomWidth");
+      bool bVal = aFormatName == AlfaDiagramFormat.CustomFormatName;
+      AlfaMemberDescriptor md = FindMember("CustomWidth");
       if (md != null)
         md.Visible = bVal;
       md = FindMember("CustomHeight");
@@ -220,7 +220,7 @@ namespace ZendeLin
 
     public void HideNameMember()
     {
-      TorlafenMemberDescriptor amd = FindMember("Name");
+      AlfaMemberDescriptor amd = FindMember("Name");
       if (amd != null)
        amd.Visible = false;
     }
@@ -232,20 +232,20 @@ namespace ZendeLin
     /// </summary>
     public void HideHeaderFooterAttributesMembers()
     {
-      TorlafenMemberDescriptor pd = null;
-      foreach (TorlafenMemberDescriptor amd in this.Members)
+      AlfaMemberDescriptor pd = null;
+      foreach (AlfaMemberDescriptor amd in this.Members)
       {
-        if (amd.MemberAttribute.DesignTemplate.Contains("TorlafenDiagramPrintAttributesTemplate"))
+        if (amd.MemberAttribute.DesignTemplate.Contains("AlfaDiagramPrintAttributesTemplate"))
         {
           pd = amd;
           break;
         }
       }
 
-      if (pd != null && pd.Data != null && pd.Data is TorlafenObjDescriptor)
+      if (pd != null && pd.Data != null && pd.Data is AlfaObjDescriptor)
       {
-        TorlafenObjDescriptor od = (TorlafenObjDescriptor)pd.Data;
-        TorlafenMemberDescriptor res = od.FindMember("RepeatHeader");
+        AlfaObjDescriptor od = (AlfaObjDescriptor)pd.Data;
+        AlfaMemberDescriptor res = od.FindMember("RepeatHeader");
         if (res != null)
           res.Visible = false;
 
@@ -268,30 +268,30 @@ namespace ZendeLin
   /// Descriptor for a diagram in design mode; it offers pick lists for group and associated item
   /// and rejects a name already used in the same group.
   /// </summary>
-  public class TorlafenDesignDiagramDescriptor: TorlafenObjDescriptor
+  public class AlfaDesignDiagramDescriptor: AlfaObjDescriptor
   {
-    protected TorlafenDiagramGroup diagramGroup;
-    protected TorlafenDesignDiagramDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagram aDiagram, TorlafenDiagramGroup aGroup, string templateString):
+    protected AlfaDiagramGroup diagramGroup;
+    protected AlfaDesignDiagramDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagram aDiagram, AlfaDiagramGroup aGroup, string templateString):
       base(aGrid, aDiagram, "Briritor Design Diagram", templateString)
     {
        diagramGroup = aGroup;
        CheckItems();
     }
 
-    public TorlafenDesignDiagramDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagram aDiagram, TorlafenDiagramGroup aGroup)
-       : base(aGrid, aDiagram, "Briritor Design Diagram", "ZendeLin.TorlafenDesignDiagramTemplate,ZendeLin")
+    public AlfaDesignDiagramDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagram aDiagram, AlfaDiagramGroup aGroup)
+       : base(aGrid, aDiagram, "Briritor Design Diagram", "ZendeLin.AlfaDesignDiagramTemplate,ZendeLin")
     {
        diagramGroup = aGroup;
        CheckItems();
     }
 
 
-    public TorlafenDiagram Diagram
+    public AlfaDiagram Diagram
     {
-      get { return (TorlafenDiagram)BaseObject; }
+      get { return (AlfaDiagram)BaseObject; }
     }
 
-    public override TorlafenIcon GetIconForValue(string anIconName, TorlafenObjPropDescriptor pd)
+    public override AlfaIcon GetIconForValue(string anIconName, AlfaObjPropDescriptor pd)
     {
       return GetDefaultIcon(anIconName);
     }
@@ -306,7 +306,7 @@ namespace ZendeLin
       return Diagram.AssemblyName;
     }
 
-    public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+    public override bool HasMemberCollection(AlfaMemberDescriptor md)
     {
       if (md.Name == "DesignGroup")
         return true;
@@ -315,7 +315,7 @@ namespace ZendeLin
       return base.HasMemberCollection(md);
     }
 
-    public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+    public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
     {
       if (md.Name == "DesignGroup")
         return true;
@@ -325,21 +325,21 @@ namespace ZendeLin
       return base.IsMemberCollectionExclusive(md);
     }
 
-    public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+    public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
     {
       if (md.Name == "AssociatedItem")
       {
         // Lists every diagram in every group of the manager as a source string; the list is sorted
         // and then gets an empty first entry so the link can be cleared.
-        TorlafenCore.TorlafenDiagramManager mgr = Diagram.DiagramManager as TorlafenCore.TorlafenDiagramManager;
+        AlfaCore.AlfaDiagramManager mgr = Diagram.DiagramManager as AlfaCore.AlfaDiagramManager;
 
-        TorlafenStrArray desarr = new TorlafenStrArray(Diagram.Objects.Count);
+        AlfaStrArray desarr = new AlfaStrArray(Diagram.Objects.Count);
 
-        foreach (TorlafenDiagramGroup g in mgr.Groups)
+        foreach (AlfaDiagramGroup g in mgr.Groups)
         {
-          foreach (TorlafenDiagram diag in g.Diagrams)
+          foreach (AlfaDiagram diag in g.Diagrams)
           {
-            string sourceString = TorlafenDiagramSource.GetSourceString(g.Name, diag.ItemName);
+            string sourceString = AlfaDiagramSource.GetSourceString(g.Name, diag.ItemName);
             desarr.Add(sourceString);
           }
         }
@@ -355,7 +355,7 @@ namespace ZendeLin
       {
         // The empty entry is added only when the keys lack it, so it shows once and stays first
         // after the sort.
-        List<string> alArr = new List<string>((Diagram.DiagramManager as TorlafenCore.TorlafenDiagramManager).GetCustomItemsGroupDictionary(IsDesign).Keys);
+        List<string> alArr = new List<string>((Diagram.DiagramManager as AlfaCore.AlfaDiagramManager).GetCustomItemsGroupDictionary(IsDesign).Keys);
         alArr.Sort();
         if (!alArr.Contains(""))
           alArr.Insert(0, "");
@@ -370,12 +370,12 @@ namespace ZendeLin
     /// </summary>
     protected virtual void CheckItems()
     {
-      TorlafenMemberDescriptor amd = FindMember("DesignGroup");
+      AlfaMemberDescriptor amd = FindMember("DesignGroup");
       if (amd != null)
         amd.Visible = diagramGroup.Name == "CustomItems";
     }
 
-    public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+    public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
     {
       // Validation runs before the base stores the name; any exception stops the change.
       if (md.Name == "ItemName")
@@ -388,7 +388,7 @@ namespace ZendeLin
         // CustomHeight change does so only when a border item is named.
         if (md.Name == "CustomWidth" || (md.Name == "CustomHeight" && Diagram.BorderItem != ""))
         {
-          ITorlafenDiagramNodeBase db = Diagram.FindNodeBase(Diagram.BorderItem);
+          IAlfaDiagramNodeBase db = Diagram.FindNodeBase(Diagram.BorderItem);
           if (db != null)
           {
             // The border item is stretched over the whole page from the origin, with sides swapped
@@ -396,7 +396,7 @@ namespace ZendeLin
             Size size = Diagram.CustomFormatSize;
             if (Diagram.Landscape)
               size = new Size(size.Height, size.Width);
-            ((TorlafenDiagramNodeBase)db).Box = new TorlafenDRect(new Point(0, 0), size);
+            ((AlfaDiagramNodeBase)db).Box = new AlfaDRect(new Point(0, 0), size);
           }
         }
       }
@@ -408,21 +408,21 @@ namespace ZendeLin
     /// Throws when the name fails the general checks (64 characters at most) or belongs to a
     /// different diagram in the same group. Renaming a diagram to its own name passes.
     /// </summary>
-    protected void CheckDiagramName(TorlafenMemberDescriptor md, string aName)
+    protected void CheckDiagramName(AlfaMemberDescriptor md, string aName)
     {
-      TorlafenDiagramSource.CheckName(aName);
+      AlfaDiagramSource.CheckName(aName);
       MMDesignUtils.CheckName(aName, false, 64);
 
       // Without a group, only the general checks apply.
       if(diagramGroup == null)
         return;
 
-      TorlafenDiagram res = diagramGroup.Diagrams.FindByItemName(aName);
+      AlfaDiagram res = diagramGroup.Diagrams.FindByItemName(aName);
 
       if(res == null)
         return;
 
-      if(res != (TorlafenDiagram)BaseObject)
+      if(res != (AlfaDiagram)BaseObject)
         throw new ArgumentException(Tr.Translate("There is already another diagram with the same name."), Tr.Translate("Name"));
     }
 
@@ -430,28 +430,28 @@ namespace ZendeLin
   #endregion
 
   #region Diagram in Editor templates
-  [TorlafenClass("TorlafenDesignTemplate", true)]
-  public class TorlafenDesignDiagramInEditorTemplate : TorlafenDesignDiagramTemplate
+  [AlfaClass("AlfaDesignTemplate", true)]
+  public class AlfaDesignDiagramInEditorTemplate : AlfaDesignDiagramTemplate
   {
-    [TorlafenDMember("Width", "CustomWidth")]
+    [AlfaDMember("Width", "CustomWidth")]
     public int customWidth;
 
-    [TorlafenDMember("Height", "CustomHeight")]
+    [AlfaDMember("Height", "CustomHeight")]
     public int customHeight;
 
-    [TorlafenDMember("Border Item", "BorderItem", IsEditable = false, HasConverter = true, ShowInExpand = false)]
+    [AlfaDMember("Border Item", "BorderItem", IsEditable = false, HasConverter = true, ShowInExpand = false)]
     public string borderItem;
 
-    [TorlafenDMember("Attributes", "Attributes", IsEditable = false, DesignTemplate = "ZendeLin.TorlafenDiagramAttributesTemplate,ZendeLin")]
+    [AlfaDMember("Attributes", "Attributes", IsEditable = false, DesignTemplate = "ZendeLin.AlfaDiagramAttributesTemplate,ZendeLin")]
     public string attributes;
 
-    [TorlafenDMember("Use Background Shape", "VisibleBackgroundShape")]
+    [AlfaDMember("Use Background Shape", "VisibleBackgroundShape")]
     public bool bVisibleBackgroundShape;
 
-    [TorlafenDMember("Background Shape", "BackgroundShape", IsEditable = false, DesignTemplate = "ZendeLin.TorlafenDiagramBackgroundShapeTemplate,ZendeLin")]
+    [AlfaDMember("Background Shape", "BackgroundShape", IsEditable = false, DesignTemplate = "ZendeLin.AlfaDiagramBackgroundShapeTemplate,ZendeLin")]
     public string backgroundShape;
 
-    [TorlafenDMember("Keep Original Shape Rendering", "KeepOriginalShapeRendering")]
+    [AlfaDMember("Keep Original Shape Rendering", "KeepOriginalShapeRendering")]
     public bool bKeepDesignedShapeRendering;
   }
 
@@ -459,23 +459,23 @@ namespace ZendeLin
   /// Descriptor for a diagram open in the editor; it adds border item, background shape and custom
   /// size members.
   /// </summary>
-  public class TorlafenDesignDiagramInEditorDescriptor : TorlafenDesignDiagramDescriptor
+  public class AlfaDesignDiagramInEditorDescriptor : AlfaDesignDiagramDescriptor
   {
-    public TorlafenDesignDiagramInEditorDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagram aDiagram, TorlafenDiagramGroup aGroup)
-       : base(aGrid, aDiagram, aGroup, "ZendeLin.TorlafenDesignDiagramInEditorTemplate,ZendeLin")
+    public AlfaDesignDiagramInEditorDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagram aDiagram, AlfaDiagramGroup aGroup)
+       : base(aGrid, aDiagram, aGroup, "ZendeLin.AlfaDesignDiagramInEditorTemplate,ZendeLin")
     {
       diagramGroup = aGroup;
       CheckItems();
     }
 
-    public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+    public override bool HasMemberCollection(AlfaMemberDescriptor md)
     {
       if (md.Name == "BorderItem")
         return true;
       return base.HasMemberCollection(md);
     }
 
-    public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+    public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
     {
       if (md.Name == "BorderItem")
         return true;
@@ -483,18 +483,18 @@ namespace ZendeLin
       return base.IsMemberCollectionExclusive(md);
     }
 
-    public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+    public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
     {
       // The empty first entry clears the border item; only node objects are listed, by design
       // name.
       if (md.Name == "BorderItem")
       {
-        TorlafenStrArray desarr = new TorlafenStrArray(Diagram.Objects.Count);
+        AlfaStrArray desarr = new AlfaStrArray(Diagram.Objects.Count);
         desarr.Add("");
 
         for (int i = 0; i < Diagram.Objects.Count; i++)
         {
-          if (Diagram.Objects[i] is TorlafenDiagramNodeBase)
+          if (Diagram.Objects[i] is AlfaDiagramNodeBase)
           {
             desarr.Add(Diagram.Objects[i].DesignName);
           }
@@ -515,7 +515,7 @@ namespace ZendeLin
       base.CheckItems();
       bool bIsExpand = ms.ExpandManager != null && ms.ExpandManager.IsExpand;
 
-      TorlafenMemberDescriptor amd = null;
+      AlfaMemberDescriptor amd = null;
       amd = FindMember("ItemName");
       if (amd != null)
         amd.IsEditable = false;
@@ -530,7 +530,7 @@ namespace ZendeLin
         amd.Visible = Diagram.IsToolbox && Diagram.UserNode;
     }
 
-    public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+    public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
     {
       return base.ChangeMember(md, aVal);
     }

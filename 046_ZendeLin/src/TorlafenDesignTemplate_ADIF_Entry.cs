@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.ComponentModel;
 using PrideRen;
@@ -9,153 +9,153 @@ namespace ZendeLin
 	/// <summary>
 	/// Read-only template for showing a schema property; nearly every member is IsReadOnly.
 	/// </summary>
-	[TorlafenClass(TorlafenClassmodelConstr.ClassnameTorlafenDesignTemplate)]
+	[AlfaClass(AlfaClassmodelConstr.ClassnameAlfaDesignTemplate)]
 	public class ADIF_PropertyTemplate
 	{
-		[TorlafenDMember("(Name)","Name",IsReadOnly=true)]
+		[AlfaDMember("(Name)","Name",IsReadOnly=true)]
 		public String name;
 		
-		[TorlafenDMember("Tech Name","TechName",IsReadOnly=true)]
+		[AlfaDMember("Tech Name","TechName",IsReadOnly=true)]
 		public String techName;
 		
-		[TorlafenDMember("Caption","Caption",IsReadOnly=true)]
+		[AlfaDMember("Caption","Caption",IsReadOnly=true)]
 		public String caption;
 		
-		[TorlafenDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
-		          ,DesignEditorType=TorlafenPropGridEditorTypes.MultilineEditor)]
+		[AlfaDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
+		          ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor)]
 		public String comment;
 		
-		[TorlafenDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
-		          ,DesignEditorType=TorlafenPropGridEditorTypes.MultilineEditor)]
+		[AlfaDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
+		          ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor)]
 		public String hint;
 		
-		[TorlafenDMember("Property Type","Type",IsReadOnly=true)]
-		public TorlafenValueType type;
+		[AlfaDMember("Property Type","Type",IsReadOnly=true)]
+		public AlfaValueType type;
 		
-		[TorlafenDMember("Size","Size",IsReadOnly=true)]
+		[AlfaDMember("Size","Size",IsReadOnly=true)]
 		public int size;
 
-		[TorlafenDMember("Enable Data Translation","Translatable",IsReadOnly=true)]
+		[AlfaDMember("Enable Data Translation","Translatable",IsReadOnly=true)]
 		public bool translatable;
 		
-		[TorlafenDMember("Type Info","TypeInfoAsString",IsReadOnly=true)]
+		[AlfaDMember("Type Info","TypeInfoAsString",IsReadOnly=true)]
 		public String typeInfo;
 
-		[TorlafenDMember("Back Reference","BackReference",IsReadOnly=true)]
+		[AlfaDMember("Back Reference","BackReference",IsReadOnly=true)]
 		public String backReference;
 		
-		[TorlafenDMember("Mandatory","Mandatory",IsReadOnly=true)]
+		[AlfaDMember("Mandatory","Mandatory",IsReadOnly=true)]
 		public bool bMandatory;
 		
-		[TorlafenDMember("Enumeration","EnumInfo",IsReadOnly=true)]
+		[AlfaDMember("Enumeration","EnumInfo",IsReadOnly=true)]
 		public String enumInfo;
 		
 		/// <summary>
 		/// Field name is spelled as it stands; only the bound member name "DefaultValueString"
 		/// matters for lookup.
 		/// </summary>
-		[TorlafenDMember("Default Value","DefaultValueString",IsReadOnly=true)]
-		public TorlafenValue deafultValue;
+		[AlfaDMember("Default Value","DefaultValueString",IsReadOnly=true)]
+		public AlfaValue deafultValue;
 
-		[TorlafenDMember("Reference Support","HasRefSupport",IsReadOnly=true)]
+		[AlfaDMember("Reference Support","HasRefSupport",IsReadOnly=true)]
 		public bool refSupport;
 		
-		[TorlafenDMember("Counter Start","CounterStart",IsReadOnly=true)]
+		[AlfaDMember("Counter Start","CounterStart",IsReadOnly=true)]
 		public int counterStart;
 
 		/// <summary>
 		/// Shown in expand view but never editable there.
 		/// </summary>
-		[TorlafenDMember("Automatically Managed","AutomaticallyManaged",ShowInExpand=true
+		[AlfaDMember("Automatically Managed","AutomaticallyManaged",ShowInExpand=true
 		             ,EditInExpand=ExpandEditModes.Hidden)]
 		public bool bAutoManaged;
 
 	} // Class ADIF_PropertyTemplate
 
-	[TorlafenClass(TorlafenClassmodelConstr.ClassnameTorlafenDesignTemplate)]
+	[AlfaClass(AlfaClassmodelConstr.ClassnameAlfaDesignTemplate)]
 	public class ADIF_ClassTemplate
 	{
-		[TorlafenDMember("(Name)","Name",IsReadOnly=true)]
+		[AlfaDMember("(Name)","Name",IsReadOnly=true)]
 		public String name;
 		
-		[TorlafenDMember("Tech Name","TechName",IsReadOnly=true)]
+		[AlfaDMember("Tech Name","TechName",IsReadOnly=true)]
 		public String techName;
 		
-		[TorlafenDMember("Audit","Audit",IsReadOnly=true)]
+		[AlfaDMember("Audit","Audit",IsReadOnly=true)]
 		public bool bAudit;
 		
-		[TorlafenDMember("Caption","CaptionRealValue",IsReadOnly=true)]
+		[AlfaDMember("Caption","CaptionRealValue",IsReadOnly=true)]
 		public String caption;
 		
-		[TorlafenDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
-		          ,DesignEditorType=TorlafenPropGridEditorTypes.MultilineEditor)]
+		[AlfaDMember("Comments","Comment",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
+		          ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor)]
 		public String comment;
 		
-		[TorlafenDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
-		          ,DesignEditorType=TorlafenPropGridEditorTypes.MultilineEditor)]
+		[AlfaDMember("Hint","Hint",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
+		          ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor)]
 		public String hint;
 		
-		[TorlafenDMember("Integrity Info","IntegrityInfoXml",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
-		          ,DesignEditorType=TorlafenPropGridEditorTypes.MultilineEditor)]
+		[AlfaDMember("Integrity Info","IntegrityInfoXml",IsEditable=false,EditInExpand=ExpandEditModes.Hidden
+		          ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor)]
 		public String integrityInfo;
 		
-		[TorlafenDMember("ID Prefix","IDPrefix",IsReadOnly=true)]
+		[AlfaDMember("ID Prefix","IDPrefix",IsReadOnly=true)]
 		public String idPrefix;
 
-		[TorlafenDMember("Has Table","HasTable",IsReadOnly=true)]
+		[AlfaDMember("Has Table","HasTable",IsReadOnly=true)]
 		public bool bHasTable;
 
-		[TorlafenDMember("Can Have Mandates","HasMandates",IsReadOnly=true)]
+		[AlfaDMember("Can Have Mandates","HasMandates",IsReadOnly=true)]
 		public bool bMandate;		
 
-		[TorlafenDMember("Object Class Stereotypes","StereotypesXml"
-		             ,DesignEditorType=TorlafenPropGridEditorTypes.MultilineEditor,IsEditable=false,EditInExpand=ExpandEditModes.Hidden)]		
+		[AlfaDMember("Object Class Stereotypes","StereotypesXml"
+		             ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor,IsEditable=false,EditInExpand=ExpandEditModes.Hidden)]		
 		public String stereotypes;
 		
-		[TorlafenDMember("Automatically Managed","AutomaticallyManaged",ShowInExpand=true
+		[AlfaDMember("Automatically Managed","AutomaticallyManaged",ShowInExpand=true
 		             ,EditInExpand=ExpandEditModes.Hidden)]
 		public bool bAutoManaged;
 		
 	} // ADIF_ClassTemplate
 
-	[TorlafenClass(TorlafenClassmodelConstr.ClassnameTorlafenDesignTemplate)]
+	[AlfaClass(AlfaClassmodelConstr.ClassnameAlfaDesignTemplate)]
 	public class ADIF_ClassKeyTemplate
 	{
-		[TorlafenDMember("(Name)","Name",IsReadOnly=true)]
+		[AlfaDMember("(Name)","Name",IsReadOnly=true)]
 		public String name;
 		
-		[TorlafenDMember("Properties","Properties",IsReadOnly=true
+		[AlfaDMember("Properties","Properties",IsReadOnly=true
 		             ,EditInExpand=ExpandEditModes.Hidden)]
 		public String props;
 		
-		[TorlafenDMember("Unique","Unique",IsReadOnly=true)]
+		[AlfaDMember("Unique","Unique",IsReadOnly=true)]
 		public bool bUnique;
 
-		[TorlafenDMember("Activated","IsActivated",IsReadOnly=true)]
+		[AlfaDMember("Activated","IsActivated",IsReadOnly=true)]
 		public bool bActivated;
 	} // ADIF_ClassKeyTemplate
 
-	[TorlafenClass(TorlafenClassmodelConstr.ClassnameTorlafenDesignTemplate)]
+	[AlfaClass(AlfaClassmodelConstr.ClassnameAlfaDesignTemplate)]
 	public class ADIF_EnumTemplate
 	{
-		[TorlafenDMember("(Name)","Name",IsReadOnly=true)]
+		[AlfaDMember("(Name)","Name",IsReadOnly=true)]
 		public String name;
 
-		[TorlafenDMember("Comments","Comment"
-		             ,DesignEditorType=TorlafenPropGridEditorTypes.MultilineEditor,IsEditable=false,EditInExpand=ExpandEditModes.Hidden)]
+		[AlfaDMember("Comments","Comment"
+		             ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor,IsEditable=false,EditInExpand=ExpandEditModes.Hidden)]
 		public String comment;
 
-		[TorlafenDMember("Items","ItemText"
-		             ,DesignEditorType=TorlafenPropGridEditorTypes.MultilineEditor,IsEditable=false,EditInExpand=ExpandEditModes.Hidden)]
+		[AlfaDMember("Items","ItemText"
+		             ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor,IsEditable=false,EditInExpand=ExpandEditModes.Hidden)]
 		public String items;
 	} // ADIF_EnumTemplate
 
 	/// <summary>
 	/// Read-only descriptor for a class, driven only by ADIF_ClassTemplate.
 	/// </summary>
-	public class ADIF_ClassDescriptor : TorlafenObjDescriptor
+	public class ADIF_ClassDescriptor : AlfaObjDescriptor
 	{
-		public 	ADIF_ClassDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClass aClass)
+		public 	ADIF_ClassDescriptor(IAlfaPropertyGrid aGrid, AlfaClass aClass)
 		: base(aGrid,aClass,"Briritor Class","ZendeLin.ADIF_ClassTemplate,ZendeLin")
 		{
 		} // ADIF_ClassDescriptor()
@@ -165,17 +165,17 @@ namespace ZendeLin
 	/// Descriptor for a schema property; the constructor sets member visibility once from the
 	/// property type, and some steps also clear data that no longer fits that type.
 	/// </summary>
-	public class ADIF_PropertyDescriptor : TorlafenObjDescriptor
+	public class ADIF_PropertyDescriptor : AlfaObjDescriptor
 	{
-		TorlafenProperty property;
+		AlfaProperty property;
 		
-		public 	ADIF_PropertyDescriptor(ITorlafenPropertyGrid aGrid, TorlafenProperty aProp)
+		public 	ADIF_PropertyDescriptor(IAlfaPropertyGrid aGrid, AlfaProperty aProp)
 		: base(aGrid,aProp,"briritor Property","ZendeLin.ADIF_PropertyTemplate,ZendeLin")
 		{
 			property = aProp;
 			// The type is read once; all Enable steps use this value, so a later type change is
 			// not reflected until a new descriptor is built.
-			TorlafenValueType aType = aProp.Type;
+			AlfaValueType aType = aProp.Type;
 						
 		  // TypeInfo runs first and clears the property's type info for types other than OBJ_REF
 		  // and MASTER_DETAIL, so this changes the object, not just the display.
@@ -193,16 +193,16 @@ namespace ZendeLin
 		  EnableCounterStart(aType);
 		} // ADIF_PropertyDescriptor()
 
-		protected void EnableTypeInfo(TorlafenValueType aType)
+		protected void EnableTypeInfo(AlfaValueType aType)
 		{
-			var pg = baseObject as TorlafenProperty;
+			var pg = baseObject as AlfaProperty;
 				
 			// FindMember returns null when the template has no such member, and every step then
 			// does nothing.
-			TorlafenMemberDescriptor md = FindMember("TypeInfo");
+			AlfaMemberDescriptor md = FindMember("TypeInfo");
 		  	if (md != null)
 		  	{
-			  	if (aType == TorlafenValueType.OBJ_REF || aType == TorlafenValueType.MASTER_DETAIL)
+			  	if (aType == AlfaValueType.OBJ_REF || aType == AlfaValueType.MASTER_DETAIL)
 			  	{
 			  		md.Visible = true;
 			  		// Design-light mode needs a rescan of each member that becomes visible; hidden
@@ -218,78 +218,78 @@ namespace ZendeLin
 		  	} // if
 		} // EnableTypeInfo()
 
-		protected void EnableEnumInfo(TorlafenValueType aType)
+		protected void EnableEnumInfo(AlfaValueType aType)
 		{
 				
-			TorlafenMemberDescriptor md = FindMember("EnumInfo");
+			AlfaMemberDescriptor md = FindMember("EnumInfo");
 		  	if (md != null)
 		  	{
 		  		// Because of the last condition this is true for every type except REAL.
-		  		md.Visible =  aType == TorlafenValueType.TENUM 
-		  						|| aType == TorlafenValueType.INTEGER
-		  						|| aType != TorlafenValueType.REAL;
+		  		md.Visible =  aType == AlfaValueType.TENUM 
+		  						|| aType == AlfaValueType.INTEGER
+		  						|| aType != AlfaValueType.REAL;
 		  		
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);
 		  	} // if
 		} // EnableEnumInfo()
 
-		protected void EnablePrecision(TorlafenValueType aType)
+		protected void EnablePrecision(AlfaValueType aType)
 		{
 				
-			TorlafenMemberDescriptor md = FindMember("Precision");
+			AlfaMemberDescriptor md = FindMember("Precision");
 		  	if (md != null)
 		  	{
 		  		// Precision is only found if the template defines it; ADIF_PropertyTemplate has no
 		  		// such field, so FindMember may return null.
-		  		md.Visible = aType == TorlafenValueType.REAL || aType == TorlafenValueType.ENCRYPTED;		  				  		
+		  		md.Visible = aType == AlfaValueType.REAL || aType == AlfaValueType.ENCRYPTED;		  				  		
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);
 		  	} // if
 		} // EnablePrecision()
 		
-		protected void EnableSize(TorlafenValueType aType)
+		protected void EnableSize(AlfaValueType aType)
 		{
 				
-			TorlafenMemberDescriptor md = FindMember("Size");
+			AlfaMemberDescriptor md = FindMember("Size");
 		  	if (md != null)
 		  	{
-		  		md.Visible = aType == TorlafenValueType.TENUM;		  				  		
+		  		md.Visible = aType == AlfaValueType.TENUM;		  				  		
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);
 		  	} // if
 		} // EnableSize()
 
-		protected void EnableIntegrity(TorlafenValueType aType)
+		protected void EnableIntegrity(AlfaValueType aType)
 		{				
-			TorlafenMemberDescriptor md = FindMember("IsIntegrity");
+			AlfaMemberDescriptor md = FindMember("IsIntegrity");
 		  	if (md != null)
 		  	{
 		  		// Hidden by default and only shown in design mode, for reference types.
 		  		md.Visible = false;
 		  		
 		  		if (IsDesign)
-			  		md.Visible = aType == TorlafenValueType.OBJ_REF 
-			  						|| aType == TorlafenValueType.MASTER_DETAIL;
+			  		md.Visible = aType == AlfaValueType.OBJ_REF 
+			  						|| aType == AlfaValueType.MASTER_DETAIL;
 		  	} // if
 		} // EnableIntegrity()
 		
-		protected void EnableReferenceSuport(TorlafenValueType aType)
+		protected void EnableReferenceSuport(AlfaValueType aType)
 		{				
-			TorlafenMemberDescriptor md = FindMember("HasRefSupport");
+			AlfaMemberDescriptor md = FindMember("HasRefSupport");
 		  	if (md != null)
 		  	{		  		
 		  		// Only for MASTER_DETAIL; no design-light rescan happens for this member.
-		  		md.Visible = aType == TorlafenValueType.MASTER_DETAIL;
+		  		md.Visible = aType == AlfaValueType.MASTER_DETAIL;
 		  	} // if
 		} // EnableReferenceSuport()
 
-		protected void EnableBackReference(TorlafenValueType aType)
+		protected void EnableBackReference(AlfaValueType aType)
 		{				
-			TorlafenMemberDescriptor md = FindMember("BackReference");
+			AlfaMemberDescriptor md = FindMember("BackReference");
 		  	if (md != null)
 		  	{		  		
-		  		md.Visible = aType == TorlafenValueType.OBJ_REF  || aType == TorlafenValueType.MASTER_DETAIL;
+		  		md.Visible = aType == AlfaValueType.OBJ_REF  || aType == AlfaValueType.MASTER_DETAIL;
 		  		
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);		  		
@@ -301,13 +301,13 @@ namespace ZendeLin
 		/// well as hiding the member, so opening such a property in the grid changes its stored
 		/// setting.
 		/// </summary>
-		protected void EnableTranslatable(TorlafenValueType aType)
+		protected void EnableTranslatable(AlfaValueType aType)
 		{
-			TorlafenMemberDescriptor md = FindMember("Translatable");
+			AlfaMemberDescriptor md = FindMember("Translatable");
 		  	if (md != null)
 		  	{
-		  		var p = baseObject as TorlafenProperty;
-		  		if (aType == TorlafenValueType.STRING || aType == TorlafenValueType.TENUM)
+		  		var p = baseObject as AlfaProperty;
+		  		if (aType == AlfaValueType.STRING || aType == AlfaValueType.TENUM)
 		  		{
 		  			md.Visible = true;		  			
 		  			
@@ -319,67 +319,67 @@ namespace ZendeLin
 		  			return;
 		  		} // if 
 		  		
-		  		p.DataTranslation = TorlafenProperty.DataTranslatableOption.NotTranslatable;
+		  		p.DataTranslation = AlfaProperty.DataTranslatableOption.NotTranslatable;
 		  		md.Visible = false;
 		  	} // if
 		} // EnableTranslatable()
 		
-		protected void EnableSearchable(TorlafenValueType aType)
+		protected void EnableSearchable(AlfaValueType aType)
 		{				
-			TorlafenMemberDescriptor md = FindMember("Searchable");
+			AlfaMemberDescriptor md = FindMember("Searchable");
 		  	if (md != null)
 		  	{		  		
-		  		md.Visible = aType == TorlafenValueType.BOOLEAN
-		  						|| aType == TorlafenValueType.TENUM
-		  						|| aType == TorlafenValueType.INTEGER
-		  						|| aType == TorlafenValueType.REAL
-		  						|| aType == TorlafenValueType.DATE
-		  						|| aType == TorlafenValueType.DATETIME
-		  						|| aType == TorlafenValueType.TEXT;
+		  		md.Visible = aType == AlfaValueType.BOOLEAN
+		  						|| aType == AlfaValueType.TENUM
+		  						|| aType == AlfaValueType.INTEGER
+		  						|| aType == AlfaValueType.REAL
+		  						|| aType == AlfaValueType.DATE
+		  						|| aType == AlfaValueType.DATETIME
+		  						|| aType == AlfaValueType.TEXT;
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);
 		  	} // if
 		} // EnableSearchable()
 
-		protected void EnableDefaultValue(TorlafenValueType aType)
+		protected void EnableDefaultValue(AlfaValueType aType)
 		{				
-			TorlafenMemberDescriptor md = FindMember("DefaultValueString");
+			AlfaMemberDescriptor md = FindMember("DefaultValueString");
 		  	if (md != null)
 		  	{
 		  		// Checks the property's own type rather than aType; both come from the same
 		  		// property in the constructor.
-		  		TorlafenProperty p = baseObject as TorlafenProperty;
-		  		md.Visible = p.Type == TorlafenValueType.BOOLEAN
-		  					|| p.Type == TorlafenValueType.TENUM
-		  					|| p.Type == TorlafenValueType.INTEGER
-		  					|| p.Type == TorlafenValueType.REAL
-		  					|| p.Type == TorlafenValueType.DATE
-		  					|| p.Type == TorlafenValueType.DATETIME
-		  					|| p.Type == TorlafenValueType.STRING
-		  					|| p.Type == TorlafenValueType.TEXT;
+		  		AlfaProperty p = baseObject as AlfaProperty;
+		  		md.Visible = p.Type == AlfaValueType.BOOLEAN
+		  					|| p.Type == AlfaValueType.TENUM
+		  					|| p.Type == AlfaValueType.INTEGER
+		  					|| p.Type == AlfaValueType.REAL
+		  					|| p.Type == AlfaValueType.DATE
+		  					|| p.Type == AlfaValueType.DATETIME
+		  					|| p.Type == AlfaValueType.STRING
+		  					|| p.Type == AlfaValueType.TEXT;
 		  		
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);
 		  	} // if
 		} // EnableDefaultValue()
 
-		protected void EnableValidator(TorlafenValueType aType)
+		protected void EnableValidator(AlfaValueType aType)
 		{	
-			TorlafenMemberDescriptor md = FindMember("Validator");
+			AlfaMemberDescriptor md = FindMember("Validator");
 		  	if (md != null)
 		  	{
-		  		md.Visible = aType == TorlafenValueType.TENUM;		  				  		
+		  		md.Visible = aType == AlfaValueType.TENUM;		  				  		
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);
 		  	} // if
 		} // EnableValidator()		
 		
-		protected void EnableCounterStart(TorlafenValueType aType)
+		protected void EnableCounterStart(AlfaValueType aType)
 		{				
-			TorlafenMemberDescriptor md = FindMember("CounterStart");
+			AlfaMemberDescriptor md = FindMember("CounterStart");
 		  	if (md != null)
 		  	{
-		  		md.Visible = aType == TorlafenValueType.INTEGER;
+		  		md.Visible = aType == AlfaValueType.INTEGER;
 		  		if (IsDesignLight && md.Visible)
 		  			RescanMemberForDesignLight(md);				  		
 		  	} // if
@@ -390,10 +390,10 @@ namespace ZendeLin
 		/// </summary>
 		protected void ResetDefaultValue()
 		{				
-			TorlafenMemberDescriptor md = FindMember("DefaultValueString");
+			AlfaMemberDescriptor md = FindMember("DefaultValueString");
 		  	if (md != null)
 		  	{
-		  		TorlafenProperty p = baseObject as TorlafenProperty;
+		  		AlfaProperty p = baseObject as AlfaProperty;
 		  		p.DefaultValue = null;
 		  	} // if
 		} // ResetDefaultValue()
@@ -403,9 +403,9 @@ namespace ZendeLin
 	/// <summary>
 	/// Read-only descriptor for a class key, driven by ADIF_ClassKeyTemplate.
 	/// </summary>
-	public class ADIF_ClassKeyDescriptor : TorlafenObjDescriptor
+	public class ADIF_ClassKeyDescriptor : AlfaObjDescriptor
 	{
-		public 	ADIF_ClassKeyDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassKey aClassKey)
+		public 	ADIF_ClassKeyDescriptor(IAlfaPropertyGrid aGrid, AlfaClassKey aClassKey)
 		: base(aGrid,aClassKey,"Briritor Class Key","ZendeLin.ADIF_ClassKeyTemplate,ZendeLin")
 		{
 		} // ADIF_ClassKeyDescriptor()
@@ -415,9 +415,9 @@ namespace ZendeLin
 	/// Read-only descriptor for an enumeration; its caption text is the same as the class key
 	/// descriptor's.
 	/// </summary>
-	public class ADIF_EnumDescriptor : TorlafenObjDescriptor
+	public class ADIF_EnumDescriptor : AlfaObjDescriptor
 	{
-		public 	ADIF_EnumDescriptor(ITorlafenPropertyGrid aGrid, TorlafenEnum anEnum)
+		public 	ADIF_EnumDescriptor(IAlfaPropertyGrid aGrid, AlfaEnum anEnum)
 		: base(aGrid,anEnum,"Briritor Class Key","ZendeLin.ADIF_EnumTemplate,ZendeLin")
 		{
 		} // ADIF_EnumDescriptor()

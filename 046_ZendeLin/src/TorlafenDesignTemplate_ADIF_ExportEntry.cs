@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.ComponentModel;
 using PrideRen;
@@ -12,86 +12,86 @@ namespace ZendeLin
 	/// Template class whose fields only carry attributes; the descriptor reads them by the type
 	/// name passed to its base constructor, so renaming this class or namespace breaks that lookup.
 	/// </summary>
-	[TorlafenClass(TorlafenClassmodelConstr.ClassnameTorlafenDesignTemplate)]
+	[AlfaClass(AlfaClassmodelConstr.ClassnameAlfaDesignTemplate)]
 	public class ADIF_ExportEntryTemplate
 	{
-		[TorlafenDMember("(Name)","Name",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("(Name)","Name",EditInExpand=ExpandEditModes.Editable)]
 		public String name;
 
-		[TorlafenDMember("Empty Table Before Export","EmptyTableBeforeExport",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Empty Table Before Export","EmptyTableBeforeExport",EditInExpand=ExpandEditModes.Editable)]
 		public bool bEmptyTableBeforeExport;
 		
-		[TorlafenDMember("Save Parameter","SaveParameters",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Save Parameter","SaveParameters",EditInExpand=ExpandEditModes.Editable)]
 		public bool bSaveParameters;
 
-		[TorlafenDMember("Separator Columns","SeparatorColumns",EditInExpand=ExpandEditModes.Editable
+		[AlfaDMember("Separator Columns","SeparatorColumns",EditInExpand=ExpandEditModes.Editable
 		          ,Description="For internal use only.")]
 		public String separatorColumns;
 		
-		[TorlafenDMember("Export Start Column","ExportStartColumn",EditInExpand=ExpandEditModes.Editable
+		[AlfaDMember("Export Start Column","ExportStartColumn",EditInExpand=ExpandEditModes.Editable
 		          ,Description="For excel export only.")]
 		public int exportStartCol;		
 		
-		[TorlafenDMember("Delete Table After Export","DeleteTableAfterExport",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Delete Table After Export","DeleteTableAfterExport",EditInExpand=ExpandEditModes.Editable)]
 		public bool bDeleteTableAfterExport;
 		
-		[TorlafenDMember("Export Table","ExportTable",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Export Table","ExportTable",EditInExpand=ExpandEditModes.Editable)]
 		public String exportTable;
 				
-		[TorlafenDMember("Export File Template","ExportFileTemplate",ShowInExpand=false)]
+		[AlfaDMember("Export File Template","ExportFileTemplate",ShowInExpand=false)]
 		public String exportFileTemplate;
 		
 		/// <summary>
 		/// Offered as a fixed list of strings by GetMemberCollection, which needs both HasConverter
 		/// here and the overrides below.
 		/// </summary>
-		[TorlafenDMember("Export Type","ExportTypeAsString",HasConverter=true,EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Export Type","ExportTypeAsString",HasConverter=true,EditInExpand=ExpandEditModes.Editable)]
 		public String exportType;
 		
-		[TorlafenDMember("Header Text","HeaderText"
-		             ,DesignEditorType=TorlafenPropGridEditorTypes.MultilineEditor
+		[AlfaDMember("Header Text","HeaderText"
+		             ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor
 		             ,EditInExpand=ExpandEditModes.Editable)]
 		public String headerText;		
 		
-		[TorlafenDMember("XML Root Tag","XmlRootTag",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("XML Root Tag","XmlRootTag",EditInExpand=ExpandEditModes.Editable)]
 		public String rootXmlTag;
 		
-		[TorlafenDMember("Encoding","Encoding",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Encoding","Encoding",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
 		public ADIF_Encoding encoding;						
 		
-		[TorlafenDMember("Delimiter","Delimiter",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Delimiter","Delimiter",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
 		public String delimiter;
 					
-		[TorlafenDMember("Date Format","DateFormat",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Date Format","DateFormat",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
 		public String dateFormat;
 		
-		[TorlafenDMember("Number Decimal Digits","NumberDecimalDigits",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Number Decimal Digits","NumberDecimalDigits",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
 		public int numDecimalDigits;
 		
-		[TorlafenDMember("Number Decimal Separator","NumberDecimalSeparator",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Number Decimal Separator","NumberDecimalSeparator",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
 		public String numDecimalSeparator;
 		
-		[TorlafenDMember("Number Group Separator","NumberGroupSeparator",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Number Group Separator","NumberGroupSeparator",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
 		public String numGroupSeparator;
 		
-		[TorlafenDMember("Boolean 'True'","BooleanTrueValue",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Boolean 'True'","BooleanTrueValue",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
 		public String booleanTrueValue;
 		
-		[TorlafenDMember("Boolean 'False'","BooleanFalseValue",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Boolean 'False'","BooleanFalseValue",Group="Formatting",EditInExpand=ExpandEditModes.Editable)]
 		public String booleanFalseValue;
 		
-		[TorlafenDMember("Comments","Comments",EditInExpand=ExpandEditModes.Editable
-		          ,DesignEditorType=TorlafenPropGridEditorTypes.MultilineEditor)]
+		[AlfaDMember("Comments","Comments",EditInExpand=ExpandEditModes.Editable
+		          ,DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor)]
 		public String comments;
 		
 		/// <summary>
 		/// No EditInExpand setting, unlike the fields around it; visibility follows IsExcelType in
 		/// EnableFields.
 		/// </summary>
-		[TorlafenDMember("Max. Excel Records","ExcelMaxRecords")]
+		[AlfaDMember("Max. Excel Records","ExcelMaxRecords")]
 		public int excelCount;
 		
-		[TorlafenDMember("Is Active","IsActive",IsEditable=true
+		[AlfaDMember("Is Active","IsActive",IsEditable=true
 		             ,EditInExpand=QuanoLix.ExpandEditModes.Editable
 		             ,Description="Defines if object is active.")]
 		public bool bActive;													
@@ -99,41 +99,41 @@ namespace ZendeLin
 		/// <summary>
 		/// Values come from GetMemberCollection: only classes with a table, sorted by name.
 		/// </summary>
-		[TorlafenDMember("Class Name","ClassName",HasConverter=true,Group = "Class",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Class Name","ClassName",HasConverter=true,Group = "Class",EditInExpand=ExpandEditModes.Editable)]
 		public String className;
 		
-		[TorlafenDMember("Generate Help","GenerateDoc",EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("Generate Help","GenerateDoc",EditInExpand=ExpandEditModes.Editable)]
 		public bool bGenerateDoc;
 		
-		[TorlafenDMember("User Data","XmlDef",DesignEditorType=TorlafenPropGridEditorTypes.MultilineEditor,EditInExpand=ExpandEditModes.Editable)]
+		[AlfaDMember("User Data","XmlDef",DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor,EditInExpand=ExpandEditModes.Editable)]
 		public String xmlDef;
 		
-		[TorlafenDMember("Visibility","Visibility",ShowInExpand=false
+		[AlfaDMember("Visibility","Visibility",ShowInExpand=false
 		             ,Description="Select one of the predefined types.")]
 		public Visibility visibility;
 		
-		[TorlafenDMember("Accessibility","Accessibility",ShowInExpand=false
+		[AlfaDMember("Accessibility","Accessibility",ShowInExpand=false
 		             ,Description="Select one of the predefined types.")]
-		public TorlafenAccessibility accessibility;
+		public AlfaAccessibility accessibility;
 		
-		[TorlafenDMember("Execution Instructions","ExecutionInstructions",DesignEditorType=TorlafenPropGridEditorTypes.MultilineEditor
+		[AlfaDMember("Execution Instructions","ExecutionInstructions",DesignEditorType=AlfaPropGridEditorTypes.MultilineEditor
 		          ,ShowInExpand=false
 		          ,Description="Updated based on creating entries from data connection.")]
 		public String executionInstructions;
 		
-		[TorlafenDMember("Assistant","Assistant"			
+		[AlfaDMember("Assistant","Assistant"			
 			,EditInExpand = ExpandEditModes.Hidden
 			,Description = "For internal use only.")]
 		public String Assistant;
 		
 			  // Methods
-		[TorlafenDMethod(TorlafenClassmodelConstr.ClassnameADIF_ExportHandler,"OnProcess","Methods")]
+		[AlfaDMethod(AlfaClassmodelConstr.ClassnameADIF_ExportHandler,"OnProcess","Methods")]
 		public void OnProcess()
 		{
 			
 		}
 
-		[TorlafenDMethod(TorlafenClassmodelConstr.ClassnameADIF_ExportHandler,"OnComplete","Methods")]
+		[AlfaDMethod(AlfaClassmodelConstr.ClassnameADIF_ExportHandler,"OnComplete","Methods")]
 		public void OnComplete()
 		{
 			
@@ -144,9 +144,9 @@ namespace ZendeLin
 	/// Grid descriptor for an ADIF_ExportEntry; it shows or hides members by export type and
 	/// supplies the value lists for ClassName and ExportTypeAsString.
 	/// </summary>
-	public class ADIF_ExportEntryDescriptor : TorlafenObjDescriptor
+	public class ADIF_ExportEntryDescriptor : AlfaObjDescriptor
 	{
-		public 	ADIF_ExportEntryDescriptor(ITorlafenPropertyGrid aGrid, ADIF_ExportEntry anObject)
+		public 	ADIF_ExportEntryDescriptor(IAlfaPropertyGrid aGrid, ADIF_ExportEntry anObject)
 		: base(aGrid,anObject,"ADIF Export Entry Description"
 		       ,"ZendeLin.ADIF_ExportEntryTemplate,ZendeLin", false, anObject)
 		{
@@ -216,7 +216,7 @@ namespace ZendeLin
 		/// Validates the name before it is stored and re-evaluates visibility after each accepted
 		/// change, since a new export type changes which settings apply.
 		/// </summary>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			// Name is limited to 128 characters; the check runs before base.ChangeMember so an
 			// invalid name is never stored.
@@ -231,7 +231,7 @@ namespace ZendeLin
 			return b;
 		} // ChangeMember()
 		
-		public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+		public override bool HasMemberCollection(AlfaMemberDescriptor md)
 		{
 			if (md.Name == "ClassName")  
 				return true;
@@ -243,7 +243,7 @@ namespace ZendeLin
 		/// <summary>
 		/// Exclusive means the user can only pick from the list and cannot type a free value.
 		/// </summary>
-		public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+		public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 		{
 			if (md.Name == "ClassName") 
 				return true;
@@ -254,12 +254,12 @@ namespace ZendeLin
 			return base.IsMemberCollectionExclusive(md);
 		} // IsMemberCollectionExclusive()
 		
-		public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+		public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
 		{
 			if (md.Name == "ClassName")
 			{
 				// 300 is only the starting capacity; more classes still fit.
-				TorlafenStrArray strColl = new TorlafenStrArray(300);
+				AlfaStrArray strColl = new AlfaStrArray(300);
 				
 				for (int i=0; i<ms.Classes.Count; i++)
 				{						        	
@@ -279,7 +279,7 @@ namespace ZendeLin
 			{
 				  // Fixed choices; SQL is not in the list because the member is hidden for SQL
 				  // entries.
-				  TorlafenStrArray strColl = new TorlafenStrArray("CSV,XLS,XLSX,XLSM,XML,SYSTEM", ',');
+				  AlfaStrArray strColl = new AlfaStrArray("CSV,XLS,XLSX,XLSM,XML,SYSTEM", ',');
 				  return new System.ComponentModel.TypeConverter.StandardValuesCollection((System.Collections.ICollection)strColl);
 			}
 			

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ClassModelDefs;
+using AlfaCore;
+using AlfaCore.ClassModelDefs;
 using PrideRen;
 using System.Collections;
 
@@ -10,15 +10,15 @@ namespace ZendeLin
   /// Descriptor for an enumeration. It validates names and flags the design manager and Expand
   /// manager as changed after each accepted edit.
   /// </summary>
-  public class TorlafenEnumDescriptor : TorlafenObjDescriptor
+  public class AlfaEnumDescriptor : AlfaObjDescriptor
   {
-    private TorlafenClassModelDesignManager mmm;
-    public TorlafenEnumDescriptor (ITorlafenPropertyGrid aGrid, TorlafenEnum anEnum, TorlafenClassModelDesignManager aMmm) 
-      : base (aGrid, anEnum, "Briritor Enum", "ZendeLin.TorlafenEnumTemplate,ZendeLin")
+    private AlfaClassModelDesignManager mmm;
+    public AlfaEnumDescriptor (IAlfaPropertyGrid aGrid, AlfaEnum anEnum, AlfaClassModelDesignManager aMmm) 
+      : base (aGrid, anEnum, "Briritor Enum", "ZendeLin.AlfaEnumTemplate,ZendeLin")
     {
       mmm = aMmm;
     }
-    public override bool ChangeMember(PrideRen.TorlafenMemberDescriptor md, object aVal)
+    public override bool ChangeMember(PrideRen.AlfaMemberDescriptor md, object aVal)
     {
       if (md.Name == "Name")
       {
@@ -35,9 +35,9 @@ namespace ZendeLin
       mmm.EnumChanged          = true;
       return true;
     }
-    public override System.Collections.IList GetObjectsForCollectionEditor (PrideRen.TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+    public override System.Collections.IList GetObjectsForCollectionEditor (PrideRen.AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
     {
-      TorlafenEnum myObject = (TorlafenEnum)this.BaseObject;
+      AlfaEnum myObject = (AlfaEnum)this.BaseObject;
       if (pd.Name == "Items")
       {
         // The grid gets a copy of the items list, so reordering in the editor does not touch the
@@ -51,16 +51,16 @@ namespace ZendeLin
       }
       return new ArrayList();
     }
-    public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+    public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
     {
-      TorlafenEnum myObject = (TorlafenEnum)this.BaseObject;
+      AlfaEnum myObject = (AlfaEnum)this.BaseObject;
       if (pd.Name == "Items")
       {
         // Every returned element must be a TorlafenEnumItem, or the cast throws.
-        TorlafenEnumItemArray items = new TorlafenEnumItemArray();
+        AlfaEnumItemArray items = new AlfaEnumItemArray();
         for (int i = 0; i < resArray.Count; i++)
         {
-          items.Add ((TorlafenEnumItem)resArray[i]);
+          items.Add ((AlfaEnumItem)resArray[i]);
         }
         return items;
       }

@@ -1,6 +1,6 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
-using TorlafenCore.ClassModelDefs;
+using AlfaCore.ClassModelDefs;
 using System;
 using System.Drawing.Design;
 
@@ -10,10 +10,10 @@ namespace ZendeLin
   /// Design-time template whose attributed fields define the members shown for an enumeration. The
   /// second attribute argument names the member on the enum object.
   /// </summary>
-  [TorlafenClass ("TorlafenDesignTemplate")]
-  public class TorlafenEnumTemplate
+  [AlfaClass ("AlfaDesignTemplate")]
+  public class AlfaEnumTemplate
   {
-    public TorlafenEnumTemplate()
+    public AlfaEnumTemplate()
     {
     }
 
@@ -21,19 +21,19 @@ namespace ZendeLin
     /// The name rules in this description are text shown to the user. They are enforced by
     /// CheckEnumName in TorlafenEnumDescriptor, not here.
     /// </summary>
-    [TorlafenDMember ("Name", "Name", EditInExpand = ExpandEditModes.All,
+    [AlfaDMember ("Name", "Name", EditInExpand = ExpandEditModes.All,
       Description = "Specifies a name for the enumeration. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
     public string name;
 
-    [TorlafenDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.Object,
+    [AlfaDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.Object,
       Description = "Specifies a caption for the enumeration.")]
     public string caption;
 
-    [TorlafenDMember ("Comments", "Comment", EditInExpand = ExpandEditModes.Object, DesignEditorType = TorlafenPropGridEditorTypes.TorlafenDesignMultilineString,
+    [AlfaDMember ("Comments", "Comment", EditInExpand = ExpandEditModes.Object, DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignMultilineString,
       Description = "Provides information about the enumeration.")]
     public string comment;
 
-    [TorlafenDMember ("Hint", "Hint", EditInExpand = ExpandEditModes.Object, DesignEditorType = TorlafenPropGridEditorTypes.TorlafenDesignMultilineString,
+    [AlfaDMember ("Hint", "Hint", EditInExpand = ExpandEditModes.Object, DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignMultilineString,
       Description = "Specifies the editor tooltip for the enumeration item. A maximum of 600 characters is allowed.")]
     public string hint;
 
@@ -41,7 +41,7 @@ namespace ZendeLin
     /// The GUID is read-only and hidden in Expand. It identifies the enumeration and must not be
     /// edited by hand.
     /// </summary>
-    [TorlafenDMember ("GUID", "Guid", ShowInExpand = false, IsReadOnly = true,
+    [AlfaDMember ("GUID", "Guid", ShowInExpand = false, IsReadOnly = true,
       Description = "For Briritor only. This attribute should not be edited.")]
     public string guid;
 
@@ -49,19 +49,19 @@ namespace ZendeLin
     /// Edited through a nested template named by type and assembly. The string must match that
     /// class's full name for it to load.
     /// </summary>
-    [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Object, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
+    [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Object, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
       Description = "Contains technical information about the implementation.")]
     public int techInfo;
 
-    [TorlafenDMember ("Accessibility", "Accessibility",
+    [AlfaDMember ("Accessibility", "Accessibility",
       Description = "Specifies to what extent the enumeration can be modified.")]
-    public TorlafenAccessibility accessibility;
+    public AlfaAccessibility accessibility;
 
-    [TorlafenDMember ("Visibility", "Visibility",
+    [AlfaDMember ("Visibility", "Visibility",
       Description = "Specifies whether the enumeration is visible in Briritor Expand.")]
     public Visibility visibility;
 
-    [TorlafenDMember ("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = TorlafenPropGridEditorTypes.TorlafenDesignMultilineString,
+    [AlfaDMember ("Help File", "HelpFile", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignMultilineString,
       Description = "Specifies an HTML file for the context-sensitive help.")]
     public string helpFile;
 
@@ -69,15 +69,15 @@ namespace ZendeLin
     /// The items cannot be typed in directly. They are reordered through the enum-array collection
     /// editor, which TorlafenEnumDescriptor serves under the member name "Items".
     /// </summary>
-    [TorlafenDMember ("Sort Enumeration Items", "Items", IsEditable = false, EditInExpand = ExpandEditModes.Object, DesignEditorType = TorlafenPropGridEditorTypes.TorlafenDesignEnumArray,
+    [AlfaDMember ("Sort Enumeration Items", "Items", IsEditable = false, EditInExpand = ExpandEditModes.Object, DesignEditorType = AlfaPropGridEditorTypes.AlfaDesignEnumArray,
       Description = "Specifies the sequence of the enumeration items.")]
-    public TorlafenObjectArray items;
+    public AlfaObjectArray items;
 
-    [TorlafenDMember ("Enabled for Generic Attribute", "EnabledForGenericAttribute", EditInExpand = ExpandEditModes.Object,
+    [AlfaDMember ("Enabled for Generic Attribute", "EnabledForGenericAttribute", EditInExpand = ExpandEditModes.Object,
       Description = "Specifies whether the enumeration may be defined for a generic attribute.")]
     public bool EnabledForGenericAttribute;
 
-    [TorlafenDMember ("Extract for Translation", "ExtractForTranslation", EditInExpand = ExpandEditModes.Object,
+    [AlfaDMember ("Extract for Translation", "ExtractForTranslation", EditInExpand = ExpandEditModes.Object,
       Description = "Set to False if the enumeration and associated enumeration items should not be extracted to the Meta-Model vocabulary.")]
     public bool extractForTranslation;
 
@@ -85,7 +85,7 @@ namespace ZendeLin
     /// Read-only. TorlafenEnumItemDescriptor reads this type to decide whether item values must
     /// parse as integers.
     /// </summary>
-    [TorlafenDMember ("Enumeration Value Property Type", "EnumerationValuePropertyType", IsReadOnly = true,
+    [AlfaDMember ("Enumeration Value Property Type", "EnumerationValuePropertyType", IsReadOnly = true,
     Description = "Specifies the property type of Enumeration")]
     public EnumerationValuePropertyType PropertyType;
   }

@@ -4,8 +4,8 @@ using System.ComponentModel;
 using PrideRen;
 using MibeNor;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Core;
+using AlfaCore;
+using AlfaCore.Core;
 
 namespace ZendeLin
 {
@@ -13,47 +13,47 @@ namespace ZendeLin
 	/// Explorer node template. The second argument of each member is the Getter name on the node
 	/// definition, and it must match for the value to bind.
 	/// </summary>
-	[TorlafenClass("TorlafenDesignTemplate")]
-	public class TorlafenExplNodeTemplate
+	[AlfaClass("AlfaDesignTemplate")]
+	public class AlfaExplNodeTemplate
 	{
 		/// <summary>
 		/// Fixed per node, so the grid shows it read-only.
 		/// </summary>
-		[TorlafenDMember("Class Name", "ClassName", IsReadOnly = true)]
+		[AlfaDMember("Class Name", "ClassName", IsReadOnly = true)]
 		public string className;
 
-		[TorlafenDMember("Type", "Type")]
+		[AlfaDMember("Type", "Type")]
 		public string aType;
 
 		/// <summary>
 		/// The StringArrayEditor lets this string be edited as a list of property names.
 		/// </summary>
-		[TorlafenDMember("Image Properties", "ImageProperties",
-			DesignEditorType = TorlafenPropGridEditorTypes.StringArrayEditor,
+		[AlfaDMember("Image Properties", "ImageProperties",
+			DesignEditorType = AlfaPropGridEditorTypes.StringArrayEditor,
 			Description = "Defines a list of properties used to build an image string of the node.")]
 		public string showProps;
 
-		[TorlafenDMember("Sort Properties", "SortProperties",
-			DesignEditorType = TorlafenPropGridEditorTypes.StringArrayEditor,
+		[AlfaDMember("Sort Properties", "SortProperties",
+			DesignEditorType = AlfaPropGridEditorTypes.StringArrayEditor,
 			Description = "Defines a list of properties used to sort child nodes.")]
 		public string sortProps;
 
-		[TorlafenDMember("Preview Properties", "PreviewProperties",
-			DesignEditorType = TorlafenPropGridEditorTypes.StringArrayEditor,
+		[AlfaDMember("Preview Properties", "PreviewProperties",
+			DesignEditorType = AlfaPropGridEditorTypes.StringArrayEditor,
 			Description = "Defines a list of properties used to build a preview table for the node.")]
 		public string previewProps;
 
-		[TorlafenDMember("Edit View", "EditView", HasConverter=true)]
+		[AlfaDMember("Edit View", "EditView", HasConverter=true)]
 		public string editView;
 
-		[TorlafenDMember("Show View", "ShowView", HasConverter = true)]
+		[AlfaDMember("Show View", "ShowView", HasConverter = true)]
 		public string showView;
 
-		[TorlafenDMember("Node View", "NodeView")]
+		[AlfaDMember("Node View", "NodeView")]
 		public string nodeView;
 
-		[TorlafenDMember("Child Properties", "ChildProperties",
-			DesignEditorType = TorlafenPropGridEditorTypes.StringArrayEditor,
+		[AlfaDMember("Child Properties", "ChildProperties",
+			DesignEditorType = AlfaPropGridEditorTypes.StringArrayEditor,
 			Description = "Defines a list of properties used to build child nodes.")]
 		public string childProps;
 
@@ -61,39 +61,39 @@ namespace ZendeLin
 		/// <summary>
 		/// Chosen from a picture drop-down and not typed, because IsEditable is false.
 		/// </summary>
-		[TorlafenDMember("Icon", "Picture", IsEditable = false, HasPicture=true, EditStyle="DropDown",
-			DesignEditorType = TorlafenPropGridEditorTypes.PictureEditor,
+		[AlfaDMember("Icon", "Picture", IsEditable = false, HasPicture=true, EditStyle="DropDown",
+			DesignEditorType = AlfaPropGridEditorTypes.PictureEditor,
             Description = "Defines the name of the icon (22x22).")]
         public string picture;
 
-		[TorlafenDMember("Expandable", "IsExpandable")]
+		[AlfaDMember("Expandable", "IsExpandable")]
 		public bool bExpandable;
 
-		[TorlafenDMember("Has Rights Menu", "HasSetRightsMenu")]
+		[AlfaDMember("Has Rights Menu", "HasSetRightsMenu")]
 		public bool bHasSetRightsMenu;
 
 		/// <summary>
 		/// Listing a view here means the explorer must rescan after any change to it.
 		/// </summary>
-		[TorlafenDMember("Update Views", "UpdateViews",
-			DesignEditorType = TorlafenPropGridEditorTypes.TextEditor,
+		[AlfaDMember("Update Views", "UpdateViews",
+			DesignEditorType = AlfaPropGridEditorTypes.TextEditor,
 			Description = "The explorer must be rescanned if changes have been made to the views listed.")]
 		public string updateViews;
 
 		/// <summary>
 		/// Opens the nested IxviDexInfoTemplate, named as "namespace.type,assembly".
 		/// </summary>
-		[TorlafenDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
+		[AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
 			Description = "Contains information about the implementation.")]
 		public int techInfo;
 
-		[TorlafenDMember("Entries", "Entries")]
-		public int TorlafenWorkSpace;
+		[AlfaDMember("Entries", "Entries")]
+		public int AlfaWorkSpace;
 
 		/// <summary>
 		/// Placeholder: only the attribute is read, binding OnGetSubNodes from ExplorerHandler.
 		/// </summary>
-		[TorlafenDMethod("ExplorerHandler", "OnGetSubNodes", "Methods",
+		[AlfaDMethod("ExplorerHandler", "OnGetSubNodes", "Methods",
 		    Description = "Event fired to get node's children.")]
 		public void GetNodeChildren() { }
 	}
@@ -101,31 +101,31 @@ namespace ZendeLin
 	/// <summary>
 	/// Switches for the instance operations a node allows. Each flag binds by its Getter name.
 	/// </summary>
-	[TorlafenClass("TorlafenDesignTemplate")]
-	public class TorlafenInstOpeartionsTemplate
+	[AlfaClass("AlfaDesignTemplate")]
+	public class AlfaInstOpeartionsTemplate
 	{
-		[TorlafenDMember("Create", "Create")]
+		[AlfaDMember("Create", "Create")]
 		public bool bCreate;
 
-		[TorlafenDMember("Create as Copy", "CreateAsCopy")]
+		[AlfaDMember("Create as Copy", "CreateAsCopy")]
 		public bool bCreateAsCopy;
 
-		[TorlafenDMember("Add", "Add")]
+		[AlfaDMember("Add", "Add")]
 		public bool bAdd;
 
-		[TorlafenDMember("Delete", "Delete")]
+		[AlfaDMember("Delete", "Delete")]
 		public bool bDelete;
 
-		[TorlafenDMember("Detach", "Detach")]
+		[AlfaDMember("Detach", "Detach")]
 		public bool bDetach;
 
-		[TorlafenDMember("Edit", "Edit")]
+		[AlfaDMember("Edit", "Edit")]
 		public bool bEdit;
 
-		[TorlafenDMember("Edit after Create", "EditAfterCreate")]
+		[AlfaDMember("Edit after Create", "EditAfterCreate")]
 		public bool bEditAfterCreate;
 
-		[TorlafenDMember("Confirm Deletion", "ConfirmDelete")]
+		[AlfaDMember("Confirm Deletion", "ConfirmDelete")]
 		public bool bConfirmDelete;
 	}
 }

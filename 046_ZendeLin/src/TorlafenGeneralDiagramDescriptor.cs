@@ -2,30 +2,30 @@ using System;
 using PrideRen;
 using System.ComponentModel;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
   /// <summary>
   /// Descriptor for a diagram object; the assembly class and name come from the owning diagram.
   /// </summary>
-  public class TorlafenDesignDiagramObjectDescriptor : TorlafenObjDescriptor
+  public class AlfaDesignDiagramObjectDescriptor : AlfaObjDescriptor
   {
-    public TorlafenDesignDiagramObjectDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramObject anObject)
-      : base(aGrid, anObject, "Briritor Diagram Object", "ZendeLin.TorlafenDesignDiagramObjectTemplate,ZendeLin")
+    public AlfaDesignDiagramObjectDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramObject anObject)
+      : base(aGrid, anObject, "Briritor Diagram Object", "ZendeLin.AlfaDesignDiagramObjectTemplate,ZendeLin")
     {
      CheckVisibility();
     }
 
-    public TorlafenDesignDiagramObjectDescriptor(ITorlafenPropertyGrid aGrid, object aData, string aCaption, string aTemplate)
+    public AlfaDesignDiagramObjectDescriptor(IAlfaPropertyGrid aGrid, object aData, string aCaption, string aTemplate)
       : base(aGrid, aData, aCaption, aTemplate)
     {
       CheckVisibility();
     }
 
-    public TorlafenDiagramObject DiagramObject
+    public AlfaDiagramObject DiagramObject
     {
-      get { return (TorlafenDiagramObject)BaseObject; }
+      get { return (AlfaDiagramObject)BaseObject; }
     }
 
     protected override string GetAssemblyClass()
@@ -55,18 +55,18 @@ namespace ZendeLin
     {
       bool bIsExpand = ms.ExpandManager != null && ms.ExpandManager.IsExpand;
       
-      TorlafenMemberDescriptor amd = FindMember("ContentTypeDesign");
+      AlfaMemberDescriptor amd = FindMember("ContentTypeDesign");
       if (amd != null)
         amd.Visible = bIsExpand;
 
     }
 
-    public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+    public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
     {
       return base.ChangeMember(md, aVal);
     }
 
-    public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+    public override bool HasMemberCollection(AlfaMemberDescriptor md)
     {
       if (md.Name == "ContentTypeDesign")
         return true;
@@ -74,7 +74,7 @@ namespace ZendeLin
         return base.HasMemberCollection(md);
     }
 
-    public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+    public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
     {
       if (md.Name == "ContentTypeDesign")
         return true;
@@ -82,11 +82,11 @@ namespace ZendeLin
         return base.IsMemberCollectionExclusive(md);
     }
 
-    public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+    public override System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
     {
       // Fixed, exclusive list of the four content types the grid offers.
       if (md.Name == "ContentTypeDesign")
-        return new System.ComponentModel.TypeConverter.StandardValuesCollection(new TorlafenStrArray("PlainText,PropertyValue,ConditionalText,QueryValue", ','));
+        return new System.ComponentModel.TypeConverter.StandardValuesCollection(new AlfaStrArray("PlainText,PropertyValue,ConditionalText,QueryValue", ','));
       else
         return base.GetMemberCollection(md);
     }
@@ -97,16 +97,16 @@ namespace ZendeLin
   /// Descriptor for a line object; it uses the owner's assembly class and name, empty when there is
   /// no owner.
   /// </summary>
-  public class TorlafenDesignDiagramLineDescriptor : TorlafenObjDescriptor
+  public class AlfaDesignDiagramLineDescriptor : AlfaObjDescriptor
   {
-    public TorlafenDesignDiagramLineDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramObject anObject)
-      : base(aGrid, anObject, "Briritor Diagram Object", "ZendeLin.TorlafenDesignDiagramLineTemplate,ZendeLin")
+    public AlfaDesignDiagramLineDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramObject anObject)
+      : base(aGrid, anObject, "Briritor Diagram Object", "ZendeLin.AlfaDesignDiagramLineTemplate,ZendeLin")
     {   
     }
 
-    public TorlafenDiagramObject DiagramObject
+    public AlfaDiagramObject DiagramObject
     {
-      get { return (TorlafenDiagramObject)BaseObject; }
+      get { return (AlfaDiagramObject)BaseObject; }
     }
 
     protected override string GetAssemblyClass()
@@ -127,27 +127,27 @@ namespace ZendeLin
       return asmName;
     }
 
-    public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+    public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
     {
       return base.ChangeMember(md, aVal);
     }
   }
  
-  public partial class TorlafenDesignDiagramPolygonDescriptor : TorlafenDesignDiagramObjectDescriptor
+  public partial class AlfaDesignDiagramPolygonDescriptor : AlfaDesignDiagramObjectDescriptor
   {
     
     /// <summary>
     /// Back-brush members are set in the constructor and again after every accepted brush type
     /// change.
     /// </summary>
-    public TorlafenDesignDiagramPolygonDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramObject anObject)
-      : base(aGrid, anObject, "Briritor Diagram Polygon", "ZendeLin.TorlafenDesignDiagramPolygonTemplate,ZendeLin")
+    public AlfaDesignDiagramPolygonDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramObject anObject)
+      : base(aGrid, anObject, "Briritor Diagram Polygon", "ZendeLin.AlfaDesignDiagramPolygonTemplate,ZendeLin")
     {
       CheckBackBrushVisibility();
       CheckVisibility();
     }
 
-    public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+    public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
     {
       bool bChanged = base.ChangeMember(md, aVal);
       // Visibility is refreshed only when the base accepted the change, so a rejected value leaves
@@ -162,23 +162,23 @@ namespace ZendeLin
   /// <summary>
   /// Descriptor for a node object whose back-color members follow the shape's brush type.
   /// </summary>
-  public class TorlafenDesignDiagramNodeBaseDescriptor : TorlafenDesignDiagramObjectDescriptor
+  public class AlfaDesignDiagramNodeBaseDescriptor : AlfaDesignDiagramObjectDescriptor
   {
-    public TorlafenDesignDiagramNodeBaseDescriptor(ITorlafenPropertyGrid aGrid, TorlafenDiagramObject anObject)
-      : base(aGrid, anObject, "Briritor Diagram Node", "ZendeLin.TorlafenDesignDiagramNodeBaseTemplate,ZendeLin")
+    public AlfaDesignDiagramNodeBaseDescriptor(IAlfaPropertyGrid aGrid, AlfaDiagramObject anObject)
+      : base(aGrid, anObject, "Briritor Diagram Node", "ZendeLin.AlfaDesignDiagramNodeBaseTemplate,ZendeLin")
     {
       CheckBackBrushVisibility();
       CheckVisibility();
     }
 
-    public TorlafenDesignDiagramNodeBaseDescriptor(ITorlafenPropertyGrid aGrid, object aData, string aName, string aTemplType)
+    public AlfaDesignDiagramNodeBaseDescriptor(IAlfaPropertyGrid aGrid, object aData, string aName, string aTemplType)
       : base(aGrid, aData, aName, aTemplType)
     {
       CheckBackBrushVisibility();
       CheckVisibility();
     }
 
-    public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+    public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
     {
       bool bChanged = base.ChangeMember(md, aVal);
       if (bChanged && md.Name == "BackBrushType")
@@ -193,9 +193,9 @@ namespace ZendeLin
     /// </summary>
     protected void CheckBackBrushVisibility()
     {
-      TorlafenMemberDescriptor amd = FindMember("BackColor");
-      TorlafenMemberDescriptor amd1 = FindMember("BackBrushDef");
-      bool bVal = ((TorlafenDiagramObject)(TorlafenDiagramNodeBase)this.BaseObject).Shape.HasSimpleBackBrush;
+      AlfaMemberDescriptor amd = FindMember("BackColor");
+      AlfaMemberDescriptor amd1 = FindMember("BackBrushDef");
+      bool bVal = ((AlfaDiagramObject)(AlfaDiagramNodeBase)this.BaseObject).Shape.HasSimpleBackBrush;
       
       if (amd != null)
         amd.Visible = bVal;

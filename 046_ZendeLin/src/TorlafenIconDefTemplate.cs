@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.ComponentModel;
 
 namespace ZendeLin
@@ -7,29 +7,29 @@ namespace ZendeLin
     /// <summary>
     /// Design template for a single icon placed in an icon group.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenIconDefTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaIconDefTemplate
     {
 
-        [TorlafenDMember("(Name)", "Name", EditInExpand = ExpandEditModes.AUTO, Description = "Enter a name for the icon.")]
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.AUTO, Description = "Enter a name for the icon.")]
         public string name;
 
-        [TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.VERTEDIT, Description = "Enter a caption for the icon.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.VERTEDIT, Description = "Enter a caption for the icon.")]
         public string caption;
 
         /// <summary>
         /// Edited vertically with the Icon32 picture editor; the int value identifies the picture.
         /// </summary>
-        [TorlafenDMember("Icon", "Picture", EditInExpand = ExpandEditModes.VERTEDIT, IsEditable = true, HasPicture = true,
-            DesignEditorType = TorlafenPropGridEditorTypes.Icon32, Description = "Select the icon that you want to add to the icon group.")]
+        [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.VERTEDIT, IsEditable = true, HasPicture = true,
+            DesignEditorType = AlfaPropGridEditorTypes.Icon32, Description = "Select the icon that you want to add to the icon group.")]
         public int icon;
 
         //---- inherited properties ----
         #region Inherited properties
-        [TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
+        [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
         public Visibility visibility;
         #endregion
 

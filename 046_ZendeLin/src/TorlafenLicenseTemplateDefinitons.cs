@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Licensing;
+using AlfaCore;
+using AlfaCore.Licensing;
 using PrideRen;
 using System;
 using System.Collections.Generic;
@@ -14,69 +14,69 @@ namespace ZendeLin
     /// Generic class to handle Torlafen License templates
     /// </summary>
     /// 
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class LicenseTemplate
     {
         /// <summary>
         /// Name property
         /// </summary>
         /// 
-        [TorlafenDMember("Name", "Name", EditInExpand = ExpandEditModes.UPDATE_AFTER_EDIT, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.UPDATE_AFTER_EDIT, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public String name;
 
         /// <summary>
         /// Description
         /// </summary>
         /// 
-        [TorlafenDMember("Description", "Description", Description = "Specifies the description for the license template.", DesignEditorType = TorlafenPropGridEditorTypes.DESCRIPTION)]
+        [AlfaDMember("Description", "Description", Description = "Specifies the description for the license template.", DesignEditorType = AlfaPropGridEditorTypes.DESCRIPTION)]
         public String description;
 
         /// <summary>
         /// Parameters
         /// </summary>
         /// 
-        [TorlafenDMember("Parameters", "Parameters", Description = "Specify the list of parameters for the license template.", DesignEditorType = TorlafenPropGridEditorTypes.COLLECTION)]
+        [AlfaDMember("Parameters", "Parameters", Description = "Specify the list of parameters for the license template.", DesignEditorType = AlfaPropGridEditorTypes.COLLECTION)]
         public String parameters;
 
         /// <summary>
         /// Active
         /// </summary>
         /// 
-        [TorlafenDMember("Active", "Active", Description = "Specifies whether the license template is active.")]
+        [AlfaDMember("Active", "Active", Description = "Specifies whether the license template is active.")]
         public Boolean isActive;
 
         /// <summary>
         /// Status
         /// </summary>
         /// 
-        [TorlafenDMember("Status", "Status", Description = "Specifies whether the license template is in development, validation or production.")]
+        [AlfaDMember("Status", "Status", Description = "Specifies whether the license template is in development, validation or production.")]
         public String status;
 
         /// <summary>
         /// Tech Info
         /// </summary>
         /// 
-        [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.UPDATE_AND_REFRESH, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.UPDATE_AND_REFRESH, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "For Briritor only. This information should not be edited.")]
         public Int32 techInfo;
     }
 
     /// <summary>
     /// Descriptor for the Torlafen License Template
     /// </summary>
-    public class LicenseTemplateDescriptor : TorlafenObjDescriptor
+    public class LicenseTemplateDescriptor : AlfaObjDescriptor
     {
-        TorlafenLicenseTemplate _aLicSelTemplate = null;
+        AlfaLicenseTemplate _aLicSelTemplate = null;
         /// <summary>
         /// Keeps the edited template so the duplicate-name check can tell the template itself from
         /// another with the same name.
         /// </summary>
-        public LicenseTemplateDescriptor(ITorlafenPropertyGrid aGrid, TorlafenLicenseTemplate aLicTemplate)
+        public LicenseTemplateDescriptor(IAlfaPropertyGrid aGrid, AlfaLicenseTemplate aLicTemplate)
                     : base(aGrid, aLicTemplate, "Torlafen License Template", "ZendeLin.LicenseTemplate,ZendeLin")
         {
             _aLicSelTemplate = aLicTemplate;
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // Renaming checks uniqueness without regard to case, then the name rule, and only then
             // updates details and calls the base change.
@@ -86,7 +86,7 @@ namespace ZendeLin
                 String newName = (String)aVal;
                 // Matching ignores case, so renaming "Std" to "STD" collides with any other
                 // template named "std".
-                TorlafenLicenseTemplate template = ms.anLicenseTemplateManager.AnLicenseTemplates.Find(item => String.Equals(item.Name, newName, StringComparison.OrdinalIgnoreCase));
+                AlfaLicenseTemplate template = ms.anLicenseTemplateManager.AnLicenseTemplates.Find(item => String.Equals(item.Name, newName, StringComparison.OrdinalIgnoreCase));
 
                 // Finding the template being edited is not a duplicate, so changing only the case
                 // of its own name is allowed.
@@ -99,16 +99,16 @@ namespace ZendeLin
 
                 // The descriptor data holds the name before the change; every template still
                 // carrying it has its detail renamed too.
-                string sSrcName = (string)((TorlafenObjPropDescriptor)md).Data;
+                string sSrcName = (string)((AlfaObjPropDescriptor)md).Data;
                 ms.anLicenseTemplateManager.AnLicenseTemplates.ForEach
                                 (item =>
                 {
                     // Templates without a license detail are skipped, so a null detail never
                     // throws here.
                     if (String.Equals(item.Name, sSrcName, StringComparison.OrdinalIgnoreCase) &&
-                        (item.TorlafenLicenseDetail != null))
+                        (item.AlfaLicenseDetail != null))
                     {
-                        item.TorlafenLicenseDetail.sName = newName;
+                        item.AlfaLicenseDetail.sName = newName;
                     }
                 });
             }
@@ -126,34 +126,34 @@ namespace ZendeLin
     ///  To handle Torlafen License template Items
     /// </summary>
     /// 
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class LicenseTemplateItems
     {
-        [TorlafenDMember("Name", "Name", EditInExpand = ExpandEditModes.UPDATE_AFTER_EDIT, Description = "Specifies a unique name for the license template.", IsReadOnly = true)]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.UPDATE_AFTER_EDIT, Description = "Specifies a unique name for the license template.", IsReadOnly = true)]
         public String name;
 
-        [TorlafenDMember("Briritor System ID", "CustomerDataBaseId", Description = "Placeholder to capture customer's unique system ID.", HasConverter = true)]
+        [AlfaDMember("Briritor System ID", "CustomerDataBaseId", Description = "Placeholder to capture customer's unique system ID.", HasConverter = true)]
         public String uniqueDatabaseid;
 
-        [TorlafenDMember("License Category", "sLicenseCategory", Description = "Specifies the license category.", IsReadOnly = true)]
+        [AlfaDMember("License Category", "sLicenseCategory", Description = "Specifies the license category.", IsReadOnly = true)]
         public String sLicenseCategory;
 
-        [TorlafenDMember("License Type", "LicenseType", Description = "Specifies the license type.")]
+        [AlfaDMember("License Type", "LicenseType", Description = "Specifies the license type.")]
         public String sLicenseType;
 
-        [TorlafenDMember("Valid From", "sValidFrom", Description = "Specify the variable for capturing the value for the Valid From attribute.", HasConverter = true)]
+        [AlfaDMember("Valid From", "sValidFrom", Description = "Specify the variable for capturing the value for the Valid From attribute.", HasConverter = true)]
         public String sValidFrom;
 
-        [TorlafenDMember("Valid To", "sValidTo", Description = "Specify the variable for capturing the value for the Valid To attribute. This field is optional if the Duration attribute is defined.", HasConverter = true)]
+        [AlfaDMember("Valid To", "sValidTo", Description = "Specify the variable for capturing the value for the Valid To attribute. This field is optional if the Duration attribute is defined.", HasConverter = true)]
         public String sValidTo;
 
-        [TorlafenDMember("Duration", "sDuration", Description = "Specify a placeholder to capture the duration of the license. This field is optional if the Valid To field is defined.", HasConverter = true)]
+        [AlfaDMember("Duration", "sDuration", Description = "Specify a placeholder to capture the duration of the license. This field is optional if the Valid To field is defined.", HasConverter = true)]
         public String sDuration;
 
-        [TorlafenDMember("Serial Number", "SerialNumber", Description = "Non-editable placeholder to display a unique serial number for the license file.", HasConverter = true, IsReadOnly = true)]
+        [AlfaDMember("Serial Number", "SerialNumber", Description = "Non-editable placeholder to display a unique serial number for the license file.", HasConverter = true, IsReadOnly = true)]
         public String serialnumber;
 
-        [TorlafenDMember("License usage reporting frequency in days", "sLicRefreshFrequency", Description = "Specify frequency in days for license usage reporting.", HasConverter = true)]
+        [AlfaDMember("License usage reporting frequency in days", "sLicRefreshFrequency", Description = "Specify frequency in days for license usage reporting.", HasConverter = true)]
         public String sLicUsageReportingDays;
 
     }
@@ -161,21 +161,21 @@ namespace ZendeLin
     /// <summary>
     /// Descriptor for the Torlafen License template Items
     /// </summary>
-    public class LicenseItemTemplateDescriptor : TorlafenObjDescriptor
+    public class LicenseItemTemplateDescriptor : AlfaObjDescriptor
     {
-        TorlafenLicenseItems _anLicTempItems = new TorlafenLicenseItems();
-        TorlafenLicenseTemplate _anParentLicTemplate = null;
+        AlfaLicenseItems _anLicTempItems = new AlfaLicenseItems();
+        AlfaLicenseTemplate _anParentLicTemplate = null;
 
         /// <summary>
         /// The parent template supplies the parameters offered in the pick lists; it may be null.
         /// </summary>
-        public LicenseItemTemplateDescriptor(ITorlafenPropertyGrid aGrid, TorlafenLicenseItems aLicTemplates, TorlafenLicenseTemplate anParentLicTemplate)
+        public LicenseItemTemplateDescriptor(IAlfaPropertyGrid aGrid, AlfaLicenseItems aLicTemplates, AlfaLicenseTemplate anParentLicTemplate)
             : base(aGrid, aLicTemplates, "Torlafen License Templates", "ZendeLin.LicenseTemplateItems,ZendeLin")
         {
             _anParentLicTemplate = anParentLicTemplate;
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             // The listed placeholder members always show a pick list, whatever the base descriptor
             // would say.
@@ -187,7 +187,7 @@ namespace ZendeLin
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             // Exclusive means only listed values can be chosen, so these members take parameter
             // names rather than free text.
@@ -199,7 +199,7 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (isApplicable(md.Name))
             {

@@ -4,10 +4,10 @@ using System.Linq;
 using System.ComponentModel;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System.Collections;
-using TorlafenCore.Licensing;
+using AlfaCore.Licensing;
 using System.Xml.Serialization;
 
 namespace ZendeLin
@@ -16,53 +16,53 @@ namespace ZendeLin
     /// Generic class to handle Torlafen License templates
     /// </summary>
     /// 
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class LicenseTemplatePolicy
     {
         /// <summary>
         /// Policy Type
         /// </summary>
         /// 
-        [TorlafenDMember("Policy Type", "PolicyType", Description = "Determines the policy type.", IsReadOnly = true)]
+        [AlfaDMember("Policy Type", "PolicyType", Description = "Determines the policy type.", IsReadOnly = true)]
         public String policyType;
 
         /// <summary>
         /// Active
         /// </summary>
-        [TorlafenDMember("Active", "Active", Description = "Activate or deactivate the policy.")]
+        [AlfaDMember("Active", "Active", Description = "Activate or deactivate the policy.")]
         public String active;
 
         /// <summary>
         /// Sub-Items
         /// </summary>
-        [TorlafenDMember("Sub-Items", "TorlafenLicenseItems", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.ATTRIBUTES, Description = "To arrange policy items")]
-        public TorlafenLicenseItem[] items;       
+        [AlfaDMember("Sub-Items", "AlfaLicenseItems", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.ATTRIBUTES, Description = "To arrange policy items")]
+        public AlfaLicenseItem[] items;       
 
     }
 
     /// <summary>
     /// Descriptor for the license template policy
     /// </summary>
-    public class LicenseTemplatePolicyDescriptor : TorlafenObjDescriptor
+    public class LicenseTemplatePolicyDescriptor : AlfaObjDescriptor
     {
-        TorlafenLicenseItemPolicies aLTemplate = null;
+        AlfaLicenseItemPolicies aLTemplate = null;
         /// <summary>
         /// Matches the second name given to the Sub-Items member, which the collection editor
         /// passes as the descriptor name.
         /// </summary>
-        string subItems = "TorlafenLicenseItems";
-        public LicenseTemplatePolicyDescriptor(ITorlafenPropertyGrid aGrid, TorlafenLicenseItemPolicies aLicTemplate)
+        string subItems = "AlfaLicenseItems";
+        public LicenseTemplatePolicyDescriptor(IAlfaPropertyGrid aGrid, AlfaLicenseItemPolicies aLicTemplate)
             : base(aGrid, aLicTemplate, "Torlafen License Template Policy", "ZendeLin.LicenseTemplatePolicy,ZendeLin")
         {
             aLTemplate = aLicTemplate;
         }
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             if (string.Equals(pd.Name, subItems, StringComparison.OrdinalIgnoreCase))
             {
                 // Throws if the policy has no item array, since ToList needs a source.
-                List<TorlafenLicenseItem> lstItems = aLTemplate.TorlafenLicenseItems.ToList<TorlafenLicenseItem>();               
+                List<AlfaLicenseItem> lstItems = aLTemplate.AlfaLicenseItems.ToList<AlfaLicenseItem>();               
                 return lstItems;
             }
             // Members other than the sub-items return null, so no other collection editor is
@@ -70,19 +70,19 @@ namespace ZendeLin
             return null;
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             if (string.Equals(pd.Name, subItems, StringComparison.OrdinalIgnoreCase))
             {
                 // The editor's order becomes the item priority, so three items come back as
                 // priorities 0, 1 and 2.
-                List<TorlafenLicenseItem> lstItems = new List<TorlafenLicenseItem>();
+                List<AlfaLicenseItem> lstItems = new List<AlfaLicenseItem>();
 
                 for (int iCntr = 0; iCntr < resArray.Count; iCntr++)
                 {
                     // Every entry must be a TorlafenLicenseItem; any other type gives null and
                     // setting its priority throws.
-                    var item = resArray[iCntr] as TorlafenLicenseItem;
+                    var item = resArray[iCntr] as AlfaLicenseItem;
                     item.Priority = iCntr;
                     lstItems.Add(item);
                 }
@@ -96,99 +96,99 @@ namespace ZendeLin
     /// Generic class to handle Torlafen License templates policy item
     /// </summary>
     /// 
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class LicenseTemplatePolicyItem
     {
         /// <summary>
         /// Name property
         /// </summary>
         /// 
-        [TorlafenDMember("Name", "Name", EditInExpand = ExpandEditModes.UPDATE_AFTER_EDIT, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.UPDATE_AFTER_EDIT, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public String name;
 
         /// <summary>
         /// Description
         /// </summary>
         /// 
-        [TorlafenDMember("Description", "Description", Description = "Specifies the description for the license template.", DesignEditorType = TorlafenPropGridEditorTypes.DESCRIPTION)]
+        [AlfaDMember("Description", "Description", Description = "Specifies the description for the license template.", DesignEditorType = AlfaPropGridEditorTypes.DESCRIPTION)]
         public String description;        
                 
         /// <summary>
         /// Max Count
         /// </summary>
         /// 
-        [TorlafenDMember("Maximum Count", "sMaxCount", Description = "Maximum license count.", HasConverter = true)]
+        [AlfaDMember("Maximum Count", "sMaxCount", Description = "Maximum license count.", HasConverter = true)]
         public Int32 smaxcount;
               
         /// <summary>
         /// ValidFrom
         /// </summary>
         /// 
-        [TorlafenDMember("Valid From", "sValidFrom", Description = "Specify a placeholder to capture a valid start date. This field is optional if it is specified on the license template level.", HasConverter = true)]
+        [AlfaDMember("Valid From", "sValidFrom", Description = "Specify a placeholder to capture a valid start date. This field is optional if it is specified on the license template level.", HasConverter = true)]
         public String svalidFrom;       
 
         /// <summary>
         /// ValidTo
         /// </summary>
         /// 
-        [TorlafenDMember("Valid To", "sValidTo", Description = "Specify a placeholder to capture a valid end date. This field is optional if it is specified on the license template level.", HasConverter = true)]
+        [AlfaDMember("Valid To", "sValidTo", Description = "Specify a placeholder to capture a valid end date. This field is optional if it is specified on the license template level.", HasConverter = true)]
         public String svalidTo;
 
         /// <summary>
         /// Active
         /// </summary>
         /// 
-        [TorlafenDMember("Active", "IsActive", Description = "Make the license items is active.")]
+        [AlfaDMember("Active", "IsActive", Description = "Make the license items is active.")]
         public Boolean active;
 
         /// <summary>
         /// Enum LicenseItemType
         /// </summary>
         /// 
-        [TorlafenDMember("Type", "Type", Description = "Specifies the license type.")]
+        [AlfaDMember("Type", "Type", Description = "Specifies the license type.")]
         public LicenseItemType type;
 
         /// <summary>
         /// renewdays
         /// </summary>
         /// 
-        [TorlafenDMember("Renewal Days", "sRenewalDays", Description = "Specifies the renewal days.", HasConverter = true)]
+        [AlfaDMember("Renewal Days", "sRenewalDays", Description = "Specifies the renewal days.", HasConverter = true)]
         public Int32 srenewaldays;
 
         /// <summary>
         /// Enforcement level
         /// </summary>
-        [TorlafenDMember("Enforcement Level", "EnforcementLevel", Description = "Specify the enforcement level that is applied to the license when the license threshold has been reached.")]
+        [AlfaDMember("Enforcement Level", "EnforcementLevel", Description = "Specify the enforcement level that is applied to the license when the license threshold has been reached.")]
         public EnforcementLevel enforcementlevel;      
 
         /// <summary>
         /// Class names
         /// </summary>
-        [TorlafenDMember("Class Names", "ClassNames", Description = "List the class names.", HasConverter = true)]
+        [AlfaDMember("Class Names", "ClassNames", Description = "List the class names.", HasConverter = true)]
         public String ClassNames;
 
         /// <summary>
         /// Userprofile
         /// </summary>
-        [TorlafenDMember("User Profile Names", "UserProfileNames", Description = "List of user profile names.", HasConverter = true)]
+        [AlfaDMember("User Profile Names", "UserProfileNames", Description = "List of user profile names.", HasConverter = true)]
         public string UserProfileNames;
 
         /// <summary>
         /// User Query
         /// </summary>
-        [TorlafenDMember("User Query", "sUserQuery", Description = "Query to retrieve user information.", DesignEditorType = TorlafenPropGridEditorTypes.FORMULA)]
+        [AlfaDMember("User Query", "sUserQuery", Description = "Query to retrieve user information.", DesignEditorType = AlfaPropGridEditorTypes.FORMULA)]
         public String UserQuery;
 
         /// <summary>
         /// User Profile Query
         /// </summary>
-        [TorlafenDMember("User Profile Query", "sUserProfileQuery", Description = "Query to identify the user profiles that are relevant for the license item.", DesignEditorType = TorlafenPropGridEditorTypes.FORMULA)]
+        [AlfaDMember("User Profile Query", "sUserProfileQuery", Description = "Query to identify the user profiles that are relevant for the license item.", DesignEditorType = AlfaPropGridEditorTypes.FORMULA)]
         public String UserProfileQuery;
 
         /// <summary>
         /// Consumption Query
         /// </summary>
-        [TorlafenDMember("Policy Consumption Query", "sConsumptionQuery", Description = "Query to calculate the usage of appiled license item.", DesignEditorType = TorlafenPropGridEditorTypes.FORMULA)]
+        [AlfaDMember("Policy Consumption Query", "sConsumptionQuery", Description = "Query to calculate the usage of appiled license item.", DesignEditorType = AlfaPropGridEditorTypes.FORMULA)]
         public String ConsumptionQuery;
        
     }
@@ -196,21 +196,21 @@ namespace ZendeLin
     /// <summary>
     /// Descriptor for the policy item template
     /// </summary>
-    public class LicenseTemplatePolicyItemDescriptor : TorlafenObjDescriptor
+    public class LicenseTemplatePolicyItemDescriptor : AlfaObjDescriptor
     {
         /// <summary>
         /// The parent template provides the parameter pick lists and the name check for this item.
         /// </summary>
-        TorlafenLicenseItem _anLicTempItem = new TorlafenLicenseItem();
-        TorlafenLicenseTemplate _anParentLicTemplate = null;
+        AlfaLicenseItem _anLicTempItem = new AlfaLicenseItem();
+        AlfaLicenseTemplate _anParentLicTemplate = null;
 
-        public LicenseTemplatePolicyItemDescriptor(ITorlafenPropertyGrid aGrid, TorlafenLicenseItem aLicItem, TorlafenLicenseTemplate anParentLicTemplate)
+        public LicenseTemplatePolicyItemDescriptor(IAlfaPropertyGrid aGrid, AlfaLicenseItem aLicItem, AlfaLicenseTemplate anParentLicTemplate)
             : base(aGrid, aLicItem, "Torlafen License Template Policy Item", "ZendeLin.LicenseTemplatePolicyItem,ZendeLin")
         {
             _anParentLicTemplate = anParentLicTemplate;
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (isApplicable(md.Name))
             {
@@ -220,7 +220,7 @@ namespace ZendeLin
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (isApplicable(md.Name))
             {
@@ -230,7 +230,7 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (isApplicable(md.Name))
             {
@@ -273,7 +273,7 @@ namespace ZendeLin
             return false;
         }        
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // A rename is checked for a clash first and then for the name rule with a limit of 32;
             // the base change runs only when both pass.
@@ -303,49 +303,49 @@ namespace ZendeLin
     /// Generic class to handle Torlafen License templates policy sub-item
     /// </summary>
     /// 
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class LicenseTemplatePolicySubItem
     {
         /// <summary>
         /// Name property
         /// </summary>
-        [TorlafenDMember("Name", "Name", EditInExpand = ExpandEditModes.UPDATE_AFTER_EDIT, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.UPDATE_AFTER_EDIT, Description = "Specifies a unique name for the license template. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public String name;
 
         /// <summary>
         /// Class Name
         /// </summary>
-        [TorlafenDMember("Class Name", "ClassName", Description = "List the class names.", HasConverter = true)]
+        [AlfaDMember("Class Name", "ClassName", Description = "List the class names.", HasConverter = true)]
         public String className;
 
         /// <summary>
         /// Weight
         /// </summary>
-        [TorlafenDMember("Weight", "sWeight", Description = "Specify an integer to define the weighting applied to the license item count.", HasConverter = true)]
+        [AlfaDMember("Weight", "sWeight", Description = "Specify an integer to define the weighting applied to the license item count.", HasConverter = true)]
         public Int32 weight;              
 
         /// <summary>
         /// Query
         /// </summary>
-        [TorlafenDMember("Query", "sQuery", Description = "Query to retrieve the count of the items.", DesignEditorType = TorlafenPropGridEditorTypes.FORMULA)]
+        [AlfaDMember("Query", "sQuery", Description = "Query to retrieve the count of the items.", DesignEditorType = AlfaPropGridEditorTypes.FORMULA)]
         public string Query;
 
         /// <summary>
         /// User Query
         /// </summary>
-        [TorlafenDMember("User Query", "sUserQuery", Description = "To list down the users for which this subitem query is applied on.", DesignEditorType = TorlafenPropGridEditorTypes.FORMULA)]
+        [AlfaDMember("User Query", "sUserQuery", Description = "To list down the users for which this subitem query is applied on.", DesignEditorType = AlfaPropGridEditorTypes.FORMULA)]
         public String UserQuery;
 
         /// <summary>
         /// User Profile Query
         /// </summary>
-        [TorlafenDMember("User Profile Query", "sUserProfileQuery", Description = "Query to identify the user profiles that are relevant for the license item.", DesignEditorType = TorlafenPropGridEditorTypes.FORMULA)]
+        [AlfaDMember("User Profile Query", "sUserProfileQuery", Description = "Query to identify the user profiles that are relevant for the license item.", DesignEditorType = AlfaPropGridEditorTypes.FORMULA)]
         public String UserProfileQuery;
 
         /// <summary>
         /// Functionalities
         /// </summary>
-        [TorlafenDMember("List of functionalities", "Functionalities", Description = "Comma seperate list of functionalities.", DesignEditorType = TorlafenPropGridEditorTypes.DESCRIPTION)]
+        [AlfaDMember("List of functionalities", "Functionalities", Description = "Comma seperate list of functionalities.", DesignEditorType = AlfaPropGridEditorTypes.DESCRIPTION)]
         public String Functionalities;
     }
     

@@ -5,29 +5,29 @@ using System.Collections.Generic;
 
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using MibeNor;
 
 namespace ZendeLin
 {
-    public class TorlafenMMChangesComparison
+    public class AlfaMMChangesComparison
     {
         /// <summary>
         /// ms1 is the left model and ms2 is the right one. Left-only objects are reported as added
         /// and right-only objects as removed.
         /// </summary>
-        TorlafenModelSource ms1, ms2;
-        TorlafenMMChangesReport report;
+        AlfaModelSource ms1, ms2;
+        AlfaMMChangesReport report;
         /// <summary>
         /// These row styles are shared by every row that uses them. Changing a property on one
         /// changes all the rows that share it.
         /// </summary>
-        TorlafenDataSetRowInfo grpRowInfo, objRowInfo, redGrpRowInfo, greenGrpRowInfo;
+        AlfaDataSetRowInfo grpRowInfo, objRowInfo, redGrpRowInfo, greenGrpRowInfo;
 
-        public TorlafenMMChangesComparison(
-            TorlafenModelSource ms1,
-            TorlafenModelSource ms2
+        public AlfaMMChangesComparison(
+            AlfaModelSource ms1,
+            AlfaModelSource ms2
             )
         {
             this.ms1 = ms1;
@@ -35,19 +35,19 @@ namespace ZendeLin
 
             // A report is created here and replaced on each CompareMMByXMLDefinitions call, so a
             // call never adds to an earlier result.
-            report = new TorlafenMMChangesReport();
+            report = new AlfaMMChangesReport();
 
-            grpRowInfo = new TorlafenDataSetRowInfo();
+            grpRowInfo = new AlfaDataSetRowInfo();
             grpRowInfo.Font = new Font("Tahoma", 11, FontStyle.Bold);
 
-            objRowInfo = new TorlafenDataSetRowInfo();
+            objRowInfo = new AlfaDataSetRowInfo();
             objRowInfo.Font = new Font("Tahoma", 10, FontStyle.Regular);
 
-            redGrpRowInfo = new TorlafenDataSetRowInfo();
+            redGrpRowInfo = new AlfaDataSetRowInfo();
             redGrpRowInfo.Font = new Font("Tahoma", 11, FontStyle.Bold);
             redGrpRowInfo.FgColor = Color.Red;
 
-            greenGrpRowInfo = new TorlafenDataSetRowInfo();
+            greenGrpRowInfo = new AlfaDataSetRowInfo();
             greenGrpRowInfo.Font = new Font("Tahoma", 11, FontStyle.Bold);
             greenGrpRowInfo.FgColor = Color.Green;
         }
@@ -57,15 +57,15 @@ namespace ZendeLin
         /// group only if it has a difference. With bBidirectional false, objects found only in the
         /// second model are not reported.
         /// </summary>
-        public TorlafenMMChangesReport CompareMMByXMLDefinitions(bool bBidirectional)
+        public AlfaMMChangesReport CompareMMByXMLDefinitions(bool bBidirectional)
         {
-            report = new TorlafenMMChangesReport();
+            report = new AlfaMMChangesReport();
             report.SrcCaption = "Database";
             report.TrgCaption = "";
 
-            TorlafenModelSource srcMS = ms1, trgMS = ms2;
-            TorlafenNameObjectCollection srcSet1 = trgMS.ViewManager.GetAllContainers();
-            TorlafenNameObjectCollection trgSet1 = srcMS.ViewManager.GetAllContainers();
+            AlfaModelSource srcMS = ms1, trgMS = ms2;
+            AlfaNameObjectCollection srcSet1 = trgMS.ViewManager.GetAllContainers();
+            AlfaNameObjectCollection trgSet1 = srcMS.ViewManager.GetAllContainers();
 
             // Both class lists are sorted in place before comparison, so the report lists classes
             // by name. This reorders the model's own collection, not a copy.
@@ -84,7 +84,7 @@ namespace ZendeLin
                 ArrayList srcObjs = (ArrayList)srcSet1[key];
                 ArrayList trgObjs = (ArrayList)trgSet1[key];
                 
-                TorlafenMMObjectChangesInfoArray changes = CompareObjects(
+                AlfaMMObjectChangesInfoArray changes = CompareObjects(
                     srcObjs, trgObjs, bBidirectional, true);
                 if (changes.Count > 0)
                 {
@@ -102,18 +102,18 @@ namespace ZendeLin
         /// gives only RightOnly entries, and a null target makes every valid source object
         /// LeftOnly.
         /// </summary>
-        private TorlafenMMObjectChangesInfoArray
+        private AlfaMMObjectChangesInfoArray
             CompareObjects(IList srcObjs, IList trgObjs
                 , bool bBidirectional, bool bAddOnlyDifference)
         {
-            TorlafenMMObjectChangesInfoArray diffs = new TorlafenMMObjectChangesInfoArray();
+            AlfaMMObjectChangesInfoArray diffs = new AlfaMMObjectChangesInfoArray();
 
             if (srcObjs != null)
             {
                 for (int i = 0; i < srcObjs.Count; i++)
                 {
-                    TorlafenMMObjectChangesInfo diff =
-                        TorlafenMMObjectChangesInfo.CreateFromLeft((ITorlafenXmlSerializable)srcObjs[i]);
+                    AlfaMMObjectChangesInfo diff =
+                        AlfaMMObjectChangesInfo.CreateFromLeft((IAlfaXmlSerializable)srcObjs[i]);
 
                     // An exception while matching or comparing does not abort the whole
                     // comparison. The entry is kept as Error with the exception message as its
@@ -137,28 +137,28 @@ namespace ZendeLin
                                 // comparison separates Identical from Different.
                                 if (XmlSerializableUtils.Equals(diff.LeftObject, diff.RightObject, true))
                                 {
-                                    diff.State = TorlafenMMObjectChangesInfo.States.Identical;
+                                    diff.State = AlfaMMObjectChangesInfo.States.Identical;
                                 }
                                 else
                                 {
-                                    diff.State = TorlafenMMObjectChangesInfo.States.Different;
+                                    diff.State = AlfaMMObjectChangesInfo.States.Different;
                                 }
                             }
                             else
                             {
-                                diff.State = TorlafenMMObjectChangesInfo.States.LeftOnly;
+                                diff.State = AlfaMMObjectChangesInfo.States.LeftOnly;
                             }
                         }
                     }
                     catch (Exception ex)
                     {
                         diff.Caption = ex.Message;
-                        diff.State = TorlafenMMObjectChangesInfo.States.Error;
+                        diff.State = AlfaMMObjectChangesInfo.States.Error;
                     }
 
                     // Error entries are still added here even when only differences are wanted,
                     // because the filter drops only Identical.
-                    if (bAddOnlyDifference && diff.State == TorlafenMMObjectChangesInfo.States.Identical)
+                    if (bAddOnlyDifference && diff.State == AlfaMMObjectChangesInfo.States.Identical)
                     {
                         continue;
                     }
@@ -173,11 +173,11 @@ namespace ZendeLin
             {
                 for (int i = 0; i < trgObjs.Count; i++)
                 {
-                    TorlafenMMObjectChangesInfo diff = new TorlafenMMObjectChangesInfo();
+                    AlfaMMObjectChangesInfo diff = new AlfaMMObjectChangesInfo();
 
                     try
                     {
-                    diff.RightObject = (ITorlafenXmlSerializable)trgObjs[i];
+                    diff.RightObject = (IAlfaXmlSerializable)trgObjs[i];
                     diff.ObjectType = diff.RightObject.GetType();
                     diff.Caption = diff.RightObject.ToString();
 
@@ -190,13 +190,13 @@ namespace ZendeLin
                     // caption and type.
                     if (diff.LeftObject == null)
                     {
-                        diff.State = TorlafenMMObjectChangesInfo.States.RightOnly;
+                        diff.State = AlfaMMObjectChangesInfo.States.RightOnly;
                         diffs.Add(diff);
                     }
                     }
                     catch (Exception e)
                     {
-                        diff.State = TorlafenMMObjectChangesInfo.States.Error;
+                        diff.State = AlfaMMObjectChangesInfo.States.Error;
                         diff.Comment = e.Message;
                     }
                 }
@@ -210,12 +210,12 @@ namespace ZendeLin
         /// none. The stored element is returned rather than anObj, so callers get the instance from
         /// the other model.
         /// </summary>
-        private ITorlafenXmlSerializable FindMMObject(object anObj, IList anArray)
+        private IAlfaXmlSerializable FindMMObject(object anObj, IList anArray)
         {
             int index = anArray.IndexOf(anObj);
             if (index != -1)
             {
-                return (ITorlafenXmlSerializable)anArray[index];
+                return (IAlfaXmlSerializable)anArray[index];
             }
             return null;
         }
@@ -227,16 +227,16 @@ namespace ZendeLin
         public void CompareCommonMMObjects(string xlsFileName)
         {
             PORenderSettings renderSettings = new PORenderSettings();
-            renderSettings.ExportType = TorlafenExportType.Excel;
+            renderSettings.ExportType = AlfaExportType.Excel;
 
-            TorlafenDataSetExcelWriter sw = new TorlafenDataSetExcelWriter(
+            AlfaDataSetExcelWriter sw = new AlfaDataSetExcelWriter(
                 ms1, renderSettings);
             
             // The 7 here must match the seven sheets written below and the count passed to
             // EndDocument. Adding a comparison sheet means raising both numbers.
             sw.StartDocument(7);
 
-            TorlafenDataSet ds;
+            AlfaDataSet ds;
             ds = CompareClasses();
             // Sheets are 1-based. Each block selects its sheet before naming it and writing its
             // table, so the name and table land on the same sheet.
@@ -285,19 +285,19 @@ namespace ZendeLin
         /// Changed classes carry a sub-row with the right-hand values and sub-rows for property
         /// changes.
         /// </summary>
-        private TorlafenCore.TorlafenDataSet CompareClasses()
+        private AlfaCore.AlfaDataSet CompareClasses()
         {
-            TorlafenDataSet ds = ms1.Context.CreateDataSet();
+            AlfaDataSet ds = ms1.Context.CreateDataSet();
             ds.IsTree = true;
-            ds.AddColumn("State", TorlafenValueType.String, false);
-            ds.AddColumn("Type", TorlafenValueType.String, false);
-            ds.AddColumn("Name", TorlafenValueType.String, false);
-            ds.AddColumn("Caption", TorlafenValueType.String, false);
-            ds.AddColumn("TechName", TorlafenValueType.String, false);
-            ds.AddColumn("IntegrityInfo", TorlafenValueType.String, false);
-            ds.AddColumn("Property.Type", TorlafenValueType.String, false);
+            ds.AddColumn("State", AlfaValueType.String, false);
+            ds.AddColumn("Type", AlfaValueType.String, false);
+            ds.AddColumn("Name", AlfaValueType.String, false);
+            ds.AddColumn("Caption", AlfaValueType.String, false);
+            ds.AddColumn("TechName", AlfaValueType.String, false);
+            ds.AddColumn("IntegrityInfo", AlfaValueType.String, false);
+            ds.AddColumn("Property.Type", AlfaValueType.String, false);
             
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.TreeLevel = 2;
             ds.Info.CreateColInfo("State", ds.GetColIndex("State"));
             ds.Info.CreateColInfo("Type", ds.GetColIndex("Type"));
@@ -309,20 +309,20 @@ namespace ZendeLin
 
             // Classes are compared with bAddOnlyDifference false. Identical classes are still
             // needed, because their properties may differ even when the class XML matches.
-            TorlafenMMObjectChangesInfoArray classes = 
+            AlfaMMObjectChangesInfoArray classes = 
                 CompareObjects(ms1.Classes, ms2.Classes, true, false);
             for (int i = 0; i < classes.Count; i++)
             {
-                TorlafenMMObjectChangesInfo classInfo = (TorlafenMMObjectChangesInfo)classes[i];
+                AlfaMMObjectChangesInfo classInfo = (AlfaMMObjectChangesInfo)classes[i];
 
                 switch (classInfo.State)
                 {
                     // LeftOnly means the object exists only in ms1. On this sheet it is shown in
                     // green as "Added", and RightOnly is shown in red as "Removed".
-                    case TorlafenMMObjectChangesInfo.States.LeftOnly:
+                    case AlfaMMObjectChangesInfo.States.LeftOnly:
                         {
-                            TorlafenClass cls = (TorlafenClass)classInfo.LeftObject;
-                            TorlafenDataSetRow row = ds.AddEmptyRow();
+                            AlfaClass cls = (AlfaClass)classInfo.LeftObject;
+                            AlfaDataSetRow row = ds.AddEmptyRow();
                             row.RowInfo = greenGrpRowInfo;
                             row.Values[ds.GetColIndex("Type")].Set("CLASS");
                             row.Values[ds.GetColIndex("Name")].Set(cls.Name);
@@ -331,10 +331,10 @@ namespace ZendeLin
                             row.Values[ds.GetColIndex("State")].Set("Added");
                             break;
                         }
-                    case TorlafenMMObjectChangesInfo.States.RightOnly:
+                    case AlfaMMObjectChangesInfo.States.RightOnly:
                         {
-                            TorlafenClass cls = (TorlafenClass)classInfo.RightObject;
-                            TorlafenDataSetRow row = ds.AddEmptyRow();
+                            AlfaClass cls = (AlfaClass)classInfo.RightObject;
+                            AlfaDataSetRow row = ds.AddEmptyRow();
                             row.RowInfo = redGrpRowInfo;
                             row.Values[ds.GetColIndex("Type")].Set("CLASS");
                             row.Values[ds.GetColIndex("Name")].Set(cls.Name);
@@ -346,21 +346,21 @@ namespace ZendeLin
                     // Identical and Different share one path. A class row is written only if the
                     // class itself differs or at least one property entry came back. So an
                     // identical class with identical properties adds no row.
-                    case TorlafenMMObjectChangesInfo.States.Different:
-                    case TorlafenMMObjectChangesInfo.States.Identical:
+                    case AlfaMMObjectChangesInfo.States.Different:
+                    case AlfaMMObjectChangesInfo.States.Identical:
                         {
-                            TorlafenClass cls1 = (TorlafenClass)classInfo.LeftObject;
-                            TorlafenClass cls2 = (TorlafenClass)classInfo.RightObject;
+                            AlfaClass cls1 = (AlfaClass)classInfo.LeftObject;
+                            AlfaClass cls2 = (AlfaClass)classInfo.RightObject;
 
-                            TorlafenMMObjectChangesInfoArray props =
+                            AlfaMMObjectChangesInfoArray props =
                                 CompareObjects(cls1.GlobalProperties, cls2.GlobalProperties, true, true);
                             // props holds only non-identical property entries, because
                             // bAddOnlyDifference was true. A nonzero count therefore means some
                             // property changed, was added, was removed or failed to compare.
-                            if (classInfo.State == TorlafenMMObjectChangesInfo.States.Different || props.Count > 0)
+                            if (classInfo.State == AlfaMMObjectChangesInfo.States.Different || props.Count > 0)
                             {
 
-                                TorlafenDataSetRow row = ds.AddEmptyRow();
+                                AlfaDataSetRow row = ds.AddEmptyRow();
                                 row.RowInfo = grpRowInfo;
                                 row.Values[ds.GetColIndex("Type")].Set("CLASS");
                                 row.Values[ds.GetColIndex("Name")].Set(cls1.Name);
@@ -372,7 +372,7 @@ namespace ZendeLin
                                 // is created lazily by whichever field differs first, so Caption,
                                 // TechName and IntegrityInfo changes share a single line under the
                                 // class row.
-                                TorlafenDataSetRow subRow = null;
+                                AlfaDataSetRow subRow = null;
 
                                 // Caption and TechName are compared with Equals on the left value,
                                 // so a null left Caption or TechName throws here.
@@ -397,19 +397,19 @@ namespace ZendeLin
                                     subRow.Values[ds.GetColIndex("IntegrityInfo")].Set(cls2.IntegrityInfoXml);
                                 }
 
-                                foreach(TorlafenMMObjectChangesInfo info in props)
+                                foreach(AlfaMMObjectChangesInfo info in props)
                                 {
                                     switch (info.State)
                                     {
-                                        case TorlafenMMObjectChangesInfo.States.LeftOnly:
+                                        case AlfaMMObjectChangesInfo.States.LeftOnly:
                                             {
-                                                TorlafenProperty prop = (TorlafenProperty)info.LeftObject;
+                                                AlfaProperty prop = (AlfaProperty)info.LeftObject;
                                                 // Added and removed properties are listed only when
                                                 // IsPublic is false. Public ones are left out of the
                                                 // sheet.
                                                 if(!prop.IsPublic)
                                                 {
-                                                    TorlafenDataSetRow subRow0 = row.CreateSubRow();
+                                                    AlfaDataSetRow subRow0 = row.CreateSubRow();
                                                     subRow0.RowInfo = greenGrpRowInfo;
                                                     subRow0.Values[ds.GetColIndex("State")].Set("Added");
                                                     subRow0.Values[ds.GetColIndex("Type")].Set("PROPERTY");
@@ -419,12 +419,12 @@ namespace ZendeLin
                                                 }
                                                 break;
                                             }
-                                        case TorlafenMMObjectChangesInfo.States.RightOnly:
+                                        case AlfaMMObjectChangesInfo.States.RightOnly:
                                             {
-                                                TorlafenProperty prop = (TorlafenProperty)info.RightObject;
+                                                AlfaProperty prop = (AlfaProperty)info.RightObject;
                                                 if(!prop.IsPublic)
                                                 {
-                                                    TorlafenDataSetRow subRow0 = row.CreateSubRow();
+                                                    AlfaDataSetRow subRow0 = row.CreateSubRow();
                                                     subRow0.RowInfo = redGrpRowInfo;
                                                     subRow0.Values[ds.GetColIndex("State")].Set("Removed");
                                                     subRow0.Values[ds.GetColIndex("Type")].Set("PROPERTY");
@@ -436,11 +436,11 @@ namespace ZendeLin
                                             }
                                         // Changed properties are listed whether public or not,
                                         // with the left values on the property row.
-                                        case TorlafenMMObjectChangesInfo.States.Different:
+                                        case AlfaMMObjectChangesInfo.States.Different:
                                             {
-                                                TorlafenProperty prop1 = (TorlafenProperty)info.LeftObject;
-                                                TorlafenProperty prop2 = (TorlafenProperty)info.RightObject;
-                                                TorlafenDataSetRow subRow0 = row.CreateSubRow();
+                                                AlfaProperty prop1 = (AlfaProperty)info.LeftObject;
+                                                AlfaProperty prop2 = (AlfaProperty)info.RightObject;
+                                                AlfaDataSetRow subRow0 = row.CreateSubRow();
                                                 subRow0.RowInfo = redGrpRowInfo;
                                                 subRow0.Values[ds.GetColIndex("State")].Set("Changed");
                                                 subRow0.Values[ds.GetColIndex("Name")].Set(prop1.Name);
@@ -454,7 +454,7 @@ namespace ZendeLin
                                                 // As with classes, a single lazily created sub-row
                                                 // under the property row holds every right-hand
                                                 // value that differs.
-                                                TorlafenDataSetRow subRow1 = null;
+                                                AlfaDataSetRow subRow1 = null;
 
                                                 if (!prop1.Caption.Equals(prop2.Caption))
                                                 {
@@ -492,22 +492,22 @@ namespace ZendeLin
         /// with the ms1 values and a sub-row with the ms2 values, so every column can be compared
         /// side by side.
         /// </summary>
-        public TorlafenCore.TorlafenDataSet CompareClassSettings()
+        public AlfaCore.AlfaDataSet CompareClassSettings()
         {
-            TorlafenDataSet ds = ms1.Context.CreateDataSet();
+            AlfaDataSet ds = ms1.Context.CreateDataSet();
             ds.IsTree = true;
-            ds.AddColumn("Name", TorlafenValueType.String, false);
-            ds.AddColumn("ClassName", TorlafenValueType.String, false);
-            ds.AddColumn("Stereotype", TorlafenValueType.String, false);
-            ds.AddColumn("Icon", TorlafenValueType.String, false);
-            ds.AddColumn("Selector", TorlafenValueType.String, false);
-            ds.AddColumn("Editor", TorlafenValueType.String, false);
-            ds.AddColumn("GraphicView", TorlafenValueType.String, false);
-            ds.AddColumn("ObjectView", TorlafenValueType.String, false);
-            ds.AddColumn("Wizard", TorlafenValueType.String, false);
-            ds.AddColumn("Default", TorlafenValueType.Boolean, false);
+            ds.AddColumn("Name", AlfaValueType.String, false);
+            ds.AddColumn("ClassName", AlfaValueType.String, false);
+            ds.AddColumn("Stereotype", AlfaValueType.String, false);
+            ds.AddColumn("Icon", AlfaValueType.String, false);
+            ds.AddColumn("Selector", AlfaValueType.String, false);
+            ds.AddColumn("Editor", AlfaValueType.String, false);
+            ds.AddColumn("GraphicView", AlfaValueType.String, false);
+            ds.AddColumn("ObjectView", AlfaValueType.String, false);
+            ds.AddColumn("Wizard", AlfaValueType.String, false);
+            ds.AddColumn("Default", AlfaValueType.Boolean, false);
 
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.TreeLevel = 2;
             ds.Info.CreateColInfo("Name", ds.GetColIndex("Name"));
             ds.Info.CreateColInfo("Class", ds.GetColIndex("ClassName"));
@@ -520,24 +520,24 @@ namespace ZendeLin
             ds.Info.CreateColInfo("Wizard", ds.GetColIndex("Wizard"));
             ds.Info.CreateColInfo("Default", ds.GetColIndex("Default"));
 
-            TorlafenMMObjectChangesInfoArray changes =
+            AlfaMMObjectChangesInfoArray changes =
                 CompareObjects(ms1.ViewManager.ClassSettingsArray, ms2.ViewManager.ClassSettingsArray, true, true);
             for (int i = 0; i < changes.Count; i++)
             {
-                TorlafenMMObjectChangesInfo info = (TorlafenMMObjectChangesInfo)changes[i];
+                AlfaMMObjectChangesInfo info = (AlfaMMObjectChangesInfo)changes[i];
 
                 switch (info.State)
                 {
                     // Errors are skipped, so a class setting that fails to compare does not appear
                     // on this sheet.
-                    case TorlafenMMObjectChangesInfo.States.Error:
+                    case AlfaMMObjectChangesInfo.States.Error:
                         continue;
-                    case TorlafenMMObjectChangesInfo.States.Identical:
+                    case AlfaMMObjectChangesInfo.States.Identical:
                         continue;
-                    case TorlafenMMObjectChangesInfo.States.Different:
+                    case AlfaMMObjectChangesInfo.States.Different:
                         {
-                            QuanoLix.TorlafenClassSettings cs1 = (QuanoLix.TorlafenClassSettings)info.LeftObject;
-                            TorlafenDataSetRow row = ds.AddEmptyRow();
+                            QuanoLix.AlfaClassSettings cs1 = (QuanoLix.AlfaClassSettings)info.LeftObject;
+                            AlfaDataSetRow row = ds.AddEmptyRow();
                             row.RowInfo = grpRowInfo;
                             row.Values[ds.GetColIndex("Name")].Set(cs1.Name);
                             row.Values[ds.GetColIndex("ClassName")].Set(cs1.ClassName);
@@ -552,8 +552,8 @@ namespace ZendeLin
                             // it empty.
                             row.Values[ds.GetColIndex("Default")].Set(cs1.IsDefault);
 
-                            QuanoLix.TorlafenClassSettings cs2 = (QuanoLix.TorlafenClassSettings)info.RightObject;
-                            TorlafenDataSetRow subRow = row.CreateSubRow();
+                            QuanoLix.AlfaClassSettings cs2 = (QuanoLix.AlfaClassSettings)info.RightObject;
+                            AlfaDataSetRow subRow = row.CreateSubRow();
                             subRow.RowInfo = objRowInfo;
                             subRow.Values[ds.GetColIndex("Name")].Set(cs2.Name);
                             subRow.Values[ds.GetColIndex("ClassName")].Set(cs2.ClassName);
@@ -570,10 +570,10 @@ namespace ZendeLin
                         }
                     // On this sheet LeftOnly rows are red and RightOnly rows are green. Check the
                     // colour pairing on the other sheets before changing either side.
-                    case TorlafenMMObjectChangesInfo.States.LeftOnly:
+                    case AlfaMMObjectChangesInfo.States.LeftOnly:
                         {
-                            QuanoLix.TorlafenClassSettings cs = (QuanoLix.TorlafenClassSettings)info.LeftObject;
-                            TorlafenDataSetRow row = ds.AddEmptyRow();
+                            QuanoLix.AlfaClassSettings cs = (QuanoLix.AlfaClassSettings)info.LeftObject;
+                            AlfaDataSetRow row = ds.AddEmptyRow();
                             row.RowInfo = redGrpRowInfo;
                             row.Values[ds.GetColIndex("Name")].Set(cs.Name);
                             row.Values[ds.GetColIndex("ClassName")].Set(cs.ClassName);
@@ -586,10 +586,10 @@ namespace ZendeLin
                             row.Values[ds.GetColIndex("Wizard")].Set(cs.Wizard);
                             break;
                         }
-                    case TorlafenMMObjectChangesInfo.States.RightOnly:
+                    case AlfaMMObjectChangesInfo.States.RightOnly:
                         {
-                            QuanoLix.TorlafenClassSettings cs = (QuanoLix.TorlafenClassSettings)info.RightObject;
-                            TorlafenDataSetRow row = ds.AddEmptyRow();
+                            QuanoLix.AlfaClassSettings cs = (QuanoLix.AlfaClassSettings)info.RightObject;
+                            AlfaDataSetRow row = ds.AddEmptyRow();
                             row.RowInfo = greenGrpRowInfo;
                             row.Values[ds.GetColIndex("Name")].Set(cs.Name);
                             row.Values[ds.GetColIndex("ClassName")].Set(cs.ClassName);
@@ -612,42 +612,42 @@ namespace ZendeLin
         /// Lists only business functions present in one model. Different entries fall through the
         /// switch with no row, so changed functions are not shown.
         /// </summary>
-        public TorlafenCore.TorlafenDataSet CompareBusinessFunctions()
+        public AlfaCore.AlfaDataSet CompareBusinessFunctions()
         {
-            TorlafenDataSet ds = ms1.Context.CreateDataSet();
+            AlfaDataSet ds = ms1.Context.CreateDataSet();
             ds.IsTree = true;
-            ds.AddColumn("State", TorlafenValueType.String, false);
-            ds.AddColumn("Name", TorlafenValueType.String, false);
-            ds.AddColumn("Caption", TorlafenValueType.String, false);
+            ds.AddColumn("State", AlfaValueType.String, false);
+            ds.AddColumn("Name", AlfaValueType.String, false);
+            ds.AddColumn("Caption", AlfaValueType.String, false);
                         
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.TreeLevel = 2;
             ds.Info.CreateColInfo("State", ds.GetColIndex("State"));
             ds.Info.CreateColInfo("Name", ds.GetColIndex("Name"));
             ds.Info.CreateColInfo("Caption", ds.GetColIndex("Caption"));
             
-            TorlafenMMObjectChangesInfoArray changes =
+            AlfaMMObjectChangesInfoArray changes =
                 CompareObjects(ms1.ViewManager.BusinessFunctions, ms2.ViewManager.BusinessFunctions, true, true);
             for (int i = 0; i < changes.Count; i++)
             {
-                TorlafenMMObjectChangesInfo info = (TorlafenMMObjectChangesInfo)changes[i];
+                AlfaMMObjectChangesInfo info = (AlfaMMObjectChangesInfo)changes[i];
 
                 switch (info.State)
                 {
-                    case TorlafenMMObjectChangesInfo.States.LeftOnly:
+                    case AlfaMMObjectChangesInfo.States.LeftOnly:
                         {
-                            QuanoLix.TorlafenBFunction bf = (QuanoLix.TorlafenBFunction)info.LeftObject;
-                            TorlafenDataSetRow row = ds.AddEmptyRow();
+                            QuanoLix.AlfaBFunction bf = (QuanoLix.AlfaBFunction)info.LeftObject;
+                            AlfaDataSetRow row = ds.AddEmptyRow();
                             row.RowInfo = greenGrpRowInfo;
                             row.Values[ds.GetColIndex("State")].Set("Added");
                             row.Values[ds.GetColIndex("Name")].Set(bf.Name);
                             row.Values[ds.GetColIndex("Caption")].Set(bf.Caption);
                             break;
                         }
-                    case TorlafenMMObjectChangesInfo.States.RightOnly:
+                    case AlfaMMObjectChangesInfo.States.RightOnly:
                         {
-                            QuanoLix.TorlafenBFunction bf = (QuanoLix.TorlafenBFunction)info.RightObject;
-                            TorlafenDataSetRow row = ds.AddEmptyRow();
+                            QuanoLix.AlfaBFunction bf = (QuanoLix.AlfaBFunction)info.RightObject;
+                            AlfaDataSetRow row = ds.AddEmptyRow();
                             row.RowInfo = redGrpRowInfo;
                             row.Values[ds.GetColIndex("State")].Set("Removed");
                             row.Values[ds.GetColIndex("Name")].Set(bf.Name);
@@ -666,7 +666,7 @@ namespace ZendeLin
         /// make unequal lists pass: ws1 [A, A] and ws2 [A, B] both have 2 entries, and each A is
         /// found.
         /// </summary>
-        private bool CompareWorkspaceEntries(QuanoLix.TorlafenWorkSpaceDef ws1, QuanoLix.TorlafenWorkSpaceDef ws2)
+        private bool CompareWorkspaceEntries(QuanoLix.AlfaWorkSpaceDef ws1, QuanoLix.AlfaWorkSpaceDef ws2)
         {
             if (ws1.Entries.Count != ws2.Entries.Count)
             {
@@ -675,7 +675,7 @@ namespace ZendeLin
 
             for (int i = 0; i < ws1.Entries.Count; i++)
             {
-                TorlafenViewEntry entry = ws1.Entries[i];
+                AlfaViewEntry entry = ws1.Entries[i];
                 if (ws2.Entries.Find(entry.Type, entry.Name) == null)
                 {
                     return false;
@@ -690,19 +690,19 @@ namespace ZendeLin
         /// views as Different when a workspace they reference has changed, then lists workspaces
         /// that no object view references under a "Free Workspaces" group.
         /// </summary>
-        private TorlafenCore.TorlafenDataSet CompareObjectViews()
+        private AlfaCore.AlfaDataSet CompareObjectViews()
         {
-            TorlafenDataSet ds = ms1.Context.CreateDataSet();
+            AlfaDataSet ds = ms1.Context.CreateDataSet();
             ds.IsTree = true;
-            ds.AddColumn("ObjectView.Name", TorlafenValueType.String, false);
-            ds.AddColumn("Workspace.Name", TorlafenValueType.String, false);
-            ds.AddColumn("Workspace.Caption", TorlafenValueType.String, false);
-            ds.AddColumn("PageView.Name", TorlafenValueType.String, false);
-            ds.AddColumn("PageView.Caption", TorlafenValueType.String, false);
-            ds.AddColumn("Added", TorlafenValueType.Boolean, false);
-            ds.AddColumn("Removed", TorlafenValueType.Boolean, false);
+            ds.AddColumn("ObjectView.Name", AlfaValueType.String, false);
+            ds.AddColumn("Workspace.Name", AlfaValueType.String, false);
+            ds.AddColumn("Workspace.Caption", AlfaValueType.String, false);
+            ds.AddColumn("PageView.Name", AlfaValueType.String, false);
+            ds.AddColumn("PageView.Caption", AlfaValueType.String, false);
+            ds.AddColumn("Added", AlfaValueType.Boolean, false);
+            ds.AddColumn("Removed", AlfaValueType.Boolean, false);
             
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.TreeLevel = 2;
             ds.Info.CreateColInfo("ObjectView Name", ds.GetColIndex("ObjectView.Name"));
             ds.Info.CreateColInfo("Workspace Name", ds.GetColIndex("Workspace.Name"));
@@ -712,42 +712,42 @@ namespace ZendeLin
             ds.Info.CreateColInfo("Added", ds.GetColIndex("Added"));
             ds.Info.CreateColInfo("Removed", ds.GetColIndex("Removed"));
 
-            TorlafenMMObjectChangesInfoArray changes =
+            AlfaMMObjectChangesInfoArray changes =
                 CompareObjects(ms1.ViewManager.ObjectViews, ms2.ViewManager.ObjectViews, true, true);
 
             // wsChanges covers only ms1's workspaces, matched by name. A workspace that exists
             // only in ms2 is never added, so no RightOnly workspace state is produced here.
-            TorlafenMMObjectChangesInfoArray wsChanges = new TorlafenMMObjectChangesInfoArray();
+            AlfaMMObjectChangesInfoArray wsChanges = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < ms1.ViewManager.WorkSpaces.Count; i++)
             {
-                TorlafenWorkSpaceDef ws = ms1.ViewManager.WorkSpaces[i];
-                TorlafenMMObjectChangesInfo change = TorlafenMMObjectChangesInfo.CreateFromLeft(ws);
+                AlfaWorkSpaceDef ws = ms1.ViewManager.WorkSpaces[i];
+                AlfaMMObjectChangesInfo change = AlfaMMObjectChangesInfo.CreateFromLeft(ws);
                 wsChanges.Add(change);
 
-                TorlafenWorkSpaceDef ws2 = ms2.ViewManager.WorkSpaces.FindByName(ws.Name);
+                AlfaWorkSpaceDef ws2 = ms2.ViewManager.WorkSpaces.FindByName(ws.Name);
                 if (ws2 == null)
                 {
-                    change.State = TorlafenMMObjectChangesInfo.States.LeftOnly;
+                    change.State = AlfaMMObjectChangesInfo.States.LeftOnly;
                     continue;
                 }
                 change.RightObject = ws2;
 
                 if (CompareWorkspaceEntries(ws, ws2))
                 {
-                    change.State = TorlafenMMObjectChangesInfo.States.Identical;
+                    change.State = AlfaMMObjectChangesInfo.States.Identical;
                     continue;
                 }
 
-                change.State = TorlafenMMObjectChangesInfo.States.Different;
+                change.State = AlfaMMObjectChangesInfo.States.Different;
 
                 // When a workspace differs, every ms1 object view that references it is marked
                 // Different. Its own definition may still be identical, because the change is in
                 // the workspace it includes.
                 for (int j = 0; j < ms1.ViewManager.ObjectViews.Count; j++)
                 {
-                    TorlafenObjectViewDef ov = ms1.ViewManager.ObjectViews[j];
+                    AlfaObjectViewDef ov = ms1.ViewManager.ObjectViews[j];
 
-                    if (ov.Entries.Find(TorlafenViewEntry.Types.Workspace, ws.Name) != null)
+                    if (ov.Entries.Find(AlfaViewEntry.Types.Workspace, ws.Name) != null)
                     {
                         bool different = false;
                         // Skips views that already have a Different entry, so a view referencing
@@ -755,8 +755,8 @@ namespace ZendeLin
                         // are themselves Different, which also blocks later duplicates.
                         for (int k = 0; k < changes.Count; k++)
                         {
-                            if (changes[k].State == TorlafenMMObjectChangesInfo.States.Different
-                                && ((TorlafenObjectViewDef)changes[k].LeftObject).Name == ov.Name)
+                            if (changes[k].State == AlfaMMObjectChangesInfo.States.Different
+                                && ((AlfaObjectViewDef)changes[k].LeftObject).Name == ov.Name)
                             {
                                 different = true;
                                 break;
@@ -769,12 +769,12 @@ namespace ZendeLin
 
                         // A view is added only if ms2 has one with the same name. A view missing
                         // from ms2 is already present as LeftOnly from CompareObjects.
-                        TorlafenObjectViewDef ov2 = ms2.ViewManager.ObjectViews.FindByName(ov.Name);
+                        AlfaObjectViewDef ov2 = ms2.ViewManager.ObjectViews.FindByName(ov.Name);
                         if (ov2 != null)
                         {
-                            TorlafenMMObjectChangesInfo change2 = TorlafenMMObjectChangesInfo.CreateFromLeft(ov);
+                            AlfaMMObjectChangesInfo change2 = AlfaMMObjectChangesInfo.CreateFromLeft(ov);
                             change2.RightObject = ov2;
-                            change2.State = TorlafenMMObjectChangesInfo.States.Different;
+                            change2.State = AlfaMMObjectChangesInfo.States.Different;
                             changes.Add(change2);
                         }
                     }
@@ -785,19 +785,19 @@ namespace ZendeLin
             // Sorting puts them in the array's own comparer order before rows are written.
             changes.Sort(changes);
 
-            foreach (TorlafenMMObjectChangesInfo change in changes)
+            foreach (AlfaMMObjectChangesInfo change in changes)
             {
                 // Only Different entries produce rows. Added and removed object views as whole
                 // units do not reach the branches below through this filter.
-                if (change.State != TorlafenMMObjectChangesInfo.States.Different)
+                if (change.State != AlfaMMObjectChangesInfo.States.Different)
                 {
                     continue;
                 }
 
-                TorlafenObjectViewDef ov1 = (TorlafenObjectViewDef)change.LeftObject;
-                TorlafenObjectViewDef ov2 = (TorlafenObjectViewDef)change.RightObject;
+                AlfaObjectViewDef ov1 = (AlfaObjectViewDef)change.LeftObject;
+                AlfaObjectViewDef ov2 = (AlfaObjectViewDef)change.RightObject;
 
-                TorlafenDataSetRow row = null;
+                AlfaDataSetRow row = null;
 
                 if (ov1 == null)
                 {
@@ -821,10 +821,10 @@ namespace ZendeLin
                     // Views only in ms1 are flagged Added, and views only in ms2 are flagged
                     // Removed. The group row is created on the first difference, so an object view
                     // whose view sets match by name adds no row.
-                    TorlafenViewDefArray list1 = ms1.ViewManager.GetObjectViewAllViews(ov1);
-                    TorlafenViewDefArray list2 = ms2.ViewManager.GetObjectViewAllViews(ov2);
+                    AlfaViewDefArray list1 = ms1.ViewManager.GetObjectViewAllViews(ov1);
+                    AlfaViewDefArray list2 = ms2.ViewManager.GetObjectViewAllViews(ov2);
 
-                    foreach (TorlafenViewDef view1 in list1)
+                    foreach (AlfaViewDef view1 in list1)
                     {
                         if (list2.FindByName(view1.Name) == null)
                         {
@@ -835,7 +835,7 @@ namespace ZendeLin
                                 row.Values[ds.GetColIndex("ObjectView.Name")].Set(ov1.Name);
                             }
 
-                            TorlafenDataSetRow subRow = row.CreateSubRow();
+                            AlfaDataSetRow subRow = row.CreateSubRow();
                             subRow.RowInfo = objRowInfo;
 
                             subRow.Values[ds.GetColIndex("ObjectView.Name")].Set(ov1.Name);
@@ -843,7 +843,7 @@ namespace ZendeLin
                             // The workspace is looked up in the model the view came from: ms1 for
                             // added views and ms2 for removed ones. The workspace columns stay
                             // empty when no containing workspace is found.
-                            TorlafenWorkSpaceDef ws = FindViewWorkspace(this.ms1, ov1, view1);
+                            AlfaWorkSpaceDef ws = FindViewWorkspace(this.ms1, ov1, view1);
                             if (ws != null)
                             {
                                 subRow.Values[ds.GetColIndex("Workspace.Name")].Set(ws.Name);
@@ -855,7 +855,7 @@ namespace ZendeLin
                         }
                     }
 
-                    foreach (TorlafenViewDef view2 in list2)
+                    foreach (AlfaViewDef view2 in list2)
                     {
                         if (list1.FindByName(view2.Name) == null)
                         {
@@ -865,11 +865,11 @@ namespace ZendeLin
                                 row.RowInfo = grpRowInfo;
                                 row.Values[ds.GetColIndex("ObjectView.Name")].Set(ov1.Name);
                             }
-                            TorlafenDataSetRow subRow = row.CreateSubRow();
+                            AlfaDataSetRow subRow = row.CreateSubRow();
                             subRow.Values[ds.GetColIndex("ObjectView.Name")].Set(ov2.Name);
                             subRow.RowInfo = objRowInfo;
 
-                            TorlafenWorkSpaceDef ws = FindViewWorkspace(this.ms2, ov2, view2);
+                            AlfaWorkSpaceDef ws = FindViewWorkspace(this.ms2, ov2, view2);
                             if (ws != null)
                             {
                                 subRow.Values[ds.GetColIndex("Workspace.Name")].Set(ws.Name);
@@ -885,21 +885,21 @@ namespace ZendeLin
 
             // The "Free Workspaces" group row is always added, even when no workspace qualifies,
             // so the sheet always ends with this heading.
-            TorlafenDataSetRow wsRow = ds.AddEmptyRow();
+            AlfaDataSetRow wsRow = ds.AddEmptyRow();
             wsRow.RowInfo = grpRowInfo;
             wsRow.Values[ds.GetColIndex("ObjectView.Name")].Set("Free Workspaces");
 
-            foreach (TorlafenMMObjectChangesInfo change in wsChanges)
+            foreach (AlfaMMObjectChangesInfo change in wsChanges)
             {
-                TorlafenWorkSpaceDef ws1 = (TorlafenWorkSpaceDef)change.LeftObject;
+                AlfaWorkSpaceDef ws1 = (AlfaWorkSpaceDef)change.LeftObject;
 
                 bool isWSOkay = true;
 
                 // Any workspace referenced by an ms1 object view is skipped here, because its
                 // changes were already shown under that object view.
-                foreach (TorlafenObjectViewDef ov1 in ms1.ViewManager.ObjectViews)
+                foreach (AlfaObjectViewDef ov1 in ms1.ViewManager.ObjectViews)
                 {
-                    if (ov1.Entries.Find(TorlafenViewEntry.Types.Workspace, ws1.Name) != null)
+                    if (ov1.Entries.Find(AlfaViewEntry.Types.Workspace, ws1.Name) != null)
                     {
                         isWSOkay = false;
                         break;
@@ -911,23 +911,23 @@ namespace ZendeLin
                     continue;
                 }
 
-                TorlafenDataSetRow ovRow = wsRow.CreateSubRow();
+                AlfaDataSetRow ovRow = wsRow.CreateSubRow();
                 ovRow.Values[ds.GetColIndex("Workspace.Name")].Set(ws1.Name);
                 ovRow.Values[ds.GetColIndex("Workspace.Caption")].Set(ws1.Caption);
 
-                if (change.State == TorlafenMMObjectChangesInfo.States.LeftOnly)
+                if (change.State == AlfaMMObjectChangesInfo.States.LeftOnly)
                 {
                     ovRow.Values[ds.GetColIndex("Added")].Set(true);
                     ovRow.RowInfo = greenGrpRowInfo;
 
-                    foreach (TorlafenViewEntry entry in ws1.Entries)
+                    foreach (AlfaViewEntry entry in ws1.Entries)
                     {
-                        TorlafenDataSetRow row = ovRow.CreateSubRow();
+                        AlfaDataSetRow row = ovRow.CreateSubRow();
                         row.RowInfo = greenGrpRowInfo;
                         row.Values[ds.GetColIndex("Added")].Set(true);
                         row.Values[ds.GetColIndex("PageView.Name")].Set(entry.Name);
 
-                        TorlafenViewDef graphicView = ms1.ViewManager.GetGraphicViewDef(entry.Name);
+                        AlfaViewDef graphicView = ms1.ViewManager.GetGraphicViewDef(entry.Name);
                         if (graphicView != null)
                         {
                             row.Values[ds.GetColIndex("PageView.Caption")].Set(graphicView.Caption);
@@ -939,21 +939,21 @@ namespace ZendeLin
 
                 // wsChanges never holds RightOnly entries, so this branch does not run with the
                 // list built above.
-                if (change.State == TorlafenMMObjectChangesInfo.States.RightOnly)
+                if (change.State == AlfaMMObjectChangesInfo.States.RightOnly)
                 {
-                    TorlafenWorkSpaceDef ws2 = (TorlafenWorkSpaceDef)change.RightObject;
+                    AlfaWorkSpaceDef ws2 = (AlfaWorkSpaceDef)change.RightObject;
 
                     ovRow.Values[ds.GetColIndex("Removed")].Set(true);
                     ovRow.RowInfo = redGrpRowInfo;
 
-                    foreach (TorlafenViewEntry entry in ws2.Entries)
+                    foreach (AlfaViewEntry entry in ws2.Entries)
                     {
-                        TorlafenDataSetRow row = ovRow.CreateSubRow();
+                        AlfaDataSetRow row = ovRow.CreateSubRow();
                         row.RowInfo = redGrpRowInfo;
                         row.Values[ds.GetColIndex("Removed")].Set(true);
                         row.Values[ds.GetColIndex("PageView.Name")].Set(entry.Name);
 
-                        TorlafenViewDef graphicView = ms2.ViewManager.GetGraphicViewDef(entry.Name);
+                        AlfaViewDef graphicView = ms2.ViewManager.GetGraphicViewDef(entry.Name);
                         if (graphicView != null)
                         {
                             row.Values[ds.GetColIndex("PageView.Caption")].Set(graphicView.Caption);
@@ -967,17 +967,17 @@ namespace ZendeLin
                 // Contains check fails on the other side are coloured and flagged, and the rest
                 // stay plain. An entry common to both therefore appears twice, once from each
                 // side.
-                if (change.State == TorlafenMMObjectChangesInfo.States.Different)
+                if (change.State == AlfaMMObjectChangesInfo.States.Different)
                 {
-                    TorlafenWorkSpaceDef ws2 = (TorlafenWorkSpaceDef)change.RightObject;
+                    AlfaWorkSpaceDef ws2 = (AlfaWorkSpaceDef)change.RightObject;
 
-                    foreach (TorlafenViewEntry entry in ws1.Entries)
+                    foreach (AlfaViewEntry entry in ws1.Entries)
                     {
-                        TorlafenDataSetRow row = ovRow.CreateSubRow();
+                        AlfaDataSetRow row = ovRow.CreateSubRow();
 
                         row.Values[ds.GetColIndex("PageView.Name")].Set(entry.Name);
 
-                        TorlafenViewDef graphicView = ms1.ViewManager.GetGraphicViewDef(entry.Name);
+                        AlfaViewDef graphicView = ms1.ViewManager.GetGraphicViewDef(entry.Name);
                         if (graphicView != null)
                         {
                             row.Values[ds.GetColIndex("PageView.Caption")].Set(graphicView.Caption);
@@ -993,13 +993,13 @@ namespace ZendeLin
                         }
                     }
 
-                    foreach (TorlafenViewEntry entry in ws2.Entries)
+                    foreach (AlfaViewEntry entry in ws2.Entries)
                     {
-                        TorlafenDataSetRow row = ovRow.CreateSubRow();
+                        AlfaDataSetRow row = ovRow.CreateSubRow();
 
                         row.Values[ds.GetColIndex("PageView.Name")].Set(entry.Name);
 
-                        TorlafenViewDef graphicView = ms2.ViewManager.GetGraphicViewDef(entry.Name);
+                        AlfaViewDef graphicView = ms2.ViewManager.GetGraphicViewDef(entry.Name);
                         if (graphicView != null)
                         {
                             row.Values[ds.GetColIndex("PageView.Caption")].Set(graphicView.Caption);
@@ -1022,13 +1022,13 @@ namespace ZendeLin
         /// viewDef, or null when none does. If several qualify, the list order decides which one is
         /// returned.
         /// </summary>
-        private TorlafenWorkSpaceDef FindViewWorkspace(
-            TorlafenModelSource aMS, TorlafenObjectViewDef ovDef, TorlafenViewDef viewDef)
+        private AlfaWorkSpaceDef FindViewWorkspace(
+            AlfaModelSource aMS, AlfaObjectViewDef ovDef, AlfaViewDef viewDef)
         {
             IList list = aMS.ViewManager.GetObjectViewAllWorkspaces(ovDef);
-            foreach (TorlafenWorkSpaceDef ws in list)
+            foreach (AlfaWorkSpaceDef ws in list)
             {
-                if (ws.Entries.Contains(TorlafenViewEntry.Types.View, viewDef.Name))
+                if (ws.Entries.Contains(AlfaViewEntry.Types.View, viewDef.Name))
                 {
                     return ws;
                 }
@@ -1040,21 +1040,21 @@ namespace ZendeLin
         /// Lists presentation objects present in only one model and, for those in both, the buttons
         /// added or removed. Changed buttons are not listed.
         /// </summary>
-        private TorlafenDataSet ComparePresentationObjects()
+        private AlfaDataSet ComparePresentationObjects()
         {
-            TorlafenDataSet ds = ms1.Context.CreateDataSet();
+            AlfaDataSet ds = ms1.Context.CreateDataSet();
             ds.IsTree = true;
-            ds.AddColumn("PO.Name", TorlafenValueType.String, false);
-            ds.AddColumn("Button.Name", TorlafenValueType.String, false);
-            ds.AddColumn("Button.Caption", TorlafenValueType.String, false);
-            ds.AddColumn("Button.Hint", TorlafenValueType.String, false);
-            ds.AddColumn("SubButton.Name", TorlafenValueType.String, false);
-            ds.AddColumn("SubButton.Caption", TorlafenValueType.String, false);
-            ds.AddColumn("SubButton.Hint", TorlafenValueType.String, false);
-            ds.AddColumn("Added", TorlafenValueType.Boolean, false);
-            ds.AddColumn("Removed", TorlafenValueType.Boolean, false);
+            ds.AddColumn("PO.Name", AlfaValueType.String, false);
+            ds.AddColumn("Button.Name", AlfaValueType.String, false);
+            ds.AddColumn("Button.Caption", AlfaValueType.String, false);
+            ds.AddColumn("Button.Hint", AlfaValueType.String, false);
+            ds.AddColumn("SubButton.Name", AlfaValueType.String, false);
+            ds.AddColumn("SubButton.Caption", AlfaValueType.String, false);
+            ds.AddColumn("SubButton.Hint", AlfaValueType.String, false);
+            ds.AddColumn("Added", AlfaValueType.Boolean, false);
+            ds.AddColumn("Removed", AlfaValueType.Boolean, false);
 
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.TreeLevel = 2;
             ds.Info.CreateColInfo("Presentation Object", ds.GetColIndex("PO.Name"));
             ds.Info.CreateColInfo("Button Name", ds.GetColIndex("Button.Name"));
@@ -1066,21 +1066,21 @@ namespace ZendeLin
             ds.Info.CreateColInfo("Added", ds.GetColIndex("Added"));
             ds.Info.CreateColInfo("Removed", ds.GetColIndex("Removed"));
 
-            TorlafenMMObjectChangesInfoArray changes =
+            AlfaMMObjectChangesInfoArray changes =
                 CompareObjects(ms1.ViewManager.Presentations, ms2.ViewManager.Presentations, true, true);
 
-            foreach (TorlafenMMObjectChangesInfo change in changes)
+            foreach (AlfaMMObjectChangesInfo change in changes)
             {
-                if (change.State == TorlafenMMObjectChangesInfo.States.Identical
-                    || change.State == TorlafenMMObjectChangesInfo.States.Error)
+                if (change.State == AlfaMMObjectChangesInfo.States.Identical
+                    || change.State == AlfaMMObjectChangesInfo.States.Error)
                 {
                     continue;
                 }
 
-                TorlafenPresentationDef po1 = (TorlafenPresentationDef)change.LeftObject;
-                TorlafenPresentationDef po2 = (TorlafenPresentationDef)change.RightObject;
+                AlfaPresentationDef po1 = (AlfaPresentationDef)change.LeftObject;
+                AlfaPresentationDef po2 = (AlfaPresentationDef)change.RightObject;
 
-                TorlafenDataSetRow row = null;
+                AlfaDataSetRow row = null;
 
                 if (po1 == null)
                 {
@@ -1100,31 +1100,31 @@ namespace ZendeLin
                 {
                     // Buttons are compared through the flattened list from GetAllPOButtons. A
                     // button with menu items is represented only by those items.
-                    TorlafenButtonArray list1 = GetAllPOButtons(po1);
-                    TorlafenButtonArray list2 = GetAllPOButtons(po2);
+                    AlfaButtonArray list1 = GetAllPOButtons(po1);
+                    AlfaButtonArray list2 = GetAllPOButtons(po2);
 
-                    TorlafenDataSetRow poRow = null;
+                    AlfaDataSetRow poRow = null;
 
-                    TorlafenMMObjectChangesInfoArray changes1 =
+                    AlfaMMObjectChangesInfoArray changes1 =
                         CompareObjects(list1, list2, true, true);
 
-                    foreach (TorlafenMMObjectChangesInfo change1 in changes1)
+                    foreach (AlfaMMObjectChangesInfo change1 in changes1)
                     {
-                        if (change1.State == TorlafenMMObjectChangesInfo.States.Identical ||
-                            change1.State == TorlafenMMObjectChangesInfo.States.Error ||
-                            change1.State == TorlafenMMObjectChangesInfo.States.Different)
+                        if (change1.State == AlfaMMObjectChangesInfo.States.Identical ||
+                            change1.State == AlfaMMObjectChangesInfo.States.Error ||
+                            change1.State == AlfaMMObjectChangesInfo.States.Different)
                         {
                             continue;
                         }
 
-                        TorlafenButton button = null;
-                        if (change1.State == TorlafenMMObjectChangesInfo.States.LeftOnly)
+                        AlfaButton button = null;
+                        if (change1.State == AlfaMMObjectChangesInfo.States.LeftOnly)
                         {
-                            button = (TorlafenButton)change1.LeftObject;
+                            button = (AlfaButton)change1.LeftObject;
                         }
                         else
                         {
-                            button = (TorlafenButton)change1.RightObject;
+                            button = (AlfaButton)change1.RightObject;
                         }                        
 
                         if (poRow == null)
@@ -1134,7 +1134,7 @@ namespace ZendeLin
                             poRow.Values[ds.GetColIndex("PO.Name")].Set(po1.Name);
                         }
 
-                        TorlafenDataSetRow buttonRow = poRow.CreateSubRow();
+                        AlfaDataSetRow buttonRow = poRow.CreateSubRow();
                         buttonRow.RowInfo = objRowInfo;
 
                         buttonRow.Values[ds.GetColIndex("PO.Name")].Set(po1.Name);
@@ -1157,7 +1157,7 @@ namespace ZendeLin
                             buttonRow.Values[ds.GetColIndex("Button.Hint")].Set(button.Hint);
                         }
 
-                        if (change1.State == TorlafenMMObjectChangesInfo.States.LeftOnly)
+                        if (change1.State == AlfaMMObjectChangesInfo.States.LeftOnly)
                         {
                             buttonRow.Values[ds.GetColIndex("Added")].Set(true);
                         }
@@ -1178,12 +1178,12 @@ namespace ZendeLin
         /// direct items are taken, not nested ones. For example, buttons [Save, File{Open, Close}]
         /// become [Save, Open, Close].
         /// </summary>
-        private TorlafenButtonArray GetAllPOButtons(TorlafenPresentationDef po)
+        private AlfaButtonArray GetAllPOButtons(AlfaPresentationDef po)
         {
-            TorlafenButtonArray ba = new TorlafenButtonArray();
+            AlfaButtonArray ba = new AlfaButtonArray();
             for (int i = 0; i < po.Buttons.Count; i++)
             {
-                TorlafenButton button = po.Buttons[i];
+                AlfaButton button = po.Buttons[i];
                 if (button.MenuItems.Count == 0)
                 {
                     ba.Add(button);
@@ -1200,19 +1200,19 @@ namespace ZendeLin
         /// Lists editors present in only one model and, for those in both, the controls added or
         /// removed. Controls that changed but exist on both sides are not listed.
         /// </summary>
-        private TorlafenCore.TorlafenDataSet CompareEditors()
+        private AlfaCore.AlfaDataSet CompareEditors()
         {
-            TorlafenDataSet ds = ms1.Context.CreateDataSet();
+            AlfaDataSet ds = ms1.Context.CreateDataSet();
             ds.IsTree = true;
-            ds.AddColumn("Editor.Name", TorlafenValueType.String, false);
-            ds.AddColumn("Editor.Caption", TorlafenValueType.String, false);
-            ds.AddColumn("Control.Name", TorlafenValueType.String, false);
-            ds.AddColumn("Control.Caption", TorlafenValueType.String, false);
-            ds.AddColumn("Control.Hint", TorlafenValueType.String, false);
-            ds.AddColumn("Added", TorlafenValueType.Boolean, false);
-            ds.AddColumn("Removed", TorlafenValueType.Boolean, false);
+            ds.AddColumn("Editor.Name", AlfaValueType.String, false);
+            ds.AddColumn("Editor.Caption", AlfaValueType.String, false);
+            ds.AddColumn("Control.Name", AlfaValueType.String, false);
+            ds.AddColumn("Control.Caption", AlfaValueType.String, false);
+            ds.AddColumn("Control.Hint", AlfaValueType.String, false);
+            ds.AddColumn("Added", AlfaValueType.Boolean, false);
+            ds.AddColumn("Removed", AlfaValueType.Boolean, false);
 
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.TreeLevel = 2;
             ds.Info.CreateColInfo("Editor Name", ds.GetColIndex("Editor.Name"));
             ds.Info.CreateColInfo("Editor Caption", ds.GetColIndex("Editor.Caption"));
@@ -1222,21 +1222,21 @@ namespace ZendeLin
             ds.Info.CreateColInfo("Added", ds.GetColIndex("Added"));
             ds.Info.CreateColInfo("Removed", ds.GetColIndex("Removed"));
 
-            TorlafenMMObjectChangesInfoArray changes =
+            AlfaMMObjectChangesInfoArray changes =
                 CompareObjects(ms1.ViewManager.EditViews, ms2.ViewManager.EditViews, true, true);
             for (int i = 0; i < changes.Count; i++)
             {
-                TorlafenMMObjectChangesInfo info = (TorlafenMMObjectChangesInfo)changes[i];
-                if (info.State == TorlafenMMObjectChangesInfo.States.Identical
-                    || info.State == TorlafenMMObjectChangesInfo.States.Error)
+                AlfaMMObjectChangesInfo info = (AlfaMMObjectChangesInfo)changes[i];
+                if (info.State == AlfaMMObjectChangesInfo.States.Identical
+                    || info.State == AlfaMMObjectChangesInfo.States.Error)
                 {
                     continue;
                 }
 
-                TorlafenViewDef editor1 = (TorlafenViewDef)info.LeftObject;
-                TorlafenViewDef editor2 = (TorlafenViewDef)info.RightObject;
+                AlfaViewDef editor1 = (AlfaViewDef)info.LeftObject;
+                AlfaViewDef editor2 = (AlfaViewDef)info.RightObject;
 
-                TorlafenDataSetRow row = null;
+                AlfaDataSetRow row = null;
 
                 if (editor1 == null)
                 {
@@ -1258,29 +1258,29 @@ namespace ZendeLin
                 {
                     // The lists of all controls are compared as flat lists, so a control moved
                     // within an editor but still matched counts as unchanged.
-                    TorlafenControlDefArray list1 = editor1.GetAllControls();
-                    TorlafenControlDefArray list2 = editor2.GetAllControls();
+                    AlfaControlDefArray list1 = editor1.GetAllControls();
+                    AlfaControlDefArray list2 = editor2.GetAllControls();
 
-                    TorlafenMMObjectChangesInfoArray changes1 =
+                    AlfaMMObjectChangesInfoArray changes1 =
                         CompareObjects(list1, list2, true, true);
                     
-                    foreach (TorlafenMMObjectChangesInfo change1 in changes1)
+                    foreach (AlfaMMObjectChangesInfo change1 in changes1)
                     {
-                        if (change1.State == TorlafenMMObjectChangesInfo.States.Identical
-                            || change1.State == TorlafenMMObjectChangesInfo.States.Error
-                            || change1.State == TorlafenMMObjectChangesInfo.States.Different)
+                        if (change1.State == AlfaMMObjectChangesInfo.States.Identical
+                            || change1.State == AlfaMMObjectChangesInfo.States.Error
+                            || change1.State == AlfaMMObjectChangesInfo.States.Different)
                         {
                             continue;
                         }
 
-                        TorlafenControlDef control = null;
-                        if (change1.State == TorlafenMMObjectChangesInfo.States.LeftOnly)
+                        AlfaControlDef control = null;
+                        if (change1.State == AlfaMMObjectChangesInfo.States.LeftOnly)
                         {
-                            control = (TorlafenControlDef)change1.LeftObject;
+                            control = (AlfaControlDef)change1.LeftObject;
                         }
                         else
                         {
-                            control = (TorlafenControlDef)change1.RightObject;
+                            control = (AlfaControlDef)change1.RightObject;
                         }                        
 
                         // The editor group row is created lazily on the first added or removed
@@ -1293,7 +1293,7 @@ namespace ZendeLin
                             row.Values[ds.GetColIndex("Editor.Caption")].Set(editor1.Caption);
                         }
 
-                        TorlafenDataSetRow subRow = row.CreateSubRow();
+                        AlfaDataSetRow subRow = row.CreateSubRow();
                         subRow.RowInfo = objRowInfo;
 
                         subRow.Values[ds.GetColIndex("Editor.Name")].Set(editor1.Name);
@@ -1303,7 +1303,7 @@ namespace ZendeLin
                         subRow.Values[ds.GetColIndex("Control.Caption")].Set(control.Caption);
                         subRow.Values[ds.GetColIndex("Control.Hint")].Set(control.Hint);
 
-                        if (change1.State == TorlafenMMObjectChangesInfo.States.LeftOnly)
+                        if (change1.State == AlfaMMObjectChangesInfo.States.LeftOnly)
                         {
                             subRow.Values[ds.GetColIndex("Added")].Set(true);
                         }
@@ -1322,19 +1322,19 @@ namespace ZendeLin
         /// Has the same structure as CompareEditors, applied to graphic views: views present in
         /// only one model, plus added and removed controls for views present in both.
         /// </summary>
-        private TorlafenCore.TorlafenDataSet CompareGraphicViews()
+        private AlfaCore.AlfaDataSet CompareGraphicViews()
         {
-            TorlafenDataSet ds = ms1.Context.CreateDataSet();
+            AlfaDataSet ds = ms1.Context.CreateDataSet();
             ds.IsTree = true;
-            ds.AddColumn("View.Name", TorlafenValueType.String, false);
-            ds.AddColumn("View.Caption", TorlafenValueType.String, false);
-            ds.AddColumn("Control.Name", TorlafenValueType.String, false);
-            ds.AddColumn("Control.Caption", TorlafenValueType.String, false);
-            ds.AddColumn("Control.Hint", TorlafenValueType.String, false);
-            ds.AddColumn("Added", TorlafenValueType.Boolean, false);
-            ds.AddColumn("Removed", TorlafenValueType.Boolean, false);
+            ds.AddColumn("View.Name", AlfaValueType.String, false);
+            ds.AddColumn("View.Caption", AlfaValueType.String, false);
+            ds.AddColumn("Control.Name", AlfaValueType.String, false);
+            ds.AddColumn("Control.Caption", AlfaValueType.String, false);
+            ds.AddColumn("Control.Hint", AlfaValueType.String, false);
+            ds.AddColumn("Added", AlfaValueType.Boolean, false);
+            ds.AddColumn("Removed", AlfaValueType.Boolean, false);
 
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.TreeLevel = 2;
             ds.Info.CreateColInfo("View Name", ds.GetColIndex("View.Name"));
             ds.Info.CreateColInfo("View Caption", ds.GetColIndex("View.Caption"));
@@ -1344,21 +1344,21 @@ namespace ZendeLin
             ds.Info.CreateColInfo("Added", ds.GetColIndex("Added"));
             ds.Info.CreateColInfo("Removed", ds.GetColIndex("Removed"));
 
-            TorlafenMMObjectChangesInfoArray changes =
+            AlfaMMObjectChangesInfoArray changes =
                 CompareObjects(ms1.ViewManager.Views, ms2.ViewManager.Views, true, true);
             for (int i = 0; i < changes.Count; i++)
             {
-                TorlafenMMObjectChangesInfo info = (TorlafenMMObjectChangesInfo)changes[i];
-                if (info.State == TorlafenMMObjectChangesInfo.States.Identical
-                    || info.State == TorlafenMMObjectChangesInfo.States.Error)
+                AlfaMMObjectChangesInfo info = (AlfaMMObjectChangesInfo)changes[i];
+                if (info.State == AlfaMMObjectChangesInfo.States.Identical
+                    || info.State == AlfaMMObjectChangesInfo.States.Error)
                 {
                     continue;
                 }
 
-                TorlafenViewDef view1 = (TorlafenViewDef)info.LeftObject;
-                TorlafenViewDef view2 = (TorlafenViewDef)info.RightObject;
+                AlfaViewDef view1 = (AlfaViewDef)info.LeftObject;
+                AlfaViewDef view2 = (AlfaViewDef)info.RightObject;
 
-                TorlafenDataSetRow row = null;
+                AlfaDataSetRow row = null;
 
                 if (view1 == null)
                 {
@@ -1378,29 +1378,29 @@ namespace ZendeLin
                 }
                 else
                 {
-                    TorlafenControlDefArray list1 = view1.GetAllControls();
-                    TorlafenControlDefArray list2 = view2.GetAllControls();
+                    AlfaControlDefArray list1 = view1.GetAllControls();
+                    AlfaControlDefArray list2 = view2.GetAllControls();
 
-                    TorlafenMMObjectChangesInfoArray changes1 =
+                    AlfaMMObjectChangesInfoArray changes1 =
                         CompareObjects(list1, list2, true, true);
 
-                    foreach (TorlafenMMObjectChangesInfo change1 in changes1)
+                    foreach (AlfaMMObjectChangesInfo change1 in changes1)
                     {
-                        if (change1.State == TorlafenMMObjectChangesInfo.States.Identical
-                            || change1.State == TorlafenMMObjectChangesInfo.States.Error
-                            || change1.State == TorlafenMMObjectChangesInfo.States.Different)
+                        if (change1.State == AlfaMMObjectChangesInfo.States.Identical
+                            || change1.State == AlfaMMObjectChangesInfo.States.Error
+                            || change1.State == AlfaMMObjectChangesInfo.States.Different)
                         {
                             continue;
                         }
 
-                        TorlafenControlDef control = null;
-                        if (change1.State == TorlafenMMObjectChangesInfo.States.LeftOnly)
+                        AlfaControlDef control = null;
+                        if (change1.State == AlfaMMObjectChangesInfo.States.LeftOnly)
                         {
-                            control = (TorlafenControlDef)change1.LeftObject;
+                            control = (AlfaControlDef)change1.LeftObject;
                         }
                         else
                         {
-                            control = (TorlafenControlDef)change1.RightObject;
+                            control = (AlfaControlDef)change1.RightObject;
                         }
 
                         // The view group row is created only when a control was added or removed,
@@ -1413,7 +1413,7 @@ namespace ZendeLin
                             row.Values[ds.GetColIndex("View.Caption")].Set(view1.Caption);
                         }
 
-                        TorlafenDataSetRow subRow = row.CreateSubRow();
+                        AlfaDataSetRow subRow = row.CreateSubRow();
                         subRow.RowInfo = objRowInfo;
 
                         subRow.Values[ds.GetColIndex("View.Name")].Set(view1.Name);
@@ -1423,7 +1423,7 @@ namespace ZendeLin
                         subRow.Values[ds.GetColIndex("Control.Caption")].Set(control.Caption);
                         subRow.Values[ds.GetColIndex("Control.Hint")].Set(control.Hint);
 
-                        if (change1.State == TorlafenMMObjectChangesInfo.States.LeftOnly)
+                        if (change1.State == AlfaMMObjectChangesInfo.States.LeftOnly)
                         {
                             subRow.Values[ds.GetColIndex("Added")].Set(true);
                         }

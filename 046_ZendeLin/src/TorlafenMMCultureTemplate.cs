@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin;
 
@@ -7,8 +7,8 @@ namespace ZendeLin;
 /// Design template for a meta-model culture. Most members are Invisible in the XML and are edited
 /// only in the designer.
 /// </summary>
-[TorlafenClass("TorlafenDesignTemplate")]
-public class TorlafenMMCultureTemplate
+[AlfaClass("AlfaDesignTemplate")]
+public class AlfaMMCultureTemplate
 {
     /////////////////////////////////////////////////////////////////////////////
     // properties
@@ -38,7 +38,7 @@ public class TorlafenMMCultureTemplate
     ///  <Methods>
     ///  </Methods>
     ///</Briritor>
-    [TorlafenDMember("Base Culture", "DisplayName", HasConverter = true,
+    [AlfaDMember("Base Culture", "DisplayName", HasConverter = true,
         Description = "Specifies the locale of the base culture. If the selected locale is not currently " +
                       "supported, the default locale English (United States) will be displayed in the Briritor user interface.")]
     public string name;
@@ -46,19 +46,19 @@ public class TorlafenMMCultureTemplate
     /// <summary>
     /// Held as an int. It is set from the chosen base culture, so it is read-only.
     /// </summary>
-    [TorlafenDMember("Culture Code", "BaseCulture", IsReadOnly = true)]
+    [AlfaDMember("Culture Code", "BaseCulture", IsReadOnly = true)]
     public int lcid;
 
     /// <summary>
     /// Held as an int and read-only, although the display name says Name.
     /// </summary>
-    [TorlafenDMember("Language Culture Name", "DataCulture", IsReadOnly = true)]
+    [AlfaDMember("Language Culture Name", "DataCulture", IsReadOnly = true)]
     public int dataCulture;
 
     /// <summary>
     /// HasConverter means the value is a locale picked through the descriptor's converter.
     /// </summary>
-    [TorlafenDMember("Date Format", "DesignDateFormatCulture", HasConverter = true,
+    [AlfaDMember("Date Format", "DesignDateFormatCulture", HasConverter = true,
         Description = "Specifies the locale of the date format to display in the solution interface.")]
     public string dateFormat;
 
@@ -66,7 +66,7 @@ public class TorlafenMMCultureTemplate
     /// Overrides the pattern taken from the Date Format locale. It is nullable, and an empty value
     /// keeps the locale default.
     /// </summary>
-    [TorlafenDMember("Date Pattern", "DatePattern",
+    [AlfaDMember("Date Pattern", "DatePattern",
         Description = "Specifies the date pattern if it deviates from the date pattern of the locale of the " +
                       "Date Format attribute. The date pattern must be compliant with the permissible date formats provided " +
                       "by Briritor BD GmbH.")]
@@ -75,7 +75,7 @@ public class TorlafenMMCultureTemplate
     /// <summary>
     /// Overrides the time pattern of the Date Format locale. It is nullable.
     /// </summary>
-    [TorlafenDMember("Time Pattern", "TimePattern",
+    [AlfaDMember("Time Pattern", "TimePattern",
         Description = "Specifies the time pattern if it deviates from the time pattern of the locale of the " +
                       "Date Format attribute. The time pattern must be compliant with the permissible time formats provided " +
                       "by Briritor BD GmbH.")]
@@ -85,43 +85,43 @@ public class TorlafenMMCultureTemplate
     /// Replaces the culture parameter in the automated assistant URL. When it is empty, the
     /// four-digit ISO culture code is used.
     /// </summary>
-    [TorlafenDMember("Automated Assistant Parameter", "AutomatedAssistantParameter",
+    [AlfaDMember("Automated Assistant Parameter", "AutomatedAssistantParameter",
         Description = "Replacement value for the culture parameter defined in the URL for the " +
                       "automated assistant. For example, this value could be DE or Deutsch or 1031 or de-DE. If nothing is specified, the four-digit ISO culture code will be used.")]
     public string automatedAssistantParameter;
 
-    [TorlafenDMember("Date Separator", "DateSeparator", Description = "")]
+    [AlfaDMember("Date Separator", "DateSeparator", Description = "")]
     public string dateSeparator;
 
     /// <summary>
     /// Read-only and taken from the server machine locale. It is shown for comparison with the Date
     /// Separator value above.
     /// </summary>
-    [TorlafenDMember("Current Machine Date Separator", "DefaultDateSeparator", IsReadOnly = true,
+    [AlfaDMember("Current Machine Date Separator", "DefaultDateSeparator", IsReadOnly = true,
         Description = "Specifies the date separator of the locale settings of the server machine.")]
     public string defDateSeparator;
 
-    [TorlafenDMember("Current Machine Date Pattern", "DefaultDatePattern", IsReadOnly = true,
+    [AlfaDMember("Current Machine Date Pattern", "DefaultDatePattern", IsReadOnly = true,
         Description = "Specifies the date format of the locale settings of the server machine.")]
     public string defDatePattern;
 
-    [TorlafenDMember("Current Machine Time Pattern", "DefaultTimePattern", IsReadOnly = true,
+    [AlfaDMember("Current Machine Time Pattern", "DefaultTimePattern", IsReadOnly = true,
         Description = "Specifies the time format of the locale settings of the server machine.")]
     public string defTimePattern;
 
     /// <summary>
     /// Locale for numbers. It is used only when it differs from the Base Culture locale.
     /// </summary>
-    [TorlafenDMember("Number Format", "DesignNumberFormatCulture", HasConverter = true,
+    [AlfaDMember("Number Format", "DesignNumberFormatCulture", HasConverter = true,
         Description = "Specifies a locale for the number format if it deviates from the number " +
                       "format of the locale of the Base Culture attribute.")]
     public string numberFormat;
 
-    [TorlafenDMember("Decimal Symbol", "NumberDecimalSeparator",
+    [AlfaDMember("Decimal Symbol", "NumberDecimalSeparator",
         Description = "Specifies the decimal symbol (period or comma) for integers and real numbers if it deviates from the decimal symbol of the locale of the Base Culture attribute.")]
     public string numbDecSep;
 
-    [TorlafenDMember("Digit Grouping Symbol", "NumberGroupSeparator",
+    [AlfaDMember("Digit Grouping Symbol", "NumberGroupSeparator",
         Description = "Specifies the digit grouping symbol (period or comma) for integers and real " +
                       "numbers if it deviates from the digit grouping symbol of the locale of the Number Format attribute.")]
     public string numbGrSep;
@@ -130,18 +130,18 @@ public class TorlafenMMCultureTemplate
     /// The techname keeps the MeasurmentUnit spelling. Correcting it would break the mapping to the
     /// XML and the stored data.
     /// </summary>
-    [TorlafenDMember("Measurement Units", "MeasurmentUnit",
+    [AlfaDMember("Measurement Units", "MeasurmentUnit",
         Description = "Specifies the measurement units relevant for the printer settings.")]
-    public TorlafenMMCulture.MeasurmentUnits measurmentUnit;
+    public AlfaMMCulture.MeasurmentUnits measurmentUnit;
 
     /// <summary>
     /// Picked through the converter like the other locale fields.
     /// </summary>
-    [TorlafenDMember("Help Culture", "DesignHelpCulture", HasConverter = true,
+    [AlfaDMember("Help Culture", "DesignHelpCulture", HasConverter = true,
         Description = "Specifies the locale to display for the online help.")]
     public string helpCulture;
 
-    [TorlafenDMember("Is Primary Culture", "IsDefault",
+    [AlfaDMember("Is Primary Culture", "IsDefault",
         Description = "Specifies whether the base culture is the default culture to display in the " +
                       "solution interface.")]
     public bool bDefault;
@@ -149,11 +149,11 @@ public class TorlafenMMCultureTemplate
     /// <summary>
     /// Read-only, but it still goes through the converter to be displayed.
     /// </summary>
-    [TorlafenDMember("Configuration Culture", "ConfigCultureDisplayName", HasConverter = true, IsReadOnly = true,
+    [AlfaDMember("Configuration Culture", "ConfigCultureDisplayName", HasConverter = true, IsReadOnly = true,
         Description = "Specifies the locale of the configuration culture.")]
     public string configCultureDisplayName;
 
-    [TorlafenDMember("Support Data Translation", "IsInstTrans", IsReadOnly = true,
+    [AlfaDMember("Support Data Translation", "IsInstTrans", IsReadOnly = true,
         Description = "Specifies whether values for object properties like Name and Description may " +
                       "be translated by authorized users in the solution interface.")]
     public bool bInstTrans;
@@ -161,8 +161,8 @@ public class TorlafenMMCultureTemplate
     /// <summary>
     /// Not editable as text. A picture editor in a drop-down is used instead.
     /// </summary>
-    [TorlafenDMember("Icon", "Picture", IsEditable = false,
-        HasPicture = true, EditStyle = "DropDown", DesignEditorType = TorlafenPropGridEditorTypes.Picture,
+    [AlfaDMember("Icon", "Picture", IsEditable = false,
+        HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.Picture,
         Description = "Specifies a custom icon to display for the locale in the solution interface.")]
     public string picture;
 }

@@ -3,10 +3,10 @@ using System;
 using System.Reflection;
 using System.IO;
 using QuanoLix;
-using TorlafenCore.ClassModelDefs;
-using TorlafenCore;
-using TorlafenCore.Dependencies;
-using TorlafenCore.Design;
+using AlfaCore.ClassModelDefs;
+using AlfaCore;
+using AlfaCore.Dependencies;
+using AlfaCore.Design;
 
 namespace ZendeLin
 {
@@ -14,25 +14,25 @@ namespace ZendeLin
   /// Helper given to design scripts, with operations to create, copy, rename and delete classes,
   /// properties and enums in the edited metamodel, often from a resource metamodel.
   /// </summary>
-  public class TorlafenMMDesignHelper : TorlafenCore.TorlafenExecutable
+  public class AlfaMMDesignHelper : AlfaCore.AlfaExecutable
   {
 
     #region DATA
 
     private string workPath =  AppDomain.CurrentDomain.BaseDirectory;
-    private TorlafenMMDesignManager designMngr;
-    private TorlafenClassModelDesignManager mmm;
+    private AlfaMMDesignManager designMngr;
+    private AlfaClassModelDesignManager mmm;
 
-    private TorlafenModelSource ms;
-    private TorlafenMetaModel resMM;
-    private TorlafenMMUpdateInfo mmUpdateInfo;
+    private AlfaModelSource ms;
+    private AlfaMetaModel resMM;
+    private AlfaMMUpdateInfo mmUpdateInfo;
 
 
     /// <summary>
     /// Starts at the latest product version; the constructor replaces it with the version from the
     /// model's environment options.
     /// </summary>
-    public TorlafenProductVersions ProductVersion = (TorlafenProductVersions)TorlafenSysModelProductInfo.LastProductVersionNumber;
+    public AlfaProductVersions ProductVersion = (AlfaProductVersions)AlfaSysModelProductInfo.LastProductVersionNumber;
 
 
 
@@ -41,15 +41,15 @@ namespace ZendeLin
 
     #region METHODS
 
-    public TorlafenMMDesignHelper(TorlafenMMDesignManager aDesMan,
-                              TorlafenMetaModel aResourceMM)
+    public AlfaMMDesignHelper(AlfaMMDesignManager aDesMan,
+                              AlfaMetaModel aResourceMM)
     {
       this.designMngr = aDesMan;
       this.mmm = this.designMngr.MMManger;
       this.ms = this.mmm.ModelSource;
       this.resMM = aResourceMM;
 
-      ProductVersion = TorlafenProductVersion.GetProductVersion(
+      ProductVersion = AlfaProductVersion.GetProductVersion(
                                             this.ms.EnvOptions.ProductVersion);
     }
 
@@ -59,29 +59,29 @@ namespace ZendeLin
       get { return this.workPath; }
       set { this.workPath = value; }
     }
-    public TorlafenMMDesignManager DesignManager
+    public AlfaMMDesignManager DesignManager
     {
       get { return this.designMngr; }
     }
-    public TorlafenClassModelDesignManager MMManager
+    public AlfaClassModelDesignManager MMManager
     {
       get { return this.mmm; }
     }
-    public TorlafenModelSource MS
+    public AlfaModelSource MS
     {
       get { return this.ms; }
     }
-    public TorlafenMetaModel ResourceMetaModel
+    public AlfaMetaModel ResourceMetaModel
     {
       get { return this.resMM; }
       set { this.resMM = value; }
     }
-    public TorlafenMMUpdateInfo MetaModelUpdateInfo
+    public AlfaMMUpdateInfo MetaModelUpdateInfo
     {
       get { return this.mmUpdateInfo; }
       set { this.mmUpdateInfo = value; }
     }
-    public TorlafenModelSource ResourceMS
+    public AlfaModelSource ResourceMS
     {
       get
       {
@@ -90,7 +90,7 @@ namespace ZendeLin
         return null;
       }
     }
-    public TorlafenVocabularyArray ResourceVocabularies
+    public AlfaVocabularyArray ResourceVocabularies
     {
       get 
       {
@@ -99,7 +99,7 @@ namespace ZendeLin
 
         // With no resource metamodel a new empty array is returned, so callers can iterate without
         // checking for null.
-        return new TorlafenVocabularyArray();
+        return new AlfaVocabularyArray();
       }
     }
 
@@ -160,7 +160,7 @@ namespace ZendeLin
                                 object[] args,
                                 System.Type retType)
     {
-      TorlafenScriptCodeHandler codeHandler = new TorlafenScriptCodeHandler();
+      AlfaScriptCodeHandler codeHandler = new AlfaScriptCodeHandler();
       codeHandler.AssemblyName = asmName;
       codeHandler.AssemblyClass = asmClass;
       codeHandler.LoadMethods();
@@ -169,7 +169,7 @@ namespace ZendeLin
       codeHandler.InitCodeExecutor(this.Cntx.ModelSource.AssemblyManager);
 
       // find method
-      TorlafenMethod aMethod = codeHandler.FindMethod(clsMethod, "OnExecuteScript");
+      AlfaMethod aMethod = codeHandler.FindMethod(clsMethod, "OnExecuteScript");
       // Returns null instead of throwing when no method with this name and type OnExecuteScript is
       // found.
       if (aMethod != null &&
@@ -198,10 +198,10 @@ namespace ZendeLin
 
 
 
-    public TorlafenClass CreateClass(string aClassName,
+    public AlfaClass CreateClass(string aClassName,
                                  bool bCopyFromResource)
     {
-      TorlafenClass aClass = this.mmm.CreateRootClass(aClassName);
+      AlfaClass aClass = this.mmm.CreateRootClass(aClassName);
 
       // The root class is created first, and CopyClass then copies the resource class of the same
       // name onto it; a missing resource class throws after the root class was already created.
@@ -219,7 +219,7 @@ namespace ZendeLin
     public void CopyClass(string aSrcClassName)
     {
       // Looks the class up in the resource metamodel, so resMM must be set before this is called.
-      TorlafenClass aClass = this.resMM.ModelSource.FindClassByName(aSrcClassName);
+      AlfaClass aClass = this.resMM.ModelSource.FindClassByName(aSrcClassName);
       if (aClass == null)
       {
         throw new System.Exception(
@@ -231,7 +231,7 @@ namespace ZendeLin
     }
     public void AddClassParents(string aClassName, string aParents)
     {
-      TorlafenClass aClass = this.ms.FindClassByName(aClassName);
+      AlfaClass aClass = this.ms.FindClassByName(aClassName);
       if (aClass != null)
       {
         this.mmm.AddParents(aClass, aParents);
@@ -245,7 +245,7 @@ namespace ZendeLin
     }
     public void RemoveClassParents(string aClassName, string aParents)
     {
-      TorlafenClass aClass = this.ms.FindClassByName(aClassName);
+      AlfaClass aClass = this.ms.FindClassByName(aClassName);
       if (aClass != null)
       {
         this.mmm.RemoveParents(aClass, aParents);
@@ -260,9 +260,9 @@ namespace ZendeLin
     /// <summary>
     /// No null check here: an unknown class name is passed on to RenameProperty as null.
     /// </summary>
-    public TorlafenClass RenameClassProperty(string aClassName, string oldPropName, string newPropName)
+    public AlfaClass RenameClassProperty(string aClassName, string oldPropName, string newPropName)
     {
-      TorlafenClass aClass = this.ms.FindClassByName(aClassName);
+      AlfaClass aClass = this.ms.FindClassByName(aClassName);
       this.mmm.RenameProperty(aClass, oldPropName, newPropName);
 
       return aClass;
@@ -271,7 +271,7 @@ namespace ZendeLin
                                          string aPropName,
                                          string aTypeInfo)
     {
-      TorlafenClass aClass = this.ms.FindClassByName(aClassName);
+      AlfaClass aClass = this.ms.FindClassByName(aClassName);
       if (aClass == null)
       {
         throw new System.Exception(
@@ -279,7 +279,7 @@ namespace ZendeLin
             " " + aClassName);
       }
 
-      TorlafenProperty aProp = aClass.GetProperty(aPropName);
+      AlfaProperty aProp = aClass.GetProperty(aPropName);
       if (aProp == null)
       {
         throw new System.Exception(
@@ -288,19 +288,19 @@ namespace ZendeLin
       }
       // The property is copied and only its type info is replaced, and it is added as an override,
       // so the original property object is not changed.
-      TorlafenProperty anOvProp = new TorlafenProperty();
+      AlfaProperty anOvProp = new AlfaProperty();
       anOvProp.Set(aProp);
       anOvProp.TypeInfo.Clear();
       // aTypeInfo is a comma-separated list.
       anOvProp.TypeInfo.Set(aTypeInfo, ',');
 
-      TorlafenPropertyArray anOvProps = new TorlafenPropertyArray();
+      AlfaPropertyArray anOvProps = new AlfaPropertyArray();
       anOvProps.Add(anOvProp);
       this.mmm.AddOverrideClassProperties(aClass, anOvProps);
     }
     public void RenameClass(string oldClassName, string newClassName)
     {
-      TorlafenClass aClass = this.ms.FindClassByName(oldClassName);
+      AlfaClass aClass = this.ms.FindClassByName(oldClassName);
       // The name is changed on the class object before the manager is told, so RenameClass sees
       // the new name; an unknown class name throws a NullReferenceException here.
       aClass.Name = newClassName;
@@ -309,7 +309,7 @@ namespace ZendeLin
     }
     public void MakeClassRoot(string aClassName)
     {
-      TorlafenClass aClass = this.ms.FindClassByName(aClassName);
+      AlfaClass aClass = this.ms.FindClassByName(aClassName);
       if (aClass != null)
       {
         this.mmm.MakeClassAsRoot(aClass);
@@ -320,9 +320,9 @@ namespace ZendeLin
             Tr.Translate("Class has not been found."));
       }
     }
-    public TorlafenClass CreateClassProperties(string aClassName, string aPropNames)
+    public AlfaClass CreateClassProperties(string aClassName, string aPropNames)
     {
-      TorlafenClass aClass = this.ms.FindClassByName(aClassName);
+      AlfaClass aClass = this.ms.FindClassByName(aClassName);
       if (aClass == null)
       {
         throw new System.Exception(
@@ -335,9 +335,9 @@ namespace ZendeLin
 
       return aClass;
     }
-    public TorlafenClass AddOverrideClassPropertiesFromResource(string aClassName, string aPropNames)
+    public AlfaClass AddOverrideClassPropertiesFromResource(string aClassName, string aPropNames)
     {
-      TorlafenClass aResClass = this.resMM.ModelSource.FindClassByName(aClassName);
+      AlfaClass aResClass = this.resMM.ModelSource.FindClassByName(aClassName);
       if (aResClass == null)
       {
         throw new System.Exception(
@@ -345,7 +345,7 @@ namespace ZendeLin
             aClassName);
       }
 
-      TorlafenClass aClass = this.ms.FindClassByName(aClassName);
+      AlfaClass aClass = this.ms.FindClassByName(aClassName);
       if (aClass == null)
       {
         throw new System.Exception(
@@ -355,8 +355,8 @@ namespace ZendeLin
 
       // An empty list of names overrides all properties of the resource class; otherwise only the
       // listed ones, for example "A,B" gives two overrides.
-      TorlafenStrArray propNames = new TorlafenStrArray(aPropNames, ',');
-      TorlafenPropertyArray ovProps = new TorlafenPropertyArray(propNames.Count);
+      AlfaStrArray propNames = new AlfaStrArray(aPropNames, ',');
+      AlfaPropertyArray ovProps = new AlfaPropertyArray(propNames.Count);
       if (propNames.Count == 0)
       {
         for (int i = 0; i < aResClass.Properties.Count; i++)
@@ -370,7 +370,7 @@ namespace ZendeLin
         {
           // GetProperty may return null for a name missing in the resource class, and that null is
           // still added to the list.
-          TorlafenProperty aProp = aResClass.GetProperty(propNames[i]);
+          AlfaProperty aProp = aResClass.GetProperty(propNames[i]);
           ovProps.Add(aProp);
         }
       }
@@ -381,7 +381,7 @@ namespace ZendeLin
     }
     public void DeleteClassProperties(string aClassName, string aPropNames)
     {
-      TorlafenClass aClass = this.ms.FindClassByName(aClassName);
+      AlfaClass aClass = this.ms.FindClassByName(aClassName);
       if (aClass != null)
       {
         this.mmm.DeleteClassProperties(aClass, aPropNames);
@@ -392,15 +392,15 @@ namespace ZendeLin
             Tr.Translate("Class has not been found."));
       }
     }
-    public void UpdateClass(TorlafenClass aClass)
+    public void UpdateClass(AlfaClass aClass)
     {
       this.mmm.UpdateClass(aClass);
     }
 
 
-    public TorlafenEnum AddEnum(string enumName)
+    public AlfaEnum AddEnum(string enumName)
     {
-      TorlafenEnum anEnum = new TorlafenEnum(enumName);
+      AlfaEnum anEnum = new AlfaEnum(enumName);
       this.mmm.AddEnum(anEnum);
 
       return anEnum;
@@ -409,7 +409,7 @@ namespace ZendeLin
     {
       this.mmm.DeleteEnum(enumName);
     }
-    public void UpdateEnum(TorlafenEnum anEnum)
+    public void UpdateEnum(AlfaEnum anEnum)
     {
       // Only marks the enums as changed and refreshes the tech info; nothing is saved here.
       this.mmm.EnumChanged = true;
@@ -448,7 +448,7 @@ namespace ZendeLin
 
       // The manifest resource name is built as directory dot file, for example "Res" and "mm.xml"
       // give "Res.mm.xml".
-      TorlafenEmbeddedResources.WriteEmbeddedResource(assembly,
+      AlfaEmbeddedResources.WriteEmbeddedResource(assembly,
                                               resDir + "." + resFile,
                                               tempDir,
                                               resFile);
@@ -460,8 +460,8 @@ namespace ZendeLin
     {
       string tempFile = GetResourceFile(resDir, fullMMFile);
       // Replaces any earlier resource metamodel with one read from the extracted file.
-      TorlafenModelSource anMS = new TorlafenModelSource(true);
-      this.resMM = new TorlafenMetaModel(anMS);
+      AlfaModelSource anMS = new AlfaModelSource(true);
+      this.resMM = new AlfaMetaModel(anMS);
       this.resMM.ReadXml(tempFile);
     }
 
@@ -469,8 +469,8 @@ namespace ZendeLin
     {
       string tempFile = GetResourceFile(assembly, resDir, fullMMFile);
 
-      TorlafenModelSource anMS = new TorlafenModelSource(true);
-      this.resMM = new TorlafenMetaModel(anMS);
+      AlfaModelSource anMS = new AlfaModelSource(true);
+      this.resMM = new AlfaMetaModel(anMS);
       this.resMM.ReadXml(tempFile);
     }
 

@@ -1,41 +1,41 @@
 using QuanoLix;
 using QuanoLix.Utilities;
 using PrideRen;
-using TorlafenCore;
-using TorlafenCore.ADIF;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.Events;
-using TorlafenCore.MD3;
-using TorlafenCore.WorkflowObjects;
+using AlfaCore;
+using AlfaCore.ADIF;
+using AlfaCore.DataWorkbench;
+using AlfaCore.Events;
+using AlfaCore.MD3;
+using AlfaCore.WorkflowObjects;
 using System;
 using System.ComponentModel;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using QuanoLix.Widgets;
-using GlobalFilterParameter = TorlafenCore.GlobalFilterParams.GlobalFilterParameter;
-using TorlafenCore.GlobalFilterParams;
-using TorlafenCore.ResourceBundles;
-using TorlafenCore.Utilities.Data;
-using TorlafenCore.UIThemes.Models;
+using GlobalFilterParameter = AlfaCore.GlobalFilterParams.GlobalFilterParameter;
+using AlfaCore.GlobalFilterParams;
+using AlfaCore.ResourceBundles;
+using AlfaCore.Utilities.Data;
+using AlfaCore.UIThemes.Models;
 
 namespace ZendeLin
 {
-  public partial class TorlafenMMDesignManager
+  public partial class AlfaMMDesignManager
   {
     /// <summary>
     /// Property grid with no user interface, holding only a model source. Getters return null and
     /// setters are ignored. Members that would need a real grid throw NotSupportedException, so
     /// code that navigates or shows the grid fails loudly instead of doing nothing.
     /// </summary>
-    private class DummyPropGrid : ITorlafenPropertyGrid
+    private class DummyPropGrid : IAlfaPropertyGrid
     {
-      private TorlafenModelSource ms;
-      public DummyPropGrid(TorlafenModelSource aMS)
+      private AlfaModelSource ms;
+      public DummyPropGrid(AlfaModelSource aMS)
       {
         ms = aMS;
       }
 
-      void ITorlafenPropertyGrid.SelectMemberTab()
+      void IAlfaPropertyGrid.SelectMemberTab()
       {
         // Tab selection needs a visible grid, which this class never has.
         throw new NotSupportedException();
@@ -48,39 +48,39 @@ namespace ZendeLin
         /// <summary>
         /// Null means no custom editor is offered for the member.
         /// </summary>
-        public object GetMemberEditor(Type editorBaseType, TorlafenMemberDescriptor anOwner)
+        public object GetMemberEditor(Type editorBaseType, AlfaMemberDescriptor anOwner)
 {
   return null;
 }
 
-    public object GetMethodEditor(Type editorBaseType, TorlafenMethodDescriptor anOwner)
+    public object GetMethodEditor(Type editorBaseType, AlfaMethodDescriptor anOwner)
 {
   return null;
 }
 
-        TorlafenMemberDescriptor ITorlafenPropertyGrid.FindMember(string aName)
+        AlfaMemberDescriptor IAlfaPropertyGrid.FindMember(string aName)
 {
   throw new NotSupportedException ();
 }
 
-    TorlafenMethodDescriptor ITorlafenPropertyGrid.FindMethod(string aName)
+    AlfaMethodDescriptor IAlfaPropertyGrid.FindMethod(string aName)
 {
   throw new NotSupportedException ();
 }
 
-        void ITorlafenPropertyGrid.SelectMethodTab()
+        void IAlfaPropertyGrid.SelectMethodTab()
 {
   throw new NotSupportedException();
 }
 
-        void ITorlafenPropertyGrid.SelectItem(PropertyDescriptor pd)
+        void IAlfaPropertyGrid.SelectItem(PropertyDescriptor pd)
 {
   throw new NotSupportedException();
 }
 /// <summary>
 /// The model source passed to the constructor can be replaced later through this property.
 /// </summary>
-public TorlafenModelSource ModelSource
+public AlfaModelSource ModelSource
 {
 	   get
 	   {
@@ -114,7 +114,7 @@ public TorlafenModelSource ModelSource
     /// <summary>
     /// Visibility has no meaning without a window, so both accessors throw.
     /// </summary>
-    bool ITorlafenPropertyGrid.Visible
+    bool IAlfaPropertyGrid.Visible
 {
 	   get
 	   {
@@ -126,7 +126,7 @@ public TorlafenModelSource ModelSource
 		}
 }
 
-    public void SetReadOnlyMode(TorlafenObjPropDescriptor pd)
+    public void SetReadOnlyMode(AlfaObjPropDescriptor pd)
 {
 }
 
@@ -141,9 +141,9 @@ public TorlafenModelSource ModelSource
     /// aWorkspace is null or empty. Only elements whose tag list actually changed get marked, so
     /// running it twice in a row marks nothing the second time.
     /// </summary>
-    private static void SetWorkspace(TorlafenModelSource ms, string aWorkspace = "")
+    private static void SetWorkspace(AlfaModelSource ms, string aWorkspace = "")
     {
-      ms.Classes.ForEach(delegate (TorlafenClass aClass)
+      ms.Classes.ForEach(delegate (AlfaClass aClass)
                          {
                            if(!aClass.IsPrivate)
                            {
@@ -155,7 +155,7 @@ public TorlafenModelSource ModelSource
                              }
                              // A changed non-private property marks its owning class, not the
                              // property, so the class is saved with its properties.
-                             foreach (TorlafenProperty aProperty in aClass.Properties)
+                             foreach (AlfaProperty aProperty in aClass.Properties)
                              {
                                if (!aProperty.IsPrivate && SetWorkspace(aProperty, aWorkspace))
                                {
@@ -165,14 +165,14 @@ public TorlafenModelSource ModelSource
                            }                           
                          });
 
-      ms.EnumManager.Enums.ForEach (delegate (TorlafenEnum anObj)
+      ms.EnumManager.Enums.ForEach (delegate (AlfaEnum anObj)
                                     {
                                     if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
                                     {
                                       anObj.Changed = true;
                                     }
                                   });
-      ms.ClassModelManager.PropertyGroups.ForEach (delegate (TorlafenPropertyGroup anObj)
+      ms.ClassModelManager.PropertyGroups.ForEach (delegate (AlfaPropertyGroup anObj)
                                     {
                                       if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
                                       {
@@ -180,7 +180,7 @@ public TorlafenModelSource ModelSource
                                       }
                                     });
       // Api cultures are tagged without an IsPrivate check, so every culture gets the workspace.
-      ms.MultiCultureManager.ApiCultures.ForEach (delegate (TorlafenApiCulture anObj)
+      ms.MultiCultureManager.ApiCultures.ForEach (delegate (AlfaApiCulture anObj)
                                     {
                                       if (SetWorkspace(anObj, aWorkspace))
                                       {
@@ -194,7 +194,7 @@ public TorlafenModelSource ModelSource
       ms.ExpandManager.ClassModelManager.ClassChanged = true;
       ms.ExpandManager.ClassModelManager.EnumChanged = true;
       ms.ExpandManager.ClassModelManager.PropertyGroupChanged = true;
-      ms.DbExtensionManager.Views.ForEach(delegate(TorlafenDbView anObj)
+      ms.DbExtensionManager.Views.ForEach(delegate(AlfaDbView anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
@@ -203,36 +203,36 @@ public TorlafenModelSource ModelSource
       });
 
 
-      TorlafenViewManager vm = ms.ViewManager;
-      vm.EditViews.ForEach(delegate (TorlafenViewDef anObj)
+      AlfaViewManager vm = ms.ViewManager;
+      vm.EditViews.ForEach(delegate (AlfaViewDef anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
           anObj.Changed = true;
         }
       });
-      vm.CustomEditors.ForEach(delegate (TorlafenViewDef anObj)
+      vm.CustomEditors.ForEach(delegate (AlfaViewDef anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
           anObj.Changed = true;
         }
       });
-      vm.ClassSettingsArray.ForEach(delegate (TorlafenClassSettings anObj)
+      vm.ClassSettingsArray.ForEach(delegate (AlfaClassSettings anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
           anObj.Changed = true;
         }
       });
-      vm.ViewSchemes.ForEach(delegate (TorlafenViewScheme anObj)
+      vm.ViewSchemes.ForEach(delegate (AlfaViewScheme anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
           anObj.Changed = true;
         }
       });
-      vm.Presentations.ForEach(delegate (TorlafenPresentationDef anObj)
+      vm.Presentations.ForEach(delegate (AlfaPresentationDef anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
@@ -241,7 +241,7 @@ public TorlafenModelSource ModelSource
       });
       // An object view is marked when it changes itself or when any of its page entries or their
       // sub-entries change. The entries carry no Changed flag of their own here.
-      vm.ObjectViews.ForEach(delegate (TorlafenObjectViewDef anObj)
+      vm.ObjectViews.ForEach(delegate (AlfaObjectViewDef anObj)
       {
         if (!anObj.IsPrivate())
         {
@@ -249,7 +249,7 @@ public TorlafenModelSource ModelSource
           {
             anObj.Changed = true;
           }
-          anObj.Entries.ForEach(delegate (TorlafenViewEntry page)
+          anObj.Entries.ForEach(delegate (AlfaViewEntry page)
           {
             // Only page entries are walked. A non-page top-level entry and anything below it keep
             // their tags.
@@ -260,7 +260,7 @@ public TorlafenModelSource ModelSource
                 anObj.Changed = true;
               }
               // Only one level below a page is visited; deeper sub-entries are not tagged.
-              page.SubEntries.ForEach(delegate (TorlafenViewEntry item)
+              page.SubEntries.ForEach(delegate (AlfaViewEntry item)
               {
                 if (SetWorkspace(item, aWorkspace))
                 {
@@ -271,63 +271,35 @@ public TorlafenModelSource ModelSource
           });
         }
       });
-      vm.Wizards.ForEach(delegate (TorlafenWizardDef anObj)
+      vm.Wizards.ForEach(delegate (AlfaWizardDef anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
           anObj.Changed = true;
         }
       });
-      vm.TextTemplates.ForEach(delegate (TorlafenTextTemplate anObj)
+      vm.TextTemplates.ForEach(delegate (AlfaTextTemplate anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
           anObj.Changed = true;
         }
       });
-      vm.Monitors.ForEach(delegate (TorlafenStateMonitorDef anObj)
+      vm.Monitors.ForEach(delegate (AlfaStateMonitorDef anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
           anObj.Changed = true;
         }
       });
-      vm.IconGroups.ForEach(delegate (TorlafenIconGroupDef anObj)
+      vm.IconGroups.ForEach(delegate (AlfaIconGroupDef anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
           anObj.Changed = true;
         }
       });
-      vm.Selectors.ForEach(delegate (TorlafenSelectorDef anObj)
-      {
-        if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
-        {
-          anObj.Changed = true;
-        }
-      });
-      vm.VisualizationItems.ForEach(delegate (VisualizationItem anObj)
-      {
-        if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
-        {
-          anObj.Changed = true;
-        }
-      });
-      vm.Widgets.ForEach(delegate (TorlafenWidget anObj)
-      {
-        if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
-        {
-          anObj.Changed = true;
-        }
-      });
-      vm.Conditions.ForEach(delegate (TorlafenConditionDef anObj)
-      {
-        if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
-        {
-          anObj.Changed = true;
-        }
-      });
-      vm.XmlObjects.ForEach(delegate (TorlafenXmlObject anObj)
+      vm.Selectors.ForEach(delegate (AlfaSelectorDef anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
@@ -341,21 +313,49 @@ public TorlafenModelSource ModelSource
           anObj.Changed = true;
         }
       });
-      vm.BusinessFunctions.ForEach(delegate(TorlafenBFunction anObj)
+      vm.Widgets.ForEach(delegate (AlfaWidget anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
           anObj.Changed = true;
         }
       });
-      vm.GuiSchemes.ForEach(delegate(TorlafenGuiScheme anObj)
+      vm.Conditions.ForEach(delegate (AlfaConditionDef anObj)
       {
         if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
         {
           anObj.Changed = true;
         }
       });
-      ms.ReportManager.Reports.ForEach (delegate (TorlafenReport anObj)
+      vm.XmlObjects.ForEach(delegate (AlfaXmlObject anObj)
+      {
+        if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
+        {
+          anObj.Changed = true;
+        }
+      });
+      vm.VisualizationItems.ForEach(delegate (VisualizationItem anObj)
+      {
+        if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
+        {
+          anObj.Changed = true;
+        }
+      });
+      vm.BusinessFunctions.ForEach(delegate(AlfaBFunction anObj)
+      {
+        if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
+        {
+          anObj.Changed = true;
+        }
+      });
+      vm.GuiSchemes.ForEach(delegate(AlfaGuiScheme anObj)
+      {
+        if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
+        {
+          anObj.Changed = true;
+        }
+      });
+      ms.ReportManager.Reports.ForEach (delegate (AlfaReport anObj)
                                         {
                                           if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
                                           {
@@ -363,14 +363,14 @@ public TorlafenModelSource ModelSource
                                           }
                                         });
       // Report folders are tagged without an IsPrivate check.
-      ms.ReportManager.ReportFolders.ForEach (delegate (TorlafenReportFolder anObj)
+      ms.ReportManager.ReportFolders.ForEach (delegate (AlfaReportFolder anObj)
                                               {
                                                 if (SetWorkspace(anObj, aWorkspace))
                                                 {
                                                   anObj.Changed = true;
                                                 }
                                               });
-      ms.PublicationManager.Publications.ForEach (delegate (TorlafenPublicationDef anObj)
+      ms.PublicationManager.Publications.ForEach (delegate (AlfaPublicationDef anObj)
                                                   {
                                                     if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
                                                     {
@@ -391,7 +391,7 @@ public TorlafenModelSource ModelSource
                                                         anObj.Changed = true;
                                                       }
                                                     });
-      ms.WorkflowManager.DesignTimeTemplates.ForEach (delegate (TorlafenWorkflowTemplate anObj)
+      ms.WorkflowManager.DesignTimeTemplates.ForEach (delegate (AlfaWorkflowTemplate anObj)
                                                {
                                                  if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
                                                  {
@@ -405,14 +405,14 @@ public TorlafenModelSource ModelSource
                                                         anObj.Changed = true;
                                                       }
                                                     });
-      ms.DiagramManager.DiagramDefs.ForEach (delegate (TorlafenDiagramDescription anObj)
+      ms.DiagramManager.DiagramDefs.ForEach (delegate (AlfaDiagramDescription anObj)
                                                    {
                                                      if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
                                                      {
                                                        anObj.Changed = true;
                                                      }
                                                    });
-      ms.DiagramManager.CustomItems.ForEach (delegate (TorlafenDiagram anObj)
+      ms.DiagramManager.CustomItems.ForEach (delegate (AlfaDiagram anObj)
                                           {
                                             if (!anObj.IsPrivate() && SetWorkspace(anObj, aWorkspace))
                                             {
@@ -458,7 +458,7 @@ public TorlafenModelSource ModelSource
       });
 
       /*profiles*/		
-      foreach(TorlafenUserProfile ap in ms.UserManager.Profiles)
+      foreach(AlfaUserProfile ap in ms.UserManager.Profiles)
       {
         if(SetWorkspace(ap, aWorkspace))
         {

@@ -1,11 +1,11 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
-    public partial class TorlafenMMDesignManager
+    public partial class AlfaMMDesignManager
     {
         /// <summary>
         /// Merges one external object into the target list; returns true only when the target
@@ -16,7 +16,7 @@ namespace ZendeLin
         {
             if (trgDef == null)
             {
-                if (TorlafenDesignLightInfoUtiliies.IsPublic(srcDef))
+                if (AlfaDesignLightInfoUtiliies.IsPublic(srcDef))
                 {
                     trgArray.Add(srcDef);
                     return true;
@@ -27,11 +27,11 @@ namespace ZendeLin
             var cs = ms.SourceManager.MultipleConfigManager.FindConfigSet(srcDef);
             switch (trgDef.Accessibility)
             {
-                case TorlafenAccessibility.Local:
+                case AlfaAccessibility.Local:
                 // Any other accessibility leaves the target untouched and returns false.
-                case TorlafenAccessibility.External:
+                case AlfaAccessibility.External:
                     {
-                        if (TorlafenDesignLightInfoUtiliies.IsPublic(srcDef))
+                        if (AlfaDesignLightInfoUtiliies.IsPublic(srcDef))
                         {
                             XmlSerializableUtils.CopyTo(srcDef, trgDef);
                             // Changed and the tech info are updated only after the copy, so the

@@ -4,13 +4,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using QuanoLix.Widgets;
 
 namespace ZendeLin
 {
-	public partial class TorlafenMMDesignManager
+	public partial class AlfaMMDesignManager
 	{
         /// <summary>
         /// Merges every UI definition kind from the incoming model aSourceMS into this model (ms).
@@ -19,51 +19,51 @@ namespace ZendeLin
         /// for deletion in updateInfo are removed at the end. bSystem widens what may be merged and
         /// deleted.
         /// </summary>
-        private void MergeConfigViewModel(TorlafenModelSource aSourceMS, bool bSystem, TorlafenMMUpdateInfo.ConfigEnvironment cnfgEnv, TorlafenMMUpdateObjectInfoArray updateInfo = null)
+        private void MergeConfigViewModel(AlfaModelSource aSourceMS, bool bSystem, AlfaMMUpdateInfo.ConfigEnvironment cnfgEnv, AlfaMMUpdateObjectInfoArray updateInfo = null)
         {
             // The names run against the data flow: vmdSource is this model's own view manager and
             // receives every change, while vmdTarget holds the incoming definitions being read.
-            TorlafenViewManager vmdSource = ms.ViewManager;
-            TorlafenViewManager vmdTarget = aSourceMS.ViewManager;
+            AlfaViewManager vmdSource = ms.ViewManager;
+            AlfaViewManager vmdTarget = aSourceMS.ViewManager;
 
             //classes views
-            TorlafenMMObjectChangesInfoArray objArr = new TorlafenMMObjectChangesInfoArray();
+            AlfaMMObjectChangesInfoArray objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.Views.Count; i++)
             {
-                TorlafenViewDef viewDef = vmdTarget.Views[i];
-                TorlafenViewDef sourceViewDef = vmdSource.Views.FindByName(viewDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(viewDef, sourceViewDef, viewDef.Name);
+                AlfaViewDef viewDef = vmdTarget.Views[i];
+                AlfaViewDef sourceViewDef = vmdSource.Views.FindByName(viewDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(viewDef, sourceViewDef, viewDef.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.Views, bSystem, cnfgEnv);
             }
 
             //class Instance Editors
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.EditViews.Count; i++)
             {
-                TorlafenViewDef viewDef = vmdTarget.EditViews[i];
-                TorlafenViewDef sourceViewDef = vmdSource.EditViews.FindByName(viewDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(viewDef, sourceViewDef, viewDef.Name);
+                AlfaViewDef viewDef = vmdTarget.EditViews[i];
+                AlfaViewDef sourceViewDef = vmdSource.EditViews.FindByName(viewDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(viewDef, sourceViewDef, viewDef.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.EditViews, bSystem, cnfgEnv);
             }
 
             //CustomEditors        
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.CustomEditors.Count; i++)
             {
-                TorlafenViewDef viewDef = vmdTarget.CustomEditors[i];
-                TorlafenViewDef sourceViewDef = vmdSource.CustomEditors.FindByName(viewDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(viewDef, sourceViewDef, viewDef.Name);
-                TorlafenClass classDef = ms.FindClassByName(viewDef.ClassName);
+                AlfaViewDef viewDef = vmdTarget.CustomEditors[i];
+                AlfaViewDef sourceViewDef = vmdSource.CustomEditors.FindByName(viewDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(viewDef, sourceViewDef, viewDef.Name);
+                AlfaClass classDef = ms.FindClassByName(viewDef.ClassName);
                 // A custom editor is merged only when its class exists in this model and is not
                 // private. Otherwise an error is recorded and the editor is not touched.
                 if (classDef == null)
                 {
-                    changesInfo.State = TorlafenMMObjectChangesInfo.States.Error;
+                    changesInfo.State = AlfaMMObjectChangesInfo.States.Error;
                     changesInfo.Comment = String.Format(Tr.Translate("The standard class {0} does not exist."), viewDef.ClassName);
                 }
                 else if (classDef.IsPrivate)
                 {
-                    changesInfo.State = TorlafenMMObjectChangesInfo.States.Error;
+                    changesInfo.State = AlfaMMObjectChangesInfo.States.Error;
                     changesInfo.Comment = String.Format(Tr.Translate("The standard class {0} is private."), viewDef.ClassName);
                 }
                 else
@@ -75,25 +75,25 @@ namespace ZendeLin
             }
 
             // Presentations
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.Presentations.Count; i++)
             {
-                TorlafenPresentationDef presDef = vmdTarget.Presentations[i];
-                TorlafenPresentationDef sourcePresDef = vmdSource.Presentations.FindByName(presDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(presDef, sourcePresDef, presDef.Name);
+                AlfaPresentationDef presDef = vmdTarget.Presentations[i];
+                AlfaPresentationDef sourcePresDef = vmdSource.Presentations.FindByName(presDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(presDef, sourcePresDef, presDef.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.Presentations, bSystem, cnfgEnv);
                 
                 // Uses the presentation found before the merge, so it applies only when the item
                 // already existed and both sides are protected.
                 if (sourcePresDef != null && presDef != null && sourcePresDef.IsProtected && presDef.IsProtected)
                 {
-                    TorlafenButtonArray newButtons = presDef.GetAllButtons();
-                    TorlafenButtonArray sourceButtons = sourcePresDef.GetAllButtons();
-                    foreach (TorlafenButton cnfgBtn in newButtons)
+                    AlfaButtonArray newButtons = presDef.GetAllButtons();
+                    AlfaButtonArray sourceButtons = sourcePresDef.GetAllButtons();
+                    foreach (AlfaButton cnfgBtn in newButtons)
                     {
                         // Buttons are matched by name. Access is copied only onto buttons that
                         // already exist, and incoming buttons with no match are ignored.
-                        TorlafenButton newBtn = sourceButtons.Find(delegate(TorlafenButton b) { return b.Name == cnfgBtn.Name; });
+                        AlfaButton newBtn = sourceButtons.Find(delegate(AlfaButton b) { return b.Name == cnfgBtn.Name; });
                         if (newBtn != null)
                         {
                             newBtn.Access = cnfgBtn.Access;
@@ -105,12 +105,12 @@ namespace ZendeLin
             // Applications
             if (bSystem)
             {
-                objArr = new TorlafenMMObjectChangesInfoArray();
+                objArr = new AlfaMMObjectChangesInfoArray();
                 for (int i = 0; i < vmdTarget.Applications.Count; i++)
                 {
-                    TorlafenAppDef appDef = vmdTarget.Applications[i];
-                    TorlafenAppDef sourceAppDef = vmdSource.Applications.FindByName(appDef.Name);
-                    TorlafenMMObjectChangesInfo changesInfo = objArr.Add(appDef, sourceAppDef, appDef.Name);
+                    AlfaAppDef appDef = vmdTarget.Applications[i];
+                    AlfaAppDef sourceAppDef = vmdSource.Applications.FindByName(appDef.Name);
+                    AlfaMMObjectChangesInfo changesInfo = objArr.Add(appDef, sourceAppDef, appDef.Name);
                     this.MergeConfigViewObject(changesInfo, vmdSource.Applications, bSystem, cnfgEnv);
                 }
             }
@@ -118,30 +118,30 @@ namespace ZendeLin
             // Explorers
             if (bSystem)
             {
-                objArr = new TorlafenMMObjectChangesInfoArray();
+                objArr = new AlfaMMObjectChangesInfoArray();
                 for (int i = 0; i < vmdTarget.Explorers.Count; i++)
                 {
-                    TorlafenExplorerDef explDef = vmdTarget.Explorers[i];
-                    TorlafenExplorerDef sourceExplDef = vmdSource.Explorers.FindByName(explDef.Name);
-                    TorlafenMMObjectChangesInfo changesInfo = objArr.Add(explDef, sourceExplDef, explDef.Name);
+                    AlfaExplorerDef explDef = vmdTarget.Explorers[i];
+                    AlfaExplorerDef sourceExplDef = vmdSource.Explorers.FindByName(explDef.Name);
+                    AlfaMMObjectChangesInfo changesInfo = objArr.Add(explDef, sourceExplDef, explDef.Name);
                     this.MergeConfigViewObject(changesInfo, vmdSource.Explorers, bSystem, cnfgEnv);
                 }
             }
 
             // Monitors
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.Monitors.Count; i++)
             {
-                TorlafenStateMonitorDef monDef = vmdTarget.Monitors[i];
-                TorlafenStateMonitorDef sourceMonDef = vmdSource.Monitors.FindByName(monDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(monDef, sourceMonDef, monDef.Name);
+                AlfaStateMonitorDef monDef = vmdTarget.Monitors[i];
+                AlfaStateMonitorDef sourceMonDef = vmdSource.Monitors.FindByName(monDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(monDef, sourceMonDef, monDef.Name);
 
-                TorlafenClass classDef = ms.FindClassByName(monDef.ClassName);
+                AlfaClass classDef = ms.FindClassByName(monDef.ClassName);
                 // Monitors need their class to exist before they are merged. Whether the class is
                 // private is not checked here.
                 if (classDef == null)
                 {
-                    changesInfo.State = TorlafenMMObjectChangesInfo.States.Error;
+                    changesInfo.State = AlfaMMObjectChangesInfo.States.Error;
                     changesInfo.Comment = String.Format(Tr.Translate("The standard class {0} does not exist."), monDef.ClassName);
                 }
                 else
@@ -150,28 +150,28 @@ namespace ZendeLin
                     // The monitor is read back from changesInfo after the merge, because the
                     // protection check and the item lookup must use the object the merge left in
                     // place rather than the earlier lookup.
-                    sourceMonDef = (TorlafenStateMonitorDef)changesInfo.RightObject;
+                    sourceMonDef = (AlfaStateMonitorDef)changesInfo.RightObject;
                     if (sourceMonDef != null && sourceMonDef.IsProtected)
                     {
                         for (int j = 0; j < monDef.Items.Count; j++)
                         {
-                            TorlafenStateMonitorItemDef cnfgItem = monDef.Items[j];
+                            AlfaStateMonitorItemDef cnfgItem = monDef.Items[j];
                             // Only items of a protected monitor that are marked Full in the
                             // incoming model are checked. This only records results; it does not
                             // copy the items.
-                            if (cnfgItem.Accessibility == TorlafenAccessibility.Full)
+                            if (cnfgItem.Accessibility == AlfaAccessibility.Full)
                             {
-                                TorlafenStateMonitorItemDef oldItem = sourceMonDef.Items.FindByName(cnfgItem.Name);
-                                TorlafenMMObjectChangesInfo changesInfoItem = TorlafenMMObjectChangesInfo.Create(cnfgItem, oldItem);
+                                AlfaStateMonitorItemDef oldItem = sourceMonDef.Items.FindByName(cnfgItem.Name);
+                                AlfaMMObjectChangesInfo changesInfoItem = AlfaMMObjectChangesInfo.Create(cnfgItem, oldItem);
                                 // A missing item, or an item with no access, is an error. Only an
                                 // existing Full item has its attributes compared, and any other
                                 // accessibility is an error as well.
-                                if (oldItem == null || oldItem.Accessibility == TorlafenAccessibility.None)
-                                    changesInfoItem.State = TorlafenMMObjectChangesInfo.States.Error;
-                                else if (oldItem.Accessibility == TorlafenAccessibility.Full)
+                                if (oldItem == null || oldItem.Accessibility == AlfaAccessibility.None)
+                                    changesInfoItem.State = AlfaMMObjectChangesInfo.States.Error;
+                                else if (oldItem.Accessibility == AlfaAccessibility.Full)
                                     this.CompareMMObjectAttributes(changesInfoItem, true);
                                 else
-                                    changesInfoItem.State = TorlafenMMObjectChangesInfo.States.Error;
+                                    changesInfoItem.State = AlfaMMObjectChangesInfo.States.Error;
                                 changesInfo.AddDiffMember(changesInfoItem);
                             }
                         }
@@ -180,12 +180,12 @@ namespace ZendeLin
 			}
 
             // Xml Objects
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.XmlObjects.Count; i++)
             {
-                TorlafenXmlObject definition = vmdTarget.XmlObjects[i];
-                TorlafenXmlObject sourceDefinition = vmdSource.XmlObjects.FindByName(definition.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(definition, sourceDefinition, definition.Name);
+                AlfaXmlObject definition = vmdTarget.XmlObjects[i];
+                AlfaXmlObject sourceDefinition = vmdSource.XmlObjects.FindByName(definition.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(definition, sourceDefinition, definition.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.XmlObjects, bSystem, cnfgEnv);
                 // Tags of a protected XML object are replaced wholesale, and only in system mode.
                 if (sourceDefinition != null && sourceDefinition.IsProtected && bSystem)
@@ -196,64 +196,64 @@ namespace ZendeLin
             }
 
             // Selectors
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.Selectors.Count; i++)
             {
-                TorlafenSelectorDef selDef = vmdTarget.Selectors[i];
-                TorlafenSelectorDef sourceSelDef = vmdSource.Selectors.FindByName(selDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(selDef, sourceSelDef, selDef.Name);
+                AlfaSelectorDef selDef = vmdTarget.Selectors[i];
+                AlfaSelectorDef sourceSelDef = vmdSource.Selectors.FindByName(selDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(selDef, sourceSelDef, selDef.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.Selectors, bSystem, cnfgEnv);
             }
 
             // Text Templates
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.TextTemplates.Count; i++)
             {
-                TorlafenTextTemplate definition = vmdTarget.TextTemplates[i];
+                AlfaTextTemplate definition = vmdTarget.TextTemplates[i];
                 // Private templates are skipped entirely and get no entry in the change list.
                 if (definition.IsPrivate)
                     continue;
-                TorlafenTextTemplate sourceDefinition = vmdSource.TextTemplates.FindByName(definition.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(definition, sourceDefinition, definition.Name);
+                AlfaTextTemplate sourceDefinition = vmdSource.TextTemplates.FindByName(definition.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(definition, sourceDefinition, definition.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.TextTemplates, bSystem, cnfgEnv);
-                sourceDefinition = (TorlafenTextTemplate)changesInfo.RightObject;
+                sourceDefinition = (AlfaTextTemplate)changesInfo.RightObject;
                 if (sourceDefinition != null && sourceDefinition.IsProtected)
                 {
                     for (int j = 0; j < definition.LocaleTexts.Count; j++)
                     {
-                        TorlafenLocaleTextTemplate localeText = definition.LocaleTexts[j];
+                        AlfaLocaleTextTemplate localeText = definition.LocaleTexts[j];
                         // Only AppendOnly locale texts of a protected template are processed.
                         // Texts with any other accessibility are left as the merge produced them.
-                        if (localeText.Accessibility == TorlafenAccessibility.AppendOnly)
+                        if (localeText.Accessibility == AlfaAccessibility.AppendOnly)
                         {
-                            TorlafenLocaleTextTemplate oldLocaleText = sourceDefinition.LocaleTexts.FindByName(localeText.Name);
-                            TorlafenMMObjectChangesInfo changesInfoLt = TorlafenMMObjectChangesInfo.Create(localeText, oldLocaleText);
+                            AlfaLocaleTextTemplate oldLocaleText = sourceDefinition.LocaleTexts.FindByName(localeText.Name);
+                            AlfaMMObjectChangesInfo changesInfoLt = AlfaMMObjectChangesInfo.Create(localeText, oldLocaleText);
                             // A locale text missing from the current template is appended and
                             // reported as LeftOnly.
                             if (oldLocaleText == null)
                             {
                                 sourceDefinition.LocaleTexts.Add(localeText);
-                                changesInfoLt.State = TorlafenMMObjectChangesInfo.States.LeftOnly;
+                                changesInfoLt.State = AlfaMMObjectChangesInfo.States.LeftOnly;
                             }
-                            else if (oldLocaleText.Accessibility == TorlafenAccessibility.None)
+                            else if (oldLocaleText.Accessibility == AlfaAccessibility.None)
                             {
                                 // An existing text with no access marks the whole template as
                                 // Error, not just this locale text entry.
-                                changesInfo.State = TorlafenMMObjectChangesInfo.States.Error;
+                                changesInfo.State = AlfaMMObjectChangesInfo.States.Error;
                             }
-							else if (oldLocaleText.Accessibility == TorlafenAccessibility.AppendOnly)
+							else if (oldLocaleText.Accessibility == AlfaAccessibility.AppendOnly)
                             {
                                 // An existing AppendOnly text is replaced by the incoming one, and
                                 // the entry is reported as Different.
                                 sourceDefinition.LocaleTexts.Remove(oldLocaleText);
                                 sourceDefinition.LocaleTexts.Add(localeText);
-                                changesInfoLt.State = TorlafenMMObjectChangesInfo.States.Different;
+                                changesInfoLt.State = AlfaMMObjectChangesInfo.States.Different;
                             }
                             else
                             {
                                 // Any other existing accessibility is reported as an error, and
                                 // the text is not changed.
-                                changesInfoLt.State = TorlafenMMObjectChangesInfo.States.Error;
+                                changesInfoLt.State = AlfaMMObjectChangesInfo.States.Error;
                             }
                             changesInfo.AddDiffMember(changesInfoLt);
                         }
@@ -262,46 +262,46 @@ namespace ZendeLin
             }
 
             // IconGroups
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.IconGroups.Count; i++)
             {
-                TorlafenIconGroupDef iconGroupDef = vmdTarget.IconGroups[i];
-                TorlafenIconGroupDef sourceIconGroupDef = vmdSource.IconGroups.FindByName(iconGroupDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(iconGroupDef, sourceIconGroupDef, iconGroupDef.Name);
+                AlfaIconGroupDef iconGroupDef = vmdTarget.IconGroups[i];
+                AlfaIconGroupDef sourceIconGroupDef = vmdSource.IconGroups.FindByName(iconGroupDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(iconGroupDef, sourceIconGroupDef, iconGroupDef.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.IconGroups, bSystem, cnfgEnv);
             }
             
 
             // Wizards
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.Wizards.Count; i++)
             {
-                TorlafenWizardDef wizDef = vmdTarget.Wizards[i];
-                TorlafenWizardDef sourceWizDef = vmdSource.Wizards.FindByName(wizDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(wizDef, sourceWizDef, wizDef.Name);
+                AlfaWizardDef wizDef = vmdTarget.Wizards[i];
+                AlfaWizardDef sourceWizDef = vmdSource.Wizards.FindByName(wizDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(wizDef, sourceWizDef, wizDef.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.Wizards, bSystem, cnfgEnv);
             }
 
 
 
             // Solution Managers
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.SolutionManagers.Count; i++)
             {
-                TorlafenSolutionManagerDef wizDef = vmdTarget.SolutionManagers[i];
+                AlfaSolutionManagerDef wizDef = vmdTarget.SolutionManagers[i];
                 // Solution managers are looked up with Find rather than FindByName.
-                TorlafenSolutionManagerDef sourceSolMngDef = vmdSource.SolutionManagers.Find(wizDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(wizDef, sourceSolMngDef, wizDef.Name);
+                AlfaSolutionManagerDef sourceSolMngDef = vmdSource.SolutionManagers.Find(wizDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(wizDef, sourceSolMngDef, wizDef.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.SolutionManagers, bSystem, cnfgEnv);
             }
 
             // Class Settings
 
             Hashtable htClassSettings = new Hashtable();
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.ClassSettingsArray.Count; i++)
             {
-                TorlafenClassSettings classSettings = vmdTarget.ClassSettingsArray[i];
+                AlfaClassSettings classSettings = vmdTarget.ClassSettingsArray[i];
                 string key = classSettings.ClassName + ":" + classSettings.Stereotype;
                 // Only the first default settings object per class and stereotype is kept. For
                 // example, a second default with key "Order:Doc" is ignored. The key is built by
@@ -310,8 +310,8 @@ namespace ZendeLin
                 {
                     htClassSettings[key] = classSettings;
                 }
-                TorlafenClassSettings sourceClassSettings = vmdSource.ClassSettingsArray.FindByName(classSettings.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(classSettings, sourceClassSettings, classSettings.Name);
+                AlfaClassSettings sourceClassSettings = vmdSource.ClassSettingsArray.FindByName(classSettings.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(classSettings, sourceClassSettings, classSettings.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.ClassSettingsArray, bSystem, cnfgEnv);
             }
             // Default settings are rescanned only after all class settings have been merged, so
@@ -319,10 +319,10 @@ namespace ZendeLin
             ArrayList arr = new ArrayList(htClassSettings.Values);
             for (int i = 0; i < arr.Count; i++)
             {
-                TorlafenClassSettings srcClassSettings = (TorlafenClassSettings)arr[i];
+                AlfaClassSettings srcClassSettings = (AlfaClassSettings)arr[i];
                 // Fetches the merged object from this model again and rescans it only if it is
                 // still marked as default there.
-                TorlafenClassSettings newClassSettings = vmdSource.GetClassSettings(srcClassSettings.ClassNameAndStereotype, srcClassSettings.Name);
+                AlfaClassSettings newClassSettings = vmdSource.GetClassSettings(srcClassSettings.ClassNameAndStereotype, srcClassSettings.Name);
                 if (newClassSettings != null && newClassSettings.IsDefault)
                 {
                     RescanDefaultClassSettings(vmdSource, newClassSettings);
@@ -330,16 +330,16 @@ namespace ZendeLin
             }
 
             // ViewSchemes
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.ViewSchemes.Count; i++)
             {
-                TorlafenViewScheme viewDef = vmdTarget.ViewSchemes[i];
-                TorlafenViewScheme sourceViewDef = vmdSource.ViewSchemes.FindByName(viewDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(viewDef, sourceViewDef, viewDef.Name);
+                AlfaViewScheme viewDef = vmdTarget.ViewSchemes[i];
+                AlfaViewScheme sourceViewDef = vmdSource.ViewSchemes.FindByName(viewDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(viewDef, sourceViewDef, viewDef.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.ViewSchemes, bSystem, cnfgEnv);
                 // The scheme is read back from changesInfo after the merge, so the protection
                 // check uses whatever object the merge left in place.
-                sourceViewDef = (TorlafenViewScheme)changesInfo.RightObject;
+                sourceViewDef = (AlfaViewScheme)changesInfo.RightObject;
                 if (sourceViewDef != null && sourceViewDef.IsProtected)
                 {
                     // For a protected scheme only the per-instance configurations are taken over
@@ -348,20 +348,20 @@ namespace ZendeLin
                     sourceViewDef.POConfigurations = viewDef.POConfigurations;
                 }
             }
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.ObjectViews.Count; i++)
             {
-                TorlafenObjectViewDef objViewDef = vmdTarget.ObjectViews[i];
-                TorlafenObjectViewDef sourceObjViewDef = vmdSource.ObjectViews.FindByName(objViewDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(objViewDef, sourceObjViewDef, objViewDef.Name);
+                AlfaObjectViewDef objViewDef = vmdTarget.ObjectViews[i];
+                AlfaObjectViewDef sourceObjViewDef = vmdSource.ObjectViews.FindByName(objViewDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(objViewDef, sourceObjViewDef, objViewDef.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.ObjectViews, bSystem, cnfgEnv);
-                sourceObjViewDef = (TorlafenObjectViewDef)changesInfo.RightObject;
+                sourceObjViewDef = (AlfaObjectViewDef)changesInfo.RightObject;
                 // A protected object view has its entries and cockpits replaced wholesale by the
                 // incoming ones. The item is always reported as Different, even when nothing
                 // changed.
                 if (sourceObjViewDef != null && sourceObjViewDef.IsProtected)
                 {
-                    changesInfo.State = TorlafenMMObjectChangesInfo.States.Different;
+                    changesInfo.State = AlfaMMObjectChangesInfo.States.Different;
                     // Registers the change before the lists are modified.
                     vmdSource.ChangeObject(sourceObjViewDef);
                     sourceObjViewDef.Entries.Clear();
@@ -373,25 +373,25 @@ namespace ZendeLin
 
 
             // WorkSpaces
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.WorkSpaces.Count; i++)
             {
-                TorlafenWorkSpaceDef workDef = vmdTarget.WorkSpaces[i];
-                TorlafenWorkSpaceDef sourceWorkDef = vmdSource.WorkSpaces.FindByName(workDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(workDef, sourceWorkDef, workDef.Name);
+                AlfaWorkSpaceDef workDef = vmdTarget.WorkSpaces[i];
+                AlfaWorkSpaceDef sourceWorkDef = vmdSource.WorkSpaces.FindByName(workDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(workDef, sourceWorkDef, workDef.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.WorkSpaces, bSystem, cnfgEnv);
             }
 
             // BusinessFunctions
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.BusinessFunctions.Count; i++)
             {
-                TorlafenBFunction fDef = vmdTarget.BusinessFunctions[i];
-                TorlafenBFunction sourceFDef = vmdSource.BusinessFunctions.FindByName(fDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(fDef, sourceFDef, fDef.Name);
+                AlfaBFunction fDef = vmdTarget.BusinessFunctions[i];
+                AlfaBFunction sourceFDef = vmdSource.BusinessFunctions.FindByName(fDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(fDef, sourceFDef, fDef.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.BusinessFunctions, bSystem, cnfgEnv);
             }
-            TorlafenDataSetConfigManager dsCnfgManager = new TorlafenDataSetConfigManager(ms.Context);
+            AlfaDataSetConfigManager dsCnfgManager = new AlfaDataSetConfigManager(ms.Context);
             // This loop walks every view scheme in this model, not only the incoming ones. A
             // scheme still holding POConfigurations, including those just copied in for protected
             // schemes, has each instance configuration written to the data set configuration
@@ -399,7 +399,7 @@ namespace ZendeLin
             // and are not written again next time.
             for (int i = 0; i < ms.ViewManager.ViewSchemes.Count; i++)
             {
-                TorlafenViewScheme definition = ms.ViewManager.ViewSchemes[i];
+                AlfaViewScheme definition = ms.ViewManager.ViewSchemes[i];
                 if (definition.POConfigurations != null)
                 {
                     for (int j = 0; j < definition.POConfigurations.Count; j++)
@@ -419,23 +419,23 @@ namespace ZendeLin
                 }
             }
 
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.VisualizationItems.Count; i++)
             {
                 VisualizationItem item = vmdTarget.VisualizationItems[i];
                 // Visualization items are looked up through the indexer by name.
                 VisualizationItem sourceItem = vmdSource.VisualizationItems[item.Name];
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(item, sourceItem, item.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(item, sourceItem, item.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.VisualizationItems, bSystem, cnfgEnv);
             }
 
             // GuiSchemes
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.GuiSchemes.Count; i++)
             {
-                TorlafenGuiScheme definition = vmdTarget.GuiSchemes[i];
-                TorlafenGuiScheme sourceDefinition = vmdSource.GuiSchemes.FindByName(definition.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(definition, sourceDefinition, definition.Name);
+                AlfaGuiScheme definition = vmdTarget.GuiSchemes[i];
+                AlfaGuiScheme sourceDefinition = vmdSource.GuiSchemes.FindByName(definition.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(definition, sourceDefinition, definition.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.GuiSchemes, bSystem, cnfgEnv);
                 if (sourceDefinition != null && sourceDefinition.IsProtected && definition != null)
                 {
@@ -451,7 +451,7 @@ namespace ZendeLin
                         // logo stays disposed.
                         try
                         {
-                            string fn = TorlafenRunTimeEnv.GetTmpPhysFileName(definition.CustomLogoFile);
+                            string fn = AlfaRunTimeEnv.GetTmpPhysFileName(definition.CustomLogoFile);
                             definition.CustomLogo.Save(fn);
                             sourceDefinition.AddCustomLogoImage(fn);
                         }
@@ -463,37 +463,37 @@ namespace ZendeLin
             }
 
             // Widgets
-            objArr = new TorlafenMMObjectChangesInfoArray();
-            foreach (TorlafenWidget item in vmdTarget.Widgets)
+            objArr = new AlfaMMObjectChangesInfoArray();
+            foreach (AlfaWidget item in vmdTarget.Widgets)
             {
-                TorlafenWidget sourceItem = vmdSource.Widgets.FindByName(item.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(item, sourceItem, item.Name);
+                AlfaWidget sourceItem = vmdSource.Widgets.FindByName(item.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(item, sourceItem, item.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.Widgets, bSystem, cnfgEnv);
             }
 
             // Conditions
-            objArr = new TorlafenMMObjectChangesInfoArray();
-            foreach (TorlafenConditionDef item in vmdTarget.Conditions)
+            objArr = new AlfaMMObjectChangesInfoArray();
+            foreach (AlfaConditionDef item in vmdTarget.Conditions)
             {
-                TorlafenConditionDef sourceItem = vmdSource.Conditions.FindByName(item.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(item, sourceItem, item.Name);
+                AlfaConditionDef sourceItem = vmdSource.Conditions.FindByName(item.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(item, sourceItem, item.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.Conditions, bSystem, cnfgEnv);
             }
 
             // GuidedDataViews
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             for (int i = 0; i < vmdTarget.GuidedDataViews.Count; i++)
             {
                 GuidedDataViewDef viewDef = vmdTarget.GuidedDataViews[i];
                 GuidedDataViewDef sourceViewDef = vmdSource.GuidedDataViews.FindByName(viewDef.Name);
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(viewDef, sourceViewDef, viewDef.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(viewDef, sourceViewDef, viewDef.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.GuidedDataViews, bSystem, cnfgEnv);
                 sourceViewDef = (GuidedDataViewDef)changesInfo.RightObject;
                 // A protected guided data view has its entries replaced wholesale by the incoming
                 // ones, and the item is always reported as Different.
                 if (sourceViewDef != null && sourceViewDef.IsProtected)
                 {
-                    changesInfo.State = TorlafenMMObjectChangesInfo.States.Different;
+                    changesInfo.State = AlfaMMObjectChangesInfo.States.Different;
                     vmdSource.ChangeObject(sourceViewDef);
                     sourceViewDef.Entries.Clear();
                     sourceViewDef.Entries.AddRange(viewDef.Entries);
@@ -503,25 +503,25 @@ namespace ZendeLin
 
 
             // CategorizedVisualItems
-            objArr = new TorlafenMMObjectChangesInfoArray();
+            objArr = new AlfaMMObjectChangesInfoArray();
             foreach (CategorizedVisualItem item in vmdTarget.CategorizedVisualItems)
             {
                 // Categorized items are looked up through the indexer by name.
                 CategorizedVisualItem sourceItem = vmdSource.CategorizedVisualItems[item.Name];
-                TorlafenMMObjectChangesInfo changesInfo = objArr.Add(item, sourceItem, item.Name);
+                AlfaMMObjectChangesInfo changesInfo = objArr.Add(item, sourceItem, item.Name);
                 this.MergeConfigViewObject(changesInfo, vmdSource.CategorizedVisualItems, bSystem, cnfgEnv);
             }
 
             // Remove objects
             if (updateInfo != null)
             {
-                TorlafenMMUpdateObjectInfo[] objs = updateInfo.GetInfos();
-                foreach (TorlafenMMUpdateObjectInfo info in objs)
+                AlfaMMUpdateObjectInfo[] objs = updateInfo.GetInfos();
+                foreach (AlfaMMUpdateObjectInfo info in objs)
                 {
-                    TorlafenObjectDef def = null;
+                    AlfaObjectDef def = null;
                     // Only entries in Delete mode are handled. A type string not listed below
                     // leaves def null, and the entry is skipped.
-                    if (info.Mode == TorlafenMMUpdateObjectInfo.Modes.Delete)
+                    if (info.Mode == AlfaMMUpdateObjectInfo.Modes.Delete)
                     {
                         switch (info.Type)
                         {
@@ -625,13 +625,13 @@ namespace ZendeLin
                         {
                             // Outside system mode only objects that IsPublic accepts may be
                             // deleted.
-                            if (bSystem || TorlafenDesignLightInfoUtiliies.IsPublic(def))
+                            if (bSystem || AlfaDesignLightInfoUtiliies.IsPublic(def))
                             {
                                 // ms.ViewManager is the same manager as vmdSource, so the object
                                 // is removed from this model. The deletion is logged after the
                                 // removal.
                                 ms.ViewManager.RemoveObject(def);
-                                TorlafenMMChangesTracker.LogObjectDeleted(def);
+                                AlfaMMChangesTracker.LogObjectDeleted(def);
                             }
                         }
                     }

@@ -1,20 +1,20 @@
 using QuanoLix;
 using QuanoLixPresentation;
-using TorlafenCore;
-using TorlafenCore.Events;
+using AlfaCore;
+using AlfaCore.Events;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static QuanoLix.TorlafenDbConstants;
+using static QuanoLix.AlfaDbConstants;
 
 namespace ZendeLin
 {
-    public partial class TorlafenMMDesignManager
+    public partial class AlfaMMDesignManager
     {
-        public void MergeAEMFEventTemplates(AEMF_EventTemplateArray srcArray, bool bReplace, bool bSystem, TorlafenMMUpdateObjectInfoArray updateInfo = null)
+        public void MergeAEMFEventTemplates(AEMF_EventTemplateArray srcArray, bool bReplace, bool bSystem, AlfaMMUpdateObjectInfoArray updateInfo = null)
         {
             AEMF_EventTemplateArray trgArray = ms.EventManager.EventTemplates;
-            TorlafenMMObjectChangesInfoArray objInfoArray = new TorlafenMMObjectChangesInfoArray();
+            AlfaMMObjectChangesInfoArray objInfoArray = new AlfaMMObjectChangesInfoArray();
             //1. for each object in scrArray
 
             for (int i = 0; i < srcArray.Count; i++)
@@ -22,12 +22,12 @@ namespace ZendeLin
                 AEMF_EventTemplate srcObj = srcArray[i];
                 AEMF_EventTemplate trgObj = trgArray[srcObj.Name];
 
-                TorlafenMMObjectChangesInfo objInfo = objInfoArray.Add(srcObj, trgObj, srcObj.Name);
+                AlfaMMObjectChangesInfo objInfo = objInfoArray.Add(srcObj, trgObj, srcObj.Name);
                 // An absent template is only created when the update is a system one or the source
                 // template is itself System. Any other insert is marked Error and left out.
                 if (trgObj == null)//in Torlafen-Config nu exista template-ul
                 {
-                    if (bSystem || srcObj.Accessibility == TorlafenAccessibility.System)
+                    if (bSystem || srcObj.Accessibility == AlfaAccessibility.System)
                     {
                         trgObj = EventManager.CreateTemplate(srcObj.XmlElementTag);
                         XmlSerializableUtils.Copy(srcObj, srcObj.XmlElementTag, trgObj);
@@ -36,7 +36,7 @@ namespace ZendeLin
                     }
                     else//insert public in Torlafen-Config - eroare = nu copiem
                     {
-                        objInfo.State = TorlafenMMObjectChangesInfo.States.Error;
+                        objInfo.State = AlfaMMObjectChangesInfo.States.Error;
                     }
                 }
                 else//exista template-ul in Torlafen-Config
@@ -45,20 +45,20 @@ namespace ZendeLin
                     {
                         // An existing System template may only be overwritten by a system update
                         // or by a System source. Its tech info is then taken from the source.
-                        case TorlafenAccessibility.System://rescriere peste sistem - eroare
-                            if (bSystem || srcObj.Accessibility == TorlafenAccessibility.System)
+                        case AlfaAccessibility.System://rescriere peste sistem - eroare
+                            if (bSystem || srcObj.Accessibility == AlfaAccessibility.System)
                             {
                                 XmlSerializableUtils.Copy(srcObj, srcObj.XmlElementTag, trgObj);//rescriem peste template-ul din Torlafen-Config
                                 trgObj.TechInfo.SetFromLatest(srcObj.TechInfo);
                                 trgObj.Changed = true;
-                                objInfo.State = TorlafenMMObjectChangesInfo.States.Different;
+                                objInfo.State = AlfaMMObjectChangesInfo.States.Different;
                             }
                             else
                             {
-                                objInfo.State = TorlafenMMObjectChangesInfo.States.Error;
+                                objInfo.State = AlfaMMObjectChangesInfo.States.Error;
                             }
                             break;
-                        case TorlafenAccessibility.Company://rescriere peste company
+                        case AlfaAccessibility.Company://rescriere peste company
 
                             // A system update overwrites Company templates. A non-system update
                             // that is not Private does not copy the content; it only logs the
@@ -70,21 +70,21 @@ namespace ZendeLin
                             }
                             else
                             {
-                                if (srcObj.Accessibility != TorlafenAccessibility.Private)
+                                if (srcObj.Accessibility != AlfaAccessibility.Private)
                                 {
                                     //marcheaza si el atributele ca fiind modificate pt log
                                     CompareMMObjectAttributes(objInfo, true);
                                     trgObj.TechInfo.SetFromLatest(srcObj.TechInfo);
                                     trgObj.Changed = true;
-                                    objInfo.State = TorlafenMMObjectChangesInfo.States.Different;
+                                    objInfo.State = AlfaMMObjectChangesInfo.States.Different;
                                 }
                                 else
                                 {
-                                    objInfo.State = TorlafenMMObjectChangesInfo.States.Error;
+                                    objInfo.State = AlfaMMObjectChangesInfo.States.Error;
                                 }
                             }
                             break;
-                        case TorlafenAccessibility.Private:
+                        case AlfaAccessibility.Private:
 
                             // Private templates are overwritten only by a system update.
                             if (bSystem)
@@ -94,7 +94,7 @@ namespace ZendeLin
                             }
                             else
                             {
-                                objInfo.State = TorlafenMMObjectChangesInfo.States.Error;
+                                objInfo.State = AlfaMMObjectChangesInfo.States.Error;
                             }
                             break;
                     }
@@ -115,8 +115,8 @@ namespace ZendeLin
                         // Templates missing from the source are removed only outside the caller's
                         // scope: a system update drops non-System leftovers, and a non-system
                         // update drops System leftovers.
-                        if (bSystem && trgObj.Accessibility != TorlafenAccessibility.System ||
-                            !bSystem && trgObj.Accessibility == TorlafenAccessibility.System)
+                        if (bSystem && trgObj.Accessibility != AlfaAccessibility.System ||
+                            !bSystem && trgObj.Accessibility == AlfaAccessibility.System)
                         {
                             ms.EventManager.RemoveObject(trgObj);
                         }
@@ -127,13 +127,13 @@ namespace ZendeLin
             if (updateInfo != null)
             {
                 //evaluare obiectele sterse in stand
-                TorlafenMMUpdateObjectInfoArray metaObjectListAr = updateInfo.GetInfos("EventTemplate");
-                foreach (TorlafenMMUpdateObjectInfo objInfo in metaObjectListAr)
+                AlfaMMUpdateObjectInfoArray metaObjectListAr = updateInfo.GetInfos("EventTemplate");
+                foreach (AlfaMMUpdateObjectInfo objInfo in metaObjectListAr)
                 {
                     // Objects that the update info marks as Removed are deleted here. A system
                     // update deletes them at any accessibility; otherwise only public ones are
                     // deleted. Each deletion is logged.
-                    if (objInfo.Mode == TorlafenMMUpdateObjectInfo.Modes.Removed)
+                    if (objInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Removed)
                     {
                         AEMF_EventTemplate curr = ms.EventManager.EventTemplates.Find(delegate (AEMF_EventTemplate t) { return t.Name == objInfo.Name; });
 
@@ -144,7 +144,7 @@ namespace ZendeLin
                                 ////////// 18a.delete event template
 
                                 ms.EventManager.RemoveObject(curr);
-                                TorlafenMMChangesTracker.LogObjectDeleted(curr);
+                                AlfaMMChangesTracker.LogObjectDeleted(curr);
                             }
                         }
                     }
@@ -152,11 +152,11 @@ namespace ZendeLin
             }
         }
 
-        private void MergeConfigADIFSchemes(ADIF_SchemeArray srcSchemes, bool bSystem, TorlafenMMUpdateObjectInfoArray objectInfoArray = null)
+        private void MergeConfigADIFSchemes(ADIF_SchemeArray srcSchemes, bool bSystem, AlfaMMUpdateObjectInfoArray objectInfoArray = null)
         {
             //restore ADIF schemes
             ADIF_SchemeArray trgSchemes = ADIF_SchemeManager.ReadFromDatabase(ms.Context);
-            TorlafenMMObjectChangesInfoArray objInfoArray = new TorlafenMMObjectChangesInfoArray();
+            AlfaMMObjectChangesInfoArray objInfoArray = new AlfaMMObjectChangesInfoArray();
 
             if (srcSchemes != null)
             {
@@ -165,14 +165,14 @@ namespace ZendeLin
                 {
                     ADIF_Scheme srcScheme = srcSchemes[i];
                     // Private source schemes are skipped unless this is a system update.
-                    if (srcScheme.Accessibility == TorlafenAccessibility.Private && !bSystem)//private
+                    if (srcScheme.Accessibility == AlfaAccessibility.Private && !bSystem)//private
                         continue;
                     ADIF_Scheme trgScheme = trgSchemes.FindByName(srcScheme.Name);
 
                     if (trgScheme == null)//in Torlafen-Config nu exista form
                     {
                         //insert doar daca e system sau company
-                        if (srcScheme.Accessibility == TorlafenAccessibility.System || bSystem)
+                        if (srcScheme.Accessibility == AlfaAccessibility.System || bSystem)
                             trgSchemes.Add(srcScheme);
                     }
                     else//exista form-ul in Torlafen-Config
@@ -187,12 +187,12 @@ namespace ZendeLin
                             else if (srcScheme is ADIF_ExportScheme)
                                 XmlSerializableUtils.Copy(srcScheme, "ADIF_ExportScheme", trgScheme);
                             trgScheme.Changed = true;
-                        } else if (trgScheme.Accessibility != TorlafenAccessibility.Private)
+                        } else if (trgScheme.Accessibility != AlfaAccessibility.Private)
                         {
                             // When both sides are System, the target is replaced by the source
                             // object. The source takes the old Reference so that saving updates
                             // the existing record and does not create a new one.
-                            if (trgScheme.Accessibility == TorlafenAccessibility.System && srcScheme.Accessibility == TorlafenAccessibility.System)
+                            if (trgScheme.Accessibility == AlfaAccessibility.System && srcScheme.Accessibility == AlfaAccessibility.System)
                             {
                                 trgSchemes.Remove(trgScheme);
                                 trgSchemes.Add(srcScheme);
@@ -212,7 +212,7 @@ namespace ZendeLin
                                     if (srcItem != null)
                                     {
                                         //doar item-ul System
-                                        if (srcItem.Accessibility == TorlafenAccessibility.System)
+                                        if (srcItem.Accessibility == AlfaAccessibility.System)
                                         {
                                             ADIF_BaseObject trgItem = trgScheme.Items.FindByName(srcItem.Name) as ADIF_BaseObject;
                                             if (trgItem == null)
@@ -227,7 +227,7 @@ namespace ZendeLin
                                 }
 
 
-                                TorlafenMMObjectChangesInfo objInfo = objInfoArray.Add(srcScheme, trgScheme, srcScheme.Name);
+                                AlfaMMObjectChangesInfo objInfo = objInfoArray.Add(srcScheme, trgScheme, srcScheme.Name);
                                 CompareMMObjectAttributes(objInfo, true);
                             }
                         }
@@ -243,10 +243,10 @@ namespace ZendeLin
             //evaluare obiectele sterse in stand
             if (objectInfoArray != null)
             {
-                TorlafenMMUpdateObjectInfoArray metaObjectListAr = objectInfoArray.GetInfos("ADIFScheme");
-                foreach (TorlafenMMUpdateObjectInfo objInfo in metaObjectListAr)
+                AlfaMMUpdateObjectInfoArray metaObjectListAr = objectInfoArray.GetInfos("ADIFScheme");
+                foreach (AlfaMMUpdateObjectInfo objInfo in metaObjectListAr)
                 {
-                    if (objInfo.Mode == TorlafenMMUpdateObjectInfo.Modes.Removed)
+                    if (objInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Removed)
                     {
                         ADIF_Scheme curr = trgSchemes.FindByName(objInfo.Name);
 
@@ -266,13 +266,13 @@ namespace ZendeLin
         /// Clears IsDefault on every stand setting of the same class and stereotype except the one
         /// named like defCS, so at most that one stays default.
         /// </summary>
-        private void RescanDefaultClassSettings(TorlafenViewManager stndVM, TorlafenClassSettings defCS)
+        private void RescanDefaultClassSettings(AlfaViewManager stndVM, AlfaClassSettings defCS)
         {
-            TorlafenClassSettingsArray defCSArray = new TorlafenClassSettingsArray();
+            AlfaClassSettingsArray defCSArray = new AlfaClassSettingsArray();
             stndVM.ClassSettingsArray.FindByClass(defCS.ClassName, defCS.Stereotype, defCSArray);
             for (int i = 0; i < defCSArray.Count; i++)
             {
-                TorlafenClassSettings currDefCS = defCSArray[i];
+                AlfaClassSettings currDefCS = defCSArray[i];
                 if (currDefCS.IsDefault && currDefCS.Name != defCS.Name)
                 {
                     currDefCS.IsDefault = false;
@@ -285,38 +285,38 @@ namespace ZendeLin
         /// Remove the flag IsDefault for all Public ClassSettings from Stand that are
         /// also flagged in Config and Private in Stand
         /// </summary>
-        private void RescanDefaultClassSettings(TorlafenViewManager stndVM, TorlafenViewManager cnfgVM)
+        private void RescanDefaultClassSettings(AlfaViewManager stndVM, AlfaViewManager cnfgVM)
         {
             //1. search all ClassSettings from Config that are flaged Default
-            Dictionary<string, TorlafenClassSettings> defaultClassSettings = new Dictionary<string, TorlafenClassSettings>();
+            Dictionary<string, AlfaClassSettings> defaultClassSettings = new Dictionary<string, AlfaClassSettings>();
             // TryAdd keeps the first default found for each full class name. A later default for
             // the same class is ignored.
             for (int i = 0; i < cnfgVM.ClassSettingsArray.Count; i++)
             {
-                TorlafenClassSettings configCS = cnfgVM.ClassSettingsArray[i];
-                string fullClassName = TorlafenClass.ToFullClassName(configCS.ClassName, configCS.Stereotype);
+                AlfaClassSettings configCS = cnfgVM.ClassSettingsArray[i];
+                string fullClassName = AlfaClass.ToFullClassName(configCS.ClassName, configCS.Stereotype);
                 if (configCS.IsDefault)
                     defaultClassSettings.TryAdd(fullClassName, configCS);
             }
 
             //2. iterate over the config default class settings
-            foreach (KeyValuePair<string, TorlafenClassSettings> pair in defaultClassSettings)
+            foreach (KeyValuePair<string, AlfaClassSettings> pair in defaultClassSettings)
             {
-                TorlafenClassSettings configDefault = pair.Value;
+                AlfaClassSettings configDefault = pair.Value;
 
                 //search all class settings with the same class in stand
-                TorlafenClassSettingsArray foundClassSettings = new TorlafenClassSettingsArray();
+                AlfaClassSettingsArray foundClassSettings = new AlfaClassSettingsArray();
                 stndVM.ClassSettingsArray.FindByClass(configDefault.ClassName, configDefault.Stereotype, foundClassSettings);
                 for (int i = 0; i < foundClassSettings.Count; i++)
                 {
-                    TorlafenClassSettings standClassSetting = foundClassSettings[i];
+                    AlfaClassSettings standClassSetting = foundClassSettings[i];
                     // The check applies only when the stand has a different public default while
                     // the config default is private. In that case the stand copy of the config
                     // default loses its flag, so the public default keeps it.
                     if (standClassSetting.IsDefault && standClassSetting.Name != configDefault.Name &&
                         standClassSetting.IsPublic && configDefault.IsPrivate)
                     {
-                        TorlafenClassSettings correspondingProgramsDefinition = stndVM.ClassSettingsArray.FindByName(configDefault.Name);
+                        AlfaClassSettings correspondingProgramsDefinition = stndVM.ClassSettingsArray.FindByName(configDefault.Name);
                         if (correspondingProgramsDefinition != null)
                         {
                             correspondingProgramsDefinition.IsDefault = false;
@@ -330,34 +330,34 @@ namespace ZendeLin
         public void MigrateExtensions()
         {
             // Without the vocabulary class there is no table to migrate into, so nothing happens.
-            TorlafenClass voclzClass = ms.FindClassByName("TORLAFEN_VOCABULARIES");
+            AlfaClass voclzClass = ms.FindClassByName("ALFA_VOCABULARIES");
             if (voclzClass == null) return;
 
-            TorlafenInstArray addedInsts = new TorlafenInstArray();
+            AlfaInstArray addedInsts = new AlfaInstArray();
 
-            string queryText = "SELECT COUNT(1) TOTAL FROM TORLAFEN_VOCABULARIES WHERE SOURCE = 'EXTENSIONS'";
-            TorlafenModelDataSet dscTorlafenVoc = ms.GetDataSetSql(queryText);
+            string queryText = "SELECT COUNT(1) TOTAL FROM ALFA_VOCABULARIES WHERE SOURCE = 'EXTENSIONS'";
+            AlfaModelDataSet dscAlfaVoc = ms.GetDataSetSql(queryText);
             // SOURCE = 'EXTENSIONS' rows in TORLAFEN_VOCABULARIES act as the marker that this
             // migration already ran, so it only inserts when none exist; a partial earlier run
             // that wrote any such row prevents a rerun.
-            if (dscTorlafenVoc.GetInt(0, "TOTAL") == 0) //insert only first time we update
+            if (dscAlfaVoc.GetInt(0, "TOTAL") == 0) //insert only first time we update
             {
                 // The scratch table name is "T" plus the first 23 hex characters of a new GUID
                 // with its dashes removed, giving a 24-character name that starts with a letter,
                 // as both database drivers require.
-                string tblName_TORLAFEN_SYS_VOCABULARY = "T" + TorlafenGuid.New().Replace("-", "").Substring(0, 23);
+                string tblName_ALFA_SYS_VOCABULARY = "T" + AlfaGuid.New().Replace("-", "").Substring(0, 23);
 
                 // Dropping first means a leftover table of the same name cannot make the SELECT
                 // INTO fail.
-                ms.DB.DeleteTableIfExists(tblName_TORLAFEN_SYS_VOCABULARY);
+                ms.DB.DeleteTableIfExists(tblName_ALFA_SYS_VOCABULARY);
 
                 // SELECT INTO creates the scratch table. It takes translations stored under SOURCE
                 // 'ITPlan' and pairs them, by ORIGINAL, with the system vocabulary's EXTENSIONS
                 // entries. GROUP BY on every selected column collapses exact duplicate pairs so
                 // each one is inserted once.
                 queryText = " SELECT B.HASHED_ID AS ID_SYS, A.ORIGINAL, 'EXTENSIONS' AS SOURCE, A.TRANSLATION, A.CUSTOMER_TRANSLATION, B.ACCESSIBILITY, A.AUTOMATED_TRANSLATION, A.CULTURE " +
-                               " INTO " + tblName_TORLAFEN_SYS_VOCABULARY + " " +
-                               " FROM TORLAFEN_VOCABULARIES A, TORLAFEN_SYS_VOCABULARY B " +
+                               " INTO " + tblName_ALFA_SYS_VOCABULARY + " " +
+                               " FROM ALFA_VOCABULARIES A, ALFA_SYS_VOCABULARY B " +
                                " WHERE B.SOURCE = 'EXTENSIONS' AND A.SOURCE = 'ITPlan' AND A.ORIGINAL = B.ORIGINAL " +
                                " GROUP BY B.HASHED_ID, A.ORIGINAL, A.TRANSLATION, A.CUSTOMER_TRANSLATION, B.ACCESSIBILITY, A.AUTOMATED_TRANSLATION, A.CULTURE ";
 
@@ -374,72 +374,72 @@ namespace ZendeLin
                     int firstInstID = ms.ReserveInstanceId(voclzClass.Id, totalTranslations + 1);
 
                     //now we proceed with the insert
-                    string queryInsert = " INSERT INTO TORLAFEN_VOCABULARIES (REFSTR, INSTGUID, ORIGINAL, SOURCE, TRANSLATION, CUSTOMER_TRANSLATION, ACCESSIBILITY, AUTOMATED_TRANSLATION, CULTURE, HASHED_ID, MANDATEMASK, TORLAFEN_INSTID) " +
+                    string queryInsert = " INSERT INTO ALFA_VOCABULARIES (REFSTR, INSTGUID, ORIGINAL, SOURCE, TRANSLATION, CUSTOMER_TRANSLATION, ACCESSIBILITY, AUTOMATED_TRANSLATION, CULTURE, HASHED_ID, MANDATEMASK, ALFA_INSTID) " +
                                             " SELECT ";
                     // REFSTR has the form "<classId>-<instId>-0". On MSSQL it is built with
                     // CONCAT, on other drivers with the || operator.
-                    if (ms.Alias.DatabaseDriver == TorlafenDbDriverType.MSSQL)
-                        queryInsert = queryInsert + " CONCAT('" + voclzClass.Id.ToString() + "-',CONCAT(TMP1.TORLAFEN_INSTID,'-0')) AS REFSTR, \r\n";
+                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
+                        queryInsert = queryInsert + " CONCAT('" + voclzClass.Id.ToString() + "-',CONCAT(TMP1.ALFA_INSTID,'-0')) AS REFSTR, \r\n";
                     else
-                        queryInsert = queryInsert + " '" + voclzClass.Id.ToString() + "-'||TMP1.TORLAFEN_INSTID||'-0' AS REFSTR, \r\n";
+                        queryInsert = queryInsert + " '" + voclzClass.Id.ToString() + "-'||TMP1.ALFA_INSTID||'-0' AS REFSTR, \r\n";
 
-                    queryInsert += " TMP1.INSTGUID, TMP1.ORIGINAL, 'EXTENSIONS' AS SOURCE, TMP1.TRANSLATION, TMP1.CUSTOMER_TRANSLATION, TMP1.ACCESSIBILITY, TMP1.AUTOMATED_TRANSLATION, TMP1.CULTURE, TMP1.ID_SYS AS HASHED_ID, TMP1.MANDATEMASK, TMP1.TORLAFEN_INSTID";
+                    queryInsert += " TMP1.INSTGUID, TMP1.ORIGINAL, 'EXTENSIONS' AS SOURCE, TMP1.TRANSLATION, TMP1.CUSTOMER_TRANSLATION, TMP1.ACCESSIBILITY, TMP1.AUTOMATED_TRANSLATION, TMP1.CULTURE, TMP1.ID_SYS AS HASHED_ID, TMP1.MANDATEMASK, TMP1.ALFA_INSTID";
                     queryInsert += " FROM (\t \r\n";
                     queryInsert += " SELECT TMP.*, ";
-                    if (ms.Alias.DatabaseDriver == TorlafenDbDriverType.MSSQL)
+                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.MSSQL)
                     {
                         // The ordering by ORIGINAL only decides which row gets which ID; every row
                         // still gets a unique ID inside the reserved block.
-                        queryInsert = queryInsert + " " + firstInstID.ToString() + " + ROW_NUMBER() OVER (ORDER BY TMP.ORIGINAL) AS TORLAFEN_INSTID ";
+                        queryInsert = queryInsert + " " + firstInstID.ToString() + " + ROW_NUMBER() OVER (ORDER BY TMP.ORIGINAL) AS ALFA_INSTID ";
                         // NEWID() gives a 36-character GUID; with the dashes removed, SUBSTRING
                         // starting at 0 keeps the 32 hex characters.
                         queryInsert += " , SUBSTRING(REPLACE(CONVERT(varchar(255), NEWID()),'-',''), 0, 33) AS INSTGUID\t\r\n";
                     }
                     else
                     {
-                        queryInsert = queryInsert + " " + firstInstID.ToString() + " + ROWNUM AS TORLAFEN_INSTID ";
+                        queryInsert = queryInsert + " " + firstInstID.ToString() + " + ROWNUM AS ALFA_INSTID ";
                         queryInsert += " , dbms_random.string('X', 33) AS INSTGUID\t\r\n";
                     }
 
                     queryInsert += " , 1 MANDATEMASK\t\r\n";
 
-                    queryInsert = queryInsert + " FROM " + tblName_TORLAFEN_SYS_VOCABULARY + " TMP) TMP1 \r\n";
+                    queryInsert = queryInsert + " FROM " + tblName_ALFA_SYS_VOCABULARY + " TMP) TMP1 \r\n";
 
                     ms.DB.ExecuteSql(queryInsert);
                 }
 
                 // The scratch table is dropped whether or not any rows were inserted.
-                ms.DB.DeleteTableIfExists(tblName_TORLAFEN_SYS_VOCABULARY);
+                ms.DB.DeleteTableIfExists(tblName_ALFA_SYS_VOCABULARY);
             }
         }
 
-        public bool MergeConfigVocabularies(TorlafenVocabularyArray srcConfigVocs, bool bReplaceCustomTranslation,
-                                            bool bSaveInDB = true, TorlafenVocCompilation originalsComp = null,
-                                            TorlafenVocCompilationArray trgComps = null, List<TorlafenVocabulary> vocsList = null)
+        public bool MergeConfigVocabularies(AlfaVocabularyArray srcConfigVocs, bool bReplaceCustomTranslation,
+                                            bool bSaveInDB = true, AlfaVocCompilation originalsComp = null,
+                                            AlfaVocCompilationArray trgComps = null, List<AlfaVocabulary> vocsList = null)
         {
             // Missing originals, target compilations or the working list are loaded or created
             // here, so callers can share them across several calls.
             if (originalsComp == null)
                 originalsComp = trManager.ReadOriginals(null, true, false);
 
-            TorlafenVocCompilation originalsAndCust = originalsComp.GetConfigCompilation();
+            AlfaVocCompilation originalsAndCust = originalsComp.GetConfigCompilation();
 
             if (trgComps == null)
                 trgComps = trManager.ReadTranslations(false);
 
             if (vocsList == null)
-                vocsList = new List<TorlafenVocabulary>();
+                vocsList = new List<AlfaVocabulary>();
 
-            List<TorlafenVocabulary> vocsToLog = new List<TorlafenVocabulary>();
+            List<AlfaVocabulary> vocsToLog = new List<AlfaVocabulary>();
 
             for (int i = 0; i < srcConfigVocs.Count; i++)
             {
-                TorlafenVocabulary srcConfigVoc = srcConfigVocs[i];
+                AlfaVocabulary srcConfigVoc = srcConfigVocs[i];
 
-                if (TorlafenVocSource.IsValidSource(srcConfigVoc.Source))    //we read only configurator vocabularies
+                if (AlfaVocSource.IsValidSource(srcConfigVoc.Source))    //we read only configurator vocabularies
                 {
                     //only the Config part of originals and customer translations is enough for translations in Config
-                    TorlafenVocabulary voc = originalsAndCust.GetVocabulary(srcConfigVoc.Source);
+                    AlfaVocabulary voc = originalsAndCust.GetVocabulary(srcConfigVoc.Source);
                     // Sources that have no originals, or only empty ones, in the config part are
                     // skipped entirely.
                     if (voc != null)
@@ -450,7 +450,7 @@ namespace ZendeLin
                             // A vocabulary already gathered in vocsList for this culture and
                             // source is reused, so several source vocabularies of the same pair
                             // accumulate into one target.
-                            TorlafenVocabulary trgVoc = vocsList.Find(v => (v.Culture == srcConfigVoc.Culture && v.Source == srcConfigVoc.Source));
+                            AlfaVocabulary trgVoc = vocsList.Find(v => (v.Culture == srcConfigVoc.Culture && v.Source == srcConfigVoc.Source));
 
                             if (trgVoc == null)
                             {
@@ -477,7 +477,7 @@ namespace ZendeLin
                             {
                                 // Removing any earlier entry before adding keeps vocsList to one
                                 // vocabulary per culture and source.
-                                TorlafenVocabulary processedVoc = vocsList.Find(v => (v.Source == trgVoc.Source && v.Culture == trgVoc.Culture));
+                                AlfaVocabulary processedVoc = vocsList.Find(v => (v.Source == trgVoc.Source && v.Culture == trgVoc.Culture));
                                 if (processedVoc != null)
                                     vocsList.Remove(processedVoc);
                                 vocsList.Add(trgVoc);
@@ -496,7 +496,7 @@ namespace ZendeLin
             return true;
         }
 
-        public static IDefAttributes GetMetaModelObject(TorlafenModelSource srcMS, TorlafenMetaModelInfo anInfo)
+        public static IDefAttributes GetMetaModelObject(AlfaModelSource srcMS, AlfaMetaModelInfo anInfo)
         {
             List<IDefAttributes> objectList = GetFilteredMetaModel(srcMS, anInfo, true).GetAllObjectsInSingleArray();
             // A result comes back only when the filtered meta model yields exactly one object;

@@ -5,20 +5,20 @@ namespace ZendeLin
     using System.Globalization;
     using System.Linq;
     using QuanoLix;
-    using TorlafenCore;
-    using TorlafenCore.ClassModelDefs;
-    using TorlafenCore.DataWorkbench;
-    using TorlafenCore.Design;
-    using TorlafenCore.Events;
-    using TorlafenCore.GlobalFilterParams;
-    using TorlafenCore.Licensing;
-    using TorlafenCore.ReferenceData;
-    using TorlafenCore.ResourceBundles;
+    using AlfaCore;
+    using AlfaCore.ClassModelDefs;
+    using AlfaCore.DataWorkbench;
+    using AlfaCore.Design;
+    using AlfaCore.Events;
+    using AlfaCore.GlobalFilterParams;
+    using AlfaCore.Licensing;
+    using AlfaCore.ReferenceData;
+    using AlfaCore.ResourceBundles;
 
     /// <summary>
     /// Manager-Klasse zum Lesen/Schreiben von jeweils gefilterten MetaModel-Instanzen.
     /// </summary>
-    public partial class TorlafenMMDesignManager
+    public partial class AlfaMMDesignManager
     {
         #region Methoden
 
@@ -32,19 +32,19 @@ namespace ZendeLin
         /// <param name="anInfo">Meta-Modell-Filter.</param>
         /// <param name="bIncludeHidden">Versteckte Objekte erfassen?</param>
         /// <returns>Meta-Model.</returns>
-        public static TorlafenMetaModel GetFilteredMetaModel(TorlafenModelSource srcMS, TorlafenMetaModelInfo anInfo, bool bIncludeHidden = true)
+        public static AlfaMetaModel GetFilteredMetaModel(AlfaModelSource srcMS, AlfaMetaModelInfo anInfo, bool bIncludeHidden = true)
         {
             DeveloperMode aDevMode = (srcMS.ExpandManager != null) ? srcMS.ExpandManager.Mode : DeveloperMode.DESIGN;
             bool bDBOpen = (srcMS.DB != null) && srcMS.DB.IsOpen();
 
-            TorlafenMetaModel trgMM;
+            AlfaMetaModel trgMM;
             // Fast path: an unfiltered label export copies the whole source model through the
             // constructor and adds only ADIF schemes and vocabularies, skipping every per-object
             // match below.
-            if ((anInfo.Type == TorlafenMetaModelInfo.Types.LABEL_EXPORT) && anInfo.IsFilterEmpty)
+            if ((anInfo.Type == AlfaMetaModelInfo.Types.LABEL_EXPORT) && anInfo.IsFilterEmpty)
             {
                 // Optimiertes Kopieren ohne Version und offene Datenbankverbindung:
-                trgMM = new TorlafenMetaModel(srcMS);
+                trgMM = new AlfaMetaModel(srcMS);
 
                 // Unlike the filtered path further down, ADIF schemes are read here only when the
                 // database is open.
@@ -60,14 +60,14 @@ namespace ZendeLin
                 return trgMM;
             }
 
-            trgMM = new TorlafenMetaModel();
-            TorlafenModelSource trgMS = trgMM.ModelSource;
-            TorlafenViewManager vm = trgMS.ViewManager;
+            trgMM = new AlfaMetaModel();
+            AlfaModelSource trgMS = trgMM.ModelSource;
+            AlfaViewManager vm = trgMS.ViewManager;
 
             // Umgebungsoptionen kopieren, wenn sie gebraucht werden:
             if (anInfo.ContainsEnvOptions)
             {
-                XmlSerializableUtils.Copy(srcMS.EnvOptions, "TorlafenEnvironmentOptions", trgMS.EnvOptions);
+                XmlSerializableUtils.Copy(srcMS.EnvOptions, "AlfaEnvironmentOptions", trgMS.EnvOptions);
             }
 
             if (anInfo.ContainsMultiCultures)
@@ -77,7 +77,7 @@ namespace ZendeLin
 
             if (anInfo.ContainsAPICultures || anInfo.ContainsMultiCultures)
             {
-                TorlafenApiCultureArray cs = srcMS.MultiCultureManager.ApiCultures;
+                AlfaApiCultureArray cs = srcMS.MultiCultureManager.ApiCultures;
                 trgMS.MultiCultureManager.ApiCultures.Clear();
 
                 for (int i = 0; i < cs.Count; i++)
@@ -95,14 +95,14 @@ namespace ZendeLin
 
             // Im Export im Entwicklermodus werden Klassen nicht zusaetzlich ueber ihre Attribute,
             // Schluessel und lokalen Einstellungen ausgewaehlt
-            if ((anInfo.Type == TorlafenMetaModelInfo.Types.EXPORT) && (aDevMode == DeveloperMode.DESIGN))
+            if ((anInfo.Type == AlfaMetaModelInfo.Types.EXPORT) && (aDevMode == DeveloperMode.DESIGN))
             {
                 bApplyParametersSelectively = false;
             }
 
             if (anInfo.ContainsClassModel)
             {
-                foreach (TorlafenClass cl in srcMS.Classes)
+                foreach (AlfaClass cl in srcMS.Classes)
                 {
                     bool bIsMatched = IsMetaModelObjectMatched(anInfo, cl, cl.Name, aDevMode, bIncludeHidden);
 
@@ -110,7 +110,7 @@ namespace ZendeLin
                     // match; the result is the same, they just cost extra checks.
                     if (!bIsMatched && bApplyParametersSelectively)
                     {
-                        foreach (TorlafenProperty prop in cl.Properties)
+                        foreach (AlfaProperty prop in cl.Properties)
                         {
                             if (IsMetaModelObjectMatched(anInfo, prop, prop.Name, aDevMode, bIncludeHidden))
                             {
@@ -119,7 +119,7 @@ namespace ZendeLin
                             }
                         }
 
-                        foreach (TorlafenClassKey key in cl.Keys)
+                        foreach (AlfaClassKey key in cl.Keys)
                         {
                             if (IsMetaModelObjectMatched(anInfo, key, key.Name, aDevMode, bIncludeHidden))
                             {
@@ -128,7 +128,7 @@ namespace ZendeLin
                             }
                         }
 
-                        foreach (TorlafenAuditKey auditKey in cl.AuditKeys)
+                        foreach (AlfaAuditKey auditKey in cl.AuditKeys)
                         {
                             if (IsMetaModelObjectMatched(anInfo, auditKey, auditKey.Name, aDevMode, bIncludeHidden))
                             {
@@ -137,7 +137,7 @@ namespace ZendeLin
                             }
                         }
 
-                        foreach (TorlafenPropertyLocalSettings localSetting in cl.PropertyLocalSettings)
+                        foreach (AlfaPropertyLocalSettings localSetting in cl.PropertyLocalSettings)
                         {
                             if (IsMetaModelObjectMatched(anInfo, localSetting, localSetting.Name, aDevMode, bIncludeHidden))
                             {
@@ -149,26 +149,26 @@ namespace ZendeLin
 
                     if (bIsMatched)
                     {
-                        TorlafenClass clone = new TorlafenClass();
+                        AlfaClass clone = new AlfaClass();
                         // The class is copied via Set so that the property and key pruning below
                         // alters only the clone; cl is still read afterwards for its original keys
                         // and settings.
                         clone.Set(cl);
                         trgMS.Classes.Add(clone);
 
-                        if (anInfo.Type == TorlafenMetaModelInfo.Types.STANDARD)
+                        if (anInfo.Type == AlfaMetaModelInfo.Types.STANDARD)
                         {
                             // Alle oeffentlichen Attribute geschuetzter Klassen muessen aus dem
                             // Standard-MetaModell herausgefiltert werden. Diese besondere Logik gilt
                             // nur für das Standard-MetaModell.
                             if (clone.IsProtected)
                             {
-                                TorlafenStrArray PublicPropNames = new TorlafenStrArray();
+                                AlfaStrArray PublicPropNames = new AlfaStrArray();
 
                                 // Alle zu filternden Attribute bestimmen
                                 for (int i = clone.Properties.Count - 1; i >= 0; i--)
                                 {
-                                    TorlafenProperty prop = clone.Properties[i];
+                                    AlfaProperty prop = clone.Properties[i];
                                     if (prop.IsPublic)
                                     {
                                         clone.Properties.RemoveAt(i);
@@ -188,7 +188,7 @@ namespace ZendeLin
                                         // subtracted from its content; for example a key over A,
                                         // B, C with B public becomes A, C, and a key over B alone
                                         // becomes empty and is dropped.
-                                        TorlafenClassKey mkKeyClone = new TorlafenClassKey(cl.Keys[i]);
+                                        AlfaClassKey mkKeyClone = new AlfaClassKey(cl.Keys[i]);
 
                                         // Differenz aus Reihenfolgen macht die gefilterte Reihenfolge aus:
                                         mkKeyClone.Content.Set(mkKeyClone.Content.Difference(PublicPropNames));
@@ -218,9 +218,9 @@ namespace ZendeLin
                                     {
                                         // ClassName is set before the XML copy, so the copy starts
                                         // from an object that already belongs to the source class.
-                                        TorlafenPropertyLocalSettings settingClone = new TorlafenPropertyLocalSettings();
+                                        AlfaPropertyLocalSettings settingClone = new AlfaPropertyLocalSettings();
                                         settingClone.ClassName = cl.PropertyLocalSettings[i].ClassName;
-                                        XmlSerializableUtils.Copy(cl.PropertyLocalSettings[i], "TorlafenPropertyLocalSettings", settingClone);
+                                        XmlSerializableUtils.Copy(cl.PropertyLocalSettings[i], "AlfaPropertyLocalSettings", settingClone);
                                         clone.PropertyLocalSettings.Add(settingClone);
                                     }
                                 }
@@ -235,7 +235,7 @@ namespace ZendeLin
 
                 // Enums and property groups are added as the same instances, not clones, so
                 // changes in the target model also show in the source.
-                foreach (TorlafenEnum en in srcMS.EnumManager.Enums)
+                foreach (AlfaEnum en in srcMS.EnumManager.Enums)
                 {
                     if (IsMetaModelObjectMatched(anInfo, en, en.Name, aDevMode, bIncludeHidden))
                     {
@@ -255,10 +255,10 @@ namespace ZendeLin
             if (anInfo.ContainsPresentationModel)
             {
                 // Hier Sichten und View-Hierarchie laden:
-                foreach (TorlafenObjectDef orgDef in srcMS.ViewManager.GetAllObjectsInSingleArray())
+                foreach (AlfaObjectDef orgDef in srcMS.ViewManager.GetAllObjectsInSingleArray())
                 {
                     // Anwendungs- und Explorer-Definitionen nur im Laufzeitmodus uebernehmen
-                    if ((aDevMode == DeveloperMode.RUNTIME) || ((orgDef is not TorlafenAppDef) && (orgDef is not TorlafenExplorerDef)))
+                    if ((aDevMode == DeveloperMode.RUNTIME) || ((orgDef is not AlfaAppDef) && (orgDef is not AlfaExplorerDef)))
                     {
                         if (IsMetaModelObjectMatched(anInfo, orgDef, orgDef.Name, aDevMode, bIncludeHidden))
                         {
@@ -270,7 +270,7 @@ namespace ZendeLin
                 // POConfigs der nicht privaten ViewSchemes einlesen
                 if (srcMS.POConfigurationManager != null && srcMS.DB != null && srcMS.DB.IsOpen())
                 {
-                    foreach (TorlafenViewScheme viewScheme in trgMM.ModelSource.ViewManager.ViewSchemes)
+                    foreach (AlfaViewScheme viewScheme in trgMM.ModelSource.ViewManager.ViewSchemes)
                     {
                         if (!viewScheme.IsPrivate)
                         {
@@ -293,7 +293,7 @@ namespace ZendeLin
 
             if (anInfo.ContainsIcons)
             {
-                TorlafenIconArray icons = srcMS.IconManager.GetAllIcons();
+                AlfaIconArray icons = srcMS.IconManager.GetAllIcons();
                 for (int i = 0; i < icons.Count; i++)
                 {
                     if (IsMetaModelObjectMatched(anInfo, icons[i], icons[i].Name, aDevMode, bIncludeHidden))
@@ -320,7 +320,7 @@ namespace ZendeLin
 
             if (anInfo.ContainsWorkflows)
             {
-                foreach (TorlafenWorkflowTemplate orgDef in srcMS.WorkflowManager.DesignTimeTemplates)
+                foreach (AlfaWorkflowTemplate orgDef in srcMS.WorkflowManager.DesignTimeTemplates)
                 {
                     if (IsMetaModelObjectMatched(anInfo, orgDef, orgDef.Name, aDevMode, bIncludeHidden))
                     {
@@ -350,7 +350,7 @@ namespace ZendeLin
                     }
                 }
 
-                foreach (TorlafenCore.DataWorkbench.DataWorkbenchReportGroupDef orgDWBRG in srcMS.DataWorkbenchManager.ReportGroups)
+                foreach (AlfaCore.DataWorkbench.DataWorkbenchReportGroupDef orgDWBRG in srcMS.DataWorkbenchManager.ReportGroups)
                 {
                     if (IsMetaModelObjectMatched(anInfo, orgDWBRG, orgDWBRG.Name, aDevMode, bIncludeHidden))
                     {
@@ -361,7 +361,7 @@ namespace ZendeLin
 
             if (anInfo.ContainsReports)
             {
-                foreach (TorlafenReportFolder folder in srcMS.ReportManager.ReportFolders)
+                foreach (AlfaReportFolder folder in srcMS.ReportManager.ReportFolders)
                 {
                     if (IsMetaModelObjectMatched(anInfo, folder, folder.Name, aDevMode, bIncludeHidden))
                     {
@@ -369,7 +369,7 @@ namespace ZendeLin
                     }
                 }
 
-                foreach (TorlafenReport report in srcMS.ReportManager.Reports)
+                foreach (AlfaReport report in srcMS.ReportManager.Reports)
                 {
                     if (IsMetaModelObjectMatched(anInfo, report, report.Name, aDevMode, bIncludeHidden))
                     {
@@ -380,7 +380,7 @@ namespace ZendeLin
 
             if (anInfo.ContainsPublications)
             {
-                foreach (TorlafenPublicationDef pubDef in srcMS.PublicationManager.Publications)
+                foreach (AlfaPublicationDef pubDef in srcMS.PublicationManager.Publications)
                 {
                     if (IsMetaModelObjectMatched(anInfo, pubDef, pubDef.Name, aDevMode, bIncludeHidden))
                     {
@@ -391,7 +391,7 @@ namespace ZendeLin
 
             if (anInfo.ContainsDbExtensions)
             {
-                foreach (TorlafenDbView orgDef in srcMS.DbExtensionManager.Views)
+                foreach (AlfaDbView orgDef in srcMS.DbExtensionManager.Views)
                 {
                     if (IsMetaModelObjectMatched(anInfo, orgDef, orgDef.Name, aDevMode, bIncludeHidden))
                     {
@@ -483,7 +483,7 @@ namespace ZendeLin
             /// accessibility rule, which alone decides the result; an empty filter therefore never
             /// rejects anything by itself.
             /// </summary>
-            private static bool IsMetaModelObjectMatched(TorlafenMetaModelInfo anInfo, object anObj, string aName, DeveloperMode aDevMode, bool bIncludeHidden)
+            private static bool IsMetaModelObjectMatched(AlfaMetaModelInfo anInfo, object anObj, string aName, DeveloperMode aDevMode, bool bIncludeHidden)
             {
                 // Wenn ein Filter definiert ist, muessen alle Filterbedingungen erfuellt sein.
                 // Wenn bIncludeHidden auf False gesetzt ist, dann werden im Export im
@@ -525,7 +525,7 @@ namespace ZendeLin
                         if (anInfo.Filter.UnsavedChanges)
                         {
                             // Klassen, Attribute und Enums muessen geaendert sein.
-                            if (defObj is TorlafenClass || defObj is TorlafenProperty || defObj is TorlafenEnum)
+                            if (defObj is AlfaClass || defObj is AlfaProperty || defObj is AlfaEnum)
                             {
                                 if (!defObj.Changed)
                                 {
@@ -558,7 +558,7 @@ namespace ZendeLin
 
                 // Sofern die Flag bIncludeHidden auf False gesetzt ist, Objekte filtern, die im Entwicklermodus
                 // versteckt sind:
-                if (!bIncludeHidden && (anInfo.Type == TorlafenMetaModelInfo.Types.EXPORT) && (aDevMode == DeveloperMode.DESIGN) && ((anObj is ITorlafenDesignLightInfo designLightInfoInstance) && (designLightInfoInstance.Visibility == Visibility.HIDDEN)))
+                if (!bIncludeHidden && (anInfo.Type == AlfaMetaModelInfo.Types.EXPORT) && (aDevMode == DeveloperMode.DESIGN) && ((anObj is IAlfaDesignLightInfo designLightInfoInstance) && (designLightInfoInstance.Visibility == Visibility.HIDDEN)))
                 {
                     return false;
                 }
@@ -567,7 +567,7 @@ namespace ZendeLin
 
                 bool bSucceed = false;
 
-                if (anObj is ITorlafenDesignLightInfo lightInfo)
+                if (anObj is IAlfaDesignLightInfo lightInfo)
                 {
                     // Properties sind filterbar über die TorlafenAccessibility-Eigenschaft.
                     // Private-Objekte werden immer durchgelassen:
@@ -575,19 +575,19 @@ namespace ZendeLin
                     {
                         // CONFIG objects pass only in STANDARD and LABEL_EXPORT, so
                         // configuration-level content never enters a plain EXPORT model.
-                        case TorlafenAccessibility.CONFIG:
-                            bSucceed = (anInfo.Type == TorlafenMetaModelInfo.Types.STANDARD) ||
-                                (anInfo.Type == TorlafenMetaModelInfo.Types.LABEL_EXPORT);
+                        case AlfaAccessibility.CONFIG:
+                            bSucceed = (anInfo.Type == AlfaMetaModelInfo.Types.STANDARD) ||
+                                (anInfo.Type == AlfaMetaModelInfo.Types.LABEL_EXPORT);
                             break;
-                        case TorlafenAccessibility.PRIVATE:
+                        case AlfaAccessibility.PRIVATE:
                             bSucceed = true;
                             break;
                         // PUBLIC objects pass only in EXPORT and LABEL_EXPORT; combined with the
                         // CONFIG rule, LABEL_EXPORT is the only type that admits all three
                         // accessibility levels.
-                        case TorlafenAccessibility.PUBLIC:
-                            bSucceed = (anInfo.Type == TorlafenMetaModelInfo.Types.EXPORT) ||
-                                (anInfo.Type == TorlafenMetaModelInfo.Types.LABEL_EXPORT);
+                        case AlfaAccessibility.PUBLIC:
+                            bSucceed = (anInfo.Type == AlfaMetaModelInfo.Types.EXPORT) ||
+                                (anInfo.Type == AlfaMetaModelInfo.Types.LABEL_EXPORT);
                             break;
                         // Any other accessibility value leaves bSucceed false, so such objects are
                         // dropped in every model type.
@@ -599,13 +599,13 @@ namespace ZendeLin
                 {
                     // Objekte ohne TorlafenAccessibility-Eigenschaft: TorlafenApiCulture wird immer geliefert,
                     // DefConfigSet nur im Export:
-                    if (anObj is TorlafenApiCulture)
+                    if (anObj is AlfaApiCulture)
                     {
                         // API cultures have no accessibility of their own and are accepted in
                         // every model type; they are still subject to the filter above.
                         bSucceed = true;
                     }
-                    else if (anObj is DefConfigSet && anInfo.Type == TorlafenMetaModelInfo.Types.EXPORT)
+                    else if (anObj is DefConfigSet && anInfo.Type == AlfaMetaModelInfo.Types.EXPORT)
                     {
                         // DefConfigSet owners reach this method via item.Owner, so this branch
                         // applies to the owner objects handed in, not the sets themselves.
@@ -625,7 +625,7 @@ namespace ZendeLin
             /// Adds vocabularies to trgMM by model type. It returns without change when
             /// vocabularies are not requested or no database connection is open.
             /// </summary>
-            public static void GetMMVocs(TorlafenModelSource srcMS, TorlafenMetaModel trgMM, TorlafenMetaModelInfo anInfo)
+            public static void GetMMVocs(AlfaModelSource srcMS, AlfaMetaModel trgMM, AlfaMetaModelInfo anInfo)
             {
                 // Nur aufzurufen bei Bedarf, weil die Vokabeln zu den meisten GUI-Objekten gehören.
                 if (!anInfo.ContainsVocabularies)
@@ -640,17 +640,17 @@ namespace ZendeLin
                 }
 
                 // Konfigurations-Vokabelinhalte werden im Export und im MM-LabelExport benutzt:
-                bool bGuidVocsNeeded = (anInfo.Type == TorlafenMetaModelInfo.Types.EXPORT) || (anInfo.Type == TorlafenMetaModelInfo.Types.LABEL_EXPORT);
+                bool bGuidVocsNeeded = (anInfo.Type == AlfaMetaModelInfo.Types.EXPORT) || (anInfo.Type == AlfaMetaModelInfo.Types.LABEL_EXPORT);
 
                 // Uebersetzungsvokabeln werden ueberall beim Erstellen eines Metamodells gebraucht, weil
                 // diese in die aktiven Vokabelstrukturen uebernommen werden sollen:
-                TorlafenTranslationManager tm = new TorlafenTranslationManager(srcMS);
-                TorlafenVocCompilationArray translations = tm.ReadTranslations(false);
-                TorlafenVocabularyArray vocs = translations.GetAllVocabularies();
+                AlfaTranslationManager tm = new AlfaTranslationManager(srcMS);
+                AlfaVocCompilationArray translations = tm.ReadTranslations(false);
+                AlfaVocabularyArray vocs = translations.GetAllVocabularies();
 
                 // Original vocabularies are read against the target model, so they reflect what
                 // has already been filtered into it.
-                TorlafenVocCompilation vc = tm.ReadOriginals(trgMM, true, false, TorlafenTranslationManager.ScanExecutedBy.CommandTranslate, false);
+                AlfaVocCompilation vc = tm.ReadOriginals(trgMM, true, false, AlfaTranslationManager.ScanExecutedBy.CommandTranslate, false);
 
                 // Die Originalvokabeln den Uebersetzungsvokabeln hinzufuegen:
                 vc.GetAllVocabularies(vocs);
@@ -663,19 +663,19 @@ namespace ZendeLin
                     // type adds nothing.
                     switch (anInfo.Type)
                     {
-                        case TorlafenMetaModelInfo.Types.STANDARD:
+                        case AlfaMetaModelInfo.Types.STANDARD:
                             // Jetzt die Standardvokabeln:
-                            TorlafenVocabulary standardVoc = vocs[i].GetStandardVocabulary();
+                            AlfaVocabulary standardVoc = vocs[i].GetStandardVocabulary();
                             if (standardVoc.Count > 0)
                             {
                                 trgMM.Vocabularies.Add(standardVoc);
                             }
 
                             continue;
-                        case TorlafenMetaModelInfo.Types.LABEL_EXPORT:
+                        case AlfaMetaModelInfo.Types.LABEL_EXPORT:
                             trgMM.Vocabularies.Add(vocs[i]);
                             continue;
-                        case TorlafenMetaModelInfo.Types.EXPORT:
+                        case AlfaMetaModelInfo.Types.EXPORT:
                             break;
                         default:
                             continue;
@@ -684,7 +684,7 @@ namespace ZendeLin
                     // Im Export die Konfigurations-Vokabelinhalte nicht kulturneutraler Vokabeln hinzufuegen:
                     if (bGuidVocsNeeded && vocs[i].Culture != CultureInfo.InvariantCulture.LCID)
                     {
-                        TorlafenVocabulary vocConfig = vocs[i].GetConfigVocabulary();
+                        AlfaVocabulary vocConfig = vocs[i].GetConfigVocabulary();
                         if (vocConfig.Count > 0)
                         {
                             trgMM.Vocabularies.Add(vocConfig);
@@ -695,10 +695,10 @@ namespace ZendeLin
                 // Hinzufuegen der Technischen Vokabel-Inhalte für die TorlafenMetaModelAssemblyInfo:
                 for (int i = 0; i < trgMM.Assemblies.Count; i++)
                 {
-                    TorlafenMetaModelAssemblyInfo mmai = trgMM.Assemblies[i];
+                    AlfaMetaModelAssemblyInfo mmai = trgMM.Assemblies[i];
 
                     // Einmal die technische Assembly-Datei in den original-Vokabeln suchen:
-                    TorlafenVocabulary assHelpVoc = vc.GetVocabulary(mmai.Name.Replace(".dll", string.Empty));
+                    AlfaVocabulary assHelpVoc = vc.GetVocabulary(mmai.Name.Replace(".dll", string.Empty));
 
                     if (assHelpVoc != null)
                     {
@@ -723,7 +723,7 @@ namespace ZendeLin
                 {
                     for (int j = 0; j < translations.Count; j++)
                     {
-                        TorlafenVocabulary tmpVoc = translations[j].GetVocabulary("GUIDEPAGES");
+                        AlfaVocabulary tmpVoc = translations[j].GetVocabulary("GUIDEPAGES");
 
                         if (tmpVoc != null)
                         {
@@ -747,11 +747,11 @@ namespace ZendeLin
             /// <param name="ms">TorlafenModelSource-Instanz.</param>
             /// <param name="aFileName">Pfad und Name der Metamodel-Zieldatei.</param>
             /// <param name="info">TorlafenMetaModelInfo zum Filtern nach Metamodel-Typ.</param>
-            public static void SaveMMStandard(TorlafenModelSource ms, string aFileName, TorlafenMetaModelInfo info)
+            public static void SaveMMStandard(AlfaModelSource ms, string aFileName, AlfaMetaModelInfo info)
             {
                 // Overwrites the target file via WriteXml with the filtered model, then compacts
                 // the heap in the same way as the vocabulary step.
-                TorlafenMetaModel mm = GetFilteredMetaModel(ms, info);
+                AlfaMetaModel mm = GetFilteredMetaModel(ms, info);
                 mm.WriteXml(aFileName, info);
 
                 System.Runtime.GCSettings.LargeObjectHeapCompactionMode = System.Runtime.GCLargeObjectHeapCompactionMode.CompactOnce;
@@ -764,9 +764,9 @@ namespace ZendeLin
             /// <param name="ms">TorlafenModelSource-Instanz.</param>
             /// <param name="info">TorlafenMetaModelInfo zum Filtern nach Metamodel-Typ.</param>
             /// <returns>Dictionary für den Export (wenn nötig).</returns>
-            public static Dictionary<string, string> SaveMMStandard(TorlafenModelSource ms, TorlafenMetaModelInfo info)
+            public static Dictionary<string, string> SaveMMStandard(AlfaModelSource ms, AlfaMetaModelInfo info)
             {
-                TorlafenMetaModel mm = GetFilteredMetaModel(ms, info);
+                AlfaMetaModel mm = GetFilteredMetaModel(ms, info);
                 // Returns what WriteXml produces from the filtered model instead of writing a
                 // file.
                 return mm.WriteXml(info);
@@ -778,10 +778,10 @@ namespace ZendeLin
             /// </summary>
             /// <param name="ms">TorlafenModelSource-Instanz.</param>
             /// <returns>Metamodel aus einer TorlafenModelSource-Instanz.</returns>
-            public static TorlafenMetaModel SetConfigName(TorlafenModelSource ms)
+            public static AlfaMetaModel SetConfigName(AlfaModelSource ms)
             {
                 // Alle Strukturen werden mit der Export-Option verwendet.
-                TorlafenMetaModelInfo info = new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.EXPORT)
+                AlfaMetaModelInfo info = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.EXPORT)
                 {
                     ContainsADIFSchemes = true,
                     ContainsClassModel = true,
@@ -804,14 +804,14 @@ namespace ZendeLin
                 };
 
                 // Alle relevanten Strukturen bestimmen:
-                TorlafenMetaModel mm = GetFilteredMetaModel(ms, info);
+                AlfaMetaModel mm = GetFilteredMetaModel(ms, info);
 
                 // Dynamischer Konfigurationsname erforderlich:
                 string configName = ms.MultiConfigManager.CurrentConfig;
 
                 // Alle Referenzdaten mit dem aktuellen Konfigurationsnamen versehen und speichern:
 
-                TorlafenClassModelDesignManager cmDM = new TorlafenClassModelDesignManager();
+                AlfaClassModelDesignManager cmDM = new AlfaClassModelDesignManager();
                 // cmDM is configured here but not used afterwards in this method.
                 cmDM.ModelSource = ms;
 
@@ -849,7 +849,7 @@ namespace ZendeLin
             /// </summary>
             /// <param name="mm">MetaModel-Instanz.</param>
             /// <param name="aConfig">Der neue Konfigurationsname.</param>
-            public static void SetCurrentConfiguration(TorlafenMetaModel mm, string aConfig)
+            public static void SetCurrentConfiguration(AlfaMetaModel mm, string aConfig)
             {
                 // Alle Referenzdaten mit dem neuen Konfigurationsnamen versehen:
                 foreach (ReferenceDataObject refObj in mm.ReferenceDataManager.GetAllObjects(null))

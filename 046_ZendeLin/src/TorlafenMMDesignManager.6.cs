@@ -1,26 +1,26 @@
-using TorlafenADBDBEngine;
-using TorlafenADIF;
+using AlfaADBDBEngine;
+using AlfaADIF;
 using QuanoLix;
 using QuanoLix.Licensing;
-using TorlafenCore;
-using TorlafenCore.ADIF;
-using TorlafenCore.Authorization;
-using TorlafenCore.ClassModelDefs;
-using TorlafenCore.DB.DataPoller;
-using TorlafenCore.Design;
-using TorlafenCore.Events;
-using TorlafenCore.ExternalAssembly;
-using TorlafenCore.i18n;
-using TorlafenCore.Language;
-using TorlafenCore.MultiWS;
-using TorlafenCore.PetriNet;
-using TorlafenCore.ReferenceData;
-using TorlafenCore.ViewModelDefs;
-using TorlafenCore.ViewModelDefs.Workflow;
-using TorlafenCore.WebDAV;
+using AlfaCore;
+using AlfaCore.ADIF;
+using AlfaCore.Authorization;
+using AlfaCore.ClassModelDefs;
+using AlfaCore.DB.DataPoller;
+using AlfaCore.Design;
+using AlfaCore.Events;
+using AlfaCore.ExternalAssembly;
+using AlfaCore.i18n;
+using AlfaCore.Language;
+using AlfaCore.MultiWS;
+using AlfaCore.PetriNet;
+using AlfaCore.ReferenceData;
+using AlfaCore.ViewModelDefs;
+using AlfaCore.ViewModelDefs.Workflow;
+using AlfaCore.WebDAV;
 using ZendeLin.DevelopmentTemplates;
-using TorlafenRuleCus;
-using TorlafenRuleCus.Templates;
+using AlfaRuleCus;
+using AlfaRuleCus.Templates;
 using Gudusoft.GSqlParser;
 using Gudusoft.GSqlParser.DBS;
 using Microsoft.CodeAnalysis;
@@ -30,11 +30,11 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
-using TorlafenCore.HTML;
+using AlfaCore.HTML;
 
 namespace ZendeLin
 {
-    public partial class TorlafenMMDesignManager
+    public partial class AlfaMMDesignManager
     {
         #region Standard
 
@@ -44,22 +44,22 @@ namespace ZendeLin
         /// read, and the new non-invariant vocabularies. The second item is null when the new model
         /// has no translated vocabulary.
         /// </summary>
-        private (TorlafenCore.TorlafenVocCompilation oriCompilation, TorlafenVocCompilationArray allTranslations, List<TorlafenVocabulary> usrTranslations) UpdateTranslations
-            (TorlafenMetaModel newStndMM, bool bSaveTranslationsInDB)
+        private (AlfaCore.AlfaVocCompilation oriCompilation, AlfaVocCompilationArray allTranslations, List<AlfaVocabulary> usrTranslations) UpdateTranslations
+            (AlfaMetaModel newStndMM, bool bSaveTranslationsInDB)
         {
-            TorlafenCore.TorlafenVocCompilation oriCompilation = trManager.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.MetaModelMgr);
+            AlfaCore.AlfaVocCompilation oriCompilation = trManager.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.MetaModelMgr);
             bool bFirstTrans = true;
-            TorlafenVocCompilationArray translationsArray = null;
+            AlfaVocCompilationArray translationsArray = null;
 
-            List<TorlafenVocabulary> trList = new List<TorlafenVocabulary>();
-            List<TorlafenVocabulary> oriList = new List<TorlafenVocabulary>();
+            List<AlfaVocabulary> trList = new List<AlfaVocabulary>();
+            List<AlfaVocabulary> oriList = new List<AlfaVocabulary>();
 
             for (int i = 0; i < newStndMM.Vocabularies.Count; i++)
             {
-                TorlafenVocabulary vocab = newStndMM.Vocabularies[i];
+                AlfaVocabulary vocab = newStndMM.Vocabularies[i];
                 // Vocabularies with an invalid source are skipped entirely and appear in neither
                 // list.
-                if (TorlafenVocSource.IsValidSource(vocab.Source) == false)
+                if (AlfaVocSource.IsValidSource(vocab.Source) == false)
                 {
                     continue; // ignore invalid sources
                 }
@@ -68,7 +68,7 @@ namespace ZendeLin
                 if (vocab.Culture == CultureInfo.InvariantCulture.LCID)
                 {
                     // Aqui das oriignais
-                    TorlafenVocabulary originals = oriCompilation.GetVocabulary(vocab.Source);
+                    AlfaVocabulary originals = oriCompilation.GetVocabulary(vocab.Source);
 
                     // Reference names are updated and new database entries are added from the
                     // stored originals before the vocabulary is queued for saving.
@@ -85,7 +85,7 @@ namespace ZendeLin
                         translationsArray = trManager.ReadTranslations(false);
                         bFirstTrans = false;
                     }
-                    TorlafenVocabulary translations = translationsArray.GetVocabulary(vocab.Culture, vocab.Source);
+                    AlfaVocabulary translations = translationsArray.GetVocabulary(vocab.Culture, vocab.Source);
 
                     vocab.UpdateReferences(translations, true, false); // reference names changed, all original names
                     vocab.AddDBEntries(translations); // new entries have been added
@@ -110,7 +110,7 @@ namespace ZendeLin
             return (oriCompilation, translationsArray, trList);
         }
 
-        public void UpdateMMStandard(TorlafenMMUpdateInfo anUpdateInfo)
+        public void UpdateMMStandard(AlfaMMUpdateInfo anUpdateInfo)
         {
             // A pending update info stored on the manager takes precedence over the argument. It
             // is cleared here so it is used only once, even if this call later throws.
@@ -120,7 +120,7 @@ namespace ZendeLin
                 this.mmUpdateInfo = null;
             }
 
-            TorlafenMetaModel newStndMM = anUpdateInfo.MetaModel;
+            AlfaMetaModel newStndMM = anUpdateInfo.MetaModel;
 
             // Expansion runs in Internal developer mode for the whole update. The finally block
             // restores the caller's mode on both success and failure.
@@ -131,10 +131,10 @@ namespace ZendeLin
 
             try
             {
-                TorlafenMetaModel originalConfigMetaModel = null;
-                TorlafenModelSource newStndMMAMS = newStndMM.ModelSource;
+                AlfaMetaModel originalConfigMetaModel = null;
+                AlfaModelSource newStndMMAMS = newStndMM.ModelSource;
 
-                TorlafenMetaModelInfo metaModelInfo = new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.MetaModelUpdate);
+                AlfaMetaModelInfo metaModelInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.MetaModelUpdate);
                 metaModelInfo.ContainsADIFSchemes = true;
                 metaModelInfo.ContainsClassModel = true;
                 metaModelInfo.ContainsDbExtensions = true;
@@ -163,9 +163,9 @@ namespace ZendeLin
                     string tempPath = Path.GetTempFileName();
                     // The filter keeps only the parts flagged in metaModelInfo, and the same info
                     // object controls what WriteXml emits.
-                    TorlafenMetaModel curConfigMM = GetFilteredMetaModel(this.ms, metaModelInfo, true);
+                    AlfaMetaModel curConfigMM = GetFilteredMetaModel(this.ms, metaModelInfo, true);
                     curConfigMM.WriteXml(tempPath, metaModelInfo);
-                    originalConfigMetaModel = new TorlafenMetaModel(new TorlafenModelSource(true));
+                    originalConfigMetaModel = new AlfaMetaModel(new AlfaModelSource(true));
                     originalConfigMetaModel.ReadXml(tempPath);
                     tracer.ReportEnd(2);
                 }
@@ -174,7 +174,7 @@ namespace ZendeLin
                 // All database views are dropped before the model is swapped. Every path below
                 // recreates them through DbExtensionManager.SaveIntoDatabase, whether or not DB
                 // extensions are merged.
-                TorlafenStrArray deletedViews = this.ms.DB.DeleteAllDbViews();
+                AlfaStrArray deletedViews = this.ms.DB.DeleteAllDbViews();
                 tracer.WriteLogInfo(Tr.Translate("Deleted Database Views:") + " " + deletedViews.ToCommaString());
                 tracer.ReportEnd(6);
 
@@ -192,20 +192,20 @@ namespace ZendeLin
                     MergeConfigClassModel(originalConfigMetaModel.ModelSource, metaModelInfo.ContainsMultiCultures);
                     for (int i = 0; i < mmm.ModelSource.Classes.Count; i++)
                     {
-                        TorlafenClass @class = mmm.ModelSource.Classes[i];
+                        AlfaClass @class = mmm.ModelSource.Classes[i];
 
                         if (@class.Changed)
                         {
                             // Exceeding the property or column limits only produces a warning. The
                             // class is still saved.
-                            if (@class.GlobalProperties.Count > TorlafenClass.MAX_NUM_CLASS_PROPERTIES)
+                            if (@class.GlobalProperties.Count > AlfaClass.MAX_NUM_CLASS_PROPERTIES)
                             {
                                 if (this.tracer?.LogWriter != null)
                                 {
-                                    this.tracer.LogWriter.WriteWarning(string.Format(Tr.Translate("The number of class properties for class {0} exceeds the number of class properties permissible for a class."), @class.Name, TorlafenClass.MAX_NUM_CLASS_PROPERTIES));
+                                    this.tracer.LogWriter.WriteWarning(string.Format(Tr.Translate("The number of class properties for class {0} exceeds the number of class properties permissible for a class."), @class.Name, AlfaClass.MAX_NUM_CLASS_PROPERTIES));
                                 }
                             }
-                            if (@class.CalculateDBColumns(this.mmm.ModelSource) > TorlafenClass.GetMaxNumDBColumns(this.mmm.ModelSource))
+                            if (@class.CalculateDBColumns(this.mmm.ModelSource) > AlfaClass.GetMaxNumDBColumns(this.mmm.ModelSource))
                             {
                                 tracer.LogWriter.WriteWarning(string.Format(Tr.Translate("The number of DB columns for class {0} exceeds the number of DB columns permissible for a DB table."), @class.Name));
                             }
@@ -248,9 +248,9 @@ namespace ZendeLin
 
                 // Keys are checked after the model is saved, so the warning lists the keys left
                 // inactive at that point.
-                foreach (TorlafenClass @class in mmm.ModelSource.Classes)
+                foreach (AlfaClass @class in mmm.ModelSource.Classes)
                 {
-                    foreach (TorlafenClassKey key in @class.Keys)
+                    foreach (AlfaClassKey key in @class.Keys)
                     {
                         if (!key.IsActivated)
                         {
@@ -263,7 +263,7 @@ namespace ZendeLin
                     }
                 }
 
-                TorlafenMMCulture configCulture = mmm.ModelSource.MultiCultureManager.MMCultures.Find(mmm.ModelSource.MultiCultureManager.DefaultCulture.ConfigCulture);
+                AlfaMMCulture configCulture = mmm.ModelSource.MultiCultureManager.MMCultures.Find(mmm.ModelSource.MultiCultureManager.DefaultCulture.ConfigCulture);
                 // The configuration culture must exist among the meta-model cultures and be either
                 // the default culture or one that supports data translation. Otherwise only a
                 // warning is written.
@@ -284,7 +284,7 @@ namespace ZendeLin
 
                 if (originalConfigMetaModel != null)
                 {
-                    MergeConfigViewModel(originalConfigMetaModel.ModelSource, false, TorlafenMMUpdateInfo.ConfigEnvironment.Standard);
+                    MergeConfigViewModel(originalConfigMetaModel.ModelSource, false, AlfaMMUpdateInfo.ConfigEnvironment.Standard);
                 }
 
                 tracer.ReportBegin(40, Tr.Translate("Saving View Model..."));
@@ -456,15 +456,15 @@ namespace ZendeLin
                 }
 
                 tracer.ReportBegin(68, Tr.Translate("Updating Translations..."));
-                TorlafenCore.TorlafenVocCompilation oriCompilation = null;
-                TorlafenCore.TorlafenVocCompilationArray allTranslations = null;
-                List<TorlafenCore.TorlafenVocabulary> usrVocbularies = null;
+                AlfaCore.AlfaVocCompilation oriCompilation = null;
+                AlfaCore.AlfaVocCompilationArray allTranslations = null;
+                List<AlfaCore.AlfaVocabulary> usrVocbularies = null;
                 (oriCompilation, allTranslations, usrVocbularies) = UpdateTranslations(newStndMM, originalConfigMetaModel == null);
                 tracer.ReportEnd(69);
 
                 // oriCompilation comes from UpdateTranslations, which read the originals before
                 // the new vocabularies were saved.
-                TorlafenCore.TorlafenDesignTemplateOriginals dtOriginals = newStndMM.DesignTemplateOriginals;
+                AlfaCore.AlfaDesignTemplateOriginals dtOriginals = newStndMM.DesignTemplateOriginals;
                 if (dtOriginals != null && dtOriginals.Count > 0)
                 {
                     tracer.ReportBegin(70, Tr.Translate("Merging Design Template Originals..."));
@@ -495,7 +495,7 @@ namespace ZendeLin
                 // This migration runs only for environments whose product version converts to
                 // 10090 or below. Environments at or below 10060 also get the extension migration
                 // further down.
-                if ((int)TorlafenProductVersion.GetProductVersion(ms.EnvOptions.ProductVersion) <= 10090)
+                if ((int)AlfaProductVersion.GetProductVersion(ms.EnvOptions.ProductVersion) <= 10090)
                 {
                     string warning = trManager.DesignTemplatesVocabulariesMigration10_9();
                     if (!string.IsNullOrEmpty(warning))
@@ -509,13 +509,13 @@ namespace ZendeLin
                 // Runtime translation is initialised after every vocabulary has been saved, so it
                 // is built from the updated strings. Report and workflow translations are
                 // refreshed after it.
-                TorlafenCore.Tr.InitRuntimeTranslation(ms);
+                AlfaCore.Tr.InitRuntimeTranslation(ms);
 
                 this.ms.ReportManager.UpdateTranslation();
                 this.ms.WorkflowManager.UpdateTranslation();
 
 
-                if ((int)TorlafenProductVersion.GetProductVersion(ms.EnvOptions.ProductVersion) <= 10060)
+                if ((int)AlfaProductVersion.GetProductVersion(ms.EnvOptions.ProductVersion) <= 10060)
                 {
                     MigrateExtensions();
                 }

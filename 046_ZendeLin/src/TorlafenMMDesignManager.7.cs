@@ -1,7 +1,7 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ClassModelDefs;
-using TorlafenCore.ReferenceData;
+using AlfaCore;
+using AlfaCore.ClassModelDefs;
+using AlfaCore.ReferenceData;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,16 +11,16 @@ using System.Reflection;
 
 namespace ZendeLin
 {
-    public partial class TorlafenMMDesignManager
+    public partial class AlfaMMDesignManager
     {
-        public void UpdateMMConfiguration(TorlafenMMUpdateInfo anUpdateInfo)
+        public void UpdateMMConfiguration(AlfaMMUpdateInfo anUpdateInfo)
         {
             // This is false only for a package of type OnlyWebPresentation. Every merge below
             // receives the flag to decide whether presentation items are included.
-            bool includeWebPresentation = !(anUpdateInfo.MetaModelInfo.Type == TorlafenMetaModelInfo.Types.OnlyWebPresentation);
-            TorlafenMetaModel config = anUpdateInfo.MetaModel;
-            TorlafenModelSource configModelSource = config.ModelSource;
-            TorlafenViewManager ViewManager = ms.ViewManager;
+            bool includeWebPresentation = !(anUpdateInfo.MetaModelInfo.Type == AlfaMetaModelInfo.Types.OnlyWebPresentation);
+            AlfaMetaModel config = anUpdateInfo.MetaModel;
+            AlfaModelSource configModelSource = config.ModelSource;
+            AlfaViewManager ViewManager = ms.ViewManager;
 
             if (anUpdateInfo.MetaModelInfo.ContainsEnvOptions)
             {
@@ -28,7 +28,7 @@ namespace ZendeLin
                 // standard throws and leaves the model untouched.
                 if (!ms.EnvOptions.CheckSqlStandards(configModelSource.EnvOptions))
                 {
-                    throw new TorlafenModelSourceException(TorlafenError.IncompatibleSqlStandards);
+                    throw new AlfaModelSourceException(AlfaError.IncompatibleSqlStandards);
                 }
             }
 
@@ -40,8 +40,8 @@ namespace ZendeLin
                 // Only runs when a database is attached. Every vocabulary loses its custom
                 // translations and is saved one by one, with errors going to the tracer's error
                 // list.
-                TorlafenTranslationManager manager = new TorlafenTranslationManager(ms);
-                TorlafenVocabularyArray array = manager.ReadTranslations(false).GetAllVocabularies();
+                AlfaTranslationManager manager = new AlfaTranslationManager(ms);
+                AlfaVocabularyArray array = manager.ReadTranslations(false).GetAllVocabularies();
 
                 for (int i = 0; i < array.Count; i++)
                 {
@@ -80,7 +80,7 @@ namespace ZendeLin
                 // All database views are dropped whenever the class model may change. The
                 // classmodelChanged flag ensures that DbExtensionManager saves them again further
                 // down, even if the package has no DB extensions.
-                TorlafenStrArray result = ms.DB.DeleteAllDbViews();
+                AlfaStrArray result = ms.DB.DeleteAllDbViews();
                 tracer.WriteLogInfo(Tr.Translate("Deleted Database Views:") + " " + result.ToCommaString());
                 classmodelChanged = true;
                 tracer.ReportEnd(30);
@@ -90,7 +90,7 @@ namespace ZendeLin
                     tracer.ReportBegin(30, Tr.Translate("Deleting MM Cultures"));
                     // The removed culture names are logged with their count. For example, 2
                     // cultures give "Deleted MM Cultures: 2" followed by their names.
-                    TorlafenStrArray deleted = ms.MultiCultureManager.DeleteMMCultures();
+                    AlfaStrArray deleted = ms.MultiCultureManager.DeleteMMCultures();
                     tracer.WriteLogInfo(string.Format(Tr.Translate("Deleted MM Cultures: {0}"), deleted.Count) + " " + deleted.ToCommaString());
                     tracer.ReportEnd(31);
                 }
@@ -124,7 +124,7 @@ namespace ZendeLin
                     // This is a nested check inside the class model branch. Every type except
                     // OnlyWebPresentation gets the full meta-model merge. OnlyWebPresentation uses
                     // the configuration merge, and its warning text is in Item2.
-                    if (anUpdateInfo.MetaModelInfo.Type != TorlafenMetaModelInfo.Types.OnlyWebPresentation)
+                    if (anUpdateInfo.MetaModelInfo.Type != AlfaMetaModelInfo.Types.OnlyWebPresentation)
                     {
                         mmm.MergeMetaModel(configModelSource);
                     }
@@ -144,31 +144,31 @@ namespace ZendeLin
                     // never stop the update.
                     for (int i = 0; i < mmm.ModelSource.Classes.Count; i++)
                     {
-                        TorlafenClass anTorlafenClass = mmm.ModelSource.Classes[i];
+                        AlfaClass anAlfaClass = mmm.ModelSource.Classes[i];
 
-                        if (anTorlafenClass.Changed)
+                        if (anAlfaClass.Changed)
                         {
                             // The format string has one placeholder, so only the class name
                             // appears in the message.
-                            if (anTorlafenClass.GlobalProperties.Count > TorlafenClass.MAX_NUM_CLASS_PROPERTIES)
+                            if (anAlfaClass.GlobalProperties.Count > AlfaClass.MAX_NUM_CLASS_PROPERTIES)
                             {
-                                tracer?.LogWriter?.WriteWarning(string.Format(Tr.Translate("The number of class properties for class {0} exceeds the number of class properties permissible for a class."), anTorlafenClass.Name, TorlafenClass.MAX_NUM_CLASS_PROPERTIES));
+                                tracer?.LogWriter?.WriteWarning(string.Format(Tr.Translate("The number of class properties for class {0} exceeds the number of class properties permissible for a class."), anAlfaClass.Name, AlfaClass.MAX_NUM_CLASS_PROPERTIES));
                             }
 
-                            if (anTorlafenClass.CalculateDBColumns(mmm.ModelSource, false) > TorlafenClass.GetMaxNumDBColumns(mmm.ModelSource))
+                            if (anAlfaClass.CalculateDBColumns(mmm.ModelSource, false) > AlfaClass.GetMaxNumDBColumns(mmm.ModelSource))
                             {
-                                tracer.LogWriter.WriteWarning(string.Format(Tr.Translate("The number of DB columns for class {0} exceeds the number of DB columns permissible for a DB table."), anTorlafenClass.Name));
+                                tracer.LogWriter.WriteWarning(string.Format(Tr.Translate("The number of DB columns for class {0} exceeds the number of DB columns permissible for a DB table."), anAlfaClass.Name));
                             }
 
                             // Duplicate keys are removed on the class itself. The out string
                             // describes what was removed.
-                            if (anTorlafenClass.RemoveClassKeyDuplications(out string warningClassKeyRemoved))
+                            if (anAlfaClass.RemoveClassKeyDuplications(out string warningClassKeyRemoved))
                             {
                                 tracer?.LogWriter?.WriteWarning(warningClassKeyRemoved);
                             }
 
 
-                            if (anTorlafenClass.RemoveAuditKeyDuplications(out string warningAuditKeyRemoved))
+                            if (anAlfaClass.RemoveAuditKeyDuplications(out string warningAuditKeyRemoved))
                             {
                                 tracer?.LogWriter?.WriteWarning(warningAuditKeyRemoved);
                             }
@@ -238,9 +238,9 @@ namespace ZendeLin
 
                 // Every class is scanned here, not just the changed ones. This reports keys that
                 // saving left inactivated because the existing data would violate them.
-                foreach (TorlafenClass clazz in mmm.ModelSource.Classes)
+                foreach (AlfaClass clazz in mmm.ModelSource.Classes)
                 {
-                    foreach (TorlafenClassKey key in clazz.Keys)
+                    foreach (AlfaClassKey key in clazz.Keys)
                     {
                         if (!key.IsActivated)
                         {
@@ -296,9 +296,9 @@ namespace ZendeLin
 
             // This runs after every culture branch. A configuration culture that is missing, or is
             // neither default nor enabled for data translation, only produces a warning.
-            TorlafenMMCulture anTorlafenMMCulture = mmm.ModelSource.MultiCultureManager.MMCultures.Find(mmm.ModelSource.MultiCultureManager.DefaultCulture.ConfigCulture);
+            AlfaMMCulture anAlfaMMCulture = mmm.ModelSource.MultiCultureManager.MMCultures.Find(mmm.ModelSource.MultiCultureManager.DefaultCulture.ConfigCulture);
 
-            if (anTorlafenMMCulture == null || (!anTorlafenMMCulture.IsDefault && !anTorlafenMMCulture.IsInstTrans))
+            if (anAlfaMMCulture == null || (!anAlfaMMCulture.IsDefault && !anAlfaMMCulture.IsInstTrans))
             {
                 string configCultureWarning = string.Format(Tr.Translate("The Configuration Culture {0} must be a Meta-Model culture and support data translation."), mmm.ModelSource.MultiCultureManager.DefaultCulture.ConfigCultureDisplayName);
 
@@ -450,7 +450,7 @@ namespace ZendeLin
 
             // License templates are handled only for the Workbench product. With RemoveConfig
             // alone they are saved but not removed.
-            if (ms.TorlafenProduct == TorlafenProducts.Workbench)
+            if (ms.AlfaProduct == AlfaProducts.Workbench)
             {
                 if (anUpdateInfo.MetaModelInfo.ContainsLicTemplates || anUpdateInfo.RemoveConfig)
                 {
@@ -653,9 +653,9 @@ namespace ZendeLin
         /// This runs every extension's standard update hook. A failing extension does not stop the
         /// others.
         /// </summary>
-        protected void UpdateMMStandardInExtensions(TorlafenMMUpdateInfo info)
+        protected void UpdateMMStandardInExtensions(AlfaMMUpdateInfo info)
         {
-            TorlafenExtensionManager extMan = new TorlafenExtensionManager(this.ModelSource);
+            AlfaExtensionManager extMan = new AlfaExtensionManager(this.ModelSource);
             extMan.ReadXml();
             extMan.Extensions.ForEach(ext =>
             {
@@ -663,14 +663,14 @@ namespace ZendeLin
                 {
                     // The handler is created from the extension's "ScriptHandler" entry of kind
                     // "Migration".
-                    var scriptHandler = extMan.CreateCodeHandler<TorlafenMigrationHandler>(ext, "ScriptHandler", "Migration");
+                    var scriptHandler = extMan.CreateCodeHandler<AlfaMigrationHandler>(ext, "ScriptHandler", "Migration");
                     scriptHandler.ExecuteUpdateMMStandard(info, this.tracer);
                 }
                 catch (Exception e)
                 {
                     // TorlafenSystemException is only written to the debug log. Every other
                     // exception is also reported to the tracer.
-                    if (!(e is TorlafenSystemException))
+                    if (!(e is AlfaSystemException))
                     {
                         tracer.ReportError(e);
                     }
@@ -684,21 +684,21 @@ namespace ZendeLin
         /// This is the configuration counterpart of UpdateMMStandardInExtensions, with the same
         /// per-extension error isolation.
         /// </summary>
-        protected void UpdateMMConfigurationInExtensions(TorlafenMMUpdateInfo info)
+        protected void UpdateMMConfigurationInExtensions(AlfaMMUpdateInfo info)
         {
-            TorlafenExtensionManager extMan = new TorlafenExtensionManager(this.ModelSource);
+            AlfaExtensionManager extMan = new AlfaExtensionManager(this.ModelSource);
             extMan.ReadXml();
             extMan.Extensions.ForEach(ext =>
             {
                 try
                 {
-                    var scriptHandler = extMan.CreateCodeHandler<TorlafenMigrationHandler>(ext, "ScriptHandler", "Migration");
+                    var scriptHandler = extMan.CreateCodeHandler<AlfaMigrationHandler>(ext, "ScriptHandler", "Migration");
                     // The extension's configuration update hook runs with the shared tracer.
                     scriptHandler.ExecuteUpateMMConfig(info, this.tracer);
                 }
                 catch (Exception e)
                 {
-                    if (!(e is TorlafenSystemException))
+                    if (!(e is AlfaSystemException))
                     {
                         tracer.ReportError(e);
                     }
@@ -723,7 +723,7 @@ namespace ZendeLin
         {
             // This collects the view containers plus workflow templates, reports, report folders
             // and publications under fixed names. Each entry is cast to TorlafenObjectArray.
-            TorlafenNameObjectCollection aNOC = ms.ViewManager.GetAllContainers();
+            AlfaNameObjectCollection aNOC = ms.ViewManager.GetAllContainers();
 
             aNOC.Add("WorkflowTemplates", ms.WorkflowManager.DesignTimeTemplates);
             aNOC.Add("Reports", ms.ReportManager.Reports);
@@ -732,11 +732,11 @@ namespace ZendeLin
 
             for (int i = 0; i < aNOC.Count; i++)
             {
-                TorlafenObjectArray anTorlafenObjectArray = (TorlafenObjectArray)aNOC[i];
+                AlfaObjectArray anAlfaObjectArray = (AlfaObjectArray)aNOC[i];
 
-                for (int j = 0; j < anTorlafenObjectArray.Count; j++)
+                for (int j = 0; j < anAlfaObjectArray.Count; j++)
                 {
-                    IDefAttributes anObject = (IDefAttributes)anTorlafenObjectArray[j];
+                    IDefAttributes anObject = (IDefAttributes)anAlfaObjectArray[j];
 
                     // The Changed getter is evaluated on every object and the value is discarded.
                     _ = anObject.Changed;
@@ -749,12 +749,12 @@ namespace ZendeLin
         /// creates the named class and invokes the named method with a design helper for this
         /// update.
         /// </summary>
-        public void ExecuteMMUpdateMethod(TorlafenMMUpdateInfo updateInfo)
+        public void ExecuteMMUpdateMethod(AlfaMMUpdateInfo updateInfo)
         {
             // load Metamodel Assemblies
             for (int i = 0; i < updateInfo.MetaModel.Assemblies.Count; i++)
             {
-                TorlafenMetaModelAssemblyInfo info = updateInfo.MetaModel.Assemblies[i];
+                AlfaMetaModelAssemblyInfo info = updateInfo.MetaModel.Assemblies[i];
                 if (info.UseForUpdate)
                 {
                     Stream f = null;
@@ -800,7 +800,7 @@ namespace ZendeLin
 
             // The class is created through its parameterless constructor, which may be non-public.
             // The instance is cast to TorlafenExecutable.
-            TorlafenExecutable executable = type.InvokeMember("", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | System.Reflection.BindingFlags.CreateInstance, null, null, new object[0]) as TorlafenExecutable;
+            AlfaExecutable executable = type.InvokeMember("", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | System.Reflection.BindingFlags.CreateInstance, null, null, new object[0]) as AlfaExecutable;
             executable.SetContext(ms.Context);
 
             // Only public methods are found. If the name has several overloads, reflection throws
@@ -811,7 +811,7 @@ namespace ZendeLin
                 throw new Exception(string.Format(Tr.Translate("Class Method '{0}' not found"), updateInfo.MethodName));
             }
 
-            TorlafenMMDesignHelper invokeObj = new TorlafenMMDesignHelper(this, updateInfo.MetaModel);
+            AlfaMMDesignHelper invokeObj = new AlfaMMDesignHelper(this, updateInfo.MetaModel);
 
             // The update info is stored before the call so the invoked method can reach it through
             // this manager.
@@ -826,7 +826,7 @@ namespace ZendeLin
         /// contributes its tagged properties instead. The properties of a tagged class are not
         /// scanned.
         /// </summary>
-        private static void RescanTags(IList array, TorlafenDataSet ds)
+        private static void RescanTags(IList array, AlfaDataSet ds)
         {
             for (int i = 0; i < array.Count; i++)
             {
@@ -837,11 +837,11 @@ namespace ZendeLin
                     {
                         RescanTags(obj, ds);
                     }
-                    else if (obj is TorlafenClass c)
+                    else if (obj is AlfaClass c)
                     {
                         for (int a = 0; a < c.Properties.Count; a++)
                         {
-                            TorlafenProperty p = c.Properties[a];
+                            AlfaProperty p = c.Properties[a];
                             if (p.TechInfo != null && p.TechInfo.Tags.Count > 0)
                             {
                                 RescanTags(p, ds);
@@ -852,11 +852,11 @@ namespace ZendeLin
             }
         }
 
-        private static void RescanTags(IIxviDexInfo anObj, TorlafenDataSet ds)
+        private static void RescanTags(IIxviDexInfo anObj, AlfaDataSet ds)
         {
             // The row's Tag keeps the object itself. The Name column holds its ToString() text and
             // the Tags column holds its tag list.
-            TorlafenDataSetRow r = ds.AddEmptyRow();
+            AlfaDataSetRow r = ds.AddEmptyRow();
             r.Tag = anObj;
             r.Values[ds.GetColIndex("Name")].Set(anObj.ToString());
             r.Values[ds.GetColIndex("Tags")].Set(anObj.TechInfo.Tags);

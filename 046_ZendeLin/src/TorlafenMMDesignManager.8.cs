@@ -5,8 +5,8 @@ using System.ComponentModel;
 using System.Collections;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ClassModelDefs;
+using AlfaCore;
+using AlfaCore.ClassModelDefs;
 using PrideRen;
 
 namespace ZendeLin
@@ -17,18 +17,18 @@ namespace ZendeLin
 	// Utility class for design time activities for one information system
 	// It can update information system basic informations from its parent system
 	// It can remove defined by one or more tags of all definitions
-	public partial class TorlafenMMDesignManager
+	public partial class AlfaMMDesignManager
 	{
 		// -----------------------------------------------------------
 		// ------------------------ Content ACTIONS ------------------
 
 		// Rescane ModelSource get all existing tags in one array
-		public static TorlafenDataSet RescanTags( TorlafenModelSource ms, TorlafenStrArray tags )
+		public static AlfaDataSet RescanTags( AlfaModelSource ms, AlfaStrArray tags )
 		{
-			TorlafenDataSet ds = new TorlafenDataSet();
-			ds.Info = new TorlafenDataSetInfo();
-			ds.AddColumn( "Name", TorlafenValueType.String );
-			ds.AddColumn( "Tags", TorlafenValueType.StringArray );
+			AlfaDataSet ds = new AlfaDataSet();
+			ds.Info = new AlfaDataSetInfo();
+			ds.AddColumn( "Name", AlfaValueType.String );
+			ds.AddColumn( "Tags", AlfaValueType.StringArray );
 
 			ds.Info.CreateColInfo( "Name", ds.GetColIndex( "Name" ) );
 			ds.Info.CreateColInfo( "Tags", ds.GetColIndex( "Tags" ) );
@@ -39,7 +39,7 @@ namespace ZendeLin
 			RescanTags( ms.EnumManager.Enums, ds );
 			RescanTags( ms.MultiCultureManager.ApiCultures, ds );
 
-			TorlafenNameObjectCollection containers = ms.ViewManager.GetAllContainers();
+			AlfaNameObjectCollection containers = ms.ViewManager.GetAllContainers();
 			for( int i = 0; i < containers.Count; i++ )
 			{
 				// Every view container is treated as a plain list of definitions, one call per
@@ -86,14 +86,14 @@ namespace ZendeLin
 		}
 
 		// Find and Remove ModelSource definition in memory whose Tags has and in tags content
-		public void RemoveByTags( TorlafenModelSource srcMS, TorlafenStrArray tags, bool bSystem )
+		public void RemoveByTags( AlfaModelSource srcMS, AlfaStrArray tags, bool bSystem )
 		{
 			// --------- Classes;
-			TorlafenStrArray classNames = ms.GetAllClassNames();
+			AlfaStrArray classNames = ms.GetAllClassNames();
 			classNames.Sort();
 			for( int i = 0; i < classNames.Count; i++ )
 			{
-				TorlafenClass cl = ms.FindClassByName( classNames[ i ] );
+				AlfaClass cl = ms.FindClassByName( classNames[ i ] );
 
 				if( cl == null )
 					continue;
@@ -121,10 +121,10 @@ namespace ZendeLin
 				}
 
 				// delete class properties
-				TorlafenStrArray propNames = new TorlafenStrArray();
+				AlfaStrArray propNames = new AlfaStrArray();
 				for( int j = 0; j < cl.GlobalProperties.Count; j++ )
 				{
-					TorlafenProperty pp = cl.GlobalProperties[ j ];
+					AlfaProperty pp = cl.GlobalProperties[ j ];
 
 					if( !pp.IsPublic && !bSystem )
 						continue;
@@ -151,7 +151,7 @@ namespace ZendeLin
 			// --------- Enums
 			for( int i = ms.EnumManager.Enums.Count - 1; i >= 0; i-- )
 			{
-				TorlafenEnum en = ms.EnumManager.Enums[ i ];
+				AlfaEnum en = ms.EnumManager.Enums[ i ];
 
 				if( !en.IsPublic && !bSystem )
 					continue;
@@ -173,7 +173,7 @@ namespace ZendeLin
 			// --------- Cultures
 			for( int i = ms.MultiCultureManager.ApiCultures.Count - 1; i >= 0; i-- )
 			{
-				TorlafenApiCulture cult = ms.MultiCultureManager.ApiCultures[ i ];
+				AlfaApiCulture cult = ms.MultiCultureManager.ApiCultures[ i ];
 
 				if( cult.TechInfo.Tags.Count == 0 )
 					continue;
@@ -195,8 +195,8 @@ namespace ZendeLin
 
 			// --------- Views, Workflow, Forms, --------------
 			bool bChanged = false;
-			TorlafenViewManager vm = ms.ViewManager;
-			TorlafenNameObjectCollection categories = vm.GetAllContainers();
+			AlfaViewManager vm = ms.ViewManager;
+			AlfaNameObjectCollection categories = vm.GetAllContainers();
 			// Each container is one list of view model definitions; a change in any of them
 			// triggers a single save at the end.
 			for( int i = 0; i < categories.Count; i++ )
@@ -227,7 +227,7 @@ namespace ZendeLin
 			// last tag is removed is deleted even if srcMS holds it.
 			for( int i = ms.WorkflowManager.DesignTimeTemplates.Count - 1; i >= 0; i-- )
 			{
-				TorlafenWorkflowTemplate wft = ms.WorkflowManager.DesignTimeTemplates[ i ];
+				AlfaWorkflowTemplate wft = ms.WorkflowManager.DesignTimeTemplates[ i ];
 				if( wft.TechInfo.Tags.Count > 0 && ( wft.IsPublic || bSystem ) )
 				{
 					// The count before Difference tells a partial tag removal apart from no
@@ -254,8 +254,8 @@ namespace ZendeLin
 			bChanged = false;
 			for( int i = ms.PublicationManager.Publications.Count - 1; i >= 0; i-- )
 			{
-				TorlafenPublicationDef pd = ms.PublicationManager.Publications[ i ];
-				if( pd.TechInfo.Tags.Count > 0 && ( pd.Accessibility == TorlafenAccessibility.Public || bSystem ) )
+				AlfaPublicationDef pd = ms.PublicationManager.Publications[ i ];
+				if( pd.TechInfo.Tags.Count > 0 && ( pd.Accessibility == AlfaAccessibility.Public || bSystem ) )
 				{
 					int iCount = pd.TechInfo.Tags.Count;
 					pd.TechInfo.Tags = pd.TechInfo.Tags.Difference( tags );
@@ -279,7 +279,7 @@ namespace ZendeLin
 			for( int i = schemes.Count - 1; i >= 0; i-- )
 			{
 				ADIF_Scheme sch = schemes[ i ];
-				if( sch.TechInfo.Tags.Count > 0 && ( sch.Accessibility == TorlafenAccessibility.Public || bSystem ) )
+				if( sch.TechInfo.Tags.Count > 0 && ( sch.Accessibility == AlfaAccessibility.Public || bSystem ) )
 				{
 					int iCount = sch.TechInfo.Tags.Count;
 					sch.TechInfo.Tags = sch.TechInfo.Tags.Difference( tags );
@@ -301,13 +301,13 @@ namespace ZendeLin
 		/// changed those that lost only some tags. Returns true if anything was removed or changed.
 		/// Items that do not carry tech info are skipped.
 		/// </summary>
-		private bool RemoveByTagsFromViewModel( TorlafenViewManager vm, IList array, TorlafenStrArray tags, bool bSystem )
+		private bool RemoveByTagsFromViewModel( AlfaViewManager vm, IList array, AlfaStrArray tags, bool bSystem )
 		{
 			bool bChanged = false;
 			// Walked from the end because items are removed from the list in place.
 			for( int i = array.Count - 1; i >= 0; i-- )
 			{
-				TorlafenObjectDef ob = (TorlafenObjectDef) array[ i ];
+				AlfaObjectDef ob = (AlfaObjectDef) array[ i ];
 
 				if( ob is IIxviDexInfo )
 				{
@@ -341,13 +341,13 @@ namespace ZendeLin
 		/// Applies the tag removal to data workbenches and then to report groups. Returns true if
 		/// either list was changed.
 		/// </summary>
-		private bool RemoveByTagsFromDataWorkbenches( TorlafenCore.DataWorkbench.DataWorkbenchManager dwMan, TorlafenStrArray tags, bool bSystem )
+		private bool RemoveByTagsFromDataWorkbenches( AlfaCore.DataWorkbench.DataWorkbenchManager dwMan, AlfaStrArray tags, bool bSystem )
 		{
 			bool bChanged = false;
 			for( int i = dwMan.DataWorkbenches.Count - 1; i >= 0; i-- )
 			{
-				TorlafenCore.DataWorkbench.DataWorkbenchDef dd = dwMan.DataWorkbenches[ i ];
-				if( dd.TechInfo.Tags.Count > 0 && ( TorlafenDesignLightInfoUtiliies.IsPublic( dd ) || bSystem ) )
+				AlfaCore.DataWorkbench.DataWorkbenchDef dd = dwMan.DataWorkbenches[ i ];
+				if( dd.TechInfo.Tags.Count > 0 && ( AlfaDesignLightInfoUtiliies.IsPublic( dd ) || bSystem ) )
 				{
 					int iCount = dd.TechInfo.Tags.Count;
 					dd.TechInfo.Tags = dd.TechInfo.Tags.Difference( tags );
@@ -366,8 +366,8 @@ namespace ZendeLin
 
 			for( int i = dwMan.ReportGroups.Count - 1; i >= 0; i-- )
 			{
-				TorlafenCore.DataWorkbench.DataWorkbenchReportGroupDef dd = dwMan.ReportGroups[ i ];
-				if( dd.TechInfo.Tags.Count > 0 && ( TorlafenDesignLightInfoUtiliies.IsPublic( dd ) || bSystem ) )
+				AlfaCore.DataWorkbench.DataWorkbenchReportGroupDef dd = dwMan.ReportGroups[ i ];
+				if( dd.TechInfo.Tags.Count > 0 && ( AlfaDesignLightInfoUtiliies.IsPublic( dd ) || bSystem ) )
 				{
 					int iCount = dd.TechInfo.Tags.Count;
 					dd.TechInfo.Tags = dd.TechInfo.Tags.Difference( tags );
@@ -391,13 +391,13 @@ namespace ZendeLin
 		/// Applies the tag removal to reports first and then to report folders. Returns true if any
 		/// report or folder was removed or changed.
 		/// </summary>
-		private bool RemoveByTagsFromReports( TorlafenReportManager repMan, TorlafenStrArray tags, bool bSystem )
+		private bool RemoveByTagsFromReports( AlfaReportManager repMan, AlfaStrArray tags, bool bSystem )
 		{
 			bool bChanged = false;
 			// ------ reports
 			for( int i = repMan.Reports.Count - 1; i >= 0; i-- )
 			{
-				TorlafenReport rp = repMan.Reports[ i ];
+				AlfaReport rp = repMan.Reports[ i ];
 				if( rp.TechInfo.Tags.Count > 0 && ( rp.IsPublic || bSystem ) )
 				{
 					int iCount = rp.TechInfo.Tags.Count;
@@ -416,10 +416,10 @@ namespace ZendeLin
 			}
 
 			// folders
-			TorlafenReportFolderArray folders = new TorlafenReportFolderArray();
+			AlfaReportFolderArray folders = new AlfaReportFolderArray();
 			for( int i = repMan.ReportFolders.Count - 1; i >= 0; i-- )
 			{
-				TorlafenReportFolder fd = repMan.ReportFolders[ i ];
+				AlfaReportFolder fd = repMan.ReportFolders[ i ];
 				if( fd.TechInfo.Tags.Count > 0 && ( fd.IsPublic || bSystem ) )
 				{
 					int iCount = fd.TechInfo.Tags.Count;
@@ -453,14 +453,14 @@ namespace ZendeLin
 		/// Applies the tag removal to diagram definitions and then to the diagrams of every group.
 		/// Returns true if anything was removed or changed.
 		/// </summary>
-		private bool RemoveByTagsFromDiagrams( TorlafenDiagramManager dM, TorlafenStrArray tags, bool bSystem )
+		private bool RemoveByTagsFromDiagrams( AlfaDiagramManager dM, AlfaStrArray tags, bool bSystem )
 		{
 			bool bChanged = false;
 			// ------ diagram defs
 			for( int i = dM.DiagramDefs.Count - 1; i >= 0; i-- )
 			{
-				TorlafenDiagramDescription dd = dM.DiagramDefs[ i ];
-				if( dd.TechInfo.Tags.Count > 0 && ( TorlafenDesignLightInfoUtiliies.IsPublic( dd ) || bSystem ) )
+				AlfaDiagramDescription dd = dM.DiagramDefs[ i ];
+				if( dd.TechInfo.Tags.Count > 0 && ( AlfaDesignLightInfoUtiliies.IsPublic( dd ) || bSystem ) )
 				{
 					int iCount = dd.TechInfo.Tags.Count;
 					dd.TechInfo.Tags = dd.TechInfo.Tags.Difference( tags );
@@ -480,13 +480,13 @@ namespace ZendeLin
 			// diagrams
 			for( int j = 0; j < dM.Groups.Count; j++ )
 			{
-				TorlafenDiagramGroup gr = dM.Groups[ j ];
+				AlfaDiagramGroup gr = dM.Groups[ j ];
 				// Diagrams are removed through the manager while their group's list is walked from
 				// the end, so earlier indexes stay valid.
 				for( int i = gr.Diagrams.Count - 1; i >= 0; i-- )
 				{
-					TorlafenDiagram dd = gr.Diagrams[ i ];
-					if( dd.TechInfo.Tags.Count > 0 && ( TorlafenDesignLightInfoUtiliies.IsPublic( dd ) || bSystem ) )
+					AlfaDiagram dd = gr.Diagrams[ i ];
+					if( dd.TechInfo.Tags.Count > 0 && ( AlfaDesignLightInfoUtiliies.IsPublic( dd ) || bSystem ) )
 					{
 						int iCount = dd.TechInfo.Tags.Count;
 						dd.TechInfo.Tags = dd.TechInfo.Tags.Difference( tags );
@@ -512,9 +512,9 @@ namespace ZendeLin
 		// ------------------ Standards ----------------------------
 
 		// Remove all items from view schemes which are private
-		public static void RemoveNotRequiredContentFromStandard( TorlafenMetaModel mm )
+		public static void RemoveNotRequiredContentFromStandard( AlfaMetaModel mm )
 		{
-			foreach( TorlafenViewScheme cat in mm.ModelSource.ViewManager.ViewSchemes )
+			foreach( AlfaViewScheme cat in mm.ModelSource.ViewManager.ViewSchemes )
 			{
 				if( cat.IsPrivate )
 				{
@@ -528,15 +528,15 @@ namespace ZendeLin
 		// ------------------------ UTILITIES ----------------------
 
 		// For mediatype web update: call with bCopyValue == false
-		private TorlafenMMAttributeChangesInfoArray CompareMMObjectAttributes( TorlafenMMObjectChangesInfo objInfo, bool bCopyValue )
+		private AlfaMMAttributeChangesInfoArray CompareMMObjectAttributes( AlfaMMObjectChangesInfo objInfo, bool bCopyValue )
 		{
 			return CompareMMObjectAttributes( this.ms, objInfo, bCopyValue, this.tracer );
 		}
 
         // For mediatype web update: call with bCopyValue == false
-        public static TorlafenMMAttributeChangesInfoArray CompareMMObjectAttributes(TorlafenModelSource ms, TorlafenMMObjectChangesInfo objInfo, bool bCopyValue, TorlafenMMUpdateTracer tracer = null)
+        public static AlfaMMAttributeChangesInfoArray CompareMMObjectAttributes(AlfaModelSource ms, AlfaMMObjectChangesInfo objInfo, bool bCopyValue, AlfaMMUpdateTracer tracer = null)
         {
-			TorlafenMMAttributeChangesInfoArray res = new TorlafenMMAttributeChangesInfoArray();
+			AlfaMMAttributeChangesInfoArray res = new AlfaMMAttributeChangesInfoArray();
 
 			if( objInfo.LeftObject == null || objInfo.RightObject == null )
 				return res;
@@ -548,46 +548,46 @@ namespace ZendeLin
 			switch( objInfo.ObjectType.Name )
 			{
 				case "IxviDexInfo": designTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen"; break;
-				case "TorlafenClass": designTemplate = "ZendeLin.TorlafenClassTemplate,ZendeLin"; break;
-                case "TorlafenClassKey": designTemplate = "ZendeLin.TorlafenClassKeyTemplate,ZendeLin"; break;
-                case "TorlafenProperty": designTemplate = "ZendeLin.TorlafenPropertyTemplate,ZendeLin"; break;
-				case "TorlafenEnum": designTemplate = "ZendeLin.TorlafenEnumTemplate,ZendeLin"; break;
-				case "TorlafenViewDef": designTemplate = "ZendeLin.TorlafenViewTemplate,ZendeLin"; break;
-				case "TorlafenXmlObject": designTemplate = "ZendeLin.TorlafenXmlObjectTemplate,ZendeLin"; break;
-				case "TorlafenTextTemplate": designTemplate = "ZendeLin.TorlafenTextTemplateTemplate,ZendeLin"; break;
-				case "TorlafenLocaleTextTemplate": designTemplate = "ZendeLin.TorlafenLocaleTextTemplateTemplate,ZendeLin"; break;
-				case "TorlafenStateMonitorDef": designTemplate = "ZendeLin.TorlafenStateMonitorTemplate,ZendeLin"; break;
-				case "TorlafenStateMonitorItemDef": designTemplate = "ZendeLin.TorlafenStateMonitorItemTemplate,ZendeLin"; break;
-				case "TorlafenIconGroupDef": designTemplate = "ZendeLin.TorlafenIconGroupDefTemplate,ZendeLin"; break;
-				case "TorlafenIconDef": designTemplate = "ZendeLin.TorlafenIconDefTemplate,ZendeLin"; break;
-				case "TorlafenWizardDef": designTemplate = "ZendeLin.TorlafenWizardDefTemplate,ZendeLin"; break;
-				case "TorlafenStyle": designTemplate = "ZendeLin.TorlafenStyleTemplate,ZendeLin"; break;
-				case "TorlafenBModule": designTemplate = "ZendeLin.TorlafenBModuleTemplate,ZendeLin"; break;
-				case "TorlafenSolutionManagerDef": designTemplate = "ZendeLin.TorlafenSolutionManagerTemplate,ZendeLin"; break;
-                case "TorlafenMethod": designTemplate = "ZendeLin.TorlafenMethodTemplate,ZendeLin"; break;
-                case "TorlafenAppDef": designTemplate = "ZendeLin.TorlafenApplicationTemplate,ZendeLin"; break;
-                case "TorlafenExplorerDef": designTemplate = "ZendeLin.TorlafenExplorerTemplate,ZendeLin"; break;
-                case "TorlafenExplNodeDef": designTemplate = "ZendeLin.TorlafenExplNodeTemplate,ZendeLin"; break;
-                case "TorlafenNavigatorDef": designTemplate = "ZendeLin.TorlafenNavigatorTemplate,ZendeLin"; break;
-                case "TorlafenNavigatorNodeDef": designTemplate = "ZendeLin.TorlafenNavigatorNodeTemplate,ZendeLin"; break;
-                case "TorlafenPresentationDef": designTemplate = "ZendeLin.TorlafenPresentationTemplate,ZendeLin"; break;
-                case "TorlafenPresentationItemDef": designTemplate = "ZendeLin.TorlafenPresentationItemTemplate,ZendeLin"; break;
-                case "TorlafenClassSettings": designTemplate = "ZendeLin.TorlafenClassSettings,ZendeLin"; break;
-                case "TorlafenControlDef": designTemplate = "ZendeLin.TorlafenViewControlTemplate,ZendeLin"; break;
-				case "TorlafenButton": designTemplate = "ZendeLin.TorlafenButtonTemplate,ZendeLin"; break;
-                case "TorlafenDiagramDescription": designTemplate = "TorlafenModelDesign.TorlafenDiagramDefTemplate,TorlafenModelDesign"; break;
-                case "TorlafenNodeDescription": designTemplate = "TorlafenModelDesign.TorlafenDiagramDefNodeTemplate,TorlafenModelDesign"; break;
-                case "TorlafenConnectionDescription": designTemplate = "TorlafenModelDesign.TorlafenDiagramDefConnectionTemplate,TorlafenModelDesign"; break;
-                case "TorlafenButtonDescription": designTemplate = "TorlafenModelDesign.TorlafenDiagramDefButtonTemplate,TorlafenModelDesign"; break;
-                case "TorlafenToolboxItemDescription": designTemplate = "TorlafenModelDesign.TorlafenDiagramDefToolboxItemTemplate,TorlafenModelDesign"; break;
-                case "TorlafenQueryDescription": designTemplate = "TorlafenModelDesign.TorlafenDiagramDefQueryTemplate,TorlafenModelDesign"; break;
-                case "TorlafenDiagramGroup": designTemplate = "ZendeLin.TorlafenDiagramGroupTemplate,ZendeLin"; break;
-                case "TorlafenObjectViewDef": designTemplate = "ZendeLin.TorlafenObjectViewDefTemplate,ZendeLin"; break;
-                case "TorlafenDiagram": designTemplate = "ZendeLin.TorlafenDesignUserItemToolDiagramTemplate,ZendeLin"; break;
-                case "TorlafenGuiScheme": designTemplate = "ZendeLin.TorlafenGuiSchemeTemplate,ZendeLin"; break;
+				case "AlfaClass": designTemplate = "ZendeLin.AlfaClassTemplate,ZendeLin"; break;
+                case "AlfaClassKey": designTemplate = "ZendeLin.AlfaClassKeyTemplate,ZendeLin"; break;
+                case "AlfaProperty": designTemplate = "ZendeLin.AlfaPropertyTemplate,ZendeLin"; break;
+				case "AlfaEnum": designTemplate = "ZendeLin.AlfaEnumTemplate,ZendeLin"; break;
+				case "AlfaViewDef": designTemplate = "ZendeLin.AlfaViewTemplate,ZendeLin"; break;
+				case "AlfaXmlObject": designTemplate = "ZendeLin.AlfaXmlObjectTemplate,ZendeLin"; break;
+				case "AlfaTextTemplate": designTemplate = "ZendeLin.AlfaTextTemplateTemplate,ZendeLin"; break;
+				case "AlfaLocaleTextTemplate": designTemplate = "ZendeLin.AlfaLocaleTextTemplateTemplate,ZendeLin"; break;
+				case "AlfaStateMonitorDef": designTemplate = "ZendeLin.AlfaStateMonitorTemplate,ZendeLin"; break;
+				case "AlfaStateMonitorItemDef": designTemplate = "ZendeLin.AlfaStateMonitorItemTemplate,ZendeLin"; break;
+				case "AlfaIconGroupDef": designTemplate = "ZendeLin.AlfaIconGroupDefTemplate,ZendeLin"; break;
+				case "AlfaIconDef": designTemplate = "ZendeLin.AlfaIconDefTemplate,ZendeLin"; break;
+				case "AlfaWizardDef": designTemplate = "ZendeLin.AlfaWizardDefTemplate,ZendeLin"; break;
+				case "AlfaStyle": designTemplate = "ZendeLin.AlfaStyleTemplate,ZendeLin"; break;
+				case "AlfaBModule": designTemplate = "ZendeLin.AlfaBModuleTemplate,ZendeLin"; break;
+				case "AlfaSolutionManagerDef": designTemplate = "ZendeLin.AlfaSolutionManagerTemplate,ZendeLin"; break;
+                case "AlfaMethod": designTemplate = "ZendeLin.AlfaMethodTemplate,ZendeLin"; break;
+                case "AlfaAppDef": designTemplate = "ZendeLin.AlfaApplicationTemplate,ZendeLin"; break;
+                case "AlfaExplorerDef": designTemplate = "ZendeLin.AlfaExplorerTemplate,ZendeLin"; break;
+                case "AlfaExplNodeDef": designTemplate = "ZendeLin.AlfaExplNodeTemplate,ZendeLin"; break;
+                case "AlfaNavigatorDef": designTemplate = "ZendeLin.AlfaNavigatorTemplate,ZendeLin"; break;
+                case "AlfaNavigatorNodeDef": designTemplate = "ZendeLin.AlfaNavigatorNodeTemplate,ZendeLin"; break;
+                case "AlfaPresentationDef": designTemplate = "ZendeLin.AlfaPresentationTemplate,ZendeLin"; break;
+                case "AlfaPresentationItemDef": designTemplate = "ZendeLin.AlfaPresentationItemTemplate,ZendeLin"; break;
+                case "AlfaClassSettings": designTemplate = "ZendeLin.AlfaClassSettings,ZendeLin"; break;
+                case "AlfaControlDef": designTemplate = "ZendeLin.AlfaViewControlTemplate,ZendeLin"; break;
+				case "AlfaButton": designTemplate = "ZendeLin.AlfaButtonTemplate,ZendeLin"; break;
+                case "AlfaDiagramDescription": designTemplate = "AlfaModelDesign.AlfaDiagramDefTemplate,AlfaModelDesign"; break;
+                case "AlfaNodeDescription": designTemplate = "AlfaModelDesign.AlfaDiagramDefNodeTemplate,AlfaModelDesign"; break;
+                case "AlfaConnectionDescription": designTemplate = "AlfaModelDesign.AlfaDiagramDefConnectionTemplate,AlfaModelDesign"; break;
+                case "AlfaButtonDescription": designTemplate = "AlfaModelDesign.AlfaDiagramDefButtonTemplate,AlfaModelDesign"; break;
+                case "AlfaToolboxItemDescription": designTemplate = "AlfaModelDesign.AlfaDiagramDefToolboxItemTemplate,AlfaModelDesign"; break;
+                case "AlfaQueryDescription": designTemplate = "AlfaModelDesign.AlfaDiagramDefQueryTemplate,AlfaModelDesign"; break;
+                case "AlfaDiagramGroup": designTemplate = "ZendeLin.AlfaDiagramGroupTemplate,ZendeLin"; break;
+                case "AlfaObjectViewDef": designTemplate = "ZendeLin.AlfaObjectViewDefTemplate,ZendeLin"; break;
+                case "AlfaDiagram": designTemplate = "ZendeLin.AlfaDesignUserItemToolDiagramTemplate,ZendeLin"; break;
+                case "AlfaGuiScheme": designTemplate = "ZendeLin.AlfaGuiSchemeTemplate,ZendeLin"; break;
                 case "ADIF_ExportScheme": designTemplate = "ZendeLin.ADIF_ExportSchemeTemplate,ZendeLin"; break;
                 case "ADIF_ImportScheme": designTemplate = "ZendeLin.ADIF_ImportSchemeTemplate,ZendeLin"; break;
-                case "TorlafenBFunction": designTemplate = "ZendeLin.TorlafenBFunctionTemplate,ZendeLin"; break;
+                case "AlfaBFunction": designTemplate = "ZendeLin.AlfaBFunctionTemplate,ZendeLin"; break;
                 case "AEMF_AdifExportEventTemplate": designTemplate = "ZendeLin.AEMF_AdifExportEventDesignTemplate,ZendeLin"; break;
                 case "AEMF_AdifImportEventTemplate": designTemplate = "ZendeLin.AEMF_AdifImportEventDesignTemplate,ZendeLin"; break;
                 case "AEMF_WorkflowEventTemplate": designTemplate = "ZendeLin.AEMF_WorkflowEventDesignTemplate,ZendeLin"; break;
@@ -599,11 +599,11 @@ namespace ZendeLin
 			}
 
 			// Members are described from the right object; the left one is only read by GetValues.
-			TorlafenObjDescriptor desc = new TorlafenObjDescriptor( new DummyPropGrid( ms ), objInfo.RightObject, "", designTemplate );
+			AlfaObjDescriptor desc = new AlfaObjDescriptor( new DummyPropGrid( ms ), objInfo.RightObject, "", designTemplate );
             for (int i = 0; i < desc.Members.Count; i++)
             {
-                TorlafenMemberDescriptor memdesc = (TorlafenMemberDescriptor) desc.Members[ i ];
-				TorlafenDMemberAttribute atr = memdesc.MemberAttribute;
+                AlfaMemberDescriptor memdesc = (AlfaMemberDescriptor) desc.Members[ i ];
+				AlfaDMemberAttribute atr = memdesc.MemberAttribute;
 				// editable shown attribute
 				if( memdesc.IsReadOnly )
 					continue;
@@ -613,8 +613,8 @@ namespace ZendeLin
 
 				// True for a right object that has an accessibility other than Public, when the
 				// member is not the tech info one.
-				bool isSpecialObWithTechDi = objInfo.RightObject is ITorlafenDesignLightInfo &&
-											 ( objInfo.RightObject as ITorlafenDesignLightInfo ).Accessibility != TorlafenAccessibility.Public &&
+				bool isSpecialObWithTechDi = objInfo.RightObject is IAlfaDesignLightInfo &&
+											 ( objInfo.RightObject as IAlfaDesignLightInfo ).Accessibility != AlfaAccessibility.Public &&
 											 atr.DesignTemplate != "ZendeLin.IxviDexInfoTemplate,ZendeLin";  // This is TechInfo object
 
 				// Such members are editable only on public objects, so they are left out for this
@@ -622,7 +622,7 @@ namespace ZendeLin
 				if( atr.EditInExpand == ExpandEditModes.OnlyPublicObjects && isSpecialObWithTechDi )
 					continue;
 
-                if( ( memdesc as TorlafenObjPropDescriptor ).Visible && ( memdesc as TorlafenObjPropDescriptor ).IsEnabled )
+                if( ( memdesc as AlfaObjPropDescriptor ).Visible && ( memdesc as AlfaObjPropDescriptor ).IsEnabled )
 				{
 					// A member whose getter names no property on the object type is skipped rather
 					// than failing.
@@ -631,7 +631,7 @@ namespace ZendeLin
 						continue;
 
 					// new changes atrribute
-					TorlafenMMAttributeChangesInfo attrChanges = new TorlafenMMAttributeChangesInfo();
+					AlfaMMAttributeChangesInfo attrChanges = new AlfaMMAttributeChangesInfo();
 					attrChanges.Name = atr.DisplayName;
 					attrChanges.Getter = pi.GetGetMethod();
 					attrChanges.Setter = pi.GetSetMethod();
@@ -649,7 +649,7 @@ namespace ZendeLin
 							if( attrChanges.CopyValue( objInfo ) )
 							{
 								res.Add( attrChanges );
-								objInfo.State = TorlafenMMObjectChangesInfo.States.Different;
+								objInfo.State = AlfaMMObjectChangesInfo.States.Different;
 							}
 						}
 						else

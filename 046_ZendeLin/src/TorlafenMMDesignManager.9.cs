@@ -13,32 +13,32 @@ using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.Emit;
 using static System.Runtime.Loader.AssemblyLoadContext;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
-    public partial class TorlafenMMDesignManager
+    public partial class AlfaMMDesignManager
     {
         #region Public Methods
 
 
         #region UploadMMAssembly (2 prototypes)
 
-        public void UploadMMAssembly(TorlafenMetaModelAssemblyInfo asmInfo)
+        public void UploadMMAssembly(AlfaMetaModelAssemblyInfo asmInfo)
         {
             FileStream fs = asmInfo.File.OpenRead();
             byte[] buffer = new byte[fs.Length];
             fs.Read(buffer, 0, buffer.Length);
             fs.Close();
 
-            TorlafenReference asmRef = TorlafenReference.Empty;
+            AlfaReference asmRef = AlfaReference.Empty;
 
-            TorlafenSql sql = new TorlafenSql(TorlafenAssemblyManager.CLASS_TORLAFEN_ASSEMBLY, "");
+            AlfaSql sql = new AlfaSql(AlfaAssemblyManager.CLASS_ALFA_ASSEMBLY, "");
             sql.Where = "NAME like '" + asmInfo.Name?.Replace("'", "''") + "'";
-            TorlafenDataSet ds = ms.GetDataSet(sql);
+            AlfaDataSet ds = ms.GetDataSet(sql);
             if (ds != null && ds.Count > 0) asmRef = ds[0].Reference;
 
-            TorlafenInstance asm = null;
+            AlfaInstance asm = null;
             ms.StartInMemoryTransaction(true);
             bool bError = false;
             Exception exc = null;
@@ -51,7 +51,7 @@ namespace ZendeLin
                 }
                 else
                 {
-                    asm = ms.Context.CreateInstance(TorlafenAssemblyManager.CLASS_TORLAFEN_ASSEMBLY);
+                    asm = ms.Context.CreateInstance(AlfaAssemblyManager.CLASS_ALFA_ASSEMBLY);
                 }
 
                 asm.PutValue("NAME", asmInfo.Name);
@@ -60,7 +60,7 @@ namespace ZendeLin
                 else
                     asm.PutValue("DATE", DateTime.Now.ToShortDateString());
 
-                using (TorlafenBuffer buf = new TorlafenBuffer(buffer))
+                using (AlfaBuffer buf = new AlfaBuffer(buffer))
                 {
                     asm.PutValue("BUFFER", buf);
                 }
@@ -83,11 +83,11 @@ namespace ZendeLin
                 ms.RemoveInstanceFromMemory(asm);
         }
 
-        public void UploadMMAssemblies(TorlafenMMUpdateInfo updateInfo)
+        public void UploadMMAssemblies(AlfaMMUpdateInfo updateInfo)
         {
             for (int i = 0; i < updateInfo.MetaModel.Assemblies.Count; i++)
             {
-                TorlafenMetaModelAssemblyInfo asm = updateInfo.MetaModel.Assemblies[i];
+                AlfaMetaModelAssemblyInfo asm = updateInfo.MetaModel.Assemblies[i];
                 if (asm.Upload)
                 {
                     UploadMMAssembly(asm);
@@ -97,7 +97,7 @@ namespace ZendeLin
 
         public void UploadMMAssemblies(string aFileNames)
         {
-            TorlafenStrArray fileList = new TorlafenStrArray(aFileNames, ',');
+            AlfaStrArray fileList = new AlfaStrArray(aFileNames, ',');
             for (int i = 0; i < fileList.Count; i++)
             {
                 UploadMMAssembly(fileList[i]);
@@ -128,14 +128,14 @@ namespace ZendeLin
 
         private void UploadMMAssembly(string aName, DateTime lastModified, byte[] buffer)
         {
-            TorlafenClass doClass = ms.FindClassByName(TorlafenAssemblyManager.CLASS_TORLAFEN_ASSEMBLY);
+            AlfaClass doClass = ms.FindClassByName(AlfaAssemblyManager.CLASS_ALFA_ASSEMBLY);
 
-            TorlafenInstance asm = null;
-            TorlafenReference asmRef = TorlafenReference.Empty;
+            AlfaInstance asm = null;
+            AlfaReference asmRef = AlfaReference.Empty;
 
-            TorlafenSql sql = new TorlafenSql(doClass.Name, "");
+            AlfaSql sql = new AlfaSql(doClass.Name, "");
             sql.Where = "NAME like '" + aName?.Replace("'", "''") + "'";
-            TorlafenDataSet ds = ms.GetDataSet(sql);
+            AlfaDataSet ds = ms.GetDataSet(sql);
             if (ds != null && ds.Count > 0) asmRef = ds[0].Reference;
 
             ms.StartInMemoryTransaction(true);
@@ -146,7 +146,7 @@ namespace ZendeLin
             {
                 if (asmRef.IsEmpty == false)
                 {
-                    TorlafenInstRef asmInst = new TorlafenInstRef(asmRef);
+                    AlfaInstRef asmInst = new AlfaInstRef(asmRef);
                     ms.GetInstanceForUpdate(asmInst);
                     if (asmInst.Instance != null)
                         asm = asmInst.Instance;
@@ -160,7 +160,7 @@ namespace ZendeLin
                 asm.PutValue("NAME", aName);
                 asm.PutValue("DATE", lastModified.ToShortDateString());
 
-                using (TorlafenBuffer buf = new TorlafenBuffer(buffer))
+                using (AlfaBuffer buf = new AlfaBuffer(buffer))
                 {
                     asm.PutValue("BUFFER", buf);
                 }
@@ -182,7 +182,7 @@ namespace ZendeLin
                 ms.RemoveInstanceFromMemory(asm);
         }
 
-        public void UpdateStandardEnvOptions(TorlafenModelSource standardMS)
+        public void UpdateStandardEnvOptions(AlfaModelSource standardMS)
         {
             if (standardMS.EnvOptions == null) return;
 
@@ -205,7 +205,7 @@ namespace ZendeLin
             ms.EnvOptions.SaveIntoDatabase(ms);
         }
 
-        public void UpdateConfigEnvOptions(TorlafenModelSource configMS, bool bIncludeConfigurationNameAndVersion=true)
+        public void UpdateConfigEnvOptions(AlfaModelSource configMS, bool bIncludeConfigurationNameAndVersion=true)
         {
             if (configMS.EnvOptions == null) return;
 
@@ -216,7 +216,7 @@ namespace ZendeLin
             ms.EnvOptions.SaveIntoDatabase(ms);
         }
 
-        public static void ExecuteScript(TorlafenModelSource ms, string codeToCompile, TorlafenStrArray aRefs)
+        public static void ExecuteScript(AlfaModelSource ms, string codeToCompile, AlfaStrArray aRefs)
         {
             LogHelper.WriteDebug(LogSubjects.MODELMANAGER, "ExecuteScript => Parsing the code into the SyntaxTree");
             SyntaxTree tree = CSharpSyntaxTree.ParseText(codeToCompile);
@@ -233,7 +233,7 @@ namespace ZendeLin
                 Path.Combine(Path.GetDirectoryName(typeof(System.Runtime.GCSettings).GetTypeInfo().Assembly.Location), "System.XML.dll"),
                 Path.Combine(Path.GetDirectoryName(typeof(System.Runtime.GCSettings).GetTypeInfo().Assembly.Location), "System.Drawing.dll"),
                 Path.Combine(Path.GetDirectoryName(typeof(System.Runtime.GCSettings).GetTypeInfo().Assembly.Location), appBase+ "QuanoLix.dll"),
-                Path.Combine(Path.GetDirectoryName(typeof(System.Runtime.GCSettings).GetTypeInfo().Assembly.Location), appBase+ "TorlafenCore.dll"),
+                Path.Combine(Path.GetDirectoryName(typeof(System.Runtime.GCSettings).GetTypeInfo().Assembly.Location), appBase+ "AlfaCore.dll"),
                 Path.Combine(Path.GetDirectoryName(typeof(System.Runtime.GCSettings).GetTypeInfo().Assembly.Location), appBase+ "PrideRen.dll"),
                 Path.Combine(Path.GetDirectoryName(typeof(System.Runtime.GCSettings).GetTypeInfo().Assembly.Location), appBase+ "BellaTra.dll")
             ];
@@ -285,14 +285,14 @@ namespace ZendeLin
 
                 Assembly assembly = Default.LoadFromStream(stream);
 
-                var type = assembly.CreateInstance("TorlafenScript.Script");
+                var type = assembly.CreateInstance("AlfaScript.Script");
 
                 var classType = type.GetType();
 
                 var eventInfo = classType.GetMethod("SetContext", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public);
                 if (eventInfo == null)
                 {
-                    throw new Exception(Tr.Translate("Cannot find the method 'SetContext'. Check if class has been derived from TorlafenExecutable."));
+                    throw new Exception(Tr.Translate("Cannot find the method 'SetContext'. Check if class has been derived from AlfaExecutable."));
                 }
                 eventInfo.Invoke(type, new object[] { ms.Context });
 
@@ -306,27 +306,27 @@ namespace ZendeLin
 
         #region RenameObject / DeleteObject
 
-        public static string RenameObject(TorlafenModelSource ms, IDefAttributes aDef, string oldName, object embeddedObjectOwner = null)
+        public static string RenameObject(AlfaModelSource ms, IDefAttributes aDef, string oldName, object embeddedObjectOwner = null)
         {
-            TorlafenLogWriter logWriter = new TorlafenLogWriter();
+            AlfaLogWriter logWriter = new AlfaLogWriter();
             logWriter.OpenInMemory(1024);
 
             string sObjectType = DefTypes.GetDefType(aDef);
             DefAttributesInfo objDefInfo = new DefAttributesInfo(aDef, sObjectType);
             objDefInfo.Name = oldName;
 
-            TorlafenMMAnalyzer mmAnalyzer = new TorlafenMMAnalyzer(ms);
-            TorlafenDataSet objectUsages = mmAnalyzer.GetObjectUsage(objDefInfo);
+            AlfaMMAnalyzer mmAnalyzer = new AlfaMMAnalyzer(ms);
+            AlfaDataSet objectUsages = mmAnalyzer.GetObjectUsage(objDefInfo);
 
             for (int i = 0; i < objectUsages.Count; i++)
             {
-                if (objectUsages[i].Tag is TorlafenMMObjectUsageInfo)
+                if (objectUsages[i].Tag is AlfaMMObjectUsageInfo)
                 {
-                    TorlafenMMObjectUsageInfo objUsageInfo = (TorlafenMMObjectUsageInfo)objectUsages[i].Tag;
+                    AlfaMMObjectUsageInfo objUsageInfo = (AlfaMMObjectUsageInfo)objectUsages[i].Tag;
                     if (embeddedObjectOwner == null || embeddedObjectOwner == objUsageInfo.MainObject)
                     {
                         mmAnalyzer.RenameObjectReference(objUsageInfo, oldName, aDef.Name);
-                        if (objUsageInfo.MainObject is TorlafenWorkflowTemplate)
+                        if (objUsageInfo.MainObject is AlfaWorkflowTemplate)
                         {
                             string message = string.Format(Tr.Translate("The renaming of {0} has caused automatic changes to the workflow template {1}."), aDef.Name, objUsageInfo.MainObject.Name) + "\r\n" +
                                              Tr.Translate("Please use the workflow migration option to update the runtime workflow templates.");
@@ -334,10 +334,10 @@ namespace ZendeLin
                             logWriter.WriteWarning(message);
                         }
                         else
-                        if (objUsageInfo.UsingObject is TorlafenWorkflowTemplate)
+                        if (objUsageInfo.UsingObject is AlfaWorkflowTemplate)
                         {
                             string message = string.Format(Tr.Translate("The renaming of {0} has caused automatic changes to the workflow template {1}."), 
-                                                           aDef.Name, ((TorlafenWorkflowTemplate)objUsageInfo.UsingObject).Name) + "\r\n" +
+                                                           aDef.Name, ((AlfaWorkflowTemplate)objUsageInfo.UsingObject).Name) + "\r\n" +
                                              Tr.Translate("Please use the workflow migration option to update the runtime workflow templates.");
 
                             logWriter.WriteWarning(message);
@@ -349,20 +349,20 @@ namespace ZendeLin
             return logWriter.CloseInMemory();
         }
 
-        public static void DeleteObject(TorlafenModelSource ms, IDefAttributes aDef, object embeddedObjectOwner = null)
+        public static void DeleteObject(AlfaModelSource ms, IDefAttributes aDef, object embeddedObjectOwner = null)
         {
             string sObjectType = DefTypes.GetDefType(aDef);
             DefAttributesInfo objDefInfo = new DefAttributesInfo(aDef, sObjectType);
             objDefInfo.Name = aDef.Name;
 
-            TorlafenMMAnalyzer mmAnalyzer = new TorlafenMMAnalyzer(ms);
-            TorlafenDataSet objectUsages = mmAnalyzer.GetObjectUsage(objDefInfo);
+            AlfaMMAnalyzer mmAnalyzer = new AlfaMMAnalyzer(ms);
+            AlfaDataSet objectUsages = mmAnalyzer.GetObjectUsage(objDefInfo);
 
             for (int i = 0; i < objectUsages.Count; i++)
             {
-                if (objectUsages[i].Tag is TorlafenMMObjectUsageInfo)
+                if (objectUsages[i].Tag is AlfaMMObjectUsageInfo)
                 {
-                    TorlafenMMObjectUsageInfo objUsageInfo = (TorlafenMMObjectUsageInfo)objectUsages[i].Tag;
+                    AlfaMMObjectUsageInfo objUsageInfo = (AlfaMMObjectUsageInfo)objectUsages[i].Tag;
                     if (embeddedObjectOwner == null || embeddedObjectOwner == objUsageInfo.MainObject)
                     {
                         mmAnalyzer.DeleteObjectReference(objUsageInfo, aDef.Name);
@@ -376,12 +376,12 @@ namespace ZendeLin
 
         #region ClearAllWorkspacesOnAllObjects / AddWorkspaceToAllObjects
 
-        public static void ClearAllWorkspacesOnAllObjects(TorlafenModelSource ms)
+        public static void ClearAllWorkspacesOnAllObjects(AlfaModelSource ms)
         {
             SetWorkspace(ms, "");
         }
 
-        public static void AddWorkspaceToAllObjects(TorlafenModelSource ms, string aWorkspace)
+        public static void AddWorkspaceToAllObjects(AlfaModelSource ms, string aWorkspace)
         {
             SetWorkspace(ms, aWorkspace);
         }

@@ -1,48 +1,48 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ClassModelDefs;
+using AlfaCore;
+using AlfaCore.ClassModelDefs;
 using PrideRen;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using static TorlafenCore.TorlafenMMUpdateObjectInfo;
-using static TorlafenCore.DefMultipleConfigManager;
+using static AlfaCore.AlfaMMUpdateObjectInfo;
+using static AlfaCore.DefMultipleConfigManager;
 
 namespace ZendeLin
 {
-    public partial class TorlafenMMDesignManager
+    public partial class AlfaMMDesignManager
     {
         /// <summary>
         /// Torlafen class model manager.
         /// </summary>
-        private TorlafenClassModelDesignManager mmm;
+        private AlfaClassModelDesignManager mmm;
         /// <summary>
         /// Torlafen translation manager.
         /// </summary>
-        private TorlafenTranslationManager trManager;
+        private AlfaTranslationManager trManager;
         /// <summary>
         /// Torlafen model source object.
         /// </summary>
-        private TorlafenModelSource ms;
+        private AlfaModelSource ms;
         /// <summary>
         /// MM upload tracing media.
         /// </summary>
-        private TorlafenMMUpdateTracer tracer;
+        private AlfaMMUpdateTracer tracer;
         /// <summary>
         /// General MM upload info.
         /// </summary>
-        private TorlafenMMUpdateInfo mmUpdateInfo;
+        private AlfaMMUpdateInfo mmUpdateInfo;
         /// <summary>
         /// Returns the program tracer.
         /// </summary>
-        public TorlafenMMUpdateTracer Tracer
+        public AlfaMMUpdateTracer Tracer
         {
             get { return tracer; }
             set { tracer = value; }
         }
 
-        public TorlafenMMUpdateInfo UpdateInfo
+        public AlfaMMUpdateInfo UpdateInfo
         {
             get { return mmUpdateInfo; }
             set { mmUpdateInfo = value; }
@@ -52,27 +52,27 @@ namespace ZendeLin
         /// </summary>
         /// <param name="aMS"></param>
         /// <exception cref="TorlafenModelSourceException"></exception>
-        public TorlafenMMDesignManager(TorlafenModelSource aMS)
+        public AlfaMMDesignManager(AlfaModelSource aMS)
         {
             // A missing model source is reported with the current stack trace in the message.
             if (aMS == null)
             {
                 StackTrace s = new StackTrace();
 
-                throw new TorlafenModelSourceException(TorlafenModelSourceErrors.AMSNotInitialized, $"ms is null, StackTrace : {s}");
+                throw new AlfaModelSourceException(AlfaModelSourceErrors.AMSNotInitialized, $"ms is null, StackTrace : {s}");
             }
             ms = aMS;
             // The class model manager is taken from the source's expand manager; all class edits
             // below go through it.
             mmm = aMS.ExpandManager.ClassModelManager;
-            trManager = new TorlafenTranslationManager(ms);
-            tracer = new TorlafenMMUpdateTracer(ms);
+            trManager = new AlfaTranslationManager(ms);
+            tracer = new AlfaMMUpdateTracer(ms);
         }
 
         /// <summary>
         /// Returns the Torlafen class model manager.
         /// </summary>
-        public TorlafenClassModelDesignManager MMManger
+        public AlfaClassModelDesignManager MMManger
         {
             get { return mmm; }
         }
@@ -80,7 +80,7 @@ namespace ZendeLin
         /// <summary>
         /// Returns TorlafenModelSource.
         /// </summary>
-        public TorlafenModelSource ModelSource
+        public AlfaModelSource ModelSource
         {
             get { return ms; }
         }
@@ -91,7 +91,7 @@ namespace ZendeLin
         /// least one section had content to merge, not when something actually differed. Item2
         /// holds the culture manager's merge log, or an empty string when cultures were not merged.
         /// </summary>
-        public Tuple<bool, string> MergeConfigClassModel(TorlafenModelSource aSourceMS, bool bMergeMMCultures, TorlafenMMUpdateObjectInfoArray updateObjectInfoArray = null, bool bValidateMaxNumProps = false)
+        public Tuple<bool, string> MergeConfigClassModel(AlfaModelSource aSourceMS, bool bMergeMMCultures, AlfaMMUpdateObjectInfoArray updateObjectInfoArray = null, bool bValidateMaxNumProps = false)
         {
             string sCultureMgrLog = "";
             bool bChanged = false;
@@ -126,7 +126,7 @@ namespace ZendeLin
                     // the source.
                     sCultureMgrLog = ms.MultiCultureManager.Merge(aSourceMS.MultiCultureManager);
 
-                    TorlafenMMCulture defCulture = ms.MultiCultureManager.DefaultCulture;
+                    AlfaMMCulture defCulture = ms.MultiCultureManager.DefaultCulture;
                     // Swap only when the merged default culture has a real base culture (neither
                     // LCID 1033 nor the invariant LCID) but is configured as 1033. A null default
                     // culture never swaps.
@@ -140,30 +140,30 @@ namespace ZendeLin
         }
 
 
-        public TorlafenMMObjectChangesInfoArray MergeConfigClasses(TorlafenModelSource srcMS, TorlafenMMUpdateObjectInfoArray updateObjectInfoArray = null, bool bValidateMaxNumProps = false)
+        public AlfaMMObjectChangesInfoArray MergeConfigClasses(AlfaModelSource srcMS, AlfaMMUpdateObjectInfoArray updateObjectInfoArray = null, bool bValidateMaxNumProps = false)
         {
-            TorlafenMMObjectChangesInfoArray diffArray = new TorlafenMMObjectChangesInfoArray(Tr.Translate("Classes"));
+            AlfaMMObjectChangesInfoArray diffArray = new AlfaMMObjectChangesInfoArray(Tr.Translate("Classes"));
 
             // Sorts the caller's collection in place, so classes are processed in name order.
             srcMS.Classes.SortByName();
             for (int iClass = 0; iClass < srcMS.Classes.Count; iClass++)
             {
-                TorlafenClass srcClass = srcMS.Classes[iClass];
-                TorlafenClass stndClass = ms.FindClassByName(srcClass.Name);
+                AlfaClass srcClass = srcMS.Classes[iClass];
+                AlfaClass stndClass = ms.FindClassByName(srcClass.Name);
 
-                TorlafenMMObjectChangesInfo diffObj = diffArray.Add(srcClass, stndClass, srcClass.Name);
-                TorlafenMMUpdateObjectInfo objInfo = null;
+                AlfaMMObjectChangesInfo diffObj = diffArray.Add(srcClass, stndClass, srcClass.Name);
+                AlfaMMUpdateObjectInfo objInfo = null;
                 if (updateObjectInfoArray != null )
                 {
                     objInfo = updateObjectInfoArray.GetObjectInfo("Class", srcClass.Name);
                 }
 
-                TorlafenStereotypeArray stndClassStereotypes = null;
+                AlfaStereotypeArray stndClassStereotypes = null;
                 // Snapshot the stereotypes of a class that must keep them. Copying or comparing
                 // attributes below may overwrite them, and they are put back afterwards.
                 if (stndClass != null && stndClass.CanChangeStereotypes == false)
                 {
-                    stndClassStereotypes = new TorlafenStereotypeArray();
+                    stndClassStereotypes = new AlfaStereotypeArray();
                     stndClassStereotypes.AddRange(stndClass.Stereotypes);
                 }
 
@@ -172,7 +172,7 @@ namespace ZendeLin
                 {
                     if (srcClass.IsPublic)
                     {
-                        TorlafenStrArray parentNamesList = new TorlafenStrArray(srcClass.ParentNames, ',');
+                        AlfaStrArray parentNamesList = new AlfaStrArray(srcClass.ParentNames, ',');
                         if (parentNamesList.Count == 0)
                         {
                             // A public class with no parent is hung under SEMANTICCLASS. The
@@ -194,7 +194,7 @@ namespace ZendeLin
                         }
 
                         mmm.CopyClass(srcClass);
-                        diffObj.State = TorlafenMMObjectChangesInfo.States.LeftOnly;
+                        diffObj.State = AlfaMMObjectChangesInfo.States.LeftOnly;
                     }
                     else
                     {
@@ -202,7 +202,7 @@ namespace ZendeLin
                         // and recorded as an error.
                         if (srcClass.IsProtected)
                         {
-                            diffObj.State = TorlafenMMObjectChangesInfo.States.Error;
+                            diffObj.State = AlfaMMObjectChangesInfo.States.Error;
                             diffObj.Comment = Tr.Translate("The protected class cannot be added from the configuration.");
                         }
                     }
@@ -216,7 +216,7 @@ namespace ZendeLin
                         // Overwrite: the config class replaces the standard one wholesale (else
                         // branch). Every other combination merges attribute by attribute and
                         // member by member.
-                        if (!(stndClass.IsPublic && srcClass.IsPublic && (objInfo == null || objInfo.Mode == TorlafenMMUpdateObjectInfo.Modes.Overwrite)))
+                        if (!(stndClass.IsPublic && srcClass.IsPublic && (objInfo == null || objInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Overwrite)))
                         {
                             CompareMMObjectAttributes(diffObj, true);
                             
@@ -236,7 +236,7 @@ namespace ZendeLin
                             MergeConfigAuditKeys(stndClass, srcClass.AuditKeys);
                             MergeConfigPropertyLocalSettings(stndClass, srcClass.PropertyLocalSettings);
                             MergeConfigClassOperations(stndClass, srcClass.Operations);
-                            diffObj.State = TorlafenMMObjectChangesInfo.States.Different;
+                            diffObj.State = AlfaMMObjectChangesInfo.States.Different;
                             stndClass.Changed = true;
                             mmm.ClassChanged = true;
                         }
@@ -253,13 +253,13 @@ namespace ZendeLin
                             {
                                 stndClass.Stereotypes = stndClassStereotypes;
                             }
-                            diffObj.State = TorlafenMMObjectChangesInfo.States.Different;
+                            diffObj.State = AlfaMMObjectChangesInfo.States.Different;
                         }
 
                     }
                     else
                     {
-                        diffObj.State = TorlafenMMObjectChangesInfo.States.Error;
+                        diffObj.State = AlfaMMObjectChangesInfo.States.Error;
                     }
 
 
@@ -267,7 +267,7 @@ namespace ZendeLin
 
                 // TechInfo follows the source for every recorded state, including Error. It is
                 // skipped when a new non-public class was never created.
-                if (stndClass != null && diffObj.State != TorlafenMMObjectChangesInfo.States.Identical)
+                if (stndClass != null && diffObj.State != AlfaMMObjectChangesInfo.States.Identical)
                 {
                     stndClass.TechInfo.SetFromLatest(srcClass.TechInfo);
                 }
@@ -275,15 +275,15 @@ namespace ZendeLin
             return diffArray;
         }
 
-        public TorlafenMMObjectChangesInfoArray MergeConfigEnums(TorlafenEnumArray cnfgEnums)
+        public AlfaMMObjectChangesInfoArray MergeConfigEnums(AlfaEnumArray cnfgEnums)
         {
-            TorlafenMMObjectChangesInfoArray diffEnums = new TorlafenMMObjectChangesInfoArray();
-            TorlafenEnumManager stndEnumManager = ms.EnumManager;
+            AlfaMMObjectChangesInfoArray diffEnums = new AlfaMMObjectChangesInfoArray();
+            AlfaEnumManager stndEnumManager = ms.EnumManager;
             cnfgEnums.Sort();
 
             for (int iEnum = 0; iEnum < cnfgEnums.Count; iEnum++)
             {
-                TorlafenEnum cnfgEnum = cnfgEnums[iEnum];
+                AlfaEnum cnfgEnum = cnfgEnums[iEnum];
 
                 // Private config enums are dropped without a diff entry.
                 if (cnfgEnum.IsPrivate)
@@ -291,29 +291,29 @@ namespace ZendeLin
                     continue;
                 }
 
-                TorlafenEnum stndEnum = stndEnumManager.FindEnum(cnfgEnum.Name);
-                TorlafenMMObjectChangesInfo diffEnum = diffEnums.Add(cnfgEnum, stndEnum, cnfgEnum.Name);
+                AlfaEnum stndEnum = stndEnumManager.FindEnum(cnfgEnum.Name);
+                AlfaMMObjectChangesInfo diffEnum = diffEnums.Add(cnfgEnum, stndEnum, cnfgEnum.Name);
                 if (stndEnum == null)
                 {
                     if (cnfgEnum.IsPublic)
                     {
-                        stndEnum = new TorlafenEnum(cnfgEnum);
+                        stndEnum = new AlfaEnum(cnfgEnum);
                         stndEnum.Changed = true;
 
                         mmm.AddEnum(stndEnum);
                         mmm.EnumChanged = true;
-                        diffEnum.State = TorlafenMMObjectChangesInfo.States.LeftOnly;
+                        diffEnum.State = AlfaMMObjectChangesInfo.States.LeftOnly;
                     }
                     else
                     {
-                        diffEnum.State = TorlafenMMObjectChangesInfo.States.Error;
+                        diffEnum.State = AlfaMMObjectChangesInfo.States.Error;
                     }
                     continue;
                 }
 
                 if (stndEnum.IsPrivate)
                 {
-                    diffEnum.State = TorlafenMMObjectChangesInfo.States.Error;
+                    diffEnum.State = AlfaMMObjectChangesInfo.States.Error;
                     continue;
                 }
 
@@ -321,13 +321,13 @@ namespace ZendeLin
                 {
                     // The replacement is built from the config enum before the old one is deleted
                     // by name, so the name lookup in DeleteEnum targets the standard entry.
-                    stndEnum = new TorlafenEnum(cnfgEnum);
+                    stndEnum = new AlfaEnum(cnfgEnum);
 
                     mmm.DeleteEnum(stndEnum.Name);
                     mmm.AddEnum(stndEnum);
                     stndEnum.Changed = true;
                     mmm.EnumChanged = true;
-                    diffEnum.State = TorlafenMMObjectChangesInfo.States.Different;
+                    diffEnum.State = AlfaMMObjectChangesInfo.States.Different;
                     continue;
                 }
 
@@ -342,10 +342,10 @@ namespace ZendeLin
             return diffEnums;
         }
 
-        public TorlafenMMObjectChangesInfoArray MergePropGroups(TorlafenPropertyGroupArray anPropGrps)
+        public AlfaMMObjectChangesInfoArray MergePropGroups(AlfaPropertyGroupArray anPropGrps)
         {
-            TorlafenMMObjectChangesInfoArray diffGroups = new TorlafenMMObjectChangesInfoArray();
-            TorlafenClassModelManager stdClassModelMgr = ms.ClassModelManager;
+            AlfaMMObjectChangesInfoArray diffGroups = new AlfaMMObjectChangesInfoArray();
+            AlfaClassModelManager stdClassModelMgr = ms.ClassModelManager;
             anPropGrps.Sort();
 
             anPropGrps.ForEach(item =>
@@ -355,42 +355,42 @@ namespace ZendeLin
                 {
                     return;
                 }
-                TorlafenPropertyGroup stdPropGrp = stdClassModelMgr.FindbyPropGrpName(item.Name);
-                TorlafenMMObjectChangesInfo diffgrp = diffGroups.Add(item, stdPropGrp, item.Name);
+                AlfaPropertyGroup stdPropGrp = stdClassModelMgr.FindbyPropGrpName(item.Name);
+                AlfaMMObjectChangesInfo diffgrp = diffGroups.Add(item, stdPropGrp, item.Name);
                 if (stdPropGrp == null)
                 {
                     if (item.IsPublic())
                     {
-                        stdPropGrp = new TorlafenPropertyGroup(item);
+                        stdPropGrp = new AlfaPropertyGroup(item);
                         stdPropGrp.Changed = true;
 
                         mmm.AddPropertyGroup(stdPropGrp);
                         mmm.EnumChanged = true;
-                        diffgrp.State = TorlafenMMObjectChangesInfo.States.LeftOnly;
+                        diffgrp.State = AlfaMMObjectChangesInfo.States.LeftOnly;
                     }
                     else
                     {
-                        diffgrp.State = TorlafenMMObjectChangesInfo.States.Error;
+                        diffgrp.State = AlfaMMObjectChangesInfo.States.Error;
                     }
                 }
                 else
                 {
                     if (stdPropGrp.IsPrivate())
                     {
-                        diffgrp.State = TorlafenMMObjectChangesInfo.States.Error;
+                        diffgrp.State = AlfaMMObjectChangesInfo.States.Error;
                     }
                     else if (stdPropGrp.IsPublic() && item.IsPublic())
                     {
                         // Public on both sides: the group is rebuilt from the config and swapped
                         // in by name.
-                        stdPropGrp = new TorlafenPropertyGroup(item);
+                        stdPropGrp = new AlfaPropertyGroup(item);
 
                         mmm.DeletePropertyGroup(stdPropGrp.Name);
                         mmm.AddPropertyGroup(stdPropGrp);
                         stdPropGrp.Changed = true;
                         mmm.PropertyGroupChanged = true;
 
-                        diffgrp.State = TorlafenMMObjectChangesInfo.States.Different;
+                        diffgrp.State = AlfaMMObjectChangesInfo.States.Different;
                     }
                     else
                     {
@@ -405,12 +405,12 @@ namespace ZendeLin
             return diffGroups;
         }
 
-        public TorlafenMMObjectChangesInfoArray MergeConfigPropertyLocalSettings(TorlafenClass stndClass, TorlafenPropertyLocalSettingsArray configProps)
+        public AlfaMMObjectChangesInfoArray MergeConfigPropertyLocalSettings(AlfaClass stndClass, AlfaPropertyLocalSettingsArray configProps)
         {
-            TorlafenMMObjectChangesInfoArray diffLocSets = new TorlafenMMObjectChangesInfoArray();
+            AlfaMMObjectChangesInfoArray diffLocSets = new AlfaMMObjectChangesInfoArray();
             for (int iLocSet = 0; iLocSet < configProps.Count; iLocSet++)
             {
-                TorlafenPropertyLocalSettings cnfgPropLocSet = configProps[iLocSet];
+                AlfaPropertyLocalSettings cnfgPropLocSet = configProps[iLocSet];
 
                 if (cnfgPropLocSet.IsPrivate())
                 {
@@ -418,28 +418,28 @@ namespace ZendeLin
                 }
 
                 // Local settings are matched by exact, case-sensitive name.
-                TorlafenPropertyLocalSettings stndPropLocSet = stndClass.PropertyLocalSettings.Find(p => p.Name == cnfgPropLocSet.Name);
+                AlfaPropertyLocalSettings stndPropLocSet = stndClass.PropertyLocalSettings.Find(p => p.Name == cnfgPropLocSet.Name);
 
 
-                TorlafenMMObjectChangesInfo diffLocSet = diffLocSets.Add(cnfgPropLocSet, stndPropLocSet, cnfgPropLocSet.Name);
+                AlfaMMObjectChangesInfo diffLocSet = diffLocSets.Add(cnfgPropLocSet, stndPropLocSet, cnfgPropLocSet.Name);
 
                 if (stndPropLocSet == null)
                 {
                     if (!cnfgPropLocSet.IsPrivate())
                     {
-                        stndPropLocSet = new TorlafenPropertyLocalSettings();
+                        stndPropLocSet = new AlfaPropertyLocalSettings();
                         stndClass.PropertyLocalSettings.Add(stndPropLocSet);
                         stndPropLocSet.ReplaceSettingsFrom(cnfgPropLocSet);
                         stndClass.Changed = true;
 
-                        diffLocSet.State = TorlafenMMObjectChangesInfo.States.LeftOnly;
+                        diffLocSet.State = AlfaMMObjectChangesInfo.States.LeftOnly;
                     }
                     continue;
                 }
 
                 if (stndPropLocSet.IsPrivate())
                 {
-                    diffLocSet.State = TorlafenMMObjectChangesInfo.States.Error;
+                    diffLocSet.State = AlfaMMObjectChangesInfo.States.Error;
                     continue;
                 }
 
@@ -449,22 +449,22 @@ namespace ZendeLin
                 {
                     stndPropLocSet.ReplaceSettingsFrom(cnfgPropLocSet);
                     stndClass.Changed = true;
-                    diffLocSet.State = TorlafenMMObjectChangesInfo.States.Different;
+                    diffLocSet.State = AlfaMMObjectChangesInfo.States.Different;
                     continue;
                 }
                 stndPropLocSet.ReplaceSettingsFrom(cnfgPropLocSet);
                 stndClass.Changed = true;
-                diffLocSet.State = TorlafenMMObjectChangesInfo.States.Different;
+                diffLocSet.State = AlfaMMObjectChangesInfo.States.Different;
             }
             return diffLocSets;
         }
 
-        public TorlafenMMObjectChangesInfoArray MergeConfigClassKeys(TorlafenClass stndClass, TorlafenClassKeyArray configKeys)
+        public AlfaMMObjectChangesInfoArray MergeConfigClassKeys(AlfaClass stndClass, AlfaClassKeyArray configKeys)
         {
-            TorlafenMMObjectChangesInfoArray diffKeys = new TorlafenMMObjectChangesInfoArray();
+            AlfaMMObjectChangesInfoArray diffKeys = new AlfaMMObjectChangesInfoArray();
             for (int iClsKey = 0; iClsKey < configKeys.Count; iClsKey++)
             {
-                TorlafenClassKey cnfgClsKey = configKeys[iClsKey];
+                AlfaClassKey cnfgClsKey = configKeys[iClsKey];
 
                 if (cnfgClsKey.IsPrivate)
                 {
@@ -474,9 +474,9 @@ namespace ZendeLin
                 // A new key is created through the manager and then filled from the config. A
                 // replaced public key is the config instance itself, so it is shared with the
                 // source model.
-                TorlafenClassKey stndClsKey = stndClass.Keys.Find(cnfgClsKey.Name);
+                AlfaClassKey stndClsKey = stndClass.Keys.Find(cnfgClsKey.Name);
 
-                TorlafenMMObjectChangesInfo diffKey = diffKeys.Add(cnfgClsKey, stndClsKey, cnfgClsKey.Name);
+                AlfaMMObjectChangesInfo diffKey = diffKeys.Add(cnfgClsKey, stndClsKey, cnfgClsKey.Name);
 
                 if (stndClsKey == null)
                 {
@@ -486,18 +486,18 @@ namespace ZendeLin
                         stndClsKey.Set(cnfgClsKey);
                         stndClass.Changed = true;
 
-                        diffKey.State = TorlafenMMObjectChangesInfo.States.LeftOnly;
+                        diffKey.State = AlfaMMObjectChangesInfo.States.LeftOnly;
                     }
                     else
                     {
-                        diffKey.State = TorlafenMMObjectChangesInfo.States.Error;
+                        diffKey.State = AlfaMMObjectChangesInfo.States.Error;
                     }
                     continue;
                 }
 
                 if (stndClsKey.IsPrivate)
                 {
-                    diffKey.State = TorlafenMMObjectChangesInfo.States.Error;
+                    diffKey.State = AlfaMMObjectChangesInfo.States.Error;
                     continue;
                 }
 
@@ -508,7 +508,7 @@ namespace ZendeLin
                     stndClass.Keys.Add(cnfgClsKey);
                     stndClass.Changed = true;
 
-                    diffKey.State = TorlafenMMObjectChangesInfo.States.Different;
+                    diffKey.State = AlfaMMObjectChangesInfo.States.Different;
                     continue;
                 }
 
@@ -518,21 +518,21 @@ namespace ZendeLin
             return diffKeys;
         }
 
-        public TorlafenMMObjectChangesInfoArray MergeConfigAuditKeys(TorlafenClass stndClass, TorlafenAuditKeyArray configKeys)
+        public AlfaMMObjectChangesInfoArray MergeConfigAuditKeys(AlfaClass stndClass, AlfaAuditKeyArray configKeys)
         {
-            TorlafenMMObjectChangesInfoArray diffKeys = new TorlafenMMObjectChangesInfoArray();
+            AlfaMMObjectChangesInfoArray diffKeys = new AlfaMMObjectChangesInfoArray();
             for (int iClsKey = 0; iClsKey < configKeys.Count; iClsKey++)
             {
-                TorlafenAuditKey cnfgClsKey = configKeys[iClsKey];
+                AlfaAuditKey cnfgClsKey = configKeys[iClsKey];
 
                 if (cnfgClsKey.IsPrivate)
                 {
                     continue;
                 }
 
-                TorlafenAuditKey stndClsKey = stndClass.AuditKeys.Find(cnfgClsKey.Name);
+                AlfaAuditKey stndClsKey = stndClass.AuditKeys.Find(cnfgClsKey.Name);
 
-                TorlafenMMObjectChangesInfo diffKey = diffKeys.Add(cnfgClsKey, stndClsKey, cnfgClsKey.Name);
+                AlfaMMObjectChangesInfo diffKey = diffKeys.Add(cnfgClsKey, stndClsKey, cnfgClsKey.Name);
 
                 if (stndClsKey == null)
                 {
@@ -542,18 +542,18 @@ namespace ZendeLin
                         stndClsKey.Set(cnfgClsKey);
                         stndClass.Changed = true;
 
-                        diffKey.State = TorlafenMMObjectChangesInfo.States.LeftOnly;
+                        diffKey.State = AlfaMMObjectChangesInfo.States.LeftOnly;
                     }
                     else
                     {
-                        diffKey.State = TorlafenMMObjectChangesInfo.States.Error;
+                        diffKey.State = AlfaMMObjectChangesInfo.States.Error;
                     }
                     continue;
                 }
 
                 if (stndClsKey.IsPrivate)
                 {
-                    diffKey.State = TorlafenMMObjectChangesInfo.States.Error;
+                    diffKey.State = AlfaMMObjectChangesInfo.States.Error;
                     continue;
                 }
 
@@ -563,13 +563,13 @@ namespace ZendeLin
                     stndClass.AuditKeys.Add(cnfgClsKey);
                     stndClass.Changed = true;
 
-                    diffKey.State = TorlafenMMObjectChangesInfo.States.Different;
+                    diffKey.State = AlfaMMObjectChangesInfo.States.Different;
                     continue;
                 }
 
                 // Unlike class keys, an audit key pair with mixed or protected access is refused
                 // as an error.
-                diffKey.State = TorlafenMMObjectChangesInfo.States.Error;
+                diffKey.State = AlfaMMObjectChangesInfo.States.Error;
 
             }
             return diffKeys;
@@ -579,13 +579,13 @@ namespace ZendeLin
         /// Returns false at the first existing audit key that equals the new one in database terms.
         /// The diff entry gets Error and a comment naming both keys and the class.
         /// </summary>
-        private bool CheckNewAuditKey(TorlafenClass trgClass, TorlafenMMObjectChangesInfo diffKey, TorlafenAuditKey srcKey)
+        private bool CheckNewAuditKey(AlfaClass trgClass, AlfaMMObjectChangesInfo diffKey, AlfaAuditKey srcKey)
         {
-            foreach (TorlafenAuditKey key in trgClass.AuditKeys)
+            foreach (AlfaAuditKey key in trgClass.AuditKeys)
             {
-                if (TorlafenClassKey.KeysAreEqualInDatabase(srcKey, key))
+                if (AlfaClassKey.KeysAreEqualInDatabase(srcKey, key))
                 {
-                    diffKey.State = TorlafenMMObjectChangesInfo.States.Error;
+                    diffKey.State = AlfaMMObjectChangesInfo.States.Error;
                     diffKey.Comment = string.Format(Tr.Translate("The new audit key {0} duplicates content of the existing audit key {1} of the class {2}.."), srcKey.Name, key.Name, trgClass.Name);
                     return false;
                 }
@@ -593,9 +593,9 @@ namespace ZendeLin
             return true;
         }
 
-        public TorlafenMMObjectChangesInfoArray MergeConfigClassOperations(TorlafenClass stndClass, ClassOperations configOpers)
+        public AlfaMMObjectChangesInfoArray MergeConfigClassOperations(AlfaClass stndClass, ClassOperations configOpers)
         {
-            TorlafenMMObjectChangesInfoArray diffOpers = new TorlafenMMObjectChangesInfoArray();
+            AlfaMMObjectChangesInfoArray diffOpers = new AlfaMMObjectChangesInfoArray();
             for (int iClsOper = 0; iClsOper < configOpers.Count; iClsOper++)
             {
                 ClassOperation srcClsOp = configOpers[iClsOper];
@@ -608,7 +608,7 @@ namespace ZendeLin
                 // Operations are matched by type and name, but the diff entry is labelled by type
                 // only. Two operations of one type therefore show the same label.
                 ClassOperation trgClsOper = stndClass.Operations.Find(srcClsOp.Type, srcClsOp.Name);
-                TorlafenMMObjectChangesInfo diffOper = diffOpers.Add(srcClsOp, trgClsOper, srcClsOp.Type.ToString());
+                AlfaMMObjectChangesInfo diffOper = diffOpers.Add(srcClsOp, trgClsOper, srcClsOp.Type.ToString());
 
                 if (trgClsOper == null)
                 {
@@ -619,11 +619,11 @@ namespace ZendeLin
                         stndClass.Operations.Add(trgClsOper);
                         stndClass.Changed = true;
 
-                        diffOper.State = TorlafenMMObjectChangesInfo.States.LeftOnly;
+                        diffOper.State = AlfaMMObjectChangesInfo.States.LeftOnly;
                     }
                     else
                     {
-                        diffOper.State = TorlafenMMObjectChangesInfo.States.Error;
+                        diffOper.State = AlfaMMObjectChangesInfo.States.Error;
                     }
                     continue;
                 }
@@ -634,13 +634,13 @@ namespace ZendeLin
                 {
                     trgClsOper.Access = srcClsOp.Access;
                     stndClass.Changed = true;
-                    diffOper.State = TorlafenMMObjectChangesInfo.States.Different;
+                    diffOper.State = AlfaMMObjectChangesInfo.States.Different;
                     continue;
                 }
 
                 if (trgClsOper.IsPrivate())
                 {
-                    diffOper.State = TorlafenMMObjectChangesInfo.States.Error;
+                    diffOper.State = AlfaMMObjectChangesInfo.States.Error;
                     continue;
                 }
 
@@ -654,11 +654,11 @@ namespace ZendeLin
                     stndClass.Operations.Add(trgClsOper);
                     stndClass.Changed = true;
 
-                    diffOper.State = TorlafenMMObjectChangesInfo.States.Different;
+                    diffOper.State = AlfaMMObjectChangesInfo.States.Different;
                     continue;
                 }
 
-                diffOper.State = TorlafenMMObjectChangesInfo.States.Error;
+                diffOper.State = AlfaMMObjectChangesInfo.States.Error;
             }
             return diffOpers;
         }
@@ -667,11 +667,11 @@ namespace ZendeLin
         /// Applies one view definition diff to trgArray. System definitions replace the target
         /// regardless of access. Others follow public, protected and private rules.
         /// </summary>
-        private void MergeConfigViewObject(TorlafenMMObjectChangesInfo diffObj, System.Collections.IList trgArray, bool bSystem, TorlafenMMUpdateInfo.ConfigEnvironment cnfgEnv)
+        private void MergeConfigViewObject(AlfaMMObjectChangesInfo diffObj, System.Collections.IList trgArray, bool bSystem, AlfaMMUpdateInfo.ConfigEnvironment cnfgEnv)
         {
-            TorlafenViewManager viewMgr = ms.ViewManager;
-            TorlafenObjectDef srcDef = (TorlafenObjectDef)diffObj.LeftObject;
-            TorlafenObjectDef trgDef = (TorlafenObjectDef)diffObj.RightObject;
+            AlfaViewManager viewMgr = ms.ViewManager;
+            AlfaObjectDef srcDef = (AlfaObjectDef)diffObj.LeftObject;
+            AlfaObjectDef trgDef = (AlfaObjectDef)diffObj.RightObject;
 
             if (bSystem)
             {
@@ -682,11 +682,11 @@ namespace ZendeLin
                     // references to this definition stay valid after the swap.
                     srcDef.Reference = trgDef.Reference;
                     srcDef.Changed = true;
-                    diffObj.State = TorlafenMMObjectChangesInfo.States.Different;
+                    diffObj.State = AlfaMMObjectChangesInfo.States.Different;
                 }
                 else 
                 {
-                    diffObj.State = TorlafenMMObjectChangesInfo.States.LeftOnly;
+                    diffObj.State = AlfaMMObjectChangesInfo.States.LeftOnly;
                 }
                 // Added for both the replace and the new case; the remove above prevents a
                 // duplicate.
@@ -699,18 +699,18 @@ namespace ZendeLin
                 if (srcDef.IsPublic)
                 {
                     trgArray.Add(srcDef);
-                    diffObj.State = TorlafenMMObjectChangesInfo.States.LeftOnly;
+                    diffObj.State = AlfaMMObjectChangesInfo.States.LeftOnly;
                 }
                 else 
                 {
-                    diffObj.State = TorlafenMMObjectChangesInfo.States.Error;
+                    diffObj.State = AlfaMMObjectChangesInfo.States.Error;
                 }
                 return;
             }
 
             switch (trgDef.Accessibility)
             {
-                case TorlafenAccessibility.Public:
+                case AlfaAccessibility.Public:
                     {
                         if (srcDef.IsPublic)
                         {
@@ -719,7 +719,7 @@ namespace ZendeLin
                             srcDef.Changed = true;
                             trgArray.Add(srcDef);
 
-                            diffObj.State = TorlafenMMObjectChangesInfo.States.Different;
+                            diffObj.State = AlfaMMObjectChangesInfo.States.Different;
 
                             // Runs after the swap but still receives the old definition, whose
                             // config set is looked up.
@@ -727,12 +727,12 @@ namespace ZendeLin
                         }
                         else
                         {
-                            diffObj.State = TorlafenMMObjectChangesInfo.States.Error;
+                            diffObj.State = AlfaMMObjectChangesInfo.States.Error;
                         }
                         break;
                     }
 
-                case TorlafenAccessibility.Protected:
+                case AlfaAccessibility.Protected:
                     {
                         // A protected target keeps its object. Attributes are compared and the
                         // view manager is told the object changed; nothing is swapped in the
@@ -747,17 +747,17 @@ namespace ZendeLin
                                 ((IIxviDexInfo)trgDef).TechInfo.SetFromLatest(((IIxviDexInfo)srcDef).TechInfo);
                             }
                             viewMgr.ChangeObject(trgDef);
-                            diffObj.State = TorlafenMMObjectChangesInfo.States.Different;
+                            diffObj.State = AlfaMMObjectChangesInfo.States.Different;
                         }
                         else
                         {
-                            diffObj.State = TorlafenMMObjectChangesInfo.States.Error;
+                            diffObj.State = AlfaMMObjectChangesInfo.States.Error;
                         }
                         break;
                     }
-                case TorlafenAccessibility.Private:
+                case AlfaAccessibility.Private:
                     {
-                        diffObj.State = TorlafenMMObjectChangesInfo.States.Error;
+                        diffObj.State = AlfaMMObjectChangesInfo.States.Error;
                         break;
                     }
             }
@@ -767,7 +767,7 @@ namespace ZendeLin
         /// Reconciles a multi-configurable definition with its stored config set. Definitions that
         /// are not multi-configurable, or have no set, are left alone.
         /// </summary>
-        private void MergeMultipleWSConfigurations(TorlafenObjectDef trgDef, TorlafenMMObjectChangesInfo diffObj, TorlafenMMUpdateInfo.ConfigEnvironment srcConfigEnv)
+        private void MergeMultipleWSConfigurations(AlfaObjectDef trgDef, AlfaMMObjectChangesInfo diffObj, AlfaMMUpdateInfo.ConfigEnvironment srcConfigEnv)
         {
             if (!(trgDef is IDefMultipleConfigurable))
             {
@@ -780,7 +780,7 @@ namespace ZendeLin
             {
                 // Workspaces are captured first because the CopyTo below overwrites the source
                 // definition, TechInfo included.
-                TorlafenStrArray workspaces = new TorlafenStrArray();
+                AlfaStrArray workspaces = new AlfaStrArray();
                 if (((IIxviDexInfo)diffObj.LeftObject).TechInfo.Workspaces != null && ((IIxviDexInfo)diffObj.LeftObject).TechInfo.Workspaces.Any())
                 {
                     ((IIxviDexInfo)diffObj.LeftObject).TechInfo.Workspaces.ForEach(item =>
@@ -797,7 +797,7 @@ namespace ZendeLin
                 }
 
                 string stndDefConfigId = stndDefConfigSet.ActiveID;
-                TorlafenReference objRef = trgDef.Reference;
+                AlfaReference objRef = trgDef.Reference;
                 // Nothing more happens when no configuration is active, when Custom is active, or
                 // when the active ID has no stored configuration.
                 if (!string.IsNullOrWhiteSpace(stndDefConfigId) && !stndDefConfigId.Equals("Custom"))
@@ -808,7 +808,7 @@ namespace ZendeLin
                         // From an external environment the active configuration is marked changed
                         // and deactivated by clearing ActiveID. Otherwise the active configuration
                         // is copied onto the incoming definition and its workspaces restored.
-                        if (srcConfigEnv == TorlafenMMUpdateInfo.ConfigEnvironment.External)
+                        if (srcConfigEnv == AlfaMMUpdateInfo.ConfigEnvironment.External)
                         {
                             stndDefConfigSet.Changed = true;
                             stndDefConfigSet.Configurations[stndDefConfigId].Changed = true;
@@ -845,8 +845,8 @@ namespace ZendeLin
 
             switch (trgDef.Accessibility)
             {
-                case TorlafenAccessibility.Public:
-                case TorlafenAccessibility.Protected:
+                case AlfaAccessibility.Public:
+                case AlfaAccessibility.Protected:
                     {
                         if (srcDef.IsPublic() || srcDef.IsProtected())
                         {
@@ -881,8 +881,8 @@ namespace ZendeLin
                         }
                         break;
                     }
-                case TorlafenAccessibility.Base:
-                case TorlafenAccessibility.Private:
+                case AlfaAccessibility.Base:
+                case AlfaAccessibility.Private:
                     {
                         return false;
                     }

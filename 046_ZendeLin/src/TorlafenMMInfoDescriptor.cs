@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using MibeNor;
 
@@ -11,124 +11,124 @@ namespace ZendeLin
     /// <summary>
     /// MetaModel Info Template
     /// </summary>
-    [TorlafenClass(TorlafenClassAttribute.TorlafenDesignTemplate)]
-    public class TorlafenMMUpdateInfoTemplate
+    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    public class AlfaMMUpdateInfoTemplate
     {
-        [TorlafenDMember("Name", "Name", Description = "Provide the name for the deployment.")]  // LOC:DESCRIPTION
+        [AlfaDMember("Name", "Name", Description = "Provide the name for the deployment.")]  // LOC:DESCRIPTION
         public string name;                 // LOC:PROPGRID
 
-        [TorlafenDMember("Description", "Description", DesignEditorType = TorlafenPropGridEditorTypes.PropertyGridEditorMultiLineString, Description = "Provides information about the deployment.")] // LOC:DESCRIPTION
+        [AlfaDMember("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.PropertyGridEditorMultiLineString, Description = "Provides information about the deployment.")] // LOC:DESCRIPTION
         public string descr;                // LOC:PROPGRID
 
-        [TorlafenDMember("Meta-Model Update Content", "MetaModelInfo", // LOC:PROPGRID
-            DesignEditorType      = TorlafenPropGridEditorTypes.PropertyGridEditorMetaModelInfo,
-            DesignTemplate        = "ZendeLin.TorlafenMMInfoTemplate,ZendeLin",
+        [AlfaDMember("Meta-Model Update Content", "MetaModelInfo", // LOC:PROPGRID
+            DesignEditorType      = AlfaPropGridEditorTypes.PropertyGridEditorMetaModelInfo,
+            DesignTemplate        = "ZendeLin.AlfaMMInfoTemplate,ZendeLin",
             Description = "Contains information about the meta-model update content.")]  // LOC:DESCRIPTION
         public int mmInfo;                  // LOC:PROPGRID
 
-        [TorlafenDMember("Remove All Guide Pages", "RemoveAllGuidePages", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Remove All Guide Pages", "RemoveAllGuidePages", Description = "")]  // LOC:PROPGRID, 
         public bool bRemoveGuidePages;
 
-        [TorlafenDMember("Remove Tags", "RemoveTagsAsString", Description = "Provide comma-separated tags to find objects to be removed.")]  // LOC:PROPGRID, LOC:DESCRIPTION
+        [AlfaDMember("Remove Tags", "RemoveTagsAsString", Description = "Provide comma-separated tags to find objects to be removed.")]  // LOC:PROPGRID, LOC:DESCRIPTION
         public string tagsToRemove;
 
-        [TorlafenDMember("Migrate Workflows", "MigrateWorkflows", Description = "Automatically Migrate Workflows")]  // LOC:PROPGRID , LOC:DESCRIPTION
+        [AlfaDMember("Migrate Workflows", "MigrateWorkflows", Description = "Automatically Migrate Workflows")]  // LOC:PROPGRID , LOC:DESCRIPTION
         public bool bMigrateWorfklows;
-        [TorlafenDMember("Include Configuration Name and Version", "IncludeConfigurationNameAndVersion", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Include Configuration Name and Version", "IncludeConfigurationNameAndVersion", Description = "")]  // LOC:PROPGRID, 
         public bool bIncludeConfigurationNameAndVersion;
     }
     /// <summary>
     /// MetaModel Info Template
     /// </summary>
-    [TorlafenClass(TorlafenClassAttribute.TorlafenDesignTemplate)]
-    public class TorlafenMMInfoTemplate
+    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    public class AlfaMMInfoTemplate
     {
-        [TorlafenDMember("Save Icons", "ContainsIcons", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Icons", "ContainsIcons", Description = "")]  // LOC:PROPGRID, 
         public bool bIcons;
 
-        [TorlafenDMember("Save Culture Settings", "ContainsMultiCultures", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Culture Settings", "ContainsMultiCultures", Description = "")]  // LOC:PROPGRID, 
         public bool bMultiCuls;
 
-        [TorlafenDMember("Save Translation", "ContainsVocabularies", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Translation", "ContainsVocabularies", Description = "")]  // LOC:PROPGRID, 
         public bool bVocs;
     }
     /// <summary>
     /// MetaModel Info Template
     /// </summary>
-    [TorlafenClass(TorlafenClassAttribute.TorlafenDesignTemplate)]
-    public class TorlafenMMUpdateConfigInfoTemplate : TorlafenMMUpdateInfoTemplate
+    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    public class AlfaMMUpdateConfigInfoTemplate : AlfaMMUpdateInfoTemplate
     {
-        [TorlafenDMember("Meta-Model Update Config Content", "MetaModelConfigInfo",   // LOC:PROPGRID
-           DesignEditorType = TorlafenPropGridEditorTypes.PropertyGridEditorMetaModelConfigInfo,
-           DesignTemplate = "ZendeLin.TorlafenMMConfigInfoTemplate,ZendeLin",
+        [AlfaDMember("Meta-Model Update Config Content", "MetaModelConfigInfo",   // LOC:PROPGRID
+           DesignEditorType = AlfaPropGridEditorTypes.PropertyGridEditorMetaModelConfigInfo,
+           DesignTemplate = "ZendeLin.AlfaMMConfigInfoTemplate,ZendeLin",
            Description = "Contains information about the configuration meta-model update content.")]  // LOC:DESCRIPTION
         public new int mmInfo;                  // LOC:PROPGRID
 
-        [TorlafenDMember("Only Include Objects with the following Tags", "IncludeTags", // LOC:PROPGRID
+        [AlfaDMember("Only Include Objects with the following Tags", "IncludeTags", // LOC:PROPGRID
            IsEditable = false,
-           DesignEditorType = TorlafenPropGridEditorTypes.PropertyGridPopUpEditor)]
+           DesignEditorType = AlfaPropGridEditorTypes.PropertyGridPopUpEditor)]
         public int tagsToInclude;
 
-        [TorlafenDMember("Replace Entire Existing Configuration", "RemoveConfig", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Replace Entire Existing Configuration", "RemoveConfig", Description = "")]  // LOC:PROPGRID, 
         public bool bRemoveConfig;
       
     }
     /// <summary>
     /// MetaModel Info Template
     /// </summary>
-    [TorlafenClass(TorlafenClassAttribute.TorlafenDesignTemplate)]
-    public class TorlafenMMConfigInfoTemplate : TorlafenMMInfoTemplate
+    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    public class AlfaMMConfigInfoTemplate : AlfaMMInfoTemplate
     {
-        [TorlafenDMember("Save Configuration", "ContainsClassAndPresentationModel", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Configuration", "ContainsClassAndPresentationModel", Description = "")]  // LOC:PROPGRID, 
         public bool bConfig;
 
-        [TorlafenDMember("Save Reports", "ContainsReports", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Reports", "ContainsReports", Description = "")]  // LOC:PROPGRID, 
         public bool bReports;
 
-        [TorlafenDMember("Save Workflow Templates", "ContainsWorkflows", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Workflow Templates", "ContainsWorkflows", Description = "")]  // LOC:PROPGRID, 
         public bool bWorkflows;
 
-        [TorlafenDMember("Save ADIF Schemes", "ContainsADIFSchemes", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save ADIF Schemes", "ContainsADIFSchemes", Description = "")]  // LOC:PROPGRID, 
         public bool bADIF;
 
-        [TorlafenDMember("Save Event Templates", "ContainsEventTemplates", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Event Templates", "ContainsEventTemplates", Description = "")]  // LOC:PROPGRID, 
         public bool bEvents;
 
-        [TorlafenDMember("Save Diagrams", "ContainsDiagrams", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Diagrams", "ContainsDiagrams", Description = "")]  // LOC:PROPGRID, 
         public bool bDiagrams;
 
-        [TorlafenDMember("Save Publications", "ContainsPublications", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Publications", "ContainsPublications", Description = "")]  // LOC:PROPGRID, 
         public bool bPublications;
 
-        [TorlafenDMember("Save Database Views", "ContainsDbExtensions", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Database Views", "ContainsDbExtensions", Description = "")]  // LOC:PROPGRID, 
         public bool bDatabaseViews;
 
-        [TorlafenDMember("Save Data Workbenches", "ContainsDataWorkbenches", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Data Workbenches", "ContainsDataWorkbenches", Description = "")]  // LOC:PROPGRID, 
         public bool bDataWorkbenches;
 
-        [TorlafenDMember("Save Resource Bundles", "ContainsResourceBundles", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Resource Bundles", "ContainsResourceBundles", Description = "")]  // LOC:PROPGRID, 
         public bool bResourceBundles;
 
-        [TorlafenDMember("Save Global Filter Parameters", "ContainsGlobalFilterParams", Description = "")]  // LOC:PROPGRID, 
+        [AlfaDMember("Save Global Filter Parameters", "ContainsGlobalFilterParams", Description = "")]  // LOC:PROPGRID, 
         public bool bGlobalFilterParams;
     }
     /// <summary>
     /// MetaModel Info Descriptor
     /// </summary>
-    public class TorlafenMMUpdateConfigInfoDescriptor : TorlafenMMUpdateInfoDescriptor
+    public class AlfaMMUpdateConfigInfoDescriptor : AlfaMMUpdateInfoDescriptor
     {
         /// <summary>
         /// Tag list offered by the IncludeTags editor; it is reordered in place on each call, and
         /// is created empty when none was passed in.
         /// </summary>
-        private TorlafenStrArray tags;
+        private AlfaStrArray tags;
 
         //-----------------------------
         /// <summary>
         /// MetaModel Info Descriptor
         /// </summary>
-        public TorlafenMMUpdateConfigInfoDescriptor(ITorlafenPropertyGrid aGrid, TorlafenMMUpdateInfo anInfo, TorlafenStrArray mmTags)
-            : base(aGrid, anInfo, "Briritor Configuration Meta-Model Update Info", "ZendeLin.TorlafenMMUpdateConfigInfoTemplate,ZendeLin")
+        public AlfaMMUpdateConfigInfoDescriptor(IAlfaPropertyGrid aGrid, AlfaMMUpdateInfo anInfo, AlfaStrArray mmTags)
+            : base(aGrid, anInfo, "Briritor Configuration Meta-Model Update Info", "ZendeLin.AlfaMMUpdateConfigInfoTemplate,ZendeLin")
         {
             // Kept as the passed array, not a copy, so later reordering changes the caller's array
             // too.
@@ -143,20 +143,20 @@ namespace ZendeLin
         /// Builds the IncludeTags choice list with the tags already chosen on the update info
         /// first, followed by every other known tag.
         /// </summary>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             if (pd.Name == "IncludeTags")
             {
-                if (((TorlafenMMUpdateInfo)this.baseObject).IncludeTags != null)
+                if (((AlfaMMUpdateInfo)this.baseObject).IncludeTags != null)
                 {
                     // Selected tags are appended to the list the editor passed in; a null
                     // IncludeTags adds nothing.
-                    attrArray.AddRange(((TorlafenMMUpdateInfo)this.baseObject).IncludeTags);
+                    attrArray.AddRange(((AlfaMMUpdateInfo)this.baseObject).IncludeTags);
                 }
 
                 if (this.tags == null)
                 {
-                    this.tags = new TorlafenStrArray();
+                    this.tags = new AlfaStrArray();
                 }
 
                 // Removing the selected tags first keeps any tag from showing twice once they are
@@ -177,18 +177,18 @@ namespace ZendeLin
             }
 
             // Any other member gets an empty list rather than null.
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
         /// <summary>
         /// Turns the editor result into the string array stored for IncludeTags; null for any other
         /// member.
         /// </summary>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             if (pd.Name == "IncludeTags")
             {
-                TorlafenStrArray strArray = new TorlafenStrArray();
+                AlfaStrArray strArray = new AlfaStrArray();
                 // Items are copied as they come back, with no check for duplicates or empty
                 // strings.
                 strArray.AddRange(resArray);
@@ -203,22 +203,22 @@ namespace ZendeLin
     /// <summary>
     /// MetaModel Info Descriptor
     /// </summary>
-    public class TorlafenMMUpdateInfoDescriptor : TorlafenObjDescriptor
+    public class AlfaMMUpdateInfoDescriptor : AlfaObjDescriptor
     {
 
         //-----------------------------
         /// <summary>
         /// MetaModel Info Descriptor
         /// </summary>
-        public TorlafenMMUpdateInfoDescriptor(ITorlafenPropertyGrid aGrid, TorlafenMMUpdateInfo anInfo)
-            : base(aGrid, anInfo, "Briritor Meta-Model Update Info", "ZendeLin.TorlafenMMUpdateInfoTemplate,ZendeLin")
+        public AlfaMMUpdateInfoDescriptor(IAlfaPropertyGrid aGrid, AlfaMMUpdateInfo anInfo)
+            : base(aGrid, anInfo, "Briritor Meta-Model Update Info", "ZendeLin.AlfaMMUpdateInfoTemplate,ZendeLin")
         {
         }
 
         /// <summary>
         /// MetaModel Info Descriptor 
         /// </summary>
-        public TorlafenMMUpdateInfoDescriptor(ITorlafenPropertyGrid aGrid, TorlafenMMUpdateInfo anInfo, string aName, string aTemplType)
+        public AlfaMMUpdateInfoDescriptor(IAlfaPropertyGrid aGrid, AlfaMMUpdateInfo anInfo, string aName, string aTemplType)
             : base(aGrid, anInfo, aName, aTemplType)
         { }
     }

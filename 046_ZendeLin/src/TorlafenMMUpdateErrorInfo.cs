@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Internal;
+using AlfaCore;
+using AlfaCore.Internal;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -14,34 +14,34 @@ namespace ZendeLin
     /// Collects meta-model errors, translation errors and report issues as separate captioned data
     /// sets; allDS keeps them in a fixed order that ToText and Errors follow.
     /// </summary>
-    public class TorlafenMMUpdateErrorInfo: ITranslationErrorInfo
+    public class AlfaMMUpdateErrorInfo: ITranslationErrorInfo
     {
-        protected TorlafenModelSource ms;
+        protected AlfaModelSource ms;
         protected bool bOnlyCustom = false;
 
-        protected TorlafenDataSet mmDS;
-        protected TorlafenDataSet transDS;
-        protected TorlafenDataSet reportIssuesDS;
-        protected List<TorlafenDataSet> allDS;
-        protected TorlafenCore.Design.DeveloperMode devMode = null;
+        protected AlfaDataSet mmDS;
+        protected AlfaDataSet transDS;
+        protected AlfaDataSet reportIssuesDS;
+        protected List<AlfaDataSet> allDS;
+        protected AlfaCore.Design.DeveloperMode devMode = null;
 
-        public TorlafenMMUpdateErrorInfo(TorlafenModelSource aMS)
+        public AlfaMMUpdateErrorInfo(AlfaModelSource aMS)
         {
             if (aMS == null)
             {
                 StackTrace st = new StackTrace();
                 // A null model source is rejected here so that AddTrNotFoundOriginal can rely on
                 // ms being set.
-                throw new TorlafenModelSourceException(TorlafenModelSourceException.MS_IS_NULL, $"ms is null, StackTrace : {st}");
+                throw new AlfaModelSourceException(AlfaModelSourceException.MS_IS_NULL, $"ms is null, StackTrace : {st}");
             }
             ms = aMS;
 
-            mmDS = new TorlafenDataSet();
-            mmDS.AddColumn("Error", TorlafenValueType.String, true);
-            mmDS.AddColumn("ObjectType", TorlafenValueType.String, true);
-            mmDS.AddColumn("ObjectName", TorlafenValueType.String, true);
-            mmDS.AddColumn("Details", TorlafenValueType.String, true);
-            mmDS.Info = new TorlafenDataSetInfo();
+            mmDS = new AlfaDataSet();
+            mmDS.AddColumn("Error", AlfaValueType.String, true);
+            mmDS.AddColumn("ObjectType", AlfaValueType.String, true);
+            mmDS.AddColumn("ObjectName", AlfaValueType.String, true);
+            mmDS.AddColumn("Details", AlfaValueType.String, true);
+            mmDS.Info = new AlfaDataSetInfo();
             // Column infos map display captions to the column indexes found by name, so a renamed
             // column must be renamed in both places.
             mmDS.Info.CreateColInfo("Subject", mmDS.GetColIndex("Error"));
@@ -51,14 +51,14 @@ namespace ZendeLin
             mmDS.Name = "MetaModelErrors";
             mmDS.Caption = "Meta Model Errors";
 
-            transDS = new TorlafenDataSet();
-            transDS.AddColumn("Error", TorlafenValueType.String, true);
-            transDS.AddColumn("Source", TorlafenValueType.String, true);
-            transDS.AddColumn("Original", TorlafenValueType.String, true);
-            transDS.AddColumn("Standard", TorlafenValueType.String, true);
-            transDS.AddColumn("Custom", TorlafenValueType.String, true);
-            transDS.AddColumn("Accessibility", TorlafenValueType.String, true);
-            transDS.Info = new TorlafenDataSetInfo();
+            transDS = new AlfaDataSet();
+            transDS.AddColumn("Error", AlfaValueType.String, true);
+            transDS.AddColumn("Source", AlfaValueType.String, true);
+            transDS.AddColumn("Original", AlfaValueType.String, true);
+            transDS.AddColumn("Standard", AlfaValueType.String, true);
+            transDS.AddColumn("Custom", AlfaValueType.String, true);
+            transDS.AddColumn("Accessibility", AlfaValueType.String, true);
+            transDS.Info = new AlfaDataSetInfo();
             transDS.Info.CreateColInfo("Error", transDS.GetColIndex("Error"));
             transDS.Info.CreateColInfo("Source", transDS.GetColIndex("Source"));
             transDS.Info.CreateColInfo("Original", transDS.GetColIndex("Original"));
@@ -68,11 +68,11 @@ namespace ZendeLin
             transDS.Name = "TranslationErrors";
             transDS.Caption = "Translation Errors";
 
-            reportIssuesDS = new TorlafenDataSet();
-            reportIssuesDS.AddColumn("IssueType", TorlafenValueType.String, true);
-            reportIssuesDS.AddColumn("ReportName", TorlafenValueType.String, true);
-            reportIssuesDS.AddColumn("Details", TorlafenValueType.String, true);
-            reportIssuesDS.Info = new TorlafenDataSetInfo();
+            reportIssuesDS = new AlfaDataSet();
+            reportIssuesDS.AddColumn("IssueType", AlfaValueType.String, true);
+            reportIssuesDS.AddColumn("ReportName", AlfaValueType.String, true);
+            reportIssuesDS.AddColumn("Details", AlfaValueType.String, true);
+            reportIssuesDS.Info = new AlfaDataSetInfo();
             reportIssuesDS.Info.CreateColInfo("Issue Type", reportIssuesDS.GetColIndex("IssueType"));
             reportIssuesDS.Info.CreateColInfo("Report Name", reportIssuesDS.GetColIndex("ReportName"));
             reportIssuesDS.Info.CreateColInfo("Details", reportIssuesDS.GetColIndex("Details"));
@@ -81,7 +81,7 @@ namespace ZendeLin
 
             // Order matters: ToText prints the tables in this list order, meta model first, then
             // translations, then report issues.
-            allDS = new List<TorlafenDataSet>();
+            allDS = new List<AlfaDataSet>();
             allDS.Add(mmDS);
             allDS.Add(transDS);
             allDS.Add(reportIssuesDS);
@@ -103,7 +103,7 @@ namespace ZendeLin
         /// Replacing this set does not replace the entry in allDS, so IsEmpty, Errors and ToText
         /// keep using the original table.
         /// </summary>
-        public TorlafenDataSet TranslationErrors { get => transDS; set => transDS = value; }
+        public AlfaDataSet TranslationErrors { get => transDS; set => transDS = value; }
 
         /// <summary>
         /// True when no table in allDS holds a row; captions and column definitions do not count.
@@ -123,33 +123,33 @@ namespace ZendeLin
 
         public void AddMMError(string error, string objType, string objName, string details)
         {
-            TorlafenDataSetRow row = mmDS.AddEmptyRow();
+            AlfaDataSetRow row = mmDS.AddEmptyRow();
             row.Values[mmDS.GetColIndex("Error")].Set(error);
             row.Values[mmDS.GetColIndex("ObjectType")].Set(objType);
             row.Values[mmDS.GetColIndex("ObjectName")].Set(objName);
             row.Values[mmDS.GetColIndex("Details")].Set(details);
         }
-        public void AddTrError(string error, string source, TorlafenVocEntry entry)
+        public void AddTrError(string error, string source, AlfaVocEntry entry)
         {
-            TorlafenDataSetRow row = transDS.AddEmptyRow();
+            AlfaDataSetRow row = transDS.AddEmptyRow();
             row.Values[transDS.GetColIndex("Error")].Set(error);
             row.Values[transDS.GetColIndex("Source")].Set(source);
             string original = entry.Original;
             // Each text is cut to MAX_EXCEL_CELL_LEN before storing; null and empty values pass
             // through unchanged.
-            if(!String.IsNullOrEmpty(original) && original.Length > TorlafenTranslationScanner.MAX_EXCEL_CELL_LEN)
+            if(!String.IsNullOrEmpty(original) && original.Length > AlfaTranslationScanner.MAX_EXCEL_CELL_LEN)
             {
-                original = original.Substring(0, TorlafenTranslationScanner.MAX_EXCEL_CELL_LEN);
+                original = original.Substring(0, AlfaTranslationScanner.MAX_EXCEL_CELL_LEN);
             }
             string translation = entry.Translation;
-            if (!String.IsNullOrEmpty(translation) && translation.Length > TorlafenTranslationScanner.MAX_EXCEL_CELL_LEN)
+            if (!String.IsNullOrEmpty(translation) && translation.Length > AlfaTranslationScanner.MAX_EXCEL_CELL_LEN)
             {
-                translation = translation.Substring(0, TorlafenTranslationScanner.MAX_EXCEL_CELL_LEN);
+                translation = translation.Substring(0, AlfaTranslationScanner.MAX_EXCEL_CELL_LEN);
             }
             string customerTranslation = entry.CustomerTranslation;
-            if (!String.IsNullOrEmpty(customerTranslation) && customerTranslation.Length > TorlafenTranslationScanner.MAX_EXCEL_CELL_LEN)
+            if (!String.IsNullOrEmpty(customerTranslation) && customerTranslation.Length > AlfaTranslationScanner.MAX_EXCEL_CELL_LEN)
             {
-                customerTranslation = customerTranslation.Substring(0, TorlafenTranslationScanner.MAX_EXCEL_CELL_LEN);
+                customerTranslation = customerTranslation.Substring(0, AlfaTranslationScanner.MAX_EXCEL_CELL_LEN);
             }
             row.Values[transDS.GetColIndex("Original")].Set(original);
             row.Values[transDS.GetColIndex("Standard")].Set(translation);
@@ -159,13 +159,13 @@ namespace ZendeLin
         }
         public void AddReportIssue(string issueType, string reportName, string details)
         {
-            TorlafenDataSetRow row = reportIssuesDS.AddEmptyRow();
+            AlfaDataSetRow row = reportIssuesDS.AddEmptyRow();
             row.Values[reportIssuesDS.GetColIndex("IssueType")].Set(issueType);
             row.Values[reportIssuesDS.GetColIndex("ReportName")].Set(reportName);
             row.Values[reportIssuesDS.GetColIndex("Details")].Set(details);
         }
 
-        public void AddTrNotFoundOriginal(string source, TorlafenVocEntry anEntry)
+        public void AddTrNotFoundOriginal(string source, AlfaVocEntry anEntry)
         {
             // A null entry is ignored instead of being reported.
             if (anEntry == null) return;
@@ -182,7 +182,7 @@ namespace ZendeLin
             if (ms == null)
             {
                 StackTrace st = new StackTrace();
-                throw new TorlafenModelSourceException(TorlafenModelSourceException.MS_IS_NULL, $"ms is null, StackTrace : {st}");
+                throw new AlfaModelSourceException(AlfaModelSourceException.MS_IS_NULL, $"ms is null, StackTrace : {st}");
             }
             // Developers see every missing original; other users only see non-standard entries or
             // standard entries that have a customer translation.
@@ -191,7 +191,7 @@ namespace ZendeLin
                 AddTrError("Original not found", source, anEntry);
                 return;
             }
-            if(anEntry.Accessibility != TorlafenAccessibility.Standard)
+            if(anEntry.Accessibility != AlfaAccessibility.Standard)
             {
                 AddTrError("Original not found", source, anEntry);
                 return;
@@ -202,29 +202,29 @@ namespace ZendeLin
                 AddTrError("Original not found", source, anEntry);
             }
         }
-        public void AddTrNotSavedOriginal(string source, TorlafenVocEntry anEntry)
+        public void AddTrNotSavedOriginal(string source, AlfaVocEntry anEntry)
         {
             // In custom-only mode an overlong original is reported only for non-standard entries.
-            if (bOnlyCustom && anEntry.Accessibility == TorlafenAccessibility.Standard) return;
+            if (bOnlyCustom && anEntry.Accessibility == AlfaAccessibility.Standard) return;
             AddTrError("Original exceeds the maximal length of 600 characters", source, anEntry);
         }
-        public void AddTrNotSavedStandardTranslation(int iLocale, string source, TorlafenVocEntry anEntry)
+        public void AddTrNotSavedStandardTranslation(int iLocale, string source, AlfaVocEntry anEntry)
         {
             // Standard translations are never reported in custom-only mode; iLocale is not used by
             // this method.
             if (bOnlyCustom) return;
             AddTrError("Standard Translation exceeds the maximal length of 600 characters", source, anEntry);
         }
-        public void AddTrNotSavedCustomTranslation(int iLocale, string source, TorlafenVocEntry anEntry)
+        public void AddTrNotSavedCustomTranslation(int iLocale, string source, AlfaVocEntry anEntry)
         {
             if (bOnlyCustom && String.IsNullOrWhiteSpace(anEntry.CustomerTranslation)) return;
             AddTrError("Customer Translation exceeds the maximal length of 600 characters", source, anEntry);
         }
-        public List<TorlafenDataSet> Errors { get { return allDS; } }
+        public List<AlfaDataSet> Errors { get { return allDS; } }
         public string ToText()
         {
             StringBuilder sb = new StringBuilder();
-            foreach (TorlafenDataSet ds in allDS)
+            foreach (AlfaDataSet ds in allDS)
             {
                 sb.AppendLine(ds.Caption);
                 for (int i = 0; i < ds.Count; i++)
@@ -243,7 +243,7 @@ namespace ZendeLin
         /// <summary>
         /// Appended sets take part in IsEmpty, Errors and ToText after the three built-in tables.
         /// </summary>
-        public void Add(TorlafenDataSet ds)
+        public void Add(AlfaDataSet ds)
         {
             allDS.Add(ds);
         }

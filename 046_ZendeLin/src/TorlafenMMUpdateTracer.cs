@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.Xml;
 
@@ -11,11 +11,11 @@ namespace ZendeLin
   /// Sends progress, error and log messages to an optional background worker and an optional log
   /// writer; either one may be null and then its output is skipped.
   /// </summary>
-  public class TorlafenMMUpdateTracer
+  public class AlfaMMUpdateTracer
   {
-    private TorlafenModelSource ms = null;
+    private AlfaModelSource ms = null;
     private BackgroundWorker worker = null;
-    private ITorlafenLogWriter logWriter = null;
+    private IAlfaLogWriter logWriter = null;
     private bool workerExtMode = false;
 
     /// <summary>
@@ -28,17 +28,17 @@ namespace ZendeLin
     /// pairs overwrite each other.
     /// </summary>
     private string msg = "";
-    private TorlafenMMUpdateErrorInfo errors = null;
+    private AlfaMMUpdateErrorInfo errors = null;
 
 
     /// <summary>
     /// .ctor
     /// </summary>
     /// <param name="aMS"></param>
-    public TorlafenMMUpdateTracer(TorlafenModelSource aMS)
+    public AlfaMMUpdateTracer(AlfaModelSource aMS)
     {
       ms = aMS;
-      this.errors = new TorlafenMMUpdateErrorInfo(aMS);
+      this.errors = new AlfaMMUpdateErrorInfo(aMS);
     }
 
     /// <summary>
@@ -46,11 +46,11 @@ namespace ZendeLin
     /// </summary>
     /// <param name="aMS"></param>
     /// <param name="aWorker"></param>
-    public TorlafenMMUpdateTracer(TorlafenModelSource aMS, BackgroundWorker aWorker)
+    public AlfaMMUpdateTracer(AlfaModelSource aMS, BackgroundWorker aWorker)
     {
       ms = aMS;
       worker = aWorker;
-      this.errors = new TorlafenMMUpdateErrorInfo(aMS);
+      this.errors = new AlfaMMUpdateErrorInfo(aMS);
     }
 
 
@@ -71,12 +71,12 @@ namespace ZendeLin
       get { return worker; }
       set { worker = value; }
     }
-    public ITorlafenLogWriter LogWriter
+    public IAlfaLogWriter LogWriter
     {
       get { return this.logWriter; }
       set { this.logWriter = value; }
     }
-    public TorlafenMMUpdateErrorInfo UpdateErrors
+    public AlfaMMUpdateErrorInfo UpdateErrors
     {
       get { return errors; }
       set { errors = value; }
@@ -185,7 +185,7 @@ namespace ZendeLin
       // log writing
       if (this.logWriter != null)
       {
-        this.logWriter.Write(TorlafenLogEntryType.InProgress, this.msg);
+        this.logWriter.Write(AlfaLogEntryType.InProgress, this.msg);
       }
     }
     public void ReportEnd(int iPrecentProgress)
@@ -206,7 +206,7 @@ namespace ZendeLin
       // log writing
       if (this.logWriter != null)
       {
-        this.logWriter.Write(TorlafenLogEntryType.Finish, this.msg);
+        this.logWriter.Write(AlfaLogEntryType.Finish, this.msg);
       }
     }
 

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -8,20 +8,20 @@ namespace ZendeLin
     /// Base for migration scripts. The two abstract hooks run before and after the model update;
     /// the two virtual hooks do nothing unless overridden.
     /// </summary>
-    [TorlafenClass("ScriptHandler", "Migration")]
-    public abstract class TorlafenMigrationHandler : TorlafenExecutable
+    [AlfaClass("ScriptHandler", "Migration")]
+    public abstract class AlfaMigrationHandler : AlfaExecutable
     {
-        [TorlafenMethod("ScriptHandler", "OnExecuteDesignScript")]
-        public abstract void ExecuteMigrationBeforeUpdateMM(TorlafenMMDesignHelper aHelper);
-        [TorlafenMethod("ScriptHandler", "OnExecuteDesignScript")]
-        public abstract void ExecuteMigrationAfterUpdateMM(TorlafenMMDesignHelper aHelper);
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
+        public abstract void ExecuteMigrationBeforeUpdateMM(AlfaMMDesignHelper aHelper);
+        [AlfaMethod("ScriptHandler", "OnExecuteDesignScript")]
+        public abstract void ExecuteMigrationAfterUpdateMM(AlfaMMDesignHelper aHelper);
         /// <summary>
         /// Optional hook for the standard model update step; does nothing by default.
         /// </summary>
-        public virtual void ExecuteUpdateMMStandard(TorlafenMMUpdateInfo info, TorlafenMMUpdateTracer tracer)
+        public virtual void ExecuteUpdateMMStandard(AlfaMMUpdateInfo info, AlfaMMUpdateTracer tracer)
         {
         }
-        public virtual void ExecuteUpateMMConfig(TorlafenMMUpdateInfo info, TorlafenMMUpdateTracer tracer)
+        public virtual void ExecuteUpateMMConfig(AlfaMMUpdateInfo info, AlfaMMUpdateTracer tracer)
         {
         }
     }

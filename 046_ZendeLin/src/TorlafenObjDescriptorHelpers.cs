@@ -1,14 +1,14 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin;
 
-public static class TorlafenObjDescriptorHelpers
+public static class AlfaObjDescriptorHelpers
 {
-    public static void EnableQueryMembers(this TorlafenObjDescriptor d,
-        bool bVisible, bool bEnabled, string sql, string sqlMemberName, string torlafenSqlMemberName, string nativeSqlMemberName)
+    public static void EnableQueryMembers(this AlfaObjDescriptor d,
+        bool bVisible, bool bEnabled, string sql, string sqlMemberName, string alfaSqlMemberName, string nativeSqlMemberName)
     {
-        TorlafenMemberDescriptor? m = d.FindMember(sqlMemberName);
+        AlfaMemberDescriptor? m = d.FindMember(sqlMemberName);
 
         if (m != null)
         {
@@ -17,24 +17,24 @@ public static class TorlafenObjDescriptorHelpers
             m.IsEnabled = bVisible && bEnabled && m.IsEditable_CanChange;
         }
 
-        bool bIsTorlafenSql = TorlafenSqlParser.IsAQL(sql);
+        bool bIsAlfaSql = AlfaSqlParser.IsAQL(sql);
 
-        m = d.FindMember(torlafenSqlMemberName);
+        m = d.FindMember(alfaSqlMemberName);
 
         if (m != null)
         {
             // An empty query shows both the native and the Torlafen editor; otherwise only the one
             // matching the parsed dialect is shown.
-            m.Visible = bVisible && (string.IsNullOrEmpty(sql) || bIsTorlafenSql);
-            m.IsEnabled = bVisible && bEnabled && (string.IsNullOrEmpty(sql) || bIsTorlafenSql) && m.IsEditable_CanChange;
+            m.Visible = bVisible && (string.IsNullOrEmpty(sql) || bIsAlfaSql);
+            m.IsEnabled = bVisible && bEnabled && (string.IsNullOrEmpty(sql) || bIsAlfaSql) && m.IsEditable_CanChange;
         }
 
         m = d.FindMember(nativeSqlMemberName);
 
         if (m != null)
         {
-            m.Visible = bVisible && (string.IsNullOrEmpty(sql) || !bIsTorlafenSql);
-            m.IsEnabled = bVisible && bEnabled && (string.IsNullOrEmpty(sql) || !bIsTorlafenSql) && m.IsEditable_CanChange;
+            m.Visible = bVisible && (string.IsNullOrEmpty(sql) || !bIsAlfaSql);
+            m.IsEnabled = bVisible && bEnabled && (string.IsNullOrEmpty(sql) || !bIsAlfaSql) && m.IsEditable_CanChange;
         }
     }
 }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 using System.Collections;
@@ -11,7 +11,7 @@ namespace ZendeLin
     /// <summary>
     /// TorlafenObjectViewDefDescriptor.
     /// </summary>
-    public class TorlafenObjectViewDefDescriptor : TorlafenObjDescriptor
+    public class AlfaObjectViewDefDescriptor : AlfaObjDescriptor
     {
         #region Constructors
 
@@ -19,8 +19,8 @@ namespace ZendeLin
         /// The template is given as an assembly-qualified type name, so renaming
         /// TorlafenObjectViewDefTemplate or its assembly requires changing this string.
         /// </summary>
-        public TorlafenObjectViewDefDescriptor(ITorlafenPropertyGrid aGrid, TorlafenObjectViewDef anObj) :
-            base(aGrid, anObj, "Object View Definition", "ZendeLin.TorlafenObjectViewDefTemplate,ZendeLin")
+        public AlfaObjectViewDefDescriptor(IAlfaPropertyGrid aGrid, AlfaObjectViewDef anObj) :
+            base(aGrid, anObj, "Object View Definition", "ZendeLin.AlfaObjectViewDefTemplate,ZendeLin")
         {
             // IsDesignLight is evaluated once, at construction. Switching the mode later does not
             // re-show or re-hide members of an existing descriptor.
@@ -30,40 +30,40 @@ namespace ZendeLin
 
                 // Each expert member is hidden only if the template defines it, and a missing
                 // member is skipped without error.
-                TorlafenMemberDescriptor amd = FindMember("AssemblyName");
+                AlfaMemberDescriptor amd = FindMember("AssemblyName");
                 if (amd != null)
                 {
-                    ((TorlafenObjPropDescriptor)amd).Visible = false;
+                    ((AlfaObjPropDescriptor)amd).Visible = false;
                 }
 
                 amd = FindMember("AssemblyClass");
                 if (amd != null)
                 {
-                    ((TorlafenObjPropDescriptor)amd).Visible = false;
+                    ((AlfaObjPropDescriptor)amd).Visible = false;
                 }
 
                 amd = FindMember("ShowView");
                 if (amd != null)
                 {
-                    ((TorlafenObjPropDescriptor)amd).Visible = false;
+                    ((AlfaObjPropDescriptor)amd).Visible = false;
                 }
 
                 amd = FindMember("FormatSql");
                 if (amd != null)
                 {
-                    ((TorlafenObjPropDescriptor)amd).Visible = false;
+                    ((AlfaObjPropDescriptor)amd).Visible = false;
                 }
 
                 amd = FindMember("XmlDef");
                 if (amd != null)
                 {
-                    ((TorlafenObjPropDescriptor)amd).Visible = false;
+                    ((AlfaObjPropDescriptor)amd).Visible = false;
                 }
 
                 amd = FindMember("ShowTabs");
                 if (amd != null)
                 {
-                    ((TorlafenObjPropDescriptor)amd).Visible = false;
+                    ((AlfaObjPropDescriptor)amd).Visible = false;
                 }
 
                 #endregion Category Appearance (Tab 1)
@@ -71,8 +71,8 @@ namespace ZendeLin
                 // In the simplified design mode, any object view whose Version is not Version2 has
                 // its members made non-editable. This call passes an empty member name, and it
                 // runs after the hiding above, so those members stay hidden as well.
-                TorlafenObjectViewDef ao = (TorlafenObjectViewDef)anObj;
-                if (ao.Version != TorlafenObjectViewDef.Versions.Version2)
+                AlfaObjectViewDef ao = (AlfaObjectViewDef)anObj;
+                if (ao.Version != AlfaObjectViewDef.Versions.Version2)
                     SetMemberEditable("", false);
             }
         }
@@ -86,7 +86,7 @@ namespace ZendeLin
         /// </summary>
         protected override string GetAssemblyClass()
         {
-            return ((TorlafenObjectViewDef)baseObject).AssemblyClass;
+            return ((AlfaObjectViewDef)baseObject).AssemblyClass;
         }
 
         /// <summary>
@@ -94,14 +94,14 @@ namespace ZendeLin
         /// </summary>
         protected override string GetAssemblyName()
         {
-            return ((TorlafenObjectViewDef)baseObject).AssemblyName;
+            return ((AlfaObjectViewDef)baseObject).AssemblyName;
         }
 
         #endregion member default values for standalone mode
 
         #region Members
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // The check runs before base.ChangeMember, so a rejected name throws and the new value
             // is never applied. A value that is not a string fails the cast with
@@ -115,7 +115,7 @@ namespace ZendeLin
         /// Throws ArgumentException, naming the Name member, when another object view already uses
         /// aName.
         /// </summary>
-        public void CheckName(TorlafenMemberDescriptor md, string aName)
+        public void CheckName(AlfaMemberDescriptor md, string aName)
         {
             // Name of object must have a valid name used in Briritor
             MMDesignUtils.CheckName(aName, false, 128);
@@ -123,10 +123,10 @@ namespace ZendeLin
             // The name is first checked for syntax and a maximum length of 128 by
             // MMDesignUtils.CheckName. Only after that is it checked for uniqueness among all
             // object views of the model.
-            TorlafenObjectViewDef ov = grid.ModelSource.ViewManager.ObjectViews.FindByName(aName);
+            AlfaObjectViewDef ov = grid.ModelSource.ViewManager.ObjectViews.FindByName(aName);
             if (ov == null)
                 return;
-            else if (ov != ((TorlafenObjPropDescriptor)md).Owner.BaseObject)
+            else if (ov != ((AlfaObjPropDescriptor)md).Owner.BaseObject)
                 throw new ArgumentException(Tr.Translate("An object view with the same name already exists."), Tr.Translate("Name"));
         }
 
@@ -137,10 +137,10 @@ namespace ZendeLin
         /// <param name="pd">The member for which the request is made.</param>
         /// <param name="attrArray">The current array.</param>
         /// <returns>Array with embedded values.</returns>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             // BaseObject is assumed to be a TorlafenObjectViewDef, and the cast throws otherwise.
-            TorlafenObjectViewDef or = (TorlafenObjectViewDef)BaseObject;
+            AlfaObjectViewDef or = (AlfaObjectViewDef)BaseObject;
             if (pd.Name == "ButtonNames")
                 return or.ButtonNames;
             else if (pd.Name == "Entries")
@@ -148,20 +148,20 @@ namespace ZendeLin
                 // Entries are handed to the editor in a new array, filled from GetForReorder, so
                 // reordering in the editor does not touch or.Entries until
                 // SetObjectsFromCollectionEditor runs.
-                TorlafenViewEntryArray res = new TorlafenViewEntryArray();
+                AlfaViewEntryArray res = new AlfaViewEntryArray();
                 res.AddRange(or.Entries.GetForReorder());
                 return res;
             }
             else if (pd.Name == "Cockpits")
             {
                 // Cockpits are copied into a new array via Set before editing.
-                TorlafenObjectCockpitDefArray res = new TorlafenObjectCockpitDefArray();
+                AlfaObjectCockpitDefArray res = new AlfaObjectCockpitDefArray();
                 res.Set(or.Cockpits);
                 return res;
             }
             // Unknown members get an empty string array rather than null, so the editor always
             // receives a list.
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
         /// <summary>
@@ -171,24 +171,24 @@ namespace ZendeLin
         /// <param name="pd">The member for which the request is made.</param>
         /// <param name="resArray">The edited array.</param>
         /// <returns>Embedded collection.</returns>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
-            TorlafenObjectViewDef or = (TorlafenObjectViewDef)BaseObject;
+            AlfaObjectViewDef or = (AlfaObjectViewDef)BaseObject;
             if (pd.Name == "ButtonNames")
             {
-                TorlafenStrArray names = new TorlafenStrArray();
+                AlfaStrArray names = new AlfaStrArray();
                 for (int i = 0; i < resArray.Count; ++i)
                     names.Add((string)resArray[i]);
                 return names;
             }
             else if (pd.Name == "Entries")
             {
-                TorlafenViewEntryArray newEntries = new TorlafenViewEntryArray();
+                AlfaViewEntryArray newEntries = new AlfaViewEntryArray();
                 newEntries.AddRange(resArray);
                 // The result starts as the current entries, and the edited order is then applied
                 // to it with SetFromReorder. What the editor returned decides the order, while the
                 // entries themselves come from the object.
-                TorlafenViewEntryArray res = new TorlafenViewEntryArray();
+                AlfaViewEntryArray res = new AlfaViewEntryArray();
                 res.Set(or.Entries);
                 res.SetFromReorder(newEntries);
                 return res;
@@ -196,7 +196,7 @@ namespace ZendeLin
             else if (pd.Name == "Cockpits")
             {
                 // The edited cockpit list replaces the old one as a whole, with no reorder merge.
-                TorlafenObjectCockpitDefArray res = new TorlafenObjectCockpitDefArray();
+                AlfaObjectCockpitDefArray res = new AlfaObjectCockpitDefArray();
                 res.AddRange(resArray);
                 return res;
             }
@@ -209,7 +209,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">The member for which the request is made.</param>
         /// <returns></returns>
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             // These members get a drop-down list from GetMemberCollection. All other members are
             // passed on to the base descriptor.
@@ -236,7 +236,7 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">The member for which the request is made.</param>
         /// <returns></returns>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             // Only PreventInplaceEditing_DesignTime is exclusive, so it is limited to the listed
             // values. The other members accept typed values as well as the listed ones.
@@ -263,14 +263,14 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">The member for which the collection is requested.</param>
         /// <returns>The collection.</returns>
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
-            TorlafenViewManager vm = grid.ModelSource.ViewManager;
+            AlfaViewManager vm = grid.ModelSource.ViewManager;
             if (md.Name == "EditView")
             {
                 // The list is sized to the number of edit views and holds their names in manager
                 // order.
-                TorlafenStrArray na = new TorlafenStrArray(vm.EditViews.Count);
+                AlfaStrArray na = new AlfaStrArray(vm.EditViews.Count);
                 for (int i = 0; i < vm.EditViews.Count; ++i)
                     na.Add(vm.EditViews[i].Name);
                 return new StandardValuesCollection(na);
@@ -279,7 +279,7 @@ namespace ZendeLin
                 return new StandardValuesCollection(vm.GetXmlObjectsByGroup("ObjectProfiles"));
             else if (md.Name == "Group")
             {
-                TorlafenStrArray na = vm.GetObjectViewGroups();
+                AlfaStrArray na = vm.GetObjectViewGroups();
                 // An empty first entry lets the user clear the group. The list is not sorted, so
                 // groups keep the order of the view manager.
                 na.Insert(0, "");
@@ -289,7 +289,7 @@ namespace ZendeLin
                 return new StandardValuesCollection(vm.GetPresentationObjectsByGroup("ObjectProfiles"));
             else if (md.Name == "ClassName")
             {
-                TorlafenStrArray na = grid.ModelSource.GetAllClassNames(false, IsDesignLight, true, false);
+                AlfaStrArray na = grid.ModelSource.GetAllClassNames(false, IsDesignLight, true, false);
                 // The empty entry allows no class to be chosen. It is inserted before sorting, so
                 // its final place depends on how TorlafenStrArray sorts.
                 na.Insert(0, "");
@@ -298,12 +298,12 @@ namespace ZendeLin
             }
             else if (md.Name == "OriginalObjectView")
             {
-                TorlafenObjectViewDef objectview = (TorlafenObjectViewDef)baseObject;
-                TorlafenStrArray ovnames = new TorlafenStrArray();
+                AlfaObjectViewDef objectview = (AlfaObjectViewDef)baseObject;
+                AlfaStrArray ovnames = new AlfaStrArray();
                 var all = vm.ObjectViews;
                 for (int i = 0; i < all.Count; ++i)
                 {
-                    TorlafenObjectViewDef ov = all[i];
+                    AlfaObjectViewDef ov = all[i];
                     // Only views of the same class are offered, and the view itself is excluded by
                     // name. If the class is empty, only other views without a class qualify.
                     if (ov.ClassName == objectview.ClassName
@@ -316,7 +316,7 @@ namespace ZendeLin
             }
             else if (md.Name == "PreventInplaceEditing_DesignTime")
             {
-                TorlafenStrArray names = new TorlafenStrArray();
+                AlfaStrArray names = new AlfaStrArray();
                 // Three choices are offered: empty leaves the setting unset, and True or False set
                 // it explicitly.
                 names.Add("");
@@ -334,104 +334,104 @@ namespace ZendeLin
     /// <summary>
     /// The Design template for an Briritor View Entry.
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenViewEntryTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaViewEntryTemplate
     {
         #region Design Representation
 
         /// <summary>
         /// The type is shown read-only and cannot be changed in the grid.
         /// </summary>
-        [TorlafenDMemberAttribute("Type", "Type", IsReadOnly = true, Description = "The type information is set to Report and may not be edited.")]
-        public TorlafenViewEntry.Types aType;
+        [AlfaDMemberAttribute("Type", "Type", IsReadOnly = true, Description = "The type information is set to Report and may not be edited.")]
+        public AlfaViewEntry.Types aType;
 
-        [TorlafenDMemberAttribute("Expand in Object Profile", "ExpandInProfile", ShowInExpand = true, EditInExpand = ExpandEditModes.Yes, Description = "Select False to display only the caption of the report in the object view. Select True to display the expanded report including its content in the object view.")]
+        [AlfaDMemberAttribute("Expand in Object Profile", "ExpandInProfile", ShowInExpand = true, EditInExpand = ExpandEditModes.Yes, Description = "Select False to display only the caption of the report in the object view. Select True to display the expanded report including its content in the object view.")]
         public bool bExpand;
 
-        [TorlafenDMemberAttribute("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = TorlafenPropGridEditorTypes.Condition, Description = "")]
+        [AlfaDMemberAttribute("Visibility Conditions", "VisibilityConditions", Group = "Conditions", DesignEditorType = AlfaPropGridEditorTypes.Condition, Description = "")]
         public ExecutionObjectUseArray VisibilityConditions;
 
-        [TorlafenDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Name", "Name", EditInExpand = ExpandEditModes.Yes)]
         public string aName;
 
         /// <summary>
         /// A second Name member maps to NameReadOnlyDescriptor and cannot be edited in expand mode,
         /// while the member above can.
         /// </summary>
-        [TorlafenDMemberAttribute("Name", "NameReadOnlyDescriptor", EditInExpand = ExpandEditModes.No)]
+        [AlfaDMemberAttribute("Name", "NameReadOnlyDescriptor", EditInExpand = ExpandEditModes.No)]
         public string aNameReadOnly;
         
-        [TorlafenDMemberAttribute("Parameter", "Parameter", EditInExpand = ExpandEditModes.Yes, DesignEditorType = TorlafenPropGridEditorTypes.TextBox)]
+        [AlfaDMemberAttribute("Parameter", "Parameter", EditInExpand = ExpandEditModes.Yes, DesignEditorType = AlfaPropGridEditorTypes.TextBox)]
         public string aParam;
 
-        [TorlafenDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Caption", "Caption", EditInExpand = ExpandEditModes.Yes)]
         public string aCaption;
 
-        [TorlafenDMemberAttribute("Description", "Description", EditInExpand = ExpandEditModes.Yes, DesignEditorType = TorlafenPropGridEditorTypes.TextBox)]
+        [AlfaDMemberAttribute("Description", "Description", EditInExpand = ExpandEditModes.Yes, DesignEditorType = AlfaPropGridEditorTypes.TextBox)]
         public string aDesc;
 
-        [TorlafenDMemberAttribute("Allow Moving Content Page Items", "AllowMoveContentPageItems", EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Allow Moving Content Page Items", "AllowMoveContentPageItems", EditInExpand = ExpandEditModes.Yes)]
         public bool allowMove;
 
         /// <summary>
         /// The width is in twelfths of the line, so 6 is half the line and 12 the full line.
         /// </summary>
-        [TorlafenDMemberAttribute("Width", "Width", Description = "Width in one twelves of total line width.", EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Width", "Width", Description = "Width in one twelves of total line width.", EditInExpand = ExpandEditModes.Yes)]
         public int width;
 
         /// <summary>
         /// The height is in twelfths of the viewport, so 4 is one third of its height.
         /// </summary>
-        [TorlafenDMemberAttribute("Height", "Height", Description = "Height in one twelves of total viewport height.", EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Height", "Height", Description = "Height in one twelves of total viewport height.", EditInExpand = ExpandEditModes.Yes)]
         public int height;
 
-        [TorlafenDMemberAttribute("Property Group", "PropertyGroup_Design", DesignEditorType = TorlafenPropGridEditorTypes.AccordionEditor,
+        [AlfaDMemberAttribute("Property Group", "PropertyGroup_Design", DesignEditorType = AlfaPropGridEditorTypes.AccordionEditor,
             IsReadOnly = true, Description = "Specify the property group which is intended to be shown on the property section of class-based content area.")]
-        public TorlafenStrArray group;
+        public AlfaStrArray group;
 
         /// <summary>
         /// The sequence can only be changed through the reorder editor, because IsEditable is
         /// false.
         /// </summary>
-        [TorlafenDMemberAttribute("Sort Content Page Items", "SubEntries", IsEditable = false, EditInExpand = ExpandEditModes.Yes,
-            DesignEditorType = TorlafenPropGridEditorTypes.Reorder, Description = "Specifies the sequence of the page content items.")]
-        public TorlafenObjectArray items;
+        [AlfaDMemberAttribute("Sort Content Page Items", "SubEntries", IsEditable = false, EditInExpand = ExpandEditModes.Yes,
+            DesignEditorType = AlfaPropGridEditorTypes.Reorder, Description = "Specifies the sequence of the page content items.")]
+        public AlfaObjectArray items;
 
-        [TorlafenDMemberAttribute("Sort Content Page Buttons", "Buttons", IsEditable = false, EditInExpand = ExpandEditModes.Yes,
-            DesignEditorType = TorlafenPropGridEditorTypes.Reorder, Description = "Specifies the sequence of the page button items.")]
-        public TorlafenObjectArray itmButtons;
+        [AlfaDMemberAttribute("Sort Content Page Buttons", "Buttons", IsEditable = false, EditInExpand = ExpandEditModes.Yes,
+            DesignEditorType = AlfaPropGridEditorTypes.Reorder, Description = "Specifies the sequence of the page button items.")]
+        public AlfaObjectArray itmButtons;
 
         /// <summary>
         /// Grouped properties are ordered with the reorder editor and are not typed in directly.
         /// </summary>
-        [TorlafenDMemberAttribute("Sort Grouped Properties", "AddedGrpProperties", IsEditable = false, EditInExpand = ExpandEditModes.Yes,
-            DesignEditorType = TorlafenPropGridEditorTypes.Reorder, Description = "Specifies the sequence of properties.")]
-        public TorlafenStrArray GroupProperties;
+        [AlfaDMemberAttribute("Sort Grouped Properties", "AddedGrpProperties", IsEditable = false, EditInExpand = ExpandEditModes.Yes,
+            DesignEditorType = AlfaPropGridEditorTypes.Reorder, Description = "Specifies the sequence of properties.")]
+        public AlfaStrArray GroupProperties;
 
-        [TorlafenDMemberAttribute("Item preview image", "PreviewImage", Description = "Image shown in content item as a preview.",
-            Group = "Content Item Preview", IsEditable = true, DesignEditorType = TorlafenPropGridEditorTypes.StaticPicture, HasPicture = true, EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Item preview image", "PreviewImage", Description = "Image shown in content item as a preview.",
+            Group = "Content Item Preview", IsEditable = true, DesignEditorType = AlfaPropGridEditorTypes.StaticPicture, HasPicture = true, EditInExpand = ExpandEditModes.Yes)]
         public string prevImage;
 
-        [TorlafenDMemberAttribute("Item preview report", "PreviewReport", Description = "Report shown in content item as a preview.",
+        [AlfaDMemberAttribute("Item preview report", "PreviewReport", Description = "Report shown in content item as a preview.",
             Group = "Content Item Preview", IsEditable = false, HasConverter = true, EditInExpand = ExpandEditModes.Yes)]
         public string prevReport;
 
         /// <summary>
         /// The color is held as System.Drawing.Color, while the description speaks of HTML format.
         /// </summary>
-        [TorlafenDMemberAttribute("Foreground color", "ForeColor", Description = "Item's foreground color in HTML format.",
+        [AlfaDMemberAttribute("Foreground color", "ForeColor", Description = "Item's foreground color in HTML format.",
             Group = "Content Item Preview", EditInExpand = ExpandEditModes.Yes)]
         public System.Drawing.Color foreColor;
 
-        [TorlafenDMemberAttribute("Background color", "BackColor", Description = "Item's background color in HTML format.",
+        [AlfaDMemberAttribute("Background color", "BackColor", Description = "Item's background color in HTML format.",
             Group = "Content Item Preview", EditInExpand = ExpandEditModes.Yes)]
         public System.Drawing.Color backColor;
 
-        [TorlafenDMemberAttribute("Item preview image color Style Group", "StyleGroup", EditInExpand = ExpandEditModes.Yes, IsEditable = true,
+        [AlfaDMemberAttribute("Item preview image color Style Group", "StyleGroup", EditInExpand = ExpandEditModes.Yes, IsEditable = true,
           HasConverter = true, Group = "Content Item Preview", Description = "")]
         public string StyleGroup;
 
-        [TorlafenDMemberAttribute("Item preview image color Style", "Style", EditInExpand = ExpandEditModes.Yes, IsEditable = true,
+        [AlfaDMemberAttribute("Item preview image color Style", "Style", EditInExpand = ExpandEditModes.Yes, IsEditable = true,
            HasConverter = true, Group = "Content Item Preview", Description = "")]
         public string Style;
 
@@ -439,7 +439,7 @@ namespace ZendeLin
         /// The tech info member is not editable in expand mode for built-in entries and appears at
         /// detail level under Expert, using its own template.
         /// </summary>
-        [TorlafenDMemberAttribute("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.NoForBuiltIn | ExpandEditModes.AtDetailLevel,
+        [AlfaDMemberAttribute("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.NoForBuiltIn | ExpandEditModes.AtDetailLevel,
             DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This information should not be edited.", Group = "Expert")]
         public int techInfo;
                 
@@ -447,18 +447,18 @@ namespace ZendeLin
         /// The configuration name is shown under Content Repository Item and cannot be edited in
         /// expand mode.
         /// </summary>
-        [TorlafenDMemberAttribute("Name", "ConfigName", EditInExpand = ExpandEditModes.No, Group = "Content Repository Item")]
+        [AlfaDMemberAttribute("Name", "ConfigName", EditInExpand = ExpandEditModes.No, Group = "Content Repository Item")]
         public string configName;
 
         // Item areas
 
-        [TorlafenDMemberAttribute("Target Content Area", "TargetContentArea", EditInExpand = ExpandEditModes.Yes, IsEditable = true, HasConverter = true, Group = "Item Owner", Description = "")]
+        [AlfaDMemberAttribute("Target Content Area", "TargetContentArea", EditInExpand = ExpandEditModes.Yes, IsEditable = true, HasConverter = true, Group = "Item Owner", Description = "")]
         public string contentArea;
 
-        [TorlafenDMemberAttribute("Target Content Page", "TargetContentPage", EditInExpand = ExpandEditModes.Yes, IsEditable = true, HasConverter = true, Group = "Item Owner", Description = "")]
+        [AlfaDMemberAttribute("Target Content Page", "TargetContentPage", EditInExpand = ExpandEditModes.Yes, IsEditable = true, HasConverter = true, Group = "Item Owner", Description = "")]
         public string contentAreaPage;
 
-        [TorlafenDMemberAttribute("Default Visibility", "DefaultVisibility", EditInExpand = ExpandEditModes.Yes)]
+        [AlfaDMemberAttribute("Default Visibility", "DefaultVisibility", EditInExpand = ExpandEditModes.Yes)]
         public Visibility defaultVisibility;
         #endregion Design Representation
     }

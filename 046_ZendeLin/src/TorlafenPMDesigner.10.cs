@@ -8,11 +8,11 @@ using System.Windows.Forms;
 using PrideRen;
 
 using ZendeLin.ExpandWeb_Old;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
 
-using TorlafenFlow;
-using TorlafenFormularDN;
+using AlfaFlow;
+using AlfaFormularDN;
 using Magistr.BO.FRService.Client;
 using System.CodeDom;
 using ZendeLin.MSFrames;
@@ -20,7 +20,7 @@ using System.Security.Cryptography;
 
 namespace ZendeLin
 {
-    public partial class TorlafenPMDesigner : ExpandDesignerBase_OLD
+    public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
     {
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace ZendeLin
         {
             if (this.IsDesignLightMode)
             {
-                TorlafenExecObjectDef Tag = this.SelectedNode.Tag as TorlafenExecObjectDef;
+                AlfaExecObjectDef Tag = this.SelectedNode.Tag as AlfaExecObjectDef;
                 if (Tag != null)
                 {
                     // In light mode an exec object may change state only when it is not private
@@ -46,11 +46,11 @@ namespace ZendeLin
         /// label nodes) are rejected, and the default GUI scheme can never be cut. Outside design
         /// mode, application environments, workspaces and workspace view entries are also excluded.
         /// </summary>
-        public bool CanCreateCutEntry(TorlafenExplNode aNode)
+        public bool CanCreateCutEntry(AlfaExplNode aNode)
         {
             bool retVal = false;
             if (aNode.Tag != null && !(aNode.Tag is string) && !IsDefaultGuiScheme(aNode))
-                if (this.IsDesignMode || (!(aNode.Tag is TorlafenAppEnvDef) && !(aNode.Tag is TorlafenWorkSpaceDef) && !IsViewEntryWorkspace(aNode)))
+                if (this.IsDesignMode || (!(aNode.Tag is AlfaAppEnvDef) && !(aNode.Tag is AlfaWorkSpaceDef) && !IsViewEntryWorkspace(aNode)))
                     retVal = true;
             return retVal;
         }
@@ -59,11 +59,11 @@ namespace ZendeLin
         /// Same rules as cut, except that the default GUI scheme may be copied, because copying
         /// leaves the original in place.
         /// </summary>
-        public bool CanCreateCopyEntry(TorlafenExplNode aNode)
+        public bool CanCreateCopyEntry(AlfaExplNode aNode)
         {
             bool retVal = false;
             if (aNode.Tag != null && !(aNode.Tag is string))
-                if (this.IsDesignMode || (!(aNode.Tag is TorlafenAppEnvDef) && !(aNode.Tag is TorlafenWorkSpaceDef) && !IsViewEntryWorkspace(aNode)))
+                if (this.IsDesignMode || (!(aNode.Tag is AlfaAppEnvDef) && !(aNode.Tag is AlfaWorkSpaceDef) && !IsViewEntryWorkspace(aNode)))
                     retVal = true;
             return retVal;
         }
@@ -72,22 +72,22 @@ namespace ZendeLin
         /// cut, except that workspaces and workspace view entries may be deleted outside design
         /// mode; only application environments are blocked there.
         /// </summary>
-        public bool CanCreateDeleteEntry(TorlafenExplNode aNode)
+        public bool CanCreateDeleteEntry(AlfaExplNode aNode)
         {
             if (IsViewEntryReport(aNode))
                 return false;
             else if (aNode.Tag != null && !(aNode.Tag is string) && !IsDefaultGuiScheme(aNode))
-                if (this.IsDesignMode || !(aNode.Tag is TorlafenAppEnvDef))
+                if (this.IsDesignMode || !(aNode.Tag is AlfaAppEnvDef))
                     return true;
             return false;
         }
         /// <summary>
         /// Paste is allowed everywhere except on class settings nodes in design-light mode.
         /// </summary>
-        public bool CanCreatePasteEntry(TorlafenExplNode aNode)
+        public bool CanCreatePasteEntry(AlfaExplNode aNode)
         {
             bool retVal = true;
-            if ((this.IsDesignLightMode) && (aNode.Tag is TorlafenClassSettings))
+            if ((this.IsDesignLightMode) && (aNode.Tag is AlfaClassSettings))
                 retVal = false;
             return retVal;
         }
@@ -101,20 +101,20 @@ namespace ZendeLin
                 return "";
             else if (aCmd == "CmDelete" || aCmd == "CmCut")
             {
-                TorlafenExplNode node = SelectedNode;
-                TorlafenExplNode parent = SelectedNode.Parent as TorlafenExplNode;
+                AlfaExplNode node = SelectedNode;
+                AlfaExplNode parent = SelectedNode.Parent as AlfaExplNode;
 
-                TorlafenViewManager vm = ms.ViewManager;
+                AlfaViewManager vm = ms.ViewManager;
 
                 string tongueInCheek = "";
-                TorlafenDataSet dsUsage = null;
+                AlfaDataSet dsUsage = null;
 
                 // For any object carrying definition attributes, the usage analysis is run first.
                 // Its warning, when set, replaces the type-specific prompt built below (see the
                 // check before the return).
                 if (node.Tag is IDefAttributes)
                 {
-                    dsUsage = new TorlafenMMAnalyzer(ms).GetObjectUsage(node.Tag as IDefAttributes);
+                    dsUsage = new AlfaMMAnalyzer(ms).GetObjectUsage(node.Tag as IDefAttributes);
                     if (dsUsage != null && dsUsage.Count > 0)
                         tongueInCheek = Tr.Translate("This object is still referenced in other configuration objects. Deleting it might result in an inconsistent configuration. Do you want to proceed?");
                     else
@@ -125,16 +125,16 @@ namespace ZendeLin
                 // The type checks form one else-if chain, so the first matching type wins.
                 // Subclasses must therefore be tested before their base types if the more specific
                 // text is wanted.
-                if (node.Tag is TorlafenAppDef)
+                if (node.Tag is AlfaAppDef)
                 {
-                    TorlafenAppDef curApp = (TorlafenAppDef)node.Tag;
+                    AlfaAppDef curApp = (AlfaAppDef)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the application {0}?"), curApp.Name);
                 }
-                else if (node.Tag is TorlafenExplorerDef)
+                else if (node.Tag is AlfaExplorerDef)
                 {
-                    TorlafenExplorerDef curExpl = (TorlafenExplorerDef)node.Tag;
+                    AlfaExplorerDef curExpl = (AlfaExplorerDef)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the explorer {0}?"), curExpl.Name);
-                    TorlafenStrArray lst = vm.GetExplorerReferences(curExpl.Name);
+                    AlfaStrArray lst = vm.GetExplorerReferences(curExpl.Name);
                     // The reference list is printed only when it has more than one entry. A single
                     // entry is not listed.
                     if (lst.Count > 1)
@@ -145,24 +145,24 @@ namespace ZendeLin
                     }
 
                 }
-                else if (node.Tag is TorlafenExplNodeDef)
+                else if (node.Tag is AlfaExplNodeDef)
                 {
-                    TorlafenExplNodeDef curNode = (TorlafenExplNodeDef)node.Tag;
+                    AlfaExplNodeDef curNode = (AlfaExplNodeDef)node.Tag;
                     // The parent node's tag is cast without a check. An explorer node entry is
                     // expected to sit directly under its explorer.
-                    TorlafenExplorerDef curExpl = (TorlafenExplorerDef)parent.Tag;
+                    AlfaExplorerDef curExpl = (AlfaExplorerDef)parent.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the explorer node {0}?"), curNode.ClassName);
                 }
-                else if (node.Tag is TorlafenObjectCockpitViewEntry)
+                else if (node.Tag is AlfaObjectCockpitViewEntry)
                 {
-                    TorlafenObjectCockpitViewEntry curView = (TorlafenObjectCockpitViewEntry)node.Tag;
+                    AlfaObjectCockpitViewEntry curView = (AlfaObjectCockpitViewEntry)node.Tag;
                     retVal = string.Format(Tr.Translate("Are you sure that you want to remove the view {0} from the cockpit?"), curView.Name);
                 }
-                else if (node.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(node))
+                else if (node.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(node))
                 {
-                    TorlafenWorkSpaceDef curWorkspace = GetWorkspace(node);
+                    AlfaWorkSpaceDef curWorkspace = GetWorkspace(node);
                     retVal = String.Format(Tr.Translate("Would you like to irrevocably delete the workspace {0}?"), curWorkspace.Name);
-                    TorlafenStrArray lst = vm.GetWorkSpaceReferences(curWorkspace.Name);
+                    AlfaStrArray lst = vm.GetWorkSpaceReferences(curWorkspace.Name);
                     if (lst.Count > 1)
                     {
                         retVal += "\r\n" + Tr.Translate("This workspace is used in the presentation model:");
@@ -171,27 +171,27 @@ namespace ZendeLin
                     }
 
                 }
-                else if (node.Tag is TorlafenViewDef || IsViewEntryGraphicView(node))
+                else if (node.Tag is AlfaViewDef || IsViewEntryGraphicView(node))
                 {
-                    TorlafenViewDef curView = GetGraphicView(node);
+                    AlfaViewDef curView = GetGraphicView(node);
                     retVal = string.Format(Tr.Translate("Are you sure that you want to remove the view {0}?"), curView.Name);
                 }
-                else if (node.Tag is TorlafenClassSettings)
+                else if (node.Tag is AlfaClassSettings)
                 {
                     retVal = string.Format(Tr.Translate("Would you like to delete the default setting for the class {0}?"), node.Text);
                 }
-                else if (node.Tag is TorlafenClassPropSettings)
+                else if (node.Tag is AlfaClassPropSettings)
                 {
                     retVal = string.Format(Tr.Translate("Would you like to delete the class property settings '{0}'?"), SelectedNode.Text);
                 }
-                else if (node.Tag is TorlafenViewScheme)
+                else if (node.Tag is AlfaViewScheme)
                 {
-                    TorlafenViewScheme curScheme = (TorlafenViewScheme)node.Tag;
+                    AlfaViewScheme curScheme = (AlfaViewScheme)node.Tag;
                     retVal = String.Format(Tr.Translate("Would you like to irrevocably delete the view scheme {0}?"), curScheme.Name);
                 }
-                else if (node.Tag is TorlafenPresentationDef)
+                else if (node.Tag is AlfaPresentationDef)
                 {
-                    TorlafenPresentationDef curPresentation = (TorlafenPresentationDef)node.Tag;
+                    AlfaPresentationDef curPresentation = (AlfaPresentationDef)node.Tag;
                     // A presentation object under a view node gets the "irrevocably" wording with
                     // no reference list. Only a free-standing presentation object lists the views
                     // that use it.
@@ -200,7 +200,7 @@ namespace ZendeLin
                     else
                     {
                         retVal = String.Format(Tr.Translate("Would you like to delete the presentation object {0}?"), curPresentation.Name);
-                        TorlafenStrArray lst = vm.GetPresentationReferences(curPresentation.Name);
+                        AlfaStrArray lst = vm.GetPresentationReferences(curPresentation.Name);
                         if (lst.Count > 1)
                         {
                             retVal += "\r\n" + Tr.Translate("This presentation object is used in the following views:");
@@ -209,33 +209,33 @@ namespace ZendeLin
                         }
                     }
                 }
-                else if (node.Tag is TorlafenButton)
+                else if (node.Tag is AlfaButton)
                 {
-                    TorlafenButton curButton = (TorlafenButton)node.Tag;
+                    AlfaButton curButton = (AlfaButton)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the button {0}?"), curButton.Name);
                 }
-                else if (node.Tag is TorlafenPresentationItemDef)
+                else if (node.Tag is AlfaPresentationItemDef)
                 {
-                    TorlafenPresentationItemDef curItem = (TorlafenPresentationItemDef)node.Tag;
+                    AlfaPresentationItemDef curItem = (AlfaPresentationItemDef)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the item {0}?"), curItem.ClassName);
                 }
-                else if (node.Tag is TorlafenStateMonitorDef)
+                else if (node.Tag is AlfaStateMonitorDef)
                 {
                     // A monitor cannot be deleted while another monitor has an item whose
                     // ContextMonitor names it. In that case this method throws instead of
                     // returning a prompt, so callers must expect an exception from a prompt
                     // request.
-                    TorlafenStateMonitorDef curMonitor = (TorlafenStateMonitorDef)node.Tag;
+                    AlfaStateMonitorDef curMonitor = (AlfaStateMonitorDef)node.Tag;
 
                     string retStr = "";
                     for (int i = 0; i < vm.Monitors.Count; i++)
                     {
-                        TorlafenStateMonitorDef curMon = vm.Monitors[i];
+                        AlfaStateMonitorDef curMon = vm.Monitors[i];
                         // The monitor itself is skipped, so its own self-references do not block
                         // deletion.
                         if (curMon != curMonitor)
                         {
-                            foreach (TorlafenStateMonitorItemDef curCtx in curMon.Items)
+                            foreach (AlfaStateMonitorItemDef curCtx in curMon.Items)
                             {
                                 if (curCtx.ContextMonitor == curMonitor.Name)
                                 {
@@ -252,40 +252,40 @@ namespace ZendeLin
                         retVal = String.Format(Tr.Translate("Cannot delete monitor '{0}'"), curMonitor.Name);
                         retVal += "\r\n" + Tr.Translate("Used by another monitor:");
                         retVal += retStr;
-                        throw new QuanoLix.TorlafenSolutionException(retVal);
+                        throw new QuanoLix.AlfaSolutionException(retVal);
                     }
                     else
                         retVal = string.Format(Tr.Translate("Would you like to delete the monitor {0}?"), curMonitor.Name);
                 }
-                else if (node.Tag is TorlafenStateMonitorItemDef)
+                else if (node.Tag is AlfaStateMonitorItemDef)
                 {
-                    TorlafenStateMonitorItemDef curItem = (TorlafenStateMonitorItemDef)node.Tag;
+                    AlfaStateMonitorItemDef curItem = (AlfaStateMonitorItemDef)node.Tag;
 
                     retVal = string.Format(Tr.Translate("Would you like to delete the monitor item {0}?"), curItem.Name);
                 }
-                else if (node.Tag is TorlafenXmlObject)
+                else if (node.Tag is AlfaXmlObject)
                 {
-                    TorlafenXmlObject xmlObj = (TorlafenXmlObject)node.Tag;
+                    AlfaXmlObject xmlObj = (AlfaXmlObject)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the XML object {0}?"), xmlObj.Name);
                 }
-                else if (node.Tag is TorlafenObjectViewDef)
+                else if (node.Tag is AlfaObjectViewDef)
                 {
-                    TorlafenObjectViewDef objView = (TorlafenObjectViewDef)node.Tag;
+                    AlfaObjectViewDef objView = (AlfaObjectViewDef)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the object view {0}?"), objView.Name);
                 }
-                else if (node.Tag is TorlafenTextTemplate)
+                else if (node.Tag is AlfaTextTemplate)
                 {
-                    TorlafenTextTemplate txtTemplateDef = (TorlafenTextTemplate)node.Tag;
+                    AlfaTextTemplate txtTemplateDef = (AlfaTextTemplate)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the text template {0}?"), txtTemplateDef.Name);
                 }
-                else if (node.Tag is TorlafenLocaleTextTemplate)
+                else if (node.Tag is AlfaLocaleTextTemplate)
                 {
-                    TorlafenLocaleTextTemplate txtTemplateDef = (TorlafenLocaleTextTemplate)node.Tag;
+                    AlfaLocaleTextTemplate txtTemplateDef = (AlfaLocaleTextTemplate)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the locale text template {0}?"), txtTemplateDef.DisplayName);
                 }
-                else if (node.Tag is TorlafenTextTemplateQuery)
+                else if (node.Tag is AlfaTextTemplateQuery)
                 {
-                    TorlafenTextTemplateQuery txtQuery = (TorlafenTextTemplateQuery)node.Tag;
+                    AlfaTextTemplateQuery txtQuery = (AlfaTextTemplateQuery)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the text query {0}?"), txtQuery.Name);
                 }
                 else if (node.Tag is DataWorkbenchDef)
@@ -293,42 +293,42 @@ namespace ZendeLin
                     DataWorkbenchDef aWorkbench = (DataWorkbenchDef)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the data workbench {0}?"), aWorkbench.Name);
                 }
-                else if (node.Tag is TorlafenWizardDef)
+                else if (node.Tag is AlfaWizardDef)
                 {
-                    TorlafenWizardDef aWizard = (TorlafenWizardDef)node.Tag;
+                    AlfaWizardDef aWizard = (AlfaWizardDef)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the wizard {0}?"), aWizard.Name);
                 }
-                else if (node.Tag is TorlafenWizardStep)
+                else if (node.Tag is AlfaWizardStep)
                 {
-                    TorlafenWizardStep aStep = (TorlafenWizardStep)node.Tag;
+                    AlfaWizardStep aStep = (AlfaWizardStep)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the wizard step {0}?"), aStep.Name);
                 }
-                else if (node.Tag is TorlafenWizardCheck)
+                else if (node.Tag is AlfaWizardCheck)
                 {
-                    TorlafenWizardCheck aCheck = (TorlafenWizardCheck)node.Tag;
+                    AlfaWizardCheck aCheck = (AlfaWizardCheck)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the wizard check entry {0}?"), aCheck.Name);
                 }
-                else if (node.Tag is TorlafenWizardCondition)
+                else if (node.Tag is AlfaWizardCondition)
                 {
-                    TorlafenWizardCondition aCheck = (TorlafenWizardCondition)node.Tag;
+                    AlfaWizardCondition aCheck = (AlfaWizardCondition)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the wizard condition entry {0}?"), aCheck.Name);
                 }
                 // This test starts a new if statement rather than continuing the chain. It is
                 // evaluated even after an earlier branch matched, and the branches after it
                 // continue this second chain.
-                if (node.Tag is TorlafenWizardAction)
+                if (node.Tag is AlfaWizardAction)
                 {
-                    TorlafenWizardAction aAction = (TorlafenWizardAction)node.Tag;
+                    AlfaWizardAction aAction = (AlfaWizardAction)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the wizard action {0}?"), aAction.Name);
                 }
-                else if (node.Tag is TorlafenSolutionManagerDef)
+                else if (node.Tag is AlfaSolutionManagerDef)
                 {
-                    TorlafenSolutionManagerDef aManager = (TorlafenSolutionManagerDef)node.Tag;
+                    AlfaSolutionManagerDef aManager = (AlfaSolutionManagerDef)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the solution manager {0}?"), aManager.Name);
                 }
-                else if (node.Tag is TorlafenObjectCockpitDef)
+                else if (node.Tag is AlfaObjectCockpitDef)
                 {
-                    TorlafenObjectCockpitDef cockpit = (TorlafenObjectCockpitDef)node.Tag;
+                    AlfaObjectCockpitDef cockpit = (AlfaObjectCockpitDef)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete object view {0}?"), cockpit.Name);
                 }
                 else if (node.Tag is ProfileGroupDef)
@@ -341,14 +341,14 @@ namespace ZendeLin
                     ProfilePropertyDef curAttr = (ProfilePropertyDef)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the attribute {0} from the object profile?"), curAttr.Name);
                 }
-                else if (node.Tag is TorlafenSelectorDef)
+                else if (node.Tag is AlfaSelectorDef)
                 {
-                    TorlafenSelectorDef curDef = (TorlafenSelectorDef)node.Tag;
+                    AlfaSelectorDef curDef = (AlfaSelectorDef)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the custom selector {0}?"), curDef.Name);
                 }
-                else if (node.Tag is TorlafenSelectorClassEntry)
+                else if (node.Tag is AlfaSelectorClassEntry)
                 {
-                    TorlafenSelectorClassEntry curEntry = (TorlafenSelectorClassEntry)node.Tag;
+                    AlfaSelectorClassEntry curEntry = (AlfaSelectorClassEntry)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the class entry {0}?"), curEntry.ClassName);
                 }
                 else if (node.Tag is DecisionTreeDef)
@@ -371,14 +371,14 @@ namespace ZendeLin
                     VisualizationItem curEntry = (VisualizationItem)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the visualization item {0}?"), curEntry.Name);
                 }
-                else if (node.Tag is TorlafenGuiScheme)
+                else if (node.Tag is AlfaGuiScheme)
                 {
-                    TorlafenGuiScheme curEntry = (TorlafenGuiScheme)node.Tag;
+                    AlfaGuiScheme curEntry = (AlfaGuiScheme)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the GUI scheme {0}?"), curEntry.Name);
                 }
-                else if (node.Tag is TorlafenConditionDef)
+                else if (node.Tag is AlfaConditionDef)
                 {
-                    TorlafenConditionDef curEntry = (TorlafenConditionDef)node.Tag;
+                    AlfaConditionDef curEntry = (AlfaConditionDef)node.Tag;
                     retVal = string.Format(Tr.Translate("Would you like to delete the condition {0}?"), curEntry.Name);
                 }
                 else if (node.Tag is SecondaryViewDef)
@@ -426,8 +426,8 @@ namespace ZendeLin
 
             try
             {
-                TorlafenViewManager vm = this.ModelSource.ViewManager;
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaViewManager vm = this.ModelSource.ViewManager;
+                AlfaExplNode node = this.SelectedNode;
 
                 // View entries are not definition objects themselves, so the view definition
                 // behind the entry is analysed instead. Other tag types produce no report and no
@@ -435,17 +435,17 @@ namespace ZendeLin
                 IDefAttributes whereUsed = null;
                 if (node.Tag is IDefAttributes)
                     whereUsed = (IDefAttributes)node.Tag;
-                else if (node.Tag is TorlafenViewEntry)
+                else if (node.Tag is AlfaViewEntry)
                     whereUsed = GetViewDefFromNode(node);
                 if (whereUsed != null)
                 {
                     List<IDefAttributes> compareTo = new List<IDefAttributes>();
                     compareTo.Add(whereUsed);
-                    TorlafenMMAnalyzer mma = new TorlafenMMAnalyzer(this.ms);
+                    AlfaMMAnalyzer mma = new AlfaMMAnalyzer(this.ms);
                     // The empty first argument is passed through unchanged alongside the
                     // single-item comparison list; the result is read back from UsageDataSet.
                     mma.GetObjectsUsage("", compareTo);
-                    if (!TorlafenDataSet.IsNullOrEmpty(mma.UsageDataSet))
+                    if (!AlfaDataSet.IsNullOrEmpty(mma.UsageDataSet))
                     {
                         state.ReportDataSet = mma.UsageDataSet;
                     }
@@ -466,7 +466,7 @@ namespace ZendeLin
         public void CmCut(PresentationEvent ev)
         {
             state.Clear();
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
             if (node == null || node.Tag == null)
                 return;
 

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using ConstDef = QuanoLix.ConstDef;
 using System.IO;
@@ -13,33 +13,33 @@ using QuanoLix.Workflow;
 using MibeNor;
 using ZalveDor;
 using static PrideRen.PresentationObject;
-using ColInfo = TorlafenCore.ColInfo;
+using ColInfo = AlfaCore.ColInfo;
 
 namespace ZendeLin
 {
 // ###################################################################################################################
 
-public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
+public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     {
     // --------------------------------------------------------------------------------
     // interface
     // --------------------------------------------------------------------------------
 
 
-    void CmDeleteViewEntry(TorlafenExplNode aNode)
+    void CmDeleteViewEntry(AlfaExplNode aNode)
         {
-        TorlafenViewManager vm = ms.ViewManager;
-        TorlafenViewEntry entry = (TorlafenViewEntry)aNode.Tag;
+        AlfaViewManager vm = ms.ViewManager;
+        AlfaViewEntry entry = (AlfaViewEntry)aNode.Tag;
 
-        TorlafenExplNode parent = aNode.Parent as TorlafenExplNode;
+        AlfaExplNode parent = aNode.Parent as AlfaExplNode;
         // The parent's tag decides which owner holds the entry: an explorer group, an object view,
         // a cockpit inside an object view, or a workspace.
-        if (parent.Tag is TorlafenExplNodeDef)
+        if (parent.Tag is AlfaExplNodeDef)
             {
-            TorlafenExplNodeDef groupDef = (TorlafenExplNodeDef)parent.Tag;
+            AlfaExplNodeDef groupDef = (AlfaExplNodeDef)parent.Tag;
             // A group node sits directly under its explorer node, so the grandparent's tag is the
             // explorer definition.
-            TorlafenExplorerDef explorerDef = (TorlafenExplorerDef)parent.Parent.Tag;
+            AlfaExplorerDef explorerDef = (AlfaExplorerDef)parent.Parent.Tag;
             groupDef.Entries.Remove(entry);
             SetChanges(explorerDef);
             aNode.Remove();
@@ -47,18 +47,18 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             }
         else
             {
-            if (parent.Tag is TorlafenObjectViewDef)
+            if (parent.Tag is AlfaObjectViewDef)
                 {
-                TorlafenObjectViewDef ov = (TorlafenObjectViewDef)parent.Tag;
+                AlfaObjectViewDef ov = (AlfaObjectViewDef)parent.Tag;
                 ov.Entries.RemoveObject(entry);
                 SetChanges(ov);
                 // Removing a web-app entry from a public object view also deletes the workspace of
                 // the same name from the view manager.
                 if (ov.IsPublic)
                     {
-                    if (entry.Type == TorlafenViewEntry.Types.TorlafenWebApp)
+                    if (entry.Type == AlfaViewEntry.Types.AlfaWebApp)
                         {
-                        TorlafenWorkSpaceDef wsDef = vm.GetWorkSpaceDef(entry.Name);
+                        AlfaWorkSpaceDef wsDef = vm.GetWorkSpaceDef(entry.Name);
                         if (wsDef != null)
                             {
                             vm.WorkSpaces.Remove(wsDef);
@@ -69,18 +69,18 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 }
             else
                 { 
-                if (parent.Tag is TorlafenObjectCockpitDef)
+                if (parent.Tag is AlfaObjectCockpitDef)
                     {
-                    TorlafenObjectCockpitDef cp = (TorlafenObjectCockpitDef)parent.Tag;
+                    AlfaObjectCockpitDef cp = (AlfaObjectCockpitDef)parent.Tag;
                     cp.Entries.RemoveObject(entry);
                     // A cockpit node sits under its object view node; the change is recorded on
                     // that object view.
-                    SetChanges((TorlafenObjectViewDef)parent.Parent.Tag);
+                    SetChanges((AlfaObjectViewDef)parent.Parent.Tag);
                     }
                 else
                     if (IsViewEntryWorkspace(parent))
                         {
-                        TorlafenWorkSpaceDef ws = GetWorkspace(parent);
+                        AlfaWorkSpaceDef ws = GetWorkspace(parent);
                         ws.Entries.RemoveObject(entry);
                         SetChanges(ws);
                         }
@@ -95,9 +95,9 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         {
         if (this.SelectedNode == null) return;
 
-        TorlafenExplNode wsNode = this.SelectedNode;
-        TorlafenViewManager vm = ms.ViewManager;
-        TorlafenWorkSpaceDef workspace = GetWorkspace(wsNode);
+        AlfaExplNode wsNode = this.SelectedNode;
+        AlfaViewManager vm = ms.ViewManager;
+        AlfaWorkSpaceDef workspace = GetWorkspace(wsNode);
         if (workspace == null) return;
 
         vm.WorkSpaces.Remove(workspace);
@@ -106,7 +106,7 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         // Any view entry referencing the deleted workspace is removed from the model and from each
         // tree root that exists.
-        TorlafenViewEntry vEntry = new TorlafenViewEntry(workspace.Name, TorlafenViewEntry.Types.TorlafenWebApp );
+        AlfaViewEntry vEntry = new AlfaViewEntry(workspace.Name, AlfaViewEntry.Types.AlfaWebApp );
         vm.DeleteObjectByViewEntry(vEntry);
 
         if (explorersRoot != null)
@@ -124,8 +124,8 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         {
         if (this.SelectedNode == null) return;
 
-        TorlafenViewManager viewManager = ms.ViewManager;
-        TorlafenViewDef viewDef = (TorlafenViewDef)this.SelectedNode.Tag;
+        AlfaViewManager viewManager = ms.ViewManager;
+        AlfaViewDef viewDef = (AlfaViewDef)this.SelectedNode.Tag;
         // An edit view is held either in custom editors or in edit views, never assumed in both.
         if (viewManager.CustomEditors.Contains(viewDef))
             viewManager.CustomEditors.Remove(viewDef);
@@ -143,11 +143,11 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         {
         if (this.SelectedNode == null) return;
 
-        TorlafenViewManager viewManager = ms.ViewManager;
-        TorlafenViewDef viewDef = GetGraphicView( this.SelectedNode );
+        AlfaViewManager viewManager = ms.ViewManager;
+        AlfaViewDef viewDef = GetGraphicView( this.SelectedNode );
 
         // Widgets are kept in a separate list and removed by their own command.
-        if (viewDef.Type == TorlafenViewDef.Types.Widget)
+        if (viewDef.Type == AlfaViewDef.Types.Widget)
             {
             CmDeleteWidget();
             return;
@@ -159,7 +159,7 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
         // Entries pointing to the deleted graphic view are purged from the model and from explorer
         // and object-view trees.
-        TorlafenViewEntry vEntry = new TorlafenViewEntry(viewDef.Name, TorlafenViewEntry.Types.GraphicView);
+        AlfaViewEntry vEntry = new AlfaViewEntry(viewDef.Name, AlfaViewEntry.Types.GraphicView);
         viewManager.DeleteObjectByViewEntry(vEntry);
 
         RemoveNodes(explorersRoot, vEntry);
@@ -169,10 +169,10 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
     void CmDeleteWidget()
         {
-        TorlafenExplNode node = this.SelectedNode;
-        TorlafenExplNode parent = (TorlafenExplNode)node.Parent;
-        TorlafenViewManager viewManager = ms.ViewManager;
-        TorlafenWidget wDef = (TorlafenWidget)node.Tag;
+        AlfaExplNode node = this.SelectedNode;
+        AlfaExplNode parent = (AlfaExplNode)node.Parent;
+        AlfaViewManager viewManager = ms.ViewManager;
+        AlfaWidget wDef = (AlfaWidget)node.Tag;
 
         viewManager.Widgets.Remove(wDef);
         SetChanges(wDef);
@@ -187,45 +187,45 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         {
         if (this.SelectedNode == null) return;
 
-        TorlafenViewManager vm = ms.ViewManager;
-        TorlafenExplNode node = this.SelectedNode;
-        if (node.Tag is TorlafenViewEntry)
+        AlfaViewManager vm = ms.ViewManager;
+        AlfaExplNode node = this.SelectedNode;
+        if (node.Tag is AlfaViewEntry)
             {
-            TorlafenViewEntry entry = (TorlafenViewEntry)node.Tag;
-            TorlafenExplNode parent = node.Parent as TorlafenExplNode;
-            if (parent.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(parent))
+            AlfaViewEntry entry = (AlfaViewEntry)node.Tag;
+            AlfaExplNode parent = node.Parent as AlfaExplNode;
+            if (parent.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(parent))
                 {
-                TorlafenWorkSpaceDef ws = GetWorkspace(parent);
+                AlfaWorkSpaceDef ws = GetWorkspace(parent);
                 ws.Entries.RemoveObject(entry);
                 SetChanges(ws);
                 }
             else
                 {
-                if (parent.Tag is TorlafenObjectViewDef)
+                if (parent.Tag is AlfaObjectViewDef)
                     {
-                    TorlafenObjectViewDef ov = (TorlafenObjectViewDef)parent.Tag;
+                    AlfaObjectViewDef ov = (AlfaObjectViewDef)parent.Tag;
                     ov.Entries.RemoveObject(entry);
                     SetChanges(ov);
                     }
                 else
                     { 
-                    if (parent.Tag is TorlafenObjectCockpitDef)
+                    if (parent.Tag is AlfaObjectCockpitDef)
                         {
-                        TorlafenObjectCockpitDef cp = (TorlafenObjectCockpitDef)parent.Tag;
+                        AlfaObjectCockpitDef cp = (AlfaObjectCockpitDef)parent.Tag;
                         cp.Entries.RemoveObject(entry);
                         // The change is recorded on the object view owning the cockpit, one level
                         // above.
-                        parent = parent.Parent as TorlafenExplNode;
-                        SetChanges((TorlafenObjectViewDef)parent.Tag);
+                        parent = parent.Parent as AlfaExplNode;
+                        SetChanges((AlfaObjectViewDef)parent.Tag);
                         }
                     }
                 }
             node.Remove();
-            SelectNode((TorlafenExplNode)parent);
+            SelectNode((AlfaExplNode)parent);
             }
         else
             { 
-            TorlafenExplNode parent = node.Parent as TorlafenExplNode;
+            AlfaExplNode parent = node.Parent as AlfaExplNode;
             node.Remove();
             SelectNode(parent);
             }
@@ -235,10 +235,10 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     void CmNewObjectView(PresentationEvent ev)
         {
         state.Clear();
-        TorlafenExplNode sNode = this.SelectedNode;
+        AlfaExplNode sNode = this.SelectedNode;
         try
             {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
             string cn = "";
 
             string an = ms.Context.GetStrValue( tmpInstance, "String" );
@@ -247,7 +247,7 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // Inside an object-view group node, the new view is assigned to that group by its
             // text.
             if (this.SelectedNode.Tag is string && (string)sNode.Tag == "ObjectViewGroup") cn = this.SelectedNode.Text;
-            TorlafenObjectViewDef o = CreateObjectView(an, cn);
+            AlfaObjectViewDef o = CreateObjectView(an, cn);
             SetChanges(o);
             CreateObjectViewNode(this.SelectedNode, o, o);
             PrepareTreeUpdate(this.objectViewRoot, o );
@@ -259,11 +259,11 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
 
 
-    public TorlafenObjectViewDef CreateObjectView(string aClassName, string aGroup)
+    public AlfaObjectViewDef CreateObjectView(string aClassName, string aGroup)
         {
-        TorlafenViewManager vm = this.ms.ViewManager;
-        TorlafenObjectViewDef o = new TorlafenObjectViewDef();
-        TorlafenClass c = this.ms.FindClassByName(aClassName);
+        AlfaViewManager vm = this.ms.ViewManager;
+        AlfaObjectViewDef o = new AlfaObjectViewDef();
+        AlfaClass c = this.ms.FindClassByName(aClassName);
         if (c != null)
             {
             o.ClassName = aClassName;
@@ -282,7 +282,7 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // In light design mode new objects are open to all but private.
         if (IsDesignLightMode)
             {
-            o.Accessibility = TorlafenAccessibility.All;
+            o.Accessibility = AlfaAccessibility.All;
             o.Visibility = Visibility.Private;
             }
 
@@ -307,10 +307,10 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
     void ToggleGSStyleFlowPanelsFlag( bool bOn )
         {
-        List<TorlafenObjectViewDef> lstFlagged = this.ModelSource.ViewManager.ToggleGSStyleFlowPanels( bOn );
+        List<AlfaObjectViewDef> lstFlagged = this.ModelSource.ViewManager.ToggleGSStyleFlowPanels( bOn );
         for (int i = 0; i<lstFlagged.Count; i++)
             {
-            TorlafenObjectViewDef oViewDef = lstFlagged[ i ];
+            AlfaObjectViewDef oViewDef = lstFlagged[ i ];
             SetChanges( oViewDef );
             }
         }
@@ -319,12 +319,12 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     void CmNewObjectViewButton(PresentationEvent ev)
         {
         state.Clear();
-        TorlafenExplNode sNode = this.SelectedNode;
+        AlfaExplNode sNode = this.SelectedNode;
         try
             {
-            TorlafenViewManager vm = ms.ViewManager;
-            TorlafenObjectViewDef viewDef = (TorlafenObjectViewDef)sNode.Tag;
-            TorlafenButton button = new TorlafenButton();
+            AlfaViewManager vm = ms.ViewManager;
+            AlfaObjectViewDef viewDef = (AlfaObjectViewDef)sNode.Tag;
+            AlfaButton button = new AlfaButton();
             // Default name numbers from the current button count, e.g. with 3 buttons the new one
             // is "MenuItem4"; uniqueness is not checked.
             button.Name = "MenuItem" + (viewDef.Buttons.Count + 1);
@@ -343,20 +343,20 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 
     void CmResetGuiScheme(PresentationEvent ev)
         {
-        if (this.SelectedNode == null || !(this.SelectedNode.Tag is TorlafenGuiScheme) ) return;
-        TorlafenExplNode sNode = this.SelectedNode;
+        if (this.SelectedNode == null || !(this.SelectedNode.Tag is AlfaGuiScheme) ) return;
+        AlfaExplNode sNode = this.SelectedNode;
         try
             {
-            TorlafenGuiScheme styleDef = sNode.Tag as TorlafenGuiScheme;
+            AlfaGuiScheme styleDef = sNode.Tag as AlfaGuiScheme;
             bool defFlag = styleDef.Default;
-            TorlafenAccessibility accessibility = styleDef.Accessibility;
+            AlfaAccessibility accessibility = styleDef.Accessibility;
             Visibility visibility = styleDef.Visibility;
             string name = styleDef.Name;
             // Serializes a new scheme with the same name and reads it into the existing object, so
             // the node and references keep the same instance while its content returns to
             // defaults.
-            string xmlSchema0 = XmlSerializableUtils.WriteXml(new TorlafenGuiScheme(styleDef.Name));
-            XmlSerializableUtils.ReadXml(styleDef, "TorlafenGuiScheme", xmlSchema0);
+            string xmlSchema0 = XmlSerializableUtils.WriteXml(new AlfaGuiScheme(styleDef.Name));
+            XmlSerializableUtils.ReadXml(styleDef, "AlfaGuiScheme", xmlSchema0);
             // Reading the default scheme's XML overwrote every property, so the default flag,
             // accessibility and visibility captured above are put back; the name is kept because
             // the fresh scheme was built with it.
@@ -380,23 +380,23 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         if (this.SelectedNode == null) return;
         try
             {
-            TorlafenViewManager vm = this.ModelSource.ViewManager;
-            TorlafenExplNode sNode = this.SelectedNode;
+            AlfaViewManager vm = this.ModelSource.ViewManager;
+            AlfaExplNode sNode = this.SelectedNode;
 
-            string name = TorlafenGuiScheme.GetNewName();
-            TorlafenGuiScheme newStyle = new TorlafenGuiScheme("");
+            string name = AlfaGuiScheme.GetNewName();
+            AlfaGuiScheme newStyle = new AlfaGuiScheme("");
             // The new scheme starts as a copy of the current scheme via an XML round trip, then
             // gets its own name, creation info and a cleared default flag so two schemes are not
             // both default.
-            string xmlSchema0 = XmlSerializableUtils.WriteXml(TorlafenGuiScheme.CurrentScheme);
-            XmlSerializableUtils.ReadXml(newStyle, "TorlafenGuiScheme", xmlSchema0);
+            string xmlSchema0 = XmlSerializableUtils.WriteXml(AlfaGuiScheme.CurrentScheme);
+            XmlSerializableUtils.ReadXml(newStyle, "AlfaGuiScheme", xmlSchema0);
             newStyle.TechInfo.ChangeTechInfoAsCreated();
             newStyle.Name = name;
             newStyle.Default = false;
 
             if (IsDesignLightMode)
                 {
-                newStyle.Accessibility = TorlafenAccessibility.All;
+                newStyle.Accessibility = AlfaAccessibility.All;
                 newStyle.Visibility = Visibility.Private;
                 }
 
@@ -412,27 +412,27 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         }
 
 
-    bool CanEditView(TorlafenExplNode aNode)
+    bool CanEditView(AlfaExplNode aNode)
         {
         if (aNode == null || aNode.Tag == null) return false;
-        TorlafenViewDef viewDef = GetGraphicView(aNode);
+        AlfaViewDef viewDef = GetGraphicView(aNode);
         if (viewDef != null)
             {
             // In design mode every graphic view is editable; otherwise only public views, or
             // cockpits whose object view is public or protected.
             if (IsDesignMode) return true;
 
-            if (aNode.Tag is TorlafenObjectCockpitDef)
+            if (aNode.Tag is AlfaObjectCockpitDef)
                 {
                 // A cockpit's rights come from its parent object view.
-                TorlafenObjectViewDef ovDef = (TorlafenObjectViewDef)aNode.Parent.Tag;
+                AlfaObjectViewDef ovDef = (AlfaObjectViewDef)aNode.Parent.Tag;
                 return ovDef.IsPublic || ovDef.IsProtected;
                 }
             else
                 {
-                if (viewDef.DesignType == TorlafenViewDef.DesignTypes.Selector)
+                if (viewDef.DesignType == AlfaViewDef.DesignTypes.Selector)
                     {
-                    TorlafenSelectorDef selector = GetSelectorDefFromNode(aNode);
+                    AlfaSelectorDef selector = GetSelectorDefFromNode(aNode);
                     if (selector != null && selector.IsPublic ) return true;
                     }
                 else
@@ -455,7 +455,7 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         state.Clear();
         try
             {
-            TorlafenViewManager viewManager = ms.ViewManager;
+            AlfaViewManager viewManager = ms.ViewManager;
             viewManager.Clear();
             // Flag set before reading; the read itself fills the cleared manager.
             viewManager.EmptyBySave = true;
@@ -466,8 +466,8 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             viewManager.ReadXml(r);
 
             RescanTree();
-            SetChanges((TorlafenObjectDef)null);
-            TorlafenExplNode rootNode = (TorlafenExplNode)(root as TorlafenExplNode);
+            SetChanges((AlfaObjectDef)null);
+            AlfaExplNode rootNode = (AlfaExplNode)(root as AlfaExplNode);
             SelectNode(rootNode);
             rootNode.IsExpanded = true;
             rootNode.EnsureVisible();
@@ -489,11 +489,11 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         state.Clear();
         try
             {
-            TorlafenViewManager viewManager = ms.ViewManager;
+            AlfaViewManager viewManager = ms.ViewManager;
             int cc = 0;
             for (int i = 0; i < streams.Count; i++) 
                 {
-                TorlafenViewManager vm = new TorlafenViewManager( this.ModelSource );
+                AlfaViewManager vm = new AlfaViewManager( this.ModelSource );
                 XmlTextReader r = new XmlTextReader(new StreamReader( streams[ i ], Encoding.UTF8 ));
                 r.XmlResolver = null;
                 vm.ReadXml(r);
@@ -502,11 +502,11 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             if (cc  > 0)
                 {
                 RescanTree();
-                TorlafenExplNode rootNode = (TorlafenExplNode)(root as TorlafenExplNode);
+                AlfaExplNode rootNode = (AlfaExplNode)(root as AlfaExplNode);
                 SelectNode(rootNode);
                 rootNode.IsExpanded = true;
                 rootNode.EnsureVisible();
-                SetChanges((TorlafenObjectDef)null);
+                SetChanges((AlfaObjectDef)null);
                 }
             }
         catch (Exception e)
@@ -521,18 +521,18 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     state.Clear(); 
     if (this.tmpInstance == null) return;
 
-    TorlafenXmlWriter xw = null;
+    AlfaXmlWriter xw = null;
     try
         {
         DateTime date = ms.Context.GetDateTimeValue( this.tmpInstance, "Date" );
         // Rejects an unset date and any date after today; only objects updated after this date are
         // exported.
-        if (date == DateTime.MinValue || date > DateTime.Today) throw new TorlafenSolutionException( Tr.Translate("Invalid Date") );
+        if (date == DateTime.MinValue || date > DateTime.Today) throw new AlfaSolutionException( Tr.Translate("Invalid Date") );
 
-        TorlafenViewManager vm = this.ModelSource.ViewManager;
+        AlfaViewManager vm = this.ModelSource.ViewManager;
         IxviDexInfoFilter techInfoFilter = new IxviDexInfoFilter();
         techInfoFilter.UpdatedAfter = date;
-        TorlafenObjectArray changedObjects = vm.GetChangedObjectsByFilter(techInfoFilter);
+        AlfaObjectArray changedObjects = vm.GetChangedObjectsByFilter(techInfoFilter);
         if (changedObjects.Count == 0)
             {
             state.InfoMessage = Tr.Translate( "No changes have been found." );
@@ -543,17 +543,17 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // "AppModel_Changes_05_03_2024.xml".
         string sdate = date.Day.ToString("D2") + "_" + date.Month.ToString("D2") + "_" + date.Year;
         string fileName = "AppModel_Changes_" + sdate + ".xml";
-        fileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, fileName);
+        fileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, fileName);
         // Registered as a temp file before writing, so it is tracked even if writing fails part
         // way.
         this.TmpFiles.Add(fileName);
 
-        TorlafenButton b = new TorlafenButton(ButtonOperation.PO_DesignerModel_XmlDlg_Dwld);
-        ev.ActionInfo = new TorlafenActionInfo(b);
+        AlfaButton b = new AlfaButton(ButtonOperation.PO_DesignerModel_XmlDlg_Dwld);
+        ev.ActionInfo = new AlfaActionInfo(b);
         ev.ActionInfo.ResultFile = fileName;
 
         string str = DateTime.Today.ToShortDateString() + " " + DateTime.Now.ToLongTimeString();
-        xw = new TorlafenXmlWriter(fileName, System.Text.Encoding.UTF8);
+        xw = new AlfaXmlWriter(fileName, System.Text.Encoding.UTF8);
         xw.WriteStartDocument();
         xw.WriteStartElement("BriritorViewModel");
         for (int i = 0; i < changedObjects.Count; i++) 
@@ -578,12 +578,12 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         state.Clear();
         try
             {
-            TorlafenViewManager vm = this.ModelSource.ViewManager;
+            AlfaViewManager vm = this.ModelSource.ViewManager;
             // Initial capacity only; more strings are accepted.
-            TorlafenStrArray statements = new TorlafenStrArray(10000);
+            AlfaStrArray statements = new AlfaStrArray(10000);
             for (int i = 0; i < vm.XmlObjects.Count; i++) 
                 {
-                TorlafenXmlObject xmlObject = vm.XmlObjects[ i ];
+                AlfaXmlObject xmlObject = vm.XmlObjects[ i ];
                 string group = xmlObject.Group;
                 // Only profile, preview and selector XML objects carry translatable texts; other
                 // groups are skipped.
@@ -603,16 +603,16 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                     }
                 }
     
-            TorlafenDataSet ds = new TorlafenDataSet();
-            ds.AddColumn("Native", TorlafenValueType.Text, true);
-            ds.AddColumn("Translation", TorlafenValueType.Text, true);
-            ds.Info = new TorlafenDataSetInfo();
+            AlfaDataSet ds = new AlfaDataSet();
+            ds.AddColumn("Native", AlfaValueType.Text, true);
+            ds.AddColumn("Translation", AlfaValueType.Text, true);
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo("Native", ds.GetColIndex("Native"));
             ds.Info.CreateColInfo("Translation", ds.GetColIndex("Translation"));
             for (int i = 0; i < statements.Count; i++) 
                 ds.AddEmptyRow()[ 0 ].Set( statements[ i ] );
             // An empty data set means nothing to translate, so no file is written.
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            if (AlfaDataSet.IsNullOrEmpty(ds))
                 {
                 state.InfoMessage = Tr.Translate("No translation for XML objects required.");
                 return;
@@ -621,14 +621,14 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             
             // Fixed file name, so each export replaces the previous one in the temp folder.
             string fileName = "XmlObjects_Translation" + ".xlsx";
-            fileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, fileName);
+            fileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, fileName);
             PORenderSettings settings = new PORenderSettings();
-            TorlafenDataSetExcelWriter writer = new TorlafenDataSetExcelWriter( this.ms, settings);
+            AlfaDataSetExcelWriter writer = new AlfaDataSetExcelWriter( this.ms, settings);
             writer.WriteXls(fileName, ds);
             this.TmpFiles.Add(fileName);
 
-            TorlafenButton b = new TorlafenButton(ButtonOperation.PO_DesignerModel_XmlDlg_Dwld);
-            ev.ActionInfo = new TorlafenActionInfo(b);
+            AlfaButton b = new AlfaButton(ButtonOperation.PO_DesignerModel_XmlDlg_Dwld);
+            ev.ActionInfo = new AlfaActionInfo(b);
             ev.ActionInfo.ResultFile = fileName;
             }
             catch (Exception e)

@@ -3,16 +3,16 @@ using System.IO;
 using System.Runtime.InteropServices;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
-using TorlafenConstants = TorlafenCore.TorlafenConstants;
-using TorlafenDataExchange = TorlafenCore.TorlafenDataExchange;
-using TorlafenSqlUtility = TorlafenCore.TorlafenSqlUtility;
+using AlfaConstants = AlfaCore.AlfaConstants;
+using AlfaDataExchange = AlfaCore.AlfaDataExchange;
+using AlfaSqlUtility = AlfaCore.AlfaSqlUtility;
 
 namespace ZendeLin
 {
-  public partial class TorlafenPMDesigner : ZendeLin.ExpandWeb_Old.ExpandDesignerBase_OLD
+  public partial class AlfaPMDesigner : ZendeLin.ExpandWeb_Old.ExpandDesignerBase_OLD
   {
     /// <summary>
     /// Builds a file name in the temporary folder from the selected node, records it in TmpFiles,
@@ -24,8 +24,8 @@ namespace ZendeLin
       state.Clear();
       try
       {
-        TorlafenViewManager viewManager = ms.ViewManager;
-        TorlafenExplNode selectedNode = SelectedNode;
+        AlfaViewManager viewManager = ms.ViewManager;
+        AlfaExplNode selectedNode = SelectedNode;
         string strText = selectedNode.Text;
         object tag = selectedNode.Tag;
 
@@ -37,15 +37,15 @@ namespace ZendeLin
           // A view or workspace entry is only a name, so it is swapped for the definition it
           // names. If no definition is found, tag becomes null: no suffix is added and the later
           // type branches do not match it.
-          if ((object) (tag as TorlafenViewEntry) != null)
+          if ((object) (tag as AlfaViewEntry) != null)
           {
-            TorlafenViewEntry viewEntry = (TorlafenViewEntry) tag;
+            AlfaViewEntry viewEntry = (AlfaViewEntry) tag;
             switch (viewEntry.Type)
             {
-              case TorlafenViewEntry.Types.View:
+              case AlfaViewEntry.Types.View:
                 tag = (object) viewManager.GetGraphicViewDef(viewEntry.Name);
                 break;
-              case TorlafenViewEntry.Types.WorkSpace:
+              case AlfaViewEntry.Types.WorkSpace:
                 tag = (object) viewManager.GetWorkSpaceDef(viewEntry.Name);
                 break;
             }
@@ -54,50 +54,50 @@ namespace ZendeLin
           // stay after the plain TorlafenViewDef check, or an editor would be labelled "_View".
           // Example: a view node "Orders" of type Editor gives "Orders_Editor.xml".
           str = "";
-          if (tag is TorlafenPresentationDef) { str = "_PO"; }
-          if (tag is TorlafenViewDef) { str = "_View"; }
-          if (tag is TorlafenObjectViewDef) { str = "_ObjectView"; }
-          if (tag is TorlafenObjectCockpitDef) { str = "_ObjectCockpit"; }
-          if (tag is TorlafenAppDef) { str = "_Application"; }
-          if (tag is TorlafenExplorerDef) { str = "_Explorer"; }
-          if (tag is TorlafenWorkSpaceDef) { str = "_WorkSpace"; }
-          if (tag is TorlafenXmlObject) { str = "_XmlObject"; }
-          if (tag is TorlafenGuiScheme) { str = "_GuiScheme"; }
-          if (tag is TorlafenViewDef && ((TorlafenViewDef) tag).Type == TorlafenViewDef.Types.Editor) { str = "_Editor"; }
-          if (tag is TorlafenTextTemplate) { str = "_TextTemplate"; }
-          if (tag is TorlafenStateMonitorDef) { str = "_MonitorTemplate"; }
-          if (tag is TorlafenIconGroupDef) { str = "_IconGroupDef"; }
-          if (tag is TorlafenCore.DataWorkbench.DataWorkbenchDef) { str = "_DataWorkbenchDef"; }
-          if (tag is TorlafenWizardDef) { str = "_WizardDef"; }
-          if (tag is TorlafenWizardStep) { str = "_WizardViewDef"; }
-          if (tag is TorlafenWizardCheck) { str = "_CheckEntry"; }
-          if (tag is TorlafenSelectorDef) { str = "_Selector"; }
-          if (tag is TorlafenSelectorClassEntry) { str = "_SelectorClassEntry"; }
+          if (tag is AlfaPresentationDef) { str = "_PO"; }
+          if (tag is AlfaViewDef) { str = "_View"; }
+          if (tag is AlfaObjectViewDef) { str = "_ObjectView"; }
+          if (tag is AlfaObjectCockpitDef) { str = "_ObjectCockpit"; }
+          if (tag is AlfaAppDef) { str = "_Application"; }
+          if (tag is AlfaExplorerDef) { str = "_Explorer"; }
+          if (tag is AlfaWorkSpaceDef) { str = "_WorkSpace"; }
+          if (tag is AlfaXmlObject) { str = "_XmlObject"; }
+          if (tag is AlfaGuiScheme) { str = "_GuiScheme"; }
+          if (tag is AlfaViewDef && ((AlfaViewDef) tag).Type == AlfaViewDef.Types.Editor) { str = "_Editor"; }
+          if (tag is AlfaTextTemplate) { str = "_TextTemplate"; }
+          if (tag is AlfaStateMonitorDef) { str = "_MonitorTemplate"; }
+          if (tag is AlfaIconGroupDef) { str = "_IconGroupDef"; }
+          if (tag is AlfaCore.DataWorkbench.DataWorkbenchDef) { str = "_DataWorkbenchDef"; }
+          if (tag is AlfaWizardDef) { str = "_WizardDef"; }
+          if (tag is AlfaWizardStep) { str = "_WizardViewDef"; }
+          if (tag is AlfaWizardCheck) { str = "_CheckEntry"; }
+          if (tag is AlfaSelectorDef) { str = "_Selector"; }
+          if (tag is AlfaSelectorClassEntry) { str = "_SelectorClassEntry"; }
           // A string tag marks a group node and is used as the suffix itself. For example, node
           // "All" with tag "Applications" gives "AllApplications.xml".
           if (tag is string) { str = (string) tag; }
           strText = selectedNode.Text + str + ".xml";
         }
 
-        strText = Path.Combine(TorlafenCore.TorlafenRunTimeEnv.TmpPhysicalPath, strText);
+        strText = Path.Combine(AlfaCore.AlfaRunTimeEnv.TmpPhysicalPath, strText);
         // The path is recorded and handed back before anything is written, so it is listed even
         // when writing fails.
         TmpFiles.Add(strText);
         ev.Result = (object) strText;
 
-        TorlafenXmlWriter xmlWriter1 = null;
+        AlfaXmlWriter xmlWriter1 = null;
         // Branch order matters: the first match decides the export, and the string-tag and
         // root-node branches sit between the type checks.
-        if ((object) (tag as TorlafenAppEnvDef) != null)
+        if ((object) (tag as AlfaAppEnvDef) != null)
         {
           viewManager.WriteXml(strText);
         }
-        else if ((object) (tag as TorlafenAppDef) != null)
+        else if ((object) (tag as AlfaAppDef) != null)
         {
-          TorlafenAppDef anApp = (TorlafenAppDef) tag;
+          AlfaAppDef anApp = (AlfaAppDef) tag;
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             SaveApplicationDetails(anApp, xmlWriter1);
           }
           finally
@@ -110,10 +110,10 @@ namespace ZendeLin
         {
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             for (int index = 0; index < selectedNode.Nodes.Count; ++index)
             {
-              TorlafenAppDef anApp = (TorlafenAppDef) selectedNode.Nodes[index].Tag;
+              AlfaAppDef anApp = (AlfaAppDef) selectedNode.Nodes[index].Tag;
               SaveApplicationDetails(anApp, xmlWriter1);
             }
           }
@@ -123,29 +123,29 @@ namespace ZendeLin
               xmlWriter1.Close();
           }
         }
-        else if ((object) (tag as TorlafenExplorerDef) != null)
+        else if ((object) (tag as AlfaExplorerDef) != null)
         {
-          TorlafenExplorerDef anExpl = (TorlafenExplorerDef) tag;
+          AlfaExplorerDef anExpl = (AlfaExplorerDef) tag;
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
             anExpl.WriteXml(xmlWriter1);
             // Entries from all nodes of the explorer are merged first. Only the workspace entries
             // are then resolved, and after that the views those workspaces contain. This keeps
             // each workspace ahead of its views in the file.
-            TorlafenViewEntryArray adjoin1 = new TorlafenViewEntryArray();
+            AlfaViewEntryArray adjoin1 = new AlfaViewEntryArray();
             for (int index = 0; index < anExpl.Nodes.Count; ++index)
               adjoin1.Adjoin(anExpl.Nodes[index].Entries);
-            TorlafenViewEntryArray adjoin2 = new TorlafenViewEntryArray();
+            AlfaViewEntryArray adjoin2 = new AlfaViewEntryArray();
             for (int index1 = 0; index1 < adjoin1.Count; ++index1)
             {
-              TorlafenViewEntry torlafenViewEntry = adjoin1[index1];
-              if (torlafenViewEntry.IsWorkspace)
+              AlfaViewEntry alfaViewEntry = adjoin1[index1];
+              if (alfaViewEntry.IsWorkspace)
               {
                 // Workspaces or views that cannot be found by name are skipped without error.
-                TorlafenWorkSpaceDef workSpaceDef = viewManager.WorkSpaces.FindByName(torlafenViewEntry.Name);
+                AlfaWorkSpaceDef workSpaceDef = viewManager.WorkSpaces.FindByName(alfaViewEntry.Name);
                 if (workSpaceDef != null)
                 {
                   workSpaceDef.WriteXml(xmlWriter1);
@@ -156,9 +156,9 @@ namespace ZendeLin
             }
             for (int index = 0; index < adjoin2.Count; ++index)
             {
-              TorlafenViewDef torlafenViewDef = viewManager.Views.FindByName(adjoin2[index].Name);
-              if (torlafenViewDef != null)
-                torlafenViewDef.WriteXml(xmlWriter1);
+              AlfaViewDef alfaViewDef = viewManager.Views.FindByName(adjoin2[index].Name);
+              if (alfaViewDef != null)
+                alfaViewDef.WriteXml(xmlWriter1);
             }
             xmlWriter1.WriteEndElement();
             xmlWriter1.WriteEndDocument();
@@ -173,7 +173,7 @@ namespace ZendeLin
         {
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
             for (int index = 0; index < viewManager.Presentations.Count; ++index)
@@ -191,7 +191,7 @@ namespace ZendeLin
         {
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
             string text = selectedNode.Text;
@@ -215,7 +215,7 @@ namespace ZendeLin
         {
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
             for (int index = 0; index < viewManager.TextTemplates.Count; ++index)
@@ -233,7 +233,7 @@ namespace ZendeLin
         {
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
             for (int index = 0; index < viewManager.IconGroups.Count; ++index)
@@ -247,20 +247,20 @@ namespace ZendeLin
               xmlWriter1.Close();
           }
         }
-        else if ((object) (tag as TorlafenWorkSpaceDef) != null)
+        else if ((object) (tag as AlfaWorkSpaceDef) != null)
         {
-          TorlafenWorkSpaceDef wsDef = (TorlafenWorkSpaceDef) tag;
+          AlfaWorkSpaceDef wsDef = (AlfaWorkSpaceDef) tag;
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
             wsDef.WriteXml(xmlWriter1);
             for (int index = 0; index < wsDef.Entries.Count; ++index)
             {
-              TorlafenViewDef torlafenViewDef = viewManager.Views.FindByName(wsDef.Entries[index].Name);
-              if (torlafenViewDef != null)
-                torlafenViewDef.WriteXml(xmlWriter1);
+              AlfaViewDef alfaViewDef = viewManager.Views.FindByName(wsDef.Entries[index].Name);
+              if (alfaViewDef != null)
+                alfaViewDef.WriteXml(xmlWriter1);
             }
             xmlWriter1.WriteEndElement();
             xmlWriter1.WriteEndDocument();
@@ -271,15 +271,15 @@ namespace ZendeLin
               xmlWriter1.Close();
           }
         }
-        else if ((object) (tag as TorlafenViewDef) != null)
+        else if ((object) (tag as AlfaViewDef) != null)
         {
-          TorlafenViewDef torlafenViewDef1 = (TorlafenViewDef) tag;
+          AlfaViewDef alfaViewDef1 = (AlfaViewDef) tag;
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
-            torlafenViewDef1.WriteXml(xmlWriter1);
+            alfaViewDef1.WriteXml(xmlWriter1);
             xmlWriter1.WriteEndElement();
             xmlWriter1.WriteEndDocument();
           }
@@ -289,31 +289,31 @@ namespace ZendeLin
               xmlWriter1.Close();
           }
         }
-        else if ((object) (tag as TorlafenObjectViewDef) != null)
+        else if ((object) (tag as AlfaObjectViewDef) != null)
         {
-          TorlafenObjectViewDef torlafenObjectViewDef = (TorlafenObjectViewDef) tag;
+          AlfaObjectViewDef alfaObjectViewDef = (AlfaObjectViewDef) tag;
 
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
-            torlafenObjectViewDef.WriteXml(xmlWriter1);
-            for (int index = 0; index < torlafenObjectViewDef.Entries.Count; ++index)
+            alfaObjectViewDef.WriteXml(xmlWriter1);
+            for (int index = 0; index < alfaObjectViewDef.Entries.Count; ++index)
             {
-              TorlafenViewEntry entry = torlafenObjectViewDef.Entries[index];
+              AlfaViewEntry entry = alfaObjectViewDef.Entries[index];
 
               switch (entry.Type)
               {
-                case TorlafenViewEntry.Types.View:
+                case AlfaViewEntry.Types.View:
                   // tag is reused only as a scratch variable here, because the branch has already
                   // been chosen.
                   tag = (object) viewManager.GetGraphicViewDef(entry.Name);
                   if (tag != null)
-                    ((TorlafenViewDef) tag).WriteXml(xmlWriter1);
+                    ((AlfaViewDef) tag).WriteXml(xmlWriter1);
                   break;
-                case TorlafenViewEntry.Types.WorkSpace:
-                  TorlafenWorkSpaceDef workSpaceDef = viewManager.GetWorkSpaceDef(torlafenObjectViewDef.Entries[index].Name);
+                case AlfaViewEntry.Types.WorkSpace:
+                  AlfaWorkSpaceDef workSpaceDef = viewManager.GetWorkSpaceDef(alfaObjectViewDef.Entries[index].Name);
                   if (workSpaceDef != null)
                   {
                     workSpaceDef.WriteXml(xmlWriter1);
@@ -323,9 +323,9 @@ namespace ZendeLin
                       // in the workspace are not exported.
                       if (workSpaceDef.Entries[index1].IsGraphicView)
                       {
-                        TorlafenViewDef torlafenViewDef2 = viewManager.GetGraphicViewDef(workSpaceDef.Entries[index1]);
-                        if (torlafenViewDef2 != null)
-                          torlafenViewDef2.WriteXml(xmlWriter1);
+                        AlfaViewDef alfaViewDef2 = viewManager.GetGraphicViewDef(workSpaceDef.Entries[index1]);
+                        if (alfaViewDef2 != null)
+                          alfaViewDef2.WriteXml(xmlWriter1);
                       }
                     }
                   }
@@ -342,28 +342,28 @@ namespace ZendeLin
           }
 
         }
-        else if ((object) (tag as TorlafenObjectCockpitDef) != null)
+        else if ((object) (tag as AlfaObjectCockpitDef) != null)
         {
 
-          TorlafenObjectCockpitDef torlafenObjectViewDef = (TorlafenObjectCockpitDef) tag;
+          AlfaObjectCockpitDef alfaObjectViewDef = (AlfaObjectCockpitDef) tag;
 
           try
           {
-           xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+           xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
            xmlWriter1.WriteStartDocument();
            xmlWriter1.WriteStartElement("BriritorViewModel");
-           torlafenObjectViewDef.WriteXml(xmlWriter1);
-           for (int index = 0; index < torlafenObjectViewDef.Entries.Count; ++index)
+           alfaObjectViewDef.WriteXml(xmlWriter1);
+           for (int index = 0; index < alfaObjectViewDef.Entries.Count; ++index)
            {
-             TorlafenViewEntry entry = torlafenObjectViewDef.Entries[index];
+             AlfaViewEntry entry = alfaObjectViewDef.Entries[index];
 
              // Unlike object views, cockpits export only their direct view entries. Workspace
              // entries are ignored.
-             if (entry.Type == TorlafenViewEntry.Types.View)
+             if (entry.Type == AlfaViewEntry.Types.View)
              {
                tag = (object) viewManager.GetGraphicViewDef(entry.Name);
                if (tag != null)
-                 ((TorlafenViewDef) tag).WriteXml(xmlWriter1);
+                 ((AlfaViewDef) tag).WriteXml(xmlWriter1);
              }
            }
            xmlWriter1.WriteEndElement();
@@ -380,7 +380,7 @@ namespace ZendeLin
         {
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
             for (int index = 0; index < viewManager.Wizards.Count; ++index)
@@ -398,7 +398,7 @@ namespace ZendeLin
         {
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
             for (int index = 0; index < viewManager.ClassSettingsArray.Count; ++index)
@@ -416,7 +416,7 @@ namespace ZendeLin
         {
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
             for (int index = 0; index < viewManager.Wizards.Count; ++index)
@@ -435,15 +435,15 @@ namespace ZendeLin
               xmlWriter1.Close();
           }
         }
-        else if ((object) (tag as TorlafenObjectDef) != null)
+        else if ((object) (tag as AlfaObjectDef) != null)
         {
-          TorlafenObjectDef torlafenObjectDef = (TorlafenObjectDef) tag;
+          AlfaObjectDef alfaObjectDef = (AlfaObjectDef) tag;
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
-            torlafenObjectDef.WriteXml(xmlWriter1);
+            alfaObjectDef.WriteXml(xmlWriter1);
             xmlWriter1.WriteEndElement();
             xmlWriter1.WriteEndDocument();
           }
@@ -453,14 +453,14 @@ namespace ZendeLin
               xmlWriter1.Close();
           }
         }
-        else if ((object) (selectedNode.Tag as TorlafenSelectorClassEntry) != null)
+        else if ((object) (selectedNode.Tag as AlfaSelectorClassEntry) != null)
         {
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
-            ((TorlafenSelectorClassEntry) selectedNode.Tag).WriteXml(xmlWriter1);
+            ((AlfaSelectorClassEntry) selectedNode.Tag).WriteXml(xmlWriter1);
             xmlWriter1.WriteEndElement();
             xmlWriter1.WriteEndDocument();
           }
@@ -475,16 +475,16 @@ namespace ZendeLin
           System.Collections.ArrayList arrayList = new System.Collections.ArrayList();
           for (int index = 0; index < selectedNode.Nodes.Count; ++index)
           {
-            if (selectedNode.Nodes[index].Tag != null && selectedNode.Nodes[index].Tag is TorlafenObjectDef)
+            if (selectedNode.Nodes[index].Tag != null && selectedNode.Nodes[index].Tag is AlfaObjectDef)
               arrayList.Add(selectedNode.Nodes[index].Tag);
           }
           try
           {
-            xmlWriter1 = new TorlafenXmlWriter(strText, System.Text.Encoding.UTF8);
+            xmlWriter1 = new AlfaXmlWriter(strText, System.Text.Encoding.UTF8);
             xmlWriter1.WriteStartDocument();
             xmlWriter1.WriteStartElement("BriritorViewModel");
             for (int index = 0; index < arrayList.Count; ++index)
-              ((TorlafenObjectDef)arrayList[index]).WriteXml(xmlWriter1);
+              ((AlfaObjectDef)arrayList[index]).WriteXml(xmlWriter1);
             xmlWriter1.WriteEndElement();
             xmlWriter1.WriteEndDocument();
           }
@@ -506,41 +506,41 @@ namespace ZendeLin
     /// from their nodes, and the views inside those workspaces. Explorers are looked up by name,
     /// and names with no matching explorer are skipped.
     /// </summary>
-    internal void SaveApplicationDetails(TorlafenAppDef anApp, TorlafenXmlWriter writer)
+    internal void SaveApplicationDetails(AlfaAppDef anApp, AlfaXmlWriter writer)
     {
-      TorlafenViewManager viewManager = ms.ViewManager;
+      AlfaViewManager viewManager = ms.ViewManager;
       writer.WriteStartDocument();
       writer.WriteStartElement("BriritorViewModel");
       anApp.WriteXml(writer);
-      TorlafenViewEntryArray torlafenViewEntryArray = new TorlafenViewEntryArray();
+      AlfaViewEntryArray alfaViewEntryArray = new AlfaViewEntryArray();
       for (int index = 0; index < anApp.Explorers.Count; ++index)
       {
-        TorlafenExplorerDef explorer = viewManager.Explorers.FindByName(anApp.Explorers[index]);
+        AlfaExplorerDef explorer = viewManager.Explorers.FindByName(anApp.Explorers[index]);
         if (explorer != null)
         {
           explorer.WriteXml(writer);
           for (int index1 = 0; index1 < explorer.Nodes.Count; ++index1)
-            torlafenViewEntryArray.Adjoin(explorer.Nodes[index1].Entries);
+            alfaViewEntryArray.Adjoin(explorer.Nodes[index1].Entries);
         }
       }
-      TorlafenStrArray torlafenStrArray = new TorlafenStrArray();
-      for (int index = 0; index < torlafenViewEntryArray.Count; ++index)
+      AlfaStrArray alfaStrArray = new AlfaStrArray();
+      for (int index = 0; index < alfaViewEntryArray.Count; ++index)
       {
         // Each entry is looked up as a workspace by name whatever its type. Entries that are not
         // workspaces simply find nothing.
-        TorlafenWorkSpaceDef workSpaceDef = viewManager.WorkSpaces.FindByName(torlafenViewEntryArray[index].Name);
+        AlfaWorkSpaceDef workSpaceDef = viewManager.WorkSpaces.FindByName(alfaViewEntryArray[index].Name);
         if (workSpaceDef != null)
         {
           workSpaceDef.WriteXml(writer);
           for (int index1 = 0; index1 < workSpaceDef.Entries.Count; ++index1)
-            torlafenStrArray.Adjoin(workSpaceDef.Entries[index1].Name);
+            alfaStrArray.Adjoin(workSpaceDef.Entries[index1].Name);
         }
       }
-      for (int index = 0; index < torlafenStrArray.Count; ++index)
+      for (int index = 0; index < alfaStrArray.Count; ++index)
       {
-        TorlafenViewDef torlafenViewDef = viewManager.Views.FindByName(torlafenStrArray[index]);
-        if (torlafenViewDef != null)
-          torlafenViewDef.WriteXml(writer);
+        AlfaViewDef alfaViewDef = viewManager.Views.FindByName(alfaStrArray[index]);
+        if (alfaViewDef != null)
+          alfaViewDef.WriteXml(writer);
       }
       writer.WriteEndElement();
       writer.WriteEndDocument();
@@ -555,19 +555,19 @@ namespace ZendeLin
       state.Clear();
       try
       {
-        TorlafenViewManager viewManager = ModelSource.ViewManager;
-        TorlafenAppDef torlafenAppDef = new TorlafenAppDef();
-        torlafenAppDef.Name = viewManager.GetApplicationUniqueName("Application");
-        torlafenAppDef.Guid = TorlafenGuid.New();
-        viewManager.Applications.Add(torlafenAppDef);
+        AlfaViewManager viewManager = ModelSource.ViewManager;
+        AlfaAppDef alfaAppDef = new AlfaAppDef();
+        alfaAppDef.Name = viewManager.GetApplicationUniqueName("Application");
+        alfaAppDef.Guid = AlfaGuid.New();
+        viewManager.Applications.Add(alfaAppDef);
         // The collection is re-sorted after each add, so positions in Applications can shift.
         viewManager.Applications.Sort();
-        SetChanges(torlafenAppDef);
-        TorlafenExplNode child = applRoot.CreateNode(torlafenAppDef.Name) as TorlafenExplNode;
-        child.Tag = (object) torlafenAppDef;
+        SetChanges(alfaAppDef);
+        AlfaExplNode child = applRoot.CreateNode(alfaAppDef.Name) as AlfaExplNode;
+        child.Tag = (object) alfaAppDef;
         child.Picture = "Application";
         child.HasMenu = true;
-        PrepareTreeUpdate(applRoot, (object) torlafenAppDef);
+        PrepareTreeUpdate(applRoot, (object) alfaAppDef);
       }
       catch (Exception ex)
       {
@@ -586,16 +586,16 @@ namespace ZendeLin
         return;
       try
       {
-        TorlafenViewManager viewManager = ModelSource.ViewManager;
-        TorlafenExplNode selectedNode = SelectedNode;
-        TorlafenAppDef tag = (TorlafenAppDef) SelectedNode.Tag;
+        AlfaViewManager viewManager = ModelSource.ViewManager;
+        AlfaExplNode selectedNode = SelectedNode;
+        AlfaAppDef tag = (AlfaAppDef) SelectedNode.Tag;
         // The list is cleared first. If the value is null or empty, the application ends up with
         // no explorers.
         tag.Explorers.Clear();
-        TorlafenStrCValue strCvalue = (TorlafenStrCValue) tmpInstance.GetStrCValue("StringArray");
-        if (!TorlafenValue.IsNullOrEmpty((TorlafenValue) strCvalue))
+        AlfaStrCValue strCvalue = (AlfaStrCValue) tmpInstance.GetStrCValue("StringArray");
+        if (!AlfaValue.IsNullOrEmpty((AlfaValue) strCvalue))
         {
-          TorlafenStrArray datum = strCvalue.Datum;
+          AlfaStrArray datum = strCvalue.Datum;
           for (int index = 0; index < datum.Count; ++index)
             tag.Explorers.Add(datum[index]);
         }
@@ -622,23 +622,23 @@ namespace ZendeLin
         return;
       try
       {
-        TorlafenViewManager viewManager = ModelSource.ViewManager;
-        TorlafenExplorerDef torlafenExplorerDef = new TorlafenExplorerDef();
-        torlafenExplorerDef.Name = viewManager.GetExplorerUniqueName("Explorer");
-        torlafenExplorerDef.Guid = TorlafenGuid.New();
-        TorlafenExplNode selectedNode = SelectedNode;
-        TorlafenAppDef tag = (TorlafenAppDef) selectedNode.Tag;
+        AlfaViewManager viewManager = ModelSource.ViewManager;
+        AlfaExplorerDef alfaExplorerDef = new AlfaExplorerDef();
+        alfaExplorerDef.Name = viewManager.GetExplorerUniqueName("Explorer");
+        alfaExplorerDef.Guid = AlfaGuid.New();
+        AlfaExplNode selectedNode = SelectedNode;
+        AlfaAppDef tag = (AlfaAppDef) selectedNode.Tag;
         // The application refers to the explorer only by name, so the name must be final before it
         // is added here.
-        tag.Explorers.Add(torlafenExplorerDef.Name);
-        viewManager.Explorers.Add(torlafenExplorerDef);
+        tag.Explorers.Add(alfaExplorerDef.Name);
+        viewManager.Explorers.Add(alfaExplorerDef);
         viewManager.Explorers.Sort();
         SetChanges(tag);
-        TorlafenExplNode child = SelectedNode.CreateNode(torlafenExplorerDef.Name) as TorlafenExplNode;
-        child.Tag = (object) torlafenExplorerDef;
+        AlfaExplNode child = SelectedNode.CreateNode(alfaExplorerDef.Name) as AlfaExplNode;
+        child.Tag = (object) alfaExplorerDef;
         child.Picture = "Explorer";
         child.HasMenu = true;
-        PrepareTreeUpdate(selectedNode, (object) torlafenExplorerDef);
+        PrepareTreeUpdate(selectedNode, (object) alfaExplorerDef);
       }
       catch (Exception ex)
       {
@@ -658,9 +658,9 @@ namespace ZendeLin
       try
       {
         // The selected node must be an explorer whose parent node is tagged with its application.
-        TorlafenExplNode parent = SelectedNode.Parent as TorlafenExplNode;
-        TorlafenExplorerDef tag = (TorlafenExplorerDef) SelectedNode.Tag;
-        TorlafenAppDef tag1 = (TorlafenAppDef) parent.Tag;
+        AlfaExplNode parent = SelectedNode.Parent as AlfaExplNode;
+        AlfaExplorerDef tag = (AlfaExplorerDef) SelectedNode.Tag;
+        AlfaAppDef tag1 = (AlfaAppDef) parent.Tag;
         tag1.Explorers.Remove(tag.Name);
         RescanApplications(parent);
         SelectNode(parent);
@@ -684,20 +684,20 @@ namespace ZendeLin
         return;
       try
       {
-        TorlafenExplorerDef tag = (TorlafenExplorerDef) SelectedNode.Tag;
-        string strValue = ModelSource.Context.GetStrValue((ITorlafenInstance)tmpInstance, "String");
+        AlfaExplorerDef tag = (AlfaExplorerDef) SelectedNode.Tag;
+        string strValue = ModelSource.Context.GetStrValue((IAlfaInstance)tmpInstance, "String");
         if (string.IsNullOrEmpty(strValue))
           return;
-        TorlafenExplNodeDef torlafenExplNodeDef = new TorlafenExplNodeDef(strValue);
+        AlfaExplNodeDef alfaExplNodeDef = new AlfaExplNodeDef(strValue);
         // The node keeps a back-reference to its explorer, and this is set before the node is
         // added.
-        torlafenExplNodeDef.Explorer = tag;
-        tag.Nodes.Add((object) torlafenExplNodeDef);
+        alfaExplNodeDef.Explorer = tag;
+        tag.Nodes.Add((object) alfaExplNodeDef);
         SetChanges(tag);
         // The whole application tree is rescanned, because the same explorer may appear under
         // several applications.
         RescanApplications(applRoot);
-        PrepareTreeUpdate(applRoot, (object) torlafenExplNodeDef);
+        PrepareTreeUpdate(applRoot, (object) alfaExplNodeDef);
       }
       catch (Exception ex)
       {

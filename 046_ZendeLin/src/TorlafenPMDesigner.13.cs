@@ -1,7 +1,7 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Core;
-using TorlafenCore.Query;
+using AlfaCore;
+using AlfaCore.Core;
+using AlfaCore.Query;
 using ZendeLin.ExpandWeb_Old;
 using PrideRen;
 using MibeNor;
@@ -12,13 +12,13 @@ using System.Collections;
 using System.Linq;
 namespace ZendeLin
 {
-    public class TorlafenPMDesigner : ExpandDesignerBase_OLD
+    public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
     {
-        TorlafenExplNode root;
-        TorlafenExplNode classSettingsRoot;
-        TorlafenExplNode presentationRoot;
-        TorlafenExplNode customEditorRoot;
-        TorlafenExplNode wizardRoot;
+        AlfaExplNode root;
+        AlfaExplNode classSettingsRoot;
+        AlfaExplNode presentationRoot;
+        AlfaExplNode customEditorRoot;
+        AlfaExplNode wizardRoot;
 
         private void CmNewVisibilityRule(PresentationEvent ev)
         {
@@ -30,12 +30,12 @@ namespace ZendeLin
                 if (this.SelectedNode == null)
                     return;
 
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 // The selected node must hold a view definition, otherwise the cast throws and the
                 // error goes into state.
-                TorlafenViewDef viewDef = ((TorlafenViewDef)node.Tag);
+                AlfaViewDef viewDef = ((AlfaViewDef)node.Tag);
 
-                TorlafenVisibilityRule rule = new TorlafenVisibilityRule();
+                AlfaVisibilityRule rule = new AlfaVisibilityRule();
                 int  i          = 1;
                 rule.Name  = "Name" + i.ToString();
 
@@ -65,7 +65,7 @@ namespace ZendeLin
                 if (this.SelectedNode == null)
                     return;
 
-                TorlafenViewManager vm = ModelSource.ViewManager;
+                AlfaViewManager vm = ModelSource.ViewManager;
 
                 String className = this.ModelSource.Context.GetStrValue(this.tmpInstance, "String");
 
@@ -73,7 +73,7 @@ namespace ZendeLin
                     return;
 
                 // An unknown class name ends the command silently, without an error.
-                TorlafenClass c = vm.ModelSource.FindClassByName(className);
+                AlfaClass c = vm.ModelSource.FindClassByName(className);
 
                 if (c != null)
                     GenerateCustomEditor(c);
@@ -84,9 +84,9 @@ namespace ZendeLin
             }
         }
 
-        TorlafenViewDef GenerateCustomEditor(TorlafenClass aClass)
+        AlfaViewDef GenerateCustomEditor(AlfaClass aClass)
         {
-            TorlafenViewDef customEditor = ModelSource.ViewManager.GenerateCustomEditor(aClass);
+            AlfaViewDef customEditor = ModelSource.ViewManager.GenerateCustomEditor(aClass);
             ModelSource.ViewManager.CustomEditors.Add(customEditor);
 
             // The custom editor list is re-sorted after each insert to keep it ordered.
@@ -109,20 +109,20 @@ namespace ZendeLin
             try
             {
 
-                TorlafenViewManager vm = ModelSource.ViewManager;
+                AlfaViewManager vm = ModelSource.ViewManager;
 
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 String className = this.ModelSource.Context.GetStrValue(this.tmpInstance, "String");
 
                 if (vm.ModelSource.FindClassByName(className) == null)
                     return;
 
-                TorlafenViewDef customEditor = new TorlafenViewDef();
-                customEditor.Accessibility = TorlafenAccessibility.Executable;
-                customEditor.Type = TorlafenViewDef.Types.CustomEditor;
+                AlfaViewDef customEditor = new AlfaViewDef();
+                customEditor.Accessibility = AlfaAccessibility.Executable;
+                customEditor.Type = AlfaViewDef.Types.CustomEditor;
                 customEditor.ClassName = className;
 
-                customEditor.Guid = TorlafenGuid.New();
+                customEditor.Guid = AlfaGuid.New();
                 // The name is based on the class name plus _CustomEditor, made unique by the view
                 // manager.
                 customEditor.Name = vm.GetCustomEditorUniqueName(className + "_CustomEditor");
@@ -151,11 +151,11 @@ namespace ZendeLin
 
             try
             {
-                TorlafenViewManager vm = ModelSource.ViewManager;
+                AlfaViewManager vm = ModelSource.ViewManager;
 
-                TorlafenViewDef srcView = (TorlafenViewDef)this.SelectedNode.Tag;
+                AlfaViewDef srcView = (AlfaViewDef)this.SelectedNode.Tag;
 
-                TorlafenViewDef editView = new TorlafenViewDef();
+                AlfaViewDef editView = new AlfaViewDef();
                 // Set copies the source view's settings first. The identity fields below are
                 // overwritten afterwards, so the copy never shares its name or Guid with the
                 // source.
@@ -166,7 +166,7 @@ namespace ZendeLin
                 // that the edit view list does not already use.
                 editView.Name = vm.GetEditViewUniqueName(editView.Name);
 
-                editView.Guid = TorlafenGuid.New();
+                editView.Guid = AlfaGuid.New();
 
                 // The copy points at the same original view as its source, not at the source
                 // itself.
@@ -176,14 +176,14 @@ namespace ZendeLin
                 // In design light mode, new objects are made executable and visible right away.
                 if (this.IsDesignLightMode)
                 {
-                    editView.Accessibility = TorlafenAccessibility.Executable;
+                    editView.Accessibility = AlfaAccessibility.Executable;
                     editView.Visibility = Visibility.Normal;
                     editView.PropagateDesignLightInfo();
                 }
                 // The copy starts with no custom editor flag and an empty reference. Only the
                 // view's own settings are carried over.
                 editView.AddCustomEditor = false;
-                editView.Reference = TorlafenReference.Empty;
+                editView.Reference = AlfaReference.Empty;
 
                 vm.EditViews.Add(editView);
 
@@ -208,19 +208,19 @@ namespace ZendeLin
                 return;
             try
             {
-                TorlafenViewManager vm = ModelSource.ViewManager;
+                AlfaViewManager vm = ModelSource.ViewManager;
 
-                TorlafenStrArray arrList = this.ModelSource.Context.GetStrArrayValue(this.tmpInstance, "StringArray");
+                AlfaStrArray arrList = this.ModelSource.Context.GetStrArrayValue(this.tmpInstance, "StringArray");
 
                 // If nothing was chosen, the tree and the change state are left untouched.
                 if (arrList.Count == 0)
                     return;
 
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
 
                 for (int i = 0; i < arrList.Count; i++)
                 {
-                    TorlafenViewDef customEditor = vm.CustomEditors.FindByName(arrList[i]);
+                    AlfaViewDef customEditor = vm.CustomEditors.FindByName(arrList[i]);
                     ((IList)vm.CustomEditors).RemoveObject(customEditor);
                     vm.RemoveObject(customEditor);
                 }
@@ -243,7 +243,7 @@ namespace ZendeLin
             state.Clear();
             try
             {
-                TorlafenExplNode node = SelectedNode;
+                AlfaExplNode node = SelectedNode;
                 // Nodes whose Tag is a string are group or folder nodes and have nothing to
                 // serialize.
                 if (node == null || node.Tag is string)
@@ -251,9 +251,9 @@ namespace ZendeLin
 
                 // Only objects that can write themselves as XML are copied. For any other tag the
                 // clipboard keeps its previous content.
-                if (node.Tag is ITorlafenXmlSerializable)
+                if (node.Tag is IAlfaXmlSerializable)
                 {
-                    string attach = GetObjectXml((ITorlafenXmlSerializable)node.Tag);
+                    string attach = GetObjectXml((IAlfaXmlSerializable)node.Tag);
                     ExpandManager.Clipboard = attach;
                 }
             }
@@ -268,9 +268,9 @@ namespace ZendeLin
             state.Clear();
             try
             {
-                TorlafenExplNode node = SelectedNode;
+                AlfaExplNode node = SelectedNode;
 
-                TorlafenViewDef view = GetGraphicView(node);
+                AlfaViewDef view = GetGraphicView(node);
                 // Nodes that do not belong to a graphic view are ignored.
                 if (view == null)
                     return;
@@ -289,9 +289,9 @@ namespace ZendeLin
             state.Clear();
             try
             {
-                TorlafenExplNode node = SelectedNode;
+                AlfaExplNode node = SelectedNode;
 
-                TorlafenWorkSpaceDef workspace = GetWorkspace(node);
+                AlfaWorkSpaceDef workspace = GetWorkspace(node);
                 string attach = GetObjectXml(workspace);
                 ExpandManager.Clipboard = attach;
             }
@@ -306,7 +306,7 @@ namespace ZendeLin
             state.Clear();
             try
             {
-                TorlafenViewEntry ul = (TorlafenViewEntry)this.SelectedNode.Tag;
+                AlfaViewEntry ul = (AlfaViewEntry)this.SelectedNode.Tag;
 
                 // A view entry without a profile leaves the clipboard unchanged.
                 if (ul.Profile != null)
@@ -328,9 +328,9 @@ namespace ZendeLin
             // one node.
             object obj = SelectedNode.Tag;
 
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
 
-            TorlafenViewDef view = GetGraphicView(SelectedNode);
+            AlfaViewDef view = GetGraphicView(SelectedNode);
 
             if (view != null)
             {
@@ -344,19 +344,19 @@ namespace ZendeLin
                 SetChanges(view);
                 // Object cockpit definitions have their own node layout, so they are rescanned
                 // differently from plain views.
-                if (obj is TorlafenObjectCockpitDef)
+                if (obj is AlfaObjectCockpitDef)
                     RescanObjectCockpitNode(SelectedNode, sv);
                 else
                     RescanViewNode(SelectedNode, sv);
                 this.PrepareTreeUpdate(node, sv);
             }
 
-            TorlafenExplNode wizardNode = GetWizardNode(SelectedNode);
+            AlfaExplNode wizardNode = GetWizardNode(SelectedNode);
             if (wizardNode != null)
             {
-                if (obj is TorlafenWizardStep)
+                if (obj is AlfaWizardStep)
                 {
-                    TorlafenWizardStep step = (TorlafenWizardStep)node.Tag;
+                    AlfaWizardStep step = (AlfaWizardStep)node.Tag;
                     SecondaryViewDef sv = new SecondaryViewDef(step);
 
                     step.SecondaryViews.Add(sv);
@@ -366,11 +366,11 @@ namespace ZendeLin
                     RescanWizardStepNode(SelectedNode, step, sv);
                     this.PrepareTreeUpdate(node, sv);
                 }
-                else if (obj is TorlafenWizardDef)
+                else if (obj is AlfaWizardDef)
                 {
                     // The wizard is read from the wizard node found above, which may differ from
                     // the selected node.
-                    TorlafenWizardDef wizard = (TorlafenWizardDef)wizardNode.Tag;
+                    AlfaWizardDef wizard = (AlfaWizardDef)wizardNode.Tag;
                     if (wizard != null)
                     {
                         SecondaryViewDef sv = new SecondaryViewDef(wizard);
@@ -392,17 +392,17 @@ namespace ZendeLin
                 return;
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
-                TorlafenExplNode viewNode = GetViewNode(SelectedNode);
+                AlfaExplNode node = this.SelectedNode;
+                AlfaExplNode viewNode = GetViewNode(SelectedNode);
                 // Inside a view, the presentation object belongs to that view. Outside a view, a
                 // top-level presentation is created and registered with the view manager.
                 if (viewNode != null)
                 {
-                    TorlafenViewDef view = GetViewDefFromNode(SelectedNode);
-                    TorlafenPresentationDef presOject = new TorlafenPresentationDef();
+                    AlfaViewDef view = GetViewDefFromNode(SelectedNode);
+                    AlfaPresentationDef presOject = new AlfaPresentationDef();
                     // A fresh Guid makes the name unique without searching the view's existing
                     // objects.
-                    presOject.Name = "PO_" + TorlafenGuid.New();
+                    presOject.Name = "PO_" + AlfaGuid.New();
                     view.PresentationObjects.Add(presOject);
                     SetChanges(view);
                     this.RescanViewNode(SelectedNode, presOject);
@@ -410,10 +410,10 @@ namespace ZendeLin
                 }
                 else
                 {
-                    TorlafenViewManager vm = ModelSource.ViewManager;
-                    TorlafenPresentationDef presentation = new TorlafenPresentationDef();
+                    AlfaViewManager vm = ModelSource.ViewManager;
+                    AlfaPresentationDef presentation = new AlfaPresentationDef();
                     presentation.Name = vm.GetPresentationUniqueName("Presentation");
-                    presentation.Guid = TorlafenGuid.New();
+                    presentation.Guid = AlfaGuid.New();
                     // Group nodes carry the marker string "PresentationGroup" in Tag, and their
                     // display text is the group name.
                     if (SelectedNode.Tag is string && ((string)SelectedNode.Tag) == "PresentationGroup")
@@ -441,26 +441,26 @@ namespace ZendeLin
 
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
 
-                TorlafenPresentationDef presentationDef = (TorlafenPresentationDef)this.SelectedNode.Tag;
+                AlfaPresentationDef presentationDef = (AlfaPresentationDef)this.SelectedNode.Tag;
 
                 String newClassName = this.ModelSource.Context.GetStrValue(this.tmpInstance, "String");
 
                 // Each object class may appear only once among a presentation's items. A duplicate
                 // is reported as an edit error and nothing is added.
                 if (presentationDef.Items.FindByName(newClassName) != null)
-                    throw new TorlafenAfterEditException(Tr.Translate("The presentation object item already exists for the selected object class."));
+                    throw new AlfaAfterEditException(Tr.Translate("The presentation object item already exists for the selected object class."));
 
-                TorlafenPresentationItemDef item = new TorlafenPresentationItemDef(newClassName);
+                AlfaPresentationItemDef item = new AlfaPresentationItemDef(newClassName);
                 presentationDef.Items.Add(item);
 
-                TorlafenExplNode viewNode = GetViewNode(node);
+                AlfaExplNode viewNode = GetViewNode(node);
                 // When the presentation lives inside a view, the view is what gets marked as
                 // changed. Otherwise the presentation itself is.
                 if (viewNode != null)
                 {
-                    TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+                    AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
                     SetChanges(viewDef);
                 }
                 else
@@ -482,10 +482,10 @@ namespace ZendeLin
 
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
-                TorlafenPresentationDef presentationDef = (TorlafenPresentationDef)node.Tag;
+                AlfaExplNode node = this.SelectedNode;
+                AlfaPresentationDef presentationDef = (AlfaPresentationDef)node.Tag;
 
-                TorlafenButton button = new TorlafenButton();
+                AlfaButton button = new AlfaButton();
                 // The name comes from the current button count alone. With two buttons already
                 // present, the new one is named MenuItem3. The name is not checked against
                 // existing names.
@@ -493,10 +493,10 @@ namespace ZendeLin
                 button.Caption = button.Name;
                 presentationDef.Buttons.Add(button);
 
-                TorlafenExplNode viewNode = GetViewNode(node);
+                AlfaExplNode viewNode = GetViewNode(node);
                 if (viewNode != null)
                 {
-                    TorlafenViewDef view = GetViewDefFromNode(viewNode);
+                    AlfaViewDef view = GetViewDefFromNode(viewNode);
                     SetChanges(view);
                 }
                 else
@@ -518,9 +518,9 @@ namespace ZendeLin
 
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
-                TorlafenButton parent = (TorlafenButton)node.Tag;
-                TorlafenButton button = new TorlafenButton(parent.ClassName);
+                AlfaExplNode node = this.SelectedNode;
+                AlfaButton parent = (AlfaButton)node.Tag;
+                AlfaButton button = new AlfaButton(parent.ClassName);
 
                 // The name is derived from the parent's menu item count. A parent with three items
                 // gives MenuItem4.
@@ -533,14 +533,14 @@ namespace ZendeLin
                 // A submenu can belong to a presentation object or to an object view. If the node
                 // is under neither, the child button is still created on the parent, but no change
                 // is recorded and no tree node is added.
-                TorlafenExplNode presObjSrcNode = GetPresentationObjectNode(node);
+                AlfaExplNode presObjSrcNode = GetPresentationObjectNode(node);
                 if (presObjSrcNode != null)
                 {
-                    TorlafenPresentationDef presentationDef = (TorlafenPresentationDef)presObjSrcNode.Tag;
-                    TorlafenExplNode viewNode = GetViewNode(node);
+                    AlfaPresentationDef presentationDef = (AlfaPresentationDef)presObjSrcNode.Tag;
+                    AlfaExplNode viewNode = GetViewNode(node);
                     if (viewNode != null)
                     {
-                        TorlafenViewDef view = GetViewDefFromNode(viewNode);
+                        AlfaViewDef view = GetViewDefFromNode(viewNode);
                         SetChanges(view);
                     }
                     else
@@ -551,10 +551,10 @@ namespace ZendeLin
                 }
                 else
                 {
-                    TorlafenExplNode objectViewSrcNode = GetObjectViewNode(node);
+                    AlfaExplNode objectViewSrcNode = GetObjectViewNode(node);
                     if (objectViewSrcNode != null)
                     {
-                        TorlafenObjectViewDef objectViewDef = (TorlafenObjectViewDef)objectViewSrcNode.Tag;
+                        AlfaObjectViewDef objectViewDef = (AlfaObjectViewDef)objectViewSrcNode.Tag;
                         SetChanges(objectViewDef);
 
                         CreateButtonNode(node, button, button);
@@ -576,9 +576,9 @@ namespace ZendeLin
 
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
-                TorlafenButton parent = (TorlafenButton)node.Tag;
-                TorlafenButton button = new TorlafenButton();
+                AlfaExplNode node = this.SelectedNode;
+                AlfaButton parent = (AlfaButton)node.Tag;
+                AlfaButton button = new AlfaButton();
 
                 // A separator does nothing when clicked, so it gets no transaction and no
                 // operation.
@@ -591,15 +591,15 @@ namespace ZendeLin
                 button.Caption = "-";
                 button = parent.CreateChildButton(button);
 
-                TorlafenExplNode presObjSrcNode = GetPresentationObjectNode(node);
+                AlfaExplNode presObjSrcNode = GetPresentationObjectNode(node);
                 if (presObjSrcNode != null)
                 {
-                    TorlafenPresentationDef presentationDef = (TorlafenPresentationDef)presObjSrcNode.Tag;
+                    AlfaPresentationDef presentationDef = (AlfaPresentationDef)presObjSrcNode.Tag;
 
-                    TorlafenExplNode viewNode = GetViewNode(node);
+                    AlfaExplNode viewNode = GetViewNode(node);
                     if (viewNode != null)
                     {
-                        TorlafenViewDef view = GetViewDefFromNode(viewNode);
+                        AlfaViewDef view = GetViewDefFromNode(viewNode);
                         SetChanges(view);
                     }
                     else
@@ -612,10 +612,10 @@ namespace ZendeLin
                 }
                 else
                 {
-                    TorlafenExplNode objectViewSrcNode = GetObjectViewNode(node);
+                    AlfaExplNode objectViewSrcNode = GetObjectViewNode(node);
                     if (objectViewSrcNode != null)
                     {
-                        TorlafenObjectViewDef objView = (TorlafenObjectViewDef)objectViewSrcNode.Tag;
+                        AlfaObjectViewDef objView = (AlfaObjectViewDef)objectViewSrcNode.Tag;
                         SetChanges(objView);
 
                         CreateButtonNode(node, button, parent);
@@ -636,14 +636,14 @@ namespace ZendeLin
 
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
 
                 String className = this.ModelSource.Context.GetStrValue(this.tmpInstance, "String");
 
                 // An unknown class is reported to the user as an edit error instead of a general
                 // failure.
                 if (this.ModelSource.FindClassByName(className) == null)
-                    throw new TorlafenAfterEditException(Tr.Translate("Class not found"));
+                    throw new AlfaAfterEditException(Tr.Translate("Class not found"));
 
                 String group = "";
                 // When the wizard is created from a wizard group node, it takes that group's name.
@@ -653,7 +653,7 @@ namespace ZendeLin
                     group = node.Text;
                 }
 
-                TorlafenWizardDef wizard = CreateWizard(className, group);
+                AlfaWizardDef wizard = CreateWizard(className, group);
                 // The node is created under the selected node, while the tree update is anchored
                 // at the wizard root.
                 CreateWizardNode(node, wizard, wizard);
@@ -671,16 +671,16 @@ namespace ZendeLin
         /// Builds a wizard for an existing class, registers it with the view manager and keeps the
         /// wizard list sorted. Throws if the class is not found.
         /// </summary>
-        public TorlafenWizardDef CreateWizard(String aClassName, String aGroup)
+        public AlfaWizardDef CreateWizard(String aClassName, String aGroup)
         {
-            TorlafenViewManager vm = this.ModelSource.ViewManager;
+            AlfaViewManager vm = this.ModelSource.ViewManager;
 
-            TorlafenClass aClass = this.ModelSource.FindClassByName(aClassName);
+            AlfaClass aClass = this.ModelSource.FindClassByName(aClassName);
             if (aClass == null)
                 throw new Exception(string.Format(Tr.Translate("Class '{0}' not found"), aClassName));
 
-            TorlafenWizardDef wizardDef = new TorlafenWizardDef();
-            wizardDef.Guid = TorlafenGuid.New();
+            AlfaWizardDef wizardDef = new AlfaWizardDef();
+            wizardDef.Guid = AlfaGuid.New();
             wizardDef.Group = aGroup;
             wizardDef.ClassName = aClassName;
             // A class with the ID prefix ABC gets a wizard named from ABC_Wizard. A class without
@@ -696,7 +696,7 @@ namespace ZendeLin
 
             if (this.IsDesignLightMode)
             {
-                wizardDef.Accessibility = TorlafenAccessibility.Executable;
+                wizardDef.Accessibility = AlfaAccessibility.Executable;
                 wizardDef.Visibility = Visibility.Normal;
             }
 
@@ -709,24 +709,24 @@ namespace ZendeLin
 
         private void CmNewWizardAsCopy(PresentationEvent ev)
         {
-            TorlafenExplNode wizard = this.SelectedNode;
+            AlfaExplNode wizard = this.SelectedNode;
 
             try
             {
-                TorlafenViewManager vm = ModelSource.ViewManager;
+                AlfaViewManager vm = ModelSource.ViewManager;
 
-                TorlafenWizardDef src = (TorlafenWizardDef)this.SelectedNode.Tag;
+                AlfaWizardDef src = (AlfaWizardDef)this.SelectedNode.Tag;
 
                 // The copy constructor carries over the source wizard's contents. Guid, name and
                 // creation info are then replaced so the copy has its own identity.
-                TorlafenWizardDef newWizardDef = new TorlafenWizardDef(src);
-                newWizardDef.Guid = TorlafenGuid.New();
+                AlfaWizardDef newWizardDef = new AlfaWizardDef(src);
+                newWizardDef.Guid = AlfaGuid.New();
                 newWizardDef.Name = vm.GetWizardUniqueName(newWizardDef.Name);
                 newWizardDef.TechInfo.ChangeTechInfoAsCreated();
 
                 if (this.IsDesignLightMode)
                 {
-                    newWizardDef.Accessibility = TorlafenAccessibility.Executable;
+                    newWizardDef.Accessibility = AlfaAccessibility.Executable;
                     newWizardDef.Visibility = Visibility.Normal;
                 }
 
@@ -748,7 +748,7 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenWizardDef src = (TorlafenWizardDef)this.SelectedNode.Tag;
+                AlfaWizardDef src = (AlfaWizardDef)this.SelectedNode.Tag;
 
                 // Clears the stored view scheme of each top-level step. Nested steps are not
                 // visited by this loop.
@@ -769,29 +769,29 @@ namespace ZendeLin
 
         private void CmNewWizardStep(PresentationEvent ev)
         {
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
 
             try
             {
                 // New steps go directly under a wizard or as a child of an existing step. Any
                 // other node is ignored.
-                if (!(node.Tag is TorlafenWizardDef) && !(node.Tag is TorlafenWizardStep))
+                if (!(node.Tag is AlfaWizardDef) && !(node.Tag is AlfaWizardStep))
                     return;
 
                 // The owning wizard is looked up from the tree, so even a nested step takes its
                 // unique name from the whole wizard.
-                TorlafenWizardDef wizard = (TorlafenWizardDef)this.GetWizardNode(node).Tag;
+                AlfaWizardDef wizard = (AlfaWizardDef)this.GetWizardNode(node).Tag;
 
-                TorlafenWizardStep step = new TorlafenWizardStep();
+                AlfaWizardStep step = new AlfaWizardStep();
                 step.Name = wizard.GetUniqueStepName();
 
-                if (node.Tag is TorlafenWizardDef)
+                if (node.Tag is AlfaWizardDef)
                 {
                     wizard.Steps.Add(step);
                 }
-                else if (node.Tag is TorlafenWizardStep)
+                else if (node.Tag is AlfaWizardStep)
                 {
-                    ((TorlafenWizardStep)node.Tag).Steps.Add(step);
+                    ((AlfaWizardStep)node.Tag).Steps.Add(step);
                 }
 
                 // Changes are always recorded against the wizard, because steps are saved as part
@@ -809,22 +809,22 @@ namespace ZendeLin
 
         private void CmNewWizardPrecondition(PresentationEvent ev)
         {
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
 
             try
             {
                 // The selected node is expected to sit directly under a step node, and the step is
                 // taken from its parent. A node without a parent throws, and the error ends up in
                 // state.
-                if (!(node.Parent.Tag is TorlafenWizardStep))
+                if (!(node.Parent.Tag is AlfaWizardStep))
                     return;
 
-                TorlafenExplNode wizardNode = this.GetWizardNode(node);
+                AlfaExplNode wizardNode = this.GetWizardNode(node);
 
-                TorlafenWizardDef wizard = (TorlafenWizardDef)wizardNode.Tag;
-                TorlafenWizardStep step = (TorlafenWizardStep)node.Parent.Tag;
+                AlfaWizardDef wizard = (AlfaWizardDef)wizardNode.Tag;
+                AlfaWizardStep step = (AlfaWizardStep)node.Parent.Tag;
 
-                TorlafenWizardCondition condition = new TorlafenWizardCondition();
+                AlfaWizardCondition condition = new AlfaWizardCondition();
 
                 step.PreConditions.Add(condition);
                 SetChanges(wizard);
@@ -842,19 +842,19 @@ namespace ZendeLin
 
         private void CmNewWizardOnEnterStepAction(PresentationEvent ev)
         {
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
 
             try
             {
-                if (!(node.Parent.Tag is TorlafenWizardStep))
+                if (!(node.Parent.Tag is AlfaWizardStep))
                     return;
 
-                TorlafenExplNode wizardNode = this.GetWizardNode(node);
+                AlfaExplNode wizardNode = this.GetWizardNode(node);
 
-                TorlafenWizardDef wizard = (TorlafenWizardDef)wizardNode.Tag;
-                TorlafenWizardStep step = (TorlafenWizardStep)node.Parent.Tag;
+                AlfaWizardDef wizard = (AlfaWizardDef)wizardNode.Tag;
+                AlfaWizardStep step = (AlfaWizardStep)node.Parent.Tag;
 
-                TorlafenWizardAction action = new TorlafenWizardAction();
+                AlfaWizardAction action = new AlfaWizardAction();
                 // The event type must match the list the action is added to. OnEnterStep actions
                 // go into PreActions.
                 action.EventType = WizardActionEventType.OnEnterStep;
@@ -873,19 +873,19 @@ namespace ZendeLin
 
         private void CmNewWizardOnExitStepAction(PresentationEvent ev)
         {
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
 
             try
             {
-                if (!(node.Parent.Tag is TorlafenWizardStep))
+                if (!(node.Parent.Tag is AlfaWizardStep))
                     return;
 
-                TorlafenExplNode wizardNode = this.GetWizardNode(node);
+                AlfaExplNode wizardNode = this.GetWizardNode(node);
 
-                TorlafenWizardDef wizard = (TorlafenWizardDef)wizardNode.Tag;
-                TorlafenWizardStep step = (TorlafenWizardStep)node.Parent.Tag;
+                AlfaWizardDef wizard = (AlfaWizardDef)wizardNode.Tag;
+                AlfaWizardStep step = (AlfaWizardStep)node.Parent.Tag;
 
-                TorlafenWizardAction action = new TorlafenWizardAction();
+                AlfaWizardAction action = new AlfaWizardAction();
                 // OnExitStep actions go into PostActions.
                 action.EventType = WizardActionEventType.OnExitStep;
                 step.PostActions.Add(action);
@@ -903,19 +903,19 @@ namespace ZendeLin
 
         private void CmNewWizardOnCancelStepAction(PresentationEvent ev)
         {
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
 
             try
             {
-                if (!(node.Parent.Tag is TorlafenWizardStep))
+                if (!(node.Parent.Tag is AlfaWizardStep))
                     return;
 
-                TorlafenExplNode wizardNode = this.GetWizardNode(node);
+                AlfaExplNode wizardNode = this.GetWizardNode(node);
 
-                TorlafenWizardDef wizard = (TorlafenWizardDef)wizardNode.Tag;
-                TorlafenWizardStep step = (TorlafenWizardStep)node.Parent.Tag;
+                AlfaWizardDef wizard = (AlfaWizardDef)wizardNode.Tag;
+                AlfaWizardStep step = (AlfaWizardStep)node.Parent.Tag;
 
-                TorlafenWizardAction action = new TorlafenWizardAction();
+                AlfaWizardAction action = new AlfaWizardAction();
                 // OnCancelStep actions go into CancelActions.
                 action.EventType = WizardActionEventType.OnCancelStep;
                 step.CancelActions.Add(action);
@@ -933,19 +933,19 @@ namespace ZendeLin
 
         private void CmNewWizardCheckEntry(PresentationEvent ev)
         {
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
 
             try
             {
-                if (!(node.Parent.Tag is TorlafenWizardStep))
+                if (!(node.Parent.Tag is AlfaWizardStep))
                     return;
 
-                TorlafenExplNode wizardNode = this.GetWizardNode(node);
+                AlfaExplNode wizardNode = this.GetWizardNode(node);
 
-                TorlafenWizardDef wizard = (TorlafenWizardDef)wizardNode.Tag;
-                TorlafenWizardStep step = (TorlafenWizardStep)node.Parent.Tag;
+                AlfaWizardDef wizard = (AlfaWizardDef)wizardNode.Tag;
+                AlfaWizardStep step = (AlfaWizardStep)node.Parent.Tag;
 
-                TorlafenWizardCheck action = new TorlafenWizardCheck();
+                AlfaWizardCheck action = new AlfaWizardCheck();
 
                 step.CheckEntries.Add(action);
 
@@ -962,17 +962,17 @@ namespace ZendeLin
 
         private void CmNewClassSettings(PresentationEvent ev)
         {
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
 
             try
             {
-                TorlafenViewManager vm = this.ModelSource.ViewManager;
+                AlfaViewManager vm = this.ModelSource.ViewManager;
                 String newClassName = this.ModelSource.Context.GetStrValue(this.tmpInstance, "String");
 
                 if(String.IsNullOrWhiteSpace(newClassName))
                     return;
 
-                TorlafenClassSettings classSettings = CreateClassSettings(newClassName);
+                AlfaClassSettings classSettings = CreateClassSettings(newClassName);
 
                 // A null result means no settings were created, and nothing is rescanned or marked
                 // as changed.

@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Extensions.DependencyInjection;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System.Xml;
 using MibeNor;
@@ -15,15 +15,15 @@ namespace ZendeLin
     /// <summary>
     /// Klasa realizująca ekran projektowania modelu aplikacji
     /// </summary>
-    public partial class TorlafenPMDesigner : ExpandDesignerBase_OLD
+    public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
     {
-        private void PasteInApplication(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInApplication(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             // Ctrl+V na aplikacji
-            TorlafenAppDef oldAppDef = (TorlafenAppDef)aNode.Tag;
+            AlfaAppDef oldAppDef = (AlfaAppDef)aNode.Tag;
 
             // Every list changed below belongs to this view manager.
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
 
             // Name and Guid are taken from the definition being replaced, so the pasted content
             // keeps the identity that references to it rely on.
@@ -34,7 +34,7 @@ namespace ZendeLin
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenApplication")
+                    if (xmlReader.Name == "AlfaApplication")
                     {
                         // Nothing is changed until ev.Result holds an answer. The first pass only
                         // sets the confirmation question and returns, leaving the model and the
@@ -45,7 +45,7 @@ namespace ZendeLin
                             return;
                         }
 
-                        TorlafenAppDef newAppDef = new TorlafenAppDef();
+                        AlfaAppDef newAppDef = new AlfaAppDef();
                         newAppDef.ReadXml(xmlReader);
                         newAppDef.Name = name;
                         newAppDef.Guid = guid;
@@ -77,15 +77,15 @@ namespace ZendeLin
 
                         return;
                     }
-                    else if (xmlReader.Name == "TorlafenExplorer")
+                    else if (xmlReader.Name == "AlfaExplorer")
                     {
-                        TorlafenExplorerDef newExplDef = new TorlafenExplorerDef();
+                        AlfaExplorerDef newExplDef = new AlfaExplorerDef();
                         newExplDef.ReadXml(xmlReader);
                         // A pasted explorer is added to the global explorer list under a unique
                         // name and a new Guid. The application then refers to it by that final
                         // name, so the rename must happen first.
                         newExplDef.Name = vm.GetExplorerUniqueName(newExplDef.Name);
-                        newExplDef.Guid = TorlafenGuid.New();
+                        newExplDef.Guid = AlfaGuid.New();
 
                         vm.Explorers.Add(newExplDef);
                         vm.Explorers.Sort();
@@ -110,29 +110,29 @@ namespace ZendeLin
             }
 
             // Reached only when the clipboard XML holds no element this node accepts.
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
 
 
         private void PasteInApplicationRoot(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode)
+          AlfaExplNode aNode)
         {
             // Ctrl+V w gałęzi aplikacji patrząc od strony tej gałęzi
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element &&
-                  xmlReader.Name == "TorlafenApplication")
+                  xmlReader.Name == "AlfaApplication")
                 {
                     // A pasted application is a new copy. It gets a unique name, a new Guid and
                     // "created" audit data, so it cannot collide with the source it was copied
                     // from.
-                    TorlafenAppDef newAppDef = new TorlafenAppDef();
+                    AlfaAppDef newAppDef = new AlfaAppDef();
                     newAppDef.ReadXml(xmlReader);
                     newAppDef.TechInfo.ChangeTechInfoAsCreated();
                     newAppDef.Name = vm.GetApplicationUniqueName(newAppDef.Name);
-                    newAppDef.Guid = TorlafenGuid.New();
+                    newAppDef.Guid = AlfaGuid.New();
 
                     vm.Applications.Add(newAppDef);
                     // Lists are re-sorted after an Add, while replacements keep their index.
@@ -144,27 +144,27 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         private void PasteInPresentationRoot(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode, String aGroup)
+          AlfaExplNode aNode, String aGroup)
         {
             // Ctrl+V w gałęzi widoków patrząc od strony tej gałęzi
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenMatrix" ||
-                        xmlReader.Name == "TorlafenPresentationObject")
+                    if (xmlReader.Name == "AlfaMatrix" ||
+                        xmlReader.Name == "AlfaPresentationObject")
                     {
-                        TorlafenPresentationDef newPresDef = new TorlafenPresentationDef();
+                        AlfaPresentationDef newPresDef = new AlfaPresentationDef();
                         newPresDef.ReadXml(xmlReader);
 
                         newPresDef.Name = vm.GetPresentationUniqueName(newPresDef.Name);
 
-                        newPresDef.Guid = TorlafenGuid.New();
+                        newPresDef.Guid = AlfaGuid.New();
                         newPresDef.TechInfo.ChangeTechInfoAsCreated();
 
                         // The copy is placed in the group of the branch it was pasted into,
@@ -182,20 +182,20 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         private void PasteInXmlObjectRoot(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode, String aGroup)
+          AlfaExplNode aNode, String aGroup)
         {
             // Ctrl+V w gałęzi widoków patrząc od strony tej gałęzi
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element &&
-                  xmlReader.Name == "TorlafenXmlObject")
+                  xmlReader.Name == "AlfaXmlObject")
                 {
-                    TorlafenXmlObject newPresDef = new TorlafenXmlObject();
+                    AlfaXmlObject newPresDef = new AlfaXmlObject();
                     newPresDef.ReadXml(xmlReader);
 
                     // XML objects get a unique name and new audit data, but unlike the other
@@ -214,7 +214,7 @@ namespace ZendeLin
                     // cannot override them.
                     if (this.IsDesignLightMode)
                     {
-                        newPresDef.Accessibility = TorlafenAccessibility.AddDelete;
+                        newPresDef.Accessibility = AlfaAccessibility.AddDelete;
                         newPresDef.Visibility = Visibility.User;
                     }
 
@@ -225,20 +225,20 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         private void PasteInStateMonitorRoot(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode)
+          AlfaExplNode aNode)
         {
             // Ctrl+V w gałęzi widoków patrząc od strony tej gałęzi
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element &&
-                  xmlReader.Name == "TorlafenStateMonitor")
+                  xmlReader.Name == "AlfaStateMonitor")
                 {
-                    TorlafenStateMonitorDef newMonDef = new TorlafenStateMonitorDef();
+                    AlfaStateMonitorDef newMonDef = new AlfaStateMonitorDef();
                     newMonDef.ReadXml(xmlReader);
                     newMonDef.TechInfo.ChangeTechInfoAsCreated();
 
@@ -246,13 +246,13 @@ namespace ZendeLin
                     // rejected with an error, and the check runs before the Guid is assigned or
                     // the monitor is added, so a rejected paste leaves the list unchanged.
                     if (vm.Monitors.FindByName(newMonDef.ClassName) != null)
-                        throw new TorlafenSolutionException(
+                        throw new AlfaSolutionException(
                           System.String.Format(
                             Tr.Translate("Monitor definition with class name {0} already exists."),
                             newMonDef.ClassName)
                         );
 
-                    newMonDef.Guid = TorlafenGuid.New();
+                    newMonDef.Guid = AlfaGuid.New();
 
                     vm.Monitors.Add(newMonDef);
                     vm.Monitors.Sort();
@@ -267,20 +267,20 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
 
 
 
         private void PasteInPresentationObject(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode)
+          AlfaExplNode aNode)
         {
-            TorlafenPresentationDef oldPresDef = (TorlafenPresentationDef)aNode.Tag;
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaPresentationDef oldPresDef = (AlfaPresentationDef)aNode.Tag;
+            AlfaViewManager vm = ModelSource.ViewManager;
             // viewNode is non-null when this presentation object sits inside a view. In that case
             // changes are recorded on the owning view definition, not on the object itself.
-            TorlafenExplNode viewNode = GetViewNode(aNode);
+            AlfaExplNode viewNode = GetViewNode(aNode);
 
             String name = oldPresDef.Name;
             String guid = oldPresDef.Guid;
@@ -289,7 +289,7 @@ namespace ZendeLin
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenPresentationObject")
+                    if (xmlReader.Name == "AlfaPresentationObject")
                     {
                         if (String.IsNullOrWhiteSpace(ev.Result))
                         {
@@ -318,7 +318,7 @@ namespace ZendeLin
 
                         // Outside a view a new object replaces the old one at its index, keeping
                         // name, Guid, Reference and audit data.
-                        TorlafenPresentationDef newPresDef = new TorlafenPresentationDef();
+                        AlfaPresentationDef newPresDef = new AlfaPresentationDef();
                         newPresDef.ReadXml(xmlReader);
 
                         newPresDef.Name = name;
@@ -341,7 +341,7 @@ namespace ZendeLin
                     }
                     else if (xmlReader.Name == "Button")
                     {
-                        TorlafenButton newButtonDef = new TorlafenButton();
+                        AlfaButton newButtonDef = new AlfaButton();
                         newButtonDef.ReadXml(xmlReader);
                         oldPresDef.Buttons.Add(newButtonDef);
 
@@ -360,9 +360,9 @@ namespace ZendeLin
                     {
                         // Items are matched by ClassName. A match is replaced at its position, and
                         // anything else is appended.
-                        TorlafenPresentationItemDef newItemDef = new TorlafenPresentationItemDef();
+                        AlfaPresentationItemDef newItemDef = new AlfaPresentationItemDef();
                         newItemDef.ReadXml(xmlReader);
-                        TorlafenPresentationItemDef oldItemDef = oldPresDef.Items.FindByName(newItemDef.ClassName);
+                        AlfaPresentationItemDef oldItemDef = oldPresDef.Items.FindByName(newItemDef.ClassName);
                         if (oldItemDef != null)
                         {
                             Int32 index = oldPresDef.Items.IndexOfObject(oldItemDef);
@@ -373,7 +373,7 @@ namespace ZendeLin
 
                         if (viewNode != null)
                         {
-                            TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+                            AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
                             SetChanges(viewDef);
                         }
                         else
@@ -386,15 +386,15 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         private void PasteInPresentationButton(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode)
+          AlfaExplNode aNode)
         {
             // Only top-level buttons accept a paste. Pasting onto a child button returns silently
             // without reading the XML.
-            TorlafenButton oldButtonDef = (TorlafenButton)aNode.Tag;
+            AlfaButton oldButtonDef = (AlfaButton)aNode.Tag;
             // z aNode mozna przez Tag wziac oldPresDef wprost
             if (oldButtonDef.Parent != null)
                 return;
@@ -404,12 +404,12 @@ namespace ZendeLin
                 if (xmlReader.NodeType == XmlNodeType.Element &&
                   xmlReader.Name == "Button")
                 {
-                    TorlafenButton newButtonDef = new TorlafenButton();
+                    AlfaButton newButtonDef = new AlfaButton();
                     newButtonDef.ReadXml(xmlReader);
                     // The pasted button becomes a child, so it may not bring child menu items of
                     // its own. This limits menus to two levels.
                     if (newButtonDef.MenuItems.Count > 0)
-                        throw new TorlafenSolutionException(
+                        throw new AlfaSolutionException(
                           Tr.Translate("More than two levels are not allowed.")
                         );
 
@@ -418,14 +418,14 @@ namespace ZendeLin
                     // The owner is either a presentation object or an object view. If neither is
                     // found, the loop reads on, and the paste error is thrown when no further
                     // Button element follows.
-                    TorlafenExplNode presObjNode = GetPresentationObjectNode(aNode);
+                    AlfaExplNode presObjNode = GetPresentationObjectNode(aNode);
                     if (presObjNode != null)
                     {
-                        TorlafenPresentationDef pres = (TorlafenPresentationDef)presObjNode.Tag;
-                        TorlafenExplNode viewNode = GetViewNode(aNode);
+                        AlfaPresentationDef pres = (AlfaPresentationDef)presObjNode.Tag;
+                        AlfaExplNode viewNode = GetViewNode(aNode);
                         if (viewNode != null)
                         {
-                            TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+                            AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
                             SetChanges(viewDef);
                         }
                         else
@@ -436,10 +436,10 @@ namespace ZendeLin
                         return;
                     }
 
-                    TorlafenExplNode objViewNode = GetObjectViewNode(aNode);
+                    AlfaExplNode objViewNode = GetObjectViewNode(aNode);
                     if (objViewNode != null)
                     {
-                        SetChanges((TorlafenObjectViewDef)objViewNode.Tag);
+                        SetChanges((AlfaObjectViewDef)objViewNode.Tag);
                         RescanObjectViewNode(objViewNode, newButtonDef);
                         PrepareTreeUpdate(objViewNode, newButtonDef);
                         return;
@@ -447,25 +447,25 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         private void PasteInXmlObject(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode)
+          AlfaExplNode aNode)
         {
             // This replaces the XML object under the node, keeping its name, Reference and audit
             // data. Only the name is captured before reading, because the Guid is not carried over
             // here.
-            TorlafenXmlObject oldPresDef = (TorlafenXmlObject)aNode.Tag;
+            AlfaXmlObject oldPresDef = (AlfaXmlObject)aNode.Tag;
 
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
 
             String name = oldPresDef.Name;
 
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element &&
-                  xmlReader.Name == "TorlafenXmlObject")
+                  xmlReader.Name == "AlfaXmlObject")
                 {
                     if (String.IsNullOrWhiteSpace(ev.Result))
                     {
@@ -473,7 +473,7 @@ namespace ZendeLin
                         return;
                     }
 
-                    TorlafenXmlObject newPresDef = new TorlafenXmlObject();
+                    AlfaXmlObject newPresDef = new AlfaXmlObject();
                     newPresDef.ReadXml(xmlReader);
                     newPresDef.Name = name;
                     newPresDef.Reference = oldPresDef.Reference;
@@ -493,24 +493,24 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
 
         private void PasteInEditViewRoot(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode)
+          AlfaExplNode aNode)
         {
             // Ctrl+V w gałęzi widoków patrząc od strony tej gałęzi
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element &&
-                  xmlReader.Name == "TorlafenView")
+                  xmlReader.Name == "AlfaView")
                 {
-                    TorlafenViewDef newViewDef = new TorlafenViewDef();
+                    AlfaViewDef newViewDef = new AlfaViewDef();
                     // Type is set before ReadXml and again after it. Whatever the pasted XML
                     // holds, the result is always an edit view.
-                    newViewDef.Type = TorlafenViewDef.Types.EditView;
+                    newViewDef.Type = AlfaViewDef.Types.EditView;
                     newViewDef.ReadXml(xmlReader);
                     // Control names are checked before the view is added, so a failing check
                     // leaves the model unchanged.
@@ -519,8 +519,8 @@ namespace ZendeLin
                     newViewDef.Name = vm.GetEditViewUniqueName(newViewDef.Name);
                     newViewDef.TechInfo.ChangeTechInfoAsCreated();
 
-                    newViewDef.Type = TorlafenViewDef.Types.EditView;
-                    newViewDef.Guid = TorlafenGuid.New();
+                    newViewDef.Type = AlfaViewDef.Types.EditView;
+                    newViewDef.Guid = AlfaGuid.New();
 
                     vm.EditViews.Add(newViewDef);
                     vm.EditViews.Sort();
@@ -532,27 +532,27 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         private void PasteInCustomEditorRoot(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode)
+          AlfaExplNode aNode)
         {
             // Ctrl+V w gałęzi widoków patrząc od strony tej gałęzi
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element &&
-                  xmlReader.Name == "TorlafenView")
+                  xmlReader.Name == "AlfaView")
                 {
-                    TorlafenViewDef newViewDef = new TorlafenViewDef();
+                    AlfaViewDef newViewDef = new AlfaViewDef();
                     newViewDef.ReadXml(xmlReader);
                     CheckViewControlNames(newViewDef);
-                    newViewDef.Type = TorlafenViewDef.Types.CustomEditor;
+                    newViewDef.Type = AlfaViewDef.Types.CustomEditor;
 
                     // Custom editors are matched by name and are not renamed. An existing editor
                     // with that name is overwritten only after confirmation.
-                    TorlafenViewDef validView = vm.CustomEditors.FindByName(newViewDef.Name);
+                    AlfaViewDef validView = vm.CustomEditors.FindByName(newViewDef.Name);
 
                     if (validView != null)
                     {
@@ -576,7 +576,7 @@ namespace ZendeLin
                     }
                     else
                     {
-                        newViewDef.Guid = TorlafenGuid.New();
+                        newViewDef.Guid = AlfaGuid.New();
 
                         vm.CustomEditors.Add(newViewDef);
                         vm.CustomEditors.Sort();
@@ -584,7 +584,7 @@ namespace ZendeLin
 
                     if (this.IsDesignLightMode)
                     {
-                        newViewDef.Accessibility = TorlafenAccessibility.AddDelete;
+                        newViewDef.Accessibility = AlfaAccessibility.AddDelete;
                         newViewDef.Visibility = Visibility.User;
                     }
 
@@ -595,20 +595,20 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         private void PasteInClassSettingsRoot(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode)
+          AlfaExplNode aNode)
         {
             // Ctrl+V w gałęzi widoków patrząc od strony tej gałęzi
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element &&
-                  xmlReader.Name == "TorlafenClassSettings")
+                  xmlReader.Name == "AlfaClassSettings")
                 {
-                    TorlafenClassSettings newCS = new TorlafenClassSettings();
+                    AlfaClassSettings newCS = new AlfaClassSettings();
                     newCS.ReadXml(xmlReader);
                     newCS.TechInfo.ChangeTechInfoAsCreated();
 
@@ -621,7 +621,7 @@ namespace ZendeLin
 
                     if (this.IsDesignLightMode)
                     {
-                        newCS.Accessibility = TorlafenAccessibility.AddDelete;
+                        newCS.Accessibility = AlfaAccessibility.AddDelete;
                         newCS.Visibility = Visibility.User;
                     }
 
@@ -632,20 +632,20 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         private void PasteInViewSchemeRoot(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode)
+          AlfaExplNode aNode)
         {
             // Ctrl+V w gałęzi widoków patrząc od strony tej gałęzi
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element &&
-                  xmlReader.Name == "TorlafenViewScheme")
+                  xmlReader.Name == "AlfaViewScheme")
                 {
-                    TorlafenViewScheme newDef = new TorlafenViewScheme();
+                    AlfaViewScheme newDef = new AlfaViewScheme();
                     newDef.ReadXml(xmlReader);
 
                     // View schemes get a unique name and "created" audit data, but keep whatever
@@ -658,7 +658,7 @@ namespace ZendeLin
 
                     if (this.IsDesignLightMode)
                     {
-                        newDef.Accessibility = TorlafenAccessibility.AddDelete;
+                        newDef.Accessibility = AlfaAccessibility.AddDelete;
                         newDef.Visibility = Visibility.User;
                     }
 
@@ -669,25 +669,25 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         private void PasteInStateMonitor(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode)
+          AlfaExplNode aNode)
         {
             // Ctrl+V w kontrolce StateMonitor
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
             // Replacing a monitor, or adding an item to it, runs directly on this node. The class
             // name and Guid are read before the loop because ReadXml would otherwise overwrite
             // them on the object being replaced.
-            TorlafenStateMonitorDef oldMonDef = (TorlafenStateMonitorDef)aNode.Tag;
+            AlfaStateMonitorDef oldMonDef = (AlfaStateMonitorDef)aNode.Tag;
             String name = oldMonDef.ClassName;
             String guid = oldMonDef.Guid;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenStateMonitor")
+                    if (xmlReader.Name == "AlfaStateMonitor")
                     {
                         if (String.IsNullOrWhiteSpace(ev.Result))
                         {
@@ -695,7 +695,7 @@ namespace ZendeLin
                             return;
                         }
 
-                        TorlafenStateMonitorDef newMonDef = new TorlafenStateMonitorDef();
+                        AlfaStateMonitorDef newMonDef = new AlfaStateMonitorDef();
                         newMonDef.ReadXml(xmlReader);
                         newMonDef.ClassName = name;
                         newMonDef.Guid = guid;
@@ -715,8 +715,8 @@ namespace ZendeLin
                     }
                     else if (xmlReader.Name == "MonitorItem")
                     {
-                        TorlafenStateMonitorItemDef newMonItemDef =
-                          new TorlafenStateMonitorItemDef();
+                        AlfaStateMonitorItemDef newMonItemDef =
+                          new AlfaStateMonitorItemDef();
                         newMonItemDef.ReadXml(xmlReader);
 
                         // Appends the first free numeric suffix, starting at 1, even when the
@@ -745,19 +745,19 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         private void PasteInStateMonitorItem(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode)
+          AlfaExplNode aNode)
         {
             // Ctrl+V w kontrolce MonitorItem
-            TorlafenViewManager vm = ModelSource.ViewManager;
+            AlfaViewManager vm = ModelSource.ViewManager;
             // The parent node's Tag is expected to be the owning monitor. A different parent type
             // makes this cast throw.
-            TorlafenStateMonitorItemDef oldMonItemDef = (TorlafenStateMonitorItemDef)aNode.Tag;
-            TorlafenExplNode parent = aNode.Parent as TorlafenExplNode;
-            TorlafenStateMonitorDef monDef = (TorlafenStateMonitorDef)parent.Tag;
+            AlfaStateMonitorItemDef oldMonItemDef = (AlfaStateMonitorItemDef)aNode.Tag;
+            AlfaExplNode parent = aNode.Parent as AlfaExplNode;
+            AlfaStateMonitorDef monDef = (AlfaStateMonitorDef)parent.Tag;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element &&
@@ -769,8 +769,8 @@ namespace ZendeLin
                         return;
                     }
 
-                    TorlafenStateMonitorItemDef newMonItemDef =
-                      new TorlafenStateMonitorItemDef();
+                    AlfaStateMonitorItemDef newMonItemDef =
+                      new AlfaStateMonitorItemDef();
                     newMonItemDef.ReadXml(xmlReader);
 
                     // The pasted item replaces the selected one at the same position. Its name is
@@ -787,29 +787,29 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         private void PasteInClassSettings(PresentationEvent ev, XmlReader xmlReader,
-          TorlafenExplNode aNode)
+          AlfaExplNode aNode)
         {
             // Ctrl+V na ustawieniach klas
 
-            TorlafenClassSettings oldCS = (TorlafenClassSettings)aNode.Tag;
+            AlfaClassSettings oldCS = (AlfaClassSettings)aNode.Tag;
 
             // These settings are overwritten in place by ReadXml, so every value that must survive
             // is saved first. The saved values are name, the default flag, access, visibility and
             // the audit object.
             String name = oldCS.Name;
             Boolean wasDefault = oldCS.IsDefault;
-            TorlafenAccessibility accessibility = oldCS.Accessibility;
+            AlfaAccessibility accessibility = oldCS.Accessibility;
             Visibility visibility = oldCS.Visibility;
             IxviDexInfo tech = oldCS.TechInfo;
 
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element &&
-                  xmlReader.Name == "TorlafenClassSettings")
+                  xmlReader.Name == "AlfaClassSettings")
                 {
                     if (String.IsNullOrWhiteSpace(ev.Result))
                     {
@@ -836,7 +836,7 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
     }
 }

@@ -1,16 +1,16 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System.Xml;
-using TorlafenCore.Caching;
-using TorlafenCore.Views;
-using TorlafenCore.TorlafenExpressions;
+using AlfaCore.Caching;
+using AlfaCore.Views;
+using AlfaCore.AlfaExpressions;
 using QuanoLix.QueryBuilding;
 using ZendeLin.ExpandWeb_Old;
 
 namespace ZendeLin
 {
-  public partial class TorlafenPMDesigner : ExpandDesignerBase_OLD
+  public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
   {
     #region View Scheme
 
@@ -19,9 +19,9 @@ namespace ZendeLin
     /// the clipboard XML. The call runs twice: first with an empty ev.Result, when it only sets the
     /// confirmation message and returns, then again once the user has answered.
     /// </summary>
-    private void PasteInViewScheme(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInViewScheme(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-      TorlafenViewScheme aDef = (TorlafenViewScheme)aNode.Tag;
+      AlfaViewScheme aDef = (AlfaViewScheme)aNode.Tag;
       string sName = aDef.Name;
       // The tech info is copied before ReadXml overwrites the definition, so the pasted XML cannot
       // take over the original creation data.
@@ -31,7 +31,7 @@ namespace ZendeLin
       {
         // Elements with any other name are skipped. If the reader reaches the end without a match,
         // the paste fails with pasteErrorMsg.
-        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "TorlafenViewScheme"))
+        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "AlfaViewScheme"))
         {
           // An empty or whitespace ev.Result means the user has not been asked yet. Nothing has
           // been changed at this point, so returning here leaves the model untouched.
@@ -50,7 +50,7 @@ namespace ZendeLin
           // visibility, whatever the XML says.
           if (IsDesignLightMode)
           {
-            aDef.Accessibility = TorlafenAccessibility.ReadOnly;
+            aDef.Accessibility = AlfaAccessibility.ReadOnly;
             aDef.Visibility = QuanoLix.Visibility.Regular;
           }
           SetChanges(aDef);
@@ -59,7 +59,7 @@ namespace ZendeLin
           return;
         }
       }
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     #endregion View Scheme
@@ -70,33 +70,33 @@ namespace ZendeLin
     /// On the style root a new GUI scheme is created and added with no confirmation. On an existing
     /// scheme node the content is replaced once the user has confirmed.
     /// </summary>
-    private void PasteInStyleObject(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInStyleObject(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-      TorlafenViewManager viewManager = ModelSource.ViewManager;
-      TorlafenGuiScheme guiScheme = null;
+      AlfaViewManager viewManager = ModelSource.ViewManager;
+      AlfaGuiScheme guiScheme = null;
       bool bRoot = (aNode == styleRoot);
       if (bRoot)
       {
         // The fresh name is taken before ReadXml and put back afterwards, so the name in the
         // clipboard XML is never used for a new scheme.
-        guiScheme = new TorlafenGuiScheme(TorlafenGuiScheme.GetNewName());
+        guiScheme = new AlfaGuiScheme(AlfaGuiScheme.GetNewName());
       }
       else
       {
-        guiScheme = (TorlafenGuiScheme)aNode.Tag;
+        guiScheme = (AlfaGuiScheme)aNode.Tag;
       }
       string sName = guiScheme.Name;
       // The Default flag, accessibility and visibility are saved so that replacing a scheme cannot
       // change which scheme is the default, or its access settings.
       bool bDefault = guiScheme.Default;
-      TorlafenAccessibility accessibility = guiScheme.Accessibility;
+      AlfaAccessibility accessibility = guiScheme.Accessibility;
       QuanoLix.Visibility visibility = guiScheme.Visibility;
       IxviDexInfo techInfo = new IxviDexInfo(guiScheme.TechInfo);
 
       bool bReplaced = false;
       while (xmlReader.Read())
       {
-        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "TorlafenGuiScheme"))
+        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "AlfaGuiScheme"))
         {
           // The question is only asked for an existing scheme. A paste onto the root adds a scheme
           // and replaces nothing.
@@ -118,7 +118,7 @@ namespace ZendeLin
           {
             if (IsDesignLightMode)
             {
-              guiScheme.Accessibility = TorlafenAccessibility.ReadOnly;
+              guiScheme.Accessibility = AlfaAccessibility.ReadOnly;
               guiScheme.Visibility = QuanoLix.Visibility.Regular;
             }
           }
@@ -155,7 +155,7 @@ namespace ZendeLin
       }
 
       if (!bReplaced)
-        throw new TorlafenSolutionException(pasteErrorMsg);
+        throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     #endregion Styles
@@ -166,15 +166,15 @@ namespace ZendeLin
     /// Adds the first TorlafenObjectView from the clipboard as a new view in the group given by
     /// aGroup. Nothing is replaced, so no confirmation is asked.
     /// </summary>
-    private void PasteInObjectViewRoot(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode, string aGroup)
+    private void PasteInObjectViewRoot(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode, string aGroup)
     {
-      TorlafenViewManager viewManager = ModelSource.ViewManager;
+      AlfaViewManager viewManager = ModelSource.ViewManager;
 
       while (xmlReader.Read())
       {
-        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "TorlafenObjectView"))
+        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "AlfaObjectView"))
         {
-          TorlafenObjectViewDef ov = new TorlafenObjectViewDef();
+          AlfaObjectViewDef ov = new AlfaObjectViewDef();
           ov.ReadXml(xmlReader);
           // The pasted name is made unique against the existing views. This lets the same copy be
           // pasted more than once.
@@ -192,7 +192,7 @@ namespace ZendeLin
           return;
         }
       }
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -200,10 +200,10 @@ namespace ZendeLin
     /// after confirmation. A workspace, view entry, cockpit or button is added as a child without
     /// asking.
     /// </summary>
-    private void PasteInObjectView(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInObjectView(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-      TorlafenViewManager viewManager = ModelSource.ViewManager;
-      TorlafenObjectViewDef objView = (TorlafenObjectViewDef)aNode.Tag;
+      AlfaViewManager viewManager = ModelSource.ViewManager;
+      AlfaObjectViewDef objView = (AlfaObjectViewDef)aNode.Tag;
       string sName = objView.Name;
       IxviDexInfo techInfo = new IxviDexInfo(objView.TechInfo);
 
@@ -212,7 +212,7 @@ namespace ZendeLin
         // An element with an unknown name is skipped, and scanning goes on to the next element.
         if (xmlReader.NodeType == XmlNodeType.Element)
         {
-          if (xmlReader.Name == "TorlafenObjectView")
+          if (xmlReader.Name == "AlfaObjectView")
           {
             if (string.IsNullOrWhiteSpace(ev.Result))
             {
@@ -226,7 +226,7 @@ namespace ZendeLin
             objView.TechInfo.ChangeTechInfo();
             if (IsDesignLightMode)
             {
-              objView.Accessibility = TorlafenAccessibility.ReadOnly;
+              objView.Accessibility = AlfaAccessibility.ReadOnly;
               objView.Visibility = QuanoLix.Visibility.Regular;
             }
             SetChanges(objView);
@@ -236,9 +236,9 @@ namespace ZendeLin
             aNode.IsExpanded = true;
             return;
           }
-          else if (xmlReader.Name == "TorlafenWorkSpace")
+          else if (xmlReader.Name == "AlfaWorkSpace")
           {
-            TorlafenWorkSpaceDef aWorkSpaceDef = new TorlafenWorkSpaceDef();
+            AlfaWorkSpaceDef aWorkSpaceDef = new AlfaWorkSpaceDef();
             aWorkSpaceDef.ReadXml(xmlReader);
             // A pasted workspace is added to the global list under a unique name. An entry
             // pointing to that name is then added to this view. The entry is created after the
@@ -248,8 +248,8 @@ namespace ZendeLin
             viewManager.WorkSpaces.Add(aWorkSpaceDef);
             SetChanges(aWorkSpaceDef);
 
-            TorlafenViewEntry anEntry = new TorlafenViewEntry();
-            anEntry.Type = TorlafenViewEntry.Types.ViewDef;
+            AlfaViewEntry anEntry = new AlfaViewEntry();
+            anEntry.Type = AlfaViewEntry.Types.ViewDef;
             anEntry.Name = aWorkSpaceDef.Name;
             objView.Entries.Add(anEntry);
             SetChanges(objView);
@@ -260,23 +260,23 @@ namespace ZendeLin
             aNode.IsExpanded = true;
             return;
           }
-          else if (xmlReader.Name == "TorlafenViewEntry")
+          else if (xmlReader.Name == "AlfaViewEntry")
           {
-            TorlafenViewEntry entry = new TorlafenViewEntry();
+            AlfaViewEntry entry = new AlfaViewEntry();
             entry.ReadXml(xmlReader);
 
             PasteViewEntry(ev, entry, aNode);
             return;
           }
-          else if (xmlReader.Name == "TorlafenObjectCockpit")
+          else if (xmlReader.Name == "AlfaObjectCockpit")
           {
-            TorlafenObjectCockpitDef cockpit = new TorlafenObjectCockpitDef();
+            AlfaObjectCockpitDef cockpit = new AlfaObjectCockpitDef();
             cockpit.ReadXml(xmlReader);
             // A cockpit can only be pasted onto a view of the same class. On a mismatch it throws
             // before anything is added.
             if (objView.ClassName != cockpit.ClassName)
             {
-              throw new TorlafenSolutionException(Tr.Translate("The cockpit and the object view are defined for different classes."));
+              throw new AlfaSolutionException(Tr.Translate("The cockpit and the object view are defined for different classes."));
             }
 
             // The cockpit name in the XML is discarded. The view generates its own unique cockpit
@@ -293,7 +293,7 @@ namespace ZendeLin
           }
           else if (xmlReader.Name == "Button")
           {
-            TorlafenButton button = new TorlafenButton();
+            AlfaButton button = new AlfaButton();
             button.ReadXml(xmlReader);
             objView.Buttons.Add(button);
             SetChanges(objView);
@@ -306,7 +306,7 @@ namespace ZendeLin
           }
         }
       }
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     #endregion Object View
@@ -317,10 +317,10 @@ namespace ZendeLin
     /// Replaces a cockpit after confirmation, or adds a secondary view to the graphic view linked
     /// to the selected node. The parent node is expected to hold the object view.
     /// </summary>
-    private void PasteInObjectCockpit(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInObjectCockpit(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-      TorlafenObjectCockpitDef cockpit = (TorlafenObjectCockpitDef)aNode.Tag;
-      TorlafenObjectViewDef objView = (TorlafenObjectViewDef)((TorlafenExplNode)aNode.Parent).Tag;
+      AlfaObjectCockpitDef cockpit = (AlfaObjectCockpitDef)aNode.Tag;
+      AlfaObjectViewDef objView = (AlfaObjectViewDef)((AlfaExplNode)aNode.Parent).Tag;
       string sName = cockpit.Name;
       IxviDexInfo techInfo = new IxviDexInfo(cockpit.TechInfo);
 
@@ -328,7 +328,7 @@ namespace ZendeLin
       {
         if (xmlReader.NodeType == XmlNodeType.Element)
         {
-          if (xmlReader.Name == "TorlafenObjectCockpit")
+          if (xmlReader.Name == "AlfaObjectCockpit")
           {
             if (string.IsNullOrWhiteSpace(ev.Result))
             {
@@ -349,7 +349,7 @@ namespace ZendeLin
           else if (xmlReader.Name == "SecondaryViewDef")
           {
             // The graphic view is looked up from the selected node, not from aNode.
-            TorlafenViewDef graphicView = GetGraphicView(this.SelectedNode);
+            AlfaViewDef graphicView = GetGraphicView(this.SelectedNode);
             SecondaryViewDef item = new SecondaryViewDef(graphicView);
             item.ReadXml(xmlReader);
             // The new secondary view is named from the cockpit name, made unique within the
@@ -365,7 +365,7 @@ namespace ZendeLin
           }
         }
       }
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     #endregion Object Cockpit
@@ -377,18 +377,18 @@ namespace ZendeLin
     /// changed depends on the parent: a cockpit under an object view, a wizard step under a wizard,
     /// or a wizard directly.
     /// </summary>
-    private void PasteInSecondaryView(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInSecondaryView(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
       SecondaryViewDef item = (SecondaryViewDef)aNode.Tag;
-      TorlafenExplNode pNode = (TorlafenExplNode)aNode.Parent;
-      if (pNode.Tag is TorlafenObjectCockpitDef)
+      AlfaExplNode pNode = (AlfaExplNode)aNode.Parent;
+      if (pNode.Tag is AlfaObjectCockpitDef)
       {
-        TorlafenObjectCockpitDef of = (TorlafenObjectCockpitDef)pNode.Tag;
+        AlfaObjectCockpitDef of = (AlfaObjectCockpitDef)pNode.Tag;
         // Under a cockpit, the grandparent node is expected to hold the object view that owns the
         // cockpit.
-        pNode = (TorlafenExplNode)aNode.Parent.Parent;
+        pNode = (AlfaExplNode)aNode.Parent.Parent;
 
-        TorlafenObjectViewDef objView = (TorlafenObjectViewDef)pNode.Tag;
+        AlfaObjectViewDef objView = (AlfaObjectViewDef)pNode.Tag;
         string name = item.Name;
 
         while (xmlReader.Read())
@@ -404,7 +404,7 @@ namespace ZendeLin
             return;
           }
 
-          TorlafenViewDef graphicView = GetGraphicView(this.SelectedNode);
+          AlfaViewDef graphicView = GetGraphicView(this.SelectedNode);
           item.ReadXml(xmlReader);
           item.Name = name;
           SetChanges(graphicView);
@@ -415,20 +415,20 @@ namespace ZendeLin
           return;
         }
       }
-      else if (pNode.Tag is TorlafenWizardStep || pNode.Tag is TorlafenWizardDef)
+      else if (pNode.Tag is AlfaWizardStep || pNode.Tag is AlfaWizardDef)
       {
-        TorlafenWizardStep step = null;
-        if (pNode.Tag is TorlafenWizardStep)
+        AlfaWizardStep step = null;
+        if (pNode.Tag is AlfaWizardStep)
         {
-          step = (TorlafenWizardStep)pNode.Tag;
+          step = (AlfaWizardStep)pNode.Tag;
           // Under a step, the grandparent node holds the wizard. When the parent is a wizard, step
           // stays null.
-          pNode = (TorlafenExplNode)aNode.Parent.Parent;
+          pNode = (AlfaExplNode)aNode.Parent.Parent;
         }
-        TorlafenWizardDef wizard = null;
-        if (pNode.Tag is TorlafenWizardDef)
+        AlfaWizardDef wizard = null;
+        if (pNode.Tag is AlfaWizardDef)
         {
-          wizard = (TorlafenWizardDef)pNode.Tag;
+          wizard = (AlfaWizardDef)pNode.Tag;
         }
         string name = item.Name;
 
@@ -458,7 +458,7 @@ namespace ZendeLin
       }
 
       // Also reached when the parent is of any other kind. In that case the reader is never read.
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     #endregion Secondary View
@@ -469,22 +469,22 @@ namespace ZendeLin
     /// Adds the first TorlafenTextTemplate from the clipboard as a new template in aGroup, with a
     /// unique name and tech info marked as created.
     /// </summary>
-    private void PasteInTextTemplateRoot(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode, string aGroup)
+    private void PasteInTextTemplateRoot(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode, string aGroup)
     {
-      TorlafenViewManager viewManager = ModelSource.ViewManager;
+      AlfaViewManager viewManager = ModelSource.ViewManager;
 
       while (xmlReader.Read())
       {
-        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "TorlafenTextTemplate"))
+        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "AlfaTextTemplate"))
         {
-          TorlafenTextTemplate ov = new TorlafenTextTemplate();
+          AlfaTextTemplate ov = new AlfaTextTemplate();
           ov.ReadXml(xmlReader);
           ov.Name = viewManager.GetTextTemplateUniqueName(ov.Name);
           ov.Group = aGroup;
           ov.TechInfo.ChangeTechInfoAsCreated(false);
           if (IsDesignLightMode)
           {
-            ov.Accessibility = TorlafenAccessibility.ReadOnly;
+            ov.Accessibility = AlfaAccessibility.ReadOnly;
             ov.Visibility = QuanoLix.Visibility.Regular;
           }
           viewManager.TextTemplates.Add(ov);
@@ -495,17 +495,17 @@ namespace ZendeLin
           return;
         }
       }
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
     /// A pasted template replaces this one after confirmation. A locale text or a query is added as
     /// a child without asking.
     /// </summary>
-    private void PasteInTextTemplate(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInTextTemplate(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-      TorlafenViewManager viewManager = ModelSource.ViewManager;
-      TorlafenTextTemplate textTemplate = (TorlafenTextTemplate)aNode.Tag;
+      AlfaViewManager viewManager = ModelSource.ViewManager;
+      AlfaTextTemplate textTemplate = (AlfaTextTemplate)aNode.Tag;
       string sName = textTemplate.Name;
       string sGroup = textTemplate.Group;
 
@@ -513,7 +513,7 @@ namespace ZendeLin
       {
         if (xmlReader.NodeType == XmlNodeType.Element)
         {
-          if (xmlReader.Name == "TorlafenTextTemplate")
+          if (xmlReader.Name == "AlfaTextTemplate")
           {
             if (string.IsNullOrWhiteSpace(ev.Result))
             {
@@ -523,13 +523,13 @@ namespace ZendeLin
 
             // The template is replaced by a new object, not read into the existing one. Name,
             // group, Reference and tech info are carried over from the old object.
-            TorlafenTextTemplate newTextTemplate = new TorlafenTextTemplate();
+            AlfaTextTemplate newTextTemplate = new AlfaTextTemplate();
             newTextTemplate.ReadXml(xmlReader);
             newTextTemplate.Name = sName;
             newTextTemplate.Group = sGroup;
             if (IsDesignLightMode)
             {
-              newTextTemplate.Accessibility = TorlafenAccessibility.ReadOnly;
+              newTextTemplate.Accessibility = AlfaAccessibility.ReadOnly;
               newTextTemplate.Visibility = QuanoLix.Visibility.Regular;
             }
             newTextTemplate.Reference = textTemplate.Reference;
@@ -548,9 +548,9 @@ namespace ZendeLin
             PrepareTreeUpdate(textTemplateRoot, newTextTemplate);
             return;
           }
-          else if (xmlReader.Name == "TorlafenLocaleTextTemplate")
+          else if (xmlReader.Name == "AlfaLocaleTextTemplate")
           {
-            TorlafenLocaleTextTemplate subTextTemplate = new TorlafenLocaleTextTemplate();
+            AlfaLocaleTextTemplate subTextTemplate = new AlfaLocaleTextTemplate();
             subTextTemplate.ReadXml(xmlReader);
             textTemplate.LocaleTexts.Add(subTextTemplate);
             SetChanges(textTemplate);
@@ -565,7 +565,7 @@ namespace ZendeLin
           {
             // The query is built with the template's IsHtml setting, and its name is made unique
             // within the template's queries.
-            TorlafenTextTemplateQuery query = new TorlafenTextTemplateQuery(textTemplate.IsHtml);
+            AlfaTextTemplateQuery query = new AlfaTextTemplateQuery(textTemplate.IsHtml);
             query.ReadXml(xmlReader);
             query.Name = textTemplate.Queries.GetUniqueName(query.Name);
             textTemplate.Queries.Add(query);
@@ -579,22 +579,22 @@ namespace ZendeLin
           }
         }
       }
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
     /// Replaces a locale text in place at its index, after confirmation. The parent node is
     /// expected to hold the owning text template.
     /// </summary>
-    private void PasteInLocaleTextTemplate(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInLocaleTextTemplate(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-      TorlafenLocaleTextTemplate subTextTemplate = (TorlafenLocaleTextTemplate)aNode.Tag;
-      TorlafenTextTemplate textTemplate = (TorlafenTextTemplate)((TorlafenExplNode)aNode.Parent).Tag;
+      AlfaLocaleTextTemplate subTextTemplate = (AlfaLocaleTextTemplate)aNode.Tag;
+      AlfaTextTemplate textTemplate = (AlfaTextTemplate)((AlfaExplNode)aNode.Parent).Tag;
       string name = subTextTemplate.Name;
 
       while (xmlReader.Read())
       {
-        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "TorlafenLocaleTextTemplate"))
+        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "AlfaLocaleTextTemplate"))
         {
           if (string.IsNullOrWhiteSpace(ev.Result))
           {
@@ -602,7 +602,7 @@ namespace ZendeLin
             return;
           }
 
-          TorlafenLocaleTextTemplate newSubTextTemplate = new TorlafenLocaleTextTemplate();
+          AlfaLocaleTextTemplate newSubTextTemplate = new AlfaLocaleTextTemplate();
           newSubTextTemplate.ReadXml(xmlReader);
 
           int ix = textTemplate.LocaleTexts.IndexOfObject(subTextTemplate);
@@ -618,17 +618,17 @@ namespace ZendeLin
           return;
         }
       }
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
     /// Replaces a query at the same index, keeping its name. The new query takes IsHtml from the
     /// parent template.
     /// </summary>
-    private void PasteInTextTemplateQuery(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInTextTemplateQuery(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-      TorlafenTextTemplateQuery query = (TorlafenTextTemplateQuery)aNode.Tag;
-      TorlafenTextTemplate textTemplate = (TorlafenTextTemplate)((TorlafenExplNode)aNode.Parent).Tag;
+      AlfaTextTemplateQuery query = (AlfaTextTemplateQuery)aNode.Tag;
+      AlfaTextTemplate textTemplate = (AlfaTextTemplate)((AlfaExplNode)aNode.Parent).Tag;
       string name = query.Name;
 
       while (xmlReader.Read())
@@ -641,7 +641,7 @@ namespace ZendeLin
             return;
           }
 
-          TorlafenTextTemplateQuery newQuery = new TorlafenTextTemplateQuery(textTemplate.IsHtml);
+          AlfaTextTemplateQuery newQuery = new AlfaTextTemplateQuery(textTemplate.IsHtml);
           newQuery.ReadXml(xmlReader);
           newQuery.Name = query.Name;
 
@@ -655,7 +655,7 @@ namespace ZendeLin
           return;
         }
       }
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     #endregion Text Template
@@ -666,24 +666,24 @@ namespace ZendeLin
     /// Adds the first pasted wizard under a unique name. It gets a fresh Guid so that it never
     /// shares an identity with the wizard it was copied from.
     /// </summary>
-    private void PasteInWizardRoot(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInWizardRoot(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-      TorlafenViewManager viewManager = ModelSource.ViewManager;
+      AlfaViewManager viewManager = ModelSource.ViewManager;
 
       while (xmlReader.Read())
       {
-        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "TorlafenWizard"))
+        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "AlfaWizard"))
         {
-          TorlafenWizardDef ov = new TorlafenWizardDef();
+          AlfaWizardDef ov = new AlfaWizardDef();
           ov.ReadXml(xmlReader);
           ov.Name = viewManager.GetWizardUniqueName(ov.Name);
           ov.TechInfo.ChangeTechInfoAsCreated(false);
           if (IsDesignLightMode)
           {
-            ov.Accessibility = TorlafenAccessibility.ReadOnly;
+            ov.Accessibility = AlfaAccessibility.ReadOnly;
             ov.Visibility = QuanoLix.Visibility.Regular;
           }
-          ov.Guid = TorlafenGuid.New();
+          ov.Guid = AlfaGuid.New();
           viewManager.Wizards.Add(ov);
           viewManager.Wizards.Sort();
           SetChanges(ov);
@@ -692,16 +692,16 @@ namespace ZendeLin
           return;
         }
       }
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
     /// A pasted wizard replaces this one after confirmation. A step or a secondary view is added
     /// without asking.
     /// </summary>
-    private void PasteInWizardDef(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInWizardDef(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-      TorlafenWizardDef wizard = (TorlafenWizardDef)aNode.Tag;
+      AlfaWizardDef wizard = (AlfaWizardDef)aNode.Tag;
       string name = wizard.Name;
       IxviDexInfo techInfo = new IxviDexInfo(wizard.TechInfo);
 
@@ -709,7 +709,7 @@ namespace ZendeLin
       {
         if (xmlReader.NodeType == XmlNodeType.Element)
         {
-          if (xmlReader.Name == "TorlafenWizard")
+          if (xmlReader.Name == "AlfaWizard")
           {
             if (string.IsNullOrWhiteSpace(ev.Result))
             {
@@ -723,7 +723,7 @@ namespace ZendeLin
             wizard.TechInfo.ChangeTechInfo();
             if (IsDesignLightMode)
             {
-              wizard.Accessibility = TorlafenAccessibility.ReadOnly;
+              wizard.Accessibility = AlfaAccessibility.ReadOnly;
               wizard.Visibility = QuanoLix.Visibility.Regular;
             }
             SetChanges(wizard);
@@ -746,9 +746,9 @@ namespace ZendeLin
             }
             return;
           }
-          else if (xmlReader.Name == "TorlafenWizardStep")
+          else if (xmlReader.Name == "AlfaWizardStep")
           {
-            TorlafenWizardStep step = new TorlafenWizardStep();
+            AlfaWizardStep step = new AlfaWizardStep();
             step.ReadXml(xmlReader);
             // A new step name is generated only when the pasted name already exists in this
             // wizard.
@@ -775,7 +775,7 @@ namespace ZendeLin
           }
         }
       }
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
@@ -783,16 +783,16 @@ namespace ZendeLin
     /// preconditions, and a secondary view is added to the step. The wizard node is found by
     /// GetWizardNode.
     /// </summary>
-    private void PasteInWizardStepDef(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInWizardStepDef(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-      TorlafenWizardStep step = (TorlafenWizardStep)aNode.Tag;
-      TorlafenExplNode nd = GetWizardNode(aNode);
-      TorlafenWizardDef wizard = (TorlafenWizardDef)nd.Tag;
+      AlfaWizardStep step = (AlfaWizardStep)aNode.Tag;
+      AlfaExplNode nd = GetWizardNode(aNode);
+      AlfaWizardDef wizard = (AlfaWizardDef)nd.Tag;
       while (xmlReader.Read())
       {
         if (xmlReader.NodeType == XmlNodeType.Element)
         {
-          if (xmlReader.Name == "TorlafenWizardStep")
+          if (xmlReader.Name == "AlfaWizardStep")
           {
             if (string.IsNullOrWhiteSpace(ev.Result))
             {
@@ -810,9 +810,9 @@ namespace ZendeLin
             PrepareTreeUpdate(nd, step);
             return;
           }
-          else if (xmlReader.Name == "TorlafenWizardCondition")
+          else if (xmlReader.Name == "AlfaWizardCondition")
           {
-            TorlafenWizardCondition item = new TorlafenWizardCondition();
+            AlfaWizardCondition item = new AlfaWizardCondition();
             item.ReadXml(xmlReader);
             step.PreConditions.Add(item);
             SetChanges(wizard);
@@ -835,21 +835,21 @@ namespace ZendeLin
           }
         }
       }
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     /// <summary>
     /// Replaces a wizard check in place after confirmation. The check keeps no earlier value, so
     /// its name comes from the XML.
     /// </summary>
-    private void PasteInWizardCheck(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+    private void PasteInWizardCheck(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
     {
-      TorlafenWizardCheck item = (TorlafenWizardCheck)aNode.Tag;
-      TorlafenExplNode nd = GetWizardNode(aNode);
-      TorlafenWizardDef wizard = (TorlafenWizardDef)nd.Tag;
+      AlfaWizardCheck item = (AlfaWizardCheck)aNode.Tag;
+      AlfaExplNode nd = GetWizardNode(aNode);
+      AlfaWizardDef wizard = (AlfaWizardDef)nd.Tag;
       while (xmlReader.Read())
       {
-        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "TorlafenWizardCheck"))
+        if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "AlfaWizardCheck"))
         {
           if (string.IsNullOrWhiteSpace(ev.Result))
           {
@@ -864,7 +864,7 @@ namespace ZendeLin
           return;
         }
       }
-      throw new TorlafenSolutionException(pasteErrorMsg);
+      throw new AlfaSolutionException(pasteErrorMsg);
     }
 
     #endregion Wizard

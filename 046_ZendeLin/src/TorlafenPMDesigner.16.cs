@@ -6,7 +6,7 @@ using System.Reflection;
 
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using MibeNor;
 
@@ -18,23 +18,23 @@ using System.Xml.Serialization;
 
 namespace ZendeLin
 {
-    public partial class TorlafenPMDesigner : ExpandDesignerBase_OLD
+    public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
     {
         // ==========================
         #region --- Wizard ---
 
-        private void PasteInWizardCondition(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInWizardCondition(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             // Replaces the selected wizard condition with the first TorlafenWizardCondition
             // element in the clipboard XML. The change is flagged on the owning wizard definition,
             // not on the condition itself.
-            var definition = (TorlafenWizardCondition)aNode.Tag;
+            var definition = (AlfaWizardCondition)aNode.Tag;
             var nodeWizard = GetWizardNode(aNode);
-            var wizardDef = (TorlafenWizardDef)nodeWizard.Tag;
+            var wizardDef = (AlfaWizardDef)nodeWizard.Tag;
 
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardCondition")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardCondition")
                 {
                     // The first call arrives with no result and only asks the user to confirm. The
                     // paste happens on a second call that carries the answer in ev.Result. Any
@@ -57,23 +57,23 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
-        private void PasteInWizardAction(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInWizardAction(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             // Replaces the selected wizard action with the pasted one while keeping its place in
             // the wizard. EventType and Name are captured before ReadXml overwrites them, so the
             // action stays in the same event list under the same name.
-            var definition = (TorlafenWizardAction)aNode.Tag;
+            var definition = (AlfaWizardAction)aNode.Tag;
             var eventType = definition.EventType;
             var actionName = definition.Name;
             var nodeWizard = GetWizardNode(aNode);
-            var wizardDef = (TorlafenWizardDef)nodeWizard.Tag;
+            var wizardDef = (AlfaWizardDef)nodeWizard.Tag;
 
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardAction")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardAction")
                 {
                     if (string.IsNullOrWhiteSpace(ev.Result))
                     {
@@ -100,28 +100,28 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
-        private void PasteInWizardStepActions(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInWizardStepActions(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             var nodeWizard = GetWizardNode(aNode);
-            var wizardDef = (TorlafenWizardDef)nodeWizard.Tag;
-            var wizardStep = (TorlafenWizardStep)((TorlafenExplNode)aNode.Parent).Tag;
-            var actionArray = (TorlafenWizardActionArray)aNode.Tag;
+            var wizardDef = (AlfaWizardDef)nodeWizard.Tag;
+            var wizardStep = (AlfaWizardStep)((AlfaExplNode)aNode.Parent).Tag;
+            var actionArray = (AlfaWizardActionArray)aNode.Tag;
 
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardAction")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardAction")
                 {
-                    var definition = new TorlafenWizardAction();
+                    var definition = new AlfaWizardAction();
                     definition.ReadXml(xmlReader);
                     // A list holds actions of one event type only, so a mismatched action is
                     // dropped rather than retyped.
                     if (definition.EventType != actionArray.EventType)
                         continue;
 
-                    ((List<TorlafenWizardAction>)actionArray).Add(definition);
+                    ((List<AlfaWizardAction>)actionArray).Add(definition);
 
                     SetChanges(wizardDef);
                     CreateWizardActionNode(aNode, definition, null);
@@ -130,28 +130,28 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
         /// Appends the first pasted condition to the step's pre-condition list without asking,
         /// because nothing existing is replaced.
         /// </summary>
-        private void PasteInWizardStepPreConditions(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInWizardStepPreConditions(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             var nodeWizard = GetWizardNode(aNode);
-            var wizardDef = (TorlafenWizardDef)nodeWizard.Tag;
-            var wizardStep = (TorlafenWizardStep)((TorlafenExplNode)aNode.Parent).Tag;
-            var conditionArray = (TorlafenWizardConditionArray)aNode.Tag;
+            var wizardDef = (AlfaWizardDef)nodeWizard.Tag;
+            var wizardStep = (AlfaWizardStep)((AlfaExplNode)aNode.Parent).Tag;
+            var conditionArray = (AlfaWizardConditionArray)aNode.Tag;
 
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardCondition")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardCondition")
                 {
-                    var definition = new TorlafenWizardCondition();
+                    var definition = new AlfaWizardCondition();
                     definition.ReadXml(xmlReader);
 
-                    ((List<TorlafenWizardCondition>)conditionArray).Add(definition);
+                    ((List<AlfaWizardCondition>)conditionArray).Add(definition);
 
                     SetChanges(wizardDef);
                     CreateWizardConditionNode(aNode, definition, null);
@@ -160,25 +160,25 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
         /// Post-conditions are stored as checks. The new check is added to the step's CheckEntries
         /// and a node is created under the selected node.
         /// </summary>
-        private void PasteInWizardStepPostConditions(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInWizardStepPostConditions(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             var nodeWizard = GetWizardNode(aNode);
-            var wizardDef = (TorlafenWizardDef)nodeWizard.Tag;
-            var wizardStep = (TorlafenWizardStep)((TorlafenExplNode)aNode.Parent).Tag;
-            var conditionArray = (TorlafenWizardCheckArray)aNode.Tag;
+            var wizardDef = (AlfaWizardDef)nodeWizard.Tag;
+            var wizardStep = (AlfaWizardStep)((AlfaExplNode)aNode.Parent).Tag;
+            var conditionArray = (AlfaWizardCheckArray)aNode.Tag;
 
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardCheck")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardCheck")
                 {
-                    var definition = new TorlafenWizardCheck();
+                    var definition = new AlfaWizardCheck();
                     definition.ReadXml(xmlReader);
                     wizardStep.CheckEntries.Add(definition);
 
@@ -189,7 +189,7 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         #endregion
@@ -197,19 +197,19 @@ namespace ZendeLin
         // ==========================
         #region --- Selector ---
 
-        private void PasteInSelectorRoot(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInSelectorRoot(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             var vm = ModelSource.ViewManager;
 
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenSelectorDef")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaSelectorDef")
                 {
-                    var definition = new TorlafenSelectorDef();
+                    var definition = new AlfaSelectorDef();
                     definition.ReadXml(xmlReader);
 
                     definition.Name = vm.GetSelectorUniqueName(definition.Name);
-                    definition.Guid = TorlafenGuid.New();
+                    definition.Guid = AlfaGuid.New();
                     definition.TechInfo.ChangeTechInfoAsCreated(false);
                     definition.RenameView();
                     vm.Selectors.Add(definition);
@@ -222,7 +222,7 @@ namespace ZendeLin
                     // kind of item.
                     if (IsDesignLightMode)
                     {
-                        definition.Accessibility = TorlafenAccessibility.ShowAll;
+                        definition.Accessibility = AlfaAccessibility.ShowAll;
                         definition.Visibility = Visibility.Visible;
                     }
 
@@ -233,7 +233,7 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -241,9 +241,9 @@ namespace ZendeLin
         /// replaces the selector after asking for confirmation, or a TorlafenSelectorClassEntry,
         /// which is appended without asking.
         /// </summary>
-        private void PasteInSelectorDef(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInSelectorDef(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            var definition = (TorlafenSelectorDef)aNode.Tag;
+            var definition = (AlfaSelectorDef)aNode.Tag;
             var name = definition.Name;
             // The tech info is copied before ReadXml so the original creation data survives the
             // overwrite. ChangeTechInfo then marks it as modified, not created.
@@ -253,7 +253,7 @@ namespace ZendeLin
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenSelectorDef")
+                    if (xmlReader.Name == "AlfaSelectorDef")
                     {
                         if (string.IsNullOrWhiteSpace(ev.Result))
                         {
@@ -270,7 +270,7 @@ namespace ZendeLin
 
                         if (IsDesignLightMode)
                         {
-                            definition.Accessibility = TorlafenAccessibility.ShowAll;
+                            definition.Accessibility = AlfaAccessibility.ShowAll;
                             definition.Visibility = Visibility.Visible;
                         }
 
@@ -281,16 +281,16 @@ namespace ZendeLin
                         return;
                     }
 
-                    if (xmlReader.Name == "TorlafenSelectorClassEntry")
+                    if (xmlReader.Name == "AlfaSelectorClassEntry")
                     {
-                        var definitionClassEntry = new TorlafenSelectorClassEntry();
+                        var definitionClassEntry = new AlfaSelectorClassEntry();
                         definitionClassEntry.ReadXml(xmlReader);
 
                         // Duplicate detection depends on the equality defined by
                         // TorlafenSelectorClassEntry. The sibling method checks by class name
                         // instead.
                         if (definition.ClassEntries.Contains(definitionClassEntry))
-                            throw new TorlafenSolutionException(string.Format(Tr.Translate("Selector already contains entry for class {0}"), definitionClassEntry.ClassName));
+                            throw new AlfaSolutionException(string.Format(Tr.Translate("Selector already contains entry for class {0}"), definitionClassEntry.ClassName));
 
                         definition.RenameView(definitionClassEntry);
                         definition.ClassEntries.Add(definitionClassEntry);
@@ -303,29 +303,29 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
         /// Replaces one class entry of a selector. The duplicate check ignores the entry being
         /// replaced, so pasting an entry for the same class is allowed.
         /// </summary>
-        private void PasteInSelectorClassEntry(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInSelectorClassEntry(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            var definition = (TorlafenSelectorDef)((TorlafenExplNode)aNode.Parent).Tag;
-            var classEntry = (TorlafenSelectorClassEntry)aNode.Tag;
+            var definition = (AlfaSelectorDef)((AlfaExplNode)aNode.Parent).Tag;
+            var classEntry = (AlfaSelectorClassEntry)aNode.Tag;
             var viewName = definition.Name;
 
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenSelectorClassEntry")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaSelectorClassEntry")
                 {
-                    var definitionClassEntry = new TorlafenSelectorClassEntry();
+                    var definitionClassEntry = new AlfaSelectorClassEntry();
                     definitionClassEntry.ReadXml(xmlReader);
 
-                    TorlafenSelectorClassEntry foundClassEntry = definition.ClassEntries.FindByClassName(definitionClassEntry.ClassName);
+                    AlfaSelectorClassEntry foundClassEntry = definition.ClassEntries.FindByClassName(definitionClassEntry.ClassName);
                     if (foundClassEntry != null && foundClassEntry != classEntry)
-                        throw new TorlafenSolutionException(string.Format(Tr.Translate("Selector already contains entry for class {0}"), definitionClassEntry.ClassName));
+                        throw new AlfaSolutionException(string.Format(Tr.Translate("Selector already contains entry for class {0}"), definitionClassEntry.ClassName));
 
                     // Duplicate-class validation comes before the confirmation prompt, so the user
                     // is never asked about a paste that would fail.
@@ -353,7 +353,7 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         #endregion
@@ -361,7 +361,7 @@ namespace ZendeLin
         // ==========================
         #region --- VisualizationItem ---
 
-        private void PasteInVisualizationItemRoot(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode, string aGroup)
+        private void PasteInVisualizationItemRoot(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode, string aGroup)
         {
             var vm = ModelSource.ViewManager;
             var isDone = false;
@@ -384,7 +384,7 @@ namespace ZendeLin
 
                     if (IsDesignLightMode)
                     {
-                        definition.Accessibility = TorlafenAccessibility.ShowAll;
+                        definition.Accessibility = AlfaAccessibility.ShowAll;
                         definition.Visibility = Visibility.Visible;
                     }
 
@@ -397,7 +397,7 @@ namespace ZendeLin
 
             if (!isDone)
             {
-                throw new TorlafenSolutionException(pasteErrorMsg);
+                throw new AlfaSolutionException(pasteErrorMsg);
             }
         }
 
@@ -405,7 +405,7 @@ namespace ZendeLin
         /// Replaces the selected visualization item after confirmation. The existing name and the
         /// original tech info are kept.
         /// </summary>
-        private void PasteInVisualizationItem(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInVisualizationItem(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             var definition = (VisualizationItem)aNode.Tag;
             var name = definition.Name;
@@ -428,7 +428,7 @@ namespace ZendeLin
 
                     if (IsDesignLightMode)
                     {
-                        definition.Accessibility = TorlafenAccessibility.ShowAll;
+                        definition.Accessibility = AlfaAccessibility.ShowAll;
                         definition.Visibility = Visibility.Visible;
                     }
 
@@ -439,7 +439,7 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         #endregion
@@ -451,10 +451,10 @@ namespace ZendeLin
         /// Replaces a condition without asking for confirmation, keeping its name and tech info,
         /// and then refreshes the property grid instead of the tree.
         /// </summary>
-        private void PasteInCondition(XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInCondition(XmlReader xmlReader, AlfaExplNode aNode)
         {
             var vm = ms.ViewManager;
-            var definition = (TorlafenConditionDef)aNode.Tag;
+            var definition = (AlfaConditionDef)aNode.Tag;
             var name = definition.Name;
             var techInfo = new IxviDexInfo(definition.TechInfo);
 
@@ -470,7 +470,7 @@ namespace ZendeLin
 
                     if (IsDesignLightMode)
                     {
-                        definition.Accessibility = TorlafenAccessibility.ShowAll;
+                        definition.Accessibility = AlfaAccessibility.ShowAll;
                         definition.Visibility = Visibility.Visible;
                     }
 
@@ -480,7 +480,7 @@ namespace ZendeLin
                 }
             }
 
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -496,12 +496,12 @@ namespace ZendeLin
             {
                 if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "Condition")
                 {
-                    var definition = new TorlafenConditionDef();
+                    var definition = new AlfaConditionDef();
                     definition.ReadXml(xmlReader);
 
                     if (IsDesignLightMode)
                     {
-                        definition.Accessibility = TorlafenAccessibility.ShowAll;
+                        definition.Accessibility = AlfaAccessibility.ShowAll;
                         definition.Visibility = Visibility.Visible;
                     }
 
@@ -516,7 +516,7 @@ namespace ZendeLin
 
             if (!isDone)
             {
-                throw new TorlafenSolutionException(pasteErrorMsg);
+                throw new AlfaSolutionException(pasteErrorMsg);
             }
         }
 
@@ -540,16 +540,16 @@ namespace ZendeLin
                 var vm = ModelSource.ViewManager;
                 var aNode = SelectedNode;
 
-                var definition = new TorlafenSelectorDef();
+                var definition = new AlfaSelectorDef();
                 definition.Name = vm.GetSelectorUniqueName("Selector_");
-                definition.Guid = TorlafenGuid.New();
+                definition.Guid = AlfaGuid.New();
                 vm.Selectors.Add(definition);
 
                 SetChanges(definition);
 
                 if (IsDesignLightMode)
                 {
-                    definition.Accessibility = TorlafenAccessibility.ShowAll;
+                    definition.Accessibility = AlfaAccessibility.ShowAll;
                     definition.Visibility = Visibility.Visible;
                 }
 
@@ -573,42 +573,42 @@ namespace ZendeLin
             var aNode = SelectedNode;
 			try
 			{
-				var definition = aNode.Tag as TorlafenSelectorDef;
+				var definition = aNode.Tag as AlfaSelectorDef;
 				var vm = ModelSource.ViewManager;
 				var classEntryName = ModelSource.Context.GetStrValue(tmpInstance, "String");
 
 				if (string.IsNullOrWhiteSpace(classEntryName))
 					return;
 
-				var classEntry = new TorlafenSelectorClassEntry(classEntryName);
+				var classEntry = new AlfaSelectorClassEntry(classEntryName);
 				classEntry.SelectableClasses.Add(classEntryName);
 
                 definition.ClassEntries.Add(classEntry);
                 SetChanges(definition);
 
-                classEntry.ViewDef = new TorlafenViewDef();
-                classEntry.ViewDef.Accessibility = TorlafenAccessibility.ShowAll;
+                classEntry.ViewDef = new AlfaViewDef();
+                classEntry.ViewDef.Accessibility = AlfaAccessibility.ShowAll;
                 classEntry.ViewDef.Visibility = Visibility.Visible;
-                classEntry.ViewDef.Type = TorlafenViewDef.Types.Normal;
-                classEntry.ViewDef.DesignType = TorlafenViewDef.DesignTypes.Code;
+                classEntry.ViewDef.Type = AlfaViewDef.Types.Normal;
+                classEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.Code;
                 // View names are Guids, so each new class entry's view has a unique name.
-                classEntry.ViewDef.Name = TorlafenGuid.New();
+                classEntry.ViewDef.Name = AlfaGuid.New();
                 classEntry.ViewDef.OwnerTag = definition;
                 classEntry.ViewDef.SaveContext = true;
                 classEntry.ViewDef.AssemblyName = "PelleTro";
                 classEntry.ViewDef.AssemblyClass = "PelleTroSolution.CustomSelector_ViewHandler";
-                classEntry.ViewDef.Methods.Add(new TorlafenMethod("OnEnterView", "OnEnterView"));
+                classEntry.ViewDef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
 
                 // For non-developers the view is forced visible again. Since these values were
                 // already set just above, this has no extra effect here.
                 if (!ms.ExpandManager.IsDeveloper)
                 {
-                    classEntry.ViewDef.Accessibility = TorlafenAccessibility.ShowAll;
+                    classEntry.ViewDef.Accessibility = AlfaAccessibility.ShowAll;
                     classEntry.ViewDef.Visibility = Visibility.Visible;
                 }
 
                 //panel
-                var actionBar = new TorlafenControlDef();
+                var actionBar = new AlfaControlDef();
                 actionBar.Name = "Panel1";
                 actionBar.Type = "Panel";
                 actionBar.TabIndex = 0;
@@ -619,7 +619,7 @@ namespace ZendeLin
                 classEntry.ViewDef.Controls.Add(actionBar);
 
                 //text
-                var cntrl1 = new TorlafenControlDef();
+                var cntrl1 = new AlfaControlDef();
                 cntrl1.Name = "@aName";
                 cntrl1.Type = "Edit";
                 cntrl1.TabIndex = 0;
@@ -629,11 +629,11 @@ namespace ZendeLin
                 cntrl1.Width = 200;
                 cntrl1.Left = 0;
                 cntrl1.Top = 18;
-                cntrl1.ValueType = TorlafenValueType.String;
+                cntrl1.ValueType = AlfaValueType.String;
                 actionBar.Controls.Add(cntrl1);
 
                 //button
-                var cntrl2 = new TorlafenControlDef();
+                var cntrl2 = new AlfaControlDef();
                 cntrl2.Name = "btnSubmit";
                 cntrl2.Type = "Button";
                 cntrl2.Submit = true;
@@ -649,7 +649,7 @@ namespace ZendeLin
                 actionBar.Controls.Add(cntrl2);
 
                 //dataset
-                var cntrl3 = new TorlafenControlDef();
+                var cntrl3 = new AlfaControlDef();
                 cntrl3.Name = "dsSimple1";
                 cntrl3.Type = "Presentation";
                 cntrl3.SubType = "DataSet";
@@ -658,9 +658,9 @@ namespace ZendeLin
                 // The dataset reloads when the submit button posts, which ties the button to the
                 // search results.
                 cntrl3.RefreshOnSubmit = true;
-                cntrl3.Methods.Add(new TorlafenMethod("OnGetCustomSqlDataSet", "OnGetPresentationData"));
-                cntrl3.Methods.Add(new TorlafenMethod("OnBeforeNavigate", "OnBeforeNavigate"));
-                cntrl3.Methods.Add(new TorlafenMethod("OnExecuteAction", "OnExecuteAction"));
+                cntrl3.Methods.Add(new AlfaMethod("OnGetCustomSqlDataSet", "OnGetPresentationData"));
+                cntrl3.Methods.Add(new AlfaMethod("OnBeforeNavigate", "OnBeforeNavigate"));
+                cntrl3.Methods.Add(new AlfaMethod("OnExecuteAction", "OnExecuteAction"));
                 cntrl3.XmlDef = "<DataSetDef Query=\"\" />";
                 classEntry.ViewDef.Controls.Add(cntrl3);
 
@@ -691,7 +691,7 @@ namespace ZendeLin
                 var vm = ModelSource.ViewManager;
                 var aNode = SelectedNode;
             
-                var definition = new TorlafenXmlObject((TorlafenXmlObject)SelectedNode.Tag);
+                var definition = new AlfaXmlObject((AlfaXmlObject)SelectedNode.Tag);
 
                 definition.Name = vm.GetXmlObjectUniqueName(definition.Name);
 
@@ -699,7 +699,7 @@ namespace ZendeLin
 
                 if (IsDesignLightMode)
                 {
-                    definition.Accessibility = TorlafenAccessibility.ShowAll;
+                    definition.Accessibility = AlfaAccessibility.ShowAll;
                     definition.Visibility = Visibility.Visible;
                 }
 
@@ -731,11 +731,11 @@ namespace ZendeLin
             {
                 var vm = ModelSource.ViewManager;
                 var aNode = SelectedNode;
-                var definition = new TorlafenXmlObject();
+                var definition = new AlfaXmlObject();
 
                 if (IsDesignLightMode)
                 {
-                    definition.Accessibility = TorlafenAccessibility.ShowAll;
+                    definition.Accessibility = AlfaAccessibility.ShowAll;
                     definition.Visibility = Visibility.Visible;
                 }
 
@@ -744,7 +744,7 @@ namespace ZendeLin
                 {
                     definition.Group = SelectedNode.Text;
                 }
-                else if (SelectedNode.Tag is TorlafenSolutionManagerDef)
+                else if (SelectedNode.Tag is AlfaSolutionManagerDef)
                 {
                     definition.Group = "SolutionManagers";
 
@@ -752,9 +752,9 @@ namespace ZendeLin
                     // still created with the fallback name and an empty XmlDef.
                     try
                     {
-                        var smd = ((TorlafenSolutionManagerDef)SelectedNode.Tag);
+                        var smd = ((AlfaSolutionManagerDef)SelectedNode.Tag);
 
-                        var codeHandler = new TorlafenScriptCodeHandler();
+                        var codeHandler = new AlfaScriptCodeHandler();
                         codeHandler.AssemblyName = smd.AssemblyName;
                         codeHandler.AssemblyClass = smd.AssemblyClass;
                         codeHandler.LoadMethods(null);
@@ -814,7 +814,7 @@ namespace ZendeLin
             {
                 var vm = ModelSource.ViewManager;
                 var aNode = SelectedNode;
-                var definition = aNode.Tag as TorlafenXmlObject;
+                var definition = aNode.Tag as AlfaXmlObject;
 
                 if (definition == null)
                     return;

@@ -1,12 +1,12 @@
 using System.Collections;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin.ExpandWeb_Old;
 using PrideRen;
 
 namespace ZendeLin
 {
-    public partial class TorlafenPMDesigner : ExpandDesignerBase_OLD
+    public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
     {
         /// <summary>
         /// Rebuilds the whole navigation tree from scratch: a new root replaces the old one, so
@@ -16,8 +16,8 @@ namespace ZendeLin
         private void RescanTree()
         {
             var v = this.ms.ViewManager;
-            this.explorer.rootNode = new TorlafenExplNode();
-            this.root = this.explorer.rootNode.CreateNode(Tr.Translate("Application Environment")) as TorlafenExplNode;
+            this.explorer.rootNode = new AlfaExplNode();
+            this.root = this.explorer.rootNode.CreateNode(Tr.Translate("Application Environment")) as AlfaExplNode;
             this.root.Tag = v.AppEnv;
             this.root.Picture = GROUP;
             this.root.IsExpanded = true;
@@ -31,28 +31,28 @@ namespace ZendeLin
             // applRoot would be null there.
             if (!IsDesignLightMode)
             {
-                this.applRoot = this.root.CreateNode(Tr.Translate("Applications")) as TorlafenExplNode;
+                this.applRoot = this.root.CreateNode(Tr.Translate("Applications")) as AlfaExplNode;
                 this.applRoot.Tag = "Applications";
                 this.applRoot.Picture = GROUP;
                 this.applRoot.HasMenu = true;
             }
 
-            this.editViewRoot = this.root.CreateNode(Tr.Translate("Editors")) as TorlafenExplNode;
+            this.editViewRoot = this.root.CreateNode(Tr.Translate("Editors")) as AlfaExplNode;
             this.editViewRoot.Tag = "Editors";
             this.editViewRoot.Picture = GROUP;
             this.editViewRoot.HasMenu = true;
 
-            this.customEditorRoot = this.root.CreateNode(Tr.Translate("Custom Editors")) as TorlafenExplNode;
+            this.customEditorRoot = this.root.CreateNode(Tr.Translate("Custom Editors")) as AlfaExplNode;
             this.customEditorRoot.Tag = "CustomEditors";
             this.customEditorRoot.Picture = GROUP;
             this.customEditorRoot.HasMenu = true;
 
-            this.classSettingsRoot = this.root.CreateNode(Tr.Translate("Class Settings")) as TorlafenExplNode;
+            this.classSettingsRoot = this.root.CreateNode(Tr.Translate("Class Settings")) as AlfaExplNode;
             this.classSettingsRoot.Tag = "ClassSettings";
             this.classSettingsRoot.Picture = GROUP;
             this.classSettingsRoot.HasMenu = true;
 
-            this.viewSchemeRoot = this.root.CreateNode(Tr.Translate("View Schemes")) as TorlafenExplNode;
+            this.viewSchemeRoot = this.root.CreateNode(Tr.Translate("View Schemes")) as AlfaExplNode;
             this.viewSchemeRoot.Tag = "ViewSchemes";
             this.viewSchemeRoot.Picture = GROUP;
             this.viewSchemeRoot.HasMenu = true;
@@ -61,63 +61,63 @@ namespace ZendeLin
             // CreatePresentationTree is likewise only called in design mode.
             if (IsDesignMode)
             {
-                this.presentationRoot = this.root.CreateNode(Tr.Translate("Presentation Objects")) as TorlafenExplNode;
+                this.presentationRoot = this.root.CreateNode(Tr.Translate("Presentation Objects")) as AlfaExplNode;
                 this.presentationRoot.Tag = "PresentationObjects";
                 this.presentationRoot.Picture = GROUP;
                 this.presentationRoot.HasMenu = true;
             }
 
-            this.objectViewRoot = this.root.CreateNode(Tr.Translate("Object Views")) as TorlafenExplNode;
+            this.objectViewRoot = this.root.CreateNode(Tr.Translate("Object Views")) as AlfaExplNode;
             this.objectViewRoot.Tag = "ObjectViews";
             this.objectViewRoot.Picture = GROUP;
             this.objectViewRoot.HasMenu = true;
 
-            this.objManagerRoot = this.root.CreateNode(Tr.Translate("Solution Managers")) as TorlafenExplNode;
+            this.objManagerRoot = this.root.CreateNode(Tr.Translate("Solution Managers")) as AlfaExplNode;
             this.objManagerRoot.Tag = "SolutionManagers";
             this.objManagerRoot.Picture = GROUP;
             this.objManagerRoot.HasMenu = true;
 
-            this.wizardRoot = this.root.CreateNode(Tr.Translate("Wizards")) as TorlafenExplNode;
+            this.wizardRoot = this.root.CreateNode(Tr.Translate("Wizards")) as AlfaExplNode;
             this.wizardRoot.Tag = "Wizards";
             this.wizardRoot.Picture = GROUP;
             this.wizardRoot.HasMenu = true;
 
-            this.styleRoot = this.root.CreateNode(Tr.Translate("GUI Schemes")) as TorlafenExplNode;
+            this.styleRoot = this.root.CreateNode(Tr.Translate("GUI Schemes")) as AlfaExplNode;
             this.styleRoot.Tag = "StyleObjects";
             this.styleRoot.Picture = GROUP;
             this.styleRoot.HasMenu = true;
 
-            this.textTemplateRoot = this.root.CreateNode(Tr.Translate("Text Templates")) as TorlafenExplNode;
+            this.textTemplateRoot = this.root.CreateNode(Tr.Translate("Text Templates")) as AlfaExplNode;
             this.textTemplateRoot.Tag = "TextTemplates";
             this.textTemplateRoot.Picture = GROUP;
             this.textTemplateRoot.HasMenu = true;
 
-            this.monitorRoot = this.root.CreateNode(Tr.Translate("Monitor Templates")) as TorlafenExplNode;
+            this.monitorRoot = this.root.CreateNode(Tr.Translate("Monitor Templates")) as AlfaExplNode;
             this.monitorRoot.Tag = "Monitor Templates";
             this.monitorRoot.Picture = GROUP;
             this.monitorRoot.HasMenu = true;
 
-            this.selectorRoot = this.root.CreateNode(Tr.Translate("Selectors")) as TorlafenExplNode;
+            this.selectorRoot = this.root.CreateNode(Tr.Translate("Selectors")) as AlfaExplNode;
             this.selectorRoot.Tag = "Selectors";
             this.selectorRoot.Picture = GROUP;
             this.selectorRoot.HasMenu = true;
 
-            this.visualizationRoot = this.root.CreateNode(Tr.Translate("Visualization Items")) as TorlafenExplNode;
+            this.visualizationRoot = this.root.CreateNode(Tr.Translate("Visualization Items")) as AlfaExplNode;
             this.visualizationRoot.Tag = "VisualizationItems";
             this.visualizationRoot.Picture = GROUP;
             this.visualizationRoot.HasMenu = true;
 
-            this.widgetRoot = this.root.CreateNode(Tr.Translate("Widgets")) as TorlafenExplNode;
+            this.widgetRoot = this.root.CreateNode(Tr.Translate("Widgets")) as AlfaExplNode;
             this.widgetRoot.Tag = "Widgets";
             this.widgetRoot.Picture = GROUP;
             this.widgetRoot.HasMenu = true;
 
-            this.conditionRoot = this.root.CreateNode(Tr.Translate("Conditions")) as TorlafenExplNode;
+            this.conditionRoot = this.root.CreateNode(Tr.Translate("Conditions")) as AlfaExplNode;
             this.conditionRoot.Tag = "Conditions";
             this.conditionRoot.Picture = GROUP;
             this.conditionRoot.HasMenu = true;
 
-            this.xmlObjectRoot = this.root.CreateNode(Tr.Translate("XML Objects")) as TorlafenExplNode;
+            this.xmlObjectRoot = this.root.CreateNode(Tr.Translate("XML Objects")) as AlfaExplNode;
             this.xmlObjectRoot.Tag = "XmlObjects";
             this.xmlObjectRoot.Picture = GROUP;
             this.xmlObjectRoot.HasMenu = true;
@@ -130,7 +130,7 @@ namespace ZendeLin
                 for (var i = 0; i < v.Applications.Count; i++)
                 {
                     var appDef = v.Applications[i];
-                    var applicationNode = this.applRoot.CreateNode(appDef.Name) as TorlafenExplNode;
+                    var applicationNode = this.applRoot.CreateNode(appDef.Name) as AlfaExplNode;
                     applicationNode.Tag = appDef;
                     applicationNode.Picture = "Application";
                     applicationNode.HasMenu = true;
@@ -150,9 +150,9 @@ namespace ZendeLin
                     explorers.Sort();
                     for (var j = 0; j < explorers.Count; j++)
                     {
-                        var explDef = (TorlafenExplorerDef)explorers[j];
+                        var explDef = (AlfaExplorerDef)explorers[j];
                         var expName = explDef.Name;
-                        var exploreNode = applicationNode.CreateNode(expName) as TorlafenExplNode;
+                        var exploreNode = applicationNode.CreateNode(expName) as AlfaExplNode;
                         exploreNode.Picture = "Explorer";
                         exploreNode.HasMenu = true;
                         // This check is always true, because only non-null definitions were added
@@ -211,12 +211,12 @@ namespace ZendeLin
         /// Adds one leaf per visibility rule. The rule object is the node's Tag, so menu handlers
         /// can reach the rule from the node.
         /// </summary>
-        private void CreateVisibilityRuleNodes(TorlafenExplNode aParentNode, TorlafenVisibilityRuleArray rules)
+        private void CreateVisibilityRuleNodes(AlfaExplNode aParentNode, AlfaVisibilityRuleArray rules)
         {
             for (var i = 0; i < rules.Count; i++)
             {
                 var rule = rules[i];
-                var ruleNode = aParentNode.CreateNode(rule.Name) as TorlafenExplNode;
+                var ruleNode = aParentNode.CreateNode(rule.Name) as AlfaExplNode;
                 ruleNode.Tag = rule;
                 ruleNode.Picture = "VisibilityRule";
                 ruleNode.HasMenu = true;
@@ -234,11 +234,11 @@ namespace ZendeLin
             }
         }
 
-        private TorlafenExplNode CreateGuiSchemeNode(TorlafenGuiScheme aScheme, object aSelObj)
+        private AlfaExplNode CreateGuiSchemeNode(AlfaGuiScheme aScheme, object aSelObj)
         {
             // The default scheme always shows a translated fixed label instead of its own name.
             var name = aScheme.Default ? Tr.TranslateMM("Default Scheme") : aScheme.Name;
-            var styleNode = this.styleRoot.CreateNode(name) as TorlafenExplNode;
+            var styleNode = this.styleRoot.CreateNode(name) as AlfaExplNode;
             styleNode.Tag = aScheme;
             // The icon key is built from the accessibility enum name in lower case. For example, a
             // value Public gives "GuiScheme_public", so the image list must hold one key per enum
@@ -252,7 +252,7 @@ namespace ZendeLin
         /// The label is the class name, plus "/Type" when a type is set. For example, class "Order"
         /// with type "Sales" gives "Order/Sales".
         /// </summary>
-        private TorlafenExplNode CreateExplorerClassNode(TorlafenExplNode aParentNode, TorlafenExplNodeDef aNodeDef)
+        private AlfaExplNode CreateExplorerClassNode(AlfaExplNode aParentNode, AlfaExplNodeDef aNodeDef)
         {
             var name = aNodeDef.ClassName;
             // Only the empty string suppresses the suffix. A null Type still adds "/".
@@ -260,7 +260,7 @@ namespace ZendeLin
             {
                 name += "/" + aNodeDef.Type;
             }
-            var explNode = aParentNode.CreateNode(name) as TorlafenExplNode;
+            var explNode = aParentNode.CreateNode(name) as AlfaExplNode;
             explNode.Picture = "PresentationItem";
             explNode.Tag = aNodeDef;
             explNode.HasMenu = true;
@@ -278,15 +278,15 @@ namespace ZendeLin
         /// Returns keys such as "ReportActive_public" or "ReportPlan_private". Any accessibility
         /// other than Protected or Private falls back to "_public".
         /// </summary>
-        private string GetReportStateNodeImageKey(TorlafenReport.States aState, TorlafenAccessibility accessibility = TorlafenAccessibility.Public)
+        private string GetReportStateNodeImageKey(AlfaReport.States aState, AlfaAccessibility accessibility = AlfaAccessibility.Public)
         {
             var accessibilityName = "_public";
-            if (accessibility == TorlafenAccessibility.Protected)
+            if (accessibility == AlfaAccessibility.Protected)
             {
                 accessibilityName = "_protected";
             }
 
-            if (accessibility == TorlafenAccessibility.Private)
+            if (accessibility == AlfaAccessibility.Private)
             {
                 accessibilityName = "_private";
             }
@@ -296,13 +296,13 @@ namespace ZendeLin
             // without a matching image.
             switch (aState)
             {
-                case TorlafenReport.States.Active:
+                case AlfaReport.States.Active:
                     imageKey = "ReportActive" + accessibilityName;
                     break;
-                case TorlafenReport.States.Plan:
+                case AlfaReport.States.Plan:
                     imageKey = "ReportPlan" + accessibilityName;
                     break;
-                case TorlafenReport.States.Retired:
+                case AlfaReport.States.Retired:
                     imageKey = "ReportRetired" + accessibilityName;
                     break;
             }
@@ -313,10 +313,10 @@ namespace ZendeLin
         /// The node's Tag must be a TorlafenExplNodeDef, or the cast below throws. Children are
         /// cleared and rebuilt from the definition's entries, and no selection is passed.
         /// </summary>
-        private void RescanExplorerClassNode(TorlafenExplNode aNode)
+        private void RescanExplorerClassNode(AlfaExplNode aNode)
         {
             aNode.ClearNodes();
-            var nodeDef = (TorlafenExplNodeDef)aNode.Tag;
+            var nodeDef = (AlfaExplNodeDef)aNode.Tag;
             for (var i = 0 ; i < nodeDef.Entries.Count ; i++)
             {
                 var ve = nodeDef.Entries[i];
@@ -342,7 +342,7 @@ namespace ZendeLin
             var groups = v.GetObjectViewGroups();
             for (var i = 0; i < groups.Count; i++)
             {
-                var vGroup = this.objectViewRoot.CreateNode(groups[i]) as TorlafenExplNode;
+                var vGroup = this.objectViewRoot.CreateNode(groups[i]) as AlfaExplNode;
                 vGroup.Tag = "ObjectViewGroup";
                 vGroup.Picture = GROUP;
                 vGroup.HasMenu = true;
@@ -392,10 +392,10 @@ namespace ZendeLin
         /// Child order is buttons, then view entries, then cockpits. RescanObjectViewNode repeats
         /// the same order, so both must be changed together.
         /// </summary>
-        public TorlafenExplNode CreateObjectViewNode(TorlafenExplNode aParentNode, TorlafenObjectViewDef aDef, object aSelObj)
+        public AlfaExplNode CreateObjectViewNode(AlfaExplNode aParentNode, AlfaObjectViewDef aDef, object aSelObj)
         {
             var V = this.ms.ViewManager;  
-            var objectViewNode = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            var objectViewNode = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             objectViewNode.Tag = aDef;
             objectViewNode.HasMenu = true;
 
@@ -440,10 +440,10 @@ namespace ZendeLin
             return objectViewNode;
         }
 
-        private TorlafenExplNode CreateObjectCockpitNode(TorlafenExplNode aParentNode, TorlafenObjectCockpitDef aDef, object aSelObj)
+        private AlfaExplNode CreateObjectCockpitNode(AlfaExplNode aParentNode, AlfaObjectCockpitDef aDef, object aSelObj)
         {
             var V = this.ms.ViewManager;
-            var objectViewNode = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            var objectViewNode = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             objectViewNode.Tag = aDef;
             objectViewNode.HasMenu = true;
 
@@ -455,9 +455,9 @@ namespace ZendeLin
         /// The node's Tag must be a TorlafenObjectViewDef. The text is refreshed because the name
         /// may have changed since the node was created.
         /// </summary>
-        public void RescanObjectViewNode(TorlafenExplNode aNode, object aSelObj)
+        public void RescanObjectViewNode(AlfaExplNode aNode, object aSelObj)
         {
-            var def = (TorlafenObjectViewDef)aNode.Tag;
+            var def = (AlfaObjectViewDef)aNode.Tag;
             aNode.Text = def.Name;
             aNode.ClearNodes();
 
@@ -497,9 +497,9 @@ namespace ZendeLin
         /// A cockpit with a null ViewDef gets no secondary view children, but it still gets its
         /// icon and can still be selected.
         /// </summary>
-        private void RescanObjectCockpitNode(TorlafenExplNode aNode, object aSelObj)
+        private void RescanObjectCockpitNode(AlfaExplNode aNode, object aSelObj)
         {
-            var def = (TorlafenObjectCockpitDef)aNode.Tag;
+            var def = (AlfaObjectCockpitDef)aNode.Tag;
             aNode.Text = def.Name;
             aNode.ClearNodes();
             if (def.ViewDef != null)
@@ -540,14 +540,14 @@ namespace ZendeLin
         /// Returns null in light mode for hidden class settings, so callers must handle a missing
         /// node.
         /// </summary>
-        public TorlafenExplNode CreateClassSettingsNode(TorlafenExplNode aParentNode, TorlafenClassSettings aDef, object aSelObj)
+        public AlfaExplNode CreateClassSettingsNode(AlfaExplNode aParentNode, AlfaClassSettings aDef, object aSelObj)
         {
             if (IsDesignLightMode && aDef.Visibility == Visibility.Hidden)
             {
                 return null;
             }
 
-            var classSettingsNode = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            var classSettingsNode = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             classSettingsNode.Tag = aDef;
             classSettingsNode.HasMenu = true;
                 
@@ -555,9 +555,9 @@ namespace ZendeLin
             return classSettingsNode;
         }
 
-        public void RescanClassSettingsNode(TorlafenExplNode aNode, object aSelObj)
+        public void RescanClassSettingsNode(AlfaExplNode aNode, object aSelObj)
         {
-            var def = (TorlafenClassSettings)aNode.Tag;
+            var def = (AlfaClassSettings)aNode.Tag;
             aNode.Text = def.Name;
 
             // A trailing " *" marks the default class settings. For example, "Customer" becomes
@@ -586,7 +586,7 @@ namespace ZendeLin
             var groups = vm.GetWizardGroups();
             for (var i = 0; i < groups.Count; i++)
             {
-                var wizardGroupNode = this.wizardRoot.CreateNode(groups[i]) as TorlafenExplNode;
+                var wizardGroupNode = this.wizardRoot.CreateNode(groups[i]) as AlfaExplNode;
                 wizardGroupNode.Tag = "WizardGroup";
                 wizardGroupNode.Picture = GROUP;
                 wizardGroupNode.HasMenu = true;
@@ -615,7 +615,7 @@ namespace ZendeLin
         /// In light mode, any wizard that is not Visible is skipped and null is returned. This is
         /// stricter than for class settings, where only Hidden is skipped.
         /// </summary>
-        public TorlafenExplNode CreateWizardNode(TorlafenExplNode aParentNode, TorlafenWizardDef aDef, object aSelObj)
+        public AlfaExplNode CreateWizardNode(AlfaExplNode aParentNode, AlfaWizardDef aDef, object aSelObj)
         {
             if (IsDesignLightMode && aDef.Visibility != Visibility.Visible)
             {
@@ -623,7 +623,7 @@ namespace ZendeLin
             }
 
             var V = this.ms.ViewManager;
-            var wizardNode = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            var wizardNode = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             wizardNode.Tag = aDef;
             wizardNode.Picture = "Wizard" + aDef.Accessibility.ToString() + ".png";
             wizardNode.HasMenu = true;
@@ -654,9 +654,9 @@ namespace ZendeLin
             return wizardNode;
         }
 
-        private TorlafenExplNode CreateWizardStepNode(TorlafenExplNode aParentNode, TorlafenWizardStep aStep, object aSelObj)
+        private AlfaExplNode CreateWizardStepNode(AlfaExplNode aParentNode, AlfaWizardStep aStep, object aSelObj)
         {
-            var stepNode = aParentNode.CreateNode(aStep.Name) as TorlafenExplNode;
+            var stepNode = aParentNode.CreateNode(aStep.Name) as AlfaExplNode;
             stepNode.Tag = aStep;
             stepNode.Picture = "WizardStep.png";
             stepNode.HasMenu = true;
@@ -669,10 +669,10 @@ namespace ZendeLin
         /// it shows. The rescan methods read the collection back from the Tag, so Tag and rescan
         /// method must match.
         /// </summary>
-        private void RescanWizardStepNode(TorlafenExplNode aNode, TorlafenWizardStep aStep, object aSelObj)
+        private void RescanWizardStepNode(AlfaExplNode aNode, AlfaWizardStep aStep, object aSelObj)
         {
             aNode.ClearNodes();
-            var subNode = aNode.CreateNode(Tr.Translate("Pre-Conditions")) as TorlafenExplNode;
+            var subNode = aNode.CreateNode(Tr.Translate("Pre-Conditions")) as AlfaExplNode;
             subNode.Tag = aStep.PreConditions;
             subNode.Picture = GROUP;
             subNode.HasMenu = true;
@@ -680,26 +680,26 @@ namespace ZendeLin
             // selection.
             this.RescanWizardStepConditions(subNode, aSelObj);
 
-            subNode = aNode.CreateNode(Tr.Translate("Action on Entered Step")) as TorlafenExplNode;
+            subNode = aNode.CreateNode(Tr.Translate("Action on Entered Step")) as AlfaExplNode;
             subNode.Tag = aStep.PreActions;
             subNode.Picture = GROUP;
             subNode.HasMenu = true;
             this.RescanWizardStepActions(subNode);
 
-            subNode = aNode.CreateNode(Tr.Translate("Post-Conditions")) as TorlafenExplNode;
+            subNode = aNode.CreateNode(Tr.Translate("Post-Conditions")) as AlfaExplNode;
             subNode.Tag = aStep.CheckEntries;
             subNode.Picture = GROUP;
             subNode.HasMenu = true;
             // Check entries are drawn as post-conditions.
             this.RescanWizardStepCheckEntries(subNode);
 
-            subNode = aNode.CreateNode(Tr.Translate("Action on Exited Step")) as TorlafenExplNode;
+            subNode = aNode.CreateNode(Tr.Translate("Action on Exited Step")) as AlfaExplNode;
             subNode.Tag = aStep.PostActions;
             subNode.Picture = GROUP;
             subNode.HasMenu = true;
             this.RescanWizardStepActions(subNode);
 
-            subNode = aNode.CreateNode(Tr.Translate("Action on Cancelled Step")) as TorlafenExplNode;
+            subNode = aNode.CreateNode(Tr.Translate("Action on Cancelled Step")) as AlfaExplNode;
             subNode.Tag = aStep.CancelActions;
             subNode.Picture = GROUP;
             subNode.HasMenu = true;
@@ -723,9 +723,9 @@ namespace ZendeLin
             }
         }
 
-        private TorlafenExplNode CreateWizardCheckNode(TorlafenExplNode aParentNode, TorlafenWizardCheck ceDef, object aSelObj)
+        private AlfaExplNode CreateWizardCheckNode(AlfaExplNode aParentNode, AlfaWizardCheck ceDef, object aSelObj)
         {
-            var checkNode = aParentNode.CreateNode(ceDef.ToString()) as TorlafenExplNode;
+            var checkNode = aParentNode.CreateNode(ceDef.ToString()) as AlfaExplNode;
             checkNode.Picture = "StepCondition";
             checkNode.HasMenu = true;
             checkNode.Tag = ceDef;
@@ -738,9 +738,9 @@ namespace ZendeLin
             return checkNode;
         }
 
-        private TorlafenExplNode CreateWizardConditionNode(TorlafenExplNode aParentNode, TorlafenWizardCondition ceDef, object aSelObj)
+        private AlfaExplNode CreateWizardConditionNode(AlfaExplNode aParentNode, AlfaWizardCondition ceDef, object aSelObj)
         {
-            var conditionNode = aParentNode.CreateNode(ceDef.ToString()) as TorlafenExplNode;
+            var conditionNode = aParentNode.CreateNode(ceDef.ToString()) as AlfaExplNode;
             conditionNode.Picture = "StepCondition";
             conditionNode.HasMenu = true;
             conditionNode.Tag = ceDef;
@@ -753,7 +753,7 @@ namespace ZendeLin
             return conditionNode;
         }
 
-        private TorlafenExplNode CreateWizardActionNode(TorlafenExplNode aParentNode, TorlafenWizardAction anAction, object aSelObj)
+        private AlfaExplNode CreateWizardActionNode(AlfaExplNode aParentNode, AlfaWizardAction anAction, object aSelObj)
         {
             // Name is trimmed and must not be null. A blank name falls back to the event type as
             // the label.
@@ -763,7 +763,7 @@ namespace ZendeLin
                 name = anAction.EventType.ToString();
             }
 
-            var actionNode = aParentNode.CreateNode(name) as TorlafenExplNode;
+            var actionNode = aParentNode.CreateNode(name) as AlfaExplNode;
             actionNode.Picture = "StepAction";
             actionNode.Tag = anAction;
             actionNode.HasMenu = true;
@@ -780,9 +780,9 @@ namespace ZendeLin
         /// Rebuilds a wizard node without a selection, then always selects and expands the wizard
         /// node itself.
         /// </summary>
-        private void RescanWizardNode(TorlafenExplNode aNode)
+        private void RescanWizardNode(AlfaExplNode aNode)
         {
-            var def = (TorlafenWizardDef)aNode.Tag;
+            var def = (AlfaWizardDef)aNode.Tag;
             aNode.Text = def.Name;
             aNode.ClearNodes();
             aNode.Picture = "Wizard" + def.Accessibility.ToString() + ".png";
@@ -806,20 +806,20 @@ namespace ZendeLin
             aNode.IsExpanded = true;
         }
 
-        private void RescanWizardStepActions(TorlafenExplNode aNode)
+        private void RescanWizardStepActions(AlfaExplNode aNode)
         {
             aNode.ClearNodes();
-            var actions = (TorlafenWizardActionArray)aNode.Tag;
+            var actions = (AlfaWizardActionArray)aNode.Tag;
             for (var i = 0; i < actions.Count; i++)
             {
                 this.CreateWizardActionNode(aNode, actions[i], null);
             }
         }
 
-        private void RescanWizardStepConditions(TorlafenExplNode aNode, object aSelObj)
+        private void RescanWizardStepConditions(AlfaExplNode aNode, object aSelObj)
         {
             aNode.ClearNodes();
-            var cargo = (TorlafenWizardConditionArray)aNode.Tag;
+            var cargo = (AlfaWizardConditionArray)aNode.Tag;
             for (var i = 0; i < cargo.Count; i++)
             {
                 this.CreateWizardConditionNode(aNode, cargo[i], aSelObj);

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using PrideRen;
 using QuanoLix;
@@ -8,22 +8,22 @@ using ZendeLin.ExpandWeb_Old;
 
 namespace ZendeLin
 {
-    public partial class TorlafenPMDesigner : ExpandDesignerBase_OLD
+    public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
     {
-        private void RescanWizardStepCheckEntries(TorlafenExplNode aNode)
+        private void RescanWizardStepCheckEntries(AlfaExplNode aNode)
         {
             // Children are cleared before being rebuilt, so a rescan never duplicates check nodes.
             // The node's Tag must hold a TorlafenWizardCheckArray or the cast throws.
             aNode.ClearNodes();
 
-            TorlafenWizardCheckArray checks = (TorlafenWizardCheckArray)aNode.Tag;
+            AlfaWizardCheckArray checks = (AlfaWizardCheckArray)aNode.Tag;
             for (int i = 0; i < checks.Count; i++)
                 CreateWizardCheckNode(aNode, checks[i], null);
         }
 
-        TorlafenExplNode CreateViewSchemeNode(TorlafenExplNode aParentNode, TorlafenViewScheme aDef, object aSelObj)
+        AlfaExplNode CreateViewSchemeNode(AlfaExplNode aParentNode, AlfaViewScheme aDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Picture = "ViewScheme" + aDef.Accessibility.ToString() + ".png";
             node.Tag = aDef;
             node.HasMenu = true;
@@ -34,9 +34,9 @@ namespace ZendeLin
             return node;
         }
 
-        TorlafenExplNode CreateSelectorNode(TorlafenExplNode aParentNode, TorlafenSelectorDef aDef, object aSelObj)
+        AlfaExplNode CreateSelectorNode(AlfaExplNode aParentNode, AlfaSelectorDef aDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Picture = "Presentation";
             node.Tag = aDef;
             node.HasMenu = true;
@@ -50,9 +50,9 @@ namespace ZendeLin
             return node;
         }
 
-        void BuildSelectorNode(TorlafenExplNode aNode, object aSelObj)
+        void BuildSelectorNode(AlfaExplNode aNode, object aSelObj)
         {
-            TorlafenSelectorDef selDefinition = (TorlafenSelectorDef)aNode.Tag;
+            AlfaSelectorDef selDefinition = (AlfaSelectorDef)aNode.Tag;
 
             aNode.ClearNodes();
 
@@ -64,9 +64,9 @@ namespace ZendeLin
 
         }
 
-        TorlafenExplNode CreateSelectorClassEntryNode(TorlafenExplNode aParentNode, TorlafenSelectorClassEntry anEntry, object aSelObj)
+        AlfaExplNode CreateSelectorClassEntryNode(AlfaExplNode aParentNode, AlfaSelectorClassEntry anEntry, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(anEntry.ClassName) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(anEntry.ClassName) as AlfaExplNode;
             node.Picture = "Class";
             node.Tag = anEntry;
             node.HasMenu = true;
@@ -76,16 +76,16 @@ namespace ZendeLin
             return node;
         }
 
-        void BuildSelectorClassEntryNode(TorlafenExplNode aNode, object aSelObj)
+        void BuildSelectorClassEntryNode(AlfaExplNode aNode, object aSelObj)
         {
             aNode.ClearNodes();
-            TorlafenSelectorClassEntry entry = ((TorlafenSelectorClassEntry)aNode.Tag);
+            AlfaSelectorClassEntry entry = ((AlfaSelectorClassEntry)aNode.Tag);
             // Reference comparison here, unlike the Equals call used for the selector definition.
             if (aSelObj != null && entry == aSelObj)
                 this.SelectNode(aNode);
             if (entry.ViewDef != null)
             {
-                TorlafenExplNode viewNode = aNode.CreateNode(entry.ViewDef.Name) as TorlafenExplNode;
+                AlfaExplNode viewNode = aNode.CreateNode(entry.ViewDef.Name) as AlfaExplNode;
                 viewNode.HasMenu = true;
                 viewNode.Tag = entry.ViewDef;
                 viewNode.Picture = "View.png";
@@ -107,12 +107,12 @@ namespace ZendeLin
             // it. CreatePresentationTree and CreateXmlObjectsTree do not clear their roots.
             visualizationRoot.Text = Tr.Translate("Visualization Items");
 
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
-            TorlafenStrArray vizItemGroups = vm.GetVisualizationItemGroups();
+            AlfaStrArray vizItemGroups = vm.GetVisualizationItemGroups();
             for (int i = 0; i < vizItemGroups.Count; i++)
             {
-                TorlafenExplNode groupNode = visualizationRoot.CreateNode(vizItemGroups[i]) as TorlafenExplNode;
+                AlfaExplNode groupNode = visualizationRoot.CreateNode(vizItemGroups[i]) as AlfaExplNode;
                 // The tag is a marker string, not a definition. Code reading Tag must allow for a
                 // string here.
                 groupNode.Tag = "VisualizationItemGroup";
@@ -144,9 +144,9 @@ namespace ZendeLin
         }
 
 
-        TorlafenExplNode CreateVisualizationItemNode(TorlafenExplNode aParentNode, VisualizationItem anItem, object aSelObj)
+        AlfaExplNode CreateVisualizationItemNode(AlfaExplNode aParentNode, VisualizationItem anItem, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(anItem.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(anItem.Name) as AlfaExplNode;
             node.HasMenu = true;
 
             BuildVisualizationItemNode(node, anItem, aSelObj);
@@ -155,7 +155,7 @@ namespace ZendeLin
         }
 
 
-        void BuildVisualizationItemNode(TorlafenExplNode aNode, VisualizationItem anItem, object aSelObj)
+        void BuildVisualizationItemNode(AlfaExplNode aNode, VisualizationItem anItem, object aSelObj)
         {
             aNode.Text = anItem.Name;
             aNode.Picture = "XmlObject" + anItem.Accessibility.ToString();
@@ -167,9 +167,9 @@ namespace ZendeLin
                 this.SelectNode(aNode);
         }
 
-        TorlafenExplNode CreateWorkSpaceNode(TorlafenExplNode aParentNode, TorlafenWorkSpaceDef aDef, TorlafenViewEntry anEntry, object aSelObj)
+        AlfaExplNode CreateWorkSpaceNode(AlfaExplNode aParentNode, AlfaWorkSpaceDef aDef, AlfaViewEntry anEntry, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.HasMenu = true;
             if (anEntry != null)
                 node.Tag = anEntry;
@@ -194,22 +194,22 @@ namespace ZendeLin
             return node;
         }
 
-        TorlafenExplNode CreateViewEntryNode(TorlafenExplNode aParentNode, TorlafenViewEntry aViewEntry, object aSelObj)
+        AlfaExplNode CreateViewEntryNode(AlfaExplNode aParentNode, AlfaViewEntry aViewEntry, object aSelObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
-            TorlafenExplNode explNode = null;
+            AlfaExplNode explNode = null;
             bool checkTag = false;
             switch (aViewEntry.Type)
             {
-                case TorlafenViewEntry.Types.WorkSpace:
-                    TorlafenWorkSpaceDef spaceDef = vm.GetWorkSpaceDef(aViewEntry.Name);
+                case AlfaViewEntry.Types.WorkSpace:
+                    AlfaWorkSpaceDef spaceDef = vm.GetWorkSpaceDef(aViewEntry.Name);
                     if (spaceDef != null)
                         explNode = CreateWorkSpaceNode(aParentNode, spaceDef, aViewEntry, aSelObj);
                     else
                     {
                         checkTag = true;
-                        explNode = aParentNode.CreateNode(aViewEntry.Name) as TorlafenExplNode;
+                        explNode = aParentNode.CreateNode(aViewEntry.Name) as AlfaExplNode;
                         explNode.HasMenu = true;
                     }
                     // The entry replaces the tag CreateWorkSpaceNode set, so a resolved workspace
@@ -217,22 +217,22 @@ namespace ZendeLin
                     // TorlafenWorkSpaceDef.
                     explNode.Tag = aViewEntry;
                     break;
-                case TorlafenViewEntry.Types.View:
-                    TorlafenViewDef viewDef = vm.GetGraphicViewDef(aViewEntry.Name);
+                case AlfaViewEntry.Types.View:
+                    AlfaViewDef viewDef = vm.GetGraphicViewDef(aViewEntry.Name);
                     if (viewDef != null)
                         explNode = CreateGraphicViewNode(aParentNode, viewDef, aViewEntry, aSelObj);
                     else
                     {
                         checkTag = true;
-                        explNode = aParentNode.CreateNode(aViewEntry.Name) as TorlafenExplNode;
+                        explNode = aParentNode.CreateNode(aViewEntry.Name) as AlfaExplNode;
                         explNode.HasMenu = true;
                     }
                     // As with workspaces, the entry overwrites the tag, so a view node under a
                     // workspace is tagged with the entry rather than the TorlafenViewDef.
                     explNode.Tag = aViewEntry;
                     break;
-                case TorlafenViewEntry.Types.Report:
-                    TorlafenReport report = null;
+                case AlfaViewEntry.Types.Report:
+                    AlfaReport report = null;
                     // A failing report lookup is only logged. The entry then gets a warning node
                     // like any unresolved name, so one broken report does not stop the tree from
                     // being built.
@@ -245,7 +245,7 @@ namespace ZendeLin
                     if (report == null)
                         checkTag = true;
 
-                    explNode = aParentNode.CreateNode(aViewEntry.Name) as TorlafenExplNode;
+                    explNode = aParentNode.CreateNode(aViewEntry.Name) as AlfaExplNode;
                     explNode.HasMenu = true;
                     explNode.Tag = aViewEntry;
                     if (report != null)
@@ -258,7 +258,7 @@ namespace ZendeLin
                     if (aViewEntry == aSelObj)
                         this.SelectNode(explNode);
                     break;
-                case TorlafenViewEntry.Types.Profile:
+                case AlfaViewEntry.Types.Profile:
                     // Profile entries resolve through their own Profile property, not through the
                     // view manager. A null Profile is the only case treated as unresolved.
                     if (aViewEntry.Profile != null)
@@ -266,7 +266,7 @@ namespace ZendeLin
                     else
                     {
                         checkTag = true;
-                        explNode = aParentNode.CreateNode(aViewEntry.Name) as TorlafenExplNode;
+                        explNode = aParentNode.CreateNode(aViewEntry.Name) as AlfaExplNode;
                         explNode.HasMenu = true;
                     }
 
@@ -289,18 +289,18 @@ namespace ZendeLin
             return explNode;
         }
 
-        TorlafenExplNode CreateProfileNode(TorlafenExplNode aParentNode, TorlafenViewEntry anEntry)
+        AlfaExplNode CreateProfileNode(AlfaExplNode aParentNode, AlfaViewEntry anEntry)
         {
             ObjectProfileDef profileDef = anEntry.Profile;
 
-            TorlafenExplNode explNode = null;
+            AlfaExplNode explNode = null;
             if (aParentNode.Tag is IButtonContainer)
             {
-                explNode = aParentNode.CreateNode(anEntry.Name) as TorlafenExplNode;
+                explNode = aParentNode.CreateNode(anEntry.Name) as AlfaExplNode;
             }
             else
             {
-                explNode = aParentNode.CreateNode(anEntry.Name) as TorlafenExplNode;
+                explNode = aParentNode.CreateNode(anEntry.Name) as AlfaExplNode;
                 // Without a button-container tag, the new profile node is moved to index 0, so it
                 // is listed before its already-created siblings. Under an IButtonContainer tag it
                 // keeps the position CreateNode gave it.
@@ -316,11 +316,11 @@ namespace ZendeLin
             return explNode;
         }
 
-        void RescanProfileNode(TorlafenExplNode aParentNode, object aSelObj)
+        void RescanProfileNode(AlfaExplNode aParentNode, object aSelObj)
         {
             // The parent's Tag must be a TorlafenViewEntry. A null Profile leaves the node with no
             // children.
-            ObjectProfileDef profileDef = ((TorlafenViewEntry)aParentNode.Tag).Profile;
+            ObjectProfileDef profileDef = ((AlfaViewEntry)aParentNode.Tag).Profile;
             aParentNode.ClearNodes();
 
             if (profileDef == null)
@@ -338,9 +338,9 @@ namespace ZendeLin
             }
         }
 
-        void CreateProfileGroupNode(TorlafenExplNode aParentNode, ProfileGroupDef aDef, object aSelObj)
+        void CreateProfileGroupNode(AlfaExplNode aParentNode, ProfileGroupDef aDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Picture = "Presentation";
             node.Tag = aDef;
             node.HasMenu = true;
@@ -348,7 +348,7 @@ namespace ZendeLin
             RescanProfileGroupNode(node, aDef, aSelObj);
         }
 
-        void RescanProfileGroupNode(TorlafenExplNode aNode, ProfileGroupDef aDef, object aSelObj)
+        void RescanProfileGroupNode(AlfaExplNode aNode, ProfileGroupDef aDef, object aSelObj)
         {
             aNode.ClearNodes();
             ProfileGroupDef def = aDef;
@@ -364,9 +364,9 @@ namespace ZendeLin
                 this.SelectNode(aNode);
         }
 
-        void CreateProfilePropertyNode(TorlafenExplNode aParentNode, ProfilePropertyDef aDef, object aSelObj)
+        void CreateProfilePropertyNode(AlfaExplNode aParentNode, ProfilePropertyDef aDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Picture = "MenuItem";
             node.Tag = aDef;
             node.HasMenu = true;
@@ -375,9 +375,9 @@ namespace ZendeLin
                 this.SelectNode(node);
         }
 
-        void RescanViewNode(TorlafenExplNode aNode, object aSelTag)
+        void RescanViewNode(AlfaExplNode aNode, object aSelTag)
         {
-            TorlafenViewDef def = GetViewDefFromNode(aNode);
+            AlfaViewDef def = GetViewDefFromNode(aNode);
 
             aNode.ClearNodes();
 
@@ -397,7 +397,7 @@ namespace ZendeLin
             if (aNode.HasSubNodes)
                 for (int i = 0; i < aNode.Nodes.Count; i++)
                 {
-                    TorlafenExplNode secNode = aNode.Nodes[i];
+                    AlfaExplNode secNode = aNode.Nodes[i];
                     if (secNode.Tag == aSelTag)
                     {
                         SelectNode(secNode);
@@ -408,10 +408,10 @@ namespace ZendeLin
 
         }
 
-        public void RescanWorkSpaceNode(TorlafenExplNode aNode, object aSelObj)
+        public void RescanWorkSpaceNode(AlfaExplNode aNode, object aSelObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
-            TorlafenWorkSpaceDef spaceDef = GetWorkspace(aNode);
+            AlfaViewManager vm = ms.ViewManager;
+            AlfaWorkSpaceDef spaceDef = GetWorkspace(aNode);
 
             // A node that does not resolve to a workspace is left untouched, including its old
             // children.
@@ -433,9 +433,9 @@ namespace ZendeLin
             }
         }
 
-        TorlafenExplNode CreateGraphicViewNode(TorlafenExplNode aParentNode, TorlafenViewDef aDef, TorlafenViewEntry anEntry, object aSelObj)
+        AlfaExplNode CreateGraphicViewNode(AlfaExplNode aParentNode, AlfaViewDef aDef, AlfaViewEntry anEntry, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.HasMenu = true;
             if (anEntry != null)
                 node.Tag = anEntry;
@@ -461,9 +461,9 @@ namespace ZendeLin
             return node;
         }
 
-        public TorlafenExplNode CreateEditViewNode(TorlafenExplNode aParentNode, TorlafenViewDef aDef, object aSelObj)
+        public AlfaExplNode CreateEditViewNode(AlfaExplNode aParentNode, AlfaViewDef aDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Tag = aDef;
             node.HasMenu = true;
 
@@ -495,9 +495,9 @@ namespace ZendeLin
         }
 
 
-        TorlafenExplNode CreateExplorerNode(TorlafenExplNode aParentNode, TorlafenExplorerDef aDef)
+        AlfaExplNode CreateExplorerNode(AlfaExplNode aParentNode, AlfaExplorerDef aDef)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Picture = "Explorer";
             node.Tag = aDef;
             node.HasMenu = true;
@@ -510,24 +510,24 @@ namespace ZendeLin
 
         private void CreatePresentationTree(object aSelObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             // The count in the title covers every presentation object, including any whose group
             // is not listed. For example, with 42 definitions the text reads "Presentation Objects
             // - 42".
             presentationRoot.Text = Tr.Translate("Presentation Objects") + " - " + vm.Presentations.Count.ToString();
 
-            TorlafenStrArray presGroups = vm.GetPresentationGroups();
+            AlfaStrArray presGroups = vm.GetPresentationGroups();
             for (int i = 0; i < presGroups.Count; i++)
             {
-                TorlafenExplNode groupNode = presentationRoot.CreateNode(presGroups[i]) as TorlafenExplNode;
+                AlfaExplNode groupNode = presentationRoot.CreateNode(presGroups[i]) as AlfaExplNode;
                 groupNode.Tag = "PresentationGroup";
                 groupNode.Picture = GROUP;
                 groupNode.HasMenu = true;
 
                 for (int j = 0; j < vm.Presentations.Count; j++)
                 {
-                    TorlafenPresentationDef ppdef = vm.Presentations[j];
+                    AlfaPresentationDef ppdef = vm.Presentations[j];
                     if (ppdef.Group != presGroups[i])
                         continue;
                     CreatePresentationObjectNode(groupNode, ppdef, aSelObj);
@@ -538,7 +538,7 @@ namespace ZendeLin
             // Ungrouped presentation objects go directly under the root, after the group nodes.
             for (int j = 0; j < vm.Presentations.Count; j++)
             {
-                TorlafenPresentationDef ppdef = vm.Presentations[j];
+                AlfaPresentationDef ppdef = vm.Presentations[j];
                 if (ppdef.Group != "")
                     continue;
                 CreatePresentationObjectNode(presentationRoot, ppdef, aSelObj);
@@ -548,9 +548,9 @@ namespace ZendeLin
 
         }
 
-        void CreatePresentationObjectNode(TorlafenExplNode aParentNode, TorlafenPresentationDef aPresDef, object aSelObj)
+        void CreatePresentationObjectNode(AlfaExplNode aParentNode, AlfaPresentationDef aPresDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aPresDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aPresDef.Name) as AlfaExplNode;
             node.Tag = aPresDef;
             node.HasMenu = true;
             // The && binds tighter than ||, so this reads as (non-empty Parameters starting with
@@ -571,14 +571,14 @@ namespace ZendeLin
 
             for (int i = 0; i < aPresDef.Buttons.Count; i++)
             {
-                TorlafenButton button = aPresDef.Buttons[i];
+                AlfaButton button = aPresDef.Buttons[i];
                 CreateButtonNode(node, button, aSelObj);
             }
 
             for (int i = 0; i < aPresDef.Items.Count; i++)
             {
-                TorlafenPresentationItemDef item = aPresDef.Items[i];
-                TorlafenExplNode textNode = node.CreateNode(item.ClassName) as TorlafenExplNode;
+                AlfaPresentationItemDef item = aPresDef.Items[i];
+                AlfaExplNode textNode = node.CreateNode(item.ClassName) as AlfaExplNode;
                 textNode.Tag = item;
                 textNode.Picture = "PresentationItem";
                 textNode.HasMenu = true;
@@ -587,22 +587,22 @@ namespace ZendeLin
             }
 
         }
-        void RescanPresentationObjectNode(TorlafenExplNode aNode, object aSelObject)
+        void RescanPresentationObjectNode(AlfaExplNode aNode, object aSelObject)
         {
-            TorlafenPresentationDef presDef = (TorlafenPresentationDef)aNode.Tag;
+            AlfaPresentationDef presDef = (AlfaPresentationDef)aNode.Tag;
             aNode.Text = presDef.Name;
             aNode.ClearNodes();
 
             for (int i = 0; i < presDef.Buttons.Count; i++)
             {
-                TorlafenButton button = presDef.Buttons[i];
+                AlfaButton button = presDef.Buttons[i];
                 CreateButtonNode(aNode, button, aSelObject);
             }
 
             for (int i = 0; i < presDef.Items.Count; i++)
             {
-                TorlafenPresentationItemDef item = presDef.Items[i];
-                TorlafenExplNode textNode = aNode.CreateNode(item.ClassName) as TorlafenExplNode;
+                AlfaPresentationItemDef item = presDef.Items[i];
+                AlfaExplNode textNode = aNode.CreateNode(item.ClassName) as AlfaExplNode;
                 textNode.Tag = item;
                 textNode.Picture = "PresentationItem";
                 textNode.HasMenu = true;
@@ -616,13 +616,13 @@ namespace ZendeLin
                 this.SelectNode(aNode);
         }
 
-        void CreateSecondaryViewNode(TorlafenExplNode aParentNode, SecondaryViewDef aDef, object aSelObj)
+        void CreateSecondaryViewNode(AlfaExplNode aParentNode, SecondaryViewDef aDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Tag = aDef;
             node.HasMenu = true;
             node.Picture = "SecondaryView.png";
-            node.PictureType = TorlafenIconType.ITImage;
+            node.PictureType = AlfaIconType.ITImage;
 
             // This sets SelectedNode directly instead of calling SelectNode like the other
             // builders.
@@ -631,20 +631,20 @@ namespace ZendeLin
         }
 
 
-        void CreateButtonNode(TorlafenExplNode aParentNode, TorlafenButton aButtonDef, object aSelObj)
+        void CreateButtonNode(AlfaExplNode aParentNode, AlfaButton aButtonDef, object aSelObj)
         {
             string name = "";
             name = aButtonDef.GetDesignName();
 
-            TorlafenExplNode buttonNode = null;
+            AlfaExplNode buttonNode = null;
             if (aParentNode.Tag is IButtonContainer)
             {
                 IButtonContainer ibtncon = (IButtonContainer)aParentNode.Tag;
-                buttonNode = aParentNode.CreateNode(name) as TorlafenExplNode;
+                buttonNode = aParentNode.CreateNode(name) as AlfaExplNode;
             }
             else
             {
-                buttonNode = aParentNode.CreateNode(name) as TorlafenExplNode;
+                buttonNode = aParentNode.CreateNode(name) as AlfaExplNode;
             }
             buttonNode.HasMenu = true;
             buttonNode.Tag = aButtonDef;
@@ -665,7 +665,7 @@ namespace ZendeLin
             // nodes.
             for (int i = 0; i < aButtonDef.MenuItems.Count; i++)
             {
-                TorlafenButton item1 = aButtonDef.MenuItems[i];
+                AlfaButton item1 = aButtonDef.MenuItems[i];
                 CreateButtonNode(buttonNode, item1, aSelObj);
             }
 
@@ -673,19 +673,19 @@ namespace ZendeLin
 
         void CreateXmlObjectsTree(object aSelObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
-            TorlafenStrArray xmlGroups = vm.GetXmlObjectsGroups();
+            AlfaStrArray xmlGroups = vm.GetXmlObjectsGroups();
             for (int i = 0; i < xmlGroups.Count; i++)
             {
-                TorlafenExplNode groupNode = xmlObjectRoot.CreateNode(xmlGroups[i]) as TorlafenExplNode;
+                AlfaExplNode groupNode = xmlObjectRoot.CreateNode(xmlGroups[i]) as AlfaExplNode;
                 groupNode.Tag = "XmlObjectGroup";
                 groupNode.Picture = GROUP;
                 groupNode.HasMenu = true;
 
                 for (int j = 0; j < vm.XmlObjects.Count; j++)
                 {
-                    TorlafenXmlObject obj = vm.XmlObjects[j];
+                    AlfaXmlObject obj = vm.XmlObjects[j];
                     if (obj.Group != xmlGroups[i])
                         continue;
                     CreateXmlObjectNode(groupNode, obj, aSelObj);
@@ -703,7 +703,7 @@ namespace ZendeLin
 
             for (int i = 0; i < vm.XmlObjects.Count; i++)
             {
-                TorlafenXmlObject obj = vm.XmlObjects[i];
+                AlfaXmlObject obj = vm.XmlObjects[i];
                 if (obj.Group != "")
                     continue;
                 CreateXmlObjectNode(xmlObjectRoot, obj, aSelObj);
@@ -713,7 +713,7 @@ namespace ZendeLin
 
         }
 
-        void CreateXmlObjectNode(TorlafenExplNode aParentNode, TorlafenXmlObject anObj, Object aSelObj)
+        void CreateXmlObjectNode(AlfaExplNode aParentNode, AlfaXmlObject anObj, Object aSelObj)
         {
             // In light design mode only objects with normal visibility get a node. The rest are
             // skipped without selection, so a hidden selected object leaves nothing selected.
@@ -722,7 +722,7 @@ namespace ZendeLin
                 return;
             }
 
-            TorlafenExplNode node = aParentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(anObj.Name) as AlfaExplNode;
             node.Tag = anObj;
             node.Picture = "XmlObject" + anObj.Accessibility.ToString();
             node.HasMenu = true;

@@ -1,38 +1,38 @@
 using System;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
-using MibeNor.TorlafenWeb.TorlafenPreview;
+using MibeNor.AlfaWeb.AlfaPreview;
 using ZendeLin.ExpandWeb_Old;
-using TorlafenCore.Design;
+using AlfaCore.Design;
 using System.Collections.Generic;
 
 namespace ZendeLin
 {
-	public partial class TorlafenPMDesigner : ExpandDesignerBase_OLD
+	public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
 	{
 		#region Monitor
 
 		private void CreateMonitorsTree(object aSelObj)
 		{
 			monitorRoot.Text = Tr.Translate("Monitor Templates");
-			TorlafenViewManager viewManager = ms.ViewManager;
-			TorlafenStrArray list = viewManager.GetMonitorGroups();
+			AlfaViewManager viewManager = ms.ViewManager;
+			AlfaStrArray list = viewManager.GetMonitorGroups();
 
 			for (int i = 0; i < list.Count; i++)
 			{
 				// Each monitor group gets one node, then only the monitors whose Group equals that
 				// name. A monitor whose group is missing from GetMonitorGroups gets no node
 				// anywhere.
-				TorlafenExplNode node = monitorRoot.CreateNode(list[i]) as TorlafenExplNode;
+				AlfaExplNode node = monitorRoot.CreateNode(list[i]) as AlfaExplNode;
 				node.Tag = "MonitorGroup";
 				node.Picture = GROUP;
 				node.HasMenu = true;
 
 				for (int j = 0; j < viewManager.Monitors.Count; j++)
 				{
-					TorlafenStateMonitorDef def = viewManager.Monitors[j];
+					AlfaStateMonitorDef def = viewManager.Monitors[j];
 					if (def.Group != list[i])
 						continue;
 
@@ -45,7 +45,7 @@ namespace ZendeLin
 			// above already placed them.
 			for (int i = 0; i < viewManager.Monitors.Count; i++)
 			{
-				TorlafenStateMonitorDef def = viewManager.Monitors[i];
+				AlfaStateMonitorDef def = viewManager.Monitors[i];
 				if (def.Group != "")
 					continue;
 
@@ -57,12 +57,12 @@ namespace ZendeLin
 		/// In design light mode, any monitor that is not Public is left out, together with all of
 		/// its items.
 		/// </summary>
-		private void CreateMonitorNode(TorlafenExplNode aParentNode, TorlafenStateMonitorDef aDef, object aSelObj)
+		private void CreateMonitorNode(AlfaExplNode aParentNode, AlfaStateMonitorDef aDef, object aSelObj)
 		{
 			if (IsDesignLightMode && aDef.Visibility != Visibility.Public)
 				return;
 
-			TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+			AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
 			node.Tag = aDef;
 			node.Text = aDef.Name;
 			node.Picture = "StateMonitor";
@@ -77,9 +77,9 @@ namespace ZendeLin
 				CreateMonitorItemNode(node, aDef.Items[i], aSelObj);
 		}
 
-		private void CreateMonitorItemNode(TorlafenExplNode aParentNode, TorlafenStateMonitorItemDef aDef, object aSelObj)
+		private void CreateMonitorItemNode(AlfaExplNode aParentNode, AlfaStateMonitorItemDef aDef, object aSelObj)
 		{
-			TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+			AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
 			node.Tag = aDef;
 			node.Text = aDef.Name;
 			node.Picture = "Presentation";
@@ -94,9 +94,9 @@ namespace ZendeLin
 		/// TorlafenStateMonitorDef or the cast throws. It passes no selection, so no item gets
 		/// reselected.
 		/// </summary>
-		private void RescanMonitorNode(TorlafenExplNode aNode)
+		private void RescanMonitorNode(AlfaExplNode aNode)
 		{
-			TorlafenStateMonitorDef def = (TorlafenStateMonitorDef)aNode.Tag;
+			AlfaStateMonitorDef def = (AlfaStateMonitorDef)aNode.Tag;
 			aNode.Text = def.Name;
 			aNode.ClearNodes();
 
@@ -117,19 +117,19 @@ namespace ZendeLin
 		private void CreateTextTemplateTree(object aSelObj)
 		{
 			textTemplateRoot.Text = Tr.Translate("Text Templates");
-			TorlafenViewManager viewManager = ms.ViewManager;
-			TorlafenStrArray list = viewManager.GetTextTemplatesGroups();
+			AlfaViewManager viewManager = ms.ViewManager;
+			AlfaStrArray list = viewManager.GetTextTemplatesGroups();
 
 			for (int i = 0; i < list.Count; i++)
 			{
-				TorlafenExplNode node = textTemplateRoot.CreateNode(list[i]) as TorlafenExplNode;
+				AlfaExplNode node = textTemplateRoot.CreateNode(list[i]) as AlfaExplNode;
 				node.Tag = "TextTemplateGroup";
 				node.Picture = GROUP;
 				node.HasMenu = true;
 
 				for (int j = 0; j < viewManager.TextTemplates.Count; j++)
 				{
-					TorlafenTextTemplate def = viewManager.TextTemplates[j];
+					AlfaTextTemplate def = viewManager.TextTemplates[j];
 					if (def.Group != list[i])
 						continue;
 
@@ -139,7 +139,7 @@ namespace ZendeLin
 
 			for (int i = 0; i < viewManager.TextTemplates.Count; i++)
 			{
-				TorlafenTextTemplate def = viewManager.TextTemplates[i];
+				AlfaTextTemplate def = viewManager.TextTemplates[i];
 				if (def.Group != "")
 					continue;
 
@@ -147,12 +147,12 @@ namespace ZendeLin
 			}
 		}
 
-		private void CreateTextTemplateNode(TorlafenExplNode aParentNode, TorlafenTextTemplate aDef, object aSelObj)
+		private void CreateTextTemplateNode(AlfaExplNode aParentNode, AlfaTextTemplate aDef, object aSelObj)
 		{
 			if (IsDesignLightMode && aDef.Visibility != Visibility.Public)
 				return;
 
-			TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+			AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
 			node.Tag = aDef;
 			node.Text = aDef.Name;
 			node.HasMenu = true;
@@ -165,13 +165,13 @@ namespace ZendeLin
 
 			for (int i = 0; i < aDef.LocaleTexts.Count; i++)
 			{
-				TorlafenLocaleTextTemplate textDef = aDef.LocaleTexts[i];
+				AlfaLocaleTextTemplate textDef = aDef.LocaleTexts[i];
 				CreateLocaleTextNode(node, textDef, aSelObj);
 			}
 
 			for (int i = 0; i < aDef.Queries.Count; i++)
 			{
-				TorlafenTextTemplateQuery queryDef = aDef.Queries[i];
+				AlfaTextTemplateQuery queryDef = aDef.Queries[i];
 				// Queries are always built with no selection object, so a selected query never
 				// gets its node selected here. Locale texts, by contrast, do get selected.
 				CreateTextTemplateQueryNode(node, queryDef, null);
@@ -181,33 +181,33 @@ namespace ZendeLin
 		/// <summary>
 		/// Unlike RescanMonitorNode, this leaves the node's expanded state as it is.
 		/// </summary>
-		private void RescanTextTemplateNode(TorlafenExplNode aNode)
+		private void RescanTextTemplateNode(AlfaExplNode aNode)
 		{
-			TorlafenTextTemplate def = (TorlafenTextTemplate)aNode.Tag;
+			AlfaTextTemplate def = (AlfaTextTemplate)aNode.Tag;
 			aNode.Text = def.Name;
 			aNode.ClearNodes();
 
 			for (int i = 0; i < def.LocaleTexts.Count; i++)
 			{
-				TorlafenLocaleTextTemplate textDef = def.LocaleTexts[i];
+				AlfaLocaleTextTemplate textDef = def.LocaleTexts[i];
 				CreateLocaleTextNode(aNode, textDef, null);
 			}
 
 			for (int i = 0; i < def.Queries.Count; i++)
 			{
-				TorlafenTextTemplateQuery queryDef = def.Queries[i];
+				AlfaTextTemplateQuery queryDef = def.Queries[i];
 				CreateTextTemplateQueryNode(aNode, queryDef, null);
 			}
 		}
 
-		private void CreateLocaleTextNode(TorlafenExplNode aParentNode, TorlafenLocaleTextTemplate aTextDef, object aSelObj)
+		private void CreateLocaleTextNode(AlfaExplNode aParentNode, AlfaLocaleTextTemplate aTextDef, object aSelObj)
 		{
 			if (IsDesignLightMode && aTextDef.Visibility != Visibility.Public)
 				return;
 
 			// Locale text nodes are labelled by DisplayName, and their Text is not set again
 			// afterwards.
-			TorlafenExplNode node = aParentNode.CreateNode(aTextDef.DisplayName) as TorlafenExplNode;
+			AlfaExplNode node = aParentNode.CreateNode(aTextDef.DisplayName) as AlfaExplNode;
 			node.Tag = aTextDef;
 			node.Picture = "TextTemplateLocale";
 			node.HasMenu = true;
@@ -216,9 +216,9 @@ namespace ZendeLin
 				SelectNode(node);
 		}
 
-		private void CreateTextTemplateQueryNode(TorlafenExplNode aParentNode, TorlafenTextTemplateQuery aDef, object aSelObj)
+		private void CreateTextTemplateQueryNode(AlfaExplNode aParentNode, AlfaTextTemplateQuery aDef, object aSelObj)
 		{
-			TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+			AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
 			node.Tag = aDef;
 			node.Picture = "SqlQuery";
 			node.HasMenu = true;
@@ -233,12 +233,12 @@ namespace ZendeLin
 		/// reference identity. A node that matches is removed along with its children, and those
 		/// children are not searched.
 		/// </summary>
-		private void RemoveNodes(TorlafenExplNode aNode, TorlafenViewEntry anEntry)
+		private void RemoveNodes(AlfaExplNode aNode, AlfaViewEntry anEntry)
 		{
 			if (aNode == null)
 				return;
 
-			if (aNode.Tag is TorlafenViewEntry && aNode.Tag.Equals(anEntry))
+			if (aNode.Tag is AlfaViewEntry && aNode.Tag.Equals(anEntry))
 			{
 				aNode.Remove();
 				return;
@@ -259,35 +259,35 @@ namespace ZendeLin
 		/// instance as anObj. The root node itself must have a parent node whenever its Tag matches
 		/// an app or explorer definition.
 		/// </summary>
-		private void RescanNodeNames(TorlafenExplNode aNode, object anObj)
+		private void RescanNodeNames(AlfaExplNode aNode, object anObj)
 		{
 			if (aNode.Tag != null)
 			{
-				TorlafenExplNode extNode = aNode.Parent as TorlafenExplNode;
+				AlfaExplNode extNode = aNode.Parent as AlfaExplNode;
 
-				if (anObj is TorlafenAppDef)
+				if (anObj is AlfaAppDef)
 				{
-					if (anObj == aNode.Tag && aNode.Text != ((TorlafenAppDef)aNode.Tag).Name)
+					if (anObj == aNode.Tag && aNode.Text != ((AlfaAppDef)aNode.Tag).Name)
 					{
 						// The node is taken out and added to its parent again, so it ends up last
 						// among its siblings.
 						aNode.Remove();
-						aNode.Text = ((TorlafenAppDef)aNode.Tag).Name;
+						aNode.Text = ((AlfaAppDef)aNode.Tag).Name;
 						extNode.Nodes.Add(aNode);
 					}
 				}
 
-				if (anObj is TorlafenExplorerDef)
+				if (anObj is AlfaExplorerDef)
 				{
-					if (anObj == aNode.Tag && aNode.Text != ((TorlafenExplorerDef)aNode.Tag).Name)
+					if (anObj == aNode.Tag && aNode.Text != ((AlfaExplorerDef)aNode.Tag).Name)
 					{
 						aNode.Remove();
-						aNode.Text = ((TorlafenExplorerDef)aNode.Tag).Name;
+						aNode.Text = ((AlfaExplorerDef)aNode.Tag).Name;
 						extNode.Nodes.Add(aNode);
 						// The parent's Tag must be a TorlafenAppDef. Its explorer list is rebuilt
 						// from the sibling labels in their current tree order, and that order
 						// includes the renamed node now being last.
-						TorlafenAppDef appDef = (TorlafenAppDef)extNode.Tag;
+						AlfaAppDef appDef = (AlfaAppDef)extNode.Tag;
 						appDef.Explorers.Clear();
 
 						for (int i = 0; i < extNode.Nodes.Count; i++)
@@ -295,11 +295,11 @@ namespace ZendeLin
 					}
 				}
 
-				if (anObj is TorlafenExplNodeDef)
+				if (anObj is AlfaExplNodeDef)
 				{
 					if (anObj == aNode.Tag)
 					{
-						TorlafenExplNodeDef nodeDef = (TorlafenExplNodeDef)anObj;
+						AlfaExplNodeDef nodeDef = (AlfaExplNodeDef)anObj;
 						string text = nodeDef.ClassName;
 
 						// A node definition with a Type shows as "ClassName/Type"; without one it
@@ -311,20 +311,20 @@ namespace ZendeLin
 					}
 				}
 
-				if (anObj is TorlafenWorkSpaceDef)
+				if (anObj is AlfaWorkSpaceDef)
 				{
 					if (anObj == aNode.Tag)
 					{
-						TorlafenWorkSpaceDef wsDef = (TorlafenWorkSpaceDef)aNode.Tag;
+						AlfaWorkSpaceDef wsDef = (AlfaWorkSpaceDef)aNode.Tag;
 
-						if (extNode.Tag is TorlafenExplNodeDef)
+						if (extNode.Tag is AlfaExplNodeDef)
 						{
-							TorlafenExplNodeDef extNodeDef = (TorlafenExplNodeDef)extNode.Tag;
+							AlfaExplNodeDef extNodeDef = (AlfaExplNodeDef)extNode.Tag;
 
 							// The workspace entry is found by the node's old label. That means the
 							// entry must be renamed before aNode.Text is overwritten. If the
 							// parent's Tag is not a node definition, the label is left unchanged.
-							int index = extNodeDef.Entries.IndexOf(TorlafenViewEntry.Types.WorkSpace, aNode.Text);
+							int index = extNodeDef.Entries.IndexOf(AlfaViewEntry.Types.WorkSpace, aNode.Text);
 							if (index >= 0)
 								extNodeDef.Entries[index].Name = wsDef.Name;
 
@@ -333,16 +333,16 @@ namespace ZendeLin
 					}
 				}
 
-				if (anObj is TorlafenViewDef)
+				if (anObj is AlfaViewDef)
 				{
 					if (anObj == aNode.Tag)
-						aNode.Text = ((TorlafenViewDef)aNode.Tag).Name;
+						aNode.Text = ((AlfaViewDef)aNode.Tag).Name;
 				}
 
-				if (anObj is TorlafenViewScheme)
+				if (anObj is AlfaViewScheme)
 				{
 					if (anObj == aNode.Tag)
-						aNode.Text = ((TorlafenViewScheme)aNode.Tag).Name;
+						aNode.Text = ((AlfaViewScheme)aNode.Tag).Name;
 				}
 
 			}
@@ -368,13 +368,13 @@ namespace ZendeLin
 
 			editViewRoot.ClearNodes();
 
-			TorlafenViewManager viewManager = ms.ViewManager;
+			AlfaViewManager viewManager = ms.ViewManager;
 			viewManager.EditViews.Sort();
-			TorlafenStrArray groups = new TorlafenStrArray();
+			AlfaStrArray groups = new AlfaStrArray();
 
 			for (int i = 0; i < viewManager.EditViews.Count; i++)
 			{
-				TorlafenViewDef def = viewManager.EditViews[i];
+				AlfaViewDef def = viewManager.EditViews[i];
 				if (IsDesignLightMode && def.Visibility == Visibility.Private)
 					continue;
 
@@ -389,13 +389,13 @@ namespace ZendeLin
 
 			for (int i = 0; i < groups.Count; i++)
 			{
-				TorlafenExplNode node = editViewRoot.CreateNode(groups[i]) as TorlafenExplNode;
+				AlfaExplNode node = editViewRoot.CreateNode(groups[i]) as AlfaExplNode;
 				node.Tag = "GROUP";
 				node.HasMenu = true;
 
 				for (int j = 0; j < viewManager.EditViews.Count; j++)
 				{
-					TorlafenViewDef def = viewManager.EditViews[j];
+					AlfaViewDef def = viewManager.EditViews[j];
 					if (def.Group != groups[i])
 						continue;
 
@@ -408,7 +408,7 @@ namespace ZendeLin
 
 			for (int i = 0; i < viewManager.EditViews.Count; i++)
 			{
-				TorlafenViewDef def = viewManager.EditViews[i];
+				AlfaViewDef def = viewManager.EditViews[i];
 				if (def.Group != "")
 					continue;
 
@@ -438,20 +438,20 @@ namespace ZendeLin
 			if (customEditorRoot == null)
 				return;
 
-			TorlafenViewManager viewManager = ms.ViewManager;
+			AlfaViewManager viewManager = ms.ViewManager;
 
 			customEditorRoot.ClearNodes();
 
 			viewManager.CustomEditors.Sort();
-			TorlafenStrArray groups = new TorlafenStrArray();
-			Dictionary<string, List<TorlafenViewDef>> groupedViews = new Dictionary<string, List<TorlafenViewDef>>();
+			AlfaStrArray groups = new AlfaStrArray();
+			Dictionary<string, List<AlfaViewDef>> groupedViews = new Dictionary<string, List<AlfaViewDef>>();
 
 			for (int i = 0; i < viewManager.CustomEditors.Count; i++)
 			{
 				var def = viewManager.CustomEditors[i];
 				if (!groupedViews.TryGetValue(def.Group, out var vdList))
 				{
-					vdList = new List<TorlafenViewDef>();
+					vdList = new List<AlfaViewDef>();
 					groupedViews.Add(def.Group, vdList);
 					
 					if (def.Group != string.Empty)
@@ -468,7 +468,7 @@ namespace ZendeLin
 				if (!groupedViews.TryGetValue(groups[i], out var viewDefs))
 					continue;
 
-				TorlafenExplNode node = customEditorRoot.CreateNode(groups[i]) as TorlafenExplNode;
+				AlfaExplNode node = customEditorRoot.CreateNode(groups[i]) as AlfaExplNode;
 				node.Tag = "CE_GROUP";
 
 				foreach (var viewDef in viewDefs)
@@ -503,8 +503,8 @@ namespace ZendeLin
 
 			classSettingsRoot.ClearNodes();
 
-			TorlafenViewManager viewManager = ms.ViewManager;
-			TorlafenStrArray names;
+			AlfaViewManager viewManager = ms.ViewManager;
+			AlfaStrArray names;
 
 			// Outside design mode the extra true flag is passed to GetAllClassNames.
 			if (IsDesignMode)
@@ -512,7 +512,7 @@ namespace ZendeLin
 			else
 				names = ms.GetAllClassNames(true,true);
 
-			TorlafenStrArray cssClasses = viewManager.ClassSettingsArray.GetAllClasses();
+			AlfaStrArray cssClasses = viewManager.ClassSettingsArray.GetAllClasses();
 			names.Adjoin(cssClasses);
 			names.Sort();
 
@@ -521,10 +521,10 @@ namespace ZendeLin
 				string typeName = "";
 				// Splits a name such as "Class:Type" into className and typeName. When there is no
 				// type part, typeName stays "".
-				string className = TorlafenClass.ParseClassName(names[i], ref typeName);
+				string className = AlfaClass.ParseClassName(names[i], ref typeName);
 				bool validType = true;
 
-				TorlafenClass aclass = ms.FindClassByName(className);
+				AlfaClass aclass = ms.FindClassByName(className);
 
 				if (aclass == null)
 				{
@@ -535,7 +535,7 @@ namespace ZendeLin
 					validType = false;
 				}
 
-				TorlafenClassSettingsArray csList = new TorlafenClassSettingsArray();
+				AlfaClassSettingsArray csList = new AlfaClassSettingsArray();
 				viewManager.ClassSettingsArray.FindByClass(className, typeName, csList);
 
 				// Classes with no settings are skipped, so only classes that have settings get a
@@ -547,7 +547,7 @@ namespace ZendeLin
 				if(typeName!="")
 					displayName+=":"+typeName;
 
-				TorlafenExplNode node = classSettingsRoot.CreateNode(displayName) as TorlafenExplNode;
+				AlfaExplNode node = classSettingsRoot.CreateNode(displayName) as AlfaExplNode;
 				node.Tag = "ClassSettings_" + displayName;
 				node.HasMenu = true;
 
@@ -558,8 +558,8 @@ namespace ZendeLin
 
 				for (int j = 0; j < csList.Count; j++)
 				{
-					TorlafenClassSettings cs = csList[j];
-					TorlafenExplNode subNode = CreateClassSettingsNode(node, cs, anObj);
+					AlfaClassSettings cs = csList[j];
+					AlfaExplNode subNode = CreateClassSettingsNode(node, cs, anObj);
 
 					if (validType==false)
 						subNode.Picture = "Warning";
@@ -572,11 +572,11 @@ namespace ZendeLin
 		private void RescanViewScheme(object aSelNode)
 		{
 			viewSchemeRoot.ClearNodes();
-			TorlafenViewManager viewManager = ms.ViewManager;
+			AlfaViewManager viewManager = ms.ViewManager;
 
 			for (int i = 0; i < viewManager.ViewSchemes.Count; i++)
 			{
-				TorlafenViewScheme viewScheme = viewManager.ViewSchemes[i];
+				AlfaViewScheme viewScheme = viewManager.ViewSchemes[i];
 				CreateViewSchemeNode(viewSchemeRoot, viewScheme, aSelNode);
 			}
 		}
@@ -587,9 +587,9 @@ namespace ZendeLin
 			// Widgets are cast to TorlafenViewDef, so an element of any other type throws
 			// InvalidCastException. The Equals check lets a different but equal instance be
 			// selected.
-			foreach (var widget in ms.ViewManager.Widgets.Cast<TorlafenViewDef>())
+			foreach (var widget in ms.ViewManager.Widgets.Cast<AlfaViewDef>())
 			{
-				var node = widgetRoot.CreateNode(widget.Name) as TorlafenExplNode;
+				var node = widgetRoot.CreateNode(widget.Name) as AlfaExplNode;
 				node.Tag = widget;
 				node.Picture = "Widget.png";
 				node.HasMenu = true;
@@ -610,13 +610,13 @@ namespace ZendeLin
 			// Sorting first means each group's conditions are added in sorted order.
 			// CreateConditionNode then finds or creates the group node as it goes.
 			ms.ViewManager.Conditions.Sort();
-			TorlafenStrArray groups = ms.ViewManager.Conditions.GetAllGroups(IsDesignMode);
+			AlfaStrArray groups = ms.ViewManager.Conditions.GetAllGroups(IsDesignMode);
 
 			for (int i = 0; i < groups.Count; i++)
 			{
 				for (int j = 0; j < ms.ViewManager.Conditions.Count; j++)
 				{
-					TorlafenConditionDef aFuncDef = ms.ViewManager.Conditions[j];
+					AlfaConditionDef aFuncDef = ms.ViewManager.Conditions[j];
 					if (aFuncDef.Group == groups[i])
 						CreateConditionNode(aFuncDef, aSelObj);
 				}
@@ -624,7 +624,7 @@ namespace ZendeLin
 			}
 			for (int i = 0; i < ms.ViewManager.Conditions.Count; i++)
 			{
-				TorlafenConditionDef aFuncDef = ms.ViewManager.Conditions[i];
+				AlfaConditionDef aFuncDef = ms.ViewManager.Conditions[i];
 				if (aFuncDef.Group == "")
 					CreateConditionNode(aFuncDef, aSelObj);
 			}
@@ -635,12 +635,12 @@ namespace ZendeLin
 		/// so conditions in the same group share one parent. A missing group node is created on
 		/// demand.
 		/// </summary>
-		public void CreateConditionNode(TorlafenConditionDef anObj, object aSelObj)
+		public void CreateConditionNode(AlfaConditionDef anObj, object aSelObj)
 		{
 			if (IsDesignLightMode && anObj.Visibility != Visibility.Public)
 				return;
 
-			TorlafenExplNode parentNode = null;
+			AlfaExplNode parentNode = null;
 
 			if (anObj.Group != "")
 			{
@@ -659,7 +659,7 @@ namespace ZendeLin
 
 				if (parentNode == null)
 				{
-					parentNode = conditionRoot.CreateNode(anObj.Group) as TorlafenExplNode;
+					parentNode = conditionRoot.CreateNode(anObj.Group) as AlfaExplNode;
 					parentNode.HasMenu = true;
 					parentNode.Tag = "ConditionGroup";
 					parentNode.Picture = GROUP;
@@ -669,15 +669,15 @@ namespace ZendeLin
 			{
 				parentNode = conditionRoot;
 			}
-			TorlafenExplNode node = parentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+			AlfaExplNode node = parentNode.CreateNode(anObj.Name) as AlfaExplNode;
 			node.Tag = anObj;
 			SetNodeImage(node);
 			node.HasMenu = true;
 		}
 
-		private void SetNodeImage(TorlafenExplNode aNode)
+		private void SetNodeImage(AlfaExplNode aNode)
 		{
-			TorlafenExecObjectDef execObject = aNode.Tag as TorlafenExecObjectDef;
+			AlfaExecObjectDef execObject = aNode.Tag as AlfaExecObjectDef;
 			if (execObject != null)
 			{
 				aNode.Picture = ExpandUtils.GetObjectExplNodePicture(execObject);
@@ -702,14 +702,14 @@ namespace ZendeLin
 
 			try
 			{
-				TorlafenViewManager viewManager = ModelSource.ViewManager;
-				TorlafenExplNode selNode = SelectedNode;
+				AlfaViewManager viewManager = ModelSource.ViewManager;
+				AlfaExplNode selNode = SelectedNode;
 
-				TorlafenConditionDef newObj = new TorlafenConditionDef();
+				AlfaConditionDef newObj = new AlfaConditionDef();
 				newObj.Name = viewManager.Conditions.GetUniqueName("Condition");
 
 				if (IsDesignLightMode)
-					newObj.Accessibility = TorlafenAccessibility.UserDefined;
+					newObj.Accessibility = AlfaAccessibility.UserDefined;
 
 				newObj.TechInfo.ChangeTechInfoAsCreated(false);
 
@@ -747,7 +747,7 @@ namespace ZendeLin
 			{
 				// A null SelectedNode throws here, and the catch reports it through
 				// state.SetError.
-				TorlafenExecObjectDef obj = SelectedNode.Tag as TorlafenExecObjectDef;
+				AlfaExecObjectDef obj = SelectedNode.Tag as AlfaExecObjectDef;
 				if (obj != null)
 				{
 					obj.State = DefStates.Active;
@@ -774,7 +774,7 @@ namespace ZendeLin
 				}
 
 				SetPropertyGridObject(SelectedNode);
-				TorlafenMMChangesTracker.SaveMMChangesTracking();
+				AlfaMMChangesTracker.SaveMMChangesTracking();
 				PrepareTreeUpdate(SelectedNode, SelectedNode);
 			}
 			catch (Exception ex)

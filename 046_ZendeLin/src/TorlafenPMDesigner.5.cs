@@ -2,9 +2,9 @@ using QuanoLix;
 using QuanoLix.Internal;
 using QuanoLix.Internal.ErrorDisplay;
 using QuanoLix.Internal.Exceptions;
-using TorlafenCore;
-using TorlafenCore.ConditionEngine;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.ConditionEngine;
+using AlfaCore.DataWorkbench;
 using ZendeLin.ExpandWeb;
 using ZendeLin.ExpandWeb_Old;
 using PrideRen;
@@ -12,14 +12,14 @@ using PrideRen.Expand;
 using PrideRen.Interface;
 using System;
 using FlexCel.Core;
-using TorlafenCore.Interface;
+using AlfaCore.Interface;
 using QuanoLix.Data;
-using TorlafenCore.DataWorkbench.FilterDocument;
+using AlfaCore.DataWorkbench.FilterDocument;
 using PrideRen.DataWorkbench;
 
 namespace ZendeLin
 {
-    public partial class TorlafenPMDesigner : ExpandDesignerBase_OLD
+    public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
     {
         #region members
 
@@ -34,9 +34,9 @@ namespace ZendeLin
             {
                 // Only executable definitions carry a State. Other tags fall through to the common
                 // refresh steps below without being changed.
-                if (SelectedNode.Tag is TorlafenExecObjectDef)
+                if (SelectedNode.Tag is AlfaExecObjectDef)
                 {
-                    TorlafenExecObjectDef obj = (TorlafenExecObjectDef)SelectedNode.Tag;
+                    AlfaExecObjectDef obj = (AlfaExecObjectDef)SelectedNode.Tag;
                     // Changed must be set together with State, because SaveIntoDatabase runs right
                     // after and reads the flag to decide what to write.
                     obj.State = DefStates.inPlan;
@@ -75,7 +75,7 @@ namespace ZendeLin
                 // Refreshing the property grid, saving change tracking and updating the tree also
                 // happen when the tag was neither an executable definition nor the condition root.
                 SetPropertyGridObject(SelectedNode);
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
                 PrepareTreeUpdate(SelectedNode, SelectedNode);
             }
             catch (Exception e)
@@ -93,9 +93,9 @@ namespace ZendeLin
         {
             try
             {
-                if (SelectedNode.Tag is TorlafenExecObjectDef)
+                if (SelectedNode.Tag is AlfaExecObjectDef)
                 {
-                    TorlafenExecObjectDef obj = (TorlafenExecObjectDef)SelectedNode.Tag;
+                    AlfaExecObjectDef obj = (AlfaExecObjectDef)SelectedNode.Tag;
                     obj.State = DefStates.retired;
                     obj.Changed = true;
 
@@ -124,7 +124,7 @@ namespace ZendeLin
                 }
 
                 SetPropertyGridObject(SelectedNode);
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
                 PrepareTreeUpdate(SelectedNode, SelectedNode);
             }
             catch (Exception e)
@@ -148,9 +148,9 @@ namespace ZendeLin
                 // The default equals the target state, so a node without an executable definition
                 // ends up with the item disabled.
                 DefStates state = DefStates.active;
-                if (SelectedNode.Tag is TorlafenExecObjectDef)
+                if (SelectedNode.Tag is AlfaExecObjectDef)
                 {
-                    state = ((TorlafenExecObjectDef)SelectedNode.Tag).State;
+                    state = ((AlfaExecObjectDef)SelectedNode.Tag).State;
                 }
 
                 // Disabled when the definition is already active, so the action never sets a state
@@ -169,9 +169,9 @@ namespace ZendeLin
             {
                 // The default equals the target, so nodes that have no state disable this item.
                 DefStates state = DefStates.inPlan;
-                if (SelectedNode.Tag is TorlafenExecObjectDef)
+                if (SelectedNode.Tag is AlfaExecObjectDef)
                 {
-                    state = ((TorlafenExecObjectDef)SelectedNode.Tag).State;
+                    state = ((AlfaExecObjectDef)SelectedNode.Tag).State;
                 }
 
                 anItem.Enabled = state != DefStates.inPlan;
@@ -188,9 +188,9 @@ namespace ZendeLin
             {
                 // The default equals the target, so nodes that have no state disable this item.
                 DefStates state = DefStates.retired;
-                if (SelectedNode.Tag is TorlafenExecObjectDef)
+                if (SelectedNode.Tag is AlfaExecObjectDef)
                 {
-                    state = ((TorlafenExecObjectDef)SelectedNode.Tag).State;
+                    state = ((AlfaExecObjectDef)SelectedNode.Tag).State;
                 }
 
                 anItem.Enabled = state != DefStates.retired;
@@ -209,10 +209,10 @@ namespace ZendeLin
         private void RescanSelectors(object aSelNode)
         {
             selectorRoot.ClearNodes();
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
             for (int j = 0; j < vm.Selectors.Count; j++)
             {
-                TorlafenSelectorDef selDef = vm.Selectors[j];
+                AlfaSelectorDef selDef = vm.Selectors[j];
                 if (IsDesignMode || selDef.Visibility == Visibility.Public)
                 {
                     CreateSelectorNode(selectorRoot, selDef, aSelNode);
@@ -226,7 +226,7 @@ namespace ZendeLin
         /// </summary>
         public void RescanSolutionManagers(object anObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             objManagerRoot.ClearNodes();
             // The sort changes the view manager's list in place, so other users of that list also
@@ -234,12 +234,12 @@ namespace ZendeLin
             vm.SolutionManagers.Sort();
             for (int j = 0; j < vm.SolutionManagers.Count; j++)
             {
-                TorlafenSolutionManagerDef solutionManager = vm.SolutionManagers[j];
+                AlfaSolutionManagerDef solutionManager = vm.SolutionManagers[j];
 
                 // Private solution managers are hidden only in design light mode.
                 if (!IsDesignLightMode || solutionManager.Visibility != Visibility.Private)
                 {
-                    TorlafenExplNode solNode = (TorlafenExplNode)objManagerRoot.CreateNode(solutionManager.Name);
+                    AlfaExplNode solNode = (AlfaExplNode)objManagerRoot.CreateNode(solutionManager.Name);
                     solNode.Tag = solutionManager;
                     solNode.Picture = "SolutionManager";
                     solNode.HasMenu = true;
@@ -256,9 +256,9 @@ namespace ZendeLin
         /// Walks the whole subtree and rebuilds every workspace node it finds. The recursion also
         /// goes below workspace nodes after they are rebuilt.
         /// </summary>
-        public void RescanWorkSpaces(TorlafenExplNode aNode)
+        public void RescanWorkSpaces(AlfaExplNode aNode)
         {
-            if (aNode.Tag is TorlafenWorkSpaceDef)
+            if (aNode.Tag is AlfaWorkSpaceDef)
             {
                 RescanWorkSpaceNode(aNode, false);
             }
@@ -276,24 +276,24 @@ namespace ZendeLin
         /// For each application node, rebuilds its explorer children from the application's list of
         /// explorer names, then keeps recursing.
         /// </summary>
-        public void RescanApplications(TorlafenExplNode aNode)
+        public void RescanApplications(AlfaExplNode aNode)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
-            if (aNode.Tag is TorlafenAppDef)
+            if (aNode.Tag is AlfaAppDef)
             {
-                TorlafenAppDef appDef = (TorlafenAppDef)aNode.Tag;
+                AlfaAppDef appDef = (AlfaAppDef)aNode.Tag;
                 aNode.ClearNodes();
                 // Sorts the application's name list in place before the explorer nodes are
                 // created.
                 appDef.Explorers.Sort();
                 for (int j = 0; j < appDef.Explorers.Count; j++)
                 {
-                    TorlafenExplorerDef explorer = vm.Explorers.FindByName(appDef.Explorers[j]);
+                    AlfaExplorerDef explorer = vm.Explorers.FindByName(appDef.Explorers[j]);
                     // Names that no longer match any explorer are skipped and get no node.
                     if (explorer != null)
                     {
-                        TorlafenExplNode exNode = (TorlafenExplNode)aNode.CreateNode(explorer.Name);
+                        AlfaExplNode exNode = (AlfaExplNode)aNode.CreateNode(explorer.Name);
                         exNode.Tag = explorer;
                         exNode.Picture = "Explorer";
                         exNode.HasMenu = true;
@@ -316,7 +316,7 @@ namespace ZendeLin
         /// Finds the node tagged with this explorer object, by reference, and rebuilds its class
         /// nodes. Searching continues through every branch, so each matching node is rebuilt.
         /// </summary>
-        public void RescanExplorers(TorlafenExplNode aNode, TorlafenExplorerDef anExpl)
+        public void RescanExplorers(AlfaExplNode aNode, AlfaExplorerDef anExpl)
         {
             if (aNode.Tag == anExpl)
             {
@@ -324,7 +324,7 @@ namespace ZendeLin
                 anExpl.Nodes.Sort();
                 for (int j = 0; j < anExpl.Nodes.Count; j++)
                 {
-                    TorlafenExplNodeDef exNode = anExpl.Nodes[j];
+                    AlfaExplNodeDef exNode = anExpl.Nodes[j];
                     CreateExplorerClassNode(aNode, exNode);
                 }
             }
@@ -342,7 +342,7 @@ namespace ZendeLin
 
         public void RescanPresentationObjects(object anObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             presentationRoot.ClearNodes();
             vm.Presentations.Sort();
@@ -356,7 +356,7 @@ namespace ZendeLin
 
         public void RescanXmlObjects(object anObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             xmlObjectRoot.ClearNodes();
             vm.XmlObjects.Sort();
@@ -373,7 +373,7 @@ namespace ZendeLin
         {
             if (objectViewRoot == null)
                 return;
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             objectViewRoot.ClearNodes();
             vm.ObjectViews.Sort();
@@ -390,7 +390,7 @@ namespace ZendeLin
         {
             if (wizardRoot == null)
                 return;
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             wizardRoot.ClearNodes();
             vm.Wizards.Sort();
@@ -402,7 +402,7 @@ namespace ZendeLin
 
         public void RescanTextTemplates(object anObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             textTemplateRoot.ClearNodes();
             vm.TextTemplates.Sort();
@@ -414,7 +414,7 @@ namespace ZendeLin
 
         public void RescanMonitors(object anObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             monitorRoot.ClearNodes();
             vm.Monitors.Sort();
@@ -432,16 +432,16 @@ namespace ZendeLin
         /// A node stands for a workspace either as the definition itself or as a view entry flagged
         /// as a workspace. An entry is resolved by name through the view manager.
         /// </summary>
-        public TorlafenWorkSpaceDef GetWorkspace(TorlafenExplNode aNode)
+        public AlfaWorkSpaceDef GetWorkspace(AlfaExplNode aNode)
         {
             //Virtual workspace
-            if (aNode.Tag is TorlafenWorkSpaceDef)
+            if (aNode.Tag is AlfaWorkSpaceDef)
             {
-                return (TorlafenWorkSpaceDef)aNode.Tag;
+                return (AlfaWorkSpaceDef)aNode.Tag;
             }
 
             //Static workspace
-            if (aNode.Tag is TorlafenViewEntry entry)
+            if (aNode.Tag is AlfaViewEntry entry)
             {
                 if (entry.IsWorkspace)
                 {
@@ -456,21 +456,21 @@ namespace ZendeLin
         /// Resolves a graphic view from a view definition, a graphic view entry resolved by name,
         /// or a cockpit's ViewDef. Returns null for any other tag.
         /// </summary>
-        public TorlafenViewDef GetGraphicView(TorlafenExplNode aNode)
+        public AlfaViewDef GetGraphicView(AlfaExplNode aNode)
         {
-            if (aNode.Tag is TorlafenViewDef)
+            if (aNode.Tag is AlfaViewDef)
             {
-                return (TorlafenViewDef)aNode.Tag;
+                return (AlfaViewDef)aNode.Tag;
             }
 
-            if (aNode.Tag is TorlafenViewEntry entry)
+            if (aNode.Tag is AlfaViewEntry entry)
             {
                 if (entry.IsGraphicView)
                 {
                     return ms.ViewManager.GetGraphicViewDef(entry.Name);
                 }
             }
-            else if (aNode.Tag is TorlafenObjectCockpitDef cockpit)
+            else if (aNode.Tag is AlfaObjectCockpitDef cockpit)
             {
                 if (cockpit.ViewDef != null)
                     return cockpit.ViewDef;
@@ -483,33 +483,33 @@ namespace ZendeLin
         /// Walks up from aNode and includes the node itself. aNode must not be null, because the
         /// do-loop reads its Tag before any check.
         /// </summary>
-        TorlafenExplNode GetViewNode(TorlafenExplNode aNode)
+        AlfaExplNode GetViewNode(AlfaExplNode aNode)
         {
             do
             {
-                if (aNode.Tag is TorlafenViewDef ||
-                     (aNode.Tag is TorlafenViewEntry && ((TorlafenViewEntry)aNode.Tag).IsGraphicView))
+                if (aNode.Tag is AlfaViewDef ||
+                     (aNode.Tag is AlfaViewEntry && ((AlfaViewEntry)aNode.Tag).IsGraphicView))
                 {
                     return aNode;
                 }
 
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             } while (aNode != null);
 
             return null;
         }
 
-        TorlafenExplNode GetPresentationObjectNode(TorlafenExplNode aNode)
+        AlfaExplNode GetPresentationObjectNode(AlfaExplNode aNode)
         {
             do
             {
-                if (aNode.Tag is TorlafenPresentationDef)
+                if (aNode.Tag is AlfaPresentationDef)
                 {
                     return aNode;
                 }
                 else
                 {
-                    aNode = aNode.Parent as TorlafenExplNode;
+                    aNode = aNode.Parent as AlfaExplNode;
                 }
             } while (aNode != null);
 
@@ -520,15 +520,15 @@ namespace ZendeLin
         /// Unlike GetGraphicView, any view entry is looked up as a graphic view, whether or not it
         /// is flagged as one.
         /// </summary>
-        TorlafenViewDef GetViewDefFromNode(TorlafenExplNode aNode)
+        AlfaViewDef GetViewDefFromNode(AlfaExplNode aNode)
         {
-            if (aNode.Tag is TorlafenViewDef)
+            if (aNode.Tag is AlfaViewDef)
             {
-                return (TorlafenViewDef)aNode.Tag;
+                return (AlfaViewDef)aNode.Tag;
             }
-            else if (aNode.Tag is TorlafenViewEntry)
+            else if (aNode.Tag is AlfaViewEntry)
             {
-                return ms.ViewManager.GetGraphicViewDef(((TorlafenViewEntry)aNode.Tag).Name);
+                return ms.ViewManager.GetGraphicViewDef(((AlfaViewEntry)aNode.Tag).Name);
             }
 
             return null;
@@ -538,7 +538,7 @@ namespace ZendeLin
         /// aType is compared by exact runtime type with Equals, so subclasses never match.
         /// GetCurrentTypeNode also accepts subclasses.
         /// </summary>
-        TorlafenExplNode FindParentNodeByType(TorlafenExplNode aNode, object aType)
+        AlfaExplNode FindParentNodeByType(AlfaExplNode aNode, object aType)
         {
             while (aNode != null)
             {
@@ -547,34 +547,34 @@ namespace ZendeLin
                     return aNode;
                 }
 
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             }
 
             return null;
         }
 
-        public TorlafenExplNode GetObjectViewNode(TorlafenExplNode aNode)
+        public AlfaExplNode GetObjectViewNode(AlfaExplNode aNode)
         {
             while (aNode != null)
             {
-                if (aNode.Tag is TorlafenObjectViewDef)
+                if (aNode.Tag is AlfaObjectViewDef)
                 {
                     return aNode;
                 }
                 else
                 {
-                    aNode = aNode.Parent as TorlafenExplNode;
+                    aNode = aNode.Parent as AlfaExplNode;
                 }
             }
 
             return null;
         }
 
-        public TorlafenObjectViewDef GetObjectView(TorlafenExplNode aNode)
+        public AlfaObjectViewDef GetObjectView(AlfaExplNode aNode)
         {
-            TorlafenExplNode node = GetObjectViewNode(aNode);
+            AlfaExplNode node = GetObjectViewNode(aNode);
             if (node != null)
-                return (TorlafenObjectViewDef)node.Tag;
+                return (AlfaObjectViewDef)node.Tag;
             return null;
         }
 
@@ -582,22 +582,22 @@ namespace ZendeLin
         /// Buttons are resolved at most two levels deep: a button under a presentation, or a button
         /// under a button under a presentation.
         /// </summary>
-        TorlafenPresentationDef GetPresentationObjectFromNode(TorlafenExplNode aNode)
+        AlfaPresentationDef GetPresentationObjectFromNode(AlfaExplNode aNode)
         {
             if (aNode == null || aNode.Tag == null)
                 return null;
 
-            if (aNode.Tag is TorlafenPresentationDef)
+            if (aNode.Tag is AlfaPresentationDef)
             {
-                return (TorlafenPresentationDef)aNode.Tag;
+                return (AlfaPresentationDef)aNode.Tag;
             }
-            else if (aNode.Tag is TorlafenButton && aNode.Parent.Tag is TorlafenPresentationDef)
+            else if (aNode.Tag is AlfaButton && aNode.Parent.Tag is AlfaPresentationDef)
             {
-                return (TorlafenPresentationDef)aNode.Parent.Tag;
+                return (AlfaPresentationDef)aNode.Parent.Tag;
             }
-            else if (aNode.Tag is TorlafenButton && aNode.Parent.Tag is TorlafenButton)
+            else if (aNode.Tag is AlfaButton && aNode.Parent.Tag is AlfaButton)
             {
-                return (TorlafenPresentationDef)aNode.Parent.Parent.Tag;
+                return (AlfaPresentationDef)aNode.Parent.Parent.Tag;
             }
 
             return null;
@@ -607,22 +607,22 @@ namespace ZendeLin
         /// Mirrors GetPresentationObjectFromNode, but returns the tree node instead of the
         /// definition.
         /// </summary>
-        TorlafenExplNode GetPresentationNodeFromNode(TorlafenExplNode aNode)
+        AlfaExplNode GetPresentationNodeFromNode(AlfaExplNode aNode)
         {
             if (aNode == null || aNode.Tag == null)
                 return null;
 
-            if (aNode.Tag is TorlafenPresentationDef)
+            if (aNode.Tag is AlfaPresentationDef)
             {
                 return aNode;
             }
-            else if (aNode.Tag is TorlafenButton && aNode.Parent.Tag is TorlafenPresentationDef)
+            else if (aNode.Tag is AlfaButton && aNode.Parent.Tag is AlfaPresentationDef)
             {
-                return aNode.Parent as TorlafenExplNode;
+                return aNode.Parent as AlfaExplNode;
             }
-            else if (aNode.Tag is TorlafenButton && aNode.Parent.Tag is TorlafenButton)
+            else if (aNode.Tag is AlfaButton && aNode.Parent.Tag is AlfaButton)
             {
-                return aNode.Parent.Parent as TorlafenExplNode;
+                return aNode.Parent.Parent as AlfaExplNode;
             }
 
             return null;
@@ -632,34 +632,34 @@ namespace ZendeLin
         /// Climbs through the chain selector, class entry, view, presentation, then item or button,
         /// one step per recursive call. It returns null as soon as a link does not match.
         /// </summary>
-        TorlafenSelectorDef GetSelectorDefFromNode(TorlafenExplNode aNode)
+        AlfaSelectorDef GetSelectorDefFromNode(AlfaExplNode aNode)
         {
             if (aNode == null || aNode.Tag == null)
                 return null;
 
-            if (aNode.Tag is TorlafenSelectorDef)
+            if (aNode.Tag is AlfaSelectorDef)
             {
-                return (TorlafenSelectorDef)aNode.Tag;
+                return (AlfaSelectorDef)aNode.Tag;
             }
-            else if (aNode.Tag is TorlafenSelectorClassEntry && aNode.Parent.Tag is TorlafenSelectorDef)
+            else if (aNode.Tag is AlfaSelectorClassEntry && aNode.Parent.Tag is AlfaSelectorDef)
             {
-                return (TorlafenSelectorDef)aNode.Parent.Tag;
+                return (AlfaSelectorDef)aNode.Parent.Tag;
             }
-            else if (aNode.Tag is TorlafenViewDef && aNode.Parent != null && aNode.Parent.Tag is TorlafenSelectorClassEntry)
+            else if (aNode.Tag is AlfaViewDef && aNode.Parent != null && aNode.Parent.Tag is AlfaSelectorClassEntry)
             {
-                return GetSelectorDefFromNode((TorlafenExplNode)aNode.Parent);
+                return GetSelectorDefFromNode((AlfaExplNode)aNode.Parent);
             }
-            else if (aNode.Tag is TorlafenPresentationDef && aNode.Parent != null && aNode.Parent.Tag is TorlafenViewDef)
+            else if (aNode.Tag is AlfaPresentationDef && aNode.Parent != null && aNode.Parent.Tag is AlfaViewDef)
             {
-                return GetSelectorDefFromNode((TorlafenExplNode)aNode.Parent);
+                return GetSelectorDefFromNode((AlfaExplNode)aNode.Parent);
             }
-            else if (aNode.Tag is TorlafenPresentationItemDef && aNode.Parent != null && aNode.Parent.Tag is TorlafenPresentationDef)
+            else if (aNode.Tag is AlfaPresentationItemDef && aNode.Parent != null && aNode.Parent.Tag is AlfaPresentationDef)
             {
-                return GetSelectorDefFromNode((TorlafenExplNode)aNode.Parent);
+                return GetSelectorDefFromNode((AlfaExplNode)aNode.Parent);
             }
-            else if (aNode.Tag is TorlafenButton && aNode.Parent != null && aNode.Parent.Tag is TorlafenPresentationDef)
+            else if (aNode.Tag is AlfaButton && aNode.Parent != null && aNode.Parent.Tag is AlfaPresentationDef)
             {
-                return GetSelectorDefFromNode((TorlafenExplNode)aNode.Parent);
+                return GetSelectorDefFromNode((AlfaExplNode)aNode.Parent);
             }
 
             return null;
@@ -669,7 +669,7 @@ namespace ZendeLin
         /// Returns the nearest tag, starting with aNode itself, that implements IButtonContainer.
         /// aNode must not be null.
         /// </summary>
-        IButtonContainer GetButtonContainerFromNode(TorlafenExplNode aNode)
+        IButtonContainer GetButtonContainerFromNode(AlfaExplNode aNode)
         {
             do
             {
@@ -679,14 +679,14 @@ namespace ZendeLin
                 }
                 else
                 {
-                    aNode = aNode.Parent as TorlafenExplNode;
+                    aNode = aNode.Parent as AlfaExplNode;
                 }
             } while (aNode != null);
 
             return null;
         }
 
-        TorlafenExplNode GetDataWorkbenchNode(TorlafenExplNode aNode)
+        AlfaExplNode GetDataWorkbenchNode(AlfaExplNode aNode)
         {
             do
             {
@@ -696,33 +696,33 @@ namespace ZendeLin
                 }
                 else
                 {
-                    aNode = aNode.Parent as TorlafenExplNode;
+                    aNode = aNode.Parent as AlfaExplNode;
                 }
             } while (aNode != null);
 
             return null;
         }
 
-        TorlafenExplNode GetWizardNode(TorlafenExplNode aNode)
+        AlfaExplNode GetWizardNode(AlfaExplNode aNode)
         {
             do
             {
-                if (aNode.Tag is TorlafenWizardDef)
+                if (aNode.Tag is AlfaWizardDef)
                 {
                     return aNode;
                 }
                 else
                 {
-                    aNode = aNode.Parent as TorlafenExplNode;
+                    aNode = aNode.Parent as AlfaExplNode;
                 }
             } while (aNode != null);
 
             return null;
         }
 
-        DecisionTreeDef GetCurrentDecisionTree(TorlafenExplNode aNode)
+        DecisionTreeDef GetCurrentDecisionTree(AlfaExplNode aNode)
         {
-            TorlafenExplNode treeNode = GetCurrentTypeNode(aNode, typeof(DecisionTreeDef));
+            AlfaExplNode treeNode = GetCurrentTypeNode(aNode, typeof(DecisionTreeDef));
             if (treeNode != null)
             {
                 return (DecisionTreeDef)treeNode.Tag;
@@ -734,7 +734,7 @@ namespace ZendeLin
         /// <summary>
         /// Matches the exact type or any subclass. aNode must not be null.
         /// </summary>
-        TorlafenExplNode GetCurrentTypeNode(TorlafenExplNode aNode, Type aType)
+        AlfaExplNode GetCurrentTypeNode(AlfaExplNode aNode, Type aType)
         {
             do
             {
@@ -748,55 +748,55 @@ namespace ZendeLin
                     }
                 }
 
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             } while (aNode != null);
 
             return null;
         }
 
-        public bool IsViewEntryWorkspace(TorlafenExplNode aNode) =>
-            aNode.Tag is TorlafenViewEntry entry && entry.IsWorkspace;
+        public bool IsViewEntryWorkspace(AlfaExplNode aNode) =>
+            aNode.Tag is AlfaViewEntry entry && entry.IsWorkspace;
 
-        bool IsDefaultGuiScheme(TorlafenExplNode aNode)
+        bool IsDefaultGuiScheme(AlfaExplNode aNode)
         {
             bool def = false;
-            if (aNode.Tag is TorlafenGuiScheme)
+            if (aNode.Tag is AlfaGuiScheme)
             {
-                def = ((TorlafenGuiScheme)aNode.Tag).Default;
+                def = ((AlfaGuiScheme)aNode.Tag).Default;
             }
             return def;
         }
 
-        bool IsViewEntryGraphicView(TorlafenExplNode aNode) =>
-            aNode.Tag is TorlafenViewEntry entry && entry.IsGraphicView;
+        bool IsViewEntryGraphicView(AlfaExplNode aNode) =>
+            aNode.Tag is AlfaViewEntry entry && entry.IsGraphicView;
 
-        bool IsViewEntryReport(TorlafenExplNode aNode) =>
-            aNode.Tag is TorlafenViewEntry entry && entry.IsReport;
+        bool IsViewEntryReport(AlfaExplNode aNode) =>
+            aNode.Tag is AlfaViewEntry entry && entry.IsReport;
 
-        bool IsViewEntryProfile(TorlafenExplNode aNode) =>
-            aNode.Tag is TorlafenViewEntry entry && entry.IsProfile;
+        bool IsViewEntryProfile(AlfaExplNode aNode) =>
+            aNode.Tag is AlfaViewEntry entry && entry.IsProfile;
 
         /// <summary>
         /// Depth-first search for the node tagged with anObj, by reference. A graphic view
         /// definition also matches a graphic view entry with the same name, compared by
         /// case-sensitive Equals.
         /// </summary>
-        TorlafenExplNode FindViewNode(TorlafenExplNode aNode, object anObj)
+        AlfaExplNode FindViewNode(AlfaExplNode aNode, object anObj)
         {
             if (aNode.Tag == anObj)
                 return aNode;
-            if (aNode.Tag is TorlafenViewEntry && anObj is TorlafenViewDef)
+            if (aNode.Tag is AlfaViewEntry && anObj is AlfaViewDef)
             {
-                TorlafenViewEntry et = (TorlafenViewEntry)aNode.Tag;
-                if (et.Type == TorlafenViewEntry.Types.GraphicView &&
-                    et.Name.Equals(((TorlafenViewDef)anObj).Name))
+                AlfaViewEntry et = (AlfaViewEntry)aNode.Tag;
+                if (et.Type == AlfaViewEntry.Types.GraphicView &&
+                    et.Name.Equals(((AlfaViewDef)anObj).Name))
                     return aNode;
             }
-            if (aNode.Tag is TorlafenViewEntry && anObj is TorlafenViewDef)
+            if (aNode.Tag is AlfaViewEntry && anObj is AlfaViewDef)
             {
-                TorlafenViewEntry et = (TorlafenViewEntry)aNode.Tag;
-                if (et.Type == TorlafenViewEntry.Types.GraphicView &&
-                    et.Name.Equals(((TorlafenViewDef)anObj).Name))
+                AlfaViewEntry et = (AlfaViewEntry)aNode.Tag;
+                if (et.Type == AlfaViewEntry.Types.GraphicView &&
+                    et.Name.Equals(((AlfaViewDef)anObj).Name))
                     return aNode;
             }
 
@@ -804,7 +804,7 @@ namespace ZendeLin
             {
                 for (int j = 0; j < aNode.Nodes.Count; j++)
                 {
-                    TorlafenExplNode node = FindViewNode(aNode.Nodes[j], anObj);
+                    AlfaExplNode node = FindViewNode(aNode.Nodes[j], anObj);
                     if (node != null)
                         return node;
 

@@ -1,7 +1,7 @@
 namespace ZendeLin;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 #pragma warning disable CS1587, CA1303, CS1591, IDE0011, CA2213, CA1003
@@ -9,7 +9,7 @@ using PrideRen;
 /// <summary>
 /// Implemented for presentation manager solutions.
 /// </summary>
-public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
+public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
 {
     #region Overriden methods
 
@@ -17,7 +17,7 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     /// Set the selected node.
     /// </summary>
     /// <param name="aNode">Node to set as selected in the explorer.</param>
-    public override void SetPropertyGridObject(PrideRen.TorlafenExplNode aNode)
+    public override void SetPropertyGridObject(PrideRen.AlfaExplNode aNode)
     {
         // This is set before the null checks, so every call flags the grid as changed, even one
         // that returns early with a null node or no grid.
@@ -34,291 +34,291 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
         // neither an object view nor a wizard above it.
         grid.SelectedObject = null;
 
-        if (aNode.Tag is TorlafenAppEnvDef)
+        if (aNode.Tag is AlfaAppEnvDef)
         {
-            TorlafenAppEnvDef appEnvDef = (TorlafenAppEnvDef)aNode.Tag;
-            TorlafenAppEnvDescriptor appEnvDescr = new TorlafenAppEnvDescriptor(grid, appEnvDef);
+            AlfaAppEnvDef appEnvDef = (AlfaAppEnvDef)aNode.Tag;
+            AlfaAppEnvDescriptor appEnvDescr = new AlfaAppEnvDescriptor(grid, appEnvDef);
             grid.SelectedObject = appEnvDescr;
             // Every branch hooks both change events to OnNodeChanged, so edits made in the grid
             // mark the node as changed. A new descriptor is created and subscribed on every
             // selection.
-            appEnvDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-            appEnvDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+            appEnvDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+            appEnvDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenAppDef)
+        else if (aNode.Tag is AlfaAppDef)
         {
-            TorlafenAppDef appDef = (TorlafenAppDef)aNode.Tag;
-            TorlafenApplicationDescriptor TorlafenApplicationDescriptor = new TorlafenApplicationDescriptor(grid, appDef);
-            grid.SelectedObject = TorlafenApplicationDescriptor;
-            TorlafenApplicationDescriptor.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-            TorlafenApplicationDescriptor.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+            AlfaAppDef appDef = (AlfaAppDef)aNode.Tag;
+            AlfaApplicationDescriptor AlfaApplicationDescriptor = new AlfaApplicationDescriptor(grid, appDef);
+            grid.SelectedObject = AlfaApplicationDescriptor;
+            AlfaApplicationDescriptor.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+            AlfaApplicationDescriptor.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenClassPropSettings settings1)
+        else if (aNode.Tag is AlfaClassPropSettings settings1)
         {
             // This assumes the node's grandparent holds the class settings. Any other layout makes
             // the cast throw InvalidCastException.
-            TorlafenClassSettings classSettings = (TorlafenClassSettings)aNode.Parent.Parent.Tag;
-            TorlafenClass classDef = ms.FindClassByName(classSettings.ClassName);
-            TorlafenClassPropSettingsDescriptor TorlafenClassPropSettingsDescriptor = new TorlafenClassPropSettingsDescriptor(grid, classDef, classSettings, settings1);
-            grid.SelectedObject = TorlafenClassPropSettingsDescriptor;
-            TorlafenClassPropSettingsDescriptor.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
-            TorlafenClassPropSettingsDescriptor.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+            AlfaClassSettings classSettings = (AlfaClassSettings)aNode.Parent.Parent.Tag;
+            AlfaClass classDef = ms.FindClassByName(classSettings.ClassName);
+            AlfaClassPropSettingsDescriptor AlfaClassPropSettingsDescriptor = new AlfaClassPropSettingsDescriptor(grid, classDef, classSettings, settings1);
+            grid.SelectedObject = AlfaClassPropSettingsDescriptor;
+            AlfaClassPropSettingsDescriptor.OnMemberChangeEvent +=
+                new AlfaObjDescrEventHandler(OnNodeChanged);
+            AlfaClassPropSettingsDescriptor.OnMethodChangeEvent +=
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenViewDef)
+        else if (aNode.Tag is AlfaViewDef)
         {
-            TorlafenViewDef viewDef = (TorlafenViewDef)aNode.Tag;
+            AlfaViewDef viewDef = (AlfaViewDef)aNode.Tag;
             // Selecting a view directly clears any view entry left over from an earlier selection.
             // The view entry branch below sets this field again when the same view is reached
             // through an entry, so the descriptor can tell the two paths apart.
             viewDef.ViewEntry = null;
-            TorlafenSelectorDef
+            AlfaSelectorDef
                 selectorDef = GetSelectorDefFromNode(aNode);
-            TorlafenViewDescriptor
-                torlafenViewDescr = null;
+            AlfaViewDescriptor
+                alfaViewDescr = null;
             // When a selector is found above the node, the descriptor is built in its selector
             // form. Otherwise the selector-less overload is used.
             if (selectorDef != null)
             {
-                torlafenViewDescr = new TorlafenViewDescriptor(grid, viewDef, true, selectorDef, true);
+                alfaViewDescr = new AlfaViewDescriptor(grid, viewDef, true, selectorDef, true);
             }
             else
             {
-                torlafenViewDescr = new TorlafenViewDescriptor(grid, viewDef, true);
+                alfaViewDescr = new AlfaViewDescriptor(grid, viewDef, true);
             }
-            grid.SelectedObject = torlafenViewDescr;
-            torlafenViewDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
-            torlafenViewDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+            grid.SelectedObject = alfaViewDescr;
+            alfaViewDescr.OnMemberChangeEvent +=
+                new AlfaObjDescrEventHandler(OnNodeChanged);
+            alfaViewDescr.OnMethodChangeEvent +=
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenVisibilityRule)
+        else if (aNode.Tag is AlfaVisibilityRule)
         {
-            TorlafenViewDef viewDef = (TorlafenViewDef)aNode.Parent.Tag;
-            TorlafenVisibilityRule visibilityRule = (TorlafenVisibilityRule)aNode.Tag;
+            AlfaViewDef viewDef = (AlfaViewDef)aNode.Parent.Tag;
+            AlfaVisibilityRule visibilityRule = (AlfaVisibilityRule)aNode.Tag;
             ControlVisibilityRuleDescriptor ControlVisibilityRuleDescriptor = new ControlVisibilityRuleDescriptor(grid, viewDef, visibilityRule);
             grid.SelectedObject = ControlVisibilityRuleDescriptor;
             ControlVisibilityRuleDescriptor.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             ControlVisibilityRuleDescriptor.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenExplorerDef)
+        else if (aNode.Tag is AlfaExplorerDef)
         {
-            TorlafenExplorerDef explorerDef = (TorlafenExplorerDef)aNode.Tag;
-            TorlafenExplorerDescriptor explorerDescr = new TorlafenExplorerDescriptor(grid, explorerDef);
+            AlfaExplorerDef explorerDef = (AlfaExplorerDef)aNode.Tag;
+            AlfaExplorerDescriptor explorerDescr = new AlfaExplorerDescriptor(grid, explorerDef);
             grid.SelectedObject = explorerDescr;
             explorerDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             explorerDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenExplNodeDef)
+        else if (aNode.Tag is AlfaExplNodeDef)
         {
-            TorlafenExplNodeDef explNodeDef = (TorlafenExplNodeDef)aNode.Tag;
-            TorlafenExplNodeDescriptor
-                explNodeDescr = new TorlafenExplNodeDescriptor(grid, explNodeDef);
+            AlfaExplNodeDef explNodeDef = (AlfaExplNodeDef)aNode.Tag;
+            AlfaExplNodeDescriptor
+                explNodeDescr = new AlfaExplNodeDescriptor(grid, explNodeDef);
             grid.SelectedObject = explNodeDescr;
             explNodeDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             explNodeDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenWorkSpaceDef)
+        else if (aNode.Tag is AlfaWorkSpaceDef)
         {
-            TorlafenWorkSpaceDef wsDef = (TorlafenWorkSpaceDef)aNode.Tag;
+            AlfaWorkSpaceDef wsDef = (AlfaWorkSpaceDef)aNode.Tag;
             // Same rule as for views: a direct selection clears the link, and the view entry
             // branch sets it when the workspace is reached through an entry.
             wsDef.ViewEntry = null;
-            TorlafenWorkSpaceDescriptor
-                wsDescr = new TorlafenWorkSpaceDescriptor(grid, wsDef, IsDesignLightMode);
+            AlfaWorkSpaceDescriptor
+                wsDescr = new AlfaWorkSpaceDescriptor(grid, wsDef, IsDesignLightMode);
             grid.SelectedObject = wsDescr;
             wsDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             wsDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenClassSettings)
+        else if (aNode.Tag is AlfaClassSettings)
         {
-            TorlafenClassSettings presSettDef = (TorlafenClassSettings)aNode.Tag;
-            TorlafenClassSettingsDescriptor
-                classSettingsDescr = new TorlafenClassSettingsDescriptor(grid, presSettDef);
+            AlfaClassSettings presSettDef = (AlfaClassSettings)aNode.Tag;
+            AlfaClassSettingsDescriptor
+                classSettingsDescr = new AlfaClassSettingsDescriptor(grid, presSettDef);
             grid.SelectedObject = classSettingsDescr;
             classSettingsDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             classSettingsDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenPresentationDef)
+        else if (aNode.Tag is AlfaPresentationDef)
         {
-            TorlafenPresentationDef presDef = (TorlafenPresentationDef)aNode.Tag;
+            AlfaPresentationDef presDef = (AlfaPresentationDef)aNode.Tag;
             presDef.SetTag();
-            TorlafenPresentationDescriptor
+            AlfaPresentationDescriptor
                 presDescr = null;
-            TorlafenSelectorDef
+            AlfaSelectorDef
                 selectorDef = GetSelectorDefFromNode(aNode);
 
             // The boolean follows whether a selector was found: true together with the selector,
             // false without one.
             if (selectorDef != null)
             {
-                presDescr = new TorlafenPresentationDescriptor(grid, presDef, true, selectorDef);
+                presDescr = new AlfaPresentationDescriptor(grid, presDef, true, selectorDef);
             }
             else
             {
-                presDescr = new TorlafenPresentationDescriptor(grid, presDef, false);
+                presDescr = new AlfaPresentationDescriptor(grid, presDef, false);
             }
 
             grid.SelectedObject = presDescr;
             presDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             presDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenPresentationItemDef)
+        else if (aNode.Tag is AlfaPresentationItemDef)
         {
-            TorlafenPresentationItemDef
-                presItemDef = (TorlafenPresentationItemDef)aNode.Tag;
-            TorlafenPresentationItemDescriptor
+            AlfaPresentationItemDef
+                presItemDef = (AlfaPresentationItemDef)aNode.Tag;
+            AlfaPresentationItemDescriptor
                 presItemDescr = null;
-            TorlafenSelectorDef selectorDef = GetSelectorDefFromNode(aNode);
+            AlfaSelectorDef selectorDef = GetSelectorDefFromNode(aNode);
 
             if (selectorDef != null)
             {
-                presItemDescr = new TorlafenPresentationItemDescriptor(grid, presItemDef, true, selectorDef);
+                presItemDescr = new AlfaPresentationItemDescriptor(grid, presItemDef, true, selectorDef);
             }
             else
             {
-                presItemDescr = new TorlafenPresentationItemDescriptor(grid, presItemDef, false);
+                presItemDescr = new AlfaPresentationItemDescriptor(grid, presItemDef, false);
             }
 
             grid.SelectedObject = presItemDescr;
             presItemDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             presItemDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenButton)
+        else if (aNode.Tag is AlfaButton)
         {
-            TorlafenButton button = (TorlafenButton)aNode.Tag;
+            AlfaButton button = (AlfaButton)aNode.Tag;
             IButtonContainer container = GetButtonContainerFromNode(aNode);
 
-            TorlafenButtonDescriptor torlafenButtonDescriptor = null;
-            TorlafenSelectorDef selectorDef = GetSelectorDefFromNode(aNode);
+            AlfaButtonDescriptor alfaButtonDescriptor = null;
+            AlfaSelectorDef selectorDef = GetSelectorDefFromNode(aNode);
 
             // Both paths pass true as the fourth argument. Without a selector, the five-argument
             // overload takes false as its last value.
             if (selectorDef != null)
             {
-                torlafenButtonDescriptor = new TorlafenButtonDescriptor(grid, container, button, true, selectorDef);
+                alfaButtonDescriptor = new AlfaButtonDescriptor(grid, container, button, true, selectorDef);
             }
             else
             {
-                torlafenButtonDescriptor = new TorlafenButtonDescriptor(grid, container, button, true, false);
+                alfaButtonDescriptor = new AlfaButtonDescriptor(grid, container, button, true, false);
             }
-            grid.SelectedObject = torlafenButtonDescriptor;
-            torlafenButtonDescriptor.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
-            torlafenButtonDescriptor.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+            grid.SelectedObject = alfaButtonDescriptor;
+            alfaButtonDescriptor.OnMemberChangeEvent +=
+                new AlfaObjDescrEventHandler(OnNodeChanged);
+            alfaButtonDescriptor.OnMethodChangeEvent +=
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenStateMonitorDef)
+        else if (aNode.Tag is AlfaStateMonitorDef)
         {
-            TorlafenStateMonitorDef monitorDef = (TorlafenStateMonitorDef)aNode.Tag;
+            AlfaStateMonitorDef monitorDef = (AlfaStateMonitorDef)aNode.Tag;
             monitorDef.SetTag();
-            TorlafenStateMonitorDescriptor
-                monitorDescr = new TorlafenStateMonitorDescriptor(grid, monitorDef);
+            AlfaStateMonitorDescriptor
+                monitorDescr = new AlfaStateMonitorDescriptor(grid, monitorDef);
             grid.SelectedObject = monitorDescr;
             monitorDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             monitorDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenStateMonitorItemDef)
+        else if (aNode.Tag is AlfaStateMonitorItemDef)
         {
-            TorlafenStateMonitorItemDef
-                monitorItemDef = (TorlafenStateMonitorItemDef)aNode.Tag;
+            AlfaStateMonitorItemDef
+                monitorItemDef = (AlfaStateMonitorItemDef)aNode.Tag;
             // The item's parent must be the monitor definition, and SetTag is called on the parent
             // before the item descriptor is built.
-            TorlafenStateMonitorDef
-                monitorDef = (TorlafenStateMonitorDef)aNode.Parent.Tag;
+            AlfaStateMonitorDef
+                monitorDef = (AlfaStateMonitorDef)aNode.Parent.Tag;
             monitorDef.SetTag();
 
-            TorlafenStateMonitorItemDescriptor
-                monitorItemDescr = new TorlafenStateMonitorItemDescriptor(grid, monitorItemDef, monitorDef);
+            AlfaStateMonitorItemDescriptor
+                monitorItemDescr = new AlfaStateMonitorItemDescriptor(grid, monitorItemDef, monitorDef);
             grid.SelectedObject = monitorItemDescr;
             monitorItemDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             monitorItemDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenSolutionManagerDef)
+        else if (aNode.Tag is AlfaSolutionManagerDef)
         {
-            TorlafenSolutionManagerDef
-                projectManagerDef = (TorlafenSolutionManagerDef)aNode.Tag;
-            TorlafenSolutionManagerDescriptor
-                projectManagerDescr = new TorlafenSolutionManagerDescriptor(grid, projectManagerDef);
+            AlfaSolutionManagerDef
+                projectManagerDef = (AlfaSolutionManagerDef)aNode.Tag;
+            AlfaSolutionManagerDescriptor
+                projectManagerDescr = new AlfaSolutionManagerDescriptor(grid, projectManagerDef);
             grid.SelectedObject = projectManagerDescr;
             projectManagerDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             projectManagerDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenGuiScheme)
+        else if (aNode.Tag is AlfaGuiScheme)
         {
-            TorlafenGuiScheme
-                guiSchemeDef = (TorlafenGuiScheme)aNode.Tag;
-            TorlafenGuiSchemeDescriptor
-                guiSchemeDescr = new TorlafenGuiSchemeDescriptor(grid, guiSchemeDef);
+            AlfaGuiScheme
+                guiSchemeDef = (AlfaGuiScheme)aNode.Tag;
+            AlfaGuiSchemeDescriptor
+                guiSchemeDescr = new AlfaGuiSchemeDescriptor(grid, guiSchemeDef);
             grid.SelectedObject = guiSchemeDescr;
             guiSchemeDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             guiSchemeDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenXmlObject)
+        else if (aNode.Tag is AlfaXmlObject)
         {
-            TorlafenXmlObject
-                xmlObject = (TorlafenXmlObject)aNode.Tag;
+            AlfaXmlObject
+                xmlObject = (AlfaXmlObject)aNode.Tag;
             xmlObject.SetTag();
-            TorlafenXmlObjectDescriptor
-                xmlObjectDescr = new TorlafenXmlObjectDescriptor(grid, xmlObject);
+            AlfaXmlObjectDescriptor
+                xmlObjectDescr = new AlfaXmlObjectDescriptor(grid, xmlObject);
             grid.SelectedObject = xmlObjectDescr;
             xmlObjectDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             xmlObjectDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenObjectViewDef)
+        else if (aNode.Tag is AlfaObjectViewDef)
         {
-            TorlafenObjectViewDef
-                objectViewDef = (TorlafenObjectViewDef)aNode.Tag;
+            AlfaObjectViewDef
+                objectViewDef = (AlfaObjectViewDef)aNode.Tag;
             objectViewDef.SetTag();
-            TorlafenObjectViewDefDescriptor
-                objectViewDefDescr = new TorlafenObjectViewDefDescriptor(grid, objectViewDef);
+            AlfaObjectViewDefDescriptor
+                objectViewDefDescr = new AlfaObjectViewDefDescriptor(grid, objectViewDef);
             grid.SelectedObject = objectViewDefDescr;
             objectViewDefDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             objectViewDefDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
         else if (aNode.Tag is ProfileGroupDef)
         {
             ProfileGroupDef
                 profileGroup = (ProfileGroupDef)aNode.Tag;
-            TorlafenObjectViewDef objectViewDef = GetObjectView(aNode);
+            AlfaObjectViewDef objectViewDef = GetObjectView(aNode);
             ProfileGroupDescriptor
                 profileGroupDescr = new ProfileGroupDescriptor(grid, profileGroup, objectViewDef);
             grid.SelectedObject = profileGroupDescr;
             profileGroupDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             profileGroupDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
         else if (aNode.Tag is ProfilePropertyDef)
         {
-            TorlafenObjectViewDef objectViewDef = GetObjectView(aNode);
+            AlfaObjectViewDef objectViewDef = GetObjectView(aNode);
             // This assumes a profile property always has an object view above it. A null result
             // makes the ClassName read throw.
             string className = objectViewDef.ClassName;
@@ -328,123 +328,123 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 profilePropertyDescr = new ProfilePropertyDescriptor(grid, profileProperty, className, objectViewDef);
             grid.SelectedObject = profilePropertyDescr;
             profilePropertyDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             profilePropertyDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenObjectCockpitDef)
+        else if (aNode.Tag is AlfaObjectCockpitDef)
         {
-            TorlafenObjectCockpitDef
-                cockpitDef = (TorlafenObjectCockpitDef)aNode.Tag;
-            TorlafenObjectViewDef objectViewDef = GetObjectView(aNode);
-            TorlafenObjectCockpitDefDescriptor
-                cockpitDefDescr = new TorlafenObjectCockpitDefDescriptor(grid, objectViewDef, cockpitDef);
+            AlfaObjectCockpitDef
+                cockpitDef = (AlfaObjectCockpitDef)aNode.Tag;
+            AlfaObjectViewDef objectViewDef = GetObjectView(aNode);
+            AlfaObjectCockpitDefDescriptor
+                cockpitDefDescr = new AlfaObjectCockpitDefDescriptor(grid, objectViewDef, cockpitDef);
             grid.SelectedObject = cockpitDefDescr;
             cockpitDefDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             cockpitDefDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenObjectCockpitViewEntry)
+        else if (aNode.Tag is AlfaObjectCockpitViewEntry)
         {
             // A cockpit view entry's immediate parent must hold the cockpit definition, otherwise
             // the cast throws.
-            TorlafenObjectCockpitDef
-                cockpitDef = (TorlafenObjectCockpitDef)aNode.Parent.Tag;
-            TorlafenObjectViewDef objectViewDef = GetObjectView(aNode);
-            TorlafenObjectCockpitViewEntry
-                cockpitViewEntry = (TorlafenObjectCockpitViewEntry)aNode.Tag;
-            TorlafenObjectCockpitViewEntryDescriptor
-                cockpitViewEntryDescr = new TorlafenObjectCockpitViewEntryDescriptor(grid, objectViewDef, cockpitDef, cockpitViewEntry);
+            AlfaObjectCockpitDef
+                cockpitDef = (AlfaObjectCockpitDef)aNode.Parent.Tag;
+            AlfaObjectViewDef objectViewDef = GetObjectView(aNode);
+            AlfaObjectCockpitViewEntry
+                cockpitViewEntry = (AlfaObjectCockpitViewEntry)aNode.Tag;
+            AlfaObjectCockpitViewEntryDescriptor
+                cockpitViewEntryDescr = new AlfaObjectCockpitViewEntryDescriptor(grid, objectViewDef, cockpitDef, cockpitViewEntry);
             grid.SelectedObject = cockpitViewEntryDescr;
             cockpitViewEntryDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             cockpitViewEntryDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenTextTemplate)
+        else if (aNode.Tag is AlfaTextTemplate)
         {
-            TorlafenTextTemplate
-                templateDef = (TorlafenTextTemplate)aNode.Tag;
+            AlfaTextTemplate
+                templateDef = (AlfaTextTemplate)aNode.Tag;
             templateDef.SetTag();
-            TorlafenTextTemplateDescriptor
-                templateDefDescr = new TorlafenTextTemplateDescriptor(grid, templateDef);
+            AlfaTextTemplateDescriptor
+                templateDefDescr = new AlfaTextTemplateDescriptor(grid, templateDef);
             grid.SelectedObject = templateDefDescr;
             templateDefDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             templateDefDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenLocaleTextTemplate)
+        else if (aNode.Tag is AlfaLocaleTextTemplate)
         {
-            TorlafenLocaleTextTemplate
-                localeTemplateDef = (TorlafenLocaleTextTemplate)aNode.Tag;
+            AlfaLocaleTextTemplate
+                localeTemplateDef = (AlfaLocaleTextTemplate)aNode.Tag;
             // The as cast gives a null template when the parent holds a different tag type, and
             // that null is passed to the descriptor.
-            TorlafenTextTemplate
-                templateDef = aNode.Parent.Tag as TorlafenTextTemplate;
-            TorlafenLocaleTextTemplateDescriptor
-                localeTemplateDefDescr = new TorlafenLocaleTextTemplateDescriptor(grid, localeTemplateDef, templateDef);
+            AlfaTextTemplate
+                templateDef = aNode.Parent.Tag as AlfaTextTemplate;
+            AlfaLocaleTextTemplateDescriptor
+                localeTemplateDefDescr = new AlfaLocaleTextTemplateDescriptor(grid, localeTemplateDef, templateDef);
             grid.SelectedObject = localeTemplateDefDescr;
             localeTemplateDefDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             localeTemplateDefDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenTextTemplateQuery)
+        else if (aNode.Tag is AlfaTextTemplateQuery)
         {
-            TorlafenTextTemplateQuery
-                queryDef = (TorlafenTextTemplateQuery)aNode.Tag;
-            TorlafenTextTemplateQueryDescriptor
-                queryDefDescr = new TorlafenTextTemplateQueryDescriptor(grid, queryDef);
+            AlfaTextTemplateQuery
+                queryDef = (AlfaTextTemplateQuery)aNode.Tag;
+            AlfaTextTemplateQueryDescriptor
+                queryDefDescr = new AlfaTextTemplateQueryDescriptor(grid, queryDef);
             grid.SelectedObject = queryDefDescr;
             // Only member changes are hooked for template queries, so method change events from
             // this descriptor do not reach OnNodeChanged.
             queryDefDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenWizardDef)
+        else if (aNode.Tag is AlfaWizardDef)
         {
-            TorlafenWizardDef
-                wizardDef = (TorlafenWizardDef)aNode.Tag;
-            TorlafenWizardDefDescriptor
-                wizardDefDescr = new TorlafenWizardDefDescriptor(grid, wizardDef);
+            AlfaWizardDef
+                wizardDef = (AlfaWizardDef)aNode.Tag;
+            AlfaWizardDefDescriptor
+                wizardDefDescr = new AlfaWizardDefDescriptor(grid, wizardDef);
             grid.SelectedObject = wizardDefDescr;
             wizardDefDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             wizardDefDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenWizardStep)
+        else if (aNode.Tag is AlfaWizardStep)
         {
-            TorlafenWizardStep
-                wizardStep = (TorlafenWizardStep)aNode.Tag;
+            AlfaWizardStep
+                wizardStep = (AlfaWizardStep)aNode.Tag;
             // The wizard definition is found by walking up the tree rather than at a fixed depth,
             // so steps can be nested at any level under the wizard.
-            TorlafenWizardDef wizardDef
-                = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-            TorlafenWizardStepDescriptor
-                wizardStepDescr = new TorlafenWizardStepDescriptor(grid, wizardStep, wizardDef);
+            AlfaWizardDef wizardDef
+                = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+            AlfaWizardStepDescriptor
+                wizardStepDescr = new AlfaWizardStepDescriptor(grid, wizardStep, wizardDef);
             grid.SelectedObject = wizardStepDescr;
             wizardStepDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             wizardStepDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenWizardCheck)
+        else if (aNode.Tag is AlfaWizardCheck)
         {
-            TorlafenWizardCheck
-                wizardCheck = (TorlafenWizardCheck)aNode.Tag;
+            AlfaWizardCheck
+                wizardCheck = (AlfaWizardCheck)aNode.Tag;
             // The step is taken from the grandparent node. Checks, conditions and actions sit one
             // level below an array node that hangs under the step.
-            TorlafenWizardStep
-                wizardStep = (TorlafenWizardStep)aNode.Parent.Parent.Tag;
-            TorlafenWizardDef wizardDef
-                = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-            TorlafenViewDef viewDef = null;
+            AlfaWizardStep
+                wizardStep = (AlfaWizardStep)aNode.Parent.Parent.Tag;
+            AlfaWizardDef wizardDef
+                = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+            AlfaViewDef viewDef = null;
             // For steps that are not edit steps, viewDef stays null, and the check descriptor is
             // built without a view.
-            if (wizardStep.StepType == TorlafenWizardStepType.Edit)
+            if (wizardStep.StepType == AlfaWizardStepType.Edit)
             {
                 viewDef = ms.ViewManager.GetEditViewDef(wizardStep.View);
                 if (viewDef != null)
@@ -454,7 +454,7 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                     // editor does not resolve, the plain edit view is used.
                     if (wizardStep.CustomEditor != null)
                     {
-                        TorlafenViewDef cView = ms.ViewManager.GetCustomEditorDef(wizardStep.CustomEditor);
+                        AlfaViewDef cView = ms.ViewManager.GetCustomEditorDef(wizardStep.CustomEditor);
                         if (cView != null)
                         {
                             viewDef = ms.ViewManager.MergeViewDefs(viewDef, cView);
@@ -466,149 +466,149 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                     ms.ViewManager.GetGraphicViewDef(wizardStep.View);
                 }
             }
-            TorlafenWizardCheckDescriptor
-                wizardCheckDescr = new TorlafenWizardCheckDescriptor(grid, wizardCheck, wizardDef, viewDef);
+            AlfaWizardCheckDescriptor
+                wizardCheckDescr = new AlfaWizardCheckDescriptor(grid, wizardCheck, wizardDef, viewDef);
             grid.SelectedObject = wizardCheckDescr;
             wizardCheckDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             wizardCheckDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenWizardCondition)
+        else if (aNode.Tag is AlfaWizardCondition)
         {
-            TorlafenWizardCondition
-                wizardCondition = (TorlafenWizardCondition)aNode.Tag;
-            TorlafenWizardStep
-                wizardStep = (TorlafenWizardStep)aNode.Parent.Parent.Tag;
-            TorlafenWizardDef wizardDef
-                = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-            TorlafenWizardConditionDescriptor
-                conditionDescr = new TorlafenWizardConditionDescriptor(grid, wizardCondition, wizardDef);
+            AlfaWizardCondition
+                wizardCondition = (AlfaWizardCondition)aNode.Tag;
+            AlfaWizardStep
+                wizardStep = (AlfaWizardStep)aNode.Parent.Parent.Tag;
+            AlfaWizardDef wizardDef
+                = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+            AlfaWizardConditionDescriptor
+                conditionDescr = new AlfaWizardConditionDescriptor(grid, wizardCondition, wizardDef);
             grid.SelectedObject = conditionDescr;
             conditionDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             conditionDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenWizardAction)
+        else if (aNode.Tag is AlfaWizardAction)
         {
-            TorlafenWizardAction
-                wizardAction = (TorlafenWizardAction)aNode.Tag;
-            TorlafenWizardStep
-                wizardStep = (TorlafenWizardStep)aNode.Parent.Parent.Tag;
-            TorlafenWizardDef wizardDef
-                = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-            TorlafenWizardActionDescriptor
-                actionDescr = new TorlafenWizardActionDescriptor(grid, wizardAction, wizardDef);
+            AlfaWizardAction
+                wizardAction = (AlfaWizardAction)aNode.Tag;
+            AlfaWizardStep
+                wizardStep = (AlfaWizardStep)aNode.Parent.Parent.Tag;
+            AlfaWizardDef wizardDef
+                = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+            AlfaWizardActionDescriptor
+                actionDescr = new AlfaWizardActionDescriptor(grid, wizardAction, wizardDef);
             grid.SelectedObject = actionDescr;
             actionDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             actionDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenWizardActionArray)
+        else if (aNode.Tag is AlfaWizardActionArray)
         {
             // Action, condition and check arrays hang directly under their step, so the step is
             // the immediate parent.
-            TorlafenWizardStep
-                wizardStep = (TorlafenWizardStep)aNode.Parent.Tag;
-            TorlafenObjDescriptor
+            AlfaWizardStep
+                wizardStep = (AlfaWizardStep)aNode.Parent.Tag;
+            AlfaObjDescriptor
                 actionDescr = null;
             // Only PreActions and PostActions are tested. Every other event type gets the cancel
             // actions descriptor.
-            if (((TorlafenWizardActionArray)aNode.Tag).EventType
+            if (((AlfaWizardActionArray)aNode.Tag).EventType
  == WizardActionEventType.PreActions)
             {
-                actionDescr = new TorlafenWizardStepPreActionsDescriptor(grid, wizardStep);
+                actionDescr = new AlfaWizardStepPreActionsDescriptor(grid, wizardStep);
             }
-            else if (((TorlafenWizardActionArray)aNode.Tag).EventType
+            else if (((AlfaWizardActionArray)aNode.Tag).EventType
  == WizardActionEventType.PostActions)
             {
-                actionDescr = new TorlafenWizardStepPostActionsDescriptor(grid, wizardStep);
+                actionDescr = new AlfaWizardStepPostActionsDescriptor(grid, wizardStep);
             }
             else
             {
-                actionDescr = new TorlafenWizardStepCancelActionsDescriptor(grid, wizardStep);
+                actionDescr = new AlfaWizardStepCancelActionsDescriptor(grid, wizardStep);
             }
             grid.SelectedObject = actionDescr;
             actionDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             actionDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenWizardConditionArray)
+        else if (aNode.Tag is AlfaWizardConditionArray)
         {
-            TorlafenWizardStep
-                wizardStep = (TorlafenWizardStep)aNode.Parent.Tag;
-            TorlafenWizardDef
-                wizardDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-            TorlafenObjDescriptor
-                conditionDescr = new TorlafenWizardStepPreConditionsDescriptor(grid, wizardStep, wizardDef);
+            AlfaWizardStep
+                wizardStep = (AlfaWizardStep)aNode.Parent.Tag;
+            AlfaWizardDef
+                wizardDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+            AlfaObjDescriptor
+                conditionDescr = new AlfaWizardStepPreConditionsDescriptor(grid, wizardStep, wizardDef);
             grid.SelectedObject = conditionDescr;
             conditionDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             conditionDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenWizardCheckArray)
+        else if (aNode.Tag is AlfaWizardCheckArray)
         {
-            TorlafenWizardStep
-                wizardStep = (TorlafenWizardStep)aNode.Parent.Tag;
-            TorlafenWizardDef
-                wizardDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-            TorlafenObjDescriptor
-                checkDescr = new TorlafenWizardStepPostConditionsDescriptor(grid, wizardStep, wizardDef);
+            AlfaWizardStep
+                wizardStep = (AlfaWizardStep)aNode.Parent.Tag;
+            AlfaWizardDef
+                wizardDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+            AlfaObjDescriptor
+                checkDescr = new AlfaWizardStepPostConditionsDescriptor(grid, wizardStep, wizardDef);
             grid.SelectedObject = checkDescr;
             checkDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             checkDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenViewScheme)
+        else if (aNode.Tag is AlfaViewScheme)
         {
-            TorlafenViewScheme
-                viewScheme = (TorlafenViewScheme)aNode.Tag;
-            TorlafenViewSchemeDescriptor
-                viewSchemeDescr = new TorlafenViewSchemeDescriptor(grid, viewScheme);
+            AlfaViewScheme
+                viewScheme = (AlfaViewScheme)aNode.Tag;
+            AlfaViewSchemeDescriptor
+                viewSchemeDescr = new AlfaViewSchemeDescriptor(grid, viewScheme);
             grid.SelectedObject = viewSchemeDescr;
             viewSchemeDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             viewSchemeDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenSelectorDef)
+        else if (aNode.Tag is AlfaSelectorDef)
         {
-            TorlafenSelectorDef
-                selectorDef = (TorlafenSelectorDef)aNode.Tag;
-            TorlafenSelectorDefDescriptor
-                selectorDefDescr = new TorlafenSelectorDefDescriptor(grid, selectorDef);
+            AlfaSelectorDef
+                selectorDef = (AlfaSelectorDef)aNode.Tag;
+            AlfaSelectorDefDescriptor
+                selectorDefDescr = new AlfaSelectorDefDescriptor(grid, selectorDef);
             grid.SelectedObject = selectorDefDescr;
             selectorDefDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             selectorDefDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenSelectorClassEntry)
+        else if (aNode.Tag is AlfaSelectorClassEntry)
         {
-            TorlafenSelectorDef
-                selectorDef = (TorlafenSelectorDef)aNode.Parent.Tag;
+            AlfaSelectorDef
+                selectorDef = (AlfaSelectorDef)aNode.Parent.Tag;
 
-            TorlafenSelectorClassEntry
-                classEntry = (TorlafenSelectorClassEntry)aNode.Tag;
-            TorlafenSelectorClassEntryDescriptor
-                entryDescr = new TorlafenSelectorClassEntryDescriptor(grid, selectorDef, classEntry);
+            AlfaSelectorClassEntry
+                classEntry = (AlfaSelectorClassEntry)aNode.Tag;
+            AlfaSelectorClassEntryDescriptor
+                entryDescr = new AlfaSelectorClassEntryDescriptor(grid, selectorDef, classEntry);
             grid.SelectedObject = entryDescr;
             entryDescr.OnMemberChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
             entryDescr.OnMethodChangeEvent +=
-                new TorlafenObjDescrEventHandler(OnNodeChanged);
+                new AlfaObjDescrEventHandler(OnNodeChanged);
         }
         else if (aNode.Tag is DecisionTreeDef defTree)
         {
             DecisionTreeDefDescriptor descr = new DecisionTreeDefDescriptor(grid, defTree);
             grid.SelectedObject = descr;
-            descr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-            descr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+            descr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+            descr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
         }
         else if (aNode.Tag is DecisionTreeNodeDef defTreeNode)
         {
@@ -620,8 +620,8 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             DecisionTreeNodeDefDescriptor descr = new DecisionTreeNodeDefDescriptor(grid, tree, defTreeNode);
             grid.SelectedObject = descr;
 
-            descr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-            descr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+            descr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+            descr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
         }
         else if (aNode.Tag is DecisionTreeBranchDef defTreeBranch)
         {
@@ -633,35 +633,35 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             DecisionTreeBranchDefDescriptor descr = new DecisionTreeBranchDefDescriptor(grid, tree, defTreeBranch);
             grid.SelectedObject = descr;
 
-            descr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-            descr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+            descr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+            descr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
         }
         else if (aNode.Tag is VisualizationItem)
         {
             var item = (VisualizationItem)this.SelectedNode.Tag;
             var descr = new VisualizationItemDescriptor(grid, item);
             grid.SelectedObject = descr;
-            descr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-            descr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+            descr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+            descr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
         }
-        else if (aNode.Tag is TorlafenConditionDef)
+        else if (aNode.Tag is AlfaConditionDef)
         {
-            var item = (TorlafenConditionDef)this.SelectedNode.Tag;
-            var descr = new TorlafenConditionDescriptor(grid, item);
+            var item = (AlfaConditionDef)this.SelectedNode.Tag;
+            var descr = new AlfaConditionDescriptor(grid, item);
             grid.SelectedObject = descr;
-            descr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-            descr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+            descr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+            descr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
         }
         else if (aNode.Tag is SecondaryViewDef)
         {
             var item = (SecondaryViewDef)this.SelectedNode.Tag;
-            TorlafenObjectViewDef? objectViewDef = GetObjectView(aNode);
+            AlfaObjectViewDef? objectViewDef = GetObjectView(aNode);
             if (objectViewDef != null)
             {
                 var descr = new SecondaryViewDefDescriptor(grid, item, objectViewDef, true);
                 grid.SelectedObject = descr;
-                descr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                descr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                descr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                descr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
             else
             {
@@ -672,36 +672,36 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                 {
                     // The as cast gives null when the wizard node's tag is not a wizard
                     // definition, and that null is passed to the descriptor.
-                    TorlafenWizardDef? wizardDef = wizardNode.Tag as TorlafenWizardDef;
+                    AlfaWizardDef? wizardDef = wizardNode.Tag as AlfaWizardDef;
                     var descr = new SecondaryViewDefDescriptor(grid, item, wizardDef, true);
                     grid.SelectedObject = descr;
-                    descr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                    descr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                    descr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                    descr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
                 }
             }
         }
-        else if (aNode.Tag is TorlafenViewEntry)
+        else if (aNode.Tag is AlfaViewEntry)
         {   // must be after specific types of view entries
             // This branch must stay after every branch whose tag type derives from
             // TorlafenViewEntry, because the chain takes the first type test that matches. If it
             // is moved up, those entries get the generic view entry editor.
-            TorlafenObjDescriptor descr = null;
+            AlfaObjDescriptor descr = null;
 
-            TorlafenViewEntry entry = (TorlafenViewEntry)aNode.Tag;
-            TorlafenViewEntry parentEntry = null;
+            AlfaViewEntry entry = (AlfaViewEntry)aNode.Tag;
+            AlfaViewEntry parentEntry = null;
 
             if (aNode.Parent != null)
             {
-                var entryString = aNode.Parent.Tag as TorlafenViewEntry;
+                var entryString = aNode.Parent.Tag as AlfaViewEntry;
                 // Only a parent entry of type Division is passed on as the parent. Entries under
                 // any other kind of node get a null parent.
-                if (entryString is { Type: TorlafenViewEntry.Types.Division })
+                if (entryString is { Type: AlfaViewEntry.Types.Division })
                 {
                     parentEntry = entryString;
                 }
             }
 
-            TorlafenObjectViewDef? objectView = GetObjectView(aNode);
+            AlfaObjectViewDef? objectView = GetObjectView(aNode);
             // Accessibility is copied from the object view only in light design mode. It
             // overwrites the entry's own value each time the entry is selected.
             if (objectView != null && IsDesignLightMode)
@@ -713,29 +713,29 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
             // no change handler is attached.
             switch (entry.Type)
             {
-                case TorlafenViewEntry.Types.WorkSpace:
-                    TorlafenWorkSpaceDef wsDef = ms.ViewManager.GetWorkSpaceDef(entry.Name);
+                case AlfaViewEntry.Types.WorkSpace:
+                    AlfaWorkSpaceDef wsDef = ms.ViewManager.GetWorkSpaceDef(entry.Name);
                     if (wsDef != null)
                     {
                         // The workspace definition found by name is linked to the selected entry,
                         // reversing the clearing done when the workspace is selected directly.
                         wsDef.ViewEntry = entry;
                         descr =
-                            new TorlafenWorkSpaceDescriptor(grid, wsDef, IsDesignLightMode);
+                            new AlfaWorkSpaceDescriptor(grid, wsDef, IsDesignLightMode);
                     }
                     break;
-                case TorlafenViewEntry.Types.View:
-                    TorlafenViewDef viewDef = ms.ViewManager.GetGraphicViewDef(entry.Name);
+                case AlfaViewEntry.Types.View:
+                    AlfaViewDef viewDef = ms.ViewManager.GetGraphicViewDef(entry.Name);
                     if (viewDef != null)
                     {
                         // The view is linked to the entry before the descriptor is built, so the
                         // descriptor is created for the entry context.
                         viewDef.ViewEntry = entry;
                         descr =
-                            new TorlafenViewDescriptor(grid, viewDef, true);
+                            new AlfaViewDescriptor(grid, viewDef, true);
                     }
                     break;
-                case TorlafenViewEntry.Types.ObjectProfile:
+                case AlfaViewEntry.Types.ObjectProfile:
                     ObjectProfileDef? profileDef = entry.Profile;
                     if (profileDef != null)
                     {
@@ -745,28 +745,28 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
                         descr = new ObjectProfileDescriptor(grid, profileDef, objectView);
                     }
                     break;
-                case TorlafenViewEntry.Types.Property:
+                case AlfaViewEntry.Types.Property:
                     // The flag is true only in light design mode for an object view of version
                     // v2015_01. Version is read only when light mode is on, because the && stops
                     // evaluation early.
-                    descr = new TorlafenViewEntryDescriptor
-                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == TorlafenObjectViewDef.Versions.v2015_01, parentEntry);
+                    descr = new AlfaViewEntryDescriptor
+                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.v2015_01, parentEntry);
                     break;
-                case TorlafenViewEntry.Types.Button:
-                    descr = new TorlafenViewEntryDescriptor
-                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == TorlafenObjectViewDef.Versions.v2015_01, parentEntry);
+                case AlfaViewEntry.Types.Button:
+                    descr = new AlfaViewEntryDescriptor
+                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.v2015_01, parentEntry);
                     break;
-                case TorlafenViewEntry.Types.Selector:
-                    descr = new TorlafenViewEntryDescriptor
-                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == TorlafenObjectViewDef.Versions.v2015_01, parentEntry);
+                case AlfaViewEntry.Types.Selector:
+                    descr = new AlfaViewEntryDescriptor
+                        (grid, entry, objectView, IsDesignLightMode && objectView.Version == AlfaObjectViewDef.Versions.v2015_01, parentEntry);
                     break;
             }
             if (descr != null)
             {
                 grid.SelectedObject = descr;
 
-                descr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                descr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                descr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                descr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
         }
     }

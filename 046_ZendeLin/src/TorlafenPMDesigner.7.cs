@@ -4,12 +4,12 @@ using QuanoLix;
 using PrideRen;
 
 using MibeNor;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin.ExpandWeb_Old;
 
 namespace ZendeLin
 {
-	public partial class TorlafenPMDesigner : ExpandDesignerBase_OLD
+	public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
 	{
 		#region Event handling
 		/// <summary>
@@ -17,20 +17,20 @@ namespace ZendeLin
 		/// owning definition as changed through SetChanges, and rebuilds the affected branch. The
 		/// first matching branch wins, so a type must be tested before any type it derives from.
 		/// </summary>
-		public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+		public void OnNodeChanged(object sender, AlfaDEventArgs e)
 		{
 			// The state is reset on every call so that tree flags from an earlier edit never carry
 			// over. The grid is always flagged as changed, even when the method returns early.
 			state.Clear();
 			state.GridChanged = true;
 
-            PrideRen.TorlafenExplNode selnode = SelectedNode as PrideRen.TorlafenExplNode;
+            PrideRen.AlfaExplNode selnode = SelectedNode as PrideRen.AlfaExplNode;
             // Nothing is done with no selection or with a grouping node, because a string tag
             // stands for a folder and has no definition behind it.
             if (selnode == null || selnode.Tag is string) return;
 			state.Node = selnode;
 
-            TorlafenViewManager ms = this.ms.ViewManager;
+            AlfaViewManager ms = this.ms.ViewManager;
 			object target = e.Descriptor.BaseObject;
 			// Tech info has no name of its own, so the node's tag stands in as the object to
 			// rename and to mark.
@@ -53,30 +53,30 @@ namespace ZendeLin
 			if (target is IIxviDexInfo)
 				(target as IIxviDexInfo).TechInfo.ChangeTechInfo();
 
-			if (selnode.Tag is TorlafenAppEnvDef)
+			if (selnode.Tag is AlfaAppEnvDef)
 			{
 				// Only the environment definition is marked here; its tree is neither rescanned
 				// nor reselected.
-				SetChanges(selnode.Tag as TorlafenObjectDef);
+				SetChanges(selnode.Tag as AlfaObjectDef);
 			}
-			else if (selnode.Tag is TorlafenAppDef)
+			else if (selnode.Tag is AlfaAppDef)
 			{
 				// Node names are refreshed from the application root first. The node is then
 				// reselected so that SelectedNode points at a live node before EnsureVisible is
 				// called.
 				RescanNodeNames(applRoot, selnode.Tag);
 				SelectNode(selnode);
-				SetChanges(selnode.Tag as TorlafenObjectDef);
+				SetChanges(selnode.Tag as AlfaObjectDef);
 				state.TreeChanged = true;
 				state.Node = applRoot;
 				SelectedNode.EnsureVisible();
 			}
-			else if (selnode.Tag is TorlafenExplorerDef)
+			else if (selnode.Tag is AlfaExplorerDef)
 			{
-				TorlafenExplorerDef def = selnode.Tag as TorlafenExplorerDef;
+				AlfaExplorerDef def = selnode.Tag as AlfaExplorerDef;
 				// An explorer node is expected to sit directly under its application node; any
 				// other parent throws on this cast.
-				TorlafenAppDef app = (TorlafenAppDef)selnode.Parent.Tag;
+				AlfaAppDef app = (AlfaAppDef)selnode.Parent.Tag;
 
 				// The loop runs backwards so that RemoveAt does not shift entries that have not
 				// been checked yet. It drops explorer names that no longer resolve in the view
@@ -94,7 +94,7 @@ namespace ZendeLin
 					app.Explorers.Sort();
 					SetChanges(app);
 				}
-				TorlafenExplNode parNode = selnode.Parent as TorlafenExplNode;
+				AlfaExplNode parNode = selnode.Parent as AlfaExplNode;
 				// The rescan replaces the child nodes, so the node for def has to be found again
 				// by its tag and reselected.
 				RescanApplications(parNode);
@@ -112,18 +112,18 @@ namespace ZendeLin
 					SelectedNode.EnsureVisible();
 				}
 			}
-			else if (selnode.Tag is TorlafenExplNodeDef)
+			else if (selnode.Tag is AlfaExplNodeDef)
 			{
 				RescanNodeNames(applRoot, selnode.Tag);
 				SelectNode(selnode);
 				// An explorer node definition is saved through its parent, so the parent's tag is
 				// the definition that gets marked.
-				SetChanges(selnode.Parent.Tag as TorlafenObjectDef);
+				SetChanges(selnode.Parent.Tag as AlfaObjectDef);
 				SelectedNode.EnsureVisible();
 			}
-			else if (target is TorlafenWorkSpaceDef)
+			else if (target is AlfaWorkSpaceDef)
 			{
-				TorlafenWorkSpaceDef definition = (TorlafenWorkSpaceDef)target;
+				AlfaWorkSpaceDef definition = (AlfaWorkSpaceDef)target;
 				
 					string newtext = definition.Name;
 
@@ -131,8 +131,8 @@ namespace ZendeLin
 					// keeping the two in step before the node is rescanned.
 					selnode.Text = newtext;
 
-					if (selnode.Tag is TorlafenViewEntry)
-						((TorlafenViewEntry)selnode.Tag).Name = newtext;
+					if (selnode.Tag is AlfaViewEntry)
+						((AlfaViewEntry)selnode.Tag).Name = newtext;
 
 				SetChanges(definition);
 				RescanWorkSpaceNode(selnode, false);
@@ -161,16 +161,16 @@ namespace ZendeLin
 
 				SetChanges(definition);
 			}
-			else if (target is TorlafenViewDef)
+			else if (target is AlfaViewDef)
 			{
-				TorlafenViewDef definition = (TorlafenViewDef)target;
+				AlfaViewDef definition = (AlfaViewDef)target;
 
                 // A view shown under a selector belongs to that selector. The selector is marked
                 // and nothing else is touched, so the node text is left unchanged as well.
-                PrideRen.TorlafenExplNode selectorNode = FindParentNodeByType(selnode, typeof(TorlafenSelectorDef));
+                PrideRen.AlfaExplNode selectorNode = FindParentNodeByType(selnode, typeof(AlfaSelectorDef));
 				if (selectorNode != null)
 				{
-					SetChanges(selectorNode.Tag as TorlafenSelectorDef);
+					SetChanges(selectorNode.Tag as AlfaSelectorDef);
 					return;
 				}
 
@@ -181,15 +181,15 @@ namespace ZendeLin
 
 				switch (definition.Type)
 				{
-					case TorlafenViewDef.Types.EditView:
+					case AlfaViewDef.Types.EditView:
 						// When this is not the root manager there are no per-type roots, so the
 						// parent node is marked for redraw instead. This needs state.Node to have
 						// a non-null parent, or the cast throws.
 						if (!bIsRootManager)
 						{
 							state.TreeChanged = true;
-							state.Node = (PrideRen.TorlafenExplNode)state.Node.Parent;
-							SelectedNode = (PrideRen.TorlafenExplNode)state.Node.Parent;
+							state.Node = (PrideRen.AlfaExplNode)state.Node.Parent;
+							SelectedNode = (PrideRen.AlfaExplNode)state.Node.Parent;
                         }
 						else
 						{
@@ -209,12 +209,12 @@ namespace ZendeLin
 							}
 						}
 						break;
-					case TorlafenViewDef.Types.CustomEditor:
+					case AlfaViewDef.Types.CustomEditor:
 						if (!bIsRootManager)
 						{
 							state.TreeChanged = true;
-							state.Node = (PrideRen.TorlafenExplNode)state.Node.Parent;
-							SelectedNode = (PrideRen.TorlafenExplNode)state.Node.Parent;
+							state.Node = (PrideRen.AlfaExplNode)state.Node.Parent;
+							SelectedNode = (PrideRen.AlfaExplNode)state.Node.Parent;
 						}
 						else
 						{
@@ -240,12 +240,12 @@ namespace ZendeLin
 			}
 			else if (target is ObjectProfileDef)
 			{
-                PrideRen.TorlafenExplNode objectNode = selnode.Parent as PrideRen.TorlafenExplNode;
+                PrideRen.AlfaExplNode objectNode = selnode.Parent as PrideRen.AlfaExplNode;
 				// A profile sits either directly under an object view or under a cockpit. In the
 				// cockpit case the object view is the cockpit's parent.
-				if (objectNode.Tag is TorlafenObjectViewDef)
+				if (objectNode.Tag is AlfaObjectViewDef)
 				{
-					TorlafenObjectViewDef definition = (TorlafenObjectViewDef)objectNode.Tag;
+					AlfaObjectViewDef definition = (AlfaObjectViewDef)objectNode.Tag;
 
 					SetChanges(definition);
 
@@ -253,9 +253,9 @@ namespace ZendeLin
 					SelectNode(selnode);
 					state.TreeChanged = true;
 				}
-				else if (objectNode.Tag is TorlafenObjectCockpitDef)
+				else if (objectNode.Tag is AlfaObjectCockpitDef)
 				{
-					TorlafenObjectViewDef definition = (TorlafenObjectViewDef)objectNode.Parent.Tag;
+					AlfaObjectViewDef definition = (AlfaObjectViewDef)objectNode.Parent.Tag;
 
 					SetChanges(definition);
 					RescanProfileNode(objectNode, definition);
@@ -265,23 +265,23 @@ namespace ZendeLin
 			{
 				selnode.Text = ((ProfileGroupDef)target).Caption;
 
-                PrideRen.TorlafenExplNode objectNode = selnode.Parent.Parent as PrideRen.TorlafenExplNode;
+                PrideRen.AlfaExplNode objectNode = selnode.Parent.Parent as PrideRen.AlfaExplNode;
 				// A view entry can sit between a group and its owner, so the lookup walks up one
 				// more level to reach the object view or cockpit.
-				if (objectNode.Tag is TorlafenViewEntry)
-					objectNode = selnode.Parent.Parent.Parent as PrideRen.TorlafenExplNode;
+				if (objectNode.Tag is AlfaViewEntry)
+					objectNode = selnode.Parent.Parent.Parent as PrideRen.AlfaExplNode;
 
-				if (objectNode.Tag is TorlafenObjectViewDef)
+				if (objectNode.Tag is AlfaObjectViewDef)
 				{
-					TorlafenObjectViewDef definition = (TorlafenObjectViewDef)objectNode.Tag;
+					AlfaObjectViewDef definition = (AlfaObjectViewDef)objectNode.Tag;
 
 					SetChanges(definition);
 
 					RescanProfileGroupNode(selnode, (ProfileGroupDef)target, target);
 				}
-				else if (objectNode.Tag is TorlafenObjectCockpitDef)
+				else if (objectNode.Tag is AlfaObjectCockpitDef)
 				{
-					TorlafenObjectViewDef definition = (TorlafenObjectViewDef)objectNode.Parent.Tag;
+					AlfaObjectViewDef definition = (AlfaObjectViewDef)objectNode.Parent.Tag;
 
 					SetChanges(definition);
 
@@ -292,36 +292,36 @@ namespace ZendeLin
 			{
 				selnode.Text = ((ProfilePropertyDef)target).Caption;
 
-                PrideRen.TorlafenExplNode objectNode = selnode.Parent.Parent as PrideRen.TorlafenExplNode;
+                PrideRen.AlfaExplNode objectNode = selnode.Parent.Parent as PrideRen.AlfaExplNode;
 				// A property can sit below a group or a view entry. In that case one more level is
 				// climbed to reach the owning view or cockpit.
-				if (objectNode.Tag is ProfileGroupDef || objectNode.Tag is TorlafenViewEntry)
-					objectNode = objectNode.Parent as PrideRen.TorlafenExplNode;
+				if (objectNode.Tag is ProfileGroupDef || objectNode.Tag is AlfaViewEntry)
+					objectNode = objectNode.Parent as PrideRen.AlfaExplNode;
 
-				if (objectNode.Tag is TorlafenObjectViewDef)
+				if (objectNode.Tag is AlfaObjectViewDef)
 				{
-					TorlafenObjectViewDef definition = (TorlafenObjectViewDef)objectNode.Tag;
+					AlfaObjectViewDef definition = (AlfaObjectViewDef)objectNode.Tag;
 
 					SetChanges(definition);
 				}
-				else if (objectNode.Tag is TorlafenObjectCockpitDef)
+				else if (objectNode.Tag is AlfaObjectCockpitDef)
 				{
-					TorlafenObjectViewDef definition = (TorlafenObjectViewDef)objectNode.Parent.Tag;
+					AlfaObjectViewDef definition = (AlfaObjectViewDef)objectNode.Parent.Tag;
 
 					SetChanges(definition);
 				}
 			}
-			else if (selnode.Tag is TorlafenViewEntry)
+			else if (selnode.Tag is AlfaViewEntry)
 			{
-				TorlafenViewEntry definition = (TorlafenViewEntry)selnode.Tag;
-                PrideRen.TorlafenExplNode objectNode;
+				AlfaViewEntry definition = (AlfaViewEntry)selnode.Tag;
+                PrideRen.AlfaExplNode objectNode;
 
 				// A view entry can belong to a workspace or a graphic view, and that owner is
 				// marked first. The parent-based checks below then also mark the enclosing
 				// definition, so one edit can mark two definitions.
 				if (IsViewEntryWorkspace(selnode))
 				{
-					TorlafenWorkSpaceDef ws = GetWorkspace(selnode);
+					AlfaWorkSpaceDef ws = GetWorkspace(selnode);
 					if (ws != null)
 					{
 						SetChanges(ws);
@@ -329,73 +329,73 @@ namespace ZendeLin
 				}
 				else if (IsViewEntryGraphicView(selnode))
 				{
-					TorlafenViewDef vw = GetGraphicView(selnode);
+					AlfaViewDef vw = GetGraphicView(selnode);
 					if (vw != null)
 					{
 						SetChanges(vw);
 					}
 				}
 
-				objectNode = selnode.Parent as PrideRen.TorlafenExplNode;
-				if (objectNode.Tag is TorlafenObjectViewDef)
+				objectNode = selnode.Parent as PrideRen.AlfaExplNode;
+				if (objectNode.Tag is AlfaObjectViewDef)
 				{
-					TorlafenObjectViewDef definition2 = (TorlafenObjectViewDef)objectNode.Tag;
+					AlfaObjectViewDef definition2 = (AlfaObjectViewDef)objectNode.Tag;
 
 					SetChanges(definition2);
 				}
-				else if (objectNode.Tag is TorlafenObjectCockpitDef)
+				else if (objectNode.Tag is AlfaObjectCockpitDef)
 				{
-					TorlafenObjectViewDef definition2 = (TorlafenObjectViewDef)objectNode.Parent.Tag;
+					AlfaObjectViewDef definition2 = (AlfaObjectViewDef)objectNode.Parent.Tag;
 
 					SetChanges(definition2);
 				}
-				else if (objectNode.Tag is TorlafenExplNodeDef)
+				else if (objectNode.Tag is AlfaExplNodeDef)
 				{
-					SetChanges(objectNode.Parent.Tag as TorlafenObjectDef);
+					SetChanges(objectNode.Parent.Tag as AlfaObjectDef);
 				}
 				else if(IsViewEntryWorkspace(objectNode))
 				{
-					TorlafenWorkSpaceDef ws = GetWorkspace(objectNode);
+					AlfaWorkSpaceDef ws = GetWorkspace(objectNode);
 					SetChanges(ws);
 				}
 				else if (definition.IsWorkspace)
 				{
-					TorlafenWorkSpaceDef ws = GetWorkspace(selnode);
+					AlfaWorkSpaceDef ws = GetWorkspace(selnode);
 					SetChanges(ws);
 				}
 			}
-			else if (selnode.Tag is TorlafenVisibilityRule)
+			else if (selnode.Tag is AlfaVisibilityRule)
 			{
-				TorlafenVisibilityRule definition = (TorlafenVisibilityRule)selnode.Tag;
-				TorlafenViewDef viewDef = (TorlafenViewDef)selnode.Parent.Tag;
+				AlfaVisibilityRule definition = (AlfaVisibilityRule)selnode.Tag;
+				AlfaViewDef viewDef = (AlfaViewDef)selnode.Parent.Tag;
 
 				SetChanges(viewDef);
 
 				selnode.Text = definition.Name;
 			}
-			else if (selnode.Tag is TorlafenClassPropSettings)
+			else if (selnode.Tag is AlfaClassPropSettings)
 			{
-				TorlafenClassPropSettings definition = selnode.Tag as TorlafenClassPropSettings;
-				TorlafenClassSettings owner = selnode.Parent.Parent.Tag as TorlafenClassSettings;
+				AlfaClassPropSettings definition = selnode.Tag as AlfaClassPropSettings;
+				AlfaClassSettings owner = selnode.Parent.Parent.Tag as AlfaClassSettings;
 
 				SetChanges(owner);
 
 				// Rebuilding the settings branch replaces the nodes. Afterward the node text is
 				// taken from whatever node ends up selected.
-				BuildClassSettingsPropsNode((PrideRen.TorlafenExplNode)selnode.Parent.Parent, definition);
+				BuildClassSettingsPropsNode((PrideRen.AlfaExplNode)selnode.Parent.Parent, definition);
 				if (selnode != null && SelectedNode != null)
 					selnode.Text = SelectedNode.Text;
 			}
-			else if (selnode.Tag is TorlafenClassSettings)
+			else if (selnode.Tag is AlfaClassSettings)
 			{
-				TorlafenClassSettings definition = (TorlafenClassSettings)selnode.Tag;
+				AlfaClassSettings definition = (AlfaClassSettings)selnode.Tag;
 				selnode.Text = definition.Name;
 
-				SetChanges(selnode.Tag as TorlafenObjectDef);
+				SetChanges(selnode.Tag as AlfaObjectDef);
 
-				TorlafenObjDescriptor oldDesc = null;
-				if (grid.SelectedObject is TorlafenObjDescriptor)
-					oldDesc = grid.SelectedObject as TorlafenObjDescriptor;
+				AlfaObjDescriptor oldDesc = null;
+				if (grid.SelectedObject is AlfaObjDescriptor)
+					oldDesc = grid.SelectedObject as AlfaObjDescriptor;
 
 				// Changing IsDefault affects every class settings entry, so all of them are
 				// rescanned. Any other property only rebuilds this node.
@@ -406,9 +406,9 @@ namespace ZendeLin
 
 				SelectedNode.EnsureVisible();
 
-				TorlafenObjDescriptor newDesc = null;
-				if (grid.SelectedObject is TorlafenObjDescriptor)
-					newDesc = grid.SelectedObject as TorlafenObjDescriptor;
+				AlfaObjDescriptor newDesc = null;
+				if (grid.SelectedObject is AlfaObjDescriptor)
+					newDesc = grid.SelectedObject as AlfaObjDescriptor;
 
 				// The grid gets a new descriptor after the rescan. When it still describes the
 				// same template class, the category and member expansion states are copied over so
@@ -428,14 +428,14 @@ namespace ZendeLin
 
 						// Expansion is copied only for members that exist in both descriptors and
 						// are of the object property descriptor type.
-						if (dst != null && src is TorlafenObjPropDescriptor && dst is TorlafenObjPropDescriptor)
-							((TorlafenObjPropDescriptor)dst).IsExpanded = ((TorlafenObjPropDescriptor)src).IsExpanded;
+						if (dst != null && src is AlfaObjPropDescriptor && dst is AlfaObjPropDescriptor)
+							((AlfaObjPropDescriptor)dst).IsExpanded = ((AlfaObjPropDescriptor)src).IsExpanded;
 					}
 				}
 			}
-			else if (selnode.Tag is TorlafenViewScheme)
+			else if (selnode.Tag is AlfaViewScheme)
 			{
-				TorlafenViewScheme definition = (TorlafenViewScheme)selnode.Tag;
+				AlfaViewScheme definition = (AlfaViewScheme)selnode.Tag;
 				if (e.Property.Name == "Name")
 				{
 					selnode.Text = definition.Name;
@@ -445,13 +445,13 @@ namespace ZendeLin
 				selnode.Picture = "ViewScheme" + definition.Accessibility.ToString() + ".png";
 				SetChanges(definition);
 			}
-			else if (selnode.Tag is TorlafenPresentationDef)
+			else if (selnode.Tag is AlfaPresentationDef)
 			{
-				TorlafenPresentationDef definition = (TorlafenPresentationDef)selnode.Tag;
+				AlfaPresentationDef definition = (AlfaPresentationDef)selnode.Tag;
                 // A presentation shown inside a view is saved with that view. A standalone
                 // presentation is saved on its own and is re-sorted only when CompareTag reports a
                 // difference.
-                PrideRen.TorlafenExplNode viewNode = GetViewNode(selnode);
+                PrideRen.AlfaExplNode viewNode = GetViewNode(selnode);
 				if (viewNode == null)
 				{
 					SetChanges(definition);
@@ -473,24 +473,24 @@ namespace ZendeLin
 				}
 				else
 				{
-					TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+					AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
 					SetChanges(viewDef);
 					RescanPresentationObjectNode(selnode, definition);
 					state.TreeChanged = true;
 					state.Node = selnode;
 				}
 			}
-			else if (selnode.Tag is TorlafenPresentationItemDef)
+			else if (selnode.Tag is AlfaPresentationItemDef)
 			{
-                PrideRen.TorlafenExplNode definitionNode = GetPresentationObjectNode(selnode);
-				TorlafenPresentationDef definition = (TorlafenPresentationDef)definitionNode.Tag;
-				TorlafenPresentationItemDef itemDef = (TorlafenPresentationItemDef)selnode.Tag;
-                PrideRen.TorlafenExplNode viewNode = GetViewNode(selnode);
+                PrideRen.AlfaExplNode definitionNode = GetPresentationObjectNode(selnode);
+				AlfaPresentationDef definition = (AlfaPresentationDef)definitionNode.Tag;
+				AlfaPresentationItemDef itemDef = (AlfaPresentationItemDef)selnode.Tag;
+                PrideRen.AlfaExplNode viewNode = GetViewNode(selnode);
 				if (viewNode == null)
 					SetChanges(definition);
 				else
 				{
-					TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+					AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
 					SetChanges(viewDef);
 				}
 
@@ -498,21 +498,21 @@ namespace ZendeLin
 				state.TreeChanged = true;
 				state.Node = definitionNode;
 			}
-			else if (selnode.Tag is TorlafenButton)
+			else if (selnode.Tag is AlfaButton)
 			{
-                PrideRen.TorlafenExplNode definitionNode = GetPresentationObjectNode(selnode);
+                PrideRen.AlfaExplNode definitionNode = GetPresentationObjectNode(selnode);
 				// A button belongs either to a presentation or directly to an object view. The
 				// presentation owner is tried first.
 				if (definitionNode != null)
 				{
-					TorlafenPresentationDef definitionParent = GetPresentationObjectFromNode(selnode);
-					TorlafenButton definition = (TorlafenButton)selnode.Tag;
-                    PrideRen.TorlafenExplNode viewNode = GetViewNode(selnode);
+					AlfaPresentationDef definitionParent = GetPresentationObjectFromNode(selnode);
+					AlfaButton definition = (AlfaButton)selnode.Tag;
+                    PrideRen.AlfaExplNode viewNode = GetViewNode(selnode);
 					if (viewNode == null)
 						SetChanges(definitionParent);
 					else
 					{
-						TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+						AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
 						SetChanges(viewDef);
 					}
 
@@ -525,17 +525,17 @@ namespace ZendeLin
 					definitionNode = GetObjectViewNode(selnode);
 					if (definitionNode != null)
 					{
-						TorlafenObjectViewDef definitionParent = (TorlafenObjectViewDef)definitionNode.Tag;
-						TorlafenButton definition = (TorlafenButton)selnode.Tag;
+						AlfaObjectViewDef definitionParent = (AlfaObjectViewDef)definitionNode.Tag;
+						AlfaButton definition = (AlfaButton)selnode.Tag;
 						SetChanges(definitionParent);
 
 						RescanObjectViewNode(definitionNode, definition);
 					}
 				}
 			}
-			else if (selnode.Tag is TorlafenStateMonitorDef)
+			else if (selnode.Tag is AlfaStateMonitorDef)
 			{
-				TorlafenStateMonitorDef definition = (TorlafenStateMonitorDef)selnode.Tag;
+				AlfaStateMonitorDef definition = (AlfaStateMonitorDef)selnode.Tag;
                     selnode.Text = definition.Name;
 
 				SetChanges(definition);
@@ -553,11 +553,11 @@ namespace ZendeLin
 					SelectedNode.EnsureVisible();
 				}
 			}
-			else if (selnode.Tag is TorlafenStateMonitorItemDef)
+			else if (selnode.Tag is AlfaStateMonitorItemDef)
 			{
-				TorlafenStateMonitorItemDef definition = (TorlafenStateMonitorItemDef)selnode.Tag;
+				AlfaStateMonitorItemDef definition = (AlfaStateMonitorItemDef)selnode.Tag;
 				selnode.Text = definition.Name;
-				TorlafenStateMonitorDef parent = (TorlafenStateMonitorDef)selnode.Parent.Tag;
+				AlfaStateMonitorDef parent = (AlfaStateMonitorDef)selnode.Parent.Tag;
 
 				SetChanges(parent);
 
@@ -572,22 +572,22 @@ namespace ZendeLin
 					SelectedNode.EnsureVisible();
 				}
 			}
-			else if (selnode.Tag is TorlafenSolutionManagerDef)
+			else if (selnode.Tag is AlfaSolutionManagerDef)
 			{
-				selnode.Text = ((TorlafenSolutionManagerDef)selnode.Tag).Name;
+				selnode.Text = ((AlfaSolutionManagerDef)selnode.Tag).Name;
 				SelectedNode = selnode;
-				SetChanges(selnode.Tag as TorlafenObjectDef);
+				SetChanges(selnode.Tag as AlfaObjectDef);
 			}
-			else if (selnode.Tag is TorlafenGuiScheme)
+			else if (selnode.Tag is AlfaGuiScheme)
 			{
-				selnode.Text = ((TorlafenGuiScheme)selnode.Tag).Name;
-				selnode.Picture = "GuiScheme_" + ((TorlafenGuiScheme)selnode.Tag).Accessibility.ToString().ToLower();
+				selnode.Text = ((AlfaGuiScheme)selnode.Tag).Name;
+				selnode.Picture = "GuiScheme_" + ((AlfaGuiScheme)selnode.Tag).Accessibility.ToString().ToLower();
 				SelectedNode = selnode;
-				SetChanges(selnode.Tag as TorlafenGuiScheme);
+				SetChanges(selnode.Tag as AlfaGuiScheme);
 			}
-			else if (selnode.Tag is TorlafenXmlObject)
+			else if (selnode.Tag is AlfaXmlObject)
 			{
-				TorlafenXmlObject definition = (TorlafenXmlObject)selnode.Tag;
+				AlfaXmlObject definition = (AlfaXmlObject)selnode.Tag;
 				SetChanges(definition);
 				if (!definition.CompareTag())
 				{
@@ -602,9 +602,9 @@ namespace ZendeLin
 				}
 			}
 			else
-				if (selnode.Tag is TorlafenObjectViewDef)
+				if (selnode.Tag is AlfaObjectViewDef)
 			{
-				TorlafenObjectViewDef definition = (TorlafenObjectViewDef)selnode.Tag;
+				AlfaObjectViewDef definition = (AlfaObjectViewDef)selnode.Tag;
 				string curtext = selnode.Text;
 				string newtext = definition.Name;
 				// A rename only updates the node text. With the text unchanged, some other
@@ -645,9 +645,9 @@ namespace ZendeLin
 					}
 				}
 			}
-			else if (selnode.Tag is TorlafenObjectCockpitDef)
+			else if (selnode.Tag is AlfaObjectCockpitDef)
 			{
-				TorlafenObjectCockpitDef definition = (TorlafenObjectCockpitDef)selnode.Tag;
+				AlfaObjectCockpitDef definition = (AlfaObjectCockpitDef)selnode.Tag;
 				string curtext = selnode.Text;
 				string newtext = definition.Name;
 				// With the name unchanged, the cockpit's content may have changed, so its node is
@@ -659,17 +659,17 @@ namespace ZendeLin
 					RescanObjectCockpitNode(selnode, definition);
 				}
 
-				TorlafenObjectViewDef viewDefinition = (TorlafenObjectViewDef)selnode.Parent.Tag;
+				AlfaObjectViewDef viewDefinition = (AlfaObjectViewDef)selnode.Parent.Tag;
 				SetChanges(viewDefinition);
 			}
-			else if (selnode.Tag is TorlafenObjectCockpitViewEntry)
+			else if (selnode.Tag is AlfaObjectCockpitViewEntry)
 			{
-				TorlafenObjectViewDef definition = (TorlafenObjectViewDef)selnode.Parent.Parent.Tag;
+				AlfaObjectViewDef definition = (AlfaObjectViewDef)selnode.Parent.Parent.Tag;
 				SetChanges(definition);
 			}
-			else if (selnode.Tag is TorlafenTextTemplate)
+			else if (selnode.Tag is AlfaTextTemplate)
 			{
-				TorlafenTextTemplate definition = (TorlafenTextTemplate)selnode.Tag;
+				AlfaTextTemplate definition = (AlfaTextTemplate)selnode.Tag;
 				SetChanges(definition);
 
 				if (!definition.CompareTag())
@@ -684,21 +684,21 @@ namespace ZendeLin
 					}
 				}
 			}
-			else if (selnode.Tag is TorlafenLocaleTextTemplate)
+			else if (selnode.Tag is AlfaLocaleTextTemplate)
 			{
-				TorlafenTextTemplate parent = (TorlafenTextTemplate)selnode.Parent.Tag;
-				selnode.Text = ((TorlafenLocaleTextTemplate)selnode.Tag).DisplayName;
+				AlfaTextTemplate parent = (AlfaTextTemplate)selnode.Parent.Tag;
+				selnode.Text = ((AlfaLocaleTextTemplate)selnode.Tag).DisplayName;
 				SetChanges(parent);
 			}
-			else if (selnode.Tag is TorlafenTextTemplateQuery)
+			else if (selnode.Tag is AlfaTextTemplateQuery)
 			{
-				TorlafenTextTemplate parent = (TorlafenTextTemplate)selnode.Parent.Tag;
-				selnode.Text = ((TorlafenTextTemplateQuery)selnode.Tag).Name;
+				AlfaTextTemplate parent = (AlfaTextTemplate)selnode.Parent.Tag;
+				selnode.Text = ((AlfaTextTemplateQuery)selnode.Tag).Name;
 				SetChanges(parent);
 			}
-			else if (selnode.Tag is TorlafenWizardDef)
+			else if (selnode.Tag is AlfaWizardDef)
 			{
-				TorlafenWizardDef definition = (TorlafenWizardDef)selnode.Tag;
+				AlfaWizardDef definition = (AlfaWizardDef)selnode.Tag;
 				SetChanges(definition);
 
 				if (!definition.CompareTag())
@@ -710,8 +710,8 @@ namespace ZendeLin
 						selnode.Text = newtext;
 						// Outside the root manager the node text is set directly, and redraw is
 						// flagged on the grandparent of the current state node.
-						state.Node = (PrideRen.TorlafenExplNode)state.Node.Parent;
-						SelectedNode = (PrideRen.TorlafenExplNode)state.Node.Parent;
+						state.Node = (PrideRen.AlfaExplNode)state.Node.Parent;
+						SelectedNode = (PrideRen.AlfaExplNode)state.Node.Parent;
 					}
 					else
 					{
@@ -726,10 +726,10 @@ namespace ZendeLin
 					}
 				}
 			}
-			else if (selnode.Tag is TorlafenWizardStep)
+			else if (selnode.Tag is AlfaWizardStep)
 			{
-				TorlafenWizardStep definition = (TorlafenWizardStep)selnode.Tag;
-				TorlafenWizardDef parent = (TorlafenWizardDef)GetWizardNode(selnode).Tag;
+				AlfaWizardStep definition = (AlfaWizardStep)selnode.Tag;
+				AlfaWizardDef parent = (AlfaWizardDef)GetWizardNode(selnode).Tag;
 				SetChanges(parent);
 
 				selnode.Text = definition.Name;
@@ -744,40 +744,40 @@ namespace ZendeLin
 					state.Node = selnode;
 				}
 			}
-			else if (selnode.Tag is TorlafenWizardCheck)
+			else if (selnode.Tag is AlfaWizardCheck)
 			{
-				TorlafenWizardCheck definition = (TorlafenWizardCheck)selnode.Tag;
-				TorlafenWizardDef owner = (TorlafenWizardDef)GetWizardNode(selnode).Tag;
+				AlfaWizardCheck definition = (AlfaWizardCheck)selnode.Tag;
+				AlfaWizardDef owner = (AlfaWizardDef)GetWizardNode(selnode).Tag;
 				SetChanges(owner);
 				selnode.Text = definition.ToString();
 			}
-			else if (selnode.Tag is TorlafenWizardCondition)
+			else if (selnode.Tag is AlfaWizardCondition)
 			{
-				TorlafenWizardCondition definition = (TorlafenWizardCondition)selnode.Tag;
-				TorlafenWizardDef owner = (TorlafenWizardDef)GetWizardNode(selnode).Tag;
+				AlfaWizardCondition definition = (AlfaWizardCondition)selnode.Tag;
+				AlfaWizardDef owner = (AlfaWizardDef)GetWizardNode(selnode).Tag;
 				SetChanges(owner);
 				selnode.Text = definition.ToString();
 			}
-			else if (selnode.Tag is TorlafenWizardAction)
+			else if (selnode.Tag is AlfaWizardAction)
 			{
-				TorlafenWizardAction definition = (TorlafenWizardAction)selnode.Tag;
-				TorlafenWizardDef owner = (TorlafenWizardDef)GetWizardNode(selnode).Tag;
+				AlfaWizardAction definition = (AlfaWizardAction)selnode.Tag;
+				AlfaWizardDef owner = (AlfaWizardDef)GetWizardNode(selnode).Tag;
 				SetChanges(owner);
 				selnode.Text = definition.ToString();
 			}
 			else
-				if (selnode.Tag is TorlafenWizardActionArray)
+				if (selnode.Tag is AlfaWizardActionArray)
 			{
-				TorlafenWizardDef owner = (TorlafenWizardDef)GetWizardNode(selnode).Tag;
-				TorlafenWizardStep parent = (TorlafenWizardStep)selnode.Parent.Tag;
+				AlfaWizardDef owner = (AlfaWizardDef)GetWizardNode(selnode).Tag;
+				AlfaWizardStep parent = (AlfaWizardStep)selnode.Parent.Tag;
 
 				// The node tag is swapped for the step's live action array of the matching event
 				// type. A property edit may have replaced the array instance, and the rescan must
 				// read the current one. Any event type other than pre or post maps to the cancel
 				// actions.
-				if (((TorlafenWizardActionArray)selnode.Tag).EventType == WizardActionEventType.PreAction)
+				if (((AlfaWizardActionArray)selnode.Tag).EventType == WizardActionEventType.PreAction)
 					selnode.Tag = parent.PreActions;
-				else if (((TorlafenWizardActionArray)selnode.Tag).EventType == WizardActionEventType.PostAction)
+				else if (((AlfaWizardActionArray)selnode.Tag).EventType == WizardActionEventType.PostAction)
 					selnode.Tag = parent.PostActions;
 				else selnode.Tag = parent.CancelActions;
 
@@ -785,10 +785,10 @@ namespace ZendeLin
 				RescanWizardStepActions(selnode);
 				state.TreeChanged = true;
 			}
-			else if (selnode.Tag is TorlafenWizardConditionArray)
+			else if (selnode.Tag is AlfaWizardConditionArray)
 			{
-				TorlafenWizardDef owner = (TorlafenWizardDef)GetWizardNode(selnode).Tag;
-				TorlafenWizardStep parent = (TorlafenWizardStep)selnode.Parent.Tag;
+				AlfaWizardDef owner = (AlfaWizardDef)GetWizardNode(selnode).Tag;
+				AlfaWizardStep parent = (AlfaWizardStep)selnode.Parent.Tag;
 				// The tag is rebound to the step's current condition list before the rescan, for
 				// the same reason as the action arrays.
 				selnode.Tag = parent.PreConditions;
@@ -796,25 +796,25 @@ namespace ZendeLin
 				RescanWizardStepConditions(selnode, null);
 				state.TreeChanged = true;
 			}
-			else if (selnode.Tag is TorlafenWizardCheckArray)
+			else if (selnode.Tag is AlfaWizardCheckArray)
 			{
-				TorlafenWizardDef owner = (TorlafenWizardDef)GetWizardNode(selnode).Tag;
-				TorlafenWizardStep parent = (TorlafenWizardStep)selnode.Parent.Tag;
+				AlfaWizardDef owner = (AlfaWizardDef)GetWizardNode(selnode).Tag;
+				AlfaWizardStep parent = (AlfaWizardStep)selnode.Parent.Tag;
 				selnode.Tag = parent.CheckEntries;
 				SetChanges(owner);
 				RescanWizardStepCheckEntries(selnode);
 				state.TreeChanged = true;
 			}
-			else if (selnode.Tag is TorlafenSelectorDef)
+			else if (selnode.Tag is AlfaSelectorDef)
 			{
-				TorlafenSelectorDef definition = (TorlafenSelectorDef)selnode.Tag;
+				AlfaSelectorDef definition = (AlfaSelectorDef)selnode.Tag;
 				selnode.Text = definition.Name;
 				SetChanges(definition);
 			}
-			else if (selnode.Tag is TorlafenSelectorClassEntry)
+			else if (selnode.Tag is AlfaSelectorClassEntry)
 			{
-				TorlafenSelectorDef parent = (TorlafenSelectorDef)selnode.Parent.Tag;
-				selnode.Text = ((TorlafenSelectorClassEntry)selnode.Tag).ClassName;
+				AlfaSelectorDef parent = (AlfaSelectorDef)selnode.Parent.Tag;
+				selnode.Text = ((AlfaSelectorClassEntry)selnode.Tag).ClassName;
 				SetChanges(parent);
 			}
 			else
@@ -826,28 +826,28 @@ namespace ZendeLin
 
 				// A secondary view is saved with its primary view and also with the enclosing
 				// object view or wizard, whichever is found first.
-				TorlafenViewDef vd = definition.PrimaryDef as TorlafenViewDef;
+				AlfaViewDef vd = definition.PrimaryDef as AlfaViewDef;
 				SetChanges(vd);
 
-				TorlafenObjectViewDef ovd = GetParentObjectView(selnode);
+				AlfaObjectViewDef ovd = GetParentObjectView(selnode);
 				if (ovd != null)
 				{
 					SetChanges(ovd);
 				}
 				else 
 				{
-					PrideRen.TorlafenExplNode node = GetWizardNode(selnode);
+					PrideRen.AlfaExplNode node = GetWizardNode(selnode);
 					if (node != null)
 					{
-						TorlafenWizardDef wizardDef = node.Tag as TorlafenWizardDef;
+						AlfaWizardDef wizardDef = node.Tag as AlfaWizardDef;
 						if (wizardDef != null)
 							SetChanges(wizardDef);
 					}
 				}
 			}
-			else if (selnode.Tag is TorlafenConditionDef)
+			else if (selnode.Tag is AlfaConditionDef)
 			{
-				TorlafenConditionDef definition = (TorlafenConditionDef)selnode.Tag;
+				AlfaConditionDef definition = (AlfaConditionDef)selnode.Tag;
 				SetChanges(definition);
 
 				// Conditions are always rescanned, with no CompareTag check.

@@ -6,36 +6,36 @@ namespace ZendeLin
 	using System.Xml;
 	using System.IO;
 	using Newtonsoft.Json;
-	using TorlafenCore;
-	using TorlafenCore.Data;
-	using TorlafenCore.DataWorkbench;
+	using AlfaCore;
+	using AlfaCore.Data;
+	using AlfaCore.DataWorkbench;
 	using QuanoLix;
 	using PrideRen;
 	using PrideRen.Expand;
 	using MibeNor;
 
-	public partial class TorlafenPMDesigner : ZendeLin.ExpandWeb_Old.ExpandDesignerBase_OLD
+	public partial class AlfaPMDesigner : ZendeLin.ExpandWeb_Old.ExpandDesignerBase_OLD
 	{
 		/// <summary>
 		/// Rebuilds the "Properties" group under a class settings node, with one child per property
 		/// setting; aSelObj is handed to each child builder.
 		/// </summary>
-		private void BuildClassSettingsPropsNode(TorlafenExplNode aParent, object aSelObj)
+		private void BuildClassSettingsPropsNode(AlfaExplNode aParent, object aSelObj)
 		{
-			TorlafenClassSettings cs = aParent.Tag as TorlafenClassSettings;
+			AlfaClassSettings cs = aParent.Tag as AlfaClassSettings;
 			// Existing children are cleared first so that calling this again for the same parent
 			// does not duplicate the group node.
 			if (aParent.Nodes != null)
-				((List<TorlafenExplNode>) aParent.Nodes).Clear();
+				((List<AlfaExplNode>) aParent.Nodes).Clear();
 
-			TorlafenExplNode grNode = aParent.CreateNode(TorlafenCore.Tr.Translate("Properties")) as TorlafenExplNode;
+			AlfaExplNode grNode = aParent.CreateNode(AlfaCore.Tr.Translate("Properties")) as AlfaExplNode;
 			grNode.Tag = cs.Properties;
 			grNode.Picture = "Attribute";
 			grNode.HasMenu = true;
 			cs.Properties.DoForEach((s) => CreateClassPropSettingsNode(grNode, s, aSelObj));
 		}		
 
-		public void OnNodeMethodChanged(object sender, TorlafenDEventArgs e)
+		public void OnNodeMethodChanged(object sender, AlfaDEventArgs e)
 		{
 			return;
 		}
@@ -44,15 +44,15 @@ namespace ZendeLin
 		/// Walks upward starting at the parent, so the node's own tag is never considered; returns
 		/// the nearest ancestor object view, or null when no ancestor has one.
 		/// </summary>
-		private QuanoLix.TorlafenObjectViewDef GetParentObjectView(TorlafenExplNode aNode)
+		private QuanoLix.AlfaObjectViewDef GetParentObjectView(AlfaExplNode aNode)
 		{
-			QuanoLix.TorlafenObjectViewDef ret = null;
+			QuanoLix.AlfaObjectViewDef ret = null;
 
-			for (TorlafenExplNode p = aNode.Parent as TorlafenExplNode; p != null; p = p.Parent as TorlafenExplNode)
+			for (AlfaExplNode p = aNode.Parent as AlfaExplNode; p != null; p = p.Parent as AlfaExplNode)
 			{
-				if (p.Tag is QuanoLix.TorlafenObjectViewDef)
+				if (p.Tag is QuanoLix.AlfaObjectViewDef)
 				{
-					ret = p.Tag as QuanoLix.TorlafenObjectViewDef;
+					ret = p.Tag as QuanoLix.AlfaObjectViewDef;
 					break;
 				}
 			}
@@ -65,7 +65,7 @@ namespace ZendeLin
 		/// Each clipboard entry is only added when its CanCreate check passes, and is then enabled
 		/// or disabled by the matching Ce method.
 		/// </summary>
-		public void FillContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+		public void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
 		{
 			if (aNode == null)
 				return;
@@ -76,7 +76,7 @@ namespace ZendeLin
 			// Save As is offered only in full design mode and never for a SecondaryViewDef node.
 			if (aNode.Tag != null && IsDesignMode && !(aNode.Tag is SecondaryViewDef))
 			{
-				item = aMenu.AddItem(TorlafenCore.Tr.Translate("Save As..."), "CmSaveAs");
+				item = aMenu.AddItem(AlfaCore.Tr.Translate("Save As..."), "CmSaveAs");
 				aMenu.AddSeparator();
 			}
 
@@ -118,7 +118,7 @@ namespace ZendeLin
 		{
 			anItem.Enabled = false;
 
-			TorlafenExplNode sNode = this.SelectedNode;
+			AlfaExplNode sNode = this.SelectedNode;
 			if (sNode == null)
 			{
 				return;
@@ -128,7 +128,7 @@ namespace ZendeLin
 			if (IsDesignLightMode)
 			{
 				// We should not do any paste where tag is TorlafenClassSettings
-				if (sNode.Tag is TorlafenClassSettings)
+				if (sNode.Tag is AlfaClassSettings)
 					return;
 			}
 
@@ -160,55 +160,55 @@ namespace ZendeLin
 					// own view, then selector or view found through the parent, then the tag type.
 					if (!this.ms.ExpandManager.IsDeveloper)
 					{
-						TorlafenObjectViewDef viewObject = GetObjectView(sNode);
+						AlfaObjectViewDef viewObject = GetObjectView(sNode);
 						if (viewObject != null)
 						{
 							anItem.Enabled = viewObject.IsPublic;
 							return;
 						}
-						if (sNode.Tag is TorlafenViewDef)
+						if (sNode.Tag is AlfaViewDef)
 						{
-							anItem.Enabled = ((TorlafenViewDef)sNode.Tag).IsPublic;
+							anItem.Enabled = ((AlfaViewDef)sNode.Tag).IsPublic;
 							return;
 						}
 						if (sNode.Parent != null)
 						{
 							if (GetSelectorDefFromNode(sNode) != null)
 							{
-								anItem.Enabled = ((TorlafenSelectorDef)sNode.Parent.Tag).IsPublic;
+								anItem.Enabled = ((AlfaSelectorDef)sNode.Parent.Tag).IsPublic;
 								return;
 							}
-							TorlafenViewDef svDef = GetViewDefFromNode(sNode);
+							AlfaViewDef svDef = GetViewDefFromNode(sNode);
 							if (svDef != null)
 							{
 								anItem.Enabled = svDef.IsPublic;
 								return;
 							}
 						}
-						if (SelectedNode.Tag is TorlafenPresentationDef)
+						if (SelectedNode.Tag is AlfaPresentationDef)
 						{
-							TorlafenSelectorDef aselDef = GetSelectorDefFromNode(SelectedNode);
+							AlfaSelectorDef aselDef = GetSelectorDefFromNode(SelectedNode);
 							anItem.Enabled = aselDef != null ? aselDef.IsPublic : false;
 						}
-						else if (SelectedNode.Tag is TorlafenPresentationItemDef)
+						else if (SelectedNode.Tag is AlfaPresentationItemDef)
 						{
-							TorlafenSelectorDef selDef = GetSelectorDefFromNode(SelectedNode);
+							AlfaSelectorDef selDef = GetSelectorDefFromNode(SelectedNode);
 							anItem.Enabled = selDef != null ? selDef.IsPublic : false;
 						}
-						else if (SelectedNode.Tag is TorlafenButton)
+						else if (SelectedNode.Tag is AlfaButton)
 						{
-							TorlafenSelectorDef fsDef = GetSelectorDefFromNode(SelectedNode);
+							AlfaSelectorDef fsDef = GetSelectorDefFromNode(SelectedNode);
 							anItem.Enabled = fsDef != null ? fsDef.IsPublic : false;
 						}
-						else if(sNode.Tag is TorlafenGuiScheme || sNode == styleRoot)
+						else if(sNode.Tag is AlfaGuiScheme || sNode == styleRoot)
 						{
 							bool enabled = true;
 							anItem.Enabled = enabled;
 						}
-						else if (sNode.Tag is ITorlafenDesignLightInfo)
+						else if (sNode.Tag is IAlfaDesignLightInfo)
 						{
 							// Kolla om den enable;as
-							anItem.Enabled = ((ITorlafenDesignLightInfo)sNode.Tag).Accessibility == TorlafenAccessibility.Public;
+							anItem.Enabled = ((IAlfaDesignLightInfo)sNode.Tag).Accessibility == AlfaAccessibility.Public;
 						}
 					}
 				}
@@ -235,7 +235,7 @@ namespace ZendeLin
 		/// </summary>
 		public void CeDelete(WebDesignerMenuItem anItem)
 		{
-			if (SelectedNode.Tag is TorlafenViewDef && SelectedNode.Parent.Tag is TorlafenSelectorClassEntry)
+			if (SelectedNode.Tag is AlfaViewDef && SelectedNode.Parent.Tag is AlfaSelectorClassEntry)
 			{
 				anItem.Enabled = false;
 			}
@@ -248,77 +248,77 @@ namespace ZendeLin
 				anItem.Enabled = false;
 				if(SelectedNode != null && SelectedNode.Tag != null)
 				{
-					if(SelectedNode.Tag is TorlafenVisibilityRule)
+					if(SelectedNode.Tag is AlfaVisibilityRule)
 					{
 						anItem.Enabled = true;
 					}
-					else if (SelectedNode.Tag is TorlafenTextTemplate)
+					else if (SelectedNode.Tag is AlfaTextTemplate)
 					{
-						TorlafenTextTemplate tempTextTemplate = (TorlafenTextTemplate)SelectedNode.Tag;
+						AlfaTextTemplate tempTextTemplate = (AlfaTextTemplate)SelectedNode.Tag;
 
-						anItem.Enabled = tempTextTemplate.Accessibility == TorlafenAccessibility.Public;
+						anItem.Enabled = tempTextTemplate.Accessibility == AlfaAccessibility.Public;
 
 					}
-					if(SelectedNode.Tag is TorlafenLocaleTextTemplate)
+					if(SelectedNode.Tag is AlfaLocaleTextTemplate)
 					{
 						// A locale text or query belongs to the parent template, so deletion is
 						// allowed unless that template is Private, which means Protected templates
 						// qualify too. The template itself needs Public.
-						TorlafenTextTemplate tempTextTemplate = (TorlafenTextTemplate)((TorlafenExplNode)SelectedNode.Parent).Tag;
+						AlfaTextTemplate tempTextTemplate = (AlfaTextTemplate)((AlfaExplNode)SelectedNode.Parent).Tag;
 
-						anItem.Enabled = (tempTextTemplate.Accessibility != TorlafenAccessibility.Private);
-
-					}
-					else if(SelectedNode.Tag is TorlafenTextTemplateQuery)
-					{
-						TorlafenTextTemplate tempTextTemplate = (TorlafenTextTemplate)((TorlafenExplNode)SelectedNode.Parent).Tag;
-
-						anItem.Enabled = (tempTextTemplate.Accessibility != TorlafenAccessibility.Private);
+						anItem.Enabled = (tempTextTemplate.Accessibility != AlfaAccessibility.Private);
 
 					}
-					else if(SelectedNode.Tag is TorlafenObjectViewDef)
+					else if(SelectedNode.Tag is AlfaTextTemplateQuery)
 					{
-						TorlafenObjectViewDef objectViewDef = (TorlafenObjectViewDef)SelectedNode.Tag;
+						AlfaTextTemplate tempTextTemplate = (AlfaTextTemplate)((AlfaExplNode)SelectedNode.Parent).Tag;
+
+						anItem.Enabled = (tempTextTemplate.Accessibility != AlfaAccessibility.Private);
+
+					}
+					else if(SelectedNode.Tag is AlfaObjectViewDef)
+					{
+						AlfaObjectViewDef objectViewDef = (AlfaObjectViewDef)SelectedNode.Tag;
 
 						anItem.Enabled = objectViewDef.IsPublic;
 						 
 					}
-					else if(SelectedNode.Tag is TorlafenClassPropSettings)
+					else if(SelectedNode.Tag is AlfaClassPropSettings)
 					{
 						// A property setting sits two levels below its class settings node, with
 						// the "Properties" group node in between, so the owner is taken from the
 						// grandparent.
-						TorlafenClassSettings clSettings = (TorlafenClassSettings)((TorlafenExplNode)SelectedNode.Parent.Parent).Tag;
+						AlfaClassSettings clSettings = (AlfaClassSettings)((AlfaExplNode)SelectedNode.Parent.Parent).Tag;
 
 						anItem.Enabled = clSettings.IsPublic;
 
 					}
-					else if (SelectedNode.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(SelectedNode))
+					else if (SelectedNode.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(SelectedNode))
 					{
 						// An enclosing object view takes precedence over the workspace; object
 						// views allow deletion when Public or Protected, workspaces only when
 						// Public.
-						TorlafenObjectViewDef objectViewDef = GetObjectView(SelectedNode);
+						AlfaObjectViewDef objectViewDef = GetObjectView(SelectedNode);
 						if (objectViewDef != null)
 						{
 							anItem.Enabled = objectViewDef.IsPublic || objectViewDef.IsProtected;
 						}
 						else
 						{
-							TorlafenWorkSpaceDef wsDef = GetWorkspace(SelectedNode);
+							AlfaWorkSpaceDef wsDef = GetWorkspace(SelectedNode);
 							if (wsDef != null)
 							{
 								anItem.Enabled = wsDef.IsPublic;
 							}
 						}
 					}
-					else if(SelectedNode.Tag is TorlafenViewDef || IsViewEntryGraphicView(SelectedNode))
+					else if(SelectedNode.Tag is AlfaViewDef || IsViewEntryGraphicView(SelectedNode))
 					{
-						TorlafenObjectViewDef objectViewDef = GetObjectView(SelectedNode);
+						AlfaObjectViewDef objectViewDef = GetObjectView(SelectedNode);
 						// For a graphic view the workspace found from the parent wins over the
 						// object view, and the view's own accessibility is used only when neither
 						// exists.
-						TorlafenWorkSpaceDef wsDef = GetWorkspace((TorlafenExplNode)SelectedNode.Parent);
+						AlfaWorkSpaceDef wsDef = GetWorkspace((AlfaExplNode)SelectedNode.Parent);
 
 						if (wsDef != null)
 						{
@@ -330,7 +330,7 @@ namespace ZendeLin
 						}
 						else
 						{
-							TorlafenViewDef avDef = GetGraphicView(SelectedNode);
+							AlfaViewDef avDef = GetGraphicView(SelectedNode);
 							if (avDef != null)
 							{
 								anItem.Enabled = avDef.IsPublic;
@@ -339,115 +339,115 @@ namespace ZendeLin
 
 
 					}
-					else if (SelectedNode.Tag is TorlafenIconGroupDef)
+					else if (SelectedNode.Tag is AlfaIconGroupDef)
 					{
-						TorlafenIconGroupDef parentDef = (TorlafenIconGroupDef)SelectedNode.Tag;
+						AlfaIconGroupDef parentDef = (AlfaIconGroupDef)SelectedNode.Tag;
 
-						anItem.Enabled = parentDef.Accessibility == TorlafenAccessibility.Public;
+						anItem.Enabled = parentDef.Accessibility == AlfaAccessibility.Public;
 					}
-					else if (SelectedNode.Tag is TorlafenIconDef)
+					else if (SelectedNode.Tag is AlfaIconDef)
 					{
-						TorlafenIconGroupDef parentDef = (TorlafenIconGroupDef)((TorlafenExplNode)SelectedNode.Parent).Tag;
+						AlfaIconGroupDef parentDef = (AlfaIconGroupDef)((AlfaExplNode)SelectedNode.Parent).Tag;
 
-						anItem.Enabled = parentDef.Accessibility == TorlafenAccessibility.Protected;
+						anItem.Enabled = parentDef.Accessibility == AlfaAccessibility.Protected;
 					}
 					else if (SelectedNode.Tag is DataWorkbenchDef)
 					{
 						DataWorkbenchDef wbDef = (DataWorkbenchDef)SelectedNode.Tag;
 
-						anItem.Enabled = TorlafenDesignLightInfoUtiliies.IsPublic(wbDef);
+						anItem.Enabled = AlfaDesignLightInfoUtiliies.IsPublic(wbDef);
 					}
-					else if (SelectedNode.Tag is TorlafenWizardDef)
+					else if (SelectedNode.Tag is AlfaWizardDef)
 					{
-						TorlafenWizardDef wbDef = (TorlafenWizardDef)SelectedNode.Tag;
+						AlfaWizardDef wbDef = (AlfaWizardDef)SelectedNode.Tag;
 
 						anItem.Enabled = wbDef.IsPublic;
 					}
-					else if (SelectedNode.Tag is TorlafenWizardStep)
+					else if (SelectedNode.Tag is AlfaWizardStep)
 					{
 						// Wizard steps, checks, conditions and actions follow their owning wizard
 						// and are deletable unless it is Private.
-						TorlafenWizardDef wbDef = (TorlafenWizardDef)GetWizardNode(SelectedNode).Tag;
+						AlfaWizardDef wbDef = (AlfaWizardDef)GetWizardNode(SelectedNode).Tag;
 
 						anItem.Enabled = !wbDef.IsPrivate;
 					}
-					else if (SelectedNode.Tag is TorlafenWizardCheck)
+					else if (SelectedNode.Tag is AlfaWizardCheck)
 					{
-						TorlafenWizardDef wbDef = (TorlafenWizardDef)GetWizardNode(SelectedNode).Tag;
+						AlfaWizardDef wbDef = (AlfaWizardDef)GetWizardNode(SelectedNode).Tag;
 
 						anItem.Enabled = !wbDef.IsPrivate;
 					}
-					else if (SelectedNode.Tag is TorlafenWizardCondition)
+					else if (SelectedNode.Tag is AlfaWizardCondition)
 					{
-						TorlafenWizardDef wbDef = (TorlafenWizardDef)GetWizardNode(SelectedNode).Tag;
+						AlfaWizardDef wbDef = (AlfaWizardDef)GetWizardNode(SelectedNode).Tag;
 
 						anItem.Enabled = !wbDef.IsPrivate;
 					}
-					else if (SelectedNode.Tag is TorlafenWizardAction)
+					else if (SelectedNode.Tag is AlfaWizardAction)
 					{
-						TorlafenWizardDef wbDef = (TorlafenWizardDef)GetWizardNode(SelectedNode).Tag;
+						AlfaWizardDef wbDef = (AlfaWizardDef)GetWizardNode(SelectedNode).Tag;
 
 						anItem.Enabled = !wbDef.IsPrivate;
 					}
-					else if (SelectedNode.Tag is TorlafenXmlObject)
+					else if (SelectedNode.Tag is AlfaXmlObject)
 					{
-						TorlafenXmlObject xmlObjDef = (TorlafenXmlObject)SelectedNode.Tag;
+						AlfaXmlObject xmlObjDef = (AlfaXmlObject)SelectedNode.Tag;
 
 						anItem.Enabled = xmlObjDef.IsPublic;
 					}
-					else if (SelectedNode.Tag is TorlafenClassSettings)
+					else if (SelectedNode.Tag is AlfaClassSettings)
 					{
-						TorlafenClassSettings clSettings = (TorlafenClassSettings)SelectedNode.Tag;
+						AlfaClassSettings clSettings = (AlfaClassSettings)SelectedNode.Tag;
 
 						anItem.Enabled = clSettings.IsPublic;
 					}
-					else if (SelectedNode.Tag is TorlafenViewScheme)
+					else if (SelectedNode.Tag is AlfaViewScheme)
 					{
-						TorlafenViewScheme vSchemeDef = (TorlafenViewScheme)SelectedNode.Tag;
+						AlfaViewScheme vSchemeDef = (AlfaViewScheme)SelectedNode.Tag;
 
 						anItem.Enabled = vSchemeDef.IsPublic;
 					}
-					else if (SelectedNode.Tag is TorlafenSolutionManagerDef)
+					else if (SelectedNode.Tag is AlfaSolutionManagerDef)
 					{
-						TorlafenSolutionManagerDef viewDef = (TorlafenSolutionManagerDef)SelectedNode.Tag;
+						AlfaSolutionManagerDef viewDef = (AlfaSolutionManagerDef)SelectedNode.Tag;
 						anItem.Enabled = viewDef.IsPublic;
 					}
-					else if (SelectedNode.Tag is TorlafenObjectCockpitDef)
+					else if (SelectedNode.Tag is AlfaObjectCockpitDef)
 					{
-						TorlafenObjectViewDef viewDef = (TorlafenObjectViewDef)SelectedNode.Parent.Tag;
+						AlfaObjectViewDef viewDef = (AlfaObjectViewDef)SelectedNode.Parent.Tag;
 						anItem.Enabled = viewDef.IsPublic || viewDef.IsProtected;
 					}
 					else if (SelectedNode.Tag is SecondaryViewDef)
 					{
-						if (SelectedNode.Parent.Tag is TorlafenObjectCockpitDef)
+						if (SelectedNode.Parent.Tag is AlfaObjectCockpitDef)
 						{
 							// A secondary view follows its container: through a cockpit the owning
 							// object view is two levels up, and under a wizard step the wizard is
 							// two levels up.
-							TorlafenObjectViewDef viewDef = (TorlafenObjectViewDef)SelectedNode.Parent.Parent.Tag;
+							AlfaObjectViewDef viewDef = (AlfaObjectViewDef)SelectedNode.Parent.Parent.Tag;
 							anItem.Enabled = viewDef.IsPublic || viewDef.IsProtected;
-						}else if (SelectedNode.Parent.Tag is TorlafenWizardDef)
+						}else if (SelectedNode.Parent.Tag is AlfaWizardDef)
 						{
-							TorlafenWizardDef wDef = (TorlafenWizardDef)SelectedNode.Parent.Tag;
+							AlfaWizardDef wDef = (AlfaWizardDef)SelectedNode.Parent.Tag;
 							anItem.Enabled = wDef.IsPublic || wDef.IsProtected;
 						}
-						else if (SelectedNode.Parent.Tag is TorlafenWizardStep)
+						else if (SelectedNode.Parent.Tag is AlfaWizardStep)
 						{
-							TorlafenWizardDef wDef = (TorlafenWizardDef)SelectedNode.Parent.Parent.Tag;
+							AlfaWizardDef wDef = (AlfaWizardDef)SelectedNode.Parent.Parent.Tag;
 							anItem.Enabled = wDef.IsPublic || wDef.IsProtected;
 						}
 					}
-					else if (SelectedNode.Tag is TorlafenViewEntry)
+					else if (SelectedNode.Tag is AlfaViewEntry)
 					{
-						TorlafenObjectViewDef viewDef = GetObjectView(SelectedNode);
+						AlfaObjectViewDef viewDef = GetObjectView(SelectedNode);
 						if (viewDef != null)
 						{
 							anItem.Enabled = viewDef.IsPublic || viewDef.IsProtected;
 						}
 					}
-					else if (SelectedNode.Tag is TorlafenObjectCockpitViewEntry)
+					else if (SelectedNode.Tag is AlfaObjectCockpitViewEntry)
 					{
-						TorlafenObjectViewDef viewDef = GetObjectView(SelectedNode);
+						AlfaObjectViewDef viewDef = GetObjectView(SelectedNode);
 						if (viewDef != null)
 						{
 							anItem.Enabled = viewDef.IsPublic || viewDef.IsProtected;
@@ -455,35 +455,35 @@ namespace ZendeLin
 					}
 					else if (SelectedNode.Tag is ProfilePropertyDef || SelectedNode.Tag is ProfileGroupDef)
 					{
-						TorlafenObjectViewDef viewDef = (TorlafenObjectViewDef)GetObjectViewNode(SelectedNode).Tag;
+						AlfaObjectViewDef viewDef = (AlfaObjectViewDef)GetObjectViewNode(SelectedNode).Tag;
 						anItem.Enabled = viewDef.IsPublic || viewDef.IsProtected;
 					}
-					else if (SelectedNode.Tag is TorlafenSelectorDef)
+					else if (SelectedNode.Tag is AlfaSelectorDef)
 					{
-						TorlafenSelectorDef viewDef = (TorlafenSelectorDef)SelectedNode.Tag;
+						AlfaSelectorDef viewDef = (AlfaSelectorDef)SelectedNode.Tag;
 						anItem.Enabled = viewDef.IsPublic;
 					}
-					else if (SelectedNode.Tag is TorlafenSelectorClassEntry)
+					else if (SelectedNode.Tag is AlfaSelectorClassEntry)
 					{
-						TorlafenSelectorDef viewDef = (TorlafenSelectorDef)SelectedNode.Parent.Tag;
+						AlfaSelectorDef viewDef = (AlfaSelectorDef)SelectedNode.Parent.Tag;
 						anItem.Enabled = viewDef.IsPublic;
 					}
-					else if (SelectedNode.Tag is TorlafenPresentationDef || SelectedNode.Tag is TorlafenPresentationItemDef || SelectedNode.Tag is TorlafenButton)
+					else if (SelectedNode.Tag is AlfaPresentationDef || SelectedNode.Tag is AlfaPresentationItemDef || SelectedNode.Tag is AlfaButton)
 					{
 						// Presentation items inside a view follow the view's edit rule. Without a
 						// view they follow the object view, where a button needs only non-Private
 						// but other items need Public.
-						TorlafenExplNode arn = GetViewNode(SelectedNode);
+						AlfaExplNode arn = GetViewNode(SelectedNode);
 						if (arn != null)
 						{
 							anItem.Enabled = CanEditView(arn);
 						}
 						else
 						{
-							TorlafenObjectViewDef viewDef = GetObjectView(SelectedNode);
+							AlfaObjectViewDef viewDef = GetObjectView(SelectedNode);
 							if (viewDef != null)
 							{
-								if (SelectedNode.Tag is TorlafenButton)
+								if (SelectedNode.Tag is AlfaButton)
 								{
 									anItem.Enabled = !viewDef.IsPrivate;
 								}
@@ -510,13 +510,13 @@ namespace ZendeLin
 
 						anItem.Enabled = vizDef.IsPublic;
 					}
-					else if(SelectedNode.Tag is TorlafenGuiScheme)
+					else if(SelectedNode.Tag is AlfaGuiScheme)
 					{
 						
 						// The default GUI scheme is never deletable here.
-						anItem.Enabled = !((TorlafenGuiScheme)SelectedNode.Tag).Default;
+						anItem.Enabled = !((AlfaGuiScheme)SelectedNode.Tag).Default;
 					}
-					else if(SelectedNode.Tag is TorlafenConditionDef conditionDef)
+					else if(SelectedNode.Tag is AlfaConditionDef conditionDef)
 					{
 						anItem.Enabled = conditionDef.IsPublic;
 					}
@@ -528,13 +528,13 @@ namespace ZendeLin
 		{
 			anItem.Enabled = false;
 
-			TorlafenExplNode sNode = this.SelectedNode;
+			AlfaExplNode sNode = this.SelectedNode;
 			// Nodes whose tag is a plain string are never copyable; otherwise copy needs an
 			// XML-serializable tag, with no accessibility check.
 			if (sNode == null || sNode.Tag is string)
 				return;
 
-			if (sNode.Tag is ITorlafenXmlSerializable)
+			if (sNode.Tag is IAlfaXmlSerializable)
 			{
 				anItem.Enabled = true;
 			}
@@ -550,26 +550,26 @@ namespace ZendeLin
 			anItem.Enabled = false;
 
 			object tag = this.SelectedNode.Tag;
-			if (tag is TorlafenWizardDef)
+			if (tag is AlfaWizardDef)
 			{
-				TorlafenWizardDef wizDef = tag as TorlafenWizardDef;
+				AlfaWizardDef wizDef = tag as AlfaWizardDef;
 				// A wizard also needs a non-empty reference and at least one step.
-				anItem.Enabled = !TorlafenReference.IsNullOrEmpty(wizDef.Reference) && 
+				anItem.Enabled = !AlfaReference.IsNullOrEmpty(wizDef.Reference) && 
 					!wizDef.Changed &&
 					wizDef.Steps.Count > 0 && 
 					(IsDesignMode || !wizDef.IsPrivate);
 			}
-			else if (tag is TorlafenViewEntry)
+			else if (tag is AlfaViewEntry)
 			{
-				TorlafenViewDef view = GetViewDefFromNode(this.SelectedNode);
+				AlfaViewDef view = GetViewDefFromNode(this.SelectedNode);
 				if (view != null)
 				{
 					anItem.Enabled = !view.Changed && (IsDesignMode || view.IsPublic);
 				}
 			}
-			else if (tag is TorlafenObjectDef)
+			else if (tag is AlfaObjectDef)
 			{
-				TorlafenObjectDef objDef = tag as TorlafenObjectDef;
+				AlfaObjectDef objDef = tag as AlfaObjectDef;
 
 				anItem.Enabled = !objDef.Changed && (IsDesignMode || objDef.IsPublic);
 			}

@@ -2,11 +2,11 @@ using System;
 using System.ComponentModel;
 using System.Data;
 using System.IO;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Expand;
-using TorlafenCompiler;
+using AlfaCompiler;
 using System.Linq;
 using System.Security.Cryptography;
 using ZendeLin.ExpandWeb_Old;
@@ -18,7 +18,7 @@ namespace ZendeLin {
   //                        Init, Menu Handling
   //
   // -------------------------------------------------------------------------
-  public partial class TorlafenPMDesigner : ExpandDesignerBase_OLD
+  public partial class AlfaPMDesigner : ExpandDesignerBase_OLD
     {
         /// <summary>
         /// Builds the context menu for one tree node by testing the node against every node kind in
@@ -27,7 +27,7 @@ namespace ZendeLin {
         /// editing mode does not allow them; a return ends the whole method, so every block after
         /// it adds nothing for that node.
         /// </summary>
-        public void FillObjectContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        public void FillObjectContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
         {
             // The assistant entries are added before any type check, so they come first on every
             // menu, even when a later block returns early.
@@ -36,7 +36,7 @@ namespace ZendeLin {
             // The application environment node gets the file import, merge and save-by-date items
             // and the XML translation item only in full design mode; in light design mode this
             // block adds nothing.
-            if (aNode.Tag is TorlafenAppEnvDef)
+            if (aNode.Tag is AlfaAppEnvDef)
             {
                 if (IsDesignMode)
                 {
@@ -117,9 +117,9 @@ namespace ZendeLin {
           // The owning class is two levels up the tree: the array node's parent's parent. If that
           // tag is not a TorlafenClass, clsNode is null, and the IsPrivate read throws outside
           // design mode. In design mode the || short-circuits, so IsPrivate is never read.
-          if (aNode.Tag is TorlafenClassPropSettingsArray)
+          if (aNode.Tag is AlfaClassPropSettingsArray)
           {
-            var clsNode = aNode.Parent.Parent.Tag as TorlafenClass;
+            var clsNode = aNode.Parent.Parent.Tag as AlfaClass;
             if (IsDesignMode || !clsNode.IsPrivate)
             {
               aMenu.AddItem(Tr.Translate("Modify Access for Data Workbenches"), "CmCreateClassPropSettings");
@@ -144,9 +144,9 @@ namespace ZendeLin {
           // A selector node can add class entries when in design mode or when the selector is
           // public. A later block adds usage and test items for the same node, so those come after
           // these entries.
-          if (aNode.Tag is TorlafenSelectorDef)
+          if (aNode.Tag is AlfaSelectorDef)
           {
-            var sel = (TorlafenSelectorDef) aNode.Tag;
+            var sel = (AlfaSelectorDef) aNode.Tag;
             if (IsDesignMode || sel.IsPublic)
             {
               aMenu.AddItem (Tr.Translate("New Class Entry..."), "CmNewSelectorClassEntry");
@@ -178,7 +178,7 @@ namespace ZendeLin {
           // XML objects get nothing outside the two design modes, and the early return ends the
           // method. In light mode the reset-to-defaults item is shown only for non-private
           // objects, and only when an XML template is set (not an empty string).
-          if (aNode.Tag is TorlafenXmlObject) {
+          if (aNode.Tag is AlfaXmlObject) {
 
             if (!IsDesignMode && !IsDesignLightMode) return;
 
@@ -186,9 +186,9 @@ namespace ZendeLin {
             {
               aMenu.AddItem(Tr.Translate("Generate XSD from XML Template..."), "CmGenerateXsdFromXmlTemplate");
             }
-            if (IsDesignMode || !((TorlafenXmlObject)aNode.Tag).IsPrivate)
+            if (IsDesignMode || !((AlfaXmlObject)aNode.Tag).IsPrivate)
             {
-              if ((((TorlafenXmlObject)aNode.Tag).XmlTemplate != ""))
+              if ((((AlfaXmlObject)aNode.Tag).XmlTemplate != ""))
               {
                 aMenu.AddItem (Tr.Translate("Replace Configuration with Default Values..."), "CmSetFromXmlTemplate");
                 aMenu.AddSeparator();
@@ -212,7 +212,7 @@ namespace ZendeLin {
 
           // A solution manager node offers the same new XML object command as the XML object
           // folders.
-          if (aNode.Tag is TorlafenSolutionManagerDef)
+          if (aNode.Tag is AlfaSolutionManagerDef)
           {
             if (IsDesignMode)
             {
@@ -265,12 +265,12 @@ namespace ZendeLin {
           // Usage is shown for every wizard. Steps and secondary views need full design mode, or
           // light mode on a non-private wizard. Copy depends only on bEnableCreateAsCopy. Whether
           // the configure and reset items are enabled is left to CeConfigureEnabler.
-          if (aNode.Tag is TorlafenWizardDef)
+          if (aNode.Tag is AlfaWizardDef)
           {
             aMenu.AddItem (Tr.Translate("Show Usage..."), "CmShowObjectUsage");
             aMenu.AddSeparator();
 
-            if (IsDesignMode || (IsDesignLightMode && !((TorlafenWizardDef) aNode.Tag).IsPrivate))
+            if (IsDesignMode || (IsDesignLightMode && !((AlfaWizardDef) aNode.Tag).IsPrivate))
             {
               aMenu.AddItem(Tr.Translate("New Wizard Step..."), "CmNewWizardStep");
             }
@@ -283,7 +283,7 @@ namespace ZendeLin {
             item = aMenu.AddItem(Tr.Translate("Reset Wizard Configuration..."), "CmResetWizardConfiguration");
             CeConfigureEnabler(item);
             aMenu.AddSeparator();
-            if (IsDesignMode || (IsDesignLightMode && !((TorlafenWizardDef) aNode.Tag).IsPrivate))
+            if (IsDesignMode || (IsDesignLightMode && !((AlfaWizardDef) aNode.Tag).IsPrivate))
             {
               aMenu.AddItem(Tr.Translate("Add Secondary View"), "CmAddSecondaryView");
             }
@@ -298,11 +298,11 @@ namespace ZendeLin {
           // Wizard steps and their action, check and condition arrays take their access rule from
           // the owning wizard, found with GetWizardNode. That node's tag is cast to
           // TorlafenWizardDef, and the cast is only reached outside full design mode.
-          if (aNode.Tag is TorlafenWizardStep)
+          if (aNode.Tag is AlfaWizardStep)
           {
             var wiznode = GetWizardNode(aNode);
 
-            if (IsDesignMode || (IsDesignLightMode && !((TorlafenWizardDef) wiznode.Tag).IsPrivate))
+            if (IsDesignMode || (IsDesignLightMode && !((AlfaWizardDef) wiznode.Tag).IsPrivate))
             {
               aMenu.AddItem(Tr.Translate("New Wizard Sub-Step..."), "CmNewWizardStep");
               aMenu.AddItem(Tr.Translate("Edit Wizard Step Header..."), "CmWizardStepHeaderXmlEdit");
@@ -312,11 +312,11 @@ namespace ZendeLin {
             }
           }
 
-          if (aNode.Tag is TorlafenWizardActionArray)
+          if (aNode.Tag is AlfaWizardActionArray)
           {
-            var aact = (TorlafenWizardActionArray) aNode.Tag;
+            var aact = (AlfaWizardActionArray) aNode.Tag;
             var wiznode = GetWizardNode(aNode);
-            if (IsDesignMode || (IsDesignLightMode && !((TorlafenWizardDef) wiznode.Tag).IsPrivate))
+            if (IsDesignMode || (IsDesignLightMode && !((AlfaWizardDef) wiznode.Tag).IsPrivate))
             {
               // Each event type gets its own creation command. Any value other than Enter or Exit
               // is treated as Cancel.
@@ -330,21 +330,21 @@ namespace ZendeLin {
             }
           }
 
-          if (aNode.Tag is TorlafenWizardCheckArray)
+          if (aNode.Tag is AlfaWizardCheckArray)
           {
             var wiznode = GetWizardNode(aNode);
-            if (IsDesignMode || (IsDesignLightMode && !((TorlafenWizardDef) wiznode.Tag).IsPrivate))
+            if (IsDesignMode || (IsDesignLightMode && !((AlfaWizardDef) wiznode.Tag).IsPrivate))
             {
               aMenu.AddItem (Tr.Translate("New Post-Condition..."), "CmNewWizardCheckEntry");
               aMenu.AddSeparator();
             }
           }
 
-          if (aNode.Tag is TorlafenWizardConditionArray)
+          if (aNode.Tag is AlfaWizardConditionArray)
           {
             var wiznode = GetWizardNode(aNode);
 
-            if (IsDesignMode || (IsDesignLightMode && !((TorlafenWizardDef) wiznode.Tag).IsPrivate))
+            if (IsDesignMode || (IsDesignLightMode && !((AlfaWizardDef) wiznode.Tag).IsPrivate))
             {
               aMenu.AddItem (Tr.Translate("New Pre-Condition..."), "CmNewWizardPrecondition");
               aMenu.AddSeparator();
@@ -364,12 +364,12 @@ namespace ZendeLin {
 
           // Explorers can be managed only for Main and Workbench applications. Run Application is
           // disabled while ms.ExpandManager reports changes.
-          if (aNode.Tag is TorlafenAppDef)
+          if (aNode.Tag is AlfaAppDef)
           {
             if (!IsDesignMode) return;
 
-            var at = ((TorlafenAppDef) aNode.Tag).AppType;
-            if (at == TorlafenAppType.Main || at == TorlafenAppType.Workbench)
+            var at = ((AlfaAppDef) aNode.Tag).AppType;
+            if (at == AlfaAppType.Main || at == AlfaAppType.Workbench)
             {
               aMenu.AddItem (Tr.Translate("New Explorer..."), "CmNewExplorer");
               aMenu.AddItem (Tr.Translate("Manage Explorers..."), "CmManageAppExplorers");
@@ -379,13 +379,13 @@ namespace ZendeLin {
             aMenu.AddSeparator();
           }
 
-          if (aNode.Tag is TorlafenExplorerDef)
+          if (aNode.Tag is AlfaExplorerDef)
           {
             if (!IsDesignMode) return;
 
             // New nodes and detaching are offered only when the explorer sits directly under an
             // application node.
-            if ((aNode.Parent.Tag is TorlafenAppDef))
+            if ((aNode.Parent.Tag is AlfaAppDef))
             {
               aMenu.AddItem (Tr.Translate("New Node..."), "CmNewExplNode");
               aMenu.AddItem(Tr.Translate("Detach Explorer from Application"), "CmRemoveExplorer");
@@ -393,7 +393,7 @@ namespace ZendeLin {
             aMenu.AddSeparator();
           }
 
-          if (aNode.Tag is TorlafenExplNodeDef)
+          if (aNode.Tag is AlfaExplNodeDef)
           {
             if (!IsDesignMode) return;
 
@@ -404,7 +404,7 @@ namespace ZendeLin {
 
           // Workspaces can be reached through their own definition or through a view entry.
           // GetWorkspace may give null, and then no items are added.
-          if (aNode.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace (aNode))
+          if (aNode.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace (aNode))
           {
             var ws = GetWorkspace (aNode);
 
@@ -433,16 +433,16 @@ namespace ZendeLin {
 
           // isprof is true when the view hangs under a selector class entry. Those nodes skip the
           // copy, copy-as-new and clear-settings items at the end of this block.
-          if (aNode.Tag is TorlafenViewDef || IsViewEntryGraphicView (aNode))
+          if (aNode.Tag is AlfaViewDef || IsViewEntryGraphicView (aNode))
           {
             var vd = GetGraphicView (aNode);
-            var isprof = aNode.Parent.Tag is TorlafenSelectorClassEntry;
+            var isprof = aNode.Parent.Tag is AlfaSelectorClassEntry;
 
             if (vd != null)
             {
               // Edit dialogs and GOC views share one layout. Only edit dialogs get the configure
               // item, and each type has its own review command.
-              if (vd.Type == TorlafenViewDef.Types.EditDialog || vd.Type == TorlafenViewDef.Types.GOCView)
+              if (vd.Type == AlfaViewDef.Types.EditDialog || vd.Type == AlfaViewDef.Types.GOCView)
               {
                 if (IsDesignMode || vd.IsPublic)
                 {
@@ -461,7 +461,7 @@ namespace ZendeLin {
                 if (IsDesignMode || vd.IsPublic)
                 {
                   aMenu.AddItem(Tr.Translate("Design Editor"), "CmEditView");
-                  if (vd.Type == TorlafenViewDef.Types.EditDialog)
+                  if (vd.Type == AlfaViewDef.Types.EditDialog)
                   {
                     aMenu.AddItem(Tr.Translate("Review Editor..."), "CmTestEditor");
                     aMenu.AddItem(Tr.Translate("Configure Editor..."), "CmCustomizeEditor");
@@ -477,7 +477,7 @@ namespace ZendeLin {
               }
               else
               {
-                if (vd.Type == TorlafenViewDef.Types.Info)
+                if (vd.Type == AlfaViewDef.Types.Info)
                 {
                   if (IsDesignMode || vd.IsPublic)
                   {
@@ -497,17 +497,17 @@ namespace ZendeLin {
                     aMenu.AddItem(Tr.Translate("Design View"), "CmEditView");
                     // This check always passes here, because the Info type went to the other
                     // branch.
-                    if (vd.Type != TorlafenViewDef.Types.Info)
+                    if (vd.Type != AlfaViewDef.Types.Info)
                     {
                       aMenu.AddItem(Tr.Translate("New Presentation Object..."), "CmNewPresentationObject");
                     }
-                    if (vd.Type == TorlafenViewDef.Types.Cockpit)
+                    if (vd.Type == AlfaViewDef.Types.Cockpit)
                     {
                       aMenu.AddItem(Tr.Translate("Add Secondary View"), "CmAddSecondaryView");
                     }
                   }
                   aMenu.AddSeparator();
-                  if (vd.Type != TorlafenViewDef.Types.Info)
+                  if (vd.Type != AlfaViewDef.Types.Info)
                   {
                     aMenu.AddItem(Tr.Translate("Specify Caption and Description..."), "CmSpecifyCaptionAndDescriptionOfView");
                   }
@@ -525,7 +525,7 @@ namespace ZendeLin {
 
                 // Creating an edit dialog as a copy is offered only for non-public edit dialogs,
                 // and only when creating as copy is enabled.
-                if (vd.Type == TorlafenViewDef.Types.EditDialog && !vd.IsPublic && bEnableCreateAsCopy)
+                if (vd.Type == AlfaViewDef.Types.EditDialog && !vd.IsPublic && bEnableCreateAsCopy)
                 {
                   aMenu.AddItem(Tr.Translate("New Edit Dialog as Copy..."), "CmNewEditViewAsCopy");
                   aMenu.AddSeparator();
@@ -542,12 +542,12 @@ namespace ZendeLin {
 
           // Profile view entries need a profile set. The group item is added only when the entry
           // sits directly under an object view.
-          if (IsViewEntryProfile(aNode) && ((TorlafenViewEntry)aNode.Tag).Profile != null)
+          if (IsViewEntryProfile(aNode) && ((AlfaViewEntry)aNode.Tag).Profile != null)
           {
             var vd = GetObjectView (aNode);
             if (IsDesignMode || !vd.IsPrivate)
             {
-              if (aNode.Parent.Tag is TorlafenObjectViewDef)
+              if (aNode.Parent.Tag is AlfaObjectViewDef)
               {
                 aMenu.AddItem(Tr.Translate("New Property Group"), "CmNewProfileGroup");
               }
@@ -573,9 +573,9 @@ namespace ZendeLin {
 
           // Copying for a stereotype needs the class to be found by name and to have at least one
           // stereotype. A class name that cannot be resolved just hides that item.
-          if (aNode.Tag is TorlafenClassSettings)
+          if (aNode.Tag is AlfaClassSettings)
           {
-            var cs = (TorlafenClassSettings) aNode.Tag;
+            var cs = (AlfaClassSettings) aNode.Tag;
             aMenu.AddItem (Tr.Translate("Show Usage..."), "CmShowObjectUsage");
             aMenu.AddSeparator();
             var cls = ms.FindClassByName (cs.ClassName);
@@ -588,7 +588,7 @@ namespace ZendeLin {
             aMenu.AddSeparator();
           }
 
-          if (aNode.Tag is TorlafenViewScheme)
+          if (aNode.Tag is AlfaViewScheme)
           {
             aMenu.AddItem (Tr.Translate("Show Usage..."), "CmShowObjectUsage");
             aMenu.AddSeparator();
@@ -602,7 +602,7 @@ namespace ZendeLin {
 
           // TorlafenViewDef is left out here because view definitions get their own items in the
           // graphic view block above.
-          if (aNode.Tag is TorlafenPresentationDef && !(aNode.Tag is TorlafenViewDef))
+          if (aNode.Tag is AlfaPresentationDef && !(aNode.Tag is AlfaViewDef))
           {
             aMenu.AddItem (Tr.Translate("Show Usage..."), "CmShowObjectUsage");
             if (IsDesignMode || CanEditView(aNode))
@@ -615,7 +615,7 @@ namespace ZendeLin {
 
           // Menu items and separators can be added only to top-level buttons, those without a
           // parent, and only in full design mode. Otherwise the method returns.
-          if (aNode.Tag is TorlafenButton && ((TorlafenButton)aNode.Tag).Parent == null)
+          if (aNode.Tag is AlfaButton && ((AlfaButton)aNode.Tag).Parent == null)
           {
             if (!IsDesignMode) return;
 
@@ -632,9 +632,9 @@ namespace ZendeLin {
           // Object views that are not public in light mode still get the copy item when copying is
           // enabled. New views and added workspaces need design mode and a non-public view. The
           // attribute section item appears only while there is no profile yet.
-          if (aNode.Tag is TorlafenObjectViewDef)
+          if (aNode.Tag is AlfaObjectViewDef)
           {
-            var ov = (TorlafenObjectViewDef) aNode.Tag;
+            var ov = (AlfaObjectViewDef) aNode.Tag;
             if (IsDesignMode || ov.Visibility == Visibility.Public)
             {
               aMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
@@ -672,9 +672,9 @@ namespace ZendeLin {
 
           // For the access check, the cockpit's parent tag is cast to TorlafenObjectViewDef. This
           // happens only outside design mode.
-          if (aNode.Tag is TorlafenObjectCockpitDef)
+          if (aNode.Tag is AlfaObjectCockpitDef)
           {
-            if (IsDesignMode || !((TorlafenObjectViewDef)aNode.Parent.Tag).IsPrivate)
+            if (IsDesignMode || !((AlfaObjectViewDef)aNode.Parent.Tag).IsPrivate)
             {
               aMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
               aMenu.AddSeparator();
@@ -685,17 +685,17 @@ namespace ZendeLin {
             }
           }
 
-          if (aNode.Tag is TorlafenStateMonitorDef && IsDesignMode)
+          if (aNode.Tag is AlfaStateMonitorDef && IsDesignMode)
           {
             aMenu.AddItem(Tr.Translate("New Monitor Item..."), "CmNewStateMonitorItem");
             aMenu.AddSeparator();
           }
 
-          if (aNode.Tag is TorlafenTextTemplate)
+          if (aNode.Tag is AlfaTextTemplate)
           {
             aMenu.AddItem (Tr.Translate("Show Usage..."), "CmShowObjectUsage");
             aMenu.AddSeparator();
-            if (IsDesignMode || (IsDesignLightMode && !((TorlafenTextTemplate) aNode.Tag).IsPrivate))
+            if (IsDesignMode || (IsDesignLightMode && !((AlfaTextTemplate) aNode.Tag).IsPrivate))
             {
               aMenu.AddItem (Tr.Translate("Create Locale Text..."), "CmNewLocaleTextTemplate");
               aMenu.AddItem (Tr.Translate("Create Text Query"), "CmNewTextTemplateQuery");
@@ -703,22 +703,22 @@ namespace ZendeLin {
             }
           }
 
-          if (aNode.Tag is TorlafenSelectorDef)
+          if (aNode.Tag is AlfaSelectorDef)
           {
             aMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
             aMenu.AddSeparator();
             // In light mode the selector can be reviewed unless its accessibility is Private. Full
             // design mode allows it always.
-            if (IsDesignMode || (IsDesignLightMode && ((TorlafenSelectorDef)aNode.Tag).Accessibility != TorlafenAccessibility.Private))
+            if (IsDesignMode || (IsDesignLightMode && ((AlfaSelectorDef)aNode.Tag).Accessibility != AlfaAccessibility.Private))
               aMenu.AddItem(Tr.Translate("Review Selector..."), "CmTestSelector");
           }
 
-          if (aNode.Tag is TorlafenConditionDef)
+          if (aNode.Tag is AlfaConditionDef)
           {
-            var con = (TorlafenConditionDef) aNode.Tag;
+            var con = (AlfaConditionDef) aNode.Tag;
             aMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
             // Only plain conditions with content that is not blank can be tested.
-            if (con.Type == TorlafenConditionDef.Types.Condition && !string.IsNullOrWhiteSpace(con.Content))
+            if (con.Type == AlfaConditionDef.Types.Condition && !string.IsNullOrWhiteSpace(con.Content))
             {
               aMenu.AddItem(Tr.Translate("Test Condition..."), "CmTestCondition");
             }
@@ -729,7 +729,7 @@ namespace ZendeLin {
           // CanChangeState allows it. Each item's enabled state comes from its own Ce helper.
           if (CanChangeState())
           {
-            if (aNode.Tag is TorlafenExecObjectDef || aNode == conditionRoot)
+            if (aNode.Tag is AlfaExecObjectDef || aNode == conditionRoot)
             {
               var it = aMenu.AddItem(Tr.Translate("Set Condition State to 'Plan'"), "CmSetStateToPlan")
                 ; CeSetToPlan(it);
@@ -761,7 +761,7 @@ namespace ZendeLin {
             }
           }
 
-          if (aNode.Tag is TorlafenGuiScheme)
+          if (aNode.Tag is AlfaGuiScheme)
           {
             if (IsDesignMode || IsDesignLightMode)
             {

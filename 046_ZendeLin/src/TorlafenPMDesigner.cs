@@ -1,7 +1,7 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.Schemes;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.Schemes;
 using PrideRen;
 using PrideRen.Expand;
 using MibeNor;
@@ -12,7 +12,7 @@ using System.Collections.Immutable;
 
 namespace ZendeLin
 {
-    public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
+    public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD
     {
         private const string ModuleName = "PMDesigner";
         private bool bEnableCreateAsCopy = true;
@@ -21,27 +21,27 @@ namespace ZendeLin
 
         public bool IsRootManager { get => bIsRootManager; set => bIsRootManager = value; }
 
-        private TorlafenExplNode root;
-        private TorlafenExplNode applRoot;
-        private TorlafenExplNode editViewRoot;
-        private TorlafenExplNode classSettingsRoot;
-        private TorlafenExplNode presentationRoot;
-        private TorlafenExplNode monitorRoot;
-        private TorlafenExplNode styleRoot;
-        private TorlafenExplNode xmlObjectRoot;
-        private TorlafenExplNode objManagerRoot;
-        private TorlafenExplNode objectViewRoot;
-        private TorlafenExplNode explorersRoot;
-        private TorlafenExplNode customEditorRoot;
-        private TorlafenExplNode textTemplateRoot;
-        private TorlafenExplNode wizardRoot;
-        private TorlafenExplNode viewSchemeRoot;
-        private TorlafenExplNode selectorRoot;
-        private TorlafenExplNode visualizationRoot;
-        private TorlafenExplNode widgetRoot;
-        private TorlafenExplNode conditionRoot;
+        private AlfaExplNode root;
+        private AlfaExplNode applRoot;
+        private AlfaExplNode editViewRoot;
+        private AlfaExplNode classSettingsRoot;
+        private AlfaExplNode presentationRoot;
+        private AlfaExplNode monitorRoot;
+        private AlfaExplNode styleRoot;
+        private AlfaExplNode xmlObjectRoot;
+        private AlfaExplNode objManagerRoot;
+        private AlfaExplNode objectViewRoot;
+        private AlfaExplNode explorersRoot;
+        private AlfaExplNode customEditorRoot;
+        private AlfaExplNode textTemplateRoot;
+        private AlfaExplNode wizardRoot;
+        private AlfaExplNode viewSchemeRoot;
+        private AlfaExplNode selectorRoot;
+        private AlfaExplNode visualizationRoot;
+        private AlfaExplNode widgetRoot;
+        private AlfaExplNode conditionRoot;
 
-        public TorlafenPMDesigner(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+        public AlfaPMDesigner(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
         {
 
             settingsKey = ModuleName;
@@ -62,9 +62,9 @@ namespace ZendeLin
         /// return true, so their order does not change the result. A node matching none of them
         /// gives false.
         /// </summary>
-        public bool IsManagerObject(TorlafenExplNode aNode)
+        public bool IsManagerObject(AlfaExplNode aNode)
         {
-            if (aNode.Tag is TorlafenAppEnvDef)
+            if (aNode.Tag is AlfaAppEnvDef)
             {
                 return true;
             }
@@ -98,7 +98,7 @@ namespace ZendeLin
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenXmlObject)
+            if (aNode.Tag is AlfaXmlObject)
             {
                 return true;
             }
@@ -109,7 +109,7 @@ namespace ZendeLin
                     return true;
                 }
             }
-            if (aNode.Tag is TorlafenSolutionManagerDef)
+            if (aNode.Tag is AlfaSolutionManagerDef)
             {
                 return true;
             }
@@ -132,35 +132,35 @@ namespace ZendeLin
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenWizardDef)
+            if (aNode.Tag is AlfaWizardDef)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenWizardStep)
+            if (aNode.Tag is AlfaWizardStep)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenWizardActionArray)
+            if (aNode.Tag is AlfaWizardActionArray)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenWizardCheckArray)
+            if (aNode.Tag is AlfaWizardCheckArray)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenWizardConditionArray)
+            if (aNode.Tag is AlfaWizardConditionArray)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenWizardCondition)
+            if (aNode.Tag is AlfaWizardCondition)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenWizardAction)
+            if (aNode.Tag is AlfaWizardAction)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenWizardCheck)
+            if (aNode.Tag is AlfaWizardCheck)
             {
                 return true;
             }
@@ -179,33 +179,33 @@ namespace ZendeLin
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenAppDef)
+            if (aNode.Tag is AlfaAppDef)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenExplorerDef)
+            if (aNode.Tag is AlfaExplorerDef)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenExplNodeDef)
+            if (aNode.Tag is AlfaExplNodeDef)
             {
                 return true;
             }
             // A view entry standing for a workspace counts the same as a TorlafenWorkSpaceDef tag.
-            if (aNode.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(aNode))
+            if (aNode.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(aNode))
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenViewEntry)
+            if (aNode.Tag is AlfaViewEntry)
             {
                 return true;
             }
             // A view entry standing for a graphic view counts the same as a TorlafenViewDef tag.
-            if (aNode.Tag is TorlafenViewDef || IsViewEntryGraphicView(aNode))
+            if (aNode.Tag is AlfaViewDef || IsViewEntryGraphicView(aNode))
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenVisibilityRule)
+            if (aNode.Tag is AlfaVisibilityRule)
             {
                 return true;
             }
@@ -221,55 +221,55 @@ namespace ZendeLin
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenClassSettings)
+            if (aNode.Tag is AlfaClassSettings)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenViewScheme)
+            if (aNode.Tag is AlfaViewScheme)
             {
                 return true;
             }
             // View definitions are excluded here, so this check only adds the other presentation
             // definitions.
-            if (aNode.Tag is TorlafenPresentationDef && !(aNode.Tag is TorlafenViewDef))
+            if (aNode.Tag is AlfaPresentationDef && !(aNode.Tag is AlfaViewDef))
             {
                 return true;
             }
             // Only buttons without a parent qualify. Nested buttons fall through to false.
-            if (aNode.Tag is TorlafenButton && ((TorlafenButton)aNode.Tag).Parent == null)
+            if (aNode.Tag is AlfaButton && ((AlfaButton)aNode.Tag).Parent == null)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenObjectViewDef)
+            if (aNode.Tag is AlfaObjectViewDef)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenObjectCockpitDef)
+            if (aNode.Tag is AlfaObjectCockpitDef)
             {
                 // A cockpit is manageable in design mode, or when the object view on its parent
                 // node is not private.
-                if (IsDesignMode || ((TorlafenObjectViewDef)aNode.Parent.Tag).IsPrivate == false)
+                if (IsDesignMode || ((AlfaObjectViewDef)aNode.Parent.Tag).IsPrivate == false)
                 {
                     return true;
                 }
             }
-            if (aNode.Tag is TorlafenTextTemplate)
+            if (aNode.Tag is AlfaTextTemplate)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenLocaleTextTemplate)
+            if (aNode.Tag is AlfaLocaleTextTemplate)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenTextTemplateQuery)
+            if (aNode.Tag is AlfaTextTemplateQuery)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenIconGroupDef)
+            if (aNode.Tag is AlfaIconGroupDef)
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenSelectorDef)
+            if (aNode.Tag is AlfaSelectorDef)
             {
                 return true;
             }
@@ -293,7 +293,7 @@ namespace ZendeLin
             {
                 return true;
             }
-            if (aNode.Tag is TorlafenConditionDef)
+            if (aNode.Tag is AlfaConditionDef)
             {
                 return true;
             }
@@ -335,17 +335,17 @@ namespace ZendeLin
                             // The range lists every explorer in the model, sorted by name. The
                             // selection preselects the explorers the application already uses.
                             CreateEditEvent(e, cmd, "PM_Multi_Selector");
-                            TorlafenExplorerDefArray allExplorers = ModelSource.ViewManager.Explorers;
+                            AlfaExplorerDefArray allExplorers = ModelSource.ViewManager.Explorers;
                             allExplorers.SortByName();
-                            TorlafenStrArray range2 = new TorlafenStrArray();
+                            AlfaStrArray range2 = new AlfaStrArray();
                             for (int j = 0; j < allExplorers.Count; j++)
                             {
                                 range2.Add(allExplorers[j].Name);
                             }
                             Globals["PM_Selector_Range"] = range2;
                             // The selected node must carry a TorlafenAppDef for this command.
-                            TorlafenAppDef appDef = (TorlafenAppDef)SelectedNode.Tag;
-                            TorlafenStrArray selection2 = new TorlafenStrArray();
+                            AlfaAppDef appDef = (AlfaAppDef)SelectedNode.Tag;
+                            AlfaStrArray selection2 = new AlfaStrArray();
                             for (int j = 0; j < appDef.Explorers.Count; j++)
                             {
                                 selection2.Add(appDef.Explorers[j]);
@@ -356,7 +356,7 @@ namespace ZendeLin
                         case "CmNewExplNode":
                         {
                             CreateEditEvent(e, cmd, "PM_Single_Selector");
-                            TorlafenStrArray viewsName = ModelSource.GetAllClassNames();
+                            AlfaStrArray viewsName = ModelSource.GetAllClassNames();
                             viewsName.Sort();
                             Globals["PM_Selector_Range"] = viewsName;
                             // With an empty class list the dialog gets a range but no preset
@@ -369,18 +369,18 @@ namespace ZendeLin
                         }
                         case "CmAddWorkSpaces":
                         {
-                            TorlafenViewManager vm2 = ModelSource.ViewManager;
-                            TorlafenWorkSpaceDefArray allWorkspacesOfObjView = new TorlafenWorkSpaceDefArray();
+                            AlfaViewManager vm2 = ModelSource.ViewManager;
+                            AlfaWorkSpaceDefArray allWorkspacesOfObjView = new AlfaWorkSpaceDefArray();
                             // A node that is neither an explorer node nor an object view leaves
                             // the range empty.
                             CreateEditEvent(e, cmd, "PM_Multi_Selector");
-                            if (SelectedNode.Tag is TorlafenExplNodeDef)
+                            if (SelectedNode.Tag is AlfaExplNodeDef)
                             {
                                 allWorkspacesOfObjView = vm2.WorkSpaces;
                             }
-                            else if (SelectedNode.Tag is TorlafenObjectViewDef)
+                            else if (SelectedNode.Tag is AlfaObjectViewDef)
                             {
-                                TorlafenObjectViewDef objView = (TorlafenObjectViewDef)SelectedNode.Tag;
+                                AlfaObjectViewDef objView = (AlfaObjectViewDef)SelectedNode.Tag;
                                 // A non-public object view may pick from all workspaces.
                                 if (objView.IsPublic == false)
                                 {
@@ -392,16 +392,16 @@ namespace ZendeLin
                                     // view that it does not yet have are offered. For example,
                                     // original {A, B, C} and current {B} give {A, C}. If the
                                     // original cannot be found, the list stays empty.
-                                    TorlafenObjectViewDef originalObjView = vm2.GetObjectViewDef(objView.OriginalObjectView);
+                                    AlfaObjectViewDef originalObjView = vm2.GetObjectViewDef(objView.OriginalObjectView);
                                     if (originalObjView != null)
                                     {
-                                        TorlafenWorkSpaceDefArray currentWorkspaces = vm2.GetObjectViewAllWorkspaces(objView);
-                                        TorlafenWorkSpaceDefArray originaWorkspaces = vm2.GetObjectViewAllWorkspaces(originalObjView);
+                                        AlfaWorkSpaceDefArray currentWorkspaces = vm2.GetObjectViewAllWorkspaces(objView);
+                                        AlfaWorkSpaceDefArray originaWorkspaces = vm2.GetObjectViewAllWorkspaces(originalObjView);
                                         allWorkspacesOfObjView = originaWorkspaces.Difference(currentWorkspaces);
                                     }
                                 }
                             }
-                            TorlafenStrArray range = new TorlafenStrArray();
+                            AlfaStrArray range = new AlfaStrArray();
                             for (int x = 0; x < allWorkspacesOfObjView.Count; x++)
                             {
                                 range.Add(allWorkspacesOfObjView[x].Name);
@@ -412,29 +412,29 @@ namespace ZendeLin
                         }
                         case "CmAddGraphicViews":
                         {
-                            TorlafenViewManager vm2 = ModelSource.ViewManager;
+                            AlfaViewManager vm2 = ModelSource.ViewManager;
                             CreateEditEvent(e, cmd, "PM_Multi_Selector");
-                            TorlafenExplNode nodeSelected = SelectedNode;
-                            TorlafenViewDefArray remainingViews = new TorlafenViewDefArray();
-                            TorlafenObjectViewDef objView = GetObjectView(nodeSelected);
+                            AlfaExplNode nodeSelected = SelectedNode;
+                            AlfaViewDefArray remainingViews = new AlfaViewDefArray();
+                            AlfaObjectViewDef objView = GetObjectView(nodeSelected);
                             if (objView != null)
                             {
                                 // On a cockpit node, the offered views are those of the object
                                 // view that the cockpit does not yet show.
-                                if (nodeSelected.Tag is TorlafenObjectCockpitDef)
+                                if (nodeSelected.Tag is AlfaObjectCockpitDef)
                                 {
-                                    TorlafenObjectCockpitDef cockpitDef = (TorlafenObjectCockpitDef)nodeSelected.Tag;
-                                    TorlafenViewDefArray allViews = vm2.GetObjectViewAllViews(objView);
-                                    TorlafenViewDefArray viewsInCockpit = vm2.GetObjectCockpitAllViews(cockpitDef);
+                                    AlfaObjectCockpitDef cockpitDef = (AlfaObjectCockpitDef)nodeSelected.Tag;
+                                    AlfaViewDefArray allViews = vm2.GetObjectViewAllViews(objView);
+                                    AlfaViewDefArray viewsInCockpit = vm2.GetObjectCockpitAllViews(cockpitDef);
                                     remainingViews = allViews.Difference(viewsInCockpit);
                                 }
                                 else if (objView.IsPrivate == false && IsDesignLightMode)
                                 {
-                                    TorlafenViewDefArray allViews = vm2.GetObjectViewAllViews(objView);
-                                    TorlafenObjectViewDef originalObjView = vm2.GetObjectViewDef(objView.OriginalObjectView);
+                                    AlfaViewDefArray allViews = vm2.GetObjectViewAllViews(objView);
+                                    AlfaObjectViewDef originalObjView = vm2.GetObjectViewDef(objView.OriginalObjectView);
                                     if (originalObjView != null)
                                     {
-                                        TorlafenViewDefArray originalViews = vm2.GetObjectViewAllViews(originalObjView);
+                                        AlfaViewDefArray originalViews = vm2.GetObjectViewAllViews(originalObjView);
                                         remainingViews = originalViews.Difference(allViews);
                                     }
                                 }
@@ -464,7 +464,7 @@ namespace ZendeLin
                             }
                             // This range keeps the order of remainingViews and is not sorted,
                             // unlike the other pick lists.
-                            TorlafenStrArray range = new TorlafenStrArray();
+                            AlfaStrArray range = new AlfaStrArray();
                             for (int x = 0; x < remainingViews.Count; x++)
                             {
                                 range.Add(remainingViews[x].Name);
@@ -474,21 +474,21 @@ namespace ZendeLin
                         }
                         case "CmAddReports":
                         {
-                            TorlafenViewManager vm2 = ModelSource.ViewManager;
+                            AlfaViewManager vm2 = ModelSource.ViewManager;
                             CreateEditEvent(e, cmd, "PM_Multi_Selector");
-                            TorlafenStrArray rangeAll2 = new TorlafenStrArray();
-                            TorlafenExplNode objViewNode = GetObjectViewNode(SelectedNode);
+                            AlfaStrArray rangeAll2 = new AlfaStrArray();
+                            AlfaExplNode objViewNode = GetObjectViewNode(SelectedNode);
                             if (objViewNode != null)
                             {
                                 // Reports are filtered by the class of the enclosing object view.
                                 // A missing class name or an unknown class aborts the command with
                                 // an exception.
-                                string className = ((TorlafenObjectViewDef)objViewNode.Tag).ClassName;
+                                string className = ((AlfaObjectViewDef)objViewNode.Tag).ClassName;
                                 if (className == "")
                                 {
                                     throw new Exception(Tr.Translate("The class has not been defined."));
                                 }
-                                TorlafenClass classDef2 = ms.FindClassByName(className);
+                                AlfaClass classDef2 = ms.FindClassByName(className);
                                 if (classDef2 == null)
                                 {
                                     throw new Exception(string.Format(Tr.Translate("The class {0} has not been found."), className));
@@ -496,15 +496,15 @@ namespace ZendeLin
                                 {
                                     // Only these report types are offered for an object view. The
                                     // unfiltered branch below ignores the type.
-                                    TorlafenStrArray listOfReportTypes = new TorlafenStrArray();
-                                    listOfReportTypes.Add(TorlafenReport.Types.PdfReport.ToString());
-                                    listOfReportTypes.Add(TorlafenReport.Types.Report.ToString());
-                                    listOfReportTypes.Add(TorlafenReport.Types.EmailTemplate.ToString());
-                                    listOfReportTypes.Add(TorlafenReport.Types.TextReport.ToString());
-                                    listOfReportTypes.Add(TorlafenReport.Types.HtmlReport.ToString());
+                                    AlfaStrArray listOfReportTypes = new AlfaStrArray();
+                                    listOfReportTypes.Add(AlfaReport.Types.PdfReport.ToString());
+                                    listOfReportTypes.Add(AlfaReport.Types.Report.ToString());
+                                    listOfReportTypes.Add(AlfaReport.Types.EmailTemplate.ToString());
+                                    listOfReportTypes.Add(AlfaReport.Types.TextReport.ToString());
+                                    listOfReportTypes.Add(AlfaReport.Types.HtmlReport.ToString());
                                     for (int x = 0; x < ModelSource.ReportManager.Reports.Count; x++)
                                     {
-                                        TorlafenReport report = ModelSource.ReportManager.Reports[x];
+                                        AlfaReport report = ModelSource.ReportManager.Reports[x];
                                         // A report with a blank ApplyToClass applies to every
                                         // class and skips the class check.
                                         if (!string.IsNullOrWhiteSpace(report.ApplyToClass))
@@ -541,7 +541,7 @@ namespace ZendeLin
                                 // class or type.
                                 for (int x = 0; x < ModelSource.ReportManager.Reports.Count; x++)
                                 {
-                                    TorlafenReport report = ModelSource.ReportManager.Reports[x];
+                                    AlfaReport report = ModelSource.ReportManager.Reports[x];
                                     {
                                         rangeAll2.Add(report.Name);
                                     }
@@ -554,14 +554,14 @@ namespace ZendeLin
                         case "CmNewCustomEditor":
                         case "CmGenerateCustomEditor":
                         {
-                            TorlafenViewManager vm2 = ModelSource.ViewManager;
+                            AlfaViewManager vm2 = ModelSource.ViewManager;
                             CreateEditEvent(e, cmd, "PM_Single_Selector");
                             // Custom editors are offered only for classes that have public
                             // properties.
-                            TorlafenStrArray classNames = new TorlafenStrArray();
+                            AlfaStrArray classNames = new AlfaStrArray();
                             for (int x = 0; x < vm2.ModelSource.Classes.Count; x++)
                             {
-                                TorlafenClass classDef = vm2.ModelSource.Classes[x];
+                                AlfaClass classDef = vm2.ModelSource.Classes[x];
                                 if (classDef.HasPublicProperties)
                                 {
                                     classNames.Add(classDef.Name);
@@ -574,14 +574,14 @@ namespace ZendeLin
                         case "CmNewWizard":
                         case "CmNewPresentationItem":
                         {
-                            TorlafenViewManager vm2 = ModelSource.ViewManager;
+                            AlfaViewManager vm2 = ModelSource.ViewManager;
                             CreateEditEvent(e, cmd, "PM_Single_Selector");
                             // Wizards and presentation items are offered only for classes that
                             // have a table.
-                            TorlafenStrArray classNames = new TorlafenStrArray();
+                            AlfaStrArray classNames = new AlfaStrArray();
                             for (int x = 0; x < vm2.ModelSource.Classes.Count; x++)
                             {
-                                TorlafenClass classDef = vm2.ModelSource.Classes[x];
+                                AlfaClass classDef = vm2.ModelSource.Classes[x];
                                 if (classDef.HasTable)
                                 {
                                     classNames.Add(classDef.Name);
@@ -597,7 +597,7 @@ namespace ZendeLin
                             // nothing here.
                             if (((string)SelectedNode.Tag).Equals("ClassSettings"))
                             {
-                                TorlafenStrArray viewsName = new TorlafenStrArray();
+                                AlfaStrArray viewsName = new AlfaStrArray();
 
                                 // Design light mode restricts the choice to public classes.
                                 if (IsDesignLightMode)
@@ -618,7 +618,7 @@ namespace ZendeLin
                         {
                             if ((SelectedNode.Tag is string && ((string)SelectedNode.Tag).Equals("ObjectViews")) || ((string)SelectedNode.Tag).Equals("ObjectViewGroup"))
                             {
-                                TorlafenStrArray viewsName = new TorlafenStrArray();
+                                AlfaStrArray viewsName = new AlfaStrArray();
                                 // Only public classes are offered for a new object view.
                                 for (int i = 0; i < ModelSource.Classes.Count; i++)
                                 {
@@ -637,9 +637,9 @@ namespace ZendeLin
                         {
                             // Classes already entered in the selector are left out, so the same
                             // class cannot be added twice.
-                            TorlafenStrArray selectionApp = (SelectedNode.Tag as TorlafenSelectorDef).ClassEntries.GetClassNames();
-                            TorlafenStrArray allClassesNames = ModelSource.GetAllClassNames(true);
-                            TorlafenStrArray diff = allClassesNames.Difference(selectionApp);
+                            AlfaStrArray selectionApp = (SelectedNode.Tag as AlfaSelectorDef).ClassEntries.GetClassNames();
+                            AlfaStrArray allClassesNames = ModelSource.GetAllClassNames(true);
+                            AlfaStrArray diff = allClassesNames.Difference(selectionApp);
                             diff.Sort();
                             CreateEditEvent(e, cmd, "PM_Single_Selector");
                             Globals["PM_Selector_Range"] = diff;
@@ -647,9 +647,9 @@ namespace ZendeLin
                         }
                         case "CmNewClassSettingsStereotypeAsCopy":
                         {
-                            TorlafenClassSettings classSettings = (TorlafenClassSettings)SelectedNode.Tag;
-                            TorlafenClass classDef = ModelSource.FindClassByName(classSettings.ClassName);
-                            TorlafenStrArray rangeAll = new TorlafenStrArray();
+                            AlfaClassSettings classSettings = (AlfaClassSettings)SelectedNode.Tag;
+                            AlfaClass classDef = ModelSource.FindClassByName(classSettings.ClassName);
+                            AlfaStrArray rangeAll = new AlfaStrArray();
                             // The range holds the class itself plus one "Class:Stereotype" entry
                             // per stereotype. For example, "Order" with stereotype "Express" gives
                             // "Order" and "Order:Express".
@@ -665,14 +665,14 @@ namespace ZendeLin
                         }
                         case "CmNewStateMonitor":
                         {
-                            TorlafenStrArray viewsName = new TorlafenStrArray();
+                            AlfaStrArray viewsName = new AlfaStrArray();
                             // Design light mode offers only public classes. Otherwise every class
                             // name is offered.
                             if (IsDesignLightMode)
                             {
                                 for (int i = 0; i < ms.Classes.Count; i++)
                                 {
-                                    TorlafenClass tempClass = ms.Classes[i];
+                                    AlfaClass tempClass = ms.Classes[i];
                                     if (tempClass.IsPublic)
                                     {
                                         viewsName.Add(tempClass.Name);
@@ -690,7 +690,7 @@ namespace ZendeLin
                         }
                         case "CmDeleteCustomEditors":
                         {
-                            TorlafenStrArray names = new TorlafenStrArray();
+                            AlfaStrArray names = new AlfaStrArray();
                             // The range lists all custom editors, so several can be chosen for
                             // deletion at once.
                             for (int i = 0; i < ms.ViewManager.CustomEditors.Count; i++)
@@ -705,7 +705,7 @@ namespace ZendeLin
                         case "CmWizardStepHeaderXmlEdit":
                         {
                             CreateEditEvent(e, cmd, "TextEditor");
-                            TorlafenWizardStep step = (SelectedNode.Tag as TorlafenWizardStep);
+                            AlfaWizardStep step = (SelectedNode.Tag as AlfaWizardStep);
                             // The step's current header HTML seeds the text editor through the
                             // event's instance.
                             ms.Context.PutValue(e.ActionInfo.Instance, "Text", step.HeaderHtml);
@@ -714,32 +714,32 @@ namespace ZendeLin
                         case "CmTestCondition":
                         {
                             CreateEditEvent(e, cmd, "PropGridConditionUseEditor", false);
-                            TorlafenConditionDef conditionDef = (SelectedNode.Tag as TorlafenConditionDef);
+                            AlfaConditionDef conditionDef = (SelectedNode.Tag as AlfaConditionDef);
                             // The condition is passed to the editor as a usage object of type
                             // "Condition", under its own name.
-                            TorlafenExecObjectUsage obj = new TorlafenExecObjectUsage();
+                            AlfaExecObjectUsage obj = new AlfaExecObjectUsage();
                             obj.Name = conditionDef.Name;
                             obj.Type = "Condition";
-                            Globals["TorlafenExecObjectUsage"] = obj;
+                            Globals["AlfaExecObjectUsage"] = obj;
                             break;
                         }
 
                         case "CmSpecifyCaptionAndDescriptionOfView":
                         {
-                            TorlafenViewDef viewDef = GetGraphicView(SelectedNode);
+                            AlfaViewDef viewDef = GetGraphicView(SelectedNode);
                             // Nodes with no graphic view are ignored silently.
                             if (viewDef == null)
                             {
                                 break;
                             }
                             string viewDefName = viewDef.Name;
-                            TorlafenSelectorClassEntry selectorClassEntry = SelectedNode.Parent.Tag as TorlafenSelectorClassEntry;
+                            AlfaSelectorClassEntry selectorClassEntry = SelectedNode.Parent.Tag as AlfaSelectorClassEntry;
                             // Under a selector class entry the key becomes
                             // "SelectorName|ClassName", for example "Main|Order". Otherwise it is
                             // the view's own name.
                             if (selectorClassEntry != null)
                             {
-                                viewDefName = (SelectedNode.Parent.Parent.Tag as TorlafenSelectorDef).Name + "|"
+                                viewDefName = (SelectedNode.Parent.Parent.Tag as AlfaSelectorDef).Name + "|"
                                    + selectorClassEntry.ClassName;
                             }
                             CreateEditEvent(e, cmd, "ViewConfigEditor");
@@ -764,7 +764,7 @@ namespace ZendeLin
             base.ExecuteEvent(ev);
         }
 
-        protected override WebDesignerMenu GetTreeNodeMenu(TorlafenExplNode aNode)
+        protected override WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
         {
             // A new menu is built for every request and kept in state, which PreprocessEvent
             // clears at the next event.
@@ -785,8 +785,8 @@ namespace ZendeLin
             // The explorer and grid are created after base initialization and before the tree is
             // scanned. The tree scan may need both.
             base.Init();
-            explorer = new TorlafenExplorer(ms);
-            grid = new TorlafenPresentationPropertyGrid(ms, this);
+            explorer = new AlfaExplorer(ms);
+            grid = new AlfaPresentationPropertyGrid(ms, this);
             // The grid id is derived from the designer id. For example, "pm1" gives "pm1_grid".
             grid.Id = id + "_grid";
             RescanTree();

@@ -1,12 +1,12 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 using System;
 
 namespace ZendeLin;
 
-public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  {
+public partial class AlfaPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  {
   /// <summary>
   /// This deletes the definition behind the selected tree node. It dispatches on the node's Tag
   /// type, and the first matching branch wins. Each branch removes the object from its owning
@@ -22,12 +22,12 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
     if (SelectedNode == null || SelectedNode.Tag == null)
       return;
     try {
-      TorlafenExplNode node = (TorlafenExplNode)SelectedNode;
-      TorlafenExplNode parentNode = node.Parent as TorlafenExplNode;
-      TorlafenViewManager vm = ms.ViewManager;
-      TorlafenClassPropSettings ps;
-      if (node.Tag is TorlafenAppDef) {
-        TorlafenAppDef delAppl = (TorlafenAppDef)node.Tag;
+      AlfaExplNode node = (AlfaExplNode)SelectedNode;
+      AlfaExplNode parentNode = node.Parent as AlfaExplNode;
+      AlfaViewManager vm = ms.ViewManager;
+      AlfaClassPropSettings ps;
+      if (node.Tag is AlfaAppDef) {
+        AlfaAppDef delAppl = (AlfaAppDef)node.Tag;
         // The application is unhooked from the collection and marked changed while still attached.
         // It is then dropped from the tree and the view manager.
         vm.Applications.RemoveObject(delAppl);
@@ -37,8 +37,8 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenExplorerDef) {
-        TorlafenExplorerDef delEx = (TorlafenExplorerDef)node.Tag;
+      if (node.Tag is AlfaExplorerDef) {
+        AlfaExplorerDef delEx = (AlfaExplorerDef)node.Tag;
         vm.Explorers.RemoveObject(delEx);
         // Applications refer to explorers by name, so every application has that name removed and
         // is marked changed, even one that never listed it.
@@ -54,9 +54,9 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenExplNodeDef) {
-        TorlafenExplNodeDef delEn = (TorlafenExplNodeDef)SelectedNode.Tag;
-        TorlafenExplorerDef ex = (TorlafenExplorerDef)parentNode.Tag;
+      if (node.Tag is AlfaExplNodeDef) {
+        AlfaExplNodeDef delEn = (AlfaExplNodeDef)SelectedNode.Tag;
+        AlfaExplorerDef ex = (AlfaExplorerDef)parentNode.Tag;
         ex.Nodes.RemoveObject(delEn);
         // The back reference is cleared so the removed node definition no longer points at its
         // explorer.
@@ -66,63 +66,63 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SetChanges(ex);
         return;
       }
-      if (node.Tag is TorlafenObjectCockpitViewEntry) {
-        TorlafenObjectCockpitViewEntry delOE = (TorlafenObjectCockpitViewEntry)node.Tag;
-        TorlafenObjectCockpitDef ev2 = (TorlafenObjectCockpitDef)parentNode.Tag;
+      if (node.Tag is AlfaObjectCockpitViewEntry) {
+        AlfaObjectCockpitViewEntry delOE = (AlfaObjectCockpitViewEntry)node.Tag;
+        AlfaObjectCockpitDef ev2 = (AlfaObjectCockpitDef)parentNode.Tag;
         ev2.Entries.RemoveObject(delOE);
         // A cockpit entry lives two levels below its object view: entry, cockpit, view. The view
         // is the unit that gets marked changed.
-        TorlafenObjectViewDef ownerView = (TorlafenObjectViewDef)parentNode.Parent.Tag;
+        AlfaObjectViewDef ownerView = (AlfaObjectViewDef)parentNode.Parent.Tag;
         SetChanges(ownerView);
         node.Remove();
         SelectNode(parentNode);
         return;
       }
-      else if (node.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(node)) {
+      else if (node.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(node)) {
         // Workspace deletion works on the workspace that GetWorkspace locates from this node.
         GetWorkspace(node);
         CmDeleteWorkSpace();
         SelectNode(parentNode);
         return;
       }
-      else if (node.Tag is TorlafenViewDef || IsViewEntryGraphicView(node)) {
-        TorlafenViewDef av2 = GetGraphicView(node);
+      else if (node.Tag is AlfaViewDef || IsViewEntryGraphicView(node)) {
+        AlfaViewDef av2 = GetGraphicView(node);
         // Form and editor views, object views and workspace views each go through their own delete
         // routine. A view of any other type falls through and only changes the selection.
         switch (av2.Type) {
-          case TorlafenViewDef.Types.Form:
-          case TorlafenViewDef.Types.View:
+          case AlfaViewDef.Types.Form:
+          case AlfaViewDef.Types.View:
             CmDeleteEditorView();
             break;
-          case TorlafenViewDef.Types.Object:
+          case AlfaViewDef.Types.Object:
             CmDeleteViewEntry(node);
             break;
-          case TorlafenViewDef.Types.Workspace:
+          case AlfaViewDef.Types.Workspace:
             CmDeleteGraphicView();
             break;
         }
         SelectNode(parentNode);
         return;
       }
-      else if (node.Tag is TorlafenViewEntry) {
+      else if (node.Tag is AlfaViewEntry) {
         CmDeleteViewEntry(node);
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenVisibilityRule) {
-        TorlafenVisibilityRule delVR = (TorlafenVisibilityRule)node.Tag;
-        TorlafenViewDef av2 = (TorlafenViewDef)parentNode.Tag;
+      if (node.Tag is AlfaVisibilityRule) {
+        AlfaVisibilityRule delVR = (AlfaVisibilityRule)node.Tag;
+        AlfaViewDef av2 = (AlfaViewDef)parentNode.Tag;
         av2.ControlVisibilityRules.RemoveObject(delVR);
         node.Remove();
         SetChanges(av2);
         SelectNode(parentNode);
         return;
       }
-      ps = node.Tag as TorlafenClassPropSettings;
+      ps = node.Tag as AlfaClassPropSettings;
       if (ps != null) {
         // Property settings sit under an intermediate node, so the owning class settings come from
         // the grandparent.
-        TorlafenClassSettings cs = (TorlafenClassSettings)node.Parent.Parent.Tag;
+        AlfaClassSettings cs = (AlfaClassSettings)node.Parent.Parent.Tag;
         cs.Properties.Remove(ps);
         SetChanges(cs);
         node.Remove();
@@ -131,18 +131,18 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenClassSettings) {
-        TorlafenClassSettings delCs = (TorlafenClassSettings)SelectedNode.Tag;
+      if (node.Tag is AlfaClassSettings) {
+        AlfaClassSettings delCs = (AlfaClassSettings)SelectedNode.Tag;
         // Deleting the default class settings hands the default flag to the first other entry with
         // the same class name and stereotype, so that pair keeps a default. Only the first match
         // is promoted. If there is no match, the pair is left without a default.
         if (delCs.IsDefault == true) {
           for (int i = 0; i < vm.ClassSettingsArray.Count; i++) {
-            TorlafenClassSettings newDefault = vm.ClassSettingsArray[i];
+            AlfaClassSettings newDefault = vm.ClassSettingsArray[i];
             if (newDefault != delCs && newDefault.ClassName == delCs.ClassName && newDefault.Stereotype == delCs.Stereotype) {
               newDefault.IsDefault = true;
               vm.ChangeObject(newDefault);
-              TorlafenExplNode nodeNewDefault = FindNode(classSettingsRoot, newDefault);
+              AlfaExplNode nodeNewDefault = FindNode(classSettingsRoot, newDefault);
               // The new default may have no node under the class settings root. The model change
               // still stands, and only the " *" marker in the tree is skipped.
               if (nodeNewDefault == null)
@@ -159,8 +159,8 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenViewScheme) {
-        TorlafenViewScheme delVs = (TorlafenViewScheme)SelectedNode.Tag;
+      if (node.Tag is AlfaViewScheme) {
+        AlfaViewScheme delVs = (AlfaViewScheme)SelectedNode.Tag;
         vm.ViewSchemes.RemoveObject(delVs);
         vm.RemoveObject(delVs);
         node.Remove();
@@ -168,8 +168,8 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenGuiScheme) {
-        TorlafenGuiScheme delVs = (TorlafenGuiScheme)SelectedNode.Tag;
+      if (node.Tag is AlfaGuiScheme) {
+        AlfaGuiScheme delVs = (AlfaGuiScheme)SelectedNode.Tag;
         vm.GuiSchemes.RemoveObject(delVs);
         vm.RemoveObject(delVs);
         node.Remove();
@@ -177,13 +177,13 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenPresentationDef) {
-        TorlafenPresentationDef delEn = (TorlafenPresentationDef)SelectedNode.Tag;
+      if (node.Tag is AlfaPresentationDef) {
+        AlfaPresentationDef delEn = (AlfaPresentationDef)SelectedNode.Tag;
         // A presentation shown inside a view belongs to that view's presentation objects.
         // Otherwise it is a top level presentation held by the view manager.
-        TorlafenExplNode pvn2 = GetViewNode(node);
+        AlfaExplNode pvn2 = GetViewNode(node);
         if (pvn2 != null) {
-          TorlafenViewDef av2 = GetViewDefFromNode(pvn2);
+          AlfaViewDef av2 = GetViewDefFromNode(pvn2);
           av2.PresentationObjects.RemoveObject(delEn);
           SetChanges(av2);
           // The view node is rescanned rather than just dropping this node, because the view's
@@ -204,65 +204,65 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SecondaryViewDef delEn = node.Tag as SecondaryViewDef;
         // The primary definition may be a view, a wizard or a wizard step. Each keeps its own
         // SecondaryViews list, so the removal goes to whichever it is.
-        TorlafenViewDef av2 = delEn.PrimaryDef as TorlafenViewDef;
+        AlfaViewDef av2 = delEn.PrimaryDef as AlfaViewDef;
         if (av2 != null) {
           av2.SecondaryViews.Remove(delEn);
           SetChanges(av2);
         }
         else {
-          TorlafenWizardDef awd = delEn.PrimaryDef as TorlafenWizardDef;
+          AlfaWizardDef awd = delEn.PrimaryDef as AlfaWizardDef;
           if (awd != null) {
             awd.SecondaryViews.Remove(delEn);
             SetChanges(awd);
           }
           else {
-            TorlafenWizardStep aws = delEn.PrimaryDef as TorlafenWizardStep;
+            AlfaWizardStep aws = delEn.PrimaryDef as AlfaWizardStep;
             aws.SecondaryViews.Remove(delEn);
             SetChanges(aws);
           }
         }
-        TorlafenObjectViewDef aovDef = GetParentObjectView(node);
+        AlfaObjectViewDef aovDef = GetParentObjectView(node);
         if (aovDef != null) {
           SetChanges(aovDef);
         }
         else {
-          TorlafenExplNode awNode = GetWizardNode(node);
+          AlfaExplNode awNode = GetWizardNode(node);
           if (awNode != null) {
-            if (awNode.Tag is TorlafenWizardDef) {
+            if (awNode.Tag is AlfaWizardDef) {
               SetChanges(aovDef);
             }
           }
         }
         // The parent node is rebuilt with the rescan that matches the type of its Tag, so its
         // children mirror the updated model.
-        if (node.Parent.Tag is TorlafenObjectCockpitDef) {
-          RescanObjectCockpitNode((TorlafenExplNode)node.Parent, node.Parent.Tag);
+        if (node.Parent.Tag is AlfaObjectCockpitDef) {
+          RescanObjectCockpitNode((AlfaExplNode)node.Parent, node.Parent.Tag);
         }
-        else if (node.Parent.Tag is TorlafenWizardDef) {
-          RescanWizardNode((TorlafenExplNode)node.Parent);
+        else if (node.Parent.Tag is AlfaWizardDef) {
+          RescanWizardNode((AlfaExplNode)node.Parent);
         }
-        else if (node.Parent.Tag is TorlafenWizardStep) {
-          RescanWizardStepNode((TorlafenExplNode)node.Parent, node.Parent.Tag as TorlafenWizardStep, node.Parent.Tag);
+        else if (node.Parent.Tag is AlfaWizardStep) {
+          RescanWizardStepNode((AlfaExplNode)node.Parent, node.Parent.Tag as AlfaWizardStep, node.Parent.Tag);
         }
         else {
-          RescanViewNode((TorlafenExplNode)node.Parent, node.Parent.Tag);
+          RescanViewNode((AlfaExplNode)node.Parent, node.Parent.Tag);
         }
         SelectNode(parentNode);
       }
-      if (node.Tag is TorlafenButton) {
-        TorlafenButton delEn = (TorlafenButton)SelectedNode.Tag;
-        TorlafenExplNode pn = GetPresentationObjectNode(node);
+      if (node.Tag is AlfaButton) {
+        AlfaButton delEn = (AlfaButton)SelectedNode.Tag;
+        AlfaExplNode pn = GetPresentationObjectNode(node);
         if (pn != null) {
-          TorlafenPresentationDef pd = (TorlafenPresentationDef)pn.Tag;
+          AlfaPresentationDef pd = (AlfaPresentationDef)pn.Tag;
           // A button directly under a presentation belongs to its Buttons list. A button deeper
           // down is a menu item of the parent button.
-          if (node.Parent.Tag is TorlafenPresentationDef)
+          if (node.Parent.Tag is AlfaPresentationDef)
             pd.Buttons.RemoveObject(delEn);
           else
-            ((TorlafenButton)node.Parent.Tag).MenuItems.RemoveObject(delEn);
-          TorlafenExplNode pvn2 = GetViewNode(pn);
+            ((AlfaButton)node.Parent.Tag).MenuItems.RemoveObject(delEn);
+          AlfaExplNode pvn2 = GetViewNode(pn);
           if (pvn2 != null) {
-            TorlafenViewDef av2 = GetViewDefFromNode(pvn2);
+            AlfaViewDef av2 = GetViewDefFromNode(pvn2);
             SetChanges(av2);
           }
           else {
@@ -274,13 +274,13 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         else {
           pn = GetObjectViewNode(node);
           if (pn != null) {
-            TorlafenObjectViewDef pd = (TorlafenObjectViewDef)pn.Tag;
+            AlfaObjectViewDef pd = (AlfaObjectViewDef)pn.Tag;
             // Under an object view, only direct children and menu items of a button are handled.
             // Any other placement leaves the model and tree untouched.
             if (node.Parent == pn)
               pd.Buttons.RemoveObject(delEn);
-            else if (node.Parent.Tag is TorlafenButton)
-              (node.Parent.Tag as TorlafenButton).MenuItems.RemoveObject(delEn);
+            else if (node.Parent.Tag is AlfaButton)
+              (node.Parent.Tag as AlfaButton).MenuItems.RemoveObject(delEn);
             else
               return;
             SetChanges(pd);
@@ -290,13 +290,13 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         }
         return;
       }
-      if (node.Tag is TorlafenPresentationItemDef) {
-        TorlafenPresentationDef pd = (TorlafenPresentationDef)parentNode.Tag;
-        TorlafenPresentationItemDef delAPID = (TorlafenPresentationItemDef)SelectedNode.Tag;
+      if (node.Tag is AlfaPresentationItemDef) {
+        AlfaPresentationDef pd = (AlfaPresentationDef)parentNode.Tag;
+        AlfaPresentationItemDef delAPID = (AlfaPresentationItemDef)SelectedNode.Tag;
         pd.Items.RemoveObject(delAPID);
-        TorlafenExplNode pn = GetViewNode(parentNode);
+        AlfaExplNode pn = GetViewNode(parentNode);
         if (pn != null) {
-          TorlafenViewDef dci = GetViewDefFromNode(pn);
+          AlfaViewDef dci = GetViewDefFromNode(pn);
           SetChanges(dci);
         }
         else {
@@ -306,8 +306,8 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenStateMonitorDef) {
-        TorlafenStateMonitorDef delMonitor = (TorlafenStateMonitorDef)node.Tag;
+      if (node.Tag is AlfaStateMonitorDef) {
+        AlfaStateMonitorDef delMonitor = (AlfaStateMonitorDef)node.Tag;
         vm.Monitors.RemoveObject(delMonitor);
         vm.RemoveObject(delMonitor);
         node.Remove();
@@ -315,17 +315,17 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenStateMonitorItemDef) {
-        TorlafenStateMonitorDef sm = (TorlafenStateMonitorDef)(parentNode.Tag);
-        TorlafenStateMonitorItemDef item = (TorlafenStateMonitorItemDef)SelectedNode.Tag;
+      if (node.Tag is AlfaStateMonitorItemDef) {
+        AlfaStateMonitorDef sm = (AlfaStateMonitorDef)(parentNode.Tag);
+        AlfaStateMonitorItemDef item = (AlfaStateMonitorItemDef)SelectedNode.Tag;
         sm.Items.Remove(item);
         node.Remove();
         SetChanges(sm);
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenXmlObject) {
-        TorlafenXmlObject delXmlObj = (TorlafenXmlObject)SelectedNode.Tag;
+      if (node.Tag is AlfaXmlObject) {
+        AlfaXmlObject delXmlObj = (AlfaXmlObject)SelectedNode.Tag;
         vm.XmlObjects.RemoveObject(delXmlObj);
         vm.RemoveObject(delXmlObj);
         node.Remove();
@@ -333,15 +333,15 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenObjectViewDef) {
-        TorlafenObjectViewDef delO = (TorlafenObjectViewDef)SelectedNode.Tag;
+      if (node.Tag is AlfaObjectViewDef) {
+        AlfaObjectViewDef delO = (AlfaObjectViewDef)SelectedNode.Tag;
         // A public object view also takes along every public workspace named by its workspace
         // entries. Workspaces that are not public, or that the view manager cannot find, are left
         // in place.
         if (delO.IsPublic) {
           for (int i = 0; i < delO.Entries.Count; i++) {
             if (delO.Entries[i].IsWorkspace == true) {
-              TorlafenWorkSpaceDef wDef = vm.GetWorkSpaceDef(delO.Entries[i].Name);
+              AlfaWorkSpaceDef wDef = vm.GetWorkSpaceDef(delO.Entries[i].Name);
               if (wDef != null && wDef.IsPublic == true) {
                 vm.ObjectViews.RemoveObject(wDef);
                 vm.RemoveObject(wDef);
@@ -356,8 +356,8 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenTextTemplate) {
-        TorlafenTextTemplate delTemplate = (TorlafenTextTemplate)SelectedNode.Tag;
+      if (node.Tag is AlfaTextTemplate) {
+        AlfaTextTemplate delTemplate = (AlfaTextTemplate)SelectedNode.Tag;
         vm.TextTemplates.RemoveObject(delTemplate);
         vm.RemoveObject(delTemplate);
         node.Remove();
@@ -365,26 +365,26 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenLocaleTextTemplate) {
-        TorlafenTextTemplate parent = (TorlafenTextTemplate)(parentNode.Tag);
-        TorlafenLocaleTextTemplate template = (TorlafenLocaleTextTemplate)SelectedNode.Tag;
+      if (node.Tag is AlfaLocaleTextTemplate) {
+        AlfaTextTemplate parent = (AlfaTextTemplate)(parentNode.Tag);
+        AlfaLocaleTextTemplate template = (AlfaLocaleTextTemplate)SelectedNode.Tag;
         parent.LocaleTexts.RemoveObject(template);
         node.Remove();
         SetChanges(parent);
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenTextTemplateQuery) {
-        TorlafenTextTemplate parent = (TorlafenTextTemplate)(parentNode.Tag);
-        TorlafenTextTemplateQuery template = (TorlafenTextTemplateQuery)SelectedNode.Tag;
+      if (node.Tag is AlfaTextTemplateQuery) {
+        AlfaTextTemplate parent = (AlfaTextTemplate)(parentNode.Tag);
+        AlfaTextTemplateQuery template = (AlfaTextTemplateQuery)SelectedNode.Tag;
         parent.Queries.RemoveObject(template);
         node.Remove();
         SetChanges(parent);
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenWizardDef) {
-        TorlafenWizardDef delEn = (TorlafenWizardDef)SelectedNode.Tag;
+      if (node.Tag is AlfaWizardDef) {
+        AlfaWizardDef delEn = (AlfaWizardDef)SelectedNode.Tag;
         vm.Wizards.RemoveObject(delEn);
         vm.RemoveObject(delEn);
         node.Remove();
@@ -392,7 +392,7 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         // The selection moves to the grandparent first, so it never rests on a node that is about
         // to leave the tree.
         if (parentNode.HasSubNodes == false) {
-          SelectNode((TorlafenExplNode)parentNode.Parent);
+          SelectNode((AlfaExplNode)parentNode.Parent);
           parentNode.Remove();
         }
         else
@@ -400,51 +400,51 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SetChanges(null);
         return;
       }
-      if (node.Tag is TorlafenWizardStep) {
-        TorlafenWizardStep delStep = (TorlafenWizardStep)(SelectedNode.Tag);
+      if (node.Tag is AlfaWizardStep) {
+        AlfaWizardStep delStep = (AlfaWizardStep)(SelectedNode.Tag);
         // A step may be nested in another step. It is removed from whichever owns it, but the
         // change is always recorded on the enclosing wizard.
-        TorlafenWizardDef wizard = (TorlafenWizardDef)(GetWizardNode(SelectedNode).Tag);
-        if (parentNode.Tag is TorlafenWizardDef) {
+        AlfaWizardDef wizard = (AlfaWizardDef)(GetWizardNode(SelectedNode).Tag);
+        if (parentNode.Tag is AlfaWizardDef) {
           wizard.RemoveStep(delStep);
         }
-        else if (parentNode.Tag is TorlafenWizardStep) {
-          ((TorlafenWizardStep)(parentNode.Tag)).RemoveStep(delStep);
+        else if (parentNode.Tag is AlfaWizardStep) {
+          ((AlfaWizardStep)(parentNode.Tag)).RemoveStep(delStep);
         }
         node.Remove();
         SetChanges(wizard);
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenWizardCheck) {
-        TorlafenWizardCheck delCheck = (TorlafenWizardCheck)SelectedNode.Tag;
-        TorlafenExplNode wn = GetWizardNode(SelectedNode);
+      if (node.Tag is AlfaWizardCheck) {
+        AlfaWizardCheck delCheck = (AlfaWizardCheck)SelectedNode.Tag;
+        AlfaExplNode wn = GetWizardNode(SelectedNode);
         // Checks, conditions and actions sit under a grouping node inside their step, so the step
         // comes from the grandparent.
-        TorlafenWizardStep parentStep = (TorlafenWizardStep)(parentNode.Parent.Tag);
-        TorlafenWizardDef wizard = (TorlafenWizardDef)wn.Tag;
+        AlfaWizardStep parentStep = (AlfaWizardStep)(parentNode.Parent.Tag);
+        AlfaWizardDef wizard = (AlfaWizardDef)wn.Tag;
         parentStep.CheckEntries.Remove(delCheck);
         node.Remove();
         SetChanges(wizard);
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenWizardCondition) {
-        TorlafenWizardCondition delCondition = (TorlafenWizardCondition)SelectedNode.Tag;
-        TorlafenExplNode wn = GetWizardNode(SelectedNode);
-        TorlafenWizardStep parentStep = (TorlafenWizardStep)(parentNode.Parent.Tag);
-        TorlafenWizardDef wizard = (TorlafenWizardDef)wn.Tag;
+      if (node.Tag is AlfaWizardCondition) {
+        AlfaWizardCondition delCondition = (AlfaWizardCondition)SelectedNode.Tag;
+        AlfaExplNode wn = GetWizardNode(SelectedNode);
+        AlfaWizardStep parentStep = (AlfaWizardStep)(parentNode.Parent.Tag);
+        AlfaWizardDef wizard = (AlfaWizardDef)wn.Tag;
         parentStep.PreConditions.Remove(delCondition);
         SetChanges(wizard);
         node.Remove();
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenWizardAction) {
-        TorlafenWizardAction delAction = (TorlafenWizardAction)SelectedNode.Tag;
-        TorlafenExplNode wn = GetWizardNode(SelectedNode);
-        TorlafenWizardStep parentStep = (TorlafenWizardStep)(parentNode.Parent.Tag);
-        TorlafenWizardDef wizard = (TorlafenWizardDef)wn.Tag;
+      if (node.Tag is AlfaWizardAction) {
+        AlfaWizardAction delAction = (AlfaWizardAction)SelectedNode.Tag;
+        AlfaExplNode wn = GetWizardNode(SelectedNode);
+        AlfaWizardStep parentStep = (AlfaWizardStep)(parentNode.Parent.Tag);
+        AlfaWizardDef wizard = (AlfaWizardDef)wn.Tag;
         // An action sits in only one of the pre, post or cancel lists, so removing it from all
         // three clears it without checking which one holds it.
         parentStep.PreActions.Remove(delAction);
@@ -455,8 +455,8 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenSolutionManagerDef) {
-        TorlafenSolutionManagerDef delItem = (TorlafenSolutionManagerDef)node.Tag;
+      if (node.Tag is AlfaSolutionManagerDef) {
+        AlfaSolutionManagerDef delItem = (AlfaSolutionManagerDef)node.Tag;
         vm.SolutionManagers.Remove(delItem);
         vm.RemoveObject(delItem);
         SetChanges(null);
@@ -464,9 +464,9 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenObjectCockpitDef) {
-        TorlafenObjectCockpitDef delCockpit = (TorlafenObjectCockpitDef)node.Tag;
-        TorlafenObjectViewDef view = (TorlafenObjectViewDef)parentNode.Tag;
+      if (node.Tag is AlfaObjectCockpitDef) {
+        AlfaObjectCockpitDef delCockpit = (AlfaObjectCockpitDef)node.Tag;
+        AlfaObjectViewDef view = (AlfaObjectViewDef)parentNode.Tag;
         view.Cockpits.RemoveObject(delCockpit);
         SetChanges(view);
         node.Remove();
@@ -475,8 +475,8 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
       }
       if (node.Tag is ProfileGroupDef) {
         ProfileGroupDef delItem = (ProfileGroupDef)node.Tag;
-        TorlafenObjectViewDef view = (TorlafenObjectViewDef)GetObjectViewNode(node).Tag;
-        ((TorlafenViewEntry)parentNode.Tag).Profile.Entries.Remove(delItem);
+        AlfaObjectViewDef view = (AlfaObjectViewDef)GetObjectViewNode(node).Tag;
+        ((AlfaViewEntry)parentNode.Tag).Profile.Entries.Remove(delItem);
         SetChanges(view);
         node.Remove();
         SelectNode(parentNode);
@@ -484,9 +484,9 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
       }
       if (node.Tag is ProfilePropertyDef) {
         ProfilePropertyDef delItem = (ProfilePropertyDef)node.Tag;
-        TorlafenObjectViewDef view = (TorlafenObjectViewDef)GetObjectViewNode(node).Tag;
-        if (parentNode.Tag is TorlafenViewEntry) {
-          ((TorlafenViewEntry)parentNode.Tag).Profile.Entries.Remove(delItem);
+        AlfaObjectViewDef view = (AlfaObjectViewDef)GetObjectViewNode(node).Tag;
+        if (parentNode.Tag is AlfaViewEntry) {
+          ((AlfaViewEntry)parentNode.Tag).Profile.Entries.Remove(delItem);
         }
         else if (parentNode.Tag is ProfileGroupDef) {
           ((ProfileGroupDef)parentNode.Tag).Entries.Remove(delItem);
@@ -496,14 +496,14 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenSelectorDef) {
+      if (node.Tag is AlfaSelectorDef) {
         CmDeleteSelectorDef(node);
         SelectNode(parentNode);
         return;
       }
-      if (node.Tag is TorlafenSelectorClassEntry) {
-        TorlafenSelectorClassEntry delItem = (TorlafenSelectorClassEntry)node.Tag;
-        TorlafenSelectorDef selector = (TorlafenSelectorDef)parentNode.Tag;
+      if (node.Tag is AlfaSelectorClassEntry) {
+        AlfaSelectorClassEntry delItem = (AlfaSelectorClassEntry)node.Tag;
+        AlfaSelectorDef selector = (AlfaSelectorDef)parentNode.Tag;
         selector.ClassEntries.Remove(delItem);
         SetChanges(selector);
         node.Remove();
@@ -558,7 +558,7 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
         SelectNode(parentNode);
         return;
       }
-      TorlafenConditionDef cond = node.Tag as TorlafenConditionDef;
+      AlfaConditionDef cond = node.Tag as AlfaConditionDef;
       if (cond != null) {
         ms.ViewManager.Conditions.RemoveObject(cond);
         ms.ViewManager.RemoveObject(cond);
@@ -580,13 +580,13 @@ public partial class TorlafenPMDesigner : ExpandWeb_Old.ExpandDesignerBase_OLD  
   /// This removes a selector from the view manager and the tree, then picks a node to select that
   /// still exists.
   /// </summary>
-  private void CmDeleteSelectorDef(TorlafenExplNode aNode) {
-    TorlafenViewManager vm = ms.ViewManager;
-    TorlafenSelectorDef delItem = (TorlafenSelectorDef)aNode.Tag;
+  private void CmDeleteSelectorDef(AlfaExplNode aNode) {
+    AlfaViewManager vm = ms.ViewManager;
+    AlfaSelectorDef delItem = (AlfaSelectorDef)aNode.Tag;
     vm.Selectors.Remove(delItem);
     vm.RemoveObject(delItem);
     SetChanges(null);
-    TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
+    AlfaExplNode parentNode = aNode.Parent as AlfaExplNode;
     aNode.Remove();
     // Selector nodes may sit inside a grouping node under the selector root. An emptied group is
     // dropped and the selection falls back to the root. The root itself is never removed.

@@ -1,83 +1,83 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
-using static QuanoLix.TorlafenParameterDefStructs;
+using static QuanoLix.AlfaParameterDefStructs;
 namespace ZendeLin
 {
 #pragma warning disable CS8618
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenParameterDefTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaParameterDefTemplate
     {
-        [TorlafenDMember("Name", nameof(TorlafenParameterDef.Name), EditInExpand = ExpandEditModes.EditableNoRescan)]
+        [AlfaDMember("Name", nameof(AlfaParameterDef.Name), EditInExpand = ExpandEditModes.EditableNoRescan)]
         public string name;
 
-        [TorlafenDMember("Description", nameof(TorlafenParameterDef.Comment), DesignEditorType = TorlafenPropGridEditorTypes.MultilineString, EditInExpand = ExpandEditModes.EditableNoRescan,
+        [AlfaDMember("Description", nameof(AlfaParameterDef.Comment), DesignEditorType = AlfaPropGridEditorTypes.MultilineString, EditInExpand = ExpandEditModes.EditableNoRescan,
                   Description = "Specifies a description of the parameter.")]
         public string comment;
 
-        [TorlafenDMember("Parameter Type", nameof(TorlafenParameterDef.CustomValueType), EditInExpand = ExpandEditModes.EditableNoRescan,
+        [AlfaDMember("Parameter Type", nameof(AlfaParameterDef.CustomValueType), EditInExpand = ExpandEditModes.EditableNoRescan,
                   Description = "")]
-        public TorlafenParamDefValueType customValType;
+        public AlfaParamDefValueType customValType;
 
-        [TorlafenDMember("Mandatory", nameof(Mandatory), EditInExpand = ExpandEditModes.EditableNoRescan)]
+        [AlfaDMember("Mandatory", nameof(Mandatory), EditInExpand = ExpandEditModes.EditableNoRescan)]
         public bool Mandatory;
 
-        [TorlafenDMember("Default Value", nameof(TorlafenParameterDef.DefaultValueString), EditInExpand = ExpandEditModes.EditableNoRescan, IsEditable = false,
-                  DesignEditorType = TorlafenPropGridEditorTypes.TorlafenValue,
+        [AlfaDMember("Default Value", nameof(AlfaParameterDef.DefaultValueString), EditInExpand = ExpandEditModes.EditableNoRescan, IsEditable = false,
+                  DesignEditorType = AlfaPropGridEditorTypes.AlfaValue,
                   Description = "")]
-        public TorlafenValue deafultValue;
+        public AlfaValue deafultValue;
 
-        [TorlafenDMember("Value for Parameter via Query", nameof(TorlafenParameterDef.VarSql), IsReadOnly = false,
-                  DesignEditorType = TorlafenPropGridEditorTypes.Sql, EditInExpand = ExpandEditModes.NonEditable,
+        [AlfaDMember("Value for Parameter via Query", nameof(AlfaParameterDef.VarSql), IsReadOnly = false,
+                  DesignEditorType = AlfaPropGridEditorTypes.Sql, EditInExpand = ExpandEditModes.NonEditable,
                   Description = "")]
         public string VarQuery;
 
-        [TorlafenDMember("Value for Parameter via Query as Text", nameof(TorlafenParameterDef.VarSql), IsReadOnly = false,
+        [AlfaDMember("Value for Parameter via Query as Text", nameof(AlfaParameterDef.VarSql), IsReadOnly = false,
                   EditInExpand = ExpandEditModes.NonEditable,
-                  DesignEditorType = TorlafenPropGridEditorTypes.MultilineString,
+                  DesignEditorType = AlfaPropGridEditorTypes.MultilineString,
                   Description = "")]
         public string VarQueryAsText;
 
-        [TorlafenDMember("Accessibility", nameof(TorlafenParameterDef.Accessibility), ShowInExpand = false,
+        [AlfaDMember("Accessibility", nameof(AlfaParameterDef.Accessibility), ShowInExpand = false,
                   Description = "Select one of the predefined types.")]
-        public TorlafenAccessibility accessibility;
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", nameof(TorlafenParameterDef.Visibility), ShowInExpand=false,
+        [AlfaDMember("Visibility", nameof(AlfaParameterDef.Visibility), ShowInExpand=false,
                   Description = "Select one of the predefined types.")]
         public Visibility visibility;
     }
     #region Descriptors
 
-    public class TorlafenParameterDefDescriptor : TorlafenObjDescriptor
+    public class AlfaParameterDefDescriptor : AlfaObjDescriptor
     {
 
-        protected TorlafenParameterDefArray allParams;
+        protected AlfaParameterDefArray allParams;
 
-        public TorlafenParameterDefDescriptor(ITorlafenPropertyGrid aGrid, TorlafenParameterDef aDef,
-              TorlafenParameterDefArray allParams, bool bAllowValueQueries, bool bReadOnly)
+        public AlfaParameterDefDescriptor(IAlfaPropertyGrid aGrid, AlfaParameterDef aDef,
+              AlfaParameterDefArray allParams, bool bAllowValueQueries, bool bReadOnly)
             : base(aGrid, aDef, "Briritor Parameter Definition",
-                  "ZendeLin.TorlafenParameterDefTemplate,ZendeLin")
+                  "ZendeLin.AlfaParameterDefTemplate,ZendeLin")
         {
             this.allParams = allParams;
 
             // The default value is shown only for optional parameters; a mandatory parameter is
             // always supplied, so it gets no default.
-            SetMemberVisible(nameof(TorlafenParameterDef.DefaultValueString), !aDef.Mandatory);
+            SetMemberVisible(nameof(AlfaParameterDef.DefaultValueString), !aDef.Mandatory);
 
             // Both query members share the VarSql name, so this call shows or hides the query
             // editor and its text view together.
-            SetMemberVisible(nameof(TorlafenParameterDef.VarSql), bAllowValueQueries);
+            SetMemberVisible(nameof(AlfaParameterDef.VarSql), bAllowValueQueries);
             if (bReadOnly)
             {
                 // An empty member name disables every member; the value query is then turned back
                 // on, so in read-only mode it is the only editable member.
                 SetMemberEnabled("", false);
-                SetMemberEnabled(nameof(TorlafenParameterDef.VarSql), true);
+                SetMemberEnabled(nameof(AlfaParameterDef.VarSql), true);
             }
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name.Equals("Name"))
             {
@@ -89,7 +89,7 @@ namespace ZendeLin
                 {
                     throw new Exception("Parameter name must begin with '@'");
                 }
-                TorlafenParameterDef? p = allParams.Find(p => p.Name == (string)aVal)!;
+                AlfaParameterDef? p = allParams.Find(p => p.Name == (string)aVal)!;
 
                 // Finding the edited parameter itself under the same name is not a clash; only a
                 // different definition with that name is rejected.
@@ -98,25 +98,25 @@ namespace ZendeLin
                     throw new Exception(string.Format(Tr.Translate("Parameter '{0}' already exists."), aVal));
                 }
             }
-            else if (md.Name == nameof(TorlafenParameterDef.Mandatory))
+            else if (md.Name == nameof(AlfaParameterDef.Mandatory))
             {
                 // This mirrors the constructor rule: setting Mandatory to true hides the default
                 // value, and false shows it again.
-                SetMemberVisible(nameof(TorlafenParameterDef.DefaultValueString), !((bool)aVal));
+                SetMemberVisible(nameof(AlfaParameterDef.DefaultValueString), !((bool)aVal));
                 grid.Refresh();
             }
-            else if (md.Name == nameof(TorlafenParameterDef.CustomValueType))
+            else if (md.Name == nameof(AlfaParameterDef.CustomValueType))
             {
-                TorlafenParamDefValueType theType = (TorlafenParamDefValueType)aVal;
+                AlfaParamDefValueType theType = (AlfaParamDefValueType)aVal;
                 EnableDefaultValue(theType);
             }
-            else if (md.Name == nameof(TorlafenParameterDef.VarSql))
+            else if (md.Name == nameof(AlfaParameterDef.VarSql))
             {
                 // The query is only syntax-checked when the member may change; otherwise the edit
                 // is refused before the base stores it.
                 if (md.IsEditable_CanChange)
                 {
-                    TorlafenSql.CheckSql(ms, (string)aVal, false);
+                    AlfaSql.CheckSql(ms, (string)aVal, false);
                 }
                 else
                 {
@@ -132,23 +132,23 @@ namespace ZendeLin
         /// Types listed here can hold a default value; any other type hides the default value
         /// member.
         /// </summary>
-        protected void EnableDefaultValue(TorlafenParamDefValueType aType)
+        protected void EnableDefaultValue(AlfaParamDefValueType aType)
         {//Bool, Integer, Double, DateTime, String, Command, Language
-            TorlafenMemberDescriptor? d = FindMember("DefaultValueString");
+            AlfaMemberDescriptor? d = FindMember("DefaultValueString");
             if (d != null)
             {
                 switch (aType)
                 {
-                    case TorlafenParamDefValueType.BooleanT:
-                    case TorlafenParamDefValueType.IntegerT:
-                    case TorlafenParamDefValueType.DoubleT:
-                    case TorlafenParamDefValueType.DateTimeT:
-                    case TorlafenParamDefValueType.StringT:
-                    case TorlafenParamDefValueType.CommandT:
-                    case TorlafenParamDefValueType.LanguageT:
-                    case TorlafenParamDefValueType.OLEDocT:
-                    case TorlafenParamDefValueType.NamedObjectT:
-                    case TorlafenParamDefValueType.TorlafenCrypt:
+                    case AlfaParamDefValueType.BooleanT:
+                    case AlfaParamDefValueType.IntegerT:
+                    case AlfaParamDefValueType.DoubleT:
+                    case AlfaParamDefValueType.DateTimeT:
+                    case AlfaParamDefValueType.StringT:
+                    case AlfaParamDefValueType.CommandT:
+                    case AlfaParamDefValueType.LanguageT:
+                    case AlfaParamDefValueType.OLEDocT:
+                    case AlfaParamDefValueType.NamedObjectT:
+                    case AlfaParamDefValueType.AlfaCrypt:
                         {
                             d.Visible = true;
                             break;

@@ -8,13 +8,13 @@ using System.ComponentModel.Design;
 using System.ComponentModel;
 using PrideRen;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ClassModelDefs;
+using AlfaCore;
+using AlfaCore.ClassModelDefs;
 using PrideRen.PresControls;
 
 namespace ZendeLin
 {
-    public class TorlafenPropDescriptor : TorlafenObjDescriptor
+    public class AlfaPropDescriptor : AlfaObjDescriptor
     {
 
         /// <summary>
@@ -22,9 +22,9 @@ namespace ZendeLin
         /// all the Enable* calls, so none of those calls can make them visible again.
         /// </summary>
         private static readonly string[] _alwaysHiddenProperties = { "PartialTechName_DesignTime", "CalculationSQLQuery", "CustomValueTypeCalculatedClassProperty" };
-        protected TorlafenClass torlafenClass;
-        protected TorlafenProperty torlafenProp;
-        protected TorlafenClassModelDesignManager mmm;
+        protected AlfaClass alfaClass;
+        protected AlfaProperty alfaProp;
+        protected AlfaClassModelDesignManager mmm;
         /// <summary>
         /// One shared, read-only list of access rights for every instance. Subclasses choose a
         /// different set by overriding GetAvailableAccessRigts, not by changing this list.
@@ -36,28 +36,28 @@ namespace ZendeLin
                 PropAccessRight.WriteOnly
         });
 
-        private readonly TorlafenViewManager vm;
+        private readonly AlfaViewManager vm;
 
-        public TorlafenPropDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClass aClass, TorlafenProperty aProp, TorlafenClassModelDesignManager aMmm, string caption, string assemblyQualifiedTemplateTypeName)
+        public AlfaPropDescriptor(IAlfaPropertyGrid aGrid, AlfaClass aClass, AlfaProperty aProp, AlfaClassModelDesignManager aMmm, string caption, string assemblyQualifiedTemplateTypeName)
             : base(aGrid, aProp, caption, assemblyQualifiedTemplateTypeName)
         {
             vm = ms.ViewManager;
             mmm = aMmm;
-            torlafenClass = aClass;
-            torlafenProp = aProp;
+            alfaClass = aClass;
+            alfaProp = aProp;
             // In design mode CustomValueType is never shown in the grid.
             if (IsDesign)
             {
                 SetMemberVisible("CustomValueType", false);
             }
-            TorlafenValueType tp;
-            if (torlafenProp.IsPublic)
+            AlfaValueType tp;
+            if (alfaProp.IsPublic)
             {
-                TorlafenMemberDescriptor md;
+                AlfaMemberDescriptor md;
                 md = FindMember("TypeInfo");
                 if (md != null)
     		    {
-                    ((TorlafenObjPropDescriptor)md).ChangeDescription(Tr.Translate("Select the object classes that the reference should be made to. This attribute should only be defined with the help of Briritor BD GmbH."));
+                    ((AlfaObjPropDescriptor)md).ChangeDescription(Tr.Translate("Select the object classes that the reference should be made to. This attribute should only be defined with the help of Briritor BD GmbH."));
                     md.MemberAttribute.Description = Tr.Translate("Select the object classes that the reference should be made to. This attribute should only be defined with the help of Briritor BD GmbH.");
     		    }
             }
@@ -88,27 +88,27 @@ namespace ZendeLin
             EnableSelectorDefinition(tp);
             // Local settings are offered only for a property the class does not own itself and
             // that is not calculated.
-            SetMemberVisible("PropertyLocalSettings_DesignTime", !torlafenClass.IsOwnProperty(aProp.Name) && !aProp.IsCalculated);
+            SetMemberVisible("PropertyLocalSettings_DesignTime", !alfaClass.IsOwnProperty(aProp.Name) && !aProp.IsCalculated);
             SetMemberVisible(_alwaysHiddenProperties, false);
             // A property not yet in the class by name, or a descriptor with no design manager, is
             // shown read-only. Every member is disabled and made non-editable, so ChangeMember,
             // which relies on the manager, is never reached from the grid.
-            if (!torlafenClass.Properties.Contains(aProp.Name) || mmm == null)
+            if (!alfaClass.Properties.Contains(aProp.Name) || mmm == null)
             {
                 for (int i=0; i <Members.Count; i++)
                 {
                     PropertyDescriptor gg = Members[i];
-                    if (gg is TorlafenMemberDescriptor)
+                    if (gg is AlfaMemberDescriptor)
                     {
-                        ((TorlafenObjPropDescriptor)(TorlafenMemberDescriptor)gg).IsEnabled = false;
-                        ((TorlafenObjPropDescriptor)(TorlafenMemberDescriptor)gg).IsEditable = false;
+                        ((AlfaObjPropDescriptor)(AlfaMemberDescriptor)gg).IsEnabled = false;
+                        ((AlfaObjPropDescriptor)(AlfaMemberDescriptor)gg).IsEditable = false;
                     }
                 }
             }    
         }
 
-        public TorlafenPropDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClass aClass, TorlafenProperty aProp, TorlafenClassModelDesignManager aMmm)
-            : this(aGrid, aClass, aProp, aMmm, "Briritor Class Property", "ZendeLin.TorlafenPropertyTemplate,ZendeLin")
+        public AlfaPropDescriptor(IAlfaPropertyGrid aGrid, AlfaClass aClass, AlfaProperty aProp, AlfaClassModelDesignManager aMmm)
+            : this(aGrid, aClass, aProp, aMmm, "Briritor Class Property", "ZendeLin.AlfaPropertyTemplate,ZendeLin")
         {
         }
 
@@ -117,33 +117,33 @@ namespace ZendeLin
         /// and TechInfo get dedicated descriptors, and everything else falls back to the base
         /// descriptor.
         /// </summary>
-        public override TorlafenObjDescriptor GetNextDescriptor(TorlafenDMemberAttribute attr)
+        public override AlfaObjDescriptor GetNextDescriptor(AlfaDMemberAttribute attr)
         {
-            TorlafenObjDescriptor res = null;
+            AlfaObjDescriptor res = null;
 
             res = base.GetNextDescriptor(attr);
 
                 switch (attr.Getter) {
                     case "PropertyLocalSettings_DesignTime":
-                        TorlafenProperty aProperty = baseObject as TorlafenProperty;
+                        AlfaProperty aProperty = baseObject as AlfaProperty;
                         PropertyInfo pi = aProperty.GetType().GetProperty(attr.Getter);
                         if (pi != null)
                         {
                             // The local settings object is read through reflection by the getter
                             // name. Its ClassName picks the class the nested descriptor edits.
-                            TorlafenPropertyLocalSettings lc = pi.GetGetMethod().Invoke(aProperty, null) as TorlafenPropertyLocalSettings;
-                            TorlafenClass tempCls = ms.FindClassByName(lc.ClassName);
-                            res = new TorlafenPropertyLocalSettingsDescriptor(
+                            AlfaPropertyLocalSettings lc = pi.GetGetMethod().Invoke(aProperty, null) as AlfaPropertyLocalSettings;
+                            AlfaClass tempCls = ms.FindClassByName(lc.ClassName);
+                            res = new AlfaPropertyLocalSettingsDescriptor(
                                 grid, tempCls, aProperty, lc);
                         }
                         break;
                     case "TechInfo":
                     {
-                        TorlafenMemberDescriptor md = FindMember("PropertyLocalSettings_DesignTime");
+                        AlfaMemberDescriptor md = FindMember("PropertyLocalSettings_DesignTime");
                         // The last TechInfo argument is true only when the local settings member
                         // exists and is visible.
-                        bool propLocalSettingsVisible = md == null || !((TorlafenObjPropDescriptor)md).Visible;
-                        TorlafenProperty aProperty_adapted = baseObject as TorlafenProperty;
+                        bool propLocalSettingsVisible = md == null || !((AlfaObjPropDescriptor)md).Visible;
+                        AlfaProperty aProperty_adapted = baseObject as AlfaProperty;
                         res = new IxviDexInfoDescriptor(grid,aProperty_adapted.TechInfo, false, !propLocalSettingsVisible);
                     }
                         break;
@@ -157,12 +157,12 @@ namespace ZendeLin
 
         protected override string GetAssemblyClass()
         {
-            return torlafenClass.AssemblyClass;
+            return alfaClass.AssemblyClass;
         }
 
         protected override string GetAssemblyName()
         {
-            return torlafenClass.AssemblyName;
+            return alfaClass.AssemblyName;
         }
 
         /// <summary>
@@ -172,27 +172,27 @@ namespace ZendeLin
         /// reference support, validation passes. If it is a list of references without reference
         /// support, an exception is thrown. If no class has the name, nothing is thrown.
         /// </summary>
-        void ValidateShadowBackReference(bool bIsShadow, string backReference, TorlafenValueType aPropType)
+        void ValidateShadowBackReference(bool bIsShadow, string backReference, AlfaValueType aPropType)
         {
-            if (bIsShadow && !string.IsNullOrEmpty(backReference) && aPropType == TorlafenValueType.LIST_OF_REF)
+            if (bIsShadow && !string.IsNullOrEmpty(backReference) && aPropType == AlfaValueType.LIST_OF_REF)
             {
-                TorlafenProperty pp = null;
-                for (int i = 0; i < torlafenProp.TypeInfo.Count; i++)
+                AlfaProperty pp = null;
+                for (int i = 0; i < alfaProp.TypeInfo.Count; i++)
                 {
-                    string className = torlafenProp.TypeInfo[i];
-                    TorlafenClass cls = ms.FindClassByName(className);
+                    string className = alfaProp.TypeInfo[i];
+                    AlfaClass cls = ms.FindClassByName(className);
                     if (cls != null)
                     {
                         pp = cls.GlobalProperties.Find(backReference);
                         if (pp != null)
                         {
-                            if (pp.Type != TorlafenValueType.LIST_OF_REF || pp.HasRefSupport)
+                            if (pp.Type != AlfaValueType.LIST_OF_REF || pp.HasRefSupport)
                             {
                                 break;
                             }
                             else
                             {
-                                throw new TorlafenException(Tr.Translate(TorlafenError.BWdt_BackReference_HaveReferenceSupport));
+                                throw new AlfaException(Tr.Translate(AlfaError.BWdt_BackReference_HaveReferenceSupport));
                             }
                         }
                     }
@@ -204,7 +204,7 @@ namespace ZendeLin
         /// Rejects a native query that uses a parameter named BASE. Null or empty text is accepted
         /// without parsing. Parse errors from the parser propagate to the caller.
         /// </summary>
-        internal static void ValidateNativeQuery(string sqlText, TorlafenModelSource modelSource)
+        internal static void ValidateNativeQuery(string sqlText, AlfaModelSource modelSource)
         {
             if (string.IsNullOrEmpty(sqlText))
                 return;
@@ -219,7 +219,7 @@ namespace ZendeLin
                 // ":BASE" both match. The comparison ignores case.
                 if (String.Equals("BASE", prmName.Substring(1), StringComparison.InvariantCultureIgnoreCase))
                 {
-                    throw new TorlafenException(Tr.Translate(TorlafenError.CmnDt_NativeQuery_CannotContainBaseParameter));
+                    throw new AlfaException(Tr.Translate(AlfaError.CmnDt_NativeQuery_CannotContainBaseParameter));
                 }
             }
         }
@@ -228,19 +228,19 @@ namespace ZendeLin
         /// Same rule as ValidateNativeQuery, applied to the parameters of a parsed query in the
         /// model's own query language.
         /// </summary>
-        internal static void ValidateAQLQuery(string aqlText, TorlafenModelSource modelSource)
+        internal static void ValidateAQLQuery(string aqlText, AlfaModelSource modelSource)
         {
             if (string.IsNullOrEmpty(aqlText))
                 return;
 
-            var parser = TorlafenSqlParser.GetParser(aqlText, modelSource);
+            var parser = AlfaSqlParser.GetParser(aqlText, modelSource);
             var q = parser.CreateQuery(aqlText);
 
-            TorlafenStrArray prmNames = new TorlafenStrArray();
+            AlfaStrArray prmNames = new AlfaStrArray();
             q.GetParameterNames(prmNames);
             if (prmNames.Any(pn => "BASE".Equals(pn.Substring(1), StringComparison.InvariantCultureIgnoreCase)))
             {
-                throw new TorlafenException(Tr.Translate(TorlafenError.CmnDt_NativeQuery_CannotContainBaseParameter));
+                throw new AlfaException(Tr.Translate(AlfaError.CmnDt_NativeQuery_CannotContainBaseParameter));
             }
         }
 
@@ -250,9 +250,9 @@ namespace ZendeLin
         /// in the property's TypeInfo. A selector without entries, or a property without TypeInfo,
         /// keeps the selector.
         /// </summary>
-        internal static StandardValuesCollection GetAvailableSelectorNames(TorlafenClass cls, TorlafenProperty prop, IEnumerable<TorlafenSelectorDef> allSelectors, Boolean isDesign)
+        internal static StandardValuesCollection GetAvailableSelectorNames(AlfaClass cls, AlfaProperty prop, IEnumerable<AlfaSelectorDef> allSelectors, Boolean isDesign)
         {
-            var allSelectorNames = new TorlafenStrArray();
+            var allSelectorNames = new AlfaStrArray();
             var typeInfos = prop.TypeInfo;
             var hasTypeInfos = typeInfos.Any();
             foreach (var selDef in allSelectors.Where(selDef => isDesign || selDef.Visibility == Visibility.IsPublic))
@@ -261,7 +261,7 @@ namespace ZendeLin
                 if (hasTypeInfos && selDef.ClassEntries.Any())
                 {
                     //use selector only if has compatible type info
-                    addSelName = selDef.ClassEntries.Select(cle => TorlafenClass.ParseClassName(cle.ClassName).Item1).Any(clName => typeInfos.Contains(clName));
+                    addSelName = selDef.ClassEntries.Select(cle => AlfaClass.ParseClassName(cle.ClassName).Item1).Any(clName => typeInfos.Contains(clName));
                 }
                 if (addSelName)
                 {
@@ -282,15 +282,15 @@ namespace ZendeLin
         /// </summary>
         protected virtual void ValidateTechName(string techName)
         {
-            mmm.CheckPropertyTechName(torlafenClass, torlafenProp.Name, techName);
+            mmm.CheckPropertyTechName(alfaClass, alfaProp.Name, techName);
             try
             {
                 string columns = "";
-                mmm.ModelSource.TryPropertyField(techName, torlafenProp.Type, torlafenProp.Size, ref columns);
+                mmm.ModelSource.TryPropertyField(techName, alfaProp.Type, alfaProp.Size, ref columns);
             }
             catch (Exception ex)
             {
-                throw new Exception(string.Format(Tr.Translate("{0} is not a valid column name for the property '{1}'. The database message:"), techName, torlafenProp.Name) + "\r\n" + ex.Message);
+                throw new Exception(string.Format(Tr.Translate("{0} is not a valid column name for the property '{1}'. The database message:"), techName, alfaProp.Name) + "\r\n" + ex.Message);
             }
         }
 
@@ -299,18 +299,18 @@ namespace ZendeLin
         /// property unchanged. The steps after storing refresh visibility and keep the class, views
         /// and translation list in step.
         /// </summary>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // Both values are taken before the base call changes the property. They are needed
             // afterwards to rename in views and to fix the automated translation list.
-            string oldName = torlafenProp.Name;    // memory old name
-            bool oldAutoTranslatable = torlafenClass.EnableInstanceTranslation && torlafenProp.DataTranslation == TorlafenProperty.DataTranslatableOption.DataTranslatable;
+            string oldName = alfaProp.Name;    // memory old name
+            bool oldAutoTranslatable = alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.DataTranslatable;
 
             if (md.Name == "Name")
             {
-                mmm.CheckPropertyName(torlafenClass, (String) aVal);
-                if (torlafenProp.Accessibility == TorlafenAccessibility.IsPublic)
-                    mmm.CheckPublicPropertyInHierarchy(torlafenClass, (String) aVal);
+                mmm.CheckPropertyName(alfaClass, (String) aVal);
+                if (alfaProp.Accessibility == AlfaAccessibility.IsPublic)
+                    mmm.CheckPublicPropertyInHierarchy(alfaClass, (String) aVal);
             }
             if (md.Name == "TechName")
             {
@@ -324,14 +324,14 @@ namespace ZendeLin
             {
                 if (aVal is string aStr)
                 {
-                    TorlafenPropertyGroupArray gg = ms.ClassModelManager.PropertyGroups;
-                    var parts = new TorlafenStrArray(aStr, ",");
+                    AlfaPropertyGroupArray gg = ms.ClassModelManager.PropertyGroups;
+                    var parts = new AlfaStrArray(aStr, ",");
                     for(int i = 0; i < parts.Count; i++)
                     {
-                        TorlafenPropertyGroup gr = gg.Find(p => String.Equals(p.Name, parts[i]));
+                        AlfaPropertyGroup gr = gg.Find(p => String.Equals(p.Name, parts[i]));
                         if (gr == null)
                         {
-                            throw new TorlafenException(string.Format(Tr.Translate(TorlafenError.ClmDt_PropGroup_GroupNotExists), parts[i]));
+                            throw new AlfaException(string.Format(Tr.Translate(AlfaError.ClmDt_PropGroup_GroupNotExists), parts[i]));
                         }
                     }
                     parts.RemoveDuplications();
@@ -340,7 +340,7 @@ namespace ZendeLin
             }
             if (md.Name == "Caption")
             {
-                mmm.CheckPropertyCaption(torlafenClass, (String)aVal, torlafenProp.Name);
+                mmm.CheckPropertyCaption(alfaClass, (String)aVal, alfaProp.Name);
             }
             if (md.Name == "Size")
             {
@@ -354,8 +354,8 @@ namespace ZendeLin
             // Only a warning. The change still goes through even when the class is private and the
             // property is not.
             if (md.Name == "Accessibility"
-                    && ((TorlafenAccessibility)aVal) != TorlafenAccessibility.IsPrivate
-                    && torlafenClass.IsPrivate)
+                    && ((AlfaAccessibility)aVal) != AlfaAccessibility.IsPrivate
+                    && alfaClass.IsPrivate)
             {
                 grid.ShowMessage(Tr.Translate("Access to this class is more restricted than access to its properties."), MessageType.Warning);
             }
@@ -363,32 +363,32 @@ namespace ZendeLin
             // Without rich text the limit is 25 characters; with rich text it is 23, and each data
             // culture adds one rich-text column. For example, with 3 cultures, rich text, and
             // translation not yet active, 3 + 3 = 6 new columns are checked against the maximum.
-            if (md.Name == "DataTranslation" && ((TorlafenProperty.DataTranslatableOption)aVal) != TorlafenProperty.DataTranslatableOption.NotDataTranslatable)
+            if (md.Name == "DataTranslation" && ((AlfaProperty.DataTranslatableOption)aVal) != AlfaProperty.DataTranslatableOption.NotDataTranslatable)
             {
                 int maxNameLength = 25;
                 string errStr = Tr.Translate("Technical name {0} is too long for property enabled for data translation.");
                 int newColumns = 0;
-                if (torlafenClass.GetEffectiveHasRichText(torlafenProp))
+                if (alfaClass.GetEffectiveHasRichText(alfaProp))
                 {
                     maxNameLength -= 2;
                     errStr = Tr.Translate("Technical name {0} is too long for property enabled for data translation and rich text.");
                     newColumns += ms.MultiCultureManager.DataCultures.Count;
                 }
-                if (torlafenProp.TechName.Length > maxNameLength)
+                if (alfaProp.TechName.Length > maxNameLength)
                 {
-                    throw new TorlafenException(TorlafenError.CmnDt_TorlafenProperty_PropertyTechNameIsTooLong,
-                        string.Format(errStr, torlafenProp.TechName) + "\r\n" + string.Format(Tr.Translate("{0} characters are allowed"), maxNameLength));
+                    throw new AlfaException(AlfaError.CmnDt_AlfaProperty_PropertyTechNameIsTooLong,
+                        string.Format(errStr, alfaProp.TechName) + "\r\n" + string.Format(Tr.Translate("{0} characters are allowed"), maxNameLength));
                 }
                 // Culture columns are counted only if translation was not already active for this
                 // class and property, because otherwise they are already included in
                 // CalculateDBColumns.
-                if (torlafenProp.DataTranslation == TorlafenProperty.DataTranslatableOption.NotDataTranslatable || !torlafenClass.EnableInstanceTranslation)
+                if (alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.NotDataTranslatable || !alfaClass.EnableInstanceTranslation)
                 {
                     newColumns += ms.MultiCultureManager.DataCultures.Count;
                 }
-                if (torlafenClass.CalculateDBColumns(ms,false) + newColumns > TorlafenClass.GetMaxNumDBColumns(ms))
+                if (alfaClass.CalculateDBColumns(ms,false) + newColumns > AlfaClass.GetMaxNumDBColumns(ms))
                 {
-                    throw new TorlafenException(string.Format(Tr.Translate("The number of DB columns for class {0} exceeds the number of DB columns permissible for a DB table."), torlafenClass.Name));
+                    throw new AlfaException(string.Format(Tr.Translate("The number of DB columns for class {0} exceeds the number of DB columns permissible for a DB table."), alfaClass.Name));
                 }
             }
             // Turning on rich text allows 27 characters, or 23 if the property is already
@@ -398,24 +398,24 @@ namespace ZendeLin
             {
                 int maxNameLength = 27;
                 String errStr = Tr.Translate("Technical name {0} is too long for property enabled for rich text.");
-                if (torlafenClass.EnableInstanceTranslation && torlafenProp.DataTranslation != TorlafenProperty.DataTranslatableOption.NotDataTranslatable)
+                if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.NotDataTranslatable)
                 {
                     maxNameLength -= 4;
                     errStr = Tr.Translate("Technical name {0} is too long for property enabled for data translation and rich text.");
                 }
-                if (torlafenProp.TechName.Length > maxNameLength)
+                if (alfaProp.TechName.Length > maxNameLength)
                 {
-                    throw new TorlafenException(TorlafenError.CmnDt_TorlafenProperty_PropertyTechNameIsTooLong,
-                        string.Format(errStr, torlafenProp.TechName) + "\r\n" + string.Format(Tr.Translate("{0} characters are allowed"), maxNameLength));
+                    throw new AlfaException(AlfaError.CmnDt_AlfaProperty_PropertyTechNameIsTooLong,
+                        string.Format(errStr, alfaProp.TechName) + "\r\n" + string.Format(Tr.Translate("{0} characters are allowed"), maxNameLength));
                 }
                 int newColumns = 1;
-                if (torlafenClass.EnableInstanceTranslation && torlafenProp.DataTranslation != TorlafenProperty.DataTranslatableOption.NotDataTranslatable)
+                if (alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation != AlfaProperty.DataTranslatableOption.NotDataTranslatable)
                 {
                     newColumns += ms.MultiCultureManager.DataCultures.Count;
                 }
-                if (torlafenClass.CalculateDBColumns(ms,false) + newColumns > TorlafenClass.GetMaxNumDBColumns(ms))
+                if (alfaClass.CalculateDBColumns(ms,false) + newColumns > AlfaClass.GetMaxNumDBColumns(ms))
                 {
-                    throw new TorlafenException(string.Format(Tr.Translate("The number of DB columns for class {0} exceeds the number of DB columns permissible for a DB table."), torlafenClass.Name));
+                    throw new AlfaException(string.Format(Tr.Translate("The number of DB columns for class {0} exceeds the number of DB columns permissible for a DB table."), alfaClass.Name));
                 }
             }
             // The three members that affect the back-reference rule are each checked with the new
@@ -423,17 +423,17 @@ namespace ZendeLin
             if (md.Name == "BackReference")
             {
                 string newBackRef = (string)aVal;
-                ValidateShadowBackReference(torlafenProp.IsShadow, newBackRef, torlafenProp.Type); 
+                ValidateShadowBackReference(alfaProp.IsShadow, newBackRef, alfaProp.Type); 
             }
             if (md.Name == "IsShadow")
             {
                 bool newIsShadow = (bool)aVal;
-                ValidateShadowBackReference(newIsShadow, torlafenProp.BackReference, torlafenProp.Type); 
+                ValidateShadowBackReference(newIsShadow, alfaProp.BackReference, alfaProp.Type); 
             }
             if (md.Name == "Type")
             {
-                TorlafenValueType newTorlafenPropType = (TorlafenValueType)aVal;
-                ValidateShadowBackReference(torlafenProp.IsShadow, torlafenProp.BackReference, newTorlafenPropType); 
+                AlfaValueType newAlfaPropType = (AlfaValueType)aVal;
+                ValidateShadowBackReference(alfaProp.IsShadow, alfaProp.BackReference, newAlfaPropType); 
             }
             if (md.Name == "RangeAsBriritorQuery")
             {
@@ -441,13 +441,13 @@ namespace ZendeLin
                 // the other before the base call stores the new value.
                 string aql = (string)aVal;
                 ValidateAQLQuery(aql, ms);
-                ((TorlafenProperty)(object)BaseObject).RangeAsNativeQuery = string.Empty; // only one should be filled in
+                ((AlfaProperty)(object)BaseObject).RangeAsNativeQuery = string.Empty; // only one should be filled in
             }
             if (md.Name == "RangeAsNativeQuery")
             {
                 string sqlText = (string)aVal;
                 ValidateNativeQuery(sqlText, ms);
-                ((TorlafenProperty)(object)BaseObject).RangeAsBriritorQuery = string.Empty; // only one should be filled in
+                ((AlfaProperty)(object)BaseObject).RangeAsBriritorQuery = string.Empty; // only one should be filled in
             }
             if (md.Name == "SelectableClasses")
             {
@@ -457,7 +457,7 @@ namespace ZendeLin
                 string selClassNames = aVal as string;    // editor returns comma separated names
                 if (selClassNames != null)
                 {
-                    TorlafenStrArray realChanged = new TorlafenStrArray();
+                    AlfaStrArray realChanged = new AlfaStrArray();
                     if (selClassNames != string.Empty)
                     {
                         foreach (string newCustClass in selClassNames.Split(",")
@@ -478,8 +478,8 @@ namespace ZendeLin
             // not fit the new type.
             if (md.Name == "Type" || md.Name == "CustomValueType" || md.Name == "CustomValueTypeCalculatedClassProperty")
             {
-                TorlafenProperty aProp = (TorlafenProperty)(object)BaseObject;
-                TorlafenValueType tp = aProp.Type;
+                AlfaProperty aProp = (AlfaProperty)(object)BaseObject;
+                AlfaValueType tp = aProp.Type;
                 EnableTypeInfo(tp);
                 EnableEnumInfo(tp);
                 EnablePrecision(tp);
@@ -511,47 +511,47 @@ namespace ZendeLin
 
             // The class is updated first. Views are renamed only when the name really changed, and
             // then the translation entry is moved from the old name to the new one.
-            torlafenClass.Changed = true;
-            mmm.UpdateClass(torlafenClass);
+            alfaClass.Changed = true;
+            mmm.UpdateClass(alfaClass);
             if (md.Name == "Name" && oldName != (string)aVal) // name changed
             {
                 // rename in views.classes:
-                mmm.ModelSource.ViewManager.RenameProperty(torlafenClass.Name, oldName, (string)aVal);
+                mmm.ModelSource.ViewManager.RenameProperty(alfaClass.Name, oldName, (string)aVal);
                 RefreshClassAutoTransProperties(oldAutoTranslatable, oldName);
             }
             return true;
         }
 
-        protected void EnableTypeInfo(TorlafenValueType aType)
+        protected void EnableTypeInfo(AlfaValueType aType)
         {
-            TorlafenProperty aProp = (TorlafenProperty)(object)BaseObject;
-            TorlafenMemberDescriptor md = FindMember("TypeInfo");
+            AlfaProperty aProp = (AlfaProperty)(object)BaseObject;
+            AlfaMemberDescriptor md = FindMember("TypeInfo");
             if (md != null)
             {
                 // Only reference types keep TypeInfo. For any other type the list is cleared, not
                 // just hidden, so stale class names do not survive a type change.
-                if (aType == TorlafenValueType.REFERENCE || aType == TorlafenValueType.LIST_OF_REF)
+                if (aType == AlfaValueType.REFERENCE || aType == AlfaValueType.LIST_OF_REF)
                 {
-                    ((TorlafenObjPropDescriptor)md).Visible = true;
-                    if (IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible)
+                    ((AlfaObjPropDescriptor)md).Visible = true;
+                    if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible)
                         RescanMemberForDesignLight(md);
                 }
                 else
                 {
                     aProp.TypeInfo.Clear();
-                    ((TorlafenObjPropDescriptor)md).Visible = false;
+                    ((AlfaObjPropDescriptor)md).Visible = false;
                 }
             }
         }
 
-        protected void EnableEnumInfo( TorlafenValueType aType )
+        protected void EnableEnumInfo( AlfaValueType aType )
         {
-            TorlafenMemberDescriptor md = FindMember("EnumInfo");
+            AlfaMemberDescriptor md = FindMember("EnumInfo");
             if ( md != null )
             {
-                ((TorlafenObjPropDescriptor)md).Visible = aType == TorlafenValueType.BINARY_ENUM || aType == TorlafenValueType.INT_ENUM
-                    || aType != TorlafenValueType.REAL_NUMBER;
-                if ( IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible ) RescanMemberForDesignLight(md);
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.BINARY_ENUM || aType == AlfaValueType.INT_ENUM
+                    || aType != AlfaValueType.REAL_NUMBER;
+                if ( IsDesignLight && ((AlfaObjPropDescriptor)md).Visible ) RescanMemberForDesignLight(md);
             }
         }
 
@@ -559,13 +559,13 @@ namespace ZendeLin
         /// The query range and the selector are shown only for reference-kind types, as decided by
         /// IsRerefenceKindPropertyType.
         /// </summary>
-        protected void EnableRangeAsAQL(TorlafenValueType aType)
+        protected void EnableRangeAsAQL(AlfaValueType aType)
         {
             var md = FindMember("RangeAsBriritorQuery");
             if (md != null)
             {
-                var maybeVisible = TorlafenProperty.IsRerefenceKindPropertyType(aType);
-                (md as TorlafenObjPropDescriptor).Visible = maybeVisible;
+                var maybeVisible = AlfaProperty.IsRerefenceKindPropertyType(aType);
+                (md as AlfaObjPropDescriptor).Visible = maybeVisible;
                 if (IsDesignLight & maybeVisible)
                 {
                     RescanMemberForDesignLight(md);
@@ -573,13 +573,13 @@ namespace ZendeLin
             }
         }
 
-        protected void EnableSelectorDefinition(TorlafenValueType aType)
+        protected void EnableSelectorDefinition(AlfaValueType aType)
         {
             var md = FindMember("Selector");
             if (md != null)
             {
-                var showSelDef = TorlafenProperty.IsRerefenceKindPropertyType(aType);
-                (md as TorlafenObjPropDescriptor).Visible = showSelDef;
+                var showSelDef = AlfaProperty.IsRerefenceKindPropertyType(aType);
+                (md as AlfaObjPropDescriptor).Visible = showSelDef;
                 if (IsDesignLight && showSelDef)
                 {
                     RescanMemberForDesignLight(md);
@@ -588,72 +588,72 @@ namespace ZendeLin
         }
 
 
-        protected void EnablePropGroupInfo(TorlafenValueType aType)
+        protected void EnablePropGroupInfo(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("Group");
+            AlfaMemberDescriptor md = FindMember("Group");
             if (md != null)
             {
-                (md as TorlafenObjPropDescriptor).Visible = true;
-                if (IsDesignLight && (md as TorlafenObjPropDescriptor).Visible) RescanMemberForDesignLight(md);
+                (md as AlfaObjPropDescriptor).Visible = true;
+                if (IsDesignLight && (md as AlfaObjPropDescriptor).Visible) RescanMemberForDesignLight(md);
             }
         }
 
-        protected void EnablePrecision(TorlafenValueType aType)
+        protected void EnablePrecision(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("Precision");
+            AlfaMemberDescriptor md = FindMember("Precision");
             if (md != null)
             {
-                ((TorlafenObjPropDescriptor)md).Visible = aType == TorlafenValueType.REAL_NUMBER || aType == TorlafenValueType.MONEY;
-                if (IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.REAL_NUMBER || aType == AlfaValueType.MONEY;
+                if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
 
-        protected void EnableSize(TorlafenValueType aType)
+        protected void EnableSize(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("Size");
+            AlfaMemberDescriptor md = FindMember("Size");
             if (md != null)
             {
-                ((TorlafenObjPropDescriptor)md).Visible = aType == TorlafenValueType.STRING;
-                if (IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.STRING;
+                if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
 
-        protected void EnableIntegrity(TorlafenValueType aType)
+        protected void EnableIntegrity(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("IsIntegrity");
+            AlfaMemberDescriptor md = FindMember("IsIntegrity");
             if (md != null)
             {
-                ((TorlafenObjPropDescriptor)md).Visible = false;
+                ((AlfaObjPropDescriptor)md).Visible = false;
                 // IsIntegrity is never shown outside design mode. In design mode it is shown only
                 // for reference types.
                 if (IsDesign)
-                    ((TorlafenObjPropDescriptor)md).Visible = aType == TorlafenValueType.REFERENCE || aType == TorlafenValueType.LIST_OF_REF;
+                    ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.REFERENCE || aType == AlfaValueType.LIST_OF_REF;
             }
         }
 
 
-        protected void EnableReferenceSuport(TorlafenValueType aType)
+        protected void EnableReferenceSuport(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("HasRefSupport");
+            AlfaMemberDescriptor md = FindMember("HasRefSupport");
             if (md != null)
             {
-                ((TorlafenObjPropDescriptor)md).Visible = aType == TorlafenValueType.LIST_OF_REF && !torlafenProp.IsShadow;
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.LIST_OF_REF && !alfaProp.IsShadow;
             }
         }
 
-        protected void EnableBackReference(TorlafenValueType aType)
+        protected void EnableBackReference(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("BackReference");
+            AlfaMemberDescriptor md = FindMember("BackReference");
             if (md != null)
             {
-                ((TorlafenObjPropDescriptor)md).Visible = aType == TorlafenValueType.LIST_OF_REF || aType == TorlafenValueType.REFERENCE && !torlafenProp.IsShadow;
-                if (IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.LIST_OF_REF || aType == AlfaValueType.REFERENCE && !alfaProp.IsShadow;
+                if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
             md = FindMember("IsShadow");
             if (md != null)
             {
-                ((TorlafenObjPropDescriptor)md).Visible = aType == TorlafenValueType.LIST_OF_REF;
-                if (IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.LIST_OF_REF;
+                if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
 
@@ -661,39 +661,39 @@ namespace ZendeLin
         /// Translation options exist only for string types. For any other type both options are
         /// reset, so the value stored on the property cannot contradict a hidden member.
         /// </summary>
-        protected void EnableTranslatable(TorlafenValueType aType)
+        protected void EnableTranslatable(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("TranslatableMM");
+            AlfaMemberDescriptor md = FindMember("TranslatableMM");
             if (md != null)
             {
-                TorlafenProperty aProp = (TorlafenProperty)(object)BaseObject;
-                if (aType == TorlafenValueType.STRING || aType == TorlafenValueType.STRING_AS_BINARY)
+                AlfaProperty aProp = (AlfaProperty)(object)BaseObject;
+                if (aType == AlfaValueType.STRING || aType == AlfaValueType.STRING_AS_BINARY)
                 {
-                    ((TorlafenObjPropDescriptor)md).Visible = true;
-                    if (IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
+                    ((AlfaObjPropDescriptor)md).Visible = true;
+                    if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
 
                 }
                 else
                 {
                     aProp.TranslatableMM = false;
-                    ((TorlafenObjPropDescriptor)md).Visible = false;
+                    ((AlfaObjPropDescriptor)md).Visible = false;
                 }
             }
 
             md = FindMember("DataTranslation");
             if (md != null)
             {
-                TorlafenProperty aProp = (TorlafenProperty)(object)BaseObject;
-                if (aType == TorlafenValueType.STRING || aType == TorlafenValueType.STRING_AS_BINARY)
+                AlfaProperty aProp = (AlfaProperty)(object)BaseObject;
+                if (aType == AlfaValueType.STRING || aType == AlfaValueType.STRING_AS_BINARY)
                 {
-                    ((TorlafenObjPropDescriptor)md).Visible = true;
-                    if (IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
+                    ((AlfaObjPropDescriptor)md).Visible = true;
+                    if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
 
                 }
                 else
                 {
-                    aProp.DataTranslation = TorlafenProperty.DataTranslatableOption.NotDataTranslatable;
-                    ((TorlafenObjPropDescriptor)md).Visible = false;
+                    aProp.DataTranslation = AlfaProperty.DataTranslatableOption.NotDataTranslatable;
+                    ((AlfaObjPropDescriptor)md).Visible = false;
                 }
             }
         }
@@ -706,8 +706,8 @@ namespace ZendeLin
         protected void RefreshClassAutoTransProperties(bool oldAutoTranslatable, string oldName = null)
         {
             // oldname != null, when property is create or name of existing property is changed
-            bool newAutoTranslatable = torlafenClass.EnableInstanceTranslation && torlafenProp.DataTranslation == TorlafenProperty.DataTranslatableOption.DataTranslatable;
-            string oldPropName = torlafenProp.Name;
+            bool newAutoTranslatable = alfaClass.EnableInstanceTranslation && alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.DataTranslatable;
+            string oldPropName = alfaProp.Name;
             // Nothing is done when the flag is unchanged and there was no rename. A null or empty
             // oldName, or one equal to the current name, counts as no rename.
             if (newAutoTranslatable == oldAutoTranslatable && (oldName == oldPropName || string.IsNullOrEmpty(oldName)))
@@ -721,10 +721,10 @@ namespace ZendeLin
                 // The old entry is removed under the previous name when one is given, because
                 // after a rename the current name would not find it.
                 if (string.IsNullOrEmpty(oldName))
-                    torlafenClass.PropertyAutomatedTranslation.RemoveByName(torlafenProp.Name);
+                    alfaClass.PropertyAutomatedTranslation.RemoveByName(alfaProp.Name);
                 else
-                    torlafenClass.PropertyAutomatedTranslation.RemoveByName(oldName);
-                torlafenClass.Changed = true;
+                    alfaClass.PropertyAutomatedTranslation.RemoveByName(oldName);
+                alfaClass.Changed = true;
             }
 
             // create new one 
@@ -733,11 +733,11 @@ namespace ZendeLin
                 // A new entry is added under the current name. Duplicates are avoided only because
                 // an old entry is removed first when the flag was already set.
                 PropertyAutoTrInfo pTrInfo = new PropertyAutoTrInfo();
-                pTrInfo.PropName = torlafenProp.Name;
+                pTrInfo.PropName = alfaProp.Name;
                 pTrInfo.AutoTranslate = newAutoTranslatable;
 
-                torlafenClass.PropertyAutomatedTranslation.Add(pTrInfo);
-                torlafenClass.Changed = true;
+                alfaClass.PropertyAutomatedTranslation.Add(pTrInfo);
+                alfaClass.Changed = true;
             }
         }
 
@@ -747,72 +747,72 @@ namespace ZendeLin
         /// </summary>
         protected void EnableEncrypted()
         {
-            bool enable = (!torlafenClass.EnableInstanceTranslation ||
-                torlafenProp.DataTranslation == TorlafenProperty.DataTranslatableOption.NotDataTranslatable) &&
-                torlafenProp.Type == TorlafenValueType.SCRAMBLED_STRING;
+            bool enable = (!alfaClass.EnableInstanceTranslation ||
+                alfaProp.DataTranslation == AlfaProperty.DataTranslatableOption.NotDataTranslatable) &&
+                alfaProp.Type == AlfaValueType.SCRAMBLED_STRING;
             if (!enable)
             {
-                torlafenProp.IsEncrypted = false;
+                alfaProp.IsEncrypted = false;
             }
             SetMemberVisible("IsEncrypted", enable);
         }
 
-        protected void EnableSearchable(TorlafenValueType aType)
+        protected void EnableSearchable(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("Searchable");
+            AlfaMemberDescriptor md = FindMember("Searchable");
             if (md != null)
             {
-                ((TorlafenObjPropDescriptor)md).Visible =
-                aType == TorlafenValueType.NUMBER
-                || aType == TorlafenValueType.BINARY_ENUM || aType == TorlafenValueType.INT_ENUM || aType == TorlafenValueType.REAL_NUMBER
-                || aType == TorlafenValueType.DATE || aType == TorlafenValueType.TIME || aType == TorlafenValueType.DATE_TIME;
-                if (IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
+                ((AlfaObjPropDescriptor)md).Visible =
+                aType == AlfaValueType.NUMBER
+                || aType == AlfaValueType.BINARY_ENUM || aType == AlfaValueType.INT_ENUM || aType == AlfaValueType.REAL_NUMBER
+                || aType == AlfaValueType.DATE || aType == AlfaValueType.TIME || aType == AlfaValueType.DATE_TIME;
+                if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
 
-        protected void EnableDefaultValue(TorlafenValueType aType)
+        protected void EnableDefaultValue(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("DefaultValueString");
+            AlfaMemberDescriptor md = FindMember("DefaultValueString");
             if (md != null)
             {
-                TorlafenProperty torlafenProp = (TorlafenProperty)(object)BaseObject;
-                ((TorlafenObjPropDescriptor)md).Visible = torlafenProp.Type == TorlafenValueType.NUMBER || torlafenProp.Type == TorlafenValueType.BINARY_ENUM || torlafenProp.Type == TorlafenValueType.INT_ENUM
-                   || torlafenProp.Type == TorlafenValueType.REAL_NUMBER || torlafenProp.Type == TorlafenValueType.DATE
-                   || torlafenProp.Type == TorlafenValueType.TIME || torlafenProp.Type == TorlafenValueType.DATE_TIME || torlafenProp.Type == TorlafenValueType.SCRAMBLED_STRING;
-                if (IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
+                AlfaProperty alfaProp = (AlfaProperty)(object)BaseObject;
+                ((AlfaObjPropDescriptor)md).Visible = alfaProp.Type == AlfaValueType.NUMBER || alfaProp.Type == AlfaValueType.BINARY_ENUM || alfaProp.Type == AlfaValueType.INT_ENUM
+                   || alfaProp.Type == AlfaValueType.REAL_NUMBER || alfaProp.Type == AlfaValueType.DATE
+                   || alfaProp.Type == AlfaValueType.TIME || alfaProp.Type == AlfaValueType.DATE_TIME || alfaProp.Type == AlfaValueType.SCRAMBLED_STRING;
+                if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
 
-        protected void EnableValidator(TorlafenValueType aType)
+        protected void EnableValidator(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("Validator");
+            AlfaMemberDescriptor md = FindMember("Validator");
             if (md != null)
             {
-                ((TorlafenObjPropDescriptor)md).Visible = aType == TorlafenValueType.STRING;
-                if (IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.STRING;
+                if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
 
             }
             md = FindMember("ValidatorMessage");
             if (md != null)
             {
-                ((TorlafenObjPropDescriptor)md).Visible = aType == TorlafenValueType.STRING;
-                if (IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.STRING;
+                if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
 
-        protected void EnableCounterStart(TorlafenValueType aType)
+        protected void EnableCounterStart(AlfaValueType aType)
         {
-            TorlafenMemberDescriptor md = FindMember("CounterStart");
+            AlfaMemberDescriptor md = FindMember("CounterStart");
             if (md != null)
             {
-                ((TorlafenObjPropDescriptor)md).Visible = aType == TorlafenValueType.INT_ENUM;
-                if (IsDesignLight && ((TorlafenObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
+                ((AlfaObjPropDescriptor)md).Visible = aType == AlfaValueType.INT_ENUM;
+                if (IsDesignLight && ((AlfaObjPropDescriptor)md).Visible) RescanMemberForDesignLight(md);
             }
         }
 
-        protected void EnableIsRichText(TorlafenProperty aProp)
+        protected void EnableIsRichText(AlfaProperty aProp)
         {
-            TorlafenMemberDescriptor md = FindMember("HasRichText");
+            AlfaMemberDescriptor md = FindMember("HasRichText");
             if (md == null)
                 return;
 
@@ -824,12 +824,12 @@ namespace ZendeLin
                 aProp.HasRichText = false;
             }
 
-            ((TorlafenObjPropDescriptor)md).Visible = isVisible;
+            ((AlfaObjPropDescriptor)md).Visible = isVisible;
         }
 
-        internal static Boolean IsRichTextPropertyDescriptorVisible(TorlafenProperty aProperty)
+        internal static Boolean IsRichTextPropertyDescriptorVisible(AlfaProperty aProperty)
         {
-            return aProperty.Type == TorlafenValueType.HTML_AS_STRING;
+            return aProperty.Type == AlfaValueType.HTML_AS_STRING;
         }
 
         /// <summary>
@@ -838,20 +838,20 @@ namespace ZendeLin
         protected void ResetDefaultValue()
         {
             if (FindMember("DefaultValueString") != null)
-                ((TorlafenProperty)(object)BaseObject).DefaultValue = null;
+                ((AlfaProperty)(object)BaseObject).DefaultValue = null;
         }
 
-        public void CheckPropertyName(TorlafenMemberDescriptor md, string aName)
+        public void CheckPropertyName(AlfaMemberDescriptor md, string aName)
         {
             // Names are compared ignoring case. The property being edited may keep its own name.
-            TorlafenProperty prop = torlafenClass.Properties.FirstOrDefault(p => p.Name.Equals(aName, StringComparison.InvariantCultureIgnoreCase));
-            if (prop != null && prop != (TorlafenProperty)(object)BaseObject)
+            AlfaProperty prop = alfaClass.Properties.FirstOrDefault(p => p.Name.Equals(aName, StringComparison.InvariantCultureIgnoreCase));
+            if (prop != null && prop != (AlfaProperty)(object)BaseObject)
             {
                 throw new ArgumentException(Tr.Translate("A property with the same name already exists."), "Name");
             }
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "EnumInfo" || md.Name == "BackReference"
                 || String.Equals(md.Name, "Group", StringComparison.OrdinalIgnoreCase)
@@ -868,7 +868,7 @@ namespace ZendeLin
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "EnumInfo" || md.Name == "BackReference"
                  || String.Equals(md.Name, "Group", StringComparison.OrdinalIgnoreCase)
@@ -890,27 +890,27 @@ namespace ZendeLin
             return _accessRights;
         }
 
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "EnumInfo")
             {
                 if (IsDesign)
                 {
-                    TorlafenStrArray enums = new TorlafenStrArray();
-                    if (torlafenProp.Type == TorlafenValueType.INT_ENUM || torlafenProp.Type == TorlafenValueType.BINARY_ENUM)
+                    AlfaStrArray enums = new AlfaStrArray();
+                    if (alfaProp.Type == AlfaValueType.INT_ENUM || alfaProp.Type == AlfaValueType.BINARY_ENUM)
                     {
                         EnumerationValuePropertyType valueType;
-                        if (torlafenProp.Type == TorlafenValueType.INT_ENUM)
+                        if (alfaProp.Type == AlfaValueType.INT_ENUM)
                             valueType = EnumerationValuePropertyType.IntEnum;
                         else
                             valueType = EnumerationValuePropertyType.BinaryEnum;
 
-                        IEnumerable<TorlafenEnum> enumSequence = mmm.ModelSource.EnumManager.Enums.Where(x => x.EnumerationValuePropertyType == valueType);
+                        IEnumerable<AlfaEnum> enumSequence = mmm.ModelSource.EnumManager.Enums.Where(x => x.EnumerationValuePropertyType == valueType);
                         if (enumSequence != null && enumSequence.Count() > 0)
                         {
-                            foreach (TorlafenEnum torlafenEnum in enumSequence)
+                            foreach (AlfaEnum alfaEnum in enumSequence)
                             {
-                                enums.Add(torlafenEnum.Name);
+                                enums.Add(alfaEnum.Name);
                             }
                         }
                     }
@@ -928,16 +928,16 @@ namespace ZendeLin
                     // Outside design mode only public enums are offered. For enum types they must
                     // match the kind, integer or binary; for other types every public enum is
                     // listed.
-                    TorlafenStrArray enums = new TorlafenStrArray();
-                    foreach (TorlafenEnum torlafenEnum in mmm.ModelSource.EnumManager.Enums)
+                    AlfaStrArray enums = new AlfaStrArray();
+                    foreach (AlfaEnum alfaEnum in mmm.ModelSource.EnumManager.Enums)
                     {
-                        if (torlafenEnum.Visibility == Visibility.IsPublic)
+                        if (alfaEnum.Visibility == Visibility.IsPublic)
                         {
-                            if ((torlafenProp.Type == TorlafenValueType.INT_ENUM && torlafenEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.IntEnum) ||
-                                ((torlafenProp.Type == TorlafenValueType.BINARY_ENUM && torlafenEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.BinaryEnum)
-                               || (torlafenProp.Type != TorlafenValueType.INT_ENUM && torlafenProp.Type != TorlafenValueType.BINARY_ENUM)))
+                            if ((alfaProp.Type == AlfaValueType.INT_ENUM && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.IntEnum) ||
+                                ((alfaProp.Type == AlfaValueType.BINARY_ENUM && alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.BinaryEnum)
+                               || (alfaProp.Type != AlfaValueType.INT_ENUM && alfaProp.Type != AlfaValueType.BINARY_ENUM)))
                             {
-                                enums.Add(torlafenEnum.Name);
+                                enums.Add(alfaEnum.Name);
                             }
                         }
                     }
@@ -947,7 +947,7 @@ namespace ZendeLin
             }
             else if (String.Equals(md.Name, "Group", StringComparison.OrdinalIgnoreCase))
             {
-                TorlafenStrArray propgrpNames = new TorlafenStrArray();
+                AlfaStrArray propgrpNames = new AlfaStrArray();
                 // In design mode all group names are listed; otherwise only public groups.
                 if (IsDesign)
                 {
@@ -965,18 +965,18 @@ namespace ZendeLin
             }
             else if (md.Name == "BackReference")
             {
-                TorlafenStrArray backRefs = new TorlafenStrArray();
+                AlfaStrArray backRefs = new AlfaStrArray();
                 try
                 {
                     // The candidates are properties of the first TypeInfo class that point back to
                     // this class. Only those common to all TypeInfo classes are kept. An empty
                     // TypeInfo gives only the empty entry. Errors are logged, and whatever was
                     // collected is still returned.
-                    TorlafenStrArray typeNames = torlafenProp.TypeInfo;
+                    AlfaStrArray typeNames = alfaProp.TypeInfo;
                     if (typeNames.Count > 0)
                     {
-                        TorlafenStrArray refProps = new TorlafenStrArray(); mmm.GetReferencePropertiesToClass(typeNames[0], torlafenClass.Name, refProps, torlafenProp.IsShadow);
-                        TorlafenStrArray commonProps = new TorlafenStrArray();
+                        AlfaStrArray refProps = new AlfaStrArray(); mmm.GetReferencePropertiesToClass(typeNames[0], alfaClass.Name, refProps, alfaProp.IsShadow);
+                        AlfaStrArray commonProps = new AlfaStrArray();
                         mmm.GetCommonProperties(typeNames, commonProps, true);
                         for (int i = 0; i < refProps.Count; i++)
                         {
@@ -1002,7 +1002,7 @@ namespace ZendeLin
             }
             else if (md.Name == "Group")
             {
-                TorlafenStrArray valueList = torlafenClass.GetPropertyGroups();
+                AlfaStrArray valueList = alfaClass.GetPropertyGroups();
                 valueList.RemoveDuplications();
                 valueList.Sort();
                 valueList.Insert(0, ""); // to allow setting to nil from cb list
@@ -1010,19 +1010,19 @@ namespace ZendeLin
             }
             else if (md.Name == "Selector")
             {
-                return GetAvailableSelectorNames(torlafenClass, torlafenProp, vm.Selectors, IsDesign);
+                return GetAvailableSelectorNames(alfaClass, alfaProp, vm.Selectors, IsDesign);
             }
             return base.GetMemberCollection(md);
         }
 
-        public override object ConvertMemberFrom(TorlafenMemberDescriptor md, System.Globalization.CultureInfo ci, object val)
+        public override object ConvertMemberFrom(AlfaMemberDescriptor md, System.Globalization.CultureInfo ci, object val)
         {
-            var aProp = (TorlafenProperty)(object)BaseObject;
+            var aProp = (AlfaProperty)(object)BaseObject;
             if (md.Name == "TypeInfo")
             {
                 if (val is string)
                 {
-                    TorlafenStrArray names = new TorlafenStrArray();
+                    AlfaStrArray names = new AlfaStrArray();
                     names.Set((string)val, ',');
                     return names;
                 }
@@ -1036,19 +1036,19 @@ namespace ZendeLin
             return base.ConvertMemberFrom(md, ci, val);
         }
 
-        public override object ConvertMemberTo(TorlafenMemberDescriptor md, System.Globalization.CultureInfo ci, object val, Type aType)
+        public override object ConvertMemberTo(AlfaMemberDescriptor md, System.Globalization.CultureInfo ci, object val, Type aType)
         {
             if (md.Name == "TypeInfo")
             {
-                if (val is TorlafenStrArray)
+                if (val is AlfaStrArray)
                 {
                     // The names are joined with a bare comma. This matches the split in
                     // ConvertMemberFrom, so a round trip keeps the list.
                     string s = "";
-                    for (int i = 0; i < ((TorlafenStrArray)val).Count; i++)
+                    for (int i = 0; i < ((AlfaStrArray)val).Count; i++)
                     {
                         if (i > 0) s += ",";
-                        s += ((TorlafenStrArray)val)[i];
+                        s += ((AlfaStrArray)val)[i];
                     }
                     return s;
                 }
@@ -1060,7 +1060,7 @@ namespace ZendeLin
             return base.ConvertMemberTo(md, ci, val, aType);
         }
 
-        public override object GetObjectForEditor(TorlafenObjPropDescriptor pd, object iniObject)
+        public override object GetObjectForEditor(AlfaObjPropDescriptor pd, object iniObject)
         {
             return base.GetObjectForEditor(pd, iniObject);
         }
@@ -1072,32 +1072,32 @@ namespace ZendeLin
         private IEnumerable<string> GetAllSelectableClasses()
         {
 
-            return ms.FindPropertyByName(torlafenClass.Name, torlafenProp.Name).TypeInfo.SelectMany(clsName => ms.GetAllSubClassesNames(clsName, true)).Distinct().Order();
+            return ms.FindPropertyByName(alfaClass.Name, alfaProp.Name).TypeInfo.SelectMany(clsName => ms.GetAllSubClassesNames(clsName, true)).Distinct().Order();
         }
 
         /// <summary>
         /// Only SelectableClasses uses the collection editor. The current selection is written into
         /// attrArray, and the returned list holds every available choice.
         /// </summary>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             if (!string.Equals(pd.Name, "SelectableClasses"))
             {
                 return Array.Empty<string>();
             }
-            var availableNames = new TorlafenStrArray();
+            var availableNames = new AlfaStrArray();
             availableNames.AddRange(GetAllSelectableClasses());
-            attrArray.AddRange(torlafenProp.SelectableClasses);
+            attrArray.AddRange(alfaProp.SelectableClasses);
             return availableNames;
             
         }
 
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             if (string.Equals(pd.Name, "SelectableClasses"))
             {
-                TorlafenStrArray newValue = new TorlafenStrArray();
+                AlfaStrArray newValue = new AlfaStrArray();
                 newValue.Set(resArray);
                 return newValue;
             }

@@ -2,31 +2,31 @@ using QuanoLix;
 using QuanoLix.Internal;
 using System;
 using System.Collections.Generic;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System.Linq;
 
 namespace ZendeLin
 {
-    [TorlafenClass("EditorHandler")]
-    public class TorlafenPropGridIconSelectorEditorHandler : EditorHandlerBase
+    [AlfaClass("EditorHandler")]
+    public class AlfaPropGridIconSelectorEditorHandler : EditorHandlerBase
     {
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             // Leaves the property unchanged when the view was closed without confirming.
             if (!bRes) return;
 
             try
             {
-                TorlafenControl lb = (TorlafenControl)aView.FindControl("lbIcons");
+                AlfaControl lb = (AlfaControl)aView.FindControl("lbIcons");
 
-                TorlafenPresentationPropertyGrid grid = aView.Activator as TorlafenPresentationPropertyGrid;
+                AlfaPresentationPropertyGrid grid = aView.Activator as AlfaPresentationPropertyGrid;
 
                 // Assumes the grid is editing a style attribute dictionary; any other selected
                 // object throws and is reported through ErrorState.
@@ -44,44 +44,44 @@ namespace ZendeLin
         /// Fills the gallery combo with the three icon types; each value and its display text are
         /// both the enum name, so OnGetIcons can parse it back.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public virtual void OnGetIconGallery(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public virtual void OnGetIconGallery(IAlfaView aView, IAlfaControl aCtrl)
         {
-            TorlafenDataSet ds = new TorlafenDataSet();
-            ds.AddColumn("Name", TorlafenValueType.String, false);
-            TorlafenDataSetRow row1 = ds.AddEmptyRow();
-            TorlafenDataSetRow row2 = ds.AddEmptyRow();
-            TorlafenDataSetRow row3 = ds.AddEmptyRow();
-            row1[0].Set((TorlafenValue)new TorlafenStrValue(TorlafenIconType.Icons.ToString(), TorlafenIconType.Icons.ToString()));
-            row2[0].Set((TorlafenValue)new TorlafenStrValue(TorlafenIconType.Graphic.ToString(), TorlafenIconType.Graphic.ToString()));
-            row3[0].Set((TorlafenValue)new TorlafenStrValue(TorlafenIconType.User.ToString(), TorlafenIconType.User.ToString()));
+            AlfaDataSet ds = new AlfaDataSet();
+            ds.AddColumn("Name", AlfaValueType.String, false);
+            AlfaDataSetRow row1 = ds.AddEmptyRow();
+            AlfaDataSetRow row2 = ds.AddEmptyRow();
+            AlfaDataSetRow row3 = ds.AddEmptyRow();
+            row1[0].Set((AlfaValue)new AlfaStrValue(AlfaIconType.Icons.ToString(), AlfaIconType.Icons.ToString()));
+            row2[0].Set((AlfaValue)new AlfaStrValue(AlfaIconType.Graphic.ToString(), AlfaIconType.Graphic.ToString()));
+            row3[0].Set((AlfaValue)new AlfaStrValue(AlfaIconType.User.ToString(), AlfaIconType.User.ToString()));
             aCtrl.DataSet = ds;
         }
-        [TorlafenMethod("EditorHandler", "OnButtonClick")]
-        public void OnIconGalleryChange(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnButtonClick")]
+        public void OnIconGalleryChange(IAlfaView aView, IAlfaControl aCtrl)
         {
         }
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetIcons(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetIcons(IAlfaView aView, IAlfaControl aCtrl)
         {
             
             // With no gallery chosen the icon list keeps whatever data it had.
-            string iconGallery = ((TorlafenControl)aView.FindControl("cmbIconGallery")).DataSet.GetSelectedValue(0);            
+            string iconGallery = ((AlfaControl)aView.FindControl("cmbIconGallery")).DataSet.GetSelectedValue(0);            
             if (String.IsNullOrWhiteSpace(iconGallery))
             { 
                 return;
             }
 
-            TorlafenIconType iconType = iconGallery.ParseEnum<TorlafenIconType>();
+            AlfaIconType iconType = iconGallery.ParseEnum<AlfaIconType>();
             // The cast assumes GetAllIcons returns a List; any other collection type throws
             // InvalidCastException.
-            var icons = (List<TorlafenIcon>)Cntx.ModelSource.IconManager.GetAllIcons(iconType);
-            TorlafenStrArray namesArr = new TorlafenStrArray(icons.Count);
+            var icons = (List<AlfaIcon>)Cntx.ModelSource.IconManager.GetAllIcons(iconType);
+            AlfaStrArray namesArr = new AlfaStrArray(icons.Count);
             foreach (var icon in icons)
             {
                 namesArr.Add(icon.Name);
             }
-            TorlafenDataSet ds = this.Cntx.CreateStringDataSet(namesArr);
+            AlfaDataSet ds = this.Cntx.CreateStringDataSet(namesArr);
             aCtrl.DataSet = ds;
         }
 

@@ -1,53 +1,53 @@
 using System;
 using System.ComponentModel;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
-using TorlafenCore.ClassModelDefs;
+using AlfaCore.ClassModelDefs;
 namespace ZendeLin
 {
     /// <summary>
     /// Template listing the editable fields of a property group in the grid.
     /// </summary>
-    [TorlafenClassAttribute("TorlafenDesignTemplate")]
-    public class TorlafenPropGroupTemplate
+    [AlfaClassAttribute("AlfaDesignTemplate")]
+    public class AlfaPropGroupTemplate
     {
         /// <summary>
         /// The description states the 64 character limit; ChangeMember enforces the name rules
         /// through CheckPropGroupName.
         /// </summary>
-        [TorlafenDMemberAttribute("Name","Name", EditInExpand=ExpandEditModes.EDIT,
+        [AlfaDMemberAttribute("Name","Name", EditInExpand=ExpandEditModes.EDIT,
                     Description = "Specifies a name for the property group. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public string name = null;
 
-        [TorlafenDMemberAttribute("Caption","Caption_Design", EditInExpand = ExpandEditModes.EDIT, 
+        [AlfaDMemberAttribute("Caption","Caption_Design", EditInExpand = ExpandEditModes.EDIT, 
                     Description = "Specifies a caption for the property group.")]
         public string caption = null;
 
-        [TorlafenDMemberAttribute("Tech Info","TechInfo", EditInExpand = ExpandEditModes.EDIT,
+        [AlfaDMemberAttribute("Tech Info","TechInfo", EditInExpand = ExpandEditModes.EDIT,
                         DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
                         Description = "Contains technical information about the implementation.")]
         public int techInfo;
 
 
-        [TorlafenDMemberAttribute("Accessibility", "Accessibility",
+        [AlfaDMemberAttribute("Accessibility", "Accessibility",
                         Description = "Specifies to what extent the enumeration can be modified.")]
-        public TorlafenAccessibility accessibility;
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMemberAttribute("Visibility", "Visibility",
+        [AlfaDMemberAttribute("Visibility", "Visibility",
                         Description = "Specifies whether the enumeration is visible in Briritor Expand.")]
         public Visibility visibility;
     }
 
 
-    public class TorlafenPropGroupDescriptor : TorlafenObjDescriptor
+    public class AlfaPropGroupDescriptor : AlfaObjDescriptor
     {
-        private TorlafenClassModelDesignManager mmm;
+        private AlfaClassModelDesignManager mmm;
 
         #region Constructors
-        public TorlafenPropGroupDescriptor(ITorlafenPropertyGrid aGrid, TorlafenPropertyGroup anPropGrp,
-                                        TorlafenClassModelDesignManager aMmm)
-            : base(aGrid, anPropGrp, "Property Group", "ZendeLin.TorlafenPropGroupTemplate,ZendeLin")
+        public AlfaPropGroupDescriptor(IAlfaPropertyGrid aGrid, AlfaPropertyGroup anPropGrp,
+                                        AlfaClassModelDesignManager aMmm)
+            : base(aGrid, anPropGrp, "Property Group", "ZendeLin.AlfaPropGroupTemplate,ZendeLin")
         {
             mmm = aMmm;
         }
@@ -60,7 +60,7 @@ namespace ZendeLin
         /// manager and the class model as changed, so a rejected value leaves both flags as they
         /// were.
         /// </summary>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
         {
             if (md.Name == "Name")
                 mmm.CheckPropGroupName((string)aVal);

@@ -1,8 +1,8 @@
 using System;
 using System.Collections;
 using System.ComponentModel;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
 using QuanoLix;
 using PrideRen;
 
@@ -12,7 +12,7 @@ namespace ZendeLin
 	/// <summary>
 	///  the report design descriptor
 	/// </summary>
-	public class TorlafenReportDesignDescriptor : TorlafenObjDescriptor
+	public class AlfaReportDesignDescriptor : AlfaObjDescriptor
 	{
 
 		/// <summary>
@@ -23,12 +23,12 @@ namespace ZendeLin
 		/// <summary>
 		/// the db users
 		/// </summary>
-		TorlafenDbRestrictedUserArray _dbUsers = new TorlafenDbRestrictedUserArray();
+		AlfaDbRestrictedUserArray _dbUsers = new AlfaDbRestrictedUserArray();
 			
 		/// <summary>
 		/// the cats
 		/// </summary>
-		TorlafenStrArray cats = new TorlafenStrArray();
+		AlfaStrArray cats = new AlfaStrArray();
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="TorlafenReportDesignDescriptor" /> class.
@@ -37,8 +37,8 @@ namespace ZendeLin
 		/// <param name="aReport">The report.</param>
 		/// <param name="aManager">The manager.</param>
 		/// <param name="users">The users.</param>
-		public TorlafenReportDesignDescriptor(ITorlafenPropertyGrid aGrid, TorlafenReport aReport, IReportDesignManager aManager, TorlafenDbRestrictedUserArray users):
-			base(aGrid, aReport, "Briritor Report","ZendeLin.TorlafenReportDesignTemplate,ZendeLin")
+		public AlfaReportDesignDescriptor(IAlfaPropertyGrid aGrid, AlfaReport aReport, IReportDesignManager aManager, AlfaDbRestrictedUserArray users):
+			base(aGrid, aReport, "Briritor Report","ZendeLin.AlfaReportDesignTemplate,ZendeLin")
         {
             mngr = aManager;
             _dbUsers = users;
@@ -60,33 +60,33 @@ namespace ZendeLin
         /// </summary>
         /// <param name="md">The md.</param>
         /// <param name="aVal">a val.</param>
-        public override void ValidateMember(TorlafenMemberDescriptor md, object aVal)
+        public override void ValidateMember(AlfaMemberDescriptor md, object aVal)
         {
             base.ValidateMember (md, aVal);
             // The switch below checks Query and NativeSql, and the if/else after it checks them
             // again, so every SQL value goes through CheckSql twice.
-            TorlafenReport report = (TorlafenReport) baseObject;
+            AlfaReport report = (AlfaReport) baseObject;
 
 			switch(md.Name)
 			{
 				case "Query":
-					TorlafenSql.CheckSql(ms, (string)aVal, true);
+					AlfaSql.CheckSql(ms, (string)aVal, true);
 					break;
 				case "NativeSql":
-					TorlafenSql.CheckSql(ms, (string)aVal, false);
+					AlfaSql.CheckSql(ms, (string)aVal, false);
 					break;
 				case "OfflineResultRetentionTime":
 					// Both time fields are plain ints here, so zero is allowed and only negative
 					// values are rejected.
 					if((int)aVal < 0) 
 					{
-						throw new QuanoLix.TorlafenSolutionException(Tr.Translate("Retention Time cannot be negative."));
+						throw new QuanoLix.AlfaSolutionException(Tr.Translate("Retention Time cannot be negative."));
 					}
 					break;
 				case "EstimatedExecutionTime":
 					if ((int)aVal < 0)
 					{
-						throw new QuanoLix.TorlafenSolutionException(Tr.Translate("Estimated Execution Time cannot be negative."));
+						throw new QuanoLix.AlfaSolutionException(Tr.Translate("Estimated Execution Time cannot be negative."));
 					}
 					break;
 			}
@@ -94,11 +94,11 @@ namespace ZendeLin
 
 			if (md.Name == "Query")
             {
-                TorlafenSql.CheckSql(ms, (string)aVal, true);
+                AlfaSql.CheckSql(ms, (string)aVal, true);
             }
             else if (md.Name == "NativeSql")
             {
-                TorlafenSql.CheckSql(ms, (string)aVal, false);
+                AlfaSql.CheckSql(ms, (string)aVal, false);
             }
         }
 
@@ -108,9 +108,9 @@ namespace ZendeLin
         /// <param name="md">The md.</param>
         /// <param name="aVal">a val.</param>
         /// <returns></returns>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
-            TorlafenReport report = (TorlafenReport) baseObject;
+            AlfaReport report = (AlfaReport) baseObject;
 			bool bHelpIndexUpdate = false;
 
             if(md.Name == "Name")
@@ -119,7 +119,7 @@ namespace ZendeLin
                 MMDesignUtils.CheckName((string) aVal, false, 64);
                 // Finding the same report object is not a clash, so a report can keep its own name
                 // when it is re-entered.
-                TorlafenReport r = mngr.Reports.Find(newName,false);
+                AlfaReport r = mngr.Reports.Find(newName,false);
                 if(r != null && r != report)
                 {
                     throw new Exception(Tr.Translate("Name already exists."));
@@ -128,23 +128,23 @@ namespace ZendeLin
 
             // Widget queries skip this SQL check. For other types, Query is also checked in
             // ValidateMember with the flag set to true, and here with it set to false.
-            if(md.Name == "Query" && report.Type != TorlafenReport.Types.Widget)
+            if(md.Name == "Query" && report.Type != AlfaReport.Types.Widget)
             {
                 string sqlStr = (string)aVal;
-                TorlafenSql.CheckSql(ms, sqlStr, false);
+                AlfaSql.CheckSql(ms, sqlStr, false);
             }
 
             if(md.Name == "Type")
             {
-                TorlafenReport.Types type = (TorlafenReport.Types) aVal;
+                AlfaReport.Types type = (AlfaReport.Types) aVal;
 				bHelpIndexUpdate = true;
 
 				// Only Report and Widget keep their query. Switching to any other type clears both
 				// the query and the restricted database user bound to it.
 				switch(type)
                 {
-                    case TorlafenReport.Types.Report:
-                    case TorlafenReport.Types.Widget:
+                    case AlfaReport.Types.Report:
+                    case AlfaReport.Types.Widget:
                         break;
                     default:
                         report.Query = "";
@@ -155,7 +155,7 @@ namespace ZendeLin
 
                 // A Url is kept only for the Url type or for a widget report, so a stale link
                 // never stays on another type.
-                if(type != TorlafenReport.Types.Url && !report.IsWidgetReport)
+                if(type != AlfaReport.Types.Url && !report.IsWidgetReport)
                 {
                     report.Url = "";
                 }
@@ -163,15 +163,15 @@ namespace ZendeLin
                 // report.Type still holds the old value here, because base.ChangeMember has not
                 // run yet. The view is cleared only when moving into or out of View, so
                 // re-selecting View keeps the chosen view.
-                if(type == TorlafenReport.Types.View)
+                if(type == AlfaReport.Types.View)
                 {
-                    if(report.Type != TorlafenReport.Types.View)
+                    if(report.Type != AlfaReport.Types.View)
                     {
                         report.View = "";
                         report.ViewDef = null;
                     }
                 }
-                else if(report.Type == TorlafenReport.Types.View)
+                else if(report.Type == AlfaReport.Types.View)
                 {
                     report.View = "";
                 }
@@ -179,9 +179,9 @@ namespace ZendeLin
 
             if(md.Name == "AnalysisMode")
             {
-                if(report.Type == TorlafenReport.Types.Report || report.Type == TorlafenReport.Types.Widget)
+                if(report.Type == AlfaReport.Types.Report || report.Type == AlfaReport.Types.Widget)
                 {
-                    TorlafenReport.AnalysisModes aMode = (TorlafenReport.AnalysisModes) aVal;
+                    AlfaReport.AnalysisModes aMode = (AlfaReport.AnalysisModes) aVal;
 					bHelpIndexUpdate = true;
                 }
             }
@@ -191,7 +191,7 @@ namespace ZendeLin
 				bHelpIndexUpdate = true;
 			}
             
-			if(md.Name == "Accessibility" && (TorlafenAccessibility)aVal == TorlafenAccessibility.Protected)
+			if(md.Name == "Accessibility" && (AlfaAccessibility)aVal == AlfaAccessibility.Protected)
             {
                 throw new Exception(Tr.Translate("Report cannot be set to protected"));
             }
@@ -237,22 +237,22 @@ namespace ZendeLin
 		/// </summary>
 		string GetHelpIndexFromTemplate(bool bRefresh)
         {
-			TorlafenReport report = (TorlafenReport)baseObject;
+			AlfaReport report = (AlfaReport)baseObject;
 
 			string aux = "";
 
 			if(!bRefresh)
 				return report.HelpIndex;
 
-            if (report.Type == TorlafenReport.Types.Report || report.Type == TorlafenReport.Types.Widget)
+            if (report.Type == AlfaReport.Types.Report || report.Type == AlfaReport.Types.Widget)
             {
-				if (report.AnalysisMode == TorlafenReport.AnalysisModes.PivotTable || report.AnalysisMode == TorlafenReport.AnalysisModes.Mixed)
+				if (report.AnalysisMode == AlfaReport.AnalysisModes.PivotTable || report.AnalysisMode == AlfaReport.AnalysisModes.Mixed)
 					aux = "PivotTableAnalysis.html";
             }
 
 			if (!string.IsNullOrEmpty(report.Template))
 			{
-				TorlafenReportTemplate reportTemplate = ms.ReportManager.Templates.FindByName(report.Template);
+				AlfaReportTemplate reportTemplate = ms.ReportManager.Templates.FindByName(report.Template);
 
 				if (reportTemplate != null && !string.IsNullOrEmpty(reportTemplate.HelpIndexDocName))
 					aux = reportTemplate.HelpIndexDocName;
@@ -262,9 +262,9 @@ namespace ZendeLin
 			return aux;
         }
 
-		private bool IsEligibleForOfflineExec(TorlafenReport.Types aType)
+		private bool IsEligibleForOfflineExec(AlfaReport.Types aType)
 		{
-			return aType == TorlafenReport.Types.Report || aType == TorlafenReport.Types.Widget;
+			return aType == AlfaReport.Types.Report || aType == AlfaReport.Types.Widget;
 		}
 
         /// <summary>
@@ -272,27 +272,27 @@ namespace ZendeLin
         /// </summary>
         protected void EnableMembers()
         {
-            TorlafenReport report = (TorlafenReport)baseObject;
-            TorlafenReport.Types type = report.Type;
+            AlfaReport report = (AlfaReport)baseObject;
+            AlfaReport.Types type = report.Type;
 			// Outside the Design state, members can be edited only by developers. State itself is
 			// skipped in the loop so it can always be changed back.
-			bool bEnabled = report.State == TorlafenReport.States.Design || ms.ExpandManager.IsDeveloper;
+			bool bEnabled = report.State == AlfaReport.States.Design || ms.ExpandManager.IsDeveloper;
 
 			for (int i = 0; i < Members.Count; i++)
 			{
-				PrideRen.TorlafenMemberDescriptor md = (PrideRen.TorlafenMemberDescriptor)Members[i];
+				PrideRen.AlfaMemberDescriptor md = (PrideRen.AlfaMemberDescriptor)Members[i];
 				if (md.Name == "State")
 					continue;
 
-				if (md.Name == "TorlafenUIBehaviour")
+				if (md.Name == "AlfaUIBehaviour")
 					continue;
 
 				if(this.IsDesignLight)
 				{
 					if (md.Name == "Accessibility" || md.Name == "Visibility")
 					{
-						if(this.IsDesignLight && TorlafenCore.TorlafenRunTimeEnv.IsAdvancedMode)
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = false;
+						if(this.IsDesignLight && AlfaCore.AlfaRunTimeEnv.IsAdvancedMode)
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = false;
 
 						continue;
 					}
@@ -302,18 +302,18 @@ namespace ZendeLin
 				// block overwrite that for every member.
 				if (md.Name == "InstanceId")
 				{
-					((PrideRen.TorlafenObjPropDescriptor)md).Visible = true;
-					((PrideRen.TorlafenObjPropDescriptor)md).IsEnabled = false;
+					((PrideRen.AlfaObjPropDescriptor)md).Visible = true;
+					((PrideRen.AlfaObjPropDescriptor)md).IsEnabled = false;
 				}
 
-				((PrideRen.TorlafenObjPropDescriptor)md).Visible = true;
-				((PrideRen.TorlafenObjPropDescriptor)md).IsEnabled = bEnabled && ((PrideRen.TorlafenObjPropDescriptor)md).IsEditable_CanChange;
+				((PrideRen.AlfaObjPropDescriptor)md).Visible = true;
+				((PrideRen.AlfaObjPropDescriptor)md).IsEnabled = bEnabled && ((PrideRen.AlfaObjPropDescriptor)md).IsEditable_CanChange;
 
 
 				// Set all false except for type
-				if (type == TorlafenReport.Types.Undefined)
+				if (type == AlfaReport.Types.Undefined)
 				{
-					((PrideRen.TorlafenObjPropDescriptor)md).Visible = md.Name == "Type";
+					((PrideRen.AlfaObjPropDescriptor)md).Visible = md.Name == "Type";
 				}
 				else
 				{
@@ -322,48 +322,48 @@ namespace ZendeLin
 					switch (md.Name)
 					{
 						case "View":
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type != TorlafenReport.Types.View;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type != AlfaReport.Types.View;
 							break;
 						case "ObjectView":
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type == TorlafenReport.Types.View;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.View;
 							break;
 						case "Url":
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type == TorlafenReport.Types.Url;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Url;
 							break;
 						case "BaseClasses":
 						case "ApplyToClass":
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = true;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = true;
 							break;
 						case "NativeSql":
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type == TorlafenReport.Types.SimpleReport || type == TorlafenReport.Types.MobileReport;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.SimpleReport || type == AlfaReport.Types.MobileReport;
 							break;
 						case "Query":
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type == TorlafenReport.Types.Report || type == TorlafenReport.Types.MobileReport;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Report || type == AlfaReport.Types.MobileReport;
 							break;
 						case "AnalysisMode":
 						case "DbRestrictedUser":
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type == TorlafenReport.Types.Report || type == TorlafenReport.Types.SimpleReport;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Report || type == AlfaReport.Types.SimpleReport;
 							break;
 						case "ExecuteOffline":
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = IsEligibleForOfflineExec(type);
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = IsEligibleForOfflineExec(type);
 							break;
 						case "OfflineExecutionCompletionMessage":
 						case "OfflineResultRetentionTime":
 						case "EstimatedExecutionTime":
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = IsEligibleForOfflineExec(type) && report.ExecuteOffline;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = IsEligibleForOfflineExec(type) && report.ExecuteOffline;
 							break;
 						case "ExecuteOnEnter":
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = !IsEligibleForOfflineExec(type) || !report.ExecuteOffline;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = !IsEligibleForOfflineExec(type) || !report.ExecuteOffline;
 							break;
 						case "ChartViewMode":
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = type == TorlafenReport.Types.Report || type == TorlafenReport.Types.SimpleReport;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = type == AlfaReport.Types.Report || type == AlfaReport.Types.SimpleReport;
 							break;
 
 						case "CustomChartViewBaseClass":
-							bool displayCustomChart = (type == TorlafenReport.Types.Report || type == TorlafenReport.Types.SimpleReport)
-								&& report.ChartViewMode == TorlafenReport.ChartViewModeType.Custom;
+							bool displayCustomChart = (type == AlfaReport.Types.Report || type == AlfaReport.Types.SimpleReport)
+								&& report.ChartViewMode == AlfaReport.ChartViewModeType.Custom;
 
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = displayCustomChart;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = displayCustomChart;
 							// Hiding the custom chart base class also clears it, so a stale class
 							// name is not saved with a non-custom chart mode.
 							if (!displayCustomChart)
@@ -372,7 +372,7 @@ namespace ZendeLin
 
 						case "DataWorkbenchGroup":
 							bool displayGroup = report.DataWorkbenchAccessibility != DataWorkbenchExpandAccessibilityTypes.NotInExpand;
-							((PrideRen.TorlafenObjPropDescriptor)md).Visible = displayGroup;
+							((PrideRen.AlfaObjPropDescriptor)md).Visible = displayGroup;
 							// The group is cleared whenever the report is kept out of the data
 							// workbench, in the same way as the chart base class above.
 							if (!displayGroup)
@@ -383,7 +383,7 @@ namespace ZendeLin
 
 					if (md.Name == "DataCaptureInfo")
 					{
-						PrideRen.TorlafenObjDescriptor desc = ((PrideRen.TorlafenObjPropDescriptor)md).Data as PrideRen.TorlafenObjDescriptor;
+						PrideRen.AlfaObjDescriptor desc = ((PrideRen.AlfaObjPropDescriptor)md).Data as PrideRen.AlfaObjDescriptor;
 						if (desc != null)
 							desc.SetMemberEnabled("", bEnabled, true);
 					}
@@ -391,7 +391,7 @@ namespace ZendeLin
 					// This runs after the switch so that a report that is not in the Design state
 					// stays read-only whatever the visibility rules decide.
 					if (!bEnabled)
-						((PrideRen.TorlafenObjPropDescriptor)md).IsEnabled = false;
+						((PrideRen.AlfaObjPropDescriptor)md).IsEnabled = false;
 				}
 			}
 
@@ -413,7 +413,7 @@ namespace ZendeLin
 
 		static readonly string[] _offlineDependentMembers = new string[] { "OfflineExecutionCompletionMessage", "OfflineResultRetentionTime", "EstimatedExecutionTime" };
 
-		public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+		public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if(md.Name == "ObjectView" ||
                 md.Name == "DataWorkbenchGroup" ||
@@ -432,7 +432,7 @@ namespace ZendeLin
             return base.HasMemberCollection (md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if(md.Name == "ObjectView" || md.Name == "Template" || md.Name == "DataWorkbenchGroup")
                 return true;
@@ -448,21 +448,21 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive (md);
         }
 
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
-            TorlafenViewManager viewMngr = ms.ViewManager;
-            TorlafenReport report = (TorlafenReport) baseObject;
+            AlfaViewManager viewMngr = ms.ViewManager;
+            AlfaReport report = (AlfaReport) baseObject;
 
             if(md.Name == "ObjectView")
             {
-                TorlafenStrArray arr = new TorlafenStrArray();
+                AlfaStrArray arr = new AlfaStrArray();
                 // Object views are listed only for View reports. Any other type gets just the
                 // empty entry.
-                if(report.Type == TorlafenReport.Types.View)
+                if(report.Type == AlfaReport.Types.View)
                 {
                     for(int i = 0; i < viewMngr.ObjectViews.Count; i ++)
                     {
-                        TorlafenObjectViewDef objectView = viewMngr.ObjectViews[i];
+                        AlfaObjectViewDef objectView = viewMngr.ObjectViews[i];
                         arr.Add(objectView.Name);
                     }
                 }
@@ -471,7 +471,7 @@ namespace ZendeLin
             }
             else if(md.Name == "ApplyToClass")
             {
-                TorlafenStrArray arr = ms.GetAllClassNames(true, IsDesignLight, true, false);
+                AlfaStrArray arr = ms.GetAllClassNames(true, IsDesignLight, true, false);
                 // The blank is added before sorting, and it stays first only because an empty
                 // string sorts ahead of any name.
                 arr.AddAt("",0);
@@ -480,14 +480,14 @@ namespace ZendeLin
             }
             else if(md.Name == "CustomChartViewBaseClass")
             {
-                TorlafenStrArray arr = ms.GetAllClassNames(true,IsDesignLight, true, false);
+                AlfaStrArray arr = ms.GetAllClassNames(true,IsDesignLight, true, false);
                 arr.AddAt("",0);
                 arr.Sort();
                 return new TypeConverter.StandardValuesCollection(arr);
             }
             else if(md.Name == "Template")
             {
-                TorlafenStrArray arr = new TorlafenStrArray();
+                AlfaStrArray arr = new AlfaStrArray();
                 for(int i = 0; i < mngr.Templates.Count; i ++)
                 {
                     if(IsDesign || mngr.Templates[i].VisibleInExpand)
@@ -504,7 +504,7 @@ namespace ZendeLin
                 //added for restricted user query
             else if(md.Name == "DbRestrictedUser")
             {
-                TorlafenStrArray arr = new TorlafenStrArray(_dbUsers.GetAllNames());
+                AlfaStrArray arr = new AlfaStrArray(_dbUsers.GetAllNames());
                 arr.Sort();
                 arr.Insert(0, "");
                 return new TypeConverter.StandardValuesCollection(arr);
@@ -515,7 +515,7 @@ namespace ZendeLin
             }
             else if(md.Name == "DataWorkbenchGroup")
             {
-				TorlafenStrArray arr = new TorlafenStrArray();
+				AlfaStrArray arr = new AlfaStrArray();
 				arr.Add("");
 
 				// An empty group list is taken to mean it has not been loaded yet, so it is read
@@ -526,7 +526,7 @@ namespace ZendeLin
 				foreach(DataWorkbenchReportGroupDef grp in ms.DataWorkbenchManager.ReportGroups)
                 {
                     // Outside design mode, hidden groups and Admin-only groups are not offered.
-                    if(IsDesign || (grp.Visibility == Visibility.IsVisible && grp.Accessibility != TorlafenAccessibility.Admin))
+                    if(IsDesign || (grp.Visibility == Visibility.IsVisible && grp.Accessibility != AlfaAccessibility.Admin))
                     {
                         arr.Add(grp.Name);
                     }
@@ -538,9 +538,9 @@ namespace ZendeLin
             return base.GetMemberCollection (md);
         }
 
-        public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
-            TorlafenReport report = (TorlafenReport) baseObject;
+            AlfaReport report = (AlfaReport) baseObject;
 			
 			if (pd.Name == "BaseClasses")
             {
@@ -550,7 +550,7 @@ namespace ZendeLin
                 {
                     attrArray.Add(report.BaseClasses[i]);
                 }
-                TorlafenStrArray names = ms.GetAllClassNames(false, IsDesignLight, false, false);
+                AlfaStrArray names = ms.GetAllClassNames(false, IsDesignLight, false, false);
                 names.Sort();
 				
 				return names;
@@ -568,15 +568,15 @@ namespace ZendeLin
 
 
 
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
 
             if(pd.Name == "BaseClasses")
             {
-                TorlafenStrArray arr = new TorlafenStrArray();
+                AlfaStrArray arr = new AlfaStrArray();
                 arr.Set(resArray);
                 return arr;
             }
@@ -597,12 +597,12 @@ namespace ZendeLin
 			return null;
         }
 
-		public override TorlafenObjDescriptor GetNextDescriptor(TorlafenDMemberAttribute attr)
+		public override AlfaObjDescriptor GetNextDescriptor(AlfaDMemberAttribute attr)
 		{
-			TorlafenReport report = BaseObject as TorlafenReport;
+			AlfaReport report = BaseObject as AlfaReport;
 			if (attr.Getter == "DataCaptureInfo")
 			{
-				return new TorlafenDataCaptureInfoDesignDesciptor(grid, report.DataCaptureInfo, this);
+				return new AlfaDataCaptureInfoDesignDesciptor(grid, report.DataCaptureInfo, this);
 			}
 			return base.GetNextDescriptor(attr);
 		}

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using System;
@@ -9,42 +9,42 @@ namespace ZendeLin
 	/// Grid template for report folders. The second class argument is true here, as it is for the
 	/// report template.
 	/// </summary>
-	[TorlafenClass("TorlafenDesignTemplate", true)]
-	public class TorlafenReportFolderDesignTemplate
+	[AlfaClass("AlfaDesignTemplate", true)]
+	public class AlfaReportFolderDesignTemplate
 	{
-		[TorlafenDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Read|ExpandEditModes.Write, Description = "Enter a unique name for the report folder. The name is used to identify the report folders in technical processes, for example when merging configurations.")]
+		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.Read|ExpandEditModes.Write, Description = "Enter a unique name for the report folder. The name is used to identify the report folders in technical processes, for example when merging configurations.")]
 		public string name;
-		[TorlafenDMember("Technical Comment", "TechComment", EditInExpand = ExpandEditModes.Read|ExpandEditModes.Write, Description = "Specify a comment for the report folder.")]
+		[AlfaDMember("Technical Comment", "TechComment", EditInExpand = ExpandEditModes.Read|ExpandEditModes.Write, Description = "Specify a comment for the report folder.")]
 		public string techComment;
-		[TorlafenDMember("Caption", "CaptionRealValue", EditInExpand = ExpandEditModes.Read | ExpandEditModes.Write, Description = "Enter a caption for the report folder.")]
+		[AlfaDMember("Caption", "CaptionRealValue", EditInExpand = ExpandEditModes.Read | ExpandEditModes.Write, Description = "Enter a caption for the report folder.")]
 		public string caption;
-		[TorlafenDMember("Description", "Description", EditInExpand = ExpandEditModes.Read | ExpandEditModes.Write, DesignEditorType = TorlafenPropGridEditorTypes.TextBoxMultiline, Description = "Enter a short, meaningful description that helps users understand the content of the report folder.")]
+		[AlfaDMember("Description", "Description", EditInExpand = ExpandEditModes.Read | ExpandEditModes.Write, DesignEditorType = AlfaPropGridEditorTypes.TextBoxMultiline, Description = "Enter a short, meaningful description that helps users understand the content of the report folder.")]
 		public string descr;
-		[TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
-		public TorlafenAccessibility accessibility;
-		[TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
+		[AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
+		public AlfaAccessibility accessibility;
+		[AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
 		public Visibility visibility;
-		[TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Read | ExpandEditModes.Write, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This attribute should not be edited.")]
+		[AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Read | ExpandEditModes.Write, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This attribute should not be edited.")]
 		public int techInfo;
-		[TorlafenDMember("Selector Behavior", "TorlafenUIBehaviour", IsEditable = false, IsReadOnly = true, EditInExpand = ExpandEditModes.Read | ExpandEditModes.Write, Description = "The visibility of the report folder in report selectors.")]
-		public TorlafenUIReportBehaviourTypes torlafenUIBehaviour;
+		[AlfaDMember("Selector Behavior", "AlfaUIBehaviour", IsEditable = false, IsReadOnly = true, EditInExpand = ExpandEditModes.Read | ExpandEditModes.Write, Description = "The visibility of the report folder in report selectors.")]
+		public AlfaUIReportBehaviourTypes alfaUIBehaviour;
 	}
 
-	public class TorlafenReportFolderDesignDescriptor : TorlafenObjDescriptor
+	public class AlfaReportFolderDesignDescriptor : AlfaObjDescriptor
 	{
 		IReportDesignManager mngr;
 		/// <summary>
 		/// Enabling of rows is left to ObjectDescriptorHelper.EnableByRepository rather than to the
 		/// report state.
 		/// </summary>
-		public TorlafenReportFolderDesignDescriptor(ITorlafenPropertyGrid aGrid, TorlafenReportFolder aFolder, IReportDesignManager aMngr)
-			: base(aGrid, (object)aFolder, "Briritor Report Folder", "ZendeLin.TorlafenReportFolderDesignTemplate,ZendeLin")
+		public AlfaReportFolderDesignDescriptor(IAlfaPropertyGrid aGrid, AlfaReportFolder aFolder, IReportDesignManager aMngr)
+			: base(aGrid, (object)aFolder, "Briritor Report Folder", "ZendeLin.AlfaReportFolderDesignTemplate,ZendeLin")
 		{
 			mngr = aMngr;
 			ObjectDescriptorHelper.EnableByRepository(this);
 		}
 
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			// The checks run before base.ChangeMember, so a rejected value is never stored. They
 			// throw instead of returning false.
@@ -53,7 +53,7 @@ namespace ZendeLin
 				string newName = (string)aVal;
 				// The name is checked with the limit of 64 passed in before the folder lookup.
 				MMDesignUtils.CheckName(newName, false, 64);
-				TorlafenReportFolder folder = (TorlafenReportFolder)mngr.ReportFolders.Find(newName, false);
+				AlfaReportFolder folder = (AlfaReportFolder)mngr.ReportFolders.Find(newName, false);
 				// A match that is this folder itself is allowed, so keeping the current name does
 				// not raise the duplicate error.
 				if (folder != null && folder != baseObject)
@@ -63,7 +63,7 @@ namespace ZendeLin
 			{
 				// Only Protected is rejected. Every other accessibility value passes to the base
 				// class.
-				if( (TorlafenAccessibility)aVal == TorlafenAccessibility.Protected )
+				if( (AlfaAccessibility)aVal == AlfaAccessibility.Protected )
 				{
 					throw new Exception(Tr.Translate("Report folders cannot be set to protected"));
 				}

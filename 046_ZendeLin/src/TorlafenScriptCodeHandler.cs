@@ -1,8 +1,8 @@
 using System;
 using System.Reflection;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
-using TorlafenCore.Design;
+using AlfaCore.Design;
 
 namespace ZendeLin
 {
@@ -10,11 +10,11 @@ namespace ZendeLin
   /// Loads methods marked with TorlafenMethodAttribute from one class of an assembly and runs them
   /// as scripts or design scripts.
   /// </summary>
-  public class TorlafenScriptCodeHandler : TorlafenCodeHandler, ITorlafenScriptCodeHandler
+  public class AlfaScriptCodeHandler : AlfaCodeHandler, IAlfaScriptCodeHandler
   {
     #region DATA
 
-    protected TorlafenMethodArray methods = new TorlafenMethodArray();
+    protected AlfaMethodArray methods = new AlfaMethodArray();
     protected string assemblyPath = "";
 
     protected string mmFile = "";
@@ -30,7 +30,7 @@ namespace ZendeLin
       set { assemblyPath = value; }
     }
 
-    public TorlafenMethodArray Methods
+    public AlfaMethodArray Methods
     {
       get { return methods; }
     }
@@ -41,7 +41,7 @@ namespace ZendeLin
       set { mmFile = value; }
     }
 
-    public override TorlafenMethodArray GetExecutableMethods()
+    public override AlfaMethodArray GetExecutableMethods()
     {
       return this.methods;
     }
@@ -73,21 +73,21 @@ namespace ZendeLin
       {
         MethodInfo mi = (MethodInfo)mis[i];
 
-        object[] objs = mi.GetCustomAttributes(typeof(TorlafenMethodAttribute), true);
+        object[] objs = mi.GetCustomAttributes(typeof(AlfaMethodAttribute), true);
         if (objs != null && objs.Length > 0)
         {
           // Only the first matching attribute counts, which fixes the method's type.
-          TorlafenMethodAttribute attr = (TorlafenMethodAttribute)objs[0];
+          AlfaMethodAttribute attr = (AlfaMethodAttribute)objs[0];
 
           // Only the name and type are stored here; MethodInfo is not set by this code, and
           // callers check it for null.
-          TorlafenMethod aMet = new TorlafenMethod(mi.Name, attr.MethodType);
+          AlfaMethod aMet = new AlfaMethod(mi.Name, attr.MethodType);
           this.methods.Add(aMet);
         }
       }
     }
 
-    public TorlafenMethod FindMethod(string aMethodName,
+    public AlfaMethod FindMethod(string aMethodName,
                                  string aMethodType)
     {
       for (int i = 0; i < methods.Count; i++)
@@ -108,9 +108,9 @@ namespace ZendeLin
       return codeExecutor.Execute(aCntx, mInfo, args, aRetType);
     }
 
-    public object ExecuteScript(TorlafenCore.ITorlafenContext aCntx, string clsMethod)
+    public object ExecuteScript(AlfaCore.IAlfaContext aCntx, string clsMethod)
     {
-      TorlafenMethod aMethod = this.FindMethod(clsMethod, "OnExecuteScript");
+      AlfaMethod aMethod = this.FindMethod(clsMethod, "OnExecuteScript");
       if (aMethod == null || aMethod.MethodInfo == null)
       {
         throw new System.Exception(string.Format(Tr.Translate("The method '{0}' has not been found."),
@@ -121,24 +121,24 @@ namespace ZendeLin
       return codeExecutor.Execute(aCntx, aMethod.MethodInfo, args, null);
     }
 
-    public void ExecuteDesignScript(TorlafenMMDesignManager designMan)
+    public void ExecuteDesignScript(AlfaMMDesignManager designMan)
     {
-      TorlafenMetaModel resMM = null;
+      AlfaMetaModel resMM = null;
       // An empty mmFile runs the script with a null resource metamodel.
       if (this.mmFile != "")
       {
-        resMM = new TorlafenMetaModel(new TorlafenModelSource(true));
+        resMM = new AlfaMetaModel(new AlfaModelSource(true));
         resMM.ReadXml(mmFile);
       }
 
       ExecuteDesignScript(designMan, resMM);
     }
 
-    public void ExecuteDesignScript(TorlafenMMDesignManager designMan,
-                                    TorlafenMetaModel resMM,
+    public void ExecuteDesignScript(AlfaMMDesignManager designMan,
+                                    AlfaMetaModel resMM,
                                     string aMethodName)
     {
-      TorlafenMethod aMethod = this.methods.Find(aMethodName);
+      AlfaMethod aMethod = this.methods.Find(aMethodName);
       if (aMethod == null ||
           aMethod.MethodInfo == null)
       {
@@ -150,11 +150,11 @@ namespace ZendeLin
       ExecuteDesignMethod(designMan, resMM, aMethod);
     }
 
-    public void ExecuteDesignScript(TorlafenMMDesignManager designMan,
-                                    TorlafenMetaModel resMM)
+    public void ExecuteDesignScript(AlfaMMDesignManager designMan,
+                                    AlfaMetaModel resMM)
     {
       //find OnExecuteDesignScript method
-      TorlafenMethod aMethod = this.methods.FindByType("OnExecuteDesignScript");
+      AlfaMethod aMethod = this.methods.FindByType("OnExecuteDesignScript");
       if (aMethod == null ||
           aMethod.MethodInfo == null)
       {
@@ -166,9 +166,9 @@ namespace ZendeLin
       ExecuteDesignMethod(designMan, resMM, aMethod);
     }
 
-    private void ExecuteDesignMethod(TorlafenMMDesignManager designMan,
-                                    TorlafenMetaModel resMM,
-                                    TorlafenMethod aMethod)
+    private void ExecuteDesignMethod(AlfaMMDesignManager designMan,
+                                    AlfaMetaModel resMM,
+                                    AlfaMethod aMethod)
     {
       // The previous mode is saved so the finally block restores it even if the script throws.
       DeveloperMode prevMode = designMan.ModelSource.ExpandManager.Mode;
@@ -177,7 +177,7 @@ namespace ZendeLin
         //set design mode
         designMan.ModelSource.ExpandManager.Mode = DeveloperMode.Design;
 
-        TorlafenMMDesignHelper mmm = new TorlafenMMDesignHelper(designMan, resMM);
+        AlfaMMDesignHelper mmm = new AlfaMMDesignHelper(designMan, resMM);
         // The design script gets exactly one argument, the helper.
         object[] args = new object[1];
         args[0] = mmm;
@@ -197,7 +197,7 @@ namespace ZendeLin
     #region ITorlafenScriptCodeHandler Members
 
 
-    string ITorlafenScriptCodeHandler.AssemblyName
+    string IAlfaScriptCodeHandler.AssemblyName
     {
       get
       {
@@ -209,7 +209,7 @@ namespace ZendeLin
       }
     }
 
-    string ITorlafenScriptCodeHandler.AssemblyClass
+    string IAlfaScriptCodeHandler.AssemblyClass
     {
       get
       {

@@ -1,14 +1,14 @@
 using System.IO;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
 {
-    public class TorlafenScriptExecutorDescriptor : TorlafenObjDescriptor
+    public class AlfaScriptExecutorDescriptor : AlfaObjDescriptor
     {
-        public TorlafenScriptExecutorDescriptor(ITorlafenPropertyGrid aGrid, ITorlafenScriptCodeHandler aHandler)
-            : base(aGrid, aHandler, "Briritor SampleCodeExecutor", "ZendeLin.TorlafenScriptExecutorTemplate,ZendeLin")
+        public AlfaScriptExecutorDescriptor(IAlfaPropertyGrid aGrid, IAlfaScriptCodeHandler aHandler)
+            : base(aGrid, aHandler, "Briritor SampleCodeExecutor", "ZendeLin.AlfaScriptExecutorTemplate,ZendeLin")
         {
         }
 
@@ -16,11 +16,11 @@ namespace ZendeLin
         /// Setting AssemblyPath first clears path, name and class, so a null value leaves all three
         /// empty.
         /// </summary>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == "AssemblyPath")
             {
-                ITorlafenScriptCodeHandler obj = (ITorlafenScriptCodeHandler)baseObject;
+                IAlfaScriptCodeHandler obj = (IAlfaScriptCodeHandler)baseObject;
                 obj.AssemblyPath = "";
                 obj.AssemblyName = "";
                 obj.AssemblyClass = "";
@@ -29,7 +29,7 @@ namespace ZendeLin
                     // The name is the file name with ".dll" removed; for example "C:\x\Foo.dll"
                     // gives "Foo".
                     string newName = new FileInfo((string)aVal).Name.Replace(".dll", "");
-                    TorlafenAssemblyEventArgs arg = new TorlafenAssemblyEventArgs((string)aVal);
+                    AlfaAssemblyEventArgs arg = new AlfaAssemblyEventArgs((string)aVal);
                     // Reload listeners are notified before the new path is stored on the handler.
                     ms.AssemblyManager.OnAssemblyReload(this, arg);
                     obj.AssemblyPath = (string)aVal;
@@ -45,13 +45,13 @@ namespace ZendeLin
 
         protected override string GetAssemblyClass()
         {
-            ITorlafenScriptCodeHandler obj = (ITorlafenScriptCodeHandler)baseObject;
+            IAlfaScriptCodeHandler obj = (IAlfaScriptCodeHandler)baseObject;
             return obj.AssemblyClass;
         }
 
         protected override string GetAssemblyName()
         {
-            ITorlafenScriptCodeHandler obj = (ITorlafenScriptCodeHandler)baseObject;
+            IAlfaScriptCodeHandler obj = (IAlfaScriptCodeHandler)baseObject;
             return obj.AssemblyName;
         }
 

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin;
 
@@ -7,8 +7,8 @@ namespace ZendeLin;
 /// Design template for a script executor. The handler class is bound through CodeClassType
 /// "ScriptHandler".
 /// </summary>
-[TorlafenClass("TorlafenDesignTemplate")]
-public class TorlafenScriptExecutorTemplate
+[AlfaClass("AlfaDesignTemplate")]
+public class AlfaScriptExecutorTemplate
 {
     /////////////////////////////////////////////////////////////////////////////
     // properties
@@ -26,38 +26,38 @@ public class TorlafenScriptExecutorTemplate
     ///</TorlafenMethod>
     ///  </Methods>
     ///</Briritor>
-    [TorlafenDMember("Assembly", "AssemblyName", IsEditable = false)]
+    [AlfaDMember("Assembly", "AssemblyName", IsEditable = false)]
     public string assembly;
 
     /// <summary>
     /// The file picker accepts only existing .dll files.
     /// </summary>
-    [TorlafenDMember("Assembly Path", "AssemblyPath",
-        DesignEditorType = TorlafenPropGridEditorTypes.TorlafenFileSelect,
+    [AlfaDMember("Assembly Path", "AssemblyPath",
+        DesignEditorType = AlfaPropGridEditorTypes.AlfaFileSelect,
         FileFilter = ".NET Assembly Files (*.dll)|*.dll", FileMustExist = true)]
     public string assemblyPath;
 
     /// <summary>
     /// CodeClassType must match the "ScriptHandler" argument of the methods below.
     /// </summary>
-    [TorlafenDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "ScriptHandler")]
+    [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "ScriptHandler")]
     public string assemblyClass;
 
     /// <summary>
     /// The file picker accepts only existing .xml files.
     /// </summary>
-    [TorlafenDMember("Full Meta-Model", "MMFile", DesignEditorType = TorlafenPropGridEditorTypes.TorlafenFileSelect, FileFilter = "Xml Files (*.xml)|*.xml", FileMustExist = true)]
+    [AlfaDMember("Full Meta-Model", "MMFile", DesignEditorType = AlfaPropGridEditorTypes.AlfaFileSelect, FileFilter = "Xml Files (*.xml)|*.xml", FileMustExist = true)]
     public string mmFile;
 
     /// <summary>
     /// Empty declaration of an event. The techname must match the Methods block in the XML.
     /// </summary>
-    [TorlafenDMethod("ScriptHandler", "OnExecuteScript", "Methods", Description = "Event fired to expand/collapse data set row.")]
+    [AlfaDMethod("ScriptHandler", "OnExecuteScript", "Methods", Description = "Event fired to expand/collapse data set row.")]
     public void OnExecuteScript()
     {
     }
 
-    [TorlafenDMethod("ScriptHandler", "OnExecuteDesignScript", "Methods", Description = "Event fired to expand/collapse data set row.")]
+    [AlfaDMethod("ScriptHandler", "OnExecuteDesignScript", "Methods", Description = "Event fired to expand/collapse data set row.")]
     public void OnExecuteDesignScript()
     {
     }

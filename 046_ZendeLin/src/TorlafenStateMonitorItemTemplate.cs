@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.ComponentModel;
 
 namespace ZendeLin
@@ -7,35 +7,35 @@ namespace ZendeLin
     /// <summary>
     /// Design template for one monitor context of a state monitor template.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenStateMonitorItemTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaStateMonitorItemTemplate
     {
 
         /// <summary>
         /// Name and Context Monitor are not editable in the expanded view.
         /// </summary>
-        [TorlafenDMember("Name", "Name", EditInExpand = ExpandEditModes.NO, Description = "Displays the technical name of the monitor template.")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.NO, Description = "Displays the technical name of the monitor template.")]
         public string name;
 
-        [TorlafenDMember("Caption", "Caption", Description = "Enter a caption for the monitor context.")]
+        [AlfaDMember("Caption", "Caption", Description = "Enter a caption for the monitor context.")]
         public string caption;
 
-        [TorlafenDMember("Context Monitor", "ContextMonitor", EditInExpand = ExpandEditModes.NO, HasConverter = true, Description = "Displays the context to be monitored.")]
+        [AlfaDMember("Context Monitor", "ContextMonitor", EditInExpand = ExpandEditModes.NO, HasConverter = true, Description = "Displays the context to be monitored.")]
         public string contextMonitor;
 
-        [TorlafenDMember("Enabled", "Enabled", Description = "Select True to enable the monitor context for the selected monitor template. Select False to disable the monitor context.")]
+        [AlfaDMember("Enabled", "Enabled", Description = "Select True to enable the monitor context for the selected monitor template. Select False to disable the monitor context.")]
         public bool bEnabled;
 
-        [TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types.")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
+        [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types.")]
         public Visibility visibility;
 
         /// <summary>
         /// Empty body; only the attribute matters, binding to OnGetData of StateMonitorHandler.
         /// </summary>
-        [TorlafenDMethod("StateMonitorHandler", "OnGetData", "Methods", Description = "Occurs when execute monitor instance.")]
+        [AlfaDMethod("StateMonitorHandler", "OnGetData", "Methods", Description = "Occurs when execute monitor instance.")]
         public void OnGetData() { }
 
     } //class TorlafenStateMonitorItemTemplate

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin.Class_AETO;
 using System;
 using System.ComponentModel;
@@ -9,63 +9,63 @@ namespace ZendeLin
     /// <summary>
     /// Design template for a state monitor; name, class name and GUID are read-only in the grid.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenStateMonitorTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaStateMonitorTemplate
     {
 
-        [TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.VERTEDIT, Description = "Enter a caption for the monitor template.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.VERTEDIT, Description = "Enter a caption for the monitor template.")]
         public string caption;
 
-        [TorlafenDMember("Name", "Name", IsReadOnly = true, Description = "Displays the technical name of the monitor template.")]
+        [AlfaDMember("Name", "Name", IsReadOnly = true, Description = "Displays the technical name of the monitor template.")]
         public string name;
 
-        [TorlafenDMember("Class Name", "ClassName", IsReadOnly = true, Description = "Displays the object class for which the monitor is defined.")]
+        [AlfaDMember("Class Name", "ClassName", IsReadOnly = true, Description = "Displays the object class for which the monitor is defined.")]
         public string classname;
 
-        [TorlafenDMember("Assembly", "AssemblyName", IsEditable = false, ShowInExpand = false)]
+        [AlfaDMember("Assembly", "AssemblyName", IsEditable = false, ShowInExpand = false)]
         public string assembly;
 
-        [TorlafenDMember("Assembly Class", "AssemblyClass", IsEditable = false, ShowInExpand = false, CodeClassType = "StateMonitorHandler")]
+        [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, ShowInExpand = false, CodeClassType = "StateMonitorHandler")]
         public string assemblyClass;
 
         /// <summary>
         /// Typing a new group name creates that group; choosing an existing one places the monitor
         /// under it.
         /// </summary>
-        [TorlafenDMember("Group", "Group", Description = "Create a new monitor group by entering a name in the field. The new monitor group will be created and the selected monitor will be automatically located below the new group. Or select an existing monitor group in the selector. The selected object view will be automatically located below the existing group.", HasConverter = true, ShowInExpand = false)]
+        [AlfaDMember("Group", "Group", Description = "Create a new monitor group by entering a name in the field. The new monitor group will be created and the selected monitor will be automatically located below the new group. Or select an existing monitor group in the selector. The selected object view will be automatically located below the existing group.", HasConverter = true, ShowInExpand = false)]
         public string group;
 
-        [TorlafenDMember("GUID", "Guid", IsReadOnly = true, Description = "For Briritor only. This information should not be edited.", ShowInExpand = false)]
+        [AlfaDMember("GUID", "Guid", IsReadOnly = true, Description = "For Briritor only. This information should not be edited.", ShowInExpand = false)]
         public string guid;
 
-        [TorlafenDMember("Properties", "Properties", EditInExpand = ExpandEditModes.VERTEDIT, DesignEditorType = TorlafenPropGridEditorTypes.NameList, Description = "Specify the standard or custom properties that may be monitored for the object class in the context of activity monitors and date monitors.")]
+        [AlfaDMember("Properties", "Properties", EditInExpand = ExpandEditModes.VERTEDIT, DesignEditorType = AlfaPropGridEditorTypes.NameList, Description = "Specify the standard or custom properties that may be monitored for the object class in the context of activity monitors and date monitors.")]
         public string props;
 
-        [TorlafenDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.VERTEDIT, DesignEditorType = TorlafenPropGridEditorTypes.NameList, Description = "Displays the object class properties that will be displayed in the header of the monitor.")]
+        [AlfaDMember("Image Properties", "ImageProperties", EditInExpand = ExpandEditModes.VERTEDIT, DesignEditorType = AlfaPropGridEditorTypes.NameList, Description = "Displays the object class properties that will be displayed in the header of the monitor.")]
         public string imageProps;
 
         /// <summary>
         /// Stored as an int but expanded through the IxviDexInfoTemplate design template named
         /// in the attribute.
         /// </summary>
-        [TorlafenDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This information should not be edited.")]
+        [AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This information should not be edited.")]
         public int techInfo;
 
         /// <summary>
         /// False stops monitors from being created for the associated object class.
         /// </summary>
-        [TorlafenDMember("Enabled", "Enabled", EditInExpand = ExpandEditModes.VERTEDIT, Description = "Select True to allow monitors to be created for the associated object class or select False to disable the creation of monitors for the selected object class.")]
+        [AlfaDMember("Enabled", "Enabled", EditInExpand = ExpandEditModes.VERTEDIT, Description = "Select True to allow monitors to be created for the associated object class or select False to disable the creation of monitors for the selected object class.")]
         public bool bEnabled;
 
-        [TorlafenDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
+        [AlfaDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
         public bool bCachedDef;
 
         //---- inherited properties ----
         #region Inherited properties
-        [TorlafenDMember("Accessibility", "Accessibility", Description = "For Briritor only. This information should not be edited.")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Description = "For Briritor only. This information should not be edited.")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Description = "For Briritor only. This information should not be edited.")]
+        [AlfaDMember("Visibility", "Visibility", Description = "For Briritor only. This information should not be edited.")]
         public Visibility visibility;
         #endregion
 
@@ -73,7 +73,7 @@ namespace ZendeLin
         /// Attribute binds this method to OnGetData of StateMonitorHandler under the Methods group
         /// although the C# name is OnExecute.
         /// </summary>
-        [TorlafenDMethod("StateMonitorHandler", "OnGetData", "Methods", Description="Occurs when execute monitor instance.")]
+        [AlfaDMethod("StateMonitorHandler", "OnGetData", "Methods", Description="Occurs when execute monitor instance.")]
         public void OnExecute() { }
 
     } //class TorlafenStateMonitorTemplate

@@ -6,9 +6,9 @@ using System.IO;
 using System.Xml;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.Design;
-using TorlafenCore.Design.ExpandModule;
+using AlfaCore;
+using AlfaCore.Design;
+using AlfaCore.Design.ExpandModule;
 using ZendeLin.Expand;
 using ZendeLin.ExpandWeb_Old;
 using PrideRen;
@@ -22,41 +22,41 @@ namespace ZendeLin
     /// report or publication designer that owns it, and handles the survey nodes and the Surveys
     /// root itself.
     /// </summary>
-    public class TorlafenSurveyDesigner : ExpandDesignerBase_OLD
+    public class AlfaSurveyDesigner : ExpandDesignerBase_OLD
     {
         public const string ModuleName = "SRVDesigner";
         public const string PreviewPath = "Preview\\";
 
-        private TorlafenCore.SurveyManager surMan;
-        protected TorlafenClassDesigner ctm;
-        protected TorlafenPMDesigner pmtm;
-        protected TorlafenWorkflowDesigner wftm;
+        private AlfaCore.SurveyManager surMan;
+        protected AlfaClassDesigner ctm;
+        protected AlfaPMDesigner pmtm;
+        protected AlfaWorkflowDesigner wftm;
         protected ReportDesigner rdtm;
         protected PublicationDesigner pdtm;
 
         protected SurveyArray srvArray = new SurveyArray();
 
-        private PrideRen.TorlafenExplNode rootNode;
+        private PrideRen.AlfaExplNode rootNode;
         private bool bAllowPublications;
 
-        public TorlafenSurveyDesigner(TorlafenView aView, TorlafenControl aControl)
+        public AlfaSurveyDesigner(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
             this.settingsKey = "SurveyDesigner";
             // Publications are allowed only when the Reports expand module is present.
-            bAllowPublications = ms.ExpandManager.HasExpandModule(TorlafenCore.Design.ExpandModule.Types.Reports, true);
-            this.surMan = new TorlafenCore.SurveyManager(this.ms);
-            this.ctm = new TorlafenClassDesigner(aView, aControl);
+            bAllowPublications = ms.ExpandManager.HasExpandModule(AlfaCore.Design.ExpandModule.Types.Reports, true);
+            this.surMan = new AlfaCore.SurveyManager(this.ms);
+            this.ctm = new AlfaClassDesigner(aView, aControl);
             // Remote design means an MMManager is present. In that case custom editor generation
             // in the class designer is turned off.
             if (this.IsRemoteDesign)
             {
                 this.ctm.EnableGenerateCustomEditor = false;
             }
-            this.pmtm = new TorlafenPMDesigner(aView, aControl);
+            this.pmtm = new AlfaPMDesigner(aView, aControl);
             this.pmtm.EnableCreateAsCopy = false;
             this.pmtm.IsRootManager = false;
-            this.wftm = new TorlafenWorkflowDesigner(aView, aControl);
+            this.wftm = new AlfaWorkflowDesigner(aView, aControl);
             this.wftm.IsRootManager = false;
             this.wftm.EnableCreateAsCopy = false;
             this.wftm.EnableMigration = false;
@@ -64,9 +64,9 @@ namespace ZendeLin
             this.pdtm = new PublicationDesigner(this.ms, Designers.SurPubDesigner);
         }
 
-        public TorlafenPMDesigner PMDesigner { get { return pmtm; } }
-        public TorlafenClassDesigner ClassDesigner { get { return ctm; } }
-        public TorlafenWorkflowDesigner WorkflowDesigner { get { return wftm; } }
+        public AlfaPMDesigner PMDesigner { get { return pmtm; } }
+        public AlfaClassDesigner ClassDesigner { get { return ctm; } }
+        public AlfaWorkflowDesigner WorkflowDesigner { get { return wftm; } }
         public ReportDesigner ReportDesigner { get { return rdtm; } }
         public PublicationDesigner PublicationDesigner { get { return pdtm; } }
         public bool IsRemoteDesign { get { return (this.MMManager != null); } }
@@ -102,10 +102,10 @@ namespace ZendeLin
                 {
                     return;
                 }
-                TorlafenExplNode node = SelectedNode;
-                TorlafenWizardStep wizardStep = node.Tag as TorlafenWizardStep;
+                AlfaExplNode node = SelectedNode;
+                AlfaWizardStep wizardStep = node.Tag as AlfaWizardStep;
                 wizardStep.HeaderHtml = text;
-                TorlafenWizardDef wizardDef = node.Parent.Tag as TorlafenWizardDef;
+                AlfaWizardDef wizardDef = node.Parent.Tag as AlfaWizardDef;
                 SetChanges(wizardDef);
                 PrepareTreeUpdate(node, wizardStep);
 
@@ -128,27 +128,27 @@ namespace ZendeLin
                 return;
             try
             {
-                TorlafenViewManager viewManager = ModelSource.ViewManager;
-                TorlafenStrArray viewNamesArray = ModelSource.Context.GetStrArrayValue(tmpInstance, "StringArray");
+                AlfaViewManager viewManager = ModelSource.ViewManager;
+                AlfaStrArray viewNamesArray = ModelSource.Context.GetStrArrayValue(tmpInstance, "StringArray");
                 if (viewNamesArray.Count == 0)
                     return;
-                TorlafenExplNode node = SelectedNode;
+                AlfaExplNode node = SelectedNode;
 
-                if (node.Tag is TorlafenWorkSpaceDef || PMDesigner.IsViewEntryWorkspace(node))
+                if (node.Tag is AlfaWorkSpaceDef || PMDesigner.IsViewEntryWorkspace(node))
                 {
-                    TorlafenWorkSpaceDef ws = PMDesigner.GetWorkspace(node);
+                    AlfaWorkSpaceDef ws = PMDesigner.GetWorkspace(node);
                     if (ws != null)
                     {
-                        TorlafenViewEntryArray viewEntries = new TorlafenViewEntryArray();
+                        AlfaViewEntryArray viewEntries = new AlfaViewEntryArray();
                         for (int i = 0; i < viewNamesArray.Count; i++)
                         {
-                            TorlafenViewDef view = viewManager.Views.FindByName(viewNamesArray[i]);
+                            AlfaViewDef view = viewManager.Views.FindByName(viewNamesArray[i]);
                             if (view != null)
                             {
-                                TorlafenViewEntry entry = ws.Entries.Find(TorlafenViewEntry.Types.GraphView, view.Name);
+                                AlfaViewEntry entry = ws.Entries.Find(AlfaViewEntry.Types.GraphView, view.Name);
                                 if (entry == null)
                                 {
-                                    entry = new TorlafenViewEntry(view.Name, TorlafenViewEntry.Types.GraphView);
+                                    entry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.GraphView);
                                     // A new entry takes the accessibility of the container it is
                                     // added to.
                                     entry.Accessibility = ws.Accessibility;
@@ -166,21 +166,21 @@ namespace ZendeLin
                         node.IsExpanded = true;
                     }
                 }
-                else if (SelectedNode.Tag is TorlafenObjectViewDef)
+                else if (SelectedNode.Tag is AlfaObjectViewDef)
                 {
-                    TorlafenObjectViewDef ov = PMDesigner.GetObjectView(node);
+                    AlfaObjectViewDef ov = PMDesigner.GetObjectView(node);
                     if (ov != null)
                     {
-                        TorlafenViewEntryArray viewEntries = new TorlafenViewEntryArray();
+                        AlfaViewEntryArray viewEntries = new AlfaViewEntryArray();
                         for (int i = 0; i < viewNamesArray.Count; i++)
                         {
-                            TorlafenViewDef view = viewManager.Views.FindByName(viewNamesArray[i]);
+                            AlfaViewDef view = viewManager.Views.FindByName(viewNamesArray[i]);
                             if (view != null)
                             {
-                                TorlafenViewEntry entry = ov.Entries.Find(TorlafenViewEntry.Types.GraphView, view.Name);
+                                AlfaViewEntry entry = ov.Entries.Find(AlfaViewEntry.Types.GraphView, view.Name);
                                 if (entry == null)
                                 {
-                                    entry = new TorlafenViewEntry(view.Name, TorlafenViewEntry.Types.GraphView);
+                                    entry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.GraphView);
                                     entry.Accessibility = ov.Accessibility;
                                     viewEntries.Add(entry);
                                 }
@@ -215,23 +215,23 @@ namespace ZendeLin
                 return;
             try
             {
-                TorlafenViewManager viewManager = ModelSource.ViewManager;
-                TorlafenStrArray viewNamesArray = ModelSource.Context.GetStrArrayValue(tmpInstance, "StringArray");
+                AlfaViewManager viewManager = ModelSource.ViewManager;
+                AlfaStrArray viewNamesArray = ModelSource.Context.GetStrArrayValue(tmpInstance, "StringArray");
                 if (viewNamesArray.Count == 0)
                     return;
-                TorlafenExplNode node = SelectedNode;
+                AlfaExplNode node = SelectedNode;
 
-                TorlafenExplNode ovNode = PMDesigner.GetObjectViewNode(node);
+                AlfaExplNode ovNode = PMDesigner.GetObjectViewNode(node);
                 for (int i = 0; i < viewNamesArray.Count; i++)
                 {
-                    TorlafenViewEntry entry = new TorlafenViewEntry(viewNamesArray[i], TorlafenViewEntry.Types.Report);
+                    AlfaViewEntry entry = new AlfaViewEntry(viewNamesArray[i], AlfaViewEntry.Types.Report);
                     if (IsDesignLightMode)
                     {
-                        entry.Accessibility = QuanoLix.TorlafenAccessibility.Public;
+                        entry.Accessibility = QuanoLix.AlfaAccessibility.Public;
                     }
-                    if (node.Tag is TorlafenObjectViewDef)
+                    if (node.Tag is AlfaObjectViewDef)
                     {
-                        TorlafenObjectViewDef ov = (TorlafenObjectViewDef)node.Tag;
+                        AlfaObjectViewDef ov = (AlfaObjectViewDef)node.Tag;
                         entry.Accessibility = ov.Accessibility;
                         ov.Entries.Adjoin(entry);
                         SetChanges(ov);
@@ -242,7 +242,7 @@ namespace ZendeLin
                     {
                         // GetWorkspace is assumed to return a workspace whenever
                         // IsViewEntryWorkspace is true.
-                        TorlafenWorkSpaceDef ws = PMDesigner.GetWorkspace(node);
+                        AlfaWorkSpaceDef ws = PMDesigner.GetWorkspace(node);
 
                         ws.Entries.Adjoin(entry);
                         SetChanges(ws);
@@ -269,31 +269,31 @@ namespace ZendeLin
                 return;
             try
             {
-                TorlafenReport report = null;
-                TorlafenExplNode reportNode = null;
-                if (SelectedNode.Tag is TorlafenReport)
+                AlfaReport report = null;
+                AlfaExplNode reportNode = null;
+                if (SelectedNode.Tag is AlfaReport)
                 {
                     reportNode = SelectedNode;
                 }
                 else if (ReportDesigner.IsNodePublicationFolder(SelectedNode))
                 {
-                    reportNode = (TorlafenExplNode)SelectedNode.Parent;
+                    reportNode = (AlfaExplNode)SelectedNode.Parent;
                 }
                 if (reportNode == null)
                 {
-                    TorlafenException exc = new TorlafenException(Tr.Translate("CurrentObject is neither TorlafenReport nor PublicationFolder"));
+                    AlfaException exc = new AlfaException(Tr.Translate("CurrentObject is neither AlfaReport nor PublicationFolder"));
                     LogHelper.WriteDebug(LogSubjects.Exception, "aReportNode object is null", exc, false);
                     throw exc;
                 }
-                report = (TorlafenReport)reportNode.Tag;
+                report = (AlfaReport)reportNode.Tag;
 
-                TorlafenStrCValue publicationNamesValue = this.tmpInstance.GetStrCValue("StringArray");
-                if (!TorlafenValue.IsNullOrEmpty(publicationNamesValue))
+                AlfaStrCValue publicationNamesValue = this.tmpInstance.GetStrCValue("StringArray");
+                if (!AlfaValue.IsNullOrEmpty(publicationNamesValue))
                 {
-                    TorlafenStrArray publicationsArray = publicationNamesValue.Datum;
+                    AlfaStrArray publicationsArray = publicationNamesValue.Datum;
                     for (int i = 0; i < publicationsArray.Count; i++)
                         report.PublicationDefs.Add(publicationsArray[i]);
-                    TorlafenPublicationDef pub = ms.PublicationManager.Publications.FindByName(publicationsArray[0]);
+                    AlfaPublicationDef pub = ms.PublicationManager.Publications.FindByName(publicationsArray[0]);
 
                     SetChanges(report);
                     ReportDesigner.BuildReportNode(reportNode, pub);
@@ -313,16 +313,16 @@ namespace ZendeLin
                 return;
             try
             {
-                TorlafenExplNode reportNode = null;
+                AlfaExplNode reportNode = null;
                 // This checks the tag of the parent node, whereas CmSemAnAddProperties checks the
                 // selected node's own tag.
-                if (SelectedNode.Parent.Tag is TorlafenReportClassPropertiesUsageInfo)
+                if (SelectedNode.Parent.Tag is AlfaReportClassPropertiesUsageInfo)
                 {
-                    reportNode = SelectedNode.Parent as TorlafenExplNode;
+                    reportNode = SelectedNode.Parent as AlfaExplNode;
                 }
                 if (reportNode == null)
                 {
-                    TorlafenException exc = new TorlafenException(Tr.Translate("Parent of CurrentObject is not TorlafenReportClassPropertiesUsageInfo"));
+                    AlfaException exc = new AlfaException(Tr.Translate("Parent of CurrentObject is not AlfaReportClassPropertiesUsageInfo"));
                     LogHelper.WriteDebug(LogSubjects.Exception, "aReportNode object is null", exc, false);
                     throw exc;
                 }
@@ -341,14 +341,14 @@ namespace ZendeLin
                 return;
             try
             {
-                TorlafenExplNode reportNode = null;
-                if (SelectedNode.Tag is TorlafenReportClassPropertiesUsageInfo)
+                AlfaExplNode reportNode = null;
+                if (SelectedNode.Tag is AlfaReportClassPropertiesUsageInfo)
                 {
-                    reportNode = SelectedNode.Parent as TorlafenExplNode;
+                    reportNode = SelectedNode.Parent as AlfaExplNode;
                 }
                 if (reportNode == null)
                 {
-                    TorlafenException exc = new TorlafenException(Tr.Translate("CurrentObject is not TorlafenReportClassPropertiesUsageInfo"));
+                    AlfaException exc = new AlfaException(Tr.Translate("CurrentObject is not AlfaReportClassPropertiesUsageInfo"));
                     LogHelper.WriteDebug(LogSubjects.Exception, "aReportNode object is null", exc, false);
                     throw exc;
                 }
@@ -392,19 +392,19 @@ namespace ZendeLin
                         {
                             // The selected node's tag is cast without a check. This command is
                             // expected only on report class usage items.
-                            TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo item = (TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo)SelectedNode.Tag;
-                            TorlafenClass cl = ms.FindClassByName(item.ClassName);
+                            AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo item = (AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo)SelectedNode.Tag;
+                            AlfaClass cl = ms.FindClassByName(item.ClassName);
                             ClassPropertySelectorData data = new ClassPropertySelectorData(Tr.Translate("Select Properties"),
-                                TorlafenReportClassPropertiesUsageInfo.GetAvailableClassesListWithCaptions(cl.ToEnumerable()),
-                                TorlafenReportClassPropertiesUsageInfo.PropertiesFilter, true);
+                                AlfaReportClassPropertiesUsageInfo.GetAvailableClassesListWithCaptions(cl.ToEnumerable()),
+                                AlfaReportClassPropertiesUsageInfo.PropertiesFilter, true);
 
                             this.Globals["classpropertyselectordlg"] = data;
                             CreateEditEvent(e, cmd, "ClassPropertySelectorWithSearchDialog");
                         }
                         break;
                     case "CmSemAnAddProperties":
-                        SortedList columnsList = TorlafenReportClassPropertiesUsageInfo.GetAvailableClassesListWithCaptions(this.ms);
-                        ClassPropertySelectorData data1 = new ClassPropertySelectorData(Tr.Translate("Select Properties"), columnsList, new TorlafenPropPickerFilter(), true);
+                        SortedList columnsList = AlfaReportClassPropertiesUsageInfo.GetAvailableClassesListWithCaptions(this.ms);
+                        ClassPropertySelectorData data1 = new ClassPropertySelectorData(Tr.Translate("Select Properties"), columnsList, new AlfaPropPickerFilter(), true);
                         this.Globals["classpropertyselectordlg"] = data1;
                         CreateEditEvent(e, cmd, "ClassPropertySelectorWithSearchDialog");
                         break;
@@ -413,28 +413,28 @@ namespace ZendeLin
                         break;
                     case "CmAddGraphicViews":
                         {
-                            TorlafenViewManager viewManager = ModelSource.ViewManager;
+                            AlfaViewManager viewManager = ModelSource.ViewManager;
                             CreateEditEvent(e, cmd, "PM_Multi_Selector");
-                            TorlafenExplNode node = SelectedNode;
-                            TorlafenViewDefArray views = new TorlafenViewDefArray();
-                            TorlafenObjectViewDef ov = PMDesigner.GetObjectView(node);
+                            AlfaExplNode node = SelectedNode;
+                            AlfaViewDefArray views = new AlfaViewDefArray();
+                            AlfaObjectViewDef ov = PMDesigner.GetObjectView(node);
                             if (ov != null)
                             {
                                 // Offers an object cockpit only the views of its object view that
                                 // are not already on the cockpit. In design light mode, a
                                 // non-private object view is offered the views of its original
                                 // object view that it lacks. Every other case lists all views.
-                                if (node.Tag is TorlafenObjectCockpitDef)
+                                if (node.Tag is AlfaObjectCockpitDef)
                                 {
-                                    TorlafenObjectCockpitDef oc = (TorlafenObjectCockpitDef)node.Tag;
-                                    TorlafenViewDefArray allViews = viewManager.GetObjectViewAllViews(ov);
-                                    TorlafenViewDefArray cockpitViews = viewManager.GetObjectCockpitAllViews(oc);
+                                    AlfaObjectCockpitDef oc = (AlfaObjectCockpitDef)node.Tag;
+                                    AlfaViewDefArray allViews = viewManager.GetObjectViewAllViews(ov);
+                                    AlfaViewDefArray cockpitViews = viewManager.GetObjectCockpitAllViews(oc);
                                     views = allViews.Difference(cockpitViews);
                                 }
                                 else if (IsDesignLightMode && !ov.IsPrivate)
                                 {
-                                    TorlafenViewDefArray ovViews = viewManager.GetObjectViewAllViews(ov);
-                                    TorlafenObjectViewDef baseObjectView = viewManager.GetObjectViewDef(ov.OriginalObjectView);
+                                    AlfaViewDefArray ovViews = viewManager.GetObjectViewAllViews(ov);
+                                    AlfaObjectViewDef baseObjectView = viewManager.GetObjectViewDef(ov.OriginalObjectView);
                                     if (baseObjectView != null)
                                     {
                                         views = viewManager.GetObjectViewAllViews(baseObjectView).Difference(ovViews);
@@ -464,7 +464,7 @@ namespace ZendeLin
                                 }
                             }
 
-                            TorlafenStrArray viewNames = new TorlafenStrArray();
+                            AlfaStrArray viewNames = new AlfaStrArray();
                             for (int i = 0; i < views.Count; i++)
                             {
                                 viewNames.Add(views[i].Name);
@@ -476,30 +476,30 @@ namespace ZendeLin
                     case "CmAttachPublication":
                         {
                             CreateEditEvent(e, cmd, "PM_Multi_Selector");
-                            TorlafenReport report = null;
-                            TorlafenExplNode reportNode = null;
-                            if (SelectedNode.Tag is TorlafenReport)
+                            AlfaReport report = null;
+                            AlfaExplNode reportNode = null;
+                            if (SelectedNode.Tag is AlfaReport)
                             {
                                 reportNode = SelectedNode;
                             }
                             else if (ReportDesigner.IsNodePublicationFolder(SelectedNode))
                             {
-                                reportNode = (TorlafenExplNode)SelectedNode.Parent;
+                                reportNode = (AlfaExplNode)SelectedNode.Parent;
                             }
 
                             if (reportNode == null)
                             {
-                                TorlafenException exc = new TorlafenException(Tr.Translate("CurrentObject is neither TorlafenReport nor PublicationFolder"));
+                                AlfaException exc = new AlfaException(Tr.Translate("CurrentObject is neither AlfaReport nor PublicationFolder"));
                                 LogHelper.WriteDebug(LogSubjects.Exception, "aReportNode object is null", exc, false);
                                 throw exc;
                             }
 
-                            report = (TorlafenReport)reportNode.Tag;
-                            TorlafenStrArray publicationNamesArray = new TorlafenStrArray();
-                            TorlafenPublicationDefArray publications = ms.PublicationManager.Publications;
+                            report = (AlfaReport)reportNode.Tag;
+                            AlfaStrArray publicationNamesArray = new AlfaStrArray();
+                            AlfaPublicationDefArray publications = ms.PublicationManager.Publications;
                             for (int i = 0; i < publications.Count; i++)
                             {
-                                TorlafenPublicationDef pub = publications[i];
+                                AlfaPublicationDef pub = publications[i];
                                 if (!report.PublicationDefs.Contains(pub.Name))
                                     publicationNamesArray.Add(pub.Name);
                             }
@@ -513,15 +513,15 @@ namespace ZendeLin
                         break;
                     case "CmAddReports":
                         {
-                            TorlafenViewManager viewManager1 = ModelSource.ViewManager;
+                            AlfaViewManager viewManager1 = ModelSource.ViewManager;
                             CreateEditEvent(e, cmd, "PM_Multi_Selector");
 
-                            TorlafenStrArray reportNamesArray = new TorlafenStrArray();
+                            AlfaStrArray reportNamesArray = new AlfaStrArray();
 
-                            TorlafenExplNode ovNode = PMDesigner.GetObjectViewNode(SelectedNode);
+                            AlfaExplNode ovNode = PMDesigner.GetObjectViewNode(SelectedNode);
                             if (ovNode != null)
                             {
-                                TorlafenObjectViewDef ov = (TorlafenObjectViewDef)ovNode.Tag;
+                                AlfaObjectViewDef ov = (AlfaObjectViewDef)ovNode.Tag;
 
                                 string className = ov.ClassName;
                                 // An object view without a class, or with an unknown class, makes
@@ -530,20 +530,20 @@ namespace ZendeLin
                                 if (className == "")
                                     throw new Exception(Tr.Translate("The class has not been defined."));
 
-                                TorlafenClass cl = ms.FindClassByName(className);
+                                AlfaClass cl = ms.FindClassByName(className);
                                 if (cl == null)
                                     throw new Exception(string.Format(Tr.Translate("The class {0} has not been found."), className));
 
-                                TorlafenStrArray matchedTypes = new TorlafenStrArray();
-                                matchedTypes.Add(TorlafenReport.Types.Table.ToString());
-                                matchedTypes.Add(TorlafenReport.Types.Cockpit.ToString());
-                                matchedTypes.Add(TorlafenReport.Types.BigCockpit.ToString());
-                                matchedTypes.Add(TorlafenReport.Types.WebCockpit.ToString());
-                                matchedTypes.Add(TorlafenReport.Types.WebCockpitTile.ToString());
+                                AlfaStrArray matchedTypes = new AlfaStrArray();
+                                matchedTypes.Add(AlfaReport.Types.Table.ToString());
+                                matchedTypes.Add(AlfaReport.Types.Cockpit.ToString());
+                                matchedTypes.Add(AlfaReport.Types.BigCockpit.ToString());
+                                matchedTypes.Add(AlfaReport.Types.WebCockpit.ToString());
+                                matchedTypes.Add(AlfaReport.Types.WebCockpitTile.ToString());
 
                                 for (int i = 0; i < ModelSource.ReportManager.Reports.Count; i++)
                                 {
-                                    TorlafenReport report = ModelSource.ReportManager.Reports[i];
+                                    AlfaReport report = ModelSource.ReportManager.Reports[i];
                                     // Reports with no ApplyToClass always match on class. When the
                                     // class has stereotypes, a name of the form "Class:..." also
                                     // matches. Only the table and cockpit report types are
@@ -578,7 +578,7 @@ namespace ZendeLin
                             {
                                 for (int i = 0; i < ModelSource.ReportManager.Reports.Count; i++)
                                 {
-                                    TorlafenReport report = ModelSource.ReportManager.Reports[i];
+                                    AlfaReport report = ModelSource.ReportManager.Reports[i];
                                     reportNamesArray.Add(report.Name);
                                 }
                             }
@@ -593,13 +593,13 @@ namespace ZendeLin
                     case "CmWizardStepHeaderXmlEdit":
                         {
                             CreateEditEvent(e, cmd, "TextEditor");
-                            TorlafenWizardStep step = SelectedNode.Tag as TorlafenWizardStep;
+                            AlfaWizardStep step = SelectedNode.Tag as AlfaWizardStep;
                             ms.Context.PutValue(e.ActionInfo.Instance, "Text", step.HeaderHtml);
                         }
                         break;
                     case "CmAddClassSettings":
                         {
-                            TorlafenStrArray classNames = new TorlafenStrArray();
+                            AlfaStrArray classNames = new AlfaStrArray();
 
                             if (IsDesignLightMode)
                             {
@@ -617,7 +617,7 @@ namespace ZendeLin
 
                             // When the selected survey's name matches a class name, that class is
                             // preselected in the single selector.
-                            TorlafenSurveyDesigner design = e.Sender as TorlafenSurveyDesigner;
+                            AlfaSurveyDesigner design = e.Sender as AlfaSurveyDesigner;
                             if (design != null && design.SelectedNode != null && design.SelectedNode.Tag != null)
                             {
                                 Survey srv = design.SelectedNode.Tag as Survey;
@@ -645,7 +645,7 @@ namespace ZendeLin
             base.ExecuteEvent(ev);
         }
 
-        protected override WebDesignerMenu GetTreeNodeMenu(TorlafenExplNode aNode)
+        protected override WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
         {
             WebDesignerMenu menu = new WebDesignerMenu();
             FillContextMenu(menu, aNode);
@@ -656,8 +656,8 @@ namespace ZendeLin
         public override void Init()
         {
             base.Init();
-            this.explorer = new PrideRen.TorlafenExplorer(this.ms);
-            this.grid = new PrideRen.TorlafenPresentationPropertyGrid(this.ms, this);
+            this.explorer = new PrideRen.AlfaExplorer(this.ms);
+            this.grid = new PrideRen.AlfaPresentationPropertyGrid(this.ms, this);
             this.grid.Id = this.id + "_grid";
             ctm.Init();
             pmtm.Init();
@@ -686,12 +686,12 @@ namespace ZendeLin
             try
             {
                 this.explorer.rootNode.ClearNodes();
-                this.explorer.rootNode = new TorlafenExplNode(Tr.Translate("Survey Designer"));
+                this.explorer.rootNode = new AlfaExplNode(Tr.Translate("Survey Designer"));
                 this.explorer.rootNode.Tag = "Survey Designer";
                 this.explorer.rootNode.Picture = "folder_open";
                 this.explorer.rootNode.IsExpanded = true;
                 this.explorer.rootNode.HasMenu = false;
-                rootNode = this.explorer.rootNode.CreateNode(Tr.Translate("Surveys")) as TorlafenExplNode;
+                rootNode = this.explorer.rootNode.CreateNode(Tr.Translate("Surveys")) as AlfaExplNode;
                 rootNode.HasMenu = true;
                 rootNode.Tag = "Surveys";
                 rootNode.Picture = GROUP;
@@ -714,19 +714,19 @@ namespace ZendeLin
             for (int i = 0; i < sur.Count; i++)
             {
                 Survey survey = sur[i];
-                PrideRen.TorlafenExplNode parentNode = rootNode;
+                PrideRen.AlfaExplNode parentNode = rootNode;
                 this.CreateSurveyNode(parentNode, survey, aSelObj);
             }
         }
 
-        internal PrideRen.TorlafenExplNode CreateSurveyNode(PrideRen.TorlafenExplNode aParentNode, Survey aSurvey, object aSelObj)
+        internal PrideRen.AlfaExplNode CreateSurveyNode(PrideRen.AlfaExplNode aParentNode, Survey aSurvey, object aSelObj)
         {
-            TorlafenExplNode node = this.CreateTreeNode(aParentNode, aSurvey, aSelObj);
+            AlfaExplNode node = this.CreateTreeNode(aParentNode, aSurvey, aSelObj);
             this.BuildSurveyNode(node, aSurvey, aSelObj);
             return node;
         }
 
-        private void SetNodeProperties(TorlafenExplNode aNode, object aSemObj)
+        private void SetNodeProperties(AlfaExplNode aNode, object aSemObj)
         {
             if (aSemObj is Survey)
             {
@@ -737,27 +737,27 @@ namespace ZendeLin
             }
         }
 
-        private void BuildEditorNode(TorlafenExplNode aNode, Survey anObj, object aSelObj)
+        private void BuildEditorNode(AlfaExplNode aNode, Survey anObj, object aSelObj)
         {
             aNode.ClearNodes();
             for (int i = 0; i < anObj.EditViews.Count; i++)
             {
-                TorlafenViewDef view = anObj.EditViews[i];
+                AlfaViewDef view = anObj.EditViews[i];
                 this.pmtm.CreateEditViewNode(aNode, view, aSelObj);
             }
         }
 
-        private void BuildEnumsNode(TorlafenExplNode aNode, Survey anObj, object aSelObj)
+        private void BuildEnumsNode(AlfaExplNode aNode, Survey anObj, object aSelObj)
         {
             aNode.ClearNodes();
             for (int i = 0; i < anObj.Enums.Count; i++)
             {
-                TorlafenCore.TorlafenEnum enm = anObj.Enums[i];
+                AlfaCore.AlfaEnum enm = anObj.Enums[i];
                 this.ctm.CreateEnumNode(aNode, enm, aSelObj);
             }
         }
 
-        private void BuildClassNode(TorlafenExplNode aNode, object aSelObj)
+        private void BuildClassNode(AlfaExplNode aNode, object aSelObj)
         {
             aNode.ClearNodes();
             this.ctm.BuildClassNode(aNode, aSelObj);
@@ -767,55 +767,55 @@ namespace ZendeLin
         /// Rebuilds a survey node's children in a fixed order: class, enums, editors, wizards,
         /// class settings, object views, workflows, reports, publications.
         /// </summary>
-        public void BuildSurveyNode(TorlafenExplNode aNode, Survey anObj, object aSelObj)
+        public void BuildSurveyNode(AlfaExplNode aNode, Survey anObj, object aSelObj)
         {
             aNode.ClearNodes();
             this.SetNodeProperties(aNode, anObj);
             this.ctm.CreateClassNode(aNode, anObj.BaseClass, aSelObj);
             for (int i = 0; i < anObj.Enums.Count; i++)
             {
-                TorlafenCore.TorlafenEnum enm = anObj.Enums[i];
+                AlfaCore.AlfaEnum enm = anObj.Enums[i];
                 this.ctm.CreateEnumNode(aNode, enm, aSelObj);
             }
             for (int i = 0; i < anObj.EditViews.Count; i++)
             {
-                TorlafenViewDef view = anObj.EditViews[i];
+                AlfaViewDef view = anObj.EditViews[i];
                 this.pmtm.CreateEditViewNode(aNode, view, aSelObj);
             }
             for (int i = 0; i < anObj.Wizards.Count; i++)
             {
-                TorlafenWizardDef wizDef = anObj.Wizards[i];
+                AlfaWizardDef wizDef = anObj.Wizards[i];
                 this.pmtm.CreateWizardNode(aNode, wizDef, aSelObj);
             }
             for (int i = 0; i < anObj.ClassSettingsArray.Count; i++)
             {
-                TorlafenClassSettings classDef = anObj.ClassSettingsArray[i];
+                AlfaClassSettings classDef = anObj.ClassSettingsArray[i];
                 this.pmtm.CreateClassSettingsNode(aNode, classDef, aSelObj);
             }
 
             for (int i = 0; i < anObj.ObjectViews.Count; i++)
             {
-                TorlafenObjectViewDef view = anObj.ObjectViews[i];
+                AlfaObjectViewDef view = anObj.ObjectViews[i];
                 this.pmtm.CreateObjectViewNode(aNode, view, aSelObj);
             }
             for (int i = 0; i < anObj.WorkflowTemplates.Count; i++)
             {
-                TorlafenWorkflowTemplate wt = anObj.WorkflowTemplates[i];
+                AlfaWorkflowTemplate wt = anObj.WorkflowTemplates[i];
                 this.wftm.CreateWorkflowTemplateNode(aNode, wt, aSelObj);
             }
             for (int i = 0; i < anObj.Reports.Count; i++)
             {
-                TorlafenReport report = anObj.Reports[i];
+                AlfaReport report = anObj.Reports[i];
                 this.rdtm.CreateReportNode(aNode, report, aSelObj);
             }
             for (int i = 0; i < anObj.Publications.Count; i++)
             {
-                TorlafenPublicationDef publication = anObj.Publications[i];
+                AlfaPublicationDef publication = anObj.Publications[i];
                 this.pdtm.CreatePublicationNode(aNode, publication, aSelObj);
             }
         }
 
-        private PrideRen.TorlafenExplNode CreateTreeNode(PrideRen.TorlafenExplNode aParentNode, object aNodeTag, object aSelObj)
+        private PrideRen.AlfaExplNode CreateTreeNode(PrideRen.AlfaExplNode aParentNode, object aNodeTag, object aSelObj)
         {
             string sPicture = "";
             if (aNodeTag is Survey)
@@ -823,7 +823,7 @@ namespace ZendeLin
                 Survey sur = (Survey)aNodeTag;
                 sPicture = "Assembly";
             }
-            TorlafenExplNode node = aParentNode.CreateNode(aNodeTag.ToString()) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aNodeTag.ToString()) as AlfaExplNode;
             node.HasMenu = true;
             node.Tag = aNodeTag;
             node.Picture = sPicture;
@@ -835,66 +835,66 @@ namespace ZendeLin
             return node;
         }
 
-        public TorlafenCore.TorlafenPublicationDef GetParentPublication(TorlafenExplNode aNode)
+        public AlfaCore.AlfaPublicationDef GetParentPublication(AlfaExplNode aNode)
         {
-            PrideRen.TorlafenExplNode publicationNode = GetParentPublicationNode(aNode);
+            PrideRen.AlfaExplNode publicationNode = GetParentPublicationNode(aNode);
             if (publicationNode != null)
             {
-                return publicationNode.Tag as TorlafenCore.TorlafenPublicationDef;
+                return publicationNode.Tag as AlfaCore.AlfaPublicationDef;
             }
             return null;
         }
 
-        private TorlafenCore.TorlafenPublicationEntry GetParentEntry(TorlafenExplNode aNode)
+        private AlfaCore.AlfaPublicationEntry GetParentEntry(AlfaExplNode aNode)
         {
             while (aNode != null)
             {
-                if (aNode.Tag is TorlafenCore.TorlafenPublicationEntry)
+                if (aNode.Tag is AlfaCore.AlfaPublicationEntry)
                 {
-                    return aNode.Tag as TorlafenCore.TorlafenPublicationEntry;
+                    return aNode.Tag as AlfaCore.AlfaPublicationEntry;
                 }
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             }
             return null;
         }
 
-        private PrideRen.TorlafenExplNode GetParentPublicationNode(TorlafenExplNode aNode)
+        private PrideRen.AlfaExplNode GetParentPublicationNode(AlfaExplNode aNode)
         {
             while (aNode != null)
             {
-                if (aNode.Tag is TorlafenCore.TorlafenPublicationDef)
+                if (aNode.Tag is AlfaCore.AlfaPublicationDef)
                 {
                     return aNode;
                 }
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             }
             return null;
         }
 
-        private PrideRen.TorlafenExplNodeArray GetAllTreeNodesByTag(object aTag)
+        private PrideRen.AlfaExplNodeArray GetAllTreeNodesByTag(object aTag)
         {
             if (explorer.rootNode.HasSubNodes)
                 return GetAllTreeNodesByTag(aTag, explorer.rootNode.Nodes);
             else
-                return new TorlafenExplNodeArray();
+                return new AlfaExplNodeArray();
         }
 
         /// <summary>
         /// Recursive depth-first search that collects every node whose tag is the same reference as
         /// aTag.
         /// </summary>
-        private PrideRen.TorlafenExplNodeArray GetAllTreeNodesByTag(object aTag, PrideRen.TorlafenExplNodeArray aNodeCollection)
+        private PrideRen.AlfaExplNodeArray GetAllTreeNodesByTag(object aTag, PrideRen.AlfaExplNodeArray aNodeCollection)
         {
-            PrideRen.TorlafenExplNodeArray coll = new TorlafenExplNodeArray();
+            PrideRen.AlfaExplNodeArray coll = new AlfaExplNodeArray();
             if (aNodeCollection == null) return coll;
             for (int i = 0; i < aNodeCollection.Count; i++)
             {
-                TorlafenExplNode node = aNodeCollection[i];
+                AlfaExplNode node = aNodeCollection[i];
                 if (node.Tag == aTag)
                 {
                     coll.Add(node);
                 }
-                TorlafenExplNodeArray foundItems = GetAllTreeNodesByTag(aTag, node.Nodes);
+                AlfaExplNodeArray foundItems = GetAllTreeNodesByTag(aTag, node.Nodes);
                 if (foundItems.Count > 0)
                 {
                     coll.AddRange(foundItems);
@@ -903,9 +903,9 @@ namespace ZendeLin
             return coll;
         }
 
-        private PrideRen.TorlafenExplNode GetTreeNodeByTag(object aTag)
+        private PrideRen.AlfaExplNode GetTreeNodeByTag(object aTag)
         {
-            PrideRen.TorlafenExplNode foundNode = null;
+            PrideRen.AlfaExplNode foundNode = null;
             if (explorer.rootNode.HasSubNodes)
                 foundNode = GetTreeNodeByTag(aTag, explorer.rootNode.Nodes);
             return foundNode;
@@ -915,13 +915,13 @@ namespace ZendeLin
         /// Depth-first search that returns the first node whose tag is the same reference as aTag,
         /// or null when there is none.
         /// </summary>
-        private PrideRen.TorlafenExplNode GetTreeNodeByTag(object aTag, PrideRen.TorlafenExplNodeArray aNodeCollection)
+        private PrideRen.AlfaExplNode GetTreeNodeByTag(object aTag, PrideRen.AlfaExplNodeArray aNodeCollection)
         {
-            PrideRen.TorlafenExplNode foundNode = null;
+            PrideRen.AlfaExplNode foundNode = null;
             if (aNodeCollection == null) return foundNode;
             for (int i = 0; i < aNodeCollection.Count; i++)
             {
-                TorlafenExplNode node = aNodeCollection[i];
+                AlfaExplNode node = aNodeCollection[i];
                 if (node.Tag == aTag)
                 {
                     foundNode = node;
@@ -938,7 +938,7 @@ namespace ZendeLin
         /// Survey nodes deliberately get no property grid object. The order of the checks decides
         /// which designer wins when more than one claims the node.
         /// </summary>
-        public override void SetPropertyGridObject(PrideRen.TorlafenExplNode aNode)
+        public override void SetPropertyGridObject(PrideRen.AlfaExplNode aNode)
         {
             state.GridChanged = true;
             if (aNode == null || this.grid == null) return;
@@ -962,7 +962,7 @@ namespace ZendeLin
             {
                 pmtm.SetPropertyGridObject(aNode);
             }
-            else if (aNode.Tag is TorlafenPublicationDef)
+            else if (aNode.Tag is AlfaPublicationDef)
             {
                 this.pdtm.SetPropertyGridObject(aNode);
             }
@@ -973,11 +973,11 @@ namespace ZendeLin
         /// away. Secondary views and publications fall through to the tech-info update and the
         /// rename check below.
         /// </summary>
-        public void OnNodeChanged(object sender, PrideRen.TorlafenDEventArgs e)
+        public void OnNodeChanged(object sender, PrideRen.AlfaDEventArgs e)
         {
             state.Clear();
             state.GridChanged = true;
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
             state.Node = node;
             state.GridChanged = true;
             var parentNode = node.Parent;
@@ -1005,7 +1005,7 @@ namespace ZendeLin
             {
                 pmtm.OnNodeChanged(sender, e);
             }
-            else if (node.Tag is TorlafenPublicationDef)
+            else if (node.Tag is AlfaPublicationDef)
             {
                 this.pdtm.OnNodeChanged(sender, e);
             }
@@ -1027,7 +1027,7 @@ namespace ZendeLin
         }
 
         #region Context Menu
-        public void FillContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        public void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
         {
             if (aNode == null)
                 return;
@@ -1041,7 +1041,7 @@ namespace ZendeLin
 
                 // Deleting the survey's class from its own node is disabled in the menu. The class
                 // is removed only together with the survey.
-                if (aNode.Tag is TorlafenClass)
+                if (aNode.Tag is AlfaClass)
                 {
                     var item = aMenu.Find(i => i.Command == "CmDelete");
                     if (item != null)
@@ -1062,7 +1062,7 @@ namespace ZendeLin
             {
                 this.pmtm.FillContextMenu(aMenu, aNode);
             }
-            else if (aNode.Tag is TorlafenPublicationDef)
+            else if (aNode.Tag is AlfaPublicationDef)
             {
                 this.pdtm.FillContextMenu(aMenu, aNode);
             }
@@ -1099,7 +1099,7 @@ namespace ZendeLin
         private void CeCut(WebDesignerMenuItem anItem)
         {
             anItem.Enabled = false;
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
             if (node == null || node.Tag == null)
             {
                 return;
@@ -1124,7 +1124,7 @@ namespace ZendeLin
             {
                 this.pmtm.CeDelete(anItem);
             }
-            else if (node.Tag is TorlafenPublicationDef)
+            else if (node.Tag is AlfaPublicationDef)
             {
                 this.pdtm.CeDelete(anItem);
             }
@@ -1134,7 +1134,7 @@ namespace ZendeLin
         private void CeCopy(WebDesignerMenuItem anItem)
         {
             anItem.Enabled = false;
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
             if (node == null || node.Tag == null)
             {
                 return;
@@ -1159,7 +1159,7 @@ namespace ZendeLin
             {
                 this.pmtm.CeCopy(anItem);
             }
-            else if (node.Tag is TorlafenPublicationDef)
+            else if (node.Tag is AlfaPublicationDef)
             {
                 anItem.Enabled = true;
             }
@@ -1172,7 +1172,7 @@ namespace ZendeLin
             {
                 return;
             }
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
             if (node == null || node.Tag == null)
             {
                 return;
@@ -1197,7 +1197,7 @@ namespace ZendeLin
             {
                 this.pmtm.CePaste(anItem);
             }
-            else if (node.Tag is TorlafenPublicationDef)
+            else if (node.Tag is AlfaPublicationDef)
             {
                 this.pdtm.CePaste(anItem);
             }
@@ -1206,7 +1206,7 @@ namespace ZendeLin
         private void CeDelete(WebDesignerMenuItem anItem)
         {
             anItem.Enabled = false;
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
             if (node == null || node.Tag == null)
             {
                 return;
@@ -1237,13 +1237,13 @@ namespace ZendeLin
             {
                 this.pmtm.CeDelete(anItem);
             }
-            else if (node.Tag is TorlafenPublicationDef)
+            else if (node.Tag is AlfaPublicationDef)
             {
                 this.pdtm.CeDelete(anItem);
             }
         }
 
-        public void FillObjectContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        public void FillObjectContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
         {
             var parentNode = aNode.Parent;
 
@@ -1289,7 +1289,7 @@ namespace ZendeLin
                 pmtm.SelectedNode = aNode;
                 pmtm.FillObjectContextMenu(aMenu, aNode);
             }
-            else if (aNode.Tag is TorlafenPublicationDef)
+            else if (aNode.Tag is AlfaPublicationDef)
             {
                 pdtm.SelectedNode = aNode;
                 this.pdtm.FillObjectContextMenu(aMenu, aNode);
@@ -1300,7 +1300,7 @@ namespace ZendeLin
         /// Walks up from aNode to the first node whose tag is aType or a subclass of it. Returns
         /// null when the root is reached without a match.
         /// </summary>
-        private PrideRen.TorlafenExplNode GetCurrentTypeNode(TorlafenExplNode aNode, System.Type aType)
+        private PrideRen.AlfaExplNode GetCurrentTypeNode(AlfaExplNode aNode, System.Type aType)
         {
             while (true)
             {
@@ -1314,16 +1314,16 @@ namespace ZendeLin
                 {
                     return null;
                 }
-                aNode = (TorlafenExplNode)aNode.Parent;
+                aNode = (AlfaExplNode)aNode.Parent;
             }
         }
 
-        private Survey GetCurrentSurvey(TorlafenExplNode aNode)
+        private Survey GetCurrentSurvey(AlfaExplNode aNode)
         {
-            TorlafenExplNode foundNode = this.GetCurrentTypeNode(aNode, typeof(TorlafenCore.Survey));
+            AlfaExplNode foundNode = this.GetCurrentTypeNode(aNode, typeof(AlfaCore.Survey));
             if (foundNode != null)
             {
-                return (TorlafenCore.Survey)foundNode.Tag;
+                return (AlfaCore.Survey)foundNode.Tag;
             }
             return null;
         }
@@ -1340,14 +1340,14 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null) return;
                 Survey sur = this.GetCurrentSurvey(node);
                 if (sur == null || sur.BaseClass == null) return;
-                TorlafenPropertyArray properties;
+                AlfaPropertyArray properties;
                 if (IsDesignLightMode)
                 {
-                    properties = sur.BaseClass.GetGlobalProperties(QuanoLix.TorlafenAccessibility.Public);
+                    properties = sur.BaseClass.GetGlobalProperties(QuanoLix.AlfaAccessibility.Public);
 
                     if (properties.Count == 0)
                     {
@@ -1360,11 +1360,11 @@ namespace ZendeLin
                     properties = sur.BaseClass.GlobalProperties;
                 }
 
-                TorlafenViewDef editDef = ms.ViewManager.GenerateEditor(sur.BaseClass, properties);
+                AlfaViewDef editDef = ms.ViewManager.GenerateEditor(sur.BaseClass, properties);
                 this.ms.ViewManager.EditViews.Add(editDef);
                 if (IsDesignLightMode)
                 {
-                    editDef.Accessibility = QuanoLix.TorlafenAccessibility.Public;
+                    editDef.Accessibility = QuanoLix.AlfaAccessibility.Public;
                     editDef.Visibility = QuanoLix.Visibility.Normal;
                 }
                 editDef.PropagateDesignLightInfo();
@@ -1388,16 +1388,16 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null) return;
                 Survey sur = this.GetCurrentSurvey(node);
                 if (sur == null || sur.BaseClass == null) return;
-                TorlafenPropertyArray properties = new TorlafenPropertyArray();
-                TorlafenViewDef editDef = ms.ViewManager.GenerateEditor(sur.BaseClass, properties);
+                AlfaPropertyArray properties = new AlfaPropertyArray();
+                AlfaViewDef editDef = ms.ViewManager.GenerateEditor(sur.BaseClass, properties);
                 this.ms.ViewManager.EditViews.Add(editDef);
                 if (IsDesignLightMode)
                 {
-                    editDef.Accessibility = QuanoLix.TorlafenAccessibility.Public;
+                    editDef.Accessibility = QuanoLix.AlfaAccessibility.Public;
                     editDef.Visibility = QuanoLix.Visibility.Normal;
                 }
                 editDef.PropagateDesignLightInfo();
@@ -1422,7 +1422,7 @@ namespace ZendeLin
         public void CmCut(PresentationEvent ev)
         {
             state.Clear();
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
             if (node == null || node.Tag == null)
             {
                 return;
@@ -1452,7 +1452,7 @@ namespace ZendeLin
                     pmtm.CmCut(ev);
                     return;
                 }
-                else if (node.Tag is TorlafenPublicationDef)
+                else if (node.Tag is AlfaPublicationDef)
                 {
                     this.pdtm.CmCut(ev);
                     return;
@@ -1479,10 +1479,10 @@ namespace ZendeLin
         /// The sub-designer results are ignored. Apart from the root, surveys and classes, the
         /// answer is always IsDesignMode.
         /// </summary>
-        public bool CanCreateCutEntry(TorlafenExplNode aNode)
+        public bool CanCreateCutEntry(AlfaExplNode aNode)
         {
             if (aNode == this.rootNode) return false;
-            else if (aNode.Tag is Survey || aNode.Tag is TorlafenClass) return false;
+            else if (aNode.Tag is Survey || aNode.Tag is AlfaClass) return false;
             if (this.rdtm.IsManagerObject(aNode))
             {
                 this.rdtm.CanCreateCutEntry(aNode);
@@ -1499,18 +1499,18 @@ namespace ZendeLin
             {
                 this.wftm.CanCreateCutEntry(aNode);
             }
-            if (aNode.Tag is TorlafenPublicationDef)
+            if (aNode.Tag is AlfaPublicationDef)
             {
                 this.pdtm.CanCreateCutEntry(aNode);
             }
             return this.IsDesignMode;
         }
 
-        public bool CanCreateCopyEntry(TorlafenExplNode aNode)
+        public bool CanCreateCopyEntry(AlfaExplNode aNode)
         {
             bool bRet = false;
             if (aNode == this.rootNode) return false;
-            else if (aNode.Tag is Survey || aNode.Tag is TorlafenClass)
+            else if (aNode.Tag is Survey || aNode.Tag is AlfaClass)
             {
                 return false;
             }
@@ -1526,7 +1526,7 @@ namespace ZendeLin
             {
                 bRet = this.pmtm.CanCreateCopyEntry(aNode);
             }
-            else if (aNode.Tag is TorlafenPublicationDef)
+            else if (aNode.Tag is AlfaPublicationDef)
             {
                 bRet = this.pdtm.CanCreateCopyEntry(aNode);
             }
@@ -1541,11 +1541,11 @@ namespace ZendeLin
             return bRet;
         }
 
-        public bool CanCreateDeleteEntry(TorlafenExplNode aNode)
+        public bool CanCreateDeleteEntry(AlfaExplNode aNode)
         {
             bool bRet = false;
             if (aNode == this.rootNode) return false;
-            else if (aNode.Tag is TorlafenClass)
+            else if (aNode.Tag is AlfaClass)
             {
                 return false;
             }
@@ -1565,7 +1565,7 @@ namespace ZendeLin
             {
                 bRet = this.pmtm.CanCreateDeleteEntry(aNode);
             }
-            else if (aNode.Tag is TorlafenPublicationDef)
+            else if (aNode.Tag is AlfaPublicationDef)
             {
                 bRet = this.pdtm.CanCreateDeleteEntry(aNode);
             }
@@ -1580,11 +1580,11 @@ namespace ZendeLin
             return bRet;
         }
 
-        public bool CanCreatePasteEntry(TorlafenExplNode aNode)
+        public bool CanCreatePasteEntry(AlfaExplNode aNode)
         {
             bool bRet = false;
             if (aNode == this.rootNode) return false;
-            else if (aNode.Tag is Survey || aNode.Tag is TorlafenClass)
+            else if (aNode.Tag is Survey || aNode.Tag is AlfaClass)
             {
                 return false;
             }
@@ -1600,7 +1600,7 @@ namespace ZendeLin
             {
                 bRet = this.pmtm.CanCreatePasteEntry(aNode);
             }
-            else if (aNode.Tag is TorlafenPublicationDef)
+            else if (aNode.Tag is AlfaPublicationDef)
             {
                 bRet = this.pdtm.CanCreatePasteEntry(aNode);
             }
@@ -1626,7 +1626,7 @@ namespace ZendeLin
                 "CmResetWizardConfiguration", "CmEmptyInstanceTable","CmDeactivateInstanceTranslation" });
             if (this.SelectedNode == null || this.SelectedNode.Tag == null)
                 return "";
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
             var parentNode = node.Parent;
             if (aCmd == "CmMergeSurveysFromFile")
             {
@@ -1654,7 +1654,7 @@ namespace ZendeLin
                 {
                     return pmtm.GetCommandPrompt(aCmd);
                 }
-                else if (node.Tag is TorlafenPublicationDef)
+                else if (node.Tag is AlfaPublicationDef)
                 {
                     return pdtm.GetCommandPrompt(aCmd);
                 }
@@ -1691,9 +1691,9 @@ namespace ZendeLin
             }
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null) return;
-                TorlafenExplNode parentNode = node.Parent as TorlafenExplNode;
+                AlfaExplNode parentNode = node.Parent as AlfaExplNode;
                 if (wftm.IsManagerObject(node))
                 {
                     wftm.CmDelete(ev);
@@ -1710,7 +1710,7 @@ namespace ZendeLin
                 {
                     pmtm.CmDelete(ev);
                 }
-                else if (node.Tag is TorlafenPublicationDef)
+                else if (node.Tag is AlfaPublicationDef)
                 {
                     this.pdtm.CmDelete(ev);
                 }
@@ -1719,52 +1719,52 @@ namespace ZendeLin
                     Survey sur = this.GetCurrentSurvey(node);
                     if (sur == null) return;
                     this.srvArray.RemoveObject(sur);
-                    TorlafenViewManager viewManager = ms.ViewManager;
+                    AlfaViewManager viewManager = ms.ViewManager;
                     for (int i = 0; i < sur.Classes.Count; i++)
                     {
-                        TorlafenClass cl = sur.Classes[i];
+                        AlfaClass cl = sur.Classes[i];
                         this.MMManager.DeleteClass(cl.Name);
                         this.ms.ExpandManager.Changed = true;
                         viewManager.DeleteClass(cl.Name);
                     }
                     for (int i = 0; i < sur.Enums.Count; i++)
                     {
-                        TorlafenCore.TorlafenEnum enm = sur.Enums[i];
+                        AlfaCore.AlfaEnum enm = sur.Enums[i];
                         this.MMManager.DeleteEnum(enm.Name);
                         this.ms.ExpandManager.Changed = true;
                     }
                     for (int i = 0; i < sur.EditViews.Count; i++)
                     {
-                        TorlafenViewDef view = sur.EditViews[i];
+                        AlfaViewDef view = sur.EditViews[i];
                         viewManager.EditViews.Remove(view);
                         viewManager.RemoveObject(view);
                     }
                     for (int i = 0; i < sur.ClassSettingsArray.Count; i++)
                     {
-                        TorlafenClassSettings yourClass = sur.ClassSettingsArray[i];
+                        AlfaClassSettings yourClass = sur.ClassSettingsArray[i];
                         viewManager.ClassSettingsArray.RemoveObject(yourClass);
                         viewManager.RemoveObject(yourClass);
                     }
                     for (int i = 0; i < sur.Wizards.Count; i++)
                     {
-                        TorlafenWizardDef wiz = sur.Wizards[i];
+                        AlfaWizardDef wiz = sur.Wizards[i];
                         viewManager.Wizards.RemoveObject(wiz);
                         viewManager.RemoveObject(wiz);
                     }
                     for (int i = 0; i < sur.WorkflowTemplates.Count; i++)
                     {
-                        TorlafenWorkflowTemplate wt = sur.WorkflowTemplates[i];
+                        AlfaWorkflowTemplate wt = sur.WorkflowTemplates[i];
                         ms.WorkflowManager.RemoveObject(wt);
                     }
                     for (int i = 0; i < sur.ObjectViews.Count; i++)
                     {
-                        TorlafenObjectViewDef view = sur.ObjectViews[i];
+                        AlfaObjectViewDef view = sur.ObjectViews[i];
                         viewManager.ObjectViews.RemoveObject(view);
                         viewManager.RemoveObject(view);
                     }
                     for (short i = 0; i < sur.Publications.Count; i++)
                     {
-                        TorlafenCore.TorlafenPublicationDef pub = sur.Publications[i];
+                        AlfaCore.AlfaPublicationDef pub = sur.Publications[i];
                         this.ms.PublicationManager.RemovePublication(pub);
                     }
                     // The tree node is removed only after every manager removal has finished. If
@@ -1795,7 +1795,7 @@ namespace ZendeLin
             state.Clear();
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null)
                 {
                     return;
@@ -1820,20 +1820,20 @@ namespace ZendeLin
                     pmtm.CmCopy(ev);
                     return;
                 }
-                if (node.Tag is TorlafenPublicationDef)
+                if (node.Tag is AlfaPublicationDef)
                 {
                     this.pdtm.CmCopy(ev);
                     return;
                 }
-                if (node.Tag is ITorlafenXmlSerializable)
+                if (node.Tag is IAlfaXmlSerializable)
                 {
                     // This local ms hides the model source field of the same name. The later
                     // this.ms reference is needed to reach ExpandManager.
                     MemoryStream ms = new MemoryStream(1024);
-                    TorlafenXmlWriter xw = new TorlafenXmlWriter(ms, System.Text.Encoding.UTF8);
+                    AlfaXmlWriter xw = new AlfaXmlWriter(ms, System.Text.Encoding.UTF8);
 
                     xw.WriteStartDocument();
-                    ((ITorlafenXmlSerializable)node.Tag).WriteXml(xw);
+                    ((IAlfaXmlSerializable)node.Tag).WriteXml(xw);
                     xw.WriteEndDocument();
                     xw.Flush();
                     // The writer is flushed and the stream rewound before reading. Otherwise the
@@ -1859,7 +1859,7 @@ namespace ZendeLin
         internal void CmPaste(PresentationEvent ev)
         {
             state.Clear();
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
             if (node == null)
             {
                 return;
@@ -1917,7 +1917,7 @@ namespace ZendeLin
                     }
                     return;
                 }
-                if (node.Tag is TorlafenPublicationDef)
+                if (node.Tag is AlfaPublicationDef)
                 {
                     this.pdtm.CmPaste(ev);
                     if (techInfo != null)
@@ -1940,8 +1940,8 @@ namespace ZendeLin
                 }
                 catch (Exception exc)
                 {
-                    if (!(exc is TorlafenSolutionException))
-                        exc = new TorlafenSolutionException(exc);
+                    if (!(exc is AlfaSolutionException))
+                        exc = new AlfaSolutionException(exc);
                     state.SetError(exc);
                 }
                 finally
@@ -1968,11 +1968,11 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null) return;
                 Survey sur = this.GetCurrentSurvey(this.SelectedNode);
                 if (sur == null || sur.BaseClass == null) return;
-                TorlafenReport repDef = this.rdtm.CreateReport("Report");
+                AlfaReport repDef = this.rdtm.CreateReport("Report");
                 repDef.Changed = true;
                 repDef.TechInfo.SystemTag = sur.TechName;
                 sur.Reports.Add(repDef);
@@ -1982,8 +1982,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (!(exc is TorlafenSolutionException))
-                    exc = new TorlafenSolutionException(exc);
+                if (!(exc is AlfaSolutionException))
+                    exc = new AlfaSolutionException(exc);
                 state.SetError(exc);
             }
         }
@@ -1993,11 +1993,11 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null) return;
                 Survey sur = this.GetCurrentSurvey(this.SelectedNode);
                 if (sur == null || sur.BaseClass == null) return;
-                TorlafenWorkflowTemplate wfTemplate = this.wftm.CreateWorkflowTemplate("Workflow");
+                AlfaWorkflowTemplate wfTemplate = this.wftm.CreateWorkflowTemplate("Workflow");
                 wfTemplate.Changed = true;
                 wfTemplate.TechInfo.SystemTag = sur.TechName;
                 sur.WorkflowTemplates.Add(wfTemplate);
@@ -2008,8 +2008,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (!(exc is TorlafenSolutionException))
-                    exc = new TorlafenSolutionException(exc);
+                if (!(exc is AlfaSolutionException))
+                    exc = new AlfaSolutionException(exc);
                 state.SetError(exc);
             }
         }
@@ -2018,14 +2018,14 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null)
                 {
                     return;
                 }
                 Survey sur = this.GetCurrentSurvey(this.SelectedNode);
                 if (sur == null || sur.BaseClass == null) return;
-                TorlafenObjectViewDef objDef = this.pmtm.CreateObjectView(sur.BaseClass.Name, "");
+                AlfaObjectViewDef objDef = this.pmtm.CreateObjectView(sur.BaseClass.Name, "");
                 objDef.CachedDef = false;
                 objDef.Changed = true;
                 objDef.TechInfo.SystemTag = sur.TechName;
@@ -2033,7 +2033,7 @@ namespace ZendeLin
                 objDef.Profile = "Generic_NoReviewNotify_Profile";
                 if (IsDesignLightMode)
                 {
-                    objDef.Accessibility = QuanoLix.TorlafenAccessibility.Public;
+                    objDef.Accessibility = QuanoLix.AlfaAccessibility.Public;
                     objDef.Visibility = QuanoLix.Visibility.Normal;
                 }
                 sur.ObjectViews.Add(objDef);
@@ -2044,8 +2044,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (!(exc is TorlafenSolutionException))
-                    exc = new TorlafenSolutionException(exc);
+                if (!(exc is AlfaSolutionException))
+                    exc = new AlfaSolutionException(exc);
                 state.SetError(exc);
             }
         }
@@ -2054,17 +2054,17 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null) return;
                 Survey sur = this.GetCurrentSurvey(this.SelectedNode);
                 if (sur == null || sur.BaseClass == null) return;
-                TorlafenWizardDef wizDef = this.pmtm.CreateWizard(sur.BaseClass.Name, "");
+                AlfaWizardDef wizDef = this.pmtm.CreateWizard(sur.BaseClass.Name, "");
                 wizDef.CachedDef = false;
                 wizDef.Changed = true;
                 wizDef.TechInfo.SystemTag = sur.TechName;
                 if (IsDesignLightMode)
                 {
-                    wizDef.Accessibility = QuanoLix.TorlafenAccessibility.Public;
+                    wizDef.Accessibility = QuanoLix.AlfaAccessibility.Public;
                     wizDef.Visibility = QuanoLix.Visibility.Normal;
                 }
                 sur.Wizards.Add(wizDef);
@@ -2075,8 +2075,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (!(exc is TorlafenSolutionException))
-                    exc = new TorlafenSolutionException(exc);
+                if (!(exc is AlfaSolutionException))
+                    exc = new AlfaSolutionException(exc);
                 state.SetError(exc);
             }
         }
@@ -2085,11 +2085,11 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null) return;
                 Survey sur = this.GetCurrentSurvey(this.SelectedNode);
                 if (sur == null || sur.BaseClass == null) return;
-                TorlafenCore.TorlafenEnum enumDef = this.CreateNewEnum("NewEnum");
+                AlfaCore.AlfaEnum enumDef = this.CreateNewEnum("NewEnum");
                 enumDef.Changed = true;
                 enumDef.TechInfo.SystemTag = sur.TechName;
                 sur.Enums.Add(enumDef);
@@ -2100,8 +2100,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (!(exc is TorlafenSolutionException))
-                    exc = new TorlafenSolutionException(exc);
+                if (!(exc is AlfaSolutionException))
+                    exc = new AlfaSolutionException(exc);
                 state.SetError(exc);
             }
         }
@@ -2110,11 +2110,11 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null) return;
                 Survey sur = this.GetCurrentSurvey(this.SelectedNode);
                 if (sur == null || sur.BaseClass == null) return;
-                TorlafenViewManager viewManager = ModelSource.ViewManager;
+                AlfaViewManager viewManager = ModelSource.ViewManager;
                 // The class name comes from the single selector that PreprocessEvent filled in.
                 // Without a selection, nothing is created.
                 string className = ModelSource.Context.GetStrValue(tmpInstance, "String");
@@ -2122,7 +2122,7 @@ namespace ZendeLin
                 {
                     return;
                 }
-                TorlafenClassSettings classSettings = this.pmtm.CreateClassSettings(className);
+                AlfaClassSettings classSettings = this.pmtm.CreateClassSettings(className);
                 if (classSettings == null)
                 {
                     return;
@@ -2138,8 +2138,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (!(exc is TorlafenSolutionException))
-                    exc = new TorlafenSolutionException(exc);
+                if (!(exc is AlfaSolutionException))
+                    exc = new AlfaSolutionException(exc);
                 state.SetError(exc);
             }
         }
@@ -2149,9 +2149,9 @@ namespace ZendeLin
         /// deleted or cut from a survey node, it is also removed from that survey's own lists.
         /// Publications and edit views have no branch here.
         /// </summary>
-        public void RefreshTreeNodes(PresentationEvent ev, TorlafenExplNode aSelectedNode)
+        public void RefreshTreeNodes(PresentationEvent ev, AlfaExplNode aSelectedNode)
         {
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
             if (node == null)
             {
                 return;
@@ -2164,29 +2164,29 @@ namespace ZendeLin
                         aSelectedNode != null)
                     {
                         Survey sur = (Survey)node.Tag;
-                        if (aSelectedNode.Tag is TorlafenEnum)
+                        if (aSelectedNode.Tag is AlfaEnum)
                         {
-                            sur.Enums.Remove((TorlafenEnum)aSelectedNode.Tag);
+                            sur.Enums.Remove((AlfaEnum)aSelectedNode.Tag);
                         }
-                        else if (aSelectedNode.Tag is TorlafenWizardDef)
+                        else if (aSelectedNode.Tag is AlfaWizardDef)
                         {
-                            sur.Wizards.Remove((TorlafenWizardDef)aSelectedNode.Tag);
+                            sur.Wizards.Remove((AlfaWizardDef)aSelectedNode.Tag);
                         }
-                        else if (aSelectedNode.Tag is TorlafenReport)
+                        else if (aSelectedNode.Tag is AlfaReport)
                         {
-                            sur.Reports.Remove((TorlafenReport)aSelectedNode.Tag);
+                            sur.Reports.Remove((AlfaReport)aSelectedNode.Tag);
                         }
-                        else if (aSelectedNode.Tag is TorlafenWorkflowTemplate)
+                        else if (aSelectedNode.Tag is AlfaWorkflowTemplate)
                         {
-                            sur.WorkflowTemplates.Remove((TorlafenWorkflowTemplate)aSelectedNode.Tag);
+                            sur.WorkflowTemplates.Remove((AlfaWorkflowTemplate)aSelectedNode.Tag);
                         }
-                        else if (aSelectedNode.Tag is TorlafenClassSettings)
+                        else if (aSelectedNode.Tag is AlfaClassSettings)
                         {
-                            sur.ClassSettingsArray.Remove((TorlafenClassSettings)aSelectedNode.Tag);
+                            sur.ClassSettingsArray.Remove((AlfaClassSettings)aSelectedNode.Tag);
                         }
-                        else if (aSelectedNode.Tag is TorlafenObjectViewDef)
+                        else if (aSelectedNode.Tag is AlfaObjectViewDef)
                         {
-                            TorlafenObjectViewDef testView = (TorlafenObjectViewDef)aSelectedNode.Tag;
+                            AlfaObjectViewDef testView = (AlfaObjectViewDef)aSelectedNode.Tag;
                             sur.ObjectViews.Remove(testView);
                         }
 
@@ -2206,7 +2206,7 @@ namespace ZendeLin
                     this.SelectedNode = this.ctm.SelectedNode;
                     if (ev.XmlAttributes != null && ev.XmlAttributes["cmd"] == "CmDeleteClassKeys")
                     {
-                        TorlafenExplNode parentClassNode = (TorlafenExplNode)node.Parent;
+                        AlfaExplNode parentClassNode = (AlfaExplNode)node.Parent;
                         this.SelectedNode = parentClassNode;
                     }
                 }
@@ -2214,13 +2214,13 @@ namespace ZendeLin
                 {
                     this.SelectedNode = this.pmtm.SelectedNode;
                 }
-                else if (node.Tag is TorlafenPublicationDef)
+                else if (node.Tag is AlfaPublicationDef)
                 {
                     this.SelectedNode = this.pdtm.SelectedNode;
                 }
                 else
                 {
-                    this.SelectedNode = (TorlafenExplNode)node.Parent;
+                    this.SelectedNode = (AlfaExplNode)node.Parent;
                 }
             }
             if (this.SelectedNode != null)
@@ -2229,26 +2229,26 @@ namespace ZendeLin
                 // survey node, or a refresh of the workflow picture. Only the commands
                 // CmCreateTemplateAsCopy and CmSetStateTo* are handled.
                 if (aSelectedNode != null &&
-                    aSelectedNode.Tag is TorlafenWorkflowTemplate &&
+                    aSelectedNode.Tag is AlfaWorkflowTemplate &&
                     aSelectedNode.Parent.Tag is Survey)
                 {
                     if (ev.XmlAttributes != null && ev.XmlAttributes["cmd"] == "CmCreateTemplateAsCopy")
                     {
-                        TorlafenExplNode sNode = state.Node;
-                        this.BuildSurveyNode((TorlafenExplNode)aSelectedNode.Parent, (Survey)aSelectedNode.Parent.Tag, sNode.Tag);
-                        state.Node = (TorlafenExplNode)this.SelectedNode.Parent;
+                        AlfaExplNode sNode = state.Node;
+                        this.BuildSurveyNode((AlfaExplNode)aSelectedNode.Parent, (Survey)aSelectedNode.Parent.Tag, sNode.Tag);
+                        state.Node = (AlfaExplNode)this.SelectedNode.Parent;
                     }
                     else if (ev.XmlAttributes != null && ev.XmlAttributes["cmd"].StartsWith("CmSetStateTo"))
                     {
                         this.SelectedNode = aSelectedNode;
-                        TorlafenWorkflowTemplate wft = aSelectedNode.Tag as TorlafenWorkflowTemplate;
+                        AlfaWorkflowTemplate wft = aSelectedNode.Tag as AlfaWorkflowTemplate;
                         aSelectedNode.Picture = ExpandUtils.GetWorkflowTemplateExplNodePicture(wft);
-                        state.Node = (TorlafenExplNode)this.SelectedNode.Parent;
+                        state.Node = (AlfaExplNode)this.SelectedNode.Parent;
                     }
                 }
                 else if (this.SelectedNode.Tag is Survey)
                 {
-                    this.BuildSurveyNode((TorlafenExplNode)this.SelectedNode, (Survey)this.SelectedNode.Tag, this.SelectedNode.Tag);
+                    this.BuildSurveyNode((AlfaExplNode)this.SelectedNode, (Survey)this.SelectedNode.Tag, this.SelectedNode.Tag);
                 }
                 if (this.SelectedNode != null)
                 {
@@ -2265,35 +2265,35 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null) return;
                 Survey sur = null;
-                TorlafenClass aClass = null;
-                TorlafenExplNode node_Temp = null;
-                if (node.Tag is TorlafenClass)
+                AlfaClass aClass = null;
+                AlfaExplNode node_Temp = null;
+                if (node.Tag is AlfaClass)
                 {
-                    aClass = (TorlafenClass)node.Tag;
+                    aClass = (AlfaClass)node.Tag;
                     sur = (Survey)node.Parent.Tag;
                     node_Temp = node;
                 }
-                else if (node.Parent.Tag is TorlafenClass)
+                else if (node.Parent.Tag is AlfaClass)
                 {
-                    aClass = (TorlafenClass)node.Parent.Tag;
+                    aClass = (AlfaClass)node.Parent.Tag;
                     sur = (Survey)node.Parent.Parent.Tag;
-                    node_Temp = (TorlafenExplNode)node.Parent;
+                    node_Temp = (AlfaExplNode)node.Parent;
                 }
                 if (aClass == null)
                 {
                     return;
                 }
-                TorlafenCore.TorlafenClassKey key = this.MMManager.CreateAuditKey(aClass);
+                AlfaCore.AlfaClassKey key = this.MMManager.CreateAuditKey(aClass);
                 if (key == null)
                 {
                     return;
                 }
                 if (IsDesignLightMode)
                 {
-                    key.Accessibility = QuanoLix.TorlafenAccessibility.Public;
+                    key.Accessibility = QuanoLix.AlfaAccessibility.Public;
                     key.Visibility = QuanoLix.Visibility.Normal;
                 }
                 aClass.Changed = true;
@@ -2301,17 +2301,17 @@ namespace ZendeLin
                 // The class node is rebuilt before the key node is looked up by name. The key node
                 // does not exist until the rebuild.
                 this.BuildClassNode(node_Temp, key);
-                TorlafenExplNode foundNode = node_Temp.FindNode(key.Name);
+                AlfaExplNode foundNode = node_Temp.FindNode(key.Name);
                 this.SelectNode(foundNode);
                 node_Temp.IsExpanded = true;
-                ((TorlafenExplNode)foundNode.Parent).IsExpanded = true;
-                if (node.Tag is TorlafenClass)
+                ((AlfaExplNode)foundNode.Parent).IsExpanded = true;
+                if (node.Tag is AlfaClass)
                 {
                     state.Node = node_Temp;
                 }
                 else
                 {
-                    state.Node = (TorlafenExplNode)foundNode.Parent;
+                    state.Node = (AlfaExplNode)foundNode.Parent;
                 }
                 SetChanges(null);
                 this.SelectedNode.EnsureVisible();
@@ -2319,8 +2319,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (!(exc is TorlafenSolutionException))
-                    exc = new TorlafenSolutionException(exc);
+                if (!(exc is AlfaSolutionException))
+                    exc = new AlfaSolutionException(exc);
                 state.SetError(exc);
             }
         }
@@ -2333,51 +2333,51 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null) return;
                 Survey sur = null;
-                TorlafenClass aClass = null;
-                TorlafenExplNode node_Temp = null;
-                if (node.Tag is TorlafenClass)
+                AlfaClass aClass = null;
+                AlfaExplNode node_Temp = null;
+                if (node.Tag is AlfaClass)
                 {
-                    aClass = (TorlafenClass)node.Tag;
+                    aClass = (AlfaClass)node.Tag;
                     sur = (Survey)node.Parent.Tag;
                     node_Temp = node;
                 }
-                else if (node.Parent.Tag is TorlafenClass)
+                else if (node.Parent.Tag is AlfaClass)
                 {
-                    aClass = (TorlafenClass)node.Parent.Tag;
+                    aClass = (AlfaClass)node.Parent.Tag;
                     sur = (Survey)node.Parent.Parent.Tag;
-                    node_Temp = (TorlafenExplNode)node.Parent;
+                    node_Temp = (AlfaExplNode)node.Parent;
                 }
                 if (aClass == null)
                 {
                     return;
                 }
-                TorlafenCore.TorlafenClassKey key = this.MMManager.CreateClassKey(aClass);
+                AlfaCore.AlfaClassKey key = this.MMManager.CreateClassKey(aClass);
                 if (key == null)
                 {
                     return;
                 }
                 if (IsDesignLightMode)
                 {
-                    key.Accessibility = QuanoLix.TorlafenAccessibility.Public;
+                    key.Accessibility = QuanoLix.AlfaAccessibility.Public;
                     key.Visibility = QuanoLix.Visibility.Normal;
                 }
                 aClass.Changed = true;
                 key.TechInfo.SystemTag = sur.TechName;
                 this.BuildClassNode(node_Temp, key);
-                TorlafenExplNode foundNode = node_Temp.FindNode(key.Name);
+                AlfaExplNode foundNode = node_Temp.FindNode(key.Name);
                 this.SelectNode(foundNode);
                 node_Temp.IsExpanded = true;
-                ((TorlafenExplNode)foundNode.Parent).IsExpanded = true;
-                if (node.Tag is TorlafenClass)
+                ((AlfaExplNode)foundNode.Parent).IsExpanded = true;
+                if (node.Tag is AlfaClass)
                 {
                     state.Node = node_Temp;
                 }
                 else
                 {
-                    state.Node = (TorlafenExplNode)foundNode.Parent;
+                    state.Node = (AlfaExplNode)foundNode.Parent;
                 }
                 SetChanges(null);
                 this.SelectedNode.EnsureVisible();
@@ -2385,8 +2385,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (!(exc is TorlafenSolutionException))
-                    exc = new TorlafenSolutionException(exc);
+                if (!(exc is AlfaSolutionException))
+                    exc = new AlfaSolutionException(exc);
                 state.SetError(exc);
             }
         }
@@ -2400,22 +2400,22 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 if (node == null) return;
-                TorlafenClass aClass = null;
+                AlfaClass aClass = null;
                 Survey sur = null;
-                TorlafenExplNode node_Temp = null;
-                if (node.Tag is TorlafenClass)
+                AlfaExplNode node_Temp = null;
+                if (node.Tag is AlfaClass)
                 {
-                    aClass = (TorlafenClass)node.Tag;
+                    aClass = (AlfaClass)node.Tag;
                     sur = (Survey)node.Parent.Tag;
                     node_Temp = node;
                 }
-                else if (node.Parent.Tag is TorlafenClass)
+                else if (node.Parent.Tag is AlfaClass)
                 {
-                    aClass = (TorlafenClass)node.Parent.Tag;
+                    aClass = (AlfaClass)node.Parent.Tag;
                     sur = (Survey)node.Parent.Parent.Tag;
-                    node_Temp = (TorlafenExplNode)node.Parent;
+                    node_Temp = (AlfaExplNode)node.Parent;
                 }
                 if (aClass == null)
                 {
@@ -2423,7 +2423,7 @@ namespace ZendeLin
                 }
                 this.ClassDesigner.CmCreateProperty(ev);
                 string semanticName = ev.XmlAttributes["semantic_name"];
-                TorlafenProperty prop = aClass.GetProperty(semanticName);
+                AlfaProperty prop = aClass.GetProperty(semanticName);
                 if (prop == null)
                 {
                     return;
@@ -2431,7 +2431,7 @@ namespace ZendeLin
 
                 aClass.Changed = true;
                 prop.TechInfo.SystemTag = sur.TechName;
-                TorlafenExplNode foundNode = node_Temp.FindNode(prop.Name);
+                AlfaExplNode foundNode = node_Temp.FindNode(prop.Name);
                 if (foundNode != null)
                 {
                     this.SelectNode(foundNode);
@@ -2439,15 +2439,15 @@ namespace ZendeLin
                 node_Temp.IsExpanded = true;
                 if (foundNode != null)
                 {
-                    ((TorlafenExplNode)foundNode.Parent).IsExpanded = true;
+                    ((AlfaExplNode)foundNode.Parent).IsExpanded = true;
                 }
-                if (node.Tag is TorlafenClass)
+                if (node.Tag is AlfaClass)
                 {
                     state.Node = node_Temp;
                 }
                 else if (foundNode != null)
                 {
-                    state.Node = (TorlafenExplNode)foundNode.Parent;
+                    state.Node = (AlfaExplNode)foundNode.Parent;
                 }
                 // foundNode can be null at this point. In that case SelectedNode becomes null and
                 // the EnsureVisible call below throws, and the catch reports the error.
@@ -2458,8 +2458,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (!(exc is TorlafenSolutionException))
-                    exc = new TorlafenSolutionException(exc);
+                if (!(exc is AlfaSolutionException))
+                    exc = new AlfaSolutionException(exc);
                 state.SetError(exc);
             }
         }
@@ -2473,24 +2473,24 @@ namespace ZendeLin
         {
             try
             {
-                string baseClassName = "TORLAFEN_QUESTIONARY";
-                TorlafenClass baseCl = ms.FindClassByName(baseClassName);
+                string baseClassName = "ALFA_QUESTIONARY";
+                AlfaClass baseCl = ms.FindClassByName(baseClassName);
                 if (baseCl == null)
                     throw new Exception(string.Format(Tr.Translate("Class {0} not found"), baseClassName));
                 // A throwaway class is built only to carry the name and tech name. The class that
                 // is actually registered is the one MMManager.CreateChildClass returns.
-                TorlafenClass cl = new TorlafenClass(ev.XmlAttributes["semantic_name"], (short)this.MMManager.GetFreeClassId());
+                AlfaClass cl = new AlfaClass(ev.XmlAttributes["semantic_name"], (short)this.MMManager.GetFreeClassId());
                 string aTechName = ev.XmlAttributes["tech_name"];
                 if (!string.IsNullOrEmpty(aTechName))
                 {
                     aTechName = aTechName.ToUpper();
                 }
                 cl.TechName = aTechName;
-                TorlafenClass newcl = this.MMManager.CreateChildClass(baseCl.Name, cl.Name);
+                AlfaClass newcl = this.MMManager.CreateChildClass(baseCl.Name, cl.Name);
                 newcl.TechName = cl.TechName;
                 if (IsDesignLightMode)
                 {
-                    newcl.Accessibility = QuanoLix.TorlafenAccessibility.Public;
+                    newcl.Accessibility = QuanoLix.AlfaAccessibility.Public;
                     newcl.Visibility = QuanoLix.Visibility.Normal;
                 }
                 Survey sur = new Survey(newcl);
@@ -2499,8 +2499,8 @@ namespace ZendeLin
                 this.srvArray.Add(sur);
                 // The new survey node goes under the currently selected node, which is expected to
                 // be the Surveys root where the New Survey menu entry appears.
-                TorlafenExplNode parentNode = this.SelectedNode;
-                TorlafenExplNode node = this.CreateSurveyNode(parentNode, sur, sur);
+                AlfaExplNode parentNode = this.SelectedNode;
+                AlfaExplNode node = this.CreateSurveyNode(parentNode, sur, sur);
                 this.SelectNode(node);
                 parentNode.IsExpanded = true;
                 state.Node = parentNode;
@@ -2510,15 +2510,15 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (!(exc is TorlafenSolutionException))
-                    exc = new TorlafenSolutionException(exc);
+                if (!(exc is AlfaSolutionException))
+                    exc = new AlfaSolutionException(exc);
                 state.SetError(exc);
             }
         }
 
-        private void CreateEnumItemNode(TorlafenExplNode aParentNode, TorlafenEnumItem anItem, object aSelObj)
+        private void CreateEnumItemNode(AlfaExplNode aParentNode, AlfaEnumItem anItem, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(anItem.NativeValue) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(anItem.NativeValue) as AlfaExplNode;
             node.Tag = anItem;
             node.Picture = "OwnProperty";
             node.HasMenu = true;
@@ -2534,10 +2534,10 @@ namespace ZendeLin
             state.Clear();
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 // The selected node must be an enum directly under a survey. Either cast throws
                 // otherwise, and the catch reports the error.
-                TorlafenEnum enm = (TorlafenEnum)node.Tag;
+                AlfaEnum enm = (AlfaEnum)node.Tag;
                 Survey systName = (Survey)node.Parent.Tag;
                 string text = ms.Context.GetStrValue(tmpInstance, "Text");
                 text = text.Trim();
@@ -2545,7 +2545,7 @@ namespace ZendeLin
                 {
                     return;
                 }
-                TorlafenStrArray textItems = new TorlafenStrArray();
+                AlfaStrArray textItems = new AlfaStrArray();
                 textItems.Set(text);
                 bool bChanged = false;
                 for (int i = 0; i < textItems.Count; i++)
@@ -2553,7 +2553,7 @@ namespace ZendeLin
                     if (enm.Items.FindByNative(textItems[i]) == null)
                     {
                         bChanged = true;
-                        TorlafenEnumItem item = new TorlafenEnumItem();
+                        AlfaEnumItem item = new AlfaEnumItem();
                         item.NativeValue = textItems[i];
                         enm.Items.Add(item);
                         this.CreateEnumItemNode(node, item, item);
@@ -2571,8 +2571,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (!(exc is TorlafenSolutionException))
-                    exc = new TorlafenSolutionException(exc);
+                if (!(exc is AlfaSolutionException))
+                    exc = new AlfaSolutionException(exc);
                 state.SetError(exc);
             }
         }
@@ -2582,7 +2582,7 @@ namespace ZendeLin
         /// only when their view type is Edit. Returns an empty Survey when the node is not tagged
         /// with a Survey.
         /// </summary>
-        private Survey CreateSurveyFromSurveyNode(PrideRen.TorlafenExplNode aNode)
+        private Survey CreateSurveyFromSurveyNode(PrideRen.AlfaExplNode aNode)
         {
             Survey sur = new Survey();
             if (aNode.Tag != null && aNode.Tag is Survey)
@@ -2592,44 +2592,44 @@ namespace ZendeLin
                 sur.TechName = oldSur.TechName;
                 for (int i = 0; i < aNode.Nodes.Count; i++)
                 {
-                    TorlafenExplNode node = aNode.Nodes[i];
+                    AlfaExplNode node = aNode.Nodes[i];
 
-                    if (node.Tag != null && node.Tag is TorlafenClass)
+                    if (node.Tag != null && node.Tag is AlfaClass)
                     {
-                        sur.Classes.Add((TorlafenClass)node.Tag);
+                        sur.Classes.Add((AlfaClass)node.Tag);
                     }
-                    else if (node.Tag != null && node.Tag is TorlafenEnum)
+                    else if (node.Tag != null && node.Tag is AlfaEnum)
                     {
-                        sur.Enums.Add((TorlafenEnum)node.Tag);
+                        sur.Enums.Add((AlfaEnum)node.Tag);
                     }
-                    else if (node.Tag != null && node.Tag is TorlafenViewDef &&
-                        ((TorlafenViewDef)node.Tag).Type == TorlafenViewDef.Types.Edit)
+                    else if (node.Tag != null && node.Tag is AlfaViewDef &&
+                        ((AlfaViewDef)node.Tag).Type == AlfaViewDef.Types.Edit)
                     {
-                        sur.EditViews.Add((TorlafenViewDef)node.Tag);
+                        sur.EditViews.Add((AlfaViewDef)node.Tag);
                     }
-                    else if (node.Tag != null && node.Tag is TorlafenWizardDef)
+                    else if (node.Tag != null && node.Tag is AlfaWizardDef)
                     {
-                        sur.Wizards.Add((TorlafenWizardDef)node.Tag);
+                        sur.Wizards.Add((AlfaWizardDef)node.Tag);
                     }
-                    else if (node.Tag != null && node.Tag is TorlafenClassSettings)
+                    else if (node.Tag != null && node.Tag is AlfaClassSettings)
                     {
-                        sur.ClassSettingsArray.Add((TorlafenClassSettings)node.Tag);
+                        sur.ClassSettingsArray.Add((AlfaClassSettings)node.Tag);
                     }
-                    else if (node.Tag != null && node.Tag is TorlafenWorkflowTemplate)
+                    else if (node.Tag != null && node.Tag is AlfaWorkflowTemplate)
                     {
-                        sur.WorkflowTemplates.Add(((TorlafenWorkflowTemplate)node.Tag));
+                        sur.WorkflowTemplates.Add(((AlfaWorkflowTemplate)node.Tag));
                     }
-                    else if (node.Tag != null && node.Tag is TorlafenReport)
+                    else if (node.Tag != null && node.Tag is AlfaReport)
                     {
-                        sur.Reports.Add((TorlafenReport)node.Tag);
+                        sur.Reports.Add((AlfaReport)node.Tag);
                     }
-                    else if (node.Tag != null && node.Tag is TorlafenObjectViewDef)
+                    else if (node.Tag != null && node.Tag is AlfaObjectViewDef)
                     {
-                        sur.ObjectViews.Add(((TorlafenObjectViewDef)node.Tag));
+                        sur.ObjectViews.Add(((AlfaObjectViewDef)node.Tag));
                     }
-                    else if (node.Tag != null && node.Tag is TorlafenPublicationDef)
+                    else if (node.Tag != null && node.Tag is AlfaPublicationDef)
                     {
-                        sur.Publications.Add(((TorlafenPublicationDef)node.Tag));
+                        sur.Publications.Add(((AlfaPublicationDef)node.Tag));
                     }
                 }
             }
@@ -2644,13 +2644,13 @@ namespace ZendeLin
         {
             try
             {
-                string baseClassName = "TORLAFEN_QUESTIONARY";
-                TorlafenClass baseCl = ms.FindClassByName(baseClassName);
+                string baseClassName = "ALFA_QUESTIONARY";
+                AlfaClass baseCl = ms.FindClassByName(baseClassName);
                 if (baseCl == null)
                     throw new Exception(string.Format(Tr.Translate("Class {0} not found"), baseClassName));
                 string newSurName = ev.XmlAttributes["semantic_name"];
                 string aTechName = ev.XmlAttributes["tech_name"];
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 Survey srcSurvey = this.CreateSurveyFromSurveyNode(node);
                 Survey newSurvey = this.CreateSurveyCopy(srcSurvey, newSurName, aTechName);
                 if (newSurvey == null)
@@ -2659,8 +2659,8 @@ namespace ZendeLin
                 }
 
                 this.srvArray.Add(newSurvey);
-                TorlafenExplNode parentNode = this.rootNode;
-                TorlafenExplNode newNode = this.CreateSurveyNode(parentNode, newSurvey, newSurvey);
+                AlfaExplNode parentNode = this.rootNode;
+                AlfaExplNode newNode = this.CreateSurveyNode(parentNode, newSurvey, newSurvey);
                 this.SelectNode(newNode);
                 parentNode.IsExpanded = true;
                 state.Node = parentNode;
@@ -2670,8 +2670,8 @@ namespace ZendeLin
             }
             catch (Exception exc)
             {
-                if (!(exc is TorlafenSolutionException))
-                    exc = new TorlafenSolutionException(exc);
+                if (!(exc is AlfaSolutionException))
+                    exc = new AlfaSolutionException(exc);
                 state.SetError(exc);
             }
         }
@@ -2686,7 +2686,7 @@ namespace ZendeLin
         private Survey CreateSurveyCopy(Survey srcSurvey, string aNewName, string aTechName)
         {
             if (srcSurvey.BaseClass == null) return null;
-            TorlafenClass baseClass = null;
+            AlfaClass baseClass = null;
             if (srcSurvey.Classes.Count == 1)
             {
                 baseClass = this.CreateClassCopy(srcSurvey.BaseClass, aNewName, aTechName);
@@ -2696,10 +2696,10 @@ namespace ZendeLin
             // The source survey's containers are copied into a RemoteMetaModelUpdate, written to
             // XML and read back into a fresh instance. The round trip gives the new survey its own
             // object instances, so renaming them later leaves the source definitions untouched.
-            TorlafenCore.RemoteMetaModelUpdate remMMU = new RemoteMetaModelUpdate();
+            AlfaCore.RemoteMetaModelUpdate remMMU = new RemoteMetaModelUpdate();
 
-            TorlafenNameObjectCollection allContainers = srcSurvey.GetAllContainers();
-            TorlafenNameObjectCollection allContainersNew = remMMU.GetAllContainers();
+            AlfaNameObjectCollection allContainers = srcSurvey.GetAllContainers();
+            AlfaNameObjectCollection allContainersNew = remMMU.GetAllContainers();
 
             for (int i = 0; i < allContainers.Count; i++)
             {
@@ -2729,8 +2729,8 @@ namespace ZendeLin
 
             for (int i = 0; i < srcSurvey.Classes.Count; i++)
             {
-                TorlafenCore.TorlafenClass srcClass = srcSurvey.Classes[i];
-                TorlafenCore.TorlafenClass newClass = null;
+                AlfaCore.AlfaClass srcClass = srcSurvey.Classes[i];
+                AlfaCore.AlfaClass newClass = null;
 
                 // Reuses the base-class copy made above. Without this check a single-class survey
                 // would get two cloned base classes.
@@ -2758,8 +2758,8 @@ namespace ZendeLin
 
             for (int i = 0; i < srcSurvey.Enums.Count; i++)
             {
-                TorlafenCore.TorlafenEnum srcEnum = srcSurvey.Enums[i];
-                TorlafenCore.TorlafenEnum newEnum = this.CreateNewEnum(srcEnum.Name);
+                AlfaCore.AlfaEnum srcEnum = srcSurvey.Enums[i];
+                AlfaCore.AlfaEnum newEnum = this.CreateNewEnum(srcEnum.Name);
                 // Set copies everything from the source enum, including its name and Guid. The
                 // generated unique name and Guid are saved first and restored afterwards, so the
                 // copy never collides with the original.
@@ -2778,7 +2778,7 @@ namespace ZendeLin
             // containers exist for that key.
             allContainers = remMMU.GetAllContainers();
             allContainersNew = remMMU.GetAllContainers(ms);
-            TorlafenNameObjectCollection allContainersNewSurvey = newSurvey.GetAllContainers();
+            AlfaNameObjectCollection allContainersNewSurvey = newSurvey.GetAllContainers();
 
             for (int i = 0; i < allContainers.Count; i++)
             {
@@ -2819,13 +2819,13 @@ namespace ZendeLin
             return newSurvey;
         }
 
-        private TorlafenClass CreateNewClass(string aParentClassName, string aNameTemplate, string aTechName)
+        private AlfaClass CreateNewClass(string aParentClassName, string aNameTemplate, string aTechName)
         {
-            TorlafenClass newClass = this.MMManager.CreateChildClass(aParentClassName, aNameTemplate);
+            AlfaClass newClass = this.MMManager.CreateChildClass(aParentClassName, aNameTemplate);
             newClass.TechName = aTechName;
             if (IsDesignLightMode)
             {
-                newClass.Accessibility = QuanoLix.TorlafenAccessibility.Public;
+                newClass.Accessibility = QuanoLix.AlfaAccessibility.Public;
                 newClass.Visibility = QuanoLix.Visibility.Normal;
             }
             return newClass;
@@ -2836,14 +2836,14 @@ namespace ZendeLin
         /// source class, or TORLAFEN_QUESTIONARY when the source has no parents. Returns null when
         /// the child class cannot be created.
         /// </summary>
-        private TorlafenClass CreateClassCopy(TorlafenClass srcClass, string aNewName, string techName)
+        private AlfaClass CreateClassCopy(AlfaClass srcClass, string aNewName, string techName)
         {
-            string parentName = "TORLAFEN_QUESTIONARY";
+            string parentName = "ALFA_QUESTIONARY";
             if (srcClass.Parents.Count > 0)
             {
                 parentName = srcClass.Parents[0].Name;
             }
-            TorlafenClass newClass = this.CreateNewClass(parentName, aNewName, techName);
+            AlfaClass newClass = this.CreateNewClass(parentName, aNewName, techName);
             if (newClass == null) return null;
             // Set copies the identity fields from the source. The new Id, Guid, Name and TechName
             // are saved first and written back after the copy, so the clone keeps its own
@@ -2861,10 +2861,10 @@ namespace ZendeLin
             {
                 // ParentNames is split on commas and spaces. Parents that cannot be found in the
                 // model source are skipped.
-                TorlafenStrArray parents = new TorlafenStrArray(newClass.ParentNames, new char[] { ',', ' ' });
+                AlfaStrArray parents = new AlfaStrArray(newClass.ParentNames, new char[] { ',', ' ' });
                 for (int i = 0; i < parents.Count; i++)
                 {
-                    TorlafenClass parent = ms.FindClassByName(parents[i]);
+                    AlfaClass parent = ms.FindClassByName(parents[i]);
                     if (parent != null)
                     {
                         newClass.AddParent(parent);
@@ -2879,14 +2879,14 @@ namespace ZendeLin
         /// Creates an enum with a name that is unique among the model's enums and registers it with
         /// MMManager. In design light mode the enum is made public and given normal visibility.
         /// </summary>
-        private TorlafenCore.TorlafenEnum CreateNewEnum(string aNameTemplate)
+        private AlfaCore.AlfaEnum CreateNewEnum(string aNameTemplate)
         {
-            TorlafenEnum newEnum = new TorlafenCore.TorlafenEnum(this.GetUniqueName(ms.EnumManager.Enums, aNameTemplate));
+            AlfaEnum newEnum = new AlfaCore.AlfaEnum(this.GetUniqueName(ms.EnumManager.Enums, aNameTemplate));
             newEnum.Changed = true;
             this.MMManager.AddEnum(newEnum);
             if (IsDesignLightMode)
             {
-                newEnum.Accessibility = QuanoLix.TorlafenAccessibility.Public;
+                newEnum.Accessibility = QuanoLix.AlfaAccessibility.Public;
                 newEnum.Visibility = QuanoLix.Visibility.Normal;
             }
             return newEnum;
@@ -2897,21 +2897,21 @@ namespace ZendeLin
         /// through ms.ViewManager rather than targetMS. Any other kind gets the fixed name
         /// "NewObject", which is not checked for uniqueness.
         /// </summary>
-        private string GetUniqueName(TorlafenModelSource targetMS, IDefAttributes aDef, string anOldName)
+        private string GetUniqueName(AlfaModelSource targetMS, IDefAttributes aDef, string anOldName)
         {
-            if (aDef is QuanoLix.TorlafenObjectDef)
+            if (aDef is QuanoLix.AlfaObjectDef)
             {
-                return ms.ViewManager.GetUniqueName((QuanoLix.TorlafenObjectDef)aDef, anOldName);
+                return ms.ViewManager.GetUniqueName((QuanoLix.AlfaObjectDef)aDef, anOldName);
             }
-            else if (aDef is TorlafenReport)
+            else if (aDef is AlfaReport)
             {
                 return targetMS.ReportManager.GetUniqueReportName(anOldName);
             }
-            else if (aDef is TorlafenReportFolder)
+            else if (aDef is AlfaReportFolder)
             {
                 return targetMS.ReportManager.GetUniqueFolderName(anOldName);
             }
-            else if (aDef is TorlafenWorkflowTemplate)
+            else if (aDef is AlfaWorkflowTemplate)
             {
                 return targetMS.WorkflowManager.DesignTimeTemplates.GetWorkflowTemplateUniqueName(anOldName);
             }
@@ -2924,7 +2924,7 @@ namespace ZendeLin
         /// result is NewEnum_2. The suffix uses the invariant culture so digits always format the
         /// same way.
         /// </summary>
-        protected string GetUniqueName(TorlafenEnumArray enums, string aPrefix)
+        protected string GetUniqueName(AlfaEnumArray enums, string aPrefix)
         {
             Hashtable ht = new Hashtable();
             for (int i = 0; i < enums.Count; i++)

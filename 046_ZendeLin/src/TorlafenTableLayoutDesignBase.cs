@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -10,16 +10,16 @@ namespace ZendeLin
 	/// Lays out child control definitions in a grid sized by the control's TableLayout string,
 	/// recursing into nested table layout panels.
 	/// </summary>
-	public class TorlafenTableLayoutDesignBase : TorlafenTableLayoutBase
+	public class AlfaTableLayoutDesignBase : AlfaTableLayoutBase
 	{
-		protected TorlafenControlDef controlDef;
+		protected AlfaControlDef controlDef;
 
-		public TorlafenTableLayoutDesignBase(TorlafenControlDef aControlDef): base(aControlDef.TableLayout)
+		public AlfaTableLayoutDesignBase(AlfaControlDef aControlDef): base(aControlDef.TableLayout)
 		{
 			controlDef = aControlDef;
 		}
 
-		public TorlafenControlDef ControlDef
+		public AlfaControlDef ControlDef
 		{
 			get
 			{
@@ -27,9 +27,9 @@ namespace ZendeLin
 			}
 		}
 
-		protected virtual TorlafenTableLayoutDesignBase CreateNested(TorlafenControlDef aChild)
+		protected virtual AlfaTableLayoutDesignBase CreateNested(AlfaControlDef aChild)
 		{
-			return new TorlafenTableLayoutDesignBase(aChild);
+			return new AlfaTableLayoutDesignBase(aChild);
 		}
 
 		public override void Init()
@@ -38,7 +38,7 @@ namespace ZendeLin
 			{
 				for (int i = 0; i < controlDef.Controls.Count; i++)
 				{
-					TorlafenControlDef childDef = controlDef.Controls[i];
+					AlfaControlDef childDef = controlDef.Controls[i];
 					if (childDef.IsTableLayoutPanel)
 					{
 						// Nested panels are sized by their own Init rather than by auto-size, so
@@ -53,7 +53,7 @@ namespace ZendeLin
 				int overallWidth = width * size.Width;
 				rows = new int[size.Height];
 				columns = new int[size.Width];
-				cells = new TorlafenTableCell[size.Width, size.Height];
+				cells = new AlfaTableCell[size.Width, size.Height];
 				int sum = 0;
 				for (int c = 0; c < size.Width; c++)
 				{
@@ -75,21 +75,21 @@ namespace ZendeLin
 				{
 					for (int r = 0; r < size.Height; r++)
 					{
-						cells[c, r] = new TorlafenTableCell();
+						cells[c, r] = new AlfaTableCell();
 					}
 				}
 				for (int i = 0; i < controlDef.Controls.Count; i++)
 				{
-					TorlafenControlDef childDef = controlDef.Controls[i];
+					AlfaControlDef childDef = controlDef.Controls[i];
 					// Children are forced to the single-column width and filled to the cell; the
 					// row height is measured afterwards.
 					childDef.Width = width;
 					childDef.Dock = "Fill";
 					// A control whose own row and column cannot be used is placed in the next free
 					// cell instead.
-					if (!PlaceControl((ITorlafenControlItem)childDef))
+					if (!PlaceControl((IAlfaControlItem)childDef))
 					{
-						PlaceControlFree((ITorlafenControlItem)childDef);
+						PlaceControlFree((IAlfaControlItem)childDef);
 					}
 				}
 				int overallHeight = 0;
@@ -122,22 +122,22 @@ namespace ZendeLin
 		{
 			try
 			{
-				cells = new TorlafenTableCell[size.Width, size.Height];
+				cells = new AlfaTableCell[size.Width, size.Height];
 				for (int c = 0; c < size.Width; c++)
 				{
 					for (int r = 0; r < size.Height; r++)
 					{
-						cells[c, r] = new TorlafenTableCell();
+						cells[c, r] = new AlfaTableCell();
 					}
 				}
 				for (int i = 0; i < controlDef.Controls.Count; i++)
 				{
-					TorlafenControlDef childDef = controlDef.Controls[i];
+					AlfaControlDef childDef = controlDef.Controls[i];
 					if (childDef.Visible)
 					{
-						if (!PlaceControl((ITorlafenControlItem)childDef))
+						if (!PlaceControl((IAlfaControlItem)childDef))
 						{
-							PlaceControlFree((ITorlafenControlItem)childDef);
+							PlaceControlFree((IAlfaControlItem)childDef);
 						}
 					}
 				}
@@ -156,7 +156,7 @@ namespace ZendeLin
 		{
 			for (int i = 0; i < controlDef.Controls.Count; i++)
 			{
-				TorlafenControlDef childDef = controlDef.Controls[i];
+				AlfaControlDef childDef = controlDef.Controls[i];
 				if (childDef.ColIndex > aCol)
                     childDef.ColIndex++;
 			}
@@ -170,7 +170,7 @@ namespace ZendeLin
 		{
 			for (int i = 0; i < controlDef.Controls.Count; i++)
 			{
-				TorlafenControlDef childDef = controlDef.Controls[i];
+				AlfaControlDef childDef = controlDef.Controls[i];
 				if (childDef.ColIndex >= aCol)
                     childDef.ColIndex++;
 			}
@@ -194,7 +194,7 @@ namespace ZendeLin
 			}
 			for (int i = 0; i < controlDef.Controls.Count; i++)
 			{
-				TorlafenControlDef childDef = controlDef.Controls[i];
+				AlfaControlDef childDef = controlDef.Controls[i];
 				if (childDef.ColIndex > aCol)
                     childDef.ColIndex--;
 			}
@@ -211,7 +211,7 @@ namespace ZendeLin
 		{
 			for (int i = 0; i < controlDef.Controls.Count; i++)
 			{
-				TorlafenControlDef childDef = controlDef.Controls[i];
+				AlfaControlDef childDef = controlDef.Controls[i];
 				if (childDef.RowIndex > aRow)
                     childDef.RowIndex++;
 			}
@@ -224,7 +224,7 @@ namespace ZendeLin
 		{
 			for (int i = 0; i < controlDef.Controls.Count; i++)
 			{
-				TorlafenControlDef childDef = controlDef.Controls[i];
+				AlfaControlDef childDef = controlDef.Controls[i];
 				if (childDef.RowIndex >= aRow)
                     childDef.RowIndex++;
 			}
@@ -247,7 +247,7 @@ namespace ZendeLin
 			}
 			for (int i = 0; i < controlDef.Controls.Count; i++)
 			{
-				TorlafenControlDef childDef = controlDef.Controls[i];
+				AlfaControlDef childDef = controlDef.Controls[i];
 				if (childDef.RowIndex > aRow)
                     childDef.RowIndex--;
 			}
@@ -259,7 +259,7 @@ namespace ZendeLin
 		/// <summary>
 		/// Uses the item's stored size as is, ignoring the offered width.
 		/// </summary>
-		protected override Size MeasureItem(ITorlafenControlItem anItem, int aWidth)
+		protected override Size MeasureItem(IAlfaControlItem anItem, int aWidth)
 		{
 			Size newSize = new Size(anItem.Width, anItem.Height);
 			return newSize;

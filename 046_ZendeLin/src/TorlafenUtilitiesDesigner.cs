@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using System.Xml;
@@ -14,27 +14,27 @@ namespace ZendeLin
   /// <summary>
   /// Designer for the meta-model utilities.
   /// </summary>
-  public class TorlafenUtilitiesDesigner : ExpandDesignerBase
+  public class AlfaUtilitiesDesigner : ExpandDesignerBase
   {
     #region Fields
 
     // Module name
     const string ModuleName = "UtilDesigner";
 
-    TorlafenExplNode root = null;
-    TorlafenExplNode mmDeployRoot = null;
-    TorlafenExplNode mmConfigRoot = null;
-    TorlafenExplNode trRoot = null;
-    TorlafenExplNode helpMgrRoot = null;
-    TorlafenExplNode repoMngrRoot = null;
+    AlfaExplNode root = null;
+    AlfaExplNode mmDeployRoot = null;
+    AlfaExplNode mmConfigRoot = null;
+    AlfaExplNode trRoot = null;
+    AlfaExplNode helpMgrRoot = null;
+    AlfaExplNode repoMngrRoot = null;
 
-    TorlafenMMUpdateInfo updateInfo = null;
-    TorlafenMMUpdateInfo updateConfigInfo = null;
+    AlfaMMUpdateInfo updateInfo = null;
+    AlfaMMUpdateInfo updateConfigInfo = null;
 
-    TorlafenTranslationManager trMan = null;
+    AlfaTranslationManager trMan = null;
 
-    TorlafenVocabularyArray allOriginals = null;
-    List<TorlafenSourceInfo> allSources = null;
+    AlfaVocabularyArray allOriginals = null;
+    List<AlfaSourceInfo> allSources = null;
 
     #endregion
 
@@ -45,7 +45,7 @@ namespace ZendeLin
     /// </summary>
     /// <param name="aView">Underlying TorlafenView Object</param>
     /// <param name="aControl">Underlying TorlafenControl Object</param>
-    public TorlafenUtilitiesDesigner(TorlafenView aView, TorlafenControl aControl)
+    public AlfaUtilitiesDesigner(AlfaView aView, AlfaControl aControl)
       : base(aView, aControl)
     {
       // Runtime settings are keyed by the module name, the same value GetExpandModuleName returns.
@@ -60,7 +60,7 @@ namespace ZendeLin
     /// </summary>
     /// <param name="aNode">tree node</param>
     /// <returns>menu</returns>
-    protected override PrideRen.WebDesignerMenu GetTreeNodeMenu(TorlafenExplNode aNode)
+    protected override PrideRen.WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
     {
       PrideRen.WebDesignerMenu menu = new PrideRen.WebDesignerMenu();
       FillContextMenu(menu, aNode);
@@ -77,7 +77,7 @@ namespace ZendeLin
     /// </summary>
     /// <param name="aMenu">menu to be filled</param>
     /// <param name="aNode">selected node</param>
-    public void FillContextMenu(PrideRen.WebDesignerMenu aMenu, TorlafenExplNode aNode)
+    public void FillContextMenu(PrideRen.WebDesignerMenu aMenu, AlfaExplNode aNode)
     {
       // With no node the menu stays empty and no navigation menu is added.
       if (aNode == null)
@@ -93,11 +93,11 @@ namespace ZendeLin
     /// </summary>
     /// <param name="aMenu">menu to be filled</param>
     /// <param name="aNode">selected node</param>
-    private void FillObjectContextMenu(PrideRen.WebDesignerMenu aMenu, TorlafenExplNode aNode)
+    private void FillObjectContextMenu(PrideRen.WebDesignerMenu aMenu, AlfaExplNode aNode)
     {
       // The Tag test comes first because the root is recognised by its tag. Other nodes are
       // matched by reference to the fields set in RescanTree.
-      if (aNode.Tag is TorlafenEnvOptions)
+      if (aNode.Tag is AlfaEnvOptions)
       {
         aMenu.AddItem(Tr.Translate("Rescan"), "CmRescan");
         aMenu.AddSeparator();
@@ -174,19 +174,19 @@ namespace ZendeLin
         aMenu.AddItem(Tr.Translate("Scan for Originals..."), "CmRescanOriginals", !ms.ExpandManager.Changed);
         aMenu.AddSeparator();
         aMenu.AddItem(Tr.Translate("Export Vocabularies with Unique Identifiers..."), "CmSaveWithUniqueIds");
-        if (TorlafenTranslationServicesManager.IsGoogleAdvancedServiceDefined)
+        if (AlfaTranslationServicesManager.IsGoogleAdvancedServiceDefined)
         {
           aMenu.AddSeparator();
           aMenu.AddItem(Tr.Translate("Upload Files to Google Bucket (for Glossary/Model Creation)..."), "CmUploadToBucket");
         }
       }
-      else if (aNode.Tag is TorlafenMMCulture)
+      else if (aNode.Tag is AlfaMMCulture)
       {
         aMenu.AddItem(Tr.Translate("Import Vocabularies With Unique Identifiers..."), "CmUpdateTranslationUniqueIds");
       }
-      else if (aNode.Tag is TorlafenVocInfo)
+      else if (aNode.Tag is AlfaVocInfo)
       {
-        TorlafenVocInfo voc = (TorlafenVocInfo)aNode.Tag;
+        AlfaVocInfo voc = (AlfaVocInfo)aNode.Tag;
         PrideRen.WebDesignerMenuItem saveAsItem = aMenu.AddItem(Tr.Translate("Save As..."), "");
         PrideRen.WebDesignerMenuItem excelItem = saveAsItem.AddItem("Excel file (.xlsx)", "");
         excelItem.AddItem("Include automated translations", "CmSaveAs");
@@ -207,7 +207,7 @@ namespace ZendeLin
           && voc.Source.ToUpper() != "PLATFORM".ToUpper()
           && voc.Source.ToUpper() != "Extensions".ToUpper()
           && voc.Source.ToUpper() != "DesignTemplates".ToUpper()
-          && TorlafenTranslationServicesManager.AutomatedTranslationsEnabled)
+          && AlfaTranslationServicesManager.AutomatedTranslationsEnabled)
           canGetAutoTranslations = true;
         if (canGetAutoTranslations)
           aMenu.AddItem(Tr.Translate("Get Low-Confidence Translations"), "CmGetLowConfidenceTranslations", canGetAutoTranslations);
@@ -221,24 +221,24 @@ namespace ZendeLin
     private void RescanTree()
     {
       // get all originals
-      allOriginals = new TorlafenVocabularyArray();
-      allSources = new List<TorlafenSourceInfo>();
+      allOriginals = new AlfaVocabularyArray();
+      allSources = new List<AlfaSourceInfo>();
       // Originals are read from caches here, not by a full scan. Each original vocabulary
       // contributes one source with its entry count.
-      TorlafenVocCompilation compilation = trMan.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.Caches, false);
+      AlfaVocCompilation compilation = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Caches, false);
       compilation.GetAllVocabularies(allOriginals);
       for (int i = 0; i < allOriginals.Count; i++)
       {
-        TorlafenSourceInfo sourceInfo = new TorlafenSourceInfo(allOriginals[i].Source);
+        AlfaSourceInfo sourceInfo = new AlfaSourceInfo(allOriginals[i].Source);
         sourceInfo.OriginalCount = allOriginals[i].Count;
         allSources.Add(sourceInfo);
       }
 
       // A new root replaces the previous tree and the node fields below are reassigned. Menu
       // checks that compare nodes by reference match only nodes from the latest rescan.
-      explorer.rootNode = new TorlafenExplNode();
+      explorer.rootNode = new AlfaExplNode();
 
-      root = explorer.rootNode.CreateNode(Tr.Translate("Utilities")) as TorlafenExplNode;
+      root = explorer.rootNode.CreateNode(Tr.Translate("Utilities")) as AlfaExplNode;
       // The root is recognised by its EnvOptions tag, not by reference, in both the menu and the
       // grid logic.
       root.Tag = ms.EnvOptions;
@@ -246,23 +246,23 @@ namespace ZendeLin
       root.IsExpanded = true;
       root.HasMenu = true;
 
-      mmDeployRoot = root.CreateNode(Tr.Translate("Meta-Model Deployment")) as TorlafenExplNode;
+      mmDeployRoot = root.CreateNode(Tr.Translate("Meta-Model Deployment")) as AlfaExplNode;
       mmDeployRoot.Tag = updateInfo;
       mmDeployRoot.Picture = "DB";
       mmDeployRoot.HasMenu = true;
 
-      mmConfigRoot = root.CreateNode(Tr.Translate("Meta-Model Configuration")) as TorlafenExplNode;
+      mmConfigRoot = root.CreateNode(Tr.Translate("Meta-Model Configuration")) as AlfaExplNode;
       mmConfigRoot.Tag = updateConfigInfo;
       mmConfigRoot.Picture = "DB";
       mmConfigRoot.HasMenu = true;
 
-      helpMgrRoot = root.CreateNode(Tr.Translate("Help Manager")) as TorlafenExplNode;
+      helpMgrRoot = root.CreateNode(Tr.Translate("Help Manager")) as AlfaExplNode;
       // Menu selection matches this node by reference; the string tag takes no part in that.
       helpMgrRoot.Tag = "HelpManager";
       helpMgrRoot.Picture = GROUP;
       helpMgrRoot.HasMenu = true;
 
-      trRoot = root.CreateNode(Tr.Translate("Vocabularies")) as TorlafenExplNode;
+      trRoot = root.CreateNode(Tr.Translate("Vocabularies")) as AlfaExplNode;
       trRoot.Tag = trMan;
       trRoot.Picture = GROUP;
       trRoot.HasMenu = true;
@@ -280,17 +280,17 @@ namespace ZendeLin
       // for example, 3 cultures and 6 sources make 18 calls.
       for (int i = 0; i < ms.MultiCultureManager.MMCultures.Count; i++)
       {
-        TorlafenMMCulture culture = ms.MultiCultureManager.MMCultures[i];
-        TorlafenExplNode cultureNode = trRoot.CreateNode(culture.DisplayName) as TorlafenExplNode;
+        AlfaMMCulture culture = ms.MultiCultureManager.MMCultures[i];
+        AlfaExplNode cultureNode = trRoot.CreateNode(culture.DisplayName) as AlfaExplNode;
         cultureNode.Tag = culture;
         cultureNode.HasMenu = true;
         cultureNode.Picture = "MMCulture";
         for (int j = 0; j < allSources.Count; j++)
         {
           string source = allSources[j].Source;
-          TorlafenVocInfo voc = trMan.ReadVocabularyInfo(culture.BaseCulture, source);
+          AlfaVocInfo voc = trMan.ReadVocabularyInfo(culture.BaseCulture, source);
 
-          TorlafenExplNode vocNode = cultureNode.CreateNode(allSources[j].Source) as TorlafenExplNode;
+          AlfaExplNode vocNode = cultureNode.CreateNode(allSources[j].Source) as AlfaExplNode;
           vocNode.Tag = voc;
           vocNode.HasMenu = true;
           vocNode.Picture = "Action";
@@ -301,10 +301,10 @@ namespace ZendeLin
     /// <summary>
     /// Creates a deployment node in the left tree.
     /// </summary>
-    TorlafenExplNode CreateMMUpdateInfoNode(TorlafenMMUpdateInfo anInfo)
+    AlfaExplNode CreateMMUpdateInfoNode(AlfaMMUpdateInfo anInfo)
     {
 
-      TorlafenExplNode node = mmDeployRoot.CreateNode(anInfo.Name) as TorlafenExplNode;
+      AlfaExplNode node = mmDeployRoot.CreateNode(anInfo.Name) as AlfaExplNode;
       node.Tag = anInfo;
       node.HasMenu = true;
       node.Picture = "DB";
@@ -314,9 +314,9 @@ namespace ZendeLin
     /// <summary>
     /// Creates a vocabulary node in the left tree.
     /// </summary>
-    TorlafenExplNode CreateVocNode(TorlafenVocInfo aVoc)
+    AlfaExplNode CreateVocNode(AlfaVocInfo aVoc)
     {
-      TorlafenExplNode node = trRoot.CreateNode(aVoc.ToString()) as TorlafenExplNode;
+      AlfaExplNode node = trRoot.CreateNode(aVoc.ToString()) as AlfaExplNode;
       node.Tag = aVoc;
       node.HasMenu = true;
       node.Picture = "Action";
@@ -341,11 +341,11 @@ namespace ZendeLin
     {
       try
       {
-        TorlafenMMUpdateInfo anInfo = updateConfigInfo;
-        TorlafenMetaModelInfo mInfo = anInfo.MetaModelInfo;
+        AlfaMMUpdateInfo anInfo = updateConfigInfo;
+        AlfaMetaModelInfo mInfo = anInfo.MetaModelInfo;
 
         // determine filter
-        TorlafenStrArray tags = new TorlafenStrArray();
+        AlfaStrArray tags = new AlfaStrArray();
         // A null IncludeTags leaves an empty tag list, so the filter gets no tags.
         if (anInfo.IncludeTags != null)
           tags = anInfo.IncludeTags;
@@ -360,7 +360,7 @@ namespace ZendeLin
         anInfo.IsPrimaryConfig = ms.MultiConfigManager.IsPrimary;
 
         // retrieve meta-model Information
-        TorlafenMetaModel newModel = TorlafenMMDesignManager.GetFilteredMetaModel(ms, mInfo, true);
+        AlfaMetaModel newModel = AlfaMMDesignManager.GetFilteredMetaModel(ms, mInfo, true);
         // The filtered model replaces anInfo.MetaModel below. Assemblies, guide views, guide
         // pages, the guide page project and reference data are copied from the previous model
         // first; without these copies they would be lost.
@@ -373,13 +373,13 @@ namespace ZendeLin
 
         anInfo.MetaModel = newModel;
 
-        anInfo.FileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, Utils.CreateFileNameWithTime("TorlafenMMConfig", "amm"));
+        anInfo.FileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, Utils.CreateFileNameWithTime("AlfaMMConfig", "amm"));
 
         // clear vocabularies, since the file is created without.
         if (anInfo.Vocabularies != null)
           anInfo.Vocabularies.Clear();
 
-        TorlafenMMUpdateManager.CreateUpdateFile(ms, anInfo);
+        AlfaMMUpdateManager.CreateUpdateFile(ms, anInfo);
 
         // let the browser handle the rest (just send event back with results)
         ev.Result = anInfo.FileName;
@@ -419,8 +419,8 @@ namespace ZendeLin
     {
       // A configuration update file carries env options and reference data only. Every other
       // content flag is switched off, and the tag lists start empty.
-      updateConfigInfo = new TorlafenMMUpdateInfo(TorlafenMMUpdateInfo.Modes.UpdateConfig, new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.ReferenceData), null);
-      updateConfigInfo.MetaModel = new TorlafenMetaModel();
+      updateConfigInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.ReferenceData), null);
+      updateConfigInfo.MetaModel = new AlfaMetaModel();
       updateConfigInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
       updateConfigInfo.MetaModelInfo.ContainsEnvOptions = true;
       updateConfigInfo.MetaModelInfo.ContainsMultiCultures = false;
@@ -441,7 +441,7 @@ namespace ZendeLin
       updateConfigInfo.MigrateWorkflows = false;
       updateConfigInfo.RemoveAllGuidePages = false;
       updateConfigInfo.RemoveTagsAsString = "";
-      updateConfigInfo.IncludeTags = new TorlafenStrArray();
+      updateConfigInfo.IncludeTags = new AlfaStrArray();
       updateConfigInfo.RemoveConfig = false;
       if (updateConfigInfo.Vocabularies != null)
         updateConfigInfo.Vocabularies.Clear();
@@ -458,7 +458,7 @@ namespace ZendeLin
     {
       try
       {
-        TorlafenMetaModelInfo mInfo = updateInfo.MetaModelInfo;
+        AlfaMetaModelInfo mInfo = updateInfo.MetaModelInfo;
 
         // When the update model already holds icons, ContainsIcons is forced on so they are
         // written. When it holds none, the current icons are merged in only if ContainsIcons was
@@ -486,12 +486,12 @@ namespace ZendeLin
 
         // write the vocabularies in the mm
         if (mInfo.ContainsVocabularies)
-          TorlafenMMDesignManager.GetMMVocs(ms, updateInfo.MetaModel, mInfo);
+          AlfaMMDesignManager.GetMMVocs(ms, updateInfo.MetaModel, mInfo);
 
         // save the metamodel info into a file
-        updateInfo.FileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, Utils.CreateFileNameWithTime("TorlafenMMConfig", "amm"));
+        updateInfo.FileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, Utils.CreateFileNameWithTime("AlfaMMConfig", "amm"));
 
-        TorlafenMMUpdateManager.CreateUpdateFile(ms, updateInfo);
+        AlfaMMUpdateManager.CreateUpdateFile(ms, updateInfo);
 
         // let the browser handle the rest (just send event back with results)
         ev.Result = updateInfo.FileName;
@@ -512,8 +512,8 @@ namespace ZendeLin
       try
       {
         // Unlike the configuration file, a fresh deployment starts with env options off.
-        updateInfo = new TorlafenMMUpdateInfo(TorlafenMMUpdateInfo.Modes.UpdateConfig, new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.ReferenceData), null);
-        updateInfo.MetaModel = new TorlafenMetaModel();
+        updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.ReferenceData), null);
+        updateInfo.MetaModel = new AlfaMetaModel();
         updateInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
         updateInfo.MetaModelInfo.ContainsEnvOptions = false;
         updateInfo.MetaModelInfo.ContainsMultiCultures = false;
@@ -560,17 +560,17 @@ namespace ZendeLin
     {
       try
       {
-        TorlafenExplNode node = SelectedNode;
-        if (node.Tag is TorlafenVocInfo)
+        AlfaExplNode node = SelectedNode;
+        if (node.Tag is AlfaVocInfo)
         {
-          TorlafenVocInfo voc = node.Tag as TorlafenVocInfo;
-          TorlafenVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
+          AlfaVocInfo voc = node.Tag as AlfaVocInfo;
+          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
           if (vocabulary != null)
           {
             // After saving, the count on the node's info is set to zero instead of being read
             // back. The tree update below runs even when no vocabulary was found.
             vocabulary.ClearCustomTranslation();
-            TorlafenMMUpdateErrorInfo errorInfo = new TorlafenMMUpdateErrorInfo(ms);
+            AlfaMMUpdateErrorInfo errorInfo = new AlfaMMUpdateErrorInfo(ms);
             trMan.SaveVocabulary(vocabulary, errorInfo, false);
             voc.CustomTranslationCount = 0;
           }
@@ -595,12 +595,12 @@ namespace ZendeLin
 
       if (aCmd == "CmDelete")
       {
-        TorlafenExplNode currNode = SelectedNode;
-        TorlafenExplNode parentNode = SelectedNode.Parent as TorlafenExplNode;
+        AlfaExplNode currNode = SelectedNode;
+        AlfaExplNode parentNode = SelectedNode.Parent as AlfaExplNode;
 
-        if (currNode.Tag is TorlafenVocInfo)
+        if (currNode.Tag is AlfaVocInfo)
         {
-          TorlafenVocInfo currVoc = (TorlafenVocInfo)currNode.Tag;
+          AlfaVocInfo currVoc = (AlfaVocInfo)currNode.Tag;
           string result = string.Format(Tr.Translate("Would you like to delete the vocabulary {0}?"), currVoc.ToString());
           return result;
         }
@@ -610,12 +610,12 @@ namespace ZendeLin
       // Get low-confidence translations
       if(aCmd == "CmGetLowConfidenceTranslations")
       {
-        TorlafenExplNode currNode = SelectedNode;
-        TorlafenExplNode parentNode = SelectedNode.Parent as TorlafenExplNode;
+        AlfaExplNode currNode = SelectedNode;
+        AlfaExplNode parentNode = SelectedNode.Parent as AlfaExplNode;
 
-        if (currNode.Tag is TorlafenVocInfo)
+        if (currNode.Tag is AlfaVocInfo)
         {
-          TorlafenVocInfo currVoc = (TorlafenVocInfo)currNode.Tag;
+          AlfaVocInfo currVoc = (AlfaVocInfo)currNode.Tag;
           string result = string.Format(Tr.Translate("Would you like to fetch low-confidence translations via the automated translation capability for your meta-model configuration for the vocabulary {0}?"), currVoc.ToString());
           return result;
         }
@@ -625,8 +625,8 @@ namespace ZendeLin
       // Rescan vocabulary originals
       if (aCmd == "CmRescanOriginals")
       {
-        TorlafenExplNode currNode = SelectedNode;
-        TorlafenExplNode parentNode = SelectedNode.Parent as TorlafenExplNode;
+        AlfaExplNode currNode = SelectedNode;
+        AlfaExplNode parentNode = SelectedNode.Parent as AlfaExplNode;
 
         if (currNode == trRoot)
         {
@@ -650,10 +650,10 @@ namespace ZendeLin
       try
       {
 
-        TorlafenExplNode parentNode = SelectedNode;
+        AlfaExplNode parentNode = SelectedNode;
         if (parentNode == helpMgrRoot)
         {
-          TorlafenStrArray files = AssistantUtils.Export(ms, TorlafenRunTimeEnv.TmpPhysicalPath);
+          AlfaStrArray files = AssistantUtils.Export(ms, AlfaRunTimeEnv.TmpPhysicalPath);
           // Only the first exported file is sent back.
           if (files.Count > 0)
           {
@@ -680,7 +680,7 @@ namespace ZendeLin
       {
         // The file name depends only on the alias name, so every run uses the same path in the
         // temp folder.
-        string tmpFileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, ms.Alias.Name + "_AllQueries.xlsx");
+        string tmpFileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, ms.Alias.Name + "_AllQueries.xlsx");
 
         QueryInfoCheck result = new QueryInfoCheck(ms);
 
@@ -715,14 +715,14 @@ namespace ZendeLin
     {
       try
       {
-        TorlafenExplNode parentNode = this.SelectedNode;
+        AlfaExplNode parentNode = this.SelectedNode;
         if (parentNode == trRoot)
         {
           // GOOGLE Advanced
           string message = "";
           try
           {
-            List<TorlafenTranslationServiceInfo> serviceInfos = TorlafenTranslationServicesManager.GoogleAdvancedServicesDefined;
+            List<AlfaTranslationServiceInfo> serviceInfos = AlfaTranslationServicesManager.GoogleAdvancedServicesDefined;
             if (serviceInfos != null)
             {
               for (int j = 0; j < serviceInfos.Count; j++)
@@ -827,12 +827,12 @@ namespace ZendeLin
     {
       try
       {
-        TorlafenExplNode parentNode = SelectedNode;
+        AlfaExplNode parentNode = SelectedNode;
         if (parentNode == trRoot)
         {
           // get all originals
-          TorlafenVocCompilation compilation = trMan.ReadOriginals(null, true, true, TorlafenTranslationManager.ScanExecutedBy.Vocabularies, false);
-          TorlafenVocabularyArray vocabList = new TorlafenVocabularyArray();
+          AlfaVocCompilation compilation = trMan.ReadOriginals(null, true, true, AlfaTranslationManager.ScanExecutedBy.Vocabularies, false);
+          AlfaVocabularyArray vocabList = new AlfaVocabularyArray();
           compilation.GetAllVocabularies(vocabList);
 
           // for certain vocabularies that are part of the client configuration, extract the configuration culture vocabularies
@@ -849,14 +849,14 @@ namespace ZendeLin
           }
 
           // export using culture 1033 with unique identifiers.
-          TorlafenStrArray filenames = VocabularyUtils.ExportWithUniqueIds(ms, compilation, vocabList, VocFiles.Excel, TorlafenRunTimeEnv.TmpPhysicalPath, 1033);
+          AlfaStrArray filenames = VocabularyUtils.ExportWithUniqueIds(ms, compilation, vocabList, VocFiles.Excel, AlfaRunTimeEnv.TmpPhysicalPath, 1033);
 
           // A second export runs only when the default configuration culture differs from 1033.
           // Its files are appended after the 1033 files.
           if (ms.MultiCultureManager.DefaultCulture.ConfigCulture != 1033)
           {
             // export using the default configuration culture with unique identifiers.
-            TorlafenStrArray filenames2 = VocabularyUtils.ExportWithUniqueIds(ms, compilation, vocabList, VocFiles.Excel, TorlafenRunTimeEnv.TmpPhysicalPath, ms.MultiCultureManager.DefaultCulture.ConfigCulture);
+            AlfaStrArray filenames2 = VocabularyUtils.ExportWithUniqueIds(ms, compilation, vocabList, VocFiles.Excel, AlfaRunTimeEnv.TmpPhysicalPath, ms.MultiCultureManager.DefaultCulture.ConfigCulture);
             filenames.AddRange(filenames2);
           }
 
@@ -885,20 +885,20 @@ namespace ZendeLin
     {
       try
       {
-        TorlafenExplNode node = SelectedNode;
+        AlfaExplNode node = SelectedNode;
         if (node.Tag is 
-          TorlafenVocInfo)
+          AlfaVocInfo)
         {
-          TorlafenVocInfo voc = node.Tag as TorlafenVocInfo;
-          TorlafenVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
+          AlfaVocInfo voc = node.Tag as AlfaVocInfo;
+          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
           if (vocabulary != null)
           {
-            TorlafenVocabularyArray vocabList = new TorlafenVocabularyArray();
+            AlfaVocabularyArray vocabList = new AlfaVocabularyArray();
             vocabList.Add(vocabulary);
-            TorlafenVocCompilation compilation = trMan.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.Caches, false);
+            AlfaVocCompilation compilation = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Caches, false);
             // The last argument decides whether automated translations are included; the _noAuto
             // handlers pass false.
-            TorlafenStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Excel, TorlafenRunTimeEnv.TmpPhysicalPath, true);
+            AlfaStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Excel, AlfaRunTimeEnv.TmpPhysicalPath, true);
             if (filenames.Count > 0)
             {
               this.TmpFiles.Add(filenames[0]);
@@ -920,18 +920,18 @@ namespace ZendeLin
     {
       try
       {
-        TorlafenExplNode node = SelectedNode;
+        AlfaExplNode node = SelectedNode;
         if (node.Tag is
-          TorlafenVocInfo)
+          AlfaVocInfo)
         {
-          TorlafenVocInfo voc = node.Tag as TorlafenVocInfo;
-          TorlafenVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
+          AlfaVocInfo voc = node.Tag as AlfaVocInfo;
+          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
           if (vocabulary != null)
           {
-            TorlafenVocabularyArray vocabList = new TorlafenVocabularyArray();
+            AlfaVocabularyArray vocabList = new AlfaVocabularyArray();
             vocabList.Add(vocabulary);
-            TorlafenVocCompilation compilation = trMan.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.Caches, false);
-            TorlafenStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Excel, TorlafenRunTimeEnv.TmpPhysicalPath, false);
+            AlfaVocCompilation compilation = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Caches, false);
+            AlfaStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Excel, AlfaRunTimeEnv.TmpPhysicalPath, false);
             if (filenames.Count > 0)
             {
               this.TmpFiles.Add(filenames[0]);
@@ -957,18 +957,18 @@ namespace ZendeLin
     {
       try
       {
-        TorlafenExplNode node = SelectedNode;
-        if (node.Tag is TorlafenVocInfo)
+        AlfaExplNode node = SelectedNode;
+        if (node.Tag is AlfaVocInfo)
         {
-          TorlafenVocInfo voc = node.Tag as TorlafenVocInfo;
-          TorlafenVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
+          AlfaVocInfo voc = node.Tag as AlfaVocInfo;
+          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
           if (vocabulary != null)
           {
-            TorlafenVocabularyArray vocabList = new TorlafenVocabularyArray();
+            AlfaVocabularyArray vocabList = new AlfaVocabularyArray();
             vocabList.Add(vocabulary);
-            TorlafenVocCompilation compilation = trMan.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.Caches, false);
+            AlfaVocCompilation compilation = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Caches, false);
 
-            TorlafenStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Vocabulary, TorlafenRunTimeEnv.TmpPhysicalPath, true);
+            AlfaStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Vocabulary, AlfaRunTimeEnv.TmpPhysicalPath, true);
             if (filenames.Count > 0)
             {
               this.TmpFiles.Add(filenames[0]);
@@ -990,18 +990,18 @@ namespace ZendeLin
     {
       try
       {
-        TorlafenExplNode node = SelectedNode;
-        if (node.Tag is TorlafenVocInfo)
+        AlfaExplNode node = SelectedNode;
+        if (node.Tag is AlfaVocInfo)
         {
-          TorlafenVocInfo voc = node.Tag as TorlafenVocInfo;
-          TorlafenVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
+          AlfaVocInfo voc = node.Tag as AlfaVocInfo;
+          AlfaVocabulary vocabulary = trMan.ReadVocabulary(voc.Culture.LCID, voc.Source);
           if (vocabulary != null)
           {
-            TorlafenVocabularyArray vocabList = new TorlafenVocabularyArray();
+            AlfaVocabularyArray vocabList = new AlfaVocabularyArray();
             vocabList.Add(vocabulary);
-            TorlafenVocCompilation compilation = trMan.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.Caches, false);
+            AlfaVocCompilation compilation = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Caches, false);
 
-            TorlafenStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Vocabulary, TorlafenRunTimeEnv.TmpPhysicalPath, false);
+            AlfaStrArray filenames = VocabularyUtils.Export(ms, compilation, vocabList, VocFiles.Vocabulary, AlfaRunTimeEnv.TmpPhysicalPath, false);
             if (filenames.Count > 0)
             {
               this.TmpFiles.Add(filenames[0]);
@@ -1028,8 +1028,8 @@ namespace ZendeLin
       try
       {
         // This call will be executed asynchronously
-        TorlafenVocInfo currentVoc = this.SelectedNode.Tag as TorlafenVocInfo;
-        TorlafenTranslationManagerGetAutoTranslationsInfo info = new TorlafenTranslationManagerGetAutoTranslationsInfo();
+        AlfaVocInfo currentVoc = this.SelectedNode.Tag as AlfaVocInfo;
+        AlfaTranslationManagerGetAutoTranslationsInfo info = new AlfaTranslationManagerGetAutoTranslationsInfo();
         info.Culture = currentVoc.Culture.LCID;
         info.Source = currentVoc.Source;
         info.UserName = this.ms.User.PersonFullName;
@@ -1063,7 +1063,7 @@ namespace ZendeLin
       {
         // The scan result is not used here and the tree is not rebuilt; the counts shown in the
         // tree change only on Rescan.
-        TorlafenVocCompilation compilation = trMan.ReadOriginals(null, true, true, TorlafenTranslationManager.ScanExecutedBy.Scan, false);
+        AlfaVocCompilation compilation = trMan.ReadOriginals(null, true, true, AlfaTranslationManager.ScanExecutedBy.Scan, false);
         state.InfoMessage = Tr.Translate("Scan Originals finished.");
       }
       catch (Exception ex)
@@ -1081,16 +1081,16 @@ namespace ZendeLin
     {
       try
       {
-        TorlafenExplNode parentNode = SelectedNode;
+        AlfaExplNode parentNode = SelectedNode;
         if (parentNode != helpMgrRoot)
           return;
 
-        PrideRen.TorlafenDataSetExcelReader reader = new PrideRen.TorlafenDataSetExcelReader(ms, stream);
+        PrideRen.AlfaDataSetExcelReader reader = new PrideRen.AlfaDataSetExcelReader(ms, stream);
         reader.ColHeaderRow = 1;
-        TorlafenDataSet assistants = reader.ReadXls();
+        AlfaDataSet assistants = reader.ReadXls();
         
 
-        TorlafenDataSet newAssistants = AssistantUtils.CreateEmptyDataSet(ms);
+        AlfaDataSet newAssistants = AssistantUtils.CreateEmptyDataSet(ms);
 
         for (int i = 0; i < assistants.Count; i++)
         {
@@ -1117,8 +1117,8 @@ namespace ZendeLin
           newAssistants.PutValue(newAssistants.Count - 1, AssistantUtils.HtmlFileName, htmlFileName);
         }
 
-        TorlafenDataSet result = new TorlafenDataSet();
-        TorlafenStrArray filenames = AssistantUtils.ImportAssistants(ms, newAssistants, out result, TorlafenRunTimeEnv.TmpPhysicalPath);
+        AlfaDataSet result = new AlfaDataSet();
+        AlfaStrArray filenames = AssistantUtils.ImportAssistants(ms, newAssistants, out result, AlfaRunTimeEnv.TmpPhysicalPath);
         // The info message appears only when the import finds no differences. A result file is
         // returned whenever ImportAssistants produces one, independent of that.
         if (result.Count == 0)
@@ -1148,28 +1148,28 @@ namespace ZendeLin
       {
         // The menu offers this command only on TorlafenMMCulture nodes, so the selected node's Tag
         // is expected to be a culture here.
-        TorlafenMMCulture culture = this.SelectedNode.Tag as TorlafenMMCulture;
+        AlfaMMCulture culture = this.SelectedNode.Tag as AlfaMMCulture;
 
         // load the originals
-        TorlafenVocCompilation compilation = trMan.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.Caches, false);
-        TorlafenVocabularyArray vocabList = new TorlafenVocabularyArray();
+        AlfaVocCompilation compilation = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Caches, false);
+        AlfaVocabularyArray vocabList = new AlfaVocabularyArray();
         compilation.GetAllVocabularies(vocabList);
-        TorlafenVocabulary itplan = compilation["ITPlan"];
-        TorlafenVocabulary extensions = compilation["Extensions"];
-        TorlafenVocabulary designtemplates = compilation["DesignTemplates"];
-        TorlafenVocabulary metamodel = compilation["METAMODEL"];
-        TorlafenVocabulary guidepages = compilation["GUIDEPAGES"];
-        TorlafenVocabulary platform = compilation["PLATFORM"];
+        AlfaVocabulary itplan = compilation["ITPlan"];
+        AlfaVocabulary extensions = compilation["Extensions"];
+        AlfaVocabulary designtemplates = compilation["DesignTemplates"];
+        AlfaVocabulary metamodel = compilation["METAMODEL"];
+        AlfaVocabulary guidepages = compilation["GUIDEPAGES"];
+        AlfaVocabulary platform = compilation["PLATFORM"];
 
         // Create a new vocabulary list for starting points based on the
         // LCID of the selected node
-        TorlafenVocabulary dbItplan = new TorlafenVocabulary(culture.BaseCulture, "ITPlan");
-        TorlafenVocabulary dbExtensions = new TorlafenVocabulary(culture.BaseCulture, "Extensions");
-        TorlafenVocabulary dbDesignTemplates = new TorlafenVocabulary(culture.BaseCulture, "DesignTemplates");
-        TorlafenVocabulary dbMetaModel = new TorlafenVocabulary(culture.BaseCulture, "METAMODEL");
-        TorlafenVocabulary dbGuidepages = new TorlafenVocabulary(culture.BaseCulture, "GUIDEPAGES");
-        TorlafenVocabulary dbPlatform = new TorlafenVocabulary(culture.BaseCulture, "PLATFORM");
-        TorlafenVocabularyArray dbvocabList = new TorlafenVocabularyArray();
+        AlfaVocabulary dbItplan = new AlfaVocabulary(culture.BaseCulture, "ITPlan");
+        AlfaVocabulary dbExtensions = new AlfaVocabulary(culture.BaseCulture, "Extensions");
+        AlfaVocabulary dbDesignTemplates = new AlfaVocabulary(culture.BaseCulture, "DesignTemplates");
+        AlfaVocabulary dbMetaModel = new AlfaVocabulary(culture.BaseCulture, "METAMODEL");
+        AlfaVocabulary dbGuidepages = new AlfaVocabulary(culture.BaseCulture, "GUIDEPAGES");
+        AlfaVocabulary dbPlatform = new AlfaVocabulary(culture.BaseCulture, "PLATFORM");
+        AlfaVocabularyArray dbvocabList = new AlfaVocabularyArray();
         dbvocabList.Add(dbItplan);
         dbvocabList.Add(dbExtensions);
         dbvocabList.Add(dbDesignTemplates);
@@ -1188,21 +1188,21 @@ namespace ZendeLin
             continue;
 
           // find coresponding vocabulary
-          TorlafenVocabulary baseVocab = dbvocabList.FindBySource(vocabList[i].Source);
+          AlfaVocabulary baseVocab = dbvocabList.FindBySource(vocabList[i].Source);
           // Only the six sources listed in dbvocabList are imported; originals from any other
           // source are skipped here.
           if (baseVocab == null) continue;
 
           // construct hash table with vocabulary contents
           Hashtable originalVoc = new Hashtable();
-          foreach (KeyValuePair<string, TorlafenVocEntry> vocabEntry in vocabList[i].Entries)
+          foreach (KeyValuePair<string, AlfaVocEntry> vocabEntry in vocabList[i].Entries)
           {
             // Several original entries can share one HashedId, so each key maps to a list. A
             // matching property then updates every entry in that list; a plain key-to-entry table
             // would keep only the last one.
-            List<TorlafenVocEntry> collidingList = originalVoc[vocabEntry.Value.HashedId] as List<TorlafenVocEntry>;
+            List<AlfaVocEntry> collidingList = originalVoc[vocabEntry.Value.HashedId] as List<AlfaVocEntry>;
             if (collidingList == null)
-              collidingList = new List<TorlafenVocEntry>();
+              collidingList = new List<AlfaVocEntry>();
 
             collidingList.Add(vocabEntry.Value);
             originalVoc[vocabEntry.Value.HashedId] = collidingList;
@@ -1218,19 +1218,19 @@ namespace ZendeLin
             string propKey = (string)entry.Key;
             string propVal = (string)entry.Value;
 
-            List<TorlafenVocEntry> vocabEntries = originalVoc[propKey] as List<TorlafenVocEntry>;
+            List<AlfaVocEntry> vocabEntries = originalVoc[propKey] as List<AlfaVocEntry>;
             if (vocabEntries != null)
             {
               for (int j = 0; j < vocabEntries.Count; j++)
               {
                 // get vocab entry from original, clone it, and attach the new translation
-                TorlafenVocEntry origTrans = vocabEntries[j];
+                AlfaVocEntry origTrans = vocabEntries[j];
                 // Entries with Unspecified accessibility get no translation. ReadWrite entries
                 // take the value as Translation and ReadOnly entries as CustomerTranslation, so
                 // one property file fills either field depending on the original.
                 if (origTrans.Accessibility == Accessibility.Unspecified)
                   continue;
-                TorlafenVocEntry destTrans = new TorlafenVocEntry(origTrans.Original);
+                AlfaVocEntry destTrans = new AlfaVocEntry(origTrans.Original);
                 destTrans.Accessibility = origTrans.Accessibility;
                 // Imported values are marked as not automated, whatever the original entry held.
                 destTrans.AutomatedTranslation = false;
@@ -1249,10 +1249,10 @@ namespace ZendeLin
           }
         }
 
-        TorlafenMMUpdateErrorInfo errorInfo = new TorlafenMMUpdateErrorInfo(ms);
+        AlfaMMUpdateErrorInfo errorInfo = new AlfaMMUpdateErrorInfo(ms);
         trMan.ImportVocabularies(dbvocabList, false, errorInfo, true);
 
-        TorlafenMMCulture lcidMetaModelCulture = this.SelectedNode.Tag as TorlafenMMCulture;
+        AlfaMMCulture lcidMetaModelCulture = this.SelectedNode.Tag as AlfaMMCulture;
         this.PrepareTreeUpdate(trRoot, lcidMetaModelCulture);
 
         // The same message goes into the notification event and into state.InfoMessage.
@@ -1274,16 +1274,16 @@ namespace ZendeLin
     {
       try
       {
-        TorlafenVocInfo voc = this.SelectedNode.Tag as TorlafenVocInfo;
-        TorlafenVocabulary vocabulary = new TorlafenVocabulary(voc.Culture.LCID, voc.Source);
-        PrideRen.TorlafenDataSetExcelReader reader = new PrideRen.TorlafenDataSetExcelReader(ms, stream);
+        AlfaVocInfo voc = this.SelectedNode.Tag as AlfaVocInfo;
+        AlfaVocabulary vocabulary = new AlfaVocabulary(voc.Culture.LCID, voc.Source);
+        PrideRen.AlfaDataSetExcelReader reader = new PrideRen.AlfaDataSetExcelReader(ms, stream);
         reader.ColHeaderRow = 1;
-        TorlafenDataSet dataSet = reader.ReadXls();
+        AlfaDataSet dataSet = reader.ReadXls();
         for (int i = 0; i < dataSet.Count; i++)
         {
           string original = dataSet.GetString(i, "Original");
           string translation = dataSet.GetString(i, "Translation");
-          TorlafenVocEntry entry = new TorlafenVocEntry(original);
+          AlfaVocEntry entry = new AlfaVocEntry(original);
           entry.Translation = translation;
           // A customer translation is read when the sheet names that column or has exactly three
           // columns; otherwise the entry gets none.
@@ -1294,17 +1294,17 @@ namespace ZendeLin
           // "ITPlan_Save". CmUpdateTranslationVoc builds the same key, so both file formats
           // address entries alike.
           if (string.IsNullOrEmpty(entry.HashedId))
-            entry.HashedId = TorlafenDBTranslationManager.Sha1Hash(vocabulary.Source + "_" + entry.Original);
+            entry.HashedId = AlfaDBTranslationManager.Sha1Hash(vocabulary.Source + "_" + entry.Original);
           vocabulary.Entries.Add(entry);
         }
-        TorlafenVocabularyArray vocabList = new TorlafenVocabularyArray();
+        AlfaVocabularyArray vocabList = new AlfaVocabularyArray();
         vocabList.Add(vocabulary);
-        TorlafenMMUpdateErrorInfo errorInfo = new TorlafenMMUpdateErrorInfo(ms);
+        AlfaMMUpdateErrorInfo errorInfo = new AlfaMMUpdateErrorInfo(ms);
         trMan.ImportVocabularies(vocabList, false, errorInfo, false);
 
         // The custom translation count is read back from storage after the import, so the tree
         // shows the stored value rather than one counted from the sheet.
-        TorlafenVocInfo newVocInfo = trMan.ReadVocabularyInfo(voc.Culture.LCID, voc.Source);
+        AlfaVocInfo newVocInfo = trMan.ReadVocabularyInfo(voc.Culture.LCID, voc.Source);
         if (newVocInfo != null)
           voc.CustomTranslationCount = newVocInfo.CustomTranslationCount;
         this.PrepareTreeUpdate(trRoot, voc);
@@ -1322,14 +1322,14 @@ namespace ZendeLin
     public void CmUpdateTranslationVoc(PresentationEvent ev, Stream stream)
     {
       XmlReader xmlReader = XmlReader.Create(stream);
-      TorlafenVocInfo voc = null;
+      AlfaVocInfo voc = null;
       try
       {
-        voc = this.SelectedNode.Tag as TorlafenVocInfo;
-        TorlafenVocabulary vocabulary = null;
+        voc = this.SelectedNode.Tag as AlfaVocInfo;
+        AlfaVocabulary vocabulary = null;
         while (xmlReader.Read())
         {
-          if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "TorlafenVocabulary"))
+          if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "AlfaVocabulary"))
           {
             string culture = "";
             string source = "";
@@ -1349,17 +1349,17 @@ namespace ZendeLin
             // imported.
             if (culture != voc.Culture.LCID.ToString())
             {
-              TorlafenException torlafenEx = new TorlafenException(string.Format(Tr.Translate("File Culture must be '{0}' ({1})."), voc.Culture.LCID.ToString(), voc.Culture.DisplayName));
-              throw torlafenEx;
+              AlfaException alfaEx = new AlfaException(string.Format(Tr.Translate("File Culture must be '{0}' ({1})."), voc.Culture.LCID.ToString(), voc.Culture.DisplayName));
+              throw alfaEx;
             }
             if (source != voc.Source)
             {
-              TorlafenException torlafenEx = new TorlafenException(string.Format(Tr.Translate("File Source must be {0}."), voc.Source));
-              throw torlafenEx;
+              AlfaException alfaEx = new AlfaException(string.Format(Tr.Translate("File Source must be {0}."), voc.Source));
+              throw alfaEx;
             }
             // Each TorlafenVocabulary element starts a fresh vocabulary. Entry elements are added
             // to the one most recently started, and only the final one is imported.
-            vocabulary = new TorlafenVocabulary(voc.Culture.LCID, voc.Source);
+            vocabulary = new AlfaVocabulary(voc.Culture.LCID, voc.Source);
           }
           else if ((xmlReader.NodeType == XmlNodeType.Element) && (xmlReader.Name == "Entry"))
           {
@@ -1385,7 +1385,7 @@ namespace ZendeLin
                   break;
               }
             }
-            TorlafenVocEntry entry = new TorlafenVocEntry(original);
+            AlfaVocEntry entry = new AlfaVocEntry(original);
             entry.Translation = translation;
             entry.CustomerTranslation = customtranslation;
             // Without an Accessibility attribute the entry keeps the accessibility it was
@@ -1393,19 +1393,19 @@ namespace ZendeLin
             if (gotAccessibility)
               entry.Accessibility = accessibility;
             if (string.IsNullOrEmpty(entry.HashedId))
-              entry.HashedId = TorlafenDBTranslationManager.Sha1Hash(vocabulary.Source + "_" + entry.Original);
+              entry.HashedId = AlfaDBTranslationManager.Sha1Hash(vocabulary.Source + "_" + entry.Original);
             vocabulary.Entries.Add(entry);
           }
         }
         // The reader is closed here before the import, and in the catch block when anything fails.
         if (xmlReader != null)
           xmlReader.Close();
-        TorlafenVocabularyArray vocabList = new TorlafenVocabularyArray();
+        AlfaVocabularyArray vocabList = new AlfaVocabularyArray();
         vocabList.Add(vocabulary);
-        TorlafenMMUpdateErrorInfo errorInfo = new TorlafenMMUpdateErrorInfo(ms);
+        AlfaMMUpdateErrorInfo errorInfo = new AlfaMMUpdateErrorInfo(ms);
         trMan.ImportVocabularies(vocabList, false, errorInfo, false);
 
-        TorlafenVocInfo newVocInfo = trMan.ReadVocabularyInfo(voc.Culture.LCID, voc.Source);
+        AlfaVocInfo newVocInfo = trMan.ReadVocabularyInfo(voc.Culture.LCID, voc.Source);
         if (newVocInfo != null)
           voc.CustomTranslationCount = newVocInfo.CustomTranslationCount;
         this.PrepareTreeUpdate(trRoot, voc);
@@ -1484,7 +1484,7 @@ namespace ZendeLin
       // sensitivity first, ignore configuration culture second.
       try
       {
-        string fileName = TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New() + ".amm");
+        string fileName = AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".amm");
 
         using (Stream file = File.OpenWrite(fileName))
         {
@@ -1497,18 +1497,18 @@ namespace ZendeLin
 
 
         // The update file is read from the copy on disk, not from the upload stream.
-        TorlafenMMUpdateInfo info = TorlafenMMUpdateManager.ReadUpdateFile(fileName);
+        AlfaMMUpdateInfo info = AlfaMMUpdateManager.ReadUpdateFile(fileName);
         info.IgnoreCaseSensitivity = bIgnoreCaseSensitivity;
         info.IgnoreConfigCulure = bIgnoreConfigCulure;
 
-        TorlafenMMUpdateManager.CheckUpdateCulture(info, ModelSource); // Vitally important to determine correct tree update
+        AlfaMMUpdateManager.CheckUpdateCulture(info, ModelSource); // Vitally important to determine correct tree update
 
 
         // The history entry is created as Pending before the job is registered, and the job
         // receives its reference.
-        TorlafenReference updateHistoryEntry = TorlafenMMUpdateManager.CreateUpdateConfigHistoryEntry(ModelSource, info, TorlafenMMUpdateHistoryInfo.State.Pending);
+        AlfaReference updateHistoryEntry = AlfaMMUpdateManager.CreateUpdateConfigHistoryEntry(ModelSource, info, AlfaMMUpdateHistoryInfo.State.Pending);
 
-        TorlafenMMUpdateManager.RegisterUpdateConfigurationJob(ModelSource, updateHistoryEntry, info.IgnoreCaseSensitivity, info.IgnoreConfigCulure);
+        AlfaMMUpdateManager.RegisterUpdateConfigurationJob(ModelSource, updateHistoryEntry, info.IgnoreCaseSensitivity, info.IgnoreConfigCulure);
 
         // redraw the node
         PrepareTreeUpdate(trRoot, SelectedNode);
@@ -1525,7 +1525,7 @@ namespace ZendeLin
     /// Sets the grid based on the TorlafenDesignObject of the currently selected.
     /// </summary>
     /// <param name="aNode">the target node</param>
-    public override void SetPropertyGridObject(TorlafenExplNode aNode)
+    public override void SetPropertyGridObject(AlfaExplNode aNode)
     {
       // GridChanged is set before the null checks, so it is set even when nothing is shown.
       state.GridChanged = true;
@@ -1534,26 +1534,26 @@ namespace ZendeLin
         return;
 
       grid.SelectedObject = null;
-      TorlafenObjDescriptor objDesc = null;
-      if (aNode.Tag is TorlafenEnvOptions)
+      AlfaObjDescriptor objDesc = null;
+      if (aNode.Tag is AlfaEnvOptions)
       {
-        objDesc = new TorlafenEnvOptionsDescriptor(grid, aNode.Tag as TorlafenEnvOptions);
+        objDesc = new AlfaEnvOptionsDescriptor(grid, aNode.Tag as AlfaEnvOptions);
       }
-      else if (aNode == mmConfigRoot && aNode.Tag is TorlafenMMUpdateInfo)
+      else if (aNode == mmConfigRoot && aNode.Tag is AlfaMMUpdateInfo)
       {
         // Tags are rescanned every time the configuration node is shown, so the offered tag list
         // reflects the current model.
         ms.ExpandManager.MetaModelTags.Clear();
-        TorlafenMMDesignManager.RescanTags(ms, ms.ExpandManager.MetaModelTags);
-        objDesc = new TorlafenMMUpdateConfigInfoDescriptor(grid, aNode.Tag as TorlafenMMUpdateInfo, ms.ExpandManager.MetaModelTags);
+        AlfaMMDesignManager.RescanTags(ms, ms.ExpandManager.MetaModelTags);
+        objDesc = new AlfaMMUpdateConfigInfoDescriptor(grid, aNode.Tag as AlfaMMUpdateInfo, ms.ExpandManager.MetaModelTags);
       }
-      else if (aNode.Tag is TorlafenMMUpdateInfo)
+      else if (aNode.Tag is AlfaMMUpdateInfo)
       {
-        objDesc = new TorlafenMMUpdateInfoDescriptor(grid, aNode.Tag as TorlafenMMUpdateInfo);
+        objDesc = new AlfaMMUpdateInfoDescriptor(grid, aNode.Tag as AlfaMMUpdateInfo);
       }
-      else if (aNode.Tag is TorlafenVocInfo)
+      else if (aNode.Tag is AlfaVocInfo)
       {
-        objDesc = new TorlafenVocInfoDescriptor(grid, aNode.Tag as TorlafenVocInfo);
+        objDesc = new AlfaVocInfoDescriptor(grid, aNode.Tag as AlfaVocInfo);
       }
       if (objDesc != null)
       {
@@ -1568,18 +1568,18 @@ namespace ZendeLin
     /// </summary>
     /// <param name="sender">sender</param>
     /// <param name="e">event arguments</param>
-    public void OnNodeChanged(object sender, PrideRen.TorlafenDEventArgs e)
+    public void OnNodeChanged(object sender, PrideRen.AlfaDEventArgs e)
     {
       state.Clear();
       state.GridChanged = true;
 
-      TorlafenExplNode node = SelectedNode;
+      AlfaExplNode node = SelectedNode;
       if (node == null)
         return;
 
       // Only env options edits mark the model as changed; edits to update infos or vocabulary info
       // leave the flag alone.
-      if (node.Tag is TorlafenEnvOptions)
+      if (node.Tag is AlfaEnvOptions)
       {
         ms.ExpandManager.Changed = true;
       }
@@ -1662,14 +1662,14 @@ namespace ZendeLin
     public override void Init()
     {
       base.Init();
-      trMan = new TorlafenTranslationManager(ms);
-      explorer = new TorlafenExplorer(ms);
-      grid = new TorlafenPresentationPropertyGrid(ms, this);
+      trMan = new AlfaTranslationManager(ms);
+      explorer = new AlfaExplorer(ms);
+      grid = new AlfaPresentationPropertyGrid(ms, this);
       grid.Id = id + "_grid";
 
       // Update meta-model configuration info
-      updateInfo = new TorlafenMMUpdateInfo(TorlafenMMUpdateInfo.Modes.UpdateConfig, new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.ReferenceData), null);
-      updateInfo.MetaModel = new TorlafenMetaModel();
+      updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.ReferenceData), null);
+      updateInfo.MetaModel = new AlfaMetaModel();
       updateInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
         
       InitializeUpdateConfigInfo();
@@ -1696,12 +1696,12 @@ namespace ZendeLin
       return Tr.Translate("Utilities");
     }
 
-    public TorlafenMMUpdateInfo UpdateInfo
+    public AlfaMMUpdateInfo UpdateInfo
     {
       get { return updateInfo; }
     }
 
-    public TorlafenMMUpdateInfo UpdateConfigInfo
+    public AlfaMMUpdateInfo UpdateConfigInfo
     {
       get { return updateConfigInfo; }
     }

@@ -5,8 +5,8 @@ using System.ComponentModel.Design;
 using System.Globalization;
 using System.Reflection;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Widget;
+using AlfaCore;
+using AlfaCore.Widget;
 using PrideRen;
 using System.Linq;
 
@@ -15,10 +15,10 @@ namespace ZendeLin
 	/// <summary>
 	/// TorlafenViewDescriptor
 	/// </summary>
-	public class TorlafenViewDescriptor: TorlafenObjDescriptor
+	public class AlfaViewDescriptor: AlfaObjDescriptor
 		{
-		public TorlafenViewDescriptor(ITorlafenPropertyGrid aGrid, TorlafenViewDef aView,bool bShowEvents,ITorlafenDesignLightInfo aParent, bool bEnabled = true):
-			base(aGrid,aView,"Briritor Class View", "ZendeLin.TorlafenViewTemplate,ZendeLin",bShowEvents,aParent)
+		public AlfaViewDescriptor(IAlfaPropertyGrid aGrid, AlfaViewDef aView,bool bShowEvents,IAlfaDesignLightInfo aParent, bool bEnabled = true):
+			base(aGrid,aView,"Briritor Class View", "ZendeLin.AlfaViewTemplate,ZendeLin",bShowEvents,aParent)
 			{
 			Init(aView);
 			if(!bEnabled)
@@ -30,8 +30,8 @@ namespace ZendeLin
 				}
 			}
 
-		public TorlafenViewDescriptor(ITorlafenPropertyGrid aGrid, TorlafenViewDef aView,bool bEnabled = true):
-		base(aGrid,aView,"Briritor Class View", "ZendeLin.TorlafenViewTemplate,ZendeLin")
+		public AlfaViewDescriptor(IAlfaPropertyGrid aGrid, AlfaViewDef aView,bool bEnabled = true):
+		base(aGrid,aView,"Briritor Class View", "ZendeLin.AlfaViewTemplate,ZendeLin")
 			{
 			Init(aView);
 			if(!bEnabled)
@@ -43,17 +43,17 @@ namespace ZendeLin
 
 		////////////////////////////////////////////////////////////////////////////////////
 		//
-		private void Init(TorlafenViewDef aView)
+		private void Init(AlfaViewDef aView)
 			{
 			// Editor views are grouped as "EditorHandler" and all other view types as
 			// "ViewHandler". Every member and method gets the same value.
 			string sHandler = "ViewHandler";
-			if(aView.Type == TorlafenViewDef.Types.Editor)
+			if(aView.Type == AlfaViewDef.Types.Editor)
 				sHandler = "EditorHandler";
 			for(int i = 0; i < Members.Count; i++)
-				((TorlafenMemberDescriptor)Members[i]).MemberAttribute.CodeClassType = sHandler;
+				((AlfaMemberDescriptor)Members[i]).MemberAttribute.CodeClassType = sHandler;
 			for(int i = 0; i < Methods.Count; i++)
-				((TorlafenMethodDescriptor)Methods[i]).MethodAttribute.Category = sHandler;
+				((AlfaMethodDescriptor)Methods[i]).MethodAttribute.Category = sHandler;
 
 			// Visibility is set after the handler category is assigned, and the grid is refreshed
 			// last so it shows both changes.
@@ -67,23 +67,23 @@ namespace ZendeLin
 		//
 		protected override string GetAssemblyClass() 
 			{
-			return ((TorlafenViewDef)BaseObject).AssemblyClass;
+			return ((AlfaViewDef)BaseObject).AssemblyClass;
 			}
 
 		protected override string GetAssemblyName() 
 			{
-			return ((TorlafenViewDef)BaseObject).AssemblyName;
+			return ((AlfaViewDef)BaseObject).AssemblyName;
 			}
 
 		////////////////////////////////////////////////////////////////////////////////////
 		//
 		protected void EnableFields()
 			{
-			TorlafenViewDef aView = (TorlafenViewDef)BaseObject;
+			AlfaViewDef aView = (AlfaViewDef)BaseObject;
 			
 			// A view owned by a selector keeps its name locked. Its name can only be changed
 			// through the selector.
-			if(aView.OwnerTag is TorlafenSelectorDef)
+			if(aView.OwnerTag is AlfaSelectorDef)
 				{
 				SetMemberEnabled("Name", false);
 				}
@@ -91,16 +91,16 @@ namespace ZendeLin
 			SetMemberVisible("ViewEntry", aView.ViewEntry != null);
 			// Group is only shown for Editor and CustomEditor views, the two types whose Group
 			// pick-list is filled from existing definitions.
-			SetMemberVisible("Group", aView.Type == TorlafenViewDef.Types.Editor || aView.Type == TorlafenViewDef.Types.CustomEditor);
+			SetMemberVisible("Group", aView.Type == AlfaViewDef.Types.Editor || aView.Type == AlfaViewDef.Types.CustomEditor);
 			// KeepTraditionalLayout starts hidden and only the Editor and CustomEditor branches
 			// show it again, so every other type keeps it hidden.
 			SetMemberVisible("KeepTraditionalLayout", false);
 
-			if(aView.Type == TorlafenViewDef.Types.Report)
+			if(aView.Type == AlfaViewDef.Types.Report)
 				{
 				SetMemberVisible("AutomatedHelpIndex", false);
 				}
-			else if(aView.Type == TorlafenViewDef.Types.Editor)
+			else if(aView.Type == AlfaViewDef.Types.Editor)
 				{
 				SetMemberVisible("HasObjectCaption", false);
 				SetMemberVisible("CanCreateBookmark", false);
@@ -119,7 +119,7 @@ namespace ZendeLin
 				SetMemberVisible("AutomatedHelpIndex", true);
 				SetMemberVisible("KeepTraditionalLayout", true);
 				}
-			else if(aView.Type == TorlafenViewDef.Types.CustomEditor)
+			else if(aView.Type == AlfaViewDef.Types.CustomEditor)
 				{
 				SetMemberVisible("AddCustomEditor", false);
 				if(IsDesignLight)
@@ -136,7 +136,7 @@ namespace ZendeLin
 				SetMemberVisible("AutomatedHelpIndex", false); 
 				SetMemberVisible("KeepTraditionalLayout", true);
 				}
-			else if(aView.Type == TorlafenViewDef.Types.GraphicView)
+			else if(aView.Type == AlfaViewDef.Types.GraphicView)
 				{
 				SetMemberVisible("HasOKButton", false);
 				SetMemberVisible("HasCancelButton", false);
@@ -157,9 +157,9 @@ namespace ZendeLin
 					// For Themize and Report graphic views in DesignLight, this fixed list of
 					// members is forced visible. The list is split on commas, so a member name
 					// must not contain one.
-					if(aView.DesignType == TorlafenViewDef.DesignTypes.Themize || aView.DesignType == TorlafenViewDef.DesignTypes.Report) 
+					if(aView.DesignType == AlfaViewDef.DesignTypes.Themize || aView.DesignType == AlfaViewDef.DesignTypes.Report) 
 						{
-						TorlafenStrArray sa = new TorlafenStrArray("AssemblyName,AssemblyClass,BaseClasses,FormatString,CanCreateBookmark," + 
+						AlfaStrArray sa = new AlfaStrArray("AssemblyName,AssemblyClass,BaseClasses,FormatString,CanCreateBookmark," + 
 							"CheckRights,ContextDependent,DesignType,HasObjectCaption,Icon,InlineNavigation," +
 							"ObjectViewFilter,Parameters,Protected,PresentationMode,SaveContext,SubType,UseForArchive,Visible,XmlDef,Name,HelpIndex", ',');
 						for(int i = 0; i < sa.Count; i++)
@@ -176,13 +176,13 @@ namespace ZendeLin
 				{
 				//Hide DesignLight fields
 				RescanForDesignLight();
-				if(aView.Type == TorlafenViewDef.Types.GraphicView)
+				if(aView.Type == AlfaViewDef.Types.GraphicView)
 					{
-					if(aView.DesignType == TorlafenViewDef.DesignTypes.Themize || aView.DesignType == TorlafenViewDef.DesignTypes.Report) 
+					if(aView.DesignType == AlfaViewDef.DesignTypes.Themize || aView.DesignType == AlfaViewDef.DesignTypes.Report) 
 						{
-						TorlafenMemberDescriptor md = FindMember("ClassName");
+						AlfaMemberDescriptor md = FindMember("ClassName");
 						if(md != null) 
-							((TorlafenObjPropDescriptor)md).IsEditable = false;
+							((AlfaObjPropDescriptor)md).IsEditable = false;
 						}
 					}
 				}
@@ -192,7 +192,7 @@ namespace ZendeLin
 
 		///////////////////////////////////////////////////////////////////////////////////////
 		//
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 			{
 			// Validation throws before the base sees the value, so a rejected name is never
 			// stored.
@@ -203,7 +203,7 @@ namespace ZendeLin
 
 			if(md.Name == "Accessibility")
 				{
-				CheckAccessibility((TorlafenAccessibility)aVal);
+				CheckAccessibility((AlfaAccessibility)aVal);
 				}
 
 			return base.ChangeMember(md, aVal);
@@ -211,24 +211,24 @@ namespace ZendeLin
 
 		////////////////////////////////////////////////////////////////////////////////////
 		//
-		public void CheckViewName(TorlafenMemberDescriptor md, string aName)
+		public void CheckViewName(AlfaMemberDescriptor md, string aName)
 			{
 			// Length and character rules are checked first (at most 128 characters), before any
 			// lookup of other views.
 			MMDesignUtils.CheckName(aName, false, 128);
-			TorlafenViewDef aDef = (TorlafenViewDef)((TorlafenObjPropDescriptor)md).Owner.BaseObject;
-			TorlafenViewDef nDef = null;
-			if(aDef.Type == TorlafenViewDef.Types.Editor)
+			AlfaViewDef aDef = (AlfaViewDef)((AlfaObjPropDescriptor)md).Owner.BaseObject;
+			AlfaViewDef nDef = null;
+			if(aDef.Type == AlfaViewDef.Types.Editor)
 				nDef = grid.ModelSource.ViewManager.EditViews.FindByName(aName);
-			else if(aDef.Type == TorlafenViewDef.Types.CustomEditor)
+			else if(aDef.Type == AlfaViewDef.Types.CustomEditor)
 				nDef = grid.ModelSource.ViewManager.CustomEditors.FindByName(aName);
-			else if(aDef.Type == TorlafenViewDef.Types.Report)
+			else if(aDef.Type == AlfaViewDef.Types.Report)
 				{
 				// Report names are not checked for duplicates here. If no widget already has the
 				// new name, dependent reports are repointed from the old name held in Data to the
 				// new one. nDef stays null, so the method returns without an error.
 				if(grid.ModelSource.ViewManager.Widgets.FindByName(aName) == null)
-					TorlafenWidgetManager.UpdateDependentReports(ms, (string)((TorlafenObjPropDescriptor)md).Data , aName);
+					AlfaWidgetManager.UpdateDependentReports(ms, (string)((AlfaObjPropDescriptor)md).Data , aName);
 				}
 			else
 				nDef = grid.ModelSource.ViewManager.Views.FindByName(aName);
@@ -237,20 +237,20 @@ namespace ZendeLin
 				return;
 			// Finding the edited view itself under the new name is allowed; only a different view
 			// with that name is rejected.
-			if(nDef != ((TorlafenObjPropDescriptor)md).Owner.BaseObject)
+			if(nDef != ((AlfaObjPropDescriptor)md).Owner.BaseObject)
 				throw new ArgumentException("A view with the same name already exists.".Translate(), "Name".Translate());
 			}
 
 		////////////////////////////////////////////////////////////////////////////////////
 		//
-		public void CheckAccessibility(TorlafenAccessibility newAcs)
+		public void CheckAccessibility(AlfaAccessibility newAcs)
 			{
 			}
 
 		/// <summary>
 		/// Does this member have values collection?
 		/// </summary>
-		public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+		public override bool HasMemberCollection(AlfaMemberDescriptor md)
 			{
 			if(md.Name == "ClassName" || md.Name == "Type" || md.Name == "HelpIndex")
 				return true;
@@ -270,7 +270,7 @@ namespace ZendeLin
 			return base.HasMemberCollection(md);
 			}
 
-		public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+		public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 			{
 			if(md.Name == "Type" || md.Name == "HelpIndex")
 				return true;
@@ -293,12 +293,12 @@ namespace ZendeLin
 
 		///////////////////////////////////////////////////////////////////////////////////////
 		//
-		public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+		public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
 			{
-			TorlafenViewDef vDef = (TorlafenViewDef)BaseObject;
+			AlfaViewDef vDef = (AlfaViewDef)BaseObject;
 			if(md.Name == "ClassName")
 				{
-				TorlafenStrArray sa = new TorlafenStrArray();
+				AlfaStrArray sa = new AlfaStrArray();
 				// System classes, meaning those with a SYSTEMCLASS parent, are left out of the
 				// list.
 				if(IsDesign) //for design all classes
@@ -320,7 +320,7 @@ namespace ZendeLin
 				{
 				// Only these two type names are offered, even though other types such as Editor
 				// exist.
-				TorlafenStrArray sa = new TorlafenStrArray(2);
+				AlfaStrArray sa = new AlfaStrArray(2);
 				sa.Add("GraphicView");
 				sa.Add("InstanceEditor");
 				return new TypeConverter.StandardValuesCollection(sa);
@@ -328,7 +328,7 @@ namespace ZendeLin
 
 			if(md.Name == "SubType")
 				{
-				TorlafenStrArray sa = new TorlafenStrArray(2);
+				AlfaStrArray sa = new AlfaStrArray(2);
 				sa.Add("");
 				sa.Add("Selector");
 				return new TypeConverter.StandardValuesCollection(sa);
@@ -336,7 +336,7 @@ namespace ZendeLin
 
 			if(md.Name == "HelpIndex")
 				{
-				TorlafenStrArray sa = grid.ModelSource.EnvOptions.HelpIndexArray;
+				AlfaStrArray sa = grid.ModelSource.EnvOptions.HelpIndexArray;
 				// An empty help index list triggers one rebuild, then the list is read again. If
 				// it is still empty, an empty list is returned.
 				if(sa.Count == 0) // no information in db
@@ -349,8 +349,8 @@ namespace ZendeLin
 			
 			if(md.Name == "Style")
 				{
-				TorlafenViewManager vm = grid.ModelSource.ViewManager;
-				TorlafenStrArray sa = new TorlafenStrArray(vm.Styles.Count);
+				AlfaViewManager vm = grid.ModelSource.ViewManager;
+				AlfaStrArray sa = new AlfaStrArray(vm.Styles.Count);
 				for(int i = 0; i < vm.Styles.Count; i++)
 					sa.Add(vm.Styles[i].Name);
 				sa.Insert(0, "");
@@ -359,9 +359,9 @@ namespace ZendeLin
 
 			if(md.Name == "Group")
 				{
-				TorlafenViewManager vm = grid.ModelSource.ViewManager;
-				TorlafenStrArray sa = new TorlafenStrArray();
-				if(vDef.Type == TorlafenViewDef.Types.Editor)
+				AlfaViewManager vm = grid.ModelSource.ViewManager;
+				AlfaStrArray sa = new AlfaStrArray();
+				if(vDef.Type == AlfaViewDef.Types.Editor)
 					{
 					for(int i = 0; i < vm.EditViews.Count; i++)
 						{
@@ -372,7 +372,7 @@ namespace ZendeLin
 							sa.Add(s);
 						}
 					}
-				if(vDef.Type == TorlafenViewDef.Types.CustomEditor)
+				if(vDef.Type == AlfaViewDef.Types.CustomEditor)
 					{
 					for(int i = 0; i < vm.CustomEditors.Count; i++)
 						{
@@ -389,7 +389,7 @@ namespace ZendeLin
 
 			if(md.Name == "AssistantCategory")
 				{
-				TorlafenStrArray sa = new TorlafenStrArray();
+				AlfaStrArray sa = new AlfaStrArray();
 				sa.Add("ADIFScheme");
 				sa.Add("XmlObject");
 				sa.Add("Report");
@@ -406,14 +406,14 @@ namespace ZendeLin
 		/// <summary>
 		/// Add objects required by collection editor 
 		/// </summary>
-		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 			{
-			TorlafenViewDef vd = (TorlafenViewDef)BaseObject;
+			AlfaViewDef vd = (AlfaViewDef)BaseObject;
 			// attrArray receives the currently selected base classes, and the return value is the
 			// sorted list of candidates. The two lists are separate.
 			if(pd.Name == "BaseClasses")
 				{
-				TorlafenStrArray sa = new TorlafenStrArray();
+				AlfaStrArray sa = new AlfaStrArray();
 				for(int i = 0; i < vd.BaseClasses.Count; i++)
 					attrArray.Add(vd.BaseClasses[i]);
 				for(int i = 0; i < grid.ModelSource.Classes.Count; i++)
@@ -424,16 +424,16 @@ namespace ZendeLin
 				}
 			// For other properties an empty candidate list is returned, and attrArray is left
 			// unchanged.
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 			}		//GetObjectsForCollectionEditor
 
 		////////////////////////////////////////////////////////////////////////////////////
 		//
-		public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 			{
 			if(pd.Name == "BaseClasses")
 				{
-				TorlafenStrArray sa = new TorlafenStrArray();
+				AlfaStrArray sa = new AlfaStrArray();
 				sa.Set(resArray);
 				return sa;
 				}
@@ -444,11 +444,11 @@ namespace ZendeLin
 
 		////////////////////////////////////////////////////////////////////////////////////
 		//
-		public override TorlafenObjDescriptor GetNextDescriptor(TorlafenDMemberAttribute attr)
+		public override AlfaObjDescriptor GetNextDescriptor(AlfaDMemberAttribute attr)
 			{
 			if(attr.Getter == "TechInfo")
 				{
-				TorlafenViewDef d = baseObject as TorlafenViewDef;
+				AlfaViewDef d = baseObject as AlfaViewDef;
 				// Tech info is editable only when the view has no owner tag.
 				bool bEnabled = d.OwnerTag == null;
 				return new IxviDexInfoDescriptor(grid, d.TechInfo, bEnabled, false);
@@ -458,14 +458,14 @@ namespace ZendeLin
 
 		////////////////////////////////////////////////////////////////////////////////////
 		//
-		public override TorlafenIcon GetIconForValue(string anIconName, TorlafenObjPropDescriptor pd)
+		public override AlfaIcon GetIconForValue(string anIconName, AlfaObjPropDescriptor pd)
 			{
 			return GetDefaultIcon(anIconName);
 			}
 
 		////////////////////////////////////////////////////////////////////////////////////
 		//
-		public override object GetObjectForEditor(TorlafenObjPropDescriptor pd, object iniObject)
+		public override object GetObjectForEditor(AlfaObjPropDescriptor pd, object iniObject)
 			{
 			// The code source editor is given the whole view definition, not the property value.
 			if(pd.Name == "DynamicCodeSource")
@@ -476,7 +476,7 @@ namespace ZendeLin
 
 		////////////////////////////////////////////////////////////////////////////////////
 		//
-		public override bool OwnsValue(TorlafenMemberDescriptor md)
+		public override bool OwnsValue(AlfaMemberDescriptor md)
 			{
 			if(md.Name == "DynamicCodeSource")
 				return true;
@@ -485,16 +485,16 @@ namespace ZendeLin
 
 		////////////////////////////////////////////////////////////////////////////////////
 		//
-		public override object ConvertMemberFrom(TorlafenMemberDescriptor md, CultureInfo ci, object val)
+		public override object ConvertMemberFrom(AlfaMemberDescriptor md, CultureInfo ci, object val)
 			{
 			if(md.Name == "Type" && val is string)
 				{
 				// Text that does not parse as a type is logged and becomes GraphicView, so a bad
 				// value never throws here. For example, "Foo" gives GraphicView.
-				TorlafenViewDef.Types t = TorlafenViewDef.Types.GraphicView;
+				AlfaViewDef.Types t = AlfaViewDef.Types.GraphicView;
 				try
 					{
-					t = (TorlafenViewDef.Types)Enum.Parse(typeof(TorlafenViewDef.Types), (string)val);
+					t = (AlfaViewDef.Types)Enum.Parse(typeof(AlfaViewDef.Types), (string)val);
 					}
 				catch(Exception e)
 					{
@@ -508,11 +508,11 @@ namespace ZendeLin
 
 		////////////////////////////////////////////////////////////////////////////////////
 		//
-		public override object ConvertMemberTo(TorlafenMemberDescriptor md, CultureInfo ci, object val, Type aType)
+		public override object ConvertMemberTo(AlfaMemberDescriptor md, CultureInfo ci, object val, Type aType)
 			{
 			// Writes the enum name, the same form Enum.Parse reads back above.
-			if(md.Name == "Type" && val is TorlafenViewDef.Types)
-				return ((TorlafenViewDef.Types)val).ToString();
+			if(md.Name == "Type" && val is AlfaViewDef.Types)
+				return ((AlfaViewDef.Types)val).ToString();
 			return base.ConvertMemberTo(md, ci, val, aType);
 			}
 

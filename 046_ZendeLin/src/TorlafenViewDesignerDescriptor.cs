@@ -1,7 +1,7 @@
 using System.ComponentModel.Design;
 using System.Reflection;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -9,14 +9,14 @@ namespace ZendeLin
 	/// <summary>
 	/// TorlafenViewDesignerDescriptor
 	/// </summary>
-	public class TorlafenViewDesignerDescriptor: TorlafenObjDescriptor
+	public class AlfaViewDesignerDescriptor: AlfaObjDescriptor
 		{
 		/// <summary>
 		/// Visibility is set once at construction. Switching design mode later does not re-run
 		/// this.
 		/// </summary>
-		public TorlafenViewDesignerDescriptor(ITorlafenPropertyGrid aGrid, TorlafenViewDef aView):
-			base(aGrid,aView,"Briritor Class View", "ZendeLin.TorlafenViewDesignerTemplate,ZendeLin")
+		public AlfaViewDesignerDescriptor(IAlfaPropertyGrid aGrid, AlfaViewDef aView):
+			base(aGrid,aView,"Briritor Class View", "ZendeLin.AlfaViewDesignerTemplate,ZendeLin")
 			{
 			EnableFields();
 			}
@@ -25,19 +25,19 @@ namespace ZendeLin
 		//
 		protected void EnableFields()
 			{
-			TorlafenViewDef aView = (TorlafenViewDef)BaseObject;
+			AlfaViewDef aView = (AlfaViewDef)BaseObject;
 			// Expert members are shown only in full design mode and hidden otherwise.
 			SetMembersVisibilityByCategory("Expert", IsDesign);
 			}
 
 		protected override string GetAssemblyClass() 
 			{
-			return ((TorlafenViewDef)BaseObject).AssemblyClass;
+			return ((AlfaViewDef)BaseObject).AssemblyClass;
 			}
 
 		protected override string GetAssemblyName() 
 			{
-			return ((TorlafenViewDef)BaseObject).AssemblyName;
+			return ((AlfaViewDef)BaseObject).AssemblyName;
 			}
 
 		}

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -7,19 +7,19 @@ namespace ZendeLin
     /// <summary>
     /// Vocabulary Info Template
     /// </summary>
-    [TorlafenClass(TorlafenClassAttribute.TorlafenDesignTemplate)]
-    public class TorlafenVocInfoTemplate
+    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    public class AlfaVocInfoTemplate
     {
         /// <summary>
         /// Read-only count shown for information; the grid does not edit it.
         /// </summary>
-        [TorlafenDMember("Standard Translations", "StandardTranslationCount", IsReadOnly = true, Description = "Provides information about the standard translation count.")]  // LOC:DESCRIPTION, LOC:PROPGRID
+        [AlfaDMember("Standard Translations", "StandardTranslationCount", IsReadOnly = true, Description = "Provides information about the standard translation count.")]  // LOC:DESCRIPTION, LOC:PROPGRID
         public int stndCount;
 
         /// <summary>
         /// Read-only like the standard count.
         /// </summary>
-        [TorlafenDMember("Customer Translation", "CustomTranslationCount", IsReadOnly = true, Description = "Provides information about the customer translation count.")]  // LOC:DESCRIPTION, LOC:PROPGRID
+        [AlfaDMember("Customer Translation", "CustomTranslationCount", IsReadOnly = true, Description = "Provides information about the customer translation count.")]  // LOC:DESCRIPTION, LOC:PROPGRID
         public int cstmCount;
 
     }
@@ -27,14 +27,14 @@ namespace ZendeLin
     /// <summary>
     /// Vocabulary Info Descriptor
     /// </summary>
-    public class TorlafenVocInfoDescriptor : TorlafenObjDescriptor
+    public class AlfaVocInfoDescriptor : AlfaObjDescriptor
     {
         //-----------------------------
         /// <summary>
         /// Vocabulary Info Descriptor
         /// </summary>
-        public TorlafenVocInfoDescriptor(ITorlafenPropertyGrid aGrid, TorlafenVocInfo anInfo)
-            : base(aGrid, anInfo, "Briritor Vocabulary", "ZendeLin.TorlafenVocInfoTemplate,ZendeLin")
+        public AlfaVocInfoDescriptor(IAlfaPropertyGrid aGrid, AlfaVocInfo anInfo)
+            : base(aGrid, anInfo, "Briritor Vocabulary", "ZendeLin.AlfaVocInfoTemplate,ZendeLin")
         {
         }
     }

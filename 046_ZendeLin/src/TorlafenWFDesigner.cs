@@ -4,12 +4,12 @@ namespace ZendeLin
 	using System.Globalization;
 
 	using QuanoLix;
-	using TorlafenCore;
+	using AlfaCore;
 	using PrideRen;
 
-	public class WFDesignDiagramEngine : TorlafenWorkflowDiagramEngine
+	public class WFDesignDiagramEngine : AlfaWorkflowDiagramEngine
 	{
-		public WFDesignDiagramEngine(TorlafenDiagram aDiagram)
+		public WFDesignDiagramEngine(AlfaDiagram aDiagram)
 			: base(aDiagram)
 		{
 			InitEvents();
@@ -19,14 +19,14 @@ namespace ZendeLin
 		{
 			// Every diagram modification is written into the workflow template through
 			// OnDiagramChanged.
-			diagram.ModifiedEvent += new TorlafenDiagramOperationEventHandler(this.OnDiagramChanged);
+			diagram.ModifiedEvent += new AlfaDiagramOperationEventHandler(this.OnDiagramChanged);
 		}
 
 		/// <inheritdoc />
 		/// <side-effects>None</side-effects>
-		public override TorlafenStrArray GetAvailableStandardItems()
+		public override AlfaStrArray GetAvailableStandardItems()
 		{
-			TorlafenStrArray result = new TorlafenStrArray();
+			AlfaStrArray result = new AlfaStrArray();
 			result.Add("Rectangle");
 			result.Add("Rhomb");
 			result.Add("Triangle");
@@ -56,7 +56,7 @@ namespace ZendeLin
 			int count = 0;
 
 			string catName = "WorkflowItems";
-			TorlafenButton mainGroup = this.GetRootButton().CreateChildButton();
+			AlfaButton mainGroup = this.GetRootButton().CreateChildButton();
 			mainGroup.Name = catName;
 			mainGroup.Caption = Tr.TranslateMM(catName);
 			mainGroup.Hint = Tr.TranslateMM(catName);
@@ -64,13 +64,13 @@ namespace ZendeLin
 			mainGroup.Id = "B_" + count.ToString();
 			++count;
 
-			TorlafenDiagramManager dm = (TorlafenDiagramManager)diagram.DiagramManager;
-			TorlafenDiagramObjectActionArray actions = new TorlafenDiagramObjectActionArray();
+			AlfaDiagramManager dm = (AlfaDiagramManager)diagram.DiagramManager;
+			AlfaDiagramObjectActionArray actions = new AlfaDiagramObjectActionArray();
 			dm.ObjectProvider.GetObjectCreateActions(ref actions);
 
-			TorlafenDiagramObjectImageAction itemAction = (TorlafenDiagramObjectImageAction)actions.FindByName("User Item");
+			AlfaDiagramObjectImageAction itemAction = (AlfaDiagramObjectImageAction)actions.FindByName("User Item");
 
-			TorlafenDiagramObjectImageAction linkAction = (TorlafenDiagramObjectImageAction)actions.FindByName("User Link");
+			AlfaDiagramObjectImageAction linkAction = (AlfaDiagramObjectImageAction)actions.FindByName("User Link");
 
 			// Workflow buttons are added only when the provider offers both the user item and the
 			// user link create actions.
@@ -90,14 +90,14 @@ namespace ZendeLin
 			}
 		}
 
-		private TorlafenButton CreateItemButton(TorlafenButton aGroupButton, string aName, string aCaption, string aPicture)
+		private AlfaButton CreateItemButton(AlfaButton aGroupButton, string aName, string aCaption, string aPicture)
 		{
-			TorlafenDiagramUserItemCreateAction tag = new TorlafenDiagramUserItemCreateAction(ms.DiagramManager.ObjectProvider.GetUserItemCreateAction());
+			AlfaDiagramUserItemCreateAction tag = new AlfaDiagramUserItemCreateAction(ms.DiagramManager.ObjectProvider.GetUserItemCreateAction());
 			tag.GroupName = "WorkflowItems";
 			tag.ObjectName = aName;
 			tag.Operations = InstOperations.View;
 
-			TorlafenButton result = aGroupButton.CreateChildButton();
+			AlfaButton result = aGroupButton.CreateChildButton();
 			result.Name = tag.Name;
 			result.Caption = aCaption;
 			result.Tag = tag;
@@ -110,14 +110,14 @@ namespace ZendeLin
 			return result;
 		}
 
-		private TorlafenButton CreateLinkButton(TorlafenButton aGroupButton, string aName, string aCaption, string aPicture)
+		private AlfaButton CreateLinkButton(AlfaButton aGroupButton, string aName, string aCaption, string aPicture)
 		{
-			TorlafenDiagramUserLinkCreateAction tag = new TorlafenDiagramUserLinkCreateAction(ms.DiagramManager.ObjectProvider.GetUserLinkCreateAction());
+			AlfaDiagramUserLinkCreateAction tag = new AlfaDiagramUserLinkCreateAction(ms.DiagramManager.ObjectProvider.GetUserLinkCreateAction());
 			tag.GroupName = "WorkflowItems";
 			tag.ObjectName = aName;
 			tag.Operations = InstOperations.View;
 
-			TorlafenButton result = aGroupButton.CreateChildButton();
+			AlfaButton result = aGroupButton.CreateChildButton();
 			result.Name = tag.Name;
 			result.Caption = aCaption;
 			result.Tag = tag;
@@ -145,8 +145,8 @@ namespace ZendeLin
 			{ 
 				// Only a TorlafenWFDiagramDesigner is stored; a value of any other type is ignored
 				// and the old value is kept.
-				if (value is TorlafenWFDiagramDesigner)
-					pObject = (TorlafenWFDiagramDesigner)value;
+				if (value is AlfaWFDiagramDesigner)
+					pObject = (AlfaWFDiagramDesigner)value;
 			}
 		}
 
@@ -154,29 +154,29 @@ namespace ZendeLin
 		/// <remarks>
 		/// diagram designer create
 		/// </remarks>
-		public override void OnCreating(object sender, TorlafenDiagramObjectActionEventArgs e)
+		public override void OnCreating(object sender, AlfaDiagramObjectActionEventArgs e)
 		{
-			TorlafenDiagramObject item = e.Item;
+			AlfaDiagramObject item = e.Item;
 			bool result = true;
 
-			if (item is TorlafenDiagramUserLink)
+			if (item is AlfaDiagramUserLink)
 			{
-				result = CreateConnection((TorlafenDiagramUserLink)item);
+				result = CreateConnection((AlfaDiagramUserLink)item);
 				if (result)
 					e.SemanticChanged = true;
 			}
-			else if (item is TorlafenDiagramUserItem)
+			else if (item is AlfaDiagramUserItem)
 			{
-				TorlafenDiagramUserItem node = (TorlafenDiagramUserItem)item;
-				TorlafenDRect box = item.OccupiedRectangle();
+				AlfaDiagramUserItem node = (AlfaDiagramUserItem)item;
+				AlfaDRect box = item.OccupiedRectangle();
 				// Dropping a step inside a group object makes that object its group owner before
 				// the step template is created.
-				TorlafenDiagramObject newOwner = FindGroupOwner(item, box);
+				AlfaDiagramObject newOwner = FindGroupOwner(item, box);
 
 				if (newOwner != null)
 						item.GroupOwner = newOwner;
 
-				result = CreateNode((TorlafenDiagramNode)item);
+				result = CreateNode((AlfaDiagramNode)item);
 				if (result)
 				{ 
 					// Join the owner's group only after CreateNode succeeds, so a refused node is
@@ -195,9 +195,9 @@ namespace ZendeLin
 		/// <remarks>
 		/// diagram designer create
 		/// </remarks>
-		public override void OnCreated(object sender, TorlafenDiagramObjectEventArgs e)
+		public override void OnCreated(object sender, AlfaDiagramObjectEventArgs e)
 		{
-			TorlafenDiagramObject item = e.Item;
+			AlfaDiagramObject item = e.Item;
 
 			// Rescan only when the semantics may have changed: a new link or a node that carries a
 			// step.
@@ -211,7 +211,7 @@ namespace ZendeLin
 		/// <remarks>
 		/// diagram designer create
 		/// </remarks>
-		private bool CreateConnection(TorlafenDiagramUserLink aLink)
+		private bool CreateConnection(AlfaDiagramUserLink aLink)
 		{
 			if (aLink.From == null || aLink.To == null)
 				return false;
@@ -221,8 +221,8 @@ namespace ZendeLin
 			if (!(IsExistingStepNode(aLink.From) && IsExistingStepNode(aLink.To)))
 				return false;
 
-			TorlafenWorkflowStepTemplate fromStep = GetWorkflowStep(aLink.From);
-			TorlafenWorkflowStepTemplate toStep = GetWorkflowStep(aLink.To);
+			AlfaWorkflowStepTemplate fromStep = GetWorkflowStep(aLink.From);
+			AlfaWorkflowStepTemplate toStep = GetWorkflowStep(aLink.To);
 
 			// The link's ItemName picks which transition it stands for; an unknown name creates no
 			// transition and the link is refused.
@@ -232,7 +232,7 @@ namespace ZendeLin
 					// A sequence link may exist only once per ordered pair of steps; a duplicate
 					// throws instead of adding the name twice.
 					if (fromStep.NextStepNames.Contains(toStep.Name))
-						throw new TorlafenSolutionException(Tr.Translate("Connection already exists"));
+						throw new AlfaSolutionException(Tr.Translate("Connection already exists"));
 					fromStep.NextStepNames.Add(toStep.Name);
 				break;
 
@@ -240,7 +240,7 @@ namespace ZendeLin
 					// Each step holds at most one refuse target; an empty RefuseStepName means
 					// none is set yet.
 					if (fromStep.RefuseStepName != "")
-						throw new TorlafenSolutionException(Tr.Translate("The refuse workflow step has already been defined."));
+						throw new AlfaSolutionException(Tr.Translate("The refuse workflow step has already been defined."));
 					fromStep.RefuseStepName = toStep.Name;
 				break;
 
@@ -248,7 +248,7 @@ namespace ZendeLin
 					// Each step holds at most one expiry target; an empty ExpireStepName means
 					// none is set.
 					if (fromStep.ExpireStepName != "")
-						throw new TorlafenSolutionException(Tr.Translate("An expiration step has already been defined for the workflow step."));
+						throw new AlfaSolutionException(Tr.Translate("An expiration step has already been defined for the workflow step."));
 					fromStep.ExpireStepName = toStep.Name;
 				break;
 
@@ -262,7 +262,7 @@ namespace ZendeLin
 		/// <remarks>
 		/// diagram designer create
 		/// </remarks>
-		private bool CreateNode(TorlafenDiagramNode aNode)
+		private bool CreateNode(AlfaDiagramNode aNode)
 		{
 			// Nodes that are not workflow steps need no template but are still allowed on the
 			// diagram.
@@ -271,14 +271,14 @@ namespace ZendeLin
 
 			// Each new step node gets its own step template, stored in SystemTag; DesignName shows
 			// the step name.
-			TorlafenWorkflowStepTemplate step = wfTemplate.CreateNewStep();
+			AlfaWorkflowStepTemplate step = wfTemplate.CreateNewStep();
 			aNode.SystemTag = step;
 			aNode.DesignName = step.Name;
 			return true;
 		}
 
 		/// <inheritdoc />
-		protected override void RescanStepNodes(TorlafenDiagramObjectArray stepNodes)
+		protected override void RescanStepNodes(AlfaDiagramObjectArray stepNodes)
 		{
 			base.RescanStepTemplateNodes(stepNodes);
 		}
@@ -286,22 +286,22 @@ namespace ZendeLin
 		/// <remarks>
 		/// diagram designer event
 		/// </remarks>
-		protected void OnDiagramChanged(object sender, TorlafenDiagramOperationEventArgs e)
+		protected void OnDiagramChanged(object sender, AlfaDiagramOperationEventArgs e)
 		{
-			if (sender is TorlafenDiagram)
+			if (sender is AlfaDiagram)
 			{
-				TorlafenDiagram scheme = (TorlafenDiagram)sender;
+				AlfaDiagram scheme = (AlfaDiagram)sender;
 				if (scheme.Modified)
 				{ 
 					SaveDiagram(scheme);
 					// Clear the Modified flag after saving so the same change is not saved again
 					// on the next event.
-					scheme.SetStateFlags(TorlafenDiagramState.Modified, false);
+					scheme.SetStateFlags(AlfaDiagramState.Modified, false);
 				}
 			}
 		}
 
-		private void SaveDiagram(TorlafenDiagram aDiagram)
+		private void SaveDiagram(AlfaDiagram aDiagram)
 		{
 			// The template keeps the whole diagram as XML, and the change is registered with
 			// ExpandManager so it is stored with the template.
@@ -317,9 +317,9 @@ namespace ZendeLin
 		{
 			base.Rescan();
 			// Mark user items and links as not in sync after the base rescan.
-			foreach(TorlafenDiagramObject obj in diagram.Objects)
-				if (obj is TorlafenDiagramUserItem || obj is TorlafenDiagramUserLink)
-					obj.SetStateFlags(TorlafenDiagramObjectState.NotSync, true);
+			foreach(AlfaDiagramObject obj in diagram.Objects)
+				if (obj is AlfaDiagramUserItem || obj is AlfaDiagramUserLink)
+					obj.SetStateFlags(AlfaDiagramObjectState.NotSync, true);
 		}
 		
 		#region IPropertyHandling
@@ -328,17 +328,17 @@ namespace ZendeLin
 		/// <remarks>
 		/// diagram designer remove
 		/// </remarks>
-		public override bool DeleteDesignerObject(TorlafenDiagramObject anObject)
+		public override bool DeleteDesignerObject(AlfaDiagramObject anObject)
 		{			
 			bool result = true;
-			if (anObject is TorlafenDiagramUserLink)
+			if (anObject is AlfaDiagramUserLink)
 			{
-				DeleteConnection((TorlafenDiagramUserLink)anObject);
+				DeleteConnection((AlfaDiagramUserLink)anObject);
 				return result;
 			}
-			else if (anObject is TorlafenDiagramUserItem)
+			else if (anObject is AlfaDiagramUserItem)
 			{
-				TorlafenDiagramUserItem node = (TorlafenDiagramUserItem)anObject;
+				AlfaDiagramUserItem node = (AlfaDiagramUserItem)anObject;
 				DeleteNode(node);
 			}
 			return result;
@@ -347,10 +347,10 @@ namespace ZendeLin
 		/// <remarks>
 		/// diagram designer remove
 		/// </remarks>
-		private void DeleteConnection(TorlafenDiagramUserLink aLink)
+		private void DeleteConnection(AlfaDiagramUserLink aLink)
 		{
-			TorlafenWorkflowStepTemplate fromStep = GetWorkflowStep(aLink.From);
-			TorlafenWorkflowStepTemplate toStep = GetWorkflowStep(aLink.To);
+			AlfaWorkflowStepTemplate fromStep = GetWorkflowStep(aLink.From);
+			AlfaWorkflowStepTemplate toStep = GetWorkflowStep(aLink.To);
 			// A link whose end has no step template has no transition in the template, so there is
 			// nothing to remove.
 			if (fromStep == null || toStep == null)
@@ -380,9 +380,9 @@ namespace ZendeLin
 		/// <remarks>
 		/// diagram designer remove
 		/// </remarks>
-		private void DeleteNode(TorlafenDiagramUserItem anItem)
+		private void DeleteNode(AlfaDiagramUserItem anItem)
 		{
-			TorlafenWorkflowStepTemplate step = GetWorkflowStep(anItem);
+			AlfaWorkflowStepTemplate step = GetWorkflowStep(anItem);
 			if (step == null)
 				return;
 			// Removing the node removes its step template from the workflow template as well.
@@ -391,63 +391,63 @@ namespace ZendeLin
 		#endregion IPropertyHandling
 	}
 
-	public class TorlafenEmptyObjectTemplate
+	public class AlfaEmptyObjectTemplate
 	{
-		public TorlafenEmptyObjectTemplate()
+		public AlfaEmptyObjectTemplate()
 		{
 		}
 	}
 
-	public class TorlafenEmptyObjDescriptor : TorlafenObjDescriptor
+	public class AlfaEmptyObjDescriptor : AlfaObjDescriptor
 	{
 		/// <summary>
 		/// A descriptor with no data, bound to TorlafenEmptyObjectTemplate by its type name.
 		/// </summary>
-		public TorlafenEmptyObjDescriptor(ITorlafenPropertyGrid aGrid)
-			: base(aGrid, null, "empty object", "ZendeLin.TorlafenEmptyObjectTemplate,ZendeLin")
+		public AlfaEmptyObjDescriptor(IAlfaPropertyGrid aGrid)
+			: base(aGrid, null, "empty object", "ZendeLin.AlfaEmptyObjectTemplate,ZendeLin")
 		{
 		}
 
-		public TorlafenEmptyObjDescriptor(ITorlafenPropertyGrid aGrid, Object aData, string aName, string aTemplType)
+		public AlfaEmptyObjDescriptor(IAlfaPropertyGrid aGrid, Object aData, string aName, string aTemplType)
 			: base(aGrid, aData, aName, aTemplType)
 		{
 		}
 	}
 
-    [TorlafenClass("EditorHandler")]
-	public class WFStepTemplateEditor : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+	public class WFStepTemplateEditor : AlfaExecutable
 	{
-		private TorlafenWorkflowStepTemplate wfStep = null;
-		private TorlafenDiagramObject stepObject = null;
+		private AlfaWorkflowStepTemplate wfStep = null;
+		private AlfaDiagramObject stepObject = null;
 		private bool bChanged = false;
 
 		public WFStepTemplateEditor()
 		{
 		}
 
-		[TorlafenMethod("EditorHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("EditorHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 			try
 			{
-				stepObject = aView.Globals["StepObject"] as TorlafenDiagramObject;
+				stepObject = aView.Globals["StepObject"] as AlfaDiagramObject;
 				if (stepObject != null)
 				{
-					TorlafenWorkflowStepTemplate stepTemplate = stepObject.SystemTag as TorlafenWorkflowStepTemplate;
+					AlfaWorkflowStepTemplate stepTemplate = stepObject.SystemTag as AlfaWorkflowStepTemplate;
 					if (stepTemplate != null)
 					{ 
 						// Edit a copy, so a cancelled dialog leaves the step on the diagram
 						// untouched. The copy is filled through the "TorlafenWorkflowStep" XML
 						// mapping.
-						wfStep = new TorlafenWorkflowStepTemplate(stepTemplate.WorkflowTemplate);
-						XmlSerializableUtils.Copy(stepTemplate, "TorlafenWorkflowStep", wfStep);
+						wfStep = new AlfaWorkflowStepTemplate(stepTemplate.WorkflowTemplate);
+						XmlSerializableUtils.Copy(stepTemplate, "AlfaWorkflowStep", wfStep);
 
-						TorlafenPresentationPropertyGrid grid = aView.FindControl("grid") as TorlafenPresentationPropertyGrid;
+						AlfaPresentationPropertyGrid grid = aView.FindControl("grid") as AlfaPresentationPropertyGrid;
 						if (grid != null)
 						{ 
-							TorlafenObjDescriptor descr = new TorlafenWorkflowStepDescriptor(grid, wfStep);
+							AlfaObjDescriptor descr = new AlfaWorkflowStepDescriptor(grid, wfStep);
 							grid.SelectedObject = descr;
-							descr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(this.OnNodeChanged);
+							descr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(this.OnNodeChanged);
 						}
 					}
 				}
@@ -458,20 +458,20 @@ namespace ZendeLin
 			}
 		}
 
-		[TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-		public void OnGetPropertyGridData(TorlafenPresentationObject anObject)
+		[AlfaMethod("EditorHandler", "OnGetPresentationData")]
+		public void OnGetPropertyGridData(AlfaPresentationObject anObject)
 		{	
 			try
 			{
 				if (wfStep == null)
 					return;
-				TorlafenPresentationPropertyGrid grid = anObject as TorlafenPresentationPropertyGrid;
+				AlfaPresentationPropertyGrid grid = anObject as AlfaPresentationPropertyGrid;
 				if (grid == null)
 					return;
 
-				TorlafenObjDescriptor descr = new TorlafenWorkflowStepDescriptor(grid, wfStep);
+				AlfaObjDescriptor descr = new AlfaWorkflowStepDescriptor(grid, wfStep);
 				grid.SelectedObject = descr;
-				descr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(this.OnNodeChanged);
+				descr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(this.OnNodeChanged);
 			}
 			catch (Exception e)
 			{
@@ -479,8 +479,8 @@ namespace ZendeLin
 			}
 		}
 
-		[TorlafenMethod("EditorHandler", "OnExitView")]
-		public void OnExitView(ITorlafenView aView, bool bRes)
+		[AlfaMethod("EditorHandler", "OnExitView")]
+		public void OnExitView(IAlfaView aView, bool bRes)
 		{
 			if (!bRes)
 				return;
@@ -493,8 +493,8 @@ namespace ZendeLin
 				{
 					stepObject.DesignName = wfStep.Name;
 					
-					TorlafenWorkflowStepTemplate stepTemplate = stepObject.SystemTag as TorlafenWorkflowStepTemplate;
-					XmlSerializableUtils.Copy(wfStep, "TorlafenWorkflowStep", stepTemplate);
+					AlfaWorkflowStepTemplate stepTemplate = stepObject.SystemTag as AlfaWorkflowStepTemplate;
+					XmlSerializableUtils.Copy(wfStep, "AlfaWorkflowStep", stepTemplate);
 					Cntx.ModelSource.ExpandManager.SetChanges(wfStep.WorkflowTemplate);
 				}
 			}
@@ -504,27 +504,27 @@ namespace ZendeLin
 			}
 		}
 
-		public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+		public void OnNodeChanged(object sender, AlfaDEventArgs e)
 		{
 			bChanged = true;
 		}
 	}
 
-    [TorlafenClass("EditorHandler")]
-	public class AQLClassAliasDialogHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+	public class AQLClassAliasDialogHandler : AlfaExecutable
 	{
 		public AQLClassAliasDialogHandler()
 		{
 		}
 
-		[TorlafenMethod("EditorHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("EditorHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 			// Dialog data is passed in through the activator globals under "aqlclassaliasdlg"; a
 			// missing or wrong-typed entry is reported through ErrorState.
 			try
 			{
-				TorlafenPresentationAQLBuilder.AQLClassAliasDialogData data = (TorlafenPresentationAQLBuilder.AQLClassAliasDialogData)aView.Activator.Globals["aqlclassaliasdlg"];
+				AlfaPresentationAQLBuilder.AQLClassAliasDialogData data = (AlfaPresentationAQLBuilder.AQLClassAliasDialogData)aView.Activator.Globals["aqlclassaliasdlg"];
 				aView.Caption = data.DialogCaption;
 			}
 			catch (Exception e)
@@ -533,12 +533,12 @@ namespace ZendeLin
 			}
 		}
 
-		[TorlafenMethod("EditorHandler", "OnGetControlData")]
-		public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl)
+		[AlfaMethod("EditorHandler", "OnGetControlData")]
+		public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			try
 			{
-				TorlafenPresentationAQLBuilder.AQLClassAliasDialogData data = (TorlafenPresentationAQLBuilder.AQLClassAliasDialogData)aView.Activator.Globals["aqlclassaliasdlg"];
+				AlfaPresentationAQLBuilder.AQLClassAliasDialogData data = (AlfaPresentationAQLBuilder.AQLClassAliasDialogData)aView.Activator.Globals["aqlclassaliasdlg"];
 				switch (aCtrl.Name)
 				{
 					case "edtAlias" :
@@ -559,20 +559,20 @@ namespace ZendeLin
 			}
 		}
 
-		[TorlafenMethod("EditorHandler", "OnExitView")]
-		public void OnExitView(ITorlafenView aView, bool bRes)
+		[AlfaMethod("EditorHandler", "OnExitView")]
+		public void OnExitView(IAlfaView aView, bool bRes)
 		{
 			if (!bRes)
 				return;
 
 			try
 			{
-				TorlafenPresentationAQLBuilder.AQLClassAliasDialogData data = (TorlafenPresentationAQLBuilder.AQLClassAliasDialogData)aView.Activator.Globals["aqlclassaliasdlg"];
+				AlfaPresentationAQLBuilder.AQLClassAliasDialogData data = (AlfaPresentationAQLBuilder.AQLClassAliasDialogData)aView.Activator.Globals["aqlclassaliasdlg"];
 				if (bRes)
 				{
-                    TorlafenSqlQuery query = data.Query;
+                    AlfaSqlQuery query = data.Query;
 					string oldAlias = data.Alias;
-                    string newAlias = (aView.FindControl("edtAlias") as TorlafenControl).Data.Trim();
+                    string newAlias = (aView.FindControl("edtAlias") as AlfaControl).Data.Trim();
 					
 					// An unchanged alias is accepted without checks; otherwise it would clash with
 					// its own entry in ClassAliasList.
@@ -580,17 +580,17 @@ namespace ZendeLin
 					{
 						// An empty alias skips the name-format check but is still tested for
 						// clashes. Any other value must pass CheckValidSqlName.
-						if (newAlias == "" || TorlafenPresentationAQLBuilder.CheckValidSqlName(newAlias))
+						if (newAlias == "" || AlfaPresentationAQLBuilder.CheckValidSqlName(newAlias))
 						{
 							// The new alias must not match an existing alias key or a class name
 							// already in the query, so each name in the query stays unique.
 							if (query.ClassAliasList.ContainsKey(newAlias))
-								throw new TorlafenSolutionException(Tr.Translate("The alias already exists in the query."));
+								throw new AlfaSolutionException(Tr.Translate("The alias already exists in the query."));
 							if (query.ClassAliasList.ContainsValue(newAlias))
-								throw new TorlafenSolutionException(Tr.Translate("Class with this name already exists in query."));
+								throw new AlfaSolutionException(Tr.Translate("Class with this name already exists in query."));
 						}
 						else
-							throw new TorlafenSolutionException(Tr.Translate("Invalid alias name") + ".\r\n" + Tr.Translate("Please specify as follows") + ": letter[digit | letter | _]...");
+							throw new AlfaSolutionException(Tr.Translate("Invalid alias name") + ".\r\n" + Tr.Translate("Please specify as follows") + ": letter[digit | letter | _]...");
 					}
 
 					data.DialogResult = bRes;
@@ -604,19 +604,19 @@ namespace ZendeLin
 		}
 	}
 
-    [TorlafenClass("EditorHandler")]
-	public class AQLInputValueDialogHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+	public class AQLInputValueDialogHandler : AlfaExecutable
 	{
 		public AQLInputValueDialogHandler()
 		{
 		}
 
-		[TorlafenMethod("EditorHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("EditorHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 			try
 			{
-				TorlafenPresentationAQLBuilder.AQLInputValueDialogData data = (TorlafenPresentationAQLBuilder.AQLInputValueDialogData)aView.Activator.Globals["aqlinputvaluedialog"];
+				AlfaPresentationAQLBuilder.AQLInputValueDialogData data = (AlfaPresentationAQLBuilder.AQLInputValueDialogData)aView.Activator.Globals["aqlinputvaluedialog"];
 				aView.Caption = data.DialogCaption;
 			}
 			catch (Exception e)
@@ -625,12 +625,12 @@ namespace ZendeLin
 			}
 		}
 
-		[TorlafenMethod("EditorHandler", "OnGetControlData")]
-		public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl)
+		[AlfaMethod("EditorHandler", "OnGetControlData")]
+		public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			try
 			{
-				TorlafenPresentationAQLBuilder.AQLInputValueDialogData data = (TorlafenPresentationAQLBuilder.AQLInputValueDialogData)aView.Activator.Globals["aqlinputvaluedialog"];
+				AlfaPresentationAQLBuilder.AQLInputValueDialogData data = (AlfaPresentationAQLBuilder.AQLInputValueDialogData)aView.Activator.Globals["aqlinputvaluedialog"];
 				switch (aCtrl.Name)
 				{
 					case "edtValue" :
@@ -651,26 +651,26 @@ namespace ZendeLin
 			}
 		}
 
-		[TorlafenMethod("EditorHandler", "OnExitView")]
-		public void OnExitView(ITorlafenView aView, bool bRes)
+		[AlfaMethod("EditorHandler", "OnExitView")]
+		public void OnExitView(IAlfaView aView, bool bRes)
 		{
 			if (!bRes)
 				return;
 
 			try
 			{
-				TorlafenPresentationAQLBuilder.AQLInputValueDialogData data = (TorlafenPresentationAQLBuilder.AQLInputValueDialogData)aView.Activator.Globals["aqlinputvaluedialog"];
+				AlfaPresentationAQLBuilder.AQLInputValueDialogData data = (AlfaPresentationAQLBuilder.AQLInputValueDialogData)aView.Activator.Globals["aqlinputvaluedialog"];
 				if (bRes)
 				{
 					// The check box data is a boolean string; it is lowercased before bool.Parse,
 					// and a value that is not "true" or "false" throws and is reported through
 					// ErrorState.
-					bool asParam = bool.Parse((aView.FindControl("chkParam") as TorlafenControl).Data.ToLowerInvariant());
-					string txtVal = (aView.FindControl("edtValue") as TorlafenControl).Data.Trim();
+					bool asParam = bool.Parse((aView.FindControl("chkParam") as AlfaControl).Data.ToLowerInvariant());
+					string txtVal = (aView.FindControl("edtValue") as AlfaControl).Data.Trim();
 					// Parameter names must pass the SQL name check; a plain input value is stored
 					// as trimmed text with no check.
-					if (asParam && !TorlafenPresentationAQLBuilder.CheckValidSqlName(txtVal))
-						throw new TorlafenSolutionException(Tr.Translate("Invalid parameter name") + ".\r\n" + Tr.Translate("Please specify as follows") + ": letter[digit | letter | _]...");
+					if (asParam && !AlfaPresentationAQLBuilder.CheckValidSqlName(txtVal))
+						throw new AlfaSolutionException(Tr.Translate("Invalid parameter name") + ".\r\n" + Tr.Translate("Please specify as follows") + ": letter[digit | letter | _]...");
 					
 					// The result and values are set only after validation, so a rejected entry
 					// leaves the dialog data unchanged.
@@ -687,21 +687,21 @@ namespace ZendeLin
 		}
 	}
 
-    [TorlafenClass("EditorHandler")]
-	public class AQLPropertyEditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+	public class AQLPropertyEditorHandler : AlfaExecutable
 	{
 		public AQLPropertyEditorHandler()
 		{
 		}
 
-		[TorlafenMethod("EditorHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("EditorHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 			try
 			{
-				TorlafenPresentationAQLBuilder.AQLPropertyEditorData data = (TorlafenPresentationAQLBuilder.AQLPropertyEditorData)aView.Activator.Globals["aqlpropertyeditor"];
+				AlfaPresentationAQLBuilder.AQLPropertyEditorData data = (AlfaPresentationAQLBuilder.AQLPropertyEditorData)aView.Activator.Globals["aqlpropertyeditor"];
 				aView.Caption = data.DialogCaption;
-				(aView.FindControl("cmbIndicatRender") as TorlafenControl).Visible = data.QueryProp.Type == "Indicator";
+				(aView.FindControl("cmbIndicatRender") as AlfaControl).Visible = data.QueryProp.Type == "Indicator";
 			}
 			catch (Exception e)
 			{
@@ -709,12 +709,12 @@ namespace ZendeLin
 			}
 		}
 
-		[TorlafenMethod("EditorHandler", "OnGetControlData")]
-		public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl)
+		[AlfaMethod("EditorHandler", "OnGetControlData")]
+		public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			try
 			{
-				TorlafenPresentationAQLBuilder.AQLPropertyEditorData data = (TorlafenPresentationAQLBuilder.AQLPropertyEditorData)aView.Activator.Globals["aqlpropertyeditor"];
+				AlfaPresentationAQLBuilder.AQLPropertyEditorData data = (AlfaPresentationAQLBuilder.AQLPropertyEditorData)aView.Activator.Globals["aqlpropertyeditor"];
 				switch (aCtrl.Name)
 				{
 					case "edtAlias" :
@@ -733,8 +733,8 @@ namespace ZendeLin
 					{
 						if (data.QueryProp.Type == "Indicator")
 						{
-							TorlafenStrArray strs = new TorlafenStrArray(Tr.Translate("Show as Icon") + "," + Tr.Translate("Show as Text"), ',');
-							TorlafenDataSet builtDs = Cntx.CreateStringDataSet(strs, false, false, false);
+							AlfaStrArray strs = new AlfaStrArray(Tr.Translate("Show as Icon") + "," + Tr.Translate("Show as Text"), ',');
+							AlfaDataSet builtDs = Cntx.CreateStringDataSet(strs, false, false, false);
 							// Preselect the current mode: index 0 when shown as icon, 1 when shown
 							// as text.
 							builtDs.Select(data.ShowAsIcon ? 0 : 1, true);
@@ -751,21 +751,21 @@ namespace ZendeLin
 			}
 		}
 
-		[TorlafenMethod("EditorHandler", "OnExitView")]
-		public void OnExitView(ITorlafenView aView, bool bRes)
+		[AlfaMethod("EditorHandler", "OnExitView")]
+		public void OnExitView(IAlfaView aView, bool bRes)
 		{
 			if (bRes)
             {
 				try
 				{
-					TorlafenPresentationAQLBuilder.AQLPropertyEditorData data = (TorlafenPresentationAQLBuilder.AQLPropertyEditorData)aView.Activator.Globals["aqlpropertyeditor"];
+					AlfaPresentationAQLBuilder.AQLPropertyEditorData data = (AlfaPresentationAQLBuilder.AQLPropertyEditorData)aView.Activator.Globals["aqlpropertyeditor"];
 					data.DialogResult = bRes;
-					TorlafenControl ctrl = aView.FindControl("edtAlias") as TorlafenControl;
+					AlfaControl ctrl = aView.FindControl("edtAlias") as AlfaControl;
 					data.Alias = ctrl.Data;
 
 					if (data.QueryProp.Type == "Indicator")
                     {
-						ctrl = aView.FindControl("cmbIndicatRender") as TorlafenControl;
+						ctrl = aView.FindControl("cmbIndicatRender") as AlfaControl;
 						// Item 0 is "Show as Icon" and item 1 is "Show as Text", matching the list
 						// built in OnGetControlData; index 0 gives ShowAsIcon true.
 						int idx = ctrl.DataSet.SelectedIndexes[0];
@@ -780,32 +780,32 @@ namespace ZendeLin
 		}
 	}
 
-    [TorlafenClass("EditorHandler")]
-    public class AQLTestQueryDialogHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class AQLTestQueryDialogHandler : AlfaExecutable
     {
         public AQLTestQueryDialogHandler()
         {
         }
 
-		[TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
         }
 
-		[TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl)
+		[AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
                 // The test result set is read from the activator globals under "query_test", the
                 // same key AQLTestDataset uses.
-                TorlafenDataSet querryTestDs = (TorlafenDataSet)aView.Activator.Globals["query_test"];
+                AlfaDataSet querryTestDs = (AlfaDataSet)aView.Activator.Globals["query_test"];
                 
                 switch (aCtrl.Name)
                 {
                     case "queryDs" :
                     {
-                        ((TorlafenPresentationDataSet)((TorlafenControl)aCtrl).PresentationObject).DataSet = querryTestDs;
+                        ((AlfaPresentationDataSet)((AlfaControl)aCtrl).PresentationObject).DataSet = querryTestDs;
                     }
                     break;
                 }
@@ -816,27 +816,27 @@ namespace ZendeLin
             }
         }
 
-		[TorlafenMethod("EditorHandler", "OnExitView")]
-		public void OnExitView(ITorlafenView aView, bool bRes)
+		[AlfaMethod("EditorHandler", "OnExitView")]
+		public void OnExitView(IAlfaView aView, bool bRes)
 		{
         }
     }
 
-    [TorlafenClass("PresentationObjectHandler")]
-    public class AQLTestDataset : TorlafenExecutable
+    [AlfaClass("PresentationObjectHandler")]
+    public class AQLTestDataset : AlfaExecutable
     {
         public AQLTestDataset()
         {
         }
 
-		[TorlafenMethod("PresentationObjectHandler", "OnGetData")]
-		public void OnGetData(TorlafenPresentationDataSet anObject)
+		[AlfaMethod("PresentationObjectHandler", "OnGetData")]
+		public void OnGetData(AlfaPresentationDataSet anObject)
 		{
-            anObject.DataSet = (TorlafenDataSet)anObject.View.Activator.Globals["query_test"];
+            anObject.DataSet = (AlfaDataSet)anObject.View.Activator.Globals["query_test"];
         }
     }
 
-    public class CalculatedPropertySQLTextValidationException : TorlafenCoreException
+    public class CalculatedPropertySQLTextValidationException : AlfaCoreException
     {
         public CalculatedPropertySQLTextValidationException(String message)
             : base(message)

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using PrideRen;
 using PrideRen.Expand;
@@ -14,18 +14,18 @@ namespace ZendeLin
 	/// Designer that shows a workflow template as an editable diagram, with a property grid as its
 	/// only child object.
 	/// </summary>
-	public class TorlafenWFDiagramDesigner : TorlafenPresentationDesigner, IPresentationDiagramDesigner
+	public class AlfaWFDiagramDesigner : AlfaPresentationDesigner, IPresentationDiagramDesigner
 	{
 		private const string ModuleName = "WFDIagramDesigner";
 
-		protected TorlafenWorkflowTemplate wfTemplate;
-		private	TorlafenDiagram templateDiagram;
+		protected AlfaWorkflowTemplate wfTemplate;
+		private	AlfaDiagram templateDiagram;
 		protected string activatorModule = "";
 
 		protected	object	jsConverter;
 		protected	object	evChunk;
 
-		public TorlafenWFDiagramDesigner(TorlafenView aView, TorlafenControl aCtrl) : base(aView, aCtrl)
+		public AlfaWFDiagramDesigner(AlfaView aView, AlfaControl aCtrl) : base(aView, aCtrl)
 		{
 			this.settingsKey = "WFDiagramDesigner";
 		}
@@ -48,7 +48,7 @@ namespace ZendeLin
 		{
 			return ModuleName;
 		}
-		public TorlafenDiagram Diagram
+		public AlfaDiagram Diagram
 		{
 			get { return this.templateDiagram; }
 			set{ this.templateDiagram = value; }
@@ -72,7 +72,7 @@ namespace ZendeLin
 		}
 		public void CreatePresentationDef()
 		{
-            TorlafenPresentationDef def = new TorlafenPresentationDef();
+            AlfaPresentationDef def = new AlfaPresentationDef();
             def.HasToolBar = false;
             		
 			this.ObjectDef = def;
@@ -84,10 +84,10 @@ namespace ZendeLin
         /// </summary>
         public void SetTemplate(string aStr)
         {
-            TorlafenWorkflowTemplate template =
+            AlfaWorkflowTemplate template =
                 ms.WorkflowManager.DesignTimeTemplates.FindByName(aStr);
             if (template == null)
-                throw new TorlafenSolutionException(String.Format(Tr.Translate("The workflow template {0} cannot be found."), aStr));
+                throw new AlfaSolutionException(String.Format(Tr.Translate("The workflow template {0} cannot be found."), aStr));
 
 			this.wfTemplate = template;
 			this.templateDiagram = this.CreateTemplateDiagram();
@@ -101,10 +101,10 @@ namespace ZendeLin
 		/// is attached only after the XML has been read. Landscape is switched off before the
 		/// diagram is loaded.
 		/// </summary>
-		private TorlafenDiagram CreateTemplateDiagram()
+		private AlfaDiagram CreateTemplateDiagram()
 		{
-			TorlafenDiagram diagram = new TorlafenDiagram(this.ms.DiagramManager, ms);
-			diagram.SetStateFlags(TorlafenDiagramState.DploLoading, true);
+			AlfaDiagram diagram = new AlfaDiagram(this.ms.DiagramManager, ms);
+			diagram.SetStateFlags(AlfaDiagramState.DploLoading, true);
 			diagram.DesignMode = true;
 			diagram.AlwaysNotifyModified = true;
 			diagram.BaseReference = this.wfTemplate.Reference;
@@ -128,16 +128,16 @@ namespace ZendeLin
 		/// Undo history is cleared so setup changes cannot be undone. A failing rescan is logged
 		/// and does not stop preparation. The id hash is rebuilt last, after the engine start.
 		/// </summary>
-		private void PrepareDiagram(TorlafenDiagram aDiagram)
+		private void PrepareDiagram(AlfaDiagram aDiagram)
 		{
 			aDiagram.UndoManager.Activate();
 			aDiagram.UndoManager.Clear();
 			aDiagram.UndoManager.AddEmptyGroup = true;
 			aDiagram.Engine.CreateDiagramButtons();
 			
-			TorlafenDiagramDrawState state = new TorlafenDiagramDrawState(null, null, ms.GuiScheme);
+			AlfaDiagramDrawState state = new AlfaDiagramDrawState(null, null, ms.GuiScheme);
 			state.DefWinOrigin = new Point(0,0);
-			state.DesignRenderType = TorlafenDiagramDesignRenderType.DesignRender;
+			state.DesignRenderType = AlfaDiagramDesignRenderType.DesignRender;
 			state.SetInitialState(aDiagram.PixelUnits);
 			state.SmoothingLength = aDiagram.Attributes.SmoothingLength;
 			aDiagram.State = state;
@@ -185,7 +185,7 @@ namespace ZendeLin
 		public override void Init()
 		{
 			base.Init();
-			this.grid = new TorlafenPresentationPropertyGrid(Application.ModelSource, this);
+			this.grid = new AlfaPresentationPropertyGrid(Application.ModelSource, this);
 			this.grid.Id = this.id + "_grid";
 		}
 		public override void PreprocessEvent(PresentationEvent e)
@@ -204,19 +204,19 @@ namespace ZendeLin
 				// handler.
 				if (this.templateDiagram.State.Selected.Count > 0)
 				{
-					TorlafenDiagramObject obj = this.templateDiagram.State.Selected[0];
-					if (obj.SystemTag != null && obj.SystemTag is TorlafenWorkflowStepTemplate)
+					AlfaDiagramObject obj = this.templateDiagram.State.Selected[0];
+					if (obj.SystemTag != null && obj.SystemTag is AlfaWorkflowStepTemplate)
 					{
 						e.ActionInfo.View = "WFStepTemplateEditor";
-						TorlafenViewDef viewDef = this.ModelSource.ViewManager.GetEditViewDef(e.ActionInfo.View);
+						AlfaViewDef viewDef = this.ModelSource.ViewManager.GetEditViewDef(e.ActionInfo.View);
 						// A missing editor view raises an error. A missing class, however,
 						// silently leaves the action without an instance.
 						if (viewDef == null)
-							throw new TorlafenSolutionException(String.Format(
+							throw new AlfaSolutionException(String.Format(
                                 Tr.Translate("The editor specified for the workflow step {0} has not been found."),
                                 e.ActionInfo.View));
 
-						TorlafenClass theClass = this.ms.FindClassByName(viewDef.ClassName);
+						AlfaClass theClass = this.ms.FindClassByName(viewDef.ClassName);
 						if(theClass != null)
 						{
 							e.ActionInfo.Instance = this.ms.CreateTmpInstance(theClass);
@@ -235,11 +235,11 @@ namespace ZendeLin
         {
         }
 		
-        public override void SetPropertyGridObject(TorlafenExplNode aNode)
+        public override void SetPropertyGridObject(AlfaExplNode aNode)
         {
         }
 		
-        public void OnNodeChanged(object sender, PrideRen.TorlafenDEventArgs e)
+        public void OnNodeChanged(object sender, PrideRen.AlfaDEventArgs e)
         {
         }
 	}

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Diagnostics;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Expand;
 
@@ -14,7 +14,7 @@ namespace ZendeLin
 	/// Design-time grid for a table layout panel. Constructing it registers this instance as the
 	/// TableDesign of the given definition, so one definition is bound to its latest designer.
 	/// </summary>
-	public class WebTableLayoutDesign : TorlafenTableLayoutBase
+	public class WebTableLayoutDesign : AlfaTableLayoutBase
 	{
 		protected DesignControlDef controlDef;
 
@@ -57,7 +57,7 @@ namespace ZendeLin
 
 				this.rows = new int[this.size.Height];
 				this.columns = new int[this.size.Width];
-				this.cells = new TorlafenTableCell[this.size.Width, this.size.Height];
+				this.cells = new AlfaTableCell[this.size.Width, this.size.Height];
 				int totalWidth = 0;
 				for (int i=0; i< this.size.Width; i++)
 				{
@@ -83,7 +83,7 @@ namespace ZendeLin
 				{
 					for (int j=0; j< this.size.Height; j++)
 					{
-						this.cells[i,j] = new TorlafenTableCell();
+						this.cells[i,j] = new AlfaTableCell();
 					}
 				}
 				// place controls on cells
@@ -135,12 +135,12 @@ namespace ZendeLin
         {
             try
             {
-                this.cells = new TorlafenTableCell[this.size.Width, this.size.Height];
+                this.cells = new AlfaTableCell[this.size.Width, this.size.Height];
                 for (int i = 0; i < this.size.Width; i++)
                 {
                     for (int j = 0; j < this.size.Height; j++)
                     {
-                        this.cells[i, j] = new TorlafenTableCell();
+                        this.cells[i, j] = new AlfaTableCell();
                     }
                 }
                 // place controls on cells
@@ -226,7 +226,7 @@ namespace ZendeLin
 		/// Does nothing unless both lists match the current row and column counts. An entry that
 		/// fails to parse keeps the old size.
 		/// </summary>
-		public void UpdateLayoutStructure(TorlafenStrArray hList, TorlafenStrArray wList)
+		public void UpdateLayoutStructure(AlfaStrArray hList, AlfaStrArray wList)
 		{
 			if (hList.Count != this.rows.Length || wList.Count != this.columns.Length)
 				return;
@@ -264,7 +264,7 @@ namespace ZendeLin
 		/// Location is the sum of the sizes before the start index, and size is the sum across the
 		/// span. Example: columns 50,60,70 with ColIndex 1 and ColSpan 2 give X 50 and width 130.
 		/// </summary>
-		public Rectangle GetRectangle(TorlafenControlDef aDef)
+		public Rectangle GetRectangle(AlfaControlDef aDef)
 		{
 			Point loc = new Point();
 			Size siz = new Size();
@@ -302,7 +302,7 @@ namespace ZendeLin
 		/// <summary>
 		/// Trims the span so it ends at the grid edge. The start index itself is not checked.
 		/// </summary>
-		public void UpdateControlSpan(TorlafenControlDef aDef)
+		public void UpdateControlSpan(AlfaControlDef aDef)
 		{
 			if (aDef.ColIndex + aDef.ColSpan > this.columns.Length)
 				aDef.ColSpan = this.columns.Length - aDef.ColIndex;
@@ -371,7 +371,7 @@ namespace ZendeLin
                 bool lEmpty = true;
                 for (int j = 0; j < this.size.Width; j++)
                 {
-                    TorlafenTableCell cell = GetCell(j, i);
+                    AlfaTableCell cell = GetCell(j, i);
                     if (cell != null && cell.Item != null)
                     {
                         lEmpty = false;
@@ -416,7 +416,7 @@ namespace ZendeLin
                 bool lEmpty = true;
                 for (int j = 0; j < this.size.Height; j++)
                 {
-                    TorlafenTableCell cell = GetCell(i, j);
+                    AlfaTableCell cell = GetCell(i, j);
                     if (cell != null && cell.Item != null)
                     {
                         lEmpty = false;
@@ -461,10 +461,10 @@ namespace ZendeLin
 		public override int GetRowMaxHeight(int aRow, int aColWidth)
 		{
 			int maxValue = int.MinValue;
-			TorlafenObjectArray aList = new TorlafenObjectArray();
+			AlfaObjectArray aList = new AlfaObjectArray();
 			for (int i = 0; i < this.size.Width; i++)
 			{
-				TorlafenTableCell cell = this.cells[i,aRow];
+				AlfaTableCell cell = this.cells[i,aRow];
 				if (cell.Item != null && aList.IndexOfObject(cell.Item) == -1)
 				{
 					aList.Add(cell.Item);
@@ -472,7 +472,7 @@ namespace ZendeLin
 			}
 			for (int i = 0; i < aList.Count; i++)
 			{
-                ITorlafenControlItem item = (ITorlafenControlItem)aList[i];
+                IAlfaControlItem item = (IAlfaControlItem)aList[i];
 				int width = item.ColSpan * aColWidth;
 				Size siz = this.MeasureItem(item, width);
 				maxValue = Math.Max(maxValue, siz.Height/item.RowSpan);

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Expand;
 using System;
@@ -12,7 +12,7 @@ using System.Xml.Serialization;
 
 namespace ZendeLin
 {
-  public class TorlafenWebViewDesigner : TorlafenPresentationDesigner
+  public class AlfaWebViewDesigner : AlfaPresentationDesigner
   {
     #region Members
 
@@ -29,7 +29,7 @@ namespace ZendeLin
     private bool _usePanelStyleByDefault = false;
 
     // Selection
-    private TorlafenStrArray selected = new TorlafenStrArray();
+    private AlfaStrArray selected = new AlfaStrArray();
     
     // Size
     private int minSize = 4;
@@ -48,7 +48,7 @@ namespace ZendeLin
 
     #region Initialization
     
-    public TorlafenWebViewDesigner(TorlafenView aView, TorlafenControl aCtrl)
+    public AlfaWebViewDesigner(AlfaView aView, AlfaControl aCtrl)
       : base(aView, aCtrl)
     {
       settingsKey = ModuleName;
@@ -91,15 +91,15 @@ namespace ZendeLin
     {
       string viewName = aStr;
 
-      TorlafenViewType type = TorlafenObjectDef.ParseViewLink(ref viewName);
+      AlfaViewType type = AlfaObjectDef.ParseViewLink(ref viewName);
       viewName = viewName.Trim();
 
       switch (type)
       {
-        case TorlafenViewType.Editor:
+        case AlfaViewType.Editor:
           {
-            TorlafenViewDef view = null;
-            TorlafenStrArray vals = new TorlafenStrArray(viewName, ':');
+            AlfaViewDef view = null;
+            AlfaStrArray vals = new AlfaStrArray(viewName, ':');
             if (vals.Count == 1)
             {
               view = ms.ViewManager.GetEditViewDef(viewName);
@@ -115,67 +115,67 @@ namespace ZendeLin
             CreateDesignView(view);
             break;
           }
-        case TorlafenViewType.ObjectViewDetail:
+        case AlfaViewType.ObjectViewDetail:
           {
-            TorlafenStrArray vals = new TorlafenStrArray(viewName, ':');
+            AlfaStrArray vals = new AlfaStrArray(viewName, ':');
             string objName = vals[0];
             if (vals.Count == 1)
               throw new Exception(string.Format(Tr.Translate("The object cockpit name was not defined for the object view: {0}."), objName));
             
             string cockpitName = vals[1];
             
-            TorlafenObjectViewDef ovd = ms.ViewManager.GetObjectViewDef(objName);
+            AlfaObjectViewDef ovd = ms.ViewManager.GetObjectViewDef(objName);
             if (ovd == null)
               throw new Exception(string.Format(Tr.Translate("The object view {0} has not been found."), objName));
 
-            TorlafenObjectCockpitDef cockpit = ovd.Cockpits.FindByName(cockpitName);
+            AlfaObjectCockpitDef cockpit = ovd.Cockpits.FindByName(cockpitName);
             if (cockpit == null)
               throw new Exception(string.Format(Tr.Translate("The object cockpit for the object view has not been found: {0}."), viewName));
             
-            TorlafenViewDef view = cockpit.ViewDef;
+            AlfaViewDef view = cockpit.ViewDef;
             if (view == null)
               throw new Exception(string.Format(Tr.Translate("The view assigned to the object cockpit was not found: {0}."), viewName));
             CreateDesignView(view);
             break;
           }
-        case TorlafenViewType.Report:
+        case AlfaViewType.Report:
           {
-            TorlafenReport report = ms.ReportManager.GetReport(viewName);
+            AlfaReport report = ms.ReportManager.GetReport(viewName);
             if (report == null)
               throw new Exception(string.Format(Tr.Translate("Report not found: {0}."), viewName));
 
-            TorlafenViewDef view = report.ViewDef;
+            AlfaViewDef view = report.ViewDef;
             if (view == null)
               throw new Exception(string.Format(Tr.Translate("Report view not found: {0}."), viewName));
             
             CreateDesignView(view);
             break;
           }
-        case TorlafenViewType.Graphic:
+        case AlfaViewType.Graphic:
           {
-            TorlafenViewDef view = ms.ViewManager.GetGraphicViewDef(viewName);
+            AlfaViewDef view = ms.ViewManager.GetGraphicViewDef(viewName);
             if (view == null)
               throw new Exception(string.Format(Tr.Translate("Cannot find the view {0}."), viewName));
 
             CreateDesignView(view);
             break;
           }
-        case TorlafenViewType.Widget:
+        case AlfaViewType.Widget:
         {
           var widget = ms.ViewManager.GetWidgetDef(viewName);
           if (widget == null)
             throw new Exception(string.Format(Tr.Translate("The widget {0} has not been found."), viewName));
 
-          TorlafenViewDef view = widget.ViewDef;
+          AlfaViewDef view = widget.ViewDef;
           if (view == null)
             throw new Exception(string.Format(Tr.Translate("The view of the widget {0} has not been found."), viewName));
 
           CreateDesignView(view);
           break;
         }
-        case TorlafenViewType.Selector:
+        case AlfaViewType.Selector:
         {
-          TorlafenStrArray vals = new TorlafenStrArray(viewName, ':');
+          AlfaStrArray vals = new AlfaStrArray(viewName, ':');
           string selName = vals[0];
             
           if (vals.Count == 1)
@@ -183,11 +183,11 @@ namespace ZendeLin
             
           string classViewName = vals[1];
             
-          TorlafenSelectorDef sel = ms.ViewManager.GetSelectorDef(selName);
+          AlfaSelectorDef sel = ms.ViewManager.GetSelectorDef(selName);
           if (sel == null)
             throw new Exception(string.Format(Tr.Translate("Selector definition not found: {0}."), selName));
             
-          TorlafenViewDef view = null;
+          AlfaViewDef view = null;
           // This loop has no break, so if several entries share the name, the last match wins.
           for (int i = 0; i < sel.ClassEntries.Count; i++)
           {
@@ -204,11 +204,11 @@ namespace ZendeLin
           CreateDesignView(view);
           break;
         }
-        case TorlafenViewType.Guide:
+        case AlfaViewType.Guide:
         {
-          TorlafenViewDef view = null;
+          AlfaViewDef view = null;
 
-          TorlafenStrArray vals = new TorlafenStrArray(viewName, ':');
+          AlfaStrArray vals = new AlfaStrArray(viewName, ':');
           string projName = vals[0];
           var proj = this.ModelSource.GPManager.DesignProjects.FindByName(projName);
           // A missing project or a missing show name ends in the same "not found" message.
@@ -228,13 +228,13 @@ namespace ZendeLin
           CreateDesignView(view);
           break;
         }
-        case TorlafenViewType.Object:
+        case AlfaViewType.Object:
           break;
-        case TorlafenViewType.ObjectView:
+        case AlfaViewType.ObjectView:
           break;
-        case TorlafenViewType.Workitem:
+        case AlfaViewType.Workitem:
           break;
-        case TorlafenViewType.Everything:
+        case AlfaViewType.Everything:
           break;
       }
 
@@ -253,39 +253,39 @@ namespace ZendeLin
       string s = Tr.Translate("View Designer");
       if (designView != null && designView.ViewDef != null)
       {
-        TorlafenViewDef view = designView.ViewDef;
-        if (view.OwnerTag is TorlafenSelectorDef)
+        AlfaViewDef view = designView.ViewDef;
+        if (view.OwnerTag is AlfaSelectorDef)
         {
-          TorlafenSelectorDef sel = view.OwnerTag as TorlafenSelectorDef;
+          AlfaSelectorDef sel = view.OwnerTag as AlfaSelectorDef;
           s = Tr.Translate("Selector") + ": " + sel.Name + " - " + view.Name;
         }
-        else if (view.OwnerTag is TorlafenObjectCockpitDef)
+        else if (view.OwnerTag is AlfaObjectCockpitDef)
         {
-          TorlafenObjectCockpitDef cockpit = view.OwnerTag as TorlafenObjectCockpitDef;
-          TorlafenObjectViewDef ovd = cockpit.OwnerTag as TorlafenObjectViewDef;
+          AlfaObjectCockpitDef cockpit = view.OwnerTag as AlfaObjectCockpitDef;
+          AlfaObjectViewDef ovd = cockpit.OwnerTag as AlfaObjectViewDef;
           s = Tr.Translate("Cockpit") + ": " + ovd.Name + " - " + cockpit.Name;
         }
         else
         {
           switch (view.Type)
           {
-            case TorlafenViewDef.Types.Graphic:
+            case AlfaViewDef.Types.Graphic:
               s = Tr.Translate("Graphic View") + ": " + view.Name;
               break;
-            case TorlafenViewDef.Types.Editor:
+            case AlfaViewDef.Types.Editor:
               s = Tr.Translate("Editor") + ": " + view.Name;
               break;
-            case TorlafenViewDef.Types.ContentView:
+            case AlfaViewDef.Types.ContentView:
               s = Tr.Translate("Custom Editor") + ": " + view.Name;
               break;
-            case TorlafenViewDef.Types.Widget:
+            case AlfaViewDef.Types.Widget:
               s = Tr.Translate("Widget") + ": " + view.Name;
               break;
           }
 
-          if (view.DesignType == TorlafenViewDef.DesignTypes.Report && view.OwnerTag is TorlafenReport)
+          if (view.DesignType == AlfaViewDef.DesignTypes.Report && view.OwnerTag is AlfaReport)
           {
-            TorlafenReport report = view.OwnerTag as TorlafenReport;
+            AlfaReport report = view.OwnerTag as AlfaReport;
             s = Tr.Translate("Report View") + ": " + report.Name;
           }
         }
@@ -297,7 +297,7 @@ namespace ZendeLin
 
     #region Editing
 
-    private void CreateDesignView(TorlafenViewDef aView)
+    private void CreateDesignView(AlfaViewDef aView)
     {
       // Selection is not reset here, so ids from the previous view can stay in it.
       designObject = aView;
@@ -309,25 +309,25 @@ namespace ZendeLin
       SetTollboxItemsVisibility();
 
       // Only widget views turn the panel style on by default.
-      _usePanelStyleByDefault = aView.Type == TorlafenViewDef.Types.Widget;
+      _usePanelStyleByDefault = aView.Type == AlfaViewDef.Types.Widget;
     }
 
-    public TorlafenButtonArray GetToolboxItems()
+    public AlfaButtonArray GetToolboxItems()
     {
-      TorlafenButton btn = FindButtonByName("Toolbox");
+      AlfaButton btn = FindButtonByName("Toolbox");
       if (btn == null)
-        return new TorlafenButtonArray();
+        return new AlfaButtonArray();
 
       return btn.MenuItems;
     }
 
     public void SetTollboxItemsVisibility()
     {
-      TorlafenButtonArray items = GetToolboxItems();
+      AlfaButtonArray items = GetToolboxItems();
 
       for (int i = 0; i < items.Count; i++)
       {
-        TorlafenButton btn = items[i];
+        AlfaButton btn = items[i];
         btn.Visible = IsToolboxItemVisible(btn);
       }
       
@@ -354,43 +354,43 @@ namespace ZendeLin
     {
       base.Init();
 
-      grid = new TorlafenPresentationPropertyGrid(Application.ModelSource, this);
+      grid = new AlfaPresentationPropertyGrid(Application.ModelSource, this);
       grid.Id = id + "_grid";
     }
 
-    public void CreateToolboxItems(TorlafenButton aParent)
+    public void CreateToolboxItems(AlfaButton aParent)
     {
-      TorlafenButton btn = null;
+      AlfaButton btn = null;
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "FlowPanel";
       btn.Picture = "Ctrl_FlowPanel";
       btn.Caption = Tr.Translate("Flow Panel");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "TableLayoutPanel";
       btn.Picture = "Ctrl_TableLayoutPanel";
       btn.Caption = Tr.Translate("Table Layout Panel");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Panel";
       btn.Picture = "Ctrl_Panel";
       btn.Caption = Tr.Translate("Panel");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "StaticText";
       btn.Picture = "Ctrl_StaticText";
       btn.Caption = Tr.Translate("Static Text");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      aParent.MenuItems.Add(new TorlafenButton
+      aParent.MenuItems.Add(new AlfaButton
       {
         Name = "WidgetText",
         Picture = "Ctrl_StaticText",
@@ -398,77 +398,77 @@ namespace ZendeLin
         Operation = ButtonOperation.Create
       });
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Button";
       btn.Picture = "Ctrl_Button";
       btn.Caption = Tr.Translate("Button");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Edit";
       btn.Picture = "Ctrl_Edit";
       btn.Caption = Tr.Translate("Edit Field");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Memo";
       btn.Picture = "Ctrl_Memo";
       btn.Caption = Tr.Translate("Memo");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "CheckBox";
       btn.Picture = "Ctrl_CheckBox";
       btn.Caption = Tr.Translate("Check Box");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
       
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "ListBox";
       btn.Picture = "Ctrl_ListBox";
       btn.Caption = Tr.Translate("List Box");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "CheckedListBox";
       btn.Picture = "Ctrl_CheckedListBox";
       btn.Caption = Tr.Translate("Checked List Box");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "CheckedComboBox";
       btn.Picture = "Ctrl_CheckedComboBox";
       btn.Caption = Tr.Translate("Checked Combo Box");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "ComboBox";
       btn.Picture = "Ctrl_ComboBox";
       btn.Caption = Tr.Translate("Combo Box");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "RadioButtonGroup";
       btn.Picture = "Ctrl_RadioButtonGroup";
       btn.Caption = Tr.Translate("Radio Button Group");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "EditSearch";
       btn.Picture = "Ctrl_EditSearch";
       btn.Caption = Tr.Translate("Edit Search Field");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "RoleEditSearch";
       btn.Picture = "Ctrl_RoleEditSearch";
       btn.Caption = Tr.Translate("Role Edit Search Field");
@@ -476,140 +476,140 @@ namespace ZendeLin
       btn.Visible = false;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "TimePicker";
       btn.Picture = "Ctrl_TimePicker";
       btn.Caption = Tr.Translate("Time Picker");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "CharacterControl";
       btn.Picture = "Ctrl_CharacterControl";
       btn.Caption = Tr.Translate("Character Control");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "FileSelector";
       btn.Picture = "Ctrl_FileSelector";
       btn.Caption = Tr.Translate("File Selector");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "UrlEditor";
       btn.Picture = "Ctrl_UrlEditor";
       btn.Caption = Tr.Translate("URL Editor");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Picture";
       btn.Picture = "Ctrl_Picture";
       btn.Caption = Tr.Translate("Picture");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Icon";
       btn.Picture = "Ctrl_Icon";
       btn.Caption = Tr.Translate("Icon");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "ReorderControl";
       btn.Picture = "Ctrl_ReorderControl";
       btn.Caption = Tr.Translate("Reorder Control");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "CheckedReorderControl";
       btn.Picture = "Ctrl_CheckedReorderControl";
       btn.Caption = Tr.Translate("Checked Reorder Control");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "ValueControl";
       btn.Picture = "Ctrl_ValueControl";
       btn.Caption = Tr.Translate("Value Control");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "GroupBox";
       btn.Picture = "Ctrl_GroupBox";
       btn.Caption = Tr.Translate("Group Box");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Html";
       btn.Picture = "Ctrl_Html";
       btn.Caption = Tr.Translate("HTML Content");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Presentation";
       btn.Picture = "Ctrl_Presentation";
       btn.Caption = Tr.Translate("Presentation Object");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "LifecycleEditor";
       btn.Picture = "Ctrl_LifecycleEditor";
       btn.Caption = Tr.Translate("Lifecycle Editor");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "SimpleTab";
       btn.Picture = "Ctrl_SimpleTab";
       btn.Caption = Tr.Translate("Simple Tab");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Page";
       btn.Picture = "Ctrl_Page";
       btn.Caption = Tr.Translate("Page");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "ColorLegend";
       btn.Picture = "Ctrl_ColorLegend";
       btn.Caption = Tr.Translate("Color Legend");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Slider";
       btn.Picture = "Ctrl_Slider";
       btn.Caption = Tr.Translate("Slider");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "GVPicture";
       btn.Picture = "Ctrl_Picture";
       btn.Caption = Tr.Translate("Guide View Picture");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "WidgetPicture";
       btn.Picture = "Ctrl_Picture";
       btn.Caption = Tr.Translate("Picture");
       btn.Operation = ButtonOperation.Create;
       aParent.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "GVText";
       btn.Picture = "Ctrl_StaticText";
       btn.Caption = Tr.Translate("Guide View Text");
@@ -617,20 +617,20 @@ namespace ZendeLin
       aParent.MenuItems.Add(btn);
     }
 
-    private bool IsToolboxItemVisible(TorlafenButton aBtn)
+    private bool IsToolboxItemVisible(AlfaButton aBtn)
     {
       // Widget views only offer the panel, text and picture tools in WidgetDesignTools.
-      if (designView.ViewDef.Type == TorlafenViewDef.Types.Widget)
+      if (designView.ViewDef.Type == AlfaViewDef.Types.Widget)
       {
         return WidgetDesignTools.Contains(aBtn.Name);
       }
 
       bool result = false;
 
-      bool isGuideView = TorlafenView.IsGuidePageViewDef(designView.ViewDef);
+      bool isGuideView = AlfaView.IsGuidePageViewDef(designView.ViewDef);
 
       bool inCockpitOrGuideView = 
-        (designView != null && designView.ViewDef.OwnerTag is TorlafenObjectCockpitDef) || isGuideView;
+        (designView != null && designView.ViewDef.OwnerTag is AlfaObjectCockpitDef) || isGuideView;
 
       bool isDeveloper = (ms != null) && ms.ExpandManager.IsDeveloper;
       
@@ -641,7 +641,7 @@ namespace ZendeLin
         case "Panel": result = true; break;
         case "StaticText": result = !isGuideView; break;
         // Non-developers cannot add buttons to custom editor (ContentView) views.
-        case "Button": result = isDeveloper || (designView != null && designView.ViewDef.Type != TorlafenViewDef.Types.ContentView); break;
+        case "Button": result = isDeveloper || (designView != null && designView.ViewDef.Type != AlfaViewDef.Types.ContentView); break;
         case "Edit": result = true; break;
         case "Memo": result = !inCockpitOrGuideView; break;
         case "CheckBox": result = true; break;
@@ -652,8 +652,8 @@ namespace ZendeLin
         case "RadioButtonGroup": result = true; break;
         case "EditSearch": result = true; break;
         case "RoleEditSearch": result =
-          (designView.ViewDef.Type == TorlafenViewDef.Types.ContentView)
-          || (designView.ViewDef.Type == TorlafenViewDef.Types.Editor); break;
+          (designView.ViewDef.Type == AlfaViewDef.Types.ContentView)
+          || (designView.ViewDef.Type == AlfaViewDef.Types.Editor); break;
         case "TimePicker": result = !inCockpitOrGuideView; break;
         case "CharacterControl": result = !inCockpitOrGuideView && isDeveloper; break;
         case "FileSelector": result = !inCockpitOrGuideView && isDeveloper; break;
@@ -681,96 +681,96 @@ namespace ZendeLin
 
     public void CreatePresentationDef()
     {
-      TorlafenPresentationDef pd = new TorlafenPresentationDef();
+      AlfaPresentationDef pd = new AlfaPresentationDef();
       pd.HasToolBar = true;
       ObjectDef = pd;
 
-      TorlafenButton btn = null;
+      AlfaButton btn = null;
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Delete";
       btn.Picture = "Delete";
       btn.Hint = Tr.Translate("Delete");
       btn.Operation = ButtonOperation.Delete;
       pd.Buttons.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Cut";
       btn.Picture = "Cut";
       btn.Hint = Tr.Translate("Cut");
       btn.Operation = ButtonOperation.Cut;
       pd.Buttons.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Copy";
       btn.Picture = "Copy";
       btn.Hint = Tr.Translate("Copy");
       btn.Operation = ButtonOperation.Copy;
       pd.Buttons.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Paste";
       btn.Picture = "Paste";
       btn.Hint = Tr.Translate("Paste");
       btn.Operation = ButtonOperation.Paste;
       pd.Buttons.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "TabOrder";
       btn.Picture = "TabOrder";
       btn.Hint = Tr.Translate("Tab Order");
       btn.Operation = ButtonOperation.Action;
       pd.Buttons.Add(btn);
 
-      TorlafenButton menuBtn = new TorlafenButton();
+      AlfaButton menuBtn = new AlfaButton();
       menuBtn.Name = "Align";
       menuBtn.Picture = "Align-left";
       menuBtn.Hint = Tr.Translate("Align");
       pd.Buttons.Add(menuBtn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Align-Left";
       btn.Picture = "Align-Left";
       btn.Caption = Tr.Translate("Align Left");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Align-Centered";
       btn.Picture = "Align-Centered";
       btn.Caption = Tr.Translate("Centered");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Align-Right";
       btn.Picture = "Align-Right";
       btn.Caption = Tr.Translate("Align Right");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Align-Top";
       btn.Picture = "Align-Top";
       btn.Caption = Tr.Translate("Align Top");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Align-Middle";
       btn.Picture = "Align-Middle";
       btn.Caption = Tr.Translate("Align Middle");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Align-Bottom";
       btn.Picture = "Align-Bottom";
       btn.Caption = Tr.Translate("Align Bottom");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Align-Distr-Hor";
       btn.Picture = "Align-Distr-Hor";
       btn.Caption = Tr.Translate("Distribute Horizontally");
@@ -778,61 +778,61 @@ namespace ZendeLin
       menuBtn.MenuItems.Add(btn);
 
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Align-Distr-Ver";
       btn.Picture = "Align-Distr-Ver";
       btn.Caption = Tr.Translate("Distribute Vertically");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      menuBtn = new TorlafenButton();
+      menuBtn = new AlfaButton();
       menuBtn.Name = "Size";
       menuBtn.Picture = "Size-wmax";
       menuBtn.Hint = Tr.Translate("Match Size of Items");
       pd.Buttons.Add(menuBtn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Size-wmax";
       btn.Picture = "Size-wmax";
       btn.Caption = Tr.Translate("Same Width (Maximum)");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Size-wmin";
       btn.Picture = "Size-wmin";
       btn.Caption = Tr.Translate("Same Width (Minimum)");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Size-hmax";
       btn.Picture = "Size-hmax";
       btn.Caption = Tr.Translate("Same Height (Maximum)");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Size-hmin";
       btn.Picture = "Size-hmin";
       btn.Caption = Tr.Translate("Same Height (Minimum)");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      menuBtn = new TorlafenButton();
+      menuBtn = new AlfaButton();
       menuBtn.Name = "Reorder";
       menuBtn.Picture = "reorder-btf";
       menuBtn.Hint = Tr.Translate("Reorder");
       pd.Buttons.Add(menuBtn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Reorder-btf";
       btn.Picture = "reorder-btf";
       btn.Caption = Tr.Translate("Bring to Front");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Reorder-stb";
       btn.Picture = "reorder-stb";
       btn.Caption = Tr.Translate("Send to Back");
@@ -840,121 +840,121 @@ namespace ZendeLin
       menuBtn.MenuItems.Add(btn);
 
 
-      menuBtn = new TorlafenButton();
+      menuBtn = new AlfaButton();
       menuBtn.Name = "TableLayout";
       menuBtn.Picture = "TableLayout";
       menuBtn.Hint = Tr.Translate("Table Layout");
       pd.Buttons.Add(menuBtn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "AddRow";
       btn.Caption = Tr.Translate("Add Row");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "AddColumn";
       btn.Caption = Tr.Translate("Add Column");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Caption = "-";
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "AddRowUp";
       btn.Caption = Tr.Translate("Add Row Up");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "AddRowDown";
       btn.Caption = Tr.Translate("Add Row Down");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "AddColumnLeft";
       btn.Caption = Tr.Translate("Add Column Left");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "AddColumnRight";
       btn.Caption = Tr.Translate("Add Column Right");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Caption = "-";
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "RemoveEmptyColumns";
       btn.Caption = Tr.Translate("Remove Empty Columns");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "RemoveEmptyRows";
       btn.Caption = Tr.Translate("Remove Empty Rows");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
 
-      menuBtn = new TorlafenButton();
+      menuBtn = new AlfaButton();
       menuBtn.Name = "Action";
       menuBtn.Picture = "";
       menuBtn.Caption = Tr.Translate("Action");
       pd.Buttons.Add(menuBtn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "MoveTabLeft";
       btn.Caption = Tr.Translate("Move Tab Left");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "MoveTabRight";
       btn.Caption = Tr.Translate("Move Tab Right");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Caption = "-";
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "SnapToGrid";
       btn.Caption = Tr.Translate("Snap to Grid");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "SetAllBorders";
       btn.Caption = Tr.Translate("Set All Borders") + "...";
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "RepairLayout";
       btn.Caption = Tr.Translate("Set Default Spacing");
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Caption = "-";
       menuBtn.MenuItems.Add(btn);
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Options";
       btn.Caption = Tr.Translate("Options") + "...";
       btn.Operation = ButtonOperation.Action;
       menuBtn.MenuItems.Add(btn);
 
 
-      btn = new TorlafenButton();
+      btn = new AlfaButton();
       btn.Name = "Toolbox";
       btn.Picture = "";
       btn.Visible = false;
@@ -965,7 +965,7 @@ namespace ZendeLin
 
     #region Button Enabled
 
-    protected override bool IsCustomButtonEnabled(TorlafenButton aBtn)
+    protected override bool IsCustomButtonEnabled(AlfaButton aBtn)
     {
       if (aBtn.Enabled == false)
         return false;
@@ -1111,11 +1111,11 @@ namespace ZendeLin
       if (designView == null)
         throw new Exception(Tr.Translate("Design view not found"));
 
-      TorlafenControlDef def = new TorlafenControlDef();
+      AlfaControlDef def = new AlfaControlDef();
       def.Type = aType;
       def.Name = designView.GetControlUniqueName(aType);
       if (ms.ExpandManager.IsExpand)
-        def.Accessibility = TorlafenAccessibility.User;
+        def.Accessibility = AlfaAccessibility.User;
 
       DesignControlDef dCtrl = null;
       DesignControlDef parent = null;
@@ -1127,7 +1127,7 @@ namespace ZendeLin
         DesignControlDefArray backupChildren = null;
         if (parent == null)
         {
-          TorlafenControlDef defTab = new TorlafenControlDef();
+          AlfaControlDef defTab = new AlfaControlDef();
           defTab.Type = "Tab";
           defTab.Name = designView.GetControlUniqueName(defTab.Type);
           backupChildren = new DesignControlDefArray(designView.Controls);
@@ -1177,7 +1177,7 @@ namespace ZendeLin
       
       if (parent == null)
       {
-        if (designView.ViewDef.OwnerTag is TorlafenObjectCockpitDef)
+        if (designView.ViewDef.OwnerTag is AlfaObjectCockpitDef)
         {
           // Do not allow to add item on cockpit
           DesignControlDef.CheckPlaceControlOnCockpit(null, aType);
@@ -1196,10 +1196,10 @@ namespace ZendeLin
           // still added to the table.
           if (parent.TableDesign.IsValidColumn(pt.X) && parent.TableDesign.IsValidRow(pt.Y))
           {
-            TorlafenTableCell cell = parent.TableDesign.GetCell(pt.X, pt.Y);
+            AlfaTableCell cell = parent.TableDesign.GetCell(pt.X, pt.Y);
             // One control per cell; creating into an occupied cell is refused.
             if (cell != null && cell.Item != null)
-              throw new TorlafenSolutionException(Tr.Translate("Cell is already occupied."));
+              throw new AlfaSolutionException(Tr.Translate("Cell is already occupied."));
 
             def.Dock = "Fill";
             def.Caption = "";
@@ -1212,7 +1212,7 @@ namespace ZendeLin
         }
         else
         {
-          if (designView.ViewDef.OwnerTag is TorlafenObjectCockpitDef && parent.ControlDef != null)
+          if (designView.ViewDef.OwnerTag is AlfaObjectCockpitDef && parent.ControlDef != null)
           {
             DesignControlDef.CheckPlaceControlOnCockpit(parent.ControlDef, aType);
           }
@@ -1232,7 +1232,7 @@ namespace ZendeLin
       return dCtrl;
     }
 
-    public Rectangle UpdateCreatedRectangle(TorlafenControlDef aDef, Rectangle aRect)
+    public Rectangle UpdateCreatedRectangle(AlfaControlDef aDef, Rectangle aRect)
     {
       Rectangle r = new Rectangle();
       switch (aDef.Type)
@@ -1305,16 +1305,16 @@ namespace ZendeLin
       return r;
     }
 
-    public void SetDefaultValues(TorlafenControlDef aDef)
+    public void SetDefaultValues(AlfaControlDef aDef)
     {
-      bool isGuideView = TorlafenView.IsGuidePageViewDef(designView.ViewDef);
+      bool isGuideView = AlfaView.IsGuidePageViewDef(designView.ViewDef);
 
       switch (aDef.Type)
       {
         case "Panel": 
           aDef.Caption = "";
           if (isGuideView)
-            aDef.LinksMouseHoverStyle = TorlafenControlStyle.CreateLinkMouseHoverStyle();
+            aDef.LinksMouseHoverStyle = AlfaControlStyle.CreateLinkMouseHoverStyle();
 
           // Only widget views create panels with the style on (see CreateDesignView).
           aDef.UseStyle = _usePanelStyleByDefault;
@@ -1443,7 +1443,7 @@ namespace ZendeLin
       }
     }
     
-    public void InitTableLayoutCellControl(TorlafenControlDef aDef)
+    public void InitTableLayoutCellControl(AlfaControlDef aDef)
     {
       switch (aDef.Type)
       {
@@ -1452,12 +1452,12 @@ namespace ZendeLin
         case "StaticText":
           aDef.Height = 20;
           aDef.AutoSize = true;
-          aDef.Style.BgColor = TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
-          aDef.Style.Font.Set(TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionFont);
+          aDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
+          aDef.Style.Font.Set(AlfaGuiScheme.CurrentScheme.ProfileDSCaptionFont);
           aDef.Style.Font.HorAlign = HorAlignment.Left;
           aDef.Style.Font.VerAlign = VerAlignment.Middle;
-          aDef.Style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
-          aDef.Style.Padding = new TorlafenPadding(10, 2, 4, 2);
+          aDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
+          aDef.Style.Padding = new AlfaPadding(10, 2, 4, 2);
           break;
         case "WidgetPicture":
         case "GVPicture":
@@ -1465,12 +1465,12 @@ namespace ZendeLin
         case "Picture":
           aDef.Height = 26;
           aDef.AutoSize = false;
-          aDef.Style.BgColor = TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
-          aDef.Style.Font.Set(TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionFont);
+          aDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
+          aDef.Style.Font.Set(AlfaGuiScheme.CurrentScheme.ProfileDSCaptionFont);
           aDef.Style.Font.HorAlign = HorAlignment.Left;
           aDef.Style.Font.VerAlign = VerAlignment.Middle;
-          aDef.Style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
-          aDef.Style.Padding = new TorlafenPadding(2, 2, 2, 2);
+          aDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
+          aDef.Style.Padding = new AlfaPadding(2, 2, 2, 2);
           break;
         case "ValueControl":
           InitValueControl(aDef, true);
@@ -1480,10 +1480,10 @@ namespace ZendeLin
           aDef.Height = 400;
           aDef.AutoSize = false;
           aDef.InlineNavigation = true;
-          aDef.Style.BgColor = TorlafenGuiScheme.CurrentScheme.ProfileCaptionBackColor;
-          aDef.Style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
+          aDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileCaptionBackColor;
+          aDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
           aDef.Style.BorderTop.Border = 1;
-          aDef.Style.Padding = new TorlafenPadding(1, 0, 1, 1);
+          aDef.Style.Padding = new AlfaPadding(1, 0, 1, 1);
           aDef.ZoomFactor = 1f;
           break;
       }
@@ -1497,7 +1497,7 @@ namespace ZendeLin
         aDef.Style.BorderLeft.Border = 0;
     }
 
-    private void InitValueControl(TorlafenControlDef aDef, bool aTableLayout)
+    private void InitValueControl(AlfaControlDef aDef, bool aTableLayout)
     {
       aDef.SubType = "Property";
       aDef.Height = 20;
@@ -1505,16 +1505,16 @@ namespace ZendeLin
       aDef.AutoSize = true;
       aDef.ColSpan = 1;
 
-      aDef.Style.BgColor = TorlafenGuiScheme.CurrentScheme.ProfileDSBackColor;
-      aDef.Style.Font.Set(TorlafenGuiScheme.CurrentScheme.ProfileDSFont);
+      aDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileDSBackColor;
+      aDef.Style.Font.Set(AlfaGuiScheme.CurrentScheme.ProfileDSFont);
       aDef.Style.Font.HorAlign = HorAlignment.Left;
       aDef.Style.Font.VerAlign = VerAlignment.Middle;
-      aDef.Style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
+      aDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
 
       if (aTableLayout)
         aDef.Style.BorderTop.Border = 0;
 
-      aDef.Style.Padding = new TorlafenPadding(10, 2, 2, 2);
+      aDef.Style.Padding = new AlfaPadding(10, 2, 2, 2);
     }
 
     public int ConvertToGridValue(int aValue)
@@ -1578,21 +1578,21 @@ namespace ZendeLin
                   SetChanges(designView.ViewDef);
                   // The state is marked changed so the client redraws the tree after the edit.
                   state.TreeChanged = true;
-                  UpdateSelection(new TorlafenStrArray(dCtrl.Id));
+                  UpdateSelection(new AlfaStrArray(dCtrl.Id));
                   SetPropertyGridObject(null);
                   designView.EnumerateControls();
                   break;
                 }
               case ButtonOperation.ResizeWidgetCanvas:
                 {
-                  TorlafenStrArray selObjs = GetObjectsFromEvent(ev);
+                  AlfaStrArray selObjs = GetObjectsFromEvent(ev);
                   UpdateSelection(selObjs);
                   SetPropertyGridObject(null);
                   break;
                 }
               case ButtonOperation.Move:
                 {
-                  TorlafenStrArray selObjs = GetObjectsFromEvent(ev);
+                  AlfaStrArray selObjs = GetObjectsFromEvent(ev);
                   UpdateSelection(selObjs);
                   SetPropertyGridObject(null);
                   string newParentId = ev.XmlAttributes["group"];
@@ -1606,7 +1606,7 @@ namespace ZendeLin
                 }
               case ButtonOperation.Resize:
                 {
-                  TorlafenStrArray objs = GetObjectsFromEvent(ev);
+                  AlfaStrArray objs = GetObjectsFromEvent(ev);
                   // A resize applies to exactly one control; any other count ignores the event.
                   if (objs.Count != 1)
                     return;
@@ -1677,7 +1677,7 @@ namespace ZendeLin
             // Changing page clears the selection, so controls on the hidden page are not left
             // selected.
             designView.SetCurrentPageIndex(pageIndex);
-            UpdateSelection(new TorlafenStrArray());
+            UpdateSelection(new AlfaStrArray());
             DesignControlDef tabCtrl = designView.FindTabControl();
             if (tabCtrl != null)
               SetControlPropertyGrid(tabCtrl);
@@ -1849,7 +1849,7 @@ namespace ZendeLin
         c = new DesignControlDefArray(designView.Controls);
       }
 
-      TorlafenStrArray ids = c.GetIds();
+      AlfaStrArray ids = c.GetIds();
       UpdateSelection(ids);
     }
 
@@ -1910,7 +1910,7 @@ namespace ZendeLin
       // GetIntValue gives int.MinValue when it has no value. Width 0 is allowed and removes the
       // borders.
       if (w == int.MinValue || w < 0)
-        throw new TorlafenSolutionException(Tr.Translate("Invalid value for border width"));
+        throw new AlfaSolutionException(Tr.Translate("Invalid value for border width"));
 
       string styleStr = ms.Context.GetStrValue(tmpInstance, "String");
       Color clr = Color.Empty;
@@ -1919,26 +1919,26 @@ namespace ZendeLin
       {
         try
         {
-          clr = TorlafenColorTranslator.FromHtml(styleStr);
+          clr = AlfaColorTranslator.FromHtml(styleStr);
         }
         catch (Exception ex)
         {
           LogHelper.WriteDebug(LogSubjects.Debug, ex.Message, ex);
-          throw new TorlafenSolutionException(Tr.Translate("Invalid value for border color"));
+          throw new AlfaSolutionException(Tr.Translate("Invalid value for border color"));
         }
       }
 
-      TorlafenBorderStyle border = new TorlafenBorderStyle(w, clr);
+      AlfaBorderStyle border = new AlfaBorderStyle(w, clr);
       DesignControlDefArray objs = designView.GetControls(selected);
       for (int i = 0; i < objs.Count; i++)
       {
         DesignControlDef curObj = objs[i];
         // Each side gets its own copy, so a later edit to one border does not change the other
         // sides.
-        curObj.Style.BorderLeft = new TorlafenBorderStyle(border);
-        curObj.Style.BorderRight = new TorlafenBorderStyle(border);
-        curObj.Style.BorderTop = new TorlafenBorderStyle(border);
-        curObj.Style.BorderBottom = new TorlafenBorderStyle(border);
+        curObj.Style.BorderLeft = new AlfaBorderStyle(border);
+        curObj.Style.BorderRight = new AlfaBorderStyle(border);
+        curObj.Style.BorderTop = new AlfaBorderStyle(border);
+        curObj.Style.BorderBottom = new AlfaBorderStyle(border);
       }
 
       return true;
@@ -2017,7 +2017,7 @@ namespace ZendeLin
       for (int i = 0; i < allChildren.Count; ++i)
       {
         DesignControlDef ctrl = allChildren[i];
-        if (ctrl.ValueType == TorlafenValueType.Date || ctrl.ValueType == TorlafenValueType.DateEx)
+        if (ctrl.ValueType == AlfaValueType.Date || ctrl.ValueType == AlfaValueType.DateEx)
         {
           // Date fields are widened to at least 88 px. Controls to the right on the same line are
           // shifted by the same amount so they do not overlap.
@@ -2192,7 +2192,7 @@ namespace ZendeLin
       int v = ms.Context.GetIntValue(tmpInstance, "Integer");
       // The grid size must be positive; int.MinValue means no value was entered.
       if (v == int.MinValue || v <= 0)
-        throw new TorlafenSolutionException(Tr.Translate("Invalid value for grid size"));
+        throw new AlfaSolutionException(Tr.Translate("Invalid value for grid size"));
 
       State.GridSize = v;
       State.GridMode = ms.Context.GetBoolValue(tmpInstance, "Bool");
@@ -2222,14 +2222,14 @@ namespace ZendeLin
 
           if (tlp == null)
           {
-            throw new TorlafenSolutionException(string.Format(Tr.Translate("The Table Layout Panel parameter was not found for command {0}"), aCmd));
+            throw new AlfaSolutionException(string.Format(Tr.Translate("The Table Layout Panel parameter was not found for command {0}"), aCmd));
           }
 
           switch (aCmd)
           {
             case "AddRow": 
               if(dCtrl != null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
 
               tlp.TableDesign.AddRow();
               success = true;
@@ -2237,7 +2237,7 @@ namespace ZendeLin
 
             case "AddColumn":
               if (dCtrl != null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
 
               tlp.TableDesign.AddColumn();
               success = true;
@@ -2245,7 +2245,7 @@ namespace ZendeLin
 
             case "AddRowUp":
               if (dCtrl == null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
 
               tlp.TableDesign.InsertRow(dCtrl.RowIndex);
               success = true;
@@ -2253,7 +2253,7 @@ namespace ZendeLin
 
             case "AddRowDown":
               if (dCtrl == null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
 
               // Rows and columns are inserted after the control's span, so a control spanning rows
               // 1 to 2 adds a row at index 3.
@@ -2263,7 +2263,7 @@ namespace ZendeLin
 
             case "AddColumnLeft":
               if (dCtrl == null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
 
               tlp.TableDesign.InsertColumn(dCtrl.ColIndex);
               success = true;
@@ -2271,7 +2271,7 @@ namespace ZendeLin
 
             case "AddColumnRight":
               if (dCtrl == null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
 
               tlp.TableDesign.InsertColumn(dCtrl.ColIndex + dCtrl.ColSpan);
               success = true;
@@ -2279,22 +2279,22 @@ namespace ZendeLin
 
             case "RemoveEmptyColumns":
               if (dCtrl != null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
 
               // The check for the last column comes before the call; if nothing was removed, no
               // change is reported.
               if (tlp.TableDesign.Size.Width <= 1)
-                throw new TorlafenSolutionException(Tr.Translate("Cannot remove last column"));
+                throw new AlfaSolutionException(Tr.Translate("Cannot remove last column"));
 
               success = tlp.TableDesign.RemoveEmptyColumns() > 0;
               break;
 
             case "RemoveEmptyRows":
               if (dCtrl != null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Invalid control for command {0}"), aCmd));
 
               if (tlp.TableDesign.Size.Height <= 1)
-                throw new TorlafenSolutionException(Tr.Translate("Cannot remove last row"));
+                throw new AlfaSolutionException(Tr.Translate("Cannot remove last row"));
 
               success = tlp.TableDesign.RemoveEmptyRows() > 0;
               break;
@@ -2317,15 +2317,15 @@ namespace ZendeLin
       }
 
       State.ActionType = "";
-      TorlafenStrArray objs = GetObjectsFromEvent(ev);
-      TorlafenIntArray indices = GetIndicesFromEvent(ev);
+      AlfaStrArray objs = GetObjectsFromEvent(ev);
+      AlfaIntArray indices = GetIndicesFromEvent(ev);
       SetTabIndices(objs, indices);
       SetChanges(designView.ViewDef);
       SetPropertyGridObject(null);
       return true;
     }
 
-    private void SetTabIndices(TorlafenStrArray objs, TorlafenIntArray indices)
+    private void SetTabIndices(AlfaStrArray objs, AlfaIntArray indices)
     {
       // Ids and indices must pair one to one; otherwise nothing is applied. An index that failed
       // to parse arrives as -1.
@@ -2342,7 +2342,7 @@ namespace ZendeLin
       }
     }
 
-    private void UpdateControlNames(TorlafenControlDefArray controls)
+    private void UpdateControlNames(AlfaControlDefArray controls)
     {
       Hashtable names = designView.GetControlNamesHash();
       for (int i = 0; i < controls.Count; ++i)
@@ -2363,14 +2363,14 @@ namespace ZendeLin
       if (ms.ExpandManager.Clipboard == "")
         return false;
 
-      TorlafenViewDef view = new TorlafenViewDef();
+      AlfaViewDef view = new AlfaViewDef();
       try
       {
-        XmlSerializableUtils.ReadXml(view, "TorlafenView", ms.ExpandManager.Clipboard);
+        XmlSerializableUtils.ReadXml(view, "AlfaView", ms.ExpandManager.Clipboard);
       }
       catch (Exception)
       {
-        throw new TorlafenSolutionException(Tr.Translate("Clipboard does not contain a view definition."));
+        throw new AlfaSolutionException(Tr.Translate("Clipboard does not contain a view definition."));
       }
 
       if (view.Controls.Count == 0)
@@ -2382,7 +2382,7 @@ namespace ZendeLin
         aParent = designView.GetControlFromHash(aParentId);
       }
 
-      TorlafenControlDefArray allChildren = view.GetAllControls();
+      AlfaControlDefArray allChildren = view.GetAllControls();
       // Names are made unique against the view and against each other before insertion. Each
       // accepted name is added to the hash, so two duplicates in the clipboard also get distinct
       // names.
@@ -2391,11 +2391,11 @@ namespace ZendeLin
       // The clipboard positions are relative to (0,0) (see CopySelectedObjectsToClipboard), so
       // this offset moves the pasted group to the drop point.
       view.Controls.Offset(aRect.X, aRect.Y);
-      TorlafenControlDef tabDef = null;
-      TorlafenControlDefArray tmp = new TorlafenControlDefArray();
+      AlfaControlDef tabDef = null;
+      AlfaControlDefArray tmp = new AlfaControlDefArray();
       for (int i = 0; i < allChildren.Count; ++i)
       {
-        TorlafenControlDef def = allChildren[i];
+        AlfaControlDef def = allChildren[i];
         if (def.Type == "Tab")
         {
           tabDef = def;
@@ -2423,7 +2423,7 @@ namespace ZendeLin
         DesignControlDef parent = designView.FindTabControl();
         if (parent == null)
         {
-          tabDef = new TorlafenControlDef();
+          tabDef = new AlfaControlDef();
           tabDef.Type = "Tab";
           // The name is fixed here, unlike CreateControl, which asks for a unique name.
           tabDef.Name = "Tab1";
@@ -2439,7 +2439,7 @@ namespace ZendeLin
       }
       else
       {
-        TorlafenStrArray ids = new TorlafenStrArray();
+        AlfaStrArray ids = new AlfaStrArray();
 
         if (aParent != null && aParent.IsTableLayoutPanel &&  view.Controls.Count > 0)
         {
@@ -2458,14 +2458,14 @@ namespace ZendeLin
   
             return compare;
           });
-          TorlafenControlDef def = view.Controls[0];
+          AlfaControlDef def = view.Controls[0];
           Point targetPos = new Point(def.Left, def.Top);
           Point cell = aParent.TableDesign.GetRowColIndexByPoint(targetPos);
           if (aParent.TableDesign.IsValidColumn(cell.X) && aParent.TableDesign.IsValidRow(cell.Y))
           {
-            TorlafenTableCell torlafenCell = aParent.TableDesign.GetCell(cell.X, cell.Y);
-            if (torlafenCell != null && torlafenCell.Item != null)
-              throw new TorlafenSolutionException(Tr.Translate("Cell is already occupied."));
+            AlfaTableCell alfaCell = aParent.TableDesign.GetCell(cell.X, cell.Y);
+            if (alfaCell != null && alfaCell.Item != null)
+              throw new AlfaSolutionException(Tr.Translate("Cell is already occupied."));
 
             def.Dock = "Fill";
             // Text controls keep their caption. Any other control placed in a cell loses it.
@@ -2482,7 +2482,7 @@ namespace ZendeLin
         {
           for (int i = 0; i < view.Controls.Count; ++i)
           {
-            TorlafenControlDef def = view.Controls[i];
+            AlfaControlDef def = view.Controls[i];
             def.Dock = "None";
             DesignControlDef dCtrl = designView.CreateControl(def);
             designView.AddControl(aParent, dCtrl);
@@ -2564,7 +2564,7 @@ namespace ZendeLin
         }
       }
 
-      UpdateSelection(new TorlafenStrArray());
+      UpdateSelection(new AlfaStrArray());
     }
 
     private void ResizeObject(string anId, Rectangle aRect, bool bShiftKey)
@@ -2611,7 +2611,7 @@ namespace ZendeLin
               // Every covered cell must be empty or belong to this control. If it does not, an
               // exception is thrown after SetRectangle has already run.
               if (c != null && c.Item != null && c.Item != dCtrl)
-                throw new TorlafenSolutionException(Tr.Translate("Cell is already occupied."));
+                throw new AlfaSolutionException(Tr.Translate("Cell is already occupied."));
             }
           }
 
@@ -2671,13 +2671,13 @@ namespace ZendeLin
             Point pt = newParent.TableDesign.GetRowColIndexByPoint(r.Location);
             if (newParent.TableDesign.IsValidColumn(pt.X) && newParent.TableDesign.IsValidRow(pt.Y))
             {
-              TorlafenTableCell cell = newParent.TableDesign.GetCell(pt.X, pt.Y);
+              AlfaTableCell cell = newParent.TableDesign.GetCell(pt.X, pt.Y);
               // Dropping onto its own cell is allowed, which lets a control move within the same
               // table.
               if (cell != null && cell.Item != null && cell.Item != curObj)
-                throw new TorlafenSolutionException(Tr.Translate("Cell is already occupied."));
+                throw new AlfaSolutionException(Tr.Translate("Cell is already occupied."));
 
-              TorlafenControlDef cdef = curObj.ControlDef;
+              AlfaControlDef cdef = curObj.ControlDef;
               if (curObj.Parent != newParent)
               {
                 cdef.Dock = "Fill";
@@ -2744,7 +2744,7 @@ namespace ZendeLin
       }
     }
 
-    private void UpdateSelection(TorlafenStrArray newSel)
+    private void UpdateSelection(AlfaStrArray newSel)
     {
       if (designView != null)
       {
@@ -2792,8 +2792,8 @@ namespace ZendeLin
             DesignControlDef dCtrl = designView.GetControlFromHash(id);
             if (dCtrl != null)
             {
-              TorlafenStrArray rows = new TorlafenStrArray(heights, ',');
-              TorlafenStrArray cols = new TorlafenStrArray(widths, ',');
+              AlfaStrArray rows = new AlfaStrArray(heights, ',');
+              AlfaStrArray cols = new AlfaStrArray(widths, ',');
               if (dCtrl.TableDesign == null)
               {
                 // The table design is created lazily for panels that have none yet.
@@ -2848,24 +2848,24 @@ namespace ZendeLin
       return res;
     }
 
-    private TorlafenStrArray GetObjectsFromEvent(PresentationEvent ev)
+    private AlfaStrArray GetObjectsFromEvent(PresentationEvent ev)
     {
-      TorlafenStrArray objs = new TorlafenStrArray();
+      AlfaStrArray objs = new AlfaStrArray();
       string s = ev.XmlAttributes["objects"];
       if (!string.IsNullOrEmpty(s))
       {
-        objs = new TorlafenStrArray(s, ',');
+        objs = new AlfaStrArray(s, ',');
       }
       return objs;
     }
 
-    private TorlafenIntArray GetIndicesFromEvent(PresentationEvent ev)
+    private AlfaIntArray GetIndicesFromEvent(PresentationEvent ev)
     {
-      TorlafenIntArray indices = new TorlafenIntArray();
+      AlfaIntArray indices = new AlfaIntArray();
       string s = ev.XmlAttributes["indices"];
       if (!string.IsNullOrEmpty(s))
       {
-        TorlafenStrArray objs = new TorlafenStrArray(s, ',');
+        AlfaStrArray objs = new AlfaStrArray(s, ',');
         for(int i=0; i < objs.Count; ++i)
         {
           int n = -1;
@@ -3151,12 +3151,12 @@ namespace ZendeLin
 
     private void SetControlPropertyGrid(DesignControlDef aDCtrl)
     {
-      TorlafenExplNode node = new TorlafenExplNode();
+      AlfaExplNode node = new AlfaExplNode();
       node.Tag = aDCtrl;
       SetPropertyGridObject(node);
     }
 
-    public override void SetPropertyGridObject(TorlafenExplNode aNode)
+    public override void SetPropertyGridObject(AlfaExplNode aNode)
     {
       state.GridChanged = true;
 
@@ -3177,10 +3177,10 @@ namespace ZendeLin
         {
           // A node for a control gets priority; otherwise the grid shows the view when nothing is
           // selected, the single control when one is selected, and stays empty when several are.
-          TorlafenViewControlDescriptor cd = new TorlafenViewControlDescriptor(grid, designView.ViewDef, dCtrl.ControlDef, true, null);
+          AlfaViewControlDescriptor cd = new AlfaViewControlDescriptor(grid, designView.ViewDef, dCtrl.ControlDef, true, null);
           grid.SelectedObject = cd;
-          cd.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-          cd.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+          cd.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+          cd.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
           grid.Caption = dCtrl.Name;
         }
       }
@@ -3188,10 +3188,10 @@ namespace ZendeLin
       {
         if (selected.Count == 0)
         {
-          TorlafenViewDesignerDescriptor vdd = new TorlafenViewDesignerDescriptor(grid, designView.ViewDef);
+          AlfaViewDesignerDescriptor vdd = new AlfaViewDesignerDescriptor(grid, designView.ViewDef);
           grid.SelectedObject = vdd;
-          vdd.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-          vdd.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+          vdd.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+          vdd.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
           grid.Caption = designView.ViewDef.Name;
         }
         else if (selected.Count == 1)
@@ -3199,61 +3199,61 @@ namespace ZendeLin
           DesignControlDef dCtrl = designView.GetControlFromHash(selected[0]);
           if (dCtrl != null)
           {
-            TorlafenViewControlDescriptor descr = new TorlafenViewControlDescriptor(grid, designView.ViewDef, dCtrl.ControlDef, true, null);
+            AlfaViewControlDescriptor descr = new AlfaViewControlDescriptor(grid, designView.ViewDef, dCtrl.ControlDef, true, null);
             grid.SelectedObject = descr;
-            descr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-            descr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+            descr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+            descr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             grid.Caption = dCtrl.Name;
           }
         }
       }
     }
 
-    public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+    public void OnNodeChanged(object sender, AlfaDEventArgs e)
     {
-      TorlafenViewDef viewDef = null;
+      AlfaViewDef viewDef = null;
 
-      if (e.Descriptor is TorlafenViewDescriptor)
+      if (e.Descriptor is AlfaViewDescriptor)
       {
-        viewDef = (TorlafenViewDef)((TorlafenViewDescriptor)e.Descriptor).BaseObject;
+        viewDef = (AlfaViewDef)((AlfaViewDescriptor)e.Descriptor).BaseObject;
       }
 
-      if (e.Descriptor is TorlafenViewDesignerDescriptor)
+      if (e.Descriptor is AlfaViewDesignerDescriptor)
       {
-        viewDef = (TorlafenViewDef)((TorlafenViewDesignerDescriptor)e.Descriptor).BaseObject;
+        viewDef = (AlfaViewDef)((AlfaViewDesignerDescriptor)e.Descriptor).BaseObject;
       }
 
-      if (e.Descriptor is TorlafenViewControlDescriptor)
+      if (e.Descriptor is AlfaViewControlDescriptor)
       {
-        viewDef = ((TorlafenViewControlDescriptor)e.Descriptor).ViewDef;
+        viewDef = ((AlfaViewControlDescriptor)e.Descriptor).ViewDef;
       }
 
       // The grid's selected control wins over the descriptor that raised the event when finding
       // the changed view.
-      if (e.Descriptor.Grid.SelectedObject is TorlafenViewControlDescriptor)
+      if (e.Descriptor.Grid.SelectedObject is AlfaViewControlDescriptor)
       {
-        TorlafenViewDef tmpView = ((TorlafenViewControlDescriptor)e.Descriptor.Grid.SelectedObject).ViewDef;
+        AlfaViewDef tmpView = ((AlfaViewControlDescriptor)e.Descriptor.Grid.SelectedObject).ViewDef;
         viewDef = tmpView;
 
-        TorlafenControlDef tmpCtrl = ((TorlafenViewControlDescriptor)e.Descriptor.Grid.SelectedObject).ControlDef;
+        AlfaControlDef tmpCtrl = ((AlfaViewControlDescriptor)e.Descriptor.Grid.SelectedObject).ControlDef;
       }
 
       if (viewDef != null)
       {
         // Changes are recorded on the owner that stores the view: the selector, the object view
         // behind a cockpit, or the report. Otherwise they go on the view itself.
-        if (viewDef.OwnerTag is TorlafenSelectorDef)
+        if (viewDef.OwnerTag is AlfaSelectorDef)
         {
           SetChanges(viewDef.OwnerTag);
         }
-        else if (viewDef.OwnerTag is TorlafenObjectCockpitDef)
+        else if (viewDef.OwnerTag is AlfaObjectCockpitDef)
         {
-          TorlafenObjectCockpitDef cockpit = (TorlafenObjectCockpitDef)viewDef.OwnerTag;
+          AlfaObjectCockpitDef cockpit = (AlfaObjectCockpitDef)viewDef.OwnerTag;
           cockpit.ChangeTechInfo();
-          TorlafenObjectViewDef ovd = (TorlafenObjectViewDef)cockpit.OwnerTag;
+          AlfaObjectViewDef ovd = (AlfaObjectViewDef)cockpit.OwnerTag;
           SetChanges(ovd);
         }
-        else if (viewDef.OwnerTag is TorlafenReport)
+        else if (viewDef.OwnerTag is AlfaReport)
         {
           SetChanges(viewDef.OwnerTag);
         }
@@ -3274,11 +3274,11 @@ namespace ZendeLin
     /// </summary>
     protected string CreateXml(DesignControlDefArray controls)
     {
-      TorlafenViewDef view = new TorlafenViewDef();
+      AlfaViewDef view = new AlfaViewDef();
       view.Name = "__tmp";
       for (int i = 0; i < controls.Count; i++)
       {
-        TorlafenControlDef control = controls[i].ControlDef;
+        AlfaControlDef control = controls[i].ControlDef;
         if (control != null)
           view.Controls.Add(control);
       }
@@ -3293,7 +3293,7 @@ namespace ZendeLin
 
     protected bool IsButtonEnabled(string aBtnName)
     {
-      TorlafenButton btn = FindButtonByName(aBtnName);
+      AlfaButton btn = FindButtonByName(aBtnName);
       return btn != null ? IsButtonEnabled(btn) : false;
     }
 

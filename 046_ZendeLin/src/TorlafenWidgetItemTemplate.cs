@@ -6,66 +6,66 @@ using System.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
 using QuanoLix.Widgets;
-using TorlafenCore;
-using TorlafenCore.UIThemes;
-using TorlafenCore.UIThemes.Models;
-using TorlafenCore.Widget;
+using AlfaCore;
+using AlfaCore.UIThemes;
+using AlfaCore.UIThemes.Models;
+using AlfaCore.Widget;
 using PrideRen;
 
 namespace ZendeLin
 {
-    [TorlafenClass(TorlafenClassAttribute.TorlafenDesignTemplate)]
-    public class TorlafenWidgetItemMappedPropertyTemplate
+    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    public class AlfaWidgetItemMappedPropertyTemplate
     {
-        [TorlafenDMember("Name", "Name", Group = "", IsEditable = false, IsReadOnly = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Name", "Name", Group = "", IsEditable = false, IsReadOnly = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
         public string name;         // LOC:PROPGRID
 
-        [TorlafenDMember("User Interface Item", "UIItem_DesignTime", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse, HasConverter = true)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
+        [AlfaDMember("User Interface Item", "UIItem_DesignTime", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse, HasConverter = true)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
         public string uiItem;       // LOC:PROPGRID
 
-        [TorlafenDMember("Value", "Value", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Value", "Value", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
         public string value;      // LOC:PROPGRID
 
         /// <summary>
         /// Shares the "Value" label with the value row; EnableMembers shows only one of the two at
         /// a time, depending on whether the mapping type is Color.
         /// </summary>
-        [TorlafenDMember("Value", "Color_DesignTime", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]
+        [AlfaDMember("Value", "Color_DesignTime", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]
         public Color colorValue;
 
-        [TorlafenDMember("Type", "Type", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
-        public TorlafenWidgetItemType type;   // LOC:PROPGRID
+        [AlfaDMember("Type", "Type", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        public AlfaWidgetItemType type;   // LOC:PROPGRID
 
-        [TorlafenDMember("Mapping Type", "MappingType", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Mapping Type", "MappingType", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
         public string mappingType; // LOC:PROPGRID
 
-        [TorlafenDMember("Briritor Query", "AqlValue_Design", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse, DesignEditorType = TorlafenPropGridEditorTypes.PropertyGridEditorViewQuery)]  // LOC:PROPGRID, LOC:PROPGRID_WIN_VIEWQUERY
+        [AlfaDMember("Briritor Query", "AqlValue_Design", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse, DesignEditorType = AlfaPropGridEditorTypes.PropertyGridEditorViewQuery)]  // LOC:PROPGRID, LOC:PROPGRID_WIN_VIEWQUERY
         public string aql;  // LOC:PROPGRID
 
-        [TorlafenDMember("Native Query", "SqlValue_Design", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse, DesignEditorType = TorlafenPropGridEditorTypes.PropertyGridEditorNativeQuery)]  // LOC:PROPGRID, LOC:PROPGRID_WIN_NATIVE_SQL
+        [AlfaDMember("Native Query", "SqlValue_Design", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse, DesignEditorType = AlfaPropGridEditorTypes.PropertyGridEditorNativeQuery)]  // LOC:PROPGRID, LOC:PROPGRID_WIN_NATIVE_SQL
         public string sql;  // LOC:PROPGRID
 
-        [TorlafenDMember("Class Property", "PropertyName", Group = "", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
+        [AlfaDMember("Class Property", "PropertyName", Group = "", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
         public string propName;
 
-        [TorlafenDMember("Icon", "Icon_Design", Group = "", ShowInExpand = true, EditInExpand = ExpandEditModes.SaveAndCollapse, IsEditable = false, HasPicture = true, DesignEditorType = TorlafenPropGridEditorTypes.PropertyGridEditorPictureSelector,
-            EditorWin = "BellaTra.TorlafenPropGridArbitraryIconSelector,BellaTra", Description = "Defines the icon.")]
+        [AlfaDMember("Icon", "Icon_Design", Group = "", ShowInExpand = true, EditInExpand = ExpandEditModes.SaveAndCollapse, IsEditable = false, HasPicture = true, DesignEditorType = AlfaPropGridEditorTypes.PropertyGridEditorPictureSelector,
+            EditorWin = "BellaTra.AlfaPropGridArbitraryIconSelector,BellaTra", Description = "Defines the icon.")]
         public string icon;       // LOC:PROPGRID
     }
     /// <summary>
     /// Widget Item Template
     /// </summary>
-    [TorlafenClass(TorlafenClassAttribute.TorlafenDesignTemplate)]
-    public class TorlafenWidgetItemTemplate : TorlafenWidgetItemMappedPropertyTemplate
+    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    public class AlfaWidgetItemTemplate : AlfaWidgetItemMappedPropertyTemplate
     {
-        [TorlafenDMember("Class", "ClassName", Group = "", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
+        [AlfaDMember("Class", "ClassName", Group = "", IsEditable = true, HasConverter = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
         public string className;
     }
 
     /// <summary>
     /// Widget Item Descritpro
     /// </summary>
-    public class TorlafenWidgetItemMappedPropertyDescriptor : TorlafenObjDescriptor
+    public class AlfaWidgetItemMappedPropertyDescriptor : AlfaObjDescriptor
     {
         /// <summary>
         /// IconType is listed here but has no member in the template.
@@ -82,24 +82,24 @@ namespace ZendeLin
             "PropertyName",
             "UIItem_DesignTime",
             "MappingType"};
-        private readonly TorlafenWidgetItem _parentItem;
-        private readonly TorlafenWidgetItemMappedProperty _item;
+        private readonly AlfaWidgetItem _parentItem;
+        private readonly AlfaWidgetItemMappedProperty _item;
         private readonly string _parentClassName;
 
         /// <summary>
         /// Mapping types whose UI item can come from the UI theme; at present only Color.
         /// </summary>
-        private readonly TorlafenWidgetItemMappingType[] _uiThemeRelatedMappingTypes = new[]
+        private readonly AlfaWidgetItemMappingType[] _uiThemeRelatedMappingTypes = new[]
         {
-            TorlafenWidgetItemMappingType.Color
+            AlfaWidgetItemMappingType.Color
         };
 
         //-----------------------------
         /// <summary>
         /// Widget Descriptor
         /// </summary>
-        public TorlafenWidgetItemMappedPropertyDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWidgetItem parentItem, TorlafenWidgetItemMappedProperty item, ITorlafenDesignLightInfo designInfo)
-            : base(aGrid, item, "Torlafen Widget Item Mapped Property", "ZendeLin.TorlafenWidgetItemMappedPropertyTemplate,ZendeLin", false, designInfo)
+        public AlfaWidgetItemMappedPropertyDescriptor(IAlfaPropertyGrid aGrid, AlfaWidgetItem parentItem, AlfaWidgetItemMappedProperty item, IAlfaDesignLightInfo designInfo)
+            : base(aGrid, item, "Torlafen Widget Item Mapped Property", "ZendeLin.AlfaWidgetItemMappedPropertyTemplate,ZendeLin", false, designInfo)
         {
             _parentItem = parentItem;
             _item = item;
@@ -123,28 +123,28 @@ namespace ZendeLin
         private void EnableMembers()
         {
             // Each query editor is shown only for its own item Type.
-            this.SetMemberVisible("SqlValue_Design", _item.Type == TorlafenWidgetItemType.NativeQuery);
-            this.SetMemberVisible("AqlValue_Design", _item.Type == TorlafenWidgetItemType.BriritorQuery);
-            bool enabled = _item.Type == TorlafenWidgetItemType.ClassProperty && !string.IsNullOrWhiteSpace(_parentClassName);
+            this.SetMemberVisible("SqlValue_Design", _item.Type == AlfaWidgetItemType.NativeQuery);
+            this.SetMemberVisible("AqlValue_Design", _item.Type == AlfaWidgetItemType.BriritorQuery);
+            bool enabled = _item.Type == AlfaWidgetItemType.ClassProperty && !string.IsNullOrWhiteSpace(_parentClassName);
             SetMemberVisible("PropertyName", enabled);
-            bool isIcon = _item.MappingType == TorlafenWidgetItemMappingType.Icon;
+            bool isIcon = _item.MappingType == AlfaWidgetItemMappingType.Icon;
             // This setting is overridden at the end, where Value ends up shown exactly when the
             // mapping is not Color.
-            this.SetMemberVisible("Value", !isIcon && _item.Type == TorlafenWidgetItemType.StaticValue);
-            bool uiThemeItemsEnabled = _item.Type == TorlafenWidgetItemType.ClassProperty
+            this.SetMemberVisible("Value", !isIcon && _item.Type == AlfaWidgetItemType.StaticValue);
+            bool uiThemeItemsEnabled = _item.Type == AlfaWidgetItemType.ClassProperty
                 && "Indicator".Equals(_parentClassName) && "SemanticValue".Equals(_item.PropertyName)
                 && _uiThemeRelatedMappingTypes.Contains(_item.MappingType);
             // && binds tighter than ||, so the row shows for a non-icon static value or for a
             // Color mapping of Indicator SemanticValue.
-            this.SetMemberVisible("UIItem_DesignTime", !isIcon && _item.Type == TorlafenWidgetItemType.StaticValue || uiThemeItemsEnabled);
-            var iconEnabled = isIcon && _item.Type == TorlafenWidgetItemType.StaticValue;
+            this.SetMemberVisible("UIItem_DesignTime", !isIcon && _item.Type == AlfaWidgetItemType.StaticValue || uiThemeItemsEnabled);
+            var iconEnabled = isIcon && _item.Type == AlfaWidgetItemType.StaticValue;
             this.SetMemberVisible("Icon_Design", iconEnabled);
-            var colorEnabled = _item.MappingType == TorlafenWidgetItemMappingType.Color;
+            var colorEnabled = _item.MappingType == AlfaWidgetItemMappingType.Color;
             this.SetMemberVisible("Color_DesignTime", colorEnabled);
             this.SetMemberVisible("Value", !colorEnabled);
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             bool retOk = base.ChangeMember(md, aVal);
             if (retOk)
@@ -175,13 +175,13 @@ namespace ZendeLin
             return retOk;
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
             => _membersThatAreCollections.Contains(md.Name) || base.HasMemberCollection(md);
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
             => _membersThatAreExclusiveCollections.Contains(md.Name) || base.IsMemberCollectionExclusive(md);
 
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "PropertyName")
             {
@@ -200,8 +200,8 @@ namespace ZendeLin
                     // twice.
                     if (mappedClassName == "IndicatorType")
                     {
-                        yield return TorlafenWidgetItem.IndicatorValueWithClassName;
-                        yield return TorlafenWidgetItem.IndicatorSemanticValueWithClassName;
+                        yield return AlfaWidgetItem.IndicatorValueWithClassName;
+                        yield return AlfaWidgetItem.IndicatorSemanticValueWithClassName;
                         yield return "MeasurementUnit";
                     }
 

@@ -3,54 +3,54 @@ using System.ComponentModel;
 using System.Linq;
 using QuanoLix;
 using QuanoLix.Widgets;
-using TorlafenCore;
-using TorlafenCore.Widget;
+using AlfaCore;
+using AlfaCore.Widget;
 using PrideRen;
 
 namespace ZendeLin
 {
-    [TorlafenClass(TorlafenClassAttribute.TorlafenDesignTemplate)]
-    public class TorlafenWidgetTemplate
+    [AlfaClass(AlfaClassAttribute.AlfaDesignTemplate)]
+    public class AlfaWidgetTemplate
     {
-        [TorlafenDMember("Name", "Name", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Name", "Name", Group = "", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
         public string name;             // LOC:PROPGRID
 
-        [TorlafenDMember("Group", "Group", Group = "", IsEditable = true, HasConverter = true)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
+        [AlfaDMember("Group", "Group", Group = "", IsEditable = true, HasConverter = true)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
         public string group;            // LOC:PROPGRID
 
-        [TorlafenDMember("Caption", "Caption", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Caption", "Caption", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
         public string caption;          // LOC:PROPGRID
 
-        [TorlafenDMember("Hint", "Hint", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Hint", "Hint", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
         public string hint;             // LOC:PROPGRID
 
-        [TorlafenDMember("Type", "Type", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
+        [AlfaDMember("Type", "Type", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID
         public string type;             // LOC:PROPGRID
 
-        [TorlafenDMember("Content", "Content", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse, DesignEditorType = TorlafenPropGridEditorTypes.PropertyGridEditorMultiLineString)]  // LOC:DESCRIPTION, LOC:PROPGRID
+        [AlfaDMember("Content", "Content", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse, DesignEditorType = AlfaPropGridEditorTypes.PropertyGridEditorMultiLineString)]  // LOC:DESCRIPTION, LOC:PROPGRID
         public string content;          // LOC:PROPGRID
 
-        [TorlafenDMember("User Interface Group", "UIGroup", Group = "", IsEditable = true, HasConverter = true)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
+        [AlfaDMember("User Interface Group", "UIGroup", Group = "", IsEditable = true, HasConverter = true)]  // LOC:PROPGRID, LOC:PROPGRID_VALUE_ENUM
         public string uiGroup;          // LOC:PROPGRID
 
-        [TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types")]  // LOC:DESCRIPTION, LOC:PROPGRID
-        public TorlafenAccessibility accessibility;  // LOC:PROPGRID
+        [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types")]  // LOC:DESCRIPTION, LOC:PROPGRID
+        public AlfaAccessibility accessibility;  // LOC:PROPGRID
 
-        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types")]  // LOC:DESCRIPTION, LOC:PROPGRID
+        [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types")]  // LOC:DESCRIPTION, LOC:PROPGRID
         public Visibility visibility;    // LOC:PROPGRID
 
-        [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Collapse, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",     // LOC:PROPGRID
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.Collapse, DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",     // LOC:PROPGRID
              Description = "Contains information about the implementation.")]  // LOC:DESCRIPTION
         public int techInfo;            // LOC:PROPGRID
 
-        [TorlafenDMember("Is Workbench Card", "IsWorkbenchCard", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID, 
+        [AlfaDMember("Is Workbench Card", "IsWorkbenchCard", IsEditable = true, EditInExpand = ExpandEditModes.SaveAndCollapse)]  // LOC:PROPGRID, 
         public bool bIsWorkbenchCard;
     }
 
     /// <summary>
     /// Widget Descriptor
     /// </summary>
-    public class TorlafenWidgetDescriptor : TorlafenObjDescriptor
+    public class AlfaWidgetDescriptor : AlfaObjDescriptor
     {
         /// <summary>
         /// Members that offer a value list in the grid.
@@ -66,8 +66,8 @@ namespace ZendeLin
         /// <summary>
         /// Widget Descriptor
         /// </summary>
-        public TorlafenWidgetDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWidget aWidget)
-            : base(aGrid, aWidget, "Briritor Widget", "ZendeLin.TorlafenWidgetTemplate,ZendeLin")
+        public AlfaWidgetDescriptor(IAlfaPropertyGrid aGrid, AlfaWidget aWidget)
+            : base(aGrid, aWidget, "Briritor Widget", "ZendeLin.AlfaWidgetTemplate,ZendeLin")
         {
             // ShowMembers must run here so Card-only rows are hidden correctly when the grid first
             // opens.
@@ -75,7 +75,7 @@ namespace ZendeLin
             ShowMembers();
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == "Name")
             {
@@ -84,7 +84,7 @@ namespace ZendeLin
                 // Any existing widget with this name, including the one being edited, makes the
                 // change fail, so setting the same name again throws too.
                 if (this.ms.ViewManager.Widgets.FindByName((string)aVal) != null)
-                    throw new Exception(TorlafenCore.Tr.Translate("Name already used or reserved."));
+                    throw new Exception(AlfaCore.Tr.Translate("Name already used or reserved."));
             }
 
             // Visibility is recomputed only after the base has stored the new Type and reported
@@ -105,18 +105,18 @@ namespace ZendeLin
         /// </summary>
         private void ShowMembers()
         {
-            TorlafenWidget widget = (TorlafenWidget)baseObject;
-            SetMemberVisible("Content", widget.Type == TorlafenWidget.Types.Card);
-            SetMemberVisible("UIGroup", widget.Type == TorlafenWidget.Types.Card);
-            SetMemberVisible("IsWorkbenchCard", widget.Type == TorlafenWidget.Types.Card);
+            AlfaWidget widget = (AlfaWidget)baseObject;
+            SetMemberVisible("Content", widget.Type == AlfaWidget.Types.Card);
+            SetMemberVisible("UIGroup", widget.Type == AlfaWidget.Types.Card);
+            SetMemberVisible("IsWorkbenchCard", widget.Type == AlfaWidget.Types.Card);
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md) 
+        public override bool HasMemberCollection(AlfaMemberDescriptor md) 
             => _membersThatAreCollections.Contains(md.Name) || base.HasMemberCollection(md);
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md) 
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md) 
             => _membersThatAreExclusiveCollections.Contains(md.Name)  || base.IsMemberCollectionExclusive(md);
         
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Group")
             {
@@ -130,7 +130,7 @@ namespace ZendeLin
             return base.GetMemberCollection(md);
         }
 
-        public override void ValidateMember(TorlafenMemberDescriptor md, object aVal)
+        public override void ValidateMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == "Content")
             {
@@ -141,7 +141,7 @@ namespace ZendeLin
                 {
                     // Invalid card content is expected to throw here, which stops the change
                     // before the base validation runs.
-                    TorlafenWidgetManager.ValidateAdaptiveCardContent(content);
+                    AlfaWidgetManager.ValidateAdaptiveCardContent(content);
                 }
             }
 

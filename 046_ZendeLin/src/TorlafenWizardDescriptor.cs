@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Events;
+using AlfaCore;
+using AlfaCore.Events;
 using PrideRen;
 
 namespace ZendeLin
@@ -15,13 +15,13 @@ namespace ZendeLin
     /// definition or to a view definition. Where both are given, the wizard definition takes
     /// precedence for privacy, assembly and class lookups.
     /// </summary>
-    public class TorlafenWizardCheckDescriptor : TorlafenObjDescriptor  
+    public class AlfaWizardCheckDescriptor : AlfaObjDescriptor  
 	{   
-        TorlafenWizardDef wizardDef; 
-        TorlafenViewDef viewDef; 
+        AlfaWizardDef wizardDef; 
+        AlfaViewDef viewDef; 
          
-		public TorlafenWizardCheckDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWizardCheck anObj, TorlafenWizardDef aWizardDef, TorlafenViewDef aViewDef) 
-            : base(aGrid, anObj, "Wizard Check Entry Definition","ZendeLin.TorlafenWizardCheckTemplate,ZendeLin" )
+		public AlfaWizardCheckDescriptor(IAlfaPropertyGrid aGrid, AlfaWizardCheck anObj, AlfaWizardDef aWizardDef, AlfaViewDef aViewDef) 
+            : base(aGrid, anObj, "Wizard Check Entry Definition","ZendeLin.AlfaWizardCheckTemplate,ZendeLin" )
 		{   
             wizardDef = aWizardDef;
             viewDef = aViewDef;
@@ -41,7 +41,7 @@ namespace ZendeLin
             {
                 for (int i = 0; i < Members.Count; i++)
                 {
-                    TorlafenMemberDescriptor md = (TorlafenMemberDescriptor)Members[i];
+                    AlfaMemberDescriptor md = (AlfaMemberDescriptor)Members[i];
                     md.IsEditable = false;
                     md.IsEnabled = false;
                 }
@@ -69,7 +69,7 @@ namespace ZendeLin
             return "";
         }
 
-        public override object GetObjectForEditor(TorlafenObjPropDescriptor pd, object iniObject)	
+        public override object GetObjectForEditor(AlfaObjPropDescriptor pd, object iniObject)	
 		{
             // The SQL builder is given the owning class name and a label for the base class. The
             // label comes from the master property's display name when there is one, otherwise
@@ -78,26 +78,26 @@ namespace ZendeLin
             {
                 string retVal = (string)iniObject;
                 string baseClass = Tr.Translate("Base Class");
-                TorlafenObjPropDescriptor master = pd.GetMasterProperty();
+                AlfaObjPropDescriptor master = pd.GetMasterProperty();
                 if (master != null)
                     baseClass = master.DisplayName;
                 // An empty class name is passed when the check has neither a wizard nor a view
                 // definition.
                 string className = wizardDef != null ? wizardDef.ClassName : (viewDef != null ? viewDef.ClassName : "");
-                return TorlafenSql.GetSqlForBuilder(retVal, className, baseClass);
+                return AlfaSql.GetSqlForBuilder(retVal, className, baseClass);
             }
 				
 			
 			return iniObject; 
 		}
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)	
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)	
 		{
             // Validation runs before base.ChangeMember, so a value that fails the SQL or name
             // check throws before it can be stored.
             if (md.Name == "Sql")
             {
-                TorlafenSql.CheckSql(ms, (string)aVal, false);
+                AlfaSql.CheckSql(ms, (string)aVal, false);
             }
             if (md.Name == "Name")
             {
@@ -110,21 +110,21 @@ namespace ZendeLin
 			return true;
 		}
        
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
             // The stored Property value is a comma-separated list. Its current items are added to
             // attrArray, while the list returned holds every candidate property of the class.
             if (pd.Name == "Property")
 			{
-				TorlafenWizardCheck wizardCheckObj = (TorlafenWizardCheck)BaseObject;
-				TorlafenStrArray excluded = new TorlafenStrArray(wizardCheckObj.Property, ',');
+				AlfaWizardCheck wizardCheckObj = (AlfaWizardCheck)BaseObject;
+				AlfaStrArray excluded = new AlfaStrArray(wizardCheckObj.Property, ',');
 				for(int i = 0; i < excluded.Count; i++)
 				{
 					attrArray.Add(excluded[i]);
 				}
 
-                TorlafenStrArray userCollection = new TorlafenStrArray();
-                TorlafenClass theClass = null;
+                AlfaStrArray userCollection = new AlfaStrArray();
+                AlfaClass theClass = null;
                 // The class is looked up through the wizard definition first. The view definition
                 // is tried only when that lookup finds nothing, and if both fail an exception is
                 // thrown.
@@ -135,10 +135,10 @@ namespace ZendeLin
                 if (theClass == null)
                     throw new Exception(Tr.Translate("The class has not been found."));
 
-                TorlafenPropertyArray apa = theClass.GlobalProperties;
+                AlfaPropertyArray apa = theClass.GlobalProperties;
                 for (int i = 0; i < apa.Count; i++)
                 {
-                    TorlafenProperty tp = apa[i];
+                    AlfaProperty tp = apa[i];
                     // In full design mode every global property is offered; otherwise only public
                     // ones are listed.
                     if ((IsDesign) || (tp.Visibility == Visibility.Public))
@@ -149,10 +149,10 @@ namespace ZendeLin
 			}
 
 			
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 		
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
             // The editor's selection is joined back into the comma-separated form, for example
             // "A", "B" becomes "A,B". An empty selection yields an empty string.
@@ -173,7 +173,7 @@ namespace ZendeLin
 			return null;
 		}
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Page")
                 return true;
@@ -181,7 +181,7 @@ namespace ZendeLin
                 return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "Page")
                 return true;
@@ -189,17 +189,17 @@ namespace ZendeLin
                 return base.IsMemberCollectionExclusive(md);
         }
 
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             // The Page list holds the names of the view's Page controls, with an empty entry first
             // so the value can be cleared. Without a view, or when it has no Page controls, the
             // base behaviour applies.
             if (md.Name == "Page" && viewDef != null)
             {
-                TorlafenControlDefArray controlDefs = viewDef.GetControlsByType("Page");
+                AlfaControlDefArray controlDefs = viewDef.GetControlsByType("Page");
                 if (controlDefs.Count > 0)
                 {
-                    TorlafenStrArray listToDisplay = new TorlafenStrArray(controlDefs.Count);
+                    AlfaStrArray listToDisplay = new AlfaStrArray(controlDefs.Count);
                     for (int i = 0; i < controlDefs.Count; i++)
                     {
                         string name = controlDefs[i].Name;
@@ -220,12 +220,12 @@ namespace ZendeLin
     /// Property grid descriptor for a wizard precondition, made read-only under the same private
     /// and light-designer rule as wizard checks.
     /// </summary>
-    public class TorlafenWizardConditionDescriptor : TorlafenObjDescriptor
+    public class AlfaWizardConditionDescriptor : AlfaObjDescriptor
     {
-        TorlafenWizardDef wizardDef;
+        AlfaWizardDef wizardDef;
       
-        public TorlafenWizardConditionDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWizardCondition anObj, TorlafenWizardDef aWizardDef)
-            : base(aGrid, anObj, "Wizard Precondition Definition", "ZendeLin.TorlafenWizardConditionTemplate,ZendeLin")
+        public AlfaWizardConditionDescriptor(IAlfaPropertyGrid aGrid, AlfaWizardCondition anObj, AlfaWizardDef aWizardDef)
+            : base(aGrid, anObj, "Wizard Precondition Definition", "ZendeLin.AlfaWizardConditionTemplate,ZendeLin")
         {
             wizardDef = aWizardDef;
             
@@ -237,7 +237,7 @@ namespace ZendeLin
             {
                 for (int i = 0; i < Members.Count; i++)
                 {
-                    TorlafenMemberDescriptor md = (TorlafenMemberDescriptor)Members[i];
+                    AlfaMemberDescriptor md = (AlfaMemberDescriptor)Members[i];
                     md.IsEditable = false;
                     md.IsEnabled = false;
                 }
@@ -258,27 +258,27 @@ namespace ZendeLin
             return "";
         }
 
-        public override object GetObjectForEditor(TorlafenObjPropDescriptor pd, object iniObject)
+        public override object GetObjectForEditor(AlfaObjPropDescriptor pd, object iniObject)
         {
             if (pd.Name == "Sql")
             {
                 string retVal = (string)iniObject;
                 string baseClass = Tr.Translate("Base Class");
-                TorlafenObjPropDescriptor master = pd.GetMasterProperty();
+                AlfaObjPropDescriptor master = pd.GetMasterProperty();
                 if (master != null)
                     baseClass = master.DisplayName;
                 // Unlike the check descriptor, this dereferences wizardDef with no null check, so
                 // opening the SQL editor needs a wizard definition.
-                return TorlafenSql.GetSqlForBuilder(retVal, wizardDef.ClassName, baseClass);
+                return AlfaSql.GetSqlForBuilder(retVal, wizardDef.ClassName, baseClass);
             }
             return iniObject;
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == "Sql")
             {
-                TorlafenSql.CheckSql(ms, (string)aVal, false);
+                AlfaSql.CheckSql(ms, (string)aVal, false);
             }
             if (md.Name == "Name")
             {
@@ -297,17 +297,17 @@ namespace ZendeLin
     /// <summary>
     /// Exposes a step's pre-actions to the collection editor.
     /// </summary>
-    public class TorlafenWizardStepPreActionsDescriptor : TorlafenObjDescriptor  
+    public class AlfaWizardStepPreActionsDescriptor : AlfaObjDescriptor  
 	{   
 		
-        public TorlafenWizardStepPreActionsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWizardStep aStep)
-            : base(aGrid, aStep, "Wizard Actions", "ZendeLin.TorlafenWizardStepPreActionsTemplate,ZendeLin")
+        public AlfaWizardStepPreActionsDescriptor(IAlfaPropertyGrid aGrid, AlfaWizardStep aStep)
+            : base(aGrid, aStep, "Wizard Actions", "ZendeLin.AlfaWizardStepPreActionsTemplate,ZendeLin")
 		{                
         }
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
-			TorlafenWizardStep wizardStepObj = (TorlafenWizardStep)BaseObject;
+			AlfaWizardStep wizardStepObj = (AlfaWizardStep)BaseObject;
 
 			if (pd.Name == "PreActions")
 			{
@@ -322,22 +322,22 @@ namespace ZendeLin
 			}
 
             
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 		
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
-            _ = (TorlafenWizardStep)BaseObject;
+            _ = (AlfaWizardStep)BaseObject;
 			
             if (pd.Name == "PreActions")
 			{
 				// The rebuilt array is tagged as Pre, so actions that come back from the editor
 				// belong to the entry-step event.
-				TorlafenWizardActionArray objArray = new TorlafenWizardActionArray(WizardActionEventType.Pre);
+				AlfaWizardActionArray objArray = new AlfaWizardActionArray(WizardActionEventType.Pre);
 
 				for (int i=0; i < resArray.Count; i++)
 				{	
-					TorlafenWizardAction item = (TorlafenWizardAction)resArray[i];
+					AlfaWizardAction item = (AlfaWizardAction)resArray[i];
 
 					objArray.Add(item);
 				}
@@ -353,16 +353,16 @@ namespace ZendeLin
     /// <summary>
     /// Exposes a step's post-actions to the collection editor.
     /// </summary>
-    public class TorlafenWizardStepPostActionsDescriptor : TorlafenObjDescriptor  
+    public class AlfaWizardStepPostActionsDescriptor : AlfaObjDescriptor  
 	{   
-        public TorlafenWizardStepPostActionsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWizardStep aStep)
-            : base(aGrid, aStep, "Wizard Actions", "ZendeLin.TorlafenWizardStepPostActionsTemplate,ZendeLin")
+        public AlfaWizardStepPostActionsDescriptor(IAlfaPropertyGrid aGrid, AlfaWizardStep aStep)
+            : base(aGrid, aStep, "Wizard Actions", "ZendeLin.AlfaWizardStepPostActionsTemplate,ZendeLin")
 		{                
 		}
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
-			TorlafenWizardStep wizardStepObj = (TorlafenWizardStep)BaseObject;
+			AlfaWizardStep wizardStepObj = (AlfaWizardStep)BaseObject;
 			
 			if (pd.Name == "PostActions")
 			{
@@ -376,21 +376,21 @@ namespace ZendeLin
 			}
 
             
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 		
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
-            _ = (TorlafenWizardStep)BaseObject;
+            _ = (AlfaWizardStep)BaseObject;
 			
             if (pd.Name == "PostActions")
 			{
 				// The rebuilt array is tagged as Post, matching the collection it replaces.
-				TorlafenWizardActionArray objArray = new TorlafenWizardActionArray(WizardActionEventType.Post);
+				AlfaWizardActionArray objArray = new AlfaWizardActionArray(WizardActionEventType.Post);
 
 				for (int i=0; i < resArray.Count; i++)
 				{	
-					TorlafenWizardAction item = (TorlafenWizardAction)resArray[i];
+					AlfaWizardAction item = (AlfaWizardAction)resArray[i];
 
 					objArray.Add(item);
 				}
@@ -408,12 +408,12 @@ namespace ZendeLin
     /// Property grid descriptor for one wizard action. Which members are visible depends on the
     /// action type and is reapplied after every change.
     /// </summary>
-    public class TorlafenWizardActionDescriptor : TorlafenObjDescriptor  
+    public class AlfaWizardActionDescriptor : AlfaObjDescriptor  
 	{   
-        TorlafenWizardDef wizardDef; 
-        TorlafenWizardAction action;
-		public TorlafenWizardActionDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWizardAction anObj, TorlafenWizardDef aWizardDef) 
-            : base(aGrid, anObj, "Wizard Action Definition","ZendeLin.TorlafenWizardActionTemplate,ZendeLin" )
+        AlfaWizardDef wizardDef; 
+        AlfaWizardAction action;
+		public AlfaWizardActionDescriptor(IAlfaPropertyGrid aGrid, AlfaWizardAction anObj, AlfaWizardDef aWizardDef) 
+            : base(aGrid, anObj, "Wizard Action Definition","ZendeLin.AlfaWizardActionTemplate,ZendeLin" )
 		{   
             wizardDef = aWizardDef;
             action = anObj;
@@ -426,7 +426,7 @@ namespace ZendeLin
             {
                 for (int i = 0; i < Members.Count; i++)
                 {
-                    TorlafenMemberDescriptor md = (TorlafenMemberDescriptor)Members[i];
+                    AlfaMemberDescriptor md = (AlfaMemberDescriptor)Members[i];
                     md.IsEditable = false;
                     md.IsEnabled = false;
                 }
@@ -452,14 +452,14 @@ namespace ZendeLin
             return "";
         }
 
-        public override object GetObjectForEditor(TorlafenObjPropDescriptor pd, object iniObject)
+        public override object GetObjectForEditor(AlfaObjPropDescriptor pd, object iniObject)
         {
             return iniObject;
         }
 
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{ 
-			TorlafenWizardAction obj = (TorlafenWizardAction)BaseObject; 
+			AlfaWizardAction obj = (AlfaWizardAction)BaseObject; 
 
 			// Action types are restricted by event. Pre actions may not run SQL statements or
 			// trigger events, and user prompts are allowed only for Cancel actions. The check runs
@@ -488,8 +488,8 @@ namespace ZendeLin
 
         protected void EnableFields()
         {
-            TorlafenWizardAction obj = (TorlafenWizardAction)BaseObject;
-            TorlafenMemberDescriptor prop = this.Members["Parameters"] as TorlafenMemberDescriptor;
+            AlfaWizardAction obj = (AlfaWizardAction)BaseObject;
+            AlfaMemberDescriptor prop = this.Members["Parameters"] as AlfaMemberDescriptor;
             if (prop != null)
             {
                 // Parameters gets a value converter, for a dropdown of event templates, only for
@@ -497,9 +497,9 @@ namespace ZendeLin
                 // instead.
                 prop.MemberAttribute.HasConverter = (obj.ActionType == WizardActionType.TriggerEvent);
                 if (prop.MemberAttribute.HasConverter)
-                    prop.MemberAttribute.DesignEditorType = TorlafenPropGridEditorTypes.Undefined;
+                    prop.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Undefined;
             }
-			TorlafenObjDescriptorHelpers.EnableQueryMembers(this, true, true, obj.CheckSql, "CheckSql", "CheckTorlafenSql_Design", "CheckNativeSql_Design");
+			AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, true, obj.CheckSql, "CheckSql", "CheckAlfaSql_Design", "CheckNativeSql_Design");
             switch (obj.ActionType)
             {
                 case WizardActionType.MiddlewareService:
@@ -545,7 +545,7 @@ namespace ZendeLin
             }
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Parameters" && action.ActionType == WizardActionType.TriggerEvent)
                 return true;
@@ -553,7 +553,7 @@ namespace ZendeLin
                 return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "Parameters" && action.ActionType == WizardActionType.TriggerEvent)
                 return true;
@@ -561,7 +561,7 @@ namespace ZendeLin
                 return base.IsMemberCollectionExclusive(md);
         }
 
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Parameters" && action.ActionType == WizardActionType.TriggerEvent)
             {
@@ -586,16 +586,16 @@ namespace ZendeLin
     /// Exposes a step's preconditions to the collection editor. The wizard definition is passed on
     /// to the base descriptor.
     /// </summary>
-    public class TorlafenWizardStepPreConditionsDescriptor : TorlafenObjDescriptor  
+    public class AlfaWizardStepPreConditionsDescriptor : AlfaObjDescriptor  
 	{       
-        public TorlafenWizardStepPreConditionsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWizardStep aStep, TorlafenWizardDef aWizard)
-            : base(aGrid, aStep, "Wizard Actions", "ZendeLin.TorlafenWizardStepPreConditionsTemplate,ZendeLin", true, aWizard )
+        public AlfaWizardStepPreConditionsDescriptor(IAlfaPropertyGrid aGrid, AlfaWizardStep aStep, AlfaWizardDef aWizard)
+            : base(aGrid, aStep, "Wizard Actions", "ZendeLin.AlfaWizardStepPreConditionsTemplate,ZendeLin", true, aWizard )
 		{                
 		}
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
-			TorlafenWizardStep wizardStepObj = (TorlafenWizardStep)BaseObject;
+			AlfaWizardStep wizardStepObj = (AlfaWizardStep)BaseObject;
 			
 			if (pd.Name == "PreConditions")
 			{
@@ -609,19 +609,19 @@ namespace ZendeLin
 			}
 
             
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 		
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
-            _ = (TorlafenWizardStep)BaseObject;
+            _ = (AlfaWizardStep)BaseObject;
 
 			if (pd.Name == "PreConditions")
 			{
-				TorlafenWizardConditionArray objArray = new TorlafenWizardConditionArray();
+				AlfaWizardConditionArray objArray = new AlfaWizardConditionArray();
 				for (int i=0; i < resArray.Count; i++)
 				{	
-					TorlafenWizardCondition item = (TorlafenWizardCondition)resArray[i];
+					AlfaWizardCondition item = (AlfaWizardCondition)resArray[i];
 
 					objArray.Add(item);
 				}
@@ -638,16 +638,16 @@ namespace ZendeLin
 	/// Works on the step's CheckEntries collection (wizard checks), not on a separate
 	/// post-condition list.
 	/// </summary>
-	public class TorlafenWizardStepPostConditionsDescriptor : TorlafenObjDescriptor  
+	public class AlfaWizardStepPostConditionsDescriptor : AlfaObjDescriptor  
 	{       
-        public TorlafenWizardStepPostConditionsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWizardStep aStep, TorlafenWizardDef aWizard)
-            : base(aGrid, aStep, "Wizard Actions", "ZendeLin.TorlafenWizardStepPostConditionsTemplate,ZendeLin", true, aWizard )
+        public AlfaWizardStepPostConditionsDescriptor(IAlfaPropertyGrid aGrid, AlfaWizardStep aStep, AlfaWizardDef aWizard)
+            : base(aGrid, aStep, "Wizard Actions", "ZendeLin.AlfaWizardStepPostConditionsTemplate,ZendeLin", true, aWizard )
 		{                
 		}
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
-			TorlafenWizardStep wizardStepObj = (TorlafenWizardStep)BaseObject;
+			AlfaWizardStep wizardStepObj = (AlfaWizardStep)BaseObject;
 
 			if (pd.Name == "CheckEntries")
 			{
@@ -661,20 +661,20 @@ namespace ZendeLin
 			}
 
             
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 		
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
-            _ = (TorlafenWizardStep)BaseObject;
+            _ = (AlfaWizardStep)BaseObject;
 			
             if (pd.Name == "CheckEntries")
 			{
-				TorlafenWizardCheckArray objArray = new TorlafenWizardCheckArray();
+				AlfaWizardCheckArray objArray = new AlfaWizardCheckArray();
 
 				for (int i=0; i < resArray.Count; i++)
 				{	
-					TorlafenWizardCheck item = (TorlafenWizardCheck)resArray[i];
+					AlfaWizardCheck item = (AlfaWizardCheck)resArray[i];
 
 					objArray.Add(item);
 				}

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen; 
 using System.Collections;
 
@@ -10,41 +10,41 @@ namespace ZendeLin
     /// Design template describing the workspace members shown in the property grid. Each field's
     /// attribute gives its label, its bound member name and its editor.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-	public class TorlafenWorkSpaceTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+	public class AlfaWorkSpaceTemplate
 	{	
-		[TorlafenDMember("(Name)", "Name", EditInExpand = ExpandEditModes.QueryEntry, Description = "Enter a technical name for the workspace. This name cannot be changed once it has been defined.")]
+		[AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.QueryEntry, Description = "Enter a technical name for the workspace. This name cannot be changed once it has been defined.")]
 		public string name;
-		[TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.QueryEntry, Description = "Enter a caption for the workspace. This is the default caption that is displayed in the solution interface.")]
+		[AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.QueryEntry, Description = "Enter a caption for the workspace. This is the default caption that is displayed in the solution interface.")]
 		public string caption;
-		[TorlafenDMember("GUID", "Guid", IsReadOnly = true,  Description = "This attribute cannot be edited.")]
+		[AlfaDMember("GUID", "Guid", IsReadOnly = true,  Description = "This attribute cannot be edited.")]
 		public string guid;
-        [TorlafenDMember("View Sequence", "Entries", EditInExpand = ExpandEditModes.QueryEntry, DesignEditorType = TorlafenPropGridEditorTypes.ViewEntriesEditor, Description = "Define the sequence of the page view and configured reports that have been configured for the object view.")]
-        public TorlafenStrArray views;
-		[TorlafenDMember("Icon","Picture",ShowInExpand=false, IsEditable=false,HasPicture=true,EditStyle="DropDown",DesignEditorType=TorlafenPropGridEditorTypes.IconEditor, Description="Defines the name of the icon (32x32 or 28x28).")]
+        [AlfaDMember("View Sequence", "Entries", EditInExpand = ExpandEditModes.QueryEntry, DesignEditorType = AlfaPropGridEditorTypes.ViewEntriesEditor, Description = "Define the sequence of the page view and configured reports that have been configured for the object view.")]
+        public AlfaStrArray views;
+		[AlfaDMember("Icon","Picture",ShowInExpand=false, IsEditable=false,HasPicture=true,EditStyle="DropDown",DesignEditorType=AlfaPropGridEditorTypes.IconEditor, Description="Defines the name of the icon (32x32 or 28x28).")]
 		public string picture;
-		[TorlafenDMember("Tech Info","TechInfo",EditInExpand=ExpandEditModes.QueryEntry, DesignTemplate="ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This attribute should not be edited.")]
+		[AlfaDMember("Tech Info","TechInfo",EditInExpand=ExpandEditModes.QueryEntry, DesignTemplate="ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "For Briritor only. This attribute should not be edited.")]
 		public int techInfo;
-        [TorlafenDMember("Visible", "Visible", EditInExpand = ExpandEditModes.QueryEntry, Description = "Select True if the workspace should be displayed in the custom view. Select False if the workspace should not be displayed in the custom view.")]
+        [AlfaDMember("Visible", "Visible", EditInExpand = ExpandEditModes.QueryEntry, Description = "Select True if the workspace should be displayed in the custom view. Select False if the workspace should not be displayed in the custom view.")]
         public bool bVisible;
         
-        [TorlafenDMember("Local Settings", "ViewEntry", DesignTemplate = "ZendeLin.TorlafenViewEntryTemplate,ZendeLin", Description = "Contains information about the implementation.")]
+        [AlfaDMember("Local Settings", "ViewEntry", DesignTemplate = "ZendeLin.AlfaViewEntryTemplate,ZendeLin", Description = "Contains information about the implementation.")]
         public int viewEntry;
-        [TorlafenDMember("Visibility", "Visibility", Description = "Select one of the predefined types")]
+        [AlfaDMember("Visibility", "Visibility", Description = "Select one of the predefined types")]
         public Visibility visibility;
-        [TorlafenDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types")]
-        public TorlafenAccessibility accessibility;
-        [TorlafenDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
+        [AlfaDMember("Accessibility", "Accessibility", Description = "Select one of the predefined types")]
+        public AlfaAccessibility accessibility;
+        [AlfaDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
         public bool bCachedDef;
 	}
 
 	/// <summary>
 	/// Property grid descriptor for an application workspace definition.
 	/// </summary>
-	public class TorlafenWorkSpaceDescriptor : TorlafenObjDescriptor
+	public class AlfaWorkSpaceDescriptor : AlfaObjDescriptor
 	{
-		public TorlafenWorkSpaceDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWorkSpaceDef aView, bool bReadOnly)
-			: base(aGrid, aView, "Briritor Application Workspace", "ZendeLin.TorlafenWorkSpaceTemplate,ZendeLin")
+		public AlfaWorkSpaceDescriptor(IAlfaPropertyGrid aGrid, AlfaWorkSpaceDef aView, bool bReadOnly)
+			: base(aGrid, aView, "Briritor Application Workspace", "ZendeLin.AlfaWorkSpaceTemplate,ZendeLin")
 		{
 			if (bReadOnly)
 				SetMemberEditable("", true);
@@ -54,7 +54,7 @@ namespace ZendeLin
         /// The name is checked before base.ChangeMember stores it, so a rejected name leaves the
         /// workspace unchanged.
         /// </summary>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == "Name")
             {
@@ -64,12 +64,12 @@ namespace ZendeLin
             return base.ChangeMember(md, aVal);
         }
 
-        public void CheckWorkSpaceName(TorlafenMemberDescriptor md, string aName)
+        public void CheckWorkSpaceName(AlfaMemberDescriptor md, string aName)
         {
             // A name held by another workspace is rejected as a duplicate. The format check, with
             // a 128 limit, runs only when the name belongs to this same workspace; a name no
             // workspace has yet returns before any check.
-            TorlafenWorkSpaceDef foundWorkSpace = grid.ModelSource.ViewManager.WorkSpaces.FindByName(aName);
+            AlfaWorkSpaceDef foundWorkSpace = grid.ModelSource.ViewManager.WorkSpaces.FindByName(aName);
             if (foundWorkSpace == null)
                 return;
             else
@@ -83,25 +83,25 @@ namespace ZendeLin
 
 
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             // Returns the live Entries collection of the workspace, not a copy.
             if (pd.Name == "Entries")
-                return ((TorlafenWorkSpaceDef)BaseObject).Entries;
+                return ((AlfaWorkSpaceDef)BaseObject).Entries;
             else
-                return new TorlafenStrArray();
+                return new AlfaStrArray();
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             if (pd.Name == "Entries")
             {
                 // The editor's result is rebuilt as a new view-entry array. Every item must be a
                 // TorlafenViewEntry, or the cast throws.
-                TorlafenViewEntryArray objArray = new TorlafenViewEntryArray();
+                AlfaViewEntryArray objArray = new AlfaViewEntryArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
-                    objArray.Add((TorlafenViewEntry)resArray[i]);
+                    objArray.Add((AlfaViewEntry)resArray[i]);
                 }
 
                 return objArray;
@@ -110,7 +110,7 @@ namespace ZendeLin
             return null;
         }
 
-        public override TorlafenIcon GetIconForValue(string anIconName, TorlafenObjPropDescriptor pd)
+        public override AlfaIcon GetIconForValue(string anIconName, AlfaObjPropDescriptor pd)
         {
             return GetDefaultIcon(anIconName);
         }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 
 namespace ZendeLin
@@ -8,8 +8,8 @@ namespace ZendeLin
     /// <summary>
     /// This is design template of the class TorlafenWorkflowTemplate and is automatically generated. Do not change! 
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenWorkflowDesignTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaWorkflowDesignTemplate
     {
         /// <summary>
         /// These constants are the property-grid group names; members sharing a constant appear
@@ -27,90 +27,90 @@ namespace ZendeLin
         /// <summary>
         /// Read-only in the designer: the state is shown but cannot be set from the template.
         /// </summary>
-        [TorlafenDMember("Workflow State", "State", IsReadOnly = true, Description = "Specifies the state of the workflow.")]
-        public TorlafenWorkflowTemplate.States state;
+        [AlfaDMember("Workflow State", "State", IsReadOnly = true, Description = "Specifies the state of the workflow.")]
+        public AlfaWorkflowTemplate.States state;
 
-        [TorlafenDMember("Auto Delete", "AutoDelete", EditInExpand = ExpandEditModes.editable, Description = "Specifies whether the workflow can be automatically deleted via a batch process once the workflow is completed.")]
+        [AlfaDMember("Auto Delete", "AutoDelete", EditInExpand = ExpandEditModes.editable, Description = "Specifies whether the workflow can be automatically deleted via a batch process once the workflow is completed.")]
         public bool bAutoDelete;
 
         /// <summary>
         /// HasConverter means the designer offers converted values rather than free text; the same
         /// applies to every member below that sets it.
         /// </summary>
-        [TorlafenDMember("Start Base Class", "StartBaseClass", HasConverter = true, Group = ARTIFACT, EditInExpand = ExpandEditModes.editable, Description = "Specifies the base class of the workflow template.")]
+        [AlfaDMember("Start Base Class", "StartBaseClass", HasConverter = true, Group = ARTIFACT, EditInExpand = ExpandEditModes.editable, Description = "Specifies the base class of the workflow template.")]
         public string className;
 
-        [TorlafenDMember("Automatic Start", "AutomaticalStart", Group = START, EditInExpand = ExpandEditModes.editable, Description = "Specifies whether the workflow can be started automatically via a batch process.")]
+        [AlfaDMember("Automatic Start", "AutomaticalStart", Group = START, EditInExpand = ExpandEditModes.editable, Description = "Specifies whether the workflow can be started automatically via a batch process.")]
         public bool bAutoStart;
 
-        [TorlafenDMember("Manual Start", "ManualStart", Group = START, EditInExpand = ExpandEditModes.editable, Description = "Specifies whether the workflow template may be manually started.")]
+        [AlfaDMember("Manual Start", "ManualStart", Group = START, EditInExpand = ExpandEditModes.editable, Description = "Specifies whether the workflow template may be manually started.")]
         public bool bManualStart;
 
-        [TorlafenDMember("Source Base Class", "SourceBaseClass", HasConverter = true, Group = ARTIFACT, EditInExpand = ExpandEditModes.editable, Description = "Specifies the source base class for the creation of new objects via the workflow.")]
+        [AlfaDMember("Source Base Class", "SourceBaseClass", HasConverter = true, Group = ARTIFACT, EditInExpand = ExpandEditModes.editable, Description = "Specifies the source base class for the creation of new objects via the workflow.")]
         public string sourceClassName;
 
-        [TorlafenDMember("Define Base or Source Artifact Selector", "Selector", Group = ARTIFACT, HasConverter = true, EditInExpand = ExpandEditModes.editable, Description = "Specifies the standard or custom selector to find the target object of a workflow.")]
+        [AlfaDMember("Define Base or Source Artifact Selector", "Selector", Group = ARTIFACT, HasConverter = true, EditInExpand = ExpandEditModes.editable, Description = "Specifies the standard or custom selector to find the target object of a workflow.")]
         public string selector;
 
         /// <summary>
         /// Declared as string, not bool, although the caption reads as a yes/no switch; changing
         /// the field type changes what the designer shows and stores for this member.
         /// </summary>
-        [TorlafenDMember("Allow Multiple Workflows for Same Object", "AllowMultipleInstances", Group = ARTIFACT, EditInExpand = ExpandEditModes.editable, Description = "Specifies whether multiple workflows can be created for the same object in the base object class.")]
+        [AlfaDMember("Allow Multiple Workflows for Same Object", "AllowMultipleInstances", Group = ARTIFACT, EditInExpand = ExpandEditModes.editable, Description = "Specifies whether multiple workflows can be created for the same object in the base object class.")]
         public string bAllowMultipleInstances;
 
-        [TorlafenDMember("Applicable for REST API", "ApplicableForApi", IsEditable = true, EditInExpand = ExpandEditModes.editable)]
+        [AlfaDMember("Applicable for REST API", "ApplicableForApi", IsEditable = true, EditInExpand = ExpandEditModes.editable)]
         public bool bApplyApi;
 
-        [TorlafenDMember("Allow TorlafenBot to Create New Workflows for New Objects", "AllowTorlafenBotForNew", IsEditable = true, EditInExpand = ExpandEditModes.editable)]
-        public bool bAllowTorlafenBotForNew;
+        [AlfaDMember("Allow AlfaBot to Create New Workflows for New Objects", "AllowAlfaBotForNew", IsEditable = true, EditInExpand = ExpandEditModes.editable)]
+        public bool bAllowAlfaBotForNew;
 
-        [TorlafenDMember("Allow TorlafenBot to Create New Workflows for Existing Objects", "AllowTorlafenBotForExisting", IsEditable = true, EditInExpand = ExpandEditModes.editable)]
-        public bool bAllowTorlafenBotForExisting;
+        [AlfaDMember("Allow AlfaBot to Create New Workflows for Existing Objects", "AllowAlfaBotForExisting", IsEditable = true, EditInExpand = ExpandEditModes.editable)]
+        public bool bAllowAlfaBotForExisting;
 
         /// <summary>
         /// The caption is "(Name)" with parentheses, while the Description repeats the
         /// started-workflow message text used by msgForStarted further down.
         /// </summary>
-        [TorlafenDMember("(Name)", "Name", EditInExpand = ExpandEditModes.editable, Description = "Specifies the message to display if a workflow is automatically started via batch process. A maximum of 600 characters is allowed.")]
+        [AlfaDMember("(Name)", "Name", EditInExpand = ExpandEditModes.editable, Description = "Specifies the message to display if a workflow is automatically started via batch process. A maximum of 600 characters is allowed.")]
         public string name;
 
-        [TorlafenDMember("Workflow Step Delegation Rule", "StepDelegationRule", EditInExpand = ExpandEditModes.editable, Description = "Specifies the query to find users to which workflow steps may be delegated. The query must include a WHERE clause to find the set of users. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        [AlfaDMember("Workflow Step Delegation Rule", "StepDelegationRule", EditInExpand = ExpandEditModes.editable, Description = "Specifies the query to find users to which workflow steps may be delegated. The query must include a WHERE clause to find the set of users. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
         public string stepDelegationRule;
 
-        [TorlafenDMember("XML Design Definition", "XmlDesignDef", EditInExpand = ExpandEditModes.editable, DesignEditorType = TorlafenPropGridEditorTypes.Multiline)]
+        [AlfaDMember("XML Design Definition", "XmlDesignDef", EditInExpand = ExpandEditModes.editable, DesignEditorType = AlfaPropGridEditorTypes.Multiline)]
         public string xmlDesignDef;
 
         /// <summary>
         /// The three base-object members share the START group and one description but differ in
         /// editor: query designer, native SQL editor, and plain multiline text.
         /// </summary>
-        [TorlafenDMember("Base Objects via Briritor Query", "BaseObjectsTorlafenSql_Design", EditInExpand = ExpandEditModes.editable, IsEditable = true, Group = START, DesignEditorType = TorlafenPropGridEditorTypes.Alfaquery, Description = "Specifies the query to find the base objects if the workflow is to be initiated via a batch process. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
-        public string baseTorlafenSql;
+        [AlfaDMember("Base Objects via Briritor Query", "BaseObjectsAlfaSql_Design", EditInExpand = ExpandEditModes.editable, IsEditable = true, Group = START, DesignEditorType = AlfaPropGridEditorTypes.Alfaquery, Description = "Specifies the query to find the base objects if the workflow is to be initiated via a batch process. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        public string baseAlfaSql;
 
-        [TorlafenDMember("Base Objects via Native Query", "BaseObjectsNativeSql_Design", EditInExpand = ExpandEditModes.editable, IsEditable = true, Group = START, DesignEditorType = TorlafenPropGridEditorTypes.NativeSqlQuery, Description = "Specifies the query to find the base objects if the workflow is to be initiated via a batch process. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        [AlfaDMember("Base Objects via Native Query", "BaseObjectsNativeSql_Design", EditInExpand = ExpandEditModes.editable, IsEditable = true, Group = START, DesignEditorType = AlfaPropGridEditorTypes.NativeSqlQuery, Description = "Specifies the query to find the base objects if the workflow is to be initiated via a batch process. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
         public string baseNativeSql;
 
-        [TorlafenDMember("Base Objects via Query as Text", "BaseObjectsSql", EditInExpand = ExpandEditModes.editable, Group = START, DesignEditorType = TorlafenPropGridEditorTypes.Multiline, Description = "Specifies the query to find the base objects if the workflow is to be initiated via a batch process. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        [AlfaDMember("Base Objects via Query as Text", "BaseObjectsSql", EditInExpand = ExpandEditModes.editable, Group = START, DesignEditorType = AlfaPropGridEditorTypes.Multiline, Description = "Specifies the query to find the base objects if the workflow is to be initiated via a batch process. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
         public string baseSqlAsText;
 
         /// <summary>
         /// Same split into query designer, native SQL and plain text as the base-object queries,
         /// here for source objects.
         /// </summary>
-        [TorlafenDMember("Source Objects via Briritor Query", "SourceObjectTorlafenSql_Design", EditInExpand = ExpandEditModes.editable, IsEditable = true, Group = START, DesignEditorType = TorlafenPropGridEditorTypes.Alfaquery,  Description = "Specifies the query to find the objects which are used as the source to start the workflow. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
-        public string sourceTorlafenSql;
+        [AlfaDMember("Source Objects via Briritor Query", "SourceObjectAlfaSql_Design", EditInExpand = ExpandEditModes.editable, IsEditable = true, Group = START, DesignEditorType = AlfaPropGridEditorTypes.Alfaquery,  Description = "Specifies the query to find the objects which are used as the source to start the workflow. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        public string sourceAlfaSql;
 
-        [TorlafenDMember("Source Objects via Query", "SourceObjectNativeSql_Design", EditInExpand = ExpandEditModes.editable, IsEditable = true, Group = START, DesignEditorType = TorlafenPropGridEditorTypes.NativeSqlQuery, Description = "Specifies the query to find the objects which are used as the source to start the workflow. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        [AlfaDMember("Source Objects via Query", "SourceObjectNativeSql_Design", EditInExpand = ExpandEditModes.editable, IsEditable = true, Group = START, DesignEditorType = AlfaPropGridEditorTypes.NativeSqlQuery, Description = "Specifies the query to find the objects which are used as the source to start the workflow. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
         public string sourceNativeSql;
 
-        [TorlafenDMember("Source Objects via Query as Text", "SourceObjectsSql", EditInExpand = ExpandEditModes.editable, Group = START, DesignEditorType = TorlafenPropGridEditorTypes.Multiline, Description = "Specifies the query to find the objects which are used as the source to start the workflow. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
+        [AlfaDMember("Source Objects via Query as Text", "SourceObjectsSql", EditInExpand = ExpandEditModes.editable, Group = START, DesignEditorType = AlfaPropGridEditorTypes.Multiline, Description = "Specifies the query to find the objects which are used as the source to start the workflow. The syntax of the query must be compliant with the guidelines provided by Briritor BD GmbH.")]
         public string sourceSqlAsText;
 
-        [TorlafenDMember("Caption", "CaptionRealValue", DesignEditorType = TorlafenPropGridEditorTypes.Multiline, EditInExpand = ExpandEditModes.editable, Description = "Specifies a caption for the workflow template. The caption should not exceed 64 characters.")]
+        [AlfaDMember("Caption", "CaptionRealValue", DesignEditorType = AlfaPropGridEditorTypes.Multiline, EditInExpand = ExpandEditModes.editable, Description = "Specifies a caption for the workflow template. The caption should not exceed 64 characters.")]
         public string caption;
 
-        [TorlafenDMember("Description", "Comment", DesignEditorType = TorlafenPropGridEditorTypes.Multiline, EditInExpand = ExpandEditModes.editable, Description = "Specifies a description of the workflow template that is displayed in the solution interface. A maximum of 600 characters is allowed.")]
+        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.Multiline, EditInExpand = ExpandEditModes.editable, Description = "Specifies a description of the workflow template that is displayed in the solution interface. A maximum of 600 characters is allowed.")]
         public string comment;
 
         /// <summary>
@@ -118,121 +118,121 @@ namespace ZendeLin
         /// visualization settings are edited through that template; the string must match its full
         /// type name.
         /// </summary>
-        [TorlafenDMember("Visualization", "Visualization", EditInExpand = ExpandEditModes.editable, DesignTemplate="ZendeLin.WorkflowVisualizationInfoTemplate,ZendeLin", Description = "Specifies the button definition for the workflow template.")]
+        [AlfaDMember("Visualization", "Visualization", EditInExpand = ExpandEditModes.editable, DesignTemplate="ZendeLin.WorkflowVisualizationInfoTemplate,ZendeLin", Description = "Specifies the button definition for the workflow template.")]
         public WorkflowVisualizationInfo visual;
 
-        [TorlafenDMember("Technical Comment", "TechComment", EditInExpand = ExpandEditModes.editable, Description = "Specifies technical information about the workflow template.")]
+        [AlfaDMember("Technical Comment", "TechComment", EditInExpand = ExpandEditModes.editable, Description = "Specifies technical information about the workflow template.")]
         public string techComment;
 
-        [TorlafenDMember("Caption for New Object", "CaptionForNewObjectRealValue", EditInExpand = ExpandEditModes.editable, Description = "Enter a caption for menu items starting the workflow for new objects.")]
+        [AlfaDMember("Caption for New Object", "CaptionForNewObjectRealValue", EditInExpand = ExpandEditModes.editable, Description = "Enter a caption for menu items starting the workflow for new objects.")]
         public string captionForNew;
 
-        [TorlafenDMember("Caption for Existing Object", "CaptionForExistingObjectRealValue", EditInExpand = ExpandEditModes.editable, Description = "Specifies a descriptive caption use when starting workflows for existing objects. The caption may not exceed 64 characters.")]
+        [AlfaDMember("Caption for Existing Object", "CaptionForExistingObjectRealValue", EditInExpand = ExpandEditModes.editable, Description = "Specifies a descriptive caption use when starting workflows for existing objects. The caption may not exceed 64 characters.")]
         public string captionForExisting;
 
         /// <summary>
         /// The second attribute argument is the stored name; the designer caption can change
         /// freely, but changing the stored name breaks the link to the template property.
         /// </summary>
-        [TorlafenDMember("Category", "Category", Group = "System", EditInExpand = ExpandEditModes.editable, HasConverter = true, Description = "For Briritor only. This attribute should not be edited.")]
+        [AlfaDMember("Category", "Category", Group = "System", EditInExpand = ExpandEditModes.editable, HasConverter = true, Description = "For Briritor only. This attribute should not be edited.")]
         public string category;
 
         /// <summary>
         /// IsEditable = false while EditInExpand is editable, so these lists are fixed in this
         /// designer but may still be edited in Expand.
         /// </summary>
-        [TorlafenDMember("Permitted User Profiles", "Profiles", IsEditable = false, Group = START, EditInExpand = ExpandEditModes.editable, DesignEditorType = TorlafenPropGridEditorTypes.StringCollection, Description = "Specifies the user profiles that may start workflows for the workflow template.")]
-        public TorlafenStrArray profiles;
+        [AlfaDMember("Permitted User Profiles", "Profiles", IsEditable = false, Group = START, EditInExpand = ExpandEditModes.editable, DesignEditorType = AlfaPropGridEditorTypes.StringCollection, Description = "Specifies the user profiles that may start workflows for the workflow template.")]
+        public AlfaStrArray profiles;
 
-        [TorlafenDMember("Permitted User Groups", "UserGroups", IsEditable = false, Group = START, EditInExpand = ExpandEditModes.editable, DesignEditorType = TorlafenPropGridEditorTypes.StringCollection, Description = "Specifies the user groups that may start workflows for the workflow template.")]
-        public TorlafenStrArray userGroups;
+        [AlfaDMember("Permitted User Groups", "UserGroups", IsEditable = false, Group = START, EditInExpand = ExpandEditModes.editable, DesignEditorType = AlfaPropGridEditorTypes.StringCollection, Description = "Specifies the user groups that may start workflows for the workflow template.")]
+        public AlfaStrArray userGroups;
 
-        [TorlafenDMember("Object Permission", "ObjectPermission", IsEditable = false, Group = START, EditInExpand = ExpandEditModes.editable, Description = "Specifies who may start the workflow template based on access permissions to the object(s) targeted by the workflow(s).")]
-        public TorlafenWorkflowTemplate.Permissions permission;
+        [AlfaDMember("Object Permission", "ObjectPermission", IsEditable = false, Group = START, EditInExpand = ExpandEditModes.editable, Description = "Specifies who may start the workflow template based on access permissions to the object(s) targeted by the workflow(s).")]
+        public AlfaWorkflowTemplate.Permissions permission;
 
-        [TorlafenDMember("Assembly", "AssemblyName", IsEditable = false, EditInExpand = ExpandEditModes.editable, Description = "For Briritor only. This attribute should not be edited.")]
+        [AlfaDMember("Assembly", "AssemblyName", IsEditable = false, EditInExpand = ExpandEditModes.editable, Description = "For Briritor only. This attribute should not be edited.")]
         public string assembly;
 
         /// <summary>
         /// CodeClassType ties this member to the "WorkflowHandler" kind, the same kind the handler
         /// methods at the end of this class declare.
         /// </summary>
-        [TorlafenDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "WorkflowHandler", EditInExpand = ExpandEditModes.editable, Description = "For Briritor only. This attribute should not be edited.")]
+        [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "WorkflowHandler", EditInExpand = ExpandEditModes.editable, Description = "For Briritor only. This attribute should not be edited.")]
         public string assemblyClass;
 
-        [TorlafenDMember("Group", "Group", HasConverter = true, Description = "Specifies the workflow template group that this workflow template is assigned to.")]
+        [AlfaDMember("Group", "Group", HasConverter = true, Description = "Specifies the workflow template group that this workflow template is assigned to.")]
         public string group;
 
-        [TorlafenDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.editable, Description = "For Briritor only. This attribute should not be edited.", DesignEditorType = TorlafenPropGridEditorTypes.Multiline)]
+        [AlfaDMember("Parameter", "Parameters", EditInExpand = ExpandEditModes.editable, Description = "For Briritor only. This attribute should not be edited.", DesignEditorType = AlfaPropGridEditorTypes.Multiline)]
         public string param;
 
-        [TorlafenDMember("Message for Started Workflow", "MessageForStartedWorkflow", Group = START, EditInExpand = ExpandEditModes.editable, DesignEditorType = TorlafenPropGridEditorTypes.Multiline, Description = "Specifies the message to display if a workflow is automatically started via batch process. A maximum of 600 characters is allowed.")]
+        [AlfaDMember("Message for Started Workflow", "MessageForStartedWorkflow", Group = START, EditInExpand = ExpandEditModes.editable, DesignEditorType = AlfaPropGridEditorTypes.Multiline, Description = "Specifies the message to display if a workflow is automatically started via batch process. A maximum of 600 characters is allowed.")]
         public string msgForStarted;
 
-        [TorlafenDMember("Executing User Profile", "ExecutingProfile", Group = EMAIL, EditInExpand = ExpandEditModes.editable, IsEditable = false, HasConverter = true, Description = "Specifies the user profile used to access the workflow or workflow step via an email notification.")]
+        [AlfaDMember("Executing User Profile", "ExecutingProfile", Group = EMAIL, EditInExpand = ExpandEditModes.editable, IsEditable = false, HasConverter = true, Description = "Specifies the user profile used to access the workflow or workflow step via an email notification.")]
         public string execProfile;
 
         /// <summary>
         /// Both start-step members belong to the STEPS group and are not editable here; one applies
         /// to new objects, the other to existing objects.
         /// </summary>
-        [TorlafenDMember("Start Step for New Object", "StartStepForNewObject", HasConverter = true, IsEditable = false, Group = STEPS, EditInExpand = ExpandEditModes.editable, Description = "Specifies the first workflow step for workflows starting with new objects (or source objects for copy).")]
+        [AlfaDMember("Start Step for New Object", "StartStepForNewObject", HasConverter = true, IsEditable = false, Group = STEPS, EditInExpand = ExpandEditModes.editable, Description = "Specifies the first workflow step for workflows starting with new objects (or source objects for copy).")]
         public string startStepWithNewObject;
 
-        [TorlafenDMember("Start Step for Existing Object", "StartStepForExistingObject", HasConverter = true, IsEditable = false, Group = STEPS, EditInExpand = ExpandEditModes.editable, Description = "Specifies the first workflow step for workflows starting with existing objects.")]
+        [AlfaDMember("Start Step for Existing Object", "StartStepForExistingObject", HasConverter = true, IsEditable = false, Group = STEPS, EditInExpand = ExpandEditModes.editable, Description = "Specifies the first workflow step for workflows starting with existing objects.")]
         public string startStepWithExistingObject;
 
         /// <summary>
         /// Uses the Views editor, so the order of entries is the order of the steps.
         /// </summary>
-        [TorlafenDMember("Steps", "StepTemplates", Group = STEPS, EditInExpand = ExpandEditModes.editable, DesignEditorType = TorlafenPropGridEditorTypes.Views, Description = "Specifies the sequence of the workflow steps.")]
-        public TorlafenStrArray views;
+        [AlfaDMember("Steps", "StepTemplates", Group = STEPS, EditInExpand = ExpandEditModes.editable, DesignEditorType = AlfaPropGridEditorTypes.Views, Description = "Specifies the sequence of the workflow steps.")]
+        public AlfaStrArray views;
 
         /// <summary>
         /// Kept as string like bAllowMultipleInstances, unlike the other b-prefixed flags, which
         /// are bool.
         /// </summary>
-        [TorlafenDMember("Allow Simultaneous Execution of Steps", "AllowParallelStepsExecution", Group = STEPS, EditInExpand = ExpandEditModes.editable, Description = "Specifies whether multiple workflow steps can be executed at the same time in parallel to one another.")]
+        [AlfaDMember("Allow Simultaneous Execution of Steps", "AllowParallelStepsExecution", Group = STEPS, EditInExpand = ExpandEditModes.editable, Description = "Specifies whether multiple workflow steps can be executed at the same time in parallel to one another.")]
         public string bAllowParallelStepsExecution;
 
-        [TorlafenDMember("Use Email Notification", "UseEMailNotification", Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies whether the email capability is activated in the context of the workflow template.")]
+        [AlfaDMember("Use Email Notification", "UseEMailNotification", Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies whether the email capability is activated in the context of the workflow template.")]
         public bool bUseEMailNotification;
 
-        [TorlafenDMember("Email Template by Pause", "EMailTemplateByPause", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send if the workflow is paused by the workflow owner or workflow administrator.")]
+        [AlfaDMember("Email Template by Pause", "EMailTemplateByPause", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send if the workflow is paused by the workflow owner or workflow administrator.")]
         public string eMailTemplByPause;
 
-        [TorlafenDMember("Email Template by Withdraw", "EMailTemplateByWithdraw", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send if the workflow is withdrawn by the workflow owner or workflow administrator.")]
+        [AlfaDMember("Email Template by Withdraw", "EMailTemplateByWithdraw", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send if the workflow is withdrawn by the workflow owner or workflow administrator.")]
         public string eMailTemplByWithdraw;
 
-        [TorlafenDMember("Email Template by Resume", "EMailTemplateByResume", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send to the responsible user if the workflow step is resumed by the workflow owner or workflow administrator after a pause.")]
+        [AlfaDMember("Email Template by Resume", "EMailTemplateByResume", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send to the responsible user if the workflow step is resumed by the workflow owner or workflow administrator after a pause.")]
         public string eMailTemplByResume;
 
-        [TorlafenDMember("Email Template by Refuse", "EMailTemplateByRefuse", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send if the workflow step is refused.")]
+        [AlfaDMember("Email Template by Refuse", "EMailTemplateByRefuse", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send if the workflow step is refused.")]
         public string eMailTemplByRefuse;
 
-        [TorlafenDMember("Email Template by Delegate", "EMailTemplateByDelegate", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send to the user to whom the workflow step is delegated.")]
+        [AlfaDMember("Email Template by Delegate", "EMailTemplateByDelegate", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send to the user to whom the workflow step is delegated.")]
         public string eMailTemplByDelege;
 
-        [TorlafenDMember("Email Template by Escalate", "EMailTemplateByEscalate", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send if an error has occurred in the workflow step.")]
+        [AlfaDMember("Email Template by Escalate", "EMailTemplateByEscalate", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send if an error has occurred in the workflow step.")]
         public string eMailTemplByEscalate;
 
-        [TorlafenDMember("Email Template by Reminder", "EMailTemplateByReminder", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send to responsible user(s) reminding them of the impending deadline for the workflow step.")]
+        [AlfaDMember("Email Template by Reminder", "EMailTemplateByReminder", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send to responsible user(s) reminding them of the impending deadline for the workflow step.")]
         public string eMailTemplByReminder;
 
-        [TorlafenDMember("Email Template by Reminder Alert", "EMailTemplateByReminderAlert", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send to the workflow owner if a reminder email is sent to the responsible user(s) for the workflow step.")]
+        [AlfaDMember("Email Template by Reminder Alert", "EMailTemplateByReminderAlert", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send to the workflow owner if a reminder email is sent to the responsible user(s) for the workflow step.")]
         public string eMailTemplByReminderAlert;
 
-        [TorlafenDMember("Email Template by Finish", "EMailTemplateByFinish", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send if the workflow is completed.")]
+        [AlfaDMember("Email Template by Finish", "EMailTemplateByFinish", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send if the workflow is completed.")]
         public string eMailTemplByFinish;
 
-        [TorlafenDMember("Email Template by Change Owner", "EMailTemplateByChangeOwner", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send if the workflow owner is changed.")]
+        [AlfaDMember("Email Template by Change Owner", "EMailTemplateByChangeOwner", HasConverter = true, Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the email template to send if the workflow owner is changed.")]
         public string eMailTemplByChangeOwner;
 
         /// <summary>
         /// An int edited through its own design template, named by type and assembly like
         /// Visualization.
         /// </summary>
-        [TorlafenDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.editable, DesignTemplate="ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains technical information about the implementation.")]
+        [AlfaDMember("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.editable, DesignTemplate="ZendeLin.IxviDexInfoTemplate,ZendeLin", Description = "Contains technical information about the implementation.")]
         public int techInfo;
         #endregion
         #region New Properties
@@ -240,29 +240,29 @@ namespace ZendeLin
         /// Subject for consolidated emails, so it only matters when notificationType selects
         /// consolidation.
         /// </summary>
-        [TorlafenDMember("Notification Subject", "NotificationSubject", Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the subject line for multiple emails that are consolidated in an email.")]
+        [AlfaDMember("Notification Subject", "NotificationSubject", Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the subject line for multiple emails that are consolidated in an email.")]
         public string notificationSubject;
 
-        [TorlafenDMember("Notification Sender Address", "NotificationEMail", Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the sender address for email notifications.")]
+        [AlfaDMember("Notification Sender Address", "NotificationEMail", Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies the sender address for email notifications.")]
         public string notificationEMail;
 
-        [TorlafenDMember("Notification Type", "NotificationType", Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies if multiple emails generated via a batch process should be consolidated in an email.")]
-        public TorlafenWorkflowTemplate.NotificationTypes notificationType;
+        [AlfaDMember("Notification Type", "NotificationType", Group = EMAIL, EditInExpand = ExpandEditModes.editable, Description = "Specifies if multiple emails generated via a batch process should be consolidated in an email.")]
+        public AlfaWorkflowTemplate.NotificationTypes notificationType;
 
         /// <summary>
         /// Accessibilities.selectable limits the value to the predefined types.
         /// </summary>
-        [TorlafenDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.selectable, Description = "Select one of the predefined types")]
-        public TorlafenAccessibility accessibility;
+        [AlfaDMember("Accessibility", "Accessibility", Group = "Protection Info", Accessibilities = Accessibilities.selectable, Description = "Select one of the predefined types")]
+        public AlfaAccessibility accessibility;
 
-        [TorlafenDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]
+        [AlfaDMember("Visibility", "Visibility", Group = "Protection Info", Description = "Specifies whether the configuration object is visible in Briritor Expand.")]
         public Visibility visibility;
 
         /// <summary>
         /// The only member shown read-only in Expand; its Description is deliberately empty.
         /// </summary>
-        [TorlafenDMember("Preview Property Group", "PreviewPropertyGroup", EditInExpand = ExpandEditModes.@readonly, DesignEditorType = TorlafenPropGridEditorTypes.HotspotPropertyGroup, Description = "")]
-        public TorlafenStrArray previewPropertyGroup;
+        [AlfaDMember("Preview Property Group", "PreviewPropertyGroup", EditInExpand = ExpandEditModes.@readonly, DesignEditorType = AlfaPropGridEditorTypes.HotspotPropertyGroup, Description = "")]
+        public AlfaStrArray previewPropertyGroup;
 
         #endregion
 
@@ -274,7 +274,7 @@ namespace ZendeLin
         /// OnEnterWorkflow differs from the event name OnStartWorkflow, and the attribute string is
         /// what identifies the event.
         /// </summary>
-        [TorlafenDMethod("WorkflowHandler", "OnStartWorkflow", "Methods", Description = "Event fired before start Workflow.")]
+        [AlfaDMethod("WorkflowHandler", "OnStartWorkflow", "Methods", Description = "Event fired before start Workflow.")]
         public void OnEnterWorkflow()
         {
         }
@@ -283,7 +283,7 @@ namespace ZendeLin
         /// The C# name OnExitWorkflow differs from the event name OnFinishWorkflow, and the
         /// attribute string is what identifies the event.
         /// </summary>
-        [TorlafenDMethod("WorkflowHandler", "OnFinishWorkflow", "Methods", Description = "Event fired before finish Workflow.")]
+        [AlfaDMethod("WorkflowHandler", "OnFinishWorkflow", "Methods", Description = "Event fired before finish Workflow.")]
         public void OnExitWorkflow()
         {
         }
@@ -291,7 +291,7 @@ namespace ZendeLin
         /// <summary>
         /// Declares the handler event raised when an error occurs in the workflow.
         /// </summary>
-        [TorlafenDMethod("WorkflowHandler", "OnError", "Methods", Description = "Event fired if error occurs.")]
+        [AlfaDMethod("WorkflowHandler", "OnError", "Methods", Description = "Event fired if error occurs.")]
         public void OnError()
         {
         }

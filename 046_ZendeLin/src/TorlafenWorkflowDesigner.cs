@@ -5,8 +5,8 @@ using System.Xml;
 using MibeNor;
 using PrideRen;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design;
+using AlfaCore;
+using AlfaCore.Design;
 using Gudusoft.GSqlParser;
 using PrideRen.Expand;
 using ZendeLin.Dialogs;
@@ -20,7 +20,7 @@ namespace ZendeLin
     /// <summary>
     /// (HTML) Designer for workflow definitions. 
     /// </summary>
-    public class TorlafenWorkflowDesigner : ZendeLin.ExpandWeb_Old.ExpandDesignerBase_OLD
+    public class AlfaWorkflowDesigner : ZendeLin.ExpandWeb_Old.ExpandDesignerBase_OLD
     {
 
         #region Constants
@@ -28,11 +28,11 @@ namespace ZendeLin
         #endregion
 
         #region Attributes
-        private TorlafenExplNode root;
+        private AlfaExplNode root;
         private bool bIsRootManager = true;
         private bool bEnableCreateAsCopy = true;
         private bool bEnableMigration = true;
-        private TorlafenWorkflowManager wfManager;
+        private AlfaWorkflowManager wfManager;
         #endregion
 
         public bool IsRootManager
@@ -51,7 +51,7 @@ namespace ZendeLin
             set { bEnableCreateAsCopy = value; }
         }
 
-        public TorlafenWorkflowDesigner(TorlafenView aView, TorlafenControl aControl)
+        public AlfaWorkflowDesigner(AlfaView aView, AlfaControl aControl)
                 : base(aView, aControl)
         {
             // The settings key is set before Init, so RestoreRunTimeSettings reads this designer's
@@ -78,8 +78,8 @@ namespace ZendeLin
         public override void Init()
         {
             base.Init();
-            explorer = new TorlafenExplorer(ms);
-            grid = new PrideRen.TorlafenPresentationPropertyGrid(ms, this);
+            explorer = new AlfaExplorer(ms);
+            grid = new PrideRen.AlfaPresentationPropertyGrid(ms, this);
             grid.Id = id + "_grid";
             // The tree is built before the runtime settings are restored.
             RescanTree(null);
@@ -91,25 +91,25 @@ namespace ZendeLin
         /// True for nodes this designer handles: the root, group nodes in design mode only, and
         /// every workflow object or event and condition-type node.
         /// </summary>
-        public bool IsManagerObject(TorlafenExplNode aNode)
+        public bool IsManagerObject(AlfaExplNode aNode)
         {
             if (aNode == root)
                 return true;
             if (IsDesignMode && GROUP.Equals(aNode.Tag))
                 return true;
-            if (aNode.Tag is TorlafenWorkflowTemplate)
+            if (aNode.Tag is AlfaWorkflowTemplate)
                 return true;
-            if (aNode.Tag is TorlafenWorkflowTemplateUpdateInfo)
+            if (aNode.Tag is AlfaWorkflowTemplateUpdateInfo)
                 return true;
-            if (aNode.Tag is TorlafenWorkflowStepTemplate)
+            if (aNode.Tag is AlfaWorkflowStepTemplate)
                 return true;
-            if (aNode.Tag is TorlafenWorkflowCheck)
+            if (aNode.Tag is AlfaWorkflowCheck)
                 return true;
-            if (aNode.Tag is TorlafenWorkflowStepAction)
+            if (aNode.Tag is AlfaWorkflowStepAction)
                 return true;
-            if (aNode.Tag is TorlafenWorkflowEvent.Types)
+            if (aNode.Tag is AlfaWorkflowEvent.Types)
                 return true;
-            if (aNode.Tag is TorlafenWorkflowCheck.Types)
+            if (aNode.Tag is AlfaWorkflowCheck.Types)
                 return true;
             return false;
         }
@@ -119,9 +119,9 @@ namespace ZendeLin
         {
             base.SetChanges(anObj);
 
-            if (anObj is TorlafenWorkflowTemplate)
+            if (anObj is AlfaWorkflowTemplate)
             {
-                TorlafenWorkflowTemplate aTemplate = (TorlafenWorkflowTemplate)anObj;
+                AlfaWorkflowTemplate aTemplate = (AlfaWorkflowTemplate)anObj;
 
                 // An empty reference means the template has never been saved, so it is stamped as
                 // created instead of changed.
@@ -159,21 +159,21 @@ namespace ZendeLin
                 else if (cmd == "CmOpenMigrationDef")
                 {
                     CreateEditEvent(e, cmd, "WorkflowMigrationEditor", false);
-                    TorlafenWorkflowTemplate aWfTemplate = null;
+                    AlfaWorkflowTemplate aWfTemplate = null;
                     // The migration editor is opened from a template or from its migration
                     // definition node. The template is passed to it through Globals.
-                    if (SelectedNode.Tag is TorlafenWorkflowTemplate)
-                        aWfTemplate = (SelectedNode.Tag as TorlafenWorkflowTemplate);
-                    else if (SelectedNode.Tag is TorlafenWorkflowTemplateUpdateInfo)
-                        aWfTemplate = (SelectedNode.Parent.Tag as TorlafenWorkflowTemplate);
-                    Globals["TorlafenWorkflowTemplate"] = aWfTemplate;
+                    if (SelectedNode.Tag is AlfaWorkflowTemplate)
+                        aWfTemplate = (SelectedNode.Tag as AlfaWorkflowTemplate);
+                    else if (SelectedNode.Tag is AlfaWorkflowTemplateUpdateInfo)
+                        aWfTemplate = (SelectedNode.Parent.Tag as AlfaWorkflowTemplate);
+                    Globals["AlfaWorkflowTemplate"] = aWfTemplate;
                 }
             }
 
             base.PreprocessEvent(e);
         }
 
-        protected override WebDesignerMenu GetTreeNodeMenu(TorlafenExplNode aNode)
+        protected override WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
         {
             WebDesignerMenu aMenu = new WebDesignerMenu();
 
@@ -185,7 +185,7 @@ namespace ZendeLin
         #endregion
 
 
-        public override void SetPropertyGridObject(TorlafenExplNode aNode)
+        public override void SetPropertyGridObject(AlfaExplNode aNode)
         {
             // The grid is flagged as changed even when the node is null and nothing is shown.
             state.GridChanged = true;
@@ -196,57 +196,57 @@ namespace ZendeLin
             // The grid is cleared first, so a node with no descriptor leaves it empty instead of
             // showing the previous object.
             grid.SelectedObject = null;
-            TorlafenObjDescriptor aDescriptor = null;
+            AlfaObjDescriptor aDescriptor = null;
 
-            if (aNode.Tag is TorlafenWorkflowTemplate)
+            if (aNode.Tag is AlfaWorkflowTemplate)
             {
-                TorlafenWorkflowTemplate wfTemplate = (TorlafenWorkflowTemplate)aNode.Tag;
-                aDescriptor = new TorlafenWorkflowDescriptor(grid, wfTemplate, ms.WorkflowManager.DesignTimeTemplates);
+                AlfaWorkflowTemplate wfTemplate = (AlfaWorkflowTemplate)aNode.Tag;
+                aDescriptor = new AlfaWorkflowDescriptor(grid, wfTemplate, ms.WorkflowManager.DesignTimeTemplates);
             }
-            else if (aNode.Tag is TorlafenWorkflowStepTemplate)
+            else if (aNode.Tag is AlfaWorkflowStepTemplate)
             {
-                TorlafenWorkflowStepTemplate wfStep = (TorlafenWorkflowStepTemplate)aNode.Tag;
-                aDescriptor = new TorlafenWorkflowStepDescriptor(grid, wfStep);
+                AlfaWorkflowStepTemplate wfStep = (AlfaWorkflowStepTemplate)aNode.Tag;
+                aDescriptor = new AlfaWorkflowStepDescriptor(grid, wfStep);
             }
-            else if (aNode.Tag is TorlafenWorkflowCheck)
+            else if (aNode.Tag is AlfaWorkflowCheck)
             {
-                TorlafenWorkflowCheck wfCheck = (TorlafenWorkflowCheck)aNode.Tag;
+                AlfaWorkflowCheck wfCheck = (AlfaWorkflowCheck)aNode.Tag;
                 // Check and step action nodes sit under an event or condition-type node. The step
                 // they belong to is therefore two levels up.
-                TorlafenWorkflowStepTemplate wfStep = (TorlafenWorkflowStepTemplate)aNode.Parent.Parent.Tag;
-                aDescriptor = new TorlafenWorkflowCheckDescriptor(grid, wfCheck, wfStep);
+                AlfaWorkflowStepTemplate wfStep = (AlfaWorkflowStepTemplate)aNode.Parent.Parent.Tag;
+                aDescriptor = new AlfaWorkflowCheckDescriptor(grid, wfCheck, wfStep);
             }
-            else if (aNode.Tag is TorlafenWorkflowStepAction)
+            else if (aNode.Tag is AlfaWorkflowStepAction)
             {
-                TorlafenWorkflowStepAction wfStepAction = (TorlafenWorkflowStepAction)aNode.Tag;
-                TorlafenWorkflowStepTemplate wfStep = (TorlafenWorkflowStepTemplate)aNode.Parent.Parent.Tag;
-                aDescriptor = new TorlafenWorkflowStepActionDescriptor(grid, wfStepAction, wfStep);
+                AlfaWorkflowStepAction wfStepAction = (AlfaWorkflowStepAction)aNode.Tag;
+                AlfaWorkflowStepTemplate wfStep = (AlfaWorkflowStepTemplate)aNode.Parent.Parent.Tag;
+                aDescriptor = new AlfaWorkflowStepActionDescriptor(grid, wfStepAction, wfStep);
             }
-            else if (aNode.Tag is TorlafenWorkflowEvent.Types)
+            else if (aNode.Tag is AlfaWorkflowEvent.Types)
             {
-                TorlafenWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
-                TorlafenWorkflowEvent.Types aEventType = (TorlafenWorkflowEvent.Types)aNode.Tag;
-                TorlafenWorkflowStepTemplate wfStepTemplate = (TorlafenWorkflowStepTemplate)aNode.Parent.Tag;
-                if (aEventType == TorlafenWorkflowEvent.Types.Entered)
-                    aDescriptor = new TorlafenWorkflowStepEnterActionsDescriptor(grid, wfStepTemplate);
-                else if (aEventType == TorlafenWorkflowEvent.Types.Refused)
-                    aDescriptor = new TorlafenWorkflowStepRefuseActionsDescriptor(grid, wfStepTemplate);
-                else if (aEventType == TorlafenWorkflowEvent.Types.Expired)
-                    aDescriptor = new TorlafenWorkflowStepExpireActionsDescriptor(grid, wfStepTemplate);
-                else if (aEventType == TorlafenWorkflowEvent.Types.Exited)
-                    aDescriptor = new TorlafenWorkflowStepExitActionsDescriptor(grid, wfStepTemplate);
-                else if (aEventType == TorlafenWorkflowEvent.Types.Timeout)
-                    aDescriptor = new TorlafenWorkflowStepExitActionsDescriptor(grid, wfStepTemplate);
+                AlfaWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
+                AlfaWorkflowEvent.Types aEventType = (AlfaWorkflowEvent.Types)aNode.Tag;
+                AlfaWorkflowStepTemplate wfStepTemplate = (AlfaWorkflowStepTemplate)aNode.Parent.Tag;
+                if (aEventType == AlfaWorkflowEvent.Types.Entered)
+                    aDescriptor = new AlfaWorkflowStepEnterActionsDescriptor(grid, wfStepTemplate);
+                else if (aEventType == AlfaWorkflowEvent.Types.Refused)
+                    aDescriptor = new AlfaWorkflowStepRefuseActionsDescriptor(grid, wfStepTemplate);
+                else if (aEventType == AlfaWorkflowEvent.Types.Expired)
+                    aDescriptor = new AlfaWorkflowStepExpireActionsDescriptor(grid, wfStepTemplate);
+                else if (aEventType == AlfaWorkflowEvent.Types.Exited)
+                    aDescriptor = new AlfaWorkflowStepExitActionsDescriptor(grid, wfStepTemplate);
+                else if (aEventType == AlfaWorkflowEvent.Types.Timeout)
+                    aDescriptor = new AlfaWorkflowStepExitActionsDescriptor(grid, wfStepTemplate);
             }
-            else if (aNode.Tag is TorlafenWorkflowCheck.Types)
+            else if (aNode.Tag is AlfaWorkflowCheck.Types)
             {
-                TorlafenWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
-                TorlafenWorkflowCheck.Types aCheckType = (TorlafenWorkflowCheck.Types)aNode.Tag;
-                TorlafenWorkflowStepTemplate wfStepTemplate = (TorlafenWorkflowStepTemplate)aNode.Parent.Tag;
-                if (aCheckType == TorlafenWorkflowCheck.Types.PostCondition)
-                    aDescriptor = new TorlafenWorkflowStepPostConditionsDescriptor(grid, wfStepTemplate);
-                else if (aCheckType == TorlafenWorkflowCheck.Types.PreCondition)
-                    aDescriptor = new TorlafenWorkflowStepPreConditionsDescriptor(grid, wfStepTemplate);
+                AlfaWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
+                AlfaWorkflowCheck.Types aCheckType = (AlfaWorkflowCheck.Types)aNode.Tag;
+                AlfaWorkflowStepTemplate wfStepTemplate = (AlfaWorkflowStepTemplate)aNode.Parent.Tag;
+                if (aCheckType == AlfaWorkflowCheck.Types.PostCondition)
+                    aDescriptor = new AlfaWorkflowStepPostConditionsDescriptor(grid, wfStepTemplate);
+                else if (aCheckType == AlfaWorkflowCheck.Types.PreCondition)
+                    aDescriptor = new AlfaWorkflowStepPreConditionsDescriptor(grid, wfStepTemplate);
             }
 
             if (aDescriptor != null)
@@ -263,12 +263,12 @@ namespace ZendeLin
 
         #region Event handlers
 
-        public void OnNodeChanged(Object sender, TorlafenDEventArgs e)
+        public void OnNodeChanged(Object sender, AlfaDEventArgs e)
         {
             state.Clear();
             state.GridChanged = true;
 
-            TorlafenExplNode aNode = SelectedNode;
+            AlfaExplNode aNode = SelectedNode;
             // Group nodes carry a string tag and have no object behind them, so there is nothing
             // to update.
             if (aNode == null || aNode.Tag is String)
@@ -276,8 +276,8 @@ namespace ZendeLin
 
             state.Node = aNode;
             Object aTag = aNode.Tag;
-            TorlafenExplNode aParent;
-            TorlafenWorkflowTemplate aTemplate = null;
+            AlfaExplNode aParent;
+            AlfaWorkflowTemplate aTemplate = null;
 
             if (aTag is IIxviDexInfo)
                 ((IIxviDexInfo)aTag).TechInfo.ChangeTechInfo();
@@ -292,9 +292,9 @@ namespace ZendeLin
             }
 
             aParent = null;
-            if (aTag is TorlafenWorkflowTemplate)
+            if (aTag is AlfaWorkflowTemplate)
             {
-                aTemplate = (TorlafenWorkflowTemplate)SelectedNode.Tag;
+                aTemplate = (AlfaWorkflowTemplate)SelectedNode.Tag;
                 aParent = aNode;
                 if (e.Property.Name == "Name" || e.Property.Name == GROUP || e.Property.Name == "XmlDef")
                 {
@@ -310,7 +310,7 @@ namespace ZendeLin
                     {
                         aNode.Text = aTemplate.Name;
                         state.TreeChanged = true;
-                        state.Node = (TorlafenExplNode)SelectedNode.Parent;
+                        state.Node = (AlfaExplNode)SelectedNode.Parent;
                     }
                     else
                     {
@@ -332,17 +332,17 @@ namespace ZendeLin
                     SelectedNode.EnsureVisible();
                 }
             }
-            else if (aTag is TorlafenWorkflowStepTemplate)
+            else if (aTag is AlfaWorkflowStepTemplate)
             {
-                aParent = (TorlafenExplNode)aNode.Parent;
-                aTemplate = (TorlafenWorkflowTemplate)aParent.Tag;
+                aParent = (AlfaExplNode)aNode.Parent;
+                aTemplate = (AlfaWorkflowTemplate)aParent.Tag;
                 if (e.Property.Name == "Name")
                 {
                     // The template may adjust the requested step name, for example to keep it
                     // unique. The node then shows the name the step actually got.
                     String Name = aNode.Text;
-                    aTemplate.RescanStepName((TorlafenWorkflowStepTemplate)aTag, Name);
-                    aNode.Text = ((TorlafenWorkflowStepTemplate)aNode.Tag).Name;
+                    aTemplate.RescanStepName((AlfaWorkflowStepTemplate)aTag, Name);
+                    aNode.Text = ((AlfaWorkflowStepTemplate)aNode.Tag).Name;
                 }
                 else if (e.Property.Name.Contains("ActionsOn") || e.Property.Name.Equals("PreConditions") || e.Property.Name.Equals("PostConditions"))
                 {
@@ -350,32 +350,32 @@ namespace ZendeLin
                     BuildStepNode(aNode);
                 }
             }
-            else if (aTag is TorlafenWorkflowCheck)
+            else if (aTag is AlfaWorkflowCheck)
             {
                 // A check node sits under a pre- or post-condition node, which sits under a step,
                 // which sits under the template. That makes the template three levels up.
-                aTemplate = (TorlafenWorkflowTemplate)aNode.Parent.Parent.Parent.Tag;
-                TorlafenWorkflowCheck aCheck = (TorlafenWorkflowCheck)aNode.Tag;
+                aTemplate = (AlfaWorkflowTemplate)aNode.Parent.Parent.Parent.Tag;
+                AlfaWorkflowCheck aCheck = (AlfaWorkflowCheck)aNode.Tag;
                 aNode.Text = aCheck.ToString();
             }
-            else if (aTag is TorlafenWorkflowStepAction)
+            else if (aTag is AlfaWorkflowStepAction)
             {
-                aTemplate = (TorlafenWorkflowTemplate)aNode.Parent.Parent.Parent.Tag;
+                aTemplate = (AlfaWorkflowTemplate)aNode.Parent.Parent.Parent.Tag;
                 BuildStepActionNode(aNode);
             }
-            else if (aTag is TorlafenWorkflowEvent.Types)
+            else if (aTag is AlfaWorkflowEvent.Types)
             {
-                aTemplate = (TorlafenWorkflowTemplate)aNode.Parent.Parent.Parent.Tag;
-                TorlafenExplNode aStepNode = (TorlafenExplNode)aNode.Parent;
+                aTemplate = (AlfaWorkflowTemplate)aNode.Parent.Parent.Parent.Tag;
+                AlfaExplNode aStepNode = (AlfaExplNode)aNode.Parent;
                 // Editing an event or condition-type node can change the actions or checks below
                 // it, so the whole step subtree is rebuilt.
                 aStepNode.Nodes.Clear();
                 BuildStepNode(aStepNode);
             }
-            else if (aTag is TorlafenWorkflowCheck.Types)
+            else if (aTag is AlfaWorkflowCheck.Types)
             {
-                aTemplate = (TorlafenWorkflowTemplate)aNode.Parent.Parent.Parent.Tag;
-                TorlafenExplNode aStepNode = (TorlafenExplNode)aNode.Parent;
+                aTemplate = (AlfaWorkflowTemplate)aNode.Parent.Parent.Parent.Tag;
+                AlfaExplNode aStepNode = (AlfaExplNode)aNode.Parent;
                 aStepNode.Nodes.Clear();
                 BuildStepNode(aStepNode);
             }
@@ -390,20 +390,20 @@ namespace ZendeLin
         {
             state.Clear();
             String content = "";
-            TorlafenXmlWriter writer = null;
+            AlfaXmlWriter writer = null;
             StreamReader reader = null;
 
             try
             {
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
                 if (aNode == null)
                     return;
 
                 MemoryStream output = null;
                 output = new MemoryStream();
-                writer = new TorlafenXmlWriter(output, Encoding.UTF8);
+                writer = new AlfaXmlWriter(output, Encoding.UTF8);
                 writer.WriteStartDocument();
-                writer.WriteStartElement("TorlafenWorkflowManager");
+                writer.WriteStartElement("AlfaWorkflowManager");
 
                 // The root copies every template in the model. A group copies the templates shown
                 // under it.
@@ -415,10 +415,10 @@ namespace ZendeLin
                 else if (GROUP.Equals(aNode.Tag))
                 {
                     for (int i = 0; i < aNode.Nodes.Count; i++)
-                        ((TorlafenWorkflowTemplate)aNode.Nodes[i].Tag).WriteXml(writer);
+                        ((AlfaWorkflowTemplate)aNode.Nodes[i].Tag).WriteXml(writer);
                 }
-                else if (aNode.Tag is ITorlafenXmlSerializable)
-                    ((ITorlafenXmlSerializable)aNode.Tag).WriteXml(writer);
+                else if (aNode.Tag is IAlfaXmlSerializable)
+                    ((IAlfaXmlSerializable)aNode.Tag).WriteXml(writer);
 
                 writer.WriteEndElement();
                 writer.WriteEndDocument();
@@ -449,7 +449,7 @@ namespace ZendeLin
         internal void CmPaste(PresentationEvent ev)
         {
             state.Clear();
-            TorlafenExplNode aNode = SelectedNode;
+            AlfaExplNode aNode = SelectedNode;
 
             if (aNode == null)
                 return;
@@ -476,17 +476,17 @@ namespace ZendeLin
                 {
                     while (reader.Read())
                     {
-                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "TorlafenWorkflowTemplate")
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "AlfaWorkflowTemplate")
                         {
-                            TorlafenWorkflowTemplate aTemplate = new TorlafenWorkflowTemplate();
+                            AlfaWorkflowTemplate aTemplate = new AlfaWorkflowTemplate();
                             aTemplate.ReadXml(reader);
 
                             //Provide unique name inside the model
                             aTemplate.Name = ms.WorkflowManager.DesignTimeTemplates.GetWorkflowTemplateUniqueName(aTemplate.Name);
 
                             //Clear Active state
-                            if (aTemplate.State == TorlafenWorkflowTemplate.States.Active)
-                                aTemplate.State = TorlafenWorkflowTemplate.States.Plan;
+                            if (aTemplate.State == AlfaWorkflowTemplate.States.Active)
+                                aTemplate.State = AlfaWorkflowTemplate.States.Plan;
 
                             // The template is added to the model before the tree is rescanned, so
                             // RescanTree finds and selects it.
@@ -497,27 +497,27 @@ namespace ZendeLin
                         }
                     }
                 }
-                else if (aNode.Tag is TorlafenWorkflowTemplate)
+                else if (aNode.Tag is AlfaWorkflowTemplate)
                 {
                     while (reader.Read())
                     {
                         if (reader.NodeType == XmlNodeType.Element)
                         {
-                            if (reader.Name == "TorlafenWorkflowTemplate")
+                            if (reader.Name == "AlfaWorkflowTemplate")
                             {
-                                TorlafenWorkflowTemplate aCopy = new TorlafenWorkflowTemplate();
+                                AlfaWorkflowTemplate aCopy = new AlfaWorkflowTemplate();
                                 aCopy.ReadXml(reader);
-                                TorlafenWorkflowTemplate aTemplate = (TorlafenWorkflowTemplate)aNode.Tag;
+                                AlfaWorkflowTemplate aTemplate = (AlfaWorkflowTemplate)aNode.Tag;
                                 // Name and SystemTag are taken from the target before the copy.
                                 // The pasted content thus replaces the definition without changing
                                 // the template's identity or its name in the model.
                                 aCopy.Name = aTemplate.Name;
                                 aCopy.TechInfo.SystemTag = aTemplate.TechInfo.SystemTag;
-                                XmlSerializableUtils.Copy(aCopy, "TorlafenWorkflowTemplate", aTemplate);
+                                XmlSerializableUtils.Copy(aCopy, "AlfaWorkflowTemplate", aTemplate);
 
                                 //Clear Active state
-                                if (aTemplate.State == TorlafenWorkflowTemplate.States.Active)
-                                    aTemplate.State = TorlafenWorkflowTemplate.States.Plan;
+                                if (aTemplate.State == AlfaWorkflowTemplate.States.Active)
+                                    aTemplate.State = AlfaWorkflowTemplate.States.Plan;
 
                                 SetChanges(aTemplate);
                                 if (aNode.Nodes != null)
@@ -525,10 +525,10 @@ namespace ZendeLin
                                 BuildWorkflowTemplateNode(aNode);
                                 PrepareTreeUpdate(aNode, aTemplate);
                             }
-                            else if (reader.Name == TorlafenWorkflowTemplateUpdateInfo.XMLTAG)
+                            else if (reader.Name == AlfaWorkflowTemplateUpdateInfo.XMLTAG)
                             {
-                                TorlafenWorkflowTemplate aTemplate = (TorlafenWorkflowTemplate)aNode.Tag;
-                                aTemplate.UpdateInfo = new TorlafenWorkflowTemplateUpdateInfo();
+                                AlfaWorkflowTemplate aTemplate = (AlfaWorkflowTemplate)aNode.Tag;
+                                aTemplate.UpdateInfo = new AlfaWorkflowTemplateUpdateInfo();
                                 aTemplate.UpdateInfo.ReadXml(reader);
                                 // The source template is set to the target's name. This keeps the
                                 // rule that CmReadMigrationDef checks: the migration definition
@@ -544,18 +544,18 @@ namespace ZendeLin
                         }
                     }
                 }
-                else if (aNode.Tag is TorlafenWorkflowTemplateUpdateInfo)
+                else if (aNode.Tag is AlfaWorkflowTemplateUpdateInfo)
                 {
                     while (reader.Read())
                     {
-                        if (reader.NodeType == XmlNodeType.Element && reader.Name == TorlafenWorkflowTemplateUpdateInfo.XMLTAG)
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name == AlfaWorkflowTemplateUpdateInfo.XMLTAG)
                         {
                             // On a migration definition node, the paste goes to the owning
                             // template, one level up. aNode now points to the template node for
                             // the rebuild below.
-                            aNode = (TorlafenExplNode)aNode.Parent;
-                            TorlafenWorkflowTemplate aTemplate = (TorlafenWorkflowTemplate)aNode.Tag;
-                            aTemplate.UpdateInfo = new TorlafenWorkflowTemplateUpdateInfo();
+                            aNode = (AlfaExplNode)aNode.Parent;
+                            AlfaWorkflowTemplate aTemplate = (AlfaWorkflowTemplate)aNode.Tag;
+                            aTemplate.UpdateInfo = new AlfaWorkflowTemplateUpdateInfo();
                             aTemplate.UpdateInfo.ReadXml(reader);
                             // As when pasting on the template node, the source template is forced
                             // to the owning template's name.
@@ -569,110 +569,110 @@ namespace ZendeLin
                         }
                     }
                 }
-                else if (aNode.Tag is TorlafenWorkflowStepTemplate)
+                else if (aNode.Tag is AlfaWorkflowStepTemplate)
                 {
                     while (reader.Read())
                     {
-                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "TorlafenWorkflowStep")
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "AlfaWorkflowStep")
                         {
-                            TorlafenWorkflowTemplate aParent = GetCurrentTemplate(aNode);
+                            AlfaWorkflowTemplate aParent = GetCurrentTemplate(aNode);
                             // The step is created with the current template as owner, so its data
                             // is read in that template's context.
-                            TorlafenWorkflowStepTemplate aCopyStep = new TorlafenWorkflowStepTemplate(aParent);
+                            AlfaWorkflowStepTemplate aCopyStep = new AlfaWorkflowStepTemplate(aParent);
                             aCopyStep.ReadXml(reader);
-                            TorlafenWorkflowStepTemplate aWFStepTemplate = (TorlafenWorkflowStepTemplate)aNode.Tag;
+                            AlfaWorkflowStepTemplate aWFStepTemplate = (AlfaWorkflowStepTemplate)aNode.Tag;
                             aCopyStep.Name = aWFStepTemplate.Name;
-                            XmlSerializableUtils.Copy(aCopyStep, "TorlafenWorkflowStep", aWFStepTemplate);
+                            XmlSerializableUtils.Copy(aCopyStep, "AlfaWorkflowStep", aWFStepTemplate);
                             SetChanges(aParent);
-                            TorlafenExplNode aParentNode = (TorlafenExplNode)aNode.Parent;
+                            AlfaExplNode aParentNode = (AlfaExplNode)aNode.Parent;
                             // A new step node is added under the template. The old node for
                             // aWFStepTemplate is left in place.
                             CreateStepNode(aParentNode, aWFStepTemplate);
                         }
-                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "TorlafenWorkflowCheck")
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "AlfaWorkflowCheck")
                         {
-                            TorlafenWorkflowCheck aCheck = new TorlafenWorkflowCheck();
+                            AlfaWorkflowCheck aCheck = new AlfaWorkflowCheck();
                             aCheck.ReadXml(reader);
-                            ((TorlafenWorkflowStepTemplate)aNode.Tag).Checks.Add(aCheck);
-                            TorlafenWorkflowTemplate aParent = GetCurrentTemplate(aNode);
+                            ((AlfaWorkflowStepTemplate)aNode.Tag).Checks.Add(aCheck);
+                            AlfaWorkflowTemplate aParent = GetCurrentTemplate(aNode);
                             SetChanges(aParent);
                             // BuildStepNode appends the full set of event and condition nodes
                             // again without clearing first.
                             BuildStepNode(aNode);
                             PrepareTreeUpdate(aNode, aCheck);
                         }
-                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "TorlafenWorkflowStepAction")
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "AlfaWorkflowStepAction")
                         {
-                            TorlafenWorkflowStepAction aStepAction = new TorlafenWorkflowStepAction();
+                            AlfaWorkflowStepAction aStepAction = new AlfaWorkflowStepAction();
                             aStepAction.ReadXml(reader);
-                            ((TorlafenWorkflowStepTemplate)aNode.Tag).Actions.Add(aStepAction);
-                            TorlafenWorkflowTemplate aParent = GetCurrentTemplate(aNode);
+                            ((AlfaWorkflowStepTemplate)aNode.Tag).Actions.Add(aStepAction);
+                            AlfaWorkflowTemplate aParent = GetCurrentTemplate(aNode);
                             SetChanges(aParent);
                             BuildStepNode(aNode);
                             PrepareTreeUpdate(aNode, aStepAction);
                         }
                     }
                 }
-                else if (aNode.Tag is TorlafenWorkflowCheck)
+                else if (aNode.Tag is AlfaWorkflowCheck)
                 {
                     while (reader.Read())
                     {
-                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "TorlafenWorkflowCheck")
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "AlfaWorkflowCheck")
                         {
-                            TorlafenWorkflowCheck aCopy = new TorlafenWorkflowCheck();
+                            AlfaWorkflowCheck aCopy = new AlfaWorkflowCheck();
                             aCopy.ReadXml(reader);
-                            TorlafenWorkflowCheck aCheck = (TorlafenWorkflowCheck)aNode.Tag;
-                            TorlafenWorkflowCheck.Types aType = aCheck.Type;
-                            XmlSerializableUtils.Copy(aCopy, "TorlafenWorkflowCheck", aCheck);
+                            AlfaWorkflowCheck aCheck = (AlfaWorkflowCheck)aNode.Tag;
+                            AlfaWorkflowCheck.Types aType = aCheck.Type;
+                            XmlSerializableUtils.Copy(aCopy, "AlfaWorkflowCheck", aCheck);
                             // The copy overwrites every serialized member, including the check
                             // type. The old type is put back so the check stays under the pre- or
                             // post-condition node it was pasted on.
                             aCheck.Type = aType;
-                            TorlafenWorkflowTemplate aParent = GetCurrentTemplate(aNode);
+                            AlfaWorkflowTemplate aParent = GetCurrentTemplate(aNode);
                             SetChanges(aParent);
                             BuildCheckNode(aNode);
-                            PrepareTreeUpdate((TorlafenExplNode)aNode.Parent, aCheck);
+                            PrepareTreeUpdate((AlfaExplNode)aNode.Parent, aCheck);
                         }
                     }
                 }
-                else if (aNode.Tag is TorlafenWorkflowStepAction)
+                else if (aNode.Tag is AlfaWorkflowStepAction)
                 {
                     while (reader.Read())
                     {
-                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "TorlafenWorkflowStepAction")
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "AlfaWorkflowStepAction")
                         {
-                            TorlafenWorkflowStepAction aCopy = new TorlafenWorkflowStepAction();
+                            AlfaWorkflowStepAction aCopy = new AlfaWorkflowStepAction();
                             aCopy.ReadXml(reader);
-                            TorlafenWorkflowStepAction aStepAction = (TorlafenWorkflowStepAction)aNode.Tag;
-                            TorlafenWorkflowEvent.Types aType = aStepAction.EventType;
-                            XmlSerializableUtils.Copy(aCopy, "TorlafenWorkflowStepAction", aStepAction);
+                            AlfaWorkflowStepAction aStepAction = (AlfaWorkflowStepAction)aNode.Tag;
+                            AlfaWorkflowEvent.Types aType = aStepAction.EventType;
+                            XmlSerializableUtils.Copy(aCopy, "AlfaWorkflowStepAction", aStepAction);
                             // The event type is restored after the copy, so the pasted action
                             // stays under the event node where it sits in the tree.
                             aStepAction.EventType = aType;
-                            TorlafenWorkflowTemplate aParent = GetCurrentTemplate(aNode);
+                            AlfaWorkflowTemplate aParent = GetCurrentTemplate(aNode);
                             SetChanges(aParent);
                             BuildStepActionNode(aNode);
-                            PrepareTreeUpdate((TorlafenExplNode)aNode.Parent, aStepAction);
+                            PrepareTreeUpdate((AlfaExplNode)aNode.Parent, aStepAction);
                         }
                     }
                 }
-                else if (aNode.Tag is TorlafenWorkflowEvent.Types)
+                else if (aNode.Tag is AlfaWorkflowEvent.Types)
                 {
                     while (reader.Read())
                     {
-                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "TorlafenWorkflowStepAction")
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "AlfaWorkflowStepAction")
                         {
-                            TorlafenWorkflowStepAction aStepAction = new TorlafenWorkflowStepAction();
+                            AlfaWorkflowStepAction aStepAction = new AlfaWorkflowStepAction();
                             aStepAction.ReadXml(reader);
                             // The action takes the event type of the target node, not the one
                             // stored in the clipboard XML. This lets an entered-step action be
                             // pasted as a refused-step action.
-                            aStepAction.EventType = (TorlafenWorkflowEvent.Types)aNode.Tag;
-                            ((TorlafenWorkflowStepTemplate)aNode.Parent.Tag).Actions.Add(aStepAction);
-                            TorlafenWorkflowTemplate aParent = GetCurrentTemplate(aNode);
+                            aStepAction.EventType = (AlfaWorkflowEvent.Types)aNode.Tag;
+                            ((AlfaWorkflowStepTemplate)aNode.Parent.Tag).Actions.Add(aStepAction);
+                            AlfaWorkflowTemplate aParent = GetCurrentTemplate(aNode);
                             SetChanges(aParent);
-                            CreateStepActionNode((TorlafenExplNode)aNode.Parent, aStepAction);
-                            PrepareTreeUpdate((TorlafenExplNode)aNode.Parent, aStepAction);
+                            CreateStepActionNode((AlfaExplNode)aNode.Parent, aStepAction);
+                            PrepareTreeUpdate((AlfaExplNode)aNode.Parent, aStepAction);
                         }
                     }
                 }
@@ -681,8 +681,8 @@ namespace ZendeLin
                 ex)
             {
                 // Non-solution exceptions are wrapped before they are reported.
-                if (!(ex is TorlafenSolutionException))
-                    ex = new TorlafenSolutionException(ex);
+                if (!(ex is AlfaSolutionException))
+                    ex = new AlfaSolutionException(ex);
                 state.SetError(ex);
             }
             finally
@@ -699,71 +699,71 @@ namespace ZendeLin
 
             try
             {
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
                 if (aNode == null)
                     return;
 
-                if (aNode.Tag is TorlafenWorkflowTemplateUpdateInfo)
+                if (aNode.Tag is AlfaWorkflowTemplateUpdateInfo)
                 {
-                    TorlafenWorkflowTemplate aTemplate = GetCurrentTemplate(aNode);
+                    AlfaWorkflowTemplate aTemplate = GetCurrentTemplate(aNode);
                     aTemplate.UpdateInfo = null;
                     SetChanges(aTemplate);
-                    TorlafenExplNode aParent = (TorlafenExplNode)aNode.Parent;
+                    AlfaExplNode aParent = (AlfaExplNode)aNode.Parent;
                     // The parent is selected before the node is removed, so the selection never
                     // points to a node that no longer exists.
                     SelectNode(aParent);
                     aNode.Remove();
                 }
-                else if (aNode.Tag is TorlafenWorkflowStepTemplate)
+                else if (aNode.Tag is AlfaWorkflowStepTemplate)
                 {
-                    TorlafenWorkflowStepTemplate aStep = (TorlafenWorkflowStepTemplate)aNode.Tag;
-                    TorlafenWorkflowTemplate aTemplate = (aStep).WorkflowTemplate;
+                    AlfaWorkflowStepTemplate aStep = (AlfaWorkflowStepTemplate)aNode.Tag;
+                    AlfaWorkflowTemplate aTemplate = (aStep).WorkflowTemplate;
                     aTemplate.DeleteStepTemplate(aStep);
                     SetChanges(aTemplate);
-                    TorlafenExplNode aParent = (TorlafenExplNode)aNode.Parent;
+                    AlfaExplNode aParent = (AlfaExplNode)aNode.Parent;
                     SelectNode(aParent);
                     aNode.Remove();
                 }
-                else if (aNode.Tag is TorlafenWorkflowCheck)
+                else if (aNode.Tag is AlfaWorkflowCheck)
                 {
-                    TorlafenWorkflowTemplate aTemplate = null;
-                    TorlafenWorkflowCheck aCond = (TorlafenWorkflowCheck)aNode.Tag;
-                    TorlafenExplNode parent = (TorlafenExplNode)aNode.Parent.Parent;
+                    AlfaWorkflowTemplate aTemplate = null;
+                    AlfaWorkflowCheck aCond = (AlfaWorkflowCheck)aNode.Tag;
+                    AlfaExplNode parent = (AlfaExplNode)aNode.Parent.Parent;
                     // A condition belongs either to a step or directly to a template. Its
                     // grandparent node decides which list it is removed from.
-                    if (parent.Tag is TorlafenWorkflowStepTemplate)
+                    if (parent.Tag is AlfaWorkflowStepTemplate)
                     {
-                        TorlafenWorkflowStepTemplate aWFStepTemplate = (TorlafenWorkflowStepTemplate)parent.Tag;
+                        AlfaWorkflowStepTemplate aWFStepTemplate = (AlfaWorkflowStepTemplate)parent.Tag;
                         aTemplate = aWFStepTemplate.WorkflowTemplate;
                         aWFStepTemplate.Checks.Remove(aCond);
                     }
                     else
                     {
-                        aTemplate = (TorlafenWorkflowTemplate)parent.Tag;
+                        aTemplate = (AlfaWorkflowTemplate)parent.Tag;
                         aTemplate.Checks.Remove(aCond);
                     }
                     SetChanges(aTemplate);
 
-                    parent = (TorlafenExplNode)aNode.Parent;
+                    parent = (AlfaExplNode)aNode.Parent;
                     SelectNode(parent);
                     aNode.Remove();
                 }
-                else if (aNode.Tag is TorlafenWorkflowStepAction)
+                else if (aNode.Tag is AlfaWorkflowStepAction)
                 {
-                    TorlafenWorkflowStepAction aStepAction = (TorlafenWorkflowStepAction)aNode.Tag;
-                    TorlafenWorkflowStepTemplate aStep = (TorlafenWorkflowStepTemplate)aNode.Parent.Parent.Tag;
-                    TorlafenWorkflowTemplate aTemplate = aStep.WorkflowTemplate;
+                    AlfaWorkflowStepAction aStepAction = (AlfaWorkflowStepAction)aNode.Tag;
+                    AlfaWorkflowStepTemplate aStep = (AlfaWorkflowStepTemplate)aNode.Parent.Parent.Tag;
+                    AlfaWorkflowTemplate aTemplate = aStep.WorkflowTemplate;
                     aStep.Actions.Remove(aStepAction);
                     SetChanges(aTemplate);
 
-                    TorlafenExplNode parent = (TorlafenExplNode)aNode.Parent;
+                    AlfaExplNode parent = (AlfaExplNode)aNode.Parent;
                     SelectNode(parent);
                     aNode.Remove();
                 }
                 else
                 {
-                    TorlafenWorkflowTemplateArray aTemplates = new TorlafenWorkflowTemplateArray();
-                    TorlafenExplNode aSelected = null;
+                    AlfaWorkflowTemplateArray aTemplates = new AlfaWorkflowTemplateArray();
+                    AlfaExplNode aSelected = null;
                     // On the root or a group, delete removes only retired templates. Templates in
                     // other states are left alone.
                     if (aNode == root)
@@ -779,16 +779,16 @@ namespace ZendeLin
                     {
                         for (int i = 0; i < aNode.Nodes.Count; i++)
                         {
-                            TorlafenWorkflowTemplate aWFTemplate = (TorlafenWorkflowTemplate)aNode.Nodes[i].Tag;
+                            AlfaWorkflowTemplate aWFTemplate = (AlfaWorkflowTemplate)aNode.Nodes[i].Tag;
                             if (aWFTemplate.IsRetired)
                                 aTemplates.Add(aWFTemplate);
                         }
                         aSelected = aNode;
                     }
-                    else if (aNode.Tag is TorlafenWorkflowTemplate)
+                    else if (aNode.Tag is AlfaWorkflowTemplate)
                     {
-                        aTemplates.Add(aNode.Tag as TorlafenWorkflowTemplate);
-                        aSelected = (TorlafenExplNode)aNode.Parent;
+                        aTemplates.Add(aNode.Tag as AlfaWorkflowTemplate);
+                        aSelected = (AlfaExplNode)aNode.Parent;
                     }
 
                     // If no template qualifies, nothing is removed, not even the node.
@@ -796,11 +796,11 @@ namespace ZendeLin
                     {
                         for (int i = 0; i < aTemplates.Count; i++)
                         {
-                            TorlafenWorkflowTemplate aTemplate = aTemplates[i];
+                            AlfaWorkflowTemplate aTemplate = aTemplates[i];
                             ms.WorkflowManager.RemoveObject(aTemplate);
                         }
 
-                        TorlafenExplNode parent = (TorlafenExplNode)aNode.Parent;
+                        AlfaExplNode parent = (AlfaExplNode)aNode.Parent;
                         aNode.Remove();
                         // A group left with no templates is removed too, and the selection moves
                         // to the root.
@@ -833,8 +833,8 @@ namespace ZendeLin
 
             try
             {
-                explorer.rootNode = new TorlafenExplNode();
-                root = (TorlafenExplNode)explorer.rootNode.CreateNode(Tr.Translate("Workflow Templates"));
+                explorer.rootNode = new AlfaExplNode();
+                root = (AlfaExplNode)explorer.rootNode.CreateNode(Tr.Translate("Workflow Templates"));
                 root.HasMenu = true;
                 root.Tag = wfManager;
                 root.Picture = GROUP;
@@ -858,8 +858,8 @@ namespace ZendeLin
 
             try
             {
-                TorlafenWorkflowTemplate aWFTemplate = (TorlafenWorkflowTemplate)SelectedNode.Tag;
-                TorlafenStrArray aMessages = new TorlafenStrArray();
+                AlfaWorkflowTemplate aWFTemplate = (AlfaWorkflowTemplate)SelectedNode.Tag;
+                AlfaStrArray aMessages = new AlfaStrArray();
 
                 aWFTemplate.Validate(ms, aMessages);
                 if (aMessages.Count == 0)
@@ -878,7 +878,7 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenWorkflowTemplate aWFTemplate = (TorlafenWorkflowTemplate)SelectedNode.Tag;
+                AlfaWorkflowTemplate aWFTemplate = (AlfaWorkflowTemplate)SelectedNode.Tag;
                 SetChanges(aWFTemplate);
                 state.InfoMessage = Tr.Translate("The translated strings available for the selected workflow template and its workflow steps, workflow step actions, and pre- and post-conditions have been updated.");
             }
@@ -916,10 +916,10 @@ namespace ZendeLin
             // The WF template list is a member variable of the Torlafen Workflow Manager. Before it is enumerated, shall be sorted.
             ms.WorkflowManager.DesignTimeTemplates.Sort();
 
-            TorlafenStrArray aGroups = ms.WorkflowManager.DesignTimeTemplates.GetWorkflowTemplateGroups();
+            AlfaStrArray aGroups = ms.WorkflowManager.DesignTimeTemplates.GetWorkflowTemplateGroups();
             for (int i = 0; i < aGroups.Count; i++)
             {
-                TorlafenExplNode aGroup = (TorlafenExplNode)root.CreateNode(aGroups[i]);
+                AlfaExplNode aGroup = (AlfaExplNode)root.CreateNode(aGroups[i]);
                 aGroup.Tag = GROUP;
                 aGroup.Picture = GROUP;
                 aGroup.HasMenu = true;
@@ -947,9 +947,9 @@ namespace ZendeLin
         }
 
 
-        private void CreateWorkflowTemplateNode(TorlafenWorkflowTemplate anObj, Object aSelObj)
+        private void CreateWorkflowTemplateNode(AlfaWorkflowTemplate anObj, Object aSelObj)
         {
-            TorlafenExplNode aParent = null;
+            AlfaExplNode aParent = null;
             // The matching group node is found, or created when a template is the first of a new
             // group.
             if (anObj.Group != String.Empty)
@@ -964,7 +964,7 @@ namespace ZendeLin
                 }
                 if (aParent == null)
                 {
-                    aParent = (TorlafenExplNode)root.CreateNode(anObj.Group);
+                    aParent = (AlfaExplNode)root.CreateNode(anObj.Group);
                     aParent.Tag = GROUP;
                     aParent.Picture = GROUP;
                     aParent.HasMenu = true;
@@ -977,9 +977,9 @@ namespace ZendeLin
         }
 
 
-        public void CreateWorkflowTemplateNode(TorlafenExplNode aParentNode, TorlafenWorkflowTemplate anObj, Object aSelObj)
+        public void CreateWorkflowTemplateNode(AlfaExplNode aParentNode, AlfaWorkflowTemplate anObj, Object aSelObj)
         {
-            TorlafenExplNode aNode = (TorlafenExplNode)aParentNode.CreateNode(anObj.Name);
+            AlfaExplNode aNode = (AlfaExplNode)aParentNode.CreateNode(anObj.Name);
             aNode.Tag = anObj;
             aNode.HasMenu = true;
             if (anObj == aSelObj)
@@ -991,25 +991,25 @@ namespace ZendeLin
         }
 
 
-        private void BuildWorkflowTemplateNode(TorlafenExplNode aWFNode)
+        private void BuildWorkflowTemplateNode(AlfaExplNode aWFNode)
         {
             SetNodeImage(aWFNode);
             CreateWorkflowTemplateSubnodes(aWFNode);
         }
 
 
-        private void SetNodeImage(TorlafenExplNode aNode)
+        private void SetNodeImage(AlfaExplNode aNode)
         {
-            if (aNode.Tag is TorlafenWorkflowTemplate)
+            if (aNode.Tag is AlfaWorkflowTemplate)
             {
-                TorlafenWorkflowTemplate aWFTemplate = (TorlafenWorkflowTemplate)aNode.Tag;
+                AlfaWorkflowTemplate aWFTemplate = (AlfaWorkflowTemplate)aNode.Tag;
                 aNode.Picture = ExpandUtils.GetWorkflowTemplateExplNodePicture(aWFTemplate);
             }
             else
             {
                 // Nodes that are not templates pass the call to their children, so a group or the
                 // root refreshes every template below it.
-                foreach (TorlafenExplNode aSubNode in aNode.Nodes)
+                foreach (AlfaExplNode aSubNode in aNode.Nodes)
                 {
                     SetNodeImage(aSubNode);
                 }
@@ -1017,12 +1017,12 @@ namespace ZendeLin
         }
 
 
-        private void CreateWorkflowTemplateSubnodes(TorlafenExplNode wfNode)
+        private void CreateWorkflowTemplateSubnodes(AlfaExplNode wfNode)
         {
             if (wfNode.Nodes != null)
                 wfNode.Nodes.Clear();
 
-            TorlafenWorkflowTemplate aWFTemplate = (TorlafenWorkflowTemplate)wfNode.Tag;
+            AlfaWorkflowTemplate aWFTemplate = (AlfaWorkflowTemplate)wfNode.Tag;
             if (aWFTemplate.UpdateInfo != null)
                 CreateUpdateInfoNode(wfNode);
             for (int i = 0; i < aWFTemplate.StepTemplates.Count; i++)
@@ -1030,19 +1030,19 @@ namespace ZendeLin
         }
 
 
-        private TorlafenExplNode CreateUpdateInfoNode(TorlafenExplNode aParentNode)
+        private AlfaExplNode CreateUpdateInfoNode(AlfaExplNode aParentNode)
         {
-            TorlafenWorkflowTemplate aWFTemplate = (TorlafenWorkflowTemplate)aParentNode.Tag;
-            TorlafenExplNode aNode = (TorlafenExplNode)aParentNode.CreateNode("Migration Definition");
+            AlfaWorkflowTemplate aWFTemplate = (AlfaWorkflowTemplate)aParentNode.Tag;
+            AlfaExplNode aNode = (AlfaExplNode)aParentNode.CreateNode("Migration Definition");
             aNode.Tag = aWFTemplate.UpdateInfo;
             aNode.HasMenu = true;
             return aNode;
         }
 
 
-        private void CreateStepNode(TorlafenExplNode aParentNode, TorlafenWorkflowStepTemplate anObj)
+        private void CreateStepNode(AlfaExplNode aParentNode, AlfaWorkflowStepTemplate anObj)
         {
-            TorlafenExplNode aNode = (TorlafenExplNode)aParentNode.CreateNode(anObj.Name);
+            AlfaExplNode aNode = (AlfaExplNode)aParentNode.CreateNode(anObj.Name);
             aNode.Tag = anObj;
             aNode.Picture = "Step";
             aNode.HasMenu = true;
@@ -1054,117 +1054,117 @@ namespace ZendeLin
         /// The child nodes are built in a fixed order: pre-conditions, entered, refused, expired,
         /// post-conditions, exited. No node is built for timeout actions.
         /// </summary>
-        private void BuildStepNode(TorlafenExplNode aNode)
+        private void BuildStepNode(AlfaExplNode aNode)
         {
-            TorlafenWorkflowStepTemplate aStep = (TorlafenWorkflowStepTemplate)aNode.Tag;
-            TorlafenExplNode aSubNode;
+            AlfaWorkflowStepTemplate aStep = (AlfaWorkflowStepTemplate)aNode.Tag;
+            AlfaExplNode aSubNode;
 
             #region Pre processing conditions
-            aSubNode = (TorlafenExplNode)aNode.CreateNode(Tr.Translate("Pre-Conditions"));
-            aSubNode.Tag = TorlafenWorkflowCheck.Types.PreCondition;
+            aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Pre-Conditions"));
+            aSubNode.Tag = AlfaWorkflowCheck.Types.PreCondition;
             aSubNode.Picture = "Event";
             aSubNode.HasMenu = true;
             for (int i = 0; i < aStep.Checks.Count; i++)
             {
-                if (aStep.Checks[i].Type == TorlafenWorkflowCheck.Types.PreCondition)
+                if (aStep.Checks[i].Type == AlfaWorkflowCheck.Types.PreCondition)
                     CreateCheckNode(aSubNode, aStep.Checks[i]);
             }
             #endregion
 
             #region Action on entered step
-            aSubNode = (TorlafenExplNode)aNode.CreateNode(Tr.Translate("Action on Entered Step"));
-            aSubNode.Tag = TorlafenWorkflowEvent.Types.Entered;
+            aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Action on Entered Step"));
+            aSubNode.Tag = AlfaWorkflowEvent.Types.Entered;
             aSubNode.HasMenu = true;
             CreateStepActionsNode(aSubNode, aStep);
             #endregion
 
             #region Action on refused step
-            aSubNode = (TorlafenExplNode)aNode.CreateNode(Tr.Translate("Action on Refused Step"));
-            aSubNode.Tag = TorlafenWorkflowEvent.Types.Refused;
+            aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Action on Refused Step"));
+            aSubNode.Tag = AlfaWorkflowEvent.Types.Refused;
             aSubNode.HasMenu = true;
             CreateStepActionsNode(aSubNode, aStep);
             #endregion
 
             #region Action on expired step
-            aSubNode = (TorlafenExplNode)aNode.CreateNode(Tr.Translate("Action on Expired Step"));
-            aSubNode.Tag = TorlafenWorkflowEvent.Types.Expired;
+            aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Action on Expired Step"));
+            aSubNode.Tag = AlfaWorkflowEvent.Types.Expired;
             aSubNode.HasMenu = true;
             CreateStepActionsNode(aSubNode, aStep);
             #endregion
 
             #region Post processing conditions
-            aSubNode = (TorlafenExplNode)aNode.CreateNode(Tr.Translate("Post-Conditions"));
-            aSubNode.Tag = TorlafenWorkflowCheck.Types.PostCondition;
+            aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Post-Conditions"));
+            aSubNode.Tag = AlfaWorkflowCheck.Types.PostCondition;
             aSubNode.HasMenu = true;
             aSubNode.Picture = "Event";
             for (int i = 0; i < aStep.Checks.Count; i++)
             {
-                if (aStep.Checks[i].Type == TorlafenWorkflowCheck.Types.PostCondition)
+                if (aStep.Checks[i].Type == AlfaWorkflowCheck.Types.PostCondition)
                     CreateCheckNode(aSubNode, aStep.Checks[i]);
             }
             #endregion
 
             #region Action on exited step
-            aSubNode = (TorlafenExplNode)aNode.CreateNode(Tr.Translate("Action on Exited Step"));
-            aSubNode.Tag = TorlafenWorkflowEvent.Types.Exited;
+            aSubNode = (AlfaExplNode)aNode.CreateNode(Tr.Translate("Action on Exited Step"));
+            aSubNode.Tag = AlfaWorkflowEvent.Types.Exited;
             aSubNode.HasMenu = true;
             CreateStepActionsNode(aSubNode, aStep);
             #endregion
         }
 
 
-        private void CreateCheckNode(TorlafenExplNode aParentNode, TorlafenWorkflowCheck anObj)
+        private void CreateCheckNode(AlfaExplNode aParentNode, AlfaWorkflowCheck anObj)
         {
             String anName = anObj.ToString();
-            TorlafenExplNode aNode = (TorlafenExplNode)aParentNode.CreateNode(anName);
+            AlfaExplNode aNode = (AlfaExplNode)aParentNode.CreateNode(anName);
             aNode.Tag = anObj;
             BuildCheckNode(aNode);
         }
 
 
-        private void BuildCheckNode(TorlafenExplNode aNode)
+        private void BuildCheckNode(AlfaExplNode aNode)
         {
             aNode.Picture = "StepCondition";
             aNode.HasMenu = true;
         }
 
 
-        private void CreateStepActionsNode(TorlafenExplNode aParentNode, TorlafenWorkflowStepTemplate aStep)
+        private void CreateStepActionsNode(AlfaExplNode aParentNode, AlfaWorkflowStepTemplate aStep)
         {
-            TorlafenWorkflowEvent.Types aType = (TorlafenWorkflowEvent.Types)aParentNode.Tag;
+            AlfaWorkflowEvent.Types aType = (AlfaWorkflowEvent.Types)aParentNode.Tag;
             // Event nodes use the group picture.
             aParentNode.Picture = GROUP;
-            TorlafenWorkflowStepActionArray aStepActions = aStep.Actions.FindByEvent(aType);
+            AlfaWorkflowStepActionArray aStepActions = aStep.Actions.FindByEvent(aType);
             for (int i = 0; i < aStepActions.Count; i++)
                 CreateStepActionNode(aParentNode, aStepActions[i]);
         }
 
 
-        private void CreateStepActionNode(TorlafenExplNode aParentNode, TorlafenWorkflowStepAction anObj)
+        private void CreateStepActionNode(AlfaExplNode aParentNode, AlfaWorkflowStepAction anObj)
         {
             String anName = anObj.ToString();
-            TorlafenExplNode aNode = (TorlafenExplNode)aParentNode.CreateNode(anName);
+            AlfaExplNode aNode = (AlfaExplNode)aParentNode.CreateNode(anName);
             aNode.Tag = anObj;
             aNode.HasMenu = true;
             BuildStepActionNode(aNode);
         }
 
 
-        private void BuildStepActionNode(TorlafenExplNode aNode)
+        private void BuildStepActionNode(AlfaExplNode aNode)
         {
             // Existing children are cleared first, so this can be called again to refresh an
             // action node.
             if (aNode.Nodes != null)
                 aNode.Nodes.Clear();
 
-            TorlafenWorkflowStepAction aStepAction = (TorlafenWorkflowStepAction)aNode.Tag;
+            AlfaWorkflowStepAction aStepAction = (AlfaWorkflowStepAction)aNode.Tag;
             aNode.Text = aStepAction.ToString();
             switch (aStepAction.Type)
             {
-                case TorlafenWorkflowStepAction.Types.StartWorkflow:
+                case AlfaWorkflowStepAction.Types.StartWorkflow:
                     aNode.Picture = "StartWorkflow";
                     break;
-                case TorlafenWorkflowStepAction.Types.Notification:
+                case AlfaWorkflowStepAction.Types.Notification:
                     aNode.Picture = "Notify";
                     break;
                 default:
@@ -1182,7 +1182,7 @@ namespace ZendeLin
             // visited.
             for (int i = root.Nodes.Count - 1; i >= 0; i--)
             {
-                TorlafenExplNode aNode = root.Nodes[i];
+                AlfaExplNode aNode = root.Nodes[i];
                 if (GROUP.Equals(aNode.Tag))
                 {
                     if (aNode.Nodes == null || aNode.Nodes.Count == 0)
@@ -1196,10 +1196,10 @@ namespace ZendeLin
         #region Create
         protected void CmCreateWorkflowTemplate(PresentationEvent ev)
         {
-            TorlafenExplNode aNode = SelectedNode;
+            AlfaExplNode aNode = SelectedNode;
             try
             {
-                TorlafenWorkflowTemplate wfTemplate = CreateWorkflowTemplate("Workflow");
+                AlfaWorkflowTemplate wfTemplate = CreateWorkflowTemplate("Workflow");
                 // Group nodes are tagged with the GROUP string, and the node text is the group
                 // name.
                 if (aNode.Tag is String && GROUP.Equals(aNode.Tag))
@@ -1221,11 +1221,11 @@ namespace ZendeLin
 
             try
             {
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
 
-                TorlafenWorkflowTemplate aTemplate = (TorlafenWorkflowTemplate)aNode.Tag;
-                TorlafenWorkflowTemplate aCopy = new TorlafenWorkflowTemplate();
-                XmlSerializableUtils.Copy(aTemplate, "TorlafenWorkflowTemplate", aCopy);
+                AlfaWorkflowTemplate aTemplate = (AlfaWorkflowTemplate)aNode.Tag;
+                AlfaWorkflowTemplate aCopy = new AlfaWorkflowTemplate();
+                XmlSerializableUtils.Copy(aTemplate, "AlfaWorkflowTemplate", aCopy);
                 // The suffix goes on before making the name unique. For example, "Order" is tried
                 // as "Order_Copy" and changed only if that name is already taken.
                 aCopy.Name = ms.WorkflowManager.DesignTimeTemplates.GetWorkflowTemplateUniqueName(aCopy.Name + "_Copy");
@@ -1260,13 +1260,13 @@ namespace ZendeLin
         }
 
 
-        internal TorlafenWorkflowTemplate CreateWorkflowTemplate(String aNamePrefix)
+        internal AlfaWorkflowTemplate CreateWorkflowTemplate(String aNamePrefix)
         {
-            TorlafenWorkflowTemplate aWFTemplate = new TorlafenWorkflowTemplate();
+            AlfaWorkflowTemplate aWFTemplate = new AlfaWorkflowTemplate();
             aWFTemplate.Name = ms.WorkflowManager.DesignTimeTemplates.GetWorkflowTemplateUniqueName(aNamePrefix);
             // In design light mode, new templates start out private.
             if (IsDesignLightMode)
-                aWFTemplate.Accessibility = TorlafenAccessibility.Private;
+                aWFTemplate.Accessibility = AlfaAccessibility.Private;
             SetChanges(aWFTemplate);
 
             ms.WorkflowManager.DesignTimeTemplates.Add(aWFTemplate);
@@ -1281,9 +1281,9 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode aNode = SelectedNode;
-                TorlafenWorkflowTemplate aWFTemplate = (TorlafenWorkflowTemplate)aNode.Tag;
-                TorlafenWorkflowStepTemplate aStepTemplate = aWFTemplate.CreateNewStep();
+                AlfaExplNode aNode = SelectedNode;
+                AlfaWorkflowTemplate aWFTemplate = (AlfaWorkflowTemplate)aNode.Tag;
+                AlfaWorkflowStepTemplate aStepTemplate = aWFTemplate.CreateNewStep();
                 SetChanges(aWFTemplate);
                 CreateStepNode(aNode, aStepTemplate);
                 PrepareTreeUpdate(aNode, aStepTemplate);
@@ -1303,24 +1303,24 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode aNode = SelectedNode;
-                TorlafenWorkflowCheck aCheck = new TorlafenWorkflowCheck();
+                AlfaExplNode aNode = SelectedNode;
+                AlfaWorkflowCheck aCheck = new AlfaWorkflowCheck();
                 // Only a pre- or post-condition node offers this command, so its tag is the check
                 // type.
-                aCheck.Type = (TorlafenWorkflowCheck.Types)aNode.Tag;
-                TorlafenWorkflowTemplate aTemplate = null;
-                TorlafenExplNode parent = (TorlafenExplNode)aNode.Parent;
+                aCheck.Type = (AlfaWorkflowCheck.Types)aNode.Tag;
+                AlfaWorkflowTemplate aTemplate = null;
+                AlfaExplNode parent = (AlfaExplNode)aNode.Parent;
                 // As in CmDelete, a condition goes to the step's checks when the node sits under a
                 // step, and to the template's checks otherwise.
-                if (parent.Tag is TorlafenWorkflowStepTemplate)
+                if (parent.Tag is AlfaWorkflowStepTemplate)
                 {
-                    TorlafenWorkflowStepTemplate aStep = (TorlafenWorkflowStepTemplate)aNode.Parent.Tag;
+                    AlfaWorkflowStepTemplate aStep = (AlfaWorkflowStepTemplate)aNode.Parent.Tag;
                     aStep.Checks.Add(aCheck);
                     aTemplate = aStep.WorkflowTemplate;
                 }
                 else
                 {
-                    aTemplate = (TorlafenWorkflowTemplate)parent.Tag;
+                    aTemplate = (AlfaWorkflowTemplate)parent.Tag;
                     aTemplate.Checks.Add(aCheck);
                 }
                 SetChanges(aTemplate);
@@ -1341,15 +1341,15 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
 
-                TorlafenWorkflowEvent.Types aType = (TorlafenWorkflowEvent.Types)aNode.Tag;
-                TorlafenWorkflowStepTemplate aStep = (TorlafenWorkflowStepTemplate)aNode.Parent.Tag;
-                TorlafenWorkflowStepAction aStepAction = new TorlafenWorkflowStepAction();
+                AlfaWorkflowEvent.Types aType = (AlfaWorkflowEvent.Types)aNode.Tag;
+                AlfaWorkflowStepTemplate aStep = (AlfaWorkflowStepTemplate)aNode.Parent.Tag;
+                AlfaWorkflowStepAction aStepAction = new AlfaWorkflowStepAction();
                 aStepAction.EventType = aType;
                 // A new action starts as an assignment. Its event type comes from the event node
                 // it was created on.
-                aStepAction.Type = TorlafenWorkflowStepAction.Types.Assignment;
+                aStepAction.Type = AlfaWorkflowStepAction.Types.Assignment;
                 aStep.Actions.Add(aStepAction);
 
                 SetChanges(aStep.WorkflowTemplate);
@@ -1370,23 +1370,23 @@ namespace ZendeLin
         private void CmSaveAs(PresentationEvent ev)
         {
             state.Clear();
-            TorlafenXmlWriter writer = null;
+            AlfaXmlWriter writer = null;
 
             try
             {
-                TorlafenExplNode aNode = SelectedNode;
+                AlfaExplNode aNode = SelectedNode;
                 // The file name gets a time stamp and is made valid, then placed in the temp
                 // folder. It is registered as a temp file and returned to the client through
                 // ev.Result.
                 String aFileName = Utils.CreateFileNameWithTime(aNode.Text, "xml");
                 aFileName = Utils.ToValidFileName(aFileName);
-                aFileName = System.IO.Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, aFileName);
+                aFileName = System.IO.Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, aFileName);
                 TmpFiles.Add(aFileName);
                 ev.Result = aFileName;
-                writer = new TorlafenXmlWriter(aFileName, Encoding.UTF8);
+                writer = new AlfaXmlWriter(aFileName, Encoding.UTF8);
                 writer.WriteStartDocument();
                 String aComment = DateTime.Today.ToShortDateString() + " " + DateTime.Now.ToLongTimeString();
-                writer.WriteStartElement("TorlafenWorkflowManager");
+                writer.WriteStartElement("AlfaWorkflowManager");
 
                 if (aNode == root)
                 {
@@ -1396,18 +1396,18 @@ namespace ZendeLin
                 else if (GROUP.Equals(aNode.Tag))
                 {
                     for (int i = 0; i < aNode.Nodes.Count; i++)
-                        ((TorlafenWorkflowTemplate)aNode.Nodes[i].Tag).WriteXml(writer);
+                        ((AlfaWorkflowTemplate)aNode.Nodes[i].Tag).WriteXml(writer);
                 }
-                else if (aNode.Tag is TorlafenWorkflowTemplate)
-                    ((TorlafenWorkflowTemplate)aNode.Tag).WriteXml(writer);
-                else if (aNode.Tag is TorlafenWorkflowTemplateUpdateInfo)
-                    ((TorlafenWorkflowTemplateUpdateInfo)aNode.Tag).WriteXml(writer);
-                else if (aNode.Tag is TorlafenWorkflowStepTemplate)
-                    ((TorlafenWorkflowStepTemplate)aNode.Tag).WriteXml(writer);
-                else if (aNode.Tag is TorlafenWorkflowCheck)
-                    ((TorlafenWorkflowCheck)aNode.Tag).WriteXml(writer);
-                else if (aNode.Tag is TorlafenWorkflowStepAction)
-                    ((TorlafenWorkflowStepAction)aNode.Tag).WriteXml(writer);
+                else if (aNode.Tag is AlfaWorkflowTemplate)
+                    ((AlfaWorkflowTemplate)aNode.Tag).WriteXml(writer);
+                else if (aNode.Tag is AlfaWorkflowTemplateUpdateInfo)
+                    ((AlfaWorkflowTemplateUpdateInfo)aNode.Tag).WriteXml(writer);
+                else if (aNode.Tag is AlfaWorkflowStepTemplate)
+                    ((AlfaWorkflowStepTemplate)aNode.Tag).WriteXml(writer);
+                else if (aNode.Tag is AlfaWorkflowCheck)
+                    ((AlfaWorkflowCheck)aNode.Tag).WriteXml(writer);
+                else if (aNode.Tag is AlfaWorkflowStepAction)
+                    ((AlfaWorkflowStepAction)aNode.Tag).WriteXml(writer);
 
                 writer.WriteEndElement();
                 writer.WriteEndDocument();
@@ -1415,8 +1415,8 @@ namespace ZendeLin
             catch (Exception
                 ex)
             {
-                if (!(ex is TorlafenSolutionException))
-                    ex = new TorlafenSolutionException(ex);
+                if (!(ex is AlfaSolutionException))
+                    ex = new AlfaSolutionException(ex);
                 state.SetError(ex);
             }
             finally
@@ -1443,9 +1443,9 @@ namespace ZendeLin
         {
             // The stream goes through the model's DTD processing check before any XML is read from
             // it.
-            stream = TorlafenMetaModel.CheckXmlDtdProcessing(stream);
+            stream = AlfaMetaModel.CheckXmlDtdProcessing(stream);
 
-            TorlafenWorkflowTemplateArray aWorkflowTemplates = new TorlafenWorkflowTemplateArray();
+            AlfaWorkflowTemplateArray aWorkflowTemplates = new AlfaWorkflowTemplateArray();
             XmlReader reader = null;
             try
             {
@@ -1453,9 +1453,9 @@ namespace ZendeLin
 
                 while (reader.Read())
                 {
-                    if (reader.NodeType == XmlNodeType.Element && reader.Name == "TorlafenWorkflowTemplate")
+                    if (reader.NodeType == XmlNodeType.Element && reader.Name == "AlfaWorkflowTemplate")
                     {
-                        TorlafenWorkflowTemplate wfTemplate = new TorlafenWorkflowTemplate();
+                        AlfaWorkflowTemplate wfTemplate = new AlfaWorkflowTemplate();
                         wfTemplate.ReadXml(reader);
                         aWorkflowTemplates.Add(wfTemplate);
                     }
@@ -1484,7 +1484,7 @@ namespace ZendeLin
 
         public void CmOpenMigrationDef(PresentationEvent ev)
         {
-            if (SelectedNode.Tag is TorlafenWorkflowTemplate)
+            if (SelectedNode.Tag is AlfaWorkflowTemplate)
             {
                 BuildWorkflowTemplateNode(SelectedNode);
                 PrepareTreeUpdate(SelectedNode, SelectedNode.Tag);
@@ -1496,7 +1496,7 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenWorkflowTemplateUpdateInfo aUpdateInfo = null;
+                AlfaWorkflowTemplateUpdateInfo aUpdateInfo = null;
 
                 XmlReader reader = null;
                 try
@@ -1505,9 +1505,9 @@ namespace ZendeLin
 
                     while (reader.Read())
                     {
-                        if (reader.NodeType == XmlNodeType.Element && reader.Name == TorlafenWorkflowTemplateUpdateInfo.XMLTAG)
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name == AlfaWorkflowTemplateUpdateInfo.XMLTAG)
                         {
-                            aUpdateInfo = new TorlafenWorkflowTemplateUpdateInfo();
+                            aUpdateInfo = new AlfaWorkflowTemplateUpdateInfo();
                             aUpdateInfo.ReadXml(reader);
                         }
                     }
@@ -1523,7 +1523,7 @@ namespace ZendeLin
                 if (aUpdateInfo == null)
                     throw new Exception(Tr.Translate("The XML file you have selected is not a valid migration definition. Please contact your system administrator for further instructions."));
 
-                TorlafenWorkflowTemplate aSelTemplate = (TorlafenWorkflowTemplate)SelectedNode.Tag;
+                AlfaWorkflowTemplate aSelTemplate = (AlfaWorkflowTemplate)SelectedNode.Tag;
 
                 // This must be read before UpdateInfo is replaced, because it decides between the
                 // "read" and "updated" messages.
@@ -1540,7 +1540,7 @@ namespace ZendeLin
 
                 // The migration definition node is always built as the first child, so a present
                 // one sits at index 0.
-                if (SelectedNode.Nodes != null && SelectedNode.Nodes.Count > 0 && SelectedNode.Nodes[0].Tag is TorlafenWorkflowTemplateUpdateInfo)
+                if (SelectedNode.Nodes != null && SelectedNode.Nodes.Count > 0 && SelectedNode.Nodes[0].Tag is AlfaWorkflowTemplateUpdateInfo)
                     SelectedNode.Nodes[0].Remove();
 
                 BuildWorkflowTemplateNode(SelectedNode);
@@ -1563,22 +1563,22 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode aNode = null;
+                AlfaExplNode aNode = null;
 
-                TorlafenWorkflowTemplateArray aTemplates = GetTemplates();
+                AlfaWorkflowTemplateArray aTemplates = GetTemplates();
 
-                TorlafenStrArray activeWorkflowtemplates = new TorlafenStrArray();
+                AlfaStrArray activeWorkflowtemplates = new AlfaStrArray();
 
                 //Make sure the base class is valid
-                foreach (TorlafenWorkflowTemplate aWFTemplate in aTemplates)
+                foreach (AlfaWorkflowTemplate aWFTemplate in aTemplates)
                 {
-                    TorlafenClass cl = ms.FindClassByName(aWFTemplate.StartBaseClass);
+                    AlfaClass cl = ms.FindClassByName(aWFTemplate.StartBaseClass);
                     bool bHasName = false;
                     bool bHasID = false;
 
                     if (cl != null)
                     {
-                        TorlafenStrArray clProperties = cl.GetGlobalPropertiesNames();
+                        AlfaStrArray clProperties = cl.GetGlobalPropertiesNames();
 
                         bHasID = clProperties.Contains("ID");
                         bHasName = clProperties.Contains("Name");
@@ -1596,7 +1596,7 @@ namespace ZendeLin
                 }
 
 
-                foreach (TorlafenWorkflowTemplate aWFTemplate in aTemplates)
+                foreach (AlfaWorkflowTemplate aWFTemplate in aTemplates)
                 {
                     // In design light mode, private templates are skipped silently, so a group
                     // command changes only the public ones.
@@ -1617,7 +1617,7 @@ namespace ZendeLin
 
                 // Change tracking is saved once, after all templates have changed state, rather
                 // than per template.
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
 
                 PrepareTreeUpdate(root, SelectedNode.Tag);
             }
@@ -1633,10 +1633,10 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode aNode = null;
+                AlfaExplNode aNode = null;
 
-                TorlafenWorkflowTemplateArray aTemplates = GetTemplates();
-                foreach (TorlafenWorkflowTemplate aWFTemplate in aTemplates)
+                AlfaWorkflowTemplateArray aTemplates = GetTemplates();
+                foreach (AlfaWorkflowTemplate aWFTemplate in aTemplates)
                 {
                     if (aWFTemplate.IsPrivate && IsDesignLightMode)
                         continue;
@@ -1644,15 +1644,15 @@ namespace ZendeLin
                     // The manager is told the new state by reference first, and only then is the
                     // in-memory template updated. If the manager call throws, the template keeps
                     // its old state and the loop stops.
-                    TorlafenWorkflowManager.SetStateToPlan(ms, aWFTemplate.Reference);
-                    aWFTemplate.State = TorlafenWorkflowTemplate.States.Plan;
+                    AlfaWorkflowManager.SetStateToPlan(ms, aWFTemplate.Reference);
+                    aWFTemplate.State = AlfaWorkflowTemplate.States.Plan;
 
                     aNode = FindNodeByTag(aWFTemplate);
                     if (aNode != null)
                         SetNodeImage(aNode);
                 }
 
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
 
                 PrepareTreeUpdate(root, SelectedNode.Tag);
             }
@@ -1668,25 +1668,25 @@ namespace ZendeLin
         {
             try
             {
-                TorlafenExplNode aNode = null;
+                AlfaExplNode aNode = null;
 
-                TorlafenWorkflowTemplateArray aTemplates = GetTemplates();
-                foreach (TorlafenWorkflowTemplate aWFTemplate in aTemplates)
+                AlfaWorkflowTemplateArray aTemplates = GetTemplates();
+                foreach (AlfaWorkflowTemplate aWFTemplate in aTemplates)
                 {
                     if (aWFTemplate.IsPrivate && IsDesignLightMode)
                         continue;
 
                     // Same order as for plan: manager first, then the in-memory state, then the
                     // node picture.
-                    TorlafenWorkflowManager.SetStateToRetired(ms, aWFTemplate.Reference);
-                    aWFTemplate.State = TorlafenWorkflowTemplate.States.Retired;
+                    AlfaWorkflowManager.SetStateToRetired(ms, aWFTemplate.Reference);
+                    aWFTemplate.State = AlfaWorkflowTemplate.States.Retired;
 
                     aNode = FindNodeByTag(aWFTemplate);
                     if (aNode != null)
                         SetNodeImage(aNode);
                 }
 
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
 
                 PrepareTreeUpdate(root, SelectedNode.Tag);
             }
@@ -1700,12 +1700,12 @@ namespace ZendeLin
 
         private void CeCustomizeEnabler(WebDesignerMenuItem entry)
         {
-            TorlafenWorkflowStepTemplate aWfStep = SelectedNode.Tag as TorlafenWorkflowStepTemplate;
+            AlfaWorkflowStepTemplate aWfStep = SelectedNode.Tag as AlfaWorkflowStepTemplate;
             // Enabled only for a saved template in plan with no unsaved changes, a step that has a
             // view, and one of the listed step types.
             entry.Enabled = aWfStep.WorkflowTemplate != null && !aWfStep.WorkflowTemplate.Changed && !aWfStep.WorkflowTemplate.Reference.IsEmpty
                             && aWfStep.WorkflowTemplate.IsPlan && aWfStep.View != String.Empty
-                            && (aWfStep.Type == TorlafenWorkflowStepTemplate.Types.ViewOrApprove || aWfStep.Type == TorlafenWorkflowStepTemplate.Types.Start || aWfStep.Type == TorlafenWorkflowStepTemplate.Types.ReedirectToSurveyEvaluationPage || aWfStep.Type == TorlafenWorkflowStepTemplate.Types.ReedirectToApproveSurveyEvaluationPage);
+                            && (aWfStep.Type == AlfaWorkflowStepTemplate.Types.ViewOrApprove || aWfStep.Type == AlfaWorkflowStepTemplate.Types.Start || aWfStep.Type == AlfaWorkflowStepTemplate.Types.ReedirectToSurveyEvaluationPage || aWfStep.Type == AlfaWorkflowStepTemplate.Types.ReedirectToApproveSurveyEvaluationPage);
         }
 
         /// <summary>
@@ -1713,21 +1713,21 @@ namespace ZendeLin
         /// The root or a group yields every template directly below it, plus every template in
         /// groups directly below it, so groups are searched one level deep only.
         /// </summary>
-        private TorlafenWorkflowTemplateArray GetTemplates()
+        private AlfaWorkflowTemplateArray GetTemplates()
         {
-            TorlafenWorkflowTemplateArray aTemplates = new TorlafenWorkflowTemplateArray();
-            if (SelectedNode.Tag is TorlafenWorkflowTemplate)
-                aTemplates.Add(SelectedNode.Tag as TorlafenWorkflowTemplate);
+            AlfaWorkflowTemplateArray aTemplates = new AlfaWorkflowTemplateArray();
+            if (SelectedNode.Tag is AlfaWorkflowTemplate)
+                aTemplates.Add(SelectedNode.Tag as AlfaWorkflowTemplate);
             else
-                foreach (TorlafenExplNode aSubNode in SelectedNode.Nodes)
+                foreach (AlfaExplNode aSubNode in SelectedNode.Nodes)
                 {
-                    if (aSubNode.Tag is TorlafenWorkflowTemplate)
-                        aTemplates.Add(aSubNode.Tag as TorlafenWorkflowTemplate);
+                    if (aSubNode.Tag is AlfaWorkflowTemplate)
+                        aTemplates.Add(aSubNode.Tag as AlfaWorkflowTemplate);
                     else if (GROUP.Equals(aSubNode.Tag))
-                        foreach (TorlafenExplNode aSubTemplate in aSubNode.Nodes)
+                        foreach (AlfaExplNode aSubTemplate in aSubNode.Nodes)
                         {
-                            if (aSubTemplate.Tag is TorlafenWorkflowTemplate)
-                                aTemplates.Add(aSubTemplate.Tag as TorlafenWorkflowTemplate);
+                            if (aSubTemplate.Tag is AlfaWorkflowTemplate)
+                                aTemplates.Add(aSubTemplate.Tag as AlfaWorkflowTemplate);
                         }
                 }
 
@@ -1735,17 +1735,17 @@ namespace ZendeLin
         }
 
         #region Utilities
-        private TorlafenExplNode FindNodeByTag(Object aTag)
+        private AlfaExplNode FindNodeByTag(Object aTag)
         {
             return FindNodeByTag(root.Nodes, aTag);
         }
 
 
-        private TorlafenExplNode FindNodeByTag(TorlafenExplNodeArray nodes, Object aTag)
+        private AlfaExplNode FindNodeByTag(AlfaExplNodeArray nodes, Object aTag)
         {
             for (int i = 0; i < nodes.Count; i++)
             {
-                TorlafenExplNode aNode = nodes[i];
+                AlfaExplNode aNode = nodes[i];
                 // Matching uses object identity, so only the node holding this exact instance is
                 // found.
                 if (aNode.Tag == aTag)
@@ -1753,7 +1753,7 @@ namespace ZendeLin
 
                 if (aNode.Nodes != null && aNode.Nodes.Count != 0)
                 {
-                    TorlafenExplNode aResult = FindNodeByTag(aNode.Nodes, aTag);
+                    AlfaExplNode aResult = FindNodeByTag(aNode.Nodes, aTag);
                     if (aResult != null)
                         return aResult;
                 }
@@ -1768,25 +1768,25 @@ namespace ZendeLin
 
         #region Private methods
 
-        private TorlafenExplNode GetCurrentTemplateNode(TorlafenExplNode aNode)
+        private AlfaExplNode GetCurrentTemplateNode(AlfaExplNode aNode)
         {
             // This walks up until a template node is found. It returns null for the root, group
             // nodes and anything outside a template.
-            while (!(aNode.Tag is TorlafenWorkflowTemplate))
+            while (!(aNode.Tag is AlfaWorkflowTemplate))
             {
                 if (aNode.Parent == null)
                     return null;
 
-                aNode = (TorlafenExplNode)aNode.Parent;
+                aNode = (AlfaExplNode)aNode.Parent;
             }
             return aNode;
         }
 
-        private TorlafenWorkflowTemplate GetCurrentTemplate(TorlafenExplNode aNode)
+        private AlfaWorkflowTemplate GetCurrentTemplate(AlfaExplNode aNode)
         {
-            TorlafenExplNode aConfigNode = GetCurrentTemplateNode(aNode);
+            AlfaExplNode aConfigNode = GetCurrentTemplateNode(aNode);
             if (aConfigNode != null)
-                return (TorlafenWorkflowTemplate)aConfigNode.Tag;
+                return (AlfaWorkflowTemplate)aConfigNode.Tag;
 
             return null;
         }
@@ -1796,7 +1796,7 @@ namespace ZendeLin
         /// <summary>
         /// Fill tree node menu
         /// </summary>
-        public void FillContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        public void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
         {
             if (aNode == null)
                 return;
@@ -1820,16 +1820,16 @@ namespace ZendeLin
             aMenu.CreateNavigationMenu();
         }
 
-        public bool CanCreateDeleteEntry(TorlafenExplNode aNode)
+        public bool CanCreateDeleteEntry(AlfaExplNode aNode)
         {
-            TorlafenWorkflowTemplate aTemplate = GetCurrentTemplate(aNode);
+            AlfaWorkflowTemplate aTemplate = GetCurrentTemplate(aNode);
             // The root and group nodes have no owning template, so they never get a Delete or Cut
             // entry.
             if (aTemplate == null)
                 return false;
 
             // Event and condition-type nodes are fixed parts of a step and can never be deleted.
-            if (aNode.Tag is TorlafenWorkflowEvent.Types || aNode.Tag is TorlafenWorkflowCheck.Types)
+            if (aNode.Tag is AlfaWorkflowEvent.Types || aNode.Tag is AlfaWorkflowCheck.Types)
                 return false;
 
             if (IsDesignLightMode && !aTemplate.IsPublic)
@@ -1838,28 +1838,28 @@ namespace ZendeLin
             // A template node can be deleted while it is in plan, once it is retired, or when it
             // has never been saved. Anything inside a template can be deleted only while the
             // template is in plan.
-            if (aNode.Tag is TorlafenWorkflowTemplate)
+            if (aNode.Tag is AlfaWorkflowTemplate)
                 return aTemplate.IsPlan || aTemplate.IsRetired || aTemplate.Reference.IsEmpty;
 
             return aTemplate.IsPlan;
         }
 
-        public bool CanCreateCutEntry(TorlafenExplNode aNode)
+        public bool CanCreateCutEntry(AlfaExplNode aNode)
         {
             return CanCreateDeleteEntry(aNode);
         }
 
-        public bool CanCreateCopyEntry(TorlafenExplNode aNode)
+        public bool CanCreateCopyEntry(AlfaExplNode aNode)
         {
             return true;
         }
 
-        public bool CanCreatePasteEntry(TorlafenExplNode aNode)
+        public bool CanCreatePasteEntry(AlfaExplNode aNode)
         {
             if (string.IsNullOrWhiteSpace(ModelSource.ExpandManager.Clipboard))
                 return false;
 
-            TorlafenWorkflowTemplate aTemplate = GetCurrentTemplate(aNode);
+            AlfaWorkflowTemplate aTemplate = GetCurrentTemplate(aNode);
             // Pasting is possible on the root and on groups, which have no template, and otherwise
             // only inside a template in plan.
             return aTemplate == null || aTemplate.IsPlan;
@@ -1870,13 +1870,13 @@ namespace ZendeLin
             // In design light mode, a template's state can change only when it is not private and
             // its workspace matches the license. Other nodes are always allowed.
             if (IsDesignLightMode)
-                return (!(SelectedNode.Tag is TorlafenWorkflowTemplate)
-                        || (!(SelectedNode.Tag as TorlafenWorkflowTemplate).IsPrivate
+                return (!(SelectedNode.Tag is AlfaWorkflowTemplate)
+                        || (!(SelectedNode.Tag as AlfaWorkflowTemplate).IsPrivate
                             && ms.LicenseManager.IsMatchWorkspaces_Design(SelectedNode.Tag as QuanoLix.IIxviDexInfo)));
             return true;
         }
 
-        public void FillObjectContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        public void FillObjectContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
         {
             if (aNode == root || GROUP.Equals(aNode.Tag))
             {
@@ -1902,21 +1902,21 @@ namespace ZendeLin
             aMenu.AddItem(Tr.Translate("Save As..."), "CmSaveAs");
             aMenu.AddSeparator();
 
-            if (aNode.Tag is TorlafenWorkflowTemplate)
+            if (aNode.Tag is AlfaWorkflowTemplate)
             {
-                TorlafenWorkflowTemplate wfTemplate = (TorlafenWorkflowTemplate)aNode.Tag;
+                AlfaWorkflowTemplate wfTemplate = (AlfaWorkflowTemplate)aNode.Tag;
 
                 aMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
 
                 if (CanChangeState())
                 {
-                    if (wfTemplate.State != TorlafenWorkflowTemplate.States.Plan)
+                    if (wfTemplate.State != AlfaWorkflowTemplate.States.Plan)
                         aMenu.AddItem(Tr.Translate("Set Workflow State to 'Plan'"), "CmSetStateToPlan");
 
-                    if (wfTemplate.State != TorlafenWorkflowTemplate.States.Active)
+                    if (wfTemplate.State != AlfaWorkflowTemplate.States.Active)
                         aMenu.AddItem(Tr.Translate("Set Workflow State to 'Active'"), "CmSetStateToActive");
 
-                    if (wfTemplate.State != TorlafenWorkflowTemplate.States.Retired)
+                    if (wfTemplate.State != AlfaWorkflowTemplate.States.Retired)
                         aMenu.AddItem(Tr.Translate("Set Workflow State to 'Retired'"), "CmSetStateToRetired");
                     aMenu.AddSeparator();
                 }
@@ -1951,42 +1951,42 @@ namespace ZendeLin
                     aMenu.AddSeparator();
                 }
             }
-            else if (aNode.Tag is TorlafenWorkflowTemplateUpdateInfo)
+            else if (aNode.Tag is AlfaWorkflowTemplateUpdateInfo)
             {
                 if (!ms.ExpandManager.Changed)
                     aMenu.AddItem(Tr.Translate("Open Migration Definition"), "CmOpenMigrationDef");
             }
-            else if (aNode.Tag is TorlafenWorkflowStepTemplate)
+            else if (aNode.Tag is AlfaWorkflowStepTemplate)
             {
                 WebDesignerMenuItem entry = aMenu.AddItem(Tr.Translate("Configure View..."), "CmCustomizeView");
                 CeCustomizeEnabler(entry);
             }
-            else if (aNode.Tag is TorlafenWorkflowEvent.Types)
+            else if (aNode.Tag is AlfaWorkflowEvent.Types)
             {
-                TorlafenWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
-                TorlafenWorkflowEvent.Types aEventType = (TorlafenWorkflowEvent.Types)aNode.Tag;
+                AlfaWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
+                AlfaWorkflowEvent.Types aEventType = (AlfaWorkflowEvent.Types)aNode.Tag;
                 if (aWFTemplate.IsPlan)
                 {
-                    if (aEventType == TorlafenWorkflowEvent.Types.Entered)
+                    if (aEventType == AlfaWorkflowEvent.Types.Entered)
                         aMenu.AddItem(Tr.Translate("New Action on Entered Step"), "CmCreateStepAction");
-                    else if (aEventType == TorlafenWorkflowEvent.Types.Refused)
+                    else if (aEventType == AlfaWorkflowEvent.Types.Refused)
                         aMenu.AddItem(Tr.Translate("New Action on Refused Step"), "CmCreateStepAction");
-                    else if (aEventType == TorlafenWorkflowEvent.Types.Expired)
+                    else if (aEventType == AlfaWorkflowEvent.Types.Expired)
                         aMenu.AddItem(Tr.Translate("New Action on Expired Step"), "CmCreateStepAction");
-                    else if (aEventType == TorlafenWorkflowEvent.Types.Exited)
+                    else if (aEventType == AlfaWorkflowEvent.Types.Exited)
                         aMenu.AddItem(Tr.Translate("New Action on Exited Step"), "CmCreateStepAction");
                     else
                         aMenu.AddItem(Tr.Translate("Add New Step Action"), "CmCreateStepAction");
                 }
                 aMenu.AddSeparator();
             }
-            else if (aNode.Tag is TorlafenWorkflowCheck.Types)
+            else if (aNode.Tag is AlfaWorkflowCheck.Types)
             {
-                TorlafenWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
-                TorlafenWorkflowCheck.Types aCheckType = (TorlafenWorkflowCheck.Types)aNode.Tag;
-                if (aCheckType == TorlafenWorkflowCheck.Types.PreCondition)
+                AlfaWorkflowTemplate aWFTemplate = GetCurrentTemplate(aNode);
+                AlfaWorkflowCheck.Types aCheckType = (AlfaWorkflowCheck.Types)aNode.Tag;
+                if (aCheckType == AlfaWorkflowCheck.Types.PreCondition)
                     aMenu.AddItem(Tr.Translate("Add New Pre-Condition"), "CmCreateCondition");
-                else if (aCheckType == TorlafenWorkflowCheck.Types.PostCondition)
+                else if (aCheckType == AlfaWorkflowCheck.Types.PostCondition)
                     aMenu.AddItem(Tr.Translate("Add New Post-Condition"), "CmCreateCondition");
                 else
                     aMenu.AddItem(Tr.Translate("Add New Condition"), "CmCreateCondition");
@@ -1997,7 +1997,7 @@ namespace ZendeLin
 
         public override string GetCommandPrompt(string aCmd)
         {
-            TorlafenExplNode aNode = SelectedNode;
+            AlfaExplNode aNode = SelectedNode;
             if (aNode == null || aNode.Tag == null)
                 return "";
 
@@ -2012,13 +2012,13 @@ namespace ZendeLin
 
 
             else if (aCmd == "CmDelete" || aCmd == "CmCut")
-                if (aNode.Tag is TorlafenWorkflowTemplateUpdateInfo)
+                if (aNode.Tag is AlfaWorkflowTemplateUpdateInfo)
                     prompt = Tr.Translate("Would you like to delete the migration definition?");
-                else if (aNode.Tag is TorlafenWorkflowStepTemplate)
+                else if (aNode.Tag is AlfaWorkflowStepTemplate)
                     prompt = Tr.Translate("Would you like to delete the workflow step?");
-                else if (aNode.Tag is TorlafenWorkflowCheck)
+                else if (aNode.Tag is AlfaWorkflowCheck)
                     prompt = Tr.Translate("Would you like to delete the condition?");
-                else if (aNode.Tag is TorlafenWorkflowStepAction)
+                else if (aNode.Tag is AlfaWorkflowStepAction)
                     prompt = Tr.Translate("Would you like to delete the workflow step action?");
                 else if (aNode == root)
                     prompt = Tr.Translate("All running workflows based on the workflow template that you are deleting will also be deleted.") + "\r\n"
@@ -2026,7 +2026,7 @@ namespace ZendeLin
                 else if (GROUP.Equals(aNode.Tag))
                     prompt = Tr.Translate("All running workflows based on the workflow template that you are deleting will also be deleted.") + "\r\n"
                         + Tr.Translate("Are you sure that you want to delete retired workflow templates from this group?");
-                else if (aNode.Tag is TorlafenWorkflowTemplate)
+                else if (aNode.Tag is AlfaWorkflowTemplate)
                     prompt = Tr.Translate("All running workflows based on the workflow template that you are deleting will also be deleted.") + "\r\n"
                         + Tr.Translate("Are you sure that you want to delete the workflow template?");
                 else { }
@@ -2038,7 +2038,7 @@ namespace ZendeLin
             {
                 // The prompt depends on whether the selected template already has a migration
                 // definition.
-                if ((SelectedNode.Tag as TorlafenWorkflowTemplate).UpdateInfo == null)
+                if ((SelectedNode.Tag as AlfaWorkflowTemplate).UpdateInfo == null)
                     prompt = Tr.Translate("Are you sure that you want to read the migration definition?");
                 else
                     prompt = Tr.Translate("Are you sure that you want to update the migration definition?");

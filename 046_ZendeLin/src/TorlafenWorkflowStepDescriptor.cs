@@ -1,17 +1,17 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 using System.Collections;
 
 namespace ZendeLin
 {
-    public class TorlafenWorkflowStepDescriptor : TorlafenObjDescriptor
+    public class AlfaWorkflowStepDescriptor : AlfaObjDescriptor
     {
-        private TorlafenWorkflowTemplate template;
+        private AlfaWorkflowTemplate template;
 
-        public TorlafenWorkflowStepDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWorkflowStepTemplate anObj) 
-            : base(aGrid, anObj, "Workflow Definition", "ZendeLin.TorlafenWorkflowStepDesignTemplate,ZendeLin", true, anObj.WorkflowTemplate)
+        public AlfaWorkflowStepDescriptor(IAlfaPropertyGrid aGrid, AlfaWorkflowStepTemplate anObj) 
+            : base(aGrid, anObj, "Workflow Definition", "ZendeLin.AlfaWorkflowStepDesignTemplate,ZendeLin", true, anObj.WorkflowTemplate)
         {
             this.template = anObj.WorkflowTemplate;
             // Everything is disabled first unless the workflow is a plan. Type-specific enabling
@@ -23,7 +23,7 @@ namespace ZendeLin
                 EnableByType(anObj.Type);
             // Query members are enabled last, so this call decides their state over the generic
             // enabling above it.
-            TorlafenObjDescriptorHelpers.EnableQueryMembers(this, true, anObj.WorkflowTemplate.IsPlan, anObj.BaseObjectQuery, "BaseObjectQuery", "BaseObjectTorlafenSql_Design", "BaseObjectNativeSql_Design");
+            AlfaObjDescriptorHelpers.EnableQueryMembers(this, true, anObj.WorkflowTemplate.IsPlan, anObj.BaseObjectQuery, "BaseObjectQuery", "BaseObjectAlfaSql_Design", "BaseObjectNativeSql_Design");
             grid.Refresh();
         }
         
@@ -40,13 +40,13 @@ namespace ZendeLin
         /// already had. Gateway steps disable nearly all step settings, and AutoConfirm is also
         /// disabled for Create steps.
         /// </summary>
-        protected void EnableByType(TorlafenWorkflowStepTemplate.Types aType)
+        protected void EnableByType(AlfaWorkflowStepTemplate.Types aType)
         {
-            bool gateway = (aType == TorlafenWorkflowStepTemplate.Types.Gateway);
-            bool create = (aType == TorlafenWorkflowStepTemplate.Types.Create);
+            bool gateway = (aType == AlfaWorkflowStepTemplate.Types.Gateway);
+            bool create = (aType == AlfaWorkflowStepTemplate.Types.Create);
             for(int i = 0; i < Members.Count; i++)
             {
-                TorlafenMemberDescriptor myMember = (TorlafenMemberDescriptor)Members[i];
+                AlfaMemberDescriptor myMember = (AlfaMemberDescriptor)Members[i];
                 switch (myMember.Name)
                 {
                     case "AutoConfirm":
@@ -78,29 +78,29 @@ namespace ZendeLin
                         myMember.IsEnabled = (!gateway);
                         break;
                     case "TargetContentArea":
-                        myMember.IsEnabled = (aType == TorlafenWorkflowStepTemplate.Types.UpdateContentAreas);
+                        myMember.IsEnabled = (aType == AlfaWorkflowStepTemplate.Types.UpdateContentAreas);
                         break;
                     case "TargetGDV":
-                        myMember.IsEnabled = (aType == TorlafenWorkflowStepTemplate.Types.Manual || aType == TorlafenWorkflowStepTemplate.Types.VisualizationContentArea);
+                        myMember.IsEnabled = (aType == AlfaWorkflowStepTemplate.Types.Manual || aType == AlfaWorkflowStepTemplate.Types.VisualizationContentArea);
                         break;
                     case "CustomEditor":
-                        myMember.IsEnabled = (aType == TorlafenWorkflowStepTemplate.Types.Manual);
+                        myMember.IsEnabled = (aType == AlfaWorkflowStepTemplate.Types.Manual);
                         break;
                     case "ViewScheme":
                         // ViewScheme is the only member disabled for Update steps while the rest
                         // stay enabled.
-                        myMember.IsEnabled = (!gateway) && (aType != TorlafenWorkflowStepTemplate.Types.Update);
+                        myMember.IsEnabled = (!gateway) && (aType != AlfaWorkflowStepTemplate.Types.Update);
                         break;
                     case "TypeQuery":
-                        myMember.IsEnabled = (aType == TorlafenWorkflowStepTemplate.Types.ExpressionAggregator);
+                        myMember.IsEnabled = (aType == AlfaWorkflowStepTemplate.Types.ExpressionAggregator);
                         break;
                 }
             }
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
-            TorlafenWorkflowStepTemplate myObj = (TorlafenWorkflowStepTemplate)baseObject;
+            AlfaWorkflowStepTemplate myObj = (AlfaWorkflowStepTemplate)baseObject;
             string memberName = md.Name;
             switch (memberName)
             {
@@ -109,7 +109,7 @@ namespace ZendeLin
 
                     // A match is an error only when it is a different step; keeping this step's
                     // own name is allowed.
-                    TorlafenWorkflowStepTemplate theStep = template.StepTemplates.FindByName(newName);
+                    AlfaWorkflowStepTemplate theStep = template.StepTemplates.FindByName(newName);
                     if ((theStep != null) && (theStep != baseObject))
                     {
                         throw new ArgumentException(Tr.Translate("A workflow step with the same name already exists. Please define a unique name for the selected workflow step."), newName);
@@ -122,7 +122,7 @@ namespace ZendeLin
                     // Changing the type clears View and CustomEditor, because their drop-down
                     // lists depend on the type. A value from the old type's list would not match
                     // the new list.
-                    TorlafenWorkflowStepTemplate.Types newType = (TorlafenWorkflowStepTemplate.Types)aVal;
+                    AlfaWorkflowStepTemplate.Types newType = (AlfaWorkflowStepTemplate.Types)aVal;
                     myObj.View= "";
                     myObj.CustomEditor = "";
                     // Enabling by type runs here even when the workflow is not a plan, while the
@@ -138,13 +138,13 @@ namespace ZendeLin
                         break;
                     // The value is split on commas and every part must match an existing property
                     // group by exact name, so one unknown name rejects the whole value.
-                    TorlafenStrArray parts = new TorlafenStrArray(value, ",");
-                    TorlafenPropertyGroupArray propGroups = ms.ClassModelManager.PropertyGroups;
+                    AlfaStrArray parts = new AlfaStrArray(value, ",");
+                    AlfaPropertyGroupArray propGroups = ms.ClassModelManager.PropertyGroups;
                     for (int i = 0; i < parts.Count; i++)
                     {
                         if (propGroups.Find(p => p.Name == parts[i]) == null)
                         {
-                            throw new TorlafenException(string.Format(Tr.Translate(TorlafenError.PropertyGroupNotFoundError), parts[i]));
+                            throw new AlfaException(string.Format(Tr.Translate(AlfaError.PropertyGroupNotFoundError), parts[i]));
                         }
                     }
                     // Duplicates are removed only after every part has been checked. The member
@@ -163,7 +163,7 @@ namespace ZendeLin
         /// step-specific names are checked only when the owner is not a button, but CustomEditor,
         /// ConfirmEditor and PreviewPropertyGroup are checked for both.
         /// </summary>
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Owner.BaseObject is WorkflowButtonInfo)
             {
@@ -191,7 +191,7 @@ namespace ZendeLin
         /// Returning true limits the member to the listed values. Returning false also allows free
         /// text, so View, target and editor names may hold values that are not in their lists.
         /// </summary>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Owner.BaseObject is WorkflowButtonInfo)
             {
@@ -215,13 +215,13 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Owner.BaseObject is WorkflowButtonInfo)
             {
                 if (md.Name == "VisibilityAsString")
                 {
-                    TorlafenStrArray visibilities = new TorlafenStrArray();
+                    AlfaStrArray visibilities = new AlfaStrArray();
                     visibilities.Add(WorkflowButtonInfo.Visibilities.StepMasterRecordWrite.ToString());
                     visibilities.Add(WorkflowButtonInfo.Visibilities.StepRecordWrite.ToString());
                     visibilities.Add(WorkflowButtonInfo.Visibilities.Always.ToString());
@@ -232,8 +232,8 @@ namespace ZendeLin
             }
             // From here on the base object is a step, because all button members have already
             // returned above.
-            TorlafenViewManager myView = ms.ViewManager;
-            TorlafenWorkflowStepTemplate myObj = (TorlafenWorkflowStepTemplate)baseObject;
+            AlfaViewManager myView = ms.ViewManager;
+            AlfaWorkflowStepTemplate myObj = (AlfaWorkflowStepTemplate)baseObject;
 
             if (md.Name == "View")
             {
@@ -241,37 +241,37 @@ namespace ZendeLin
                 // end reaches the base.
                 switch (myObj.Type)
                 {
-                    case TorlafenWorkflowStepTemplate.Types.Manual:
+                    case AlfaWorkflowStepTemplate.Types.Manual:
                         // Manual and Update lists are kept in source order and have no empty
                         // entry, unlike Visualization and Report, which are sorted and start with
                         // "".
-                        TorlafenStrArray editorsTypes = new TorlafenStrArray(myView.EditViews.Count);
+                        AlfaStrArray editorsTypes = new AlfaStrArray(myView.EditViews.Count);
                         for (int i = 0; i < myView.EditViews.Count; i++)
                         {
-                            TorlafenViewDef v = myView.EditViews[i];
+                            AlfaViewDef v = myView.EditViews[i];
                             if (!v.ContextDependent)
                                 editorsTypes.Add( v.Name);
                         }
                         return new StandardValuesCollection(editorsTypes);
-                    case TorlafenWorkflowStepTemplate.Types.Update:
-                        TorlafenStrArray wizards = new TorlafenStrArray(myView.Wizards.Count);
+                    case AlfaWorkflowStepTemplate.Types.Update:
+                        AlfaStrArray wizards = new AlfaStrArray(myView.Wizards.Count);
                         for (int i = 0; i < myView.Wizards.Count; i++)
                         {
                             wizards.Add(myView.Wizards[i].Name);
                         }
                         return new StandardValuesCollection(wizards);
-                    case TorlafenWorkflowStepTemplate.Types.Create:
-                        TorlafenStrArray names = new TorlafenStrArray();
+                    case AlfaWorkflowStepTemplate.Types.Create:
+                        AlfaStrArray names = new AlfaStrArray();
                         for (int i = 0; i < myView.ObjectViews.Count; i++)
                         {
                             names.Add(myView.ObjectViews[i].Name);
                         }
                         return new StandardValuesCollection(names);
-                    case TorlafenWorkflowStepTemplate.Types.Visualization:
-                        TorlafenStrArray viewsNames = new TorlafenStrArray();
+                    case AlfaWorkflowStepTemplate.Types.Visualization:
+                        AlfaStrArray viewsNames = new AlfaStrArray();
                         for (int i = 0; i < myView.Views.Count; i++)
                         {
-                            TorlafenViewDef ViewsDef = myView.Views[i];
+                            AlfaViewDef ViewsDef = myView.Views[i];
                             if (!ViewsDef.ContextDependent)
                             {
                                 // Outside design mode only public views are listed; the same rule
@@ -285,13 +285,13 @@ namespace ZendeLin
                         viewsNames.Sort();
                         viewsNames.Insert(0, "");
                         return new StandardValuesCollection(viewsNames);
-                    case TorlafenWorkflowStepTemplate.Types.Report:
+                    case AlfaWorkflowStepTemplate.Types.Report:
                     {
-                        TorlafenStrArray repsNames = new TorlafenStrArray();
-                        TorlafenReportArray reps = ms.ReportManager.Reports;
+                        AlfaStrArray repsNames = new AlfaStrArray();
+                        AlfaReportArray reps = ms.ReportManager.Reports;
                         for (int i = 0; i < reps.Count; i++)
                         {
-                            TorlafenReport rep = reps[i];
+                            AlfaReport rep = reps[i];
                             if (IsDesign || (rep.Visibility == Visibility.Public))
                             {
                                 repsNames.Add(rep.Name);
@@ -301,15 +301,15 @@ namespace ZendeLin
                         repsNames.Insert(0, "");
                         return new StandardValuesCollection(repsNames);
                     }
-                    case TorlafenWorkflowStepTemplate.Types.UpdateContentAreas:
-                        TorlafenStrArray contentAreasNames = new TorlafenStrArray(myView.GuidedDataViews.Count);
+                    case AlfaWorkflowStepTemplate.Types.UpdateContentAreas:
+                        AlfaStrArray contentAreasNames = new AlfaStrArray(myView.GuidedDataViews.Count);
                         for (int i = 0; i < myView.GuidedDataViews.Count; i++)
                         {
                             contentAreasNames.Add(myView.GuidedDataViews[i].Name);
                         }
                         return new StandardValuesCollection(contentAreasNames);
-                    case TorlafenWorkflowStepTemplate.Types.VisualizationContentArea:
-                        TorlafenStrArray objForPreview = new TorlafenStrArray(myView.ObjectViews.Count);
+                    case AlfaWorkflowStepTemplate.Types.VisualizationContentArea:
+                        AlfaStrArray objForPreview = new AlfaStrArray(myView.ObjectViews.Count);
                         for (int i = 0; i < myView.ObjectViews.Count; i++)
                         {
                             objForPreview.Add(myView.ObjectViews[i].Name);
@@ -324,11 +324,11 @@ namespace ZendeLin
             }
             if ((md.Name == "EMailTemplateByEnterStep") || (md.Name == "EMailTemplateByEnterStepFromRefuse") || (md.Name == "EMailTemplateByReminder") || (md.Name == "EMailTemplateByReminderAlert"))
             {
-                TorlafenStrArray templateNames = new TorlafenStrArray();
+                AlfaStrArray templateNames = new AlfaStrArray();
                 templateNames.Add("");
                 for (int i = 0; i < myView.TextTemplates.Count; i++)
                 {
-                    TorlafenTextTemplate tmp = myView.TextTemplates[i];
+                    AlfaTextTemplate tmp = myView.TextTemplates[i];
                     // Only text templates in the "WF" group are offered, after a leading empty
                     // entry.
                     if (tmp.Group == "WF")
@@ -340,12 +340,12 @@ namespace ZendeLin
             // Custom editors are listed only for a Manual step with a view chosen. That view must
             // be an edit view with a class, and only editors of the same class are offered;
             // otherwise the request falls through to the base.
-            if ((md.Name == "CustomEditor") && (myObj.View != "") && (myObj.Type == TorlafenWorkflowStepTemplate.Types.Manual))
+            if ((md.Name == "CustomEditor") && (myObj.View != "") && (myObj.Type == AlfaWorkflowStepTemplate.Types.Manual))
             {
-                TorlafenViewDef viewDef = ms.ViewManager.EditViews.FindByName(myObj.View);
+                AlfaViewDef viewDef = ms.ViewManager.EditViews.FindByName(myObj.View);
                 if ((viewDef != null) && (viewDef.ClassName != ""))
                 {
-                    TorlafenStrArray customEditors = new TorlafenStrArray();
+                    AlfaStrArray customEditors = new AlfaStrArray();
                     for (int i = 0; i < ms.ViewManager.CustomEditors.Count; i++)
                         if (ms.ViewManager.CustomEditors[i].ClassName == viewDef.ClassName)
                             customEditors.Add(ms.ViewManager.CustomEditors[i].Name);
@@ -355,7 +355,7 @@ namespace ZendeLin
             }
             if ((md.Name == "ConfirmEditor")) 
             {
-                TorlafenStrArray confirmEditors = new TorlafenStrArray();
+                AlfaStrArray confirmEditors = new AlfaStrArray();
                 for (int i = 0; i < ms.ViewManager.EditViews.Count; i++)
                     if (ms.ViewManager.EditViews[i].ClassName == "WorkflowEventTable")
                         confirmEditors.Add(ms.ViewManager.EditViews[i].Name);
@@ -364,7 +364,7 @@ namespace ZendeLin
             }
             if (string.Equals(md.Name, "PreviewPropertyGroup", StringComparison.OrdinalIgnoreCase))
             {
-                TorlafenStrArray propgrpNames = new TorlafenStrArray();
+                AlfaStrArray propgrpNames = new AlfaStrArray();
                 if (IsDesign)
                     propgrpNames = ms.ClassModelManager.PropGroupNames;
                 else
@@ -382,8 +382,8 @@ namespace ZendeLin
             }
             if(md.Name.Equals("TargetContentArea"))
             {
-                TorlafenStrArray objects = new TorlafenStrArray();
-                foreach (TorlafenObjectViewDef ov in ms.ViewManager.ObjectViews)
+                AlfaStrArray objects = new AlfaStrArray();
+                foreach (AlfaObjectViewDef ov in ms.ViewManager.ObjectViews)
                 {
                     objects.Add(ov.Name);
                 }
@@ -393,7 +393,7 @@ namespace ZendeLin
             }
             if (md.Name.Equals("TargetGDV"))
             {
-                TorlafenStrArray gdvs = new TorlafenStrArray();
+                AlfaStrArray gdvs = new AlfaStrArray();
                 foreach (GuidedDataViewDef gdv in ms.ViewManager.GuidedDataViews)
                 {
                     gdvs.Add(gdv.Name);
@@ -404,8 +404,8 @@ namespace ZendeLin
             }
             if (md.Name.Equals("VisualizationContentArea"))
             {
-                TorlafenStrArray objects = new TorlafenStrArray();
-                foreach (TorlafenObjectViewDef ov in ms.ViewManager.ObjectViews)
+                AlfaStrArray objects = new AlfaStrArray();
+                foreach (AlfaObjectViewDef ov in ms.ViewManager.ObjectViews)
                 {
                     objects.Add(ov.Name);
                 }
@@ -417,23 +417,23 @@ namespace ZendeLin
             return base.GetMemberCollection(md);
         }
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
-            TorlafenWorkflowStepTemplate myObj = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate myObj = (AlfaWorkflowStepTemplate)BaseObject;
             if (pd.Name == "RoleTypes")
             {
                 // Current values are loaded into attrArray, and the return value is the full set
                 // of choices.
                 attrArray.AddRange(myObj.RoleTypes);
-                TorlafenSql objQuery = new TorlafenSql("RoleType", "Name");
-                TorlafenDataSet data = ms.GetDataSet(objQuery);
+                AlfaSql objQuery = new AlfaSql("RoleType", "Name");
+                AlfaDataSet data = ms.GetDataSet(objQuery);
                 return data.GetColumnStrArray("Name", false);
             }
             if (pd.Name == "UserGroups")
             {
                 attrArray.AddRange(myObj.UserGroups);
-                TorlafenSql objQuery = new TorlafenSql("UserGroup", "Name");
-                TorlafenDataSet data = ms.GetDataSet(objQuery);
+                AlfaSql objQuery = new AlfaSql("UserGroup", "Name");
+                AlfaDataSet data = ms.GetDataSet(objQuery);
                 return data.GetColumnStrArray("Name", false);
             }
             if (pd.Name == "NextStepNames")
@@ -467,50 +467,50 @@ namespace ZendeLin
             {
                 return myObj.PostConditions;
             }
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
-            TorlafenWorkflowStepTemplate myObj = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate myObj = (AlfaWorkflowStepTemplate)BaseObject;
             if (pd.Name == "RoleTypes")
             {
-                TorlafenStrArray result = new TorlafenStrArray();
+                AlfaStrArray result = new AlfaStrArray();
                 result.AddRange(resArray);
                 return result;
             }
             if (pd.Name == "UserGroups")
             {
-                TorlafenStrArray result = new TorlafenStrArray();
+                AlfaStrArray result = new AlfaStrArray();
                 result.AddRange(resArray);
                 return result;
             }
             if (pd.Name == "NextStepNames")
             {
-                TorlafenStrArray result = new TorlafenStrArray();
+                AlfaStrArray result = new AlfaStrArray();
                 result.AddRange(resArray);
                 return result;
             }
             if (pd.Name == "EditorPages")
             {
-                TorlafenViewDef viewDef = ms.ViewManager.EditViews.FindByName(myObj.View);
+                AlfaViewDef viewDef = ms.ViewManager.EditViews.FindByName(myObj.View);
                 // Only a view whose first control is a "Tab" with at least two pages is handled;
                 // with no view, no controls or a single page the result is an empty array, not a
                 // comma string.
                 if ((viewDef == null) || (viewDef.Controls.Count == 0))
-                    return new TorlafenStrArray();
-                TorlafenControlDef tab = viewDef.Controls[0];
+                    return new AlfaStrArray();
+                AlfaControlDef tab = viewDef.Controls[0];
                 if ((tab.Type != "Tab") || (tab.Controls.Count <= 1))
-                    return new TorlafenStrArray();
+                    return new AlfaStrArray();
                 // The pages picked in the editor are the ones left out; the returned value lists
                 // the tags of the remaining pages. For example, with tab pages A, B, C and B
                 // picked, the result is "A,C".
-                TorlafenStrArray result = new TorlafenStrArray();
-                TorlafenObjectArray pickedViews = new TorlafenObjectArray();
+                AlfaStrArray result = new AlfaStrArray();
+                AlfaObjectArray pickedViews = new AlfaObjectArray();
                 pickedViews.AddRange(resArray);
                 for (int i = 0; i < tab.Controls.Count; i++)
                 {
-                    TorlafenControlDef page = tab.Controls[i];
+                    AlfaControlDef page = tab.Controls[i];
                     if(pickedViews.ContainsObject(page))
                         continue;
                     result.Add(page.Tag);
@@ -526,7 +526,7 @@ namespace ZendeLin
                         tab = viewDef.Controls[0];
                         for (int i = 0; i < tab.Controls.Count; i++)
                         {
-                            TorlafenControlDef page = tab.Controls[i];
+                            AlfaControlDef page = tab.Controls[i];
                             if(pickedViews.ContainsObject(page))
                                 continue;
                             result.Add(page.Tag);
@@ -539,7 +539,7 @@ namespace ZendeLin
             }
             if (pd.Name == "ActionsOnEnter")
             {
-                TorlafenWorkflowStepActionArray result = new TorlafenWorkflowStepActionArray();
+                AlfaWorkflowStepActionArray result = new AlfaWorkflowStepActionArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
                     result.Add(resArray[i]);
@@ -548,7 +548,7 @@ namespace ZendeLin
             }
             if (pd.Name == "ActionsOnExit")
             {
-                TorlafenWorkflowStepActionArray result = new TorlafenWorkflowStepActionArray();
+                AlfaWorkflowStepActionArray result = new AlfaWorkflowStepActionArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
                     result.Add(resArray[i]);
@@ -557,7 +557,7 @@ namespace ZendeLin
             }
             if (pd.Name == "ActionsOnRefuse")
             {
-                TorlafenWorkflowStepActionArray result = new TorlafenWorkflowStepActionArray();
+                AlfaWorkflowStepActionArray result = new AlfaWorkflowStepActionArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
                     result.Add(resArray[i]);
@@ -566,7 +566,7 @@ namespace ZendeLin
             }
             if (pd.Name == "ActionsOnExpire")
             {
-                TorlafenWorkflowStepActionArray result = new TorlafenWorkflowStepActionArray();
+                AlfaWorkflowStepActionArray result = new AlfaWorkflowStepActionArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
                     result.Add(resArray[i]);
@@ -575,7 +575,7 @@ namespace ZendeLin
             }
             if (pd.Name == "PreConditions")
             {
-                TorlafenWorkflowCheckArray result = new TorlafenWorkflowCheckArray();
+                AlfaWorkflowCheckArray result = new AlfaWorkflowCheckArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
                     result.Add(resArray[i]);
@@ -584,7 +584,7 @@ namespace ZendeLin
             }
             if (pd.Name == "PostConditions")
             {
-                TorlafenWorkflowCheckArray result = new TorlafenWorkflowCheckArray();
+                AlfaWorkflowCheckArray result = new AlfaWorkflowCheckArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
                     result.Add(resArray[i]);
@@ -594,11 +594,11 @@ namespace ZendeLin
             // Names not listed here return null.
             return null;
         }
-        public override TorlafenStrArray GetObjectsForSelector(TorlafenObjPropDescriptor pd)
+        public override AlfaStrArray GetObjectsForSelector(AlfaObjPropDescriptor pd)
         {
             if (pd.Name == "PersonSql")
             {
-                TorlafenStrArray personQuery = new TorlafenStrArray();
+                AlfaStrArray personQuery = new AlfaStrArray();
                 personQuery.Add("Person");
                 personQuery.Add("UserGroup");
                 return personQuery;
@@ -606,7 +606,7 @@ namespace ZendeLin
             if (pd.Name == "BaseObjectQuery" || pd.Name == "TypeQuery")
             {
                 // Class names are limited by design mode and then sorted for the selector.
-                TorlafenStrArray objKeyArray = ms.GetAllClassNames(true, !IsDesign);
+                AlfaStrArray objKeyArray = ms.GetAllClassNames(true, !IsDesign);
                 objKeyArray.Sort();
                 return objKeyArray;
             }

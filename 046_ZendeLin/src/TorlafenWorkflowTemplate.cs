@@ -9,59 +9,59 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.VisualStyles;
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace ZendeLin
 {
 #region Helper classes
 
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenWorkflowStepPostConditionsTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaWorkflowStepPostConditionsTemplate
     {
-        [TorlafenDMember  ("Post-Conditions", "PostConditions", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence that the post-conditions defined for workflow step should be executed.")]
-        public TorlafenWorkflowCheckArray actions;
+        [AlfaDMember  ("Post-Conditions", "PostConditions", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence that the post-conditions defined for workflow step should be executed.")]
+        public AlfaWorkflowCheckArray actions;
     }
 
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenWorkflowStepExpireActionsTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaWorkflowStepExpireActionsTemplate
     {
-        [TorlafenDMember("On Expire Actions", "ActionsOnExpire", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence of actions to be executed on expiring the step.")]
-        public TorlafenWorkflowStepActionArray actions;
+        [AlfaDMember("On Expire Actions", "ActionsOnExpire", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence of actions to be executed on expiring the step.")]
+        public AlfaWorkflowStepActionArray actions;
     }
 
-    public class TorlafenWorkflowStepDelegateActionsTemplate
+    public class AlfaWorkflowStepDelegateActionsTemplate
     {
-        [TorlafenDMember("On Delegate Actions", "ActionsOnDelegate", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence of actions to be executed on delegating the step.")]
-        public TorlafenWorkflowStepActionArray actions;
+        [AlfaDMember("On Delegate Actions", "ActionsOnDelegate", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence of actions to be executed on delegating the step.")]
+        public AlfaWorkflowStepActionArray actions;
     }
 
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenWorkflowStepPreConditionsTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaWorkflowStepPreConditionsTemplate
     {
-        [TorlafenDMember  ("Pre-Conditions", "PreConditions", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence that the pre-conditions defined for workflow step should be executed.")]
-        public TorlafenWorkflowCheckArray actions;
+        [AlfaDMember  ("Pre-Conditions", "PreConditions", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence that the pre-conditions defined for workflow step should be executed.")]
+        public AlfaWorkflowCheckArray actions;
     }
 
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenWorkflowStepEnterActionsTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaWorkflowStepEnterActionsTemplate
     {
-        [TorlafenDMember  ("On Enter Actions", "ActionsOnEnter", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence of actions to be executed on entering the step.")]
-        public TorlafenWorkflowStepActionArray actions;
+        [AlfaDMember  ("On Enter Actions", "ActionsOnEnter", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence of actions to be executed on entering the step.")]
+        public AlfaWorkflowStepActionArray actions;
     }
 
-    [TorlafenClass("TorlafenDesignTemplate")]
-        public class TorlafenWorkflowStepExitActionsTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+        public class AlfaWorkflowStepExitActionsTemplate
     {
-        [TorlafenDMember  ("On Exit Actions", "ActionsOnExit", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence of actions to be executed on exiting the step.")]
-        public TorlafenWorkflowStepActionArray actions;
+        [AlfaDMember  ("On Exit Actions", "ActionsOnExit", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence of actions to be executed on exiting the step.")]
+        public AlfaWorkflowStepActionArray actions;
     }
 
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenWorkflowStepRefuseActionsTemplate
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaWorkflowStepRefuseActionsTemplate
     {
-        [TorlafenDMember("On Refuse Actions", "ActionsOnRefuse", IsEditable = false, DesignEditorType = TorlafenPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence of actions to be executed on refusing the step.")]
-        public TorlafenWorkflowStepActionArray actions;
+        [AlfaDMember("On Refuse Actions", "ActionsOnRefuse", IsEditable = false, DesignEditorType = AlfaPropGridEditorTypes.cedCollExpand, Description = "Specifies the sequence of actions to be executed on refusing the step.")]
+        public AlfaWorkflowStepActionArray actions;
     }
 #endregion
 
@@ -72,9 +72,9 @@ namespace ZendeLin
     /// "namespace.class,assembly", so renaming the template class or its namespace breaks the
     /// lookup. The other step descriptors below follow the same pattern.
     /// </summary>
-    public class TorlafenWorkflowStepDeleagetActionsDescriptor : TorlafenObjDescriptor
+    public class AlfaWorkflowStepDeleagetActionsDescriptor : AlfaObjDescriptor
     {
-        public TorlafenWorkflowStepDeleagetActionsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Actions", "ZendeLin.TorlafenWorkflowStepDelegateActionsTemplate,ZendeLin")
+        public AlfaWorkflowStepDeleagetActionsDescriptor(IAlfaPropertyGrid aGrid, AlfaWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Actions", "ZendeLin.AlfaWorkflowStepDelegateActionsTemplate,ZendeLin")
         {
             // Whether the step can be edited follows the IsPlan flag of the step's workflow
             // template. With IsPlan false, the collection is shown but stays read-only.
@@ -86,9 +86,9 @@ namespace ZendeLin
         /// removing items in the editor then leaves the step's own collection alone until the
         /// result is set back.
         /// </summary>
-        public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+        public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if(pd.Name == "ActionsOnDelegate")
             {
                 System.Collections.ArrayList actionsArray = new System.Collections.ArrayList();
@@ -98,22 +98,22 @@ namespace ZendeLin
             }
             // Any other property name gets an empty list rather than null, so the editor always
             // has something to enumerate.
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
         /// <summary>
         /// Builds a new typed array from the editor result, keeping its order. Every item must be a
         /// TorlafenWorkflowStepAction, or the cast throws InvalidCastException.
         /// </summary>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList resArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if (pd.Name == "ActionsOnDelegate")
             {
-                TorlafenWorkflowStepActionArray actions = new TorlafenWorkflowStepActionArray();
+                AlfaWorkflowStepActionArray actions = new AlfaWorkflowStepActionArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
-                    TorlafenWorkflowStepAction action = (TorlafenWorkflowStepAction)resArray[i];
+                    AlfaWorkflowStepAction action = (AlfaWorkflowStepAction)resArray[i];
                     actions.Add(action);
                 }
                 return actions;
@@ -123,16 +123,16 @@ namespace ZendeLin
         }    
     }
 
-    public class TorlafenWorkflowStepExitActionsDescriptor : TorlafenObjDescriptor
+    public class AlfaWorkflowStepExitActionsDescriptor : AlfaObjDescriptor
     {
-        public TorlafenWorkflowStepExitActionsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Actions", "ZendeLin.TorlafenWorkflowStepExitActionsTemplate,ZendeLin")
+        public AlfaWorkflowStepExitActionsDescriptor(IAlfaPropertyGrid aGrid, AlfaWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Actions", "ZendeLin.AlfaWorkflowStepExitActionsTemplate,ZendeLin")
         {
             SetMemberEnabled("",aStep.WorkflowTemplate.IsPlan);
         }
 
-        public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+        public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if (pd.Name == "ActionsOnExit")
             {
                 System.Collections.ArrayList actionsArray = new System.Collections.ArrayList();
@@ -140,18 +140,18 @@ namespace ZendeLin
                     actionsArray.Add(ent.ActionsOnExit[i]);
                 return actionsArray;
             }
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList resArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if(pd.Name == "ActionsOnExit")
             {
-                TorlafenWorkflowStepActionArray actions = new TorlafenWorkflowStepActionArray();
+                AlfaWorkflowStepActionArray actions = new AlfaWorkflowStepActionArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
-                    TorlafenWorkflowStepAction action = (TorlafenWorkflowStepAction)resArray[i];
+                    AlfaWorkflowStepAction action = (AlfaWorkflowStepAction)resArray[i];
                     actions.Add(action);
                 }
                 return actions;
@@ -163,16 +163,16 @@ namespace ZendeLin
     /// <summary>
     /// Same pattern as the delegate descriptor, bound to the step's ActionsOnEnter.
     /// </summary>
-    public class TorlafenWorkflowStepEnterActionsDescriptor : TorlafenObjDescriptor
+    public class AlfaWorkflowStepEnterActionsDescriptor : AlfaObjDescriptor
     {
-        public TorlafenWorkflowStepEnterActionsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Actions", "ZendeLin.TorlafenWorkflowStepEnterActionsTemplate,ZendeLin")
+        public AlfaWorkflowStepEnterActionsDescriptor(IAlfaPropertyGrid aGrid, AlfaWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Actions", "ZendeLin.AlfaWorkflowStepEnterActionsTemplate,ZendeLin")
         {
             SetMemberEnabled("",aStep.WorkflowTemplate.IsPlan);
         }
 
-        public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+        public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if (pd.Name == "ActionsOnEnter")
             {
                 System.Collections.ArrayList actionsArray = new System.Collections.ArrayList();
@@ -180,18 +180,18 @@ namespace ZendeLin
                     actionsArray.Add(ent.ActionsOnEnter[i]);
                 return actionsArray;
             }
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList resArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if(pd.Name == "ActionsOnEnter")
             {
-                TorlafenWorkflowStepActionArray actions = new TorlafenWorkflowStepActionArray();
+                AlfaWorkflowStepActionArray actions = new AlfaWorkflowStepActionArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
-                    TorlafenWorkflowStepAction action = (TorlafenWorkflowStepAction)resArray[i];
+                    AlfaWorkflowStepAction action = (AlfaWorkflowStepAction)resArray[i];
                     actions.Add(action);
                 }
                 return actions;
@@ -200,16 +200,16 @@ namespace ZendeLin
         }
     }
 
-    public class TorlafenWorkflowStepExpireActionsDescriptor : TorlafenObjDescriptor
+    public class AlfaWorkflowStepExpireActionsDescriptor : AlfaObjDescriptor
     {
-        public TorlafenWorkflowStepExpireActionsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Actions", "ZendeLin.TorlafenWorkflowStepExpireActionsTemplate,ZendeLin")
+        public AlfaWorkflowStepExpireActionsDescriptor(IAlfaPropertyGrid aGrid, AlfaWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Actions", "ZendeLin.AlfaWorkflowStepExpireActionsTemplate,ZendeLin")
         {
             SetMemberEnabled("",aStep.WorkflowTemplate.IsPlan);
         }
 
-        public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+        public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if (pd.Name == "ActionsOnExpire")
             {
                 System.Collections.ArrayList actionsArray = new System.Collections.ArrayList();
@@ -217,18 +217,18 @@ namespace ZendeLin
                     actionsArray.Add(ent.ActionsOnExpire[i]);
                 return actionsArray;
             }
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList resArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if(pd.Name == "ActionsOnExpire")
             {
-                TorlafenWorkflowStepActionArray actions = new TorlafenWorkflowStepActionArray();
+                AlfaWorkflowStepActionArray actions = new AlfaWorkflowStepActionArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
-                    TorlafenWorkflowStepAction action = (TorlafenWorkflowStepAction)resArray[i];
+                    AlfaWorkflowStepAction action = (AlfaWorkflowStepAction)resArray[i];
                     actions.Add(action);
                 }
                 return actions;
@@ -237,16 +237,16 @@ namespace ZendeLin
         }
     }
 
-    public class TorlafenWorkflowStepRefuseActionsDescriptor : TorlafenObjDescriptor
+    public class AlfaWorkflowStepRefuseActionsDescriptor : AlfaObjDescriptor
     {    
-        public TorlafenWorkflowStepRefuseActionsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Actions", "ZendeLin.TorlafenWorkflowStepRefuseActionsTemplate,ZendeLin")
+        public AlfaWorkflowStepRefuseActionsDescriptor(IAlfaPropertyGrid aGrid, AlfaWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Actions", "ZendeLin.AlfaWorkflowStepRefuseActionsTemplate,ZendeLin")
         {
             SetMemberEnabled("",aStep.WorkflowTemplate.IsPlan);
         }
 
-        public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+        public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if (pd.Name == "ActionsOnRefuse")
             {
                 System.Collections.ArrayList actionsArray = new System.Collections.ArrayList();
@@ -254,18 +254,18 @@ namespace ZendeLin
                     actionsArray.Add(ent.ActionsOnRefuse[i]);
                 return actionsArray;
             }
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList resArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if(pd.Name == "ActionsOnRefuse")
             {
-                TorlafenWorkflowStepActionArray actions = new TorlafenWorkflowStepActionArray();
+                AlfaWorkflowStepActionArray actions = new AlfaWorkflowStepActionArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
-                    TorlafenWorkflowStepAction action = (TorlafenWorkflowStepAction)resArray[i];
+                    AlfaWorkflowStepAction action = (AlfaWorkflowStepAction)resArray[i];
                     actions.Add(action);
                 }
                 return actions;
@@ -278,16 +278,16 @@ namespace ZendeLin
     /// Condition descriptors work like the action ones, but their items are TorlafenWorkflowCheck
     /// and they are grouped under "Workflow Conditions".
     /// </summary>
-    public class TorlafenWorkflowStepPreConditionsDescriptor : TorlafenObjDescriptor
+    public class AlfaWorkflowStepPreConditionsDescriptor : AlfaObjDescriptor
     {
-        public TorlafenWorkflowStepPreConditionsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Conditions", "ZendeLin.TorlafenWorkflowStepPreConditionsTemplate,ZendeLin")
+        public AlfaWorkflowStepPreConditionsDescriptor(IAlfaPropertyGrid aGrid, AlfaWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Conditions", "ZendeLin.AlfaWorkflowStepPreConditionsTemplate,ZendeLin")
         {
             SetMemberEnabled("",aStep.WorkflowTemplate.IsPlan);
         }
 
-        public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+        public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if (pd.Name == "PreConditions")
             {
                 System.Collections.ArrayList actionsArray = new System.Collections.ArrayList();
@@ -295,19 +295,19 @@ namespace ZendeLin
                     actionsArray.Add(ent.PreConditions[i]);
                 return actionsArray;
             }
-            return new TorlafenStrArray();            
+            return new AlfaStrArray();            
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList resArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if(pd.Name == "PreConditions")
             {
-                TorlafenWorkflowCheckArray actions = new TorlafenWorkflowCheckArray();
+                AlfaWorkflowCheckArray actions = new AlfaWorkflowCheckArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
                     // A non-check item in the editor result makes this cast throw.
-                    TorlafenWorkflowCheck action = (TorlafenWorkflowCheck)resArray[i];
+                    AlfaWorkflowCheck action = (AlfaWorkflowCheck)resArray[i];
                     actions.Add(action);
                 }
                 return actions; 
@@ -316,16 +316,16 @@ namespace ZendeLin
         }
     }
 
-    public class TorlafenWorkflowStepPostConditionsDescriptor : TorlafenObjDescriptor
+    public class AlfaWorkflowStepPostConditionsDescriptor : AlfaObjDescriptor
     {
-        public TorlafenWorkflowStepPostConditionsDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Conditions", "ZendeLin.TorlafenWorkflowStepPostConditionsTemplate,ZendeLin")
+        public AlfaWorkflowStepPostConditionsDescriptor(IAlfaPropertyGrid aGrid, AlfaWorkflowStepTemplate aStep) : base(aGrid, aStep, "Workflow Conditions", "ZendeLin.AlfaWorkflowStepPostConditionsTemplate,ZendeLin")
         {
             SetMemberEnabled("",aStep.WorkflowTemplate.IsPlan);
         }
 
-        public override System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+        public override System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if (pd.Name == "PostConditions")
             {
                 System.Collections.ArrayList actionsArray = new System.Collections.ArrayList();
@@ -333,18 +333,18 @@ namespace ZendeLin
                     actionsArray.Add(ent.PostConditions[i]);
                 return actionsArray;
             }
-            return new TorlafenStrArray();            
+            return new AlfaStrArray();            
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList resArray)
         {
-            TorlafenWorkflowStepTemplate ent = (TorlafenWorkflowStepTemplate)BaseObject;
+            AlfaWorkflowStepTemplate ent = (AlfaWorkflowStepTemplate)BaseObject;
             if(pd.Name == "PostConditions")
             {
-                TorlafenWorkflowCheckArray actions = new TorlafenWorkflowCheckArray();
+                AlfaWorkflowCheckArray actions = new AlfaWorkflowCheckArray();
                 for (int i = 0; i < resArray.Count; i++)
                 {
-                    TorlafenWorkflowCheck action = (TorlafenWorkflowCheck)resArray[i];
+                    AlfaWorkflowCheck action = (AlfaWorkflowCheck)resArray[i];
                     actions.Add(action);
                 }
                 return actions;
@@ -357,12 +357,12 @@ namespace ZendeLin
     /// Editor for a single pre- or post-condition. The workflow template is passed to the base as
     /// the context object, and both members and methods are locked unless the template IsPlan.
     /// </summary>
-    public class TorlafenWorkflowCheckDescriptor : TorlafenObjDescriptor
+    public class AlfaWorkflowCheckDescriptor : AlfaObjDescriptor
     {
-        private TorlafenWorkflowStepTemplate step;
+        private AlfaWorkflowStepTemplate step;
 
-        public TorlafenWorkflowCheckDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWorkflowCheck anObj, TorlafenWorkflowStepTemplate aStep) : 
-            base(aGrid, anObj, "Workflow Definition", "ZendeLin.TorlafenWorkflowCheckDesignTemplate,ZendeLin", false, aStep.WorkflowTemplate)
+        public AlfaWorkflowCheckDescriptor(IAlfaPropertyGrid aGrid, AlfaWorkflowCheck anObj, AlfaWorkflowStepTemplate aStep) : 
+            base(aGrid, anObj, "Workflow Definition", "ZendeLin.AlfaWorkflowCheckDesignTemplate,ZendeLin", false, aStep.WorkflowTemplate)
         {
             step = aStep;
 
@@ -388,19 +388,19 @@ namespace ZendeLin
         /// SQL is checked before the base stores it. If CheckSql throws, base.ChangeMember is never
         /// reached and the old value stays.
         /// </summary>
-        override public bool  ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        override public bool  ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if(md.Name == "Sql")
             {
                 string s = (string)aVal;
-                TorlafenSql.CheckSql(ms, s, false);
+                AlfaSql.CheckSql(ms, s, false);
                 return base.ChangeMember(md, aVal);
             } 
             else
                 return base.ChangeMember(md, aVal);
         }
 
-        override public bool  HasMemberCollection(TorlafenMemberDescriptor md)
+        override public bool  HasMemberCollection(AlfaMemberDescriptor md)
         {
             // StartBaseClass and Group both offer a choice list.
             if(md.Name == "StartBaseClass" || md.Name == "Group")
@@ -408,7 +408,7 @@ namespace ZendeLin
             return base.HasMemberCollection(md);
         }
 
-        override public bool  IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        override public bool  IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             // Group accepts free text as well as the listed values.
             if(md.Name == "Group")
@@ -419,11 +419,11 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive(md);
         }
 
-        override public TypeConverter.StandardValuesCollection  GetMemberCollection(TorlafenMemberDescriptor md)
+        override public TypeConverter.StandardValuesCollection  GetMemberCollection(AlfaMemberDescriptor md)
         {
             if(md.Name == "FirstStep")
             {
-                return new TypeConverter.StandardValuesCollection(((TorlafenWorkflowTemplate)baseObject).StepTemplates.GetNames());
+                return new TypeConverter.StandardValuesCollection(((AlfaWorkflowTemplate)baseObject).StepTemplates.GetNames());
             }
             return base.GetMemberCollection(md);
         }
@@ -431,7 +431,7 @@ namespace ZendeLin
         /// <summary>
         /// Only Sql gets special handling; every other property is passed through unchanged.
         /// </summary>
-        public override object GetObjectForEditor(TorlafenObjPropDescriptor pd, object iniObject)
+        public override object GetObjectForEditor(AlfaObjPropDescriptor pd, object iniObject)
         {
             if(pd.Name == "Sql")
             {
@@ -439,14 +439,14 @@ namespace ZendeLin
                 string sourceClass = "";
                 // The SQL builder is bound to the class parsed out of the workflow template's
                 // StartBaseClass.
-                string className = TorlafenClass.ParseClassName(step.WorkflowTemplate.StartBaseClass, ref sourceClass);
-                string friendlyClassName = TorlafenCore.Tr.Translate("Start Base Class");
+                string className = AlfaClass.ParseClassName(step.WorkflowTemplate.StartBaseClass, ref sourceClass);
+                string friendlyClassName = AlfaCore.Tr.Translate("Start Base Class");
                 // When the property has a master property, the builder shows that property's
                 // display name. Otherwise it shows the translated "Start Base Class".
-                TorlafenObjPropDescriptor slave = pd.GetMasterProperty();
+                AlfaObjPropDescriptor slave = pd.GetMasterProperty();
                 if(slave != null)
                     friendlyClassName = slave.DisplayName;
-                return TorlafenSql.GetSqlForBuilder(initSql, className, friendlyClassName);
+                return AlfaSql.GetSqlForBuilder(initSql, className, friendlyClassName);
             }
             return iniObject;
         }
@@ -456,15 +456,15 @@ namespace ZendeLin
     /// Editor for one step action. Which members are shown depends on the action Type, and all
     /// editing is gated by the workflow template's IsPlan flag.
     /// </summary>
-    public class TorlafenWorkflowStepActionDescriptor : TorlafenObjDescriptor
+    public class AlfaWorkflowStepActionDescriptor : AlfaObjDescriptor
     {
-        private TorlafenWorkflowStepTemplate step;
+        private AlfaWorkflowStepTemplate step;
         /// <summary>
         /// Cached in the constructor before EnableMembers runs, because EnableMembers reads it.
         /// </summary>
         private bool  bTemplEditable = true;
 
-        public TorlafenWorkflowStepActionDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWorkflowStepAction anObj, TorlafenWorkflowStepTemplate aStep) : base(aGrid, anObj, "Workflow Definition", "ZendeLin.TorlafenWorkflowStepActionDesignTemplate,ZendeLin", false, aStep.WorkflowTemplate)
+        public AlfaWorkflowStepActionDescriptor(IAlfaPropertyGrid aGrid, AlfaWorkflowStepAction anObj, AlfaWorkflowStepTemplate aStep) : base(aGrid, anObj, "Workflow Definition", "ZendeLin.AlfaWorkflowStepActionDesignTemplate,ZendeLin", false, aStep.WorkflowTemplate)
         {
             step = aStep;
             bTemplEditable = step.WorkflowTemplate.IsPlan;
@@ -485,11 +485,11 @@ namespace ZendeLin
         /// Sets visibility per member for the given action type, then re-applies the enabled state
         /// and redraws the grid. It runs on construction and on every Type change.
         /// </summary>
-        protected void EnableMembers(TorlafenWorkflowStepAction.Types aType)
+        protected void EnableMembers(AlfaWorkflowStepAction.Types aType)
         {
             for (int i = 0; i < Members.Count; i++)
             {
-                TorlafenMemberDescriptor md = (TorlafenMemberDescriptor)Members[i];
+                AlfaMemberDescriptor md = (AlfaMemberDescriptor)Members[i];
 
                 // Enabled state is the same for every member; only visibility varies by type.
                 md.IsEnabled = bTemplEditable;
@@ -505,22 +505,22 @@ namespace ZendeLin
                     md.Visible = false;
                     switch(aType)
                     {
-                        case TorlafenWorkflowStepAction.Types.actTrigerWorkflow:
+                        case AlfaWorkflowStepAction.Types.actTrigerWorkflow:
                             // Example: a trigger-workflow action shows Type, Name, TechComment,
                             // Sql, WorkflowTemplate and WaitForTrigerredWorkflows, six rows in
                             // all.
                             md.Visible = md.Name == "Sql" || md.Name == "WorkflowTemplate" || md.Name == "WaitForTrigerredWorkflows";
                             break;
-                        case TorlafenWorkflowStepAction.Types.actSendMessage:
+                        case AlfaWorkflowStepAction.Types.actSendMessage:
                             md.Visible = md.Name == "Sql" || md.Name == "TextTemplate" || md.Name == "CcSql" || md.Name == "BccSql";
                             break;
-                        case TorlafenWorkflowStepAction.Types.actExecScript:
+                        case AlfaWorkflowStepAction.Types.actExecScript:
                             md.Visible = md.Name == "Statements";
                             break;
-                        case TorlafenWorkflowStepAction.Types.actBlockAndExecSql:
+                        case AlfaWorkflowStepAction.Types.actBlockAndExecSql:
                             md.Visible = md.Name == "Sql";
                             break;
-                        case TorlafenWorkflowStepAction.Types.actTriggerEvent:
+                        case AlfaWorkflowStepAction.Types.actTriggerEvent:
                             md.Visible = md.Name == "EventTemplate";
                             break;
                         default:
@@ -535,14 +535,14 @@ namespace ZendeLin
             grid.Refresh();
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             // A new type clears the SQL and parameter fields before the base stores the type, so
             // no stale value from the old type stays in a hidden member.
             if (md.Name == "Type")
             {
-                TorlafenWorkflowStepAction.Types mdType = (TorlafenWorkflowStepAction.Types)(aVal);
-                TorlafenWorkflowStepAction action = (TorlafenWorkflowStepAction)baseObject;
+                AlfaWorkflowStepAction.Types mdType = (AlfaWorkflowStepAction.Types)(aVal);
+                AlfaWorkflowStepAction action = (AlfaWorkflowStepAction)baseObject;
                 action.Parameters = "";
                 action.Sql = "";
                 action.CcSql = "";
@@ -554,7 +554,7 @@ namespace ZendeLin
             return base.ChangeMember(md, aVal);
         }
 
-        public override bool  HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool  HasMemberCollection(AlfaMemberDescriptor md)
         {
             // These five members get a drop-down list.
             if(md.Name == "StartBaseClass" || md.Name == "Group" || md.Name == "WorkflowTemplate" || md.Name == "TextTemplate" || 
@@ -563,7 +563,7 @@ namespace ZendeLin
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if(md.Name == "Group")
                 return false;
@@ -576,26 +576,26 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override TypeConverter.StandardValuesCollection  GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection  GetMemberCollection(AlfaMemberDescriptor md)
         {
-            TorlafenWorkflowStepAction action = (TorlafenWorkflowStepAction)baseObject;
+            AlfaWorkflowStepAction action = (AlfaWorkflowStepAction)baseObject;
             // Workflow names are read from the WorkflowTemplate data through ms and sorted. This
             // list has no blank entry, unlike the text and event template lists.
             if(md.Name == "WorkflowTemplate")
             {
-                TorlafenStrArray list  = new TorlafenStrArray ();
-                TorlafenSql sq = new TorlafenSql("WorkflowTemplate", "Name");
-                TorlafenStrArray names = ms.GetDataSet(sq).GetColumnStrArray("Name", false);
+                AlfaStrArray list  = new AlfaStrArray ();
+                AlfaSql sq = new AlfaSql("WorkflowTemplate", "Name");
+                AlfaStrArray names = ms.GetDataSet(sq).GetColumnStrArray("Name", false);
                 names.Sort();
             return new TypeConverter.StandardValuesCollection(names); 
             }
             else  if(md.Name == "TextTemplate")
             {
-                TorlafenStrArray outList = new TorlafenStrArray();
-                TorlafenViewManager vm = ms.ViewManager;
+                AlfaStrArray outList = new AlfaStrArray();
+                AlfaViewManager vm = ms.ViewManager;
                 for (int i = 0; i < vm.TextTemplates.Count; i++)
                 {
-                    TorlafenTextTemplate tt = (TorlafenTextTemplate)vm.TextTemplates[i];
+                    AlfaTextTemplate tt = (AlfaTextTemplate)vm.TextTemplates[i];
                     // Only text templates in group "WF" are offered.
                     if (tt.Group == "WF")
                         outList.Add(tt.Name);
@@ -608,7 +608,7 @@ namespace ZendeLin
             }
             else if(md.Name == "EventTemplate")
             {
-                TorlafenStrArray res = new TorlafenStrArray ();
+                AlfaStrArray res = new AlfaStrArray ();
                 // Any failure reading event templates is swallowed, so the list still opens with
                 // just the blank entry.
                 try
@@ -628,7 +628,7 @@ namespace ZendeLin
         /// <summary>
         /// DynamicCode's value is owned by this descriptor rather than handled by the base.
         /// </summary>
-        public override bool  OwnsValue(TorlafenMemberDescriptor md)
+        public override bool  OwnsValue(AlfaMemberDescriptor md)
         {
             if(md.Name == "DynamicCode")
                 return true;
@@ -642,23 +642,23 @@ namespace ZendeLin
     /// <summary>
     /// Design template for a workflow button shown in the grid.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class WorkflowButtonInfoTemplate
     {
         /// <summary>
         /// Not typed directly; the value is chosen through its converter. "Inherited" takes the
         /// setting from the workflow template.
         /// </summary>
-        [TorlafenDMember("Visibility", "VisibilityAsString", EditInExpand = ExpandEditModes.Wide, IsEditable = false, HasConverter = true,  Description = "Specifies whether the button is available for the workflow step. If 'Inherited' is selected, the definition of the Visibility attribute for the workflow step is derived from the Visibility attribute of the workflow template.")]
+        [AlfaDMember("Visibility", "VisibilityAsString", EditInExpand = ExpandEditModes.Wide, IsEditable = false, HasConverter = true,  Description = "Specifies whether the button is available for the workflow step. If 'Inherited' is selected, the definition of the Visibility attribute for the workflow step is derived from the Visibility attribute of the workflow template.")]
         public string visibility;
 
-        [TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Wide, Description = "Specify a short caption to display on the button.")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.Wide, Description = "Specify a short caption to display on the button.")]
         public string caption;
 
         /// <summary>
         /// Stored as an int index into the picture list, edited with a drop-down.
         /// </summary>
-        [TorlafenDMember("Icon", "Picture", EditInExpand = ExpandEditModes.Wide, IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = TorlafenPropGridEditorTypes.cedPicList, Description = "Specifies the image (22x22) from a preconfigured button library to display on the button.")]
+        [AlfaDMember("Icon", "Picture", EditInExpand = ExpandEditModes.Wide, IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.cedPicList, Description = "Specifies the image (22x22) from a preconfigured button library to display on the button.")]
         public int largePic;
     }
 #endregion

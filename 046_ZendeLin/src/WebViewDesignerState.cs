@@ -1,9 +1,9 @@
 using System.Web;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Expand;
-using TorlafenCore.XML;
+using AlfaCore.XML;
 
 namespace ZendeLin
 {

@@ -1,6 +1,6 @@
 using System;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -13,19 +13,19 @@ namespace ZendeLin
 	*/
 	public class WelcomePaneDescriptor : DesignerNodeDescriptor
 	{
-		public WelcomePaneDescriptor(ITorlafenPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) : 
+		public WelcomePaneDescriptor(IAlfaPropertyGrid aGrid, GPDesignerNode aNode, GPDesigner aDesigner) : 
 			base(aGrid, aNode, aDesigner, "Welcome Panel", "ZendeLin.WelcomePaneTemplate,ZendeLin")
 		{}
 
-		public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal)
 		{
 			// The logo address must be a valid URL and must not be a javascript URL, otherwise the
 			// change is refused.
 			if(md.Name=="LogoUrl")
 			{
 				string str = (string) aVal;
-				if(!(TorlafenUrlManager.IsValidURL(str) && !TorlafenUrlManager.IsJavascriptURL(str)))
-					throw new TorlafenSolutionException(Tr.Translate("Invalid URL"));
+				if(!(AlfaUrlManager.IsValidURL(str) && !AlfaUrlManager.IsJavascriptURL(str)))
+					throw new AlfaSolutionException(Tr.Translate("Invalid URL"));
 			}
 
 			return base.ChangeMember(md, aVal);

@@ -9,8 +9,8 @@ using System.Resources;
 
 using QuanoLix;
 
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
 
 using ZendeLin;
 
@@ -20,24 +20,24 @@ using StandardValuesCollection = System.ComponentModel.TypeConverter.StandardVal
 
 namespace ZendeLin
 {
-    public class TorlafenWizardDefDescriptor : TorlafenObjDescriptor
+    public class AlfaWizardDefDescriptor : AlfaObjDescriptor
     {
-        public TorlafenWizardDefDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWizardDef anObj)
-            : base(aGrid, anObj, "Wizard Definition", "ZendeLin.TorlafenWizardDefTemplate,ZendeLin")
+        public AlfaWizardDefDescriptor(IAlfaPropertyGrid aGrid, AlfaWizardDef anObj)
+            : base(aGrid, anObj, "Wizard Definition", "ZendeLin.AlfaWizardDefTemplate,ZendeLin")
         {
         }
 
         protected override string GetAssemblyClass()
         {
-            return ((TorlafenWizardDef)baseObject).AssemblyClass;
+            return ((AlfaWizardDef)baseObject).AssemblyClass;
         }
 
         protected override string GetAssemblyName()
         {
-            return ((TorlafenWizardDef)baseObject).AssemblyName;
+            return ((AlfaWizardDef)baseObject).AssemblyName;
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == "Name")
             {
@@ -47,9 +47,9 @@ namespace ZendeLin
             return base.ChangeMember(md, aVal);
         }
 
-        public void CheckName(TorlafenMemberDescriptor md, string aName)
+        public void CheckName(AlfaMemberDescriptor md, string aName)
         {
-            TorlafenWizardDef wizard = grid.ModelSource.ViewManager.Wizards.FindByName(aName);
+            AlfaWizardDef wizard = grid.ModelSource.ViewManager.Wizards.FindByName(aName);
 
             // A match on this wizard itself is allowed, so re-entering the current name doesn't
             // count as a duplicate. The uniqueness check runs before the general name rules.
@@ -62,27 +62,27 @@ namespace ZendeLin
             MMDesignUtils.CheckName(aName, false, 128);
         }
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             // Hands the editor a copy of Steps, so the wizard's own list stays unchanged until
             // SetObjectsFromCollectionEditor returns a new one.
-            TorlafenWizardDef wz = (TorlafenWizardDef)BaseObject;
+            AlfaWizardDef wz = (AlfaWizardDef)BaseObject;
 
             if (pd.Name == "Steps")
             {
-                TorlafenWizardStepArray localSteps = new TorlafenWizardStepArray();
+                AlfaWizardStepArray localSteps = new AlfaWizardStepArray();
 
                 localSteps.AddRange(wz.Steps);
 
                 return localSteps;
             }
 
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
-            TorlafenWizardDef wz = (TorlafenWizardDef)BaseObject;
+            AlfaWizardDef wz = (AlfaWizardDef)BaseObject;
 
             if (pd.Name == "Steps")
             {
@@ -94,7 +94,7 @@ namespace ZendeLin
                 // changed flag.
                 for (i = 0; i < wz.Steps.Count; i++)
                 {
-                    TorlafenWizardStep checkEntry = wz.Steps[i];
+                    AlfaWizardStep checkEntry = wz.Steps[i];
 
                     if (checkEntry.IsEnabled && !resArray.Contains(checkEntry))
                     {
@@ -107,7 +107,7 @@ namespace ZendeLin
                 // being disabled counts as a change.
                 for (i = 0; i < resArray.Count; i++)
                 {
-                    TorlafenWizardStep checkEntry = (TorlafenWizardStep)resArray[i];
+                    AlfaWizardStep checkEntry = (AlfaWizardStep)resArray[i];
 
                     if (!checkEntry.IsEnabled)
                     {
@@ -116,7 +116,7 @@ namespace ZendeLin
                     }
                 }
 
-                TorlafenWizardStepArray localSteps = new TorlafenWizardStepArray();
+                AlfaWizardStepArray localSteps = new AlfaWizardStepArray();
 
                 localSteps.AddRange(resArray);
 
@@ -142,7 +142,7 @@ namespace ZendeLin
         }
 
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "ClassName")
             {
@@ -162,7 +162,7 @@ namespace ZendeLin
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             // Group is not exclusive: the list only suggests existing groups, and a new group name
             // can still be typed.
@@ -181,11 +181,11 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Group")
             {
-                TorlafenStrArray wzGroups = grid.ModelSource.ViewManager.GetWizardGroups();
+                AlfaStrArray wzGroups = grid.ModelSource.ViewManager.GetWizardGroups();
                 // The leading empty entry lets the user clear the value. The same pattern is used
                 // for the other choice lists below.
                 wzGroups.Insert(0, "");
@@ -194,7 +194,7 @@ namespace ZendeLin
 
             if (md.Name == "ClassName")
             {
-                TorlafenStrArray theList = grid.ModelSource.GetAllClassNames(false, IsDesignLight, false, false);
+                AlfaStrArray theList = grid.ModelSource.GetAllClassNames(false, IsDesignLight, false, false);
 
                 theList.Sort();
                 theList.Insert(0, "");
@@ -203,10 +203,10 @@ namespace ZendeLin
 
             if (md.Name == "DecisionTreeName")
             {
-                TorlafenWizardDef wzDef = (TorlafenWizardDef)BaseObject;
+                AlfaWizardDef wzDef = (AlfaWizardDef)BaseObject;
                 // Only insertion decision trees of the wizard's selected class are offered. The
                 // list therefore depends on ClassName and changes when the class is changed.
-                TorlafenClass cls = ms.FindClassByName(wzDef.ClassName);
+                AlfaClass cls = ms.FindClassByName(wzDef.ClassName);
 
                 if (cls == null)
                 {
@@ -216,7 +216,7 @@ namespace ZendeLin
                 }
 
                 DecisionTreeDefArray arTrees = ms.ViewManager.DecisionTrees;
-                TorlafenStrArray arInsTrees = new TorlafenStrArray();
+                AlfaStrArray arInsTrees = new AlfaStrArray();
 
                 for (int i = 0; i < arTrees.Count; i++)
                 {
@@ -236,7 +236,7 @@ namespace ZendeLin
             return base.GetMemberCollection(md);
         }
 
-        public override object GetObjectForEditor(TorlafenObjPropDescriptor pd, object iniObject)
+        public override object GetObjectForEditor(AlfaObjPropDescriptor pd, object iniObject)
         {
             // For DynamicCodeSource the editor receives the whole wizard definition instead of the
             // property value, and OwnsValue below marks that value as owned here.
@@ -248,7 +248,7 @@ namespace ZendeLin
             return iniObject;
         }
 
-        public override bool OwnsValue(TorlafenMemberDescriptor md)
+        public override bool OwnsValue(AlfaMemberDescriptor md)
         {
             if (md.Name == "DynamicCodeSource")
             {
@@ -259,17 +259,17 @@ namespace ZendeLin
         }
     }
 
-    public class TorlafenWizardStepDescriptor : TorlafenObjDescriptor
+    public class AlfaWizardStepDescriptor : AlfaObjDescriptor
     {
-        TorlafenWizardDef owner;
+        AlfaWizardDef owner;
 
-        public TorlafenWizardStepDescriptor(ITorlafenPropertyGrid aGrid, TorlafenWizardStep anObj, TorlafenWizardDef anOwner)
-            : base(aGrid, anObj, "Wizard View Definition", "ZendeLin.TorlafenWizardStepTemplate,ZendeLin", true, anOwner)
+        public AlfaWizardStepDescriptor(IAlfaPropertyGrid aGrid, AlfaWizardStep anObj, AlfaWizardDef anOwner)
+            : base(aGrid, anObj, "Wizard View Definition", "ZendeLin.AlfaWizardStepTemplate,ZendeLin", true, anOwner)
         {
             owner = anOwner;
         }
 
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             if (md.Name == "Name")
             {
@@ -281,23 +281,23 @@ namespace ZendeLin
             // before the base applies the new type.
             if (md.Name == "StepType")
             {
-                ((TorlafenWizardStep)baseObject).View = "";
+                ((AlfaWizardStep)baseObject).View = "";
             }
 
             if (md.Name == "BaseRefQuery")
             {
                 // The query is validated before the base stores it, so a query that CheckSql
                 // rejects never reaches the step.
-                TorlafenSql.CheckSql(ms, (string)aVal, false);
+                AlfaSql.CheckSql(ms, (string)aVal, false);
             }
 
             return base.ChangeMember(md, aVal);
         }
 
-        public void CheckName(TorlafenMemberDescriptor md, string aName)
+        public void CheckName(AlfaMemberDescriptor md, string aName)
         {
-            TorlafenWizardStep thisStep = (TorlafenWizardStep)baseObject;
-            TorlafenWizardStep findStep = owner.FindStepByName(aName);
+            AlfaWizardStep thisStep = (AlfaWizardStep)baseObject;
+            AlfaWizardStep findStep = owner.FindStepByName(aName);
 
             // Uniqueness is checked only among the steps of the owning wizard, so two different
             // wizards may have steps with the same name.
@@ -312,21 +312,21 @@ namespace ZendeLin
             MMDesignUtils.CheckName(aName, false);
         }
 
-        void CheckAccessibility(TorlafenAccessibility newAcs)
+        void CheckAccessibility(AlfaAccessibility newAcs)
         {
             // Restringimos la accesibilidad a los wizards:
             //     - la accesibilidad 'ProductOnly' no está permitida
             //     - públicos || privados
 
-            if (newAcs == TorlafenAccessibility.ProductOnly)
+            if (newAcs == AlfaAccessibility.ProductOnly)
             {
                 throw new Exception(Tr.Translate("Accessibility conflict") + ": " + Tr.Translate("A wizard can only be public or private."));
             }
         }
 
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
-            TorlafenWizardStep wzStep = (TorlafenWizardStep)BaseObject;
+            AlfaWizardStep wzStep = (AlfaWizardStep)BaseObject;
 
             if (pd.Name == "CheckEntries")
             {
@@ -335,7 +335,7 @@ namespace ZendeLin
 
             if (pd.Name == "Steps")
             {
-                TorlafenWizardStepArray localSteps = new TorlafenWizardStepArray();
+                AlfaWizardStepArray localSteps = new AlfaWizardStepArray();
 
                 localSteps.AddRange(wzStep.Steps);
 
@@ -350,9 +350,9 @@ namespace ZendeLin
             {
                 attrArray.AddRange(wzStep.BaseProperties);
 
-                TorlafenStrArray inhProps = new TorlafenStrArray();
+                AlfaStrArray inhProps = new AlfaStrArray();
 
-                TorlafenClass cls = ms.FindClassByName(wzStep.ClassName);
+                AlfaClass cls = ms.FindClassByName(wzStep.ClassName);
                 if (cls != null)
                 {
                     inhProps = cls.GetGlobalPropertiesNames();
@@ -363,18 +363,18 @@ namespace ZendeLin
                 return inhProps;
             }
 
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
-            TorlafenWizardStep wzStep = (TorlafenWizardStep)BaseObject;
+            AlfaWizardStep wzStep = (AlfaWizardStep)BaseObject;
 
             // A new array is returned rather than editing CheckEntries in place, which lets the
             // base decide whether to assign it.
             if (pd.Name == "CheckEntries")
             {
-                TorlafenWizardCheckArray checkArray = new TorlafenWizardCheckArray();
+                AlfaWizardCheckArray checkArray = new AlfaWizardCheckArray();
 
                 checkArray.AddRange(resArray);
 
@@ -383,11 +383,11 @@ namespace ZendeLin
 
             if (pd.Name == "Steps")
             {
-                TorlafenWizardStepArray stepArray = new TorlafenWizardStepArray();
+                AlfaWizardStepArray stepArray = new AlfaWizardStepArray();
                 
                 for (int i = 0; i < resArray.Count; i++)
                 {
-                    TorlafenWizardStep step = (TorlafenWizardStep)resArray[i];
+                    AlfaWizardStep step = (AlfaWizardStep)resArray[i];
 
                     stepArray.Add(step);
                 }
@@ -397,7 +397,7 @@ namespace ZendeLin
 
             if (pd.Name == "BaseProperties")
             {
-                TorlafenStrArray basePropList = new TorlafenStrArray();
+                AlfaStrArray basePropList = new AlfaStrArray();
 
                 basePropList.AddRange(resArray);
 
@@ -407,7 +407,7 @@ namespace ZendeLin
             return null;
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "ClassName")
             {
@@ -437,7 +437,7 @@ namespace ZendeLin
             return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "ClassName")
             {
@@ -467,20 +467,20 @@ namespace ZendeLin
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
-            TorlafenViewManager viewManager = grid.ModelSource.ViewManager;
-            TorlafenWizardStep wizardStep = (TorlafenWizardStep)BaseObject;
+            AlfaViewManager viewManager = grid.ModelSource.ViewManager;
+            AlfaWizardStep wizardStep = (AlfaWizardStep)BaseObject;
 
             if (md.Name == "ClassName")
             {
-                TorlafenStrArray ar = new TorlafenStrArray();
+                AlfaStrArray ar = new AlfaStrArray();
 
                 // Only classes with a table are listed. Each stereotype adds an extra
                 // "Class:Stereotype" entry, so a class X with stereotype S yields "X" and "X:S".
                 for (int i = 0; i < grid.ModelSource.Classes.Count; i++)
                 {
-                    TorlafenClass cl = grid.ModelSource.Classes[i];
+                    AlfaClass cl = grid.ModelSource.Classes[i];
                     if (cl.HasTable) // discrimina también le interfaces
                     {
                         ar.Add(cl.Name);
@@ -503,13 +503,13 @@ namespace ZendeLin
                 // control falls through to the base collection at the end of the method.
                 switch (wizardStep.StepType)
                 {
-                    case TorlafenWizardStepType.Editor:
+                    case AlfaWizardStepType.Editor:
                         {
-                            TorlafenStrArray editViews = new TorlafenStrArray(viewManager.EditViews.Count);
+                            AlfaStrArray editViews = new AlfaStrArray(viewManager.EditViews.Count);
 
                             for (int i = 0; i < viewManager.EditViews.Count; i++)
                             {
-                                TorlafenViewDef view = viewManager.EditViews[i];
+                                AlfaViewDef view = viewManager.EditViews[i];
 
                                 // Context-dependent views are left out of the list.
                                 if (view.ContextDependent)
@@ -522,13 +522,13 @@ namespace ZendeLin
                             return new StandardValuesCollection(editViews);
                         }
 
-                    case TorlafenWizardStepType.View:
+                    case AlfaWizardStepType.View:
                         {
-                            TorlafenStrArray graphViews = new TorlafenStrArray(viewManager.Views.Count);
+                            AlfaStrArray graphViews = new AlfaStrArray(viewManager.Views.Count);
 
                             for (int i = 0; i < viewManager.Views.Count; i++)
                             {
-                                TorlafenViewDef view = viewManager.Views[i];
+                                AlfaViewDef view = viewManager.Views[i];
 
                                 if (view.ContextDependent)
                                 {
@@ -549,14 +549,14 @@ namespace ZendeLin
                             return new StandardValuesCollection(graphViews);
                         }
 
-                    case TorlafenWizardStepType.Report:
+                    case AlfaWizardStepType.Report:
                         {
-                            TorlafenStrArray reports = new TorlafenStrArray();
-                            TorlafenReportArray reportDefs = grid.ModelSource.ReportManager.Reports;
+                            AlfaStrArray reports = new AlfaStrArray();
+                            AlfaReportArray reportDefs = grid.ModelSource.ReportManager.Reports;
 
                             for (int i = 0; i < reportDefs.Count; i++)
                             {
-                                TorlafenReport report = reportDefs[i];
+                                AlfaReport report = reportDefs[i];
 
                                 if (!IsDesign && report.Visibility != Visibility.Public)
                                 {
@@ -572,9 +572,9 @@ namespace ZendeLin
                             return new StandardValuesCollection(reports);
                         }
 
-                    case TorlafenWizardStepType.DecisionTree:
+                    case AlfaWizardStepType.DecisionTree:
                         {
-                            TorlafenStrArray dtViews = new TorlafenStrArray(viewManager.DecisionTrees.Count);
+                            AlfaStrArray dtViews = new AlfaStrArray(viewManager.DecisionTrees.Count);
 
                             for (int i = 0; i < viewManager.DecisionTrees.Count; i++)
                             {
@@ -591,9 +591,9 @@ namespace ZendeLin
                             return new StandardValuesCollection(dtViews);
                         }
 
-                    case TorlafenWizardStepType.DataWorkbench:
+                    case AlfaWizardStepType.DataWorkbench:
                         {
-                            TorlafenStrArray dwViews = new TorlafenStrArray(ms.DataWorkbenchManager.DataWorkbenches.Count);
+                            AlfaStrArray dwViews = new AlfaStrArray(ms.DataWorkbenchManager.DataWorkbenches.Count);
 
                             for (int i = 0; i < ms.DataWorkbenchManager.DataWorkbenches.Count; i++)
                             {
@@ -613,22 +613,22 @@ namespace ZendeLin
             }
             else if (md.Name == "Page")
             {
-                TorlafenStrArray pages = new TorlafenStrArray();
+                AlfaStrArray pages = new AlfaStrArray();
 
-                TorlafenViewDef viewDef = null;
+                AlfaViewDef viewDef = null;
 
                 // Pages are only taken from graphic or edit views. For any other step type, or a
                 // View that doesn't resolve, the list is empty.
                 switch (wizardStep.StepType)
                 {
-                    case TorlafenWizardStepType.View:
+                    case AlfaWizardStepType.View:
                         {
                             viewDef = grid.ModelSource.ViewManager.GetGraphicViewDef(wizardStep.View);
 
                             break;
                         }
 
-                    case TorlafenWizardStepType.Editor:
+                    case AlfaWizardStepType.Editor:
                         {
                             viewDef = grid.ModelSource.ViewManager.GetEditViewDef(wizardStep.View);
 
@@ -641,7 +641,7 @@ namespace ZendeLin
                     return new StandardValuesCollection(pages);
                 }
 
-                TorlafenControlDefArray pageControlDefList = viewDef.GetControlsByType("Page");
+                AlfaControlDefArray pageControlDefList = viewDef.GetControlsByType("Page");
 
                 // With no page controls the list is returned without the leading empty entry.
                 if (pageControlDefList.Count == 0)
@@ -662,21 +662,21 @@ namespace ZendeLin
             else if (md.Name == "CustomEditor")
             {
                 // CustomEditor sólo será aplicable si se seleccionó una ventana de edición en vez de una tabla
-                if (wizardStep.View == "" || wizardStep.StepType != TorlafenWizardStepType.Editor)
+                if (wizardStep.View == "" || wizardStep.StepType != AlfaWizardStepType.Editor)
                 {
                     return base.GetMemberCollection(md);
                 }
 
                 // A custom editor list is offered only when the edit view has a class. Only
                 // editors for that same class are listed.
-                TorlafenViewDef selView = grid.ModelSource.ViewManager.EditViews.FindByName(wizardStep.View);
+                AlfaViewDef selView = grid.ModelSource.ViewManager.EditViews.FindByName(wizardStep.View);
 
                 if (selView == null || selView.ClassName == "")
                 {
                     return base.GetMemberCollection(md);
                 }
 
-                TorlafenStrArray customEditors = new TorlafenStrArray();
+                AlfaStrArray customEditors = new AlfaStrArray();
 
                 for (int i = 0; i < grid.ModelSource.ViewManager.CustomEditors.Count; i++)
                 {
@@ -694,13 +694,13 @@ namespace ZendeLin
             {
                 // DecisionTree is a real step type with its own View list, but it is not offered
                 // here, so it cannot be chosen from this list.
-                return new StandardValuesCollection(new TorlafenStrArray("View,Editor,Report,DataWorkbench", ','));
+                return new StandardValuesCollection(new AlfaStrArray("View,Editor,Report,DataWorkbench", ','));
             }
 
             return base.GetMemberCollection(md);
         }
 
-        public override object ConvertMemberFrom(TorlafenMemberDescriptor md, CultureInfo ci, object val)
+        public override object ConvertMemberFrom(AlfaMemberDescriptor md, CultureInfo ci, object val)
         {
             if (md.Name == "StepType")
             {
@@ -708,11 +708,11 @@ namespace ZendeLin
                 {
                     // A string that doesn't parse falls back to View; the exception is only
                     // logged, so an invalid entry never reaches the caller as an error.
-                    TorlafenWizardStepType step = TorlafenWizardStepType.View;
+                    AlfaWizardStepType step = AlfaWizardStepType.View;
 
                     try
                     {
-                        step = (TorlafenWizardStepType)Enum.Parse(typeof(TorlafenWizardStepType), (string)val);
+                        step = (AlfaWizardStepType)Enum.Parse(typeof(AlfaWizardStepType), (string)val);
                     }
                     catch (Exception ex)
                     {
@@ -726,15 +726,15 @@ namespace ZendeLin
             return base.ConvertMemberFrom(md, ci, val);
         }
 
-        public override object ConvertMemberTo(TorlafenMemberDescriptor md, CultureInfo ci, object val, Type aType)
+        public override object ConvertMemberTo(AlfaMemberDescriptor md, CultureInfo ci, object val, Type aType)
         {
             if (md.Name == "StepType")
             {
                 // Writes the enum name, which is the same text the parse in ConvertMemberFrom
                 // accepts.
-                if (val is TorlafenWizardStepType)
+                if (val is AlfaWizardStepType)
                 {
-                    return ((TorlafenWizardStepType)val).ToString();
+                    return ((AlfaWizardStepType)val).ToString();
                 }
             }
 

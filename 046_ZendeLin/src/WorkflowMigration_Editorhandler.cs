@@ -2,32 +2,32 @@ using System;
 using QuanoLix;
 using PrideRen;
 using MibeNor;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZendeLin
 {
-  [TorlafenClass("EditorHandler")]
-  public class WorkflowMigration_Editorhandler: TorlafenExecutable
+  [AlfaClass("EditorHandler")]
+  public class WorkflowMigration_Editorhandler: AlfaExecutable
   {
     /// <summary>
     /// Template being edited; set in OnEnterView, and every other handler relies on it being
     /// non-null.
     /// </summary>
-    protected TorlafenWorkflowTemplate source;
+    protected AlfaWorkflowTemplate source;
     /// <summary>
     /// Working copy edited by the view; written back into source.UpdateInfo only by
     /// ActualizeUpdateInfo.
     /// </summary>
-    protected TorlafenWorkflowTemplateUpdateInfo updateInfo;
+    protected AlfaWorkflowTemplateUpdateInfo updateInfo;
     /// <summary>
     /// Snapshot of the update info at entry, compared against in DataChanged to detect edits.
     /// </summary>
-    private TorlafenWorkflowTemplateUpdateInfo updateInfoBkp=null;
+    private AlfaWorkflowTemplateUpdateInfo updateInfoBkp=null;
     /// <summary>
     /// Step grid as first built for the snapshot; DataChanged compares the live grid with it row by
     /// row.
     /// </summary>
-    private TorlafenDataSet dsBkp = null;
+    private AlfaDataSet dsBkp = null;
     /// <summary>
     /// Ensures the snapshot grid is built once, on the first presentation-data request that finds a
     /// target.
@@ -45,33 +45,33 @@ namespace ZendeLin
     private const string NONE="<NONE>";
 
     #region Handler
-    [TorlafenMethod("EditorHandler","OnEnterView")]
-    public void OnEnterView(ITorlafenView aView)
+    [AlfaMethod("EditorHandler","OnEnterView")]
+    public void OnEnterView(IAlfaView aView)
     {
       try
       {
         // Throws when no template is passed in, so the catch reports it and the view stays without
         // a source.
-        source=aView.Globals["TorlafenWorkflowTemplate"] as TorlafenWorkflowTemplate;
-        if (source==null) throw new TorlafenSolutionException(TorlafenCore.Tr.Translate("Workflow template has not been defined."));
-        updateInfo=new TorlafenWorkflowTemplateUpdateInfo();
+        source=aView.Globals["AlfaWorkflowTemplate"] as AlfaWorkflowTemplate;
+        if (source==null) throw new AlfaSolutionException(AlfaCore.Tr.Translate("Workflow template has not been defined."));
+        updateInfo=new AlfaWorkflowTemplateUpdateInfo();
         if (source.UpdateInfo!=null)
         {
           // Copied through XML so edits to the working copy never touch source.UpdateInfo until
           // saved.
-          XmlSerializableUtils.Copy(source.UpdateInfo, TorlafenWorkflowTemplateUpdateInfo.XMLTAG, updateInfo);
+          XmlSerializableUtils.Copy(source.UpdateInfo, AlfaWorkflowTemplateUpdateInfo.XMLTAG, updateInfo);
         }
         else
         {
           updateInfo.SourceTemplate=source.Name;
         }
 
-        updateInfoBkp = new TorlafenWorkflowTemplateUpdateInfo();
+        updateInfoBkp = new AlfaWorkflowTemplateUpdateInfo();
         bCreating = false;
         if (source.UpdateInfo != null)
         {
           // A second, independent copy serves as the unchanged baseline.
-          XmlSerializableUtils.Copy(source.UpdateInfo, TorlafenWorkflowTemplateUpdateInfo.XMLTAG, updateInfoBkp);
+          XmlSerializableUtils.Copy(source.UpdateInfo, AlfaWorkflowTemplateUpdateInfo.XMLTAG, updateInfoBkp);
         }
         else
         {
@@ -88,16 +88,16 @@ namespace ZendeLin
       }
     }
 
-    [TorlafenMethod("EditorHandler","OnGetControlData")]
-    public void OnGetTargetWorkflows(ITorlafenView aView, ITorlafenControl aCtrl)
+    [AlfaMethod("EditorHandler","OnGetControlData")]
+    public void OnGetTargetWorkflows(IAlfaView aView, IAlfaControl aCtrl)
     {
       try
       {
-        TorlafenDataSet targets=Cntx.CreateDataSet();
-        targets.AddColumn("Name", TorlafenValueType.String, true);
+        AlfaDataSet targets=Cntx.CreateDataSet();
+        targets.AddColumn("Name", AlfaValueType.String, true);
         for (int i=0;i<Cntx.ModelSource.WorkflowManager.DesignTimeTemplates.Count;i++)
         {
-          TorlafenDataSetRow aRow=targets.AddRow(Cntx.ModelSource.WorkflowManager.DesignTimeTemplates[i].Name);
+          AlfaDataSetRow aRow=targets.AddRow(Cntx.ModelSource.WorkflowManager.DesignTimeTemplates[i].Name);
           // Preselects the row matching the stored target so the combo reopens on the earlier
           // choice.
           if (Cntx.ModelSource.WorkflowManager.DesignTimeTemplates[i].Name==updateInfo.TargetTemplate)
@@ -113,14 +113,14 @@ namespace ZendeLin
       }
     }
 
-    [TorlafenMethod("EditorHandler","OnGetPresentationData")]
-    public void OnGetStepDataSet(TorlafenPresentationDataSet anObject)
+    [AlfaMethod("EditorHandler","OnGetPresentationData")]
+    public void OnGetStepDataSet(AlfaPresentationDataSet anObject)
     {
       try
       {
         // The target combo's current value decides which template the step grid maps into.
         string trgTemplateName=anObject.View.GetControlValue("trgTemplate", true);
-        TorlafenWorkflowTemplate trg=Cntx.ModelSource.WorkflowManager.DesignTimeTemplates.FindByName(trgTemplateName);
+        AlfaWorkflowTemplate trg=Cntx.ModelSource.WorkflowManager.DesignTimeTemplates.FindByName(trgTemplateName);
         // Without a valid target the grid keeps its previous data set.
         if (trg==null) return;
 
@@ -132,33 +132,33 @@ namespace ZendeLin
           updateInfo.StepMap.Clear();
         }
 
-        TorlafenStrArray names=trg.StepTemplates.GetNames();
-        TorlafenDataSet stepsTo=Cntx.CreateStringDataSet(names, false, false, false);
+        AlfaStrArray names=trg.StepTemplates.GetNames();
+        AlfaDataSet stepsTo=Cntx.CreateStringDataSet(names, false, false, false);
         // Adds the NONE choice to the drop-down so a step can be left unmapped.
         stepsTo.AddEmptyRow().Values[0].Set(NONE);
 
-        TorlafenDataSet dsTrans=new TorlafenDataSet("", "");
-        dsTrans.AddColumn("Source", TorlafenValueType.String, false);
-        dsTrans.AddColumn("Target", TorlafenValueType.String, false);
-        dsTrans.Info=new TorlafenDataSetInfo();
+        AlfaDataSet dsTrans=new AlfaDataSet("", "");
+        dsTrans.AddColumn("Source", AlfaValueType.String, false);
+        dsTrans.AddColumn("Target", AlfaValueType.String, false);
+        dsTrans.Info=new AlfaDataSetInfo();
         dsTrans.Info.CreateColInfo(Tr.Translate("Source"), 0);
         dsTrans.Info.CreateColInfo(Tr.Translate("Target"), 1);
 
         for (int i = 0; i < source.StepTemplates.Count; i++)
         {
-          TorlafenWorkflowStepTemplate step = source.StepTemplates[i];
-          TorlafenDataSetRow row = dsTrans.AddEmptyRow();
+          AlfaWorkflowStepTemplate step = source.StepTemplates[i];
+          AlfaDataSetRow row = dsTrans.AddEmptyRow();
           row.Values[0].Set(step.Name);
         }
 
         for (int i = 0; i < dsTrans.Count; i++)
         {
-          TorlafenDataSetRow aRow = dsTrans[i];
+          AlfaDataSetRow aRow = dsTrans[i];
           string sFrom = aRow.GetString(0, true);
           // Stored mapping first, then a target step of the same name, else NONE. E.g. source step
           // "Review" with no mapping maps to target "Review" if it exists.
           string sTo = updateInfo.GetTargetStep(sFrom);
-          TorlafenWorkflowStepTemplate stepTo = null;
+          AlfaWorkflowStepTemplate stepTo = null;
           if (!string.IsNullOrEmpty(sTo))
           {
             stepTo=trg.StepTemplates.FindByName(sTo);
@@ -175,7 +175,7 @@ namespace ZendeLin
           {
             aRow.Values[1].Set(NONE);
           }
-          TorlafenDataSetCellInfo aCellSteps = aRow.GetCellInfo(1);
+          AlfaDataSetCellInfo aCellSteps = aRow.GetCellInfo(1);
           if (aCellSteps == null)
           {
             aCellSteps = aRow.CreateCellInfo(1, false);
@@ -202,7 +202,7 @@ namespace ZendeLin
     /// <summary>
     /// Mirrors OnGetStepDataSet but uses the snapshot, producing the baseline grid held in dsBkp.
     /// </summary>
-    public void BkpDataSet(TorlafenWorkflowTemplate trg)
+    public void BkpDataSet(AlfaWorkflowTemplate trg)
     {
       if (updateInfoBkp.TargetTemplate != trg.Name)
       {
@@ -210,30 +210,30 @@ namespace ZendeLin
         updateInfoBkp.StepMap.Clear();
       }
 
-      TorlafenStrArray names = trg.StepTemplates.GetNames();
-      TorlafenDataSet stepsTo = Cntx.CreateStringDataSet(names, false, false, false);
+      AlfaStrArray names = trg.StepTemplates.GetNames();
+      AlfaDataSet stepsTo = Cntx.CreateStringDataSet(names, false, false, false);
       stepsTo.AddEmptyRow().Values[0].Set(NONE);
 
-      dsBkp = new TorlafenDataSet("", "");
-      dsBkp.AddColumn("Source", TorlafenValueType.String, false);
-      dsBkp.AddColumn("Target", TorlafenValueType.String, false);
-      dsBkp.Info = new TorlafenDataSetInfo();
+      dsBkp = new AlfaDataSet("", "");
+      dsBkp.AddColumn("Source", AlfaValueType.String, false);
+      dsBkp.AddColumn("Target", AlfaValueType.String, false);
+      dsBkp.Info = new AlfaDataSetInfo();
       dsBkp.Info.CreateColInfo(Tr.Translate("Source"), 0);
       dsBkp.Info.CreateColInfo(Tr.Translate("Target"), 1);
 
       for (int i = 0; i < source.StepTemplates.Count; i++)
       {
-        TorlafenWorkflowStepTemplate step = source.StepTemplates[i];
-        TorlafenDataSetRow row = dsBkp.AddEmptyRow();
+        AlfaWorkflowStepTemplate step = source.StepTemplates[i];
+        AlfaDataSetRow row = dsBkp.AddEmptyRow();
         row.Values[0].Set(step.Name);
       }
 
       for (int i = 0; i < dsBkp.Count; i++)
       {
-        TorlafenDataSetRow aRow = dsBkp[i];
+        AlfaDataSetRow aRow = dsBkp[i];
         string sFrom = aRow.GetString(0, true);
         string sTo = updateInfoBkp.GetTargetStep(sFrom);
-        TorlafenWorkflowStepTemplate stepTo = null;
+        AlfaWorkflowStepTemplate stepTo = null;
         if (!string.IsNullOrEmpty(sTo))
         {
           stepTo = trg.StepTemplates.FindByName(sTo);
@@ -250,7 +250,7 @@ namespace ZendeLin
         {
           aRow.Values[1].Set(NONE);
         }
-        TorlafenDataSetCellInfo aCellSteps = aRow.GetCellInfo(1);
+        AlfaDataSetCellInfo aCellSteps = aRow.GetCellInfo(1);
         if (aCellSteps == null)
         {
           aCellSteps = aRow.CreateCellInfo(1, false);
@@ -259,13 +259,13 @@ namespace ZendeLin
       }
     }
 
-    private void ActualizeUpdateInfo(ITorlafenView aView)
+    private void ActualizeUpdateInfo(IAlfaView aView)
     {
       string trgTemplateName = aView.GetControlValue("trgTemplate", true);
       // Rebuilt from the view each time, so rows removed or set to NONE drop out of the map.
       updateInfo.TargetTemplate=trgTemplateName;
       updateInfo.StepMap.Clear();
-      TorlafenDataSet dsSteps = aView.GetControlDataSet("dsSteps");
+      AlfaDataSet dsSteps = aView.GetControlDataSet("dsSteps");
       if (dsSteps==null) return;
       for (int i = 0; i < dsSteps.Count; i++)
       {
@@ -277,17 +277,17 @@ namespace ZendeLin
         }
       }
 
-      if (source.UpdateInfo==null) source.UpdateInfo=new TorlafenWorkflowTemplateUpdateInfo();
+      if (source.UpdateInfo==null) source.UpdateInfo=new AlfaWorkflowTemplateUpdateInfo();
       // Commits the working copy into the template and flags it changed, so migration uses the
       // edited map.
-      XmlSerializableUtils.Copy(updateInfo, TorlafenWorkflowTemplateUpdateInfo.XMLTAG, source.UpdateInfo);
+      XmlSerializableUtils.Copy(updateInfo, AlfaWorkflowTemplateUpdateInfo.XMLTAG, source.UpdateInfo);
 
       source.Changed=true;
     }
 
 
-    [TorlafenMethod("EditorHandler","OnButtonClick")]
-    public void OnExecuteUpdate(ITorlafenView aView, ITorlafenControl aBtn)
+    [AlfaMethod("EditorHandler","OnButtonClick")]
+    public void OnExecuteUpdate(IAlfaView aView, IAlfaControl aBtn)
     {
       try
       {
@@ -299,16 +299,16 @@ namespace ZendeLin
           Cntx.ModelSource.Alias.ApplicationServer.UpdateWFT)
         {
           Cntx.ModelSource.WorkflowManager.RegisterUpdateTemlateJob(source.UpdateInfo);
-          lastMsg=TorlafenCore.Tr.Translate("Workflow migration will be executed asynchronously");
+          lastMsg=AlfaCore.Tr.Translate("Workflow migration will be executed asynchronously");
         }
         else
         {
-          TorlafenRefArray lstUpdated=new TorlafenRefArray();
-          TorlafenRefArray lstErrors=new TorlafenRefArray();
+          AlfaRefArray lstUpdated=new AlfaRefArray();
+          AlfaRefArray lstErrors=new AlfaRefArray();
           // Workflows that fail stay on the old template; counts of both lists go into the
           // message.
           ErrorState res=Cntx.ModelSource.WorkflowManager.UpdateTemplate(source.UpdateInfo, lstUpdated, lstErrors);
-          lastMsg=string.Format(TorlafenCore.Tr.Translate("{0} workflows have been successfully migrated to the new workflow template {1}. {2} workflows will continue with the old workflow template {3}.")
+          lastMsg=string.Format(AlfaCore.Tr.Translate("{0} workflows have been successfully migrated to the new workflow template {1}. {2} workflows will continue with the old workflow template {3}.")
             , lstUpdated.Count, updateInfo.TargetTemplate
             , lstErrors.Count, updateInfo.SourceTemplate);
           if (res.IsError)
@@ -326,8 +326,8 @@ namespace ZendeLin
     }
 
     private string lastMsg="";
-    [TorlafenMethod("EditorHandler","OnGetControlData")]
-    public void OnGetLastMessage(ITorlafenView aView, ITorlafenControl aCntrl)
+    [AlfaMethod("EditorHandler","OnGetControlData")]
+    public void OnGetLastMessage(IAlfaView aView, IAlfaControl aCntrl)
     {
       try
       {
@@ -339,8 +339,8 @@ namespace ZendeLin
       }
     }
 
-    [TorlafenMethod("EditorHandler","OnExitView")]
-    public void OnExitView(ITorlafenView aView, bool bRes)
+    [AlfaMethod("EditorHandler","OnExitView")]
+    public void OnExitView(IAlfaView aView, bool bRes)
     {
       // Only an accepted view commits changes; a cancelled one leaves source untouched.
       if (!bRes) return;
@@ -358,9 +358,9 @@ namespace ZendeLin
       }
     }
 
-    private bool DataChanged(ITorlafenView aView)
+    private bool DataChanged(IAlfaView aView)
     {
-      TorlafenDataSet dsSteps = aView.GetControlDataSet("dsSteps");
+      AlfaDataSet dsSteps = aView.GetControlDataSet("dsSteps");
       // For a template that had no update info, only choosing a target counts as a change.
       if (bCreating) { return !string.IsNullOrEmpty(updateInfo.TargetTemplate); }
       if (updateInfoBkp.TargetTemplate!=updateInfo.TargetTemplate) { return true; }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin
@@ -9,7 +9,7 @@ namespace ZendeLin
 	/// <summary>
 	/// Descriptor for Application
 	/// </summary>
-	public class TorlafenApplicationDescriptor: TorlafenObjDescriptor 
+	public class AlfaApplicationDescriptor: AlfaObjDescriptor 
 	{
 		#region constructors
 		/// <summary>
@@ -17,7 +17,7 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="aGrid">PropertyGrid where this descriptor is used</param>
 		/// <param name="aView">XMMLTreeNode containing associated XMML object</param>
-		public TorlafenApplicationDescriptor(ITorlafenPropertyGrid aGrid, TorlafenAppDef aView): base(aGrid, aView, "Briritor Application", "ZendeLin.TorlafenApplicationTemplate,ZendeLin") {}
+		public AlfaApplicationDescriptor(IAlfaPropertyGrid aGrid, AlfaAppDef aView): base(aGrid, aView, "Briritor Application", "ZendeLin.AlfaApplicationTemplate,ZendeLin") {}
 		#endregion constructors
 
 		#region overrides	
@@ -27,7 +27,7 @@ namespace ZendeLin
 		/// </summary>
 		protected override string GetAssemblyClass()
 		{
-			return ((TorlafenAppDef)baseObject).AssemblyClass;
+			return ((AlfaAppDef)baseObject).AssemblyClass;
 		}
 
 		/// <summary>
@@ -35,7 +35,7 @@ namespace ZendeLin
 		/// </summary>
 		protected override string GetAssemblyName()
 		{
-			return ((TorlafenAppDef)baseObject).AssemblyName;
+			return ((AlfaAppDef)baseObject).AssemblyName;
 		}
 
 		/// <summary>
@@ -43,7 +43,7 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor</see></param>
 		/// <param name="aVal">New value of the member</param>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			if (md.Name=="Name")
 			{	
@@ -58,11 +58,11 @@ namespace ZendeLin
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor for name</see></param>
 		/// <param name="aName">Application Name</param>
 		/// <exception cref="ArgumentException">When it is another application with the same name</exception>
-		public void CheckAppName(TorlafenMemberDescriptor md, string aName)
+		public void CheckAppName(AlfaMemberDescriptor md, string aName)
 		{
 			// A name already used by this same application is allowed, so saving an unchanged name
 			// does not throw.
-			TorlafenAppDef app = grid.ModelSource.ViewManager.Applications.FindByName(aName);
+			AlfaAppDef app = grid.ModelSource.ViewManager.Applications.FindByName(aName);
 			if (app == null)
 				return;
 			if (app != md.Owner.BaseObject)
@@ -74,7 +74,7 @@ namespace ZendeLin
 		/// Returns the right icon according to instance named anIcon
 		/// </summary>
 		/// <param name="anIconName">Icon Name</param>
-		public override TorlafenIcon GetIconForValue(string anIconName, TorlafenObjPropDescriptor pd)
+		public override AlfaIcon GetIconForValue(string anIconName, AlfaObjPropDescriptor pd)
 		{
 			return GetDefaultIcon(anIconName);
 		}
@@ -83,7 +83,7 @@ namespace ZendeLin
 		/// True when it has a collection editor
 		/// </summary>
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor</see></param>
-		public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+		public override bool HasMemberCollection(AlfaMemberDescriptor md)
 		{
 			// Style is listed both as having a collection and as exclusive, so it shows only a
 			// drop-down of the style names plus the empty entry.
@@ -96,7 +96,7 @@ namespace ZendeLin
 		/// For members with collection, this determines it it's non editable (only a ComboBoxList is visible)
 		/// </summary>
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor</see></param>
-		public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+		public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 		{
 			if (md.Name=="Style")
 				return true;
@@ -107,12 +107,12 @@ namespace ZendeLin
 		/// For members with a combo box: gets the values to be shown
 		/// </summary>
 		///<param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor for which you want to get the list of values</see></param>
-		public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+		public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
 		{
 			if (md.Name=="Style")
 			{
-				TorlafenViewManager vm=grid.ModelSource.ViewManager;
-				TorlafenStrArray saa=new TorlafenStrArray(vm.Styles.Count);
+				AlfaViewManager vm=grid.ModelSource.ViewManager;
+				AlfaStrArray saa=new AlfaStrArray(vm.Styles.Count);
 				for (int i=0; i<vm.Styles.Count; i++)
 					saa.Add(vm.Styles[i].Name);
 				// The empty entry is inserted after the style names are filled, so it always sits
@@ -130,14 +130,14 @@ namespace ZendeLin
 		///<param name="pd"><see cref="TorlafenObjPropDescriptor">Object Member Descriptor</see></param>
 		///<param name="attrArray">Current values for this collection</param>
 		/// <returns>List of current + available objects for this Xmml object</returns>
-		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
-			TorlafenAppDef app=(TorlafenAppDef)BaseObject;
+			AlfaAppDef app=(AlfaAppDef)BaseObject;
 			if(pd.Name=="Explorers")
 				return app.Explorers;
 			if (pd.Name=="BaseClasses")
 			{
-				TorlafenStrArray validBase=new TorlafenStrArray();
+				AlfaStrArray validBase=new AlfaStrArray();
 				// Current base classes are appended to attrArray, which the caller passes in and
 				// reads after the call, while the returned list holds only the candidates the
 				// editor offers.
@@ -156,7 +156,7 @@ namespace ZendeLin
 				validBase.Sort();
 				return validBase;
 			}
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 
 		/// <summary>
@@ -164,19 +164,19 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="pd"><see cref="TorlafenObjPropDescriptor">Object Member Descriptor</see></param>
 		/// <param name="resArray">List of new selected objects</param>
-		public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
-            TorlafenAppDef app = (TorlafenAppDef)BaseObject;
+            AlfaAppDef app = (AlfaAppDef)BaseObject;
             if (pd.Name == "Explorers")
             {
-                TorlafenStrArray arr = new TorlafenStrArray();
+                AlfaStrArray arr = new AlfaStrArray();
                 for (int i = 0; i < resArray.Count; i++)
                     arr.Add((string)resArray[i]);
                 return arr;
             }
             if (pd.Name == "BaseClasses")
             {
-                TorlafenStrArray arr = new TorlafenStrArray();
+                AlfaStrArray arr = new AlfaStrArray();
                 // The editor result is copied into a new array, so the returned value does not
                 // share storage with resArray.
                 arr.Set(resArray);
@@ -190,7 +190,7 @@ namespace ZendeLin
 	/// <summary>
 	/// Descriptor for TorlafenExplorerDef
 	/// </summary>
-	public class TorlafenExplorerDescriptor: TorlafenObjDescriptor 
+	public class AlfaExplorerDescriptor: AlfaObjDescriptor 
 	{
 		#region constructors
 		/// <summary>
@@ -198,7 +198,7 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="aGrid">PropertyGrid where this descriptor is used</param>
 		/// <param name="aView">XMMLTreeNode containing associated XMML object</param>
-		public TorlafenExplorerDescriptor(ITorlafenPropertyGrid aGrid, TorlafenExplorerDef  aView): base(aGrid, aView, "Briritor Explorer", "ZendeLin.TorlafenExplorerTemplate,ZendeLin") {}
+		public AlfaExplorerDescriptor(IAlfaPropertyGrid aGrid, AlfaExplorerDef  aView): base(aGrid, aView, "Briritor Explorer", "ZendeLin.AlfaExplorerTemplate,ZendeLin") {}
 		#endregion constructors
 
 		#region overrides	
@@ -207,7 +207,7 @@ namespace ZendeLin
 		/// </summary>
 		protected override string GetAssemblyClass()
 		{
-			return ((TorlafenExplorerDef)baseObject).AssemblyClass;
+			return ((AlfaExplorerDef)baseObject).AssemblyClass;
 		}
 
 		/// <summary>
@@ -215,7 +215,7 @@ namespace ZendeLin
 		/// </summary>
 		protected override string GetAssemblyName()
 		{
-			return ((TorlafenExplorerDef)baseObject).AssemblyName;
+			return ((AlfaExplorerDef)baseObject).AssemblyName;
 		}
 
 		/// <summary>
@@ -223,7 +223,7 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor</see></param>
 		/// <param name="aVal">New value of the member</param>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			if (md.Name=="Name")
 			{	
@@ -238,12 +238,12 @@ namespace ZendeLin
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor for name</see></param>
 		/// <param name="aName">Explorer Name</param>
 		/// <exception cref="ArgumentException">When it is another explorer with the same name</exception>
-		public void CheckExplorerName(TorlafenMemberDescriptor md, string aName)
+		public void CheckExplorerName(AlfaMemberDescriptor md, string aName)
 		{
 			// Format and length, up to 128 characters, are checked before the duplicate search, so
 			// a malformed name fails here even when no other explorer uses it.
 			MMDesignUtils.CheckName(aName, false, 128);
-			TorlafenExplorerDef explr = grid.ModelSource.ViewManager.Explorers.FindByName(aName);
+			AlfaExplorerDef explr = grid.ModelSource.ViewManager.Explorers.FindByName(aName);
 			if (explr == null)
 				return;
 			// A match that is the edited explorer itself is accepted, so renaming it to its
@@ -256,7 +256,7 @@ namespace ZendeLin
 		/// True when it has a collection editor
 		/// </summary>
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor</see></param>
-		public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+		public override bool HasMemberCollection(AlfaMemberDescriptor md)
 		{
 			if (md.Name == "SearchView")
 				return true;
@@ -271,7 +271,7 @@ namespace ZendeLin
 		/// For members with collection, this determines it it's non editable (only a ComboBoxList is visible)
 		/// </summary>
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor</see></param>
-		public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+		public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 		{
 			if (md.Name=="SearchView")
 				return true;
@@ -289,12 +289,12 @@ namespace ZendeLin
 		/// For members with a combo box: gets the values to be shown
 		/// </summary>
 		///<param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor for which you want to get the list of values</see></param>
-		public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+		public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
 		{
 			if(md.Name=="SearchView")
 			{
-				TorlafenViewManager vm=grid.ModelSource.ViewManager;
-				TorlafenStrArray saa=new TorlafenStrArray(vm.Views.Count);
+				AlfaViewManager vm=grid.ModelSource.ViewManager;
+				AlfaStrArray saa=new AlfaStrArray(vm.Views.Count);
 				for(int i=0; i<vm.Views.Count; i++)
 					saa.Add(vm.Views[i].Name);
 				// The search view list has no empty entry, and the member is exclusive, so the
@@ -304,7 +304,7 @@ namespace ZendeLin
 			
 			if(md.Name=="ContextClass")
 			{
-				TorlafenStrArray saa=new TorlafenStrArray();
+				AlfaStrArray saa=new AlfaStrArray();
 				for (int i=0; i<grid.ModelSource.Classes.Count; i++)
 				{
 					if (!grid.ModelSource.Classes[i].HasParent("SYSTEMCLASS"))
@@ -319,8 +319,8 @@ namespace ZendeLin
 
 			if (md.Name=="Style")
 			{
-				TorlafenViewManager vm=grid.ModelSource.ViewManager;
-				TorlafenStrArray saa=new TorlafenStrArray(vm.Styles.Count);
+				AlfaViewManager vm=grid.ModelSource.ViewManager;
+				AlfaStrArray saa=new AlfaStrArray(vm.Styles.Count);
 				for (int i=0; i<vm.Styles.Count; i++)
 					saa.Add(vm.Styles[i].Name);
 				saa.Insert(0, "");
@@ -336,12 +336,12 @@ namespace ZendeLin
 		///<param name="pd"><see cref="TorlafenObjPropDescriptor">Object Member Descriptor</see></param>
 		///<param name="attrArray">Current values for this collection</param>
 		/// <returns>List of current + available objects for this Xmml object</returns>
-		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
-			TorlafenExplorerDef explorer=(TorlafenExplorerDef)BaseObject;
+			AlfaExplorerDef explorer=(AlfaExplorerDef)BaseObject;
 			if (pd.Name=="BaseClasses")
 			{
-				TorlafenStrArray validBase=new TorlafenStrArray();
+				AlfaStrArray validBase=new AlfaStrArray();
 				for (int i=0; i<explorer.BaseClasses.Count; i++)
 					attrArray.Add(explorer.BaseClasses[i]);
 				
@@ -353,7 +353,7 @@ namespace ZendeLin
 				validBase.Sort();
 				return validBase;
 			}
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 
 		/// <summary>
@@ -361,11 +361,11 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="pd"><see cref="TorlafenObjPropDescriptor">Object Member Descriptor</see></param>
 		/// <param name="resArray">List of new selected objects</param>
-		public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
 			if (pd.Name=="BaseClasses")
 			{
-				TorlafenStrArray arr=new TorlafenStrArray();
+				AlfaStrArray arr=new AlfaStrArray();
 				arr.Set(resArray);
 				return arr;
 			}
@@ -378,7 +378,7 @@ namespace ZendeLin
 	/// <summary>
 	/// Descriptor for TorlafenExplNodeDef
 	/// </summary>
-	public class TorlafenExplNodeDescriptor: TorlafenObjDescriptor 
+	public class AlfaExplNodeDescriptor: AlfaObjDescriptor 
 	{
 		#region constructors
 		/// <summary>
@@ -386,7 +386,7 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="aGrid">PropertyGrid where this descriptor is used</param>
 		/// <param name="aView">XMMLTreeNode containing associated XMML object</param>
-		public TorlafenExplNodeDescriptor(ITorlafenPropertyGrid aGrid, TorlafenExplNodeDef  aView): base(aGrid, aView, "Briritor Explorer", "ZendeLin.TorlafenExplNodeTemplate,ZendeLin") {}
+		public AlfaExplNodeDescriptor(IAlfaPropertyGrid aGrid, AlfaExplNodeDef  aView): base(aGrid, aView, "Briritor Explorer", "ZendeLin.AlfaExplNodeTemplate,ZendeLin") {}
 		#endregion constructors
 
 		#region overrides	
@@ -397,7 +397,7 @@ namespace ZendeLin
 		{
 			// Node assembly data comes from the owning explorer, so a node has no assembly class
 			// or name of its own and needs a non-null Explorer.
-			return ((TorlafenExplNodeDef)baseObject).Explorer.AssemblyClass;
+			return ((AlfaExplNodeDef)baseObject).Explorer.AssemblyClass;
 		}
 
 		/// <summary>
@@ -405,7 +405,7 @@ namespace ZendeLin
 		/// </summary>
 		protected override string GetAssemblyName()
 		{
-			return ((TorlafenExplNodeDef)baseObject).Explorer.AssemblyName;
+			return ((AlfaExplNodeDef)baseObject).Explorer.AssemblyName;
 		}
 
 
@@ -413,7 +413,7 @@ namespace ZendeLin
 		/// Returns the right icon according to instance named anIcon
 		/// </summary>
 		/// <param name="anIconName">Icon Name</param>
-		public override TorlafenIcon GetIconForValue(string anIconName, TorlafenObjPropDescriptor pd)
+		public override AlfaIcon GetIconForValue(string anIconName, AlfaObjPropDescriptor pd)
 		{
 			return GetDefaultIcon(anIconName);
 		}
@@ -423,7 +423,7 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor</see></param>
 		/// <param name="aVal">New value of the member</param>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			if (md.Name=="ClassName")
 			{	
@@ -439,7 +439,7 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor for class name</see></param>
 		/// <param name="aClassName">Class Name</param>
-		public void CheckExplNodeName(TorlafenMemberDescriptor md, string aClassName)
+		public void CheckExplNodeName(AlfaMemberDescriptor md, string aClassName)
 		{
 		}
 
@@ -449,26 +449,26 @@ namespace ZendeLin
 		///<param name="pd"><see cref="TorlafenObjPropDescriptor">Object Member Descriptor</see></param>
 		///<param name="attrArray">Current values for this collection</param>
 		/// <returns>List of current + available objects for this Xmml object</returns>
-		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
 			if (pd.Name=="ImageProperties")
 			{
-				TorlafenExplNodeDef explnode = (TorlafenExplNodeDef)BaseObject;
+				AlfaExplNodeDef explnode = (AlfaExplNodeDef)BaseObject;
 				// If the node's class cannot be found, an empty candidate list is returned and
 				// attrArray is left as passed, so the editor shows no current values either.
-				TorlafenClass lclass=ms.FindClassByName(explnode.ClassName);
+				AlfaClass lclass=ms.FindClassByName(explnode.ClassName);
 				if (lclass==null)
-					return new TorlafenStrArray();
+					return new AlfaStrArray();
 
-				TorlafenStrArray al=new TorlafenStrArray();
+				AlfaStrArray al=new AlfaStrArray();
 				// ImageProperties is stored as one comma-separated string and split here into the
 				// current values.
 				al.Set(explnode.ImageProperties, ',');
 				for (int i=0; i<al.Count; i++)
 					attrArray.Add(al[i]);
 
-				TorlafenStrArray saa=new TorlafenStrArray();
-				TorlafenPropertyArray pa=lclass.GlobalProperties;
+				AlfaStrArray saa=new AlfaStrArray();
+				AlfaPropertyArray pa=lclass.GlobalProperties;
 				for (int i=0; i<pa.Count; i++)
 				{
 					// Image properties must be simple and not text properties.
@@ -479,18 +479,18 @@ namespace ZendeLin
 			}
 			if (pd.Name=="PreviewProperties")
 			{
-				TorlafenExplNodeDef explnode = (TorlafenExplNodeDef)BaseObject;
-				TorlafenClass lclass=ms.FindClassByName(explnode.ClassName);
+				AlfaExplNodeDef explnode = (AlfaExplNodeDef)BaseObject;
+				AlfaClass lclass=ms.FindClassByName(explnode.ClassName);
 				if (lclass==null)
-					return new TorlafenStrArray();
+					return new AlfaStrArray();
 
-				TorlafenStrArray al=new TorlafenStrArray();
+				AlfaStrArray al=new AlfaStrArray();
 				al.Set(explnode.PreviewProperties, ',');
 				for (int i=0; i<al.Count; i++)
 					attrArray.Add(al[i]);
 
-				TorlafenStrArray saa=new TorlafenStrArray();
-				TorlafenPropertyArray pa=lclass.GlobalProperties;
+				AlfaStrArray saa=new AlfaStrArray();
+				AlfaPropertyArray pa=lclass.GlobalProperties;
 				for (int i=0; i<pa.Count; i++)
 				{
 					// Preview properties accept any simple property, text properties included.
@@ -501,18 +501,18 @@ namespace ZendeLin
 			}
 			if (pd.Name == "ChildProperties")
 			{
-				TorlafenExplNodeDef explnode = (TorlafenExplNodeDef)BaseObject;
-				TorlafenClass lclass=ms.FindClassByName(explnode.ClassName);
+				AlfaExplNodeDef explnode = (AlfaExplNodeDef)BaseObject;
+				AlfaClass lclass=ms.FindClassByName(explnode.ClassName);
 				if (lclass==null)
-					return new TorlafenStrArray();
+					return new AlfaStrArray();
 
-				TorlafenStrArray al=new TorlafenStrArray();
+				AlfaStrArray al=new AlfaStrArray();
 				al.Set(explnode.ChildProperties, ',');
 				for (int i=0; i<al.Count; i++)
 					attrArray.Add(al[i]);
 
-				TorlafenStrArray saa=new TorlafenStrArray();
-				TorlafenPropertyArray pa=lclass.GlobalProperties;
+				AlfaStrArray saa=new AlfaStrArray();
+				AlfaPropertyArray pa=lclass.GlobalProperties;
 				for (int i=0; i<pa.Count; i++)
 				{
 					// Child properties accept only reference properties.
@@ -521,7 +521,7 @@ namespace ZendeLin
 				}
 				return saa;
 			}
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 
 		/// <summary>
@@ -529,11 +529,11 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="pd"><see cref="TorlafenObjPropDescriptor">Object Member Descriptor</see></param>
 		/// <param name="resArray">List of new selected objects</param>
-		public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
 			if (pd.Name == "ImageProperties" || pd.Name == "PreviewProperties" || pd.Name == "ChildProperties")
 			{
-				TorlafenExplNodeDef explnode = (TorlafenExplNodeDef)BaseObject;
+				AlfaExplNodeDef explnode = (AlfaExplNodeDef)BaseObject;
 				// Selections are joined back into the comma-separated form the split above reads.
 				// For "A", "B" and "C" the result is "A,B,C", and an empty selection gives "".
 				string s = "";
@@ -552,7 +552,7 @@ namespace ZendeLin
 		/// True when it has a collection editor
 		/// </summary>
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor</see></param>
-		public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+		public override bool HasMemberCollection(AlfaMemberDescriptor md)
 		{
 			if (md.Name == "EditView")
 				return true;
@@ -565,7 +565,7 @@ namespace ZendeLin
 		/// For members with collection, this determines it it's non editable (only a ComboBoxList is visible)
 		/// </summary>
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor</see></param>
-		public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+		public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 		{
 			if (md.Name=="EditView")
 				return true;
@@ -580,12 +580,12 @@ namespace ZendeLin
 		/// For members with a combo box: gets the values to be shown
 		/// </summary>
 		///<param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor for which you want to get the list of values</see></param>
-		public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+		public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
 		{
 			if(md.Name=="EditView")
 			{
-				TorlafenViewManager vm=grid.ModelSource.ViewManager;
-				TorlafenStrArray saa=new TorlafenStrArray(vm.EditViews.Count);
+				AlfaViewManager vm=grid.ModelSource.ViewManager;
+				AlfaStrArray saa=new AlfaStrArray(vm.EditViews.Count);
 				for(int i=0; i<vm.EditViews.Count; i++)
 					saa.Add(vm.EditViews[i].Name);
 				return new StandardValuesCollection(saa);
@@ -601,13 +601,13 @@ namespace ZendeLin
 	/// <summary>
 	/// Descriptor for view schemes
 	/// </summary>
-	public class TorlafenViewSchemeDescriptor: TorlafenObjDescriptor 
+	public class AlfaViewSchemeDescriptor: AlfaObjDescriptor 
 	{
 		#region attributes
 		/// <summary>
 		/// View Manager
 		/// </summary>
-		private TorlafenViewManager vm;
+		private AlfaViewManager vm;
 		#endregion attributes
 
 		#region constructors
@@ -616,7 +616,7 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="aGrid">PropertyGrid where this descriptor is used</param>
 		/// <param name="aDef">XMML Object</param>
-		public TorlafenViewSchemeDescriptor(ITorlafenPropertyGrid aGrid, TorlafenViewScheme aDef): base(aGrid, aDef, "Briritor Class Settings", "ZendeLin.TorlafenViewSchemeTemplate,ZendeLin")
+		public AlfaViewSchemeDescriptor(IAlfaPropertyGrid aGrid, AlfaViewScheme aDef): base(aGrid, aDef, "Briritor Class Settings", "ZendeLin.AlfaViewSchemeTemplate,ZendeLin")
 		{
 			// The view manager is cached when the descriptor is built, so later view lists are
 			// read through this reference.
@@ -630,14 +630,14 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor</see></param>
 		/// <param name="aVal">New value of the member</param>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			if (md.Name.Equals("Name"))
 			{
 				// The uniqueness check runs before the format check, so a duplicate name is
 				// reported first. The scheme being edited is passed so that its own current name
 				// is not treated as a duplicate.
-				if(!MMDesignUtils.CheckNameUniqueness(aVal as string, baseObject as TorlafenViewScheme, ms.ViewManager.ViewSchemes))
+				if(!MMDesignUtils.CheckNameUniqueness(aVal as string, baseObject as AlfaViewScheme, ms.ViewManager.ViewSchemes))
 					throw new ArgumentException(Tr.Translate("A View Scheme with the same name already exists"));
 				MMDesignUtils.CheckName(aVal as string, false);
 			}
@@ -650,24 +650,24 @@ namespace ZendeLin
 		///<param name="pd">Object Member Descriptor</param>
 		///<param name="attrArray">List of current objects for this collection</param>
 		/// <returns>List of current + available objects for this Xmml object</returns>
-		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
-			TorlafenViewScheme def=(TorlafenViewScheme)baseObject;
+			AlfaViewScheme def=(AlfaViewScheme)baseObject;
 			if (pd.Name=="ExcludedViews") 
 			{
 				// Current excluded views go into attrArray, and every view in the manager is
 				// offered as a candidate, unsorted and in manager order.
 				for (int i=0; i<def.ExcludedViews.Count; i++)
 					attrArray.Add(def.ExcludedViews[i]);
-				TorlafenStrArray availViews = new TorlafenStrArray();
+				AlfaStrArray availViews = new AlfaStrArray();
 				for (int i = 0; i < vm.Views.Count; i++)
 				{
-					TorlafenViewDef viewDef = vm.Views[i];
+					AlfaViewDef viewDef = vm.Views[i];
 					availViews.Add(viewDef.Name);
 				}
 				return availViews;
 			}
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 
 		/// <summary>
@@ -675,19 +675,19 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="pd">Object Member Descriptor</param>
 		/// <param name="resArray">List of new selected objects</param>
-		public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
-			TorlafenViewScheme def=(TorlafenViewScheme)baseObject;
+			AlfaViewScheme def=(AlfaViewScheme)baseObject;
 			if (pd.Name=="ExcludedViews")
 			{
-				TorlafenStrArray arr=new TorlafenStrArray();
+				AlfaStrArray arr=new AlfaStrArray();
 				for (int i=0; i<resArray.Count; i++)
 					arr.Add(resArray[i] as String);
 				return arr;
 			}
 			// Unknown properties give an empty array here, while the other descriptors return
 			// null.
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 		#endregion overrides
 	}
@@ -695,14 +695,14 @@ namespace ZendeLin
 	/// <summary>
 	/// Descriptor for TorlafenSelectorDef.
 	/// </summary>
-	public class TorlafenSelectorDefDescriptor : TorlafenObjDescriptor 
+	public class AlfaSelectorDefDescriptor : AlfaObjDescriptor 
 	{
 		///<summary>
 		///Constructor
 		///</summary>
 		///<param name="aGrid"> parent's propertyGrid </param>
 		///<param name="aDef">TorlafenSelectorDef to be shown in the PropertyGrid</param>
-		public TorlafenSelectorDefDescriptor(ITorlafenPropertyGrid aGrid, TorlafenSelectorDef aDef):base(aGrid, aDef, "Briritor Selector", "ZendeLin.TorlafenSelectorDefTemplate,ZendeLin")
+		public AlfaSelectorDefDescriptor(IAlfaPropertyGrid aGrid, AlfaSelectorDef aDef):base(aGrid, aDef, "Briritor Selector", "ZendeLin.AlfaSelectorDefTemplate,ZendeLin")
 		{
 		}
 
@@ -713,17 +713,17 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="md"><see cref="TorlafenMemberDescriptor">Member Descriptor</see></param>
 		/// <param name="aVal">New value of the member</param>
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			// Protected accessibility is refused for selectors before any other check, and aVal
 			// must then be a TorlafenAccessibility value or the cast throws.
-			if(md.Name == "Accessibility" && (TorlafenAccessibility)aVal == TorlafenAccessibility.Protected)
+			if(md.Name == "Accessibility" && (AlfaAccessibility)aVal == AlfaAccessibility.Protected)
 				throw new Exception(Tr.Translate("Selector cannot be set to protected"));
 
 			if(md.Name == "Name")
 			{
 				string sName = (string)aVal;
-				if(!MMDesignUtils.CheckNameUniqueness(sName, baseObject as TorlafenSelectorDef, ms.ViewManager.Selectors))
+				if(!MMDesignUtils.CheckNameUniqueness(sName, baseObject as AlfaSelectorDef, ms.ViewManager.Selectors))
 					throw new ArgumentException(Tr.Translate("A Selector with the same name already exists"));
 				// The colon is rejected before the general name check, so a name with ':' fails
 				// with this message even when CheckName would also reject it.
@@ -739,18 +739,18 @@ namespace ZendeLin
 		/// </summary>
 		///<param name="pd"> Descriptor for this xmml object</param>
 		///<param name="attrArray"> List of current objects for this collection</param>
-		public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+		public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
 		{
-			TorlafenSelectorDef def=(TorlafenSelectorDef)baseObject;
+			AlfaSelectorDef def=(AlfaSelectorDef)baseObject;
 			if (pd.Name == "IncludedSelectors") 
 			{
-				TorlafenViewManager vm=grid.ModelSource.ViewManager;
+				AlfaViewManager vm=grid.ModelSource.ViewManager;
 				// The included selectors are appended to attrArray as the current values.
 				attrArray.AddRange(def.IncludedSelectors);
-				TorlafenStrArray saa=new TorlafenStrArray();
+				AlfaStrArray saa=new AlfaStrArray();
 				for (int i = 0; i < vm.Selectors.Count; i++)
 				{
-					TorlafenSelectorDef selDef = vm.Selectors[i];
+					AlfaSelectorDef selDef = vm.Selectors[i];
 
 					// The selector being edited is skipped so it cannot include itself. The match
 					// is by name.
@@ -765,7 +765,7 @@ namespace ZendeLin
 				saa.Sort();
 				return saa;
 			}
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 
 		/// <summary>
@@ -773,11 +773,11 @@ namespace ZendeLin
 		/// </summary>
 		///<param name="pd"> Descriptor for this xmml object</param>
 		///<param name="resArray">List of new selections</param>
-		public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+		public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
 		{
 			if(pd.Name == "IncludedSelectors")
 			{
-				TorlafenStrArray arr=new TorlafenStrArray();
+				AlfaStrArray arr=new AlfaStrArray();
 				((IList)arr).AddRange(resArray);
 				return arr;
 			}
@@ -790,7 +790,7 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="md">pass a valid <see cref="TorlafenMemberDescriptor"/></param>
 		/// <param name="aVal">value of member</param>
-		public override void ValidateMember(TorlafenMemberDescriptor md, object aVal)
+		public override void ValidateMember(AlfaMemberDescriptor md, object aVal)
 		{
 			// Base validation runs first, so the SQL check only sees values the base already
 			// accepted.
@@ -799,7 +799,7 @@ namespace ZendeLin
 			// The lookahead query is checked as SQL against the model source, and aVal must be a
 			// string for this member.
 			if (md.Name == "LookaheadQuery")
-				TorlafenSql.CheckSql(ms, (string)aVal, false); 
+				AlfaSql.CheckSql(ms, (string)aVal, false); 
 		}
 		#endregion overrides
 	}
@@ -808,7 +808,7 @@ namespace ZendeLin
 	/// <summary>
 	/// Descriptor for TorlafenSelectorClassEntry.
 	/// </summary>
-	public class TorlafenSelectorClassEntryDescriptor : TorlafenObjDescriptor 
+	public class AlfaSelectorClassEntryDescriptor : AlfaObjDescriptor 
 	{
 		///<summary>
 		///Constructor
@@ -816,7 +816,7 @@ namespace ZendeLin
 		///<param name="aGrid"> parent's propertyGrid </param>
 		///<param name="aDef">The <see cref="TorlafenSelectorDef"/> containing this class entry</param>
 		///<param name="anEntry">The class entry</param>
-		public TorlafenSelectorClassEntryDescriptor(ITorlafenPropertyGrid aGrid, TorlafenSelectorDef aDef, TorlafenSelectorClassEntry anEntry):base(aGrid, anEntry, "Briritor Selector Class Entry", "ZendeLin.TorlafenSelectorClassEntryTemplate,ZendeLin", false, aDef)
+		public AlfaSelectorClassEntryDescriptor(IAlfaPropertyGrid aGrid, AlfaSelectorDef aDef, AlfaSelectorClassEntry anEntry):base(aGrid, anEntry, "Briritor Selector Class Entry", "ZendeLin.AlfaSelectorClassEntryTemplate,ZendeLin", false, aDef)
 		{
 		}
 	}
@@ -824,7 +824,7 @@ namespace ZendeLin
 	/// <summary>
 	/// Descriptor for class views
 	/// </summary>
-	public class TorlafenViewSimpleDescriptor : TorlafenObjDescriptor 
+	public class AlfaViewSimpleDescriptor : AlfaObjDescriptor 
 	{
 
 		#region constructors
@@ -833,7 +833,7 @@ namespace ZendeLin
 		/// </summary>
 		/// <param name="aGrid">PropertyGrid where this descriptor is used</param>
 		/// <param name="aView">XMML Object</param>
-		public TorlafenViewSimpleDescriptor (ITorlafenPropertyGrid aGrid, TorlafenViewDef aView): base(aGrid, aView, "Briritor Class View", "ZendeLin.TorlafenViewSimpleTemplate,ZendeLin") {}
+		public AlfaViewSimpleDescriptor (IAlfaPropertyGrid aGrid, AlfaViewDef aView): base(aGrid, aView, "Briritor Class View", "ZendeLin.AlfaViewSimpleTemplate,ZendeLin") {}
 		#endregion constructors
 	}
 }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 using System.Collections;
@@ -14,20 +14,20 @@ namespace ZendeLin {
     /// <summary>
     /// Provides a descriptor for property grid when displaying <see cref="TorlafenCore.TorlafenUserProfile">TorlafenUserProfile</see> instances.
     /// </summary>
-    public class TorlafenUserProfileDescriptor : TorlafenObjDescriptor {
+    public class AlfaUserProfileDescriptor : AlfaObjDescriptor {
         /// <summary>
         /// This is the same object passed to the base constructor. It is kept typed so the
         /// profile's members can be read without casting.
         /// </summary>
-        private TorlafenUserProfile profile = null;
+        private AlfaUserProfile profile = null;
 
         /// <summary>
         /// Inherited from <see cref="TorlafenObjDescriptor">
         /// TorlafenObjDescriptor</see>.
         /// </summary>
-        public TorlafenUserProfileDescriptor(ITorlafenPropertyGrid aGrid,
-            TorlafenUserProfile aProfile):base(aGrid,aProfile,
-            "User Profile", "ZendeLin.TorlafenUserProfileTemplate,ZendeLin") {
+        public AlfaUserProfileDescriptor(IAlfaPropertyGrid aGrid,
+            AlfaUserProfile aProfile):base(aGrid,aProfile,
+            "User Profile", "ZendeLin.AlfaUserProfileTemplate,ZendeLin") {
             profile = aProfile;
         }
 
@@ -38,14 +38,14 @@ namespace ZendeLin {
         /// <param name="md">Names of the changed property in TorlafenUserProfile.</param>
         /// <param name="aVal">Changed value.</param>
         /// <returns>True if changed.</returns>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal) {
+        public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal) {
             // Every check below runs before base.ChangeMember, so a thrown exception leaves the
             // profile unchanged. Each rule pairs the new value with the current value of the other
             // member. This means the order of edits matters: to turn a ReadOnly profile into an
             // admin, Type must be changed first, then IsAdmin.
             if (md.Name == "Name") {
                 string stVal = (string)aVal;
-                TorlafenUserProfile locProfile = ms.UserManager.Profiles.Find(stVal);
+                AlfaUserProfile locProfile = ms.UserManager.Profiles.Find(stVal);
                 if (locProfile != null && !object.ReferenceEquals(locProfile, profile)) {
                     // The lookup can return this same profile when the name is unchanged or only
                     // re-entered, so only a different instance with that name counts as a
@@ -102,7 +102,7 @@ namespace ZendeLin {
         /// </summary>
         /// <param name="md">Property of the descriptor.</param>
         /// <returns>True if so.</returns>
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md) {
+        public override bool HasMemberCollection(AlfaMemberDescriptor md) {
             if (md.Name == "GuidePage") {
                 return true;
             }
@@ -131,7 +131,7 @@ namespace ZendeLin {
         /// </summary>
         /// <param name="md">Property of the descriptor.</param>
         /// <returns>True if so.</returns>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md) {
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md) {
             // GuidePage and Workflow return false here, while ViewScheme, GuiSchemeName and
             // WfActivitiesExplorer return true. Keep this consistent with the lists built in
             // GetMemberCollection.
@@ -163,11 +163,11 @@ namespace ZendeLin {
         /// </summary>
         /// <param name="md">Property of the descriptor which has a dropdown list of values.</param>
         /// <returns>List of values in the dropdown list.</returns>
-        public override StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md) {
+        public override StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md) {
             // The project lookup and the page reads are wrapped, so any failure only logs and
             // leaves the list empty.
             if (md.Name == "GuidePage") {
-                TorlafenStrArray strArray = new TorlafenStrArray();
+                AlfaStrArray strArray = new AlfaStrArray();
                 try {
                     GPProject project = GPProject.GetProjectForTopMenu(ms);
                     if (project != null) {
@@ -186,7 +186,7 @@ namespace ZendeLin {
             }
 
             if (md.Name == "ViewScheme") {
-                TorlafenStrArray strArray = new TorlafenStrArray();
+                AlfaStrArray strArray = new AlfaStrArray();
                 for (int i = 0; i < ms.ViewManager.ViewSchemes.Count; i++) {
                     strArray.Add(ms.ViewManager.ViewSchemes[i].Name);
                 }
@@ -197,15 +197,15 @@ namespace ZendeLin {
             }
 
             if (md.Name == "Workflow") {
-                TorlafenStrArray strArray = new TorlafenStrArray();
+                AlfaStrArray strArray = new AlfaStrArray();
                 try {
                     // Only workflow templates whose StartBaseClass is PROFILE_REQUEST are listed.
-                    TorlafenSql asql = new TorlafenSql("WorkflowTemplate", "Name", "Name");
+                    AlfaSql asql = new AlfaSql("WorkflowTemplate", "Name", "Name");
                     asql.Where = "StartBaseClass = 'PROFILE_REQUEST'";
-                    TorlafenDataSet ds = ms.GetDataSet(asql);
+                    AlfaDataSet ds = ms.GetDataSet(asql);
                     // A null or empty dataset adds nothing, and the list then holds only the blank
                     // entry.
-                    if (!TorlafenDataSet.IsNullOrEmpty(ds)) {
+                    if (!AlfaDataSet.IsNullOrEmpty(ds)) {
                         for (int i = 0; i < ds.Count; i++) {
                             strArray.Add(ds.GetString(i, "Name"));
                         }
@@ -218,7 +218,7 @@ namespace ZendeLin {
             }
 
             if (md.Name == "GuiSchemeName") {
-                TorlafenStrArray strArray = new TorlafenStrArray();
+                AlfaStrArray strArray = new AlfaStrArray();
                 for (int i = 0; i < ms.ViewManager.GuiSchemes.Count; i++) {
                     strArray.Add(ms.ViewManager.GuiSchemes[i].Name);
                 }
@@ -238,11 +238,11 @@ namespace ZendeLin {
         /// entry is added first, so it stays at index 0. A business function is listed only when it
         /// is not General and is Public.
         /// </summary>
-        public static TorlafenStrArray GetActivitiesExplorers(TorlafenModelSource ms) {
-            TorlafenStrArray strArray = new TorlafenStrArray();
+        public static AlfaStrArray GetActivitiesExplorers(AlfaModelSource ms) {
+            AlfaStrArray strArray = new AlfaStrArray();
             strArray.Add("");
             for (int i = 0; i < ms.ViewManager.BusinessFunctions.Count; i++) {
-                TorlafenBFunction bf = ms.ViewManager.BusinessFunctions[i];
+                AlfaBFunction bf = ms.ViewManager.BusinessFunctions[i];
                 if (bf.FunctionType != BusinessFunctionType.General && bf.Visibility == QuanoLix.Visibility.Public) {
                     strArray.Add(bf.Name);
                 }
@@ -256,7 +256,7 @@ namespace ZendeLin {
         /// <param name="pd">A property of the descriptor.</param>
         /// <param name="attrArray">List of selected elements in the dropdown list.</param>
         /// <returns>List of values for property grid.</returns>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd,
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd,
             IList attrArray) {
             // This returns the profile's own MenuItems list, not a copy made here, and leaves
             // attrArray untouched.
@@ -269,7 +269,7 @@ namespace ZendeLin {
                 for (int i = 0; i < profile.AllowedGuideViews.Count; i++) {
                     attrArray.Add(profile.AllowedGuideViews[i]);
                 }
-                TorlafenStrArray list = new TorlafenStrArray();
+                AlfaStrArray list = new AlfaStrArray();
                 // With no main design-time project, only the current selection is passed back and
                 // the choice list is empty.
                 if (ms.GPManager.MainDesignTimeProject != null) {
@@ -289,7 +289,7 @@ namespace ZendeLin {
                 profile.Menu.NewMenuClasses.ForEach(varClass => attrArray.Add(varClass));
                 return GetClassesForNewMenu();
             }
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
 
         /// <summary>
@@ -297,13 +297,13 @@ namespace ZendeLin {
         /// from Artifact. A class with stereotypes gets one "Class:Stereotype" entry per stereotype
         /// and no plain entry. For example, Doc with stereotypes A and B gives "Doc:A" and "Doc:B".
         /// </summary>
-        TorlafenStrArray GetClassesForNewMenu() {
-            TorlafenStrArray strArray = new TorlafenStrArray();
+        AlfaStrArray GetClassesForNewMenu() {
+            AlfaStrArray strArray = new AlfaStrArray();
             ms.GetAllSubClassesNames("Artifact");
-            foreach (TorlafenClass varClass in base.MS.Classes) {
-                if (varClass.HasTable && (TorlafenDesignLightInfoUtiliies.IsPublic(varClass) || !string.IsNullOrEmpty(varClass.TechInfo.SystemTag) || varClass.HasParent("Artifact"))) {
+            foreach (AlfaClass varClass in base.MS.Classes) {
+                if (varClass.HasTable && (AlfaDesignLightInfoUtiliies.IsPublic(varClass) || !string.IsNullOrEmpty(varClass.TechInfo.SystemTag) || varClass.HasParent("Artifact"))) {
                     if (varClass.HasStereotypes) {
-                        foreach (TorlafenStereotype stereotype in varClass.Stereotypes) {
+                        foreach (AlfaStereotype stereotype in varClass.Stereotypes) {
                             strArray.Add(varClass.Name + ":" + stereotype.Name);
                         }
                     } else {
@@ -319,7 +319,7 @@ namespace ZendeLin {
         /// Each branch builds a new array from the editor result instead of changing the profile's
         /// list in place. Unknown member names return null.
         /// </summary>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd,
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd,
             IList resArray) {
             if (pd.Name == "MenuItems") {
                 ProfileMenuItemArray menuItems = new ProfileMenuItemArray();
@@ -330,12 +330,12 @@ namespace ZendeLin {
                 return menuItems;
             }
             if (pd.Name == "AllowedGuideViews") {
-                TorlafenStrArray allowedGuideViews = new TorlafenStrArray();
+                AlfaStrArray allowedGuideViews = new AlfaStrArray();
                 allowedGuideViews.Set(resArray);
                 return allowedGuideViews;
             }
             if (pd.Name == "NewMenuClasses") {
-                TorlafenStrArray classNames = new TorlafenStrArray();
+                AlfaStrArray classNames = new AlfaStrArray();
                 classNames.Set(resArray);
                 return classNames;
             }
@@ -349,25 +349,25 @@ namespace ZendeLin {
     /// <summary>
     /// Provides a template for <see cref="TorlafenCore.TorlafenClassRights">TorlafenClassRights</see> object.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenClassRightsTemplate {
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaClassRightsTemplate {
         /// <summary>
         /// The first argument is the label shown in the grid. The second is the member name that
         /// descriptors test in ChangeMember and the other overrides.
         /// </summary>
-        [TorlafenDMember("No Access", "NoAccess")]
+        [AlfaDMember("No Access", "NoAccess")]
         public bool bNoAccess = false;
-        [TorlafenDMember("Master", "Master")]
+        [AlfaDMember("Master", "Master")]
         public bool bMaster = false;
-        [TorlafenDMember("Create", "Create")]
+        [AlfaDMember("Create", "Create")]
         public bool bCreate = false;
-        [TorlafenDMember("Read", "Read")]
+        [AlfaDMember("Read", "Read")]
         public bool bRead = false;
-        [TorlafenDMember("Edit", "Edit")]
+        [AlfaDMember("Edit", "Edit")]
         public bool bEdit = false;
-        [TorlafenDMember("Delete", "Delete")]
+        [AlfaDMember("Delete", "Delete")]
         public bool bDelete = false;
-        [TorlafenDMember("Set Access Permissions", "SetRights")]
+        [AlfaDMember("Set Access Permissions", "SetRights")]
         public bool bSetRights = false;
     }
 
@@ -375,15 +375,15 @@ namespace ZendeLin {
     /// Provides a descriptor for property grid when displaying <see 
     /// cref="TorlafenCore.TorlafenClassRights">TorlafenClassRights</see> objects.
     /// </summary>
-    public class TorlafenClassRightsDescriptor : TorlafenObjDescriptor {
-        private TorlafenUserProfile profile = null;
+    public class AlfaClassRightsDescriptor : AlfaObjDescriptor {
+        private AlfaUserProfile profile = null;
 
         /// <summary>
         /// Inherited from <see cref="TorlafenObjDescriptor">TorlafenObjDescriptor</see>.
         /// </summary>
-        public TorlafenClassRightsDescriptor(ITorlafenPropertyGrid aGrid,
-            TorlafenClassRights opt, TorlafenUserProfile aProfile): base(aGrid,opt,"Briritor User",
-            "ZendeLin.TorlafenClassRightsTemplate,ZendeLin") {
+        public AlfaClassRightsDescriptor(IAlfaPropertyGrid aGrid,
+            AlfaClassRights opt, AlfaUserProfile aProfile): base(aGrid,opt,"Briritor User",
+            "ZendeLin.AlfaClassRightsTemplate,ZendeLin") {
             profile = aProfile;
         }
 
@@ -394,7 +394,7 @@ namespace ZendeLin {
         /// changed.</param>
         /// <param name="aVal">New value to be assigned.</param>
         /// <returns>True if changed.</returns>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal) {
+        public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal) {
             if (!base.ChangeMember(md, aVal))
                 return false;
             
@@ -405,16 +405,16 @@ namespace ZendeLin {
 
     #region TorlafenMandateDescriptor
     
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenMandateTemplate {
-        [TorlafenDMember("Name", "Name", Description = "Specifies a unique name for the mandate. " +
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaMandateTemplate {
+        [AlfaDMember("Name", "Name", Description = "Specifies a unique name for the mandate. " +
             "The name may not have more than 64 characters, begin with an empty space, or include the " +
             "following characters: < > / \\ ? = * |")]
         public string user = null;
-        [TorlafenDMember("ID", "Id", IsReadOnly = true, Description = "Specifies the automatically-generated " +
+        [AlfaDMember("ID", "Id", IsReadOnly = true, Description = "Specifies the automatically-generated " +
             "identification number of the mandate.")]
         public int id = 0;
-        [TorlafenDMember("Description", "Description", DesignEditorType = TorlafenPropGridEditorTypes.MultilineTextEditor,
+        [AlfaDMember("Description", "Description", DesignEditorType = AlfaPropGridEditorTypes.MultilineTextEditor,
             Description = "Contains a short description of the mandate.")]
         public string description = null;
     }
@@ -423,14 +423,14 @@ namespace ZendeLin {
     /// <summary>
     /// Provides a descriptor for property grid when displaying <see cref="TorlafenCore.TorlafenMandate">TorlafenMandate</see> instances.
     /// </summary>
-    public class TorlafenMandateDescriptor : TorlafenObjDescriptor {
-        TorlafenMandate mandate = null;
+    public class AlfaMandateDescriptor : AlfaObjDescriptor {
+        AlfaMandate mandate = null;
 
         /// <summary>
         /// Inherited from <see cref="TorlafenCore.TorlafenObjDescriptor">TorlafenObjDescriptor</see>.
         /// </summary>
-        public TorlafenMandateDescriptor(ITorlafenPropertyGrid aGrid, TorlafenMandate aMandate): base(aGrid,
-            aMandate, "Briritor Mandate", "ZendeLin.TorlafenMandateTemplate,ZendeLin") {
+        public AlfaMandateDescriptor(IAlfaPropertyGrid aGrid, AlfaMandate aMandate): base(aGrid,
+            aMandate, "Briritor Mandate", "ZendeLin.AlfaMandateTemplate,ZendeLin") {
             mandate = aMandate;
         }
 
@@ -441,13 +441,13 @@ namespace ZendeLin {
         /// <param name="md">Names of the changed property in TorlafenMandates.</param>
         /// <param name="aVal">The changed value.</param>
         /// <returns>True if changed.</returns>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, Object aVal) {
+        public override bool ChangeMember(AlfaMemberDescriptor md, Object aVal) {
             // The name format is checked first, with a limit of 128. The duplicate scan then
             // compares names with ==, so the match is case-sensitive and exact.
             if (md.Name.Equals("Name")) {
                 MMDesignUtils.CheckName((string)aVal, false, 128);
                 for (int i = 0; i < ms.UserManager.Mandates.Count; i++) {
-                    TorlafenMandate aMandate = ms.UserManager.Mandates[i];
+                    AlfaMandate aMandate = ms.UserManager.Mandates[i];
                     // The mandate being edited is skipped by reference, so saving an unchanged
                     // name does not fail.
                     if (!object.ReferenceEquals(aMandate, baseObject) && aMandate.Name == (string)aVal) {
@@ -462,53 +462,53 @@ namespace ZendeLin {
     #endregion
 
 
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class TextAttributesTemplate {
-        [TorlafenDMember("Size", "Size")]
+        [AlfaDMember("Size", "Size")]
         public float size;
-        [TorlafenDMember("Color", "Color")]
+        [AlfaDMember("Color", "Color")]
         public int color;
-        [TorlafenDMember("Bold", "Bold")]
+        [AlfaDMember("Bold", "Bold")]
         public int bold;
-        [TorlafenDMember("Italic", "Italic")]
+        [AlfaDMember("Italic", "Italic")]
         public int italic;
-        [TorlafenDMember("Strikeout", "Strikeout")]
+        [AlfaDMember("Strikeout", "Strikeout")]
         public int strikeout;
-        [TorlafenDMember("Underline", "Underline")]
+        [AlfaDMember("Underline", "Underline")]
         public int underline;
-        [TorlafenDMember("Horizontal Alignment", "HorAlign")]
+        [AlfaDMember("Horizontal Alignment", "HorAlign")]
         public int horAlign;
-        [TorlafenDMember("Vertical Alignment", "VerAlign")]
+        [AlfaDMember("Vertical Alignment", "VerAlign")]
         public int verAlign;
-        [TorlafenDMember("Orientation", "Orientation")]
+        [AlfaDMember("Orientation", "Orientation")]
         public int orientation;
     }
 
     #region BoxShadow
 
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class BoxShadowTemplate {
         /// <summary>
         /// A negative X-Offset moves the shadow left and a negative Y-Offset moves it up, as stated
         /// in the member descriptions.
         /// </summary>
-        [TorlafenDMember("X-Offset", "XOffset", Description = "Negative value specifies that the offset is to the left.")]
+        [AlfaDMember("X-Offset", "XOffset", Description = "Negative value specifies that the offset is to the left.")]
         public int xOffset;
-        [TorlafenDMember("Y-Offset", "YOffset", Description = "Negative value specifies that the offset is at the top.")]
+        [AlfaDMember("Y-Offset", "YOffset", Description = "Negative value specifies that the offset is at the top.")]
         public int yOffset;
-        [TorlafenDMember("Blur Radius", "BlurRadius")]
+        [AlfaDMember("Blur Radius", "BlurRadius")]
         public int blurRadius;
-        [TorlafenDMember("Spread", "Spread")]
+        [AlfaDMember("Spread", "Spread")]
         public int spread;
-        [TorlafenDMember("Color", "Color")]
+        [AlfaDMember("Color", "Color")]
         public int color;
     }
-    public class BoxShadowDescriptor : TorlafenObjDescriptor {
+    public class BoxShadowDescriptor : AlfaObjDescriptor {
         /// <summary>
         /// Every member starts disabled, so the shadow shows its values without allowing edits. The
         /// rd flag sets this for all five at once.
         /// </summary>
-        public BoxShadowDescriptor(ITorlafenPropertyGrid aGrid, BoxShadow aStyle, TorlafenObjDescriptor aParent) : base(aGrid, aStyle, "Control Style Descriptor", "ZendeLin.BoxShadowTemplate,ZendeLin", aParent) {
+        public BoxShadowDescriptor(IAlfaPropertyGrid aGrid, BoxShadow aStyle, AlfaObjDescriptor aParent) : base(aGrid, aStyle, "Control Style Descriptor", "ZendeLin.BoxShadowTemplate,ZendeLin", aParent) {
             bool rd = false;
             SetMemberEnabled("XOffset", rd);
             SetMemberEnabled("YOffset", rd);
@@ -525,92 +525,92 @@ namespace ZendeLin {
     /// Provides a template for property grid when displaying 
     /// <see cref="TorlafenCore.TorlafenApplication">TorlafenApplication</see> instances.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenAppEnvTemplate {
-        [TorlafenDMember("XML Definition", "XmlDef", DesignEditorType = TorlafenPropGridEditorTypes.MultilineTextEditor,
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaAppEnvTemplate {
+        [AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.MultilineTextEditor,
             Description = "For Briritor only. This information should not be edited.")]
         public string xmlDef;
         /// <summary>
         /// This template points TechInfo at the PrideRen template. The application
         /// and explorer templates use the ZendeLin one instead.
         /// </summary>
-        [TorlafenDMember("Tech Info", "TechInfo", DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen",
+        [AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen",
             Description = "Displays technical information about the implementation.")]
         public int techInfo;
     }
 
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenApplicationTemplate {
-        [TorlafenDMember("Name", "Name")]
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaApplicationTemplate {
+        [AlfaDMember("Name", "Name")]
         public string name;
-        [TorlafenDMember("Short Name", "ShortName")]
+        [AlfaDMember("Short Name", "ShortName")]
         public string shortName;
-        [TorlafenDMember("Type", "AppType")]
-        public TorlafenAppType appType;
-        [TorlafenDMember("GUID", "Guid", IsReadOnly = true)]
+        [AlfaDMember("Type", "AppType")]
+        public AlfaAppType appType;
+        [AlfaDMember("GUID", "Guid", IsReadOnly = true)]
         public string guid;
-        [TorlafenDMember("Caption", "Caption")]
+        [AlfaDMember("Caption", "Caption")]
         public string caption;
-        [TorlafenDMember("Sequence Number", "SeqNum")]
+        [AlfaDMember("Sequence Number", "SeqNum")]
         public int seqNum;
-        [TorlafenDMember("Description", "Comment", DesignEditorType = TorlafenPropGridEditorTypes.MultilineTextEditor)]
+        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.MultilineTextEditor)]
         public string comment;
-        [TorlafenDMember("Assembly", "AssemblyName", IsEditable = false)]
+        [AlfaDMember("Assembly", "AssemblyName", IsEditable = false)]
         public string assembly;
         /// <summary>
         /// CodeClassType links this member to the ApplicationHandler class that the TorlafenDMethod
         /// events below also name.
         /// </summary>
-        [TorlafenDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "ApplicationHandler")]
+        [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "ApplicationHandler")]
         public string assemblyClass;
-        [TorlafenDMember("Visible", "Visible")]
+        [AlfaDMember("Visible", "Visible")]
         public bool bVisible;
-        [TorlafenDMember("Hide Explorers", "HideExplorers")]
+        [AlfaDMember("Hide Explorers", "HideExplorers")]
         public bool bHideExplorers;
-        [TorlafenDMember("Min. Width", "MinWidth", Group = "Graphic")]
+        [AlfaDMember("Min. Width", "MinWidth", Group = "Graphic")]
         public int minWidth;
-        [TorlafenDMember("Min. Height", "MinHeight", Group = "Graphic")]
+        [AlfaDMember("Min. Height", "MinHeight", Group = "Graphic")]
         public int minHeight;
-        [TorlafenDMember("Background Color", "BColor")]
+        [AlfaDMember("Background Color", "BColor")]
         public System.Drawing.Color bColor;
         /// <summary>
         /// The small icon is 22x22 and the large icon is 32x32, according to the descriptions. Both
         /// are chosen from a drop-down picture editor.
         /// </summary>
-        [TorlafenDMember("Small Icon", "SmallIcon", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = TorlafenPropGridEditorTypes.SmallPictureEditor,
+        [AlfaDMember("Small Icon", "SmallIcon", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.SmallPictureEditor,
             Description = "Defines the name of the icon (22x22).")]
         public string smallIcon;
-        [TorlafenDMember("Large Icon", "LargeIcon", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = TorlafenPropGridEditorTypes.LargePictureEditor,
+        [AlfaDMember("Large Icon", "LargeIcon", Group = "Graphic", IsEditable = true, HasPicture = true, EditStyle = "DropDown", DesignEditorType = AlfaPropGridEditorTypes.LargePictureEditor,
             Description = "Defines the name of the icon (32x32).")]
         public string largeIcon;
-        [TorlafenDMember("Base Classes", "BaseClasses", DesignEditorType = TorlafenPropGridEditorTypes.ArrayTypeEditor,
+        [AlfaDMember("Base Classes", "BaseClasses", DesignEditorType = AlfaPropGridEditorTypes.ArrayTypeEditor,
             Description = "Defines a list of classes required to open this view.")]
-        public TorlafenStrArray baseClasses;
-        [TorlafenDMember("XML Definition", "XmlDef", DesignEditorType = TorlafenPropGridEditorTypes.MultilineTextEditor)]
+        public AlfaStrArray baseClasses;
+        [AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.MultilineTextEditor)]
         public string xmlDef;
-        [TorlafenDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
+        [AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description = "Contains information about the implementation.")]
         public int techInfo;
-        [TorlafenDMember("Standard Context-Sensitive Help Index", "HelpIndex", HasConverter = true)]
+        [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", HasConverter = true)]
         public string helpIndex;
         /// <summary>
         /// ShowInExpand = false keeps this flag out of the expanded view.
         /// </summary>
-        [TorlafenDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
+        [AlfaDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
         public bool bCachedDef;
-        [TorlafenDMember("Explorers", "Explorers", DesignEditorType = TorlafenPropGridEditorTypes.ExplorerRelatedArrayTypeEditor,
+        [AlfaDMember("Explorers", "Explorers", DesignEditorType = AlfaPropGridEditorTypes.ExplorerRelatedArrayTypeEditor,
             Description = "Defines an ordered list of explorers.")]
-        public TorlafenStrArray explorers;
+        public AlfaStrArray explorers;
 
         /// <summary>
         /// The first argument is the handler class and the second is the event name. The C# method
         /// name does not have to match it: OnGetRights is registered as OnGetUserRole.
         /// </summary>
-        [TorlafenDMethod("ApplicationHandler", "OnEnter", "Methods", Description = "Event fired after application is opened.")]
+        [AlfaDMethod("ApplicationHandler", "OnEnter", "Methods", Description = "Event fired after application is opened.")]
         public void OnEnter() { }
-        [TorlafenDMethod("ApplicationHandler", "OnExit", "Methods", Description = "Event fired before application is closed.")]
+        [AlfaDMethod("ApplicationHandler", "OnExit", "Methods", Description = "Event fired before application is closed.")]
         public void OnExit() { }
-        [TorlafenDMethod("ApplicationHandler", "OnGetUserRole", "Methods", Description = "To get role of user.")]
+        [AlfaDMethod("ApplicationHandler", "OnGetUserRole", "Methods", Description = "To get role of user.")]
         public void OnGetRights() { }
     }
     #endregion
@@ -621,89 +621,89 @@ namespace ZendeLin {
     /// Provides a template for property grid when displaying 
     /// <see cref="TorlafenCore.TorlafenExplorer">TorlafenExplorer</see> instances.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
-    public class TorlafenExplorerTemplate {
-        [TorlafenDMember("(Name)", "Name")]
+    [AlfaClass("AlfaDesignTemplate")]
+    public class AlfaExplorerTemplate {
+        [AlfaDMember("(Name)", "Name")]
         public string name;
-        [TorlafenDMember("Short Name", "ShortName")]
+        [AlfaDMember("Short Name", "ShortName")]
         public string shortName;
-        [TorlafenDMember("GUID", "Guid", IsReadOnly = true)]
+        [AlfaDMember("GUID", "Guid", IsReadOnly = true)]
         public string guid;
-        [TorlafenDMember("Caption", "Caption")]
+        [AlfaDMember("Caption", "Caption")]
         public string caption;
-        [TorlafenDMember("Sequence Number", "SeqNum")]
+        [AlfaDMember("Sequence Number", "SeqNum")]
         public int seqNum;
-        [TorlafenDMember("Description", "Comment", DesignEditorType = TorlafenPropGridEditorTypes.MultilineTextEditor)]
+        [AlfaDMember("Description", "Comment", DesignEditorType = AlfaPropGridEditorTypes.MultilineTextEditor)]
         public string comment;
         /// <summary>
         /// HasConverter marks members whose values come from a converter-backed list rather than
         /// free text alone.
         /// </summary>
-        [TorlafenDMember("Context Class", "ContextClass", HasConverter = true)]
+        [AlfaDMember("Context Class", "ContextClass", HasConverter = true)]
         public string aClassName;
-        [TorlafenDMember("Search View", "SearchView", HasConverter = true)]
+        [AlfaDMember("Search View", "SearchView", HasConverter = true)]
         public string aSearchView;
-        [TorlafenDMember("Parameter", "Parameters", DesignEditorType = TorlafenPropGridEditorTypes.MultilineTextEditor)]
+        [AlfaDMember("Parameter", "Parameters", DesignEditorType = AlfaPropGridEditorTypes.MultilineTextEditor)]
         public string parameters;
-        [TorlafenDMember("XML Definition", "XmlDef", DesignEditorType = TorlafenPropGridEditorTypes.MultilineTextEditor)]
+        [AlfaDMember("XML Definition", "XmlDef", DesignEditorType = AlfaPropGridEditorTypes.MultilineTextEditor)]
         public string xmlDef;
-        [TorlafenDMember("Assembly", "AssemblyName", IsEditable = false)]
+        [AlfaDMember("Assembly", "AssemblyName", IsEditable = false)]
         public string assembly;
-        [TorlafenDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "ExplorerHandler")]
+        [AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "ExplorerHandler")]
         public string assemblyClass;
-        [TorlafenDMember("Visible", "Visible")]
+        [AlfaDMember("Visible", "Visible")]
         public bool bVisible;
         /// <summary>
         /// These two are read-only in the expanded view but still editable in the grid, and they
         /// are grouped under Expert.
         /// </summary>
-        [TorlafenDMember("Can Create Bookmark", "CanCreateBookmark", EditInExpand = ExpandEditModes.ReadOnly, Group = "Expert")]
+        [AlfaDMember("Can Create Bookmark", "CanCreateBookmark", EditInExpand = ExpandEditModes.ReadOnly, Group = "Expert")]
         public bool bBookmark;
-        [TorlafenDMember("Can Create Express View", "CanCreateExpressView", EditInExpand = ExpandEditModes.ReadOnly, Group = "Expert")]
+        [AlfaDMember("Can Create Express View", "CanCreateExpressView", EditInExpand = ExpandEditModes.ReadOnly, Group = "Expert")]
         public bool bExpressView;
-        [TorlafenDMember("Has Rescan Button", "HasRescanButton")]
+        [AlfaDMember("Has Rescan Button", "HasRescanButton")]
         public bool bHasRescanButton;
-        [TorlafenDMember("Explorer Type", "ExplorerType", Description = "Explorer or Object View with/without Selector")]
+        [AlfaDMember("Explorer Type", "ExplorerType", Description = "Explorer or Object View with/without Selector")]
         public ExplorerType explType;
-        [TorlafenDMember("Has Object View", "HasObjectView", Description = "If set to True, the object view will be displayed to the right of the explorer.")]
+        [AlfaDMember("Has Object View", "HasObjectView", Description = "If set to True, the object view will be displayed to the right of the explorer.")]
         public bool bHasObjectView;
-        [TorlafenDMember("Expandable", "IsRootExpandable")]
+        [AlfaDMember("Expandable", "IsRootExpandable")]
         public bool bExpandable;
-        [TorlafenDMember("Object Selector", "ObjectSelector", Description = "The name of the object selector for the selector-based object view.")]
+        [AlfaDMember("Object Selector", "ObjectSelector", Description = "The name of the object selector for the selector-based object view.")]
         public string navigator;
-        [TorlafenDMember("Details Navigation Type", "DetailsNavigationType")]
+        [AlfaDMember("Details Navigation Type", "DetailsNavigationType")]
         public string detailsNavType;
-        [TorlafenDMember("Appearance", "Appearance", Description = "Used only in Web.")]
+        [AlfaDMember("Appearance", "Appearance", Description = "Used only in Web.")]
         public ExplorerAppearance explAppearance;
-        [TorlafenDMember("Base Classes", "BaseClasses", DesignEditorType = TorlafenPropGridEditorTypes.ArrayTypeEditor,
+        [AlfaDMember("Base Classes", "BaseClasses", DesignEditorType = AlfaPropGridEditorTypes.ArrayTypeEditor,
             Description = "Defines a list of classes required to open this view.")]
-        public TorlafenStrArray baseClasses;
-        [TorlafenDMember("Item Height", "ItemHeight", Description = "To manage word wrap in explorer node.")]
+        public AlfaStrArray baseClasses;
+        [AlfaDMember("Item Height", "ItemHeight", Description = "To manage word wrap in explorer node.")]
         public int itemHeight;
-        [TorlafenDMember("Standard Context-Sensitive Help Index", "HelpIndex", HasConverter = true)]
+        [AlfaDMember("Standard Context-Sensitive Help Index", "HelpIndex", HasConverter = true)]
         public string helpIndex;
-        [TorlafenDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
+        [AlfaDMember("Tech Info", "TechInfo", DesignTemplate = "ZendeLin.IxviDexInfoTemplate,ZendeLin",
             Description = "Contains information about the implementation.")]
         public int techInfo;
-        [TorlafenDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
+        [AlfaDMember("Cached Definition", "CachedDef", ShowInExpand = false)]
         public bool bCachedDef;
-        [TorlafenDMethod("ExplorerHandler", "OnEnter", "Methods", Description = "Event fired after explorer is created.")]
+        [AlfaDMethod("ExplorerHandler", "OnEnter", "Methods", Description = "Event fired after explorer is created.")]
         public void OnEnter() { }
-        [TorlafenDMethod("ExplorerHandler", "OnExit", "Methods", Description = "Event fired before explorer is closed.")]
+        [AlfaDMethod("ExplorerHandler", "OnExit", "Methods", Description = "Event fired before explorer is closed.")]
         public void OnExit() { }
         /// <summary>
         /// Handler event names differ from the C# method names here as well. OnGetExplorerNodes
         /// maps to OnGetSubNodes, and OnGetSearchDataSet maps to OnGetSearchResult.
         /// </summary>
-        [TorlafenDMethod("ExplorerHandler", "OnGetSubNodes", "Methods", Description = "Event fired to get explorer nodes.")]
+        [AlfaDMethod("ExplorerHandler", "OnGetSubNodes", "Methods", Description = "Event fired to get explorer nodes.")]
         public void OnGetExplorerNodes() { }
-        [TorlafenDMethod("ExplorerHandler", "OnGetSearchResult", "Methods", Description = "Event fired to get result for explorer search page.")]
+        [AlfaDMethod("ExplorerHandler", "OnGetSearchResult", "Methods", Description = "Event fired to get result for explorer search page.")]
         public void OnGetSearchDataSet() { }
-        [TorlafenDMethod("ExplorerHandler", "OnStartSearch", "Methods", Description = "Event fired to initialize explorer search manager for a selected object.")]
+        [AlfaDMethod("ExplorerHandler", "OnStartSearch", "Methods", Description = "Event fired to initialize explorer search manager for a selected object.")]
         public void OnStartSearch() { }
-        [TorlafenDMethod("ExplorerHandler", "OnSaveRunTimeSettings", "Methods", Description = "To save solution specific presentation object settings.")]
+        [AlfaDMethod("ExplorerHandler", "OnSaveRunTimeSettings", "Methods", Description = "To save solution specific presentation object settings.")]
         public void OnSaveRunTimeSettings() { }
-        [TorlafenDMethod("ExplorerHandler", "OnNavigateToNodeByPath", "Methods", Description = "Event fired to navigate to an specific explorer node.")]
+        [AlfaDMethod("ExplorerHandler", "OnNavigateToNodeByPath", "Methods", Description = "Event fired to navigate to an specific explorer node.")]
         public void OnNavigateToNodeByPath() { }
     }
     #endregion

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using ZentaTro.ArisImport;
 
@@ -18,13 +18,13 @@ namespace EvlaVex
 	{		
 
 		#region Properties
-		TorlafenModelSource ms;
+		AlfaModelSource ms;
 
 	
 		/// <summary>
 		/// Passed to ArisTransformer as given. Nothing in this dialog sets it.
 		/// </summary>
-		public TorlafenModelSource ModelSource 
+		public AlfaModelSource ModelSource 
 		{
 			get 
 			{
@@ -289,7 +289,7 @@ namespace EvlaVex
 			}
 			string fileName = fileDialog.FileName;
 			//check path
-			TorlafenStrArray arr = new TorlafenStrArray(fileName, new char[] { '\\' });
+			AlfaStrArray arr = new AlfaStrArray(fileName, new char[] { '\\' });
 			// Keeps the chosen file's folder as the next initial directory. For example,
 			// "C:\models\a.xml" splits into three parts, and dropping the last gives "C:\models".
 			// A name without a backslash leaves defaultPath unchanged.
@@ -321,12 +321,12 @@ namespace EvlaVex
 			// error.
 			if(transformationFile.Text == null || !System.IO.File.Exists(transformationFile.Text))
 			{
-				TorlafenGui.ShowError("Choose valid transformation file!");
+				AlfaGui.ShowError("Choose valid transformation file!");
 				return;
 			}
 			if (arisInputFile.Text == null || !System.IO.File.Exists(arisInputFile.Text))
 			{
-				TorlafenGui.ShowError("Choose valid aris input file!");
+				AlfaGui.ShowError("Choose valid aris input file!");
 				return;
 			}
 			ArisTransformer arisTransformer = new ArisTransformer(ms, transformationFile.Text, arisInputFile.Text);
@@ -339,10 +339,10 @@ namespace EvlaVex
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 				return;
 			}
-			TorlafenGui.ShowInfo(Tr.Translate("Import from ARIS is completed."));		
+			AlfaGui.ShowInfo(Tr.Translate("Import from ARIS is completed."));		
 		}		
 		#endregion
 	}

@@ -10,34 +10,34 @@ using System.Windows.Forms;
 using PrideRen;
 using BellaTra;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design;
-using TorlafenCore.Mail.Design;
-using TorlafenRest;
-using TorlafenWin;
-using TorlafenDesign;
+using AlfaCore;
+using AlfaCore.Design;
+using AlfaCore.Mail.Design;
+using AlfaRest;
+using AlfaWin;
+using AlfaDesign;
 using ZendeLin;
-using TorlafenCore.Win;
+using AlfaCore.Win;
 
 namespace EvlaVex
 {
 	/// <summary>
 	/// Summary description for TorlafenDeveoperMainForm.
 	/// </summary>
-	public partial class TorlafenDeveloperMainForm : Form
+	public partial class AlfaDeveloperMainForm : Form
 
 
 	{
-		private void OnImportTorlafenIconInstances(object sender, EventArgs ev)
+		private void OnImportAlfaIconInstances(object sender, EventArgs ev)
 		{
 			try
 			{
 				this.Cursor = Cursors.WaitCursor;
 				// The import needs TORLAFEN_ICON_TEST to exist. Checking first avoids asking for a
 				// file that could not be imported.
-				if (MS.Classes.Find(c => c.Name == "TORLAFEN_ICON_TEST") == null)
+				if (MS.Classes.Find(c => c.Name == "ALFA_ICON_TEST") == null)
 				{
-					throw new Exception("Internal/temporary TORLAFEN_ICON_TEST class not found. Please create it as a copy of TORLAFEN_ICON");
+					throw new Exception("Internal/temporary ALFA_ICON_TEST class not found. Please create it as a copy of ALFA_ICON");
 				}
 
 				OpenFileDialog openFileDialog = new OpenFileDialog();
@@ -49,28 +49,28 @@ namespace EvlaVex
 				// Before the import, the current private class settings are saved next to the
 				// chosen XML as pipe-separated text with a header row. For icons.xml this gives
 				// icons.xml_OLD_MASTER_DATA.txt.
-				StringBuilder deleteTorlafenIconsInBinaryBeforeMigration = new StringBuilder();
-				deleteTorlafenIconsInBinaryBeforeMigration.AppendLine("ClassNameAndStereotype|ClassSettingsName|Picture");
-				foreach (TorlafenClassSettings cs in MS.ViewManager.ClassSettingsArray)
+				StringBuilder deleteAlfaIconsInBinaryBeforeMigration = new StringBuilder();
+				deleteAlfaIconsInBinaryBeforeMigration.AppendLine("ClassNameAndStereotype|ClassSettingsName|Picture");
+				foreach (AlfaClassSettings cs in MS.ViewManager.ClassSettingsArray)
 				{
 					if (cs.IsPrivate)
 					{
-						deleteTorlafenIconsInBinaryBeforeMigration.AppendLine(cs.ClassNameAndStereotype + "|" + cs.Name + "|" + cs.Picture);
+						deleteAlfaIconsInBinaryBeforeMigration.AppendLine(cs.ClassNameAndStereotype + "|" + cs.Name + "|" + cs.Picture);
 					}
 				}
-				string fileData = deleteTorlafenIconsInBinaryBeforeMigration.ToString();
+				string fileData = deleteAlfaIconsInBinaryBeforeMigration.ToString();
 				// Written before ImportAllPropertyValues, so the previous values are kept on disk
 				// even if the import throws.
 				File.WriteAllText(openFileDialog.FileName + "_OLD_MASTER_DATA.txt", fileData);
 
-				new PropValueExportIcons().ImportAllPropertyValues(openFileDialog.FileName, TorlafenRunTimeEnv.ModelSource);
+				new PropValueExportIcons().ImportAllPropertyValues(openFileDialog.FileName, AlfaRunTimeEnv.ModelSource);
 
-				TorlafenGui.ShowInfo("Finished. TODO: execute SQL migration to insert new icons in TORLAFEN_ICON.");
+				AlfaGui.ShowInfo("Finished. TODO: execute SQL migration to insert new icons in ALFA_ICON.");
 				return;
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 				return;
 			}
 			finally
@@ -89,15 +89,15 @@ namespace EvlaVex
 				// An empty result means success. Each entry in the result is reported as one error
 				// line. This handler has no catch, so exceptions leave the method after the cursor
 				// is reset.
-				TorlafenStrArray result = new TorlafenCore.TorlafenDataSetImplementation.DataTableObjects.DataTableObjects(this.MS, true).CreateDataSetObjects();
+				AlfaStrArray result = new AlfaCore.AlfaDataSetImplementation.DataTableObjects.DataTableObjects(this.MS, true).CreateDataSetObjects();
 				double elapsed = (DateTime.Now - ts).TotalSeconds;
 
 				if (result.Count == 0)
 				{
-					TorlafenGui.ShowInfo(string.Format("Operation finished: {0} seconds",elapsed));
+					AlfaGui.ShowInfo(string.Format("Operation finished: {0} seconds",elapsed));
 					return;
 				}
-				TorlafenGui.ShowError(string.Format("Operation finished with errors: {0} seconds\r\n{1}",elapsed, result.ToString("\r\n")));
+				AlfaGui.ShowError(string.Format("Operation finished with errors: {0} seconds\r\n{1}",elapsed, result.ToString("\r\n")));
 			}
 			finally
 			{
@@ -111,12 +111,12 @@ namespace EvlaVex
 				this.Cursor = Cursors.WaitCursor;
 
 				MigrateIndicatorTypeRanges();
-				TorlafenGui.ShowInfo("Operation finished.");
+				AlfaGui.ShowInfo("Operation finished.");
 				return;
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 				return;
 			}
 			finally
@@ -131,39 +131,39 @@ namespace EvlaVex
 		/// </summary>
 		private void MigrateIndicatorTypeRanges()
 		{
-			TorlafenModelSource ms = this.MS;
+			AlfaModelSource ms = this.MS;
 
-			TorlafenClass torlafenIndicatorTypeRange = ms.FindClassByName("IndicatorTypeRange");
-			if (torlafenIndicatorTypeRange == null)
+			AlfaClass alfaIndicatorTypeRange = ms.FindClassByName("IndicatorTypeRange");
+			if (alfaIndicatorTypeRange == null)
 			{
 				throw new Exception("IndicatorTypeRange class does not exist in the meta-model yet.");
 			}
 
 			//Delete existing migration if any
-			string deleteSql = "DELETE FROM " + torlafenIndicatorTypeRange.TechName;
+			string deleteSql = "DELETE FROM " + alfaIndicatorTypeRange.TechName;
 			ms.DB.ExecuteSql(deleteSql);
-			string torlafenInstIDSql = "UPDATE ALFAINSTID SET INSTCOUNTER = 1 WHERE CLASSID = " + torlafenIndicatorTypeRange.Id;
-			ms.DB.ExecuteSql(torlafenInstIDSql);
+			string alfaInstIDSql = "UPDATE ALFAINSTID SET INSTCOUNTER = 1 WHERE CLASSID = " + alfaIndicatorTypeRange.Id;
+			ms.DB.ExecuteSql(alfaInstIDSql);
 
-			TorlafenClass torlafenIndicatorType = ms.FindClassByName("IndicatorType");
-			if (torlafenIndicatorType == null)
+			AlfaClass alfaIndicatorType = ms.FindClassByName("IndicatorType");
+			if (alfaIndicatorType == null)
 			{
 				throw new Exception("IndicatorType class does not exist in the meta-model.");
 			}
 
 			//Check if we need to do the migration
-			string checkDataSql = "SELECT COUNT(1) A_TOTAL FROM " + torlafenIndicatorTypeRange.TechName;
-			TorlafenDataSet ds = ms.GetDataSetSql(checkDataSql);
+			string checkDataSql = "SELECT COUNT(1) A_TOTAL FROM " + alfaIndicatorTypeRange.TechName;
+			AlfaDataSet ds = ms.GetDataSetSql(checkDataSql);
 			// An existing row count stops the migration, so rows already present are not inserted
 			// twice.
 			if (ds.GetInt(0, "A_TOTAL") > 0) return;
 
-			TorlafenProperty torlafenIndicatorTypeRangeProperty = torlafenIndicatorType.GlobalProperties.Find("Range");
+			AlfaProperty alfaIndicatorTypeRangeProperty = alfaIndicatorType.GlobalProperties.Find("Range");
 			// Without a Range property there is nothing to migrate, and the table is left empty.
-			if (torlafenIndicatorTypeRangeProperty == null) return;
+			if (alfaIndicatorTypeRangeProperty == null) return;
 
 
-			string rangeSql = $"SELECT * FROM {torlafenIndicatorType.TechName} WHERE {torlafenIndicatorTypeRangeProperty.TechName} IS NOT NULL";
+			string rangeSql = $"SELECT * FROM {alfaIndicatorType.TechName} WHERE {alfaIndicatorTypeRangeProperty.TechName} IS NOT NULL";
 
 			ds = ms.GetDataSetSql(rangeSql);
 
@@ -172,40 +172,40 @@ namespace EvlaVex
 			//For each IndicatorType reference...
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenReference indicatorTypeRef = ds.GetReference(i, "REFSTR");
-				Dictionary<int, TorlafenStrArray> translatedLineByCulture = new Dictionary<int, TorlafenStrArray>();
+				AlfaReference indicatorTypeRef = ds.GetReference(i, "REFSTR");
+				Dictionary<int, AlfaStrArray> translatedLineByCulture = new Dictionary<int, AlfaStrArray>();
 
-				TorlafenStrArray linesArray = new TorlafenStrArray();
-				string torlafenRangeValue = ds.GetString(i, "A_RANGE");
+				AlfaStrArray linesArray = new AlfaStrArray();
+				string alfaRangeValue = ds.GetString(i, "A_RANGE");
 				// CRLF is preferred when present; otherwise the value is split on LF.
 				// "Low\r\nHigh" and "Low\nHigh" both give two lines.
-				if (torlafenRangeValue.Contains("\r\n"))
+				if (alfaRangeValue.Contains("\r\n"))
 				{
-					linesArray = new TorlafenStrArray(torlafenRangeValue, "\r\n");
+					linesArray = new AlfaStrArray(alfaRangeValue, "\r\n");
 				}
 				else
 				{
-					linesArray = new TorlafenStrArray(torlafenRangeValue, "\n");
+					linesArray = new AlfaStrArray(alfaRangeValue, "\n");
 				}
 
 				// Translated values are only collected when both classes allow instance
 				// translation and Range is translatable. The column for each culture is the Range
 				// tech name plus "_" plus the base culture.
-				if (torlafenIndicatorType.EnableInstanceTranslation && torlafenIndicatorTypeRange.EnableInstanceTranslation && torlafenIndicatorTypeRangeProperty.IsTranslatable)
+				if (alfaIndicatorType.EnableInstanceTranslation && alfaIndicatorTypeRange.EnableInstanceTranslation && alfaIndicatorTypeRangeProperty.IsTranslatable)
 				{
-					foreach (TorlafenMMCulture cult in ms.MultiCultureManager.MMCultures)
+					foreach (AlfaMMCulture cult in ms.MultiCultureManager.MMCultures)
 					{
 						if (cult.IsInstTrans)
 						{
-							string torlafenRangeValueTranslated = ds.GetString(i, torlafenIndicatorTypeRangeProperty.TechName + "_" + cult.BaseCulture);
-							TorlafenStrArray linesArrayTranslated = new TorlafenStrArray();
-							if (torlafenRangeValueTranslated.Contains("\r\n"))
+							string alfaRangeValueTranslated = ds.GetString(i, alfaIndicatorTypeRangeProperty.TechName + "_" + cult.BaseCulture);
+							AlfaStrArray linesArrayTranslated = new AlfaStrArray();
+							if (alfaRangeValueTranslated.Contains("\r\n"))
 							{
-								linesArrayTranslated = new TorlafenStrArray(torlafenRangeValueTranslated, "\r\n");
+								linesArrayTranslated = new AlfaStrArray(alfaRangeValueTranslated, "\r\n");
 							}
-							else if (torlafenRangeValueTranslated.Contains("\n"))
+							else if (alfaRangeValueTranslated.Contains("\n"))
 							{
-								linesArrayTranslated = new TorlafenStrArray(torlafenRangeValueTranslated, "\n");
+								linesArrayTranslated = new AlfaStrArray(alfaRangeValueTranslated, "\n");
 							}
 							translatedLineByCulture[cult.BaseCulture] = linesArrayTranslated;
 						}
@@ -214,13 +214,13 @@ namespace EvlaVex
 
 				// Throwing here aborts the whole migration before the batch runs. The lookups do
 				// not depend on the row, so they fail on the first row or not at all.
-				TorlafenProperty torlafenIndicatorTypeRangePropertyItem = torlafenIndicatorTypeRange.GlobalProperties.Find("RangeItem");
-				if (torlafenIndicatorTypeRangePropertyItem == null)
+				AlfaProperty alfaIndicatorTypeRangePropertyItem = alfaIndicatorTypeRange.GlobalProperties.Find("RangeItem");
+				if (alfaIndicatorTypeRangePropertyItem == null)
 				{
 					throw new Exception("IndicatorTypeRange.RangeItem property does not exist");
 				}
-				TorlafenProperty torlafenIndicatorTypeRangePropertyItemWithoutNum = torlafenIndicatorTypeRange.GlobalProperties.Find("RangeItem_HideNumber");
-				if (torlafenIndicatorTypeRangePropertyItemWithoutNum == null)
+				AlfaProperty alfaIndicatorTypeRangePropertyItemWithoutNum = alfaIndicatorTypeRange.GlobalProperties.Find("RangeItem_HideNumber");
+				if (alfaIndicatorTypeRangePropertyItemWithoutNum == null)
 				{
 					throw new Exception("IndicatorTypeRange.RangeItem_HideNumber property does not exist");
 				}
@@ -235,20 +235,20 @@ namespace EvlaVex
 
 					// Ids run on across all indicator types, not per type. With three types
 					// holding 2, 3 and 1 lines the rows get ids 1 to 6 and nextId ends at 7.
-					TorlafenReference rangeId = new TorlafenReference(torlafenIndicatorTypeRange.Id, nextId++);
+					AlfaReference rangeId = new AlfaReference(alfaIndicatorTypeRange.Id, nextId++);
 
 					// The column list and the VALUES list are built in step. Every column appended
 					// below must get exactly one value in the same order, or the INSERT no longer
 					// lines up.
-					string insertRangeLine = $"INSERT INTO {torlafenIndicatorTypeRange.TechName} (REFSTR, INSTGUID, TORLAFEN_INSTID, MANDATEMASK, INDICATORTYPE,{torlafenIndicatorTypeRangePropertyItem.TechName},{torlafenIndicatorTypeRangePropertyItemWithoutNum.TechName}";
+					string insertRangeLine = $"INSERT INTO {alfaIndicatorTypeRange.TechName} (REFSTR, INSTGUID, ALFA_INSTID, MANDATEMASK, INDICATORTYPE,{alfaIndicatorTypeRangePropertyItem.TechName},{alfaIndicatorTypeRangePropertyItemWithoutNum.TechName}";
 					// Single quotes are doubled so that text such as O'Neil stays inside its SQL
 					// string literal.
-					string insertRangeLineVals = $" VALUES ('{rangeId}','{TorlafenGuid.New()}',{rangeId.InstanceId},1,'{indicatorTypeRef}','{line.Replace("'","''")}','{item.Replace("'", "''")}' ";
-					if (torlafenIndicatorTypeRangePropertyItem.IsTranslatable || torlafenIndicatorTypeRangePropertyItemWithoutNum.IsTranslatable)
+					string insertRangeLineVals = $" VALUES ('{rangeId}','{AlfaGuid.New()}',{rangeId.InstanceId},1,'{indicatorTypeRef}','{line.Replace("'","''")}','{item.Replace("'", "''")}' ";
+					if (alfaIndicatorTypeRangePropertyItem.IsTranslatable || alfaIndicatorTypeRangePropertyItemWithoutNum.IsTranslatable)
 					{
-						foreach (TorlafenMMCulture cult in ms.MultiCultureManager.MMCultures)
+						foreach (AlfaMMCulture cult in ms.MultiCultureManager.MMCultures)
 						{
-							if (cult.IsInstTrans && translatedLineByCulture.TryGetValue(cult.BaseCulture, out TorlafenStrArray linesTag))
+							if (cult.IsInstTrans && translatedLineByCulture.TryGetValue(cult.BaseCulture, out AlfaStrArray linesTag))
 							{
 								string translatedLine = "";
 								// A culture with fewer lines than the original gets an empty
@@ -260,15 +260,15 @@ namespace EvlaVex
 								}
 								if (!String.IsNullOrEmpty(translatedLine))
 								{
-									if (torlafenIndicatorTypeRangePropertyItem.IsTranslatable)
+									if (alfaIndicatorTypeRangePropertyItem.IsTranslatable)
 									{
-										insertRangeLine += $",{torlafenIndicatorTypeRangePropertyItem.TechName}_{cult.BaseCulture}";
+										insertRangeLine += $",{alfaIndicatorTypeRangePropertyItem.TechName}_{cult.BaseCulture}";
 										insertRangeLineVals += ",'" + translatedLine.Replace("'", "''") + "'";
 									}
-									if (!String.IsNullOrEmpty(translatedLine) && torlafenIndicatorTypeRangePropertyItemWithoutNum.IsTranslatable)
+									if (!String.IsNullOrEmpty(translatedLine) && alfaIndicatorTypeRangePropertyItemWithoutNum.IsTranslatable)
 									{
 										string translatedItem = IndicatorVisualization.AdaptSemanticValueFromRange(translatedLine, true, true);
-										insertRangeLine += $",{torlafenIndicatorTypeRangePropertyItemWithoutNum.TechName}_{cult.BaseCulture}";
+										insertRangeLine += $",{alfaIndicatorTypeRangePropertyItemWithoutNum.TechName}_{cult.BaseCulture}";
 										insertRangeLineVals += ",'" + translatedItem.Replace("'", "''") + "'";
 									}
 								}
@@ -291,8 +291,8 @@ namespace EvlaVex
 				// INSTCOUNTER is set to nextId, one past the last id used (7 in the example
 				// above). It is only updated when at least one row was generated; otherwise it
 				// stays at the 1 set above.
-				torlafenInstIDSql = "UPDATE ALFAINSTID SET INSTCOUNTER = " + nextId + " WHERE CLASSID = " + torlafenIndicatorTypeRange.Id;
-				ms.DB.ExecuteSql(torlafenInstIDSql);
+				alfaInstIDSql = "UPDATE ALFAINSTID SET INSTCOUNTER = " + nextId + " WHERE CLASSID = " + alfaIndicatorTypeRange.Id;
+				ms.DB.ExecuteSql(alfaInstIDSql);
 			}
 		}
 
@@ -307,15 +307,15 @@ namespace EvlaVex
 				DateTime ts = DateTime.Now;
 				// Same flow as OnGenerateDataSetObjectFunctions, but passes false to
 				// DataTableObjects.
-				TorlafenStrArray result = new TorlafenCore.TorlafenDataSetImplementation.DataTableObjects.DataTableObjects(this.MS, false).CreateDataSetObjects();
+				AlfaStrArray result = new AlfaCore.AlfaDataSetImplementation.DataTableObjects.DataTableObjects(this.MS, false).CreateDataSetObjects();
 				double elapsed = (DateTime.Now - ts).TotalSeconds;
 
 				if (result.Count == 0)
 				{
-					TorlafenGui.ShowInfo(string.Format("Operation finished: {0} seconds", elapsed));
+					AlfaGui.ShowInfo(string.Format("Operation finished: {0} seconds", elapsed));
 					return;
 				}
-				TorlafenGui.ShowError(string.Format("Operation finished with errors: {0} seconds\r\n{1}", elapsed, result.ToString("\r\n")));
+				AlfaGui.ShowError(string.Format("Operation finished with errors: {0} seconds\r\n{1}", elapsed, result.ToString("\r\n")));
 			}
 			finally
 			{
@@ -327,9 +327,9 @@ namespace EvlaVex
 			string result = "";
 			try
 			{
-				if (TorlafenTranslationServicesManager.AutomatedTranslationsEnabled)
+				if (AlfaTranslationServicesManager.AutomatedTranslationsEnabled)
 				{
-					TorlafenTranslationServiceInfo serviceInfo = TorlafenTranslationServicesManager.ActiveTranslateService;
+					AlfaTranslationServiceInfo serviceInfo = AlfaTranslationServicesManager.ActiveTranslateService;
 					// Tokens are only requested for the GOOGLE_ADVANCED service type. Other active
 					// services fall through to the message below.
 					if (serviceInfo!=null && serviceInfo.Type == AutoTranslator.GOOGLE_ADVANCED)
@@ -357,7 +357,7 @@ namespace EvlaVex
 				result = " Errors found: " + ex.Message;
 			}
 		
-			TorlafenGui.ShowText("Generated Token", ref result);
+			AlfaGui.ShowText("Generated Token", ref result);
 		}
 
 		private void OnTestAutoMLModelCreation(object sender, EventArgs ev)
@@ -365,9 +365,9 @@ namespace EvlaVex
 			string result = "Test Finished check torlafen_automl_operations data for details";
 			try
 			{
-				if (TorlafenTranslationServicesManager.AutomatedTranslationsEnabled)
+				if (AlfaTranslationServicesManager.AutomatedTranslationsEnabled)
 				{
-					TorlafenTranslationServiceInfo serviceInfo = TorlafenTranslationServicesManager.ActiveTranslateService;
+					AlfaTranslationServiceInfo serviceInfo = AlfaTranslationServicesManager.ActiveTranslateService;
 					if (serviceInfo != null && serviceInfo.Type == AutoTranslator.GOOGLE_ADVANCED)
 					{
 						try
@@ -398,7 +398,7 @@ namespace EvlaVex
 				result = " Errors found: " + ex.Message;
 			}
 		
-			TorlafenGui.ShowText("Test AutoML", ref result);
+			AlfaGui.ShowText("Test AutoML", ref result);
 		}
 		private void OnUploadToBucket(object sender, EventArgs ev)
 		{
@@ -406,7 +406,7 @@ namespace EvlaVex
 			this.Cursor = Cursors.WaitCursor;
 			try
 			{
-				List<TorlafenTranslationServiceInfo> serviceInfoList = TorlafenTranslationServicesManager.GoogleAdvancedServicesDefined;
+				List<AlfaTranslationServiceInfo> serviceInfoList = AlfaTranslationServicesManager.GoogleAdvancedServicesDefined;
 				if (serviceInfoList != null)
 				{
 					// Results from every defined service are collected in one text. An exception
@@ -433,7 +433,7 @@ namespace EvlaVex
 				result = Tr.Translate("No files to upload");
 			}
 
-			TorlafenGui.ShowText(Tr.Translate("Upload glossary files to bucket"), ref result);
+			AlfaGui.ShowText(Tr.Translate("Upload glossary files to bucket"), ref result);
 		}
 
 		private void OnSetCurrentUser(object sender, EventArgs ev)
@@ -448,7 +448,7 @@ namespace EvlaVex
 			}
 			catch (Exception e)
 			{
-				TorlafenGui.ShowError(e.Message);
+				AlfaGui.ShowError(e.Message);
 			}
 		}
 
@@ -479,7 +479,7 @@ namespace EvlaVex
 		{
 			try
 			{
-				TorlafenViewAnalyzerProcessorForm dlg = new TorlafenViewAnalyzerProcessorForm(this.MS);
+				AlfaViewAnalyzerProcessorForm dlg = new AlfaViewAnalyzerProcessorForm(this.MS);
 				dlg.ShowDialog(this);
 				dlg.Dispose();
 				// The view manager is saved only when the dialog reports a change.
@@ -491,7 +491,7 @@ namespace EvlaVex
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 		}
 
@@ -501,9 +501,9 @@ namespace EvlaVex
 			{
 				DialogResult result = DialogResult.Cancel;
 				string text = "";
-				if (TorlafenRunTimeEnv.ModelSource!=null)
+				if (AlfaRunTimeEnv.ModelSource!=null)
 				{
-					text = TorlafenRunTimeEnv.ModelSource.EnvOptions.ProductInfo.GetProductFullVersionText(TorlafenRunTimeEnv.ModelSource,true,true);
+					text = AlfaRunTimeEnv.ModelSource.EnvOptions.ProductInfo.GetProductFullVersionText(AlfaRunTimeEnv.ModelSource,true,true);
 				}
 
 				// The product version text is the default content. An existing comments file
@@ -514,7 +514,7 @@ namespace EvlaVex
 					text = comments.GetText();
 				}
 
-				TorlafenTextDlg dlg = new TorlafenTextDlg();
+				AlfaTextDlg dlg = new AlfaTextDlg();
 				dlg.Content = text;
 
 				result = dlg.ShowDialog();
@@ -541,14 +541,14 @@ namespace EvlaVex
 				// content can be checked.
 				string txt = comments.DecryptTextFromFile(fileName);
 
-				dlg = new TorlafenTextDlg();
+				dlg = new AlfaTextDlg();
 				dlg.Content = txt;
 				dlg.ShowDialog();
 				dlg.Dispose();
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 		}
 
@@ -558,7 +558,7 @@ namespace EvlaVex
 			{
 				DialogResult result = DialogResult.Cancel;
 
-				TorlafenTextDlg dlg = new TorlafenTextDlg();
+				AlfaTextDlg dlg = new AlfaTextDlg();
 				result = dlg.ShowDialog();
 				dlg.Dispose();
 				if (result != DialogResult.OK) return;
@@ -574,7 +574,7 @@ namespace EvlaVex
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 		}
 
@@ -589,14 +589,14 @@ namespace EvlaVex
 				// file gives 400 KB of text.
 				string text = System.Convert.ToBase64String(File.ReadAllBytes(dlgFile.FileName));
 
-				TorlafenTextDlg dlg = new TorlafenTextDlg();
+				AlfaTextDlg dlg = new AlfaTextDlg();
 				dlg.Content = text;
 				dlg.ShowDialog();
 				dlg.Dispose();
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 		}
 
@@ -621,7 +621,7 @@ namespace EvlaVex
 			// no help opens when nothing is focused.
 			Control ctrl = GetControlInFocus(this);
 			if (ctrl == null) return;
-			if (ctrl is TorlafenDesignExplorer)
+			if (ctrl is AlfaDesignExplorer)
 			{
 				this.ShowDesignExplorerHelp(ctrl, new HelpEventArgs(new Point(0, 0)));
 				return;
@@ -633,7 +633,7 @@ namespace EvlaVex
 				this.ShowDesignWindowHelp(ctrlDesignWindow, new HelpEventArgs(new Point(0, 0)));
 				return;
 			}
-			ctrlDesignWindow = GetControlParentByType(ctrl, typeof(TorlafenPropertyGrid).Name);
+			ctrlDesignWindow = GetControlParentByType(ctrl, typeof(AlfaPropertyGrid).Name);
 			if (ctrlDesignWindow != null)
 			{
 				this.ShowPropertyGridHelp(ctrlDesignWindow, new HelpEventArgs(new Point(0, 0)));
@@ -644,7 +644,7 @@ namespace EvlaVex
 
 		private void ShowDesignExplorerHelp(object sender, HelpEventArgs arg)
 		{
-			TorlafenDesignExplorer desEx = (TorlafenDesignExplorer)sender;
+			AlfaDesignExplorer desEx = (AlfaDesignExplorer)sender;
 			if (desEx.SelectedNode == null) return;
 			if (desEx.SelectedNode.Tag == null) return;
 
@@ -653,14 +653,14 @@ namespace EvlaVex
 			{
 				alias = desEx.SelectedNode.Tag.ToString();
 			}
-			else if (desEx.SelectedNode.Tag is TorlafenViewDef && this.propertyGrid != null && this.propertyGrid.SelectedObject is TorlafenObjDescriptor)
+			else if (desEx.SelectedNode.Tag is AlfaViewDef && this.propertyGrid != null && this.propertyGrid.SelectedObject is AlfaObjDescriptor)
 			{
-				TorlafenViewDef viewDef = (TorlafenViewDef)desEx.SelectedNode.Tag;
-				if (viewDef.OwnerTag is TorlafenReport)
+				AlfaViewDef viewDef = (AlfaViewDef)desEx.SelectedNode.Tag;
+				if (viewDef.OwnerTag is AlfaReport)
 				{
 					alias = "ReportView";
 				}
-				else if (viewDef.OwnerTag is TorlafenSelectorDef)
+				else if (viewDef.OwnerTag is AlfaSelectorDef)
 				{
 					alias = "SelectorView";
 				}
@@ -669,42 +669,42 @@ namespace EvlaVex
 					alias = viewDef.Type.ToString();
 				}
 			}
-			else if (desEx.SelectedNode.Tag is TorlafenViewEntry && this.propertyGrid != null && this.propertyGrid.SelectedObject is TorlafenObjDescriptor)
+			else if (desEx.SelectedNode.Tag is AlfaViewEntry && this.propertyGrid != null && this.propertyGrid.SelectedObject is AlfaObjDescriptor)
 			{
-				alias = ((TorlafenObjDescriptor)this.propertyGrid.SelectedObject).BaseObject.GetType().Name;
+				alias = ((AlfaObjDescriptor)this.propertyGrid.SelectedObject).BaseObject.GetType().Name;
 			}
 			else
 			{
 				alias = desEx.SelectedNode.Tag.GetType().Name;
 			}
-			alias = TorlafenRunTimeEnv.NormalizeAliasName(alias);
-			string pathTorlafenHelp = this.MS.GetExpandHelpFile();
-			OpenDesignHelp(pathTorlafenHelp);
+			alias = AlfaRunTimeEnv.NormalizeAliasName(alias);
+			string pathAlfaHelp = this.MS.GetExpandHelpFile();
+			OpenDesignHelp(pathAlfaHelp);
 		}
 
 		private void ShowDesignWindowHelp(object sender, HelpEventArgs arg)
 		{
-			string pathTorlafenHelp = this.MS.GetExpandHelpFile();
-			OpenDesignHelp(pathTorlafenHelp);
+			string pathAlfaHelp = this.MS.GetExpandHelpFile();
+			OpenDesignHelp(pathAlfaHelp);
 		}
 
 		private void ShowPropertyGridHelp(object sender, HelpEventArgs arg)
 		{
-			TorlafenPropertyGrid propGrid = (TorlafenPropertyGrid)sender;
+			AlfaPropertyGrid propGrid = (AlfaPropertyGrid)sender;
 
-			if (!(propGrid.SelectedObject is TorlafenObjDescriptor)) return;
+			if (!(propGrid.SelectedObject is AlfaObjDescriptor)) return;
 			string alias = "";
-			if (propGrid.SelectedObject is TorlafenObjDescriptor)
+			if (propGrid.SelectedObject is AlfaObjDescriptor)
 			{
-				TorlafenObjDescriptor objDescr = (TorlafenObjDescriptor)propGrid.SelectedObject;
-				if (objDescr.BaseObject is TorlafenViewDef)
+				AlfaObjDescriptor objDescr = (AlfaObjDescriptor)propGrid.SelectedObject;
+				if (objDescr.BaseObject is AlfaViewDef)
 				{
-					TorlafenViewDef viewDef = (TorlafenViewDef)objDescr.BaseObject;
-					if (viewDef.OwnerTag is TorlafenReport)
+					AlfaViewDef viewDef = (AlfaViewDef)objDescr.BaseObject;
+					if (viewDef.OwnerTag is AlfaReport)
 					{
 						alias = "ReportView";
 					}
-					else if (viewDef.OwnerTag is TorlafenSelectorDef)
+					else if (viewDef.OwnerTag is AlfaSelectorDef)
 					{
 						alias = "SelectorView";
 					}
@@ -716,8 +716,8 @@ namespace EvlaVex
 			}
 			if (alias == "") alias = propGrid.ObjectDescriptor.TemplateClassName;
 
-			string pathTorlafenHelp = this.MS.GetExpandHelpFile();
-			OpenDesignHelp(pathTorlafenHelp);
+			string pathAlfaHelp = this.MS.GetExpandHelpFile();
+			OpenDesignHelp(pathAlfaHelp);
 		}
 
 		private Control GetControlInFocus(Control aCtrl)
@@ -760,7 +760,7 @@ namespace EvlaVex
 			if (string.IsNullOrWhiteSpace(path)) return;
 			try
 			{
-				TorlafenWin32.ShellExecute(0, "open", path, null, null, 0);
+				AlfaWin32.ShellExecute(0, "open", path, null, null, 0);
 			}
 			catch (Exception e)
 			{
@@ -785,13 +785,13 @@ namespace EvlaVex
 				FileInfo fi = new FileInfo(saveFileDialog.FileName);
 				bw = new BinaryWriter(fi.OpenWrite());
 
-				TorlafenTranslationManager tranManager = new TorlafenTranslationManager(MS);
+				AlfaTranslationManager tranManager = new AlfaTranslationManager(MS);
 				tranManager.ArchiveVocabularyTables(bw, null, true);
-				TorlafenGui.ShowInfo(Tr.Translate("All vocabularies including Originals have been saved."));
+				AlfaGui.ShowInfo(Tr.Translate("All vocabularies including Originals have been saved."));
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 			finally
 			{
@@ -816,9 +816,9 @@ namespace EvlaVex
 				FileInfo fi = new FileInfo(openFileDialog.FileName);
 				br = new BinaryReader(fi.OpenRead());
 
-				TorlafenTranslationManager tranManager = new TorlafenTranslationManager(MS);
+				AlfaTranslationManager tranManager = new AlfaTranslationManager(MS);
 				//Keep a copy of the configuration before the restore
-				TorlafenVocCompilationArray oldVocArray = null;
+				AlfaVocCompilationArray oldVocArray = null;
 				// In EXPANDED mode the current vocabularies are read before the restore, so they
 				// can be merged back in afterwards.
 				if (devMode == DeveloperMode.EXPANDED)
@@ -829,9 +829,9 @@ namespace EvlaVex
 				if (oldVocArray != null)
 				{
 					//Restore Original Configuration Vocabularies
-					TorlafenMetaModel originals = tranManager.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.REGULAR, false);
-					TorlafenVocCompilationArray configOriginals = originals.GetConfigCompilation();
-					TorlafenMMDesignManager mmDesignMgr = new TorlafenMMDesignManager(TorlafenRunTimeEnv.ModelSource);
+					AlfaMetaModel originals = tranManager.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.REGULAR, false);
+					AlfaVocCompilationArray configOriginals = originals.GetConfigCompilation();
+					AlfaMMDesignManager mmDesignMgr = new AlfaMMDesignManager(AlfaRunTimeEnv.ModelSource);
 					mmDesignMgr.MergeConfigVocabularies(oldVocArray.GetAllVocabularies(), false, true, null, null, null);
 					// After the merge, runtime translation, reports and workflows are refreshed so
 					// that they use the merged vocabularies.
@@ -840,11 +840,11 @@ namespace EvlaVex
 					MS.WorkflowManager.UpdateTranslation();
 				}
 
-				TorlafenGui.ShowInfo(Tr.Translate("All vocabularies including the original vocabularies have been restored."));
+				AlfaGui.ShowInfo(Tr.Translate("All vocabularies including the original vocabularies have been restored."));
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 			finally
 			{

@@ -14,30 +14,30 @@ using Microsoft.Extensions.Logging;
 
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Search;
-using TorlafenCore.Sql;
-using TorlafenCore.Design;
+using AlfaCore;
+using AlfaCore.Search;
+using AlfaCore.Sql;
+using AlfaCore.Design;
 using PrideRen;
 using BellaTra;
-using TorlafenDesign;
-using TorlafenDesign.Wizards;
-using TorlafenDesign.PerformanceTest;
+using AlfaDesign;
+using AlfaDesign.Wizards;
+using AlfaDesign.PerformanceTest;
 using ZendeLin;
-using TorlafenDesign.AttributeKeeper;
-using TorlafenDesign.CodeGen;
+using AlfaDesign.AttributeKeeper;
+using AlfaDesign.CodeGen;
 
 namespace EvlaVex
 {
     /// <summary>
     /// Summary description for TorlafenDeveloperMainForm.
     /// </summary>
-    public partial class TorlafenDeveloperMainForm : Form
+    public partial class AlfaDeveloperMainForm : Form
     {
         private void OnReadUsageTracking(object sender, EventArgs e)
         {
             BinaryReader reader = null;
-            TorlafenStrArray tempStreams = new TorlafenStrArray();
+            AlfaStrArray tempStreams = new AlfaStrArray();
 
             try
             {
@@ -52,14 +52,14 @@ namespace EvlaVex
 
                 string fileName = dlg.FileName;
 
-                TorlafenDataSet result = MS.Context.CreateDataSet("", "");
+                AlfaDataSet result = MS.Context.CreateDataSet("", "");
 
                 result.IsTree = true;
-                result.AddColumn("ObjectType", TorlafenValueType.String, false);
-                result.AddColumn("ObjectName", TorlafenValueType.String, false);
-                result.AddColumn("ActivityType", TorlafenValueType.String, false);
-                result.AddColumn("UserID", TorlafenValueType.String, false);
-                result.AddColumn("Date", TorlafenValueType.DateTime, false);
+                result.AddColumn("ObjectType", AlfaValueType.String, false);
+                result.AddColumn("ObjectName", AlfaValueType.String, false);
+                result.AddColumn("ActivityType", AlfaValueType.String, false);
+                result.AddColumn("UserID", AlfaValueType.String, false);
+                result.AddColumn("Date", AlfaValueType.DateTime, false);
                 result.CreateDefaultInfo();
 
                 string tempFile = "";
@@ -134,7 +134,7 @@ namespace EvlaVex
                             UAT.Entry uatEntry = new UAT.Entry();
                             uatEntry.ReadFromStream(reader);
 
-                            TorlafenDataSetRow activityRow = result.AddEmptyRow();
+                            AlfaDataSetRow activityRow = result.AddEmptyRow();
                             activityRow.Values[result.GetColIndex("ObjectName")].Set(uatEntry.ObjectName);
                             activityRow.Values[result.GetColIndex("ObjectType")].Set(uatEntry.ObjectType.ToString());
 
@@ -153,18 +153,18 @@ namespace EvlaVex
 
                 PORenderSettings renderSettings = new PORenderSettings();
 
-                TorlafenDataSetExcelWriter dataSetExcelWriter = new TorlafenDataSetExcelWriter(MS, renderSettings);
+                AlfaDataSetExcelWriter dataSetExcelWriter = new AlfaDataSetExcelWriter(MS, renderSettings);
                 dataSetExcelWriter.Caption = Tr.Translate("File: ") + fileName + Tr.Translate(" User Activity Type Header:") + uatFileHeader.ToString();
 
                 dataSetExcelWriter.WriteXls(xls, result, null);
 
-                TorlafenGui.ShowInfo(string.Format(Tr.Translate("File {0} has been successfully created."), xls));
+                AlfaGui.ShowInfo(string.Format(Tr.Translate("File {0} has been successfully created."), xls));
 
                 return;
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
                 return;
             }
             finally
@@ -184,7 +184,7 @@ namespace EvlaVex
                     }
                     catch (Exception ex)
                     { 
-                        LogHelper.WriteDebug(LogSubjects.TorlafenDefault, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.AlfaDefault, ex.Message, ex);
                     }
                 }
             }
@@ -194,7 +194,7 @@ namespace EvlaVex
         {
             BinaryReader reader = null;
             BinaryWriter writer = null;
-            TorlafenStrArray tempStreams = new TorlafenStrArray();
+            AlfaStrArray tempStreams = new AlfaStrArray();
 
             try
             {
@@ -218,13 +218,13 @@ namespace EvlaVex
                 // chosen in the save dialog.
                 MS.UserActivityTracking.MergeToFiles(dlgOpen.FileNames, dlgSave.FileName);
 
-                TorlafenGui.ShowInfo(string.Format("File {0} has been successfully merged.",dlgSave.FileName));
+                AlfaGui.ShowInfo(string.Format("File {0} has been successfully merged.",dlgSave.FileName));
 
                 return;
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
                 return;
             }
             finally
@@ -243,7 +243,7 @@ namespace EvlaVex
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.TorlafenDefault, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.AlfaDefault, ex.Message, ex);
                     }
                 }
             }
@@ -253,7 +253,7 @@ namespace EvlaVex
 
         private void LoadMigrationConfigurationTextMenuItems(ToolStripItem anItem)
         {
-            TorlafenDesignMenuItem ownerItem = anItem as TorlafenDesignMenuItem;
+            AlfaDesignMenuItem ownerItem = anItem as AlfaDesignMenuItem;
 
             if(ownerItem == null)
                 return;
@@ -267,12 +267,12 @@ namespace EvlaVex
 
             // The default culture always comes first. It is followed by installed-translation
             // cultures whose base culture differs from the default's config culture.
-            var cultureList = new List<TorlafenMMCulture>();
+            var cultureList = new List<AlfaMMCulture>();
             cultureList.Add(MS.MultiCultureManager.DefaultCulture);
 
             for (int i = 0; i < MS.MultiCultureManager.MMCultures.Count; i++)
             {
-                TorlafenMMCulture culture = MS.MultiCultureManager.MMCultures[i];
+                AlfaMMCulture culture = MS.MultiCultureManager.MMCultures[i];
 
                 if(culture.IsInstTrans && culture.BaseCulture != MS.MultiCultureManager.DefaultCulture.ConfigCulture)
                 {
@@ -284,15 +284,15 @@ namespace EvlaVex
 
             for (int i = 0; i < cultureList.Count; i++)
             {
-                TorlafenMMCulture culture = cultureList[i];
+                AlfaMMCulture culture = cultureList[i];
 
-                TorlafenDesignMenuItem cultureItem = new TorlafenDesignMenuItem();
+                AlfaDesignMenuItem cultureItem = new AlfaDesignMenuItem();
                 cultureItem.BriritorDevelopmentOnly = false;
                 cultureItem.DesignWindow = null;
 
-                TorlafenDesignMenuItem workflowItem = new TorlafenDesignMenuItem();
-                TorlafenDesignMenuItem publicationsItem = new TorlafenDesignMenuItem();
-                TorlafenDesignMenuItem miDesignPermission = new TorlafenDesignMenuItem();
+                AlfaDesignMenuItem workflowItem = new AlfaDesignMenuItem();
+                AlfaDesignMenuItem publicationsItem = new AlfaDesignMenuItem();
+                AlfaDesignMenuItem miDesignPermission = new AlfaDesignMenuItem();
                 workflowItem.BriritorDevelopmentOnly = true;
                 workflowItem.DesignWindow = null;
                 
@@ -355,7 +355,7 @@ namespace EvlaVex
             {
                 this.Cursor = Cursors.WaitCursor;
 
-                TorlafenTranslationManager sourceTM = new TorlafenTranslationManager(MS);
+                AlfaTranslationManager sourceTM = new AlfaTranslationManager(MS);
 
                 for (int i = 0; i < MS.MultiCultureManager.MMCultures.Count; i++)
                 {
@@ -365,7 +365,7 @@ namespace EvlaVex
 
                 try
                 {
-                    var sourceDBTransMan = new TorlafenDBTranslationManager(MS);
+                    var sourceDBTransMan = new AlfaDBTranslationManager(MS);
 
                     // A failure here is only logged, so the success message below is still shown
                     // after the vocabularies are cleared.
@@ -373,16 +373,16 @@ namespace EvlaVex
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.TorlafenDefault, ex.Message,ex);
+                    LogHelper.WriteDebug(LogSubjects.AlfaDefault, ex.Message,ex);
                 }
 
                 this.Cursor = Cursors.Default;
                 string s = Tr.Translate("All translated strings for all guide page vocabularies have been deleted.");
-                TorlafenGui.ShowInfo(s);
+                AlfaGui.ShowInfo(s);
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this,ex);
+                AlfaGui.ShowError(this,ex);
             }
         }
 
@@ -410,7 +410,7 @@ namespace EvlaVex
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this,ex);
+                AlfaGui.ShowError(this,ex);
             }
         }
 
@@ -425,7 +425,7 @@ namespace EvlaVex
             catch (Exception ex)
             {
                 this.Cursor = Cursors.Default;
-                TorlafenGui.ShowError(ex.Message + "\r\n" + ex.StackTrace);
+                AlfaGui.ShowError(ex.Message + "\r\n" + ex.StackTrace);
             }
         }
 
@@ -440,7 +440,7 @@ namespace EvlaVex
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
 
             // Errors are shown even after Init threw, since the error list is read after the
@@ -449,7 +449,7 @@ namespace EvlaVex
             {
                 string errors = MS.RightsManager.Errros.ToText();
 
-                TorlafenGui.ShowText(Tr.Translate("Rights Manager"), ref errors, true);
+                AlfaGui.ShowText(Tr.Translate("Rights Manager"), ref errors, true);
             }
         }
 
@@ -471,13 +471,13 @@ namespace EvlaVex
         {
             try
             {
-                TorlafenSql sql = new TorlafenSql("Person", "USER_NAME,Name,FirstName,EMail", "USER_NAME");
+                AlfaSql sql = new AlfaSql("Person", "USER_NAME,Name,FirstName,EMail", "USER_NAME");
 
-                TorlafenDataSet dsUsers = MS.GetDataSet(sql);
+                AlfaDataSet dsUsers = MS.GetDataSet(sql);
 
-                TorlafenDataSetBrowser selector = new TorlafenDataSetBrowser(MS);
+                AlfaDataSetBrowser selector = new AlfaDataSetBrowser(MS);
 
-                TorlafenSelectorInfo selectorInfo = new TorlafenSelectorInfo();
+                AlfaSelectorInfo selectorInfo = new AlfaSelectorInfo();
                 selectorInfo.MultiSelect = true;
                 selectorInfo.DataSet = dsUsers;
 
@@ -487,21 +487,21 @@ namespace EvlaVex
                 selector.ShowDialog(this);
                 selector.Dispose();
 
-                TorlafenRefArray selectedrefs = selector.Selection;
+                AlfaRefArray selectedrefs = selector.Selection;
 
                 if (selectedrefs.Count == 0)
                     return;
 
                 // Only the first selected person supplies the address, and an empty or missing
                 // address becomes an empty string.
-                TorlafenDataSetRow uR = dsUsers.Rows.FindRowByReference(selectedrefs[0]);
+                AlfaDataSetRow uR = dsUsers.Rows.FindRowByReference(selectedrefs[0]);
 
                 if (uR == null)
                     return;
 
                 string eMail = uR.GetString(dsUsers.GetColIndex("EMail"),true);
 
-                TorlafenUpdateSql usql = new TorlafenUpdateSql("Person");
+                AlfaUpdateSql usql = new AlfaUpdateSql("Person");
 
                 // The update has no condition, so every Person row receives the address. Single
                 // quotes are doubled so that an apostrophe in the address does not end the SQL
@@ -512,11 +512,11 @@ namespace EvlaVex
 
                 string msg = string.Format(Tr.Translate("Email <{0}> set to all persons"), eMail);
 
-                TorlafenGui.ShowInfo(msg);
+                AlfaGui.ShowInfo(msg);
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
         }
 
@@ -537,17 +537,17 @@ namespace EvlaVex
                 // Only in that case is the model source reopened after the update.
                 bool saVer = true;
 
-                TorlafenLoginInfo loginInfo = null;
+                AlfaLoginInfo loginInfo = null;
 
-                TorlafenModelSource ms = TorlafenRunTimeEnv.ModelSource;
+                AlfaModelSource ms = AlfaRunTimeEnv.ModelSource;
 
                 if (ms == null || ms.DB == null || !ms.DB.IsOpen())
                 {
-                    TorlafenMSAliasManager aliasManager = new TorlafenMSAliasManager();
+                    AlfaMSAliasManager aliasManager = new AlfaMSAliasManager();
                     aliasManager.ReadXml();
 
                     saVer = false;
-                    TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+                    AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
                     dlg.Items = aliasManager.Aliases.GetStandaloneOnly();
                     dlg.MultiSelect = false;
                     dlg.Text = "Select alias";
@@ -557,7 +557,7 @@ namespace EvlaVex
                     if (dlg.DialogResult != DialogResult.OK || dlg.Selection.Count == 0)
                         return;
 
-                    TorlafenMSAlias alias = aliasManager.Aliases.FindByIndex(dlg.SelectedIndices[0]);
+                    AlfaMSAlias alias = aliasManager.Aliases.FindByIndex(dlg.SelectedIndices[0]);
 
                     if (alias == null)
                         return;
@@ -565,13 +565,13 @@ namespace EvlaVex
                     // The update is refused for an alias that does not allow file-based master
                     // updates.
                     if (!alias.MasterUpdateFileBasedPermitted)
-                        throw new TorlafenException(Tr.Translate("File-based updates are not permitted."));
+                        throw new AlfaException(Tr.Translate("File-based updates are not permitted."));
 
                     ms.Alias = alias;
 
                     if (MS.ExpandManager == null || MS.ExpandManager.IsExpand)
                     {
-                        TorlafenLoginInfo info = GetUserLoginInfo(alias);
+                        AlfaLoginInfo info = GetUserLoginInfo(alias);
 
                         if (info == null)
                             return;
@@ -583,11 +583,11 @@ namespace EvlaVex
                         alias.DatabaseUserPassword = info.Password;
                     }
 
-                    loginInfo = TorlafenLoginInfo.CreateSysAdminLoginInfo(alias);
+                    loginInfo = AlfaLoginInfo.CreateSysAdminLoginInfo(alias);
                 }
                 else
                 {
-                    loginInfo = TorlafenLoginInfo.CreateSysAdminLoginInfo(ms.Alias);
+                    loginInfo = AlfaLoginInfo.CreateSysAdminLoginInfo(ms.Alias);
                 }
 
 
@@ -605,18 +605,18 @@ namespace EvlaVex
                     // closed with OK.
                     if (dlgU.RestartMSRequired && dlgU.DialogResult == DialogResult.OK)
                     {
-                        TorlafenLoginInfo info = null;
+                        AlfaLoginInfo info = null;
 
                         // In developer mode the current user's name and the stored password are
                         // reused. Otherwise a system administrator login is built for the same
                         // alias.
-                        if (devMode == DeveloperMode.Developer && TorlafenRunTimeEnv.ModelSource.User != null)
+                        if (devMode == DeveloperMode.Developer && AlfaRunTimeEnv.ModelSource.User != null)
                         {
-                            info = new TorlafenLoginInfo(MS.Alias, TorlafenRunTimeEnv.ModelSource.User.Name, password);
+                            info = new AlfaLoginInfo(MS.Alias, AlfaRunTimeEnv.ModelSource.User.Name, password);
                         }
                         else
                         {
-                            info = TorlafenLoginInfo.CreateSysAdminLoginInfo(MS.Alias);
+                            info = AlfaLoginInfo.CreateSysAdminLoginInfo(MS.Alias);
                         }
 
                         // The password check is turned off for this reopen, since the login is
@@ -629,7 +629,7 @@ namespace EvlaVex
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this,ex);
+                AlfaGui.ShowError(this,ex);
             }
         }
 
@@ -647,12 +647,12 @@ namespace EvlaVex
                 // under a wait cursor.
                 this.Cursor = oldCursor;
 
-                TorlafenGui.ShowInfo(Tr.Translate("Audit triggers have been activated."));
+                AlfaGui.ShowInfo(Tr.Translate("Audit triggers have been activated."));
             }
             catch (Exception ex)
             {
                 this.Cursor = oldCursor;
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
@@ -668,12 +668,12 @@ namespace EvlaVex
 
                 this.Cursor = oldCursor;
 
-                TorlafenGui.ShowInfo(Tr.Translate("Audit triggers have been deactivated."));
+                AlfaGui.ShowInfo(Tr.Translate("Audit triggers have been deactivated."));
             }
             catch (Exception ex)
             {
                 this.Cursor = oldCursor;
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
@@ -690,33 +690,33 @@ namespace EvlaVex
 
                 this.Cursor = oldCursor;
 
-                TorlafenGui.ShowInfo(Tr.Translate("Relations audit has been created."));
+                AlfaGui.ShowInfo(Tr.Translate("Relations audit has been created."));
             }
             catch (Exception ex)
             {
                 this.Cursor = oldCursor;
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
         private void OnRelationsInfoReport(object sender, EventArgs e)
         {
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
 
             this.Cursor = Cursors.WaitCursor;
 
             try
             {
-                ds = new TorlafenDataSet();
+                ds = new AlfaDataSet();
 
-                ds.AddColumn("Class", TorlafenValueType.String, false);
-                ds.AddColumn("Relations Info", TorlafenValueType.String, false);
+                ds.AddColumn("Class", AlfaValueType.String, false);
+                ds.AddColumn("Relations Info", AlfaValueType.String, false);
 
                 MS.Classes.Sort();
 
                 for (int i = 0; i < MS.Classes.Count; i++)
                 {
-                    TorlafenClass ci = MS.Classes[i];
+                    AlfaClass ci = MS.Classes[i];
 
                     if (!ci.HasTable)
                         continue;
@@ -741,7 +741,7 @@ namespace EvlaVex
             catch (Exception ex)
             {
                 this.Cursor = Cursors.Default;
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
                 // After a failure, no save dialog is shown and no file is written.
                 return;
             }
@@ -765,7 +765,7 @@ namespace EvlaVex
             {
                 PORenderSettings renderSettings = new PORenderSettings();
 
-                TorlafenDataSetHtmlWriter dataSetHtmlWriter = new TorlafenDataSetHtmlWriter(TorlafenRunTimeEnv.ModelSource, renderSettings);
+                AlfaDataSetHtmlWriter dataSetHtmlWriter = new AlfaDataSetHtmlWriter(AlfaRunTimeEnv.ModelSource, renderSettings);
 
                 dataSetHtmlWriter.WriteHtml(dlgSave.FileName, ds);
 
@@ -779,28 +779,28 @@ namespace EvlaVex
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
         }
 
         private void OnModelIntegrityReport(object sender, EventArgs e)
         {
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
 
             this.Cursor = Cursors.WaitCursor;
 
             try
             {
-                ds = new TorlafenDataSet();
+                ds = new AlfaDataSet();
 
-                ds.AddColumn("Class", TorlafenValueType.String, false);
-                ds.AddColumn("Integrity Info", TorlafenValueType.String, false);
+                ds.AddColumn("Class", AlfaValueType.String, false);
+                ds.AddColumn("Integrity Info", AlfaValueType.String, false);
 
                 MS.Classes.Sort();
 
                 for (int i = 0; i < MS.Classes.Count; i++)
                 {
-                    TorlafenClass ci = MS.Classes[i];
+                    AlfaClass ci = MS.Classes[i];
 
                     if (!ci.HasTable)
                         continue;
@@ -837,7 +837,7 @@ namespace EvlaVex
             catch (Exception ex)
             {
                 this.Cursor = Cursors.Default;
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
                 return;
             }
             finally
@@ -860,7 +860,7 @@ namespace EvlaVex
             {
                 PORenderSettings renderSettings = new PORenderSettings();
 
-                TorlafenDataSetHtmlWriter dataSetHtmlWriter = new TorlafenDataSetHtmlWriter(TorlafenRunTimeEnv.ModelSource, renderSettings);
+                AlfaDataSetHtmlWriter dataSetHtmlWriter = new AlfaDataSetHtmlWriter(AlfaRunTimeEnv.ModelSource, renderSettings);
 
                 dataSetHtmlWriter.WriteHtml(dlgSave.FileName, ds);
 
@@ -873,17 +873,17 @@ namespace EvlaVex
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
         }
 
         private void OnCheckTableNames(object sender, EventArgs e)
         {
-            var names = new TorlafenStrArray();
+            var names = new AlfaStrArray();
 
             for (int i = 0; i < MS.Classes.Count; i++)
             {
-                TorlafenClass ci = MS.Classes[i];
+                AlfaClass ci = MS.Classes[i];
                 
                 if (!ci.HasTable)
                     continue;
@@ -913,12 +913,12 @@ namespace EvlaVex
             {
                 string errors = names.ToText();
 
-                TorlafenGui.ShowText(Tr.Translate("Invalid class names"), ref errors, true);
+                AlfaGui.ShowText(Tr.Translate("Invalid class names"), ref errors, true);
                 return;
             }
             else
             {
-                TorlafenGui.ShowInfo(Tr.Translate("No errors have been found."));
+                AlfaGui.ShowInfo(Tr.Translate("No errors have been found."));
             }
         }
     }

@@ -4,19 +4,19 @@ using System.Data;
 using System.Globalization;
 using System.Windows.Forms;
 
-using TorlafenCore.DataAdapters;
-using TorlafenCore.Adapters;
-using TorlafenCore;
+using AlfaCore.DataAdapters;
+using AlfaCore.Adapters;
+using AlfaCore;
 using PrideRen.Widgets;
 using PrideRen;
 using BellaTra;
-using TorlafenDesign;
+using AlfaDesign;
 using ZendeLin;
 using QuanoLix;
 using System.Collections;
 using QuanoLix.Licensing;
 using QuanoLix.Workflow;
-using TorlafenCore.Design;
+using AlfaCore.Design;
 using System.IO;
 using System.Linq;
 using ZentaTro;
@@ -24,7 +24,7 @@ using FenriDor.Entities;
 
 namespace EvlaVex
 {
-    public partial class TorlafenDeveloperMainForm : System.Windows.Forms.Form
+    public partial class AlfaDeveloperMainForm : System.Windows.Forms.Form
     {
         #region Utils
         private void OnGenerateUserHash(object sender, System.EventArgs e)
@@ -35,7 +35,7 @@ namespace EvlaVex
         }
         private void OnTestHttpClient(object sender, System.EventArgs e)
         {
-            TorlafenHttpClientDlg dlg = new TorlafenHttpClientDlg();
+            AlfaHttpClientDlg dlg = new AlfaHttpClientDlg();
             dlg.ShowDialog();
             dlg.Dispose();
         }
@@ -44,19 +44,19 @@ namespace EvlaVex
         {
             try
             {
-                if (!TorlafenGui.ShowInfoYesNo(Tr.Translate("Are you sure that you want to reload the meta-model?"), Tr.Translate("Meta-Model")))
+                if (!AlfaGui.ShowInfoYesNo(Tr.Translate("Are you sure that you want to reload the meta-model?"), Tr.Translate("Meta-Model")))
                     return;
 
                 // The login info is built before CloseModelSource because it reads the user from
                 // the model source that is about to be closed.
-                TorlafenLoginInfo aLoginInfo = null;
+                AlfaLoginInfo aLoginInfo = null;
 
                 // An end user who is logged in is reopened under the same name with the stored
                 // password; everyone else is reopened as system administrator.
-                if (devMode == DeveloperMode.EndUser && TorlafenRunTimeEnv.ModelSource.User != null)
-                    aLoginInfo = new TorlafenLoginInfo(MS.Alias, TorlafenRunTimeEnv.ModelSource.User.Name, password);
+                if (devMode == DeveloperMode.EndUser && AlfaRunTimeEnv.ModelSource.User != null)
+                    aLoginInfo = new AlfaLoginInfo(MS.Alias, AlfaRunTimeEnv.ModelSource.User.Name, password);
                 else
-                    aLoginInfo = TorlafenLoginInfo.CreateSysAdminLoginInfo(MS.Alias);
+                    aLoginInfo = AlfaLoginInfo.CreateSysAdminLoginInfo(MS.Alias);
 
                 CloseModelSource();
                 // The password is not checked again, since the same session is only being
@@ -66,7 +66,7 @@ namespace EvlaVex
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
@@ -74,17 +74,17 @@ namespace EvlaVex
         {
             try
             {
-                if (!TorlafenGui.ShowInfoYesNo(Tr.Translate("Are you sure that you want to clear the meta-model changes?"), Tr.Translate("Meta-Model")))
+                if (!AlfaGui.ShowInfoYesNo(Tr.Translate("Are you sure that you want to clear the meta-model changes?"), Tr.Translate("Meta-Model")))
                     return;
 
-                TorlafenLoginInfo aLoginInfo = null;
+                AlfaLoginInfo aLoginInfo = null;
 
                 // The login is chosen the same way as for rereading the meta-model, and it is
                 // built before the source is closed.
-                if (devMode == DeveloperMode.EndUser && TorlafenRunTimeEnv.ModelSource.User != null)
-                    aLoginInfo = new TorlafenLoginInfo(MS.Alias, TorlafenRunTimeEnv.ModelSource.User.Name, password);
+                if (devMode == DeveloperMode.EndUser && AlfaRunTimeEnv.ModelSource.User != null)
+                    aLoginInfo = new AlfaLoginInfo(MS.Alias, AlfaRunTimeEnv.ModelSource.User.Name, password);
                 else
-                    aLoginInfo = TorlafenLoginInfo.CreateSysAdminLoginInfo(MS.Alias);
+                    aLoginInfo = AlfaLoginInfo.CreateSysAdminLoginInfo(MS.Alias);
 
                 CloseModelSource();
                 aLoginInfo.IsCheckPassword = false;
@@ -92,7 +92,7 @@ namespace EvlaVex
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
@@ -108,25 +108,25 @@ namespace EvlaVex
             try
             {
                 Cursor = Cursors.WaitCursor;
-                TorlafenMMCulture aCulture = null;
+                AlfaMMCulture aCulture = null;
 
                 // The culture comes from the menu item's Tag. If the sender is some other control,
                 // or the Tag is not a culture, null is passed, which is the same call the
                 // xml-definition variant makes.
-                if (sender is TorlafenDesignMenuItem)
-                    aCulture = ((TorlafenDesignMenuItem)sender).Tag as TorlafenMMCulture;
+                if (sender is AlfaDesignMenuItem)
+                    aCulture = ((AlfaDesignMenuItem)sender).Tag as AlfaMMCulture;
                 string anErrorString = MS.ReportManager.UpdateConfigTexts(aCulture);
 
                 // A null or empty result means success; any other string is the error text to
                 // show.
                 if (string.IsNullOrEmpty(anErrorString))
-                    TorlafenGui.ShowInfo(Tr.Translate("Report configuration texts updated."));
+                    AlfaGui.ShowInfo(Tr.Translate("Report configuration texts updated."));
                 else
-                    TorlafenGui.ShowError(anErrorString);
+                    AlfaGui.ShowError(anErrorString);
             }
             catch (Exception aException)
             {
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             }
             finally
             {
@@ -139,20 +139,20 @@ namespace EvlaVex
             try
             {
                 Cursor = Cursors.WaitCursor;
-                TorlafenMMCulture aMMCulture = null;
+                AlfaMMCulture aMMCulture = null;
 
-                if (sender is TorlafenDesignMenuItem)
-                    aMMCulture = ((TorlafenDesignMenuItem)sender).Tag as TorlafenMMCulture;
+                if (sender is AlfaDesignMenuItem)
+                    aMMCulture = ((AlfaDesignMenuItem)sender).Tag as AlfaMMCulture;
                 string aMsg = MS.PublicationManager.UpdateConfigTexts(aMMCulture);
 
                 if (string.IsNullOrEmpty(aMsg))
-                    TorlafenGui.ShowInfo(Tr.Translate("Publication configuration texts updated."));
+                    AlfaGui.ShowInfo(Tr.Translate("Publication configuration texts updated."));
                 else
-                    TorlafenGui.ShowError(aMsg);
+                    AlfaGui.ShowError(aMsg);
             }
             catch (Exception aException)
             {
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             }
             finally
             {
@@ -166,21 +166,21 @@ namespace EvlaVex
             {
                 Cursor = Cursors.WaitCursor;
 
-                TorlafenMMCulture aCulture = null;
+                AlfaMMCulture aCulture = null;
 
-                if (sender is TorlafenDesignMenuItem)
-                    aCulture = ((TorlafenDesignMenuItem)sender).Tag as TorlafenMMCulture;
+                if (sender is AlfaDesignMenuItem)
+                    aCulture = ((AlfaDesignMenuItem)sender).Tag as AlfaMMCulture;
 
                 string aMsg = MS.WorkflowManager.UpdateConfigTexts(aCulture);
 
                 if (string.IsNullOrEmpty(aMsg))
-                    TorlafenGui.ShowInfo(Tr.Translate("Workflow configuration texts updated."));
+                    AlfaGui.ShowInfo(Tr.Translate("Workflow configuration texts updated."));
                 else
-                    TorlafenGui.ShowError(aMsg);
+                    AlfaGui.ShowError(aMsg);
             }
             catch (Exception aException)
             {
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             }
             finally
             {
@@ -197,11 +197,11 @@ namespace EvlaVex
                 string aMsg = MS.ReportManager.UpdateConfigTexts(null);
 
                 if (string.IsNullOrEmpty(aMsg))
-                    TorlafenGui.ShowInfo(Tr.Translate("Report configuration texts updated in xml definition."));
+                    AlfaGui.ShowInfo(Tr.Translate("Report configuration texts updated in xml definition."));
                 else
-                    TorlafenGui.ShowError(aMsg);
+                    AlfaGui.ShowError(aMsg);
             } catch (Exception aException) {
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             } finally {
                 Cursor = Cursors.Default;
             }
@@ -214,11 +214,11 @@ namespace EvlaVex
                 string aMsg = MS.PublicationManager.UpdateConfigTexts(null);
 
                 if (string.IsNullOrEmpty(aMsg))
-                    TorlafenGui.ShowInfo(Tr.Translate("Publication configuration texts updated in xml definition."));
+                    AlfaGui.ShowInfo(Tr.Translate("Publication configuration texts updated in xml definition."));
                 else
-                    TorlafenGui.ShowError(aMsg);
+                    AlfaGui.ShowError(aMsg);
             } catch (Exception aException) {
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             } finally {
                 Cursor = Cursors.Default;
             }
@@ -231,11 +231,11 @@ namespace EvlaVex
                 string aMsg = MS.WorkflowManager.UpdateConfigTexts(null);
 
                 if (string.IsNullOrEmpty(aMsg))
-                    TorlafenGui.ShowInfo(Tr.Translate("Workflow configuration texts updated in xml definition."));
+                    AlfaGui.ShowInfo(Tr.Translate("Workflow configuration texts updated in xml definition."));
                 else
-                    TorlafenGui.ShowError(aMsg);
+                    AlfaGui.ShowError(aMsg);
             } catch (Exception aException) {
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             } finally {
                 Cursor = Cursors.Default;
             }
@@ -248,11 +248,11 @@ namespace EvlaVex
                 MS.WorkflowManager.UpdateTranslation();
                 // The general workflow translations are updated before the per-template ones.
                 MS.WorkflowManager.UpdateWorkflowTranslation();
-                TorlafenGui.ShowInfo(Tr.Translate("The translated strings available for workflow templates, workflow steps, workflow step actions, and pre- and post-conditions have been updated for all workflow templates."));
+                AlfaGui.ShowInfo(Tr.Translate("The translated strings available for workflow templates, workflow steps, workflow step actions, and pre- and post-conditions have been updated for all workflow templates."));
             }
             catch (Exception aException)
             {
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             }
         }
         #endregion
@@ -274,9 +274,9 @@ namespace EvlaVex
                 // the same type write into the same folder.
                 for (int i = 0; i < designTreeContainer.Items.Count; i++)
                 {
-                    if (designTreeContainer.Items[i] is TorlafenDesign.TorlafenDesignExplorer)
+                    if (designTreeContainer.Items[i] is AlfaDesign.AlfaDesignExplorer)
                     {
-                        TorlafenDesign.TorlafenDesignExplorer aExplorer = (TorlafenDesign.TorlafenDesignExplorer)designTreeContainer.Items[i];
+                        AlfaDesign.AlfaDesignExplorer aExplorer = (AlfaDesign.AlfaDesignExplorer)designTreeContainer.Items[i];
 
                         string tDir = aExplorer.GetType().Name;
                         string subDir = System.IO.Path.Combine(exportDirPath, tDir);
@@ -290,12 +290,12 @@ namespace EvlaVex
                 }
 
                 Cursor = Cursors.Default;
-                TorlafenGui.ShowInfo(Tr.Translate("Done."));
+                AlfaGui.ShowInfo(Tr.Translate("Done."));
             }
             catch (Exception aException)
             {
                 Cursor = Cursors.Default;
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             }
         }
 
@@ -306,18 +306,18 @@ namespace EvlaVex
             {
                 // A new GUID file name under the runtime path keeps each run's dependence file
                 // separate from any earlier one.
-                string aDependenceFile = Path.Combine(TorlafenRunTimeEnv.RuntimePhysicalPath, TorlafenGuid.New() + ".amm");
-                TorlafenMSAliasManager aManager = new TorlafenMSAliasManager();
+                string aDependenceFile = Path.Combine(AlfaRunTimeEnv.RuntimePhysicalPath, AlfaGuid.New() + ".amm");
+                AlfaMSAliasManager aManager = new AlfaMSAliasManager();
                 aManager.ReadXml();
-                TorlafenMSAlias aMasterAlias = aManager.Aliases.FindByName(MS.Alias.MasterAlias);
+                AlfaMSAlias aMasterAlias = aManager.Aliases.FindByName(MS.Alias.MasterAlias);
 
                 if (aMasterAlias == null)
                 {
-                    throw new TorlafenException(string.Format(Tr.Translate("Alias for the master database '{0}' not found."), MS.Alias.MasterAlias));
+                    throw new AlfaException(string.Format(Tr.Translate("Alias for the master database '{0}' not found."), MS.Alias.MasterAlias));
                 }
 
-                TorlafenModelSource aMasterMS = TorlafenCore.TorlafenModelSource.OpenMasterDatabase(aMasterAlias, serviceProvider);
-                TorlafenReference aMMUpdateParent = TorlafenReference.Empty;
+                AlfaModelSource aMasterMS = AlfaCore.AlfaModelSource.OpenMasterDatabase(aMasterAlias, serviceProvider);
+                AlfaReference aMMUpdateParent = AlfaReference.Empty;
 
                 try
                 {
@@ -340,12 +340,12 @@ namespace EvlaVex
                     // The history entry is created in the Started state here; the second phase
                     // reads it back to find the update file, and the finally block below moves it
                     // to Finished or Error.
-                    aMMUpdateParent = TorlafenMMUpdateManager.CreateUpdateConfigHistoryEntry(MS, updateFileCreator.UpdateInfo, TorlafenMMUpdateHistoryInfo.State.Started);
+                    aMMUpdateParent = AlfaMMUpdateManager.CreateUpdateConfigHistoryEntry(MS, updateFileCreator.UpdateInfo, AlfaMMUpdateHistoryInfo.State.Started);
                 }
                 catch (Exception updateException)
                 {
                     Cursor = Cursors.Default;
-                    TorlafenGui.ShowError(this, updateException);
+                    AlfaGui.ShowError(this, updateException);
                 }
                 finally
                 {
@@ -363,10 +363,10 @@ namespace EvlaVex
                 Exception ee = null;
                 try
                 {
-                    TorlafenMMUpdateHistoryInfo updateInfo = new TorlafenMMUpdateHistoryInfo();
+                    AlfaMMUpdateHistoryInfo updateInfo = new AlfaMMUpdateHistoryInfo();
                     updateInfo.ReadFromDatabase(MS, aMMUpdateParent, false, true);
 
-                    var updateFileInfo = TorlafenMMUpdateManager.ReadUpdateFile(updateInfo.UpdateFile);
+                    var updateFileInfo = AlfaMMUpdateManager.ReadUpdateFile(updateInfo.UpdateFile);
 
                     MMUpdateDlg updateDlg = new MMUpdateDlg(MS, updateFileInfo, updateInfo.Name, updateInfo.Description, null, "");
 
@@ -404,9 +404,9 @@ namespace EvlaVex
                     try
                     {
                         if (ee != null)
-                            TorlafenMMUpdateManager.UpdateConfigHistory(MS, aMMUpdateParent, TorlafenMMUpdateHistoryInfo.State.Error, tmpLogfile, ee);
+                            AlfaMMUpdateManager.UpdateConfigHistory(MS, aMMUpdateParent, AlfaMMUpdateHistoryInfo.State.Error, tmpLogfile, ee);
                         else
-                            TorlafenMMUpdateManager.UpdateConfigHistory(MS, aMMUpdateParent, TorlafenMMUpdateHistoryInfo.State.Finished, tmpLogfile, null);
+                            AlfaMMUpdateManager.UpdateConfigHistory(MS, aMMUpdateParent, AlfaMMUpdateHistoryInfo.State.Finished, tmpLogfile, null);
                     }
                     catch (Exception e1)
                     {
@@ -422,7 +422,7 @@ namespace EvlaVex
             catch (Exception aException)
             {
                 Cursor = Cursors.Default;
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             }
         }
 
@@ -433,7 +433,7 @@ namespace EvlaVex
                 // The file name is based on the extension when it is not the default one, and on
                 // the current tag otherwise. For tag "Sales", the name starts with "Sales" and
                 // then the time is added.
-                var nameProp = MS.ExpandManager.Extension != TorlafenExtensions.Default ? MS.ExpandManager.Extension.ToString() : MS.ExpandManager.Tag;
+                var nameProp = MS.ExpandManager.Extension != AlfaExtensions.Default ? MS.ExpandManager.Extension.ToString() : MS.ExpandManager.Tag;
 
                 SaveFileDialog aDlg = new SaveFileDialog();
                 aDlg.Filter = "Briritor Meta-Model Update Files (*.amm)|*.amm";
@@ -451,15 +451,15 @@ namespace EvlaVex
                 string updateFile = aDlg.FileName;
                 // Both the extension and the tag are passed, whichever of the two was used for the
                 // file name.
-                TorlafenMMUpdateManager.CreateExtensionsUpdateFile(MS, MS.ExpandManager.Extension.ToString(), MS.ExpandManager.Tag, updateFile);
+                AlfaMMUpdateManager.CreateExtensionsUpdateFile(MS, MS.ExpandManager.Extension.ToString(), MS.ExpandManager.Tag, updateFile);
 
                 Cursor = Cursors.Default;
-                TorlafenGui.ShowInfo(Tr.Translate("File created successfully"));
+                AlfaGui.ShowInfo(Tr.Translate("File created successfully"));
             }
             catch (Exception aException)
             {
                 Cursor = Cursors.Default;
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             }
         }
 
@@ -485,7 +485,7 @@ namespace EvlaVex
             }
             catch (Exception aException)
             {
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             }
         }
 
@@ -493,30 +493,30 @@ namespace EvlaVex
         {
             try
             {
-                if (!TorlafenGui.ShowInfoYesNo(Tr.Translate("Are you sure that you want to clear all Workspaces on all Objects?"), Tr.Translate("Meta-Model")))
+                if (!AlfaGui.ShowInfoYesNo(Tr.Translate("Are you sure that you want to clear all Workspaces on all Objects?"), Tr.Translate("Meta-Model")))
                     return;
                 Cursor = Cursors.WaitCursor;
 
-                TorlafenMMDesignManager.ClearAllWorkspacesOnAllObjects(MS);
+                AlfaMMDesignManager.ClearAllWorkspacesOnAllObjects(MS);
 
                 // Only design explorers are flagged as changed; other items in the container are
                 // skipped.
                 for (int i = 0; i < designTreeContainer.Items.Count; i++)
                 {
-                    var item = designTreeContainer.Items[i] as TorlafenDesignExplorer;
+                    var item = designTreeContainer.Items[i] as AlfaDesignExplorer;
                     if (item != null)
                     {
                         item.SetMetaModelChanged();
                     }
                 }
-                TorlafenGui.ShowInfo(@"All Workspaces have been successfully removed from all configuration items. Perform Rescan tree if needed.");
+                AlfaGui.ShowInfo(@"All Workspaces have been successfully removed from all configuration items. Perform Rescan tree if needed.");
                 // The expand manager is flagged as changed only after the database update has
                 // succeeded.
                 MS.ExpandManager.Changed = true;
             }
             catch (Exception aException)
             {
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             }
             finally
             {
@@ -528,34 +528,34 @@ namespace EvlaVex
         {
             try
             {
-                if (!TorlafenGui.ShowInfoYesNo(Tr.Translate("Are you sure that you want to add current Workspace to all Objects?"), Tr.Translate("Meta-Model")))
+                if (!AlfaGui.ShowInfoYesNo(Tr.Translate("Are you sure that you want to add current Workspace to all Objects?"), Tr.Translate("Meta-Model")))
                     return;
                 // Paranoia check
                 if (MS.ExpandManager.CurrentWorkspaces.Count == 0)
                 {
-                    throw new TorlafenException("Current Workspace not set.");
+                    throw new AlfaException("Current Workspace not set.");
                 }
                 Cursor = Cursors.WaitCursor;
 
                 // Each current workspace is added to all objects in a separate call.
                 MS.ExpandManager.CurrentWorkspaces.ForEach(ws => {
-                    TorlafenMMDesignManager.AddWorkspaceToAllObjects(MS, ws);
+                    AlfaMMDesignManager.AddWorkspaceToAllObjects(MS, ws);
                 });
 
                 for (int i = 0; i < designTreeContainer.Items.Count; i++)
                 {
-                    var item = designTreeContainer.Items[i] as TorlafenDesignExplorer;
+                    var item = designTreeContainer.Items[i] as AlfaDesignExplorer;
                     if (item != null)
                     {
                         item.SetMetaModelChanged();
                     }
                 }
-                TorlafenGui.ShowInfo("Workspaces " + MS.ExpandManager.CurrentWorkspaces.ToCommaString() + " has been successfully added to all configuration items. Perform Rescan tree if needed.");
+                AlfaGui.ShowInfo("Workspaces " + MS.ExpandManager.CurrentWorkspaces.ToCommaString() + " has been successfully added to all configuration items. Perform Rescan tree if needed.");
                 MS.ExpandManager.Changed = true;
             }
             catch (Exception aException)
             {
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             }
             finally
             {
@@ -572,7 +572,7 @@ namespace EvlaVex
             {
                 string aTag = MS.ExpandManager.Tag;
                 MS.ExpandManager.MetaModelTags.Clear();
-                TorlafenMMDesignManager.RescanTags(TorlafenRunTimeEnv.ModelSource, MS.ExpandManager.MetaModelTags);
+                AlfaMMDesignManager.RescanTags(AlfaRunTimeEnv.ModelSource, MS.ExpandManager.MetaModelTags);
                 // The current tag is added back if the rescan did not find it, so it can still be
                 // preselected. The list is then sorted.
                 if (!string.IsNullOrEmpty(aTag) && !MS.ExpandManager.MetaModelTags.Contains(aTag))
@@ -589,7 +589,7 @@ namespace EvlaVex
                 Cursor = Cursors.Default;
             }
             IList allObjects = null;
-            object ret = TorlafenGui.SelectObject(MS.ExpandManager.MetaModelTags, true, arrayList, MS.ExpandManager.Tag, out allObjects);
+            object ret = AlfaGui.SelectObject(MS.ExpandManager.MetaModelTags, true, arrayList, MS.ExpandManager.Tag, out allObjects);
             // Entries returned through allObjects are appended to the model's tag list.
             if (allObjects != null)
                 ((IList)MS.ExpandManager.MetaModelTags).AddRange(allObjects);
@@ -611,7 +611,7 @@ namespace EvlaVex
             }
             catch (Exception aException)
             {
-                TorlafenGui.ShowError(this, aException);
+                AlfaGui.ShowError(this, aException);
             }
         }
 
@@ -624,7 +624,7 @@ namespace EvlaVex
 
             for (int i = 0; i < MS.MultiCultureManager.MMCultures.Count; i++)
             {
-                TorlafenMMCulture aMMCulture = ((TorlafenMMCulture)MS.MultiCultureManager.MMCultures[i]);
+                AlfaMMCulture aMMCulture = ((AlfaMMCulture)MS.MultiCultureManager.MMCultures[i]);
                 // CultureInfo throws for an id it does not support, and the exception leaves this
                 // loop.
                 CultureInfo aCultureInfo = new CultureInfo(aMMCulture.BaseCulture);
@@ -663,7 +663,7 @@ namespace EvlaVex
                     miCultures.DropDownItems[i].Enabled = true;
             }
 
-            SetCurrentCulture(((TorlafenMMCulture)anItem.Tag).BaseCulture);
+            SetCurrentCulture(((AlfaMMCulture)anItem.Tag).BaseCulture);
 
             //Last User Login DateTime
             MS.UserManager.UpdateUserLoginDetail_LassAccess(MS.User);
@@ -694,8 +694,8 @@ namespace EvlaVex
         {
             try
             {
-                TorlafenSql aSql = new TorlafenSql("Application", "ID,Name,Version", "Name");
-                TorlafenDataSet aSet = MS.GetDataSet(aSql);
+                AlfaSql aSql = new AlfaSql("Application", "ID,Name,Version", "Name");
+                AlfaDataSet aSet = MS.GetDataSet(aSql);
                 aSet.CreateDefaultInfo();
                 SaveFileDialog aDialog = new SaveFileDialog();
                 aDialog.Filter = Tr.Translate("Excel files") + " (*.xls)|*.xls|" + Tr.Translate("Excel files from version 2007") + " (*.xlsx)|*.xlsx";
@@ -703,12 +703,12 @@ namespace EvlaVex
                 aDialog.Dispose();
                 if (aResult != DialogResult.OK)
                     return;
-                TorlafenDataSetExcelWriter writer = new TorlafenDataSetExcelWriter(MS, new PORenderSettings());
+                AlfaDataSetExcelWriter writer = new AlfaDataSetExcelWriter(MS, new PORenderSettings());
                 writer.WriteXls(aDialog.FileName, aSet);
             }
             catch (Exception aException)
             {
-                TorlafenGui.ShowError(aException.Message);
+                AlfaGui.ShowError(aException.Message);
             }
         }
 
@@ -719,8 +719,8 @@ namespace EvlaVex
             if (MS == null || MS.DB == null)
                 return;
 
-            TorlafenTextDlg anInputDlg = new TorlafenTextDlg();
-            anInputDlg.Content = "@LoginUserREF:421-8-0,@TorlafenLicPolicyName:PlcOccationalBusinessUsers,@TorlafenLoginProfileName:Admin,@STARTDATE:2019-MM-DD,@ENDDATE:2019-MM-DD";
+            AlfaTextDlg anInputDlg = new AlfaTextDlg();
+            anInputDlg.Content = "@LoginUserREF:421-8-0,@AlfaLicPolicyName:PlcOccationalBusinessUsers,@AlfaLoginProfileName:Admin,@STARTDATE:2019-MM-DD,@ENDDATE:2019-MM-DD";
             DialogResult aResult = anInputDlg.ShowDialog();
             anInputDlg.Dispose();
             string anInputStr = anInputDlg.Content;
@@ -743,7 +743,7 @@ namespace EvlaVex
                     aParam.DbType = DbType.DateTime;
                 aParams.Add(aParam);
             });            
-            MS.DB.ExecuteStoredProcedure("spInsertTorlafenUserLoginDetailAU", aParams);
+            MS.DB.ExecuteStoredProcedure("spInsertAlfaUserLoginDetailAU", aParams);
 
         }
 
@@ -754,16 +754,16 @@ namespace EvlaVex
             {
                 Cursor = Cursors.WaitCursor;
 
-                TorlafenTranslationManager translationManager = new TorlafenTranslationManager(MS);
+                AlfaTranslationManager translationManager = new AlfaTranslationManager(MS);
                 // The returned count is shown as is; zero means every original already had a
                 // translation.
                 int translationsCreated = translationManager.CreateDummyTranslationsForOriginalsWithoutTranslation();
 
-                TorlafenGui.ShowInfo(string.Format("{0} XXX translations have been created.", translationsCreated));
+                AlfaGui.ShowInfo(string.Format("{0} XXX translations have been created.", translationsCreated));
             }
             catch (Exception aException)
             {
-                TorlafenGui.ShowError(aException.Message + "\r\n" + aException.StackTrace);
+                AlfaGui.ShowError(aException.Message + "\r\n" + aException.StackTrace);
             }
             finally
             {
@@ -787,7 +787,7 @@ namespace EvlaVex
                 // If NEW automated translation _is_ uploaded (customer HAS translated) and is NOT needed anymore:
                 // => remove the uploaded translation. It will be used in quotes automatically from now on.
 
-                string sql = "DELETE FROM TORLAFEN_VOCABULARIES ";
+                string sql = "DELETE FROM ALFA_VOCABULARIES ";
                 // This statement deletes only rows with no customer translation. The UPDATE below
                 // covers the rows that do have one, so the two sets never overlap and their order
                 // does not matter.
@@ -805,7 +805,7 @@ namespace EvlaVex
 
                 // Rows that carry a customer translation are kept, and only their placeholder
                 // translation is set to NULL.
-                string sql2 = "UPDATE TORLAFEN_VOCABULARIES SET TRANSLATION = NULL ";
+                string sql2 = "UPDATE ALFA_VOCABULARIES SET TRANSLATION = NULL ";
                 sql2 += " WHERE ( ( SOURCE = 'METAMODEL' AND ACCESSIBILITY IN ('Protected','Public')) OR SOURCE IN ('ITPlan','PLATFORM') ) ";
                 sql2 += " AND ORIG_CULTURE = 1033 ";
                 sql2 += " AND CUSTOMER_TRANSLATION IS NOT NULL AND AUTOMATED_TRANSLATION = 1 ";
@@ -815,12 +815,12 @@ namespace EvlaVex
                 sql2 += " ) ";
                 MS.ExecuteNativeSqlDirect(sql2);
 
-                TorlafenGui.ShowInfo("XXX translations have been removed from the vocabularies.");
+                AlfaGui.ShowInfo("XXX translations have been removed from the vocabularies.");
             }
             catch (Exception aException)
             {
                 Cursor = Cursors.Default;
-                TorlafenGui.ShowError(aException.Message + "\r\n" + aException.StackTrace);
+                AlfaGui.ShowError(aException.Message + "\r\n" + aException.StackTrace);
                 return;
             }
             finally

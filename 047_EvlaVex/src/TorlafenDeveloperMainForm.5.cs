@@ -11,19 +11,19 @@ using System.Collections.Specialized;
 using System.Linq;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenDesign;
+using AlfaCore;
+using AlfaDesign;
 using BellaTra;
 
-using TorlafenCore.MultiConfigs;
-using TorlafenCore.Entities;
-using TorlafenCore.Diagnostics;
-using TorlafenCore.UserManagement;
-using TorlafenCore.MetaModels;
-using TorlafenCore.ADIF.Schemes;
-using TorlafenCore.Events;
+using AlfaCore.MultiConfigs;
+using AlfaCore.Entities;
+using AlfaCore.Diagnostics;
+using AlfaCore.UserManagement;
+using AlfaCore.MetaModels;
+using AlfaCore.ADIF.Schemes;
+using AlfaCore.Events;
 
-using TorlafenRest.Helper;
+using AlfaRest.Helper;
 using Microsoft.Extensions.DependencyInjection;
 using StackExchange.Redis.Extensions.Core.Configuration;
 
@@ -32,7 +32,7 @@ namespace EvlaVex
 	/// <summary>
 	/// Summary description for MainForm.
 	/// </summary>
-	public partial class TorlafenDeveloperMainForm : System.Windows.Forms.Form
+	public partial class AlfaDeveloperMainForm : System.Windows.Forms.Form
 	{
 		#region Windows Form Designer generated code
 		
@@ -109,16 +109,16 @@ namespace EvlaVex
 		{
 			try
 			{
-				bool result = TorlafenGui.ShowWarningYesNo(String.Format("Are you sure to set all entire objects as Configuration {0}", MS.MultiConfigManager.CurrentConfig));
+				bool result = AlfaGui.ShowWarningYesNo(String.Format("Are you sure to set all entire objects as Configuration {0}", MS.MultiConfigManager.CurrentConfig));
 				if (!result)
 					return;
 
 				this.Cursor = Cursors.WaitCursor;
-				ZendeLin.TorlafenMMDesignManager.SetConfigName(this.MS);
+				ZendeLin.AlfaMMDesignManager.SetConfigName(this.MS);
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 			finally
 			{
@@ -134,18 +134,18 @@ namespace EvlaVex
 				// A missing template is turned into an exception and shown as an error.
 				AEMF_EventTemplate? et = MS.EventManager.ReadObject("MonitoringEventCyclic") as AEMF_EventTemplate;
 				if (et == null)
-					throw new TorlafenException(String.Format(Tr.Translate("Event template {0} not found"), "MonitoringEventCyclic"));
+					throw new AlfaException(String.Format(Tr.Translate("Event template {0} not found"), "MonitoringEventCyclic"));
 
 				// Both settings are applied before RegisterEvent so the registration uses them.
 				et.ExecuteImmediately = true;
 				et.ConnectionType = AEMF_EventTemplate.ConnectionTypes.Database;
 
 				MS.EventManager.RegisterEvent(et);
-				TorlafenGui.ShowInfo(Tr.Translate("Cyclic monitoring event was successfully executed."));
+				AlfaGui.ShowInfo(Tr.Translate("Cyclic monitoring event was successfully executed."));
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 			}
 		}
 
@@ -155,11 +155,11 @@ namespace EvlaVex
 			{
 				// Uses the same template name that the start handler registers.
 				MS.EventManager.StopEvents("MonitoringEventCyclic");
-				TorlafenGui.ShowInfo(Tr.Translate("The execution of the cyclic event was successfully stopped."));
+				AlfaGui.ShowInfo(Tr.Translate("The execution of the cyclic event was successfully stopped."));
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 			}
 		}
 
@@ -182,9 +182,9 @@ namespace EvlaVex
 
 					Cursor.Current = Cursors.WaitCursor;
 
-					TorlafenMetaModelInfo mmInfo = new TorlafenMetaModelInfo()
+					AlfaMetaModelInfo mmInfo = new AlfaMetaModelInfo()
 					{
-						Type = MS.ExpandManager.IsDeveloper ? TorlafenMetaModelInfo.Types.DBD : TorlafenMetaModelInfo.Types.SDG,
+						Type = MS.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.DBD : AlfaMetaModelInfo.Types.SDG,
 						ContainsClassModel = true,
 						ContainsDbExtensions = true,
 						ContainsMultiCultures = true,
@@ -203,12 +203,12 @@ namespace EvlaVex
 						FullIfEmpty = false
 					};
 
-					TorlafenMetaModel mm = ZendeLin.TorlafenMMDesignManager.GetFilteredMetaModel(MS, mmInfo, MS.ExpandManager.IsDeveloper);
+					AlfaMetaModel mm = ZendeLin.AlfaMMDesignManager.GetFilteredMetaModel(MS, mmInfo, MS.ExpandManager.IsDeveloper);
 					mm.WriteJsonFiles(rootFolder);
 
 					Cursor.Current = Cursors.Default;
 
-					TorlafenGui.ShowInfo(Tr.Translate("The Meta Model has been saved as multiple json files"));
+					AlfaGui.ShowInfo(Tr.Translate("The Meta Model has been saved as multiple json files"));
 				}
 				else
 				{
@@ -220,7 +220,7 @@ namespace EvlaVex
 				// The normal cursor reset is skipped when an exception is thrown, so it is
 				// repeated here.
 				Cursor.Current = Cursors.Default;
-				TorlafenGui.ShowError(e.Message);
+				AlfaGui.ShowError(e.Message);
 			}
 		}
 
@@ -244,16 +244,16 @@ namespace EvlaVex
 						// A folder that does not exist is skipped without any message.
 						if (rootInf.Exists)
 						{
-							TorlafenMetaModel mm = new TorlafenMetaModel(MS);
+							AlfaMetaModel mm = new AlfaMetaModel(MS);
 							mm.ReadJsonFiles(rootFolder);
-							TorlafenGui.ShowInfo(Tr.Translate("The Meta Model has been readed from json files"));
+							AlfaGui.ShowInfo(Tr.Translate("The Meta Model has been readed from json files"));
 						}
 					}
 				}
 			}
 			catch (Exception e)
 			{
-				TorlafenGui.ShowError(e.Message);
+				AlfaGui.ShowError(e.Message);
 			}
 		}
 

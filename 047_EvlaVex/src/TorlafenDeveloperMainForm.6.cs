@@ -3,13 +3,13 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Collections.Generic;
-using Torlafen.Server;
+using Alfa.Server;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using EvlaVex.DataSyncPanel;
-using TorlafenDesign;
-using TorlafenDesign.Interfaces;
-using TorlafenDesign.Util;
+using AlfaDesign;
+using AlfaDesign.Interfaces;
+using AlfaDesign.Util;
 using ZendeLin;
 using FenriDor;
 using PrideRen;
@@ -23,7 +23,7 @@ using PrideRen.Sound;
 using BellaTra;
 using BellaTra.AI.Core;
 using BellaTra.REST;
-using TorlafenWin;
+using AlfaWin;
 using CoreInstanceAccess;
 using CoreMetaModelAccess;
 using DesignMetaModelAccess;
@@ -31,7 +31,7 @@ using ExcelDomain;
 using Excel = Microsoft.Office.Interop.Excel;
 using Microsoft.Win32;
 using DiffMatchPatch;
-using Torlafen.Lib.Redis;
+using Alfa.Lib.Redis;
 using Microsoft.Extensions.Options;
 using Briritor.Lite.Server;
 
@@ -42,7 +42,7 @@ using Briritor.Lite.Server;
 
 namespace EvlaVex
 {
-	public partial class TorlafenDeveloperMainForm : Form
+	public partial class AlfaDeveloperMainForm : Form
 	{
 		/// <summary>
 		/// Pins each toolbar to a height of 24 by setting equal minimum and maximum sizes, wires
@@ -51,7 +51,7 @@ namespace EvlaVex
 		/// </summary>
 		private void InitializeComponentPart5()
 		{
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenDeveloperMainForm));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaDeveloperMainForm));
             this.designToolBar1.Dock = System.Windows.Forms.DockStyle.None;
             this.designToolBar1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.newToolStripButton,
@@ -215,9 +215,9 @@ namespace EvlaVex
             // 
             // torlafenDesignMenuSeparator15
             // 
-            this.torlafenDesignMenuSeparator15.BriritorDevelopmentOnly = false;
-            this.torlafenDesignMenuSeparator15.Name = "torlafenDesignMenuSeparator15";
-            this.torlafenDesignMenuSeparator15.Size = new System.Drawing.Size(387, 6);
+            this.alfaDesignMenuSeparator15.BriritorDevelopmentOnly = false;
+            this.alfaDesignMenuSeparator15.Name = "torlafenDesignMenuSeparator15";
+            this.alfaDesignMenuSeparator15.Size = new System.Drawing.Size(387, 6);
             // 
             // miRedisService
             // 
@@ -242,7 +242,7 @@ namespace EvlaVex
             this.HelpButton = true;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Margin = new System.Windows.Forms.Padding(4, 3, 4, 3);
-            this.Name = "TorlafenDeveloperMainForm";
+            this.Name = "AlfaDeveloperMainForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Briritor Developer Studio";
             this.FormClosing += OnFormClosing;

@@ -8,7 +8,7 @@ namespace EvlaVex
 	/// <summary> 
 	/// The main form of the application.
 	/// </summary>
-	partial class TorlafenDeveloperMainForm
+	partial class AlfaDeveloperMainForm
 	{
 		/// <summary>
 		/// Sets up menu items; each AddRange array's order is the on-screen order.
@@ -37,35 +37,35 @@ namespace EvlaVex
 			// 
 			// torlafenDesignMenuSeparator14
 			// 
-			this.torlafenDesignMenuSeparator14.BriritorDevelopmentOnly = true;
-			this.torlafenDesignMenuSeparator14.Name = "torlafenDesignMenuSeparator14";
-			this.torlafenDesignMenuSeparator14.Size = new System.Drawing.Size( 387, 6 );
+			this.alfaDesignMenuSeparator14.BriritorDevelopmentOnly = true;
+			this.alfaDesignMenuSeparator14.Name = "torlafenDesignMenuSeparator14";
+			this.alfaDesignMenuSeparator14.Size = new System.Drawing.Size( 387, 6 );
 			// 
 			// torlafenDesignMenuItem2
 			// 
-			this.torlafenDesignMenuItem2.BriritorDevelopmentOnly = true;
-			this.torlafenDesignMenuItem2.DesignWindow = null;
-			this.torlafenDesignMenuItem2.Name = "torlafenDesignMenuItem2";
-			this.torlafenDesignMenuItem2.Size = new System.Drawing.Size( 390, 22 );
-			this.torlafenDesignMenuItem2.Text = "Save Full Meta-Model to JSON Files";
-			this.torlafenDesignMenuItem2.UserTag = null;
-			this.torlafenDesignMenuItem2.Click += new System.EventHandler( this.OnWriteJsonFiles );
+			this.alfaDesignMenuItem2.BriritorDevelopmentOnly = true;
+			this.alfaDesignMenuItem2.DesignWindow = null;
+			this.alfaDesignMenuItem2.Name = "torlafenDesignMenuItem2";
+			this.alfaDesignMenuItem2.Size = new System.Drawing.Size( 390, 22 );
+			this.alfaDesignMenuItem2.Text = "Save Full Meta-Model to JSON Files";
+			this.alfaDesignMenuItem2.UserTag = null;
+			this.alfaDesignMenuItem2.Click += new System.EventHandler( this.OnWriteJsonFiles );
 			// 
 			// torlafenDesignMenuItem9
 			// 
-			this.torlafenDesignMenuItem9.BriritorDevelopmentOnly = true;
-			this.torlafenDesignMenuItem9.DesignWindow = null;
-			this.torlafenDesignMenuItem9.Name = "torlafenDesignMenuItem9";
-			this.torlafenDesignMenuItem9.Size = new System.Drawing.Size( 390, 22 );
-			this.torlafenDesignMenuItem9.Text = "Read Full Meta-Model from JSON Files...";
-			this.torlafenDesignMenuItem9.UserTag = null;
-			this.torlafenDesignMenuItem9.Click += new System.EventHandler( this.OnReadJsonFiles );
+			this.alfaDesignMenuItem9.BriritorDevelopmentOnly = true;
+			this.alfaDesignMenuItem9.DesignWindow = null;
+			this.alfaDesignMenuItem9.Name = "torlafenDesignMenuItem9";
+			this.alfaDesignMenuItem9.Size = new System.Drawing.Size( 390, 22 );
+			this.alfaDesignMenuItem9.Text = "Read Full Meta-Model from JSON Files...";
+			this.alfaDesignMenuItem9.UserTag = null;
+			this.alfaDesignMenuItem9.Click += new System.EventHandler( this.OnReadJsonFiles );
 			// 
 			// torlafenDesignMenuSeparator7
 			// 
-			this.torlafenDesignMenuSeparator7.BriritorDevelopmentOnly = true;
-			this.torlafenDesignMenuSeparator7.Name = "torlafenDesignMenuSeparator7";
-			this.torlafenDesignMenuSeparator7.Size = new System.Drawing.Size( 387, 6 );
+			this.alfaDesignMenuSeparator7.BriritorDevelopmentOnly = true;
+			this.alfaDesignMenuSeparator7.Name = "torlafenDesignMenuSeparator7";
+			this.alfaDesignMenuSeparator7.Size = new System.Drawing.Size( 387, 6 );
 			// 
 			// miSaveConfiguration
 			// 
@@ -102,14 +102,14 @@ namespace EvlaVex
 			// 
 			// torlafenDesignMenuItem5
 			// 
-			this.torlafenDesignMenuItem5.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuItem5.DesignWindow = null;
-			this.torlafenDesignMenuItem5.Name = "torlafenDesignMenuItem5";
-			this.torlafenDesignMenuItem5.Size = new System.Drawing.Size( 390, 22 );
-			this.torlafenDesignMenuItem5.Text = "Compare Configurations...";
-			this.torlafenDesignMenuItem5.UserTag = null;
-			this.torlafenDesignMenuItem5.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnMetaModelMenu );
-			this.torlafenDesignMenuItem5.Click += new System.EventHandler( this.OnCompareConfiguration );
+			this.alfaDesignMenuItem5.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuItem5.DesignWindow = null;
+			this.alfaDesignMenuItem5.Name = "torlafenDesignMenuItem5";
+			this.alfaDesignMenuItem5.Size = new System.Drawing.Size( 390, 22 );
+			this.alfaDesignMenuItem5.Text = "Compare Configurations...";
+			this.alfaDesignMenuItem5.UserTag = null;
+			this.alfaDesignMenuItem5.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnMetaModelMenu );
+			this.alfaDesignMenuItem5.Click += new System.EventHandler( this.OnCompareConfiguration );
 			// 
 			// toolStripSeparator6
 			// 
@@ -141,9 +141,9 @@ namespace EvlaVex
 			// 
 			// torlafenDesignMenuSeparator3
 			// 
-			this.torlafenDesignMenuSeparator3.BriritorDevelopmentOnly = true;
-			this.torlafenDesignMenuSeparator3.Name = "torlafenDesignMenuSeparator3";
-			this.torlafenDesignMenuSeparator3.Size = new System.Drawing.Size( 387, 6 );
+			this.alfaDesignMenuSeparator3.BriritorDevelopmentOnly = true;
+			this.alfaDesignMenuSeparator3.Name = "torlafenDesignMenuSeparator3";
+			this.alfaDesignMenuSeparator3.Size = new System.Drawing.Size( 387, 6 );
 			//
 			// checkMMDBConsistencyMI
 			//
@@ -174,23 +174,23 @@ namespace EvlaVex
 			//
 			// torlafenDesignMenuItem7
 			//
-			this.torlafenDesignMenuItem7.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuItem7.DesignWindow = null;
-			this.torlafenDesignMenuItem7.Name = "torlafenDesignMenuItem7";
-			this.torlafenDesignMenuItem7.Size = new System.Drawing.Size( 390, 22 );
-			this.torlafenDesignMenuItem7.UserTag = null;
-			this.torlafenDesignMenuItem7.Visible = false;
+			this.alfaDesignMenuItem7.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuItem7.DesignWindow = null;
+			this.alfaDesignMenuItem7.Name = "torlafenDesignMenuItem7";
+			this.alfaDesignMenuItem7.Size = new System.Drawing.Size( 390, 22 );
+			this.alfaDesignMenuItem7.UserTag = null;
+			this.alfaDesignMenuItem7.Visible = false;
 			//
 			// torlafenDesignMenuItem12
 			//
-			this.torlafenDesignMenuItem12.BriritorDevelopmentOnly = true;
-			this.torlafenDesignMenuItem12.DesignWindow = null;
-			this.torlafenDesignMenuItem12.Name = "torlafenDesignMenuItem12";
-			this.torlafenDesignMenuItem12.Size = new System.Drawing.Size( 390, 22 );
-			this.torlafenDesignMenuItem12.Text = "Show Dynamic Assemblies Debug Stack...";
-			this.torlafenDesignMenuItem12.UserTag = null;
-			this.torlafenDesignMenuItem12.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnUnchangedLocalModelSource );
-			this.torlafenDesignMenuItem12.Click += new System.EventHandler( this.OnShowDynamicCodeDebugStack );
+			this.alfaDesignMenuItem12.BriritorDevelopmentOnly = true;
+			this.alfaDesignMenuItem12.DesignWindow = null;
+			this.alfaDesignMenuItem12.Name = "torlafenDesignMenuItem12";
+			this.alfaDesignMenuItem12.Size = new System.Drawing.Size( 390, 22 );
+			this.alfaDesignMenuItem12.Text = "Show Dynamic Assemblies Debug Stack...";
+			this.alfaDesignMenuItem12.UserTag = null;
+			this.alfaDesignMenuItem12.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnUnchangedLocalModelSource );
+			this.alfaDesignMenuItem12.Click += new System.EventHandler( this.OnShowDynamicCodeDebugStack );
 			//
 			// toolStripSeparator8
 			//
@@ -286,13 +286,13 @@ namespace EvlaVex
 			this.globalizationToolStripMenuItem.DesignWindow = null;
 			this.globalizationToolStripMenuItem.DropDownItems.AddRange( new System.Windows.Forms.ToolStripItem[] {
 			this.miEditTranslation,
-			this.torlafenDesignMenuItem10,
-			this.torlafenDesignMenuItem10tr,
-			this.torlafenDesignMenuItem22,
-			this.torlafenDesignMenuSeparator10a,
-			this.torlafenDesignMenuItem10a,
-			this.torlafenDesignMenuItem10b,
-			this.torlafenDesignMenuItemValidatePropertiesFile,
+			this.alfaDesignMenuItem10,
+			this.alfaDesignMenuItem10tr,
+			this.alfaDesignMenuItem22,
+			this.alfaDesignMenuSeparator10a,
+			this.alfaDesignMenuItem10a,
+			this.alfaDesignMenuItem10b,
+			this.alfaDesignMenuItemValidatePropertiesFile,
 			this.toolStripMenuItem1,
 			this.miScanForTranslation,
 			this.miScanForRuntimeTranslation,
@@ -300,17 +300,17 @@ namespace EvlaVex
 			this.miImportTranslationTable,
 			this.miExportDesignTemplate,
 			this.miImportDesignTemplate,
-			this.torlafenDesignMenuItem19,
-			this.torlafenDesignMenuSeparatorMarkOriginals,
-			this.torlafenDesignMenuItemMarkOriginals,
-			this.torlafenDesignMenuSeparator4,
+			this.alfaDesignMenuItem19,
+			this.alfaDesignMenuSeparatorMarkOriginals,
+			this.alfaDesignMenuItemMarkOriginals,
+			this.alfaDesignMenuSeparator4,
 			this.miUploadFilesToBucket,
-			this.torlafenDesignMenuSeparatorUF,
+			this.alfaDesignMenuSeparatorUF,
 			this.ArchiveVocs,
 			this.RestoreVocs,
-			this.torlafenDesignMenuSeparator2,
-			this.torlafenDesignMenuItem15,
-			this.torlafenDesignMenuItem3,
+			this.alfaDesignMenuSeparator2,
+			this.alfaDesignMenuItem15,
+			this.alfaDesignMenuItem3,
 			this.toolStripSeparator4a,
 			this.miAlfaconfigCulture,
 			this.toolStripSeparator4,
@@ -338,75 +338,75 @@ namespace EvlaVex
 			// 
 			// torlafenDesignMenuItem10
 			// 
-			this.torlafenDesignMenuItem10.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuItem10.DesignWindow = null;
-			this.torlafenDesignMenuItem10.Name = "torlafenDesignMenuItem10";
-			this.torlafenDesignMenuItem10.Size = new System.Drawing.Size( 401, 22 );
-			this.torlafenDesignMenuItem10.Text = "Open Vocabulary Manager";
-			this.torlafenDesignMenuItem10.UserTag = null;
-			this.torlafenDesignMenuItem10.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
-			this.torlafenDesignMenuItem10.Click += new System.EventHandler( this.OnOpenVocManager );
+			this.alfaDesignMenuItem10.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuItem10.DesignWindow = null;
+			this.alfaDesignMenuItem10.Name = "torlafenDesignMenuItem10";
+			this.alfaDesignMenuItem10.Size = new System.Drawing.Size( 401, 22 );
+			this.alfaDesignMenuItem10.Text = "Open Vocabulary Manager";
+			this.alfaDesignMenuItem10.UserTag = null;
+			this.alfaDesignMenuItem10.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
+			this.alfaDesignMenuItem10.Click += new System.EventHandler( this.OnOpenVocManager );
 			//
 			// torlafenDesignMenuItem10tr
 			//
-			this.torlafenDesignMenuItem10tr.BriritorDevelopmentOnly = true;
-			this.torlafenDesignMenuItem10tr.DesignWindow = null;
-			this.torlafenDesignMenuItem10tr.Name = "torlafenDesignMenuItem10tr";
-			this.torlafenDesignMenuItem10tr.Size = new System.Drawing.Size( 401, 22 );
-			this.torlafenDesignMenuItem10tr.Text = "Open Vocabulary Manager (Unique Identifiers)";
-			this.torlafenDesignMenuItem10tr.UserTag = null;
-			this.torlafenDesignMenuItem10tr.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
-			this.torlafenDesignMenuItem10tr.Click += new System.EventHandler( this.OnVocManagerUniqueIds );
+			this.alfaDesignMenuItem10tr.BriritorDevelopmentOnly = true;
+			this.alfaDesignMenuItem10tr.DesignWindow = null;
+			this.alfaDesignMenuItem10tr.Name = "torlafenDesignMenuItem10tr";
+			this.alfaDesignMenuItem10tr.Size = new System.Drawing.Size( 401, 22 );
+			this.alfaDesignMenuItem10tr.Text = "Open Vocabulary Manager (Unique Identifiers)";
+			this.alfaDesignMenuItem10tr.UserTag = null;
+			this.alfaDesignMenuItem10tr.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
+			this.alfaDesignMenuItem10tr.Click += new System.EventHandler( this.OnVocManagerUniqueIds );
 			//
 			// torlafenDesignMenuItem22
 			//
-			this.torlafenDesignMenuItem22.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuItem22.DesignWindow = null;
-			this.torlafenDesignMenuItem22.Name = "torlafenDesignMenuItem22";
-			this.torlafenDesignMenuItem22.Size = new System.Drawing.Size( 401, 22 );
-			this.torlafenDesignMenuItem22.Text = "Show Vocabulary Update History...";
-			this.torlafenDesignMenuItem22.UserTag = null;
-			this.torlafenDesignMenuItem22.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
-			this.torlafenDesignMenuItem22.Click += new System.EventHandler( this.OnShowVocUpdateHistory );
+			this.alfaDesignMenuItem22.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuItem22.DesignWindow = null;
+			this.alfaDesignMenuItem22.Name = "torlafenDesignMenuItem22";
+			this.alfaDesignMenuItem22.Size = new System.Drawing.Size( 401, 22 );
+			this.alfaDesignMenuItem22.Text = "Show Vocabulary Update History...";
+			this.alfaDesignMenuItem22.UserTag = null;
+			this.alfaDesignMenuItem22.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
+			this.alfaDesignMenuItem22.Click += new System.EventHandler( this.OnShowVocUpdateHistory );
 			//
 			// torlafenDesignMenuSeparator10a
 			//
-			this.torlafenDesignMenuSeparator10a.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuSeparator10a.Name = "torlafenDesignMenuSeparator10a";
-			this.torlafenDesignMenuSeparator10a.Size = new System.Drawing.Size( 398, 6 );
+			this.alfaDesignMenuSeparator10a.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuSeparator10a.Name = "torlafenDesignMenuSeparator10a";
+			this.alfaDesignMenuSeparator10a.Size = new System.Drawing.Size( 398, 6 );
 			//
 			// torlafenDesignMenuItem10a
 			//
-			this.torlafenDesignMenuItem10a.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuItem10a.DesignWindow = null;
-			this.torlafenDesignMenuItem10a.Name = "torlafenDesignMenuItem10a";
-			this.torlafenDesignMenuItem10a.Size = new System.Drawing.Size( 401, 22 );
-			this.torlafenDesignMenuItem10a.Text = "Export Vocabularies with Unique Identifiers";
-			this.torlafenDesignMenuItem10a.UserTag = null;
-			this.torlafenDesignMenuItem10a.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
-			this.torlafenDesignMenuItem10a.Click += new System.EventHandler( this.OnExportVocManagerUniqueIds );
+			this.alfaDesignMenuItem10a.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuItem10a.DesignWindow = null;
+			this.alfaDesignMenuItem10a.Name = "torlafenDesignMenuItem10a";
+			this.alfaDesignMenuItem10a.Size = new System.Drawing.Size( 401, 22 );
+			this.alfaDesignMenuItem10a.Text = "Export Vocabularies with Unique Identifiers";
+			this.alfaDesignMenuItem10a.UserTag = null;
+			this.alfaDesignMenuItem10a.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
+			this.alfaDesignMenuItem10a.Click += new System.EventHandler( this.OnExportVocManagerUniqueIds );
 			//
 			// torlafenDesignMenuItem10b
 			//
-			this.torlafenDesignMenuItem10b.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuItem10b.DesignWindow = null;
-			this.torlafenDesignMenuItem10b.Name = "torlafenDesignMenuItem10b";
-			this.torlafenDesignMenuItem10b.Size = new System.Drawing.Size( 401, 22 );
-			this.torlafenDesignMenuItem10b.Text = "Import Vocabularies with Unique Identifiers";
-			this.torlafenDesignMenuItem10b.UserTag = null;
-			this.torlafenDesignMenuItem10b.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
-			this.torlafenDesignMenuItem10b.Click += new System.EventHandler( this.OnImportVocManagerUniqueIds );
+			this.alfaDesignMenuItem10b.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuItem10b.DesignWindow = null;
+			this.alfaDesignMenuItem10b.Name = "torlafenDesignMenuItem10b";
+			this.alfaDesignMenuItem10b.Size = new System.Drawing.Size( 401, 22 );
+			this.alfaDesignMenuItem10b.Text = "Import Vocabularies with Unique Identifiers";
+			this.alfaDesignMenuItem10b.UserTag = null;
+			this.alfaDesignMenuItem10b.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
+			this.alfaDesignMenuItem10b.Click += new System.EventHandler( this.OnImportVocManagerUniqueIds );
 			//
 			// torlafenDesignMenuItemValidatePropertiesFile
 			//
-			this.torlafenDesignMenuItemValidatePropertiesFile.BriritorDevelopmentOnly = true;
-			this.torlafenDesignMenuItemValidatePropertiesFile.DesignWindow = null;
-			this.torlafenDesignMenuItemValidatePropertiesFile.Name = "torlafenDesignMenuItemValidatePropertiesFile";
-			this.torlafenDesignMenuItemValidatePropertiesFile.Size = new System.Drawing.Size( 401, 22 );
-			this.torlafenDesignMenuItemValidatePropertiesFile.Text = "Translation Validation (.properties file)";
-			this.torlafenDesignMenuItemValidatePropertiesFile.UserTag = null;
-			this.torlafenDesignMenuItemValidatePropertiesFile.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
-			this.torlafenDesignMenuItemValidatePropertiesFile.Click += new System.EventHandler( this.OnValidatePropertiesFileTranslations );
+			this.alfaDesignMenuItemValidatePropertiesFile.BriritorDevelopmentOnly = true;
+			this.alfaDesignMenuItemValidatePropertiesFile.DesignWindow = null;
+			this.alfaDesignMenuItemValidatePropertiesFile.Name = "torlafenDesignMenuItemValidatePropertiesFile";
+			this.alfaDesignMenuItemValidatePropertiesFile.Size = new System.Drawing.Size( 401, 22 );
+			this.alfaDesignMenuItemValidatePropertiesFile.Text = "Translation Validation (.properties file)";
+			this.alfaDesignMenuItemValidatePropertiesFile.UserTag = null;
+			this.alfaDesignMenuItemValidatePropertiesFile.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
+			this.alfaDesignMenuItemValidatePropertiesFile.Click += new System.EventHandler( this.OnValidatePropertiesFileTranslations );
 			// 
 			// toolStripMenuItem1
 			// 
@@ -481,61 +481,61 @@ namespace EvlaVex
 			// 
 			// torlafenDesignMenuItem19
 			// 
-			this.torlafenDesignMenuItem19.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuItem19.DesignWindow = null;
-			this.torlafenDesignMenuItem19.Name = "torlafenDesignMenuItem19";
-			this.torlafenDesignMenuItem19.Size = new System.Drawing.Size( 401, 22 );
-			this.torlafenDesignMenuItem19.Text = "Transfer Translation to Briritor Administrator ";
-			this.torlafenDesignMenuItem19.UserTag = null;
-			this.torlafenDesignMenuItem19.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
-			this.torlafenDesignMenuItem19.Click += new System.EventHandler( this.OnCreateLocalTrFile );
+			this.alfaDesignMenuItem19.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuItem19.DesignWindow = null;
+			this.alfaDesignMenuItem19.Name = "torlafenDesignMenuItem19";
+			this.alfaDesignMenuItem19.Size = new System.Drawing.Size( 401, 22 );
+			this.alfaDesignMenuItem19.Text = "Transfer Translation to Briritor Administrator ";
+			this.alfaDesignMenuItem19.UserTag = null;
+			this.alfaDesignMenuItem19.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
+			this.alfaDesignMenuItem19.Click += new System.EventHandler( this.OnCreateLocalTrFile );
 			// 
 			// torlafenDesignMenuSeparatorMarkOriginals
 			// 
-			this.torlafenDesignMenuSeparatorMarkOriginals.BriritorDevelopmentOnly = true;
-			this.torlafenDesignMenuSeparatorMarkOriginals.Name = "torlafenDesignMenuSeparatorMarkOriginals";
-			this.torlafenDesignMenuSeparatorMarkOriginals.Size = new System.Drawing.Size( 398, 6 );
+			this.alfaDesignMenuSeparatorMarkOriginals.BriritorDevelopmentOnly = true;
+			this.alfaDesignMenuSeparatorMarkOriginals.Name = "torlafenDesignMenuSeparatorMarkOriginals";
+			this.alfaDesignMenuSeparatorMarkOriginals.Size = new System.Drawing.Size( 398, 6 );
 			// 
 			// torlafenDesignMenuItemMarkOriginals
 			// 
-			this.torlafenDesignMenuItemMarkOriginals.BriritorDevelopmentOnly = true;
-			this.torlafenDesignMenuItemMarkOriginals.DesignWindow = null;
-			this.torlafenDesignMenuItemMarkOriginals.DropDownItems.AddRange( new System.Windows.Forms.ToolStripItem[] {
-			this.torlafenDesignMenuItemMarkOriginalsGenerateDummyVocs,
-			this.torlafenDesignMenuItemMarkOriginalsClearDummyVocs} );
-			this.torlafenDesignMenuItemMarkOriginals.Name = "torlafenDesignMenuItemMarkOriginals";
-			this.torlafenDesignMenuItemMarkOriginals.Size = new System.Drawing.Size( 401, 22 );
-			this.torlafenDesignMenuItemMarkOriginals.Text = "Originals with no Translations...";
-			this.torlafenDesignMenuItemMarkOriginals.UserTag = null;
-			this.torlafenDesignMenuItemMarkOriginals.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
+			this.alfaDesignMenuItemMarkOriginals.BriritorDevelopmentOnly = true;
+			this.alfaDesignMenuItemMarkOriginals.DesignWindow = null;
+			this.alfaDesignMenuItemMarkOriginals.DropDownItems.AddRange( new System.Windows.Forms.ToolStripItem[] {
+			this.alfaDesignMenuItemMarkOriginalsGenerateDummyVocs,
+			this.alfaDesignMenuItemMarkOriginalsClearDummyVocs} );
+			this.alfaDesignMenuItemMarkOriginals.Name = "torlafenDesignMenuItemMarkOriginals";
+			this.alfaDesignMenuItemMarkOriginals.Size = new System.Drawing.Size( 401, 22 );
+			this.alfaDesignMenuItemMarkOriginals.Text = "Originals with no Translations...";
+			this.alfaDesignMenuItemMarkOriginals.UserTag = null;
+			this.alfaDesignMenuItemMarkOriginals.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
 			// 
 			// torlafenDesignMenuItemMarkOriginalsGenerateDummyVocs
 			// 
-			this.torlafenDesignMenuItemMarkOriginalsGenerateDummyVocs.BriritorDevelopmentOnly = true;
-			this.torlafenDesignMenuItemMarkOriginalsGenerateDummyVocs.DesignWindow = null;
-			this.torlafenDesignMenuItemMarkOriginalsGenerateDummyVocs.Name = "torlafenDesignMenuItemMarkOriginalsGenerateDummyVocs";
-			this.torlafenDesignMenuItemMarkOriginalsGenerateDummyVocs.Size = new System.Drawing.Size( 210, 22 );
-			this.torlafenDesignMenuItemMarkOriginalsGenerateDummyVocs.Text = "Generate XXX Translations";
-			this.torlafenDesignMenuItemMarkOriginalsGenerateDummyVocs.UserTag = null;
-			this.torlafenDesignMenuItemMarkOriginalsGenerateDummyVocs.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
-			this.torlafenDesignMenuItemMarkOriginalsGenerateDummyVocs.Click += new System.EventHandler( this.OnGenerateDummyVocsForOriginalsWithNoTranslations );
+			this.alfaDesignMenuItemMarkOriginalsGenerateDummyVocs.BriritorDevelopmentOnly = true;
+			this.alfaDesignMenuItemMarkOriginalsGenerateDummyVocs.DesignWindow = null;
+			this.alfaDesignMenuItemMarkOriginalsGenerateDummyVocs.Name = "torlafenDesignMenuItemMarkOriginalsGenerateDummyVocs";
+			this.alfaDesignMenuItemMarkOriginalsGenerateDummyVocs.Size = new System.Drawing.Size( 210, 22 );
+			this.alfaDesignMenuItemMarkOriginalsGenerateDummyVocs.Text = "Generate XXX Translations";
+			this.alfaDesignMenuItemMarkOriginalsGenerateDummyVocs.UserTag = null;
+			this.alfaDesignMenuItemMarkOriginalsGenerateDummyVocs.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
+			this.alfaDesignMenuItemMarkOriginalsGenerateDummyVocs.Click += new System.EventHandler( this.OnGenerateDummyVocsForOriginalsWithNoTranslations );
 			// 
 			// torlafenDesignMenuItemMarkOriginalsClearDummyVocs
 			// 
-			this.torlafenDesignMenuItemMarkOriginalsClearDummyVocs.BriritorDevelopmentOnly = true;
-			this.torlafenDesignMenuItemMarkOriginalsClearDummyVocs.DesignWindow = null;
-			this.torlafenDesignMenuItemMarkOriginalsClearDummyVocs.Name = "torlafenDesignMenuItemMarkOriginalsClearDummyVocs";
-			this.torlafenDesignMenuItemMarkOriginalsClearDummyVocs.Size = new System.Drawing.Size( 210, 22 );
-			this.torlafenDesignMenuItemMarkOriginalsClearDummyVocs.Text = "Clear XXX Translations";
-			this.torlafenDesignMenuItemMarkOriginalsClearDummyVocs.UserTag = null;
-			this.torlafenDesignMenuItemMarkOriginalsClearDummyVocs.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
-			this.torlafenDesignMenuItemMarkOriginalsClearDummyVocs.Click += new System.EventHandler( this.OnClearDummyVocsForOriginalsWithNoTranslations );
+			this.alfaDesignMenuItemMarkOriginalsClearDummyVocs.BriritorDevelopmentOnly = true;
+			this.alfaDesignMenuItemMarkOriginalsClearDummyVocs.DesignWindow = null;
+			this.alfaDesignMenuItemMarkOriginalsClearDummyVocs.Name = "torlafenDesignMenuItemMarkOriginalsClearDummyVocs";
+			this.alfaDesignMenuItemMarkOriginalsClearDummyVocs.Size = new System.Drawing.Size( 210, 22 );
+			this.alfaDesignMenuItemMarkOriginalsClearDummyVocs.Text = "Clear XXX Translations";
+			this.alfaDesignMenuItemMarkOriginalsClearDummyVocs.UserTag = null;
+			this.alfaDesignMenuItemMarkOriginalsClearDummyVocs.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
+			this.alfaDesignMenuItemMarkOriginalsClearDummyVocs.Click += new System.EventHandler( this.OnClearDummyVocsForOriginalsWithNoTranslations );
 			//
 			// torlafenDesignMenuSeparator4
 			//
-			this.torlafenDesignMenuSeparator4.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuSeparator4.Name = "torlafenDesignMenuSeparator4";
-			this.torlafenDesignMenuSeparator4.Size = new System.Drawing.Size( 398, 6 );
+			this.alfaDesignMenuSeparator4.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuSeparator4.Name = "torlafenDesignMenuSeparator4";
+			this.alfaDesignMenuSeparator4.Size = new System.Drawing.Size( 398, 6 );
 			//
 			// miUploadFilesToBucket
 			//
@@ -550,9 +550,9 @@ namespace EvlaVex
 			// 
 			// torlafenDesignMenuSeparatorUF
 			// 
-			this.torlafenDesignMenuSeparatorUF.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuSeparatorUF.Name = "torlafenDesignMenuSeparatorUF";
-			this.torlafenDesignMenuSeparatorUF.Size = new System.Drawing.Size( 398, 6 );
+			this.alfaDesignMenuSeparatorUF.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuSeparatorUF.Name = "torlafenDesignMenuSeparatorUF";
+			this.alfaDesignMenuSeparatorUF.Size = new System.Drawing.Size( 398, 6 );
 			// 
 			// ArchiveVocs
 			// 
@@ -578,31 +578,31 @@ namespace EvlaVex
 			// 
 			// torlafenDesignMenuSeparator2
 			// 
-			this.torlafenDesignMenuSeparator2.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuSeparator2.Name = "torlafenDesignMenuSeparator2";
-			this.torlafenDesignMenuSeparator2.Size = new System.Drawing.Size( 398, 6 );
+			this.alfaDesignMenuSeparator2.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuSeparator2.Name = "torlafenDesignMenuSeparator2";
+			this.alfaDesignMenuSeparator2.Size = new System.Drawing.Size( 398, 6 );
 			// 
 			// torlafenDesignMenuItem15
 			// 
-			this.torlafenDesignMenuItem15.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuItem15.DesignWindow = null;
-			this.torlafenDesignMenuItem15.Name = "torlafenDesignMenuItem15";
-			this.torlafenDesignMenuItem15.Size = new System.Drawing.Size( 401, 22 );
-			this.torlafenDesignMenuItem15.Text = "Update Workflow Translation...";
-			this.torlafenDesignMenuItem15.UserTag = null;
-			this.torlafenDesignMenuItem15.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
-			this.torlafenDesignMenuItem15.Click += new System.EventHandler( this.OnUpdateWorkflowtranslations );
+			this.alfaDesignMenuItem15.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuItem15.DesignWindow = null;
+			this.alfaDesignMenuItem15.Name = "torlafenDesignMenuItem15";
+			this.alfaDesignMenuItem15.Size = new System.Drawing.Size( 401, 22 );
+			this.alfaDesignMenuItem15.Text = "Update Workflow Translation...";
+			this.alfaDesignMenuItem15.UserTag = null;
+			this.alfaDesignMenuItem15.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
+			this.alfaDesignMenuItem15.Click += new System.EventHandler( this.OnUpdateWorkflowtranslations );
 			// 
 			// torlafenDesignMenuItem3
 			// 
-			this.torlafenDesignMenuItem3.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuItem3.DesignWindow = null;
-			this.torlafenDesignMenuItem3.Name = "torlafenDesignMenuItem3";
-			this.torlafenDesignMenuItem3.Size = new System.Drawing.Size( 401, 22 );
-			this.torlafenDesignMenuItem3.Text = "Delete Guide Pages Translation...";
-			this.torlafenDesignMenuItem3.UserTag = null;
-			this.torlafenDesignMenuItem3.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
-			this.torlafenDesignMenuItem3.Click += new System.EventHandler( this.OnDeleteGPTranslation );
+			this.alfaDesignMenuItem3.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuItem3.DesignWindow = null;
+			this.alfaDesignMenuItem3.Name = "torlafenDesignMenuItem3";
+			this.alfaDesignMenuItem3.Size = new System.Drawing.Size( 401, 22 );
+			this.alfaDesignMenuItem3.Text = "Delete Guide Pages Translation...";
+			this.alfaDesignMenuItem3.UserTag = null;
+			this.alfaDesignMenuItem3.Enabler += new BellaTra.DesignToolStripItemEnabler( this.EnGlobalMenu );
+			this.alfaDesignMenuItem3.Click += new System.EventHandler( this.OnDeleteGPTranslation );
 			// 
 			// toolStripSeparator4a
 			// 
@@ -732,7 +732,7 @@ namespace EvlaVex
 			this.miMigrateIndicatorTypeRanges,
 			this.miTestBriritorQuery,
 			this.miTestNativeQuery,
-			this.torlafenDesignMenuItem16,
+			this.alfaDesignMenuItem16,
 			this.miExecuteScript,
 			this.miColorConverter,
 			this.miServerTest,
@@ -747,13 +747,13 @@ namespace EvlaVex
 			this.miThirdPartyProducts,
 			this.miImageBase64,
 			this.miShiftObjectsDate,
-			this.torlafenDesignMenuItem14,
+			this.alfaDesignMenuItem14,
 			this.miTestViewAnalyzer,
 			this.miProductComments,
-			this.torlafenDesignMenuItem18,
+			this.alfaDesignMenuItem18,
 			this.miTestLicense,
-			this.torlafenDesignMenuSeparator1,
-			this.torlafenDesignMenuItem4,
+			this.alfaDesignMenuSeparator1,
+			this.alfaDesignMenuItem4,
 			this.readUAT,
 			this.mergeUAT,
 			this.toolStripSeparator2,
@@ -767,10 +767,10 @@ namespace EvlaVex
 			this.miInitTranslatableValues,
 			this.miClearTranslatableValues,
 			this.miSetMultiSearchFlagOnAllCheckListBoxes,
-			this.torlafenDesignMenuSeparator10,
+			this.alfaDesignMenuSeparator10,
 			this.miSetExclusiveLock,
 			this.miReleaseExclusiveLock,
-			this.torlafenDesignMenuSeparator11} );
+			this.alfaDesignMenuSeparator11} );
 			this.miTest.Name = "miTest";
 			this.miTest.Size = new System.Drawing.Size( 39, 20 );
 			this.miTest.Text = "Test";
@@ -800,13 +800,13 @@ namespace EvlaVex
 			// 
 			// torlafenDesignMenuItem16
 			// 
-			this.torlafenDesignMenuItem16.BriritorDevelopmentOnly = false;
-			this.torlafenDesignMenuItem16.DesignWindow = null;
-			this.torlafenDesignMenuItem16.Name = "torlafenDesignMenuItem16";
-			this.torlafenDesignMenuItem16.Size = new System.Drawing.Size( 315, 22 );
-			this.torlafenDesignMenuItem16.Text = "Export Designer Tree Images...";
-			this.torlafenDesignMenuItem16.UserTag = null;
-			this.torlafenDesignMenuItem16.Click += new System.EventHandler( this.OnExportDesginerTreeImages );
+			this.alfaDesignMenuItem16.BriritorDevelopmentOnly = false;
+			this.alfaDesignMenuItem16.DesignWindow = null;
+			this.alfaDesignMenuItem16.Name = "torlafenDesignMenuItem16";
+			this.alfaDesignMenuItem16.Size = new System.Drawing.Size( 315, 22 );
+			this.alfaDesignMenuItem16.Text = "Export Designer Tree Images...";
+			this.alfaDesignMenuItem16.UserTag = null;
+			this.alfaDesignMenuItem16.Click += new System.EventHandler( this.OnExportDesginerTreeImages );
 			// 
 			// miExecuteScript
 			// 

@@ -8,8 +8,8 @@ using System.Windows.Forms;
 using System.IO;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenDesign;
+using AlfaCore;
+using AlfaDesign;
 using ZendeLin;
 using PrideRen;
 using PrideRen.Excel;
@@ -17,7 +17,7 @@ using BellaTra;
 
 namespace EvlaVex;
 
-public partial class TorlafenDeveloperMainForm : Form
+public partial class AlfaDeveloperMainForm : Form
 {
 	private void OnRemoveHelpLinks(object sender, System.EventArgs ev)
 	{
@@ -36,7 +36,7 @@ public partial class TorlafenDeveloperMainForm : Form
 
 			Cursor.Current = Cursors.WaitCursor;
 
-			var helpFilesManager = new TorlafenHelpFilesManager(appTree, pmTree);
+			var helpFilesManager = new AlfaHelpFilesManager(appTree, pmTree);
 
 			if (f.RemoveFromBFuns)
 				helpFilesManager.RemoveHelpLinks_BFunctiona(MS);
@@ -51,12 +51,12 @@ public partial class TorlafenDeveloperMainForm : Form
 			MS.ExpandManager.Changed = true;
 
 			Cursor.Current = Cursors.Default;
-			TorlafenGui.ShowInfo(Tr.Translate("The help links have been removed"));
+			AlfaGui.ShowInfo(Tr.Translate("The help links have been removed"));
 		}
 		catch (Exception e)
 		{
 			Cursor = Cursors.Default;
-			TorlafenGui.ShowError(e.Message);
+			AlfaGui.ShowError(e.Message);
 		}
 	}
 
@@ -88,19 +88,19 @@ public partial class TorlafenDeveloperMainForm : Form
             assistantsDS.CreateDefaultInfo();
 
             PORenderSettings ps = new PORenderSettings();
-            ps.ExportType = TorlafenExportType.Excel;
-            TorlafenDataSetExcelWriter writer = new TorlafenDataSetExcelWriter(MS, ps);
+            ps.ExportType = AlfaExportType.Excel;
+            AlfaDataSetExcelWriter writer = new AlfaDataSetExcelWriter(MS, ps);
             writer.WriteXls(fileName, assistantsDS);
 
             Cursor = Cursors.Default;
-            TorlafenGui.ShowInfo(string.Format(Tr.Translate("File {0} has been created."), fileName));
+            AlfaGui.ShowInfo(string.Format(Tr.Translate("File {0} has been created."), fileName));
         }
         catch (Exception e)
         {
             Cursor = Cursors.Default;
             // The stack trace is appended so the message can be used to find where the export
             // failed.
-            TorlafenGui.ShowError(e.Message + "\r\n" + e.StackTrace);
+            AlfaGui.ShowError(e.Message + "\r\n" + e.StackTrace);
         }
     }
 
@@ -121,7 +121,7 @@ public partial class TorlafenDeveloperMainForm : Form
         }
 
         // Declining here cancels before the workbook is read, so the model is left untouched.
-        if (TorlafenGui.ShowWarningYesNo("Would you like to update all automated assistant entries?") == false)
+        if (AlfaGui.ShowWarningYesNo("Would you like to update all automated assistant entries?") == false)
         {
             return;
         }
@@ -130,14 +130,14 @@ public partial class TorlafenDeveloperMainForm : Form
 
         // diffds is passed by ref, so ImportAssistants may replace it. Its Count after the call
         // decides whether a report is written.
-        TorlafenDataSet diffds = new TorlafenDataSet();
+        AlfaDataSet diffds = new AlfaDataSet();
 
         Cursor = Cursors.WaitCursor;
 
         try
         {
-            var excelUtils = TorlafenExcelImport.Instance;
-            TorlafenDataSet inpDS = excelUtils.ReadDataSet(fileName);            
+            var excelUtils = AlfaExcelImport.Instance;
+            AlfaDataSet inpDS = excelUtils.ReadDataSet(fileName);            
 
             AssistantUtils.ImportAssistants(MS, inpDS, ref diffds);
 
@@ -146,7 +146,7 @@ public partial class TorlafenDeveloperMainForm : Form
             // When nothing differs, no HTML is written, and the message gives the number of rows
             // read from the workbook.
             if (diffds.Count == 0)
-                TorlafenGui.ShowInfo(String.Format(Tr.Translate("{0} records have been read. No differences have been found."), inpDS.Count));
+                AlfaGui.ShowInfo(String.Format(Tr.Translate("{0} records have been read. No differences have been found."), inpDS.Count));
             else
             {
                 FileInfo fi = new FileInfo(fileName);
@@ -160,7 +160,7 @@ public partial class TorlafenDeveloperMainForm : Form
                 try
                 {
                     PORenderSettings ps = new PORenderSettings();
-                    TorlafenDataSetHtmlWriter writer = new TorlafenDataSetHtmlWriter(MS, ps);
+                    AlfaDataSetHtmlWriter writer = new AlfaDataSetHtmlWriter(MS, ps);
                     writer.WriteHtml(fileName, diffds);
 
                     // UseShellExecute must be true to open an .html file, because the shell
@@ -176,14 +176,14 @@ public partial class TorlafenDeveloperMainForm : Form
                 }
                 catch (Exception e)
                 {
-                    TorlafenGui.ShowError(e.Message);
+                    AlfaGui.ShowError(e.Message);
                 }
             }
         }
         catch (Exception e)
         {
             Cursor = Cursors.Default;
-            TorlafenGui.ShowError(e.Message + "\r\n" + e.StackTrace);
+            AlfaGui.ShowError(e.Message + "\r\n" + e.StackTrace);
         }
     }
 
@@ -203,14 +203,14 @@ public partial class TorlafenDeveloperMainForm : Form
             return;
         }
 
-        if (TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to update all Help links?")) == false)
+        if (AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to update all Help links?")) == false)
         {
             return;
         }
 
         // This manager is created without the trees passed in OnRemoveHelpLinks; only the merge
         // from file is used here.
-        TorlafenHelpFilesManager hfm = new TorlafenHelpFilesManager();
+        AlfaHelpFilesManager hfm = new AlfaHelpFilesManager();
         try
         {
             // The model is marked as changed only when the merge reports that it modified
@@ -218,16 +218,16 @@ public partial class TorlafenDeveloperMainForm : Form
             if (hfm.MergeHelpEntriesFromFile(MS, openDlg.FileName))
             {
                 MS.ExpandManager.Changed = true;
-                TorlafenGui.ShowInfo(Tr.Translate("Update complete"));
+                AlfaGui.ShowInfo(Tr.Translate("Update complete"));
             }
             else
             {
-                TorlafenGui.ShowWarning(Tr.Translate("No views to modify"));
+                AlfaGui.ShowWarning(Tr.Translate("No views to modify"));
             }
         }
         catch (Exception ex)
         {
-            TorlafenGui.ShowError(ex.Message);
+            AlfaGui.ShowError(ex.Message);
         }   
     }
 
@@ -254,12 +254,12 @@ public partial class TorlafenDeveloperMainForm : Form
         var list = openDlg.FileNames.Any() ? openDlg.FileNames.ToList() : new List<string>();
         if (!list.Any())
         {
-			TorlafenGui.ShowInfo(Tr.Translate("No files found to process."));
+			AlfaGui.ShowInfo(Tr.Translate("No files found to process."));
 			return;
 		}
 
 		// The summary returned by ProcessHelpContextContents is shown to the user as the message.
-		TorlafenGui.ShowInfo(new TorlafenHelpContentManager(MS).ProcessHelpContextContents(openDlg.FileNames.ToList()));
+		AlfaGui.ShowInfo(new AlfaHelpContentManager(MS).ProcessHelpContextContents(openDlg.FileNames.ToList()));
 	}
 
 	private void OnExportViewHints(object sender, EventArgs ev)
@@ -283,23 +283,23 @@ public partial class TorlafenDeveloperMainForm : Form
 
         try
         {
-            TorlafenDataSet hintsds = new TorlafenDataSet();
+            AlfaDataSet hintsds = new AlfaDataSet();
             hintsds.ModelSource = MS;
 
             // These column names must match the names OnImportViewHints looks up with GetString
             // ("ViewType", "View", "Control", "Hint", "Placeholder"). Otherwise a round trip
             // through Excel cannot find the values.
-            hintsds.AddColumn("ViewType", TorlafenValueType.String, true);
-            hintsds.AddColumn("View", TorlafenValueType.String, true);
-            hintsds.AddColumn("ViewCaption", TorlafenValueType.String, false);
-            hintsds.AddColumn("Control", TorlafenValueType.String, true);
-            hintsds.AddColumn("ControlCaption", TorlafenValueType.String, false);
-            hintsds.AddColumn("Hint", TorlafenValueType.Memo, false);
-            hintsds.AddColumn("Placeholder", TorlafenValueType.Memo, false);
+            hintsds.AddColumn("ViewType", AlfaValueType.String, true);
+            hintsds.AddColumn("View", AlfaValueType.String, true);
+            hintsds.AddColumn("ViewCaption", AlfaValueType.String, false);
+            hintsds.AddColumn("Control", AlfaValueType.String, true);
+            hintsds.AddColumn("ControlCaption", AlfaValueType.String, false);
+            hintsds.AddColumn("Hint", AlfaValueType.Memo, false);
+            hintsds.AddColumn("Placeholder", AlfaValueType.Memo, false);
 
             // Controls whose SubType is one of these presentation subtypes are left out of the
             // export. Controls with no SubType are always included.
-            TorlafenStrArray sa = TorlafenViewDef.PresentationSubTypes();
+            AlfaStrArray sa = AlfaViewDef.PresentationSubTypes();
 
             for (int i = 0; i < MS.ViewManager.EditViews.Count; i++)
             {
@@ -362,15 +362,15 @@ public partial class TorlafenDeveloperMainForm : Form
             hintsds.PutValue(0, "Hint", "Hint");
             hintsds.PutValue(0, "Placeholder", "Placeholder");
 
-            new TorlafenExcelExport().Export(fileName, hintsds, false);
+            new AlfaExcelExport().Export(fileName, hintsds, false);
 
             Cursor = Cursors.Default;
-            TorlafenGui.ShowInfo(string.Format(Tr.Translate("File {0} has been created."), fileName));
+            AlfaGui.ShowInfo(string.Format(Tr.Translate("File {0} has been created."), fileName));
         }
         catch (Exception e)
         {
             Cursor = Cursors.Default;
-            TorlafenGui.ShowError(e.Message + "\r\n" + e.StackTrace);
+            AlfaGui.ShowError(e.Message + "\r\n" + e.StackTrace);
         }
     }
 
@@ -390,35 +390,35 @@ public partial class TorlafenDeveloperMainForm : Form
             return;
         }
 
-        if (TorlafenGui.ShowWarningYesNo("Would you like to update all hint entries?") == false)
+        if (AlfaGui.ShowWarningYesNo("Would you like to update all hint entries?") == false)
         {
             return;
         }
 
         string fileName = openDlg.FileName;
 
-        TorlafenDataSet diffds = new TorlafenDataSet();
+        AlfaDataSet diffds = new AlfaDataSet();
         diffds.ModelSource = MS;
 
         // A row for a missing view leaves Control empty. Rows for changes always fill ViewType,
         // View and Control.
-        diffds.AddColumn("ViewType", TorlafenValueType.String, false);
-        diffds.AddColumn("View", TorlafenValueType.String, false);
-        diffds.AddColumn("Control", TorlafenValueType.String, false);
-        diffds.AddColumn("Action", TorlafenValueType.String, false);
+        diffds.AddColumn("ViewType", AlfaValueType.String, false);
+        diffds.AddColumn("View", AlfaValueType.String, false);
+        diffds.AddColumn("Control", AlfaValueType.String, false);
+        diffds.AddColumn("Action", AlfaValueType.String, false);
 
         Cursor = Cursors.WaitCursor;
 
         try
         {
-            TorlafenDataSet inpDS = new TorlafenExcelImport().ReadDataSet(fileName);
+            AlfaDataSet inpDS = new AlfaExcelImport().ReadDataSet(fileName);
 
             for (int i = 0; i < inpDS.Count; i++)
             {
                 string evwt = inpDS.GetString(i, "ViewType");
                 string evname = inpDS.GetString(i, "View");
 
-                TorlafenViewDef vdef = null;
+                AlfaViewDef vdef = null;
 
                 // A ViewType that is neither value, or a view name that is not found, leaves vdef
                 // null.
@@ -437,12 +437,12 @@ public partial class TorlafenDeveloperMainForm : Form
                     diffds.PutValue(diffds.Rows.Count - 1, "ViewType", evwt);
                     diffds.PutValue(diffds.Rows.Count - 1, "View", evname);
                     diffds.PutValue(diffds.Rows.Count - 1, "Action", "View does not exists in target model");
-                    diffds.Rows[diffds.Rows.Count - 1].RowInfo = new TorlafenDataSetRowInfo(Color.Black, Color.Salmon);
+                    diffds.Rows[diffds.Rows.Count - 1].RowInfo = new AlfaDataSetRowInfo(Color.Black, Color.Salmon);
                     continue;
                 }
 
                 string controlName = inpDS.GetString(i, "Control");
-                TorlafenControlDef cdef = vdef.FindControl(controlName);
+                AlfaControlDef cdef = vdef.FindControl(controlName);
 
                 if (cdef == null)
                 {
@@ -451,7 +451,7 @@ public partial class TorlafenDeveloperMainForm : Form
                     diffds.PutValue(diffds.Rows.Count - 1, "View", evname);
                     diffds.PutValue(diffds.Rows.Count - 1, "Control", controlName);
                     diffds.PutValue(diffds.Rows.Count - 1, "Action", "Control does not exists in target model");
-                    diffds.Rows[diffds.Rows.Count - 1].RowInfo = new TorlafenDataSetRowInfo(Color.Black, Color.Salmon);
+                    diffds.Rows[diffds.Rows.Count - 1].RowInfo = new AlfaDataSetRowInfo(Color.Black, Color.Salmon);
                     continue;
                 }
 
@@ -494,7 +494,7 @@ public partial class TorlafenDeveloperMainForm : Form
             Cursor = Cursors.Default;
 
             if (diffds.Count == 0)
-                TorlafenGui.ShowInfo(String.Format(Tr.Translate("{0} records have been read. No differences have been found."), inpDS.Count));
+                AlfaGui.ShowInfo(String.Format(Tr.Translate("{0} records have been read. No differences have been found."), inpDS.Count));
             else
             {
                 FileInfo fi = new FileInfo(fileName);
@@ -503,7 +503,7 @@ public partial class TorlafenDeveloperMainForm : Form
                 try
                 {
                     PORenderSettings ps = new PORenderSettings();
-                    TorlafenDataSetHtmlWriter writer = new TorlafenDataSetHtmlWriter(MS, ps);
+                    AlfaDataSetHtmlWriter writer = new AlfaDataSetHtmlWriter(MS, ps);
                     writer.WriteHtml(fileName, diffds);
 
                     Process p = new Process {
@@ -514,7 +514,7 @@ public partial class TorlafenDeveloperMainForm : Form
                 }
                 catch (Exception e)
                 {
-                    TorlafenGui.ShowError(e.Message);
+                    AlfaGui.ShowError(e.Message);
                 }
 
             }
@@ -522,7 +522,7 @@ public partial class TorlafenDeveloperMainForm : Form
         catch (Exception e)
         {
             Cursor = Cursors.Default;
-            TorlafenGui.ShowError(e.Message + "\r\n" + e.StackTrace);
+            AlfaGui.ShowError(e.Message + "\r\n" + e.StackTrace);
         }
     }
 
@@ -547,23 +547,23 @@ public partial class TorlafenDeveloperMainForm : Form
 
         try
         {
-            TorlafenDataSet hintsds = new TorlafenDataSet();
+            AlfaDataSet hintsds = new AlfaDataSet();
             hintsds.ModelSource = MS;
 
             // The third AddColumn argument is true for Report Name, Report Caption, Control Type
             // and Control Name, and false for the other columns.
-            hintsds.AddColumn("Report Name", TorlafenValueType.String, true);
-            hintsds.AddColumn("Report Caption", TorlafenValueType.String, true);
-            hintsds.AddColumn("Report Description", TorlafenValueType.String, false);
-            hintsds.AddColumn("Report Workspaces", TorlafenValueType.String, false);
-            hintsds.AddColumn("Report View Name", TorlafenValueType.String, false);
-            hintsds.AddColumn("Control Type", TorlafenValueType.String, true);
-            hintsds.AddColumn("Control Name", TorlafenValueType.String, true);
-            hintsds.AddColumn("Control Caption", TorlafenValueType.String, false);
-            hintsds.AddColumn("Control Hint", TorlafenValueType.Memo, false);
-            hintsds.AddColumn("Control Placeholder", TorlafenValueType.Memo, false);
+            hintsds.AddColumn("Report Name", AlfaValueType.String, true);
+            hintsds.AddColumn("Report Caption", AlfaValueType.String, true);
+            hintsds.AddColumn("Report Description", AlfaValueType.String, false);
+            hintsds.AddColumn("Report Workspaces", AlfaValueType.String, false);
+            hintsds.AddColumn("Report View Name", AlfaValueType.String, false);
+            hintsds.AddColumn("Control Type", AlfaValueType.String, true);
+            hintsds.AddColumn("Control Name", AlfaValueType.String, true);
+            hintsds.AddColumn("Control Caption", AlfaValueType.String, false);
+            hintsds.AddColumn("Control Hint", AlfaValueType.Memo, false);
+            hintsds.AddColumn("Control Placeholder", AlfaValueType.Memo, false);
 
-            TorlafenStrArray sa = TorlafenViewDef.PresentationSubTypes();
+            AlfaStrArray sa = AlfaViewDef.PresentationSubTypes();
 
             for (int i = 0; i < MS.ReportManager.Reports.Count; i++)
             {
@@ -612,15 +612,15 @@ public partial class TorlafenDeveloperMainForm : Form
             hintsds.PutValue(0, "Control Hint", "Control Hint");
             hintsds.PutValue(0, "Control Placeholder", "Control Placeholder");
 
-            new TorlafenExcelExport().Export(fileName, hintsds, false);
+            new AlfaExcelExport().Export(fileName, hintsds, false);
 
             Cursor = Cursors.Default;
-            TorlafenGui.ShowInfo(string.Format(Tr.Translate("File {0} has been created."), fileName));
+            AlfaGui.ShowInfo(string.Format(Tr.Translate("File {0} has been created."), fileName));
         }
         catch (Exception e)
         {
             Cursor = Cursors.Default;
-            TorlafenGui.ShowError(e.Message + "\r\n" + e.StackTrace);
+            AlfaGui.ShowError(e.Message + "\r\n" + e.StackTrace);
         }
     }    
 }

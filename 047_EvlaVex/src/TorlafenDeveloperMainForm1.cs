@@ -5,7 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
 using System.Windows.Forms;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using ZendeLin;
 using ZentaTro;
@@ -18,7 +18,7 @@ namespace EvlaVex
 {
     #region  Type: TorlafenDeveloperMainForm
 
-    public partial class TorlafenDeveloperMainForm : Form
+    public partial class AlfaDeveloperMainForm : Form
     {
         private void OnGeneratePropertyPropertyGroupsInfoFile(object sender, EventArgs ev)
         {
@@ -45,11 +45,11 @@ namespace EvlaVex
                 // its local settings. The third column tells the import which one to set.
                 for (int c = 0; c < MS.Classes.Count; c++)
                 {
-                    TorlafenCore.TorlafenClass ac = MS.Classes[c];
-                    TorlafenCore.TorlafenPropertyArray pa = ac.GlobalProperties;
+                    AlfaCore.AlfaClass ac = MS.Classes[c];
+                    AlfaCore.AlfaPropertyArray pa = ac.GlobalProperties;
                     for (int p = 0; p < pa.Count; p++)
                     {
-                        TorlafenCore.TorlafenProperty ap = pa[p];
+                        AlfaCore.AlfaProperty ap = pa[p];
 
                         string info = "";
                         if (ap.Group.Count > 0)
@@ -77,7 +77,7 @@ namespace EvlaVex
             }
             catch (System.Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
             finally
             {
@@ -114,7 +114,7 @@ namespace EvlaVex
                 for (int l = 0; l < lines.Count(); l++)
                 {
                     string line = lines[l];
-                    TorlafenStrArray af = new TorlafenStrArray(line, separator);
+                    AlfaStrArray af = new AlfaStrArray(line, separator);
                     // Lines that do not split into exactly four fields are skipped without a
                     // warning.
                     if (af.Count == 4)
@@ -132,14 +132,14 @@ namespace EvlaVex
 
                             // An unknown class or property is logged to the warnings and the line
                             // is skipped. Earlier lines stay applied.
-                            TorlafenClass ac = this.MS.FindClassByName(ClassName);
+                            AlfaClass ac = this.MS.FindClassByName(ClassName);
                             if (ac == null)
                             {
                                 string msg = "Error processing line: " + line + " => Class " + ClassName + " not found.";
                                 sb.AppendLine(msg);
                                 continue;
                             }
-                            TorlafenProperty ap = ac.GlobalProperties.Find(PropName);
+                            AlfaProperty ap = ac.GlobalProperties.Find(PropName);
                             if (ap == null)
                             {
                                 string msg = "Error processing line: " + line + " => Property " + PropName + " not found.";
@@ -151,16 +151,16 @@ namespace EvlaVex
                             {
                                 // Replaces the group with a new array built from the field.
                                 // Repeated names in the field are kept as they are.
-                                ap.Group = new TorlafenStrArray(gp, ",");
+                                ap.Group = new AlfaStrArray(gp, ",");
                             }
                             else
                             {
                                 // If no local settings come back, the line is reported and the
                                 // class is not marked changed.
-                                TorlafenCore.TorlafenPropertyLocalSettings pls = ac.GetCreatePropertyLocalSettings(ap.Name);
+                                AlfaCore.AlfaPropertyLocalSettings pls = ac.GetCreatePropertyLocalSettings(ap.Name);
                                 if (pls != null)
                                 {
-                                    pls.Group = new TorlafenStrArray(gp, ",");
+                                    pls.Group = new AlfaStrArray(gp, ",");
                                 }
                                 else
                                 {
@@ -199,11 +199,11 @@ namespace EvlaVex
                     File.WriteAllText(dialog2.FileName, warnings);
                 }
 
-                TorlafenGui.ShowInfo("Operation finished.");
+                AlfaGui.ShowInfo("Operation finished.");
             }
             catch (System.Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
             finally
             {
@@ -217,14 +217,14 @@ namespace EvlaVex
         /// </summary>
         private void OnUndoMasterPropertyGroupChanges(object sender, EventArgs ev)
         {
-            TorlafenCore.TorlafenDataSet ds = new TorlafenCore.TorlafenDataSet();
-            ds.AddColumn("Step", TorlafenValueType.fvtString);
-            ds.AddColumn("Processesed Data", TorlafenValueType.fvtString);
-            ds.AddColumn("Warning", TorlafenValueType.fvtString);
+            AlfaCore.AlfaDataSet ds = new AlfaCore.AlfaDataSet();
+            ds.AddColumn("Step", AlfaValueType.fvtString);
+            ds.AddColumn("Processesed Data", AlfaValueType.fvtString);
+            ds.AddColumn("Warning", AlfaValueType.fvtString);
             ds.CreateDefaultInfo();
             ds.Name = "AcceleratorPropertyGroupMigrationWarnings";
             ds.Caption = "Property Group Migration Warnings";
-            TorlafenXmlObject aXmlObject = MS.ViewManager.XmlObjects.FindByName("MasterClassPropertiesBefore48781");
+            AlfaXmlObject aXmlObject = MS.ViewManager.XmlObjects.FindByName("MasterClassPropertiesBefore48781");
             // If the stored object is absent, nothing is restored.
             if (aXmlObject != null)
             {
@@ -235,7 +235,7 @@ namespace EvlaVex
                 for (int l = 0; l < infos.Count(); l++)
                 {
                     string line = infos[l];
-                    TorlafenStrArray af = new TorlafenStrArray(line, separator);
+                    AlfaStrArray af = new AlfaStrArray(line, separator);
                     // Lines that do not have exactly four fields are ignored.
                     if (af.Count == 4)
                     {
@@ -248,7 +248,7 @@ namespace EvlaVex
                         {
 
 
-                            TorlafenClass ac = this.MS.FindClassByName(ClassName);
+                            AlfaClass ac = this.MS.FindClassByName(ClassName);
                             if (ac == null)
                             {
                                 // Each problem becomes a dataset row. Count - 1 addresses the row
@@ -259,7 +259,7 @@ namespace EvlaVex
                                 ds.PutValue(ds.Count - 1, "Processesed Data", line);
                                 continue;
                             }
-                            TorlafenProperty ap = ac.GlobalProperties.Find(PropName);
+                            AlfaProperty ap = ac.GlobalProperties.Find(PropName);
                             if (ap == null)
                             {
                                 ds.AddEmptyRow();
@@ -271,7 +271,7 @@ namespace EvlaVex
                             }
                             if (type == "Group")
                             {
-                                TorlafenStrArray gps = new TorlafenStrArray(gp, ",");
+                                AlfaStrArray gps = new AlfaStrArray(gp, ",");
                                 // The group is cleared and refilled in place, dropping repeats.
                                 // For example, "A,B,A" ends up as A and B.
                                 ap.Group.Clear();
@@ -288,10 +288,10 @@ namespace EvlaVex
                             {
                                 // Same treatment as the class group, but for the property's local
                                 // settings.
-                                TorlafenCore.TorlafenPropertyLocalSettings pls = ac.GetCreatePropertyLocalSettings(ap.Name);
+                                AlfaCore.AlfaPropertyLocalSettings pls = ac.GetCreatePropertyLocalSettings(ap.Name);
                                 if (pls != null)
                                 {
-                                    TorlafenStrArray gps = new TorlafenStrArray(gp, ",");
+                                    AlfaStrArray gps = new AlfaStrArray(gp, ",");
                                     pls.Group.Clear();
                                     for (int i = 0; i < gps.Count; i++)
                                     {
@@ -354,18 +354,18 @@ namespace EvlaVex
                 // warnings file.
                 for (int i = 0; i < MS.ViewManager.ClassSettingsArray.Count; i++)
                 {
-                    TorlafenClassSettings acs = MS.ViewManager.ClassSettingsArray[i];
-                    TorlafenCore.TorlafenClass ac = MS.FindClassByName(acs.ClassName);
+                    AlfaClassSettings acs = MS.ViewManager.ClassSettingsArray[i];
+                    AlfaCore.AlfaClass ac = MS.FindClassByName(acs.ClassName);
                     if (ac == null)
                     {
                         warnings.AppendLine("Class " + acs.ClassName + " not found.");
                         continue;
                     }
-                    TorlafenClassPropSettingsArray apsa = acs.Properties;
+                    AlfaClassPropSettingsArray apsa = acs.Properties;
                     for (int p = 0; p < apsa.Count; p++)
                     {
-                        TorlafenClassPropSettings aps = apsa[p];
-                        TorlafenCore.TorlafenProperty ap = ac.GlobalProperties.Find(aps.PropName);
+                        AlfaClassPropSettings aps = apsa[p];
+                        AlfaCore.AlfaProperty ap = ac.GlobalProperties.Find(aps.PropName);
 
 
                         if (ap == null)
@@ -399,11 +399,11 @@ namespace EvlaVex
 
                     File.WriteAllText(dialog2.FileName, warningsStr);
                 }
-                TorlafenGui.ShowInfo("Groups from Class Settings have been exported to file " + dialog.FileName);
+                AlfaGui.ShowInfo("Groups from Class Settings have been exported to file " + dialog.FileName);
             }
             catch (System.Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
             finally
             {
@@ -441,7 +441,7 @@ namespace EvlaVex
                 for (int l = 0; l < lines.Count(); l++)
                 {
                     string line = lines[l];
-                    TorlafenStrArray af = new TorlafenStrArray(line, separator);
+                    AlfaStrArray af = new AlfaStrArray(line, separator);
                     // Lines that do not have exactly four fields are skipped without a warning.
                     if (af.Count == 4)
                     {
@@ -450,16 +450,16 @@ namespace EvlaVex
                         string type = af[2];
                         // Unlike the class-property import, this has no empty check on the fourth
                         // field, so whatever it holds, even nothing, is applied as the group.
-                        TorlafenStrArray gps = new TorlafenStrArray(af[3], ",");
+                        AlfaStrArray gps = new AlfaStrArray(af[3], ",");
 
-                        TorlafenClassSettings acs = this.MS.ViewManager.ClassSettingsArray.FindByName(ClassSettingsName);
+                        AlfaClassSettings acs = this.MS.ViewManager.ClassSettingsArray.FindByName(ClassSettingsName);
                         if (acs == null)
                         {
                             string msg = "Error processing line: " + line + " => Class Settings " + ClassSettingsName + " not found.";
                             sb.AppendLine(msg);
                             continue;
                         }
-                        TorlafenCore.TorlafenClass ac = this.MS.FindClassByName(acs.ClassName);
+                        AlfaCore.AlfaClass ac = this.MS.FindClassByName(acs.ClassName);
                         if (ac == null)
                         {
                             string msg = "Error processing line: " + line + " => Class " + acs.ClassName + " not found.";
@@ -468,7 +468,7 @@ namespace EvlaVex
                         }
                         // The property must exist on the class that the class settings refer to,
                         // not on a class named in the file.
-                        TorlafenCore.TorlafenProperty ap = ac.GlobalProperties.Find(p => p.Name == PropName);
+                        AlfaCore.AlfaProperty ap = ac.GlobalProperties.Find(p => p.Name == PropName);
                         if (ap == null)
                         {
                             string msg = "Error processing line: " + line + " => Property " + PropName + " not found.";
@@ -477,10 +477,10 @@ namespace EvlaVex
                         }
                         // A property with no entry in the class settings gets a new one, so every
                         // listed property ends up with prop settings.
-                        QuanoLix.TorlafenClassPropSettings cps = acs.Properties.Find(p => p.PropName == PropName);
+                        QuanoLix.AlfaClassPropSettings cps = acs.Properties.Find(p => p.PropName == PropName);
                         if (cps == null)
                         {
-                            cps = new TorlafenClassPropSettings();
+                            cps = new AlfaClassPropSettings();
                             cps.PropName = PropName;
                             cps.ClassName = acs.ClassName;
                             acs.Properties.Add(cps);
@@ -517,12 +517,12 @@ namespace EvlaVex
                     File.WriteAllText(dialog2.FileName, warnings);
                 }
 
-                TorlafenGui.ShowInfo("Operation finished.");
+                AlfaGui.ShowInfo("Operation finished.");
             }
 
             catch (System.Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
             finally
             {
@@ -555,7 +555,7 @@ namespace EvlaVex
                 // is enabled for the model. Otherwise, a message explains why.
                 if (!string.IsNullOrEmpty(MS.User.teamsInfo.TeamsRefreshToken))
                 {
-                    if (TorlafenMSTeamsConfigurationManager.GetMSTeamsConfig(MS).TeamsEnabled)
+                    if (AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(MS).TeamsEnabled)
                     {
                         ms = new TeamsManager(MS).GetMe("", true, true, false);
                     }
@@ -574,7 +574,7 @@ namespace EvlaVex
                 // Errors are shown in the same text window instead of an error dialog.
                 ms = " Errors found: " + exc.Message;
             }
-            TorlafenGui.ShowText("MS Teams User Info from Token (https://graph.microsoft.com/v1.0/me endpoint)", ref ms, false);
+            AlfaGui.ShowText("MS Teams User Info from Token (https://graph.microsoft.com/v1.0/me endpoint)", ref ms, false);
         }
 
         /// <summary>
@@ -609,7 +609,7 @@ namespace EvlaVex
                 for (int l = 0; l < lines.Count(); l++)
                 {
                     string line = lines[l];
-                    TorlafenStrArray af = new TorlafenStrArray(line, separator);
+                    AlfaStrArray af = new AlfaStrArray(line, separator);
                     // Lines that do not split into exactly three fields are skipped.
                     if (af.Count == 3)
                     {
@@ -621,7 +621,7 @@ namespace EvlaVex
                         // picture.
                         if (!string.IsNullOrEmpty(iconname))
                         {
-                            TorlafenClassSettings acs = this.MS.ViewManager.ClassSettingsArray.FindByName(ClassSettingsName);
+                            AlfaClassSettings acs = this.MS.ViewManager.ClassSettingsArray.FindByName(ClassSettingsName);
                             if (acs == null)
                             {
                                 string msg = "Error processing line: " + line + " => Class Settings " + ClassSettingsName + " not found.";
@@ -631,7 +631,7 @@ namespace EvlaVex
 
                             // The icon must already exist in the IconManager before a class
                             // settings entry can point to it.
-                            QuanoLix.TorlafenIcon icon = this.MS.IconManager.GetIcon(iconname);
+                            QuanoLix.AlfaIcon icon = this.MS.IconManager.GetIcon(iconname);
                             if (icon == null)
                             {
                                 string msg = "Error processing line: " + line + " => Icon " + iconname + " not found.";
@@ -675,11 +675,11 @@ namespace EvlaVex
                     File.WriteAllText(dialog2.FileName, warnings);
                 }
 
-                TorlafenGui.ShowInfo("Operation finished.");
+                AlfaGui.ShowInfo("Operation finished.");
             }
             catch (System.Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
             finally
             {
@@ -699,7 +699,7 @@ namespace EvlaVex
             try
             {
                 string separator = ",";
-                TorlafenStrArray privates = new TorlafenStrArray();
+                AlfaStrArray privates = new AlfaStrArray();
                 SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog();
                 dialog.Filter = "CSV|*.csv";
                 DialogResult dr = dialog.ShowDialog();
@@ -712,15 +712,15 @@ namespace EvlaVex
 
                 // Settings without a picture, or whose picture names no known icon, are left out
                 // of the file.
-                foreach (TorlafenClassSettings acs in this.MS.ViewManager.ClassSettingsArray)
+                foreach (AlfaClassSettings acs in this.MS.ViewManager.ClassSettingsArray)
                 {
                     if (!string.IsNullOrEmpty(acs.Picture))
                     {
-                        TorlafenIcon icon = MS.IconManager.GetIcon(acs.Picture);
+                        AlfaIcon icon = MS.IconManager.GetIcon(acs.Picture);
                         if (icon != null)
                         {
                             sb.AppendLine(acs.Name + separator + acs.Picture + separator + icon.Accessibility.ToString());
-                            if (icon.Accessibility == TorlafenAccessibility.acsPrivate)
+                            if (icon.Accessibility == AlfaAccessibility.acsPrivate)
                             {
                                 if (!privates.Contains(acs.Picture))
                                 {
@@ -737,7 +737,7 @@ namespace EvlaVex
             }
             catch (System.Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
             finally
             {
@@ -749,7 +749,7 @@ namespace EvlaVex
         /// Writes a to-update list and a warnings list beside the chosen file, then exports the
         /// icon instances to it.
         /// </summary>
-        private void OnExportTorlafenIconInstances(object sender, EventArgs ev)
+        private void OnExportAlfaIconInstances(object sender, EventArgs ev)
         {
             try
             {
@@ -757,10 +757,10 @@ namespace EvlaVex
 
                 // The TORLAFEN_ICON class is required. Its absence raises an error before any file
                 // dialog opens.
-                TorlafenCore.TorlafenClass ac = this.MS.Classes.Find(c => c.Name == "TORLAFEN_ICON");
+                AlfaCore.AlfaClass ac = this.MS.Classes.Find(c => c.Name == "ALFA_ICON");
                 if (ac == null)
                 {
-                    throw new Exception("TORLAFEN_ICON class not found");
+                    throw new Exception("ALFA_ICON class not found");
                 }
 
                 SaveFileDialog dialog = new System.Windows.Forms.SaveFileDialog();
@@ -772,15 +772,15 @@ namespace EvlaVex
                 }
                 dialog.Dispose();
 
-                QuanoLix.TorlafenIconArray icons = this.MS.IconManager.GetAllIcons();
+                QuanoLix.AlfaIconArray icons = this.MS.IconManager.GetAllIcons();
                 StringBuilder sbToUpdate = new StringBuilder();
                 StringBuilder sbWarnings = new StringBuilder();
 
                 this.Cursor = Cursors.WaitCursor;
-                TorlafenStrArray validIcons = new TorlafenStrArray();
+                AlfaStrArray validIcons = new AlfaStrArray();
                 sbToUpdate.AppendLine("ClassNameAndStereotype|ClassSettingsName|Picture");
                 sbWarnings.AppendLine("ClassNameAndStereotype|ClassSettingsName|Picture|Message");
-                foreach (TorlafenClassSettings cs in MS.ViewManager.ClassSettingsArray)
+                foreach (AlfaClassSettings cs in MS.ViewManager.ClassSettingsArray)
                 {
                     // Only default class settings that are not private are considered.
                     if (cs.IsDefault && !cs.IsPrivate)
@@ -807,12 +807,12 @@ namespace EvlaVex
                 PropValueExportIcons peIcons = new PropValueExportIcons();
                 // The icon instances are exported to the chosen XML file together with the names
                 // collected above.
-                peIcons.ExportAllPropertyValues(dialog.FileName, TorlafenCore.TorlafenRunTimeEnv.ModelSource, ac, validIcons);
-                TorlafenGui.ShowInfo(string.Format("File {0} has been created.", dialog.FileName));
+                peIcons.ExportAllPropertyValues(dialog.FileName, AlfaCore.AlfaRunTimeEnv.ModelSource, ac, validIcons);
+                AlfaGui.ShowInfo(string.Format("File {0} has been created.", dialog.FileName));
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
             finally
             {

@@ -1,9 +1,9 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Excel;
 using BellaTra;
-using TorlafenWin;
+using AlfaWin;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Diagnostics;
@@ -17,7 +17,7 @@ namespace EvlaVex
 	/// <summary>
 	/// Main form of developer studio
 	/// </summary>
-	public partial class TorlafenDeveloperMainForm : Form
+	public partial class AlfaDeveloperMainForm : Form
 	{
         #region EVENT HANDLERS
 
@@ -42,27 +42,27 @@ namespace EvlaVex
 
             // The user must confirm the restart warning before the file is read. Declining leaves
             // the model untouched.
-            if (!TorlafenGui.ShowWarningYesNo(Tr.Translate(TorlafenInfo.RestartAfterPropertyHintsLoaded)))
+            if (!AlfaGui.ShowWarningYesNo(Tr.Translate(AlfaInfo.RestartAfterPropertyHintsLoaded)))
                 return;
 
             string fileName = dlg.FileName;
 
-            TorlafenDataSet output = new TorlafenDataSet();
+            AlfaDataSet output = new AlfaDataSet();
             output.ModelSource = MS;
 
-            output.AddColumn("ClassName", TorlafenValueType.String, false);
-            output.AddColumn("ClassCaption", TorlafenValueType.String, false);
-            output.AddColumn("PropertyName", TorlafenValueType.String, false);
-            output.AddColumn("PropertyCaption", TorlafenValueType.String, false);
-            output.AddColumn("PropertyHint", TorlafenValueType.String, false);
-            output.AddColumn("Accessibility", TorlafenValueType.String, false);
-            output.AddColumn("Workspaces", TorlafenValueType.String, false);
-            output.AddColumn("Action", TorlafenValueType.String, false);
+            output.AddColumn("ClassName", AlfaValueType.String, false);
+            output.AddColumn("ClassCaption", AlfaValueType.String, false);
+            output.AddColumn("PropertyName", AlfaValueType.String, false);
+            output.AddColumn("PropertyCaption", AlfaValueType.String, false);
+            output.AddColumn("PropertyHint", AlfaValueType.String, false);
+            output.AddColumn("Accessibility", AlfaValueType.String, false);
+            output.AddColumn("Workspaces", AlfaValueType.String, false);
+            output.AddColumn("Action", AlfaValueType.String, false);
 
             this.Cursor = System.Windows.Forms.Cursors.WaitCursor;
             try
             {
-                TorlafenDataSet ds = new TorlafenExcelImport().ReadDataSet(fileName);
+                AlfaDataSet ds = new AlfaExcelImport().ReadDataSet(fileName);
 
                 // An exception in any row ends the whole import in the outer handler. Edits
                 // already made for earlier rows are kept.
@@ -79,7 +79,7 @@ namespace EvlaVex
 
 
                     // First, lookading for class
-                    TorlafenClass cls = MS.FindClassByName(className);
+                    AlfaClass cls = MS.FindClassByName(className);
                     
                     // Unmatched rows go into the report with a salmon background and nothing is
                     // applied. Matched rows that change nothing get no report row at all.
@@ -94,12 +94,12 @@ namespace EvlaVex
                         output.PutValue(output.Rows.Count - 1, "Accessibility", accessibility);
                         output.PutValue(output.Rows.Count - 1, "Workspaces", strWorkspaces);
                         output.PutValue(output.Rows.Count - 1, "Action", "Class does not exists in target model");
-                        output.Rows[output.Rows.Count-1].RowInfo = new TorlafenDataSetRowInfo(Color.Black, Color.Salmon);
+                        output.Rows[output.Rows.Count-1].RowInfo = new AlfaDataSetRowInfo(Color.Black, Color.Salmon);
                     }
                     else
                     {
                         // Second, looking for class property
-                        TorlafenProperty prop = cls.Properties.Find(propName);
+                        AlfaProperty prop = cls.Properties.Find(propName);
 
                         if(prop == null)
                         {
@@ -112,7 +112,7 @@ namespace EvlaVex
                             output.PutValue(output.Rows.Count - 1, "Accessibility", accessibility);
                             output.PutValue(output.Rows.Count - 1, "Workspaces", strWorkspaces);
                             output.PutValue(output.Rows.Count - 1, "Action", "Class Property does not exists in target model");
-                            output.Rows[output.Rows.Count - 1].RowInfo = new TorlafenDataSetRowInfo(Color.Black, Color.Salmon);
+                            output.Rows[output.Rows.Count - 1].RowInfo = new AlfaDataSetRowInfo(Color.Black, Color.Salmon);
                         }
                         else
                         {
@@ -178,7 +178,7 @@ namespace EvlaVex
                 {
                     // The count covers all rows read from the workbook, including those that
                     // needed no change.
-                    TorlafenGui.ShowInfo(string.Format(Tr.Translate("{0} records have been read. No differences have been found."), ds.Count));
+                    AlfaGui.ShowInfo(string.Format(Tr.Translate("{0} records have been read. No differences have been found."), ds.Count));
                     return;
                 }
 
@@ -198,7 +198,7 @@ namespace EvlaVex
                 try
                 {
                     PORenderSettings settings = new PORenderSettings();
-                    (new TorlafenDataSetHtmlWriter(MS, settings)).WriteHtml(fileName, output);
+                    (new AlfaDataSetHtmlWriter(MS, settings)).WriteHtml(fileName, output);
 
                     ProcessStartInfo info = new ProcessStartInfo()
                     {
@@ -213,13 +213,13 @@ namespace EvlaVex
                 }
                 catch (Exception ex)
                 {
-                    TorlafenGui.ShowError(ex.Message);
+                    AlfaGui.ShowError(ex.Message);
                 }
             }
             catch (Exception ex)
             {
                 this.Cursor = System.Windows.Forms.Cursors.Default;
-                TorlafenGui.ShowError(ex.Message + "\r\n" + ex.StackTrace);
+                AlfaGui.ShowError(ex.Message + "\r\n" + ex.StackTrace);
             }
         }
         
@@ -246,29 +246,29 @@ namespace EvlaVex
             this.Cursor = System.Windows.Forms.Cursors.WaitCursor;
             try
             {
-                TorlafenDataSet ds = new TorlafenDataSet();
+                AlfaDataSet ds = new AlfaDataSet();
                 ds.ModelSource = MS;
 
-                ds.AddColumn("ClassName", TorlafenValueType.String, true);
-                ds.AddColumn("ClassCaption", TorlafenValueType.String, true);
-                ds.AddColumn("PropertyName", TorlafenValueType.String, true);
-                ds.AddColumn("PropertyCaption", TorlafenValueType.String, true);
-                ds.AddColumn("PropertyHint", TorlafenValueType.String, true);
-                ds.AddColumn("Accessibility", TorlafenValueType.String, true);
+                ds.AddColumn("ClassName", AlfaValueType.String, true);
+                ds.AddColumn("ClassCaption", AlfaValueType.String, true);
+                ds.AddColumn("PropertyName", AlfaValueType.String, true);
+                ds.AddColumn("PropertyCaption", AlfaValueType.String, true);
+                ds.AddColumn("PropertyHint", AlfaValueType.String, true);
+                ds.AddColumn("Accessibility", AlfaValueType.String, true);
 
-                ds.AddColumn("LocalCaption", TorlafenValueType.String, true);
-                ds.AddColumn("LocalHint", TorlafenValueType.String, true);
-                ds.AddColumn("LocalGroup", TorlafenValueType.String, true);
+                ds.AddColumn("LocalCaption", AlfaValueType.String, true);
+                ds.AddColumn("LocalHint", AlfaValueType.String, true);
+                ds.AddColumn("LocalGroup", AlfaValueType.String, true);
 
 
                 for (int clsIdx = 0; clsIdx < MS.Classes.Count; clsIdx ++)
                 {
-                    TorlafenClass cls = MS.Classes[clsIdx];
-                    TorlafenPropertyArray props = cls.GlobalProperties;
+                    AlfaClass cls = MS.Classes[clsIdx];
+                    AlfaPropertyArray props = cls.GlobalProperties;
 
                     for (int propIdx = 0; propIdx < props.Count; propIdx++)
                     {
-                        TorlafenProperty aProp = props[propIdx];
+                        AlfaProperty aProp = props[propIdx];
                         // Only properties the class does not own itself are exported, since the
                         // local import rejects own properties.
                         if (!cls.IsOwnProperty(aProp.Name))
@@ -284,7 +284,7 @@ namespace EvlaVex
 
                             // Properties without local settings still get a row with the three
                             // local cells left empty, so values can be filled in on the sheet.
-                            TorlafenPropertyLocalSettings settings = cls.PropertyLocalSettings.Find(i => i.Name == aProp.Name);
+                            AlfaPropertyLocalSettings settings = cls.PropertyLocalSettings.Find(i => i.Name == aProp.Name);
                             if (settings != null)
                             {
                                 ds.PutValue(ds.Count - 1, "LocalCaption", settings.Caption);
@@ -315,18 +315,18 @@ namespace EvlaVex
                 ds.PutValue(0, "LocalGroup", "LocalGroup");
 
 
-                new TorlafenExcelExport().Export(fileName, ds, false);
+                new AlfaExcelExport().Export(fileName, ds, false);
 
                 this.Cursor = System.Windows.Forms.Cursors.Default;
 
 
 
-                TorlafenGui.ShowInfo(string.Format(Tr.Translate("File {0} has been created."), fileName));
+                AlfaGui.ShowInfo(string.Format(Tr.Translate("File {0} has been created."), fileName));
             }
             catch (Exception ex)
             {
                 this.Cursor = System.Windows.Forms.Cursors.Default;
-                TorlafenGui.ShowError(ex.Message + "\r\n" + ex.StackTrace);
+                AlfaGui.ShowError(ex.Message + "\r\n" + ex.StackTrace);
             }
         }
 
@@ -350,25 +350,25 @@ namespace EvlaVex
 
             // The user must confirm the restart warning before the file is read. Declining leaves
             // the model untouched.
-            if (!TorlafenGui.ShowWarningYesNo(Tr.Translate(TorlafenInfo.RestartAfterPropertyHintsLoaded)))
+            if (!AlfaGui.ShowWarningYesNo(Tr.Translate(AlfaInfo.RestartAfterPropertyHintsLoaded)))
                 return;
 
             string fileName = dlg.FileName;
 
 
-            TorlafenDataSet output = new TorlafenDataSet();
+            AlfaDataSet output = new AlfaDataSet();
             output.ModelSource = MS;
 
-            output.AddColumn("ClassName", TorlafenValueType.String, false);
-            output.AddColumn("ClassCaption", TorlafenValueType.String, false);
-            output.AddColumn("PropertyName", TorlafenValueType.String, false);
-            output.AddColumn("PropertyCaption", TorlafenValueType.String, false);
-            output.AddColumn("PropertyHint", TorlafenValueType.String, false);
-            output.AddColumn("Accessibility", TorlafenValueType.String, false);
-            output.AddColumn("LocalCaption", TorlafenValueType.String, false);
-            output.AddColumn("LocalHint", TorlafenValueType.String, false);
-            output.AddColumn("LocalGroup", TorlafenValueType.String, false);
-            output.AddColumn("Action", TorlafenValueType.String, false);
+            output.AddColumn("ClassName", AlfaValueType.String, false);
+            output.AddColumn("ClassCaption", AlfaValueType.String, false);
+            output.AddColumn("PropertyName", AlfaValueType.String, false);
+            output.AddColumn("PropertyCaption", AlfaValueType.String, false);
+            output.AddColumn("PropertyHint", AlfaValueType.String, false);
+            output.AddColumn("Accessibility", AlfaValueType.String, false);
+            output.AddColumn("LocalCaption", AlfaValueType.String, false);
+            output.AddColumn("LocalHint", AlfaValueType.String, false);
+            output.AddColumn("LocalGroup", AlfaValueType.String, false);
+            output.AddColumn("Action", AlfaValueType.String, false);
 
 
 
@@ -376,7 +376,7 @@ namespace EvlaVex
             this.Cursor = System.Windows.Forms.Cursors.WaitCursor;
             try
             {
-                TorlafenDataSet ds = new TorlafenExcelImport().ReadDataSet(fileName);
+                AlfaDataSet ds = new AlfaExcelImport().ReadDataSet(fileName);
 
                 for (int row = 0; row < ds.Count; row++)
                 {
@@ -392,7 +392,7 @@ namespace EvlaVex
 
 
                     // First, lookading for class
-                    TorlafenClass cls = MS.FindClassByName(className);
+                    AlfaClass cls = MS.FindClassByName(className);
 
                     if (cls == null)
                     {
@@ -407,12 +407,12 @@ namespace EvlaVex
                         output.PutValue(output.Rows.Count - 1, "LocalHint", localHint);
                         output.PutValue(output.Rows.Count - 1, "LocalGroup", localGroup);
                         output.PutValue(output.Rows.Count - 1, "Action", "Class does not exist in target model");
-                        output.Rows[output.Rows.Count - 1].RowInfo = new TorlafenDataSetRowInfo(Color.Black, Color.Salmon);
+                        output.Rows[output.Rows.Count - 1].RowInfo = new AlfaDataSetRowInfo(Color.Black, Color.Salmon);
                     }
                     else
                     {
                         // Second, looking for class property
-                        TorlafenProperty prop = cls.GlobalProperties.Find(propName);
+                        AlfaProperty prop = cls.GlobalProperties.Find(propName);
 
                         if (prop == null)
                         {
@@ -427,7 +427,7 @@ namespace EvlaVex
                             output.PutValue(output.Rows.Count - 1, "LocalHint", localHint);
                             output.PutValue(output.Rows.Count - 1, "LocalGroup", localGroup);
                             output.PutValue(output.Rows.Count - 1, "Action", "Class Property does not exist in target model");
-                            output.Rows[output.Rows.Count - 1].RowInfo = new TorlafenDataSetRowInfo(Color.Black, Color.Salmon);
+                            output.Rows[output.Rows.Count - 1].RowInfo = new AlfaDataSetRowInfo(Color.Black, Color.Salmon);
                         }
                         else if (cls.IsOwnProperty(prop.Name))
                         {
@@ -442,18 +442,18 @@ namespace EvlaVex
                             output.PutValue(output.Rows.Count - 1, "LocalHint", localHint);
                             output.PutValue(output.Rows.Count - 1, "LocalGroup", localGroup);
                             output.PutValue(output.Rows.Count - 1, "Action", "Local Settings cannot be configured for this class property");
-                            output.Rows[output.Rows.Count - 1].RowInfo = new TorlafenDataSetRowInfo(Color.Black, Color.Salmon);
+                            output.Rows[output.Rows.Count - 1].RowInfo = new AlfaDataSetRowInfo(Color.Black, Color.Salmon);
                         }
                         else
                         {
                             // Third, check changes
-                            TorlafenPropertyLocalSettings settings =  cls.PropertyLocalSettings.Find(i => i.Name == propName);
+                            AlfaPropertyLocalSettings settings =  cls.PropertyLocalSettings.Find(i => i.Name == propName);
                             if(settings == null)
                             {
                                 // A detached empty instance stands in when the class has no local
                                 // settings for this property, so the comparison below runs against
                                 // its default hint and caption. It is never added to the class.
-                                settings = new TorlafenPropertyLocalSettings();
+                                settings = new AlfaPropertyLocalSettings();
                             }
 
                             // The Local cells are compared here. PropertyCaption and PropertyHint
@@ -471,7 +471,7 @@ namespace EvlaVex
                                 // Settings are created on the class only here, once a difference
                                 // is known, so rows that match the current values add no entries
                                 // to PropertyLocalSettings.
-                                TorlafenPropertyLocalSettings s = cls.GetCreatePropertyLocalSettings(prop.Name);
+                                AlfaPropertyLocalSettings s = cls.GetCreatePropertyLocalSettings(prop.Name);
 
                                 string strAction = "";
                                 if (hintChanged && captionChnaged)
@@ -519,7 +519,7 @@ namespace EvlaVex
 
                 if (output.Count == 0)
                 {
-                    TorlafenGui.ShowInfo(string.Format(Tr.Translate("{0} records have been read. No differences have been found."), ds.Count));
+                    AlfaGui.ShowInfo(string.Format(Tr.Translate("{0} records have been read. No differences have been found."), ds.Count));
                     return;
                 }
 
@@ -542,7 +542,7 @@ namespace EvlaVex
                 try
                 {
                     PORenderSettings settings = new PORenderSettings();
-                    (new TorlafenDataSetHtmlWriter(MS, settings)).WriteHtml(fileName, output);
+                    (new AlfaDataSetHtmlWriter(MS, settings)).WriteHtml(fileName, output);
 
                     // UseShellExecute must be true to open a document path in its associated
                     // program. On .NET it defaults to false, and Start would then try to run the
@@ -562,14 +562,14 @@ namespace EvlaVex
                 }
                 catch (Exception ex)
                 {
-                    TorlafenGui.ShowError(ex.Message);
+                    AlfaGui.ShowError(ex.Message);
                 }
                 
             }
             catch (Exception ex)
             {
                 this.Cursor = System.Windows.Forms.Cursors.Default;
-                TorlafenGui.ShowError(ex.Message + "\r\n" + ex.StackTrace);
+                AlfaGui.ShowError(ex.Message + "\r\n" + ex.StackTrace);
             }
         }
 
@@ -596,22 +596,22 @@ namespace EvlaVex
             this.Cursor = System.Windows.Forms.Cursors.WaitCursor;
             try
             {
-                TorlafenDataSet ds = new TorlafenDataSet();
+                AlfaDataSet ds = new AlfaDataSet();
                 ds.ModelSource = MS;
 
-                ds.AddColumn("ClassName", TorlafenValueType.String, true);
-                ds.AddColumn("ClassCaption", TorlafenValueType.String, true);
-                ds.AddColumn("ClassSetting", TorlafenValueType.String, true);
-                ds.AddColumn("PropertyName", TorlafenValueType.String, true);
-                ds.AddColumn("ClassSettingPropertyHint", TorlafenValueType.String, true);
-                ds.AddColumn("ClassSettingPropertyCaption", TorlafenValueType.String, true);
-                ds.AddColumn("Accessibility", TorlafenValueType.String, true);
+                ds.AddColumn("ClassName", AlfaValueType.String, true);
+                ds.AddColumn("ClassCaption", AlfaValueType.String, true);
+                ds.AddColumn("ClassSetting", AlfaValueType.String, true);
+                ds.AddColumn("PropertyName", AlfaValueType.String, true);
+                ds.AddColumn("ClassSettingPropertyHint", AlfaValueType.String, true);
+                ds.AddColumn("ClassSettingPropertyCaption", AlfaValueType.String, true);
+                ds.AddColumn("Accessibility", AlfaValueType.String, true);
 
 
-                foreach (TorlafenClassSettings cs in MS.ViewManager.ClassSettingsArray)
+                foreach (AlfaClassSettings cs in MS.ViewManager.ClassSettingsArray)
                 {
                     // The first class with a matching name is used.
-                    TorlafenClass cls = MS.Classes.Find(c => { return c.Name == cs.ClassName; });
+                    AlfaClass cls = MS.Classes.Find(c => { return c.Name == cs.ClassName; });
 
                     if (cls is null)
                         continue;
@@ -619,9 +619,9 @@ namespace EvlaVex
                     if (cs.Properties is null)
                         continue;
 
-                    foreach (TorlafenClassPropSettings csp in cs.Properties)
+                    foreach (AlfaClassPropSettings csp in cs.Properties)
                     {
-                        TorlafenProperty prop = cls.GlobalProperties.Find(csp.PropName);
+                        AlfaProperty prop = cls.GlobalProperties.Find(csp.PropName);
 
                         if (prop is null)
                             continue;
@@ -656,18 +656,18 @@ namespace EvlaVex
                 ds.PutValue(0, "Accessibility", "Property Accessibility");
 
 
-                new TorlafenExcelExport().Export(fileName, ds, false);
+                new AlfaExcelExport().Export(fileName, ds, false);
 
                 this.Cursor = System.Windows.Forms.Cursors.Default;
 
 
 
-                TorlafenGui.ShowInfo(string.Format(Tr.Translate("File {0} has been created."), fileName));
+                AlfaGui.ShowInfo(string.Format(Tr.Translate("File {0} has been created."), fileName));
             }
             catch (Exception ex)
             {
                 this.Cursor = System.Windows.Forms.Cursors.Default;
-                TorlafenGui.ShowError(ex.Message + "\r\n" + ex.StackTrace);
+                AlfaGui.ShowError(ex.Message + "\r\n" + ex.StackTrace);
             }
         }
         #endregion

@@ -1,7 +1,7 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design;
-using TorlafenDesign;
+using AlfaCore;
+using AlfaCore.Design;
+using AlfaDesign;
 using PrideRen;
 using BellaTra;
 using System;
@@ -12,7 +12,7 @@ using System.Windows.Forms;
 
 namespace EvlaVex
 {
-    public partial class TorlafenDeveloperMainForm : Form
+    public partial class AlfaDeveloperMainForm : Form
     {
         private void TsBtnNewParser_Click(object sender, EventArgs e)
         {
@@ -26,7 +26,7 @@ namespace EvlaVex
             // Checking first gives a translated error instead of an exception from Process.Start.
             if (info.Exists == false)
             {
-                TorlafenGui.ShowError(TorlafenCore.Tr.Translate("New parser test programm not found."));
+                AlfaGui.ShowError(AlfaCore.Tr.Translate("New parser test programm not found."));
                 return;
             }
 
@@ -45,14 +45,14 @@ namespace EvlaVex
         {
             // Same layout as the new parser tool: a subfolder under Parser next to the
             // application.
-            String strPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Parser\TorlafenCompareSql");
-            strPath = Path.Combine(strPath, "TorlafenCompareSql.exe");
+            String strPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Parser\AlfaCompareSql");
+            strPath = Path.Combine(strPath, "AlfaCompareSql.exe");
 
             FileInfo info = new FileInfo(strPath);
 
             if (info.Exists == false)
             {
-                TorlafenGui.ShowError(TorlafenCore.Tr.Translate("Compare parser generated sqls test programm not found."));
+                AlfaGui.ShowError(AlfaCore.Tr.Translate("Compare parser generated sqls test programm not found."));
                 return;
             }
 
@@ -79,7 +79,7 @@ namespace EvlaVex
                 
                 if ((MS.ExpandManager != null) && (MS.ExpandManager.Changed == true))
                 {
-                    result = TorlafenGui.ShowWarningYesNoCancel(TorlafenCore.Tr.Translate("Would you like to save your changes?"));
+                    result = AlfaGui.ShowWarningYesNoCancel(AlfaCore.Tr.Translate("Would you like to save your changes?"));
                 }
 
                 switch (result)
@@ -115,7 +115,7 @@ namespace EvlaVex
             }
             catch (System.Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
 
                 return false;
             }
@@ -177,7 +177,7 @@ namespace EvlaVex
             if (MS.User.IsExpert == false)
             {
                 MS.Clear();
-                TorlafenCore.Tr.ClearRuntimeTranslation();
+                AlfaCore.Tr.ClearRuntimeTranslation();
             }
 
             IxviDexInfo.CurrentUser = "Briritor";
@@ -185,16 +185,16 @@ namespace EvlaVex
 
             // The environment translation is unregistered only in DataAnalytics mode.
             if (devMode == DeveloperMode.DataAnalytics)
-                TorlafenCore.Tr.UnregisterEnvTranslation();
+                AlfaCore.Tr.UnregisterEnvTranslation();
 
             // Solution options, Teams configuration and translation services are reset so the next
             // repository starts without state from this one.
             SolutionOptionsManager.Reset();
-            TorlafenMSTeamsConfigurationManager.Reset();
-            TorlafenCore.TorlafenTranslationServicesManager.Reset();
+            AlfaMSTeamsConfigurationManager.Reset();
+            AlfaCore.AlfaTranslationServicesManager.Reset();
 
             MS.ServerAlias = null;
-            TorlafenRunTimeEnv.ClearAssemblyManager();
+            AlfaRunTimeEnv.ClearAssemblyManager();
         }
 
         private void InitDesigners()
@@ -216,7 +216,7 @@ namespace EvlaVex
                 {
                     if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.MetaData, true))
                     {
-                        clsTree = new TorlafenClassTree(designManager);
+                        clsTree = new AlfaClassTree(designManager);
                         clsTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
                         clsTree.TreeContainer = designTreeContainer;
 
@@ -226,7 +226,7 @@ namespace EvlaVex
                         // sets Name to the translation of Caption, so Caption must stay the
                         // untranslated key.
                         clsTree.Name = "Meta-Model";
-                        TorlafenCore.Tr.Translate("Meta-Model");
+                        AlfaCore.Tr.Translate("Meta-Model");
                         clsTree.Caption = "Meta-Model";
                         designTreeContainer.InsertPage(index++, clsTree);
                     }
@@ -237,13 +237,13 @@ namespace EvlaVex
                 {
                     if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.Admin, true))
                     {
-                        adminTree = new TorlafenAdminTree(designManager);
+                        adminTree = new AlfaAdminTree(designManager);
                         adminTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
                         adminTree.TreeContainer = designTreeContainer;
 
                         adminTree.RescanTree(null);
                         adminTree.Name = "Admin";
-                        TorlafenCore.Tr.Translate("Admin");
+                        AlfaCore.Tr.Translate("Admin");
                         adminTree.Caption = "Admin";
                         designTreeContainer.InsertPage(index++, adminTree);
                     }
@@ -260,7 +260,7 @@ namespace EvlaVex
 
                         pmTree.RescanTree(null);
                         pmTree.Name = "Presentation";
-                        TorlafenCore.Tr.Translate("Presentation");
+                        AlfaCore.Tr.Translate("Presentation");
                         pmTree.Caption = "Presentation";
                         designTreeContainer.InsertPage(index++, pmTree);
                     }
@@ -271,13 +271,13 @@ namespace EvlaVex
                 {
                     if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.Functions, true))
                     {
-                        appTree = new TorlafenApplicationTree(designManager);
+                        appTree = new AlfaApplicationTree(designManager);
                         appTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
                         appTree.TreeContainer = designTreeContainer;
 
                         appTree.RescanTree(null);
                         appTree.Name = "Functions";
-                        TorlafenCore.Tr.Translate("Functions");
+                        AlfaCore.Tr.Translate("Functions");
                         appTree.Caption = "Functions";
                         designTreeContainer.InsertPage(index++, appTree);
                     }
@@ -290,13 +290,13 @@ namespace EvlaVex
                 if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.Reporting, true))
                 {
                     // The report tree is told whether the Publishing module is also available.
-                    reportTree = new TorlafenReportDesignTree(designManager, MS.ExpandManager.HasExpandModule(ExpandModule.Types.Publishing, true));
+                    reportTree = new AlfaReportDesignTree(designManager, MS.ExpandManager.HasExpandModule(ExpandModule.Types.Publishing, true));
                     reportTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
                     reportTree.TreeContainer = designTreeContainer;
 
                     reportTree.RescanTree(null);
                     reportTree.Name = "Reports";
-                    TorlafenCore.Tr.Translate("Reports");
+                    AlfaCore.Tr.Translate("Reports");
                     reportTree.Caption = "Reports";
                     designTreeContainer.InsertPage(index++, reportTree);
                 }
@@ -307,13 +307,13 @@ namespace EvlaVex
             {
                 if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.Publishing, true))
                 {
-                    pubTree = new TorlafenPublicationDesignTree(designManager);
+                    pubTree = new AlfaPublicationDesignTree(designManager);
                     pubTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
                     pubTree.TreeContainer = designTreeContainer;
 
                     pubTree.RescanTree(null);
                     pubTree.Name = "Publications";
-                    TorlafenCore.Tr.Translate("Publications");
+                    AlfaCore.Tr.Translate("Publications");
                     pubTree.Caption = "Publications";
                     designTreeContainer.InsertPage(index++, pubTree);
                 }
@@ -324,7 +324,7 @@ namespace EvlaVex
             {
                 // Besides the module, the Data Workbench tab needs the TORLAFEN_DATAWORKBENCH
                 // class to exist in the loaded model.
-                if (MS.User.IsExpert == false && MS.ExpandManager.HasExpandModule(ExpandModule.Types.DataWorkbench, true) && MS.FindClassByName("TORLAFEN_DATAWORKBENCH") != null)
+                if (MS.User.IsExpert == false && MS.ExpandManager.HasExpandModule(ExpandModule.Types.DataWorkbench, true) && MS.FindClassByName("ALFA_DATAWORKBENCH") != null)
                 {
                     dataWorkbenchTree = new DataWorkbench_DesignTree(designManager);
                     dataWorkbenchTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
@@ -332,7 +332,7 @@ namespace EvlaVex
 
                     dataWorkbenchTree.RescanTree(null);
                     dataWorkbenchTree.Name = "Data Workbenches";
-                    TorlafenCore.Tr.Translate("Data Workbenches");
+                    AlfaCore.Tr.Translate("Data Workbenches");
                     dataWorkbenchTree.Caption = "Data Workbenches";
                     designTreeContainer.InsertPage(index++, dataWorkbenchTree);
                 }
@@ -345,7 +345,7 @@ namespace EvlaVex
                 {
                     if (MS.ExpandManager.HasExpandModule(ExpandModule.Types.Workflow, true))
                     {
-                        wfTree = new TorlafenWorkflowTree(designManager);
+                        wfTree = new AlfaWorkflowTree(designManager);
                         wfTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
                         wfTree.TreeContainer = designTreeContainer;
 
@@ -353,7 +353,7 @@ namespace EvlaVex
                         // Name differs from Caption here. After RescanDesignExplorers, Name
                         // becomes the translation of "Workflows", not of "Workflow".
                         wfTree.Name = "Workflow";
-                        TorlafenCore.Tr.Translate("Workflow");
+                        AlfaCore.Tr.Translate("Workflow");
                         wfTree.Caption = "Workflows";
                         designTreeContainer.InsertPage(index++, wfTree);
                     }
@@ -365,14 +365,14 @@ namespace EvlaVex
             {
                 if (MS.User.IsExpert == false && MS.ExpandManager.HasExpandModule(ExpandModule.Types.Diagramming, true))
                 {
-                    var diagramDocument = new TorlafenDiagramRTE(designManager);
+                    var diagramDocument = new AlfaDiagramRTE(designManager);
                     diagramDocument.PrintDoc = printDoc;
-                    dgrmTree = new TorlafenDesignDiagramToolTree(designManager, diagramDocument);
+                    dgrmTree = new AlfaDesignDiagramToolTree(designManager, diagramDocument);
                     dgrmTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
                     dgrmTree.TreeContainer = designTreeContainer;
 
                     dgrmTree.Name = "Diagrams";
-                    TorlafenCore.Tr.Translate("Diagrams");
+                    AlfaCore.Tr.Translate("Diagrams");
                     dgrmTree.Caption = "Diagrams";
 
                     dgrmTree.RescanTree(null);
@@ -383,14 +383,14 @@ namespace EvlaVex
 
             try
             {
-                if (MS.User.IsExpert == false && MS.ExpandManager.HasExpandModule(ExpandModule.Types.TorlafenWeb, true))
+                if (MS.User.IsExpert == false && MS.ExpandManager.HasExpandModule(ExpandModule.Types.AlfaWeb, true))
                 {
                     adifTree = new ADIF_Tree(designManager);
                     adifTree.HelpRequested += new HelpEventHandler(ShowDesignExplorerHelp);
                     adifTree.TreeContainer = designTreeContainer;
 
                     adifTree.Name = "ADIF";
-                    TorlafenCore.Tr.Translate("ADIF");
+                    AlfaCore.Tr.Translate("ADIF");
                     adifTree.Caption = "ADIF";
                     adifTree.RescanTree(null);
                     designTreeContainer.InsertPage(index++, adifTree);
@@ -408,7 +408,7 @@ namespace EvlaVex
 
                     // Unlike the other tabs, Name and Caption both take the Datum of this value
                     // rather than a literal.
-                    var tabName = new TorlafenStrValue("Reusable Elements", TorlafenCore.Tr.Translate("Reusable Elements"));
+                    var tabName = new AlfaStrValue("Reusable Elements", AlfaCore.Tr.Translate("Reusable Elements"));
 
                     eventTree.Name = tabName.Datum;
                     eventTree.Caption = tabName.Datum;
@@ -427,7 +427,7 @@ namespace EvlaVex
                     qsolTree.TreeContainer = designTreeContainer;
 
                     qsolTree.Name = "Surveys";
-                    TorlafenCore.Tr.Translate("Surveys");
+                    AlfaCore.Tr.Translate("Surveys");
                     qsolTree.Caption = "Surveys";
                     qsolTree.RescanTree(null);
                     designTreeContainer.InsertPage(index++, qsolTree);
@@ -447,14 +447,14 @@ namespace EvlaVex
             for (Int32 index = 0; index < designTreeContainer.Items.Count; index++)
             {
                 // Pages that are not design explorers are skipped.
-                if (designTreeContainer.Items[index] is TorlafenDesignExplorer == true)
+                if (designTreeContainer.Items[index] is AlfaDesignExplorer == true)
                 {
-                    TorlafenDesignExplorer explorer = (TorlafenDesignExplorer)designTreeContainer.Items[index];
+                    AlfaDesignExplorer explorer = (AlfaDesignExplorer)designTreeContainer.Items[index];
                     explorer.BeginUpdate();
 
                     // Name is derived from Caption so that tab titles follow the current culture
                     // after a rescan.
-                    explorer.Name = TorlafenCore.Tr.Translate(explorer.Caption);
+                    explorer.Name = AlfaCore.Tr.Translate(explorer.Caption);
                     explorer.RescanTree(null);
 
                     explorer.ResumeLayout();
@@ -469,9 +469,9 @@ namespace EvlaVex
         {
             for (Int32 index = 0; index < designTreeContainer.Items.Count; index++)
             {
-                if (designTreeContainer.Items[index] is TorlafenDesignExplorer == true)
+                if (designTreeContainer.Items[index] is AlfaDesignExplorer == true)
                 {
-                    TorlafenDesignExplorer explorer = (TorlafenDesignExplorer)designTreeContainer.Items[index];
+                    AlfaDesignExplorer explorer = (AlfaDesignExplorer)designTreeContainer.Items[index];
 
                     // Every explorer tab is rescanned after the metamodel is synchronized.
                     explorer.RescanAndRestoreTree();
@@ -487,12 +487,12 @@ namespace EvlaVex
         {
             for (Int32 index = 0; index < designTreeContainer.Items.Count; index++)
             {
-                (designTreeContainer.Items[index] as TorlafenDesignExplorer)?.SaveMetaModel();
+                (designTreeContainer.Items[index] as AlfaDesignExplorer)?.SaveMetaModel();
             }
             // When MM then always update GP
             MS.GPManager.SaveIntoDatabase();
             // When MM then always update MM changes tracker info in database
-            TorlafenMMChangesTracker.SaveMMChangesTracking();
+            AlfaMMChangesTracker.SaveMMChangesTracking();
         }
 
         private void SetMetaModelChanged()
@@ -501,7 +501,7 @@ namespace EvlaVex
             // skipped.
             for (Int32 index = 0; index < designTreeContainer.Items.Count; index++)
             {
-                (designTreeContainer.Items[index] as TorlafenDesignExplorer)?.SetMetaModelChanged();
+                (designTreeContainer.Items[index] as AlfaDesignExplorer)?.SetMetaModelChanged();
             }
         }
 
@@ -509,9 +509,9 @@ namespace EvlaVex
         {
             for (Int32 index = 0; index < designTreeContainer.Items.Count; index++)
             {
-                if (designTreeContainer.Items[index] is TorlafenDesignExplorer == true)
+                if (designTreeContainer.Items[index] is AlfaDesignExplorer == true)
                 {
-                    TorlafenDesignExplorer explorer = (TorlafenDesignExplorer)designTreeContainer.Items[index];
+                    AlfaDesignExplorer explorer = (AlfaDesignExplorer)designTreeContainer.Items[index];
                     // Only the presentation model tree is searched. Its tab is selected first so
                     // the result is visible. Without such a tab nothing happens.
                     if (explorer is PresentationModelTree)

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using QuanoLix;
 
@@ -15,9 +15,9 @@ namespace EvlaVex
 	/// Test dialog for full-text search. It lists the Sql search groups under their translated
 	/// names, builds a group's index, runs a query and shows one hit at a time as HTML.
 	/// </summary>
-	public class TorlafenSearchManagerDlg : Form
+	public class AlfaSearchManagerDlg : Form
 	{
-		TorlafenModelSource ms;
+		AlfaModelSource ms;
 		Label label1;
 		ComboBox cmbGroups;
 		Button btnCreateIndex;
@@ -30,14 +30,14 @@ namespace EvlaVex
 
 		private Button btnNext;
 		private Button btnPrevious;
-		TorlafenSearchResult searchRes;
+		AlfaSearchResult searchRes;
 		private Label labResult;
 		/// <summary>
 		/// Maps translated display name to native group name. If two groups translate to the same
 		/// name, the first native name is kept, though both entries appear in the combo.
 		/// </summary>
 		Dictionary<string, string> groupNames = new Dictionary<string, string>();
-		public TorlafenSearchManagerDlg(TorlafenModelSource aMS)
+		public AlfaSearchManagerDlg(AlfaModelSource aMS)
 		{
 			ms = aMS;
 			InitializeComponent();
@@ -64,13 +64,13 @@ namespace EvlaVex
 			btnSearch.Enabled = false;
 			btnNext.Enabled = false;
 			btnPrevious.Enabled = false;
-			TorlafenModelSource ams = TorlafenRunTimeEnv.ModelSource;
+			AlfaModelSource ams = AlfaRunTimeEnv.ModelSource;
 			if (ams.SearchManager == null || !ams.SearchManager.IsActive)
 			{
 				labResult.Text = Tr.Translate("Search Manager is inactive");
 				return;
 			}
-			TorlafenStrArray searchGroups = ams.SearchManager.GetSearchGroupNamesByType("Sql", "");
+			AlfaStrArray searchGroups = ams.SearchManager.GetSearchGroupNamesByType("Sql", "");
 			groupNames.Clear();
 			for (int i = 0; i < searchGroups.Count; i++)
 			{
@@ -97,7 +97,7 @@ namespace EvlaVex
 			DisposeSearchResult();
 			if (cmbGroups.SelectedIndex == -1) return;
 
-			TorlafenModelSource ams = TorlafenRunTimeEnv.ModelSource;
+			AlfaModelSource ams = AlfaRunTimeEnv.ModelSource;
 
 			Cursor = Cursors.WaitCursor; //this.Cursor (of the form) so that child forms do not interfere
 			try
@@ -114,7 +114,7 @@ namespace EvlaVex
 			catch (Exception ex)
 			{
 				Cursor = Cursors.Default;
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 				return;
 			}
 		}
@@ -126,7 +126,7 @@ namespace EvlaVex
 
 			string searchGroupName = (string)cmbGroups.SelectedItem;
 			searchGroupName = GetNativeSearchGroupName(searchGroupName);
-			TorlafenModelSource ams = TorlafenRunTimeEnv.ModelSource;
+			AlfaModelSource ams = AlfaRunTimeEnv.ModelSource;
 			if (ams.SearchManager == null || !ams.SearchManager.IsActive)
 			{
 				labResult.Text = Tr.Translate("Search Manager is inactive");
@@ -148,13 +148,13 @@ namespace EvlaVex
 			DateTime n1 = DateTime.Now;
 			try
 			{
-				searchRes = TorlafenRunTimeEnv.ModelSource.SearchManager.SearchGroup(ams, searchGroupName, query, 0, 3);
+				searchRes = AlfaRunTimeEnv.ModelSource.SearchManager.SearchGroup(ams, searchGroupName, query, 0, 3);
 				Cursor = Cursors.Default;
 			}
 			catch (Exception ex)
 			{
 				Cursor = Cursors.Default;
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 				return;
 			}
 			// A null result is reported as zero hits.
@@ -251,7 +251,7 @@ namespace EvlaVex
 		IContainer components;
 		private void InitializeComponent()
 		{
-			ComponentResourceManager resources = new ComponentResourceManager(typeof(TorlafenSearchManagerDlg));
+			ComponentResourceManager resources = new ComponentResourceManager(typeof(AlfaSearchManagerDlg));
 			this.label1 = new Label();
 			this.cmbGroups = new ComboBox();
 			this.btnCreateIndex = new Button();
@@ -397,7 +397,7 @@ namespace EvlaVex
 			this.Controls.Add(this.label1);
 			this.Icon = ((Icon)(resources.GetObject("$this.Icon")));
 			this.MinimumSize = new System.Drawing.Size(700, 500);
-			this.Name = "TorlafenSearchManagerDlg";
+			this.Name = "AlfaSearchManagerDlg";
 			this.Text = Tr.Translate("Full-Text Search Manager");
 			this.Load += new EventHandler(OnLoad);
 			this.groupBox1.ResumeLayout(false);

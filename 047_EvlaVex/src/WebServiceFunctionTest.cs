@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using System;
 using System.ComponentModel;
@@ -21,7 +21,7 @@ namespace EvlaVex
     private System.Windows.Forms.Label label2;
     private System.Windows.Forms.Button button1;
     private System.Windows.Forms.Label label4;
-    private TorlafenModelSource ms;
+    private AlfaModelSource ms;
     private System.Windows.Forms.TextBox edtRes;
     private System.Windows.Forms.Button button2;
     private System.Windows.Forms.Label label5;
@@ -56,7 +56,7 @@ namespace EvlaVex
     /// <summary>
     /// Keeps the model source passed in; the parameterless constructor leaves ms null.
     /// </summary>
-    public WebServiceFunctionTest(TorlafenModelSource aMS)
+    public WebServiceFunctionTest(AlfaModelSource aMS)
     {
       ms = aMS;
       InitializeComponent();
@@ -307,7 +307,7 @@ namespace EvlaVex
       catch (Exception ex)
       {
         // Open or write failures are shown to the user; the finally block still closes the writer.
-        TorlafenGui.ShowError(ex.Message);
+        AlfaGui.ShowError(ex.Message);
       }
       finally
       {

@@ -223,7 +223,7 @@ namespace EvlaVex
       {
         // Any failure while transforming or reading the result is shown in a message box and
         // leaves the earlier result text unchanged.
-        TorlafenXslTransformer Transformer = new TorlafenXslTransformer(xmlFileName, xslFileName);
+        AlfaXslTransformer Transformer = new AlfaXslTransformer(xmlFileName, xslFileName);
         Transformer.GenerateHtml();
         edtResult.Text = Transformer.ResultHtml;
       }

@@ -1,53 +1,53 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelInterface;
+using AlfaCore;
+using AlfaCore.ModelInterface;
 using PrideRen;
-using TorlafenCore.Rest;
+using AlfaCore.Rest;
 using Newtonsoft.Json.Linq;
 using String = System.String;
-using TorlafenCore.DataSource;
+using AlfaCore.DataSource;
 using System.IO;
 using System;
 using System.Reflection;
 using QuanoLix.Tools;
-using TorlafenCore.Contract;
-using TorlafenCore.Temporalization;
-using TorlafenCore.Rest.v2;
-using Torlafen.CloudApi.CleanArchitecture.UseCases.InstantViewReConstruction;
+using AlfaCore.Contract;
+using AlfaCore.Temporalization;
+using AlfaCore.Rest.v2;
+using Alfa.CloudApi.CleanArchitecture.UseCases.InstantViewReConstruction;
 using QuanoLix.RelationalDataConsistency;
 using MibeNor;
 using MibeNor.DTOs;
 using MibeNor.ViewModels;
-using TorlafenCore.ModelInterface.Inbox;
-using TorlafenFoundation.Settings;
-using TorlafenFoundation.Util;
+using AlfaCore.ModelInterface.Inbox;
+using AlfaFoundation.Settings;
+using AlfaFoundation.Util;
 using PrideRen.DataSource;
 using PrideRen.ModelInterface;
 using MibeNor.Converter;
 using MibeNor.Events;
 using MibeNor.ViewModels.Views;
 using MibeNor.ViewModels.ToolbarModel.TemporalToolbar.DialogModels;
-using TorlafenCore.ModelInterface.Common;
+using AlfaCore.ModelInterface.Common;
 using PrideRen.io;
 using System.Windows;
 using PrideRen.Security;
 
 namespace CyriZa.Rest
 {
-    public sealed partial class RestModelSource : TorlafenSecondaryModelSource
+    public sealed partial class RestModelSource : AlfaSecondaryModelSource
     {
         #region Model update
-        [TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+        [AlfaMethod("RestApi", "OnExecuteRestMethod")]
         public RestUpdateMMResponse Rest_UpdateMM(RestUpdateMMRequest request)
         {
-            CheckRestMethodAccess(RestEndPointMethods.UpdateModel, TorlafenError.ALFAE0961);
+            CheckRestMethodAccess(RestEndPointMethods.UpdateModel, AlfaError.ALFAE0961);
 
-            var args = new TorlafenInterfaceArguments();
+            var args = new AlfaInterfaceArguments();
             var response = new RestUpdateMMResponse();
 
 
             if (string.IsNullOrEmpty(request.ConfigFile))
-                throw new TorlafenSystemException(Tr.Translate("Meta-model configuration file not defined"));
+                throw new AlfaSystemException(Tr.Translate("Meta-model configuration file not defined"));
 
             args.ResultArguments["configFile"] = request.ConfigFile;
             var arguments = args.GetUserCommandLineArguments();
@@ -64,22 +64,22 @@ namespace CyriZa.Rest
         #endregion
 
         #region Torlafen server vars
-        [TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+        [AlfaMethod("RestApi", "OnExecuteRestMethod")]
         public RestVarListResponse Rest_VarList(RestVarListRequest request)
         {
-            CheckRestMethodAccess(RestEndPointMethods.ReadServerVars, TorlafenError.ALFAE0965);
+            CheckRestMethodAccess(RestEndPointMethods.ReadServerVars, AlfaError.ALFAE0965);
             string xml = File.ReadAllText(request.FileName);
-            var serverVars = new TorlafenServerVars();
+            var serverVars = new AlfaServerVars();
             XmlSerializableUtils.ReadXml(serverVars, "ServerVars", xml);
             return new RestVarListResponse() { Vars = serverVars.GetNameValuePairs() };
         }
 
-        [TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+        [AlfaMethod("RestApi", "OnExecuteRestMethod")]
         public RestVarUpdateResponse Rest_VarUpdate(RestVarUpdateRequest request)
         {
-            CheckRestMethodAccess(RestEndPointMethods.ReadServerVars, TorlafenError.ALFAE0965);
+            CheckRestMethodAccess(RestEndPointMethods.ReadServerVars, AlfaError.ALFAE0965);
             string xml = File.ReadAllText(request.FileName);
-            var serverVars = new TorlafenServerVars();
+            var serverVars = new AlfaServerVars();
             XmlSerializableUtils.ReadXml(serverVars, "ServerVars", xml);
             var response = new RestVarUpdateResponse();
 

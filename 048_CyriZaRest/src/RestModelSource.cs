@@ -6,48 +6,48 @@ using System.Text;
 using System.Net;
 using System.Data;
 using System.Globalization;
-using TorlafenCore;
-using TorlafenCore.Events;
+using AlfaCore;
+using AlfaCore.Events;
 using QuanoLix;
-using TorlafenCore.Rest;
-using TorlafenCore.Rest.v2;
+using AlfaCore.Rest;
+using AlfaCore.Rest.v2;
 using System.Data.Common;
 using System.Net.Http;
 using System.Text.Json.Serialization;
 using System.Text.Json;
-using TorlafenCore.Doc;
+using AlfaCore.Doc;
 using System.Linq;
 using System.Security.Authentication;
 using System.Data.SqlTypes;
 using System.Transactions;
 using OpenXmlPowerTools;
-using TorlafenCore.ADIF;
-using TorlafenCore.ADIF.Rest;
-using static TorlafenCore.TorlafenWorkflowTemplate;
+using AlfaCore.ADIF;
+using AlfaCore.ADIF.Rest;
+using static AlfaCore.AlfaWorkflowTemplate;
 using MibeNor;
-using _jCore = TorlafenCore;
+using _jCore = AlfaCore;
 
 namespace CyriZa.Rest
 {
-public sealed partial class RestModelSource : TorlafenSecondaryModelSource
+public sealed partial class RestModelSource : AlfaSecondaryModelSource
 {
 	#region misc
-	public void PutInstanceValueTranslation(TorlafenInstance anInst, TorlafenProperty aProp, object aNewVal, int iCulture)
+	public void PutInstanceValueTranslation(AlfaInstance anInst, AlfaProperty aProp, object aNewVal, int iCulture)
 	{
-		TorlafenValue value = anInst.GetValue(aProp.Name);
+		AlfaValue value = anInst.GetValue(aProp.Name);
 
 		if (aNewVal == null)
 		{
 			value.ClearTranslation(iCulture);
 			return;
 		}
-		TorlafenValueType type = aProp.Type;
+		AlfaValueType type = aProp.Type;
 		switch (type)
 		{
 			default:
 				// should not happen
 				break;
-			case TorlafenValueType.Text:
+			case AlfaValueType.Text:
 				{
 					string str = aNewVal.ToString();
 					if (str.Length > aProp.Size)
@@ -56,20 +56,20 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 					}
 					if (value.TranslatedDatum == null)
 					{
-						value.TranslatedDatum = new TorlafenTrValueArray();
+						value.TranslatedDatum = new AlfaTrValueArray();
 					}
-					((TorlafenTrValueArray)value.TranslatedDatum).Add(str, iCulture);
+					((AlfaTrValueArray)value.TranslatedDatum).Add(str, iCulture);
 					break;
 				}
-			case TorlafenValueType.MemoText:
-			case TorlafenValueType.HtmlText:
+			case AlfaValueType.MemoText:
+			case AlfaValueType.HtmlText:
 				{
 					string str = aNewVal.ToString();
 					if (value.TranslatedDatum == null)
 					{
-						value.TranslatedDatum = new TorlafenTrValueArray();
+						value.TranslatedDatum = new AlfaTrValueArray();
 					}
-					((TorlafenTrValueArray)value.TranslatedDatum).Add(str, iCulture);
+					((AlfaTrValueArray)value.TranslatedDatum).Add(str, iCulture);
 					break;
 				}
 		}
@@ -160,7 +160,7 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 	/// Checks whether a particular report can be called by the current user.
 	/// </summary>
 	/// <param name="aReport">a report to check</param>
-	private bool IsReportAccessible(TorlafenReport aReport)
+	private bool IsReportAccessible(AlfaReport aReport)
 	{
 		if (aReport == null)
 			return false;
@@ -173,17 +173,17 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 	/// Checks whether a particular report can be called by the current user.
 	/// </summary>
 	/// <param name="aReport">a report reference</param>
-	private bool IsReportAccessible(TorlafenReference aReport, string aState, bool bCheckRights, string aVisibility)
+	private bool IsReportAccessible(AlfaReference aReport, string aState, bool bCheckRights, string aVisibility)
 	{
-		TorlafenReference userRef = this.user.Reference;
-		TorlafenReference profileRef = this.user.CurrentProfile.Reference;
-		TorlafenRefArray userGroupsArray = this.Context.GetRefArrayValue(userRef, "UserGroups");
-		TorlafenReportUsageArray usageArray = TorlafenReportManager.ReadUsageForUser(Context, userRef, profileRef, userGroupsArray);
-		if (Context.IsA(aReport, "TORLAFEN_REPORT"))
+		AlfaReference userRef = this.user.Reference;
+		AlfaReference profileRef = this.user.CurrentProfile.Reference;
+		AlfaRefArray userGroupsArray = this.Context.GetRefArrayValue(userRef, "UserGroups");
+		AlfaReportUsageArray usageArray = AlfaReportManager.ReadUsageForUser(Context, userRef, profileRef, userGroupsArray);
+		if (Context.IsA(aReport, "ALFA_REPORT"))
 		{
-			TorlafenReport.States state = TorlafenReport.States.Design;
+			AlfaReport.States state = AlfaReport.States.Design;
 			Enum.TryParse(aState, out state);
-			if (state != TorlafenReport.States.Active)
+			if (state != AlfaReport.States.Active)
 				return false;
 			if (bCheckRights == true &&
 				Context.RightsManager.GetInstanceRights(aReport) != AccessRights.SRUD) //no general permission on the report itself
@@ -197,19 +197,19 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 		if (visibility == Visibility.Hidden)
 			return false;
 
-		TorlafenReportUsageArray aArray = new TorlafenReportUsageArray();
+		AlfaReportUsageArray aArray = new AlfaReportUsageArray();
 
 		//find usages for subject
 		usageArray.FindByReport(aReport, aArray);
 
 		//search for profile rights
-		TorlafenReportUsage map = aArray.FindByOwner(profileRef);
-		if (map != null && map.Type == TorlafenReportUsage.Types.Deny)
+		AlfaReportUsage map = aArray.FindByOwner(profileRef);
+		if (map != null && map.Type == AlfaReportUsage.Types.Deny)
 			return false;
 
 		//search for personal rights
 		map = aArray.FindByOwner(userRef);
-		if (map != null && map.Type == TorlafenReportUsage.Types.Deny)
+		if (map != null && map.Type == AlfaReportUsage.Types.Deny)
 			return false;
 
 		//verify no deny ack from groups
@@ -220,7 +220,7 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 		for (int i = 0; i < userGroupsArray.Count; i++)
 		{
 			map = aArray.FindByOwner(userGroupsArray[i]);
-			if (map != null && map.Type == TorlafenReportUsage.Types.Deny)
+			if (map != null && map.Type == AlfaReportUsage.Types.Deny)
 				continue;
 			else
 			{
@@ -232,17 +232,17 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 	}
 
 
-	public void Rest_CheckReport(TorlafenReport aReport)
+	public void Rest_CheckReport(AlfaReport aReport)
 	{
 		if (aReport.ApplicableForApi == false)
 		{
-			throw new RestException(TorlafenError.ReportNotApplicableForApi);
+			throw new RestException(AlfaError.ReportNotApplicableForApi);
 		}
-		if (aReport.State != TorlafenReport.States.Active)
-			throw new RestException(TorlafenError.ReportNotApplicableForApi, aReport.Name, Tr.Translate("Report is not active."));
+		if (aReport.State != AlfaReport.States.Active)
+			throw new RestException(AlfaError.ReportNotApplicableForApi, aReport.Name, Tr.Translate("Report is not active."));
 		if (!IsReportAccessible(aReport) == true)
 		{
-			throw new RestException(TorlafenError.ReportNotApplicableForApi, aReport.Name, Tr.Translate("You do not have permission to access the configured report."));
+			throw new RestException(AlfaError.ReportNotApplicableForApi, aReport.Name, Tr.Translate("You do not have permission to access the configured report."));
 		}
 	}
 	#endregion
@@ -257,34 +257,34 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 	public ADIF_Scheme CheckAdifSchemeForREST(string aScheme)
 	{
 		if (string.IsNullOrEmpty(aScheme))
-			throw new TorlafenSystemException(Tr.Translate("The Scheme field is mandatory and is missing for the service call."));
+			throw new AlfaSystemException(Tr.Translate("The Scheme field is mandatory and is missing for the service call."));
 		ADIF_Scheme scheme = ADIF_SchemeManager.ReadScheme(Context, aScheme);
 		if (scheme == null)
-			throw new TorlafenSystemException(string.Format(Tr.Translate("The ADIF scheme {0} has not been found."), aScheme));
-		if (TorlafenCore.MMUseCaseManager.CheckADIFCategory(this, TorlafenCore.MMUseCaseManager.UseCases.CanRunImportWithCategory, scheme.Category))
+			throw new AlfaSystemException(string.Format(Tr.Translate("The ADIF scheme {0} has not been found."), aScheme));
+		if (AlfaCore.MMUseCaseManager.CheckADIFCategory(this, AlfaCore.MMUseCaseManager.UseCases.CanRunImportWithCategory, scheme.Category))
 		{
-			CheckRestMethodAccess(RestEndPointMethods.adifImportAction, TorlafenError.AccessDeniedToADIFCategoryForREST);
+			CheckRestMethodAccess(RestEndPointMethods.adifImportAction, AlfaError.AccessDeniedToADIFCategoryForREST);
 		}
 		else
 		{
-			CheckRestMethodAccess(RestEndPointMethods.adifExportAction, TorlafenError.AccessDeniedToADIFImportExport);
+			CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.AccessDeniedToADIFImportExport);
 		}
 		if (scheme.ApplicableForApi == false)
-			throw new TorlafenSystemException(string.Format(Tr.Translate("The ADIF scheme {0} is not applicable for REST API."), aScheme));
+			throw new AlfaSystemException(string.Format(Tr.Translate("The ADIF scheme {0} is not applicable for REST API."), aScheme));
 		return scheme;
 	}
 
-	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestWorkflowResponse Rest_Workflow(RestWorkflowRequest aRequest)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.workflowAction, TorlafenError.AccessDeniedToWorkflowExecutionForREST);
-		TorlafenWorkflowTemplate wft = TorlafenWorkflowManager.ReadFromDatabase(this, aRequest.WorkflowTemplate);
+		CheckRestMethodAccess(RestEndPointMethods.workflowAction, AlfaError.AccessDeniedToWorkflowExecutionForREST);
+		AlfaWorkflowTemplate wft = AlfaWorkflowManager.ReadFromDatabase(this, aRequest.WorkflowTemplate);
 		if (wft == null)
-			throw new TorlafenSystemException(string.Format(Tr.Translate("Workflow template {0} has not been found."), aRequest.WorkflowTemplate));
+			throw new AlfaSystemException(string.Format(Tr.Translate("Workflow template {0} has not been found."), aRequest.WorkflowTemplate));
 		if (wft.ApplicableForApi == false)
-			throw new TorlafenSystemException(string.Format(Tr.Translate("Workflow template {0} is not applicable for REST API."), wft.Name));
+			throw new AlfaSystemException(string.Format(Tr.Translate("Workflow template {0} is not applicable for REST API."), wft.Name));
 		if (wft.IsActive == false)
-			throw new TorlafenSystemException(string.Format(Tr.Translate("Workflow template {0} is not in an active state."), wft.Name));
+			throw new AlfaSystemException(string.Format(Tr.Translate("Workflow template {0} is not in an active state."), wft.Name));
 
 		if (EndPoint == RestEndPoints.ALFASERVICE)
 		{
@@ -307,11 +307,11 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 
 		RestWorkflowResponse res = new RestWorkflowResponse();
 
-		TorlafenRefArray staArray = new TorlafenRefArray(1000);
+		AlfaRefArray staArray = new AlfaRefArray(1000);
 
 		// the restApi method OnEventXXX of the whft must contains the configuration to allow or disallow the start,
 		// so we can allow automatically here.
-		TorlafenWorkflowManager.StartAutomaticalWorkflows(this, wft, Context.LogWriter, staArray, true, null);
+		AlfaWorkflowManager.StartAutomaticalWorkflows(this, wft, Context.LogWriter, staArray, true, null);
 
 		res.ResultMessage = string.Format(Tr.Translate("{0} new workflows have been created."), staArray.Count);
 
@@ -324,7 +324,7 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 	/// ADIF Import S2, call from ADIF_SchemeManager.PerformREST_ADIFImport_S1
 	/// </summary>
 	/// <exception cref="TorlafenSystemException"></exception>
-	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestAdifResponse Rest_AdifImport(RestAdifImportRequest request, string impDir = "")
 	{
 		ADIF_ImportScheme impScheme = CheckAdifSchemeForREST(request.Scheme) as ADIF_ImportScheme;
@@ -334,8 +334,8 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 
 		ADIF_Arguments args = new ADIF_Arguments()
 		{
-			SessionToken = TorlafenGuid.New(),
-			Guid = TorlafenGuid.New(), // injected from call to manager
+			SessionToken = AlfaGuid.New(),
+			Guid = AlfaGuid.New(), // injected from call to manager
 			Scheme = request.Scheme,
 			Synchron = request.Synchron,
 			SynchronTimeout = request.SynchronTimeout,
@@ -368,13 +368,13 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 		return res;
 	}
 
-	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestAdifExportResponse Rest_AdifExport(RestAdifExportRequest request, string expDir = "")
 	{
 		ADIF_Arguments args = new ADIF_Arguments()
 		{
-			SessionToken = TorlafenGuid.New(),
-			Guid = TorlafenGuid.New(), // injected from call to manager
+			SessionToken = AlfaGuid.New(),
+			Guid = AlfaGuid.New(), // injected from call to manager
 			Scheme = request.Scheme,
 			Synchron = request.Synchron,
 			SynchronTimeout = request.SynchronTimeout,
@@ -409,11 +409,11 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 			DocNodeInfo folder = DocManager.FindFolderByPath(request.FolderPath);
 			if (folder == null)
 			{
-				throw new TorlafenSystemException(Tr.Translate("The document folder specified for the API call has not been found. The call has been terminated."));
+				throw new AlfaSystemException(Tr.Translate("The document folder specified for the API call has not been found. The call has been terminated."));
 			}
 			if (folder.IsVirtualRoot || !HasRightsOnIDoc(folder, IDocRights.Write))
 			{
-				throw new TorlafenSystemException(Tr.Translate("You do not have permissions for the requested folder."));
+				throw new AlfaSystemException(Tr.Translate("You do not have permissions for the requested folder."));
 			}
 		}
 
@@ -434,14 +434,14 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 	public RestAdifSessionStatusResponse Rest_AdifSessionStatus(RestAdifSessionStatusRequest request)
 	{
 
-		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, TorlafenError.AccessDeniedToADIFImportExport); // same right as export for status check
+		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.AccessDeniedToADIFImportExport); // same right as export for status check
 
 		RestAdifSessionStatusResponse res = new RestAdifSessionStatusResponse();
 
 		string sql = @"SELECT REFSTR,SESSION_ID,SCHEME_NAME,START_TIME,END_TIME,STATUS,ESTIMATEDEXECUTIONTIME,IDOC_FOLDER,IDOC_FILE,LOG
-									FROM TORLAFEN_ADIF_SESSION
+									FROM ALFA_ADIF_SESSION
 									WHERE SESSION_TOKEN = '" + EscapeSessionToken(request.SessionToken) + @"'";
-		TorlafenDataSet ds = GetDataSetSql(sql);
+		AlfaDataSet ds = GetDataSetSql(sql);
 		if (ds.Count > 0)
 		{
 			// Session was found on active repository
@@ -465,14 +465,14 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 
 			if (Alias.ExecuteJobAsEvent == false)
 				// Session not found and jobs are not executed as events
-				throw new RestException(TorlafenError.AdifSessionNotFound);
+				throw new RestException(AlfaError.AdifSessionNotFound);
 
-			sql = @"SELECT REFSTR,NAME,STATE,START_TIME FROM TORLAFEN_EVENT_BUS WHERE EVENT_ARGS LIKE '%" + EscapeSessionToken(request.SessionToken) + "%'";
+			sql = @"SELECT REFSTR,NAME,STATE,START_TIME FROM ALFA_EVENT_BUS WHERE EVENT_ARGS LIKE '%" + EscapeSessionToken(request.SessionToken) + "%'";
 			ds = GetDataSetSql(sql);
 
 			if (ds.Count == 0)
 				// Session not found on active repository and not on job server
-				throw new RestException(TorlafenError.AdifSessionNotFound);
+				throw new RestException(AlfaError.AdifSessionNotFound);
 
 			// event found
 			res.SchemeName = ds.GetString(0, "NAME");
@@ -488,18 +488,18 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 	/// <summary>
 	/// Method is called in REST_Endpoint after file created to finish file transfer
 	/// </summary>
-	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestAdifLogResponse Rest_AdifLog(RestAdifLogRequest request, string targetDir)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, TorlafenError.AccessDeniedToADIFImportExport); // same right as export for status check
+		CheckRestMethodAccess(RestEndPointMethods.adifExportAction, AlfaError.AccessDeniedToADIFImportExport); // same right as export for status check
 
 		string sql = @"SELECT REFSTR,LOG 
-									FROM TORLAFEN_ADIF_SESSION
+									FROM ALFA_ADIF_SESSION
 									WHERE SESSION_TOKEN = '" + EscapeSessionToken(request.SessionToken) + @"'";
 
-		TorlafenDataSet ds = GetDataSetSql(sql);
+		AlfaDataSet ds = GetDataSetSql(sql);
 		if (ds.Count == 0)
-			throw new RestException(TorlafenError.AdifSessionNotFound);
+			throw new RestException(AlfaError.AdifSessionNotFound);
 
 		RestAdifLogResponse res = new RestAdifLogResponse();
 
@@ -519,10 +519,10 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 	public void Rest_EventCallback(RestEventCallbackRequest request)
 	{
 		// Callback from EventExecution.CallRestService or EventBusManager (use case TASK complete)
-		TorlafenReference eventID = new TorlafenReference(request.EventID);
+		AlfaReference eventID = new AlfaReference(request.EventID);
 		Event evt = eventManager.ReadEvent(eventID);
 		if (evt == null)
-			throw new TorlafenSystemException(Tr.Translate("Event not found."));
+			throw new AlfaSystemException(Tr.Translate("Event not found."));
 		// determine state
 		EventExecStatus status = new EventExecStatus()
 		{
@@ -533,10 +533,10 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 		eventManager.FinishEvent(evt, status);
 	}
 
-	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestIDocUploadResponse Rest_IDocUpload(RestIDocUploadRequest request, string localFile)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.iDocUploadAction, TorlafenError.AccessDeniedToIDocUploadForREST);
+		CheckRestMethodAccess(RestEndPointMethods.iDocUploadAction, AlfaError.AccessDeniedToIDocUploadForREST);
 
 		RestIDocUploadResponse res = new RestIDocUploadResponse();
 
@@ -634,10 +634,10 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 		return res;
 	}
 
-	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestIDocDownloadResponse Rest_IDocDownload(RestIDocDownloadRequest request, string targetDir)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.iDocDoanloadAction, TorlafenError.AccessDeniedToIDocDownloadingForREST);
+		CheckRestMethodAccess(RestEndPointMethods.iDocDoanloadAction, AlfaError.AccessDeniedToIDocDownloadingForREST);
 		if (String.IsNullOrWhiteSpace(request.Path))
 		{
 			throw new Exception(Tr.Translate("Document path not specified."));
@@ -674,18 +674,18 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 	}
 
 
-	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestIDocFileListResponse Rest_IDocFileList(RestIDocFileListRequest request)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.iDocFileListAction, TorlafenError.AccessDeniedToIDocFileListing);
+		CheckRestMethodAccess(RestEndPointMethods.iDocFileListAction, AlfaError.AccessDeniedToIDocFileListing);
 		DocNodeInfo folder = DocManager.FindFolderByPath(request.Path);
 		if (folder == null)
 		{
-			throw new TorlafenSystemException(String.Format(Tr.Translate("Parent Folder '{0}' not found"), request.Path));
+			throw new AlfaSystemException(String.Format(Tr.Translate("Parent Folder '{0}' not found"), request.Path));
 		}
 		if (!HasRightsOnIDoc(folder, IDocRights.Read))
 		{
-			throw new TorlafenSystemException(Tr.Translate("You do not have permissions to the requested folder"));
+			throw new AlfaSystemException(Tr.Translate("You do not have permissions to the requested folder"));
 		}
 
 		folder.Documents.Set(DocManager.ReadDocuments(folder));
@@ -708,13 +708,13 @@ public sealed partial class RestModelSource : TorlafenSecondaryModelSource
 		return res;
 	}
 
-	[TorlafenMethod("RestApi", "OnExecuteRestMethod")]
+	[AlfaMethod("RestApi", "OnExecuteRestMethod")]
 	public RestTaskEventResponse Rest_TaskEvent(RestTaskEventRequest request)
 	{
-		CheckRestMethodAccess(RestEndPointMethods.taskEventAction, TorlafenError.AccessDeniedToTaskEventExecution);
+		CheckRestMethodAccess(RestEndPointMethods.taskEventAction, AlfaError.AccessDeniedToTaskEventExecution);
 
 		RestTaskEventResponse res = new RestTaskEventResponse();
-		ErrorState st = TorlafenCore.Events.EventCodeExecutor.RunMethod(this.EventManager, request.AssemblyName, request.AssemblyClass, request.Parameters, new TorlafenMethod(request.MethodName, "OnExecute"), null); 
+		ErrorState st = AlfaCore.Events.EventCodeExecutor.RunMethod(this.EventManager, request.AssemblyName, request.AssemblyClass, request.Parameters, new AlfaMethod(request.MethodName, "OnExecute"), null); 
 
 		res.Message = st.Message;
 		res.Error = st.IsError;

@@ -1,6 +1,6 @@
 using System.Data.Odbc;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace BraraVio
@@ -8,8 +8,8 @@ namespace BraraVio
   /// <summary>
   /// Adds nothing to the base cursor; it exists so CreateCursor can return a driver-specific type.
   /// </summary>
-  class TorlafenHadoopCursor : TorlafenDbCursor
+  class AlfaHadoopCursor : AlfaDbCursor
   {
-    public TorlafenHadoopCursor(TorlafenDatabase aDb) : base(aDb) { }
+    public AlfaHadoopCursor(AlfaDatabase aDb) : base(aDb) { }
   }
 }

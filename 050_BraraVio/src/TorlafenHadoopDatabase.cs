@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.Data.Odbc;
 
@@ -11,11 +11,11 @@ namespace BraraVio
   /// NotSupportedException, while optional hooks are left as empty no-ops so callers can run them
   /// unconditionally.
   /// </summary>
-  public class TorlafenHadoopDatabase : TorlafenDatabase
+  public class AlfaHadoopDatabase : AlfaDatabase
   {
     #region Construction
     
-    public TorlafenHadoopDatabase()
+    public AlfaHadoopDatabase()
     {
       // Creates an unopened connection so IsOpen can read State before any connection string is
       // applied.
@@ -99,11 +99,11 @@ namespace BraraVio
     }
     #endregion
     #region Триггери 
-    public override void CreateClassIntegrityTrigger(TorlafenClass aClass)
+    public override void CreateClassIntegrityTrigger(AlfaClass aClass)
     {
       throw new NotSupportedException();
     }
-    public override void CreateIDocumentIntegrityTrigger(TorlafenClass aClass)
+    public override void CreateIDocumentIntegrityTrigger(AlfaClass aClass)
     {
       throw new NotSupportedException();
     }
@@ -116,7 +116,7 @@ namespace BraraVio
     }
     #endregion
 
-    public override TorlafenDbSystemInfo GetGlobalIdSystemPart()
+    public override AlfaDbSystemInfo GetGlobalIdSystemPart()
     {
       throw new NotSupportedException();
     }
@@ -161,9 +161,9 @@ namespace BraraVio
     /// <summary>
     /// Every exception maps to Unknown, so callers cannot tell error kinds apart for this driver.
     /// </summary>
-    public override TorlafenDbExceptionType GetExceptionType(Exception ex)
+    public override AlfaDbExceptionType GetExceptionType(Exception ex)
     {
-      return TorlafenDbExceptionType.Unknown;
+      return AlfaDbExceptionType.Unknown;
     }
 
     public override void BeforeRestoreDatabase()
@@ -211,14 +211,14 @@ namespace BraraVio
     }
     #endregion
 
-    public override int ExecuteSqlWithParams(string anSql, TorlafenNameObjectCollection aParams)
+    public override int ExecuteSqlWithParams(string anSql, AlfaNameObjectCollection aParams)
     {
       throw new NotSupportedException();
     }
 
     #region Connection string
 
-    public override string GetConnectionString(TorlafenMSAlias anAlias)
+    public override string GetConnectionString(AlfaMSAlias anAlias)
     {
       throw new NotSupportedException();
     }
@@ -298,28 +298,28 @@ namespace BraraVio
     /// Maps platform column types to SQL type names. Types without a case fall back to the enum
     /// name itself.
     /// </summary>
-    public override string GetColumnTypeSqlName(TorlafenDbColumnType aType, int aLength, bool bAllowNulls)
+    public override string GetColumnTypeSqlName(AlfaDbColumnType aType, int aLength, bool bAllowNulls)
     {
       switch (aType)
       {
-        case TorlafenDbColumnType.Int16:
+        case AlfaDbColumnType.Int16:
           return "SHORT";
-        case TorlafenDbColumnType.Int32:
+        case AlfaDbColumnType.Int32:
           return "INTEGER";
-        case TorlafenDbColumnType.Int64:
+        case AlfaDbColumnType.Int64:
           return "LONG";
-        case TorlafenDbColumnType.Double:
+        case AlfaDbColumnType.Double:
           return "DOUBLE";
-        case TorlafenDbColumnType.Yesno:
+        case AlfaDbColumnType.Yesno:
           return "YESNO";            
-        case TorlafenDbColumnType.SmallDateTime:
-        case TorlafenDbColumnType.DateTime:
+        case AlfaDbColumnType.SmallDateTime:
+        case AlfaDbColumnType.DateTime:
           return "DATETIME";
-        case TorlafenDbColumnType.Money:
+        case AlfaDbColumnType.Money:
           return "CURRENCY";
-        case TorlafenDbColumnType.Blob:
+        case AlfaDbColumnType.Blob:
           return "LONGBINARY";
-        case TorlafenDbColumnType.ImageFile:
+        case AlfaDbColumnType.ImageFile:
           // A positive length gives a bounded type, for example 100 becomes "VARBINARY(100)"; zero
           // or less gives the unbounded form.
           if (aLength > 0)
@@ -327,7 +327,7 @@ namespace BraraVio
             return "VARBINARY" + "(" + aLength.ToString() + ")";
           }
           return "VARBINARY";
-        case TorlafenDbColumnType.Char:
+        case AlfaDbColumnType.Char:
           // Lengths above 255 become MEMO, so 256 gives "MEMO" while 255 gives "VARCHAR(255)".
           if (aLength > 255)
           {
@@ -338,7 +338,7 @@ namespace BraraVio
             return "VARCHAR(" + aLength.ToString() + ")";
           }
           return "VARCHAR";
-        case TorlafenDbColumnType.Nchar:
+        case AlfaDbColumnType.Nchar:
           // Uses the same 255 threshold as Char, but the bounded form is NVARCHAR.
           if (aLength > 255) return "MEMO";
           else if (aLength > 0) return "NVARCHAR(" + aLength.ToString() + ")";
@@ -355,11 +355,11 @@ namespace BraraVio
     /// <summary>
     /// Keys are not created or dropped, so key changes are silently skipped.
     /// </summary>
-    public override void AddKey(TorlafenClass aClass, TorlafenClassKey aKey)
+    public override void AddKey(AlfaClass aClass, AlfaClassKey aKey)
     {
     }
 
-    public override void DeleteKey(TorlafenClass aClass, TorlafenClassKey aKey)
+    public override void DeleteKey(AlfaClass aClass, AlfaClassKey aKey)
     {
     } 
 
@@ -375,19 +375,19 @@ namespace BraraVio
     }
     #endregion
     #region Резултатни множества - Cursor, Reader, Writer
-    public override TorlafenDbCursor CreateCursor()
+    public override AlfaDbCursor CreateCursor()
     {
-      return new TorlafenHadoopCursor(this);
+      return new AlfaHadoopCursor(this);
     }
 
-    public override TorlafenDbReader CreateReader()
+    public override AlfaDbReader CreateReader()
     {
-      return new TorlafenHadoopReader(this);
+      return new AlfaHadoopReader(this);
     }
 
-    public override TorlafenDbWriter CreateWriter(DbWriteOperation anOperation)
+    public override AlfaDbWriter CreateWriter(DbWriteOperation anOperation)
     {
-      return new TorlafenHadoopWriter(this, anOperation);
+      return new AlfaHadoopWriter(this, anOperation);
     }
     #endregion
 

@@ -1,17 +1,17 @@
 using System.Data;
 
-using TorlafenCore;
+using AlfaCore;
 
 namespace BraraVio
 {
-  public class TorlafenHadoopReader : TorlafenDbReader
+  public class AlfaHadoopReader : AlfaDbReader
   {
     #region Construction
     /// <summary>
     /// Delegates to the base reader with the owning database.
     /// </summary>
-    public TorlafenHadoopReader(TorlafenDatabase aDb) : base(aDb) { }
-    protected TorlafenHadoopReader() { }
+    public AlfaHadoopReader(AlfaDatabase aDb) : base(aDb) { }
+    protected AlfaHadoopReader() { }
 
     #endregion
 

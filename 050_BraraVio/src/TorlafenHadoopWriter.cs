@@ -1,14 +1,14 @@
 using System;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace BraraVio
 {
-  public class TorlafenHadoopWriter : TorlafenDbWriter
+  public class AlfaHadoopWriter : AlfaDbWriter
   {
     #region Construction/Destruction
-    public TorlafenHadoopWriter(TorlafenDatabase aDb, DbWriteOperation anOperation) : base(aDb, anOperation) { }
+    public AlfaHadoopWriter(AlfaDatabase aDb, DbWriteOperation anOperation) : base(aDb, anOperation) { }
 
     #endregion
 

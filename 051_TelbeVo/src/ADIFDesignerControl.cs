@@ -2,7 +2,7 @@ using System.Text;
 using System.Threading;
 using System.Globalization;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Html;
@@ -15,7 +15,7 @@ namespace TelbeVo
 	/// </summary>
 	public class ADIFDesignerControl : DesignerControlBase
 	{
-        public ADIFDesignerControl(IContentProvider anOwner, TorlafenADIFDesigner anObj) : base(anOwner, anObj)
+        public ADIFDesignerControl(IContentProvider anOwner, AlfaADIFDesigner anObj) : base(anOwner, anObj)
         {
 
         }

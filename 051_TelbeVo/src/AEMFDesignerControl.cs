@@ -2,7 +2,7 @@ using System.Text;
 using System.Threading;
 using System.Globalization;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Html;
@@ -15,7 +15,7 @@ namespace TelbeVo
 	/// </summary>
 	public class AEMFDesignerControl : DesignerControlBase
 	{
-        public AEMFDesignerControl(IContentProvider anOwner, TorlafenAEMFDesigner anObj) : base(anOwner, anObj)
+        public AEMFDesignerControl(IContentProvider anOwner, AlfaAEMFDesigner anObj) : base(anOwner, anObj)
         {
 
         }

@@ -13,7 +13,7 @@ namespace TelbeVo
 	/// </summary>
 	public class AQLBuilderControl: POControl
 	{
-		TorlafenPresentationAQLBuilder poBuilder = null;
+		AlfaPresentationAQLBuilder poBuilder = null;
 
 		GenericControl toolbarPane = null;
 		GenericControl leftPane = null;
@@ -25,9 +25,9 @@ namespace TelbeVo
 		int toolbarHeight = 31;
 		int splitWidth = 4;
 
-		public AQLBuilderControl(IContentProvider anOwner, TorlafenPresentationObject anObj): base(anOwner, anObj)
+		public AQLBuilderControl(IContentProvider anOwner, AlfaPresentationObject anObj): base(anOwner, anObj)
 		{
-			poBuilder = (TorlafenPresentationAQLBuilder)anObj;
+			poBuilder = (AlfaPresentationAQLBuilder)anObj;
 			ID = anObj.Id;
 			varName = anObj.Id;
             
@@ -200,12 +200,12 @@ namespace TelbeVo
 			POToolBar lTBPO = new POToolBar(Owner, poBuilder);
 			toolbarPane.Controls.Add(lTBPO);
 			lTBPO.ShowDesignInfo = false;
-			lTBPO.IconType = TorlafenIconType.Bw;
+			lTBPO.IconType = AlfaIconType.Bw;
 		    lTBPO.AddClass("po_toolbar_inline");
 			lTBPO.Style["right"] = "400px !important";
 			lTBPO.CreateContent(true);
 
-			TorlafenStrArray arry = poBuilder.ClassNames;
+			AlfaStrArray arry = poBuilder.ClassNames;
 
 			// class combo
 			Combobox cb = new Combobox(owner);
@@ -226,7 +226,7 @@ namespace TelbeVo
 					if (poBuilder.Query != null && cl == poBuilder.Query.SearchRoot.Class.Name)
 					{
 						item.Selected = true;
-						TorlafenButton but = poBuilder.RootButton.FindButtonByName("OnClassNavigation");
+						AlfaButton but = poBuilder.RootButton.FindButtonByName("OnClassNavigation");
 						if (but != null)
 							but.ClassName = cl;
 						but = poBuilder.RootButton.FindButtonByName("OnClassDocumentation");
@@ -245,27 +245,27 @@ namespace TelbeVo
 		/// rebuilds panes by id; changing one breaks partial updates unless both sides use the
 		/// helper.
 		/// </summary>
-		static string GetMainToolbarPaneId(TorlafenPresentationAQLBuilder poBuilder)
+		static string GetMainToolbarPaneId(AlfaPresentationAQLBuilder poBuilder)
 		{
 			return poBuilder.Id + "_mainTollbarPanePane";
 		}
 
-		static string GetTreePaneId(TorlafenPresentationAQLBuilder poBuilder)
+		static string GetTreePaneId(AlfaPresentationAQLBuilder poBuilder)
 		{
 			return poBuilder.Id + "treePane";
 		}
 
-		static string GetRightPaneId(TorlafenPresentationAQLBuilder poBuilder)
+		static string GetRightPaneId(AlfaPresentationAQLBuilder poBuilder)
 		{
 			return poBuilder.Id + "_rightPane";
 		}
 
-		static string GetShowDsPaneId(TorlafenPresentationAQLBuilder poBuilder)
+		static string GetShowDsPaneId(AlfaPresentationAQLBuilder poBuilder)
 		{
 			return poBuilder.Id + "showPane";
 		}
 
-		static string GetSortDsPaneId(TorlafenPresentationAQLBuilder poBuilder)
+		static string GetSortDsPaneId(AlfaPresentationAQLBuilder poBuilder)
 		{
 			return poBuilder.Id + "sortPane";
 		}
@@ -277,7 +277,7 @@ namespace TelbeVo
 		/// </summary>
 		public static void HandlePresentationResponse(IContentProvider anOwner, PresentationEvent ev)
 		{
-			TorlafenPresentationAQLBuilder.Response r = (TorlafenPresentationAQLBuilder.Response)ev.Arg;
+			AlfaPresentationAQLBuilder.Response r = (AlfaPresentationAQLBuilder.Response)ev.Arg;
 			bool bSetEnablers = false;
 
 			// A full rebuild of the query tree takes precedence; individual node rebuilds are
@@ -300,7 +300,7 @@ namespace TelbeVo
 			{
 				for (int i = 0; i < r.QueryNodesToRebuild.Count; i++)
 				{
-					TorlafenExplNode node = r.QueryNodesToRebuild[i];
+					AlfaExplNode node = r.QueryNodesToRebuild[i];
 					DesignTreeControl.RebuildNode(anOwner, r.Builder.QueryExplorer, node, r.Builder.PresQueryTree.Id);
 				}
 				bSetEnablers = true;
@@ -323,7 +323,7 @@ namespace TelbeVo
 			{
 				for (int i = 0; i < r.PropNodesToRebuild.Count; i++)
 				{
-					TorlafenExplNode node = r.PropNodesToRebuild[i];
+					AlfaExplNode node = r.PropNodesToRebuild[i];
 					DesignTreeControl.RebuildNode(anOwner, r.Builder.PropExplorer, node, r.Builder.PresPropTree.Id);
 				}
 			}
@@ -370,7 +370,7 @@ namespace TelbeVo
 			}
 		}
 
-		private static void CreateSqlTree(IContentProvider anOwner, TorlafenPresentationAQLBuilder poBuilder, GenericControl aParent)
+		private static void CreateSqlTree(IContentProvider anOwner, AlfaPresentationAQLBuilder poBuilder, GenericControl aParent)
 		{
 			DesignTreeControl tree = new DesignTreeControl(anOwner, poBuilder.QueryExplorer, poBuilder.PresQueryTree.Id);
 			aParent.Controls.Add(tree);
@@ -378,7 +378,7 @@ namespace TelbeVo
 			tree.CreateContent(true);
 		}
 
-		private static void CreatePropTree(IContentProvider anOwner, TorlafenPresentationAQLBuilder poBuilder, GenericControl aParent)
+		private static void CreatePropTree(IContentProvider anOwner, AlfaPresentationAQLBuilder poBuilder, GenericControl aParent)
 		{
 			DesignTreeControl tree = new DesignTreeControl(anOwner, poBuilder.PropExplorer, poBuilder.PresPropTree.Id);
 			aParent.Controls.Add(tree);
@@ -386,14 +386,14 @@ namespace TelbeVo
 			tree.CreateContent(true);
 		}
 
-		private static void CreateShowPropDataset(IContentProvider anOwner, TorlafenPresentationAQLBuilder poBuilder, GenericControl aParent)
+		private static void CreateShowPropDataset(IContentProvider anOwner, AlfaPresentationAQLBuilder poBuilder, GenericControl aParent)
 		{
 			DataSetControl b1 = new DataSetControl(anOwner, poBuilder.ShowPropsDataset);
 			aParent.Controls.Add(b1);
 			b1.CreateContent(true);
 		}
 
-		private static void CreateSortPropDataset(IContentProvider anOwner, TorlafenPresentationAQLBuilder poBuilder, GenericControl aParent)
+		private static void CreateSortPropDataset(IContentProvider anOwner, AlfaPresentationAQLBuilder poBuilder, GenericControl aParent)
 		{
 			DataSetControl b1 = new DataSetControl(anOwner, poBuilder.SortPropsDataset);
 			aParent.Controls.Add(b1);

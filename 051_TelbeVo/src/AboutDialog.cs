@@ -1,6 +1,6 @@
 using System.Drawing;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Html;
@@ -284,7 +284,7 @@ namespace TelbeVo
 				aColDiv.InnerText = Tr.Translate("Mandate");
 			}
 
-			string strMandateName = TorlafenPresentationApp.GetCurrentMandateName(owner.App.ModelSource);
+			string strMandateName = AlfaPresentationApp.GetCurrentMandateName(owner.App.ModelSource);
 			// An empty mandate name leaves the "Mandate" label with no value row under it.
 			if (strMandateName != "")
 			{

@@ -8,9 +8,9 @@ namespace TelbeVo
 	/// </summary>
 	public class ActionBarControl : POControl
 	{
-		private TorlafenPresentationActionBar poActionBar = null;
+		private AlfaPresentationActionBar poActionBar = null;
 
-		public ActionBarControl(IContentProvider anOwner, TorlafenPresentationActionBar anObj) : base(anOwner, anObj)
+		public ActionBarControl(IContentProvider anOwner, AlfaPresentationActionBar anObj) : base(anOwner, anObj)
 		{
 			poActionBar = anObj;
 		}

@@ -1,6 +1,6 @@
 using System.Drawing;
 
-using TorlafenCore;
+using AlfaCore;
 
 namespace TelbeVo
 {

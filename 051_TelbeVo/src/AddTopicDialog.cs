@@ -62,7 +62,7 @@ namespace TelbeVo
 
             // Caption and view are built here; footer buttons come separately through
             // CreateFooterControls.
-            SetDlgCaption(TorlafenCore.Tr.Translate("Add Topic"));
+            SetDlgCaption(AlfaCore.Tr.Translate("Add Topic"));
             CreateViewControls(aViewDiv);
         }
 
@@ -73,8 +73,8 @@ namespace TelbeVo
         public override void CreateFooterControls(GenericControl aFooter)
         {
             // Cancel is added before OK, so it appears first in the footer.
-            CreateButton(aFooter, DlgResCancel, TorlafenCore.Tr.Translate("Cancel"));
-            WebButton okBut = CreateButton(aFooter, DlgResOk, TorlafenCore.Tr.Translate("OK"));
+            CreateButton(aFooter, DlgResCancel, AlfaCore.Tr.Translate("Cancel"));
+            WebButton okBut = CreateButton(aFooter, DlgResOk, AlfaCore.Tr.Translate("OK"));
             okBut.SetPrimaryStyle();
             // OK starts disabled, so the dialog cannot be confirmed before a topic is chosen in
             // the list.
@@ -108,10 +108,10 @@ namespace TelbeVo
             topicListBox.SelType = WebListBox.SelectionType.Single;
 
             // An empty list leaves the list box with no items and the OK button stays disabled.
-            List<TorlafenCore.GPTopic> allTopics = designer.GetTopicsForTopicSelector();
+            List<AlfaCore.GPTopic> allTopics = designer.GetTopicsForTopicSelector();
             for (int i = 0; i < allTopics.Count; i++)
             {
-                TorlafenCore.GPTopicBase topic = allTopics[i];
+                AlfaCore.GPTopicBase topic = allTopics[i];
                 // The topic name is shown and the topic Id is the item value returned on
                 // selection.
                 ValuePair newPair = topicListBox.Items.AddItem(topic.Name, topic.Id);

@@ -2,7 +2,7 @@ using System.Text;
 using System.Threading;
 using System.Globalization;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Html;
@@ -15,7 +15,7 @@ namespace TelbeVo
 	/// </summary>
 	public class AdminDesignerControl : DesignerControlBase
     {
-        public AdminDesignerControl(IContentProvider anOwner, TorlafenAdminDesigner anObj) : base(anOwner, anObj)
+        public AdminDesignerControl(IContentProvider anOwner, AlfaAdminDesigner anObj) : base(anOwner, anObj)
 		{
 
 		}

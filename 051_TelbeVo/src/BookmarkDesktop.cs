@@ -4,7 +4,7 @@ using QuanoLix;
 using TelbeVo;
 using PrideRen;
 using PrideRen.Html;
-using TorlafenCore;
+using AlfaCore;
 
 namespace TelbeVo
 {
@@ -18,11 +18,11 @@ namespace TelbeVo
 	{
 		public const string DesktopJsVarName = "_bmk_desktop";
 
-		protected PrideRen.TorlafenBookmarkDesktop poDesktop = null;
+		protected PrideRen.AlfaBookmarkDesktop poDesktop = null;
 		
-		protected TorlafenCore.TorlafenDataSet ds = null;
+		protected AlfaCore.AlfaDataSet ds = null;
 
-		public BookmarkDesktop(IContentProvider anOwner, TorlafenBookmarkDesktop anObj)
+		public BookmarkDesktop(IContentProvider anOwner, AlfaBookmarkDesktop anObj)
 			: base(anOwner, anObj)
 		{
 			this.poDesktop = anObj;
@@ -55,10 +55,10 @@ namespace TelbeVo
 				sRet = string.Format("{0} = new Explorer(\"{0}\", \"{1}\", \"{2}\", {3})", varName, poDesktop.Id, ID, 200);
 				sb.AppendLine(sRet);
 
-				sRet = string.Format("{0}.plusImage = \"{1}\";", varName, TorlafenRunTimeEnv.GetSystemIconFullPath(PlusImage));
+				sRet = string.Format("{0}.plusImage = \"{1}\";", varName, AlfaRunTimeEnv.GetSystemIconFullPath(PlusImage));
 				sb.AppendLine(sRet);
 
-				sRet = string.Format("{0}.minusImage = \"{1}\";", varName, TorlafenRunTimeEnv.GetSystemIconFullPath(MinusImage));
+				sRet = string.Format("{0}.minusImage = \"{1}\";", varName, AlfaRunTimeEnv.GetSystemIconFullPath(MinusImage));
 				sb.AppendLine(sRet);
 				owner.AddContentObject("", null, sb.ToString());
 			}
@@ -131,11 +131,11 @@ namespace TelbeVo
 		public GenericControl CreateRightPanelForEvent()
 		{
 			// Disable the rows whose objects are on the clipboard
-			if (!TorlafenDataSet.IsNullOrEmpty(poDesktop.DataSet))
+			if (!AlfaDataSet.IsNullOrEmpty(poDesktop.DataSet))
 			{
 				for (int i = 0; i < poDesktop.DataSet.Count; i++)
 				{
-					TorlafenCore.TorlafenDataSetRow row = poDesktop.DataSet[i];
+					AlfaCore.AlfaDataSetRow row = poDesktop.DataSet[i];
 					if (poDesktop.Clipboard.Contains(row.Reference))
 						row.IsEnabled = false;
 				}
@@ -158,7 +158,7 @@ namespace TelbeVo
 
 			if (ds != null)
 			{
-				TorlafenRefArray selection = ds.Selection;
+				AlfaRefArray selection = ds.Selection;
 				BookmarkDesktopViewType e = poDesktop.GetDesktopViewType();
 				if (e == BookmarkDesktopViewType.Grid)
 				{
@@ -278,7 +278,7 @@ namespace TelbeVo
 						// The argument is expected as "treeWidth,savedWidth", e.g. "250,180"; any
 						// other count of parts is ignored, but non-numeric parts make int.Parse
 						// throw.
-						TorlafenStrArray widths = new TorlafenStrArray(wdt, ",");
+						AlfaStrArray widths = new AlfaStrArray(wdt, ",");
 
 						if (widths.Count == 2)
 						{
@@ -293,7 +293,7 @@ namespace TelbeVo
 
 		public static void CommitSelection(IContentProvider cp, PresentationEvent ev)
 		{
-			TorlafenBookmarkDesktop bookmarkDesktop = (TorlafenBookmarkDesktop)ev.Sender;
+			AlfaBookmarkDesktop bookmarkDesktop = (AlfaBookmarkDesktop)ev.Sender;
 
 			if (bookmarkDesktop.BMViewType == BookmarkDesktopViewType.Grid)
 			{
@@ -304,7 +304,7 @@ namespace TelbeVo
                 bookmarkDesktop.ClearSelect();
 				// The client sends the selection as space-separated references, and the old
 				// selection is cleared first so the new list replaces it.
-				TorlafenRefArray Selection = new TorlafenRefArray(ev.Result, ' ');
+				AlfaRefArray Selection = new AlfaRefArray(ev.Result, ' ');
                 bookmarkDesktop.SetSelection(Selection);
                 bookmarkDesktop.SaveRunTimeSettings();
 

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -14,13 +14,13 @@ namespace TelbeVo
 	{
 		public const string JsVarName = "_bmk_pane";
 
-		protected TorlafenBookmarkDesktop desktop = null;
+		protected AlfaBookmarkDesktop desktop = null;
 
-		protected TorlafenCore.TorlafenDataSet ds = null;
+		protected AlfaCore.AlfaDataSet ds = null;
 
 		protected string clientSelection = "";
 
-		public BookmarkPane(IContentProvider anOwner, TorlafenBookmarkDesktop anObj)
+		public BookmarkPane(IContentProvider anOwner, AlfaBookmarkDesktop anObj)
 			: base(anOwner, anObj)
 		{
 			this.desktop = anObj;
@@ -53,7 +53,7 @@ namespace TelbeVo
 
 			// ClientSelection is comma-separated, unlike the space-separated list posted back in
 			// CommitSelection.
-			TorlafenRefArray refSelection = new TorlafenRefArray(clientSelection, ',');
+			AlfaRefArray refSelection = new AlfaRefArray(clientSelection, ',');
 
 			int maxRow = 0;
 			int maxCol = 0;
@@ -100,11 +100,11 @@ namespace TelbeVo
 		}
 
 		/// render a bookmark into its table cell
-		private void InsertItem(int dsIndex, int iRow, int iCol, TorlafenRefArray selection, GenericControl tBody)
+		private void InsertItem(int dsIndex, int iRow, int iCol, AlfaRefArray selection, GenericControl tBody)
 		{
 			string name = desktop.DataSet.GetString(dsIndex, "NAME");			// bookmark name for title tooltip
 			string desc = desktop.DataSet.GetString(dsIndex, "DESCRIPTION");	// bookmark description for title tooltip
-			TorlafenReference bmref = desktop.DataSet[dsIndex].Reference;
+			AlfaReference bmref = desktop.DataSet[dsIndex].Reference;
 
             // find a corresponding GenericControl
             GenericControl bm = (GenericControl) tBody.Controls[iRow].Controls[iCol];
@@ -125,7 +125,7 @@ namespace TelbeVo
 
 			// find a corresponding iconPath
 			var bmimg = bmtd1.CreateControl("img");
-            string iconPath = TorlafenRunTimeEnv.GetSystemIconFullPath(this.desktop.GetBookmarkImageName(dsIndex) + ".png");
+            string iconPath = AlfaRunTimeEnv.GetSystemIconFullPath(this.desktop.GetBookmarkImageName(dsIndex) + ".png");
             bmimg.Attributes["src"] = iconPath;
 
 			var bmtr2 = bmt.CreateControl("tr");

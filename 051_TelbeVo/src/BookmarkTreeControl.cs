@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -11,7 +11,7 @@ namespace TelbeVo
 	public class BookmarkTreeControl : TreeControl
 	{
 		string nodePicture = "";
-		public BookmarkTreeControl(IContentProvider anOwner, TorlafenPresentationObject aPO, TorlafenExplorer anExplorer,
+		public BookmarkTreeControl(IContentProvider anOwner, AlfaPresentationObject aPO, AlfaExplorer anExplorer,
 			int aTreeId)
 			: base(anOwner, aPO, anExplorer, aTreeId)
 		{
@@ -20,17 +20,17 @@ namespace TelbeVo
 
 			// Folder nodes use the picture configured for the shortcut folder class, falling back
 			// to a fixed gallery icon when none is set.
-			TorlafenClassSettings cSetting = owner.App.ModelSource.Solution.GetClassSettings("TORLAFEN_SHORTCUT_FOLDER");
+			AlfaClassSettings cSetting = owner.App.ModelSource.Solution.GetClassSettings("ALFA_SHORTCUT_FOLDER");
             if (cSetting != null && cSetting.Picture != "")
-                nodePicture = TorlafenRunTimeEnv.GetGalleryIconFullPath(cSetting.Picture);   // We don't need an extension here
+                nodePicture = AlfaRunTimeEnv.GetGalleryIconFullPath(cSetting.Picture);   // We don't need an extension here
 			else
-                nodePicture = TorlafenRunTimeEnv.GetGalleryIconFullPath("folder_22");   // We don't need an extension here
+                nodePicture = AlfaRunTimeEnv.GetGalleryIconFullPath("folder_22");   // We don't need an extension here
 		}
 
 		/// <summary>
 		/// Every node in this tree gets the same folder icon, whatever the node.
 		/// </summary>
-		protected override string GetPicture1(TorlafenExplNode aNode)
+		protected override string GetPicture1(AlfaExplNode aNode)
 		{
 			return nodePicture;
 		}

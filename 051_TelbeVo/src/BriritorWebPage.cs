@@ -5,7 +5,7 @@ namespace TelbeVo
   using System.Web;
   using System.IO;
   using QuanoLix;
-  using TorlafenCore;
+  using AlfaCore;
   using ZendeLin;
   using PrideRen;
   using PrideRen.Html;
@@ -19,11 +19,11 @@ namespace TelbeVo
     /// <summary>
     /// Falls back to the current global scheme when no content provider is set.
     /// </summary>
-    public TorlafenGuiScheme GuiScheme
+    public AlfaGuiScheme GuiScheme
     {
       get
             {
-                TorlafenGuiScheme cs = TorlafenGuiScheme.CurrentScheme;
+                AlfaGuiScheme cs = AlfaGuiScheme.CurrentScheme;
                 if (ContentProvider != null)
                     cs = ContentProvider.GuiScheme;
                 return cs;
@@ -252,7 +252,7 @@ namespace TelbeVo
         this.AddJsFile("devexpress/jquery.min.js");
         this.AddJsFile("devexpress/dx-quill.min.js");
         this.AddJsFile("devexpress/dx.all.js");
-        this.AddJsFile("TorlafenDevExpressChart.js");
+        this.AddJsFile("AlfaDevExpressChart.js");
     }
 
     public void AddJsFile(string aStr)
@@ -488,7 +488,7 @@ namespace TelbeVo
     /// </summary>
     public void AddOnLoadCustomScript(string aCustomScriptText, string aServerSubsessionId)
     {
-      ClientScript cs = new ClientScript(ScriptType.Global, ScriptGroup.First, "window.ajaxObject = new TorlafenAjax();");
+      ClientScript cs = new ClientScript(ScriptType.Global, ScriptGroup.First, "window.ajaxObject = new AlfaAjax();");
       this.AddHeaderScript(cs);
 
       string providerCode = TelbeVo.AjaxReflection.AjaxReflectionMap.GetProviderCode(ContentProvidersEnum.ApplicationContentProvider);
@@ -520,7 +520,7 @@ namespace TelbeVo
       cs = new ClientScript(ScriptType.Global, ScriptGroup.First, DatasetInplaceFilterControl.GetGlobalInitScript());
       this.AddHeaderScript(cs);
 
-      if (TorlafenRunTimeEnv.UseSkypeSDK == true)
+      if (AlfaRunTimeEnv.UseSkypeSDK == true)
       {
         string output = "dynamicallyLoadScript(\"//ajax.aspnetcdn.com/ajax/jQuery/jquery-1.10.2.min.js\");" + Environment.NewLine +
           "dynamicallyLoadScript(\"//swx.cdn.skype.com/shared/v/1.2.15/SkypeBootstrap.min.js\");" + Environment.NewLine;
@@ -592,7 +592,7 @@ namespace TelbeVo
         TelbeVo.AjaxReflection.AjaxReflectionMap.GetProviderCode(aContentProviderClass),
         TelbeVo.AjaxReflection.AjaxReflectionMap.GetMethodCode(aContentProviderMethod), bAsync);
 
-      string aServerSubSessionId = TorlafenGuid.New();
+      string aServerSubSessionId = AlfaGuid.New();
       AddOnLoadCustomScript(customScriptBlock, aServerSubSessionId);
     }
 

@@ -2,7 +2,7 @@ using System;
 using PrideRen;
 using PrideRen.Html;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace TelbeVo
 {
@@ -10,7 +10,7 @@ namespace TelbeVo
     {
         private BroadcastMsg message = null;
 
-        public BroadcastMessageWindow(IContentProvider anOwner, BroadcastMsg aMsg) : base(anOwner, TorlafenGuiScheme.AutomatedWinSkinType.Broadcasting)
+        public BroadcastMessageWindow(IContentProvider anOwner, BroadcastMsg aMsg) : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Broadcasting)
         {
             this.message = aMsg;
 
@@ -45,10 +45,10 @@ namespace TelbeVo
             return Tr.Translate("Broadcasted Message");
         }
 
-        protected override TorlafenGuiScheme.AutomatedHelpWindowPos GetWindowPos()
+        protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
         {
-            TorlafenGuiScheme gui = owner.ModelSource.GuiScheme;
-            TorlafenGuiScheme.AutomatedHelpWindowPos rv = gui.GetAutWinPos(AutomatedHelpOwner.BROADCASTING);
+            AlfaGuiScheme gui = owner.ModelSource.GuiScheme;
+            AlfaGuiScheme.AutomatedHelpWindowPos rv = gui.GetAutWinPos(AutomatedHelpOwner.BROADCASTING);
             return rv;
         }
 

@@ -1,7 +1,7 @@
 namespace TelbeVo
 {
   using QuanoLix;
-  using TorlafenCore;
+  using AlfaCore;
   using ObdaLix.MainFrame;
   using PrideRen;
   using PrideRen.Drilldown;
@@ -26,13 +26,13 @@ namespace TelbeVo
   {
     private Size _controlSize;
 
-    TorlafenPresentationBusinessGraphics bg = null;
+    AlfaPresentationBusinessGraphics bg = null;
 
     string contentDivId = ""; //this div will be inserted inside opened  mainDiv (client js object)
 
     bool _needPreRender = false;
 
-    public BusinessGraphicControl(IContentProvider anOwner, TorlafenPresentationBusinessGraphics anObject)
+    public BusinessGraphicControl(IContentProvider anOwner, AlfaPresentationBusinessGraphics anObject)
       : base(anOwner, anObject)
     {
       bg = anObject;
@@ -81,7 +81,7 @@ namespace TelbeVo
     {
       // The cast throws unless the graphic object derives from
       // TorlafenFusionChartsBusinessGraphicBase, and both script paths rely on it.
-      if (((TorlafenFusionChartsBusinessGraphicBase)bg.GraphicObject).WebClientVendor == SolutionOptions.ChartWebClientVendor.FUSIONCHARTS_RENDERING_ENGINE)
+      if (((AlfaFusionChartsBusinessGraphicBase)bg.GraphicObject).WebClientVendor == SolutionOptions.ChartWebClientVendor.FUSIONCHARTS_RENDERING_ENGINE)
         AddEmbeddedScriptsFusionCharts();
       else
         AddEmbeddedScriptsDevExpress();
@@ -89,7 +89,7 @@ namespace TelbeVo
 
     private void AddEmbeddedScriptsDevExpress()
     {
-      var jsonOptions = ((TorlafenFusionChartsBusinessGraphicBase)bg.GraphicObject).CreateDevExpressChartClientObject(_controlSize.Width, _controlSize.Height, viewMode == ObjectViewMode.Runtime);
+      var jsonOptions = ((AlfaFusionChartsBusinessGraphicBase)bg.GraphicObject).CreateDevExpressChartClientObject(_controlSize.Width, _controlSize.Height, viewMode == ObjectViewMode.Runtime);
 
       JObject ctorObject = new JObject
       {
@@ -104,7 +104,7 @@ namespace TelbeVo
 
       var regScript = "alfapublicationservices.registerRenderingObject();";
       // The JSON is inlined into a script statement, so varName must be a valid client identifier.
-      var ctorScript = $"{varName} = new TorlafenDevExpressChart({JsonConvert.SerializeObject(ctorObject)});";
+      var ctorScript = $"{varName} = new AlfaDevExpressChart({JsonConvert.SerializeObject(ctorObject)});";
       owner.AddContentObject("", null, String.Join(
             Environment.NewLine, 
             regScript,
@@ -120,7 +120,7 @@ namespace TelbeVo
       using (new TemporaryCultureSwitcher(null))
       {
         StringBuilder sb = new StringBuilder();
-        string sbody = ((TorlafenFusionChartsBusinessGraphicBase)bg.GraphicObject).CreateFusionChartsClientScript(contentDivId, _controlSize.Width, _controlSize.Height, viewMode == ObjectViewMode.Runtime);
+        string sbody = ((AlfaFusionChartsBusinessGraphicBase)bg.GraphicObject).CreateFusionChartsClientScript(contentDivId, _controlSize.Width, _controlSize.Height, viewMode == ObjectViewMode.Runtime);
        
         sb.AppendLine(sbody);
 
@@ -249,7 +249,7 @@ namespace TelbeVo
     public static void CommitSelection(IContentProvider cp, PresentationEvent ev)
     {
       // Events from any other sender are ignored.
-      var bg = ev.Sender as TorlafenPresentationBusinessGraphics;
+      var bg = ev.Sender as AlfaPresentationBusinessGraphics;
       if (bg == null)
         return;
 
@@ -257,12 +257,12 @@ namespace TelbeVo
       // reference.
       if (!String.IsNullOrEmpty(ev.Result))
       {
-        TorlafenReference selectedRef = new TorlafenReference(ev.Result);
-        bg.SetSelection(new TorlafenRefArray(selectedRef));
+        AlfaReference selectedRef = new AlfaReference(ev.Result);
+        bg.SetSelection(new AlfaRefArray(selectedRef));
       }
       else
       {
-        bg.SetSelection(new TorlafenRefArray());
+        bg.SetSelection(new AlfaRefArray());
       }
     }
 

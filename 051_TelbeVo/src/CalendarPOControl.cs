@@ -1,6 +1,6 @@
 namespace TelbeVo
 {
-  using TorlafenCore;
+  using AlfaCore;
   using PrideRen;
   using PrideRen.Excel;
   using PrideRen.Html;
@@ -24,7 +24,7 @@ namespace TelbeVo
   using PrideRen.Formula;
   using System.Web;
   using ZendeLin.ToolTips;
-  using TorlafenCore.Include;
+  using AlfaCore.Include;
 
   /// <summary>
   /// Renders a year calendar as a grid of month tables. Each day cell carries its date, and a day
@@ -34,8 +34,8 @@ namespace TelbeVo
   {
     #region private fields
 
-    TorlafenPresentationCalendar poCalendar = null;
-    TorlafenStrArray selectors = new TorlafenStrArray();
+    AlfaPresentationCalendar poCalendar = null;
+    AlfaStrArray selectors = new AlfaStrArray();
 
     /// <summary>
     /// Both flags are never set in this class, so the toolbar is always created and the POTool is
@@ -48,10 +48,10 @@ namespace TelbeVo
     #endregion private fields
 
     /// <summary> Constructor </summary>
-    public CalendarPOControl(IContentProvider anOwner, TorlafenPresentationObject anObject)
+    public CalendarPOControl(IContentProvider anOwner, AlfaPresentationObject anObject)
       : base(anOwner, anObject)
     {
-      poCalendar = (TorlafenPresentationCalendar)anObject;
+      poCalendar = (AlfaPresentationCalendar)anObject;
 
       Attributes["tabindex"] = "0"; //add the control to the TAB order
       ClassName = "jsobj po";
@@ -278,16 +278,16 @@ namespace TelbeVo
           object ob = itemsHash[cur];
           if (ob != null)
           {
-            TorlafenCalendarItem item = null;
+            AlfaCalendarItem item = null;
             // A day may hold a list of items, and then only the first item is shown.
-            if (ob is List<TorlafenCalendarItem>)
+            if (ob is List<AlfaCalendarItem>)
             {
-              List<TorlafenCalendarItem> list = ob as List<TorlafenCalendarItem>;
+              List<AlfaCalendarItem> list = ob as List<AlfaCalendarItem>;
               if (list.Count > 0)
                 item = list[0];
             }
             else
-              item = ob as TorlafenCalendarItem;
+              item = ob as AlfaCalendarItem;
 
             if (item != null) 
             {
@@ -320,7 +320,7 @@ namespace TelbeVo
     /// </summary>
     public static void CommitSelection(IContentProvider cp, PresentationEvent ev)
     {
-      TorlafenPresentationCalendar calendar = ev.Sender as TorlafenPresentationCalendar;
+      AlfaPresentationCalendar calendar = ev.Sender as AlfaPresentationCalendar;
       if (calendar == null)
         return;
 
@@ -339,7 +339,7 @@ namespace TelbeVo
     /// <summary>
     /// saves settings
     /// </summary>
-    public static void SaveSettings(IContentProvider aCP, TorlafenPresentationCalendar aCalendar)
+    public static void SaveSettings(IContentProvider aCP, AlfaPresentationCalendar aCalendar)
     {
       aCalendar.SaveRunTimeSettings();
     }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using PrideRen.Report;
@@ -24,14 +24,14 @@ namespace TelbeVo
   public class CardsViewControl : POControl, IPOPageableControl
     {
     #region Fields
-    private TorlafenPresentationCardsView poCardView = null;
+    private AlfaPresentationCardsView poCardView = null;
     protected POControlPager controlPager = null;
     protected bool bPOTool = false;
     protected string containerDivId = "";
     protected int filterSortPanelHeight = 30;
 
     #endregion
-    public CardsViewControl(IContentProvider anOwner,TorlafenPresentationCardsView anObject)
+    public CardsViewControl(IContentProvider anOwner,AlfaPresentationCardsView anObject)
       : base(anOwner,anObject)
       {
       poCardView = anObject;
@@ -53,8 +53,8 @@ namespace TelbeVo
       // needs both DataSet and its Info, so a view without them gets no buttons either.
       if(poCardView.DataSet != null && poCardView.DataSet.Info != null && !anObject.IsIncludedView && !anObject.IsSecondaryView)
         {
-        TorlafenButton filterButton;
-        filterButton = new TorlafenButton();
+        AlfaButton filterButton;
+        filterButton = new AlfaButton();
         filterButton.Picture = "Application";
         filterButton.JavaScript = varName + ".OnToggleFilterSortPanel();";
         filterButton.Hint = Tr.Translate("Show/Hide sort/filter panel");
@@ -62,28 +62,28 @@ namespace TelbeVo
         // icon (see SetupToggleFLtBtn in AddEmbededScripts).
         filterButton.Id = GetToogleFilterBtnId(poCardView);
         poCardView.ToolbarRightButtos.Add(filterButton);
-        if(TorlafenDataSet.InplaceColumnFilterSet.CanHaveInplaceFilters(poCardView.DataSet))
+        if(AlfaDataSet.InplaceColumnFilterSet.CanHaveInplaceFilters(poCardView.DataSet))
           {
-          TorlafenDataSet.InplaceColumnFilterSet inplaceFilters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner,poCardView);
+          AlfaDataSet.InplaceColumnFilterSet inplaceFilters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner,poCardView);
           // On the first render, an empty filter set is stored in the sub-session so later
           // requests and AddEmbededScripts find one. On later renders, the stored set's
           // preselection is refreshed from the view instead.
           if(inplaceFilters == null)
             {
-            inplaceFilters = new TorlafenDataSet.InplaceColumnFilterSet();
+            inplaceFilters = new AlfaDataSet.InplaceColumnFilterSet();
             DatasetInplaceFilterControl.SaveFiltersToSubSession(owner,poCardView,inplaceFilters);
             }
           else
             DatasetInplaceFilterControl.UpdateFiltersPreselection(poCardView,inplaceFilters);
           // Merging must come before ApplyInplaceColumnFilters so that the dataset's own filter
           // definitions are part of the set being applied.
-          TorlafenDataSet.InplaceColumnFilterSet.MergeInplaceFilters(poCardView.DataSet,inplaceFilters);
+          AlfaDataSet.InplaceColumnFilterSet.MergeInplaceFilters(poCardView.DataSet,inplaceFilters);
           poCardView.ApplyInplaceColumnFilters(inplaceFilters);
           // The "clear all filters" button is added only when at least one filter actually
           // restricts rows.
           if(inplaceFilters.HasApplicableFilters())
             {
-            filterButton = new TorlafenButton();
+            filterButton = new AlfaButton();
             filterButton.Picture = "FilterActive";
             filterButton.JavaScript = "DatasetFilter.prototype.OnClearAllColFilterClick('" +
               presObj.Id + "');";
@@ -104,11 +104,11 @@ namespace TelbeVo
       }
     #endregion
     #region Methods
-    public static string GetContDivId(TorlafenPresentationObject aPo)
+    public static string GetContDivId(AlfaPresentationObject aPo)
       {
       return "cont_" + aPo.Id;
       }
-    public static string GetToogleFilterBtnId(TorlafenPresentationObject aPo)
+    public static string GetToogleFilterBtnId(AlfaPresentationObject aPo)
       {
       return "flt_tggl_btn_" + aPo.Id;
       }
@@ -132,7 +132,7 @@ namespace TelbeVo
 
         // A fixed card width is set only for the flow layout. Stacked cards take the width of
         // their table cell.
-        if(poCardView.ReportDef.ControlLayout == TorlafenPresentationCardsView.LayoutType.Flow)
+        if(poCardView.ReportDef.ControlLayout == AlfaPresentationCardsView.LayoutType.Flow)
           {
           props = cssStyles.AddSelector("#" + GetContDivId(poCardView) +
             " div[_cd]");
@@ -163,8 +163,8 @@ namespace TelbeVo
           builder.AppendLine(varsScript);
           builder.AppendLine(controlPager.AddKeyboardPagingSupportScript());
           builder.AppendLine(varName + ".toggleFLtBtnId = \"" + GetToogleFilterBtnId(poCardView) + "\"");
-          builder.AppendLine(varName + ".fLtBtnHideSrc = \"" + TorlafenRunTimeEnv.GetGalleryIconFullPath("CV_HideHeader") + "\"");
-          builder.AppendLine(varName + ".fLtBtnShowSrc = \"" + TorlafenRunTimeEnv.GetGalleryIconFullPath("CV_ShowHeader") + "\"");
+          builder.AppendLine(varName + ".fLtBtnHideSrc = \"" + AlfaRunTimeEnv.GetGalleryIconFullPath("CV_HideHeader") + "\"");
+          builder.AppendLine(varName + ".fLtBtnShowSrc = \"" + AlfaRunTimeEnv.GetGalleryIconFullPath("CV_ShowHeader") + "\"");
           builder.AppendLine(varName + ".SetupToggleFLtBtn()");
           // The short delay lets the object's setup above run before the rendering service is told
           // the object is ready.
@@ -173,14 +173,14 @@ namespace TelbeVo
           owner.AddContentObject("",null,s);
 
           // save filter objects in FORM
-          TorlafenDataSet.InplaceColumnFilterSet inplaceFilters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner,poCardView);
+          AlfaDataSet.InplaceColumnFilterSet inplaceFilters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner,poCardView);
           // A client filter object is created for each filter stored in the sub-session. When no
           // set is stored, none are written.
           if(inplaceFilters != null)
             {
             for(int i = 0;i != inplaceFilters.Count;i++)
               {
-              TorlafenDataSet.InplaceColumnFilter filter = inplaceFilters[i];
+              AlfaDataSet.InplaceColumnFilter filter = inplaceFilters[i];
               DatasetInplaceFilterControl.CreateClientFilterObject(owner,poCardView,filter,false);
               }
             }
@@ -214,7 +214,7 @@ namespace TelbeVo
 
       // Nothing beyond the toolbar is rendered for a null or empty dataset. In that case no script
       // is emitted either.
-      if(!TorlafenDataSet.IsNullOrEmpty(poCardView.DataSet))
+      if(!AlfaDataSet.IsNullOrEmpty(poCardView.DataSet))
         {
         try
           {
@@ -283,10 +283,10 @@ namespace TelbeVo
           }
         switch(poCardView.ReportDef.ControlLayout)
           {
-          case (TorlafenPresentationCardsView.LayoutType.Stack):
+          case (AlfaPresentationCardsView.LayoutType.Stack):
             this.CreateStackLayout(contDiv);
             break;
-          case (TorlafenPresentationCardsView.LayoutType.Flow):
+          case (AlfaPresentationCardsView.LayoutType.Flow):
             this.CreateFlowLayout(contDiv);
             break;
           default: break;
@@ -307,7 +307,7 @@ namespace TelbeVo
       {
       if(CanHaveFilterSortPanel(poCardView.DataSet))
         {
-        TorlafenDataSet.InplaceColumnFilterSet inplaceFilters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner,poCardView);
+        AlfaDataSet.InplaceColumnFilterSet inplaceFilters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner,poCardView);
         GenericControl parentDiv = aParentControl.CreateControl("div");
         parentDiv.Attributes["_filter"] = "";
         if(!poCardView.FilterSortPanelShown)
@@ -316,12 +316,12 @@ namespace TelbeVo
         GenericControl managementTr = table.CreateControl("tr");
         for(int i = 0; i < poCardView.DataSet.Info.Columns.Count; i++)
           {
-          TorlafenDataSetColInfo colInfo = poCardView.DataSet.Info.Columns[i];
+          AlfaDataSetColInfo colInfo = poCardView.DataSet.Info.Columns[i];
           if(colInfo.IsVisible)
             {
             string colName = poCardView.DataSet.Columns[colInfo.ColIndex];
             bool isSortable = (poCardView.DataSet.SortColumns.IndexOf(colName) != -1);
-            TorlafenDataSet.InplaceColumnFilter inplaceFilter = (inplaceFilters == null ? null : inplaceFilters.GetByColIndex(colInfo.ColIndex));
+            AlfaDataSet.InplaceColumnFilter inplaceFilter = (inplaceFilters == null ? null : inplaceFilters.GetByColIndex(colInfo.ColIndex));
             if(isSortable || inplaceFilter != null)
               {
               GenericControl colTd = managementTr.CreateControl("td");
@@ -343,9 +343,9 @@ namespace TelbeVo
                 GenericControl arrowImg = colTd.CreateControl("img");
                 arrowImg.Style["margin-left"] = "6px";
                 if(poCardView.DataSet.SortOrder == SqlSortOrder.Descending)
-                  arrowImg.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("SortDown.gif");
+                  arrowImg.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("SortDown.gif");
                 else
-                  arrowImg.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("SortUp.gif");
+                  arrowImg.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("SortUp.gif");
                 }
               if(inplaceFilter != null)
                 {
@@ -360,7 +360,7 @@ namespace TelbeVo
                   colFilterClear.AddClass("ds_filter_clear");
                   colFilterClear.Style["margin-left"] = "6px";
                   colFilterClear.Attributes["colnum"] = colInfo.ColIndex.ToString(CultureInfo.InvariantCulture);
-                  colFilterClear.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("FilterActive");
+                  colFilterClear.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("FilterActive");
                   colFilterClear.Tooltip = Tr.Translate("Clear filter");
                   }
                 // create column filter button
@@ -370,7 +370,7 @@ namespace TelbeVo
                   div.Attributes["_off"] = "";
                 div.Attributes["colnum"] = colInfo.ColIndex.ToString(CultureInfo.InvariantCulture);
                 colFilterClear = div.CreateControl("img");
-                colFilterClear.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("Filter");
+                colFilterClear.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("Filter");
                 headerColSpan.AddClass("_dshf_as");
                 }
               }
@@ -383,15 +383,15 @@ namespace TelbeVo
     /// is sortable. Only in the second case does the code use ds. The first test reads the view's
     /// own dataset.
     /// </summary>
-    private bool CanHaveFilterSortPanel(TorlafenDataSet ds)
+    private bool CanHaveFilterSortPanel(AlfaDataSet ds)
       {
-      bool result = TorlafenDataSet.InplaceColumnFilterSet.CanHaveInplaceFilters(poCardView.DataSet);
+      bool result = AlfaDataSet.InplaceColumnFilterSet.CanHaveInplaceFilters(poCardView.DataSet);
       if(!result)
         {
         // check if there are columns that allow sorting
         for(int i = 0; i < ds.Info.Columns.Count; i++)
           {
-          TorlafenDataSetColInfo colInfo = ds.Info.Columns[i];
+          AlfaDataSetColInfo colInfo = ds.Info.Columns[i];
           if(colInfo.IsVisible)
             {
             string colName = poCardView.DataSet.Columns[colInfo.ColIndex];
@@ -438,7 +438,7 @@ namespace TelbeVo
     /// and C with a line break after B, A and B get _fvd, while C (after a break, and last) does
     /// not. The line-break state is updated even for columns whose value is skipped.
     /// </summary>
-    private void CreateFlowCard(GenericControl aParent,TorlafenDataSetRow dsRow,TorlafenDataSetColInfoArray cols)
+    private void CreateFlowCard(GenericControl aParent,AlfaDataSetRow dsRow,AlfaDataSetColInfoArray cols)
       {
       GenericControl cardDiv = this.CreatekCardDiv(aParent,dsRow);
       List<string> captionlessColNames = this.GetCaptionlessColNames();
@@ -446,17 +446,17 @@ namespace TelbeVo
       bool hadLineBreak = true;
       for(int i = 0;i < cols.Count;i++)
         {
-        TorlafenDataSetColInfo colInfo = cols[i];
+        AlfaDataSetColInfo colInfo = cols[i];
         string colName = poCardView.DataSet.Columns[colInfo.ColIndex];
         string colCapt = colInfo.ShowName;
-        TorlafenValue dsVal = dsRow[colInfo.ColIndex];
+        AlfaValue dsVal = dsRow[colInfo.ColIndex];
         bool currAddLineBreak = addLineBreakColNames.Contains(colName);
 
         // Undefined values are skipped unless ShowUndefinedValues is set. A line break configured
         // after a skipped column is still honoured below.
         if(dsVal.Defined() || poCardView.ReportDef.ShowUndefinedValues)
           {
-          TorlafenDataSetCellInfo cellInfo = TorlafenPresentationDataSet.GetWebCellInfo(poCardView.DataSet.Info,dsRow,
+          AlfaDataSetCellInfo cellInfo = AlfaPresentationDataSet.GetWebCellInfo(poCardView.DataSet.Info,dsRow,
             colInfo);
           bool showCaption = !captionlessColNames.Contains(colName);
           GenericControl div = CreateValueControl(cardDiv,colInfo,cellInfo,showCaption ? colCapt : "",dsVal);
@@ -479,7 +479,7 @@ namespace TelbeVo
     /// Same rules as CreateFlowCard. Only the parent differs: here it is a cell of the stacking
     /// table.
     /// </summary>
-    private void CreateStackCard(GenericControl aParent,TorlafenDataSetRow dsRow,TorlafenDataSetColInfoArray cols)
+    private void CreateStackCard(GenericControl aParent,AlfaDataSetRow dsRow,AlfaDataSetColInfoArray cols)
       {
       GenericControl cardDiv = this.CreatekCardDiv(aParent,dsRow);
       List<string> captionlessColNames = this.GetCaptionlessColNames();
@@ -487,15 +487,15 @@ namespace TelbeVo
       bool hadLineBreak = true;
       for(int i = 0;i < cols.Count;i++)
         {
-        TorlafenDataSetColInfo colInfo = cols[i];
+        AlfaDataSetColInfo colInfo = cols[i];
         string colName = poCardView.DataSet.Columns[colInfo.ColIndex];
         string colCapt = colInfo.ShowName;
-        TorlafenValue dsVal = dsRow[colInfo.ColIndex];
+        AlfaValue dsVal = dsRow[colInfo.ColIndex];
         bool currAddLineBreak = addLineBreakColNames.Contains(colName);
 
         if(dsVal.Defined() || poCardView.ReportDef.ShowUndefinedValues)
           {
-          TorlafenDataSetCellInfo cellInfo = TorlafenPresentationDataSet.GetWebCellInfo(poCardView.DataSet.Info,dsRow,
+          AlfaDataSetCellInfo cellInfo = AlfaPresentationDataSet.GetWebCellInfo(poCardView.DataSet.Info,dsRow,
             colInfo);
           bool showCaption = !captionlessColNames.Contains(colName);
           GenericControl div = CreateValueControl(cardDiv,colInfo,cellInfo,showCaption ? colCapt : "",dsVal);
@@ -519,7 +519,7 @@ namespace TelbeVo
     /// and navigation. The row number span is always written and is hidden with _hdn when row
     /// numbers are turned off.
     /// </summary>
-    private GenericControl CreatekCardDiv(GenericControl aParent,TorlafenDataSetRow dsRow)
+    private GenericControl CreatekCardDiv(GenericControl aParent,AlfaDataSetRow dsRow)
       {
       GenericControl cardDiv = aParent.CreateControl("div");
       cardDiv.Attributes["_cd"] = "";
@@ -546,8 +546,8 @@ namespace TelbeVo
     /// Each value block is a caption span, a clear div and a value div. For caption-less columns
     /// the caption is an empty string, not a missing span.
     /// </summary>
-    private GenericControl CreateValueControl(GenericControl aParent,TorlafenDataSetColInfo aColInfo,
-      TorlafenDataSetCellInfo aCellInfo,string ctrlCapt,TorlafenValue aVal)
+    private GenericControl CreateValueControl(GenericControl aParent,AlfaDataSetColInfo aColInfo,
+      AlfaDataSetCellInfo aCellInfo,string ctrlCapt,AlfaValue aVal)
       {
 
       GenericControl valDiv = this.CreateValueControlDiv(aParent,aVal);
@@ -561,13 +561,13 @@ namespace TelbeVo
       }
 
     #region Cancas View additions
-    private GenericControl CreateValueControlDiv(GenericControl aParent,TorlafenValue aVal)
+    private GenericControl CreateValueControlDiv(GenericControl aParent,AlfaValue aVal)
       {
       GenericControl result = aParent.CreateControl("div");
       result.Attributes["_ctrldiv"] = "";
       return result;
       }
-    private GenericControl CreateValueDiv(GenericControl aParent,TorlafenValue aVal)
+    private GenericControl CreateValueDiv(GenericControl aParent,AlfaValue aVal)
       {
       GenericControl result = aParent.CreateControl("div");
       result.Attributes["_vald"] = "";
@@ -580,9 +580,9 @@ namespace TelbeVo
     /// reference link, a linked span or plain text. Undefined values render as a non-breaking
     /// space.
     /// </summary>
-    private void CreateValue(GenericControl aParentDiv,TorlafenDataSetColInfo aColInfo,TorlafenDataSetCellInfo aCellInfo,TorlafenValue aVal)
+    private void CreateValue(GenericControl aParentDiv,AlfaDataSetColInfo aColInfo,AlfaDataSetCellInfo aCellInfo,AlfaValue aVal)
       {
-      TorlafenDataSetColSubType subType = aCellInfo.SubType;
+      AlfaDataSetColSubType subType = aCellInfo.SubType;
       try
         {
         if(!DataSetControlBase.IsColorEmpty(aCellInfo.BgColor))
@@ -602,14 +602,14 @@ namespace TelbeVo
             {
             switch(aVal.Type)
               {
-              case TorlafenValueType.TorlafenRealValueType:
+              case AlfaValueType.AlfaRealValueType:
                 // An invalid format leaves the text empty instead of failing the render. Without a
                 // format, the number is shown with two decimals in the current culture.
                 if(aCellInfo.ValueFormat != "")
                   {
                   try
                     {
-                    pictureString = ((TorlafenRealValue)aVal).Datum.ToString(aCellInfo.ValueFormat);
+                    pictureString = ((AlfaRealValue)aVal).Datum.ToString(aCellInfo.ValueFormat);
                     }
                   catch
                     {
@@ -617,15 +617,15 @@ namespace TelbeVo
                   }
                 else
                   {
-                  pictureString = ((TorlafenRealValue)aVal).Datum.ToString("N2");
+                  pictureString = ((AlfaRealValue)aVal).Datum.ToString("N2");
                   }
                 break;
-              case TorlafenValueType.TorlafenDateValueType:
-              case TorlafenValueType.TorlafenDateTimeValueType:
-              case TorlafenValueType.TorlafenYearMonthValueType:
+              case AlfaValueType.AlfaDateValueType:
+              case AlfaValueType.AlfaDateTimeValueType:
+              case AlfaValueType.AlfaYearMonthValueType:
                 if(!string.IsNullOrEmpty(aCellInfo.ValueFormat))
                   {
-                  DateTime dateValue = ((TorlafenDateTimeValue)aVal).Datum;
+                  DateTime dateValue = ((AlfaDateTimeValue)aVal).Datum;
                   // An invalid date format leaves the text empty instead of failing the render.
                   try
                     {
@@ -637,18 +637,18 @@ namespace TelbeVo
                   }
                 else
                   {
-                  if(aVal.Type == TorlafenValueType.TorlafenDateValueType)
-                    pictureString = ((TorlafenDateTimeValue)aVal).Datum.ToShortDateString();
-                  if(aVal.Type == TorlafenValueType.TorlafenDateTimeValueType)
-                    pictureString = ((TorlafenDateTimeValue)aVal).Datum.ToShortDateString() + " " + ((TorlafenDateTimeValue)aVal).Datum.ToLongTimeString();
-                  if(aVal.Type == TorlafenValueType.TorlafenYearMonthValueType)
-                    pictureString = ((TorlafenDateTimeValue)aVal).Datum.ToShortTimeString();
+                  if(aVal.Type == AlfaValueType.AlfaDateValueType)
+                    pictureString = ((AlfaDateTimeValue)aVal).Datum.ToShortDateString();
+                  if(aVal.Type == AlfaValueType.AlfaDateTimeValueType)
+                    pictureString = ((AlfaDateTimeValue)aVal).Datum.ToShortDateString() + " " + ((AlfaDateTimeValue)aVal).Datum.ToLongTimeString();
+                  if(aVal.Type == AlfaValueType.AlfaYearMonthValueType)
+                    pictureString = ((AlfaDateTimeValue)aVal).Datum.ToShortTimeString();
                   }
                 break;
-              case TorlafenValueType.TorlafenStoredEnumValueType:
+              case AlfaValueType.AlfaStoredEnumValueType:
                 pictureString = aVal.ToTranslatedString();
                 break;
-              case TorlafenValueType.TorlafenStringValueType:
+              case AlfaValueType.AlfaStringValueType:
                 pictureString = aVal.ToString();
                 break;
               default:
@@ -661,12 +661,12 @@ namespace TelbeVo
             bool writeValue = false;
             switch(subType)
               {
-              case TorlafenDataSetColSubType.PictureLeftSubType:
-              case TorlafenDataSetColSubType.PictureOnlySubType:
+              case AlfaDataSetColSubType.PictureLeftSubType:
+              case AlfaDataSetColSubType.PictureOnlySubType:
                 {
                 // The icon subtypes replace anything already in the div.
                 aParentDiv.Controls.Clear();
-                DSIconInfo icon = TorlafenDataSet.GetIconName(owner.App.ModelSource,aCellInfo,pictureString);
+                DSIconInfo icon = AlfaDataSet.GetIconName(owner.App.ModelSource,aCellInfo,pictureString);
                 if(icon == null || string.IsNullOrEmpty(icon.picName))
                   {
                   aParentDiv.InnerText = pictureString;
@@ -708,11 +708,11 @@ namespace TelbeVo
                 }
                 break;
               // Icon first, then text. Text is added only when it is not empty.
-              case TorlafenDataSetColSubType.PictureTextLeftSubType:
-              case TorlafenDataSetColSubType.PictureTextOnlySubType:
+              case AlfaDataSetColSubType.PictureTextLeftSubType:
+              case AlfaDataSetColSubType.PictureTextOnlySubType:
                 {
                 aParentDiv.Controls.Clear();
-                DSIconInfo icon = TorlafenDataSet.GetIconName(owner.App.ModelSource,aCellInfo,pictureString);
+                DSIconInfo icon = AlfaDataSet.GetIconName(owner.App.ModelSource,aCellInfo,pictureString);
                 if(icon == null || string.IsNullOrEmpty(icon.picName))
                   {
                   aParentDiv.InnerText = pictureString;
@@ -739,11 +739,11 @@ namespace TelbeVo
                 }
                 break;
               // Text first, then icon. Text is added only when it is not empty.
-              case TorlafenDataSetColSubType.TextPictureLeftSubType:
-              case TorlafenDataSetColSubType.TextPictureOnlySubType:
+              case AlfaDataSetColSubType.TextPictureLeftSubType:
+              case AlfaDataSetColSubType.TextPictureOnlySubType:
                 {
                 aParentDiv.Controls.Clear();
-                DSIconInfo icon = TorlafenDataSet.GetIconName(owner.App.ModelSource,aCellInfo,pictureString);
+                DSIconInfo icon = AlfaDataSet.GetIconName(owner.App.ModelSource,aCellInfo,pictureString);
                 if(icon == null || string.IsNullOrEmpty(icon.picName))
                   {
                   aParentDiv.InnerText = pictureString;
@@ -769,7 +769,7 @@ namespace TelbeVo
                 writeValue = true;
                 }
                 break;
-              case TorlafenDataSetColSubType.ColorSubType:
+              case AlfaDataSetColSubType.ColorSubType:
                 Color color = Color.Empty;
                 // The value colours the background only when it parses as an HTML colour. The text
                 // is never written for this subtype.
@@ -787,10 +787,10 @@ namespace TelbeVo
               {
               // A boolean renders a checkbox mark only in ValueSubType and only when it is true. A
               // false value, or any other subtype, leaves the div empty.
-              if(aVal.Type == TorlafenValueType.TorlafenBoolValueType)
+              if(aVal.Type == AlfaValueType.AlfaBoolValueType)
                 {
-                bool boolValue = ((TorlafenBoolValue)aVal).Datum;
-                if(subType == TorlafenDataSetColSubType.ValueSubType)
+                bool boolValue = ((AlfaBoolValue)aVal).Datum;
+                if(subType == AlfaDataSetColSubType.ValueSubType)
                   {
                   if(boolValue)
                     {
@@ -816,9 +816,9 @@ namespace TelbeVo
                 if(string.IsNullOrEmpty(refImage))
                   {
                   // look for reference image
-                  TorlafenReference r = aVal.IsReference() ? (TorlafenReference)aVal.Datum : new TorlafenReference(refString);
-                  TorlafenRefImage torlafenRefIm = owner.App.ModelSource.GetRefImage(r);
-                  refImage = !string.IsNullOrEmpty(torlafenRefIm.Image) ? torlafenRefIm.Image.CleanInvalidXmlChars() : refString;
+                  AlfaReference r = aVal.IsReference() ? (AlfaReference)aVal.Datum : new AlfaReference(refString);
+                  AlfaRefImage alfaRefIm = owner.App.ModelSource.GetRefImage(r);
+                  refImage = !string.IsNullOrEmpty(alfaRefIm.Image) ? alfaRefIm.Image.CleanInvalidXmlChars() : refString;
                   }
                 link.InnerText = refImage;
                 }
@@ -857,7 +857,7 @@ namespace TelbeVo
       }
 
 
-    private bool IsPicture(TorlafenDataSetColInfo aColInfo)
+    private bool IsPicture(AlfaDataSetColInfo aColInfo)
       {
       CardsViewReportDef.CardViewPictureDef picDef = poCardView.ReportDef.GetPictureDefByColName(poCardView.DataSet.Columns[aColInfo.ColIndex]);
       return picDef != null;
@@ -867,11 +867,11 @@ namespace TelbeVo
     /// added to TmpFiles. fileNames[0] is the full file name and fileNames[1] is the name without
     /// its path. An empty file name renders no image.
     /// </summary>
-    private void RenderPicture(GenericControl aParentDiv,TorlafenDataSetColInfo aColInfo,TorlafenValue aVal)
+    private void RenderPicture(GenericControl aParentDiv,AlfaDataSetColInfo aColInfo,AlfaValue aVal)
       {
       CardsViewReportDef.CardViewPictureDef picDef = poCardView.ReportDef.GetPictureDefByColName(poCardView.DataSet.Columns[aColInfo.ColIndex]);
       PictureFactory pf = new PictureFactory(owner.App.ModelSource,0);
-      TorlafenImage im = pf.GetPictureAsTorlafenImage(aVal);
+      AlfaImage im = pf.GetPictureAsAlfaImage(aVal);
       if(im != null)
         {
         List<string> fileNames = PictureFactory.WriteTmpFile(im);
@@ -881,7 +881,7 @@ namespace TelbeVo
         if(picFileName != "")
           {
           // picRelFilePath only used to get the url for accessing the file in the client view
-          String picRelFilePath = TorlafenRunTimeEnv.GetTmpRelFilePath(picFileName);
+          String picRelFilePath = AlfaRunTimeEnv.GetTmpRelFilePath(picFileName);
 
           // picFileBaseName contains the name of the new file without path
           String picFileBaseName = fileNames[1];
@@ -964,13 +964,13 @@ namespace TelbeVo
     #endregion
     public static void ExecuteCommand(IContentProvider cp, PresentationEvent ev)
       {
-      TorlafenPresentationCardsView aCardView = (TorlafenPresentationCardsView)ev.Sender;
+      AlfaPresentationCardsView aCardView = (AlfaPresentationCardsView)ev.Sender;
       // The command name is matched case-insensitively. Run-time settings are saved for every
       // command, including ones that are not handled.
-      TorlafenPresentationCardsView.Command command = (TorlafenPresentationCardsView.Command)Enum.Parse(typeof(TorlafenPresentationCardsView.Command),ev.XmlAttributes["cmd"],true);
+      AlfaPresentationCardsView.Command command = (AlfaPresentationCardsView.Command)Enum.Parse(typeof(AlfaPresentationCardsView.Command),ev.XmlAttributes["cmd"],true);
       switch(command)
         {
-        case TorlafenPresentationCardsView.Command.ToggleFilterSortPanel:
+        case AlfaPresentationCardsView.Command.ToggleFilterSortPanel:
           // ev.Result must be "true" or "false", in any case.
           aCardView.FilterSortPanelShown = Boolean.Parse(ev.Result);
           break;
@@ -982,10 +982,10 @@ namespace TelbeVo
     public static void CommitSelection(IContentProvider cp,PresentationEvent ev)
       {
       // set datasets selection
-      TorlafenPresentationCardsView aCardView = (TorlafenPresentationCardsView)ev.Sender;
+      AlfaPresentationCardsView aCardView = (AlfaPresentationCardsView)ev.Sender;
       // The selection is replaced, not extended, by the indexes parsed from ev.Result.
       aCardView.DataSet.ClearSelect();
-      aCardView.DataSet.SelectedIndexes = new TorlafenIntArray(ev.Result);
+      aCardView.DataSet.SelectedIndexes = new AlfaIntArray(ev.Result);
 
       // update toolbar
       if(aCardView.HasToolBar)

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using QuanoLix;
@@ -21,10 +21,10 @@ namespace TelbeVo
         private GenericControl listPane = null;
         private GenericControl searchPane = null;
         private GenericControl leftPane = null;
-        private TorlafenDataSet ds = null;
+        private AlfaDataSet ds = null;
         List<string> charRanges = new List<string>();
 
-        public CharListExplorer(IContentProvider anOwner, TorlafenPresentationExplorer anExplorer) : base(anOwner, anExplorer)
+        public CharListExplorer(IContentProvider anOwner, AlfaPresentationExplorer anExplorer) : base(anOwner, anExplorer)
         {
             this.ID = anExplorer.Id;
             // The data set is built once here; when it is null, CreateContent renders nothing and
@@ -226,7 +226,7 @@ namespace TelbeVo
                     string arg = (string)ev.Arg;
                     // The argument is expected as "explorerWidth,savedWidth", e.g. "250,300". Any
                     // other count of parts is ignored; non-numeric parts make int.Parse throw.
-                    TorlafenStrArray wws = new TorlafenStrArray(arg, ",");
+                    AlfaStrArray wws = new AlfaStrArray(arg, ",");
                     if (wws.Count == 2)
                     {
                         poExpl.ExplorerWidth = int.Parse(wws[0]);

@@ -8,7 +8,7 @@ using PrideRen.Html;
 using TemplateEngine.ToC;
 using QuanoLix;
 using System.Globalization;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Application;
 
 namespace TelbeVo
@@ -43,7 +43,7 @@ namespace TelbeVo
         ChatBotClient chatBot = null;
         List<IConversation> conv = null;
 
-        public ChatBotControl(IContentProvider anOwner) : base(anOwner, TorlafenGuiScheme.AutomatedWinSkinType.Chat)
+        public ChatBotControl(IContentProvider anOwner) : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Chat)
         {
             chatBot = owner.App.ChatBot;
 
@@ -69,16 +69,16 @@ namespace TelbeVo
             owner.AddContentObject("", null, script);
         }
 
-        protected override TorlafenGuiScheme.AutomatedHelpWindowPos GetWindowPos()
+        protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
         {
-            TorlafenGuiScheme gui = owner.ModelSource.GuiScheme;
-            TorlafenGuiScheme.AutomatedHelpWindowPos aiwp = gui.GetAutWinPos(AutomatedHelpOwner.TableOfParts);
+            AlfaGuiScheme gui = owner.ModelSource.GuiScheme;
+            AlfaGuiScheme.AutomatedHelpWindowPos aiwp = gui.GetAutWinPos(AutomatedHelpOwner.TableOfParts);
             return aiwp;
         }
 
         protected override string GetCaptionText()
         {
-            return "TorlafenBot";
+            return "AlfaBot";
         }
 
         protected override string GetId()
@@ -174,7 +174,7 @@ namespace TelbeVo
                 mBtn.AddClass("cb_btn");
                 mBtn.SetTabIndexAttribute(nTabInd);
                 mImg = mBtn.CreateControl("img");
-                mImg.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("Microphone", TorlafenIconType.TreeFolder);
+                mImg.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("Microphone", AlfaIconType.TreeFolder);
                 
             }
 
@@ -182,7 +182,7 @@ namespace TelbeVo
             mBtn.AddClass("cb_btn");
             mBtn.SetTabIndexAttribute(nTabInd);
             mImg = mBtn.CreateControl("img");
-            mImg.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("TorlafenBotSend", TorlafenIconType.TreeFolder);
+            mImg.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("AlfaBotSend", AlfaIconType.TreeFolder);
             // The _snd attribute separates the send button from the microphone button, as both
             // carry the same class.
             mBtn.Attributes["_snd"] = "true";

@@ -1,7 +1,7 @@
 using System;
 using TemplateEngine.ToC;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Drawing;
 using PrideRen.Html;
 using PrideRen;

@@ -2,7 +2,7 @@ using System;
 using PrideRen.Html;
 using QuanoLix;
 using System.Globalization;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace TelbeVo
@@ -15,7 +15,7 @@ namespace TelbeVo
     {
         GenericControl tableParent = null;
 
-        public CheckedListBox(IContentProvider anOwner, TorlafenControl aControl) : base(anOwner, aControl)
+        public CheckedListBox(IContentProvider anOwner, AlfaControl aControl) : base(anOwner, aControl)
         {
             AddClass("web_chklbx");
         }
@@ -114,9 +114,9 @@ namespace TelbeVo
         {
             
             // A custom height on the model control overrides any height style already set.
-            if (torlafenControl != null && torlafenControl.HasCustomHeight)
+            if (alfaControl != null && alfaControl.HasCustomHeight)
             {
-                Style["height"] = torlafenControl.Height + "px";
+                Style["height"] = alfaControl.Height + "px";
             }
             try
             {

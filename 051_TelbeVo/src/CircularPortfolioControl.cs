@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Drawing;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.DataAccess;
 using PrideRen.DrawML;
@@ -23,9 +23,9 @@ namespace TelbeVo {
 
     private readonly bool _bAnimate;
 
-    private TorlafenPresentationBusinessGraphics bg = null;
+    private AlfaPresentationBusinessGraphics bg = null;
 
-    public CircularPortfolioControl(IContentProvider anOwner, TorlafenPresentationBusinessGraphics aBG) : base(anOwner, aBG) {
+    public CircularPortfolioControl(IContentProvider anOwner, AlfaPresentationBusinessGraphics aBG) : base(anOwner, aBG) {
        ClassName = "jsobj po";
        bg = aBG;
        portfolio = (CircularPortfolioGraphics)bg.GraphicObject;
@@ -156,7 +156,7 @@ namespace TelbeVo {
               { "modalLevel",           this.owner.PresentationManager.ModalLevel},
               { "mainDiv",              mainDiv},
               { "selectionOutlineColor",   this.portfolio.SelectionOutlineColor != Color.Empty ?
-                                           TorlafenColorTranslator.ToHtml(this.portfolio.SelectionOutlineColor) : string.Empty},
+                                           AlfaColorTranslator.ToHtml(this.portfolio.SelectionOutlineColor) : string.Empty},
               { "selectionOutlineWidth",   this.portfolio.SelectionOutlineWidth},
               { "isWebExport",             presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.Html)},
               { "isAnimation",             _bAnimate },

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using Newtonsoft.Json;
@@ -17,7 +17,7 @@ namespace TelbeVo {
     /// DesignerControlBase.
     /// </summary>
     public class ClassDesignerControl: DesignerControlBase {
-    public ClassDesignerControl(IContentProvider anOwner, TorlafenClassDesigner anObj) : base(anOwner, anObj) {}
+    public ClassDesignerControl(IContentProvider anOwner, AlfaClassDesigner anObj) : base(anOwner, anObj) {}
 
 
     protected override void AddEmbededScripts() {

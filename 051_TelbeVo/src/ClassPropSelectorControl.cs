@@ -3,7 +3,7 @@ using System.Threading;
 using System.Web;
 using System.Web.UI;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Help;
 using PrideRen.Html;
@@ -41,9 +41,9 @@ namespace TelbeVo {
     /// These ids are rebuilt from the selector id alone so static response handlers can target
     /// panes created in an earlier request.
     /// </summary>
-    private static string GetTreeId(TorlafenPresentationObject presObj) { return presObj.Id + "_prptree"; }
-    private static string GetTreePaneId(TorlafenPresentationObject presObj) { return presObj.Id + "_treePane"; }
-    private static string GetPropPaneId(TorlafenPresentationObject presObj) { return presObj.Id + "_propPane"; }
+    private static string GetTreeId(AlfaPresentationObject presObj) { return presObj.Id + "_prptree"; }
+    private static string GetTreePaneId(AlfaPresentationObject presObj) { return presObj.Id + "_treePane"; }
+    private static string GetPropPaneId(AlfaPresentationObject presObj) { return presObj.Id + "_propPane"; }
 
     public override void CreateContent(bool bInsertScript) {
       CreateLayout();
@@ -136,7 +136,7 @@ namespace TelbeVo {
       if (resp.RebuildPropTree) RebuildTree(anOwner, resp.Selector);
       else if(resp.NodesToRebuild.Count > 0) {
         for (int i = 0; i < resp.NodesToRebuild.Count; i++) {
-          TorlafenExplNode nodeToRebuild = resp.NodesToRebuild[i];
+          AlfaExplNode nodeToRebuild = resp.NodesToRebuild[i];
           DesignTreeControl.RebuildNode(anOwner, resp.Selector.PropsExplorer, nodeToRebuild, resp.Selector.Id);
         }
       }

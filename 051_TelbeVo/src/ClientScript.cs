@@ -21,7 +21,7 @@ namespace TelbeVo
     public ClientScript(ScriptType aScriptType, ScriptGroup anOrder, string aBody)
     {
       // Each instance gets a new id, so it differs from every other script's.
-      id = TorlafenGuid.New();
+      id = AlfaGuid.New();
       scriptType = aScriptType;
       scriptGroup = anOrder;
       body = aBody;

@@ -4,7 +4,7 @@ using System.Text;
 using System.Xml;
 using System.Web;
 using System.IO;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Html;
@@ -25,17 +25,17 @@ namespace TelbeVo
 
     public const string HiddenDivId = "_dhf_div";
 
-    protected TorlafenDataSet ds = null;
+    protected AlfaDataSet ds = null;
 
-    protected TorlafenInternalCollaborationDesktop poCollObj = null;
+    protected AlfaInternalCollaborationDesktop poCollObj = null;
 
-    public CollaborationPane(IContentProvider anOwner, TorlafenCollaborationDesktop aPresCollObj) :
+    public CollaborationPane(IContentProvider anOwner, AlfaCollaborationDesktop aPresCollObj) :
     base(anOwner, aPresCollObj)
     {
       AddClass("cllb_pane");
       // This ID is the key HandleCollaborationMessage uses when it re-adds a rebuilt pane.
       ID = "dscuss_pane";
-      poCollObj = aPresCollObj as TorlafenInternalCollaborationDesktop;
+      poCollObj = aPresCollObj as AlfaInternalCollaborationDesktop;
       // The data set is read once here. The event handler builds a fresh pane after each change
       // and never reuses an old one.
       ds = aPresCollObj.DataSet;
@@ -90,9 +90,9 @@ namespace TelbeVo
             // A stored picture is served from the temp folder. Otherwise the system's
             // unknown-person icon is shown.
             if (!string.IsNullOrEmpty(usInfo.Picture))
-              img.Attributes["src"] = TorlafenRunTimeEnv.GetTmpRelFilePath(usInfo.Picture);
+              img.Attributes["src"] = AlfaRunTimeEnv.GetTmpRelFilePath(usInfo.Picture);
             else
-              img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("UnknownPerson.png");
+              img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("UnknownPerson.png");
             img.AddClass("clbreflink clbruser");
             // The alfaref attribute carries the user's reference string for the clbreflink
             // element.
@@ -160,7 +160,7 @@ namespace TelbeVo
 
         // Details appears only when an enabled Edit button exists. Its btnid carries the Edit
         // button's id, so the client can raise that same button.
-        TorlafenButton btn = poCollObj.FindButtonByName("Edit");
+        AlfaButton btn = poCollObj.FindButtonByName("Edit");
         if (btn != null && btn.Enabled)
         {
           GenericControl btnDiv2 = infoPane.CreateControl("button");
@@ -209,11 +209,11 @@ namespace TelbeVo
         GenericControl btnDiv;
         // Each attachment tool appears only when the desktop defines the matching button. The
         // download button below is always added.
-        TorlafenButton btn = poCollObj.FindButtonByName("AddBookmark");
+        AlfaButton btn = poCollObj.FindButtonByName("AddBookmark");
         if (btn != null)
         {
           btnDiv = toolBar.CreateControl("img");
-          btnDiv.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("AddObject");
+          btnDiv.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("AddObject");
           btnDiv.ID = "chatAddBookmarkBtn";
           btnDiv.Attributes["title"] = btn.Hint;
           btnDiv.Attributes["btnid"] = btn.Id;
@@ -222,7 +222,7 @@ namespace TelbeVo
         if (btn != null)
         {
           btnDiv = toolBar.CreateControl("img");
-          btnDiv.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("AttachDocument");
+          btnDiv.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("AttachDocument");
           btnDiv.ID = "chatAddDocBtn";
           btnDiv.Attributes["title"] = btn.Hint;
           btnDiv.Attributes["btnid"] = btn.Id;          
@@ -231,14 +231,14 @@ namespace TelbeVo
         if (btn != null)
         {
           btnDiv = toolBar.CreateControl("img");
-          btnDiv.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("AddUser");
+          btnDiv.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("AddUser");
           btnDiv.ID = "chatAddUserBtn";
           btnDiv.Attributes["title"] = btn.Hint;
           btnDiv.Attributes["btnid"] = btn.Id;
         }
 
         btnDiv = toolBar.CreateControl("img");
-        btnDiv.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("DownloadContent");
+        btnDiv.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("DownloadContent");
         btnDiv.ID = "chatDnlContBtn";
         btnDiv.Attributes["title"] = Tr.Translate("Download collaboration content.");
 
@@ -276,7 +276,7 @@ namespace TelbeVo
 
           for (int i = 0; i < poCollObj.TempBookmarks.Count; i++)
           {
-            TorlafenRefImage ri = poCollObj.TempBookmarks[i];
+            AlfaRefImage ri = poCollObj.TempBookmarks[i];
 
             GenericControl tbl_rw = tbl.CreateControl("tr");
             GenericControl tbl_cl = tbl_rw.CreateControl("td");
@@ -291,7 +291,7 @@ namespace TelbeVo
 
           for (int i = 0; i < poCollObj.TempDocuments.Count; i++)
           {
-            TorlafenRefImage ri = poCollObj.TempDocuments[i];
+            AlfaRefImage ri = poCollObj.TempDocuments[i];
 
             GenericControl tbl_rw = tbl.CreateControl("tr");
             GenericControl tbl_cl = tbl_rw.CreateControl("td");
@@ -306,7 +306,7 @@ namespace TelbeVo
 
           for (int i = 0; i < poCollObj.TempUsers.Count; i++)
           {
-            TorlafenRefImage ri = poCollObj.TempUsers[i];
+            AlfaRefImage ri = poCollObj.TempUsers[i];
 
             GenericControl tbl_rw = tbl.CreateControl("tr");
             GenericControl tbl_cl = tbl_rw.CreateControl("td");
@@ -327,10 +327,10 @@ namespace TelbeVo
     /// This is static, so it can render one post row into any parent. It reads the USER,
     /// POSTUSERNAME, CONTENT, DATE and IMAGE columns of row dsIndex.
     /// </summary>
-    public static void AddPostItem(GenericControl aParentControl, TorlafenCollaborationDesktop aPO, int dsIndex)
+    public static void AddPostItem(GenericControl aParentControl, AlfaCollaborationDesktop aPO, int dsIndex)
     {
-      TorlafenDataSet ds = aPO.DataSet;
-      TorlafenReference post_usr_ref = ds.GetReference(dsIndex, "USER");
+      AlfaDataSet ds = aPO.DataSet;
+      AlfaReference post_usr_ref = ds.GetReference(dsIndex, "USER");
       String post_usr_name = ds.GetString(dsIndex, "POSTUSERNAME");
       String post_cont = ds.GetString(dsIndex, "CONTENT");
       String tags = ds.GetString(dsIndex, "TAGS");
@@ -355,9 +355,9 @@ namespace TelbeVo
       GenericControl img = tbl_cl.CreateControl("img");
       // Without a stored picture, the generic person icon is used.
       if (!string.IsNullOrEmpty(post_img))
-        img.Attributes["src"] = TorlafenRunTimeEnv.GetTmpRelFilePath(post_img);
+        img.Attributes["src"] = AlfaRunTimeEnv.GetTmpRelFilePath(post_img);
       else
-        img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("UnknownPerson.png");
+        img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("UnknownPerson.png");
       img.AddClass("clbreflink clbruser");
       img.Attributes["alfaref"] = post_usr_ref.ToString();
       img.SetLeftMargin("10px", aParentControl.Owner.IsRTL);
@@ -453,7 +453,7 @@ namespace TelbeVo
     /// </summary>
     public static PresentationEvent HandleCollaborationMessage(PresentationEvent ev, IContentProvider contProvider)
     {      
-      TorlafenCollaborationDesktop collPO = ev.Sender as TorlafenCollaborationDesktop;
+      AlfaCollaborationDesktop collPO = ev.Sender as AlfaCollaborationDesktop;
       if (collPO == null)
         return null;
 
@@ -500,7 +500,7 @@ namespace TelbeVo
           // The CtrlVal value is read as a zero-based index into ObjectCollaborations. A value
           // that is not a number, or that is out of range, throws here.
           int idx = int.Parse(val);
-          TorlafenReference ref_coll = collPO.ObjectCollaborations[idx].Reference;
+          AlfaReference ref_coll = collPO.ObjectCollaborations[idx].Reference;
 
           // The pane must be built after SetCollaboration, because the constructor reads the data
           // set once and keeps it for rendering.
@@ -518,12 +518,12 @@ namespace TelbeVo
     /// The export is written to the temp folder first and then handed to the content provider as a
     /// download.
     /// </summary>
-    public static void DownloadDiscussion(TorlafenCollaborationDesktop aPO, IContentProvider contProvider)
+    public static void DownloadDiscussion(AlfaCollaborationDesktop aPO, IContentProvider contProvider)
     {
       // A GUID file name keeps each export apart in the shared temp folder. The user sees the
       // fixed name "Collaboration.html" instead.
-      string fname = TorlafenGuid.New() + ".html";
-      string path = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, fname);
+      string fname = AlfaGuid.New() + ".html";
+      string path = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, fname);
       // The combined temp path is normalized before the file is written.
       path = WebUtils.NormalizeFileName(path);
       string html = GetDiscussionDownloadHTML(aPO);
@@ -536,7 +536,7 @@ namespace TelbeVo
     /// object bookmark, owner, description, bookmarks, documents and tags, followed by one table
     /// per post.
     /// </summary>
-    public static string GetDiscussionDownloadHTML(TorlafenCollaborationDesktop aPO)
+    public static string GetDiscussionDownloadHTML(AlfaCollaborationDesktop aPO)
     {
       CollaborationInfo collInfo = aPO.CurrentCollaboration;
       // The head is plain concatenated text, so the title must be HTML-encoded by hand. The body
@@ -722,7 +722,7 @@ namespace TelbeVo
         }
       }
 
-      TorlafenDataSet ds = aPO.DataSet;
+      AlfaDataSet ds = aPO.DataSet;
 
       // Without a data set, the export holds only the topic header and no posts.
       if (aPO.DataSet != null)

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -19,7 +19,7 @@ namespace TelbeVo
         private string onClientValueChanged = "";
         string _title = "";
 
-        public ColorPicker(IContentProvider anOwner, TorlafenControl aControl)
+        public ColorPicker(IContentProvider anOwner, AlfaControl aControl)
             : base(anOwner, aControl, "div")
         {
             this.AddClass("ctrl22");

@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Drawing;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -25,7 +25,7 @@ namespace TelbeVo
         private string cancelButtonFuncName = "";
         bool bWithPictures = false;
 
-        public Combobox(IContentProvider anOwner, TorlafenControl aControl)
+        public Combobox(IContentProvider anOwner, AlfaControl aControl)
             : base(anOwner, aControl, "div")
         {
             this.AddClass("ctrl22");
@@ -148,7 +148,7 @@ namespace TelbeVo
                     pic.Attributes["src"] = selItems[0].Picture;
                 else
                 {
-                    pic.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("nil.gif");
+                    pic.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("nil.gif");
                     piCell.Attributes["emptpic"] = "true";
                 }
             }
@@ -355,32 +355,32 @@ namespace TelbeVo
             return labelText;
         }
 
-        public void SetFromTorlafenControl(TorlafenControl aControl)
+        public void SetFromAlfaControl(AlfaControl aControl)
         {
             this.ID = aControl.Id;
-            if (!TorlafenDataSet.IsNullOrEmpty(aControl.DataSet))
+            if (!AlfaDataSet.IsNullOrEmpty(aControl.DataSet))
             {
                 // Icon subtypes pick the gallery icon size; each row's first column is the icon ID
                 // and its translation, if any, the caption.
                 if (aControl.SubType == "Icon" || aControl.SubType == "IconLarge" || aControl.SubType == "IconFree")
                 {
                     this.WithPictures = true;
-                    TorlafenIconType iconType = TorlafenIconType.Default;
+                    AlfaIconType iconType = AlfaIconType.Default;
                     switch (aControl.SubType)
                     {
                         case "Icon":
-                            iconType = TorlafenIconType.Default;
+                            iconType = AlfaIconType.Default;
                             break;
                         case "IconLarge":
-                            iconType = TorlafenIconType.Large;
+                            iconType = AlfaIconType.Large;
                             break;
                         case "IconFree":
-                            iconType = TorlafenIconType.Free;
+                            iconType = AlfaIconType.Free;
                             break;
                     }
                     for (int i = 0; i < aControl.DataSet.Count; i++)
                     {
-                        TorlafenDataSetRow row = aControl.DataSet[i];
+                        AlfaDataSetRow row = aControl.DataSet[i];
                         string iconId = row[0].ToString();
                         string name = iconId;
                         if (row[0].TranslatedDatum != null)
@@ -393,11 +393,11 @@ namespace TelbeVo
                         // An empty icon ID gets the placeholder image and is flagged EmptyPicture.
                         if (iconId == "")
                         {
-                            vp.Picture = TorlafenRunTimeEnv.GetSystemIconFullPath("nil.gif");
+                            vp.Picture = AlfaRunTimeEnv.GetSystemIconFullPath("nil.gif");
                             vp.EmptyPicture = true;
                         }
                         else
-                            vp.Picture = TorlafenRunTimeEnv.GetGalleryIconFullPath(iconId, iconType);
+                            vp.Picture = AlfaRunTimeEnv.GetGalleryIconFullPath(iconId, iconType);
 
                         if (row.IsSelected)
                         {

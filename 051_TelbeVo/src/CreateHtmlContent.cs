@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using PrideRen.Html;
@@ -15,7 +15,7 @@ namespace TelbeVo
 	/// </summary>
 	public class DataWorkbenchDesignerControl : DesignerControlBase
 	{
-        public DataWorkbenchDesignerControl(IContentProvider anOwner, ZendeLin.TorlafenDataWorkbenchDesigner anObj)
+        public DataWorkbenchDesignerControl(IContentProvider anOwner, ZendeLin.AlfaDataWorkbenchDesigner anObj)
 			: base(anOwner, anObj)
 		{
         }
@@ -65,7 +65,7 @@ namespace TelbeVo
         private string jsVarName = "";
         string _title = "";
 
-        public DatePickerHtmlControl(IContentProvider anOwner, PrideRen.TorlafenControl aControl)
+        public DatePickerHtmlControl(IContentProvider anOwner, PrideRen.AlfaControl aControl)
             : base(anOwner, aControl, "div")
         {
             AddClass("ctrl22");
@@ -201,7 +201,7 @@ namespace TelbeVo
             if (!owner.UseAria)
             {
                 var icon = cell.CreateControl("img");
-                icon.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("DlCalendarDarkGrey", TorlafenIconType.G_1616);
+                icon.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("DlCalendarDarkGrey", AlfaIconType.G_1616);
                 icon.AddClass("dpclndbtn");
             }
 
@@ -282,7 +282,7 @@ namespace TelbeVo
             // The "$" is put where the date pattern goes so that the client can swap in the actual
             // pattern.
             str += "Calendar.prototype.invalidInputWarning = \"" + String.Format(Tr.Translate("Invalid input. Please enter the date as follows: '{0}'"), "$").Replace("\"", "\\\"") + "\";" + Environment.NewLine;
-            str += "Calendar.prototype.imgTody = \"" + TorlafenRunTimeEnv.GetGalleryIconFullPath("DlCalendarToday", TorlafenIconType.G_1616) + "\";" + Environment.NewLine;
+            str += "Calendar.prototype.imgTody = \"" + AlfaRunTimeEnv.GetGalleryIconFullPath("DlCalendarToday", AlfaIconType.G_1616) + "\";" + Environment.NewLine;
 
             return str;
         }
@@ -357,9 +357,9 @@ namespace TelbeVo
 
     public class DD_ChangeCommentForm : DD_DialogForm
     {
-        private TorlafenDiagram diagram = null;
+        private AlfaDiagram diagram = null;
 
-        public DD_ChangeCommentForm(IContentProvider anOwner, TorlafenDiagram aDiagram)
+        public DD_ChangeCommentForm(IContentProvider anOwner, AlfaDiagram aDiagram)
             : base(anOwner)
         {
             diagram = aDiagram;
@@ -499,7 +499,7 @@ namespace TelbeVo
 
             Combobox cb = new Combobox(owner);
 
-            TorlafenStrArray items = new TorlafenStrArray();
+            AlfaStrArray items = new AlfaStrArray();
             items.Add(Tr.Translate("Horizontal"));
             items.Add(Tr.Translate("Vertical"));
 

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using System.Drawing;
 using System.Web;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using QuanoLix;
 using PrideRen.Html;
@@ -18,9 +18,9 @@ namespace TelbeVo
 		/// Both the settings and the format code of the base class read this diagram, so it must be
 		/// set before CreateContent runs.
 		/// </summary>
-		public DD_DiagramSettingsForm(IContentProvider anOwner, TorlafenDiagram aDiagram) : base(anOwner, aDiagram)
+		public DD_DiagramSettingsForm(IContentProvider anOwner, AlfaDiagram aDiagram) : base(anOwner, aDiagram)
 		{
-			caption = TorlafenCore.Tr.Translate("Diagram Settings");
+			caption = AlfaCore.Tr.Translate("Diagram Settings");
 			// The OK and Cancel buttons take their IDs from this value, giving
 			// "dd_diagramsetform_ok" and "dd_diagramsetform_cancel".
 			ID = "dd_diagramsetform";
@@ -39,7 +39,7 @@ namespace TelbeVo
 		protected override void CreateViewControls(GenericControl aParent)
 		{
 			//prepare format options array
-			TorlafenDiagramFormatArray formatOptions = CreateFormatListScript(aParent);
+			AlfaDiagramFormatArray formatOptions = CreateFormatListScript(aParent);
 			// Every control is positioned absolutely in pixels from the top-left of the dialog
 			// body.
 			int ctrlLeft=0, ctrlTop=0;
@@ -51,7 +51,7 @@ namespace TelbeVo
 			ctrlCB.ID = "dlg_ds_center";
 			ctrlCB.JsVarName = "_dlg_ds_center";
 			SetControlPosition(ctrlCB, ctrlLeft, ctrlTop);
-			ctrlCB.Caption = TorlafenCore.Tr.Translate("Center Connection");
+			ctrlCB.Caption = AlfaCore.Tr.Translate("Center Connection");
 			ctrlCB.Attributes["tabindex"]="0";
 			ctrlCB.Checked =  diagram.Attributes.CenterConnection;
 			ctrlCB.Style["display"] = "inline-block";
@@ -65,7 +65,7 @@ namespace TelbeVo
 			ctrlCB.ID = "dlg_ds_strait";
 			ctrlCB.JsVarName = "_dlg_ds_strait";
 			SetControlPosition(ctrlCB, ctrlLeft, ctrlTop);
-			ctrlCB.Caption = TorlafenCore.Tr.Translate("Elbowed Connection");
+			ctrlCB.Caption = AlfaCore.Tr.Translate("Elbowed Connection");
 			ctrlCB.Attributes["tabindex"]="0";
 			ctrlCB.Checked =  diagram.Attributes.StraitConnection;
 			ctrlCB.Style["display"] = "inline-block";
@@ -79,7 +79,7 @@ namespace TelbeVo
 			ctrlCB.ID = "dlg_ds_drawgrid";
 			ctrlCB.JsVarName = "_dlg_ds_drawgrid";
 			SetControlPosition(ctrlCB, ctrlLeft, ctrlTop);
-			ctrlCB.Caption = TorlafenCore.Tr.Translate("Draw Grid");
+			ctrlCB.Caption = AlfaCore.Tr.Translate("Draw Grid");
 			ctrlCB.Attributes["tabindex"]="0";
 			ctrlCB.Checked =  diagram.Attributes.DrawGrid;
 			ctrlCB.Style["display"] = "inline-block";
@@ -93,7 +93,7 @@ namespace TelbeVo
 			ctrlCB.ID = "dlg_ds_gridmode";
 			ctrlCB.JsVarName = "_dlg_ds_gridmode";
 			SetControlPosition(ctrlCB, ctrlLeft, ctrlTop);
-			ctrlCB.Caption = TorlafenCore.Tr.Translate("Grid Mode");
+			ctrlCB.Caption = AlfaCore.Tr.Translate("Grid Mode");
 			ctrlCB.Attributes["tabindex"]="0";
 			ctrlCB.Checked =  diagram.Attributes.GridMode;
 			ctrlCB.Style["display"] = "inline-block";
@@ -116,7 +116,7 @@ namespace TelbeVo
 			sizeEdit.CreateContent(true);
 			aParent.Controls.Add(sizeEdit);
 			// The caption is drawn 18 pixels above the edit, at top 72 for an edit at top 90.
-			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, TorlafenCore.Tr.Translate("Grid Size"));
+			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, AlfaCore.Tr.Translate("Grid Size"));
 			//Warn about semantic layout change
 			ctrlLeft = 10;
 			ctrlTop = 125;
@@ -124,7 +124,7 @@ namespace TelbeVo
 			ctrlCB.ID = "dlg_ds_warnchange";
 			ctrlCB.JsVarName = "_dlg_ds_warnchange";
 			SetControlPosition(ctrlCB, ctrlLeft, ctrlTop);
-			ctrlCB.Caption = TorlafenCore.Tr.Translate("Warn for Semantic Layout Changes");
+			ctrlCB.Caption = AlfaCore.Tr.Translate("Warn for Semantic Layout Changes");
 			ctrlCB.Attributes["tabindex"]="0";
 			ctrlCB.Checked =  diagram.Attributes.WarnOnSemanticLayoutChanges;
 			ctrlCB.Style["display"] = "inline-block";
@@ -138,7 +138,7 @@ namespace TelbeVo
 			ctrlCB.ID = "dlg_ds_rescan";
 			ctrlCB.JsVarName = "_dlg_ds_rescan";
 			SetControlPosition(ctrlCB, ctrlLeft, ctrlTop);
-			ctrlCB.Caption = TorlafenCore.Tr.Translate("Automatically Rescan on Load");
+			ctrlCB.Caption = AlfaCore.Tr.Translate("Automatically Rescan on Load");
 			ctrlCB.Attributes["tabindex"]="0";
 			ctrlCB.Checked =  diagram.Attributes.RescanOnLoad;
 			ctrlCB.Style["display"] = "inline-block";
@@ -152,7 +152,7 @@ namespace TelbeVo
 			ctrlCB.ID = "dlg_ds_save";
 			ctrlCB.JsVarName = "_dlg_ds_save";
 			SetControlPosition(ctrlCB, ctrlLeft, ctrlTop);
-			ctrlCB.Caption = TorlafenCore.Tr.Translate("Save Work in Progress");
+			ctrlCB.Caption = AlfaCore.Tr.Translate("Save Work in Progress");
 			ctrlCB.Attributes["tabindex"]="0";
 			ctrlCB.Checked =  diagram.Attributes.SaveWorkInProgress;
 			ctrlCB.Style["display"] = "inline-block";
@@ -173,7 +173,7 @@ namespace TelbeVo
 			sizeEdit.Text = XmlConvert.ToString(diagram.Attributes.AutoSavePeriod);
 			sizeEdit.CreateContent(true);
 			aParent.Controls.Add(sizeEdit);
-			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, TorlafenCore.Tr.Translate("Automatic Save Every <X> Minutes"));
+			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, AlfaCore.Tr.Translate("Automatic Save Every <X> Minutes"));
 			//Page format options
 			ctrlLeft = 10;
 			ctrlTop = 275;

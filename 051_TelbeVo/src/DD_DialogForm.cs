@@ -1,6 +1,6 @@
 using System.Drawing;
 using System.Web;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen.Html;
 
@@ -133,7 +133,7 @@ namespace TelbeVo
 		/// Each item's value is its index as a string, so the browser reads back a position and not
 		/// the translated text. If aSelIndex is out of range, nothing is selected.
 		/// </summary>
-		protected void SetComboboxItems(Combobox aCombobox, TorlafenStrArray captions, int aSelIndex)
+		protected void SetComboboxItems(Combobox aCombobox, AlfaStrArray captions, int aSelIndex)
 		{
 			for (int N = 0; N < captions.Count; N++)
 			{

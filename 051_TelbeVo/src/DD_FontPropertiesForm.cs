@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen.Html;
 
@@ -17,7 +17,7 @@ namespace TelbeVo
         /// </summary>
         public DD_FontPropertiesForm(IContentProvider anOwner) : base(anOwner)
 		{
-			caption = TorlafenCore.Tr.Translate("Font Properties");
+			caption = AlfaCore.Tr.Translate("Font Properties");
 			ID = "dd_fp_form";
 			varName="_dd_fp_form";
 			Style["display"] = "none";
@@ -36,7 +36,7 @@ namespace TelbeVo
 			Combobox ctrlCB=null;
 			WebCheckBox ctrlChk=null;
 			Edit tb=null;
-			TorlafenStrArray items=null;
+			AlfaStrArray items=null;
 			
 			//TB: Name
 			ctrlLeft = 10;
@@ -57,7 +57,7 @@ namespace TelbeVo
 			tb.CreateContent(true);
 			aParent.Controls.Add(tb);
 			// caption
-			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, TorlafenCore.Tr.Translate("Font"));
+			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, AlfaCore.Tr.Translate("Font"));
 			//TB: Size
 			ctrlLeft = 10;
 			ctrlTop = 70;
@@ -73,7 +73,7 @@ namespace TelbeVo
 		    tb.Text = "8";
 			tb.CreateContent(true);
 			aParent.Controls.Add(tb);
-			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, TorlafenCore.Tr.Translate("Size"));
+			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, AlfaCore.Tr.Translate("Size"));
 			//CB: Bold
 			ctrlLeft = 10;
 			ctrlTop = 100;
@@ -81,7 +81,7 @@ namespace TelbeVo
 			ctrlChk.ID = "dlg_fp_bold";
 			ctrlChk.JsVarName = "_dlg_fp_bold";
 			SetControlPosition(ctrlChk, ctrlLeft, ctrlTop);
-			ctrlChk.Caption = TorlafenCore.Tr.Translate("Bold");
+			ctrlChk.Caption = AlfaCore.Tr.Translate("Bold");
 			ctrlChk.Attributes["tabindex"]="0";
 			ctrlChk.Checked =  false;
 			ctrlChk.Style["display"] = "inline-block";
@@ -95,7 +95,7 @@ namespace TelbeVo
 			ctrlChk.ID = "dlg_fp_italic";
 			ctrlChk.JsVarName = "_dlg_fp_italic";
 			SetControlPosition(ctrlChk, ctrlLeft, ctrlTop);
-			ctrlChk.Caption = TorlafenCore.Tr.Translate("Italic");
+			ctrlChk.Caption = AlfaCore.Tr.Translate("Italic");
 			ctrlChk.Attributes["tabindex"]="0";
 			ctrlChk.Checked =  false;
 			ctrlChk.Style["display"] = "inline-block";
@@ -108,10 +108,10 @@ namespace TelbeVo
 			ctrlCB = new Combobox(owner);
 			ctrlCB.ID = "dlg_fp_horz";
 			ctrlCB.JsVarName = "_dlg_fp_horz";
-			items = new TorlafenStrArray();
-			items.Add(TorlafenCore.Tr.Translate("Left"));
-			items.Add(TorlafenCore.Tr.Translate("Center"));
-			items.Add(TorlafenCore.Tr.Translate("Right"));
+			items = new AlfaStrArray();
+			items.Add(AlfaCore.Tr.Translate("Left"));
+			items.Add(AlfaCore.Tr.Translate("Center"));
+			items.Add(AlfaCore.Tr.Translate("Right"));
 			// Index 0 selects the first entry, so Left, Top and Left To Right are the defaults.
 			// The script reads back the index, so the item order must match what the script
 			// expects.
@@ -123,17 +123,17 @@ namespace TelbeVo
 			ctrlCB.CreateContent(true);
 			aParent.Controls.Add(ctrlCB);
 			//caption
-			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, TorlafenCore.Tr.Translate("Horizontal Alignment"));
+			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, AlfaCore.Tr.Translate("Horizontal Alignment"));
 			//CBO: Vertical Alignment
 			ctrlLeft = 10;
 			ctrlTop = 185;
 			ctrlCB = new Combobox(owner);
 			ctrlCB.ID = "dlg_fp_vert";
 			ctrlCB.JsVarName = "_dlg_fp_vert";
-			items = new TorlafenStrArray();
-			items.Add(TorlafenCore.Tr.Translate("Top"));
-			items.Add(TorlafenCore.Tr.Translate("Center"));
-			items.Add(TorlafenCore.Tr.Translate("Bottom"));
+			items = new AlfaStrArray();
+			items.Add(AlfaCore.Tr.Translate("Top"));
+			items.Add(AlfaCore.Tr.Translate("Center"));
+			items.Add(AlfaCore.Tr.Translate("Bottom"));
 			SetComboboxItems(ctrlCB, items, 0);
 			SetControlPosition(ctrlCB, ctrlLeft, ctrlTop);
 			ctrlCB.Attributes["tabindex"]="0";
@@ -142,18 +142,18 @@ namespace TelbeVo
 			ctrlCB.CreateContent(true);
 			aParent.Controls.Add(ctrlCB);
 			//caption
-			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, TorlafenCore.Tr.Translate("Vertical Alignment"));
+			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, AlfaCore.Tr.Translate("Vertical Alignment"));
 			//CBO: Text Orientation
 			ctrlLeft = 10;
 			ctrlTop = 230;
 			ctrlCB = new Combobox(owner);
 			ctrlCB.ID = "dlg_fp_orient";
 			ctrlCB.JsVarName = "_dlg_fp_orient";
-			items = new TorlafenStrArray();
-			items.Add(TorlafenCore.Tr.Translate("Left To Right"));
-			items.Add(TorlafenCore.Tr.Translate("Top To Bottom"));
-			items.Add(TorlafenCore.Tr.Translate("Right To Left"));
-			items.Add(TorlafenCore.Tr.Translate("Bottom To Top"));
+			items = new AlfaStrArray();
+			items.Add(AlfaCore.Tr.Translate("Left To Right"));
+			items.Add(AlfaCore.Tr.Translate("Top To Bottom"));
+			items.Add(AlfaCore.Tr.Translate("Right To Left"));
+			items.Add(AlfaCore.Tr.Translate("Bottom To Top"));
 			SetComboboxItems(ctrlCB, items, 0);
 			SetControlPosition(ctrlCB, ctrlLeft, ctrlTop);
 			ctrlCB.Attributes["tabindex"]="0";
@@ -162,7 +162,7 @@ namespace TelbeVo
 			ctrlCB.CreateContent(true);
 			aParent.Controls.Add(ctrlCB);
 			//caption
-			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, TorlafenCore.Tr.Translate("Text Orientation"));
+			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, AlfaCore.Tr.Translate("Text Orientation"));
 			//Word wrap
 			ctrlLeft = 10;
 			ctrlTop = 260;
@@ -170,7 +170,7 @@ namespace TelbeVo
 			ctrlChk.ID = "dlg_fp_wwrap";
 			ctrlChk.JsVarName = "_dlg_fp_wwrap";
 			SetControlPosition(ctrlChk, ctrlLeft, ctrlTop);
-			ctrlChk.Caption = TorlafenCore.Tr.Translate("Word Wrap");
+			ctrlChk.Caption = AlfaCore.Tr.Translate("Word Wrap");
 			ctrlChk.Attributes["tabindex"]="0";
 			ctrlChk.Checked =  true;
 			ctrlChk.Style["display"] = "inline-block";
@@ -193,7 +193,7 @@ namespace TelbeVo
 			colorEdit.CreateContent(true);
 			aParent.Controls.Add(colorEdit);
 			//caption
-			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, TorlafenCore.Tr.Translate("Color"));
+			CreateCaptionControl(aParent, ctrlLeft, ctrlTop, AlfaCore.Tr.Translate("Color"));
 		}
 	//methods
 		protected override void AddEmbededScripts()

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Html;
 
 namespace TelbeVo
@@ -19,14 +19,14 @@ namespace TelbeVo
     /// </summary>
     protected class PageFormatInfo
     {
-      public TorlafenDiagramFormatSizeUnit SizeUnit;
+      public AlfaDiagramFormatSizeUnit SizeUnit;
       public string Format = "";
       public double Width = 0.0;
       public double Height = 0.0;
       public bool Landscape = true;
     }
-    protected TorlafenDiagram diagram = null;
-		public DD_FormatSettingsForm(IContentProvider anOwner, TorlafenDiagram aDiagram)
+    protected AlfaDiagram diagram = null;
+		public DD_FormatSettingsForm(IContentProvider anOwner, AlfaDiagram aDiagram)
       : base(anOwner)
     {
       diagram = aDiagram;
@@ -41,11 +41,11 @@ namespace TelbeVo
     /// Emits the format list as a script element with id "dlg_ds_formatlist" and returns the same
     /// array, so combobox item values (indexes) match positions in that serialized list.
     /// </summary>
-    protected TorlafenDiagramFormatArray CreateFormatListScript(GenericControl aParent)
+    protected AlfaDiagramFormatArray CreateFormatListScript(GenericControl aParent)
     {
-      TorlafenDiagramFormatArray formats = TorlafenDiagram.Formats;
+      AlfaDiagramFormatArray formats = AlfaDiagram.Formats;
       List<Type> types = new List<Type>();
-      types.Add(typeof(TorlafenDiagramFormat));
+      types.Add(typeof(AlfaDiagramFormat));
 
       string S = WebUtils.SerializeJSObject(formats, types);
       GenericControl ctrl = CreateControl("script");
@@ -54,7 +54,7 @@ namespace TelbeVo
       ctrl.Controls.Add(new LiteralControl(S));
       return formats;
     }
-    protected void CreateFormatSectionControls(GenericControl aParent, int aLeft, int aTop, TorlafenDiagramFormatArray formats, PageFormatInfo anInfo)
+    protected void CreateFormatSectionControls(GenericControl aParent, int aLeft, int aTop, AlfaDiagramFormatArray formats, PageFormatInfo anInfo)
     {
       int left = aLeft;
       int top = aTop;
@@ -83,10 +83,10 @@ namespace TelbeVo
       // A stored format name not found in the list falls back to the custom entry, so the custom
       // entry gets selected instead of none.
       if(formats.FindByName(diagramFormat) == null)
-        diagramFormat = TorlafenDiagramFormat.CustomFormatName;
+        diagramFormat = AlfaDiagramFormat.CustomFormatName;
       for(int i=0; i<formats.Count;i++)
       {
-        TorlafenDiagramFormat format = formats[i];
+        AlfaDiagramFormat format = formats[i];
         // Item values are list indexes, not names, because the displayed names are translated.
         ValuePair pair = new ValuePair(Tr.TranslateMM(format.Name), i.ToString());
         cb.Items.Add(pair);
@@ -130,7 +130,7 @@ namespace TelbeVo
       left = aLeft;
       top = aTop + 125;
       cb = new Combobox(owner);
-      TorlafenStrArray a = new TorlafenStrArray();
+      AlfaStrArray a = new AlfaStrArray();
       a.Add(Tr.Translate("Millimeter"));
       a.Add(Tr.Translate("Pixel"));
       a.Add(Tr.Translate("Inch"));

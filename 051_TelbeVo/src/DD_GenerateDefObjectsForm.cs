@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -12,8 +12,8 @@ namespace TelbeVo
   public class DD_GenerateDefObjectsForm : DD_DialogForm
   {
     DiagramBaseEngine engine = null;
-    TorlafenDiagramGenDefObjectsOptions options = null;
-		public DD_GenerateDefObjectsForm(IContentProvider anOwner, TorlafenDiagramGenDefObjectsOptions anOptions, DiagramBaseEngine anEngine)
+    AlfaDiagramGenDefObjectsOptions options = null;
+		public DD_GenerateDefObjectsForm(IContentProvider anOwner, AlfaDiagramGenDefObjectsOptions anOptions, DiagramBaseEngine anEngine)
       : base(anOwner)
     {
       engine = anEngine;

@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -12,8 +12,8 @@ namespace TelbeVo
   public class DD_GenerateNetForm : DD_DialogForm
   {
     DiagramBaseEngine engine = null;
-    TorlafenDiagramNetOptions options = null;
-		public DD_GenerateNetForm(IContentProvider anOwner, TorlafenDiagramNetOptions anOptions, DiagramBaseEngine anEngine)
+    AlfaDiagramNetOptions options = null;
+		public DD_GenerateNetForm(IContentProvider anOwner, AlfaDiagramNetOptions anOptions, DiagramBaseEngine anEngine)
       : base(anOwner)
     {
       engine = anEngine;
@@ -103,7 +103,7 @@ namespace TelbeVo
       // between rendering and reading the result.
       for(int i=0; i<options.AvailableConnections.Count; i++)
       {
-        QuanoLix.TorlafenConnectionDescription c = options.AvailableConnections[i];
+        QuanoLix.AlfaConnectionDescription c = options.AvailableConnections[i];
         // Captions come from the engine, so the engine must be non-null whenever connections are
         // present.
         string z = engine.GetDefCaption(c);

@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -13,7 +13,7 @@ namespace TelbeVo
   /// </summary>
   public class DD_PageSplitSettingsForm : DD_FormatSettingsForm
   {
-		public DD_PageSplitSettingsForm(IContentProvider anOwner, TorlafenDiagram aDiagram)
+		public DD_PageSplitSettingsForm(IContentProvider anOwner, AlfaDiagram aDiagram)
       : base(anOwner, aDiagram)
     {
       caption = Tr.Translate("Page Split Settings");
@@ -31,7 +31,7 @@ namespace TelbeVo
     {
       // The format list script must be emitted first, because the combobox indexes in the format
       // section refer to this same array.
-      TorlafenDiagramFormatArray formats = CreateFormatListScript(aParent);
+      AlfaDiagramFormatArray formats = CreateFormatListScript(aParent);
 
       int left = 0;
       int top = 0;

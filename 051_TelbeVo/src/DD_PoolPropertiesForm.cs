@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen.Html;
 using System.Drawing;
@@ -53,7 +53,7 @@ namespace TelbeVo
             left = 10;
             top = 145;
             Combobox combo = new Combobox(owner);
-            TorlafenStrArray items = new TorlafenStrArray();
+            AlfaStrArray items = new AlfaStrArray();
             items.Add(Tr.Translate("Top"));
             items.Add(Tr.Translate("Left"));
             items.Add(Tr.Translate("Right"));

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Html;
 
 namespace TelbeVo
@@ -10,10 +10,10 @@ namespace TelbeVo
     /// </summary>
     public class DD_SelectSourceForm : DD_DialogForm
     {
-        private TorlafenDiagramObject dObject = null;
-        private TorlafenDiagramArray items = null;
+        private AlfaDiagramObject dObject = null;
+        private AlfaDiagramArray items = null;
 
-        public DD_SelectSourceForm(IContentProvider anOwner, TorlafenDiagramObject anObject, TorlafenDiagramArray anItems) : base(anOwner)
+        public DD_SelectSourceForm(IContentProvider anOwner, AlfaDiagramObject anObject, AlfaDiagramArray anItems) : base(anOwner)
         {
             dObject = anObject;
             items = anItems;
@@ -49,7 +49,7 @@ namespace TelbeVo
             string sourceName = dObject.Source;
             for (int i = 0; i < items.Count; i++)
             {
-                TorlafenDiagram d = items[i];
+                AlfaDiagram d = items[i];
                 string name = d.GetQualifiedName();
                 string text = Tr.TranslateMM(d.GetUICaption());
                 // The value is the index into items, not the name, so the client's answer only

@@ -1,5 +1,5 @@
 using System.Globalization;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen.Html;
 
@@ -11,9 +11,9 @@ namespace TelbeVo
     /// </summary>
     public class DD_UpdateGroupForm : DD_DialogForm
     {
-        private TorlafenDiagramObject diagramNode = null;
+        private AlfaDiagramObject diagramNode = null;
 
-        public DD_UpdateGroupForm(IContentProvider anOwner, TorlafenDiagramObject aNode) : base(anOwner)
+        public DD_UpdateGroupForm(IContentProvider anOwner, AlfaDiagramObject aNode) : base(anOwner)
         {
             diagramNode = aNode;
             // Unlike the other dialogs, the caption is HTML-encoded here before it is used.

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -11,9 +11,9 @@ namespace TelbeVo
     /// </summary>
     public class DD_ViewSettingsForm : DD_DialogForm
     {
-        private TorlafenDiagram diagram = null;
+        private AlfaDiagram diagram = null;
 
-        public DD_ViewSettingsForm(IContentProvider anOwner, TorlafenDiagram aDiagram) : base(anOwner)
+        public DD_ViewSettingsForm(IContentProvider anOwner, AlfaDiagram aDiagram) : base(anOwner)
         {
             diagram = aDiagram;
             caption = Tr.Translate("View Settings");
@@ -45,14 +45,14 @@ namespace TelbeVo
             chkLb.Style["display"] = "inline-block";
             // The engine is cast to DiagramBaseEngine; any other engine type throws
             // InvalidCastException here.
-            TorlafenToStringArray avDefs = ((DiagramBaseEngine)(object)diagram.Engine).GetAvailableDefsAsStringObjects();
-            TorlafenToStringArray curDefs = diagram.ViewSettings.GetToStringObjects();
+            AlfaToStringArray avDefs = ((DiagramBaseEngine)(object)diagram.Engine).GetAvailableDefsAsStringObjects();
+            AlfaToStringArray curDefs = diagram.ViewSettings.GetToStringObjects();
             // axDef holds the available definitions missing from the current settings, so an item
             // is checked only when it is absent from them.
-            TorlafenToStringArray axDef = avDefs.Difference(curDefs);
+            AlfaToStringArray axDef = avDefs.Difference(curDefs);
             for (int i = 0; i < avDefs.Count; i++)
             {
-                TorlafenToString av = avDefs[i];
+                AlfaToString av = avDefs[i];
                 // The value is the index into avDefs, so the client's choices map back by that
                 // order.
                 ValuePair value = new ValuePair(av.Image, i.ToString());

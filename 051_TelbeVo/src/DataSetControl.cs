@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 using System.Collections.Generic;
@@ -11,8 +11,8 @@ using System.Net;
 using System.Threading;
 using System.Web;
 using System.Xml;
-using static TorlafenCore.TorlafenDataSet;
-using static TorlafenCore.TorlafenDataSet.InplaceColumnFilter;
+using static AlfaCore.AlfaDataSet;
+using static AlfaCore.AlfaDataSet.InplaceColumnFilter;
 using static TelbeVo.DataSetControlBase;
 using StringExtensions = QuanoLix.StringExtensions;
 
@@ -23,7 +23,7 @@ namespace TelbeVo
         private ColWidthArray colWidths = new ColWidthArray();
         private bool useUserColumnsWidths = false;
 
-        public DataSetControl(IContentProvider anOwner, TorlafenPresentationDataSet anObj)
+        public DataSetControl(IContentProvider anOwner, AlfaPresentationDataSet anObj)
             : base(anOwner, anObj)
         {
             if (Ds != null && poDataSet.Pager != null &&
@@ -37,7 +37,7 @@ namespace TelbeVo
 
             if (anObj.CanHaveFilter && Ds != null && Ds.Info != null && !Ds.IsTree &&
                 (!anObj.InlineEdit || anObj.View.IsDataWorkbench) && !anObj.IsIncludedView && !anObj.IsSecondaryView &&
-                TorlafenCore.TorlafenDataSet.InplaceColumnFilterSet.CanHaveInplaceFilters(Ds))
+                AlfaCore.AlfaDataSet.InplaceColumnFilterSet.CanHaveInplaceFilters(Ds))
             {
                 // Filters are created empty on first use and stored, so that later requests and
                 // the AddEmbededScripts step find the same set.
@@ -61,7 +61,7 @@ namespace TelbeVo
 
                 if (cillie.HasApplicableFilters())
                 {
-                    TorlafenButton ab = new TorlafenButton();
+                    AlfaButton ab = new AlfaButton();
                     ab.Picture = "FilterActive";
                     ab.JavaScript = "DatasetFilter.prototype.OnClearAllColFilterClick('" + presObj.Id + "');";
                     ab.Hint = Tr.Translate("Clear all filters");
@@ -87,7 +87,7 @@ namespace TelbeVo
                 {
                     DatasetInplaceFilterControl.SaveFiltersToSubSession(owner, poDataSet, null);
 
-                    PrideRen.DataWorkbench.TorlafenDataWorkbench wb = PrideRen.DataWorkbench.TorlafenDataWorkbench.GetWorkbench(poDataSet.View);
+                    PrideRen.DataWorkbench.AlfaDataWorkbench wb = PrideRen.DataWorkbench.AlfaDataWorkbench.GetWorkbench(poDataSet.View);
                     if (wb != null)
                         poDataSet.ModelSource.DataWorkbenchManager.ClearFilteredDataset(wb.Def.Name);
                 }
@@ -112,7 +112,7 @@ namespace TelbeVo
                 {
                     for (int i = 0; i < cillie.Count; i++)
                     {
-                        TorlafenCore.TorlafenDataSet.InplaceColumnFilter f = cillie[i];
+                        AlfaCore.AlfaDataSet.InplaceColumnFilter f = cillie[i];
                         DatasetInplaceFilterControl.CreateClientFilterObject(owner, poDataSet, f, false);
                     }
                 }
@@ -169,7 +169,7 @@ namespace TelbeVo
                 DockedControlsArry arry1 = new DockedControlsArry(owner);
                 DockedControlsArry arry2 = new DockedControlsArry(owner);
 
-                TorlafenPresentationDataSet.UserColWidths userColWidths = null;
+                AlfaPresentationDataSet.UserColWidths userColWidths = null;
                 try
                 {
                     userColWidths = poDataSet.GetSavedUserColWidth();
@@ -245,9 +245,9 @@ namespace TelbeVo
             //
             // Це то, що ми будемо малювати
             //
-            TorlafenDataSetColInfoArray lstCols = Ds.Info.GetEndColumns();
+            AlfaDataSetColInfoArray lstCols = Ds.Info.GetEndColumns();
 
-            TorlafenDataSetColInfoArray topLvlCols = new TorlafenDataSetColInfoArray();
+            AlfaDataSetColInfoArray topLvlCols = new AlfaDataSetColInfoArray();
             //
             // створюємо таблицю
             //
@@ -255,11 +255,11 @@ namespace TelbeVo
             //колонки (без заголовків)
             for (int i = Ds.Info.FixedColCount; i < lstCols.Count; i++)
             {
-                TorlafenDataSetColInfo col = lstCols[i];
+                AlfaDataSetColInfo col = lstCols[i];
                 if (!col.IsVisible)
                     continue;
 
-                TorlafenDataSetColInfo topParent = col.GetTopParent();
+                AlfaDataSetColInfo topParent = col.GetTopParent();
                 if (topLvlCols.IndexOfObject(topParent) == -1)
                     topLvlCols.Add(topParent);
 
@@ -272,10 +272,10 @@ namespace TelbeVo
         /// columns. aLevel decreases with each level and can keep producing rows for the fixed part
         /// while cols is empty. The return value is only the first row.
         /// </summary>
-        private GenericControl CreateHeaderRow(GenericControl table, TorlafenDataSetColInfoArray cols, bool bShowNumbers, bool aTree, int aLevel)
+        private GenericControl CreateHeaderRow(GenericControl table, AlfaDataSetColInfoArray cols, bool bShowNumbers, bool aTree, int aLevel)
         {
             GenericControl ret = null;
-            TorlafenDataSetColInfoArray nxtLvlCols = new TorlafenDataSetColInfoArray();
+            AlfaDataSetColInfoArray nxtLvlCols = new AlfaDataSetColInfoArray();
 
             // ряд
             GenericControl tr = table.CreateControl("tr");
@@ -283,7 +283,7 @@ namespace TelbeVo
             ret = tr;
             for (int i = 0; i < cols.Count; i++)
             {
-                TorlafenDataSetColInfo col = cols[i];
+                AlfaDataSetColInfo col = cols[i];
                 if (!col.IsVisible)
                     continue;
 
@@ -331,10 +331,10 @@ namespace TelbeVo
 
 
             //колонки
-            TorlafenDataSet.InplaceColumnFilterSet ifltrs = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner, poDataSet);
+            AlfaDataSet.InplaceColumnFilterSet ifltrs = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner, poDataSet);
             for (int i = 0; i < cols.Count; i++)
             {
-                TorlafenDataSetColInfo col = cols[i];
+                AlfaDataSetColInfo col = cols[i];
                 if (!col.IsVisible)
                     continue;
                 GenericControl th = tr.CreateControl("th");
@@ -343,7 +343,7 @@ namespace TelbeVo
                 {
                     th.Tooltip = StringExtensions.CleanInvalidXmlChars(col.Hint);
                 }
-                TorlafenDataSetColInfoArray nlist = new TorlafenDataSetColInfoArray();
+                AlfaDataSetColInfoArray nlist = new AlfaDataSetColInfoArray();
                 col.GetEndColumns(nlist);
                 for (int j = nlist.Count - 1; j >= 0; j--)
                     if (!nlist[j].IsVisible)
@@ -406,14 +406,14 @@ namespace TelbeVo
                                 GenericControl img = th.CreateControl("img");
                                 img.Style["margin-left"] = "6px";
                                 if (Ds.SortOrder == SqlSortOrder.soAscending)
-                                    img.Attributes["src"] = TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("SortDown.gif");
+                                    img.Attributes["src"] = AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("SortDown.gif");
                                 else
-                                    img.Attributes["src"] = TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("SortUp.gif");
+                                    img.Attributes["src"] = AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("SortUp.gif");
                             }
 
                             th.Attributes["colname"] = colName;
 
-                            TorlafenCore.TorlafenDataSet.InplaceColumnFilter iflt = null;
+                            AlfaCore.AlfaDataSet.InplaceColumnFilter iflt = null;
                             // Only leaf columns can have an inline filter.
                             if (col.Columns.Count == 0)
                                 iflt = ifltrs?.GetByColIndex(col.ColIndex);
@@ -427,7 +427,7 @@ namespace TelbeVo
                                     img.AddClass("ds_filter_clear");
                                     img.Style["margin-left"] = "6px";
                                     img.Attributes["colnum"] = col.ColIndex.ToString(CultureInfo.InvariantCulture);
-                                    img.Attributes["src"] = TorlafenCore.TorlafenRunTimeEnv.GetGalleryIconFullPath("FilterActive");
+                                    img.Attributes["src"] = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("FilterActive");
                                     img.Tooltip = Tr.Translate("Clear filter");
                                 }
 
@@ -441,7 +441,7 @@ namespace TelbeVo
                                 div.Attributes["colnum"] = col.ColIndex.ToString(CultureInfo.InvariantCulture);
 
                                 img = div.CreateControl("img");
-                                img.Attributes["src"] = TorlafenCore.TorlafenRunTimeEnv.GetGalleryIconFullPath("Filter");
+                                img.Attributes["src"] = AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("Filter");
 
                                 span.AddClass("_dshf_as");
                             }
@@ -480,7 +480,7 @@ namespace TelbeVo
             //
             // Це то, що ми будемо малювати
             //
-            TorlafenDataSetColInfoArray lstCols = Ds.Info.GetEndColumns();
+            AlfaDataSetColInfoArray lstCols = Ds.Info.GetEndColumns();
             for (int i = lstCols.Count - 1; i >= 0; i--)
                 if (!lstCols[i].IsVisible)
                     lstCols.RemoveAt(i);
@@ -492,7 +492,7 @@ namespace TelbeVo
             // створюємо таблицю
             //
 
-            TorlafenDataSet.InplaceColumnFilterSet filters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner, poDataSet);
+            AlfaDataSet.InplaceColumnFilterSet filters = DatasetInplaceFilterControl.GetFiltersFromSubSession(owner, poDataSet);
             // The fixed pane takes its widths from FilteredColWidths.Item1, counting the
             // row-number column first and then the fixed columns in order.
             int independentColIndex = 0; // через те що заіморочка з приватними і суспільними даними, в результаті які мають поприти попадають не в ті колонки тому треба окрема логіка
@@ -512,16 +512,16 @@ namespace TelbeVo
                 }
             }
 
-            TorlafenDataSetColInfoArray topParents = new TorlafenDataSetColInfoArray();
+            AlfaDataSetColInfoArray topParents = new AlfaDataSetColInfoArray();
             // FixedColCount is clamped to the number of visible leaf columns so that the indexing
             // never goes out of range.
             int fixCol = lstCols.Count >= Ds.Info.FixedColCount ? Ds.Info.FixedColCount : lstCols.Count;
             for (int i = 0; i < fixCol; i++)
             {
-                TorlafenDataSetColInfo col = lstCols[i];
+                AlfaDataSetColInfo col = lstCols[i];
                 if (!col.IsVisible)
                     continue;
-                TorlafenDataSetColInfo topParent = col.GetTopParent();
+                AlfaDataSetColInfo topParent = col.GetTopParent();
                 if (topParents.IndexOfObject(topParent) == -1)
                     topParents.Add(topParent);
 
@@ -536,7 +536,7 @@ namespace TelbeVo
             CreateHeaderRow(Tabel, topParents, Ds.Info.ShowRowNumbers, Ds.IsTree, prevLevel);
         }
 
-        private void CreateRowHeaderTable(GenericControl aParent, TorlafenPresentationDataSet.UserColWidths aUserColWidths)
+        private void CreateRowHeaderTable(GenericControl aParent, AlfaPresentationDataSet.UserColWidths aUserColWidths)
         {
             GenericControl Tabel = aParent.CreateControl("table");
             Tabel.ClassName = "ds_rowheader_table";
@@ -556,14 +556,14 @@ namespace TelbeVo
                 }
             }
 
-            TorlafenDataSetColInfoArray lstCols = Ds.Info.GetEndColumns();
+            AlfaDataSetColInfoArray lstCols = Ds.Info.GetEndColumns();
 
             int independentColIndex = 0;
             // lstCols here still contains hidden columns, and FixedColCount is used without
             // clamping, unlike in CreateFixedCellsTable.
             for (int i = 0; i < Ds.Info.FixedColCount; i++)
             {
-                TorlafenDataSetColInfo col = lstCols[i];
+                AlfaDataSetColInfo col = lstCols[i];
                 if (!col.IsVisible)
                     continue;
 
@@ -609,7 +609,7 @@ namespace TelbeVo
             spacer.Style["width"] = "1px";
         }
 
-        private void GenerateHeaderRow(GenericControl table, TorlafenDataSetRow aRow, int aRowIndex, TorlafenDataSetColInfoArray cols)
+        private void GenerateHeaderRow(GenericControl table, AlfaDataSetRow aRow, int aRowIndex, AlfaDataSetColInfoArray cols)
         {
             // IsSumRow takes an absolute row number, so the page offset is added back in. For
             // example, page 2 with a page size of 50 and a local index of 3 checks row 103. In a
@@ -691,14 +691,14 @@ namespace TelbeVo
 
             for (int i = 0; i < Ds.Info.FixedColCount; i++)
             {
-                TorlafenDataSetColInfo col = cols[i];
+                AlfaDataSetColInfo col = cols[i];
                 if (!col.IsVisible)
                     continue;
 
-                TorlafenValue val = null;
+                AlfaValue val = null;
                 try { val = aRow[col.ColIndex]; }
-                catch { val = new TorlafenStrValue("!error!"); }
-                TorlafenDataSetCellInfo cellData = TorlafenPresentationDataSet.GetWebCellInfo
+                catch { val = new AlfaStrValue("!error!"); }
+                AlfaDataSetCellInfo cellData = AlfaPresentationDataSet.GetWebCellInfo
                     (Ds.Info, aRow, col);
 
                 GenericControl td;
@@ -742,7 +742,7 @@ namespace TelbeVo
             }
         }
 
-        private void CreateContentTable(GenericControl aParent, TorlafenPresentationDataSet.UserColWidths aUserColWidths, bool bFilteredEmpty = false)
+        private void CreateContentTable(GenericControl aParent, AlfaPresentationDataSet.UserColWidths aUserColWidths, bool bFilteredEmpty = false)
         {
             colWidths.Clear();
             GenericControl Tabel = aParent.CreateControl("table");
@@ -756,16 +756,16 @@ namespace TelbeVo
                 Tabel.Style["visibility"] = "hidden";
             }
             Tabel.AddClass(AdjustHeightPresObjClassName);
-            TorlafenDataSetColInfoArray lstCols = Ds.Info.GetEndColumns();
+            AlfaDataSetColInfoArray lstCols = Ds.Info.GetEndColumns();
 
-            TorlafenDataSetColInfoArray topLvlCols = new TorlafenDataSetColInfoArray();
+            AlfaDataSetColInfoArray topLvlCols = new AlfaDataSetColInfoArray();
             int sumWidth = 0;
 
             if (bInlineEdit)
             {
                 for (int i = Ds.Info.FixedColCount; i < lstCols.Count; i++)
                 {
-                    TorlafenDataSetColInfo col = lstCols[i];
+                    AlfaDataSetColInfo col = lstCols[i];
                     if (!col.IsVisible)
                         continue;
                     //сумарна ширина таблиці
@@ -781,7 +781,7 @@ namespace TelbeVo
             int independentColIndex = 0; // через те що заіморочка з приватними і суспільними даними, в результаті які мають поприти попадають не в ті колонки тому треба окрема логіка
             for (int i = Ds.Info.FixedColCount; i < lstCols.Count; i++)
             {
-                TorlafenDataSetColInfo col = lstCols[i];
+                AlfaDataSetColInfo col = lstCols[i];
                 if (!col.IsVisible || col.ColIndex == -1)
                     continue;
 
@@ -819,7 +819,7 @@ namespace TelbeVo
                 if (!lstCols[i].IsVisible || lstCols[i].ColIndex == -1)
                     continue;
 
-                TorlafenDataSetColInfo topParent = lstCols[i].GetTopParent();
+                AlfaDataSetColInfo topParent = lstCols[i].GetTopParent();
                 if (topLvlCols.IndexOfObject(topParent) == -1)
                     topLvlCols.Add(topParent);
             }
@@ -864,7 +864,7 @@ namespace TelbeVo
             }
         }
 
-        private void GenerateContentRow(GenericControl table, TorlafenDataSetRow aRow, int aRowIndex, TorlafenDataSetColInfoArray cols)
+        private void GenerateContentRow(GenericControl table, AlfaDataSetRow aRow, int aRowIndex, AlfaDataSetColInfoArray cols)
         {
             GenericControl tr = table.CreateControl("tr");
             if (Ds.IsTree && !bBigTree)
@@ -906,7 +906,7 @@ namespace TelbeVo
             int independentColIndex = 0; // через те що заіморочка з приватними і суспільними даними, в результаті які мають поприти попадають не в ті колонки тому треба окрема логіка
             for (int i = Ds.Info.FixedColCount; i < cols.Count; i++)
             {
-                TorlafenDataSetColInfo col = cols[i];
+                AlfaDataSetColInfo col = cols[i];
                 if (!col.IsVisible)
                     continue;
 
@@ -914,11 +914,11 @@ namespace TelbeVo
                 if (colIdx == -1)
                     continue;
 
-                TorlafenDataSetCellInfo cellData = TorlafenPresentationDataSet.GetWebCellInfo
+                AlfaDataSetCellInfo cellData = AlfaPresentationDataSet.GetWebCellInfo
                     (Ds.Info, aRow, col);
-                TorlafenValue val = null;
+                AlfaValue val = null;
                 try { val = aRow[colIdx]; }
-                catch { val = new TorlafenStrValue("!error!"); }
+                catch { val = new AlfaStrValue("!error!"); }
                 GenericControl td;
                 if (IsCellReadOnly(cellData))
                 {
@@ -928,7 +928,7 @@ namespace TelbeVo
                         td.AddClass("ds_sum_cell");
                     SetCellFontStyle(td, cellData.FontStyle);
                     SetBoolAsColor(td, Ds.Info, val);
-                    if ((val is TorlafenTextValue || val is TorlafenStrCValue) && val.Defined())
+                    if ((val is AlfaTextValue || val is AlfaStrCValue) && val.Defined())
                     {
                         // colWidths holds only visible columns with a ColIndex other than -1, from
                         // FixedColCount on, so independentColIndex has to skip exactly the same
@@ -983,13 +983,13 @@ namespace TelbeVo
             }
         }
 
-        public void SetBoolAsColor(GenericControl td, TorlafenDataSetInfo anInfo, TorlafenValue aVal)
+        public void SetBoolAsColor(GenericControl td, AlfaDataSetInfo anInfo, AlfaValue aVal)
         {
             if (anInfo.DrawBooleanAsColor)
             {
-                if (aVal.Type == TorlafenValueType.vtBool && aVal.Defined())
+                if (aVal.Type == AlfaValueType.vtBool && aVal.Defined())
                 {
-                    if (((TorlafenBoolValue)aVal).Datum)
+                    if (((AlfaBoolValue)aVal).Datum)
                     {
                         td.Controls.Clear();
                         td.Style["background-color"] = ColorTranslator.ToHtml(anInfo.BooleanColor);
@@ -1004,9 +1004,9 @@ namespace TelbeVo
         /// link or text is rendered. The finally block adds link behaviour even on the early
         /// returns.
         /// </summary>
-        public static GenericControl CreateValueCell(TorlafenPresentationApp anApp, GenericControl tr, TorlafenDataSetCellInfo aCellInfo, TorlafenValue aVal, bool bEditDS, bool bAddTitleAttribute = false)
+        public static GenericControl CreateValueCell(AlfaPresentationApp anApp, GenericControl tr, AlfaDataSetCellInfo aCellInfo, AlfaValue aVal, bool bEditDS, bool bAddTitleAttribute = false)
         {
-            TorlafenDataSetColSubType type = aCellInfo.SubType;
+            AlfaDataSetColSubType type = aCellInfo.SubType;
             GenericControl td = tr.CreateControl("td");
             td.AddClass("ds_td");
             bool customClient = false;
@@ -1024,30 +1024,30 @@ namespace TelbeVo
                 {
                     switch (aVal.Type)
                     {
-                        case TorlafenValueType.vtRealFixed:
+                        case AlfaValueType.vtRealFixed:
                             // Use ValueFormat-information
                             if (aCellInfo.ValueFormat != "")
                             {
                                 try
                                 {
-                                    jmn = ((TorlafenRealValue)aVal).Datum.ToString(aCellInfo.ValueFormat);
+                                    jmn = ((AlfaRealValue)aVal).Datum.ToString(aCellInfo.ValueFormat);
                                 }
                                 catch { }
                             }
                             else
                             {
-                                var roundedVal = TorlafenRunTimeEnv.CustomerFacedNumberRoundingMethod(((TorlafenRealValue)aVal).Datum, 2);
+                                var roundedVal = AlfaRunTimeEnv.CustomerFacedNumberRoundingMethod(((AlfaRealValue)aVal).Datum, 2);
                                 jmn = roundedVal.ToString("N2");
                             }
                             customClient = true;
                             td.AddClass("torlafen_tar");
                             break;
-                        case TorlafenValueType.vtDate:
-                        case TorlafenValueType.vtDateTime:
-                        case TorlafenValueType.vtTime:
+                        case AlfaValueType.vtDate:
+                        case AlfaValueType.vtDateTime:
+                        case AlfaValueType.vtTime:
                             if (!string.IsNullOrEmpty(aCellInfo.ValueFormat))
                             {
-                                var x =((TorlafenDateTimeValue)aVal).Datum;
+                                var x =((AlfaDateTimeValue)aVal).Datum;
                                 try
                                 {
                                     jmn = x.ToString(aCellInfo.ValueFormat);
@@ -1059,24 +1059,24 @@ namespace TelbeVo
                             }
                             else
                             {
-                                if (aVal.Type == TorlafenValueType.vtDate)
-                                    jmn = ((TorlafenDateTimeValue)aVal).Datum.ToShortDateString();
-                                if (aVal.Type == TorlafenValueType.vtDateTime)
-                                    jmn = ((TorlafenDateTimeValue)aVal).Datum.ToShortDateString()
-                                            + " " + ((TorlafenDateTimeValue)aVal).Datum.ToLongTimeString();
-                                if (aVal.Type == TorlafenValueType.vtTime)
-                                    jmn = ((TorlafenDateTimeValue)aVal).Datum.ToShortTimeString();
+                                if (aVal.Type == AlfaValueType.vtDate)
+                                    jmn = ((AlfaDateTimeValue)aVal).Datum.ToShortDateString();
+                                if (aVal.Type == AlfaValueType.vtDateTime)
+                                    jmn = ((AlfaDateTimeValue)aVal).Datum.ToShortDateString()
+                                            + " " + ((AlfaDateTimeValue)aVal).Datum.ToLongTimeString();
+                                if (aVal.Type == AlfaValueType.vtTime)
+                                    jmn = ((AlfaDateTimeValue)aVal).Datum.ToShortTimeString();
                             }
                             break;
-                        case TorlafenValueType.vtText:
+                        case AlfaValueType.vtText:
                             td.Style["white-space"] = "nowrap";
                             jmn = aVal.ToTranslatedString();
                             if (aCellInfo.WidthRestriction > 0 && aCellInfo.HeightRestriction > 0 && aCellInfo.EditColExclusive)
                                 restrict = 3;
                             break;
-                        case TorlafenValueType.vtBool:
-                            bool bl = ((TorlafenBoolValue)aVal).Datum;
-                            if (type == TorlafenDataSetColSubType.ColSubNormal)
+                        case AlfaValueType.vtBool:
+                            bool bl = ((AlfaBoolValue)aVal).Datum;
+                            if (type == AlfaDataSetColSubType.ColSubNormal)
                             {
                                 if (bl)
                                 {
@@ -1090,7 +1090,7 @@ namespace TelbeVo
                                 }
                             }
                             break;
-                        case TorlafenValueType.vtRef:
+                        case AlfaValueType.vtRef:
                             jmn = aVal.ToString();
                             customClient = true;
                             td.AddClass("torlafen_tar");
@@ -1123,7 +1123,7 @@ namespace TelbeVo
                 jmn = StringExtensions.CleanInvalidXmlChars(jmn);
                 if (bAddTitleAttribute)
                     td.Attributes["title"] = jmn;
-                TorlafenUserSettings aus = anApp.ModelSource.User?.UserSettings;
+                AlfaUserSettings aus = anApp.ModelSource.User?.UserSettings;
                 if (aus != null)
                 {
                     if (aus.MaxTextLenDsCells > 0)
@@ -1140,8 +1140,8 @@ namespace TelbeVo
 
                 switch (type)
                 {
-                    case TorlafenDataSetColSubType.ColSubImg:
-                    case TorlafenDataSetColSubType.ColSubRefImg:
+                    case AlfaDataSetColSubType.ColSubImg:
+                    case AlfaDataSetColSubType.ColSubRefImg:
                         {
                             td.Controls.Clear();
                             DSIconInfo iconInfo1 = GetIconName(anApp.ModelSource, aCellInfo, jmn);
@@ -1175,8 +1175,8 @@ namespace TelbeVo
                                 imgCtrl1.Attributes["alt"] = iconInfo1.altText;
                             return td;
                         }
-                    case TorlafenDataSetColSubType.ColSubImgTxt:
-                    case TorlafenDataSetColSubType.ColSubRefImgTxt:
+                    case AlfaDataSetColSubType.ColSubImgTxt:
+                    case AlfaDataSetColSubType.ColSubRefImgTxt:
                         {
                             td.Controls.Clear();
 
@@ -1204,8 +1204,8 @@ namespace TelbeVo
                             }
                             return td;
                         }
-                    case TorlafenDataSetColSubType.ColSubTxtImg:
-                    case TorlafenDataSetColSubType.ColSubRefTxtImg:
+                    case AlfaDataSetColSubType.ColSubTxtImg:
+                    case AlfaDataSetColSubType.ColSubRefTxtImg:
                         {
                             td.Controls.Clear();
 
@@ -1233,7 +1233,7 @@ namespace TelbeVo
                                 imgCtrl3.Attributes["alt"] = iconInfo3.altText;
                             return td;
                         }
-                    case TorlafenDataSetColSubType.ColSubColor:
+                    case AlfaDataSetColSubType.ColSubColor:
                         Color color = Color.Empty;
                         try
                         {
@@ -1246,18 +1246,18 @@ namespace TelbeVo
                     default:
                         // A boolean with a normal sub-type has already been rendered as a checkbox
                         // span or left empty.
-                        if (aVal.Type == TorlafenValueType.vtBool)
+                        if (aVal.Type == AlfaValueType.vtBool)
                             return td;
                         if (string.IsNullOrEmpty(jmn))
                         {
                             td.InnerHtml = "&nbsp;";
                             return td;
                         }
-                        if (type == TorlafenDataSetColSubType.ColSubPassword && aVal.Type == TorlafenValueType.vtRefImage)
+                        if (type == AlfaDataSetColSubType.ColSubPassword && aVal.Type == AlfaValueType.vtRefImage)
                         {
-                            TorlafenReference aRef = ((TorlafenRefImageValue)aVal).Datum.Reference;
+                            AlfaReference aRef = ((AlfaRefImageValue)aVal).Datum.Reference;
                         }
-                        if (type == TorlafenDataSetColSubType.ColSubHyperlink)
+                        if (type == AlfaDataSetColSubType.ColSubHyperlink)
                         {
                             return td;
                         }
@@ -1310,8 +1310,8 @@ namespace TelbeVo
                         // An external link is tried only when there is no link filter, so
                         // navigation links inside the app take priority.
                         if (aVal.Defined() && aCellInfo.LinkFilter == null &&
-                            (aVal.Type == TorlafenValueType.vtStr || aVal.Type == TorlafenValueType.vtUrlValue ||
-                              aVal.Type == TorlafenValueType.vtText)) // StyledText is also allowed
+                            (aVal.Type == AlfaValueType.vtStr || aVal.Type == AlfaValueType.vtUrlValue ||
+                              aVal.Type == AlfaValueType.vtText)) // StyledText is also allowed
                         {
                             if (CreateExternalLinkCell(td, aVal))
                             {
@@ -1320,7 +1320,7 @@ namespace TelbeVo
                         }
 
                         // Render StyledText-style with different stylings
-                        if (aVal.Type == TorlafenValueType.vtText)
+                        if (aVal.Type == AlfaValueType.vtText)
                         {
                             GenericControl div = td.CreateControl("div");
                             div.ClassName = "ds_txt";
@@ -1342,7 +1342,7 @@ namespace TelbeVo
             }
         }
 
-        public static bool CreateExternalLinkCell(GenericControl td, TorlafenValue aVal)
+        public static bool CreateExternalLinkCell(GenericControl td, AlfaValue aVal)
         {
             bool ret = false;
             try
@@ -1351,24 +1351,24 @@ namespace TelbeVo
                 string link = "";
                 if (aVal == null || !aVal.Defined())
                     return ret;
-                if (aVal.Type == TorlafenValueType.vtStr)
+                if (aVal.Type == AlfaValueType.vtStr)
                 {
-                    TorlafenStrValue v = (TorlafenStrValue)aVal;
+                    AlfaStrValue v = (AlfaStrValue)aVal;
                     text = v.Datum;
                     link = v.Datum;
                 }
-                else if (aVal.Type == TorlafenValueType.vtText)
+                else if (aVal.Type == AlfaValueType.vtText)
                 {
-                    TorlafenTextValue v = (TorlafenTextValue)aVal;
+                    AlfaTextValue v = (AlfaTextValue)aVal;
                     text = v.Datum;
                     link = v.Datum;
                     if (string.IsNullOrEmpty(text))
                         text = link;
                 }
-                else if (aVal.Type == TorlafenValueType.vtUrlValue)
+                else if (aVal.Type == AlfaValueType.vtUrlValue)
                 {
-                    TorlafenUrlValue v = (TorlafenUrlValue)aVal;
-                    TorlafenUri uri = v.Datum;
+                    AlfaUrlValue v = (AlfaUrlValue)aVal;
+                    AlfaUri uri = v.Datum;
                     text = uri.Name;
                     link = uri.Link;
                     // Only the part after the first '?' is encoded. Any further '?' characters are
@@ -1416,7 +1416,7 @@ namespace TelbeVo
             return ret;
         }
 
-        public static void CreateLinkCell(GenericControl td, TorlafenDataSetCellInfo aCellInfo)
+        public static void CreateLinkCell(GenericControl td, AlfaDataSetCellInfo aCellInfo)
         {
             if (aCellInfo.LinkFilter != null || aCellInfo.MakeRefValueFilter != null)
             {
@@ -1431,19 +1431,19 @@ namespace TelbeVo
                     {
                         switch (aCellInfo.LinkFilter.LinkType)
                         {
-                            case TorlafenViewType.vtObj:
+                            case AlfaViewType.vtObj:
                                 title = Tr.Translate("Single-click to navigate to object view...");
                                 break;
-                            case TorlafenViewType.vtDataSet:
+                            case AlfaViewType.vtDataSet:
                                 title = Tr.Translate("Single-click to navigate to view...");
                                 break;
-                            case TorlafenViewType.vtReport:
+                            case AlfaViewType.vtReport:
                                 title = Tr.Translate("Single-click to navigate to report...");
                                 break;
-                            case TorlafenViewType.vtCard:
+                            case AlfaViewType.vtCard:
                                 title = Tr.Translate("Single-click to show editor...");
                                 break;
-                            case TorlafenViewType.vtWizard:
+                            case AlfaViewType.vtWizard:
                                 title = Tr.Translate("Single-click to show wizard...");
                                 break;
                         }
@@ -1467,7 +1467,7 @@ namespace TelbeVo
                 aCell.AddClass("ds_cell_underline");
         }
 
-        public static string GetEditableCellId(TorlafenPresentationObject aPo, int iRow, int iCol)
+        public static string GetEditableCellId(AlfaPresentationObject aPo, int iRow, int iCol)
         {
             return aPo.Id + "_Cell_" + iRow.ToString(CultureInfo.InvariantCulture) + "_" + iCol.ToString(CultureInfo.InvariantCulture);
         }
@@ -1553,7 +1553,7 @@ namespace TelbeVo
                                         break;
                                     }
 
-                                    curr = curr.Parent as TorlafenDataSetRow;
+                                    curr = curr.Parent as AlfaDataSetRow;
                                 }
                             }
                             else
@@ -1593,9 +1593,9 @@ namespace TelbeVo
             return s;
         }
 
-        public static void HandleSubmittedEvent(IContentProvider anOwner, TorlafenPresentationDataSet aPO, PresentationEvent anEvent)
+        public static void HandleSubmittedEvent(IContentProvider anOwner, AlfaPresentationDataSet aPO, PresentationEvent anEvent)
         {
-            TorlafenActionInfo ai = new TorlafenActionInfo("Submit", ButtonOperation.boSubmit);
+            AlfaActionInfo ai = new AlfaActionInfo("Submit", ButtonOperation.boSubmit);
             aPO.PreprocessVisualState(anEvent, ai);
             if (!aPO.OnMasterPropertyValueChanged(ai))
             {
@@ -1605,7 +1605,7 @@ namespace TelbeVo
                     anEvent.EventMessage = new EventMessage(aPO.ErrorState.Message, MessageType.Error, MessageBoxButtons.boOK);
                     if (aPO.LatestUpdateInfo != null && aPO.LatestUpdateInfo.Count > 0)
                     {
-                        TorlafenPresentationDataSet.CellUpdateInfo updateInfo = aPO.LatestUpdateInfo.ElementAt(0);
+                        AlfaPresentationDataSet.CellUpdateInfo updateInfo = aPO.LatestUpdateInfo.ElementAt(0);
                         // After the error box is closed, focus returns to the first updated cell
                         // so that its editor can pick up the change.
                         anEvent.XmlAttributes["msg_form_close_focus"] = GetEditableCellId(aPO, updateInfo.Row.RowID, updateInfo.CellInfo.Col);
@@ -1630,13 +1630,13 @@ namespace TelbeVo
             }
         }
 
-        public static void HandleMasterPropertyValueChangedEvent(IContentProvider anOwner, TorlafenPresentationDataSet aPO, PresentationEvent anEvent)
+        public static void HandleMasterPropertyValueChangedEvent(IContentProvider anOwner, AlfaPresentationDataSet aPO, PresentationEvent anEvent)
         {
             XmlDocument data = anEvent.XmlDocument;
             if (data == null)
                 return;
-            TorlafenDataSet ds = (aPO).DataSet;
-            if (TorlafenDataSet.IsNullOrEmpty(ds) || ds.Info == null)
+            AlfaDataSet ds = (aPO).DataSet;
+            if (AlfaDataSet.IsNullOrEmpty(ds) || ds.Info == null)
                 return;
             XmlNodeList vals = data.GetElementsByTagName("CtrlVal");
             if (vals.Count == 0)
@@ -1644,38 +1644,38 @@ namespace TelbeVo
             XmlElement cellNode = vals[0] as XmlElement;
             if (cellNode == null)
                 return;
-            TorlafenPresentationDataSet.CellUpdateInfo cui = aPO.GetCellUpdateInfo(cellNode);
+            AlfaPresentationDataSet.CellUpdateInfo cui = aPO.GetCellUpdateInfo(cellNode);
             if (cui == null || !cui.IsChanged)
                 return;
             cui.Apply();
-            TorlafenActionInfo ai = new TorlafenActionInfo(string.Empty, ButtonOperation.boOnPropertyValueChanged);
+            AlfaActionInfo ai = new AlfaActionInfo(string.Empty, ButtonOperation.boOnPropertyValueChanged);
             ai.Row = cui.Row.RowID;
             ai.Column = cui.CellInfo.Col;
             ai.Argument = cui.NewValue;
             if (!aPO.OnMasterPropertyValueChanged(ai))
                 return;
-            TorlafenDataSetUpdateInfo dsui = ai.Tag as TorlafenDataSetUpdateInfo;
+            AlfaDataSetUpdateInfo dsui = ai.Tag as AlfaDataSetUpdateInfo;
             if (dsui == null)
                 return;
             // Only Reload updates for existing rows that have a dataset range are turned into
             // combobox refreshes. Radio-button choices are skipped.
-            TorlafenDataSetUpdateInfo.UpdateElement[] lst = dsui.Updates.Where(u => u.Operation == TorlafenDataSetUpdateInfo.UpdateOperation.Reload).ToArray();
-            foreach (TorlafenDataSetUpdateInfo.UpdateElement u in lst)
+            AlfaDataSetUpdateInfo.UpdateElement[] lst = dsui.Updates.Where(u => u.Operation == AlfaDataSetUpdateInfo.UpdateOperation.Reload).ToArray();
+            foreach (AlfaDataSetUpdateInfo.UpdateElement u in lst)
             {
                 if (u.ColIndex >= ds.Columns.Count)
                     continue;
-                TorlafenDataSetRow row = ds.FindRowByRowID(u.RowId);
+                AlfaDataSetRow row = ds.FindRowByRowID(u.RowId);
                 if (row == null)
                 {
                     continue;
                 }
-                TorlafenDataSet cmbRange = u.UpdateData as TorlafenDataSet;
+                AlfaDataSet cmbRange = u.UpdateData as AlfaDataSet;
                 if (cmbRange == null)
                 {
                     continue;
                 }
-                TorlafenDataSetCellInfo cinf = row.GetCellInfo(u.ColIndex);
-                if (cinf == null || cinf.ChoicePresentationStyle == TorlafenDataSetChoicePresentationStyle.ChoiceRadioButtons)
+                AlfaDataSetCellInfo cinf = row.GetCellInfo(u.ColIndex);
+                if (cinf == null || cinf.ChoicePresentationStyle == AlfaDataSetChoicePresentationStyle.ChoiceRadioButtons)
                 {
                     continue;
                 }
@@ -1685,17 +1685,17 @@ namespace TelbeVo
                 List<int> selected = new List<int>();
                 for (int i = 0; i < cmbRange.Count; i++)
                 {
-                    TorlafenDataSetRow r = cmbRange[i];
+                    AlfaDataSetRow r = cmbRange[i];
                     bool csel = r.IsSelected;
                     // The first column of the range provides the text and the value. Reference
                     // images use the image for the text and the SQL form of the reference for the
                     // value.
-                    TorlafenValue av = r[0];
+                    AlfaValue av = r[0];
                     string text;
                     string value;
-                    if (av.Type == TorlafenValueType.vtRefImage && av.Defined())
+                    if (av.Type == AlfaValueType.vtRefImage && av.Defined())
                     {
-                        TorlafenRefImage img = ((TorlafenRefImageValue)av).Datum;
+                        AlfaRefImage img = ((AlfaRefImageValue)av).Datum;
                         text = img.Image;
                         value = img.Reference.ToSqlString();
                     }
@@ -1709,9 +1709,9 @@ namespace TelbeVo
                         selected.Add(i);
                 }
 
-                TorlafenValue curVal = row[u.ColIndex];
-                TorlafenPresentationDataSet.SetValueFromRange(curVal, cmbRange, selected,
-                    cinf.ChoicePresentationStyle == TorlafenDataSetChoicePresentationStyle.ChoiceList);
+                AlfaValue curVal = row[u.ColIndex];
+                AlfaPresentationDataSet.SetValueFromRange(curVal, cmbRange, selected,
+                    cinf.ChoicePresentationStyle == AlfaDataSetChoicePresentationStyle.ChoiceList);
 
                 Combobox csm = new Combobox(anOwner);
                 csm.ID = DataSetControlBase.MakeCellId(aPO, row, cinf);
@@ -1730,7 +1730,7 @@ namespace TelbeVo
             return "";
         }
 
-        public override void RestoreVisualState(TorlafenActionInfo anActionInfo)
+        public override void RestoreVisualState(AlfaActionInfo anActionInfo)
         {
             base.RestoreVisualState(anActionInfo);
             if (anActionInfo == null || owner == null)
@@ -1738,7 +1738,7 @@ namespace TelbeVo
             RestoreVisualState(owner, anActionInfo, varName);
         }
 
-        public static void RestoreVisualState(IContentProvider anOwner, TorlafenActionInfo anActionInfo, string aDsJsVarName)
+        public static void RestoreVisualState(IContentProvider anOwner, AlfaActionInfo anActionInfo, string aDsJsVarName)
         {
             string rawState = anActionInfo.LocalVars["VisualState"];
             RestoreVisualState(anOwner, rawState, aDsJsVarName);
@@ -1780,7 +1780,7 @@ namespace TelbeVo
         public static void ShowColHeadInplaceFilter(IContentProvider anOwner, PresentationEvent ev)
         {
             PageableDataSetBasedPO pdsb = ev.Sender as PageableDataSetBasedPO;
-            TorlafenDataSet.InplaceColumnFilter filter = DatasetInplaceFilterControl.GetColFilterFromColHeadInplaceFilterEvent(anOwner, pdsb, ev);
+            AlfaDataSet.InplaceColumnFilter filter = DatasetInplaceFilterControl.GetColFilterFromColHeadInplaceFilterEvent(anOwner, pdsb, ev);
             DatasetInplaceFilterControl content = new DatasetInplaceFilterControl(anOwner, pdsb, filter);
             content.CreateContent();
             ContentObject o = anOwner.AddContentObject("mainbody", content, "");
@@ -1791,7 +1791,7 @@ namespace TelbeVo
         public static void ColHeadInplaceFilterChanged(IContentProvider anOwner, PresentationEvent ev)
         {
             PageableDataSetBasedPO pdsb = ev.Sender as PageableDataSetBasedPO;
-            TorlafenDataSet.InplaceColumnFilter filter = DatasetInplaceFilterControl.GetColFilterFromColHeadInplaceFilterEvent(anOwner, pdsb, ev);
+            AlfaDataSet.InplaceColumnFilter filter = DatasetInplaceFilterControl.GetColFilterFromColHeadInplaceFilterEvent(anOwner, pdsb, ev);
 
             DatasetInplaceFilterControl.UpdateFromEvent(anOwner, filter, ev);
 
@@ -1812,10 +1812,10 @@ namespace TelbeVo
             POControl posp = null;
             switch (presDsBased)
             {
-                case TorlafenPresentationDataSet aps:
+                case AlfaPresentationDataSet aps:
                     posp = CreateDataset(anOwner, aps);
                     break;
-                case TorlafenPresentationCardsView ps:
+                case AlfaPresentationCardsView ps:
                     posp = new CardsViewControl(anOwner, ps);
                     break;
             }
@@ -1835,7 +1835,7 @@ namespace TelbeVo
             int col = int.Parse(ev.XmlAttributes["col"]);
             string jsVarname = DatasetInplaceFilterControl.GetJSVarName(presDsBased, col);
 
-            if (presDsBased is TorlafenPresentationDataSet)
+            if (presDsBased is AlfaPresentationDataSet)
             {
                 string script = jsVarname + ".AdjustDsLeftScroll()";
                 anOwner.AddContentObject("", null, script);
@@ -1845,18 +1845,18 @@ namespace TelbeVo
         internal class ColWidth
         {
             private GenericControl col = null;
-            private TorlafenDataSetColInfo colInfo = null;
+            private AlfaDataSetColInfo colInfo = null;
             private GenericControl cell = null;
             private bool bDontMeasure = false;
             private int dataWidth = -1;
 
-            internal ColWidth(GenericControl aCol, TorlafenDataSetColInfo aColInfo)
+            internal ColWidth(GenericControl aCol, AlfaDataSetColInfo aColInfo)
             {
                 col = aCol;
                 colInfo = aColInfo;
             }
 
-            public TorlafenDataSetColInfo ColInfo
+            public AlfaDataSetColInfo ColInfo
             {
                 get
                 {
@@ -1917,7 +1917,7 @@ namespace TelbeVo
                 : base(aCapacity)
             { }
 
-            internal ColWidth GetByColInfo(TorlafenDataSetColInfo aColInfo)
+            internal ColWidth GetByColInfo(AlfaDataSetColInfo aColInfo)
             {
                 ColWidth ret = null;
                 for (int i = 0; i < this.Count; i++)

@@ -10,7 +10,7 @@ namespace TelbeVo;
 
 public abstract class DataSetControlBase : POControl, IPOPageableControl
 {
-    protected PrideRen.TorlafenPresentationDataSet poDataSet = null;
+    protected PrideRen.AlfaPresentationDataSet poDataSet = null;
 
     protected int defRowHeight = 27;
     protected int padding = 4;
@@ -39,7 +39,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
 
     protected string containerDivId = "";
 
-    public DataSetControlBase(IContentProvider anOwner, PrideRen.TorlafenPresentationDataSet anObj) : base(anOwner, anObj)
+    public DataSetControlBase(IContentProvider anOwner, PrideRen.AlfaPresentationDataSet anObj) : base(anOwner, anObj)
     {
         bIE = anOwner.IsIE;
         poDataSet = anObj;
@@ -50,7 +50,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
         // A missing dataset is replaced by an empty one, so later code can reach Ds and Ds.Info
         // without null checks.
         if (poDataSet.DataSet == null)
-            poDataSet.DataSet = new TorlafenCore.TorlafenDataSet();
+            poDataSet.DataSet = new AlfaCore.AlfaDataSet();
         poDataSet.DataSet.CreateDefaultInfo();
 
         AddClass("ds_container_div");
@@ -82,7 +82,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
 
         // In client web app mode the selection stays single even when the dataset allows multiple
         // selection.
-        if (PO.Application.WebAppMode != TorlafenCore.TorlafenWebAppMode.Client)
+        if (PO.Application.WebAppMode != AlfaCore.AlfaWebAppMode.Client)
         {
             if (poDataSet.MultiSelect)
                 Attributes["selection_mode"] = "multiple";
@@ -168,7 +168,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
         set { bActiveDS = value; }
     }
 
-    public virtual TorlafenCore.TorlafenDataSet Ds
+    public virtual AlfaCore.AlfaDataSet Ds
     {
         get { return poDataSet.DataSet; }
     }
@@ -183,7 +183,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
         get { return poDataSet.Pager; }
     }
 
-    protected virtual void InitializeDs(PrideRen.TorlafenPresentationDataSet aPoDataSet)
+    protected virtual void InitializeDs(PrideRen.AlfaPresentationDataSet aPoDataSet)
     {
     }
 
@@ -207,7 +207,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
 
         containerDiv = container;
         
-        string dsLocalizationElementName = TorlafenCore.Tr.Translate("Dataset Presentation");
+        string dsLocalizationElementName = AlfaCore.Tr.Translate("Dataset Presentation");
         if(viewMode != QuanoLix.ObjectViewMode.Release)
             ClientKeyNavHelper.EnableKeyNavigation(container, "", dsLocalizationElementName);
 
@@ -229,7 +229,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
             // Selector settings are applied after the layout is built, so a selector that allows
             // multiple selection overrides the "single" mode set in the constructor, even in
             // client mode.
-            QuanoLix.TorlafenStrArray selClassesArr = PO.View.SelectorInfo.GetSelectableClassesId(owner.App.ModelSource);
+            QuanoLix.AlfaStrArray selClassesArr = PO.View.SelectorInfo.GetSelectableClassesId(owner.App.ModelSource);
             if (selClassesArr.Count > 0)
                 Attributes["selectable_classes"] = selClassesArr.ToString(" ");
         }
@@ -252,7 +252,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
     {
         string script = "";
 
-        if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(Ds))
+        if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(Ds))
             script = VarName + ".UpdateEditableFlag(" + bInlineEdit.ToString(CultureInfo.InvariantCulture).ToLowerInvariant() + ")";
 
         return script;
@@ -293,21 +293,21 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
 
     protected void CreateSystemTool(GenericControl aContainer)
     {
-        if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(poDataSet.DataSet))
+        if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(poDataSet.DataSet))
         {
             // The toolbar appears only when there is a legend, printing, or more than one page,
             // and never during a web export.
             bool bShowPager = poDataSet.HasLegend ||
                               (poDataSet.Control != null && poDataSet.Control.ControlDef.CanPrint) ||
                               (poDataSet.Pager.PageCount > 1);
-            if(poDataSet.RenderForWebExport != TorlafenCore.ExportMode.NoExport)
+            if(poDataSet.RenderForWebExport != AlfaCore.ExportMode.NoExport)
                 bShowPager = false;
 
             if (bShowPager)
             {
                 POTool posys = new POTool(owner, this.PO, this.ID);
                 posys.HasLegend = poDataSet.HasLegend;
-                posys.HasPrint = poDataSet.Control != null && poDataSet.Control.ControlDef.CanPrint && this.PO.View.ViewType != QuanoLix.TorlafenViewType.Diagram;
+                posys.HasPrint = poDataSet.Control != null && poDataSet.Control.ControlDef.CanPrint && this.PO.View.ViewType != QuanoLix.AlfaViewType.Diagram;
                 posys.HasZoom = false;
                 controlPager.SetPOToolPages(posys);
                 posys.CreateContent(true);
@@ -329,7 +329,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
     /// </summary>
     public static void CommitSelection(IContentProvider cp, PrideRen.PresentationEvent ev)
     {
-        PrideRen.TorlafenPresentationDataSet presDs = (PrideRen.TorlafenPresentationDataSet)ev.Sender;
+        PrideRen.AlfaPresentationDataSet presDs = (PrideRen.AlfaPresentationDataSet)ev.Sender;
         if (presDs == null)
             return;
 
@@ -337,7 +337,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
 
         if (!String.IsNullOrEmpty(ev.Result))
         {
-            QuanoLix.TorlafenStrArray rowNum = new QuanoLix.TorlafenStrArray(ev.Result.Trim(), ' ');
+            QuanoLix.AlfaStrArray rowNum = new QuanoLix.AlfaStrArray(ev.Result.Trim(), ' ');
             for (int i = 0; i < rowNum.Count; i++)
             {
                 int rowIndex;
@@ -363,9 +363,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
     /// Nothing is saved for an empty dataset, or for a nested selector shown inside a modal dialog,
     /// so a selector's state does not overwrite the parent settings.
     /// </summary>
-    public static void SaveSettings(IContentProvider aCP, PrideRen.TorlafenPresentationDataSet aPO)
+    public static void SaveSettings(IContentProvider aCP, PrideRen.AlfaPresentationDataSet aPO)
     {
-        if (TorlafenCore.TorlafenDataSet.IsNullOrEmpty(aPO.DataSet))
+        if (AlfaCore.AlfaDataSet.IsNullOrEmpty(aPO.DataSet))
             return;
 
         if (aCP.PresentationManager.ModalLevel != 0 && aPO.GetParentSelector() != null)
@@ -378,7 +378,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
     /// A cell is read-only if its own info says so or the whole presentation dataset is not in
     /// inline edit mode.
     /// </summary>
-    protected bool IsCellReadOnly(TorlafenCore.TorlafenDataSetCellInfo aCellInfo)
+    protected bool IsCellReadOnly(AlfaCore.AlfaDataSetCellInfo aCellInfo)
     {
         return (aCellInfo.ReadOnly || !poDataSet.InlineEdit);
     }
@@ -402,7 +402,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
     /// whatever value the editor left it at; otherwise the editor gets -1 and cannot be reached
     /// with Tab.
     /// </summary>
-    public GenericControl CreateEditableCell(GenericControl tr, TorlafenCore.TorlafenDataSetCellInfo aCellInfo, TorlafenCore.TorlafenValue aVal, int aRowIndex, bool bSetTabIndex = true )
+    public GenericControl CreateEditableCell(GenericControl tr, AlfaCore.AlfaDataSetCellInfo aCellInfo, AlfaCore.AlfaValue aVal, int aRowIndex, bool bSetTabIndex = true )
     {
         tr.Attributes["editable"] = "1";
 
@@ -419,8 +419,8 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
 
         (string valueChangedVal, string submitVal) = GetJSHooksNamesForInplaceControls(presObj);
 
-        if (aCellInfo.ChoicePresentationStyle == TorlafenCore.TorlafenDataSetChoicePresentationStyle.ChoicePopupWindow ||
-            aCellInfo.ChoicePresentationStyle == TorlafenCore.TorlafenDataSetChoicePresentationStyle.ChoicePopupHierarchical)
+        if (aCellInfo.ChoicePresentationStyle == AlfaCore.AlfaDataSetChoicePresentationStyle.ChoicePopupWindow ||
+            aCellInfo.ChoicePresentationStyle == AlfaCore.AlfaDataSetChoicePresentationStyle.ChoicePopupHierarchical)
         {
             // TabIndex++ passes the current value and advances the counter; the editor's final
             // index is then copied back to the field.
@@ -429,24 +429,24 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                 tabIndex = edit.TabIndex;
             editableControl = edit;
         }
-        else if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(aCellInfo.Range))
+        else if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(aCellInfo.Range))
         {
             Combobox list = new Combobox(td.Owner);
             list.DsControl       = true;
             string[] aMultipleChoiceVals = null;
 
-            if (aCellInfo.ChoicePresentationStyle == TorlafenCore.TorlafenDataSetChoicePresentationStyle.ChoiceMultipleSelect)
+            if (aCellInfo.ChoicePresentationStyle == AlfaCore.AlfaDataSetChoicePresentationStyle.ChoiceMultipleSelect)
             {
                 list.MultiSelect = true;
-                if (aVal.Defined() && aVal.Type == QuanoLix.TorlafenValueType.FormattedStr)                 
+                if (aVal.Defined() && aVal.Type == QuanoLix.AlfaValueType.FormattedStr)                 
                 {
                     // Formatted-string multiple choices are stored one per line, separated by
                     // CRLF, so each line is matched against the range values below.
-                    aMultipleChoiceVals = System.Text.RegularExpressions.Regex.Split(((TorlafenCore.TorlafenTextValue)aVal).Datum, "\r\n");
+                    aMultipleChoiceVals = System.Text.RegularExpressions.Regex.Split(((AlfaCore.AlfaTextValue)aVal).Datum, "\r\n");
                 }
-                if (aVal.Defined() && aVal.Type == QuanoLix.TorlafenValueType.StrCollection)                
+                if (aVal.Defined() && aVal.Type == QuanoLix.AlfaValueType.StrCollection)                
                 {
-                    QuanoLix.TorlafenStrArray values = (QuanoLix.TorlafenStrArray)aVal.Datum;
+                    QuanoLix.AlfaStrArray values = (QuanoLix.AlfaStrArray)aVal.Datum;
                     aMultipleChoiceVals = new string[values.Count];
                     for (var i = 0; i < values.Count; i++)
                     {
@@ -458,19 +458,19 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
             list.Style["background-color"] = "white";
             list.ID = aCellInfo.ID;
 
-            if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
+            if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
                 list.ClientSelChangedFuncName = valueChangedVal;
-            else if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
+            else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
                 list.ClientSelChangedFuncName = submitVal;
 
             // Holds the longest range label in characters, for example a longest label of 10 gives
             // a minimum width of 120px, capped at 200px. This local hides the numWidth field.
             int numWidth = 0;
 
-            TorlafenCore.TorlafenDataSet rangeDs = aCellInfo.Range;
+            AlfaCore.AlfaDataSet rangeDs = aCellInfo.Range;
             for (int i = 0; i < rangeDs.Count; i++)
             {
-                TorlafenCore.TorlafenValue rngVal = rangeDs[i][0];
+                AlfaCore.AlfaValue rngVal = rangeDs[i][0];
                 string rngString = rngVal.ToTranslatedString();
 
                 numWidth = Math.Max(numWidth, rngString.Length);
@@ -481,14 +481,14 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                 // References are matched by reference identity, multiple choices by membership,
                 // and everything else by comparing string forms. Several items can end up selected
                 // only in the multiple-choice case.
-                if(aVal.Defined() && aVal.Type == QuanoLix.TorlafenValueType.Reference)
+                if(aVal.Defined() && aVal.Type == QuanoLix.AlfaValueType.Reference)
                 {
-                    if (rangeDs[i].Reference.Equals(((TorlafenCore.TorlafenRefValue)aVal).Datum))
+                    if (rangeDs[i].Reference.Equals(((AlfaCore.AlfaRefValue)aVal).Datum))
                         item.Selected = true;
                 }
-                else if(aVal.Defined() && aVal.Type == QuanoLix.TorlafenValueType.RefImage)
+                else if(aVal.Defined() && aVal.Type == QuanoLix.AlfaValueType.RefImage)
                 {
-                    if (rangeDs[i].Reference.Equals((QuanoLix.TorlafenReference)((TorlafenCore.TorlafenRefImageValue)aVal).Datum))
+                    if (rangeDs[i].Reference.Equals((QuanoLix.AlfaReference)((AlfaCore.AlfaRefImageValue)aVal).Datum))
                         item.Selected = true;
                 }
                 else if (list.MultiSelect && aMultipleChoiceVals != null)
@@ -521,15 +521,15 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
         {
             switch (aVal.Type)
             {
-                case QuanoLix.TorlafenValueType.Bool:                        
+                case QuanoLix.AlfaValueType.Bool:                        
                     WebCheckBox checkb = new WebCheckBox(td.Owner);
                     checkb.DsControl = true;
                     checkb.ID = aCellInfo.ID;
-                    if (aVal.Defined() && ((TorlafenCore.TorlafenBoolValue)aVal).Datum)
+                    if (aVal.Defined() && ((AlfaCore.AlfaBoolValue)aVal).Datum)
                         checkb.Checked = true;
-                    if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
+                    if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
                         checkb.OnClientValueChanged = valueChangedVal;
-                    else if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
+                    else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
                         checkb.OnClientValueChanged = submitVal;
                     if (bSetTabIndex)
                     {
@@ -546,17 +546,17 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                     editableControl.Style["min-width"] = "50px";                    
                     break;
 
-                case QuanoLix.TorlafenValueType.DateTime:
+                case QuanoLix.AlfaValueType.DateTime:
                     {
                         DatePickerHtmlControl dateTimePicker = new DatePickerHtmlControl(td.Owner);
                         dateTimePicker.DsControl = true;
                         dateTimePicker.ID        = aCellInfo.ID;
                         if (aVal.Defined())
-                            dateTimePicker.Date = ((TorlafenCore.TorlafenDateTimeValue)aVal).Datum;
+                            dateTimePicker.Date = ((AlfaCore.AlfaDateTimeValue)aVal).Datum;
 
-                        if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
+                        if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
                             dateTimePicker.OnClientValueChanged = valueChangedVal;
-                        else if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
+                        else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
                             dateTimePicker.OnClientValueChanged = submitVal;
 
                         if (bSetTabIndex)
@@ -575,17 +575,17 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                     }
                     break;
 
-                case QuanoLix.TorlafenValueType.Integer:
-                case QuanoLix.TorlafenValueType.Number:
+                case QuanoLix.AlfaValueType.Integer:
+                case QuanoLix.AlfaValueType.Number:
                     Edit edit = new Edit(td.Owner);
                     edit.DsControl = true;
                     edit.ID        = aCellInfo.ID;
                     edit.Text      = aVal.ToString();
                     edit.Placeholder = ControlRenderingHelper.GetPlaceholder(aVal.Type);
 
-                    if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
+                    if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
                         edit.OnClientValueChanged = valueChangedVal;
-                    else if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
+                    else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
                         edit.OnClientValueChanged = submitVal;
 
                     if (bSetTabIndex)
@@ -602,9 +602,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                     editableControl = edit;
                     editableControl.Style["min-width"] = "100px";
                     break;
-                case QuanoLix.TorlafenValueType.SingleStr:
-                case QuanoLix.TorlafenValueType.MultiStr:
-                case QuanoLix.TorlafenValueType.Url:
+                case QuanoLix.AlfaValueType.SingleStr:
+                case QuanoLix.AlfaValueType.MultiStr:
+                case QuanoLix.AlfaValueType.Url:
                     switch (aCellInfo.SubType)
                     {
                         default:
@@ -613,9 +613,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                             edt.ID = aCellInfo.ID;
                             edt.Text = aVal.ToString();
 
-                            if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
+                            if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
                                 edt.OnClientValueChanged = valueChangedVal;
-                            else if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
+                            else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
                                 edt.OnClientValueChanged = submitVal;
 
                             if (bSetTabIndex)
@@ -637,7 +637,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                                 edtMinWidth = aCellInfo.WidthRestriction;
                             editableControl.Style["min-width"] = edtMinWidth.ToString(CultureInfo.InvariantCulture) + "px";
                             break;
-                        case TorlafenCore.TorlafenDataSetColSubType.Color:
+                        case AlfaCore.AlfaDataSetColSubType.Color:
                             ColorPicker clrPicker = new ColorPicker(td.Owner);
                             clrPicker.DsControl = true;
                             clrPicker.ID = aCellInfo.ID;
@@ -648,9 +648,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                                 try { clrPicker.Color = ColorTranslator.FromHtml(aVal.ToString()); }
                                 catch { }
                             }
-                            if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
+                            if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
                                 clrPicker.OnClientValueChanged = valueChangedVal;
-                            else if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
+                            else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
                                 clrPicker.OnClientValueChanged = submitVal;
 
                             if (bSetTabIndex)
@@ -669,16 +669,16 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                             break;
                     }
                     break;
-                case QuanoLix.TorlafenValueType.FormattedStr:
-                case QuanoLix.TorlafenValueType.StrCollection:
+                case QuanoLix.AlfaValueType.FormattedStr:
+                case QuanoLix.AlfaValueType.StrCollection:
                     EditDropdown edd = new EditDropdown(td.Owner);
                     edd.DsControl = true;
                     edd.ID = aCellInfo.ID;
                     edd.Text = aVal.ToString();
 
-                    if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
+                    if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
                         edd.OnClientValueChanged = valueChangedVal;
-                    else if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
+                    else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
                         edd.OnClientValueChanged = submitVal;
 
                     // With a restricted width the text may be cut off, so the full value is also
@@ -703,7 +703,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                         minw = aCellInfo.WidthRestriction;
                     editableControl.Style["min-width"] = minw.ToString(CultureInfo.InvariantCulture) + "px";
                     break;
-                case QuanoLix.TorlafenValueType.Reference:
+                case QuanoLix.AlfaValueType.Reference:
                     break;
                 default:
                     break;
@@ -724,14 +724,14 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
                 Attributes["input_focus"] = editableControl.ID;
             }
 
-            if (aVal.Type == QuanoLix.TorlafenValueType.Bool)
+            if (aVal.Type == QuanoLix.AlfaValueType.Bool)
             {
                 editableControl.AddClass("ds_edt_bool");
             }
 
             // In server mode the editor gets a form name like "_ipc_2_15" for column 2, row 15, so
             // the posted value can be traced back to its cell.
-            if (PO.Application.WebAppMode == TorlafenCore.TorlafenWebAppMode.Server)
+            if (PO.Application.WebAppMode == AlfaCore.AlfaWebAppMode.Server)
             {
                 editableControl.SetName("_ipc_" + aCellInfo.Col.ToString(CultureInfo.InvariantCulture) + "_" + aRowIndex.ToString(CultureInfo.InvariantCulture));
             }
@@ -740,7 +740,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
         return td;
     }
 
-    public static string MakeCellId(PrideRen.TorlafenPresentationObject aPo, TorlafenCore.TorlafenDataSetRow aRow, TorlafenCore.TorlafenDataSetCellInfo aCellInfo)
+    public static string MakeCellId(PrideRen.AlfaPresentationObject aPo, AlfaCore.AlfaDataSetRow aRow, AlfaCore.AlfaDataSetCellInfo aCellInfo)
     {
         // For example, object "ds1", row ID 42 and column 3 give "ds1_Cell_42_3".
         return aPo.Id + "_Cell_" + aRow.RowID.ToString() + "_" + aCellInfo.Col.ToString();
@@ -750,7 +750,7 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
     /// The hooks are members of the control's client script object, for example
     /// "&lt;var&gt;.ValueChanged" and "&lt;var&gt;.Submit".
     /// </summary>
-    private static (string valueChangedVal, string submitVal) GetJSHooksNamesForInplaceControls(PrideRen.TorlafenPresentationObject presDs)
+    private static (string valueChangedVal, string submitVal) GetJSHooksNamesForInplaceControls(PrideRen.AlfaPresentationObject presDs)
     {
         string containerId = GetControlJsVarName(presDs);
         string valueChangedHookFunctionName = containerId + ".ValueChanged";
@@ -759,12 +759,12 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
         return (valueChangedHookFunctionName, submitHookFunctionName);
     }
 
-    private static EditSearch CreateInplaceEditSearch(IContentProvider anOwner, PrideRen.TorlafenPresentationObject presObj, TorlafenCore.TorlafenDataSetCellInfo aCellInfo, TorlafenCore.TorlafenValue aVal, int iRowIndex, int aTabIndex = -1)
+    private static EditSearch CreateInplaceEditSearch(IContentProvider anOwner, PrideRen.AlfaPresentationObject presObj, AlfaCore.AlfaDataSetCellInfo aCellInfo, AlfaCore.AlfaValue aVal, int iRowIndex, int aTabIndex = -1)
     {
         (string valueChangedVal, string submitVal) = GetJSHooksNamesForInplaceControls(presObj);
 
         // In hierarchical popups the dropdown button is hidden.
-        bool hideDropdownButton = aCellInfo.ChoicePresentationStyle == TorlafenCore.TorlafenDataSetChoicePresentationStyle.ChoicePopupHierarchical;
+        bool hideDropdownButton = aCellInfo.ChoicePresentationStyle == AlfaCore.AlfaDataSetChoicePresentationStyle.ChoicePopupHierarchical;
 
         var edit = new EditSearch(anOwner, presObj.View.Id, presObj.Control.Id, hideDropdownButton, true);
         edit.DsControl = true;
@@ -776,18 +776,18 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
         if (ctrl != null)
             edit.Attributes["parent_ds_ctrl"] = ctrl.Id;
 
-        TorlafenCore.TorlafenRefImageValue riVal = aVal as TorlafenCore.TorlafenRefImageValue;
+        AlfaCore.AlfaRefImageValue riVal = aVal as AlfaCore.AlfaRefImageValue;
         if (riVal != null)
         {
             edit.RefImage = riVal.Datum;
         }
-        else if (aVal.Defined() && aVal is TorlafenCore.TorlafenRefImageArrayValue riArrVal)
+        else if (aVal.Defined() && aVal is AlfaCore.AlfaRefImageArrayValue riArrVal)
         {
             // Only the first image of an array is shown. Its text is cut before any existing " (+"
             // suffix, and the count of the other items is added, so 3 items show as "name (+2)".
             edit.RefImage = riArrVal.Datum[0];
 
-            var str = new QuanoLix.TorlafenStrArray(riArrVal.Datum[0].Image, " (+");
+            var str = new QuanoLix.AlfaStrArray(riArrVal.Datum[0].Image, " (+");
             edit.RefImage.Image = str[0];
 
             if (riArrVal.Datum.Count > 1)
@@ -796,9 +796,9 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
             }
         }
 
-        if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
+        if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebOnly)
             edit.ClientSelChangedFuncName = valueChangedVal;
-        else if (aCellInfo.ValueChangeBehaviour == TorlafenCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
+        else if (aCellInfo.ValueChangeBehaviour == AlfaCore.DsInfoBase.ValueChangeAction.RecalcWebUpdateAndFlush)
             edit.ClientSelChangedFuncName = submitVal;
 
 
@@ -817,19 +817,19 @@ public abstract class DataSetControlBase : POControl, IPOPageableControl
         return edit;
     }
 
-    public static EditSearch CreateInplaceEditSearchFromEvent(IContentProvider anOwner, PrideRen.PresentationEvent ev, PrideRen.TorlafenPresentationDataSet presDs)
+    public static EditSearch CreateInplaceEditSearchFromEvent(IContentProvider anOwner, PrideRen.PresentationEvent ev, PrideRen.AlfaPresentationDataSet presDs)
     {
         int iRowIndex = ev.ActionInfo.Row;
-        TorlafenCore.TorlafenDataSetRow row = presDs.DataSet[iRowIndex];
+        AlfaCore.AlfaDataSetRow row = presDs.DataSet[iRowIndex];
         int iCol = ev.ActionInfo.Column;
         // Throws if the event has no integer "tabindex" attribute; the row and column come from
         // the event without range checks.
         int tab_index = int.Parse(ev.XmlAttributes["tabindex"]);
 
-        TorlafenCore.TorlafenDataSetCellInfo cell_info = PrideRen.TorlafenPresentationDataSet.GetWebCellInfo(presDs.DataSet.Info, row, presDs.DataSet.GetColInfo(presDs.DataSet.Columns[iCol]));
+        AlfaCore.AlfaDataSetCellInfo cell_info = PrideRen.AlfaPresentationDataSet.GetWebCellInfo(presDs.DataSet.Info, row, presDs.DataSet.GetColInfo(presDs.DataSet.Columns[iCol]));
         cell_info.ID = MakeCellId(presDs, row, cell_info);
 
-        TorlafenCore.TorlafenValue val = presDs.DataSet.GetValue(iRowIndex, presDs.DataSet.Columns[iCol]);
+        AlfaCore.AlfaValue val = presDs.DataSet.GetValue(iRowIndex, presDs.DataSet.Columns[iCol]);
 
         EditSearch edit = CreateInplaceEditSearch(anOwner, presDs, cell_info, val, iRowIndex, tab_index);
         return edit;

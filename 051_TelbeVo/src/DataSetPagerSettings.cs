@@ -1,5 +1,5 @@
-using TorlafenCore;
-using TorlafenCore.TorlafenDataSet;
+using AlfaCore;
+using AlfaCore.AlfaDataSet;
 using PrideRen;
 using PrideRen.Html;
 
@@ -35,7 +35,7 @@ namespace TelbeVo
             }
         }
 
-        public static int GetDataSetPageFromSubSession(IContentProvider anOwner, TorlafenPresentationObject aPresObj)
+        public static int GetDataSetPageFromSubSession(IContentProvider anOwner, AlfaPresentationObject aPresObj)
         {            
             string key = GetDataSetPageFromSubSessionKey(aPresObj);
             return anOwner.GetDataSetPageFromSubSession(key);
@@ -47,7 +47,7 @@ namespace TelbeVo
         /// never share a key. View "Orders" gives "pageOrders"; a workbench tag "T1" is appended
         /// after the prefix, giving "pageOrdersT1".
         /// </summary>
-        private static string GetDataSetPageFromSubSessionKey(TorlafenPresentationObject aPresObj)
+        private static string GetDataSetPageFromSubSessionKey(AlfaPresentationObject aPresObj)
         {
             string key = null;
             if (aPresObj.View != null)

@@ -9,7 +9,7 @@ using System.Web.UI;
 using System.Xml;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -17,8 +17,8 @@ namespace TelbeVo
 {
     public class DataTableControl : DataSetControl
     {
-        private TorlafenPresentationDataTable dataTablePO = null;
-        private TorlafenDataTable dataTable = null;
+        private AlfaPresentationDataTable dataTablePO = null;
+        private AlfaDataTable dataTable = null;
         
         private float colHeaderCellWidth = 120;
         private List<DTHeader> endCols = new List<DTHeader>();
@@ -29,7 +29,7 @@ namespace TelbeVo
 
         private CultureInfo enGB = new CultureInfo("en-GB");
         private string iconPath = "Runtime/images/SmallIcons/";
-        public DataTableControl(IContentProvider anOwner, TorlafenPresentationDataTable anObject) : base(anOwner, anObject)
+        public DataTableControl(IContentProvider anOwner, AlfaPresentationDataTable anObject) : base(anOwner, anObject)
         {
             if(dataTable != null)
             {
@@ -46,13 +46,13 @@ namespace TelbeVo
         {
             return StringExtensions.CleanInvalidXmlChars(aStr);
         }
-        public override TorlafenCore.TorlafenDataSet Ds
+        public override AlfaCore.AlfaDataSet Ds
         {
             get { return (dataTable == null ? null : dataTable.DsPivot); }
         }
-        protected override void InitializeDs(TorlafenPresentationDataSet aPoDataSet)
+        protected override void InitializeDs(AlfaPresentationDataSet aPoDataSet)
         {
-            TorlafenPresentationDataTable poDataTable = aPoDataSet as TorlafenPresentationDataTable;
+            AlfaPresentationDataTable poDataTable = aPoDataSet as AlfaPresentationDataTable;
             if (poDataTable == null) return;
             
             dataTablePO = poDataTable;
@@ -226,7 +226,7 @@ namespace TelbeVo
         }
         private GenericControl CreatePOTool()
         {
-            if (dataTablePO.DataTable == null || TorlafenDataSet.IsNullOrEmpty(dataTablePO.DataTable.DsPivot))
+            if (dataTablePO.DataTable == null || AlfaDataSet.IsNullOrEmpty(dataTablePO.DataTable.DsPivot))
                 return null;
 
             bool isDefault = false;
@@ -376,15 +376,15 @@ namespace TelbeVo
                 DTField field = dataTable.DTDef.ColFields[i];
                 if (field.IsDummy)
                     continue;
-                TorlafenValueType vType = field.ValueType;
-                if (!(vType == TorlafenValueType.Bool ||
-                    vType == TorlafenValueType.Duration ||
-                    vType == TorlafenValueType.DateTime ||
-                    vType == TorlafenValueType.Int ||
-                    vType == TorlafenValueType.Real ||
-                    vType == TorlafenValueType.Text ||
-                    vType == TorlafenValueType.RefImage ||
-                    vType == TorlafenValueType.Country)
+                AlfaValueType vType = field.ValueType;
+                if (!(vType == AlfaValueType.Bool ||
+                    vType == AlfaValueType.Duration ||
+                    vType == AlfaValueType.DateTime ||
+                    vType == AlfaValueType.Int ||
+                    vType == AlfaValueType.Real ||
+                    vType == AlfaValueType.Text ||
+                    vType == AlfaValueType.RefImage ||
+                    vType == AlfaValueType.Country)
                 )
                     continue;
                 dstFields.Add(field);
@@ -392,15 +392,15 @@ namespace TelbeVo
             for (int i = 0; i < dataTable.DTDef.DataFields.Count; i++)
             {
                 DTField field = dataTable.DTDef.DataFields[i];
-                TorlafenValueType vType = field.ValueType;
-                if (!(vType == TorlafenValueType.Bool ||
-                    vType == TorlafenValueType.Duration ||
-                    vType == TorlafenValueType.DateTime ||
-                    vType == TorlafenValueType.Int ||
-                    vType == TorlafenValueType.Real ||
-                    vType == TorlafenValueType.Text ||
-                    vType == TorlafenValueType.RefImage ||
-                    vType == TorlafenValueType.Country))
+                AlfaValueType vType = field.ValueType;
+                if (!(vType == AlfaValueType.Bool ||
+                    vType == AlfaValueType.Duration ||
+                    vType == AlfaValueType.DateTime ||
+                    vType == AlfaValueType.Int ||
+                    vType == AlfaValueType.Real ||
+                    vType == AlfaValueType.Text ||
+                    vType == AlfaValueType.RefImage ||
+                    vType == AlfaValueType.Country))
                     continue;
                 dstFields.Add(field); 
             }
@@ -667,7 +667,7 @@ namespace TelbeVo
             DTPage page = dataTablePO.Pages[dataTablePO.Pager.CurrentPage];
             for (int itRow = page.StartRow; itRow <= page.EndRow; itRow++)
             {
-                TorlafenDataSetRow row = Ds[itRow];
+                AlfaDataSetRow row = Ds[itRow];
                 GenericControl tRow = aTable.CreateControl("tr");
                 tRow.ClassName = "dtHeaderRow";
                 tRow.Attributes["ir"] = itRow.ToString();
@@ -685,8 +685,8 @@ namespace TelbeVo
                 int jCol = 0;
                 while (jCol < rowCnt)
                 {
-                    TorlafenValue val = Ds[itRow][jCol];
-                    TorlafenDataSetCellInfo cInfo = Ds[itRow].GetCellInfo(jCol);
+                    AlfaValue val = Ds[itRow][jCol];
+                    AlfaDataSetCellInfo cInfo = Ds[itRow].GetCellInfo(jCol);
                     if (val == null)
                     {
                         if (jCol < rowCnt && itRow == page.StartRow)
@@ -714,7 +714,7 @@ namespace TelbeVo
                     {
                         string str = "";
                         if (val.Defined())
-                            str = TorlafenDataTable.GetValueAsString(val, site_cult);
+                            str = AlfaDataTable.GetValueAsString(val, site_cult);
 
                         td = tRow.CreateControl("td");
                         td.ClassName = "dtRowHC";
@@ -777,7 +777,7 @@ namespace TelbeVo
         {
             for (int i = iRow; i >= 0; i--)
             {
-                TorlafenValue val = Ds[i][jCol];
+                AlfaValue val = Ds[i][jCol];
                 if(val != null)
                     return val.ToString();
             }
@@ -1111,7 +1111,7 @@ namespace TelbeVo
                 aTable.Style["height"] = sumHeight.ToString("F2", CultureInfo.InvariantCulture) + "px";
         }
        
-        private void ApplyColorRule(TorlafenDataSetCellInfo aCellInfo, GenericControl aCtrl)
+        private void ApplyColorRule(AlfaDataSetCellInfo aCellInfo, GenericControl aCtrl)
         {
             if (aCellInfo != null)
             {
@@ -1123,15 +1123,15 @@ namespace TelbeVo
                     aCtrl.Style["color"] = ColorTranslator.ToHtml(aCellInfo.FgColor);
             }
         }
-        private void ApplyPictureRule(TorlafenDataSetCellInfo aCellInfo, GenericControl aCtrl, string aStr)
+        private void ApplyPictureRule(AlfaDataSetCellInfo aCellInfo, GenericControl aCtrl, string aStr)
         {
-            if (aCellInfo != null && TorlafenDataSetColInfo.IsIconSubtype(aCellInfo.SubType))
+            if (aCellInfo != null && AlfaDataSetColInfo.IsIconSubtype(aCellInfo.SubType))
             {
                 switch (aCellInfo.SubType)
                 {
-                    case TorlafenDataSetColSubType.Icon:
+                    case AlfaDataSetColSubType.Icon:
                         {
-                            DSIconInfo info = TorlafenDataSet.GetIconName(ms, aCellInfo, aStr); // Lookup icon by name with given cell color
+                            DSIconInfo info = AlfaDataSet.GetIconName(ms, aCellInfo, aStr); // Lookup icon by name with given cell color
                             if (info == null || String.IsNullOrEmpty(info.picName))
                             {
                                 aCtrl.InnerText = CleanInvalidXmlChars(aStr);
@@ -1150,9 +1150,9 @@ namespace TelbeVo
                             }
                         } 
                         break;
-                    case TorlafenDataSetColSubType.PictureImage:
+                    case AlfaDataSetColSubType.PictureImage:
                         {
-                            DSIconInfo info = TorlafenDataSet.GetIconName(ms, aCellInfo, aStr); // Lookup icon by name with given cell color
+                            DSIconInfo info = AlfaDataSet.GetIconName(ms, aCellInfo, aStr); // Lookup icon by name with given cell color
                             if (info == null || String.IsNullOrEmpty(info.picName))
                             {
                                 break;
@@ -1175,11 +1175,11 @@ namespace TelbeVo
 
                         }
                         break;
-                    case TorlafenDataSetColSubType.TextAndPicture:
+                    case AlfaDataSetColSubType.TextAndPicture:
                         {
                             aCtrl.Controls.Clear();
 
-                            DSIconInfo info = TorlafenDataSet.GetIconName(ms, aCellInfo, aStr); // Lookup icon by name with given cell color
+                            DSIconInfo info = AlfaDataSet.GetIconName(ms, aCellInfo, aStr); // Lookup icon by name with given cell color
                             if (info == null || String.IsNullOrEmpty(info.picName))
                             {
                                 break;
@@ -1253,7 +1253,7 @@ namespace TelbeVo
             if (String.IsNullOrEmpty(aStr))
                 return null;
 
-            TorlafenStrArray heights = new TorlafenStrArray(aStr, ";");
+            AlfaStrArray heights = new AlfaStrArray(aStr, ";");
             float[] result = new float[heights.Count];
             for (int i = 0; i < heights.Count; i++)
                 result[i] = float.Parse(heights[i], CultureInfo.InvariantCulture);
@@ -1347,11 +1347,11 @@ namespace TelbeVo
                 col.Style["width"] = colWidth.ToString(CultureInfo.InvariantCulture) + "px";
             }
             string rows = ev.XmlAttributes["rows"];
-            TorlafenStrArray rowsArr = new TorlafenStrArray(rows, ";");
+            AlfaStrArray rowsArr = new AlfaStrArray(rows, ";");
             float sumHeight = 0;
             for (int i = 0; i < rowsArr.Count; ++i)
             {
-                TorlafenStrArray rowAttr = new TorlafenStrArray(rowsArr[i], ":");
+                AlfaStrArray rowAttr = new AlfaStrArray(rowsArr[i], ":");
                 int irow = int.Parse(rowAttr[0]);
                 GenericControl tRow = table.CreateControl("tr");
                 tRow.Style["height"] = rowAttr[1] + "px";
@@ -1372,7 +1372,7 @@ namespace TelbeVo
                         td.InnerHtml = "&nbsp;";
                         continue;
                     }
-                    TorlafenValue val = dataTablePO.DataTable.DsPivot[irow][jcCol];
+                    AlfaValue val = dataTablePO.DataTable.DsPivot[irow][jcCol];
                     if (val == null)
                     {
                         GenericControl td = tRow.CreateControl("td");
@@ -1382,7 +1382,7 @@ namespace TelbeVo
                         continue;
                     }
 
-                    TorlafenDataSetCellInfo 
+                    AlfaDataSetCellInfo 
                     cInfo = GetCellInfo(irow, jcCol);
                     GenericControl td2 = CreateCell(owner.App, tRow, cInfo, val, false);
                     SetCellObjectRef(td2, val, "Data");
@@ -1395,18 +1395,18 @@ namespace TelbeVo
             table.Style["height"] = sumHeight.ToString(CultureInfo.InvariantCulture) + "px";
             return table;
         }
-        private TorlafenDataSetCellInfo GetCellInfo(int aRow, int aCol)
+        private AlfaDataSetCellInfo GetCellInfo(int aRow, int aCol)
         {
             int colCount = dataTable.DTDef.RowFields.Count;
-            TorlafenDataSetCellInfo cInfo = Ds[aRow].GetCellInfo(aCol);
+            AlfaDataSetCellInfo cInfo = Ds[aRow].GetCellInfo(aCol);
             if (cInfo == null)
-                 cInfo = new TorlafenDataSetCellInfo(aCol);
+                 cInfo = new AlfaDataSetCellInfo(aCol);
 
             if (aCol < colCount)
             {
                 // get from dataset column
                 DTField fld = dataTable.DTDef.RowFields[aCol];
-                TorlafenDataSetColInfo colInfo = dataTable.DataSet.Info.FindColumnByIndex(fld.DSColIndex);
+                AlfaDataSetColInfo colInfo = dataTable.DataSet.Info.FindColumnByIndex(fld.DSColIndex);
                 if (colInfo != null)
                 {
                     cInfo.ValueFormat = colInfo.ValueFormat;
@@ -1423,7 +1423,7 @@ namespace TelbeVo
                 ea = ea - (cnt * dataTable.DTDef.DataFields.Count);
 
                 DTField fld = dataTable.DTDef.DataFields[ea];
-                TorlafenDataSetColInfo colInfo = dataTable.DataSet.Info.FindColumnByIndex(fld.DSColIndex);
+                AlfaDataSetColInfo colInfo = dataTable.DataSet.Info.FindColumnByIndex(fld.DSColIndex);
                 if (colInfo != null)
                     cInfo.ValueFormat = colInfo.ValueFormat;
                 cInfo.Alignment = fld.Alignment;
@@ -1447,7 +1447,7 @@ namespace TelbeVo
         }
         public static bool HandleEvent(IContentProvider cp, PresentationEvent ev)
         {
-            TorlafenPresentationDataTable dataTablePO = ev.Sender as TorlafenPresentationDataTable;
+            AlfaPresentationDataTable dataTablePO = ev.Sender as AlfaPresentationDataTable;
             switch (ev.Type)
             {
                 case PresentationEventType.DT_PageNext:
@@ -1474,7 +1474,7 @@ namespace TelbeVo
                             jCol = dataTableControl.GetColVirtualIndex(jCol);
                         DTField col = dataTableControl.dataTable.DTDef.DataFields[jCol];
                         dataTableControl.dataTable.DTDef.ColWidths[col.ColName] = width;
-                        if (cp.App.TestMode == TorlafenViewTestMode.TorlafenReport)
+                        if (cp.App.TestMode == AlfaViewTestMode.AlfaReport)
                             dataTableControl.SaveReportConfiguration();
                         dataTableControl.dataTablePO.SaveRunTimeSettings();
 
@@ -1544,7 +1544,7 @@ namespace TelbeVo
                         DataTableControl dataTableControl = new DataTableControl(cp, dataTablePO);
                         dataTableControl.SaveConfig(ev);
 
-                        if (dataTablePO.TorlafenQuery == null)
+                        if (dataTablePO.AlfaQuery == null)
                         {
                             dataTablePO.RecreateDataTable();
                             dataTableControl = new DataTableControl(cp, dataTablePO);
@@ -1937,13 +1937,13 @@ namespace TelbeVo
             return sumWidth;
         }
 
-        private void SetCellObjectRef(GenericControl aCell, TorlafenValue aVal, string aFieldType)
+        private void SetCellObjectRef(GenericControl aCell, AlfaValue aVal, string aFieldType)
         {
-            if (TorlafenValue.IsNullOrEmpty(aVal))
+            if (AlfaValue.IsNullOrEmpty(aVal))
                 return;
-            if (aVal.Type == TorlafenValueType.RefImage)
+            if (aVal.Type == AlfaValueType.RefImage)
             {
-                TorlafenReference r = ((TorlafenRefImageValue)aVal).Datum.Reference;
+                AlfaReference r = ((AlfaRefImageValue)aVal).Datum.Reference;
                 if (!r.IsEmpty)
                 {
                     aCell.AddClass("dtObj");
@@ -1954,10 +1954,10 @@ namespace TelbeVo
 
 
         }
-        private GenericControl CreateCell(TorlafenPresentationApp anApp, GenericControl tr, TorlafenDataSetCellInfo aCellInfo, 
-            TorlafenValue aVal, bool bEditDS)
+        private GenericControl CreateCell(AlfaPresentationApp anApp, GenericControl tr, AlfaDataSetCellInfo aCellInfo, 
+            AlfaValue aVal, bool bEditDS)
         {
-            TorlafenDataSetColSubType subType = aCellInfo.SubType;
+            AlfaDataSetColSubType subType = aCellInfo.SubType;
             GenericControl aCtrl = tr.CreateControl("td");
             aCtrl.AddClass("dtdc");
             AddDirectionClass(aCtrl, false);
@@ -1975,31 +1975,31 @@ namespace TelbeVo
                 {
                     switch (aVal.Type)
                     {
-                        case TorlafenValueType.Real:
+                        case AlfaValueType.Real:
                             {
                                 if (aCellInfo.ValueFormat != "")
                                 {
                                     try
                                     {
-                                        str = ((TorlafenRealValue)aVal).Datum.ToString(aCellInfo.ValueFormat);
+                                        str = ((AlfaRealValue)aVal).Datum.ToString(aCellInfo.ValueFormat);
                                     }
                                     catch { }
                                 }
                                 else
                                 {
-                                    double r = ((TorlafenRealValue)aVal).Datum;
-                                    str = TorlafenRunTimeEnv.CustomerFacedNumberRoundingMethod.Invoke(r, 2).ToString("N2");    
+                                    double r = ((AlfaRealValue)aVal).Datum;
+                                    str = AlfaRunTimeEnv.CustomerFacedNumberRoundingMethod.Invoke(r, 2).ToString("N2");    
                                 }
                                 break;
                             }
 
-                        case TorlafenValueType.DateTime:
-                        case TorlafenValueType.TimeOfDay:
-                        case TorlafenValueType.Duration:
+                        case AlfaValueType.DateTime:
+                        case AlfaValueType.TimeOfDay:
+                        case AlfaValueType.Duration:
                             {
                                 if (!String.IsNullOrEmpty(aCellInfo.ValueFormat))
                                 {
-                                    DateTime dt = ((TorlafenDateTimeValue)aVal).Datum;
+                                    DateTime dt = ((AlfaDateTimeValue)aVal).Datum;
                                     try
                                     {
                                         str = dt.ToString(aCellInfo.ValueFormat);
@@ -2008,25 +2008,25 @@ namespace TelbeVo
                                 }
                                 else
                                 {
-                                    if (aVal.Type == TorlafenValueType.DateTime)
-                                        str = ((TorlafenDateTimeValue)aVal).Datum.ToShortDateString();
-                                    if (aVal.Type == TorlafenValueType.Duration)
-                                        str = ((TorlafenDateTimeValue)aVal).Datum.ToShortDateString() + " " + ((TorlafenDateTimeValue)aVal).Datum.ToLongTimeString();
-                                    if (aVal.Type == TorlafenValueType.TimeOfDay)
-                                        str = ((TorlafenDateTimeValue)aVal).Datum.ToLongTimeString();                            
+                                    if (aVal.Type == AlfaValueType.DateTime)
+                                        str = ((AlfaDateTimeValue)aVal).Datum.ToShortDateString();
+                                    if (aVal.Type == AlfaValueType.Duration)
+                                        str = ((AlfaDateTimeValue)aVal).Datum.ToShortDateString() + " " + ((AlfaDateTimeValue)aVal).Datum.ToLongTimeString();
+                                    if (aVal.Type == AlfaValueType.TimeOfDay)
+                                        str = ((AlfaDateTimeValue)aVal).Datum.ToLongTimeString();                            
                                 }
                                 break;
                             }
-                        case TorlafenValueType.Country:
+                        case AlfaValueType.Country:
                             {
                                 aCtrl.Style["white-space"] = "nowrap";
                                 str = aVal.ToTranslatedString();
                                 break;
                             }
-                        case TorlafenValueType.Bool:
+                        case AlfaValueType.Bool:
                             {
-                                if (((TorlafenBoolValue)aVal).Datum &&
-                                    subType == TorlafenDataSetColSubType.BooleanCheck)
+                                if (((AlfaBoolValue)aVal).Datum &&
+                                    subType == AlfaDataSetColSubType.BooleanCheck)
                                 {
                                     string imgName = "ico18 ico18-check";
                                     GenericControl imgOrWrap = aCtrl.CreateControl("span");
@@ -2034,7 +2034,7 @@ namespace TelbeVo
                                 }
                                 break;
                             }
-                        case TorlafenValueType.Int:
+                        case AlfaValueType.Int:
                             {
                                 str = aVal.ToString();
                                 break;
@@ -2077,11 +2077,11 @@ namespace TelbeVo
 
                 switch (subType)
                 {
-                    case TorlafenDataSetColSubType.Icon:
-                    case TorlafenDataSetColSubType.Picture:
+                    case AlfaDataSetColSubType.Icon:
+                    case AlfaDataSetColSubType.Picture:
                         {
                             aCtrl.Controls.Clear();
-                            DSIconInfo info = TorlafenDataSet.GetIconName(anApp.ModelSource, aCellInfo, str); // Lookup icon by name with given cell color
+                            DSIconInfo info = AlfaDataSet.GetIconName(anApp.ModelSource, aCellInfo, str); // Lookup icon by name with given cell color
                             if (info == null || String.IsNullOrEmpty(info.picName))
                             {
                                 aCtrl.InnerText = str;
@@ -2098,11 +2098,11 @@ namespace TelbeVo
                                 img.Attributes["alt"] = info.altText;
                             return aCtrl;
                         }
-                    case TorlafenDataSetColSubType.PictureImage:
-                    case TorlafenDataSetColSubType.IconText:
+                    case AlfaDataSetColSubType.PictureImage:
+                    case AlfaDataSetColSubType.IconText:
                         {
                             aCtrl.Controls.Clear();
-                            DSIconInfo info = TorlafenDataSet.GetIconName(anApp.ModelSource, aCellInfo, str); // Lookup icon by name with given cell color
+                            DSIconInfo info = AlfaDataSet.GetIconName(anApp.ModelSource, aCellInfo, str); // Lookup icon by name with given cell color
                             if (info == null || String.IsNullOrEmpty(info.picName))
                             {
                                 aCtrl.InnerText = str;
@@ -2127,12 +2127,12 @@ namespace TelbeVo
 
                             return aCtrl;
                         }
-                    case TorlafenDataSetColSubType.TextAndPicture:
-                    case TorlafenDataSetColSubType.TextIcon:
+                    case AlfaDataSetColSubType.TextAndPicture:
+                    case AlfaDataSetColSubType.TextIcon:
                         {
                             aCtrl.Controls.Clear();
 
-                            DSIconInfo info = TorlafenDataSet.GetIconName(anApp.ModelSource, aCellInfo, str); // Lookup icon by name with given cell color
+                            DSIconInfo info = AlfaDataSet.GetIconName(anApp.ModelSource, aCellInfo, str); // Lookup icon by name with given cell color
                             if (info == null || String.IsNullOrEmpty(info.picName))
                             {
                                 aCtrl.InnerText = str;
@@ -2157,7 +2157,7 @@ namespace TelbeVo
                                 img.Attributes["alt"] = info.altText;
                             return aCtrl;
                         }
-                    case TorlafenDataSetColSubType.HtmlColor:
+                    case AlfaDataSetColSubType.HtmlColor:
                         {
                             Color clr = Color.Empty;
                             try
@@ -2172,7 +2172,7 @@ namespace TelbeVo
                         return aCtrl;
                     default:
                         {
-                            if (aVal.Type == TorlafenValueType.Bool)
+                            if (aVal.Type == AlfaValueType.Bool)
                                 return aCtrl; // Icon or color is rendered
 
                             if (String.IsNullOrEmpty(str))
@@ -2180,11 +2180,11 @@ namespace TelbeVo
                                 aCtrl.InnerHtml = "&nbsp;";
                                 return aCtrl;
                             }
-                            if (subType == TorlafenDataSetColSubType.Option)
+                            if (subType == AlfaDataSetColSubType.Option)
                             {
-                                TorlafenReference refer = ((TorlafenRefImageValue)aVal).Datum.Reference;
+                                AlfaReference refer = ((AlfaRefImageValue)aVal).Datum.Reference;
                             }
-                            if (subType == TorlafenDataSetColSubType.Hidden)
+                            if (subType == AlfaDataSetColSubType.Hidden)
                                 return aCtrl;
 
                             str = System.Net.WebUtility.HtmlEncode(str);
@@ -2254,73 +2254,73 @@ namespace TelbeVo
             table.ID = fieldFormId + "_Items";
             table.ClassName = "dtFieldContentTable";
             Hashtable hTable = new Hashtable();
-            TorlafenStrArray sTable = new TorlafenStrArray(Ds.Count);
-            TorlafenValueType type = aField.ValueType;
+            AlfaStrArray sTable = new AlfaStrArray(Ds.Count);
+            AlfaValueType type = aField.ValueType;
             var site_cult = System.Threading.Thread.CurrentThread.CurrentCulture;
-            if (type == TorlafenValueType.DateTime || type == TorlafenValueType.Duration)
+            if (type == AlfaValueType.DateTime || type == AlfaValueType.Duration)
             {
                 List<DateTime> strDates = new List<DateTime>(Ds.Count);
                 for (int i = 0; i < dataTable.DataSet.Count; i++)
                 {
-                    TorlafenValue val = dataTable.DataSet[i][aField.DSColIndex];
+                    AlfaValue val = dataTable.DataSet[i][aField.DSColIndex];
                     if (val == null)
                         continue;
-                    string str = TorlafenDataTable.GetValueAsString(val, site_cult);
+                    string str = AlfaDataTable.GetValueAsString(val, site_cult);
                     if (hTable.ContainsKey(str))
                         continue;
                     hTable[str] = i.ToString();
-                    strDates.Add(((TorlafenDateTimeValue)val).Datum);
+                    strDates.Add(((AlfaDateTimeValue)val).Datum);
                 }
                 strDates.Sort();
                 for (int i = 0; i < strDates.Count; i++)
                 {
-                    string str = TorlafenDataTable.GetValueAsString(new TorlafenDateTimeValue(strDates[i]), site_cult);
+                    string str = AlfaDataTable.GetValueAsString(new AlfaDateTimeValue(strDates[i]), site_cult);
                     sTable.Add(str);
                 }
             }
-            else if (type == TorlafenValueType.Int)
+            else if (type == AlfaValueType.Int)
             {
                 List<int> strDates = new List<int>(Ds.Count);
                 for (int i = 0; i < dataTable.DataSet.Count; i++)
                 {
-                    TorlafenValue val = dataTable.DataSet[i][aField.DSColIndex];
+                    AlfaValue val = dataTable.DataSet[i][aField.DSColIndex];
                     if (val == null)
                         continue;
-                    string str = TorlafenDataTable.GetValueAsString(val, site_cult);
+                    string str = AlfaDataTable.GetValueAsString(val, site_cult);
                     if (hTable.ContainsKey(str))
                         continue;
                     hTable[str] = i.ToString();
-                    strDates.Add(((TorlafenIntValue)val).Datum);
+                    strDates.Add(((AlfaIntValue)val).Datum);
                 }
                 strDates.Sort();
                 for (int i = 0; i < strDates.Count; i++)
                 {
-                    string str = TorlafenDataTable.GetValueAsString(new TorlafenIntValue(strDates[i]), site_cult);
+                    string str = AlfaDataTable.GetValueAsString(new AlfaIntValue(strDates[i]), site_cult);
                     sTable.Add(str);
                 }
             }
-            else if (type == TorlafenValueType.Real)
+            else if (type == AlfaValueType.Real)
             {
                 List<double> strDates = new List<double>(Ds.Count);
                 for (int i = 0; i < dataTable.DataSet.Count; i++)
                 {
-                    TorlafenValue val = dataTable.DataSet[i][aField.DSColIndex];
+                    AlfaValue val = dataTable.DataSet[i][aField.DSColIndex];
                     if (val == null)
                         continue;
-                    string str = TorlafenDataTable.GetValueAsString(val, site_cult);
+                    string str = AlfaDataTable.GetValueAsString(val, site_cult);
                     if (hTable.ContainsKey(str))
                         continue;
                     hTable[str] = i.ToString();
-                    strDates.Add(((TorlafenRealValue)val).Datum);
+                    strDates.Add(((AlfaRealValue)val).Datum);
                 }
                 strDates.Sort();
                 for (int i = 0; i < strDates.Count; i++)
                 {
-                    string str = TorlafenDataTable.GetValueAsString(new TorlafenRealValue(strDates[i]), site_cult);
+                    string str = AlfaDataTable.GetValueAsString(new AlfaRealValue(strDates[i]), site_cult);
                     sTable.Add(str);
                 }
             }
-            else if (type == TorlafenValueType.Country)
+            else if (type == AlfaValueType.Country)
             {
 
             }
@@ -2328,10 +2328,10 @@ namespace TelbeVo
             {
                 for (int i = 0; i < dataTable.DataSet.Count; i++)
                 {
-                    TorlafenValue val = dataTable.DataSet[i][aField.DSColIndex];
+                    AlfaValue val = dataTable.DataSet[i][aField.DSColIndex];
                     if (val == null)
                         continue;
-                    string str =  TorlafenDataTable.GetValueAsString(val, site_cult);
+                    string str =  AlfaDataTable.GetValueAsString(val, site_cult);
                     str = CleanInvalidXmlChars(str);
                     if (hTable.ContainsKey(str))
                         continue;
@@ -2342,7 +2342,7 @@ namespace TelbeVo
             }
 
             GenericControl row = table.CreateControl("tr");
-            if (type == TorlafenValueType.Country)
+            if (type == AlfaValueType.Country)
                 row.Style["visibility"] = "hidden";
             GenericControl cell = row.CreateControl("td");
             cell.Style["vertical-align"] = "middle";
@@ -2383,8 +2383,8 @@ namespace TelbeVo
                 itmCheck.Attributes["type"] = "checkbox";
                 if (aField.ContentFilter.Items.Count != 0)
                 {
-                    string srcStr = TorlafenDataTable.GetValueAsString(dataTable.DataSet[dtIndex][aField.DSColIndex], enGB);
-                    if(aField.ContentFilter.Operation == TorlafenFilterOperation.In)
+                    string srcStr = AlfaDataTable.GetValueAsString(dataTable.DataSet[dtIndex][aField.DSColIndex], enGB);
+                    if(aField.ContentFilter.Operation == AlfaFilterOperation.In)
                     {
                         if (aField.ContentFilter.Items.Contains(srcStr))
                             itmCheck.Attributes["checked"] = "checked";
@@ -2778,10 +2778,10 @@ namespace TelbeVo
             combo.Style["border"] = "1px solid lightgray";
 
             int selectedIndex = 0;
-            TorlafenStrArray filterOps = aField.GetFieldFilterOperations();
+            AlfaStrArray filterOps = aField.GetFieldFilterOperations();
             for(int i = 0; i < filterOps.Count; i++)
             {
-                TorlafenStrArray aItem = new TorlafenStrArray(filterOps[i], '/');
+                AlfaStrArray aItem = new AlfaStrArray(filterOps[i], '/');
                 GenericControl opt = combo.CreateControl("option");
                 opt.Attributes["value"] = aItem[0];
                 opt.InnerText = aItem[1];
@@ -2921,16 +2921,16 @@ namespace TelbeVo
             string content = ev.XmlAttributes["content"];
             if (!String.IsNullOrEmpty(contentType) && !String.IsNullOrEmpty(content))
             {
-                TorlafenStrArray rows = new TorlafenStrArray(content.Trim(), ' ');
+                AlfaStrArray rows = new AlfaStrArray(content.Trim(), ' ');
                 for (int i = 0; i < rows.Count; i++)
                 {
                     int indx = int.Parse(rows[i], CultureInfo.InvariantCulture);
-                    TorlafenValue val = dataTable.DataSet[indx][fldTag.DSColIndex];
+                    AlfaValue val = dataTable.DataSet[indx][fldTag.DSColIndex];
                     if(val != null)
                     {
                         if (val.Defined())
                         {
-                            string str1 = TorlafenDataTable.GetValueAsString(val, enGB);
+                            string str1 = AlfaDataTable.GetValueAsString(val, enGB);
                             fldTag.ContentFilter.Items.Add(str1);
                         }
                         else
@@ -2938,9 +2938,9 @@ namespace TelbeVo
                     }
                 }
                 if (contentType == "black")
-                    fldTag.ContentFilter.Operation = TorlafenFilterOperation.NotIn;
+                    fldTag.ContentFilter.Operation = AlfaFilterOperation.NotIn;
                 else
-                    fldTag.ContentFilter.Operation = TorlafenFilterOperation.In;
+                    fldTag.ContentFilter.Operation = AlfaFilterOperation.In;
             }
 
             XmlNodeList items = ev.XmlDocument.GetElementsByTagName("item");
@@ -2950,7 +2950,7 @@ namespace TelbeVo
                 XmlNode itNode = items[i];
                 DTFilterItem fIt = new DTFilterItem();
                 fIt.ItemType = (DTFilterItemType)Enum.Parse(typeof(DTFilterItemType), itNode.Attributes["item-type"].Value, true);
-                fIt.Operation = (TorlafenFilterOperation)Enum.Parse(typeof(TorlafenFilterOperation), itNode.Attributes["operation"].Value, true);
+                fIt.Operation = (AlfaFilterOperation)Enum.Parse(typeof(AlfaFilterOperation), itNode.Attributes["operation"].Value, true);
                 fIt.Arg1 = itNode.Attributes["arg1"].Value;
                 if (fIt.Arg1 == null)
                     fIt.Arg1 = "";
@@ -2974,7 +2974,7 @@ namespace TelbeVo
                     fIt.Icon = attr.Value;
                     string mode = itNode.Attributes["render-style"].Value;
                     if (!String.IsNullOrEmpty(mode))
-                        fIt.RenderStyle = (TorlafenDataSetColSubType)Enum.Parse(typeof(TorlafenDataSetColSubType), mode, true);
+                        fIt.RenderStyle = (AlfaDataSetColSubType)Enum.Parse(typeof(AlfaDataSetColSubType), mode, true);
                 }
                 attr = itNode.Attributes["legend"];
                 if (attr != null)
@@ -2984,7 +2984,7 @@ namespace TelbeVo
             }
             dataTablePO.SaveRunTimeSettings();
             
-            if( owner.App.TestMode == TorlafenViewTestMode.TorlafenReport)
+            if( owner.App.TestMode == AlfaViewTestMode.AlfaReport)
                 SaveReportConfiguration();
         }
         /// <summary>
@@ -2994,8 +2994,8 @@ namespace TelbeVo
         {
             switch (aField.ValueType)
             {
-                case TorlafenValueType.DateTime:
-                case TorlafenValueType.Duration:
+                case AlfaValueType.DateTime:
+                case AlfaValueType.Duration:
                     {
                         DateTime date;
                         if (DateTime.TryParse(aStr, out date))
@@ -3004,14 +3004,14 @@ namespace TelbeVo
                         }
                         return "";
                     }
-                case TorlafenValueType.Int:
+                case AlfaValueType.Int:
                     {
                         int val;
                         if(int.TryParse(aStr, out val))
                             return val.ToString(enGB);
                         return "";
                     }
-                case TorlafenValueType.Real:
+                case AlfaValueType.Real:
                     {
                         double val;
                         if(double.TryParse(aStr, out val))
@@ -3026,8 +3026,8 @@ namespace TelbeVo
         {
             switch (aField.ValueType)
             {
-                case TorlafenValueType.DateTime:
-                case TorlafenValueType.Duration:
+                case AlfaValueType.DateTime:
+                case AlfaValueType.Duration:
                     {
                         DateTime date; 
                         if (DateTime.TryParse(aStr, enGB, DateTimeStyles.None, out date))
@@ -3037,14 +3037,14 @@ namespace TelbeVo
                         }
                         return "";
                     }
-                case TorlafenValueType.Int:
+                case AlfaValueType.Int:
                     {
                         int val;
                         if (int.TryParse(aStr, System.Globalization.NumberStyles.Integer, enGB, out val))
                             return val.ToString();
                         return "";
                     }
-                case TorlafenValueType.Real:
+                case AlfaValueType.Real:
                     {
                         double val;
                         if (double.TryParse(aStr, System.Globalization.NumberStyles.Float, enGB, out val))
@@ -3099,8 +3099,8 @@ namespace TelbeVo
         } 
         private GenericControl CreatePictureSelector()
         {
-            TorlafenIconArray icons = ms.IconManager.GetAllSmallIcons();
-            TorlafenStrArray names = new TorlafenStrArray();
+            AlfaIconArray icons = ms.IconManager.GetAllSmallIcons();
+            AlfaStrArray names = new AlfaStrArray();
             for (int i = 0; i < icons.Count; i++)
             {
                 names.Add(icons[i].Name);
@@ -3235,7 +3235,7 @@ namespace TelbeVo
                     continue;
                 if (dataTable.DataSet.Info != null)
                 {
-                    TorlafenDataSetColInfo col = dataTable.DataSet.Info.FindColumnByIndex(i);
+                    AlfaDataSetColInfo col = dataTable.DataSet.Info.FindColumnByIndex(i);
                     if (col != null)
                         capt = col.ShowName;
                 }
@@ -3295,17 +3295,17 @@ namespace TelbeVo
 
                 // Check Query Groups
                 //
-                if (dataTablePO.TorlafenQuery != null)
+                if (dataTablePO.AlfaQuery != null)
                 {
-                    TorlafenSqlQuery query = dataTablePO.TorlafenQuery;
+                    AlfaSqlQuery query = dataTablePO.AlfaQuery;
                     for (int i = 0; i < query.ClassAliasList.Count; i++)
                     {
                         string alias = query.ClassAliasList.GetKey(i) as string;
                         string className = query.ClassAliasList[alias] as string;
-                        TorlafenClass cl = dataTablePO.ModelSource.FindClassByName(className);
+                        AlfaClass cl = dataTablePO.ModelSource.FindClassByName(className);
                         if (cl == null)
                             continue;
-                        TorlafenStrArray excProps = ms.Solution.GetClassExcludedProperties(cl.Name);
+                        AlfaStrArray excProps = ms.Solution.GetClassExcludedProperties(cl.Name);
 
                         for (int j = 0; j < cl.GlobalProperties.Count; j++)
                         {
@@ -3314,7 +3314,7 @@ namespace TelbeVo
                                 continue;
                             if (excProps.Contains(p.Name))
                                 continue;
-                            TorlafenQueryProperty queryProp =
+                            AlfaQueryProperty queryProp =
                                 query.ShowProperties.FindByClassAliasAndName(alias, p.Name);
                             if (queryProp != null)
                                 continue;
@@ -3503,7 +3503,7 @@ namespace TelbeVo
             dataTable.DTDef.DataFields = dataFields;
             dataTablePO.SaveRunTimeSettings();
 
-            if( owner.App.TestMode == TorlafenViewTestMode.TorlafenReport)
+            if( owner.App.TestMode == AlfaViewTestMode.AlfaReport)
                 SaveReportConfiguration();
 
         }
@@ -3512,7 +3512,7 @@ namespace TelbeVo
             List<DTField> result = new List<DTField>();
             if (String.IsNullOrEmpty(aColIndexesStr))
                 return result;
-            TorlafenStrArray colDef = new TorlafenStrArray(aColIndexesStr, ',');
+            AlfaStrArray colDef = new AlfaStrArray(aColIndexesStr, ',');
             for (int i = 0; i < colDef.Count; i++)
             {
                 if(IsStringInteger(colDef[i]))
@@ -3533,7 +3533,7 @@ namespace TelbeVo
                             fld = new DTField(propName, aFieldType);
                             if (dataTable.DataSet.Info != null)
                             {
-                                TorlafenDataSetColInfo col = dataTable.DataSet.Info.FindColumnByIndex(colIndex);
+                                AlfaDataSetColInfo col = dataTable.DataSet.Info.FindColumnByIndex(colIndex);
                                 if (col != null)
                                     fld.Caption = col.ShowName;
                             }
@@ -3545,20 +3545,20 @@ namespace TelbeVo
                     continue;
                 }
 
-                if (dataTablePO.TorlafenQuery != null)
+                if (dataTablePO.AlfaQuery != null)
                 {
-                    TorlafenStrArray prop = new TorlafenStrArray(colDef[i], '.');
+                    AlfaStrArray prop = new AlfaStrArray(colDef[i], '.');
                     if(prop.Count == 2)
                     {
                         string classAlias = prop[0];
                         string propName = prop[1];
-                        string className = dataTablePO.TorlafenQuery.ClassAliasList[classAlias] as string;
+                        string className = dataTablePO.AlfaQuery.ClassAliasList[classAlias] as string;
                         if(!String.IsNullOrEmpty(className))
                         {
-                            TorlafenClass cl = dataTablePO.ModelSource.FindClassByName(className);
+                            AlfaClass cl = dataTablePO.ModelSource.FindClassByName(className);
                             if(cl != null)
                             {
-                                TorlafenProperty prop2 = cl.GetProperty(propName);
+                                AlfaProperty prop2 = cl.GetProperty(propName);
                                 if (prop2 != null) 
                                 { 
                                     DTField fld = new DTField(colDef[i], aFieldType);
@@ -3584,12 +3584,12 @@ namespace TelbeVo
         }
         public static void CommitDTSelection(IContentProvider cp, PresentationEvent ev)
         {
-            TorlafenPresentationDataTable dt = (TorlafenPresentationDataTable)ev.Sender;
+            AlfaPresentationDataTable dt = (AlfaPresentationDataTable)ev.Sender;
             if (dt == null)
                 return;
             if (!String.IsNullOrEmpty(ev.Result))
             {
-                TorlafenReference r = new TorlafenReference(ev.Result);
+                AlfaReference r = new AlfaReference(ev.Result);
                
                 dt.SetSelection(r);
                 string pos = ev.XmlAttributes["cell-pos"];
@@ -3601,7 +3601,7 @@ namespace TelbeVo
             }
             else
             {
-                dt.SetSelection(TorlafenReference.Empty);
+                dt.SetSelection(AlfaReference.Empty);
                 dt.Settings.CellPos = "";
             }
             dt.SaveRunTimeSettings();
@@ -3637,20 +3637,20 @@ namespace TelbeVo
                 fldTag.SortOrder = SqlSortOrder.Descending;
             else fldTag.SortOrder = SqlSortOrder.Ascending;
 
-            if (owner.App.TestMode == TorlafenViewTestMode.TorlafenReport)
+            if (owner.App.TestMode == AlfaViewTestMode.AlfaReport)
                 SaveReportConfiguration();
             dataTablePO.SaveRunTimeSettings();
         }
         private void SaveReportConfiguration()
         {
-            TorlafenView view = dataTablePO.View;
-            TorlafenReport report = view.ViewDef.OwnerTag as TorlafenReport;
+            AlfaView view = dataTablePO.View;
+            AlfaReport report = view.ViewDef.OwnerTag as AlfaReport;
             if (report != null)
             {
-                TorlafenControlDefArray ctrls = report.ViewDef.GetAllControls();
+                AlfaControlDefArray ctrls = report.ViewDef.GetAllControls();
                 for (int i = 0; i < ctrls.Count; i++)
                 {
-                    TorlafenControlDef ctrl = ctrls[i];
+                    AlfaControlDef ctrl = ctrls[i];
                     if (ctrl.Type == "Presentation" &&
                         ctrl.SubType == "DataTable")
                     {
@@ -3665,7 +3665,7 @@ namespace TelbeVo
 
                 try
                 {
-                    TorlafenInstance ins = ms.GetInstanceForUpdate(report.Reference);
+                    AlfaInstance ins = ms.GetInstanceForUpdate(report.Reference);
                     report.PutIntoInstance(ins);
                     success = true;
                 }
@@ -3681,8 +3681,8 @@ namespace TelbeVo
             string capt = aField.Caption;
             if(capt.IndexOf('.') != -1)
             {
-                TorlafenStrArray strs = 
-                    new TorlafenStrArray(capt, '.');
+                AlfaStrArray strs = 
+                    new AlfaStrArray(capt, '.');
                 if (strs.Count == 2)
                     capt = Tr.TranslateMM(strs[0]) +"."+Tr.TranslateMM(strs[1]);
                 else 

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.TorlafenDataSet;
+using AlfaCore;
+using AlfaCore.AlfaDataSet;
 using PrideRen;
 using PrideRen.Html;
 using System;
@@ -284,9 +284,9 @@ namespace TelbeVo
 
         private static void UpdateColWidthsFromEvent(IContentProvider anOwner, PresentationEvent ev)
         {
-            if (ev.Sender is TorlafenPresentationDataSet)
+            if (ev.Sender is AlfaPresentationDataSet)
             {
-                TorlafenPresentationDataSet psDs = ev.Sender as TorlafenPresentationDataSet;
+                AlfaPresentationDataSet psDs = ev.Sender as AlfaPresentationDataSet;
 
                 InplaceColumnFilterSet fSet = DatasetInplaceFilterControl.GetFiltersFromSubSession(anOwner, psDs);
                 string value = ev.XmlAttributes["col_width"];
@@ -333,7 +333,7 @@ namespace TelbeVo
         /// </summary>
         private static void UpdatePreselection(PageableDataSetBasedPO presDs, InplaceColumnFilter aFilter)
         {
-            TorlafenDataSet ds = presDs.DataSet;
+            AlfaDataSet ds = presDs.DataSet;
 
             // Get the unique column values - O(n)
             bool bNoInput = !string.IsNullOrEmpty(aFilter.Pattern);
@@ -341,8 +341,8 @@ namespace TelbeVo
 
             for (int iRow = 0; iRow < ds.Count; iRow++)
             {
-                TorlafenDataSetRow row = ds[iRow];
-                TorlafenValue colValue = row.Values[aFilter.ColIndex];
+                AlfaDataSetRow row = ds[iRow];
+                AlfaValue colValue = row.Values[aFilter.ColIndex];
                 string inst = colValue.ToTranslatedString();
                 // Candidates are collected only while fewer than 10 entries exist; after that the
                 // scan goes on just to find an empty value and stops at the first one.
@@ -423,7 +423,7 @@ namespace TelbeVo
             }
         }
 
-        public static InplaceColumnFilterSet GetFiltersFromSubSession(IContentProvider anOwner, TorlafenPresentationObject aPresObj)
+        public static InplaceColumnFilterSet GetFiltersFromSubSession(IContentProvider anOwner, AlfaPresentationObject aPresObj)
         {
             InplaceColumnFilterSet fSet = null;
             string key = GetFiltersSessionKey(aPresObj);
@@ -476,7 +476,7 @@ namespace TelbeVo
         /// name or object id, plus the user reference, so such filters are kept per user. Workbench
         /// views get their tag appended, e.g. view "Orders" with tag "T1" gives "OrdersT1".
         /// </summary>
-        private static string GetFiltersSessionKey(TorlafenPresentationObject aPresObj)
+        private static string GetFiltersSessionKey(AlfaPresentationObject aPresObj)
         {
             string key = null;
             if (aPresObj.View != null)

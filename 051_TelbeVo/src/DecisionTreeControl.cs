@@ -13,13 +13,13 @@ namespace TelbeVo
 {
   public class DecisionTreeControl : POControl
   {
-    private TorlafenPresentationDecisionTree dTree = null;
+    private AlfaPresentationDecisionTree dTree = null;
     private DecisionTreeStateManager mngr = null;
 
-    public DecisionTreeControl(IContentProvider anOwner, TorlafenPresentationObject anObject)
+    public DecisionTreeControl(IContentProvider anOwner, AlfaPresentationObject anObject)
       : base(anOwner, anObject)
     {
-      dTree = (TorlafenPresentationDecisionTree)anObject;
+      dTree = (AlfaPresentationDecisionTree)anObject;
       mngr = dTree.DecisionTreeStateManager;
       ClassName = "jsobj po";
     }
@@ -122,7 +122,7 @@ namespace TelbeVo
       }
     }
 
-    public static void SetValue(TorlafenPresentationDecisionTree aTree, XmlElement aCtrlVal)
+    public static void SetValue(AlfaPresentationDecisionTree aTree, XmlElement aCtrlVal)
     {
       DecisionTreeStateManager mngr = aTree.DecisionTreeStateManager;
       string v = aCtrlVal.GetAttribute("value");

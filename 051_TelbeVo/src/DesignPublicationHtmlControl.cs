@@ -1,6 +1,6 @@
 using PrideRen;
 using System;
-using TorlafenCore;
+using AlfaCore;
 using System.Globalization;
 using PrideRen.Html;
 
@@ -12,13 +12,13 @@ namespace TelbeVo
 	/// </summary>
 	public class DesignPublicationHtmlControl : POControl
 	{
-		protected TorlafenPresentationPublicationHtml designer = null;
+		protected AlfaPresentationPublicationHtml designer = null;
 
 		public const int SplitterWidth = 4;
 
 		int treeWidth = 400;
 
-		public DesignPublicationHtmlControl(IContentProvider anOwner, TorlafenPresentationPublicationHtml anObj)
+		public DesignPublicationHtmlControl(IContentProvider anOwner, AlfaPresentationPublicationHtml anObj)
 		  : base(anOwner, anObj)
 		{
 			designer = anObj;
@@ -38,7 +38,7 @@ namespace TelbeVo
 
 			// The constructor parameter is the publication type, so this cast only succeeds when
 			// the passed object is also a TorlafenPresentationDesignTree; otherwise it throws.
-			treeWidth = ((TorlafenPresentationDesignTree)anObj).TreeWidth;
+			treeWidth = ((AlfaPresentationDesignTree)anObj).TreeWidth;
 		}
 
 		public string JsVarName

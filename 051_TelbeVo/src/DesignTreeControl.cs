@@ -7,8 +7,8 @@ using PrideRen.Html;
 using System.Globalization;
 using System.Runtime.Serialization.Json;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Common;
+using AlfaCore;
+using AlfaCore.Common;
 
 namespace TelbeVo
 {
@@ -18,7 +18,7 @@ namespace TelbeVo
     /// </summary>
     public class DesignTreeControl : GenericControl
     {
-        TorlafenExplorer explorer = null;
+        AlfaExplorer explorer = null;
 
         string poID = "";
 
@@ -32,7 +32,7 @@ namespace TelbeVo
         /// </summary>
         const int levelSpace = 12;
 
-        public DesignTreeControl(IContentProvider anOwner, TorlafenExplorer anExplorer, string aPOId) : base(anOwner, "div")
+        public DesignTreeControl(IContentProvider anOwner, AlfaExplorer anExplorer, string aPOId) : base(anOwner, "div")
         {
             explorer = anExplorer;
             poID = aPOId;
@@ -164,7 +164,7 @@ namespace TelbeVo
                         GenericControl aImg = aButton.CreateControl("img");
 
                         if (anItem.Picture != "") aImg.Attributes["src"] = GetPicture(anItem.Picture, anItem.PictureType);
-                        else aImg.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("nil.gif");
+                        else aImg.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("nil.gif");
 
                         aCell = tr.CreateControl("td");
                     }
@@ -263,9 +263,9 @@ namespace TelbeVo
         /// Only the root's children are rendered; the root node itself never gets a row. The menu
         /// data div is appended last, after all rows.
         /// </summary>
-        static public void RebuildRootContent(GenericControl aParent, TorlafenExplorer anExplorer, string aPoId, string aTreeId)
+        static public void RebuildRootContent(GenericControl aParent, AlfaExplorer anExplorer, string aPoId, string aTreeId)
         {
-            TorlafenExplNode aNode = anExplorer.RootNode as TorlafenExplNode;
+            AlfaExplNode aNode = anExplorer.RootNode as AlfaExplNode;
 
             // Assumes the explorer's RootNode is a TorlafenExplNode; any other type makes aNode
             // null and this line throws.
@@ -273,7 +273,7 @@ namespace TelbeVo
             {
                 for (int i = 0; i < aNode.Nodes.Count; i++)
                 {
-                    TorlafenExplNode aChildNode = aNode.Nodes[i];
+                    AlfaExplNode aChildNode = aNode.Nodes[i];
                     CreateNode(aParent, anExplorer, aChildNode, aPoId);
                 }
             }
@@ -283,7 +283,7 @@ namespace TelbeVo
             menuData.AddClass("dtc_menu_data");
         }
 
-        static public GenericControl CreateNode(GenericControl aParent, TorlafenExplorer explorer, TorlafenExplNode aNode, string aPoId)
+        static public GenericControl CreateNode(GenericControl aParent, AlfaExplorer explorer, AlfaExplNode aNode, string aPoId)
         {
             GenericControl aRow = aParent.CreateControl("div");
 
@@ -311,7 +311,7 @@ namespace TelbeVo
         /// Re-renders one node subtree and replaces the existing element with the same id on the
         /// page, so the id scheme must match what CreateNode produced originally.
         /// </summary>
-        static public void RebuildNode(IContentProvider anOwner, TorlafenExplorer explorer, TorlafenExplNode anExplNode, string aPoId)
+        static public void RebuildNode(IContentProvider anOwner, AlfaExplorer explorer, AlfaExplNode anExplNode, string aPoId)
         {
             GenericControl cont = new GenericControl(anOwner, "div");
 
@@ -322,7 +322,7 @@ namespace TelbeVo
             col.HtmlSourceType = HtmlSourceType.OuterHtml;
         }
 
-        static public GenericControl CreateNodeImageCaptionDiv(GenericControl aContainer, TorlafenExplorer explorer, TorlafenExplNode aNode, string aPoId)
+        static public GenericControl CreateNodeImageCaptionDiv(GenericControl aContainer, AlfaExplorer explorer, AlfaExplNode aNode, string aPoId)
         {
             GenericControl divColumn = aContainer.CreateControl("div");
             divColumn.AddClass("tree_row");
@@ -331,7 +331,7 @@ namespace TelbeVo
 
             // Only reports and report folders are draggable; both the row and its caption are
             // marked so a drag can start on either.
-            if (aNode.Tag is TorlafenReport || aNode.Tag is TorlafenReportFolder)
+            if (aNode.Tag is AlfaReport || aNode.Tag is AlfaReportFolder)
             {
                 divColumn.Attributes["draggable"] = "true";
             }
@@ -364,7 +364,7 @@ namespace TelbeVo
 
                 // Size depends on the node's single PictureType, which both Picture and Picture2
                 // share: system icons are 16px, gallery icons 22px.
-                if (aNode.PictureType == TorlafenIconType.FromSystem)
+                if (aNode.PictureType == AlfaIconType.FromSystem)
                 {
                     treeSign.Style["width"] = "16px";
                     treeSign.Style["height"] = "16px";
@@ -381,14 +381,14 @@ namespace TelbeVo
 
             captionDiv.InnerText = aNode.Text;
 
-            if (aNode.Tag is TorlafenReport || aNode.Tag is TorlafenReportFolder)
+            if (aNode.Tag is AlfaReport || aNode.Tag is AlfaReportFolder)
             {
                 captionDiv.Attributes["draggable"] = "true";
             }
 
 
 
-            if (aNode.TextSpanStyle == TorlafenExplNode.TextSpanStyles.MandatoryPropery)
+            if (aNode.TextSpanStyle == AlfaExplNode.TextSpanStyles.MandatoryPropery)
                 captionDiv.AddClass("tree_node_name_mandatory_prop");
 
             // The tooltip falls back to the node text when there is no comment.
@@ -400,7 +400,7 @@ namespace TelbeVo
                 treeSign.Attributes["src"] = GetPicture2(aNode);
                 treeSign.ClassName = "tree_pic";
 
-                if (aNode.PictureType == TorlafenIconType.FromSystem)
+                if (aNode.PictureType == AlfaIconType.FromSystem)
                 {
                     treeSign.Style["width"] = "16px";
                     treeSign.Style["height"] = "16px";
@@ -425,7 +425,7 @@ namespace TelbeVo
         /// Subrows are always emitted, hidden unless the node has subnodes and is expanded, so the
         /// client can toggle them without another round trip.
         /// </summary>
-        static public GenericControl CreateSubNodes(GenericControl aContainer, TorlafenExplorer explorer, TorlafenExplNode aNode, string aPoId)
+        static public GenericControl CreateSubNodes(GenericControl aContainer, AlfaExplorer explorer, AlfaExplNode aNode, string aPoId)
         {
             GenericControl divSubnode = aContainer.CreateControl("div");
             divSubnode.ClassName = "tree_subrows";
@@ -444,7 +444,7 @@ namespace TelbeVo
             return divSubnode;
         }
 
-        static public string GetNodeId(TorlafenExplNode aNode, string poId)
+        static public string GetNodeId(AlfaExplNode aNode, string poId)
         {
             return GetNodeId(aNode.Id, poId);
         }
@@ -458,38 +458,38 @@ namespace TelbeVo
             return poId + explNodeId;
         }
 
-        static public string GetNodeImageCaptionDivId(TorlafenExplNode aNode, string poId)
+        static public string GetNodeImageCaptionDivId(AlfaExplNode aNode, string poId)
         {
             return GetNodeId(aNode, poId) + "imgcp";
         }
 
-        static private string GetPicture(string aPictName, TorlafenIconType aType)
+        static private string GetPicture(string aPictName, AlfaIconType aType)
         {
             if (string.IsNullOrWhiteSpace(aPictName)) return "";
 
             string st = "";
 
-            if (aType == TorlafenIconType.FromSystem)
+            if (aType == AlfaIconType.FromSystem)
             {
                 // A system name containing ".png" is used as is; any other name gets ".gif"
                 // appended, so "folder" becomes "folder.gif".
                 if( aPictName.Contains(".png"))
-                    st = TorlafenRunTimeEnv.GetSystemIconFullPath(aPictName);
+                    st = AlfaRunTimeEnv.GetSystemIconFullPath(aPictName);
                 else
-                st = TorlafenRunTimeEnv.GetSystemIconFullPath(aPictName + ".gif");
+                st = AlfaRunTimeEnv.GetSystemIconFullPath(aPictName + ".gif");
             }
             else
-                st = TorlafenRunTimeEnv.GetGalleryIconFullPath(aPictName, aType);
+                st = AlfaRunTimeEnv.GetGalleryIconFullPath(aPictName, aType);
 
             return st;
         }
 
-        static private string GetPicture1(TorlafenExplNode aNode)
+        static private string GetPicture1(AlfaExplNode aNode)
         {
             return GetPicture(aNode.Picture, aNode.PictureType);
         }
 
-        static private string GetPicture2(TorlafenExplNode aNode)
+        static private string GetPicture2(AlfaExplNode aNode)
         {
             return GetPicture(aNode.Picture2, aNode.PictureType);
         }

@@ -10,12 +10,12 @@ namespace TelbeVo
 	/// </summary>
 	public class DesignTreeWithGridControl : DesignerControlBase
 		{
-		public DesignTreeWithGridControl(IContentProvider anOwner, TorlafenPresentationDesignTree anObj)
+		public DesignTreeWithGridControl(IContentProvider anOwner, AlfaPresentationDesignTree anObj)
 		  : base(anOwner, anObj)
 		{
 			AddClass("dsgn_tree_w_grd");
 
-			treeWidth = ((TorlafenPresentationDesignTree)anObj).TreeWidth;
+			treeWidth = ((AlfaPresentationDesignTree)anObj).TreeWidth;
 		}
 
 		/// <summary>

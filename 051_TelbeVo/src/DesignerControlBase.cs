@@ -4,7 +4,7 @@ using System.Security;
 using System.Security.Permissions;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using TelbeVo;
 using PrideRen;
 using PrideRen.Html;

@@ -2,7 +2,7 @@ using QuanoLix;
 using QuanoLix.Html;
 using QuanoLix.Utilities;
 
-using TorlafenCore;
+using AlfaCore;
 
 using PrideRen;
 using PrideRen.Html;
@@ -14,7 +14,7 @@ namespace TelbeVo
 {
 	public class DevExpBasedHtmlEditor : GenericControl
 	{
-		private readonly TorlafenControl _control;
+		private readonly AlfaControl _control;
 
 		private ModalDialogForm _addLinkForm;
 		private ModalDialogForm _addImageForm;
@@ -29,7 +29,7 @@ namespace TelbeVo
 
 		private JObject clientSideDictionary;
 
-		public DevExpBasedHtmlEditor(IContentProvider anOwner, TorlafenControl aCtrl)
+		public DevExpBasedHtmlEditor(IContentProvider anOwner, AlfaControl aCtrl)
 			: base(anOwner, "div")
 		{
 			clientSideDictionary = new JObject()

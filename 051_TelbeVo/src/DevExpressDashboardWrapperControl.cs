@@ -6,7 +6,7 @@ using QuanoLix;
 using PrideRen;
 using PrideRen.Html;
 using System.Web;
-using TorlafenCore;
+using AlfaCore;
 
 namespace TelbeVo
 {
@@ -18,15 +18,15 @@ namespace TelbeVo
 			public const string PresentationObjectId = "po";
 		}
 
-		private TorlafenDevExpDashboardPresentationObject _dashboardPO
+		private AlfaDevExpDashboardPresentationObject _dashboardPO
 		{
 			get
 			{
-				return (TorlafenDevExpDashboardPresentationObject)this.presObj;
+				return (AlfaDevExpDashboardPresentationObject)this.presObj;
 			}
 		}
 
-		public DevExpressDashboardWrapperControl(IContentProvider anOwner, TorlafenDevExpDashboardPresentationObject aPo)
+		public DevExpressDashboardWrapperControl(IContentProvider anOwner, AlfaDevExpDashboardPresentationObject aPo)
 			: base(anOwner, aPo)
 		{
 		}
@@ -39,10 +39,10 @@ namespace TelbeVo
 			if (exportButton != null)
 			{
 				string jsCallBack = GetJsVarName(PO) + ".GetExportData();";
-				var exportButtons = from b in exportButton.MenuItems.Cast<TorlafenButton>()
+				var exportButtons = from b in exportButton.MenuItems.Cast<AlfaButton>()
 									where b.Name != "IncludeFilterSummary"
 									select b;
-				foreach (TorlafenButton btn in exportButtons)
+				foreach (AlfaButton btn in exportButtons)
 				{
 					btn.JavaScript = jsCallBack;
 				}
@@ -68,13 +68,13 @@ namespace TelbeVo
 		{
 			string[] args = new[]
 					{
-						"nc=" + TorlafenGuid.New(),
+						"nc=" + AlfaGuid.New(),
 						"ss=" + HttpUtility.HtmlEncode(owner.SubSessionUid),
 						"po=" + HttpUtility.HtmlEncode(PO.Id)
 					};
 			string data = string.Join("&", args);
 
-			string encryptedDataString = TorlafenUrlManager.EncryptUrlDataString(data);
+			string encryptedDataString = AlfaUrlManager.EncryptUrlDataString(data);
 			string result = "DevExpDashboard.aspx" + encryptedDataString;
 			return result;
 		}
@@ -86,14 +86,14 @@ namespace TelbeVo
 			owner.AddContentObject(string.Empty, null, script).HideShield = false;
 		}
 
-		public static string GetJsVarName(TorlafenPresentationObject aPo)
+		public static string GetJsVarName(AlfaPresentationObject aPo)
 		{
             return string.Concat("jsVar", aPo.Id.ToString());
 		}
 
 		public static void HandlePresentationResponse(IContentProvider anOwner, PresentationEvent ev)
 		{
-			var po = ev.CurrentObject as TorlafenDevExpDashboardPresentationObject;
+			var po = ev.CurrentObject as AlfaDevExpDashboardPresentationObject;
 			if (po == null)
 				return;
 
@@ -105,13 +105,13 @@ namespace TelbeVo
             ev.Type = PresentationEventType.SetFocus;
 		}
 
-		private static void HandleDrillDownResponse(IContentProvider anOwner, PresentationEvent ev, TorlafenDevExpDashboardPresentationObject po)
+		private static void HandleDrillDownResponse(IContentProvider anOwner, PresentationEvent ev, AlfaDevExpDashboardPresentationObject po)
 		{
-            TorlafenActionInfo actionInfo = ev.ActionInfo;
-            var dateRange = actionInfo?.Tag as TorlafenReference;
-            TorlafenLocalVars vars = actionInfo?.LocalVars;
+            AlfaActionInfo actionInfo = ev.ActionInfo;
+            var dateRange = actionInfo?.Tag as AlfaReference;
+            AlfaLocalVars vars = actionInfo?.LocalVars;
 
-            if (TorlafenReference.IsNullOrEmpty(dateRange) || vars == null)
+            if (AlfaReference.IsNullOrEmpty(dateRange) || vars == null)
                 return;
 
             var x = vars["Location.X"];
@@ -127,7 +127,7 @@ namespace TelbeVo
 			anOwner.AddContentObject(string.Empty, null, jsScript);
 		}
 
-		private static void HandlePassCommandResponse(IContentProvider anOwner, PresentationEvent ev, TorlafenDevExpDashboardPresentationObject po)
+		private static void HandlePassCommandResponse(IContentProvider anOwner, PresentationEvent ev, AlfaDevExpDashboardPresentationObject po)
 		{
 			var command = (string)ev.Arg;
 			if (command.IsEmptyOrNull())

@@ -13,8 +13,8 @@ using PrideRen.Html;
 using QuanoLix.Utilities;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using TorlafenCore;
-using static QuanoLix.TorlafenDiagram;
+using AlfaCore;
+using static QuanoLix.AlfaDiagram;
 
 namespace TelbeVo
 {
@@ -22,11 +22,11 @@ public class DiagramControl : POControl
 {
 		private const string highlightingColor = "rgb(8, 41, 63, 0.7)";
 		
-		private readonly TorlafenGuiScheme.VisualSelectionLayout _markerStyle;
+		private readonly AlfaGuiScheme.VisualSelectionLayout _markerStyle;
 
-		private TorlafenPresentationDiagram poDiagram = null;
+		private AlfaPresentationDiagram poDiagram = null;
 		private Size pageSize = new Size(2000,1000);
-    private TorlafenStrArray selectors = new TorlafenStrArray();
+    private AlfaStrArray selectors = new AlfaStrArray();
 		
 		private bool bPOTool = false;
 		private bool bGenerateOptCoord = false;
@@ -34,7 +34,7 @@ public class DiagramControl : POControl
 
     public DiagramControl(
 		IContentProvider anOwner, 
-		TorlafenPresentationObject anObject) : base(anOwner, anObject)
+		AlfaPresentationObject anObject) : base(anOwner, anObject)
     {
 			// Only right-to-left pages in Safari get the extra "c0"/"c14" coordinate sets on
 			// image-map areas. "c14" is the same shape moved right by optOffset pixels, so the
@@ -42,7 +42,7 @@ public class DiagramControl : POControl
 			if (anOwner.IsRTL && anOwner.Browser == InternetBrowser.Safari)
 				bGenerateOptCoord = true;
 			
-      poDiagram = (TorlafenPresentationDiagram)anObject;
+      poDiagram = (AlfaPresentationDiagram)anObject;
       pageSize = anOwner.ScreenSize;
       ClassName = "jsobj po";
       _markerStyle = owner.App.ModelSource.GuiScheme.MatrixVisualSelectionLayout;
@@ -82,10 +82,10 @@ public class DiagramControl : POControl
 				    {"pageWidth", pageSize.Width},
 				    {"pageHeight", pageSize.Height},
 				    {"mainDiv", ID},
-				    {"selectorColor", poDiagram.ItemSelectorColor != Color.Empty ? TorlafenColorTranslator.ToHtmlRGBA(poDiagram.ItemSelectorColor) : TorlafenColorTranslator.ToHtml(_markerStyle.MarkerColor)},
+				    {"selectorColor", poDiagram.ItemSelectorColor != Color.Empty ? AlfaColorTranslator.ToHtmlRGBA(poDiagram.ItemSelectorColor) : AlfaColorTranslator.ToHtml(_markerStyle.MarkerColor)},
 				    {"selectorOpacity", _markerStyle.Opacity.ToString()},
 				    {"enableConnectionsHighlighting", poDiagram.EnableConnectionsHighlighting},
-				    {"highlightColor", poDiagram.ConnectionsHighlightingColor != Color.Empty ? TorlafenColorTranslator.ToHtmlRGBA(poDiagram.ConnectionsHighlightingColor) : highlightingColor}
+				    {"highlightColor", poDiagram.ConnectionsHighlightingColor != Color.Empty ? AlfaColorTranslator.ToHtmlRGBA(poDiagram.ConnectionsHighlightingColor) : highlightingColor}
 				};
 				jDiagramInitOptions.Add("dataFillingTipAttributeName", "pointer-events");
         
@@ -101,7 +101,7 @@ public class DiagramControl : POControl
 		}
 		
     
-    public static void SaveSettings(IContentProvider aCP, TorlafenPresentationDiagram poDiagram)
+    public static void SaveSettings(IContentProvider aCP, AlfaPresentationDiagram poDiagram)
     {
       poDiagram.SaveRunTimeSettings();
     }
@@ -186,7 +186,7 @@ public class DiagramControl : POControl
 			GenericControl selector = aParentDiv.CreateControl("div");
 			
 			selector.ClassName = "matrix_selector";
-			selector.ID = TorlafenGuid.New();
+			selector.ID = AlfaGuid.New();
 			// The parent records the selector's generated id so the client can find the matching
 			// selector div.
 			aParentDiv.Attributes["selector"] = selector.ID; // ID первого div
@@ -224,7 +224,7 @@ public class DiagramControl : POControl
 			
 			//Create an SVG container
 			var svgControl = aParentDiv.CreateAttributedSVGControl();
-			TorlafenHtmlAttributesCollection svgControlAttributes = svgControl.Attributes;
+			AlfaHtmlAttributesCollection svgControlAttributes = svgControl.Attributes;
 			
 			svgControlAttributes["width"] = "0px";
 			svgControlAttributes["height"] = "0px";
@@ -232,8 +232,8 @@ public class DiagramControl : POControl
 			
 			svgControl.ID = "svg_selector";
 			
-			TorlafenHtmlAttributesCollection attributes = svgControl.CreateControl("path").Attributes;
-			attributes["fill"] = TorlafenColorTranslator.ToHtml(_markerStyle.MarkerColor);
+			AlfaHtmlAttributesCollection attributes = svgControl.CreateControl("path").Attributes;
+			attributes["fill"] = AlfaColorTranslator.ToHtml(_markerStyle.MarkerColor);
 			
 			// Two groups are added, each holding four marker rectangles.
 			add_svg_mark_boards(svgControl);
@@ -252,22 +252,22 @@ public class DiagramControl : POControl
 
 			// Only interactive areas are grouped, keyed by object id, so each link can find its
 			// own hit areas. Non-interactive areas go to the image map instead.
-			IReadOnlyDictionary<int, TorlafenItemActiveArea[]> arHash =
+			IReadOnlyDictionary<int, AlfaItemActiveArea[]> arHash =
 				cnv.Areas
-				.Cast<TorlafenItemActiveArea>()
+				.Cast<AlfaItemActiveArea>()
 				.Where(a => a.Interactive)
 				.GroupBy(a => a.ObjectId)
 				.ToDictionary(g => g.Key, g => g.ToArray());
 
-			using (var connectors = new TorlafenWebDiagramConnectors(cnv.State, poDiagramSize))
+			using (var connectors = new AlfaWebDiagramConnectors(cnv.State, poDiagramSize))
 			{
 				HtmlGenericControl mainCntr =
 					connectors.CreateSvgConnectorsLayer(
-						poDiagram.Diagram.Objects.OfType<TorlafenDiagramUserLink>(),
+						poDiagram.Diagram.Objects.OfType<AlfaDiagramUserLink>(),
 						aContentDiv,
 						(aLink, aConnector) =>
 						{
-							TorlafenNameValueCollection connectorAttrs = aConnector.Attributes;
+							AlfaNameValueCollection connectorAttrs = aConnector.Attributes;
 
 							connectorAttrs["class"] = "dgconnector";
 
@@ -277,11 +277,11 @@ public class DiagramControl : POControl
 							connectorAttrs["style"] = "pointer-events:auto";
 							connectorAttrs["object_id"] = aLink.UniqueId.ToString(CultureInfo.InvariantCulture);
 
-							if (arHash.TryGetValue(aLink.UniqueId, out TorlafenItemActiveArea[] conAreas))
+							if (arHash.TryGetValue(aLink.UniqueId, out AlfaItemActiveArea[] conAreas))
 							{
-								foreach (TorlafenItemActiveArea conArea in conAreas)
+								foreach (AlfaItemActiveArea conArea in conAreas)
 								{
-									TorlafenSvgElement area = null;
+									AlfaSvgElement area = null;
 
 									if (conArea.Shape == ItemAreaShape.Polygon)
 									{
@@ -305,7 +305,7 @@ public class DiagramControl : POControl
 										area = aConnector.CreateChild("rect");
 										Rectangle rectArea = conArea.Rect;
 
-										TorlafenNameValueCollection rectAttrs = area.Attributes;
+										AlfaNameValueCollection rectAttrs = area.Attributes;
 										
 										rectAttrs["x"] = rectArea.X.ToString(CultureInfo.InvariantCulture);
 										rectAttrs["y"] = rectArea.Y.ToString(CultureInfo.InvariantCulture);
@@ -313,7 +313,7 @@ public class DiagramControl : POControl
 										rectAttrs["height"] = rectArea.Height.ToString(CultureInfo.InvariantCulture);
 									}
 
-									TorlafenNameValueCollection attributes = area.Attributes;
+									AlfaNameValueCollection attributes = area.Attributes;
 									
 									attributes["class"] = "link_interactive";
 									// Hit areas are drawn with no fill and no stroke. Clicks still
@@ -352,25 +352,25 @@ public class DiagramControl : POControl
 		/// and Leaving check only the matching end when that end exists. Every other case accepts a
 		/// link touching the selection at either end.
 		/// </summary>
-		bool IsConnectorVisible(TorlafenDiagramUserLink aLink)
+		bool IsConnectorVisible(AlfaDiagramUserLink aLink)
 		{
-			TorlafenPresentationDiagram.ConnectorsDisplayModeType aMode = poDiagram.ConnectorsDisplayMode;
+			AlfaPresentationDiagram.ConnectorsDisplayModeType aMode = poDiagram.ConnectorsDisplayMode;
 			
-			if (aMode == TorlafenPresentationDiagram.ConnectorsDisplayModeType.Disable)
+			if (aMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Disable)
 				return false;
 			
-			else if (aMode == TorlafenPresentationDiagram.ConnectorsDisplayModeType.All)
+			else if (aMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.All)
 				return true;
 		
-			TorlafenReference poRef = poDiagram.SelectedRef;
+			AlfaReference poRef = poDiagram.SelectedRef;
 
-			if (TorlafenReference.IsNullOrEmpty(poRef))
+			if (AlfaReference.IsNullOrEmpty(poRef))
 				return false;
 		
-			if (aMode == TorlafenPresentationDiagram.ConnectorsDisplayModeType.Entering && aLink.To != null)
+			if (aMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Entering && aLink.To != null)
 				return poRef.Equals(aLink.To.ObjRef);
 
-			if (aMode == TorlafenPresentationDiagram.ConnectorsDisplayModeType.Leaving && aLink.From != null)
+			if (aMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Leaving && aLink.From != null)
 				return poRef.Equals(aLink.From.ObjRef);
 
 			if ((aLink.From != null) && (poRef.Equals(aLink.From.ObjRef)))
@@ -386,12 +386,12 @@ public class DiagramControl : POControl
 		
 		private void CreateHighlightLayer(GenericControl aContainer, Size aSize)
 		{
-			string fillcolor = TorlafenColorTranslator.ToHtml(Color.Red);
+			string fillcolor = AlfaColorTranslator.ToHtml(Color.Red);
 			string opacity = "0.5";
 
 			HtmlGenericControl svgControl = aContainer.CreateAttributedSVGControl();
 			
-			TorlafenCssStylesCollection svgCss = svgControl.Style;
+			AlfaCssStylesCollection svgCss = svgControl.Style;
 
 			svgCss["position"] = "absolute";
 			
@@ -429,7 +429,7 @@ public class DiagramControl : POControl
 				//создание элементов подсветки (квадрат)
 				HtmlGenericControl endPoint = svgGroup.CreateControl("rect");
 				
-				TorlafenHtmlAttributesCollection attributes = endPoint.Attributes;
+				AlfaHtmlAttributesCollection attributes = endPoint.Attributes;
 				
 				attributes["fill"] = fillcolor;
 				attributes["stroke"] = "none";
@@ -442,7 +442,7 @@ public class DiagramControl : POControl
 
     public GenericControl CreateContentDiv(GenericControl aContainer, PresentationDiagramConverter cnv)
     {
-      string mapID = TorlafenGuid.New();
+      string mapID = AlfaGuid.New();
 
 			Size poDiagramSize = cnv.GetVirtualSize();
 			
@@ -479,7 +479,7 @@ public class DiagramControl : POControl
 				&& poDiagram.Control != null
 				&& poDiagram.Control.Parent != null)
 			{
-				var parentCntr = poDiagram.Control.Parent as TorlafenControl;
+				var parentCntr = poDiagram.Control.Parent as AlfaControl;
 				if (parentCntr != null && parentCntr.Type == "FlowPanel")
 				{
 					// Inside a FlowPanel, every tile within the control's own width and height is
@@ -507,7 +507,7 @@ public class DiagramControl : POControl
 
 	        for (int nPageCol = 0; nPageCol < nPagesPerRow; nPageCol++)
 	        {
-	          string guid = TorlafenGuid.New();
+	          string guid = AlfaGuid.New();
 	          int w = pageSize.Width;
 	          
 	          if (nPageCol == nPagesPerRow-1)
@@ -549,7 +549,7 @@ public class DiagramControl : POControl
 
 	        for (int nPageCol = 0; nPageCol < nPagesPerRow; nPageCol++)
 	        {
-	          string guid = TorlafenGuid.New();
+	          string guid = AlfaGuid.New();
 	          int w = pageSize.Width;
 	          if (nPageCol == nPagesPerRow-1)
 	            w = poDiagramSize.Width - nPageCol * pageSize.Width;
@@ -615,12 +615,12 @@ public class DiagramControl : POControl
       GenericControl map = aParent.CreateControl("map");
       map.Name = aGuid;
 
-      TorlafenItemActiveAreaArray areas = poDiagram.Converter.Areas;
+      AlfaItemActiveAreaArray areas = poDiagram.Converter.Areas;
       
 
       for (int i = areas.Count-1; i >= 0; i--)
       {
-        TorlafenItemActiveArea itemArea = areas[i];
+        AlfaItemActiveArea itemArea = areas[i];
         CreateItemAreaControl(map, itemArea, new Point(0,0), aWidth);
       }
     }
@@ -636,7 +636,7 @@ public class DiagramControl : POControl
       HtmlGenericControl svgControl = aParent.CreateAttributedSVGControl();
 			svgControl.Attributes["data-interactivelayer"] = "1";//метка_//
 		
-      TorlafenCssStylesCollection svgCss = svgControl.Style;
+      AlfaCssStylesCollection svgCss = svgControl.Style;
       svgCss["position"] = "absolute";
       svgCss["top"] = "0px";
 		
@@ -648,7 +648,7 @@ public class DiagramControl : POControl
       svgCss["width"] = (aSize.Width+1).ToString() + "px";
       svgCss["height"] = (aSize.Height+1).ToString() + "px";
 			
-			foreach (TorlafenItemActiveArea aA in poDiagram.Converter.Areas)
+			foreach (AlfaItemActiveArea aA in poDiagram.Converter.Areas)
 			{
 				CreateSvgInteractiveElement(svgControl, aA);
 			}
@@ -662,24 +662,24 @@ public class DiagramControl : POControl
 			for (int i = 1; i <= 4; i++)
 			{
 				HtmlGenericControl rect = aParent.CreateControl("rect");
-				TorlafenHtmlAttributesCollection attributes = rect.Attributes;
+				AlfaHtmlAttributesCollection attributes = rect.Attributes;
 				
         attributes["data-corner-selector-" + i.ToString()] = "1";
         
         attributes["x"] = attributes["y"] = attributes["stroke-width"] = "0";
         // The marker size follows the current zoom. For example, a size of 6 at zoom 1.5 gives 9.
         attributes["width"] = attributes["height"] = (_markerStyle.MarkerWidthAndHeight * PO.Zoom.Factor).ToString();
-        attributes["fill"] = TorlafenColorTranslator.ToHtml(_markerStyle.MarkerColor);
+        attributes["fill"] = AlfaColorTranslator.ToHtml(_markerStyle.MarkerColor);
         attributes["stroke"] = "none";
 				attributes["opacity"] = "0";
         attributes["pointer-events"] = "none";
 			}
 		}
 		
-    void CreateSvgInteractiveElement(HtmlGenericControl aParent, TorlafenItemActiveArea anArea)
+    void CreateSvgInteractiveElement(HtmlGenericControl aParent, AlfaItemActiveArea anArea)
 		{
 			//нет ссылки, не считаем активной областью_//
-			if (TorlafenReference.IsNullOrEmpty(anArea.Reference))
+			if (AlfaReference.IsNullOrEmpty(anArea.Reference))
 				return;
 		
       HtmlGenericControl activeArea = null;
@@ -693,7 +693,7 @@ public class DiagramControl : POControl
 					
           HtmlGenericControl svgRect = activeArea.CreateControl("rect");
 
-          TorlafenHtmlAttributesCollection othts = svgRect.Attributes;
+          AlfaHtmlAttributesCollection othts = svgRect.Attributes;
 
           Rectangle aRc = anArea.Rect;
           othts["x"] = aRc.X.ToString(CultureInfo.InvariantCulture);
@@ -706,7 +706,7 @@ public class DiagramControl : POControl
           break;
 
 				case ItemAreaShape.Svg:
-					activeArea = ControlRenderingHelper.FromTorlafenSvgElement(aParent, anArea.SvgControl, true);
+					activeArea = ControlRenderingHelper.FromAlfaSvgElement(aParent, anArea.SvgControl, true);
 					activeArea.Attributes["data-selector-type"] = "color";
 					activeArea.Attributes["data-hpath"] = "1";
 					break;
@@ -720,7 +720,7 @@ public class DiagramControl : POControl
 			
 			activeArea.Attributes["class"] = "item_area";
 
-			TorlafenHtmlAttributesCollection attributes = activeArea.Attributes;
+			AlfaHtmlAttributesCollection attributes = activeArea.Attributes;
 			
       attributes["data-itemid"] = anArea.Id.ToString(CultureInfo.InvariantCulture);
 			attributes["stroke"] = "none";
@@ -800,7 +800,7 @@ public class DiagramControl : POControl
       // still sized to w by h.
       Size size = new Size(w-1,h-1);
 
-      TorlafenPOImage image = cnv.GetBitmapUsingScroll(size);
+      AlfaPOImage image = cnv.GetBitmapUsingScroll(size);
 
       if (image != null && image.Image != null)
       {
@@ -830,11 +830,11 @@ public class DiagramControl : POControl
 
       Rectangle  rect = new Rectangle(x, y, w, h);
 
-      TorlafenItemActiveAreaArray areas = poDiagram.Converter.Areas;
+      AlfaItemActiveAreaArray areas = poDiagram.Converter.Areas;
       
       for (int i = areas.Count - 1; i >= 0; i--)
       {
-        TorlafenItemActiveArea itemArea = areas[i];
+        AlfaItemActiveArea itemArea = areas[i];
 		
 				if (!rect.IntersectsWith(itemArea.Rect))
 					continue;
@@ -847,7 +847,7 @@ public class DiagramControl : POControl
 		/// Создание area-элементов
 		/// </summary>
     void CreateItemAreaControl(GenericControl aMap,
-                               TorlafenItemActiveArea anItemArea, 
+                               AlfaItemActiveArea anItemArea, 
 														   Point anOffset,
 															 int aWidth)
 		{
@@ -1080,7 +1080,7 @@ public class DiagramControl : POControl
 
     public static void CommitSelection(IContentProvider cp, PresentationEvent ev)
     {
-      TorlafenPresentationDiagram d = ev.Sender as TorlafenPresentationDiagram;
+      AlfaPresentationDiagram d = ev.Sender as AlfaPresentationDiagram;
       if (d == null)
         return;
 
@@ -1119,13 +1119,13 @@ public class DiagramControl : POControl
 		/// Показывает [connector-path] и области элементов, входящих и/или выходящих из
 		/// объекта, выделенного в описании схемы
 		/// </summary>
-		public static void ShowConnectionsOfSelectedItem(IContentProvider cp, TorlafenPresentationDiagram d)
+		public static void ShowConnectionsOfSelectedItem(IContentProvider cp, AlfaPresentationDiagram d)
     {
       // The modes All and Disable fix connector visibility when the page is rendered, so they
       // never need a per-selection script.
       if (d.Diagram == null || d.Diagram.ConnectionsRendering != ConnectionsRenderingType.Automatic
-        || d.ConnectorsDisplayMode == TorlafenPresentationDiagram.ConnectorsDisplayModeType.All
-        || d.ConnectorsDisplayMode == TorlafenPresentationDiagram.ConnectorsDisplayModeType.Disable)
+        || d.ConnectorsDisplayMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.All
+        || d.ConnectorsDisplayMode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Disable)
         return;
 
       // A temporary control is built only to get the same script variable name, so the script
@@ -1149,47 +1149,47 @@ public class DiagramControl : POControl
 		/// <summary>
 		/// Список входящих/исходящих (в/из) выделенного объекта(по id)
 		/// </summary>
-		IEnumerable<TorlafenDiagramObject> EnumerateDiagramConnections()
+		IEnumerable<AlfaDiagramObject> EnumerateDiagramConnections()
 		{
-			TorlafenReference poRef = poDiagram.SelectedRef;
+			AlfaReference poRef = poDiagram.SelectedRef;
 
-			if (TorlafenReference.IsNullOrEmpty(poRef))
+			if (AlfaReference.IsNullOrEmpty(poRef))
 				yield break;
 		
-			TorlafenDiagram pDiag = poDiagram.Diagram;
+			AlfaDiagram pDiag = poDiagram.Diagram;
 			if (pDiag == null)
 				yield break;
 			
-			ITorlafenDiagramObject o = pDiag.FindObject(poRef);
+			IAlfaDiagramObject o = pDiag.FindObject(poRef);
 			if (o == null)
 				yield break;
 
 			// A selected link lights up only itself.
-			if (o is TorlafenDiagramUserLink)
+			if (o is AlfaDiagramUserLink)
 			{
-				yield return (TorlafenDiagramUserLink)o;
+				yield return (AlfaDiagramUserLink)o;
 				yield break;
 			}
 
-			var dgrmobj = o as TorlafenDiagramNode;
+			var dgrmobj = o as AlfaDiagramNode;
 			if (dgrmobj == null)
 				yield break;
 			
-			TorlafenPresentationDiagram.ConnectorsDisplayModeType mode = poDiagram.ConnectorsDisplayMode;
+			AlfaPresentationDiagram.ConnectorsDisplayModeType mode = poDiagram.ConnectorsDisplayMode;
 
 			// Selected mode returns both the inputs and the outputs of a node. Entering returns
 			// only inputs, and Leaving returns only outputs.
-			if (mode == TorlafenPresentationDiagram.ConnectorsDisplayModeType.Selected || mode == TorlafenPresentationDiagram.ConnectorsDisplayModeType.Entering)
+			if (mode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Selected || mode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Entering)
 			{
-				foreach (TorlafenDiagramLink currLink in dgrmobj.Inputs.Cast<TorlafenDiagramLink>())
+				foreach (AlfaDiagramLink currLink in dgrmobj.Inputs.Cast<AlfaDiagramLink>())
 				{
 					yield return currLink;
 				}
 			}
 
-			if (mode == TorlafenPresentationDiagram.ConnectorsDisplayModeType.Selected || mode == TorlafenPresentationDiagram.ConnectorsDisplayModeType.Leaving)
+			if (mode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Selected || mode == AlfaPresentationDiagram.ConnectorsDisplayModeType.Leaving)
 			{
-				foreach (TorlafenDiagramLink currLink in dgrmobj.Outputs.Cast<TorlafenDiagramLink>())
+				foreach (AlfaDiagramLink currLink in dgrmobj.Outputs.Cast<AlfaDiagramLink>())
 				{
 					yield return currLink;
 				}
@@ -1215,8 +1215,8 @@ public class DiagramControl : POControl
 		/// <param name="aGroup">Svg-группа</param>
 		void add_svg_mark_boards_Rect(HtmlGenericControl aGroup)
     {
-			TorlafenHtmlAttributesCollection attributes = aGroup.CreateControl("rect").Attributes;
-      string color = TorlafenColorTranslator.ToHtml(_markerStyle.MarkerColor);
+			AlfaHtmlAttributesCollection attributes = aGroup.CreateControl("rect").Attributes;
+      string color = AlfaColorTranslator.ToHtml(_markerStyle.MarkerColor);
       attributes["fill"] = color;
       attributes["x"] = attributes["y"] = attributes["stroke-width"] = "0";
       attributes["width"] = attributes["height"] = (_markerStyle.MarkerWidthAndHeight * PO.Zoom.Factor).ToString();

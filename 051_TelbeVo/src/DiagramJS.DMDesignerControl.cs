@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Threading;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using PrideRen.Html;
@@ -17,7 +17,7 @@ namespace TelbeVo
 	/// </summary>
 	public class DMDesignerControl : DesignerControlBase
 	{
-		public DMDesignerControl(IContentProvider anOwner, TorlafenDMDesigner anObj)
+		public DMDesignerControl(IContentProvider anOwner, AlfaDMDesigner anObj)
 			: base(anOwner, anObj)
 		{
 		}

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Xml;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Grid;
 using PrideRen.Html;
@@ -22,8 +22,8 @@ namespace TelbeVo
 	/// </summary>
 	public class DShapeDesignerControl : POControl
 	{
-		protected TorlafenDShapeDesigner designer = null;
-		private TorlafenDiagram diagram = null;
+		protected AlfaDShapeDesigner designer = null;
+		private AlfaDiagram diagram = null;
 		private string imageId = "";
 		private string diagramVar = "";
 		private string contentDiv = "";
@@ -35,7 +35,7 @@ namespace TelbeVo
 		protected bool bPasteAvailable = false;
 		protected bool bCheckUnsaved = true;
 
-		public DShapeDesignerControl(IContentProvider anOwner, TorlafenDShapeDesigner anObj)
+		public DShapeDesignerControl(IContentProvider anOwner, AlfaDShapeDesigner anObj)
 			: base(anOwner, anObj)
 		{
 			designer = anObj;
@@ -191,7 +191,7 @@ namespace TelbeVo
 			string serializedObj = WebUtils.SerializeJSObject(diag, DiagramJSONConverter.GetDiagramKnownTypes());
 			// The returned file names are not used below; the call is made only for its download
 			// step.
-			TorlafenStrArray fileNames = conv.DownloadIDocImages();
+			AlfaStrArray fileNames = conv.DownloadIDocImages();
 
 			strDiag.InnerHtml = serializedObj;
 
@@ -322,24 +322,24 @@ namespace TelbeVo
 			GenericControl ctrl = aLeft.CreateItemContainer();
 			ctrl.ID = "dd_tbox";
 
-			TorlafenEmptySemanticEngine engine = diagram.Engine;
-			TorlafenButtonArray btnArr = engine.GetAvailableStandardButtons();
+			AlfaEmptySemanticEngine engine = diagram.Engine;
+			AlfaButtonArray btnArr = engine.GetAvailableStandardButtons();
 
 			if (btnArr != null)
 				for (int i = 0; i < btnArr.Count; i++)
 				{
-					TorlafenButton btn = btnArr[i];
+					AlfaButton btn = btnArr[i];
 					// Bitmap buttons are left out of this toolbox.
-					if (btn.Name == TorlafenDiagramBitmap.Name)
+					if (btn.Name == AlfaDiagramBitmap.Name)
 						continue;
 
 					string itemSourceURL = "img/dd/" + btn.Picture + ".png";
 
 					GenericControl item = aLeft.CreateItem(ctrl, btn.Caption, itemSourceURL, Color.Empty);
 					item.ID = btn.Id;
-					if (btn.Name == TorlafenDiagramLine.Name ||
-						btn.Name == TorlafenDiagramPolygon.Name ||
-						btn.Name == TorlafenDiagramGenericLink.Name)
+					if (btn.Name == AlfaDiagramLine.Name ||
+						btn.Name == AlfaDiagramPolygon.Name ||
+						btn.Name == AlfaDiagramGenericLink.Name)
 						item.Attributes["multiclick"] = "";
 					if (!String.IsNullOrEmpty(btn.Hint))
 						item.Attributes["title"] = btn.Hint.CleanInvalidXmlChars();
@@ -438,7 +438,7 @@ namespace TelbeVo
 		/// Returns an empty string when either the diagram or its tech info is missing; the date
 		/// uses the current culture's short date format.
 		/// </summary>
-		public static string GetDiagramLastUpdateText(TorlafenDiagram aDiagram)
+		public static string GetDiagramLastUpdateText(AlfaDiagram aDiagram)
 		{
 			if ((aDiagram != null) && (aDiagram.TechInfo != null))
 				return String.Format(Tr.Translate("Last update by {0}, on {1}"), aDiagram.TechInfo.TechAuthor, aDiagram.TechInfo.TechLastUpdate.ToShortDateString());

@@ -3,7 +3,7 @@ using System.Drawing.Imaging;
 
 using QuanoLix;
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 
 
@@ -14,7 +14,7 @@ namespace TelbeVo
 	/// </summary>
 	public class LoadDiagramInfo
 	{
-		public TorlafenDiagram Diagram = null;
+		public AlfaDiagram Diagram = null;
 		public string ErrorMessage = "";
 		public string StatusMessage = ""; //Work In Progress/etc
 		public bool OpenWorkInProgressForm = false;

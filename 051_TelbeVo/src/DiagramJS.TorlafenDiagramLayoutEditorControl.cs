@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Drawing.Imaging;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Grid;
 using PrideRen.Html;
@@ -20,7 +20,7 @@ namespace TelbeVo
 		public const string ToolPageName = "DiagramLayoutEditor.aspx";
 		private string _caption = string.Empty;
 
-		public DiagramLayoutEditorControl(TorlafenPresentationDiagramEditor anEditor, string aCaption)
+		public DiagramLayoutEditorControl(AlfaPresentationDiagramEditor anEditor, string aCaption)
 			: base(anEditor)
 		{
 			_caption = aCaption;
@@ -57,7 +57,7 @@ namespace TelbeVo
 			FillToolbarPanelImpl(tb, diagram);
 		}
 
-		private void FillToolbarPanelImpl(DiagramDesignerControl.ToolbarPanel aTB, TorlafenDiagram aDiagram)
+		private void FillToolbarPanelImpl(DiagramDesignerControl.ToolbarPanel aTB, AlfaDiagram aDiagram)
 		{
 			// Toolbar order is left part first, then right part; the right part is created but
 			// left empty here.
@@ -105,7 +105,7 @@ namespace TelbeVo
 			string actionParameters = (ev.ActionInfo == null) ? null : ev.ActionInfo.Parameters;
 			if (actionParameters == null) return null;
 
-			TorlafenDiagramOperationInfo edInfo = new TorlafenDiagramOperationInfo();
+			AlfaDiagramOperationInfo edInfo = new AlfaDiagramOperationInfo();
 			// The parameters are XML; the diagram reference is read from the open-info section of
 			// the parsed operation info.
 			edInfo.SetXmlString(actionParameters);
@@ -113,7 +113,7 @@ namespace TelbeVo
 			return PrepareOpenDiagramEvent(ev, aProvider, edInfo.OpenInfo.DiagramRef);
 		}
 
-		public static PresentationEvent PrepareOpenDiagramEvent(PresentationEvent ev, IContentProvider aProvider, TorlafenReference aDiagramRef)
+		public static PresentationEvent PrepareOpenDiagramEvent(PresentationEvent ev, IContentProvider aProvider, AlfaReference aDiagramRef)
 		{
 			// Opens the editor in a new tab rather than replacing the current page.
 			ev.NewTab = 1;
@@ -123,7 +123,7 @@ namespace TelbeVo
 			string UrlSuffix = "?ref=" + aDiagramRef + ControlRenderingHelper.GetLinkProfileParam(aProvider) + "&tab=1";
 			//Encrypt Url
 			if (aProvider.App.UrlSecurityMode == UrlSecurityMode.Encryption)
-				UrlSuffix = TorlafenUrlManager.EncryptUrlDataString(UrlSuffix);
+				UrlSuffix = AlfaUrlManager.EncryptUrlDataString(UrlSuffix);
 
 			ev.Arg = DiagramLayoutEditorControl.ToolPageName + UrlSuffix;
 			ev.Type = PresentationEventType.PageOpen;

@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.Drawing;
 using System.Collections.Generic;
@@ -13,27 +13,27 @@ namespace TelbeVo
 {
     public partial class DiagramJSONConverter
     {
-        private TorlafenDiagram diagram = null;
-        private TorlafenDiagramFormatSizeUnit sizeUnit = TorlafenDiagramFormatSizeUnit.Mm;
+        private AlfaDiagram diagram = null;
+        private AlfaDiagramFormatSizeUnit sizeUnit = AlfaDiagramFormatSizeUnit.Mm;
         private bool bPixelUnits = false;
         private double pxMM = 4;
-        private TorlafenModelSource ms = null;
+        private AlfaModelSource ms = null;
 
         private NodeImageRenderInfo imageRenderInfo = new NodeImageRenderInfo();
 
-        public DiagramJSONConverter(TorlafenDiagram aDiagram)
+        public DiagramJSONConverter(AlfaDiagram aDiagram)
         {
             diagram = aDiagram;
             sizeUnit = aDiagram.FormatSizeUnit;
             bPixelUnits = aDiagram.PixelUnits;
-            ms = (TorlafenModelSource)aDiagram.ModelSource;
+            ms = (AlfaModelSource)aDiagram.ModelSource;
 
             if (imageRenderInfo.IsEmpty())
             {
-                imageRenderInfo.SmallIconPath = TorlafenRunTimeEnv.SmallIconsPath;
-                imageRenderInfo.LargeIconPath = TorlafenRunTimeEnv.LargeIconsPath;
-                imageRenderInfo.FreeIconPath = TorlafenRunTimeEnv.FreeIconsPath;
-                imageRenderInfo.DocImagePath = TorlafenRunTimeEnv.TmpRelativePath;
+                imageRenderInfo.SmallIconPath = AlfaRunTimeEnv.SmallIconsPath;
+                imageRenderInfo.LargeIconPath = AlfaRunTimeEnv.LargeIconsPath;
+                imageRenderInfo.FreeIconPath = AlfaRunTimeEnv.FreeIconsPath;
+                imageRenderInfo.DocImagePath = AlfaRunTimeEnv.TmpRelativePath;
             }
         }
 
@@ -53,27 +53,27 @@ namespace TelbeVo
         /// Saves the description images collected by the last render into the folder above the web
         /// runtime directory; with no images it returns an empty array.
         /// </summary>
-        public TorlafenStrArray DownloadIDocImages()
+        public AlfaStrArray DownloadIDocImages()
         {
             if (imageRenderInfo.Images != null && imageRenderInfo.Images.Count > 0)
             {
-                string aRootPath = Path.Combine(TorlafenRunTimeEnv.WebRuntimePhysDir, @"..\");
-                QuanoLix.TorlafenStrArray ret = ms.ImageManager.SaveNodeImages(imageRenderInfo.Images, aRootPath, NodeImage.ImageType.DescriptionImage);
+                string aRootPath = Path.Combine(AlfaRunTimeEnv.WebRuntimePhysDir, @"..\");
+                QuanoLix.AlfaStrArray ret = ms.ImageManager.SaveNodeImages(imageRenderInfo.Images, aRootPath, NodeImage.ImageType.DescriptionImage);
                 return ret;
             }
-            else return new TorlafenStrArray();
+            else return new AlfaStrArray();
         }
 
         /// <summary>
         /// Builds a partial diagram with only the objects touched by the command list; the image
         /// list is reset first so only images used by these objects are sent.
         /// </summary>
-        public DiagramJS CreateDiagramJSForCommands(QuanoLix.TorlafenDiagram aDiagram, List<DCommand> cmds)
+        public DiagramJS CreateDiagramJSForCommands(QuanoLix.AlfaDiagram aDiagram, List<DCommand> cmds)
         {
             imageRenderInfo.Clear();
 
             DiagramJS jsd = CreateDiagramJSObject(aDiagram);
-            TorlafenDiagramObjectArray objs = new TorlafenDiagramObjectArray();
+            AlfaDiagramObjectArray objs = new AlfaDiagramObjectArray();
             // Tracks ids already added so an object created and then set within the same batch, or
             // set twice, is rendered only once.
             Hashtable dup = new Hashtable();
@@ -88,7 +88,7 @@ namespace TelbeVo
                         // command, which skips a null object.
                         if (dup[cmd.obj] == null)
                         {
-                            TorlafenDiagramObject obj = cmd.pObj;
+                            AlfaDiagramObject obj = cmd.pObj;
                             objs.Add(obj);
                             dup[cmd.obj] = cmd.obj;
                         }
@@ -97,7 +97,7 @@ namespace TelbeVo
                     case "set":
                         if (dup[cmd.obj] == null)
                         {
-                            TorlafenDiagramObject obj = cmd.pObj;
+                            AlfaDiagramObject obj = cmd.pObj;
                             if (obj != null)
                             {
                                 objs.Add(obj);
@@ -124,7 +124,7 @@ namespace TelbeVo
             return jsd;
         }
 
-        public DiagramJS CreateDiagramJSForItems(QuanoLix.TorlafenDiagram aDiagram, QuanoLix.TorlafenDiagramObjectArray items)
+        public DiagramJS CreateDiagramJSForItems(QuanoLix.AlfaDiagram aDiagram, QuanoLix.AlfaDiagramObjectArray items)
         {
             DiagramJS jsd = CreateDiagramJSObject(aDiagram);
             RenderDiagramObjects(jsd, items);
@@ -138,16 +138,16 @@ namespace TelbeVo
         /// attributes, page split and selection. Images must be rendered after objects and
         /// templates because rendering those is what collects the images.
         /// </summary>
-        public DiagramJS CreateDiagramJS(QuanoLix.TorlafenDiagram aDiagram)
+        public DiagramJS CreateDiagramJS(QuanoLix.AlfaDiagram aDiagram)
         {
             DiagramJS jsd = CreateDiagramJSObject(aDiagram);
-            int n = TorlafenDiagramLinkShape.ArrowLengths.Length;
+            int n = AlfaDiagramLinkShape.ArrowLengths.Length;
             jsd.arrLen = new int[n];
             for (int i = 0; i < n; ++i)
             {
                 // Arrow lengths are sent in pixels and truncated to int, so with pxMM 4 a length
                 // of 2.5 becomes 10.
-                jsd.arrLen[i] = (int)this.GetDevValue(TorlafenDiagramLinkShape.ArrowLengths[i]);
+                jsd.arrLen[i] = (int)this.GetDevValue(AlfaDiagramLinkShape.ArrowLengths[i]);
             }
 
             RenderDiagramObjects(jsd, aDiagram.Objects);
@@ -170,29 +170,29 @@ namespace TelbeVo
         /// in pixels, converted through millimetres for points and inches, and passed unchanged in
         /// pixel format.
         /// </summary>
-        private DiagramJS CreateDiagramJSObject(QuanoLix.TorlafenDiagram aDiagram)
+        private DiagramJS CreateDiagramJSObject(QuanoLix.AlfaDiagram aDiagram)
         {
             DiagramJS jsd = new DiagramJS();
             string aSizeUnit = "mm";
 
             switch (aDiagram.FormatSizeUnit)
             {
-                case TorlafenDiagramFormatSizeUnit.Px:
+                case AlfaDiagramFormatSizeUnit.Px:
                     aSizeUnit = "px";
                     jsd.width = aDiagram.Width;
                     jsd.height = aDiagram.Height;
                     break;
-                case TorlafenDiagramFormatSizeUnit.Pt:
+                case AlfaDiagramFormatSizeUnit.Pt:
                     aSizeUnit = "pt";
-                    jsd.width = this.GetDevValue(TorlafenDiagram.ConvertToMillimeter(aDiagram.Width, aDiagram.FormatSizeUnit));
-                    jsd.height = this.GetDevValue(TorlafenDiagram.ConvertToMillimeter(aDiagram.Height, aDiagram.FormatSizeUnit));
+                    jsd.width = this.GetDevValue(AlfaDiagram.ConvertToMillimeter(aDiagram.Width, aDiagram.FormatSizeUnit));
+                    jsd.height = this.GetDevValue(AlfaDiagram.ConvertToMillimeter(aDiagram.Height, aDiagram.FormatSizeUnit));
                     break;
-                case TorlafenDiagramFormatSizeUnit.Inch:
+                case AlfaDiagramFormatSizeUnit.Inch:
                     aSizeUnit = "in";
-                    jsd.width = this.GetDevValue(TorlafenDiagram.ConvertToMillimeter(aDiagram.Width, aDiagram.FormatSizeUnit));
-                    jsd.height = this.GetDevValue(TorlafenDiagram.ConvertToMillimeter(aDiagram.Height, aDiagram.FormatSizeUnit));
+                    jsd.width = this.GetDevValue(AlfaDiagram.ConvertToMillimeter(aDiagram.Width, aDiagram.FormatSizeUnit));
+                    jsd.height = this.GetDevValue(AlfaDiagram.ConvertToMillimeter(aDiagram.Height, aDiagram.FormatSizeUnit));
                     break;
-                case TorlafenDiagramFormatSizeUnit.Mm:
+                case AlfaDiagramFormatSizeUnit.Mm:
                     aSizeUnit = "mm";
                     jsd.width = this.GetDevValue(aDiagram.Width);
                     jsd.height = this.GetDevValue(aDiagram.Height);
@@ -213,14 +213,14 @@ namespace TelbeVo
             return jsd;
         }
 
-        public void RenderSelection(DiagramJS jsd, TorlafenDiagram aDiagram)
+        public void RenderSelection(DiagramJS jsd, AlfaDiagram aDiagram)
         {
             if (aDiagram.State != null)
             {
                 // first add the objects in the order they are displaying for selection
                 for (int i = 0; i < aDiagram.State.Selected.Count; i++)
                 {
-                    TorlafenDiagramObject obj = aDiagram.State.Selected[i];
+                    AlfaDiagramObject obj = aDiagram.State.Selected[i];
                     jsd.RelativeIds.Add(obj.UniqueIdStr);
                 }
             }
@@ -230,7 +230,7 @@ namespace TelbeVo
         /// Sends the diagram attributes; width and height stay in the diagram size unit, while the
         /// grid size is in pixels.
         /// </summary>
-        public void RenderDiagramAttributes(DiagramAttributesJS jsa, TorlafenDiagram aDiagram)
+        public void RenderDiagramAttributes(DiagramAttributesJS jsa, AlfaDiagram aDiagram)
         {
             jsa.drawGrid = aDiagram.Attributes.DrawGrid;
             jsa.grid = this.GetDevValue(aDiagram.Attributes.GridX);
@@ -259,7 +259,7 @@ namespace TelbeVo
                     // gives it back in finally, even if rendering throws.
                     aDiagram.BackgroundShape.State = aDiagram.State;
                     jsa.bshape = new DiagramNodeJS();
-                    TorlafenDRect rt = new TorlafenDRect(0, 0, aDiagram.Width, aDiagram.Height);
+                    AlfaDRect rt = new AlfaDRect(0, 0, aDiagram.Width, aDiagram.Height);
                     RenderNodeShape(jsa.bshape, aDiagram.BackgroundShape, rt);
                 }
                 finally
@@ -269,7 +269,7 @@ namespace TelbeVo
             }
         }
 
-        public void RenderPageSplitAttributes(PageSplitAttributesJS jsa, TorlafenDiagram aDiagram)
+        public void RenderPageSplitAttributes(PageSplitAttributesJS jsa, AlfaDiagram aDiagram)
         {
             jsa.viewPageSplit = aDiagram.Attributes.ViewPageSplit;
             jsa.format = aDiagram.Attributes.PageFormat;
@@ -293,37 +293,37 @@ namespace TelbeVo
         {
             double pageWidth = jsa.width - jsa.mLeft - jsa.mRight;
             double pageHeight = jsa.height - jsa.mTop - jsa.mBottom;
-            TorlafenDiagramFormatSizeUnit sizeUnit = (TorlafenDiagramFormatSizeUnit)jsa.sizeUnit;
+            AlfaDiagramFormatSizeUnit sizeUnit = (AlfaDiagramFormatSizeUnit)jsa.sizeUnit;
             if (pageWidth <= 0 || pageHeight <= 0) return;
             switch (sizeUnit)
             {
-                case TorlafenDiagramFormatSizeUnit.Px:
+                case AlfaDiagramFormatSizeUnit.Px:
                     jsa.px_width = (int)pageWidth;
                     jsa.px_height = (int)pageHeight;
                     break;
-                case TorlafenDiagramFormatSizeUnit.Pt:
-                    jsa.px_width = (int)this.GetDevValue(TorlafenDiagram.ConvertToMillimeter(pageWidth, sizeUnit));
-                    jsa.px_height = (int)this.GetDevValue(TorlafenDiagram.ConvertToMillimeter(pageHeight, sizeUnit));
+                case AlfaDiagramFormatSizeUnit.Pt:
+                    jsa.px_width = (int)this.GetDevValue(AlfaDiagram.ConvertToMillimeter(pageWidth, sizeUnit));
+                    jsa.px_height = (int)this.GetDevValue(AlfaDiagram.ConvertToMillimeter(pageHeight, sizeUnit));
 
                     break;
-                case TorlafenDiagramFormatSizeUnit.Inch:
-                    jsa.px_width = (int)this.GetDevValue(TorlafenDiagram.ConvertToMillimeter(pageWidth, sizeUnit));
-                    jsa.px_height = (int)this.GetDevValue(TorlafenDiagram.ConvertToMillimeter(pageHeight, sizeUnit));
+                case AlfaDiagramFormatSizeUnit.Inch:
+                    jsa.px_width = (int)this.GetDevValue(AlfaDiagram.ConvertToMillimeter(pageWidth, sizeUnit));
+                    jsa.px_height = (int)this.GetDevValue(AlfaDiagram.ConvertToMillimeter(pageHeight, sizeUnit));
 
                     break;
-                case TorlafenDiagramFormatSizeUnit.Mm:
+                case AlfaDiagramFormatSizeUnit.Mm:
                     jsa.px_width = (int)this.GetDevValue(pageWidth);
                     jsa.px_height = (int)this.GetDevValue(pageHeight);
                     break;
             }
         }
 
-        void RenderDiagramObjects(DiagramJS jsd, TorlafenDiagramObjectArray objects)
+        void RenderDiagramObjects(DiagramJS jsd, AlfaDiagramObjectArray objects)
         {
             jsd.objects = new List<DiagramObjectJS>(objects.Count);
             for (int i = 0; i < objects.Count; i++)
             {
-                TorlafenDiagramObject obj = objects[i];
+                AlfaDiagramObject obj = objects[i];
                 DiagramObjectJS djs = CreateDiagramObjectJS(obj);
 
                 jsd.objects.Add(djs);
@@ -357,22 +357,22 @@ namespace TelbeVo
         /// template is placed at the origin; the three built-in ones get a fixed id "DEF_" plus the
         /// short type name, others take the menu item id.
         /// </summary>
-        private void CreateObjectTemplates(DiagramJS jsd, TorlafenDiagram aDiagram)
+        private void CreateObjectTemplates(DiagramJS jsd, AlfaDiagram aDiagram)
         {
             jsd.templates = new List<DiagramObjectJS>();
-            TorlafenDiagramObject obj = null;
+            AlfaDiagramObject obj = null;
             DiagramObjectJS djs = null;
             // The two container placeholders come first in the template list.
             CreateContainerPlaceholders(jsd);
 
             obj = aDiagram.CreateObjectTemplate("Rectangle");
-            obj.Box = new TorlafenDRect(new TorlafenDPoint(0, 0), new TorlafenDSize(40, 20));
+            obj.Box = new AlfaDRect(new AlfaDPoint(0, 0), new AlfaDSize(40, 20));
             djs = CreateDiagramObjectJS(obj);
             djs.id = "DEF_" + obj.ObjectNameShort;
             jsd.templates.Add(djs);
 
             obj = aDiagram.CreateObjectTemplate("Text Box");
-            obj.Box = new TorlafenDRect(new TorlafenDPoint(0, 0), new TorlafenDSize(40, 20));
+            obj.Box = new AlfaDRect(new AlfaDPoint(0, 0), new AlfaDSize(40, 20));
             djs = CreateDiagramObjectJS(obj);
             djs.id = "DEF_" + obj.ObjectNameShort;
             jsd.templates.Add(djs);
@@ -380,8 +380,8 @@ namespace TelbeVo
             obj = aDiagram.CreateObjectTemplate("Decoration Box");
             // Assumes this template type is a decoration box; otherwise box is null and the next
             // line throws.
-            TorlafenDiagramDecorBox box = obj as TorlafenDiagramDecorBox;
-            box.Box = new TorlafenDRect(new TorlafenDPoint(0, 0), new TorlafenDSize(20, 10));
+            AlfaDiagramDecorBox box = obj as AlfaDiagramDecorBox;
+            box.Box = new AlfaDRect(new AlfaDPoint(0, 0), new AlfaDSize(20, 10));
             box.PenAttr.Color = Color.Empty;
             box.BackColor = Color.Empty;
             box.TextAttr.HorAlign = HorAlignment.Left;
@@ -392,32 +392,32 @@ namespace TelbeVo
 
             // The engine must be a TorlafenEmptySemanticEngine; another engine type gives null
             // here and the call below throws.
-            TorlafenEmptySemanticEngine eng = aDiagram.Engine as TorlafenEmptySemanticEngine;
-            TorlafenButtonArray buttons = eng.GetAvailableButtons();
+            AlfaEmptySemanticEngine eng = aDiagram.Engine as AlfaEmptySemanticEngine;
+            AlfaButtonArray buttons = eng.GetAvailableButtons();
             if (buttons != null)
             {
                 for (int i = 0; i < buttons.Count; i++)
                 {
-                    TorlafenButton button = buttons[i];
+                    AlfaButton button = buttons[i];
                     // Only menu items of buttons are turned into templates; top-level buttons
                     // without items add nothing.
                     if (button.MenuItems.Count == 0) continue;
                     for (int j = 0; j < button.MenuItems.Count; j++)
                     {
-                        TorlafenButton item = button.MenuItems[j];
+                        AlfaButton item = button.MenuItems[j];
                         if (!item.Visible) continue;
 
-                        if (item.Tag is TorlafenDiagramUserItemCreateAction)
+                        if (item.Tag is AlfaDiagramUserItemCreateAction)
                         {
-                            TorlafenDiagramUserItem node = aDiagram.CreateUserItemTemplate(item.Parameters);
-                            node.Box = new TorlafenDRect(new TorlafenDPoint(0, 0), node.OriginalSize);
+                            AlfaDiagramUserItem node = aDiagram.CreateUserItemTemplate(item.Parameters);
+                            node.Box = new AlfaDRect(new AlfaDPoint(0, 0), node.OriginalSize);
                             djs = CreateDiagramObjectJS(node);
                             djs.id = item.Id;
                             jsd.templates.Add(djs);
                         }
-                        else if (item.Tag is TorlafenDiagramUserLinkCreateAction)
+                        else if (item.Tag is AlfaDiagramUserLinkCreateAction)
                         {
-                            TorlafenDiagramUserLink link = aDiagram.CreateUserLinkTemplate(item.Parameters);
+                            AlfaDiagramUserLink link = aDiagram.CreateUserLinkTemplate(item.Parameters);
                             // Link templates carry no points; the browser supplies them when the
                             // link is drawn.
                             link.Points.Clear();
@@ -425,24 +425,24 @@ namespace TelbeVo
                             djs.id = item.Id;
                             jsd.templates.Add(djs);
                         }
-                        else if (item.Tag is TorlafenDiagramDesignedShapeCreateAction)
+                        else if (item.Tag is AlfaDiagramDesignedShapeCreateAction)
                         {
-                            TorlafenDiagramObject node = aDiagram.CreateDesignedShapeTemplate(item.Parameters);
-                            if (node is TorlafenDiagramUserLink)
+                            AlfaDiagramObject node = aDiagram.CreateDesignedShapeTemplate(item.Parameters);
+                            if (node is AlfaDiagramUserLink)
                             {
-                                TorlafenDiagramUserLink link = node as TorlafenDiagramUserLink;
+                                AlfaDiagramUserLink link = node as AlfaDiagramUserLink;
                                 link.Points.Clear();
                             }
-                            else if (node is TorlafenDiagramUserItem)
+                            else if (node is AlfaDiagramUserItem)
                             {
-                                TorlafenDiagramUserItem item0 = node as TorlafenDiagramUserItem;
-                                item0.Box = new TorlafenDRect(new TorlafenDPoint(0, 0), item0.OriginalSize);
+                                AlfaDiagramUserItem item0 = node as AlfaDiagramUserItem;
+                                item0.Box = new AlfaDRect(new AlfaDPoint(0, 0), item0.OriginalSize);
                             }
-                            else if (node is TorlafenDiagramNode)
+                            else if (node is AlfaDiagramNode)
                             {
-                                TorlafenDiagramNodeBase node0 = node as TorlafenDiagramNodeBase;
-                                TorlafenDSize sz = node0.Box.Size;
-                                node0.Box = new TorlafenDRect(new TorlafenDPoint(0, 0), sz);
+                                AlfaDiagramNodeBase node0 = node as AlfaDiagramNodeBase;
+                                AlfaDSize sz = node0.Box.Size;
+                                node0.Box = new AlfaDRect(new AlfaDPoint(0, 0), sz);
                             }
                             djs = CreateDiagramObjectJS(node);
                             djs.id = item.Id;
@@ -456,19 +456,19 @@ namespace TelbeVo
                             // name string gets no template.
                             if (ot == null) continue; //if the template is not present then reject
                             obj = aDiagram.CreateObjectTemplate(ot);
-                            if (obj is TorlafenDiagramLink) ((TorlafenDiagramLink)obj).Points.Clear();
+                            if (obj is AlfaDiagramLink) ((AlfaDiagramLink)obj).Points.Clear();
                             // Toolbox templates are smaller, 10 by 10 with arrow length 5, than
                             // diagram templates at 40 by 20 with arrow length 10, all in diagram
                             // units before scaling.
                             if (aDiagram.IsToolbox)
                             {
-                                if (obj is TorlafenDiagramNodeBase) ((TorlafenDiagramNodeBase)obj).Box = new TorlafenDRect(0, 0, 10, 10);
-                                if (obj is TorlafenDiagramPolygonalObject) ((TorlafenDiagramPolygonalObject)obj).ArrowLength = 5;
+                                if (obj is AlfaDiagramNodeBase) ((AlfaDiagramNodeBase)obj).Box = new AlfaDRect(0, 0, 10, 10);
+                                if (obj is AlfaDiagramPolygonalObject) ((AlfaDiagramPolygonalObject)obj).ArrowLength = 5;
                             }
                             else
                             {
-                                if (obj is TorlafenDiagramNodeBase) ((TorlafenDiagramNodeBase)obj).Box = new TorlafenDRect(0, 0, 40, 20);
-                                if (obj is TorlafenDiagramPolygonalObject) ((TorlafenDiagramPolygonalObject)obj).ArrowLength = 10;
+                                if (obj is AlfaDiagramNodeBase) ((AlfaDiagramNodeBase)obj).Box = new AlfaDRect(0, 0, 40, 20);
+                                if (obj is AlfaDiagramPolygonalObject) ((AlfaDiagramPolygonalObject)obj).ArrowLength = 10;
                             }
 
                             djs = CreateDiagramObjectJS(obj);
@@ -501,7 +501,7 @@ namespace TelbeVo
         /// shape data; BeforeRenderShape must run first because it changes state flags and shape
         /// text that RenderShape then sends.
         /// </summary>
-        public DiagramObjectJS CreateDiagramObjectJS(TorlafenDiagramObject anObj)
+        public DiagramObjectJS CreateDiagramObjectJS(AlfaDiagramObject anObj)
         {
             DiagramObjectJS ret = CreateShapeObject(anObj);
 
@@ -509,7 +509,7 @@ namespace TelbeVo
             ret.id = anObj.UniqueIdStr;
             if (!String.IsNullOrEmpty(anObj.Source))
             {
-                bool bLoaded = (( anObj.StateFlags & TorlafenDiagramObjectState.Resolved ) != 0);
+                bool bLoaded = (( anObj.StateFlags & AlfaDiagramObjectState.Resolved ) != 0);
                 // Only objects with a source get a status: 1 when resolved, 2 when not; others
                 // leave s at its default.
                 ret.s = bLoaded ? 1 : 2;
@@ -526,41 +526,41 @@ namespace TelbeVo
         /// The order of the checks matters where shape classes derive from each other; a text box
         /// is recognised by the object type before any shape test, and the first match wins.
         /// </summary>
-        private DiagramObjectJS CreateShapeObject(TorlafenDiagramObject anObj)
+        private DiagramObjectJS CreateShapeObject(AlfaDiagramObject anObj)
         {
-            if (anObj is TorlafenDiagramTextBox) return new DiagramTextBoxJS();
-            else if (anObj.Shape is TorlafenDiagramContainerShape)
+            if (anObj is AlfaDiagramTextBox) return new DiagramTextBoxJS();
+            else if (anObj.Shape is AlfaDiagramContainerShape)
             {
                 return new DiagramContainerJS();
             }
-            else if (anObj.Shape is TorlafenDiagramEllipseShape)
+            else if (anObj.Shape is AlfaDiagramEllipseShape)
             {
                 return new DiagramEllipseJS();
             }
 
-            else if (anObj.Shape is TorlafenDiagramLinkShape)
+            else if (anObj.Shape is AlfaDiagramLinkShape)
             {
                 return new DiagramLinkJS();
             }
-            else if (anObj.Shape is TorlafenDiagramPolygonShape)
+            else if (anObj.Shape is AlfaDiagramPolygonShape)
             {
                 return new DiagramPolygonJS();
             }
-            else if (anObj.Shape is TorlafenDiagramPoolShape)
+            else if (anObj.Shape is AlfaDiagramPoolShape)
             {
                 return new DiagramPoolJS();
             }
-            else if (anObj.Shape is TorlafenDiagramPolygonalShape)
+            else if (anObj.Shape is AlfaDiagramPolygonalShape)
             {
                 return new DiagramPolygonalJS();
             }
 
-            else if (anObj.Shape is TorlafenDiagramNodeShape)
+            else if (anObj.Shape is AlfaDiagramNodeShape)
             {
                 return new DiagramNodeJS();
             }
 
-            else if (anObj.Shape is TorlafenDiagramLineShape)
+            else if (anObj.Shape is AlfaDiagramLineShape)
             {
                 return new DiagramLineJS();
             }
@@ -568,30 +568,30 @@ namespace TelbeVo
             else return new DiagramObjectJS();
         }
 
-        private DiagramShapeJS CreateContainerShapeObject(TorlafenDiagramObjectShape aShape)
+        private DiagramShapeJS CreateContainerShapeObject(AlfaDiagramObjectShape aShape)
         {
 
-            if (aShape is TorlafenDiagramEllipseShape)
+            if (aShape is AlfaDiagramEllipseShape)
             {
                 return new DiagramContainerEllipseJS();
             }
 
-            else if (aShape is TorlafenDiagramPolygonShape)
+            else if (aShape is AlfaDiagramPolygonShape)
             {
                 return new DiagramContainerPolygonJS();
             }
 
-            else if (aShape is TorlafenDiagramPolygonalShape)
+            else if (aShape is AlfaDiagramPolygonalShape)
             {
                 return new DiagramContainerPolygonalJS();
             }
 
-            else if (aShape is TorlafenDiagramNodeShape)
+            else if (aShape is AlfaDiagramNodeShape)
             {
                 return new DiagramContainerNodeJS();
             }
 
-            else if (aShape is TorlafenDiagramLineShape)
+            else if (aShape is AlfaDiagramLineShape)
             {
                 return new DiagramContainerLineJS();
             }
@@ -604,22 +604,22 @@ namespace TelbeVo
         /// rewrites shape text from the content or design name. The flags are never cleared here,
         /// so they stay set after rendering.
         /// </summary>
-        public void BeforeRenderShape(DiagramObjectJS jso, TorlafenDiagramObject anObj)
+        public void BeforeRenderShape(DiagramObjectJS jso, AlfaDiagramObject anObj)
         {
             if (anObj.IsSemantic && anObj.CanEdit)
             {
-                anObj.StateFlags = anObj.StateFlags | TorlafenDiagramObjectState.Editable;
+                anObj.StateFlags = anObj.StateFlags | AlfaDiagramObjectState.Editable;
             }
 
-            if (anObj is TorlafenDiagramNode)
+            if (anObj is AlfaDiagramNode)
             {
-                TorlafenDiagramNode node = (TorlafenDiagramNode)anObj;
+                AlfaDiagramNode node = (AlfaDiagramNode)anObj;
                 if (node.NodeDef != null && node.NodeDef.EnableSubstitute && node.NodeDef.AddSelector != "")
-                    node.StateFlags = node.StateFlags | TorlafenDiagramObjectState.Selector;
+                    node.StateFlags = node.StateFlags | AlfaDiagramObjectState.Selector;
 
                 if (String.IsNullOrEmpty(node.Source))
                 {
-                    if (node.ContentType == TorlafenDiagramObjectContentType.Text) node.ShapeText = node.OriginalContent;
+                    if (node.ContentType == AlfaDiagramObjectContentType.Text) node.ShapeText = node.OriginalContent;
                     else node.ShapeText = node.DesignName;
                 }
             }
@@ -639,9 +639,9 @@ namespace TelbeVo
             jso.hi = anObj.HiddenInternal ? 1 : 0;
             jso.hu = anObj.HiddenByUser ? 1 : 0;
 
-            if (anObj is TorlafenDiagramUserItem)
+            if (anObj is AlfaDiagramUserItem)
             {
-                TorlafenDiagramUserItem ni = (TorlafenDiagramUserItem)anObj;
+                AlfaDiagramUserItem ni = (AlfaDiagramUserItem)anObj;
                 // A user item must have been given a container JS object by CreateShapeObject, or
                 // this cast throws.
                 DiagramContainerJS djso = (DiagramContainerJS)jso;
@@ -649,14 +649,14 @@ namespace TelbeVo
                 {
                     // Items that cannot be resized are sent with the Selectable flag added; only
                     // the sent value changes, not the object.
-                    jso.pf = (int)(anObj.PersistentFlags | TorlafenDiagramObjectPersistentState.Selectable);
+                    jso.pf = (int)(anObj.PersistentFlags | AlfaDiagramObjectPersistentState.Selectable);
                 }
                 djso.oc = ni.OriginalContent;
             }
 
-            if (anObj is TorlafenDiagramLink)
+            if (anObj is AlfaDiagramLink)
             {
-                TorlafenDiagramLink link = (TorlafenDiagramLink)anObj;
+                AlfaDiagramLink link = (AlfaDiagramLink)anObj;
                 DiagramLinkJS ljs = (DiagramLinkJS)jso;
 
                 string link_from;
@@ -672,9 +672,9 @@ namespace TelbeVo
                 ljs.to = link_to;
             }
 
-            else if (anObj is TorlafenDiagramTextBox)
+            else if (anObj is AlfaDiagramTextBox)
             {
-                TorlafenDiagramTextBox tbox = (TorlafenDiagramTextBox)anObj;
+                AlfaDiagramTextBox tbox = (AlfaDiagramTextBox)anObj;
                 tbox.ShapeText = tbox.OriginalContent;
                 DiagramTextBoxJS tjs = (DiagramTextBoxJS)jso;
 
@@ -688,22 +688,22 @@ namespace TelbeVo
                 // back.
                 tjs.tinfo.o = this.GetDevValue(tjs.tinfo.o);
             }
-            else if (anObj is TorlafenDiagramRectObj)
+            else if (anObj is AlfaDiagramRectObj)
             {
-                ((TorlafenDiagramRectObj)anObj).SetShapeImage();
+                ((AlfaDiagramRectObj)anObj).SetShapeImage();
             }
-            else if (anObj is TorlafenDiagramIcon)
+            else if (anObj is AlfaDiagramIcon)
             {
-                ((TorlafenDiagramIcon)anObj).SetShapeImage();
+                ((AlfaDiagramIcon)anObj).SetShapeImage();
             }
         }
 
         /// <summary>
         /// A container with an empty or negative box is sent without layout or child shapes.
         /// </summary>
-        private void RenderContainerShape(DiagramContainerJS jso, TorlafenDiagramContainerShape aShape)
+        private void RenderContainerShape(DiagramContainerJS jso, AlfaDiagramContainerShape aShape)
         {
-            TorlafenDRect shBox0 = ((TorlafenDiagramNodeShape)aShape).Box;
+            AlfaDRect shBox0 = ((AlfaDiagramNodeShape)aShape).Box;
             if (shBox0.Width <= 0 || shBox0.Height <= 0) return;
 
             jso.lout = (int)aShape.LayoutType;
@@ -713,9 +713,9 @@ namespace TelbeVo
             // When the background is hidden the original back shape, if any, is drawn in its
             // place, using the container box in either case.
             if (!aShape.VisibleBackgroundShape && aShape.OriginalBackShape != null)
-                RenderNodeShape(jso.bgshape, (TorlafenDiagramNodeShape)aShape.OriginalBackShape, ((TorlafenDiagramNodeShape)aShape).Box);
+                RenderNodeShape(jso.bgshape, (AlfaDiagramNodeShape)aShape.OriginalBackShape, ((AlfaDiagramNodeShape)aShape).Box);
             else
-                RenderNodeShape(jso.bgshape, aShape, ((TorlafenDiagramNodeShape)aShape).Box);
+                RenderNodeShape(jso.bgshape, aShape, ((AlfaDiagramNodeShape)aShape).Box);
 
             Size devsz = this.GetDevSize(aShape.OriginalSize);
             jso.orgsz = new DSize(devsz);
@@ -723,7 +723,7 @@ namespace TelbeVo
             if (aShape.OriginalBackShape != null)
             {
                 jso.orgshape = new DiagramContainerNodeJS();
-                RenderNodeShape(jso.orgshape, aShape.OriginalBackShape, ((TorlafenDiagramNodeShape)aShape).Box);
+                RenderNodeShape(jso.orgshape, aShape.OriginalBackShape, ((AlfaDiagramNodeShape)aShape).Box);
             }
 
             {
@@ -734,7 +734,7 @@ namespace TelbeVo
                     jso.shapes = new DiagramShapeJS[aShape.Shapes.Count];
                     for (int i = 0; i < aShape.Shapes.Count; i++)
                     {
-                        TorlafenDiagramObjectShape shape = aShape.Shapes[i];
+                        AlfaDiagramObjectShape shape = aShape.Shapes[i];
                         if (!shape.Visible) continue;
                         DiagramShapeJS ds = this.CreateContainerShapeObject(shape);
                         jso.shapes[i] = ds;
@@ -748,7 +748,7 @@ namespace TelbeVo
             }
         }
 
-        private void RenderPoolShape(DiagramPoolJS jso, TorlafenDiagramPoolShape aShape)
+        private void RenderPoolShape(DiagramPoolJS jso, AlfaDiagramPoolShape aShape)
         {
             jso.opty = aShape.GetOpacity();
             jso.box = new DRect(GetDevRect(aShape.Box));
@@ -760,7 +760,7 @@ namespace TelbeVo
             jso.tattr = new DTextAttributes(aShape.TextAttr);
 
             jso.tPos = aShape.TitlePosition;
-            jso.tColor = TorlafenColorTranslator.ToHtmlHex(aShape.TitleColor);
+            jso.tColor = AlfaColorTranslator.ToHtmlHex(aShape.TitleColor);
             jso.pth = this.GetDevValue(aShape.PoolTextHeight);
             jso.lth = this.GetDevValue(aShape.LaneTextHeight);
             jso.ltAttr = new DTextAttributes(aShape.LaneTextAttr);
@@ -768,7 +768,7 @@ namespace TelbeVo
 
             for (int i = 0; i < aShape.Columns.Count; i++)
             {
-                TorlafenDiagramTableColumn col = (TorlafenDiagramTableColumn)aShape.Columns[i];
+                AlfaDiagramTableColumn col = (AlfaDiagramTableColumn)aShape.Columns[i];
                 DTColumn dtColumn = new DTColumn(col);
                 dtColumn.w = this.GetDevValue(dtColumn.w);
 
@@ -778,7 +778,7 @@ namespace TelbeVo
             jso.text = aShape.Text;
         }
 
-        private void RenderPolygonalShape(IDiagramPolygonalJS jso, TorlafenDiagramPolygonalShape aShape, TorlafenDRect aBox)
+        private void RenderPolygonalShape(IDiagramPolygonalJS jso, AlfaDiagramPolygonalShape aShape, AlfaDRect aBox)
         {
             jso.opty = aShape.GetOpacity();
             jso.box = new DRect(GetDevRect(aBox));
@@ -797,7 +797,7 @@ namespace TelbeVo
             jso.text = aShape.Text;
         }
 
-        private void RenderNodeShape(IDiagramNodeJS jso, TorlafenDiagramNodeShape aShape, TorlafenDRect aBox)
+        private void RenderNodeShape(IDiagramNodeJS jso, AlfaDiagramNodeShape aShape, AlfaDRect aBox)
         {
             jso.opty = aShape.GetOpacity();
             jso.box = new DRect(GetDevRect(aBox));
@@ -824,49 +824,49 @@ namespace TelbeVo
             jso.text = aShape.Text;
         }
 
-        private void RenderShapeOriginal(DiagramShapeJS jso, TorlafenDiagramObjectShape aShape)
+        private void RenderShapeOriginal(DiagramShapeJS jso, AlfaDiagramObjectShape aShape)
         {
-            if (aShape is TorlafenDiagramNodeShape)
+            if (aShape is AlfaDiagramNodeShape)
             {
-                if (((TorlafenDiagramNodeShape)aShape).OrgBox != null)
+                if (((AlfaDiagramNodeShape)aShape).OrgBox != null)
                 {
-                    ((DiagramContainerNodeJS)jso).orgb = new DRect(GetDevRect((TorlafenDRect)((TorlafenDiagramNodeShape)aShape).OrgBox));
+                    ((DiagramContainerNodeJS)jso).orgb = new DRect(GetDevRect((AlfaDRect)((AlfaDiagramNodeShape)aShape).OrgBox));
                 }
 
             }
-            else if (aShape is TorlafenDiagramLineShape)
+            else if (aShape is AlfaDiagramLineShape)
             {
-                if (((TorlafenDiagramLineShape)aShape).OrgPoints != null)
+                if (((AlfaDiagramLineShape)aShape).OrgPoints != null)
                 {
-                    ((DiagramContainerLineJS)jso).orgp = CreatePoints(((TorlafenDiagramLineShape)aShape).OrgPoints);
+                    ((DiagramContainerLineJS)jso).orgp = CreatePoints(((AlfaDiagramLineShape)aShape).OrgPoints);
                     // The original bounding box is derived from the original points so the browser
                     // can scale the line within its container.
-                    TorlafenDRect orgb = ((TorlafenDiagramLineShape)aShape).OrgPoints.OccupiedRectangle();
+                    AlfaDRect orgb = ((AlfaDiagramLineShape)aShape).OrgPoints.OccupiedRectangle();
                     ((DiagramContainerLineJS)jso).orgb = new DRect(GetDevRect(orgb));
                 }
             }
         }
 
-        private void RenderLineShape(IDiagramLineJS jso, TorlafenDiagramLineShape aShape)
+        private void RenderLineShape(IDiagramLineJS jso, AlfaDiagramLineShape aShape)
         {
             jso.opty = aShape.GetOpacity();
             jso.pen = new DPenAttributes(aShape.PenAttr);
 
-            TorlafenDPointArray pts = aShape.Points;
+            AlfaDPointArray pts = aShape.Points;
             jso.points = CreatePoints(pts);
         }
 
-        private void RenderPolygonShape(IDiagramLineJS jso, TorlafenDiagramPolygonShape aShape)
+        private void RenderPolygonShape(IDiagramLineJS jso, AlfaDiagramPolygonShape aShape)
         {
             jso.opty = aShape.GetOpacity();
             jso.pen = new DPenAttributes(aShape.PenAttr);
             CreateBrush(jso, aShape);
 
-            TorlafenDPointArray pts = aShape.Points;
+            AlfaDPointArray pts = aShape.Points;
             jso.points = CreatePoints(pts);
         }
 
-        private void RenderLinkShape(DiagramLinkJS jso, TorlafenDiagramLinkShape aShape)
+        private void RenderLinkShape(DiagramLinkJS jso, AlfaDiagramLinkShape aShape)
         {
             CreateBrush(jso, aShape);
             jso.opty = aShape.GetOpacity();
@@ -875,11 +875,11 @@ namespace TelbeVo
             jso.earr = aShape.GetLinkEndArrow();
             jso.tattr = new DTextAttributes(aShape.TextAttr);
 
-            TorlafenDPointArray pts = aShape.Points;
+            AlfaDPointArray pts = aShape.Points;
             jso.points = CreatePoints(pts);
         }
 
-        private void RenderUserLinkShape(DiagramLinkJS jso, TorlafenDiagramUserLinkShape aShape)
+        private void RenderUserLinkShape(DiagramLinkJS jso, AlfaDiagramUserLinkShape aShape)
         {
             RenderLinkShape(jso, aShape);
             jso.vb = aShape.VisibleBackgroundShape;
@@ -894,14 +894,14 @@ namespace TelbeVo
         /// Gradient colours from the diagram state are used for the state-based brush types, so the
         /// shape needs a State for them; plain brushes send only the middle colour field.
         /// </summary>
-        private void CreateBrush(IDiagramShapeJS jso, TorlafenDiagramObjectShape aShape)
+        private void CreateBrush(IDiagramShapeJS jso, AlfaDiagramObjectShape aShape)
         {
             jso.brush.type = (int)aShape.BackBrushType;
             DiagramShapeBackBrushDef def = null;
             switch (aShape.BackBrushType)
             {
                 case DiagramShapeBackBrushType.Plain:
-                    jso.brush.mc = TorlafenColorTranslator.ToHtmlHex(aShape.BackColor);
+                    jso.brush.mc = AlfaColorTranslator.ToHtmlHex(aShape.BackColor);
                     break;
                 case DiagramShapeBackBrushType.LinearFromState:
                 case DiagramShapeBackBrushType.RadialFromState:
@@ -916,20 +916,20 @@ namespace TelbeVo
             if (def != null)
             {
 
-                jso.brush.sc = TorlafenColorTranslator.ToHtmlHex(def.StartColor);
-                jso.brush.mc = TorlafenColorTranslator.ToHtmlHex(def.MiddleColor);
-                jso.brush.ec = TorlafenColorTranslator.ToHtmlHex(def.EndColor);
+                jso.brush.sc = AlfaColorTranslator.ToHtmlHex(def.StartColor);
+                jso.brush.mc = AlfaColorTranslator.ToHtmlHex(def.MiddleColor);
+                jso.brush.ec = AlfaColorTranslator.ToHtmlHex(def.EndColor);
                 jso.brush.r = def.Ratio;
             }
         }
 
-        private DPoint[] CreatePoints(TorlafenDPointArray points)
+        private DPoint[] CreatePoints(AlfaDPointArray points)
         {
             DPoint[] ret = new DPoint[points.Count];
 
             for (int i = 0; i < points.Count; i++)
             {
-                TorlafenDPoint pt = GetDevPoint(points[i]);
+                AlfaDPoint pt = GetDevPoint(points[i]);
                 DPoint p = new DPoint(pt);
                 ret[i] = p;
             }
@@ -941,16 +941,16 @@ namespace TelbeVo
         /// Returns the same rectangle instance in pixel mode and a new scaled one otherwise, so
         /// callers must not modify the result expecting the source to stay untouched.
         /// </summary>
-        private TorlafenDRect GetDevRect(TorlafenDRect aRect)
+        private AlfaDRect GetDevRect(AlfaDRect aRect)
         {
             if (bPixelUnits) return aRect;
-            else return new TorlafenDRect(aRect.Left * pxMM, aRect.Top * pxMM, aRect.Width * pxMM, aRect.Height * pxMM);
+            else return new AlfaDRect(aRect.Left * pxMM, aRect.Top * pxMM, aRect.Width * pxMM, aRect.Height * pxMM);
         }
 
-        private TorlafenDPoint GetDevPoint(TorlafenDPoint aPoint)
+        private AlfaDPoint GetDevPoint(AlfaDPoint aPoint)
         {
             if (bPixelUnits) return aPoint;
-            else return new TorlafenDPoint(aPoint.X * pxMM, aPoint.Y * pxMM);
+            else return new AlfaDPoint(aPoint.X * pxMM, aPoint.Y * pxMM);
         }
 
         private System.Drawing.Size GetDevSize(System.Drawing.Size aSize)
@@ -959,7 +959,7 @@ namespace TelbeVo
             else return new Size((int)(aSize.Width * pxMM), (int)(aSize.Height * pxMM));
         }
 
-        private System.Drawing.Size GetDevSize(TorlafenDSize aSize)
+        private System.Drawing.Size GetDevSize(AlfaDSize aSize)
         {
 
             // In pixel mode the size is converted by cast only; in millimetre mode each dimension
@@ -996,7 +996,7 @@ namespace TelbeVo
                 DiagramObjectJS djs = aDSave.objects[i];
                 // Objects are matched by their unique id string in IdHash; an id that is not found
                 // goes to CreateDiagramObject, whose body is empty, so such an object is ignored.
-                TorlafenDiagramObject obj = (TorlafenDiagramObject)diagram.IdHash[(object)djs.id];
+                AlfaDiagramObject obj = (AlfaDiagramObject)diagram.IdHash[(object)djs.id];
                 if (obj == null)
                     CreateDiagramObject(djs);
                 else UpdateDiagramObject(djs, obj);
@@ -1020,7 +1020,7 @@ namespace TelbeVo
             for (int i = 0; i < order.Count; i++)
             {
                 // we have to get it back from the diagram object array (not from parent objects)
-                TorlafenDiagramObject dobj = (TorlafenDiagramObject)diagram.IdHash[(object)(order[i])];
+                AlfaDiagramObject dobj = (AlfaDiagramObject)diagram.IdHash[(object)(order[i])];
                 if (dobj != null)
                 {
                     diagram.Objects.Add(dobj);
@@ -1028,7 +1028,7 @@ namespace TelbeVo
             }
         }
 
-        public void UpdateDiagramAttributes(DiagramAttributesJS jsa, TorlafenDiagram aDiagram)
+        public void UpdateDiagramAttributes(DiagramAttributesJS jsa, AlfaDiagram aDiagram)
         {
             aDiagram.Attributes.DrawGrid = jsa.drawGrid;
             // One grid value from the browser is used for both axes, so GridY always equals GridX
@@ -1050,15 +1050,15 @@ namespace TelbeVo
             aDiagram.Width = jsa.width;
             aDiagram.Height = jsa.height;
             aDiagram.Landscape = jsa.landscape;
-            aDiagram.FormatSizeUnit = (TorlafenDiagramFormatSizeUnit)jsa.sizeUnit;
+            aDiagram.FormatSizeUnit = (AlfaDiagramFormatSizeUnit)jsa.sizeUnit;
         }
 
-        public void UpdatePageSplitAttributes(PageSplitAttributesJS jsa, TorlafenDiagram aDiagram)
+        public void UpdatePageSplitAttributes(PageSplitAttributesJS jsa, AlfaDiagram aDiagram)
         {
             aDiagram.Attributes.ViewPageSplit = jsa.viewPageSplit;
             aDiagram.Attributes.PageFormat = jsa.format;
             aDiagram.Attributes.PageLandscape = jsa.landscape;
-            aDiagram.Attributes.PageSizeUnit = (TorlafenDiagramFormatSizeUnit)jsa.sizeUnit;
+            aDiagram.Attributes.PageSizeUnit = (AlfaDiagramFormatSizeUnit)jsa.sizeUnit;
             aDiagram.Attributes.PageWidth = jsa.width;
             aDiagram.Attributes.PageHeight = jsa.height;
 
@@ -1068,7 +1068,7 @@ namespace TelbeVo
             aDiagram.Attributes.BottomMargin = jsa.mBottom;
         }
 
-        public void UpdateDiagramObject(DiagramObjectJS aJSObj, TorlafenDiagramObject anObj)
+        public void UpdateDiagramObject(DiagramObjectJS aJSObj, AlfaDiagramObject anObj)
         {
             // The type string from the browser picks the cast; a type that does not match the real
             // class of anObj throws InvalidCastException, and an unknown type updates nothing but
@@ -1076,43 +1076,43 @@ namespace TelbeVo
             switch (aJSObj.type)
             {
                 case "pool":
-                    ((TorlafenDiagramNodeBase)anObj).Text = ((DiagramNodeBaseJS)aJSObj).text;
-                    UpdatePoolShape((DiagramPoolJS)aJSObj, (TorlafenDiagramPoolShape)anObj.Shape);
+                    ((AlfaDiagramNodeBase)anObj).Text = ((DiagramNodeBaseJS)aJSObj).text;
+                    UpdatePoolShape((DiagramPoolJS)aJSObj, (AlfaDiagramPoolShape)anObj.Shape);
                     break;
                 case "ctr-b":
                 case "ctr":
-                    UpdateUserItem((DiagramContainerBaseJS)aJSObj, (TorlafenDiagramUserItem)anObj);
+                    UpdateUserItem((DiagramContainerBaseJS)aJSObj, (AlfaDiagramUserItem)anObj);
                     break;
                 case "el":
                 case "node":
                     // In a toolbox the text of a template must stay as defined, so only the shape
                     // is taken from the browser.
-                    if (!diagram.IsToolbox) ((TorlafenDiagramNodeBase)anObj).Text = ((DiagramNodeBaseJS)aJSObj).text;   //this is not allowed in ToolBox
-                    UpdateNodeShape((IDiagramNodeJS)aJSObj, (TorlafenDiagramNodeShape)anObj.Shape);
-                    if (aJSObj is DiagramTextBoxJS) UpdateTextBoxInfo((DiagramTextBoxJS)aJSObj, (TorlafenDiagramTextBox)anObj);
+                    if (!diagram.IsToolbox) ((AlfaDiagramNodeBase)anObj).Text = ((DiagramNodeBaseJS)aJSObj).text;   //this is not allowed in ToolBox
+                    UpdateNodeShape((IDiagramNodeJS)aJSObj, (AlfaDiagramNodeShape)anObj.Shape);
+                    if (aJSObj is DiagramTextBoxJS) UpdateTextBoxInfo((DiagramTextBoxJS)aJSObj, (AlfaDiagramTextBox)anObj);
                     break;
                 case "link":
                     // User links are recognised by the object type short name "UL" so that the
                     // background-shape visibility is also applied.
-                    if (aJSObj.ot == "UL") UpdateUserLink((DiagramLinkJS)aJSObj, (TorlafenDiagramUserLink)anObj);
-                    else UpdateLink((DiagramLinkJS)aJSObj, (TorlafenDiagramLink)anObj);
+                    if (aJSObj.ot == "UL") UpdateUserLink((DiagramLinkJS)aJSObj, (AlfaDiagramUserLink)anObj);
+                    else UpdateLink((DiagramLinkJS)aJSObj, (AlfaDiagramLink)anObj);
                     break;
                 case "line":
-                    UpdateLineShape((DiagramLineJS)aJSObj, (TorlafenDiagramLineShape)anObj.Shape);
+                    UpdateLineShape((DiagramLineJS)aJSObj, (AlfaDiagramLineShape)anObj.Shape);
                     break;
                 case "poly":
-                    UpdatePolygonShape((DiagramLineJS)aJSObj, (TorlafenDiagramLineShape)anObj.Shape);
+                    UpdatePolygonShape((DiagramLineJS)aJSObj, (AlfaDiagramLineShape)anObj.Shape);
                     break;
                 case "po":
-                    if (!diagram.IsToolbox) ((TorlafenDiagramNodeBase)anObj).Text = ((DiagramNodeBaseJS)aJSObj).text;  //this is not allowed in ToolBox
-                    UpdatePolygonalShape((DiagramPolygonalJS)aJSObj, (TorlafenDiagramPolygonalShape)anObj.Shape);
+                    if (!diagram.IsToolbox) ((AlfaDiagramNodeBase)anObj).Text = ((DiagramNodeBaseJS)aJSObj).text;  //this is not allowed in ToolBox
+                    UpdatePolygonalShape((DiagramPolygonalJS)aJSObj, (AlfaDiagramPolygonalShape)anObj.Shape);
                     break;
             }
             // Set for every call, even when the type string matched no case.
             anObj.Modified = true;
         }
 
-        private void UpdateTextBoxInfo(DiagramTextBoxJS aJSObj, TorlafenDiagramTextBox anObj)
+        private void UpdateTextBoxInfo(DiagramTextBoxJS aJSObj, AlfaDiagramTextBox anObj)
         {
             // TieInfo arrives in pixels; the orthogonal distance is converted back after the copy,
             // mirroring the scaling applied in BeforeRenderShape.
@@ -1120,7 +1120,7 @@ namespace TelbeVo
             anObj.TieInfo.OrtoDistance = GetLogValue(anObj.TieInfo.OrtoDistance);
         }
 
-        private void UpdateUserItem(DiagramContainerBaseJS aJSObj, TorlafenDiagramUserItem anObj)
+        private void UpdateUserItem(DiagramContainerBaseJS aJSObj, AlfaDiagramUserItem anObj)
         {
             // Without a background shape there is nothing to copy into the node shape, so the
             // whole update, including content and visibility, is skipped.
@@ -1131,25 +1131,25 @@ namespace TelbeVo
             // Called after OriginalContent is assigned so the placeholder text reflects the new
             // content.
             anObj.SetContentPlaceholderText();
-            UpdateNodeShape(aJSObj.bgshape, (TorlafenDiagramNodeShape)anObj.Shape);
+            UpdateNodeShape(aJSObj.bgshape, (AlfaDiagramNodeShape)anObj.Shape);
             UpdateNodeImage(aJSObj.bgshape, anObj);
         }
 
-        private void UpdateUserLink(DiagramLinkJS aJSObj, TorlafenDiagramUserLink anObj)
+        private void UpdateUserLink(DiagramLinkJS aJSObj, AlfaDiagramUserLink anObj)
         {
             anObj.VisibleBackgroundShape = aJSObj.vb;
             UpdateLink(aJSObj, anObj);
         }
-        private void UpdateLink(DiagramLinkJS aJSObj, TorlafenDiagramLink anObj)
+        private void UpdateLink(DiagramLinkJS aJSObj, AlfaDiagramLink anObj)
         {
-            UpdateLineShape(aJSObj, (TorlafenDiagramLinkShape)anObj.Shape);
+            UpdateLineShape(aJSObj, (AlfaDiagramLinkShape)anObj.Shape);
         }
 
-        private void UpdatePoolShape(DiagramPoolJS aJSObj, TorlafenDiagramPoolShape anObj)
+        private void UpdatePoolShape(DiagramPoolJS aJSObj, AlfaDiagramPoolShape anObj)
         {
             UpdateNodeShape(aJSObj, anObj);
             anObj.TitlePosition = aJSObj.tPos;
-            anObj.TitleColor = TorlafenColorTranslator.FromHtml(aJSObj.tColor);
+            anObj.TitleColor = AlfaColorTranslator.FromHtml(aJSObj.tColor);
             // Text heights and grid pen width come back as pixels and are floored to diagram units
             // before the cast to int.
             anObj.PoolTextHeight = (int)this.GetLogValue(aJSObj.pth);
@@ -1163,15 +1163,15 @@ namespace TelbeVo
             for (int i = 0; i < aJSObj.Columns.Count; i++)
             {
                 DTColumn dtColumn = aJSObj.Columns[i];
-                TorlafenDiagramTableColumn col = new TorlafenDiagramTableColumn();
+                AlfaDiagramTableColumn col = new AlfaDiagramTableColumn();
                 col.Text = dtColumn.t;
-                col.Color = TorlafenColorTranslator.FromHtml(dtColumn.c);
+                col.Color = AlfaColorTranslator.FromHtml(dtColumn.c);
                 col.Width = (int)this.GetLogValue(dtColumn.w);
                 anObj.Columns.Add(col);
             }
         }
 
-        private void UpdateNodeShape(IDiagramNodeJS aJSObj, TorlafenDiagramNodeShape anObj)
+        private void UpdateNodeShape(IDiagramNodeJS aJSObj, AlfaDiagramNodeShape anObj)
         {
             anObj.Box = GetLogRect(aJSObj.box);
             anObj.BoxRounded = aJSObj.br == 1 ? true : false;
@@ -1183,7 +1183,7 @@ namespace TelbeVo
             anObj.Shadow = aJSObj.sh==1;
         }
 
-        private void UpdatePolygonalShape(DiagramPolygonalJS aJSObj, TorlafenDiagramPolygonalShape anObj)
+        private void UpdatePolygonalShape(DiagramPolygonalJS aJSObj, AlfaDiagramPolygonalShape anObj)
         {
             anObj.Box = GetLogRect(aJSObj.box);
             aJSObj.tattr.Update(anObj.TextAttr);
@@ -1196,19 +1196,19 @@ namespace TelbeVo
             anObj.Edge = aJSObj.edge;
         }
 
-        private void UpdateNodeImage(IDiagramNodeJS aJSObj, TorlafenDiagramRectObj anObj)
+        private void UpdateNodeImage(IDiagramNodeJS aJSObj, AlfaDiagramRectObj anObj)
         {
             // An empty image path from the browser keeps the current image instead of clearing it.
             if (aJSObj.img != "") anObj.ImagePath = aJSObj.img;
         }
 
-        private void UpdateLineShape(DiagramLineJS aJSObj, TorlafenDiagramLineShape anObj)
+        private void UpdateLineShape(DiagramLineJS aJSObj, AlfaDiagramLineShape anObj)
         {
             aJSObj.pen.Update(anObj.PenAttr);
             UpdatePoints(aJSObj.points, anObj.Points);
         }
 
-        private void UpdatePolygonShape(DiagramLineJS aJSObj, TorlafenDiagramLineShape anObj)
+        private void UpdatePolygonShape(DiagramLineJS aJSObj, AlfaDiagramLineShape anObj)
         {
             aJSObj.pen.Update(anObj.PenAttr);
             UpdateBrush(aJSObj, anObj);
@@ -1219,7 +1219,7 @@ namespace TelbeVo
         {
         }
 
-        private void UpdatePoints(DPoint[] devPoints, TorlafenDPointArray points)
+        private void UpdatePoints(DPoint[] devPoints, AlfaDPointArray points)
         {
             // Points are replaced wholesale; the browser list is taken as the complete new point
             // list, and an empty array leaves the shape with no points.
@@ -1227,12 +1227,12 @@ namespace TelbeVo
 
             for (int i = 0; i < devPoints.Length; i++)
             {
-                TorlafenDPoint pt = GetLogPoint(devPoints[i]);
+                AlfaDPoint pt = GetLogPoint(devPoints[i]);
                 points.Add(pt);
             }
         }
 
-        private void UpdateBrush(IDiagramShapeJS jso, TorlafenDiagramObjectShape aShape)
+        private void UpdateBrush(IDiagramShapeJS jso, AlfaDiagramObjectShape aShape)
         {
             // The brush type is stored first because the switch below reads it back from the
             // shape.
@@ -1249,7 +1249,7 @@ namespace TelbeVo
                     // so one bad value does not block the others.
                     try
                     {
-                        aShape.BackColor = TorlafenColorTranslator.FromHtml(jso.brush.mc);
+                        aShape.BackColor = AlfaColorTranslator.FromHtml(jso.brush.mc);
                     }
                     catch
                     {
@@ -1262,17 +1262,17 @@ namespace TelbeVo
                     def = aShape.BackBrushDef;
                     try
                     {
-                        def.StartColor = TorlafenColorTranslator.FromHtml(jso.brush.sc);
+                        def.StartColor = AlfaColorTranslator.FromHtml(jso.brush.sc);
                     }
                     catch { }
                     try
                     {
-                        def.MiddleColor = TorlafenColorTranslator.FromHtml(jso.brush.mc);
+                        def.MiddleColor = AlfaColorTranslator.FromHtml(jso.brush.mc);
                     }
                     catch { }
                     try
                     {
-                        def.EndColor = TorlafenColorTranslator.FromHtml(jso.brush.ec);
+                        def.EndColor = AlfaColorTranslator.FromHtml(jso.brush.ec);
                     }
                     catch { }
                     // The ratio is copied as is, without unit conversion.
@@ -1286,20 +1286,20 @@ namespace TelbeVo
         /// (83, 41) px becomes (20, 10), so a value sent out and back loses any fraction below a
         /// quarter unit.
         /// </summary>
-        private TorlafenDPoint GetLogPoint(DPoint aPoint)
+        private AlfaDPoint GetLogPoint(DPoint aPoint)
         {
-            if (bPixelUnits) return new TorlafenDPoint(aPoint.x, aPoint.y);
-            else return new TorlafenDPoint(Math.Floor(aPoint.x / pxMM), Math.Floor(aPoint.y / pxMM));
+            if (bPixelUnits) return new AlfaDPoint(aPoint.x, aPoint.y);
+            else return new AlfaDPoint(Math.Floor(aPoint.x / pxMM), Math.Floor(aPoint.y / pxMM));
         }
 
         /// <summary>
         /// Every component is floored on its own, so a width of 83 px becomes 20 units even when x
         /// + width would round differently; in pixel mode the values pass through unchanged.
         /// </summary>
-        private TorlafenDRect GetLogRect(DRect aRect)
+        private AlfaDRect GetLogRect(DRect aRect)
         {
-            if (bPixelUnits) return new TorlafenDRect(aRect.x, aRect.y, aRect.width, aRect.height);
-            else return new TorlafenDRect(Math.Floor(aRect.x / pxMM), Math.Floor(aRect.y / pxMM), Math.Floor(aRect.width / pxMM), Math.Floor(aRect.height / pxMM));
+            if (bPixelUnits) return new AlfaDRect(aRect.x, aRect.y, aRect.width, aRect.height);
+            else return new AlfaDRect(Math.Floor(aRect.x / pxMM), Math.Floor(aRect.y / pxMM), Math.Floor(aRect.width / pxMM), Math.Floor(aRect.height / pxMM));
         }
 
         /// <summary>

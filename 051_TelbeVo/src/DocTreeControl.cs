@@ -6,30 +6,30 @@ using PrideRen;
 using PrideRen.Html;
 using QuanoLix;
 using ZendeLin;
-using TorlafenCore;
+using AlfaCore;
 using System.Web.UI.WebControls.WebParts;
 
 namespace TelbeVo
 {
     public class DocTreeControl : TreeControl
 	{
-		public DocTreeControl(IContentProvider anOwner, TorlafenPresentationObject aPO, TorlafenExplorer anExplorer, int aTreeId)
+		public DocTreeControl(IContentProvider anOwner, AlfaPresentationObject aPO, AlfaExplorer anExplorer, int aTreeId)
 			: base(anOwner, aPO, anExplorer, aTreeId)
 		{
 			// Set twice, both before and after the ID assignment; either assignment alone leaves
 			// it false.
 			bHasSearch = false;
-			((TorlafenHtmlControlCommonBase)this).ID = aPO.Id + "_expl";
+			((AlfaHtmlControlCommonBase)this).ID = aPO.Id + "_expl";
 			bHasSearch = false;
 		}
 
-		protected override string GetPicture1(TorlafenExplNode aNode)
+		protected override string GetPicture1(AlfaExplNode aNode)
 		{
 			// Root nodes (no parent) show a drive icon, all others a folder icon.
 			if (aNode.Parent == null)
-				return TorlafenRunTimeEnv.GetGalleryIconFullPath("drive_22", TorlafenIconType.Root);
+				return AlfaRunTimeEnv.GetGalleryIconFullPath("drive_22", AlfaIconType.Root);
 			else
-				return TorlafenRunTimeEnv.GetGalleryIconFullPath("folder_22", TorlafenIconType.Root);
+				return AlfaRunTimeEnv.GetGalleryIconFullPath("folder_22", AlfaIconType.Root);
 		}
 	}
 }

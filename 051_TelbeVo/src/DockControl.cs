@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.Globalization;
 using PrideRen;
@@ -147,16 +147,16 @@ namespace TelbeVo
 				switch (d)
 				{
 					case VSPanelDocking.Left:
-						((TorlafenHtmlControlBase)ctrl.Control).Style["left"] = f.ToString(CultureInfo.InvariantCulture) + "px";
-						((TorlafenHtmlControlBase)ctrl.Control).Style["width"] = ctrl.Width.ToString(CultureInfo.InvariantCulture)+ "px";
+						((AlfaHtmlControlBase)ctrl.Control).Style["left"] = f.ToString(CultureInfo.InvariantCulture) + "px";
+						((AlfaHtmlControlBase)ctrl.Control).Style["width"] = ctrl.Width.ToString(CultureInfo.InvariantCulture)+ "px";
 						f += ctrl.Width;
 						// The last Left panel placed is the one next to the fill area, so it owns
 						// the left splitter.
 						fc = ctrl;
 						break;
 					case VSPanelDocking.Right:
-						((TorlafenHtmlControlBase)ctrl.Control).Style["right"] = r.ToString(CultureInfo.InvariantCulture) + "px";
-						((TorlafenHtmlControlBase)ctrl.Control).Style["width"] = ctrl.Width.ToString(CultureInfo.InvariantCulture) + "px";
+						((AlfaHtmlControlBase)ctrl.Control).Style["right"] = r.ToString(CultureInfo.InvariantCulture) + "px";
+						((AlfaHtmlControlBase)ctrl.Control).Style["width"] = ctrl.Width.ToString(CultureInfo.InvariantCulture) + "px";
 						r += ctrl.Width;
 						rc = ctrl;
 						break;
@@ -165,7 +165,7 @@ namespace TelbeVo
 
 			// Splitters and fill offsets need ID-bearing controls; without a fill entry or with an
 			// empty ID, side panels keep their offsets and no splitter is made.
-			if (fd != null && ((TorlafenHtmlControlCommonBase)fd.Control).ID != "")
+			if (fd != null && ((AlfaHtmlControlCommonBase)fd.Control).ID != "")
 			{
 				// Splitter flags are read mirrored in RTL so "front" means the side panels were
 				// laid out from.
@@ -173,18 +173,18 @@ namespace TelbeVo
 				bool bSplitterR = bIsRTL ? fd.SplitterLeft : fd.SplitterRight;
 
 				int splW = 0;
-				if (bSplitterF && fc != null && ((TorlafenHtmlControlCommonBase)fc.Control).ID != "")
+				if (bSplitterF && fc != null && ((AlfaHtmlControlCommonBase)fc.Control).ID != "")
 				{
 					// A 4px splitter shifts the fill edge, e.g. Left width 200 gives fill left
 					// 204px.
 					splW = SplitterWidth;
 					VerticalSplitter splL = new VerticalSplitter(aParent.Owner);
 					retVal.Add(splL);
-					((TorlafenHtmlControlCommonBase)aParent).Controls.Add(splL);
-					((TorlafenHtmlControlCommonBase)splL).ID = ((TorlafenHtmlControlCommonBase)(fc.Control)).ID + "_splitter";
+					((AlfaHtmlControlCommonBase)aParent).Controls.Add(splL);
+					((AlfaHtmlControlCommonBase)splL).ID = ((AlfaHtmlControlCommonBase)(fc.Control)).ID + "_splitter";
 					splL.SplitterWidth = SplitterWidth;
-					splL.LeftId = ((TorlafenHtmlControlCommonBase)(fc.Control)).ID;
-					splL.RightId = ((TorlafenHtmlControlCommonBase)(fd.Control)).ID;
+					splL.LeftId = ((AlfaHtmlControlCommonBase)(fc.Control)).ID;
+					splL.RightId = ((AlfaHtmlControlCommonBase)(fd.Control)).ID;
 					splL.LeftMinWidth = 30;
 					splL.RightMinWidth = 30;
 					splL.LeftDock = VSPanelDocking.Left;
@@ -192,20 +192,20 @@ namespace TelbeVo
 					splL.ResizeCallBack = fc.ResizeCallback;
 					splL.CreateContent(true);
 				}
-				((TorlafenHtmlControlBase)fd.Control).Style["left"] = (f + splW).ToString(CultureInfo.InvariantCulture) + "px";
+				((AlfaHtmlControlBase)fd.Control).Style["left"] = (f + splW).ToString(CultureInfo.InvariantCulture) + "px";
 
 				// Reset so the right edge adds the right splitter's width only if one is created.
 				splW = 0;
-				if (bSplitterR && rc != null && ((TorlafenHtmlControlCommonBase)rc.Control).ID != "")
+				if (bSplitterR && rc != null && ((AlfaHtmlControlCommonBase)rc.Control).ID != "")
 				{
 					splW = SplitterWidth;
 					VerticalSplitter splR = new VerticalSplitter(aParent.Owner);
-					((TorlafenHtmlControlCommonBase)aParent).Controls.Add(splR);
+					((AlfaHtmlControlCommonBase)aParent).Controls.Add(splR);
 					retVal.Add(splR);
-					((TorlafenHtmlControlCommonBase)splR).ID = ((TorlafenHtmlControlCommonBase)(rc.Control)).ID + "_splitter";
+					((AlfaHtmlControlCommonBase)splR).ID = ((AlfaHtmlControlCommonBase)(rc.Control)).ID + "_splitter";
 					splR.SplitterWidth = SplitterWidth;
-					splR.LeftId = ((TorlafenHtmlControlCommonBase)(fd.Control)).ID;
-					splR.RightId = ((TorlafenHtmlControlCommonBase)(rc.Control)).ID;
+					splR.LeftId = ((AlfaHtmlControlCommonBase)(fd.Control)).ID;
+					splR.RightId = ((AlfaHtmlControlCommonBase)(rc.Control)).ID;
 					splR.LeftMinWidth = 30;
 					splR.RightMinWidth = 30;
 					splR.LeftDock = VSPanelDocking.Fill;
@@ -213,7 +213,7 @@ namespace TelbeVo
 					splR.ResizeCallBack = rc.ResizeCallback;
 					splR.CreateContent(true);
 				}
-				((TorlafenHtmlControlBase)fd.Control).Style["right"] = (r + splW).ToString(CultureInfo.InvariantCulture) + "px";
+				((AlfaHtmlControlBase)fd.Control).Style["right"] = (r + splW).ToString(CultureInfo.InvariantCulture) + "px";
 
 			}
 			return retVal;

@@ -8,7 +8,7 @@ using PrideRen;
 using PrideRen.Html;
 using QuanoLix;
 using ZendeLin;
-using TorlafenCore;
+using AlfaCore;
 using System.Globalization;
 using System.Threading;
 
@@ -17,16 +17,16 @@ namespace TelbeVo
     public class DocumentDesktop : POControl
 	{
         public const string DesktopJsVarName = "_doc_desktop";
-		protected TorlafenDocumentDesktop poDesktop = null;
-		protected TorlafenDataSet ds = null;
+		protected AlfaDocumentDesktop poDesktop = null;
+		protected AlfaDataSet ds = null;
 
-		public DocumentDesktop(IContentProvider anOwner, TorlafenDocumentDesktop anObj)
+		public DocumentDesktop(IContentProvider anOwner, AlfaDocumentDesktop anObj)
 			: base(anOwner, anObj)
 		{
 			poDesktop = anObj;
 			ds = anObj.DataSet;
-			((TorlafenHtmlControlCommonBase)this).ID = anObj.Id + "_doc";
-			varName = ((TorlafenHtmlControlCommonBase)this).ID;
+			((AlfaHtmlControlCommonBase)this).ID = anObj.Id + "_doc";
+			varName = ((AlfaHtmlControlCommonBase)this).ID;
             base.Attributes["var_name"] = varName;
             ClassName = "explorer jsobj";
 		}
@@ -44,7 +44,7 @@ namespace TelbeVo
 				string s = "";
                 // The variable name is used both as the JS global and as its first argument; 200
                 // is passed as a literal number.
-                s = string.Format("{0} = new Explorer(\"{0}\", \"{1}\", \"{2}\", {3})", new object[] { varName, poDesktop.Id, ((TorlafenHtmlControlCommonBase)this).ID, 200 });
+                s = string.Format("{0} = new Explorer(\"{0}\", \"{1}\", \"{2}\", {3})", new object[] { varName, poDesktop.Id, ((AlfaHtmlControlCommonBase)this).ID, 200 });
 				sb.AppendLine(s);
 				owner.AddContentObject("", null, sb.ToString());
 			}
@@ -70,7 +70,7 @@ namespace TelbeVo
 				c0.CreateContent();
 				tabIndex = c0.TabIndex;
                 poDesktop.Control.RunTimeTabIndex = c0.TabIndex;
-				((TorlafenHtmlControlCommonBase)this).Controls.Add(c0);
+				((AlfaHtmlControlCommonBase)this).Controls.Add(c0);
 			}
 
 			GenericControl c1 = CreateRightPanel();
@@ -84,28 +84,28 @@ namespace TelbeVo
 				DockingSupport.DockControls(this, docArr);
 			}
             else
-                ((TorlafenHtmlControlBase)c1).Style["left"] = "0px";
+                ((AlfaHtmlControlBase)c1).Style["left"] = "0px";
 		}
 
 		public GenericControl CreateRightPanel()
 		{
 			GenericControl pnl = CreateControl("div");
-			((TorlafenHtmlControlCommonBase)pnl).ID = poDesktop.Id + "_rvwrapper";
+			((AlfaHtmlControlCommonBase)pnl).ID = poDesktop.Id + "_rvwrapper";
 			pnl.AddClass("rv_wrap");
-			((TorlafenHtmlControlBase)pnl).Style["bottom"] = "0px";
-			((TorlafenHtmlControlBase)pnl).Style["top"] = "0px";
+			((AlfaHtmlControlBase)pnl).Style["bottom"] = "0px";
+			((AlfaHtmlControlBase)pnl).Style["top"] = "0px";
 			GenericControl child = CreateRightPanelForEvent();
-			((TorlafenHtmlControlCommonBase)pnl).Controls.Add(child);
+			((AlfaHtmlControlCommonBase)pnl).Controls.Add(child);
 			return pnl;
 		}
 
         public GenericControl CreateRightPanelForEvent()
 		{
-			if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(poDesktop.DataSet))
+			if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(poDesktop.DataSet))
 			{
 				for (int i = 0; i < poDesktop.DataSet.Count; i++)
 				{
-					TorlafenDataSetRow row = poDesktop.DataSet[i];
+					AlfaDataSetRow row = poDesktop.DataSet[i];
 					// Rows already in the clipboard are disabled before rendering.
 					if (poDesktop.Clipboard.Contains(row.Reference))
 						row.IsEnabled = false;
@@ -113,19 +113,19 @@ namespace TelbeVo
 			}
 
 			GenericControl pnl = new GenericControl(owner, "div");
-			((TorlafenHtmlControlCommonBase)pnl).ID = "idoc_objectview";
+			((AlfaHtmlControlCommonBase)pnl).ID = "idoc_objectview";
 			pnl.ClassName = "viewpanel jsobj";
 			if (owner.IsMobileBrowser)
 			{
-				((TorlafenHtmlControlBase)pnl).Style["-webkit-overflow-scrolling"] = "touch";
-				((TorlafenHtmlControlBase)pnl).Style["overflow"] = "scroll";
+				((AlfaHtmlControlBase)pnl).Style["-webkit-overflow-scrolling"] = "touch";
+				((AlfaHtmlControlBase)pnl).Style["overflow"] = "scroll";
 			}
-			((TorlafenHtmlControlBase)pnl).Style["left"] = "0px";
-			((TorlafenHtmlControlBase)pnl).Style["top"] = "0px";
+			((AlfaHtmlControlBase)pnl).Style["left"] = "0px";
+			((AlfaHtmlControlBase)pnl).Style["top"] = "0px";
 
             if (ds != null)
             {
-                TorlafenRefArray sels = ds.Selection;
+                AlfaRefArray sels = ds.Selection;
                 DataSetControl c = new DataSetControl(owner, poDesktop);
                 c.DSType = "DocumentDesktop";
                 // Restarts from the index stored after the tree, so re-rendering on selection
@@ -134,17 +134,17 @@ namespace TelbeVo
                 c.TabIndex = tabIndex++;
                 c.CreateContent(true);
                 tabIndex = c.TabIndex;
-                ((TorlafenHtmlControlCommonBase)pnl).Controls.Add(c);
-                ((TorlafenHtmlControlBase)c).Style["display"] = "inline-block";
-                ((TorlafenHtmlControlBase)c).Style["position"] = "absolute";
-                ((TorlafenHtmlControlBase)c).Style["top"] = "0px";
-                ((TorlafenHtmlControlBase)c).Style["left"] = "0px";
-                ((TorlafenHtmlControlBase)c).Style["right"] = "0px";
-                ((TorlafenHtmlControlBase)c).Style["bottom"] = "0px";
-                ((TorlafenHtmlControlBase)c).Style["margin"] = "0px";
-                ((TorlafenHtmlControlBase)c).Style["border"] = "0px";
+                ((AlfaHtmlControlCommonBase)pnl).Controls.Add(c);
+                ((AlfaHtmlControlBase)c).Style["display"] = "inline-block";
+                ((AlfaHtmlControlBase)c).Style["position"] = "absolute";
+                ((AlfaHtmlControlBase)c).Style["top"] = "0px";
+                ((AlfaHtmlControlBase)c).Style["left"] = "0px";
+                ((AlfaHtmlControlBase)c).Style["right"] = "0px";
+                ((AlfaHtmlControlBase)c).Style["bottom"] = "0px";
+                ((AlfaHtmlControlBase)c).Style["margin"] = "0px";
+                ((AlfaHtmlControlBase)c).Style["border"] = "0px";
                 if (sels.Count > 0)
-                    ((TorlafenHtmlControlBase)c).Attributes["selectedItem"] = sels[0].ToString();
+                    ((AlfaHtmlControlBase)c).Attributes["selectedItem"] = sels[0].ToString();
             }
 			return pnl;
 		}
@@ -164,7 +164,7 @@ namespace TelbeVo
 						ev.Type = PresentationEventType.NoEvent;
 
 						string nodeId = (string)ev.Arg;
-						TorlafenExplNode node = poDesktop.CollapseNode(nodeId);
+						AlfaExplNode node = poDesktop.CollapseNode(nodeId);
 						// Unknown node IDs return early without saving settings.
 						if (node == null)
 							return;
@@ -174,8 +174,8 @@ namespace TelbeVo
 				case PresentationEventType.StorageCollapseFolder:
 					{
 						string nodeId = (string)ev.Arg;
-						TorlafenExplNode currNode = poDesktop.Explorer.SelectedNode;
-						TorlafenExplNode node = poDesktop.CollapseNode(nodeId);
+						AlfaExplNode currNode = poDesktop.Explorer.SelectedNode;
+						AlfaExplNode node = poDesktop.CollapseNode(nodeId);
 						if (node == null)
 							return;
 						poDesktop.SaveSettings();
@@ -183,7 +183,7 @@ namespace TelbeVo
 						GenericControl nodeCtrl = tc.CreateTreeNode(this, node);
 						// Only the affected node is re-sent, replacing its outer HTML on the
 						// client.
-						ContentObject co = Owner.AddContentObject(((TorlafenHtmlControlCommonBase)nodeCtrl).ID, nodeCtrl, "");
+						ContentObject co = Owner.AddContentObject(((AlfaHtmlControlCommonBase)nodeCtrl).ID, nodeCtrl, "");
 						co.HtmlInsertType = HtmlInsertType.OuterHtml;
 					}
 					break;
@@ -193,7 +193,7 @@ namespace TelbeVo
 						ev.Type = PresentationEventType.NoEvent;
 
 						string nodeId = (string)ev.Arg;
-						TorlafenExplNode node = poDesktop.ExpandNode(nodeId);
+						AlfaExplNode node = poDesktop.ExpandNode(nodeId);
 						if (node == null)
 							return;
 						poDesktop.SaveSettings();
@@ -205,7 +205,7 @@ namespace TelbeVo
 						poDesktop.SelectFolder(s);
 						poDesktop.SaveSettings();
 						GenericControl pnl = CreateRightPanelForEvent();
-						ContentObject co = owner.AddContentObject(((TorlafenHtmlControlCommonBase)pnl).ID, pnl, "");
+						ContentObject co = owner.AddContentObject(((AlfaHtmlControlCommonBase)pnl).ID, pnl, "");
 						co.HtmlInsertType = HtmlInsertType.OuterHtml;
 					}
 					break;
@@ -213,7 +213,7 @@ namespace TelbeVo
                     // Expected "explorerWidth,savedWidth", e.g. "250,180"; any other field count
                     // is ignored, but non-numeric fields make int.Parse throw.
                     string sizes = (string)ev.Arg; //Explorer width and Saved width
-                    TorlafenStrArray widthArray = new TorlafenStrArray(sizes, ",");
+                    AlfaStrArray widthArray = new AlfaStrArray(sizes, ",");
 
                     if (widthArray.Count != 2)
                         return;
@@ -228,7 +228,7 @@ namespace TelbeVo
 
         public static void CommitSelection(IContentProvider cp, PresentationEvent ev)
         {
-            TorlafenDocumentDesktop document = (TorlafenDocumentDesktop)ev.Sender;
+            AlfaDocumentDesktop document = (AlfaDocumentDesktop)ev.Sender;
 
             DataSetControlBase.CommitSelection(cp, ev);
 

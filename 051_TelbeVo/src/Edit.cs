@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.Globalization;
 using PrideRen;
@@ -40,13 +40,13 @@ namespace TelbeVo
 		private Color backColor = Color.Empty;
 		private Color foreColor = Color.Empty;
 
-		public Edit(IContentProvider anOwner, TorlafenControl aControl) : 
+		public Edit(IContentProvider anOwner, AlfaControl aControl) : 
             base(anOwner, aControl, "input")
 		{
             AddClass("viewctrl");
             AddClass("_globalViewCtrl");
             AddClass("web_edt");
-            torlafenControl = aControl;
+            alfaControl = aControl;
         }
 
 		public Edit(IContentProvider anOwner)
@@ -61,7 +61,7 @@ namespace TelbeVo
 				if (!string.IsNullOrEmpty(_jsVarName))
 					return _jsVarName;
 				else
-                    return GetDefaultVarName(((TorlafenHtmlControlCommonBase)this).ID);
+                    return GetDefaultVarName(((AlfaHtmlControlCommonBase)this).ID);
 			}
 			set
 			{
@@ -199,9 +199,9 @@ namespace TelbeVo
 				if (_title != "")
 					txtArea.Tooltip = _title;
 				if (backColor != System.Drawing.Color.Empty)
-                    ((TorlafenHtmlControlBase)txtArea).Style["background-color"] = System.Drawing.ColorTranslator.ToHtml(backColor) + " !important";
+                    ((AlfaHtmlControlBase)txtArea).Style["background-color"] = System.Drawing.ColorTranslator.ToHtml(backColor) + " !important";
 				if (foreColor != System.Drawing.Color.Empty)
-                    ((TorlafenHtmlControlBase)txtArea).Style["color"] = System.Drawing.ColorTranslator.ToHtml(foreColor) + " !important";
+                    ((AlfaHtmlControlBase)txtArea).Style["color"] = System.Drawing.ColorTranslator.ToHtml(foreColor) + " !important";
 			}
 			else
 			{
@@ -221,13 +221,13 @@ namespace TelbeVo
 			if (bReadOnly)
 			{
                 if (txtArea != null)
-                    ((TorlafenHtmlControlBase)txtArea).Attributes["readonly"] = "readonly";
+                    ((AlfaHtmlControlBase)txtArea).Attributes["readonly"] = "readonly";
                 else
                     base.Attributes["readonly"] = "readonly";
 			}
 			if (bMultiLine)
 			{
-				((TorlafenHtmlControlBase)txtArea).InnerText = text;
+				((AlfaHtmlControlBase)txtArea).InnerText = text;
 
 				txtArea.SetTabIndexAttribute(tabIndex);
 			}
@@ -251,7 +251,7 @@ namespace TelbeVo
 		private void AddEmbededScripts()
 		{
             // The string values are inserted between quotes without escaping.
-            string s = Environment.NewLine + JsVarName + " = new Edit(\"" + JsVarName + "\", \"" + ((TorlafenHtmlControlCommonBase)this).ID + "\");" + Environment.NewLine;
+            string s = Environment.NewLine + JsVarName + " = new Edit(\"" + JsVarName + "\", \"" + ((AlfaHtmlControlCommonBase)this).ID + "\");" + Environment.NewLine;
 			
             if (onClientValueChanged != "")
                 s += Environment.NewLine + JsVarName + ".OnValueChanged = \"" + onClientValueChanged + "\";" + Environment.NewLine;

@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using TorlafenCore;
+using AlfaCore;
 
 namespace TelbeVo
 {
@@ -10,7 +10,7 @@ namespace TelbeVo
     /// </summary>
     public class EditDropdown : ViewControl
     {
-        public EditDropdown(IContentProvider anOwner, PrideRen.TorlafenControl aControl) : base(anOwner, aControl, "div")
+        public EditDropdown(IContentProvider anOwner, PrideRen.AlfaControl aControl) : base(anOwner, aControl, "div")
         {
             AddClass("ctrl22");
             AddClass("viewctrl");

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Globalization;
-using TorlafenCore;
+using AlfaCore;
 using TelbeVo;
 using PrideRen;
 
@@ -13,7 +13,7 @@ namespace TelbeVo
     /// </summary>
     public class EditLookahead : ViewControl
     {
-        public EditLookahead(IContentProvider anOwner, TorlafenControl aControl) : base(anOwner, aControl, "div")
+        public EditLookahead(IContentProvider anOwner, AlfaControl aControl) : base(anOwner, aControl, "div")
         {
             // Unlike EditDropdown, aControl is dereferenced here, so it must not be null.
             viewId = aControl.View.Id;
@@ -21,7 +21,7 @@ namespace TelbeVo
             AddClass("viewctrl");
             AddClass("_globalViewCtrl");
             AddClass("web_edt");
-            torlafenControl = aControl;
+            alfaControl = aControl;
         }
 
         public string JsVarName
@@ -192,7 +192,7 @@ namespace TelbeVo
 
             // When a suggestor is attached, the browser's own autofill is turned off and
             // aria-autocomplete is changed from "list" to "none".
-            if (torlafenControl != null && torlafenControl.Suggestor != null)
+            if (alfaControl != null && alfaControl.Suggestor != null)
             {
                 edtLookAhead.Attributes["aria-autocomplete"] = "none";
                 edtLookAhead.Attributes["autocomplete"] = "off";

@@ -11,8 +11,8 @@ namespace TelbeVo
 		/// Holds the initially selected entry; when set, CreateContent puts its text in the input
 		/// and ships its JSON with the script block.
 		/// </summary>
-		private TorlafenCore.TorlafenRefImage refImage = null;
-		private QuanoLix.TorlafenReference iniRole = QuanoLix.TorlafenReference.Empty;
+		private AlfaCore.AlfaRefImage refImage = null;
+		private QuanoLix.AlfaReference iniRole = QuanoLix.AlfaReference.Empty;
 		private GenericControl edt = null;
 
 		private string ctrlId = "";
@@ -34,7 +34,7 @@ namespace TelbeVo
 		/// A null aControl is accepted (the id-based overload passes one), so viewId and ctrlId
 		/// then stay empty until that overload sets them.
 		/// </summary>
-		public EditSearch(IContentProvider anOwner, PrideRen.TorlafenControl aControl, bool bWithSelector = true, bool bAllowBlankInput = false, QuanoLix.TorlafenReference aRoleReference = null)
+		public EditSearch(IContentProvider anOwner, PrideRen.AlfaControl aControl, bool bWithSelector = true, bool bAllowBlankInput = false, QuanoLix.AlfaReference aRoleReference = null)
 			: base(anOwner, aControl, "div")
 		{
             if (aControl != null)
@@ -46,7 +46,7 @@ namespace TelbeVo
 			allowBlankInput = bAllowBlankInput;
 			// A null or empty role reference leaves iniRole as Empty, which keeps the role editor
 			// cell disabled in CreateContent.
-			if (!QuanoLix.TorlafenReference.IsNullOrEmpty(aRoleReference))
+			if (!QuanoLix.AlfaReference.IsNullOrEmpty(aRoleReference))
 				iniRole = aRoleReference;
 			AddClass("ctrl22");
 			AddClass("viewctrl");
@@ -65,7 +65,7 @@ namespace TelbeVo
 		/// overload constructor taking the view and control ids   
 		/// </summary>       
 		public EditSearch(IContentProvider anOwner, string aViewId, string aCtrlId, bool bWithSelector = true, bool bAllowBlankInput = false)
-			: this(anOwner, (PrideRen.TorlafenControl)null, bWithSelector, bAllowBlankInput)
+			: this(anOwner, (PrideRen.AlfaControl)null, bWithSelector, bAllowBlankInput)
 		{
 			// These run after the chained constructor, so they replace the empty ids it left for
 			// the null control.
@@ -75,7 +75,7 @@ namespace TelbeVo
 
 		#endregion constructor
 
-		public QuanoLix.TorlafenReference IniRole
+		public QuanoLix.AlfaReference IniRole
 		{
 			get { return iniRole; }
 			set { iniRole = value; }
@@ -86,7 +86,7 @@ namespace TelbeVo
 			get { return GetJsVarName(ID); }
 		}
 
-		public TorlafenCore.TorlafenRefImage RefImage
+		public AlfaCore.AlfaRefImage RefImage
 		{
 			get { return refImage; }
 			set { refImage = value; }
@@ -182,7 +182,7 @@ namespace TelbeVo
 			//button dropdown
 			td = tr.CreateControl("td");
 			if(withSelector)
-				td.Attributes["title"] = TorlafenCore.Tr.Translate("Click or use CTRL+S to open selector.");
+				td.Attributes["title"] = AlfaCore.Tr.Translate("Click or use CTRL+S to open selector.");
 			else
 			{
 				td.AddClass("no_act");
@@ -200,18 +200,18 @@ namespace TelbeVo
 				tdEditRole.Attributes["heigth"] = "20";
 				// The editor button is enabled only when an initial role exists. title-bkp keeps
 				// the text in both states, while title is set only when enabled.
-				if(withEditor && !QuanoLix.TorlafenReference.IsNullOrEmpty(iniRole))
+				if(withEditor && !QuanoLix.AlfaReference.IsNullOrEmpty(iniRole))
 				{
 						tdEditRole.Attributes["disabled"] = "enabled";
 						tdEditRole.Style["opacity"] = "1";
-						tdEditRole.Attributes["title"] = TorlafenCore.Tr.Translate("Click to open editor.");
-						tdEditRole.Attributes["title-bkp"] = TorlafenCore.Tr.Translate("Click to open editor.");
+						tdEditRole.Attributes["title"] = AlfaCore.Tr.Translate("Click to open editor.");
+						tdEditRole.Attributes["title-bkp"] = AlfaCore.Tr.Translate("Click to open editor.");
 				}
 				else
 				{
 					tdEditRole.Attributes["disabled"] = "disabled";
 					tdEditRole.Style["opacity"] = "0.5";
-					tdEditRole.Attributes["title-bkp"] = TorlafenCore.Tr.Translate("Click to open editor.");
+					tdEditRole.Attributes["title-bkp"] = AlfaCore.Tr.Translate("Click to open editor.");
 				}
 
 				tdEditRole.AddClass("role_edit_search_editicon");
@@ -305,7 +305,7 @@ namespace TelbeVo
 		/// <summary>
 		/// aux to create a value pair array sized for the dataset
 		/// </summary>
-		public static QuanoLix.ValuePairArray GetDataFromDataset(TorlafenCore.TorlafenDataSet aDataset)
+		public static QuanoLix.ValuePairArray GetDataFromDataset(AlfaCore.AlfaDataSet aDataset)
 		{
 			QuanoLix.ValuePairArray ret = new QuanoLix.ValuePairArray(aDataset.Count);
 

@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Html;
@@ -19,7 +19,7 @@ namespace TelbeVo
 		private bool bEditable = false;
 		private string text = "";
 
-		public EditableCombobox(IContentProvider anOwner, TorlafenControl aControl)
+		public EditableCombobox(IContentProvider anOwner, AlfaControl aControl)
 			: base(anOwner, aControl, "div")
 		{
             AddClass("ctrl22");
@@ -40,7 +40,7 @@ namespace TelbeVo
 				if (!string.IsNullOrEmpty(_jsVarName))
 					return _jsVarName;
 				else
-					return "_cbx_" + ((TorlafenHtmlControlCommonBase)this).ID;
+					return "_cbx_" + ((AlfaHtmlControlCommonBase)this).ID;
 			}
 			set
 			{
@@ -79,13 +79,13 @@ namespace TelbeVo
 			// Two col elements; only the second, the 22px button column, gets a width.
 			GenericControl col = tbl.CreateControl("col");
 			col = tbl.CreateControl("col");
-			((TorlafenHtmlControlBase)col).Style["width"] = "22px";
+			((AlfaHtmlControlBase)col).Style["width"] = "22px";
 			GenericControl tr = tbl.CreateControl("tr");
 			txtCell = tr.CreateControl("td");
 			txtCell.AddClass("cmbinpt");
 			GenericControl txt = txtCell.CreateControl("input");
-			((TorlafenHtmlControlBase)txt).Attributes["type"] = "text";
-			((TorlafenHtmlControlBase)txt).Attributes["value"] = text;
+			((AlfaHtmlControlBase)txt).Attributes["type"] = "text";
+			((AlfaHtmlControlBase)txt).Attributes["value"] = text;
 			GenericControl buttonCell = tr.CreateControl("td");
 			GenericControl button = buttonCell.CreateControl("span");
 			button.AddClass("ico22");
@@ -93,7 +93,7 @@ namespace TelbeVo
 
 			GenericControl divContainer = CreateControl("div");
 			divContainer.AddClass("dtlstdd");
-			((TorlafenHtmlControlBase)divContainer).Style["display"] = "none";
+			((AlfaHtmlControlBase)divContainer).Style["display"] = "none";
 			GenericControl divContent = divContainer;
 			// The container is replaced by an inner content div; the outer one stays hidden until
 			// shown.
@@ -101,8 +101,8 @@ namespace TelbeVo
 			divContent.AddClass("dtlstcont");
 			if (owner.IsMobileBrowser)
 			{
-				((TorlafenHtmlControlBase)divContent).Style["-webkit-overflow-scrolling"] = "touch";
-				((TorlafenHtmlControlBase)divContent).Style["overflow"] = "scroll";
+				((AlfaHtmlControlBase)divContent).Style["-webkit-overflow-scrolling"] = "touch";
+				((AlfaHtmlControlBase)divContent).Style["overflow"] = "scroll";
 			}
 			// The item data is emitted as JSON in a script element only when items exist.
 			if (items.Count > 0)
@@ -110,9 +110,9 @@ namespace TelbeVo
 				GenericControl tblCtrl = divContent.CreateControl("table");
 				tblCtrl.AddClass("itemstable");
 				col = tblCtrl.CreateControl("col");
-				((TorlafenHtmlControlBase)col).Style["width"] = "22px";
+				((AlfaHtmlControlBase)col).Style["width"] = "22px";
 				GenericControl jСontrol = CreateControl("script");
-				((TorlafenHtmlControlCommonBase)jСontrol).Controls.Add(new LiteralControl(items.GetJSON()));
+				((AlfaHtmlControlCommonBase)jСontrol).Controls.Add(new LiteralControl(items.GetJSON()));
 			}
 
 			SetTabIndexAttribute(tabIndex);
@@ -126,7 +126,7 @@ namespace TelbeVo
 
 		private void AddEmbededScripts()
 		{
-            string s = Environment.NewLine + JsVarName + " = new EditableCombobox(\"" + JsVarName + "\", \"" + ((TorlafenHtmlControlCommonBase)this).ID + "\");" + Environment.NewLine;
+            string s = Environment.NewLine + JsVarName + " = new EditableCombobox(\"" + JsVarName + "\", \"" + ((AlfaHtmlControlCommonBase)this).ID + "\");" + Environment.NewLine;
 			if (!string.IsNullOrEmpty(clientSelChangedFuncName))
                 s += Environment.NewLine + JsVarName + ".OnValueChanged = \"" + clientSelChangedFuncName + "\";" + Environment.NewLine;
 
@@ -144,14 +144,14 @@ namespace TelbeVo
 		/// <summary>
 		/// The control's Id becomes this element's ID, so the default JS variable name follows it.
 		/// </summary>
-		public void SetFromTorlafenControl(TorlafenControl aControl)
+		public void SetFromAlfaControl(AlfaControl aControl)
 		{
-			((TorlafenHtmlControlCommonBase)this).ID = aControl.Id;
-			if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(aControl.DataSet))
+			((AlfaHtmlControlCommonBase)this).ID = aControl.Id;
+			if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(aControl.DataSet))
 			{
 				for (int j = 0; j < aControl.DataSet.Count; j++)
 				{
-					TorlafenRefImage refImage = aControl.DataSet.GetRefImage(j, " ", true, null);
+					AlfaRefImage refImage = aControl.DataSet.GetRefImage(j, " ", true, null);
 					// Each row's image string serves as both value and text of its pair.
 					ValuePair pair = new ValuePair(refImage.Image, refImage.Image);
 					// Items are appended, so repeated calls duplicate entries.

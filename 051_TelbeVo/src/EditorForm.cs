@@ -8,7 +8,7 @@ using System.Globalization;
 using System.Net;
 using System.Web.UI;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Html;
@@ -69,20 +69,20 @@ namespace TelbeVo
         {
             base.CreateContent(bInsertScript);
 
-            TorlafenWizard wizard = null;
-            TorlafenView view = null;
-            if (po is TorlafenWizard)
+            AlfaWizard wizard = null;
+            AlfaView view = null;
+            if (po is AlfaWizard)
             {
-                wizard = (TorlafenWizard)po;
+                wizard = (AlfaWizard)po;
                 view = wizard.CurrentView;
             }
             else
-                view = (TorlafenView)po;
+                view = (AlfaView)po;
 
             string caption = "";
             // In this mode the internal name is added after the caption, so filter editors can be
             // told apart.
-            if (owner.App.WebAppMode == TorlafenWebAppMode.ReportDropDownListFilterEditor)
+            if (owner.App.WebAppMode == AlfaWebAppMode.ReportDropDownListFilterEditor)
             {
                 // Add name attribute of translated view so we can easily see what this form is
                 if (wizard != null)
@@ -148,18 +148,18 @@ namespace TelbeVo
             if (po == null)
                 return;
 
-            TorlafenWizard wizard = null;
-            TorlafenView view = null;
+            AlfaWizard wizard = null;
+            AlfaView view = null;
             string viewType = "";
-            if (po is TorlafenWizard)
+            if (po is AlfaWizard)
             {
-                wizard = (TorlafenWizard)po;
+                wizard = (AlfaWizard)po;
                 view = wizard.CurrentView;
                 viewType = "wizard";
             }
             else
             {
-                view = (TorlafenView)po;
+                view = (AlfaView)po;
 
                 // The view's data language is refreshed only when the user has not switched
                 // languages, so a language chosen in the selector is not overwritten when the
@@ -200,7 +200,7 @@ namespace TelbeVo
             viewPanel.Attributes["viewtype"] = viewType;
 
             // Create editor context help
-            if (view.ViewType == TorlafenViewType.Editor && view.ViewDef.ShowHelpIconInCaption)
+            if (view.ViewType == AlfaViewType.Editor && view.ViewDef.ShowHelpIconInCaption)
             {
                 viewPanel.Attributes["showhelp"] = "true";
             }
@@ -216,13 +216,13 @@ namespace TelbeVo
             {
                 aFooter.ID = GetFooterId(po);
 
-                if (po is TorlafenWizard)
+                if (po is AlfaWizard)
                 {
-                    TorlafenWizard wizard = (TorlafenWizard)po;
+                    AlfaWizard wizard = (AlfaWizard)po;
                     CreateWizardButtons(aFooter, wizard);
                 }
                 else
-                    CreateEditorButtons(aFooter, (TorlafenView)po);
+                    CreateEditorButtons(aFooter, (AlfaView)po);
             }
         }
 
@@ -266,15 +266,15 @@ namespace TelbeVo
         {
             bool needDisplayWarning = false;
 
-            TorlafenView aView = null;
-            if (po is TorlafenWizard)
+            AlfaView aView = null;
+            if (po is AlfaWizard)
             {
-                TorlafenWizard aWizard = (TorlafenWizard)po;
+                AlfaWizard aWizard = (AlfaWizard)po;
                 aView = aWizard.CurrentView;
             }
             else
             {
-                aView = (TorlafenView)po;
+                aView = (AlfaView)po;
 
                 // Same guard as in CreateDlgViewControls: a language the user picked must survive
                 // a rebuild, so the data language is refreshed only when no change was made.
@@ -290,13 +290,13 @@ namespace TelbeVo
             // Check whether programmatic name exists
             int leadLanguage = 0;
 
-            TorlafenReference baseRef = aView.BaseReference;
+            AlfaReference baseRef = aView.BaseReference;
             // A null or empty base reference has no instance to read LEADLANGUAGE from, so the
             // lead language stays zero.
-            if(!TorlafenReference.IsNullOrEmpty(baseRef))
+            if(!AlfaReference.IsNullOrEmpty(baseRef))
             {
-                TorlafenInstance inst = aView.ModelSource.GetInstance(baseRef);
-                TorlafenIntValue leadLan = inst.GetIntValue("LEADLANGUAGE");
+                AlfaInstance inst = aView.ModelSource.GetInstance(baseRef);
+                AlfaIntValue leadLan = inst.GetIntValue("LEADLANGUAGE");
                 if(leadLan!= null && leadLan.Defined())
                 {
                     leadLanguage = leadLan.Datum;
@@ -325,7 +325,7 @@ namespace TelbeVo
                 // on the default culture.
                 if (options.EnableTranslationToPrimaryLanguage)
                 {
-                    TorlafenUser user = aView.ModelSource.User;
+                    AlfaUser user = aView.ModelSource.User;
                     if (user != null)
                     {
                         if (user.UserSettings != null && user.UserSettings.CaptureTranslatableContentInCurrentUILanguage)
@@ -362,9 +362,9 @@ namespace TelbeVo
         {
             int width = 0;
             int height = 0;
-            if (po is TorlafenWizard)
+            if (po is AlfaWizard)
             {
-                TorlafenWizard wizard = (TorlafenWizard)po;
+                AlfaWizard wizard = (AlfaWizard)po;
                 // Wizards use the size from their definition, and their step headers are not
                 // counted in the height.
                 width = wizard.WizardDef.Width;
@@ -372,7 +372,7 @@ namespace TelbeVo
             }
             else
             {
-                TorlafenView view = (TorlafenView)po;
+                AlfaView view = (AlfaView)po;
                 width = view.Width;
                 height = view.Height;
                 // HeaderHeight is -1 when the view has no header, so it is added only otherwise.
@@ -386,14 +386,14 @@ namespace TelbeVo
             return new Size(width, height);
         }
 
-        void CreateWizardHiddenTexts(ViewPanel aViewPanel, TorlafenWizard aWizard)
+        void CreateWizardHiddenTexts(ViewPanel aViewPanel, AlfaWizard aWizard)
         {
             // Only wizards with a current step get the exit hint. A missing hint or a failed
             // lookup is logged and does not stop rendering.
             if (aWizard == null || aWizard.CurrentStep == null)
                 return;
 
-            TorlafenWizardStep currentStep = aWizard.CurrentStep;
+            AlfaWizardStep currentStep = aWizard.CurrentStep;
 
             //Tooltip for Button "ButtonExit" on a wizard
             try
@@ -408,12 +408,12 @@ namespace TelbeVo
             }
         }
 
-        void CreateWizardHeader(GenericControl aParent, TorlafenWizard aWizard)
+        void CreateWizardHeader(GenericControl aParent, AlfaWizard aWizard)
         {
             if (aWizard.CurrentStep == null || !aWizard.ShowCommentsPanel)
                 return;
 
-            TorlafenWizardStep currentStep = aWizard.CurrentStep;
+            AlfaWizardStep currentStep = aWizard.CurrentStep;
 
             GenericControl outerDisplay = aParent.CreateControl("div");
             outerDisplay.ClassName = "edt_comment";
@@ -428,7 +428,7 @@ namespace TelbeVo
             {
                 titleToDisplay = "";
 
-                if (aWizard.WizardDef.Type == TorlafenWizardType.Wizard)
+                if (aWizard.WizardDef.Type == AlfaWizardType.Wizard)
                 {
                     int amountOfsteps = aWizard.Buttons.Count;
                     // IndexOfObject returns -1 when the selected button is not in the list, which
@@ -508,7 +508,7 @@ namespace TelbeVo
             else
             {
                 //Html Editor with Header
-                TorlafenNameValueCollection paramList = new TorlafenNameValueCollection();
+                AlfaNameValueCollection paramList = new AlfaNameValueCollection();
                 paramList["@BASE"] = currentStep.BaseReference.ToSqlString();
                 paramList["@CURRENT_STEP"] = selectedButtonCaption;
 
@@ -522,13 +522,13 @@ namespace TelbeVo
             }
         }
 
-        void CreateEditorHeader(GenericControl aParent, TorlafenView aView)
+        void CreateEditorHeader(GenericControl aParent, AlfaView aView)
         {
             string hdrHtml = aView.GetHeaderHtml();
             if (string.IsNullOrEmpty(hdrHtml))
                 return;
             
-            TorlafenNameValueCollection paramList = new TorlafenNameValueCollection();
+            AlfaNameValueCollection paramList = new AlfaNameValueCollection();
             paramList["@BASE"] = aView.BaseReference.ToSqlString();
 
             string htmlToDisplay = GetHtmlByCulture(hdrHtml, paramList, aView);
@@ -543,9 +543,9 @@ namespace TelbeVo
             }
         }
 
-        void CreateCollapseAllTabsButton(GenericControl aParent, TorlafenView aView, int aTabIndex)
+        void CreateCollapseAllTabsButton(GenericControl aParent, AlfaView aView, int aTabIndex)
         {
-            TorlafenGuiScheme.EditorRenderingOptioins renderingOptions = aView.GetEditorRenderingOptions();
+            AlfaGuiScheme.EditorRenderingOptioins renderingOptions = aView.GetEditorRenderingOptions();
 
             if (renderingOptions.ShowCollapseTabsButton && aView.HasTabs)
             {
@@ -559,7 +559,7 @@ namespace TelbeVo
 
                 // Add image
                 GenericControl img = collapseDiv.CreateControl("img");
-                img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_collapseall.png");
+                img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_collapseall.png");
 
                 // Add JS script
                 string jsScript = ViewPanel.JsVarName(aView) + ".InitCollapseAllTabsBtn('" + collapseDiv.ID + "')";
@@ -572,11 +572,11 @@ namespace TelbeVo
         /// culture and replaces the parameters. Parse and temp-file download errors are ignored: a
         /// parse failure simply shows up as empty output.
         /// </summary>
-        string GetHtmlByCulture(string aHtml, TorlafenNameValueCollection aParams, TorlafenView aView)
+        string GetHtmlByCulture(string aHtml, AlfaNameValueCollection aParams, AlfaView aView)
         {
-            TorlafenXHtmlDocument hdrHtmlDoc = new TorlafenXHtmlDocument(owner.App.ModelSource);
+            AlfaXHtmlDocument hdrHtmlDoc = new AlfaXHtmlDocument(owner.App.ModelSource);
             hdrHtmlDoc.AllowNavigation = true;
-            hdrHtmlDoc.TmpPath = TorlafenRunTimeEnv.TmpRelativePath;
+            hdrHtmlDoc.TmpPath = AlfaRunTimeEnv.TmpRelativePath;
             try
             {
                 hdrHtmlDoc.ReadFromString(aHtml);
@@ -590,7 +590,7 @@ namespace TelbeVo
                 try
                 {
                     // Temp files are downloaded only when there is HTML to show.
-                    hdrHtmlDoc.DownloadTempFiles(TorlafenRunTimeEnv.TmpPhysicalPath, aView);
+                    hdrHtmlDoc.DownloadTempFiles(AlfaRunTimeEnv.TmpPhysicalPath, aView);
                 }
                 catch { }
 
@@ -600,10 +600,10 @@ namespace TelbeVo
             return htmlToDisplay;
         }
 
-        private void CreateWizardButtons(GenericControl aFooter, TorlafenWizard aWizard)
+        private void CreateWizardButtons(GenericControl aFooter, AlfaWizard aWizard)
         {
             GenericControl newControl = null;
-            TorlafenView aView = aWizard.CurrentView;
+            AlfaView aView = aWizard.CurrentView;
 
 
             // determine information in lead language
@@ -611,7 +611,7 @@ namespace TelbeVo
 
             // When no language selector is needed, an empty div with the selector class is added,
             // so the wizard footer keeps the same layout.
-            if (aView.ViewType == TorlafenViewType.Editor && aView.NeedLanguageSelector())
+            if (aView.ViewType == AlfaViewType.Editor && aView.NeedLanguageSelector())
             {
                 newControl = CreateLanguageControl(aFooter, aView);
                 if (newControl != null)
@@ -643,7 +643,7 @@ namespace TelbeVo
             }
         }
 
-        private void CreateEditorButtons(GenericControl aFooter, TorlafenView aView)
+        private void CreateEditorButtons(GenericControl aFooter, AlfaView aView)
         {
             GenericControl newControl = null;
 
@@ -708,13 +708,13 @@ namespace TelbeVo
         protected override bool HasFooter()
         {
             bool res = false;
-            if (po is TorlafenWizard)
+            if (po is AlfaWizard)
             {
                 res = true;
             }
             else
             {
-                TorlafenView view = (TorlafenView)po;
+                AlfaView view = (AlfaView)po;
                 // Wizards always have a footer. Editors have one only if there is a button, a
                 // language selector or multi-editor navigation, which matches what
                 // CreateEditorButtons can add.
@@ -730,9 +730,9 @@ namespace TelbeVo
             return newControl;
         }
 
-        GenericControl CreateLanguageControl(GenericControl aFooter, TorlafenView aView)
+        GenericControl CreateLanguageControl(GenericControl aFooter, AlfaView aView)
         {
-            TorlafenMultiCultureManager mmMan = owner.App.ModelSource.MultiCultureManager;
+            AlfaMultiCultureManager mmMan = owner.App.ModelSource.MultiCultureManager;
 
             Combobox combo = new Combobox(owner);
             combo.ID = aView.Id + "_lang";
@@ -740,7 +740,7 @@ namespace TelbeVo
             // The selected language is the view's data culture, or the default culture's base
             // culture when the view's culture is the invariant one.
             int currentMMCulture = 127;
-            if (aView.DataCulture != TorlafenMultiCultureManager.Invariant)
+            if (aView.DataCulture != AlfaMultiCultureManager.Invariant)
                 currentMMCulture = aView.DataCulture;
             else
                 currentMMCulture = mmMan.DefaultCulture.BaseCulture;
@@ -748,7 +748,7 @@ namespace TelbeVo
             // For plain editors whose language has not been changed by the user, the
             // capture-in-UI-language setting replaces this choice with the model source's data
             // culture. Wizards always keep the view's culture.
-            if (!(po is TorlafenWizard))
+            if (!(po is AlfaWizard))
             {
                 if (!bLanguageChanged )
                 {
@@ -758,7 +758,7 @@ namespace TelbeVo
                     SolutionOptions options = SolutionOptionsManager.GetOptions(aView.ModelSource.Context);
                     if (options.EnableTranslationToPrimaryLanguage)
                     {
-                        TorlafenUser user = aView.ModelSource.User;
+                        AlfaUser user = aView.ModelSource.User;
                         if (user != null)
                         {
                             if (user.UserSettings != null && user.UserSettings.CaptureTranslatableContentInCurrentUILanguage)
@@ -777,7 +777,7 @@ namespace TelbeVo
             //Add languages to combobox
             for (int i = 0; i < mmMan.MMCultures.Count; i++)
             {
-                TorlafenMMCulture mmCulture = mmMan.MMCultures[i];
+                AlfaMMCulture mmCulture = mmMan.MMCultures[i];
                 // Only cultures that are instance translations, or the default culture, can be
                 // selected. All others are left out of the list.
                 if (!mmCulture.IsInstTrans && !mmCulture.IsDefault)
@@ -818,7 +818,7 @@ namespace TelbeVo
             return combo;
         }
 
-        GenericControl CreateWizardStepsControl(GenericControl aFooter, TorlafenWizard aWizard)
+        GenericControl CreateWizardStepsControl(GenericControl aFooter, AlfaWizard aWizard)
         {
             List<StepData> steps = aWizard.GetStepNames();
             if (steps.Count <= 1)

@@ -18,8 +18,8 @@ namespace TelbeVo
          {
          userAttr=GetFieldId();
          pwdAttr=GetFieldId();
-         pKey = GetEncrString(QuanoLix.TorlafenGuid.New() + QuanoLix.TorlafenGuid.New());
-         uKey = GetEncrString(QuanoLix.TorlafenGuid.New() + QuanoLix.TorlafenGuid.New());
+         pKey = GetEncrString(QuanoLix.AlfaGuid.New() + QuanoLix.AlfaGuid.New());
+         uKey = GetEncrString(QuanoLix.AlfaGuid.New() + QuanoLix.AlfaGuid.New());
          }
 
       public string UserAttr { get => userAttr; set => userAttr = value; }
@@ -43,7 +43,7 @@ namespace TelbeVo
 
       string GetFieldId()
          {
-         string guid = QuanoLix.TorlafenGuid.New();
+         string guid = QuanoLix.AlfaGuid.New();
          char charToStart = 'p';
          for (int i = 0; i < guid.Length; i++)
             {

@@ -1,14 +1,14 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 namespace TelbeVo
 {
 	public class ExEditorForm : ModalDialogForm
 	{
 		bool bHasOKBtn = true;
 		bool bHasCancelBtn = true;
-		TorlafenInstance instance = null;
-		public ExEditorForm(IContentProvider anOwner, TorlafenInstance anInst)
+		AlfaInstance instance = null;
+		public ExEditorForm(IContentProvider anOwner, AlfaInstance anInst)
 			: base(anOwner)
 		{
 			// The fixed ID and var name match the global "_exEditForm" that AddEmbededScripts
@@ -95,12 +95,12 @@ namespace TelbeVo
 			span = td.CreateControl("span");
 			span.InnerText = instance.Mandates.ToString();
 
-			TorlafenStrArray propNames = instance.Class.GetGlobalPropertiesNames();
+			AlfaStrArray propNames = instance.Class.GetGlobalPropertiesNames();
 			//sort
 			propNames.Sort();
 			for (int i = 0; i < propNames.Count; i++)
 			{
-				TorlafenProperty prop = instance.Class.GetProperty(propNames[i]);
+				AlfaProperty prop = instance.Class.GetProperty(propNames[i]);
 				tr = tbl.CreateControl("tr");
 				td = tr.CreateControl("td");
 				td.ClassName = "ex_edt_td";
@@ -108,7 +108,7 @@ namespace TelbeVo
 				// A string property also shows its size, e.g. "Name [avtString 50]"; other types
 				// show only the type.
 				string sName = propNames[i] + " [" + prop.Type.ToString();
-				if (prop.Type == TorlafenValueType.avtString)
+				if (prop.Type == AlfaValueType.avtString)
 					sName += (" " + prop.Size);
 				sName += "]";
 				td.InnerText = sName;
@@ -122,10 +122,10 @@ namespace TelbeVo
 				// property and value type.
 				td.Attributes["prop"] = propNames[i];
 				span = td.CreateControl("span");
-				TorlafenValue val = instance.GetValue(propNames[i]);
+				AlfaValue val = instance.GetValue(propNames[i]);
 				td.Attributes["valtype"] = val.Type.ToString();
 				// Null or empty values leave the span blank rather than printing a placeholder.
-				if (!TorlafenValue.IsNullOrEmpty(val))
+				if (!AlfaValue.IsNullOrEmpty(val))
 					span.InnerText = val.ToString();
 			}
 			//plain div

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using System.Web;
 using System.Web.UI;
@@ -8,9 +8,9 @@ namespace TelbeVo
 {
 	public class ExpandDesktopControl : POControl
 	{
-		protected TorlafenExpandDesktop expand = null;
+		protected AlfaExpandDesktop expand = null;
 
-		public ExpandDesktopControl(IContentProvider anOwner, TorlafenExpandDesktop anObj)
+		public ExpandDesktopControl(IContentProvider anOwner, AlfaExpandDesktop anObj)
 			: base(anOwner, anObj)
 		{
 			expand = anObj;
@@ -51,7 +51,7 @@ namespace TelbeVo
 			{
 				for (int i = 0; i < expand.Modules.Count; i++)
 				{
-					TorlafenExpandModule module = expand.Modules[i];
+					AlfaExpandModule module = expand.Modules[i];
 					GenericControl span = CreateControl("div");
 					span.ClassName = "expand-module";
 					if (!string.IsNullOrEmpty(module.Hint))
@@ -72,7 +72,7 @@ namespace TelbeVo
 					GenericControl td = tr.CreateControl("td");
 					td.Style["text-align"] = "center";
 					GenericControl img2 = td.CreateControl("img");
-					img2.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath(module.Picture);
+					img2.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath(module.Picture);
 					tr = tbl.CreateControl("tr");
 					td = tr.CreateControl("td");
 					td.Style["text-align"] = "center";
@@ -100,7 +100,7 @@ namespace TelbeVo
 			GenericControl td2 = tr2.CreateControl("td");
 			td2.Style["text-align"] = "center";
 			GenericControl img = td2.CreateControl("img");
-			img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("file_manager.png");
+			img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("file_manager.png");
 
 			if (bInsertScript)
 			{

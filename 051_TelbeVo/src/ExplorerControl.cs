@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Web;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -17,9 +17,9 @@ namespace TelbeVo
 	{
 		protected int levelSpace = 22;
 		protected int toolBarHeight = 24;
-		protected TorlafenPresentationSelector selector = null;
+		protected AlfaPresentationSelector selector = null;
 
-		public ExplorerControl(IContentProvider anOwner, TorlafenPresentationExplorer anObj) : base(anOwner, anObj)
+		public ExplorerControl(IContentProvider anOwner, AlfaPresentationExplorer anObj) : base(anOwner, anObj)
 		{
 			poExpl = anObj;
 			varName = "explorer";			
@@ -34,7 +34,7 @@ namespace TelbeVo
 				{
 					if (anObj.View.SelectorInfo.MultiSelect)
 						Attributes["selection_mode"] = "multiple";
-					TorlafenStrArray classArry = anObj.View.SelectorInfo.GetSelectableClassesId(owner.App.ModelSource);
+					AlfaStrArray classArry = anObj.View.SelectorInfo.GetSelectableClassesId(owner.App.ModelSource);
 					// Class ids are joined with spaces, so the client reads them as a
 					// space-separated list; no attribute is written when the list is empty.
 					if (classArry.Count > 0)
@@ -82,7 +82,7 @@ namespace TelbeVo
 			GenericControl toolBarControl = CreateToolBars();
 			// The user's saved search pattern is stored on both the root element and the tree so
 			// the client and the tree render the same pattern.
-			string pattern = TorlafenExplorerSearchManager.GetUserPattern(
+			string pattern = AlfaExplorerSearchManager.GetUserPattern(
 					owner.App.ModelSource.User.Reference.ToString());
 			Attributes["search_pattern"] = pattern;
 			int treeId = owner.GenerateTreeId();
@@ -119,7 +119,7 @@ namespace TelbeVo
 				AddEmbededScripts();
 		}		
 	
-		public GenericControl CreateTreeNode(GenericControl aCtrl, TorlafenExplNode aNode, int aTreeId)
+		public GenericControl CreateTreeNode(GenericControl aCtrl, AlfaExplNode aNode, int aTreeId)
 		{
 			TreeControl tc = new TreeControl(owner, poExpl, poExpl.Explorer, aTreeId);
 			return tc.CreateTreeNode(tc, aNode);
@@ -141,8 +141,8 @@ namespace TelbeVo
 				case PresentationEventType.CollapseNode:
 				{
 					string nodeId = (string)ev.Arg;
-					TorlafenExplNode curNode = poExpl.Explorer.SelectedNode;
-					TorlafenExplNode node = poExpl.CollapseNode(nodeId);
+					AlfaExplNode curNode = poExpl.Explorer.SelectedNode;
+					AlfaExplNode node = poExpl.CollapseNode(nodeId);
 					// An unknown node id ends the handler early, which also skips the final
 					// NoEvent reset.
 					if (node == null)
@@ -171,7 +171,7 @@ namespace TelbeVo
 				case PresentationEventType.ExpandNode:
 				{
 					string nodeId = (string)ev.Arg;
-					TorlafenExplNode node = poExpl.ExpandNode(nodeId);
+					AlfaExplNode node = poExpl.ExpandNode(nodeId);
 					if (node == null)
 						return;
 					poExpl.SaveSettings();
@@ -188,7 +188,7 @@ namespace TelbeVo
 					// re-rendered.
 					ev.Type = PresentationEventType.NoEvent;// to prevent update form dataserver
 					string nodeId = (string)ev.Arg;
-					TorlafenExplNode node = poExpl.CollapseNode(nodeId);
+					AlfaExplNode node = poExpl.CollapseNode(nodeId);
 					if (node == null)
 						return;
 					poExpl.SaveSettings();
@@ -198,7 +198,7 @@ namespace TelbeVo
 				{
 					ev.Type = PresentationEventType.NoEvent;// to prevent update form dataserver
 					string nodeId = (string)ev.Arg;
-					TorlafenExplNode node = poExpl.ExpandNode(nodeId);
+					AlfaExplNode node = poExpl.ExpandNode(nodeId);
 					if (node == null)
 						return;
 					poExpl.SaveSettings();
@@ -224,7 +224,7 @@ namespace TelbeVo
 				case PresentationEventType.SettingExplorer:
 				{
 					string result = (string)ev.Arg;
-					TorlafenStrArray arr = new TorlafenStrArray(result, ",");
+					AlfaStrArray arr = new AlfaStrArray(result, ",");
 					// The argument must be exactly "treeWidth,savedWidth", e.g. "250,300"; any
 					// other count is ignored. A non-numeric part throws FormatException.
 					if (arr.Count != 2)

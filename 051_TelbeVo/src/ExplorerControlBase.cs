@@ -1,6 +1,6 @@
 using System.Web;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -11,7 +11,7 @@ namespace TelbeVo
     /// </summary>
     public abstract class ExplorerControlBase : POControl
     {
-        public static ExplorerControlBase CreateExplorer(IContentProvider anOwner, TorlafenPresentationExplorer anObj)
+        public static ExplorerControlBase CreateExplorer(IContentProvider anOwner, AlfaPresentationExplorer anObj)
         {
             ExplorerControlBase retVal = null;
             // CharList appearance gets its own control; every other appearance uses the tree
@@ -23,9 +23,9 @@ namespace TelbeVo
             return retVal;
         }
 
-        protected TorlafenPresentationExplorer poExpl = null;
+        protected AlfaPresentationExplorer poExpl = null;
 
-        public ExplorerControlBase(IContentProvider anOwner, TorlafenPresentationExplorer anObj)
+        public ExplorerControlBase(IContentProvider anOwner, AlfaPresentationExplorer anObj)
             : base(anOwner, anObj)
         {
             poExpl = anObj;
@@ -35,7 +35,7 @@ namespace TelbeVo
 
         public abstract void HandleTreeEvent(PresentationEvent ev);
 
-        public TorlafenView RightView()
+        public AlfaView RightView()
         {
             return poExpl.RightView;
         }

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Linq;
 using System.Xml;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -17,16 +17,16 @@ namespace TelbeVo
         private const string JsVarName = "_exportFormatForm";
         private const string FormatSelectorId = "formatSelector";
 
-        public static bool ShouldShow(TorlafenPresentationObject anObj)
+        public static bool ShouldShow(AlfaPresentationObject anObj)
         {                                   
             // The dialog is shown only when there are at least two formats; with one format the
             // choice is made without asking.
             return anObj.HasExportButton && anObj.EnumerateExportFormats().Skip(1).Any();
         }
 
-        private TorlafenPresentationObject presObj = null;
+        private AlfaPresentationObject presObj = null;
 
-        public ExportFormatForm(IContentProvider anOwner, TorlafenPresentationObject aPresObj)
+        public ExportFormatForm(IContentProvider anOwner, AlfaPresentationObject aPresObj)
             : base(anOwner)
         {
             ID = "exportFormatForm";                
@@ -59,7 +59,7 @@ namespace TelbeVo
         /// Each entry is split on '|': the first part becomes the id and the last part the value.
         /// An entry with no '|' uses the whole string for both.
         /// </summary>
-        private static IEnumerable<ValuePair> GetExportFormatPairs(TorlafenPresentationObject aPresObj)
+        private static IEnumerable<ValuePair> GetExportFormatPairs(AlfaPresentationObject aPresObj)
             => aPresObj.EnumerateExportFormats().Select(s => new { s, spl = s.Split('|') }).
                 Select(a => new ValuePair(a.spl.First(), a.spl.Last())); //str_id+str_val
 
@@ -68,7 +68,7 @@ namespace TelbeVo
         }
 
         public static void HandleFormResult(PresentationEvent ev, bool bDialogShown,
-            TorlafenPresentationObject aPresObj)
+            AlfaPresentationObject aPresObj)
         {
             string[] exportFmtVal = GetExportFormatPairs(aPresObj).Select(vp => vp.Value).ToArray();
 
@@ -96,11 +96,11 @@ namespace TelbeVo
             if (!exportFmtVal.Contains(exportFmt))
                 return;
 
-            TorlafenButton butt = new TorlafenButton(ButtonOperation.ExportCustom);
+            AlfaButton butt = new AlfaButton(ButtonOperation.ExportCustom);
             butt.OperationInfo = exportFmt;
             butt.ApplyTo = "System";
             butt.Transaction = false;
-            ev.ActionInfo = new TorlafenActionInfo(butt);
+            ev.ActionInfo = new AlfaActionInfo(butt);
         }
 
         protected override void AddEmbededScripts()

@@ -14,7 +14,7 @@ namespace TelbeVo
 		/// The frame shows the agent's URL and uses the external-agent window skin.
 		/// </summary>
 		public ExternalVirtualAgentPopup(IContentProvider anOwner, ExternalVirtualAgent anAgent)
-			: base(anOwner, anAgent.Url, TorlafenGuiScheme.AutomatedWinSkinType.ExternalVitualAgent)
+			: base(anOwner, anAgent.Url, AlfaGuiScheme.AutomatedWinSkinType.ExternalVitualAgent)
 		{
 			agent = anAgent;
 		}
@@ -36,11 +36,11 @@ namespace TelbeVo
 			return WindowKey;
 		}
 
-		protected override TorlafenGuiScheme.AutomatedHelpWindowPos GetWindowPos()
+		protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
 		{
-			TorlafenGuiScheme scheme = owner.App.ModelSource.GuiScheme;
+			AlfaGuiScheme scheme = owner.App.ModelSource.GuiScheme;
 			// The window position comes from the GUI scheme entry for the external virtual agent.
-			TorlafenGuiScheme.AutomatedHelpWindowPos pos = scheme.GetAutWinPos(AutomatedHelpOwner.ExternalVirtualAgent);
+			AlfaGuiScheme.AutomatedHelpWindowPos pos = scheme.GetAutWinPos(AutomatedHelpOwner.ExternalVirtualAgent);
 			return pos;
 		}
 

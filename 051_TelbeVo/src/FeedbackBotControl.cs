@@ -1,8 +1,8 @@
 namespace TelbeVo
 {
     using QuanoLix;
-    using static QuanoLix.TorlafenGuiScheme;
-    using TorlafenCore;
+    using static QuanoLix.AlfaGuiScheme;
+    using AlfaCore;
     using PrideRen;
     using PrideRen.FeedbackBot;
     using PrideRen.Html;
@@ -92,7 +92,7 @@ namespace TelbeVo
 
         protected override AutomatedHelpWindowPos GetWindowPos()
         {
-            TorlafenGuiScheme scheme = owner.ModelSource.GuiScheme;
+            AlfaGuiScheme scheme = owner.ModelSource.GuiScheme;
             AutomatedHelpWindowPos aPos = scheme.GetAutWinPos(AutomatedHelpOwner.HelpBot);
             return aPos;
         }
@@ -138,8 +138,8 @@ namespace TelbeVo
             string aLink = "";
             try
             {
-                TorlafenCore.AppBookMarkArray bookMark = anOwner.App.CreateBookmark_50(null, false);
-                List<TorlafenCore.AppBookmarkLink> BookMarkLinks = anOwner.App.CreateBookmarkLinks(bookMark, false);
+                AlfaCore.AppBookMarkArray bookMark = anOwner.App.CreateBookmark_50(null, false);
+                List<AlfaCore.AppBookmarkLink> BookMarkLinks = anOwner.App.CreateBookmarkLinks(bookMark, false);
 
                 for (int i = 0; i < BookMarkLinks.Count; i++)
                 {
@@ -188,8 +188,8 @@ namespace TelbeVo
             // custom logo, or the main model's logo when this model's path is "". The custom logo
             // is only used when it is placed on the login screen. Otherwise the system login logo
             // is used.
-            if (!string.IsNullOrEmpty(TorlafenGuiScheme.CurrentScheme.LoginLogoRelPath))
-                sImageVal = TorlafenGuiScheme.CurrentScheme.LoginLogoRelPath;
+            if (!string.IsNullOrEmpty(AlfaGuiScheme.CurrentScheme.LoginLogoRelPath))
+                sImageVal = AlfaGuiScheme.CurrentScheme.LoginLogoRelPath;
             else
             {
                 string sLogoPath = anOwner.ModelSource.GuiScheme.CustomLogoRelPath;
@@ -207,7 +207,7 @@ namespace TelbeVo
                 if (!string.IsNullOrEmpty(sLogoPath) && c_logo_location == CustomLogoLocation.LoginScreen)
                     sImageVal = sLogoPath;
                 else
-                    sImageVal = TorlafenRunTimeEnv.GetSystemIconFullPath("BriritorSAGLoginLogo.PNG");
+                    sImageVal = AlfaRunTimeEnv.GetSystemIconFullPath("BriritorSAGLoginLogo.PNG");
 
             }
             #endregion
@@ -229,13 +229,13 @@ namespace TelbeVo
 
             string session = "";
 
-            Dictionary<TorlafenReference, string> dicFAQVoteData = new Dictionary<TorlafenReference, string>();
+            Dictionary<AlfaReference, string> dicFAQVoteData = new Dictionary<AlfaReference, string>();
 
             // Each entry yields one row: the question text (with its ID set to the key), then a
             // "no" image with ID key+"_-1" and a "yes" image with ID key+"_1". The suffix carries
             // the vote value, and next_class tells ImageClicked which class the paired image
             // should take.
-            foreach (KeyValuePair<TorlafenReference, string> kvp in dicFAQVoteData)
+            foreach (KeyValuePair<AlfaReference, string> kvp in dicFAQVoteData)
             {
                 GenericControl gFAQTr = gFAQTable.CreateControl("tr");
 
@@ -247,7 +247,7 @@ namespace TelbeVo
 
                 gFAQVoteP = gFAQTr.CreateControl("td");
                 gimgUp = gFAQVoteP.CreateControl("img");
-                gimgUp.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("satisfaction_thumbs_gr_2", TorlafenIconType.ColorGray);
+                gimgUp.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("satisfaction_thumbs_gr_2", AlfaIconType.ColorGray);
                 gimgUp.Attributes["title"] = Tr.Translate("no");
                 gimgUp.Attributes["alt"] = Tr.Translate("no");
                 // The clicked attribute starts as "false". The client toggles it, and SendFAQVotes
@@ -261,7 +261,7 @@ namespace TelbeVo
 
                 gFAQVoteP = gFAQTr.CreateControl("td");
                 gimgUp = gFAQVoteP.CreateControl("img");
-                gimgUp.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("satisfaction_thumbs_gr_1", TorlafenIconType.ColorGray);
+                gimgUp.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("satisfaction_thumbs_gr_1", AlfaIconType.ColorGray);
                 gimgUp.Attributes["title"] = Tr.Translate("yes");
                 gimgUp.Attributes["alt"] = Tr.Translate("yes");
                 gimgUp.Attributes["clicked"] = "false";
@@ -477,7 +477,7 @@ namespace TelbeVo
                 GenericControl gtd = gstabletree.CreateControl("td");
                 d_gfeedback_di_logo = gtd.CreateControl("img");
                 string sSpecFeedLogo = feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.FeedbackHomePage.SpecificFeedbackIcon;
-                d_gfeedback_di_logo.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(sSpecFeedLogo, TorlafenIconType.ColorGray); ;
+                d_gfeedback_di_logo.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(sSpecFeedLogo, AlfaIconType.ColorGray); ;
                 d_gfeedback_di_logo.Attributes["title"] = Tr.TranslateMM(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.FeedbackHomePage.SpecificFeedbackTitle);
                 d_gfeedback_di_logo.Attributes["alt"] = Tr.TranslateMM(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.FeedbackHomePage.SpecificFeedbackTitle);
                 d_gfeedback_di_logo.ClassName = "img";
@@ -497,7 +497,7 @@ namespace TelbeVo
                 GenericControl gtd = gstabletree.CreateControl("td");
                 d_gfeedback_di_logo = gtd.CreateControl("img");
                 string sContLogo = feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.FeedbackHomePage.ContactOptionIcon;
-                d_gfeedback_di_logo.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(sContLogo, TorlafenIconType.ColorGray);
+                d_gfeedback_di_logo.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(sContLogo, AlfaIconType.ColorGray);
                 d_gfeedback_di_logo.Attributes["title"] = Tr.TranslateMM(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.FeedbackHomePage.ContactOptionTitle);
                 d_gfeedback_di_logo.Attributes["alt"] = Tr.TranslateMM(feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.FeedbackHomePage.ContactOptionTitle);
                 d_gfeedback_di_logo.ClassName = "img";
@@ -520,7 +520,7 @@ namespace TelbeVo
             if (bFBi && feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.SpecificFeedbackPage != null)
             {
 
-                TorlafenSpecificFeedbackPage spec = feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.SpecificFeedbackPage;
+                AlfaSpecificFeedbackPage spec = feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.SpecificFeedbackPage;
 
                 GenericControl b_gffecontrTitle = d_gfeedback_di_span0.CreateControl("p");
                 b_gffecontrTitle.InnerText = Tr.TranslateMM(spec.Title);
@@ -759,7 +759,7 @@ namespace TelbeVo
             }
             /////Contact us
 
-            TorlafenContactUsPage contact = null;
+            AlfaContactUsPage contact = null;
             if (bFBi)
                 contact = feedbackBot.FeedbackBotManager.RestClient.FeedbackInfo.ContactUsPage;
 
@@ -860,7 +860,7 @@ namespace TelbeVo
                 // Type options come from the "Feedback_ContactUs_Type" enum. The value is the
                 // native value and the text is its translation. If the enum is missing, only the
                 // default option remains.
-                TorlafenEnum aPrefList = anOwner.ModelSource.EnumManager.FindEnum("Feedback_ContactUs_Type");
+                AlfaEnum aPrefList = anOwner.ModelSource.EnumManager.FindEnum("Feedback_ContactUs_Type");
                 if (aPrefList != null)
                 {
                     for (int i = 0; i < aPrefList.Items.Count; i++)

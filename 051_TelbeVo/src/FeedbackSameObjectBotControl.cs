@@ -1,7 +1,7 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
-using PrideRen.TorlafenWindow;
+using PrideRen.AlfaWindow;
 using PrideRen.FeedbackSameObjectBot;
 using PrideRen.Html;
 using PrideRen.ViewControl.ViewControlAttributes;
@@ -18,11 +18,11 @@ namespace TelbeVo
         public const string WindowKey = "key_vr_bot_win";
 
         private CheckFeedbackObjectBotClient bot = null;
-        private TorlafenCore.TorlafenDataSet dsData = null;
+        private AlfaCore.AlfaDataSet dsData = null;
         private string viewCaption = "";
 
         public FeedbackSameObjectBotControl(IContentProvider anOwner)
-            : base(anOwner, TorlafenGuiScheme.AutomatedWinSkinType.TorlafenGlassLightTransparent)
+            : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.AlfaGlassLightTransparent)
         {
             // The data set and caption are read from the bot once here, so the popup shows the
             // bot's state at construction time, not at render time.
@@ -58,11 +58,11 @@ namespace TelbeVo
             owner.AddContentObject("", null, sScript);
         }
 
-        protected override TorlafenGuiScheme.AutomatedHelpWindowPos GetWindowPos()
+        protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
         {
-            TorlafenGuiScheme gs = owner.App.ModelSource.GuiScheme;
+            AlfaGuiScheme gs = owner.App.ModelSource.GuiScheme;
 
-            TorlafenGuiScheme.AutomatedHelpWindowPos res = gs.GetAutWinPos(AutomatedHelpOwner.FeedbackOnTextbar);
+            AlfaGuiScheme.AutomatedHelpWindowPos res = gs.GetAutWinPos(AutomatedHelpOwner.FeedbackOnTextbar);
 
             return res;
         }
@@ -113,7 +113,7 @@ namespace TelbeVo
         /// empty caption div is returned; any exception is logged at debug level and the partly
         /// built div is still returned.
         /// </summary>
-        public static GenericControl CreateFeedTable(IContentProvider anOwner, TorlafenDataSet dsData, string viewCaption)
+        public static GenericControl CreateFeedTable(IContentProvider anOwner, AlfaDataSet dsData, string viewCaption)
         {
             GenericControl divOwner = new GenericControl(anOwner, "div");
             divOwner.ClassName = "fso_div";
@@ -127,13 +127,13 @@ namespace TelbeVo
                 {
                     string sConfPage = "ADMIN_Feedback";
 
-                    TorlafenFeedbackBotConfig cbConfig = new TorlafenFeedbackBotConfig(anOwner.App.ModelSource);
+                    AlfaFeedbackBotConfig cbConfig = new AlfaFeedbackBotConfig(anOwner.App.ModelSource);
                     cbConfig.Init();
 
                     // Defaults used as link topics when no feedback service is configured: the
                     // enum names themselves.
-                    string sInput = FeedbackItemBase.TorlafenFeedbackType.SpecificFeedback.ToString();
-                    string sMain = FeedbackItemBase.TorlafenFeedbackType.SimpleFeedback.ToString();
+                    string sInput = FeedbackItemBase.AlfaFeedbackType.SpecificFeedback.ToString();
+                    string sMain = FeedbackItemBase.AlfaFeedbackType.SimpleFeedback.ToString();
 
                     string sIcon1 = "";
                     string sIcon2 = "";
@@ -176,17 +176,17 @@ namespace TelbeVo
 
                         // The type column is compared against the enum names, so a row with any
                         // other type gets no topic and the generic icon.
-                        if (sType == FeedbackItemBase.TorlafenFeedbackType.SpecificFeedback.ToString())
+                        if (sType == FeedbackItemBase.AlfaFeedbackType.SpecificFeedback.ToString())
                         {
-                            sImageSource = TorlafenRunTimeEnv.GetGalleryIconFullPath(sIcon1, TorlafenIconType.Icon16);
+                            sImageSource = AlfaRunTimeEnv.GetGalleryIconFullPath(sIcon1, AlfaIconType.Icon16);
                             // The topic is translated only when a service was configured;
                             // otherwise it stays empty even though the defaults above were set.
                             if (cbConfig != null && cbConfig.Services.Count > 0)
                                 sTopic = Tr.TranslateMM(sInput);
                         }
-                        else if (sType == FeedbackItemBase.TorlafenFeedbackType.SimpleFeedback.ToString())
+                        else if (sType == FeedbackItemBase.AlfaFeedbackType.SimpleFeedback.ToString())
                         {
-                            sImageSource = TorlafenRunTimeEnv.GetGalleryIconFullPath(sIcon2, TorlafenIconType.Icon16);
+                            sImageSource = AlfaRunTimeEnv.GetGalleryIconFullPath(sIcon2, AlfaIconType.Icon16);
                             if (cbConfig != null && cbConfig.Services.Count > 0)
                                 sTopic = Tr.TranslateMM(sMain);
                         }
@@ -194,7 +194,7 @@ namespace TelbeVo
                         // A missing configured icon, or an unrecognised type, falls back to the
                         // gallery icon "Feedback".
                         if (String.IsNullOrEmpty(sImageSource))
-                            sImageSource = TorlafenRunTimeEnv.GetGalleryIconFullPath("Feedback", TorlafenIconType.Icon16);
+                            sImageSource = AlfaRunTimeEnv.GetGalleryIconFullPath("Feedback", AlfaIconType.Icon16);
 
                         // Lowercasing only affects the constant prefix; the topic keeps its case.
                         // For example, topic "Bug" gives "viewcontextvals:Types=Bug".
@@ -204,7 +204,7 @@ namespace TelbeVo
                         {
                             // CURRENTVIEW is split on ":"; only the first two parts are used as
                             // view type and view name, and a value without ":" adds neither.
-                            TorlafenStrArray anAr = new TorlafenStrArray(objectUid, ":");
+                            AlfaStrArray anAr = new AlfaStrArray(objectUid, ":");
 
                             if (anAr.Count > 1)
                             {
@@ -231,7 +231,7 @@ namespace TelbeVo
                         span1.Attributes["align"] = "left";
                         // The topic is wrapped in single quotes for the link text argument and is
                         // not escaped, so a quote inside a title reaches that argument unchanged.
-                        ControlRenderingHelper.CreateAppLink(span1, anOwner.App.ModelSource, GPAppLinkType.Form, sConfPage, TorlafenReference.Empty,
+                        ControlRenderingHelper.CreateAppLink(span1, anOwner.App.ModelSource, GPAppLinkType.Form, sConfPage, AlfaReference.Empty,
                             "'" + sTopic + "'", true, anArg, "span-link");
 
                         td = tr.CreateControl("td");

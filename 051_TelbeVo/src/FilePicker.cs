@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using TelbeVo.AjaxReflection;
 using PrideRen;
 using PrideRen.Html;
@@ -9,7 +9,7 @@ namespace TelbeVo
 {
     public class FilePicker : FilePickerBase
     {
-        public FilePicker(IContentProvider anOwner, TorlafenControl aControl)
+        public FilePicker(IContentProvider anOwner, AlfaControl aControl)
             : base(anOwner, aControl)
         {
             // Reads ControlDef without a null check, so the chained constructor passing a null
@@ -35,9 +35,9 @@ namespace TelbeVo
 
             // UserData, when set, must be an UploadedFilesArray, or the cast throws; the names
             // fill the read-only box and the delete marker is turned on.
-            if (torlafenControl.UserData != null)
+            if (alfaControl.UserData != null)
             {
-                string s = GetFileNamesStringForEdit((UploadedFilesArray)torlafenControl.UserData);
+                string s = GetFileNamesStringForEdit((UploadedFilesArray)alfaControl.UserData);
                 edt.Attributes["value"] = s;
                 edt.Attributes["title"] = s;
                 ddImage.Attributes["del"] = "true";

@@ -16,7 +16,7 @@ namespace TelbeVo
         protected bool bMultiple = false;
         protected string accept = "";
 
-		public FilePickerBase(IContentProvider anOwner, TorlafenControl aControl)
+		public FilePickerBase(IContentProvider anOwner, AlfaControl aControl)
 			: base(anOwner, aControl, "div")
 		{
 			AddClass("ctrl22");

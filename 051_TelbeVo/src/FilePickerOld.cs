@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using TelbeVo.AjaxReflection;
 using PrideRen;
 using PrideRen.Html;
@@ -11,7 +11,7 @@ namespace TelbeVo
 	{
 		private string text = "";
 
-		public FilePickerOld(IContentProvider anOwner, TorlafenControl aControl)
+		public FilePickerOld(IContentProvider anOwner, AlfaControl aControl)
 			: base(anOwner, aControl)
 		{
 		}

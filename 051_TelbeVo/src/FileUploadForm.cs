@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using TelbeVo.AjaxReflection;
 using PrideRen;
 using PrideRen.Animation;
@@ -50,7 +50,7 @@ namespace TelbeVo
         /// </summary>
         public static void CheckUploadFiles(IContentProvider cp, PresentationEvent ev)
         {
-            TorlafenDocumentDesktop dd = ev.Sender as TorlafenDocumentDesktop;
+            AlfaDocumentDesktop dd = ev.Sender as AlfaDocumentDesktop;
 
             if (dd == null)
                 return;
@@ -116,9 +116,9 @@ namespace TelbeVo
 
                 switch (di1.ErrorType)
                 {
-                    case DocErrorType.Ok: img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("ok_16.png"); break;
-                    case DocErrorType.Warning: img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("warning_16.png"); bWarningPresent = true; break;
-                    case DocErrorType.Error: img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("error_16.png"); bErrorPresent = true;  break;
+                    case DocErrorType.Ok: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("ok_16.png"); break;
+                    case DocErrorType.Warning: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("warning_16.png"); bWarningPresent = true; break;
+                    case DocErrorType.Error: img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("error_16.png"); bErrorPresent = true;  break;
                 }
 
                 td = tr.CreateControl("td");

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using PrideRen.Editing;
@@ -112,7 +112,7 @@ namespace TelbeVo
          : base(anOwner, "div")
       { }
 
-      public static string GetContDivId(TorlafenControl aCtrl)
+      public static string GetContDivId(AlfaControl aCtrl)
       {
          // The "_agcnt" suffix must match the content div ID set in CreateContent, because the
          // toggle icon finds its content by this ID.
@@ -121,26 +121,26 @@ namespace TelbeVo
    }
    public class FloatingGroupBox : FloatingGroupBoxBase
    {
-      protected TorlafenControl torlafenControl = null;
+      protected AlfaControl alfaControl = null;
       protected GenericControl contentDiv = null;
 
-      public FloatingGroupBox(IContentProvider anOwner, TorlafenControl aControl)
+      public FloatingGroupBox(IContentProvider anOwner, AlfaControl aControl)
          : base(anOwner)
       {
-         torlafenControl = aControl;
-         this.ID = torlafenControl.Id;
+         alfaControl = aControl;
+         this.ID = alfaControl.Id;
          AddClass("float_groupbox");
-         Style["width"] = torlafenControl.Width + "px";
-         Style["height"] = torlafenControl.Height + "px";
+         Style["width"] = alfaControl.Width + "px";
+         Style["height"] = alfaControl.Height + "px";
       }
 
       public void CreateContent()
       {
          GenericControl caption = null;
-         if (!String.IsNullOrEmpty(torlafenControl.Caption))
+         if (!String.IsNullOrEmpty(alfaControl.Caption))
          {
             caption = CreateControl("span");
-            caption.InnerText = torlafenControl.Caption.CleanInvalidXmlChars();
+            caption.InnerText = alfaControl.Caption.CleanInvalidXmlChars();
             // With ARIA on, the caption gets a tab stop and an aria-label equal to its cleaned
             // text.
             if (owner.UseAria)
@@ -160,21 +160,21 @@ namespace TelbeVo
          }
          contentDiv = CreateControl("div");
          contentDiv.Attributes["agcnt"] = "";
-         contentDiv.ID = FloatingGroupBoxBase.GetContDivId(torlafenControl);
+         contentDiv.ID = FloatingGroupBoxBase.GetContDivId(alfaControl);
          // The children are copied so the split into docked and undocked works on an array, not
          // the live collection.
-         TorlafenControlArray ctrls = new TorlafenControlArray(torlafenControl.Controls.Count);
-         ctrls.Set(torlafenControl.Controls);
-         TorlafenControlArray dockCtrls = ViewDockingManager.GetDockControls(ctrls);
-         TorlafenControlArray noDockCtrls = ViewDockingManager.GetNoDockControls(ctrls);
-         ViewPanel.SubmitMasters(torlafenControl.View, dockCtrls);
-         ViewPanel.SubmitMasters(torlafenControl.View, noDockCtrls);
+         AlfaControlArray ctrls = new AlfaControlArray(alfaControl.Controls.Count);
+         ctrls.Set(alfaControl.Controls);
+         AlfaControlArray dockCtrls = ViewDockingManager.GetDockControls(ctrls);
+         AlfaControlArray noDockCtrls = ViewDockingManager.GetNoDockControls(ctrls);
+         ViewPanel.SubmitMasters(alfaControl.View, dockCtrls);
+         ViewPanel.SubmitMasters(alfaControl.View, noDockCtrls);
          // A non-null result holds two arrays, the docked and undocked controls in conflict, and
          // replaces the content with an error message.
-         List<TorlafenControlArray> invalidLayout = ViewPanel.CheckDockingLayout(dockCtrls, noDockCtrls);
+         List<AlfaControlArray> invalidLayout = ViewPanel.CheckDockingLayout(dockCtrls, noDockCtrls);
          if (invalidLayout != null)
          {
-            ViewPanel.SetInvalidDockingMessage(this, torlafenControl.View, invalidLayout[0], invalidLayout[1]);
+            ViewPanel.SetInvalidDockingMessage(this, alfaControl.View, invalidLayout[0], invalidLayout[1]);
          }
          else if (dockCtrls.Count == 0)
          {
@@ -182,7 +182,7 @@ namespace TelbeVo
          }
          else
          {
-            PanelControl.AddDockedControls(this, torlafenControl, contentDiv, dockCtrls);
+            PanelControl.AddDockedControls(this, alfaControl, contentDiv, dockCtrls);
          }
       }
    }
@@ -192,9 +192,9 @@ namespace TelbeVo
       public const string PresObjWrapperClassName = "flow_panel_wrapper";
       public const string PresObjContObjClassName = "flow_panel_cont_obj";
       public const string NavImageName = "POFullView";
-      private TorlafenControl control = null;
+      private AlfaControl control = null;
 
-      public FlowPanelControl(IContentProvider anOwner, TorlafenControl aControl)
+      public FlowPanelControl(IContentProvider anOwner, AlfaControl aControl)
          : base(anOwner, "div")
       {
          control = aControl;
@@ -203,7 +203,7 @@ namespace TelbeVo
          SetStyleFromControl(control);
       }
 
-      public static string GetObjectNameForConfiguration(TorlafenControl aCtrl)
+      public static string GetObjectNameForConfiguration(AlfaControl aCtrl)
       {
          // The key joins control name and view name, so the same control name in different views
          // keeps its own expand state.
@@ -212,7 +212,7 @@ namespace TelbeVo
 
       public static string GetPresWrapperToggleExpandIcon(bool bExpanded)
       {
-         return TorlafenRunTimeEnv.GetGalleryIconFullPath(bExpanded ? "POCollapse" : "POExpand", TorlafenIconType.Small);
+         return AlfaRunTimeEnv.GetGalleryIconFullPath(bExpanded ? "POCollapse" : "POExpand", AlfaIconType.Small);
       }
 
       public static string GetGlobalScript()
@@ -224,13 +224,13 @@ namespace TelbeVo
 
       public override void CreateContent(bool bInsertScript = true)
       {
-         TorlafenControlArray controls = new TorlafenControlArray();
+         AlfaControlArray controls = new AlfaControlArray();
          controls.Set(control.Controls);
          // Children are sorted before rendering so the flow follows the sorted order, not the
          // order in the collection.
          controls.Sort();
          GenericControl contParent = this;
-         if (TorlafenPresentationExportBar.IsExportBarVisible(control) == true)
+         if (AlfaPresentationExportBar.IsExportBarVisible(control) == true)
          {
             POToolBar bar = new POToolBar(owner, control.ToolBarOwner);
             // The toolbar takes the next tab index and hands back the index after its own buttons,
@@ -245,7 +245,7 @@ namespace TelbeVo
          }
          for (int i = 0; i < controls.Count; ++i)
          {
-            TorlafenControl ctrl = controls[i];
+            AlfaControl ctrl = controls[i];
             if (ctrl.Visible == false)
                continue;
             if (ctrl.Type.Equals("StaticText") || ctrl.Type.Equals("WidgetText"))
@@ -369,7 +369,7 @@ namespace TelbeVo
                      innerNav.SetTabIndexAttribute(((POControl)innerCtrl).ReservedTabIndex);
                   else
                      innerNav.SetTabIndexAttribute(this.tabIndex++);
-                  TorlafenActionInfo nai = new TorlafenActionInfo();
+                  AlfaActionInfo nai = new AlfaActionInfo();
                   // An empty local base reference falls back to the view's base reference.
                   if (ctrl.LocalBaseReference.IsEmpty)
                      nai.Reference = ctrl.View.BaseReference;
@@ -390,7 +390,7 @@ namespace TelbeVo
                      GenericControl imgNav = wrapper.CreateControl("img");
                      // The navigation image gets the same ID as the link.
                      imgNav.ID = ctrl.Id;
-                     imgNav.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(NavImageName, TorlafenIconType.Small);
+                     imgNav.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(NavImageName, AlfaIconType.Small);
                      imgNav.AddClass("torlafen_fright");
                      imgNav.AddClass("fp_nav_img");
                      imgNav.Attributes["alfaview"] = navUrl;
@@ -425,7 +425,7 @@ namespace TelbeVo
          AddEmbededScripts();
       }
 
-      public static GenericControl AddFilterIconIfAny(IContentProvider anOwner, TorlafenControl aCtrl, GenericControl aWrapper, string aContId)
+      public static GenericControl AddFilterIconIfAny(IContentProvider anOwner, AlfaControl aCtrl, GenericControl aWrapper, string aContId)
       {
          // Returns null when there is no control, no presentation object or an empty filter
          // summary.
@@ -435,8 +435,8 @@ namespace TelbeVo
             GenericControl imgControl = aWrapper.CreateControl("img");
             // A Plus sign shows the active-filter icon; any other sign shows the missing-value
             // icon.
-            string icon = aCtrl.PresentationObject.CockpitImbeddedViewFilterSummary.Sign == PrideRen.TorlafenPresentationObject.CockpitEmbeddedFilteSummaryDef.FilterSign.Plus ? "FilterActive" : "FilterValueMissing";
-            imgControl.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(icon, TorlafenIconType.Small);
+            string icon = aCtrl.PresentationObject.CockpitImbeddedViewFilterSummary.Sign == PrideRen.AlfaPresentationObject.CockpitEmbeddedFilteSummaryDef.FilterSign.Plus ? "FilterActive" : "FilterValueMissing";
+            imgControl.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(icon, AlfaIconType.Small);
             imgControl.AddClass("torlafen_fright");
             imgControl.AddClass("fp_filter_img");
             imgControl.Attributes["cont_id"] = aContId;
@@ -447,7 +447,7 @@ namespace TelbeVo
          return imgFilter;
       }
 
-      public static GenericControl AddToggleExpandIcon(IContentProvider anOwner, TorlafenControl aCtrl, GenericControl aWrapper, String aContId)
+      public static GenericControl AddToggleExpandIcon(IContentProvider anOwner, AlfaControl aCtrl, GenericControl aWrapper, String aContId)
       {
          string sState = anOwner.App.ModelSource.POConfigurationManager.ReadFromDB(anOwner.App.ModelSource.User.Name, GetObjectNameForConfiguration(aCtrl), PresWrapperExpandCollapseStateConfType);
          // A missing or empty stored state counts as expanded, so controls never toggled start
@@ -472,15 +472,15 @@ namespace TelbeVo
          return imgExpand;
       }
 
-      public static bool IsFlowPanelsChild(TorlafenControl aCtrl)
+      public static bool IsFlowPanelsChild(AlfaControl aCtrl)
       {
-         TorlafenControl parentCtrl = aCtrl?.Parent as TorlafenControl;
+         AlfaControl parentCtrl = aCtrl?.Parent as AlfaControl;
          if (parentCtrl != null && Equals(parentCtrl.Type, "FlowPanel"))
             return true;
          return false;
       }
 
-      public static bool MustSetStyleFromControl(TorlafenControl aCtrl)
+      public static bool MustSetStyleFromControl(AlfaControl aCtrl)
       {
          bool bRes = false;
          if (IsFlowPanelsChild(aCtrl))

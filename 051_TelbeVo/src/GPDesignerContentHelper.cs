@@ -3,7 +3,7 @@ using System.Web.UI.WebControls;
 using System.Globalization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace TelbeVo
@@ -56,7 +56,7 @@ namespace TelbeVo
         public static GenericControl CreateProjectsCombo(TelbeVo.IContentProvider aContentProvider, ZendeLin.GPDesigner anOwnerDesigner, GenericControl aParentControl)
         {
             // With no projects the combo is still created but disabled.
-            TorlafenStrArray prjNames = anOwnerDesigner.GetProjectsForCombobox();
+            AlfaStrArray prjNames = anOwnerDesigner.GetProjectsForCombobox();
 
             Combobox prjSelectCombo = new Combobox(aContentProvider);
             aParentControl.Controls.Add(prjSelectCombo);
@@ -90,7 +90,7 @@ namespace TelbeVo
 
                     // The star is appended to the displayed text only after the name comparison
                     // above, so that comparison is unaffected by it.
-                    TorlafenCore.GPProject prj = aContentProvider.App.ModelSource.GPManager.FindProjectByName(prjName);
+                    AlfaCore.GPProject prj = aContentProvider.App.ModelSource.GPManager.FindProjectByName(prjName);
                     if (prj != null)
                         if (prj.Changed)
                             prjPair.Item += "*";

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using PrideRen;
 
@@ -227,7 +227,7 @@ namespace TelbeVo
             POToolBar toolBar = new POToolBar(Owner, designer);
             aMenuDiv.Controls.Add(toolBar);
             toolBar.ShowDesignInfo = false;
-            toolBar.IconType = TorlafenIconType.medium;
+            toolBar.IconType = AlfaIconType.medium;
             toolBar.AddClass("po_toolbar_inline");
             // The toolbar stops 400px from the right, keeping room for the project selector and
             // its caption.
@@ -242,7 +242,7 @@ namespace TelbeVo
 
             cmbCaption = aMenuDiv.CreateControl("span");            
             cmbCaption.AddClass("gpd_selprjcapt");
-            cmbCaption.InnerText = TorlafenCore.Tr.Translate("Select Guide Page Project:");
+            cmbCaption.InnerText = AlfaCore.Tr.Translate("Select Guide Page Project:");
             #endregion Main toolbar with Project list.
         }
 

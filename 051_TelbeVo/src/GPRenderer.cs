@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using System;
@@ -11,7 +11,7 @@ namespace TelbeVo
 {
     public class GPRenderer
     {
-        TorlafenModelSource ms = null;
+        AlfaModelSource ms = null;
         GPProject project = null;
         GPStartPageBase page = null;
         bool bWritingDesign = true;
@@ -31,7 +31,7 @@ namespace TelbeVo
             project = page.Project;
             ms = owner.App.ModelSource;
             bWritingDesign = bWrDesign;
-            picturesPath = TorlafenRunTimeEnv.GPPicturesPath;
+            picturesPath = AlfaRunTimeEnv.GPPicturesPath;
             bUseAria = ms.UseAria;
         }
 
@@ -212,7 +212,7 @@ namespace TelbeVo
                         if (vLink.Type == GPDesignerNodeType.GuideAppLink)
                         {
                             if (!bWritingDesign)
-                                vOwnerTd.Attributes["appnav"] = TorlafenPresentationManager.GetGPLinkAttributeValue(vLink, true);
+                                vOwnerTd.Attributes["appnav"] = AlfaPresentationManager.GetGPLinkAttributeValue(vLink, true);
                         }
                         break;
                     case GPDesignerNodeType.GuideExternalLink:
@@ -606,7 +606,7 @@ namespace TelbeVo
                 if (!bWritingDesign)
                 {
                     // Navigator app links are wired at runtime only, and never open in a new tab.
-                    SetAppLinkClientEvents(vMainDiv, TorlafenPresentationManager.GetGPLinkAttributeValue(aNavAppLink, true),false);
+                    SetAppLinkClientEvents(vMainDiv, AlfaPresentationManager.GetGPLinkAttributeValue(aNavAppLink, true),false);
                     vMainDiv.Style["cursor"] = "pointer";
                 }
                 else
@@ -1129,8 +1129,8 @@ namespace TelbeVo
             vAName.SetTabIndexAttribute(tabIndex++);
             if (!bWritingDesign)
             {
-                vAName.Attributes["onclick"] = "window.guidePage.AppLinkClicked('" + TorlafenPresentationManager.GetGPLinkAttributeValue(aLink, true) + "', event)";
-                vAName.Attributes["onkeydown"] = "window.guidePage.AppLinkKeyDown(event, '" + TorlafenPresentationManager.GetGPLinkAttributeValue(aLink, true) + "')";
+                vAName.Attributes["onclick"] = "window.guidePage.AppLinkClicked('" + AlfaPresentationManager.GetGPLinkAttributeValue(aLink, true) + "', event)";
+                vAName.Attributes["onkeydown"] = "window.guidePage.AppLinkKeyDown(event, '" + AlfaPresentationManager.GetGPLinkAttributeValue(aLink, true) + "')";
 
                 vAName.Style["cursor"] = "pointer";
             }
@@ -1301,7 +1301,7 @@ namespace TelbeVo
             {
                 if (!bWritingDesign)
                 {
-                    SetAppLinkClientEvents(vLink, TorlafenPresentationManager.GetGPLinkAttributeValue(aLink, true));
+                    SetAppLinkClientEvents(vLink, AlfaPresentationManager.GetGPLinkAttributeValue(aLink, true));
                     vLink.Style["cursor"] = "pointer";
                 }
                 else

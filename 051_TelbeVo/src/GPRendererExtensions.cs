@@ -1,6 +1,6 @@
 using System;
 using System.Web;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using PrideRen;
 using PrideRen.Events;
@@ -17,7 +17,7 @@ namespace TelbeVo
     /// </summary>
     public static class GPRendererExtensions
     {
-        public static void AddToHtml(this TorlafenCore.GPStyle thisObj, GenericControl parentControl)
+        public static void AddToHtml(this AlfaCore.GPStyle thisObj, GenericControl parentControl)
         {
             // Appends the style name to any existing class attribute, separated by a space; a
             // missing attribute yields just the style name. Duplicates are not checked.

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using Newtonsoft.Json;
@@ -26,11 +26,11 @@ namespace TelbeVo
 		#region Fields
 
 		bool adjustHeightOfContent;
-		private TorlafenPresentationGanttDiagram poGantt = null;
+		private AlfaPresentationGanttDiagram poGantt = null;
 		private int scrollSize = 15;
 
-		private TorlafenDataSet ds = null;
-		private TorlafenDataSetColInfoArray endColumns = new TorlafenDataSetColInfoArray();
+		private AlfaDataSet ds = null;
+		private AlfaDataSetColInfoArray endColumns = new AlfaDataSetColInfoArray();
 
 		private bool bAnimate;
 		private bool bPOTool = true;
@@ -42,9 +42,9 @@ namespace TelbeVo
 
 		#region Constructor
 
-		public GanttControl(IContentProvider anOwner, TorlafenPresentationObject anObject) : base(anOwner, anObject)
+		public GanttControl(IContentProvider anOwner, AlfaPresentationObject anObject) : base(anOwner, anObject)
 		{
-			poGantt = (TorlafenPresentationGanttDiagram)anObject;
+			poGantt = (AlfaPresentationGanttDiagram)anObject;
 			pageSize = anOwner.ScreenSize;
 			ClassName = "jsobj po";
 			if (viewMode == ObjectViewMode.EmbeddedObject)
@@ -100,7 +100,7 @@ namespace TelbeVo
 		#endregion
 
 		#region Gantt Rendering
-		public static void SaveSettings(IContentProvider aCP, TorlafenPresentationGanttDiagram aGantt)
+		public static void SaveSettings(IContentProvider aCP, AlfaPresentationGanttDiagram aGantt)
 		{
 			aGantt.SaveRunTimeSettings();
 		}
@@ -144,8 +144,8 @@ namespace TelbeVo
                 poGantt.SetZoomFactor(1f);
                 // Clamps the time unit to at least Day before laying out. This matches the lower
                 // bound HandleZoomEvent enforces when zooming out.
-                if (poGantt.GanttDiagram.TimeUnit < TorlafenGanttTimeUnit.Day)
-                    poGantt.GanttDiagram.TimeUnit = TorlafenGanttTimeUnit.Day;
+                if (poGantt.GanttDiagram.TimeUnit < AlfaGanttTimeUnit.Day)
+                    poGantt.GanttDiagram.TimeUnit = AlfaGanttTimeUnit.Day;
                 poGantt.CreateLayout();
 				genCntr = CreateToolBars();
 
@@ -240,11 +240,11 @@ namespace TelbeVo
 			// The header table must declare the same number of columns as the body table built in
 			// CreateFixedColsDiv: tree levels, then caption, then visible end columns. Otherwise
 			// the header and body columns misalign.
-			if (poGantt.TreeLevel > 0 && GanttStyle != TorlafenGanttStyle.Flat)
+			if (poGantt.TreeLevel > 0 && GanttStyle != AlfaGanttStyle.Flat)
 				for (int i = 0; i < poGantt.TreeLevel; i++)
 					tbl.CreateControl("col");
 
-			if (this.ShowCaption || GanttStyle == TorlafenGanttStyle.Flat)
+			if (this.ShowCaption || GanttStyle == AlfaGanttStyle.Flat)
 				tbl.CreateControl("col");
 
 			if (ds != null && endColumns.Count > 0)
@@ -253,7 +253,7 @@ namespace TelbeVo
 
 			GenericControl tr = tbl.CreateControl("tr");
 			GenericControl td = null;
-			if (poGantt.TreeLevel > 0 && GanttStyle != TorlafenGanttStyle.Flat)
+			if (poGantt.TreeLevel > 0 && GanttStyle != AlfaGanttStyle.Flat)
 			{
 				for (int i = 0; i < poGantt.TreeLevel; i++)
 				{
@@ -272,7 +272,7 @@ namespace TelbeVo
 				}
 			}
 
-			if (this.ShowCaption || GanttStyle == TorlafenGanttStyle.Flat)
+			if (this.ShowCaption || GanttStyle == AlfaGanttStyle.Flat)
 			{
 				td = tr.CreateControl("td");
 				td.ClassName = "ds_header_cell";
@@ -342,7 +342,7 @@ namespace TelbeVo
 				pageW = Math.Min(contentWidth - pageX, pageSize.Width);
 				pageH = height;
 
-				string imgGuid = TorlafenGuid.New();
+				string imgGuid = AlfaGuid.New();
 				// Only the first calendar page is rendered on the server. The rest stay
 				// placeholders until the client requests them.
 				bool bParam = k == 0;
@@ -353,7 +353,7 @@ namespace TelbeVo
 			return cntr;
 		}
 
-		private TorlafenGanttStyle GanttStyle
+		private AlfaGanttStyle GanttStyle
 		{
 			get
 			{
@@ -393,7 +393,7 @@ namespace TelbeVo
 				img.Style["user-select"] = "none";
 			}
 			else
-				img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("nil.gif");
+				img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("nil.gif");
 
 			return img;
 		}
@@ -444,7 +444,7 @@ namespace TelbeVo
 			GanttDiagramRowArray rows = poGantt.GanttDiagram.Rows;
 			// In tree style the body columns mirror the header. In flat style the columns come
 			// from ColumnsWidth, and a single milestone row gets just one caption-width column.
-			if (GanttStyle != TorlafenGanttStyle.Flat)
+			if (GanttStyle != AlfaGanttStyle.Flat)
 			{
 				if (poGantt.TreeLevel > 0)
 					for (int i = 0; i < poGantt.TreeLevel; i++)
@@ -488,17 +488,17 @@ namespace TelbeVo
             }            
             // Shared across the whole table so that, in flat style, each ancestor cell is emitted
             // only once and spans its descendants through rowspan.
-            var handledRows = new HashSet<TorlafenGanttDiagramRow>();
+            var handledRows = new HashSet<AlfaGanttDiagramRow>();
             for (int i = 0; i < rows.Count; i++)
             {
-                TorlafenGanttDiagramRow rr = rows[i];
+                AlfaGanttDiagramRow rr = rows[i];
                 // In tree style only roots start here, because CreateGanttRow recurses into
                 // expanded children. In flat style each row at the deepest level, plus the
                 // milestone row, produces one table row.
                 if (
-                    rr.Level == 0 && GanttStyle != TorlafenGanttStyle.Flat ||
-                    GanttStyle == TorlafenGanttStyle.Flat && rr.Level + 1 == poGantt.GanttDiagram.TreeLevel ||
-                    GanttStyle == TorlafenGanttStyle.Flat && poGantt.IsEnterpriseMilestoneRow(rr)
+                    rr.Level == 0 && GanttStyle != AlfaGanttStyle.Flat ||
+                    GanttStyle == AlfaGanttStyle.Flat && rr.Level + 1 == poGantt.GanttDiagram.TreeLevel ||
+                    GanttStyle == AlfaGanttStyle.Flat && poGantt.IsEnterpriseMilestoneRow(rr)
                 )
                 {
                     CreateGanttRow(tbl, rr, handledRows);
@@ -507,7 +507,7 @@ namespace TelbeVo
             return cntr;
         }
 
-        void CreateGanttRow(GenericControl table, TorlafenGanttDiagramRow aRow, HashSet<TorlafenGanttDiagramRow> handledRows)
+        void CreateGanttRow(GenericControl table, AlfaGanttDiagramRow aRow, HashSet<AlfaGanttDiagramRow> handledRows)
         {
             GenericControl tr = table.CreateControl("tr");
 
@@ -518,7 +518,7 @@ namespace TelbeVo
 
             GenericControl td = null;
 
-            if (GanttStyle == TorlafenGanttStyle.Flat)
+            if (GanttStyle == AlfaGanttStyle.Flat)
             {
                 td = CreateStackedGanttRow(aRow, tr, table, handledRows);
             }
@@ -546,7 +546,7 @@ namespace TelbeVo
                         {
                             GenericControl img = td.CreateControl("img");
                             img.ClassName = "tree_sign";
-                            img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath(aRow.IsExpanded ? "treeopen.gif" : "treeclosed.gif");
+                            img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath(aRow.IsExpanded ? "treeopen.gif" : "treeclosed.gif");
                         }
                     }
                 }
@@ -560,7 +560,7 @@ namespace TelbeVo
                     CreateGanttRow(table, aRow.Rows[i], handledRows);
         }
 
-        GenericControl CreateDetailedGanttRow(TorlafenGanttDiagramRow aRow, GenericControl tr)
+        GenericControl CreateDetailedGanttRow(AlfaGanttDiagramRow aRow, GenericControl tr)
         {
             GenericControl td = null;
 
@@ -571,13 +571,13 @@ namespace TelbeVo
             {
                 if (!String.IsNullOrEmpty(aRow.Picture))
                 {
-                    TorlafenDataSetCellInfo ci = new TorlafenDataSetCellInfo();
+                    AlfaDataSetCellInfo ci = new AlfaDataSetCellInfo();
                     ci.HeightRestriction = aRow.Rectangle.Height - 5;
-                    ci.IconFilter = new TorlafenFilter("headerIcon");
-                    ci.SubType = TorlafenDataSetColSubType.ClassIcon;
+                    ci.IconFilter = new AlfaFilter("headerIcon");
+                    ci.SubType = AlfaDataSetColSubType.ClassIcon;
                     ci.Data = aRow.Picture;
 
-                    TorlafenStrValue vl = new TorlafenStrValue(aRow.RefImage.Image);
+                    AlfaStrValue vl = new AlfaStrValue(aRow.RefImage.Image);
                     GenericControl cntr = DataSetControl.CreateValueCell(owner.App, tr, ci, vl, false, false);
                     cntr.Style["padding-left"] = pxPadding.ToString() + "px";
 
@@ -600,11 +600,11 @@ namespace TelbeVo
                 // column count stays the same on every row.
                 if (aRow.DSRowIndex != -1)
                 {
-                    TorlafenDataSetRow ar = ds[aRow.DSRowIndex];
+                    AlfaDataSetRow ar = ds[aRow.DSRowIndex];
                     for (int j = 0; j < endColumns.Count; j++)
                     {
-                        TorlafenValue v = ar[endColumns[j].ColIndex];
-                        TorlafenDataSetCellInfo ci = TorlafenPresentationDataSet.GetWebCellInfo(ds.Info, ar, endColumns[j]);
+                        AlfaValue v = ar[endColumns[j].ColIndex];
+                        AlfaDataSetCellInfo ci = AlfaPresentationDataSet.GetWebCellInfo(ds.Info, ar, endColumns[j]);
 
                         ci.HeightRestriction = aRow.Rectangle.Height - 5;
                         // The 5px taken off the height and width leaves room for cell padding
@@ -626,9 +626,9 @@ namespace TelbeVo
                 }
                 else
                 {
-                    TorlafenDataSetCellInfo ci = new TorlafenDataSetCellInfo();
+                    AlfaDataSetCellInfo ci = new AlfaDataSetCellInfo();
                     ci.BgColor = aRow.Color;
-                    TorlafenStrValue vl = new TorlafenStrValue();
+                    AlfaStrValue vl = new AlfaStrValue();
                     for (int j = 0; j < endColumns.Count; j++)
                     {
                         td = DataSetControl.CreateValueCell(owner.App, tr, ci, vl, false, true);
@@ -641,14 +641,14 @@ namespace TelbeVo
             return td;
         }
 
-        GenericControl CreateStackedGanttRow(TorlafenGanttDiagramRow aRow, GenericControl tr, GenericControl table, HashSet<TorlafenGanttDiagramRow> handledRows)
+        GenericControl CreateStackedGanttRow(AlfaGanttDiagramRow aRow, GenericControl tr, GenericControl table, HashSet<AlfaGanttDiagramRow> handledRows)
         {
             GenericControl td = null;
 
             if (aRow.Parent != null)
             {
                 // Create stacked parent hierarchy
-                var stack = new List<TorlafenGanttDiagramRow>(poGantt.TreeLevel);
+                var stack = new List<AlfaGanttDiagramRow>(poGantt.TreeLevel);
                 // Walking up the parent chain and inserting at the front gives a list ordered from
                 // root to this row.
                 for (var row = aRow;
@@ -721,7 +721,7 @@ namespace TelbeVo
             return td;
         }
 
-        GenericControl CreateSpannedCell(GenericControl td, TorlafenGanttDiagramRow rr, int rowSpan, int colWidth)
+        GenericControl CreateSpannedCell(GenericControl td, AlfaGanttDiagramRow rr, int rowSpan, int colWidth)
         {
             GenericControl cntr = td.CreateControl("span");
             // The text runs along the spanned height, minus 20px of margin. For example, a rowSpan
@@ -754,7 +754,7 @@ namespace TelbeVo
             return cntr;
         }
 
-        private static bool IsLastCell(TorlafenGanttDiagramRow rr)
+        private static bool IsLastCell(AlfaGanttDiagramRow rr)
         {
             // True only when the row and each of its ancestors is the last child of its parent. A
             // root row counts as last.
@@ -768,20 +768,20 @@ namespace TelbeVo
             return true;
         }
 
-        void SetupCaptionCell(TorlafenGanttDiagramRow aRow, GenericControl td, GenericControl txtSpan, bool isLastLevel, bool boldBorder)
+        void SetupCaptionCell(AlfaGanttDiagramRow aRow, GenericControl td, GenericControl txtSpan, bool isLastLevel, bool boldBorder)
         {
             td.AddClass("gantt_td");
-            if (GanttStyle == TorlafenGanttStyle.Flat && !String.IsNullOrEmpty(aRow.Picture))
+            if (GanttStyle == AlfaGanttStyle.Flat && !String.IsNullOrEmpty(aRow.Picture))
             {
                 var imgSpan = txtSpan.CreateControl("img");
-                imgSpan.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(aRow.Picture, TorlafenIconType.Medium);
+                imgSpan.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(aRow.Picture, AlfaIconType.Medium);
                 imgSpan.Attributes["_himg"] = String.Empty;
             }
 
             if (!String.IsNullOrEmpty(aRow.RefImage.Image))
             {
                 // The caption is HTML-encoded before being inserted as a literal.
-                LiteralControl text = new LiteralControl(TorlafenHtmlUtility.HtmlEncodeText(aRow.RefImage.Image));
+                LiteralControl text = new LiteralControl(AlfaHtmlUtility.HtmlEncodeText(aRow.RefImage.Image));
                 txtSpan.Controls.Add(text);
             }
             else txtSpan.InnerHtml = "&nbsp;";
@@ -795,7 +795,7 @@ namespace TelbeVo
             td.Style["vertical-align"] = isLastLevel ? "middle" : "top";
             // A cell that closes the last branch of a group gets a thicker bottom border in flat
             // style, which separates the groups.
-            if (this.GanttStyle == TorlafenGanttStyle.Flat && boldBorder)
+            if (this.GanttStyle == AlfaGanttStyle.Flat && boldBorder)
             {
                 td.Style["border-bottom"] = "3px solid transparent";
             }
@@ -858,7 +858,7 @@ namespace TelbeVo
                     int pageW = Math.Min(contentWidth - pageX, pageSize.Width);
                     int pageH = Math.Min(contentHeight - pageY, pageSize.Height);
 
-                    string imgGuid = TorlafenGuid.New();
+                    string imgGuid = AlfaGuid.New();
 
                     // Only the top-left page is drawn eagerly. Every other page is a placeholder
                     // that LoadPages renders on request.
@@ -891,7 +891,7 @@ namespace TelbeVo
 
             backImg.Attributes["src"] = "data:image/gif;base64,R0lGODlhAQABAIAAAAAAAP///yH5BAEAAAAALAAAAAABAAEAAAIBRAA7";
 
-            string areaMapGuid = TorlafenGuid.New();
+            string areaMapGuid = AlfaGuid.New();
             backImg.Attributes["usemap"] = "#" + areaMapGuid;
             // The map is created after the image element so the two are inserted separately, as
             // the note above this method requires.
@@ -961,22 +961,22 @@ namespace TelbeVo
 
             for (int i = 0; i < poGantt.GanttDiagram.Rows.Count; i++)
             {
-                TorlafenGanttDiagramRow rr = poGantt.GanttDiagram.Rows[i];
+                AlfaGanttDiagramRow rr = poGantt.GanttDiagram.Rows[i];
 
                 // Items are listed in reverse. When areas overlap, the browser uses the first
                 // matching area, so the item drawn last wins the click.
                 for (int j = rr.Items.Count - 1; j >= 0; j--)
                 {
-                    TorlafenGanttItem item = rr.Items[j];
+                    AlfaGanttItem item = rr.Items[j];
                     // Area coordinates are relative to the content area, so the fixed caption
                     // width and header height are subtracted from the diagram-space rectangle.
                     Rectangle r = new Rectangle(item.VisualRect.Left - x, item.VisualRect.Top - y, item.VisualRect.Width, item.VisualRect.Height);
 
                     // Only a 4px-high strip of a Base item is clickable, whatever its visual
                     // height.
-                    if (item.ItemType == TorlafenGanttItemType.Base)
+                    if (item.ItemType == AlfaGanttItemType.Base)
                         r.Height = 4;
-                    else if (item.ItemType == TorlafenGanttItemType.Baseline)
+                    else if (item.ItemType == AlfaGanttItemType.Baseline)
                     {
                         // A Baseline rectangle is shifted left by half its width, centring it on
                         // its x position.
@@ -991,7 +991,7 @@ namespace TelbeVo
                     int offset = poGantt.GanttLabellingObj.rowIncrement / 2;
                     if (ms.IsRightToLeftCulture)
                     {
-                        if (item.ItemType == TorlafenGanttItemType.Task)
+                        if (item.ItemType == AlfaGanttItemType.Task)
                         {
                             // For right-to-left layout the horizontal coordinates are mirrored
                             // across the content width. For example, contentWidth 1000 and a
@@ -1001,7 +1001,7 @@ namespace TelbeVo
                         }
                         // Only Task and Milestone items receive coordinates. Areas of other item
                         // types are still created, but without coords.
-                        if (item.ItemType == TorlafenGanttItemType.Milestone)
+                        if (item.ItemType == AlfaGanttItemType.Milestone)
                         {
                             aa.Attributes["coords"] = String.Format("{0},{1},{2},{3}", contentWidth - r.Right, r.Top + offset, contentWidth - r.Left, r.Bottom + offset);
 
@@ -1009,13 +1009,13 @@ namespace TelbeVo
                     }
                     else
                     {
-                        if (item.ItemType == TorlafenGanttItemType.Task)
+                        if (item.ItemType == AlfaGanttItemType.Task)
                         {
                             string coords = String.Format("{0},{1},{2},{3}", r.Left, r.Top, r.Right, r.Bottom);
                             aa.Attributes["coords"] = coords;
                         }
 
-                        if (item.ItemType == TorlafenGanttItemType.Milestone)
+                        if (item.ItemType == AlfaGanttItemType.Milestone)
                         {
                             aa.Attributes["coords"] = String.Format("{0},{1},{2},{3}", r.Left, r.Top + offset, r.Right, r.Bottom + offset);
                         }
@@ -1035,7 +1035,7 @@ namespace TelbeVo
 
             for (int i = 0; i < poGantt.GanttDiagram.Connections.Count; i++)
             {
-                TorlafenGanttConnection itemConn = poGantt.GanttDiagram.Connections[i];
+                AlfaGanttConnection itemConn = poGantt.GanttDiagram.Connections[i];
                 Rectangle r = new Rectangle(itemConn.VisualRect.Left - x, itemConn.VisualRect.Top - y, itemConn.VisualRect.Width, itemConn.VisualRect.Height);
 
                 GenericControl aa = gm.CreateControl("area");
@@ -1152,14 +1152,14 @@ namespace TelbeVo
                 case PresentationEventType.GanttZoomOut:
                     // Zooming stops at Day and at Year. Returning false at a limit skips the
                     // re-render entirely.
-                    if (poGantt.GanttDiagram.TimeUnit > TorlafenGanttTimeUnit.Day)
+                    if (poGantt.GanttDiagram.TimeUnit > AlfaGanttTimeUnit.Day)
                         poGantt.GanttDiagram.TimeUnit--;
                     else
                         return false;
                     break;
 
                 case PresentationEventType.GanttZoomIn:
-                    if (poGantt.GanttDiagram.TimeUnit < TorlafenGanttTimeUnit.Year)
+                    if (poGantt.GanttDiagram.TimeUnit < AlfaGanttTimeUnit.Year)
                         poGantt.GanttDiagram.TimeUnit++;
                     else
                         return false;
@@ -1168,14 +1168,14 @@ namespace TelbeVo
                 case PresentationEventType.GanttToday:
                     // Today resets to Month. When the unit is already Month, nothing changes, so
                     // no re-render is made.
-                    if (poGantt.GanttDiagram.TimeUnit != TorlafenGanttTimeUnit.Month)
-                        poGantt.GanttDiagram.TimeUnit = TorlafenGanttTimeUnit.Month;
+                    if (poGantt.GanttDiagram.TimeUnit != AlfaGanttTimeUnit.Month)
+                        poGantt.GanttDiagram.TimeUnit = AlfaGanttTimeUnit.Month;
                     else
                         return false;
                     break;
 
                 case PresentationEventType.GanttFitObject:
-                    poGantt.GanttDiagram.TimeUnit = TorlafenGanttTimeUnit.Year;
+                    poGantt.GanttDiagram.TimeUnit = AlfaGanttTimeUnit.Year;
                     break;
             }
 
@@ -1272,12 +1272,12 @@ namespace TelbeVo
 
         public static void CommitSelection(IContentProvider cp, PresentationEvent ev)
         {
-            TorlafenPresentationGanttDiagram gantt = (TorlafenPresentationGanttDiagram)ev.Sender;
+            AlfaPresentationGanttDiagram gantt = (AlfaPresentationGanttDiagram)ev.Sender;
 
             if (gantt == null)
                 return;
 
-            TorlafenReference r = TorlafenReference.Empty;
+            AlfaReference r = AlfaReference.Empty;
             string selItem = ev.XmlAttributes["itemid"];
 
             // An explicit item ID takes precedence. Otherwise the trimmed reference in the result
@@ -1288,12 +1288,12 @@ namespace TelbeVo
             {
                 if (!String.IsNullOrEmpty(ev.Result))
                 {
-                    r = new TorlafenReference(ev.Result.Trim());
-                    gantt.SetSelection(new TorlafenRefArray(r));
+                    r = new AlfaReference(ev.Result.Trim());
+                    gantt.SetSelection(new AlfaRefArray(r));
                 }
                 else
                 {
-                    gantt.SetSelection(new TorlafenRefArray());
+                    gantt.SetSelection(new AlfaRefArray());
                 }
             }
 

@@ -8,7 +8,7 @@ using QuanoLix;
 using PrideRen;
 using PrideRen.Html;
 using ObdaLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 
 namespace TelbeVo
@@ -217,7 +217,7 @@ namespace TelbeVo
 
         public void AddClass(string aClassName)
         {
-            TorlafenStrArray arr;
+            AlfaStrArray arr;
             string sValue = ClassName;
             // With no classes yet the name is stored as-is; otherwise it is merged into the
             // space-separated list.
@@ -225,7 +225,7 @@ namespace TelbeVo
                 sValue = aClassName;
             else
             {
-                arr = new TorlafenStrArray(sValue, ' ');
+                arr = new AlfaStrArray(sValue, ' ');
                 arr.Adjoin(aClassName);
                 sValue = arr.ToString(" ");
             }
@@ -246,7 +246,7 @@ namespace TelbeVo
 
         public void RemoveClass(string aClassName)
         {
-            TorlafenStrArray arr = new TorlafenStrArray(ClassName, ' ');
+            AlfaStrArray arr = new AlfaStrArray(ClassName, ' ');
             arr.Remove(aClassName);
             ClassName = arr.ToString(" ");
         }
@@ -366,17 +366,17 @@ namespace TelbeVo
         /// container not ignoring the skin, or when its parent is such a container and the
         /// control's type can use the skin.
         /// </summary>
-        private static bool IsGUISchemeCommonContainerSkinApplicable(ITorlafenStyle aCtrl)
+        private static bool IsGUISchemeCommonContainerSkinApplicable(IAlfaStyle aCtrl)
         {
             bool bApply = false;
-            if (aCtrl is TorlafenControl)
+            if (aCtrl is AlfaControl)
             {
-                TorlafenControl ctrl = (TorlafenControl)aCtrl;
-                if (ctrl.ControlDef != null && (!TorlafenControlDef.IsEligableGUISchemeSkinnedContainer(ctrl.Type) || !ctrl.ControlDef.IgnoreGUISchemeCommonContainerSkin))
+                AlfaControl ctrl = (AlfaControl)aCtrl;
+                if (ctrl.ControlDef != null && (!AlfaControlDef.IsEligableGUISchemeSkinnedContainer(ctrl.Type) || !ctrl.ControlDef.IgnoreGUISchemeCommonContainerSkin))
                 {
-                    if ((TorlafenControlDef.IsEligableGUISchemeSkinnedContainer(ctrl.Type) && ctrl.ControlDef != null && !ctrl.ControlDef.IgnoreGUISchemeCommonContainerSkin) ||
-                                (ctrl.Parent is TorlafenControl && TorlafenControlDef.IsEligableGUISchemeSkinnedContainer((ctrl.Parent as TorlafenControl).Type) && (ctrl.Parent as TorlafenControl).ControlDef != null && !(ctrl.Parent as TorlafenControl).ControlDef.IgnoreGUISchemeCommonContainerSkin &&
-                                TorlafenControlDef.CanUseGUISchemeCommonContainerSkin(ctrl.Type)))
+                    if ((AlfaControlDef.IsEligableGUISchemeSkinnedContainer(ctrl.Type) && ctrl.ControlDef != null && !ctrl.ControlDef.IgnoreGUISchemeCommonContainerSkin) ||
+                                (ctrl.Parent is AlfaControl && AlfaControlDef.IsEligableGUISchemeSkinnedContainer((ctrl.Parent as AlfaControl).Type) && (ctrl.Parent as AlfaControl).ControlDef != null && !(ctrl.Parent as AlfaControl).ControlDef.IgnoreGUISchemeCommonContainerSkin &&
+                                AlfaControlDef.CanUseGUISchemeCommonContainerSkin(ctrl.Type)))
                     {
                         bApply = true;
                     }
@@ -385,36 +385,36 @@ namespace TelbeVo
             return bApply;
         }
 
-        public virtual TorlafenControlStyle GetStyleToApply(ITorlafenStyle aCtrl)
+        public virtual AlfaControlStyle GetStyleToApply(IAlfaStyle aCtrl)
         {
             return GetStyleToApply(owner, aCtrl);
         }
-        public static TorlafenControlStyle GetStyleToApply(IContentProvider anOwner, ITorlafenStyle aCtrl)
+        public static AlfaControlStyle GetStyleToApply(IContentProvider anOwner, IAlfaStyle aCtrl)
         {
             // With no skin the control's own style object is returned, not a copy; callers must
             // not change it.
-            TorlafenControlStyle stl = aCtrl.Style;
+            AlfaControlStyle stl = aCtrl.Style;
             bool bApply = IsGUISchemeCommonContainerSkinApplicable(aCtrl);
             if (bApply)
             {
                 // The skin goes on a copy, so the control's stored style is never changed.
-                stl = new TorlafenControlStyle(aCtrl.Style);
+                stl = new AlfaControlStyle(aCtrl.Style);
                 string sType = (aCtrl as ITypedControl).Type;
                 // Layout panels take only background and padding from the skin; other containers
                 // take shadow, margin, borders, radius and font.
                 if (sType == "FlowPanel" || sType == "TableLayoutPanel")
                 {
                     stl.BgColor = anOwner.GuiScheme.CommonContainerSkin.BgColor;
-                    stl.Padding = new TorlafenPadding(anOwner.GuiScheme.CommonContainerSkin.Padding);
+                    stl.Padding = new AlfaPadding(anOwner.GuiScheme.CommonContainerSkin.Padding);
                 }
                 else
                 {
                     stl.BoxShadow = new BoxShadow(anOwner.GuiScheme.CommonContainerSkin.BoxShadow);
-                    stl.Margin = new TorlafenPadding(anOwner.GuiScheme.CommonContainerSkin.Margin);
-                    stl.BorderLeft = new TorlafenBorderStyle(anOwner.GuiScheme.CommonContainerSkin.BorderLeft);
-                    stl.BorderRight = new TorlafenBorderStyle(anOwner.GuiScheme.CommonContainerSkin.BorderRight);
-                    stl.BorderTop = new TorlafenBorderStyle(anOwner.GuiScheme.CommonContainerSkin.BorderTop);
-                    stl.BorderBottom = new TorlafenBorderStyle(anOwner.GuiScheme.CommonContainerSkin.BorderBottom);
+                    stl.Margin = new AlfaPadding(anOwner.GuiScheme.CommonContainerSkin.Margin);
+                    stl.BorderLeft = new AlfaBorderStyle(anOwner.GuiScheme.CommonContainerSkin.BorderLeft);
+                    stl.BorderRight = new AlfaBorderStyle(anOwner.GuiScheme.CommonContainerSkin.BorderRight);
+                    stl.BorderTop = new AlfaBorderStyle(anOwner.GuiScheme.CommonContainerSkin.BorderTop);
+                    stl.BorderBottom = new AlfaBorderStyle(anOwner.GuiScheme.CommonContainerSkin.BorderBottom);
                     stl.BorderRadius = anOwner.GuiScheme.CommonContainerSkin.BorderRadius;
                     stl.Font = new TextAttributes(anOwner.GuiScheme.CommonContainerSkin.Font);
                     // A skinned container never ends up transparent: an empty or transparent
@@ -426,7 +426,7 @@ namespace TelbeVo
             return stl;
         }
 
-        public virtual void SetStyleFromControl(TorlafenControl aCtrl)
+        public virtual void SetStyleFromControl(AlfaControl aCtrl)
         {
             if (aCtrl.UseStyle || IsGUISchemeCommonContainerSkinApplicable(aCtrl))
             {
@@ -436,7 +436,7 @@ namespace TelbeVo
             }
         }
 
-        public virtual void SetFullControlStyle(ITorlafenStyle aCtrl, bool bFontSize, bool bInTableLayoutPanel = false)
+        public virtual void SetFullControlStyle(IAlfaStyle aCtrl, bool bFontSize, bool bInTableLayoutPanel = false)
         {
             SetBordersFromControl(aCtrl);
             SetColorsFromControl(aCtrl);
@@ -447,7 +447,7 @@ namespace TelbeVo
             {
                 SetTextAlignmentFromControl(aCtrl);
                 SetPaddingFromControl(aCtrl, bInTableLayoutPanel);
-                TorlafenControlStyle stl = GetStyleToApply(aCtrl);
+                AlfaControlStyle stl = GetStyleToApply(aCtrl);
                 // Zero or negative radius and line height leave those properties unset.
                 if (stl.BorderRadius > 0)
                 {
@@ -469,9 +469,9 @@ namespace TelbeVo
             }
         }
 
-        public virtual void SetBordersFromControl(ITorlafenStyle aCtrl)
+        public virtual void SetBordersFromControl(IAlfaStyle aCtrl)
         {
-            TorlafenControlStyle stl = GetStyleToApply(aCtrl);
+            AlfaControlStyle stl = GetStyleToApply(aCtrl);
             // Left and right border property names come from PageDirectionSupport, so they follow
             // page direction; all four borders are always written, even with zero width.
             Style[PageDirectionSupport.BorderLeftStyleProperty(owner)] = stl.BorderLeft.Border.ToString() + "px solid " + ColorTranslator.ToHtml(stl.BorderLeft.Color) + " !important";
@@ -480,9 +480,9 @@ namespace TelbeVo
             Style["border-bottom"] = stl.BorderBottom.Border.ToString() + "px solid " + ColorTranslator.ToHtml(stl.BorderBottom.Color) + " !important";
         }
 
-        public virtual void SetColorsFromControl(ITorlafenStyle aCtrl)
+        public virtual void SetColorsFromControl(IAlfaStyle aCtrl)
         {
-            TorlafenControlStyle stl = GetStyleToApply(aCtrl);
+            AlfaControlStyle stl = GetStyleToApply(aCtrl);
             // Empty or transparent colors leave the property unset, so inherited or CSS colors
             // apply.
             if (stl.BgColor != Color.Empty && stl.BgColor != Color.Transparent)
@@ -491,9 +491,9 @@ namespace TelbeVo
                 Style["color"] = ColorTranslator.ToHtml(stl.Font.Color);
         }
 
-        public virtual void SetBoxShadowFromControl(ITorlafenStyle aCtrl)
+        public virtual void SetBoxShadowFromControl(IAlfaStyle aCtrl)
         {
-            TorlafenControlStyle stl = GetStyleToApply(aCtrl);
+            AlfaControlStyle stl = GetStyleToApply(aCtrl);
             BoxShadow bs = stl.BoxShadow;
             if (!bs.IsEmpty)
             {
@@ -508,13 +508,13 @@ namespace TelbeVo
             }
         }
 
-        public virtual void SetTextAlignmentFromControl(ITorlafenStyle aCtrl)
+        public virtual void SetTextAlignmentFromControl(IAlfaStyle aCtrl)
         {
             SetTextHorizontalAlignmentFromControl(aCtrl);
             SetTextVerticalAlignmentFromControl(aCtrl);
         }
 
-        protected virtual void SetTextHorizontalAlignmentFromControl(ITorlafenStyle aCtrl)
+        protected virtual void SetTextHorizontalAlignmentFromControl(IAlfaStyle aCtrl)
         {
             // Center is written inline; left and right are given as classes; any other value adds
             // nothing.
@@ -543,7 +543,7 @@ namespace TelbeVo
         }
 
 
-        protected virtual void SetTextVerticalAlignmentFromControl(ITorlafenStyle aCtrl)
+        protected virtual void SetTextVerticalAlignmentFromControl(IAlfaStyle aCtrl)
         {
             // Skipped for hidden controls because centering or bottom-aligning a GVText sets
             // display to flex, which would make it visible again.
@@ -586,7 +586,7 @@ namespace TelbeVo
             }
         }
 
-        public static bool IgnorePadding(TorlafenControl aControl)
+        public static bool IgnorePadding(AlfaControl aControl)
         {
             // Reads View without a null check, so the control must have a view.
             bool bIgnore = aControl.View.ObjectViewMode == ObjectViewMode.OriginalView &&
@@ -595,12 +595,12 @@ namespace TelbeVo
             return bIgnore;
         }
 
-        public virtual void SetPaddingFromControl(ITorlafenStyle aCtrl, bool bInTableLayoutPanel)
+        public virtual void SetPaddingFromControl(IAlfaStyle aCtrl, bool bInTableLayoutPanel)
         {
-            TorlafenControlStyle stl = GetStyleToApply(aCtrl);
+            AlfaControlStyle stl = GetStyleToApply(aCtrl);
             string sPaddingLeft = stl.Padding.Left.ToString();
             string sPaddingRight = stl.Padding.Right.ToString();
-            bool bSkip = aCtrl is TorlafenControl && IgnorePadding(aCtrl as TorlafenControl);
+            bool bSkip = aCtrl is AlfaControl && IgnorePadding(aCtrl as AlfaControl);
             // CSS shorthand order is top, right, bottom, left; on RTL the stored left and right
             // are swapped. Example: Top 1, Left 2, Right 8, Bottom 3 on RTL gives "1px 2px 3px
             // 8px".
@@ -635,7 +635,7 @@ namespace TelbeVo
 
         public static void SetBackImageFromDef(GenericControl aCtrl, BackgroundPictureDef pDef)
         {
-            aCtrl.Style["background-image"] = "url('" + TorlafenRunTimeEnv.GetGalleryIconFullPath(pDef.IconName, pDef.IconType) + "')";
+            aCtrl.Style["background-image"] = "url('" + AlfaRunTimeEnv.GetGalleryIconFullPath(pDef.IconName, pDef.IconType) + "')";
             // Position is set only when non-empty; repeat is always written explicitly.
             if (pDef.Position != "")
                 aCtrl.Style["background-position"] = pDef.Position;
@@ -648,7 +648,7 @@ namespace TelbeVo
             return parentId + "_scr";
         }
 
-        public virtual void RestoreVisualState(TorlafenActionInfo anActionInfo)
+        public virtual void RestoreVisualState(AlfaActionInfo anActionInfo)
         {
 
         }
@@ -680,7 +680,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return TorlafenRunTimeEnv.GetGalleryIconFullPath("DlCaretUpDarkGrey", TorlafenIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCaretUpDarkGrey", AlfaIconType.Svg);
                 }
             }
 
@@ -688,7 +688,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return TorlafenRunTimeEnv.GetGalleryIconFullPath("DlCaretDownDarkGrey", TorlafenIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCaretDownDarkGrey", AlfaIconType.Svg);
                 }
             }
 
@@ -696,7 +696,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return TorlafenRunTimeEnv.GetGalleryIconFullPath("DlCaretLeftDarkGrey", TorlafenIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCaretLeftDarkGrey", AlfaIconType.Svg);
                 }
             }
 
@@ -704,7 +704,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return TorlafenRunTimeEnv.GetGalleryIconFullPath("DlCaretRightDarkGrey", TorlafenIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCaretRightDarkGrey", AlfaIconType.Svg);
                 }
             }
 
@@ -712,7 +712,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return TorlafenRunTimeEnv.GetGalleryIconFullPath("DlCheckOnDarkGrey", TorlafenIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCheckOnDarkGrey", AlfaIconType.Svg);
                 }
             }
 
@@ -720,7 +720,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return TorlafenRunTimeEnv.GetGalleryIconFullPath("DlCloseCrossDark", TorlafenIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCloseCrossDark", AlfaIconType.Svg);
                 }
             }
             
@@ -728,7 +728,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return TorlafenRunTimeEnv.GetGalleryIconFullPath("DlSelectAllDarkGrey", TorlafenIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlSelectAllDarkGrey", AlfaIconType.Svg);
                 }
             }
             
@@ -736,7 +736,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return TorlafenRunTimeEnv.GetGalleryIconFullPath("DlUnselsectAllDarkGrey", TorlafenIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlUnselsectAllDarkGrey", AlfaIconType.Svg);
                 }
             }
             
@@ -744,7 +744,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return TorlafenRunTimeEnv.GetGalleryIconFullPath("DlOkCloseDarkGrey", TorlafenIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlOkCloseDarkGrey", AlfaIconType.Svg);
                 }
             }
             
@@ -752,7 +752,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return TorlafenRunTimeEnv.GetGalleryIconFullPath("DlCancelCloseDarkGrey", TorlafenIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlCancelCloseDarkGrey", AlfaIconType.Svg);
                 }
             }
             
@@ -760,7 +760,7 @@ namespace TelbeVo
             {
                 get
                 {
-                    return TorlafenRunTimeEnv.GetGalleryIconFullPath("DlLensDarkGrey", TorlafenIconType.Svg);
+                    return AlfaRunTimeEnv.GetGalleryIconFullPath("DlLensDarkGrey", AlfaIconType.Svg);
                 }
             }
         }
@@ -803,16 +803,16 @@ namespace TelbeVo
  
             public static void AddInplaceEditMouseHandler(IContentProvider anOwner)
             {
-                string sSrc = TorlafenRunTimeEnv.GetGalleryIconFullPath("Edit", TorlafenIconType.Svg);
+                string sSrc = AlfaRunTimeEnv.GetGalleryIconFullPath("Edit", AlfaIconType.Svg);
                 // The handler must be created under JsVarName, because the click attribute calls
                 // methods on that variable.
                 anOwner.AddContentObject("", null, "ImplaceEditMouseHandler.prototype.Create('" + JsVarName + "','" + sSrc + "','" + ControlClass + "','" + ClickAttribute + "')");
             }
 
-            public static string GetClientCtrlId(string torlafenCtrId)
+            public static string GetClientCtrlId(string alfaCtrId)
             {
                 // Example: "c1" gives "c1_edtbl_val"; GetCtrlId turns it back into "c1".
-                return torlafenCtrId + "_edtbl_val";
+                return alfaCtrId + "_edtbl_val";
             }
 
             public static string GetCtrlId(string clientCtrId)

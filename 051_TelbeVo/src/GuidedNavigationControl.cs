@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using PrideRen;
 using PrideRen.Collections;
@@ -22,7 +22,7 @@ namespace TelbeVo
         private PrideRen.GuidedNavigation.GuidedNavigationClient _anGuidedNavClient = null;
 
         public GuidedNavigationControl(IContentProvider anOwner)
-            : base(anOwner, QuanoLix.TorlafenGuiScheme.AutomatedWinSkinType.Hints)
+            : base(anOwner, QuanoLix.AlfaGuiScheme.AutomatedWinSkinType.Hints)
         {
             _anGuidedNavClient = owner.App.GuidedNavClient;
             AddClass("guidedNav_control");
@@ -121,13 +121,13 @@ namespace TelbeVo
             // Stores the shown step index so client script can tell which step the icon refers to.
             lanRatingLabel.Attributes["sel_ind"] = lanIndex.ToString(CultureInfo.InvariantCulture);
             // step state icon
-            lanRatingLabel.Attributes["src"]                = TorlafenRunTimeEnv.GetGalleryIconFullPath("Goal", TorlafenIconType.FullPath);
+            lanRatingLabel.Attributes["src"]                = AlfaRunTimeEnv.GetGalleryIconFullPath("Goal", AlfaIconType.FullPath);
             // Later assignments win, so the current-selection icon overrides the visited icon,
             // which overrides the default goal icon.
             if (_anGuidedNavClient.VisitedSteps.Contains(lanIndex))
-                lanRatingLabel.Attributes["src"]            = TorlafenRunTimeEnv.GetGalleryIconFullPath("satisfaction_thumbs_gr_1", TorlafenIconType.FullPath);
+                lanRatingLabel.Attributes["src"]            = AlfaRunTimeEnv.GetGalleryIconFullPath("satisfaction_thumbs_gr_1", AlfaIconType.FullPath);
             if (lanSelIndex == lanIndex)
-                lanRatingLabel.Attributes["src"]            = TorlafenRunTimeEnv.GetGalleryIconFullPath("Action", TorlafenIconType.FullPath);
+                lanRatingLabel.Attributes["src"]            = AlfaRunTimeEnv.GetGalleryIconFullPath("Action", AlfaIconType.FullPath);
             // name
             lanTd       = lanTr.CreateControl("td");
             lanTd.InnerText= lanSelStep.StepName;
@@ -144,10 +144,10 @@ namespace TelbeVo
         /// <summary>
         /// Position comes from the interface scheme entry for guided navigation.
         /// </summary>
-        protected override TorlafenGuiScheme.AutomatedHelpWindowPos GetWindowPos()
+        protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
         {
-            QuanoLix.TorlafenGuiScheme lanGuiScheme = owner.App.ModelSource.GuiScheme;
-            TorlafenGuiScheme.AutomatedHelpWindowPos lanWinPos = lanGuiScheme.GetAutWinPos(AutomatedHelpOwner.GuidedNavigation);
+            QuanoLix.AlfaGuiScheme lanGuiScheme = owner.App.ModelSource.GuiScheme;
+            AlfaGuiScheme.AutomatedHelpWindowPos lanWinPos = lanGuiScheme.GetAutWinPos(AutomatedHelpOwner.GuidedNavigation);
             return lanWinPos;
         }
 

@@ -3,8 +3,8 @@ using PrideRen;
 using PrideRen.WebFormsAdapters;
 using QuanoLix;
 using PrideRen.Html;
-using TorlafenCore;
-using TorlafenCore.AutomatedHelp;
+using AlfaCore;
+using AlfaCore.AutomatedHelp;
 
 namespace TelbeVo
 {
@@ -32,7 +32,7 @@ namespace TelbeVo
         /// The help entry must not be null, since its URL is read before the body runs.
         /// </summary>
         public HelpAssistantPopup(IContentProvider anOwner, HelpEntry aHelpEntry)
-            : base(anOwner, aHelpEntry.Url, TorlafenGuiScheme.AutomatedWinSkinType.Startup)
+            : base(anOwner, aHelpEntry.Url, AlfaGuiScheme.AutomatedWinSkinType.Startup)
         {
             helpEntry = aHelpEntry;
         }
@@ -60,10 +60,10 @@ namespace TelbeVo
         /// Position is looked up by the help entry's owner, so entries from different owners can be
         /// placed differently.
         /// </summary>
-        protected override TorlafenGuiScheme.AutomatedHelpWindowPos GetWindowPos()
+        protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
         {
-            QuanoLix.TorlafenGuiScheme lanGuiScheme = owner.App.ModelSource.GuiScheme;
-            TorlafenGuiScheme.AutomatedHelpWindowPos lanWinPos = lanGuiScheme.GetAutWinPos(helpEntry.Owner);
+            QuanoLix.AlfaGuiScheme lanGuiScheme = owner.App.ModelSource.GuiScheme;
+            AlfaGuiScheme.AutomatedHelpWindowPos lanWinPos = lanGuiScheme.GetAutWinPos(helpEntry.Owner);
             return lanWinPos;
         }
 

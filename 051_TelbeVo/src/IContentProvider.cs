@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace TelbeVo {
@@ -14,8 +14,8 @@ namespace TelbeVo {
 		/// </summary>
 		ContentObject AddContentObject(string aSourceId, GenericControl aControl, string aScript, HtmlInsertType aHtmlType);
 		ContentObject AddContentObject(string aSourceId, GenericControl aControl, string aScript);
-		TorlafenStrArray CssFiles { get; }
-		TorlafenStrArray ScriptFiles { get; }
+		AlfaStrArray CssFiles { get; }
+		AlfaStrArray ScriptFiles { get; }
 		List<ClientScript> HeaderScripts { get; }
 
 		bool UseAria { get; }
@@ -29,21 +29,21 @@ namespace TelbeVo {
 		bool IsFireFoxOrChromeV86OrLater { get; }
 	    bool MobileApp { get; }
 
-		ITorlafenSessionState Session { get; }
-		TorlafenGuiScheme GuiScheme { get; }
+		IAlfaSessionState Session { get; }
+		AlfaGuiScheme GuiScheme { get; }
 		IList<ContentObject> ContentObjects { get; }
-		TorlafenModelSource ModelSource { get; }
-		TorlafenModelSource MainModelSource { get; }
+		AlfaModelSource ModelSource { get; }
+		AlfaModelSource MainModelSource { get; }
 
-		TorlafenPresentationManager PresentationManager { get; }
+		AlfaPresentationManager PresentationManager { get; }
 		string Url { get; }
 		string SubSessionUid { get; }
-		TorlafenPresentationApp App { get; }
+		AlfaPresentationApp App { get; }
 
-		TorlafenWebAppMode GlobalWebAppMode { get; }
+		AlfaWebAppMode GlobalWebAppMode { get; }
 		InternetBrowser Browser { get; }
 		string CurrentSessionInfoPosition { get; }
-		TorlafenView CurrentView { get; }
+		AlfaView CurrentView { get; }
 		Size WindowSize { get; }
 		Size ScreenSize { get; }
 		float DevicePixelRatio { get; }
@@ -54,8 +54,8 @@ namespace TelbeVo {
 
 		bool UseNcUrlParam { get; }
 
-		void GetEditControlsForClass(TorlafenClass aClass);
-		TorlafenDataSet.InplaceColumnFilterSet GetFiltersFromSubSession(string aPresentationObjectFiltersKey);
+		void GetEditControlsForClass(AlfaClass aClass);
+		AlfaDataSet.InplaceColumnFilterSet GetFiltersFromSubSession(string aPresentationObjectFiltersKey);
 		/// <summary>
 		/// Reads the page number saved under the given filter key in the subsession.
 		/// </summary>
@@ -67,7 +67,7 @@ namespace TelbeVo {
 		/// <summary>
 		/// Saves the filter set under the same key that GetFiltersFromSubSession reads.
 		/// </summary>
-		void SaveFiltersToSubSession(TorlafenDataSet.InplaceColumnFilterSet aFilterSet, string aPresentationObjectFiltersKey);
+		void SaveFiltersToSubSession(AlfaDataSet.InplaceColumnFilterSet aFilterSet, string aPresentationObjectFiltersKey);
 		string AntiXSS_HtmlEncode(string aSource);
 		void InitPersInfoTopic();
 		/// <summary>
@@ -77,10 +77,10 @@ namespace TelbeVo {
 		int GenerateTreeId();
 	    void Reload();
 
-		bool IsSysMenuLogoImageBriritorBySAG(TorlafenGuiScheme aScheme);
-		string GetSysMenuLogo(TorlafenGuiScheme aScheme);
+		bool IsSysMenuLogoImageBriritorBySAG(AlfaGuiScheme aScheme);
+		string GetSysMenuLogo(AlfaGuiScheme aScheme);
 
-	    void RefreshExplorer(TorlafenPresentationExplorer poExpl, PresentationEvent ev, bool bSelectRoot);
+	    void RefreshExplorer(AlfaPresentationExplorer poExpl, PresentationEvent ev, bool bSelectRoot);
 		void AddSaveLastFocusedScript();
         GenericControl CreateUserDependentStyleControl();
         void ShowError(string aMessage);
@@ -112,6 +112,6 @@ namespace TelbeVo {
         /// <summary>
         /// aCtrl is optional and defaults to null.
         /// </summary>
-        string GetTextPlaceholder(GenericControl aWebControl, TorlafenControl aCtrl = null);
+        string GetTextPlaceholder(GenericControl aWebControl, AlfaControl aCtrl = null);
     }
 }

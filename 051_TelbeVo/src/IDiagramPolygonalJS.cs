@@ -6,7 +6,7 @@ namespace TelbeVo {
 	/// </summary>
 	public interface IDiagramPolygonalJS : IDiagramNodeBaseJS,  IDiagramShapeJS {
 		string pt { get; set; }
-		TorlafenEdgeDirection edge { get; set; }
+		AlfaEdgeDirection edge { get; set; }
 		int arrLen { get; set; }
 	}
 }

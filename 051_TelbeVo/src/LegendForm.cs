@@ -15,7 +15,7 @@ using System.Globalization;
 using QuanoLix;
 using QuanoLix.Utilities;
 using QuanoLix.Web;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -23,10 +23,10 @@ namespace TelbeVo
 {
     public class LegendForm : ModalDialogForm
     {
-        private TorlafenPOLegend legend = null;
+        private AlfaPOLegend legend = null;
 
 
-        public LegendForm(IContentProvider anOwner, TorlafenPOLegend aLegend) : base(anOwner)
+        public LegendForm(IContentProvider anOwner, AlfaPOLegend aLegend) : base(anOwner)
         {
             ID = "_legendForm";
             varName = ID;
@@ -83,13 +83,13 @@ namespace TelbeVo
             }
         }
 
-        private void CreateLegendFromGroups(GenericControl aDiv, TorlafenPOLegend aLegend)
+        private void CreateLegendFromGroups(GenericControl aDiv, AlfaPOLegend aLegend)
         {
             // Groups with no items produce no markup at all, not even their caption, so an empty
             // group leaves no gap in the dialog.
             for (int i = 0; i < aLegend.Groups.Count; i++)
             {
-                TorlafenPOLegendGroup group = aLegend.Groups[i];
+                AlfaPOLegendGroup group = aLegend.Groups[i];
                 if (group.Items.Count == 0)
                     continue;
                 GenericControl groupDiv = aDiv.CreateControl("div");
@@ -112,7 +112,7 @@ namespace TelbeVo
 
                 for (int j = 0; j < group.Items.Count; j++)
                 {
-                    TorlafenPOLegendItem item = group.Items[j];
+                    AlfaPOLegendItem item = group.Items[j];
                     GenericControl tr = table.CreateControl("tr");
 
 
@@ -126,30 +126,30 @@ namespace TelbeVo
         /// case returns after drawing, and only rectangles with no shape, plus types not listed,
         /// fall through to the plain rectangle below.
         /// </summary>
-        private void DrawSingleLegendItems(TorlafenPOLegend aLegend, TorlafenPOLegendItem anItem, GenericControl tr)
+        private void DrawSingleLegendItems(AlfaPOLegend aLegend, AlfaPOLegendItem anItem, GenericControl tr)
         {
             switch (anItem.Type)
             {
-                case TorlafenPOLegendItemType.Milestone:
+                case AlfaPOLegendItemType.Milestone:
                     DrawShapeWithCaptionItem(aLegend, anItem, tr, true);
                     return;
-                case TorlafenPOLegendItemType.Icon:
+                case AlfaPOLegendItemType.Icon:
                     DrawIconItem(anItem, tr);
                     return;
-                case TorlafenPOLegendItemType.Image:
+                case AlfaPOLegendItemType.Image:
                     DrawPOImage(anItem, tr);
                     return;
-                case TorlafenPOLegendItemType.Object:
+                case AlfaPOLegendItemType.Object:
                     DrawPObject(aLegend, anItem, tr);
                     return;
-                case TorlafenPOLegendItemType.Arc:
+                case AlfaPOLegendItemType.Arc:
                     DrawArcItem(anItem, tr);
                     return;
-                case TorlafenPOLegendItemType.Rectangle:
+                case AlfaPOLegendItemType.Rectangle:
                     // A rectangle without a shape falls through to the generic box, while a
                     // rectangle with a shape is drawn as a bitmap with checkCaption false, so its
                     // caption is never painted inside it.
-                    if (anItem.Shape == TorlafenMilestoneShape.None)
+                    if (anItem.Shape == AlfaMilestoneShape.None)
                         break;
                     DrawShapeWithCaptionItem(aLegend, anItem, tr, false);
                     return;
@@ -179,7 +179,7 @@ namespace TelbeVo
             td.InnerText = anItem.Text;
         }
 
-        private void DrawRectangularItem(GenericControl aParentControl, TorlafenPOLegendItem anItem, string aBackColor, string aBorderColor)
+        private void DrawRectangularItem(GenericControl aParentControl, AlfaPOLegendItem anItem, string aBackColor, string aBorderColor)
         {
             GenericControl contentDiv = aParentControl.CreateControl("div");
             // Не трогать overflow:hidden, без него начинаются проблемы с перегородками между элементами
@@ -196,7 +196,7 @@ namespace TelbeVo
         /// Any failure while taking the bitmap or encoding it is swallowed, so a bad object leaves
         /// an empty sample cell instead of stopping the whole legend.
         /// </summary>
-        private void DrawPObject(TorlafenPOLegend aLegend, TorlafenPOLegendItem anItem, GenericControl tr)
+        private void DrawPObject(AlfaPOLegend aLegend, AlfaPOLegendItem anItem, GenericControl tr)
         {
             GenericControl td = tr.CreateControl("td");
             td.Style["text-align"] = "center";
@@ -226,13 +226,13 @@ namespace TelbeVo
             td = tr.CreateControl("td");
         }
 
-        private static void DrawPOImage(TorlafenPOLegendItem anItem, GenericControl tr)
+        private static void DrawPOImage(AlfaPOLegendItem anItem, GenericControl tr)
         {
             GenericControl td = tr.CreateControl("td");
             td.Style["text-align"] = "center";
             td.Style["vertical-align"] = "middle";
             td.Style["padding"] = "1px";
-            TorlafenPOImage image = anItem.POImage;
+            AlfaPOImage image = anItem.POImage;
             // SVG images go in as raw markup through a literal control; raster images are encoded
             // to PNG and embedded as a data URI, so the export needs no separate image files.
             if (image.IsSvg)
@@ -266,7 +266,7 @@ namespace TelbeVo
             }
         }
 
-        private static void DrawIconItem(TorlafenPOLegendItem anItem, GenericControl tr)
+        private static void DrawIconItem(AlfaPOLegendItem anItem, GenericControl tr)
         {
             // Icons are referenced by file name rather than embedded, so the icon file has to be
             // reachable from the exported page.
@@ -307,14 +307,14 @@ namespace TelbeVo
         {
             get { return Interlocked.Increment(ref _uniqueMarkerCount).ToString(CultureInfo.InvariantCulture); }
         }
-        private static void DrawArcItem(TorlafenPOLegendItem anItem, GenericControl tr)
+        private static void DrawArcItem(AlfaPOLegendItem anItem, GenericControl tr)
         {
             string iconFile = anItem.GetIconFileName(anItem.Caption, anItem.IconType);
             GenericControl td = tr.CreateControl("td");
             td.Style["text-align"] = "center";
             td.Style["vertical-align"] = "middle";
             td.Style["padding"] = "1px";
-            TorlafenPOLegendArcItemDescr arcDescr = anItem.ArcItemDescr;
+            AlfaPOLegendArcItemDescr arcDescr = anItem.ArcItemDescr;
 
             GenericControl svgContainer = td.CreateAttributedSVGControl();
             // The sample canvas is fixed at 50 by 22 pixels; the 50 here and 11, half of 22, in
@@ -327,7 +327,7 @@ namespace TelbeVo
             double endOffset = 0.0;
             GenericControl defsControl = svgContainer.CreateControl("defs");
             string startMarkerName = null;
-            if (arcDescr.StartCap.Style != TorlafenPOConnectorMarkerStyle.None)
+            if (arcDescr.StartCap.Style != AlfaPOConnectorMarkerStyle.None)
             {
                 startMarkerName = "m_start" + nextMarkedId;
                 // AddMarkerDefinition returns the marker length in units of line width, so
@@ -337,7 +337,7 @@ namespace TelbeVo
             }
 
             string endMarkerName = null;
-            if (arcDescr.EndCap.Style != TorlafenPOConnectorMarkerStyle.None)
+            if (arcDescr.EndCap.Style != AlfaPOConnectorMarkerStyle.None)
             {
                 endMarkerName = "m_end" + nextMarkedId;
                 endOffset = SvgMarkers.AddMarkerDefinition(defsControl, arcDescr.EndCap.Style, false, endMarkerName, arcDescr.Color) * defaultLineThickness;
@@ -379,7 +379,7 @@ namespace TelbeVo
             SvgLineStyleManager.SetDashStyle(lineControl, arcDescr.DashStyle);
 
             lineControl.Attributes["stroke-width"] = arcDescr.Width.ToString(CultureInfo.InvariantCulture);
-            lineControl.Attributes["stroke"] = TorlafenColorTranslator.ToHtml(arcDescr.Color);
+            lineControl.Attributes["stroke"] = AlfaColorTranslator.ToHtml(arcDescr.Color);
 
             // Marker references are added only when a marker definition was written above; a
             // reference to an undefined id would point at nothing.
@@ -419,9 +419,9 @@ namespace TelbeVo
         /// set, is shown inside the sample, and missing colours default to WhiteSmoke fill and a
         /// black border. For shapeless rectangles missing colours stay transparent.
         /// </summary>
-        private void DrawShapeWithCaptionItem(TorlafenPOLegend aLegend, TorlafenPOLegendItem anItem, GenericControl tr, bool checkCaption)
+        private void DrawShapeWithCaptionItem(AlfaPOLegend aLegend, AlfaPOLegendItem anItem, GenericControl tr, bool checkCaption)
         {
-            if (anItem.Shape == TorlafenMilestoneShape.None)
+            if (anItem.Shape == AlfaMilestoneShape.None)
             {
                 if (checkCaption)
                 {
@@ -532,7 +532,7 @@ namespace TelbeVo
             }
         }
 
-        private void DrawLegendShape(TorlafenPOLegend aLegend, TorlafenPOLegendItem anItem, GenericControl td, bool checkCaption)
+        private void DrawLegendShape(AlfaPOLegend aLegend, AlfaPOLegendItem anItem, GenericControl td, bool checkCaption)
         {
 
             string backColor = ColorTranslator.ToHtml(anItem.RealBackgroundColor != Color.Empty ? anItem.RealBackgroundColor : Color.WhiteSmoke);
@@ -551,18 +551,18 @@ namespace TelbeVo
             {
                 using (Graphics graph = Graphics.FromImage(bitmap))
                 {
-                    using (Brush brush = new SolidBrush(TorlafenColorTranslator.FromHtml(backColor)))
+                    using (Brush brush = new SolidBrush(AlfaColorTranslator.FromHtml(backColor)))
                     {
-                        using (Pen pen = new Pen(TorlafenColorTranslator.FromHtml(borderColor), thick))
+                        using (Pen pen = new Pen(AlfaColorTranslator.FromHtml(borderColor), thick))
                         {
-                            TorlafenGraphics.SetQualityOptions(graph);
+                            AlfaGraphics.SetQualityOptions(graph);
 
                             int yOffset = 0;
                             Rectangle r = new Rectangle(0, 0, size.Width, size.Height);
                             Rectangle r1 = r;
                             if (bitmapCardenalShape)
                             {
-                                if (anItem.Shape != TorlafenMilestoneShape.None)
+                                if (anItem.Shape != AlfaMilestoneShape.None)
                                 {
                                     // Shapes are drawn in a square taken from the smaller side, so
                                     // triangles, diamonds and circles are not stretched. For
@@ -574,7 +574,7 @@ namespace TelbeVo
 
                             switch (anItem.Shape)
                             {
-                                case TorlafenMilestoneShape.ForwardTriangle:
+                                case AlfaMilestoneShape.ForwardTriangle:
                                     Point[] trPoints = GanttDiagramConverter.CalcTrianglePoints(r1);
                                     graph.FillPolygon(brush, trPoints);
                                     graph.DrawPolygon(pen, trPoints);
@@ -583,18 +583,18 @@ namespace TelbeVo
                                     // wider part of the shape.
                                     yOffset = 2;
                                     break;
-                                case TorlafenMilestoneShape.BackwardTriangle:
+                                case AlfaMilestoneShape.BackwardTriangle:
                                     Point[] ftrPoints = GanttDiagramConverter.CalcFlippedTrianglePoints(r1);
                                     graph.FillPolygon(brush, ftrPoints);
                                     graph.DrawPolygon(pen, ftrPoints);
                                     yOffset = -2;
                                     break;
-                                case TorlafenMilestoneShape.Diamond:
+                                case AlfaMilestoneShape.Diamond:
                                     Point[] dmPoints = GanttDiagramConverter.CalcDiamondPoints(r1);
                                     graph.FillPolygon(brush, dmPoints);
                                     graph.DrawPolygon(pen, dmPoints);
                                     break;
-                                case TorlafenMilestoneShape.Circle:
+                                case AlfaMilestoneShape.Circle:
                                     graph.FillEllipse(brush, r1);
                                     graph.DrawEllipse(pen, r1);
                                     break;
@@ -656,7 +656,7 @@ namespace TelbeVo
             return path;
         }
 
-        private void EmbedImage(TorlafenPOLegend aLegend, GenericControl td, Bitmap bitmap)
+        private void EmbedImage(AlfaPOLegend aLegend, GenericControl td, Bitmap bitmap)
         {
             Image image = bitmap;
             GenericControl imgControl = td.CreateControl("img");
@@ -667,7 +667,7 @@ namespace TelbeVo
             imgControl.Style["height"] = image.Height.ToString() + "px";
         }
 
-        private static void DrawMilestoneString(TorlafenPOLegendItem anItem, Rectangle rect, Graphics graph, int yOffset)
+        private static void DrawMilestoneString(AlfaPOLegendItem anItem, Rectangle rect, Graphics graph, int yOffset)
         {
             if (!String.IsNullOrWhiteSpace(anItem.Caption))
             {
@@ -692,7 +692,7 @@ namespace TelbeVo
             }
         }
 
-        private string SaveImage(TorlafenPOLegend aLegend, Image anImage)
+        private string SaveImage(AlfaPOLegend aLegend, Image anImage)
         {
             using (MemoryStream lMs = new MemoryStream())
             {

@@ -10,21 +10,21 @@ namespace TelbeVo
     /// <summary>
     /// The LifecycleEditor
     /// </summary>
-    public LifecycleEditor(IContentProvider anOwner, PrideRen.TorlafenControl aControl) :
+    public LifecycleEditor(IContentProvider anOwner, PrideRen.AlfaControl aControl) :
       base(anOwner, aControl, "div")
     {
-      torlafenControl = aControl;
+      alfaControl = aControl;
       
       // If UserData is not an ObjectPhaseContainer, content stays null and CreateContent renders
       // only the base markup.
-      if( aControl.UserData is TorlafenCore.ObjectPhaseContainer )
-        content = (TorlafenCore.ObjectPhaseContainer)aControl.UserData;
+      if( aControl.UserData is AlfaCore.ObjectPhaseContainer )
+        content = (AlfaCore.ObjectPhaseContainer)aControl.UserData;
 
       AddClass("viewctrl");
       AddClass("lceditor");
     }
 
-    private TorlafenCore.ObjectPhaseContainer content = null;
+    private AlfaCore.ObjectPhaseContainer content = null;
 
     /// <summary>
     /// Retrieve control javascript object variable name
@@ -82,31 +82,31 @@ namespace TelbeVo
     private void AddEmbededScripts()
     {
       string scripts =
-        Environment.NewLine + JsVarName + " = new LCEditor(\"" + JsVarName + "\", \"" + this.ID + "\", \"" + torlafenControl.Id + "\");" +
+        Environment.NewLine + JsVarName + " = new LCEditor(\"" + JsVarName + "\", \"" + this.ID + "\", \"" + alfaControl.Id + "\");" +
         Environment.NewLine +
         JsVarName + ".scaleStart = " + content.ViewPortStart.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";" +
         Environment.NewLine +
         JsVarName + ".scaleEnd = " + content.ViewPortEnd.ToString(System.Globalization.CultureInfo.InvariantCulture) + ";" +
         Environment.NewLine +
-        JsVarName + ".leftArrowSrc = '" + (owner.IsRTL ? TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("rightScrollArrow.gif") : TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("leftScrollArrow.gif")) + "'" +
+        JsVarName + ".leftArrowSrc = '" + (owner.IsRTL ? AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("rightScrollArrow.gif") : AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("leftScrollArrow.gif")) + "'" +
         Environment.NewLine +
-        JsVarName + ".leftArrowDownSrc = '" + (owner.IsRTL ? TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("rightScrollArrowDown.gif") : TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("leftScrollArrowDown.gif")) + "'" +
+        JsVarName + ".leftArrowDownSrc = '" + (owner.IsRTL ? AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("rightScrollArrowDown.gif") : AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("leftScrollArrowDown.gif")) + "'" +
         Environment.NewLine +
-        JsVarName + ".rightArrowSrc = '" + (owner.IsRTL ? TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("leftScrollArrow.gif") : TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("rightScrollArrow.gif")) + "'" +
+        JsVarName + ".rightArrowSrc = '" + (owner.IsRTL ? AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("leftScrollArrow.gif") : AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("rightScrollArrow.gif")) + "'" +
         Environment.NewLine +
-        JsVarName + ".rightArrowDownSrc = '" + (owner.IsRTL ? TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("leftScrollArrowDown.gif") : TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("rightScrollArrowDown.gif")) + "'" +
+        JsVarName + ".rightArrowDownSrc = '" + (owner.IsRTL ? AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("leftScrollArrowDown.gif") : AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("rightScrollArrowDown.gif")) + "'" +
         Environment.NewLine +
-        JsVarName + ".invStart = \"" + TorlafenCore.Tr.Translate("Invalid start date.") + "\";" +
+        JsVarName + ".invStart = \"" + AlfaCore.Tr.Translate("Invalid start date.") + "\";" +
         Environment.NewLine +
-        JsVarName + ".invEnd = \"" + TorlafenCore.Tr.Translate("Invalid end date.") + "\";" +
+        JsVarName + ".invEnd = \"" + AlfaCore.Tr.Translate("Invalid end date.") + "\";" +
         Environment.NewLine +
-        JsVarName + ".invInput = \"" + TorlafenCore.Tr.Translate("Invalid input.") + "\";" +
+        JsVarName + ".invInput = \"" + AlfaCore.Tr.Translate("Invalid input.") + "\";" +
         Environment.NewLine +
-        JsVarName + ".negInputY = \"" + TorlafenCore.Tr.Translate("Number of years cannot be negative.") + "\";" +
+        JsVarName + ".negInputY = \"" + AlfaCore.Tr.Translate("Number of years cannot be negative.") + "\";" +
         Environment.NewLine +
-        JsVarName + ".negInputM = \"" + TorlafenCore.Tr.Translate("Number of months cannot be negative.") + "\";" +
+        JsVarName + ".negInputM = \"" + AlfaCore.Tr.Translate("Number of months cannot be negative.") + "\";" +
         Environment.NewLine +
-        JsVarName + ".negInputD = \"" + TorlafenCore.Tr.Translate("Number of days cannot be negative.") + "\";" +
+        JsVarName + ".negInputD = \"" + AlfaCore.Tr.Translate("Number of days cannot be negative.") + "\";" +
         Environment.NewLine +
         JsVarName + ".Init();" + Environment.NewLine;
 
@@ -118,7 +118,7 @@ namespace TelbeVo
     {
       // create small group points
       for( int i=0; i<content.Phases.Count; i++ ) {
-        TorlafenCore.ObjectPhase phase = content.Phases[i];
+        AlfaCore.ObjectPhase phase = content.Phases[i];
         AddPhaseEntry(aParent, phase, i);
       }
       // The active period gets an extra row with no checkbox, marked by a null phase and position
@@ -127,11 +127,11 @@ namespace TelbeVo
         AddPhaseEntry(aParent, null, -1);
     }
 
-    private void AddPhaseEntry(GenericControl aParent, TorlafenCore.ObjectPhase phase, int phasePos)
+    private void AddPhaseEntry(GenericControl aParent, AlfaCore.ObjectPhase phase, int phasePos)
     {
       GenericControl phaseNameCpt = aParent.CreateControl("div");
       phaseNameCpt.AddClass("lce_ph_cpt");
-      phaseNameCpt.InnerText = phase == null ? TorlafenCore.Tr.Translate("Active Period") : phase.NameTr;
+      phaseNameCpt.InnerText = phase == null ? AlfaCore.Tr.Translate("Active Period") : phase.NameTr;
 
       // second column cell
       GenericControl phaseCheckCell = aParent.CreateControl("div");
@@ -160,7 +160,7 @@ namespace TelbeVo
     /// A null phase renders the active-period bar, which has no colour of its own. Its look comes
     /// from the "lce_actv" class and an empty inner div.
     /// </summary>
-    public GenericControl CreatePhaseBar(GenericControl aParent, TorlafenCore.ObjectPhase phase, bool bForListEntry)
+    public GenericControl CreatePhaseBar(GenericControl aParent, AlfaCore.ObjectPhase phase, bool bForListEntry)
     {
       GenericControl phaseBar = aParent.CreateControl("div");
       phaseBar.AddClass("lce_phbar");
@@ -169,7 +169,7 @@ namespace TelbeVo
         phaseBar.Style["background-color"] = System.Drawing.ColorTranslator.ToHtml(phase.Color);
         // Only the bars in the left list get a tooltip. Timeline bars skip it.
         if( bForListEntry )
-          phaseBar.Attributes["title"] = TorlafenCore.Tr.TranslateMM(phase.Hint);
+          phaseBar.Attributes["title"] = AlfaCore.Tr.TranslateMM(phase.Hint);
       }
       else {
         phaseBar.AddClass("lce_actv");
@@ -200,7 +200,7 @@ namespace TelbeVo
         chkDiv.Controls.Add(alignBtn);
         alignBtn.ID = this.ID + "_aapbtn";
         alignBtn.TabIndex = tabIndex++;
-        alignBtn.Caption = TorlafenCore.Tr.Translate("Align Active Period");
+        alignBtn.Caption = AlfaCore.Tr.Translate("Align Active Period");
         alignBtn.Disabled = true;
         alignBtn.CreateContent(true);
         alignBtn.AddClass(FocusMarkerClass);
@@ -212,7 +212,7 @@ namespace TelbeVo
       // keep phases duration checkbox
       string chkCtrlId = this.ID + "_keepdurchk";
       GenericControl chkLabel = chkDiv.CreateControl("label");
-      chkLabel.InnerText = TorlafenCore.Tr.Translate("Keep Phases Duration");
+      chkLabel.InnerText = AlfaCore.Tr.Translate("Keep Phases Duration");
       chkLabel.Attributes["for"] = chkCtrlId;
       GenericControl chkEdit = chkDiv.CreateControl("input");
       chkEdit.Attributes["type"] = "checkbox";
@@ -228,7 +228,7 @@ namespace TelbeVo
       GenericControl curPhaseDiv = aParent.CreateControl("div");
       curPhaseDiv.AddClass("lce_curphase_pane");
       GenericControl phaseSpan = curPhaseDiv.CreateControl("span");
-      phaseSpan.InnerText = TorlafenCore.Tr.Translate("Phase");
+      phaseSpan.InnerText = AlfaCore.Tr.Translate("Phase");
       GenericControl curPhase = curPhaseDiv.CreateControl("span");
       curPhase.InnerText = "Production";
       AddClearDiv(curPhaseDiv);
@@ -261,7 +261,7 @@ namespace TelbeVo
       div.AddClass("lce_posdiv");
 
       for (int i=0; i<content.Phases.Count; i++) {
-        TorlafenCore.ObjectPhase phase = content.Phases[i];
+        AlfaCore.ObjectPhase phase = content.Phases[i];
 
         GenericControl phaseBar = CreatePhaseBar(div, phase, false);
         // The bar index i matches the checkbox "pos", and -1 stands for the active period.
@@ -314,7 +314,7 @@ namespace TelbeVo
       cell.AddClass("lce_larrimgcell");
 
       GenericControl img = cell.CreateControl("img");
-      img.Attributes["src"] = TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath(owner.IsRTL ? "rightScrollArrow.gif" : "leftScrollArrow.gif");
+      img.Attributes["src"] = AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath(owner.IsRTL ? "rightScrollArrow.gif" : "leftScrollArrow.gif");
       img.Attributes["onmousedown"] = JsVarName + ".LeftScrollArrowDown()";
       img.Attributes["onmouseup"] = JsVarName + ".LeftScrollArrowUp()";
 
@@ -326,7 +326,7 @@ namespace TelbeVo
       cell.AddClass("lce_rarrimgcell");
 
       img = cell.CreateControl("img");
-      img.Attributes["src"] = TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath(owner.IsRTL ? "leftScrollArrow.gif" : "rightScrollArrow.gif");
+      img.Attributes["src"] = AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath(owner.IsRTL ? "leftScrollArrow.gif" : "rightScrollArrow.gif");
       img.Attributes["onmousedown"] = JsVarName + ".RightScrollArrowDown()";
       img.Attributes["onmouseup"] = JsVarName + ".RightScrollArrowUp()";
     }
@@ -337,7 +337,7 @@ namespace TelbeVo
       scaleCell.AddClass("lce_scaleimgcell");
 
       GenericControl img = scaleCell.CreateControl("img");
-      img.Attributes["src"] = TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("LCTimeScale.gif");
+      img.Attributes["src"] = AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("LCTimeScale.gif");
     }
 
     private void FillEmptyScaleRow(GenericControl parentRow)
@@ -367,7 +367,7 @@ namespace TelbeVo
       cell.AddClass("lce_edgecell");
 
       GenericControl img = cell.CreateControl("img");
-      img.Attributes["src"] = TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("nil.gif");
+      img.Attributes["src"] = AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("nil.gif");
 
       if( bHigh )
         img.AddClass("lce_high_nil");
@@ -379,7 +379,7 @@ namespace TelbeVo
       GenericControl div = aParent.CreateControl("div");
 
       GenericControl label = div.CreateControl("div");
-      label.InnerText = TorlafenCore.Tr.Translate("Phase Start:");
+      label.InnerText = AlfaCore.Tr.Translate("Phase Start:");
 
       DatePickerHtmlControl dpEdit = new DatePickerHtmlControl(owner);
       div.Controls.Add(dpEdit);
@@ -395,7 +395,7 @@ namespace TelbeVo
       div = aParent.CreateControl("div");
 
       label = div.CreateControl("div");
-      label.InnerText = TorlafenCore.Tr.Translate("Phase End:");
+      label.InnerText = AlfaCore.Tr.Translate("Phase End:");
 
       dpEdit = new DatePickerHtmlControl(owner);
       div.Controls.Add(dpEdit);
@@ -410,15 +410,15 @@ namespace TelbeVo
       div = aParent.CreateControl("div");
 
       label = div.CreateControl("div");
-      label.InnerText = TorlafenCore.Tr.Translate("Phase Duration:");
+      label.InnerText = AlfaCore.Tr.Translate("Phase Duration:");
 
-      Edit edit = AddEdit(div, TorlafenCore.Tr.Translate("Years"), this.ID + "_deyear" );
+      Edit edit = AddEdit(div, AlfaCore.Tr.Translate("Years"), this.ID + "_deyear" );
       edit.Disabled = true;
 
-      edit = AddEdit(div, TorlafenCore.Tr.Translate("Months"), this.ID + "_demonth");
+      edit = AddEdit(div, AlfaCore.Tr.Translate("Months"), this.ID + "_demonth");
       edit.Disabled = true;
 
-      edit = AddEdit(div, TorlafenCore.Tr.Translate("Days"), this.ID + "_deday");
+      edit = AddEdit(div, AlfaCore.Tr.Translate("Days"), this.ID + "_deday");
       edit.Disabled = true;
 
       // set duration control button
@@ -427,7 +427,7 @@ namespace TelbeVo
       WebButton btn = new WebButton(owner);
       div.Controls.Add(btn);
       btn.ID = this.ID + "_sdbtn";
-      btn.Caption = TorlafenCore.Tr.Translate("Set Duration");
+      btn.Caption = AlfaCore.Tr.Translate("Set Duration");
       btn.Disabled = true;
       btn.TabIndex = tabIndex++;
       btn.CreateContent(true);
@@ -465,7 +465,7 @@ namespace TelbeVo
     /// <summary>
     /// Prepare XML with embeded data to be rendered with control
     /// </summary>
-    public static string GetDataXml(TorlafenCore.ObjectPhaseContainer content)
+    public static string GetDataXml(AlfaCore.ObjectPhaseContainer content)
     {
       string res = "";
 
@@ -490,13 +490,13 @@ namespace TelbeVo
         // add any phases into array
         for (int i = 0; i < content.Phases.Count; i++)
         {
-          TorlafenCore.ObjectPhase phase = content.Phases[i];
+          AlfaCore.ObjectPhase phase = content.Phases[i];
           AddPhaseXml(cont, phase, false);
         }
 
         using (System.IO.MemoryStream stream = new System.IO.MemoryStream())
         {
-          QuanoLix.TorlafenXmlWriter writer = new QuanoLix.TorlafenXmlWriter(stream, Encoding.UTF8);
+          QuanoLix.AlfaXmlWriter writer = new QuanoLix.AlfaXmlWriter(stream, Encoding.UTF8);
           writer.Formatting = System.Xml.Formatting.Indented;
 
           // The document is saved straight to the stream, so the indented writer created above
@@ -520,7 +520,7 @@ namespace TelbeVo
       return res;
     }
 
-    private static void AddPhaseXml(System.Xml.XmlElement cont, TorlafenCore.ObjectPhase aPhase, bool bActive)
+    private static void AddPhaseXml(System.Xml.XmlElement cont, AlfaCore.ObjectPhase aPhase, bool bActive)
     {
       // wrapper node
       XmlElement phaseEl = null;
@@ -565,7 +565,7 @@ namespace TelbeVo
     /// <summary>
     /// Initialize data container with information contained into XML element
     /// </summary>
-    public static void SetDataFromXml(TorlafenCore.ObjectPhaseContainer data, System.Xml.XmlElement xmlEl)
+    public static void SetDataFromXml(AlfaCore.ObjectPhaseContainer data, System.Xml.XmlElement xmlEl)
     {
       // Default culture info to be used with saved controls
       System.Globalization.CultureInfo temp = System.Threading.Thread.CurrentThread.CurrentCulture;
@@ -584,7 +584,7 @@ namespace TelbeVo
           // Phase elements are matched to data.Phases by position, so the client must return them
           // in the order they were rendered. If the XML holds more Phase elements than data.Phases
           // has entries, the indexer throws.
-          TorlafenCore.ObjectPhase phase = data.Phases[i];
+          AlfaCore.ObjectPhase phase = data.Phases[i];
           SetPhaseFromXml(phase, xmlPhase);
         }
 
@@ -603,7 +603,7 @@ namespace TelbeVo
       }
     }
 
-    private static void SetPhaseFromXml(TorlafenCore.ObjectPhase aPhase, XmlElement xmlPhase) 
+    private static void SetPhaseFromXml(AlfaCore.ObjectPhase aPhase, XmlElement xmlPhase) 
     {
       DateTime d;
       // An unparsable or missing date leaves the existing value untouched rather than resetting

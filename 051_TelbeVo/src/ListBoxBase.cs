@@ -8,7 +8,7 @@ namespace TelbeVo
     /// <summary>
     /// Constructor
     /// </summary>
-    public ListBoxBase(IContentProvider anOwner, TorlafenControl aControl) :
+    public ListBoxBase(IContentProvider anOwner, AlfaControl aControl) :
         base(anOwner, aControl, "div")
     {
       AddClass("viewctrl");
@@ -66,7 +66,7 @@ namespace TelbeVo
     /// <summary>
     /// Initialize items informaion from dataset
     /// </summary>
-    public static void GetItemsFromDataset(TorlafenCore.TorlafenDataSet ds, ValuePairArray items)
+    public static void GetItemsFromDataset(AlfaCore.AlfaDataSet ds, ValuePairArray items)
     {
       // Items are appended to the list, not replacing existing entries. Each item's value is the
       // row index as a string.
@@ -82,10 +82,10 @@ namespace TelbeVo
     /// Create ValuePair item from dataset
     /// </summary>
     /// <returns>ValuePair</returns>
-    protected static ValuePair GetItemFromDataset(TorlafenCore.TorlafenDataSet ds, int index)
+    protected static ValuePair GetItemFromDataset(AlfaCore.AlfaDataSet ds, int index)
     {
       // The item text comes from the row's ref image, with " " passed to GetRefImage.
-      TorlafenCore.TorlafenRefImage ri = ds.GetRefImage(index, " ", true, null);
+      AlfaCore.AlfaRefImage ri = ds.GetRefImage(index, " ", true, null);
       ValuePair item = new ValuePair(ri.Image, index.ToString());
       // Only selected rows set Selected. Others keep the ValuePair default.
       if (ds[index].IsSelected)

@@ -5,8 +5,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Authentication;
+using AlfaCore;
+using AlfaCore.Authentication;
 using PrideRen;
 
 namespace TelbeVo
@@ -147,7 +147,7 @@ namespace TelbeVo
                 ColorTranslator.ToHtml(this.owner.GuiScheme.LoginFormFieldBorderColor);
             // The form field names are only set when the developer license is present. Without
             // them the inputs carry ids only.
-            if (TorlafenRunTimeEnv.License.HasDeveloper)
+            if (AlfaRunTimeEnv.License.HasDeveloper)
                 tb1.Attributes["name"] = "lgnf_usrname";
             // A preset user name, when one is given, is put into the user field in advance.
             if (!String.IsNullOrEmpty(this.owner.EasyIn))
@@ -164,7 +164,7 @@ namespace TelbeVo
             tb2.SetPlaceholderAttribute(Tr.Translate("Password"));
             tb2.Style["border-color"] =
                 ColorTranslator.ToHtml(this.owner.GuiScheme.LoginFormFieldBorderColor);
-            if (TorlafenRunTimeEnv.License.HasDeveloper)
+            if (AlfaRunTimeEnv.License.HasDeveloper)
                 tb2.Attributes["name"] = "lgnf_pwd";
             sp1 = td.CreateControl("span");
             sp1.AddClass("ctrlimgspan");
@@ -308,8 +308,8 @@ namespace TelbeVo
             // Logo priority runs in this order: the current scheme's login logo, then the app's
             // custom logo, then the main model source's custom logo, then the built-in product
             // logo. A custom logo is only used when its location is set to RightsAndLogin.
-            if (!String.IsNullOrEmpty(TorlafenGuiScheme.CurrentScheme.LoginLogoRelPath))
-                logoRelPath = TorlafenGuiScheme.CurrentScheme.LoginLogoRelPath;
+            if (!String.IsNullOrEmpty(AlfaGuiScheme.CurrentScheme.LoginLogoRelPath))
+                logoRelPath = AlfaGuiScheme.CurrentScheme.LoginLogoRelPath;
             else
             {
                 var customLogoPath = this.owner.App.ModelSource.GuiScheme.CustomLogoRelPath;
@@ -336,7 +336,7 @@ namespace TelbeVo
                     customLogoLocation == CustomLogoLocation.RightsAndLogin)
                     logoRelPath = customLogoPath;
                 else        
-                    logoRelPath = TorlafenRunTimeEnv.GetSystemIconFullPath(LoginProductOwnerLogoImageName);
+                    logoRelPath = AlfaRunTimeEnv.GetSystemIconFullPath(LoginProductOwnerLogoImageName);
             }
             // The logo is added to this control itself, after the content div. The scripts are
             // emitted last, once the form markup exists.

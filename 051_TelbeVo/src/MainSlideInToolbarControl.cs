@@ -4,7 +4,7 @@ using System.Text;
 using System.Globalization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.HtmlRenderingEngine;
 
@@ -251,7 +251,7 @@ namespace TelbeVo
 
                 for (int i = 0; i < section.Count; ++i)
                 {
-                    TorlafenButton btn = section[i];
+                    AlfaButton btn = section[i];
 
                     GenericControl tr = tab.CreateControl("tr");
 
@@ -268,19 +268,19 @@ namespace TelbeVo
                     switch (aType)
                     {
                         case MainSlideInToolbar.SectionType.HotActions:
-                            skin_name = TorlafenGuiScheme.AutomatedWinSkinType.SonR.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.SonR.ToString();
                             bAutoShow = true;
                             break;
                         case MainSlideInToolbar.SectionType.ContentBrowser:
-                            skin_name = TorlafenGuiScheme.AutomatedWinSkinType.CB.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.CB.ToString();
                             div.AddClass("msi_hb_btn");
                             break;
                         case MainSlideInToolbar.SectionType.Evaluation:
-                            skin_name = TorlafenGuiScheme.AutomatedWinSkinType.EV.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.EV.ToString();
                             div.AddClass("msi_hb_btn");
                             break;
                         case MainSlideInToolbar.SectionType.HelpButtons:
-                            skin_name = TorlafenGuiScheme.AutomatedWinSkinType.HT.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.HT.ToString();
                             div.AddClass("msi_helpb_btn");
                             bool isAutoHelp = false;
                             // The Tag field decides auto-open. It is only treated as true when it
@@ -292,7 +292,7 @@ namespace TelbeVo
                             break;
 
                         case MainSlideInToolbar.SectionType.FeedbackButton:
-                            skin_name = TorlafenGuiScheme.AutomatedWinSkinType.FBM.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.FBM.ToString();
                             div.AddClass("msi_feedbackb_btn");
                             break;
 
@@ -301,7 +301,7 @@ namespace TelbeVo
                             // The window skin for reports comes from the role of the secondary
                             // view definition, so it is not fixed by the section type.
                             SecondaryView sv = SecondaryView.GetFromButton(btn);
-                            TorlafenGuiScheme.AutomatedHelpWindowSkin skin =
+                            AlfaGuiScheme.AutomatedHelpWindowSkin skin =
                                 anOwner.ModelSource.GuiScheme.GetWinSkinForSecondaryViewRow(sv.SecondaryViewDefDef.Role);
                             skin_name = skin.WinClass.ToString();
 
@@ -324,12 +324,12 @@ namespace TelbeVo
                             if (isAuto_ef) div.Attributes["_au"] = "true";
                             else div.Attributes.Remove("_au");
                             div.AddClass("msi_ef_btn");
-                            TorlafenGuiScheme.AutomatedHelpWindowSkin skinEf =
-                                anOwner.ModelSource.GuiScheme.GetWinSkin(TorlafenGuiScheme.AutomatedWinSkinType.EF);
+                            AlfaGuiScheme.AutomatedHelpWindowSkin skinEf =
+                                anOwner.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.EF);
                             skin_name = skinEf.WinClass.ToString();
                             break;
                         case MainSlideInToolbar.SectionType.MandatoryLastEntryField:
-                            skin_name = TorlafenGuiScheme.AutomatedWinSkinType.MLEF.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.MLEF.ToString();
                             div.AddClass("msi_mlef_btn");
                             break;
                         case MainSlideInToolbar.SectionType.CommonFeedbackActions:
@@ -339,24 +339,24 @@ namespace TelbeVo
                             if (isAuto_cfo) div.Attributes["_au"] = "true";
                             else div.Attributes.Remove("_au");
                             div.AddClass("msi_cfo_btn");
-                            TorlafenGuiScheme.AutomatedHelpWindowSkin skinCfo =
-                                anOwner.ModelSource.GuiScheme.GetWinSkin(TorlafenGuiScheme.AutomatedWinSkinType.CFO);
+                            AlfaGuiScheme.AutomatedHelpWindowSkin skinCfo =
+                                anOwner.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.CFO);
                             skin_name = skinCfo.WinClass.ToString();
                             break;
                         case MainSlideInToolbar.SectionType.BroadcastMessages:
-                            skin_name = TorlafenGuiScheme.AutomatedWinSkinType.BRDCMSG.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.BRDCMSG.ToString();
                             div.AddClass("msi_brdcmsg_btn");
                             break;
                         case MainSlideInToolbar.SectionType.GuidedNavigationButtons:
                         case MainSlideInToolbar.SectionType.GuidedNavigationButtonsNoCancel:
                             bAutoShow = true;
-                            skin_name = TorlafenGuiScheme.AutomatedWinSkinType.GuidedNav.ToString();
+                            skin_name = AlfaGuiScheme.AutomatedWinSkinType.GuidedNav.ToString();
                             div.AddClass("msi_guidednav_btn");
                             break;
                     }
 
                     GenericControl img = div.CreateControl("img");
-                    img.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(btn.Picture, TorlafenIconType.Png);
+                    img.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(btn.Picture, AlfaIconType.Png);
 
                     div.Attributes["skin_name"] = skin_name;
 

@@ -1,7 +1,7 @@
 using System;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using System.Drawing;
@@ -28,7 +28,7 @@ namespace TelbeVo
     {
         #region Fields
 
-        TorlafenMatrix matrix = null;
+        AlfaMatrix matrix = null;
         /// <summary>
         /// Width in pixels added to the header spacers so the header panes can scroll as far as the
         /// content pane, which also holds a scrollbar. It is raised to 30 only for right-to-left
@@ -44,7 +44,7 @@ namespace TelbeVo
         /// IDs of the selector divs created for each pane. They are sent to the page joined with
         /// "|".
         /// </summary>
-        TorlafenStrArray selectors = new TorlafenStrArray();
+        AlfaStrArray selectors = new AlfaStrArray();
         /// <summary>
         /// Set only by HandleZoomEvent. While it is false, the POTool built in CreateContent is
         /// hidden with display:none.
@@ -55,13 +55,13 @@ namespace TelbeVo
 
         #region Constructor
 
-        public MatrixControl(IContentProvider anOwner, TorlafenPresentationObject anObject)
+        public MatrixControl(IContentProvider anOwner, AlfaPresentationObject anObject)
             : base(anOwner, anObject)
         {
             if (anOwner.IsRTL && anOwner.Browser == QuanoLix.InternetBrowser.Chrome)
                 scrollSize = 30;
 
-            matrix = ((TorlafenMatrix)anObject);
+            matrix = ((AlfaMatrix)anObject);
 
             // Every tile-count calculation below divides by this size. A zero width or height
             // would give an infinite page count.
@@ -107,7 +107,7 @@ namespace TelbeVo
             }
         }
 
-        public static void SaveSettings(IContentProvider aCP, TorlafenMatrix aMatrix)
+        public static void SaveSettings(IContentProvider aCP, AlfaMatrix aMatrix)
         {
             aMatrix.SaveRunTimeSettings();
         }
@@ -155,7 +155,7 @@ namespace TelbeVo
                     GenericControl mContainer = CreateToolBars();
 
                     if (!(viewMode == ObjectViewMode.Print))
-                        ClientKeyNavHelper.EnableKeyNavigation(mContainer, "", TorlafenCore.Tr.Translate("Matrix Diagram Presentation"));
+                        ClientKeyNavHelper.EnableKeyNavigation(mContainer, "", AlfaCore.Tr.Translate("Matrix Diagram Presentation"));
 
                     // arry docks the content pane with the fixed columns on its left. arr2 docks
                     // the fixed rows with the corner on its left. Each fixed pane is one pixel
@@ -216,7 +216,7 @@ namespace TelbeVo
         {
             GenericControl selectorDiv = aParentDiv.CreateControl("div");
             selectorDiv.ClassName = "matrix_selector";
-            selectorDiv.ID = TorlafenGuid.New();
+            selectorDiv.ID = AlfaGuid.New();
             aParentDiv.Attributes["selector"] = selectorDiv.ID;
 
             selectors.Add(selectorDiv.ID);
@@ -279,7 +279,7 @@ namespace TelbeVo
                 image.Style["position"] = "absolute";
                 image.Style["left"] = "0px";
                 image.Style["top"] = "0px";
-                string guid = TorlafenGuid.New();
+                string guid = AlfaGuid.New();
                 image.Attributes["src"] = SaveBitmap(bmp, guid);
                 image.Attributes["usemap"] = "#" + guid;
                 CreateFixedCellsMap(image, guid);
@@ -361,7 +361,7 @@ namespace TelbeVo
                     image.Style["top"] = "0px";
                     image.Style["width"] = bmp.Width.ToString() + "px";
                     image.Style["height"] = bmp.Height.ToString() + "px";
-                    string guid = TorlafenGuid.New();
+                    string guid = AlfaGuid.New();
                     image.Attributes["src"] = SaveBitmap(bmp, guid);
                     image.Style["user-select"] = "none";
                 }
@@ -386,7 +386,7 @@ namespace TelbeVo
             image.Attributes["src"] = "data:image/gif;base64,R0lGODlhAQABAIAAAAAAAP///yH5BAEAAAAALAAAAAABAAEAAAIBRAA7";
             image.Style["pointer-events"] = "all";
 
-            string map_guid = TorlafenGuid.New();
+            string map_guid = AlfaGuid.New();
             image.Attributes["usemap"] = "#" + map_guid;
             CreateFixedRowsMap(image, map_guid);
             return contentDiv;
@@ -450,7 +450,7 @@ namespace TelbeVo
                     image.Style["top"] = top.ToString() + "px";
                     image.Style["width"] = bmp.Width.ToString() + "px";
                     image.Style["height"] = bmp.Height.ToString() + "px";
-                    string guid = TorlafenGuid.New();
+                    string guid = AlfaGuid.New();
                     image.Attributes["src"] = SaveBitmap(bmp, guid);
                     image.Style["user-select"] = "none";
                     image.AddClass(PresentationObject.AdjustHeightPresObjClassName);
@@ -468,7 +468,7 @@ namespace TelbeVo
             image.Attributes["src"] = "data:image/gif;base64,R0lGODlhAQABAIAAAAAAAP///yH5BAEAAAAALAAAAAABAAEAAAIBRAA7";
             image.Style["pointer-events"] = "all";
 
-            string map_guid = TorlafenGuid.New();
+            string map_guid = AlfaGuid.New();
             image.Attributes["usemap"] = "#" + map_guid;
             CreateFixedColumnsMap(image, map_guid);
             return contentDiv;
@@ -519,7 +519,7 @@ namespace TelbeVo
 
             if ((matrix != null) && (matrix.Control != null) && (matrix.Control.Parent != null))
             {
-                TorlafenControl parentControl = matrix.Control.Parent as TorlafenControl;
+                AlfaControl parentControl = matrix.Control.Parent as AlfaControl;
                 if ((parentControl != null) && (parentControl.Type == "FlowPanel"))
                 {
                     autoHideWidth = (int)Math.Ceiling((matrix.Control.Width * 1.0f) / (pageSize.Width * 1.0f));
@@ -541,7 +541,7 @@ namespace TelbeVo
                 left = 0;
                 for (int j = 0; j < mCol; j++)
                 {
-                    string guid = TorlafenGuid.New();
+                    string guid = AlfaGuid.New();
 
                     int subWidth = pageSize.Width;
                     if (j == mCol - 1)
@@ -588,7 +588,7 @@ namespace TelbeVo
             FullImage.Attributes["src"] = "data:image/gif;base64,R0lGODlhAQABAIAAAAAAAP///yH5BAEAAAAALAAAAAABAAEAAAIBRAA7";
             FullImage.Style["pointer-events"] = "all";
 
-            string map_guid = TorlafenGuid.New();
+            string map_guid = AlfaGuid.New();
             FullImage.Attributes["usemap"] = "#" + map_guid;
             // The map is attached to the content div, while the overlay's usemap refers to its
             // name.
@@ -618,13 +618,13 @@ namespace TelbeVo
             // Reordering would let cells swallow clicks on their items.
             for (int i = 0; i < matrix.Links.Count; i++)
             {
-                TorlafenMatrixLink item = matrix.Links[i];
+                AlfaMatrixLink item = matrix.Links[i];
                 CreateLinkAreaControl(map, item, item.ItemRect, paneWidth);
             }
 
-            TorlafenRefArray thisSelection = PO.GetSelection();
+            AlfaRefArray thisSelection = PO.GetSelection();
 
-            foreach (TorlafenConnectionItem connectionItem in matrix.ConnectionItems)
+            foreach (AlfaConnectionItem connectionItem in matrix.ConnectionItems)
             {
                 // Connection items with an empty or whitespace reference are skipped. The others
                 // are added only if the matrix says they apply to the current selection. Each gets
@@ -643,10 +643,10 @@ namespace TelbeVo
             {
                 for (int col = matrix.FixedColCount; col < matrix.ColCount; col++)
                 {
-                    TorlafenMatrixCell cell = matrix.GetCell(row, col);
+                    AlfaMatrixCell cell = matrix.GetCell(row, col);
                     for (int n = 0; n < cell.Items.Count; n++)
                     {
-                        TorlafenMatrixItem item = cell.Items[n];
+                        AlfaMatrixItem item = cell.Items[n];
                         Rectangle rect;
                         rect = new Rectangle(item.ItemRect.X, item.ItemRect.Y, item.ItemRect.Width, item.ItemRect.Height);
                         CreateItemAreaControl(map, item, rect, paneWidth);
@@ -713,12 +713,12 @@ namespace TelbeVo
             {
                 for (int j = 0; j < matrix.FixedColCount; j++)
                 {
-                    TorlafenMatrixCell cell = matrix.GetCell(i, j);
+                    AlfaMatrixCell cell = matrix.GetCell(i, j);
                     if (cell == null)
                         continue;
                     for (int n = 0; n < cell.Items.Count; n++)
                     {
-                        TorlafenMatrixItem item = cell.Items[n];
+                        AlfaMatrixItem item = cell.Items[n];
                         CreateItemAreaControl(map, item, item.ItemRect, matrix.FixedWidth);
                     }
                 }
@@ -737,7 +737,7 @@ namespace TelbeVo
             {
                 for (int i = 0; i < matrix.FixedRowCount; i++)
                 {
-                    TorlafenMatrixCell cell = matrix.GetCell(i, j);
+                    AlfaMatrixCell cell = matrix.GetCell(i, j);
                     for (int n = 0; n < cell.Items.Count; n++)
                     {
                         // The mirror width here is the scrolling width, because this map lies over
@@ -761,7 +761,7 @@ namespace TelbeVo
             {
                 for (int j = 0; j < matrix.FixedColCount; j++)
                 {
-                    TorlafenMatrixCell cell = matrix.GetCell(i, j);
+                    AlfaMatrixCell cell = matrix.GetCell(i, j);
                     for (int n = 0; n < cell.Items.Count; n++)
                     {
                         CreateItemAreaControl(map, cell.Items[n], cell.Items[n].ItemRect, matrix.FixedWidth);
@@ -775,7 +775,7 @@ namespace TelbeVo
         /// indicators come first so that in image-map order they win over the item that contains
         /// them.
         /// </summary>
-        void CreateItemAreaControl(GenericControl aMap, TorlafenMatrixItem anItem, Rectangle aRect, int paneWidth)
+        void CreateItemAreaControl(GenericControl aMap, AlfaMatrixItem anItem, Rectangle aRect, int paneWidth)
         {
             GenericControl item;
             string caption;
@@ -821,7 +821,7 @@ namespace TelbeVo
             item.Attributes["title"] = caption;
         }
 
-        void CreateConnectionPointControl(GenericControl aMap, TorlafenConnectionItem connectionItem, Point p, int paneWidth)
+        void CreateConnectionPointControl(GenericControl aMap, AlfaConnectionItem connectionItem, Point p, int paneWidth)
         {
             // The clickable area is a 16x16 square centred on the point.
             Rectangle rect = new Rectangle(p.X - 8, p.Y - 8, 16, 16);
@@ -840,7 +840,7 @@ namespace TelbeVo
             item.Attributes["title"] = caption;
         }
 
-        void CreateLinkAreaControl(GenericControl aMap, TorlafenMatrixLink anItem, Rectangle aRect, int paneWidth)
+        void CreateLinkAreaControl(GenericControl aMap, AlfaMatrixLink anItem, Rectangle aRect, int paneWidth)
         {
             GenericControl item;
             item = aMap.CreateControl("area");
@@ -857,7 +857,7 @@ namespace TelbeVo
             item.Attributes["title"] = caption;
         }
 
-        void CreateCellAreaControl(GenericControl aMap, TorlafenMatrixCell anItem, Rectangle aRect, int paneWidth)
+        void CreateCellAreaControl(GenericControl aMap, AlfaMatrixCell anItem, Rectangle aRect, int paneWidth)
         {
             GenericControl item;
             item = aMap.CreateControl("area");
@@ -1010,8 +1010,8 @@ namespace TelbeVo
         /// </summary>
         public static void CommitSelection(IContentProvider cp, PresentationEvent ev)
         {
-            TorlafenMatrix matrix;
-            matrix = (TorlafenMatrix)ev.Sender;
+            AlfaMatrix matrix;
+            matrix = (AlfaMatrix)ev.Sender;
             if (matrix == null)
                 return;
 
@@ -1032,14 +1032,14 @@ namespace TelbeVo
                 matrix.SetSelection(-1);
             }
 
-            ((TorlafenPresentationObject)matrix).SaveRunTimeSettings();
+            ((AlfaPresentationObject)matrix).SaveRunTimeSettings();
 
             // The toolbar enablers are refreshed because the available buttons depend on the
             // selection.
             if (matrix.HasToolBar)
             {
                 string script;
-                script = POToolBar.GetEnablerScript(cp, (TorlafenPresentationObject)matrix);
+                script = POToolBar.GetEnablerScript(cp, (AlfaPresentationObject)matrix);
                 cp.AddContentObject("", null, script);
             }
         }
@@ -1051,8 +1051,8 @@ namespace TelbeVo
         /// </summary>
         public static PresentationEvent HandleMoveEvent(IContentProvider cp, PresentationEvent ev)
         {
-            TorlafenMatrix matrix;
-            matrix = (TorlafenMatrix)ev.Sender;
+            AlfaMatrix matrix;
+            matrix = (AlfaMatrix)ev.Sender;
             if (matrix == null)
                 return null;
 
@@ -1070,11 +1070,11 @@ namespace TelbeVo
             #region Fill Source info
             int cellColumn = -1;
             int cellRow = -1;
-            TorlafenMatrixItem srcItem;
+            AlfaMatrixItem srcItem;
             srcItem = matrix.FindItemByID(srcID);
             if (srcItem == null)
             {
-                TorlafenMatrixCell srcCell;
+                AlfaMatrixCell srcCell;
                 srcCell = matrix.FindCellByID(srcID);
                 if (srcCell != null)
                 {
@@ -1126,14 +1126,14 @@ namespace TelbeVo
             matrix.Clipboard.Add(data);
             #endregion
 
-            TorlafenButton btn;
-            btn = new TorlafenButton();
+            AlfaButton btn;
+            btn = new AlfaButton();
             btn.Operation = QuanoLix.ButtonOperation.PO_Paste;
             btn.Name = "Move";
             btn.Transaction = true;
             btn.EnableAction = srcItem.ExecuteEnableAction;
             ev.SubType = QuanoLix.ButtonOperation.PO_Paste;
-            ev.ActionInfo = new TorlafenActionInfo(btn);
+            ev.ActionInfo = new AlfaActionInfo(btn);
             return ev;
         }
 

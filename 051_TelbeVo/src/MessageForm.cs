@@ -5,7 +5,7 @@ using System.Web;
 using System.Net;
 
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace TelbeVo
@@ -164,21 +164,21 @@ namespace TelbeVo
 
                         // Exceptions and errors are written to the log with their details, whether
                         // or not debug mode is on. Details only appear on screen in debug mode.
-                        string iconPath = TorlafenRunTimeEnv.GetSystemIconFullPath("error32.png");
+                        string iconPath = AlfaRunTimeEnv.GetSystemIconFullPath("error32.png");
                         GenericControl img = td.CreateControl("img");
                         img.Attributes["src"] = iconPath;
                         LogHelper.WriteError(LogSubjects.MessageBox, msg.Message + (!string.IsNullOrEmpty(msg.Details) ? Environment.NewLine + msg.Details : ""), null, false);
 
                         break;
                     case (int)MessageType.Error:
-                        string errIconPath = TorlafenRunTimeEnv.GetSystemIconFullPath("stop32.png");
+                        string errIconPath = AlfaRunTimeEnv.GetSystemIconFullPath("stop32.png");
                         GenericControl imgErr = td.CreateControl("img");
                         imgErr.Attributes["src"] = errIconPath;
                         LogHelper.WriteError(LogSubjects.MessageBox, msg.Message + (!string.IsNullOrEmpty(msg.Details) ? Environment.NewLine + msg.Details : ""), null, false);
 
                         break;
                     case (int)MessageType.Warning:
-                        string warningIconPath = TorlafenRunTimeEnv.GetSystemIconFullPath("warning32.png");
+                        string warningIconPath = AlfaRunTimeEnv.GetSystemIconFullPath("warning32.png");
                         GenericControl imgWarning = td.CreateControl("img");
                         imgWarning.Attributes["src"] = warningIconPath;
                         LogHelper.WriteWarning(LogSubjects.MessageBox, msg.Message);
@@ -186,13 +186,13 @@ namespace TelbeVo
 
                     // Questions get an icon but are never logged.
                     case (int)MessageType.Question:
-                        string questionIconPath = TorlafenRunTimeEnv.GetSystemIconFullPath("questionmark32.png");
+                        string questionIconPath = AlfaRunTimeEnv.GetSystemIconFullPath("questionmark32.png");
                         GenericControl imgQuestion = td.CreateControl("img");
                         imgQuestion.Attributes["src"] = questionIconPath;
                         break;
 
                     case (int)MessageType.Info:
-                        string infoIconPath = TorlafenRunTimeEnv.GetSystemIconFullPath("info32.png");
+                        string infoIconPath = AlfaRunTimeEnv.GetSystemIconFullPath("info32.png");
                         GenericControl imgInfo = td.CreateControl("img");
                         imgInfo.Attributes["src"] = infoIconPath;
                         LogHelper.WriteInfo(LogSubjects.MessageBox, msg.Message);
@@ -250,11 +250,11 @@ namespace TelbeVo
             GenericControl subjectControl = null;
             // Only TorlafenReference subjects get a link. If FindClassById returns null,
             // subjClass.Name throws.
-            if (msg.Subject != null && msg.Subject is TorlafenReference)
+            if (msg.Subject != null && msg.Subject is AlfaReference)
             {
-                TorlafenReference subRef = msg.Subject as TorlafenReference;
-                TorlafenModelSource modelSource = owner.App.ModelSource;
-                TorlafenClass subjClass = modelSource.FindClassById(subRef.ClassId);
+                AlfaReference subRef = msg.Subject as AlfaReference;
+                AlfaModelSource modelSource = owner.App.ModelSource;
+                AlfaClass subjClass = modelSource.FindClassById(subRef.ClassId);
                 string subjObjView = modelSource.Solution.GetClassObjectView(subjClass.Name);
                 // Without an object view configured for the class, no link is rendered.
                 if (!String.IsNullOrEmpty(subjObjView))
@@ -267,7 +267,7 @@ namespace TelbeVo
                     appLink.BaseRef = subRef.ToString();
 
                     subjectControl = new GenericControl("a");
-                    GPRenderer.SetAppLinkClientEvents(subjectControl, TorlafenPresentationManager.GetGPLinkAttributeValue(appLink, false), true);
+                    GPRenderer.SetAppLinkClientEvents(subjectControl, AlfaPresentationManager.GetGPLinkAttributeValue(appLink, false), true);
                     subjectControl.AddClass("appLink");
                     subjectControl.InnerText = Tr.Translate("Click here to navigate to the object causing the problem.");
                 }

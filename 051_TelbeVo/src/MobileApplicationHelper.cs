@@ -15,7 +15,7 @@ namespace TelbeVo
 
         #region Public Methods
 
-        public static bool CheckMobileClient(NameValueCollection aHeaders, string aUserAgent, ITorlafenSessionState aSession)
+        public static bool CheckMobileClient(NameValueCollection aHeaders, string aUserAgent, IAlfaSessionState aSession)
         {
             bool bIsMobileApp = false;
             // A non-empty header marks an app client and its value is stored as the client type.
@@ -39,7 +39,7 @@ namespace TelbeVo
         ///Check if application client is a mobile app, client type is set on startup of the application and is stored in the app session
         ///<param name="aSession">Application session</param>
         ///</summary>
-        public static bool IsMobileClient(ITorlafenSessionState aSession)
+        public static bool IsMobileClient(IAlfaSessionState aSession)
         {
             // Relies on the value stored by CheckMobileClient; a missing entry means not a mobile
             // client.
@@ -47,26 +47,26 @@ namespace TelbeVo
             return !string.IsNullOrEmpty(sClientType);
         }
 
-        public static bool IsAndroidMobileApp(ITorlafenSessionState aSession)
+        public static bool IsAndroidMobileApp(IAlfaSessionState aSession)
         {
             string sClientType = (string)aSession[MobileAppAttributeName];
             // Compared case-insensitively, so "Android" also matches.
             return !string.IsNullOrEmpty(sClientType) && sClientType.ToLowerInvariant() == "android";
         }
 
-        public static bool IsIOSMobileApp(ITorlafenSessionState aSession)
+        public static bool IsIOSMobileApp(IAlfaSessionState aSession)
         {
             string sClientType = (string)aSession[MobileAppAttributeName];
             return !string.IsNullOrEmpty(sClientType) && sClientType.ToLowerInvariant() == "ios";
         }
 
-        public static bool IsWinMobileApp(ITorlafenSessionState aSession)
+        public static bool IsWinMobileApp(IAlfaSessionState aSession)
         {
             string sClientType = (string)aSession[MobileAppAttributeName];
             return !string.IsNullOrEmpty(sClientType) && sClientType.ToLowerInvariant() == "mswin";
         }
 
-        public static void SetMobileAppClienFlags(IContentProvider aContentProvider, ITorlafenSessionState aSessionState)
+        public static void SetMobileAppClienFlags(IContentProvider aContentProvider, IAlfaSessionState aSessionState)
         {
             bool bIsMobileClient = IsMobileClient(aSessionState);
             // The mobile flag is always emitted, also as false, so scripts can rely on it

@@ -5,11 +5,11 @@ using System.Globalization;
 
 using PrideRen;
 using PrideRen.Html;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
-using static QuanoLix.TorlafenGuiScheme.WindowsCaptionStyles;
-using static QuanoLix.TorlafenGuiScheme;
+using static QuanoLix.AlfaGuiScheme.WindowsCaptionStyles;
+using static QuanoLix.AlfaGuiScheme;
 
 namespace TelbeVo
 {
@@ -36,7 +36,7 @@ namespace TelbeVo
         private bool bDisableCloseCross = false;
         protected bool bCloseCross = true;
 
-        protected QuanoLix.TorlafenGuiScheme.WindowsCaptionStyles.CaptionStyle captionRenderingStyle = CaptionStyle.Solid;
+        protected QuanoLix.AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle captionRenderingStyle = CaptionStyle.Solid;
         #endregion //Members
 
         #region Construvtors
@@ -86,12 +86,12 @@ namespace TelbeVo
 
         protected string MaxWinBtnSrc
         {
-            get => captionRenderingStyle == QuanoLix.TorlafenGuiScheme.WindowsCaptionStyles.CaptionStyle.Solid ? TorlafenCore.TorlafenRunTimeEnv.GetGalleryIconFullPath("wh_MaximizeWindowWhite") : TorlafenCore.TorlafenRunTimeEnv.GetGalleryIconFullPath("wh_MaximizeWindowGrey");
+            get => captionRenderingStyle == QuanoLix.AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.Solid ? AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("wh_MaximizeWindowWhite") : AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("wh_MaximizeWindowGrey");
         }
 
         protected string NormWinBtnSrc
         {
-            get => captionRenderingStyle == QuanoLix.TorlafenGuiScheme.WindowsCaptionStyles.CaptionStyle.Solid ? TorlafenCore.TorlafenRunTimeEnv.GetGalleryIconFullPath("wh_Revert2NormalWhite") : TorlafenCore.TorlafenRunTimeEnv.GetGalleryIconFullPath("wh_Revert2NormalGrey");
+            get => captionRenderingStyle == QuanoLix.AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.Solid ? AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("wh_Revert2NormalWhite") : AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath("wh_Revert2NormalGrey");
         }
         #endregion Set/Get methods
 
@@ -161,7 +161,7 @@ namespace TelbeVo
                     closeBtn.Attributes["result"] = DlgResCancel;
                     closeBtn.Attributes["Title"] = Tr.Translate("Click here to exit without saving data");
                     closeBtn.AddClass("torlafen_fright");
-                    closeBtn.Attributes["src"] = captionRenderingStyle == CaptionStyle.Solid ? TorlafenRunTimeEnv.GetGalleryIconFullPath("wh_CloseWhite") : TorlafenRunTimeEnv.GetGalleryIconFullPath("wh_CloseGrey");
+                    closeBtn.Attributes["src"] = captionRenderingStyle == CaptionStyle.Solid ? AlfaRunTimeEnv.GetGalleryIconFullPath("wh_CloseWhite") : AlfaRunTimeEnv.GetGalleryIconFullPath("wh_CloseGrey");
 
                     if (bDisableCloseCross)
                     {
@@ -176,7 +176,7 @@ namespace TelbeVo
                 dlgHelpButton = dlgHeader.CreateControl("img");
                 dlgHelpButton.ClassName = "help_btn";
                 dlgHelpButton.AddClass("torlafen_fright");
-                dlgHelpButton.Attributes["src"] = captionRenderingStyle == CaptionStyle.Solid ?  TorlafenRunTimeEnv.GetGalleryIconFullPath("wh_HelpWhite") : TorlafenRunTimeEnv.GetGalleryIconFullPath("wh_HelpGrey");
+                dlgHelpButton.Attributes["src"] = captionRenderingStyle == CaptionStyle.Solid ?  AlfaRunTimeEnv.GetGalleryIconFullPath("wh_HelpWhite") : AlfaRunTimeEnv.GetGalleryIconFullPath("wh_HelpGrey");
                 // The help button is always rendered hidden, and ShowHelpButton reveals it. Both
                 // that call and SetDlgCaption assume the header was built, so bDialogHeader must
                 // be true.

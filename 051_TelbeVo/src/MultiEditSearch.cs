@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Html;
@@ -36,7 +36,7 @@ namespace TelbeVo
             }
         }
 
-        public MultiEditSearch(IContentProvider anOwner, TorlafenControl aControl)
+        public MultiEditSearch(IContentProvider anOwner, AlfaControl aControl)
             : base(anOwner, aControl)
         {
             AddClass("web_mltedtsrch");
@@ -50,7 +50,7 @@ namespace TelbeVo
         /// The client object name comes from the control id alone, so the server can address it
         /// later in a callback without keeping the instance.
         /// </summary>
-        public static string GetJsVarName(TorlafenControl aControl)
+        public static string GetJsVarName(AlfaControl aControl)
         {
             return "mes_" + aControl.Id;
         }
@@ -59,7 +59,7 @@ namespace TelbeVo
         /// The selection cell's id also comes from the control id alone, so a SelChanged callback
         /// can replace its inner HTML by id.
         /// </summary>
-        public static string GetSelPartId(TorlafenControl aControl)
+        public static string GetSelPartId(AlfaControl aControl)
         {
             return "mes_sp_" + aControl.Id;
         }
@@ -82,10 +82,10 @@ namespace TelbeVo
             GenericControl tdSel = tbl.CreateControl("td");
             tdSel.Attributes["_sel"] = "";
             tdSel.AddClass("_selp");
-            tdSel.ID = GetSelPartId(torlafenControl);
+            tdSel.ID = GetSelPartId(alfaControl);
             // Only items with Selected set become chips here; the others travel in the JSON block
             // below.
-            CreateSelectionItemControls(tdSel, torlafenControl, items);
+            CreateSelectionItemControls(tdSel, alfaControl, items);
 
             GenericControl tdImg = tbl.CreateControl("td");
             tdImg.Attributes["_img"] = "";
@@ -111,7 +111,7 @@ namespace TelbeVo
         /// Shared by the first render and by the SelChanged callback, so both produce the same chip
         /// markup.
         /// </summary>
-        public static void CreateSelectionItemControls(GenericControl aParent, TorlafenControl aControl, ValuePairArray items)
+        public static void CreateSelectionItemControls(GenericControl aParent, AlfaControl aControl, ValuePairArray items)
         {
             // Chip text is capped at the control width minus 50 px to leave room for the close
             // cross, e.g. width 300 gives "250px".
@@ -152,13 +152,13 @@ namespace TelbeVo
 
         public static void HandleClientEvent(IContentProvider anOwner, PresentationEvent ev)
         {
-            TorlafenControl aControl = ev.Sender as TorlafenControl;
+            AlfaControl aControl = ev.Sender as AlfaControl;
             // Enum.Parse throws when "cmd" is not a ClientCommand name.
             ClientCommand cmd = (ClientCommand)(Enum.Parse(typeof(ClientCommand), ev.XmlAttributes["cmd"]));
             switch (cmd)
             {
                 case ClientCommand.SelChanged:
-                    TorlafenIntArray recNos = GetClientSelection(ev);
+                    AlfaIntArray recNos = GetClientSelection(ev);
                     // The client sends the full selection, so the dataset is cleared and then
                     // rebuilt from it rather than changed row by row.
                     aControl.DataSet.ClearSelect();
@@ -198,12 +198,12 @@ namespace TelbeVo
         /// </summary>
         /// <param name="ev"></param>
         /// <returns></returns>
-        private static TorlafenIntArray GetClientSelection(PresentationEvent ev)
+        private static AlfaIntArray GetClientSelection(PresentationEvent ev)
         {
             // The argument is expected to be a string holding the row numbers in a form
             // TorlafenIntArray can parse.
             string s = (string)ev.Arg;
-            TorlafenIntArray recNos = new TorlafenIntArray(s);
+            AlfaIntArray recNos = new AlfaIntArray(s);
             return recNos;
         }
 

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -19,16 +19,16 @@ namespace TelbeVo
         public static string JsVarName { get { return "js_mlvr_bot_popup"; } }
 
         public MyLastEventFeedbackBotControl(IContentProvider anOwner)
-            : base(anOwner, TorlafenGuiScheme.AutomatedWinSkinType.Generic)
+            : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Generic)
         {
             bShowTodaysEvents = true;
         }
 
-        protected override TorlafenGuiScheme.AutomatedHelpWindowPos GetWindowPos()
+        protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
         {
-            TorlafenGuiScheme aScheme = owner.App.ModelSource.GuiScheme;
+            AlfaGuiScheme aScheme = owner.App.ModelSource.GuiScheme;
             // Reuses the window position configured for the help stream owner.
-            TorlafenGuiScheme.AutomatedHelpWindowPos aPos = aScheme.GetAutWinPos(AutomatedHelpOwner.HelpStream);
+            AlfaGuiScheme.AutomatedHelpWindowPos aPos = aScheme.GetAutWinPos(AutomatedHelpOwner.HelpStream);
    
             return aPos;
         }

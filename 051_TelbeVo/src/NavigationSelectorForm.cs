@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using System.Web;
@@ -59,7 +59,7 @@ namespace TelbeVo
             GenericControl col = tbl.CreateControl("col");
             col.Attributes["width"] = "100%";
 
-            TorlafenDataSet ds = ev.ActionInfo.DataSet;
+            AlfaDataSet ds = ev.ActionInfo.DataSet;
             for (int i = 0; i < ds.Count; i++)
             {
                 GenericControl tr = tbl.CreateControl("tr");
@@ -72,7 +72,7 @@ namespace TelbeVo
                 else
                 {
                     string view = ds.GetString(i, "VIEW");
-                    TorlafenActionInfo linkAi = new TorlafenActionInfo();
+                    AlfaActionInfo linkAi = new AlfaActionInfo();
                     linkAi.Reference = ds[i].Reference;
                     linkAi.View = view;
                     // The link target is the row's reference opened in the row's view, stored as

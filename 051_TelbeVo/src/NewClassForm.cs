@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.Drawing;
 using PrideRen;
@@ -14,11 +14,11 @@ namespace TelbeVo
     /// </summary>
     public class NewClassForm : ModalDialogForm
     {
-        private TorlafenClassDesigner designer = null;  
-        private TorlafenSurveyDesigner surveyDesigner = null;
+        private AlfaClassDesigner designer = null;  
+        private AlfaSurveyDesigner surveyDesigner = null;
         private string objectType = "CLASS";
 
-        public NewClassForm(IContentProvider anOwner, TorlafenClassDesigner aDesigner)
+        public NewClassForm(IContentProvider anOwner, AlfaClassDesigner aDesigner)
             : base(anOwner)
         {
             designer = aDesigner;
@@ -27,7 +27,7 @@ namespace TelbeVo
             varName = ID;
         }
 
-        public NewClassForm(IContentProvider anOwner, TorlafenSurveyDesigner aDesigner)
+        public NewClassForm(IContentProvider anOwner, AlfaSurveyDesigner aDesigner)
             : base(anOwner)
         {
             surveyDesigner = aDesigner;
@@ -72,7 +72,7 @@ namespace TelbeVo
             aViewDiv.Controls.Add(GenericControl.CreateClearDiv());
             GenericControl txt = aViewDiv.CreateControl("input");
             // The client script looks up these input ids, so they must not change.
-            txt.ID = "TORLAFEN_CLASS_NAME";
+            txt.ID = "ALFA_CLASS_NAME";
             // FocusMarkerClass marks the inputs focus can move to.
             txt.ClassName = FocusMarkerClass;
             txt.Style["display"] = "inline-block";
@@ -89,7 +89,7 @@ namespace TelbeVo
             spn.InnerText = Tr.Translate("Technical Name");
             aViewDiv.Controls.Add(GenericControl.CreateClearDiv());
             txt = aViewDiv.CreateControl("input");
-            txt.ID = "TORLAFEN_CLASS_TECHNAME";
+            txt.ID = "ALFA_CLASS_TECHNAME";
             txt.ClassName = FocusMarkerClass;
             txt.Style["display"] = "inline-block";
             txt.Style["float"] = "left";

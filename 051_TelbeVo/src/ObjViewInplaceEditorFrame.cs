@@ -13,9 +13,9 @@ namespace TelbeVo
     {
         private string valCtrlId = "";
 
-        private TorlafenControl control = null;
+        private AlfaControl control = null;
 
-        public ObjViewInplaceEditorFrame(IContentProvider anOwner, TorlafenControl aCtrl, string aValCtrlId) : base(anOwner, "div")
+        public ObjViewInplaceEditorFrame(IContentProvider anOwner, AlfaControl aCtrl, string aValCtrlId) : base(anOwner, "div")
         {
             control = aCtrl;
             AddClass("_oviedt_frame");
@@ -71,11 +71,11 @@ namespace TelbeVo
                 "\";" + Environment.NewLine;
 
             aScript += Environment.NewLine + JsVarName + ".okImg = \"" +
-                TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath ( "InplaceEditor_Save.png" ) +
+                AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath ( "InplaceEditor_Save.png" ) +
                 "\";" + Environment.NewLine;
 
             aScript += Environment.NewLine + JsVarName + ".cancelImg = \"" +
-                TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath ("InplaceEditor_Cancel.png") + 
+                AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath ("InplaceEditor_Cancel.png") + 
                 "\";" + Environment.NewLine;
 
             // InitControl runs only after evSrc, okImg and cancelImg are set, so it can read them.

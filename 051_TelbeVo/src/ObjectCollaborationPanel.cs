@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Threading;
 using PrideRen;
 using PrideRen.Html;
@@ -15,10 +15,10 @@ namespace TelbeVo
     /// </summary>
     public class ObjectCollaborationPanel : GenericControl
     {
-        private TorlafenCollaborationDesktop po = null;
+        private AlfaCollaborationDesktop po = null;
         private string varName = "";
 
-        public ObjectCollaborationPanel(IContentProvider anOwner, TorlafenCollaborationDesktop anObject)
+        public ObjectCollaborationPanel(IContentProvider anOwner, AlfaCollaborationDesktop anObject)
             : base(anOwner, "div")
         {
             po = anObject;
@@ -64,7 +64,7 @@ namespace TelbeVo
             spn.AddClass("torlafen_fleft");
             spn.Style["margin"] = "2px 0px 0px 0px";
 
-            TorlafenRefImageArray rias = po.ObjectCollaborations;
+            AlfaRefImageArray rias = po.ObjectCollaborations;
             // The picker appears only when there is more than one topic; each item's value is its
             // index in the list.
             if (rias.Count > 1)
@@ -98,7 +98,7 @@ namespace TelbeVo
             spn.ClassName = "ico18 ico18-delete";
 
             // New button
-            TorlafenButton aBtn = po.FindButtonByName("NewObjectCollaboration");
+            AlfaButton aBtn = po.FindButtonByName("NewObjectCollaboration");
             if (aBtn != null)
             {
                 GenericControl newBtn = hdr.CreateControl("button");

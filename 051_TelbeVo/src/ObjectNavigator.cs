@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -71,7 +71,7 @@ namespace TelbeVo
 
             wr.WriteLine("<div class=\"tab_capture\" style=\"width:1px;height:1px;\" dir=\"-1\"></div>");
             // The aria label is added only when the owner uses ARIA.
-            wr.WriteLine("<a id=\"objNavClose\" class=\"close fcs\"" + (owner.UseAria ? " aria-label=\"" + TorlafenCore.Tr.Translate("Close button") + "\"" : "") + "><span class=\"ico18 ico18-delete\"></span></a>");
+            wr.WriteLine("<a id=\"objNavClose\" class=\"close fcs\"" + (owner.UseAria ? " aria-label=\"" + AlfaCore.Tr.Translate("Close button") + "\"" : "") + "><span class=\"ico18 ico18-delete\"></span></a>");
             wr.WriteLine("<div id=\"onavPanel\" class=\"panel\" style=\"width:700px;\">");
             wr.WriteLine("<div class=\"form-wrapper\">");
             wr.WriteLine("<fieldset id=\"navigator_content\">");

@@ -6,7 +6,7 @@ using System.Threading;
 using System.Web;
 using System.Web.UI;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -22,15 +22,15 @@ namespace TelbeVo
     /// Filled once in the constructor from the presentation object; CreateContent and the helpers
     /// read it without re-checking for null.
     /// </summary>
-    protected TorlafenPresentationProfile profile = null;
-    protected TorlafenView view = null;
-    protected TorlafenObjectView objView = null;
+    protected AlfaPresentationProfile profile = null;
+    protected AlfaView view = null;
+    protected AlfaObjectView objView = null;
 
     /// <summary>
     /// Takes the view and its object view from the profile here, so both must be set before
     /// construction.
     /// </summary>
-    public ObjectProfileControl(IContentProvider anOwner, TorlafenPresentationProfile anObj) : base(anOwner, anObj)
+    public ObjectProfileControl(IContentProvider anOwner, AlfaPresentationProfile anObj) : base(anOwner, anObj)
     {
       this.profile = anObj;
       this.view = profile.View;
@@ -81,7 +81,7 @@ namespace TelbeVo
       if (profile.View == null)
         return;
 
-      TorlafenButton menuButton = objView.ContentRoot;
+      AlfaButton menuButton = objView.ContentRoot;
      
       int navigationButtonsCount = 0;
       // Profile and Cockpit entries are not counted, so a menu holding only those renders no
@@ -112,10 +112,10 @@ namespace TelbeVo
           var menuItem = menuButton.MenuItems[i];
           // Profile and Cockpit are skipped only for Generic_E views, while the count above
           // excluded them for every view type.
-          if (view.ViewType == TorlafenViewType.Generic_E  && (menuItem.View.Equals("Profile") || menuItem.View.Equals("Cockpit")))
+          if (view.ViewType == AlfaViewType.Generic_E  && (menuItem.View.Equals("Profile") || menuItem.View.Equals("Cockpit")))
           {
           }
-          else if (menuItem.Tag is TorlafenWorkSpaceDef)
+          else if (menuItem.Tag is AlfaWorkSpaceDef)
           {
             var pnlWorkSpace = CreateControl("div");
             pnlWorkSpace.ClassName = "vc_group";
@@ -168,9 +168,9 @@ namespace TelbeVo
     /// Only view-definition and report buttons produce a link; any other tag leaves aParent
     /// unchanged.
     /// </summary>
-    private void CreateEntry(GenericControl aParent, TorlafenButton aBtn)
+    private void CreateEntry(GenericControl aParent, AlfaButton aBtn)
     {
-      if ((aBtn.Tag is TorlafenViewDef) || (aBtn.Tag is TorlafenCore.TorlafenReport))
+      if ((aBtn.Tag is AlfaViewDef) || (aBtn.Tag is AlfaCore.AlfaReport))
       {
         var urlDiv = aParent.CreateControl("a");
         urlDiv.ClassName = "prf_view_link";
@@ -178,21 +178,21 @@ namespace TelbeVo
         String action = "";
         // The action prefix tells the link helper which kind of target to open, for example
         // "GraphicView:" followed by the view name.
-        if (aBtn.Tag is TorlafenViewDef)
-          action = action + "GraphicView:" + ((TorlafenViewDef)(aBtn.Tag)).Name;
-        else if (aBtn.Tag is TorlafenCore.TorlafenReport)
-          action = action + "Report:" + ((TorlafenCore.TorlafenReport)(aBtn.Tag)).Reference;
+        if (aBtn.Tag is AlfaViewDef)
+          action = action + "GraphicView:" + ((AlfaViewDef)(aBtn.Tag)).Name;
+        else if (aBtn.Tag is AlfaCore.AlfaReport)
+          action = action + "Report:" + ((AlfaCore.AlfaReport)(aBtn.Tag)).Reference;
         
-        TorlafenActionInfo actionInfo = new TorlafenActionInfo();
+        AlfaActionInfo actionInfo = new AlfaActionInfo();
         // The link always targets the profiled object, with the button supplying only parameters
         // and the view.
         actionInfo.Reference = presObj.BaseReference;
         actionInfo.Parameters = aBtn.Parameters;
         actionInfo.View = action;
-        String viTorlafenViewAttr = ControlRenderingHelper.CreateViewNavigationLink(owner, "", actionInfo, 0);
-        if (!String.IsNullOrEmpty(viTorlafenViewAttr))
+        String viAlfaViewAttr = ControlRenderingHelper.CreateViewNavigationLink(owner, "", actionInfo, 0);
+        if (!String.IsNullOrEmpty(viAlfaViewAttr))
         {
-          urlDiv.Attributes["alfaview"] = viTorlafenViewAttr;           
+          urlDiv.Attributes["alfaview"] = viAlfaViewAttr;           
         }
         
         urlDiv.Style["cursor"] = "pointer";
@@ -228,14 +228,14 @@ namespace TelbeVo
     {
       for (int i = 0; i < profile.AttributeView.Controls.Count; i++)
       {
-        TorlafenControl control = profile.AttributeView.Controls[i];
+        AlfaControl control = profile.AttributeView.Controls[i];
         if (control.Type.Equals("GroupBox"))
         {
           bool bAllHiden = true;
           // Skips the whole group when no child would be shown, so no empty caption is rendered.
           for (int j = 0; j < control.Controls.Count; j++)
           {
-            TorlafenControl subControl = control.Controls[j];
+            AlfaControl subControl = control.Controls[j];
             if (ShowControl(owner, subControl))
             {
               bAllHiden = false;
@@ -254,7 +254,7 @@ namespace TelbeVo
           this.tabIndex = groupCaption.TabIndex;
           for (int j = 0; j < control.Controls.Count; j++)
           {
-            TorlafenControl subControl = control.Controls[j];
+            AlfaControl subControl = control.Controls[j];
             if (!ShowControl(owner, subControl))
               continue;
 
@@ -309,7 +309,7 @@ namespace TelbeVo
     /// A control is hidden only when it is empty, its definition does not ask for empty values, and
     /// the user cannot edit it.
     /// </summary>
-    private static bool ShowControl(IContentProvider anOwner, TorlafenControl aControl)
+    private static bool ShowControl(IContentProvider anOwner, AlfaControl aControl)
     {
       bool show = true;
       if (aControl.IsEmpty && !aControl.ControlDef.ShowEmptyValue && !ValueControl.IsPropertyEditable(anOwner, aControl))

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using System;
@@ -11,17 +11,17 @@ namespace TelbeVo
 {
   public class ObjectTeamsCollaborationPanel : GenericControl
   {
-    private TorlafenTeamsCollaborationDesktop po = null;
+    private AlfaTeamsCollaborationDesktop po = null;
     private string varName = "";
-    private TorlafenGuiScheme.AutomatedHelpWindowSkin skin = null;
+    private AlfaGuiScheme.AutomatedHelpWindowSkin skin = null;
 
-    public ObjectTeamsCollaborationPanel(IContentProvider anOwner, TorlafenTeamsCollaborationDesktop anObject) : base(anOwner, "div")
+    public ObjectTeamsCollaborationPanel(IContentProvider anOwner, AlfaTeamsCollaborationDesktop anObject) : base(anOwner, "div")
     {      
       this.po = anObject;
 
       // The help-panel skin supplies the skin name and the caption colour used when the header is
       // rendered.
-      skin = anOwner.App.ModelSource.GuiScheme.GetWinSkin(TorlafenGuiScheme.AutomatedWinSkinType.HelpPanel);
+      skin = anOwner.App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.HelpPanel);
       AddClass("aut_popup_win_cont");
       this.ID = anObject.Id + "_panel";
       this.AddClass("teams_obj_clbr_panel");
@@ -72,7 +72,7 @@ namespace TelbeVo
     /// </summary>
     private void CreateInnerView(GenericControl parentDiv)
     {
-      TorlafenRefImageArray channelsArr = po.ObjectCollaborations;
+      AlfaRefImageArray channelsArr = po.ObjectCollaborations;
       GenericControl toolbarDiv;
 
       var newToolbar = parentDiv.CreateControl("div");
@@ -245,7 +245,7 @@ namespace TelbeVo
       panelHeader.Attributes["hdr"] = "";
       panelHeader.ClassName = "teams_obj_clbr_header";
       
-      if (owner.GuiScheme.WinCaptStyles.SecWin == TorlafenGuiScheme.WindowsCaptionStyles.CaptionStyle.LineSeparation)
+      if (owner.GuiScheme.WinCaptStyles.SecWin == AlfaGuiScheme.WindowsCaptionStyles.CaptionStyle.LineSeparation)
       {
         // With line-separation captions the skin colour moves from the header background to a
         // thick leading border.
@@ -257,8 +257,8 @@ namespace TelbeVo
       var mainCaptionDiv = panelHeader.CreateControl("div");
       mainCaptionDiv.Attributes["mvgrip"] = "";
       var mainCaptionImg = mainCaptionDiv.CreateControl("img");
-      var helpSkin = panelHeader.Owner.App.ModelSource.GuiScheme.GetWinSkin(TorlafenGuiScheme.AutomatedWinSkinType.HelpPanel);
-      mainCaptionImg.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(helpSkin.ButtonPicture);
+      var helpSkin = panelHeader.Owner.App.ModelSource.GuiScheme.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.HelpPanel);
+      mainCaptionImg.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(helpSkin.ButtonPicture);
       mainCaptionImg.AddClass("torlafen_fleft");
       
       string captionText = GetCaptionText();
@@ -274,7 +274,7 @@ namespace TelbeVo
       panHelpBtn.Attributes["hbtn"] = "";
       panHelpBtn.AddClass("torlafen_fright");
       GenericControl closeButtonImg = panHelpBtn.CreateControl("img");
-      closeButtonImg.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(helpSkin.CaptCrossPicture);
+      closeButtonImg.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(helpSkin.CaptCrossPicture);
       // The close handler calls the client object created by AddEmbededScripts, so it relies on
       // that script being emitted.
       panHelpBtn.Attributes["onclick"] = varName + ".Close()";

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using TelbeVo;
 using PrideRen.Html;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using QuanoLix;
 using System.Threading;
@@ -12,12 +12,12 @@ namespace TelbeVo
 {
   public class ObjectViewTab : GenericControl
   {
-    private TorlafenView view = null;
-    private TorlafenButton tab = null;
+    private AlfaView view = null;
+    private AlfaButton tab = null;
     
     private string varName = "";
 
-    public ObjectViewTab(IContentProvider anOwner, TorlafenView aView, TorlafenButton aTab) : base(anOwner, "div")
+    public ObjectViewTab(IContentProvider anOwner, AlfaView aView, AlfaButton aTab) : base(anOwner, "div")
     {
       // Tabs start at index 1100, so their tab stops follow page content numbered below that.
       this.tabIndex = 1100;
@@ -60,7 +60,7 @@ namespace TelbeVo
       {
         for (int i = 0; i < tab.MenuItems.Count; i++)
         {
-          TorlafenButton subTab = tab.MenuItems[i];
+          AlfaButton subTab = tab.MenuItems[i];
           GenericControl tabControl = tabsMenu.CreateControl("li");
           tabControl.ID = subTab.Id;
           // Every tab gets its own sequential tab index, and only the selected one gets

@@ -4,7 +4,7 @@ using System.Web;
 using System.Web.UI;
 using PrideRen.Html;
 using System.Globalization;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using ZendeLin;
@@ -17,7 +17,7 @@ namespace TelbeVo
     /// </summary>
     public class PMDesignerControl : DesignerControlBase
     {
-        public PMDesignerControl(IContentProvider anOwner, TorlafenPMDesigner anObj) : base(anOwner, anObj)
+        public PMDesignerControl(IContentProvider anOwner, AlfaPMDesigner anObj) : base(anOwner, anObj)
         {            
         }
 

@@ -5,7 +5,7 @@ using System.Web.UI;
 using PrideRen;
 using PrideRen.Html;
 using System.Globalization;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace TelbeVo
@@ -15,9 +15,9 @@ namespace TelbeVo
     /// </summary>
     public class POApplication : POControl
     {
-        protected TorlafenPresentationApplication poApp = null;
+        protected AlfaPresentationApplication poApp = null;
 
-        public POApplication(IContentProvider anOwner, TorlafenPresentationApplication anObj)
+        public POApplication(IContentProvider anOwner, AlfaPresentationApplication anObj)
             : base(anOwner, anObj)
         {
             poApp = anObj;
@@ -54,8 +54,8 @@ namespace TelbeVo
             // Each tile is a link holding a two-row table: the icon above the caption.
             for (int i = 0; i < poApp.Explorers.Count; i++)
             {
-                TorlafenExplorerDef explDef = poApp.Explorers[i].ExplorerDef;
-                var actionInfo = new TorlafenActionInfo("Navigate", ButtonOperation.Navigate);
+                AlfaExplorerDef explDef = poApp.Explorers[i].ExplorerDef;
+                var actionInfo = new AlfaActionInfo("Navigate", ButtonOperation.Navigate);
                 // The navigation target has the form "Explorer:" plus the definition name, e.g.
                 // "Explorer:Orders".
                 actionInfo.View = "Explorer:" + explDef.Name;
@@ -78,7 +78,7 @@ namespace TelbeVo
                 GenericControl grdTd = grdTr.CreateControl("td");
                 grdTd.Style["text-align"] = "center";
                 GenericControl grdCtrl = grdTd.CreateControl("img");
-                grdCtrl.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("file_manager.png");
+                grdCtrl.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("file_manager.png");
 
                 grdTr = grdTable.CreateControl("tr");
                 grdTd = grdTr.CreateControl("td");

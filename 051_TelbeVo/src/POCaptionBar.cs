@@ -6,7 +6,7 @@ using PrideRen.Html;
 using QuanoLix;
 using QuanoLix.Utilities;
 using System.Security.Cryptography;
-using TorlafenCore;
+using AlfaCore;
 
 namespace TelbeVo
 {
@@ -19,9 +19,9 @@ namespace TelbeVo
         private const string CaptionBarClass = "po_captionbar";
         public const string TextContainerClass = "po_captionbar_txt";
 
-        private TorlafenPresentationObject po = null;
+        private AlfaPresentationObject po = null;
 
-        public POCaptionBar(IContentProvider anOwner, TorlafenPresentationObject anObj)
+        public POCaptionBar(IContentProvider anOwner, AlfaPresentationObject anObj)
             : base(anOwner, "div")
         {
             po = anObj;
@@ -32,9 +32,9 @@ namespace TelbeVo
         {
             foreach (object oCaptionBarPart in po.CaptionBarInfo.Infos)
             {
-                if (oCaptionBarPart is TorlafenButton) // a button ?
+                if (oCaptionBarPart is AlfaButton) // a button ?
                 {
-                    TorlafenButton btn = oCaptionBarPart as TorlafenButton;
+                    AlfaButton btn = oCaptionBarPart as AlfaButton;
                     GenericControl cBtn = CreateControl("a");                    
                     cBtn.Attributes["data-btn-id"] = btn.Id;
                     cBtn.AddClass("view_link");

@@ -11,8 +11,8 @@ using PrideRen;
 using PrideRen.Html;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Md;
+using AlfaCore;
+using AlfaCore.Md;
 
 namespace TelbeVo
 {
@@ -35,8 +35,8 @@ namespace TelbeVo
 		public const string AdjustHeightPresObjClassName = "ahpo_ch_h";
 		public const string AdjustHeightPresObjAttributeName = "ahpo";
 
-		protected TorlafenPresentationObject presObj = null;
-		protected TorlafenModelSource ms = null;
+		protected AlfaPresentationObject presObj = null;
+		protected AlfaModelSource ms = null;
 		protected string sessionId = "";
 		protected int id = 0;
 		
@@ -79,12 +79,12 @@ namespace TelbeVo
 
 		protected JsFiles jsFiles = new JsFiles();
 		protected CssFiles cssFiles = new CssFiles();
-		protected TorlafenStrArray imageFiles = new TorlafenStrArray();
+		protected AlfaStrArray imageFiles = new AlfaStrArray();
 
 		protected CultureInfo curCulture = null;
 		private int reservedTabIndex = -1;
 
-		public POControl(IContentProvider anOwner, TorlafenPresentationObject anObject) : base(anOwner, "div")
+		public POControl(IContentProvider anOwner, AlfaPresentationObject anObject) : base(anOwner, "div")
 		{
 			presObj = anObject;
 			if (presObj.Control != null)
@@ -129,24 +129,24 @@ namespace TelbeVo
 			}
 		}
 
-		public static string GetControlJsVarName(TorlafenPresentationObject aPresObj)
+		public static string GetControlJsVarName(AlfaPresentationObject aPresObj)
 		{
 			// Replacing '_' with '_' changes nothing; only dots are replaced, e.g. "a.b_c" becomes
 			// "a_b_c", so the id can be used as a JavaScript identifier.
 			return aPresObj.Id.Replace('_', '_').Replace('.', '_');
 		}
 
-		public static string GetControlId(TorlafenPresentationObject aPresObj)
+		public static string GetControlId(AlfaPresentationObject aPresObj)
 		{
 			return aPresObj.Id;
 		}
 
-		public static string GetZoomInButtonId(TorlafenPresentationObject aPresObj)
+		public static string GetZoomInButtonId(AlfaPresentationObject aPresObj)
 		{
 			return "zoomin_" + aPresObj.Id.Replace('_', '_').Replace('.', '_');
 		}
 
-		public static string GetZoomOutButtonId(TorlafenPresentationObject aPresObj)
+		public static string GetZoomOutButtonId(AlfaPresentationObject aPresObj)
 		{
 			return "zoomout_" + aPresObj.Id.Replace('_', '_').Replace('.', '_');
 		}
@@ -185,7 +185,7 @@ namespace TelbeVo
 			}
 		}
 
-		public TorlafenStrArray ImageFiles
+		public AlfaStrArray ImageFiles
 		{
 			get { return this.imageFiles; }
 		}
@@ -244,7 +244,7 @@ namespace TelbeVo
 			}
 		}
 
-		public TorlafenPresentationObject PO
+		public AlfaPresentationObject PO
 		{
 			get
 			{
@@ -307,7 +307,7 @@ namespace TelbeVo
 		protected GenericControl CreateToolBars(GenericControl aParent)
 		{
 			int top = 0;
-			TorlafenPresentationObject toolBarOwner = PO.HasToolBar ? PO : PO.DelegatingToolbarOwner;
+			AlfaPresentationObject toolBarOwner = PO.HasToolBar ? PO : PO.DelegatingToolbarOwner;
 
 			if (toolBarOwner != null)
 			{
@@ -338,7 +338,7 @@ namespace TelbeVo
 				top += 31;
 			}
 
-			if (TorlafenPresentationSplashScreenBuilder.IsSplashScreenControl(PO))
+			if (AlfaPresentationSplashScreenBuilder.IsSplashScreenControl(PO))
 			{
 				BmkLinkBar bookmarkBar = new BmkLinkBar(owner, PO);
 				bookmarkBar.TabIndex = tabIndex++;
@@ -398,10 +398,10 @@ namespace TelbeVo
 			}
 		}
 
-		public static POControl CreatePOControl(IContentProvider anOwner, TorlafenControl aControl, bool aFixedSize, int aTabIndex)
+		public static POControl CreatePOControl(IContentProvider anOwner, AlfaControl aControl, bool aFixedSize, int aTabIndex)
 		{
 			POControl poControl = null;
-			TorlafenPresentationObject po = aControl.PresentationObject;
+			AlfaPresentationObject po = aControl.PresentationObject;
 
 			// Type patterns are tested top to bottom, so if one presentation type derives from
 			// another, the derived case has to stay above its base or it will never be reached.
@@ -409,8 +409,8 @@ namespace TelbeVo
 			// after the switch.
 			switch (po)
 			{
-				case TorlafenPresentationBusinessGraphics aPresBg:
-					TorlafenSvgChartBusinessGraphics graphicObj = aPresBg.GraphicObject;
+				case AlfaPresentationBusinessGraphics aPresBg:
+					AlfaSvgChartBusinessGraphics graphicObj = aPresBg.GraphicObject;
 
 					// A chart with no graphic object, or an empty one, still gets the generic
 					// business graphic control, so that path does not depend on the graphic's
@@ -453,7 +453,7 @@ namespace TelbeVo
 								poControl = tap;
 								break;
 
-							case TorlafenPortfolioGraphics anObj:
+							case AlfaPortfolioGraphics anObj:
 								PortfolioControl pc = new PortfolioControl(anOwner, aPresBg);
 								pc.FixedSize = aFixedSize;
 								poControl = pc;
@@ -466,27 +466,27 @@ namespace TelbeVo
 								break;
 						}
 					break;
-				case TorlafenExpandDesktop aDesktop:
+				case AlfaExpandDesktop aDesktop:
 					ExpandDesktopControl expDesktopCtrl = new ExpandDesktopControl(anOwner, aDesktop);
 					poControl = expDesktopCtrl;
 					break;
-				case TorlafenPresentationPublication aPres:
+				case AlfaPresentationPublication aPres:
 					PublicationPO pubCtrl = new PublicationPO(anOwner, aPres);
 					poControl = pubCtrl;
 					break;
-				case TorlafenClassDesigner aDesigner:
+				case AlfaClassDesigner aDesigner:
 					ClassDesignerControl classCtrl = new ClassDesignerControl(anOwner, aDesigner);
 					poControl = classCtrl;
 					break;
-				case TorlafenPMDesigner aDesigner:
+				case AlfaPMDesigner aDesigner:
 					PMDesignerControl pmCtrl = new PMDesignerControl(anOwner, aDesigner);
 					poControl = pmCtrl;
 					break;
-				case TorlafenIconDesigner aDesigner:
+				case AlfaIconDesigner aDesigner:
 					IconDesignerControl iconCtrl = new IconDesignerControl(anOwner, aDesigner);
 					poControl = iconCtrl;
 					break;
-				case TorlafenAdminDesigner aDesigner:
+				case AlfaAdminDesigner aDesigner:
 					AdminDesignerControl admCtrl = new AdminDesignerControl(anOwner, aDesigner);
 					poControl = admCtrl;
 					break;
@@ -494,31 +494,31 @@ namespace TelbeVo
 					SysAdminDesignerControl saCtrl = new SysAdminDesignerControl(anOwner, aDesigner);
 					poControl = saCtrl;
 					break;
-				case TorlafenADIFDesigner aDesigner:
+				case AlfaADIFDesigner aDesigner:
 					ADIFDesignerControl adifCtrl = new ADIFDesignerControl(anOwner, aDesigner);
 					poControl = adifCtrl;
 					break;
-				case TorlafenAEMFDesigner aDesigner:
+				case AlfaAEMFDesigner aDesigner:
 					AEMFDesignerControl aemfCtrl = new AEMFDesignerControl(anOwner, aDesigner);
 					poControl = aemfCtrl;
 					break;
-				case TorlafenDataWorkbenchDesigner aDesigner:
+				case AlfaDataWorkbenchDesigner aDesigner:
 					DataWorkbenchDesignerControl dwCtrl = new DataWorkbenchDesignerControl(anOwner, aDesigner);
 					poControl = dwCtrl;
 					break;
-				case TorlafenWebViewDesigner aDesigner:
+				case AlfaWebViewDesigner aDesigner:
 					ViewDesignerControl viewCtrl = new ViewDesignerControl(anOwner, aDesigner);
 					poControl = viewCtrl;
 					break;
-				case TorlafenDShapeDesigner aDesigner:
+				case AlfaDShapeDesigner aDesigner:
 					DShapeDesignerControl dsCtrl = new DShapeDesignerControl(anOwner, aDesigner);
 					poControl = dsCtrl;
 					break;
-				case TorlafenDMDesigner aDesigner:
+				case AlfaDMDesigner aDesigner:
 					DMDesignerControl dmCtrl = new DMDesignerControl(anOwner, aDesigner);
 					poControl = dmCtrl;
 					break;
-				case TorlafenWFDiagramDesigner aDesigner:
+				case AlfaWFDiagramDesigner aDesigner:
 					WFDiagramDesignerControl wfDiagramCtrl = new WFDiagramDesignerControl(anOwner, aDesigner);
 					poControl = wfDiagramCtrl;
 					break;
@@ -526,89 +526,89 @@ namespace TelbeVo
 					GPDesignerControl gpCtrl = new GPDesignerControl(anOwner, aDesigner);
 					poControl = gpCtrl;
 					break;
-				case TorlafenReportDesigner aDesigner:
+				case AlfaReportDesigner aDesigner:
 					ReportDesignerControl rpCtrl = new ReportDesignerControl(anOwner, aDesigner);
 					poControl = rpCtrl;
 					break;
-				case TorlafenPublicationDesigner aDesigner:
+				case AlfaPublicationDesigner aDesigner:
 					PublicationDesignerControl pypCtrl = new PublicationDesignerControl(anOwner, aDesigner);
 					poControl = pypCtrl;
 					break;
-				case TorlafenSurveyDesigner aDesigner:
+				case AlfaSurveyDesigner aDesigner:
 					SurveyDesignerControl surCtrl = new SurveyDesignerControl(anOwner, aDesigner);
 					poControl = surCtrl;
 					break;
-				case TorlafenWorkflowDesigner aDesigner:
+				case AlfaWorkflowDesigner aDesigner:
 					WFDesignerControl wfCtrl = new WFDesignerControl(anOwner, aDesigner);
 					poControl = wfCtrl;
 					break;
-				case TorlafenUtilitiesDesigner aDesigner:
+				case AlfaUtilitiesDesigner aDesigner:
 					UtilDesignerControl utCtrl = new UtilDesignerControl(anOwner, aDesigner);
 					poControl = utCtrl;
 					break;
-				case TorlafenCustomizeDesigner aDesigner:
+				case AlfaCustomizeDesigner aDesigner:
 					poControl = new CustomizeDesignerControl(anOwner, aDesigner);
 					break;
-				case TorlafenPresentationApplication aPres:
+				case AlfaPresentationApplication aPres:
 					POApplication poCtrl = new POApplication(anOwner, aPres);
 					poControl = poCtrl;
 					break;
-				case TorlafenPresentationExplorer aPres:
+				case AlfaPresentationExplorer aPres:
 					poControl = ExplorerControlBase.CreateExplorer(anOwner, aPres);
 					break;
-				case TorlafenBookmarkDesktop aPres:
+				case AlfaBookmarkDesktop aPres:
 					BookmarkDesktop bookCtrl = new BookmarkDesktop(anOwner, aPres);
 					poControl = bookCtrl;
 					break;
-				case TorlafenTeamsCollaborationDesktop aPres:
+				case AlfaTeamsCollaborationDesktop aPres:
 					TeamsCollaborationPane colCtrl = new TeamsCollaborationPane(anOwner, aPres);
 					poControl = colCtrl;
 					break;
-				case TorlafenCollaborationDesktop aPres:
+				case AlfaCollaborationDesktop aPres:
 					CollaborationPane collCtrl = new CollaborationPane(anOwner, aPres);
 					poControl = collCtrl;
 					break;
-				case TorlafenDocumentDesktop aPres:
+				case AlfaDocumentDesktop aPres:
 					DocumentDesktop docCtrl = new DocumentDesktop(anOwner, aPres);
 					poControl = docCtrl;
 					break;
-				case TorlafenGalleryDiagram aPres:
+				case AlfaGalleryDiagram aPres:
 					GalleryDiagramControl galleryCtrl = new GalleryDiagramControl(anOwner, aPres);
 					poControl = galleryCtrl;
 					break;
-				case TorlafenPresentationDataTable aPres:
+				case AlfaPresentationDataTable aPres:
 					DataTableControl dsTableCtrl = new DataTableControl(anOwner, aPres);
 					poControl = dsTableCtrl;
 					break;
-				case TorlafenPresentationDataSet aPresDs:
+				case AlfaPresentationDataSet aPresDs:
 					DataSetControlBase dataSetCtrl = CreateDataset(anOwner, aPresDs);
 					poControl = dataSetCtrl;
 					break;
-				case TorlafenPresentationProfile aPres:
+				case AlfaPresentationProfile aPres:
 					ObjectProfileControl profileCtrl = new ObjectProfileControl(anOwner, aPres);
 					poControl = profileCtrl;
 					break;
-				case TorlafenMatrix aPres:
+				case AlfaMatrix aPres:
 					MatrixControl matrixCtrl = new MatrixControl(anOwner, aPres);
 					poControl = matrixCtrl;
 					break;
-				case TorlafenPresentationGanttDiagram aPres:
+				case AlfaPresentationGanttDiagram aPres:
 					GanttControl ganttCtrl = new GanttControl(anOwner, aPres);
 					poControl = ganttCtrl;
 					break;
-				case TorlafenPresentationDiagram aPres:
+				case AlfaPresentationDiagram aPres:
 					DiagramControl dgCtrl = new DiagramControl(anOwner, aPres);
 					poControl = dgCtrl;
 					break;
-				case TorlafenPresentationDecisionTree aPres:
+				case AlfaPresentationDecisionTree aPres:
 					DecisionTreeControl dtCtrl = new DecisionTreeControl(anOwner, aPres);
 					poControl = dtCtrl;
 					break;
-				case TorlafenPresentationSelector aPres:
+				case AlfaPresentationSelector aPres:
 					SelectorControl selCtrl = new SelectorControl(anOwner, aPres);
 					poControl = selCtrl;
 					break;
-				case TorlafenPresentationHtml aPres:
+				case AlfaPresentationHtml aPres:
 					PresentationHtml htmlCtrl = new PresentationHtml(anOwner, aPres);
 					poControl = htmlCtrl;
 					break;
@@ -616,31 +616,31 @@ namespace TelbeVo
 					SBObjectView sbvCtrl = new SBObjectView(anOwner, aPres);
 					poControl = sbvCtrl;
 					break;
-				case TorlafenPresentationPropertyGrid aPres:
+				case AlfaPresentationPropertyGrid aPres:
 					PropertyGridControl gridCtrl = new PropertyGridControl(anOwner, aPres);
 					poControl = gridCtrl;
 					break;
-				case TorlafenPresentationTreeDiagram aPres:
+				case AlfaPresentationTreeDiagram aPres:
 					TreeDiagramControl treeCtrl = new TreeDiagramControl(anOwner, aPres);
 					poControl = treeCtrl;
 					break;
-				case TorlafenPresentationPublicationHtml aPres:
+				case AlfaPresentationPublicationHtml aPres:
 					DesignPublicationHtmlControl pubHtmlCtrl = new DesignPublicationHtmlControl(anOwner, aPres);
 					poControl = pubHtmlCtrl;
 					break;
-				case TorlafenPresentationDesignTree aPres:
+				case AlfaPresentationDesignTree aPres:
 					DesignTreeWithGridControl gridTreeCtrl = new DesignTreeWithGridControl(anOwner, aPres);
 					poControl = gridTreeCtrl;
 					break;
-				case TorlafenPresentationActionBar aPres:
+				case AlfaPresentationActionBar aPres:
 					ActionBarControl actionBarCtrl = new ActionBarControl(anOwner, aPres);
 					poControl = actionBarCtrl;
 					break;
-				case TorlafenPresentationAQLBuilder aPres:
+				case AlfaPresentationAQLBuilder aPres:
 					AQLBuilderControl aqlbCtrl = new AQLBuilderControl(anOwner, aPres);
 					poControl = aqlbCtrl;
 					break;
-				case TorlafenPresentationSplashScreenBuilder aPres:
+				case AlfaPresentationSplashScreenBuilder aPres:
 					SplashScreenBuilderControl ssbCtrl = new SplashScreenBuilderControl(anOwner, aPres);
 					poControl = ssbCtrl;
 					break;
@@ -648,17 +648,17 @@ namespace TelbeVo
 					ClassPropSelectorControl cpsCtrl = new ClassPropSelectorControl(anOwner, aPres);
 					poControl = cpsCtrl;
 					break;
-				case TorlafenPresentationCalendar aPres:
+				case AlfaPresentationCalendar aPres:
 					CalendarPOControl calendarCtrl = new CalendarPOControl(anOwner, aPres);
 					poControl = calendarCtrl;
 					break;
-				case TorlafenPresentationWidget aPres:
+				case AlfaPresentationWidget aPres:
 					poControl = WidgetPresentationControl.Create(anOwner, aPres);
 					break;
-				case TorlafenDevExpDashboardPresentationObject aDevExpDashboard:
+				case AlfaDevExpDashboardPresentationObject aDevExpDashboard:
 					poControl = new DevExpressDashboardWrapperControl(anOwner, aDevExpDashboard);
 					break;
-				case TorlafenPresentationCardsView aCardsView:
+				case AlfaPresentationCardsView aCardsView:
 					poControl = new CardsViewControl(anOwner, aCardsView);
 					break;
 				default:
@@ -684,14 +684,14 @@ namespace TelbeVo
 				catch (Exception ex)
 				{
 					ErrorState errorState = new ErrorState(ex);
-					TorlafenErrorManager.LogError(errorState);
+					AlfaErrorManager.LogError(errorState);
 					string message = ex.Message;
 					string stackTrace = ex.StackTrace;
 					// When the error manager assigned a Guid, the stack trace is dropped and the
 					// managed error text is shown instead of the raw exception message.
 					if (!string.IsNullOrEmpty(errorState.Guid))
 					{
-						message = TorlafenErrorManager.GetErrorText(errorState);
+						message = AlfaErrorManager.GetErrorText(errorState);
 						stackTrace = "";
 					}
 					AddErrorDiv(poControl, message, stackTrace, anOwner.IsApplicationDebugMode);
@@ -701,7 +701,7 @@ namespace TelbeVo
 			return poControl;
 		}
 
-		public static DataSetControlBase CreateDataset(IContentProvider anOwner, TorlafenPresentationDataSet presDs)
+		public static DataSetControlBase CreateDataset(IContentProvider anOwner, AlfaPresentationDataSet presDs)
 		{
 			DataSetControlBase dataSetCtrl = null;
 
@@ -729,7 +729,7 @@ namespace TelbeVo
 			if (aBmp != null)
 			{
 				string fileName = aGuid + ".png";
-				string tmpPath = TorlafenRunTimeEnv.GetTmpPhysFileName(fileName);
+				string tmpPath = AlfaRunTimeEnv.GetTmpPhysFileName(fileName);
 				using (FileStream stream = File.Create(tmpPath))
 				{
 					aBmp.Save(stream, ImageFormat.Png);
@@ -748,7 +748,7 @@ namespace TelbeVo
 			Attributes["contdivid"] = strId;
 		}
 
-		public static void AddAdjustCockpitContainerHeightToContentScript(IContentProvider anOwner, TorlafenPresentationObject aPresObj)
+		public static void AddAdjustCockpitContainerHeightToContentScript(IContentProvider anOwner, AlfaPresentationObject aPresObj)
 		{
 			// The script is only added for included views that have a view.
 			if (aPresObj.View != null && aPresObj.IsIncludedView)

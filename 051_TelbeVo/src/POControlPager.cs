@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace TelbeVo

@@ -3,7 +3,7 @@ using System.Text;
 
 using TelbeVo.Html;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using ZendeLin;
 
@@ -21,7 +21,7 @@ namespace TelbeVo
         private string poId = "";
         private string mainDiv = "";
         private bool bHasExport = false;
-        private TorlafenPresentationObject presObj = null;
+        private AlfaPresentationObject presObj = null;
         private bool bHasZoom = true;
         private bool bHasPrint = false;
         private bool bHasLegend = true;
@@ -36,7 +36,7 @@ namespace TelbeVo
         /// object gets exactly one POTool variable per page. The same string is used as the element
         /// ID and the var_name attribute.
         /// </summary>
-        public POTool(IContentProvider anOwner, TorlafenPresentationObject aPresObj, string aMainDiv)
+        public POTool(IContentProvider anOwner, AlfaPresentationObject aPresObj, string aMainDiv)
             : base(anOwner, "div")
         {
             presObj = aPresObj;
@@ -114,7 +114,7 @@ namespace TelbeVo
         /// </summary>
         public static string GetToggleExpandIcon(bool bExpanded)
         {
-            return TorlafenRunTimeEnv.GetGalleryIconFullPath(bExpanded ? "POToolMenuCollapse" : "POToolMenuExpand",  TorlafenIconType.Normal);
+            return AlfaRunTimeEnv.GetGalleryIconFullPath(bExpanded ? "POToolMenuCollapse" : "POToolMenuExpand",  AlfaIconType.Normal);
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace TelbeVo
                 btn = li.CreateControl("button");
 
                 img = btn.CreateControl("img");
-                img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pagetop.gif");
+                img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pagetop.gif");
                 // The Page argument means -2 first page, -1 previous, 1 next and -3 last. The
                 // client Page method has to interpret these same codes.
                 btn.Attributes["onclick"] = varName + ".Page(-2);";
@@ -227,7 +227,7 @@ namespace TelbeVo
                 btn = li.CreateControl("button");
 
                 img = btn.CreateControl("img");
-                img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pageback.gif");
+                img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pageback.gif");
                 btn.Attributes["onclick"] = varName + ".Page(-1);";
                 if (!bPagePrev)
                     btn.Attributes["disabled"] = "";
@@ -239,7 +239,7 @@ namespace TelbeVo
                 btn = li.CreateControl("button");
 
                 img = btn.CreateControl("img");
-                img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pagenext.gif");
+                img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pagenext.gif");
                 btn.Attributes["onclick"] = varName + ".Page(1);";
                 if (!bPageNext)
                     btn.Attributes["disabled"] = "";
@@ -250,7 +250,7 @@ namespace TelbeVo
                 btn = li.CreateControl("button");
 
                 img = btn.CreateControl("img");
-                img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pagebottom.gif");
+                img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pagebottom.gif");
                 btn.Attributes["onclick"] = varName + ".Page(-3);";
                 if (!bPageBottom)
                     btn.Attributes["disabled"] = "";
@@ -265,7 +265,7 @@ namespace TelbeVo
                 btn = li.CreateControl("button");
 
                 img = btn.CreateControl("img");
-                img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("fitwindow_16.png");
+                img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("fitwindow_16.png");
                 btn.Attributes["onclick"] = varName + ".Fit2Window();";
 
                 li = toolbar.CreateControl("li");
@@ -274,7 +274,7 @@ namespace TelbeVo
                 btn = li.CreateControl("button");
 
                 img = btn.CreateControl("img");
-                img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("100_percent_16.png");
+                img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("100_percent_16.png");
                 btn.Attributes["onclick"] = varName + ".OriginalSize();";
 
                 li = toolbar.CreateControl("li");
@@ -283,7 +283,7 @@ namespace TelbeVo
                 btn = li.CreateControl("button");
 
                 img = btn.CreateControl("img");
-                img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("zoomout_16.png");
+                img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("zoomout_16.png");
                 btn.Attributes["onclick"] = varName + ".ZoomOut();";
 
                 li = toolbar.CreateControl("li");
@@ -292,7 +292,7 @@ namespace TelbeVo
                 btn = li.CreateControl("button");
 
                 img = btn.CreateControl("img");
-                img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("zoomin_16.png");
+                img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("zoomin_16.png");
                 btn.Attributes["onclick"] = varName + ".ZoomIn();";
             }
 
@@ -307,7 +307,7 @@ namespace TelbeVo
                 btn = li.CreateControl("button");
 
                 img = btn.CreateControl("img");
-                img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("legend_16.png");
+                img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("legend_16.png");
                 btn.Attributes["onclick"] = varName + ".ShowLegend();";
             }
 
@@ -319,7 +319,7 @@ namespace TelbeVo
                 btn = li.CreateControl("button");
 
                 img = btn.CreateControl("img");
-                img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("print_16.png");
+                img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("print_16.png");
                 btn.Attributes["onclick"] = varName + ".Print();";
 
             }
@@ -332,7 +332,7 @@ namespace TelbeVo
                 btn = li.CreateControl("button");
 
                 img = btn.CreateControl("img");
-                img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("export_16.png");
+                img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("export_16.png");
                 btn.Attributes["onclick"] = varName + ".Export();";
             }
 

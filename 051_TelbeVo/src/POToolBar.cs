@@ -5,7 +5,7 @@ using System.Text;
 using TelbeVo.Html;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 
 using PrideRen;
 
@@ -18,9 +18,9 @@ namespace TelbeVo
   /// </summary>
   public class POToolBar : GenericControl
   {
-    private TorlafenPresentationObject po = null;
+    private AlfaPresentationObject po = null;
     private string varName = "";
-    private TorlafenIconType iconType = TorlafenIconType.Normal;
+    private AlfaIconType iconType = AlfaIconType.Normal;
     private bool bShowDesignInfo = true;
     private string caption = "";
 
@@ -28,7 +28,7 @@ namespace TelbeVo
     /// The element ID is the object id plus "_ptb", and the client variable is "_ptb_" plus the id.
     /// Both come from the object id, so they must not collide with other toolbars on the page.
     /// </summary>
-    public POToolBar(IContentProvider anOwner, TorlafenPresentationObject anObj)
+    public POToolBar(IContentProvider anOwner, AlfaPresentationObject anObj)
       : base(anOwner, "div")
     {
       po = anObj;
@@ -44,7 +44,7 @@ namespace TelbeVo
       iconType = anObj.ToolbarIconType;
     }
 
-    public TorlafenIconType IconType
+    public AlfaIconType IconType
     {
       get { return iconType; }
       set { iconType = value; }
@@ -76,7 +76,7 @@ namespace TelbeVo
       GenericControl lastIcon = null;
       for (int i = 0; i < po.RootButton.MenuItems.Count; i++)
       {
-        TorlafenButton button = po.RootButton.MenuItems[i];
+        AlfaButton button = po.RootButton.MenuItems[i];
         // Hidden buttons and "-" separators are skipped at top level. Only submenus render
         // separators.
         if (!button.Visible || button.Caption == "-")
@@ -84,7 +84,7 @@ namespace TelbeVo
 
         // Business graphics objects never show a ShowLegend button. GetEnablerScript applies the
         // same exclusion so the two lists match.
-        if ((po is TorlafenPresentationBusinessGraphics) && (button.Operation == ButtonOperation.ShowLegend))
+        if ((po is AlfaPresentationBusinessGraphics) && (button.Operation == ButtonOperation.ShowLegend))
           continue;
 
         GenericControl btnCtrl = CreateControl("button");
@@ -143,7 +143,7 @@ namespace TelbeVo
           btnCtrl.Attributes["button_event"] = button.ClientEvent;
         }
 
-        TorlafenPresentationObject pres = button.DelegatingOwner as TorlafenPresentationObject;
+        AlfaPresentationObject pres = button.DelegatingOwner as AlfaPresentationObject;
         if (pres != null)
         {
             btnCtrl.Attributes["sender-id"] = pres.Id;
@@ -172,7 +172,7 @@ namespace TelbeVo
         lastIcon.Attributes["onload"] = varName + ".OnResize();";
       }
 
-      if (po.Application.WebAppMode == TorlafenWebAppMode.Designing && bShowDesignInfo)
+      if (po.Application.WebAppMode == AlfaWebAppMode.Designing && bShowDesignInfo)
       {
         // The span created here is replaced straight away by the anchor. The link opens the design
         // info page for this object within the current sub-session.
@@ -200,14 +200,14 @@ namespace TelbeVo
 
         for (int i = 0; i < po.ToolbarRightButtos.Count; i++)
         {
-          TorlafenButton button = po.ToolbarRightButtos[i];
+          AlfaButton button = po.ToolbarRightButtos[i];
 
           GenericControl btnCtrl = CreateControl("img");
           btnCtrl.AddClass("po_toolbar_right_btn");
           btnCtrl.AddClass("torlafen_fright");
 
           // The icon type 0 is cast to TorlafenIconType here.
-          btnCtrl.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(button.Picture, 0);
+          btnCtrl.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(button.Picture, 0);
           btnCtrl.Attributes["onclick"] = button.JavaScript;
           btnCtrl.Tooltip = button.Hint;
           if (!string.IsNullOrEmpty(button.Id))
@@ -222,7 +222,7 @@ namespace TelbeVo
         AddEmbededScripts();
     }
 
-    public static string GetVarName(TorlafenPresentationObject anObj)
+    public static string GetVarName(AlfaPresentationObject anObj)
     {
       return "_ptb_" + anObj.Id;
     }
@@ -232,19 +232,19 @@ namespace TelbeVo
     /// walks the visible items breadth-first, so submenu items follow every top-level item.
     /// Separators add no entry, but their children are still queued.
     /// </summary>
-    public static string GetEnablerScript(IContentProvider anOwner, TorlafenPresentationObject anObj)
+    public static string GetEnablerScript(IContentProvider anOwner, AlfaPresentationObject anObj)
     {
       string res = "";
 
-      List<TorlafenButton> itemList = new List<TorlafenButton>();
+      List<AlfaButton> itemList = new List<AlfaButton>();
 
       for (int i = 0; i < anObj.RootButton.MenuItems.Count; i++)
       {
-        TorlafenButton b = anObj.RootButton.MenuItems[i];
+        AlfaButton b = anObj.RootButton.MenuItems[i];
         if (!b.Visible)
           continue;
 
-        if ((anObj is TorlafenPresentationBusinessGraphics) && (b.Operation == ButtonOperation.ShowLegend))
+        if ((anObj is AlfaPresentationBusinessGraphics) && (b.Operation == ButtonOperation.ShowLegend))
           continue;
 
         itemList.Add(b);
@@ -252,7 +252,7 @@ namespace TelbeVo
 
       while (itemList.Count > 0)
       {
-        TorlafenButton button = itemList[0];
+        AlfaButton button = itemList[0];
         itemList.RemoveAt(0);
 
         if (!button.Visible)
@@ -269,7 +269,7 @@ namespace TelbeVo
           // While a view test mode is active, every button not applied to DesignTime counts as
           // enabled. Otherwise IsButtonEnabled decides. In both cases, ShowSetupForm stays
           // disabled for objects tagged "DevExpressPivotLayout".
-          if ((anObj.View != null && ((TorlafenPresentationObject)anObj.View).TestMode != TorlafenViewTestMode.NoTesting && button.ApplyTo != "DesignTime")
+          if ((anObj.View != null && ((AlfaPresentationObject)anObj.View).TestMode != AlfaViewTestMode.NoTesting && button.ApplyTo != "DesignTime")
               || anObj.IsButtonEnabled(button))
             if ((button.Operation != ButtonOperation.ShowSetupForm) || !"DevExpressPivotLayout".Equals(anObj.Tag))
               enabled = "1";
@@ -283,7 +283,7 @@ namespace TelbeVo
 
         for (int i = 0; i < button.MenuItems.Count; i++)
         {
-          TorlafenButton item = button.MenuItems[i];
+          AlfaButton item = button.MenuItems[i];
           if (!item.Visible)
             continue;
 
@@ -302,7 +302,7 @@ namespace TelbeVo
     /// ddid. Each visible item becomes a row with an icon cell and a label cell, and a separator
     /// becomes a single div spanning two columns.
     /// </summary>
-    protected void AddSubitems(GenericControl aBtnCtrl, TorlafenButton aBtn)
+    protected void AddSubitems(GenericControl aBtnCtrl, AlfaButton aBtn)
     {
       GenericControl subMenu = aBtnCtrl.CreateControl("table");
 
@@ -316,7 +316,7 @@ namespace TelbeVo
 
       for (int i = 0; i < aBtn.MenuItems.Count; i++)
       {
-        TorlafenButton item = aBtn.MenuItems[i];
+        AlfaButton item = aBtn.MenuItems[i];
         if (!item.Visible)
           continue;
 
@@ -372,7 +372,7 @@ namespace TelbeVo
           {
             // nil.gif keeps the icon cell present, so labels stay aligned when an item has no
             // picture.
-            imgCtrl.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("nil.gif");
+            imgCtrl.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("nil.gif");
           }
 
           AddAltAttribute(imgCtrl, capText, owner);
@@ -405,13 +405,13 @@ namespace TelbeVo
     /// Small16 icons come from the system folder as a .gif file. All other sizes come from the
     /// gallery for that type.
     /// </summary>
-    private static string GetPicture(string aPictName, TorlafenIconType aType)
+    private static string GetPicture(string aPictName, AlfaIconType aType)
     {
       string res = "";
-      if (aType == TorlafenIconType.Small16)
-        res = TorlafenRunTimeEnv.GetSystemIconFullPath(aPictName + ".gif");
+      if (aType == AlfaIconType.Small16)
+        res = AlfaRunTimeEnv.GetSystemIconFullPath(aPictName + ".gif");
       else
-        res = TorlafenRunTimeEnv.GetGalleryIconFullPath(aPictName, aType);
+        res = AlfaRunTimeEnv.GetGalleryIconFullPath(aPictName, aType);
 
       return res;
     }

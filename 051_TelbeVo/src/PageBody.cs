@@ -12,7 +12,7 @@ namespace TelbeVo
 		{
 			// The owner's scheme replaces the current one when an owner exists; with a null owner
 			// the current scheme stays.
-			TorlafenGuiScheme aScheme = TorlafenGuiScheme.CurrentScheme;
+			AlfaGuiScheme aScheme = AlfaGuiScheme.CurrentScheme;
 			if (owner != null) aScheme = owner.GuiScheme;
 
 		}	

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using PrideRen;
 using PrideRen.Html;
@@ -17,17 +17,17 @@ namespace TelbeVo {
 
         public const string AdvancedDetailsPanelDBSettingType = "_advanced_details_panel";
 
-        TorlafenControl control = null;
+        AlfaControl control = null;
         string jsVarName = "";
         GenericControl optBtn = null;
 
         string collapseCaption = "";
         string expandCaption = "";
 
-        public PanelControl(IContentProvider anOwner, TorlafenControl aControl) : base(anOwner, "div") {
+        public PanelControl(IContentProvider anOwner, AlfaControl aControl) : base(anOwner, "div") {
             control = aControl;
-            collapseCaption = QuanoLix.StringExtensions.CleanInvalidXmlChars(TorlafenCore.Tr.Translate("Hide Filter Panel"));
-            expandCaption = QuanoLix.StringExtensions.CleanInvalidXmlChars(TorlafenCore.Tr.Translate("Show Filter Panel"));
+            collapseCaption = QuanoLix.StringExtensions.CleanInvalidXmlChars(AlfaCore.Tr.Translate("Hide Filter Panel"));
+            expandCaption = QuanoLix.StringExtensions.CleanInvalidXmlChars(AlfaCore.Tr.Translate("Show Filter Panel"));
         }
 
         public static string LinkClassName { get { return "lnk"; } }
@@ -37,9 +37,9 @@ namespace TelbeVo {
 
             // With an export bar, the bar takes the top 31 px and the panel content moves into a
             // new div placed below it, so the same 31 must be kept in both places.
-            if (TorlafenPresentationExportBar.IsExportBarVisible(control)) {
+            if (AlfaPresentationExportBar.IsExportBarVisible(control)) {
                 TelbeVo.POToolBar exBar = new TelbeVo.POToolBar(this.owner, control.ToolBarOwner);
-                TorlafenCssStylesCollection s = exBar.Style;
+                AlfaCssStylesCollection s = exBar.Style;
                 s["position"] = "absolute";
                 s["top"] = "0px";
                 s["left"] = "0px";
@@ -57,7 +57,7 @@ namespace TelbeVo {
 
                 mainControl = CreateControl("div");
 
-                TorlafenCssStylesCollection ms = mainControl.Style;
+                AlfaCssStylesCollection ms = mainControl.Style;
                 ms["position"] = "absolute";
                 ms["top"] = "31px";
                 ms["left"] = "0px";
@@ -73,14 +73,14 @@ namespace TelbeVo {
 
             if (control.Controls.Count == 0) return;
 
-            TorlafenControlArray controls = new TorlafenControlArray(this.control.Controls.Count);
+            AlfaControlArray controls = new AlfaControlArray(this.control.Controls.Count);
             controls.Set(this.control.Controls);
 
             if (this.control.ControlDef.FloatingContent) {
                 // Floating layout only renders text, pictures and panels; other children are
                 // dropped, and if none are left nothing more is rendered.
                 for (int i = controls.Count - 1; i >= 0; i--) {
-                    TorlafenControl c = controls[i];
+                    AlfaControl c = controls[i];
                     if (c.Type != "GVText" && c.Type != "GVPicture" && c.Type != "Panel") {
                         controls.RemoveAt(i);
                     }
@@ -93,7 +93,7 @@ namespace TelbeVo {
 
             if (this.control.ControlDef.LinksMouseHoverStyle != null) {
                 for (int i = 0; i < controls.Count; ++i) {
-                    TorlafenControl child = controls[i];
+                    AlfaControl child = controls[i];
                     if ((child.Type == "Panel" || child.Type == "GVPicture" || child.Type == "GVText") && child.ControlDef != null && !child.ControlDef.LinkDef.IsEmpty) {
                         containsLinks = true;
                         break;
@@ -101,7 +101,7 @@ namespace TelbeVo {
                 }
                 if (containsLinks) {
                     string msg = "";
-                    TorlafenControlStyle style = this.control.ControlDef.LinksMouseHoverStyle;
+                    AlfaControlStyle style = this.control.ControlDef.LinksMouseHoverStyle;
                     // The hover rule is scoped to direct link children of this panel and uses
                     // !important so it overrides their inline styles.
                     msg = "#" + this.ID + " > ." + LinkClassName + ":hover {border-top:solid " + style.BorderTop.Border.ToString(CultureInfo.InvariantCulture) + "px " + ColorTranslator.ToHtml(style.BorderTop.Color) + " !important;" +
@@ -121,13 +121,13 @@ namespace TelbeVo {
                 }
             }
 
-            TorlafenControlArray dockControls = ViewDockingManager.GetDockControls(controls);
-            TorlafenControlArray notDockingControls = ViewDockingManager.GetNoDockControls(controls);
+            AlfaControlArray dockControls = ViewDockingManager.GetDockControls(controls);
+            AlfaControlArray notDockingControls = ViewDockingManager.GetNoDockControls(controls);
 
             ViewPanel.SubmitMasters(control.View, dockControls);
             ViewPanel.SubmitMasters(control.View, notDockingControls);
 
-            List<TorlafenControlArray> overlapping = ViewPanel.CheckDockingLayout(dockControls, notDockingControls);
+            List<AlfaControlArray> overlapping = ViewPanel.CheckDockingLayout(dockControls, notDockingControls);
 
             // When docked and undocked children overlap, an error message is rendered in place of
             // the layout.
@@ -151,13 +151,13 @@ namespace TelbeVo {
 
             // Stacked layout uses docked controls when there are any and falls back to the
             // undocked ones otherwise.
-            bool bStackedLayout = control.LayoutOptions != null && control.LayoutOptions.RenderingStyle == QuanoLix.TorlafenGuiScheme.EditorRenderingOptioins.Style.Stacked;
+            bool bStackedLayout = control.LayoutOptions != null && control.LayoutOptions.RenderingStyle == QuanoLix.AlfaGuiScheme.EditorRenderingOptioins.Style.Stacked;
 
             if (this.control.ControlDef.FloatingContent) {
                 controls = GetFlowOrder(controls);
                 int lastTabIndex = 0;
                 for (int j = 0; j < controls.Count; j++) {
-                    TorlafenControl c = controls[j];
+                    AlfaControl c = controls[j];
                     int tabIndex = this.tabIndex;
                     // Designer tab indexes are turned into offsets: a larger value than the last
                     // advances by the difference, a smaller or equal one adds its own full value.
@@ -191,7 +191,7 @@ namespace TelbeVo {
                 mainControl.Style["overflow"] = "auto";
                 ViewPanel.CreateStackedLayout(this, dockControls.Count > 0 ? dockControls : notDockingControls, control.LayoutOptions, ref tabIndex);
             } else if (dockControls.Count == 0) {
-                ClientKeyNavHelper.EnableKeyNavigation(mainControl, "ckn_filterpanel", TorlafenCore.Tr.Translate("Control Panel"));
+                ClientKeyNavHelper.EnableKeyNavigation(mainControl, "ckn_filterpanel", AlfaCore.Tr.Translate("Control Panel"));
                 AddUndockedControls(this, mainControl, notDockingControls);
             } else {
                 AddDockedControls(this, control, mainControl, dockControls);
@@ -201,11 +201,11 @@ namespace TelbeVo {
                 AddEmbededScripts();
         }
 
-        public static void AddUndockedControls(GenericControl mainControl, GenericControl aContainer, TorlafenControlArray undockedControls) {
+        public static void AddUndockedControls(GenericControl mainControl, GenericControl aContainer, AlfaControlArray undockedControls) {
             undockedControls.Sort();
             int lastTabIndex = 0;
             for (int i = 0; i < undockedControls.Count; i++) {
-                TorlafenControl c = undockedControls[i];
+                AlfaControl c = undockedControls[i];
                 // The shared tab counter advances before each child, so every child gets a fresh
                 // base index even when it has no tab index of its own.
                 mainControl.TabIndex++;
@@ -235,7 +235,7 @@ namespace TelbeVo {
             }
         }
 
-        public static void AddDockedControls(GenericControl mainControl, TorlafenControl control, GenericControl aContainer, TorlafenControlArray dockedControls) {
+        public static void AddDockedControls(GenericControl mainControl, AlfaControl control, GenericControl aContainer, AlfaControlArray dockedControls) {
             bool bHorSplit = control.SubType == "SplitHorisontally";
             bool bVertSplit = control.SubType == "SplitVertically";
 
@@ -247,7 +247,7 @@ namespace TelbeVo {
             IDictionary<string, string> idMap = new Dictionary<string, string>();
 
             for (int i = 0; i < dockedControls.Count; i++) {
-                TorlafenControl c = dockedControls[i];
+                AlfaControl c = dockedControls[i];
                 DockRect r = rects[c.Id];
                 mainControl.TabIndex++;
                 int tabIndex = mainControl.TabIndex;
@@ -266,16 +266,16 @@ namespace TelbeVo {
             }
 
             if (bHorSplit || bVertSplit) {
-                TorlafenControl prevTopOrLeftControl = null;
+                AlfaControl prevTopOrLeftControl = null;
 
                 // Splitters are built between neighbours in the order top-or-left controls by
                 // position, then the first Fill control, then bottom-or-right controls; only one
                 // Fill control takes part.
-                IOrderedEnumerable<TorlafenControl> topOrLeftControls = dockedControls.Where(c => c.Dock == ((bHorSplit) ? "Top" : "Left")).OrderBy(c => bHorSplit ? rects[c.Id].top : rects[c.Id].left);
-                IEnumerable<TorlafenControl> fillControl = dockedControls.Where(c => c.Dock == "Fill").Take(1);
-                IOrderedEnumerable<TorlafenControl> bottomOrRightControls = dockedControls.Where(c => c.Dock == ((bHorSplit) ? "Bottom" : "Right")).OrderBy(c => bHorSplit ? rects[c.Id].bottom : rects[c.Id].right);
+                IOrderedEnumerable<AlfaControl> topOrLeftControls = dockedControls.Where(c => c.Dock == ((bHorSplit) ? "Top" : "Left")).OrderBy(c => bHorSplit ? rects[c.Id].top : rects[c.Id].left);
+                IEnumerable<AlfaControl> fillControl = dockedControls.Where(c => c.Dock == "Fill").Take(1);
+                IOrderedEnumerable<AlfaControl> bottomOrRightControls = dockedControls.Where(c => c.Dock == ((bHorSplit) ? "Bottom" : "Right")).OrderBy(c => bHorSplit ? rects[c.Id].bottom : rects[c.Id].right);
 
-                TorlafenControlDef style = control.ControlDef;
+                AlfaControlDef style = control.ControlDef;
 
                 // Splitter offsets are the summed widths of Left and Right docked controls, for
                 // example two left panes of 100 and 50 px give left "150px"; the vertical splitter
@@ -288,7 +288,7 @@ namespace TelbeVo {
                 // The first control only seeds prevTopOrLeftControl; every later control gets one
                 // splitter between it and the control before it, so n controls yield n-1
                 // splitters.
-                foreach (TorlafenControl curControl in topOrLeftControls.Concat(fillControl).Concat(bottomOrRightControls)) {
+                foreach (AlfaControl curControl in topOrLeftControls.Concat(fillControl).Concat(bottomOrRightControls)) {
                     if (prevTopOrLeftControl == null) {
                         prevTopOrLeftControl = curControl;
                         continue;
@@ -303,7 +303,7 @@ namespace TelbeVo {
                             AboveId = idMap[prevTopOrLeftControl.Id], BelowId = idMap[curControl.Id], AboveDock = ControlDockToHSDocking(prevTopOrLeftControl), BelowDock = ControlDockToHSDocking(curControl)
                         };
 
-                        TorlafenCssStylesCollection s = c.Style;
+                        AlfaCssStylesCollection s = c.Style;
                         s["left"] = left;
                         s["right"] = right;
 
@@ -315,7 +315,7 @@ namespace TelbeVo {
                             LeftId = idMap[prevTopOrLeftControl.Id], RightId = idMap[curControl.Id], LeftDock = ControlDockToVSDocking(prevTopOrLeftControl), RightDock = ControlDockToVSDocking(curControl)
                         };
 
-                        TorlafenCssStylesCollection s = c.Style;
+                        AlfaCssStylesCollection s = c.Style;
                         s["top"] = left;
                         s["bottom"] = right;
 
@@ -327,21 +327,21 @@ namespace TelbeVo {
             }
         }
 
-        protected static string GetJsVarName(TorlafenControl aControl) {
+        protected static string GetJsVarName(AlfaControl aControl) {
             return ("_jspnl_" + aControl.Id);
         }
 
-        static HSPanelDocking ControlDockToHSDocking(TorlafenControl aControl) {
+        static HSPanelDocking ControlDockToHSDocking(AlfaControl aControl) {
             return aControl.Dock == "Top" ? HSPanelDocking.Top : aControl.Dock == "Bottom" ? HSPanelDocking.Bottom : HSPanelDocking.Fill;
         }
 
-        static VSPanelDocking ControlDockToVSDocking(TorlafenControl aControl) {
+        static VSPanelDocking ControlDockToVSDocking(AlfaControl aControl) {
             return aControl.Dock == "Left" ? VSPanelDocking.Left : aControl.Dock == "Right" ? VSPanelDocking.Right : VSPanelDocking.Fill;
         }
 
         #region Advanced Details Panel related methods
         private string GetAdvancedPanelCaption(bool bCollapsed) {
-            return TorlafenCore.Tr.Translate("Advanced") + (bCollapsed ? " >>" : " <<");
+            return AlfaCore.Tr.Translate("Advanced") + (bCollapsed ? " >>" : " <<");
         }
         #endregion
 
@@ -355,7 +355,7 @@ namespace TelbeVo {
             // The client object takes the panel, view and control IDs, and the options button ID
             // or an empty string when there is no menu.
             string line = string.Format("{0} = new PanelControl(\"{0}\", \"{1}\", \"{2}\", \"{3}\", \"{4}\")",
-                jsVarName, ID, ((TorlafenPresentationObject)control.View).Id, control.Id, optBtn != null ? optBtn.ID : "");
+                jsVarName, ID, ((AlfaPresentationObject)control.View).Id, control.Id, optBtn != null ? optBtn.ID : "");
             sb.AppendLine(line);
 
             if (optBtn != null) {
@@ -376,15 +376,15 @@ namespace TelbeVo {
 
         public class CtrlHorCoodrComparer: IComparer {
             public int Compare(object x, object y) {
-                TorlafenControl c1 = x as TorlafenControl;
-                TorlafenControl c2 = y as TorlafenControl;
+                AlfaControl c1 = x as AlfaControl;
+                AlfaControl c2 = y as AlfaControl;
                 // Cast with "as": a non-TorlafenControl item becomes null and throws on access.
                 return c1.Left.CompareTo(c2.Left);
             }
         }
 
         private GenericControl CreateOptionsMenu() {
-            TorlafenControlDef style = control.ControlDef;
+            AlfaControlDef style = control.ControlDef;
 
             // No options menu for advanced-details panels, or when there is neither a collapse,
             // clear nor summary entry to offer; the help entry alone is not enough to create it.
@@ -404,9 +404,9 @@ namespace TelbeVo {
 
             tabIndex++;
             optionsBtn.SetTabIndexAttribute(tabIndex);
-            optionsBtn.Attributes["title"] = TorlafenCore.Tr.Translate("Open to clear or hide filters and access help for filters.");
+            optionsBtn.Attributes["title"] = AlfaCore.Tr.Translate("Open to clear or hide filters and access help for filters.");
             GenericControl img = optionsBtn.CreateControl("img");
-            img.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("FilterPanelInteraction", TorlafenIconType.Small16x16);
+            img.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("FilterPanelInteraction", AlfaIconType.Small16x16);
 
             GenericControl sp = optionsBtn.CreateControl("span");
             sp.ClassName = "po_toolbar_dd";
@@ -450,7 +450,7 @@ namespace TelbeVo {
                 item.AddClass("_it");
                 GenericControl label = item.CreateControl("td");
                 label.AddClass("label");
-                label.InnerText = QuanoLix.StringExtensions.CleanInvalidXmlChars(TorlafenCore.Tr.Translate("Clear All Filter Fields"));
+                label.InnerText = QuanoLix.StringExtensions.CleanInvalidXmlChars(AlfaCore.Tr.Translate("Clear All Filter Fields"));
             }
             bool bShowHelp = true;
             if (bShowHelp) {
@@ -459,7 +459,7 @@ namespace TelbeVo {
                 item.AddClass("_it");
                 GenericControl label = item.CreateControl("td");
                 label.AddClass("label");
-                label.InnerText = QuanoLix.StringExtensions.CleanInvalidXmlChars(TorlafenCore.Tr.Translate("Help on Filter Fields"));
+                label.InnerText = QuanoLix.StringExtensions.CleanInvalidXmlChars(AlfaCore.Tr.Translate("Help on Filter Fields"));
             }
 
             return optionsBtn;
@@ -478,9 +478,9 @@ namespace TelbeVo {
         /// Builds a reading order for floating content by sweeping a horizontal line downward and
         /// grouping controls whose vertical extent it crosses into rows, each row sorted by Left.
         /// </summary>
-        private TorlafenControlArray GetFlowOrder(TorlafenControlArray tmp) {
-            TorlafenControlArray result = new TorlafenControlArray(tmp.Count);
-            TorlafenControlArray src = new TorlafenControlArray(tmp.Count);
+        private AlfaControlArray GetFlowOrder(AlfaControlArray tmp) {
+            AlfaControlArray result = new AlfaControlArray(tmp.Count);
+            AlfaControlArray src = new AlfaControlArray(tmp.Count);
             // src holds the controls in reverse, so the backward removal loop below visits them in
             // their original order.
             for (int i = tmp.Count - 1; i >= 0; i--)
@@ -489,7 +489,7 @@ namespace TelbeVo {
             CtrlHorCoodrComparer comparer = new CtrlHorCoodrComparer();
 
             int currentY = 0;
-            TorlafenControlArray rowControls = new TorlafenControlArray(tmp.Count);
+            AlfaControlArray rowControls = new AlfaControlArray(tmp.Count);
 
             int minNextY = 0;
 
@@ -505,7 +505,7 @@ namespace TelbeVo {
                 // A control joins the current row when the scan line falls inside its vertical
                 // extent, edges included.
                 for (int i = src.Count - 1; i >= 0; i--) {
-                    TorlafenControl c = src[i];
+                    AlfaControl c = src[i];
                     if (currentY >= c.Top && currentY <= c.Top + c.Height) {
                         src.RemoveAt(i);
                         rowControls.Add(c);
@@ -538,7 +538,7 @@ namespace TelbeVo {
         private GenericControl CreateAdvancedPanelContent() {
             // Assumes the parent is a TorlafenControl; any other parent throws a
             // NullReferenceException on the next line.
-            TorlafenControl parent = control.Parent as TorlafenControl;
+            AlfaControl parent = control.Parent as AlfaControl;
             // isTop is true when the parent is not docked Top; in that case the toggle bar sits
             // above the content and the container starts AdvancedDetailsPanelBtnMargin pixels
             // down, otherwise the bar sits below it.
@@ -577,25 +577,25 @@ namespace TelbeVo {
         /// The panel starts collapsed only when the saved state says collapsed and none of its
         /// children hold data, so a panel with filled values always opens expanded.
         /// </summary>
-        public static bool IsAdvancedDetailsCollapsed(TorlafenControl aControl) {
+        public static bool IsAdvancedDetailsCollapsed(AlfaControl aControl) {
             bool b = GetAdvancedDetailsStateFromDB(aControl);
             if (b) 
                 b = !DoesAdvancedDetailsHaveValues(aControl);
             return b;
         }
 
-        public static void SaveAdvancedDetailsStateToDB(TorlafenControl aControl, bool bCollapsed) {
-            TorlafenCore.TorlafenModelSource ms = ((TorlafenPresentationObject)aControl.View).ModelSource;
+        public static void SaveAdvancedDetailsStateToDB(AlfaControl aControl, bool bCollapsed) {
+            AlfaCore.AlfaModelSource ms = ((AlfaPresentationObject)aControl.View).ModelSource;
             // Stores the state as lowercase "true" or "false", keyed by the user name, the
             // control-and-view name and the panel setting type.
             ms.POConfigurationManager.WriteToDB(ms.User.Name, GetAAdvancedDetailsSettingObjNAme(aControl), AdvancedDetailsPanelDBSettingType, bCollapsed.ToString(CultureInfo.InvariantCulture).ToLowerInvariant(), false);
         }
 
-        public static bool GetAdvancedDetailsStateFromDB(TorlafenControl aControl) {
+        public static bool GetAdvancedDetailsStateFromDB(AlfaControl aControl) {
             // With no saved setting, or one that is not "true" or "false", the panel defaults to
             // collapsed; TryParse sets val to false when it fails.
             bool val = true;
-            TorlafenCore.TorlafenModelSource ms = ((TorlafenPresentationObject)aControl.View).ModelSource;
+            AlfaCore.AlfaModelSource ms = ((AlfaPresentationObject)aControl.View).ModelSource;
             String stateVal = ms.POConfigurationManager.ReadFromDB(ms.User.Name, GetAAdvancedDetailsSettingObjNAme(aControl), AdvancedDetailsPanelDBSettingType);
             if (!string.IsNullOrEmpty(stateVal))
                 Boolean.TryParse(stateVal, out val);
@@ -606,25 +606,25 @@ namespace TelbeVo {
         /// Setting key is the control name, an underscore and the view name, for example
         /// "Details_Orders".
         /// </summary>
-        public static string GetAAdvancedDetailsSettingObjNAme(TorlafenControl aControl) {
-            return aControl.Name + "_" + ((TorlafenPresentationObject)aControl.View).Name;
+        public static string GetAAdvancedDetailsSettingObjNAme(AlfaControl aControl) {
+            return aControl.Name + "_" + ((AlfaPresentationObject)aControl.View).Name;
         }
 
         /// <summary>
         /// Counts the panel as filled if any descendant has data, a picture, an image reference or
         /// a dataset with a selected row.
         /// </summary>
-        public static bool DoesAdvancedDetailsHaveValues(TorlafenControl aControl) {
+        public static bool DoesAdvancedDetailsHaveValues(AlfaControl aControl) {
             bool res = false;
-            TorlafenControlArray array = new TorlafenControlArray();
+            AlfaControlArray array = new AlfaControlArray();
             aControl.GetAllChildControls(array);
             for (int i = 0; i < array.Count; i++) {
-                TorlafenControl c = array[i];
+                AlfaControl c = array[i];
                 if (!string.IsNullOrEmpty(c.Data) || !string.IsNullOrEmpty(c.Picture) || !c.RefImage.Reference.IsEmpty) {
                     res = true;
                     break;
                 }
-                if (!TorlafenDataSet.IsNullOrEmpty(c.DataSet) && c.DataSet.SelectedIndexes.Count > 0) {
+                if (!AlfaDataSet.IsNullOrEmpty(c.DataSet) && c.DataSet.SelectedIndexes.Count > 0) {
                     res = true;
                     break;
                 }

@@ -3,7 +3,7 @@ using System.Web;
 using System.Web.UI;
 using PrideRen.Html;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Drawing;
 using PrideRen;
 using QuanoLix.Utilities;
@@ -71,7 +71,7 @@ namespace TelbeVo
             Edit edit = new Edit(owner);
             td.Controls.Add(edit);
             edit.ID = "_cpf_oldpwd";
-			edit.Placeholder = TorlafenCore.Tr.Translate("Please enter the old password");
+			edit.Placeholder = AlfaCore.Tr.Translate("Please enter the old password");
 			edit.Type = Edit.EditType.Password;
 			edit.TabIndex = tabIndex++;
 			edit.CreateContent(false);
@@ -95,7 +95,7 @@ namespace TelbeVo
             edit = new Edit(owner);
             td.Controls.Add(edit);
             edit.ID = "_cpf_newpwd";
-			edit.Placeholder = TorlafenCore.Tr.Translate("Please enter the new password");
+			edit.Placeholder = AlfaCore.Tr.Translate("Please enter the new password");
 			edit.Type = Edit.EditType.Password;
 			edit.TabIndex = tabIndex++;
 			edit.CreateContent(false);
@@ -113,7 +113,7 @@ namespace TelbeVo
             edit = new Edit(owner);
             td.Controls.Add(edit);
             edit.ID = "_cpf_reppwd";
-			edit.Placeholder = TorlafenCore.Tr.Translate("Please reenter the new password");
+			edit.Placeholder = AlfaCore.Tr.Translate("Please reenter the new password");
 			edit.Type = Edit.EditType.Password;
 			edit.TabIndex = tabIndex++;
 			edit.CreateContent(false);

@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using Newtonsoft.Json;
@@ -18,13 +18,13 @@ namespace TelbeVo
     /// </summary>
     public class PercentageDistributionGraphicsControl : POControl
     {
-        readonly TorlafenPresentationBusinessGraphics _bg;
+        readonly AlfaPresentationBusinessGraphics _bg;
         readonly PercentageDistributionGraphics _gr;
         readonly string _textAnchor;
         string _mainDiv = string.Empty;
         bool _needResize = false;
 
-        public PercentageDistributionGraphicsControl(IContentProvider anOwner, TorlafenPresentationBusinessGraphics anObject)
+        public PercentageDistributionGraphicsControl(IContentProvider anOwner, AlfaPresentationBusinessGraphics anObject)
             : base(anOwner, anObject)
         {
             _bg = anObject; ClassName = "jsobj po";
@@ -112,20 +112,20 @@ namespace TelbeVo
             {
                 GenericControl main = aContainer.CreateControl("div");
                 main.ID = _mainDiv;
-                TorlafenCssStylesCollection div_style = main.Style;
+                AlfaCssStylesCollection div_style = main.Style;
                 div_style["position"] = "absolute";
                 div_style["width"] = contentWidth.ToString() + "px"; div_style["height"] = contentHeight.ToString() + "px";
                 div_style["overflow"] = "hidden";
                 div_style["text-align"] = "center";
                 if (_gr.BackgroundColor != Color.Empty)
                 {
-                    div_style["background-color"] = TorlafenColorTranslator.ToHtml(_gr.BackgroundColor);
+                    div_style["background-color"] = AlfaColorTranslator.ToHtml(_gr.BackgroundColor);
                 }
                 // Only live views start at scale(0) with a transition; exports have to show the
                 // graphic at full size straight away.
                 if (presObj.RenderForWebExport == WebExportRenderingOptions.None)
                 {
-                    TorlafenCssStylesCollection style = main.Style;
+                    AlfaCssStylesCollection style = main.Style;
                     style["transform"] = "scale(0)";
                     style["transition"] = "transform 1s linear";
                 }
@@ -146,7 +146,7 @@ namespace TelbeVo
                     { "poID", _bg != null ? _bg.Id : string.Empty },
                     { "modalLevel", owner.PresentationManager.ModalLevel },
                     { "mainDiv", _mainDiv },
-                    { "selectionOutlineColor", _gr.SelectionOutlineColor != Color.Empty ? TorlafenColorTranslator.ToHtml(_gr.SelectionOutlineColor) : string.Empty },
+                    { "selectionOutlineColor", _gr.SelectionOutlineColor != Color.Empty ? AlfaColorTranslator.ToHtml(_gr.SelectionOutlineColor) : string.Empty },
                     { "selectionOutlineWidth", _gr.SelectionOutlineWidth },
                     { "isWebExport", presObj.RenderForWebExport != WebExportRenderingOptions.None }
 				};

@@ -1,6 +1,6 @@
 using System;
 using PrideRen.Html;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System.Globalization;
 using TelbeVo.AjaxReflection;
@@ -20,7 +20,7 @@ namespace TelbeVo
 
 		private GenericControl btnImg = null;
 
-		public PicturePicker(IContentProvider anOwner, TorlafenControl aControl)
+		public PicturePicker(IContentProvider anOwner, AlfaControl aControl)
 			: base(anOwner, aControl, "div")
 		{
 			AddClass("viewctrl");
@@ -53,7 +53,7 @@ namespace TelbeVo
             base.CreateContent(bInsertScript);
 
 			GenericControl label = CreateControl("span");
-			label.InnerText = TorlafenCore.Tr.Translate("Select image.");
+			label.InnerText = AlfaCore.Tr.Translate("Select image.");
 
 			btnImg = CreateControl("img");
 			// Only one of label and image is visible: the label when no picture is set, otherwise
@@ -84,7 +84,7 @@ namespace TelbeVo
 
             if (bInsertScript) AddEmbededScripts();
 
-            if ((torlafenControl != null) && !torlafenControl.Enabled)
+            if ((alfaControl != null) && !alfaControl.Enabled)
             {
                 // Disabling is emitted after the creation script, since it calls a method on the
                 // object that script creates.

@@ -14,7 +14,7 @@ namespace TelbeVo
             contdiv.Controls.Add(aContent);
             contdiv.AddClass("_popup_cont_frame");
             // The counter makes each frame ID unique, so stacked layers never share an element ID.
-            string contID = TorlafenCore.TorlafenRunTimeEnv.GetCounterAsString();
+            string contID = AlfaCore.AlfaRunTimeEnv.GetCounterAsString();
             contdiv.ID = "_popup_cont_frame_" + contID;
             ContentObject cobj = anOwner.AddContentObject("mainbody", contdiv, "");
             cobj.HtmlInsertType = HtmlInsertType.AddItem;

@@ -1,6 +1,6 @@
 using PrideRen;
 using QuanoLix;
-using QuanoLix.TorlafenGuiScheme;
+using QuanoLix.AlfaGuiScheme;
 using PrideRen.Html;
 
 namespace TelbeVo
@@ -9,7 +9,7 @@ namespace TelbeVo
 	{
 		#region private fields
 
-		private TorlafenView view = null;
+		private AlfaView view = null;
 		private string caption = "";
 		private int width = 400;
 		private int height = 300;
@@ -23,7 +23,7 @@ namespace TelbeVo
 		/// Size and position come from winPos here because GetWindowPos rebuilds the value in
 		/// pixels from these fields.
 		/// </summary>
-		public PopupViewWindow(IContentProvider anOwner, TorlafenView aView, string aCaption, AutomatedWinSkinType skinType, AutomatedHelpWindowPos winPos)
+		public PopupViewWindow(IContentProvider anOwner, AlfaView aView, string aCaption, AutomatedWinSkinType skinType, AutomatedHelpWindowPos winPos)
 			:base(anOwner, skinType)
 		{
 			view = aView;
@@ -78,7 +78,7 @@ namespace TelbeVo
 					{
 						if (view.PrimaryView.Parent != null)
 						{
-							TorlafenWizard wiz = view.PrimaryView.Parent as TorlafenWizard;
+							AlfaWizard wiz = view.PrimaryView.Parent as AlfaWizard;
 							if (wiz != null)
 							{
 								top = wiz.TopForSecView;

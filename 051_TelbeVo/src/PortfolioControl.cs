@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 using System.Collections.Generic;
@@ -26,14 +26,14 @@ namespace TelbeVo
 	/// </summary>
 	internal class PortfolioControl : POControl
 	{
-		public PortfolioControl(IContentProvider anOwner, TorlafenPresentationBusinessGraphics aBG) : base(anOwner, aBG)
+		public PortfolioControl(IContentProvider anOwner, AlfaPresentationBusinessGraphics aBG) : base(anOwner, aBG)
 		{
 			ClassName = "jsobj po";
 			this.contentWidth = 1000f;
 			this.contentHeight = 1000f;
 
             bg = aBG;
-            portfolio = (TorlafenPortfolioGraphics)bg.GraphicObject;
+            portfolio = (AlfaPortfolioGraphics)bg.GraphicObject;
 
             if (portfolio != null)
             {
@@ -130,7 +130,7 @@ namespace TelbeVo
                 // are skipped so they render fully at once.
                 if (presObj.RenderForWebExport == WebExportRenderingOptions.None && presObj.IsAnimationEnabled)
                 {
-                    TorlafenCssStylesCollection s = main.Style;
+                    AlfaCssStylesCollection s = main.Style;
                     s["transform"] = "scale(0)";
                     s["transition"] = "transform 1s linear";
                 }
@@ -193,7 +193,7 @@ namespace TelbeVo
                     { "fixedSize", bFixedSize },
                     { "modalLevel", owner.PresentationManager.ModalLevel },
                     { "mainDiv", mainDiv},
-                    { "selectionOutlineColor", portfolio.SelectionOutlineColor != System.Drawing.Color.Empty ? TorlafenColorTranslator.ToHtml(portfolio.SelectionOutlineColor) : string.Empty },
+                    { "selectionOutlineColor", portfolio.SelectionOutlineColor != System.Drawing.Color.Empty ? AlfaColorTranslator.ToHtml(portfolio.SelectionOutlineColor) : string.Empty },
                     { "selectionOutlineWidth", portfolio.SelectionOutlineWidth },
                     { "isWebExport", PO.RenderForWebExport.HasFlag(WebExportRenderingOptions.WebExportPO) },
                     { "isAnimationEnabled", (PO.IsAnimationEnabled && PO.RenderForWebExport == WebExportRenderingOptions.None) }
@@ -248,7 +248,7 @@ namespace TelbeVo
                 double factor = Math.Min(portfolio.Width, portfolio.Height) / 1000.0;
                 if (this.bg.Legend != null)
                 {
-                    foreach (TorlafenPOLegendArcItemDescr arcItemDescr in this.bg.Legend.Groups.SelectMany(g => g.Items).Where(it => it.Type == TorlafenPOLegendItemType.Arc).Select(it => it.ArcItemDescr))
+                    foreach (AlfaPOLegendArcItemDescr arcItemDescr in this.bg.Legend.Groups.SelectMany(g => g.Items).Where(it => it.Type == AlfaPOLegendItemType.Arc).Select(it => it.ArcItemDescr))
                     {
                         arcItemDescr.Width = (float)Math.Max(1, (int)(arcItemDescr.Width * factor));
                     }
@@ -583,8 +583,8 @@ namespace TelbeVo
 					bListCap.AddClass("pf-bsl-cap");
 					bListCap.InnerText = this.portfolio.PowerAxisName.CleanInvalidXmlChars() + " :";
 				}
-				TorlafenStrArray captions = new TorlafenStrArray();
-				TorlafenStrArray bubbleSizes = new TorlafenStrArray();
+				AlfaStrArray captions = new AlfaStrArray();
+				AlfaStrArray bubbleSizes = new AlfaStrArray();
 				
 				this.GetBubbleCaptions(this.portfolio.BubbleSizeLegendText,captions,bubbleSizes);
 				for (int i=0; i<captions.Count; i++)
@@ -605,7 +605,7 @@ namespace TelbeVo
 		/// Maps the legend texts to bubble CSS size steps. More than five texts keep the first
 		/// three and the last two, so at least six entries are required in that branch.
 		/// </summary>
-		private void GetBubbleCaptions(TorlafenStrArray original, TorlafenStrArray captions, TorlafenStrArray bubbleSizes)
+		private void GetBubbleCaptions(AlfaStrArray original, AlfaStrArray captions, AlfaStrArray bubbleSizes)
 		{
 			int count = original.Count;
 
@@ -613,27 +613,27 @@ namespace TelbeVo
 			{
 				case 1:
 					captions.Add(original);
-					bubbleSizes.Add(new TorlafenStrArray("11",','));
+					bubbleSizes.Add(new AlfaStrArray("11",','));
 					break;
 
 				case 2:
 					captions.Add(original);
-					bubbleSizes.Add(new TorlafenStrArray("5,17",','));
+					bubbleSizes.Add(new AlfaStrArray("5,17",','));
 					break;
 
 				case 3:
 					captions.Add(original);
-					bubbleSizes.Add(new TorlafenStrArray("5,11,17",','));
+					bubbleSizes.Add(new AlfaStrArray("5,11,17",','));
 					break;
 
 				case 4:
 					captions.Add(original);
-					bubbleSizes.Add(new TorlafenStrArray("5,9,13,17",','));
+					bubbleSizes.Add(new AlfaStrArray("5,9,13,17",','));
 					break;
 
 				case 5:
 					captions.Add(original);
-					bubbleSizes.Add(new TorlafenStrArray("5,9,11,13,17",','));
+					bubbleSizes.Add(new AlfaStrArray("5,9,11,13,17",','));
 					break;
 
 				default:
@@ -642,7 +642,7 @@ namespace TelbeVo
 					captions.Add(original[2]);
 					captions.Add(original[original.Count-2]);
 					captions.Add(original[original.Count-1]);
-					bubbleSizes.Add(new TorlafenStrArray("5,9,11,13,17",','));
+					bubbleSizes.Add(new AlfaStrArray("5,9,11,13,17",','));
 					break;
 
 			}
@@ -732,7 +732,7 @@ namespace TelbeVo
 			grid.Attributes["width"] = this.contentWidth.ToString();
 			grid.Attributes["height"] = this.contentHeight.ToString();
 			if (this.portfolio.DefaultBackColor != Color.Empty)
-				grid.Attributes["fill"] = TorlafenColorTranslator.ToHtml(this.portfolio.DefaultBackColor);
+				grid.Attributes["fill"] = AlfaColorTranslator.ToHtml(this.portfolio.DefaultBackColor);
 			else
 				grid.AddClass("pf-svg-back");
 			
@@ -769,7 +769,7 @@ namespace TelbeVo
 							if (vinnerArray != null)
 							{
 								if (j >= 0 && j < vinnerArray.Length)
-									color = TorlafenColorTranslator.ToHtml(vinnerArray[j]);
+									color = AlfaColorTranslator.ToHtml(vinnerArray[j]);
 							}
 						}
 					}
@@ -859,19 +859,19 @@ namespace TelbeVo
                     // Left, 270 for Right).
                     double analAngle = 90.0/analCount;
 
-                    TorlafenDRect areaRect = TorlafenDRect.Empty;
-                    TorlafenDPoint center = TorlafenDPoint.Empty;
+                    AlfaDRect areaRect = AlfaDRect.Empty;
+                    AlfaDPoint center = AlfaDPoint.Empty;
                     double radius = 0;
                     double a0 = 90;
                     string sweep = "";
-                    TorlafenDPoint p0 = TorlafenDPoint.Empty;
+                    AlfaDPoint p0 = AlfaDPoint.Empty;
 
                     // Left bands grow from the bottom-left corner; Right bands grow from the
                     // top-right corner and use the distance left to the far edge as their radius.
                     if (info.Orientation == BackgroundPortfolioOrientation.Left)
                     {
-                        areaRect = new TorlafenDRect(0, realYPos, realRadius, realRadius);
-                        center = new TorlafenDPoint(0, contentHeight);
+                        areaRect = new AlfaDRect(0, realYPos, realRadius, realRadius);
+                        center = new AlfaDPoint(0, contentHeight);
                         radius = realRadius;
                         a0 = 90.0;
                         sweep = "0,1";
@@ -880,8 +880,8 @@ namespace TelbeVo
 
                     if (info.Orientation == BackgroundPortfolioOrientation.Right)
                     {
-                        areaRect = new TorlafenDRect(realRadius,0,contentWidth - realRadius, contentWidth - realRadius);
-                        center = new TorlafenDPoint(contentWidth, 0);
+                        areaRect = new AlfaDRect(realRadius,0,contentWidth - realRadius, contentWidth - realRadius);
+                        center = new AlfaDPoint(contentWidth, 0);
                         radius = contentWidth - realRadius;
                         a0 = 270.0;
                         sweep = "0,0";
@@ -898,12 +898,12 @@ namespace TelbeVo
                         switch(info.Type)
                         {
                             case BackgroundPortfolioType.Ring:
-                                TorlafenDPoint pA = center.GetLinePoint(angle0, radius);
-                                TorlafenDPoint pB = center.GetLinePoint(angle1, radius);
+                                AlfaDPoint pA = center.GetLinePoint(angle0, radius);
+                                AlfaDPoint pB = center.GetLinePoint(angle1, radius);
                                 // For Right the arc end points are swapped so that, with sweep
                                 // flag 0, the arc bulges the right way.
                                 if(info.Orientation==BackgroundPortfolioOrientation.Right){
-                                    TorlafenDPoint temp = pA;
+                                    AlfaDPoint temp = pA;
                                     pA  = pB;
                                     pB = temp;
                                 }
@@ -914,8 +914,8 @@ namespace TelbeVo
                                 break;
 
                             case BackgroundPortfolioType.Radar:
-                                TorlafenDPoint pA1 = GetConnectionPoint(angle0, areaRect, info.Orientation);
-                                TorlafenDPoint pB1 = GetConnectionPoint(angle1, areaRect, info.Orientation);
+                                AlfaDPoint pA1 = GetConnectionPoint(angle0, areaRect, info.Orientation);
+                                AlfaDPoint pB1 = GetConnectionPoint(angle1, areaRect, info.Orientation);
 
                                 data = "M " + center.ToXmlString();
                                 data = data + " L " + pA1.ToXmlString();
@@ -945,10 +945,10 @@ namespace TelbeVo
                         // A colour that is not set falls back to the portfolio back colour, and
                         // then to white.
                         if (c == Color.Empty)
-                            c = ((TorlafenPortfolioGraphics)(back)).DefaultBackColor;
+                            c = ((AlfaPortfolioGraphics)(back)).DefaultBackColor;
 
                         if (c != Color.Empty)
-                            arc.Attributes["fill"] = TorlafenColorTranslator.ToHtml(c);
+                            arc.Attributes["fill"] = AlfaColorTranslator.ToHtml(c);
                         else
                             arc.Attributes["fill"] = "white"; ;
                     }
@@ -1055,9 +1055,9 @@ namespace TelbeVo
 		{
 			string data = "";
 
-			TorlafenDPoint topLeftP = new TorlafenDPoint(realXPos[i], realYPos[yIndex + 1]);
-			TorlafenDPoint bottomRightP = new TorlafenDPoint(realXPos[i + 1], realYPos[yIndex]);
-			TorlafenDRect boundRect = NormalizeAndReduce(topLeftP, bottomRightP);
+			AlfaDPoint topLeftP = new AlfaDPoint(realXPos[i], realYPos[yIndex + 1]);
+			AlfaDPoint bottomRightP = new AlfaDPoint(realXPos[i + 1], realYPos[yIndex]);
+			AlfaDRect boundRect = NormalizeAndReduce(topLeftP, bottomRightP);
 
 			if (boundRect.Width == 0 || boundRect.Height == 0)
 				return;
@@ -1072,7 +1072,7 @@ namespace TelbeVo
 			square.AddClass("pf-svg-gridline");
 			square.Attributes["d"] = data;
 			if (aColor != Color.Empty)
-				square.Attributes["fill"] = TorlafenColorTranslator.ToHtml(aColor);
+				square.Attributes["fill"] = AlfaColorTranslator.ToHtml(aColor);
 			else
 				square.Attributes["fill"] = "white"; ;
 		}
@@ -1081,9 +1081,9 @@ namespace TelbeVo
 		/// Orders the corners, then clamps the rectangle into the content area so cells never spill
 		/// outside the viewBox.
 		/// </summary>
-		private TorlafenDRect NormalizeAndReduce(TorlafenDPoint tlp, TorlafenDPoint brp)
+		private AlfaDRect NormalizeAndReduce(AlfaDPoint tlp, AlfaDPoint brp)
         {
-            TorlafenDRect rect = new TorlafenDRect(tlp, brp);
+            AlfaDRect rect = new AlfaDRect(tlp, brp);
             rect.Normalize();
             if (rect.Left < 0)
                 rect.Left = 0;
@@ -1109,9 +1109,9 @@ namespace TelbeVo
         /// the top edge and angles below 45 hit the right edge; 225 plays the same role for Right.
         /// At exactly 45 or 225 (truncated) the ray meets the corner.
         /// </summary>
-        private TorlafenDPoint GetConnectionPoint(double anAngle,TorlafenDRect aRect,BackgroundPortfolioOrientation anOrientation)
+        private AlfaDPoint GetConnectionPoint(double anAngle,AlfaDRect aRect,BackgroundPortfolioOrientation anOrientation)
         {
-            TorlafenDPoint anRes = TorlafenDPoint.Empty;
+            AlfaDPoint anRes = AlfaDPoint.Empty;
 
             if (anOrientation == BackgroundPortfolioOrientation.Left)
             {
@@ -1179,7 +1179,7 @@ namespace TelbeVo
 
             for (int i = 0; i < portfolio.Lines.Count; i++)
 			{
-				TorlafenPortfolioLine line = (TorlafenPortfolioLine)portfolio.Lines[i];
+				AlfaPortfolioLine line = (AlfaPortfolioLine)portfolio.Lines[i];
                 if (line.Points == null || line.Points.Length < 2)
                     continue;
 
@@ -1198,7 +1198,7 @@ namespace TelbeVo
 				}
 				svgLine.Attributes["fill"] = "none";
 				svgLine.Attributes["d"] = sdata;
-				svgLine.Attributes["stroke"] = TorlafenColorTranslator.ToHtml(line.Color);
+				svgLine.Attributes["stroke"] = AlfaColorTranslator.ToHtml(line.Color);
 				svgLine.Attributes["stroke-width"] = XmlConvert.ToString(line.Width)+"px";
 				SetDashStyle(svgLine,line.Style);
 			}
@@ -1245,11 +1245,11 @@ namespace TelbeVo
                 dWidth = 1.0;
             if (dHeight <= 0)
                 dHeight = 1.0;
-			TorlafenPortfolioItemArray dataCopy = new TorlafenPortfolioItemArray(this.portfolio.PortfolioData);
+			AlfaPortfolioItemArray dataCopy = new AlfaPortfolioItemArray(this.portfolio.PortfolioData);
             dataCopy.SortByPower();
 			for (int i=0;i<dataCopy.Count;i++)
 			{
-				TorlafenPortfolioItem item = (TorlafenPortfolioItem)dataCopy[i];
+				AlfaPortfolioItem item = (AlfaPortfolioItem)dataCopy[i];
 
                 double xValue = item.XValue;
                 double yValue = item.YValue;
@@ -1280,7 +1280,7 @@ namespace TelbeVo
 
                 // Icon items use the icon diagonal as their radius; all other items scale with
                 // power.
-                double radius = (item.ShapeSource == TorlafenPortfolioItem.ItemShapeSource.Icon && item.ItemIcon != null) ? Math.Sqrt(item.ItemIcon.height * item.ItemIcon.height + item.ItemIcon.width * item.ItemIcon.width) : CalculateRadius(minBubbleRadius, maxBubbleRadius, minPower, maxPower, item.Power);
+                double radius = (item.ShapeSource == AlfaPortfolioItem.ItemShapeSource.Icon && item.ItemIcon != null) ? Math.Sqrt(item.ItemIcon.height * item.ItemIcon.height + item.ItemIcon.width * item.ItemIcon.width) : CalculateRadius(minBubbleRadius, maxBubbleRadius, minPower, maxPower, item.Power);
 
                 // The centre is pulled in by one radius from each edge so the whole shape stays
                 // inside the viewBox. When the radius exceeds half the content size, the Max lines
@@ -1397,7 +1397,7 @@ namespace TelbeVo
                 {
                     string strI = i.ToString();
                     string fwStrI = i.ToString();
-                    TorlafenHtmlAttributesCollection maskHashAttrs = null;
+                    AlfaHtmlAttributesCollection maskHashAttrs = null;
 
                     // The shape check compares full type names produced by shape.ToString() in
                     // AddBubbles. Renaming or moving a shape class silently sends it to the
@@ -1410,21 +1410,21 @@ namespace TelbeVo
                         // matches the default content size of 1000 x 1000.
                         HtmlGenericControl circle_defs = aGroup.CreateControl("defs");
                         HtmlGenericControl circle_mask = circle_defs.CreateControl("mask");
-                        TorlafenHtmlAttributesCollection Cattrs = circle_mask.Attributes;
+                        AlfaHtmlAttributesCollection Cattrs = circle_mask.Attributes;
                         Cattrs["id"] = "hole" + strI;
                         Cattrs["x"] = "0";
                         Cattrs["y"] = "0";
                         Cattrs["width"] = "1000";
                         Cattrs["height"] = "1000";
                         HtmlGenericControl circle = circle_mask.CreateControl("rect");
-                        TorlafenHtmlAttributesCollection rectAttr = circle.Attributes;
+                        AlfaHtmlAttributesCollection rectAttr = circle.Attributes;
                         rectAttr["x"] = "0";
                         rectAttr["y"] = "0";
                         rectAttr["width"] = "1000";
                         rectAttr["height"] = "1000";
                         rectAttr["fill"] = "white";
                         HtmlGenericControl circleInnerEll = circle_mask.CreateControl("ellipse");
-                        TorlafenHtmlAttributesCollection ellAttr = circleInnerEll.Attributes;
+                        AlfaHtmlAttributesCollection ellAttr = circleInnerEll.Attributes;
                         ellAttr["cx"] = realxItem.ToString();
                         ellAttr["cy"] = realyItem.ToString();
                         ellAttr["rx"] = radius.ToString();
@@ -1442,14 +1442,14 @@ namespace TelbeVo
                     {
                         HtmlGenericControl circle_defs = aGroup.CreateControl("defs");
                         HtmlGenericControl circle_mask = circle_defs.CreateControl("mask");
-                        TorlafenHtmlAttributesCollection Cattrs = circle_mask.Attributes;
+                        AlfaHtmlAttributesCollection Cattrs = circle_mask.Attributes;
                         Cattrs["id"] = "hole" + strI;
                         Cattrs["x"] = "0";
                         Cattrs["y"] = "0";
                         Cattrs["width"] = "1000";
                         Cattrs["height"] = "1000";
                         HtmlGenericControl circle = circle_mask.CreateControl("rect");
-                        TorlafenHtmlAttributesCollection rectAttr = circle.Attributes;
+                        AlfaHtmlAttributesCollection rectAttr = circle.Attributes;
                         rectAttr["x"] = "0";
                         rectAttr["y"] = "0";
                         rectAttr["width"] = "1000";
@@ -1465,21 +1465,21 @@ namespace TelbeVo
                     {
                         HtmlGenericControl circle_defs = aGroup.CreateControl("defs");
                         HtmlGenericControl circle_mask = circle_defs.CreateControl("mask");
-                        TorlafenHtmlAttributesCollection Cattrs = circle_mask.Attributes;
+                        AlfaHtmlAttributesCollection Cattrs = circle_mask.Attributes;
                         Cattrs["id"] = "hole" + strI;
                         Cattrs["x"] = "0";
                         Cattrs["y"] = "0";
                         Cattrs["width"] = "1000";
                         Cattrs["height"] = "1000";
                         HtmlGenericControl circle = circle_mask.CreateControl("rect");
-                        TorlafenHtmlAttributesCollection rectAttr = circle.Attributes;
+                        AlfaHtmlAttributesCollection rectAttr = circle.Attributes;
                         rectAttr["x"] = "0";
                         rectAttr["y"] = "0";
                         rectAttr["width"] = "1000";
                         rectAttr["height"] = "1000";
                         rectAttr["fill"] = "white";
                         HtmlGenericControl circleInnerEll = circle_mask.CreateControl("ellipse");
-                        TorlafenHtmlAttributesCollection ellAttr = circleInnerEll.Attributes;
+                        AlfaHtmlAttributesCollection ellAttr = circleInnerEll.Attributes;
                         ellAttr["cx"] = realxItem.ToString();
                         ellAttr["cy"] = realyItem.ToString();
                         ellAttr["rx"] = radius.ToString();
@@ -1525,7 +1525,7 @@ namespace TelbeVo
                     }
 
                     HtmlGenericControl lineSvg = aGroup.CreateControl("line");
-                    TorlafenHtmlAttributesCollection lineSvgAttrs = lineSvg.Attributes;
+                    AlfaHtmlAttributesCollection lineSvgAttrs = lineSvg.Attributes;
                     lineSvgAttrs["x1"] = labelX.ToString();
                     // lineDownOffset drops the connector end 4 units below the label baseline. The
                     // same 4 units are added to the height of the border rectangle so the line
@@ -1588,7 +1588,7 @@ namespace TelbeVo
 
                     HtmlGenericControl textPath = aGroup.CreateControl("text");
                     textPath.InnerText = _portfolioLabelling.nodeParametersList[i].Item5;
-                    TorlafenHtmlAttributesCollection txt_attrs = textPath.Attributes;
+                    AlfaHtmlAttributesCollection txt_attrs = textPath.Attributes;
                     txt_attrs["transform"] = sTransform;
                     txt_attrs["x"] = sTranslateX.ToString();
                     if (isTopRight)
@@ -1665,7 +1665,7 @@ namespace TelbeVo
         /// Builds one interactive bubble group. If the item has a reference or a view, a link item
         /// is registered first, so LinkRef is assigned before it is written to alfaref.
         /// </summary>
-        private (PortfolioItemShape, HtmlGenericControl) AddBubble(HtmlGenericControl aParent, double x, double y, double r, TorlafenPortfolioItem it)
+        private (PortfolioItemShape, HtmlGenericControl) AddBubble(HtmlGenericControl aParent, double x, double y, double r, AlfaPortfolioItem it)
 		{
             if (!it.Reference.IsEmpty || !String.IsNullOrEmpty(it.View))
             {
@@ -1700,14 +1700,14 @@ namespace TelbeVo
             {
                 // RefContext is split on ':'; the first part becomes refcntx and the second
                 // becomes cntxcont. Any further parts are dropped.
-                TorlafenStrArray parts = new TorlafenStrArray(it.RefContext, ':');
+                AlfaStrArray parts = new AlfaStrArray(it.RefContext, ':');
                 if (parts.Count > 0)
                     gBubble.Attributes["refcntx"] = parts[0];
                 if (parts.Count > 1)
                     gBubble.Attributes["cntxcont"] = parts[1];
             }
 
-            PortfolioItemShape shapeItem = itemShapeFactory.CreateShape(it, new TorlafenDPoint(x, y), r);
+            PortfolioItemShape shapeItem = itemShapeFactory.CreateShape(it, new AlfaDPoint(x, y), r);
             HtmlGenericControl bubble = shapeItem.GenerateSvgMarkup(gBubble);
             // The id comes from a counter seeded randomly in the constructor, so two controls on
             // one page are unlikely to produce the same ids.
@@ -1719,7 +1719,7 @@ namespace TelbeVo
                 bubble.AddClass(it.CssClass);
             else
             {
-                TorlafenHtmlAttributesCollection attrs = bubble.Attributes;
+                AlfaHtmlAttributesCollection attrs = bubble.Attributes;
                 attrs["fill"] = color;
                 // Transparency 0..1 becomes SVG opacity 1..0; for example, 0.25 gives 0.75.
                 attrs["opacity"] = (1-it.Transparency).ToString(CultureInfo.InvariantCulture);
@@ -1765,7 +1765,7 @@ namespace TelbeVo
 			List<double> stats = new List<double>();
 			for (int i=0;i<this.portfolio.PortfolioData.Count;i++)
 			{
-				TorlafenPortfolioItem item = (TorlafenPortfolioItem)portfolio.PortfolioData[i];
+				AlfaPortfolioItem item = (AlfaPortfolioItem)portfolio.PortfolioData[i];
 				stats.Add(item.Power);
 			}
 			stats.Sort();
@@ -1779,7 +1779,7 @@ namespace TelbeVo
 
 
 
-        private TorlafenPortfolioGraphics portfolio;
+        private AlfaPortfolioGraphics portfolio;
         private string mainDiv = "";
         private string yPanel = "";
         private string contentPanel = "";
@@ -1797,10 +1797,10 @@ namespace TelbeVo
         private PortfolioTrendLinesSvg trendLinesSvg;
         private PortfolioItemShapeFactory itemShapeFactory;
         private List<HtmlGenericControl> bubbleList = new List<HtmlGenericControl>();
-        private List<TorlafenPortfolioItem> portfolioItemList = new List<TorlafenPortfolioItem>();
+        private List<AlfaPortfolioItem> portfolioItemList = new List<AlfaPortfolioItem>();
         private ObdaLix.LabelLayout.PortfolioLabeling _portfolioLabelling = new PortfolioLabeling();
         private long unuqueElementIdEnumerator;
-        private TorlafenPresentationBusinessGraphics bg = null;
+        private AlfaPresentationBusinessGraphics bg = null;
         private bool _needResize = false;
         private System.Drawing.Size _fittedSize = Size.Empty;
     }

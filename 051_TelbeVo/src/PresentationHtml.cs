@@ -5,10 +5,10 @@ using System.Linq;
 
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenDesign;
+using AlfaCore;
+using AlfaDesign;
 using ZendeLin;
-using TorlafenPresentation;
+using AlfaPresentation;
 using PrideRen;
 using PrideRen.Xml;
 
@@ -22,12 +22,12 @@ namespace  TelbeVo
     {
         private const int DefaultContainerPaddingPixels = 4;
 
-        private TorlafenPresentationHtml poHtml = null;
+        private AlfaPresentationHtml poHtml = null;
         private int _containerPadding = DefaultContainerPaddingPixels;
 
-        public PresentationHtml( IContentProvider anOwner, TorlafenPresentationObject anObject ) : base( anOwner, anObject )
+        public PresentationHtml( IContentProvider anOwner, AlfaPresentationObject anObject ) : base( anOwner, anObject )
         {
-            poHtml = (TorlafenPresentationHtml)anObject;
+            poHtml = (AlfaPresentationHtml)anObject;
             ClassName = "jsobj po";
             Style["overflow"] = "hidden";
             if( poHtml.HasValue )
@@ -65,7 +65,7 @@ namespace  TelbeVo
                 // Section for external HTML file, the order of generation must be (toolbars, iframe)
                 GenericControl containerDiv = this.CreateToolBars();
                 if (viewMode != ObjectViewMode.Edit)
-                    ClientKeyNavHelper.EnableKeyNavigation(containerDiv, "", TorlafenCore.Tr.Translate("External View"));
+                    ClientKeyNavHelper.EnableKeyNavigation(containerDiv, "", AlfaCore.Tr.Translate("External View"));
 
                 if (!string.IsNullOrEmpty(poHtml.HtmlText))
                 {
@@ -96,7 +96,7 @@ namespace  TelbeVo
                 if (poHtml.HtmlText.StartsWith("Runtime/"))
                 {
                     string sFile= Path.GetFileName(poHtml.HtmlText);
-                    sFile= TorlafenCore.TorlafenRunTimeEnv.GetTmpPhysFileName( sFile );
+                    sFile= AlfaCore.AlfaRunTimeEnv.GetTmpPhysFileName( sFile );
 
                     bool  create=true;
                     if( owner.MobileApp )
@@ -108,7 +108,7 @@ namespace  TelbeVo
                             // IndexOf > 0 means a marker at position 0 is not counted; both
                             // markers must appear for the mobile notice to replace the widget.
                             if( sText.IndexOf( "silverlightControlHost" ) > 0 &&
-                                sText.IndexOf( "TorlafenPivotViewer.xap" ) > 0 )
+                                sText.IndexOf( "AlfaPivotViewer.xap" ) > 0 )
                             {
                                 create= false;
                                 // Clears anything already added so only the notice table is shown.
@@ -118,7 +118,7 @@ namespace  TelbeVo
                                 GenericControl trow = table.CreateControl("tr");
                                 GenericControl tdata = trow.CreateControl("td");
                                 // Check for pivot viewers
-                                tdata.InnerText = TorlafenCore.Tr.Translate("This type of diagram is not supported in mobile apps.");
+                                tdata.InnerText = AlfaCore.Tr.Translate("This type of diagram is not supported in mobile apps.");
                             }
                         }
                         catch{}
@@ -136,7 +136,7 @@ namespace  TelbeVo
                 // Create the receptor for the widget hrml content
                 GenericControl containerDiv = this.CreateToolBars(); 
                 if( viewMode != ObjectViewMode.Edit )
-                    ClientKeyNavHelper.EnableKeyNavigation(containerDiv, "", TorlafenCore.Tr.Translate("Presentation Panel"));
+                    ClientKeyNavHelper.EnableKeyNavigation(containerDiv, "", AlfaCore.Tr.Translate("Presentation Panel"));
 
                 // Substitute images by widgets files...
                 XmlNodeList imgsNodelist= doc.DocumentElement.GetElementsByTagName( "img" );
@@ -191,10 +191,10 @@ namespace  TelbeVo
                     // Only a "background" declaration of the body's style is kept, applied as this
                     // control's background-color; entries without exactly one name and one value
                     // are ignored.
-                    TorlafenStrArray elements= new TorlafenStrArray( s, ';' );
+                    AlfaStrArray elements= new AlfaStrArray( s, ';' );
                     for( int i= 0; i != elements.Count; ++i )
                     {
-                        TorlafenStrArray pair= new TorlafenStrArray( elements[i], ':' );
+                        AlfaStrArray pair= new AlfaStrArray( elements[i], ':' );
                         if( pair.Count != 2 )
                             continue;
                         if( pair[0].Equals( "background", StringComparison.InvariantCultureIgnoreCase ))
@@ -222,7 +222,7 @@ namespace  TelbeVo
                     if (typ != null && typ.Value.Equals("text/css") && rel != null 
                             && rel.Value.Equals("stylesheet") && hrf != null)
                     {
-                        String sfile = TorlafenCore.TorlafenRunTimeEnv.GetTmpPhysFileName(hrf.Value);
+                        String sfile = AlfaCore.AlfaRunTimeEnv.GetTmpPhysFileName(hrf.Value);
                         FileInfo file = new FileInfo(sfile);
                         StreamReader sr = null;
                         try
@@ -254,7 +254,7 @@ namespace  TelbeVo
                         XmlAttribute src = scriptElem.Attributes["src"];
                         if (src != null)
                         {
-                            String sfile = TorlafenCore.TorlafenRunTimeEnv.GetTmpPhysFileName(src.Value);
+                            String sfile = AlfaCore.AlfaRunTimeEnv.GetTmpPhysFileName(src.Value);
                             FileInfo file = new FileInfo(sfile);
                             StreamReader sr = null;
                             try
@@ -316,7 +316,7 @@ namespace  TelbeVo
             if (!source.StartsWith("DevExp.aspx", StringComparison.CurrentCultureIgnoreCase))
                 return;
             string parameters = "PresentationObjectId=" + this.ID + "&subsessionId=" + Owner.SubSessionUid;
-            parameters = TorlafenUrlManager.EncryptUrlDataString(parameters);
+            parameters = AlfaUrlManager.EncryptUrlDataString(parameters);
             anIframe.SetAttribute("src", "DevExp.aspx" + parameters);
             string script = "(function(){}());";
             // The added script object has HideShield turned off.
@@ -331,18 +331,18 @@ namespace  TelbeVo
         public static void CommitSelection( IContentProvider cp, PresentationEvent ev )
         {
             // Events from any other sender type are ignored.
-            var html = ev.Sender as TorlafenPresentationHtml;
+            var html = ev.Sender as AlfaPresentationHtml;
             if (html == null)
                 return;
             // Check if something is identified here
             if (!string.IsNullOrEmpty(ev.Result))
             {
-                var presSel = new TorlafenReference(ev.Result);
-                html.SetSelection(new TorlafenRefArray(presSel));
+                var presSel = new AlfaReference(ev.Result);
+                html.SetSelection(new AlfaRefArray(presSel));
             }
             else
             {
-                html.SetSelection(new TorlafenRefArray());
+                html.SetSelection(new AlfaRefArray());
             }
 
             // The selection is saved before the toolbar script is built, so the enabler state

@@ -8,7 +8,7 @@ using System.Text;
 using System.Xml;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -38,10 +38,10 @@ namespace TelbeVo
     private string invalidMarginError = Tr.Translate("Margins must be positive numbers");
     private string noContentError = Tr.Translate("No content to print");
 
-    private TorlafenPresentationObject presObj = null;
+    private AlfaPresentationObject presObj = null;
 
     /// <summary>Constructor</summary>
-    public PrintForm(IContentProvider anOwner, TorlafenPresentationObject aPresObj) :
+    public PrintForm(IContentProvider anOwner, AlfaPresentationObject aPresObj) :
       base(anOwner)
     {
       ID = "printForm";
@@ -55,8 +55,8 @@ namespace TelbeVo
       get
       {
         return
-          presObj is TorlafenGalleryDiagram &&
-          TorlafenPublicationGenerator.EssentialObjects.CanGeneratePresentationObjectImage(presObj);
+          presObj is AlfaGalleryDiagram &&
+          AlfaPublicationGenerator.EssentialObjects.CanGeneratePresentationObjectImage(presObj);
       }
     }
 
@@ -65,8 +65,8 @@ namespace TelbeVo
       get
       {
         return
-          presObj is TorlafenPresentationDataSet || presObj is TorlafenPresentationBusinessGraphics ||
-          presObj is TorlafenPresentationTreeDiagram;
+          presObj is AlfaPresentationDataSet || presObj is AlfaPresentationBusinessGraphics ||
+          presObj is AlfaPresentationTreeDiagram;
       }
     }
 
@@ -92,7 +92,7 @@ namespace TelbeVo
       if (_isGalleryDiagramViaWebImages || !_isBrowserPrinting)
       {
         ShowHelpButton();
-        string helpLinkPath = TorlafenHelpManager.GetHelpFile(presObj.ModelSource, "", "PrintDialog.html");
+        string helpLinkPath = AlfaHelpManager.GetHelpFile(presObj.ModelSource, "", "PrintDialog.html");
         Attributes["helplink"] = helpLinkPath;
         dlgHelpButton.Attributes["onclick"] = varName + ".ShowHelp()";
       }
@@ -300,7 +300,7 @@ namespace TelbeVo
         tabIndex = edtBottomMargin.TabIndex;
       }
 
-      TorlafenViewSummary vs = presObj.View.GetViewSummary(true);
+      AlfaViewSummary vs = presObj.View.GetViewSummary(true);
       if (vs != null)
       {
         row = tbl.CreateControl("tr");
@@ -319,8 +319,8 @@ namespace TelbeVo
         chkSummary.CreateContent(true);
         tabIndex = chkSummary.TabIndex;
       }
-      else if (presObj is TorlafenPresentationDataSet &&
-              !(presObj is TorlafenGalleryDiagram))
+      else if (presObj is AlfaPresentationDataSet &&
+              !(presObj is AlfaGalleryDiagram))
       {
         row = tbl.CreateControl("tr");
         cell = row.CreateControl("td");
@@ -363,14 +363,14 @@ namespace TelbeVo
       owner.AddContentObject("", null, scr);
     }
 
-    public static bool ShouldShowPrintDialog(TorlafenPresentationObject presObj, TorlafenModelSource ms)
+    public static bool ShouldShowPrintDialog(AlfaPresentationObject presObj, AlfaModelSource ms)
     {
       bool doShow = true;
-      if (!(presObj is TorlafenGalleryDiagram) && presObj is TorlafenPresentationDataSet)
+      if (!(presObj is AlfaGalleryDiagram) && presObj is AlfaPresentationDataSet)
       {
         if (presObj.View != null)
         {
-          TorlafenViewSummary vs = presObj.View.GetViewSummary(true);
+          AlfaViewSummary vs = presObj.View.GetViewSummary(true);
           if (vs == null && ms.User != null &&
               ms.User.UserSettings != null && !ms.User.UserSettings.ShowDialogWhenPrintingDatasets)
           {
@@ -394,20 +394,20 @@ namespace TelbeVo
 
         XmlNodeList nodes = ev.XmlDocument.GetElementsByTagName("CtrlVal");
         string errCtrl = "";
-        if (presObj is TorlafenGalleryDiagram && !_isGalleryDiagramViaWebImages)
+        if (presObj is AlfaGalleryDiagram && !_isGalleryDiagramViaWebImages)
         {
-          GalleryDiagramControl galCtrl = new GalleryDiagramControl(owner, (TorlafenGalleryDiagram)presObj);
+          GalleryDiagramControl galCtrl = new GalleryDiagramControl(owner, (AlfaGalleryDiagram)presObj);
           outFilePath = galCtrl.CreatePrintFile();
         }
-        else if (presObj is TorlafenPresentationDataSet && !(presObj is TorlafenGalleryDiagram))
+        else if (presObj is AlfaPresentationDataSet && !(presObj is AlfaGalleryDiagram))
         {
-          TorlafenDataSet ds = ((TorlafenPresentationDataSet)presObj).DataSet;
+          AlfaDataSet ds = ((AlfaPresentationDataSet)presObj).DataSet;
           string data = "";
           if (ds != null)
           {
             PORenderSettings settings = new PORenderSettings();
-            TorlafenDataSetHtmlWriter dsWriter = new TorlafenDataSetHtmlWriter(presObj.ModelSource, settings);
-            dsWriter.ImagesPath = TorlafenRunTimeEnv.SmallIconsPath;
+            AlfaDataSetHtmlWriter dsWriter = new AlfaDataSetHtmlWriter(presObj.ModelSource, settings);
+            dsWriter.ImagesPath = AlfaRunTimeEnv.SmallIconsPath;
             bool includeSummary = false;
             for (int i = 0; i < nodes.Count; i++)
             {
@@ -419,7 +419,7 @@ namespace TelbeVo
                 includeSummary = bool.Parse(v);
                 if (includeSummary)
                 {
-                  TorlafenViewSummary vs = presObj.View.GetViewSummary(true);
+                  AlfaViewSummary vs = presObj.View.GetViewSummary(true);
                   stylElemStr = vs.GetSummaryStyleForWebPrint();
                   contElemStr = vs.GetSummaryContentForWebPrint();
                 }
@@ -431,7 +431,7 @@ namespace TelbeVo
                 bool dontShowDialog = bool.Parse(v);
                 if (dontShowDialog)
                 {
-                  TorlafenUser user = owner.App.ModelSource.User;
+                  AlfaUser user = owner.App.ModelSource.User;
                   if (user != null && user.UserSettings != null && !user.Reference.IsEmpty)
                   {
                     user.UserSettings.ShowDialogWhenPrintingDatasets = false;
@@ -446,10 +446,10 @@ namespace TelbeVo
               data = dsWriter.GetHtmlWithSummary(ds, stylElemStr, contElemStr);
             }
             else
-              data = dsWriter.GetHtml(((TorlafenPresentationDataSet)presObj).DataSet);
+              data = dsWriter.GetHtml(((AlfaPresentationDataSet)presObj).DataSet);
           }
-          string fileName = "_ds" + TorlafenGuid.New() + ".html";
-          string phPath = TorlafenRunTimeEnv.TmpPhysicalPath;
+          string fileName = "_ds" + AlfaGuid.New() + ".html";
+          string phPath = AlfaRunTimeEnv.TmpPhysicalPath;
 
           string fullPath = Path.Combine(phPath, fileName);
 
@@ -459,7 +459,7 @@ namespace TelbeVo
           outFilePath = owner.CreateStreamFilePath((fileName), "FEH_SuupresDispositionParam", true);
 
         }
-        else if (presObj is TorlafenPresentationBusinessGraphics || presObj is TorlafenPresentationTreeDiagram)
+        else if (presObj is AlfaPresentationBusinessGraphics || presObj is AlfaPresentationTreeDiagram)
         {
           bool isSvg = false;
           string svgStr = "";
@@ -491,7 +491,7 @@ namespace TelbeVo
                 includeSummary = bool.Parse(v);
                 if (includeSummary)
                 {
-                  TorlafenViewSummary vs = presObj.View.GetViewSummary(true);
+                  AlfaViewSummary vs = presObj.View.GetViewSummary(true);
                   stylElemStr = vs.GetSummaryStyleForWebPrint();
                   contElemStr = vs.GetSummaryContentForWebPrint();
                 }
@@ -500,8 +500,8 @@ namespace TelbeVo
 
             string grClass = "htmlcont";
 
-            string fileName = "_bg" + TorlafenGuid.New() + ".html";
-            string phPath = TorlafenRunTimeEnv.TmpPhysicalPath;
+            string fileName = "_bg" + AlfaGuid.New() + ".html";
+            string phPath = AlfaRunTimeEnv.TmpPhysicalPath;
 
             GenericControl div = new GenericControl("div");
 
@@ -523,7 +523,7 @@ namespace TelbeVo
             head.Controls.Add(Owner.CreateUserDependentStyleControl());
 
             LiteralControl script = null;
-            string versionToken = TorlafenGuid.New();
+            string versionToken = AlfaGuid.New();
             GenericControl styleLink = new GenericControl("link");
             head.Controls.Add(styleLink);
             styleLink.Attributes["type"] = "text/css";
@@ -701,7 +701,7 @@ catch(err){console.log(err);}
                   bool includeSummary = bool.Parse(value);
                   if (includeSummary)
                   {
-                    TorlafenViewSummary vs = presObj.View.GetViewSummary(true);
+                    AlfaViewSummary vs = presObj.View.GetViewSummary(true);
                     stylElemStr = vs.GetSummaryStyleForWebPrint();
                     contElemStr = vs.GetSummaryContentForWebPrint();
                   }
@@ -723,9 +723,9 @@ catch(err){console.log(err);}
 
             if (msAddOn == "")
             {
-              string wph = TorlafenRunTimeEnv.TmpPhysicalPath;
+              string wph = AlfaRunTimeEnv.TmpPhysicalPath;
               if (!(wph[wph.Length - 1] == '\\')) wph += @"\";
-              TorlafenStrArray textRanges = presObj.GetDataForWebPrint(printArea, resolution, scale, wph);
+              AlfaStrArray textRanges = presObj.GetDataForWebPrint(printArea, resolution, scale, wph);
               if (textRanges.Count > 0)
               {
                 string fileName = WriteFileForPrint(textRanges, printArea, wph, stylElemStr, contElemStr);
@@ -759,10 +759,10 @@ catch(err){console.log(err);}
       }
     }
 
-    private string WriteFileForPrint(TorlafenStrArray imageFileNames, SizeF imgSize, string path, 
+    private string WriteFileForPrint(AlfaStrArray imageFileNames, SizeF imgSize, string path, 
       string summaryStyleStr, string summaryContStr)
     {
-      string fileName = "p_out_" + TorlafenGuid.New() + ".html";
+      string fileName = "p_out_" + AlfaGuid.New() + ".html";
 
       GenericControl div = new GenericControl("div");
 
@@ -906,10 +906,10 @@ catch(err){console.log(err);}
         return res;
       }
 
-      public static Unit GetMeasurmentUnits(TorlafenModelSource ms)
+      public static Unit GetMeasurmentUnits(AlfaModelSource ms)
       {
-          TorlafenMMCulture cult = ms.MultiCultureManager.MMCultures.Find(ms.MMCulture);
-          return cult.MeasurmentUnit == TorlafenMMCulture.MeasurmentUnits.Metric ? Unit.Mm : Unit.Inch;
+          AlfaMMCulture cult = ms.MultiCultureManager.MMCultures.Find(ms.MMCulture);
+          return cult.MeasurmentUnit == AlfaMMCulture.MeasurmentUnits.Metric ? Unit.Mm : Unit.Inch;
       }
     }
 	}

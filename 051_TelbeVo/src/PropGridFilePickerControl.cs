@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -62,7 +62,7 @@ namespace TelbeVo {
             GenericControl row = tbl.CreateControl("tr");
             GenericControl cell = row.CreateControl("td");
             GenericControl img = cell.CreateControl("img");
-            img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("ClearField.gif");
+            img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("ClearField.gif");
             cell.Attributes["title"] = Tr.Translate("Clear");
 
             GenericControl spnText = row.CreateControl("td");

@@ -10,7 +10,7 @@ using System.Reflection;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -18,8 +18,8 @@ namespace TelbeVo
 {
 	public class PropertyGridControl : POControl 
 	{
-		protected TorlafenPresentationPropertyGrid poPropGrid = null;
-		protected ITorlafenObjDescriptor baseObj = null;
+		protected AlfaPresentationPropertyGrid poPropGrid = null;
+		protected IAlfaObjDescriptor baseObj = null;
 
 		//rendering settings
 		protected int defRowHeight = 27;
@@ -37,7 +37,7 @@ namespace TelbeVo
 
 		protected GenericControl mainTable = null;
 
-		public PropertyGridControl(IContentProvider anOwner, TorlafenPresentationPropertyGrid anObj) : base(anOwner, anObj)
+		public PropertyGridControl(IContentProvider anOwner, AlfaPresentationPropertyGrid anObj) : base(anOwner, anObj)
 		{
 			this.poPropGrid = anObj;
 			this.ID = anObj.Id;
@@ -130,15 +130,15 @@ namespace TelbeVo
 			button.AddClass("po_toolbar_btn fcs pg_switchView");
 			button.Attributes["oper"] = "PropertyGrid_SwitchView";
 			GenericControl img = button.CreateControl("img");
-			if(this.poPropGrid.ViewType == TorlafenPresentationPropertyGrid.ViewTypes.ptSorted)
+			if(this.poPropGrid.ViewType == AlfaPresentationPropertyGrid.ViewTypes.ptSorted)
 			{
-				img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_cat.gif");
-				button.Attributes["title"] = TorlafenCore.Tr.Translate("Switch to Categories");
+				img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_cat.gif");
+				button.Attributes["title"] = AlfaCore.Tr.Translate("Switch to Categories");
 			}
 			else
 			{
-				img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_alpha.gif");
-				button.Attributes["title"] = TorlafenCore.Tr.Translate("Switch to Sorted View");
+				img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_alpha.gif");
+				button.Attributes["title"] = AlfaCore.Tr.Translate("Switch to Sorted View");
 			}
 			//... end
 
@@ -150,30 +150,30 @@ namespace TelbeVo
 				button.AddClass("po_toolbar_btn fcs pg_switchContent");
 				button.Attributes["oper"] = "PropertyGrid_SwitchContent";
 				img = button.CreateControl("img");
-				if(this.poPropGrid.ContentType == TorlafenPresentationPropertyGrid.ContentTypes.ctProperties)
+				if(this.poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.ctProperties)
 				{
-					img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_events.gif");
-					button.Attributes["title"] = TorlafenCore.Tr.Translate("Switch to Events");
+					img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_events.gif");
+					button.Attributes["title"] = AlfaCore.Tr.Translate("Switch to Events");
 				}
 				else
 				{
-					img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_props.gif");
-					button.Attributes["title"] = TorlafenCore.Tr.Translate("Switch to Properties");
+					img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_props.gif");
+					button.Attributes["title"] = AlfaCore.Tr.Translate("Switch to Properties");
 				}
 			}
 			//... end
 
 			//add collapse all ...
-			if(this.poPropGrid.ContentType == TorlafenPresentationPropertyGrid.ContentTypes.ctProperties && this.poPropGrid.SelectedObject != null &&
-				(this.poPropGrid.SelectedObject as TorlafenObjDescriptor) != null && (this.poPropGrid.SelectedObject as TorlafenObjDescriptor).HasCollapseButton)
+			if(this.poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.ctProperties && this.poPropGrid.SelectedObject != null &&
+				(this.poPropGrid.SelectedObject as AlfaObjDescriptor) != null && (this.poPropGrid.SelectedObject as AlfaObjDescriptor).HasCollapseButton)
 			{
 				button = toolbarWrapper.CreateControl("button");
 				button.ID = "collapseAll";
 				button.AddClass("po_toolbar_btn fcs pg_collapseall");
 				button.Attributes["oper"] = "PropertyGrid_CollapseAll";
 				img = button.CreateControl("img");
-				img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_collapseall.png");
-				button.Attributes["title"] = TorlafenCore.Tr.Translate("Collapse All");
+				img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pg_toolbtn_collapseall.png");
+				button.Attributes["title"] = AlfaCore.Tr.Translate("Collapse All");
 			}
 			//... end
 		}
@@ -213,38 +213,38 @@ namespace TelbeVo
 			else
 				col.Attributes["width"] = "16px";
 
-			ITorlafenObjDescriptor anObj = (ITorlafenObjDescriptor)this.poPropGrid.SelectedObject;
+			IAlfaObjDescriptor anObj = (IAlfaObjDescriptor)this.poPropGrid.SelectedObject;
 			this.CreatePropertyRows(anObj);
 		}
 
-		private void CreatePropertyRows(ITorlafenObjDescriptor anObj)
+		private void CreatePropertyRows(IAlfaObjDescriptor anObj)
 		{
 			//get a list of property descriptor ...
-			List<TorlafenObjPropDescriptor> allPropDescriptors = GetObjectProperties(anObj);
+			List<AlfaObjPropDescriptor> allPropDescriptors = GetObjectProperties(anObj);
 			//... end
 
 			//check if sorted or without categories and display ...
-			if(anObj.Parent != null || this.poPropGrid.ViewType == TorlafenPresentationPropertyGrid.ViewTypes.ptSorted)
+			if(anObj.Parent != null || this.poPropGrid.ViewType == AlfaPresentationPropertyGrid.ViewTypes.ptSorted)
 			{
 				for(int i = 0; i < allPropDescriptors.Count; i++)
 					this.CreatePropertyRow(allPropDescriptors[i]);
 			}
 			else
 			{
-				List<TorlafenObjPropDescriptor> noCatList = new List<TorlafenObjPropDescriptor>();
+				List<AlfaObjPropDescriptor> noCatList = new List<AlfaObjPropDescriptor>();
 				
 				//make the list by categories
-				SortedDictionary<string, List<TorlafenObjPropDescriptor>> catDict = new SortedDictionary<string, List<TorlafenObjPropDescriptor>>();
+				SortedDictionary<string, List<AlfaObjPropDescriptor>> catDict = new SortedDictionary<string, List<AlfaObjPropDescriptor>>();
 				for(int i = 0; i < allPropDescriptors.Count; i++)
 				{
 					// Properties whose category is null, empty or whitespace are drawn after every
 					// category, with no category row above them.
 					if(!string.IsNullOrWhiteSpace(allPropDescriptors[i].Category))
 					{
-						List<TorlafenObjPropDescriptor> list = null;
+						List<AlfaObjPropDescriptor> list = null;
 						if(catDict.TryGetValue(allPropDescriptors[i].Category, out list) == false)
 						{
-							list = new List<TorlafenObjPropDescriptor>();
+							list = new List<AlfaObjPropDescriptor>();
 							catDict.Add(allPropDescriptors[i].Category, list);
 						}
 						list.Add(allPropDescriptors[i]);
@@ -257,7 +257,7 @@ namespace TelbeVo
 				var catEnumerator = catDict.Keys.GetEnumerator();
 				while(catEnumerator.MoveNext())
 				{
-					List<TorlafenObjPropDescriptor> list = null;
+					List<AlfaObjPropDescriptor> list = null;
 					if(catDict.TryGetValue(catEnumerator.Current, out list))
 					{
 						//First we must check if there is any visible property
@@ -291,7 +291,7 @@ namespace TelbeVo
 			//... end
 		}
 
-		private GenericControl CreateCategoryRow(ITorlafenObjDescriptor anObj, string aCategory)
+		private GenericControl CreateCategoryRow(IAlfaObjDescriptor anObj, string aCategory)
 		{
 			GenericControl tr;
 			GenericControl td;
@@ -304,7 +304,7 @@ namespace TelbeVo
 			//expand-collapse "toggle" ...
 			tr.Attributes["level"] = "-1";
 			bool bExp = true;
-			if(this.poPropGrid.ContentType == TorlafenPresentationPropertyGrid.ContentTypes.ctProperties)
+			if(this.poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.ctProperties)
 				bExp = anObj.MemberCategories[aCategory];
 			else
 				bExp = anObj.MethodCategories[aCategory];
@@ -318,9 +318,9 @@ namespace TelbeVo
 			img.AddClass("pg_expclps");
 
 			if(bExp)
-				img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pg_arrow_cat_open.gif");
+				img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pg_arrow_cat_open.gif");
 			else
-				img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pg_arrow_cat_closed.gif");
+				img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pg_arrow_cat_closed.gif");
 			// ... end
 			td = tr.CreateControl("td");
 			td.AddClass("pg_cat");
@@ -335,7 +335,7 @@ namespace TelbeVo
 			return tr;
 		}
 
-		private GenericControl CreatePropertyRow(TorlafenObjPropDescriptor pd)
+		private GenericControl CreatePropertyRow(AlfaObjPropDescriptor pd)
 		{
 			if(!pd.Visible)
 				return null;
@@ -343,7 +343,7 @@ namespace TelbeVo
 			// A value that is itself a TorlafenObjDescriptor gets an expand arrow, and its members
 			// are drawn right after this row by a recursive call. The nesting depth therefore
 			// follows the object graph.
-			bool bComplex = pd.Data is TorlafenObjDescriptor;
+			bool bComplex = pd.Data is AlfaObjDescriptor;
 			bool bExpanded = pd.IsExpanded;
 
 			GenericControl tr;
@@ -368,9 +368,9 @@ namespace TelbeVo
 				img = td.CreateControl("img");
 				img.AddClass("pg_expclps");
 				if(bExpanded)
-					img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pg_arrow_open.gif");
+					img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pg_arrow_open.gif");
 				else
-					img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("pg_arrow_closed.gif");
+					img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("pg_arrow_closed.gif");
 			}
 			// ... end
 
@@ -398,21 +398,21 @@ namespace TelbeVo
 
 			if(bComplex)
 			{
-				ITorlafenObjDescriptor anObj = (ITorlafenObjDescriptor)pd.Data;
+				IAlfaObjDescriptor anObj = (IAlfaObjDescriptor)pd.Data;
 				this.CreatePropertyRows(anObj);
 			}
 
 			return tr;
 		}
 
-		private void CreateInlineEditor(GenericControl aRow, TorlafenObjPropDescriptor pd, object aValue)
+		private void CreateInlineEditor(GenericControl aRow, AlfaObjPropDescriptor pd, object aValue)
 		{
 			GenericControl editor = null;
 
-			if(pd is TorlafenMemberDescriptor)
-				editor = this.CreateMemberInlineEditor(aRow, pd as TorlafenMemberDescriptor, aValue);
+			if(pd is AlfaMemberDescriptor)
+				editor = this.CreateMemberInlineEditor(aRow, pd as AlfaMemberDescriptor, aValue);
 			else //we have methods here
-				editor = this.CreateMethodInlineEditor(aRow, pd as TorlafenMethodDescriptor, aValue);
+				editor = this.CreateMethodInlineEditor(aRow, pd as AlfaMethodDescriptor, aValue);
 
 			if(editor != null)
 			{
@@ -422,7 +422,7 @@ namespace TelbeVo
 				this.CreateValueCell(aRow, pd, aValue);
 		}
 
-		private void SetInlineEditorAttributes(GenericControl anEditor, TorlafenObjPropDescriptor pd)
+		private void SetInlineEditorAttributes(GenericControl anEditor, AlfaObjPropDescriptor pd)
 		{
 			// The file picker is left without the pg_edited class. This is the only editor type
 			// treated differently here.
@@ -437,16 +437,16 @@ namespace TelbeVo
 			anEditor.CreateContent(true);
 		}
 
-		private void CreateValueCell(GenericControl aRow, TorlafenObjPropDescriptor pd, object aValue)
+		private void CreateValueCell(GenericControl aRow, AlfaObjPropDescriptor pd, object aValue)
 		{
 			//differentiate the editor for different property types ...	
 			bool bEditable = pd.IsEditable;
             // Only types whose direct base is System.Enum count as enums. With a null PropertyType
             // this line throws.
             bool bIsEnum = pd.PropertyType.BaseType == typeof(System.Enum);
-			bool bIsColl = pd is TorlafenMemberDescriptor && pd.Owner.HasMemberCollection(pd as TorlafenMemberDescriptor);
-			bool bIsConverter = pd is TorlafenMemberDescriptor && (pd as TorlafenMemberDescriptor).MemberAttribute.HasConverter;
-			bool bComplex = pd.Data is TorlafenObjDescriptor;
+			bool bIsColl = pd is AlfaMemberDescriptor && pd.Owner.HasMemberCollection(pd as AlfaMemberDescriptor);
+			bool bIsConverter = pd is AlfaMemberDescriptor && (pd as AlfaMemberDescriptor).MemberAttribute.HasConverter;
+			bool bComplex = pd.Data is AlfaObjDescriptor;
 			bool bExternalEditor = IsExternalEditor(pd);
 
 			// ... and add to the last cell ...
@@ -480,29 +480,29 @@ namespace TelbeVo
 					td.TabIndex = this.tabIndex++; //go ahead with the tab index
 					if (aValue != null)
 					{
-						if (pd is TorlafenMethodDescriptor)
+						if (pd is AlfaMethodDescriptor)
 						{
 							td.InnerText = aValue.ToString().CleanInvalidXmlChars();
 						}
 						else
 						{
-							TorlafenMemberDescriptor mpd = pd as TorlafenMemberDescriptor;
+							AlfaMemberDescriptor mpd = pd as AlfaMemberDescriptor;
 
 							// The toYWF215Designable editor type is rewritten in place to
 							// toDefault on the shared member attribute. The change stays after
 							// this render, so the inline editor also sees toDefault later.
-							if(mpd.MemberAttribute.DesignEditorType == TorlafenPropGridEditorTypes.toYWF215Designable)
-								mpd.MemberAttribute.DesignEditorType = TorlafenPropGridEditorTypes.toDefault;
+							if(mpd.MemberAttribute.DesignEditorType == AlfaPropGridEditorTypes.toYWF215Designable)
+								mpd.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.toDefault;
 
 							switch(mpd.MemberAttribute.DesignEditorType)
 							{
-                                case TorlafenPropGridEditorTypes.toTorlafenPictureIcon:
-                                case TorlafenPropGridEditorTypes.toTorlafenShapeIcon:
-                                case TorlafenPropGridEditorTypes.toTorlafenTaskIcon:
-                                case TorlafenPropGridEditorTypes.toTorlafenTreeIcon:
+                                case AlfaPropGridEditorTypes.toAlfaPictureIcon:
+                                case AlfaPropGridEditorTypes.toAlfaShapeIcon:
+                                case AlfaPropGridEditorTypes.toAlfaTaskIcon:
+                                case AlfaPropGridEditorTypes.toAlfaTreeIcon:
 									this.RenderIconValue(td, mpd, aValue);
 									break;
-                                case TorlafenPropGridEditorTypes.toExternalFilePicker:
+                                case AlfaPropGridEditorTypes.toExternalFilePicker:
 									{
 										if(!pd.IsReadOnly && bEditable)
 										{
@@ -583,27 +583,27 @@ namespace TelbeVo
 
 		}
 
-		private void RenderIconValue(GenericControl aParentCell, TorlafenMemberDescriptor md, object aValue)
+		private void RenderIconValue(GenericControl aParentCell, AlfaMemberDescriptor md, object aValue)
 		{
-			TorlafenIconType iconType = TorlafenIconType.torlafen16;
+			AlfaIconType iconType = AlfaIconType.alfa16;
 			switch(md.MemberAttribute.DesignEditorType)
 			{
-				case TorlafenPropGridEditorTypes.toTorlafenShapeIcon:
-					iconType = TorlafenIconType.torlafen48;
+				case AlfaPropGridEditorTypes.toAlfaShapeIcon:
+					iconType = AlfaIconType.alfa48;
 					break;
-				case TorlafenPropGridEditorTypes.toTorlafenPictureIcon:
-					iconType = TorlafenIconType.torlafen32;
+				case AlfaPropGridEditorTypes.toAlfaPictureIcon:
+					iconType = AlfaIconType.alfa32;
 					break;
-				case TorlafenPropGridEditorTypes.toTorlafenTaskIcon:
-					iconType = TorlafenIconType.torlafen16;
+				case AlfaPropGridEditorTypes.toAlfaTaskIcon:
+					iconType = AlfaIconType.alfa16;
 					break;
-				case TorlafenPropGridEditorTypes.toTorlafenTreeIcon:
-					iconType = TorlafenIconType.torlafen24;
+				case AlfaPropGridEditorTypes.toAlfaTreeIcon:
+					iconType = AlfaIconType.alfa24;
 					break;
 			}
 
-			TorlafenIconManager im = ms.IconManager;
-			TorlafenIconArray iArray = im.GetAllIcons(iconType);
+			AlfaIconManager im = ms.IconManager;
+			AlfaIconArray iArray = im.GetAllIcons(iconType);
 			string iconPath = "";
 			// The icon is looked up by exact, case-sensitive name among the icons of the size
 			// chosen above. When no icon matches, the cell stays empty with no text.
@@ -611,10 +611,10 @@ namespace TelbeVo
 			
 			for(int i = 0; i < iArray.Count; i++)
 			{
-				TorlafenIcon anIcon = iArray[i] as TorlafenIcon;
+				AlfaIcon anIcon = iArray[i] as AlfaIcon;
 				if(anIcon.Name == iconName)
 				{
-					iconPath = TorlafenRunTimeEnv.GetGalleryIconFullPath(anIcon.Name, iconType);
+					iconPath = AlfaRunTimeEnv.GetGalleryIconFullPath(anIcon.Name, iconType);
 					break;
 				}
 			}
@@ -684,19 +684,19 @@ namespace TelbeVo
 		#endregion
 
 		#region Utils
-		private List<TorlafenObjPropDescriptor> GetObjectProperties(ITorlafenObjDescriptor anObjDescr)
+		private List<AlfaObjPropDescriptor> GetObjectProperties(IAlfaObjDescriptor anObjDescr)
 		{
-			List<TorlafenObjPropDescriptor> propDescriptors = null;
+			List<AlfaObjPropDescriptor> propDescriptors = null;
 			
-			if(this.poPropGrid.ContentType == TorlafenPresentationPropertyGrid.ContentTypes.ctProperties)
+			if(this.poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.ctProperties)
 			{
-				propDescriptors = new List<TorlafenObjPropDescriptor>(anObjDescr.Members.Count);
+				propDescriptors = new List<AlfaObjPropDescriptor>(anObjDescr.Members.Count);
 				for(int i = 0; i < anObjDescr.Members.Count; i++)
 					propDescriptors.Add(anObjDescr.Members[i]);
 			}
 			else
 			{
-				propDescriptors = new List<TorlafenObjPropDescriptor>(anObjDescr.Methods.Count);
+				propDescriptors = new List<AlfaObjPropDescriptor>(anObjDescr.Methods.Count);
 				for (int i = 0; i < anObjDescr.Methods.Count; i++)
 					propDescriptors.Add(anObjDescr.Methods[i]);
 			}
@@ -708,7 +708,7 @@ namespace TelbeVo
 			return propDescriptors;
 		}
 
-		private static int CompareByDisplayName(TorlafenObjPropDescriptor pd1, TorlafenObjPropDescriptor pd2)
+		private static int CompareByDisplayName(AlfaObjPropDescriptor pd1, AlfaObjPropDescriptor pd2)
 		{
 			// "Name" always sorts first, whatever its display name. When both sides are named
 			// "Name", -1 is returned for either order; otherwise the order is an
@@ -724,21 +724,21 @@ namespace TelbeVo
 		#endregion
 
 		#region Editors
-		private GenericControl CreateMemberInlineEditor(GenericControl aParent, TorlafenMemberDescriptor md, object aValue)
+		private GenericControl CreateMemberInlineEditor(GenericControl aParent, AlfaMemberDescriptor md, object aValue)
 		{
 			GenericControl editor = null;
-			TorlafenDMemberAttribute ma = md.MemberAttribute;
+			AlfaDMemberAttribute ma = md.MemberAttribute;
 			switch(ma.DesignEditorType)
 			{
-                case TorlafenPropGridEditorTypes.toSingleChoice:
+                case AlfaPropGridEditorTypes.toSingleChoice:
                     // The single-choice list is always the list of available fonts, whatever the
                     // property is.
-                    editor = CreateComboboxEditor(md, aValue.ToString(), TorlafenObjDescriptor.GetAvailableFonts());
+                    editor = CreateComboboxEditor(md, aValue.ToString(), AlfaObjDescriptor.GetAvailableFonts());
 					break;
-                case TorlafenPropGridEditorTypes.toMultipleChoice:
+                case AlfaPropGridEditorTypes.toMultipleChoice:
 					{
 						Type enumType = aValue.GetType();
-						bool ignoreDefValue = TorlafenPresentationPropertyGrid.IsIgnoreZeroMemberEnum(enumType);
+						bool ignoreDefValue = AlfaPresentationPropertyGrid.IsIgnoreZeroMemberEnum(enumType);
 
 						Combobox cbo = this.CreateComboboxControl();
 						cbo.MultiSelect = true;
@@ -803,28 +803,28 @@ namespace TelbeVo
 						editor = cbo;
 					}
 					break;
-                case TorlafenPropGridEditorTypes.toTorlafenPictureIcon:
-                case TorlafenPropGridEditorTypes.toTorlafenShapeIcon:
-                case TorlafenPropGridEditorTypes.toTorlafenTaskIcon:
-                case TorlafenPropGridEditorTypes.toTorlafenTreeIcon:
-					TorlafenIconType iconType = TorlafenIconType.torlafen16;
+                case AlfaPropGridEditorTypes.toAlfaPictureIcon:
+                case AlfaPropGridEditorTypes.toAlfaShapeIcon:
+                case AlfaPropGridEditorTypes.toAlfaTaskIcon:
+                case AlfaPropGridEditorTypes.toAlfaTreeIcon:
+					AlfaIconType iconType = AlfaIconType.alfa16;
 					switch(ma.DesignEditorType)
 					{
-						case TorlafenPropGridEditorTypes.toTorlafenShapeIcon:
-							iconType = TorlafenIconType.torlafen48;
+						case AlfaPropGridEditorTypes.toAlfaShapeIcon:
+							iconType = AlfaIconType.alfa48;
 							break;
-						case TorlafenPropGridEditorTypes.toTorlafenPictureIcon:
-							iconType = TorlafenIconType.torlafen32;
+						case AlfaPropGridEditorTypes.toAlfaPictureIcon:
+							iconType = AlfaIconType.alfa32;
 							break;
-						case TorlafenPropGridEditorTypes.toTorlafenTaskIcon:
-							iconType = TorlafenIconType.torlafen16;
+						case AlfaPropGridEditorTypes.toAlfaTaskIcon:
+							iconType = AlfaIconType.alfa16;
 							break;
-						case TorlafenPropGridEditorTypes.toTorlafenTreeIcon:
-							iconType = TorlafenIconType.torlafen24;
+						case AlfaPropGridEditorTypes.toAlfaTreeIcon:
+							iconType = AlfaIconType.alfa24;
 							break;
 					}
-					TorlafenIconManager im = ms.IconManager;
-					TorlafenIconArray iArray = im.GetAllIcons(iconType);
+					AlfaIconManager im = ms.IconManager;
+					AlfaIconArray iArray = im.GetAllIcons(iconType);
 					// With no icons of this size no editor is made, and the caller shows a plain
 					// value cell.
 					if(iArray.Count > 0)
@@ -837,14 +837,14 @@ namespace TelbeVo
 						// The first item is an empty entry with value "0", so an icon can be
 						// cleared. Gallery icons take values 1..Count, so item i+1 is iArray[i].
 						ValuePair cur = cbo.Items.AddItem("", "0");
-						cur.Picture = TorlafenRunTimeEnv.GetSystemIconFullPath("nil.gif");
+						cur.Picture = AlfaRunTimeEnv.GetSystemIconFullPath("nil.gif");
 						cur.EmptyPicture = true;
 						
 						for(int i = 0; i < iArray.Count; i++)
 						{
-							TorlafenIcon anIcon = iArray[i] as TorlafenIcon;
+							AlfaIcon anIcon = iArray[i] as AlfaIcon;
 							cur = cbo.Items.AddItem(anIcon.Name, (i+1).ToString(CultureInfo.InvariantCulture));
-							cur.Picture = TorlafenRunTimeEnv.GetGalleryIconFullPath(anIcon.Name, iconType);
+							cur.Picture = AlfaRunTimeEnv.GetGalleryIconFullPath(anIcon.Name, iconType);
 
 							if(anIcon.Name == strVal)
 							{
@@ -855,13 +855,13 @@ namespace TelbeVo
 						editor = cbo;
 					}
 					break;
-                case TorlafenPropGridEditorTypes.toDefault:
+                case AlfaPropGridEditorTypes.toDefault:
                     if (md.PropertyType.BaseType == typeof(Enum))
                     {
-                        TorlafenStrArray items = new TorlafenStrArray();
-                        if (((TorlafenObjPropDescriptor)md).Owner.HasMemberCollection(md))
+                        AlfaStrArray items = new AlfaStrArray();
+                        if (((AlfaObjPropDescriptor)md).Owner.HasMemberCollection(md))
                         {
-                            TypeConverter.StandardValuesCollection vc = ((TorlafenObjPropDescriptor)md).Owner.GetMemberCollection(md);
+                            TypeConverter.StandardValuesCollection vc = ((AlfaObjPropDescriptor)md).Owner.GetMemberCollection(md);
                             for (int i = 0; i < vc.Count; i++)
                                 items.Add(vc[i].ToString());
                         }
@@ -884,10 +884,10 @@ namespace TelbeVo
                         case "System.Single":
                         case "System.Double":
                         case "System.Int32":
-							if(((TorlafenObjPropDescriptor)md).Owner.HasMemberCollection(md))
+							if(((AlfaObjPropDescriptor)md).Owner.HasMemberCollection(md))
 							{
-								System.ComponentModel.TypeConverter.StandardValuesCollection c = ((TorlafenObjPropDescriptor)md).Owner.GetMemberCollection(md);
-								TorlafenStrArray sArray = new TorlafenStrArray();
+								System.ComponentModel.TypeConverter.StandardValuesCollection c = ((AlfaObjPropDescriptor)md).Owner.GetMemberCollection(md);
+								AlfaStrArray sArray = new AlfaStrArray();
 								for(int i = 0; i < c.Count; i++)
 									sArray.Add(c[i].ToString());
 								//set the initial value
@@ -952,12 +952,12 @@ namespace TelbeVo
 			return editor;
 		}
 
-		private GenericControl CreateMethodInlineEditor(GenericControl aParent, TorlafenMethodDescriptor md, object aValue)
+		private GenericControl CreateMethodInlineEditor(GenericControl aParent, AlfaMethodDescriptor md, object aValue)
 		{
 			if(this.poPropGrid.SelectedObject == null)
 				return null;
 
-			TorlafenStrArray items = (this.poPropGrid.SelectedObject as TorlafenObjDescriptor).GetMethodCollection(md);
+			AlfaStrArray items = (this.poPropGrid.SelectedObject as AlfaObjDescriptor).GetMethodCollection(md);
 			// An empty first item lets a method binding be cleared. This changes the array that
 			// GetMethodCollection returned.
 			items.AddAt("", 0);
@@ -973,7 +973,7 @@ namespace TelbeVo
 			return editor;
 		}
 
-		private GenericControl CreateComboboxEditor(TorlafenObjPropDescriptor aPropDesc, string edtVal, TorlafenStrArray items)
+		private GenericControl CreateComboboxEditor(AlfaObjPropDescriptor aPropDesc, string edtVal, AlfaStrArray items)
 		{
 			if(edtVal == null)
 				edtVal = "";
@@ -1012,27 +1012,27 @@ namespace TelbeVo
 			return editor;
 		}
 
-		public static bool IsExternalEditor(TorlafenObjPropDescriptor pd)
+		public static bool IsExternalEditor(AlfaObjPropDescriptor pd)
 		{
-			TorlafenMemberDescriptor md = pd as TorlafenMemberDescriptor;
+			AlfaMemberDescriptor md = pd as AlfaMemberDescriptor;
 			if(md == null)
 				return false;
 			
 			switch(md.MemberAttribute.DesignEditorType)
 			{
-                case TorlafenPropGridEditorTypes.toMultilineString:
-                case TorlafenPropGridEditorTypes.toPopupMultiline:
-                case TorlafenPropGridEditorTypes.toStringCollection:
-                case TorlafenPropGridEditorTypes.toCollectionEditor:
-                case TorlafenPropGridEditorTypes.toExpressionEditor:
-                case TorlafenPropGridEditorTypes.toScriptEditor:
-                case TorlafenPropGridEditorTypes.toImagePicker:
-                case TorlafenPropGridEditorTypes.toScriptFilePicker:
-                case TorlafenPropGridEditorTypes.toExternalFilePicker:
-                case TorlafenPropGridEditorTypes.toAttributesCheckList:
-                case TorlafenPropGridEditorTypes.toGraphicsDataSourcePicker:
-                case TorlafenPropGridEditorTypes.toBDTQueryFieldList:
-                case TorlafenPropGridEditorTypes.toColumnargovSQL:
+                case AlfaPropGridEditorTypes.toMultilineString:
+                case AlfaPropGridEditorTypes.toPopupMultiline:
+                case AlfaPropGridEditorTypes.toStringCollection:
+                case AlfaPropGridEditorTypes.toCollectionEditor:
+                case AlfaPropGridEditorTypes.toExpressionEditor:
+                case AlfaPropGridEditorTypes.toScriptEditor:
+                case AlfaPropGridEditorTypes.toImagePicker:
+                case AlfaPropGridEditorTypes.toScriptFilePicker:
+                case AlfaPropGridEditorTypes.toExternalFilePicker:
+                case AlfaPropGridEditorTypes.toAttributesCheckList:
+                case AlfaPropGridEditorTypes.toGraphicsDataSourcePicker:
+                case AlfaPropGridEditorTypes.toBDTQueryFieldList:
+                case AlfaPropGridEditorTypes.toColumnargovSQL:
 					return true;
 			}
 			return false;
@@ -1041,7 +1041,7 @@ namespace TelbeVo
 		#endregion
 
 		#region PageEvents
-		public static void HandlePageEvent(IContentProvider anOwner, TorlafenPresentationPropertyGrid propGridPO, PresentationEvent ev)
+		public static void HandlePageEvent(IContentProvider anOwner, AlfaPresentationPropertyGrid propGridPO, PresentationEvent ev)
 		{
 			// A size change with a content operation redraws the whole grid as inner HTML.
 			// Execution then goes on to the checks below, and a second redraw happens only for the
@@ -1057,17 +1057,17 @@ namespace TelbeVo
 			else
 			if(propGridPO.CurrentMember != null)
 			{
-				TorlafenDMemberAttribute mbAttr = propGridPO.CurrentMember.MemberAttribute;
+				AlfaDMemberAttribute mbAttr = propGridPO.CurrentMember.MemberAttribute;
 				// In external-file-picker mode, any event other than a key press or a click opens
 				// the upload form instead of a redraw. The return skips the redraw below.
 				if(ev.Type != PresentationEventType.petKeyDown && ev.Type != PresentationEventType.petClickIn && 
-					propGridPO.CurrentMember.MemberAttribute.DesignEditorType == TorlafenPropGridEditorTypes.toExternalFilePicker)
+					propGridPO.CurrentMember.MemberAttribute.DesignEditorType == AlfaPropGridEditorTypes.toExternalFilePicker)
 				{
 					PresentationEvent pe = new PresentationEvent();
 					pe.SenderId = propGridPO.Id;
-					TorlafenButton btn = new TorlafenButton(ButtonOperation.toFileOpen);
+					AlfaButton btn = new AlfaButton(ButtonOperation.toFileOpen);
 					btn.MultiSelect = false;
-					ev.ActionInfo = new TorlafenActionInfo(btn);
+					ev.ActionInfo = new AlfaActionInfo(btn);
 					ev.FileExt = GridUploadFile.AdjustFileFilterToWeb(mbAttr.FileFilter);
 					ev.XmlAttributes["cmd"] = "prop_grid";
 					anOwner.CreateUploadFileForm(ev);

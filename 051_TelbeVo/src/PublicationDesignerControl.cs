@@ -5,7 +5,7 @@ using PrideRen;
 
 namespace TelbeVo {
     public class PublicationDesignerControl : DesignerControlBase {
-        public PublicationDesignerControl(IContentProvider anOwner, TorlafenPublicationDesigner anObj)
+        public PublicationDesignerControl(IContentProvider anOwner, AlfaPublicationDesigner anObj)
             : base(anOwner, anObj) {
         }
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 using System.Xml;
 using PrideRen.Html;
 using QuanoLix;
@@ -13,12 +13,12 @@ namespace TelbeVo {
     /// document tiles or a dataset grid, depending on the view mode.
     /// </summary>
     public class PublicationPO : DataSetControl {
-        TorlafenPresentationPublication publication = null;
+        AlfaPresentationPublication publication = null;
 
         int topPanelHeight = 60;
         int controlsY = 10;
 
-        public PublicationPO(IContentProvider anOwner, TorlafenPresentationPublication anObject)
+        public PublicationPO(IContentProvider anOwner, AlfaPresentationPublication anObject)
             : base(anOwner, anObject) {
             publication = anObject;
             this.ClassName = "jsobj po";
@@ -44,7 +44,7 @@ namespace TelbeVo {
             }
         }
 
-        public static void SaveSettings(IContentProvider aCP, TorlafenMatrix aMatrix) {
+        public static void SaveSettings(IContentProvider aCP, AlfaMatrix aMatrix) {
         }
 
         public override void CreateContent(bool bInsertScript) {
@@ -79,7 +79,7 @@ namespace TelbeVo {
             ValuePair v = new ValuePair(string.Empty, "0");
             cmb.Items.Add(v);
             for (int i = 0; i < publication.Publications.Count; i++) {
-                TorlafenPublicationDef pub = publication.Publications[i];
+                AlfaPublicationDef pub = publication.Publications[i];
                 v = new ValuePair(Tr.TranslateMM(pub.Caption), (i + 1).ToString());
                 cmb.Items.Add(v);
                 // The currently selected definition is preselected by reference equality.
@@ -116,18 +116,18 @@ namespace TelbeVo {
 
             GenericControl l1 = this.CreateToolBars(divPubObjectsPanel);
 
-            if (publication.PublicationViewMode == TorlafenPresentationPublication.PublicationViewModes.IndividualFiles) {
-                TorlafenDataSet indDocuments = publication.DataSet;
-                if (!TorlafenDataSet.IsNullOrEmpty(indDocuments)) {
+            if (publication.PublicationViewMode == AlfaPresentationPublication.PublicationViewModes.IndividualFiles) {
+                AlfaDataSet indDocuments = publication.DataSet;
+                if (!AlfaDataSet.IsNullOrEmpty(indDocuments)) {
                     // A result of -1 means the dataset has no Legacy column, and then every tile
                     // uses the plain icon.
                     int legacyColIndex = indDocuments.GetColIndex("Legacy");
                     for (int i = 0; i < indDocuments.Count; i++) {
-                        TorlafenDataSetRow row = indDocuments[i];
-                        string name = indDocuments.GetString(i, "TORLAFEN_IDOCUMENT.SHOW_NAME");
+                        AlfaDataSetRow row = indDocuments[i];
+                        string name = indDocuments.GetString(i, "ALFA_IDOCUMENT.SHOW_NAME");
                         // Falls back to NAME when SHOW_NAME is empty.
                         if (string.IsNullOrEmpty(name))
-                            name = indDocuments.GetString(i, "TORLAFEN_IDOCUMENT.NAME");
+                            name = indDocuments.GetString(i, "ALFA_IDOCUMENT.NAME");
 
                         GenericControl tbl = l1.CreateControl("table");
                         tbl.ClassName = "pub_item";
@@ -141,7 +141,7 @@ namespace TelbeVo {
                         string iconFile = "Document.png";
                         if (legacyColIndex != -1 && row.GetBool(legacyColIndex))
                             iconFile = "Document_Legacy.png";
-                        string imageUrl = TorlafenRunTimeEnv.GetSystemIconFullPath(iconFile);
+                        string imageUrl = AlfaRunTimeEnv.GetSystemIconFullPath(iconFile);
                         img.Attributes["src"] = imageUrl;
                         img.Style["display"] = "inline-block";
                         // Clicks pass through the icon to the tile table, which carries the
@@ -167,20 +167,20 @@ namespace TelbeVo {
         }
 
         public static void CommitSelection(IContentProvider cp, PresentationEvent ev) {
-            TorlafenPresentationPublication publication = ((TorlafenPresentationPublication)ev.Sender);
+            AlfaPresentationPublication publication = ((AlfaPresentationPublication)ev.Sender);
             if (publication == null) return;
 
 
             // In individual-files mode the selection is rebuilt from ev.Result. An empty result
             // clears it, and the toolbar enabler script is then refreshed.
-            if (publication.PublicationViewMode == TorlafenPresentationPublication.PublicationViewModes.IndividualFiles) {
+            if (publication.PublicationViewMode == AlfaPresentationPublication.PublicationViewModes.IndividualFiles) {
                 if (!string.IsNullOrEmpty(ev.Result)) {
                     publication.DataSet.ClearSelect();
                     // ev.Result is expected to hold references separated by single spaces, one per
                     // selected tile.
-                    TorlafenStrArray refCol = new TorlafenStrArray(ev.Result, ' ');
+                    AlfaStrArray refCol = new AlfaStrArray(ev.Result, ' ');
                     for (int j = 0; j < refCol.Count; j++) {
-                        TorlafenReference ir = new TorlafenReference(refCol[j]);
+                        AlfaReference ir = new AlfaReference(refCol[j]);
                         publication.DataSet.Select(ir, true);
                     }
                 }
@@ -188,7 +188,7 @@ namespace TelbeVo {
                     publication.DataSet.ClearSelect();
                 }
 
-                if (((TorlafenPresentationObject)publication).HasToolBar) {
+                if (((AlfaPresentationObject)publication).HasToolBar) {
                     string js = POToolBar.GetEnablerScript(cp, publication);
                     cp.AddContentObject("", null, js);
                 }
@@ -202,7 +202,7 @@ namespace TelbeVo {
         }
 
         public static void PrepareForPublication(IContentProvider cp, PresentationEvent ev) {
-            TorlafenPresentationPublication publication = ((TorlafenPresentationPublication)ev.Sender);
+            AlfaPresentationPublication publication = ((AlfaPresentationPublication)ev.Sender);
             if (publication == null) return;
 
             if (ev.XmlDocument == null || ev.XmlDocument.DocumentElement == null) return;
@@ -227,11 +227,11 @@ namespace TelbeVo {
                     // user-facing message.
                     if (publicationIndex == 0) {
                         string msg = Tr.Translate("Please select a publication");
-                        throw new TorlafenException(new InvalidOperationException(msg), msg);
+                        throw new AlfaException(new InvalidOperationException(msg), msg);
                     }
                     // Example: combobox value 3 maps to Publications[2]. Values above the list
                     // count throw an out-of-range exception.
-                    TorlafenPublicationDef selectedPublication = publication.Publications[publicationIndex - 1];//first item is an empty item
+                    AlfaPublicationDef selectedPublication = publication.Publications[publicationIndex - 1];//first item is an empty item
                     publication.SelectedPublication = selectedPublication;
                 }
                 else if (objId.Equals("cbxPublication", StringComparison.InvariantCultureIgnoreCase)) {

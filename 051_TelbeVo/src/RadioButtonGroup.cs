@@ -4,7 +4,7 @@ using PrideRen;
 using QuanoLix;
 using QuanoLix.Utilities;
 using System.Globalization;
-using TorlafenCore;
+using AlfaCore;
 
 namespace TelbeVo
 {
@@ -19,7 +19,7 @@ namespace TelbeVo
         private bool bScrollable = true;
         private ValuePairArray items = new ValuePairArray();
 
-        public RadioButtonGroup(IContentProvider anOwner, TorlafenControl aControl)
+        public RadioButtonGroup(IContentProvider anOwner, AlfaControl aControl)
             : base(anOwner, aControl, "div")
         {
             this.AddClass("viewctrl");

@@ -15,7 +15,7 @@ namespace TelbeVo {
         }
         private bool bCheckable = false;
         private WebCheckBox cbx = null;
-        public ReorderControl(IContentProvider anOwner, TorlafenControl aControl)
+        public ReorderControl(IContentProvider anOwner, AlfaControl aControl)
             : base(anOwner, aControl) {
             this.AddClass("web_reordctrl");
         }

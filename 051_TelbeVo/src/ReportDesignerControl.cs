@@ -6,7 +6,7 @@ namespace TelbeVo {
     public class ReportDesignerControl : DesignerControlBase {
 
 
-        public ReportDesignerControl(IContentProvider anOwner, TorlafenReportDesigner anObj)
+        public ReportDesignerControl(IContentProvider anOwner, AlfaReportDesigner anObj)
             : base(anOwner, anObj) {
         }
 

@@ -2,14 +2,14 @@ using System;
 using System.Text;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
-using TorlafenControls;
+using AlfaControls;
 using System.Threading;
 using System.Globalization;
-using TorlafenControls.Html;
-using TorlafenCore.Html;
+using AlfaControls.Html;
+using AlfaCore.Html;
 
 namespace TelbeVo
 {
@@ -26,7 +26,7 @@ namespace TelbeVo
         /// </summary>
         protected int panelHeight = 60;
 
-        public SBObjectView(IContentProvider anOwner, TorlafenPresentationObject anObj) : base(anOwner, anObj)
+        public SBObjectView(IContentProvider anOwner, AlfaPresentationObject anObj) : base(anOwner, anObj)
         {
             // The cast yields null for any other presentation object, and the next lines would
             // then throw, so only a SelectorBasedObjectView may be passed here.
@@ -64,7 +64,7 @@ namespace TelbeVo
         public override void CreateContent(bool bInsertScript)
         {
             int nTop = 0;
-            TorlafenView sview; 
+            AlfaView sview; 
 
             if (sbObjectView.HasSelectorPanel())
             {

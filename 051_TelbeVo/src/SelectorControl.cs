@@ -1,10 +1,10 @@
 using System;
 using System.Text;
 
-using TorlafenControls;
-using TorlafenControls.Html;
-using TorlafenCore;
-using TorlafenCore.Html;
+using AlfaControls;
+using AlfaControls.Html;
+using AlfaCore;
+using AlfaCore.Html;
 using PrideRen;
 using QuanoLix;
 using System.Globalization;
@@ -17,9 +17,9 @@ namespace TelbeVo
     /// </summary>
     public class SelectorContent : GenericControl
     {
-        private TorlafenPresentationSelector selector = null;
+        private AlfaPresentationSelector selector = null;
         
-        public SelectorContent(IContentProvider anOwner, TorlafenPresentationSelector aSelector) : base(anOwner, "div")
+        public SelectorContent(IContentProvider anOwner, AlfaPresentationSelector aSelector) : base(anOwner, "div")
         {
             selector = aSelector;
             ID = aSelector.Id + "_selcontent";
@@ -38,7 +38,7 @@ namespace TelbeVo
         public void CreateContent()
         {
 
-            TorlafenView v = selector.SearchView;
+            AlfaView v = selector.SearchView;
             // The caption is cleared before rendering so the embedded search view shows no title
             // of its own.
             v.Caption = "";
@@ -67,11 +67,11 @@ namespace TelbeVo
     /// </summary>
     public class SelectorControl : POControl
     {
-        private TorlafenPresentationSelector selector = null;
+        private AlfaPresentationSelector selector = null;
 
-        public SelectorControl(IContentProvider anOwner, TorlafenPresentationObject anObject) : base (anOwner, anObject)
+        public SelectorControl(IContentProvider anOwner, AlfaPresentationObject anObject) : base (anOwner, anObject)
         {
-            selector = (TorlafenPresentationSelector)anObject;
+            selector = (AlfaPresentationSelector)anObject;
             ClassName = "jsobj po";
             base.Style["border"] = "0px";
         }
@@ -121,7 +121,7 @@ namespace TelbeVo
                 cmb.ID = "selector_cmb";
                 if (selector.SelectorInfo.HasClassSelection)
                 {
-                    TorlafenStrArray items = selector.GetClassesForComboBox();
+                    AlfaStrArray items = selector.GetClassesForComboBox();
                     int selIdx = selector.SelectedIndex;
 
                     for (int i = 0; i < items.Count; i++)
@@ -203,7 +203,7 @@ namespace TelbeVo
         /// Returns null when no button should appear: an empty selector definition, a selector
         /// inside the generic search view, or a class with no target view set.
         /// </summary>
-        private static WebButton CreateCreateButton(IContentProvider anOwner, TorlafenPresentationSelector aSelector)
+        private static WebButton CreateCreateButton(IContentProvider anOwner, AlfaPresentationSelector aSelector)
         {
             //RecSelector类上的"No Activation Button"属性为True时，aSelector.SelectorInfo.SelectorDef会出Exception，这里做一下过滤
             try
@@ -214,7 +214,7 @@ namespace TelbeVo
             //Skip RecSelector under Search view
             try
             {
-                if ((aSelector.Activator is TorlafenView) && ((aSelector.Activator as TorlafenView).ActiveView.Name == "SRCH_GenericSearchWraper")) 
+                if ((aSelector.Activator is AlfaView) && ((aSelector.Activator as AlfaView).ActiveView.Name == "SRCH_GenericSearchWraper")) 
                     return null;
             }
             catch (Exception ex) { ; }
@@ -246,12 +246,12 @@ namespace TelbeVo
                 // found.
                 if (!String.IsNullOrEmpty(curStCapEn)) cap = curStCapEn;
 
-                TorlafenClass cls = aSelector.ModelSource.FindClassByName(clsName);
+                AlfaClass cls = aSelector.ModelSource.FindClassByName(clsName);
                 if (cls != null)
                 {
                     if (!String.IsNullOrEmpty(curStType))
                     {
-                        TorlafenStereotype st = cls.Stereotypes.Find(curStType);
+                        AlfaStereotype st = cls.Stereotypes.Find(curStType);
                         if (st != null) cap = Tr.TranslateMM(st.Caption);
                     } 
                     else 
@@ -264,7 +264,7 @@ namespace TelbeVo
                 wb.AddClass("torlafen_fleft");
                 wb.Style["margin"] = "4px 10px 4px 4px";
 
-                TorlafenActionInfo ainf = new TorlafenActionInfo();
+                AlfaActionInfo ainf = new AlfaActionInfo();
                 ainf.View = targetViewName;
                 String link = ControlRenderingHelper.CreateViewNavigationLink(anOwner, "", ainf, 0, null);
                 // The client reads this attribute to know which view to open when the button is
@@ -281,7 +281,7 @@ namespace TelbeVo
         /// The same ID is used for the real button and its hidden placeholder, so either can be
         /// replaced in place.
         /// </summary>
-        private static String GetCreateButtonId(TorlafenPresentationSelector aSelector)
+        private static String GetCreateButtonId(AlfaPresentationSelector aSelector)
         {
             return aSelector.Id + "_cbtn";
         }
@@ -290,7 +290,7 @@ namespace TelbeVo
         /// Returns an empty string when there is no class, no settings, or an error reading the
         /// settings; the error is only written to the debug log.
         /// </summary>
-        private static String GetCreateButtonTargetViewName(TorlafenPresentationSelector aSelector)
+        private static String GetCreateButtonTargetViewName(AlfaPresentationSelector aSelector)
         {
             String res = "";
             String clsName = GetClassName(aSelector);
@@ -299,7 +299,7 @@ namespace TelbeVo
             {
                 try {
 
-                    TorlafenClassSettings clsSets = aSelector.ModelSource.Solution.GetClassSettings(clsName);
+                    AlfaClassSettings clsSets = aSelector.ModelSource.Solution.GetClassSettings(clsName);
 
                     if (clsSets != null)
                         res = clsSets.NewObjectButtonView; 
@@ -310,7 +310,7 @@ namespace TelbeVo
             return res;
         }
 
-        private static String GetClassName(TorlafenPresentationSelector aSelector)
+        private static String GetClassName(AlfaPresentationSelector aSelector)
         {
             String res = "";
 
@@ -324,9 +324,9 @@ namespace TelbeVo
         /// Handles a class change from the combobox: sets the class, then sends back replacement
         /// markup for the create button and the search content.
         /// </summary>
-        public static void ChangeSelectorClass(IContentProvider anOwner, TorlafenPresentationSelector aSelector, int selIndex)
+        public static void ChangeSelectorClass(IContentProvider anOwner, AlfaPresentationSelector aSelector, int selIndex)
         {
-            TorlafenStrArray items = aSelector.GetClassesForComboBox();
+            AlfaStrArray items = aSelector.GetClassesForComboBox();
             // selIndex is the option value rendered in CreateContent; an index outside the list is
             // not checked here.
             String cls = items[selIndex];

@@ -1,10 +1,10 @@
 using System;
-using TorlafenControls.Html;
-using TorlafenCore.Html;
+using AlfaControls.Html;
+using AlfaCore.Html;
 using PrideRen;
 using PrideRen.Html;
-using TorlafenControls;
-using TorlafenCore;
+using AlfaControls;
+using AlfaCore;
 using QuanoLix;
 using System.Drawing;
 
@@ -16,9 +16,9 @@ namespace TelbeVo
     /// </summary>
     public class SelectorForm : ModalDialogForm
     {
-        private TorlafenView view = null;
+        private AlfaView view = null;
         
-        public SelectorForm(IContentProvider anOwner, TorlafenView aView)
+        public SelectorForm(IContentProvider anOwner, AlfaView aView)
             : base(anOwner)
         {
             view = aView;
@@ -64,9 +64,9 @@ namespace TelbeVo
         {
             if (view == null) return;
 
-            TorlafenPresentationObject po = view.GetFirstPresentationObject();
+            AlfaPresentationObject po = view.GetFirstPresentationObject();
 
-            TorlafenSelectorInfo info = view.SelectorInfo;
+            AlfaSelectorInfo info = view.SelectorInfo;
             
             if (info.MultiSelect)
                 this.Attributes["selmode"] = "multiple";
@@ -75,12 +75,12 @@ namespace TelbeVo
             
             string cap = info.Caption;
             
-            if (po is TorlafenPresentationSelector)
+            if (po is AlfaPresentationSelector)
             {
-                TorlafenPresentationSelector recSelector = po as TorlafenPresentationSelector;
+                AlfaPresentationSelector recSelector = po as AlfaPresentationSelector;
 
                 if (String.IsNullOrEmpty(cap)) cap = recSelector.SearchView.Caption;
-                if (owner.App.WebAppMode == TorlafenWebAppMode.Design)
+                if (owner.App.WebAppMode == AlfaWebAppMode.Design)
                     cap = cap + "(" + recSelector.SearchView.ViewDef.Name + ")";
             }
             
@@ -116,18 +116,18 @@ namespace TelbeVo
         /// when a known stereotype is named, e.g. "12,15:0". Unknown classes are skipped, and
         /// nothing is written if none remain.
         /// </summary>
-        private void AddSelectableClasses(TorlafenSelectorInfo anInfo)
+        private void AddSelectableClasses(AlfaSelectorInfo anInfo)
         {
             if (anInfo == null || anInfo.SelectableClasses.Count == 0) return;
 
-            TorlafenStrArray arrClasses = new TorlafenStrArray();
+            AlfaStrArray arrClasses = new AlfaStrArray();
 
             for (int i = 0; i < anInfo.SelectableClasses.Count; i++)
             {
                 string strStType = "";
-                string strClsName = TorlafenClass.ParseClassName(anInfo.SelectableClasses[i], ref strStType);
+                string strClsName = AlfaClass.ParseClassName(anInfo.SelectableClasses[i], ref strStType);
 
-                TorlafenClass cls = owner.App.ModelSource.FindClassByName(strClsName);
+                AlfaClass cls = owner.App.ModelSource.FindClassByName(strClsName);
                 if (cls == null) continue;
 
                 string strId = cls.Id.ToString();

@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
-using TorlafenControls.Html;
-using TorlafenCore.Html;
+using AlfaControls.Html;
+using AlfaCore.Html;
 using PrideRen;
 using PrideRen.Html;
-using TorlafenControls;
+using AlfaControls;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Web;
 using System.Drawing;
 

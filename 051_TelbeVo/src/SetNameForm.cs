@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 
@@ -36,7 +36,7 @@ namespace TelbeVo
 
 		public string ErrorMessage { get; set; } = null;
 
-		public SetNameForm(IContentProvider anOwner, TorlafenView aView) : base(anOwner)
+		public SetNameForm(IContentProvider anOwner, AlfaView aView) : base(anOwner)
         {
             poID = aView.Id;
             // Appending the view ID keeps the dialog ID unique when several views each open their
@@ -50,7 +50,7 @@ namespace TelbeVo
             // A caller-supplied caption wins; otherwise the translated default is used.
             SetDlgCaption(Caption != null ? Caption : Tr.Translate("Set name"));
             GenericControl aTextDiv = aViewDiv.CreateControl("span");
-            TorlafenCssStylesCollection aStyleBuider = aTextDiv.Style;
+            AlfaCssStylesCollection aStyleBuider = aTextDiv.Style;
             aStyleBuider["display"] = "inline-block";
             aStyleBuider["float"] = "left";
             aStyleBuider["margin"] = "4px";
@@ -73,7 +73,7 @@ namespace TelbeVo
             // than the text area.
             aTextDiv.SetTabIndexAttribute(tabIndex++);
 
-            TorlafenHtmlAttributesCollection aCnd = aTextDiv.Attributes;
+            AlfaHtmlAttributesCollection aCnd = aTextDiv.Attributes;
             aCnd["rows"] = "3";
             aCnd["placeholder"] = Placeholder ?? Tr.Translate("Type Name");
             // Only prefills the text area when Text has content, so an empty value leaves the

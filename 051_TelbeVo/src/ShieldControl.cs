@@ -8,7 +8,7 @@ namespace TelbeVo
 	using Newtonsoft.Json.Linq;
 
 	using QuanoLix;
-	using TorlafenCore;
+	using AlfaCore;
 	using PrideRen;
 	using System.IO;
 	using PrideRen.Html;
@@ -64,7 +64,7 @@ namespace TelbeVo
 			tdDiv.Style["text-align"] = "center";
 
 			GenericControl imageDiv = tdDiv.CreateControl("img");
-			imageDiv.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("wait.gif");
+			imageDiv.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("wait.gif");
 			imageDiv.Style["width"] = "26px";
 			imageDiv.Style["height"] = "26px";
 			imageDiv.Style["display"] = "inline-block";
@@ -83,7 +83,7 @@ namespace TelbeVo
 		public static void AddScriptForClientSessionStorage(IContentProvider anOwner)
 		{
 			string strStyle = "z-index:" + (25000).ToString(CultureInfo.InstalledUICulture) +
-				";font-family:" + WebUtils.GetFontFamilyStyleString(anOwner.GuiScheme, TorlafenRunTimeEnv.ModelSource.Alias.ServerOptions.AllowRuntimeFonts) +
+				";font-family:" + WebUtils.GetFontFamilyStyleString(anOwner.GuiScheme, AlfaRunTimeEnv.ModelSource.Alias.ServerOptions.AllowRuntimeFonts) +
 				";color:" + ColorTranslator.ToHtml(anOwner.GuiScheme.AppFontColor);
 
 			string shieldText = Tr.Translate("Send/Receive data...");

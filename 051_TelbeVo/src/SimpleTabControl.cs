@@ -7,7 +7,7 @@ namespace TelbeVo
 	using Newtonsoft.Json.Linq;
 
 	using QuanoLix;
-	using TorlafenCore;
+	using AlfaCore;
 	using PrideRen;
 	using PrideRen.Html;
 
@@ -18,7 +18,7 @@ namespace TelbeVo
 	public class SimpleTabControl : ViewControl
 	{
 		
-		public SimpleTabControl(IContentProvider anOwner, TorlafenControl aControl) : base(anOwner, aControl, "div")
+		public SimpleTabControl(IContentProvider anOwner, AlfaControl aControl) : base(anOwner, aControl, "div")
 		{
 			AddClass("viewctrl");
 			AddClass("_globalViewCtrl");
@@ -30,7 +30,7 @@ namespace TelbeVo
 			get { return "_simple_tab_" + ID; }
 		}
 
-		private TorlafenSimpleTabControl STControl => torlafenControl as TorlafenSimpleTabControl;
+		private AlfaSimpleTabControl STControl => alfaControl as AlfaSimpleTabControl;
 
 		public override void CreateContent(bool bInsertScript)
 		{
@@ -65,7 +65,7 @@ namespace TelbeVo
 
 		private void AddEmbededScripts()
 		{
-			string description = System.Environment.NewLine + JsVarName + " = new SimpleTabControl(\"" + JsVarName + "\", \"" + ID + "\", \"" + torlafenControl.Id + "\");" + System.Environment.NewLine;
+			string description = System.Environment.NewLine + JsVarName + " = new SimpleTabControl(\"" + JsVarName + "\", \"" + ID + "\", \"" + alfaControl.Id + "\");" + System.Environment.NewLine;
 			owner.AddContentObject("", null, description);
 		}
 	}

@@ -8,7 +8,7 @@ namespace TelbeVo
 	using Newtonsoft.Json.Linq;
 
 	using QuanoLix;
-	using TorlafenCore;
+	using AlfaCore;
 	using PrideRen;
 	using PrideRen.Html;
 
@@ -20,13 +20,13 @@ namespace TelbeVo
 	{
 		private PresentationSlider slObject = null;
 
-		public Slider(IContentProvider anOwner, TorlafenControl aControl) : base(anOwner, aControl, "div")
+		public Slider(IContentProvider anOwner, AlfaControl aControl) : base(anOwner, aControl, "div")
 		{
 			AddClass("viewctrl");
 			AddClass("_globalViewCtrl");
 			AddClass("slider");
 
-			torlafenControl = aControl;
+			alfaControl = aControl;
 
 			try
 			{
@@ -42,11 +42,11 @@ namespace TelbeVo
 			get { return "_slider_" + ID; }
 		}
 
-		private string SliderOpenImgSrc => TorlafenRunTimeEnv.GetGalleryIconFullPath("Slider_Open", TorlafenIconType.Smart);
+		private string SliderOpenImgSrc => AlfaRunTimeEnv.GetGalleryIconFullPath("Slider_Open", AlfaIconType.Smart);
 
-		private string SliderLockedImgSrc => TorlafenRunTimeEnv.GetGalleryIconFullPath("Slider_Locked", TorlafenIconType.Smart);
+		private string SliderLockedImgSrc => AlfaRunTimeEnv.GetGalleryIconFullPath("Slider_Locked", AlfaIconType.Smart);
 
-		public static void PutControlData(TorlafenControl aControl, string dataString)
+		public static void PutControlData(AlfaControl aControl, string dataString)
 		{
 			PresentationSlider owc = (PresentationSlider)aControl.PresentationObject;
 

@@ -1,9 +1,9 @@
 using System;
 using System.Globalization;
 using System.Drawing;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
-using TorlafenGraph;
+using AlfaGraph;
 using PrideRen;
 using PrideRen.Html;
 
@@ -18,7 +18,7 @@ namespace TelbeVo
     public class SplashScreenBuilderControl : POControl
     {
         private const string SelTypeClientAttibuteName = "seltype";
-        private PrideRen.TorlafenPresentationSplashScreenBuilder poBuilder = null;
+        private PrideRen.AlfaPresentationSplashScreenBuilder poBuilder = null;
 
         private GenericControl toolbarPane = null;
         private GenericControl leftPane = null;
@@ -28,12 +28,12 @@ namespace TelbeVo
 
         #region Constructors
 
-        public SplashScreenBuilderControl(IContentProvider anOwner, TorlafenPresentationObject anObj)
+        public SplashScreenBuilderControl(IContentProvider anOwner, AlfaPresentationObject anObj)
             : base(anOwner, anObj)
         {
             AddClass("ss_builder_control");
 
-            poBuilder = (PrideRen.TorlafenPresentationSplashScreenBuilder)anObj;
+            poBuilder = (PrideRen.AlfaPresentationSplashScreenBuilder)anObj;
             this.ID = anObj.Id;
             // The client object is a global script variable named from the builder Id, so every
             // emitted script and event handler must use this same name.
@@ -55,7 +55,7 @@ namespace TelbeVo
             }
         }
 
-        private static void AddClientSetupMouseEventsScript(IContentProvider anOwner, PrideRen.TorlafenPresentationSplashScreenBuilder aBuilder)
+        private static void AddClientSetupMouseEventsScript(IContentProvider anOwner, PrideRen.AlfaPresentationSplashScreenBuilder aBuilder)
         {
             // Mouse handlers and control positioning are re-run after each partial update, because
             // the replaced markup no longer carries the handlers attached to the old elements.
@@ -115,39 +115,39 @@ namespace TelbeVo
             CreatePropGridPane(owner, this.poBuilder, this.rightPane);
         }
 
-        private static string GetVarName(PrideRen.TorlafenPresentationSplashScreenBuilder poBuilder)
+        private static string GetVarName(PrideRen.AlfaPresentationSplashScreenBuilder poBuilder)
         {
             return "js_" + poBuilder.Id;
         }
-        private static string GetMainToolbarPaneId(PrideRen.TorlafenPresentationSplashScreenBuilder poBuilder)
+        private static string GetMainToolbarPaneId(PrideRen.AlfaPresentationSplashScreenBuilder poBuilder)
         {
             return poBuilder.Id + "_mainTollbarPanePane";
         }
 
-        private static string GetDesignPaneId(PrideRen.TorlafenPresentationSplashScreenBuilder poBuilder)
+        private static string GetDesignPaneId(PrideRen.AlfaPresentationSplashScreenBuilder poBuilder)
         {
             return poBuilder.Id + "desPane";
         }
 
-        private static string GetPageDivId(PrideRen.TorlafenPresentationSplashScreenBuilder poBuilder)
+        private static string GetPageDivId(PrideRen.AlfaPresentationSplashScreenBuilder poBuilder)
         {
             return poBuilder.Id + "pageDiv";
         }
 
-        private static string GetLayoutGridId(PrideRen.TorlafenPresentationSplashScreenBuilder poBuilder)
+        private static string GetLayoutGridId(PrideRen.AlfaPresentationSplashScreenBuilder poBuilder)
         {
             return poBuilder.Id + "layoutGrid";
         }
-        private static string GetPagesComboId(PrideRen.TorlafenPresentationSplashScreenBuilder poBuilder)
+        private static string GetPagesComboId(PrideRen.AlfaPresentationSplashScreenBuilder poBuilder)
         {
             return poBuilder.Id + "pagescombo";
         }
-        private static string GetPropertyGridId(PrideRen.TorlafenPresentationSplashScreenBuilder poBuilder)
+        private static string GetPropertyGridId(PrideRen.AlfaPresentationSplashScreenBuilder poBuilder)
         {
             return poBuilder.Id + "propGrid";
         }
 
-        private static string GetRightPaneId(PrideRen.TorlafenPresentationSplashScreenBuilder poBuilder)
+        private static string GetRightPaneId(PrideRen.AlfaPresentationSplashScreenBuilder poBuilder)
         {
             return poBuilder.Id + "_rightPane";
         }
@@ -156,13 +156,13 @@ namespace TelbeVo
         /// Builds the design pane with the page selector combo and the current page. It is also
         /// used on its own when the server asks for the whole design pane to be replaced.
         /// </summary>
-        public static GenericControl CreateDesignPane(IContentProvider anOwner, PrideRen.TorlafenPresentationSplashScreenBuilder aBuilder)
+        public static GenericControl CreateDesignPane(IContentProvider anOwner, PrideRen.AlfaPresentationSplashScreenBuilder aBuilder)
         {
             GenericControl desPane = new GenericControl(anOwner, "div");
             desPane.AddClass("ssb_design_pane");
             desPane.AddClass("ssb_selectable");
             desPane.ID = GetDesignPaneId(aBuilder);
-            desPane.Attributes[SelTypeClientAttibuteName] = PrideRen.TorlafenPresentationSplashScreenBuilder.SelectionType.DesignPane.ToString();
+            desPane.Attributes[SelTypeClientAttibuteName] = PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.DesignPane.ToString();
             string varName = GetVarName(aBuilder);
             desPane.Attributes["onmousedown"] = varName + ".DesignDivMouseDown(event)";
 
@@ -205,14 +205,14 @@ namespace TelbeVo
         /// and spans ColSpan/RowSpan cells. Hidden caption divs, one per control, are positioned
         /// over those cells on the client.
         /// </summary>
-        public static GenericControl CreatePageDiv(IContentProvider anOwner, PrideRen.TorlafenPresentationSplashScreenBuilder aBuilder)
+        public static GenericControl CreatePageDiv(IContentProvider anOwner, PrideRen.AlfaPresentationSplashScreenBuilder aBuilder)
         {
 
             GenericControl rtrn = new GenericControl(anOwner, "div");
             rtrn.ID = GetPageDivId(aBuilder);
             rtrn.AddClass("ssb_page");
             rtrn.AddClass("ssb_selectable");
-            rtrn.Attributes[SelTypeClientAttibuteName] = PrideRen.TorlafenPresentationSplashScreenBuilder.SelectionType.PageDiv.ToString();
+            rtrn.Attributes[SelTypeClientAttibuteName] = PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.PageDiv.ToString();
 
             GenericControl ctrlsDiv = rtrn.CreateControl("div");
 
@@ -224,7 +224,7 @@ namespace TelbeVo
                 ctrlDiv.ID = GetCtrlDivId(viewCtrl);
                 ctrlDiv.Attributes["name"] = viewCtrl.Def.Name;
                 ctrlDiv.InnerText = StringExtensions.CleanInvalidXmlChars(viewCtrl.Caption);
-                ctrlDiv.Attributes[SelTypeClientAttibuteName] = PrideRen.TorlafenPresentationSplashScreenBuilder.SelectionType.ViewControl.ToString();
+                ctrlDiv.Attributes[SelTypeClientAttibuteName] = PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.ViewControl.ToString();
             }
             GenericControl resizeDiv = ctrlsDiv.CreateControl("div");
             resizeDiv.AddClass("ssb_resize_div");
@@ -332,7 +332,7 @@ namespace TelbeVo
             bool b = (c == null) || ((iCol == c.Left) && (iRow == c.Top));
             return b;
         }
-        private static void CreatePropGridPane(IContentProvider anOwner, PrideRen.TorlafenPresentationSplashScreenBuilder aBuilder, GenericControl aParent)
+        private static void CreatePropGridPane(IContentProvider anOwner, PrideRen.AlfaPresentationSplashScreenBuilder aBuilder, GenericControl aParent)
         {
             PropertyGridControl propertyGrid = CreatePropGrid(anOwner, aBuilder);
             aParent.Controls.Add(propertyGrid);
@@ -340,7 +340,7 @@ namespace TelbeVo
             propertyGrid.Attributes["onkeydown"] = "wu.evStopPropagation(event)";
         }
 
-        private static PropertyGridControl CreatePropGrid(IContentProvider anOwner, PrideRen.TorlafenPresentationSplashScreenBuilder aBuilder)
+        private static PropertyGridControl CreatePropGrid(IContentProvider anOwner, PrideRen.AlfaPresentationSplashScreenBuilder aBuilder)
         {
             PropertyGridControl rtrn = new PropertyGridControl(anOwner, aBuilder.Grid);
             rtrn.AddClass("ssb_prop_grid");
@@ -352,7 +352,7 @@ namespace TelbeVo
         /// Rebuilds the grid and sends it as an inner-HTML replacement of the element with the
         /// grid's ID.
         /// </summary>
-        private static void UpdatePropGrid(IContentProvider anOwner, PrideRen.TorlafenPresentationSplashScreenBuilder aBuilder)
+        private static void UpdatePropGrid(IContentProvider anOwner, PrideRen.AlfaPresentationSplashScreenBuilder aBuilder)
         {
             PropertyGridControl propertyGrid = CreatePropGrid(anOwner, aBuilder);
             ContentObject oc = anOwner.AddContentObject(propertyGrid.ID,propertyGrid, "");
@@ -364,7 +364,7 @@ namespace TelbeVo
             POToolBar tb = new POToolBar(this.Owner, poBuilder);
             this.toolbarPane.Controls.Add(tb);
             tb.ShowDesignInfo = false;
-            tb.IconType = TorlafenIconType.TorlafenDarkIcons16;
+            tb.IconType = AlfaIconType.AlfaDarkIcons16;
             tb.AddClass("po_toolbar_inline");
             tb.CreateContent(true);
         }
@@ -378,8 +378,8 @@ namespace TelbeVo
         /// </summary>
         public static void HandlePresentationResponse(IContentProvider anOwner, PresentationEvent ev)
         {
-            PrideRen.TorlafenPresentationSplashScreenBuilder sender = (PrideRen.TorlafenPresentationSplashScreenBuilder)ev.Sender;
-            PrideRen.TorlafenPresentationSplashScreenBuilder.Response resp = sender.Resp;
+            PrideRen.AlfaPresentationSplashScreenBuilder sender = (PrideRen.AlfaPresentationSplashScreenBuilder)ev.Sender;
+            PrideRen.AlfaPresentationSplashScreenBuilder.Response resp = sender.Resp;
             if (resp.UpdateDesignPane)
             {
                GenericControl desPane = CreateDesignPane(anOwner, sender);
@@ -396,17 +396,17 @@ namespace TelbeVo
                 oc.HtmlSourceType = HtmlSourceType.InnerHtml;
                 AddClientSetupMouseEventsScript(anOwner, sender);
             }
-            if (resp.Selection != PrideRen.TorlafenPresentationSplashScreenBuilder.SelectionType.None)
+            if (resp.Selection != PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.None)
             {
                 switch (resp.Selection)
                 {
-                    case PrideRen.TorlafenPresentationSplashScreenBuilder.SelectionType.DesignPane:
+                    case PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.DesignPane:
                         SelectDesignPane(anOwner, sender);
                         break;
-                    case PrideRen.TorlafenPresentationSplashScreenBuilder.SelectionType.PageDiv:
+                    case PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.PageDiv:
                         SelectPagePane(anOwner, sender);
                         break;
-                    case PrideRen.TorlafenPresentationSplashScreenBuilder.SelectionType.ViewControl:
+                    case PrideRen.AlfaPresentationSplashScreenBuilder.SelectionType.ViewControl:
                         SelectViewControl(anOwner, sender);
                         break;
                 }
@@ -417,18 +417,18 @@ namespace TelbeVo
             anOwner.AddContentObject("", null, enblrScript );
         }
 
-        public static void SelectDesignPane(IContentProvider anOwner, PrideRen.TorlafenPresentationSplashScreenBuilder aBuilder)
+        public static void SelectDesignPane(IContentProvider anOwner, PrideRen.AlfaPresentationSplashScreenBuilder aBuilder)
         {
             string scr = GetVarName(aBuilder) + ".SelectDesignPane()";
             anOwner.AddContentObject("",null,scr);
 
         }
-        public static void SelectPagePane(IContentProvider anOwner, PrideRen.TorlafenPresentationSplashScreenBuilder aBuilder)
+        public static void SelectPagePane(IContentProvider anOwner, PrideRen.AlfaPresentationSplashScreenBuilder aBuilder)
         {
             string scr = GetVarName(aBuilder) + ".SelectPagePane()";
             anOwner.AddContentObject("",null,scr);
         }
-        public static void SelectViewControl(IContentProvider anOwner, PrideRen.TorlafenPresentationSplashScreenBuilder aBuilder)
+        public static void SelectViewControl(IContentProvider anOwner, PrideRen.AlfaPresentationSplashScreenBuilder aBuilder)
         {
             // The selected object is cast with "as", so this expects the selection to be a view
             // control when the ViewControl selection type is reported.

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 
 namespace TelbeVo
 {

@@ -2,9 +2,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Drawing;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.BusinessObjects;
-using TorlafenGraph;
+using AlfaCore;
+using AlfaCore.BusinessObjects;
+using AlfaGraph;
 using PrideRen;
 using PrideRen.Html;
 
@@ -17,7 +17,7 @@ namespace TelbeVo
     /// </summary>
     class SunrayDiagramControl : POControl
     {
-        private readonly TorlafenPresentationBusinessGraphics _bg;
+        private readonly AlfaPresentationBusinessGraphics _bg;
         private readonly SunrayDiagramGraphics _plotData;
         private readonly PortfolioTrendLinesSvg _trendLines;
         private readonly string _textAnchor;
@@ -26,7 +26,7 @@ namespace TelbeVo
         private string _clipPathUrl = string.Empty;
 
         private bool _needResize = false;
-        public SunrayDiagramControl(IContentProvider anOwner, TorlafenPresentationBusinessGraphics anObject)
+        public SunrayDiagramControl(IContentProvider anOwner, AlfaPresentationBusinessGraphics anObject)
             : base(anOwner, anObject)
         {
             _bg = anObject;
@@ -160,7 +160,7 @@ namespace TelbeVo
                     {"poID", _bg != null ? _bg.Id : string.Empty},
                     {"modalLevel", owner.PresentationManager.ModalLevel},
                     {"mainDiv", _mainDiv},
-                    {"selectionOutlineColor", _plotData.SelectionOutlineColor != System.Drawing.Color.Empty? TorlafenColorTranslator.ToHtml(_plotData.SelectionOutlineColor) : string.Empty},
+                    {"selectionOutlineColor", _plotData.SelectionOutlineColor != System.Drawing.Color.Empty? AlfaColorTranslator.ToHtml(_plotData.SelectionOutlineColor) : string.Empty},
                     {"selectionOutlineWidth", _plotData.SelectionOutlineWidth},
                     {"isWebExport", presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.Responsive) ? true : false },
                 };

@@ -11,7 +11,7 @@ namespace TelbeVo
     /// </summary>
     public class SurveyDesignerControl : DesignerControlBase
     {
-        public SurveyDesignerControl(IContentProvider anOwner, TorlafenSurveyDesigner anObj)
+        public SurveyDesignerControl(IContentProvider anOwner, AlfaSurveyDesigner anObj)
             : base(anOwner, anObj)
         { }
 

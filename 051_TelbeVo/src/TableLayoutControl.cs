@@ -11,14 +11,14 @@ namespace TelbeVo
     /// </summary>
     public class TableLayoutControl : GenericControl
     {
-        private TorlafenControl control = null; //< controls 
+        private AlfaControl control = null; //< controls 
         private string varName = ""; //< name of variable for javascript
         private string focusItem = null; //< the item to be focused on
 
         /// <summary>
         /// Constructor
         /// </summary>
-        public TableLayoutControl(IContentProvider anOwner, TorlafenControl aControl)
+        public TableLayoutControl(IContentProvider anOwner, AlfaControl aControl)
             : base(anOwner, "div")
         {
             control = aControl;
@@ -29,7 +29,7 @@ namespace TelbeVo
             Style["border"] = "0px";
             // A fresh GUID suffix gives each instance its own JavaScript global, so two table
             // controls on one page do not overwrite each other.
-            varName = "CP_" + QuanoLix.TorlafenGuid.New();
+            varName = "CP_" + QuanoLix.AlfaGuid.New();
             Attributes["var_name"] = varName;
             ID = control.Id;
         }
@@ -76,11 +76,11 @@ namespace TelbeVo
         {
             if (bInsertScript) // if 1st call of createcontrol, add control's embedded scripts
                 AddEmbededScripts();
-            TorlafenTableLayout objTL = new TorlafenTableLayout(control);
+            AlfaTableLayout objTL = new AlfaTableLayout(control);
             objTL.Init();
             GenericControl objPanelContainer = this;
             // Create PO toolbar
-            if (TorlafenPresentationExportBar.IsExportBarVisible(control))
+            if (AlfaPresentationExportBar.IsExportBarVisible(control))
             {
                 // When the export bar is shown, the toolbar and the table go into a separate
                 // container div instead of directly into this control.
@@ -120,11 +120,11 @@ namespace TelbeVo
                     objTable.Controls.Add(objRow);
                     // These track the last item cell in the row so it alone can get the right-hand
                     // margin added after the loop.
-                    TorlafenControlStyle objLastCellStyle = null;
+                    AlfaControlStyle objLastCellStyle = null;
                     GenericControl objLastCtrl = null;
                     for (int j = 0; j < objTL.Size.Width; j++)
                     {
-                        TorlafenTableCell objTC = objTL.GetCell(j, i); // Fetch the cell
+                        AlfaTableCell objTC = objTL.GetCell(j, i); // Fetch the cell
                         if (objTC.Item == null)
                         {
                             // An empty cell still emits a td so the row keeps its column count.
@@ -132,7 +132,7 @@ namespace TelbeVo
                         }
                         else if (objTC.IsItemBase)
                         {
-                            TorlafenControl anItem = (TorlafenControl)objTC.Item;
+                            AlfaControl anItem = (AlfaControl)objTC.Item;
                             objLastCtrl = CreateControlInCell(objRow, anItem); //Create item
                             if (!control.ControlDef.IgnoreGUISchemeCommonContainerSkin)
                             {
@@ -153,7 +153,7 @@ namespace TelbeVo
 
         #region Internals
 
-        private GenericControl CreateControlInCell(GenericControl tr, TorlafenControl aCtrl)
+        private GenericControl CreateControlInCell(GenericControl tr, AlfaControl aCtrl)
         {
             GenericControl objTD = tr.CreateControl("td");
             objTD.ClassName = "tc_td";
@@ -227,12 +227,12 @@ namespace TelbeVo
             return objTD;
         }
 
-        private bool IsGUISchemeCommonContainerElement(TorlafenControl aCtrl)
+        private bool IsGUISchemeCommonContainerElement(AlfaControl aCtrl)
         {
             // This is true only when this table uses the common container skin and the item's type
             // can take it; such items take their borders and colours from the full control style
             // rather than the cell.
-            return !control.ControlDef.IgnoreGUISchemeCommonContainerSkin && TorlafenControlDef.CanUseGUISchemeCommonContainerSkin(aCtrl.Type);
+            return !control.ControlDef.IgnoreGUISchemeCommonContainerSkin && AlfaControlDef.CanUseGUISchemeCommonContainerSkin(aCtrl.Type);
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace TelbeVo
         /// Example: margin right 10, shadow offset 3, spread 2, blur 4 gives 19px on the last cell
         /// and 9px on the others. A negative offset counts as 0.
         /// </summary>
-        private void SetCellPaddingForGUISchemeContEl(GenericControl td, TorlafenControlStyle style, bool bLastCell)
+        private void SetCellPaddingForGUISchemeContEl(GenericControl td, AlfaControlStyle style, bool bLastCell)
         {
             string sLeft = style.Margin.Left.ToString();
             int iRight = bLastCell ? style.Margin.Right : 0;

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using Newtonsoft.Json;
@@ -16,7 +16,7 @@ namespace TelbeVo
 /// </summary>
 public class TechnologyAdoptionPhaseDiagramControl : POControl
 {
-    private readonly TorlafenPresentationBusinessGraphics _bg;
+    private readonly AlfaPresentationBusinessGraphics _bg;
     private readonly TechnologyAdoptionPhaseDiagramGraphics _gr;
     private readonly string _textAnchor;
 
@@ -27,7 +27,7 @@ public class TechnologyAdoptionPhaseDiagramControl : POControl
 
     #region Constructors
 
-    public TechnologyAdoptionPhaseDiagramControl(IContentProvider anOwner, TorlafenPresentationBusinessGraphics anObject) : base(anOwner, anObject)
+    public TechnologyAdoptionPhaseDiagramControl(IContentProvider anOwner, AlfaPresentationBusinessGraphics anObject) : base(anOwner, anObject)
     {
         _bg = anObject;
         _gr = (TechnologyAdoptionPhaseDiagramGraphics)anObject.GraphicObject;
@@ -220,7 +220,7 @@ public class TechnologyAdoptionPhaseDiagramControl : POControl
             initParams.Add("modalLevel", owner.PresentationManager.ModalLevel);
             initParams.Add("mainDiv", _mainDiv);
             initParams.Add("selectionOutlineColor",
-                _gr.SelectionOutlineColor != Color.Empty ? TorlafenColorTranslator.ToHtml(_gr.SelectionOutlineColor) : string.Empty);
+                _gr.SelectionOutlineColor != Color.Empty ? AlfaColorTranslator.ToHtml(_gr.SelectionOutlineColor) : string.Empty);
             initParams.Add("selectionOutlineWidth", _gr.SelectionOutlineWidth);
             initParams.Add("isWebExport", presObj.RenderForWebExport != WebExportRenderingOptions.None);
             string script = string.Format(
@@ -238,7 +238,7 @@ public class TechnologyAdoptionPhaseDiagramControl : POControl
         {
             GenericControl cont = aContainer.CreateControl("div");
             cont.ID = this._mainDiv;
-            TorlafenCssStylesCollection contSty = cont.Style;
+            AlfaCssStylesCollection contSty = cont.Style;
             contSty["position"] = "absolute";
             contSty["width"] = contentWidth + "px";
             contSty["height"] = contentHeight + "px";

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using System;
@@ -21,7 +21,7 @@ namespace TelbeVo
 
 		#region Constructors
 
-		public TimePicker(IContentProvider anOwner, TorlafenControl aControl)
+		public TimePicker(IContentProvider anOwner, AlfaControl aControl)
 			: base(anOwner, aControl, "div")
 		{
 			AddClass("ctrl22");
@@ -65,7 +65,7 @@ namespace TelbeVo
 			{
 				// The setter passes the value through GetTimeValue, so Time keeps whatever that
 				// returns.
-				time = TorlafenDateTimeValue.GetTimeValue(value);
+				time = AlfaDateTimeValue.GetTimeValue(value);
 			}
 		}
 		#endregion Public Properties
@@ -80,7 +80,7 @@ namespace TelbeVo
         public bool HasAMPM()
         {
             CultureInfo ci = owner.App.ModelSource.GetMMCultureInfo();
-            TorlafenStrArray time = new TorlafenStrArray(ci.DateTimeFormat.LongTimePattern, ci.DateTimeFormat.TimeSeparator);
+            AlfaStrArray time = new AlfaStrArray(ci.DateTimeFormat.LongTimePattern, ci.DateTimeFormat.TimeSeparator);
             bool has24HourSystem = time[0].Contains("H");
             return !has24HourSystem;
         }
@@ -152,7 +152,7 @@ namespace TelbeVo
 
 			if (_title != "")
 				Tooltip = _title;
-			if (torlafenControl != null && torlafenControl.Enabled == false)
+			if (alfaControl != null && alfaControl.Enabled == false)
 				edt.Disabled = true;
 
 			AddClass("jsobj");
@@ -173,7 +173,7 @@ namespace TelbeVo
             string pattern = ci.DateTimeFormat.LongTimePattern;
 			try
 			{
-				TorlafenStrArray timePattern = new TorlafenStrArray(ci.DateTimeFormat.LongTimePattern, ci.DateTimeFormat.TimeSeparator);
+				AlfaStrArray timePattern = new AlfaStrArray(ci.DateTimeFormat.LongTimePattern, ci.DateTimeFormat.TimeSeparator);
 				pattern = timePattern[0] + ci.DateTimeFormat.TimeSeparator + timePattern[1];
 			}
 			catch { }

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Html;
 
 namespace TelbeVo

@@ -68,7 +68,7 @@ namespace TelbeVo
 			rowI.Attributes["src"] = aPicSrc;
 
 			if (aColor != Color.Empty)
-				rowI.Style["background-color"] = TorlafenCore.TorlafenColorTranslator.ToHtml(aColor);
+				rowI.Style["background-color"] = AlfaCore.AlfaColorTranslator.ToHtml(aColor);
 
 			if (bAddCreateSign)
 			{

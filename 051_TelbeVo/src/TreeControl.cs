@@ -1,7 +1,7 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Tools;
+using AlfaCore;
+using AlfaCore.Tools;
 using PrideRen;
 using PrideRen.Util;
 using PrideRen.Html;
@@ -10,8 +10,8 @@ namespace TelbeVo
 {
 public class TreeControl : GenericControl
 {
-	protected TorlafenPresentationObject po = null;
-	protected TorlafenExplorer explorer = null;
+	protected AlfaPresentationObject po = null;
+	protected AlfaExplorer explorer = null;
 
 	protected int levelSpace = 12;
 	protected bool bTreeToolbar = true;
@@ -24,7 +24,7 @@ public class TreeControl : GenericControl
 	protected string searchRes = "";
 
 
-	public TreeControl(IContentProvider anOwner, TorlafenPresentationObject aPO, TorlafenExplorer anExplorer, int aTreeId)
+	public TreeControl(IContentProvider anOwner, AlfaPresentationObject aPO, AlfaExplorer anExplorer, int aTreeId)
 		:
 		base(anOwner, "div")
 	{
@@ -103,15 +103,15 @@ public class TreeControl : GenericControl
 		// overlap; the operation strings ">", "<" and "Refresh" are what the client-side handler
 		// dispatches on.
 		CreateButton(toolPanel, ">", 
-			TorlafenRunTimeEnv.GetSystemIconFullPath("expl_open_16x16.png"), 2,
+			AlfaRunTimeEnv.GetSystemIconFullPath("expl_open_16x16.png"), 2,
 			Tr.Translate("Show Explorer"));
 
 		CreateButton(toolPanel, "<", 
-			TorlafenRunTimeEnv.GetSystemIconFullPath("expl_close_16x16.png"), 22,
+			AlfaRunTimeEnv.GetSystemIconFullPath("expl_close_16x16.png"), 22,
 			Tr.Translate("Hide Explorer"));
 		
 		CreateButton(toolPanel, "Refresh",
-			TorlafenRunTimeEnv.GetSystemIconFullPath("expl_refresh_16x16.png"), 42,
+			AlfaRunTimeEnv.GetSystemIconFullPath("expl_refresh_16x16.png"), 42,
 			Tr.Translate("Refresh Explorer"));
 		
 		ClientKeyNavHelper.EnableKeyNavigation(toolPanel, "ckn_treetoolbar", Tr.Translate("Explorer Toolbar"));
@@ -205,7 +205,7 @@ public class TreeControl : GenericControl
 	return cont;
 	}
 	
-	public GenericControl CreateTreeNode(GenericControl aParent, TorlafenExplNode aNode)
+	public GenericControl CreateTreeNode(GenericControl aParent, AlfaExplNode aNode)
 	{
 	GenericControl rowCont = aParent.CreateControl("div");
 	rowCont.ClassName = "tree_row_container";
@@ -317,7 +317,7 @@ public class TreeControl : GenericControl
 	return rowCont;
 	}
 
-	protected virtual GenericControl CreateSubNodes(GenericControl aContainer, TorlafenExplNode aNode)
+	protected virtual GenericControl CreateSubNodes(GenericControl aContainer, AlfaExplNode aNode)
 	{
 	GenericControl cont = aContainer.CreateControl("div");
 	cont.ClassName = "tree_subrows";
@@ -333,7 +333,7 @@ public class TreeControl : GenericControl
 	{
 		for(int i=0; i<aNode.Nodes.Count; i++)
 		{
-			CreateTreeNode(cont, ((TorlafenExplNode)aNode.Nodes[i]));
+			CreateTreeNode(cont, ((AlfaExplNode)aNode.Nodes[i]));
 		}
 
 		if( aNode.IsExpanded ) cont.Style["display"]="block";
@@ -341,14 +341,14 @@ public class TreeControl : GenericControl
 	return cont;
 	}
 	
-	protected virtual string GetPicture1(TorlafenExplNode aNode)
+	protected virtual string GetPicture1(AlfaExplNode aNode)
 	{
-	  return TorlafenRunTimeEnv.GetGalleryIconFullPath(aNode.Picture);
+	  return AlfaRunTimeEnv.GetGalleryIconFullPath(aNode.Picture);
 	}
 
-	protected virtual string GetPicture2(TorlafenExplNode aNode)
+	protected virtual string GetPicture2(AlfaExplNode aNode)
 	{
-	  return TorlafenRunTimeEnv.GetGalleryIconFullPath(aNode.Picture2);
+	  return AlfaRunTimeEnv.GetGalleryIconFullPath(aNode.Picture2);
 	}
 }
 }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Html;
 using Newtonsoft.Json;
@@ -17,9 +17,9 @@ namespace TelbeVo
 	/// </summary>
 	public class TreeDiagramControl : POControl
 	{
-		private TorlafenPresentationTreeDiagram poDiagram = null;
+		private AlfaPresentationTreeDiagram poDiagram = null;
 		private Size pageSize = new Size(2000, 1000);
-		private TorlafenStrArray selectors = new TorlafenStrArray();
+		private AlfaStrArray selectors = new AlfaStrArray();
 		private bool bAnimate;
 		/// <summary>
 		/// The clip-path start polygons have zero width (horizontal) or zero height (vertical). The
@@ -31,10 +31,10 @@ namespace TelbeVo
 		private const string animationClipPathEnd = "polygon(0% 0%, 100% 0%, 100% 100%, 0% 100%)";
 		private const string animationTransition = "clip-path 1s linear";
 		private bool bPOTool = false;
-		public TreeDiagramControl(IContentProvider anOwner, TorlafenPresentationObject anObject)
+		public TreeDiagramControl(IContentProvider anOwner, AlfaPresentationObject anObject)
 			: base(anOwner, anObject)
 		{
-			poDiagram = (TorlafenPresentationTreeDiagram)anObject;
+			poDiagram = (AlfaPresentationTreeDiagram)anObject;
 			pageSize = anOwner.ScreenSize;
 			ClassName = "jsobj po";
 			// Animation is only applied when rendering for web export with animation enabled.
@@ -75,7 +75,7 @@ namespace TelbeVo
 				Thread.CurrentThread.CurrentCulture = curCulture;
 			}
 		}
-		public static void SaveSettings(IContentProvider aCP, TorlafenPresentationDiagram poDiagram)
+		public static void SaveSettings(IContentProvider aCP, AlfaPresentationDiagram poDiagram)
 		{
 			poDiagram.SaveRunTimeSettings();
 		}
@@ -229,7 +229,7 @@ namespace TelbeVo
 				pathNodex.Attributes["y"] = (realx - 11).ToString("F0");
 				pathNodex.Attributes["height"] = "22";
 				pathNodex.Attributes["width"] = "22";
-				pathNodex.Attributes["xlink:href"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(aNode.Picture, TorlafenIconType.Regular);
+				pathNodex.Attributes["xlink:href"] = AlfaRunTimeEnv.GetGalleryIconFullPath(aNode.Picture, AlfaIconType.Regular);
 
 			}
 
@@ -342,7 +342,7 @@ namespace TelbeVo
 		}
 		public static void CommitSelection(IContentProvider cp, PresentationEvent ev)
 		{
-			TorlafenPresentationTreeDiagram tr = ev.Sender as TorlafenPresentationTreeDiagram;
+			AlfaPresentationTreeDiagram tr = ev.Sender as AlfaPresentationTreeDiagram;
 			if (tr == null) return;
 
 			int index = -1;
@@ -372,7 +372,7 @@ namespace TelbeVo
 		}
 		public static bool HandleZoomEvent(IContentProvider cp, PresentationEvent ev)
 		{
-			TorlafenPresentationTreeDiagram tr = ev.Sender as TorlafenPresentationTreeDiagram;
+			AlfaPresentationTreeDiagram tr = ev.Sender as AlfaPresentationTreeDiagram;
 			if (tr == null)
 				return false;
 

@@ -10,7 +10,7 @@ namespace TelbeVo
 	/// </summary>
 	public class UnknownHtmlControl : POControl
 	{
-		public UnknownHtmlControl(IContentProvider anOwner, TorlafenPresentationObject anObj)
+		public UnknownHtmlControl(IContentProvider anOwner, AlfaPresentationObject anObj)
 			: base(anOwner, anObj)
 		{
 			// Both branches set the same overflow, so the view mode makes no difference here.

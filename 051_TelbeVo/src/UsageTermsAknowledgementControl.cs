@@ -4,7 +4,7 @@ using System.Text;
 namespace TelbeVo
 {
     using System;
-    using TorlafenCore;
+    using AlfaCore;
     using PrideRen;
     using PrideRen.Html;
 

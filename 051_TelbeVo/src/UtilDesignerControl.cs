@@ -12,7 +12,7 @@ namespace TelbeVo
 	/// </summary>
 	public class UtilDesignerControl : DesignerControlBase
 	{
-		public UtilDesignerControl(IContentProvider anOwner, ZendeLin.TorlafenUtilitiesDesigner anObj)
+		public UtilDesignerControl(IContentProvider anOwner, ZendeLin.AlfaUtilitiesDesigner anObj)
 			: base(anOwner, anObj)
 		{
         }

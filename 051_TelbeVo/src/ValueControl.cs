@@ -5,30 +5,30 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using PrideRen;
 using PrideRen.Html;
-using TorlafenCore;
+using AlfaCore;
 using Newtonsoft.Json;
 
 namespace TelbeVo
 {
     public class ValueControl : GenericControl
     {
-        protected TorlafenControl torlafenControl = null;
+        protected AlfaControl alfaControl = null;
 
 
-        public ValueControl(IContentProvider anOwner, TorlafenControl aControl) : base(anOwner, "div")
+        public ValueControl(IContentProvider anOwner, AlfaControl aControl) : base(anOwner, "div")
         {
-            torlafenControl = aControl;
+            alfaControl = aControl;
             ClassName = "vc";
             // Store the torlafen control identifier in the HTML control so we can
             // easily find the corresponding torlafenControl from a HTML control.
-            ID = torlafenControl.Id;
+            ID = alfaControl.Id;
 
-            if (aControl.View != null && aControl.View.ViewType == TorlafenViewType.Dialog)
+            if (aControl.View != null && aControl.View.ViewType == AlfaViewType.Dialog)
                 // Remove default margins from board dialogs
                 Style["margin"] = "0px 0px 0px 0px";
         }
 
-        public void SetSize(TorlafenControl aGroup)
+        public void SetSize(AlfaControl aGroup)
         {
             // Width
             if (aGroup.ControlDef.MinItemWidth != -1)
@@ -39,29 +39,29 @@ namespace TelbeVo
                 Style["max-width"] = "95%"; // IE bugg bypass
         }
 
-        private TorlafenIconType GetIconName(ref string aStr)
+        private AlfaIconType GetIconName(ref string aStr)
         {
             // Parameter conceptually similar to:
             // aStr: 'WindowsSmallIcons:Aktieikon'
             if (string.IsNullOrEmpty(aStr))
-                return TorlafenIconType.None;
+                return AlfaIconType.None;
 
-            TorlafenStrArray rParts = new TorlafenStrArray(aStr, ':');
+            AlfaStrArray rParts = new AlfaStrArray(aStr, ':');
             if (rParts.Count == 1)
-                return TorlafenIconType.UserIcon;
+                return AlfaIconType.UserIcon;
 
             aStr = rParts[1];
             if (rParts[0].Equals("Icon", StringComparison.InvariantCultureIgnoreCase))
-                return TorlafenIconType.UserIcon;
+                return AlfaIconType.UserIcon;
             else
             {
                 try
                 {
-                    return (TorlafenIconType)Enum.Parse(typeof(TorlafenIconType), rParts[0], true);
+                    return (AlfaIconType)Enum.Parse(typeof(AlfaIconType), rParts[0], true);
                 }
                 catch
                 {
-                    return TorlafenIconType.UserIcon;
+                    return AlfaIconType.UserIcon;
                 }
 
             }
@@ -70,14 +70,14 @@ namespace TelbeVo
 
         public void Create()
         {
-            if (torlafenControl.ControlDef.SubType == "AttributeQuery")
+            if (alfaControl.ControlDef.SubType == "AttributeQuery")
             {
                 CreateAttrubuteValues();
                 return;
             }
 
-            string hint = torlafenControl.Hint.Trim();
-            string userHint = torlafenControl.UserHint.Trim();
+            string hint = alfaControl.Hint.Trim();
+            string userHint = alfaControl.UserHint.Trim();
 
             if ((!string.IsNullOrEmpty(hint)) && (!string.IsNullOrEmpty(userHint)))
                 hint = hint + "\r\n" + userHint;
@@ -88,18 +88,18 @@ namespace TelbeVo
                 Attributes["title"] = hint;
 
             GenericControl vc = null;
-            TorlafenClass link_class;
+            AlfaClass link_class;
 
             GenericControl valueControl = null;
 
             bool isImageRef = false;
             bool captionEmpty = false; // Needed for setting correct aria-labels
 
-            if (!string.IsNullOrEmpty(torlafenControl.Caption))
+            if (!string.IsNullOrEmpty(alfaControl.Caption))
             {
                 vc = CreateControl("span");
                 vc.ClassName = "vc_cap";
-                vc.InnerText = torlafenControl.Caption.CleanInvalidXmlChars();
+                vc.InnerText = alfaControl.Caption.CleanInvalidXmlChars();
                 if (owner.UseAria)
                 {
                     vc.SetTabIndexAttribute(tabIndex++);
@@ -116,10 +116,10 @@ namespace TelbeVo
                 captionEmpty = true;
             }
 
-            if (!torlafenControl.RefImage.IsEmpty)
+            if (!alfaControl.RefImage.IsEmpty)
             {
-                TorlafenRefImage refImage = torlafenControl.RefImage;
-                if (torlafenControl.ControlDef.InlineNavigation)
+                AlfaRefImage refImage = alfaControl.RefImage;
+                if (alfaControl.ControlDef.InlineNavigation)
                 {
                     GenericControl ic = CreateControl("a");
                     ic.ClassName = "ref_link";
@@ -131,9 +131,9 @@ namespace TelbeVo
                     vc.InnerText = refImage.Image.CleanInvalidXmlChars();
                     vc.Tooltip = vc.InnerText;
 
-                    if (IsPropertyEditable(owner, torlafenControl))
+                    if (IsPropertyEditable(owner, alfaControl))
                     {
-                        InplaceEditing.AddCtrlAttributes(vc, torlafenControl.View.Id, torlafenControl.Id, InplaceEditing.Source.ObjectView, true);
+                        InplaceEditing.AddCtrlAttributes(vc, alfaControl.View.Id, alfaControl.Id, InplaceEditing.Source.ObjectView, true);
                     }
                 }
                 else
@@ -161,29 +161,29 @@ namespace TelbeVo
             else
             {
                 valueControl = null;
-                if (!TorlafenDataSet.IsNullOrEmpty(torlafenControl.DataSet))
+                if (!AlfaDataSet.IsNullOrEmpty(alfaControl.DataSet))
                 {
                     // Create a table with rows containing references and captions.
                     // The reference imcludes both the classId and the recordId, so
                     // is should be unique for a value.
-                    int linkCol = torlafenControl.DataSet.GetColIndex("LINK");
+                    int linkCol = alfaControl.DataSet.GetColIndex("LINK");
                     GenericControl tbl = CreateControl("table");
                     tbl.ClassName = "ref_table";
-                    for (int i = 0; i < torlafenControl.DataSet.Count; i++)
+                    for (int i = 0; i < alfaControl.DataSet.Count; i++)
                     {
                         GenericControl tr = tbl.CreateControl("tr");
                         GenericControl td = tr.CreateControl("td");
-                        if (torlafenControl.Style.Font.HorAlign == HorAlignment.Center)
+                        if (alfaControl.Style.Font.HorAlign == HorAlignment.Center)
                         {
                             td.Style["text-align"] = "center";
                         }
-                        else if (torlafenControl.Style.Font.HorAlign == HorAlignment.Right)
+                        else if (alfaControl.Style.Font.HorAlign == HorAlignment.Right)
                         {
                             td.Style["text-align"] = "right";
 
                         }
 
-                        TorlafenRefImage refImage = torlafenControl.DataSet.GetRefImage(i, " ");
+                        AlfaRefImage refImage = alfaControl.DataSet.GetRefImage(i, " ");
                         if (string.IsNullOrEmpty(refImage.Image))
                         {
                             vc = td.CreateControl("span");
@@ -191,7 +191,7 @@ namespace TelbeVo
                         }
                         else
                         {
-                            if (torlafenControl.ControlDef.InlineNavigation)
+                            if (alfaControl.ControlDef.InlineNavigation)
                             {
                                 link_class = owner.App.ModelSource.FindClassById(refImage.Reference.ClassId);
                                 bool showSkype = false; bool showTeams = false; string skypeId = ""; string teamsId = ""; string userRec = "";
@@ -200,7 +200,7 @@ namespace TelbeVo
                                 {
                                     if (owner.App.ModelSource.User != null && !string.IsNullOrEmpty(owner.App.ModelSource.User.SkypeId))
                                     {
-                                        TorlafenUser user = owner.App.ModelSource.UserManager.ReadUser(refImage.Reference);
+                                        AlfaUser user = owner.App.ModelSource.UserManager.ReadUser(refImage.Reference);
                                         if (user != null)
                                         {
                                             if (!string.IsNullOrEmpty(user.SkypeId))
@@ -213,7 +213,7 @@ namespace TelbeVo
                                     }
                                     if (owner.App.ModelSource.User != null && !string.IsNullOrEmpty(owner.App.ModelSource.User.teamsInfo.TeamsUserId))
                                     {
-                                        TorlafenUser user = owner.App.ModelSource.UserManager.ReadUser(refImage.Reference);
+                                        AlfaUser user = owner.App.ModelSource.UserManager.ReadUser(refImage.Reference);
                                         if (user != null)
                                         {
                                             if (!string.IsNullOrEmpty(user.teamsInfo.TeamsUserId))
@@ -227,14 +227,14 @@ namespace TelbeVo
                                 }
                                 GenericControl collab = null;
                                 vc = null;
-                                if (showSkype && TorlafenRunTimeEnv.UserPresence == TorlafenUserPresence.SkypeCompatible)
+                                if (showSkype && AlfaRunTimeEnv.UserPresence == AlfaUserPresence.SkypeCompatible)
                                 {
                                     if (collab == null)
                                         collab = td.CreateControl("div");
                                     vc = collab.CreateControl("span");
                                     ControlRenderingHelper.CreateSkypeImage(collab, skypeId, userRec, false);
                                 }
-                                if (showTeams && TorlafenRunTimeEnv.UserPresence == TorlafenUserPresence.TeamsCompatible)
+                                if (showTeams && AlfaRunTimeEnv.UserPresence == AlfaUserPresence.TeamsCompatible)
                                 {
                                     if (collab == null)
                                         collab = td.CreateControl("div");
@@ -250,10 +250,10 @@ namespace TelbeVo
                                 a.Attributes["tabindex"] = tabIndex++.ToString();
                                 if (linkCol != -1)
                                 {
-                                    TorlafenStrArray columns = new TorlafenStrArray(torlafenControl.DataSet.Columns);
+                                    AlfaStrArray columns = new AlfaStrArray(alfaControl.DataSet.Columns);
                                     columns.Remove("LINK");
-                                    refImage = torlafenControl.DataSet.GetRefImage(i, columns.ToCommaString(), " ");
-                                    string href = torlafenControl.DataSet[i].GetString(linkCol, true);
+                                    refImage = alfaControl.DataSet.GetRefImage(i, columns.ToCommaString(), " ");
+                                    string href = alfaControl.DataSet[i].GetString(linkCol, true);
                                     a.Attributes["href"] = href;
                                     a.Attributes["target"] = "_blank";
 
@@ -266,9 +266,9 @@ namespace TelbeVo
                                     a.ClassName = "ref_link";
                                     a.Style["color"] = ColorTranslator.ToHtml(owner.GuiScheme.LinkForeColor);
 
-                                    if (IsPropertyEditable(owner, torlafenControl))
+                                    if (IsPropertyEditable(owner, alfaControl))
                                     {
-                                        InplaceEditing.AddCtrlAttributes(vc, torlafenControl.View.Id, torlafenControl.Id, InplaceEditing.Source.ObjectView, true);
+                                        InplaceEditing.AddCtrlAttributes(vc, alfaControl.View.Id, alfaControl.Id, InplaceEditing.Source.ObjectView, true);
                                     }
                                 }
 
@@ -309,59 +309,59 @@ namespace TelbeVo
                         }
                     }
                 }
-                else if (torlafenControl.SubType.Equals("PersonalInfo"))
+                else if (alfaControl.SubType.Equals("PersonalInfo"))
                 {
                     // Support for dynamic wizard pages
                     GenericControl wpDiv = CreateControl("div");
-                    TorlafenReference controlBaseRef = TorlafenReference.Empty;
-                    if (!TorlafenReference.IsNullOrEmpty(torlafenControl.View.BaseReference))
-                        controlBaseRef = torlafenControl.View.BaseReference;
+                    AlfaReference controlBaseRef = AlfaReference.Empty;
+                    if (!AlfaReference.IsNullOrEmpty(alfaControl.View.BaseReference))
+                        controlBaseRef = alfaControl.View.BaseReference;
 
                     PersonalInfoControlData aData = null;
                     try
                     {
-                        aData = JsonConvert.DeserializeObject<PersonalInfoControlData>(torlafenControl.Data);
+                        aData = JsonConvert.DeserializeObject<PersonalInfoControlData>(alfaControl.Data);
                     }
                     catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.TorlafenControl, ex.Message);
+                        LogHelper.WriteDebug(LogSubjects.AlfaControl, ex.Message);
                     }
                     if (aData == null)
                         return;
 
-                    if (torlafenControl.ControlDef.ValueControlDef.ShowAssignments && aData.assignments != null)
+                    if (alfaControl.ControlDef.ValueControlDef.ShowAssignments && aData.assignments != null)
                     {
                         GenericControl cc = wpDiv.CreateControl("div");
                         GPAppLinkType appLinkType = GPAppLinkType.Unknown;
                         string viewName = aData.assignments.viewname;
                         if (Enum.TryParse<GPAppLinkType>(aData.assignments.viewtype, out appLinkType))
                         {
-                            cc.InnerHtml = CommonUtil.CreateAppLink(torlafenControl.View.ModelSource, appLinkType, viewName, controlBaseRef, aData.assignments.message);
+                            cc.InnerHtml = CommonUtil.CreateAppLink(alfaControl.View.ModelSource, appLinkType, viewName, controlBaseRef, aData.assignments.message);
                         }
                     }
-                    if (torlafenControl.ControlDef.ValueControlDef.ShowWorkflows && aData.workflows != null)
+                    if (alfaControl.ControlDef.ValueControlDef.ShowWorkflows && aData.workflows != null)
                     {
                         GenericControl wc = wpDiv.CreateControl("div");
                         GPAppLinkType appLinkType = GPAppLinkType.Unknown;
                         string viewName = aData.workflows.viewname;
                         if (Enum.TryParse<GPAppLinkType>(aData.workflows.viewtype, out appLinkType))
                         {
-                            wc.InnerHtml = CommonUtil.CreateAppLink(torlafenControl.View.ModelSource, appLinkType, viewName, controlBaseRef, aData.workflows.message);
+                            wc.InnerHtml = CommonUtil.CreateAppLink(alfaControl.View.ModelSource, appLinkType, viewName, controlBaseRef, aData.workflows.message);
                         }
                     }
-                    if (torlafenControl.ControlDef.ValueControlDef.ShowTeamsMeetings && aData.teamsmeetings != null)
+                    if (alfaControl.ControlDef.ValueControlDef.ShowTeamsMeetings && aData.teamsmeetings != null)
                     {
                         GPAppLinkType appLinkType = GPAppLinkType.Unknown;
                         if (Enum.TryParse<GPAppLinkType>(aData.teamsmeetings.viewtype, out appLinkType))
                         {
                             string viewName = aData.teamsmeetings.viewname;
                             GenericControl wc = wpDiv.CreateControl("div");
-                            wc.InnerHtml = CommonUtil.CreateAppLink(torlafenControl.View.ModelSource, appLinkType, viewName, controlBaseRef, aData.teamsmeetings.message);
+                            wc.InnerHtml = CommonUtil.CreateAppLink(alfaControl.View.ModelSource, appLinkType, viewName, controlBaseRef, aData.teamsmeetings.message);
                         }
                         else
                         {
                             string ty = aData.teamsmeetings.icon;
-                            string tyPath = TorlafenRunTimeEnv.GetGalleryIconFullPath(ty, TorlafenIconType.UserIcon);
+                            string tyPath = AlfaRunTimeEnv.GetGalleryIconFullPath(ty, AlfaIconType.UserIcon);
                             GenericControl table = wpDiv.CreateControl("table");
                             GenericControl tr = table.CreateControl("tr");
                             GenericControl td = tr.CreateControl("td");
@@ -372,19 +372,19 @@ namespace TelbeVo
                             td.InnerText = aData.teamsmeetings.message;
                         }
                     }
-                    if (torlafenControl.ControlDef.ValueControlDef.ShowCollaborations && aData.collaborations != null)
+                    if (alfaControl.ControlDef.ValueControlDef.ShowCollaborations && aData.collaborations != null)
                     {
                         GPAppLinkType appLinkType = GPAppLinkType.Unknown;
                         if (Enum.TryParse<GPAppLinkType>(aData.collaborations.viewtype, out appLinkType))
                         {
                             string viewName = aData.collaborations.viewname;
                             GenericControl wc = wpDiv.CreateControl("div");
-                            wc.InnerHtml = CommonUtil.CreateAppLink(torlafenControl.View.ModelSource, appLinkType, viewName, controlBaseRef, aData.collaborations.message);
+                            wc.InnerHtml = CommonUtil.CreateAppLink(alfaControl.View.ModelSource, appLinkType, viewName, controlBaseRef, aData.collaborations.message);
                         }
                         else
                         {
                             string ty = aData.collaborations.icon;
-                            string tyPath = TorlafenRunTimeEnv.GetGalleryIconFullPath(ty, TorlafenIconType.UserIcon);
+                            string tyPath = AlfaRunTimeEnv.GetGalleryIconFullPath(ty, AlfaIconType.UserIcon);
                             GenericControl table = wpDiv.CreateControl("table");
                             GenericControl tr = table.CreateControl("tr");
                             GenericControl td = tr.CreateControl("td");
@@ -395,7 +395,7 @@ namespace TelbeVo
                             td.InnerText = aData.collaborations.message;
                         }
                     }
-                    if (torlafenControl.ControlDef.ValueControlDef.ShowWizardValidations && aData.wizardvalidations != null)
+                    if (alfaControl.ControlDef.ValueControlDef.ShowWizardValidations && aData.wizardvalidations != null)
                     {
                         GenericControl table = wpDiv.CreateControl("table");
                         for(int i = 0; i < aData.wizardvalidations.Count; i++)
@@ -405,7 +405,7 @@ namespace TelbeVo
                             GenericControl tr = table.CreateControl("tr");
                             GenericControl td = tr.CreateControl("td");
                             GenericControl imageControl = td.CreateControl("img");
-                            string tyPath = TorlafenRunTimeEnv.GetGalleryIconFullPath(ty, TorlafenIconType.UserIcon);
+                            string tyPath = AlfaRunTimeEnv.GetGalleryIconFullPath(ty, AlfaIconType.UserIcon);
                             imageControl.Attributes["src"] = tyPath;
                             imageControl.Style["width"] = "22px";
                             td = tr.CreateControl("td");
@@ -413,15 +413,15 @@ namespace TelbeVo
                         }
                     }
                 }
-                else if (torlafenControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.ValueWeblink)
+                else if (alfaControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.ValueWeblink)
                 {
-                    if (!string.IsNullOrEmpty(torlafenControl.Picture))
+                    if (!string.IsNullOrEmpty(alfaControl.Picture))
                     {
 
                         GenericControl ic = CreateControl("a");
                         ic.Attributes["tabindex"] = tabIndex++.ToString();
 
-                        ic.Attributes["href"] = torlafenControl.Picture;
+                        ic.Attributes["href"] = alfaControl.Picture;
 
                         bool setTarget = true;
 
@@ -429,7 +429,7 @@ namespace TelbeVo
                         {
                             try
                             {
-                                if (new Uri(torlafenControl.Picture).Scheme == Uri.UriSchemeMailto)
+                                if (new Uri(alfaControl.Picture).Scheme == Uri.UriSchemeMailto)
                                     setTarget = false;
                             }
                             catch
@@ -441,40 +441,40 @@ namespace TelbeVo
                             ic.Attributes["target"] = "_blank";
 
 
-                        if (torlafenControl.ControlDef.SubType.Equals("DynamicWebLink"))
+                        if (alfaControl.ControlDef.SubType.Equals("DynamicWebLink"))
                         {
-                            string target = torlafenControl.Target;
+                            string target = alfaControl.Target;
                             if (!string.IsNullOrEmpty(target))
                                 ic.Attributes["target"] = target;
                         }
 
 
 
-                        if (torlafenControl.ControlDef.SubType.Equals("TorlafenUriLink"))
+                        if (alfaControl.ControlDef.SubType.Equals("AlfaUriLink"))
                         {
-                            string target = torlafenControl.Target;
+                            string target = alfaControl.Target;
                             if (!string.IsNullOrEmpty(target))
                                 ic.Attributes["target"] = target;
                         }
 
                         ic.ClassName = "ext_link";
                         ic.Style["color"] = ColorTranslator.ToHtml(owner.GuiScheme.LinkForeColor);
-                        ic.InnerText = torlafenControl.Data.CleanInvalidXmlChars();
+                        ic.InnerText = alfaControl.Data.CleanInvalidXmlChars();
                     }
                 }
-                else if (torlafenControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.ValueImage)
+                else if (alfaControl.ControlDef.ValueControlDef.DisplayStyle == ValueDisplayStyle.ValueImage)
                 {
-                    if (!string.IsNullOrEmpty(torlafenControl.Picture))
+                    if (!string.IsNullOrEmpty(alfaControl.Picture))
                     {
                         GenericControl imagecontrol = CreateControl("img");
                         imagecontrol.Attributes["tabindex"] = tabIndex++.ToString();
-                        string srcPath = TorlafenRunTimeEnv.GetTmpRelFilePath(torlafenControl.Picture);
+                        string srcPath = AlfaRunTimeEnv.GetTmpRelFilePath(alfaControl.Picture);
                         imagecontrol.Attributes["src"] = srcPath;
 
-                        imagecontrol.Tooltip = torlafenControl.Style.Alt;
+                        imagecontrol.Tooltip = alfaControl.Style.Alt;
 
-                        if (!torlafenControl.AutoSize)
-                            imagecontrol.Style["width"] = torlafenControl.Width.ToString() + "px";
+                        if (!alfaControl.AutoSize)
+                            imagecontrol.Style["width"] = alfaControl.Width.ToString() + "px";
 
                         valueControl = imagecontrol;
                         if (valueControl != null && owner.UseAria)
@@ -487,27 +487,27 @@ namespace TelbeVo
                 else
                 {
                     valueControl = null;
-                    if (!string.IsNullOrEmpty(torlafenControl.Picture))
+                    if (!string.IsNullOrEmpty(alfaControl.Picture))
                     {
-                        string iconPath = torlafenControl.Picture;
-                        TorlafenIconType iconType = GetIconName(ref iconPath);
+                        string iconPath = alfaControl.Picture;
+                        AlfaIconType iconType = GetIconName(ref iconPath);
 
-                        switch (torlafenControl.ControlDef.ValueControlDef.DisplayStyle)
+                        switch (alfaControl.ControlDef.ValueControlDef.DisplayStyle)
                         {
                             case ValueDisplayStyle.Icon:
                                 {
-                                    TorlafenIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
+                                    AlfaIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
                                     if (icon != null)
                                         if (icon.Image != null)
                                         {
                                             GenericControl ic = CreateControl("img");
                                             ic.ClassName = "vc_img";
-                                            ic.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(icon.Name, TorlafenIconType.UserIcon);
+                                            ic.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(icon.Name, AlfaIconType.UserIcon);
 
                                             ic.Style["width"] = icon.Image.Width.ToString() + "px";
                                             ic.Style["height"] = icon.Image.Height.ToString() + "px";
 
-                                            ic.Tooltip = torlafenControl.Style.Alt;
+                                            ic.Tooltip = alfaControl.Style.Alt;
 
                                             if (owner.UseAria)
                                                 valueControl = ic;
@@ -519,17 +519,17 @@ namespace TelbeVo
                             case ValueDisplayStyle.IconValue:
                                 {
                                     GenericControl div = CreateControl("div");
-                                    TorlafenIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
+                                    AlfaIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
                                     if (icon != null && icon.Image != null)
                                     {
                                         GenericControl ic = div.CreateControl("img");
                                         ic.ClassName = "vc_img";
-                                        ic.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(icon.Name, TorlafenIconType.UserIcon);
+                                        ic.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(icon.Name, AlfaIconType.UserIcon);
 
                                         ic.Style["width"] = icon.Image.Width.ToString() + "px";
                                         ic.Style["height"] = icon.Image.Height.ToString() + "px";
 
-                                        ic.Tooltip = torlafenControl.Style.Alt;
+                                        ic.Tooltip = alfaControl.Style.Alt;
                                     }
                                     vc = div.CreateControl("span");
                                     vc.ClassName = "vc_val";
@@ -538,18 +538,18 @@ namespace TelbeVo
                                         vc.Style["line-height"] = icon.Image.Height.ToString() + "px";
                                         vc.Style["margin-left"] = "6px";
                                     }
-                                    vc.InnerText = torlafenControl.Data.CleanInvalidXmlChars();
+                                    vc.InnerText = alfaControl.Data.CleanInvalidXmlChars();
                                     vc.Tooltip = vc.InnerText;
                                     if (owner.UseAria)
                                         valueControl = vc;
 
-                                    if (torlafenControl.SubType == "ValueByQuery")
-                                        vc.SetColorsFromControl(torlafenControl);
+                                    if (alfaControl.SubType == "ValueByQuery")
+                                        vc.SetColorsFromControl(alfaControl);
                                     break;
                                 }
                             case ValueDisplayStyle.IconValueReverse:
                                 {
-                                    TorlafenIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
+                                    AlfaIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
 
                                     GenericControl div = CreateControl("div");
                                     vc = div.CreateControl("span");
@@ -559,7 +559,7 @@ namespace TelbeVo
                                         vc.Style["line-height"] = icon.Image.Height.ToString() + "px";
                                         vc.Style["margin-right"] = "6px";
                                     }
-                                    vc.InnerText = torlafenControl.Data.CleanInvalidXmlChars();
+                                    vc.InnerText = alfaControl.Data.CleanInvalidXmlChars();
                                     vc.Tooltip = vc.InnerText;
                                     if (owner.UseAria)
                                         valueControl = vc;
@@ -568,16 +568,16 @@ namespace TelbeVo
                                     {
                                         GenericControl ic = div.CreateControl("img");
                                         ic.ClassName = "vc_img";
-                                        ic.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(icon.Name, TorlafenIconType.UserIcon);
+                                        ic.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(icon.Name, AlfaIconType.UserIcon);
 
                                         ic.Style["width"] = icon.Image.Width.ToString() + "px";
                                         ic.Style["height"] = icon.Image.Height.ToString() + "px";
 
-                                        ic.Tooltip = torlafenControl.Style.Alt;
+                                        ic.Tooltip = alfaControl.Style.Alt;
                                     }
 
-                                    if (torlafenControl.SubType == "ValueByQuery")
-                                        vc.SetColorsFromControl(torlafenControl);
+                                    if (alfaControl.SubType == "ValueByQuery")
+                                        vc.SetColorsFromControl(alfaControl);
                                     break;
                                 }
                         }
@@ -602,13 +602,13 @@ namespace TelbeVo
                     else
                     {
                         // Get some info on the value using the alfacontrol we're creating a value control for.
-                        TorlafenReference r = torlafenControl.View.GetViewReference(torlafenControl);
-                        link_class = torlafenControl.View.ModelSource.FindClassById(r.ClassId);
+                        AlfaReference r = alfaControl.View.GetViewReference(alfaControl);
+                        link_class = alfaControl.View.ModelSource.FindClassById(r.ClassId);
 
-                        TorlafenProperty link_prop = null;
-                        if (link_class != null && torlafenControl.PropertyName != "")
+                        AlfaProperty link_prop = null;
+                        if (link_class != null && alfaControl.PropertyName != "")
                         {
-                            link_prop = link_class.GetProperty(torlafenControl.PropertyName);
+                            link_prop = link_class.GetProperty(alfaControl.PropertyName);
                             if (link_prop != null)
                             {
                                 if (link_prop.IsText())
@@ -627,8 +627,8 @@ namespace TelbeVo
                         {
                             if (link_prop.Name == "SkypeId")
                             {
-                                skypeId = torlafenControl.Data;
-                                if (!TorlafenReference.IsNullOrEmpty(r))
+                                skypeId = alfaControl.Data;
+                                if (!AlfaReference.IsNullOrEmpty(r))
                                     userRec = r.ToString();
                                 if (!string.IsNullOrEmpty(skypeId))
                                 {
@@ -640,8 +640,8 @@ namespace TelbeVo
                             }
                             if (link_prop.Name == "TeamsUserId")
                             {
-                                teamsId = torlafenControl.Data;
-                                if (!TorlafenReference.IsNullOrEmpty(r))
+                                teamsId = alfaControl.Data;
+                                if (!AlfaReference.IsNullOrEmpty(r))
                                     userRec = r.ToString();
                                 if (!string.IsNullOrEmpty(teamsId))
                                 {
@@ -655,7 +655,7 @@ namespace TelbeVo
                         GenericControl collab = null;
                         vc = null;
                         int padding = 0;
-                        if (showSkype && TorlafenRunTimeEnv.UserPresence == TorlafenUserPresence.SkypeCompatible)
+                        if (showSkype && AlfaRunTimeEnv.UserPresence == AlfaUserPresence.SkypeCompatible)
                         {
                             if (collab == null)
                                 collab = CreateControl("div");
@@ -664,7 +664,7 @@ namespace TelbeVo
                             ControlRenderingHelper.CreateSkypeImage(collab, skypeId, userRec, false);
                             padding += 26;
                         }
-                        if (showTeams && TorlafenRunTimeEnv.UserPresence == TorlafenUserPresence.TeamsCompatible)
+                        if (showTeams && AlfaRunTimeEnv.UserPresence == AlfaUserPresence.TeamsCompatible)
                         {
                             if (collab == null)
                                 collab = CreateControl("div");
@@ -685,15 +685,15 @@ namespace TelbeVo
                             vc.Style["width"] = "max-content";
                         }
 
-                        if (torlafenControl.Enabled && link_prop != null)
+                        if (alfaControl.Enabled && link_prop != null)
                         {
                             if (IsPropertyEditable(owner, link_prop, link_class))
                             {
-                                InplaceEditing.AddCtrlAttributes(vc, torlafenControl.View.Id, torlafenControl.Id, InplaceEditing.Source.ObjectView, false);
+                                InplaceEditing.AddCtrlAttributes(vc, alfaControl.View.Id, alfaControl.Id, InplaceEditing.Source.ObjectView, false);
                             }
                         }
 
-                        if (!torlafenControl.AutoSize)
+                        if (!alfaControl.AutoSize)
                             vc.Attributes["as"] = "false";
 
                         valueControl = null;
@@ -701,28 +701,28 @@ namespace TelbeVo
                             valueControl = vc;
 
 
-                        if (string.IsNullOrEmpty(torlafenControl.Data))
+                        if (string.IsNullOrEmpty(alfaControl.Data))
                         {
                             vc.InnerText = Tr.Translate("undefined");
                             vc.Tooltip = vc.InnerText;
                             vc.RemoveClass("vc_val");
                             vc.AddClass("vc_val_undef");
 
-                            if (torlafenControl.Parent is TorlafenView)
+                            if (alfaControl.Parent is AlfaView)
                             {
                                 vc.AddClass("value_comment");
                             }
                         }
                         else
                         {
-                            string torlafenValue = torlafenControl.Data.CleanInvalidXmlChars();
-                            vc.Tooltip = torlafenValue;
+                            string alfaValue = alfaControl.Data.CleanInvalidXmlChars();
+                            vc.Tooltip = alfaValue;
 
-                            if (torlafenControl.UseRichTextData)
+                            if (alfaControl.UseRichTextData)
                             {
-                                string richValue = torlafenControl.RichTextData;
+                                string richValue = alfaControl.RichTextData;
                                 if (richValue.IsEmptyOrNull())
-                                    richValue = HttpUtility.HtmlEncode(torlafenValue);
+                                    richValue = HttpUtility.HtmlEncode(alfaValue);
                                 else
                                     richValue = richValue.CleanInvalidXmlChars();
 
@@ -733,11 +733,11 @@ namespace TelbeVo
                             }
                             else
                             {
-                                torlafenValue = System.Net.WebUtility.HtmlEncode(torlafenValue);
-                                vc.InnerHtml = Utils.ReplaceNewLinesWithHtmlBreaks(torlafenValue);
+                                alfaValue = System.Net.WebUtility.HtmlEncode(alfaValue);
+                                vc.InnerHtml = Utils.ReplaceNewLinesWithHtmlBreaks(alfaValue);
                             }
 
-                            vc.SetColorsFromControl(torlafenControl);
+                            vc.SetColorsFromControl(alfaControl);
 
                         }
                         if (valueControl != null && owner.UseAria)
@@ -762,21 +762,21 @@ namespace TelbeVo
             }
         }
 
-        public static bool IsPropertyEditable(IContentProvider anOwner, TorlafenControl torlafenControl)
+        public static bool IsPropertyEditable(IContentProvider anOwner, AlfaControl alfaControl)
         {
             bool rGo = false;
-            TorlafenReference r = torlafenControl.View.GetViewReference(torlafenControl);
-            TorlafenClass link_class = torlafenControl.View.ModelSource.FindClassById(r.ClassId);
-            TorlafenProperty link_prop = null;
-            if (link_class != null && torlafenControl.ControlDef != null)
+            AlfaReference r = alfaControl.View.GetViewReference(alfaControl);
+            AlfaClass link_class = alfaControl.View.ModelSource.FindClassById(r.ClassId);
+            AlfaProperty link_prop = null;
+            if (link_class != null && alfaControl.ControlDef != null)
             {
-                link_prop = link_class.GetProperty(torlafenControl.ControlDef.PropertyName);
+                link_prop = link_class.GetProperty(alfaControl.ControlDef.PropertyName);
                 rGo = link_prop != null && IsPropertyEditable(anOwner, link_prop, link_class);
             }
             return rGo;
         }
 
-        private static bool IsPropertyEditable(IContentProvider anOwner, TorlafenProperty aProp, TorlafenClass aClass)
+        private static bool IsPropertyEditable(IContentProvider anOwner, AlfaProperty aProp, AlfaClass aClass)
         {
             string propKey = ObjectViewInplaceEditHelper.GetPropertyKey(aProp.Name, aClass.Name);
             return anOwner.ObjeViewInplaceHelper.EditControls.ContainsKey(propKey);
@@ -784,8 +784,8 @@ namespace TelbeVo
 
         public void CreateAttrubuteValues()
         {
-            string hint = torlafenControl.Hint.Trim();
-            string userHint = torlafenControl.UserHint.Trim();
+            string hint = alfaControl.Hint.Trim();
+            string userHint = alfaControl.UserHint.Trim();
 
             if ((!string.IsNullOrEmpty(hint)) && (!string.IsNullOrEmpty(userHint)))
                 hint = hint + "\r\n" + userHint;
@@ -799,8 +799,8 @@ namespace TelbeVo
             GenericControl vc = null;
 
             // Get the dataset and check for erroneous content
-            TorlafenDataSet ds = torlafenControl.DataSet;
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            AlfaDataSet ds = alfaControl.DataSet;
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
                 vc = CreateControl("div");
                 vc.ClassName = "vc";
@@ -820,11 +820,11 @@ namespace TelbeVo
             }
             else
             {
-                TorlafenDataSetCellInfo defColInfo = new TorlafenDataSetCellInfo(); // default col info
+                AlfaDataSetCellInfo defColInfo = new AlfaDataSetCellInfo(); // default col info
                 for (int i = 0; i < ds.Count; i++)
                 {
                     string caption = ds[i].GetString(0);
-                    TorlafenValue val = ds[i][1];
+                    AlfaValue val = ds[i][1];
 
                     if (string.IsNullOrEmpty(caption))
                         continue;
@@ -856,42 +856,42 @@ namespace TelbeVo
                     else
                     {
                         // Get col info as a cell info
-                        TorlafenDataSetCellInfo cinf = ds[i].GetCellInfo(1);
+                        AlfaDataSetCellInfo cinf = ds[i].GetCellInfo(1);
                         if (cinf == null)
                             cinf = defColInfo;
 
-                        TorlafenDataSetColSubType dsType = cinf.SubType;
+                        AlfaDataSetColSubType dsType = cinf.SubType;
                         string dataValue = "";
 
                         switch (val.Type)
                         {
-                            case TorlafenValueType.Currency: // currency
+                            case AlfaValueType.Currency: // currency
                                 {
                                     if (cinf.ValueFormat != "")
                                     {
                                         try
                                         {
-                                            dataValue = ((TorlafenRealValue)val).Datum.ToString(cinf.ValueFormat);
+                                            dataValue = ((AlfaRealValue)val).Datum.ToString(cinf.ValueFormat);
                                         }
                                         catch
                                         {
                                         }
                                     }
                                     else
-                                        dataValue = ((TorlafenRealValue)val).Datum.ToString("N2");
+                                        dataValue = ((AlfaRealValue)val).Datum.ToString("N2");
                                     break;
                                 }
 
-                            case TorlafenValueType.DateTime: // Datum
-                            case TorlafenValueType.DateAndTimeLocal: // datum och tid
-                            case TorlafenValueType.Time: // tid
+                            case AlfaValueType.DateTime: // Datum
+                            case AlfaValueType.DateAndTimeLocal: // datum och tid
+                            case AlfaValueType.Time: // tid
                                 {
                                     if (!string.IsNullOrEmpty(cinf.ValueFormat))
                                     {
-                                        DateTime torlafenValue = ((TorlafenDateTimeValue)val).Datum;
+                                        DateTime alfaValue = ((AlfaDateTimeValue)val).Datum;
                                         try
                                         {
-                                            dataValue = torlafenValue.ToString(cinf.ValueFormat);
+                                            dataValue = alfaValue.ToString(cinf.ValueFormat);
                                         }
                                         catch
                                         {
@@ -899,29 +899,29 @@ namespace TelbeVo
                                     }
                                     else
                                     {
-                                        if (val.Type == TorlafenValueType.DateTime)
-                                            dataValue = ((TorlafenDateTimeValue)val).Datum.ToShortDateString();
-                                        if (val.Type == TorlafenValueType.DateAndTimeLocal)
-                                            dataValue = ((TorlafenDateTimeValue)val).Datum.ToShortDateString() + " " + ((TorlafenDateTimeValue)val).Datum.ToLongTimeString();
-                                        if (val.Type == TorlafenValueType.Time)
-                                            dataValue = ((TorlafenDateTimeValue)val).Datum.ToLongTimeString();
+                                        if (val.Type == AlfaValueType.DateTime)
+                                            dataValue = ((AlfaDateTimeValue)val).Datum.ToShortDateString();
+                                        if (val.Type == AlfaValueType.DateAndTimeLocal)
+                                            dataValue = ((AlfaDateTimeValue)val).Datum.ToShortDateString() + " " + ((AlfaDateTimeValue)val).Datum.ToLongTimeString();
+                                        if (val.Type == AlfaValueType.Time)
+                                            dataValue = ((AlfaDateTimeValue)val).Datum.ToLongTimeString();
                                     }
                                     break;
                                 }
 
-                            case TorlafenValueType.Ref: // referens
+                            case AlfaValueType.Ref: // referens
                                 {
                                     dataValue = val.ToTranslatedString();
                                     break;
                                 }
 
-                            case TorlafenValueType.Boolean: // boolean
+                            case AlfaValueType.Boolean: // boolean
                                 {
-                                    dataValue = ((TorlafenBoolValue)val).Datum.ToString();
+                                    dataValue = ((AlfaBoolValue)val).Datum.ToString();
                                     break;
                                 }
 
-                            case TorlafenValueType.Binary:
+                            case AlfaValueType.Binary:
                                 {
                                     dataValue = val.ToString();
                                     break;
@@ -938,7 +938,7 @@ namespace TelbeVo
 
                         switch (dsType)
                         {
-                            case TorlafenDataSetColSubType.Color:
+                            case AlfaDataSetColSubType.Color:
                                 System.Drawing.Color color = System.Drawing.Color.Empty;
                                 try
                                 {
@@ -952,7 +952,7 @@ namespace TelbeVo
                                 {
                                     GenericControl ic = vc.CreateControl("img");
                                     ic.Attributes["tabindex"] =  tabIndex++.ToString();
-                                    string srcPath1 = TorlafenRunTimeEnv.GetSystemIconFullPath("tr16x16.png");
+                                    string srcPath1 = AlfaRunTimeEnv.GetSystemIconFullPath("tr16x16.png");
                                     ic.Attributes["src"] = srcPath1;
                                     ic.Style["background-color"] = dataValue;
                                     ic.Style["width"] = "16px";
@@ -961,18 +961,18 @@ namespace TelbeVo
                                 }
                                 break;
 
-                            case TorlafenDataSetColSubType.Icon:
+                            case AlfaDataSetColSubType.Icon:
                                 {
 
                                     string iconPath = cinf.Data;
-                                    TorlafenIconType iconType = GetIconName(ref iconPath);
-                                    TorlafenIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
+                                    AlfaIconType iconType = GetIconName(ref iconPath);
+                                    AlfaIcon icon = owner.App.ModelSource.IconManager.GetIcon(iconPath, iconType);
                                     if (icon != null)
                                         if (icon.Image != null)
                                         {
                                             GenericControl ic = vc.CreateControl("img");
                                             ic.ClassName = "vc_img";
-                                            ic.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(icon.Name, TorlafenIconType.UserIcon);
+                                            ic.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(icon.Name, AlfaIconType.UserIcon);
 
                                             ic.Style["width"] = icon.Image.Width.ToString() + "px";
                                             ic.Style["height"] = icon.Image.Height.ToString() + "px";

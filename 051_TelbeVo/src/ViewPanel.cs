@@ -6,7 +6,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Xml;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using QuanoLix.Utilities;
 using System.Web;
@@ -18,15 +18,15 @@ using QuanoLix.Exceptions;
 
 namespace TelbeVo {
 	public class ViewPanel : GenericControl {
-		protected TorlafenView view = null;
+		protected AlfaView view = null;
 		protected string varName = "";
 		string focusItem = null;
 		GenericControl contentDiv = null;
-		TorlafenViewType viewType = TorlafenViewType.WorkflowStepView;
+		AlfaViewType viewType = AlfaViewType.WorkflowStepView;
 		bool isSelector = false;
 		GenericControl cstmBtn = null;
 
-		public ViewPanel(IContentProvider anOwner, TorlafenView aView)
+		public ViewPanel(IContentProvider anOwner, AlfaView aView)
 			: base(anOwner, "div") {
 			view = aView;
 			if (view.IsGuidePageView)
@@ -48,19 +48,19 @@ namespace TelbeVo {
 			Attributes["var_name"] = varName;
 			if (ObjectViewInplaceEditHelper.IsViewEditable(aView)) {
 				GenericControl.InplaceEditing.AddInplaceEditMouseHandler(owner);
-				TorlafenClass objClass = aView.ModelSource.FindClassById(aView.BaseReference.ClassId);
+				AlfaClass objClass = aView.ModelSource.FindClassById(aView.BaseReference.ClassId);
 				anOwner.GetEditControlsForClass(objClass);
 			}
 			this.contentDiv = this;
 			if (view.IsGuidePageView)
 				this.ID = "_gpview_id";
-			else if (this.viewType == TorlafenViewType.WizardStepView || this.viewType == TorlafenViewType.WorkflowStepView)
+			else if (this.viewType == AlfaViewType.WizardStepView || this.viewType == AlfaViewType.WorkflowStepView)
 				this.ID = aView.Id + "_inner_view_" + owner.PresentationManager.ModalLevel;
-			else if (this.viewType == TorlafenViewType.InnerView)
+			else if (this.viewType == AlfaViewType.InnerView)
 				this.ID = "inner_view_" + owner.PresentationManager.ModalLevel;
-			else if (this.viewType == TorlafenViewType.EditorView)
+			else if (this.viewType == AlfaViewType.EditorView)
 				this.ID = "editor_view_" + owner.PresentationManager.ModalLevel;
-			else if (this.viewType == TorlafenViewType.DesignView)
+			else if (this.viewType == AlfaViewType.DesignView)
 				this.ID = aView.Id;
 			else this.ID = "outer_view_" + owner.PresentationManager.ModalLevel;
 			if (aView.IsGuidePageView && aView.ViewDef.BColor != System.Drawing.Color.Empty)
@@ -71,7 +71,7 @@ namespace TelbeVo {
 		/// The client variable name is the view id, so the id must be usable as a script
 		/// identifier.
 		/// </summary>
-		public static string JsVarName(TorlafenView aView) {
+		public static string JsVarName(AlfaView aView) {
 			return aView.Id;
 		}
 
@@ -84,7 +84,7 @@ namespace TelbeVo {
 			if (focusItem != null) itemStr = "'" + focusItem + "'";
 			string lastOnTopVar = "true";
 			// Stand-alone views pass false for the last-on-top flag; all others pass true.
-			if (viewType == TorlafenViewType.StandAloneView) { lastOnTopVar = "false"; }
+			if (viewType == AlfaViewType.StandAloneView) { lastOnTopVar = "false"; }
 			viewDef = string.Format(CultureInfo.InvariantCulture, "{0} = new View(\"{0}\", \"{1}\", \"{2}\", \"{3}\", {4}, {5}, {6});", varName, this.view.Id, this.ID, this.contentDiv.ID, itemStr, lastOnTopVar, owner.PresentationManager.ModalLevel);
 			scriptContent.AppendLine(viewDef);
 			if (view.IgnoreUserInput) scriptContent.AppendLine(varName + ".SetIgnoreInput();");
@@ -93,7 +93,7 @@ namespace TelbeVo {
 
 		public override void CreateContent(bool bInsertScript) {
 
-			if (owner.App.WebAppMode == TorlafenWebAppMode.Development) view.PrepareForViewMode();
+			if (owner.App.WebAppMode == AlfaWebAppMode.Development) view.PrepareForViewMode();
 			System.Collections.Specialized.NameValueCollection url_params = WebUtils.GetUrlParams(owner.Url);
 			focusItem = WebUtils.CheckForScript(url_params["itm"]);
 			// headerHeight sums the pixel heights of everything stacked above the content: header,
@@ -102,9 +102,9 @@ namespace TelbeVo {
 			int headerHeight = 0;
 			bool bGotHeader = false;
 			int headerTitleHeight = 0;
-			if (viewType == TorlafenViewType.WizardStepView || 
-				viewType == TorlafenViewType.WorkflowStepView || 
-				viewType == TorlafenViewType.InnerView || viewType == TorlafenViewType.EmbeddedView) {
+			if (viewType == AlfaViewType.WizardStepView || 
+				viewType == AlfaViewType.WorkflowStepView || 
+				viewType == AlfaViewType.InnerView || viewType == AlfaViewType.EmbeddedView) {
 				if (view.HasHeader) {
 					headerTitleHeight = CreateHeader();
 					headerHeight += headerTitleHeight;
@@ -134,10 +134,10 @@ namespace TelbeVo {
 				if (toolBarObject == null)
 				    toolBarObject = view.Controls.Where(ctrl => ctrl.Type == "Presentation" && ctrl.PresentationObject != null).Select(ctrl => ctrl.PresentationObject).FirstOrDefault();
 
-				TorlafenPresentationObject presExportObj = view.RenderForWebExport == WebExportRenderingOptions.None ? view as TorlafenPresentationObject : null;
+				AlfaPresentationObject presExportObj = view.RenderForWebExport == WebExportRenderingOptions.None ? view as AlfaPresentationObject : null;
 				if (toolBarObject == null) {
-					TorlafenControlArray allControls = view.Controls;
-					TorlafenControl ctrlPanel = allControls.FirstOrDefault(ctrl => ctrl.IsPanel && "REPORTVIEW_ObjectSelectorPanel" != ctrl.Name && ctrl.ControlDef != null && !ctrl.ControlDef.MayBeParametersPanel);
+					AlfaControlArray allControls = view.Controls;
+					AlfaControl ctrlPanel = allControls.FirstOrDefault(ctrl => ctrl.IsPanel && "REPORTVIEW_ObjectSelectorPanel" != ctrl.Name && ctrl.ControlDef != null && !ctrl.ControlDef.MayBeParametersPanel);
 					if (ctrlPanel != null) {
 						ctrlPanel.ToolBarOwner = presExportObj;
 					} else if (presExportObj != null) {
@@ -155,7 +155,7 @@ namespace TelbeVo {
 					bool requiresSeparateExportCommand = toolBarObject.HasToolBar && presExportObj != null;
 					// The export command is added only if the root menu has no Excel export button
 					// yet, so repeated renders don't duplicate it.
-					bool alreadyHasExportCommand = requiresSeparateExportCommand && toolBarObject.RootButton.MenuItems.Cast<TorlafenButton>().Any(b => b.Operation == ButtonOperation.OP_ExportToExcel);
+					bool alreadyHasExportCommand = requiresSeparateExportCommand && toolBarObject.RootButton.MenuItems.Cast<AlfaButton>().Any(b => b.Operation == ButtonOperation.OP_ExportToExcel);
 					if (requiresSeparateExportCommand) {
 						if (alreadyHasExportCommand == false)
 							toolBarObject.AddDelegatingMenu(view);
@@ -167,29 +167,29 @@ namespace TelbeVo {
 			}
 
 			// A copy, so removals below don't alter the view's own control list.
-			TorlafenControlArray ctrls = new TorlafenControlArray(view.Controls.Count);
+			AlfaControlArray ctrls = new AlfaControlArray(view.Controls.Count);
 			ctrls.Set(view.Controls);
 			if (ctrls.Count > 0) {
 				// For web export, only the panel carrying the export menu bar is rendered. Without
 				// one, only the parameters panel is dropped.
 				if (view.RenderForWebExport != WebExportRenderingOptions.None) {
-					TorlafenControl exportPanel = ctrls.FirstOrDefault(c => ControlTypeNames.IsPanelControl(c.ControlDef.Type) && c.ControlDef.HasExportMenuBar);
+					AlfaControl exportPanel = ctrls.FirstOrDefault(c => ControlTypeNames.IsPanelControl(c.ControlDef.Type) && c.ControlDef.HasExportMenuBar);
 					if (exportPanel != null) {
 						ctrls.Clear();
 						ctrls.Add(exportPanel);
 					} else {
-						TorlafenControl parametersPanel = ctrls.FirstOrDefault(c => c.ControlDef.IsParameterPanelType);
+						AlfaControl parametersPanel = ctrls.FirstOrDefault(c => c.ControlDef.IsParameterPanelType);
 						if (parametersPanel != null)
 							ctrls.Remove(parametersPanel);
 					}
 				}
-				TorlafenControl crtlPO = ctrls[0];
-				TorlafenPresentationObject presObject = crtlPO.PresentationObject;
+				AlfaControl crtlPO = ctrls[0];
+				AlfaPresentationObject presObject = crtlPO.PresentationObject;
 				// A leading profile toolbar control is always removed from the layout, even when
 				// no toolbar is drawn for it. Outside development mode it is drawn as a fixed bar
 				// at the current header height.
 				if (crtlPO.SubType.Equals("ObjectProfileToolBar", StringComparison.InvariantCulture)) {
-					if (presObject != null && owner.App.WebAppMode != TorlafenWebAppMode.Development && presObject.RenderForWebExport == WebExportRenderingOptions.None && presObject.HasToolBar) {
+					if (presObject != null && owner.App.WebAppMode != AlfaWebAppMode.Development && presObject.RenderForWebExport == WebExportRenderingOptions.None && presObject.HasToolBar) {
 						POToolBar toolbar = new POToolBar(owner, presObject);
 						toolbar.TabIndex = tabIndex++;
 						toolbar.AddClass("po_toolbar_ov");
@@ -249,7 +249,7 @@ namespace TelbeVo {
 			// bInsertScript here makes the finally block skip the client View script, so no script
 			// is bound to a panel with no real content.
 			try {
-				List<TorlafenControlArray> layoutProblem = CheckDockingLayout(dockedControls, undockedControls);
+				List<AlfaControlArray> layoutProblem = CheckDockingLayout(dockedControls, undockedControls);
 				if (layoutProblem != null) {
 					SetInvalidDockingMessage(this, view, layoutProblem[0], layoutProblem[1]);
 					bInsertScript = false;
@@ -261,8 +261,8 @@ namespace TelbeVo {
 					var stackOptions = view.GetEditorRenderingOptions();
 					// In two-column stacks a first control other than a Tab marks the content so
 					// the client lays it out without tab headers.
-					if (stackOptions.StackType == TorlafenGuiScheme.EditorRenderingOptioins.Stack.TwoColumns) {
-						TorlafenControl topmostCtrl = view.Controls[0];
+					if (stackOptions.StackType == AlfaGuiScheme.EditorRenderingOptioins.Stack.TwoColumns) {
+						AlfaControl topmostCtrl = view.Controls[0];
 						if (topmostCtrl.Type != "Tab") contentDiv.Attributes["one_col_stack_no_tabs"] = "";
 					}
 					// Stacked layouts use docked controls when there are any, else undocked ones.
@@ -291,7 +291,7 @@ namespace TelbeVo {
 					// Special treatment for dissible collaboration areas within editors.
 					if (view.CollaborationPO != null) {
 						if (view.CollaborationPO.IsTeamsCollaboration) {
-							TorlafenTeamsCollaborationDesktop teamsCollaboPO = view.CollaborationPO as TorlafenTeamsCollaborationDesktop;
+							AlfaTeamsCollaborationDesktop teamsCollaboPO = view.CollaborationPO as AlfaTeamsCollaborationDesktop;
 							ObjectTeamsCollaborationPanel teamsCollaborationPanel = new ObjectTeamsCollaborationPanel(owner, teamsCollaboPO);
 							teamsCollaborationPanel.CreateContent(true);
 							// The collaboration panel is aligned 2px below the title part of the
@@ -322,7 +322,7 @@ namespace TelbeVo {
 
 		void SetupAdvancedDetaisPanelIfAny() {
 			var allControls = view.GetAllControls();
-			TorlafenControl panelControl = null;
+			AlfaControl panelControl = null;
 			for (var i = 0; i < allControls.Count; i++) {
 				var c = allControls[i];
 				if (c.Type == "Panel" && c.ControlDef.AdvancedDetailsPanel) {
@@ -341,7 +341,7 @@ namespace TelbeVo {
 				// The +24 is to include the expansion icon control and button (4 and 20 px)
 				int diff = isCollapsed ? ((24 - panelControl.Height)) : (24);
 				panelControl.Height += diff;
-				var parent = panelControl.Parent as TorlafenControl;
+				var parent = panelControl.Parent as AlfaControl;
 				parent.Height += diff;
 			}
 		}
@@ -350,14 +350,14 @@ namespace TelbeVo {
 		/// <summary>
 		/// A notch is shown only for the view currently on top, and only in the IDoc slide-in mode.
 		/// </summary>
-		public static bool HasNotch(IContentProvider anOwner, TorlafenView aView) {
+		public static bool HasNotch(IContentProvider anOwner, AlfaView aView) {
 			if (anOwner.CurrentView == aView && anOwner.GuiScheme.SlideInMode == SlideInToolbarMode.IDoc) {
 				return true;
 			}
 			return false;
 		}
 
-        public static bool HasFixedSlideIn(IContentProvider anOwner, TorlafenView aView) {
+        public static bool HasFixedSlideIn(IContentProvider anOwner, AlfaView aView) {
 			if (anOwner.CurrentView == aView && anOwner.GuiScheme.SlideInMode == SlideInToolbarMode.Fixed) {
 				return true;
 			}
@@ -368,7 +368,7 @@ namespace TelbeVo {
 		/// True only for a guide start view flagged fixed width that is narrower than the window.
 		/// Such views get no notch.
 		/// </summary>
-		public static bool IsFixedWidthGuideView(IContentProvider anOwner, TorlafenView aView) {
+		public static bool IsFixedWidthGuideView(IContentProvider anOwner, AlfaView aView) {
 			if (aView.ViewDef != null && aView.ViewDef.OwnerTag is GPStartView && ((GPStartView)aView.ViewDef.OwnerTag).FixedWidth && aView.Width < anOwner.WindowSize.Width) {
 				return true;
 			}
@@ -391,7 +391,7 @@ namespace TelbeVo {
 				headerDiv.Style["height"] = view.HeaderHeight.ToString() + "px";
 			} else {
 			    if (!String.IsNullOrEmpty(view.Caption)) {
-                    if(owner.App.WebAppMode == TorlafenWebAppMode.ExeCompatibility) {
+                    if(owner.App.WebAppMode == AlfaWebAppMode.ExeCompatibility) {
                         AddPadLockImageIfAny(headerDiv);
                     }
 
@@ -406,13 +406,13 @@ namespace TelbeVo {
 						// that the view keeps for cleanup. Otherwise, or if no file was written,
 						// the class or stereotype icon is used.
 						if (view.BaseInstance.Class.Name == "Person") {
-							TorlafenValue v = view.ModelSource.GetValue(view.BaseInstance, "Picture");
-							if(v != null && v.Type == TorlafenValueType.Image) {
-                                List<string> info = PictureFactory.WriteTmpFile((TorlafenPicValue)v);
+							AlfaValue v = view.ModelSource.GetValue(view.BaseInstance, "Picture");
+							if(v != null && v.Type == AlfaValueType.Image) {
+                                List<string> info = PictureFactory.WriteTmpFile((AlfaPicValue)v);
                                 string file_name_only = info[0];
 								if (file_name_only != "")
 								{
-									src = TorlafenRunTimeEnv.GetTmpRelFilePath(file_name_only);
+									src = AlfaRunTimeEnv.GetTmpRelFilePath(file_name_only);
 									string real_img_path = info[1];
 									view.TmpFiles.Add(real_img_path);
 								}
@@ -428,7 +428,7 @@ namespace TelbeVo {
 					}
                     caption.Controls.Add(new LiteralControl(HttpUtility.HtmlEncode(view.Caption.CleanInvalidXmlChars())));
 					caption.Tooltip = view.Caption.CleanInvalidXmlChars();
-					if (owner.App.WebAppMode == TorlafenWebAppMode.ExeCompatibility) {
+					if (owner.App.WebAppMode == AlfaWebAppMode.ExeCompatibility) {
 						caption = headerDiv.CreateControl("a");
 						caption.Attributes["href"] = string.Format(CultureInfo.InvariantCulture, "DesignInfo.aspx?poid={0}&ssg={1}", view.Id, owner.SubSessionUid);
 						caption.Attributes["target"] = "_blank";
@@ -437,7 +437,7 @@ namespace TelbeVo {
 						caption.ClassName = "view_syscap";
 						caption.AddClass("torlafen_fleft");
 						caption.SetLeftMargin("10px", owner.IsRTL);
-						caption.InnerText = TorlafenView.GetSubcaptionForDesignMode(view);
+						caption.InnerText = AlfaView.GetSubcaptionForDesignMode(view);
 						CreateCustomizeButtonIfRequired(headerDiv, false);
 					} else {
 						caption.Style["max-width"] = "90% !important";
@@ -454,15 +454,15 @@ namespace TelbeVo {
 						caption.AddClass("view_subcap");
 						caption.AddClass("comment_cut");
 						caption.InnerText = view.SubCaption.CleanInvalidXmlChars();
-						caption.Attributes["title"] = TorlafenCore.Tr.TranslateMM(view.ViewDef.Comment.CleanInvalidXmlChars());
+						caption.Attributes["title"] = AlfaCore.Tr.TranslateMM(view.ViewDef.Comment.CleanInvalidXmlChars());
 
-						if (view.ViewDef.OwnerTag is TorlafenReport)
+						if (view.ViewDef.OwnerTag is AlfaReport)
 						{
-							TorlafenReport report = (TorlafenReport)view.ViewDef.OwnerTag;
+							AlfaReport report = (AlfaReport)view.ViewDef.OwnerTag;
 							// Two blank lines separate the comment from the usage guideline only
 							// when both are non-empty.
 							if (!string.IsNullOrEmpty(report.UsageGuideline)) if (!string.IsNullOrEmpty(caption.Attributes["title"])) caption.Attributes["title"] += "\r\n\r\n";
-							caption.Attributes["title"] += TorlafenCore.Tr.TranslateMM(report.UsageGuideline.CleanInvalidXmlChars());
+							caption.Attributes["title"] += AlfaCore.Tr.TranslateMM(report.UsageGuideline.CleanInvalidXmlChars());
 						}
 
 						headerHeight += 20;
@@ -470,7 +470,7 @@ namespace TelbeVo {
 				}
             }
 
-			TorlafenObjectView objView = view.ObjectView;
+			AlfaObjectView objView = view.ObjectView;
 			if (objView != null && objView.TabRoot.MenuItems.Count > 0) {
 				// Create Tab panel.
 				headerHeight += 58;
@@ -487,7 +487,7 @@ namespace TelbeVo {
         private void AddPadLockImageIfAny(GenericControl aHeaderDiv) {
             if(view.ShowPadlockInCaption()) {
                 GenericControl padlock = aHeaderDiv.CreateControl("img");
-                padlock.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath("pad_lock_readonly_22", TorlafenIconType.Icon);
+                padlock.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath("pad_lock_readonly_22", AlfaIconType.Icon);
                 padlock.Attributes["padlock"] = "";
 				padlock.Tooltip = Tr.Translate("You do not have permissions to make any changes to the current object.");
 			}
@@ -497,20 +497,20 @@ namespace TelbeVo {
 		/// Uses the instance's Icon value if defined, else the icon of the class settings for its
 		/// stereotype, or of the class when it has none. Returns "" when neither yields a picture.
 		/// </summary>
-		public static string GetInstancePicture(TorlafenModelSource ms, TorlafenInstance anInst) {
+		public static string GetInstancePicture(AlfaModelSource ms, AlfaInstance anInst) {
 			string src = "";
-			TorlafenValue v = ms.GetValue(anInst, "Icon");
+			AlfaValue v = ms.GetValue(anInst, "Icon");
 			if (v != null && v.Defined()) {
-				src = TorlafenRunTimeEnv.GetGalleryIconFullPath(v.Datum.ToString(), TorlafenIconType.Icon);
+				src = AlfaRunTimeEnv.GetGalleryIconFullPath(v.Datum.ToString(), AlfaIconType.Icon);
 			} else {
 				// No Icon set. 
 				// Check if there is an icon for the default stereotype.
-				TorlafenClassSettings cs = null;
+				AlfaClassSettings cs = null;
 				if (anInst.StereotypeName != "")
 					cs = ms.Solution.GetClassSettings(anInst.Class.Name, anInst.StereotypeName);
 				else cs = ms.Solution.GetClassSettings(anInst.Class.Name);
 				if (cs != null && cs.Picture != "") {
-					src = TorlafenRunTimeEnv.GetGalleryIconFullPath(cs.Picture, TorlafenIconType.Icon);
+					src = AlfaRunTimeEnv.GetGalleryIconFullPath(cs.Picture, AlfaIconType.Icon);
 				}
 			}
 			return src;
@@ -523,14 +523,14 @@ namespace TelbeVo {
 		/// </summary>
 		private GenericControl CreateCustomizeButtonIfRequired(GenericControl aParent, bool bOnEditor) {
 			if (cstmBtn != null) return cstmBtn;
-			if (owner.App.WebAppMode == TorlafenWebAppMode.ExeCompatibility == false) return null;
+			if (owner.App.WebAppMode == AlfaWebAppMode.ExeCompatibility == false) return null;
 			if (view == null) return null;
 			if (view.Name == "Tmp_CustomizeView") return null;
 			// Customization not allowed within wizard steps.
-			if (view.WizardStep != null && view.TestMode != TorlafenViewTestMode.DesignDisplay) return null;
-			if (view.WorkflowStep != null && view.TestMode != TorlafenViewTestMode.DesignEdit) return null;
-			if (view.ViewDef != null && view.ViewDef.Type == TorlafenViewDef.Types.Report) return null;
-			if (view.LocalViewScheme != null && view.LocalViewScheme.OwnerTag is TorlafenWorkflowStepTemplate && view.TestMode != TorlafenViewTestMode.DesignEdit) return null;
+			if (view.WizardStep != null && view.TestMode != AlfaViewTestMode.DesignDisplay) return null;
+			if (view.WorkflowStep != null && view.TestMode != AlfaViewTestMode.DesignEdit) return null;
+			if (view.ViewDef != null && view.ViewDef.Type == AlfaViewDef.Types.Report) return null;
+			if (view.LocalViewScheme != null && view.LocalViewScheme.OwnerTag is AlfaWorkflowStepTemplate && view.TestMode != AlfaViewTestMode.DesignEdit) return null;
 			if (view.RenderForWebExport != WebExportRenderingOptions.None) return null;
 			// No need to customize subviews.
 			if (view.PrimaryView != null)
@@ -540,10 +540,10 @@ namespace TelbeVo {
 			bool bNeedCustomizeBtn = false;
 			string div_class = "";
 			if (bOnEditor) {
-				if (((viewType == TorlafenViewType.EditorView) || (viewType == TorlafenViewType.CustomizeView)) && (view.ViewDef != null && view.ViewDef.IsCustomizable)) {
+				if (((viewType == AlfaViewType.EditorView) || (viewType == AlfaViewType.CustomizeView)) && (view.ViewDef != null && view.ViewDef.IsCustomizable)) {
 					bNeedCustomizeBtn = true;
 					div_class = "on_editor";
-					if (viewType == TorlafenViewType.EditorView && (view.TestMode == TorlafenViewTestMode.AppEdit || view.TestMode == TorlafenViewTestMode.AppCreate)) {
+					if (viewType == AlfaViewType.EditorView && (view.TestMode == AlfaViewTestMode.AppEdit || view.TestMode == AlfaViewTestMode.AppCreate)) {
 						var editorRenderOptions = view.GetEditorRenderingOptions();
 						if (editorRenderOptions.ShowCollapseTabsButton) div_class += " on_expand_customize";
 					}
@@ -564,7 +564,7 @@ namespace TelbeVo {
 			div.ID = "cstm_" + view.Id;
 			div.ClassName = "view_syscap cstm_btn";
 			GenericControl img = div.CreateControl("img");
-			img.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("tool.png");
+			img.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("tool.png");
 			img.Attributes["title"] = Tr.Translate("Configure View");
 			div.AddClass(div_class);
 			cstmBtn = div;
@@ -572,12 +572,12 @@ namespace TelbeVo {
 			return div;
 		}
 
-		void CreateFixedLayout(GenericControl aParent, TorlafenControlArray aControls) {
+		void CreateFixedLayout(GenericControl aParent, AlfaControlArray aControls) {
 			if (view.ViewDef == null) return;
 
 			if (view.ViewDef.Type.Equals("InstanceEditor")) {
             } else {
-				TorlafenControlArray ctrls = new TorlafenControlArray(aControls.Count);
+				AlfaControlArray ctrls = new AlfaControlArray(aControls.Count);
 				ctrls.Set(aControls);
 				ctrls.Sort();
 				int iLastTabIndex = 0;
@@ -585,7 +585,7 @@ namespace TelbeVo {
 				// the highest seen so far adds only the gap, e.g. running 10, last 0, def 3 gives
 				// 13, and last becomes 3. A TabIndex not above the last adds its full value.
 				for (int i = 0; i < ctrls.Count; i++) {
-					TorlafenControl ctrl = ctrls[i];
+					AlfaControl ctrl = ctrls[i];
 					int iControlTabIndex = tabIndex++;
 					if (ctrl.HasTabIndex) {
 						if (ctrl.ControlDef.TabIndex > iLastTabIndex) {
@@ -613,11 +613,11 @@ namespace TelbeVo {
             }
 		}
 
-		void CreateDockLayout(GenericControl aParent, TorlafenControlArray aControls) {
+		void CreateDockLayout(GenericControl aParent, AlfaControlArray aControls) {
 			aControls.Sort();
 			DockRectArray rects = ViewDockingManager.CreateLayout(owner, aControls, 0, 0);
 			for (int i = 0; i < aControls.Count; i++) {
-				TorlafenControl ctrl = aControls[i];
+				AlfaControl ctrl = aControls[i];
 				DockRect rect = rects[ctrl.Id];
 				int iControlTabIndex = tabIndex++;
 				if (ctrl.HasTabIndex) iControlTabIndex += Math.Max(0, ctrl.ControlDef.TabIndex);
@@ -633,7 +633,7 @@ namespace TelbeVo {
 		}
 
 
-		public static void CreateStackedLayout(GenericControl aParent, TorlafenControlArray ctrls, TorlafenGuiScheme.EditorRenderingOptioins opt, ref int aTabIndex) 
+		public static void CreateStackedLayout(GenericControl aParent, AlfaControlArray ctrls, AlfaGuiScheme.EditorRenderingOptioins opt, ref int aTabIndex) 
 		{
 			aParent.AddClass("edt_st_lt");
 
@@ -645,11 +645,11 @@ namespace TelbeVo {
 		/// layout as one row; other panels are flattened and re-sorted. Group boxes keep a fixed
 		/// inner layout only when the options ask for it.
 		/// </summary>
-		static void AddStackedControls(GenericControl aParent, TorlafenControlArray ctrls, ref int aTabIndex, TorlafenGuiScheme.EditorRenderingOptioins opt, bool bSort) {
+		static void AddStackedControls(GenericControl aParent, AlfaControlArray ctrls, ref int aTabIndex, AlfaGuiScheme.EditorRenderingOptioins opt, bool bSort) {
 			if (bSort)
 				ctrls.Sort();
 			for (int i = 0; i < ctrls.Count; i++) {
-				TorlafenControl ctrl = ctrls[i];
+				AlfaControl ctrl = ctrls[i];
 				switch (ctrl.Type) {
 					case "Tab":
 						AddStackedControls(aParent, ctrl.Controls, ref aTabIndex, opt, false);
@@ -686,7 +686,7 @@ namespace TelbeVo {
 			}
 		}
         
-		public static GenericControl CreateStackGroupCaptionDiv(IContentProvider anOwner, TorlafenControl aControl, ref int aTabIndex, bool bExpanded) {
+		public static GenericControl CreateStackGroupCaptionDiv(IContentProvider anOwner, AlfaControl aControl, ref int aTabIndex, bool bExpanded) {
 			GenericControl html = new GenericControl(anOwner, "div");
 			html.AddClass("group_capt");
 			html.AddClass(FocusMarkerClass);
@@ -712,7 +712,7 @@ namespace TelbeVo {
 			return html;
 		}
 
-		public static string GetStackGroupCaptionDivId(TorlafenControl aControl) {
+		public static string GetStackGroupCaptionDivId(AlfaControl aControl) {
 			bool pageType = aControl.Type == "Page";
 			// Keep this naming compatible with client code; the "_pg_cp" and "_gr_cp" suffixes
 			// distinguish pages from group boxes.
@@ -720,7 +720,7 @@ namespace TelbeVo {
 			return id;
 		}
 
-		public static GenericControl CreateStackGroupContDiv(IContentProvider anOwner, TorlafenControl aControl, ref int aTabIndex) {
+		public static GenericControl CreateStackGroupContDiv(IContentProvider anOwner, AlfaControl aControl, ref int aTabIndex) {
 			GenericControl html = new GenericControl(anOwner, "div");
 			var options = aControl.GetHostingControlLayout();
 
@@ -752,26 +752,26 @@ namespace TelbeVo {
 			return html;
 		}
 
-		public static GenericControl CreateStackCtrlGroupDiv(IContentProvider anOwner, TorlafenControl aControl) {
+		public static GenericControl CreateStackCtrlGroupDiv(IContentProvider anOwner, AlfaControl aControl) {
 			GenericControl html = new GenericControl(anOwner, "div");
 			html.AddClass("ctrl_group");
 			html.ID = GetStackGroupDivId(aControl);
 			return html;
 		}
 
-		public static string GetStackGroupContainerDivId(TorlafenControl aControl) {
+		public static string GetStackGroupContainerDivId(AlfaControl aControl) {
 			// This is used from the TypeScript (in GCustomizableEditorView.ts) and must stay the same.
 			string ret = GetStackGroupDivId(aControl) + "_cont";
 			return ret;
 		}
 
-		public static string GetStackGroupDivId(TorlafenControl aControl) {
+		public static string GetStackGroupDivId(AlfaControl aControl) {
 			// This is used from the TypeScript (in GCustomizableEditorView.ts) and must stay the same.
 			string iId = aControl.Id + "_gr_" + (aControl.Type == "GroupBox" ? "gr" : "pg");
 			return iId;
 		}
 
-		public static GenericControl CreateStackCtrlContDiv(IContentProvider anOwner, TorlafenControl aControl, ref int aTabIndex) {
+		public static GenericControl CreateStackCtrlContDiv(IContentProvider anOwner, AlfaControl aControl, ref int aTabIndex) {
 			GenericControl html = new GenericControl(anOwner, "div");
 			html.ID = GetStackCtrlContDivId(aControl);
 			if (!aControl.Visible) {
@@ -781,7 +781,7 @@ namespace TelbeVo {
 			html.AddClass("ctrl_row");
 			GenericControl ctrl = null;
 			var options = aControl.GetHostingControlLayout();
-			if (options.StackType == TorlafenGuiScheme.EditorRenderingOptioins.Stack.OneColumn) {
+			if (options.StackType == AlfaGuiScheme.EditorRenderingOptioins.Stack.OneColumn) {
 				// This condition is true for every type, so any control with a caption gets a
 				// caption row in one-column stacks.
 				if (aControl.HasCaptionControl && (aControl.Type != "CheckBox" || aControl.Type != "StaticText" || aControl.Type != "GroupBox")) {
@@ -868,18 +868,18 @@ namespace TelbeVo {
 		private static void AddHintSign(GenericControl aParent, string aTooltip) {
 			GenericControl iHintSign = aParent.CreateControl("img");
 			iHintSign.AddClass("globe_image");
-			iHintSign.Attributes["src"] = TorlafenRunTimeEnv.GetGalleryIconFullPath(aParent.Owner.GuiScheme.EditorStyle.ControlHintIcon, TorlafenIconType.Icon);
+			iHintSign.Attributes["src"] = AlfaRunTimeEnv.GetGalleryIconFullPath(aParent.Owner.GuiScheme.EditorStyle.ControlHintIcon, AlfaIconType.Icon);
 			iHintSign.Tooltip = aTooltip;
 			iHintSign.AddClass("ctrl_hint_sign");
 		}
 
-		public static string GetStackCtrlContDivId(TorlafenControl aControl) {
+		public static string GetStackCtrlContDivId(AlfaControl aControl) {
 			// This is used from the TypeScript (in GCustomizableEditorView.ts) and must stay the same.
 			string iId = aControl.Id + "_ctrl";
 			return iId;
 		}
 
-		public static GenericControl CreateStackCtrlCaptRowDiv(IContentProvider anOwner, TorlafenControl aControl, bool bGridStack) {
+		public static GenericControl CreateStackCtrlCaptRowDiv(IContentProvider anOwner, AlfaControl aControl, bool bGridStack) {
 			GenericControl html = new GenericControl(bGridStack ? "span" : "div");
 			html.ID = GetStackCtrlCaptRowDivId(aControl);
 			html.Attributes["_capt"] = "";
@@ -901,11 +901,11 @@ namespace TelbeVo {
 			return html;
 		}
 
-		public static string GetStackCtrlCaptRowDivId(TorlafenControl aControl) {
+		public static string GetStackCtrlCaptRowDivId(AlfaControl aControl) {
 			return aControl.Id + "_cptn_row";
 		}
 
-		public static GenericControl CreateStackCtrlRowDiv(IContentProvider anOwner, TorlafenControl aControl) {
+		public static GenericControl CreateStackCtrlRowDiv(IContentProvider anOwner, AlfaControl aControl) {
 			// This is used from the TypeScript (in GCustomizableEditorView.ts) and must stay the same.
 			GenericControl ret = new GenericControl(anOwner, "div");
 			ret.Attributes["_ctrl"] = "";
@@ -917,7 +917,7 @@ namespace TelbeVo {
 		/// itself.
 		/// </summary>
 		void SetFocusControl() {
-			TorlafenControl fctrl = view.GetFocusControl(0);
+			AlfaControl fctrl = view.GetFocusControl(0);
 			if (fctrl != null) {
 				if (fctrl.PresentationObject != null)
 					Attributes["focus_ctrl"] = fctrl.PresentationObject.Id;
@@ -930,7 +930,7 @@ namespace TelbeVo {
 		/// Tabs are never absolutely positioned. For other controls each rect edge is set only when
 		/// it is not -1, leaving unset edges to the browser.
 		/// </summary>
-		public static GenericControl DockControl(GenericControl aWebCtrl, TorlafenControl aCtrl, DockRect aRect) {
+		public static GenericControl DockControl(GenericControl aWebCtrl, AlfaControl aCtrl, DockRect aRect) {
 			if (aCtrl.Type != "Tab") {
 				if (ViewDockingManager.IsDockedPresentationWithCaption(aCtrl)) {
 					aWebCtrl = CreateDockControlWithCaption(aWebCtrl, aCtrl);
@@ -951,7 +951,7 @@ namespace TelbeVo {
 		/// Wraps the control in a container with a caption div. The control itself stays absolutely
 		/// positioned inside it.
 		/// </summary>
-		public static GenericControl CreateDockControlWithCaption(GenericControl aWebCtrl, TorlafenControl aCtrl) {
+		public static GenericControl CreateDockControlWithCaption(GenericControl aWebCtrl, AlfaControl aCtrl) {
 			GenericControl ret = aWebCtrl;
 			aWebCtrl.Style["position"] = "absolute";
 
@@ -972,10 +972,10 @@ namespace TelbeVo {
 		/// may advance past children. The result can be null for a presentation without a
 		/// presentation object, or for profile toolbars without a toolbar or in development mode.
 		/// </summary>
-		public static GenericControl CreateControl(IContentProvider anOwner, TorlafenControl aControl, bool bFixedSize, ref int aTabIndex) {
+		public static GenericControl CreateControl(IContentProvider anOwner, AlfaControl aControl, bool bFixedSize, ref int aTabIndex) {
 			aControl.RunTimeTabIndex = aTabIndex;
 			GenericControl ret = null;
-			TorlafenControlDef torlafenCtrlDef = aControl.ControlDef;
+			AlfaControlDef alfaCtrlDef = aControl.ControlDef;
 			CultureInfo ci = System.Threading.Thread.CurrentThread.CurrentCulture;
 			switch (aControl.Type) {
 				case "Tab": {
@@ -1038,15 +1038,15 @@ namespace TelbeVo {
 							// as a normal icon.
 							if (picStr.StartsWith("IconLarge:")) {
 								picStr = picStr.Replace("IconLarge:", "");
-								picStr = TorlafenRunTimeEnv.GetGalleryIconFullPath(picStr, TorlafenIconType.IconLarge);
+								picStr = AlfaRunTimeEnv.GetGalleryIconFullPath(picStr, AlfaIconType.IconLarge);
 							} else if (picStr.StartsWith("IconFree:")) {
 								picStr = picStr.Replace("IconFree:", "");
-								picStr = TorlafenRunTimeEnv.GetGalleryIconFullPath(picStr, TorlafenIconType.IconFree);
+								picStr = AlfaRunTimeEnv.GetGalleryIconFullPath(picStr, AlfaIconType.IconFree);
 							} else if (picStr.StartsWith("Icon:")) {
 								picStr = picStr.Replace("Icon:", "");
-								picStr = TorlafenRunTimeEnv.GetGalleryIconFullPath(picStr, TorlafenIconType.Icon);
+								picStr = AlfaRunTimeEnv.GetGalleryIconFullPath(picStr, AlfaIconType.Icon);
 							} else {
-								picStr = TorlafenRunTimeEnv.GetGalleryIconFullPath(picStr, TorlafenIconType.Icon);
+								picStr = AlfaRunTimeEnv.GetGalleryIconFullPath(picStr, AlfaIconType.Icon);
 							}
 							img.Attributes["src"] = picStr;
 							img.Style["margin-right"] = "4px";
@@ -1073,7 +1073,7 @@ namespace TelbeVo {
 								a.InnerText = staticTextStr;
 							else
 								a.InnerHtml = "&nbsp;";
-							TorlafenActionInfo ainfo = new TorlafenActionInfo();
+							AlfaActionInfo ainfo = new AlfaActionInfo();
 							ainfo.Reference = aControl.View.BaseReference;
 							ainfo.View = aControl.Source;
 							int seqNum = 0;
@@ -1150,7 +1150,7 @@ namespace TelbeVo {
 						if (aControl.HasTabIndex)
 							ctrl.TabIndex = aTabIndex;
 						if (!string.IsNullOrEmpty(aControl.Picture))
-							ctrl.PictureSrc = TorlafenRunTimeEnv.GetTmpRelFilePath(aControl.Picture);
+							ctrl.PictureSrc = AlfaRunTimeEnv.GetTmpRelFilePath(aControl.Picture);
 						ctrl.CreateContent(true);
 						if (aControl.HasTabIndex) {
 							aTabIndex = ctrl.TabIndex;
@@ -1163,21 +1163,21 @@ namespace TelbeVo {
 						string iconName = aControl.Picture;
 						switch (aControl.SubType) {
 							case "IconLarge":
-								iconName = TorlafenRunTimeEnv.GetGalleryIconFullPath(iconName, TorlafenIconType.IconLarge);
+								iconName = AlfaRunTimeEnv.GetGalleryIconFullPath(iconName, AlfaIconType.IconLarge);
 								break;
 							case "IconFree":
-								iconName = TorlafenRunTimeEnv.GetGalleryIconFullPath(iconName, TorlafenIconType.IconFree);
+								iconName = AlfaRunTimeEnv.GetGalleryIconFullPath(iconName, AlfaIconType.IconFree);
 								break;
 							case "Icon":
 							default:
-								iconName = TorlafenRunTimeEnv.GetGalleryIconFullPath(iconName, TorlafenIconType.Icon);
+								iconName = AlfaRunTimeEnv.GetGalleryIconFullPath(iconName, AlfaIconType.Icon);
 								break;
 						}
 
 						GenericControl divWithAnchor = null;
 						// Create a link, if a view is defined.
 						if (string.IsNullOrEmpty(aControl.Source) == false) {
-							TorlafenActionInfo ainfo = new TorlafenActionInfo();
+							AlfaActionInfo ainfo = new AlfaActionInfo();
 							ainfo.Reference = aControl.View.BaseReference;
 							ainfo.View = aControl.Source;
 							int seqNum = 0;
@@ -1242,24 +1242,24 @@ namespace TelbeVo {
 								// User pictures use the user's uploaded button picture when there
 								// is one, else a grey placeholder.
 								if (anOwner.App.UserButtonPicture != "")
-									iconNameGV = TorlafenRunTimeEnv.GetTmpRelFilePath(anOwner.App.UserButtonPicture);
+									iconNameGV = AlfaRunTimeEnv.GetTmpRelFilePath(anOwner.App.UserButtonPicture);
 								else
-									iconNameGV = TorlafenRunTimeEnv.GetSystemIconFullPath("UnknownUserBigGray.png");
+									iconNameGV = AlfaRunTimeEnv.GetSystemIconFullPath("UnknownUserBigGray.png");
 							} else {
 								iconNameGV = aControl.ControlDef.PictDef.IconName;
 								switch (aControl.ControlDef.PictDef.IconType) {
-									case TorlafenIconType.IconLarge:
-										iconNameGV = TorlafenRunTimeEnv.GetGalleryIconFullPath(iconNameGV, TorlafenIconType.IconLarge);
+									case AlfaIconType.IconLarge:
+										iconNameGV = AlfaRunTimeEnv.GetGalleryIconFullPath(iconNameGV, AlfaIconType.IconLarge);
 										break;
-									case TorlafenIconType.IconFree:
-										iconNameGV = TorlafenRunTimeEnv.GetGalleryIconFullPath(iconNameGV, TorlafenIconType.IconFree);
+									case AlfaIconType.IconFree:
+										iconNameGV = AlfaRunTimeEnv.GetGalleryIconFullPath(iconNameGV, AlfaIconType.IconFree);
 										break;
-									case TorlafenIconType.Flag:
-										iconNameGV = TorlafenRunTimeEnv.GetGalleryIconFullPath(iconNameGV, TorlafenIconType.Flag);
+									case AlfaIconType.Flag:
+										iconNameGV = AlfaRunTimeEnv.GetGalleryIconFullPath(iconNameGV, AlfaIconType.Flag);
 										break;
-									case TorlafenIconType.Icon:
+									case AlfaIconType.Icon:
 									default:
-										iconNameGV = TorlafenRunTimeEnv.GetGalleryIconFullPath(iconNameGV, TorlafenIconType.Icon);
+										iconNameGV = AlfaRunTimeEnv.GetGalleryIconFullPath(iconNameGV, AlfaIconType.Icon);
 										break;
 								}
 							}
@@ -1268,7 +1268,7 @@ namespace TelbeVo {
 						GenericControl img = new GenericControl(anOwner, "img");
 						img.Attributes["src"] = iconNameGV;
 						img.Style["margin"] = string.Format("{0}px {1}px {2}px {3}px", aControl.Style.Margin.Top, aControl.Style.Margin.Right, aControl.Style.Margin.Bottom, aControl.Style.Margin.Left);
-						if (aControl.ControlDef.PictDef.IconType == TorlafenIconType.IconFree) {
+						if (aControl.ControlDef.PictDef.IconType == AlfaIconType.IconFree) {
 							img.Style["height"] = aControl.Height.ToString() + "px";
 						}
 
@@ -1295,11 +1295,11 @@ namespace TelbeVo {
 				case "Presentation":
 				case "DataGrid":
 				case "PropertyGrid": {
-						TorlafenPresentationObject po = aControl.PresentationObject;
+						AlfaPresentationObject po = aControl.PresentationObject;
 						if (po != null) {
 							if (aControl.SubType.Equals("ObjectProfileToolBar")) {
 								if (po.HasToolBar) {
-									if (anOwner.App.WebAppMode != TorlafenWebAppMode.Development) {
+									if (anOwner.App.WebAppMode != AlfaWebAppMode.Development) {
 										POToolBar toolbar = new POToolBar(anOwner, po);
 										toolbar.TabIndex = aTabIndex;
 										toolbar.CreateContent(true);
@@ -1340,7 +1340,7 @@ namespace TelbeVo {
 						agc.TabIndex = aTabIndex;
 						agc.Create();
 						for (int i = 0; i < aControl.Controls.Count; i++) {
-							TorlafenControl subctrl = aControl.Controls[i];
+							AlfaControl subctrl = aControl.Controls[i];
 							// Each sub control of an attribute group gets the next tab index.
 							aTabIndex++;
 							GenericControl widgetSubCtrl = CreateControl(anOwner, subctrl, false, ref aTabIndex);
@@ -1364,7 +1364,7 @@ namespace TelbeVo {
 								if (IgnorePadding(aControl)) {
 								    width = aControl.Width - (minLeftPadding + minRightPadding) * 2;
 								} else {
-									TorlafenControlStyle sties = GenericControl.GetStyleToApply(anOwner, aControl);
+									AlfaControlStyle sties = GenericControl.GetStyleToApply(anOwner, aControl);
 									int padLeft = sties.Padding.Left + minLeftPadding + Math.Min(minMargin, sties.Padding.Right + minLeftPadding);
 									width = aControl.Width - padLeft;
 									if (minMargin - sties.Padding.Right > minLeftPadding)
@@ -1389,7 +1389,7 @@ namespace TelbeVo {
 						ctrl.TabIndex = aTabIndex++;
 						ctrl.CreateContent(true);
 						for (int i = 0; i < aControl.Controls.Count; i++) {
-							TorlafenControl subctrl = aControl.Controls[i];
+							AlfaControl subctrl = aControl.Controls[i];
 							// In the browsers IsFireFoxOrChromeV86OrLater flags, children of a
 							// captioned plain group box are lifted 18px. The model's Top is
 							// restored right after rendering, so the shift never persists in the
@@ -1417,7 +1417,7 @@ namespace TelbeVo {
 						wbtn.TabIndex = aTabIndex;
 						if (aControl.ControlDef.DefaultButton) {
 							wbtn.Default = true;
-							if ((aControl.View.ViewType == TorlafenViewType.WizardStepView || aControl.View.ViewType == TorlafenViewType.WorkflowStepView))
+							if ((aControl.View.ViewType == AlfaViewType.WizardStepView || aControl.View.ViewType == AlfaViewType.WorkflowStepView))
 								wbtn.SetPrimaryStyle();
 						}
 						wbtn.CreateContent(true);
@@ -1435,8 +1435,8 @@ namespace TelbeVo {
 						string subType = aControl.SubType;
 						// A Calendar value type overrides the subtype. Look-ahead typing, when
 						// allowed, overrides even that, because it is checked second.
-						if (torlafenCtrlDef.ValueType == TorlafenValueType.Calendar) subType = "Calendar";
-						if (aControl.Type == "Edit" && torlafenCtrlDef.EnableLookAheadTyping && aControl.Suggestor != null && aControl.Enabled
+						if (alfaCtrlDef.ValueType == AlfaValueType.Calendar) subType = "Calendar";
+						if (aControl.Type == "Edit" && alfaCtrlDef.EnableLookAheadTyping && aControl.Suggestor != null && aControl.Enabled
 							&& !aControl.View.IsShowMode && !anOwner.UseAria) subType = "EditLookahead";
 						switch (subType)
 						{
@@ -1531,7 +1531,7 @@ namespace TelbeVo {
 					break;
 				case "EditableComboBox":
 					EditableCombobox edtCmbBox = new EditableCombobox(anOwner, aControl);
-					edtCmbBox.SetFromTorlafenControl(aControl);
+					edtCmbBox.SetFromAlfaControl(aControl);
 					edtCmbBox.TabIndex = aTabIndex;
 					edtCmbBox.CreateContent(true);
 					ret = edtCmbBox;
@@ -1540,7 +1540,7 @@ namespace TelbeVo {
 				case "ComboBox":
 				case "CheckedComboBox":
 					Combobox cmbBox = new Combobox(anOwner, aControl);
-					cmbBox.SetFromTorlafenControl(aControl);
+					cmbBox.SetFromAlfaControl(aControl);
 					cmbBox.TabIndex = aTabIndex;
 					cmbBox.CreateContent(true);
 					ret = cmbBox;
@@ -1556,7 +1556,7 @@ namespace TelbeVo {
 						// Stacked checkboxes show their own caption only in one-column stacks,
 						// because the grid stack renders it in the caption cell instead. Inside a
 						// group box with preserved layout the caption is kept.
-						if (!aControl.IsInGroupBox() || !options.PreserveLayoutInGroupBoxes) caption = (options.StackType == TorlafenGuiScheme.EditorRenderingOptioins.Stack.OneColumn);
+						if (!aControl.IsInGroupBox() || !options.PreserveLayoutInGroupBoxes) caption = (options.StackType == AlfaGuiScheme.EditorRenderingOptioins.Stack.OneColumn);
 					}
 					if (caption) chckbx.Caption = aControl.Caption;
 					chckbx.Checked = aControl.Data.Equals("True", StringComparison.InvariantCultureIgnoreCase);
@@ -1576,7 +1576,7 @@ namespace TelbeVo {
 					if (aControl.HasTabIndex) ret.AddClass(FocusMarkerClass);
 					break;
 				case "RoleEditSearch":
-					TorlafenReference customSearch = aControl.GetRoleEditorSearch_Role();
+					AlfaReference customSearch = aControl.GetRoleEditorSearch_Role();
 					EditSearch ressctrl = new EditSearch(anOwner, aControl, true, false, customSearch);
 					ressctrl.TabIndex = aTabIndex;
 					ressctrl.RefImage = aControl.RefImage;
@@ -1605,7 +1605,7 @@ namespace TelbeVo {
 					wlb.TabIndex = aTabIndex;
 					wlb.ID = aControl.Id;
 
-					if (!TorlafenDataSet.IsNullOrEmpty(aControl.DataSet)) {
+					if (!AlfaDataSet.IsNullOrEmpty(aControl.DataSet)) {
 						ListBoxBase.GetItemsFromDataset(aControl.DataSet, wlb.Items);
 					}
 					wlb.CreateContent(true);
@@ -1641,7 +1641,7 @@ namespace TelbeVo {
 
 					clb.TabIndex = aTabIndex;
 					clb.ID = aControl.Id;
-					if (!TorlafenDataSet.IsNullOrEmpty(aControl.DataSet)) {
+					if (!AlfaDataSet.IsNullOrEmpty(aControl.DataSet)) {
 						ListBoxBase.GetItemsFromDataset(aControl.DataSet, clb.Items);
 					}
 					if (aControl.ControlDef.Submit) clb.Attributes["submit"] = "true";
@@ -1654,9 +1654,9 @@ namespace TelbeVo {
 					rc.TabIndex = aTabIndex;
 					rc.ID = aControl.Id;
 					rc.Checkable = false;
-					if (!TorlafenDataSet.IsNullOrEmpty(aControl.DataSet)) {
+					if (!AlfaDataSet.IsNullOrEmpty(aControl.DataSet)) {
 						for (int i = 0; i < aControl.DataSet.Count; i++) {
-							TorlafenRefImage a = aControl.DataSet.GetRefImage(i, " ", true);
+							AlfaRefImage a = aControl.DataSet.GetRefImage(i, " ", true);
 							// Item values are the zero-based row indexes, matching what the client
 							// posts back.
 							ValuePair item = new ValuePair(a.Image, i.ToString());
@@ -1672,9 +1672,9 @@ namespace TelbeVo {
 					crc.TabIndex = aTabIndex;
 					crc.ID = aControl.Id;
 					crc.Checkable = true;
-					if (!TorlafenDataSet.IsNullOrEmpty(aControl.DataSet)) {
+					if (!AlfaDataSet.IsNullOrEmpty(aControl.DataSet)) {
 						for (int i = 0; i < aControl.DataSet.Count; i++) {
-							TorlafenRefImage a = aControl.DataSet.GetRefImage(i, " ", true);
+							AlfaRefImage a = aControl.DataSet.GetRefImage(i, " ", true);
 							ValuePair item = new ValuePair(a.Image, i.ToString());
 							crc.Items.Add(item);
 							if (aControl.DataSet[i].IsSelected) item.Selected = true;
@@ -1700,7 +1700,7 @@ namespace TelbeVo {
 					RadioButtonGroup radiobuttongroup = new RadioButtonGroup(anOwner, aControl);
 					radiobuttongroup.TabIndex = aTabIndex;
 					radiobuttongroup.ID = aControl.Id;
-					if (!TorlafenDataSet.IsNullOrEmpty(aControl.DataSet)) {
+					if (!AlfaDataSet.IsNullOrEmpty(aControl.DataSet)) {
 						for (int i = 0; i < aControl.DataSet.Count; i++) {
 							string img = aControl.DataSet.GetRefImage(i, " ").Image;
 							ValuePair item = new ValuePair(img, i.ToString());
@@ -1754,7 +1754,7 @@ namespace TelbeVo {
 
 				// Hidden controls are still rendered so the client can show them later.
 				if (aControl.Visible == false) ret.Style["display"] = "none";
-				if (anOwner.App.WebAppMode == TorlafenWebAppMode.ExeCompatibility) {
+				if (anOwner.App.WebAppMode == AlfaWebAppMode.ExeCompatibility) {
 					ret.SetName(aControl.Name);
 				}
 
@@ -1805,7 +1805,7 @@ namespace TelbeVo {
 			}
 		}
 
-		public static void SetControlAbsPosition(GenericControl aWebCtrl, TorlafenControl aCtrl) {
+		public static void SetControlAbsPosition(GenericControl aWebCtrl, AlfaControl aCtrl) {
 			if (aCtrl.Type.Equals("Tab"))
 				return; // Don't position Tab pages absolutely.
 
@@ -1838,7 +1838,7 @@ namespace TelbeVo {
 			}
 		}
 
-		public static void SetStackedControlSize(GenericControl aWebCtrl, TorlafenControl aCtrl) {
+		public static void SetStackedControlSize(GenericControl aWebCtrl, AlfaControl aCtrl) {
 			if (aCtrl.Width >= 0) {
 				aWebCtrl.Style["width"] = aCtrl.Width.ToString() + "px";
 			}
@@ -1857,33 +1857,33 @@ namespace TelbeVo {
 			}
 		}
         
-		public static GenericControl CreateCaptionControl(GenericControl aParent, GenericControl aCtrl, TorlafenControl torlafenControl) {
+		public static GenericControl CreateCaptionControl(GenericControl aParent, GenericControl aCtrl, AlfaControl alfaControl) {
 			// Labels are off because Chrome misreports their position, so a div is used and the
 			// for attribute is never set.
 			bool useLabel = false; // Chrome is having issues getting position of labels.
 			GenericControl capt = aParent.CreateControl(useLabel ? "label" : "div");
-			if (useLabel) capt.Attributes["for"] = torlafenControl.Id;
-			capt.ID = torlafenControl.Id + "_cap";
+			if (useLabel) capt.Attributes["for"] = alfaControl.Id;
+			capt.ID = alfaControl.Id + "_cap";
 
 			capt.Style["position"] = "absolute";
 			if (aParent.Owner.IsRTL) {
-				capt.Style["right"] = torlafenControl.Left.ToString() + "px";
+				capt.Style["right"] = alfaControl.Left.ToString() + "px";
 			} else {
-				capt.Style["left"] = torlafenControl.Left.ToString() + "px";
+				capt.Style["left"] = alfaControl.Left.ToString() + "px";
 			}
 			// The caption sits 18px above the control's top, so the layout must leave that room
 			// above every captioned control.
-			capt.Style["top"] = (torlafenControl.Top - 18).ToString() + "px";
+			capt.Style["top"] = (alfaControl.Top - 18).ToString() + "px";
 			capt.Style["display"] = "block";
 			capt.Style["white-space"] = "nowrap";
 			capt.Style["overflow-x"] = "hidden";
 			capt.Style["overflow-y"] = "visible";
 			capt.Style["text-overflow"] = "ellipsis";
-			capt.Style["width"] = torlafenControl.Width.ToString(CultureInfo.InvariantCulture) + "px";
-			if (!torlafenControl.Visible) capt.Style["display"] = "none";
+			capt.Style["width"] = alfaControl.Width.ToString(CultureInfo.InvariantCulture) + "px";
+			if (!alfaControl.Visible) capt.Style["display"] = "none";
 			GenericControl span = capt.CreateControl("span");
-			string txt_cap = torlafenControl.Caption.CleanInvalidXmlChars();
-			if (torlafenControl.ControlDef.Presence == PropPresence.Mandatory) {
+			string txt_cap = alfaControl.Caption.CleanInvalidXmlChars();
+			if (alfaControl.ControlDef.Presence == PropPresence.Mandatory) {
 				span.ClassName = "ctrl_cap_mandatory";
 				txt_cap += "*";
 				aCtrl.SetAriaRequired();
@@ -1898,12 +1898,12 @@ namespace TelbeVo {
 			return capt;
 		}
 
-		public static void AddGlobeToControl(GenericControl aParent, TorlafenControl aCtrl) {
-			Tuple<QuanoLix.TorlafenReference, TorlafenClass, TorlafenProperty> controlInfo = TorlafenView.DoesControlShowTranslationSign(aCtrl);
+		public static void AddGlobeToControl(GenericControl aParent, AlfaControl aCtrl) {
+			Tuple<QuanoLix.AlfaReference, AlfaClass, AlfaProperty> controlInfo = AlfaView.DoesControlShowTranslationSign(aCtrl);
 			if (controlInfo != null) {
-				TorlafenReference baseRef = controlInfo.Item1;
-				TorlafenClass controlClass = controlInfo.Item2;
-				TorlafenProperty controlProp = controlInfo.Item3;
+				AlfaReference baseRef = controlInfo.Item1;
+				AlfaClass controlClass = controlInfo.Item2;
+				AlfaProperty controlProp = controlInfo.Item3;
 
 				string icon = "Translation22x22.png";
 				string icon_auto = "Translation22x22_auto2.png";
@@ -1917,12 +1917,12 @@ namespace TelbeVo {
 				// Properties whose automatic translation was switched off arrive through a thread
 				// data slot keyed by the base reference. The entry is removed once copied into the
 				// view, so it is applied only once per thread.
-				var disableAutoDataTranslation = System.Threading.Thread.GetData(System.Threading.Thread.GetNamedDataSlot("DisableAutoDataTranslation")) as Dictionary<TorlafenReference, TorlafenStrArray>;
+				var disableAutoDataTranslation = System.Threading.Thread.GetData(System.Threading.Thread.GetNamedDataSlot("DisableAutoDataTranslation")) as Dictionary<AlfaReference, AlfaStrArray>;
 				if (disableAutoDataTranslation != null)
 				{
 					if (disableAutoDataTranslation.ContainsKey(baseRef))
                     {
-						TorlafenStrArray props = new TorlafenStrArray();
+						AlfaStrArray props = new AlfaStrArray();
 						disableAutoDataTranslation.TryGetValue(baseRef, out props);
 						disableAutoDataTranslation.Remove(baseRef);
 
@@ -1934,7 +1934,7 @@ namespace TelbeVo {
 				}
 					
 				bool propertyAutoTranslatable = instanceAutoTranslatable;
-				if(propertyAutoTranslatable) propertyAutoTranslatable = TorlafenTranslationManager.IsInstancePropertyAutoTranslatable(aCtrl.View.ModelSource, baseRef, controlProp.Name);
+				if(propertyAutoTranslatable) propertyAutoTranslatable = AlfaTranslationManager.IsInstancePropertyAutoTranslatable(aCtrl.View.ModelSource, baseRef, controlProp.Name);
 				// A view entry with a non-empty value (here "Manual") forces the manual state. An
 				// empty value keeps the field automatically translated.
 				if (aCtrl.View.NoAutoTranslatableProps.Count > 0)
@@ -1952,7 +1952,7 @@ namespace TelbeVo {
 
                 string stereotype = "";
 				string classOrStereotypeCaption = aCtrl.View.BaseInstance.StereotypeName;
-				TorlafenStereotype str = controlClass.Stereotypes.Find(classOrStereotypeCaption);
+				AlfaStereotype str = controlClass.Stereotypes.Find(classOrStereotypeCaption);
 				if (str != null && !string.IsNullOrEmpty(str.Caption)) classOrStereotypeCaption = str.Caption;
 				classOrStereotypeCaption = Tr.TranslateMM(classOrStereotypeCaption);
 				if (string.IsNullOrEmpty(classOrStereotypeCaption))
@@ -1973,8 +1973,8 @@ namespace TelbeVo {
 				// translatable only, whatever the class settings say.
 				if (instanceAutoTranslatable)
 				{
-					TorlafenTranslationManager translationManager = new TorlafenTranslationManager(aCtrl.View.ModelSource);
-					if (!TorlafenTranslationServicesManager.AutomatedTranslationsEnabled)
+					AlfaTranslationManager translationManager = new AlfaTranslationManager(aCtrl.View.ModelSource);
+					if (!AlfaTranslationServicesManager.AutomatedTranslationsEnabled)
 					{
 						instanceAutoTranslatable = false;
 					} else
@@ -1994,8 +1994,8 @@ namespace TelbeVo {
 				{
 					if (propertyAutoTranslatable)
 					{
-						globe_button.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath(icon_auto);
-						globe_button.Attributes["src_2"] = TorlafenRunTimeEnv.GetSystemIconFullPath(icon_manu);
+						globe_button.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath(icon_auto);
+						globe_button.Attributes["src_2"] = AlfaRunTimeEnv.GetSystemIconFullPath(icon_manu);
 						globe_button.Attributes["current_value"] = "Manual";
 						globe_button.Attributes["next_value"] = "";
 						globe_button.AddClass("ctrl_glb");
@@ -2004,17 +2004,17 @@ namespace TelbeVo {
 					}
 					else
 					{
-						globe_button.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath(icon_manu);
+						globe_button.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath(icon_manu);
 						globe_button.Attributes["current_value"] = "";
 						globe_button.Attributes["next_value"] = "Manual";
 						globe_button.AddClass("ctrl_glb_NotAutoTr");
-						globe_button.Attributes["src_2"] = TorlafenRunTimeEnv.GetSystemIconFullPath(icon_auto);
+						globe_button.Attributes["src_2"] = AlfaRunTimeEnv.GetSystemIconFullPath(icon_auto);
 						globe_button.Tooltip = tr3a;
 						globe_button.Attributes["tooltip_2"] = tr3;
 					}
 				} else
 				{
-					globe_button.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath(icon);
+					globe_button.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath(icon);
 					globe_button.Tooltip = tr4a;
 				}
 				globe_button.Attributes["propName"] = controlProp.Name;
@@ -2038,7 +2038,7 @@ namespace TelbeVo {
 		/// <summary>
 		/// Maps the blocked tag to a readable kind; unlisted tags count as active content.
 		/// </summary>
-		static string BuildUserFriendlyInvalidHtmlSourceName(TorlafenHtmlValidationException anException) {
+		static string BuildUserFriendlyInvalidHtmlSourceName(AlfaHtmlValidationException anException) {
 			switch (anException.TagName.ToUpperInvariant()) {
 				case "SOURCE":
 				case "AUDIO":
@@ -2061,7 +2061,7 @@ namespace TelbeVo {
 		/// of the first data element count. Unknown ids, hidden controls and disabled controls are
 		/// skipped.
 		/// </summary>
-		public static void PutControlValues(TorlafenView aView, PresentationEvent ev) {
+		public static void PutControlValues(AlfaView aView, PresentationEvent ev) {
 			if (aView.IsShowMode) return;
 			if (ev.XmlDocument == null || ev.XmlDocument.DocumentElement == null) return;
 
@@ -2074,7 +2074,7 @@ namespace TelbeVo {
 				XmlElement node = data.ChildNodes[i] as XmlElement;
 				if (node == null || !node.Name.Equals("CtrlVal")) continue;
 
-				TorlafenControl aCtrl = aView.FindControlById(node.GetAttribute("id"));
+				AlfaControl aCtrl = aView.FindControlById(node.GetAttribute("id"));
 				if (aCtrl == null) continue;
 				if (!aCtrl.Visible || !aCtrl.Enabled) continue;
 				switch (aCtrl.Type) {
@@ -2096,10 +2096,10 @@ namespace TelbeVo {
 										rawHTML = HtmlContentValidator.ValidateRichTextHtmlFragment(rawHTML, aView.ModelSource.ViewManager);
 
 									}
-									catch (TorlafenHtmlValidationException ex) {
+									catch (AlfaHtmlValidationException ex) {
 										var editorContentErrorTemplate = Tr.Translate("The text provided is not compliant with the HTML-content policy. The following non-permitted HTML-content was detected: {0}. Please correct the content and save again.");
 										var reasonForBlocking = BuildUserFriendlyInvalidHtmlSourceName(ex);
-										throw new TorlafenSolutionException(string.Format(editorContentErrorTemplate, reasonForBlocking));
+										throw new AlfaSolutionException(string.Format(editorContentErrorTemplate, reasonForBlocking));
                                     }
 								}
 								aCtrl.RichTextData = rawHTML;
@@ -2109,13 +2109,13 @@ namespace TelbeVo {
 							if (!string.IsNullOrEmpty(textVal)) {
 								aCtrl.Data = textVal.CleanInvalidXmlChars();
 								// Check for dates
-								if (aCtrl.ControlDef.ValueType == TorlafenValueType.Calendar || aCtrl.ControlDef.ValueType == TorlafenValueType.Date || aCtrl.ControlDef.ValueType == TorlafenValueType.Duration) {
+								if (aCtrl.ControlDef.ValueType == AlfaValueType.Calendar || aCtrl.ControlDef.ValueType == AlfaValueType.Date || aCtrl.ControlDef.ValueType == AlfaValueType.Duration) {
 									try {
 										// Date-like values arrive day-first, hence the fixed en-GB
 										// culture rather than the thread culture. If parsing
 										// fails, the raw text stays in Data.
 										DateTime dt = DateTime.Parse(aCtrl.Data, new CultureInfo("en-GB"));
-										TorlafenDateTimeValue v = new TorlafenDateTimeValue(aCtrl.ControlDef.ValueType);
+										AlfaDateTimeValue v = new AlfaDateTimeValue(aCtrl.ControlDef.ValueType);
 										v.Set(dt);
 										aCtrl.Data = v.ToString();
 									} catch { }
@@ -2128,8 +2128,8 @@ namespace TelbeVo {
 							string textVal = node.GetAttribute("value");
 							if (!string.IsNullOrEmpty(textVal)) {
 								try {
-									DateTime dt = TorlafenDateTimeValue.GetTimeValue(textVal);
-									TorlafenDateTimeValue v = new TorlafenDateTimeValue();
+									DateTime dt = AlfaDateTimeValue.GetTimeValue(textVal);
+									AlfaDateTimeValue v = new AlfaDateTimeValue();
 									v.Set(dt);
 									aCtrl.Data = v.ToString();
 								} catch { }
@@ -2139,7 +2139,7 @@ namespace TelbeVo {
 						break;
 					case "ComboBox":
 					case "RadioButtonGroup": {
-							if (TorlafenDataSet.IsNullOrEmpty(aCtrl.DataSet)) break;
+							if (AlfaDataSet.IsNullOrEmpty(aCtrl.DataSet)) break;
 							aCtrl.DataSet.ClearSelect();
 							string textVal = node.GetAttribute("value");
 							if (!string.IsNullOrEmpty(textVal)) {
@@ -2148,7 +2148,7 @@ namespace TelbeVo {
 									// non-numeric values leave nothing selected, because the
 									// selection was cleared first.
 									int row = int.Parse(textVal);
-									if (!TorlafenDataSet.IsNullOrEmpty(aCtrl.DataSet) && row >= 0 && row < aCtrl.DataSet.Count) {
+									if (!AlfaDataSet.IsNullOrEmpty(aCtrl.DataSet) && row >= 0 && row < aCtrl.DataSet.Count) {
 										aCtrl.DataSet.Select(row, true);
 									}
 								} catch { }
@@ -2158,13 +2158,13 @@ namespace TelbeVo {
 						break;
 					case "CheckedComboBox":
 					case "CheckedListBox": {
-							if (TorlafenDataSet.IsNullOrEmpty(aCtrl.DataSet)) break;
+							if (AlfaDataSet.IsNullOrEmpty(aCtrl.DataSet)) break;
 							aCtrl.DataSet.ClearSelect();
 							string textVal = node.GetAttribute("value");
 							if (!string.IsNullOrEmpty(textVal)) {
 								// Selections arrive as space-separated row indexes. int.Parse
 								// throws on a non-numeric token, and nothing here catches it.
-								TorlafenStrArray arr = new TorlafenStrArray(textVal.Trim(), ' ');
+								AlfaStrArray arr = new AlfaStrArray(textVal.Trim(), ' ');
 								for (int i1 = 0; i1 < arr.Count; i1++) {
 									int row = int.Parse(arr[i1]);
 									if (row >= 0 && row <= aCtrl.DataSet.Count)
@@ -2176,19 +2176,19 @@ namespace TelbeVo {
 						break;
 					case "ReorderControl":
 					case "CheckedReorderControl": {
-							if (TorlafenDataSet.IsNullOrEmpty(aCtrl.DataSet)) break;
-							TorlafenDataSetRowArray tmpRows = new TorlafenDataSetRowArray();
+							if (AlfaDataSet.IsNullOrEmpty(aCtrl.DataSet)) break;
+							AlfaDataSetRowArray tmpRows = new AlfaDataSetRowArray();
 							string textVal = node.GetAttribute("value");
 							if (!string.IsNullOrEmpty(textVal)) {
 								// Format is "selected rows;checked rows", each space-separated.
 								// The data set rows are rebuilt in the submitted order, so rows
 								// not listed are dropped. Only listed rows also present in the
 								// checked part end up selected.
-								TorlafenStrArray arrFields = new TorlafenStrArray(textVal.Trim(), ';');
-								TorlafenStrArray arrSelectedList = new TorlafenStrArray(arrFields[0], ' ');
-								TorlafenStrArray arrCheckedList = null;
+								AlfaStrArray arrFields = new AlfaStrArray(textVal.Trim(), ';');
+								AlfaStrArray arrSelectedList = new AlfaStrArray(arrFields[0], ' ');
+								AlfaStrArray arrCheckedList = null;
 								if (arrFields.Count > 1)
-									arrCheckedList = new TorlafenStrArray(arrFields[1], ' ');
+									arrCheckedList = new AlfaStrArray(arrFields[1], ' ');
 								for (int i1 = 0; i1 < arrSelectedList.Count; i1++) {
 									string str = arrSelectedList[i1];
 									int row = int.Parse(str);
@@ -2223,13 +2223,13 @@ namespace TelbeVo {
 					case "EditSearch": {
 							string textVal = node.GetAttribute("value");
 							if (string.IsNullOrEmpty(textVal)) {
-								aCtrl.RefImage = new TorlafenRefImage();
+								aCtrl.RefImage = new AlfaRefImage();
 								aCtrl.Data = "";
 							} else {
-								TorlafenReference r = new QuanoLix.TorlafenReference(textVal);
+								AlfaReference r = new QuanoLix.AlfaReference(textVal);
 								string img = node.GetAttribute("image");
 								if (img == null) img = "";
-								aCtrl.RefImage = new TorlafenRefImage(r, img);
+								aCtrl.RefImage = new AlfaRefImage(r, img);
 							}
 							aView.PutControlData(aCtrl);
 						}
@@ -2237,14 +2237,14 @@ namespace TelbeVo {
 					case "RoleEditSearch": {
 							string textVal = node.GetAttribute("value");
 							if (string.IsNullOrEmpty(textVal)) {
-								aCtrl.RefImage = new TorlafenRefImage();
+								aCtrl.RefImage = new AlfaRefImage();
 								aCtrl.Data = "";
-								aCtrl.ResponsibleImage = new TorlafenRefImage();
+								aCtrl.ResponsibleImage = new AlfaRefImage();
 							} else {
-								TorlafenReference r = new QuanoLix.TorlafenReference(textVal);
+								AlfaReference r = new QuanoLix.AlfaReference(textVal);
 								string img = node.GetAttribute("image");
 								if (img == null) img = "";
-								aCtrl.ResponsibleImage = new TorlafenRefImage(r, img);
+								aCtrl.ResponsibleImage = new AlfaRefImage(r, img);
 							}
 							aView.PutControlData(aCtrl);
 						}
@@ -2274,19 +2274,19 @@ namespace TelbeVo {
 						switch (subType) {
 							case "DecisionTree":
 								// Decision Tree control.
-								TorlafenPresentationDecisionTree dt = aCtrl.PresentationObject as TorlafenPresentationDecisionTree;
+								AlfaPresentationDecisionTree dt = aCtrl.PresentationObject as AlfaPresentationDecisionTree;
 								DecisionTreeControl.SetValue(dt, node);
 								break;
 							case "SelectorBasedObjectView":
 								string textVal = node.GetAttribute("value");
 								if (string.IsNullOrEmpty(textVal)) {
-									aCtrl.RefImage = new TorlafenRefImage();
+									aCtrl.RefImage = new AlfaRefImage();
 									aCtrl.Data = "";
 								} else {
-									TorlafenReference r = new QuanoLix.TorlafenReference(textVal);
+									AlfaReference r = new QuanoLix.AlfaReference(textVal);
 									string img = node.GetAttribute("image");
 									if (img == null) img = "";
-									aCtrl.RefImage = new TorlafenRefImage(r, img);
+									aCtrl.RefImage = new AlfaRefImage(r, img);
 								}
 								break;
 							case "HtmlView":
@@ -2297,7 +2297,7 @@ namespace TelbeVo {
 								}
 								break;
 							default:
-								TorlafenPresentationDataSet prDataSet = aCtrl.PresentationObject as TorlafenPresentationDataSet;
+								AlfaPresentationDataSet prDataSet = aCtrl.PresentationObject as AlfaPresentationDataSet;
 								if (prDataSet != null) {
 									prDataSet.PutControlValues(node);
 								}
@@ -2339,30 +2339,30 @@ namespace TelbeVo {
 		/// <summary>
 		/// Submits every master control that has a presentation object.
 		/// </summary>
-		public static void SubmitMasters(TorlafenView aView, TorlafenControlArray controlsToCheck) {
+		public static void SubmitMasters(AlfaView aView, AlfaControlArray controlsToCheck) {
 			for (int i = 0; i < controlsToCheck.Count; i++) {
-				TorlafenControl aCtrl = controlsToCheck[i];
+				AlfaControl aCtrl = controlsToCheck[i];
 				if (aCtrl.PresentationObject != null && aCtrl.IsMaster)
 					aView.SubmitControl(aCtrl);
 			}
 		}
 
-		public static string GetInvalidDockingMessage(TorlafenView aView, TorlafenControlArray docked, TorlafenControlArray undocked) {
+		public static string GetInvalidDockingMessage(AlfaView aView, AlfaControlArray docked, AlfaControlArray undocked) {
 			string msg = string.Format(Tr.Translate("The view you have opened has an invalid layout caused by a problem in your configuration. Please provide the following information to your solution designer: {1}Name of view: {0}. {1}Conflicting interface controls and their left and top positions:"), aView.Name, Environment.NewLine);
 			msg += Environment.NewLine + Tr.Translate("Docked controls:");
 			for (int i = 0; i < docked.Count; i++) {
-				TorlafenControl cntrl = docked[i];
+				AlfaControl cntrl = docked[i];
 				msg += Environment.NewLine + Tr.Translate( "Name") + ": " + cntrl.Name + ", " + Tr.Translate("Left") + ": " + cntrl.Left.ToString(CultureInfo.InvariantCulture) + ", " + Tr.Translate("Top") + ": " + cntrl.Top.ToString(CultureInfo.InvariantCulture);
 			}
 			msg += Environment.NewLine + Tr.Translate("Undocked controls:");
 			for (int i = 0; i < undocked.Count; i++) {
-				TorlafenControl cntrl = undocked[i];
+				AlfaControl cntrl = undocked[i];
 				msg += Environment.NewLine + Tr.Translate("Name") + ": " + cntrl.Name + ", " + Tr.Translate("Left") + ": " + cntrl.Left.ToString(CultureInfo.InvariantCulture) + ", " + Tr.Translate("Top") + ": " + cntrl.Top.ToString(CultureInfo.InvariantCulture);
 			}
 			return msg;
 		}
 
-		public static void SetInvalidDockingMessage(GenericControl aCtrl, TorlafenView aView, TorlafenControlArray docked, TorlafenControlArray undocked) {
+		public static void SetInvalidDockingMessage(GenericControl aCtrl, AlfaView aView, AlfaControlArray docked, AlfaControlArray undocked) {
 			// The message is encoded on neither side. Line breaks become <br> so the lists render
 			// one entry per line.
 			aCtrl.InnerHtml = GetInvalidDockingMessage(aView, docked, undocked).Replace(Environment.NewLine, "<br>");
@@ -2371,30 +2371,30 @@ namespace TelbeVo {
 		/// <summary>
 		/// Check if a presentation control exists in both dock and undocked arrays. 
 		/// </summary>
-		public static List<TorlafenControlArray> CheckDockingLayout(TorlafenControlArray docked, TorlafenControlArray undocked) {
+		public static List<AlfaControlArray> CheckDockingLayout(AlfaControlArray docked, AlfaControlArray undocked) {
 			// Returns null unless presentation controls appear among both docked and undocked
 			// controls. Then it returns the two lists, docked first, which is the order
 			// SetInvalidDockingMessage expects.
-			List<TorlafenControlArray> ret = null;
-			TorlafenControlArray presDock = new TorlafenControlArray();
+			List<AlfaControlArray> ret = null;
+			AlfaControlArray presDock = new AlfaControlArray();
 			for (int i = 0; i < docked.Count; i++) {
-				TorlafenControl aCtrl = docked[i];
+				AlfaControl aCtrl = docked[i];
 				if (aCtrl.Type == "Presentation") presDock.Add(aCtrl);
 			}
-			TorlafenControlArray presUndock = new TorlafenControlArray();
+			AlfaControlArray presUndock = new AlfaControlArray();
 			for (int i = 0; i < undocked.Count; i++) {
-				TorlafenControl aCtrl = undocked[i];
+				AlfaControl aCtrl = undocked[i];
 				if (aCtrl.Type == "Presentation") presUndock.Add(aCtrl);
 			}
 			if (presDock.Count > 0 && presUndock.Count > 0) {
-				ret = new List<TorlafenControlArray>(2);
+				ret = new List<AlfaControlArray>(2);
 				ret.Add(presDock);
 				ret.Add(presUndock);
 			}
 			return ret;
 		}
 
-		public static void SetGuideViewLinkAttributes(IContentProvider anOwner, GenericControl aCtrl, TorlafenControl aControl, int aTabIndex)
+		public static void SetGuideViewLinkAttributes(IContentProvider anOwner, GenericControl aCtrl, AlfaControl aControl, int aTabIndex)
 		{
 			aCtrl.AddClass("gv_link");
 			aCtrl.SetTabIndexAttribute(aTabIndex);
@@ -2453,34 +2453,34 @@ namespace TelbeVo {
 			if (aDef.IsPersInfoLink)
 			{
 				GPPersonalInfoLink pLink = GetPersInfoLink(anOwner, aDef);
-				if (pLink != null) opLink = PrideRen.TorlafenPresentationManager.GetGPLinkAttributeValue(pLink, true);
+				if (pLink != null) opLink = PrideRen.AlfaPresentationManager.GetGPLinkAttributeValue(pLink, true);
 			}
 			else
 			{
 				switch (aDef.AppLinkDestination)
 				{
 					case GPAppLinkType.OPENOBJECT:
-						opLink = PrideRen.TorlafenPresentationManager.GetNavigationParamPrefix(PresentationEventType.SelectObject_NoUrlParsing) + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = PrideRen.AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.SelectObject_NoUrlParsing) + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.OPENLIST:
-						opLink = TorlafenPresentationManager.GetNavigationParamPrefix(PresentationEventType.MnemoCode_NoUrlParsing) + "0-0-0&View=" + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.MnemoCode_NoUrlParsing) + "0-0-0&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.SOLUTION:
-						opLink = TorlafenPresentationManager.GetNavigationParamPrefix(PresentationEventType.SolutionQueryParam) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.SolutionQueryParam) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.ROLE:
 					case GPAppLinkType.RERESENTEDROLE:
-						opLink = TorlafenPresentationManager.GetNavigationParamPrefix(PresentationEventType.OpenRole_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.OpenRole_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 					case GPAppLinkType.OPENNETWORKEDOBJECT:
-						opLink = TorlafenPresentationManager.GetNavigationParamPrefix(PresentationEventType.RepresentObject_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
+						opLink = AlfaPresentationManager.GetNavigationParamPrefix(PresentationEventType.RepresentObject_NoUrlParsing) + aDef.BaseRef + "&View=" + Uri.EscapeDataString(aDef.ObjectName);
 						break;
 				}
 				// Arguments are appended before encryption so they are part of the encrypted
 				// string.
 				if (aDef.Arguments != "") opLink += "&" + GPAppLink.GetParametersString(aDef.Arguments);
 
-				opLink = TorlafenUrlManager.EncryptUrlDataString(opLink);
+				opLink = AlfaUrlManager.EncryptUrlDataString(opLink);
 			}
 
 			return opLink;
@@ -2513,7 +2513,7 @@ namespace TelbeVo {
 		/// <summary>
 		/// Overload for controls; trims and cleans Data first.
 		/// </summary>
-		public static bool IsStaticBreak(TorlafenControl aControl) {
+		public static bool IsStaticBreak(AlfaControl aControl) {
 			bool bIsBreak = false;
 			// A null Data gives null, which is not a break.
 			string staticTextStr = aControl.Data?.Trim().CleanInvalidXmlChars();
@@ -2533,12 +2533,12 @@ namespace TelbeVo {
 		/// Returns 18 only for those browsers, and only when the parent is a GroupBox with a
 		/// caption that is neither "Attributes" nor "Floating". Otherwise it returns 0.
 		/// </summary>
-		public static int GetControlAdjustTopFireFox(IContentProvider anOwner, TorlafenControl aControl) {
+		public static int GetControlAdjustTopFireFox(IContentProvider anOwner, AlfaControl aControl) {
 			int adjusttopFireFox = 0;
 			bool FireFoxV86 = anOwner.IsFireFoxOrChromeV86OrLater;
 			if (FireFoxV86 && aControl.Parent != null)
 			{
-				TorlafenControl parent_ctrl = aControl.Parent as TorlafenControl;
+				AlfaControl parent_ctrl = aControl.Parent as AlfaControl;
 				if (parent_ctrl != null && parent_ctrl.Type == "GroupBox" && !(parent_ctrl.SubType == "Attributes") && !(parent_ctrl.SubType == "Floating") && !string.IsNullOrEmpty(parent_ctrl.Caption))
 				{
 					adjusttopFireFox = 18;

@@ -4,8 +4,8 @@ using System.Drawing;
 using System.Web;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Events;
+using AlfaCore;
+using AlfaCore.Events;
 
 using PrideRen.Html;
 using PrideRen.VisibleResponseBot;
@@ -31,13 +31,13 @@ namespace TelbeVo
         /// Default class constructor
         /// </summary>
         public VisibleResponseBotControl(IContentProvider anOwner)
-            : base(anOwner, TorlafenGuiScheme.AutomatedWinSkinType.Automated)
+            : base(anOwner, AlfaGuiScheme.AutomatedWinSkinType.Automated)
         {
             bot = owner.App.VisibleResponseBot;
             AddClass("vr_bot_control");
         }
 
-        public VisibleResponseBotControl(IContentProvider anOwner, TorlafenGuiScheme.AutomatedWinSkinType skintype)
+        public VisibleResponseBotControl(IContentProvider anOwner, AlfaGuiScheme.AutomatedWinSkinType skintype)
             : base(anOwner, skintype)
         {
             bot = owner.App.VisibleResponseBot;
@@ -60,10 +60,10 @@ namespace TelbeVo
             owner.AddContentObject("", null, str);
         }
 
-        protected override TorlafenGuiScheme.AutomatedHelpWindowPos GetWindowPos()
+        protected override AlfaGuiScheme.AutomatedHelpWindowPos GetWindowPos()
         {
-            TorlafenGuiScheme sh = owner.App.ModelSource.GuiScheme;
-            TorlafenGuiScheme.AutomatedHelpWindowPos WndPos = sh.GetAutWinPos(AutomatedHelpOwner.AofNames);
+            AlfaGuiScheme sh = owner.App.ModelSource.GuiScheme;
+            AlfaGuiScheme.AutomatedHelpWindowPos WndPos = sh.GetAutWinPos(AutomatedHelpOwner.AofNames);
 
             return WndPos;
         }
@@ -137,11 +137,11 @@ namespace TelbeVo
             bool bNew = false;
             bool bErr = false;
 
-            string errImg = TorlafenRunTimeEnv.GetGalleryIconFullPath("Error", TorlafenIconType.Small);
-            string warnImg = TorlafenRunTimeEnv.GetGalleryIconFullPath("Warning1", TorlafenIconType.Small);
-            string okImg = TorlafenRunTimeEnv.GetGalleryIconFullPath("OK2", TorlafenIconType.Small);
-            string dlImg = TorlafenRunTimeEnv.GetGalleryIconFullPath("DlFileDownloadDarkGrey", TorlafenIconType.Small);
-            string linkImg = TorlafenRunTimeEnv.GetGalleryIconFullPath("Link", TorlafenIconType.Small);
+            string errImg = AlfaRunTimeEnv.GetGalleryIconFullPath("Error", AlfaIconType.Small);
+            string warnImg = AlfaRunTimeEnv.GetGalleryIconFullPath("Warning1", AlfaIconType.Small);
+            string okImg = AlfaRunTimeEnv.GetGalleryIconFullPath("OK2", AlfaIconType.Small);
+            string dlImg = AlfaRunTimeEnv.GetGalleryIconFullPath("DlFileDownloadDarkGrey", AlfaIconType.Small);
+            string linkImg = AlfaRunTimeEnv.GetGalleryIconFullPath("Link", AlfaIconType.Small);
 
             Hashtable ht = null;
             string strJsSourceVar = "";
@@ -169,7 +169,7 @@ namespace TelbeVo
                 // A null hash leaves all three tables empty.
                 if (ht != null)
                 {
-                    TorlafenClass evResClass = anOwner.App.ModelSource.FindClassByName("TORLAFEN_OFFLINE_EXECUTION_RESULTS");
+                    AlfaClass evResClass = anOwner.App.ModelSource.FindClassByName("ALFA_OFFLINE_EXECUTION_RESULTS");
 
                     IDictionaryEnumerator e = ht.GetEnumerator();
                     while (e.MoveNext())
@@ -182,10 +182,10 @@ namespace TelbeVo
 
                         EventResultInfo rcd = null;
 
-                        TorlafenReference key = TorlafenReference.Empty;
-                        if (!string.IsNullOrEmpty(id)) key = new TorlafenReference(id);
-                        TorlafenReference keyEvt = TorlafenReference.Empty;
-                        if (!string.IsNullOrEmpty(evid)) keyEvt = new TorlafenReference(evid);
+                        AlfaReference key = AlfaReference.Empty;
+                        if (!string.IsNullOrEmpty(id)) key = new AlfaReference(id);
+                        AlfaReference keyEvt = AlfaReference.Empty;
+                        if (!string.IsNullOrEmpty(evid)) keyEvt = new AlfaReference(evid);
 
                         // Entries whose event cannot be read are skipped and get no row.
                         Event evt = anOwner.App.ModelSource.EventManager.ReadEvent(keyEvt);
@@ -374,7 +374,7 @@ namespace TelbeVo
                             divViewLink.Attributes["href"] = "#";
                             divViewLink.Attributes["target"] = "_blank";
                             divViewLink.InnerText = Tr.Translate("Show More");
-                            divViewLink.Attributes["a-message"] = TorlafenHtmlUtility.HtmlEncodeText(rcd.Message);
+                            divViewLink.Attributes["a-message"] = AlfaHtmlUtility.HtmlEncodeText(rcd.Message);
                             divViewLink.Attributes["a-title"] = Tr.Translate("Event Message");
                         }
                         else
@@ -446,7 +446,7 @@ namespace TelbeVo
                 GenericControl spUserEva = td.CreateControl("span");
                 spUserEva.Attributes["align"] = "right";
                 string s1 = "USER_Events";
-                ControlRenderingHelper.CreateAppLink(spUserEva, anOwner.App.ModelSource, GPAppLinkType.Task, s1, TorlafenReference.Empty,
+                ControlRenderingHelper.CreateAppLink(spUserEva, anOwner.App.ModelSource, GPAppLinkType.Task, s1, AlfaReference.Empty,
                 Tr.Translate("Open User Events View"), true, "", "span-event-link");
 
                 spUserEva.ClassName = "button-link linkBorder span-text";

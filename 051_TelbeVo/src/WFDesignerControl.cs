@@ -17,7 +17,7 @@ namespace TelbeVo
 	/// </summary>
 	public class WFDesignerControl : DesignerControlBase
 	{
-		public WFDesignerControl(IContentProvider anOwner, TorlafenWorkflowDesigner anObj) : base(anOwner, anObj)
+		public WFDesignerControl(IContentProvider anOwner, AlfaWorkflowDesigner anObj) : base(anOwner, anObj)
 		{
 		}
 

@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 using PrideRen ;
 using ZendeLin;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using TelbeVo.AjaxReflection;
 using PrideRen.Html;
 using PrideRen.JSConverters;
@@ -18,8 +18,8 @@ namespace TelbeVo
 {
 public class WFDiagramDesignerControl: POControl
   {
-    protected TorlafenWFDiagramDesigner designer = null;
-    private TorlafenDiagram diagram = null;
+    protected AlfaWFDiagramDesigner designer = null;
+    private AlfaDiagram diagram = null;
     private string imageId = "";
     private string diagramVar = "";
     private string contentDiv = "";
@@ -29,7 +29,7 @@ public class WFDiagramDesignerControl: POControl
     protected bool bPasteAvailable = false;
     protected bool bCheckUnsaved = true;
     #region Constructors
-    public WFDiagramDesignerControl(IContentProvider anOwner, TorlafenWFDiagramDesigner anObj): base(anOwner, anObj)
+    public WFDiagramDesignerControl(IContentProvider anOwner, AlfaWFDiagramDesigner anObj): base(anOwner, anObj)
     {
       designer = anObj;
       Style["overflow"] = "auto";
@@ -131,7 +131,7 @@ public class WFDiagramDesignerControl: POControl
       DiagramJSONConverter conv = designer.JSConverter as DiagramJSONConverter;
       DiagramJS diag = conv.CreateDiagramJS(designer.Diagram);
       string s = WebUtils.SerializeJSObject(diag, DiagramJSONConverter.GetDiagramKnownTypes());
-      TorlafenStrArray imgNames = conv.DownloadIDocImages();
+      AlfaStrArray imgNames = conv.DownloadIDocImages();
       image_data.InnerHtml = s;
 
       CreateToolbarPanel(this);
@@ -233,13 +233,13 @@ public class WFDiagramDesignerControl: POControl
 
       GenericControl tbox = aLeft.CreateItemContainer();
       tbox.ID = "dd_tbox";
-      TorlafenEmptySemanticEngine engine = diagram.Engine;
-      TorlafenButtonArray arr = engine.GetAvailableButtons();
+      AlfaEmptySemanticEngine engine = diagram.Engine;
+      AlfaButtonArray arr = engine.GetAvailableButtons();
       if (arr != null)
       {
         for (int i = 0; i < arr.Count; i++)
         {
-          TorlafenButton but = arr[i];
+          AlfaButton but = arr[i];
           if (but.MenuItems.Count == 0)
             continue;
           // Empty menu buttons and the "__std__" group are skipped. Standard buttons come from
@@ -248,7 +248,7 @@ public class WFDiagramDesignerControl: POControl
             continue;
           for (int j = 0; j < but.MenuItems.Count; j++)
           {
-            TorlafenButton mit = but.MenuItems[j];
+            AlfaButton mit = but.MenuItems[j];
             if (!mit.Visible)
               continue;
             string img = "img/WFD/" + mit.Picture + ".png";
@@ -257,14 +257,14 @@ public class WFDiagramDesignerControl: POControl
             t.ID = mit.Id;
             // "multiclick" marks tools that stay active for repeated placement. Here that means
             // user link actions and, below, lines, polygons and generic links.
-            if (mit.Tag != null && mit.Tag is TorlafenDiagramUserLinkCreateAction)
+            if (mit.Tag != null && mit.Tag is AlfaDiagramUserLinkCreateAction)
               t.Attributes["multiclick"] = "";
             if (!String.IsNullOrEmpty(mit.Hint))
               t.Attributes["title"] = mit.Hint.CleanInvalidXmlChars();
           }
         }
       }
-      TorlafenButtonArray arr2 = engine.GetAvailableStandardButtons();
+      AlfaButtonArray arr2 = engine.GetAvailableStandardButtons();
       if (arr2 != null)
       {
         // The separator is drawn only when both button lists exist.
@@ -272,15 +272,15 @@ public class WFDiagramDesignerControl: POControl
           aLeft.CreateSeparator(tbox);
         for (int i = 0; i < arr2.Count; i++)
         {
-          TorlafenButton but = arr2[i];
+          AlfaButton but = arr2[i];
           // The bitmap tool is never offered in this designer.
-          if (but.Name == TorlafenDiagramBitmap.Name)
+          if (but.Name == AlfaDiagramBitmap.Name)
             continue;
           string img = "img/dd/" + but.Picture + ".png";
           Color backColor = Color.Empty;
           GenericControl t = aLeft.CreateItem(tbox, but.Caption, img, backColor);
           t.ID = but.Id;
-          if (but.Name == TorlafenDiagramLine.Name || but.Name == TorlafenDiagramPolygon.Name || but.Name == TorlafenDiagramGenericLink.Name)
+          if (but.Name == AlfaDiagramLine.Name || but.Name == AlfaDiagramPolygon.Name || but.Name == AlfaDiagramGenericLink.Name)
             t.Attributes["multiclick"] = "";
         }
       }
@@ -357,7 +357,7 @@ public class WFDiagramDesignerControl: POControl
     #endregion
 
     // formats last update info for diagram
-    public static string GetDiagramLastUpdateText(QuanoLix.TorlafenDiagram aDiagram)
+    public static string GetDiagramLastUpdateText(QuanoLix.AlfaDiagram aDiagram)
     {
       // An empty string is returned when there is no tech info. Only the date part of the last
       // update is shown.

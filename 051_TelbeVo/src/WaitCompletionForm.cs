@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Net;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Html;
 
 namespace TelbeVo
@@ -83,7 +83,7 @@ namespace TelbeVo
             tblColumn.Style["vertical-align"] = "middle";
 
             var waitPng = tblColumn.CreateControl("img");
-            waitPng.Attributes["src"] = TorlafenRunTimeEnv.GetSystemIconFullPath("wait.gif");
+            waitPng.Attributes["src"] = AlfaRunTimeEnv.GetSystemIconFullPath("wait.gif");
             waitPng.Style["width"] = "26px";
             waitPng.Style["height"] = "26px";
             waitPng.Style["display"] = "inline-block";

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace TelbeVo
@@ -15,7 +15,7 @@ namespace TelbeVo
         private string _jsVarName = "";
         private bool bDefault = false;
 
-        public WebButton(IContentProvider anOwner, TorlafenControl aControl)
+        public WebButton(IContentProvider anOwner, AlfaControl aControl)
             : base(anOwner, aControl, "button")
         {
             AddClass("ctrl22");

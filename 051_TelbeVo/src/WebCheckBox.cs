@@ -1,7 +1,7 @@
 using System;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace TelbeVo
@@ -18,7 +18,7 @@ namespace TelbeVo
 
         private string onClientValueChanged = "";
 
-        public WebCheckBox(IContentProvider anOwner, TorlafenControl aControl)
+        public WebCheckBox(IContentProvider anOwner, AlfaControl aControl)
             : base(anOwner, aControl, "div")
         {
             AddClass("ctrl22");

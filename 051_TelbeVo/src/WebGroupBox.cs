@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace TelbeVo
@@ -12,7 +12,7 @@ namespace TelbeVo
     {
         private string caption = "";
 
-        public WebGroupBox(IContentProvider anOwner, TorlafenControl aControl)
+        public WebGroupBox(IContentProvider anOwner, AlfaControl aControl)
             : base(anOwner, aControl, "fieldset")
         {
             Style["position"] = "absolute";

@@ -17,7 +17,7 @@ namespace TelbeVo
 	/// </summary>
 	public class WebListBox : ListBoxBase
 	{
-		public WebListBox(IContentProvider anOwner, TorlafenControl aControl)
+		public WebListBox(IContentProvider anOwner, AlfaControl aControl)
 				: base(anOwner, aControl)
 		{
 			AddClass("web_lbx");

@@ -5,7 +5,7 @@ using PrideRen;
 using PrideRen.Html;
 using QuanoLix.Utilities;
 using TelbeVo;
-using TorlafenCore;
+using AlfaCore;
 
 
 
@@ -17,7 +17,7 @@ namespace TelbeVo
 	/// </summary>
 	public class WebTabControl : GenericControl
 	{
-		public WebTabControl(IContentProvider anOwner, TorlafenControl aCtrl) : base(anOwner, "div")
+		public WebTabControl(IContentProvider anOwner, AlfaControl aCtrl) : base(anOwner, "div")
 		{
 			control = aCtrl;
 
@@ -44,7 +44,7 @@ namespace TelbeVo
 			owner.AddContentObject("", null, res);
 		}
 
-		private TorlafenControl control = null;
+		private AlfaControl control = null;
 
 		public override void CreateContent(bool bInsertScript)
 		{
@@ -69,7 +69,7 @@ namespace TelbeVo
 			
 			for (int i = 0; i < control.Controls.Count; i++)
 			{
-				TorlafenControl page = control.Controls[i];
+				AlfaControl page = control.Controls[i];
 				
 				if (!page.Visible) 
 					continue; //we do not render not visible pages!!
@@ -140,13 +140,13 @@ namespace TelbeVo
 
 		// ----------------------------------------------------------------------
 
-		public GenericControl CreatePageContent(IContentProvider anOwner, TorlafenControl aTabControl)
+		public GenericControl CreatePageContent(IContentProvider anOwner, AlfaControl aTabControl)
 		{
 			// A negative index means no current page, and then no content is rendered.
 			int currPageIndex = aTabControl.View.GetCurrentPageIndex();
 			if (currPageIndex < 0) return null;
 
-			TorlafenControl ctrl = aTabControl.Controls[currPageIndex];
+			AlfaControl ctrl = aTabControl.Controls[currPageIndex];
 			PanelControl cntPage = new PanelControl(anOwner, ctrl);
 			
 			// The panel gets no ID of its own.
@@ -159,7 +159,7 @@ namespace TelbeVo
 			tabIndex = cntPage.TabIndex;
 
 			// set attribute FOCUS_CTRL in HTML div element of the tab control
-			TorlafenControl focusControl = aTabControl.View.GetFocusControl(currPageIndex);
+			AlfaControl focusControl = aTabControl.View.GetFocusControl(currPageIndex);
 			// The focus target prefers the presentation object's ID and falls back to the
 			// control's own ID.
 			if ( focusControl != null )

@@ -1,41 +1,41 @@
 using System;
 using System.Web.UI;
-using Torlafen.Api.Design;
-using TorlafenAttributes;
+using Alfa.Api.Design;
+using AlfaAttributes;
 using QuanoLix;
-using QuanoLix.TorlafenShapes.Circular;
+using QuanoLix.AlfaShapes.Circular;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenForms.COM;
-using TelbeVo.TorlafenCharts;
-using TelbeVo.TorlafenCharts.Axes;
-using TelbeVo.TorlafenDT;
-using TelbeVo.TorlafenMultiD;
-using TelbeVo.TorlafenView;
+using AlfaCore;
+using AlfaForms.COM;
+using TelbeVo.AlfaCharts;
+using TelbeVo.AlfaCharts.Axes;
+using TelbeVo.AlfaDT;
+using TelbeVo.AlfaMultiD;
+using TelbeVo.AlfaView;
 using PrideRen;
 using PrideRen.Html;
 using PrideRen.SvgShapes;
-using TorlafenRenderer.Renderers.Basic;
-using TorlafenRenderer.Renderers.Charts.Rendering;
-using TorlafenRenderer.Renderers.Templ;
-using TorlafenRenderer.Renderers.WebView;
+using AlfaRenderer.Renderers.Basic;
+using AlfaRenderer.Renderers.Charts.Rendering;
+using AlfaRenderer.Renderers.Templ;
+using AlfaRenderer.Renderers.WebView;
 using Newtonsoft.Json;
-using Torlafen.Api.Security;
-using TorlafenRenderer.WebUtil;
+using Alfa.Api.Security;
+using AlfaRenderer.WebUtil;
 using System.Web.UI.WebControls;
 
 namespace TelbeVo
 {
     public abstract class WidgetControlBase : GenericControl
     {
-        protected abstract void InitializeFromControl(TorlafenControl aControl);
+        protected abstract void InitializeFromControl(AlfaControl aControl);
         protected WidgetControlBase(IContentProvider aContentProvider, string aTagName) : base(aContentProvider, aTagName)
         {
         }
 
-        protected void PrepareControlForDrillDown(GenericControl aCtrl, TorlafenControl aControl)
+        protected void PrepareControlForDrillDown(GenericControl aCtrl, AlfaControl aControl)
         {
-            TorlafenRefImage refImage = aControl.RefImage;
+            AlfaRefImage refImage = aControl.RefImage;
             // A null or empty reference leaves the control untouched: no active class, reference
             // attribute, ID or tooltip.
             if (refImage != null && !refImage.IsEmpty)
@@ -54,13 +54,13 @@ namespace TelbeVo
             }
         }
 
-        public override void SetStyleFromControl(TorlafenControl aCtrl)
+        public override void SetStyleFromControl(AlfaControl aCtrl)
         {
             // Base styling runs first so the colours and the font-size check below work on the
             // style it produced.
             base.SetStyleFromControl(aCtrl);
             SetColorsFromControl(aCtrl);
-            TorlafenCssStylesCollection styles = this.Style;
+            AlfaCssStylesCollection styles = this.Style;
             string fontSize = styles["font-size"];
             // Only appends when a size is set and not already marked, so repeated calls never
             // stack a second "!important"; "12px" becomes "12px !important", letting the designed
@@ -69,7 +69,7 @@ namespace TelbeVo
                 styles["font-size"] = fontSize + " !important";
         }
 
-        protected override void SetTextVerticalAlignmentFromControl(ITorlafenStyle aCtrl)
+        protected override void SetTextVerticalAlignmentFromControl(IAlfaStyle aCtrl)
         {
             switch (aCtrl.Style.Font.VerAlign)
             {

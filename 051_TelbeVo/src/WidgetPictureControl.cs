@@ -1,7 +1,7 @@
 using PrideRen;
 using PrideRen.Html;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 
 
@@ -18,14 +18,14 @@ namespace TelbeVo
 		{
 		}
 
-		public static WidgetPictureControl Create(IContentProvider aProvider, TorlafenControl aControl)
+		public static WidgetPictureControl Create(IContentProvider aProvider, AlfaControl aControl)
 		{
 			WidgetPictureControl retControl = new WidgetPictureControl(aProvider);
 			retControl.InitializeFromControl(aControl);
 			return retControl;
 		}
 
-		protected override void InitializeFromControl(TorlafenControl aControl)
+		protected override void InitializeFromControl(AlfaControl aControl)
 		{
 			string fullImgPath;
 			WidgetPictureDef def = aControl.ControlDef.WidgetPictureDef;
@@ -36,21 +36,21 @@ namespace TelbeVo
 				fullImgPath = def.IconName; 
 				switch (def.IconType)
 				{
-					case TorlafenIconType.Gallery:
+					case AlfaIconType.Gallery:
 						{
-							fullImgPath = TorlafenRunTimeEnv.GetGalleryIconFullPath(fullImgPath, TorlafenIconType.Gallery);
+							fullImgPath = AlfaRunTimeEnv.GetGalleryIconFullPath(fullImgPath, AlfaIconType.Gallery);
 							break;
 						}
-                    case TorlafenIconType.View:
+                    case AlfaIconType.View:
 						{
-                            fullImgPath = TorlafenRunTimeEnv.GetGalleryIconFullPath(fullImgPath, TorlafenIconType.View);
+                            fullImgPath = AlfaRunTimeEnv.GetGalleryIconFullPath(fullImgPath, AlfaIconType.View);
 							break;
 						}
 					// Icon types that are not listed are resolved the same way as Activator icons.
 					default:
-					case TorlafenIconType.Activator:
+					case AlfaIconType.Activator:
 						{
-							fullImgPath = TorlafenRunTimeEnv.GetGalleryIconFullPath(fullImgPath, TorlafenIconType.Activator);
+							fullImgPath = AlfaRunTimeEnv.GetGalleryIconFullPath(fullImgPath, AlfaIconType.Activator);
 						
 							break;
 						}
@@ -77,7 +77,7 @@ namespace TelbeVo
 			PrepareControlForDrillDown(control, aControl);
 		}
 
-		public override void SetStyleFromControl(TorlafenControl aCtrl)
+		public override void SetStyleFromControl(AlfaControl aCtrl)
 		{
 			base.SetStyleFromControl(aCtrl);
 

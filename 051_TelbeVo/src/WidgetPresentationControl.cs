@@ -20,21 +20,21 @@ namespace TelbeVo
 
 		public const string WidgetInteractiveClassName = "widget_active";
 
-		protected WidgetPresentationControl(IContentProvider anOwner, TorlafenPresentationWidget aWidget) : base(anOwner, aWidget)
+		protected WidgetPresentationControl(IContentProvider anOwner, AlfaPresentationWidget aWidget) : base(anOwner, aWidget)
 		{
 		}
 
-		private TorlafenPresentationWidget widgetPresentation
+		private AlfaPresentationWidget widgetPresentation
 		{
 			// presObj is cast through object to reach the widget presentation type.
-			get { return (TorlafenPresentationWidget)(object)presObj; }
+			get { return (AlfaPresentationWidget)(object)presObj; }
 		}
 
 		public override void CreateContent(bool bInsertScript)
 		{
 			base.CreateContent(bInsertScript);
 
-			TorlafenControl widgetRootControl = widgetPresentation.WidgetRootControl;
+			AlfaControl widgetRootControl = widgetPresentation.WidgetRootControl;
 
 			Style["width"] = widgetRootControl.Width.ToString() + "px";
 			Style["height"] = widgetRootControl.Height.ToString() + "px";
@@ -44,14 +44,14 @@ namespace TelbeVo
 
 			SetColorsFromControl(widgetRootControl);
 
-			foreach (TorlafenControl ctrl in widgetRootControl.Controls)
+			foreach (AlfaControl ctrl in widgetRootControl.Controls)
 			{
 				// The tabIndex is passed by reference so child controls continue the widget's tab
 				// order.
 				GenericControl cnt = ViewPanel.CreateControl(Owner, ctrl, true, ref tabIndex);
 				if (cnt != null)
 				{
-					TorlafenCssStylesCollection styles = cnt.Style;
+					AlfaCssStylesCollection styles = cnt.Style;
 					
 					// Docked Fill children take the widget's own width and height strings; other
 					// children keep a size only when it is positive, otherwise whatever size their
@@ -85,12 +85,12 @@ namespace TelbeVo
 			}
 		}
 
-		public override void SetBordersFromControl(ITorlafenStyle aCtrl)  
+		public override void SetBordersFromControl(IAlfaStyle aCtrl)  
 		{
 			//Widget drilldown does not support component borders. Widget instead has its margin (white space around) also always white. So just use that value to set widget border params
 			if (aCtrl == widgetPresentation.WidgetRootControl)
 			{
-				TorlafenControlStyle s = aCtrl.Style;
+				AlfaControlStyle s = aCtrl.Style;
 
 				if (s.BorderLeft.IsDefined) Style["border-left"] = s.BorderLeft.Border.ToString() + "px solid " + ColorTranslator.ToHtml(s.BorderLeft.Color);
 				if (s.BorderRight.IsDefined) Style["border-right"] = s.BorderRight.Border.ToString() + "px solid " + ColorTranslator.ToHtml(s.BorderRight.Color);
@@ -112,7 +112,7 @@ namespace TelbeVo
 			
 		}
 
-		public static WidgetPresentationControl Create (IContentProvider anOwner, TorlafenPresentationWidget aPresentationWidget)
+		public static WidgetPresentationControl Create (IContentProvider anOwner, AlfaPresentationWidget aPresentationWidget)
 		{
 			WidgetPresentationControl ret = new WidgetPresentationControl(anOwner, aPresentationWidget);
 			return ret;
@@ -157,10 +157,10 @@ namespace TelbeVo
 				"mark_bottom_right"};
 
 
-		static private GenericControl CreateMarkerRectangle (GenericControl anSvgCtrl, TorlafenGuiScheme.VisualSelectionLayout aMarkerStyle)
+		static private GenericControl CreateMarkerRectangle (GenericControl anSvgCtrl, AlfaGuiScheme.VisualSelectionLayout aMarkerStyle)
 		{
 			GenericControl ctrl = anSvgCtrl.CreateControl("rect");
-			TorlafenHtmlAttributesCollection attrs = ctrl.Attributes;
+			AlfaHtmlAttributesCollection attrs = ctrl.Attributes;
 			
 			attrs["x"] = attrs["y"] = "0" ;
 			// Sizes and opacity use the invariant culture so decimals are always written with a

@@ -1,6 +1,6 @@
 using PrideRen;
 using PrideRen.Html;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix.Utilities;
 using QuanoLix;
 using System.Net;
@@ -19,14 +19,14 @@ namespace TelbeVo
 		{
 		}
 
-		public static WidgetTextControl Create(IContentProvider anOwner, TorlafenControl aControl)
+		public static WidgetTextControl Create(IContentProvider anOwner, AlfaControl aControl)
 		{
 			WidgetTextControl retControl = new WidgetTextControl(anOwner);
 			retControl.InitializeFromControl(aControl);
 			return retControl;
 		}
 
-		protected override void InitializeFromControl(TorlafenControl aControl)
+		protected override void InitializeFromControl(AlfaControl aControl)
 		{
 			ClassName = "static_text";
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -16,12 +16,12 @@ namespace TelbeVo
     {
     public class WordsCloudGraphicsControl : POControl
         {
-        private readonly TorlafenPresentationBusinessGraphics _bg;
+        private readonly AlfaPresentationBusinessGraphics _bg;
         private readonly WordsCloudGraphics _gr;
         private readonly string _textAnchor;
         private string _mainDiv = string.Empty;
 
-        public WordsCloudGraphicsControl(IContentProvider anOwner, TorlafenPresentationBusinessGraphics anObject)
+        public WordsCloudGraphicsControl(IContentProvider anOwner, AlfaPresentationBusinessGraphics anObject)
             : base(anOwner, anObject)
             {
             this._bg = anObject;
@@ -48,14 +48,14 @@ namespace TelbeVo
                     {
                     if (PO.CaptionBarString.IsEmptyOrNull())
                         {
-                        PO.CaptionBarString = TorlafenCore.Tr.Translate("Calculating...");
+                        PO.CaptionBarString = AlfaCore.Tr.Translate("Calculating...");
                         }
 
                     parent = this.CreateToolBars();
                     parent.Style["overflow"] = "auto";
                     if (this.viewMode != QuanoLix.ObjectViewMode.Printing)
                         this.ClientKeyNavHelper.EnableKeyNavigation(parent, string.Empty,
-                            TorlafenCore.Tr.Translate("Words Cloud Presentation"));
+                            AlfaCore.Tr.Translate("Words Cloud Presentation"));
                     }
 
 
@@ -106,10 +106,10 @@ namespace TelbeVo
             string[]
                 anExportButtonIds = new
                     string[0];
-            if (this._bg.ExportButton?.MenuItems is TorlafenButtonArray na)
+            if (this._bg.ExportButton?.MenuItems is AlfaButtonArray na)
                 {
                 anExportButtonIds = na
-                    .Cast<TorlafenButton>()
+                    .Cast<AlfaButton>()
                     .Where(b => b.Operation == ButtonOperation.ViewExport &&
                         b.OperationInfo.HasContent() && b.Id.HasContent())
                     .Select(b => b.Id)
@@ -133,7 +133,7 @@ namespace TelbeVo
                 string poId = this._bg != null ? this._bg.Id : string.Empty;
                 script.AppendLine("alfapublicationservices.registerRenderingObject();");
 
-                    QuanoLix.TorlafenGuiScheme.VisualSelectionLayout layout = this.owner.GuiScheme.MatrixVisualSelectionLayout;
+                    QuanoLix.AlfaGuiScheme.VisualSelectionLayout layout = this.owner.GuiScheme.MatrixVisualSelectionLayout;
                     Dictionary<string, object> ojDiv = new Dictionary<string, object>
                         {
                             { "width", width },
@@ -160,10 +160,10 @@ namespace TelbeVo
                         };
 
 
-                    script.AppendLine("var " + this.varName + " = window.TorlafenWordsCloud(" + JsonConvert.SerializeObject(ojDiv) + ");");
-                    string orretrievedMarker = TorlafenGuid.New();
-                    string orplacedMarker = TorlafenGuid.New();
-                    string messageTemplate = string.Format(TorlafenCore.Tr.Translate("{0} of {1} objects are displayed."),
+                    script.AppendLine("var " + this.varName + " = window.AlfaWordsCloud(" + JsonConvert.SerializeObject(ojDiv) + ");");
+                    string orretrievedMarker = AlfaGuid.New();
+                    string orplacedMarker = AlfaGuid.New();
+                    string messageTemplate = string.Format(AlfaCore.Tr.Translate("{0} of {1} objects are displayed."),
                         orplacedMarker, orretrievedMarker);
 
                     Dictionary<string, object> messageOjDiv = new Dictionary<string, object>{
@@ -178,11 +178,11 @@ namespace TelbeVo
                         };
 
                     if (this._gr.BackgroundColor != Color.Empty)
-                        messageOjDiv.Add("bgColor", TorlafenColorTranslator.ToHtml(this._gr.BackgroundColor));
+                        messageOjDiv.Add("bgColor", AlfaColorTranslator.ToHtml(this._gr.BackgroundColor));
 
                     if (hasBorder)
                         {
-                        messageOjDiv.Add("borderColor", TorlafenColorTranslator.ToHtml(this._gr.BorderColor));
+                        messageOjDiv.Add("borderColor", AlfaColorTranslator.ToHtml(this._gr.BorderColor));
                         messageOjDiv.Add("borderWidth", this._gr.BorderThickness);
                         }
 
@@ -205,13 +205,13 @@ namespace TelbeVo
                             { "text", item.Text },
                             { "fontSize", item.WordFontSizePx },
                             {
-                                "color", TorlafenColorTranslator.ToHtml(item.Color)
+                                "color", AlfaColorTranslator.ToHtml(item.Color)
                             },
                             { "rotate", item.WordRotationDegr },
                             { "toolTip", item.ToolTip },
                         };
 
-            if (!TorlafenReference.IsNullOrEmpty(item.LinkRef))
+            if (!AlfaReference.IsNullOrEmpty(item.LinkRef))
                 {
                 ojDiv.Add("torlafenRef", item.LinkRef.ToString());
                 }

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Html;

@@ -45,7 +45,7 @@ namespace ObdaLix
       return graph;
     }
 
-    private static PointD YPointToTorlafenPointD(IPoint aLocation)
+    private static PointD YPointToAlfaPointD(IPoint aLocation)
     {
       return new PointD(aLocation.X, aLocation.Y);
     }
@@ -61,13 +61,13 @@ namespace ObdaLix
         var connector = (ObdaLixConnection)edge.Tag;
         if (connector != null)
         {
-          connector.SourceAnchor = YPointToTorlafenPointD(edge.SourcePort.GetLocation());
-          connector.TargetAnchor = YPointToTorlafenPointD(edge.TargetPort.GetLocation());
-          var torlafenBendPoints = connector.BendPoints;
-          torlafenBendPoints.Clear();
-          foreach (var pnt in edge.Bends.Select(b => YPointToTorlafenPointD(b.Location)))
+          connector.SourceAnchor = YPointToAlfaPointD(edge.SourcePort.GetLocation());
+          connector.TargetAnchor = YPointToAlfaPointD(edge.TargetPort.GetLocation());
+          var alfaBendPoints = connector.BendPoints;
+          alfaBendPoints.Clear();
+          foreach (var pnt in edge.Bends.Select(b => YPointToAlfaPointD(b.Location)))
           {
-            torlafenBendPoints.Add(pnt);
+            alfaBendPoints.Add(pnt);
           }
         }
       }

@@ -75,7 +75,7 @@ namespace ObdaLix
     /// The field order here must exactly mirror PutIntoBuffer, or every later value in the buffer
     /// is misread.
     /// </summary>
-    public override void GetFromBuffer(TorlafenBuffer aBuffer)
+    public override void GetFromBuffer(AlfaBuffer aBuffer)
     {
       base.GetFromBuffer(aBuffer);
       // Orientation is kept in the buffer as its integer enum value.
@@ -91,7 +91,7 @@ namespace ObdaLix
       selfLoopLayouterEnabled = aBuffer.GetBoolean();
     }
 
-    public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+    public override void PutIntoBuffer(AlfaBuffer aBuffer)
     {
       base.PutIntoBuffer(aBuffer);
       aBuffer.Put((int)layoutOrientation);
@@ -193,7 +193,7 @@ namespace ObdaLix
       }
     }
 
-    protected override void WriteAttributes(TorlafenXmlWriter writer)
+    protected override void WriteAttributes(AlfaXmlWriter writer)
     {
       base.WriteAttributes(writer);
 
@@ -206,7 +206,7 @@ namespace ObdaLix
       writer.WriteAttributeString("SelfLoopLayouterEnabled", XmlConvert.ToString(selfLoopLayouterEnabled));
     }
 
-    protected override void WriteElements(TorlafenXmlWriter writer)
+    protected override void WriteElements(AlfaXmlWriter writer)
     {
       base.WriteElements(writer);
 

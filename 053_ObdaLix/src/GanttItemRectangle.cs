@@ -94,7 +94,7 @@ namespace ObdaLix
     /// Gets the necessary information from the TorlafenBuffer object and fills values of this object accordingly
     /// </summary>    
     /// <param name="aBuffer">An TorlafenBuffer instance with information about Gantt chart's activities </param>
-    public void GetFromBuffer(TorlafenBuffer aBuffer)
+    public void GetFromBuffer(AlfaBuffer aBuffer)
     {
       // Fields are read in the exact order PutIntoBuffer writes them: x, y, width, height, label
       // text, label height. If either method's order changes without the other, every later value
@@ -111,7 +111,7 @@ namespace ObdaLix
     /// Puts all properties of this class into a given TorlafenBuffer instance
     /// </summary>    
     /// <param name="aBuffer">An TorlafenBuffer class which should store rectangle's attributes</param>    
-    public void PutIntoBuffer(TorlafenBuffer aBuffer)
+    public void PutIntoBuffer(AlfaBuffer aBuffer)
     {
       // This write order is the format GetFromBuffer reads back, so keep the two methods in step.
       aBuffer.Put(this.x);

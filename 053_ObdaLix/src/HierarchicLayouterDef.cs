@@ -79,7 +79,7 @@ namespace ObdaLix
     /// Field order must match PutIntoBuffer; MinimalLastSegmentLength lies between first-segment
     /// length and layer distance.
     /// </summary>
-    public override void GetFromBuffer(TorlafenBuffer aBuffer)
+    public override void GetFromBuffer(AlfaBuffer aBuffer)
     {
       base.GetFromBuffer(aBuffer);
       layeringStrategy = (LayeringStrategy)(int)aBuffer.GetInt();
@@ -93,7 +93,7 @@ namespace ObdaLix
       routingStyle = (EdgeRoutingStyle)(int)aBuffer.GetInt();
     }
 
-    public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+    public override void PutIntoBuffer(AlfaBuffer aBuffer)
     {
       base.PutIntoBuffer(aBuffer);
       aBuffer.Put((int)layeringStrategy);
@@ -230,7 +230,7 @@ namespace ObdaLix
     /// <summary>
     /// Every attribute written here has a matching case in ReadAttribute, so values round-trip.
     /// </summary>
-    protected override void WriteAttributes(TorlafenXmlWriter writer)
+    protected override void WriteAttributes(AlfaXmlWriter writer)
     {
       base.WriteAttributes(writer);
 
@@ -246,7 +246,7 @@ namespace ObdaLix
       writer.WriteAttributeString("RoutingStyle", routingStyle.ToString());
     }
 
-    protected override void WriteElements(TorlafenXmlWriter writer)
+    protected override void WriteElements(AlfaXmlWriter writer)
     {
       base.WriteElements(writer);
     }

@@ -21,13 +21,13 @@ namespace ObdaLix
 
     public virtual void Reset() { }
 
-    public virtual void GetFromBuffer(TorlafenBuffer aBuffer)
+    public virtual void GetFromBuffer(AlfaBuffer aBuffer)
     {
       // Reset before reading so each override starts from defaults before its own fields are read.
       Reset();
     }
 
-    public virtual void PutIntoBuffer(TorlafenBuffer aBuffer)
+    public virtual void PutIntoBuffer(AlfaBuffer aBuffer)
     {
     }
 
@@ -63,7 +63,7 @@ namespace ObdaLix
       }
     }
 
-    public virtual void WriteXml(TorlafenXmlWriter writer)
+    public virtual void WriteXml(AlfaXmlWriter writer)
     {
       // The element tag comes from the runtime class's XMLTAG, which the parent reader matches on
       // load.
@@ -83,11 +83,11 @@ namespace ObdaLix
     {
     }
 
-    protected virtual void WriteAttributes(TorlafenXmlWriter writer)
+    protected virtual void WriteAttributes(AlfaXmlWriter writer)
     {
     }
 
-    protected virtual void WriteElements(TorlafenXmlWriter writer)
+    protected virtual void WriteElements(AlfaXmlWriter writer)
     {
     }
 

@@ -283,7 +283,7 @@ namespace ObdaLix
         /// Conversion from <see cref="QuanoLix.TorlafenBuffer">TorlafenBuffer</see> to local object.
         /// </summary>
         /// <param name="aBuffer"></param>
-        public override void GetFromBuffer(TorlafenBuffer aBuffer)
+        public override void GetFromBuffer(AlfaBuffer aBuffer)
         {
             base.GetFromBuffer(aBuffer);
             compactness = aBuffer.GetDouble();
@@ -306,7 +306,7 @@ namespace ObdaLix
         /// and must match GetFromBuffer field for field, including the nested router's block placed
         /// between the flag and the output restriction.
         /// </summary>
-        public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public override void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             base.PutIntoBuffer(aBuffer);
             aBuffer.Put(compactness);
@@ -452,7 +452,7 @@ namespace ObdaLix
         /// Base attributes are written first. Attribute names must match the case labels in
         /// ReadAttribute exactly, or the value is silently ignored on reading.
         /// </summary>
-        protected override void WriteAttributes(TorlafenXmlWriter writer)
+        protected override void WriteAttributes(AlfaXmlWriter writer)
         {
             base.WriteAttributes(writer);
             writer.WriteAttributeString("Compactness", System.Xml.XmlConvert.ToString(compactness));
@@ -491,7 +491,7 @@ namespace ObdaLix
         /// The router element is written after the base elements. ReadElement picks it out by name,
         /// so the order only matters to the base class.
         /// </summary>
-        protected override void WriteElements(TorlafenXmlWriter writer)
+        protected override void WriteElements(AlfaXmlWriter writer)
         {
             base.WriteElements(writer);
             organicEdgeRouter.WriteXml(writer);
@@ -716,7 +716,7 @@ namespace ObdaLix
         /// Conversion from <see cref="QuanoLix.TorlafenBuffer">TorlafenBuffer</see> to local object.
         /// </summary>
         /// <param name="aBuffer"></param>
-        public override void GetFromBuffer(TorlafenBuffer aBuffer)
+        public override void GetFromBuffer(AlfaBuffer aBuffer)
         {
             base.GetFromBuffer(aBuffer);
             grid = aBuffer.GetInt();
@@ -735,7 +735,7 @@ namespace ObdaLix
         /// The write order here is the buffer format that GetFromBuffer depends on, field for
         /// field.
         /// </summary>
-        public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public override void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             base.PutIntoBuffer(aBuffer);
             aBuffer.Put(grid);
@@ -860,7 +860,7 @@ namespace ObdaLix
         /// Attribute order has no effect on reading, since ReadAttribute matches by name. The names
         /// must still match its case labels exactly.
         /// </summary>
-        protected override void WriteAttributes(TorlafenXmlWriter writer)
+        protected override void WriteAttributes(AlfaXmlWriter writer)
         {
             base.WriteAttributes(writer);
             writer.WriteAttributeString("LayoutStyle", layoutStyle.ToString());
@@ -1033,7 +1033,7 @@ namespace ObdaLix
         /// Conversion from <see cref="QuanoLix.TorlafenBuffer">TorlafenBuffer</see> to local object.
         /// </summary>
         /// <param name="aBuffer"></param>
-        public override void GetFromBuffer(TorlafenBuffer aBuffer)
+        public override void GetFromBuffer(AlfaBuffer aBuffer)
         {
             base.GetFromBuffer(aBuffer);
             // The int is cast unchecked, so unknown values survive the round trip unchanged.
@@ -1051,7 +1051,7 @@ namespace ObdaLix
         /// The wire format. All three edge bundling values are always written here, unlike the XML
         /// form, which writes them only when bundling is on.
         /// </summary>
-        public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public override void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             base.PutIntoBuffer(aBuffer);
             aBuffer.Put((int)layoutStyle);
@@ -1163,7 +1163,7 @@ namespace ObdaLix
             }
         }
 
-        protected override void WriteAttributes(TorlafenXmlWriter writer)
+        protected override void WriteAttributes(AlfaXmlWriter writer)
         {
             base.WriteAttributes(writer);
             // layoutStyle+"" yields the enum member name, or its number if it has none; Enum.Parse
@@ -1186,7 +1186,7 @@ namespace ObdaLix
         /// The balloon element is written before the single-cycle element. ReadElement finds each
         /// by name, so neither depends on this order.
         /// </summary>
-        protected override void WriteElements(TorlafenXmlWriter writer)
+        protected override void WriteElements(AlfaXmlWriter writer)
         {
             base.WriteElements(writer);
             balloonLayouter.WriteXml(writer);

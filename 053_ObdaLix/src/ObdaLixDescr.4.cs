@@ -70,7 +70,7 @@ namespace ObdaLix
         /// Erzeugt aus TorlafenBuffer aBuffer.
         /// </summary>
         /// <param name="aBuffer">TorlafenBuffer in den der Descriptor in binärer Form geschrieben wurde</param>
-        public override void GetFromBuffer( TorlafenBuffer aBuffer )
+        public override void GetFromBuffer( AlfaBuffer aBuffer )
         {
             base.GetFromBuffer(aBuffer);
             // Fields are read back in exactly the order PutIntoBuffer writes them, after the base
@@ -87,7 +87,7 @@ namespace ObdaLix
         /// Schreibt in den TorlafenBuffer aBuffer.
         /// </summary>
         /// <param name="aBuffer">TorlafenBuffer in der zu speichernde Informationen stehen</param>
-        public override void PutIntoBuffer( TorlafenBuffer aBuffer )
+        public override void PutIntoBuffer( AlfaBuffer aBuffer )
         {
             base.PutIntoBuffer(aBuffer);
             // Both enums are written as plain ints; GetFromBuffer must read them in this same
@@ -149,7 +149,7 @@ namespace ObdaLix
         /// <param name="writer">
         /// XmlWriter, in den die Informationen als XML geschrieben werden.
         /// </param>
-        protected override void WriteAttributes(TorlafenXmlWriter writer)
+        protected override void WriteAttributes(AlfaXmlWriter writer)
         {
             base.WriteAttributes(writer);
             // ToString writes the member name, which ReadAttribute parses back with Enum.Parse.
@@ -292,7 +292,7 @@ namespace ObdaLix
         /// Erzeugt aus TorlafenBuffer aBuffer.
         /// </summary>
         /// <param name="aBuffer">TorlafenBuffer in den der Descriptor in binärer Form geschrieben wurde</param>
-        public override void GetFromBuffer(TorlafenBuffer aBuffer)
+        public override void GetFromBuffer(AlfaBuffer aBuffer)
         {
             base.GetFromBuffer(aBuffer);
             // The read order must match PutIntoBuffer field for field: bool, double, bool, bool.
@@ -307,7 +307,7 @@ namespace ObdaLix
         /// Schreibt in den TorlafenBuffer aBuffer.
         /// </summary>
         /// <param name="aBuffer">TorlafenBuffer in der zu speichernde Informationen stehen</param>
-        public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public override void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             base.PutIntoBuffer(aBuffer);
             // This sequence defines the binary layout that GetFromBuffer reads back.
@@ -391,7 +391,7 @@ namespace ObdaLix
         /// <param name="writer">
         /// XmlWriter, in den die Informationen als XML geschrieben werden.
         /// </param>
-        protected override void WriteAttributes(TorlafenXmlWriter writer)
+        protected override void WriteAttributes(AlfaXmlWriter writer)
         {
             base.WriteAttributes(writer);
             // XmlConvert writes booleans as "true"/"false" and doubles in invariant form, matching

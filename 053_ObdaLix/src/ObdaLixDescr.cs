@@ -17,7 +17,7 @@ namespace ObdaLix
   /// <summary>
   /// Summary description for ObdaLixDescr.
   /// </summary>
-  public class ObdaLixDescr : ITorlafenXmlSerializable, INameable
+  public class ObdaLixDescr : IAlfaXmlSerializable, INameable
   {
     /// <summary>
     /// Only circular definitions whose style is in this list report edge bundling support; other
@@ -262,7 +262,7 @@ namespace ObdaLix
 
       // The stream is written as UTF-8 and read back as UTF-8, so both encodings must stay the
       // same.
-      TorlafenXmlWriter aXmlWriter = new TorlafenXmlWriter(ms, Encoding.UTF8);
+      AlfaXmlWriter aXmlWriter = new AlfaXmlWriter(ms, Encoding.UTF8);
 
       WriteXml(aXmlWriter);
       aXmlWriter.Flush();
@@ -276,7 +276,7 @@ namespace ObdaLix
       return defStr;
     }
 
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement(XMLTAG);
 
@@ -339,7 +339,7 @@ namespace ObdaLix
     /// The read order must match PutIntoBuffer exactly. Special type is not in the buffer and keeps
     /// its current value.
     /// </summary>
-    public void GetFromBuffer(TorlafenBuffer aBuffer)
+    public void GetFromBuffer(AlfaBuffer aBuffer)
     {
       name = aBuffer.GetString();
       caption = aBuffer.GetString();
@@ -353,7 +353,7 @@ namespace ObdaLix
     /// PutIntoBuffer
     /// </summary>
     /// <param name="aBuffer">aBuffer</param>
-    public void PutIntoBuffer(TorlafenBuffer aBuffer)
+    public void PutIntoBuffer(AlfaBuffer aBuffer)
     {
       aBuffer.Put(name);
       aBuffer.Put(caption);

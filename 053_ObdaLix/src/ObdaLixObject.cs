@@ -33,12 +33,12 @@ namespace ObdaLix
         set => this.m_InNodeItemsAreaName = value;
     }
 
-    private TorlafenDSize m_TorlafenMaxContainerNodeSize = TorlafenDSize.Empty;
+    private AlfaDSize m_AlfaMaxContainerNodeSize = AlfaDSize.Empty;
 
-    public TorlafenDSize NodeInNodeMaximalContainterNodeSize
+    public AlfaDSize NodeInNodeMaximalContainterNodeSize
     {
-        get => this.m_TorlafenMaxContainerNodeSize;
-        set => this.m_TorlafenMaxContainerNodeSize = value;
+        get => this.m_AlfaMaxContainerNodeSize;
+        set => this.m_AlfaMaxContainerNodeSize = value;
     }
 
     public ObdaLixObject() : base()
@@ -170,9 +170,9 @@ namespace ObdaLix
 
     public ObdaLixObject NodeInNodeGroupObject { get; set; } = null;
 
-    public TorlafenDRect NodeInNodeInsets { get; set; }
+    public AlfaDRect NodeInNodeInsets { get; set; }
 
-    public TorlafenDiagramNodeInNodeResizeModel NodeInNodeResizing { get; set; }
+    public AlfaDiagramNodeInNodeResizeModel NodeInNodeResizing { get; set; }
 
     public int NodeInNodeMinimalChildNodeSize { get; set; } = 0;
 
@@ -184,7 +184,7 @@ namespace ObdaLix
     /// Gets the values of instance fields from a buffer.
     /// </summary>
     /// <param name="aBuffer">A-Wide buffer from which data is expected.</param>
-    public void GetFromBuffer( TorlafenBuffer aBuffer )
+    public void GetFromBuffer( AlfaBuffer aBuffer )
     {
       // The read order must match PutIntoBuffer field by field. Tag and the NodeInNode properties
       // are not read.
@@ -208,7 +208,7 @@ namespace ObdaLix
     /// Puts the values of instance fields into a buffer.
     /// </summary>
     /// <param name="aBuffer">A-Wide buffer for data.</param>
-    public void PutIntoBuffer( TorlafenBuffer aBuffer )
+    public void PutIntoBuffer( AlfaBuffer aBuffer )
     {
       // Write order: center x, center y, width, height, guid, layer, connection count, then the
       // connections. Tag and the NodeInNode properties are not stored.
@@ -267,7 +267,7 @@ namespace ObdaLix
     /// Gets the values of instance fields from a buffer.
     /// </summary>
     /// <param name="aBuffer">A-Wide buffer from which data is expected.</param>
-    public void GetFromBuffer( TorlafenBuffer aBuffer )
+    public void GetFromBuffer( AlfaBuffer aBuffer )
     {
       Clear();
       int count = aBuffer.GetInt();
@@ -285,7 +285,7 @@ namespace ObdaLix
     /// Puts the values of instance fields into a buffer.
     /// </summary>
     /// <param name="aBuffer">A-Wide buffer for data.</param>
-    public void PutIntoBuffer( TorlafenBuffer aBuffer )
+    public void PutIntoBuffer( AlfaBuffer aBuffer )
     {
       int count = Count;
       aBuffer.Put( count );
@@ -1099,7 +1099,7 @@ namespace ObdaLix
     /// Gets the values of instance fields from a buffer.
     /// </summary>
     /// <param name="aBuffer">A-Wide buffer from which data is expected.</param>
-    public void GetFromBuffer( TorlafenBuffer aBuffer )
+    public void GetFromBuffer( AlfaBuffer aBuffer )
     {
       bendPoints.Clear();
       // Only ToGuid is read. ToObject stays null until ObdaLixObjectArray.Rescan runs.
@@ -1116,7 +1116,7 @@ namespace ObdaLix
     /// Puts the values of instance fields into a buffer.
     /// </summary>
     /// <param name="aBuffer">A-Wide buffer for data.</param>
-    public void PutIntoBuffer( TorlafenBuffer aBuffer )
+    public void PutIntoBuffer( AlfaBuffer aBuffer )
     {
       // Write order: guid, target guid, source anchor, target anchor, bend points.
       aBuffer.Put( guid );
@@ -1211,7 +1211,7 @@ namespace ObdaLix
     /// Gets the values of instance fields from a buffer.
     /// </summary>
     /// <param name="aBuffer">A-Wide buffer from which data is expected.</param>
-    public void GetFromBuffer( TorlafenBuffer aBuffer )
+    public void GetFromBuffer( AlfaBuffer aBuffer )
     {
       Clear();
       // The point count comes first, then two doubles per point.
@@ -1228,7 +1228,7 @@ namespace ObdaLix
     /// Puts the values of instance fields into a buffer.
     /// </summary>
     /// <param name="aBuffer">A-Wide buffer for data.</param>
-    public void PutIntoBuffer( TorlafenBuffer aBuffer )
+    public void PutIntoBuffer( AlfaBuffer aBuffer )
     {
       int count = Count;
       aBuffer.Put( count );
@@ -1284,7 +1284,7 @@ namespace ObdaLix
     /// Gets the values of instance fields from a buffer.
     /// </summary>
     /// <param name="aBuffer">A-Wide buffer from which data is expected.</param>
-    public void GetFromBuffer( TorlafenBuffer aBuffer )
+    public void GetFromBuffer( AlfaBuffer aBuffer )
     {
       x = aBuffer.GetDouble();
       y = aBuffer.GetDouble();
@@ -1294,7 +1294,7 @@ namespace ObdaLix
     /// Puts the values of instance fields into a buffer.
     /// </summary>
     /// <param name="aBuffer">A-Wide buffer for data.</param>
-    public void PutIntoBuffer( TorlafenBuffer aBuffer )
+    public void PutIntoBuffer( AlfaBuffer aBuffer )
     {
       aBuffer.Put( x );
       aBuffer.Put( y );
@@ -1368,7 +1368,7 @@ namespace ObdaLix
     /// Gets the values of instance fields from a buffer.
     /// </summary>
     /// <param name="aBuffer">A-Wide buffer from which data is expected.</param>
-    public void GetFromBuffer( TorlafenBuffer aBuffer )
+    public void GetFromBuffer( AlfaBuffer aBuffer )
     {
       x = aBuffer.GetDouble();
       y = aBuffer.GetDouble();
@@ -1380,7 +1380,7 @@ namespace ObdaLix
     /// Puts the values of instance fields into a buffer.
     /// </summary>
     /// <param name="aBuffer">A-Wide buffer for data.</param>
-    public void PutIntoBuffer( TorlafenBuffer aBuffer )
+    public void PutIntoBuffer( AlfaBuffer aBuffer )
     {
       aBuffer.Put( x );
       aBuffer.Put( y );

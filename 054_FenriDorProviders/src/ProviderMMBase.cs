@@ -1,5 +1,5 @@
-using TorlafenCore;
-using static TorlafenCore.TorlafenMetaModelInfo;
+using AlfaCore;
+using static AlfaCore.AlfaMetaModelInfo;
 
 namespace FenriDor.Providers
 {

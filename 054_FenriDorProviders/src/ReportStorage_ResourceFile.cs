@@ -1,4 +1,4 @@
-using TorlafenApplicationServerInterface.MMStorageServices;
+using AlfaApplicationServerInterface.MMStorageServices;
 
 namespace FenriDor.Providers
 {

@@ -23,15 +23,15 @@ namespace ObteTro
 
         public string AntiXSSUrlEncode(string aSource) => AntiXssEncoder.UrlEncode(aSource);
 
-        public Func<double, int, double> GetCustomerFacedNumberRoundingMethod(TorlafenCustomerFacedMidPointRoundingRule aRule)
+        public Func<double, int, double> GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule aRule)
         {
             switch (aRule)
             {
-                case TorlafenCustomerFacedMidPointRoundingRule.CZ:
+                case AlfaCustomerFacedMidPointRoundingRule.CZ:
                     return (double aVal, int aDecimals) => Math.Round(aVal, aDecimals, MidpointRounding.AwayFromZero);
-                case TorlafenCustomerFacedMidPointRoundingRule.USA:
+                case AlfaCustomerFacedMidPointRoundingRule.USA:
                     return (double aVal, int aDecimals) => Math.Round(aVal, aDecimals, MidpointRounding.ToEven);
-                case TorlafenCustomerFacedMidPointRoundingRule.ToZero:
+                case AlfaCustomerFacedMidPointRoundingRule.ToZero:
                 // Any rule not matched above also gets toward-zero midpoint rounding.
                 default:
                     return ToZeroRound;

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using Devart.Data.Oracle;
 
 namespace BrasaTo
@@ -10,9 +10,9 @@ namespace BrasaTo
     /// Cursor over a loaded DataTable for Oracle; edits are written back through a key-based UPDATE
     /// built from the columns marked as changed.
     /// </summary>
-    public class OracleDevArtCursor : TorlafenDbCursor
+    public class OracleDevArtCursor : AlfaDbCursor
     {
-        public OracleDevArtCursor(TorlafenOraDevArtDatabase aDb)
+        public OracleDevArtCursor(AlfaOraDevArtDatabase aDb)
             : base(aDb)
         {
         }

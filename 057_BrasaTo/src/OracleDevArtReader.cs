@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using Devart.Data.Oracle;
 
 namespace BrasaTo
@@ -11,9 +11,9 @@ namespace BrasaTo
     /// Forward-only reader that runs table selects, free SELECT text or stored procedures, with its
     /// own connection built from the database's last connection string.
     /// </summary>
-    public class OracleDevArtReader : TorlafenDbReader
+    public class OracleDevArtReader : AlfaDbReader
     {
-        public OracleDevArtReader(TorlafenOraDevArtDatabase aDb)
+        public OracleDevArtReader(AlfaOraDevArtDatabase aDb)
             : base(aDb)
         {
             db = aDb;
@@ -120,7 +120,7 @@ namespace BrasaTo
             using (DbCommandCancellationSource reg = new DbCommandCancellationSource(cmd, db))
             {           
                 reader = db.ExecuteReader(cmd, CommandBehavior.SequentialAccess);
-                schemaTbl = new TorlafenTableSchema(reader.GetSchemaTable());
+                schemaTbl = new AlfaTableSchema(reader.GetSchemaTable());
             }
         }
 
@@ -142,7 +142,7 @@ namespace BrasaTo
             using(DbCommandCancellationSource reg = new DbCommandCancellationSource(cmd, db))
             {
                 reader = db.ExecuteReader(cmd, CommandBehavior.SequentialAccess);
-                schemaTbl = new TorlafenTableSchema(reader.GetSchemaTable());
+                schemaTbl = new AlfaTableSchema(reader.GetSchemaTable());
             }
         }
 
@@ -198,7 +198,7 @@ namespace BrasaTo
                     throw new Exception(string.Format(Tr.Translate("Error in stored procedure: {0}. Stored procedure does not return data set."), aStoredProcedure));
 
 
-                schemaTbl = new TorlafenTableSchema(schema);
+                schemaTbl = new AlfaTableSchema(schema);
             }
         }
 

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Data;
 using System.Diagnostics;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using Devart.Data.Oracle;
 
 namespace BrasaTo
@@ -13,12 +13,12 @@ namespace BrasaTo
     /// 
     /// Note: on driver disposing we need to flush all unsaved inserted data
     /// </summary>
-    public class OracleDevArtWriter : TorlafenDbWriter
+    public class OracleDevArtWriter : AlfaDbWriter
     {
         /// <summary>
         /// Writer that buffers rows and sends them to Oracle as one array insert.
         /// </summary>
-        public OracleDevArtWriter(TorlafenOraDevArtDatabase aDb, DbWriteOperation anOperation)
+        public OracleDevArtWriter(AlfaOraDevArtDatabase aDb, DbWriteOperation anOperation)
             : base(aDb, anOperation)
         {
         }

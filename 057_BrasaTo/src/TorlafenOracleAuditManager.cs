@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 
 namespace BrasaTo
@@ -8,13 +8,13 @@ namespace BrasaTo
     /// <summary>
     /// Creates the audit triggers for an Oracle database.
     /// </summary>
-    public class TorlafenOracleAuditManager : DBAuditManager
+    public class AlfaOracleAuditManager : DBAuditManager
     {
         /// <summary>
         /// Constructor.
         /// </summary>
         /// <param name="aDb">The database to which this TorlafenDBAuditManager is associated, as an TorlafenDatabase object.</param>
-        public TorlafenOracleAuditManager(TorlafenDatabase aDb) : base(aDb) {; }
+        public AlfaOracleAuditManager(AlfaDatabase aDb) : base(aDb) {; }
 
         #region Class Audit
  
@@ -24,7 +24,7 @@ namespace BrasaTo
         /// </summary>
         /// <param name="aClass">Class.</param>
         /// <param name="aCultures">Cultures of the translatable properties.</param>
-        public override void CreateClassAuditTrigger(TorlafenClass aClass, TorlafenIntArray aCultures)
+        public override void CreateClassAuditTrigger(AlfaClass aClass, AlfaIntArray aCultures)
         {
             // Existing triggers are dropped first so a class whose auditable properties changed
             // gets triggers that match its current column list.
@@ -33,16 +33,16 @@ namespace BrasaTo
             string TableName = aClass.DBTableName;
             string AuditTableName = aClass.AuditTableName;
             
-            TorlafenStrArray colNames = new TorlafenStrArray() { "AUDIT_TIME1", "AUDIT_TIME2", "AUDIT_USER", "DELETE_USER", "AUDIT_TR", "REFSTR", "INSTGUID" };
+            AlfaStrArray colNames = new AlfaStrArray() { "AUDIT_TIME1", "AUDIT_TIME2", "AUDIT_USER", "DELETE_USER", "AUDIT_TR", "REFSTR", "INSTGUID" };
 
-            TorlafenPropertyArray allProperties = aClass.GlobalProperties;
+            AlfaPropertyArray allProperties = aClass.GlobalProperties;
             for (int i = 0; i < allProperties.Count; i++)
             {
-                TorlafenProperty prop = allProperties[i];
+                AlfaProperty prop = allProperties[i];
                 if (!prop.Auditable) continue;
                 
                 string colName = aClass.DBFieldName(prop);
-                if (prop.Type == TorlafenValueType.BigInteger)
+                if (prop.Type == AlfaValueType.BigInteger)
                 {
                     bool success = false;
                     try
@@ -76,9 +76,9 @@ namespace BrasaTo
             }
             
             colNames.Add("MANDATEMASK");
-            colNames.Add("TORLAFEN_INSTID");
+            colNames.Add("ALFA_INSTID");
 
-            TorlafenStrArray colFlds = new TorlafenStrArray(colNames);
+            AlfaStrArray colFlds = new AlfaStrArray(colNames);
             // The value list mirrors the column list one to one, so the first five entries (audit
             // time, end time, user, delete user, transaction) are replaced by trigger variables or
             // NULL; the rest copy the row's new values.
@@ -107,17 +107,17 @@ namespace BrasaTo
             TrigText += "aTr VARCHAR(33);\n";
             // The user and transaction come from the TORLAFEN_USER_AUDIT row for the current
             // session user; if there are several rows, the last one fetched wins.
-            TrigText += "CURSOR aCur IS SELECT * FROM TORLAFEN_USER_AUDIT WHERE TORLAFEN_WSID = TORLAFEN_INTEGRA.GetUser;\n";
+            TrigText += "CURSOR aCur IS SELECT * FROM ALFA_USER_AUDIT WHERE ALFA_WSID = ALFA_INTEGRA.GetUser;\n";
             TrigText += "BEGIN\n";
             TrigText += "   aTrigTime := SYSTIMESTAMP();\n";
             TrigText += "   aUserName := NULL;\n";
             TrigText += "   FOR aRecord IN aCur LOOP\n";
-            TrigText += "     aUserName := aRecord.TORLAFEN_USER;\n";
-            TrigText += "     aTr := aRecord.TORLAFEN_TR;\n";
+            TrigText += "     aUserName := aRecord.ALFA_USER;\n";
+            TrigText += "     aTr := aRecord.ALFA_TR;\n";
             TrigText += "   END LOOP;\n";
             // With no matching row, the audit user falls back to the session user and the
             // transaction stays NULL.
-            TrigText += "   IF (aUserName IS NULL ) THEN aUserName := TORLAFEN_INTEGRA.GetUser; END IF;\n";
+            TrigText += "   IF (aUserName IS NULL ) THEN aUserName := ALFA_INTEGRA.GetUser; END IF;\n";
             TrigText += "   INSERT INTO " + AuditTableName + " (" + colNames.ToCommaString();
             TrigText += ") VALUES(" + colFlds.ToCommaString() + ");\n";
             TrigText += "END;";
@@ -127,7 +127,7 @@ namespace BrasaTo
             // *********************************
             // Update-Trigger - Audit
             // *********************************
-            colFlds = new TorlafenStrArray(colNames);
+            colFlds = new AlfaStrArray(colNames);
             colFlds.AddPrefix(":NEW.");
             colFlds[0] = "aTrigTime";
             colFlds[1] = "NULL";
@@ -142,15 +142,15 @@ namespace BrasaTo
             TrigText += "aTrigTime TIMESTAMP(9);\n";
             TrigText += "aUserName VARCHAR2(64);\n";
             TrigText += "aTr VARCHAR(33);\n";
-            TrigText += "CURSOR aCur IS SELECT * FROM TORLAFEN_USER_AUDIT WHERE TORLAFEN_WSID = TORLAFEN_INTEGRA.GetUser;\n";
+            TrigText += "CURSOR aCur IS SELECT * FROM ALFA_USER_AUDIT WHERE ALFA_WSID = ALFA_INTEGRA.GetUser;\n";
             TrigText += "BEGIN\n";
             TrigText += "   aTrigTime := SYSTIMESTAMP();\n";
             TrigText += "   aUserName := NULL;\n";
             TrigText += "   FOR aRecord IN aCur LOOP\n";
-            TrigText += "     aUserName := aRecord.TORLAFEN_USER;\n";
-            TrigText += "     aTr := aRecord.TORLAFEN_TR;\n";
+            TrigText += "     aUserName := aRecord.ALFA_USER;\n";
+            TrigText += "     aTr := aRecord.ALFA_TR;\n";
             TrigText += "   END LOOP;\n";
-            TrigText += "   IF ( aUserName IS NULL ) THEN aUserName := TORLAFEN_INTEGRA.GetUser; END IF;\n";
+            TrigText += "   IF ( aUserName IS NULL ) THEN aUserName := ALFA_INTEGRA.GetUser; END IF;\n";
             // The open audit row for this object (AUDIT_TIME2 NULL) is closed before the new
             // version is inserted, so at most one open row exists per REFSTR.
             TrigText += "   UPDATE " + AuditTableName + " SET " + AuditTableName + ".AUDIT_TIME2 = aTrigTime WHERE (" + AuditTableName + ".REFSTR = :NEW.REFSTR AND " + AuditTableName + ".AUDIT_TIME2 IS NULL);\n";
@@ -167,7 +167,7 @@ namespace BrasaTo
             // ***********************
             // Delete-Trigger - Audit
             // ***********************
-            colFlds = new TorlafenStrArray(colNames);
+            colFlds = new AlfaStrArray(colNames);
             // Only the ":OLD." prefix of this list matters, because the delete trigger inserts no
             // row and uses none of these values.
             colFlds.AddPrefix(":OLD.");
@@ -184,15 +184,15 @@ namespace BrasaTo
             TrigText += "aTrigTime TIMESTAMP(9);\n";
             TrigText += "aUserName VARCHAR2(64);\n";
             TrigText += "aTr VARCHAR(33);\n";
-            TrigText += "CURSOR aCur IS SELECT * FROM TORLAFEN_USER_AUDIT WHERE TORLAFEN_WSID = TORLAFEN_INTEGRA.GetUser;\n";
+            TrigText += "CURSOR aCur IS SELECT * FROM ALFA_USER_AUDIT WHERE ALFA_WSID = ALFA_INTEGRA.GetUser;\n";
             TrigText += "BEGIN\n";
             TrigText += "   aTrigTime := SYSTIMESTAMP();\n";
             TrigText += "   aUserName := NULL;\n";
             TrigText += "   FOR aRecord IN aCur LOOP\n";
-            TrigText += "     aUserName := aRecord.TORLAFEN_USER;\n";
-            TrigText += "     aTr := aRecord.TORLAFEN_TR;\n";
+            TrigText += "     aUserName := aRecord.ALFA_USER;\n";
+            TrigText += "     aTr := aRecord.ALFA_TR;\n";
             TrigText += "   END LOOP;\n";
-            TrigText += "   IF (aUserName IS NULL ) THEN aUserName := TORLAFEN_INTEGRA.GetUser; END IF;\n";
+            TrigText += "   IF (aUserName IS NULL ) THEN aUserName := ALFA_INTEGRA.GetUser; END IF;\n";
             // A delete inserts nothing; it closes the open version and records who deleted it, so
             // the last audit row holds the final state.
             TrigText += "   UPDATE " + AuditTableName + " SET " + AuditTableName + ".AUDIT_TIME2 = aTrigTime, DELETE_USER = aUserName WHERE (" + AuditTableName + ".REFSTR = :OLD.REFSTR AND " + AuditTableName + ".AUDIT_TIME2 IS NULL);\n";
@@ -222,9 +222,9 @@ namespace BrasaTo
             
             // Relation audit rows have no transaction column, so these triggers read only the user
             // from TORLAFEN_USER_AUDIT.
-            TorlafenStrArray Cols = new TorlafenStrArray() { "AUDIT_TIME1", "AUDIT_TIME2", "AUDIT_USER", "DELETE_USER", "FROMREF", "PROPERTY", "TOREF" };
+            AlfaStrArray Cols = new AlfaStrArray() { "AUDIT_TIME1", "AUDIT_TIME2", "AUDIT_USER", "DELETE_USER", "FROMREF", "PROPERTY", "TOREF" };
 
-            TorlafenStrArray ColValues = new TorlafenStrArray(Cols);
+            AlfaStrArray ColValues = new AlfaStrArray(Cols);
             ColValues[0] = "aTrigTime";
             ColValues[1] = "NULL";
             ColValues[2] = "aUserName";
@@ -245,14 +245,14 @@ namespace BrasaTo
             TrigText += "DECLARE\n";
             TrigText += "aTrigTime TIMESTAMP(9);\n";
             TrigText += "aUserName VARCHAR2(64);\n";
-            TrigText += "CURSOR aCur IS SELECT * FROM TORLAFEN_USER_AUDIT WHERE TORLAFEN_WSID = TORLAFEN_INTEGRA.GetUser;\n";
+            TrigText += "CURSOR aCur IS SELECT * FROM ALFA_USER_AUDIT WHERE ALFA_WSID = ALFA_INTEGRA.GetUser;\n";
             TrigText += "BEGIN\n";
             TrigText += "   aTrigTime := SYSTIMESTAMP();\n";
             TrigText += "   aUserName := NULL;\n";
             TrigText += "   FOR aRecord IN aCur LOOP\n";
-            TrigText += "     aUserName := aRecord.TORLAFEN_USER;\n";
+            TrigText += "     aUserName := aRecord.ALFA_USER;\n";
             TrigText += "   END LOOP;\n";
-            TrigText += "   IF (aUserName IS NULL ) THEN aUserName := TORLAFEN_INTEGRA.GetUser; END IF;\n";
+            TrigText += "   IF (aUserName IS NULL ) THEN aUserName := ALFA_INTEGRA.GetUser; END IF;\n";
             // Relations are never updated here, only inserted and deleted, so there are just two
             // triggers.
             TrigText += "   INSERT INTO " + AuditTableName + " (" + Cols.ToCommaString() + ") VALUES(" + ColValues.ToCommaString() + ");\n";
@@ -270,14 +270,14 @@ namespace BrasaTo
             TrigText += "DECLARE\n";
             TrigText += "aTrigTime TIMESTAMP(9);\n";
             TrigText += "aUserName VARCHAR2(64);\n";
-            TrigText += "CURSOR aCur IS SELECT * FROM TORLAFEN_USER_AUDIT WHERE TORLAFEN_WSID = TORLAFEN_INTEGRA.GetUser;\n";
+            TrigText += "CURSOR aCur IS SELECT * FROM ALFA_USER_AUDIT WHERE ALFA_WSID = ALFA_INTEGRA.GetUser;\n";
             TrigText += "BEGIN\n";
             TrigText += "  aTrigTime := SYSTIMESTAMP();\n";
             TrigText += "  aUserName := NULL;\n";
             TrigText += "  FOR aRecord IN aCur LOOP\n";
-            TrigText += "     aUserName := aRecord.TORLAFEN_USER;\n";
+            TrigText += "     aUserName := aRecord.ALFA_USER;\n";
             TrigText += "  END LOOP;\n";
-            TrigText += "  IF (aUserName IS NULL ) THEN aUserName := TORLAFEN_INTEGRA.GetUser; END IF;\n";
+            TrigText += "  IF (aUserName IS NULL ) THEN aUserName := ALFA_INTEGRA.GetUser; END IF;\n";
             TrigText += "  UPDATE " + AuditTableName + " SET " + AuditTableName + ".AUDIT_TIME2 = aTrigTime, DELETE_USER = aUserName\n";
             // A relation has no single key, so the open audit row is found by the FROMREF,
             // PROPERTY and TOREF triple.

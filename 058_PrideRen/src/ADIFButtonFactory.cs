@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using ObdaLix;
 using MibeNor;
 using Microsoft.Extensions.FileProviders;
@@ -21,7 +21,7 @@ namespace PrideRen
 
         protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
         {
-            buttonConfig.Type = TorlafenButtonType.Client;
+            buttonConfig.Type = AlfaButtonType.Client;
             buttonConfig.IsStandard = false;
             buttonConfig.Picture = "torlafen torlafen-icon-import";
             buttonConfig.MultiSelect = false;
@@ -30,7 +30,7 @@ namespace PrideRen
             buttonConfig.ApplyTo = ClassOperSources.Solution.ToString();
             buttonConfig.Location = buttonConfig.Location == ButtonLocation.None ? ButtonLocation.EndForm : buttonConfig.Location;
         }
-        private static ADIF_Button CreateAdifButton(TorlafenModelSource ms, string adifName)
+        private static ADIF_Button CreateAdifButton(AlfaModelSource ms, string adifName)
         {
             ADIF_Scheme adifScheme = new ADIF_SchemeManager(ms).ReadScheme(adifName);
             ADIF_Button adifButton = new ADIF_Button();
@@ -69,10 +69,10 @@ namespace PrideRen
             {
                 return adifArgs;
             }
-            TorlafenStrArray pairs = new TorlafenStrArray(args, ',');
+            AlfaStrArray pairs = new AlfaStrArray(args, ',');
             for (int i = 0; i < pairs.Count; i++)
             {
-                TorlafenStrArray parts = new TorlafenStrArray(pairs[i], '=');
+                AlfaStrArray parts = new AlfaStrArray(pairs[i], '=');
                 if (parts.Count == 2)
                 {
                     string key = parts[0].Trim();
@@ -90,7 +90,7 @@ namespace PrideRen
         /// Returns (null, null) for any operation that is not ADIF. Otherwise the operation's View
         /// names the scheme and Arguments holds the pairs.
         /// </summary>
-        public static (ADIF_Button, ADIF_Arguments) GetADIFDetails(TorlafenModelSource ms, ClassOperation classOperation)
+        public static (ADIF_Button, ADIF_Arguments) GetADIFDetails(AlfaModelSource ms, ClassOperation classOperation)
         {
             if (classOperation.Type != ButtonOperation.ADIF)
             {

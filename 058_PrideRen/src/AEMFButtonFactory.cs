@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 using MibeNor;
 
 namespace PrideRen
@@ -15,7 +15,7 @@ namespace PrideRen
 
         protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
         {
-            buttonConfig.Type = TorlafenButtonType.Client;
+            buttonConfig.Type = AlfaButtonType.Client;
             buttonConfig.IsStandard = false;
             buttonConfig.Picture = "torlafen torlafen-icon-import";
             // A configured ApplyTo is kept. Only a null, empty or whitespace value falls back to

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 using MibeNor;
 
 namespace PrideRen

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using MibeNor;
 
 namespace PrideRen
@@ -18,7 +18,7 @@ namespace PrideRen
 
         protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
         {
-            buttonConfig.Type = TorlafenButtonType.Embedded;
+            buttonConfig.Type = AlfaButtonType.Embedded;
             buttonConfig.Picture = "torlafen torlafen-icon-edit";
             buttonConfig.IsStandard = false;
             buttonConfig.DisableInShowMode = false;

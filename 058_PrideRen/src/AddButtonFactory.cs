@@ -1,7 +1,7 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using ObdaLix.Utilities;
 using MibeNor;
 using System.Text.Json;
@@ -26,7 +26,7 @@ namespace PrideRen
             // Multiple selection is enabled only for the Multiple selection mode. Every other mode
             // gives a single-select button.
             buttonConfig.MultiSelect = context.ClassOperation.SelectionBasedMode == ClassOperSelectionModes.Multiple;            
-            buttonConfig.ObjectSelector = _torlafenClassSettingsService.GetClassSelector(context.ClassOperation.SourceClass);
+            buttonConfig.ObjectSelector = _alfaClassSettingsService.GetClassSelector(context.ClassOperation.SourceClass);
             // Cleared so this button is not tied to a class here.
             buttonConfig.ApplyToClass = null;
         }

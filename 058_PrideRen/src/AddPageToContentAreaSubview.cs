@@ -1,17 +1,17 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ContentAreaRepository;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ContentAreaRepository;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen;
 using PrideRen.ContentArea;
 using PrideRen.Infrastructure;
 using PrideRen.SubViews;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 using MibeNor.Model.Response.DataWorkbench;
-using TorlafenPresentationObjects.Controls;
-using TorlafenPresentationObjects.Operation;
+using AlfaPresentationObjects.Controls;
+using AlfaPresentationObjects.Operation;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 
@@ -25,21 +25,21 @@ namespace PrideRen
     {
         public const string AddPage = "AddPage";
         private readonly ContentAreaPresentationHelper _presentationHelper;
-        private readonly TorlafenPresentationObject _masterPresentationObject;
+        private readonly AlfaPresentationObject _masterPresentationObject;
         public static bool ShowStructureButton = true;
         public static string POObjectDef = "POObjectDef";
         public static string PageCaption = "PageCaption";
         public override bool SplitOffViewFilters { get; protected set; }
         public override bool StackedViewLayout { get; protected set; }
 
-        internal AddPageToContentAreaSubview(TorlafenView aView, ContentAreaPresentationHelper presentationHelper, TorlafenPresentationObject masterPresentationObject) : base(aView)
+        internal AddPageToContentAreaSubview(AlfaView aView, ContentAreaPresentationHelper presentationHelper, AlfaPresentationObject masterPresentationObject) : base(aView)
         {
             SplitOffViewFilters = false;
             _presentationHelper = presentationHelper;
             _masterPresentationObject = masterPresentationObject;
         }
 
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
             try
             {

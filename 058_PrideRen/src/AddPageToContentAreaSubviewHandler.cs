@@ -1,7 +1,7 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ContentAreaRepository;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ContentAreaRepository;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen;
 using PrideRen.Infrastructure;
 using PrideRen.SubViews;
@@ -11,21 +11,21 @@ using System;
 
 namespace PrideRen
 {
-    [TorlafenClass("ViewHandler")]
-    public class AddPageToContentAreaSubviewHandler : TorlafenExecutable
+    [AlfaClass("ViewHandler")]
+    public class AddPageToContentAreaSubviewHandler : AlfaExecutable
     {
-        private TorlafenPresentationObject mainPo;
+        private AlfaPresentationObject mainPo;
 
         /// <summary>
         /// Adds a custom page to the master content area with the entered caption, or with the
         /// translated default name if no caption control exists. Any exception is discarded.
         /// </summary>
-        public void SubmitControls(ITorlafenView aView)
+        public void SubmitControls(IAlfaView aView)
         {
             try
             {
-                var pageCaption = Tr.Translate(TorlafenUIControlTexts.DefaultEmptyPageName);
-                if (aView.FindControl(AddPageToContentAreaSubview.PageCaption) is ITorlafenControl iCaption)
+                var pageCaption = Tr.Translate(AlfaUIControlTexts.DefaultEmptyPageName);
+                if (aView.FindControl(AddPageToContentAreaSubview.PageCaption) is IAlfaControl iCaption)
                 {
                     pageCaption = iCaption.Data;
                 }
@@ -35,7 +35,7 @@ namespace PrideRen
                 var ne_page = objectViewDef.Entries.AddPage(CA_CustomizationManagerDef.GetNewCustomPageName());
                 ne_page.Caption = pageCaption;
                 ne_page.ParentCA = objectViewDef.Name;
-                ne_page.ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.MiddleArea;
+                ne_page.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.MiddleArea;
                 // The key of the new page is removed from the user-hidden entries so the page is
                 // not hidden when it appears.
                 var new_page_key = CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(objectViewDef, ne_page, null,"",false,false);
@@ -46,21 +46,21 @@ namespace PrideRen
         }
 
 
-        [TorlafenMethod(ITorlafenClassSettings.LN_UI_ViewHandler, TorlafenMethod.UiOnGetControlData)]
-        public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod(IAlfaClassSettings.LN_UI_ViewHandler, AlfaMethod.UiOnGetControlData)]
+        public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl)
         {
 
         }
 
-        [TorlafenMethod(ITorlafenClassSettings.LN_UI_ViewHandler, TorlafenMethod.UiOnEnterView)]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod(IAlfaClassSettings.LN_UI_ViewHandler, AlfaMethod.UiOnEnterView)]
+        public void OnEnterView(IAlfaView aView)
         {
             // Set here from the view globals. SubmitControls reads it, so OnEnterView must run
             // before OnSubmit.
-            mainPo = (TorlafenPresentationObject)aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey];
+            mainPo = (AlfaPresentationObject)aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey];
         }
-        [TorlafenMethod(ITorlafenClassSettings.LN_UI_ViewHandler, TorlafenMethod.UiOnButtonClick)]
-        public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl)
+        [AlfaMethod(IAlfaClassSettings.LN_UI_ViewHandler, AlfaMethod.UiOnButtonClick)]
+        public void OnSubmit(IAlfaView aView, IAlfaControl aControl)
         {
             SubmitControls(aView);
         }

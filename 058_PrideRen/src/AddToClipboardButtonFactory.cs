@@ -1,7 +1,7 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using MibeNor;
 
 namespace PrideRen
@@ -17,7 +17,7 @@ namespace PrideRen
         }
         protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
         {
-            buttonConfig.Type = TorlafenButtonType.Client;
+            buttonConfig.Type = AlfaButtonType.Client;
             buttonConfig.Picture = "torlafen torlafen-icon-add-to-clipboard";
             buttonConfig.IsStandard = false;
             buttonConfig.DisableInShowMode = false;

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen
@@ -8,25 +8,25 @@ namespace PrideRen
     /// </summary>
     public class AppState
     {
-        private TorlafenView view = null;
+        private AlfaView view = null;
         private PresentationEvent ev = null;
 
         public AppState()
         {
         }
 
-        public AppState(TorlafenView aView)
+        public AppState(AlfaView aView)
         {
             view = aView;
         }
 
-        public AppState(TorlafenView aView, PresentationEvent anEvent)
+        public AppState(AlfaView aView, PresentationEvent anEvent)
         {
             view = aView;
             ev = anEvent;
         }
 
-        public TorlafenView View
+        public AlfaView View
         {
             get { return view; }
             set { view = value; }

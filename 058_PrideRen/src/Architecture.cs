@@ -16,7 +16,7 @@ public interface IPresentationObject : IDisposable
   /// <summary>
   /// Only the assembly that declares the interface may set this, while any caller can read it.
   /// </summary>
-  TorlafenActionInfo ActivatorAction { get; internal set; }
+  AlfaActionInfo ActivatorAction { get; internal set; }
   IPresentationObject Parent { get; set; }
   /// <summary>
   /// Fills the given array rather than returning one, so a caller can collect into an array it
@@ -29,11 +29,11 @@ public interface IPresentationObject : IDisposable
   void SetId(string anId);
   void RescanObject();
   string WriteId(string aStr, int level);
-  TorlafenGlobalVars Globals { get; }
+  AlfaGlobalVars Globals { get; }
   void PreprocessEvent(PresentationEvent e);
   void ExecuteEvent(PresentationEvent e);
-  TorlafenReference BaseReference { get; }
-  TorlafenReference ContextReference { get;}
+  AlfaReference BaseReference { get; }
+  AlfaReference ContextReference { get;}
   int DataCulture { get; set; }
   void SetDataCulture(int aCultureID);
   AppViewMode ViewMode { get; set; }

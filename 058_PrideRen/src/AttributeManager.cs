@@ -9,7 +9,7 @@ using System.Drawing;
 using Microsoft.Extensions.Primitives;
 using System.Linq;
 ////////////////////////////////////////////////////////////////////////////////
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 ////////////////////////////////////////////////////////////////////////////////
@@ -21,12 +21,12 @@ namespace PrideRen
     // удобному для вывода на экран редактором PropertyGrid
     public class AttributeManager
     {
-        public AttributeManager(ITorlafenContext aCntx)
+        public AttributeManager(IAlfaContext aCntx)
         {
             cntx = aCntx;
         }
         ////////////////////////////////////////////////////////////////////////////////
-        private ITorlafenContext Cntx
+        private IAlfaContext Cntx
         {
             get
             {
@@ -58,7 +58,7 @@ namespace PrideRen
         } // NameDefHash
         ////////////////////////////////////////////////////////////////////////////////
         // private
-        private static void ReadBasicInformation(ITorlafenContext aCntx)
+        private static void ReadBasicInformation(IAlfaContext aCntx)
         {
             // All static caches are guarded by one lock, which is re-entrant for the same thread,
             // so callers already holding it can call in here.
@@ -77,13 +77,13 @@ namespace PrideRen
                     // name and by reference from the same load.
                     nameDefHash.Clear();
                     refDefHash.Clear();
-                    TorlafenSql sql = new TorlafenSql("AttributeDef", "", "");
-                    TorlafenDataSet ds = aCntx.GetDataSet(sql);
-                    TorlafenInstRefArray defRefs = new TorlafenInstRefArray(ds.GetRowsReferences());
+                    AlfaSql sql = new AlfaSql("AttributeDef", "", "");
+                    AlfaDataSet ds = aCntx.GetDataSet(sql);
+                    AlfaInstRefArray defRefs = new AlfaInstRefArray(ds.GetRowsReferences());
                     aCntx.ModelSource.GetActualInstances(defRefs);
                     for (int i = 0; i < defRefs.Count; i++)
                     {
-                        TorlafenInstRef aRef = defRefs[i];
+                        AlfaInstRef aRef = defRefs[i];
                         if (aRef.Instance != null)
                         {
                             AttributeDef attr = new AttributeDef();
@@ -134,7 +134,7 @@ namespace PrideRen
             Size aResult = new Size();
             if (aSizeStr != "")
             {
-                TorlafenStrArray aValues = new TorlafenStrArray(aSizeStr, ',');
+                AlfaStrArray aValues = new AlfaStrArray(aSizeStr, ',');
                 // отрезаем крайние пробелы
                 for (int i = 0; i < aValues.Count; i++)
                 {
@@ -191,7 +191,7 @@ namespace PrideRen
             Rectangle aResult = Rectangle.Empty;
             if (aRectStr != "")
             {
-                TorlafenStrArray aValues = new TorlafenStrArray(aRectStr, ',');
+                AlfaStrArray aValues = new AlfaStrArray(aRectStr, ',');
                 // Exactly four comma-separated parts (X, Y, Width, Height) are required, so the
                 // Count guards below always hold once this check passes.
                 if (aValues.Count != 4)
@@ -258,7 +258,7 @@ namespace PrideRen
             {
                 try
                 {
-                    aResult = TorlafenXMLUtils.ParseEdgeRectangle(aRectStr);
+                    aResult = AlfaXMLUtils.ParseEdgeRectangle(aRectStr);
                 }
                 catch (Exception ex)
                 {
@@ -267,7 +267,7 @@ namespace PrideRen
             }
             return aResult;
         } // ParseEdgeRectangle
-        public AttributeDef GetAttributeDef(TorlafenReference aRef)
+        public AttributeDef GetAttributeDef(AlfaReference aRef)
         {
             AttributeDef aResult;
             lock (_staticLock)
@@ -289,14 +289,14 @@ namespace PrideRen
             }
             return aResult;
         } // GetAttributeDef
-        public AttributeDefArray GetAttributeDefs(TorlafenRefArray attrDefRefs)
+        public AttributeDefArray GetAttributeDefs(AlfaRefArray attrDefRefs)
         {
             // The result may be shorter than the input, since definitions not found in the cache
             // are dropped silently.
             AttributeDefArray aResult = new AttributeDefArray(attrDefRefs.Count);
             for (int i = 0; i < attrDefRefs.Count; i++)
             {
-                TorlafenReference aRef = attrDefRefs[i];
+                AlfaReference aRef = attrDefRefs[i];
                 AttributeDef aDef = GetAttributeDef(aRef);
                 if (aDef != null)
                 {
@@ -306,11 +306,11 @@ namespace PrideRen
             return aResult;
         } // GetAttributeDefs
         ////////////////////////////////////////////////////////////////////////////////
-        public AttributeValueArray GetAttributeValues(TorlafenReference aSemObject, TorlafenRefArray defAttrs)
+        public AttributeValueArray GetAttributeValues(AlfaReference aSemObject, AlfaRefArray defAttrs)
         {
-            TorlafenSql sql = new TorlafenSql("AttributeValue", "AttrDef,Object,TextValue,RefValue,NumValue,DateValue,RefArrayValue", "");
+            AlfaSql sql = new AlfaSql("AttributeValue", "AttrDef,Object,TextValue,RefValue,NumValue,DateValue,RefArrayValue", "");
             sql.Where = " Object Contains " + aSemObject.ToSqlString();
-            TorlafenDataSet ds = Cntx.GetDataSet(sql);
+            AlfaDataSet ds = Cntx.GetDataSet(sql);
             AttributeValueArray aResult = GetAttributeValues(ds);
             // Each requested definition that has no stored value gets a fresh unsaved value, so
             // the grid shows every attribute the object should carry.
@@ -318,7 +318,7 @@ namespace PrideRen
             {
                 for (int i = 0; i < defAttrs.Count; i++)
                 {
-                    TorlafenReference aDefRef = defAttrs[i];
+                    AlfaReference aDefRef = defAttrs[i];
                     AttributeValue aValue = aResult.FindByDefReference(aDefRef);
                     if (aValue == null)
                     {
@@ -333,7 +333,7 @@ namespace PrideRen
             }
             return aResult;
         } // GetAttributeValues
-        public AttributeValueArray GetAttributeDefValues(TorlafenReference anAttrDefRef, TorlafenRefArray semObjects)
+        public AttributeValueArray GetAttributeDefValues(AlfaReference anAttrDefRef, AlfaRefArray semObjects)
         {
             // An empty object list returns at once, which also avoids building a ContainsOR with
             // no operands.
@@ -341,23 +341,23 @@ namespace PrideRen
             {
                 return new AttributeValueArray();
             }
-            TorlafenSql sql = new TorlafenSql("AttributeValue", "AttrDef,Object,TextValue,RefValue,NumValue,DateValue,RefArrayValue", "");
+            AlfaSql sql = new AlfaSql("AttributeValue", "AttrDef,Object,TextValue,RefValue,NumValue,DateValue,RefArrayValue", "");
             sql.Where = "(AND " +
                         " AttrDef Contains " + anAttrDefRef.ToSqlString() +
                         " Object ContainsOR " + semObjects.ToSqlString() +
                         ")";
-            TorlafenDataSet ds = Cntx.GetDataSet(sql);
+            AlfaDataSet ds = Cntx.GetDataSet(sql);
             AttributeValueArray aResult = GetAttributeValues(ds);
             return aResult;
         } // GetAttributeDefValues
-        public AttributeValueArray GetAttributeValues(TorlafenRefArray valRefs)
+        public AttributeValueArray GetAttributeValues(AlfaRefArray valRefs)
         {
             if (valRefs.Count == 0)
             {
                 return new AttributeValueArray();
             }
-            TorlafenSql sql = new TorlafenSelectSql("AttributeValue", valRefs, "AttrDef,Object,TextValue,RefValue,NumValue,DateValue,RefArrayValue", "");
-            TorlafenDataSet ds = Cntx.GetDataSet(sql);
+            AlfaSql sql = new AlfaSelectSql("AttributeValue", valRefs, "AttrDef,Object,TextValue,RefValue,NumValue,DateValue,RefArrayValue", "");
+            AlfaDataSet ds = Cntx.GetDataSet(sql);
             AttributeValueArray aResult = GetAttributeValues(ds);
             return aResult;
         } // GetAttributeValues
@@ -365,12 +365,12 @@ namespace PrideRen
         /// Rows whose AttrDef is not in the definition cache are skipped. Only the column matching
         /// the definition's kind is read.
         /// </summary>
-        public AttributeValueArray GetAttributeValues(TorlafenDataSet ds)
+        public AttributeValueArray GetAttributeValues(AlfaDataSet ds)
         {
             AttributeValueArray aResult = new AttributeValueArray(100);
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenReference attrDefRef = ds.GetReference(i, "AttrDef");
+                AlfaReference attrDefRef = ds.GetReference(i, "AttrDef");
                 AttributeDef attrDef = GetAttributeDef(attrDefRef);
                 if (attrDef != null)
                 {
@@ -393,7 +393,7 @@ namespace PrideRen
                     {
                         if (attrDef.IsSingleReference)
                         {
-                            TorlafenReference refVal = ds.GetReference(i, "RefValue");
+                            AlfaReference refVal = ds.GetReference(i, "RefValue");
                             // An empty single reference leaves RefValue empty, so an unset value
                             // shows as having no items rather than one empty item.
                             if (!refVal.IsEmpty)
@@ -411,12 +411,12 @@ namespace PrideRen
             }
             return aResult;
         } // GetAttributeValues
-        public AttributeValueArray CreateAttributeValues(TorlafenReference aSemObject, TorlafenRefArray defAttrs)
+        public AttributeValueArray CreateAttributeValues(AlfaReference aSemObject, AlfaRefArray defAttrs)
         {
             AttributeValueArray aResult = new AttributeValueArray(100);
             for (int i = 0; i < defAttrs.Count; i++)
             {
-                TorlafenReference aDefRef = defAttrs[i];
+                AlfaReference aDefRef = defAttrs[i];
                 // Definitions listed twice produce only one value, because the search covers
                 // values added earlier in this loop.
                 AttributeValue aValue = aResult.FindByDefReference(aDefRef);
@@ -433,29 +433,29 @@ namespace PrideRen
             return aResult;
         } // CreateAttributeValues
         ////////////////////////////////////////////////////////////////////////////////
-        public TorlafenDataSet CreateEmptyAttributesDataSet()
+        public AlfaDataSet CreateEmptyAttributesDataSet()
         {
-            TorlafenDataSet ds = Cntx.CreateDataSet("", "");
-            ds.AddColumn("Caption", TorlafenValueType.String, false);
-            ds.AddColumn("TypeCaption", TorlafenValueType.String, false);
-            ds.AddColumn("ValueRef", TorlafenValueType.Reference, false);
-            ds.AddColumn("ValueImage", TorlafenValueType.String, false);
-            ds.AddColumn("NumValue", TorlafenValueType.Real, false);
-            ds.AddColumn("DateValue", TorlafenValueType.Date, false);
-            ds.AddColumn("RefValueRef", TorlafenValueType.Reference, false);
+            AlfaDataSet ds = Cntx.CreateDataSet("", "");
+            ds.AddColumn("Caption", AlfaValueType.String, false);
+            ds.AddColumn("TypeCaption", AlfaValueType.String, false);
+            ds.AddColumn("ValueRef", AlfaValueType.Reference, false);
+            ds.AddColumn("ValueImage", AlfaValueType.String, false);
+            ds.AddColumn("NumValue", AlfaValueType.Real, false);
+            ds.AddColumn("DateValue", AlfaValueType.Date, false);
+            ds.AddColumn("RefValueRef", AlfaValueType.Reference, false);
             ds.IsTree = true;
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             // Level 2 gives attribute rows and their multi-value sub-rows.
             ds.Info.TreeLevel = 2;
             CreateColInfos(ds, true);
             return ds;
         } // CreateEmptyAttributesDataSet
-        public void CreateColInfos(TorlafenDataSet ds, bool bWithTypeColumn)
+        public void CreateColInfos(AlfaDataSet ds, bool bWithTypeColumn)
         {
-            TorlafenDataSetInfo info = ds.Info;
+            AlfaDataSetInfo info = ds.Info;
             if (info == null)
             {
-                info = new TorlafenDataSetInfo();
+                info = new AlfaDataSetInfo();
                 ds.Info = info;
             }
             // Existing column infos are dropped first so repeated calls do not add the columns
@@ -468,7 +468,7 @@ namespace PrideRen
             }
             ds.Info.CreateColInfo(Tr.Translate("Value"), ds.GetColIndex("ValueImage"), 40);
         } // CreateColInfos
-        public TorlafenDataSet CreateAttributesDataSet(AttributeValueArray values, bool bReadOnly)
+        public AlfaDataSet CreateAttributesDataSet(AttributeValueArray values, bool bReadOnly)
         {
             // предпроцессинг по типу atSingleReference and atReference
             RefHashArray refArray = new RefHashArray();
@@ -478,7 +478,7 @@ namespace PrideRen
             values.GetRefValueReferences(refArray);
             GetRefImages(refArray.RefArray, true);
 
-            TorlafenDataSet ds = CreateEmptyAttributesDataSet();
+            AlfaDataSet ds = CreateEmptyAttributesDataSet();
             for (int i = 0; i < values.Count; i++)
             {
                 AttributeValue aValue = values[i];
@@ -489,7 +489,7 @@ namespace PrideRen
                     AttributeDef aDef = aValue.Def;
                     // The top-level row reference is the definition reference with a zero third
                     // component. SaveChanges and RemoveAttributeValues rely on that zero.
-                    TorlafenDataSetRow aValueRow = ds.AddEmptyRow(aDef.Reference);
+                    AlfaDataSetRow aValueRow = ds.AddEmptyRow(aDef.Reference);
                     ds.SetValue(aValueRow, "Caption", aDef.Caption);
                     ds.SetValue(aValueRow, "TypeCaption", aDef.TypeCaption);
                     SetRowValue(ds, aValueRow, aValue, bReadOnly);
@@ -500,19 +500,19 @@ namespace PrideRen
             ds.CollapseAllRows();
             return ds;
         } // CreateAttributesDataSet
-        public void CreateSuggestorRow(TorlafenDataSet ds, bool bReadOnly)
+        public void CreateSuggestorRow(AlfaDataSet ds, bool bReadOnly)
         {
             // This is a placeholder row for choosing a new attribute definition. It has no
             // reference, and its cell is editable only when not read-only.
             AttributeValue val = new AttributeValue(new AttributeDef() { Type = AttributeType.atSingleReference, ControlInfo = "Class:AttributeDef" });
             int colIndex = ds.GetColIndex("Caption");
-            TorlafenDataSetRow aValueRow = ds.AddEmptyRow();
+            AlfaDataSetRow aValueRow = ds.AddEmptyRow();
             aValueRow.Tag = val;
             ds.SetValue(aValueRow, "Caption", "");
             ds.SetValue(aValueRow, "TypeCaption", "");
             if (!bReadOnly) aValueRow.CreateCellInfo(colIndex, bReadOnly);
         } // CreateSuggestorRow
-        public void UpdateAttributesDataSetByDefName(TorlafenDataSet ds, AttributeValueArray values, bool bReadOnly)
+        public void UpdateAttributesDataSetByDefName(AlfaDataSet ds, AttributeValueArray values, bool bReadOnly)
         {
             // предпроцессинг по типу atSingleReference and atReference
             RefHashArray refArray = new RefHashArray();
@@ -526,7 +526,7 @@ namespace PrideRen
             int prevIndex;
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenDataSetRow row = ds[i];
+                AlfaDataSetRow row = ds[i];
                 if (row.Tag != null && row.Tag is AttributeValue)
                 {
                     AttributeValue val = (AttributeValue)row.Tag;
@@ -541,7 +541,7 @@ namespace PrideRen
             {
                 AttributeValue aValue = values[i];
                 AttributeDef aDef = aValue.Def;
-                TorlafenDataSetRow aValueRow = (TorlafenDataSetRow)hash[aDef.Name];
+                AlfaDataSetRow aValueRow = (AlfaDataSetRow)hash[aDef.Name];
                 int index = -1;
                 if (aValueRow == null) // новая строка
                 {
@@ -591,14 +591,14 @@ namespace PrideRen
                 prevIndex = index;
             }
         }
-        private void SetRowValue(TorlafenDataSet ds, TorlafenDataSetRow aValueRow, AttributeValue aValue, bool bReadOnly)
+        private void SetRowValue(AlfaDataSet ds, AlfaDataSetRow aValueRow, AttributeValue aValue, bool bReadOnly)
         {
             aValueRow.Tag = aValue;
             // Every attribute row starts as removable. SetUnremovableRows can change this
             // afterwards.
             aValueRow.Category = "Removable";
             AttributeDef aDef = aValue.Def;
-            TorlafenReference aDefRef = aDef.Reference;
+            AlfaReference aDefRef = aDef.Reference;
             int imageColIndex = ds.GetColIndex("ValueImage");
             AttributeType valueType = aDef.Type;
             switch (valueType)
@@ -607,14 +607,14 @@ namespace PrideRen
                     {
                         // в данном контроле представляем только один объект
                         // с одним атрибутом объектной ссылки (моновыбор)
-                        TorlafenRefArray valueRefs = aValue.RefValue;
-                        TorlafenRefImageArray images = GetRefImages(valueRefs, true);
+                        AlfaRefArray valueRefs = aValue.RefValue;
+                        AlfaRefImageArray images = GetRefImages(valueRefs, true);
                         if (!aDef.MultipleValues)
                         {
                             // одиночное значение
                             if (images.Count > 0) // если значение установлено (=не нулевое)
                             {
-                                TorlafenRefImage aRefImage = images[0];
+                                AlfaRefImage aRefImage = images[0];
                                 ds.SetValue(aValueRow, "ValueImage", aRefImage.Image);
                                 ds.SetValue(aValueRow, "RefValueRef", aRefImage.Reference);
                             }
@@ -624,12 +624,12 @@ namespace PrideRen
                             // множественные значения
                             for (int i2 = 0; i2 < images.Count; i2++)
                             {
-                                TorlafenRefImage aRefImage = images[i2];
+                                AlfaRefImage aRefImage = images[i2];
                                 // Each sub-row reference keeps the definition's class and instance
                                 // and stores the 1-based position in the third component. For
                                 // example the third item becomes (ClassId, InstanceId, 3).
-                                TorlafenReference aRef = new TorlafenReference(aDefRef.ClassId, aDefRef.InstanceId, i2 + 1);
-                                TorlafenDataSetRow aSubValueRow = aValueRow.CreateSubRow();
+                                AlfaReference aRef = new AlfaReference(aDefRef.ClassId, aDefRef.InstanceId, i2 + 1);
+                                AlfaDataSetRow aSubValueRow = aValueRow.CreateSubRow();
                                 aSubValueRow.Reference = aRef;
                                 ds.SetValue(aSubValueRow, "ValueImage", aRefImage.Image);
                                 ds.SetValue(aSubValueRow, "RefValueRef", aRefImage.Reference);
@@ -645,17 +645,17 @@ namespace PrideRen
                 case AttributeType.atReference:
                     {
                         // объектная ссылка со сложным набором значений (например, способ доставки)
-                        TorlafenRefArray valueRefs = aValue.RefValue;
-                        TorlafenDataSet rangeDS = aDef.Range;
-                        TorlafenRefImageArray refRangeImages = null;
-                        TorlafenRefImage emptyRefImage = new TorlafenRefImage();
+                        AlfaRefArray valueRefs = aValue.RefValue;
+                        AlfaDataSet rangeDS = aDef.Range;
+                        AlfaRefImageArray refRangeImages = null;
+                        AlfaRefImage emptyRefImage = new AlfaRefImage();
                         if (!bReadOnly)
                         {
                             // The full reference range is resolved only for editing. In read-only
                             // mode refRangeImages stays null.
                             refRangeImages = GetRefImages(aDef.RefRange, true);
                         }
-                        TorlafenRefImageArray valueImages = GetRefImages(valueRefs, true);
+                        AlfaRefImageArray valueImages = GetRefImages(valueRefs, true);
                         if (!aDef.MultipleValues)
                         {
                             if (refRangeImages != null)
@@ -670,7 +670,7 @@ namespace PrideRen
                                 // read-only mode this yields null, so no editor is attached.
                                 rangeDS = CreateRefImageDataSet(refRangeImages, false);
                             }
-                            TorlafenRefImage currVal = emptyRefImage;
+                            AlfaRefImage currVal = emptyRefImage;
                             if (valueImages.Count > 0)
                             {
                                 currVal = valueImages[0];
@@ -695,35 +695,35 @@ namespace PrideRen
                             // множественные значения
                             for (int i2 = 0; i2 < valueImages.Count; i2++)
                             {
-                                TorlafenRefImage aRefImage = valueImages[i2];
-                                TorlafenReference aRef = new TorlafenReference(aDefRef.ClassId, aDefRef.InstanceId, i2 + 1);
-                                TorlafenDataSetRow aSubValueRow = aValueRow.CreateSubRow();
+                                AlfaRefImage aRefImage = valueImages[i2];
+                                AlfaReference aRef = new AlfaReference(aDefRef.ClassId, aDefRef.InstanceId, i2 + 1);
+                                AlfaDataSetRow aSubValueRow = aValueRow.CreateSubRow();
                                 aSubValueRow.Reference = aRef;
                                 ds.SetValue(aSubValueRow, "ValueImage", aRefImage.Image);
                                 ds.SetValue(aSubValueRow, "RefValueRef", aRefImage.Reference);
                             }
                             SetRowCategory(aValueRow.Rows, "RefItem");
                             int rangeCount = 0;
-                            if (!TorlafenDataSet.IsNullOrEmpty(rangeDS))
+                            if (!AlfaDataSet.IsNullOrEmpty(rangeDS))
                             {
                                 rangeCount = rangeDS.Count;
                             }
                             // A multi-value row shows a count summary instead of a value, built
                             // from the number of chosen items and the range size.
-                            aValueRow.Cells[imageColIndex].Set(TorlafenDataSet.GetAvailabilityText(valueImages.Count, rangeCount));
+                            aValueRow.Cells[imageColIndex].Set(AlfaDataSet.GetAvailabilityText(valueImages.Count, rangeCount));
                         }
                     }
                     break;
                 case AttributeType.atComplexReference:
                     {
                         string aStrVal = aValue.TextValue;
-                        TorlafenDataSet rangeDS = aDef.Range;
+                        AlfaDataSet rangeDS = aDef.Range;
                         if (!bReadOnly)
                         {
                             if (rangeDS == null)
                             {
                                 string aControlInfo = aDef.ControlInfo;
-                                TorlafenStrArray aVals = new TorlafenStrArray();
+                                AlfaStrArray aVals = new AlfaStrArray();
                                 aVals.SetFromText(aControlInfo);
                                 rangeDS = Cntx.CreateStringDataSet(aVals, false, false, false);
                             }
@@ -744,12 +744,12 @@ namespace PrideRen
                         {
                             // множественные значения
                             // значения хранятся в текстовом формате через запятую
-                            TorlafenStrArray aStrArray = new TorlafenStrArray(aStrVal, ',');
+                            AlfaStrArray aStrArray = new AlfaStrArray(aStrVal, ',');
                             for (int i2 = 0; i2 < aStrArray.Count; i2++)
                             {
                                 string aStrValue = aStrArray[i2];
-                                TorlafenReference aRef = new TorlafenReference(aDefRef.ClassId, aDefRef.InstanceId, i2 + 1);
-                                TorlafenDataSetRow aSubValueRow = aValueRow.CreateSubRow();
+                                AlfaReference aRef = new AlfaReference(aDefRef.ClassId, aDefRef.InstanceId, i2 + 1);
+                                AlfaDataSetRow aSubValueRow = aValueRow.CreateSubRow();
                                 aSubValueRow.Reference = aRef;
                                 aSubValueRow.Cells[imageColIndex].Set(aStrValue);
                                 if (rangeDS != null)
@@ -759,11 +759,11 @@ namespace PrideRen
                             }
                             SetRowCategory(aValueRow.Rows, "StringItem");
                             int rangeCount = 0;
-                            if (!TorlafenDataSet.IsNullOrEmpty(rangeDS))
+                            if (!AlfaDataSet.IsNullOrEmpty(rangeDS))
                             {
                                 rangeCount = rangeDS.Count;
                             }
-                            aValueRow.Cells[imageColIndex].Set(TorlafenDataSet.GetAvailabilityText(aStrArray.Count, rangeCount));
+                            aValueRow.Cells[imageColIndex].Set(AlfaDataSet.GetAvailabilityText(aStrArray.Count, rangeCount));
                         }
                     }
                     break;
@@ -794,7 +794,7 @@ namespace PrideRen
                 case AttributeType.atMemo:
                     {
                         string aStrVal = aValue.TextValue;
-                        TorlafenStrArray aMemoRows = new TorlafenStrArray();
+                        AlfaStrArray aMemoRows = new AlfaStrArray();
                         aMemoRows.SetFromText(aStrVal);
                         if (aMemoRows.Count > 1)
                         {
@@ -823,12 +823,12 @@ namespace PrideRen
         } // SetRowValue
         ////////////////////////////////////////////////////////////////////
         // сохранение для объекта в аргументе 1, примененного интерфейсного типа в формате DataSet
-        public void SaveChanges(TorlafenReference aSemObject, TorlafenDataSet currDS, AttributeValueArray prevValues)
+        public void SaveChanges(AlfaReference aSemObject, AlfaDataSet currDS, AttributeValueArray prevValues)
         {
             SaveChanges(aSemObject, currDS, prevValues, true);
         } // SaveChanges
         // сохранение для объекта в аргументе 1, примененного интерфейсного типа в формате DataSet или только проверка
-        public void SaveChanges(TorlafenReference aSemObject, TorlafenDataSet currDS, AttributeValueArray prevValues,
+        public void SaveChanges(AlfaReference aSemObject, AlfaDataSet currDS, AttributeValueArray prevValues,
                                 bool bInstanceSave)
         {
             Hashtable hash = new Hashtable();
@@ -851,7 +851,7 @@ namespace PrideRen
             RefHashArray valueRefs = new RefHashArray();
             for (int i = 0; i < currDS.Count; i++)
             {
-                TorlafenReference aValueRef = currDS[i].Reference;
+                AlfaReference aValueRef = currDS[i].Reference;
                 // The third reference component is zero only on top-level attribute rows. Sub-rows
                 // carry their 1-based position there and are read through their parent's Rows
                 // below.
@@ -859,12 +859,12 @@ namespace PrideRen
                 {
                     // значения колонок с числом > 0 - соответствующие строки добавлены пользователем
                     valueRefs.Adjoin(aValueRef);
-                    TorlafenDataSetRow aRow = currDS[i];
+                    AlfaDataSetRow aRow = currDS[i];
                     if (aRow.Tag != null && aRow.Tag is AttributeValue)
                     {
                         AttributeValue aValue = (AttributeValue)aRow.Tag;
-                        TorlafenReference aRef = aValue.Reference;
-                        TorlafenInstance rowInstance = null;
+                        AlfaReference aRef = aValue.Reference;
+                        AlfaInstance rowInstance = null;
                         if (bInstanceSave)
                         {
                             if (aRef.IsEmpty) // создаем новый экземпляр
@@ -909,11 +909,11 @@ namespace PrideRen
                             case AttributeType.atSingleReference:
                             case AttributeType.atReference:
                                 {
-                                    TorlafenRefArray prevRefs = aValue.RefValue;
+                                    AlfaRefArray prevRefs = aValue.RefValue;
                                     if (!aValue.Def.MultipleValues)
                                     {
-                                        TorlafenReference setRef = TorlafenReference.Empty;
-                                        TorlafenReference prevRef = TorlafenReference.Empty;
+                                        AlfaReference setRef = AlfaReference.Empty;
+                                        AlfaReference prevRef = AlfaReference.Empty;
                                         if (prevRefs.Count > 0)
                                         {
                                             prevRef = prevRefs[0];
@@ -948,23 +948,23 @@ namespace PrideRen
                                     else
                                     {
                                         // множественные значения
-                                        TorlafenRefArray currRefs = new TorlafenRefArray();
+                                        AlfaRefArray currRefs = new AlfaRefArray();
                                         if (aRow.Rows != null)
                                         {
                                             for (int s = 0; s < aRow.Rows.Count; s++)
                                             {
-                                                TorlafenReference setRef = aRow.Rows[s].GetReference(refColIndex);
+                                                AlfaReference setRef = aRow.Rows[s].GetReference(refColIndex);
                                                 currRefs.Add(setRef);
                                             }
                                         }
                                         if (bInstanceSave)
                                         {
-                                            TorlafenRefArray aDiff = null;
+                                            AlfaRefArray aDiff = null;
                                             // проверяем на наличие удаленных элементов
                                             aDiff = prevRefs.Difference(currRefs);
                                             for (int i2 = 0; i2 < aDiff.Count; i2++)
                                             {
-                                                TorlafenReference removedRef = aDiff[i2];
+                                                AlfaReference removedRef = aDiff[i2];
                                                 aValue.RefValue.Remove(removedRef);
                                                 Cntx.RemoveRelation(aRef, "RefArrayValue", removedRef);
                                             }
@@ -972,7 +972,7 @@ namespace PrideRen
                                             aDiff = currRefs.Difference(prevRefs);
                                             for (int i2 = 0; i2 < aDiff.Count; i2++)
                                             {
-                                                TorlafenReference addRef = aDiff[i2];
+                                                AlfaReference addRef = aDiff[i2];
                                                 aValue.RefValue.Add(addRef);
                                                 Cntx.AddRelation(aRef, "RefArrayValue", addRef);
                                             }
@@ -1001,7 +1001,7 @@ namespace PrideRen
                                     else
                                     {
                                         // множественные значения
-                                        TorlafenStrArray currVals = new TorlafenStrArray();
+                                        AlfaStrArray currVals = new AlfaStrArray();
                                         if (aRow.Rows != null)
                                         {
                                             for (int s = 0; s < aRow.Rows.Count; s++)
@@ -1077,7 +1077,7 @@ namespace PrideRen
                 RefHashArray removedRefs = new RefHashArray();
                 while (orig.MoveNext())
                 {
-                    TorlafenReference aDefRef = (TorlafenReference)orig.Key;
+                    AlfaReference aDefRef = (AlfaReference)orig.Key;
                     int aIndex = (int)orig.Value;
                     // значит было отображено для этого объекта и удалено из сетки
                     if (!valueRefs.Contains(aDefRef))
@@ -1094,11 +1094,11 @@ namespace PrideRen
         } // SaveChanges
         // Размещает значения атрибутов, отображенные в наборе данных, в массиве интерфейсных типов
         // Вызывается из метода SaveSheetValues() после проверок и до применения атрибутных значений к объектам
-        public void GetDataSetValues(TorlafenDataSet ds, AttributeValueArray values)
+        public void GetDataSetValues(AlfaDataSet ds, AttributeValueArray values)
         {
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenDataSetRow aRow = ds[i];
+                AlfaDataSetRow aRow = ds[i];
                 if (aRow.Tag != null && aRow.Tag is AttributeValue)
                 {
                     AttributeValue aValue = (AttributeValue)aRow.Tag;
@@ -1106,16 +1106,16 @@ namespace PrideRen
                 }
             }
         } // GetDataSetValues
-        private void SetStringRangeValue(TorlafenValue aValue, string aStrVal, TorlafenDataSet dsRange)
+        private void SetStringRangeValue(AlfaValue aValue, string aStrVal, AlfaDataSet dsRange)
         {
             for (int i = 0; i < dsRange.Count; i++)
             {
                 // Only the first column of each range row is compared. The first exact string
                 // match wins, and with no match the cell keeps its plain string.
-                TorlafenValue rangeValue = dsRange[i].Values[0];
-                if ((rangeValue is TorlafenStrValue) && (rangeValue.Defined()))
+                AlfaValue rangeValue = dsRange[i].Values[0];
+                if ((rangeValue is AlfaStrValue) && (rangeValue.Defined()))
                 {
-                    if (((TorlafenStrValue)rangeValue).Datum == aStrVal)
+                    if (((AlfaStrValue)rangeValue).Datum == aStrVal)
                     {
                         aValue.Set(rangeValue);
                         return;
@@ -1123,13 +1123,13 @@ namespace PrideRen
                 }
             }
         } // SetStringRangeValue
-        public TorlafenRefImageArray GetRefImages(TorlafenRefArray objRefs, bool bCheckEmptyImage)
+        public AlfaRefImageArray GetRefImages(AlfaRefArray objRefs, bool bCheckEmptyImage)
         {
-            TorlafenRefImageArray objImages = new TorlafenRefImageArray();
-            TorlafenRefArray newRefs = new TorlafenRefArray();
+            AlfaRefImageArray objImages = new AlfaRefImageArray();
+            AlfaRefArray newRefs = new AlfaRefArray();
             for (int i = 0; i < objRefs.Count; i++)
             {
-                TorlafenReference aRef = objRefs[i];
+                AlfaReference aRef = objRefs[i];
                 // Images are cached per manager in objImageHash, and only references not cached
                 // yet are requested from the model.
                 if (objImageHash[aRef] == null)
@@ -1139,10 +1139,10 @@ namespace PrideRen
             }
             if (newRefs.Count > 0)
             {
-                TorlafenRefImageArray newImages = Cntx.ModelSource.GetRefImages(newRefs, " ");
+                AlfaRefImageArray newImages = Cntx.ModelSource.GetRefImages(newRefs, " ");
                 for (int i = 0; i < newImages.Count; i++)
                 {
-                    TorlafenReference aRef = newImages[i].Reference;
+                    AlfaReference aRef = newImages[i].Reference;
                     string aImage = newImages[i].Image;
                     // Returned images that are already cached are not added again, which avoids
                     // Hashtable.Add throwing on duplicates.
@@ -1154,13 +1154,13 @@ namespace PrideRen
             }
             for (int i = 0; i < objRefs.Count; i++)
             {
-                TorlafenReference aRef = objRefs[i];
+                AlfaReference aRef = objRefs[i];
                 string aImage = (string)objImageHash[aRef];
                 // References the model returned no image for are left out, so the result may be
                 // shorter than objRefs and indexes do not line up.
                 if (aImage != null)
                 {
-                    TorlafenRefImage aRefImage = new TorlafenRefImage(aRef, aImage);
+                    AlfaRefImage aRefImage = new AlfaRefImage(aRef, aImage);
                     // An empty caption is shown as "Unknown object" only when bCheckEmptyImage is
                     // set. The cache keeps the empty string.
                     if (bCheckEmptyImage && aImage == "")
@@ -1172,15 +1172,15 @@ namespace PrideRen
             }
             return objImages;
         } // GetRefImages
-        public TorlafenDataSet CreateRefImageDataSet(TorlafenRefImageArray refImages, bool bAddClassColumn)
+        public AlfaDataSet CreateRefImageDataSet(AlfaRefImageArray refImages, bool bAddClassColumn)
         {
             // A null array yields null, which callers treat as "no range".
             if (refImages == null) return null;
-            TorlafenDataSet ds = Cntx.CreateDataSet("", "");
-            ds.AddColumn("Name", TorlafenValueType.String, false);
+            AlfaDataSet ds = Cntx.CreateDataSet("", "");
+            ds.AddColumn("Name", AlfaValueType.String, false);
             if (bAddClassColumn)
             {
-                ds.AddColumn("Class", TorlafenValueType.String, false);
+                ds.AddColumn("Class", AlfaValueType.String, false);
             }
             int nameColIndex = ds.GetColIndex("Name");
             // Without the class column this index is whatever GetColIndex returns for a missing
@@ -1188,8 +1188,8 @@ namespace PrideRen
             int classColIndex = ds.GetColIndex("Class");
             for (int i = 0; i < refImages.Count; i++)
             {
-                TorlafenRefImage refImage = refImages[i];
-                TorlafenDataSetRow aRow = ds.AddEmptyRow(refImage.Reference);
+                AlfaRefImage refImage = refImages[i];
+                AlfaDataSetRow aRow = ds.AddEmptyRow(refImage.Reference);
                 aRow[nameColIndex].Set(refImage.Image);
                 if (bAddClassColumn)
                 {
@@ -1197,7 +1197,7 @@ namespace PrideRen
                     aRow[classColIndex].Set(aClassCaption);
                 }
             }
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo(Tr.Translate("Name"), nameColIndex, 100);
             if (bAddClassColumn)
             {
@@ -1205,10 +1205,10 @@ namespace PrideRen
             }
             return ds;
         } // CreateRefImageDataSet
-        public TorlafenRefArray RemoveAttributeValues(TorlafenDataSet ds, TorlafenIntArray indexes)
+        public AlfaRefArray RemoveAttributeValues(AlfaDataSet ds, AlfaIntArray indexes)
         {
             // в аргументе 2 - индексы отображенных в наборе данных значений атрибутов к удалению
-            TorlafenRefArray aResult = new TorlafenRefArray();
+            AlfaRefArray aResult = new AlfaRefArray();
             int imageColIndex = ds.GetColIndex("ValueImage");
             // Indexes are sorted and walked from the highest down so that removing a row never
             // shifts the index of a row still waiting to be removed.
@@ -1217,14 +1217,14 @@ namespace PrideRen
             for (int i = indexes.Count - 1; i >= 0; i--)
             {
                 int aIndex = indexes[i];
-                TorlafenDataSetRow aRow = ds.Rows[aIndex];
+                AlfaDataSetRow aRow = ds.Rows[aIndex];
                 // A selected sub-row is handled through its parent attribute row, which holds the
                 // AttributeValue in Tag.
                 if (aRow.Parent != null)
                 {
                     aRow = aRow.Parent;
                 }
-                TorlafenReference aRef = aRow.Reference;
+                AlfaReference aRef = aRow.Reference;
                 if (aRow.Tag != null && aRow.Tag is AttributeValue)
                 {
                     AttributeValue aValue = (AttributeValue)aRow.Tag;
@@ -1278,17 +1278,17 @@ namespace PrideRen
                                         // and 4 to 2 and 3.
                                         for (int k = subIndex - 1; k < aRow.Rows.Count; k++)
                                         {
-                                            aRow.Rows[k].Reference = new TorlafenReference(aRef.ClassId, aRef.InstanceId, k + 1);
+                                            aRow.Rows[k].Reference = new AlfaReference(aRef.ClassId, aRef.InstanceId, k + 1);
                                         }
                                     }
                                     if (valueType == AttributeType.atString || valueType == AttributeType.atReference)
                                     {
-                                        TorlafenDataSetCellInfo aCellInfo = aRow.GetCellInfo(imageColIndex);
+                                        AlfaDataSetCellInfo aCellInfo = aRow.GetCellInfo(imageColIndex);
                                         int rangeCount = 0;
                                         int aRowSubCount = 0;
                                         if (aCellInfo != null)
                                         {
-                                            if (!TorlafenDataSet.IsNullOrEmpty(aCellInfo.Range))
+                                            if (!AlfaDataSet.IsNullOrEmpty(aCellInfo.Range))
                                             {
                                                 rangeCount = aCellInfo.Range.Count;
                                             }
@@ -1297,7 +1297,7 @@ namespace PrideRen
                                                 aRowSubCount = aRow.Rows.Count;
                                             }
                                         }
-                                        aRow.Cells[imageColIndex].Set(TorlafenDataSet.GetAvailabilityText(aRowSubCount, rangeCount));
+                                        aRow.Cells[imageColIndex].Set(AlfaDataSet.GetAvailabilityText(aRowSubCount, rangeCount));
                                     }
                                 }
                                 break;
@@ -1313,7 +1313,7 @@ namespace PrideRen
             }
             return aResult;
         } // RemoveAttributeValues
-        public void SetRowCategory(TorlafenDataSetRowArray rows, string aCategory)
+        public void SetRowCategory(AlfaDataSetRowArray rows, string aCategory)
         {
             if (rows == null) return;
             for (int i = 0; i < rows.Count; i++)
@@ -1325,22 +1325,22 @@ namespace PrideRen
         /// Creates values for all given definitions on the object and saves them as new instances
         /// through the normal grid save path, with nothing treated as removed.
         /// </summary>
-        public void CreateAttributeValueInstances(TorlafenReference aSemObject, TorlafenRefArray attrDefs)
+        public void CreateAttributeValueInstances(AlfaReference aSemObject, AlfaRefArray attrDefs)
         {
             AttributeValueArray values = CreateAttributeValues(aSemObject, attrDefs);
-            TorlafenDataSet ds = CreateAttributesDataSet(values, false);
+            AlfaDataSet ds = CreateAttributesDataSet(values, false);
             SaveChanges(aSemObject, ds, values);
         } // CreateAttributeValueInstances
-        public void SetUnremovableRows(TorlafenDataSetRowArray rows, TorlafenRefArray attrDefs)
+        public void SetUnremovableRows(AlfaDataSetRowArray rows, AlfaRefArray attrDefs)
         {
             if (rows == null) return;
             for (int i = 0; i < rows.Count; i++)
             {
-                TorlafenDataSetRow aRow = rows[i];
+                AlfaDataSetRow aRow = rows[i];
                 AttributeValue aValue = AttributeValue.GetValueObject(aRow);
                 if (aValue != null && aValue.Def != null)
                 {
-                    TorlafenReference aRef = aValue.Def.Reference;
+                    AlfaReference aRef = aValue.Def.Reference;
                     // Rows whose definition is in attrDefs are marked "Unremovable" and lose the
                     // "Removable" category set by SetRowValue.
                     if (!aRef.IsEmpty && attrDefs.Contains(aRef))
@@ -1351,7 +1351,7 @@ namespace PrideRen
             }
         } // SetUnremovableRows
         ////////////////////////////////////////////////////////////////////
-        protected ITorlafenContext cntx;
+        protected IAlfaContext cntx;
         protected Hashtable objImageHash = new Hashtable();
         protected static Hashtable nameDefHash = new Hashtable();
         protected static Hashtable refDefHash = new Hashtable();

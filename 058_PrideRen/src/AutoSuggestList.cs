@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -21,9 +21,9 @@ namespace PrideRen
         {
         }
 
-        public TorlafenRefArray SelectedValues = new TorlafenRefArray();
-        public TorlafenReference BaseReference = TorlafenReference.Empty;
-        public TorlafenReference ContextReference = TorlafenReference.Empty;
+        public AlfaRefArray SelectedValues = new AlfaRefArray();
+        public AlfaReference BaseReference = AlfaReference.Empty;
+        public AlfaReference ContextReference = AlfaReference.Empty;
 
         public void Clear()
         {
@@ -71,7 +71,7 @@ namespace PrideRen
         /// <summary>
         /// The base class only clears the list; subclasses supply the actual fetch.
         /// </summary>
-        public virtual void FetchNew(TorlafenReference fromId)
+        public virtual void FetchNew(AlfaReference fromId)
         {
             listSource = null;
         }
@@ -123,7 +123,7 @@ namespace PrideRen
         public virtual void FillData(string fromText)
         {
         }
-        public virtual void FillData(IEnumerable<TorlafenReference> objRef)
+        public virtual void FillData(IEnumerable<AlfaReference> objRef)
         {
         }
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix.Utilities;
 
 namespace PrideRen
@@ -18,9 +18,9 @@ namespace PrideRen
         /// Name of the table holding earlier search strings, which the query built from a control's
         /// previous searches reads.
         /// </summary>
-        public const string SEARCH_STRINGS_CLASS = "TORLAFEN_SEARCH_STRING_HISTORY";
+        public const string SEARCH_STRINGS_CLASS = "ALFA_SEARCH_STRING_HISTORY";
 
-        private TorlafenModelSource ms = null;
+        private AlfaModelSource ms = null;
         
         private string contentQuery = "";
         /// <summary>
@@ -29,7 +29,7 @@ namespace PrideRen
         /// </summary>
         private List<string> classNames = new List<string>();
 
-        public AutoSuggestSearchList(TorlafenModelSource aMS, string aClassName): base()
+        public AutoSuggestSearchList(AlfaModelSource aMS, string aClassName): base()
         {
             ms = aMS;
             if (!StringExtensions.IsEmptyOrNull(aClassName))
@@ -37,7 +37,7 @@ namespace PrideRen
                     classNames.Add(aClassName);
         }
 
-        public AutoSuggestSearchList(TorlafenModelSource aMS, IEnumerable<string> aClassNames)
+        public AutoSuggestSearchList(AlfaModelSource aMS, IEnumerable<string> aClassNames)
             : base()
         {
             ms = aMS;
@@ -49,7 +49,7 @@ namespace PrideRen
             }
         }
 
-        public AutoSuggestSearchList(TorlafenModelSource aMS, IEnumerable<string> aClassNames, string aContentQuery)
+        public AutoSuggestSearchList(AlfaModelSource aMS, IEnumerable<string> aClassNames, string aContentQuery)
             : this(aMS, aClassNames)
         {
             contentQuery = aContentQuery;
@@ -69,7 +69,7 @@ namespace PrideRen
         /// to an editor view, uses Aria, or is not a text Edit control; any exception is logged and
         /// also yields null.
         /// </summary>
-        public static AutoSuggestSearchList CreateFromControlPreviousSearchs(TorlafenControl aControl)
+        public static AutoSuggestSearchList CreateFromControlPreviousSearchs(AlfaControl aControl)
         {
             AutoSuggestSearchList autoSuggestSearchList = null;
 
@@ -83,7 +83,7 @@ namespace PrideRen
 
                 PresentationEvent presentationEvent = null;
                 if (aControl.Type == "Edit"
-                    && aControl.ControlDef.ValueType == TorlafenValueType.Text) 
+                    && aControl.ControlDef.ValueType == AlfaValueType.Text) 
                 {
                     presentationEvent = new PresentationEvent(aControl.View, PresentationEventType.Control_Edit, ButtonOperation.Searching);
                 }
@@ -104,12 +104,12 @@ namespace PrideRen
                 {
                     if (!aControl.View.BaseReference.IsEmpty)
                     {
-                        TorlafenClass cl = aControl.View.ModelSource.FindClassById(aControl.View.BaseReference.ClassId);
+                        AlfaClass cl = aControl.View.ModelSource.FindClassById(aControl.View.BaseReference.ClassId);
                         if (cl != null) baseClass = cl.Name;
                     }
                 }
 
-                TorlafenClass contextClass = null;
+                AlfaClass contextClass = null;
                 if (aControl.View.ContextInstance != null)
                     contextClass = aControl.View.ContextInstance.Class;
 
@@ -117,7 +117,7 @@ namespace PrideRen
                 
                 // Every row gets the same '0-0-0' reference because history entries are plain
                 // strings, not stored records.
-                contentQuery = "SELECT '0-0-0' AS REFSTR, SEARCH_STRING FROM TORLAFEN_SEARCH_STRING_HISTORY ";
+                contentQuery = "SELECT '0-0-0' AS REFSTR, SEARCH_STRING FROM ALFA_SEARCH_STRING_HISTORY ";
                 contentQuery += " WHERE CONTROL_ID = '" + EscapeSqlLiteral(aControl.Name) + "' ";
 
                 // Without this option, strings saved by every user for the same control are
@@ -148,7 +148,7 @@ namespace PrideRen
                 contentQuery += " AND CULTURE = " + aControl.View.ModelSource.CurrentCulture.LCID.ToString() + " ";
                 // The parameter prefix depends on the driver; GetQueryContentDataSet adds the
                 // pattern under both names so either form is filled.
-                if (TorlafenRunTimeEnv.Alias.DatabaseDriver == TorlafenDbDriverType.Oracle)                
+                if (AlfaRunTimeEnv.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)                
                 {
                     contentQuery += " AND SEARCH_STRING LIKE :SEARCH_PATTERN ";
                 }
@@ -175,7 +175,7 @@ namespace PrideRen
         /// info of the bound property; null is returned when neither a class nor a lookahead query
         /// is found.
         /// </summary>
-        public static AutoSuggestSearchList CreateFromControl(TorlafenControl aControl)
+        public static AutoSuggestSearchList CreateFromControl(AlfaControl aControl)
         {
             AutoSuggestSearchList autoSuggestSearchList = null;
 
@@ -190,10 +190,10 @@ namespace PrideRen
                 presentationEvent.ButtonId = aControl.Id;
                 aControl.View.PreprocessEvent(presentationEvent);
 
-                TorlafenSelectorInfo selectorInfo = presentationEvent.ActionInfo.SelectorInfo;
+                AlfaSelectorInfo selectorInfo = presentationEvent.ActionInfo.SelectorInfo;
 
                 string contentQuery = "";
-                TorlafenStrArray classNames = new TorlafenStrArray();
+                AlfaStrArray classNames = new AlfaStrArray();
 
                 if (selectorInfo != null)
                 {
@@ -211,10 +211,10 @@ namespace PrideRen
                     // and the view has a base reference.
                     if ((aControl.PropertyName != "") && !aControl.View.BaseReference.IsEmpty)
                     {
-                        TorlafenClass cl = aControl.View.ModelSource.FindClassById(aControl.View.BaseReference.ClassId);
+                        AlfaClass cl = aControl.View.ModelSource.FindClassById(aControl.View.BaseReference.ClassId);
                         if (cl != null)
                         {
-                            TorlafenProperty prop = cl.GetProperty(aControl.PropertyName);
+                            AlfaProperty prop = cl.GetProperty(aControl.PropertyName);
                             if ((prop != null) && (prop.TypeInfo != null) && (prop.TypeInfo.Count > 0)) classNames.Set(prop.TypeInfo);
                         }
                     }
@@ -246,14 +246,14 @@ namespace PrideRen
             if (!classNames.Any() && (contentQuery == ""))
              return;
             
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
 
             if (contentQuery != "")
                 ds = GetQueryContentDataSet(fromText);
             else 
                 ds = GetStandardContentDataSet(fromText);
 
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            if (AlfaDataSet.IsNullOrEmpty(ds))
                 return;
 
             // Each row becomes one reference-and-image entry, joined with a single space when
@@ -261,16 +261,16 @@ namespace PrideRen
             object[] newContent = new object[ds.Count];
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenRefImage info = ds.GetRefImage(i, " ");
+                AlfaRefImage info = ds.GetRefImage(i, " ");
                 newContent[i] = info;
             }
 
             listSource = newContent;
         }
 
-        private TorlafenDataSet GetQueryContentDataSet(string fromText)
+        private AlfaDataSet GetQueryContentDataSet(string fromText)
         {
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
 
             if (contentQuery == "")
              return ds;
@@ -279,7 +279,7 @@ namespace PrideRen
             // is sent as 'ab%'.
             fromText = fromText.Replace("'", "''");
             fromText = "'" + fromText + "%'";
-            var param = new TorlafenNameValueCollection(4);
+            var param = new AlfaNameValueCollection(4);
             param.Add(":SEARCH_PATTERN", fromText);
             param.Add("@SEARCH_PATTERN", fromText);
 
@@ -293,9 +293,9 @@ namespace PrideRen
         /// Runs one query for each class and caps each at 20 rows, so three classes can give up to
         /// 60 rows; a class that fails is logged and skipped while the rest still run.
         /// </summary>
-        private TorlafenDataSet GetStandardContentDataSet(string fromText)
+        private AlfaDataSet GetStandardContentDataSet(string fromText)
         {
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
 
             if (!classNames.Any())
              return ds;
@@ -304,7 +304,7 @@ namespace PrideRen
 
             ds = ms.Context.CreateDataSet();
 
-            ds.AddColumn("Name", TorlafenValueType.Text, false);
+            ds.AddColumn("Name", AlfaValueType.Text, false);
             multiClass = (classNames.Count > 1);
             foreach (string className in classNames)
             {
@@ -314,7 +314,7 @@ namespace PrideRen
                     string searchField = "";
 
                     //Buscar las propiedades personalizadas
-                    TorlafenClassSettings classSettings = ms.Solution.GetClassSettings(className);
+                    AlfaClassSettings classSettings = ms.Solution.GetClassSettings(className);
                     // Solution settings win over the view manager defaults, and Name is used when
                     // both leave a field blank.
                     if (classSettings != null)
@@ -338,13 +338,13 @@ namespace PrideRen
                     string stereotypeName = "";
                     // ParseClassName splits off any stereotype into stereotypeName; the row filter
                     // on it only applies when the class has a Stereotype property.
-                    string parsedClassName = TorlafenClass.ParseClassName(className, ref stereotypeName);
+                    string parsedClassName = AlfaClass.ParseClassName(className, ref stereotypeName);
 
-                    TorlafenSql sql = new TorlafenSql(parsedClassName, imageProperties, searchField);
+                    AlfaSql sql = new AlfaSql(parsedClassName, imageProperties, searchField);
 
                     if (!string.IsNullOrEmpty(stereotypeName))
                     {
-                        TorlafenClass cl = ms.FindClassByName(parsedClassName);
+                        AlfaClass cl = ms.FindClassByName(parsedClassName);
                         if ( cl!= null && cl.HasProperty("Stereotype"))
                             sql.Where = "Stereotype = '" + EscapeSqlLiteral(stereotypeName) + "'";
                     }
@@ -363,7 +363,7 @@ namespace PrideRen
 
                     // SearchProperty may hold a comma-separated list; each field gets a prefix
                     // LIKE, and when there are several they are wrapped as (OR ...).
-                    TorlafenStrArray properties = new TorlafenStrArray(searchField, ',');
+                    AlfaStrArray properties = new AlfaStrArray(searchField, ',');
                     string where = "";
 
                     for (int i = 0; i < properties.Count; i++)
@@ -376,12 +376,12 @@ namespace PrideRen
                     // This assignment replaces the stereotype filter set above.
                     sql.Where = where;
 
-                    TorlafenDataSet dsAux = ms.GetDataSet(sql);
-                    if (!TorlafenDataSet.IsNullOrEmpty(dsAux))
+                    AlfaDataSet dsAux = ms.GetDataSet(sql);
+                    if (!AlfaDataSet.IsNullOrEmpty(dsAux))
                     {
                         for (int i = 0; i < dsAux.Count; i++)
                         {
-                            TorlafenRefImage info = dsAux.GetRefImage(i, " ");
+                            AlfaRefImage info = dsAux.GetRefImage(i, " ");
 
                             int stereotype = dsAux[i].Stereotype;
                             string tag = "";
@@ -391,14 +391,14 @@ namespace PrideRen
                             // as in "Smith (Customer)".
                             if (multiClass)
                             {
-                                TorlafenClass cl = ms.FindClassById(info.Reference.ClassId);
+                                AlfaClass cl = ms.FindClassById(info.Reference.ClassId);
                                 if (cl != null)
                                 {
                                     // A stereotype of -1 or one outside the class's list falls
                                     // back to the class caption.
                                     if (stereotype != -1 && stereotype < cl.Stereotypes.Count)
                                     {
-                                        TorlafenStereotype st = cl.Stereotypes[stereotype];
+                                        AlfaStereotype st = cl.Stereotypes[stereotype];
                                         tag = Tr.TranslateMM(st.Caption);
                                     }
                                     else tag = Tr.TranslateMM(cl.Caption);
@@ -407,7 +407,7 @@ namespace PrideRen
                                 if (tag != "") info.Image = info.Image + " (" + tag + ")";
                             }
 
-                            TorlafenDataSetRow newrow = ds.AddEmptyRow(info.Reference);
+                            AlfaDataSetRow newrow = ds.AddEmptyRow(info.Reference);
                             newrow.Stereotype = stereotype;
                             newrow[0].Set(info.Image);
                         }

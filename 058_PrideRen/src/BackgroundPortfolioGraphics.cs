@@ -5,7 +5,7 @@ using QuanoLix;
 
 namespace PrideRen
 {
-    public class BackgroundPortfolioGraphics : TorlafenPortfolioGraphics
+    public class BackgroundPortfolioGraphics : AlfaPortfolioGraphics
     {
         protected BackgroundPortfolioInfo backInfo = new BackgroundPortfolioInfo();
 
@@ -25,9 +25,9 @@ namespace PrideRen
             get { return (portfolioData == null || portfolioData.Count == 0 || backInfo.Range.Count == 0); }
         }
 
-        public override TorlafenPOLegendGroup CreateDefaultLegend(TorlafenPOLegend aLegend)
+        public override AlfaPOLegendGroup CreateDefaultLegend(AlfaPOLegend aLegend)
         {
-            TorlafenPOLegendGroup aGroup = base.CreateDefaultLegend(aLegend);
+            AlfaPOLegendGroup aGroup = base.CreateDefaultLegend(aLegend);
 
             // One legend group per colour index (series). A checkerboard shows only the first.
             int aMaxRange = backInfo.Range.GetMaxColorRange();
@@ -36,7 +36,7 @@ namespace PrideRen
 
             // The base group is retitled only when at least one series follows.
             if (aMaxRange > 0)
-                aGroup.Text = TorlafenCore.Tr.Translate("Objects");
+                aGroup.Text = AlfaCore.Tr.Translate("Objects");
 
             for (int i = 0; i < aMaxRange; i++)
             {
@@ -45,7 +45,7 @@ namespace PrideRen
                     aCaption = backInfo.Captions[i];
                 // Missing or empty captions fall back to "Series n", numbered from 1.
                 if (aCaption == "")
-                    aCaption = TorlafenCore.Tr.Translate("Series") + " " + (i + 1);
+                    aCaption = AlfaCore.Tr.Translate("Series") + " " + (i + 1);
 
                 aGroup = aLegend.CreateGroup(aCaption);
 
@@ -70,7 +70,7 @@ namespace PrideRen
         /// <summary>
         /// Applies no per-item properties for background charts.
         /// </summary>
-        protected override void SetLegendItemProperties(TorlafenPOLegendItem aPOItem, TorlafenPOLegendItem anItem)
+        protected override void SetLegendItemProperties(AlfaPOLegendItem aPOItem, AlfaPOLegendItem anItem)
         {
         }
     }

@@ -13,7 +13,7 @@ namespace PrideRen
         protected BackgroundPortfolioType type = BackgroundPortfolioType.Wave;
         protected ChartColorRangeArray range = new ChartColorRangeArray();
         protected BackgroundPortfolioOrientation orientation = BackgroundPortfolioOrientation.Left2Right;
-        protected TorlafenStrArray captions = new TorlafenStrArray();
+        protected AlfaStrArray captions = new AlfaStrArray();
 
         public BackgroundPortfolioInfo()
         {
@@ -37,7 +37,7 @@ namespace PrideRen
             set { orientation = value; }
         }
 
-        public TorlafenStrArray Captions
+        public AlfaStrArray Captions
         {
             get { return captions; }
             set { captions = value; }

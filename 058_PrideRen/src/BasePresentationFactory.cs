@@ -9,15 +9,15 @@ namespace PrideRen
 	/// </summary>
 	public abstract class BasePresentationFactory
 	{
-		protected readonly TorlafenPresentationManager pm;
+		protected readonly AlfaPresentationManager pm;
 
-		internal BasePresentationFactory(Infrastructure.ITorlafenPresentationManagerAccessor aPmAccessor)
+		internal BasePresentationFactory(Infrastructure.IAlfaPresentationManagerAccessor aPmAccessor)
 		{
 			var presentationManager = aPmAccessor.PresentationManager;
 			if (presentationManager == null)
 			{
-				throw new InvalidOperationException(nameof(TorlafenPresentationManager) + " is not available via " +
-													nameof(Infrastructure.ITorlafenPresentationManagerAccessor));
+				throw new InvalidOperationException(nameof(AlfaPresentationManager) + " is not available via " +
+													nameof(Infrastructure.IAlfaPresentationManagerAccessor));
 			}
 
 			pm = presentationManager;

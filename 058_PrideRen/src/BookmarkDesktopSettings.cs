@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen;
 
@@ -15,7 +15,7 @@ public class BookmarkDesktopSettings
   private string dsSelection = "";
   private BookmarkDesktopViewType bmViewType = BookmarkDesktopViewType.Tree;
 
-  public BookmarkDesktopSettings(TorlafenBookmarkDesktop aPO)
+  public BookmarkDesktopSettings(AlfaBookmarkDesktop aPO)
   {
     // The key is a constant, so every bookmark desktop shares one settings entry.
     key = BookmarkDesktopSettings.CreateHashKey(aPO);
@@ -28,13 +28,13 @@ public class BookmarkDesktopSettings
     // selected reference is kept.
     if (aPO.DataSet == null)
       return;
-    TorlafenRefArray selection = aPO.DataSet.Selection;
+    AlfaRefArray selection = aPO.DataSet.Selection;
     if (selection.Count == 0)
       return;
     this.dsSelection = ((object) selection[0]).ToString();
   }
 
-  public static string CreateHashKey(TorlafenBookmarkDesktop aPO) => "BOOKMARKDESKTOP";
+  public static string CreateHashKey(AlfaBookmarkDesktop aPO) => "BOOKMARKDESKTOP";
 
   public string HashKey => this.key;
 

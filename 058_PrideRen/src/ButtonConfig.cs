@@ -35,7 +35,7 @@ namespace PrideRen
         /// </summary>
         public string ConfirmMessage { get; set; } = "";
         public ButtonLocation? Location { get; set; }
-        public TorlafenButtonType? Type { get; set; }
+        public AlfaButtonType? Type { get; set; }
         public string XmlDef { get; set; }
         public string Parameters { get; set; }
     }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -11,9 +11,9 @@ namespace PrideRen
     {
         public string FullClassName { get; set; }
 
-        public TorlafenReference BaseReference { get; set; }
+        public AlfaReference BaseReference { get; set; }
 
-        public TorlafenReference ContextReference { get; set; }
+        public AlfaReference ContextReference { get; set; }
 
         /// <summary>
         /// IsAllowed compares this with "ContentArea" and "DataWorkbench". Any other value hides
@@ -28,13 +28,13 @@ namespace PrideRen
         public ButtonOperation ButtonOperation { get; set; }
 
         public ClassOperation ClassOperation { get; set; }
-        public TorlafenClass OperationClass { get; set; }
+        public AlfaClass OperationClass { get; set; }
 
         public string BaseClassFullName { get; set; }
 
         public string BaseClassName { get; set; }
 
-        public ButtonFactoryContext(TorlafenModelSource modelSource, ClassOperation classOperation, string baseClassFullName, string baseClassName, TorlafenClass operationClass, string fullClassName, TorlafenReference baseReference, TorlafenReference cntxReference, string currentObject, string stereotype, string className)
+        public ButtonFactoryContext(AlfaModelSource modelSource, ClassOperation classOperation, string baseClassFullName, string baseClassName, AlfaClass operationClass, string fullClassName, AlfaReference baseReference, AlfaReference cntxReference, string currentObject, string stereotype, string className)
 
         {
             FullClassName = fullClassName;

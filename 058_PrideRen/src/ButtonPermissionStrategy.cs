@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 using MibeNor;
 using System;
 

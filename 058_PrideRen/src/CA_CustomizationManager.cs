@@ -1,8 +1,8 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ContentAreaRepository;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.Infrastructure.WidspreadChanges;
+using AlfaCore;
+using AlfaCore.ContentAreaRepository;
+using AlfaCore.Infrastructure;
+using AlfaCore.Infrastructure.WidspreadChanges;
 using PrideRen.Infrastructure;
 using DevExpress.Data.Utils;
 using Newtonsoft.Json;
@@ -18,14 +18,14 @@ namespace PrideRen
     /// </summary>
     public class CA_CustomizationManager
     {
-        private TorlafenModelSource ms = null;
+        private AlfaModelSource ms = null;
 
-        public CA_CustomizationManager(ITorlafenPresentationManagerAccessor aPmAccessor)
+        public CA_CustomizationManager(IAlfaPresentationManagerAccessor aPmAccessor)
         {
             ms = aPmAccessor.PresentationManager.ModelSource;
         }
 
-        public bool IsEndUserPage(TorlafenObjectView anObjView, ObjectViewBaseDef aDef, string aName)
+        public bool IsEndUserPage(AlfaObjectView anObjView, ObjectViewBaseDef aDef, string aName)
         {
             bool isEndUserPage = false;
             // A page counts as an end-user page only if its name has the custom page form for this
@@ -34,10 +34,10 @@ namespace PrideRen
             if (CA_CustomizationManagerDef.IsCustomPageName(aName, aDef.Name))
             {
                 isEndUserPage = true;
-                TorlafenObjectViewDef originalDef = ms.ViewManager.ObjectViews.FindByName(aDef.Name);
+                AlfaObjectViewDef originalDef = ms.ViewManager.ObjectViews.FindByName(aDef.Name);
                 if (originalDef != null)
                 {
-                    isEndUserPage = !originalDef.Entries.Any(e => e.Type == TorlafenViewEntry.Types.EmbeddedPage && e.Name == aName);
+                    isEndUserPage = !originalDef.Entries.Any(e => e.Type == AlfaViewEntry.Types.EmbeddedPage && e.Name == aName);
                 }
             }
             return isEndUserPage;
@@ -47,7 +47,7 @@ namespace PrideRen
         /// Two definitions are equal when their indented JSON strings match exactly, so any
         /// serialized property counts, including property order as the serializer writes it.
         /// </summary>
-        public static bool AreDefsEqual(TorlafenObjectDef o1, TorlafenObjectDef o2)
+        public static bool AreDefsEqual(AlfaObjectDef o1, AlfaObjectDef o2)
         {
             string json1 = JsonConvert.SerializeObject(o1, Formatting.Indented);
             string json2 = JsonConvert.SerializeObject(o2, Formatting.Indented);
@@ -55,7 +55,7 @@ namespace PrideRen
             return json1.Equals(json2);
         }
 
-        public static bool ArePagesEqual(TorlafenViewEntry p1, TorlafenViewEntry p2)
+        public static bool ArePagesEqual(AlfaViewEntry p1, AlfaViewEntry p2)
         {
             bool bRet = true;
 
@@ -81,7 +81,7 @@ namespace PrideRen
             return bRet;
         }
 
-        public string GetSelectedPageLayoutString(TorlafenObjectView anObjView)
+        public string GetSelectedPageLayoutString(AlfaObjectView anObjView)
         {
             string strLayout = String.Empty;
 
@@ -115,11 +115,11 @@ namespace PrideRen
         /// user definition older than the original is merged, saved back and re-read. Returns null
         /// when there is no original definition.
         /// </summary>
-        public T GetObjectDefinitionForRender<T>(TorlafenObjectView anObjectView, ObjectViewBaseDef aDef) where T : ObjectViewBaseDef
+        public T GetObjectDefinitionForRender<T>(AlfaObjectView anObjectView, ObjectViewBaseDef aDef) where T : ObjectViewBaseDef
         {
             // Designer mode is known only through the view's application. With no view, the code
             // runs as a non-designer session.
-            bool bFromDesigner = anObjectView.View?.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
+            bool bFromDesigner = anObjectView.View?.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
             var originalDef = GetObjectDefinition<ObjectViewBaseDef>(anObjectView, aDef, CA_CustomizationManagerDef.DefinitionSource.Original).Item1;
 
             if (originalDef == null)
@@ -133,7 +133,7 @@ namespace PrideRen
             ConfigPropagationType configType = ConfigPropagationType.Unpropagated;
             // A user definition is used only together with the reference of its customization
             // record. Without that reference the original definition is rendered.
-            if (userDef != null && !TorlafenReference.IsNullOrEmpty(userRef))
+            if (userDef != null && !AlfaReference.IsNullOrEmpty(userRef))
             {
                 rendDef = userDef;
                 CA_ExpandCustomizationManager caECm = null;
@@ -153,12 +153,12 @@ namespace PrideRen
                         {
                             for (int i = 0; i < anObjectView.ContentAreaCustomizationDataSet.Count; i++)
                             {
-                                TorlafenReference objRef = anObjectView.ContentAreaCustomizationDataSet[i].Reference;
-                                if (!TorlafenReference.IsNullOrEmpty(objRef) && objRef == userRef)
+                                AlfaReference objRef = anObjectView.ContentAreaCustomizationDataSet[i].Reference;
+                                if (!AlfaReference.IsNullOrEmpty(objRef) && objRef == userRef)
                                 {
                                     // Only rows that carry an owner are updated. Rows without an
                                     // owner are left unchanged in the cached dataset.
-                                    if (!TorlafenReference.IsNullOrEmpty(anObjectView.ContentAreaCustomizationDataSet.GetReference(i, "OWNER")))
+                                    if (!AlfaReference.IsNullOrEmpty(anObjectView.ContentAreaCustomizationDataSet.GetReference(i, "OWNER")))
                                     {
                                         anObjectView.ContentAreaCustomizationDataSet.PutValue(i, "CONTENT", definition);
                                     }
@@ -177,24 +177,24 @@ namespace PrideRen
                     configType = ConfigPropagationType.Merged;
                     caECm ??= new CA_ExpandCustomizationManager(ms);
                     rendDef = caECm.MergeExpandAndUserConfigurations(originalDef, userDef);
-                    if (rendDef is TorlafenObjectViewDef rendTorlafenDef)
+                    if (rendDef is AlfaObjectViewDef rendAlfaDef)
                     {
                         //Merge layaouts also
-                        rendTorlafenDef.UpdateLastUpdateVersion();
-                        var definition = JsonUtils.SerializeObject(rendTorlafenDef, false, true);
-                        var layoutStr = rendTorlafenDef.UserDefinedLayout;
+                        rendAlfaDef.UpdateLastUpdateVersion();
+                        var definition = JsonUtils.SerializeObject(rendAlfaDef, false, true);
+                        var layoutStr = rendAlfaDef.UserDefinedLayout;
                         //Update data set with new def.
                         if (anObjectView.ContentAreaCustomizationDataSet != null)
                         {
                             for (int i = 0; i < anObjectView.ContentAreaCustomizationDataSet.Count; i++)
                             {
-                                TorlafenReference objRef = anObjectView.ContentAreaCustomizationDataSet[i].Reference;
-                                if (!TorlafenReference.IsNullOrEmpty(objRef) && objRef == userRef)
+                                AlfaReference objRef = anObjectView.ContentAreaCustomizationDataSet[i].Reference;
+                                if (!AlfaReference.IsNullOrEmpty(objRef) && objRef == userRef)
                                 {
-                                    if (!TorlafenReference.IsNullOrEmpty(anObjectView.ContentAreaCustomizationDataSet.GetReference(i, "OWNER")))
+                                    if (!AlfaReference.IsNullOrEmpty(anObjectView.ContentAreaCustomizationDataSet.GetReference(i, "OWNER")))
                                     {
                                         anObjectView.ContentAreaCustomizationDataSet.PutValue(i, "CONTENT", definition);
-                                        anObjectView.ContentAreaCustomizationDataSet.PutValue(i, "LAYOUT", rendTorlafenDef.UserDefinedLayout);
+                                        anObjectView.ContentAreaCustomizationDataSet.PutValue(i, "LAYOUT", rendAlfaDef.UserDefinedLayout);
                                     }
                                 }
                             }
@@ -202,7 +202,7 @@ namespace PrideRen
 
                         // After saving, the definition is rebuilt from the serialized string, so
                         // the caller gets a copy separate from the instance that was saved.
-                        caECm.SaveUserConfiguration(rendTorlafenDef, userRef);
+                        caECm.SaveUserConfiguration(rendAlfaDef, userRef);
                         rendDef = caECm.GetObjectDefinitionFromStrings(definition);
                     }
                 }
@@ -221,21 +221,21 @@ namespace PrideRen
         /// there is no stored content, or deserialization fails, the definition is null and the
         /// reference is the default.
         /// </summary>
-        public (T, TorlafenReference) GetObjectDefinition<T>(TorlafenObjectView anObjectView, ObjectViewBaseDef aDef, CA_CustomizationManagerDef.DefinitionSource defSec) where T : ObjectViewBaseDef
+        public (T, AlfaReference) GetObjectDefinition<T>(AlfaObjectView anObjectView, ObjectViewBaseDef aDef, CA_CustomizationManagerDef.DefinitionSource defSec) where T : ObjectViewBaseDef
         {
-            bool bFromDesigner = anObjectView.View?.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
-            TorlafenObjectDef resDef = null;
-            var userRef = default(TorlafenReference);
-            TorlafenReference objRef = aDef.Reference;
+            bool bFromDesigner = anObjectView.View?.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
+            AlfaObjectDef resDef = null;
+            var userRef = default(AlfaReference);
+            AlfaReference objRef = aDef.Reference;
             switch (defSec)
             {
                 case CA_CustomizationManagerDef.DefinitionSource.Original:
-                    resDef = aDef is TorlafenObjectViewDef ? ms.ViewManager.GetObjectViewDef(aDef.Name) : ms.ViewManager.GetWorkSpaceDef(aDef.Name);
+                    resDef = aDef is AlfaObjectViewDef ? ms.ViewManager.GetObjectViewDef(aDef.Name) : ms.ViewManager.GetWorkSpaceDef(aDef.Name);
                     if (resDef != null)
                     {
-                        resDef = aDef is TorlafenObjectViewDef
-                            ? new TorlafenObjectViewDef((TorlafenObjectViewDef)resDef)
-                            : (TorlafenObjectDef)new TorlafenWorkSpaceDef((TorlafenWorkSpaceDef)resDef);
+                        resDef = aDef is AlfaObjectViewDef
+                            ? new AlfaObjectViewDef((AlfaObjectViewDef)resDef)
+                            : (AlfaObjectDef)new AlfaWorkSpaceDef((AlfaWorkSpaceDef)resDef);
                         resDef.Reference = objRef;
                     }
 
@@ -262,9 +262,9 @@ namespace PrideRen
             return ((T)resDef, userRef);
         }
 
-        public void UpdateDefinition(TorlafenObjectView anObjView)
+        public void UpdateDefinition(AlfaObjectView anObjView)
         {
-            bool bFromDesigner = anObjView.View?.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
+            bool bFromDesigner = anObjView.View?.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
             var t = GetFromToForPropagation(anObjView);
 
             var userDef = t.Item2;
@@ -279,7 +279,7 @@ namespace PrideRen
             anObjView.View.RecreateObjectView();
         }
 
-        public void KeepDefinition(TorlafenObjectView anObjView)
+        public void KeepDefinition(AlfaObjectView anObjView)
         {
             var t = GetFromToForPropagation(anObjView);
 
@@ -305,7 +305,7 @@ namespace PrideRen
         /// </summary>
         /// <param name="anObjView"></param>
         /// <returns></returns>
-        private (ObjectViewBaseDef, ObjectViewBaseDef) GetFromToForPropagation(TorlafenObjectView anObjView)
+        private (ObjectViewBaseDef, ObjectViewBaseDef) GetFromToForPropagation(AlfaObjectView anObjView)
         {
             ObjectViewBaseDef from = null, to = null;
             // Both values stay null unless the view was rendered from a merge, so callers
@@ -322,9 +322,9 @@ namespace PrideRen
         /// Souce C# code that accesses the content area dataset
         /// </summary>
         /// <returns></returns>
-        public TorlafenDataSet GetCstmzDataset(TorlafenReference objRef, bool bFromDesigner)
+        public AlfaDataSet GetCstmzDataset(AlfaReference objRef, bool bFromDesigner)
         {
-            TorlafenSql aSql = new TorlafenSql(CA_CustomizationManagerDef.CA_CSTMZ_TABLE_NAME, "REFSTR, OWNER" +
+            AlfaSql aSql = new AlfaSql(CA_CustomizationManagerDef.CA_CSTMZ_TABLE_NAME, "REFSTR, OWNER" +
                 ",OBJECT,CONTENT,LAYOUT");
             // The filter uses a prefix form, "(AND a b c)". Designer records carry
             // IS_EXPAND_CONFIG = 1. User records have it null or 0. The two kinds never match each
@@ -345,9 +345,9 @@ namespace PrideRen
         /// <summary>
         /// Source C# code to access the datset for all users
         /// </summary>
-        public TorlafenDataSet GetAllCstmzDataSet(TorlafenReference objRef, bool bFromDesigner)
+        public AlfaDataSet GetAllCstmzDataSet(AlfaReference objRef, bool bFromDesigner)
         {
-            TorlafenSql aSql = new TorlafenSql(CA_CustomizationManagerDef.CA_CSTMZ_TABLE_NAME, "REFSTR, OWNER" +
+            AlfaSql aSql = new AlfaSql(CA_CustomizationManagerDef.CA_CSTMZ_TABLE_NAME, "REFSTR, OWNER" +
                 ",OBJECT,CONTENT,LAYOUT");
             aSql.Where = $"(AND (OR {CA_CustomizationManagerDef.OWNER_COL} = '{ms.User.Reference}' " +
                 $") ";
@@ -366,11 +366,11 @@ namespace PrideRen
         /// <summary>
         /// Source C# code filters dataset so that only infromation that belongs to the current user is in the result
         /// </summary>
-        public TorlafenDataSet GetCstmzDatasetFromDataSet(TorlafenDataSet ds)
+        public AlfaDataSet GetCstmzDatasetFromDataSet(AlfaDataSet ds)
         {
             // Only rows owned by the current user are kept, and the OWNER column is then dropped
             // from the copy. Returns null when the source has no OWNER column.
-            TorlafenDataSet userConfDs = new TorlafenDataSet();
+            AlfaDataSet userConfDs = new AlfaDataSet();
             userConfDs.CopyFrom(ds);
 
             //We have to store a user so that query for object from the same user always returns results
@@ -385,7 +385,7 @@ namespace PrideRen
             for (int i = ds.Count - 1; i >= 0; i--)
             {
                 var userValue = ds.GetReference(i, "OWNER");
-                if (TorlafenReference.IsNullOrEmpty(userValue))
+                if (AlfaReference.IsNullOrEmpty(userValue))
                 {
                     userConfDs.RemoveRow(ds[i].Reference);
                 }
@@ -402,9 +402,9 @@ namespace PrideRen
             return userConfDs;
         }
 
-        public TorlafenObjectViewDef GetDefBeforeUser(TorlafenObjectView anObjView)
+        public AlfaObjectViewDef GetDefBeforeUser(AlfaObjectView anObjView)
         {
-            var (defBeforeUser, _) = GetObjectDefinition<TorlafenObjectViewDef>(anObjView, anObjView.BaseDef, CA_CustomizationManagerDef.DefinitionSource.Original);
+            var (defBeforeUser, _) = GetObjectDefinition<AlfaObjectViewDef>(anObjView, anObjView.BaseDef, CA_CustomizationManagerDef.DefinitionSource.Original);
             return defBeforeUser;
         }
 
@@ -412,23 +412,23 @@ namespace PrideRen
         /// Function deletes customization for the page for current user and object view definition from the database.
         /// It does not update the associated layout.
         /// </summary>
-        public void DeletePageCstmzFromDb(TorlafenObjectView anObjView, string pageName)
+        public void DeletePageCstmzFromDb(AlfaObjectView anObjView, string pageName)
         {
-            bool bFromDesigner = anObjView.View?.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
-            TorlafenObjectViewDef aDef = anObjView.ObjectViewDef;
-            TorlafenReference objRef = GetObjectDefReference(anObjView);
+            bool bFromDesigner = anObjView.View?.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
+            AlfaObjectViewDef aDef = anObjView.ObjectViewDef;
+            AlfaReference objRef = GetObjectDefReference(anObjView);
             //Are we dealing with defined PAGE entry 
-            TorlafenViewEntry pageEntry = aDef.Entries.Where(e => (e.Name == pageName) && (e.Type == TorlafenViewEntry.Types.EmbeddedPage)).FirstOrDefault();
+            AlfaViewEntry pageEntry = aDef.Entries.Where(e => (e.Name == pageName) && (e.Type == AlfaViewEntry.Types.EmbeddedPage)).FirstOrDefault();
 
             //Get orginal definition before user
-            TorlafenObjectViewDef originalDef = GetDefBeforeUser(anObjView);
+            AlfaObjectViewDef originalDef = GetDefBeforeUser(anObjView);
             if (originalDef != null)
             {
-                originalDef = new TorlafenObjectViewDef(originalDef);
+                originalDef = new AlfaObjectViewDef(originalDef);
             }
 
-            TorlafenViewEntry designPageEntry = null;
-            designPageEntry = originalDef?.Entries.Where(e => (e.Name == pageName) && (e.Type == TorlafenViewEntry.Types.EmbeddedPage)).FirstOrDefault();
+            AlfaViewEntry designPageEntry = null;
+            designPageEntry = originalDef?.Entries.Where(e => (e.Name == pageName) && (e.Type == AlfaViewEntry.Types.EmbeddedPage)).FirstOrDefault();
 
             if (pageEntry != null)
             {
@@ -437,16 +437,16 @@ namespace PrideRen
 
                 //Find out sub entries that refer to contet repository
                 //Get there keys
-                TorlafenStrArray dwbSubItemKeys = new TorlafenStrArray();
+                AlfaStrArray dwbSubItemKeys = new AlfaStrArray();
 
                 if (pageEntry.SubEntries.Count > 0)
                 {
                     for (int j = 0; j < pageEntry.SubEntries.Count; j++)
                     {
-                        TorlafenViewEntry subEntry = pageEntry.SubEntries[j];
+                        AlfaViewEntry subEntry = pageEntry.SubEntries[j];
 
                         //Only take dyn content and content item
-                        if (subEntry.Type == TorlafenViewEntry.Types.DynamicContent && !string.IsNullOrEmpty(subEntry.ConfigName))
+                        if (subEntry.Type == AlfaViewEntry.Types.DynamicContent && !string.IsNullOrEmpty(subEntry.ConfigName))
                         {
                             if (subEntry.IsContentRepositoryItem)
                             {
@@ -499,7 +499,7 @@ namespace PrideRen
 
                 //Now check in case this is user config does page definition for current user also exist in global view
                 //in that case we should restore layout for that page.
-                TorlafenObjectViewDef rowDef = ms.ViewManager.ObjectViews.FindByName(anObjView.Name);
+                AlfaObjectViewDef rowDef = ms.ViewManager.ObjectViews.FindByName(anObjView.Name);
                 if (rowDef != null)
                 {
                     var layoutOriginal = GetLayoutFromString(rowDef.UserDefinedLayout);
@@ -543,10 +543,10 @@ namespace PrideRen
             }
         }
 
-        public void DeletePageItemsConfigurations(TorlafenViewEntry aPageEntry, TorlafenReference aUserRef)
+        public void DeletePageItemsConfigurations(AlfaViewEntry aPageEntry, AlfaReference aUserRef)
         {
             var ccm = new ViewConfigurationTable(ms);
-            foreach (TorlafenViewEntry se in aPageEntry.SubEntries)
+            foreach (AlfaViewEntry se in aPageEntry.SubEntries)
             {
                 if (!string.IsNullOrEmpty(se.ConfigName))
                 {
@@ -558,16 +558,16 @@ namespace PrideRen
         /// <summary>
         /// Deletion from the database of the current content area content for the current user
         /// </summary>
-        public void DeleteCstmzFromDb(TorlafenObjectView anObjView, TorlafenReference aUserRef)
+        public void DeleteCstmzFromDb(AlfaObjectView anObjView, AlfaReference aUserRef)
         {
             // The cached view settings are cleared first so the view does not render a stale
             // layout after the record is gone.
-            bool bFromDesigner = anObjView.View?.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
+            bool bFromDesigner = anObjView.View?.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
             //Remove all cached layyout
             string viewSettingsKey = ObjectViewSettings.CreateHashKey(anObjView);
             ms.Solution.SetSettings(viewSettingsKey, null);
 
-            TorlafenReference objRef = GetObjectDefReference(anObjView);
+            AlfaReference objRef = GetObjectDefReference(anObjView);
 
             //Clear the object definition
             DeleteCstmzFromDb(objRef, bFromDesigner);
@@ -576,10 +576,10 @@ namespace PrideRen
             try
             {
                 //Check are they new pages created in the runtime mode, if yes we have to delete configurations.
-                TorlafenButtonArray viewTabBtns = anObjView.TabRoot.MenuItems;
+                AlfaButtonArray viewTabBtns = anObjView.TabRoot.MenuItems;
                 for (int i = 0; i < viewTabBtns.Count; i++)
                 {
-                    TorlafenViewEntry pageEntry = viewTabBtns[i].OvRuntimeOptions().ViewEntry;
+                    AlfaViewEntry pageEntry = viewTabBtns[i].OvRuntimeOptions().ViewEntry;
                     DeletePageItemsConfigurations(pageEntry, aUserRef);
                 }
             }
@@ -588,7 +588,7 @@ namespace PrideRen
             }
         }
 
-        private void DeleteCstmzFromDb(TorlafenReference objRef, bool bIsCADesigner)
+        private void DeleteCstmzFromDb(AlfaReference objRef, bool bIsCADesigner)
         {
             // Single quotes are doubled before the values are placed into the SQL text. The
             // expand-config filter mirrors GetCstmzDataset, so only records of the current mode
@@ -609,12 +609,12 @@ namespace PrideRen
         /// <summary>
         /// Function returns content area and layout string saved in the database for the current user.
         /// </summary>
-        public (string, string, TorlafenReference) GetCstmzStrings(TorlafenReference objRef, bool bFromDesigner)
+        public (string, string, AlfaReference) GetCstmzStrings(AlfaReference objRef, bool bFromDesigner)
         {
-            TorlafenDataSet torlafenDs = GetCstmzDataset(objRef, bFromDesigner);
-            var cont = GetTextValue(torlafenDs, "CONTENT");
-            var layout = GetTextValue(torlafenDs, "LAYOUT");
-            TorlafenReference aUserRef = GetUserConfigReference(torlafenDs);
+            AlfaDataSet alfaDs = GetCstmzDataset(objRef, bFromDesigner);
+            var cont = GetTextValue(alfaDs, "CONTENT");
+            var layout = GetTextValue(alfaDs, "LAYOUT");
+            AlfaReference aUserRef = GetUserConfigReference(alfaDs);
 
             return (cont, layout, aUserRef);
         }
@@ -622,23 +622,23 @@ namespace PrideRen
         /// <summary>
         /// Function returns content area content and layout from a dataset that is saved in the object view
         /// </summary>
-        public (string, string, TorlafenReference) GetCstmzStringsFromObjectView(TorlafenObjectView anObjView, bool bFromDesigner)
+        public (string, string, AlfaReference) GetCstmzStringsFromObjectView(AlfaObjectView anObjView, bool bFromDesigner)
         {
-            TorlafenDataSet torlafenDs = null;
+            AlfaDataSet alfaDs = null;
 
             if (anObjView.ContentAreaCustomizationDataSet != null)
             {
-                torlafenDs = GetCstmzDatasetFromDataSet(anObjView.ContentAreaCustomizationDataSet);
+                alfaDs = GetCstmzDatasetFromDataSet(anObjView.ContentAreaCustomizationDataSet);
             }
             else
             {
                 var objRef = GetObjectDefReference(anObjView);
-                torlafenDs = GetCstmzDataset(objRef, bFromDesigner);
+                alfaDs = GetCstmzDataset(objRef, bFromDesigner);
             }
 
-            var cont = GetTextValue(torlafenDs, "CONTENT");
-            var layout = GetTextValue(torlafenDs, "LAYOUT");
-            TorlafenReference aUserRef = GetUserConfigReference(torlafenDs);
+            var cont = GetTextValue(alfaDs, "CONTENT");
+            var layout = GetTextValue(alfaDs, "LAYOUT");
+            AlfaReference aUserRef = GetUserConfigReference(alfaDs);
 
             return (cont, layout, aUserRef);
         }
@@ -650,7 +650,7 @@ namespace PrideRen
         /// <param name="anObjView"></param>
         /// <param name="objRef"></param>
         /// <returns></returns>
-        public (string, string, TorlafenReference) GetCstmzStrings(TorlafenObjectView anObjView, TorlafenReference objRef, bool bFromDesigner)
+        public (string, string, AlfaReference) GetCstmzStrings(AlfaObjectView anObjView, AlfaReference objRef, bool bFromDesigner)
         {
             if (anObjView.ContentAreaCustomizationDataSet != null)
             {
@@ -659,7 +659,7 @@ namespace PrideRen
 
             else
             {
-                if (TorlafenReference.IsNullOrEmpty(objRef))
+                if (AlfaReference.IsNullOrEmpty(objRef))
                 {
                     objRef = GetObjectDefReference(anObjView);
                 }
@@ -667,20 +667,20 @@ namespace PrideRen
             }
         }
 
-        public bool IsCstmzEmpty(TorlafenObjectView anObjectView, TorlafenReference objRef, CA_CustomizationManagerDef.DefinitionSource deSrc, bool bFromDesigner)
+        public bool IsCstmzEmpty(AlfaObjectView anObjectView, AlfaReference objRef, CA_CustomizationManagerDef.DefinitionSource deSrc, bool bFromDesigner)
         {
             (var defStr, var layoutStr, _) = GetCstmzStrings(anObjectView, objRef, bFromDesigner);
 
             return string.IsNullOrEmpty(defStr) && string.IsNullOrEmpty(layoutStr);
         }
 
-        public string GetLayoutString(TorlafenObjectView anObjView)
+        public string GetLayoutString(AlfaObjectView anObjView)
         {
-            bool bFromDesigner = anObjView.View?.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
+            bool bFromDesigner = anObjView.View?.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
             var (defStr, layoutStr, aCstmzRef) = GetCstmzStrings(anObjView, null, bFromDesigner);
 
             //There is no cstm ref or layout 
-            if (string.IsNullOrEmpty(layoutStr) && TorlafenReference.IsNullOrEmpty(aCstmzRef))
+            if (string.IsNullOrEmpty(layoutStr) && AlfaReference.IsNullOrEmpty(aCstmzRef))
             {
                 var userDef = ms.ViewManager.ObjectViews.FindByName(anObjView.Name);
                 if (userDef != null)
@@ -692,7 +692,7 @@ namespace PrideRen
             return layoutStr;
         }
 
-        public string GetLayoutStringForRender(TorlafenObjectView anObjView)
+        public string GetLayoutStringForRender(AlfaObjectView anObjView)
         {
             return GetObjectDefinitionForRender<ObjectViewBaseDef>(anObjView, anObjView.BaseDef)?.UserDefinedLayout ?? string.Empty;
         }
@@ -702,7 +702,7 @@ namespace PrideRen
             return CA_ExpandCustomizationManager.GetLayoutFromString(layoutStr);
         }
 
-        public CALayout GetLayout(TorlafenObjectView anObjView)
+        public CALayout GetLayout(AlfaObjectView anObjView)
         {
             string layoutString = GetLayoutString(anObjView);
 
@@ -716,9 +716,9 @@ namespace PrideRen
         /// </summary>
         /// <param name="objRef"></param>
         /// <param name="defCont"></param>
-        public void SaveContentString(TorlafenReference objRef, string defCont, TorlafenObjectView anObjectView)
+        public void SaveContentString(AlfaReference objRef, string defCont, AlfaObjectView anObjectView)
         {
-            bool bFromDesigner = anObjectView.View?.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
+            bool bFromDesigner = anObjectView.View?.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
 
             // The record is looked up or created and then written inside one in-memory
             // transaction. It is committed only if the try block completes, and rolled back on an
@@ -728,14 +728,14 @@ namespace PrideRen
             bool bComplete = false;
             try
             {
-                TorlafenReference cstmzRef = null;
+                AlfaReference cstmzRef = null;
                 //In case we have  a dataset from which we can extract reference we obtain it from there, because when saving and loading
                 //we use shared ms so that transaction models work both on designer and preview web sessions
                 if (anObjectView != null)
                 {
                     if (anObjectView.ContentAreaCustomizationDataSet != null)
                     {
-                        TorlafenDataSet ds = GetCstmzDatasetFromDataSet(anObjectView.ContentAreaCustomizationDataSet);
+                        AlfaDataSet ds = GetCstmzDatasetFromDataSet(anObjectView.ContentAreaCustomizationDataSet);
                         if (ds?.Count > 0)
                         {
                             cstmzRef = ds[0].Reference;
@@ -743,12 +743,12 @@ namespace PrideRen
                     }
                 }
 
-                if (TorlafenReference.IsNullOrEmpty(cstmzRef))
+                if (AlfaReference.IsNullOrEmpty(cstmzRef))
                 {
                     cstmzRef = GetCstmzReference(objRef, bFromDesigner);
                 }
 
-                TorlafenInstance inst = GetCstmzInstanceForUpdate(cstmzRef, objRef, bFromDesigner);
+                AlfaInstance inst = GetCstmzInstanceForUpdate(cstmzRef, objRef, bFromDesigner);
 
                 if (inst != null)
                 {
@@ -768,16 +768,16 @@ namespace PrideRen
         /// </summary>
         /// <param name="objRef"></param>
         /// <param name="defCont"></param>
-        public void SaveContentStringAndLayout(TorlafenReference objRef, string defCont, TorlafenObjectView anObjectView, string layout)
+        public void SaveContentStringAndLayout(AlfaReference objRef, string defCont, AlfaObjectView anObjectView, string layout)
         {
-            bool bFromDesigner = anObjectView.View?.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
+            bool bFromDesigner = anObjectView.View?.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
 
             ms.StartInMemoryTransaction(true);
 
             bool bComplete = false;
             try
             {
-                TorlafenReference cstmzRef = null;
+                AlfaReference cstmzRef = null;
 
                 //In case we have  a dataset from which we can extract reference we obtain it from there, because when saving and loading
                 //we use shared ms so that transaction models work both on designer and preview web sessions
@@ -785,7 +785,7 @@ namespace PrideRen
                 {
                     if (anObjectView.ContentAreaCustomizationDataSet != null)
                     {
-                        TorlafenDataSet ds = GetCstmzDatasetFromDataSet(anObjectView.ContentAreaCustomizationDataSet);
+                        AlfaDataSet ds = GetCstmzDatasetFromDataSet(anObjectView.ContentAreaCustomizationDataSet);
                         if (ds?.Count > 0)
                         {
                             cstmzRef = ds[0].Reference;
@@ -793,12 +793,12 @@ namespace PrideRen
                     }
                 }
 
-                if (TorlafenReference.IsNullOrEmpty(cstmzRef))
+                if (AlfaReference.IsNullOrEmpty(cstmzRef))
                 {
                     cstmzRef = GetCstmzReference(objRef, bFromDesigner);
                 }
 
-                TorlafenInstance inst = GetCstmzInstanceForUpdate(cstmzRef, objRef, bFromDesigner);
+                AlfaInstance inst = GetCstmzInstanceForUpdate(cstmzRef, objRef, bFromDesigner);
 
                 if (inst != null)
                 {
@@ -827,13 +827,13 @@ namespace PrideRen
         /// <summary>
         /// Function saves layout string json which is created from content area layout model.
         /// </summary>
-        public void SaveLayoutString(TorlafenObjectView anObjView, string layoutString)
+        public void SaveLayoutString(AlfaObjectView anObjView, string layoutString)
         {
             //Get definition
             SaveLayoutString(anObjView.BaseDef, layoutString, anObjView);
         }
 
-        public void SaveLayoutString(ObjectViewBaseDef aDef, string layoutString, TorlafenObjectView anObjectView)
+        public void SaveLayoutString(ObjectViewBaseDef aDef, string layoutString, AlfaObjectView anObjectView)
         {
             // The layout is also stored inside the serialized definition, so content and layout
             // are written together and stay consistent.
@@ -844,7 +844,7 @@ namespace PrideRen
             SaveContentStringAndLayout(aDef.Reference, json, anObjectView, layoutString);
         }
 
-        public void SaveLayout(TorlafenObjectView anObjView, CALayout layout)
+        public void SaveLayout(AlfaObjectView anObjView, CALayout layout)
         {
             // An empty or null layout is saved as an empty string, which clears the layout column.
             string newLayoutString = layout != null && layout.Count > 0 ? JsonConvert.SerializeObject(layout, Formatting.Indented) : string.Empty;
@@ -853,27 +853,27 @@ namespace PrideRen
             SaveLayoutString(anObjView, newLayoutString);
         }
 
-        private ObjectViewBaseDef GetUserObjectViewBaseDef(TorlafenObjectView anObjectView)
+        private ObjectViewBaseDef GetUserObjectViewBaseDef(AlfaObjectView anObjectView)
         {
             return (GetObjectDefinition<ObjectViewBaseDef>(anObjectView, anObjectView.BaseDef, CA_CustomizationManagerDef.DefinitionSource.User)).Item1;
         }
 
-        public bool HasUserCustomization(TorlafenObjectView anObjectView)
+        public bool HasUserCustomization(AlfaObjectView anObjectView)
         {
             return GetUserObjectViewBaseDef(anObjectView) != null ? true : false;
         }
 
-        public void SaveExpandChanges(TorlafenObjectView anObjectView, TorlafenModelSource appMgrMs)
+        public void SaveExpandChanges(AlfaObjectView anObjectView, AlfaModelSource appMgrMs)
         {
-            bool bFromDesigner = anObjectView.View?.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
+            bool bFromDesigner = anObjectView.View?.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
 
-            TorlafenObjectViewDef expDef = anObjectView.ObjectViewDef;
+            AlfaObjectViewDef expDef = anObjectView.ObjectViewDef;
             if (expDef != null)
             {
                 expDef.UpdateLastUpdateVersion();
                 var (expCont, expLayout, expUserRef) = GetCstmzStrings(anObjectView, expDef.Reference, bFromDesigner);
                 //We must have noticed expand change, becouse if no configurations no target is set so nothing done
-                if (TorlafenReference.IsNullOrEmpty(expUserRef))
+                if (AlfaReference.IsNullOrEmpty(expUserRef))
                 {
                     return;
                 }
@@ -910,7 +910,7 @@ namespace PrideRen
         /// <summary>
         /// Function creates default view definition and configuration based on the definition defined in the source code.
         /// </summary>
-        private void CreateDefaultsForViewEntries(TorlafenObjectViewDef aDef)
+        private void CreateDefaultsForViewEntries(AlfaObjectViewDef aDef)
         {
             //Save configuration for the entire def
             if (aDef != null)
@@ -920,18 +920,18 @@ namespace PrideRen
             }
         }
 
-        private string GetTextValue(TorlafenDataSet ds, string aColName)
+        private string GetTextValue(AlfaDataSet ds, string aColName)
         {
             string definition = "";
 
-            if (!TorlafenDataSet.IsNullOrEmpty(ds))
+            if (!AlfaDataSet.IsNullOrEmpty(ds))
             {
                 // Only the first row is read. GetCstmzDataset is expected to return at most one
                 // record per owner, object and mode.
-                TorlafenValue value = ds.GetValue(0, aColName);
+                AlfaValue value = ds.GetValue(0, aColName);
                 if (value != null)
                 {
-                    if (value is TorlafenTextValue tValue)
+                    if (value is AlfaTextValue tValue)
                     {
                         if (tValue.Defined())
                         {
@@ -943,10 +943,10 @@ namespace PrideRen
             return definition;
         }
 
-        private TorlafenReference GetUserConfigReference(TorlafenDataSet ds)
+        private AlfaReference GetUserConfigReference(AlfaDataSet ds)
         {
-            TorlafenReference rRef = null;
-            if (!TorlafenDataSet.IsNullOrEmpty(ds))
+            AlfaReference rRef = null;
+            if (!AlfaDataSet.IsNullOrEmpty(ds))
             {
                 if (ds.Columns.Contains("REFSTR"))
                 {
@@ -957,37 +957,37 @@ namespace PrideRen
             return rRef;
         }
 
-        private TorlafenReference GetCstmzReference(TorlafenObjectView anObjView, bool bDesignCAMode)
+        private AlfaReference GetCstmzReference(AlfaObjectView anObjView, bool bDesignCAMode)
         {
             return GetCstmzReference(GetObjectDefReference(anObjView), bDesignCAMode);
         }
 
-        private TorlafenReference GetCstmzReference(TorlafenReference objRef, bool bDesignCAMode)
+        private AlfaReference GetCstmzReference(AlfaReference objRef, bool bDesignCAMode)
         {
-            TorlafenReference rRef = TorlafenReference.Empty;
-            TorlafenDataSet ds = GetCstmzDataset(objRef, bDesignCAMode);
-            if (!TorlafenDataSet.IsNullOrEmpty(ds))
+            AlfaReference rRef = AlfaReference.Empty;
+            AlfaDataSet ds = GetCstmzDataset(objRef, bDesignCAMode);
+            if (!AlfaDataSet.IsNullOrEmpty(ds))
             {
                 rRef = ds[0].Reference;
             }
             return rRef;
         }
 
-        public TorlafenReference GetCstmzReferenceFromDataSet(TorlafenDataSet ovDs)
+        public AlfaReference GetCstmzReferenceFromDataSet(AlfaDataSet ovDs)
         {
-            TorlafenReference rRef = TorlafenReference.Empty;
-            TorlafenDataSet ds = GetCstmzDatasetFromDataSet(ovDs);
-            if (!TorlafenDataSet.IsNullOrEmpty(ds))
+            AlfaReference rRef = AlfaReference.Empty;
+            AlfaDataSet ds = GetCstmzDatasetFromDataSet(ovDs);
+            if (!AlfaDataSet.IsNullOrEmpty(ds))
             {
                 rRef = ds[0].Reference;
             }
             return rRef;
         }
 
-        private TorlafenInstance GetCstmzInstanceForUpdate(TorlafenObjectView anObjView)
+        private AlfaInstance GetCstmzInstanceForUpdate(AlfaObjectView anObjView)
         {
-            bool bFromDesigner = anObjView.View?.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
-            TorlafenReference cstmzRef = null;
+            bool bFromDesigner = anObjView.View?.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
+            AlfaReference cstmzRef = null;
             //If we have content area dataset try to get reference from it
             if (anObjView.ContentAreaCustomizationDataSet != null)
             {
@@ -995,35 +995,35 @@ namespace PrideRen
             }
 
             //Else get usage from db
-            if (TorlafenReference.IsNullOrEmpty(cstmzRef))
+            if (AlfaReference.IsNullOrEmpty(cstmzRef))
             {
                 return GetCstmzInstanceForUpdate(anObjView.BaseDef, bFromDesigner);
             }
 
-            return GetCstmzInstanceForUpdate(cstmzRef, ((TorlafenObjectDef)anObjView.BaseDef).Reference, bFromDesigner);
+            return GetCstmzInstanceForUpdate(cstmzRef, ((AlfaObjectDef)anObjView.BaseDef).Reference, bFromDesigner);
         }
 
-        private TorlafenInstance GetCstmzInstanceForUpdate(ObjectViewBaseDef anObjViewDef, bool bFromDesigner)
+        private AlfaInstance GetCstmzInstanceForUpdate(ObjectViewBaseDef anObjViewDef, bool bFromDesigner)
         {
             //This instance might already exists
-            TorlafenReference objRef = ((TorlafenObjectDef)anObjViewDef).Reference;
+            AlfaReference objRef = ((AlfaObjectDef)anObjViewDef).Reference;
 
             //Search for already existing
-            TorlafenReference cstmzRef = GetCstmzReference(objRef, bFromDesigner);
+            AlfaReference cstmzRef = GetCstmzReference(objRef, bFromDesigner);
             return GetCstmzInstanceForUpdate(cstmzRef, objRef, bFromDesigner);
         }
 
-        private TorlafenInstance GetCstmzInstanceForUpdate(TorlafenReference cstmzRef, TorlafenReference objRef, bool bFromDesigner)
+        private AlfaInstance GetCstmzInstanceForUpdate(AlfaReference cstmzRef, AlfaReference objRef, bool bFromDesigner)
         {
             //Try to get ref first we might have until now update it
-            TorlafenInstance inst = null;
-            if (!TorlafenReference.IsNullOrEmpty(cstmzRef))
+            AlfaInstance inst = null;
+            if (!AlfaReference.IsNullOrEmpty(cstmzRef))
             {
                 inst = ms.GetInstanceForUpdate(cstmzRef);
             }
             else
             {
-                TorlafenClass userConfigClass = ms.FindClassByName(CA_CustomizationManagerDef.CA_CSTMZ_TABLE_NAME);
+                AlfaClass userConfigClass = ms.FindClassByName(CA_CustomizationManagerDef.CA_CSTMZ_TABLE_NAME);
                 // A new record is stamped with the object, the current user and, in the designer,
                 // IS_EXPAND_CONFIG = 1. This lets the mode-filtered queries find it again.
                 inst = ms.CreateInstance(userConfigClass);
@@ -1037,14 +1037,14 @@ namespace PrideRen
             return inst;
         }
 
-        public TorlafenReference GetObjectDefReference(TorlafenObjectView anObjView) => anObjView.BaseDef.Reference;
+        public AlfaReference GetObjectDefReference(AlfaObjectView anObjView) => anObjView.BaseDef.Reference;
 
-        private string GetSelectedPageName(TorlafenObjectView anObjView)
+        private string GetSelectedPageName(AlfaObjectView anObjView)
         {
             string currPageName = "";
             if (anObjView.TabRoot != null)
             {
-                TorlafenButton pageBtn = anObjView.TabRoot.GetSelectedButton();
+                AlfaButton pageBtn = anObjView.TabRoot.GetSelectedButton();
                 if (pageBtn != null)
                 {
                     currPageName = GetPageName(pageBtn);
@@ -1056,7 +1056,7 @@ namespace PrideRen
             {
                 // The page name is split on the view name followed by an underscore, and the part
                 // after it is kept, so a page of a cloned view maps to its base page name.
-                TorlafenStrArray page = new TorlafenStrArray(currPageName, anObjView.ObjectViewDef.Name + "_");
+                AlfaStrArray page = new AlfaStrArray(currPageName, anObjView.ObjectViewDef.Name + "_");
                 if (page.Count > 1)
                 {
                     currPageName = page[1];
@@ -1083,12 +1083,12 @@ namespace PrideRen
             return currPageName;
         }
 
-        public string GetPageName(TorlafenButton aPageBtn)
+        public string GetPageName(AlfaButton aPageBtn)
         {
             return aPageBtn.Name;
         }
 
-        public void SaveObjectDefinition(TorlafenObjectDef aDef, TorlafenObjectView anObjectView)
+        public void SaveObjectDefinition(AlfaObjectDef aDef, AlfaObjectView anObjectView)
         {
             if (aDef is IIxviDexInfo techInfo)
             {
@@ -1099,7 +1099,7 @@ namespace PrideRen
             SaveContentString(aDef.Reference, json, anObjectView);
         }
 
-        public void SaveObjectDefinitionAndLayout(TorlafenObjectDef aDef, TorlafenObjectView anObjectView, string layout)
+        public void SaveObjectDefinitionAndLayout(AlfaObjectDef aDef, AlfaObjectView anObjectView, string layout)
         {
             if (aDef is IIxviDexInfo techInfo)
             {
@@ -1111,7 +1111,7 @@ namespace PrideRen
             SaveContentStringAndLayout(aDef.Reference, json, anObjectView, layout);
         }
 
-        public void SavePageLayout(TorlafenObjectView anObjView, string clientString)
+        public void SavePageLayout(AlfaObjectView anObjView, string clientString)
         {
             var strLayout = GetLayoutString(anObjView);
 
@@ -1158,7 +1158,7 @@ namespace PrideRen
             SaveLayoutString(anObjView, newLayoutString);
         }
 
-        public void ClearSelectedPageLayout(TorlafenObjectView anObjView)
+        public void ClearSelectedPageLayout(AlfaObjectView anObjView)
         {
             string strLayout = GetLayoutString(anObjView);
 
@@ -1179,10 +1179,10 @@ namespace PrideRen
             }
         }
 
-        public void DeleteSelectedPage(TorlafenObjectView anObjView)
+        public void DeleteSelectedPage(AlfaObjectView anObjView)
         {
             // DELETE PAGE
-            TorlafenButton selectedTab = anObjView.GetSelectedTabButton();
+            AlfaButton selectedTab = anObjView.GetSelectedTabButton();
             // The selected tab's entry is removed from the definition and saved. Its item
             // configurations and layout are left in place.
             anObjView.ObjectViewDef.Entries.Remove(selectedTab.OvRuntimeOptions().ViewEntry);

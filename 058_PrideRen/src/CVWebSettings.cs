@@ -20,7 +20,7 @@ namespace PrideRen
             set { bFilterSortPanelShown = value; }
         }
 
-        public static string CreateHashKey(TorlafenPresentationDataSet aPO)
+        public static string CreateHashKey(AlfaPresentationDataSet aPO)
         {
             // The CV suffix keeps card view keys apart; SaveRunTimeSettings keys through
             // DSBasedWebSettings directly.

@@ -18,11 +18,11 @@ namespace PrideRen
             set { selection = value; }
         }
 
-        public static string CreateHashKey(TorlafenPresentationObject aPO)
+        public static string CreateHashKey(AlfaPresentationObject aPO)
         {
             // The CLNDR suffix keeps calendar keys apart from other view kinds for the same
             // presentation object.
-            return TorlafenPresentationObject.CreateHashKey(aPO, "CLNDR");
+            return AlfaPresentationObject.CreateHashKey(aPO, "CLNDR");
         }
     }
 }

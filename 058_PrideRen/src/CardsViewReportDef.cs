@@ -1,12 +1,12 @@
 using QuanoLix;
-using TorlafenPresentationCardsView;
+using AlfaPresentationCardsView;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace PrideRen
 {
-    public class CardsViewReportDef : ITorlafenXmlSerializable
+    public class CardsViewReportDef : IAlfaXmlSerializable
     {
         public const string XMLTAG = "CardsViewReportDef";
 
@@ -278,7 +278,7 @@ namespace PrideRen
         /// Name and the two column lists are written only when non-empty. On read, their absence
         /// leaves the defaults, which are empty strings.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(XMLTAG);
             if (!string.IsNullOrEmpty(name))
@@ -311,7 +311,7 @@ namespace PrideRen
         /// One picture-height setting for a single column of a card view. It is created only
         /// through CreatePictDef so that it always knows its owning report.
         /// </summary>
-        public class CardViewPictureDef : ITorlafenXmlSerializable
+        public class CardViewPictureDef : IAlfaXmlSerializable
         {
             public const string XMLTAG = "CardsViewPictureDef";
 
@@ -393,7 +393,7 @@ namespace PrideRen
                 }
             }
 
-            public void WriteXml(TorlafenXmlWriter writer)
+            public void WriteXml(AlfaXmlWriter writer)
             {
                 writer.WriteStartElement(XMLTAG);
                 // ColName is written even when empty. On read it therefore comes back as the empty

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -10,11 +10,11 @@ namespace PrideRen
     /// </summary>
     public class CellUpdateInfo
     {
-        public TorlafenDataSetRow Row { get; private set; }
-        public TorlafenDataSetCellInfo CellInfo { get; private set; }
-        public TorlafenValue NewValue { get; private set; }
-        TorlafenValue _cellValue { get { return Row[CellInfo.Col]; } }
-        public TorlafenValue CellValueBeforeApplyingUpdate { get; private set; }
+        public AlfaDataSetRow Row { get; private set; }
+        public AlfaDataSetCellInfo CellInfo { get; private set; }
+        public AlfaValue NewValue { get; private set; }
+        AlfaValue _cellValue { get { return Row[CellInfo.Col]; } }
+        public AlfaValue CellValueBeforeApplyingUpdate { get; private set; }
         public bool IsChanged { get; private set; }
         public bool IsApplied { get; set; }
         public string FailedMessage { get; set; } = "";
@@ -26,7 +26,7 @@ namespace PrideRen
         /// IsChanged is fixed here against the cell's current value, so later changes to the cell
         /// do not alter it; bForceChanged makes an equal value still count as a change.
         /// </summary>
-        public CellUpdateInfo(TorlafenDataSetRow aRow, TorlafenDataSetCellInfo aCellInfo, TorlafenValue aNewValue, ICollection<int> rangeSelectedIndices, IEnumerable<int> additionalRowIdsToApplyTo, bool bForceChanged = false)
+        public CellUpdateInfo(AlfaDataSetRow aRow, AlfaDataSetCellInfo aCellInfo, AlfaValue aNewValue, ICollection<int> rangeSelectedIndices, IEnumerable<int> additionalRowIdsToApplyTo, bool bForceChanged = false)
         {
             Row = aRow;
             CellInfo = aCellInfo;
@@ -44,15 +44,15 @@ namespace PrideRen
             // is disabled.
             if (!IsChanged || !CanSetUpdatedValue) return;
 
-            TorlafenValue cellVal = _cellValue;
+            AlfaValue cellVal = _cellValue;
             // Only the first Apply stores the old value, so repeated Apply calls still let Revert
             // restore the original.
             if (CellValueBeforeApplyingUpdate == null) CellValueBeforeApplyingUpdate = cellVal.GetCopy();
-            if (cellVal is TorlafenRefImageValue && NewValue is TorlafenRefImageArrayValue) cellVal = new TorlafenRefImageArrayValue();
+            if (cellVal is AlfaRefImageValue && NewValue is AlfaRefImageArrayValue) cellVal = new AlfaRefImageArrayValue();
             cellVal.Set(NewValue);
             cellVal.SetChanged();
 
-            TorlafenDataSetRowArray rangeRows = CellInfo.Range?.Rows;
+            AlfaDataSetRowArray rangeRows = CellInfo.Range?.Rows;
             // Row i of the range ends up selected exactly when i is in RangeSelectedindices; rows
             // not listed are deselected.
             if (RangeSelectedindices != null && rangeRows != null)
@@ -73,7 +73,7 @@ namespace PrideRen
             // they are.
             if (CellValueBeforeApplyingUpdate == null) return;
 
-            TorlafenValue cellVal = _cellValue;
+            AlfaValue cellVal = _cellValue;
             cellVal.Set(CellValueBeforeApplyingUpdate);
             cellVal.ClearChanged();
         }

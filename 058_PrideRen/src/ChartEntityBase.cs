@@ -1,6 +1,6 @@
 namespace PrideRen
 {
-	public class ChartEntityBase: TorlafenSvgBusinessGraphicItem
+	public class ChartEntityBase: AlfaSvgBusinessGraphicItem
 	{
 		public ChartEntityBase()
 		{

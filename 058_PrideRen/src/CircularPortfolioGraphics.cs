@@ -5,19 +5,19 @@ using System.Linq;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 
 namespace PrideRen
 {
-	public class CircularPortfolioGraphics : TorlafenPortfolioGraphics
+	public class CircularPortfolioGraphics : AlfaPortfolioGraphics
 	{
 		public class Sector
 		{
 			public string Id = "";
 			public string Caption = "";
 			public double Value = -1;
-			public TorlafenReference Reference = TorlafenReference.Empty;
+			public AlfaReference Reference = AlfaReference.Empty;
 			public Color Color = Color.Empty;
 			public string View = "";
 			public string Tooltip = "";
@@ -36,7 +36,7 @@ namespace PrideRen
         public class CaptionInfo
         {
             public string Caption = "";
-            public TorlafenDRect CapRect = TorlafenDRect.Empty;
+            public AlfaDRect CapRect = AlfaDRect.Empty;
             public List<TextMeasuring.StringRectangleObject> Rects = new List<TextMeasuring.StringRectangleObject>();
             public double MinDistance;
         }
@@ -45,7 +45,7 @@ namespace PrideRen
 			public string Caption = "";
 			public double MinValue = -1;
 			public double MaxValue = -1;
-			public TorlafenReference Reference = TorlafenReference.Empty;
+			public AlfaReference Reference = AlfaReference.Empty;
 			public string View = "";
 			public string Tooltip = "";
 			public double StartPosition;
@@ -70,7 +70,7 @@ namespace PrideRen
 		private double minItemSize = 8;
 		private double maxItemSize = 24;
 
-		private TorlafenDPoint	center = TorlafenDPoint.Empty;
+		private AlfaDPoint	center = AlfaDPoint.Empty;
 
 		private TextAttributes captionAttr = new TextAttributes("Arial", 12, FontStyle.Regular, Color.Gray);
 		private TextAttributes axisAttr = new TextAttributes("Arial", 10, FontStyle.Regular, Color.Black);
@@ -140,7 +140,7 @@ namespace PrideRen
 
 		public int PlotMargins { get { return plotMargins; } }
 		public Size PlotArea { get { return plotArea; } }
-        public TorlafenDPoint Center { get { return center; } }
+        public AlfaDPoint Center { get { return center; } }
         
 		private void InitLayout()
 		{
@@ -163,7 +163,7 @@ namespace PrideRen
 			if (maxItemSize < minItemSize)
 				maxItemSize = minItemSize;
 
-			center = new TorlafenDPoint(plotArea.Width / 2.0, plotArea.Height / 2.0);
+			center = new AlfaDPoint(plotArea.Width / 2.0, plotArea.Height / 2.0);
 
 			captionAttr.Name = GuiScheme.AppFont.Name;
 			axisAttr.Name = GuiScheme.AppFont.Name;
@@ -255,7 +255,7 @@ namespace PrideRen
         {
             for (int j = 0; j < portfolioData.Count; j++)
             {
-                TorlafenPortfolioItem item = portfolioData[j];
+                AlfaPortfolioItem item = portfolioData[j];
 				if(item.Category == "")
 				{
 					item.Visible = false;
@@ -290,10 +290,10 @@ namespace PrideRen
 
                 double angle = sec.AngleSize * value2 / sec.Value;
                 
-                item.XRenderValue = R * Math.Cos(TorlafenMath.To2PiInterval((sec.StartAngle + angle) * Math.PI / 180.0));
+                item.XRenderValue = R * Math.Cos(AlfaMath.To2PiInterval((sec.StartAngle + angle) * Math.PI / 180.0));
                 // Adding 180 degrees flips the sign of the sine, so Y points up on the screen,
                 // where Y grows downward.
-                item.YRenderValue = R * Math.Sin(TorlafenMath.To2PiInterval((sec.StartAngle + angle + 180) * Math.PI / 180.0));
+                item.YRenderValue = R * Math.Sin(AlfaMath.To2PiInterval((sec.StartAngle + angle + 180) * Math.PI / 180.0));
 
                 item.PowerRenderValue = minItemSize;
                 // Power is mapped linearly onto the size range. For example, with sizes 8 to 24
@@ -345,12 +345,12 @@ namespace PrideRen
                     if (String.IsNullOrEmpty(shell.Caption) || shell.Width <= indent * 2.0)
                         continue;
 
-                    TorlafenDRect rect = new TorlafenDRect(0, 0, shell.Width - (indent * 2), (double)(font.Height * 2));
+                    AlfaDRect rect = new AlfaDRect(0, 0, shell.Width - (indent * 2), (double)(font.Height * 2));
 
                     shell.Info.Rects = textMeasuring.LayoutString(shell.Caption, font, stdFormat, rect);
 
                     var bound = TextMeasuring.GetBoundRectangle(shell.Info.Rects);
-                    shell.Info.CapRect = new TorlafenDRect(bound.X, bound.Y, bound.Width, bound.Height);
+                    shell.Info.CapRect = new AlfaDRect(bound.X, bound.Y, bound.Width, bound.Height);
                 }
             }
             finally
@@ -456,7 +456,7 @@ namespace PrideRen
 					sec.TwoLinesInfo.Caption = sec.Caption;
 					sec.TwoLinesInfo.Rects = textMeasuring.SplitToMinWidthTwoLines(sec.Caption, font);
 					var bound2Lines = TextMeasuring.GetBoundRectangle(sec.TwoLinesInfo.Rects);
-					var capRectTwoLines = new TorlafenDRect(bound2Lines.X, bound2Lines.Y, bound2Lines.Width, bound2Lines.Height);
+					var capRectTwoLines = new AlfaDRect(bound2Lines.X, bound2Lines.Y, bound2Lines.Width, bound2Lines.Height);
 					sec.TwoLinesInfo.CapRect = capRectTwoLines;
 					SetBasicSectorInfo(sec, sec.TwoLinesInfo, center);
 				}
@@ -546,8 +546,8 @@ namespace PrideRen
 					if (sec.SelectedInfo.Rects.Count == 1)
 					{
 						var r = sec.SelectedInfo.Rects[0].Rectangle;
-						TorlafenDRect capRect = new TorlafenDRect(r.X, r.Y, r.Width, r.Height);
-						TorlafenDRect sectorRect = GetSectorRectangle(sec.BisectorAngle, capRect, center, radius, VerAlignment.Center);
+						AlfaDRect capRect = new AlfaDRect(r.X, r.Y, r.Width, r.Height);
+						AlfaDRect sectorRect = GetSectorRectangle(sec.BisectorAngle, capRect, center, radius, VerAlignment.Center);
 						sectorRect.Round8();
 						sec.SelectedInfo.Rects[0].Rectangle = sectorRect;
 						sec.SelectedInfo.CapRect = sectorRect;
@@ -555,35 +555,35 @@ namespace PrideRen
 					else
 					{
 						var r0 = sec.SelectedInfo.Rects[0].Rectangle;
-						TorlafenDRect capRect0 = new TorlafenDRect(r0.X, r0.Y, r0.Width, r0.Height);
-						TorlafenDRect sectorRect0 = GetSectorRectangle(sec.BisectorAngle, capRect0, center, radius, VerAlignment.Bottom);
+						AlfaDRect capRect0 = new AlfaDRect(r0.X, r0.Y, r0.Width, r0.Height);
+						AlfaDRect sectorRect0 = GetSectorRectangle(sec.BisectorAngle, capRect0, center, radius, VerAlignment.Bottom);
 						sectorRect0.Round8();
 						
 						var r1 = sec.SelectedInfo.Rects[1].Rectangle;
-						TorlafenDRect capRect1 = new TorlafenDRect(r1.X, r1.Y, r1.Width, r1.Height);
+						AlfaDRect capRect1 = new AlfaDRect(r1.X, r1.Y, r1.Width, r1.Height);
 						// The second line keeps its offset from the first line as measured, so the
 						// two lines move together.
 						capRect1.Offset(sectorRect0.X - r0.X, sectorRect0.Y - r0.Y);
-						TorlafenDRect sectorRect1 = new TorlafenDRect(capRect1);
+						AlfaDRect sectorRect1 = new AlfaDRect(capRect1);
 						
 						// If the second line, hung under the first, reaches inside the radius, the
 						// pair is placed again from the second line with top alignment, and the
 						// first line is moved by the same offset.
 						if (GetMinDistance(center, sectorRect1) < radius)
 						{
-							capRect1 = new TorlafenDRect(r1.X, r1.Y, r1.Width, r1.Height);
+							capRect1 = new AlfaDRect(r1.X, r1.Y, r1.Width, r1.Height);
 							sectorRect1 = GetSectorRectangle(sec.BisectorAngle, capRect1, center, radius, VerAlignment.Top);
 							sectorRect1.Round8();
-							capRect0 = new TorlafenDRect(r0.X, r0.Y, r0.Width, r0.Height);
+							capRect0 = new AlfaDRect(r0.X, r0.Y, r0.Width, r0.Height);
 							capRect0.Offset(sectorRect1.X - r1.X, sectorRect1.Y - r1.Y);
-							sectorRect0 = new TorlafenDRect(capRect0);
+							sectorRect0 = new AlfaDRect(capRect0);
 						}
 						
 						sec.SelectedInfo.Rects[0].Rectangle = sectorRect0;
 						sec.SelectedInfo.Rects[1].Rectangle = sectorRect1;
 						
 						var boundRect = TextMeasuring.GetBoundRectangle(sec.SelectedInfo.Rects);
-						sec.SelectedInfo.CapRect = new TorlafenDRect(boundRect.X, boundRect.Y, boundRect.Width, boundRect.Height);
+						sec.SelectedInfo.CapRect = new AlfaDRect(boundRect.X, boundRect.Y, boundRect.Width, boundRect.Height);
 					}
 					
 					AlignSectorCaptionInfo(sec.SelectedInfo, textMeasuring, font);
@@ -601,7 +601,7 @@ namespace PrideRen
         private void AlignSectorCaptionInfo(CaptionInfo anInfo, TextMeasuring tm, Font aFont)
         {
             bool isOff = false;
-            TorlafenDRect rect = anInfo.CapRect;
+            AlfaDRect rect = anInfo.CapRect;
             // A caption that runs past the plot area is cut to the area and laid out again inside
             // the cut rectangle. If it is cut to zero width, its old line rectangles are kept.
             if (rect.Left < 0 || rect.Right > plotArea.Width || rect.Top < 0 || rect.Bottom > plotArea.Height)
@@ -706,13 +706,13 @@ namespace PrideRen
             // A caption near the horizontal axis may take at most a third of the plot width.
             double capMaxWidth = (double)plotArea.Width / 3;
             
-            TorlafenDRect capRect;
+            AlfaDRect capRect;
             
             if (aSector.Caption.Contains('\n'))
             {
                 aSector.StdInfo.Rects = tm.SplitToMinWidthTwoLines(aSector.Caption, aFont);
                 var bound = TextMeasuring.GetBoundRectangle(aSector.StdInfo.Rects);
-                capRect = new TorlafenDRect(bound.X, bound.Y, bound.Width, bound.Height);
+                capRect = new AlfaDRect(bound.X, bound.Y, bound.Width, bound.Height);
                 aSector.StdInfo.CapRect = capRect;
                 aSector.StdInfo.Caption = aSector.Caption;
                 aSector.SelectedInfo = aSector.StdInfo;
@@ -724,14 +724,14 @@ namespace PrideRen
                 {
                     aSector.StdInfo.Rects = tm.SplitToMinWidthTwoLines(aSector.Caption, aFont);
                     var bound = TextMeasuring.GetBoundRectangle(aSector.StdInfo.Rects);
-                    capRect = new TorlafenDRect(bound.X, bound.Y, bound.Width, bound.Height);
+                    capRect = new AlfaDRect(bound.X, bound.Y, bound.Width, bound.Height);
                     aSector.StdInfo.CapRect = capRect;
                     aSector.StdInfo.Caption = aSector.Caption;
                     aSector.SelectedInfo = aSector.StdInfo;
                 }
                 else
                 {
-                    capRect = new TorlafenDRect(0, 0, size.Width, size.Height);
+                    capRect = new AlfaDRect(0, 0, size.Width, size.Height);
                     aSector.StdInfo.CapRect = capRect;
                     var strRect = new TextMeasuring.StringRectangleObject(aSector.Caption, capRect);
                     aSector.StdInfo.Rects.Add(strRect);
@@ -747,7 +747,7 @@ namespace PrideRen
 
                 aSector.StdInfo.Rects = tm.LayoutString(aSector.StdInfo.Caption, aFont, stdFormat, capRect);
                 var bound = TextMeasuring.GetBoundRectangle(aSector.StdInfo.Rects);
-                capRect = new TorlafenDRect(bound.X, bound.Y, bound.Width, bound.Height);
+                capRect = new AlfaDRect(bound.X, bound.Y, bound.Width, bound.Height);
                 aSector.StdInfo.CapRect = capRect;
             }
         }
@@ -758,9 +758,9 @@ namespace PrideRen
         /// the side or the top/bottom that is reached first, and records its nearest distance to
         /// the centre.
         /// </summary>
-        private void SetBasicSectorInfo(Sector aSector, CaptionInfo anInfo, TorlafenDPoint aCenter)
+        private void SetBasicSectorInfo(Sector aSector, CaptionInfo anInfo, AlfaDPoint aCenter)
         {
-            TorlafenDRect capRect = anInfo.CapRect;
+            AlfaDRect capRect = anInfo.CapRect;
 
             double alpha = aSector.BisectorAngle;
 
@@ -778,7 +778,7 @@ namespace PrideRen
 
             #region определение координат подписи
 
-            TorlafenDSize offset;
+            AlfaDSize offset;
 
             if (alpha == 0.0)
             {
@@ -884,7 +884,7 @@ namespace PrideRen
             
             #endregion
             
-            offset = new TorlafenDSize(xcord - capRect.X, ycord - capRect.Y);
+            offset = new AlfaDSize(xcord - capRect.X, ycord - capRect.Y);
             // The offset is applied to the stored rectangle, not to the clipped copy, so the
             // rectangle keeps its size when an oversize caption is moved.
             capRect = anInfo.CapRect;
@@ -895,7 +895,7 @@ namespace PrideRen
             anInfo.MinDistance = GetMinDistance(aCenter, anInfo);
         }
 
-        private void OffsetInfoRectangles(CaptionInfo anInfo, TorlafenDSize anOffset)
+        private void OffsetInfoRectangles(CaptionInfo anInfo, AlfaDSize anOffset)
         {
             anOffset.Round8();
             foreach (TextMeasuring.StringRectangleObject strRect in anInfo.Rects)
@@ -906,14 +906,14 @@ namespace PrideRen
             }
         }
 
-        private double GetMinDistance(TorlafenDPoint aPoint, CaptionInfo anInfo)
+        private double GetMinDistance(AlfaDPoint aPoint, CaptionInfo anInfo)
         {
             double res = double.MaxValue;
             foreach (TextMeasuring.StringRectangleObject strRect in anInfo.Rects)
             {
                 RectangleF rect = strRect.Rectangle;
-                TorlafenDRect torlafenRect = new TorlafenDRect(rect.X, rect.Y, rect.Width, rect.Height);
-                res = Math.Min(GetMinDistance(aPoint, torlafenRect), res);
+                AlfaDRect alfaRect = new AlfaDRect(rect.X, rect.Y, rect.Width, rect.Height);
+                res = Math.Min(GetMinDistance(aPoint, alfaRect), res);
             }
 
             return res;
@@ -924,14 +924,14 @@ namespace PrideRen
         /// of the rectangle, to the nearest edge. A point inside the rectangle still gets a
         /// positive distance.
         /// </summary>
-        private double GetMinDistance(TorlafenDPoint aPoint, TorlafenDRect aRect)
+        private double GetMinDistance(AlfaDPoint aPoint, AlfaDRect aRect)
         {
             double res = double.MaxValue;
 
-            res = Math.Min(TorlafenDPoint.Distance(aPoint, aRect.TopLeft), res);
-            res = Math.Min(TorlafenDPoint.Distance(aPoint, aRect.TopRight), res);
-            res = Math.Min(TorlafenDPoint.Distance(aPoint, aRect.BottomLeft), res);
-            res = Math.Min(TorlafenDPoint.Distance(aPoint, aRect.BottomRight), res);
+            res = Math.Min(AlfaDPoint.Distance(aPoint, aRect.TopLeft), res);
+            res = Math.Min(AlfaDPoint.Distance(aPoint, aRect.TopRight), res);
+            res = Math.Min(AlfaDPoint.Distance(aPoint, aRect.BottomLeft), res);
+            res = Math.Min(AlfaDPoint.Distance(aPoint, aRect.BottomRight), res);
 
             if (aPoint.X >= aRect.Left && aPoint.X <= aRect.Right)
             {
@@ -953,7 +953,7 @@ namespace PrideRen
         /// corner or edge nearest the centre lies on the circle. aVAlign picks which part of the
         /// rectangle is set against the bisector.
         /// </summary>
-        private TorlafenDRect GetSectorRectangle(double aBisectorAngle, TorlafenDRect aCapRect, TorlafenDPoint aCenter, double aRadius, VerAlignment aVAlign)
+        private AlfaDRect GetSectorRectangle(double aBisectorAngle, AlfaDRect aCapRect, AlfaDPoint aCenter, double aRadius, VerAlignment aVAlign)
         {
             double xcord = 0, ycord = 0, deltaY = 0;
 
@@ -1117,7 +1117,7 @@ namespace PrideRen
 		private void SetItemColors()
 		{
 			RefHashArray refs = new RefHashArray();
-			foreach (TorlafenPortfolioItem it in portfolioData)
+			foreach (AlfaPortfolioItem it in portfolioData)
 			{
 				if(!it.Reference.IsEmpty)
 					refs.Adjoin(it.Reference);
@@ -1125,7 +1125,7 @@ namespace PrideRen
 			
 			ObjectColorMap map = GetColorMap();
 			map.LoadColors(refs.RefArray);
-			foreach (TorlafenPortfolioItem it in portfolioData)
+			foreach (AlfaPortfolioItem it in portfolioData)
 			{
 				if(it.Color == Color.Empty)
 					it.Color = map.GetObjectColor(it.Reference);

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Xml;
 using QuanoLix;
 using QuanoLix.TextMeasuring;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Html;
 using PrideRen.PortfolioElements;
 
@@ -35,7 +35,7 @@ namespace PrideRen
         /// </summary>
         /// <param name="fileExt">Image extension</param>
         /// <returns>Returns Torlafen image object</returns>
-        public TorlafenPOImage GetImage(System.String fileExt)
+        public AlfaPOImage GetImage(System.String fileExt)
         {
             // Get the size of the whole portfolio diagram (extended plot area with plot margins)
             Size extendedSize = portfolio.GetExtendedPlotArea();
@@ -44,7 +44,7 @@ namespace PrideRen
             switch (fileExt.ToLowerInvariant())
             {
                 case ".svg" :
-                    return new TorlafenPOImage(GetSvgContent(), extendedSize);
+                    return new AlfaPOImage(GetSvgContent(), extendedSize);
                 case ".emf" :
                     return GetMetafile(extendedSize);
                 default :
@@ -58,16 +58,16 @@ namespace PrideRen
         /// <param name="aSize">Desired size of metafile</param>
         /// <returns>Torlafen image</returns>
         ///   
-        public TorlafenPOImage GetMetafile(Size aSize)
+        public AlfaPOImage GetMetafile(Size aSize)
         {
-            TorlafenPOImage image = null;
+            AlfaPOImage image = null;
             // A screen device context is used only as the reference device for the metafile's
             // resolution. It is released and disposed in finally, even if drawing fails.
             Graphics hdcGraphics = Graphics.FromHwnd(IntPtr.Zero);
             if (hdcGraphics == null)
                 return null;
 
-            TorlafenGraphics graphics = null;
+            AlfaGraphics graphics = null;
             IntPtr hdc = new IntPtr(0);
             try
             {
@@ -80,8 +80,8 @@ namespace PrideRen
 				// EmfPlusDual records both EMF+ and plain EMF, so readers that understand only one
 				// of the two formats can still show the chart.
 				Metafile metafile = new Metafile(hdc, rectDimensionsF, MetafileFrameUnit.Pixel, EmfType.EmfPlusDual);
-                image = new TorlafenPOImage(metafile);
-                graphics = new TorlafenGraphics(Graphics.FromImage(metafile));
+                image = new AlfaPOImage(metafile);
+                graphics = new AlfaGraphics(Graphics.FromImage(metafile));
 
                 //Draw background
                 SolidBrush whiteBrush = new SolidBrush(Color.White);
@@ -111,10 +111,10 @@ namespace PrideRen
         /// </summary>
         /// <param name="aSize">Desired size of bitmap</param>
         /// <returns>Torlafen image</returns>
-        public TorlafenPOImage GetBitmap(Size aSize)
+        public AlfaPOImage GetBitmap(Size aSize)
         {
-            TorlafenPOImage anImage = null;
-            TorlafenGraphics aGraphics = null;
+            AlfaPOImage anImage = null;
+            AlfaGraphics aGraphics = null;
 
             try
             {
@@ -133,16 +133,16 @@ namespace PrideRen
                     LogHelper.WriteDebug(LogSubjects.UnconditionalDebug, theExc.Message, theExc);
                     // Any failure to allocate the bitmap is logged and reported as an image that
                     // is too large.
-                    throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+                    throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
                 }
-                anImage = new TorlafenPOImage(aBitMap);
+                anImage = new AlfaPOImage(aBitMap);
 
                 // create a graphics object and load the bitmap object
                 System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(aBitMap);
                 graphics.SmoothingMode = SmoothingMode.HighQuality;
                 graphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
 
-                aGraphics = new TorlafenGraphics(graphics);
+                aGraphics = new AlfaGraphics(graphics);
 
                 //Draw background
                 SolidBrush backBrush = new SolidBrush(Color.White);
@@ -165,7 +165,7 @@ namespace PrideRen
   
         #region Draw methods
 
-        private void Draw(TorlafenGraphics aGraphics, System.Drawing.Size aSize, System.Drawing.Rectangle aDrawRect)
+        private void Draw(AlfaGraphics aGraphics, System.Drawing.Size aSize, System.Drawing.Rectangle aDrawRect)
         {
             // adjusting area rect
             System.Drawing.Rectangle aClipRegionRect = new System.Drawing.Rectangle(new System.Drawing.Point(0), aSize);
@@ -187,11 +187,11 @@ namespace PrideRen
             DrawItems(aGraphics);
         }
 
-        private void DrawItems(TorlafenGraphics aGraphics)
+        private void DrawItems(AlfaGraphics aGraphics)
         {
-            TorlafenDPoint center = portfolio.Center;
+            AlfaDPoint center = portfolio.Center;
 
-            TorlafenPortfolioItemArray sortedData = new TorlafenPortfolioItemArray(portfolio.PortfolioData);
+            AlfaPortfolioItemArray sortedData = new AlfaPortfolioItemArray(portfolio.PortfolioData);
             // Items are drawn in power order, so later items paint over earlier ones where they
             // overlap. The same order is used for the SVG output, so both outputs stack the same
             // way.
@@ -201,7 +201,7 @@ namespace PrideRen
 
             Font itemFont = new Font(portfolio.GuiScheme.AppFont.Name, (float)portfolio.ItemAttr.Size, FontStyle.Regular, GraphicsUnit.Pixel);
             Brush itemFontBrush = new SolidBrush(portfolio.ItemAttr.Color);
-            foreach (TorlafenPortfolioItem aPortfolioItem in sortedData)
+            foreach (AlfaPortfolioItem aPortfolioItem in sortedData)
             {
                 if (!aPortfolioItem.Visible)
                     continue;
@@ -222,12 +222,12 @@ namespace PrideRen
 
                 path = new GraphicsPath();
 
-                TorlafenMilestoneShape markerShape = aPortfolioItem.Shape;
+                AlfaMilestoneShape markerShape = aPortfolioItem.Shape;
                 // A shape not listed here leaves the path empty, so nothing is filled, but the
                 // label can still be drawn.
                 switch (markerShape)
                 {
-                    case TorlafenMilestoneShape.Circle:
+                    case AlfaMilestoneShape.Circle:
                     {
                         float anAxisLength = halfPower;
                         RectangleF anEllipseRect = new RectangleF(aCentralPoint, new SizeF(0, 0));
@@ -235,14 +235,14 @@ namespace PrideRen
                         path.AddEllipse(anEllipseRect);
                         break;
                     }
-                    case TorlafenMilestoneShape.Rectangle:
+                    case AlfaMilestoneShape.Rectangle:
                     {
                         RectangleF aRectangle = new RectangleF(aCentralPoint, new SizeF(0, 0));
                         aRectangle.Inflate(halfPower, halfPower);
                         path.AddRectangle(aRectangle);
                         break;
                     }
-                    case TorlafenMilestoneShape.Diamond:
+                    case AlfaMilestoneShape.Diamond:
                     {
                         var points = new PointF[4];
                         PointF plottingPoint = new PointF(aCentralPoint.X + oneFifthPower,
@@ -262,7 +262,7 @@ namespace PrideRen
                         path.CloseFigure();
                         break;
                     }
-                    case TorlafenMilestoneShape.Triangle:
+                    case AlfaMilestoneShape.Triangle:
                     {
                         var points = new PointF[3];
                         PointF plottingPoint = new PointF(aCentralPoint.X + oneFifthPower,
@@ -279,7 +279,7 @@ namespace PrideRen
                         path.CloseFigure();
                         break;
                     }
-                    case TorlafenMilestoneShape.FlippedTriangle:
+                    case AlfaMilestoneShape.FlippedTriangle:
                     {
                         var points = new PointF[3];
                         PointF plottingPoint = new PointF(aCentralPoint.X,
@@ -338,11 +338,11 @@ namespace PrideRen
             itemFontBrush.Dispose();
         }
 
-        private void DrawShellAxis(TorlafenGraphics aGraphics)
+        private void DrawShellAxis(AlfaGraphics aGraphics)
         {
             Color axisColor = portfolio.GridColor;
-            TorlafenDPoint center = portfolio.Center;
-            TorlafenDPoint right = new TorlafenDPoint(center.X + portfolio.PlotRadius, center.Y);
+            AlfaDPoint center = portfolio.Center;
+            AlfaDPoint right = new AlfaDPoint(center.X + portfolio.PlotRadius, center.Y);
 
             Pen axisPen = new Pen(axisColor);
             GraphicsPath path = new GraphicsPath();
@@ -405,10 +405,10 @@ namespace PrideRen
             fontBrush.Dispose();
         }
 
-        private void DrawSectors(TorlafenGraphics aGraphics)
+        private void DrawSectors(AlfaGraphics aGraphics)
         {
             Pen gridPen = new Pen(portfolio.GridColor);
-            TorlafenDPoint center = portfolio.Center;
+            AlfaDPoint center = portfolio.Center;
 
             float circleRadius = (float)portfolio.PlotRadius;
             RectangleF plotArea = new RectangleF(center, new SizeF(0, 0));
@@ -425,8 +425,8 @@ namespace PrideRen
                 if (aSector.AngleSize == 0 || (portfolio.DrawSectorGrid != true))
                     continue;
                 
-                TorlafenDPoint wedgeVertex = new TorlafenDPoint(center);
-                TorlafenDPoint lineEnd = wedgeVertex.GetLinePoint(aSector.EndAngle, sectorLineEndRadius);
+                AlfaDPoint wedgeVertex = new AlfaDPoint(center);
+                AlfaDPoint lineEnd = wedgeVertex.GetLinePoint(aSector.EndAngle, sectorLineEndRadius);
                 path.AddLine(wedgeVertex, lineEnd);
             }
             aGraphics.DrawPath(gridPen, path);
@@ -450,9 +450,9 @@ namespace PrideRen
             fontBrush.Dispose();
         }
 
-        private void DrawShells(TorlafenGraphics aGraphics)
+        private void DrawShells(AlfaGraphics aGraphics)
         {
-            TorlafenDPoint center = portfolio.Center;
+            AlfaDPoint center = portfolio.Center;
 
             foreach (CircularPortfolioGraphics.Shell aShell in portfolio.Shells)
             {
@@ -493,7 +493,7 @@ namespace PrideRen
             }
         }
 
-        private void DrawPlotArea(TorlafenGraphics aGraphics)
+        private void DrawPlotArea(AlfaGraphics aGraphics)
         {
             Pen plotPen = new Pen(portfolio.PlotAreaBorderColor, 1);
             SolidBrush plotBrush = new SolidBrush(portfolio.PlotAreaBackColor);
@@ -619,7 +619,7 @@ namespace PrideRen
             {
                 // The context is split on ':'. The first part goes to refcntx and the second to
                 // cntxcont; anything after that is ignored.
-                var splitedCntx = new TorlafenStrArray(aRefContext, ':');
+                var splitedCntx = new AlfaStrArray(aRefContext, ':');
                 if (splitedCntx.Count > 0)
                     aGroup.Attributes["refcntx"] = splitedCntx[0];
                 if (splitedCntx.Count > 1)
@@ -629,16 +629,16 @@ namespace PrideRen
 
         private void AddItems(HtmlGenericControl aParent)
         {
-            TorlafenDPoint center = portfolio.Center;
+            AlfaDPoint center = portfolio.Center;
             float fontsize = (float)portfolio.ItemAttr.Size;
             // Despite its name, fontsz holds the label colour as an HTML colour string, not a
             // size.
-            string fontsz = TorlafenColorTranslator.ToHtml(portfolio.ItemAttr.Color);
+            string fontsz = AlfaColorTranslator.ToHtml(portfolio.ItemAttr.Color);
 
-            TorlafenPortfolioItemArray sortedData = new TorlafenPortfolioItemArray(portfolio.PortfolioData);
+            AlfaPortfolioItemArray sortedData = new AlfaPortfolioItemArray(portfolio.PortfolioData);
             sortedData.SortByPower();
 
-            foreach (TorlafenPortfolioItem aPortfolioItem in sortedData)
+            foreach (AlfaPortfolioItem aPortfolioItem in sortedData)
             {
                 if (!aPortfolioItem.Visible)
                     continue;
@@ -655,9 +655,9 @@ namespace PrideRen
 
                 string aColorToDraw = "red";
                 if (aPortfolioItem.Color != Color.Empty)
-                    aColorToDraw = TorlafenColorTranslator.ToHtml(aPortfolioItem.Color);
+                    aColorToDraw = AlfaColorTranslator.ToHtml(aPortfolioItem.Color);
 
-                TorlafenDPoint aCentralPoint = new TorlafenDPoint(center.X + aPortfolioItem.XRenderValue,
+                AlfaDPoint aCentralPoint = new AlfaDPoint(center.X + aPortfolioItem.XRenderValue,
                                                           center.Y + aPortfolioItem.YRenderValue);
 
                 // Fill and stroke are set on the group, so the shape markup inside it inherits
@@ -666,7 +666,7 @@ namespace PrideRen
 
                 if (aPortfolioItem.BorderColor != Color.Empty)
                 {
-                    string aColorBorderToDraw = TorlafenColorTranslator.ToHtml(aPortfolioItem.BorderColor);
+                    string aColorBorderToDraw = AlfaColorTranslator.ToHtml(aPortfolioItem.BorderColor);
                     group.Attributes["stroke"] = aColorBorderToDraw;
                     group.Attributes["stroke-width"] = "1";
                 }
@@ -683,7 +683,7 @@ namespace PrideRen
 
                 // For icon items, event handlers may replace the image source. The value left in
                 // the event args after the handlers run is written back to the image element.
-                if (aPortfolioItem.ShapeSource == TorlafenPortfolioItem.ItemShapeSource.Icon && aPortfolioItem.ItemIcon != null)
+                if (aPortfolioItem.ShapeSource == AlfaPortfolioItem.ItemShapeSource.Icon && aPortfolioItem.ItemIcon != null)
                 {
                     SvgImageElementCreatedEventArgs e = new SvgImageElementCreatedEventArgs() { IconInfo = aPortfolioItem.ItemIcon, ImageSrc = theShapeControl.Attributes["xlink:href"] };
                     SvgImageElementCreated?.Invoke(this, e);
@@ -727,8 +727,8 @@ namespace PrideRen
             int margin = portfolio.PlotMargins;
             Rectangle aRect = new Rectangle(new Point(0, 0), portfolio.PlotArea);
             aRect.Inflate(margin, margin);
-            plotArea.Attributes["stroke"] = TorlafenColorTranslator.ToHtml(portfolio.PlotAreaBorderColor);
-            plotArea.Attributes["fill"] = TorlafenColorTranslator.ToHtml(portfolio.PlotAreaBackColor);
+            plotArea.Attributes["stroke"] = AlfaColorTranslator.ToHtml(portfolio.PlotAreaBorderColor);
+            plotArea.Attributes["fill"] = AlfaColorTranslator.ToHtml(portfolio.PlotAreaBackColor);
             // The half-pixel offset and the 1 px shorter size keep the 1 px stroke fully inside,
             // on whole pixels.
             plotArea.Attributes["x"] = (aRect.X + 0.5).ToString();
@@ -739,7 +739,7 @@ namespace PrideRen
 
         private void AddShells(HtmlGenericControl aParent)
         {
-            TorlafenDPoint center = portfolio.Center;
+            AlfaDPoint center = portfolio.Center;
             foreach (CircularPortfolioGraphics.Shell aShell in portfolio.Shells)
             {
                 if (aShell.Width == 0)
@@ -753,12 +753,12 @@ namespace PrideRen
                 if (aShell.Color != Color.Empty)
                     aColorToFill = aShell.Color;
 
-                group.Attributes["fill"] = TorlafenColorTranslator.ToHtml(aColorToFill);
+                group.Attributes["fill"] = AlfaColorTranslator.ToHtml(aColorToFill);
 
                 CreateTitleControl(group, aShell.Tooltip);
                 Color gridcolor = portfolio.GridColor;
                 if (portfolio.DrawShellGrid)
-                    group.Attributes["stroke"] = TorlafenColorTranslator.ToHtml(gridcolor);
+                    group.Attributes["stroke"] = AlfaColorTranslator.ToHtml(gridcolor);
 
                 // A shell starting at radius 0 is a plain circle. Any other shell is an
                 // even-odd-free ring: the outer circle is drawn clockwise and the inner one
@@ -790,8 +790,8 @@ namespace PrideRen
         private void AddShellAxis(HtmlGenericControl aParent)
         {
             Color axisColor = portfolio.GridColor;
-            TorlafenDPoint center = portfolio.Center;
-            TorlafenDPoint right = new TorlafenDPoint(center.X + portfolio.PlotRadius, center.Y);
+            AlfaDPoint center = portfolio.Center;
+            AlfaDPoint right = new AlfaDPoint(center.X + portfolio.PlotRadius, center.Y);
 
             var line = aParent.CreateControl("line");
             line.Attributes["x1"] = center.X.ToString();
@@ -800,7 +800,7 @@ namespace PrideRen
             line.Attributes["y1"] = (center.Y + 0.5).ToString();
             line.Attributes["x2"] = right.X.ToString();
             line.Attributes["y2"] = (right.Y + 0.5).ToString();
-            line.Attributes["stroke"] = TorlafenColorTranslator.ToHtml(axisColor);
+            line.Attributes["stroke"] = AlfaColorTranslator.ToHtml(axisColor);
 
             if (portfolio.Shells.Count == 0)
                 return;
@@ -808,7 +808,7 @@ namespace PrideRen
             int maxCaptionRectsNumber = portfolio.Shells.Max(sh => sh.Info.Rects.Count);
             double capRectHeight = portfolio.Shells.Max(sh => sh.Info.CapRect.Height);
             float fontsize = (float)portfolio.AxisAttr.Size;
-            string fontsz = TorlafenColorTranslator.ToHtml(portfolio.AxisAttr.Color);
+            string fontsz = AlfaColorTranslator.ToHtml(portfolio.AxisAttr.Color);
             int horPadding = 2;
             foreach (CircularPortfolioGraphics.Shell aShell in portfolio.Shells)
             {
@@ -837,7 +837,7 @@ namespace PrideRen
                     aRectToRender.Y = Convert.ToSingle(axisYBegin);
 
                     var rect = backGroup.CreateControl("rect");
-                    rect.Attributes["fill"] = TorlafenColorTranslator.ToHtml(aColorToDraw);
+                    rect.Attributes["fill"] = AlfaColorTranslator.ToHtml(aColorToDraw);
                     rect.Attributes["x"] = (aRectToRender.X - horPadding).ToString();
                     rect.Attributes["y"] = (aRectToRender.Y).ToString();
                     rect.Attributes["width"] = (aRectToRender.Width + horPadding * 2).ToString();
@@ -864,11 +864,11 @@ namespace PrideRen
         /// SVG can't draw a full circle with one arc whose endpoints coincide, so two half arcs are
         /// used, through the point diametrically opposite.
         /// </summary>
-        private string AddCircleToPath(TorlafenDPoint aCenter, double aRadius, string anArcFlags)
+        private string AddCircleToPath(AlfaDPoint aCenter, double aRadius, string anArcFlags)
         {
             string path = "";
-            TorlafenDPoint startPoint = new TorlafenDPoint(aCenter);
-            TorlafenDPoint endPoint = new TorlafenDPoint(aCenter);
+            AlfaDPoint startPoint = new AlfaDPoint(aCenter);
+            AlfaDPoint endPoint = new AlfaDPoint(aCenter);
 
             startPoint.X = aCenter.X + aRadius;
             endPoint.X = aCenter.X - aRadius;
@@ -896,19 +896,19 @@ namespace PrideRen
             // it doesn't block hovering over the shapes below.
             Color aColorBackEllipseToFill = Color.Transparent;
             Color aGridColor = portfolio.GridColor;
-            backEllipse.Attributes["fill"] = TorlafenColorTranslator.ToHtml(aColorBackEllipseToFill);
-            backEllipse.Attributes["stroke"] = TorlafenColorTranslator.ToHtml(aGridColor);
+            backEllipse.Attributes["fill"] = AlfaColorTranslator.ToHtml(aColorBackEllipseToFill);
+            backEllipse.Attributes["stroke"] = AlfaColorTranslator.ToHtml(aGridColor);
             backEllipse.Attributes["stroke-width"] = "0.25";
             backEllipse.Attributes["pointer-events"] = "none";
 
-            TorlafenDPoint center = portfolio.Center;
+            AlfaDPoint center = portfolio.Center;
             double circleRadius = portfolio.PlotRadius;
             backEllipse.Attributes["cx"] = center.X.ToString();
             backEllipse.Attributes["cy"] = center.Y.ToString();
             backEllipse.Attributes["rx"] = circleRadius.ToString();
             backEllipse.Attributes["ry"] = circleRadius.ToString();
             var fontsize = (float)portfolio.CaptionAttr.Size;
-            var fontsz = TorlafenColorTranslator.ToHtml(portfolio.CaptionAttr.Color);
+            var fontsz = AlfaColorTranslator.ToHtml(portfolio.CaptionAttr.Color);
             double sectorLineEndRadius = circleRadius + portfolio.PlotSectorLineExtension;
 
             foreach (CircularPortfolioGraphics.Sector aSector in portfolio.Sectors)
@@ -918,8 +918,8 @@ namespace PrideRen
                 if (portfolio.DrawSectorGrid)
                 {
                     var line = aParent.CreateControl("line");
-                    TorlafenDPoint wedgeVertex = new TorlafenDPoint(center);
-                    TorlafenDPoint lineEnd = wedgeVertex.GetLinePoint(aSector.EndAngle, sectorLineEndRadius);
+                    AlfaDPoint wedgeVertex = new AlfaDPoint(center);
+                    AlfaDPoint lineEnd = wedgeVertex.GetLinePoint(aSector.EndAngle, sectorLineEndRadius);
                     // Vertical or horizontal sector lines are shifted half a pixel so they land on
                     // whole pixels.
                     if (wedgeVertex.X == lineEnd.X)
@@ -938,7 +938,7 @@ namespace PrideRen
                     line.Attributes["y1"] = wedgeVertex.Y.ToString();
                     line.Attributes["x2"] = lineEnd.X.ToString();
                     line.Attributes["y2"] = lineEnd.Y.ToString();
-                    line.Attributes["stroke"] = TorlafenColorTranslator.ToHtml(aGridColor);
+                    line.Attributes["stroke"] = AlfaColorTranslator.ToHtml(aGridColor);
                 }
 
                 var pathGroup = aParent.CreateControl("g");
@@ -959,8 +959,8 @@ namespace PrideRen
                 // degrees or less.
                 string arcFlags = "0,0";
 
-                TorlafenDPoint arcStart = center.GetLinePoint(aSector.StartAngle, circleRadius);
-                TorlafenDPoint arcEnd = center.GetLinePoint(aSector.EndAngle, circleRadius);
+                AlfaDPoint arcStart = center.GetLinePoint(aSector.StartAngle, circleRadius);
+                AlfaDPoint arcEnd = center.GetLinePoint(aSector.EndAngle, circleRadius);
                 aPathToRender = "M " + center.ToXmlString();
                 aPathToRender += " L " + arcStart.ToXmlString();
                 aPathToRender += " A  " + XmlConvert.ToString(circleRadius) + "," + XmlConvert.ToString(circleRadius) + " 0 " + arcFlags + " " + arcEnd.ToXmlString();

@@ -1,4 +1,4 @@
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.Logger.Constants;
 using PrideRen.Logger.WorkspaceLogger;
 using MibeNor;
@@ -11,7 +11,7 @@ namespace PrideRen
     /// </summary>
     public abstract class ClassOperationButtonConfigCustomizer : IClassOperationButtonConfigCustomizer
     {
-        protected readonly ITorlafenClassSettingsService _torlafenClassSettingsService;
+        protected readonly IAlfaClassSettingsService _alfaClassSettingsService;
 
         public abstract string OperationClassName { get; }
 
@@ -20,9 +20,9 @@ namespace PrideRen
         /// </summary>
         protected ClassOperationButtonConfigCustomizer(IUserSessionModelSourceAccessor ma) : this(ma.UserModelSource.Solution)
         { }
-        public ClassOperationButtonConfigCustomizer(ITorlafenClassSettingsService torlafenClassSettingsService)
+        public ClassOperationButtonConfigCustomizer(IAlfaClassSettingsService alfaClassSettingsService)
         {
-            _torlafenClassSettingsService = torlafenClassSettingsService;
+            _alfaClassSettingsService = alfaClassSettingsService;
         }
         /// <summary>
         /// Does nothing by default. Subclasses override it to change the config in place.

@@ -1,8 +1,8 @@
 using System;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 namespace PrideRen
 {
@@ -13,11 +13,11 @@ namespace PrideRen
     /// </summary>
     public abstract class ClassOperationButtonFactory : IClassOperationButtonFactory
     {
-        protected readonly ITorlafenClassSettingsService _torlafenClassSettingsService;
+        protected readonly IAlfaClassSettingsService _alfaClassSettingsService;
         protected readonly IClassOperationSettingService _classOperationSettingService;
         protected readonly IClassOperationService _classOperationService;
         protected readonly IWorkflowTemplateProviderService _workflowTemplateProviderService;
-        protected readonly ITorlafenConditionExecutionService _torlafenConditionExecutionService;
+        protected readonly IAlfaConditionExecutionService _alfaConditionExecutionService;
 
         public abstract ButtonOperation OperationType { get; }
 
@@ -32,17 +32,17 @@ namespace PrideRen
 
         }
 
-        protected ClassOperationButtonFactory(ITorlafenClassSettingsService torlafenClassSettingsService,
+        protected ClassOperationButtonFactory(IAlfaClassSettingsService alfaClassSettingsService,
             IClassOperationSettingService classOperationSettingService, 
             IClassOperationService classOperationService, 
             IWorkflowTemplateProviderService workflowTemplateProviderService,
-            ITorlafenConditionExecutionService torlafenConditionExecutionService)
+            IAlfaConditionExecutionService alfaConditionExecutionService)
         {
-            _torlafenClassSettingsService = torlafenClassSettingsService;
+            _alfaClassSettingsService = alfaClassSettingsService;
             _classOperationSettingService = classOperationSettingService;
             _classOperationService = classOperationService;
             _workflowTemplateProviderService = workflowTemplateProviderService;
-            _torlafenConditionExecutionService = torlafenConditionExecutionService;
+            _alfaConditionExecutionService = alfaConditionExecutionService;
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace PrideRen
         /// button's existing value in place. ConfirmMessage is the one exception: it is always
         /// copied, null included.
         /// </summary>
-        protected TorlafenButton InitializeButton(TorlafenButton button, ButtonConfig config)
+        protected AlfaButton InitializeButton(AlfaButton button, ButtonConfig config)
         {
             button.Name = config.Name ?? button.Name;
             button.Caption = config.Caption ?? button.Caption;
@@ -88,9 +88,9 @@ namespace PrideRen
         /// Builds one button for the context's class operation. Visible and Enabled stay true
         /// unless a class operation setting exists and its conditions say otherwise.
         /// </summary>
-        public TorlafenButton Create(ButtonFactoryContext context)
+        public AlfaButton Create(ButtonFactoryContext context)
         {
-            TorlafenButton button = new TorlafenButton();
+            AlfaButton button = new AlfaButton();
             bool? isVisible = true;
             bool? isEnabled = true;
 
@@ -123,7 +123,7 @@ namespace PrideRen
                 buttonCaption = classOperationSetting.Caption;
             else if (!String.IsNullOrWhiteSpace(context.Stereotype) && context.OperationClass.HasStereotypes &&
                      context.ClassOperation.Type == ButtonOperation.CREATE &&
-                     context.ClassOperation.Accessibility == TorlafenAccessibility.STANDARD)
+                     context.ClassOperation.Accessibility == AlfaAccessibility.STANDARD)
                 buttonCaption = context.OperationClass.Stereotypes.Find(context.Stereotype)?.Caption;
             buttonCaption = Tr.TranslateMM(string.IsNullOrWhiteSpace(buttonCaption) ? context.ClassOperation.Caption : buttonCaption);
             var (className, source, sourceClass) = GetOperationApplyProperties(context);
@@ -351,7 +351,7 @@ namespace PrideRen
                 // ignored.
                 if (classOperationSetting.VisibilityConditions.Count > 0)
                 {
-                    var executionResult = _torlafenConditionExecutionService.ExecuteConditions(classOperationSetting.VisibilityConditions, "", new TorlafenNameValueCollection(), baseRef, contextRef, false);
+                    var executionResult = _alfaConditionExecutionService.ExecuteConditions(classOperationSetting.VisibilityConditions, "", new AlfaNameValueCollection(), baseRef, contextRef, false);
                     buttonVisible = executionResult.IsOk;
                 }
                 else
@@ -362,7 +362,7 @@ namespace PrideRen
 
                 if (classOperationSetting.ReadOnlyCondition != null && !classOperationSetting.ReadOnlyCondition.IsEmpty)
                 {
-                    var executionResult = _torlafenConditionExecutionService.ExecuteCondition(classOperationSetting.ReadOnlyCondition, "", new TorlafenNameValueCollection(), baseRef, contextRef, false);
+                    var executionResult = _alfaConditionExecutionService.ExecuteCondition(classOperationSetting.ReadOnlyCondition, "", new AlfaNameValueCollection(), baseRef, contextRef, false);
                     buttonIsEnabled = !executionResult.IsOk;
                 }
             }

@@ -1,20 +1,20 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 namespace PrideRen
 {
     public class ClassOperationCreateService : IClassOperationCreateService
     {
-        private readonly ITorlafenClassesService _classesService;
+        private readonly IAlfaClassesService _classesService;
 
         public ClassOperationCreateService(IAdministrativeModelSourceAccessor msAccessor) : this(msAccessor.AdministrativeModelSource)
         {
 
         }
-        public ClassOperationCreateService(ITorlafenClassesService classOperationService)
+        public ClassOperationCreateService(IAlfaClassesService classOperationService)
         {
             _classesService = classOperationService;
         }
@@ -27,7 +27,7 @@ namespace PrideRen
         {
             foreach (var classFound in classes)
             {
-                TorlafenClass aClass = _classesService.FindClassByName(classFound);
+                AlfaClass aClass = _classesService.FindClassByName(classFound);
                 if (aClass == null)
                     continue;
 
@@ -40,7 +40,7 @@ namespace PrideRen
             }
         }
 
-        private void AddCreateOperation(TorlafenClass aClass)
+        private void AddCreateOperation(AlfaClass aClass)
         {
             // Skips adding if any CREATE operation already exists, whatever its name, so calling
             // this again does not add duplicates.
@@ -55,12 +55,12 @@ namespace PrideRen
                 Name = "Create" + aClass.Name,
                 Caption = aClass.Caption,
                 TargetClass = aClass.Name,
-                Accessibility = TorlafenAccessibility.STANDARD,
+                Accessibility = AlfaAccessibility.STANDARD,
                 SelectionBasedMode = ClassOperSelectionModes.FORM
             };
             aClass.Operations.Add(operCreate);
         }
-        private void AddEditOperation(TorlafenClass aClass)
+        private void AddEditOperation(AlfaClass aClass)
         {
             if (aClass.Operations.Find(o => o.Type == ButtonOperation.EDIT) != null)
                 return;
@@ -74,12 +74,12 @@ namespace PrideRen
                 Caption = "Edit",
                 SourceClass = aClass.Name,
                 ObjectBasedMode = ClassOperObjectBasedModes.DISTRIBUTED,
-                Accessibility = TorlafenAccessibility.STANDARD,
+                Accessibility = AlfaAccessibility.STANDARD,
                 SelectionBasedMode = ClassOperSelectionModes.SELECTED
             };
             aClass.Operations.Add(operEdit);
         }
-        private void AddDeleteOperation(TorlafenClass aClass)
+        private void AddDeleteOperation(AlfaClass aClass)
         {
             if (aClass.Operations.Find(o => o.Type == ButtonOperation.DELETE) != null)
                 return;
@@ -92,7 +92,7 @@ namespace PrideRen
                 Name = "Delete" + aClass.Name,
                 Caption = "Delete",
                 TargetClass = aClass.Name,
-                Accessibility = TorlafenAccessibility.STANDARD,
+                Accessibility = AlfaAccessibility.STANDARD,
                 SelectionBasedMode = ClassOperSelectionModes.MARKED
             };
             aClass.Operations.Add(operDelete);
@@ -107,7 +107,7 @@ namespace PrideRen
         {
             foreach (var classFound in classes)
             {
-                TorlafenClass aClass = _classesService.FindClassByName(classFound);
+                AlfaClass aClass = _classesService.FindClassByName(classFound);
                 if (aClass == null || aClass.Operations.Count == 0)
                     continue;
 

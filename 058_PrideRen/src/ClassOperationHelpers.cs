@@ -1,9 +1,9 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
-using TorlafenCore.ModelSource;
+using AlfaCore.ModelSource;
 using System.Collections.Generic;
 using System.Linq;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen
@@ -34,17 +34,17 @@ namespace PrideRen
         /// Adds one button per allowed generic operation of the class and returns the set of
         /// operation types that produced a button.
         /// </summary>
-        public static IEnumerable<ButtonOperation> CreateButtonsForClassOperation(this TorlafenPresentationObject po, string aFullClassName, string aStereotype,
-            string aClassName, string curObject, TorlafenClass operClass, string baseClassFullName, string baseClassName)
+        public static IEnumerable<ButtonOperation> CreateButtonsForClassOperation(this AlfaPresentationObject po, string aFullClassName, string aStereotype,
+            string aClassName, string curObject, AlfaClass operClass, string baseClassFullName, string baseClassName)
         {
-            TorlafenModelSource ms = po.ModelSource;
-            TorlafenButton rootButton = po.RootButton;
+            AlfaModelSource ms = po.ModelSource;
+            AlfaButton rootButton = po.RootButton;
 
-            TorlafenButton newBtnGroup = null;
+            AlfaButton newBtnGroup = null;
 
             // The group is created lazily, so the root only gets a "New" entry if some non-root
             // operation is allowed.
-            TorlafenButton GetOrCreateNewGroup()
+            AlfaButton GetOrCreateNewGroup()
             {
                 if (newBtnGroup == null)
                 {
@@ -53,7 +53,7 @@ namespace PrideRen
                     newBtnGroup.Name = "&New";
                     newBtnGroup.Caption = Tr.TranslateMM("New");
                     newBtnGroup.Picture = "torlafen torlafen-icon-new";
-                    newBtnGroup.Type = TorlafenButtonType.GROUP;
+                    newBtnGroup.Type = AlfaButtonType.GROUP;
                     newBtnGroup.Operation = ButtonOperation.CREATE;
                     newBtnGroup.ApplyTo = "System";
                     newBtnGroup.Tag = new ClassOperation { Name = "NewGroup" };
@@ -63,8 +63,8 @@ namespace PrideRen
             }
 
             var consideredOperations = new HashSet<ButtonOperation>();
-            TorlafenReference baseRef = po.BaseReference;
-            TorlafenReference contextRef = po.ContextReference;
+            AlfaReference baseRef = po.BaseReference;
+            AlfaReference contextRef = po.ContextReference;
             foreach (ClassOperation classOperation in operClass.Operations)
             {
                 if (classOperation.Generic == false)
@@ -107,7 +107,7 @@ namespace PrideRen
                 // Choose the correct factory for the operation
                 var classOperationButton = ms.ServiceProvider.GetRequiredService<IClassOperationButtonFactoryProvider>().CreateClassOperationButtonFactory(context.ButtonOperation);
 
-                TorlafenButton button = null;
+                AlfaButton button = null;
                 if (isAllowed)
                 {
                     // This fails if no factory exists for the operation type, because the provider

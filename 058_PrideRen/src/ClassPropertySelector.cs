@@ -3,7 +3,7 @@ using PrideRen.Expand;
 namespace PrideRen
 {
     using QuanoLix;
-    using TorlafenCore;
+    using AlfaCore;
     using ObdaLix;
     using PrideRen;
     using System;
@@ -12,12 +12,12 @@ namespace PrideRen
     using System.Security.Cryptography;
     using static PrideRen.Expand.WebDesigner;
 
-    public class ClassPropertySelector : TorlafenPresentationObject
+    public class ClassPropertySelector : AlfaPresentationObject
     {
     
         // Members 
         public const string EventXmlAttributeName = "cmd";
-        private TorlafenExplorer propsExplorer;
+        private AlfaExplorer propsExplorer;
         private SelectedQueryPropsDataset presProps;
         private string menuMark = "[+] ";
         private ClassPropertySelectorData selectorData;
@@ -34,7 +34,7 @@ namespace PrideRen
             private bool bUpdateDataset;
             private PrideRen.Expand.WebDesignerMenu menu;
             private ClassPropertySelector selector;
-            private List<TorlafenExplNode> nodesToRebuild;
+            private List<AlfaExplNode> nodesToRebuild;
             public bool UpdateDataset
             {
                 get { return bUpdateDataset; }
@@ -54,7 +54,7 @@ namespace PrideRen
                 get { return menu; }
                 set { menu = value; }
             }
-            public List<TorlafenExplNode> NodesToRebuild
+            public List<AlfaExplNode> NodesToRebuild
             {
                 get { return nodesToRebuild; }
                 set { nodesToRebuild = value; }
@@ -66,7 +66,7 @@ namespace PrideRen
             {
                 return new Response()
                 {
-                    nodesToRebuild = new List<TorlafenExplNode>(),
+                    nodesToRebuild = new List<AlfaExplNode>(),
                     selector = aSelector,
                     bEnableDatasetToolbar = false,
                     bUpdateDataset = false,
@@ -76,13 +76,13 @@ namespace PrideRen
             }
         }
 
-        public ClassPropertySelector(TorlafenView aView, TorlafenControl aControl)
+        public ClassPropertySelector(AlfaView aView, AlfaControl aControl)
         : base(aView, aControl)
         {
             // The selector data is read from the activator globals under GlobVarTag. It must be
             // stored there before this constructor runs, because the tree is built right away.
             bHandleAfterEditEvent = true;
-            propsExplorer = new TorlafenExplorer(ModelSource);
+            propsExplorer = new AlfaExplorer(ModelSource);
             presProps = new SelectedQueryPropsDataset(this, "_selprop");
             SetChildObjIds(this.id);
             ClassPropertySelectorData aSelectorData = (ClassPropertySelectorData)(aView.Activator.Globals[ClassPropertySelectorData.GlobVarTag]);
@@ -91,12 +91,12 @@ namespace PrideRen
             CreatePropDsToolbar();
         }
 
-        public TorlafenExplorer PropsExplorer
+        public AlfaExplorer PropsExplorer
         {
             get { return this.propsExplorer; }
         }
 
-        public TorlafenPresentationDataSet PropsDataset
+        public AlfaPresentationDataSet PropsDataset
         {
             get { return this.presProps; }
         }
@@ -151,16 +151,16 @@ namespace PrideRen
             IDictionaryEnumerator de = selectorData.Classes.GetEnumerator();
             while (de.MoveNext())
             {
-                TorlafenExplNode newNode = this.propsExplorer.RootNode.CreateNode((string)de.Key) as TorlafenExplNode;
-                newNode.Tag = (TorlafenClass)de.Value;
-                TorlafenPresentationAQLBuilder.SetPropertyTreeNodeImage(newNode);
+                AlfaExplNode newNode = this.propsExplorer.RootNode.CreateNode((string)de.Key) as AlfaExplNode;
+                newNode.Tag = (AlfaClass)de.Value;
+                AlfaPresentationAQLBuilder.SetPropertyTreeNodeImage(newNode);
                 BuildChildren(newNode);
             }
             // A lone class is expanded so its properties show at once. With several classes all
             // stay collapsed.
-            if (((TorlafenExplNode)this.propsExplorer.RootNode).HasSubNodes && ((TorlafenExplNode)this.propsExplorer.RootNode).Nodes.Count == 1)
+            if (((AlfaExplNode)this.propsExplorer.RootNode).HasSubNodes && ((AlfaExplNode)this.propsExplorer.RootNode).Nodes.Count == 1)
             {
-                ((TorlafenExplNode)this.propsExplorer.RootNode).Nodes[0].IsExpanded = true;
+                ((AlfaExplNode)this.propsExplorer.RootNode).Nodes[0].IsExpanded = true;
             }
         }
 
@@ -169,12 +169,12 @@ namespace PrideRen
         /// mandates exist, then the sorted global properties. When the filter can supply the list
         /// itself, that list replaces both the built list and the additional entries.
         /// </summary>
-        private void BuildChildren(TorlafenExplNode aParNode)
+        private void BuildChildren(AlfaExplNode aParNode)
         {
-            if (aParNode.Tag is TorlafenClass)
+            if (aParNode.Tag is AlfaClass)
             {
-                TorlafenClass cl = (TorlafenClass)aParNode.Tag;
-                TorlafenPropertyArray props = new TorlafenPropertyArray(cl.GlobalProperties);
+                AlfaClass cl = (AlfaClass)aParNode.Tag;
+                AlfaPropertyArray props = new AlfaPropertyArray(cl.GlobalProperties);
                 props.Sort();
                 if (cl.HasMandates) 
                 {
@@ -189,10 +189,10 @@ namespace PrideRen
                 {
                     qryClassAlias = aParNode.Text;
                 }
-                TorlafenPropPickerFilter filter = selectorData.Filter;
+                AlfaPropPickerFilter filter = selectorData.Filter;
                 if (filter.CanProvideProperetiesList)
                 {
-                    foreach(KeyValuePair<string, TorlafenQueryProperty> item in filter.GetEligibleClassProperties(this.ms, cl, qryClassAlias))
+                    foreach(KeyValuePair<string, AlfaQueryProperty> item in filter.GetEligibleClassProperties(this.ms, cl, qryClassAlias))
                     {
                         this.CreatePropertyNode(item.Key, aParNode, item.Value);
                     }
@@ -202,11 +202,11 @@ namespace PrideRen
                 {
                     for (int i = 0; i < props.Count; i++)
                     {
-                        TorlafenProperty p = props[i];
+                        AlfaProperty p = props[i];
                         // Reference properties are listed only when they have reference support.
-                        if ((p.Type != TorlafenValueType.Reference) || (p.HasRefSupport))
+                        if ((p.Type != AlfaValueType.Reference) || (p.HasRefSupport))
                         {
-                            TorlafenQueryProperty propertyToShow = new TorlafenQueryProperty(cl.Name, p.Name);
+                            AlfaQueryProperty propertyToShow = new AlfaQueryProperty(cl.Name, p.Name);
                             propertyToShow.ClassAlias = qryClassAlias;
 
                             if (filter.CanShow(ms, propertyToShow))
@@ -216,10 +216,10 @@ namespace PrideRen
                             
                         }
                     }
-                    TorlafenQueryPropArray additionalEntries = this.selectorData.Filter.GetAdditionalEntries(this.ms, cl, qryClassAlias, null);
+                    AlfaQueryPropArray additionalEntries = this.selectorData.Filter.GetAdditionalEntries(this.ms, cl, qryClassAlias, null);
                     for (int k = 0; k < additionalEntries.Count; k++)
                     {
-                        TorlafenQueryProperty item = additionalEntries[k];
+                        AlfaQueryProperty item = additionalEntries[k];
                         this.CreatePropertyNode(item.Name + " (" + item.Type + ")", aParNode, item);
                     }
 
@@ -232,14 +232,14 @@ namespace PrideRen
         /// Comment keeps the plain text without the "[+] " marker. Tag holds the query property
         /// that NodeHasMenu and OnAdd rely on.
         /// </summary>
-        private TorlafenExplNode CreatePropertyNode(String aNodeText, TorlafenExplNode aParNode, TorlafenCore.TorlafenQueryProperty qp)
+        private AlfaExplNode CreatePropertyNode(String aNodeText, AlfaExplNode aParNode, AlfaCore.AlfaQueryProperty qp)
         {
             string mark = NodeHasMenu(qp) ? menuMark : "";
-            TorlafenExplNode newNode = aParNode.CreateNode(mark + aNodeText) as TorlafenExplNode;
+            AlfaExplNode newNode = aParNode.CreateNode(mark + aNodeText) as AlfaExplNode;
             newNode.Comment = aNodeText;
             newNode.Tag = qp;
             newNode.HasMenu = NodeHasMenu(newNode.Tag);
-            TorlafenPresentationAQLBuilder.SetPropertyTreeNodeImage(newNode);
+            AlfaPresentationAQLBuilder.SetPropertyTreeNodeImage(newNode);
             return newNode;
         }
 
@@ -310,7 +310,7 @@ namespace PrideRen
         /// Names that do not parse as EventType, and Unknown and OnAdd, leave the button enabled.
         /// Only delete and the two moves ask the dataset.
         /// </summary>
-        public override bool IsButtonEnabled(QuanoLix.TorlafenButton aBtn) 
+        public override bool IsButtonEnabled(QuanoLix.AlfaButton aBtn) 
         {
             bool bFlag = true; EventType anEventType = EventType.Unknown;
             Enum.TryParse<EventType>(aBtn.Name, out anEventType);
@@ -347,15 +347,15 @@ namespace PrideRen
         private void OnSelectTreeNode(PresentationEvent ev)
         {
             String nodeId = (String)ev.Arg;
-            TorlafenExplNode selNode = ((TorlafenExplNode)this.propsExplorer.RootNode).FindNodeById(nodeId);
+            AlfaExplNode selNode = ((AlfaExplNode)this.propsExplorer.RootNode).FindNodeById(nodeId);
             this.propsExplorer.SelectedNode = selNode;
-            selectorData.SelectedExplorerProp = selNode.Tag is TorlafenQueryProperty ? selNode.Tag as TorlafenQueryProperty : null;
+            selectorData.SelectedExplorerProp = selNode.Tag is AlfaQueryProperty ? selNode.Tag as AlfaQueryProperty : null;
         }
 
         private void ToggleTreeNode(PresentationEvent ev, bool bExpand)
         {
             String nodeId = (String)ev.Arg;
-            TorlafenExplNode selNode = ((TorlafenExplNode)this.propsExplorer.RootNode).FindNodeById(nodeId);
+            AlfaExplNode selNode = ((AlfaExplNode)this.propsExplorer.RootNode).FindNodeById(nodeId);
             selNode.IsExpanded = bExpand;
         }
 
@@ -372,7 +372,7 @@ namespace PrideRen
             
             if (string.IsNullOrEmpty(aCmd))
             {
-                QuanoLix.TorlafenButton aButton = this.rootButton.FindButtonById(ev.ButtonId);
+                QuanoLix.AlfaButton aButton = this.rootButton.FindButtonById(ev.ButtonId);
                 if (aButton == null)
                 {
                     aButton = this.presProps.ToolbarRoot.FindButtonById(ev.ButtonId);
@@ -415,7 +415,7 @@ namespace PrideRen
         /// </summary>
         private void OnAdd(PresentationEvent ev)
         {
-            TorlafenQueryProperty qp = propsExplorer.SelectedNode.Tag as TorlafenQueryProperty;
+            AlfaQueryProperty qp = propsExplorer.SelectedNode.Tag as AlfaQueryProperty;
             // A dataset with no columns is treated like a missing one and gets its column created.
             if ((presProps.DataSet == null) || (presProps.DataSet.Columns.Count == 0))
             {
@@ -457,15 +457,15 @@ namespace PrideRen
         {
             // An existing dataset object is reused. Info is cleared before the column is added and
             // default info is rebuilt after it.
-            presProps.DataSet = presProps.DataSet != null ? presProps.DataSet : new TorlafenDataSet();
+            presProps.DataSet = presProps.DataSet != null ? presProps.DataSet : new AlfaDataSet();
             presProps.DataSet.Info = null;
-            presProps.DataSet.AddColumn("Property", TorlafenValueType.String, false);
+            presProps.DataSet.AddColumn("Property", AlfaValueType.String, false);
             presProps.DataSet.CreateDefaultInfo();
             presProps.DataSet.ModelSource = ms;
             selectorData.Dataset = presProps.DataSet;
         }
 
-        private void AddPropDsRow(TorlafenQueryProperty qp)
+        private void AddPropDsRow(AlfaQueryProperty qp)
         {
             // The row tag keeps the query property itself, and GetSelection returns these tags in
             // row order.
@@ -475,19 +475,19 @@ namespace PrideRen
         /// Recomputes the add menu for every tree node, breadth-first, after the selection changed.
         /// It returns only the nodes whose menu state flipped, so the caller can redraw just those.
         /// </summary>
-        private List<TorlafenExplNode> RescanPropExplorer()
+        private List<AlfaExplNode> RescanPropExplorer()
         {
-            List<TorlafenExplNode> nodesToRebuild = new List<TorlafenExplNode>();
+            List<AlfaExplNode> nodesToRebuild = new List<AlfaExplNode>();
             if (this.propsExplorer.rootNode.HasSubNodes)
             {
-                List<TorlafenExplNode> nodesToCheck = new List<TorlafenExplNode>();
+                List<AlfaExplNode> nodesToCheck = new List<AlfaExplNode>();
                 for (int i = 0; i < this.propsExplorer.rootNode.Nodes.Count; i++)
                 {
                     nodesToCheck.Add(this.propsExplorer.rootNode.Nodes[i]);
                 }
                 while (nodesToCheck.Count > 0)
                 {
-                    TorlafenExplNode node = nodesToCheck[0];
+                    AlfaExplNode node = nodesToCheck[0];
                     nodesToCheck.RemoveAt(0);
                     bool bHadMenu = node.HasMenu;
                     node.HasMenu = this.NodeHasMenu(node.Tag);
@@ -523,10 +523,10 @@ namespace PrideRen
         private bool NodeHasMenu(object aNodeTag)
         {
             bool bAdd = true;
-            if (aNodeTag!=null && aNodeTag is TorlafenQueryProperty)
+            if (aNodeTag!=null && aNodeTag is AlfaQueryProperty)
             {
-                TorlafenQueryProperty aQp = aNodeTag as TorlafenQueryProperty;
-                if (!TorlafenDataSet.IsNullOrEmpty(presProps.DataSet))
+                AlfaQueryProperty aQp = aNodeTag as AlfaQueryProperty;
+                if (!AlfaDataSet.IsNullOrEmpty(presProps.DataSet))
                 {
                     if (!selectorData.Multiple)
                     {
@@ -555,12 +555,12 @@ namespace PrideRen
 
             // Data fields are also stored in the Activator.Globals structure
             private SortedList classesToShow;
-            private TorlafenDataSet ds;
-            private TorlafenQueryProperty selectedExplorerProp;
-            private TorlafenPropPickerFilter filter = new TorlafenPropPickerFilter();
+            private AlfaDataSet ds;
+            private AlfaQueryProperty selectedExplorerProp;
+            private AlfaPropPickerFilter filter = new AlfaPropPickerFilter();
             private bool bMultiple;    
            
-            public ClassPropertySelectorData(string dlgCaption, SortedList aCLassArray, TorlafenPropPickerFilter aFilter, bool bMultiSelect) : base(dlgCaption)
+            public ClassPropertySelectorData(string dlgCaption, SortedList aCLassArray, AlfaPropPickerFilter aFilter, bool bMultiSelect) : base(dlgCaption)
             {
                 filter = aFilter;
                 classesToShow = aCLassArray;
@@ -571,15 +571,15 @@ namespace PrideRen
                 get { return this.classesToShow; }
                 set { classesToShow = value; }
             }
-            public TorlafenPropPickerFilter Filter
+            public AlfaPropPickerFilter Filter
             {
                 get { return this.filter; }
             }
-            public TorlafenDataSet Dataset
+            public AlfaDataSet Dataset
             {
                 set { ds = value; }
             }
-            public TorlafenQueryProperty SelectedExplorerProp
+            public AlfaQueryProperty SelectedExplorerProp
             {
                 set { selectedExplorerProp = value; }
             }
@@ -589,14 +589,14 @@ namespace PrideRen
             /// The dataset rows win when any exist. Otherwise the property last selected in the
             /// tree is returned, or an empty array when there is neither.
             /// </summary>
-            public TorlafenQueryPropArray GetSelection()
+            public AlfaQueryPropArray GetSelection()
             {
-                TorlafenQueryPropArray aColl = new TorlafenQueryPropArray();
-                if (!TorlafenDataSet.IsNullOrEmpty(ds))
+                AlfaQueryPropArray aColl = new AlfaQueryPropArray();
+                if (!AlfaDataSet.IsNullOrEmpty(ds))
                 {
                     for (int i = 0; i < ds.Count; i++)
                     {
-                        TorlafenQueryProperty p = ds[i].Tag as TorlafenQueryProperty;
+                        AlfaQueryProperty p = ds[i].Tag as AlfaQueryProperty;
                         aColl.Add(p);
                     }
                 }

@@ -8,23 +8,23 @@ using QuanoLix.Utilities;
 
 namespace PrideRen;
 
-public class CockpitViewExport : TorlafenPresentationExport
+public class CockpitViewExport : AlfaPresentationExport
 {
-	private readonly TorlafenViewSummary _summary;
+	private readonly AlfaViewSummary _summary;
 
-	public CockpitViewExport(TorlafenView anObj, TorlafenViewSummary aSummary) : base(anObj)
+	public CockpitViewExport(AlfaView anObj, AlfaViewSummary aSummary) : base(anObj)
 	{
 		_summary = aSummary;
 	}
 
-	public override void CreateExportFileWeb(string aFileName, string aFileExt, TorlafenActionInfo anInfo)
+	public override void CreateExportFileWeb(string aFileName, string aFileExt, AlfaActionInfo anInfo)
 	{
 		ValidateExportArguments(aFileExt, anInfo);
 
 		string caption = String.Empty;
 		string subCaption = String.Empty;
 
-		TorlafenView aView = (TorlafenView)presObect;
+		AlfaView aView = (AlfaView)presObect;
 		caption = aView.Caption;
 		subCaption = aView.SubCaption;
 		// Only visible panel controls are passed on, so the renderer can wait for their pending
@@ -61,9 +61,9 @@ public class CockpitViewExport : TorlafenPresentationExport
 						imgSize = new(widthX, heightX);
 					}
 
-					using (Image image = TorlafenPublicationGenerator.EssentialObjects.GetPresentationObjectImage(presObect, presObect.BaseReference, () => imgSize, pendingUpdatePanelIds))
+					using (Image image = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(presObect, presObect.BaseReference, () => imgSize, pendingUpdatePanelIds))
 					{
-						CreateImageHtmlZipArchive(aFileName, new TorlafenPOImage(image), aFileExt);
+						CreateImageHtmlZipArchive(aFileName, new AlfaPOImage(image), aFileExt);
 					}
 					break;
 				}
@@ -78,12 +78,12 @@ public class CockpitViewExport : TorlafenPresentationExport
 					if (pageSize != SizeF.Empty)
 						imgPrefSize = new((int)Math.Min(imgPrefSize.Width, UnitConversion.LowResPointsToPixels(pageSize.Width)), (int)Math.Min(imgPrefSize.Height, UnitConversion.LowResPointsToPixels(pageSize.Height)));
 					ImageWordOrPDFExport imgExport = new(presObect, caption, subCaption, _summary);
-					using (Image image = TorlafenPublicationGenerator.EssentialObjects.GetPresentationObjectImage(presObect, presObect.BaseReference, () => imgPrefSize, pendingUpdatePanelIds))
+					using (Image image = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(presObect, presObect.BaseReference, () => imgPrefSize, pendingUpdatePanelIds))
 					{
 						// When no image is produced, nothing is exported and no file is written.
 						if (image == null)
 							break;
-						imgExport.Export(exportPageSetup, aFileName, new TorlafenPOImage(image), null, aFileExt);
+						imgExport.Export(exportPageSetup, aFileName, new AlfaPOImage(image), null, aFileExt);
 					}
 					break;
 				}
@@ -97,7 +97,7 @@ public class CockpitViewExport : TorlafenPresentationExport
 					SizeF contentSize = exporter.ContentSize;
 					prefSize = new((int)Math.Min(prefSize.Width, UnitConversion.LowResPointsToPixels(contentSize.Width)), (int)Math.Min(prefSize.Height, UnitConversion.LowResPointsToPixels(contentSize.Height)));
 				}
-				using (Image image = TorlafenPublicationGenerator.EssentialObjects.GetPresentationObjectImage(presObect, presObect.BaseReference, () => prefSize, pendingUpdatePanelIds))
+				using (Image image = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(presObect, presObect.BaseReference, () => prefSize, pendingUpdatePanelIds))
 				{
 					if (image == null)
 						break;

@@ -13,23 +13,23 @@ namespace PrideRen
         /// Defaults to TorlafenReference.Empty and an empty name, so a default-built instance never
         /// returns null.
         /// </summary>
-        private TorlafenReference reference = TorlafenReference.Empty;
+        private AlfaReference reference = AlfaReference.Empty;
         private string name = "";
 
         public CollaborationBookmarkInfo() { }
 
-        public CollaborationBookmarkInfo(TorlafenReference aRef)
+        public CollaborationBookmarkInfo(AlfaReference aRef)
         {
             this.reference = aRef;
         }
 
-        public CollaborationBookmarkInfo(TorlafenReference aRef, string aName)
+        public CollaborationBookmarkInfo(AlfaReference aRef, string aName)
         {
             this.reference = aRef;
             this.name = aName;
         }
 
-        public TorlafenReference Reference { get { return reference; } set { reference = value; } }
+        public AlfaReference Reference { get { return reference; } set { reference = value; } }
 
         public string Name { get { return name; } set { name = value; } }
 

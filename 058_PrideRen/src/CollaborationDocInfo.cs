@@ -9,7 +9,7 @@ namespace PrideRen
     public class CollaborationDocInfo
     {
 
-        private TorlafenReference reference = TorlafenReference.Empty;
+        private AlfaReference reference = AlfaReference.Empty;
         private string name = "";
 
         public CollaborationDocInfo() { }
@@ -17,18 +17,18 @@ namespace PrideRen
         /// <summary>
         /// The name keeps its empty-string default when only a reference is given.
         /// </summary>
-        public CollaborationDocInfo(TorlafenReference aRef)
+        public CollaborationDocInfo(AlfaReference aRef)
         {
             this.reference = aRef;
         }
 
-        public CollaborationDocInfo(TorlafenReference aRef, string aName)
+        public CollaborationDocInfo(AlfaReference aRef, string aName)
         {
             this.reference = aRef;
             this.name = aName;
         }
 
-        public TorlafenReference Reference { get { return reference; } set { reference = value; } }
+        public AlfaReference Reference { get { return reference; } set { reference = value; } }
 
         public string Name { get { return name; } set { name = value; } }
 

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections.Generic;
 
@@ -16,26 +16,26 @@ namespace PrideRen
 
         }
 
-        public CollaborationInfo(TorlafenReference aRef, string aName)
+        public CollaborationInfo(AlfaReference aRef, string aName)
         {
             reference = aRef;
             name = aName;
         }
 
         protected AppBookMark objectBookmark;
-        protected TorlafenReference reference = TorlafenReference.Empty;
+        protected AlfaReference reference = AlfaReference.Empty;
         protected string name = "";
         protected string status = "";
         protected List<CollaborationInfo> children = new List<CollaborationInfo>();
-        protected TorlafenReference parentRef = TorlafenReference.Empty;
-        protected TorlafenReference owner = TorlafenReference.Empty;
-        protected TorlafenRefArray users = new TorlafenRefArray();
+        protected AlfaReference parentRef = AlfaReference.Empty;
+        protected AlfaReference owner = AlfaReference.Empty;
+        protected AlfaRefArray users = new AlfaRefArray();
         protected string description = "";
         protected List<CollaborationBookmarkInfo> bookmarks = new List<CollaborationBookmarkInfo>();
         protected List<CollaborationDocInfo> documents = new List<CollaborationDocInfo>();
-        protected TorlafenStrArray tags = new TorlafenStrArray();
+        protected AlfaStrArray tags = new AlfaStrArray();
 
-        public TorlafenReference Reference
+        public AlfaReference Reference
         {
             get { return reference; }
             set { reference = value; }
@@ -45,14 +45,14 @@ namespace PrideRen
         public string Status { get => status; set => status = value; }
         public string Description { get => description; set => description = value; }
         public List<CollaborationInfo> Children { get => children; set => children = value; }
-        public TorlafenReference ParentRef { get => parentRef; set => parentRef = value; }
-        public TorlafenReference Owner { get => owner; set => owner = value; }
-        public TorlafenRefArray Users
+        public AlfaReference ParentRef { get => parentRef; set => parentRef = value; }
+        public AlfaReference Owner { get => owner; set => owner = value; }
+        public AlfaRefArray Users
         {
             get => users;
         }
         public AppBookMark ObjectBookmark { get => objectBookmark; set => objectBookmark = value; }
-        public TorlafenStrArray Tags { get => tags; set => tags = value; }
+        public AlfaStrArray Tags { get => tags; set => tags = value; }
         public List<CollaborationBookmarkInfo> Bookmarks
         {
             get => bookmarks;
@@ -67,13 +67,13 @@ namespace PrideRen
         /// Tags are stored wrapped in '#'. For example "#ui##db#" decodes to ["ui","db"]: empty
         /// pieces are dropped, each tag is trimmed, and duplicates are joined only once.
         /// </summary>
-        public static TorlafenStrArray DecodeTags(string aStr)
+        public static AlfaStrArray DecodeTags(string aStr)
         {
-            TorlafenStrArray retVal = new TorlafenStrArray();
+            AlfaStrArray retVal = new AlfaStrArray();
 
             if (!String.IsNullOrEmpty(aStr))
             {
-                TorlafenStrArray arr = new TorlafenStrArray(aStr, '#');
+                AlfaStrArray arr = new AlfaStrArray(aStr, '#');
 
                 for (int i = 0; i < arr.Count; i++)
                 {
@@ -91,7 +91,7 @@ namespace PrideRen
         /// Inverse of DecodeTags; ["ui","db"] becomes "#ui##db#". Duplicates are removed from the
         /// caller's array itself, and blank tags are skipped.
         /// </summary>
-        public static string EncodeTags(TorlafenStrArray aTags)
+        public static string EncodeTags(AlfaStrArray aTags)
         {
             aTags.RemoveDuplications();
             string retVal = "";

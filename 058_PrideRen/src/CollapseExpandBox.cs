@@ -23,7 +23,7 @@ public class CollapseExpandBox : OutlineControl
         // The vertical div's generated ID is published as an attribute, so client-side code can
         // find it from the outer box.
         res.vertDiv = spanVertDiv;
-        res.Attributes["vertdivid"] = spanVertDiv.TorlafenID;
+        res.Attributes["vertdivid"] = spanVertDiv.AlfaID;
         res.Controls.Add(spanVertDiv);
         spanVertDiv.AddClass("cbxv");
 

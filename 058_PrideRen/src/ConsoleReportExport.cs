@@ -8,17 +8,17 @@ public class ConsoleReportExport : CockpitViewExport
 	/// The filter summary is built only when the view asks for it; otherwise the base export gets
 	/// null.
 	/// </summary>
-	public ConsoleReportExport(TorlafenView aView) : base(aView, aView.IncludeFilterSummary ? aView.GetViewSummary(false) : null) { }
+	public ConsoleReportExport(AlfaView aView) : base(aView, aView.IncludeFilterSummary ? aView.GetViewSummary(false) : null) { }
 
 	/// <summary>
 	/// Entries take the form "translated label|extension", appended after the image types.
 	/// </summary>
-	public static TorlafenStrArray GetExportFormatTypes()
+	public static AlfaStrArray GetExportFormatTypes()
 	{
-		TorlafenStrArray result = TorlafenImage.GetExportImageTypes();
-		result.Add(TorlafenCore.Tr.Translate("Adobe PDF") + "|.pdf");
-		result.Add(TorlafenCore.Tr.Translate("Microsoft Word") + "|.docx");
-		result.Add(TorlafenCore.Tr.Translate("Microsoft PowerPoint") + "|.pptx");
+		AlfaStrArray result = AlfaImage.GetExportImageTypes();
+		result.Add(AlfaCore.Tr.Translate("Adobe PDF") + "|.pdf");
+		result.Add(AlfaCore.Tr.Translate("Microsoft Word") + "|.docx");
+		result.Add(AlfaCore.Tr.Translate("Microsoft PowerPoint") + "|.pptx");
 		return result;
 	}
 }

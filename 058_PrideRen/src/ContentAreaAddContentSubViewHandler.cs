@@ -3,19 +3,19 @@ using System.Linq;
 using System.Collections.Generic;
 using QuanoLix;
 using QuanoLix.ContentArea;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.DataWorkbench.DataWorkbenchCard;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.DataWorkbench.DataWorkbenchCard;
 using Microsoft.Extensions.DependencyInjection;
 using PrideRen.DataWorkbench;
 using QuanoLix.Widgets;
 
 namespace PrideRen
 {
-	[TorlafenClass("ViewHandler")]
-	public class ContentAreaAddContentSubViewHandler : TorlafenExecutable
+	[AlfaClass("ViewHandler")]
+	public class ContentAreaAddContentSubViewHandler : AlfaExecutable
 	{
-		private TorlafenControl cboControl;
+		private AlfaControl cboControl;
 
 		/// <summary>
 		/// Default grid width and height for items added from the content repository.
@@ -156,7 +156,7 @@ namespace PrideRen
 		}
 	};
 
-		private TorlafenCore.ContentAreaRepository.ViewConfigurationTable ct;
+		private AlfaCore.ContentAreaRepository.ViewConfigurationTable ct;
 
 		private List<ContRepoViewEntry> configEntries = new List<ContRepoViewEntry>();
 
@@ -172,9 +172,9 @@ namespace PrideRen
 
 		private List<NamedTObject<EvaluationType>> allEvaluationTypes;
 
-		private TorlafenPresentationObject mainPo;
+		private AlfaPresentationObject mainPo;
 
-		private TorlafenDataSet initialDataSet;
+		private AlfaDataSet initialDataSet;
 
 		private EvaluationManager em;
 
@@ -194,7 +194,7 @@ namespace PrideRen
 		/// True for repository and system repository items, and for every entry that has a config
 		/// name.
 		/// </summary>
-		public bool FromContentRepository(TorlafenViewEntry entry)
+		public bool FromContentRepository(AlfaViewEntry entry)
 		{
 			if (entry == null)
 			{
@@ -208,7 +208,7 @@ namespace PrideRen
 			{
 				return true;
 			}
-			if (entry.Type == TorlafenViewEntry.Types.My && !string.IsNullOrEmpty(entry.ConfigName))
+			if (entry.Type == AlfaViewEntry.Types.My && !string.IsNullOrEmpty(entry.ConfigName))
 			{
 				return true;
 			}
@@ -224,34 +224,34 @@ namespace PrideRen
 		/// among the cockpit's view controls are removed, and then the object view definition is
 		/// saved.
 		/// </summary>
-		public void SubmitCockpitControls(ITorlafenView aView, TorlafenDataSet ds, ITorlafenControl aControl, TorlafenObjectCockpitDef cockpitDefEntry)
+		public void SubmitCockpitControls(IAlfaView aView, AlfaDataSet ds, IAlfaControl aControl, AlfaObjectCockpitDef cockpitDefEntry)
 		{
 			try
 			{
-				TorlafenObjectViewDef objectViewDef = mainPo.View.ObjectView.ObjectViewDef;
+				AlfaObjectViewDef objectViewDef = mainPo.View.ObjectView.ObjectViewDef;
 				CA_CustomizationManager requiredService = base.Cntx.ModelSource.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
-				TorlafenControlDef[] array = cockpitDefEntry.ViewDef.GetAllControls().Cast<TorlafenControlDef>().Where(delegate(TorlafenControlDef c)
+				AlfaControlDef[] array = cockpitDefEntry.ViewDef.GetAllControls().Cast<AlfaControlDef>().Where(delegate(AlfaControlDef c)
 				{
 					return c.Type == "Presentation" && c.SubType == "View";
 				})
 					.ToArray();
-				_ = base.Cntx.ModelSource.ViewManager.ObjectViews.FindByName(((TorlafenObjectDef)objectViewDef).Name).Cockpits.Find((TorlafenObjectCockpitDef c) => c.Name == cockpitDefEntry.Name);
+				_ = base.Cntx.ModelSource.ViewManager.ObjectViews.FindByName(((AlfaObjectDef)objectViewDef).Name).Cockpits.Find((AlfaObjectCockpitDef c) => c.Name == cockpitDefEntry.Name);
 				for (int i = 0; i < ds.Count; i++)
 				{
 					bool cockpitControl = ds.GetBool(i, "Selected");
-					if (!(ds[i].Tag is TorlafenControlDef torlafenControlDef))
+					if (!(ds[i].Tag is AlfaControlDef alfaControlDef))
 					{
 						continue;
 					}
-					int num = array.ToList().FindIndex((TorlafenControlDef c) => ((TorlafenObjectDef)c).Name == ((TorlafenObjectDef)torlafenControlDef).Name);
-					TorlafenControlDef torlafenControlDef2 = null;
+					int num = array.ToList().FindIndex((AlfaControlDef c) => ((AlfaObjectDef)c).Name == ((AlfaObjectDef)alfaControlDef).Name);
+					AlfaControlDef alfaControlDef2 = null;
 					if (num >= 0)
 					{
-						torlafenControlDef2 = array[num];
+						alfaControlDef2 = array[num];
 					}
-					if (!cockpitControl && torlafenControlDef2 != null)
+					if (!cockpitControl && alfaControlDef2 != null)
 					{
-						cockpitDefEntry.ViewDef.Controls.TryRemoveControlDef(torlafenControlDef2);
+						cockpitDefEntry.ViewDef.Controls.TryRemoveControlDef(alfaControlDef2);
 					}
 				}
 				requiredService.SaveObjectDefinition(objectViewDef);
@@ -268,7 +268,7 @@ namespace PrideRen
 		/// the page has no stored layout and nothing is changed. Errors are only logged, so a
 		/// layout failure never blocks the save of the entries.
 		/// </summary>
-		private void AdaptLayout(ref ContPageLayout currentButtonLayout, bool bIsAdd, TorlafenViewEntry entry, string ovDefName, string pageButtonName, NamedTObject<IndicatorType> indType = null, TorlafenViewEntryArray oldEntries = null)
+		private void AdaptLayout(ref ContPageLayout currentButtonLayout, bool bIsAdd, AlfaViewEntry entry, string ovDefName, string pageButtonName, NamedTObject<IndicatorType> indType = null, AlfaViewEntryArray oldEntries = null)
 		{
 			try
 			{
@@ -279,19 +279,19 @@ namespace PrideRen
 				string newItemName = "";
 				string itemName = "";
 				string text = "";
-				TorlafenViewEntry.Types types = TorlafenViewEntry.Types.Page;
+				AlfaViewEntry.Types types = AlfaViewEntry.Types.Page;
 				if (!bIsAdd)
 				{
 					if (indType != null)
 					{
 						itemName = indType.Object.EvaluationType.Name;
-						types = TorlafenViewEntry.Types.Indicator;
+						types = AlfaViewEntry.Types.Indicator;
 					}
 					else
 					{
 						itemName = entry.Name;
 						types = entry.Type;
-						if (!string.IsNullOrEmpty(entry.ConfigName) && entry.Type != TorlafenViewEntry.Types.Indicator)
+						if (!string.IsNullOrEmpty(entry.ConfigName) && entry.Type != AlfaViewEntry.Types.Indicator)
 						{
 							// Entries with a config name get a hashed suffix, so two
 							// configurations of the same item on one page get different layout
@@ -310,7 +310,7 @@ namespace PrideRen
 					return;
 				}
 				itemName = entry.Name;
-				if (!string.IsNullOrEmpty(entry.ConfigName) && entry.Type != TorlafenViewEntry.Types.Indicator)
+				if (!string.IsNullOrEmpty(entry.ConfigName) && entry.Type != AlfaViewEntry.Types.Indicator)
 				{
 					text = "__" + QuanoLix.Utils.GetSha1Hash(entry.ConfigName).EnsureHashNoDigits();
 				}
@@ -355,27 +355,27 @@ namespace PrideRen
 			}
 		}
 
-		public void SubmitControls(ITorlafenView aView, TorlafenDataSet ds, ITorlafenControl aControl)
+		public void SubmitControls(IAlfaView aView, AlfaDataSet ds, IAlfaControl aControl)
 		{
 			try
 			{
-				TorlafenObjectViewDef objectViewDef = mainPo.View.ObjectView.ObjectViewDef;
-				TorlafenViewEntry torlafenViewEntry = null;
-				TorlafenObjectCockpitDef torlafenObjectCockpitDef = null;
-				TorlafenButton selectedTabButton = mainPo.View.ObjectView.GetSelectedTabButton();
+				AlfaObjectViewDef objectViewDef = mainPo.View.ObjectView.ObjectViewDef;
+				AlfaViewEntry alfaViewEntry = null;
+				AlfaObjectCockpitDef alfaObjectCockpitDef = null;
+				AlfaButton selectedTabButton = mainPo.View.ObjectView.GetSelectedTabButton();
 				if (selectedTabButton != null)
 				{
 					ObjectViewRuntimeTagOptions objectViewRuntimeTagOptions = selectedTabButton.OvRuntimeOptions();
-					torlafenViewEntry = objectViewRuntimeTagOptions?.ViewEntry;
-					torlafenObjectCockpitDef = objectViewRuntimeTagOptions?.Cockpit;
+					alfaViewEntry = objectViewRuntimeTagOptions?.ViewEntry;
+					alfaObjectCockpitDef = objectViewRuntimeTagOptions?.Cockpit;
 				}
-				if (torlafenViewEntry == null && torlafenObjectCockpitDef == null)
+				if (alfaViewEntry == null && alfaObjectCockpitDef == null)
 				{
 					return;
 				}
-				if (torlafenObjectCockpitDef != null)
+				if (alfaObjectCockpitDef != null)
 				{
-					SubmitCockpitControls(aView, ds, aControl, torlafenObjectCockpitDef);
+					SubmitCockpitControls(aView, ds, aControl, alfaObjectCockpitDef);
 					return;
 				}
 				CA_CustomizationManager requiredService = base.Cntx.ModelSource.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
@@ -385,8 +385,8 @@ namespace PrideRen
 				{
 					contPageLayout = cALayout[selectedTabButton.Name];
 				}
-				TorlafenViewEntryArray torlafenViewEntryArray = new TorlafenViewEntryArray();
-				TorlafenViewEntryArray subEntries = torlafenViewEntry.SubEntries;
+				AlfaViewEntryArray alfaViewEntryArray = new AlfaViewEntryArray();
+				AlfaViewEntryArray subEntries = alfaViewEntry.SubEntries;
 				bool flag = false;
 				// Each row says through Selected whether its item should be on the page. Checked
 				// rows are added if missing. Unchecked rows are removed if present. Rows whose tag
@@ -396,27 +396,27 @@ namespace PrideRen
 					bool check = ds.GetBool(i, "Selected");
 					NamedTObject<IndicatorType> item = null;
 					NamedTObject<EvaluationType> item2 = null;
-					TorlafenViewEntry torlafenViewEntry2 = ds[i].Tag as TorlafenViewEntry;
-					if (torlafenViewEntry2 == null && (item = ds[i].Tag as NamedTObject<IndicatorType>) == null && (item2 = ds[i].Tag as NamedTObject<EvaluationType>) == null)
+					AlfaViewEntry alfaViewEntry2 = ds[i].Tag as AlfaViewEntry;
+					if (alfaViewEntry2 == null && (item = ds[i].Tag as NamedTObject<IndicatorType>) == null && (item2 = ds[i].Tag as NamedTObject<EvaluationType>) == null)
 					{
 						continue;
 					}
 					if (check)
 					{
-						if (torlafenViewEntry2 != null)
+						if (alfaViewEntry2 != null)
 						{
-							ContRepoViewEntry originalContentItem = contentPageEntries.Find((ContRepoViewEntry e) => e.Name == torlafenViewEntry2.Name && e.Type == torlafenViewEntry2.Type && e.ConfigName == torlafenViewEntry2.ConfigName);
-							ContRepoViewEntry contRepoViewEntry = mainDwbEntries.Find((ContRepoViewEntry e) => e.Name == torlafenViewEntry2.Name && e.Type == torlafenViewEntry2.Type && e.ConfigName == torlafenViewEntry2.ConfigName);
+							ContRepoViewEntry originalContentItem = contentPageEntries.Find((ContRepoViewEntry e) => e.Name == alfaViewEntry2.Name && e.Type == alfaViewEntry2.Type && e.ConfigName == alfaViewEntry2.ConfigName);
+							ContRepoViewEntry contRepoViewEntry = mainDwbEntries.Find((ContRepoViewEntry e) => e.Name == alfaViewEntry2.Name && e.Type == alfaViewEntry2.Type && e.ConfigName == alfaViewEntry2.ConfigName);
 							// An item already on the page is not added twice, matched by name,
 							// type and config name.
-							if (subEntries.Where((TorlafenViewEntry e) => e.Name == torlafenViewEntry2.Name && e.Type == torlafenViewEntry2.Type && e.ConfigName == torlafenViewEntry2.ConfigName).Any())
+							if (subEntries.Where((AlfaViewEntry e) => e.Name == alfaViewEntry2.Name && e.Type == alfaViewEntry2.Type && e.ConfigName == alfaViewEntry2.ConfigName).Any())
 							{
 								continue;
 							}
-							ContRepoViewEntry contRepoViewEntry2 = new ContRepoViewEntry(torlafenViewEntry2);
-							if (FromContentRepository(torlafenViewEntry2))
+							ContRepoViewEntry contRepoViewEntry2 = new ContRepoViewEntry(alfaViewEntry2);
+							if (FromContentRepository(alfaViewEntry2))
 							{
-								((TorlafenViewEntry)contRepoViewEntry2).IsContentRepositoryItem = true;
+								((AlfaViewEntry)contRepoViewEntry2).IsContentRepositoryItem = true;
 							}
 							// The repository copy takes over the view configuration of the
 							// instantiated item. A main workbench usage of the same item then
@@ -434,9 +434,9 @@ namespace PrideRen
 							// Repository items are instantiated for this page and get the default
 							// 6×6 size. Data workbench items shown as a card are then reduced to
 							// height 3.
-							if (((TorlafenViewEntry)contRepoViewEntry2).IsContentRepositoryItem)
+							if (((AlfaViewEntry)contRepoViewEntry2).IsContentRepositoryItem)
 							{
-								if (((TorlafenViewEntry)contRepoViewEntry2).Type == TorlafenViewEntry.Types.My)
+								if (((AlfaViewEntry)contRepoViewEntry2).Type == AlfaViewEntry.Types.My)
 								{
 									ct.InstantiateRepositoryView(contRepoViewEntry2);
 									flag2 = DataWorkbenchConfig.GetCurrentVisualizationType(contRepoViewEntry2.PresObjConfig) == DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card;
@@ -445,20 +445,20 @@ namespace PrideRen
 								{
 									ct.InstantiateRepositoryView(contRepoViewEntry2);
 								}
-								((TorlafenViewEntry)contRepoViewEntry2).Width = contentRepoEntryWidth;
-								((TorlafenViewEntry)contRepoViewEntry2).Height = contentRepoEntryHeight;
+								((AlfaViewEntry)contRepoViewEntry2).Width = contentRepoEntryWidth;
+								((AlfaViewEntry)contRepoViewEntry2).Height = contentRepoEntryHeight;
 							}
 							if (flag2)
 							{
-								((TorlafenViewEntry)contRepoViewEntry2).Width = contentRepoEntryWidth;
-								((TorlafenViewEntry)contRepoViewEntry2).Height = 3;
+								((AlfaViewEntry)contRepoViewEntry2).Width = contentRepoEntryWidth;
+								((AlfaViewEntry)contRepoViewEntry2).Height = 3;
 							}
 							// New entries are collected and appended after the loop. This keeps
 							// the subEntries checks above from seeing items added in this same
 							// submit.
-							torlafenViewEntryArray.Add(contRepoViewEntry2);
+							alfaViewEntryArray.Add(contRepoViewEntry2);
 							flag = true;
-							AdaptLayout(ref contPageLayout, bIsAdd: true, contRepoViewEntry2, ((TorlafenObjectDef)objectViewDef).Name, selectedTabButton.Name);
+							AdaptLayout(ref contPageLayout, bIsAdd: true, contRepoViewEntry2, ((AlfaObjectDef)objectViewDef).Name, selectedTabButton.Name);
 							continue;
 						}
 						if (item != null)
@@ -466,82 +466,82 @@ namespace PrideRen
 							// Indicators and evaluations are added to subEntries right away. They
 							// are keyed by invariant names, and indicators also carry the
 							// invariant evaluation type name as the parameter.
-							TorlafenViewEntry torlafenViewEntry3 = new TorlafenViewEntryArray().AddIndicator(item.Object.NameInvariant);
-							subEntries.Add(torlafenViewEntry3);
-							torlafenViewEntry3.Width = contentRepoEntryWidth;
-							torlafenViewEntry3.Parameter = item.Object.EvaluationType.NameInvariant;
-							torlafenViewEntry3.IsContentRepositoryItem = true;
-							AdaptLayout(ref contPageLayout, bIsAdd: true, torlafenViewEntry3, ((TorlafenObjectDef)objectViewDef).Name, selectedTabButton.Name);
+							AlfaViewEntry alfaViewEntry3 = new AlfaViewEntryArray().AddIndicator(item.Object.NameInvariant);
+							subEntries.Add(alfaViewEntry3);
+							alfaViewEntry3.Width = contentRepoEntryWidth;
+							alfaViewEntry3.Parameter = item.Object.EvaluationType.NameInvariant;
+							alfaViewEntry3.IsContentRepositoryItem = true;
+							AdaptLayout(ref contPageLayout, bIsAdd: true, alfaViewEntry3, ((AlfaObjectDef)objectViewDef).Name, selectedTabButton.Name);
 							flag = true;
 							continue;
 						}
 						if (item2 != null)
 						{
-							TorlafenViewEntry torlafenViewEntry4 = new TorlafenViewEntryArray().AddEvaluation(item2.Object.NameInvariant);
-							subEntries.Add(torlafenViewEntry4);
-							torlafenViewEntry4.Width = contentRepoEntryWidth;
-							torlafenViewEntry4.IsContentRepositoryItem = true;
-							AdaptLayout(ref contPageLayout, bIsAdd: true, torlafenViewEntry4, ((TorlafenObjectDef)objectViewDef).Name, selectedTabButton.Name);
+							AlfaViewEntry alfaViewEntry4 = new AlfaViewEntryArray().AddEvaluation(item2.Object.NameInvariant);
+							subEntries.Add(alfaViewEntry4);
+							alfaViewEntry4.Width = contentRepoEntryWidth;
+							alfaViewEntry4.IsContentRepositoryItem = true;
+							AdaptLayout(ref contPageLayout, bIsAdd: true, alfaViewEntry4, ((AlfaObjectDef)objectViewDef).Name, selectedTabButton.Name);
 							flag = true;
 						}
 					}
 					else
 					{
-						if (torlafenViewEntry2 != null)
+						if (alfaViewEntry2 != null)
 						{
 							// The layout is changed only when the removal really shrank the list.
 							// Unchecked rows for items not on the page therefore leave the layout
 							// alone.
 							int num = subEntries.Count;
-							if (torlafenViewEntry2.Type == TorlafenViewEntry.Types.Indicator || torlafenViewEntry2.Type == TorlafenViewEntry.Types.Evaluation)
+							if (alfaViewEntry2.Type == AlfaViewEntry.Types.Indicator || alfaViewEntry2.Type == AlfaViewEntry.Types.Evaluation)
 							{
-								subEntries.RemoveByNameAndParameter(torlafenViewEntry2.Type, torlafenViewEntry2.Name, torlafenViewEntry2.Parameter, torlafenViewEntry2.IsContentRepositoryItem, torlafenViewEntry2.IsSystemRepoItem);
+								subEntries.RemoveByNameAndParameter(alfaViewEntry2.Type, alfaViewEntry2.Name, alfaViewEntry2.Parameter, alfaViewEntry2.IsContentRepositoryItem, alfaViewEntry2.IsSystemRepoItem);
 							}
 							else
 							{
-								subEntries.RemoveByNameAndConfigName(torlafenViewEntry2.Type, torlafenViewEntry2.Name, torlafenViewEntry2.ConfigName, torlafenViewEntry2.IsContentRepositoryItem, torlafenViewEntry2.IsSystemRepoItem);
+								subEntries.RemoveByNameAndConfigName(alfaViewEntry2.Type, alfaViewEntry2.Name, alfaViewEntry2.ConfigName, alfaViewEntry2.IsContentRepositoryItem, alfaViewEntry2.IsSystemRepoItem);
 							}
 							if (num > subEntries.Count)
 							{
-								AdaptLayout(ref contPageLayout, bIsAdd: false, torlafenViewEntry2, ((TorlafenObjectDef)objectViewDef).Name, selectedTabButton.Name, null, subEntries);
+								AdaptLayout(ref contPageLayout, bIsAdd: false, alfaViewEntry2, ((AlfaObjectDef)objectViewDef).Name, selectedTabButton.Name, null, subEntries);
 							}
 							// Removing a data workbench entry also deletes its sub-item usage for
 							// that config name.
-							if (torlafenViewEntry2.Type == TorlafenViewEntry.Types.My)
+							if (alfaViewEntry2.Type == AlfaViewEntry.Types.My)
 							{
-								string configName = torlafenViewEntry2.ConfigName;
-								TorlafenModelSource cntx = base.Cntx.ModelSource;
-								TorlafenStrArray torlafenStrArray = new TorlafenStrArray();
-								torlafenStrArray.Add(configName);
-								TorlafenCore.ContentAreaRepository.ViewConfigurationTable.DeleteDWBSubitemUsage(cntx, torlafenStrArray);
+								string configName = alfaViewEntry2.ConfigName;
+								AlfaModelSource cntx = base.Cntx.ModelSource;
+								AlfaStrArray alfaStrArray = new AlfaStrArray();
+								alfaStrArray.Add(configName);
+								AlfaCore.ContentAreaRepository.ViewConfigurationTable.DeleteDWBSubitemUsage(cntx, alfaStrArray);
 							}
 							continue;
 						}
 						if (item != null)
 						{
 							int num2 = subEntries.Count;
-							subEntries.RemoveByNameAndParameter(TorlafenViewEntry.Types.Indicator, item.Object.Name, item.Object.EvaluationType.Name, isContentRepositoryItem: false, isSystemRepoItem: false);
+							subEntries.RemoveByNameAndParameter(AlfaViewEntry.Types.Indicator, item.Object.Name, item.Object.EvaluationType.Name, isContentRepositoryItem: false, isSystemRepoItem: false);
 							if (num2 > subEntries.Count)
 							{
-								AdaptLayout(ref contPageLayout, bIsAdd: false, torlafenViewEntry2, ((TorlafenObjectDef)objectViewDef).Name, selectedTabButton.Name, item);
+								AdaptLayout(ref contPageLayout, bIsAdd: false, alfaViewEntry2, ((AlfaObjectDef)objectViewDef).Name, selectedTabButton.Name, item);
 							}
 							continue;
 						}
 						if (item2 != null)
 						{
 							int num3 = subEntries.Count;
-							subEntries.RemoveByNameAndParameter(TorlafenViewEntry.Types.Evaluation, item2.Object.Name, "", isContentRepositoryItem: false, isSystemRepoItem: false);
+							subEntries.RemoveByNameAndParameter(AlfaViewEntry.Types.Evaluation, item2.Object.Name, "", isContentRepositoryItem: false, isSystemRepoItem: false);
 							if (num3 > subEntries.Count)
 							{
-								AdaptLayout(ref contPageLayout, bIsAdd: false, torlafenViewEntry2, ((TorlafenObjectDef)objectViewDef).Name, selectedTabButton.Name, item);
+								AdaptLayout(ref contPageLayout, bIsAdd: false, alfaViewEntry2, ((AlfaObjectDef)objectViewDef).Name, selectedTabButton.Name, item);
 							}
 						}
 						continue;
 					}
 				}
-				if (torlafenViewEntryArray.Count > 0)
+				if (alfaViewEntryArray.Count > 0)
 				{
-					subEntries.AddRange(torlafenViewEntryArray);
+					subEntries.AddRange(alfaViewEntryArray);
 				}
 				if (flag)
 				{
@@ -550,7 +550,7 @@ namespace PrideRen
 				}
 				// The entries are saved before the layout. The layout is saved only when the page
 				// had one.
-				torlafenViewEntry.SubEntries = subEntries;
+				alfaViewEntry.SubEntries = subEntries;
 				objectViewDef.UpdateLastUpdateVersion();
 				requiredService.SaveObjectDefinition(objectViewDef);
 				if (contPageLayout != null)
@@ -564,17 +564,17 @@ namespace PrideRen
 			}
 		}
 
-		[TorlafenMethod("ViewHandler", "OnGetControlData")]
-		public void OnGetListData(ITorlafenView aView, ITorlafenControl aCtrl)
+		[AlfaMethod("ViewHandler", "OnGetControlData")]
+		public void OnGetListData(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			aCtrl.DataSet = GetDataSet();
 		}
 
-		[TorlafenMethod("ViewHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("ViewHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 			em = new EvaluationManager(base.Cntx);
-			mainPo = (TorlafenPresentationObject)aView.Globals[TorlafenPresentationObjectSubView.GlobalVarsObjectKey];
+			mainPo = (AlfaPresentationObject)aView.Globals[AlfaPresentationObjectSubView.GlobalVarsObjectKey];
 			if (mainPo == null)
 			{
 				return;
@@ -585,7 +585,7 @@ namespace PrideRen
 				_ = aView.BaseReference;
 				if (mainPo.Globals[ContentAreaAddContentSubView.ObjConfInst] != null)
 				{
-					_ = ((TorlafenInstance)mainPo.Globals[ContentAreaAddContentSubView.ObjConfInst]).Reference;
+					_ = ((AlfaInstance)mainPo.Globals[ContentAreaAddContentSubView.ObjConfInst]).Reference;
 				}
 			}
 			catch (Exception ex)
@@ -594,29 +594,29 @@ namespace PrideRen
 			}
 			// The combo offers "All", preselected, plus one choice per type group. Its key values
 			// are the type names that GetDataSet compares.
-			cboControl = aView.FindControl(ContentAreaAddContentSubView.CboControlName) as TorlafenControl;
+			cboControl = aView.FindControl(ContentAreaAddContentSubView.CboControlName) as AlfaControl;
 			if (cboControl != null)
 			{
-				TorlafenDataSet torlafenDataSet = new TorlafenDataSet();
-				torlafenDataSet.AddColumn("Name", TorlafenValueType.aluString, isKey: true);
-				torlafenDataSet.AddEmptyRow();
-				torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "Name", new TorlafenStrValue(TorlafenUIControlTexts.All.ToString(), Tr.Translate(TorlafenUIControlTexts.All.GetDescription())));
-				torlafenDataSet[torlafenDataSet.Count - 1].IsSelected = true;
-				torlafenDataSet.AddEmptyRow();
-				torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "Name", new TorlafenStrValue(TorlafenViewEntry.Types.My.ToString(), Tr.Translate(TorlafenUIControlTexts.TorlafenContentRepositoryRepositoryItem.GetDescription())));
-				torlafenDataSet.AddEmptyRow();
-				torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "Name", new TorlafenStrValue(TorlafenViewEntry.Types.Indicator.ToString(), Tr.Translate(TorlafenUIControlTexts.TorlafenContentRepositoryIndicator.GetDescription())));
-				torlafenDataSet.AddEmptyRow();
-				torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "Name", new TorlafenStrValue(TorlafenViewEntry.Types.Report.ToString(), Tr.Translate(TorlafenUIControlTexts.TorlafenContentRepositoryReport.GetDescription())));
-				torlafenDataSet.AddEmptyRow();
-				torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "Name", new TorlafenStrValue(TorlafenViewEntry.Types.PropertyGroup.ToString(), Tr.Translate(TorlafenUIControlTexts.TorlafenContentRepositoryPropertyGroup.GetDescription())));
-				torlafenDataSet.AddEmptyRow();
-				torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "Name", new TorlafenStrValue(TorlafenViewEntry.Types.ObjectView.ToString(), Tr.Translate(TorlafenUIControlTexts.TorlafenContentRepositoryObjectView.GetDescription())));
-				torlafenDataSet.Sort();
-				cboControl.DataSet = torlafenDataSet;
+				AlfaDataSet alfaDataSet = new AlfaDataSet();
+				alfaDataSet.AddColumn("Name", AlfaValueType.aluString, isKey: true);
+				alfaDataSet.AddEmptyRow();
+				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Name", new AlfaStrValue(AlfaUIControlTexts.All.ToString(), Tr.Translate(AlfaUIControlTexts.All.GetDescription())));
+				alfaDataSet[alfaDataSet.Count - 1].IsSelected = true;
+				alfaDataSet.AddEmptyRow();
+				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Name", new AlfaStrValue(AlfaViewEntry.Types.My.ToString(), Tr.Translate(AlfaUIControlTexts.AlfaContentRepositoryRepositoryItem.GetDescription())));
+				alfaDataSet.AddEmptyRow();
+				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Name", new AlfaStrValue(AlfaViewEntry.Types.Indicator.ToString(), Tr.Translate(AlfaUIControlTexts.AlfaContentRepositoryIndicator.GetDescription())));
+				alfaDataSet.AddEmptyRow();
+				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Name", new AlfaStrValue(AlfaViewEntry.Types.Report.ToString(), Tr.Translate(AlfaUIControlTexts.AlfaContentRepositoryReport.GetDescription())));
+				alfaDataSet.AddEmptyRow();
+				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Name", new AlfaStrValue(AlfaViewEntry.Types.PropertyGroup.ToString(), Tr.Translate(AlfaUIControlTexts.AlfaContentRepositoryPropertyGroup.GetDescription())));
+				alfaDataSet.AddEmptyRow();
+				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Name", new AlfaStrValue(AlfaViewEntry.Types.ObjectView.ToString(), Tr.Translate(AlfaUIControlTexts.AlfaContentRepositoryObjectView.GetDescription())));
+				alfaDataSet.Sort();
+				cboControl.DataSet = alfaDataSet;
 			}
-			TorlafenControlDef torlafenControlDef = ((aView.FindControl(ContentAreaAddContentSubView.ListControlName) as TorlafenControl).ControlDef as GenericListDef);
-			SetupListDef(torlafenControlDef as GenericListDef);
+			AlfaControlDef alfaControlDef = ((aView.FindControl(ContentAreaAddContentSubView.ListControlName) as AlfaControl).ControlDef as GenericListDef);
+			SetupListDef(alfaControlDef as GenericListDef);
 		}
 
 		/// <summary>
@@ -691,7 +691,7 @@ namespace PrideRen
 				return source.Select((EvaluationType evt) => new NamedTObject<EvaluationType>(evt.Name, evt));
 			}
 			EvaluationManager em = new EvaluationManager(base.Cntx);
-			string item = TorlafenClass.ParseClassName(ovClassName).Item2;
+			string item = AlfaClass.ParseClassName(ovClassName).Item2;
 			bool flag = string.IsNullOrEmpty(ovClassName);
 			IEnumerable<NamedTObject<EvaluationType>> enumerable;
 			if (flag || !string.IsNullOrEmpty(item))
@@ -710,12 +710,12 @@ namespace PrideRen
 			}
 			else
 			{
-				TorlafenClass torlafenClass = base.Cntx.ModelSource.FindClassByName(ovClassName);
-				if (torlafenClass == null)
+				AlfaClass alfaClass = base.Cntx.ModelSource.FindClassByName(ovClassName);
+				if (alfaClass == null)
 				{
-					throw new TorlafenCoreException(string.Format(Tr.Translate("Class '{0]' does not exist."), ovClassName));
+					throw new AlfaCoreException(string.Format(Tr.Translate("Class '{0]' does not exist."), ovClassName));
 				}
-				TorlafenStereotypeArray stereotypes = torlafenClass.Stereotypes;
+				AlfaStereotypeArray stereotypes = alfaClass.Stereotypes;
 				if (stereotypes.Count == 0)
 				{
 					enumerable = getElementsToAdd(em.GetAvailableIndicatorTypeObjects(ovClassName, (EvaluationType evt) => IsEvaluationForContentRepository(evt)));
@@ -724,8 +724,8 @@ namespace PrideRen
 				{
 					// string.Empty is appended so the class without a stereotype is queried as
 					// well.
-					enumerable = stereotypes.Cast<TorlafenStereotype>().Select((TorlafenStereotype strt) => strt.Name).Append(string.Empty)
-						.SelectMany((string str) => em.GetAvailableIndicatorTypeObjects(string.IsNullOrEmpty(str) ? ovClassName : TorlafenClass.ToFullClassName(ovClassName, str), (EvaluationType evt) => IsEvaluationForContentRepository(evt)))
+					enumerable = stereotypes.Cast<AlfaStereotype>().Select((AlfaStereotype strt) => strt.Name).Append(string.Empty)
+						.SelectMany((string str) => em.GetAvailableIndicatorTypeObjects(string.IsNullOrEmpty(str) ? ovClassName : AlfaClass.ToFullClassName(ovClassName, str), (EvaluationType evt) => IsEvaluationForContentRepository(evt)))
 						.DistinctBy((EvaluationType el) => el.Reference)
 						.Select((EvaluationType evt) => new NamedTObject<EvaluationType>(evt.Name, evt));
 				}
@@ -756,10 +756,10 @@ namespace PrideRen
 		/// Indicator names take the form "Evaluation/Indicator". This is the same form used for
 		/// captions and dedupe keys.
 		/// </summary>
-		public static List<NamedTObject<IndicatorType>> GetIndicators(TorlafenModelSource ms, bool bIsClassBased, string className, EvaluationManager em)
+		public static List<NamedTObject<IndicatorType>> GetIndicators(AlfaModelSource ms, bool bIsClassBased, string className, EvaluationManager em)
 		{
 			List<NamedTObject<IndicatorType>> list = new List<NamedTObject<IndicatorType>>();
-			foreach (TorlafenDataSetRow row in (em.GetAvaliableIndicatorTypes(className) ?? new TorlafenDataSet()).Rows)
+			foreach (AlfaDataSetRow row in (em.GetAvaliableIndicatorTypes(className) ?? new AlfaDataSet()).Rows)
 			{
 				IndicatorType indicatorType = row.Tag as IndicatorType;
 				NamedTObject<IndicatorType> item = new NamedTObject<IndicatorType>
@@ -790,7 +790,7 @@ namespace PrideRen
 			}
 			else
 			{
-				contRepoViewEntry = contentPageEntries.Find((ContRepoViewEntry u) => u.ConfigName == configName && u.Type == TorlafenViewEntry.Types.My);
+				contRepoViewEntry = contentPageEntries.Find((ContRepoViewEntry u) => u.ConfigName == configName && u.Type == AlfaViewEntry.Types.My);
 				if (contRepoViewEntry == null && configName.StartsWith("DataWorkbench_i_"))
 				{
 					return false;
@@ -803,20 +803,20 @@ namespace PrideRen
 			return false;
 		}
 
-		private bool IsDWBCardVisualization(TorlafenViewEntry subEntry)
+		private bool IsDWBCardVisualization(AlfaViewEntry subEntry)
 		{
 			if (subEntry == null)
 			{
 				return false;
 			}
 			ContRepoViewEntry contRepoViewEntry = null;
-			if (subEntry.Type == TorlafenViewEntry.Types.My)
+			if (subEntry.Type == AlfaViewEntry.Types.My)
 			{
 				if (!string.IsNullOrEmpty(subEntry.ConfigName))
 				{
 					if (subEntry.IsSystemRepoItem)
 					{
-						if (subEntry.Type == TorlafenViewEntry.Types.My)
+						if (subEntry.Type == AlfaViewEntry.Types.My)
 						{
 							DataWorkbenchDef dataWorkbench = base.Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
 							if (dataWorkbench != null)
@@ -827,14 +827,14 @@ namespace PrideRen
 					}
 					else
 					{
-						contRepoViewEntry = contentPageEntries.Find((ContRepoViewEntry u) => u.ConfigName == subEntry.ConfigName && u.Type == TorlafenViewEntry.Types.My);
+						contRepoViewEntry = contentPageEntries.Find((ContRepoViewEntry u) => u.ConfigName == subEntry.ConfigName && u.Type == AlfaViewEntry.Types.My);
 						if (contRepoViewEntry == null && subEntry.ConfigName.StartsWith("DataWorkbench_i_"))
 						{
 							return false;
 						}
 					}
 				}
-				else if (subEntry.Type == TorlafenViewEntry.Types.My)
+				else if (subEntry.Type == AlfaViewEntry.Types.My)
 				{
 					DataWorkbenchDef dataWorkbench2 = base.Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
 					if (dataWorkbench2 != null)
@@ -868,12 +868,12 @@ namespace PrideRen
 		/// <summary>
 		/// A card workbench is filtered as an evaluation, so it appears under the Indicator filter.
 		/// </summary>
-		private bool VisualizeCurrentEntry(TorlafenViewEntry subEntry, List<TorlafenViewEntry.Types> supportedTypes)
+		private bool VisualizeCurrentEntry(AlfaViewEntry subEntry, List<AlfaViewEntry.Types> supportedTypes)
 		{
-			TorlafenViewEntry.Types type = subEntry.Type;
+			AlfaViewEntry.Types type = subEntry.Type;
 			if (IsDWBCardVisualization(subEntry))
 			{
-				type = TorlafenViewEntry.Types.Evaluation;
+				type = AlfaViewEntry.Types.Evaluation;
 			}
 			if (!supportedTypes.Contains(type))
 			{
@@ -890,7 +890,7 @@ namespace PrideRen
 		/// Returns false only for a missing object or a workspace mismatch. Types that are not
 		/// listed, and lookup errors, count as existing.
 		/// </summary>
-		public bool CheckMetaModelObjectExists(TorlafenViewEntry subEntry)
+		public bool CheckMetaModelObjectExists(AlfaViewEntry subEntry)
 		{
 			if (subEntry == null)
 			{
@@ -900,7 +900,7 @@ namespace PrideRen
 			{
 				switch (subEntry.Type)
 				{
-				case TorlafenViewEntry.Types.My:
+				case AlfaViewEntry.Types.My:
 				{
 					DataWorkbenchDef dataWorkbench = base.Cntx.ModelSource.DataWorkbenchManager.GetDataWorkbench(subEntry.Name);
 					if (dataWorkbench == null)
@@ -913,9 +913,9 @@ namespace PrideRen
 					}
 					break;
 				}
-				case TorlafenViewEntry.Types.Report:
+				case AlfaViewEntry.Types.Report:
 				{
-					TorlafenReport report = base.Cntx.ModelSource.ReportManager.GetReport(subEntry.Name);
+					AlfaReport report = base.Cntx.ModelSource.ReportManager.GetReport(subEntry.Name);
 					if (report == null)
 					{
 						return false;
@@ -926,9 +926,9 @@ namespace PrideRen
 					}
 					break;
 				}
-				case TorlafenViewEntry.Types.GraphicView:
+				case AlfaViewEntry.Types.GraphicView:
 				{
-					TorlafenViewDef graphicViewDef = base.Cntx.ModelSource.ViewManager.GetGraphicViewDef(subEntry.Name);
+					AlfaViewDef graphicViewDef = base.Cntx.ModelSource.ViewManager.GetGraphicViewDef(subEntry.Name);
 					if (graphicViewDef == null)
 					{
 						return false;
@@ -939,9 +939,9 @@ namespace PrideRen
 					}
 					break;
 				}
-				case TorlafenViewEntry.Types.ObjectView:
+				case AlfaViewEntry.Types.ObjectView:
 				{
-					TorlafenObjectViewDef objectViewDef = base.Cntx.ModelSource.ViewManager.GetObjectViewDef(subEntry.Name);
+					AlfaObjectViewDef objectViewDef = base.Cntx.ModelSource.ViewManager.GetObjectViewDef(subEntry.Name);
 					if (objectViewDef == null)
 					{
 						return false;
@@ -952,26 +952,26 @@ namespace PrideRen
 					}
 					break;
 				}
-				case TorlafenViewEntry.Types.Indicator:
+				case AlfaViewEntry.Types.Indicator:
 					if (allIndicators.Find((NamedTObject<IndicatorType> i) => i.Object.NameInvariant == subEntry.Name && i.Object.EvaluationType.NameInvariant == subEntry.Parameter) == null)
 					{
 						return false;
 					}
 					break;
-				case TorlafenViewEntry.Types.Evaluation:
+				case AlfaViewEntry.Types.Evaluation:
 					if (allEvaluationTypes.Find((NamedTObject<EvaluationType> i) => i.Object.NameInvariant == subEntry.Name) == null)
 					{
 						return false;
 					}
 					break;
-				case TorlafenViewEntry.Types.PropertyGroup:
+				case AlfaViewEntry.Types.PropertyGroup:
 				{
-					TorlafenPropertyGroup torlafenPropertyGroup = base.Cntx.ModelSource.ClassModelManager.PropertyGroups.Find((TorlafenPropertyGroup p) => p.Name == subEntry.Name);
-					if (torlafenPropertyGroup == null)
+					AlfaPropertyGroup alfaPropertyGroup = base.Cntx.ModelSource.ClassModelManager.PropertyGroups.Find((AlfaPropertyGroup p) => p.Name == subEntry.Name);
+					if (alfaPropertyGroup == null)
 					{
 						return false;
 					}
-					if (!base.Cntx.ModelSource.Solution.IsMatchWorkspaces(torlafenPropertyGroup))
+					if (!base.Cntx.ModelSource.Solution.IsMatchWorkspaces(alfaPropertyGroup))
 					{
 						return false;
 					}
@@ -986,12 +986,12 @@ namespace PrideRen
 			return true;
 		}
 
-		private bool VisualizeCurrentCockpitEntry(object cockpitDefObject, TorlafenViewEntry.Types aCockpitType, List<TorlafenViewEntry.Types> supportedTypes, bool bIsSystemRepoItem)
+		private bool VisualizeCurrentCockpitEntry(object cockpitDefObject, AlfaViewEntry.Types aCockpitType, List<AlfaViewEntry.Types> supportedTypes, bool bIsSystemRepoItem)
 		{
-			TorlafenViewEntry.Types type = aCockpitType;
-			if (cockpitDefObject is DataWorkbenchDef dataWorkbenchDef && aCockpitType == TorlafenViewEntry.Types.My && IsDWBCardVisualization(dataWorkbenchDef.Name, "", bIsSystemRepoItem))
+			AlfaViewEntry.Types type = aCockpitType;
+			if (cockpitDefObject is DataWorkbenchDef dataWorkbenchDef && aCockpitType == AlfaViewEntry.Types.My && IsDWBCardVisualization(dataWorkbenchDef.Name, "", bIsSystemRepoItem))
 			{
-				type = TorlafenViewEntry.Types.Evaluation;
+				type = AlfaViewEntry.Types.Evaluation;
 			}
 			if (!supportedTypes.Contains(type))
 			{
@@ -1009,7 +1009,7 @@ namespace PrideRen
 			List<ContRepoViewEntry> list = new List<ContRepoViewEntry>();
 			foreach (ContRepoViewEntry contentPageEntry in contentPageEntries)
 			{
-				if (contentPageEntry.Type == TorlafenViewEntry.Types.My && ((!bPrototypes || contentPageEntry.IsParentRepItem) && (bPrototypes || !contentPageEntry.IsParentRepItem)))
+				if (contentPageEntry.Type == AlfaViewEntry.Types.My && ((!bPrototypes || contentPageEntry.IsParentRepItem) && (bPrototypes || !contentPageEntry.IsParentRepItem)))
 				{
 					list.Add(contentPageEntry);
 				}
@@ -1023,7 +1023,7 @@ namespace PrideRen
 		/// </summary>
 		public ContRepoViewEntry GetMainDataWorkbenchUsageCurrentUser(string dwName, string configName)
 		{
-			ContRepoViewEntry contRepoViewEntry = contentPageEntries.Find((ContRepoViewEntry e) => e.Type == TorlafenViewEntry.Types.My && e.ConfigName == configName && e.Name == dwName && e.CurrentUser == base.Cntx.ModelSource.User.Reference.ToString());
+			ContRepoViewEntry contRepoViewEntry = contentPageEntries.Find((ContRepoViewEntry e) => e.Type == AlfaViewEntry.Types.My && e.ConfigName == configName && e.Name == dwName && e.CurrentUser == base.Cntx.ModelSource.User.Reference.ToString());
 			if (contRepoViewEntry == null)
 			{
 				contRepoViewEntry = ct.GetMainDataWorkbenchUsageCurrentUser(dwName, configName);
@@ -1033,14 +1033,14 @@ namespace PrideRen
 
 		public ContRepoViewEntry GetDwbUsageForBaseDwb(string dwName)
 		{
-			return mainDwbEntries.Find((ContRepoViewEntry e) => e.Type == TorlafenViewEntry.Types.My && e.Name == dwName && e.CurrentUser == base.Cntx.ModelSource.User.Reference.ToString());
+			return mainDwbEntries.Find((ContRepoViewEntry e) => e.Type == AlfaViewEntry.Types.My && e.Name == dwName && e.CurrentUser == base.Cntx.ModelSource.User.Reference.ToString());
 		}
 
 		/// <summary>
 		/// Only entries without a config name can be defined in the object view definition itself.
 		/// They are looked up by name under the named page.
 		/// </summary>
-		private bool EntryDefinedInObjectViewDef(TorlafenViewEntry entry, string caName, string pageName)
+		private bool EntryDefinedInObjectViewDef(AlfaViewEntry entry, string caName, string pageName)
 		{
 			try
 			{
@@ -1048,13 +1048,13 @@ namespace PrideRen
 				{
 					return false;
 				}
-				TorlafenObjectViewDef torlafenObjectViewDef = base.Cntx.ModelSource.ViewManager.ObjectViews.FindByName(caName);
-				if (torlafenObjectViewDef != null)
+				AlfaObjectViewDef alfaObjectViewDef = base.Cntx.ModelSource.ViewManager.ObjectViews.FindByName(caName);
+				if (alfaObjectViewDef != null)
 				{
-					TorlafenViewEntry torlafenViewEntry = torlafenObjectViewDef.Entries.Find(pageName);
-					if (torlafenViewEntry != null)
+					AlfaViewEntry alfaViewEntry = alfaObjectViewDef.Entries.Find(pageName);
+					if (alfaViewEntry != null)
 					{
-						return torlafenViewEntry.SubEntries.Find(entry.Name) != null;
+						return alfaViewEntry.SubEntries.Find(entry.Name) != null;
 					}
 				}
 			}
@@ -1065,89 +1065,89 @@ namespace PrideRen
 			return false;
 		}
 
-		public TorlafenDataSet GetDataSet()
+		public AlfaDataSet GetDataSet()
 		{
-			List<TorlafenViewEntry.Types> list = new List<TorlafenViewEntry.Types>();
+			List<AlfaViewEntry.Types> list = new List<AlfaViewEntry.Types>();
 			// The combo's first column holds the type name of the chosen filter. The Indicator
 			// filter also covers evaluations, and the Report filter also covers graphic views.
-			if (cboControl != null && cboControl.DataSet != null && cboControl.DataSet.SelectedIndexes.Count > 0 && cboControl.DataSet[cboControl.DataSet.SelectedIndexes[0]].Values[0] is TorlafenStrValue torlafenStrValue && torlafenStrValue.Defined())
+			if (cboControl != null && cboControl.DataSet != null && cboControl.DataSet.SelectedIndexes.Count > 0 && cboControl.DataSet[cboControl.DataSet.SelectedIndexes[0]].Values[0] is AlfaStrValue alfaStrValue && alfaStrValue.Defined())
 			{
-				if (torlafenStrValue.Datum == TorlafenViewEntry.Types.My.ToString())
+				if (alfaStrValue.Datum == AlfaViewEntry.Types.My.ToString())
 				{
-					list.Add(TorlafenViewEntry.Types.My);
+					list.Add(AlfaViewEntry.Types.My);
 				}
-				else if (torlafenStrValue.Datum == TorlafenViewEntry.Types.Indicator.ToString())
+				else if (alfaStrValue.Datum == AlfaViewEntry.Types.Indicator.ToString())
 				{
-					list.Add(TorlafenViewEntry.Types.Indicator);
-					list.Add(TorlafenViewEntry.Types.Evaluation);
+					list.Add(AlfaViewEntry.Types.Indicator);
+					list.Add(AlfaViewEntry.Types.Evaluation);
 				}
-				else if (torlafenStrValue.Datum == TorlafenViewEntry.Types.Report.ToString())
+				else if (alfaStrValue.Datum == AlfaViewEntry.Types.Report.ToString())
 				{
-					list.Add(TorlafenViewEntry.Types.Report);
-					list.Add(TorlafenViewEntry.Types.GraphicView);
+					list.Add(AlfaViewEntry.Types.Report);
+					list.Add(AlfaViewEntry.Types.GraphicView);
 				}
-				else if (torlafenStrValue.Datum == TorlafenViewEntry.Types.PropertyGroup.ToString())
+				else if (alfaStrValue.Datum == AlfaViewEntry.Types.PropertyGroup.ToString())
 				{
-					list.Add(TorlafenViewEntry.Types.PropertyGroup);
+					list.Add(AlfaViewEntry.Types.PropertyGroup);
 				}
-				else if (torlafenStrValue.Datum == TorlafenViewEntry.Types.ObjectView.ToString())
+				else if (alfaStrValue.Datum == AlfaViewEntry.Types.ObjectView.ToString())
 				{
-					list.Add(TorlafenViewEntry.Types.ObjectView);
+					list.Add(AlfaViewEntry.Types.ObjectView);
 				}
 			}
 			// The "All" choice, or no choice at all, leaves the list empty and shows every type.
 			if (list.Count == 0)
 			{
-				list.Add(TorlafenViewEntry.Types.My);
-				list.Add(TorlafenViewEntry.Types.Report);
-				list.Add(TorlafenViewEntry.Types.Indicator);
-				list.Add(TorlafenViewEntry.Types.Evaluation);
-				list.Add(TorlafenViewEntry.Types.GraphicView);
-				list.Add(TorlafenViewEntry.Types.PropertyGroup);
-				list.Add(TorlafenViewEntry.Types.ObjectView);
+				list.Add(AlfaViewEntry.Types.My);
+				list.Add(AlfaViewEntry.Types.Report);
+				list.Add(AlfaViewEntry.Types.Indicator);
+				list.Add(AlfaViewEntry.Types.Evaluation);
+				list.Add(AlfaViewEntry.Types.GraphicView);
+				list.Add(AlfaViewEntry.Types.PropertyGroup);
+				list.Add(AlfaViewEntry.Types.ObjectView);
 			}
-			TorlafenDataSet torlafenDataSet = new TorlafenDataSet();
-			torlafenDataSet = base.Cntx.CreateDataSet();
-			torlafenDataSet.AddColumn("Picture", TorlafenValueType.aluString, isKey: false);
-			torlafenDataSet.AddColumn("Selected", TorlafenValueType.aluBoolean, isKey: false);
-			torlafenDataSet.AddColumn("ItemName", TorlafenValueType.aluString, isKey: true);
-			torlafenDataSet.AddColumn("ItemType", TorlafenValueType.aluString, isKey: false);
-			torlafenDataSet.AddColumn("Hint", TorlafenValueType.aluString, isKey: false);
-			int colIndex = torlafenDataSet.GetColIndex("ItemName");
-			int colIndex2 = torlafenDataSet.GetColIndex("Selected");
-			int colIndex3 = torlafenDataSet.GetColIndex("Hint");
-			int colIndex4 = torlafenDataSet.GetColIndex("Picture");
-			torlafenDataSet.Info = new TorlafenDataSetInfo();
-			torlafenDataSet.Info.ShowRowNumbers = false;
-			torlafenDataSet.Info.ShowSelectRowColumn = false;
-			torlafenDataSet.Info.PersistClientSideState = false;
-			torlafenDataSet.Info.CreateColInfo(Tr.TranslateMM(""), colIndex4);
-			torlafenDataSet.Info.CreateColInfo(Tr.TranslateMM("Content Repository Item Name"), colIndex);
-			torlafenDataSet.Info.CreateColInfo(Tr.TranslateMM("Hint"), colIndex3);
-			torlafenDataSet.Info.CreateColInfo(Tr.TranslateMM("Visible"), colIndex2).BooleanStyle = CheckBoxStyle.OnOff;
-			TorlafenObjectViewDef objectViewDef = mainPo.View.ObjectView.ObjectViewDef;
-			TorlafenViewEntry torlafenViewEntry = null;
-			TorlafenObjectCockpitDef torlafenObjectCockpitDef = null;
-			TorlafenButton selectedTabButton;
+			AlfaDataSet alfaDataSet = new AlfaDataSet();
+			alfaDataSet = base.Cntx.CreateDataSet();
+			alfaDataSet.AddColumn("Picture", AlfaValueType.aluString, isKey: false);
+			alfaDataSet.AddColumn("Selected", AlfaValueType.aluBoolean, isKey: false);
+			alfaDataSet.AddColumn("ItemName", AlfaValueType.aluString, isKey: true);
+			alfaDataSet.AddColumn("ItemType", AlfaValueType.aluString, isKey: false);
+			alfaDataSet.AddColumn("Hint", AlfaValueType.aluString, isKey: false);
+			int colIndex = alfaDataSet.GetColIndex("ItemName");
+			int colIndex2 = alfaDataSet.GetColIndex("Selected");
+			int colIndex3 = alfaDataSet.GetColIndex("Hint");
+			int colIndex4 = alfaDataSet.GetColIndex("Picture");
+			alfaDataSet.Info = new AlfaDataSetInfo();
+			alfaDataSet.Info.ShowRowNumbers = false;
+			alfaDataSet.Info.ShowSelectRowColumn = false;
+			alfaDataSet.Info.PersistClientSideState = false;
+			alfaDataSet.Info.CreateColInfo(Tr.TranslateMM(""), colIndex4);
+			alfaDataSet.Info.CreateColInfo(Tr.TranslateMM("Content Repository Item Name"), colIndex);
+			alfaDataSet.Info.CreateColInfo(Tr.TranslateMM("Hint"), colIndex3);
+			alfaDataSet.Info.CreateColInfo(Tr.TranslateMM("Visible"), colIndex2).BooleanStyle = CheckBoxStyle.OnOff;
+			AlfaObjectViewDef objectViewDef = mainPo.View.ObjectView.ObjectViewDef;
+			AlfaViewEntry alfaViewEntry = null;
+			AlfaObjectCockpitDef alfaObjectCockpitDef = null;
+			AlfaButton selectedTabButton;
 			if ((selectedTabButton = mainPo.View.ObjectView.GetSelectedTabButton()) != null)
 			{
 				ObjectViewRuntimeTagOptions objectViewRuntimeTagOptions = selectedTabButton.OvRuntimeOptions();
-				torlafenViewEntry = objectViewRuntimeTagOptions?.ViewEntry;
-				torlafenObjectCockpitDef = objectViewRuntimeTagOptions?.Cockpit;
+				alfaViewEntry = objectViewRuntimeTagOptions?.ViewEntry;
+				alfaObjectCockpitDef = objectViewRuntimeTagOptions?.Cockpit;
 			}
-			bool flag = torlafenObjectCockpitDef != null;
+			bool flag = alfaObjectCockpitDef != null;
 			// With no cockpit and no page tab selected, the list is empty but keeps its columns,
 			// so the client still gets a valid structure.
-			if (torlafenObjectCockpitDef == null && (torlafenViewEntry == null || !torlafenViewEntry.IsPage))
+			if (alfaObjectCockpitDef == null && (alfaViewEntry == null || !alfaViewEntry.IsPage))
 			{
-				return torlafenDataSet;
+				return alfaDataSet;
 			}
-			TorlafenObjectViewDef torlafenObjectViewDef = base.Cntx.ModelSource.ViewManager.ObjectViews.FindByName(((TorlafenObjectDef)objectViewDef).Name);
+			AlfaObjectViewDef alfaObjectViewDef = base.Cntx.ModelSource.ViewManager.ObjectViews.FindByName(((AlfaObjectDef)objectViewDef).Name);
 			// The page as stored in the object view definition. Used below to offer its defined
 			// sub entries that the current page no longer shows.
-			TorlafenViewEntry torlafenViewEntry2 = torlafenObjectViewDef.Entries.Find(TorlafenViewEntry.Types.Page, selectedTabButton.Name);
+			AlfaViewEntry alfaViewEntry2 = alfaObjectViewDef.Entries.Find(AlfaViewEntry.Types.Page, selectedTabButton.Name);
 			int num = 0;
-			ct = new TorlafenCore.ContentAreaRepository.ViewConfigurationTable(base.Cntx.ModelSource);
+			ct = new AlfaCore.ContentAreaRepository.ViewConfigurationTable(base.Cntx.ModelSource);
 			// Instantiated items and add-view repository items are merged into one lookup list.
 			// configEntries stays separate because only repository items are offered as new
 			// candidates.
@@ -1163,22 +1163,22 @@ namespace PrideRen
 			{
 				mainDwbEntries = ct.GetMainDataWorkbenchUsagesCurrentUser();
 			}
-			TorlafenObjectView objectView = mainPo.View.ObjectView;
+			AlfaObjectView objectView = mainPo.View.ObjectView;
 			bool flag2 = !string.IsNullOrEmpty(objectView.ObjectViewDef.ClassName);
 			string text = objectView.ObjectViewDef.ClassName;
 			string[] array = new string[0];
 			if (flag2)
 			{
-				TorlafenReference baseReference = objectView.BaseReference;
+				AlfaReference baseReference = objectView.BaseReference;
 				text = base.Cntx.GetClassAndStereotypeName(baseReference);
-				TorlafenClass torlafenClass = base.Cntx.FindClassById(baseReference.ClassId);
-				if (torlafenClass != null)
+				AlfaClass alfaClass = base.Cntx.FindClassById(baseReference.ClassId);
+				if (alfaClass != null)
 				{
-					TorlafenClassArray torlafenClassArray = new TorlafenClassArray();
-					torlafenClass.GetAllParents(torlafenClassArray);
-					if (torlafenClassArray.Any())
+					AlfaClassArray alfaClassArray = new AlfaClassArray();
+					alfaClass.GetAllParents(alfaClassArray);
+					if (alfaClassArray.Any())
 					{
-						array = (from cl in torlafenClassArray.Select((TorlafenClass cl) => cl.Name)
+						array = (from cl in alfaClassArray.Select((AlfaClass cl) => cl.Name)
 								 select cl).Distinct().ToArray();
 					}
 				}
@@ -1186,37 +1186,37 @@ namespace PrideRen
 			// Indicators are loaded only when the filter includes them. Code that touches
 			// allIndicators when the filter excludes indicators sees it as null until a later call
 			// loads it.
-			if (list.Contains(TorlafenViewEntry.Types.Indicator) && allIndicators == null)
+			if (list.Contains(AlfaViewEntry.Types.Indicator) && allIndicators == null)
 			{
 				allIndicators = GetIndicators(base.Cntx.ModelSource, flag2, text, em);
 			}
-			if (list.Contains(TorlafenViewEntry.Types.Evaluation) && allEvaluationTypes == null)
+			if (list.Contains(AlfaViewEntry.Types.Evaluation) && allEvaluationTypes == null)
 			{
 				allEvaluationTypes = EvaluationsToAdd(text);
 			}
 			List<string> list2 = new List<string>();
 			// A cockpit tab has no view entry, so the count falls back to 0 and this loop is
 			// skipped.
-			for (int i = 0; i < (torlafenViewEntry?.SubEntries.Count ?? 0); i++)
+			for (int i = 0; i < (alfaViewEntry?.SubEntries.Count ?? 0); i++)
 			{
-				ContRepoViewEntry subEntry = new ContRepoViewEntry(torlafenViewEntry.SubEntries[i]);
+				ContRepoViewEntry subEntry = new ContRepoViewEntry(alfaViewEntry.SubEntries[i]);
 				// An entry stays only if its type passes the filter, its workspace matches and its
 				// meta-model object still exists. It must also be either defined in the page's own
 				// object view definition or allowed for the content area's classes.
-				if (!VisualizeCurrentEntry(subEntry, list) || (!EntryDefinedInObjectViewDef(subEntry, ((TorlafenObjectDef)objectViewDef).Name, selectedTabButton.Name) && !CanShowEntry(subEntry.Type, subEntry.Name, array, subEntry.PresObjConfig)))
+				if (!VisualizeCurrentEntry(subEntry, list) || (!EntryDefinedInObjectViewDef(subEntry, ((AlfaObjectDef)objectViewDef).Name, selectedTabButton.Name) && !CanShowEntry(subEntry.Type, subEntry.Name, array, subEntry.PresObjConfig)))
 				{
 					continue;
 				}
 				string text2 = "";
 				string text3 = subEntry.Name;
 				string text4 = "";
-				if (subEntry.Type == TorlafenViewEntry.Types.Indicator)
+				if (subEntry.Type == AlfaViewEntry.Types.Indicator)
 				{
 					text3 = subEntry.Parameter + "/" + text3;
 				}
 				ContRepoViewEntry contRepoViewEntry = null;
 				bool flag3 = false;
-				if (subEntry.Type == TorlafenViewEntry.Types.My)
+				if (subEntry.Type == AlfaViewEntry.Types.My)
 				{
 					if (!string.IsNullOrEmpty(subEntry.ConfigName))
 					{
@@ -1224,7 +1224,7 @@ namespace PrideRen
 						{
 							text3 = subEntry.Name;
 							DataWorkbenchDef dataWorkbenchDef;
-							if (subEntry.Type == TorlafenViewEntry.Types.My && (dataWorkbenchDef = base.Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name)) != null)
+							if (subEntry.Type == AlfaViewEntry.Types.My && (dataWorkbenchDef = base.Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name)) != null)
 							{
 								contRepoViewEntry = GetMainDataWorkbenchUsageCurrentUser(dataWorkbenchDef.Name, subEntry.ConfigName);
 								subEntry.PresObjConfig = contRepoViewEntry?.PresObjConfig;
@@ -1233,7 +1233,7 @@ namespace PrideRen
 						else
 						{
 							text3 = subEntry.ConfigName;
-							contRepoViewEntry = contentPageEntries.Find((ContRepoViewEntry u) => u.ConfigName == subEntry.ConfigName && u.Type == TorlafenViewEntry.Types.My);
+							contRepoViewEntry = contentPageEntries.Find((ContRepoViewEntry u) => u.ConfigName == subEntry.ConfigName && u.Type == AlfaViewEntry.Types.My);
 							if (contRepoViewEntry != null)
 							{
 								// An instantiated data workbench is shown under its prototype's
@@ -1256,7 +1256,7 @@ namespace PrideRen
 							}
 						}
 					}
-					else if (subEntry.Type == TorlafenViewEntry.Types.My)
+					else if (subEntry.Type == AlfaViewEntry.Types.My)
 					{
 						DataWorkbenchDef dataWorkbenchDef2 = base.Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
 						if (dataWorkbenchDef2 != null)
@@ -1266,7 +1266,7 @@ namespace PrideRen
 						}
 					}
 				}
-				else if (subEntry.Type == TorlafenViewEntry.Types.Report || subEntry.Type == TorlafenViewEntry.Types.GraphicView)
+				else if (subEntry.Type == AlfaViewEntry.Types.Report || subEntry.Type == AlfaViewEntry.Types.GraphicView)
 				{
 					if (!string.IsNullOrEmpty(subEntry.ConfigName) && !subEntry.IsSystemRepoItem)
 					{
@@ -1285,7 +1285,7 @@ namespace PrideRen
 							// the parent item's config name. This way an instantiated copy and its
 							// source collapse into one row.
 							ContRepoViewEntry contentItemConfig = contentPageEntries.Find((ContRepoViewEntry u) => u.ConfigName == subEntry.ConfigName && u.Type == subEntry.Type);
-							if (contentItemConfig != null && !TorlafenReference.IsNullOrEmpty(contentItemConfig.ParentRepItem))
+							if (contentItemConfig != null && !AlfaReference.IsNullOrEmpty(contentItemConfig.ParentRepItem))
 							{
 								ContRepoViewEntry contRepoViewEntry2 = configEntries.Find((ContRepoViewEntry u) => u.ViewConfigRef == contentItemConfig.ParentRepItem);
 								if (contRepoViewEntry2 != null)
@@ -1300,7 +1300,7 @@ namespace PrideRen
 				{
 					text2 = GetEntryCaption(subEntry, contRepoViewEntry);
 				}
-				if (subEntry.Type == TorlafenViewEntry.Types.Indicator && subEntry.IsContentRepositoryItem)
+				if (subEntry.Type == AlfaViewEntry.Types.Indicator && subEntry.IsContentRepositoryItem)
 				{
 					NamedTObject<IndicatorType> indicator = allIndicators.Find((NamedTObject<IndicatorType> i) => i.Object.NameInvariant == subEntry.Name && i.Object.EvaluationType.NameInvariant == subEntry.Parameter);
 					if (!CanAddIndicator(indicator, flag2, bIsIndicatorContentRepository: true))
@@ -1308,7 +1308,7 @@ namespace PrideRen
 						continue;
 					}
 				}
-				if (subEntry.Type == TorlafenViewEntry.Types.Evaluation)
+				if (subEntry.Type == AlfaViewEntry.Types.Evaluation)
 				{
 					NamedTObject<EvaluationType> namedTObject = allEvaluationTypes.Find((NamedTObject<EvaluationType> i) => i.Object.NameInvariant == subEntry.Name);
 					if (subEntry.IsContentRepositoryItem && namedTObject == null)
@@ -1328,7 +1328,7 @@ namespace PrideRen
 					continue;
 				}
 				list2.Add(text4);
-				torlafenDataSet.AddEmptyRow();
+				alfaDataSet.AddEmptyRow();
 				string text6 = GetEntryIcon(subEntry, subEntry.PresObjConfig);
 				string text7 = "";
 				if (contRepoViewEntry != null && flag3)
@@ -1339,126 +1339,126 @@ namespace PrideRen
 				{
 					text7 = GetHintFromSystemContentRepoItem(base.Cntx.ModelSource, subEntry, allIndicators);
 				}
-				torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text6));
-				torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "ItemName", text2);
-				torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "Selected", value: true);
-				torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "Hint", text7);
+				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text6));
+				alfaDataSet.PutValue(alfaDataSet.Count - 1, "ItemName", text2);
+				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Selected", value: true);
+				alfaDataSet.PutValue(alfaDataSet.Count - 1, "Hint", text7);
 				// Rows already on the page get references (1, n, 0). Indicator, evaluation and
 				// prototype candidates get (-1, n, 0). The one counter num runs across both data
 				// sets, so every row reference stays distinct after AddDataSet.
-				torlafenDataSet[torlafenDataSet.Count - 1].Reference = new TorlafenReference(1, num++, 0);
-				torlafenDataSet[torlafenDataSet.Count - 1].Tag = subEntry;
+				alfaDataSet[alfaDataSet.Count - 1].Reference = new AlfaReference(1, num++, 0);
+				alfaDataSet[alfaDataSet.Count - 1].Tag = subEntry;
 			}
 			// Cockpit tabs list their view controls instead of page entries. A control's caption
 			// is taken from the anchor static text that shares its Source, when there is one.
 			if (flag)
 			{
-				Dictionary<string, TorlafenControlDef> dictionary = new Dictionary<string, TorlafenControlDef>();
-				TorlafenControlDef[] array2 = ((torlafenObjectCockpitDef != null) ? torlafenObjectCockpitDef.ViewDef.GetAllControls().Cast<TorlafenControlDef>().Where(delegate(TorlafenControlDef c)
+				Dictionary<string, AlfaControlDef> dictionary = new Dictionary<string, AlfaControlDef>();
+				AlfaControlDef[] array2 = ((alfaObjectCockpitDef != null) ? alfaObjectCockpitDef.ViewDef.GetAllControls().Cast<AlfaControlDef>().Where(delegate(AlfaControlDef c)
 				{
 					return c.Type == "StaticText" && c.SubType == "Anchor";
 				})
 					.ToArray() : null);
-				foreach (TorlafenControlDef torlafenControlDef in array2)
+				foreach (AlfaControlDef alfaControlDef in array2)
 				{
-					if (!string.IsNullOrEmpty(torlafenControlDef.Source))
+					if (!string.IsNullOrEmpty(alfaControlDef.Source))
 					{
-						dictionary[torlafenControlDef.Source] = torlafenControlDef;
+						dictionary[alfaControlDef.Source] = alfaControlDef;
 					}
 				}
-				TorlafenControlDef[] array3 = ((torlafenObjectCockpitDef != null) ? torlafenObjectCockpitDef.ViewDef.GetAllControls().Cast<TorlafenControlDef>().Where(delegate(TorlafenControlDef c)
+				AlfaControlDef[] array3 = ((alfaObjectCockpitDef != null) ? alfaObjectCockpitDef.ViewDef.GetAllControls().Cast<AlfaControlDef>().Where(delegate(AlfaControlDef c)
 				{
 					return c.Type == "Presentation" && c.SubType == "View";
 				})
 					.ToArray() : null);
-				foreach (TorlafenControlDef torlafenControlDef2 in array3)
+				foreach (AlfaControlDef alfaControlDef2 in array3)
 				{
-					string text8 = torlafenControlDef2.Source;
+					string text8 = alfaControlDef2.Source;
 					// An anchor with the same Source overrides the control's own caption. This may
 					// yield null if the anchor has no caption.
-					string text9 = (dictionary.ContainsKey(torlafenControlDef2.Source) ? dictionary[torlafenControlDef2.Source]?.Caption : torlafenControlDef2.Caption);
-					TorlafenViewDef torlafenViewDef = null;
-					TorlafenViewEntry.Types type = TorlafenViewEntry.Types.Page;
+					string text9 = (dictionary.ContainsKey(alfaControlDef2.Source) ? dictionary[alfaControlDef2.Source]?.Caption : alfaControlDef2.Caption);
+					AlfaViewDef alfaViewDef = null;
+					AlfaViewEntry.Types type = AlfaViewEntry.Types.Page;
 					object tag = null;
 					string cockpitIcon = GetIcon("");
-					switch (TorlafenObjectDef.ParseViewLink(ref text8))
+					switch (AlfaObjectDef.ParseViewLink(ref text8))
 					{
-					case TorlafenViewType.Graphic:
+					case AlfaViewType.Graphic:
 					{
-						torlafenViewDef = base.Cntx.ModelSource.ViewManager.GetGraphicViewDef(text8);
-						tag = torlafenViewDef;
-						type = TorlafenViewEntry.Types.GraphicView;
-						cockpitIcon = GetIcon(TorlafenViewType.Graphic.ToString());
+						alfaViewDef = base.Cntx.ModelSource.ViewManager.GetGraphicViewDef(text8);
+						tag = alfaViewDef;
+						type = AlfaViewEntry.Types.GraphicView;
+						cockpitIcon = GetIcon(AlfaViewType.Graphic.ToString());
 						break;
 					}
-					case TorlafenViewType.Widget:
+					case AlfaViewType.Widget:
 					{
-						TorlafenWidget widgetDef = base.Cntx.ModelSource.ViewManager.GetWidgetDef(text8);
+						AlfaWidget widgetDef = base.Cntx.ModelSource.ViewManager.GetWidgetDef(text8);
 						if (widgetDef != null && widgetDef.ViewDef != null)
 						{
-							tag = torlafenViewDef;
-							type = TorlafenViewEntry.Types.Page;
+							tag = alfaViewDef;
+							type = AlfaViewEntry.Types.Page;
 						}
 						break;
 					}
-					case TorlafenViewType.Report:
+					case AlfaViewType.Report:
 					{
-						TorlafenReport report = base.Cntx.ModelSource.ReportManager.GetReport(text8);
+						AlfaReport report = base.Cntx.ModelSource.ReportManager.GetReport(text8);
 						// Missing, inactive or offline reports still get a row, built on a
 						// placeholder view with an error text. This lets the user remove the
 						// broken control. The tag stays null for this row.
-						if (report == null || report.State != TorlafenReport.States.Active || report.ExecuteOffline)
+						if (report == null || report.State != AlfaReport.States.Active || report.ExecuteOffline)
 						{
 							if (string.IsNullOrEmpty(text9))
 							{
 								text9 = ((report != null && !string.IsNullOrEmpty(report.Caption)) ? report.Caption : Tr.Translate("Report Error"));
 							}
-							torlafenViewDef = new TorlafenViewDef();
-							((TorlafenObjectDef)torlafenViewDef).Name = "error_view_def";
-							torlafenViewDef.Caption = Tr.Translate("Report Error");
-							TorlafenControlDef torlafenControlDef3 = new TorlafenControlDef();
-							torlafenViewDef.Controls.Add(torlafenControlDef3);
-							torlafenControlDef3.Type = "StaticText";
-							torlafenControlDef3.Left = 20;
-							torlafenControlDef3.Top = 20;
-							torlafenControlDef3.Caption = TorlafenReport.GetReportErrorText(report);
+							alfaViewDef = new AlfaViewDef();
+							((AlfaObjectDef)alfaViewDef).Name = "error_view_def";
+							alfaViewDef.Caption = Tr.Translate("Report Error");
+							AlfaControlDef alfaControlDef3 = new AlfaControlDef();
+							alfaViewDef.Controls.Add(alfaControlDef3);
+							alfaControlDef3.Type = "StaticText";
+							alfaControlDef3.Left = 20;
+							alfaControlDef3.Top = 20;
+							alfaControlDef3.Caption = AlfaReport.GetReportErrorText(report);
 						}
 						else
 						{
-							torlafenViewDef = report.CreateTmpView(base.Cntx.ModelSource);
+							alfaViewDef = report.CreateTmpView(base.Cntx.ModelSource);
 							tag = report;
 						}
-						type = TorlafenViewEntry.Types.Report;
-						cockpitIcon = GetIcon(TorlafenViewType.Report.ToString());
+						type = AlfaViewEntry.Types.Report;
+						cockpitIcon = GetIcon(AlfaViewType.Report.ToString());
 						break;
 					}
-					case TorlafenViewType.DataWorkbench:
+					case AlfaViewType.DataWorkbench:
 					{
 						DataWorkbenchDef dataWorkbench = base.Cntx.ModelSource.DataWorkbenchManager.GetDataWorkbench(text8);
-						torlafenViewDef = new TorlafenDataWorkbench(base.Cntx.ModelSource, dataWorkbench, true).CreateViewDef();
+						alfaViewDef = new AlfaDataWorkbench(base.Cntx.ModelSource, dataWorkbench, true).CreateViewDef();
 						tag = dataWorkbench;
-						type = TorlafenViewEntry.Types.My;
-						cockpitIcon = GetIcon(TorlafenViewType.DataWorkbench.ToString());
+						type = AlfaViewEntry.Types.My;
+						cockpitIcon = GetIcon(AlfaViewType.DataWorkbench.ToString());
 						break;
 					}
 					}
-					if (torlafenViewDef != null && VisualizeCurrentCockpitEntry(tag, type, list, bIsSystemRepoItem: false) && CanShowEntry(type, ((TorlafenObjectDef)torlafenViewDef).Name, array, null))
+					if (alfaViewDef != null && VisualizeCurrentCockpitEntry(tag, type, list, bIsSystemRepoItem: false) && CanShowEntry(type, ((AlfaObjectDef)alfaViewDef).Name, array, null))
 					{
-						string text10 = Tr.TranslateMM(torlafenViewDef.Caption);
-						string item = ((TorlafenObjectDef)torlafenViewDef).Name;
+						string text10 = Tr.TranslateMM(alfaViewDef.Caption);
+						string item = ((AlfaObjectDef)alfaViewDef).Name;
 						// Cockpit rows are deduplicated by view definition name plus type.
 						// Controls pointing at the same view appear once.
 						if (!list2.Contains(item + type.ToString()))
 						{
 							list2.Add(item + type.ToString());
-							torlafenDataSet.AddEmptyRow();
-							string text11 = Tr.Translate(((TorlafenPresentationDef)torlafenViewDef).Comment);
-							torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(cockpitIcon));
-							torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "ItemName", text10);
-							torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "Selected", value: true);
-							torlafenDataSet.PutValue(torlafenDataSet.Count - 1, "Hint", text11);
-							torlafenDataSet[torlafenDataSet.Count - 1].Reference = new TorlafenReference(1, num++, 0);
-							torlafenDataSet[torlafenDataSet.Count - 1].Tag = torlafenControlDef2;
+							alfaDataSet.AddEmptyRow();
+							string text11 = Tr.Translate(((AlfaPresentationDef)alfaViewDef).Comment);
+							alfaDataSet.PutValue(alfaDataSet.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(cockpitIcon));
+							alfaDataSet.PutValue(alfaDataSet.Count - 1, "ItemName", text10);
+							alfaDataSet.PutValue(alfaDataSet.Count - 1, "Selected", value: true);
+							alfaDataSet.PutValue(alfaDataSet.Count - 1, "Hint", text11);
+							alfaDataSet[alfaDataSet.Count - 1].Reference = new AlfaReference(1, num++, 0);
+							alfaDataSet[alfaDataSet.Count - 1].Tag = alfaControlDef2;
 						}
 					}
 				}
@@ -1468,37 +1468,37 @@ namespace PrideRen
 			// always comes first.
 			if (!flag)
 			{
-				TorlafenDataSet torlafenDataSet2 = new TorlafenDataSet();
-				torlafenDataSet2.CopyFrom(torlafenDataSet);
-				torlafenDataSet2.Rows.Clear();
-				if (torlafenViewEntry2 != null)
+				AlfaDataSet alfaDataSet2 = new AlfaDataSet();
+				alfaDataSet2.CopyFrom(alfaDataSet);
+				alfaDataSet2.Rows.Clear();
+				if (alfaViewEntry2 != null)
 				{
-					TorlafenObjectViewCstm objectViewCustomization = objectView.GetObjectViewCustomization(((TorlafenObjectDef)objectView.ObjectViewDef).Name);
-					TorlafenViewEntryCstm customization = null;
+					AlfaObjectViewCstm objectViewCustomization = objectView.GetObjectViewCustomization(((AlfaObjectDef)objectView.ObjectViewDef).Name);
+					AlfaViewEntryCstm customization = null;
 					if (objectViewCustomization != null)
 					{
-						customization = objectViewCustomization.Entries.Find(torlafenViewEntry2);
+						customization = objectViewCustomization.Entries.Find(alfaViewEntry2);
 					}
 					// Offers the sub entries the page definition shows for this user that are not
 					// on the current page. FindByName… on the live sub entries decides "already on
 					// page".
-					List<TorlafenViewEntry> visibleEntries = objectView.GetVisibleEntries(torlafenViewEntry2.SubEntries, "Page", customization, torlafenViewEntry2.Name);
+					List<AlfaViewEntry> visibleEntries = objectView.GetVisibleEntries(alfaViewEntry2.SubEntries, "Page", customization, alfaViewEntry2.Name);
 					for (int k = 0; k < visibleEntries.Count; k++)
 					{
 						ContRepoViewEntry subEntry2 = new ContRepoViewEntry(visibleEntries[k]);
-						if (!VisualizeCurrentEntry(subEntry2, list) || (!EntryDefinedInObjectViewDef(subEntry2, ((TorlafenObjectDef)objectView.ObjectViewDef).Name, torlafenViewEntry2.Name) && !CanShowEntry(subEntry2.Type, subEntry2.Name, array, subEntry2.PresObjConfig)))
+						if (!VisualizeCurrentEntry(subEntry2, list) || (!EntryDefinedInObjectViewDef(subEntry2, ((AlfaObjectDef)objectView.ObjectViewDef).Name, alfaViewEntry2.Name) && !CanShowEntry(subEntry2.Type, subEntry2.Name, array, subEntry2.PresObjConfig)))
 						{
 							continue;
 						}
 						string text12 = "";
 						string text13 = subEntry2.Name;
 						string text14 = "";
-						if (subEntry2.Type == TorlafenViewEntry.Types.Indicator)
+						if (subEntry2.Type == AlfaViewEntry.Types.Indicator)
 						{
 							text13 = subEntry2.Parameter + "/" + text13;
 						}
 						ContRepoViewEntry contRepoViewEntry3 = null;
-						if (subEntry2.Type == TorlafenViewEntry.Types.My)
+						if (subEntry2.Type == AlfaViewEntry.Types.My)
 						{
 							if (!string.IsNullOrEmpty(subEntry2.ConfigName))
 							{
@@ -1506,7 +1506,7 @@ namespace PrideRen
 								{
 									text13 = subEntry2.Name;
 									DataWorkbenchDef dataWorkbenchDef3;
-									if (subEntry2.Type == TorlafenViewEntry.Types.My && (dataWorkbenchDef3 = base.Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry2.Name)) != null)
+									if (subEntry2.Type == AlfaViewEntry.Types.My && (dataWorkbenchDef3 = base.Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry2.Name)) != null)
 									{
 										contRepoViewEntry3 = GetMainDataWorkbenchUsageCurrentUser(dataWorkbenchDef3.Name, subEntry2.ConfigName);
 									}
@@ -1521,7 +1521,7 @@ namespace PrideRen
 									}
 								}
 							}
-							else if (subEntry2.Type == TorlafenViewEntry.Types.My)
+							else if (subEntry2.Type == AlfaViewEntry.Types.My)
 							{
 								DataWorkbenchDef dataWorkbenchDef4 = base.Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry2.Name);
 								if (dataWorkbenchDef4 != null)
@@ -1530,7 +1530,7 @@ namespace PrideRen
 								}
 							}
 						}
-						else if (subEntry2.Type == TorlafenViewEntry.Types.Report || subEntry2.Type == TorlafenViewEntry.Types.GraphicView)
+						else if (subEntry2.Type == AlfaViewEntry.Types.Report || subEntry2.Type == AlfaViewEntry.Types.GraphicView)
 						{
 							if (!string.IsNullOrEmpty(subEntry2.ConfigName) && !subEntry2.IsSystemRepoItem)
 							{
@@ -1545,7 +1545,7 @@ namespace PrideRen
 							}
 						}
 						text12 = GetEntryCaption(subEntry2, contRepoViewEntry3);
-						if (subEntry2.Type == TorlafenViewEntry.Types.Indicator && subEntry2.IsContentRepositoryItem)
+						if (subEntry2.Type == AlfaViewEntry.Types.Indicator && subEntry2.IsContentRepositoryItem)
 						{
 							NamedTObject<IndicatorType> indicator2 = allIndicators.Find((NamedTObject<IndicatorType> i) => i.Object.Name == subEntry2.Name && i.Object.EvaluationType.Name == subEntry2.Parameter);
 							if (!CanAddIndicator(indicator2, flag2, bIsIndicatorContentRepository: true))
@@ -1561,27 +1561,27 @@ namespace PrideRen
 						{
 							continue;
 						}
-						TorlafenViewEntry torlafenViewEntry3 = null;
+						AlfaViewEntry alfaViewEntry3 = null;
 						// Indicators and evaluations are matched by name and parameter. Other
 						// types are matched by name and config name, the same pairing that removal
 						// uses in SubmitControls.
-						torlafenViewEntry3 = ((subEntry2.Type != TorlafenViewEntry.Types.Indicator && subEntry2.Type != TorlafenViewEntry.Types.Evaluation) ? torlafenViewEntry.SubEntries.FindByNameAndConfigName(subEntry2.Type, subEntry2.Name, subEntry2.ConfigName, subEntry2.IsContentRepositoryItem, subEntry2.IsSystemRepoItem).Item1 : torlafenViewEntry.SubEntries.FindByNameAndParameter(subEntry2.Type, subEntry2.Name, subEntry2.Parameter, subEntry2.IsContentRepositoryItem, subEntry2.IsSystemRepoItem).Item1);
-						if (torlafenViewEntry3 == null)
+						alfaViewEntry3 = ((subEntry2.Type != AlfaViewEntry.Types.Indicator && subEntry2.Type != AlfaViewEntry.Types.Evaluation) ? alfaViewEntry.SubEntries.FindByNameAndConfigName(subEntry2.Type, subEntry2.Name, subEntry2.ConfigName, subEntry2.IsContentRepositoryItem, subEntry2.IsSystemRepoItem).Item1 : alfaViewEntry.SubEntries.FindByNameAndParameter(subEntry2.Type, subEntry2.Name, subEntry2.Parameter, subEntry2.IsContentRepositoryItem, subEntry2.IsSystemRepoItem).Item1);
+						if (alfaViewEntry3 == null)
 						{
 							list2.Add(text14);
-							torlafenDataSet2.AddEmptyRow();
+							alfaDataSet2.AddEmptyRow();
 							string text16 = GetEntryIcon(subEntry2, subEntry2.PresObjConfig);
 							string text17 = GetHintFromSystemContentRepoItem(base.Cntx.ModelSource, subEntry2, allIndicators);
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text16));
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "ItemName", text12);
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Selected", value: false);
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Hint", text17);
-							torlafenDataSet2[torlafenDataSet2.Count - 1].Reference = new TorlafenReference(1, num++, 0);
-							torlafenDataSet2[torlafenDataSet2.Count - 1].Tag = subEntry2;
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text16));
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "ItemName", text12);
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", value: false);
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Hint", text17);
+							alfaDataSet2[alfaDataSet2.Count - 1].Reference = new AlfaReference(1, num++, 0);
+							alfaDataSet2[alfaDataSet2.Count - 1].Tag = subEntry2;
 						}
 					}
 				}
-				if (list.Contains(TorlafenViewEntry.Types.Indicator))
+				if (list.Contains(AlfaViewEntry.Types.Indicator))
 				{
 					for (int l = 0; l < allIndicators.Count; l++)
 					{
@@ -1589,47 +1589,47 @@ namespace PrideRen
 						// Indicator candidates are keyed by "Evaluation/Indicator" plus the type.
 						// This is the same shape the page rows produce, so indicators already on
 						// the page are not offered again.
-						if (CanAddIndicator(namedTObject2, flag2, bIsIndicatorContentRepository: true) && !list2.Contains(namedTObject2.Name + TorlafenViewEntry.Types.Indicator))
+						if (CanAddIndicator(namedTObject2, flag2, bIsIndicatorContentRepository: true) && !list2.Contains(namedTObject2.Name + AlfaViewEntry.Types.Indicator))
 						{
-							list2.Add(namedTObject2.Name + TorlafenViewEntry.Types.Indicator);
-							torlafenDataSet2.AddEmptyRow();
+							list2.Add(namedTObject2.Name + AlfaViewEntry.Types.Indicator);
+							alfaDataSet2.AddEmptyRow();
 							string text18 = namedTObject2.Name;
-							string icon = GetIcon(TorlafenViewEntry.Types.Indicator.ToString());
+							string icon = GetIcon(AlfaViewEntry.Types.Indicator.ToString());
 							string text19 = namedTObject2.Object.Comments;
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(icon));
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "ItemName", text18);
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Hint", text19);
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Selected", value: false);
-							torlafenDataSet2[torlafenDataSet2.Count - 1].Reference = new TorlafenReference(-1, num++, 0);
-							torlafenDataSet2[torlafenDataSet2.Count - 1].Tag = namedTObject2;
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(icon));
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "ItemName", text18);
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Hint", text19);
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", value: false);
+							alfaDataSet2[alfaDataSet2.Count - 1].Reference = new AlfaReference(-1, num++, 0);
+							alfaDataSet2[alfaDataSet2.Count - 1].Tag = namedTObject2;
 						}
 					}
 				}
-				if (list.Contains(TorlafenViewEntry.Types.Evaluation))
+				if (list.Contains(AlfaViewEntry.Types.Evaluation))
 				{
 					for (int m = 0; m < allEvaluationTypes.Count; m++)
 					{
 						NamedTObject<EvaluationType> namedTObject3 = allEvaluationTypes[m];
-						if (namedTObject3 != null && !list2.Contains(namedTObject3.Name + TorlafenViewEntry.Types.Evaluation))
+						if (namedTObject3 != null && !list2.Contains(namedTObject3.Name + AlfaViewEntry.Types.Evaluation))
 						{
-							list2.Add(namedTObject3.Name + TorlafenViewEntry.Types.Evaluation);
-							torlafenDataSet2.AddEmptyRow();
+							list2.Add(namedTObject3.Name + AlfaViewEntry.Types.Evaluation);
+							alfaDataSet2.AddEmptyRow();
 							string text20 = namedTObject3.Name;
-							string icon2 = GetIcon(TorlafenViewEntry.Types.Evaluation.ToString());
+							string icon2 = GetIcon(AlfaViewEntry.Types.Evaluation.ToString());
 							string text21 = namedTObject3.Object.Comments;
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(icon2));
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "ItemName", text20);
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Hint", text21);
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Selected", value: false);
-							torlafenDataSet2[torlafenDataSet2.Count - 1].Reference = new TorlafenReference(-1, num++, 0);
-							torlafenDataSet2[torlafenDataSet2.Count - 1].Tag = namedTObject3;
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(icon2));
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "ItemName", text20);
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Hint", text21);
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", value: false);
+							alfaDataSet2[alfaDataSet2.Count - 1].Reference = new AlfaReference(-1, num++, 0);
+							alfaDataSet2[alfaDataSet2.Count - 1].Tag = namedTObject3;
 						}
 					}
 				}
-				if (list.Contains(TorlafenViewEntry.Types.My) || list.Contains(TorlafenViewEntry.Types.Evaluation))
+				if (list.Contains(AlfaViewEntry.Types.My) || list.Contains(AlfaViewEntry.Types.Evaluation))
 				{
-					bool showDataWorkbenches = list.Contains(TorlafenViewEntry.Types.My);
-					bool showEvaluations = list.Contains(TorlafenViewEntry.Types.Evaluation);
+					bool showDataWorkbenches = list.Contains(AlfaViewEntry.Types.My);
+					bool showEvaluations = list.Contains(AlfaViewEntry.Types.Evaluation);
 					for (int p = 0; p < dwPrototypes.Count; p++)
 					{
 						ContRepoViewEntry dwPrototype = dwPrototypes[p];
@@ -1657,7 +1657,7 @@ namespace PrideRen
 								base.Cntx.ModelSource.DataWorkbenchManager.ReadFromDatabase();
 							}
 							DataWorkbenchDef dwDef = base.Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(dwPrototype.Name);
-							if (dwDef != null && string.IsNullOrEmpty(dwPrototype.ConfigName) && torlafenViewEntry.SubEntries.Find((TorlafenViewEntry e) => e.Type == TorlafenViewEntry.Types.My && e.Name == dwDef.Name) != null)
+							if (dwDef != null && string.IsNullOrEmpty(dwPrototype.ConfigName) && alfaViewEntry.SubEntries.Find((AlfaViewEntry e) => e.Type == AlfaViewEntry.Types.My && e.Name == dwDef.Name) != null)
 							{
 								continue;
 							}
@@ -1678,38 +1678,38 @@ namespace PrideRen
 						if (!list2.Contains(prototypeKey))
 						{
 							list2.Add(prototypeKey);
-							torlafenDataSet2.AddEmptyRow();
+							alfaDataSet2.AddEmptyRow();
 							string prototypePicture = GetConfigVisualizationPicture(dwPrototype.PresObjConfig);
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(prototypePicture));
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "ItemName", dwPrototype.Caption);
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Hint", dwPrototype.Description);
-							torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Selected", value: false);
-							torlafenDataSet2[torlafenDataSet2.Count - 1].Reference = new TorlafenReference(-1, num++, 0);
-							torlafenDataSet2[torlafenDataSet2.Count - 1].Tag = dwPrototype;
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(prototypePicture));
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "ItemName", dwPrototype.Caption);
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Hint", dwPrototype.Description);
+							alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", value: false);
+							alfaDataSet2[alfaDataSet2.Count - 1].Reference = new AlfaReference(-1, num++, 0);
+							alfaDataSet2[alfaDataSet2.Count - 1].Tag = dwPrototype;
 						}
 					}
 				}
-				if (list.Contains(TorlafenViewEntry.Types.ObjectView) || list.Contains(TorlafenViewEntry.Types.PropertyGroup) || list.Contains(TorlafenViewEntry.Types.My) || list.Contains(TorlafenViewEntry.Types.Evaluation) || list.Contains(TorlafenViewEntry.Types.Report) || list.Contains(TorlafenViewEntry.Types.GraphicView))
+				if (list.Contains(AlfaViewEntry.Types.ObjectView) || list.Contains(AlfaViewEntry.Types.PropertyGroup) || list.Contains(AlfaViewEntry.Types.My) || list.Contains(AlfaViewEntry.Types.Evaluation) || list.Contains(AlfaViewEntry.Types.Report) || list.Contains(AlfaViewEntry.Types.GraphicView))
 				{
-					bool num4 = list.Contains(TorlafenViewEntry.Types.Evaluation);
+					bool num4 = list.Contains(AlfaViewEntry.Types.Evaluation);
 					// flag5 is true when only indicators and evaluations are requested. Then
 					// system workbench items are offered only if the user's usage shows them as a
 					// card.
-					bool flag5 = list.Contains(TorlafenViewEntry.Types.Evaluation) && !list.Contains(TorlafenViewEntry.Types.My) && !list.Contains(TorlafenViewEntry.Types.Report) && !list.Contains(TorlafenViewEntry.Types.GraphicView);
+					bool flag5 = list.Contains(AlfaViewEntry.Types.Evaluation) && !list.Contains(AlfaViewEntry.Types.My) && !list.Contains(AlfaViewEntry.Types.Report) && !list.Contains(AlfaViewEntry.Types.GraphicView);
 					string text22 = objectView.ObjectViewDef.ClassName;
 					if (!flag2)
 					{
 						// Pages without a class read system content items from the global class
 						// settings. Otherwise the class and stereotype of the base object are
 						// used.
-						text22 = "TORLAFEN_GLOBAL_CLASS_SETTINGS";
+						text22 = "ALFA_GLOBAL_CLASS_SETTINGS";
 					}
 					else
 					{
-						TorlafenReference torlafenReference = objectView.BaseReference;
-						if (!TorlafenReference.IsNullOrEmpty(torlafenReference))
+						AlfaReference alfaReference = objectView.BaseReference;
+						if (!AlfaReference.IsNullOrEmpty(alfaReference))
 						{
-							text22 = base.Cntx.GetClassAndStereotypeName(torlafenReference);
+							text22 = base.Cntx.GetClassAndStereotypeName(alfaReference);
 						}
 					}
 					List<ContRepoViewEntry> list3 = configEntries;
@@ -1718,7 +1718,7 @@ namespace PrideRen
 						ContRepoViewEntry contRepoViewEntry4 = list3[n];
 						// Data workbench repository items are skipped here because the prototype
 						// loop above already covers them.
-						if (contRepoViewEntry4.Type == TorlafenViewEntry.Types.My || !VisualizeCurrentEntry(contRepoViewEntry4, list) || !CanShowEntry(contRepoViewEntry4.Type, contRepoViewEntry4.Name, array, contRepoViewEntry4.PresObjConfig))
+						if (contRepoViewEntry4.Type == AlfaViewEntry.Types.My || !VisualizeCurrentEntry(contRepoViewEntry4, list) || !CanShowEntry(contRepoViewEntry4.Type, contRepoViewEntry4.Name, array, contRepoViewEntry4.PresObjConfig))
 						{
 							continue;
 						}
@@ -1726,8 +1726,8 @@ namespace PrideRen
 						if (!list2.Contains(item3))
 						{
 							list2.Add(item3);
-							torlafenDataSet2.AddEmptyRow();
-							int rowIndex = torlafenDataSet2.Count - 1;
+							alfaDataSet2.AddEmptyRow();
+							int rowIndex = alfaDataSet2.Count - 1;
 							string text23 = contRepoViewEntry4.Caption;
 							if (string.IsNullOrEmpty(text23))
 							{
@@ -1735,21 +1735,21 @@ namespace PrideRen
 							}
 							string text24 = GetEntryIcon(contRepoViewEntry4, contRepoViewEntry4.PresObjConfig);
 							string text25 = GetHintFromSystemContentRepoItem(base.Cntx.ModelSource, contRepoViewEntry4, allIndicators);
-							torlafenDataSet2.PutValue(rowIndex, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text24));
-							torlafenDataSet2.PutValue(rowIndex, "ItemName", text23);
-							torlafenDataSet2.PutValue(rowIndex, "Hint", text25);
-							torlafenDataSet2.PutValue(rowIndex, "Selected", value: false);
-							torlafenDataSet2[rowIndex].Reference = new TorlafenReference(1, num++, 0);
-							torlafenDataSet2[rowIndex].Tag = contRepoViewEntry4;
+							alfaDataSet2.PutValue(rowIndex, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text24));
+							alfaDataSet2.PutValue(rowIndex, "ItemName", text23);
+							alfaDataSet2.PutValue(rowIndex, "Hint", text25);
+							alfaDataSet2.PutValue(rowIndex, "Selected", value: false);
+							alfaDataSet2[rowIndex].Reference = new AlfaReference(1, num++, 0);
+							alfaDataSet2[rowIndex].Tag = contRepoViewEntry4;
 						}
 					}
-					TorlafenClassSettings classSettings = base.Cntx.GetClassSettings(text22);
+					AlfaClassSettings classSettings = base.Cntx.GetClassSettings(text22);
 					if (classSettings != null)
 					{
 						for (int num5 = 0; num5 < classSettings.SystemContentRepoItems.Count; num5++)
 						{
-							TorlafenViewEntry torlafenViewEntry4 = classSettings.SystemContentRepoItems[num5];
-							if (VisualizeCurrentEntry(torlafenViewEntry4, list) && CanShowEntry(torlafenViewEntry4.Type, torlafenViewEntry4.Name, array, null))
+							AlfaViewEntry alfaViewEntry4 = classSettings.SystemContentRepoItems[num5];
+							if (VisualizeCurrentEntry(alfaViewEntry4, list) && CanShowEntry(alfaViewEntry4.Type, alfaViewEntry4.Name, array, null))
 							{
 								ContRepoViewEntry contRepoViewEntry5 = null;
 								ContRepoViewEntry contRepoViewEntry6 = new ContRepoViewEntry();
@@ -1757,25 +1757,25 @@ namespace PrideRen
 								// ContRepoViewEntry so PresObjConfig can be set. Existing
 								// ContRepoViewEntry instances are used as they are and modified in
 								// place.
-								if (!(torlafenViewEntry4 is ContRepoViewEntry contRepoViewEntry7))
+								if (!(alfaViewEntry4 is ContRepoViewEntry contRepoViewEntry7))
 								{
-									XmlSerializableUtils.CopyTo(torlafenViewEntry4, contRepoViewEntry6);
+									XmlSerializableUtils.CopyTo(alfaViewEntry4, contRepoViewEntry6);
 								}
 								else
 								{
 									contRepoViewEntry6 = contRepoViewEntry7;
 								}
-								if (contRepoViewEntry6.Type == TorlafenViewEntry.Types.My)
+								if (contRepoViewEntry6.Type == AlfaViewEntry.Types.My)
 								{
 									DataWorkbenchDef dataWorkbenchDef5 = base.Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(contRepoViewEntry6.Name);
 									if (dataWorkbenchDef5 != null)
 									{
-										contRepoViewEntry5 = GetMainDataWorkbenchUsageCurrentUser(dataWorkbenchDef5.Name, torlafenViewEntry4.ConfigName);
+										contRepoViewEntry5 = GetMainDataWorkbenchUsageCurrentUser(dataWorkbenchDef5.Name, alfaViewEntry4.ConfigName);
 										contRepoViewEntry6.PresObjConfig = contRepoViewEntry5?.PresObjConfig;
 										// A system workbench without a config name falls back to
 										// the user's usage of the base workbench. That usage
 										// supplies the visualization used for the card checks.
-										if (contRepoViewEntry5 == null && string.IsNullOrEmpty(torlafenViewEntry4.ConfigName))
+										if (contRepoViewEntry5 == null && string.IsNullOrEmpty(alfaViewEntry4.ConfigName))
 										{
 											contRepoViewEntry5 = GetDwbUsageForBaseDwb(dataWorkbenchDef5.Name);
 											contRepoViewEntry6.PresObjConfig = contRepoViewEntry5?.PresObjConfig;
@@ -1797,36 +1797,36 @@ namespace PrideRen
 									continue;
 								}
 								list2.Add(contRepoViewEntry6.Name + contRepoViewEntry6.Type.ToString());
-								torlafenDataSet2.AddEmptyRow();
-								TorlafenViewEntry torlafenViewEntry5 = new TorlafenViewEntry();
-								torlafenViewEntry5.Type = contRepoViewEntry6.Type;
-								torlafenViewEntry5.Name = contRepoViewEntry6.Name;
-								torlafenViewEntry5.Caption = contRepoViewEntry6.Caption;
-								string text26 = GetEntryCaption(torlafenViewEntry5, null);
+								alfaDataSet2.AddEmptyRow();
+								AlfaViewEntry alfaViewEntry5 = new AlfaViewEntry();
+								alfaViewEntry5.Type = contRepoViewEntry6.Type;
+								alfaViewEntry5.Name = contRepoViewEntry6.Name;
+								alfaViewEntry5.Caption = contRepoViewEntry6.Caption;
+								string text26 = GetEntryCaption(alfaViewEntry5, null);
 								string text27 = GetEntryIcon(contRepoViewEntry6, contRepoViewEntry6.PresObjConfig);
-								string text28 = GetHintFromSystemContentRepoItem(base.Cntx.ModelSource, torlafenViewEntry5, allIndicators);
-								torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text27));
-								torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "ItemName", text26);
-								torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Hint", text28);
-								torlafenDataSet2.PutValue(torlafenDataSet2.Count - 1, "Selected", value: false);
-								torlafenDataSet2[torlafenDataSet2.Count - 1].Reference = new TorlafenReference(1, num++, 0);
-								torlafenDataSet2[torlafenDataSet2.Count - 1].Tag = contRepoViewEntry6;
+								string text28 = GetHintFromSystemContentRepoItem(base.Cntx.ModelSource, alfaViewEntry5, allIndicators);
+								alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Picture", GenericListDef.ListOptionsDef.CreateImageDefinitionString(text27));
+								alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "ItemName", text26);
+								alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Hint", text28);
+								alfaDataSet2.PutValue(alfaDataSet2.Count - 1, "Selected", value: false);
+								alfaDataSet2[alfaDataSet2.Count - 1].Reference = new AlfaReference(1, num++, 0);
+								alfaDataSet2[alfaDataSet2.Count - 1].Tag = contRepoViewEntry6;
 							}
 						}
 					}
 				}
-				torlafenDataSet2.Sort();
-				torlafenDataSet.AddDataSet(torlafenDataSet2);
+				alfaDataSet2.Sort();
+				alfaDataSet.AddDataSet(alfaDataSet2);
 			}
-			torlafenDataSet?.GenerateRowID();
+			alfaDataSet?.GenerateRowID();
 			// The first list built is kept as the initial state. Submits set it back to null so
 			// the next build takes a new snapshot.
 			if (initialDataSet == null)
 			{
-				initialDataSet = new TorlafenDataSet();
-				initialDataSet.CopyFrom(torlafenDataSet);
+				initialDataSet = new AlfaDataSet();
+				initialDataSet.CopyFrom(alfaDataSet);
 			}
-			return torlafenDataSet;
+			return alfaDataSet;
 		}
 
 		private (bool, bool) isBaseObjectDWB(ContRepoViewEntry dwUsage)
@@ -1836,7 +1836,7 @@ namespace PrideRen
 			try
 			{
 				string baseClass = DataWorkbenchConfig.GetBaseClass(dwUsage.PresObjConfig);
-				if (!TorlafenReference.IsNullOrEmpty(mainPo.View.BaseReference))
+				if (!AlfaReference.IsNullOrEmpty(mainPo.View.BaseReference))
 				{
 					string classAndStereotypeName = base.Cntx.GetClassAndStereotypeName(mainPo.View.BaseReference);
 					if (classAndStereotypeName == baseClass && !string.IsNullOrEmpty(classAndStereotypeName))
@@ -1859,15 +1859,15 @@ namespace PrideRen
 					// and ":BASE", are accepted for either kind.
 					if (dataWorkbench.QueryType == DataWorkbenchDef.QueryTypes.NativeSql)
 					{
-						TorlafenNativeSql torlafenNativeSql = new TorlafenNativeSql(dataWorkbench.Query);
+						AlfaNativeSql alfaNativeSql = new AlfaNativeSql(dataWorkbench.Query);
 						NativeSqlParser nativeSqlParser = new NativeSqlParser(base.Cntx.ModelSource);
-						nativeSqlParser.Parse(torlafenNativeSql.Statement);
+						nativeSqlParser.Parse(alfaNativeSql.Statement);
 						NativeSqlParamArray parameters = nativeSqlParser.GetParams();
 						item = parameters.FindByName("@BASE") != null || parameters.FindByName(":BASE") != null;
 					}
 					else
 					{
-						TorlafenStrArray paramNames = TorlafenSqlParser.GetParser(dataWorkbench.Query, base.Cntx.ModelSource).CreateQuery(dataWorkbench.Query).GetParameters()
+						AlfaStrArray paramNames = AlfaSqlParser.GetParser(dataWorkbench.Query, base.Cntx.ModelSource).CreateQuery(dataWorkbench.Query).GetParameters()
 							.GetParamNames();
 						item = paramNames.Contains(":BASE") || paramNames.Contains("@BASE");
 					}
@@ -1887,15 +1887,15 @@ namespace PrideRen
 		/// content area's classes. An empty base class list matches everything. Other types always
 		/// pass.
 		/// </summary>
-		private bool CanShowEntry(TorlafenViewEntry.Types aType, string aName, IList<string> contentAreaClassNames, string additionalConfiguration)
+		private bool CanShowEntry(AlfaViewEntry.Types aType, string aName, IList<string> contentAreaClassNames, string additionalConfiguration)
 		{
-			if (aType == TorlafenViewEntry.Types.Report)
+			if (aType == AlfaViewEntry.Types.Report)
 			{
-				TorlafenReport torlafenReport = base.Cntx.ModelSource.ReportManager.GetReport(aName);
-				if (torlafenReport != null && torlafenReport.ViewDef != null)
+				AlfaReport alfaReport = base.Cntx.ModelSource.ReportManager.GetReport(aName);
+				if (alfaReport != null && alfaReport.ViewDef != null)
 				{
-					TorlafenViewDef viewDef = torlafenReport.ViewDef;
-					if (TorlafenView.IsViewProfileRestricted(base.Cntx.ModelSource, viewDef))
+					AlfaViewDef viewDef = alfaReport.ViewDef;
+					if (AlfaView.IsViewProfileRestricted(base.Cntx.ModelSource, viewDef))
 					{
 						return false;
 					}
@@ -1903,17 +1903,17 @@ namespace PrideRen
 					{
 						return false;
 					}
-					if (!string.IsNullOrEmpty(torlafenReport.BaseRefQuery))
+					if (!string.IsNullOrEmpty(alfaReport.BaseRefQuery))
 					{
 						return true;
 					}
-					TorlafenStrArray baseClasses = torlafenReport.BaseClasses;
+					AlfaStrArray baseClasses = alfaReport.BaseClasses;
 					if (!string.IsNullOrEmpty(additionalConfiguration))
 					{
 						string applicableToClass = JsonUtils.DeserializeObject<ViewOrReportContentItemConfiguration>(additionalConfiguration).ApplicableToClass;
 						if (!string.IsNullOrEmpty(applicableToClass))
 						{
-							baseClasses = new TorlafenStrArray(baseClasses);
+							baseClasses = new AlfaStrArray(baseClasses);
 							baseClasses.Adjoin(applicableToClass);
 						}
 					}
@@ -1924,26 +1924,26 @@ namespace PrideRen
 					return baseClasses.Intersect(contentAreaClassNames).Any();
 				}
 			}
-			else if (aType == TorlafenViewEntry.Types.GraphicView)
+			else if (aType == AlfaViewEntry.Types.GraphicView)
 			{
-				TorlafenViewDef torlafenViewDef = base.Cntx.ModelSource.ViewManager.Views.Find((TorlafenViewDef v) => v.Name == aName);
-				if (torlafenViewDef != null)
+				AlfaViewDef alfaViewDef = base.Cntx.ModelSource.ViewManager.Views.Find((AlfaViewDef v) => v.Name == aName);
+				if (alfaViewDef != null)
 				{
-					if (TorlafenView.IsViewProfileRestricted(base.Cntx.ModelSource, torlafenViewDef))
+					if (AlfaView.IsViewProfileRestricted(base.Cntx.ModelSource, alfaViewDef))
 					{
 						return false;
 					}
-					if (base.Cntx.ModelSource.Solution.IsViewExcluded(torlafenViewDef))
+					if (base.Cntx.ModelSource.Solution.IsViewExcluded(alfaViewDef))
 					{
 						return false;
 					}
-					TorlafenStrArray baseClasses2 = torlafenViewDef.BaseClasses;
+					AlfaStrArray baseClasses2 = alfaViewDef.BaseClasses;
 					if (!string.IsNullOrEmpty(additionalConfiguration))
 					{
 						string applicableToClass2 = JsonUtils.DeserializeObject<ViewOrReportContentItemConfiguration>(additionalConfiguration).ApplicableToClass;
 						if (!string.IsNullOrEmpty(applicableToClass2))
 						{
-							baseClasses2 = new TorlafenStrArray(baseClasses2);
+							baseClasses2 = new AlfaStrArray(baseClasses2);
 							baseClasses2.Adjoin(applicableToClass2);
 						}
 					}
@@ -1957,17 +1957,17 @@ namespace PrideRen
 			return true;
 		}
 
-		private bool CanShowEntry(TorlafenViewEntry.Types aType, TorlafenReference aRef)
+		private bool CanShowEntry(AlfaViewEntry.Types aType, AlfaReference aRef)
 		{
 			try
 			{
-				if (aType == TorlafenViewEntry.Types.Report)
+				if (aType == AlfaViewEntry.Types.Report)
 				{
-					TorlafenReport report = base.Cntx.ModelSource.ReportManager.GetReport(aRef);
+					AlfaReport report = base.Cntx.ModelSource.ReportManager.GetReport(aRef);
 					if (report.ViewDef != null)
 					{
-						TorlafenViewDef viewDef = report.ViewDef;
-						if (TorlafenView.IsViewProfileRestricted(base.Cntx.ModelSource, viewDef))
+						AlfaViewDef viewDef = report.ViewDef;
+						if (AlfaView.IsViewProfileRestricted(base.Cntx.ModelSource, viewDef))
 						{
 							return false;
 						}
@@ -1977,16 +1977,16 @@ namespace PrideRen
 						}
 					}
 				}
-				else if (aType == TorlafenViewEntry.Types.GraphicView)
+				else if (aType == AlfaViewEntry.Types.GraphicView)
 				{
-					TorlafenViewDef torlafenViewDef = base.Cntx.ModelSource.ViewManager.Views.Find((TorlafenViewDef v) => v.Reference == aRef);
-					if (torlafenViewDef != null)
+					AlfaViewDef alfaViewDef = base.Cntx.ModelSource.ViewManager.Views.Find((AlfaViewDef v) => v.Reference == aRef);
+					if (alfaViewDef != null)
 					{
-						if (TorlafenView.IsViewProfileRestricted(base.Cntx.ModelSource, torlafenViewDef))
+						if (AlfaView.IsViewProfileRestricted(base.Cntx.ModelSource, alfaViewDef))
 						{
 							return false;
 						}
-						if (base.Cntx.ModelSource.Solution.IsViewExcluded(torlafenViewDef))
+						if (base.Cntx.ModelSource.Solution.IsViewExcluded(alfaViewDef))
 						{
 							return false;
 						}
@@ -2003,17 +2003,17 @@ namespace PrideRen
 		/// The explicit caption comes first, then the object's caption, then its name. Instantiated
 		/// workbenches take their prototype's caption.
 		/// </summary>
-		public string GetEntryCaption(TorlafenViewEntry subEntry, TorlafenViewEntry aUsage)
+		public string GetEntryCaption(AlfaViewEntry subEntry, AlfaViewEntry aUsage)
 		{
 			ContRepoViewEntry dwUsage = new ContRepoViewEntry(aUsage);
-			TorlafenModelSource modelSource = base.Cntx.ModelSource;
+			AlfaModelSource modelSource = base.Cntx.ModelSource;
 			if (!string.IsNullOrEmpty(subEntry.Caption))
 			{
 				return Tr.TranslateMM(subEntry.Caption);
 			}
-			if (subEntry.Type == TorlafenViewEntry.Types.Report)
+			if (subEntry.Type == AlfaViewEntry.Types.Report)
 			{
-				TorlafenReport report = modelSource.ReportManager.GetReport(subEntry.Name);
+				AlfaReport report = modelSource.ReportManager.GetReport(subEntry.Name);
 				if (report != null)
 				{
 					if (!string.IsNullOrEmpty(report.Caption))
@@ -2023,7 +2023,7 @@ namespace PrideRen
 					return Tr.TranslateMM(report.Name);
 				}
 			}
-			else if (subEntry.Type == TorlafenViewEntry.Types.My)
+			else if (subEntry.Type == AlfaViewEntry.Types.My)
 			{
 				if (subEntry.IsSystemRepoItem || string.IsNullOrEmpty(subEntry.ConfigName))
 				{
@@ -2065,46 +2065,46 @@ namespace PrideRen
 			}
 			else
 			{
-				if (subEntry.Type == TorlafenViewEntry.Types.Indicator)
+				if (subEntry.Type == AlfaViewEntry.Types.Indicator)
 				{
 					return subEntry.Parameter + "/" + subEntry.Name;
 				}
-				if (subEntry.Type == TorlafenViewEntry.Types.PropertyGroup)
+				if (subEntry.Type == AlfaViewEntry.Types.PropertyGroup)
 				{
-					TorlafenPropertyGroup torlafenPropertyGroup = modelSource.ClassModelManager.PropertyGroups.Find((TorlafenPropertyGroup p) => p.Name == subEntry.Name);
+					AlfaPropertyGroup alfaPropertyGroup = modelSource.ClassModelManager.PropertyGroups.Find((AlfaPropertyGroup p) => p.Name == subEntry.Name);
 					string text2 = subEntry.Name;
 					if (!string.IsNullOrEmpty(subEntry.Caption))
 					{
 						text2 = subEntry.Caption;
 					}
-					else if (torlafenPropertyGroup != null && !string.IsNullOrEmpty(torlafenPropertyGroup.Caption))
+					else if (alfaPropertyGroup != null && !string.IsNullOrEmpty(alfaPropertyGroup.Caption))
 					{
-						text2 = torlafenPropertyGroup.Caption;
+						text2 = alfaPropertyGroup.Caption;
 					}
 					return Tr.TranslateMM(text2);
 				}
-				if (subEntry.Type == TorlafenViewEntry.Types.ObjectView)
+				if (subEntry.Type == AlfaViewEntry.Types.ObjectView)
 				{
-					TorlafenObjectViewDef torlafenObjectViewDef = modelSource.ViewManager.ObjectViews.FindByName(subEntry.Name);
-					if (torlafenObjectViewDef != null)
+					AlfaObjectViewDef alfaObjectViewDef = modelSource.ViewManager.ObjectViews.FindByName(subEntry.Name);
+					if (alfaObjectViewDef != null)
 					{
-						if (!string.IsNullOrEmpty(torlafenObjectViewDef.Caption))
+						if (!string.IsNullOrEmpty(alfaObjectViewDef.Caption))
 						{
-							return Tr.TranslateMM(torlafenObjectViewDef.Caption);
+							return Tr.TranslateMM(alfaObjectViewDef.Caption);
 						}
-						return Tr.TranslateMM(((TorlafenObjectDef)torlafenObjectViewDef).Name);
+						return Tr.TranslateMM(((AlfaObjectDef)alfaObjectViewDef).Name);
 					}
 				}
-				else if (subEntry.Type == TorlafenViewEntry.Types.GraphicView)
+				else if (subEntry.Type == AlfaViewEntry.Types.GraphicView)
 				{
-					TorlafenViewDef torlafenViewDef = modelSource.ViewManager.Views.FindByName(subEntry.Name);
-					if (torlafenViewDef != null)
+					AlfaViewDef alfaViewDef = modelSource.ViewManager.Views.FindByName(subEntry.Name);
+					if (alfaViewDef != null)
 					{
-						if (!string.IsNullOrEmpty(torlafenViewDef.Caption))
+						if (!string.IsNullOrEmpty(alfaViewDef.Caption))
 						{
-							return Tr.TranslateMM(torlafenViewDef.Caption);
+							return Tr.TranslateMM(alfaViewDef.Caption);
 						}
-						return Tr.TranslateMM(((TorlafenObjectDef)torlafenViewDef).Name);
+						return Tr.TranslateMM(((AlfaObjectDef)alfaViewDef).Name);
 					}
 				}
 			}
@@ -2117,30 +2117,30 @@ namespace PrideRen
 		/// </summary>
 		public string GetReportEntryIcon(string aName)
 		{
-			string icon = GetIcon(TorlafenViewEntry.Types.Report.ToString());
-			TorlafenReport torlafenReport = base.Cntx.ModelSource.ReportManager.Reports.Find(aName);
-			if (torlafenReport != null)
+			string icon = GetIcon(AlfaViewEntry.Types.Report.ToString());
+			AlfaReport alfaReport = base.Cntx.ModelSource.ReportManager.Reports.Find(aName);
+			if (alfaReport != null)
 			{
-				if (torlafenReport.Template == "BusinessChartReport")
+				if (alfaReport.Template == "BusinessChartReport")
 				{
-					string text = torlafenReport.WriteXmlContent();
-					if (text.Contains(TorlafenUIControlTexts.Bar.ToString()))
+					string text = alfaReport.WriteXmlContent();
+					if (text.Contains(AlfaUIControlTexts.Bar.ToString()))
 					{
 						icon = GetIcon(ListIconTypes.BarChart.ToString());
 					}
-					else if (text.Contains(TorlafenUIControlTexts.Line.ToString()))
+					else if (text.Contains(AlfaUIControlTexts.Line.ToString()))
 					{
 						icon = GetIcon(ListIconTypes.LineChart.ToString());
 					}
-					else if (text.Contains(TorlafenUIControlTexts.Pie.ToString()))
+					else if (text.Contains(AlfaUIControlTexts.Pie.ToString()))
 					{
 						icon = GetIcon(ListIconTypes.PieChart.ToString());
 					}
-					else if (text.Contains(TorlafenUIControlTexts.Radar.ToString()))
+					else if (text.Contains(AlfaUIControlTexts.Radar.ToString()))
 					{
 						icon = GetIcon(ListIconTypes.RadarChart.ToString());
 					}
-					else if (text.Contains(TorlafenUIControlTexts.Doughnut.ToString()))
+					else if (text.Contains(AlfaUIControlTexts.Doughnut.ToString()))
 					{
 						icon = GetIcon(ListIconTypes.DoughnutChart.ToString());
 					}
@@ -2156,31 +2156,31 @@ namespace PrideRen
 					{
 						icon = GetIcon(ListIconTypes.SplineChart.ToString());
 					}
-					else if (text.Contains(TorlafenUIControlTexts.Area.ToString()))
+					else if (text.Contains(AlfaUIControlTexts.Area.ToString()))
 					{
 						icon = GetIcon(ListIconTypes.AreaChart.ToString());
 					}
 				}
-				else if (torlafenReport.Template == "GanttReport")
+				else if (alfaReport.Template == "GanttReport")
 				{
-					icon = GetIcon(torlafenReport.Template);
+					icon = GetIcon(alfaReport.Template);
 				}
-				else if (torlafenReport.Template == "KanbanReport")
+				else if (alfaReport.Template == "KanbanReport")
 				{
-					icon = GetIcon(torlafenReport.Template);
+					icon = GetIcon(alfaReport.Template);
 				}
 			}
 			return icon;
 		}
 
-		public string GetEntryIcon(TorlafenViewEntry aEntry, string presObjConfig)
+		public string GetEntryIcon(AlfaViewEntry aEntry, string presObjConfig)
 		{
 			string result = GetIcon("");
-			if (aEntry.Type == TorlafenViewEntry.Types.Report)
+			if (aEntry.Type == AlfaViewEntry.Types.Report)
 			{
 				result = GetReportEntryIcon(aEntry.Name);
 			}
-			else if (aEntry.Type == TorlafenViewEntry.Types.My)
+			else if (aEntry.Type == AlfaViewEntry.Types.My)
 			{
 				result = GetConfigVisualizationPicture(presObjConfig);
 			}
@@ -2195,7 +2195,7 @@ namespace PrideRen
 		/// The entry's own description comes first, then the description or comment of the
 		/// referenced object. Errors are logged and give an empty hint.
 		/// </summary>
-		public static string GetHintFromSystemContentRepoItem(TorlafenModelSource ms, TorlafenViewEntry entry, List<NamedTObject<IndicatorType>> allIndicators)
+		public static string GetHintFromSystemContentRepoItem(AlfaModelSource ms, AlfaViewEntry entry, List<NamedTObject<IndicatorType>> allIndicators)
 		{
 			string result = "";
 			try
@@ -2206,15 +2206,15 @@ namespace PrideRen
 				}
 				else
 				{
-					if (entry.Type == TorlafenViewEntry.Types.Report)
+					if (entry.Type == AlfaViewEntry.Types.Report)
 					{
-						TorlafenReport report = ms.ReportManager.GetReport(entry.Name);
+						AlfaReport report = ms.ReportManager.GetReport(entry.Name);
 						if (report != null)
 						{
 							return Tr.TranslateMM(report.Description);
 						}
 					}
-					else if (entry.Type == TorlafenViewEntry.Types.My)
+					else if (entry.Type == AlfaViewEntry.Types.My)
 					{
 						DataWorkbenchDef dataWorkbench = ms.DataWorkbenchManager.GetDataWorkbench(entry.Name);
 						if (dataWorkbench != null)
@@ -2222,15 +2222,15 @@ namespace PrideRen
 							return Tr.TranslateMM(dataWorkbench.Description);
 						}
 					}
-					else if (entry.Type == TorlafenViewEntry.Types.GraphicView)
+					else if (entry.Type == AlfaViewEntry.Types.GraphicView)
 					{
-						TorlafenViewDef graphicViewDef = ms.ViewManager.GetGraphicViewDef(entry.Name);
+						AlfaViewDef graphicViewDef = ms.ViewManager.GetGraphicViewDef(entry.Name);
 						if (graphicViewDef != null)
 						{
 							return Tr.TranslateMM(graphicViewDef.Comment);
 						}
 					}
-					else if (entry.Type == TorlafenViewEntry.Types.Indicator && allIndicators.Find((NamedTObject<IndicatorType> i) => i.Object.NameInvariant == entry.Name && i.Object.EvaluationType.NameInvariant == entry.Parameter) is NamedTObject<IndicatorType> namedTObject)
+					else if (entry.Type == AlfaViewEntry.Types.Indicator && allIndicators.Find((NamedTObject<IndicatorType> i) => i.Object.NameInvariant == entry.Name && i.Object.EvaluationType.NameInvariant == entry.Parameter) is NamedTObject<IndicatorType> namedTObject)
 					{
 						result = namedTObject.Object.Comments;
 					}
@@ -2246,10 +2246,10 @@ namespace PrideRen
 		/// <summary>
 		/// Submits the list as the client left it.
 		/// </summary>
-		[TorlafenMethod("ViewHandler", "OnButtonClick")]
-		public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl)
+		[AlfaMethod("ViewHandler", "OnButtonClick")]
+		public void OnSubmit(IAlfaView aView, IAlfaControl aControl)
 		{
-			TorlafenDataSet ds = (aView.FindControl(ContentAreaAddContentSubView.ListControlName) as TorlafenControl).DataSet;
+			AlfaDataSet ds = (aView.FindControl(ContentAreaAddContentSubView.ListControlName) as AlfaControl).DataSet;
 			SubmitControls(aView, ds, aControl);
 		}
 	}

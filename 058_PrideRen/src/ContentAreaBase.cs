@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -8,13 +8,13 @@ namespace PrideRen
     /// </summary>
     public class ContentAreaBase : ContentAreaEntityBase, IDisposable
     {
-        private TorlafenView _currentView;
+        private AlfaView _currentView;
 
         public string Id { get; set; }
         public int? SelectedPageIndex { get; set; }
         public List<ContentAreaPage> Pages { get; } = new();
 
-        public ContentAreaBase(TorlafenPresentationManager aPm, TorlafenView aView) : 
+        public ContentAreaBase(AlfaPresentationManager aPm, AlfaView aView) : 
             base(aPm)
         {
             _currentView = aView;
@@ -23,7 +23,7 @@ namespace PrideRen
         public string Caption { get; set; } = string.Empty;
         public string Subcaption { get; set; } = string.Empty;
 
-        public TorlafenView CurrentView => _currentView;
+        public AlfaView CurrentView => _currentView;
 
 
         public void Dispose()
@@ -43,7 +43,7 @@ namespace PrideRen
         /// Globals and ExternalValueHash pass straight through to the view and need a non-null
         /// view, unlike the null-checked members.
         /// </summary>
-        public TorlafenGlobalVars Globals 
+        public AlfaGlobalVars Globals 
         { 
             get
             {
@@ -55,7 +55,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenHashTable ExternalValueHash
+        public AlfaHashTable ExternalValueHash
         { 
             get
             {
@@ -86,7 +86,7 @@ namespace PrideRen
 
             if (CurrentView.Controls != null)
             {
-                foreach (TorlafenControl c in CurrentView.Controls)
+                foreach (AlfaControl c in CurrentView.Controls)
                 {
                     foreach (IPresentationObject o in c.TraverseChildObjects())
                     {
@@ -112,7 +112,7 @@ namespace PrideRen
             // views.
             if (CurrentView.ObjectViewForContenArea != null)
             {               
-                foreach (TorlafenView av in CurrentView.ObjectView.GetCreatedViews())
+                foreach (AlfaView av in CurrentView.ObjectView.GetCreatedViews())
                 {
                     foreach (IPresentationObject o in av.TraverseChildObjects())
                     {

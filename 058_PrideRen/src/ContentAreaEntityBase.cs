@@ -5,11 +5,11 @@ namespace PrideRen
     /// </summary>
     public class ContentAreaEntityBase
     { 
-        public ContentAreaEntityBase(TorlafenPresentationManager aPm)
+        public ContentAreaEntityBase(AlfaPresentationManager aPm)
         {
             PM = aPm;
         }
 
-        public TorlafenPresentationManager PM { get; init; }
+        public AlfaPresentationManager PM { get; init; }
     }
 }

@@ -1,11 +1,11 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
     public class ContentAreaFactory : BasePresentationFactory
     {
-        public ContentAreaFactory(PrideRen.Infrastructure.ITorlafenPresentationManagerAccessor aPmAccessor) : 
+        public ContentAreaFactory(PrideRen.Infrastructure.IAlfaPresentationManagerAccessor aPmAccessor) : 
             base(aPmAccessor)
         {
         }
@@ -15,7 +15,7 @@ namespace PrideRen
         /// reference gets a non-class-based area, and one without an object view gets an immutable
         /// area. A null view returns null.
         /// </summary>
-        public ContentAreaBase CreateFromView(TorlafenView aView)
+        public ContentAreaBase CreateFromView(AlfaView aView)
         {
             ContentAreaBase caBase = null;
 
@@ -41,7 +41,7 @@ namespace PrideRen
             return caBase;
         }
 
-        private ContentAreaBase CreateClassBasedContentArea(TorlafenView aView)
+        private ContentAreaBase CreateClassBasedContentArea(AlfaView aView)
         {
             ClassBasedContentArea ca = new ClassBasedContentArea(pm, aView);
             CreateBaseStructureFromObjectView(ca, aView.ObjectView);
@@ -49,7 +49,7 @@ namespace PrideRen
             return ca;
         }
 
-        private ContentAreaBase CreateNonClassBasedContentArea(TorlafenView aView)
+        private ContentAreaBase CreateNonClassBasedContentArea(AlfaView aView)
         {
             NonClassBasedContentArea ca = new NonClassBasedContentArea(pm, aView);
             CreateBaseStructureFromObjectView(ca, aView.ObjectView);
@@ -60,16 +60,16 @@ namespace PrideRen
         /// <summary>
         /// Fixed areas get no Id, caption or pages from the factory.
         /// </summary>
-        private ContentAreaBase CreateImmutableContentArea(TorlafenView aView)
+        private ContentAreaBase CreateImmutableContentArea(AlfaView aView)
         {
             ImmutableContentArea ca = new ImmutableContentArea(pm, aView);
             return ca;
         }
 
-        private void CreateBaseStructureFromObjectView(ContentAreaBase ca, TorlafenObjectView objectView)
+        private void CreateBaseStructureFromObjectView(ContentAreaBase ca, AlfaObjectView objectView)
         {
             ca.Id = objectView.Id;
-            ca.Caption = TorlafenCore.Tr.TranslateMM(objectView.Caption);
+            ca.Caption = AlfaCore.Tr.TranslateMM(objectView.Caption);
             CreatePages(ca, objectView);
         }
 
@@ -77,22 +77,22 @@ namespace PrideRen
         /// Throws when the content root has no menu entries, so every area built here has at least
         /// one page.
         /// </summary>
-        private void CreatePages(ContentAreaBase ca, TorlafenObjectView objectView)
+        private void CreatePages(ContentAreaBase ca, AlfaObjectView objectView)
         {
             int? selectedIndex = null;
 
-            TorlafenButtonArray menuItems = objectView.ContentRoot.MenuItems;
+            AlfaButtonArray menuItems = objectView.ContentRoot.MenuItems;
             if (menuItems.Count == 0)
             {
                 throw new InvalidOperationException("Content area cannot be created because it doesn't contain any items.");
             }
 
-            TorlafenButton tabRoot = objectView.TabRoot;
+            AlfaButton tabRoot = objectView.TabRoot;
             List<ContentAreaPage> pages = new List<ContentAreaPage>();
 
             for (int i = 0, count = menuItems.Count; i < count; i++)
             {
-                TorlafenButton menuItem = menuItems[i];
+                AlfaButton menuItem = menuItems[i];
                 ContentAreaPage page = new ContentAreaPage(pm)
                 {
                     Caption = menuItem.Caption,
@@ -106,7 +106,7 @@ namespace PrideRen
                 // entry itself.
                 if (selectedIndex == null)
                 {
-                    TorlafenButton selectedButton = tabRoot.FindButtonById(menuItem.Id);
+                    AlfaButton selectedButton = tabRoot.FindButtonById(menuItem.Id);
                     if (selectedButton?.Selected == true)
                     {
                         selectedIndex = i;
@@ -129,11 +129,11 @@ namespace PrideRen
         /// One view item per sub-entry, in menu order; an entry without sub-entries yields an empty
         /// page.
         /// </summary>
-        private IEnumerable<ContentAreaPageItemBase> CreateItems(ContentAreaBase ca, TorlafenButton aBtn)
+        private IEnumerable<ContentAreaPageItemBase> CreateItems(ContentAreaBase ca, AlfaButton aBtn)
         {
             string headerId = aBtn.Id;
 
-            foreach (TorlafenButton btn in aBtn.MenuItems)
+            foreach (AlfaButton btn in aBtn.MenuItems)
             {
                 ContentAreaPageViewItem viewItem = new ContentAreaPageViewItem(pm)
                 {

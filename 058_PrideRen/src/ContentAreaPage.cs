@@ -10,7 +10,7 @@ namespace PrideRen
 
         public List<ContentAreaPageItemBase> Items { get; } = new();
 
-        public ContentAreaPage(TorlafenPresentationManager aPm) : base(aPm)
+        public ContentAreaPage(AlfaPresentationManager aPm) : base(aPm)
         {
         }
     }

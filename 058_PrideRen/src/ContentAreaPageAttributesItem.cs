@@ -5,7 +5,7 @@ namespace PrideRen
     /// </summary>
     internal class ContentAreaPageAttributesItem : ContentAreaPageItemBase
     {
-        internal ContentAreaPageAttributesItem(TorlafenPresentationManager aPm) : base(aPm)
+        internal ContentAreaPageAttributesItem(AlfaPresentationManager aPm) : base(aPm)
         {
         }
     }

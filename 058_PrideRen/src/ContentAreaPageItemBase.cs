@@ -8,7 +8,7 @@ namespace PrideRen
         public string Caption { get; set; } = string.Empty;
         public string Id { get; set; } = string.Empty;
 
-        public ContentAreaPageItemBase(TorlafenPresentationManager aPm) : base(aPm)
+        public ContentAreaPageItemBase(AlfaPresentationManager aPm) : base(aPm)
         {
         }
     }

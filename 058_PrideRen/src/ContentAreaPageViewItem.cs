@@ -5,7 +5,7 @@ namespace PrideRen
     /// </summary>
     internal class ContentAreaPageViewItem : ContentAreaPageItemBase
     {
-        internal ContentAreaPageViewItem(TorlafenPresentationManager aPm) : base(aPm)
+        internal ContentAreaPageViewItem(AlfaPresentationManager aPm) : base(aPm)
         {
         }
     }

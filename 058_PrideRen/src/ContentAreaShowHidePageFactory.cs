@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using System;
 using System.Collections.Generic;
@@ -9,32 +9,32 @@ using PrideRen.ContentArea;
 
 namespace PrideRen
 {
-	internal class ContentAreaShowHidePageFactory : TorlafenPresentationObjectSubViewFactory
+	internal class ContentAreaShowHidePageFactory : AlfaPresentationObjectSubViewFactory
 	{
     private PanelDef aPanelCtrl;
-    private TorlafenControlDef aCombo;
+    private AlfaControlDef aCombo;
 
-    public ContentAreaShowHidePageFactory(ITorlafenPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper) 
+    public ContentAreaShowHidePageFactory(IAlfaPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper) 
       : base(aPmAccessor, presentationHelper)
     {    
     }
 
-    public override SubView Create(TorlafenPresentationObject po)
+    public override SubView Create(AlfaPresentationObject po)
     {
-      var buttonOperation = (string)po.Globals[TorlafenPresentationObjectSubView.ButtonOperation];
+      var buttonOperation = (string)po.Globals[AlfaPresentationObjectSubView.ButtonOperation];
 
-      var aView = new TorlafenViewDef();
+      var aView = new AlfaViewDef();
       aView.Name = ContentAreaShowHidePageSubView.AreaShowHidePageItem;
-      aView.Type = TorlafenViewDef.Types.Normal;
+      aView.Type = AlfaViewDef.Types.Normal;
 
       CreateControls(aView);
 
       // The view name is the item name twice, joined by an underscore.
-      var view = new TorlafenView(pm.ModelSource, aView, aView.Name + @"_" + ContentAreaShowHidePageSubView.AreaShowHidePageItem)
+      var view = new AlfaView(pm.ModelSource, aView, aView.Name + @"_" + ContentAreaShowHidePageSubView.AreaShowHidePageItem)
       {
         Globals =
         {
-          [TorlafenPresentationObjectSubView.GlobalVarsObjectKey] = po,
+          [AlfaPresentationObjectSubView.GlobalVarsObjectKey] = po,
           [ContentAreaShowHidePageSubView.POObjectDef] = po.ObjectDef
         }
       };
@@ -46,7 +46,7 @@ namespace PrideRen
 
       RegisterSubView(subView);
 
-      subView.Caption = Tr.Translate(TorlafenUIControlTexts.CA_AvailableColumns.GetDescription());
+      subView.Caption = Tr.Translate(AlfaUIControlTexts.CA_AvailableColumns.GetDescription());
       // Right-to-left cultures open the panel on the left and all others on the right, so it
       // always sits at the end of the reading direction.
       subView.Position = System.Globalization.CultureInfo.CurrentCulture.TextInfo.IsRightToLeft ? PositionType.Left : PositionType.Right;
@@ -56,14 +56,14 @@ namespace PrideRen
       return subView;
     }
 
-    private void CreateControls(TorlafenViewDef aView)
+    private void CreateControls(AlfaViewDef aView)
     {
       aView.AssemblyName = typeof(ContentAreaShowHidePageSubViewHandler).Assembly.GetName().Name;
       // The class name is the assembly name, a dot, then the handler type name, e.g.
       // "PrideRen.ContentAreaShowHidePageSubViewHandler" if the assembly is named PrideRen.
       aView.AssemblyClass = aView.AssemblyName + @"." + typeof(ContentAreaShowHidePageSubViewHandler).Name;
 
-      var aMth = new TorlafenMethod("OnEnterView", "OnEnterView");
+      var aMth = new AlfaMethod("OnEnterView", "OnEnterView");
       aView.Methods.Add(aMth);
 
       // The tab order follows the build order: the Update button gets 0 and the list gets 1.
@@ -79,7 +79,7 @@ namespace PrideRen
       aView.PropagateDesignLightInfo();
     }
 
-    private void CreateButtonPanel(TorlafenViewDef aViewDef, ref int tabIndex) 
+    private void CreateButtonPanel(AlfaViewDef aViewDef, ref int tabIndex) 
     {
       aPanelCtrl = new PanelDef();
       aViewDef.Controls.Add(aPanelCtrl);
@@ -91,7 +91,7 @@ namespace PrideRen
       aPanelCtrl.Height = 60;
 
       // Create OK button
-      var aButtonCtrl = new TorlafenControlDef();
+      var aButtonCtrl = new AlfaControlDef();
       aPanelCtrl.Controls.Add(aButtonCtrl);
       aButtonCtrl.Type = "Button";
       aButtonCtrl.Name = "btn";
@@ -103,14 +103,14 @@ namespace PrideRen
       aButtonCtrl.Caption = Tr.Translate(@"Update");
       aButtonCtrl.TabIndex = tabIndex++;
 
-      var aMth = new TorlafenMethod("OnSubmit", "OnButtonClick");
+      var aMth = new AlfaMethod("OnSubmit", "OnButtonClick");
       aButtonCtrl.Methods.Add(aMth);
       aButtonCtrl.DefaultSubmitButtonPosition = false;
     }
 
-    private void CreateList(TorlafenViewDef aViewDef, ref int tabIndex)
+    private void CreateList(AlfaViewDef aViewDef, ref int tabIndex)
     {
-      TorlafenControlDef pTableCtrl2 = new GenericListDef();
+      AlfaControlDef pTableCtrl2 = new GenericListDef();
       aViewDef.Controls.Add(pTableCtrl2);
       pTableCtrl2.Name = ContentAreaShowHidePageSubView.ListControlName;
       // The list fills whatever space the 60-high top panel leaves.
@@ -121,7 +121,7 @@ namespace PrideRen
       pTableCtrl2.RefreshOnSubmit = true;
       pTableCtrl2.TabIndex = tabIndex++;
 
-      var aMth = new TorlafenMethod("OnGetListData", "OnGetControlData");
+      var aMth = new AlfaMethod("OnGetListData", "OnGetControlData");
       pTableCtrl2.Methods.Add(aMth);
     }
   }

@@ -8,7 +8,7 @@ namespace PrideRen;
 /// Sub-view that rebuilds the content area's object view after a submit and sends back the
 /// refreshed area, toolbar state and breadcrumbs.
 /// </summary>
-public class ContentAreaShowHidePageSubView : TorlafenPresentationObjectSubView
+public class ContentAreaShowHidePageSubView : AlfaPresentationObjectSubView
 {
     private readonly ContentArea.ContentAreaPresentationHelper _presentationHelper;
 
@@ -29,7 +29,7 @@ public class ContentAreaShowHidePageSubView : TorlafenPresentationObjectSubView
 	#region Ctor
 
 	internal ContentAreaShowHidePageSubView(
-        TorlafenView aView,
+        AlfaView aView,
         ContentArea.ContentAreaPresentationHelper presentationHelper) : base(aView)
 	{
 		// View filters are not split off for this sub-view.
@@ -46,9 +46,9 @@ public class ContentAreaShowHidePageSubView : TorlafenPresentationObjectSubView
         view?.Dispose();
     }
 
-    public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+    public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
     {
-        var mainObject = View.Globals[GlobalVarsObjectKey] as TorlafenPresentationObject;
+        var mainObject = View.Globals[GlobalVarsObjectKey] as AlfaPresentationObject;
         var buttonControl = View.FindControlById(e.ButtonId);
         // A submit raised by a combo box only changes a selection, so the content area is left as
         // it is.

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using static TorlafenCore.ContentAreaRepository.ViewConfigurationTable;
+using AlfaCore;
+using static AlfaCore.ContentAreaRepository.ViewConfigurationTable;
 using MibeNor;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -13,50 +13,50 @@ namespace PrideRen
     /// Lists the pages of a view with a Visible check box and, on submit, rewrites the page entries
     /// of the view definition from the rows that are checked.
     /// </summary>
-    [TorlafenClass("ViewHandler")]
-    public class ContentAreaShowHidePageSubViewHandler : TorlafenExecutable
+    [AlfaClass("ViewHandler")]
+    public class ContentAreaShowHidePageSubViewHandler : AlfaExecutable
     {
         private bool bCanReorder = true;
-        private TorlafenControl cboControl;
-        TorlafenPresentationObject mainPo;
+        private AlfaControl cboControl;
+        AlfaPresentationObject mainPo;
 
         /// <summary>
         /// Filled again on every GetDataSet call, so its starting value is never used.
         /// </summary>
-        private List<TorlafenViewEntry.Types> supportedTypes = new List<TorlafenViewEntry.Types>();
+        private List<AlfaViewEntry.Types> supportedTypes = new List<AlfaViewEntry.Types>();
         /// <summary>
         /// Snapshot of the first data set built for this view, kept until a successful submit
         /// clears it.
         /// </summary>
-        TorlafenCore.TorlafenDataSet initialDataSet;
+        AlfaCore.AlfaDataSet initialDataSet;
 
         /// <summary>
         /// Each row's Tag must hold a TorlafenViewEntry, as set by AddEntriesToDataset; rows
         /// without one add null to the selected or deselected list.
         /// </summary>
-        public void SubmitControls(ITorlafenView aView, TorlafenCore.TorlafenDataSet ds, ITorlafenControl aControl)
+        public void SubmitControls(IAlfaView aView, AlfaCore.AlfaDataSet ds, IAlfaControl aControl)
         {
             // Every exception, including the one raised when no page is selected, is caught here
             // and dropped, so a failed submit leaves the definition unsaved with no error shown.
             try
             {
-                TorlafenObjectViewDef viewDef = mainPo.View.ObjectView.ObjectViewDef;
-                TorlafenModelSource Src = Cntx.ModelSource;
+                AlfaObjectViewDef viewDef = mainPo.View.ObjectView.ObjectViewDef;
+                AlfaModelSource Src = Cntx.ModelSource;
                 CA_CustomizationManager cmgr = Src.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
 
-                TorlafenCore.ContentAreaRepository.ViewConfigurationTable repo = new TorlafenCore.ContentAreaRepository.ViewConfigurationTable(Src);
+                AlfaCore.ContentAreaRepository.ViewConfigurationTable repo = new AlfaCore.ContentAreaRepository.ViewConfigurationTable(Src);
 
                 var currentEntries = viewDef.Entries;
                 // Taken before any Visibility is changed below, so a page hidden until now is not
                 // counted as already visible.
                 var currentVisiblePages = currentEntries.Where(p => p.Visibility == Visibility.Visible).ToList();
 
-                var selectedItems = new List<TorlafenViewEntry>();
-                var deselectedItems = new List<TorlafenViewEntry>();
+                var selectedItems = new List<AlfaViewEntry>();
+                var deselectedItems = new List<AlfaViewEntry>();
                 for (int i = 0; i < ds.Count; i++)
                 {
                     bool selected = ds.GetBool(i, ColNames.Selected);
-                    TorlafenViewEntry tag = ds[i].Tag as TorlafenViewEntry;
+                    AlfaViewEntry tag = ds[i].Tag as AlfaViewEntry;
                     if (selected)
                     {
                         selectedItems.Add(tag);
@@ -67,7 +67,7 @@ namespace PrideRen
                     }
                 }
 
-                var newAdminDefinition = new List<QuanoLix.TorlafenViewEntry>();
+                var newAdminDefinition = new List<QuanoLix.AlfaViewEntry>();
 
                 // Checked rows are added in data set order, so the new page order follows the list
                 // as the user arranged it.
@@ -86,7 +86,7 @@ namespace PrideRen
                     }
                     else if (item is QuanoLix.ContRepoViewEntry repoPage)
                     {
-                        var entry = new QuanoLix.TorlafenViewEntry();
+                        var entry = new QuanoLix.AlfaViewEntry();
                         XmlSerializableUtils.CopyTo(repoPage, entry);
                         entry.Name = CA_CustomizationManager.GetNewCustomPageName();
                         repo.InstantiateRepositoryPage(entry);
@@ -114,16 +114,16 @@ namespace PrideRen
                 // pages.
                 if (newAdminDefinition.Count == 0)
                 {
-                    throw new TorlafenCoreException(Tr.Translate(TorlafenError.NoPagesSelected.GetDescription()));
+                    throw new AlfaCoreException(Tr.Translate(AlfaError.NoPagesSelected.GetDescription()));
                 }
 
                 // Pages are computed before the old entries are removed, since GetVisiblePages
                 // reads viewDef.Entries.
-                List<TorlafenViewEntry> currPages = GetVisiblePages(viewDef);
+                List<AlfaViewEntry> currPages = GetVisiblePages(viewDef);
 
                 // Only pages that are currently shown are replaced; hidden or excluded pages stay
                 // in the definition next to the new list.
-                var items = viewDef.Entries.FindAll(item => item.Type == TorlafenViewEntry.Types.Page);
+                var items = viewDef.Entries.FindAll(item => item.Type == AlfaViewEntry.Types.Page);
                 foreach (var item in items)
                 {
                     if (currPages.Contains(item))
@@ -142,18 +142,18 @@ namespace PrideRen
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetControlData")]
-        public void OnGetListData(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
+        public void OnGetListData(IAlfaView aView, IAlfaControl aCtrl)
         {
             aCtrl.DataSet = GetDataSet();
         }
 
-        [TorlafenMethod("ViewHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("ViewHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             // Without the presentation object in the view globals there is no view definition to
             // work on, so the list is left unconfigured.
-            mainPo = (TorlafenPresentationObject)aView.Globals[TorlafenPresentationObjectSubView.GlobalVarsObjectKey];
+            mainPo = (AlfaPresentationObject)aView.Globals[AlfaPresentationObjectSubView.GlobalVarsObjectKey];
             if (mainPo == null)
             {
                 return;
@@ -164,7 +164,7 @@ namespace PrideRen
                 var viewBaseRef = aView.BaseReference;
                 if (mainPo.Globals[ContentAreaAddContentSubView.ObjConfInst] != null)
                 {
-                    var objRef = ((TorlafenInstance)mainPo.Globals[ContentAreaAddContentSubView.ObjConfInst]).Reference;
+                    var objRef = ((AlfaInstance)mainPo.Globals[ContentAreaAddContentSubView.ObjConfInst]).Reference;
                 }
             }
             catch (Exception ex)
@@ -174,7 +174,7 @@ namespace PrideRen
 
             // Assumes the list control exists and carries a GenericListDef; otherwise the cast
             // yields null and SetupListDef fails.
-            var ctrl = aView.FindControl(ContentAreaAddContentSubView.ListControlName) as TorlafenControl;
+            var ctrl = aView.FindControl(ContentAreaAddContentSubView.ListControlName) as AlfaControl;
             var listDef = ctrl.ControlDef as GenericListDef;
 
             SetupListDef(listDef);
@@ -203,16 +203,16 @@ namespace PrideRen
         /// A page counts as visible only if it is not hidden, its visibility conditions hold, it
         /// matches the workspace, and the view customization does not exclude it.
         /// </summary>
-        public List<TorlafenViewEntry> GetVisiblePages(QuanoLix.TorlafenObjectViewDef objViewDef)
+        public List<AlfaViewEntry> GetVisiblePages(QuanoLix.AlfaObjectViewDef objViewDef)
         {
-            List<TorlafenViewEntry> result = new List<TorlafenViewEntry>();
-            TorlafenObjectView objView = mainPo.View.ObjectView;
+            List<AlfaViewEntry> result = new List<AlfaViewEntry>();
+            AlfaObjectView objView = mainPo.View.ObjectView;
 
-            TorlafenObjectViewCstm objViewCustmntn = objView.GetObjectViewCustomization(objViewDef.Name);
-            IEnumerable<TorlafenViewEntry> entries = objViewDef.Entries.Cast<TorlafenViewEntry>();
+            AlfaObjectViewCstm objViewCustmntn = objView.GetObjectViewCustomization(objViewDef.Name);
+            IEnumerable<AlfaViewEntry> entries = objViewDef.Entries.Cast<AlfaViewEntry>();
 
-            IEnumerable<TorlafenViewEntry> pages = entries.Where(en => en.Type == TorlafenViewEntry.Types.Page).ToList();
-            foreach (TorlafenViewEntry aViewEntry in pages)
+            IEnumerable<AlfaViewEntry> pages = entries.Where(en => en.Type == AlfaViewEntry.Types.Page).ToList();
+            foreach (AlfaViewEntry aViewEntry in pages)
             {
                 bool visibleViaAdmin = aViewEntry.Visibility != Visibility.Hidden;
                 // The formatted text only names the entry when conditions are evaluated.
@@ -220,7 +220,7 @@ namespace PrideRen
 
                 if (visibleViaAdmin && isVisibleAndMatchesWorkspace)
                 {
-                    TorlafenViewEntryCstm entry = null;
+                    AlfaViewEntryCstm entry = null;
 
                     if (objViewCustmntn != null)
                     {
@@ -235,29 +235,29 @@ namespace PrideRen
             return result;
         }
 
-        public TorlafenDataSet GetDataSet()
+        public AlfaDataSet GetDataSet()
         {
             // Always reset to pages only, so the count check below never adds anything.
-            supportedTypes = [TorlafenViewEntry.Types.Page];
+            supportedTypes = [AlfaViewEntry.Types.Page];
 
             if (supportedTypes.Count == 0)
-                supportedTypes.Add(TorlafenViewEntry.Types.Page);
+                supportedTypes.Add(AlfaViewEntry.Types.Page);
 
-            var result = new TorlafenDataSet();
+            var result = new AlfaDataSet();
 
             result = Cntx.CreateDataSet("", "");
 
-            result.AddColumn(ColNames.Picture, TorlafenValueType.Text, false);
-            result.AddColumn(ColNames.Selected, TorlafenValueType.Bool, false);
-            result.AddColumn(ColNames.ItemName, TorlafenValueType.Text, true);
-            result.AddColumn(ColNames.ItemType, TorlafenValueType.Text, false);
-            result.AddColumn(ColNames.Hint, TorlafenValueType.Text, false);
+            result.AddColumn(ColNames.Picture, AlfaValueType.Text, false);
+            result.AddColumn(ColNames.Selected, AlfaValueType.Bool, false);
+            result.AddColumn(ColNames.ItemName, AlfaValueType.Text, true);
+            result.AddColumn(ColNames.ItemType, AlfaValueType.Text, false);
+            result.AddColumn(ColNames.Hint, AlfaValueType.Text, false);
 
             int ItemNameInd = result.GetColIndex(ColNames.ItemName);
             int SelectedInd = result.GetColIndex(ColNames.Selected);
             int HintInd = result.GetColIndex(ColNames.Hint);
 
-            result.Info = new TorlafenDataSetInfo();
+            result.Info = new AlfaDataSetInfo();
             result.Info.ShowRowNumbers = false;
             result.Info.ShowSelectRowColumn = false;
             result.Info.PersistClientSideState = false;
@@ -274,24 +274,24 @@ namespace PrideRen
             var viewDef = mainPo.View.ObjectView.ObjectViewDef;
             // The admin definition wins; the expand definition is used only when no admin
             // definition exists.
-            var adminObjDef = customizationMngr.GetObjectDefinition<TorlafenObjectViewDef>(viewDef, CA_CustomizationManager.DefinitionSource.Admin);
-            var expandObjDef = customizationMngr.GetObjectDefinition<TorlafenObjectViewDef>(viewDef, CA_CustomizationManager.DefinitionSource.Expand);
+            var adminObjDef = customizationMngr.GetObjectDefinition<AlfaObjectViewDef>(viewDef, CA_CustomizationManager.DefinitionSource.Admin);
+            var expandObjDef = customizationMngr.GetObjectDefinition<AlfaObjectViewDef>(viewDef, CA_CustomizationManager.DefinitionSource.Expand);
 
-            TorlafenObjectViewDef adminConf = null;
+            AlfaObjectViewDef adminConf = null;
 
             if (adminObjDef != null)
                 adminConf = adminObjDef;
             else
                 adminConf = expandObjDef;
 
-            List<TorlafenViewEntry> adminDefinedPages = GetVisiblePages(adminConf);
+            List<AlfaViewEntry> adminDefinedPages = GetVisiblePages(adminConf);
 
             // With no visible admin or default pages the list stays empty, even if the user has
             // pages of their own.
             if (adminDefinedPages == null || adminDefinedPages.Count == 0)
                 return result;
 
-            List<TorlafenViewEntry> currentPages = GetVisiblePages(viewDef);
+            List<AlfaViewEntry> currentPages = GetVisiblePages(viewDef);
 
             // Get Repository Entries
             ContentAreaRepository.ViewConfigurationTable repoTbl = new ContentAreaRepository.ViewConfigurationTable(Cntx.ModelSource);
@@ -312,7 +312,7 @@ namespace PrideRen
 
             // Admin and repository pages go into a separate copy with the same columns so they can
             // be sorted without moving the current pages, which stay at the top.
-            var apitAllEntries = new TorlafenDataSet();
+            var apitAllEntries = new AlfaDataSet();
             apitAllEntries.CopyFrom(result);
             apitAllEntries.Rows.Clear();
 
@@ -323,7 +323,7 @@ namespace PrideRen
             }
 
             // Add the Repository Entries
-            AddEntriesToDataset(apitAllEntries, repoPages.Select(e => (TorlafenViewEntry)e).ToList(), addedEntries, repoEntries, ref counter, null, PageSource.ContRepo);
+            AddEntriesToDataset(apitAllEntries, repoPages.Select(e => (AlfaViewEntry)e).ToList(), addedEntries, repoEntries, ref counter, null, PageSource.ContRepo);
 
             apitAllEntries.Sort();
 
@@ -337,14 +337,14 @@ namespace PrideRen
             //After calling the event responsible for  generate the Rows ID ,  we create the dataset that represents the current visible entries .           
             if (initialDataSet == null)
             {
-                initialDataSet = new TorlafenCore.TorlafenDataSet();
+                initialDataSet = new AlfaCore.AlfaDataSet();
                 initialDataSet.CopyFrom(result);
             }
 
             return result;
         }
 
-        private void AddEntriesToDataset(TorlafenDataSet ds, List<TorlafenViewEntry> entries, List<string> addedEntries, List<ContRepoViewEntry> repoPages, ref int counter, TorlafenObjectViewDef adminConf, PageSource ps)
+        private void AddEntriesToDataset(AlfaDataSet ds, List<AlfaViewEntry> entries, List<string> addedEntries, List<ContRepoViewEntry> repoPages, ref int counter, AlfaObjectViewDef adminConf, PageSource ps)
         {
             var repoEntries = new List<ContRepoViewEntry>();
 
@@ -393,7 +393,7 @@ namespace PrideRen
                 string itemName = Tr.TranslateMM(string.IsNullOrEmpty(subEntry.Caption) ? subEntry.Name : subEntry.Caption);
                 // Repository pages are keyed by config name so a copy already listed under that
                 // config name is skipped.
-                string entryName = (ps == PageSource.ContRepo && subEntry.Type == TorlafenViewEntry.Types.Page) ? subEntry.ConfigName : subEntry.Name;
+                string entryName = (ps == PageSource.ContRepo && subEntry.Type == AlfaViewEntry.Types.Page) ? subEntry.ConfigName : subEntry.Name;
                 string dsUID = $"{entryName}_{subEntry.Type}";
 
                 if (!addedEntries.Contains(dsUID))
@@ -442,7 +442,7 @@ namespace PrideRen
                     ds.PutValue(ds.Count - 1, ColNames.Hint, desc);
 
                     // References run 0, 1, 2 … across all sources via the shared counter.
-                    ds[ds.Count - 1].Reference = new TorlafenReference(1, counter++);
+                    ds[ds.Count - 1].Reference = new AlfaReference(1, counter++);
 
                     ds[ds.Count - 1].Tag = subEntry;
                 }
@@ -451,7 +451,7 @@ namespace PrideRen
 
         private void GetRepoPagesSharingModes(List<ContRepoViewEntry> entries)
         {
-            var modes = new ContentAreaRepository.ViewConfigurationTable(Cntx.ModelSource).GetContRepoItemsSharingModes(new TorlafenRefArray(entries.Select(p => p.ViewConfigRef).ToList()), Cntx.ModelSource.User.Reference, new EntryType[] { EntryType.View });
+            var modes = new ContentAreaRepository.ViewConfigurationTable(Cntx.ModelSource).GetContRepoItemsSharingModes(new AlfaRefArray(entries.Select(p => p.ViewConfigRef).ToList()), Cntx.ModelSource.User.Reference, new EntryType[] { EntryType.View });
             foreach (var entry in entries)
             {
                 // Assumes every requested reference is in the result; a missing key throws.
@@ -468,7 +468,7 @@ namespace PrideRen
             Mine
         }
 
-        private string GetItemPicture(PageSource ps, TorlafenViewEntry anEntry)
+        private string GetItemPicture(PageSource ps, AlfaViewEntry anEntry)
         {
             Dictionary<ContRepoViewEntry.EntrySharingMode, string> mode2image = new Dictionary<ContRepoViewEntry.EntrySharingMode, string>()
             {
@@ -501,14 +501,14 @@ namespace PrideRen
                     break;
             }
 
-            return GenericListDef.ListOptionsDef.CreateImageDefinitionString(img, TorlafenIconType.Svg.ToString(), "");
+            return GenericListDef.ListOptionsDef.CreateImageDefinitionString(img, AlfaIconType.Svg.ToString(), "");
         }
 
-        [TorlafenMethod("ViewHandler", "OnButtonClick")]
-        public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl)
+        [AlfaMethod("ViewHandler", "OnButtonClick")]
+        public void OnSubmit(IAlfaView aView, IAlfaControl aControl)
         {
             // Submits the list data set as the user left it, including order and check states.
-            var ctrl = aView.FindControl(ContentAreaAddContentSubView.ListControlName) as TorlafenControl;
+            var ctrl = aView.FindControl(ContentAreaAddContentSubView.ListControlName) as AlfaControl;
 
             var ds = ctrl.DataSet;
 

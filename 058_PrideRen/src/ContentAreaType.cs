@@ -9,7 +9,7 @@ namespace PrideRen
         /// Internal, so only this assembly can create one; the manager and view go straight to
         /// ContentAreaBase.
         /// </summary>
-        internal ClassBasedContentArea(TorlafenPresentationManager aPm, TorlafenView aView) : base(aPm, aView)
+        internal ClassBasedContentArea(AlfaPresentationManager aPm, AlfaView aView) : base(aPm, aView)
         {
         }
     }
@@ -22,7 +22,7 @@ namespace PrideRen
         /// <summary>
         /// Adds no members; it differs from the other areas only by its type.
         /// </summary>
-        internal ImmutableContentArea(TorlafenPresentationManager aPm, TorlafenView aView) : base(aPm, aView)
+        internal ImmutableContentArea(AlfaPresentationManager aPm, AlfaView aView) : base(aPm, aView)
         {
         }
     }
@@ -32,7 +32,7 @@ namespace PrideRen
     /// </summary>
     class NonClassBasedContentArea : ContentAreaBase
     {
-        internal NonClassBasedContentArea(TorlafenPresentationManager aPm, TorlafenView aView) : base(aPm, aView)
+        internal NonClassBasedContentArea(AlfaPresentationManager aPm, AlfaView aView) : base(aPm, aView)
         {
         }
     }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using QuanoLix.ContentArea;
 using Newtonsoft.Json;
@@ -12,50 +12,50 @@ using QuanoLix.Utilities;
 using Aspose.Cells;
 using QuanoLix.DataWorkbench;
 using System.Web;
-using TorlafenCore.UserNotifications;
-using TorlafenCore.ContentAreaRepository;
+using AlfaCore.UserNotifications;
+using AlfaCore.ContentAreaRepository;
 
 #nullable enable
 
 namespace PrideRen
 {
-    [TorlafenClass("EditorHandler")]
-    public class ContentRepositoryItemEditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class ContentRepositoryItemEditorHandler : AlfaExecutable
     {
         public const string EditorName = "ContentRepositoryItemEditor";
         public const string GlobalsViewKeyName = "view_to_add_to_rep";
 
         public static string EditorClassName
         {
-            get { return "TORLAFEN_VIEW_CONFIG"; }
+            get { return "ALFA_VIEW_CONFIG"; }
         }
 
-        private TorlafenControl? edtCapt;
-        private TorlafenControl? edtDescr;
+        private AlfaControl? edtCapt;
+        private AlfaControl? edtDescr;
 
-        private TorlafenDataSet? dsUsersDataSet;
+        private AlfaDataSet? dsUsersDataSet;
 
-        private TorlafenRefArray sharedWithUsers = new TorlafenRefArray();
+        private AlfaRefArray sharedWithUsers = new AlfaRefArray();
 
-        public static bool CanBeAddedToRepository(TorlafenView aView)
+        public static bool CanBeAddedToRepository(AlfaView aView)
         {
             // A data workbench or report view can always be added. A plain view workbench
             // qualifies only when it is not hosting a content area and has no selector definition.
             return aView.IsDataWorkbench
                 || aView.IsReportView
-                || ((aView.ViewDef.Type == TorlafenViewDef.Types.ViewWorkbench)
+                || ((aView.ViewDef.Type == AlfaViewDef.Types.ViewWorkbench)
                     && (aView.ObjectViewForContenArea == null)
                     && (aView.SelectorInfo == null || aView.SelectorInfo.SelectorDef == null));
         }
 
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
-            edtCapt = aView.FindControl("edtCaption") as TorlafenControl;
-            edtDescr = aView.FindControl("txtComment") as TorlafenControl;
+            edtCapt = aView.FindControl("edtCaption") as AlfaControl;
+            edtDescr = aView.FindControl("txtComment") as AlfaControl;
 
             _ = Cntx!.ModelSource; 
-            var varView = aView.Activator.Globals[GlobalsViewKeyName] as TorlafenView;
+            var varView = aView.Activator.Globals[GlobalsViewKeyName] as AlfaView;
             var aInstance = Cntx.ModelSource!.GetInstance(aView.BaseReference!)!;
 
             if (varView == null)
@@ -77,13 +77,13 @@ namespace PrideRen
             aInstance.PutValue("CAPTION", sCap);
         }
 
-        [TorlafenMethod("EditorHandler", "OnInitComplete")]
-        public void OnInitComplete(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnInitComplete")]
+        public void OnInitComplete(IAlfaView aView)
         {
             _ = Cntx!.ModelSource; 
             var aInstance = Cntx.ModelSource!.GetInstance(aView.BaseReference!)!;
 
-            var chkGroups = aView.FindControl("chkGroups") as TorlafenControl;
+            var chkGroups = aView.FindControl("chkGroups") as AlfaControl;
 
             var sharedWithIdentifiers = aInstance.GetRefCValue("SHARED_WITH")!.GetReferences();
             if (sharedWithIdentifiers != null)
@@ -91,23 +91,23 @@ namespace PrideRen
                 var personClass = Cntx.ModelSource.FindClassByName("Person")!;
                 // Keeps only Person references in the individual-user list. Groups among
                 // SHARED_WITH are restored through the chkGroups selection below.
-                sharedWithUsers = new TorlafenRefArray(sharedWithIdentifiers.ToList().FindAll(r => r.ClassId == personClass.Id).ToList());
+                sharedWithUsers = new AlfaRefArray(sharedWithIdentifiers.ToList().FindAll(r => r.ClassId == personClass.Id).ToList());
             }
 
             if (chkGroups!.DataSet != null)
                 chkGroups.DataSet.Select(sharedWithIdentifiers, true);
         }
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             if (bRes)
             {
                 // An empty name aborts the save before anything is written.
                 if (string.IsNullOrEmpty(edtCapt!.Data))
-                    throw new TorlafenSolutionException(Tr.Translate("The Name must be defined"));
+                    throw new AlfaSolutionException(Tr.Translate("The Name must be defined"));
 
-                var varView = aView.Activator.Globals[GlobalsViewKeyName] as TorlafenView;
+                var varView = aView.Activator.Globals[GlobalsViewKeyName] as AlfaView;
                 var ms = Cntx!.ModelSource!;
                 var instContViewConf = ms.GetInstance(aView.BaseReference!)!;
 
@@ -159,7 +159,7 @@ namespace PrideRen
                                         var sCfgName = ViewConfigurationTable.GetConfigurationName(ViewConfigurationTable.GetConfEntryType(subEntry.Type), false);
 
                                         //clone subsubentry instance
-                                        var clone2 = ms.CreateInstance(ms.FindClassByName("TORLAFEN_VIEW_CONFIG")!);
+                                        var clone2 = ms.CreateInstance(ms.FindClassByName("ALFA_VIEW_CONFIG")!);
                                         clone2.Properties.Set(instViewConf.Properties);
                                         clone2.ClearValue("USER_REF", false);
                                         clone2.PutValue("CONFIG_NAME", sCfgName);
@@ -201,7 +201,7 @@ namespace PrideRen
             aView.Activator.Globals.Remove(GlobalsViewKeyName);
         }
 
-        private void HandleSharingWithUsers(ITorlafenView aView)
+        private void HandleSharingWithUsers(IAlfaView aView)
         {
             var ms = Cntx!.ModelSource!;
 
@@ -217,10 +217,10 @@ namespace PrideRen
             // change and nobody new to notify, so the whole step is skipped.
             if (!(bSharedWithAll && bNowSharedWithAll))
             {
-                var newRelations = new TorlafenRefArray();
-                var previousRelations = new TorlafenRefArray();
+                var newRelations = new AlfaRefArray();
+                var previousRelations = new AlfaRefArray();
 
-                TorlafenRefArray? usersNewlySharedWith = null;
+                AlfaRefArray? usersNewlySharedWith = null;
                 if (bNowSharedWithAll)
                 {
                     // Sharing with all users makes every user a candidate for notification. Group
@@ -229,7 +229,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    var chkGroups = aView.FindControl("chkGroups") as TorlafenControl;
+                    var chkGroups = aView.FindControl("chkGroups") as AlfaControl;
                     usersNewlySharedWith = sharedWithUsers;
                     previousRelations.AddRange(usersNewlySharedWith);
                     var selection = chkGroups!.DataSet!.Selection;
@@ -245,11 +245,11 @@ namespace PrideRen
 $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r.FROMREF IN ({sRefsSelStr})";
 
                         var ds = ms!.GetDataSetSql(sSql);
-                        if (!TorlafenDataSet.IsNullOrEmpty(ds))
+                        if (!AlfaDataSet.IsNullOrEmpty(ds))
                         {
                             for (var i = 0; i < ds!.Count; i++)
                             {
-                                var uRef = new TorlafenReference(ds.GetValue(i, sResName)!.ToString()!);
+                                var uRef = new AlfaReference(ds.GetValue(i, sResName)!.ToString()!);
                                 usersNewlySharedWith.Adjoin(uRef);
                             }
                         }
@@ -259,7 +259,7 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
                 usersNewlySharedWith.Remove(ms.User!.Reference!);
 
                 //no need to send notfication to users that had this item already shared
-                TorlafenRefArray alreadySharedWith = null!;
+                AlfaRefArray alreadySharedWith = null!;
                 // Anyone who could already see the item is removed from the notification list.
                 // When it was previously shared with all, that means every user, so a switch from
                 // "all" to a narrower set sends no notifications.
@@ -270,7 +270,7 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
                 else
                 {
                     alreadySharedWith = tbl.GetUsersEntrySharedWithVisRelations(aView.BaseReference);
-                    newRelations = ((instContViewConf.GetValue("SHARED_WITH") as TorlafenRefCValue)!).GetReferences()!;
+                    newRelations = ((instContViewConf.GetValue("SHARED_WITH") as AlfaRefCValue)!).GetReferences()!;
                 }
                 foreach (var r in alreadySharedWith)
                 {
@@ -309,7 +309,7 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             }
         }
 
-        private void AdjustRelations(TorlafenModelSource ms, TorlafenReference baseRef, TorlafenRefArray oldRelations, TorlafenRefArray newRelations)
+        private void AdjustRelations(AlfaModelSource ms, AlfaReference baseRef, AlfaRefArray oldRelations, AlfaRefArray newRelations)
         {
             // First pass: relations present in the first list but missing from the second are
             // removed.
@@ -328,10 +328,10 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             }
         }
 
-        public static (string sEntryName, ViewConfigurationTable.EntryType entType, string sFilterConditionVals) GetDWBConfig(TorlafenView viewToConfig)
+        public static (string sEntryName, ViewConfigurationTable.EntryType entType, string sFilterConditionVals) GetDWBConfig(AlfaView viewToConfig)
         {
             var ms = viewToConfig.ModelSource;
-            var dwb = viewToConfig.ViewDef.OwnerTag as TorlafenDataWorkbench;
+            var dwb = viewToConfig.ViewDef.OwnerTag as AlfaDataWorkbench;
             var sFilterConditionVals = dwb!.Cnfg!.WriteXmlContent();
             var sClassName = ms!.GetClassAndStereotypeName(viewToConfig.BaseReference!);
             if (!string.IsNullOrEmpty(sClassName))
@@ -352,7 +352,7 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             return (dwb.Def.Name, ViewConfigurationTable.EntryType.Dwb, sFilterConditionVals);
         }
 
-        public static (string sEntryName, ViewConfigurationTable.EntryType entType, string sObjDefDef, string sFilterConditionVals) GetViewConfig(TorlafenView viewToConfig)
+        public static (string sEntryName, ViewConfigurationTable.EntryType entType, string sObjDefDef, string sFilterConditionVals) GetViewConfig(AlfaView viewToConfig)
         {
             var ms = viewToConfig.ModelSource;
             var tbl = new ViewConfigurationTable(ms);
@@ -364,8 +364,8 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             // its ConfigName.
             var sFilterConditionVals = tbl.ReadConfigFromDb(ms.User!.Reference!, ViewConfigurationTable.GetEntryName(viewToConfig.ViewDef)!, ViewConfigurationTable.GetEntryType(viewToConfig.ViewDef), viewToConfig.ConfigName)!.Item1;
 
-            TorlafenReference refClassData = viewToConfig.BaseReference;
-            if (!TorlafenReference.IsNullOrEmpty(refClassData))
+            AlfaReference refClassData = viewToConfig.BaseReference;
+            if (!AlfaReference.IsNullOrEmpty(refClassData))
             {
                 var cls = ms.FindClassById(refClassData.ClassId);
                 if (cls != null && cls.HasTable)
@@ -377,7 +377,7 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             return (sEntryName, entType, sObjDefDef, sFilterConditionVals);
         }
 
-        public static void SaveConfigurationToInst(TorlafenModelSource ms, TorlafenInstance inst, bool bContItem, string entryName, ViewConfigurationTable.EntryType entryType, string objDefStr, string filterVals, string caption = "", string description = "")
+        public static void SaveConfigurationToInst(AlfaModelSource ms, AlfaInstance inst, bool bContItem, string entryName, ViewConfigurationTable.EntryType entryType, string objDefStr, string filterVals, string caption = "", string description = "")
         {
             // With an Unknown entry type, only caption, description, USER_REF and CONT_REP_ITEM
             // are written. The view fields and CREATOR keep their previous values.
@@ -402,17 +402,17 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             if (!string.IsNullOrEmpty(description))
                 inst.PutValue("DESCRIPTION", description);
             // Writing an empty reference clears the owner, letting the default user apply.
-            inst.PutValue("USER_REF", new TorlafenRefValue()); //propagate default user
-            inst.PutValue("CONT_REP_ITEM", new TorlafenBoolValue(bContItem));
+            inst.PutValue("USER_REF", new AlfaRefValue()); //propagate default user
+            inst.PutValue("CONT_REP_ITEM", new AlfaBoolValue(bContItem));
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void GetShareWithUsersData(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void GetShareWithUsersData(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
                 var clSettings = Cntx!.GetClassSettings("Person");
-                var aSql = new TorlafenSql("Person", clSettings!.ImageProperties!);
+                var aSql = new AlfaSql("Person", clSettings!.ImageProperties!);
                 var aDataSet = Cntx.GetDataSet(aSql)!;
                 aDataSet.JoinColumns(clSettings.ImageProperties!, "Name", " ");
                 aCtrl.DataSet = aDataSet;
@@ -423,8 +423,8 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetSqlUsersDataSet(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetSqlUsersDataSet(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -442,13 +442,13 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             }
         }
 
-        private void CreateUsersDataSet(TorlafenPresentationDataSet anObject)
+        private void CreateUsersDataSet(AlfaPresentationDataSet anObject)
         {
             var sharedWithIdentifiers = Cntx!.ModelSource!.GetInstance(anObject.View.BaseReference!)!.GetRefCValue("SHARED_WITH")!.GetReferences()!;
             if (dsUsersDataSet == null)
             {
                 var clSettings = Cntx.GetClassSettings("Person");
-                var aSql = new TorlafenSql("Person", clSettings!.ImageProperties!);
+                var aSql = new AlfaSql("Person", clSettings!.ImageProperties!);
                 // Loads only persons whose REFSTR is among the item's current SHARED_WITH
                 // references.
                 aSql.Where = "REFSTR IN " + sharedWithIdentifiers.ToString_AQL();
@@ -457,8 +457,8 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnAddInstance")]
-        public void OnAddUser(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("EditorHandler", "OnAddInstance")]
+        public void OnAddUser(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -482,7 +482,7 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             }
         }
 
-        private void HandleAddUser(TorlafenReference aUserRef)
+        private void HandleAddUser(AlfaReference aUserRef)
         {
             // A user already in the list is ignored, so repeated or multi-select adds never create
             // duplicate rows.
@@ -506,8 +506,8 @@ $@"SELECT r.TOREF {sResName} FROM RELATIONS r WHERE r.PROPERTY = 'Persons' AND r
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnDetachInstance")]
-        public void OnRemoveUser(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("EditorHandler", "OnDetachInstance")]
+        public void OnRemoveUser(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
             {

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 namespace PrideRen;
 /// <summary>
@@ -24,13 +24,13 @@ public class CreateButtonFactory : ClassOperationButtonFactory
 
 		// If the class settings name a workflow, the button becomes a workflow create. Null
 		// settings or a blank workflow name keep ButtonOperation.Create.
-		var settings = _torlafenClassSettingsService.GetClassSettings(buttonConfig.ClassName);
+		var settings = _alfaClassSettingsService.GetClassSettings(buttonConfig.ClassName);
 		if (!string.IsNullOrWhiteSpace(settings?.Workflow))
 		{
 			var wf = _workflowTemplateProviderService.GetWorkflowTemplate(settings.Workflow);
 			buttonConfig.Operation = ButtonOperation.WorkflowCreate;
 			// The tag carries the template and whether it may start for a new object.
-			buttonConfig.Tag = new TorlafenWorkflowInfo(wf, wf.CanStartForNewObject);
+			buttonConfig.Tag = new AlfaWorkflowInfo(wf, wf.CanStartForNewObject);
 		}
 	}
 

@@ -3,7 +3,7 @@ using System.Collections.Specialized;
 using System.Threading;
 using System.Threading.Tasks;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -11,24 +11,24 @@ namespace PrideRen
 
 	public class CustomReportExecutor_WithTimeout
 	{
-		private TorlafenDataSet ExecuteWithTimeoutImpl(CustomReportExecutor exec, Func<TorlafenDataSet> aDataSetProvider, TimeSpan executionTimeout)
+		private AlfaDataSet ExecuteWithTimeoutImpl(CustomReportExecutor exec, Func<AlfaDataSet> aDataSetProvider, TimeSpan executionTimeout)
 		{
-			TorlafenModelSource torlafenModelSource = exec.DbRestrictedMS;
+			AlfaModelSource alfaModelSource = exec.DbRestrictedMS;
 			// Callers may already hold a token on this model source, so it is saved here and put
 			// back in the finally block, so nested or later calls keep their own cancellation.
 			using (var cts = new CancellationTokenSource())
 			{
 				// Store old cancel token, set new one
 				var oldCancelToken = CancellationToken.None;
-				if (torlafenModelSource != null)
+				if (alfaModelSource != null)
 				{
-					oldCancelToken = torlafenModelSource.CancelToken;
-					torlafenModelSource.CancelToken = cts.Token;
+					oldCancelToken = alfaModelSource.CancelToken;
+					alfaModelSource.CancelToken = cts.Token;
 				}
 
 				try
 				{
-					Task<TorlafenDataSet> t = Task.Factory.StartNew(() =>
+					Task<AlfaDataSet> t = Task.Factory.StartNew(() =>
 					{
 						LogHelper.WriteInfo(LogSubjects.DbCommand, "ExecuteWithTimeout: task started");
 
@@ -64,18 +64,18 @@ namespace PrideRen
 						return t.Result;
 					}
 
-					throw new TorlafenSystemException("Execution with timeout did not complete in the alotted time, and could not be cancelled.");
+					throw new AlfaSystemException("Execution with timeout did not complete in the alotted time, and could not be cancelled.");
 				}
 				finally
 				{
 					// Runs on every path, including the throw, so the model source never keeps a
 					// token from a disposed source or a reader left open by the task.
-					if (torlafenModelSource != null)
+					if (alfaModelSource != null)
 					{
-						torlafenModelSource.CancelToken = oldCancelToken;
+						alfaModelSource.CancelToken = oldCancelToken;
 
-						torlafenModelSource.DB?.CloseReaderIfAny();
-						torlafenModelSource.ClearSpecificDBAccess(null);
+						alfaModelSource.DB?.CloseReaderIfAny();
+						alfaModelSource.ClearSpecificDBAccess(null);
 					}
 				}
 			}
@@ -83,28 +83,28 @@ namespace PrideRen
 		/// <summary>
 		/// milliseconds is turned into a TimeSpan as is; the query runs with no base reference.
 		/// </summary>
-		public TorlafenDataSet ExecuteWithTimeout(TorlafenModelSource ms, TorlafenReport aReport, NameValueCollection args, int milliseconds)
+		public AlfaDataSet ExecuteWithTimeout(AlfaModelSource ms, AlfaReport aReport, NameValueCollection args, int milliseconds)
 		{
 			CustomReportExecutor exec = new CustomReportExecutor(ms);
 			TimeSpan executionTimeout = TimeSpan.FromMilliseconds(milliseconds);
 
 			return ExecuteWithTimeoutImpl(exec, () =>
 			{
-				return exec.ExecuteQuery(aReport.Query, string.Empty, TorlafenReference.Empty, TorlafenReference.Empty, args);
+				return exec.ExecuteQuery(aReport.Query, string.Empty, AlfaReference.Empty, AlfaReference.Empty, args);
 			}, executionTimeout);
 
 		}
-		public TorlafenDataSet ExecuteWithTimeout(TorlafenModelSource ms, TorlafenReport aReport, TorlafenReference baseRef, NameValueCollection args, int milliseconds)
+		public AlfaDataSet ExecuteWithTimeout(AlfaModelSource ms, AlfaReport aReport, AlfaReference baseRef, NameValueCollection args, int milliseconds)
 		{
 			// A null base reference is passed on as empty, so the query always gets a reference.
-			baseRef ??= TorlafenReference.Empty;
+			baseRef ??= AlfaReference.Empty;
 			CustomReportExecutor exec = new CustomReportExecutor(ms);
 
 			TimeSpan executionTimeout = TimeSpan.FromMilliseconds(milliseconds);
 
 			return ExecuteWithTimeoutImpl(exec, () =>
 			{
-                return exec.ExecuteQuery(aReport.Query, string.Empty, baseRef, TorlafenReference.Empty, args);
+                return exec.ExecuteQuery(aReport.Query, string.Empty, baseRef, AlfaReference.Empty, args);
 			}, executionTimeout);
 		}
 	}

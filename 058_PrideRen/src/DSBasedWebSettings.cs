@@ -1,6 +1,6 @@
 using System.Runtime.Serialization;
 using System.Security.Cryptography;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -22,14 +22,14 @@ namespace PrideRen
         /// <summary>
         /// Always returns an empty string, so every object shares the same key.
         /// </summary>
-        public static string CreateHashKey(TorlafenPresentationObject aPO)
+        public static string CreateHashKey(AlfaPresentationObject aPO)
         {
             return "";
         }
 
-		protected static string CreateHashKey(TorlafenPresentationDataSet aPO, string poTag)
+		protected static string CreateHashKey(AlfaPresentationDataSet aPO, string poTag)
         {
-            return TorlafenPresentationObject.CreateHashKey((TorlafenPresentationObject)aPO, poTag);
+            return AlfaPresentationObject.CreateHashKey((AlfaPresentationObject)aPO, poTag);
         }
 
         public string SelectedItem

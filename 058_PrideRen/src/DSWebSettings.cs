@@ -13,7 +13,7 @@ namespace PrideRen
         /// <summary>
         /// Hides the base method and builds the key with the "DS" tag.
         /// </summary>
-        public static new string CreateHashKey(TorlafenPresentationDataSet aPO)
+        public static new string CreateHashKey(AlfaPresentationDataSet aPO)
         {
             return CreateHashKey(aPO, "DS");
         }

@@ -131,7 +131,7 @@ namespace PrideRen
     /// Only position, row, column and expanded state are saved, so name, style and selection are
     /// lost on reload.
     /// </summary>
-    public void WriteXml(TorlafenXmlWriter xmlWriter)
+    public void WriteXml(AlfaXmlWriter xmlWriter)
     {
       xmlWriter.WriteStartElement(XMLTAG);
       xmlWriter.WriteAttributeString("position", position.ToString());

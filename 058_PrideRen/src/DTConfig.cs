@@ -3,7 +3,7 @@ using System.Xml;
 using System.Globalization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 
 namespace PrideRen
@@ -80,9 +80,9 @@ namespace PrideRen
 			}
 		}
 
-		public void ReadDefinition(TorlafenModelSource ms)
+		public void ReadDefinition(AlfaModelSource ms)
 		{
-			TorlafenXmlObject xo = ms.ViewManager.GetXmlObjectDef("DataTableConfig");
+			AlfaXmlObject xo = ms.ViewManager.GetXmlObjectDef("DataTableConfig");
 			if (xo is null)
 				return; // geen definitie: use defaults
 

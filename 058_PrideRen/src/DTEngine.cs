@@ -1,6 +1,6 @@
 using System;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using MibeNor;
 
@@ -97,7 +97,7 @@ namespace PrideRen
 
 		private string guid = "";
 		private DTFilterItemType itemType;
-		private TorlafenDsFilterOperation operation;
+		private AlfaDsFilterOperation operation;
 		private string arg1 = "";
 		private string arg2 = "";
 
@@ -105,7 +105,7 @@ namespace PrideRen
 		private string fgColor = "";
 		private string icon = "";
 
-		private TorlafenDataSetColSubType renderStyle = TorlafenDataSetColSubType.Normal;
+		private AlfaDataSetColSubType renderStyle = AlfaDataSetColSubType.Normal;
 
 		private string legend = "";
 
@@ -125,12 +125,12 @@ namespace PrideRen
 		{
 			// Every item gets a fresh guid, also the ones later filled from XML, since the guid is
 			// not written or read.
-			guid = TorlafenGuid.New();
+			guid = AlfaGuid.New();
 		}
 
-		public DTFilterItem(DTFilterItemType anItemType, TorlafenDsFilterOperation anOper, string anArg1, string anArg2)
+		public DTFilterItem(DTFilterItemType anItemType, AlfaDsFilterOperation anOper, string anArg1, string anArg2)
 		{
-			guid = TorlafenGuid.New();
+			guid = AlfaGuid.New();
 
 			ItemType = anItemType;
 			Operation = anOper;
@@ -162,7 +162,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenDsFilterOperation Operation
+		public AlfaDsFilterOperation Operation
 		{
 			get 
 			{
@@ -306,7 +306,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenDataSetColSubType RenderStyle
+		public AlfaDataSetColSubType RenderStyle
 		{
 			get
 			{
@@ -336,7 +336,7 @@ namespace PrideRen
 			set { caption = value; }
 		}
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 			xmlWriter.WriteAttributeString("item-type", itemType.ToString());
@@ -377,7 +377,7 @@ namespace PrideRen
 					case "operation":
 						try
 						{
-							this.operation = (TorlafenDsFilterOperation)System.Enum.Parse(typeof(TorlafenDsFilterOperation), reader.Value, true);
+							this.operation = (AlfaDsFilterOperation)System.Enum.Parse(typeof(AlfaDsFilterOperation), reader.Value, true);
 						}
 						catch
 						{
@@ -401,7 +401,7 @@ namespace PrideRen
 					case "render-style":
 						try
 						{
-							this.renderStyle = (TorlafenDataSetColSubType)System.Enum.Parse(typeof(TorlafenDataSetColSubType), reader.Value, true);
+							this.renderStyle = (AlfaDataSetColSubType)System.Enum.Parse(typeof(AlfaDataSetColSubType), reader.Value, true);
 						}
 						catch
 						{
@@ -424,42 +424,42 @@ namespace PrideRen
 		{
 			get
 			{
-				if ((operation == TorlafenDsFilterOperation.IsEmpty) ||
-					(operation == TorlafenDsFilterOperation.IsNotEmpty))
+				if ((operation == AlfaDsFilterOperation.IsEmpty) ||
+					(operation == AlfaDsFilterOperation.IsNotEmpty))
 					return false;
 				return true;
 			}
 		}
 
-		public static string OperationPrintName(TorlafenDsFilterOperation anOp)
+		public static string OperationPrintName(AlfaDsFilterOperation anOp)
 		{
 			switch (anOp)
 			{
-				case TorlafenDsFilterOperation.Equals:
+				case AlfaDsFilterOperation.Equals:
 					return Tr.Translate("equals");
-				case TorlafenDsFilterOperation.NotEquals:
+				case AlfaDsFilterOperation.NotEquals:
 					return Tr.Translate("does not equal");
-				case TorlafenDsFilterOperation.GreaterThan:
+				case AlfaDsFilterOperation.GreaterThan:
 					return Tr.Translate("is greater than");
-				case TorlafenDsFilterOperation.GreaterEquals:
+				case AlfaDsFilterOperation.GreaterEquals:
 					return Tr.Translate("is greater than or equal to");
-				case TorlafenDsFilterOperation.LessThan:
+				case AlfaDsFilterOperation.LessThan:
 					return Tr.Translate("is less than");
-				case TorlafenDsFilterOperation.LessEquals:
+				case AlfaDsFilterOperation.LessEquals:
 					return Tr.Translate("is less than or equal to");
-				case TorlafenDsFilterOperation.IsBetween:
+				case AlfaDsFilterOperation.IsBetween:
 					return Tr.Translate("is between");
-				case TorlafenDsFilterOperation.IsEmpty:
+				case AlfaDsFilterOperation.IsEmpty:
 					return Tr.Translate("is empty");
-				case TorlafenDsFilterOperation.IsNotEmpty:
+				case AlfaDsFilterOperation.IsNotEmpty:
 					return Tr.Translate("is not empty");
-				case TorlafenDsFilterOperation.StartsWith:
+				case AlfaDsFilterOperation.StartsWith:
 					return Tr.Translate("begins with");
-				case TorlafenDsFilterOperation.EndsWith:
+				case AlfaDsFilterOperation.EndsWith:
 					return Tr.Translate("ends with");
-				case TorlafenDsFilterOperation.Contains:
+				case AlfaDsFilterOperation.Contains:
 					return Tr.Translate("contains");
-				case TorlafenDsFilterOperation.NotContains:
+				case AlfaDsFilterOperation.NotContains:
 					return Tr.Translate("does not contain");
 				// Operations without a translated text show their enum name.
 				default:
@@ -479,14 +479,14 @@ namespace PrideRen
 		/// <summary>
 		/// NotEvaluated means no content filter is active; Clear returns to this state.
 		/// </summary>
-		private TorlafenDsFilterOperation operation = TorlafenDsFilterOperation.NotEvaluated;
-		private TorlafenStrArray items = new TorlafenStrArray();
+		private AlfaDsFilterOperation operation = AlfaDsFilterOperation.NotEvaluated;
+		private AlfaStrArray items = new AlfaStrArray();
 
 		public DTContentFilter()
 		{
 		}
 
-		public TorlafenDsFilterOperation Operation
+		public AlfaDsFilterOperation Operation
 		{
 			get { return operation; }
 			set { operation = value; }
@@ -494,16 +494,16 @@ namespace PrideRen
 
 		public void Clear()
 		{
-			operation = TorlafenDsFilterOperation.NotEvaluated;
+			operation = AlfaDsFilterOperation.NotEvaluated;
 			items.Clear();
 		}
 
-		public TorlafenStrArray Items
+		public AlfaStrArray Items
 		{
 			get { return items; }
 		}
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 			xmlWriter.WriteAttributeString("operation", operation.ToString());
@@ -524,7 +524,7 @@ namespace PrideRen
 					case "operation":
 						try
 						{
-							operation = (TorlafenDsFilterOperation)System.Enum.Parse(typeof(TorlafenDsFilterOperation), reader.Value, true);
+							operation = (AlfaDsFilterOperation)System.Enum.Parse(typeof(AlfaDsFilterOperation), reader.Value, true);
 						}
 						catch
 						{

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {	
@@ -21,7 +21,7 @@ namespace PrideRen
     private string caption = "";
 		private int dsColIndex = -1;
 		private int pivotColIndex = -1;
-		private TorlafenValueType valueType = TorlafenValueType.String;
+		private AlfaValueType valueType = AlfaValueType.String;
 		private DTAggregationFun aggregationFun = DTAggregationFun.None;
     private SqlSortOrder sortOrder;
     private List<DTFilterItem> filterItems = new List<DTFilterItem>();
@@ -31,12 +31,12 @@ namespace PrideRen
 
     public DTField()
 		{
-      guid = TorlafenGuid.New();
+      guid = AlfaGuid.New();
 		}
 		
     public DTField(string aColName, DTFieldType aType)
     {
-      guid = TorlafenGuid.New();
+      guid = AlfaGuid.New();
       columnName = aColName;
       fieldType = aType;
     }
@@ -179,7 +179,7 @@ namespace PrideRen
       }
     }
 		
-		public TorlafenValueType ValueType
+		public AlfaValueType ValueType
 		{
 			get
 			{
@@ -246,7 +246,7 @@ namespace PrideRen
 		/// The content filter element is written only when it has items, so a field with an empty
 		/// filter saves no DTContentFilter child.
 		/// </summary>
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
     {
 			xmlWriter.WriteStartElement(XMLTAG);
 			xmlWriter.WriteAttributeString("field-type", fieldType.ToString());
@@ -359,38 +359,38 @@ namespace PrideRen
     /// Each entry has the form "OperationName/printed name". Only numeric, text and bool types get
     /// operations; any other value type returns an empty list.
     /// </summary>
-    public TorlafenStrArray GetFieldFilterOperations()
+    public AlfaStrArray GetFieldFilterOperations()
     {
-      TorlafenStrArray list = new TorlafenStrArray();
+      AlfaStrArray list = new AlfaStrArray();
       switch (valueType)
       {
-        case TorlafenValueType.Int16:
-        case TorlafenValueType.Int32:
-        case TorlafenValueType.Long:
-        case TorlafenValueType.String:
-        case TorlafenValueType.Double:
-        case TorlafenValueType.Currency:
-        case TorlafenValueType.Text:
-          list.Add("EqualTo/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.EqualTo));
-          list.Add("NotEqualTo/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.NotEqualTo));
-          list.Add("GreaterThan/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.GreaterThan));
-          list.Add("GreaterThanOrEqualTo/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.GreaterThanOrEqualTo));
-          list.Add("LessThan/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.LessThan));
-          list.Add("LessThanOrEqualTo/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.LessThanOrEqualTo));
-          list.Add("Between/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.Between));
-          list.Add("IsNull/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.IsNull));
-          list.Add("IsNotNull/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.IsNotNull));
-          list.Add("StartsWith/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.StartsWith));
-          list.Add("EndsWith/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.EndsWith));
-          list.Add("Contains/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.Contains));
-          list.Add("DoesNotContain/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.DoesNotContain));
+        case AlfaValueType.Int16:
+        case AlfaValueType.Int32:
+        case AlfaValueType.Long:
+        case AlfaValueType.String:
+        case AlfaValueType.Double:
+        case AlfaValueType.Currency:
+        case AlfaValueType.Text:
+          list.Add("EqualTo/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.EqualTo));
+          list.Add("NotEqualTo/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.NotEqualTo));
+          list.Add("GreaterThan/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.GreaterThan));
+          list.Add("GreaterThanOrEqualTo/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.GreaterThanOrEqualTo));
+          list.Add("LessThan/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.LessThan));
+          list.Add("LessThanOrEqualTo/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.LessThanOrEqualTo));
+          list.Add("Between/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.Between));
+          list.Add("IsNull/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.IsNull));
+          list.Add("IsNotNull/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.IsNotNull));
+          list.Add("StartsWith/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.StartsWith));
+          list.Add("EndsWith/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.EndsWith));
+          list.Add("Contains/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.Contains));
+          list.Add("DoesNotContain/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.DoesNotContain));
           break;
 
-        case TorlafenValueType.Bool:
-          list.Add("EqualTo/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.EqualTo));
-          list.Add("NotEqualTo/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.NotEqualTo));
-          list.Add("IsNull/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.IsNull));
-          list.Add("IsNotNull/" + DTFilterItem.OperationPrintName(TorlafenDsFilterOperation.IsNotNull));
+        case AlfaValueType.Bool:
+          list.Add("EqualTo/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.EqualTo));
+          list.Add("NotEqualTo/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.NotEqualTo));
+          list.Add("IsNull/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.IsNull));
+          list.Add("IsNotNull/" + DTFilterItem.OperationPrintName(AlfaDsFilterOperation.IsNotNull));
           break;
       }
       return list;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -17,7 +17,7 @@ namespace PrideRen
     private int id = 0;
     private string hashKey = "";
 
-    private TorlafenValue val;
+    private AlfaValue val;
     private DTHeader parent;
     private List<DTHeader> children = new List<DTHeader>();
     private DTField field;
@@ -30,7 +30,7 @@ namespace PrideRen
     private bool bExpanded = true;
     private bool bHidden = false;
 
-    private TorlafenDataSetCellInfo cellInfo = null;
+    private AlfaDataSetCellInfo cellInfo = null;
 
     public DTHeader(string aName)
     {
@@ -73,7 +73,7 @@ namespace PrideRen
       }
     }
 
-    public TorlafenValue Value
+    public AlfaValue Value
     {
       get
       {
@@ -197,7 +197,7 @@ namespace PrideRen
       }
     }
 
-    public TorlafenDataSetCellInfo CellInfo
+    public AlfaDataSetCellInfo CellInfo
     {
       get
       {
@@ -384,12 +384,12 @@ namespace PrideRen
     /// field, or a single blank child when there are no data fields, and each new child gets a new
     /// pivot column. Calling this twice therefore adds another layer of columns.
     /// </summary>
-    public void CreateDSColumns(TorlafenDataTable aTable)
+    public void CreateDSColumns(AlfaDataTable aTable)
     {
       id = aTable.ColHeaderId++;
       List<DTField> fields = aTable.DTDef.DataFields;
-      TorlafenDataSet data = aTable.DataSet;
-      TorlafenDataSet dsPivot = aTable.DsPivot;
+      AlfaDataSet data = aTable.DataSet;
+      AlfaDataSet dsPivot = aTable.DsPivot;
 
       if (children.Count > 0)
       {
@@ -404,10 +404,10 @@ namespace PrideRen
         if (fields.Count == 0)
         {
           string colName = "Col" + dsPivot.Columns.Count.ToString();
-          dsPivot.AddColumn(colName, TorlafenValueType.String, false);
+          dsPivot.AddColumn(colName, AlfaValueType.String, false);
 
           DTHeader child = new DTHeader("");
-          child.Value = new TorlafenStrValue("");
+          child.Value = new AlfaStrValue("");
           child.PivotColIndex = dsPivot.Columns.Count - 1;
           AddChild(child);
           return;
@@ -420,7 +420,7 @@ namespace PrideRen
           dsPivot.AddColumn(colName, field.ValueType, false);
 
           DTHeader child = new DTHeader(field.ColName);
-          child.Value = new TorlafenStrValue(field.ColName);
+          child.Value = new AlfaStrValue(field.ColName);
           child.Field = field;
           child.PivotColIndex = dsPivot.Columns.Count - 1;
           AddChild(child);

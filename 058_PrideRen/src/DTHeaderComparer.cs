@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -11,7 +11,7 @@ namespace PrideRen
 	/// Sorts rows on several fields in turn; a later field is only consulted when all earlier ones
 	/// are equal.
 	/// </summary>
-	public class DTRowsComparer : IComparer<TorlafenDataSetRow>
+	public class DTRowsComparer : IComparer<AlfaDataSetRow>
 	{
 		List<DTField> sortIndexes = new List<DTField>();
 
@@ -20,7 +20,7 @@ namespace PrideRen
 			sortIndexes = anIndexArray;
 		}
 
-		public int Compare(TorlafenDataSetRow inst1, TorlafenDataSetRow inst2)
+		public int Compare(AlfaDataSetRow inst1, AlfaDataSetRow inst2)
 		{
 			if (inst1 == inst2)
 				return 0;
@@ -35,8 +35,8 @@ namespace PrideRen
 			for (int i = 0; i < sortIndexes.Count; i++)
 			{
 				DTField index = (DTField)sortIndexes[i];
-				TorlafenValue v1 = inst1.Values[index.DSColIndex];
-				TorlafenValue v2 = inst2.Values[index.DSColIndex];
+				AlfaValue v1 = inst1.Values[index.DSColIndex];
+				AlfaValue v2 = inst2.Values[index.DSColIndex];
 
 				// Both missing counts as equal, so the next sort field decides.
 				if (v1 is null && v2 is null)
@@ -66,7 +66,7 @@ namespace PrideRen
 				{
 					// Translated text and rich text compare on their displayed text, by
 					// culture-sensitive string comparison.
-					if (v1.Type == TorlafenValueType.StrTr || v1.Type == TorlafenValueType.Rtf) 
+					if (v1.Type == AlfaValueType.StrTr || v1.Type == AlfaValueType.Rtf) 
 					{
 						string s1 = v1.ToTranslatedString();
 						string s2 = v2.ToTranslatedString();
@@ -104,32 +104,32 @@ namespace PrideRen
 					}
 					else
 					{
-						TorlafenValueType vt = v1.Type;
+						AlfaValueType vt = v1.Type;
 
 						// The type of the first value picks the comparison; both values are cast
 						// to that type.
 						switch (vt)
 						{
-							case TorlafenValueType.Ref:
-								retval = ((TorlafenRefValue)v1).Datum.CompareTo(((TorlafenRefValue)v2).Datum);
+							case AlfaValueType.Ref:
+								retval = ((AlfaRefValue)v1).Datum.CompareTo(((AlfaRefValue)v2).Datum);
 								break;
-							case TorlafenValueType.RefImage:
-								retval = ((TorlafenRefImageValue)v1).Datum.Image.CompareTo(((TorlafenRefImageValue)v2).Datum.Image);
+							case AlfaValueType.RefImage:
+								retval = ((AlfaRefImageValue)v1).Datum.Image.CompareTo(((AlfaRefImageValue)v2).Datum.Image);
 								break; 
-							case TorlafenValueType.Bool:
-								retval = ((TorlafenBoolValue)v1).Datum.CompareTo(((TorlafenBoolValue)v2).Datum);
+							case AlfaValueType.Bool:
+								retval = ((AlfaBoolValue)v1).Datum.CompareTo(((AlfaBoolValue)v2).Datum);
 								break;
-							case TorlafenValueType.Int:
-								retval = ((TorlafenIntValue)v1).Datum.CompareTo(((TorlafenIntValue)v2).Datum);
+							case AlfaValueType.Int:
+								retval = ((AlfaIntValue)v1).Datum.CompareTo(((AlfaIntValue)v2).Datum);
 								break;
-							case TorlafenValueType.Real:
-								retval = ((TorlafenRealValue)v1).Datum.CompareTo(((TorlafenRealValue)v2).Datum);
+							case AlfaValueType.Real:
+								retval = ((AlfaRealValue)v1).Datum.CompareTo(((AlfaRealValue)v2).Datum);
 								break;
-							case TorlafenValueType.Date:
-							case TorlafenValueType.Time:
-							case TorlafenValueType.DateTime:
-								DateTime dt1 = ((TorlafenDateTimeValue)v1).Datum;
-								DateTime dt2 = ((TorlafenDateTimeValue)v2).Datum;
+							case AlfaValueType.Date:
+							case AlfaValueType.Time:
+							case AlfaValueType.DateTime:
+								DateTime dt1 = ((AlfaDateTimeValue)v1).Datum;
+								DateTime dt2 = ((AlfaDateTimeValue)v2).Datum;
 								retval = dt1.CompareTo(dt2);
 								break;
 							default:
@@ -170,12 +170,12 @@ namespace PrideRen
 		public int Compare(DTHeader header1, DTHeader header2)
 		{
 			int retval = 0;
-			TorlafenValue v1 = header1.Value;
-			TorlafenValue v2 = header2.Value;
+			AlfaValue v1 = header1.Value;
+			AlfaValue v2 = header2.Value;
 
 			// Unlike the row comparer, headers are not checked for null; both headers and their
 			// values must be set.
-			if (v1.Type == TorlafenValueType.StrTr || v1.Type == TorlafenValueType.Rtf)
+			if (v1.Type == AlfaValueType.StrTr || v1.Type == AlfaValueType.Rtf)
 			{
 				string s1 = v1.ToTranslatedString();
 				string s2 = v2.ToTranslatedString();
@@ -215,30 +215,30 @@ namespace PrideRen
 			}
 			else
 			{
-				TorlafenValueType vt = v1.Type;
+				AlfaValueType vt = v1.Type;
 
 				switch (vt)
 				{
-					case TorlafenValueType.Ref:
-						retval = ((TorlafenRefValue)v1).Datum.CompareTo(((TorlafenRefValue)v2).Datum);
+					case AlfaValueType.Ref:
+						retval = ((AlfaRefValue)v1).Datum.CompareTo(((AlfaRefValue)v2).Datum);
 						break;
-					case TorlafenValueType.RefImage:
-						retval = ((TorlafenRefImageValue)v1).Datum.Image.CompareTo(((TorlafenRefImageValue)v2).Datum.Image);
+					case AlfaValueType.RefImage:
+						retval = ((AlfaRefImageValue)v1).Datum.Image.CompareTo(((AlfaRefImageValue)v2).Datum.Image);
 						break; 
-					case TorlafenValueType.Bool:
-						retval = ((TorlafenBoolValue)v1).Datum.CompareTo(((TorlafenBoolValue)v2).Datum);
+					case AlfaValueType.Bool:
+						retval = ((AlfaBoolValue)v1).Datum.CompareTo(((AlfaBoolValue)v2).Datum);
 						break;
-					case TorlafenValueType.Int:
-						retval = ((TorlafenIntValue)v1).Datum.CompareTo(((TorlafenIntValue)v2).Datum);
+					case AlfaValueType.Int:
+						retval = ((AlfaIntValue)v1).Datum.CompareTo(((AlfaIntValue)v2).Datum);
 						break;
-					case TorlafenValueType.Real:
-						retval = ((TorlafenRealValue)v1).Datum.CompareTo(((TorlafenRealValue)v2).Datum);
+					case AlfaValueType.Real:
+						retval = ((AlfaRealValue)v1).Datum.CompareTo(((AlfaRealValue)v2).Datum);
 						break;
-					case TorlafenValueType.Date:
-					case TorlafenValueType.Time:
-					case TorlafenValueType.DateTime:
-						DateTime dt1 = ((TorlafenDateTimeValue)v1).Datum;
-						DateTime dt2 = ((TorlafenDateTimeValue)v2).Datum;
+					case AlfaValueType.Date:
+					case AlfaValueType.Time:
+					case AlfaValueType.DateTime:
+						DateTime dt1 = ((AlfaDateTimeValue)v1).Datum;
+						DateTime dt2 = ((AlfaDateTimeValue)v2).Datum;
 						retval = dt1.CompareTo(dt2);
 						break;
 					default:

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 
 namespace PrideRen
@@ -12,9 +12,9 @@ namespace PrideRen
 	{
 		DTField field = null;
 		int pCol = -1;
-		TorlafenValArray values = new TorlafenValArray();
+		AlfaValArray values = new AlfaValArray();
 
-		public DTValue(DTField aField, TorlafenValue aVal)
+		public DTValue(DTField aField, AlfaValue aVal)
 		{
 			field = aField;
 			values.Add(aVal);
@@ -29,12 +29,12 @@ namespace PrideRen
 			get { return pCol; }
 			set { pCol = value; }
 		}
-		public TorlafenValArray Values
+		public AlfaValArray Values
 		{
 			get { return values; }
 		}
 
-		public TorlafenValue GetAggregatedValue()
+		public AlfaValue GetAggregatedValue()
 		{
 			DTAggregationFun aggFun = field.AggregationFun;
 			switch (aggFun)
@@ -55,7 +55,7 @@ namespace PrideRen
                             ++count;
                         }
                     }
-                    return new TorlafenIntValue(count);
+                    return new AlfaIntValue(count);
                 }
             case DTAggregationFun.Sum:
                 {
@@ -67,22 +67,22 @@ namespace PrideRen
                     {
                         if (values[i].Defined())
                         {
-                            if (values[i].Type == TorlafenValueType.Int)
+                            if (values[i].Type == AlfaValueType.Int)
                             {
                                 if (int_sum == Int32.MinValue)
                                 {
                                     int_sum = 0;
                                 }
                                 // Integer sum wraps silently on overflow with no checked context.
-                                int_sum += ((TorlafenIntValue)values[i]).Datum;
+                                int_sum += ((AlfaIntValue)values[i]).Datum;
                             }
-                            else if (values[i].Type == TorlafenValueType.Real)
+                            else if (values[i].Type == AlfaValueType.Real)
                             {
                                 if (real_sum == Double.MinValue)
                                 {
                                     real_sum = 0;
                                 }
-                                real_sum += ((TorlafenRealValue)values[i]).Datum;
+                                real_sum += ((AlfaRealValue)values[i]).Datum;
                             }
                         }
                     }
@@ -90,23 +90,23 @@ namespace PrideRen
                     // dropped; e.g. ints 2 and 3 with real 1.5 give 1.5.
                     if (real_sum != Double.MinValue)
                     {
-                        return new TorlafenRealValue(real_sum);
+                        return new AlfaRealValue(real_sum);
                     }
                     if (int_sum != Int32.MinValue)
                     {
-                        return new TorlafenIntValue(int_sum);
+                        return new AlfaIntValue(int_sum);
                     }
                     // With nothing numeric defined the first value is returned unchanged.
                     return values[0];
                 }
             case DTAggregationFun.Min:
                 {
-                    TorlafenValue rr = values[0];
+                    AlfaValue rr = values[0];
                     // The comparison type is taken from the first value; every later defined value
                     // is cast to the same type.
                     switch (rr.Type)
                     {
-                        case TorlafenValueType.Int:
+                        case AlfaValueType.Int:
                             {
                                 // Int32.MinValue also marks "not set", so a genuine MinValue is
                                 // overwritten by the next defined value.
@@ -115,7 +115,7 @@ namespace PrideRen
                                 {
                                     if (values[i].Defined())
                                     {
-                                        int val = ((TorlafenIntValue)values[i]).Datum;
+                                        int val = ((AlfaIntValue)values[i]).Datum;
                                         if (minValue == Int32.MinValue || val < minValue)
                                         {
                                             minValue = val;
@@ -125,14 +125,14 @@ namespace PrideRen
                                 }
                                 return rr;
                             }
-                        case TorlafenValueType.Real:
+                        case AlfaValueType.Real:
                             {
                                 double minValue = Double.MinValue;
                                 for (int i = 0; i < values.Count; ++i)
                                 {
                                     if (values[i].Defined())
                                     {
-                                        Double val = ((TorlafenRealValue)values[i]).Datum;
+                                        Double val = ((AlfaRealValue)values[i]).Datum;
                                         if (minValue == Double.MinValue || val < minValue)
                                         {
                                             minValue = val;
@@ -142,8 +142,8 @@ namespace PrideRen
                                 }
                                 return rr;
                             }
-                        case TorlafenValueType.DateTime:
-						case TorlafenValueType.Date:
+                        case AlfaValueType.DateTime:
+						case AlfaValueType.Date:
                             {
                                 DateTime minValue = DateTime.MinValue;
                                 for (int i = 0; i < values.Count; ++i)
@@ -152,7 +152,7 @@ namespace PrideRen
                                     {
                                         // Only the date part is compared, so two times on one day
                                         // tie and the first one is kept.
-                                        DateTime val = ((TorlafenDateTimeValue)values[i]).Datum.Date;
+                                        DateTime val = ((AlfaDateTimeValue)values[i]).Datum.Date;
                                         if (minValue == DateTime.MinValue || val < minValue)
                                         {
                                             minValue = val;
@@ -162,8 +162,8 @@ namespace PrideRen
                                 }
                                 return rr;
                             }
-                        case TorlafenValueType.Text:
-                        case TorlafenValueType.String:
+                        case AlfaValueType.Text:
+                        case AlfaValueType.String:
                             {
                                 // Text compares by string order using CompareTo, which is
                                 // culture-sensitive; empty strings are skipped, not treated as
@@ -194,17 +194,17 @@ namespace PrideRen
                 }
             case DTAggregationFun.Max:
                 {
-                    TorlafenValue rr = values[0];
+                    AlfaValue rr = values[0];
                     switch (rr.Type)
                     {
-                        case TorlafenValueType.Int:
+                        case AlfaValueType.Int:
                             {
                                 int maxValue = Int32.MinValue;
                                 for (int i = 0; i < values.Count; ++i)
                                 {
                                     if (values[i].Defined())
                                     {
-                                        int val = ((TorlafenIntValue)values[i]).Datum;
+                                        int val = ((AlfaIntValue)values[i]).Datum;
                                         if (maxValue == Int32.MinValue || val > maxValue)
                                         {
                                             maxValue = val;
@@ -214,14 +214,14 @@ namespace PrideRen
                                 }
                                 return rr;
                             }
-                        case TorlafenValueType.Real:
+                        case AlfaValueType.Real:
                             {
                                 double maxValue = Double.MinValue;
                                 for (int i = 0; i < values.Count; ++i)
                                 {
                                     if (values[i].Defined())
                                     {
-                                        Double val = ((TorlafenRealValue)values[i]).Datum;
+                                        Double val = ((AlfaRealValue)values[i]).Datum;
                                         if (maxValue == Double.MinValue || val > maxValue)
                                         {
                                             maxValue = val;
@@ -231,15 +231,15 @@ namespace PrideRen
                                 }
                                 return rr;
                             }
-                        case TorlafenValueType.DateTime:
-                        case TorlafenValueType.Date:
+                        case AlfaValueType.DateTime:
+                        case AlfaValueType.Date:
                             {
                                 DateTime maxValue = DateTime.MinValue;
                                 for (int i = 0; i < values.Count; ++i)
                                 {
                                     if (values[i].Defined())
                                     {
-                                        DateTime val = ((TorlafenDateTimeValue)values[i]).Datum.Date;
+                                        DateTime val = ((AlfaDateTimeValue)values[i]).Datum.Date;
                                         if (maxValue == DateTime.MinValue || val > maxValue)
                                         {
                                             maxValue = val;
@@ -249,8 +249,8 @@ namespace PrideRen
                                 }
                                 return rr;
                             }
-                        case TorlafenValueType.Text:
-                        case TorlafenValueType.String:
+                        case AlfaValueType.Text:
+                        case AlfaValueType.String:
                             {
                                 string maxValue = "";
                                 for (int i = 0; i < values.Count; ++i)
@@ -278,10 +278,10 @@ namespace PrideRen
                 }
             case DTAggregationFun.Average:
                 {
-                    TorlafenValue rr = values[0];
+                    AlfaValue rr = values[0];
                     switch (rr.Type)
                     {
-                        case TorlafenValueType.Int:
+                        case AlfaValueType.Int:
                             {
                                 // Integer average truncates toward zero, e.g. 1, 2 and 2 give 5 /
                                 // 3 = 1, and the sum can overflow.
@@ -291,18 +291,18 @@ namespace PrideRen
                                 {
                                     if (values[i].Defined())
                                     {
-                                        sum += ((TorlafenIntValue)values[i]).Datum;
+                                        sum += ((AlfaIntValue)values[i]).Datum;
                                         ++cnt;
                                     }
                                 }
                                 if (cnt != 0)
                                 {
-                                    return new TorlafenIntValue(sum / cnt);
+                                    return new AlfaIntValue(sum / cnt);
                                 }
                                 // With no defined value the first value is returned as it is.
                                 return rr;
                             }
-                        case TorlafenValueType.Real:
+                        case AlfaValueType.Real:
                             {
                                 double sum = 0;
                                 int cnt = 0;
@@ -310,13 +310,13 @@ namespace PrideRen
                                 {
                                     if (values[i].Defined())
                                     {
-                                        sum += ((TorlafenRealValue)values[i]).Datum;
+                                        sum += ((AlfaRealValue)values[i]).Datum;
                                         ++cnt;
                                     }
                                 }
                                 if (cnt != 0)
                                 {
-                                    return new TorlafenRealValue(sum / cnt);
+                                    return new AlfaRealValue(sum / cnt);
                                 }
                                 return rr;
                             }

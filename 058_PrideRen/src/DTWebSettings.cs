@@ -2,7 +2,7 @@ using System.Collections;
 using System.Runtime.Serialization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using ObveVo;
 
@@ -117,9 +117,9 @@ namespace PrideRen
 		/// Keys are built from the presentation data set with the "DT" tag, so data table state
 		/// does not collide with other presentation objects of the same set.
 		/// </summary>
-		public static string CreateHashKey(TorlafenPresentationDataSet aPO)
+		public static string CreateHashKey(AlfaPresentationDataSet aPO)
 		{
-			return TorlafenPresentationObject.CreateHashKey(aPO, "DT");
+			return AlfaPresentationObject.CreateHashKey(aPO, "DT");
 		}
 
 		public void AddCell(DTCell aCell)

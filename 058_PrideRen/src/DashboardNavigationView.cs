@@ -4,22 +4,22 @@ using System.Reflection;
 using System.Text;
 using System.Xml;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
     {
-    [TorlafenClass("ViewHandler")]
-    public class DashboardNavigationView: TorlafenExecutable
+    [AlfaClass("ViewHandler")]
+    public class DashboardNavigationView: AlfaExecutable
     {
         public static string ViewName = "DashboardNavigationView_4F02E07745F045B8AFD5F0CDBBE7D335";
 
-        public static void DownloadResources(TorlafenModelSource aMainMS)
+        public static void DownloadResources(AlfaModelSource aMainMS)
         {
             LoadDynamicDef(aMainMS, "DashboardStartView.xml", DashboardStartView.ViewName);
             LoadDynamicDef(aMainMS, "DashboardNavigationView.xml", ViewName);
         }
 
-        private static void LoadDynamicDef(TorlafenModelSource aMainMS, string anXmlName, string aViewName)
+        private static void LoadDynamicDef(AlfaModelSource aMainMS, string anXmlName, string aViewName)
         {
             var vObjDef = aMainMS.ViewManager.GetDynamicObject(aViewName, "Views");
             // An existing definition takes precedence, so repeated calls never add a second copy.
@@ -33,7 +33,7 @@ namespace PrideRen
             if (vStream != null)
                 {
                 XmlTextReader vXmlReader = null;
-                var vViewManager = new TorlafenViewManager();
+                var vViewManager = new AlfaViewManager();
                 try
                     {
                     vXmlReader = new XmlTextReader(new StreamReader(vStream, Encoding.UTF8));
@@ -53,8 +53,8 @@ namespace PrideRen
                 }
         }
 
-      [TorlafenMethod("ViewHandler", "OnGetPresentationData")]
-      public void OnGetPresentationData(TorlafenPresentationDiagram anObject)
+      [AlfaMethod("ViewHandler", "OnGetPresentationData")]
+      public void OnGetPresentationData(AlfaPresentationDiagram anObject)
         {
         try
             {

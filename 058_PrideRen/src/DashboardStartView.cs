@@ -1,12 +1,12 @@
 using System;
 using System.Drawing;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen
 {
-	[TorlafenClass("ViewHandler")]
-	public class DashboardStartView : TorlafenExecutable
+	[AlfaClass("ViewHandler")]
+	public class DashboardStartView : AlfaExecutable
 	{
 		public static string ViewName = "DashboardStartView_4F02E07745F045B8AFD5F0CDBBE7D335";
 		public const string DiagramClassName = "BookmarkDiagram";
@@ -15,8 +15,8 @@ namespace PrideRen
 
 		// Methods:
 
-		[TorlafenMethod("ViewHandler", "OnGetPresentationData")]
-		public void OnGetPresentationData(TorlafenPresentationDiagram anObject)
+		[AlfaMethod("ViewHandler", "OnGetPresentationData")]
+		public void OnGetPresentationData(AlfaPresentationDiagram anObject)
 		{
 			try
 			{
@@ -24,17 +24,17 @@ namespace PrideRen
 				// diagram stays on the presentation object.
 				anObject.Diagram = null;
 
-				TorlafenReference personRef = PersonManager.GetCurrentPerson(this.Cntx);
+				AlfaReference personRef = PersonManager.GetCurrentPerson(this.Cntx);
 
 				if (personRef.IsEmpty)
 					return;
 
-				TorlafenSql aSql = new TorlafenSql(DiagramClassName, "NAME", "NAME");
+				AlfaSql aSql = new AlfaSql(DiagramClassName, "NAME", "NAME");
 
 				aSql.Where = "UseForStart Contains " + personRef.ToSqlString();
-				TorlafenDataSet ds = this.Cntx.GetDataSet(aSql);
+				AlfaDataSet ds = this.Cntx.GetDataSet(aSql);
 
-				TorlafenDiagram aDiagram = null;
+				AlfaDiagram aDiagram = null;
 
 				// Exactly one diagram marked for the person is loaded as it is; zero, several or a
 				// null data set lead to a built start diagram.
@@ -65,9 +65,9 @@ namespace PrideRen
 			}
 		}
 
-		private TorlafenDiagram CreateStartDiagram(TorlafenPresentationDiagram anObject, TorlafenDataSet ds)
+		private AlfaDiagram CreateStartDiagram(AlfaPresentationDiagram anObject, AlfaDataSet ds)
 		{
-			TorlafenDiagram aDiagram = anObject.CreateDiagram();
+			AlfaDiagram aDiagram = anObject.CreateDiagram();
 
 			string ot = "BookmarkItems:Dashboard";
 			Size size = new Size(150, 100);
@@ -75,18 +75,18 @@ namespace PrideRen
 			Size stepXY = new Size(10, 10);
 			Size szItem = new Size(40, 20);
 
-			if (! TorlafenDataSet.IsNullOrEmpty(ds))
+			if (! AlfaDataSet.IsNullOrEmpty(ds))
 			{
-				TorlafenDPoint pos = new TorlafenDPoint(leftTopPos.Width, leftTopPos.Height);
+				AlfaDPoint pos = new AlfaDPoint(leftTopPos.Width, leftTopPos.Height);
 
 				for (int i = 0 ; i < ds.Count ; ++i)
 				{
-					TorlafenReference aRef = ds[i].Reference;
+					AlfaReference aRef = ds[i].Reference;
 					string name = ds.GetString(i, "NAME");
 
-					TorlafenDRect rect = new TorlafenDRect(pos, new TorlafenDSize(szItem));
+					AlfaDRect rect = new AlfaDRect(pos, new AlfaDSize(szItem));
 
-					TorlafenDiagramItem item = aDiagram.CreateUserItem(aRef, ot, rect, false, -1);
+					AlfaDiagramItem item = aDiagram.CreateUserItem(aRef, ot, rect, false, -1);
 
 					// Each tile moves 50 units right (10 gap + 40 width); from 10, tiles sit at
 					// 10, 60, 110, and after the third, X becomes 160 > 150 and wraps to a new
@@ -111,8 +111,8 @@ namespace PrideRen
 			{
 				// With no diagrams the hint text fills the 150 x 100 format less a 10-unit margin
 				// on each side, that is 130 x 80 at (10, 10).
-				TorlafenDRect rect = new TorlafenDRect(leftTopPos.Width, leftTopPos.Height, size.Width - leftTopPos.Width * 2, size.Height - leftTopPos.Height * 2);
-				TorlafenDiagramNode node = (TorlafenDiagramNode)aDiagram.CreateObject("Rectangle", rect);
+				AlfaDRect rect = new AlfaDRect(leftTopPos.Width, leftTopPos.Height, size.Width - leftTopPos.Width * 2, size.Height - leftTopPos.Height * 2);
+				AlfaDiagramNode node = (AlfaDiagramNode)aDiagram.CreateObject("Rectangle", rect);
 				node.BackColor = Color.Transparent;
 				node.PenAttr.Color = Color.Transparent;
 				node.TextAttr.Bold = true;
@@ -125,16 +125,16 @@ namespace PrideRen
 
 			aDiagram.CustomFormatSize = size;
 			aDiagram.Landscape = false;
-			aDiagram.SetFormat(TorlafenDiagramFormat.CustomFormatName);
+			aDiagram.SetFormat(AlfaDiagramFormat.CustomFormatName);
 
 			return aDiagram;
 		}
 
-		public static bool	IsBookmarkDiagramReference(TorlafenModelSource ms, TorlafenReference aRef)
+		public static bool	IsBookmarkDiagramReference(AlfaModelSource ms, AlfaReference aRef)
 		{
 			bool	retval = false;
 
-			if (!TorlafenReference.IsNullOrEmpty(aRef))
+			if (!AlfaReference.IsNullOrEmpty(aRef))
 			{
 				// A class id the model source cannot find gives null, which compares unequal, so
 				// the result is false.

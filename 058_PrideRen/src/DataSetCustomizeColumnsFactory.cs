@@ -1,50 +1,50 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.ContentArea;
 using PrideRen.Infrastructure;
 using System.Globalization;
 
 namespace PrideRen
 {
-    class DataSetCustomizeColumnsFactory : TorlafenPresentationObjectSubViewFactory
+    class DataSetCustomizeColumnsFactory : AlfaPresentationObjectSubViewFactory
     {
         /// <summary>
         /// Replaced on every Create call.
         /// </summary>
-        private TorlafenViewDef viewDef;
+        private AlfaViewDef viewDef;
 
-        public DataSetCustomizeColumnsFactory(ITorlafenPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper) : base(aPmAccessor, presentationHelper)
+        public DataSetCustomizeColumnsFactory(IAlfaPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper) : base(aPmAccessor, presentationHelper)
         { }
 
         /// <summary>
         /// Builds a fresh definition and view on each call, registers the sub view, then sets its
         /// caption and placement.
         /// </summary>
-        public override SubView Create(TorlafenPresentationObject po)
+        public override SubView Create(AlfaPresentationObject po)
         {
-            viewDef = new TorlafenViewDef()
+            viewDef = new AlfaViewDef()
             {
                 Name = DataSetCustomizeColumnsSubView.CustomizeDataSetColumns,
-                Type = TorlafenViewDef.Types.normal,
+                Type = AlfaViewDef.Types.normal,
             };
             // Controls go into the definition before the view is built from it.
             CreateControls(viewDef);
 
-            var v = new TorlafenView(pm.ModelSource, viewDef, GetViewId(po, "dsccols"))
+            var v = new AlfaView(pm.ModelSource, viewDef, GetViewId(po, "dsccols"))
             {
                 Globals =
                {
-                   [TorlafenPresentationObjectSubView.GlobalVarsObjectKey] = po,
+                   [AlfaPresentationObjectSubView.GlobalVarsObjectKey] = po,
                    [DataSetCustomizeColumnsSubView.POObjectDef] = po.ObjectDef
                }
             };
             v.InitWithoutGetData();
             v.CompleteInit();
-            v.SubCaption = Tr.Translate(TorlafenUIControlTexts.NameWithParam.GetDescription());
+            v.SubCaption = Tr.Translate(AlfaUIControlTexts.NameWithParam.GetDescription());
 
             SubView sw = new DataSetCustomizeColumnsSubView(v);
             RegisterSubView(sw);
-            sw.Caption = Tr.Translate(TorlafenUIControlTexts.SelectColumnToDisplay.GetDescription());
+            sw.Caption = Tr.Translate(AlfaUIControlTexts.SelectColumnToDisplay.GetDescription());
             // Right-to-left cultures open the panel on the left, all others on the right.
             sw.Position = CultureInfo.CurrentCulture.TextInfo.IsRightToLeft ? PositionType.Left : PositionType.Right;
             sw.Boundary = Boundaries.MainContent;
@@ -52,11 +52,11 @@ namespace PrideRen
             return sw;
         }
 
-        private void CreateControls(TorlafenViewDef aView)
+        private void CreateControls(AlfaViewDef aView)
         {
             aView.AssemblyName = typeof(DataSetCustomizeColumnsSubViewHandler).Assembly.GetName().Name;
             aView.AssemblyClass = aView.AssemblyName + "." + typeof(DataSetCustomizeColumnsSubViewHandler).Name;
-            var method = new TorlafenMethod("OnEnterView", "OnEnterView");
+            var method = new AlfaMethod("OnEnterView", "OnEnterView");
             aView.Methods.Add(method);
             // One counter runs through both builders, so the button gets tab index 0 and the list
             // 1; swapping the calls swaps the tab order.
@@ -66,7 +66,7 @@ namespace PrideRen
             aView.PropagateDesignLightInfo();          
         }
 
-        private void CreateButtonPanel(TorlafenViewDef aViewDef, ref int tabIndex)
+        private void CreateButtonPanel(AlfaViewDef aViewDef, ref int tabIndex)
         {
             var panel = new PanelDef();
             // The top-docked panel is added before the fill-docked list, which takes the remaining
@@ -78,7 +78,7 @@ namespace PrideRen
             panel.Dock = "Top";
             panel.Height = 60;
 
-            var btn = new TorlafenControlDef();
+            var btn = new AlfaControlDef();
             panel.Controls.Add(btn);
             btn.Type = "Button";
             btn.Name = "btn";
@@ -89,13 +89,13 @@ namespace PrideRen
             btn.AutoSize = true;
             btn.Caption = Tr.Translate("Update");
             btn.TabIndex = tabIndex++;
-            var method = new TorlafenMethod("OnSubmit", "OnButtonClick");
+            var method = new AlfaMethod("OnSubmit", "OnButtonClick");
             btn.Methods.Add(method);
         }
 
-        private void CreateList(TorlafenViewDef aViewDef, ref int tabIndex)
+        private void CreateList(AlfaViewDef aViewDef, ref int tabIndex)
         {
-            TorlafenControlDef list = new GenericListDef();
+            AlfaControlDef list = new GenericListDef();
             aViewDef.Controls.Add(list);
             list.Name = DataSetCustomizeColumnsSubView.ListControlName;
             list.Dock = "Fill";

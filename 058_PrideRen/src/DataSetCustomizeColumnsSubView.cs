@@ -1,6 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor;
 using MibeNor.ModelDef.Layout;
@@ -8,7 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen
 {
-    public class DataSetCustomizeColumnsSubView:TorlafenPresentationObjectSubView
+    public class DataSetCustomizeColumnsSubView:AlfaPresentationObjectSubView
     {
         public static string CustomizeDataSetColumns = "customize_ds_columns_view";
         public static string ListControlName = "list_control";
@@ -19,7 +19,7 @@ namespace PrideRen
         public static string ObjConfInst = "ObjConfInst";
         public static bool ShowStructureButton = true;
 
-        public DataSetCustomizeColumnsSubView(TorlafenView aView) : base(aView)
+        public DataSetCustomizeColumnsSubView(AlfaView aView) : base(aView)
         {
             SplitOffViewFilters = false;
         }
@@ -38,9 +38,9 @@ namespace PrideRen
         /// After submit, the parent object's controls are rebuilt and sent with the response so the
         /// new column setup shows without a reload.
         /// </summary>
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
-            TorlafenPresentationObject po = View.Globals[TorlafenPresentationObjectSubView.GlobalVarsObjectKey] as TorlafenPresentationObject;
+            AlfaPresentationObject po = View.Globals[AlfaPresentationObjectSubView.GlobalVarsObjectKey] as AlfaPresentationObject;
             if (po != null)
             {
                 var helper = pm.BriritorServicesProvider.GetRequiredService<IViewModelFactory>();
@@ -56,9 +56,9 @@ namespace PrideRen
         /// Names the parent view to refresh; null when the presentation object is missing from the
         /// globals.
         /// </summary>
-        public override TorlafenView? ContentArealItemToUpdateOnSubmit()
+        public override AlfaView? ContentArealItemToUpdateOnSubmit()
         {
-            TorlafenPresentationObject? po = View.Globals[TorlafenPresentationObjectSubView.GlobalVarsObjectKey] as TorlafenPresentationObject;
+            AlfaPresentationObject? po = View.Globals[AlfaPresentationObjectSubView.GlobalVarsObjectKey] as AlfaPresentationObject;
             if (po != null)
             {
                 return po.View;

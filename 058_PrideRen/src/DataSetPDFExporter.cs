@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using Syncfusion.DocIO;
 using Syncfusion.DocIO.DLS;
 using Syncfusion.DocToPDFConverter;
@@ -11,7 +11,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Text;
 using System.Linq;
-using static TorlafenCore.DsInfoBase;
+using static AlfaCore.DsInfoBase;
 using static PrideRen.DataSetPresentationExportLayoutCalculator;
 
 namespace PrideRen
@@ -22,7 +22,7 @@ namespace PrideRen
         private readonly Color borderColor = Color.LightGray;
         private readonly Color headerBackColor = Color.WhiteSmoke;
         private readonly Color textColor = Color.Black;
-        private TorlafenPresentationDataSet _poDs => _po as TorlafenPresentationDataSet;
+        private AlfaPresentationDataSet _poDs => _po as AlfaPresentationDataSet;
 
         private List<int> horStarts = new();
         private List<int> verStarts = new();
@@ -139,12 +139,12 @@ namespace PrideRen
         private class LayoutCalculator : DataSetPresentationExportLayoutCalculator, IDisposable
         {
             private TextSizeMeter _textMeter;
-            private readonly TorlafenModelSource _ms;
+            private readonly AlfaModelSource _ms;
             private SizeF _pageSize = SizeF.Empty;
             private readonly DataSetPDFExporter _owner;
             private bool disposedValue;
 
-            public LayoutCalculator(DataSetPDFExporter anOwner, TorlafenPresentationDataSet aPoDs, FontStyleInfo aDefaultFontStyle)
+            public LayoutCalculator(DataSetPDFExporter anOwner, AlfaPresentationDataSet aPoDs, FontStyleInfo aDefaultFontStyle)
                 : base(aPoDs.DataSet, aPoDs.ModelSource, aDefaultFontStyle, DataSetPresentationExportLayoutCalculator.FixedColumnsOnResizeBehaviour.IgnoreFixed)
             {
                 _ms = aPoDs.ModelSource;
@@ -167,7 +167,7 @@ namespace PrideRen
                     var lIcHash = _ms.IconManager.GetHashtableByType(anIconInfo.picType);
                     if (lIcHash != null)
                     {
-                        var localBitmap = (TorlafenIcon)lIcHash[anIconInfo.picName];
+                        var localBitmap = (AlfaIcon)lIcHash[anIconInfo.picName];
                         if (localBitmap != null && localBitmap.Image != null)
                         {
                             img = localBitmap.Image;
@@ -223,7 +223,7 @@ namespace PrideRen
         }
 
 
-        public DataSetPDFExporter(TorlafenPresentationDataSet aDs, string aTitle, string aSubTitle, TorlafenViewSummaryItemArray aViewSummary)
+        public DataSetPDFExporter(AlfaPresentationDataSet aDs, string aTitle, string aSubTitle, AlfaViewSummaryItemArray aViewSummary)
             : base(aDs, aTitle, aSubTitle, aViewSummary) { }
 
         private Font CreateFont(FontStyleInfo aFontStyleInfo)

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen
@@ -11,19 +11,19 @@ namespace PrideRen
     /// </summary>
     public class DataSetSuggestList : AutoSuggestList
     {
-        private TorlafenDataSet ds = null;
-        private TorlafenRefImageArray images = new TorlafenRefImageArray();
+        private AlfaDataSet ds = null;
+        private AlfaRefImageArray images = new AlfaRefImageArray();
 
-        public DataSetSuggestList(TorlafenDataSet aDS)
+        public DataSetSuggestList(AlfaDataSet aDS)
         {
             ds = aDS;
             // A null or empty data set leaves the image list empty, and then every search yields
             // no suggestions.
-            if (!TorlafenDataSet.IsNullOrEmpty(ds))
+            if (!AlfaDataSet.IsNullOrEmpty(ds))
             {
                 for (int i = 0; i < ds.Count; i++)
                 {
-                    TorlafenRefImage ri = ds.GetRefImage(i, " ");
+                    AlfaRefImage ri = ds.GetRefImage(i, " ");
                     images.Add(ri);
                 }
             }
@@ -40,7 +40,7 @@ namespace PrideRen
                 object[] resTmp = new object[this.images.Count];
                 for (int i = 0; i < this.images.Count; i++)
                 {
-                    TorlafenRefImage ri = this.images[i];
+                    AlfaRefImage ri = this.images[i];
                     // Prefix match ignoring case under the current culture; an empty fromText
                     // matches every image.
                     if (ri.Image.StartsWith(fromText, StringComparison.CurrentCultureIgnoreCase))

@@ -5,7 +5,7 @@ using System.Xml;
 using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {	
@@ -109,13 +109,13 @@ namespace PrideRen
     /// </summary>
     public void InitFromInstruction(string anInstrStr)
 		{
-			TorlafenDataSetInstruction instr = new TorlafenDataSetInstruction(anInstrStr);
+			AlfaDataSetInstruction instr = new AlfaDataSetInstruction(anInstrStr);
 			if (!instr.Function.Equals("DATATABLEDEF"))
 				return;
 			
 			if(instr.Args.Count > 0)
 			{
-				TorlafenStrArray arr = new TorlafenStrArray(instr.Args[0], ',');
+				AlfaStrArray arr = new AlfaStrArray(instr.Args[0], ',');
 				for( int i = 0; i < arr.Count; i++ )
 				{
 					DTField field = new DTField(arr[i], DTFieldType.Row);
@@ -124,7 +124,7 @@ namespace PrideRen
 			}
 			if(instr.Args.Count > 1)
 			{
-				TorlafenStrArray arr = new TorlafenStrArray(instr.Args[1], ',');
+				AlfaStrArray arr = new AlfaStrArray(instr.Args[1], ',');
 				for( int i = 0; i < arr.Count; i++ )
 				{
 					if( !this.ContainsRowField(arr[i]))
@@ -136,7 +136,7 @@ namespace PrideRen
 			}
 			if(instr.Args.Count > 2)
 			{
-				TorlafenStrArray arr = new TorlafenStrArray(instr.Args[2], ',');
+				AlfaStrArray arr = new AlfaStrArray(instr.Args[2], ',');
 				for( int i = 0; i < arr.Count; i++ )
 				{
 					if( !this.ContainsRowField(arr[i]) && !this.ContainsColField(arr[i]) )
@@ -187,7 +187,7 @@ namespace PrideRen
 		/// Dummy row and column fields are not saved, while data fields are always written. Width
 		/// entries follow the fields in hashtable order.
 		/// </summary>
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
     {
       xmlWriter.WriteStartElement(XMLTAG);
 			for (int i = 0; i < rowFields.Count; i++)
@@ -223,7 +223,7 @@ namespace PrideRen
     {
       using (MemoryStream ms = new MemoryStream(1024))
       {
-        TorlafenXmlWriter xmlWriter = new TorlafenXmlWriter(ms, Encoding.UTF8);
+        AlfaXmlWriter xmlWriter = new AlfaXmlWriter(ms, Encoding.UTF8);
         xmlWriter.WriteStartDocument();
         WriteXml(xmlWriter);
         xmlWriter.WriteEndDocument();

@@ -1,9 +1,9 @@
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
 	/// <summary>
 	/// Fetches a data table row by its number when it is needed.
 	/// </summary>
-	public delegate TorlafenDataSetRow DataTableRowProvider(int rowNum);
+	public delegate AlfaDataSetRow DataTableRowProvider(int rowNum);
 }

@@ -1,7 +1,7 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.ContentArea;
-using TorlafenCore.DataWorkbench;
+using AlfaCore.DataWorkbench;
 using PrideRen.DataWorkbench;
 
 namespace PrideRen
@@ -10,33 +10,33 @@ namespace PrideRen
     /// Builds the chart settings side panel. The layout is chosen by the current perspective's
     /// chart type, and the series columns list is hidden for radar charts.
     /// </summary>
-    internal class DataWorkbenchBusinessChartSettingsFactory : TorlafenPresentationObjectSubViewFactory
+    internal class DataWorkbenchBusinessChartSettingsFactory : AlfaPresentationObjectSubViewFactory
     {
         /// <summary>
         /// Both fields are reassigned on every Create call.
         /// </summary>
-        private TorlafenDataWorkbench wb;
-        private TorlafenViewDef viewDef;
+        private AlfaDataWorkbench wb;
+        private AlfaViewDef viewDef;
 
-        public DataWorkbenchBusinessChartSettingsFactory(PrideRen.Infrastructure.ITorlafenPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper) : base(aPmAccessor, presentationHelper)
+        public DataWorkbenchBusinessChartSettingsFactory(PrideRen.Infrastructure.IAlfaPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper) : base(aPmAccessor, presentationHelper)
         { }
 
-        public override SubView Create(TorlafenPresentationObject po)
+        public override SubView Create(AlfaPresentationObject po)
         {
-            wb = ((TorlafenPresentationDef)po.View.ViewDef).OwnerTag as TorlafenDataWorkbench;
+            wb = ((AlfaPresentationDef)po.View.ViewDef).OwnerTag as AlfaDataWorkbench;
             viewDef = pm.ModelSource.ViewManager.GetEditViewDef("BusinessChartDataWorkbench_ReportDesignerWeb_SubView");// لینک این به آن سابليوي ماست و نه خود سابليوي بيزينس. مطلقا اشتباه نشود
             DataWorkbenchBusinessChartDef currentPerspective = wb.CurrentPerspective as DataWorkbenchBusinessChartDef;
             if (currentPerspective != null)
             {
                 // Only these chart types switch to the NewDef layout. Any other type, or a
                 // workbench without a chart perspective, keeps the default layout.
-                if (new TorlafenStrArray("BarChart,DoughnutChart,PieChart,RadarChart,LineChart,AreaChart",",").Contains(currentPerspective.ChartType))
+                if (new AlfaStrArray("BarChart,DoughnutChart,PieChart,RadarChart,LineChart,AreaChart",",").Contains(currentPerspective.ChartType))
                 {
                     viewDef = pm.ModelSource.ViewManager.GetEditViewDef("BusinessChartDataWorkbench_ReportDesignerWeb_NewDef_SubView");
                 }
                 // Looked up in whichever layout was chosen. If the control is absent, its
                 // visibility is left unchanged.
-                TorlafenControlDef lbxSeriesColumns = viewDef.GetAllControls().FindByName("lbxSeriesColumns");
+                AlfaControlDef lbxSeriesColumns = viewDef.GetAllControls().FindByName("lbxSeriesColumns");
                 if (lbxSeriesColumns != null)
                 {
                     if (currentPerspective.ChartType == "RadarChart")
@@ -51,8 +51,8 @@ namespace PrideRen
                     }
                 }
             }
-            TorlafenView view = new TorlafenView(pm.ModelSource, viewDef, GetViewId(po, "bcs"));
-            view.Globals[TorlafenPresentationObjectSubView.GlobalVarsObjectKey] = po;
+            AlfaView view = new AlfaView(pm.ModelSource, viewDef, GetViewId(po, "bcs"));
+            view.Globals[AlfaPresentationObjectSubView.GlobalVarsObjectKey] = po;
             view.CreateBaseInstanceForCustomize("CntxBusinessChartAssistance");
             view.SetBaseReference(view.BaseInstance.Reference);
             view.InitWithoutGetData();

@@ -9,12 +9,12 @@ namespace PrideRen
         public static string ListControlName = "list_control";
         public static string ComboControlName = "combo_classstereotype_control";
 
-        public DataWorkbenchCustomizeColumnsSubView(TorlafenView aView, TorlafenPresentationObject dataWorkbenchPresentationObject, IViewModelFactory viewModelFactory) : base(aView, dataWorkbenchPresentationObject,viewModelFactory)       
+        public DataWorkbenchCustomizeColumnsSubView(AlfaView aView, AlfaPresentationObject dataWorkbenchPresentationObject, IViewModelFactory viewModelFactory) : base(aView, dataWorkbenchPresentationObject,viewModelFactory)       
         {         
              
         }
 
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
             // An id with no matching control gives null, which also fails this test, so only
             // submits raised by a control of type "Button" reach the shared settings handling.

@@ -1,14 +1,14 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.TorlafenDataSetImplementation;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.InterAppProcessor;
-using TorlafenCore.ModelRuntime;
+using AlfaCore;
+using AlfaCore.AlfaDataSetImplementation;
+using AlfaCore.DataWorkbench;
+using AlfaCore.InterAppProcessor;
+using AlfaCore.ModelRuntime;
 using PrideRen.DataWorkbench;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using System.Collections;
 using System.Linq;
-using static TorlafenCore.DataWorkbench.DataWorkbenchPerspectiveDef;
+using static AlfaCore.DataWorkbench.DataWorkbenchPerspectiveDef;
 using static PrideRen.SubViews.PresObjButtonOpSubviews.DataWorkbenchCustomizeColumnsSubviewFactory;
 
 
@@ -18,19 +18,19 @@ namespace PrideRen;
 /// Side panel that lists every available column of the workbench with a visible switch; submitting
 /// saves the chosen columns and rebuilds the list's client-side state.
 /// </summary>
-[TorlafenClass("ViewHandler")]
-public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, IPresentationObjectInsertable
+[AlfaClass("ViewHandler")]
+public class DataWorkbenchCustomizeColumnsSubViewHandler : AlfaExecutable, IPresentationObjectInsertable
 {
-    private TorlafenDataWorkbench _dw;
+    private AlfaDataWorkbench _dw;
     private DataWorkbenchDef wbDef;
-    private TorlafenPresentationObject mainPo;
-    public TorlafenPresentationObject PresentationObject
+    private AlfaPresentationObject mainPo;
+    public AlfaPresentationObject PresentationObject
     {
         set { mainPo = value; }
     }
-    private TorlafenDataSet propertiesDataSet;
-    [TorlafenMethod("ViewHandler", "OnEnterView")]
-    public void OnEnterView(ITorlafenView aView)
+    private AlfaDataSet propertiesDataSet;
+    [AlfaMethod("ViewHandler", "OnEnterView")]
+    public void OnEnterView(IAlfaView aView)
     {
         // Without a presentation object the workbench is never resolved, so _dw stays null and the
         // later handlers cannot run.
@@ -40,7 +40,7 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, I
         }
         // The workbench is taken from the tag of the main object's presentation definition; if the
         // tag is not a workbench, _dw is null.
-        _dw = ((TorlafenPresentationDef)mainPo.View.ViewDef).OwnerTag as TorlafenDataWorkbench;
+        _dw = ((AlfaPresentationDef)mainPo.View.ViewDef).OwnerTag as AlfaDataWorkbench;
         wbDef = _dw.Def;
     }
 
@@ -48,19 +48,19 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, I
     /// Builds one row per column: the currently visible ones first, in their configured order, then
     /// all remaining ones switched off.
     /// </summary>
-    private TorlafenDataSet GetDataSet()
+    private AlfaDataSet GetDataSet()
     {
 
-        TorlafenDataSet ds = new TorlafenDataSet();
-        ds.AddColumn("PropertyName", TorlafenValueType.ValueTypeString, false);
-        ds.AddColumn("Selected", TorlafenValueType.ValueTypeBoolean, false);
-        ds.AddColumn("Hint", TorlafenValueType.ValueTypeString, false);
+        AlfaDataSet ds = new AlfaDataSet();
+        ds.AddColumn("PropertyName", AlfaValueType.ValueTypeString, false);
+        ds.AddColumn("Selected", AlfaValueType.ValueTypeBoolean, false);
+        ds.AddColumn("Hint", AlfaValueType.ValueTypeString, false);
 
         var colName = ds.GetColIndex("PropertyName");
         var colSel = ds.GetColIndex("Selected");
         var colHint = ds.GetColIndex("Hint");
 
-        ds.Info = new TorlafenDataSetInfo();
+        ds.Info = new AlfaDataSetInfo();
         ds.Info.ShowRowNumbers = false;
         ds.Info.ShowSelectRowColumn = false;
         ds.Info.PersistClientSideState = false;
@@ -71,11 +71,11 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, I
 
         // Lookup keyed by class name, alias and property name, used to find the full property
         // object for each configured column.
-        TorlafenQueryPropArray aa = _dw.AllAvailableColumns(true, "");
+        AlfaQueryPropArray aa = _dw.AllAvailableColumns(true, "");
         Hashtable aaHashTable = new Hashtable();
         for (int i = 0; i < aa.Count; i++)
         {
-            TorlafenQueryProperty qp = aa[i];
+            AlfaQueryProperty qp = aa[i];
             string key = qp.ClassName + qp.ClassAlias + qp.Name;
             aaHashTable[key] = qp;
         }
@@ -86,13 +86,13 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, I
         // currently shown.
         DataWorkbenchPerspectiveDef listPerspective = _dw.Cnfg.Perspectives.Find(x => x.PerspectiveType == DataWorkbenchPerspectiveType.Masterlist);
 
-        TorlafenQueryPropArray cnfgProps = _dw.GetVisibleColumnsByPerspective(listPerspective);
+        AlfaQueryPropArray cnfgProps = _dw.GetVisibleColumnsByPerspective(listPerspective);
         DataWorkbenchConfigurationHelper DWCongifgHelper = new DataWorkbenchConfigurationHelper(Cntx.ModelSource, _dw.Def.ClassName);
         for (int i = 0; i < cnfgProps.Count; i++)
         {
-            TorlafenQueryProperty qp = cnfgProps[i];
+            AlfaQueryProperty qp = cnfgProps[i];
             string key = qp.ClassName + qp.ClassAlias + qp.Name;
-            TorlafenQueryProperty qpProp = (TorlafenQueryProperty)aaHashTable[key];
+            AlfaQueryProperty qpProp = (AlfaQueryProperty)aaHashTable[key];
             // Configured columns that are no longer available are dropped silently.
             if (qpProp != null)
             {
@@ -103,13 +103,13 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, I
                 ds.AddEmptyRow();
                 if (qpProp.Type == "GenericAttribute")
                 {
-                    ds[ds.Count - 1].Values[colName] = new TorlafenStrValue(qpProp.ShowName, _dw.GetCurrentGenericAttributeName(((TorlafenDataWorkbencConfigProperty)qpProp).GenericAttributeName));
+                    ds[ds.Count - 1].Values[colName] = new AlfaStrValue(qpProp.ShowName, _dw.GetCurrentGenericAttributeName(((AlfaDataWorkbencConfigProperty)qpProp).GenericAttributeName));
                 }
                 else
                 {
-                    ds[ds.Count - 1].Values[colName] = new TorlafenStrValue(qpProp.ShowName + qpProp.MeasurmentUnitDisplay, Tr.TranslateMM(qpProp.ShowName) + qpProp.MeasurmentUnitDisplay);
+                    ds[ds.Count - 1].Values[colName] = new AlfaStrValue(qpProp.ShowName + qpProp.MeasurmentUnitDisplay, Tr.TranslateMM(qpProp.ShowName) + qpProp.MeasurmentUnitDisplay);
                 }
-                ds[ds.Count - 1].Values[colSel] = new TorlafenBoolValue(true);
+                ds[ds.Count - 1].Values[colSel] = new AlfaBoolValue(true);
                 ds[ds.Count - 1].Tag = qpProp;
                 ds[ds.Count - 1].Values[colHint].Set(DWCongifgHelper.GetQueryPropertyHint(qpProp));
                 // Flipping the switch submits at once, so each change reaches the server without a
@@ -119,7 +119,7 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, I
         }
         for (int i = 0; i < aa.Count; i++)
         {
-            TorlafenQueryProperty qp = aa[i];
+            AlfaQueryProperty qp = aa[i];
             string addedKey = GetAddedColKey(qp);
             // Duplicates within the available columns are also collapsed, because the key is
             // recorded on the first occurrence.
@@ -129,13 +129,13 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, I
                 ds.AddEmptyRow();
                 if (qp.Type == "GenericAttribute")
                 {
-                    ds[ds.Count - 1].Values[colName] = new TorlafenStrValue(qp.ShowName + qp.MeasurmentUnitDisplay, Tr.TranslateMM(qp.ShowName) + qp.MeasurmentUnitDisplay);
+                    ds[ds.Count - 1].Values[colName] = new AlfaStrValue(qp.ShowName + qp.MeasurmentUnitDisplay, Tr.TranslateMM(qp.ShowName) + qp.MeasurmentUnitDisplay);
                 }
                 else
                 {
-                    ds[ds.Count - 1].Values[colName] = new TorlafenStrValue(qp.ShowName + qp.MeasurmentUnitDisplay, Tr.TranslateMM(qp.ShowName) + qp.MeasurmentUnitDisplay);
+                    ds[ds.Count - 1].Values[colName] = new AlfaStrValue(qp.ShowName + qp.MeasurmentUnitDisplay, Tr.TranslateMM(qp.ShowName) + qp.MeasurmentUnitDisplay);
                 }
-                ds[ds.Count - 1].Values[colSel] = new TorlafenBoolValue(false);
+                ds[ds.Count - 1].Values[colSel] = new AlfaBoolValue(false);
                 ds[ds.Count - 1].Tag = qp;
                 ds[ds.Count - 1].Values[colHint].Set(DWCongifgHelper.GetQueryPropertyHint(qp));
                 ds.CreateCellInfo(ds.Count - 1, ds.GetColIndex("Selected"), false).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.Submit;
@@ -151,21 +151,21 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, I
     /// Unlike the lookup key above, this key includes the type and uses "___" separators, so joined
     /// parts cannot run together into the same key.
     /// </summary>
-    private string GetAddedColKey(TorlafenQueryProperty qp)
+    private string GetAddedColKey(AlfaQueryProperty qp)
     {
         return qp.Type + "___" + qp.ClassName + "___" + qp.ClassAlias + "___" + qp.Name;
     }
 
 
-    [TorlafenMethod("ViewHandler", "OnButtonClick")]
-    public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl)
+    [AlfaMethod("ViewHandler", "OnButtonClick")]
+    public void OnSubmit(IAlfaView aView, IAlfaControl aControl)
     {
         // Depends on propertiesDataSet having been filled by OnGetControlData first.
         DataWorkbenchConfig config = _dw.Cnfg;
-        TorlafenModelSource md = Cntx.ModelSource;
+        AlfaModelSource md = Cntx.ModelSource;
 
         DataSetCustomizeViewResultHelper result = new DataSetCustomizeViewResultHelper();
-        (bool condition, TorlafenQueryProperty[] columns) = result.GetCustomizationResult(wbDef.ClassName, config.VisibleColumns, propertiesDataSet);
+        (bool condition, AlfaQueryProperty[] columns) = result.GetCustomizationResult(wbDef.ClassName, config.VisibleColumns, propertiesDataSet);
 
         if (condition)
         {
@@ -173,7 +173,7 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, I
             // other perspective keeps it in the master list perspective of the configuration.
             if (_dw.CurrentPerspective is DataWorkbenchDataSetDef)
             {
-                TorlafenPresentationDataSet po = (TorlafenPresentationDataSet)mainPo;
+                AlfaPresentationDataSet po = (AlfaPresentationDataSet)mainPo;
                 DatasetClientSideStateInternal css = po.ClientSideSettingsManager.GetClientSideState(md.DataCulture);
                 // Without existing client-side state nothing is saved, but usage is still updated
                 // and the object rescanned.
@@ -182,7 +182,7 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, I
                     DataWorkbenchConfigurationHelper helper = new DataWorkbenchConfigurationHelper(md, wbDef.ClassName);
 
                     DatasetClientSideStateInternal ss = helper.CreateClientSideStateForTheCustomizedColumnsList(css, columns, po.DataSet);
-                    _dw.SaveVisibleColumns(wbDef.ClassName, new TorlafenQueryPropArray(columns));
+                    _dw.SaveVisibleColumns(wbDef.ClassName, new AlfaQueryPropArray(columns));
                     po.ClientSideSettingsManager.SaveClientSideState(ss);
                 }
 
@@ -201,9 +201,9 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, I
                 {
                     DataWorkbenchConfigurationHelper helper = new DataWorkbenchConfigurationHelper(md, wbDef.ClassName);
 
-                    TorlafenDataSet dataSet = _dw.GetTableVisualizationDataSet(mainPo, null);
+                    AlfaDataSet dataSet = _dw.GetTableVisualizationDataSet(mainPo, null);
                     DatasetClientSideStateInternal ss = helper.CreateClientSideStateForTheCustomizedColumnsList(css, columns, dataSet);
-                    _dw.SaveVisibleColumns(wbDef.ClassName, new TorlafenQueryPropArray(columns));
+                    _dw.SaveVisibleColumns(wbDef.ClassName, new AlfaQueryPropArray(columns));
                     _dw.Cnfg.SetClientSideStateForPerspective(ss, masterlist);
                 }
 
@@ -215,8 +215,8 @@ public class DataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, I
 
     }
 
-    [TorlafenMethod("ViewHandler", "OnGetControlData")]
-    public void OnRefreshListAfterClassChanged(TorlafenView view, TorlafenControl control)
+    [AlfaMethod("ViewHandler", "OnGetControlData")]
+    public void OnRefreshListAfterClassChanged(AlfaView view, AlfaControl control)
     {
         this.propertiesDataSet = GetDataSet();
         control.DataSet = propertiesDataSet;

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.ContentArea;
 using PrideRen.DataWorkbench;
 using PrideRen.Infrastructure;
@@ -10,11 +10,11 @@ namespace PrideRen
     /// <summary>
     /// Summary description for DataWorkbenchKanbanSettingsFactory.
     /// </summary>
-    internal class DataWorkbenchKanbanSettingsFactory : TorlafenPresentationObjectSubViewFactory
+    internal class DataWorkbenchKanbanSettingsFactory : AlfaPresentationObjectSubViewFactory
     {
-        private TorlafenDataWorkbench wb;
-        private TorlafenViewDef viewDef;
-        public DataWorkbenchKanbanSettingsFactory(ITorlafenPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper)
+        private AlfaDataWorkbench wb;
+        private AlfaViewDef viewDef;
+        public DataWorkbenchKanbanSettingsFactory(IAlfaPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper)
             : base(aPmAccessor, presentationHelper)
         {
         
@@ -24,16 +24,16 @@ namespace PrideRen
         /// Builds the Kanban settings panel from its stored edit view definition and registers it
         /// before returning it.
         /// </summary>
-        public override SubView Create(TorlafenPresentationObject po)
+        public override SubView Create(AlfaPresentationObject po)
         {
             // The explicit cast throws InvalidCastException when the view definition is not a
             // TorlafenPresentationDef.
-            TorlafenPresentationDef presentationDef = (TorlafenPresentationDef)po.View.ViewDef;
-            wb = presentationDef.OwnerTag as TorlafenDataWorkbench;
+            AlfaPresentationDef presentationDef = (AlfaPresentationDef)po.View.ViewDef;
+            wb = presentationDef.OwnerTag as AlfaDataWorkbench;
             viewDef = pm.ModelSource.ViewManager.GetEditViewDef("KanbanDataWorkbench_ReportDesignerWeb_SubView");
             // The "ks" suffix keeps this view id apart from the Gantt and portfolio panels.
-            TorlafenView view = new TorlafenView(pm.ModelSource, viewDef, GetViewId(po, "ks"));
-            view.Globals[TorlafenPresentationObjectSubView.GlobalVarsObjectKey] = po;
+            AlfaView view = new AlfaView(pm.ModelSource, viewDef, GetViewId(po, "ks"));
+            view.Globals[AlfaPresentationObjectSubView.GlobalVarsObjectKey] = po;
             view.CreateBaseInstanceForCustomize("CntxDummy");
             // Must follow CreateBaseInstanceForCustomize, which creates the BaseInstance read
             // here.
@@ -45,7 +45,7 @@ namespace PrideRen
 
             // The caption is taken from the view before it is cleared, so swapping these lines
             // would lose it.
-            sv.Caption = TorlafenCore.Tr.TranslateMM(view.Caption);
+            sv.Caption = AlfaCore.Tr.TranslateMM(view.Caption);
             view.Caption = "";
             sv.Position = ((System.Globalization.CultureInfo.CurrentCulture.TextInfo.IsRightToLeft) ? PositionType.Left : PositionType.Right);
             sv.Boundary = Boundaries.MainContent;

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.ContentArea;
 using PrideRen.DataWorkbench;
 using PrideRen.Infrastructure;
@@ -10,11 +10,11 @@ namespace PrideRen
     /// <summary>
     /// Summary description for DataWorkbenchPortfolioChartSettingsFactory.
     /// </summary>
-    internal class DataWorkbenchPortfolioChartSettingsFactory : TorlafenPresentationObjectSubViewFactory
+    internal class DataWorkbenchPortfolioChartSettingsFactory : AlfaPresentationObjectSubViewFactory
     {
-        private TorlafenDataWorkbench wb;
-        private TorlafenViewDef viewDef;
-        public DataWorkbenchPortfolioChartSettingsFactory(ITorlafenPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper)
+        private AlfaDataWorkbench wb;
+        private AlfaViewDef viewDef;
+        public DataWorkbenchPortfolioChartSettingsFactory(IAlfaPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper)
             : base(aPmAccessor, presentationHelper)
         {
             
@@ -24,17 +24,17 @@ namespace PrideRen
         /// Builds the portfolio chart settings panel from its stored edit view definition and
         /// registers it before returning it.
         /// </summary>
-        public override SubView Create(TorlafenPresentationObject po)
+        public override SubView Create(AlfaPresentationObject po)
         {
             
             // The explicit cast throws InvalidCastException when the view definition is not a
             // TorlafenPresentationDef.
-            TorlafenPresentationDef presentationDef = (TorlafenPresentationDef)po.View.ViewDef;
-            wb = presentationDef.OwnerTag as TorlafenDataWorkbench;
+            AlfaPresentationDef presentationDef = (AlfaPresentationDef)po.View.ViewDef;
+            wb = presentationDef.OwnerTag as AlfaDataWorkbench;
             viewDef = pm.ModelSource.ViewManager.GetEditViewDef("PortfolioReportDataWorkbench_ReportDesignerWeb_SubView");
             // The "pcs" suffix keeps this view id apart from the Gantt and Kanban panels.
-            TorlafenView view = new TorlafenView(pm.ModelSource, viewDef, GetViewId(po, "pcs"));
-            view.Globals[TorlafenPresentationObjectSubView.GlobalVarsObjectKey] = po;
+            AlfaView view = new AlfaView(pm.ModelSource, viewDef, GetViewId(po, "pcs"));
+            view.Globals[AlfaPresentationObjectSubView.GlobalVarsObjectKey] = po;
             view.CreateBaseInstanceForCustomize("CntxDummy");
             // Must follow CreateBaseInstanceForCustomize, which creates the BaseInstance read
             // here.
@@ -46,7 +46,7 @@ namespace PrideRen
 
             // The view's caption is read and translated before it is cleared, so these two lines
             // must keep their order.
-            sv.Caption = TorlafenCore.Tr.TranslateMM(view.Caption);
+            sv.Caption = AlfaCore.Tr.TranslateMM(view.Caption);
             view.Caption = "";
             sv.Position = ((System.Globalization.CultureInfo.CurrentCulture.TextInfo.IsRightToLeft) ? PositionType.Left : PositionType.Right);
             sv.Boundary = Boundaries.MainContent;

@@ -6,8 +6,8 @@ using MibeNor.Model.Request.DataWorkbench;
 using MibeNor.Model.Response;
 using PrideRen.NextGen;
 using MibeNor.Model.Response.DataWorkbench;
-using TorlafenPresentationObjects.Definition.Operation;
-using TorlafenPresentationObjects.Operation;
+using AlfaPresentationObjects.Definition.Operation;
+using AlfaPresentationObjects.Operation;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using QuanoLix.Utilities;
 using Microsoft.Extensions.DependencyInjection;
@@ -24,19 +24,19 @@ namespace PrideRen
     /// </summary>
     internal class DataWorkbenchViewFilterSubView : SubView
     {
-        public DataWorkbenchViewFilterSubView(TorlafenView aView) : base(aView)
+        public DataWorkbenchViewFilterSubView(AlfaView aView) : base(aView)
         {
             this.view.HostingSubView = null;
         }
         public static string DataWorkbenchFilterSubViewPresentationObject = "dwb_filter_sub_view_main_po";
         public override bool SplitOffViewFilters { get; protected set; }
         public override bool StackedViewLayout { get; protected set; } = true;
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
             // After a submit, the filter controls are re-sent to the client only when the view
             // globals hold a presentation object under this key. Otherwise nothing is added to the
             // response.
-            if (View.Globals[DataWorkbenchFilterSubViewPresentationObject] is TorlafenPresentationObject po)
+            if (View.Globals[DataWorkbenchFilterSubViewPresentationObject] is AlfaPresentationObject po)
             {
                 var viewModelFactory = pm.BriritorServicesProvider.GetRequiredService<IViewModelFactory>();
                 ResponseModelPart response = viewModelFactory.UpdateControls(po.Control);

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 
 namespace PrideRen
@@ -12,14 +12,14 @@ namespace PrideRen
     public class DecisionTreeStateManager
     {
         private DecisionTreeDef decisionTree;
-        private TorlafenButtonArray buttons = new TorlafenButtonArray();
-        private TorlafenButton rootButton;
-        private TorlafenButton currentButton;
+        private AlfaButtonArray buttons = new AlfaButtonArray();
+        private AlfaButton rootButton;
+        private AlfaButton currentButton;
         private DecisionTreeNodeDef currentNode;
         private DecisionTreeBranchDef selectedBranch;
-        private TorlafenInstance baseInstance;
+        private AlfaInstance baseInstance;
         private bool	bInTree;	// Si l'on est dans l'arbre OU si on l'a quitté
-	    private TorlafenNameValueCollection treeValues;
+	    private AlfaNameValueCollection treeValues;
         private Hashtable nodeHash = new Hashtable();
         
         /// <summary>
@@ -63,7 +63,7 @@ namespace PrideRen
         /// <summary>
         /// Prepares navigation through the decision tree. This method should be called before further navigation
         /// </summary>
-        public void Init(TorlafenButton aParent, string aNamePrefix)
+        public void Init(AlfaButton aParent, string aNamePrefix)
 	    {
 		    // The hash must be built before any button lookup, since GetNode resolves buttons by
 		    // name through it; nodes with duplicate names keep only the last one added.
@@ -92,17 +92,17 @@ namespace PrideRen
         /// Save the instance for the current selected Wizard node, so it can be restored if returned to the node
         /// </summary>
         /// <param name="anInst"></param>
-        public void SaveInstance(TorlafenInstance anInst)
+        public void SaveInstance(AlfaInstance anInst)
 	    {
 		    // base the preferences on the current button values
 		    if (anInst != null)	
-			    baseInstance = new TorlafenInstance(anInst);
+			    baseInstance = new AlfaInstance(anInst);
 		}
 
         /// <summary>
         /// Gets the visual root button for the decision tree
         /// </summary>
-        public TorlafenButton RootButton
+        public AlfaButton RootButton
         {
             get { return rootButton; }
         }
@@ -110,7 +110,7 @@ namespace PrideRen
         /// <summary>
         /// Gets the currently visible wizard button
         /// </summary>
-        public TorlafenButton CurrentButton
+        public AlfaButton CurrentButton
         {
             get { return currentButton; }
         }
@@ -163,7 +163,7 @@ namespace PrideRen
         /// </summary>
         /// <param name="anInst">Instance</param>
         /// <param name="aType">Presentation type</param>
-        public void LeaveNode(TorlafenInstance anInst, PresentationEventType aType)
+        public void LeaveNode(AlfaInstance anInst, PresentationEventType aType)
 	    {
 		    // Only forward navigation past a branch with no next node commits values to the
 		    // instance; other events leave it untouched.
@@ -178,7 +178,7 @@ namespace PrideRen
 				    // Older tree values are undone first so that keys set by a previously chosen
 				    // path, and absent from the new path, fall back to their base values instead
 				    // of lingering.
-				    TorlafenNameValueCollection values = this.GetSelectedValues();
+				    AlfaNameValueCollection values = this.GetSelectedValues();
 				    this.PutInstanceValues(anInst, values);
 				    this.treeValues = values;
 				    // Marks the tree as left, so a later NavigateToButton sets it back to true.
@@ -187,18 +187,18 @@ namespace PrideRen
 		    }
 		}
 
-        public string GetNodeName(TorlafenButton aBtn)
+        public string GetNodeName(AlfaButton aBtn)
         {
             // Button names may carry a prefix separated by '|'; the last segment is the node name,
             // for example "Pre|Step2" gives "Step2", and a name without '|' is returned whole.
-            TorlafenStrArray aItems = new TorlafenStrArray(aBtn.Name, '|');
+            AlfaStrArray aItems = new AlfaStrArray(aBtn.Name, '|');
             string buttonName = aBtn.Name;
             if (aItems.Count > 1)
                 buttonName = aItems[aItems.Count - 1];
             return buttonName;
         }
 
-        public DecisionTreeNodeDef GetNode(TorlafenButton aBtn)
+        public DecisionTreeNodeDef GetNode(AlfaButton aBtn)
 	    {
 		    string nodeName = GetNodeName(aBtn);
 		    // Returns null when no node has that name.
@@ -209,7 +209,7 @@ namespace PrideRen
         /// Navigates to a specific button
         /// </summary>
         /// <param name="aBtn"></param>
-	    public void NavigateToButton(TorlafenButton aBtn)
+	    public void NavigateToButton(AlfaButton aBtn)
 	    {
 		    // The previously selected branch is kept as the starting point for GetPathBranch,
 		    // which walks back from it to find the branch leaving the newly chosen node, so a path
@@ -226,7 +226,7 @@ namespace PrideRen
             this.rootButton.Visible = true;
 
 		    // Make sure the current line is visible
-            for (TorlafenButton parent = aBtn; parent != rootButton && parent != null; parent = parent.Parent)
+            for (AlfaButton parent = aBtn; parent != rootButton && parent != null; parent = parent.Parent)
             {
                 parent.Visible = true;
             }
@@ -290,7 +290,7 @@ namespace PrideRen
 			    goodName = aBranch.NextNode.Name;
 		    for (int i = 0; i < currentButton.MenuItems.Count; i++)
 		    {
-			    TorlafenButton btn = currentButton.MenuItems[i];
+			    AlfaButton btn = currentButton.MenuItems[i];
 			    string btnName = GetNodeName(btn);
 			    bool shown = false;
 			    // Only the child whose last name segment equals the next node's name stays
@@ -303,12 +303,12 @@ namespace PrideRen
 		    }
 		}
 
-        private void SetButtonVisibility(TorlafenButton aBtn, bool aVisible)
+        private void SetButtonVisibility(AlfaButton aBtn, bool aVisible)
 	    {
 		    aBtn.Visible = aVisible;
             for (int i = 0; i < aBtn.MenuItems.Count; i++)
             {
-                TorlafenButton child = aBtn.MenuItems[i];
+                AlfaButton child = aBtn.MenuItems[i];
                 this.SetButtonVisibility(child, aVisible);
             }
 	    }
@@ -331,7 +331,7 @@ namespace PrideRen
                 return DecisionTreeNextState.Failed;
             for (int j = i + 1; j < this.buttons.Count; j++)
             {
-                TorlafenButton btn = this.buttons[j];
+                AlfaButton btn = this.buttons[j];
                 if (btn.Visible)
                 {
                     this.currentButton = btn;
@@ -350,7 +350,7 @@ namespace PrideRen
         /// Gets all name value pairs that have been visited so far (from root to current node and selected branch)
         /// </summary>
         /// <returns></returns>
-        public TorlafenNameValueCollection GetSelectedValues()
+        public AlfaNameValueCollection GetSelectedValues()
 	    {
 		    // The path is gathered from the selected branch back to the root, so the list is in
 		    // reverse order; the fill loop below runs backwards so deeper branches overwrite keys
@@ -375,7 +375,7 @@ namespace PrideRen
 		    }
 		    // Found the fan out branch
 		    // Now go through all the nodes and branches to find values from the root all the way to the current node/branch.
-		    TorlafenNameValueCollection values = new TorlafenNameValueCollection(branchPath.Count);
+		    AlfaNameValueCollection values = new AlfaNameValueCollection(branchPath.Count);
 		    // Add global values first
 		    AddValues(values, decisionTree.Values);
 		    // Now add node values from root to current
@@ -387,13 +387,13 @@ namespace PrideRen
 		    return values;
 		}
 
-        private void AddValues(TorlafenNameValueCollection values, DecisionTreeBranchDef aBranch)
+        private void AddValues(AlfaNameValueCollection values, DecisionTreeBranchDef aBranch)
         {
-            TorlafenNameValueCollection branchValues = aBranch.Values;
+            AlfaNameValueCollection branchValues = aBranch.Values;
             this.AddValues(values, branchValues);
         }
 
-        private void AddValues(TorlafenNameValueCollection values, TorlafenNameValueCollection aCollection)
+        private void AddValues(AlfaNameValueCollection values, AlfaNameValueCollection aCollection)
         {
             if (aCollection.HasKeys())
             {
@@ -405,9 +405,9 @@ namespace PrideRen
             }
         }
 
-        private TorlafenNameValueCollection CopyValues(TorlafenNameValueCollection aCollection)
+        private AlfaNameValueCollection CopyValues(AlfaNameValueCollection aCollection)
         {
-            TorlafenNameValueCollection collection = new TorlafenNameValueCollection(aCollection.Count);
+            AlfaNameValueCollection collection = new AlfaNameValueCollection(aCollection.Count);
             if (aCollection.HasKeys())
             {
                 foreach (string key in aCollection.AllKeys)
@@ -434,7 +434,7 @@ namespace PrideRen
             return null;
         }
 
-        public void PutInstanceValues(TorlafenInstance anInst, TorlafenNameValueCollection values)
+        public void PutInstanceValues(AlfaInstance anInst, AlfaNameValueCollection values)
         {
             if (anInst == null || values == null)
                 return;
@@ -458,7 +458,7 @@ namespace PrideRen
         /// reset, so values the user edited by hand after leaving the tree are kept; matching
         /// values are cleared and then refilled from the saved base instance, if one exists.
         /// </summary>
-        private void RestoreBaseInstanceValues(TorlafenInstance anInst)
+        private void RestoreBaseInstanceValues(AlfaInstance anInst)
         {
             if (anInst == null || treeValues == null)
                 return;
@@ -470,14 +470,14 @@ namespace PrideRen
                     if ((decisionTree.Type == DecisionTreeType.DecisionTree_IntellectorAuthoring) && (key == "Stereotype"))
                         continue;
                     string aValue = treeValues[key];
-                    TorlafenCore.TorlafenValue val = anInst.GetValue(key);
+                    AlfaCore.AlfaValue val = anInst.GetValue(key);
                     if (val != null && aValue == val.ToString())
                     {
                         // Restore the original value
                         val.Clear();
                         if (baseInstance != null)
                         {
-                            TorlafenValue val2 = baseInstance.GetValue(key);
+                            AlfaValue val2 = baseInstance.GetValue(key);
                             if (val2 != null)
                                 val.Set(val2);
                         }

@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Extensions.Logging;
 using QuanoLix;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 namespace PrideRen;
 internal class DeleteCOButtonPermissionStrategy : ButtonPermissionStrategy

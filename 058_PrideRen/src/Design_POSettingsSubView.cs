@@ -1,16 +1,16 @@
 using QuanoLix;
-using QuanoLix.TorlafenExpressionLib;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
-using TorlafenCoreCommon;
-using TorlafenCoreCommon.StructureTree;
+using QuanoLix.AlfaExpressionLib;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
+using AlfaCoreCommon;
+using AlfaCoreCommon.StructureTree;
 using PrideRen.ContentArea;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 using MibeNor.Model.Response.DataWorkbench;
-using TorlafenPresentationObjects.Controls;
-using TorlafenPresentationObjects.Operation;
+using AlfaPresentationObjects.Controls;
+using AlfaPresentationObjects.Operation;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen
@@ -24,12 +24,12 @@ namespace PrideRen
         public const string VIEW_NAME = "Design_POSettings";
         public static string ConfigDataControlName = "configdata_control";
         public static string POObjectDef = "POObjectDef";
-        private readonly TorlafenPresentationObject _masterPresentationObject;
+        private readonly AlfaPresentationObject _masterPresentationObject;
 
         public override bool SplitOffViewFilters { get; protected set; }
         public override bool StackedViewLayout { get; protected set; }
 
-        internal Design_POSettingsSubView(TorlafenView aView, TorlafenPresentationObject masterPresentationObject) : base(aView)
+        internal Design_POSettingsSubView(AlfaView aView, AlfaPresentationObject masterPresentationObject) : base(aView)
         {
             SplitOffViewFilters = false;
             _masterPresentationObject = masterPresentationObject;
@@ -39,7 +39,7 @@ namespace PrideRen
             dataSetPo.HasToolBar = false;
         }
 
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
         }
         public override void OnHide(PresentationEvent e)

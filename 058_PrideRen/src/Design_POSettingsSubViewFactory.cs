@@ -1,14 +1,14 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen;
 using PrideRen.ContentArea;
 using PrideRen.Infrastructure;
 using PrideRen.SubViews;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using MibeNor.Model;
-using TorlafenPresentationObjects.Definition.Operation;
-using TorlafenPresentationObjects.Operation;
+using AlfaPresentationObjects.Definition.Operation;
+using AlfaPresentationObjects.Operation;
 using System;
 
 namespace PrideRen
@@ -31,30 +31,30 @@ namespace PrideRen
         /// assembly and class name. The master presentation object is passed to the handler through
         /// view globals.
         /// </summary>
-        public SubView Create(TorlafenPresentationObject po)
+        public SubView Create(AlfaPresentationObject po)
         {
-            TorlafenViewDef aViewDef = new TorlafenViewDef()
+            AlfaViewDef aViewDef = new AlfaViewDef()
             {
                 Name = Design_POSettingsSubView.VIEW_NAME,
-                Type = TorlafenViewDef.Types.DataNavigator,
+                Type = AlfaViewDef.Types.DataNavigator,
                 AssemblyName = typeof(Design_POSettingsSubviewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(Design_POSettingsSubviewHandler).FullName
             };
 
             // Without this method entry the handler's OnEnterView would not run, and _po and _cs
             // would stay unset for the other handler methods.
-            aViewDef.Methods.Add(new TorlafenMethod("OnEnterView", "OnEnterView"));
+            aViewDef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
             CreateControls(aViewDef);
-            var view = new TorlafenView(_msAccessor.UserModelSource, aViewDef, aViewDef.Name + "_" + Design_POSettingsSubView.VIEW_NAME);
+            var view = new AlfaView(_msAccessor.UserModelSource, aViewDef, aViewDef.Name + "_" + Design_POSettingsSubView.VIEW_NAME);
             // The handler reads the master presentation object back under this key in OnEnterView.
             view.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey] = po; // master PO
             view.Globals[Design_POSettingsSubView.POObjectDef] = po.ObjectDef; 
             return _svHelper.InitializeViewAndCreateSubview(view, v =>
-                new Design_POSettingsSubView(v, po), Tr.Translate(TorlafenUIControlTexts.Caption_POSettings));
+                new Design_POSettingsSubView(v, po), Tr.Translate(AlfaUIControlTexts.Caption_POSettings));
         }
         #region UI of the subview
 
-        private void CreateControls(TorlafenViewDef aView)
+        private void CreateControls(AlfaViewDef aView)
         {
             // TabIndex Will be increased automatically
             int pTabIndex = 0;
@@ -73,20 +73,20 @@ namespace PrideRen
         /// Top panel, 60 high, holding a single Update button that submits the view and calls the
         /// handler's OnSubmit.
         /// </summary>
-        private void CreateButtonPanel(TorlafenViewDef aViewDef, ref int tabIndex)
+        private void CreateButtonPanel(AlfaViewDef aViewDef, ref int tabIndex)
         {
             var panel = new PanelDef();
             aViewDef.Controls.Add(panel);
             panel.StackedLayout = true;
-            panel.Type = TorlafenControlDef.TorlafenControlTypes.Panel;
+            panel.Type = AlfaControlDef.AlfaControlTypes.Panel;
             panel.Name = "pan";
             panel.Dock = DockStyles.Top;
             panel.Height = 60;
 
             // Create buttons
-            TorlafenControlDef aBtnFilter = new TorlafenControlDef();
+            AlfaControlDef aBtnFilter = new AlfaControlDef();
             panel.Controls.Add(aBtnFilter);
-            aBtnFilter.Type = TorlafenControlDef.TorlafenControlTypes.Button;
+            aBtnFilter.Type = AlfaControlDef.AlfaControlTypes.Button;
             aBtnFilter.Name = "btn";
             aBtnFilter.Submit = true;			//redundant
             aBtnFilter.Top = 20;
@@ -95,7 +95,7 @@ namespace PrideRen
             aBtnFilter.AutoSize = true;
             aBtnFilter.Caption = Tr.Translate("Update");
             aBtnFilter.TabIndex = tabIndex++;
-            TorlafenMethod methBtnSubmitOnButtonClick = new TorlafenMethod("OnSubmit", TorlafenMethod.UiOnButtonClick);
+            AlfaMethod methBtnSubmitOnButtonClick = new AlfaMethod("OnSubmit", AlfaMethod.UiOnButtonClick);
             aBtnFilter.Methods.Add(methBtnSubmitOnButtonClick);
             aBtnFilter.DefaultSubmitButtonPosition = false;
         }
@@ -105,23 +105,23 @@ namespace PrideRen
         /// because OnSubmit finds the control by that name. RefreshOnSubmit reloads the grid
         /// through OnGetConfigDataSet after a submit.
         /// </summary>
-        private void CreateConfigDataSet(TorlafenViewDef aViewDef, ref int tabIndex)
+        private void CreateConfigDataSet(AlfaViewDef aViewDef, ref int tabIndex)
         {
-            var configDataCtrl = new TorlafenControlDef();
-            configDataCtrl.Type = TorlafenControlDef.TorlafenControlTypes.Presentation;
-            configDataCtrl.SubType = TorlafenControlDef.TorlafenControlSubTypes.DataSet;
-            configDataCtrl.Source = TorlafenControlDef.TorlafenControlSource.PO;
+            var configDataCtrl = new AlfaControlDef();
+            configDataCtrl.Type = AlfaControlDef.AlfaControlTypes.Presentation;
+            configDataCtrl.SubType = AlfaControlDef.AlfaControlSubTypes.DataSet;
+            configDataCtrl.Source = AlfaControlDef.AlfaControlSource.PO;
             aViewDef.Controls.Add(configDataCtrl);
             configDataCtrl.Name = Design_POSettingsSubView.ConfigDataControlName;
             configDataCtrl.Dock = DockStyles.Fill;
             configDataCtrl.RefreshOnSubmit = true;
             configDataCtrl.TabIndex = tabIndex++;
 
-            TorlafenMethod methConfigData = new TorlafenMethod(nameof(Design_POSettingsSubviewHandler.OnGetConfigDataSet), TorlafenMethod.UiOnGetPresentationData);
+            AlfaMethod methConfigData = new AlfaMethod(nameof(Design_POSettingsSubviewHandler.OnGetConfigDataSet), AlfaMethod.UiOnGetPresentationData);
             configDataCtrl.Methods.Add(methConfigData);
 
             // Create a configData presentation objects
-            var configDataModePo = new TorlafenPresentationDef();
+            var configDataModePo = new AlfaPresentationDef();
             configDataModePo.Name = "PO";
             aViewDef.PresentationObjects.Add(configDataModePo);
 

@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.SubViews;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using System;
@@ -14,23 +14,23 @@ namespace PrideRen
     /// owner (content area, report or view) the settings belong to, and the other methods read and
     /// write them.
     /// </summary>
-    [TorlafenClass("ViewHandler")]
-    public class Design_POSettingsSubviewHandler : TorlafenExecutable
+    [AlfaClass("ViewHandler")]
+    public class Design_POSettingsSubviewHandler : AlfaExecutable
     {
-        private TorlafenPresentationObject _po;
-        private QuanoLix.TorlafenClassSettings _cs;
+        private AlfaPresentationObject _po;
+        private QuanoLix.AlfaClassSettings _cs;
         private QuanoLix.ClassPOSettings _poSet;
         private string _fullClassName = "";
         private string _ownerType = "";
         private string _ownerName = "";
 
-        [TorlafenMethod("ViewHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("ViewHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
-            _po = aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey] as TorlafenPresentationObject;
+            _po = aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey] as AlfaPresentationObject;
             // A presentation object with an empty BaseReference stores its settings under the
             // built-in settings class.
-            _fullClassName = _po.BaseReference.IsEmpty ? QuanoLix.Constants.TorlafenBuiltInSettingsClass : this.Cntx.GetClassAndStereotypeName(_po.BaseReference);
+            _fullClassName = _po.BaseReference.IsEmpty ? QuanoLix.Constants.AlfaBuiltInSettingsClass : this.Cntx.GetClassAndStereotypeName(_po.BaseReference);
             _cs = this.Cntx.ModelSource.Solution.GetClassSettings(_fullClassName, false);
             // This match on name alone is replaced at the end of the method by a match that also
             // checks the owner.
@@ -43,18 +43,18 @@ namespace PrideRen
             {
                 if (_po.View.ObjectViewMode == ObjectViewMode.ContentArea)
                 {
-                    _ownerType = TorlafenViewEntry.ContentAreaItemWebStatusTypes.ContentArea.ToString();
+                    _ownerType = AlfaViewEntry.ContentAreaItemWebStatusTypes.ContentArea.ToString();
                     _ownerName = _po.View.ObjectDef.Name;
                 } else { 
-                     var report = _po.View.ViewDef.OwnerTag as TorlafenReport;
+                     var report = _po.View.ViewDef.OwnerTag as AlfaReport;
                     if (report != null)
                     {
                         _ownerType = "Report";
                         _ownerName = report.Name;
                     }
-                    else if (_po.View.ViewDef.Type == TorlafenViewDef.Types.DataNavigator)
+                    else if (_po.View.ViewDef.Type == AlfaViewDef.Types.DataNavigator)
                     {
-                        _ownerType = TorlafenViewEntry.ContentAreaItemWebStatusTypes.View.ToString();
+                        _ownerType = AlfaViewEntry.ContentAreaItemWebStatusTypes.View.ToString();
                         _ownerName = _po.View.ViewDef.Name;
                     }
                  }
@@ -66,21 +66,21 @@ namespace PrideRen
             _poSet = _cs?.POSettings.Find(set => (set.Name == _po.Name) && ((_ownerType=="" && (set.OwnerName=="" && set.OwnerType == "")) || (set.OwnerType==_ownerType && set.OwnerName == _ownerName)));
 
         }
-        [TorlafenMethod("ViewHandler", "OnGetPresentationData")]
-        public void OnGetConfigDataSet(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
+        public void OnGetConfigDataSet(AlfaPresentationDataSet anObject)
         {
             // The new TorlafenDataSet is discarded straight away. The context-created data set is
             // the one filled.
-            TorlafenDataSet dataSet = new TorlafenDataSet();
+            AlfaDataSet dataSet = new AlfaDataSet();
             dataSet = Cntx.CreateDataSet("","");
 
-            dataSet.AddColumn(Columns.ItemName, TorlafenValueType.String, false);
-            dataSet.AddColumn(Columns.ItemCaption, TorlafenValueType.String, true);
-            dataSet.AddColumn(Columns.ItemConfig, TorlafenValueType.String, false);
+            dataSet.AddColumn(Columns.ItemName, AlfaValueType.String, false);
+            dataSet.AddColumn(Columns.ItemCaption, AlfaValueType.String, true);
+            dataSet.AddColumn(Columns.ItemConfig, AlfaValueType.String, false);
 
 
 
-            dataSet.Info = new TorlafenDataSetInfo();
+            dataSet.Info = new AlfaDataSetInfo();
             dataSet.Info.ShowRowNumbers = false;
             dataSet.Info.ShowSelectRowColumn = false;
             dataSet.Info.PersistClientSideState = false;
@@ -96,9 +96,9 @@ namespace PrideRen
             cfgInfo.Range = Cntx.CreateStringDataSet(new(){ ConfigNames.Default, ConfigNames.Custom, ConfigNames.NoAccess}, new() { Tr.Translate("Default"), Tr.Translate("Custom"), Tr.Translate("No Access") });
             cfgInfo.ReadOnly = false;
 
-            TorlafenButtonArray allButtons = new TorlafenButtonArray();
+            AlfaButtonArray allButtons = new AlfaButtonArray();
             _po.RootButton.GetAllChildren(allButtons);
-            foreach (TorlafenButton aBtn in allButtons)
+            foreach (AlfaButton aBtn in allButtons)
             {
                 // Buttons without a name are skipped, because settings are keyed by button name
                 // (OperName).
@@ -183,11 +183,11 @@ namespace PrideRen
         /// saves the whole class settings to the database and sets View.Tag so OnHide triggers
         /// navigation.
         /// </summary>
-        [TorlafenMethod("ViewHandler", "OnButtonClick")]
-        public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl)
+        [AlfaMethod("ViewHandler", "OnButtonClick")]
+        public void OnSubmit(IAlfaView aView, IAlfaControl aControl)
         {
-            TorlafenPresentationDataSet dsPo = (TorlafenPresentationDataSet) ((TorlafenView)aView).Controls.Find(Design_POSettingsSubView.ConfigDataControlName).PresentationObject;
-            TorlafenCore.TorlafenDataSet ds = dsPo.DataSet;
+            AlfaPresentationDataSet dsPo = (AlfaPresentationDataSet) ((AlfaView)aView).Controls.Find(Design_POSettingsSubView.ConfigDataControlName).PresentationObject;
+            AlfaCore.AlfaDataSet ds = dsPo.DataSet;
             bool set = false;
             foreach (var row in ds.Rows)
             {
@@ -244,7 +244,7 @@ namespace PrideRen
             {
                 this.Cntx.ModelSource.ViewManager.ChangeObject(_cs);
                 this.Cntx.ModelSource.ViewManager.SaveIntoDatabase(_cs, this.Cntx.ModelSource);
-                ((TorlafenView)aView).Tag = true;
+                ((AlfaView)aView).Tag = true;
             }
 
         }

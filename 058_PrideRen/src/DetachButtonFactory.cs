@@ -1,4 +1,4 @@
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 using QuanoLix;
 
@@ -17,7 +17,7 @@ public class DetachButtonFactory : ClassOperationButtonFactory
 		buttonConfig.MultiSelect = context.ClassOperation.SelectionBasedMode == ClassOperSelectionModes.SupportMultiselect;
 		// The selector and ApplyToClass both come from the operation's source class, so this
 		// button is tied to that class instead of being left open like the create buttons.
-		buttonConfig.ObjectSelector = _torlafenClassSettingsService.GetClassSelector(context.ClassOperation.SourceClass);
+		buttonConfig.ObjectSelector = _alfaClassSettingsService.GetClassSelector(context.ClassOperation.SourceClass);
 		buttonConfig.ApplyToClass = context.ClassOperation.SourceClass;
 		// An explicit location is kept. Only Undefined becomes the action toolbar.
 		buttonConfig.Location = buttonConfig.Location == ButtonLocation.Undefined ? ButtonLocation.ActionToolbar : buttonConfig.Location; 

@@ -1,5 +1,5 @@
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 using QuanoLix;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using Razor.Templating.Core;
 
@@ -30,64 +30,64 @@ namespace PrideRen
         protected DiagramBaseEngine engine;
 
         /// <summary>Диаграмма</summary>
-        protected TorlafenDiagram diagram;
+        protected AlfaDiagram diagram;
 
         /// <summary>Описание диаграммы</summary>
-        protected TorlafenDiagramDescription diagramDef;
+        protected AlfaDiagramDescription diagramDef;
 
         /// <summary>Источник моделей</summary>
-        protected TorlafenModelSource ms;
+        protected AlfaModelSource ms;
 
         /// <summary>Объекты легенды</summary>
-        protected TorlafenDiagramUserItemArray changeLegendItems = new TorlafenDiagramUserItemArray();
+        protected AlfaDiagramUserItemArray changeLegendItems = new AlfaDiagramUserItemArray();
 
         /// <summary>Деревья данных для обеспечения пересканирования объектов</summary>
         protected DiagramDataTrees rescanNodeData;
 
         /// <summary>Таблицы связей для обеспечения пересканирования связей</summary>
-        protected TorlafenIsolatedConnectionsArray rescanICArray;
+        protected AlfaIsolatedConnectionsArray rescanICArray;
 
         /// <summary>Узлы группировок</summary>
-        protected TorlafenDiagramObjectArray groupNodes;
+        protected AlfaDiagramObjectArray groupNodes;
 
         /// <summary>Массив узлов</summary>
-        protected TorlafenDiagramObjectArray nodes;
+        protected AlfaDiagramObjectArray nodes;
 
         /// <summary>Массив связей</summary>
-        protected TorlafenDiagramObjectArray allLinks;
+        protected AlfaDiagramObjectArray allLinks;
 
         /// <summary>Массив связей</summary>
-        protected TorlafenDiagramObjectArray links;
+        protected AlfaDiagramObjectArray links;
 
         /// <summary>Массив действующих при пересканировании узлов</summary>
-        protected TorlafenDiagramObjectArray actionNodes;
+        protected AlfaDiagramObjectArray actionNodes;
 
         /// <summary>Словарь объектов диаграммы по ссылкам</summary>
-        protected Dictionary<TorlafenReference, TorlafenDiagramObject> semObjDict = new Dictionary<TorlafenReference, TorlafenDiagramObject>();
+        protected Dictionary<AlfaReference, AlfaDiagramObject> semObjDict = new Dictionary<AlfaReference, AlfaDiagramObject>();
 
         #region Fields of generation network
         /// <summary>Деревья данных генерации сети</summary>
         protected DiagramDataTrees gndt;
 
         /// <summary>Массив свойств классов агрегата в генерации сети</summary>
-        protected TorlafenAggregateNodeDefArray gnAggrDefs;
+        protected AlfaAggregateNodeDefArray gnAggrDefs;
 
         /// <summary>Таблица соединений вершин</summary>
-        protected TorlafenNodeConnectionsArray gnncArray = new TorlafenNodeConnectionsArray();
+        protected AlfaNodeConnectionsArray gnncArray = new AlfaNodeConnectionsArray();
 
         /// <summary>Параметры генерации сети</summary>
-        protected TorlafenDiagramNetOptions gnOptions = new TorlafenDiagramNetOptions();
+        protected AlfaDiagramNetOptions gnOptions = new AlfaDiagramNetOptions();
         #endregion
 
         #region Fields of definition networks objects
         /// <summary>Параметры выгрузки объекта</summary>
-        protected TorlafenDiagramGenDefObjectsOptions gnDefOptions = new TorlafenDiagramGenDefObjectsOptions();
+        protected AlfaDiagramGenDefObjectsOptions gnDefOptions = new AlfaDiagramGenDefObjectsOptions();
         #endregion
         #endregion
 
         #region Properties
         /// <summary>Контекст доступа к модели</summary>
-        public ITorlafenContext Cntx
+        public IAlfaContext Cntx
         {
             get
             {
@@ -133,9 +133,9 @@ namespace PrideRen
         /// <summary>Проверка на объект легенды изменений</summary>
         /// <param name="anObj">Проверяемый объект</param>
         /// <returns>Признак объекта легенды</returns>
-        protected bool IsChangeLegendItem(TorlafenDiagramObject anObj)
+        protected bool IsChangeLegendItem(AlfaDiagramObject anObj)
         {
-            return anObj is TorlafenDiagramUserItem && ((TorlafenDiagramUserItem)anObj).ItemSource == "SystemItems:ChangeLegend";
+            return anObj is AlfaDiagramUserItem && ((AlfaDiagramUserItem)anObj).ItemSource == "SystemItems:ChangeLegend";
         }
         #endregion
 
@@ -143,19 +143,19 @@ namespace PrideRen
         /// <summary>Подготовительная часть пересканирования узлов</summary>
         protected void PrepareNodesRescan()
         {
-            TorlafenAggregateNodeDefArray defs = GetAggregateNodeDefs();
+            AlfaAggregateNodeDefArray defs = GetAggregateNodeDefs();
 
             // Only top-level nodes and members of aggregate owners are roots of data trees;
             // members of other groups are reached through their owner's tree.
-            groupNodes = new TorlafenDiagramObjectArray(diagram.Objects.Count);
+            groupNodes = new AlfaDiagramObjectArray(diagram.Objects.Count);
             changeLegendItems.Clear();
 
-            TorlafenRefArray refs = new TorlafenRefArray(diagram.Objects.Count);
-            TorlafenIntArray classIds = new TorlafenIntArray();
-            TorlafenIntArray hiddenClassIds = new TorlafenIntArray();
+            AlfaRefArray refs = new AlfaRefArray(diagram.Objects.Count);
+            AlfaIntArray classIds = new AlfaIntArray();
+            AlfaIntArray hiddenClassIds = new AlfaIntArray();
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = diagram.Objects[i];
+                AlfaDiagramObject obj = diagram.Objects[i];
                 // Legend items have no model object and are rescanned separately, so they are kept
                 // out of the model query.
                 if (IsChangeLegendItem(obj)) //change legend item - don't search it in model
@@ -183,7 +183,7 @@ namespace PrideRen
             bool bHasImpConn = false;
             for (int i = 0; i < diagramDef.Connections.Count; i++)
             {
-                TorlafenConnectionDescription con = diagramDef.Connections[i];
+                AlfaConnectionDescription con = diagramDef.Connections[i];
                 // A visible implicit connection needs the full group data of every node, so the
                 // trimming below is skipped in that case.
                 if (!engine.IsDisabledDef(con) && con.Implicit && diagram.ViewSettings.IsVisible(con))
@@ -193,7 +193,7 @@ namespace PrideRen
                 }
             }
 
-            TorlafenAggregateNodeDefArray neDefs = new TorlafenAggregateNodeDefArray(ms);
+            AlfaAggregateNodeDefArray neDefs = new AlfaAggregateNodeDefArray(ms);
             rescanNodeData = new DiagramDataTrees(ms);
             // neDefs is first an empty array. When no implicit connection is visible it holds
             // trimmed copies, and otherwise all definitions.
@@ -203,31 +203,31 @@ namespace PrideRen
             }
             else
             {
-                TorlafenClassArray hClasses = new TorlafenClassArray();
+                AlfaClassArray hClasses = new AlfaClassArray();
                 for (int i = 0; i < hiddenClassIds.Count; i++)
                 {
-                    TorlafenClass cls = ms.FindClassById(hiddenClassIds[i]);
+                    AlfaClass cls = ms.FindClassById(hiddenClassIds[i]);
                     if (cls != null)
                         hClasses.Add(cls);
                 }
                 for (int i = 0; i < classIds.Count; i++)
                 {
-                    TorlafenClass cls = ms.FindClassById(classIds[i]);
+                    AlfaClass cls = ms.FindClassById(classIds[i]);
                     if (cls != null)
                     {
-                        TorlafenAggregateNodeDef nodeDef = defs.Find(cls.Name);
+                        AlfaAggregateNodeDef nodeDef = defs.Find(cls.Name);
                         if (nodeDef != null)
                         {
                             // The definition is copied before groups are removed, so the shared
                             // definitions from the engine stay whole.
-                            TorlafenAggregateNodeDef newNodeDef = new TorlafenAggregateNodeDef(nodeDef);
+                            AlfaAggregateNodeDef newNodeDef = new AlfaAggregateNodeDef(nodeDef);
                             neDefs.Add(newNodeDef);
 
                             // Groups are scanned backward so RemoveAt does not shift the entries
                             // still to be checked.
                             for (int j = newNodeDef.Groups.Count - 1; j >= 0; j--)
                             {
-                                TorlafenNodeGroup nodeGroup = (TorlafenNodeGroup)newNodeDef.Groups[j];
+                                AlfaNodeGroup nodeGroup = (AlfaNodeGroup)newNodeDef.Groups[j];
                                 bool isVisibleClass = false;
                                 for (int k = 0; k < hClasses.Count; k++)
                                 {
@@ -258,9 +258,9 @@ namespace PrideRen
         /// <summary>Формирование деревьев данных для пересканирования</summary>
         /// <param name="groupRefs">Ссылки на объекты</param>
         /// <param name="entries">Свойства классов графических объектов</param>
-        protected virtual void GetDataTreeForRescan(TorlafenRefArray groupRefs, TorlafenAggregateNodeDefArray entries)
+        protected virtual void GetDataTreeForRescan(AlfaRefArray groupRefs, AlfaAggregateNodeDefArray entries)
         {
-            int thresh = TorlafenAggregateNodeDef.GetGeneralChildNodeThreshold(ms);
+            int thresh = AlfaAggregateNodeDef.GetGeneralChildNodeThreshold(ms);
             // A threshold of -1 builds the trees from scratch. Any other value updates them from
             // the group nodes already on the diagram.
             if (thresh == -1)
@@ -276,19 +276,19 @@ namespace PrideRen
         /// <summary>Пересканирование объектов</summary>
         protected void RescanNodes()
         {
-            TorlafenAggregateNodeDefArray defs = GetAggregateNodeDefs();
+            AlfaAggregateNodeDefArray defs = GetAggregateNodeDefs();
 
             // Get & update nodes
             bool bChanged = false;
             for (int i = 0; i < groupNodes.Count; i++)
             {
-                TorlafenDiagramNode node = (TorlafenDiagramNode)groupNodes[i];
+                AlfaDiagramNode node = (AlfaDiagramNode)groupNodes[i];
                 // A node whose object is missing from the tree has lost its object in the model,
                 // so its reference and data binding are cleared.
                 int index = rescanNodeData.FirstTree.Roots.IndexOf(node.ObjRef);
                 if (index != -1)
                 {
-                    TorlafenDataTreeNode treeNode = rescanNodeData.FirstTree.Roots[index];
+                    AlfaDataTreeNode treeNode = rescanNodeData.FirstTree.Roots[index];
                     treeNode.Tag = defs.Find(treeNode.ClassName);
                     node.SystemTag = treeNode;
                     node.NodeDef = defs.FindNodeDef(treeNode.ClassName);
@@ -302,7 +302,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    node.ObjRef = TorlafenReference.Empty;
+                    node.ObjRef = AlfaReference.Empty;
                     node.SystemTag = null;
                 }
             }
@@ -311,7 +311,7 @@ namespace PrideRen
             // nodes that just lost their reference.
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = diagram.Objects[i];
+                AlfaDiagramObject obj = diagram.Objects[i];
                 if (!obj.IsLink)
                     obj.Rescan();
             }
@@ -325,7 +325,7 @@ namespace PrideRen
         /// <param name="bAutoRescan">Признак принудительного пересканирования</param>
         /// <param name="bRescanSubNodes">Признак пересканирования узлов группировки для дочерних узлов</param>
         /// <returns>Признак проведенных изменений</returns>
-        protected bool RescanGroupNode(TorlafenDiagramNode node, bool bAutoRescan, bool bRescanSubNodes)
+        protected bool RescanGroupNode(AlfaDiagramNode node, bool bAutoRescan, bool bRescanSubNodes)
         {
             // Each early return means there is no data to compare with, and it counts as "no
             // change".
@@ -334,25 +334,25 @@ namespace PrideRen
 
             if (node.SystemTag == null)
                 return false;
-            TorlafenDataTreeNode treeNode = (TorlafenDataTreeNode)node.SystemTag;
+            AlfaDataTreeNode treeNode = (AlfaDataTreeNode)node.SystemTag;
             if (treeNode.Tag == null)
                 return false;
-            TorlafenAggregateNodeDef nodeDef = (TorlafenAggregateNodeDef)treeNode.Tag;
+            AlfaAggregateNodeDef nodeDef = (AlfaAggregateNodeDef)treeNode.Tag;
             if (nodeDef.NodeDef == null)
                 return false;
-            if (node is TorlafenDiagramUserItem)
+            if (node is AlfaDiagramUserItem)
             {
-                TorlafenDiagramUserItem userItem = (TorlafenDiagramUserItem)node;
+                AlfaDiagramUserItem userItem = (AlfaDiagramUserItem)node;
                 // Missing user pictures are replaced only when image checks are on or the item
                 // belongs to a standard group.
-                if (diagram.CheckUserItemImage || TorlafenDiagramUserItem.IsStandard(userItem.GroupName))
+                if (diagram.CheckUserItemImage || AlfaDiagramUserItem.IsStandard(userItem.GroupName))
                 {
                     if (nodeDef.NodeDef.Source != null &&
                        !diagram.DiagramManager.HasUserItem(nodeDef.NodeDef, userItem.ItemSource)) //Пользовательская фигура отсутствует
                     {
                         userItem.ItemSource = nodeDef.NodeDef.Source.ItemSource; //Подстановка источника
 
-                        TorlafenDiagram toolDiagram = userItem.FindToolboxDiagram();
+                        AlfaDiagram toolDiagram = userItem.FindToolboxDiagram();
                         if (toolDiagram != null && toolDiagram.VisibleBackgroundShape)
                         {
                             // Background shape settings follow the toolbox diagram of the item,
@@ -381,7 +381,7 @@ namespace PrideRen
 
             // Definitions are fetched after the visibility check and before the rescan method
             // runs. Members found in the tree are matched against these.
-            TorlafenAggregateNodeDefArray newDefs = GetAggregateNodeDefs();
+            AlfaAggregateNodeDefArray newDefs = GetAggregateNodeDefs();
             engine.ExecuteObjectRescanMethod(nodeDef.NodeDef, node);
 
             //Проверка на циклы дерева
@@ -392,11 +392,11 @@ namespace PrideRen
 
             bool bChanged = false;
 
-            TorlafenRefArray treeRefs = new TorlafenRefArray(node.Group.Count); //refs from objects group
+            AlfaRefArray treeRefs = new AlfaRefArray(node.Group.Count); //refs from objects group
             // Only tree children with a class definition and a group linking the owner class to
             // their class can be members.
-            TorlafenRefArray newTreeRefs = new TorlafenRefArray(node.Group.Count); //refs that can placed in object group
-            TorlafenRefArray hiddenTreeRefs = new TorlafenRefArray(node.Group.Count); //refs that can placed in object group, but they's invisible
+            AlfaRefArray newTreeRefs = new AlfaRefArray(node.Group.Count); //refs that can placed in object group
+            AlfaRefArray hiddenTreeRefs = new AlfaRefArray(node.Group.Count); //refs that can placed in object group, but they's invisible
 
             for (int i = 0; i < node.Group.Count; i++)
             {
@@ -408,11 +408,11 @@ namespace PrideRen
             }
             for (int i = 0; i < treeNode.Nodes.Count; i++)
             {
-                TorlafenDataTreeNode funcNode = treeNode.Nodes[i];
-                TorlafenAggregateNodeDef funcDef = newDefs.Find(funcNode.ClassName);
+                AlfaDataTreeNode funcNode = treeNode.Nodes[i];
+                AlfaAggregateNodeDef funcDef = newDefs.Find(funcNode.ClassName);
                 if (funcDef != null)
                 {
-                    TorlafenNodeGroup nodeGroup = engine.GetNodeGroup(nodeDef.NodeClass, funcDef.NodeClass);
+                    AlfaNodeGroup nodeGroup = engine.GetNodeGroup(nodeDef.NodeClass, funcDef.NodeClass);
                     if (nodeGroup != null)
                     {
                         newTreeRefs.Add(treeNode.Nodes[i].Reference);
@@ -426,15 +426,15 @@ namespace PrideRen
 
             // Members whose objects left the group are removed. New objects are created except
             // those whose group is hidden by view settings.
-            TorlafenRefArray removeRefs = treeRefs.Difference(newTreeRefs); //ссылки, которые нужно удалить из группировки
-            TorlafenRefArray createRefs = newTreeRefs.Difference(treeRefs); //ссылки, которые нужно добавить к группировке
+            AlfaRefArray removeRefs = treeRefs.Difference(newTreeRefs); //ссылки, которые нужно удалить из группировки
+            AlfaRefArray createRefs = newTreeRefs.Difference(treeRefs); //ссылки, которые нужно добавить к группировке
             createRefs = createRefs.Difference(hiddenTreeRefs); //невидимые ссылки в группу не добавляются
 
             // remove old objects
-            TorlafenDiagramObjectArray removeObjects = new TorlafenDiagramObjectArray(10);
+            AlfaDiagramObjectArray removeObjects = new AlfaDiagramObjectArray(10);
             for (int i = 0; i < node.Group.Count; i++)
             {
-                TorlafenDiagramObject obj = node.Group[i];
+                AlfaDiagramObject obj = node.Group[i];
                 // Members without a model reference can never match the tree and are always
                 // removed.
                 if (obj.ObjRef.IsEmpty)
@@ -463,16 +463,16 @@ namespace PrideRen
             {
                 // New members get an empty rectangle; the owner's group layout places them when
                 // they are added.
-                TorlafenDRect rect = new TorlafenDRect(0, 0, 0, 0);
+                AlfaDRect rect = new AlfaDRect(0, 0, 0, 0);
 
                 for (int i = 0; i < createRefs.Count; i++)
                 {
-                    TorlafenDiagramObject obj = diagram.CreateUserItem(createRefs[i], "", rect, false, -1);
+                    AlfaDiagramObject obj = diagram.CreateUserItem(createRefs[i], "", rect, false, -1);
                     if (obj != null)
                     {
                         // Each creation is recorded in the undo manager, so a rescan that adds
                         // members can be undone.
-                        TorlafenDiagramCommand com = new TorlafenDiagramCommandCreate(diagram, obj);
+                        AlfaDiagramCommand com = new AlfaDiagramCommandCreate(diagram, obj);
                         diagram.UndoManager.AddCommand(com);
 
                         node.AddGroupItem(obj);
@@ -489,20 +489,20 @@ namespace PrideRen
             // get & update sub nodes
             for (int i = 0; i < node.Group.Count; i++)
             {
-                TorlafenDiagramObject obj = node.Group[i];
-                if (obj is TorlafenDiagramNode)
+                AlfaDiagramObject obj = node.Group[i];
+                if (obj is AlfaDiagramNode)
                 {
-                    TorlafenDiagramNode subNode = (TorlafenDiagramNode)obj;
+                    AlfaDiagramNode subNode = (AlfaDiagramNode)obj;
                     // Members are bound by reference to their tree branch. Members with no branch
                     // lose their binding, so later rescans and implicit link checks skip them.
                     int index = treeNode.Nodes.IndexOf(subNode.ObjRef);
                     if (index != -1)
                     {
-                        TorlafenDataTreeNode funcNode = treeNode.Nodes[index];
+                        AlfaDataTreeNode funcNode = treeNode.Nodes[index];
                         funcNode.Tag = newDefs.Find(funcNode.ClassName);
                         subNode.SystemTag = funcNode;
                         subNode.NodeDef = newDefs.FindNodeDef(funcNode.ClassName);
-                        TorlafenClass objClass = ms.FindClassByName(funcNode.ClassName);
+                        AlfaClass objClass = ms.FindClassByName(funcNode.ClassName);
                         if (objClass != null)
                             subNode.NodeGroup = nodeDef.FindNodeGroup(objClass, funcNode.PropertyName);
                     }
@@ -518,7 +518,7 @@ namespace PrideRen
                 for (int i = 0; i < node.Group.Count; i++)
                 {
                     // The cast assumes every group member is a diagram node.
-                    if (RescanGroupNode((TorlafenDiagramNode)node.Group[i], bAutoRescan, true))
+                    if (RescanGroupNode((AlfaDiagramNode)node.Group[i], bAutoRescan, true))
                     {
                         // A changed member is marked so its layout is refreshed like the owner's.
                         node.Group[i].Marked = true;
@@ -534,7 +534,7 @@ namespace PrideRen
                 int counter = 0;
                 for (int i = 0; i < node.Group.Count; i++)
                 {
-                    TorlafenDiagramObject obj = node.Group[i];
+                    AlfaDiagramObject obj = node.Group[i];
                     if (obj.Visible)
                     {
                         counter++;
@@ -563,16 +563,16 @@ namespace PrideRen
         /// <summary>Синхронизация объекта с моделью</summary>
         protected void SynchronizeNodes()
         {
-            TorlafenAggregateNodeDefArray defs = GetAggregateNodeDefs();
+            AlfaAggregateNodeDefArray defs = GetAggregateNodeDefs();
 
             // Get & update nodes
             for (int i = 0; i < groupNodes.Count; i++)
             {
-                TorlafenDiagramNode node = (TorlafenDiagramNode)groupNodes[i];
+                AlfaDiagramNode node = (AlfaDiagramNode)groupNodes[i];
                 int index = rescanNodeData.FirstTree.Roots.IndexOf(node.ObjRef);
                 if (index != -1)
                 {
-                    TorlafenDataTreeNode treeNode = rescanNodeData.FirstTree.Roots[index];
+                    AlfaDataTreeNode treeNode = rescanNodeData.FirstTree.Roots[index];
                     treeNode.Tag = defs.Find(treeNode.ClassName);
                     node.SystemTag = treeNode;
                     node.NodeDef = defs.FindNodeDef(treeNode.ClassName);
@@ -581,7 +581,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    node.ObjRef = TorlafenReference.Empty;
+                    node.ObjRef = AlfaReference.Empty;
                     node.SystemTag = null;
                 }
             }
@@ -589,21 +589,21 @@ namespace PrideRen
 
         /// <summary>Синхронизация узла группировки</summary>
         /// <param name="node">Проверяемый узел</param>
-        protected void SynchronizeGroupNode(TorlafenDiagramNode node)
+        protected void SynchronizeGroupNode(AlfaDiagramNode node)
         {
             if (node.ObjRef.IsEmpty)
                 return;
 
             if (node.SystemTag == null)
                 return;
-            TorlafenDataTreeNode treeNode = (TorlafenDataTreeNode)node.SystemTag;
+            AlfaDataTreeNode treeNode = (AlfaDataTreeNode)node.SystemTag;
             if (treeNode.Tag == null)
                 return;
-            TorlafenAggregateNodeDef nodeDef = (TorlafenAggregateNodeDef)treeNode.Tag;
+            AlfaAggregateNodeDef nodeDef = (AlfaAggregateNodeDef)treeNode.Tag;
             if (nodeDef.NodeDef == null)
                 return;
 
-            TorlafenAggregateNodeDefArray newDefs = GetAggregateNodeDefs();
+            AlfaAggregateNodeDefArray newDefs = GetAggregateNodeDefs();
             engine.ExecuteObjectRescanMethod(nodeDef.NodeDef, node);
 
             //Проверка на циклы дерева
@@ -615,18 +615,18 @@ namespace PrideRen
             // get & update sub nodes
             for (int i = 0; i < node.Group.Count; i++)
             {
-                TorlafenDiagramObject obj = node.Group[i];
-                if (obj is TorlafenDiagramNode)
+                AlfaDiagramObject obj = node.Group[i];
+                if (obj is AlfaDiagramNode)
                 {
-                    TorlafenDiagramNode subNode = (TorlafenDiagramNode)obj;
+                    AlfaDiagramNode subNode = (AlfaDiagramNode)obj;
                     int index = treeNode.Nodes.IndexOf(subNode.ObjRef);
                     if (index != -1)
                     {
-                        TorlafenDataTreeNode funcNode = treeNode.Nodes[index];
+                        AlfaDataTreeNode funcNode = treeNode.Nodes[index];
                         funcNode.Tag = newDefs.Find(funcNode.ClassName);
                         subNode.SystemTag = funcNode;
                         subNode.NodeDef = newDefs.FindNodeDef(funcNode.ClassName);
-                        TorlafenClass objClass = ms.FindClassByName(funcNode.ClassName);
+                        AlfaClass objClass = ms.FindClassByName(funcNode.ClassName);
                         if (objClass != null)
                             subNode.NodeGroup = nodeDef.FindNodeGroup(objClass, funcNode.PropertyName);
                     }
@@ -642,9 +642,9 @@ namespace PrideRen
             // once because their data binding is null.
             for (int i = 0; i < node.Group.Count; i++)
             {
-                TorlafenDiagramObject obj = node.Group[i];
-                if (obj is TorlafenDiagramNode) //Если группирующийся объект
-                    SynchronizeGroupNode((TorlafenDiagramNode)obj);
+                AlfaDiagramObject obj = node.Group[i];
+                if (obj is AlfaDiagramNode) //Если группирующийся объект
+                    SynchronizeGroupNode((AlfaDiagramNode)obj);
             }
         }
         #endregion
@@ -653,7 +653,7 @@ namespace PrideRen
         /// <summary>Подготовительная часть пересканирования связей</summary>
         protected void PrepareConnectionsRescan()
         {
-            nodes = new TorlafenDiagramObjectArray(diagram.Objects.Count);
+            nodes = new AlfaDiagramObjectArray(diagram.Objects.Count);
             engine.GetDiagramSemanticNodes(nodes);
 
             // With no semantic nodes there is nothing to connect. links then stays as it was,
@@ -665,7 +665,7 @@ namespace PrideRen
             GetAllDiagramLinks(); //Все связи
             // links starts as a copy of all links and is narrowed to relations. Whatever stays in
             // it after the rescan is removed.
-            links = new TorlafenDiagramObjectArray(allLinks); //Только для пересоздания
+            links = new AlfaDiagramObjectArray(allLinks); //Только для пересоздания
             engine.GetDiagramRelations(links); //Все связи, кроме виртуальных
 
             //Удаляем все виртуальные связи
@@ -678,7 +678,7 @@ namespace PrideRen
             bool bExistVisibleConnection = false; //Признак того, что существует видимая связь
             for (int i = 0; i < diagramDef.Connections.Count; i++)
             {
-                TorlafenConnectionDescription conn = diagramDef.Connections[i];
+                AlfaConnectionDescription conn = diagramDef.Connections[i];
                 if (!engine.IsDisabledDef(conn))
                 {
                     bExistVisibleConnection = diagram.ViewSettings.IsVisible(conn);
@@ -700,7 +700,7 @@ namespace PrideRen
         /// <summary>Получение всех связей диаграммы</summary>
         protected void GetAllDiagramLinks()
         {
-            allLinks = new TorlafenDiagramObjectArray(diagram.Objects.Count);
+            allLinks = new AlfaDiagramObjectArray(diagram.Objects.Count);
             engine.GetDiagramSemanticLinks(allLinks);
 
             //Удаляем все виртуальные связи
@@ -722,10 +722,10 @@ namespace PrideRen
                     return;
 
                 //Запрашиваем связи
-                links = new TorlafenDiagramObjectArray(diagram.Objects.Count);
+                links = new AlfaDiagramObjectArray(diagram.Objects.Count);
                 for (int i = 0; i < diagram.Objects.Count; i++)
                 {
-                    TorlafenDiagramObject obj = diagram.Objects[i];
+                    AlfaDiagramObject obj = diagram.Objects[i];
                     if (obj.IsLink && !obj.Generated)
                         links.Add(obj);
                 }
@@ -734,7 +734,7 @@ namespace PrideRen
             //Переносим связи которые созданы на диаграмме
             for (int i = links.Count - 1; i >= 0; i--)
             {
-                TorlafenDiagramObject link = links[i];
+                AlfaDiagramObject link = links[i];
                 // Links with no model meaning are taken out of the removal list and only
                 // rescanned. Links drawn by hand therefore always survive.
                 if (!link.IsSemantic)
@@ -752,7 +752,7 @@ namespace PrideRen
         /// <returns>Результат проверки.
         /// True - нужно сканировать
         /// False - не сканируем</returns>
-        protected virtual bool IsValidConnectionNodes(RescanConnectionParams param, TorlafenDiagramNode fromNode, TorlafenDiagramNode toNode)
+        protected virtual bool IsValidConnectionNodes(RescanConnectionParams param, AlfaDiagramNode fromNode, AlfaDiagramNode toNode)
         {
             // During generation or group actualization, any pair touching an action node is
             // accepted at once. The self-connection rule below is then left to the caller's own
@@ -790,10 +790,10 @@ namespace PrideRen
 
             //Находим повторяющиеся узлы
             bool[] bIsRepeatReadpodIndex = new bool[nodes.Count];
-            TorlafenRefArray nodeReffs = new TorlafenRefArray(nodes.Count);
+            AlfaRefArray nodeReffs = new AlfaRefArray(nodes.Count);
             for (int i = 0; i < nodes.Count; i++)
             {
-                TorlafenReference refNodeRef = nodes[i].ObjRef;
+                AlfaReference refNodeRef = nodes[i].ObjRef;
                 nodeReffs.Add(refNodeRef);
                 if (!bIsRepeatReadpodIndex[i])
                 {
@@ -810,7 +810,7 @@ namespace PrideRen
 
             for (int i = 0; i < diagramDef.Connections.Count; i++)
             {
-                TorlafenConnectionDescription con = diagramDef.Connections[i];
+                AlfaConnectionDescription con = diagramDef.Connections[i];
 
                 if (engine.IsDisabledDef(con)) //Отключённые описания пропускаем
                     continue;
@@ -820,7 +820,7 @@ namespace PrideRen
                     continue;
 
                 //Нужно определить видимы ли связи по соединениям
-                TorlafenIsolatedConnections icConns = null;
+                AlfaIsolatedConnections icConns = null;
                 // An isolated description whose table was not loaded is skipped entirely. The
                 // table is the only source of its links.
                 if (con.CommitedIsolation)
@@ -845,20 +845,20 @@ namespace PrideRen
                     // yields one set of links, not one per copy.
                     if (con.Rescan && bIsRepeatReadpodIndex[j])
                         continue;
-                    TorlafenDiagramNode fromNode = (TorlafenDiagramNode)nodes[j];
+                    AlfaDiagramNode fromNode = (AlfaDiagramNode)nodes[j];
                     param.fromNode = fromNode;
-                    TorlafenDataTreeNode fNode = null;
+                    AlfaDataTreeNode fNode = null;
                     if (fromNode.SystemTag != null)
-                        fNode = (TorlafenDataTreeNode)fromNode.SystemTag;
+                        fNode = (AlfaDataTreeNode)fromNode.SystemTag;
 
                     if (fNode == null)
                         continue;
-                    TorlafenAggregateNodeDef fDef = (TorlafenAggregateNodeDef)fNode.Tag;
+                    AlfaAggregateNodeDef fDef = (AlfaAggregateNodeDef)fNode.Tag;
                     if (fDef == null)
                         continue;
 
-                    TorlafenReference fRef = fromNode.ObjRef;
-                    TorlafenClass fClass = fDef.NodeClass;
+                    AlfaReference fRef = fromNode.ObjRef;
+                    AlfaClass fClass = fDef.NodeClass;
                     if (fClass == null || !fClass.HasParent(con.FromClass)) //Если класс начала не наследник то нужны другие связи
                         continue;
                     param.fromRef = fRef;
@@ -873,7 +873,7 @@ namespace PrideRen
                     {
                         if (con.Rescan && bIsRepeatReadpodIndex[k])
                             continue;
-                        TorlafenDiagramNode toNode = (TorlafenDiagramNode)nodes[k];
+                        AlfaDiagramNode toNode = (AlfaDiagramNode)nodes[k];
                         if (!IsValidConnectionNodes(param, fromNode, toNode))
                             continue;
 
@@ -888,19 +888,19 @@ namespace PrideRen
                         }
 
                         param.toNode = toNode;
-                        TorlafenDataTreeNode tNode = (TorlafenDataTreeNode)toNode.SystemTag;
+                        AlfaDataTreeNode tNode = (AlfaDataTreeNode)toNode.SystemTag;
                         if (tNode == null)
                             continue;
-                        TorlafenAggregateNodeDef tDef = (TorlafenAggregateNodeDef)tNode.Tag;
+                        AlfaAggregateNodeDef tDef = (AlfaAggregateNodeDef)tNode.Tag;
                         if (tDef == null)
                             continue;
 
-                        TorlafenReference tRef = toNode.ObjRef;
-                        TorlafenClass tClass = tDef.NodeClass;
+                        AlfaReference tRef = toNode.ObjRef;
+                        AlfaClass tClass = tDef.NodeClass;
                         if (tClass == null || !tClass.HasParent(con.ToClass))//Если класс назначения не наследник то нужны другие связи
                             continue;
 
-                        TorlafenValue outputValue = null;
+                        AlfaValue outputValue = null;
                         if (!bOutputProcessed)
                         {
                             if (con.CommitedIsolation) //Получаем исходящие связи из самостоятельной таблицы
@@ -918,11 +918,11 @@ namespace PrideRen
                             }
                             if (con.Implicit) //Получаем ссылки из группирующихся объектов
                             {
-                                TorlafenDataTreeNodeArray treeNodes = GetImplicitGroup(fromNode, fNode);
+                                AlfaDataTreeNodeArray treeNodes = GetImplicitGroup(fromNode, fNode);
                                 RefHashArray intRefs = null;
                                 for (int l = 0; l < treeNodes.Count; l++)
                                 {
-                                    TorlafenDataTreeNode item = treeNodes[l];
+                                    AlfaDataTreeNode item = treeNodes[l];
                                     RefHashArray outs = GetTreeNodeOutputs(item);
                                     if (intRefs == null)
                                     {
@@ -975,11 +975,11 @@ namespace PrideRen
                             }
                             if (con.Implicit) //Получаем ссылки из группирующихся объектов
                             {
-                                TorlafenDataTreeNodeArray treeNodes = GetImplicitGroup(toNode, tNode);
+                                AlfaDataTreeNodeArray treeNodes = GetImplicitGroup(toNode, tNode);
                                 RefHashArray intRefs = null;
                                 for (int l = 0; l < treeNodes.Count; l++)
                                 {
-                                    TorlafenDataTreeNode item = treeNodes[l];
+                                    AlfaDataTreeNode item = treeNodes[l];
                                     RefHashArray outs = GetTreeNodeInputs(item);
                                     if (intRefs == null)
                                     {
@@ -1075,7 +1075,7 @@ namespace PrideRen
         {
             if (CheckSimpleConnections(param))
             {
-                TorlafenDiagramLink link = null;
+                AlfaDiagramLink link = null;
 
                 for (int k = 0; k < param.fromNode.Outputs.Count; k++)
                 {
@@ -1087,12 +1087,12 @@ namespace PrideRen
                         // A user-drawn link whose picture is missing from the manager takes the
                         // description's source. This only happens when user images are checked or
                         // the link uses a standard group.
-                        if (!link.Generated && link is TorlafenDiagramUserLink)
+                        if (!link.Generated && link is AlfaDiagramUserLink)
                         {
-                            TorlafenDiagramUserLink userLink = (TorlafenDiagramUserLink)link;
+                            AlfaDiagramUserLink userLink = (AlfaDiagramUserLink)link;
                             if (!diagram.DiagramManager.HasUserLink(param.con, userLink.LinkSource))
                             {
-                                if (diagram.CheckUserLinkImage || TorlafenDiagramUserLink.IsStandard(userLink.GroupName))
+                                if (diagram.CheckUserLinkImage || AlfaDiagramUserLink.IsStandard(userLink.GroupName))
                                 {
                                     if (param.con.Source != null)
                                     {
@@ -1148,9 +1148,9 @@ namespace PrideRen
                 {
                     // Links are created only when the engine allows creation during rescan;
                     // otherwise this pass only updates or removes.
-                    link = engine.CreateConnection(param.fromNode, param.toNode, param.con, TorlafenReference.Empty);
+                    link = engine.CreateConnection(param.fromNode, param.toNode, param.con, AlfaReference.Empty);
                     if (param.con.Implicit)
-                        link.SetPersistentFlags(TorlafenDiagramObjectPersistentState.DisableAutoSize, true);
+                        link.SetPersistentFlags(AlfaDiagramObjectPersistentState.DisableAutoSize, true);
                 }
             }
         }
@@ -1186,7 +1186,7 @@ namespace PrideRen
                 return;
 
             // пересечение: остаются только ссылки(инстансы) выходящие из объекта и ссылающиеся на конечный объект.
-            TorlafenRefArray links = outputs.Intersection(inputs).RefArray;
+            AlfaRefArray links = outputs.Intersection(inputs).RefArray;
 
             if (links.Count == 0)//Ссылки не пересекаются
                 return;
@@ -1200,7 +1200,7 @@ namespace PrideRen
                 map = new Hashtable();
                 for (int i = 0; i < param.fromNode.Outputs.Count; i++)
                 {
-                    TorlafenDiagramLink linkForSearch = param.fromNode.Outputs[i];
+                    AlfaDiagramLink linkForSearch = param.fromNode.Outputs[i];
                     if (linkForSearch.ObjRef.ClassId != 0 && linkForSearch.To != null && linkForSearch.To == param.toNode)
                     {
                         string key = linkForSearch.ObjRef.ToString();
@@ -1217,9 +1217,9 @@ namespace PrideRen
 
             for (int j = links.Count - 1; j >= 0; j--)
             {
-                TorlafenReference lnkRef = links[j];
+                AlfaReference lnkRef = links[j];
 
-                TorlafenClass lnkClass = ms.FindClassById(lnkRef.ClassId);
+                AlfaClass lnkClass = ms.FindClassById(lnkRef.ClassId);
 
                 // The intersection can hold references of other classes reached through the same
                 // properties. Only descendants of the description's link class are kept.
@@ -1234,7 +1234,7 @@ namespace PrideRen
                     string key = lnkRef.ToString();
                     if (map[key] != null)
                     {
-                        TorlafenDiagramLink prev = (TorlafenDiagramLink)map[key];
+                        AlfaDiagramLink prev = (AlfaDiagramLink)map[key];
                         // Only the last entry of the local list is dropped when an existing link
                         // is matched. Whatever stays in the list goes on to the creation pass
                         // below, which only creates a new link when con.Rescan finds nothing
@@ -1254,7 +1254,7 @@ namespace PrideRen
                 // find & rescan exists equal connection or create new
                 for (int k = 0; k < param.fromNode.Outputs.Count; k++)
                 {
-                    TorlafenDiagramLink linkForSearch = param.fromNode.Outputs[k];
+                    AlfaDiagramLink linkForSearch = param.fromNode.Outputs[k];
 
                     if (linkForSearch.ObjRef.ClassId != 0 && linkForSearch.To != null && linkForSearch.To == param.toNode && linkForSearch.ObjRef.Equals(lnkRef))
                     {
@@ -1286,8 +1286,8 @@ namespace PrideRen
             // create new links with References
             for (int k = 0; k < links.Count; k++)
             {
-                TorlafenReference lnkRef = links[k];
-                TorlafenDiagramLink link = null;
+                AlfaReference lnkRef = links[k];
+                AlfaDiagramLink link = null;
                 if (param.con.Rescan)
                 {
                     // With Rescan set, allLinks is searched across all nodes, not only fromNode's
@@ -1314,7 +1314,7 @@ namespace PrideRen
                         // copy.
                         allLinks.Add(link); //Связи участвуют в других проверках фигур ...
                         if (param.con.Implicit)
-                            link.SetPersistentFlags(TorlafenDiagramObjectPersistentState.DisableAutoSize, true);
+                            link.SetPersistentFlags(AlfaDiagramObjectPersistentState.DisableAutoSize, true);
                     }
                 }
             }
@@ -1323,15 +1323,15 @@ namespace PrideRen
         /// <summary>Пересканирование связи</summary>
         /// <param name="param">Параметры сканрования соединений</param>
         /// <param name="link">Связь</param>
-        protected void RescanLink(RescanConnectionParams param, TorlafenDiagramLink link)
+        protected void RescanLink(RescanConnectionParams param, AlfaDiagramLink link)
         {
             //Устанавливаем свойство отвечающее за отображение на диаграмме нарисованной разработчиком
-            if (link is TorlafenDiagramUserLink)
+            if (link is AlfaDiagramUserLink)
             {
-                TorlafenDiagramUserLink userLink = (TorlafenDiagramUserLink)link;
+                AlfaDiagramUserLink userLink = (AlfaDiagramUserLink)link;
                 if (!diagram.DiagramManager.HasUserLink(param.con, userLink.LinkSource))
                 {
-                    if (diagram.CheckUserLinkImage || TorlafenDiagramUserLink.IsStandard(userLink.GroupName))
+                    if (diagram.CheckUserLinkImage || AlfaDiagramUserLink.IsStandard(userLink.GroupName))
                     {
                         if (param.con.Source != null)
                         {
@@ -1370,7 +1370,7 @@ namespace PrideRen
                 link.Rescan();
 
                 if (param.con.Implicit)
-                    link.SetPersistentFlags(TorlafenDiagramObjectPersistentState.DisableAutoSize, true);
+                    link.SetPersistentFlags(AlfaDiagramObjectPersistentState.DisableAutoSize, true);
             }
         }
         #endregion
@@ -1379,7 +1379,7 @@ namespace PrideRen
         #region PrivateMethods
         /// <summary>Получение набора свойств классов узлов</summary>
         /// <returns>Набор свойств</returns>
-        protected TorlafenAggregateNodeDefArray GetAggregateNodeDefs()
+        protected AlfaAggregateNodeDefArray GetAggregateNodeDefs()
         {
             return engine.GetAggregateNodeDefs();
         }
@@ -1388,16 +1388,16 @@ namespace PrideRen
         /// <param name="node">Проверяемый или расставляемый объект</param>
         /// <returns>True - конфигурация дерева корректна
         ///          False - конфигурация дерева некорректна</returns>
-        protected bool CheckTreeLoop(TorlafenDiagramNode node)
+        protected bool CheckTreeLoop(AlfaDiagramNode node)
         {
             // This walks up the group owners. A loop exists when an ancestor shows the same model
             // object through the same node group, since expanding it again would nest it forever.
-            TorlafenDiagramObject objDad = node.GroupOwner;
+            AlfaDiagramObject objDad = node.GroupOwner;
             while (objDad != null)
             {
-                if (objDad is TorlafenDiagramNode) //Если группирующийся объект
+                if (objDad is AlfaDiagramNode) //Если группирующийся объект
                 {
-                    TorlafenDiagramNode dadNode = (TorlafenDiagramNode)objDad;
+                    AlfaDiagramNode dadNode = (AlfaDiagramNode)objDad;
                     // The same object may appear deeper when reached through a different node
                     // group; only an identical reference and group pair counts as a loop.
                     if (dadNode.ObjRef.Equals(node.ObjRef) && dadNode.NodeGroup == node.NodeGroup)
@@ -1413,46 +1413,46 @@ namespace PrideRen
         /// <summary>Загрузка таблиц связи для заданных в узлах ссылах</summary>
         protected void LoadDiagramIsolatedConnections()
         {
-            rescanICArray = new TorlafenIsolatedConnectionsArray();
+            rescanICArray = new AlfaIsolatedConnectionsArray();
             if (rescanNodeData == null)
                 return;
 
             for (int i = 0; i < diagramDef.Connections.Count; i++)
             {
-                TorlafenConnectionDescription def = diagramDef.Connections[i];
+                AlfaConnectionDescription def = diagramDef.Connections[i];
                 if (def.CommitedIsolation)
                 {
-                    TorlafenIsolatedConnections conns = rescanICArray.FindByDescription(def);
+                    AlfaIsolatedConnections conns = rescanICArray.FindByDescription(def);
                     if (conns == null)
                     {
-                        conns = new TorlafenIsolatedConnections();
+                        conns = new AlfaIsolatedConnections();
                         rescanICArray.Add(conns);
                     }
                     conns.Add(def);
                 }
             }
-            ITorlafenDiagramHandler handler = engine.GetDiagramHandler();
+            IAlfaDiagramHandler handler = engine.GetDiagramHandler();
             if (handler != null)
                 handler.SetSqlFilterForConnections(diagram, rescanICArray);
 
-            TorlafenRefArray refs = rescanNodeData.FirstTree.GetNodeReferences();
+            AlfaRefArray refs = rescanNodeData.FirstTree.GetNodeReferences();
             rescanICArray.LoadConnections(ms, refs);
         }
 
         /// <summary>Загрузка таблиц связи для заданных в узлах ссылах</summary>
         /// <param name="refs">Загружаемые ссылки</param>
-        protected void LoadIsolatedConnections(TorlafenRefArray refs)
+        protected void LoadIsolatedConnections(AlfaRefArray refs)
         {
-            rescanICArray = new TorlafenIsolatedConnectionsArray();
+            rescanICArray = new AlfaIsolatedConnectionsArray();
             for (int i = 0; i < diagramDef.Connections.Count; i++)
             {
-                TorlafenConnectionDescription def = diagramDef.Connections[i];
+                AlfaConnectionDescription def = diagramDef.Connections[i];
                 if (def.CommitedIsolation)
                 {
-                    TorlafenIsolatedConnections conns = rescanICArray.FindByDescription(def);
+                    AlfaIsolatedConnections conns = rescanICArray.FindByDescription(def);
                     if (conns == null)
                     {
-                        conns = new TorlafenIsolatedConnections();
+                        conns = new AlfaIsolatedConnections();
                         rescanICArray.Add(conns);
                     }
                     conns.Add(def);
@@ -1465,16 +1465,16 @@ namespace PrideRen
         /// <param name="node">Объект группировки</param>
         /// <param name="treeNode">Дерево группировки</param>
         /// <returns>Неинициализированный набор дочерних ветвей</returns>
-        protected TorlafenDataTreeNodeArray GetImplicitGroup(TorlafenDiagramNode node, TorlafenDataTreeNode treeNode)
+        protected AlfaDataTreeNodeArray GetImplicitGroup(AlfaDiagramNode node, AlfaDataTreeNode treeNode)
         {
-            TorlafenDataTreeNodeArray nodes = new TorlafenDataTreeNodeArray(treeNode.Nodes.Count);
+            AlfaDataTreeNodeArray nodes = new AlfaDataTreeNodeArray(treeNode.Nodes.Count);
             for (int i = 0; i < treeNode.Nodes.Count; i++)
             {
-                TorlafenDataTreeNode subNode = treeNode.Nodes[i];
-                TorlafenDiagramObject obj = null;
+                AlfaDataTreeNode subNode = treeNode.Nodes[i];
+                AlfaDiagramObject obj = null;
                 for (int j = 0; j < node.Group.Count; j++)
                 {
-                    TorlafenDiagramObject itemObj = node.Group[j];
+                    AlfaDiagramObject itemObj = node.Group[j];
                     // A sub-branch counts as implicit when no visible group member is bound to it.
                     // Both missing and hidden members count. Links of such branches are attributed
                     // to the owner node.
@@ -1493,7 +1493,7 @@ namespace PrideRen
         /// <summary>Получение исходящих ссылок для дерева</summary>
         /// <param name="treeNode">Данные дерева</param>
         /// <returns>Хеш ссылок объектов дерева</returns>
-        protected RefHashArray GetTreeNodeOutputs(TorlafenDataTreeNode treeNode)
+        protected RefHashArray GetTreeNodeOutputs(AlfaDataTreeNode treeNode)
         {
             // A null result means no data was found. The first non-null child set is reused as the
             // accumulator and later sets are merged into it, so callers receive a shared object.
@@ -1501,7 +1501,7 @@ namespace PrideRen
 
             for (int i = 0; i < treeNode.Nodes.Count; i++)
             {
-                TorlafenDataTreeNode node = treeNode.Nodes[i];
+                AlfaDataTreeNode node = treeNode.Nodes[i];
                 RefHashArray subRefs = GetTreeNodeOutputs(node);
                 if (refs == null)
                 {
@@ -1513,15 +1513,15 @@ namespace PrideRen
                 }
             }
 
-            TorlafenAggregateNodeDef def = GetAggregateNodeDefs().Find(treeNode.ClassName);
+            AlfaAggregateNodeDef def = GetAggregateNodeDefs().Find(treeNode.ClassName);
             if (def != null)
             {
                 for (int i = 0; i < def.OutputProps.Count; i++)
                 {
-                    TorlafenValue val = treeNode[def.OutputProps[i]];
+                    AlfaValue val = treeNode[def.OutputProps[i]];
                     if (val != null && val.Defined())
                     {
-                        TorlafenRefArray arr = val.GetReferences();
+                        AlfaRefArray arr = val.GetReferences();
                         if (refs == null)
                         {
                             refs = new RefHashArray(arr);
@@ -1536,7 +1536,7 @@ namespace PrideRen
 
             // Isolated-table outputs are added for every tree node, so nested members also
             // contribute links stored outside object properties.
-            TorlafenRefArray isoRefs = rescanICArray.GetOutputs(treeNode.Reference);
+            AlfaRefArray isoRefs = rescanICArray.GetOutputs(treeNode.Reference);
             if (refs == null)
             {
                 refs = new RefHashArray(isoRefs);
@@ -1551,13 +1551,13 @@ namespace PrideRen
         /// <summary>Получение входящих ссылок для дерева</summary>
         /// <param name="treeNode">Данные дерева</param>
         /// <returns>Хеш ссылок объектов дерева</returns>
-        protected RefHashArray GetTreeNodeInputs(TorlafenDataTreeNode treeNode)
+        protected RefHashArray GetTreeNodeInputs(AlfaDataTreeNode treeNode)
         {
             RefHashArray refs = null;
 
             for (int i = 0; i < treeNode.Nodes.Count; i++)
             {
-                TorlafenDataTreeNode node = treeNode.Nodes[i];
+                AlfaDataTreeNode node = treeNode.Nodes[i];
                 RefHashArray subRefs = GetTreeNodeInputs(node);
                 if (refs == null)
                 {
@@ -1569,15 +1569,15 @@ namespace PrideRen
                 }
             }
 
-            TorlafenAggregateNodeDef def = GetAggregateNodeDefs().Find(treeNode.ClassName);
+            AlfaAggregateNodeDef def = GetAggregateNodeDefs().Find(treeNode.ClassName);
             if (def != null)
             {
                 for (int i = 0; i < def.InputProps.Count; i++)
                 {
-                    TorlafenValue val = treeNode[def.InputProps[i]];
+                    AlfaValue val = treeNode[def.InputProps[i]];
                     if (val != null && val.Defined())
                     {
-                        TorlafenRefArray arr = val.GetReferences();
+                        AlfaRefArray arr = val.GetReferences();
                         if (refs == null)
                         {
                             refs = new RefHashArray(arr);
@@ -1592,7 +1592,7 @@ namespace PrideRen
 
             // Inputs are gathered the same way as outputs, through child nodes first, then
             // properties, then isolated tables.
-            TorlafenRefArray isoRefs = rescanICArray.GetInputs(treeNode.Reference);
+            AlfaRefArray isoRefs = rescanICArray.GetInputs(treeNode.Reference);
             if (refs == null)
             {
                 refs = new RefHashArray(isoRefs);
@@ -1607,7 +1607,7 @@ namespace PrideRen
         /// <summary>Экстрактор ссылок</summary>
         /// <param name="array">Деревья данных</param>
         /// <returns>Хеш ссылок</returns>
-        protected RefHashArray GetAllReferences(TorlafenDataTreeNodeArray array)
+        protected RefHashArray GetAllReferences(AlfaDataTreeNodeArray array)
         {
             RefHashArray refs = new RefHashArray();
             for (int i = 0; i < array.Count; i++)
@@ -1620,7 +1620,7 @@ namespace PrideRen
         /// <summary>Экстрактор ссылок для дерева</summary>
         /// <param name="treeNode">Данные дерева</param>
         /// <param name="result">Извлечённые ссылки дерева</param>
-        protected void GetAllReferences(TorlafenDataTreeNode treeNode, ref RefHashArray result)
+        protected void GetAllReferences(AlfaDataTreeNode treeNode, ref RefHashArray result)
         {
             // The tree node and all its descendants are collected. For implicit links without a
             // link class these are the targets that count as the group.
@@ -1638,13 +1638,13 @@ namespace PrideRen
         /// <param name="toRef">Ссылка получателя</param>
         /// <param name="linkRef">Ссылка на добавочный объект</param>
         /// <returns>Объект связи</returns>
-        protected TorlafenDiagramLink FindExistingConnection(TorlafenDiagramObjectArray allLinks, TorlafenConnectionDescription con, TorlafenReference fromRef, TorlafenReference toRef, TorlafenReference linkRef)
+        protected AlfaDiagramLink FindExistingConnection(AlfaDiagramObjectArray allLinks, AlfaConnectionDescription con, AlfaReference fromRef, AlfaReference toRef, AlfaReference linkRef)
         {
             for (int i = 0; i < allLinks.Count; i++)
             {
-                if (allLinks[i] is TorlafenDiagramLink)
+                if (allLinks[i] is AlfaDiagramLink)
                 {
-                    TorlafenDiagramLink link = (TorlafenDiagramLink)allLinks[i];
+                    AlfaDiagramLink link = (AlfaDiagramLink)allLinks[i];
                     // A link matches only when its own reference and both end references agree;
                     // the diagram nodes themselves are not compared.
                     if (link.ObjRef.Equals(linkRef) &&
@@ -1663,7 +1663,7 @@ namespace PrideRen
         #region ActualizeGroup
         /// <summary>Актуализация формы объектов группы в соответствии с моделью</summary>
         /// <param name="node">Узел объектов узлов группы</param>
-        public bool ActualizeGroup(TorlafenDiagramNode node)
+        public bool ActualizeGroup(AlfaDiagramNode node)
         {
             bool res = ActualizeGroupNode(node);
             // Connections are rebuilt only in layout mode and only when the group actually
@@ -1672,17 +1672,17 @@ namespace PrideRen
             {
                 engine.Synchronize();
 
-                nodes = new TorlafenDiagramObjectArray(diagram.Objects.Count);
+                nodes = new AlfaDiagramObjectArray(diagram.Objects.Count);
                 engine.GetDiagramSemanticNodes(nodes);
 
-                TorlafenRefArray refs = new TorlafenRefArray(nodes.Count);
+                AlfaRefArray refs = new AlfaRefArray(nodes.Count);
                 // Only the node and its members are action nodes, so only their links are
                 // collected and any pair touching them passes IsValidConnectionNodes.
                 actionNodes.Add(node);
                 refs.Add(node.ObjRef);
                 for (int i = 0; i < node.Group.Count; i++)
                 {
-                    TorlafenDiagramObject obj = node.Group[i];
+                    AlfaDiagramObject obj = node.Group[i];
                     actionNodes.Add(obj);
                     refs.Add(obj.ObjRef);
                 }
@@ -1691,19 +1691,19 @@ namespace PrideRen
                 // diagram.
                 refs.RemoveDuplications();
                 LoadIsolatedConnections(refs);
-                links = new TorlafenDiagramObjectArray(100);
+                links = new AlfaDiagramObjectArray(100);
                 for (int i = 0; i < actionNodes.Count; i++)
                 {
-                    TorlafenDiagramNode actNode = (TorlafenDiagramNode)actionNodes[i];
+                    AlfaDiagramNode actNode = (AlfaDiagramNode)actionNodes[i];
                     for (int j = 0; j < actNode.Outputs.Count; j++)
                     {
-                        TorlafenDiagramLink outLink = actNode.Outputs[j];
+                        AlfaDiagramLink outLink = actNode.Outputs[j];
                         if (!outLink.Generated)
                             links.Adjoin(outLink);
                     }
                     for (int j = 0; j < actNode.Inputs.Count; j++)
                     {
-                        TorlafenDiagramLink inLink = actNode.Inputs[j];
+                        AlfaDiagramLink inLink = actNode.Inputs[j];
                         if (!inLink.Generated)
                             links.Adjoin(inLink);
                     }
@@ -1721,9 +1721,9 @@ namespace PrideRen
         /// <summary>Актуализация формы объектов группы в соотвествии с моделью</summary>
         /// <param name="node">Узел объектов группы</param>
         /// <returns>Признак актуализации</returns>
-        protected bool ActualizeGroupNode(TorlafenDiagramNode node)
+        protected bool ActualizeGroupNode(AlfaDiagramNode node)
         {
-            TorlafenAggregateNodeDefArray defs = GetAggregateNodeDefs();
+            AlfaAggregateNodeDefArray defs = GetAggregateNodeDefs();
 
             // A legend item is only redrawn; there is no model object to load for it.
             if (IsChangeLegendItem(node))//change legend item - don't search it in model
@@ -1735,15 +1735,15 @@ namespace PrideRen
                 return true;
             }
 
-            TorlafenRefArray refs = new TorlafenRefArray(1);
+            AlfaRefArray refs = new AlfaRefArray(1);
             refs.Add(node.ObjRef);
             DiagramDataTrees nd = new DiagramDataTrees(ms);
-            TorlafenDataTree tree = nd.GetDataTree(refs, defs);
+            AlfaDataTree tree = nd.GetDataTree(refs, defs);
 
             int index = tree.Roots.IndexOf(node.ObjRef);
             if (index != -1)
             {
-                TorlafenDataTreeNode treeNode = tree.Roots[index];
+                AlfaDataTreeNode treeNode = tree.Roots[index];
                 node.SystemTag = treeNode;
                 node.NodeDef = defs.FindNodeDef(treeNode.ClassName);
                 treeNode.Tag = defs.Find(treeNode.ClassName);
@@ -1761,14 +1761,14 @@ namespace PrideRen
         /// <summary>Актуализация всех узлов диаграммы в соотвествии с моделью</summary>
         public void ActualizeAllNodesRecursive()
         {
-            TorlafenAggregateNodeDefArray defs = GetAggregateNodeDefs();
+            AlfaAggregateNodeDefArray defs = GetAggregateNodeDefs();
 
-            TorlafenDiagramObjectArray groupNodes = new TorlafenDiagramObjectArray(diagram.Objects.Count);
-            TorlafenRefArray refs = new TorlafenRefArray(diagram.Objects.Count);
+            AlfaDiagramObjectArray groupNodes = new AlfaDiagramObjectArray(diagram.Objects.Count);
+            AlfaRefArray refs = new AlfaRefArray(diagram.Objects.Count);
             changeLegendItems.Clear();
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = diagram.Objects[i];
+                AlfaDiagramObject obj = diagram.Objects[i];
                 if (IsChangeLegendItem(obj))//change legend item - don't search it in model
                 {
                     // Only the last legend item found is kept here, since the list is cleared on
@@ -1792,17 +1792,17 @@ namespace PrideRen
             RescanChangeLegendItems();
 
             DiagramDataTrees nd = new DiagramDataTrees(ms);
-            TorlafenDataTree dataTree = nd.GetDataTree(refs, defs);
+            AlfaDataTree dataTree = nd.GetDataTree(refs, defs);
 
             // Get & update nodes
             bool bChanged = false;
             for (int i = 0; i < groupNodes.Count; i++)
             {
-                TorlafenDiagramNode node = (TorlafenDiagramNode)groupNodes[i];
+                AlfaDiagramNode node = (AlfaDiagramNode)groupNodes[i];
                 int index = dataTree.Roots.IndexOf(node.ObjRef);
                 if (index != -1)
                 {
-                    TorlafenDataTreeNode treeNode = dataTree.Roots[index];
+                    AlfaDataTreeNode treeNode = dataTree.Roots[index];
                     treeNode.Tag = defs.Find(treeNode.ClassName);
                     node.SystemTag = treeNode;
                     node.NodeDef = defs.FindNodeDef(treeNode.ClassName);
@@ -1814,7 +1814,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    node.ObjRef = TorlafenReference.Empty;
+                    node.ObjRef = AlfaReference.Empty;
                     node.SystemTag = null;
                 }
             }
@@ -1825,13 +1825,13 @@ namespace PrideRen
         /// <summary>Актуализация всех узлов диаграммы в соотвествии с моделью без актуализации внутренних объекты группировки </summary>
         public void ActualizeAllNodes()
         {
-            TorlafenAggregateNodeDefArray defs = GetAggregateNodeDefs();
+            AlfaAggregateNodeDefArray defs = GetAggregateNodeDefs();
 
-            TorlafenRefArray refs = new TorlafenRefArray(diagram.Objects.Count);
+            AlfaRefArray refs = new AlfaRefArray(diagram.Objects.Count);
             changeLegendItems.Clear();
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = diagram.Objects[i];
+                AlfaDiagramObject obj = diagram.Objects[i];
                 if (IsChangeLegendItem(obj))//change legend item - don't search it in model
                 {
                     changeLegendItems.Clear();
@@ -1851,24 +1851,24 @@ namespace PrideRen
             RescanChangeLegendItems();
 
             DiagramDataTrees nd = new DiagramDataTrees(ms);
-            TorlafenDataTree dataTree = nd.GetDataTree(refs, defs);
+            AlfaDataTree dataTree = nd.GetDataTree(refs, defs);
 
             // All tree nodes are indexed by reference, not only roots, so nested members are also
             // found. The first node for each reference wins.
-            TorlafenDataTreeNodeArray allNodes = dataTree.GetAllNodes();
+            AlfaDataTreeNodeArray allNodes = dataTree.GetAllNodes();
             Hashtable nodeHash = new Hashtable();
             for (int i = 0; i < allNodes.Count; i++)
             {
-                TorlafenDataTreeNode dataNode = allNodes[i];
-                TorlafenReference dataRef = dataNode.Reference;
+                AlfaDataTreeNode dataNode = allNodes[i];
+                AlfaReference dataRef = dataNode.Reference;
                 if (nodeHash[dataRef] == null)
                     nodeHash.Add(dataRef, dataNode);
             }
 
-            TorlafenDiagramObjectArray groupNodes = new TorlafenDiagramObjectArray(diagram.Objects.Count);
+            AlfaDiagramObjectArray groupNodes = new AlfaDiagramObjectArray(diagram.Objects.Count);
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = diagram.Objects[i];
+                AlfaDiagramObject obj = diagram.Objects[i];
                 // Every visible semantic node is processed, including group members. Each is
                 // rescanned with member creation but without recursion, because members are
                 // handled directly by this loop.
@@ -1879,8 +1879,8 @@ namespace PrideRen
             bool bChanged = false;
             for (int i = 0; i < groupNodes.Count; i++)
             {
-                TorlafenDiagramNode node = (TorlafenDiagramNode)groupNodes[i];
-                TorlafenDataTreeNode treeNode = (TorlafenDataTreeNode)nodeHash[node.ObjRef];
+                AlfaDiagramNode node = (AlfaDiagramNode)groupNodes[i];
+                AlfaDataTreeNode treeNode = (AlfaDataTreeNode)nodeHash[node.ObjRef];
                 if (treeNode != null)
                 {
                     treeNode.Tag = defs.Find(treeNode.ClassName);
@@ -1894,7 +1894,7 @@ namespace PrideRen
                 }
                 else//Если ссылки слетели из-за изменения в БД
                 {
-                    node.ObjRef = TorlafenReference.Empty;
+                    node.ObjRef = AlfaReference.Empty;
                     node.SystemTag = null;
                 }
             }
@@ -1905,26 +1905,26 @@ namespace PrideRen
 
         #region Network Generator
         /// <summary>Узлы пересетей генерации сети</summary>
-        public TorlafenNodeConnectionsArray GenNetNodeConnections
+        public AlfaNodeConnectionsArray GenNetNodeConnections
         {
             get { return gnncArray; }
         }
 
         /// <summary>Получение параметров генерации сети</summary>
-        public TorlafenDiagramNetOptions GenNetOptions
+        public AlfaDiagramNetOptions GenNetOptions
         {
             get { return gnOptions; }
         }
 
         /// <summary>Отправка параметров генерации сети</summary>
         /// <param name="anOptions">Параметры генерации сети</param>
-        public void InitGenNet(TorlafenDiagramNetOptions anOptions)
+        public void InitGenNet(AlfaDiagramNetOptions anOptions)
         {
             gndt = new DiagramDataTrees(engine.ModelSource);
             gnOptions = anOptions;
             gnAggrDefs = GetAggregateNodeDefs();
             gnncArray = GetNodeConnectionsArray(anOptions.Connections);
-            actionNodes = new TorlafenDiagramObjectArray();
+            actionNodes = new AlfaDiagramObjectArray();
             CreateSemObjDictionary();
         }
 
@@ -1933,28 +1933,28 @@ namespace PrideRen
         /// <param name="ncArray">Таблица связей</param>
         /// <param name="bReverse">Признак обратного направления</param>
         /// <returns>Набор ссылок</returns>
-        protected TorlafenRefArray GetNextLevelRefs(TorlafenRefArray levelRefs, TorlafenNodeConnectionsArray ncArray, bool bReverse)
+        protected AlfaRefArray GetNextLevelRefs(AlfaRefArray levelRefs, AlfaNodeConnectionsArray ncArray, bool bReverse)
         {
             // Trees are loaded for the current level so group members also give connected objects.
-            TorlafenRefArray treeRefs = gndt.GetDataTree(levelRefs, gnAggrDefs).GetNodeReferences();
+            AlfaRefArray treeRefs = gndt.GetDataTree(levelRefs, gnAggrDefs).GetNodeReferences();
             RefHashArray nextLevel = new RefHashArray();
             // The loop ends only when treeRefs is empty, so each pass must take the references of
             // one class out of treeRefs. A class id of zero skips lookup but still has to drain.
             while (treeRefs.Count > 0)
             {
-                TorlafenRefArray classRefs = new TorlafenRefArray();
+                AlfaRefArray classRefs = new AlfaRefArray();
                 int classId = ms.SortReferencesByClass(treeRefs, classRefs);
                 if (classId != 0)
                 {
-                    TorlafenClass cls = ms.FindClassById(classId);
+                    AlfaClass cls = ms.FindClassById(classId);
                     if (cls != null)
                     {
-                        TorlafenNodeConnections ncs = ncArray.Find(cls);
+                        AlfaNodeConnections ncs = ncArray.Find(cls);
                         if (ncs != null)
                         {
                             try
                             {
-                                TorlafenRefArray refs = ncs.GetConnectedObjects(classRefs, bReverse);
+                                AlfaRefArray refs = ncs.GetConnectedObjects(classRefs, bReverse);
                                 nextLevel.UnionOf(refs);
                             }
                             catch (Exception)
@@ -1973,20 +1973,20 @@ namespace PrideRen
         /// <summary>Формирование таблицы соединений вершин по описаниям соединений</summary>
         /// <param name="conDefs">Описания соединений</param>
         /// <returns>Таблица соединений вершин</returns>
-        public TorlafenNodeConnectionsArray GetNodeConnectionsArray(TorlafenConnectionDescriptionArray conDefs)
+        public AlfaNodeConnectionsArray GetNodeConnectionsArray(AlfaConnectionDescriptionArray conDefs)
         {
-            TorlafenNodeConnectionsArray ncArray = new TorlafenNodeConnectionsArray();
+            AlfaNodeConnectionsArray ncArray = new AlfaNodeConnectionsArray();
             for (int i = 0; i < conDefs.Count; i++)
             {
-                TorlafenConnectionDescription def = conDefs[i];
-                TorlafenClass connClass = ms.FindClassByName(def.FromClass);
+                AlfaConnectionDescription def = conDefs[i];
+                AlfaClass connClass = ms.FindClassByName(def.FromClass);
                 if (connClass != null)
                 {
                     // A class is indexed for every aggregate class deriving from the description's
                     // start class, so subclasses share the parent's connections.
                     for (int j = 0; j < gnAggrDefs.Count; j++)
                     {
-                        TorlafenClass cls = gnAggrDefs[j].NodeClass;
+                        AlfaClass cls = gnAggrDefs[j].NodeClass;
                         if (cls != null && cls.HasParent(connClass.Name))
                         {
                             bool use = false;
@@ -2007,7 +2007,7 @@ namespace PrideRen
                                 if (def.LinkClass != "") // связь через отдельный класс объекта
                                 {
                                     use = false;
-                                    TorlafenClass linkCls = ms.FindClassByName(def.LinkClass);
+                                    AlfaClass linkCls = ms.FindClassByName(def.LinkClass);
                                     if (linkCls != null && def.ToProperty != "" && linkCls.HasProperty(def.ToProperty))
                                     {
                                         propName += "." + def.ToProperty;
@@ -2017,10 +2017,10 @@ namespace PrideRen
                             }
                             if (use)
                             {
-                                TorlafenNodeConnections nodeConn = ncArray.Find(cls);
+                                AlfaNodeConnections nodeConn = ncArray.Find(cls);
                                 if (nodeConn == null)
                                 {
-                                    nodeConn = new TorlafenNodeConnections(ms, cls);
+                                    nodeConn = new AlfaNodeConnections(ms, cls);
                                     ncArray.Add(nodeConn);
                                 }
                                 nodeConn.AddOutput(def);
@@ -2033,7 +2033,7 @@ namespace PrideRen
                 {
                     for (int j = 0; j < gnAggrDefs.Count; j++)
                     {
-                        TorlafenClass cls = gnAggrDefs[j].NodeClass;
+                        AlfaClass cls = gnAggrDefs[j].NodeClass;
                         if (cls != null && cls.HasParent(connClass.Name))
                         {
                             bool use = false;
@@ -2049,7 +2049,7 @@ namespace PrideRen
                                 if (def.LinkClass != "") // связь через отдельный класс объекта
                                 {
                                     use = false;
-                                    TorlafenClass linkCls = ms.FindClassByName(def.LinkClass);
+                                    AlfaClass linkCls = ms.FindClassByName(def.LinkClass);
                                     if (linkCls != null && def.FromProperty != "" && linkCls.HasProperty(def.FromProperty))
                                     {
                                         propName += "." + def.FromProperty;
@@ -2059,10 +2059,10 @@ namespace PrideRen
                             }
                             if (use)
                             {
-                                TorlafenNodeConnections nodeConn = ncArray.Find(cls);
+                                AlfaNodeConnections nodeConn = ncArray.Find(cls);
                                 if (nodeConn == null)
                                 {
-                                    nodeConn = new TorlafenNodeConnections(ms, cls);
+                                    nodeConn = new AlfaNodeConnections(ms, cls);
                                     ncArray.Add(nodeConn);
                                 }
                                 nodeConn.AddInput(def);
@@ -2076,26 +2076,26 @@ namespace PrideRen
 
         /// <summary>Генерация сети</summary>
         /// <param name="obj">Начальный объект</param>
-        public void GenerateNet(TorlafenDiagramObject obj)
+        public void GenerateNet(AlfaDiagramObject obj)
         {
-            TorlafenReference aRef = obj.ObjRef;
-            TorlafenRefArray levelRefs = new TorlafenRefArray(aRef);
+            AlfaReference aRef = obj.ObjRef;
+            AlfaRefArray levelRefs = new AlfaRefArray(aRef);
             int level = 0;
             // Each entry is one level of newly reached references. Level 0 is the start object
             // itself and is not stored.
             ArrayList levelRefsArray = new ArrayList(gnOptions.Levels);
-            Dictionary<TorlafenReference, TorlafenReference> processedNodeRefs = new Dictionary<TorlafenReference, TorlafenReference>();
+            Dictionary<AlfaReference, AlfaReference> processedNodeRefs = new Dictionary<AlfaReference, AlfaReference>();
             // The start object is marked processed so cycles back to it do not place it again.
             processedNodeRefs[aRef] = aRef;
 
             while (levelRefs.Count != 0 && level < gnOptions.Levels)
             {
-                TorlafenRefArray nextRefs = GetNextLevelRefs(levelRefs, gnncArray, gnOptions.Reverse);
+                AlfaRefArray nextRefs = GetNextLevelRefs(levelRefs, gnncArray, gnOptions.Reverse);
                 nextRefs.RemoveDuplications();
                 // The loop runs backward so RemoveAt keeps the remaining indexes valid.
                 for (int i = nextRefs.Count - 1; i >= 0; i--)
                 {
-                    TorlafenReference nextRef = nextRefs[i];
+                    AlfaReference nextRef = nextRefs[i];
 
                     if (!IsValidInGenerateNet(nextRef))
                     {
@@ -2103,7 +2103,7 @@ namespace PrideRen
                         continue;
                     }
 
-                    TorlafenDiagramObject semObj;
+                    AlfaDiagramObject semObj;
                     // Objects already on the diagram are not placed again. They become action
                     // nodes so their links are rebuilt.
                     if (semObjDict.TryGetValue(nextRef, out semObj))
@@ -2114,7 +2114,7 @@ namespace PrideRen
                     }
 
                     //Проверка на обработку объектов с циклами
-                    TorlafenReference processedNodeRef;
+                    AlfaReference processedNodeRef;
                     // References placed on an earlier level are dropped, so each object is placed
                     // once even when reached by several paths.
                     if (processedNodeRefs.TryGetValue(nextRef, out processedNodeRef))
@@ -2124,11 +2124,11 @@ namespace PrideRen
                 }
                 if (nextRefs.Count > 0)
                 {
-                    foreach (TorlafenReference lRef in nextRefs)
+                    foreach (AlfaReference lRef in nextRefs)
                     {
                         processedNodeRefs[lRef] = lRef;
                     }
-                    TorlafenRefArray nextlevelRefs = new TorlafenRefArray(nextRefs);
+                    AlfaRefArray nextlevelRefs = new AlfaRefArray(nextRefs);
                     levelRefsArray.Add(nextlevelRefs);
                 }
 
@@ -2141,7 +2141,7 @@ namespace PrideRen
             if (levelRefsArray.Count == 0)
                 return;
 
-            TorlafenDRect objRect = obj.OccupiedRectangle();
+            AlfaDRect objRect = obj.OccupiedRectangle();
             // Levels are laid out from the start object's top-left corner.
             gnOptions.StartPoint = objRect.TopLeft;
             GenerateNodeLevels(levelRefsArray, gnOptions);
@@ -2150,30 +2150,30 @@ namespace PrideRen
             {
                 engine.Synchronize();
 
-                nodes = new TorlafenDiagramObjectArray(diagram.Objects.Count);
+                nodes = new AlfaDiagramObjectArray(diagram.Objects.Count);
                 engine.GetDiagramSemanticNodes(nodes);
 
-                TorlafenRefArray refs = new TorlafenRefArray(actionNodes.Count);
+                AlfaRefArray refs = new AlfaRefArray(actionNodes.Count);
                 for (int i = 0; i < actionNodes.Count; i++)
                 {
-                    TorlafenDiagramObject actObj = actionNodes[i];
+                    AlfaDiagramObject actObj = actionNodes[i];
                     refs.Add(actObj.ObjRef);
                 }
                 refs.RemoveDuplications();
                 LoadIsolatedConnections(refs);
-                links = new TorlafenDiagramObjectArray(100);
+                links = new AlfaDiagramObjectArray(100);
                 for (int i = 0; i < actionNodes.Count; i++)
                 {
-                    TorlafenDiagramNode actNode = (TorlafenDiagramNode)actionNodes[i];
+                    AlfaDiagramNode actNode = (AlfaDiagramNode)actionNodes[i];
                     for (int j = 0; j < actNode.Outputs.Count; j++)
                     {
-                        TorlafenDiagramLink outLink = actNode.Outputs[j];
+                        AlfaDiagramLink outLink = actNode.Outputs[j];
                         if (!outLink.Generated)
                             links.Adjoin(outLink);
                     }
                     for (int j = 0; j < actNode.Inputs.Count; j++)
                     {
-                        TorlafenDiagramLink inLink = actNode.Inputs[j];
+                        AlfaDiagramLink inLink = actNode.Inputs[j];
                         if (!inLink.Generated)
                             links.Add(inLink);
                     }
@@ -2187,10 +2187,10 @@ namespace PrideRen
         /// <summary>Проверка, обработки ссылки при генерации сети</summary>
         /// <param name="aRef">Проверяемая ссылка</param>
         /// <returns>Признак обработки ссылки</returns>
-        protected bool IsValidInGenerateNet(TorlafenReference aRef)
+        protected bool IsValidInGenerateNet(AlfaReference aRef)
         {
             bool bRes = false;
-            TorlafenClass cls = ms.FindClassById(aRef.ClassId);
+            AlfaClass cls = ms.FindClassById(aRef.ClassId);
             if (cls != null)
                 bRes = engine.GetNodeDescription(null, cls) != null;
 
@@ -2200,17 +2200,17 @@ namespace PrideRen
         /// <summary>Генерация вершин сети по уровням</summary>
         /// <param name="levelRefsArray">Уровни простановки объектов</param>
         /// <param name="options">Опции генерации</param>
-        protected void GenerateNodeLevels(ArrayList levelRefsArray, TorlafenDiagramNetOptions options)
+        protected void GenerateNodeLevels(ArrayList levelRefsArray, AlfaDiagramNetOptions options)
         {
             //Находим максимум в длине массива
             int pos = 0;
             for (int i = 0; i < levelRefsArray.Count; i++)
             {
                 // pos is the widest level's size; every level is centred within it.
-                pos = Math.Max(pos, ((TorlafenRefArray)levelRefsArray[i]).Count);
+                pos = Math.Max(pos, ((AlfaRefArray)levelRefsArray[i]).Count);
             }
 
-            TorlafenDPoint aStartPoint = options.StartPoint;
+            AlfaDPoint aStartPoint = options.StartPoint;
             int k = 1;
             // With Reverse the levels grow toward smaller coordinates, and each is clamped at
             // zero.
@@ -2227,7 +2227,7 @@ namespace PrideRen
 
                 for (int i = 0; i < levelRefsArray.Count; i++)
                 {
-                    TorlafenRefArray levelRefs = (TorlafenRefArray)levelRefsArray[i];
+                    AlfaRefArray levelRefs = (AlfaRefArray)levelRefsArray[i];
                     int lenLevel = levelRefs.Count;
                     // This centres the level across the widest one. For example, VerDistance 50
                     // with levels of 3 and 1 objects gives len 150. The single object starts at
@@ -2235,8 +2235,8 @@ namespace PrideRen
                     double start = (len - options.VerDistance * lenLevel) / 2;
                     for (int j = 0; j < levelRefs.Count; j++)
                     {
-                        TorlafenDPoint levelPoint = new TorlafenDPoint(delta, aStartPoint.Y + start + j * options.VerDistance);
-                        TorlafenReference aLevelRef = levelRefs[j];
+                        AlfaDPoint levelPoint = new AlfaDPoint(delta, aStartPoint.Y + start + j * options.VerDistance);
+                        AlfaReference aLevelRef = levelRefs[j];
                         CreateLevelNode(aLevelRef, levelPoint);
                     }
                     delta += k * options.HorDistance;
@@ -2251,13 +2251,13 @@ namespace PrideRen
 
                 for (int i = 0; i < levelRefsArray.Count; i++)
                 {
-                    TorlafenRefArray levelRefs = (TorlafenRefArray)levelRefsArray[i];
+                    AlfaRefArray levelRefs = (AlfaRefArray)levelRefsArray[i];
                     int lenLevel = levelRefs.Count;
                     double start = (len - options.HorDistance * lenLevel) / 2;
                     for (int j = 0; j < levelRefs.Count; j++)
                     {
-                        TorlafenDPoint levelPoint = new TorlafenDPoint(aStartPoint.X + start + j * options.HorDistance, delta);
-                        TorlafenReference aLevelRef = levelRefs[j];
+                        AlfaDPoint levelPoint = new AlfaDPoint(aStartPoint.X + start + j * options.HorDistance, delta);
+                        AlfaReference aLevelRef = levelRefs[j];
                         CreateLevelNode(aLevelRef, levelPoint);
                     }
                     delta += k * options.VerDistance;
@@ -2270,15 +2270,15 @@ namespace PrideRen
         /// <param name="aLevelRef">Ссылка создаваемой вершины</param>
         /// <param name="nodePoint">Координаты объекта</param>
         /// <returns>Созданный объект</returns>
-        protected (TorlafenDiagramObject mainObj, TorlafenDiagramObject groupObj) CreateLevelNode(TorlafenReference aLevelRef, TorlafenDPoint nodePoint)
+        protected (AlfaDiagramObject mainObj, AlfaDiagramObject groupObj) CreateLevelNode(AlfaReference aLevelRef, AlfaDPoint nodePoint)
         {
-            TorlafenDiagramUserItem mainObj = null;
-            TorlafenDiagramObject groupObj = null;
+            AlfaDiagramUserItem mainObj = null;
+            AlfaDiagramObject groupObj = null;
 
-            TorlafenClass itemClass = ms.FindClassById(aLevelRef.ClassId);
+            AlfaClass itemClass = ms.FindClassById(aLevelRef.ClassId);
             if (itemClass == null)
                 return (null, null);
-            TorlafenNodeDescription itemNodeDef = engine.GetNodeDescription(null, itemClass);
+            AlfaNodeDescription itemNodeDef = engine.GetNodeDescription(null, itemClass);
             if (itemNodeDef == null)
                 return (null, null);
 
@@ -2289,7 +2289,7 @@ namespace PrideRen
                 mainObj = diagram.CreateUserItem(aLevelRef, nodePoint);
                 mainObj.NodeDef = itemNodeDef;
                 actionNodes.Add(mainObj);
-                TorlafenDiagramCommand com = new TorlafenDiagramCommandCreate(diagram, mainObj);
+                AlfaDiagramCommand com = new AlfaDiagramCommandCreate(diagram, mainObj);
                 diagram.UndoManager.AddCommand(com);
                 // The dictionary is updated at once so later references in the same run find this
                 // object and are not created twice.
@@ -2303,30 +2303,30 @@ namespace PrideRen
 
                 // GroupOwner lists owner properties separated by commas; the first one that leads
                 // to a usable owner wins.
-                TorlafenStrArray groupOwnerProps = new TorlafenStrArray(itemNodeDef.GroupOwner, ',');
+                AlfaStrArray groupOwnerProps = new AlfaStrArray(itemNodeDef.GroupOwner, ',');
                 foreach (string propName in groupOwnerProps)
                 {
-                    TorlafenValue propVal = ms.GetRefValue(aLevelRef, propName);
+                    AlfaValue propVal = ms.GetRefValue(aLevelRef, propName);
                     if (propVal == null || !propVal.Defined() || !propVal.IsRefValue())
                         continue;
 
-                    TorlafenRefArray refs = propVal.GetReferences();
+                    AlfaRefArray refs = propVal.GetReferences();
                     if (refs.Count == 0)
                         continue;
                     // Only the first referenced owner is used for a multi-valued property.
-                    TorlafenReference lRef = refs[0];
-                    TorlafenClass cls = ms.FindClassById(lRef.ClassId);
+                    AlfaReference lRef = refs[0];
+                    AlfaClass cls = ms.FindClassById(lRef.ClassId);
                     if (cls == null)
                         continue;
-                    TorlafenNodeDescription ownerNodeDef = engine.GetNodeDescription(null, cls);
+                    AlfaNodeDescription ownerNodeDef = engine.GetNodeDescription(null, cls);
                     if (ownerNodeDef == null)
                         continue;
 
-                    TorlafenNodeGroup nodeGroup = engine.GetNodeGroup(cls, itemClass);
+                    AlfaNodeGroup nodeGroup = engine.GetNodeGroup(cls, itemClass);
                     if (nodeGroup == null)
                         continue;
 
-                    TorlafenDiagramObject ownerNode;
+                    AlfaDiagramObject ownerNode;
 
                     // A missing owner is created first by recursion at the same point, and its
                     // top-level object becomes the returned group object for placement.
@@ -2340,14 +2340,14 @@ namespace PrideRen
                     }
                     if (ownerNode != null)
                     {
-                        TorlafenDRect rect = new TorlafenDRect(0, 0, 0, 0);
+                        AlfaDRect rect = new AlfaDRect(0, 0, 0, 0);
                         mainObj = diagram.CreateUserItem(aLevelRef, "", rect, false, -1);
                         if (mainObj == null)
                             break;
                         mainObj.NodeDef = itemNodeDef;
                         mainObj.NodeGroup = nodeGroup;
                         actionNodes.Add(mainObj);
-                        TorlafenDiagramCommand com = new TorlafenDiagramCommandCreate(diagram, mainObj);
+                        AlfaDiagramCommand com = new AlfaDiagramCommandCreate(diagram, mainObj);
                         diagram.UndoManager.AddCommand(com);
                         ownerNode.AddGroupItem(mainObj);
                         ownerNode.Marked = true;
@@ -2365,7 +2365,7 @@ namespace PrideRen
         protected void CreateSemObjDictionary()
         {
             semObjDict.Clear();
-            foreach (TorlafenDiagramObject genObj in diagram.Objects)
+            foreach (AlfaDiagramObject genObj in diagram.Objects)
             {
                 // Every object with a reference is indexed, members included. Where the same
                 // object appears more than once, the last one in the list wins.
@@ -2378,17 +2378,17 @@ namespace PrideRen
         #region Generate DefObjects
         /// <summary>Отправка параметров выгрузки объекта</summary>
         /// <param name="anOptions">Параметры выгрузки объекта</param>
-        public void InitGenDefObjects(TorlafenDiagramGenDefObjectsOptions anOptions)
+        public void InitGenDefObjects(AlfaDiagramGenDefObjectsOptions anOptions)
         {
             gndt = new DiagramDataTrees(engine.ModelSource);
             gnDefOptions = anOptions;
             gnAggrDefs = GetAggregateNodeDefs();
-            actionNodes = new TorlafenDiagramObjectArray();
+            actionNodes = new AlfaDiagramObjectArray();
             CreateSemObjDictionary();
         }
 
         /// <summary>Выгрузка объектов</summary>
-        public virtual TorlafenDiagramObjectArray GenerateDefaultObjects()
+        public virtual AlfaDiagramObjectArray GenerateDefaultObjects()
         {
             // Without queries there is nothing to place, and null, not an empty array, is
             // returned.
@@ -2397,32 +2397,32 @@ namespace PrideRen
                 return null;
             }
 
-            List<TorlafenDataSetRow> objects = GetDefaultObjectsRows();
+            List<AlfaDataSetRow> objects = GetDefaultObjectsRows();
 
             return CreateDefaultDiagramObjects(objects);
         }
 
         /// <summary>Получение строк данных для объектов диаграммы</summary>
         /// <returns>Данные для объектов</returns>
-        protected List<TorlafenDataSetRow> GetDefaultObjectsRows()
+        protected List<AlfaDataSetRow> GetDefaultObjectsRows()
         {
-            List<TorlafenDataSetRow> objects = new List<TorlafenDataSetRow>();
+            List<AlfaDataSetRow> objects = new List<AlfaDataSetRow>();
 
             foreach (string shortName in gnDefOptions.QueryReports)
             {
-                TorlafenReport report = ms.ReportManager.GetReport(shortName);
+                AlfaReport report = ms.ReportManager.GetReport(shortName);
                 // Only actual reports with a query are run; the rest are skipped quietly.
-                if (report == null || report.State != TorlafenReport.States.Actual)
+                if (report == null || report.State != AlfaReport.States.Actual)
                     continue;
                 if (string.IsNullOrWhiteSpace(report.Query))
                     continue;
-                TorlafenDataSet dataSet = new CustomReportExecutor(ms).ExecuteQuery(report.Query, "", diagram.BaseReference, TorlafenReference.Empty, null, null);
+                AlfaDataSet dataSet = new CustomReportExecutor(ms).ExecuteQuery(report.Query, "", diagram.BaseReference, AlfaReference.Empty, null, null);
 
-                if (TorlafenDataSet.IsNullOrEmpty(dataSet))
+                if (AlfaDataSet.IsNullOrEmpty(dataSet))
                     continue;
                 for (int i = 0; i < dataSet.Count; i++)
                 {
-                    TorlafenDataSetRow row = dataSet[i];
+                    AlfaDataSetRow row = dataSet[i];
 
                     // Only top-level rows become diagram objects; child rows are handled through
                     // GenerateDefChildren.
@@ -2441,18 +2441,18 @@ namespace PrideRen
         /// <summary>Создание объектов диаграммы</summary>
         /// <param name="objects">Объекты их данные</param>
         /// <returns>Объекты диаграммы</returns>
-        protected TorlafenDiagramObjectArray CreateDefaultDiagramObjects(List<TorlafenDataSetRow> objects)
+        protected AlfaDiagramObjectArray CreateDefaultDiagramObjects(List<AlfaDataSetRow> objects)
         {
-            TorlafenDSize nodeSize = TorlafenDSize.Empty;
-            TorlafenDPoint frstPoint = new TorlafenDPoint(0, 0);
-            TorlafenDiagramObjectArray diagramObjects = new TorlafenDiagramObjectArray(objects.Count);
+            AlfaDSize nodeSize = AlfaDSize.Empty;
+            AlfaDPoint frstPoint = new AlfaDPoint(0, 0);
+            AlfaDiagramObjectArray diagramObjects = new AlfaDiagramObjectArray(objects.Count);
 
             for (int i = 0; i < objects.Count; i++)
             {
-                TorlafenDataSetRow obj = objects[i];
+                AlfaDataSetRow obj = objects[i];
 
-                TorlafenReference refLink = CreateExtendedReference(obj);
-                TorlafenDiagramObject mainObj, defObj;
+                AlfaReference refLink = CreateExtendedReference(obj);
+                AlfaDiagramObject mainObj, defObj;
                 // An object already shown is not placed again, but its child rows are still
                 // applied to it.
                 if (!semObjDict.TryGetValue(refLink, out defObj))
@@ -2465,8 +2465,8 @@ namespace PrideRen
                     {
                         // The top-level object is placed and measured, even when the row's own
                         // object became a group member.
-                        TorlafenDiagramNode defObjNode = mainObj as TorlafenDiagramNode;
-                        TorlafenDSize size = defObjNode.Box.Size;
+                        AlfaDiagramNode defObjNode = mainObj as AlfaDiagramNode;
+                        AlfaDSize size = defObjNode.Box.Size;
                         // Every cell uses the largest width and height, so objects of different
                         // sizes never overlap in the grid.
                         if (nodeSize.Width < size.Width)
@@ -2479,7 +2479,7 @@ namespace PrideRen
                 if (defObj != null)
                 {
                     if (obj.ChildRowsCount > 0)
-                        GenerateDefChildren(defObj as TorlafenDiagramNode, obj.Rows);//Рекурсивный метод
+                        GenerateDefChildren(defObj as AlfaDiagramNode, obj.Rows);//Рекурсивный метод
                 }
             }
 
@@ -2490,7 +2490,7 @@ namespace PrideRen
                 return actionNodes;
             }
 
-            TorlafenDPoint startPoint = gnDefOptions.StartPoint;
+            AlfaDPoint startPoint = gnDefOptions.StartPoint;
 
             double horDistance = 10, verDistance = 10;
             // Distances are given from cell start to cell start, so the node size is taken away to
@@ -2527,7 +2527,7 @@ namespace PrideRen
                 //Размещаем по полям
                 for (int i = 0; i < diagramObjects.Count; i++)
                 {
-                    TorlafenDiagramObject mainObj = diagramObjects[i];
+                    AlfaDiagramObject mainObj = diagramObjects[i];
 
                     // In natural flow a row wraps when the next cell would pass the right edge.
                     // The first cell of a row is never wrapped, so an object wider than the
@@ -2547,7 +2547,7 @@ namespace PrideRen
                         }
                     }
 
-                    TorlafenDSize newPoint = new TorlafenDSize(startPoint.X, startPoint.Y);
+                    AlfaDSize newPoint = new AlfaDSize(startPoint.X, startPoint.Y);
                     newPoint.Width += indxCol * (nodeSize.Width + horDistance);
                     newPoint.Height += indxRow * (nodeSize.Height + verDistance);
                     mainObj.Shift(ref newPoint);
@@ -2579,7 +2579,7 @@ namespace PrideRen
                 //Размещаем по полям
                 for (int i = 0; i < diagramObjects.Count; i++)
                 {
-                    TorlafenDiagramObject mainObj = diagramObjects[i];
+                    AlfaDiagramObject mainObj = diagramObjects[i];
 
                     // Columns wrap at the bottom edge, mirroring the horizontal rule.
                     if (naturalFlow && indxRow > 0 && startPoint.Y + indxRow * (nodeSize.Height + verDistance) + nodeSize.Height > diagram.Height)
@@ -2594,7 +2594,7 @@ namespace PrideRen
                         }
                     }
 
-                    TorlafenDSize newPoint = new TorlafenDSize(startPoint.X, startPoint.Y);
+                    AlfaDSize newPoint = new AlfaDSize(startPoint.X, startPoint.Y);
                     newPoint.Width += indxCol * (nodeSize.Width + horDistance);
                     newPoint.Height += indxRow * (nodeSize.Height + verDistance);
                     mainObj.Shift(ref newPoint);
@@ -2612,25 +2612,25 @@ namespace PrideRen
         /// <summary>Метод генерации дочерних группирующихся объектов</summary>
         /// <param name="aNode">Объект группирующийся</param>
         /// <param name="rows">Дочерние строки деревьев</param>
-        protected void GenerateDefChildren(TorlafenDiagramNode aNode, TorlafenDataSetRowArray rows)
+        protected void GenerateDefChildren(AlfaDiagramNode aNode, AlfaDataSetRowArray rows)
         {
             //Ассоциативный массив дочерних группирующихся объектов
-            Dictionary<TorlafenReference, TorlafenDiagramNode> groupDict = new Dictionary<TorlafenReference, TorlafenDiagramNode>();
+            Dictionary<AlfaReference, AlfaDiagramNode> groupDict = new Dictionary<AlfaReference, AlfaDiagramNode>();
             //Заполняем массив группирующихся объектов
-            foreach (TorlafenDiagramNode node in aNode.Group)
+            foreach (AlfaDiagramNode node in aNode.Group)
             {
                 // The cast assumes every member of the group is a diagram node.
                 groupDict[node.ObjRef] = node;
             }
             //Пробегаемся по набору полученному из БД
-            foreach (TorlafenDataSetRow row in rows)
+            foreach (AlfaDataSetRow row in rows)
             {
                 //Если объекта нет, создаём его
-                if (!groupDict.TryGetValue(row.Reference, out TorlafenDiagramNode childNode))
+                if (!groupDict.TryGetValue(row.Reference, out AlfaDiagramNode childNode))
                 {
                     // The owner must already be in the diagram; members without a group matching
                     // their class are not created.
-                    TorlafenRefImageEx refLink = CreateExtendedReference(row);
+                    AlfaRefImageEx refLink = CreateExtendedReference(row);
                     childNode = CreateDefChildNode(aNode, refLink);
                     if (childNode != null)
                     {
@@ -2651,28 +2651,28 @@ namespace PrideRen
         /// <param name="ownerNode">Объект владелец</param>
         /// <param name="aLevelRef">Класс самого объекта</param>
         /// <returns>Созданный объект</returns>
-        protected TorlafenDiagramNode CreateDefChildNode(TorlafenDiagramNode ownerNode, TorlafenReference aLevelRef)
+        protected AlfaDiagramNode CreateDefChildNode(AlfaDiagramNode ownerNode, AlfaReference aLevelRef)
         {
-            TorlafenDiagramNode mainObj = null;
+            AlfaDiagramNode mainObj = null;
 
-            TorlafenClass itemClass = ms.FindClassById(aLevelRef.ClassId);
+            AlfaClass itemClass = ms.FindClassById(aLevelRef.ClassId);
             if (itemClass == null)
                 return null;
-            TorlafenNodeDescription itemNodeDef = engine.GetNodeDescription(null, itemClass);
+            AlfaNodeDescription itemNodeDef = engine.GetNodeDescription(null, itemClass);
             if (itemNodeDef == null)
                 return null;
 
-            TorlafenNodeDescription ownerNodeDef = ownerNode.NodeDef;
+            AlfaNodeDescription ownerNodeDef = ownerNode.NodeDef;
             if (ownerNodeDef == null)
                 return null;
 
 
-            TorlafenNodeGroup nodeGroup = null;
+            AlfaNodeGroup nodeGroup = null;
             // The first owner group whose class is a parent of the item class is used, so the
             // order of groups decides ties.
             for (int i = 0; i < ownerNodeDef.Groups.Count; i++)
             {
-                TorlafenNodeGroup gp = ownerNodeDef.Groups[i];
+                AlfaNodeGroup gp = ownerNodeDef.Groups[i];
                 if (itemClass.HasParent(gp.ClassName))
                 {
                     nodeGroup = gp;
@@ -2681,14 +2681,14 @@ namespace PrideRen
             }
             if (nodeGroup != null)
             {
-                TorlafenDRect rect = new TorlafenDRect(0, 0, 0, 0);
+                AlfaDRect rect = new AlfaDRect(0, 0, 0, 0);
                 mainObj = diagram.CreateUserItem(aLevelRef, "", rect, false, -1);
                 if (mainObj != null)
                 {
                     actionNodes.Add(mainObj);
                     mainObj.NodeDef = itemNodeDef;
                     mainObj.NodeGroup = nodeGroup;
-                    TorlafenDiagramCommand com = new TorlafenDiagramCommandCreate(diagram, mainObj);
+                    AlfaDiagramCommand com = new AlfaDiagramCommandCreate(diagram, mainObj);
                     diagram.UndoManager.AddCommand(com);
                     ownerNode.AddGroupItem(mainObj);
                     ownerNode.Marked = true;
@@ -2705,10 +2705,10 @@ namespace PrideRen
         /// <summary>Извлечение расширенной ссылки из строки запроса</summary>
         /// <param name="aRow">Строка запроса</param>
         /// <returns>Расширенная ссылка</returns>
-        protected TorlafenRefImageEx CreateExtendedReference(TorlafenDataSetRow aRow)
+        protected AlfaRefImageEx CreateExtendedReference(AlfaDataSetRow aRow)
         {
-            TorlafenRefImageEx refLink = new TorlafenRefImageEx(aRow.Reference);
-            TorlafenClass cls = ms.FindClassById(refLink.ClassId);
+            AlfaRefImageEx refLink = new AlfaRefImageEx(aRow.Reference);
+            AlfaClass cls = ms.FindClassById(refLink.ClassId);
             // An unknown class gives null. Callers look this reference up and pass it on, so such
             // rows create nothing.
             if (cls == null) return null;

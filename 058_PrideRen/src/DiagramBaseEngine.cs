@@ -1,6 +1,6 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
-using MibeNor.Model.Response.TorlafenControlModels.Diagram;
+using MibeNor.Model.Response.AlfaControlModels.Diagram;
 using QuanoLix.Utilities;
 using System;
 using System.Collections;
@@ -13,18 +13,18 @@ using MibeNor.Interfaces;
 
 namespace PrideRen
 {
-    public class DiagramBaseEngine : TorlafenEmptySemanticEngine
+    public class DiagramBaseEngine : AlfaEmptySemanticEngine
     {
-        public DiagramBaseEngine(TorlafenDiagram aDiagram) : base(aDiagram)
+        public DiagramBaseEngine(AlfaDiagram aDiagram) : base(aDiagram)
         {
-            ms = (TorlafenModelSource)diagram.ModelSource;
+            ms = (AlfaModelSource)diagram.ModelSource;
 
             if (diagram != null && diagram.DiagramDef != null)
             {
                 // The prefix is built from the diagram's class and instance ids with the invariant
                 // culture, so it is the same string on every server locale.
                 string prefix = "APDE_" + diagram.Reference.ClassId.ToString(CultureInfo.InvariantCulture) + "_" + diagram.Reference.InstanceId.ToString(CultureInfo.InvariantCulture);
-                TorlafenPresentationDiagramEditor presentationEditor = new TorlafenPresentationDiagramEditor(ms, new TorlafenGlobalVars("RuntimeDiagram"), prefix);
+                AlfaPresentationDiagramEditor presentationEditor = new AlfaPresentationDiagramEditor(ms, new AlfaGlobalVars("RuntimeDiagram"), prefix);
                 this.pObject = presentationEditor;
                 
                 presentationEditor.Diagram = diagram;
@@ -49,7 +49,7 @@ namespace PrideRen
 
                     if (checkDependency)
                     {
-                        string objectName = TorlafenDiagramManager.GetObjectName(ms, diagram.BaseReference);
+                        string objectName = AlfaDiagramManager.GetObjectName(ms, diagram.BaseReference);
                         // An empty object name leaves the current diagram name unchanged.
                         if (!string.IsNullOrEmpty(objectName))
                         {
@@ -65,23 +65,23 @@ namespace PrideRen
             base.Dispose(disposing);
         }
 
-        protected TorlafenModelSource ms;
-        protected TorlafenRefImageArray refBuffer = new TorlafenRefImageArray();
-        public TorlafenRefImageArray RefBuffer { get { return refBuffer; } }
-        public TorlafenModelSource ModelSource { get { return ms; } }
-        protected TorlafenAggregateNodeDefArray aggrNodeDefs;
-        protected TorlafenPresentationObject pObject;
+        protected AlfaModelSource ms;
+        protected AlfaRefImageArray refBuffer = new AlfaRefImageArray();
+        public AlfaRefImageArray RefBuffer { get { return refBuffer; } }
+        public AlfaModelSource ModelSource { get { return ms; } }
+        protected AlfaAggregateNodeDefArray aggrNodeDefs;
+        protected AlfaPresentationObject pObject;
         
         protected DiagramDesignerInfo designerInfo;
 
         protected bool bCheckRightsInAction = true;
 
-        public override object PresentationObject { get { return pObject; } set { if (value is TorlafenPresentationDiagramEditor) pObject = (TorlafenPresentationDiagramEditor)value; } }
+        public override object PresentationObject { get { return pObject; } set { if (value is AlfaPresentationDiagramEditor) pObject = (AlfaPresentationDiagramEditor)value; } }
 
         public const string ChangeLegendItemName = "SystemItems:ChangeLegend";
         public const string StandardIconPrefix = "Standard ";
         
-        public override TorlafenButton GetRootButton()
+        public override AlfaButton GetRootButton()
         {
             if (pObject != null)
             {
@@ -90,7 +90,7 @@ namespace PrideRen
             return base.GetRootButton();
         }
 
-        public override TorlafenButton RecreateRootButton()
+        public override AlfaButton RecreateRootButton()
         {
             if (pObject != null)
             {
@@ -100,7 +100,7 @@ namespace PrideRen
             return base.RecreateRootButton();
         }
 
-        public override TorlafenButtonArray GetAvailableButtons()
+        public override AlfaButtonArray GetAvailableButtons()
         {
             if (pObject != null)
             {
@@ -116,7 +116,7 @@ namespace PrideRen
             if (diagramDef == null || diagramDef.CustomActions.Count == 0)
                 return;
 
-            TorlafenButtonArray buttons = ActionButtons;
+            AlfaButtonArray buttons = ActionButtons;
             buttons.Clear();
 
             // Пройдемся по фиксированному порядку, чтобы сохранить последовательность действий,
@@ -130,7 +130,7 @@ namespace PrideRen
                 if (!diagramDef.CustomActions.Contains(ca.Name))
                     continue;
 
-                TorlafenButton button = new TorlafenButton() { Name = ca.Name, Caption = Tr.TranslateMM(ca.Caption) };
+                AlfaButton button = new AlfaButton() { Name = ca.Name, Caption = Tr.TranslateMM(ca.Caption) };
                 // Ids are numbered by the count of buttons already added, so they run 0, 1, 2
                 // without gaps even when actions are skipped.
                 button.Id = "ddc-custom-action-" + buttons.Count().ToString(CultureInfo.InvariantCulture);
@@ -151,22 +151,22 @@ namespace PrideRen
                 return;
 
             // создадим список кнопок
-            TorlafenDiagramManager dm = (TorlafenDiagramManager)diagram.DiagramManager;
-            TorlafenDiagramObjectActionArray acts = new TorlafenDiagramObjectActionArray();
+            AlfaDiagramManager dm = (AlfaDiagramManager)diagram.DiagramManager;
+            AlfaDiagramObjectActionArray acts = new AlfaDiagramObjectActionArray();
             dm.ObjectProvider.GetObjectCreateActions(ref acts);
 
-            TorlafenDiagramObjectImageAction uiAction = (TorlafenDiagramObjectImageAction)acts.FindByName("User Item");
-            TorlafenDiagramObjectImageAction ulAction = (TorlafenDiagramObjectImageAction)acts.FindByName("User Link");
+            AlfaDiagramObjectImageAction uiAction = (AlfaDiagramObjectImageAction)acts.FindByName("User Item");
+            AlfaDiagramObjectImageAction ulAction = (AlfaDiagramObjectImageAction)acts.FindByName("User Link");
             // The two generic create actions supply fallback images and action templates; without
             // either one no custom button is built.
             if (uiAction == null || ulAction == null)
                 return;
 
-            TorlafenButton rootButton = GetRootButton();
+            AlfaButton rootButton = GetRootButton();
 
             int count = 0;
 
-            TorlafenButton customRootButton = rootButton.CreateChildButton();
+            AlfaButton customRootButton = rootButton.CreateChildButton();
             customRootButton.Name = "__custom__";
             // Id B_0 belongs to the custom root, so its children start at B_1.
             customRootButton.Id = "B_" + count.ToString();
@@ -174,7 +174,7 @@ namespace PrideRen
 
             for (int i = 0; i < diagramDef.CustomButtons.Count; i++)
             {
-                TorlafenButtonDescription def = diagramDef.CustomButtons[i];
+                AlfaButtonDescription def = diagramDef.CustomButtons[i];
                 
                 // Standard and designed-shape descriptions are handled by
                 // CreateDiagramStandardButtons; this loop takes only template-based buttons.
@@ -182,23 +182,23 @@ namespace PrideRen
                     continue;
                 
                 string itemName = def.ShapeTemplate;
-                TorlafenDiagram toolboxItem = dm.GetToolboxItem(itemName);
+                AlfaDiagram toolboxItem = dm.GetToolboxItem(itemName);
                 if (toolboxItem == null)
                     continue;
 
-                TorlafenDiagramArray items = null;
+                AlfaDiagramArray items = null;
                 if (def.ExpandDerivatives)
                 {
                     items = ms.DiagramManager.GetDerivativeItems(itemName);
                 }
                 else
                 {
-                    items = new TorlafenDiagramArray();
+                    items = new AlfaDiagramArray();
                 }
                 // The toolbox item itself is appended last, after any derivatives.
                 items.Add(toolboxItem); // + shape + derivative 
 
-                foreach (TorlafenDiagram para in items)
+                foreach (AlfaDiagram para in items)
                 {
                     // Derivatives are shown only when they ask to appear with their base item; the
                     // base item is always shown.
@@ -219,7 +219,7 @@ namespace PrideRen
                             // used next.
                             if (picture.IsEmptyOrNull() && !def.SelectedClass.IsEmptyOrNull())
                             {
-                                TorlafenClassSettings cs = ms.Solution.GetClassSettings(def.SelectedClass, false);
+                                AlfaClassSettings cs = ms.Solution.GetClassSettings(def.SelectedClass, false);
                                 picture = cs?.Picture;
                             }
                         }
@@ -242,11 +242,11 @@ namespace PrideRen
                         {
                             // A view-map entry can redirect the picture name before the small-icon
                             // lookup.
-                            TorlafenViewMapEntry ve = ms.Solution.GetViewMapEntry("Picture", picture);
+                            AlfaViewMapEntry ve = ms.Solution.GetViewMapEntry("Picture", picture);
                             if (ve != null)
                                 picture = ve.Target;
 
-                            TorlafenIcon ico = (TorlafenIcon)ms.IconManager.SmallIcons[picture];
+                            AlfaIcon ico = (AlfaIcon)ms.IconManager.SmallIcons[picture];
                             if (ico != null)
                             {
                                 image = ico.Image;
@@ -274,7 +274,7 @@ namespace PrideRen
                             case ButtonOperation.Save: operation = InstOperations.Save; break;
                         }
                         Image image2 = CreateActionCompositeImage(image, operation);
-                        TorlafenDiagramObjectImageAction action = CreateToolboxItemAction(para, image2, uiAction, ulAction);
+                        AlfaDiagramObjectImageAction action = CreateToolboxItemAction(para, image2, uiAction, ulAction);
                         
                         // An empty selector falls back to the class selector set in the solution
                         // for the button's class.
@@ -284,7 +284,7 @@ namespace PrideRen
                             objSelector = ms.Solution.GetClassSelector(def.ClassName);
                         }
 
-                        TorlafenButton button = customRootButton.CreateChildButton();
+                        AlfaButton button = customRootButton.CreateChildButton();
                         button.ClassName = def.ClassName;
                         button.ObjectSelector = objSelector;
                         button.EditAfterCreate = def.EditAfterCreate;
@@ -312,13 +312,13 @@ namespace PrideRen
 
         public override void CreateDiagramStandardButtons()
         {
-            TorlafenButtonDescriptionArray toolboxItems = GetAvailableStandardToolboxItems();
+            AlfaButtonDescriptionArray toolboxItems = GetAvailableStandardToolboxItems();
 
             if (toolboxItems.Count == 0)
                 return;
 
-            TorlafenDiagramManager dm = (TorlafenDiagramManager)diagram.DiagramManager;
-            TorlafenButton btn = GetRootButton().CreateChildButton();
+            AlfaDiagramManager dm = (AlfaDiagramManager)diagram.DiagramManager;
+            AlfaButton btn = GetRootButton().CreateChildButton();
             btn.Name = "__std__";
             // bl and be make sure line/polygon and ellipse/circle each give only one button; the
             // second of a pair is skipped.
@@ -326,7 +326,7 @@ namespace PrideRen
             int count = 0;
             for (int i = 0; i < toolboxItems.Count; i++)
             {
-                TorlafenButtonDescription def = toolboxItems[i];
+                AlfaButtonDescription def = toolboxItems[i];
                 // Only standard and designed-shape descriptions are handled here; template buttons
                 // are built in CreateDiagramButtons.
                 if (!def.IsStandard && !def.IsDesignedShape) // Кнопка, указанная вручную, или Кнопка договано-нарисованная фигура
@@ -335,28 +335,28 @@ namespace PrideRen
                 if (def.IsStandard)
                 {
                     string name = def.Name;
-                    if (name == TorlafenDiagramLine.Name || name == TorlafenDiagramPolygon.Name)
+                    if (name == AlfaDiagramLine.Name || name == AlfaDiagramPolygon.Name)
                     {
                         if (bl)
                             continue;
                         // A polygon is folded into the line button, so both map to the line tool.
-                        name = TorlafenDiagramLine.Name; bl = true;
+                        name = AlfaDiagramLine.Name; bl = true;
                     }
-                    else if (name == TorlafenDiagramEllipse.Name || name == TorlafenDiagramCircle.Name)
+                    else if (name == AlfaDiagramEllipse.Name || name == AlfaDiagramCircle.Name)
                     {
                         if (be)
                             continue;
                         // A circle is folded into the ellipse button in the same way.
-                        name = TorlafenDiagramEllipse.Name; be = true;
+                        name = AlfaDiagramEllipse.Name; be = true;
                     }
-                    string caption = TorlafenDiagramObjectProvider.GetTranslatedCaption(name);
-                    string hint = TorlafenDiagramObjectProvider.GetTranslatedHint(name);
+                    string caption = AlfaDiagramObjectProvider.GetTranslatedCaption(name);
+                    string hint = AlfaDiagramObjectProvider.GetTranslatedHint(name);
                     // A missing hint repeats the caption, so a tooltip is never empty.
                     if (string.IsNullOrEmpty(hint))
                         hint = caption;
-                    TorlafenDiagramObject obj = diagram.CreateObjectTemplate(name);
+                    AlfaDiagramObject obj = diagram.CreateObjectTemplate(name);
 
-                    TorlafenButton button = btn.CreateChildButton();
+                    AlfaButton button = btn.CreateChildButton();
                     button.Name = name; button.Caption = caption; button.Hint = hint;
                     button.Id = "SB_" + count.ToString();
                     button.Picture = StandardIconPrefix + obj.ObjectNameShort;
@@ -368,7 +368,7 @@ namespace PrideRen
                 else // Кнопка договано-нарисованная фигура
                 {
                     string name = def.ShapeTemplate;
-                    TorlafenDiagram toolboxItem = dm.GetToolboxItem(name);
+                    AlfaDiagram toolboxItem = dm.GetToolboxItem(name);
                     if (toolboxItem == null)
                         continue;
 
@@ -397,9 +397,9 @@ namespace PrideRen
                     hint = Tr.TranslateMM(hint);
 
                     if (caption.IsEmptyOrNull())
-                        caption = TorlafenDiagramObjectProvider.GetTranslatedCaption(baseItem);
+                        caption = AlfaDiagramObjectProvider.GetTranslatedCaption(baseItem);
                     if (hint.IsEmptyOrNull())
-                        hint = TorlafenDiagramObjectProvider.GetTranslatedHint(baseItem);
+                        hint = AlfaDiagramObjectProvider.GetTranslatedHint(baseItem);
 
                     if (picture.IsEmptyOrNull())
                     {
@@ -407,21 +407,21 @@ namespace PrideRen
                         // icon named after the short name of a template object.
                         if (baseItem == "SystemItems:CustomShape")
                         {
-                            picture = StandardIconPrefix + TorlafenDiagramUserItem.ShortName;
+                            picture = StandardIconPrefix + AlfaDiagramUserItem.ShortName;
                         }
                         else
                         {
-                            TorlafenDiagramObject obj = diagram.CreateObjectTemplate(baseItem);
+                            AlfaDiagramObject obj = diagram.CreateObjectTemplate(baseItem);
                             if (obj != null)
                                 picture = StandardIconPrefix + obj.ObjectNameShort;
                         }
                     }
-                    TorlafenDiagramObjectImageAction action = new TorlafenDiagramDesignedShapeCreateAction("", "");
+                    AlfaDiagramObjectImageAction action = new AlfaDiagramDesignedShapeCreateAction("", "");
                     // Link-like designed shapes are drawn by two points instead of one rectangle.
                     if (toolboxItem.UserLink)
-                        action.Steps = TorlafenDiagramObjectCreationSteps.TwoPointDefinition;
+                        action.Steps = AlfaDiagramObjectCreationSteps.TwoPointDefinition;
 
-                    TorlafenButton button = btn.CreateChildButton();
+                    AlfaButton button = btn.CreateChildButton();
                     button.Name = toolboxItem.ItemName; button.Caption = caption; button.Hint = hint;
                     button.Id = "DSB_" + count.ToString();
                     button.Tag = action;
@@ -437,14 +437,14 @@ namespace PrideRen
             }
         }
 
-        public TorlafenButtonArray GetOperationButtons(InstOperations anOperation)
+        public AlfaButtonArray GetOperationButtons(InstOperations anOperation)
         {
-            TorlafenButtonArray buttons = new TorlafenButtonArray();
+            AlfaButtonArray buttons = new AlfaButtonArray();
             if (pObject != null && pObject.Buttons != null)
             {
                 for (int n = 0; n < pObject.Buttons.Count; n++)
                 {
-                    TorlafenButton button = pObject.Buttons[n];
+                    AlfaButton button = pObject.Buttons[n];
                     GetOperationButtons(button, anOperation, buttons);
                 }
             }
@@ -454,11 +454,11 @@ namespace PrideRen
         /// Walks the button tree depth first and collects every button whose create action allows
         /// Add; anOperation is passed on but not used in the test.
         /// </summary>
-        protected void GetOperationButtons(TorlafenButton aButton, InstOperations anOperation, TorlafenButtonArray buttons)
+        protected void GetOperationButtons(AlfaButton aButton, InstOperations anOperation, AlfaButtonArray buttons)
         {
-            if (aButton.Tag != null && (aButton.Tag is TorlafenDiagramObjectImageAction))
+            if (aButton.Tag != null && (aButton.Tag is AlfaDiagramObjectImageAction))
             {
-                TorlafenDiagramObjectImageAction action = (TorlafenDiagramObjectImageAction)aButton.Tag;
+                AlfaDiagramObjectImageAction action = (AlfaDiagramObjectImageAction)aButton.Tag;
                 CreateOperationsWrapper wrapper = new CreateOperationsWrapper(action.Operations);
                 if (wrapper.Add)
                 {
@@ -467,35 +467,35 @@ namespace PrideRen
             }
             for (int n = 0; n < aButton.MenuItems.Count; n++)
             {
-                TorlafenButton menuBtn = aButton.MenuItems[n];
+                AlfaButton menuBtn = aButton.MenuItems[n];
                 GetOperationButtons(menuBtn, anOperation, buttons);
             }
         }
-        public TorlafenDiagramObject CreateTemporaryObject(TorlafenButton aButton)
+        public AlfaDiagramObject CreateTemporaryObject(AlfaButton aButton)
         {
             if (aButton.Tag != null)
             {
                 // Only user-item and user-link create actions make a temporary object; any other
                 // tag gives null.
-                if ((aButton.Tag is TorlafenDiagramUserItemCreateAction) ||
-                     (aButton.Tag is TorlafenDiagramUserLinkCreateAction))
+                if ((aButton.Tag is AlfaDiagramUserItemCreateAction) ||
+                     (aButton.Tag is AlfaDiagramUserLinkCreateAction))
                 {
-                    if (aButton.Tag is TorlafenDiagramUserItemCreateAction)
+                    if (aButton.Tag is AlfaDiagramUserItemCreateAction)
                     {
-                        TorlafenDiagramUserItemCreateAction action = (TorlafenDiagramUserItemCreateAction)aButton.Tag;
-                        return new TorlafenDiagramUserItem() { GroupName = action.GroupName, ItemName = action.ObjectName };
+                        AlfaDiagramUserItemCreateAction action = (AlfaDiagramUserItemCreateAction)aButton.Tag;
+                        return new AlfaDiagramUserItem() { GroupName = action.GroupName, ItemName = action.ObjectName };
                     }
-                    else if (aButton.Tag is TorlafenDiagramUserLinkCreateAction)
+                    else if (aButton.Tag is AlfaDiagramUserLinkCreateAction)
                     {
-                        TorlafenDiagramUserLinkCreateAction action = (TorlafenDiagramUserLinkCreateAction)aButton.Tag;
-                        return new TorlafenDiagramUserLink() { GroupName = action.GroupName, ItemName = action.ObjectName };
+                        AlfaDiagramUserLinkCreateAction action = (AlfaDiagramUserLinkCreateAction)aButton.Tag;
+                        return new AlfaDiagramUserLink() { GroupName = action.GroupName, ItemName = action.ObjectName };
                     }
                 }
             }
             return null;
         }
 
-        public bool ActualizeGroup(TorlafenDiagramNode aNode)
+        public bool ActualizeGroup(AlfaDiagramNode aNode)
         {
             return GetEngineActionExecutor(DiagramEngineActionType.ActualizeGroup).ActualizeGroup(aNode);
         }
@@ -509,9 +509,9 @@ namespace PrideRen
         /// Access is denied only when both references are set and neither can be edited; an empty
         /// reference counts as editable.
         /// </summary>
-        protected bool HasEditRights(TorlafenReference aFirstRef, TorlafenReference aSecondRef)
+        protected bool HasEditRights(AlfaReference aFirstRef, AlfaReference aSecondRef)
         {
-            TorlafenInstanceAccessor ia = new TorlafenInstanceAccessor(ms);
+            AlfaInstanceAccessor ia = new AlfaInstanceAccessor(ms);
 
             bool firstRef = true, secondRef = true;
 
@@ -570,29 +570,29 @@ namespace PrideRen
         /// The aggregate definitions are built once and cached; later calls return the same array
         /// even if the diagram definition changes.
         /// </summary>
-        public TorlafenAggregateNodeDefArray GetAggregateNodeDefs()
+        public AlfaAggregateNodeDefArray GetAggregateNodeDefs()
         {
             if (aggrNodeDefs != null)
                 return aggrNodeDefs;
 
-            aggrNodeDefs = new TorlafenAggregateNodeDefArray(ms);
-            int sumSubNodes = TorlafenAggregateNodeDef.GetGeneralChildNodeThreshold(ms);
-            TorlafenNodeDescriptionArray defs = diagramDef.Nodes;
+            aggrNodeDefs = new AlfaAggregateNodeDefArray(ms);
+            int sumSubNodes = AlfaAggregateNodeDef.GetGeneralChildNodeThreshold(ms);
+            AlfaNodeDescriptionArray defs = diagramDef.Nodes;
             for (int i = 0; i < defs.Count; i++)
             {
-                TorlafenNodeDescription nDef = defs[i];
+                AlfaNodeDescription nDef = defs[i];
                 if (IsDisabledDef(nDef))
                     continue;
-                TorlafenClass aClass = ms.FindClassByName(nDef.ClassName);
+                AlfaClass aClass = ms.FindClassByName(nDef.ClassName);
                 if (aClass == null)
                     continue;
-                TorlafenAggregateNodeDef aggrDef = new TorlafenAggregateNodeDef();
+                AlfaAggregateNodeDef aggrDef = new AlfaAggregateNodeDef();
                 aggrDef.ClassName = nDef.ClassName;
                 aggrDef.NodeDef = nDef;
                 aggrDef.SetChildNodeThreshold(sumSubNodes);
                 for (int j = 0; j < nDef.Groups.Count; j++)
                 {
-                    TorlafenNodeGroup aGroup = nDef.Groups[j];
+                    AlfaNodeGroup aGroup = nDef.Groups[j];
                     bool bl = false;
                     switch (aGroup.GroupType)
                     {
@@ -610,7 +610,7 @@ namespace PrideRen
                             }
                         case NodeGroupType.BackReference:
                             {
-                                TorlafenClass gClass = ms.FindClassByName(aGroup.ClassName);
+                                AlfaClass gClass = ms.FindClassByName(aGroup.ClassName);
                                 if (gClass != null)
                                 {
                                     if (gClass.HasProperty(aGroup.BackProperty))
@@ -624,7 +624,7 @@ namespace PrideRen
                                 // Aggregate groups without a query are left out.
                                 if (aGroup.Query == "")
                                     continue;
-                                TorlafenClass gClass = ms.FindClassByName(aGroup.ClassName);
+                                AlfaClass gClass = ms.FindClassByName(aGroup.ClassName);
                                 if (gClass != null)
                                 {
                                     if (aGroup.Query != "")
@@ -644,12 +644,12 @@ namespace PrideRen
             // Выборка подходящих отношений из конекшеноов
             for (int i = 0; i < aggrNodeDefs.Count; i++)
             {
-                TorlafenAggregateNodeDef aggrDef = aggrNodeDefs[i];
-                TorlafenClass aClass = aggrDef.NodeClass;
-                TorlafenConnectionDescriptionArray connDefs = diagramDef.Connections;
+                AlfaAggregateNodeDef aggrDef = aggrNodeDefs[i];
+                AlfaClass aClass = aggrDef.NodeClass;
+                AlfaConnectionDescriptionArray connDefs = diagramDef.Connections;
                 for (int j = 0; j < connDefs.Count; j++)
                 {
-                    TorlafenConnectionDescription conn = connDefs[j];
+                    AlfaConnectionDescription conn = connDefs[j];
                     if (IsDisabledDef(conn))
                         continue;
                     if (conn.CommitedIsolation)
@@ -675,47 +675,47 @@ namespace PrideRen
             aggrNodeDefs.CreateShowProps();
             return aggrNodeDefs;
         }
-        internal bool ExecuteObjectRescanMethod(ITorlafenMethodContainer mContainer, TorlafenDiagramObject obj)
+        internal bool ExecuteObjectRescanMethod(IAlfaMethodContainer mContainer, AlfaDiagramObject obj)
         {
             return OnRescanMethod(mContainer, obj);
         }
         #endregion
 
         #region Connections
-        public TorlafenDiagramLink CreateConnection(TorlafenDiagramNode fromNode,
-                                                TorlafenDiagramNode toNode,
-                                                TorlafenConnectionDescription con,
-                                                TorlafenReference linkRef)
+        public AlfaDiagramLink CreateConnection(AlfaDiagramNode fromNode,
+                                                AlfaDiagramNode toNode,
+                                                AlfaConnectionDescription con,
+                                                AlfaReference linkRef)
         {
             // -1 is passed as the id, so CreateUserLink picks it; a null result skips all setup
             // and null is returned.
-            TorlafenDiagramUserLink link = (TorlafenDiagramUserLink)diagram.CreateUserLink(fromNode, toNode, linkRef, "", -1);
+            AlfaDiagramUserLink link = (AlfaDiagramUserLink)diagram.CreateUserLink(fromNode, toNode, linkRef, "", -1);
             
             if (link != null)
             {
                 link.ConDef = con;
                 link.SetDefSource(con);
 
-                TorlafenDiagramCommand cmd;
+                AlfaDiagramCommand cmd;
 
-                TorlafenDiagramPort fromPort = fromNode.CreatePort();
-                TorlafenDiagramPort toPort = toNode.CreatePort();
+                AlfaDiagramPort fromPort = fromNode.CreatePort();
+                AlfaDiagramPort toPort = toNode.CreatePort();
 
-                cmd = new TorlafenDiagramCommandCreatePort(diagram, fromNode, fromPort);
+                cmd = new AlfaDiagramCommandCreatePort(diagram, fromNode, fromPort);
                 diagram.UndoManager.AddCommand(cmd);
-                cmd = new TorlafenDiagramCommandCreatePort(diagram, toNode, toPort);
+                cmd = new AlfaDiagramCommandCreatePort(diagram, toNode, toPort);
                 diagram.UndoManager.AddCommand(cmd);
-                cmd = new TorlafenDiagramCommandCreate(diagram, link);
+                cmd = new AlfaDiagramCommandCreate(diagram, link);
                 diagram.UndoManager.AddCommand(cmd);
-                cmd = new TorlafenDiagramCommandLinkRelation(diagram, fromNode, link, true, true);
+                cmd = new AlfaDiagramCommandLinkRelation(diagram, fromNode, link, true, true);
                 diagram.UndoManager.AddCommand(cmd);
-                cmd = new TorlafenDiagramCommandLinkRelation(diagram, toNode, link, false, true);
+                cmd = new AlfaDiagramCommandLinkRelation(diagram, toNode, link, false, true);
                 diagram.UndoManager.AddCommand(cmd);
-                cmd = new TorlafenDiagramCommandLinkPortRelation(diagram, link,
+                cmd = new AlfaDiagramCommandLinkPortRelation(diagram, link,
                                                     fromPort, true, true);
                 diagram.UndoManager.AddCommand(cmd);
                 cmd.Execute();
-                cmd = new TorlafenDiagramCommandLinkPortRelation(diagram, link,
+                cmd = new AlfaDiagramCommandLinkPortRelation(diagram, link,
                                                     toPort, false, true);
                 diagram.UndoManager.AddCommand(cmd);
                 // Only the two port-relation commands are executed here; the earlier commands are
@@ -724,23 +724,23 @@ namespace PrideRen
                 cmd.Execute();
 
                 link.Points.Clear();
-                TorlafenDRect rect = fromNode.Box;
+                AlfaDRect rect = fromNode.Box;
                 // A self-link gets a four-point loop that leaves the right side at mid-height,
                 // runs 10 units below the box and comes back on the left side, so it stays visible
                 // instead of collapsing to one point.
                 if (fromNode == toNode)
                 {
                     double h = rect.Height;
-                    link.Points.Add(new TorlafenDPoint(rect.Right - 2, rect.Top + h / 2));
-                    link.Points.Add(new TorlafenDPoint(rect.Right - 2, rect.Bottom + 10));
-                    link.Points.Add(new TorlafenDPoint(rect.Left + 2, rect.Bottom + 10));
-                    link.Points.Add(new TorlafenDPoint(rect.Left + 2, rect.Top + h / 2));
+                    link.Points.Add(new AlfaDPoint(rect.Right - 2, rect.Top + h / 2));
+                    link.Points.Add(new AlfaDPoint(rect.Right - 2, rect.Bottom + 10));
+                    link.Points.Add(new AlfaDPoint(rect.Left + 2, rect.Bottom + 10));
+                    link.Points.Add(new AlfaDPoint(rect.Left + 2, rect.Top + h / 2));
                 }
                 else
                 {
                     // Centres are rounded so the end points lie on whole coordinates before the
                     // link is rescanned and its ports relocated.
-                    TorlafenDPoint center = rect.Center;
+                    AlfaDPoint center = rect.Center;
                     center.Round();
                     link.Points.Add(center);
                     center = toNode.Box.Center;
@@ -766,7 +766,7 @@ namespace PrideRen
             return link;
         }
 
-        public LinkDecorationArray GetLinkDecorations(TorlafenConnectionDescription con, TorlafenDiagramLink link)
+        public LinkDecorationArray GetLinkDecorations(AlfaConnectionDescription con, AlfaDiagramLink link)
         {
             // Decorations come from the link only; con is not used, and null means nothing to
             // apply.
@@ -776,7 +776,7 @@ namespace PrideRen
             return null;
         }
 
-        public override void UpdateConnectionDecorations(TorlafenConnectionDescription con, TorlafenDiagramLink link)
+        public override void UpdateConnectionDecorations(AlfaConnectionDescription con, AlfaDiagramLink link)
         {
             var dArr = GetLinkDecorations(con, link);
             if (dArr == null)
@@ -790,7 +790,7 @@ namespace PrideRen
         }
         #endregion
 
-        public override TorlafenStrArray GetAvailableStandardItems()
+        public override AlfaStrArray GetAvailableStandardItems()
         {
             if (diagramDef != null)
             {
@@ -799,7 +799,7 @@ namespace PrideRen
             return null;
         }
 
-        public override TorlafenButtonDescriptionArray GetAvailableStandardToolboxItems()
+        public override AlfaButtonDescriptionArray GetAvailableStandardToolboxItems()
         {
             if (diagramDef != null)
             {
@@ -808,7 +808,7 @@ namespace PrideRen
             return base.GetAvailableStandardToolboxItems();
         }
 
-        public override TorlafenToolboxItemDescriptionArray GetAvailableToolboxItems()
+        public override AlfaToolboxItemDescriptionArray GetAvailableToolboxItems()
         {
             if (diagramDef != null)
             {
@@ -817,24 +817,24 @@ namespace PrideRen
             return null;
         }
 
-        protected void UpdateShapeAttributes(TorlafenDiagramNode node)
+        protected void UpdateShapeAttributes(AlfaDiagramNode node)
         {
-            if (node is TorlafenDiagramUserItem)
+            if (node is AlfaDiagramUserItem)
             {
-                TorlafenDiagramUserItem item = (TorlafenDiagramUserItem)node;
-                TorlafenNodeDescription def = node.NodeDef;
+                AlfaDiagramUserItem item = (AlfaDiagramUserItem)node;
+                AlfaNodeDescription def = node.NodeDef;
 
                 // Shape attributes are refreshed only when the diagram checks images or the item
                 // is in a standard group, and only when the current item source does not already
                 // match the definition.
-                if (diagram.CheckUserItemImage || TorlafenDiagramUserItem.IsStandard(item.GroupName))
+                if (diagram.CheckUserItemImage || AlfaDiagramUserItem.IsStandard(item.GroupName))
                 {
                     if (def != null && def.Source != null
                         && !diagram.DiagramManager.HasUserItem(def, item.ItemSource))
                     {
                         item.ItemSource = def.Source.ItemSource;
 
-                        TorlafenDiagram a = item.FindToolboxDiagram();
+                        AlfaDiagram a = item.FindToolboxDiagram();
                         if (a != null && a.VisibleBackgroundShape)
                         {
                             // The background shape is shown unless the toolbox diagram asks to
@@ -851,12 +851,12 @@ namespace PrideRen
         /// The first node or connection definition that matches the class decides the answer; order
         /// in the definition matters and later matches are ignored.
         /// </summary>
-        public bool CanEditObject(TorlafenClass aClass)
+        public bool CanEditObject(AlfaClass aClass)
         {
-            TorlafenNodeDescriptionArray ndescrs = diagramDef.Nodes;
+            AlfaNodeDescriptionArray ndescrs = diagramDef.Nodes;
             for (int i = 0; i < ndescrs.Count; i++)
             {
-                TorlafenNodeDescription descr = ndescrs[i];
+                AlfaNodeDescription descr = ndescrs[i];
                 // Subclasses match only when the definition allows subclasses; disabled
                 // definitions are not skipped here.
                 if (aClass.Name == descr.ClassName || (descr.UseSubclasses && aClass.HasParent(descr.ClassName)))
@@ -864,10 +864,10 @@ namespace PrideRen
                     return (descr.ItemOperations & InstOperations.Edit) != 0;
                 }
             }
-            TorlafenConnectionDescriptionArray cndescrs = diagramDef.Connections;
+            AlfaConnectionDescriptionArray cndescrs = diagramDef.Connections;
             for (int i = 0; i < cndescrs.Count; i++)
             {
-                TorlafenConnectionDescription descr = cndescrs[i];
+                AlfaConnectionDescription descr = cndescrs[i];
                 if (aClass.Name == descr.LinkClass || (descr.UseSubclasses && aClass.HasParent(descr.LinkClass)))
                 {
                     return (descr.ItemOperations & InstOperations.Edit) != 0;
@@ -875,21 +875,21 @@ namespace PrideRen
             }
             return false;
         }
-        public bool CanShowObject(TorlafenClass aClass)
+        public bool CanShowObject(AlfaClass aClass)
         {
-            TorlafenNodeDescriptionArray ndescrs = diagramDef.Nodes;
+            AlfaNodeDescriptionArray ndescrs = diagramDef.Nodes;
             for (int i = 0; i < ndescrs.Count; i++)
             {
-                TorlafenNodeDescription descr = ndescrs[i];
+                AlfaNodeDescription descr = ndescrs[i];
                 if (aClass.Name == descr.ClassName || (descr.UseSubclasses && aClass.HasParent(descr.ClassName)))
                 {
                     return (descr.ItemOperations & InstOperations.Show) != 0;
                 }
             }
-            TorlafenConnectionDescriptionArray cndescrs = diagramDef.Connections;
+            AlfaConnectionDescriptionArray cndescrs = diagramDef.Connections;
             for (int i = 0; i < cndescrs.Count; i++)
             {
-                TorlafenConnectionDescription descr = cndescrs[i];
+                AlfaConnectionDescription descr = cndescrs[i];
                 if (aClass.Name == descr.LinkClass || (descr.UseSubclasses && aClass.HasParent(descr.LinkClass)))
                 {
                     return (descr.ItemOperations & InstOperations.Show) != 0;
@@ -897,21 +897,21 @@ namespace PrideRen
             }
             return false;
         }
-        public bool CanNavigateObject(TorlafenClass aClass)
+        public bool CanNavigateObject(AlfaClass aClass)
         {
-            TorlafenNodeDescriptionArray ndescrs = diagramDef.Nodes;
+            AlfaNodeDescriptionArray ndescrs = diagramDef.Nodes;
             for (int i = 0; i < ndescrs.Count; i++)
             {
-                TorlafenNodeDescription descr = ndescrs[i];
+                AlfaNodeDescription descr = ndescrs[i];
                 if (aClass.Name == descr.ClassName || (descr.UseSubclasses && aClass.HasParent(descr.ClassName)))
                 {
                     return (descr.ItemOperations & InstOperations.Navigate) != 0;
                 }
             }
-            TorlafenConnectionDescriptionArray cndescrs = diagramDef.Connections;
+            AlfaConnectionDescriptionArray cndescrs = diagramDef.Connections;
             for (int i = 0; i < cndescrs.Count; i++)
             {
-                TorlafenConnectionDescription descr = cndescrs[i];
+                AlfaConnectionDescription descr = cndescrs[i];
                 if (aClass.Name == descr.LinkClass || (descr.UseSubclasses && aClass.HasParent(descr.LinkClass)))
                 {
                     return (descr.ItemOperations & InstOperations.Navigate) != 0;
@@ -920,18 +920,18 @@ namespace PrideRen
             return false;
         }
 
-        public override TorlafenDiagramObjectImage GetNodeImage(TorlafenReference aRef)
+        public override AlfaDiagramObjectImage GetNodeImage(AlfaReference aRef)
         {
             // The rectangle image is the default when the class is unknown or no enabled
             // definition supplies an image; a source image wins over the image list.
-            TorlafenDiagramObjectImage image = TorlafenDiagramUserItem.RectangleNodeImage;
-            TorlafenClass aClass = ms.FindClassById(aRef.ClassId);
+            AlfaDiagramObjectImage image = AlfaDiagramUserItem.RectangleNodeImage;
+            AlfaClass aClass = ms.FindClassById(aRef.ClassId);
             if (aClass != null)
             {
-                TorlafenNodeDescriptionArray ndescrs = diagramDef.Nodes;
+                AlfaNodeDescriptionArray ndescrs = diagramDef.Nodes;
                 for (int i = 0; i < ndescrs.Count; i++)
                 {
-                    TorlafenNodeDescription descr = ndescrs[i];
+                    AlfaNodeDescription descr = ndescrs[i];
                     if (IsDisabledDef(descr))
                         continue;
                     if (aClass.Name == descr.ClassName || (descr.UseSubclasses && aClass.HasParent(descr.ClassName)))
@@ -951,16 +951,16 @@ namespace PrideRen
             }
             return image;
         }
-        public TorlafenNodeDescription GetNodeDescription(TorlafenDiagramObject anObject)
+        public AlfaNodeDescription GetNodeDescription(AlfaDiagramObject anObject)
         {
             // Non-semantic objects have no node description.
             if (!anObject.IsSemanticNode)
                 return null;
 
             string itemSource = "";
-            if (anObject is TorlafenDiagramUserItem)
+            if (anObject is AlfaDiagramUserItem)
             {
-                itemSource = ((TorlafenDiagramUserItem)anObject).ItemSource;
+                itemSource = ((AlfaDiagramUserItem)anObject).ItemSource;
             }
             else
             {
@@ -973,23 +973,23 @@ namespace PrideRen
         /// An exact class-name match is preferred; after that the first definition whose parsed
         /// class is a parent of the button's class is used.
         /// </summary>
-        public override TorlafenNodeDescription GetNodeDescription(TorlafenButton aBtn)
+        public override AlfaNodeDescription GetNodeDescription(AlfaButton aBtn)
         {
-            foreach (TorlafenNodeDescription def in diagramDef.Nodes)
+            foreach (AlfaNodeDescription def in diagramDef.Nodes)
             {
                 if (def.ClassName == aBtn.ClassName)
                     return def;
             }
 
             string tmp = "";
-            string className = TorlafenClass.ParseClassName(aBtn.ClassName, ref tmp);
-            TorlafenClass aClass = ms.FindClassByName(className);
+            string className = AlfaClass.ParseClassName(aBtn.ClassName, ref tmp);
+            AlfaClass aClass = ms.FindClassByName(className);
             if (aClass == null)
                 return null;
 
-            foreach (TorlafenNodeDescription def in diagramDef.Nodes)
+            foreach (AlfaNodeDescription def in diagramDef.Nodes)
             {
-                string def_cls = TorlafenClass.ParseClassName(def.ClassName, ref tmp);
+                string def_cls = AlfaClass.ParseClassName(def.ClassName, ref tmp);
                 if (aClass.HasParent(def_cls))
                     return def;
             }
@@ -1002,9 +1002,9 @@ namespace PrideRen
         /// object or source match the first enabled definition whose class is a parent of objClass
         /// is used.
         /// </summary>
-        public TorlafenNodeDescription GetNodeDescription(TorlafenDiagramObject anObject, TorlafenClass objClass)
+        public AlfaNodeDescription GetNodeDescription(AlfaDiagramObject anObject, AlfaClass objClass)
         {
-            TorlafenNodeDescriptionArray ndescrs = diagramDef.Nodes;
+            AlfaNodeDescriptionArray ndescrs = diagramDef.Nodes;
 
             if (anObject != null)
             {
@@ -1012,9 +1012,9 @@ namespace PrideRen
                     return null;
 
                 string itemSource = "";
-                if (anObject is TorlafenDiagramUserItem)
+                if (anObject is AlfaDiagramUserItem)
                 {
-                    itemSource = ((TorlafenDiagramUserItem)anObject).ItemSource;
+                    itemSource = ((AlfaDiagramUserItem)anObject).ItemSource;
                 }
                 else
                 {
@@ -1023,7 +1023,7 @@ namespace PrideRen
 
                 for (int i = 0; i < ndescrs.Count; i++)
                 {
-                    TorlafenNodeDescription descr = ndescrs[i];
+                    AlfaNodeDescription descr = ndescrs[i];
                     if (IsDisabledDef(descr))
                         continue;
                     if (diagram.DiagramManager.HasUserItem(descr, itemSource))
@@ -1046,7 +1046,7 @@ namespace PrideRen
             {
                 for (int i = 0; i < ndescrs.Count; i++)
                 {
-                    TorlafenNodeDescription descr = ndescrs[i];
+                    AlfaNodeDescription descr = ndescrs[i];
                     if (IsDisabledDef(descr))
                         continue;
                     if (objClass.HasParent(descr.ClassName))
@@ -1061,29 +1061,29 @@ namespace PrideRen
         /// User links are matched by their link source, other links by object name; only relation
         /// objects must match the from and to classes exactly.
         /// </summary>
-        public TorlafenConnectionDescription GetConnectionDescription(TorlafenDiagramLink aLink, TorlafenClass fromClass, TorlafenClass toClass)
+        public AlfaConnectionDescription GetConnectionDescription(AlfaDiagramLink aLink, AlfaClass fromClass, AlfaClass toClass)
         {
             string itemSource = "";
-            if (aLink is TorlafenDiagramUserLink)
+            if (aLink is AlfaDiagramUserLink)
             {
-                itemSource = ((TorlafenDiagramUserLink)aLink).LinkSource;
+                itemSource = ((AlfaDiagramUserLink)aLink).LinkSource;
             }
             else
             {
-                itemSource = ((TorlafenDiagramObject)aLink).ObjectName;
+                itemSource = ((AlfaDiagramObject)aLink).ObjectName;
             }
-            TorlafenClass linkClass = ms.FindClassById(aLink.ObjRef.ClassId);
-            bool bRelation = aLink is TorlafenDiagramRelation;
+            AlfaClass linkClass = ms.FindClassById(aLink.ObjRef.ClassId);
+            bool bRelation = aLink is AlfaDiagramRelation;
             return GetConnectionDescription(itemSource, bRelation, linkClass, fromClass, toClass);
         }
 
-        public TorlafenConnectionDescription GetConnectionDescription(string itemSource, bool bRelation, TorlafenClass linkClass,
-                                                                            TorlafenClass fromClass, TorlafenClass toClass)
+        public AlfaConnectionDescription GetConnectionDescription(string itemSource, bool bRelation, AlfaClass linkClass,
+                                                                            AlfaClass fromClass, AlfaClass toClass)
         {
-            TorlafenConnectionDescriptionArray cndevs = diagramDef.Connections;
+            AlfaConnectionDescriptionArray cndevs = diagramDef.Connections;
             for (int i = 0; i < cndevs.Count; i++)
             {
-                TorlafenConnectionDescription descr = cndevs[i];
+                AlfaConnectionDescription descr = cndevs[i];
                 if (IsDisabledDef(descr))
                     continue;
                 if (descr.Implicit)
@@ -1115,16 +1115,16 @@ namespace PrideRen
             return null;
         }
 
-        public TorlafenConnectionDescription GetConnectionDescription(TorlafenButton aBtn, bool bRelation, 
-                                                                              TorlafenClass fromClass, TorlafenClass toClass)
+        public AlfaConnectionDescription GetConnectionDescription(AlfaButton aBtn, bool bRelation, 
+                                                                              AlfaClass fromClass, AlfaClass toClass)
         {
-            TorlafenClass linkClass = ms.FindClassByName(aBtn.ClassName);
+            AlfaClass linkClass = ms.FindClassByName(aBtn.ClassName);
             string itemSource = aBtn.Parameters;
 
-            TorlafenConnectionDescriptionArray cndevs = diagramDef.Connections;
+            AlfaConnectionDescriptionArray cndevs = diagramDef.Connections;
             for (int i = 0; i < cndevs.Count; i++)
             {
-                TorlafenConnectionDescription descr = cndevs[i];
+                AlfaConnectionDescription descr = cndevs[i];
                 if (IsDisabledDef(descr))
                     continue;
                 if (descr.Implicit)
@@ -1161,19 +1161,19 @@ namespace PrideRen
         /// Exact class matches of the group are searched before subclass matches, so a definition
         /// for the class itself takes priority over one for its parent.
         /// </summary>
-        public TorlafenNodeGroup GetNodeGroup(TorlafenClass groupClass, TorlafenClass objClass)
+        public AlfaNodeGroup GetNodeGroup(AlfaClass groupClass, AlfaClass objClass)
         {
-            TorlafenNodeDescriptionArray ndescrs = diagramDef.Nodes;
+            AlfaNodeDescriptionArray ndescrs = diagramDef.Nodes;
             for (int i = 0; i < ndescrs.Count; i++)
             {
-                TorlafenNodeDescription descr = ndescrs[i];
+                AlfaNodeDescription descr = ndescrs[i];
                 if (IsDisabledDef(descr))
                     continue;
                 if (groupClass.Name == descr.ClassName)
                 {
                     for (int j = 0; j < descr.Groups.Count; j++)
                     {
-                        TorlafenNodeGroup group = descr.Groups[j];
+                        AlfaNodeGroup group = descr.Groups[j];
                         // With no object class the first group of the matching definition is
                         // returned.
                         if (objClass == null)
@@ -1185,14 +1185,14 @@ namespace PrideRen
             }
             for (int i = 0; i < ndescrs.Count; i++)
             {
-                TorlafenNodeDescription descr = ndescrs[i];
+                AlfaNodeDescription descr = ndescrs[i];
                 if (IsDisabledDef(descr))
                     continue;
                 if (descr.UseSubclasses && groupClass.HasParent(descr.ClassName))
                 {
                     for (int j = 0; j < descr.Groups.Count; j++)
                     {
-                        TorlafenNodeGroup group = descr.Groups[j];
+                        AlfaNodeGroup group = descr.Groups[j];
                         if (objClass == null)
                             return group;
                         if (objClass.HasParent(group.ClassName))
@@ -1203,12 +1203,12 @@ namespace PrideRen
             return null;
         }
 
-        public TorlafenNodeGroup GetNodeGroup(TorlafenDiagramObject group, TorlafenDiagramObject anObject)
+        public AlfaNodeGroup GetNodeGroup(AlfaDiagramObject group, AlfaDiagramObject anObject)
         {
             if (!anObject.IsSemanticNode || !group.IsSemanticNode)
                 return null;
-            TorlafenClass objClass = ms.FindClassById(anObject.ObjRef.ClassId);
-            TorlafenClass groupClass = ms.FindClassById(group.ObjRef.ClassId);
+            AlfaClass objClass = ms.FindClassById(anObject.ObjRef.ClassId);
+            AlfaClass groupClass = ms.FindClassById(group.ObjRef.ClassId);
             if (objClass == null || groupClass == null)
                 return null;
             return GetNodeGroup(groupClass, objClass);
@@ -1232,9 +1232,9 @@ namespace PrideRen
             }
         }
 
-        public override string GetReferenceImage(TorlafenReference aRef)
+        public override string GetReferenceImage(AlfaReference aRef)
         {
-            TorlafenClass aClass = ms.FindClassById(aRef.ClassId);
+            AlfaClass aClass = ms.FindClassById(aRef.ClassId);
             if (aClass == null)
                 return "";
             // Show properties come from the first enabled node definition of the class, then from
@@ -1243,7 +1243,7 @@ namespace PrideRen
             bool bl = false;
             for (int i = 0; i < diagramDef.Nodes.Count; i++)
             {
-                TorlafenNodeDescription def = diagramDef.Nodes[i];
+                AlfaNodeDescription def = diagramDef.Nodes[i];
                 if (!IsDisabledDef(def) && def.ClassName == aClass.Name)
                 {
                     show = def.ShowProperties;
@@ -1255,7 +1255,7 @@ namespace PrideRen
             {
                 for (int i = 0; i < diagramDef.Connections.Count; i++)
                 {
-                    TorlafenConnectionDescription def = diagramDef.Connections[i];
+                    AlfaConnectionDescription def = diagramDef.Connections[i];
                     if (!IsDisabledDef(def) && def.LinkClass == aClass.Name)
                     {
                         show = def.ShowProperties;
@@ -1264,14 +1264,14 @@ namespace PrideRen
                     }
                 }
             }
-            TorlafenRefImage refimage = null;
+            AlfaRefImage refimage = null;
             if (show == "")
             {
                 refimage = ms.GetRefImage(aRef);
             }
             else
             {
-                TorlafenDataSet ds = ms.GetDataSet(new TorlafenRefArray(aRef), show, "");
+                AlfaDataSet ds = ms.GetDataSet(new AlfaRefArray(aRef), show, "");
                 // Exactly one row is expected; anything else gives an empty string.
                 if (ds != null && ds.Count == 1)
                 {
@@ -1290,27 +1290,27 @@ namespace PrideRen
         /// </summary>
         public override void GetReferenceImages(Hashtable refHash)
         {
-            TorlafenRefArray withoutShow = new TorlafenRefArray();
-            Dictionary<TorlafenReference, string> showsInfo = new Dictionary<TorlafenReference, string>();
+            AlfaRefArray withoutShow = new AlfaRefArray();
+            Dictionary<AlfaReference, string> showsInfo = new Dictionary<AlfaReference, string>();
 
-            foreach (IGrouping<int, TorlafenReference> grp in refHash.Keys.Cast<TorlafenReference>().GroupBy(aRef => aRef.ClassId))
+            foreach (IGrouping<int, AlfaReference> grp in refHash.Keys.Cast<AlfaReference>().GroupBy(aRef => aRef.ClassId))
             {
                 string className = ms.FindClassById(grp.Key)?.Name;
                 if (className == null)
                 {
                     // Unknown classes get an empty string.
-                    foreach (TorlafenReference aRef in grp)
+                    foreach (AlfaReference aRef in grp)
                         refHash[aRef] = string.Empty;
                     continue;
                 }
 
                 // Node definitions come before connections, so a node's show properties win when a
                 // class appears as both.
-                string show = diagramDef?.Nodes.Cast<TorlafenNodeDescription>()
+                string show = diagramDef?.Nodes.Cast<AlfaNodeDescription>()
                                                .Where(n => !IsDisabledDef(n))
                                                .Where(n => n.ClassName == className)
                                                .Select(n => n.ShowProperties)
-                                               .Concat(diagramDef?.Connections.Cast<TorlafenConnectionDescription>()
+                                               .Concat(diagramDef?.Connections.Cast<AlfaConnectionDescription>()
                                                .Where(c => !IsDisabledDef(c))
                                                .Where(c => c.LinkClass == className)
                                                .Select(c => c.ShowProperties))
@@ -1318,18 +1318,18 @@ namespace PrideRen
 
                 if (show.IsEmptyOrNull())
                 {
-                    foreach (TorlafenReference aRef in grp)
+                    foreach (AlfaReference aRef in grp)
                         withoutShow.Add(aRef); // GetRefImages с пустым общим show
                     continue;
                 }
 
-                foreach (TorlafenReference aRef in grp)
+                foreach (AlfaReference aRef in grp)
                     showsInfo.Add(aRef, show);
             }
 
             if (withoutShow.Count > 0)
             {
-                foreach (TorlafenRefImage refImage in ms.GetRefImages(withoutShow, " ").Cast<TorlafenRefImage>())
+                foreach (AlfaRefImage refImage in ms.GetRefImages(withoutShow, " ").Cast<AlfaRefImage>())
                 {
                     refHash[refImage.Reference] = refImage.Image ?? string.Empty;
                     // Found references are removed so the loop after this marks only the ones
@@ -1337,7 +1337,7 @@ namespace PrideRen
                     withoutShow.Remove(refImage.Reference);
                 }
 
-                foreach (TorlafenReference aRef in withoutShow.Cast<TorlafenReference>()) // заполняем оставшиеся null, чтобы не было повторных попыток
+                foreach (AlfaReference aRef in withoutShow.Cast<AlfaReference>()) // заполняем оставшиеся null, чтобы не было повторных попыток
                 {
                     refHash[aRef] = string.Empty;
                 }
@@ -1345,14 +1345,14 @@ namespace PrideRen
 
             if (showsInfo.Any())
             {
-                HashSet<TorlafenReference> appliedRefs = new HashSet<TorlafenReference>();
+                HashSet<AlfaReference> appliedRefs = new HashSet<AlfaReference>();
                 
-                foreach (IGrouping<int, KeyValuePair<TorlafenReference, string>> cr in 
+                foreach (IGrouping<int, KeyValuePair<AlfaReference, string>> cr in 
                          showsInfo.GroupBy(kvp => kvp.Key.ClassId))
                 {
-                    TorlafenRefArray grp = new TorlafenRefArray();
+                    AlfaRefArray grp = new AlfaRefArray();
                     string show = null;
-                    foreach (KeyValuePair<TorlafenReference, string> kvp in cr)
+                    foreach (KeyValuePair<AlfaReference, string> kvp in cr)
                     {
                         grp.Add(kvp.Key);
                         // All references of one class share one show string, taken from the first
@@ -1361,11 +1361,11 @@ namespace PrideRen
                             show = kvp.Value;
                     }
 
-                    TorlafenDataSet ds = ms.GetDataSet(grp, show, "");
+                    AlfaDataSet ds = ms.GetDataSet(grp, show, "");
 
                     if (ds != null)
                     {
-                        foreach (TorlafenRefImage refImage in ds.GetRefImages().Cast<TorlafenRefImage>())
+                        foreach (AlfaRefImage refImage in ds.GetRefImages().Cast<AlfaRefImage>())
                         {
                             refHash[refImage.Reference] = refImage.Image ?? string.Empty;
                             appliedRefs.Add(refImage.Reference);
@@ -1373,7 +1373,7 @@ namespace PrideRen
                     }
                 }
 
-                foreach (TorlafenReference aRef in showsInfo.Keys.Where(k => !appliedRefs.Contains(k))) // не нашлось
+                foreach (AlfaReference aRef in showsInfo.Keys.Where(k => !appliedRefs.Contains(k))) // не нашлось
                 {
                     refHash[aRef] = string.Empty;
                 }
@@ -1382,49 +1382,49 @@ namespace PrideRen
 
         public override void GetNavigationElementHints(Hashtable refHash)
         {
-            Dictionary<int, TorlafenDataSet> dataSets = new Dictionary<int, TorlafenDataSet>();
+            Dictionary<int, AlfaDataSet> dataSets = new Dictionary<int, AlfaDataSet>();
 
             RefHashArray masterObjectsRefs = new RefHashArray();
 
             // Ids of ReportDiagram objects also read DIAGRAMDEF, since their definition class
             // comes from data, not from the object class.
-            TorlafenClass aGenDiagramClass = ms.FindClassByName("ReportDiagram");
+            AlfaClass aGenDiagramClass = ms.FindClassByName("ReportDiagram");
 
-            foreach (IGrouping<int, TorlafenReference> grp in refHash.Keys.Cast<TorlafenReference>().GroupBy(aRef => aRef.ClassId))
+            foreach (IGrouping<int, AlfaReference> grp in refHash.Keys.Cast<AlfaReference>().GroupBy(aRef => aRef.ClassId))
             {
-                TorlafenClass aClass = ms.FindClassById(grp.Key);
+                AlfaClass aClass = ms.FindClassById(grp.Key);
                 // Unknown classes or empty query results get the generic unknown-diagram hint.
                 if (aClass == null)
                 {
-                    foreach (TorlafenReference aRef in grp)
+                    foreach (AlfaReference aRef in grp)
                         refHash[aRef] = Tr.Translate("Navigate to unknown diagram");
                     continue;
                 }
 
                 string className = aClass.Name;
-                TorlafenRefArray refArray = new TorlafenRefArray();
-                foreach (TorlafenReference aRef in grp)
+                AlfaRefArray refArray = new AlfaRefArray();
+                foreach (AlfaReference aRef in grp)
                 {
                     refArray.Add(aRef);
                 }
-                TorlafenDataSet aDataSet = null;
+                AlfaDataSet aDataSet = null;
                 // запрашиваем список диаграмм
                 string atts = "NAME,PRIMARY,MASTEROBJECT";
                 if (aClass.Id == aGenDiagramClass.Id) // дополнительно запрашиваем диаграммы дизайнера для формирования навигации
                     atts += ",DIAGRAMDEF";
 
-                TorlafenSelectSql a = new TorlafenSelectSql(className, refArray, atts);
+                AlfaSelectSql a = new AlfaSelectSql(className, refArray, atts);
 
                 aDataSet = ms.GetDataSet(a);
-                if (TorlafenDataSet.IsNullOrEmpty(aDataSet))
+                if (AlfaDataSet.IsNullOrEmpty(aDataSet))
                 {
-                    foreach (TorlafenReference aRef in refArray)
+                    foreach (AlfaReference aRef in refArray)
                     {
                         refHash[aRef] = Tr.Translate("Navigate to unknown diagram");
                     }
                     continue;
                 }
-                TorlafenRefArray refs = aDataSet.GetColumnRefArray("MASTEROBJECT");
+                AlfaRefArray refs = aDataSet.GetColumnRefArray("MASTEROBJECT");
                 refs.RemoveEmpty();
                 // Master objects are collected for all classes so their captions load in one query
                 // below.
@@ -1432,22 +1432,22 @@ namespace PrideRen
                 dataSets[aClass.Id] = aDataSet;
             }
             // Запрашиваем заголовки для объектов-владельцев
-            TorlafenDataSet ioDataSet = ms.GetRefImagesDataSet(masterObjectsRefs.RefArray, " ");
+            AlfaDataSet ioDataSet = ms.GetRefImagesDataSet(masterObjectsRefs.RefArray, " ");
 
             // Создаем словарь-кэш полученных заголовков, чтобы мгновенно перебрать объекты
-            Dictionary<TorlafenReference, string> imageHash = new Dictionary<TorlafenReference, string>(); 
+            Dictionary<AlfaReference, string> imageHash = new Dictionary<AlfaReference, string>(); 
 
             for (int i = 0; i < ioDataSet.Count; i++)
             {
-                TorlafenReference aRef = ioDataSet[i].Reference;
+                AlfaReference aRef = ioDataSet[i].Reference;
                 int stereotype = ioDataSet[i].Stereotype;
                 string image = ioDataSet[i].GetString(0, true);
 
-                TorlafenClass aClass = ms.FindClassById(aRef.ClassId);
+                AlfaClass aClass = ms.FindClassById(aRef.ClassId);
                 if (aClass != null)
                 {
                     string classCaption = Tr.TranslateMM(aClass.Caption);
-                    TorlafenStereotype aStereotype = null;
+                    AlfaStereotype aStereotype = null;
                     // A stereotype index outside the class's stereotype list keeps the class
                     // caption.
                     if (stereotype >= 0 && stereotype < aClass.Stereotypes.Count)
@@ -1468,20 +1468,20 @@ namespace PrideRen
             string format2 = Tr.Translate("Navigate to {0}");
             foreach (int classId in dataSets.Keys)
             {
-                TorlafenDataSet aDataSet = dataSets[classId];
-                TorlafenClass aClass = ms.FindClassById(classId);
+                AlfaDataSet aDataSet = dataSets[classId];
+                AlfaClass aClass = ms.FindClassById(classId);
                 for (int i = 0; i < aDataSet.Count; i++)
                 {
-                    TorlafenReference aRef = aDataSet[i].Reference;
+                    AlfaReference aRef = aDataSet[i].Reference;
                     string name = aDataSet.GetString(i, "NAME");
                     bool primary = aDataSet.GetBool(i, "PRIMARY");
-                    TorlafenReference master = aDataSet.GetReference(i, "MASTEROBJECT");
+                    AlfaReference master = aDataSet.GetReference(i, "MASTEROBJECT");
 
                     string className = aClass.Name;
                     if (classId == aGenDiagramClass.Id)
                         className = aDataSet.GetString(i, "DIAGRAMDEF"); // класс дефа диаграммы
 
-                    TorlafenDiagramDescription diagramDef = ms.DiagramManager.GetDiagramDef(className);
+                    AlfaDiagramDescription diagramDef = ms.DiagramManager.GetDiagramDef(className);
                     // The name is appended when there is no definition, no name dependency, or a
                     // primary-base dependency on a non-primary diagram, because only then the
                     // caption does not already carry the object name.
@@ -1516,16 +1516,16 @@ namespace PrideRen
             }
         }
 
-        public override List<TorlafenDiagramObjectImage> GetClassImages(int classId, bool bNode)
+        public override List<AlfaDiagramObjectImage> GetClassImages(int classId, bool bNode)
         {
-            TorlafenClass aClass = ms.FindClassById(classId);
+            AlfaClass aClass = ms.FindClassById(classId);
             if (aClass == null)
                 return null;
 
             return GetClassImages(aClass.Name, bNode);
         }
 
-        public override List<TorlafenDiagramObjectImage> GetClassImages(string className, bool bNode)
+        public override List<AlfaDiagramObjectImage> GetClassImages(string className, bool bNode)
         {
             // The first enabled definition for the class gives its image list with the source
             // image added at the end; null means no definition.
@@ -1533,12 +1533,12 @@ namespace PrideRen
             {
                 for (int i = 0; i < diagramDef.Nodes.Count; i++)
                 {
-                    TorlafenNodeDescription def = diagramDef.Nodes[i];
+                    AlfaNodeDescription def = diagramDef.Nodes[i];
                     if (IsDisabledDef(def))
                         continue;
                     if (def.ClassName == className)
                     {
-                        List<TorlafenDiagramObjectImage> images = new List<TorlafenDiagramObjectImage>(def.Images);
+                        List<AlfaDiagramObjectImage> images = new List<AlfaDiagramObjectImage>(def.Images);
                         if (def.Source != null)
                         {
                             images.Add(def.Source);
@@ -1551,12 +1551,12 @@ namespace PrideRen
             {
                 for (int i = 0; i < diagramDef.Connections.Count; i++)
                 {
-                    TorlafenConnectionDescription def = diagramDef.Connections[i];
+                    AlfaConnectionDescription def = diagramDef.Connections[i];
                     if (IsDisabledDef(def))
                         continue;
                     if (def.LinkClass == className)
                     {
-                        List<TorlafenDiagramObjectImage> images = new List<TorlafenDiagramObjectImage>(def.Images);
+                        List<AlfaDiagramObjectImage> images = new List<AlfaDiagramObjectImage>(def.Images);
                         if (def.Source != null)
                         {
                             images.Add(def.Source);
@@ -1568,14 +1568,14 @@ namespace PrideRen
             return null;
         }
 
-        public override void AddNodes(ArrayList aRefs, TorlafenDPoint startPoint, bool bSkipDuplicated)
+        public override void AddNodes(ArrayList aRefs, AlfaDPoint startPoint, bool bSkipDuplicated)
         {
             // Only reference arrays are accepted; any other list throws.
-            if (!(aRefs is TorlafenRefArray))
+            if (!(aRefs is AlfaRefArray))
             {
                 throw new PrideRenException(Tr.Translate("The parameter does not have the type ReferenceArray."));
             }
-            TorlafenRefArray refs = (TorlafenRefArray)aRefs;
+            AlfaRefArray refs = (AlfaRefArray)aRefs;
             if (refs.Count == 0)
                 return;
 
@@ -1584,7 +1584,7 @@ namespace PrideRen
             // bSkipDuplicated is not used.
             for (int i = refs.Count - 1; i >= 0; i--)
             {
-                TorlafenDiagramObject new_node = diagram.FindNode(refs[i]);
+                AlfaDiagramObject new_node = diagram.FindNode(refs[i]);
                 if (new_node != null)
                 {
                     refs.RemoveAt(i);
@@ -1596,22 +1596,22 @@ namespace PrideRen
             CreateDiagramNodes(refs, startPoint);
         }
 
-        public TorlafenDiagramObjectArray CreateDiagramNodes(TorlafenRefArray refs, TorlafenDPoint startPoint)
+        public AlfaDiagramObjectArray CreateDiagramNodes(AlfaRefArray refs, AlfaDPoint startPoint)
         {
-            TorlafenDSize maxNodeSize = TorlafenDSize.Empty;
-            TorlafenDPoint zeroPoint = new TorlafenDPoint(0, 0);
-            TorlafenDiagramObjectArray nodes = new TorlafenDiagramObjectArray(refs.Count);
+            AlfaDSize maxNodeSize = AlfaDSize.Empty;
+            AlfaDPoint zeroPoint = new AlfaDPoint(0, 0);
+            AlfaDiagramObjectArray nodes = new AlfaDiagramObjectArray(refs.Count);
             for (int i = 0; i < refs.Count; i++)
             {
-                TorlafenReference aRef = refs[i];
+                AlfaReference aRef = refs[i];
                 // Nodes are made at the origin and shifted into place after the largest size is
                 // known.
-                TorlafenDiagramNode node = diagram.CreateUserItem(aRef, zeroPoint);
+                AlfaDiagramNode node = diagram.CreateUserItem(aRef, zeroPoint);
                 if (node != null)
                 {
-                    TorlafenDiagramCommand cmd = new TorlafenDiagramCommandCreate(diagram, node);
+                    AlfaDiagramCommand cmd = new AlfaDiagramCommandCreate(diagram, node);
                     diagram.UndoManager.AddCommand(cmd);
-                    TorlafenDSize nsize = node.Box.Size;
+                    AlfaDSize nsize = node.Box.Size;
                     if (maxNodeSize.Width < nsize.Width)
                     {
                         maxNodeSize.Width = nsize.Width;
@@ -1650,7 +1650,7 @@ namespace PrideRen
             }
             for (int i = 0; i < nodes.Count; i++)
             {
-                TorlafenDiagramObject node = nodes[i];
+                AlfaDiagramObject node = nodes[i];
                 // Wrapping only starts after at least one node is in the row (curHor > 0), so a
                 // node wider than the diagram still gets placed instead of looping forever on an
                 // empty row.
@@ -1674,7 +1674,7 @@ namespace PrideRen
                 // The shift is absolute from the origin because every node was created at
                 // zeroPoint; cell (col 2, row 1) with 100x50 nodes and a start of (20,30) lands at
                 // (20+2*110, 30+60) = (240, 90).
-                TorlafenDSize shift = new TorlafenDSize(startPoint.X, startPoint.Y);
+                AlfaDSize shift = new AlfaDSize(startPoint.X, startPoint.Y);
                 shift.Width += curHor * (maxNodeSize.Width + horIndent);
                 shift.Height += curVer * (maxNodeSize.Height + verIndent);
                 node.Shift(ref shift);
@@ -1689,19 +1689,19 @@ namespace PrideRen
             return nodes;
         }
 
-        public void MoveDiagramNodes(TorlafenDiagramObjectArray nodes, TorlafenDRect orgRect)
+        public void MoveDiagramNodes(AlfaDiagramObjectArray nodes, AlfaDRect orgRect)
         {
             int curVer = 0;
             int curHor = 1;
             MoveDiagramNodes(nodes, orgRect, curVer, curHor);
         }
-        public void MoveDiagramNodes(TorlafenDiagramObjectArray nodes, TorlafenDRect orgRect, int itRow, int itCol)
+        public void MoveDiagramNodes(AlfaDiagramObjectArray nodes, AlfaDRect orgRect, int itRow, int itCol)
         {
             if (nodes.Count == 0)
                 return;
 
-            TorlafenDSize maxNodeSize = orgRect.Size;
-            TorlafenDPoint zeroPoint = orgRect.TopLeft;
+            AlfaDSize maxNodeSize = orgRect.Size;
+            AlfaDPoint zeroPoint = orgRect.TopLeft;
 
             // Cells are the original rectangle plus 5 units each way, so neighbouring nodes never
             // share an edge.
@@ -1713,8 +1713,8 @@ namespace PrideRen
             int maxHorCount = (int)Math.Ceiling(Math.Sqrt(nodes.Count + 1));
             for (int i = 0; i < nodes.Count; i++)
             {
-                TorlafenDiagramObject node = nodes[i];
-                TorlafenDSize shift = new TorlafenDSize(zeroPoint.X, zeroPoint.Y);
+                AlfaDiagramObject node = nodes[i];
+                AlfaDSize shift = new AlfaDSize(zeroPoint.X, zeroPoint.Y);
                 // itRow and itCol carry on from the caller's position, so a caller can continue
                 // filling a grid that is already partly used.
                 shift.Width += itCol * maxNodeSize.Width;
@@ -1734,7 +1734,7 @@ namespace PrideRen
         /// <summary>
         /// Aggregate groups can always be left; in layout mode nothing leaves a group.
         /// </summary>
-        protected virtual bool CanLeaveGroup(TorlafenDiagramObject group, TorlafenDiagramObject anObject)
+        protected virtual bool CanLeaveGroup(AlfaDiagramObject group, AlfaDiagramObject anObject)
         {
             if (group.IsAggregate)
                 return true;
@@ -1748,8 +1748,8 @@ namespace PrideRen
             }
             if (bCheckRightsInAction)
             {
-                TorlafenReference groupRef = group.ObjRef;
-                TorlafenReference nodeRef = anObject.ObjRef;
+                AlfaReference groupRef = group.ObjRef;
+                AlfaReference nodeRef = anObject.ObjRef;
                 return HasEditRights(groupRef, nodeRef);
             }
             return true;
@@ -1758,7 +1758,7 @@ namespace PrideRen
         /// A null target group refuses entry; an aggregate group accepts anything before any other
         /// check.
         /// </summary>
-        public virtual bool CanComeInGroup(TorlafenDiagramObject group, TorlafenDiagramObject anObject)
+        public virtual bool CanComeInGroup(AlfaDiagramObject group, AlfaDiagramObject anObject)
         {
             if (group == null)
                 return false;
@@ -1774,7 +1774,7 @@ namespace PrideRen
                 return false;
             }
 
-            TorlafenNodeGroup ngroup = GetNodeGroup(group, anObject);
+            AlfaNodeGroup ngroup = GetNodeGroup(group, anObject);
             if (ngroup != null)
             {
                 // Entering fails when the object is already reached from the group through the
@@ -1788,7 +1788,7 @@ namespace PrideRen
                         {
                             return false;
                         }
-                        TorlafenRefArray refs = ms.Context.GetAllObjectsRecursive(group.ObjRef, ngroup.BackProperty);
+                        AlfaRefArray refs = ms.Context.GetAllObjectsRecursive(group.ObjRef, ngroup.BackProperty);
                         if (refs.Contains(anObject.ObjRef))
                         {
                             return false;
@@ -1802,8 +1802,8 @@ namespace PrideRen
                 }
                 if (bCheckRightsInAction)
                 {
-                    TorlafenReference groupRef = group.ObjRef;
-                    TorlafenReference nodeRef = anObject.ObjRef;
+                    AlfaReference groupRef = group.ObjRef;
+                    AlfaReference nodeRef = anObject.ObjRef;
                     return HasEditRights(groupRef, nodeRef);
                 }
                 return true;
@@ -1824,24 +1824,24 @@ namespace PrideRen
                 bool continueToMove = true;
                 // ov is the old group, nv the new group and obj the moved object, all looked up by
                 // id.
-                TorlafenDiagramObject ovTorlafenDiagramObject = (TorlafenDiagramObject)diagram.IdHash[aCommand.ov];
-                TorlafenDiagramObject nvTorlafenDiagramObject = (TorlafenDiagramObject)diagram.IdHash[aCommand.nv];
-                TorlafenDiagramObject objTorlafenDiagramObject = (TorlafenDiagramObject)diagram.IdHash[aCommand.obj];
-                if (objTorlafenDiagramObject != null)
+                AlfaDiagramObject ovAlfaDiagramObject = (AlfaDiagramObject)diagram.IdHash[aCommand.ov];
+                AlfaDiagramObject nvAlfaDiagramObject = (AlfaDiagramObject)diagram.IdHash[aCommand.nv];
+                AlfaDiagramObject objAlfaDiagramObject = (AlfaDiagramObject)diagram.IdHash[aCommand.obj];
+                if (objAlfaDiagramObject != null)
                 {
-                    if (ovTorlafenDiagramObject != null)
+                    if (ovAlfaDiagramObject != null)
                     {
-                        continueToMove = CanLeaveGroup(ovTorlafenDiagramObject, objTorlafenDiagramObject);
+                        continueToMove = CanLeaveGroup(ovAlfaDiagramObject, objAlfaDiagramObject);
                     }
-                    if (continueToMove && nvTorlafenDiagramObject != null)
+                    if (continueToMove && nvAlfaDiagramObject != null)
                     {
-                        if (!objTorlafenDiagramObject.CanComeInGroup)
+                        if (!objAlfaDiagramObject.CanComeInGroup)
                         {
                             continueToMove = false;
                         }
                         else
                         {
-                            continueToMove = CanComeInGroup(nvTorlafenDiagramObject, objTorlafenDiagramObject);
+                            continueToMove = CanComeInGroup(nvAlfaDiagramObject, objAlfaDiagramObject);
                         }
                     }
                     if (continueToMove)
@@ -1861,12 +1861,12 @@ namespace PrideRen
             for (int i = 0; i < aCorrectMoveObjs.Count; i++)
             {
                 DCommand aCommand = aCorrectMoveObjs[i];
-                TorlafenDiagramObject ovTorlafenDiagramObject = (TorlafenDiagramObject)diagram.IdHash[aCommand.ov];
-                TorlafenDiagramObject nvTorlafenDiagramObject = (TorlafenDiagramObject)diagram.IdHash[aCommand.nv];
-                TorlafenDiagramObject objTorlafenDiagramObject = (TorlafenDiagramObject)diagram.IdHash[aCommand.obj];
-                if (ovTorlafenDiagramObject != null)
+                AlfaDiagramObject ovAlfaDiagramObject = (AlfaDiagramObject)diagram.IdHash[aCommand.ov];
+                AlfaDiagramObject nvAlfaDiagramObject = (AlfaDiagramObject)diagram.IdHash[aCommand.nv];
+                AlfaDiagramObject objAlfaDiagramObject = (AlfaDiagramObject)diagram.IdHash[aCommand.obj];
+                if (ovAlfaDiagramObject != null)
                 {
-                    TorlafenNodeGroup aNodeGroup = GetNodeGroup(ovTorlafenDiagramObject, objTorlafenDiagramObject);
+                    AlfaNodeGroup aNodeGroup = GetNodeGroup(ovAlfaDiagramObject, objAlfaDiagramObject);
                     if (aNodeGroup != null)
                     {
                         // Groups with neither a property nor a back property are only visual and
@@ -1881,7 +1881,7 @@ namespace PrideRen
                                 }
                                 // With a forward property the group object holds the relation;
                                 // with a back property the moved object holds it.
-                                nodeRefs.Adjoin(ovTorlafenDiagramObject.ObjRef);
+                                nodeRefs.Adjoin(ovAlfaDiagramObject.ObjRef);
                             }
                             else
                             {
@@ -1889,14 +1889,14 @@ namespace PrideRen
                                 {
                                     resultByNodeGroup = new Tuple<string, string>(aNodeGroup.BackProperty, aNodeGroup.InfoMessage);
                                 }
-                                nodeRefs.Adjoin(objTorlafenDiagramObject.ObjRef);
+                                nodeRefs.Adjoin(objAlfaDiagramObject.ObjRef);
                             }
                         }
                     }
                 }
-                if (nvTorlafenDiagramObject != null)
+                if (nvAlfaDiagramObject != null)
                 {
-                    TorlafenNodeGroup aNodeGroup = GetNodeGroup(nvTorlafenDiagramObject, objTorlafenDiagramObject);
+                    AlfaNodeGroup aNodeGroup = GetNodeGroup(nvAlfaDiagramObject, objAlfaDiagramObject);
                     if (aNodeGroup != null)
                     {
                         if (!(aNodeGroup.Property == "" && aNodeGroup.BackProperty == ""))
@@ -1907,7 +1907,7 @@ namespace PrideRen
                                 {
                                     resultByNodeGroup = new Tuple<string, string>(aNodeGroup.Property, aNodeGroup.InfoMessage);
                                 }
-                                nodeRefs.Adjoin(nvTorlafenDiagramObject.ObjRef);
+                                nodeRefs.Adjoin(nvAlfaDiagramObject.ObjRef);
                             }
                             else
                             {
@@ -1915,7 +1915,7 @@ namespace PrideRen
                                 {
                                     resultByNodeGroup = new Tuple<string, string>(aNodeGroup.BackProperty, aNodeGroup.InfoMessage);
                                 }
-                                nodeRefs.Adjoin(objTorlafenDiagramObject.ObjRef);
+                                nodeRefs.Adjoin(objAlfaDiagramObject.ObjRef);
                             }
                         }
                     }
@@ -1929,14 +1929,14 @@ namespace PrideRen
 
             // The message names the first collected object and how many more there are; 3 refs
             // give "'Name',(2)...".
-            TorlafenReference aRef = nodeRefs.RefArray[0];
-            TorlafenClass aClass = ms.FindClassById(aRef.ClassId);
+            AlfaReference aRef = nodeRefs.RefArray[0];
+            AlfaClass aClass = ms.FindClassById(aRef.ClassId);
             if (aClass == null)
             {
                 return null;
             }
             string propertyName = resultByNodeGroup.Item1;
-            TorlafenProperty prop = aClass.GetProperty(propertyName);
+            AlfaProperty prop = aClass.GetProperty(propertyName);
             if (prop != null)
             {
                 propertyName = ms.Context.GetPropertyCaption(aClass, prop, true);
@@ -1974,27 +1974,27 @@ namespace PrideRen
             {
                 DCommand aCommand = moveObjs[i];
                 bool continueToMove = true;
-                TorlafenDiagramObject ovTorlafenDiagramObject = (TorlafenDiagramObject)diagram.IdHash[aCommand.ov];
-                TorlafenDiagramObject nvTorlafenDiagramObject = (TorlafenDiagramObject)diagram.IdHash[aCommand.nv];
-                TorlafenDiagramObject objTorlafenDiagramObject = (TorlafenDiagramObject)diagram.IdHash[aCommand.obj];
+                AlfaDiagramObject ovAlfaDiagramObject = (AlfaDiagramObject)diagram.IdHash[aCommand.ov];
+                AlfaDiagramObject nvAlfaDiagramObject = (AlfaDiagramObject)diagram.IdHash[aCommand.nv];
+                AlfaDiagramObject objAlfaDiagramObject = (AlfaDiagramObject)diagram.IdHash[aCommand.obj];
                 // A missing moved object is marked inv = 1 right away.
-                if (objTorlafenDiagramObject == null)
+                if (objAlfaDiagramObject == null)
                 {
                     aCommand.inv = 1;
                 }                
-                if (ovTorlafenDiagramObject != null)
+                if (ovAlfaDiagramObject != null)
                 {
-                    continueToMove = CanLeaveGroup(ovTorlafenDiagramObject, objTorlafenDiagramObject);
+                    continueToMove = CanLeaveGroup(ovAlfaDiagramObject, objAlfaDiagramObject);
                 }
-                if (continueToMove && nvTorlafenDiagramObject != null)
+                if (continueToMove && nvAlfaDiagramObject != null)
                 {
-                    if (!objTorlafenDiagramObject.CanComeInGroup)
+                    if (!objAlfaDiagramObject.CanComeInGroup)
                     {
                         continueToMove = false;
                     }
                     else
                     {
-                        continueToMove = CanComeInGroup(nvTorlafenDiagramObject, objTorlafenDiagramObject);
+                        continueToMove = CanComeInGroup(nvAlfaDiagramObject, objAlfaDiagramObject);
                     }
                 }
                 if (continueToMove)
@@ -2003,7 +2003,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    if (ovTorlafenDiagramObject != null)
+                    if (ovAlfaDiagramObject != null)
                     {
                         aCommand.inv = 1;
                     }
@@ -2021,45 +2021,45 @@ namespace PrideRen
                 for (int i = 0; i < moveObjsClear.Count; i++)
                 {
                     DCommand aCommand = moveObjsClear[i];
-                    TorlafenDiagramObject ovTorlafenDiagramObject = (TorlafenDiagramObject)diagram.IdHash[aCommand.ov];
-                    TorlafenDiagramObject nvTorlafenDiagramObject = (TorlafenDiagramObject)diagram.IdHash[aCommand.nv];
-                    TorlafenDiagramObject objTorlafenDiagramObject = (TorlafenDiagramObject)diagram.IdHash[aCommand.obj];
-                    if (ovTorlafenDiagramObject != null)
+                    AlfaDiagramObject ovAlfaDiagramObject = (AlfaDiagramObject)diagram.IdHash[aCommand.ov];
+                    AlfaDiagramObject nvAlfaDiagramObject = (AlfaDiagramObject)diagram.IdHash[aCommand.nv];
+                    AlfaDiagramObject objAlfaDiagramObject = (AlfaDiagramObject)diagram.IdHash[aCommand.obj];
+                    if (ovAlfaDiagramObject != null)
                     {
                         // The old relation is removed before the new one is added, so an object
                         // moved inside one group type ends with a single relation.
-                        ovTorlafenDiagramObject.RemoveGroupItem(objTorlafenDiagramObject);
-                        TorlafenNodeGroup aNodeGroup = GetNodeGroup(ovTorlafenDiagramObject, objTorlafenDiagramObject);
+                        ovAlfaDiagramObject.RemoveGroupItem(objAlfaDiagramObject);
+                        AlfaNodeGroup aNodeGroup = GetNodeGroup(ovAlfaDiagramObject, objAlfaDiagramObject);
                         if (aNodeGroup != null)
                         {
                             if (!(aNodeGroup.Property == "" && aNodeGroup.BackProperty == ""))
                             {
                                 if (aNodeGroup.Property != "")
                                 {
-                                    ms.RemoveRelation(ovTorlafenDiagramObject.ObjRef, aNodeGroup.Property, objTorlafenDiagramObject.ObjRef);
+                                    ms.RemoveRelation(ovAlfaDiagramObject.ObjRef, aNodeGroup.Property, objAlfaDiagramObject.ObjRef);
                                 }
                                 else
                                 {
-                                    ms.RemoveRelation(objTorlafenDiagramObject.ObjRef, aNodeGroup.BackProperty, ovTorlafenDiagramObject.ObjRef);
+                                    ms.RemoveRelation(objAlfaDiagramObject.ObjRef, aNodeGroup.BackProperty, ovAlfaDiagramObject.ObjRef);
                                 }
                             }
                         }
                     }
-                    if (nvTorlafenDiagramObject != null)
+                    if (nvAlfaDiagramObject != null)
                     {
-                        nvTorlafenDiagramObject.AddGroupItem(objTorlafenDiagramObject);
-                        TorlafenNodeGroup aNodeGroup = GetNodeGroup(nvTorlafenDiagramObject, objTorlafenDiagramObject);
+                        nvAlfaDiagramObject.AddGroupItem(objAlfaDiagramObject);
+                        AlfaNodeGroup aNodeGroup = GetNodeGroup(nvAlfaDiagramObject, objAlfaDiagramObject);
                         if (aNodeGroup != null)
                         {
                             if (!(aNodeGroup.Property == "" && aNodeGroup.BackProperty == ""))
                             {
                                 if (aNodeGroup.Property != "")
                                 {
-                                    ms.AddRelation(nvTorlafenDiagramObject.ObjRef, aNodeGroup.Property, objTorlafenDiagramObject.ObjRef);
+                                    ms.AddRelation(nvAlfaDiagramObject.ObjRef, aNodeGroup.Property, objAlfaDiagramObject.ObjRef);
                                 }
                                 else
                                 {
-                                    ms.AddRelation(objTorlafenDiagramObject.ObjRef, aNodeGroup.BackProperty, nvTorlafenDiagramObject.ObjRef);
+                                    ms.AddRelation(objAlfaDiagramObject.ObjRef, aNodeGroup.BackProperty, nvAlfaDiagramObject.ObjRef);
                                 }
                             }
                         }
@@ -2084,24 +2084,24 @@ namespace PrideRen
             {
                 DiagramDesignerCommand aCommand = moveObjs[i];
                 bool continueToMove = true;
-                TorlafenDiagramObject ovTorlafenDiagramObject = (TorlafenDiagramObject)GetFromIdHash(aCommand.OV);
-                TorlafenDiagramObject nvTorlafenDiagramObject = (TorlafenDiagramObject)GetFromIdHash(aCommand.NV);
-                TorlafenDiagramObject objTorlafenDiagramObject = (TorlafenDiagramObject)GetFromIdHash(aCommand.Obj);
-                if (objTorlafenDiagramObject != null)
+                AlfaDiagramObject ovAlfaDiagramObject = (AlfaDiagramObject)GetFromIdHash(aCommand.OV);
+                AlfaDiagramObject nvAlfaDiagramObject = (AlfaDiagramObject)GetFromIdHash(aCommand.NV);
+                AlfaDiagramObject objAlfaDiagramObject = (AlfaDiagramObject)GetFromIdHash(aCommand.Obj);
+                if (objAlfaDiagramObject != null)
                 {
-                    if (ovTorlafenDiagramObject != null)
+                    if (ovAlfaDiagramObject != null)
                     {
-                        continueToMove = CanLeaveGroup(ovTorlafenDiagramObject, objTorlafenDiagramObject);
+                        continueToMove = CanLeaveGroup(ovAlfaDiagramObject, objAlfaDiagramObject);
                     }
-                    if (continueToMove && nvTorlafenDiagramObject != null)
+                    if (continueToMove && nvAlfaDiagramObject != null)
                     {
-                        if (!objTorlafenDiagramObject.CanComeInGroup)
+                        if (!objAlfaDiagramObject.CanComeInGroup)
                         {
                             continueToMove = false;
                         }
                         else
                         {
-                            continueToMove = CanComeInGroup(nvTorlafenDiagramObject, objTorlafenDiagramObject);
+                            continueToMove = CanComeInGroup(nvAlfaDiagramObject, objAlfaDiagramObject);
                         }
                     }
                     if (continueToMove)
@@ -2121,12 +2121,12 @@ namespace PrideRen
             for (int i = 0; i < moveObjsClear.Count; i++)
             {
                 DiagramDesignerCommand aCommand = moveObjsClear[i];
-                TorlafenDiagramObject ovTorlafenDiagramObject = (TorlafenDiagramObject)GetFromIdHash(aCommand.OV);
-                TorlafenDiagramObject nvTorlafenDiagramObject = (TorlafenDiagramObject)GetFromIdHash(aCommand.NV);
-                TorlafenDiagramObject objTorlafenDiagramObject = (TorlafenDiagramObject)GetFromIdHash(aCommand.Obj);
-                if (ovTorlafenDiagramObject != null)
+                AlfaDiagramObject ovAlfaDiagramObject = (AlfaDiagramObject)GetFromIdHash(aCommand.OV);
+                AlfaDiagramObject nvAlfaDiagramObject = (AlfaDiagramObject)GetFromIdHash(aCommand.NV);
+                AlfaDiagramObject objAlfaDiagramObject = (AlfaDiagramObject)GetFromIdHash(aCommand.Obj);
+                if (ovAlfaDiagramObject != null)
                 {
-                    TorlafenNodeGroup aNodeGroup = GetNodeGroup(ovTorlafenDiagramObject, objTorlafenDiagramObject);
+                    AlfaNodeGroup aNodeGroup = GetNodeGroup(ovAlfaDiagramObject, objAlfaDiagramObject);
                     if (aNodeGroup != null)
                     {
                         if (!(aNodeGroup.Property == "" && aNodeGroup.BackProperty == ""))
@@ -2137,7 +2137,7 @@ namespace PrideRen
                                 {
                                     resultByNodeGroup = new Tuple<string, string>(aNodeGroup.Property, aNodeGroup.InfoMessage);
                                 }
-                                nodeRefs.Adjoin(ovTorlafenDiagramObject.ObjRef);
+                                nodeRefs.Adjoin(ovAlfaDiagramObject.ObjRef);
                             }
                             else
                             {
@@ -2145,14 +2145,14 @@ namespace PrideRen
                                 {
                                     resultByNodeGroup = new Tuple<string, string>(aNodeGroup.BackProperty, aNodeGroup.InfoMessage);
                                 }
-                                nodeRefs.Adjoin(objTorlafenDiagramObject.ObjRef);
+                                nodeRefs.Adjoin(objAlfaDiagramObject.ObjRef);
                             }
                         }
                     }
                 }
-                if (nvTorlafenDiagramObject != null)
+                if (nvAlfaDiagramObject != null)
                 {
-                    TorlafenNodeGroup aNodeGroup = GetNodeGroup(nvTorlafenDiagramObject, objTorlafenDiagramObject);
+                    AlfaNodeGroup aNodeGroup = GetNodeGroup(nvAlfaDiagramObject, objAlfaDiagramObject);
                     if (aNodeGroup != null)
                     {
                         if (!(aNodeGroup.Property == "" && aNodeGroup.BackProperty == ""))
@@ -2163,7 +2163,7 @@ namespace PrideRen
                                 {
                                     resultByNodeGroup = new Tuple<string, string>(aNodeGroup.Property, aNodeGroup.InfoMessage);
                                 }
-                                nodeRefs.Adjoin(nvTorlafenDiagramObject.ObjRef);
+                                nodeRefs.Adjoin(nvAlfaDiagramObject.ObjRef);
                             }
                             else
                             {
@@ -2171,7 +2171,7 @@ namespace PrideRen
                                 {
                                     resultByNodeGroup = new Tuple<string, string>(aNodeGroup.BackProperty, aNodeGroup.InfoMessage);
                                 }
-                                nodeRefs.Adjoin(objTorlafenDiagramObject.ObjRef);
+                                nodeRefs.Adjoin(objAlfaDiagramObject.ObjRef);
                             }
                         }
                     }
@@ -2183,14 +2183,14 @@ namespace PrideRen
                 return null;
             }
 
-            TorlafenReference aRef = nodeRefs.RefArray[0];
-            TorlafenClass aClass = ms.FindClassById(aRef.ClassId);
+            AlfaReference aRef = nodeRefs.RefArray[0];
+            AlfaClass aClass = ms.FindClassById(aRef.ClassId);
             if (aClass == null)
             {
                 return null;
             }
             string propertyName = resultByNodeGroup.Item1;
-            TorlafenProperty prop = aClass.GetProperty(propertyName);
+            AlfaProperty prop = aClass.GetProperty(propertyName);
             if (prop != null)
             {
                 propertyName = ms.Context.GetPropertyCaption(aClass, prop, true);
@@ -2229,26 +2229,26 @@ namespace PrideRen
             {
                 DiagramDesignerCommand aCommand = moveObjs[i];
                 bool continueToMove = true;
-                TorlafenDiagramObject ovTorlafenDiagramObject = (TorlafenDiagramObject)GetFromIdHash(aCommand.OV);
-                TorlafenDiagramObject nvTorlafenDiagramObject = (TorlafenDiagramObject)GetFromIdHash(aCommand.NV);
-                TorlafenDiagramObject objTorlafenDiagramObject = (TorlafenDiagramObject)GetFromIdHash(aCommand.Obj);
-                if (objTorlafenDiagramObject == null)
+                AlfaDiagramObject ovAlfaDiagramObject = (AlfaDiagramObject)GetFromIdHash(aCommand.OV);
+                AlfaDiagramObject nvAlfaDiagramObject = (AlfaDiagramObject)GetFromIdHash(aCommand.NV);
+                AlfaDiagramObject objAlfaDiagramObject = (AlfaDiagramObject)GetFromIdHash(aCommand.Obj);
+                if (objAlfaDiagramObject == null)
                 {
                     aCommand.Inv = 1;
                 }
-                if (ovTorlafenDiagramObject != null)
+                if (ovAlfaDiagramObject != null)
                 {
-                    continueToMove = CanLeaveGroup(ovTorlafenDiagramObject, objTorlafenDiagramObject);
+                    continueToMove = CanLeaveGroup(ovAlfaDiagramObject, objAlfaDiagramObject);
                 }
-                if (continueToMove && nvTorlafenDiagramObject != null)
+                if (continueToMove && nvAlfaDiagramObject != null)
                 {
-                    if (!objTorlafenDiagramObject.CanComeInGroup)
+                    if (!objAlfaDiagramObject.CanComeInGroup)
                     {
                         continueToMove = false;
                     }
                     else
                     {
-                        continueToMove = CanComeInGroup(nvTorlafenDiagramObject, objTorlafenDiagramObject);
+                        continueToMove = CanComeInGroup(nvAlfaDiagramObject, objAlfaDiagramObject);
                     }
                 }
                 if (continueToMove)
@@ -2257,7 +2257,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    if (ovTorlafenDiagramObject != null)
+                    if (ovAlfaDiagramObject != null)
                     {
                         aCommand.Inv = 1;
                     }
@@ -2275,43 +2275,43 @@ namespace PrideRen
                 for (int i = 0; i < moveObjsClear.Count; i++)
                 {
                     DiagramDesignerCommand aCommand = moveObjsClear[i];
-                    TorlafenDiagramObject ovTorlafenDiagramObject = (TorlafenDiagramObject)GetFromIdHash(aCommand.OV);
-                    TorlafenDiagramObject nvTorlafenDiagramObject = (TorlafenDiagramObject)GetFromIdHash(aCommand.NV);
-                    TorlafenDiagramObject objTorlafenDiagramObject = (TorlafenDiagramObject)GetFromIdHash(aCommand.Obj);
-                    if (ovTorlafenDiagramObject != null)
+                    AlfaDiagramObject ovAlfaDiagramObject = (AlfaDiagramObject)GetFromIdHash(aCommand.OV);
+                    AlfaDiagramObject nvAlfaDiagramObject = (AlfaDiagramObject)GetFromIdHash(aCommand.NV);
+                    AlfaDiagramObject objAlfaDiagramObject = (AlfaDiagramObject)GetFromIdHash(aCommand.Obj);
+                    if (ovAlfaDiagramObject != null)
                     {
-                        ovTorlafenDiagramObject.RemoveGroupItem(objTorlafenDiagramObject);
-                        TorlafenNodeGroup aNodeGroup = GetNodeGroup(ovTorlafenDiagramObject, objTorlafenDiagramObject);
+                        ovAlfaDiagramObject.RemoveGroupItem(objAlfaDiagramObject);
+                        AlfaNodeGroup aNodeGroup = GetNodeGroup(ovAlfaDiagramObject, objAlfaDiagramObject);
                         if (aNodeGroup != null)
                         {
                             if (!(aNodeGroup.Property == "" && aNodeGroup.BackProperty == ""))
                             {
                                 if (aNodeGroup.Property != "")
                                 {
-                                    ms.RemoveRelation(ovTorlafenDiagramObject.ObjRef, aNodeGroup.Property, objTorlafenDiagramObject.ObjRef);
+                                    ms.RemoveRelation(ovAlfaDiagramObject.ObjRef, aNodeGroup.Property, objAlfaDiagramObject.ObjRef);
                                 }
                                 else
                                 {
-                                    ms.RemoveRelation(objTorlafenDiagramObject.ObjRef, aNodeGroup.BackProperty, ovTorlafenDiagramObject.ObjRef);
+                                    ms.RemoveRelation(objAlfaDiagramObject.ObjRef, aNodeGroup.BackProperty, ovAlfaDiagramObject.ObjRef);
                                 }
                             }
                         }
                     }
-                    if (nvTorlafenDiagramObject != null)
+                    if (nvAlfaDiagramObject != null)
                     {
-                        nvTorlafenDiagramObject.AddGroupItem(objTorlafenDiagramObject);
-                        TorlafenNodeGroup aNodeGroup = GetNodeGroup(nvTorlafenDiagramObject, objTorlafenDiagramObject);
+                        nvAlfaDiagramObject.AddGroupItem(objAlfaDiagramObject);
+                        AlfaNodeGroup aNodeGroup = GetNodeGroup(nvAlfaDiagramObject, objAlfaDiagramObject);
                         if (aNodeGroup != null)
                         {
                             if (!(aNodeGroup.Property == "" && aNodeGroup.BackProperty == ""))
                             {
                                 if (aNodeGroup.Property != "")
                                 {
-                                    ms.AddRelation(nvTorlafenDiagramObject.ObjRef, aNodeGroup.Property, objTorlafenDiagramObject.ObjRef);
+                                    ms.AddRelation(nvAlfaDiagramObject.ObjRef, aNodeGroup.Property, objAlfaDiagramObject.ObjRef);
                                 }
                                 else
                                 {
-                                    ms.AddRelation(objTorlafenDiagramObject.ObjRef, aNodeGroup.BackProperty, nvTorlafenDiagramObject.ObjRef);
+                                    ms.AddRelation(objAlfaDiagramObject.ObjRef, aNodeGroup.BackProperty, nvAlfaDiagramObject.ObjRef);
                                 }
                             }
                         }
@@ -2332,7 +2332,7 @@ namespace PrideRen
         /// Serialises the selection with its connected ports into a buffer, with coordinates
         /// relative to the top-left corner of the selection.
         /// </summary>
-        public TorlafenBuffer CreateClipInfo(TorlafenDiagramObjectArray objs)
+        public AlfaBuffer CreateClipInfo(AlfaDiagramObjectArray objs)
         {
             if (objs.Count == 0)
                 return null;
@@ -2347,24 +2347,24 @@ namespace PrideRen
 
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = diagram.Objects[i];
-                if (obj.ClipNumber != -1 && !obj.IsValid(TorlafenDiagramObjectCheck.None))
+                AlfaDiagramObject obj = diagram.Objects[i];
+                if (obj.ClipNumber != -1 && !obj.IsValid(AlfaDiagramObjectCheck.None))
                 {
                     obj.ClipNumber = -1;
                 }
             }
 
-            TorlafenDiagramClipInfo clipInfo = new TorlafenDiagramClipInfo();
+            AlfaDiagramClipInfo clipInfo = new AlfaDiagramClipInfo();
 
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = diagram.Objects[i];
+                AlfaDiagramObject obj = diagram.Objects[i];
                 if (obj.ClipNumber != -1)
                 {
                     clipInfo.Objects.Add(obj);
-                    if (obj is TorlafenDiagramLink)
+                    if (obj is AlfaDiagramLink)
                     {
-                        TorlafenDiagramLink link = (TorlafenDiagramLink)obj;
+                        AlfaDiagramLink link = (AlfaDiagramLink)obj;
                         // A port is copied only when the node at that end is copied too, so pasted
                         // links never point at nodes outside the clipboard.
                         if (link.From != null && link.From.ClipNumber != -1 &&
@@ -2382,12 +2382,12 @@ namespace PrideRen
             }
             if (clipInfo.Objects.Count == 0)
                 return null;
-            TorlafenDiagram aDiagram = new TorlafenDiagram(diagram);
+            AlfaDiagram aDiagram = new AlfaDiagram(diagram);
             aDiagram.Reference = diagram.Reference;
-            TorlafenDRect brect = TorlafenDRect.Empty;
+            AlfaDRect brect = AlfaDRect.Empty;
             for (int i = 0; i < clipInfo.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = clipInfo.Objects[i];
+                AlfaDiagramObject obj = clipInfo.Objects[i];
                 aDiagram.Objects.Add(obj);
                 if (i == 0)
                 {
@@ -2399,34 +2399,34 @@ namespace PrideRen
                 }
             }
             clipInfo.Rect = brect;
-            foreach (TorlafenDiagramPort port in clipInfo.Ports)
+            foreach (AlfaDiagramPort port in clipInfo.Ports)
             {
                 port.ClipboardEnumerate(ref clipNumber);
                 aDiagram.Ports.Add(port);
             }
-            aDiagram.Format = TorlafenDiagramFormat.CustomFormatName;
+            aDiagram.Format = AlfaDiagramFormat.CustomFormatName;
             aDiagram.FormatSize = (Size)brect.Size;
             aDiagram.CustomFormatSize = (Size)brect.Size;
             // Objects are moved to the origin only while they are written and moved back after, so
             // the live diagram ends where it started.
-            TorlafenDSize shift = new TorlafenDSize(-brect.Left, -brect.Top);
-            foreach (TorlafenDiagramObject obj in clipInfo.Objects)
+            AlfaDSize shift = new AlfaDSize(-brect.Left, -brect.Top);
+            foreach (AlfaDiagramObject obj in clipInfo.Objects)
             {
                 obj.Shift(ref shift);
             }
-            foreach (TorlafenDiagramPort port in clipInfo.Ports)
+            foreach (AlfaDiagramPort port in clipInfo.Ports)
             {
                 port.Shift(ref shift);
             }
-            TorlafenBuffer aBuffer = new TorlafenBuffer();
+            AlfaBuffer aBuffer = new AlfaBuffer();
             aDiagram.PutIntoBuffer(aBuffer);
             shift.Width = -shift.Width;
             shift.Height = -shift.Height;
-            foreach (TorlafenDiagramObject obj in clipInfo.Objects)
+            foreach (AlfaDiagramObject obj in clipInfo.Objects)
             {
                 obj.Shift(ref shift);
             }
-            foreach (TorlafenDiagramPort port in clipInfo.Ports)
+            foreach (AlfaDiagramPort port in clipInfo.Ports)
             {
                 port.Shift(ref shift);
             }
@@ -2443,7 +2443,7 @@ namespace PrideRen
         /// XML variant of CreateClipInfo; ports are not copied, so links lose their port links in
         /// this format.
         /// </summary>
-        public string CreateStringClipInfo(TorlafenDiagramObjectArray objs)
+        public string CreateStringClipInfo(AlfaDiagramObjectArray objs)
         {
             if (objs.Count == 0)
                 return "";
@@ -2456,18 +2456,18 @@ namespace PrideRen
 
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = diagram.Objects[i];
-                if (obj.ClipNumber != -1 && !obj.IsValid(TorlafenDiagramObjectCheck.None))
+                AlfaDiagramObject obj = diagram.Objects[i];
+                if (obj.ClipNumber != -1 && !obj.IsValid(AlfaDiagramObjectCheck.None))
                 {
                     obj.ClipNumber = -1;
                 }
             }
 
-            TorlafenDiagramClipInfo clipInfo = new TorlafenDiagramClipInfo();
+            AlfaDiagramClipInfo clipInfo = new AlfaDiagramClipInfo();
 
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = diagram.Objects[i];
+                AlfaDiagramObject obj = diagram.Objects[i];
                 if (obj.ClipNumber != -1)
                 {
                     clipInfo.Objects.Add(obj);
@@ -2475,12 +2475,12 @@ namespace PrideRen
             }
             if (clipInfo.Objects.Count == 0)
                 return "";
-            TorlafenDiagram aDiagram = new TorlafenDiagram(diagram);
+            AlfaDiagram aDiagram = new AlfaDiagram(diagram);
             aDiagram.Reference = diagram.Reference;
-            TorlafenDRect brect = TorlafenDRect.Empty;
+            AlfaDRect brect = AlfaDRect.Empty;
             for (int i = 0; i < clipInfo.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = clipInfo.Objects[i];
+                AlfaDiagramObject obj = clipInfo.Objects[i];
                 aDiagram.Objects.Add(obj);
                 if (i == 0)
                 {
@@ -2492,13 +2492,13 @@ namespace PrideRen
                 }
             }
             clipInfo.Rect = brect;
-            aDiagram.Format = TorlafenDiagramFormat.CustomFormatName;
+            aDiagram.Format = AlfaDiagramFormat.CustomFormatName;
             aDiagram.FormatSize = (Size)brect.Size;
             aDiagram.CustomFormatSize = (Size)brect.Size;
-            TorlafenDSize shift = new TorlafenDSize(-brect.Left, -brect.Top);
+            AlfaDSize shift = new AlfaDSize(-brect.Left, -brect.Top);
             for (int i = 0; i < clipInfo.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = clipInfo.Objects[i];
+                AlfaDiagramObject obj = clipInfo.Objects[i];
                 obj.Shift(ref shift);
             }
             string result = aDiagram.ToXmlString();
@@ -2506,7 +2506,7 @@ namespace PrideRen
             shift.Height = -shift.Height;
             for (int i = 0; i < clipInfo.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = clipInfo.Objects[i];
+                AlfaDiagramObject obj = clipInfo.Objects[i];
                 obj.Shift(ref shift);
             }
             diagram.ResetClipNumbers();
@@ -2515,19 +2515,19 @@ namespace PrideRen
             return result;
         }
 
-        public TorlafenDiagramObjectArray PasteNativeObjects(TorlafenBuffer aBuffer)
+        public AlfaDiagramObjectArray PasteNativeObjects(AlfaBuffer aBuffer)
         {
             if (aBuffer == null)
                 return null;
             // The buffer is rewound so it can be pasted more than once.
             aBuffer.Reset();
-            TorlafenDiagram aDiagram = new TorlafenDiagram(diagram);
+            AlfaDiagram aDiagram = new AlfaDiagram(diagram);
             aDiagram.GetFromBuffer(aBuffer);
-            TorlafenDiagramObjectArray nativeObjs = new TorlafenDiagramObjectArray(aDiagram.Objects.Count);
-            TorlafenDRect newBRect = TorlafenDRect.Empty;
+            AlfaDiagramObjectArray nativeObjs = new AlfaDiagramObjectArray(aDiagram.Objects.Count);
+            AlfaDRect newBRect = AlfaDRect.Empty;
             for (int i = 0; i < aDiagram.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = aDiagram.Objects[i];
+                AlfaDiagramObject obj = aDiagram.Objects[i];
                 diagram.SetOwner(obj);
                 obj.State = diagram.State;
                 obj.New = true;
@@ -2535,7 +2535,7 @@ namespace PrideRen
                 // originals.
                 obj.UniqueId = diagram.GetUniqueId();
                 diagram.Objects.Add(obj);
-                TorlafenDiagramCommand cmd = new TorlafenDiagramCommandCreate(diagram, obj);
+                AlfaDiagramCommand cmd = new AlfaDiagramCommandCreate(diagram, obj);
                 diagram.UndoManager.AddCommand(cmd);
                 diagram.Modified = true;
                 if (i == 0)
@@ -2551,12 +2551,12 @@ namespace PrideRen
 
             for (int i = 0; i < aDiagram.Ports.Count; i++)
             {
-                TorlafenDiagramPort port = aDiagram.Ports[i];
+                AlfaDiagramPort port = aDiagram.Ports[i];
                 port.Owner = diagram;
                 port.UniqueId = diagram.GetUniqueId();
                 port.ClipNumber = -1;
                 diagram.Ports.Add(port);
-                TorlafenDiagramCommand cmd = new TorlafenDiagramCommandCreatePort(diagram, port.PortOwner, port);
+                AlfaDiagramCommand cmd = new AlfaDiagramCommandCreatePort(diagram, port.PortOwner, port);
                 diagram.UndoManager.AddCommand(cmd);
             }
             for (int i = 0; i < nativeObjs.Count; i++)
@@ -2569,18 +2569,18 @@ namespace PrideRen
             return nativeObjs;
         }
 
-        public TorlafenDiagramObjectArray PasteXmlObjects(string aContent)
+        public AlfaDiagramObjectArray PasteXmlObjects(string aContent)
         {
             if (string.IsNullOrEmpty(aContent))
                 return null;
-            TorlafenDiagram aDiagram = new TorlafenDiagram(diagram);
+            AlfaDiagram aDiagram = new AlfaDiagram(diagram);
             aDiagram.ReadXml(aContent);
-            TorlafenDiagramObjectArray nativeObjs = new TorlafenDiagramObjectArray(aDiagram.Objects.Count);
-            TorlafenDRect newBRect = TorlafenDRect.Empty;
+            AlfaDiagramObjectArray nativeObjs = new AlfaDiagramObjectArray(aDiagram.Objects.Count);
+            AlfaDRect newBRect = AlfaDRect.Empty;
             Hashtable usedNames = diagram.CreateDesignNameHash();
             for (int i = 0; i < aDiagram.Objects.Count; i++)
             {
-                TorlafenDiagramObject obj = aDiagram.Objects[i];
+                AlfaDiagramObject obj = aDiagram.Objects[i];
                 diagram.SetOwner(obj);
                 obj.State = diagram.State;
                 obj.New = true;
@@ -2593,7 +2593,7 @@ namespace PrideRen
                     obj.DesignName = diagram.GetUniqueDesignName(obj.GetDesignNamePrefix(), usedNames);
                     usedNames[obj.DesignName] = obj;
                 }
-                TorlafenDiagramCommand cmd = new TorlafenDiagramCommandCreate(diagram, obj);
+                AlfaDiagramCommand cmd = new AlfaDiagramCommandCreate(diagram, obj);
                 diagram.UndoManager.AddCommand(cmd);
                 diagram.Modified = true;
                 if (i == 0)
@@ -2620,7 +2620,7 @@ namespace PrideRen
         /// Deletion runs through the presentation event handler inside a transaction; true only
         /// when something was written.
         /// </summary>
-        public bool RemoveObjectSemantic(TorlafenDiagramObject anObj, ButtonOperation anOperation)
+        public bool RemoveObjectSemantic(AlfaDiagramObject anObj, ButtonOperation anOperation)
         {
             bool aResult = false;
             StartTransaction();
@@ -2629,8 +2629,8 @@ namespace PrideRen
             {
                 PresentationEvent evt = new PresentationEvent();
                 evt.Type = PresentationEventType.Action;
-                TorlafenButton aBtn = new TorlafenButton(); aBtn.Operation = anOperation;
-                evt.ActionInfo = new TorlafenActionInfo(aBtn);
+                AlfaButton aBtn = new AlfaButton(); aBtn.Operation = anOperation;
+                evt.ActionInfo = new AlfaActionInfo(aBtn);
                 evt.ActionInfo.Argument = anObj;
                 pObject.ExecuteEvent(evt);
 
@@ -2644,23 +2644,23 @@ namespace PrideRen
         }
         
         // основное создание узла
-        public bool AddClassNodes(TorlafenButton aBtn, TorlafenDRect aRect, TorlafenRefArray refs, int anId)
+        public bool AddClassNodes(AlfaButton aBtn, AlfaDRect aRect, AlfaRefArray refs, int anId)
         {
             string itemSource = aBtn.Parameters;
-            TorlafenDiagramObject groupOwner = FindGroupOwnerForNode(aRect);
-            TorlafenDiagramObjectArray nodes = new TorlafenDiagramObjectArray();
-            TorlafenDRect aRect2 = new TorlafenDRect(new TorlafenDPoint(0, 0), aRect.Size);
+            AlfaDiagramObject groupOwner = FindGroupOwnerForNode(aRect);
+            AlfaDiagramObjectArray nodes = new AlfaDiagramObjectArray();
+            AlfaDRect aRect2 = new AlfaDRect(new AlfaDPoint(0, 0), aRect.Size);
             for (int i = 0; i < refs.Count; i++)
             {
                 // The given id is kept for the first node; each further node gets a new unique id.
                 if (anId != -1 && i > 0)
                     anId = diagram.GetUniqueId();
-                TorlafenDiagramUserItem un = diagram.CreateUserItem(refs[i], itemSource, aRect2, false, anId);
+                AlfaDiagramUserItem un = diagram.CreateUserItem(refs[i], itemSource, aRect2, false, anId);
                 // создается команда
-                TorlafenDiagramCommandCreate uc = new TorlafenDiagramCommandCreate(diagram, un);
+                AlfaDiagramCommandCreate uc = new AlfaDiagramCommandCreate(diagram, un);
                 diagram.UndoManager.AddCommand(uc);
                 nodes.Add(un);
-                TorlafenClass aClass = ms.FindClassById(un.ObjRef.ClassId);
+                AlfaClass aClass = ms.FindClassById(un.ObjRef.ClassId);
                 // The button's node definition is preferred; the object and class are searched
                 // only when the button gives none.
                 un.NodeDef = GetNodeDescription(aBtn);
@@ -2676,7 +2676,7 @@ namespace PrideRen
                 aResult = AddNodeSemantic(nodes, groupOwner);
                 for (int i = 0; i < nodes.Count; i++)
                 {
-                    TorlafenDiagramObject node = nodes[i];
+                    AlfaDiagramObject node = nodes[i];
                     if (node.GroupOwner != null)
                     {
                         // Only nodes that actually entered the group in AddNodeSemantic are added
@@ -2701,16 +2701,16 @@ namespace PrideRen
 
             diagram.State.Selected.Clear();
 
-            foreach (TorlafenDiagramObject obj in nodes)
+            foreach (AlfaDiagramObject obj in nodes)
             {
                 diagram.State.Selected.Add(obj);
             }
 
             return aResult;
         }
-        bool AddNodeSemantic(TorlafenDiagramObjectArray objs, TorlafenDiagramObject aGroupOwner)
+        bool AddNodeSemantic(AlfaDiagramObjectArray objs, AlfaDiagramObject aGroupOwner)
         {
-            TorlafenActionInfo info = new TorlafenActionInfo(new TorlafenButton() { Operation = ButtonOperation.AddStandard });
+            AlfaActionInfo info = new AlfaActionInfo(new AlfaButton() { Operation = ButtonOperation.AddStandard });
             object[] aParams = null;
 
             bool completed = false;
@@ -2720,7 +2720,7 @@ namespace PrideRen
             {
                 for (int i = 0; i < objs.Count; i++)
                 {
-                    TorlafenDiagramObject obj = objs[i];
+                    AlfaDiagramObject obj = objs[i];
                     // An object joins the group only when allowed; OnAddInstance runs for every
                     // object in any case.
                     if (aGroupOwner != null && CanComeInGroup(aGroupOwner, obj))
@@ -2741,16 +2741,16 @@ namespace PrideRen
             return completed;
         }
         // основная процедура создание связи по определению
-        public bool CreateRelationSemantic(TorlafenButton aBtn, TorlafenDiagramLink aLink)
+        public bool CreateRelationSemantic(AlfaButton aBtn, AlfaDiagramLink aLink)
         {
             string itemSource = aBtn.Parameters;
-            TorlafenConnectionDescription def = (TorlafenConnectionDescription)aLink.ConDef;
+            AlfaConnectionDescription def = (AlfaConnectionDescription)aLink.ConDef;
             if (def == null)
             {
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Connection description for item '{0}' has not been found."), itemSource));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Connection description for item '{0}' has not been found."), itemSource));
             }
-            TorlafenReference fromRef = TorlafenReference.Empty;
-            TorlafenReference toRef = TorlafenReference.Empty;
+            AlfaReference fromRef = AlfaReference.Empty;
+            AlfaReference toRef = AlfaReference.Empty;
             if (aLink.From != null)
             {
                 fromRef = aLink.From.ObjRef;
@@ -2761,14 +2761,14 @@ namespace PrideRen
             }
             if (fromRef.IsEmpty || toRef.IsEmpty)
             {
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Cannot create relation '{0}' between unknown objects."),
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot create relation '{0}' between unknown objects."),
                                                         def.ShowName));
             }
-            TorlafenClass fromClass = ms.FindClassById(fromRef.ClassId);
-            TorlafenClass toClass = ms.FindClassById(toRef.ClassId);
+            AlfaClass fromClass = ms.FindClassById(fromRef.ClassId);
+            AlfaClass toClass = ms.FindClassById(toRef.ClassId);
             if (fromClass == null || toClass == null)
             {
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Cannot create relation '{0}' between unknown object classes."),
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot create relation '{0}' between unknown object classes."),
                                                         def.ShowName));
             }
             // Only one side is written when the two properties are back references of each other;
@@ -2777,7 +2777,7 @@ namespace PrideRen
             bool? toLink = null;
             if (def.OutputProperty != "")
             {
-                TorlafenProperty aProp = fromClass.GetProperty(def.OutputProperty);
+                AlfaProperty aProp = fromClass.GetProperty(def.OutputProperty);
                 if (aProp != null)
                 {
                     if (aProp.BackReference != "" && aProp.BackReference == def.InputProperty)
@@ -2789,7 +2789,7 @@ namespace PrideRen
             }
             if (toLink == null && def.InputProperty != "")
             {
-                TorlafenProperty aProp = toClass.GetProperty(def.InputProperty);
+                AlfaProperty aProp = toClass.GetProperty(def.InputProperty);
                 if (aProp != null)
                 {
                     if (aProp.BackReference != "" && aProp.BackReference == def.OutputProperty)
@@ -2803,7 +2803,7 @@ namespace PrideRen
             // before any change is made.
             if ((fromLink == null || fromLink == false) && (toLink == null || toLink == false))
             {
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Cannot create relation '{0}' by unknown relation properties."),
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot create relation '{0}' by unknown relation properties."),
                     def.ShowName));
             }
 
@@ -2817,7 +2817,7 @@ namespace PrideRen
                 if (toLink == true)
                     ms.AddRelation(toRef, def.InputProperty, fromRef);
 
-                TorlafenActionInfo info = new TorlafenActionInfo(aBtn);
+                AlfaActionInfo info = new AlfaActionInfo(aBtn);
                 object[] aParams = null;
                 info.Argument = aLink;
                 pObject.ExecuteHandlerEvent("OnCreateInstance", info, aParams);
@@ -2830,23 +2830,23 @@ namespace PrideRen
             return aResult;
         }
         // копируем объект по классу
-        public bool CreateAsCopyClassNodes(TorlafenButton aBtn, TorlafenDRect aRect, TorlafenRefArray refs, int anId)
+        public bool CreateAsCopyClassNodes(AlfaButton aBtn, AlfaDRect aRect, AlfaRefArray refs, int anId)
         {
             string itemSource = aBtn.Parameters;
-            TorlafenDiagramObject groupOwner = FindGroupOwnerForNode(aRect);
-            TorlafenNodeDescription def = GetNodeDescription(aBtn);
+            AlfaDiagramObject groupOwner = FindGroupOwnerForNode(aRect);
+            AlfaNodeDescription def = GetNodeDescription(aBtn);
             if (def == null)
             {
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Node description for item {0} has not been found ."), itemSource));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Node description for item {0} has not been found ."), itemSource));
             }
-            TorlafenClass aClass = ms.FindClassByName(def.ClassName);
+            AlfaClass aClass = ms.FindClassByName(def.ClassName);
             if (aClass == null)
             {
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Class not found for item {0}."), itemSource));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Class not found for item {0}."), itemSource));
             }
-            TorlafenDiagramObjectArray nodes = new TorlafenDiagramObjectArray();
-            TorlafenDRect aRect2 = new TorlafenDRect(new TorlafenDPoint(0, 0), aRect.Size);
-            TorlafenActionInfo aInfo = new TorlafenActionInfo(aBtn);
+            AlfaDiagramObjectArray nodes = new AlfaDiagramObjectArray();
+            AlfaDRect aRect2 = new AlfaDRect(new AlfaDPoint(0, 0), aRect.Size);
+            AlfaActionInfo aInfo = new AlfaActionInfo(aBtn);
 
             bool aResult = false;
             StartTransaction();
@@ -2857,13 +2857,13 @@ namespace PrideRen
                 {
                     // A new instance is made for each source reference; OnDuplicateInstance gets
                     // the source reference and fills the copy.
-                    TorlafenInstance aDupInst = ms.CreateInstance(aClass);
+                    AlfaInstance aDupInst = ms.CreateInstance(aClass);
                     if (anId != -1 && i > 0)
                         anId = diagram.GetUniqueId();
 
-                    TorlafenDiagramUserItem un = diagram.CreateUserItem(aDupInst.Reference, itemSource, aRect2, false, anId);
+                    AlfaDiagramUserItem un = diagram.CreateUserItem(aDupInst.Reference, itemSource, aRect2, false, anId);
                     un.NodeDef = def;
-                    TorlafenDiagramCommandCreate uc = new TorlafenDiagramCommandCreate(diagram, un);
+                    AlfaDiagramCommandCreate uc = new AlfaDiagramCommandCreate(diagram, un);
                     diagram.UndoManager.AddCommand(uc);
                     nodes.Add(un);
                     UpdateShapeAttributes(un);
@@ -2888,7 +2888,7 @@ namespace PrideRen
             }
             for (int i = 0; i < nodes.Count; i++)
             {
-                TorlafenDiagramObject node = nodes[i];
+                AlfaDiagramObject node = nodes[i];
                 if (node.GroupOwner != null)
                 {
                     groupOwner.AddGroupItem(node);
@@ -2909,7 +2909,7 @@ namespace PrideRen
 
             diagram.State.Selected.Clear();
 
-            foreach (TorlafenDiagramObject obj in nodes)
+            foreach (AlfaDiagramObject obj in nodes)
             {
                 diagram.State.Selected.Add(obj);
             }
@@ -2930,7 +2930,7 @@ namespace PrideRen
             bool aResult = false;
             if (bCommit)
             {
-                TorlafenTransaction aTr = new TorlafenTransaction();
+                AlfaTransaction aTr = new AlfaTransaction();
                 ms.GetActiveTransaction().CreateDBTransaction(aTr);
                 aResult = !aTr.IsEmpty();
             }
@@ -2938,12 +2938,12 @@ namespace PrideRen
             return aResult;
         }
 
-        public bool ExecuteComeInGroup(TorlafenDiagramObject aGroup, TorlafenDiagramObject anObject)
+        public bool ExecuteComeInGroup(AlfaDiagramObject aGroup, AlfaDiagramObject anObject)
         {
             if (aGroup == null)
                 return false;
 
-            TorlafenNodeGroup def = GetNodeGroup(aGroup, anObject);
+            AlfaNodeGroup def = GetNodeGroup(aGroup, anObject);
 
             // A missing or purely visual group definition counts as success without writing any
             // relation.
@@ -2961,11 +2961,11 @@ namespace PrideRen
             {
                 ms.AddRelation(anObject.ObjRef, def.BackProperty, aGroup.ObjRef);
             }
-            ((TorlafenDiagramNode)anObject).NodeGroup = def;
+            ((AlfaDiagramNode)anObject).NodeGroup = def;
             return true;
         }
 
-        public void AddRelationToBase(TorlafenButton aBtn, TorlafenReference anObjRef)
+        public void AddRelationToBase(AlfaButton aBtn, AlfaReference anObjRef)
         {
             // A relation to the base object is added only when the diagram has a base, the object
             // exists and the button names a reference property.
@@ -2975,15 +2975,15 @@ namespace PrideRen
                 return;
             if (aBtn == null ||
                 aBtn.Tag1 == null ||
-                !(aBtn.Tag1 is TorlafenButtonDescription))
+                !(aBtn.Tag1 is AlfaButtonDescription))
                 return;
-            TorlafenButtonDescription def = aBtn.Tag1 as TorlafenButtonDescription;
+            AlfaButtonDescription def = aBtn.Tag1 as AlfaButtonDescription;
             if (def.RelationToBase.IsEmptyOrNull())
                 return;
-            TorlafenClass aClass = ms.FindClassById(anObjRef.ClassId);
+            AlfaClass aClass = ms.FindClassById(anObjRef.ClassId);
             if (aClass == null)
                 return;
-            TorlafenProperty aProp = aClass.GetProperty(def.RelationToBase);
+            AlfaProperty aProp = aClass.GetProperty(def.RelationToBase);
             if (aProp == null || !aProp.IsReference())
                 return;
             ms.AddRelation(anObjRef, def.RelationToBase, diagram.BaseReference);
@@ -2991,13 +2991,13 @@ namespace PrideRen
 
         public bool ExecuteCustomAction(string aCommandId)
         {
-            TorlafenButton btn = ActionButtons.FindById(aCommandId);
+            AlfaButton btn = ActionButtons.FindById(aCommandId);
             if (btn != null)
             {
-                TorlafenActionInfo info = new TorlafenActionInfo(btn);
+                AlfaActionInfo info = new AlfaActionInfo(btn);
                 if(!pObject.ExecuteHandlerEvent("OnExecuteAction", info, null))
                 {
-                    throw new TorlafenSolutionException(pObject.ErrorState.Message);
+                    throw new AlfaSolutionException(pObject.ErrorState.Message);
                 }
             }
             // Unknown command ids do nothing and still return true; a failed handler throws its
@@ -3005,37 +3005,37 @@ namespace PrideRen
             return true;
         }
 
-        public PresentationEvent CreateNavigationEvent(TorlafenReference aRef)
+        public PresentationEvent CreateNavigationEvent(AlfaReference aRef)
         {
-            TorlafenClass navClass = ms.FindClassById(aRef.ClassId);
+            AlfaClass navClass = ms.FindClassById(aRef.ClassId);
             if (navClass == null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Class for reference has not been found."));
+                throw new AlfaSolutionException(Tr.Translate("Class for reference has not been found."));
             }
             // Navigation is offered only where the definition allows it; null means no navigation,
             // and a refusing OnBeforeNavigate throws.
             if (CanNavigateObject(navClass))
             {
-                TorlafenActionInfo info = new TorlafenActionInfo("Navigate", ButtonOperation.Navigate);
+                AlfaActionInfo info = new AlfaActionInfo("Navigate", ButtonOperation.Navigate);
                 info.Reference = aRef;
                 if (!pObject.ExecuteHandlerEvent("OnBeforeNavigate", info, null))
                 {
-                    throw new TorlafenSolutionException(pObject.ErrorState.Message);
+                    throw new AlfaSolutionException(pObject.ErrorState.Message);
                 }
                 return new PresentationEvent() { Type = PresentationEventType.Navigate, ActionInfo = info };
             }
             return null;
         }
 
-        public bool IsOutsideOfNodeGroup(TorlafenDiagramObject aNode, TorlafenReference aRef)
+        public bool IsOutsideOfNodeGroup(AlfaDiagramObject aNode, AlfaReference aRef)
         {
             // A group owner with class id 0 is treated as having no semantic owner.
             if (aNode.GroupOwner != null && aNode.GroupOwner.ObjRef.ClassId != 0)
             {
-                TorlafenNodeGroup def = GetNodeGroup(aNode.GroupOwner, aNode);
+                AlfaNodeGroup def = GetNodeGroup(aNode.GroupOwner, aNode);
                 if (def != null)
                 {
-                    TorlafenValue aValue = ms.GetValue(aNode.GroupOwner.ObjRef, def.Property);
+                    AlfaValue aValue = ms.GetValue(aNode.GroupOwner.ObjRef, def.Property);
                     if (aValue != null)
                     {
                         return !aValue.GetReferences().Contains(aRef);
@@ -3045,12 +3045,12 @@ namespace PrideRen
             return false;
         }
 
-        public TorlafenDiagramNetOptions GetGenerateNetOptions()
+        public AlfaDiagramNetOptions GetGenerateNetOptions()
         {
-            TorlafenConnectionDescriptionArray connections = new TorlafenConnectionDescriptionArray();
+            AlfaConnectionDescriptionArray connections = new AlfaConnectionDescriptionArray();
             for (int i = 0; i < diagramDef.Connections.Count; i++)
             {
-                TorlafenConnectionDescription def = diagramDef.Connections[i];
+                AlfaConnectionDescription def = diagramDef.Connections[i];
                 if (IsDisabledDef(def))
                     continue;
                 if (def.Implicit)
@@ -3061,7 +3061,7 @@ namespace PrideRen
                 }
             }
             connections.SortByShowName();
-            return new TorlafenDiagramNetOptions()
+            return new AlfaDiagramNetOptions()
             {
                 AvailableConnections = connections,
                 HorDistance = 5,
@@ -3072,12 +3072,12 @@ namespace PrideRen
             };
         }
 
-        public TorlafenDiagramNetOptions GetGenerateNetOptions(TorlafenDiagramObjectArray objects)
+        public AlfaDiagramNetOptions GetGenerateNetOptions(AlfaDiagramObjectArray objects)
         {
-            TorlafenDiagramNetOptions options = GetGenerateNetOptions();
+            AlfaDiagramNetOptions options = GetGenerateNetOptions();
             if (objects.Count == 1)
             {
-                TorlafenDRect aRect = objects[0].OccupiedRectangle();
+                AlfaDRect aRect = objects[0].OccupiedRectangle();
                 // With one object the spacing is 1.5 times its size, so a 100x40 node gives 150
                 // and 60.
                 options.HorDistance = (int)(aRect.Width * 1.5);
@@ -3086,7 +3086,7 @@ namespace PrideRen
             return options;
         }
 
-        public void GenerateNet(TorlafenDiagramObject anObject, TorlafenDiagramNetOptions options)
+        public void GenerateNet(AlfaDiagramObject anObject, AlfaDiagramNetOptions options)
         {
             // A definition method OnGenerateNet replaces the built-in net generation fully.
             if (HasMethod("OnGenerateNet"))
@@ -3100,17 +3100,17 @@ namespace PrideRen
             }
             DiagramEngineActionExecutor aExecutor = GetEngineActionExecutor(DiagramEngineActionType.GenerateNet);
             aExecutor.InitGenNet(options);
-            TorlafenClass aClass = ms.FindClassById(anObject.ObjRef.ClassId);
+            AlfaClass aClass = ms.FindClassById(anObject.ObjRef.ClassId);
             if (aExecutor.GenNetNodeConnections.Find(aClass) == null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("No connections for the root node."));
+                throw new AlfaSolutionException(Tr.Translate("No connections for the root node."));
             }
             aExecutor.GenerateNet(anObject);
         }
 
-        public TorlafenDiagramGenDefObjectsOptions GetGenerateDefObjectsOptions()
+        public AlfaDiagramGenDefObjectsOptions GetGenerateDefObjectsOptions()
         {
-            var connections = new TorlafenConnectionDescriptionArray();
+            var connections = new AlfaConnectionDescriptionArray();
             for (int i = 0; i < diagramDef.Connections.Count; i++)
             {
                 var def = diagramDef.Connections[i];
@@ -3124,11 +3124,11 @@ namespace PrideRen
                 }
             }
             connections.SortByShowName();
-            var result = new TorlafenDiagramGenDefObjectsOptions();
+            var result = new AlfaDiagramGenDefObjectsOptions();
             result.Horizontal = true;
-            foreach (TorlafenDiagramQueryDescription qDef in diagramDef.Queries)
+            foreach (AlfaDiagramQueryDescription qDef in diagramDef.Queries)
             {
-                TorlafenReport aReport = ms.ReportManager.GetReport(qDef.Name);
+                AlfaReport aReport = ms.ReportManager.GetReport(qDef.Name);
                 if (aReport != null)
                 {
                     string caption = !string.IsNullOrEmpty(aReport.Caption) ? Tr.TranslateMM(aReport.Caption) : aReport.Name;
@@ -3149,39 +3149,39 @@ namespace PrideRen
             return result;
         }
 
-        public override TorlafenDiagramObjectArray GenerateDefaultObjects()
+        public override AlfaDiagramObjectArray GenerateDefaultObjects()
         {
             if (!diagram.GenerateDefaultObjectsEnabled)
                 return null;
-            TorlafenDiagramGenDefObjectsOptions options = new TorlafenDiagramGenDefObjectsOptions();
-            foreach (TorlafenDiagramQueryDescription qDef in diagramDef.Queries)
+            AlfaDiagramGenDefObjectsOptions options = new AlfaDiagramGenDefObjectsOptions();
+            foreach (AlfaDiagramQueryDescription qDef in diagramDef.Queries)
             {
                 options.QueryReports.Add(qDef.Name);
             }
             return GenerateDefaultObjects(options);
         }
 
-        public TorlafenDiagramObjectArray GenerateDefaultObjects(TorlafenDiagramGenDefObjectsOptions options)
+        public AlfaDiagramObjectArray GenerateDefaultObjects(AlfaDiagramGenDefObjectsOptions options)
         {
             DiagramEngineActionExecutor aExecutor = GetEngineActionExecutor(DiagramEngineActionType.GenerateDefaultObjects);
             aExecutor.InitGenDefObjects(options);
             return aExecutor.GenerateDefaultObjects();
         }
 
-        public TorlafenToStringArray GetAvailableDefsAsStringObjects()
+        public AlfaToStringArray GetAvailableDefsAsStringObjects()
         {
-            TorlafenToStringArray result = new TorlafenToStringArray();
+            AlfaToStringArray result = new AlfaToStringArray();
             if (diagram.DiagramDef == null)
             {
                 return result;
             }
 
-            ITorlafenContext aContext = ms.Context;
-            TorlafenToString toStr = null;
-            TorlafenNodeDescriptionArray ndescrs = diagram.DiagramDef.Nodes;
+            IAlfaContext aContext = ms.Context;
+            AlfaToString toStr = null;
+            AlfaNodeDescriptionArray ndescrs = diagram.DiagramDef.Nodes;
             for (int i = 0; i < ndescrs.Count; i++)
             {
-                TorlafenNodeDescription ndef = ndescrs[i];
+                AlfaNodeDescription ndef = ndescrs[i];
                 // The change-legend definition is hidden from this list.
                 if (ndef.ClassName == "USERPROJECT")
                 {
@@ -3189,33 +3189,33 @@ namespace PrideRen
                           (ndef.Images.Count == 1 && ndef.Images[0].ItemSource == ChangeLegendItemName))
                         continue;
                 }
-                toStr = new TorlafenToString(ndef, aContext.GetClassCaption(ndef.ClassName));
+                toStr = new AlfaToString(ndef, aContext.GetClassCaption(ndef.ClassName));
                 result.Add(toStr);
                 for (int j = 0; j < ndef.Groups.Count; j++)
                 {
-                    TorlafenNodeGroup gdef = ndef.Groups[j];
+                    AlfaNodeGroup gdef = ndef.Groups[j];
                     string oCaption = aContext.GetClassCaption(gdef.ClassName);
                     string gCaption = aContext.GetClassCaption(gdef.GroupClassName);
                     string show = string.Format(Tr.Translate("{0} in {1}"), oCaption, gCaption);
-                    toStr = new TorlafenToString(gdef, show);
+                    toStr = new AlfaToString(gdef, show);
                     result.Add(toStr);
                 }
             }
-            TorlafenConnectionDescriptionArray cndescrs = diagram.DiagramDef.Connections;
+            AlfaConnectionDescriptionArray cndescrs = diagram.DiagramDef.Connections;
             for (int i = 0; i < cndescrs.Count; i++)
             {
                 var cndef = cndescrs[i];
                 string show = GetDefCaption(cndef);
-                toStr = new TorlafenToString(cndef, show);
+                toStr = new AlfaToString(cndef, show);
                 result.Add(toStr);
             }
             result.Sort();
             return result;
         }
 
-        public string GetDefCaption(TorlafenConnectionDescription conDef)
+        public string GetDefCaption(AlfaConnectionDescription conDef)
         {
-            ITorlafenContext aContext = ms.Context;
+            IAlfaContext aContext = ms.Context;
             string show = Tr.TranslateMM(conDef.Caption);
             if (show.IsEmptyOrNull())
             {
@@ -3236,9 +3236,9 @@ namespace PrideRen
             return show;
         }
 
-        public TorlafenRefArray GetDuplicatedReferences(TorlafenRefArray selRefs)
+        public AlfaRefArray GetDuplicatedReferences(AlfaRefArray selRefs)
         {
-            TorlafenRefArray result = new TorlafenRefArray(selRefs.Count);
+            AlfaRefArray result = new AlfaRefArray(selRefs.Count);
             Hashtable cashHash = new Hashtable();
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
@@ -3250,7 +3250,7 @@ namespace PrideRen
             }
             for (int i = 0; i < selRefs.Count; i++)
             {
-                TorlafenReference aRef = selRefs[i];
+                AlfaReference aRef = selRefs[i];
                 if (cashHash[aRef] != null)
                 {
                     result.Add(aRef);
@@ -3281,17 +3281,17 @@ namespace PrideRen
             }
         }
 
-        public virtual bool DeleteDesignerObject(TorlafenDiagramObject anObject)
+        public virtual bool DeleteDesignerObject(AlfaDiagramObject anObject)
         {
             bool result = false;
             if (anObject.IsLink)
             {
-                result = DeleteDesignerConnection((TorlafenDiagramLink)anObject);
+                result = DeleteDesignerConnection((AlfaDiagramLink)anObject);
             }
 
             if (anObject.IsSemanticNode)
             {
-                TorlafenDiagramUserItem item = anObject as TorlafenDiagramUserItem;
+                AlfaDiagramUserItem item = anObject as AlfaDiagramUserItem;
                 // The change legend can never be deleted.
                 if (item != null && item.ItemSource == ChangeLegendItemName)
                     return false;
@@ -3300,20 +3300,20 @@ namespace PrideRen
             return result;
         }
 
-        protected bool DeleteDesignerSemanticNode(TorlafenDiagramObject aNode)
+        protected bool DeleteDesignerSemanticNode(AlfaDiagramObject aNode)
         {
             if (!aNode.CanDelete && !aNode.CanDetach)
             {
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("The node {0} cannot be deleted by a user."),
+                throw new AlfaSolutionException(string.Format(Tr.Translate("The node {0} cannot be deleted by a user."),
                                                                GetDesignerDiagramObjectImage(aNode)));
             }
-            TorlafenReference aRef = aNode.ObjRef;
+            AlfaReference aRef = aNode.ObjRef;
             if (aRef.IsEmpty)
                 return false;
-            TorlafenClass aClass = ms.FindClassById(aRef.ClassId);
+            AlfaClass aClass = ms.FindClassById(aRef.ClassId);
             if (aClass == null)
                 return false;
-            TorlafenNodeDescription aNodeDef = GetNodeDescription(aNode, aClass);
+            AlfaNodeDescription aNodeDef = GetNodeDescription(aNode, aClass);
             if (aNodeDef == null)
                 return false;
             if (!aNode.IsSemantic)
@@ -3327,22 +3327,22 @@ namespace PrideRen
             return RemoveObjectSemantic(aNode, ButtonOperation.Delete);
         }
 
-        protected bool DeleteDesignerConnection(TorlafenDiagramLink aLink)
+        protected bool DeleteDesignerConnection(AlfaDiagramLink aLink)
         {
             if (!aLink.IsSemantic)
                 return false;
-            if (aLink.CheckPersistentFlags(TorlafenDiagramObjectPersistentState.ImplicitLink))
+            if (aLink.CheckPersistentFlags(AlfaDiagramObjectPersistentState.ImplicitLink))
             {
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("The implicit link {0} cannot be deleted by a user."),
+                throw new AlfaSolutionException(string.Format(Tr.Translate("The implicit link {0} cannot be deleted by a user."),
                                                 GetDesignerDiagramObjectImage(aLink)));
             }
             if (!aLink.CanDelete && !aLink.CanDetach)
             {
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("The link {0} cannot be deleted by a user."),
+                throw new AlfaSolutionException(string.Format(Tr.Translate("The link {0} cannot be deleted by a user."),
                                                             GetDesignerDiagramObjectImage(aLink)));
             }
-            TorlafenClass fromClass = null, toClass = null;
-            TorlafenReference fromRef = TorlafenReference.Empty, toRef = TorlafenReference.Empty;
+            AlfaClass fromClass = null, toClass = null;
+            AlfaReference fromRef = AlfaReference.Empty, toRef = AlfaReference.Empty;
             if (aLink.From != null)
             {
                 fromRef = aLink.From.ObjRef;
@@ -3357,7 +3357,7 @@ namespace PrideRen
                 return false;
             if (!toRef.IsEmpty && toClass == null)
                 return false;
-            TorlafenConnectionDescription linkDef = aLink.ConDef;
+            AlfaConnectionDescription linkDef = aLink.ConDef;
             if (linkDef == null)
             {
                 linkDef = GetConnectionDescription(aLink, fromClass, toClass);
@@ -3369,14 +3369,14 @@ namespace PrideRen
             // A link that allows neither delete nor detach throws.
             if ((linkDef.ItemOperations & InstOperations.Delete) == 0 && (linkDef.ItemOperations & InstOperations.Detach) == 0)
             {
-                throw new TorlafenSolutionException(string.Format("The link {0} can't be deleted,\r\n according to diagram definition",
+                throw new AlfaSolutionException(string.Format("The link {0} can't be deleted,\r\n according to diagram definition",
                                                GetDesignerDiagramObjectImage(aLink)));
             }
 
             return DeleteDesignerConnection(aLink, linkDef, fromRef, toRef);
         }
 
-        protected bool DeleteDesignerConnection(TorlafenDiagramLink aLink, TorlafenConnectionDescription conDef, TorlafenReference fromRef, TorlafenReference toRef)
+        protected bool DeleteDesignerConnection(AlfaDiagramLink aLink, AlfaConnectionDescription conDef, AlfaReference fromRef, AlfaReference toRef)
         {
             ButtonOperation operation = ButtonOperation.Delete;
             // Links without a link class are pure relations; they can only be detached and need
@@ -3389,7 +3389,7 @@ namespace PrideRen
             }
             else
             {
-                TorlafenClass linkClass = ms.FindClassById(aLink.ObjRef.ClassId);
+                AlfaClass linkClass = ms.FindClassById(aLink.ObjRef.ClassId);
                 if (linkClass == null)
                     return false;
                 operation = ButtonOperation.Delete;
@@ -3397,11 +3397,11 @@ namespace PrideRen
             return RemoveObjectSemantic(aLink, operation);
         }
 
-        private string GetDesignerDiagramObjectImage(TorlafenDiagramObject anObj)
+        private string GetDesignerDiagramObjectImage(AlfaDiagramObject anObj)
         {
             if (anObj.IsLink)
             {
-                TorlafenDiagramLink alink = (TorlafenDiagramLink)anObj;
+                AlfaDiagramLink alink = (AlfaDiagramLink)anObj;
                 if (alink.From != null && !alink.From.ObjRef.IsEmpty &&
                     alink.To != null && !alink.To.ObjRef.IsEmpty)
                 {
@@ -3418,7 +3418,7 @@ namespace PrideRen
             return "";
         }
 
-        public bool SubstituteNode(TorlafenDiagramNode aNode, TorlafenReference aRef)
+        public bool SubstituteNode(AlfaDiagramNode aNode, AlfaReference aRef)
         {
             return (GetEngineActionExecutor(DiagramEngineActionType.SubstituteNode) as DiagramSubstituteExecutor).SubstituteNode(aNode, aRef);
         }
@@ -3430,7 +3430,7 @@ namespace PrideRen
             // logged and the built-in executor is used.
             if (diagramDef != null && codeExecutor != null)
             {
-                TorlafenMethod aMethod = diagramDef.Methods.FindByType("OnGetEngineActionExecutor");
+                AlfaMethod aMethod = diagramDef.Methods.FindByType("OnGetEngineActionExecutor");
                 if (aMethod != null && aMethod.MethodInfo != null)
                 {
                     object[] paramss = new object[2];
@@ -3469,11 +3469,11 @@ namespace PrideRen
             return result;
         }
 
-        public bool AddSubordinatesNodes(TorlafenDiagramNode aNode, TorlafenRefArray refs)
+        public bool AddSubordinatesNodes(AlfaDiagramNode aNode, AlfaRefArray refs)
         {
-            TorlafenAggregateNodeDefArray aggrNodeDefs = GetAggregateNodeDefs();
-            TorlafenNodeDescription descr = aNode.NodeDef;
-            TorlafenAggregateNodeDef aDef = aggrNodeDefs.Find(descr.ClassName);
+            AlfaAggregateNodeDefArray aggrNodeDefs = GetAggregateNodeDefs();
+            AlfaNodeDescription descr = aNode.NodeDef;
+            AlfaAggregateNodeDef aDef = aggrNodeDefs.Find(descr.ClassName);
 
             // Objects already in the group are skipped so no duplicates are made.
             RefHashArray refHash = new RefHashArray();
@@ -3486,19 +3486,19 @@ namespace PrideRen
             }
             RefHashArray hiddenRefs = new RefHashArray();
 
-            TorlafenRefArray nRefs = new TorlafenRefArray(refs.Count);
+            AlfaRefArray nRefs = new AlfaRefArray(refs.Count);
             for (int i = 0; i < refs.Count; i++)
             {
-                TorlafenReference aRef = refs[i];
+                AlfaReference aRef = refs[i];
                 if (refHash.Contains(aRef))
                     continue;
-                TorlafenClass aClass = ms.FindClassById(aRef.ClassId);
+                AlfaClass aClass = ms.FindClassById(aRef.ClassId);
                 if (aClass == null)
                     continue;
-                TorlafenAggregateNodeDef srcDef = aggrNodeDefs.Find(aClass.Name);
+                AlfaAggregateNodeDef srcDef = aggrNodeDefs.Find(aClass.Name);
                 if (srcDef == null)
                     continue;
-                TorlafenNodeGroup group = GetNodeGroup(aDef.NodeClass, srcDef.NodeClass);
+                AlfaNodeGroup group = GetNodeGroup(aDef.NodeClass, srcDef.NodeClass);
                 if (group == null)
                     continue;
 
@@ -3511,13 +3511,13 @@ namespace PrideRen
             }
             if (nRefs.Count > 0)
             {
-                TorlafenDRect dRect = new TorlafenDRect(0, 0, 0, 0);
+                AlfaDRect dRect = new AlfaDRect(0, 0, 0, 0);
                 for (int i = 0; i < nRefs.Count; i++)
                 {
-                    TorlafenDiagramObject aObj = diagram.CreateUserItem(nRefs[i], "", dRect, false, -1);
+                    AlfaDiagramObject aObj = diagram.CreateUserItem(nRefs[i], "", dRect, false, -1);
                     if (aObj != null)
                     {
-                        TorlafenDiagramCommand aCmd = new TorlafenDiagramCommandCreate(diagram, aObj);
+                        AlfaDiagramCommand aCmd = new AlfaDiagramCommandCreate(diagram, aObj);
                         diagram.UndoManager.AddCommand(aCmd);
 
                         aNode.AddGroupItem(aObj);
@@ -3532,14 +3532,14 @@ namespace PrideRen
             return true;
         }
 
-        public virtual void OnCreating(object sender, TorlafenDiagramObjectActionEventArgs e)
+        public virtual void OnCreating(object sender, AlfaDiagramObjectActionEventArgs e)
         {
         }
-        public virtual void OnCreated(object sender, TorlafenDiagramObjectEventArgs e)
+        public virtual void OnCreated(object sender, AlfaDiagramObjectEventArgs e)
         {
             if (pObject != null)
             {
-                TorlafenActionInfo info = new TorlafenActionInfo();
+                AlfaActionInfo info = new AlfaActionInfo();
                 info.Argument = e.Item;
                 pObject.ExecuteHandlerEvent("OnAfterCreate", info, null);
             }
@@ -3592,19 +3592,19 @@ namespace PrideRen
             return bEditAfterCreate;
         }
 
-        public void CheckGroupItemCreation(TorlafenClass anObjClass, TorlafenDiagramObject aGroupObj)
+        public void CheckGroupItemCreation(AlfaClass anObjClass, AlfaDiagramObject aGroupObj)
         {
             if (diagramDef == null)
                 return;
 
-            TorlafenClass groupClass = null;
+            AlfaClass groupClass = null;
             if (aGroupObj != null && aGroupObj.IsSemanticNode)
             {
                 groupClass = ms.FindClassById(aGroupObj.ObjRef.ClassId);
             }
             // Throws when the group object's class is not one of the classes allowed to hold this
             // object class; a missing group also throws.
-            TorlafenClassArray possClasses = GetPossibleGroupClasses(anObjClass);
+            AlfaClassArray possClasses = GetPossibleGroupClasses(anObjClass);
             bool exist = false;
             if (groupClass != null)
             {
@@ -3622,30 +3622,30 @@ namespace PrideRen
                 string captions = "";
                 for (int i = 0; i < possClasses.Count; i++)
                 {
-                    TorlafenClass aClass = possClasses[i];
+                    AlfaClass aClass = possClasses[i];
                     if (i > 0)
                     {
                         captions += ", ";
                     }
                     captions += Tr.TranslateMM(aClass.Caption);
                 }
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("A node '{0}' can be created only inside '{1}'"),
+                throw new AlfaSolutionException(string.Format(Tr.Translate("A node '{0}' can be created only inside '{1}'"),
                                                     Tr.TranslateMM(anObjClass.Caption), captions));
             }
         }
-        public TorlafenClassArray GetPossibleGroupClasses(TorlafenClass objClass)
+        public AlfaClassArray GetPossibleGroupClasses(AlfaClass objClass)
         {
-            TorlafenClassArray result = new TorlafenClassArray();
+            AlfaClassArray result = new AlfaClassArray();
 
             for (int i = 0; i < diagramDef.Nodes.Count; i++)
             {
-                TorlafenNodeDescription nodeDescr = diagramDef.Nodes[i];
+                AlfaNodeDescription nodeDescr = diagramDef.Nodes[i];
                 if (IsDisabledDef(nodeDescr))
                     continue;
                 bool bl = false;
                 for (int j = 0; j < nodeDescr.Groups.Count; j++)
                 {
-                    TorlafenNodeGroup groupDef = nodeDescr.Groups[j];
+                    AlfaNodeGroup groupDef = nodeDescr.Groups[j];
                     if (objClass.HasParent(groupDef.ClassName))
                     {
                         bl = true; // on adjoin
@@ -3654,7 +3654,7 @@ namespace PrideRen
                 }
                 if (bl)
                 {
-                    TorlafenClass aClass = ms.FindClassByName(nodeDescr.ClassName);
+                    AlfaClass aClass = ms.FindClassByName(nodeDescr.ClassName);
                     if (aClass != null)
                     {
                         result.Adjoin(aClass);

@@ -3,7 +3,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.IO;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -11,7 +11,7 @@ namespace PrideRen
   /// Designer settings stored as one XML object in the model repository under the XMLTAG name,
   /// keyed per class name plus a list of custom actions.
   /// </summary>
-  public class DiagramDesignerInfo:ITorlafenXmlSerializable
+  public class DiagramDesignerInfo:IAlfaXmlSerializable
   {
     public const string      XMLTAG="DiagramDesigner";
     Dictionary<string,ClassEntry> classes = new Dictionary<string,ClassEntry>();
@@ -123,7 +123,7 @@ namespace PrideRen
       } while (reader.Read());
     }
 
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement(DiagramDesignerInfo.XMLTAG);
       // Keys are copied into a list before iterating, so the loop does not enumerate the
@@ -144,10 +144,10 @@ namespace PrideRen
     /// <summary>
     /// Always returns an instance; when the repository has no stored definition it is empty.
     /// </summary>
-    public static DiagramDesignerInfo GetFromDB(ITorlafenContext aCntx)
+    public static DiagramDesignerInfo GetFromDB(IAlfaContext aCntx)
     {
       DiagramDesignerInfo info = new DiagramDesignerInfo();
-      TorlafenXmlObject xmlObj = aCntx.ModelSource.ViewManager.GetXmlObjectDef(XMLTAG);
+      AlfaXmlObject xmlObj = aCntx.ModelSource.ViewManager.GetXmlObjectDef(XMLTAG);
       if (xmlObj != null)
       {
         info.ReadXml(xmlObj.XmlDef);
@@ -155,9 +155,9 @@ namespace PrideRen
       return info;
     }
 
-    public TorlafenStrArray GetCustomActionsNames()
+    public AlfaStrArray GetCustomActionsNames()
     {
-        TorlafenStrArray names = new TorlafenStrArray();
+        AlfaStrArray names = new AlfaStrArray();
         foreach(CustomAction action in customActions)
         {
             names.Add(action.Name);
@@ -262,7 +262,7 @@ namespace PrideRen
             } while (reader.Read());
         }
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(XMLTAG);
             writer.WriteAttributeString("ClassName", ClassName);
@@ -329,7 +329,7 @@ namespace PrideRen
             } while (reader.Read());
         }
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(DiagramDesignerInfo.CustomAction.XMLTAG);
             writer.WriteAttributeString("Name", Name);

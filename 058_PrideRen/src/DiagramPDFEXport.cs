@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 
 namespace PrideRen
@@ -12,15 +12,15 @@ namespace PrideRen
     /// </summary>
     public class DiagramPDFExport : PDFExporBase
     {
-        private TorlafenPresentationDiagram _diagram
+        private AlfaPresentationDiagram _diagram
         {
             get
             {
-               return _po as TorlafenPresentationDiagram;
+               return _po as AlfaPresentationDiagram;
             }
         }
         
-        public DiagramPDFExport(TorlafenPresentationDiagram aDiagram,string aTitle, string aSubTitle,TorlafenViewSummaryItemArray aViewSummary) : base(aDiagram, aTitle, aSubTitle, aViewSummary)
+        public DiagramPDFExport(AlfaPresentationDiagram aDiagram,string aTitle, string aSubTitle,AlfaViewSummaryItemArray aViewSummary) : base(aDiagram, aTitle, aSubTitle, aViewSummary)
         {
             
         }
@@ -66,9 +66,9 @@ namespace PrideRen
             // room than it has. For example, 481.9 by 728.5 points is about 170.0 by 257.0 mm,
             // which becomes 170 by 257.
             Size availableClientSizeInMillimiters = 
-                TorlafenDSize.Floor(new TorlafenDSize(
-                    TorlafenDiagram.ConvertToMillimeter(aClientSizeInLowResolutionPoints.Width, TorlafenDiagramFormatSizeUnit.Point), 
-                    TorlafenDiagram.ConvertToMillimeter(aClientSizeInLowResolutionPoints.Height, TorlafenDiagramFormatSizeUnit.Point)));
+                AlfaDSize.Floor(new AlfaDSize(
+                    AlfaDiagram.ConvertToMillimeter(aClientSizeInLowResolutionPoints.Width, AlfaDiagramFormatSizeUnit.Point), 
+                    AlfaDiagram.ConvertToMillimeter(aClientSizeInLowResolutionPoints.Height, AlfaDiagramFormatSizeUnit.Point)));
             
             // Width and height here count pages, not millimetres: 3 by 2 means six pages.
             var sizeInPages = pgPrsntr.Layout(availableClientSizeInMillimiters);
@@ -79,7 +79,7 @@ namespace PrideRen
             {
                 for (int iy = 0;iy < vertCount; iy++)
                 {
-                    TorlafenDSize dgAttributes = TorlafenDSize.Empty;
+                    AlfaDSize dgAttributes = AlfaDSize.Empty;
                     // A fresh paragraph is requested for every image, so each tile goes on its own
                     // page.
                     Syncfusion.DocIO.DLS.IWParagraph paragraph = aPageFactory();

@@ -49,8 +49,8 @@ namespace PrideRen
         protected List<Tuple<double, double, int>> horList = new List<Tuple<double, double, int>>();
         protected List<Tuple<double, double, int>> verList = new List<Tuple<double, double, int>>();
 
-        protected Dictionary<int, Tuple<double, double, TorlafenDiagramObject>> horDict = new Dictionary<int, Tuple<double, double, TorlafenDiagramObject>>();
-        protected Dictionary<int, Tuple<double, double, TorlafenDiagramObject>> verDict = new Dictionary<int, Tuple<double, double, TorlafenDiagramObject>>();
+        protected Dictionary<int, Tuple<double, double, AlfaDiagramObject>> horDict = new Dictionary<int, Tuple<double, double, AlfaDiagramObject>>();
+        protected Dictionary<int, Tuple<double, double, AlfaDiagramObject>> verDict = new Dictionary<int, Tuple<double, double, AlfaDiagramObject>>();
 
         public DiagramPagePresenterLeafNode()
         {
@@ -85,12 +85,12 @@ namespace PrideRen
                 return;
             }
 
-            TorlafenDRectArray rectArray = new TorlafenDRectArray(10);
+            AlfaDRectArray rectArray = new AlfaDRectArray(10);
 
             for (int i = 0; i < poDiagram.Diagram.Objects.Count; i++)
             {
-                TorlafenDiagramObject curObject = poDiagram.Diagram.Objects[i];
-                if (curObject is TorlafenDiagramLine)
+                AlfaDiagramObject curObject = poDiagram.Diagram.Objects[i];
+                if (curObject is AlfaDiagramLine)
                 {
                     continue;
                 }
@@ -98,18 +98,18 @@ namespace PrideRen
                 curObject.UpdateRectangles(rectArray);
 
                 // Only the first rectangle reported by the object is used as its extent.
-                TorlafenDRect rect = rectArray[0];
-                Tuple<double, double, TorlafenDiagramObject> curTuple = new Tuple<double, double, TorlafenDiagramObject>(rect.Left, rect.Right, curObject);
+                AlfaDRect rect = rectArray[0];
+                Tuple<double, double, AlfaDiagramObject> curTuple = new Tuple<double, double, AlfaDiagramObject>(rect.Left, rect.Right, curObject);
                 // Dictionary.Add throws if two objects share a UniqueId. Lines are left out
                 // altogether, so they never affect breaks.
                 horDict.Add(curObject.UniqueId, curTuple);
-                curTuple = new Tuple<double, double, TorlafenDiagramObject>(rect.Top, rect.Bottom, curObject);
+                curTuple = new Tuple<double, double, AlfaDiagramObject>(rect.Top, rect.Bottom, curObject);
                 verDict.Add(curObject.UniqueId, curTuple);
 
                 // Only top-level free shapes go into the interval lists; grouped, attached or
                 // moving shapes are recorded only in the dictionaries so their group edges can be
                 // looked up later.
-                if (curObject.Group.Count <= 0 && !curObject.IsAttached && !curObject.CheckStateFlags(TorlafenDiagramObjectState.sfOnPivotMove | TorlafenDiagramObjectState.sfExternalMove))
+                if (curObject.Group.Count <= 0 && !curObject.IsAttached && !curObject.CheckStateFlags(AlfaDiagramObjectState.sfOnPivotMove | AlfaDiagramObjectState.sfExternalMove))
                 {
                     Tuple<double, double, int> horTuple = new Tuple<double, double, int>(rect.Left, rect.Right, curObject.UniqueId);
                     horList.Add(horTuple);
@@ -126,18 +126,18 @@ namespace PrideRen
             CalculateOffsets(diagramSize.Height, aLogPageSize.Height, verList, verOffsets, verDict);
         }
 
-        protected void CalculateOffsets(double aFullLength, double aSideLength, List<Tuple<double, double, int>> aList, TorlafenRealArray offsets, Dictionary<int, Tuple<double, double, TorlafenDiagramObject>> dict)
+        protected void CalculateOffsets(double aFullLength, double aSideLength, List<Tuple<double, double, int>> aList, AlfaRealArray offsets, Dictionary<int, Tuple<double, double, AlfaDiagramObject>> dict)
         {
             // Sorts by start, then end; the merge pass below depends on this order.
             aList.Sort(new StartEndComparer());
 
             //Формируем список укрупненных интервалов
-            List<Tuple<double, double, TorlafenIntArray>> groupList = new List<Tuple<double, double, TorlafenIntArray>>();
+            List<Tuple<double, double, AlfaIntArray>> groupList = new List<Tuple<double, double, AlfaIntArray>>();
 
             //Границы последнего укрупнённого интервала
             double groupStart = double.MaxValue, groupEnd = double.MinValue;
             //Объекты первого укрупннного интервала
-            TorlafenIntArray groupItems = new TorlafenIntArray();
+            AlfaIntArray groupItems = new AlfaIntArray();
             for (int i = 0; i < aList.Count; i++)
             {
                 Tuple<double, double, int> ti = aList[i];
@@ -161,20 +161,20 @@ namespace PrideRen
                 else
                 {
                     //Это был последний в укрупненном интервале с границами [groupStart, groupEnd]
-                    Tuple<double, double, TorlafenIntArray> curGroup = new Tuple<double, double, TorlafenIntArray>(groupStart, groupEnd, groupItems);
+                    Tuple<double, double, AlfaIntArray> curGroup = new Tuple<double, double, AlfaIntArray>(groupStart, groupEnd, groupItems);
                     groupList.Add(curGroup);
 
                     //Формируем очередной укрупненный интервал
                     groupStart = curStart;
                     groupEnd = curEnd;
-                    groupItems = new TorlafenIntArray();
+                    groupItems = new AlfaIntArray();
                     groupItems.Add(ti.Item3);
                 }
             }
             //Добавляем последний укрупнённый интервал
             if (groupStart != double.MaxValue)
             {
-                Tuple<double, double, TorlafenIntArray> curGroup = new Tuple<double, double, TorlafenIntArray>(groupStart, groupEnd, groupItems);
+                Tuple<double, double, AlfaIntArray> curGroup = new Tuple<double, double, AlfaIntArray>(groupStart, groupEnd, groupItems);
                 groupList.Add(curGroup);
             }
 
@@ -200,7 +200,7 @@ namespace PrideRen
                 else
                 {
                     double maxGroupPos = currentOffset + aSideLength;
-                    TorlafenIntArray groupItem;
+                    AlfaIntArray groupItem;
                     if (maxEnd != double.MinValue)
                     {
                         if (iGroup > 0)
@@ -276,23 +276,23 @@ namespace PrideRen
             }
         }
 
-        protected double FindParentMaxClosedPosition(TorlafenIntArray groupItems, double aMaxEnd, double aSideEnd, double aNextStart, Dictionary<int, Tuple<double, double, TorlafenDiagramObject>> dict)
+        protected double FindParentMaxClosedPosition(AlfaIntArray groupItems, double aMaxEnd, double aSideEnd, double aNextStart, Dictionary<int, Tuple<double, double, AlfaDiagramObject>> dict)
         {
             for (int i = 0; i < groupItems.Count; i++)
             {
                 int curId = groupItems[i];
 
-                Tuple<double, double, TorlafenDiagramObject> diagramTuple;
+                Tuple<double, double, AlfaDiagramObject> diagramTuple;
                 if (dict.TryGetValue(curId, out diagramTuple))
                 {
-                    TorlafenDiagramObject curObj = diagramTuple.Item3;
+                    AlfaDiagramObject curObj = diagramTuple.Item3;
                     // Walks outward through enclosing groups, taking the furthest group end that
                     // still lies before both the page edge and the next merged interval. The first
                     // owner that does not fit stops the walk, so owners beyond it are never
                     // considered.
-                    for (TorlafenDiagramObject groupObj = curObj.GroupOwner; groupObj != null; groupObj = groupObj.GroupOwner)
+                    for (AlfaDiagramObject groupObj = curObj.GroupOwner; groupObj != null; groupObj = groupObj.GroupOwner)
                     {
-                        Tuple<double, double, TorlafenDiagramObject> groupTuple;
+                        Tuple<double, double, AlfaDiagramObject> groupTuple;
                         if (dict.TryGetValue(groupObj.UniqueId, out groupTuple))
                         {
                             double curEnd = groupTuple.Item2;
@@ -316,16 +316,16 @@ namespace PrideRen
             return aMaxEnd;
         }
 
-        protected double FindMaxClosedPosition(TorlafenIntArray groupItems, double aMaxEnd, double aSideEnd, double aNextStart, Dictionary<int, Tuple<double, double, TorlafenDiagramObject>> dict)
+        protected double FindMaxClosedPosition(AlfaIntArray groupItems, double aMaxEnd, double aSideEnd, double aNextStart, Dictionary<int, Tuple<double, double, AlfaDiagramObject>> dict)
         {
             for (int i = 0; i < groupItems.Count; i++)
             {
                 int curId = groupItems[i];
 
-                Tuple<double, double, TorlafenDiagramObject> diagramTuple;
+                Tuple<double, double, AlfaDiagramObject> diagramTuple;
                 if (dict.TryGetValue(curId, out diagramTuple))
                 {
-                    TorlafenDiagramObject curObj = diagramTuple.Item3;
+                    AlfaDiagramObject curObj = diagramTuple.Item3;
 
                     double curEnd = diagramTuple.Item2;
                     // Unlike the parent search, the object's own end counts too, and only ends
@@ -335,9 +335,9 @@ namespace PrideRen
                         aMaxEnd = curEnd;
                     }
 
-                    for (TorlafenDiagramObject groupObj = curObj.GroupOwner; groupObj != null; groupObj = groupObj.GroupOwner)
+                    for (AlfaDiagramObject groupObj = curObj.GroupOwner; groupObj != null; groupObj = groupObj.GroupOwner)
                     {
-                        Tuple<double, double, TorlafenDiagramObject> groupTuple;
+                        Tuple<double, double, AlfaDiagramObject> groupTuple;
                         if (dict.TryGetValue(groupObj.UniqueId, out groupTuple))
                         {
                             curEnd = groupTuple.Item2;

@@ -1,11 +1,11 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using MibeNor;
 using System.Drawing;
-using static QuanoLix.TorlafenDiagram;
-using static PrideRen.TorlafenPresentationDiagram;
+using static QuanoLix.AlfaDiagram;
+using static PrideRen.AlfaPresentationDiagram;
 
 namespace PrideRen
 {
@@ -14,7 +14,7 @@ namespace PrideRen
     /// </summary>
     public class DiagramPagePresenterBase : IDiagramPagePresenter
     {
-        protected TorlafenPresentationDiagram poDiagram;
+        protected AlfaPresentationDiagram poDiagram;
         protected PresentationDiagramConverter dc;
         protected bool bRenderAsMetafile = true;
         protected Size diagramSize = Size.Empty;
@@ -27,7 +27,7 @@ namespace PrideRen
         {
         }
 
-        public virtual void Init(TorlafenPresentationDiagram aPO, ImageConverterBase.MetafileOptions aMFOptions)
+        public virtual void Init(AlfaPresentationDiagram aPO, ImageConverterBase.MetafileOptions aMFOptions)
         {
             Clear();
             poDiagram = aPO;
@@ -64,7 +64,7 @@ namespace PrideRen
             return new Size(1, 1);
         }
 
-        public virtual Image GetPageImage(int aCol, int aRow, ref TorlafenDSize aLogSize)
+        public virtual Image GetPageImage(int aCol, int aRow, ref AlfaDSize aLogSize)
         {
             return null;
         }
@@ -72,8 +72,8 @@ namespace PrideRen
 
     public class DefaultDiagramPagePresenter : DiagramPagePresenterBase
     {
-        protected TorlafenRealArray horOffsets = new TorlafenRealArray();
-        protected TorlafenRealArray verOffsets = new TorlafenRealArray();
+        protected AlfaRealArray horOffsets = new AlfaRealArray();
+        protected AlfaRealArray verOffsets = new AlfaRealArray();
 
         public DefaultDiagramPagePresenter() : base()
         {
@@ -95,16 +95,16 @@ namespace PrideRen
             return new Size(horOffsets.Count - 1, verOffsets.Count - 1);
         }
 
-        public override Image GetPageImage(int aCol, int aRow, ref TorlafenDSize aLogSize)
+        public override Image GetPageImage(int aCol, int aRow, ref AlfaDSize aLogSize)
         {
-            TorlafenDPoint logStart = new TorlafenDPoint(horOffsets[aCol], verOffsets[aRow]);
+            AlfaDPoint logStart = new AlfaDPoint(horOffsets[aCol], verOffsets[aRow]);
             // The size comes back by reference; every page here has the full page size, including
             // the last one.
-            aLogSize = new TorlafenDSize(horOffsets[aCol + 1] - logStart.X, verOffsets[aRow + 1] - logStart.Y);
+            aLogSize = new AlfaDSize(horOffsets[aCol + 1] - logStart.X, verOffsets[aRow + 1] - logStart.Y);
             return GetPageImage(logStart, aLogSize);
         }
 
-        protected Image GetPageImage(TorlafenDPoint aLogStart, TorlafenDSize aLogSize)
+        protected Image GetPageImage(AlfaDPoint aLogStart, AlfaDSize aLogSize)
         {
             if (poDiagram == null || poDiagram.Diagram == null || dc == null)
                 return null;

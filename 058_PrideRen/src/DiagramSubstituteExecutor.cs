@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using MibeNor;
 
@@ -10,7 +10,7 @@ namespace PrideRen
 {
   public class DiagramSubstituteExecutor : DiagramEngineActionExecutor
   {
-    protected TorlafenDiagramNode substituteNode; 
+    protected AlfaDiagramNode substituteNode; 
 
     public DiagramSubstituteExecutor(DiagramBaseEngine anEngine)
       : base(anEngine)
@@ -20,7 +20,7 @@ namespace PrideRen
     /// Replaces the object behind a node and re-matches its links. A node with no links returns
     /// true right after the reference change.
     /// </summary>
-    public bool SubstituteNode(TorlafenDiagramNode node, TorlafenReference aRef) 
+    public bool SubstituteNode(AlfaDiagramNode node, AlfaReference aRef) 
     {
       /*ensures new ref*/ 
       node.ObjRef = aRef;
@@ -32,11 +32,11 @@ namespace PrideRen
 
       substituteNode = node;
       /*collect reachable nodes*/ 
-      nodes = new TorlafenDiagramObjectArray();
+      nodes = new AlfaDiagramObjectArray();
       nodes.Add(substituteNode);
       for (int i = 0; i < node.Outputs.Count; i++) 
       {
-        TorlafenDiagramNode nd = node.Outputs[i].To;
+        AlfaDiagramNode nd = node.Outputs[i].To;
         if (nd != null)
         { 
           if (nd.ObjRef.ClassId != 0 && nodes.IndexOf(nd) == -1) 
@@ -47,7 +47,7 @@ namespace PrideRen
       }
       for (int i = 0; i < node.Inputs.Count; i++) 
       {
-        TorlafenDiagramNode nd = node.Inputs[i].From;
+        AlfaDiagramNode nd = node.Inputs[i].From;
         if (nd != null)
         {
           if (nd.ObjRef.ClassId != 0 && nodes.IndexOf(nd) == -1) 
@@ -56,13 +56,13 @@ namespace PrideRen
           }
         }
       }
-      TorlafenAggregateNodeDefArray anArr = GetAggregateNodeDefs();
-      TorlafenRefArray grefs = new TorlafenRefArray(nodes.Count);
+      AlfaAggregateNodeDefArray anArr = GetAggregateNodeDefs();
+      AlfaRefArray grefs = new AlfaRefArray(nodes.Count);
       // Only the substituted object is a root of the data tree; false when the tree has no root
       // for it.
       grefs.Add(substituteNode.ObjRef);
       DiagramDataTrees dtbuild = new DiagramDataTrees(ms);
-      TorlafenDataTree tree = dtbuild.GetDataTree(grefs, anArr);
+      AlfaDataTree tree = dtbuild.GetDataTree(grefs, anArr);
       int idx = tree.Roots.IndexOf(substituteNode.ObjRef);
       if(idx == -1) 
       {
@@ -74,7 +74,7 @@ namespace PrideRen
       {
         engine.Synchronize();
       }
-      TorlafenDataTreeNode root = tree.Roots[idx]; 
+      AlfaDataTreeNode root = tree.Roots[idx]; 
       substituteNode.SystemTag = root;
       substituteNode.NodeDef = anArr.FindNodeDef(root.ClassName); 
       root.Tag = anArr.Find(root.ClassName);
@@ -83,12 +83,12 @@ namespace PrideRen
 
       // Gathers child references of every collected node that has tree data so isolated
       // connections are loaded for all of them at once.
-      TorlafenRefArray refs = new TorlafenRefArray(nodes.Count);
+      AlfaRefArray refs = new AlfaRefArray(nodes.Count);
       for (int i = 0; i < nodes.Count; i++) 
       {
         if (nodes[i].SystemTag != null)
         {
-          ((TorlafenDataTreeNode)nodes[i].SystemTag).GetAllChildReferences(refs);
+          ((AlfaDataTreeNode)nodes[i].SystemTag).GetAllChildReferences(refs);
         }
       }
 
@@ -97,10 +97,10 @@ namespace PrideRen
 
       // Only user links of the substituted node are candidates; generated links are never
       // re-matched here.
-      links = new TorlafenDiagramObjectArray(nodes.Count);
+      links = new AlfaDiagramObjectArray(nodes.Count);
       for (int i = 0; i < node.Outputs.Count; i++) 
       {
-        TorlafenDiagramLink link = node.Outputs[i];
+        AlfaDiagramLink link = node.Outputs[i];
         if (!link.Generated) 
         {
           links.Add(link);
@@ -108,7 +108,7 @@ namespace PrideRen
       }
       for (int i = 0; i < node.Inputs.Count; i++) 
       {
-        TorlafenDiagramLink link = node.Inputs[i];
+        AlfaDiagramLink link = node.Inputs[i];
         if (!link.Generated) 
         { 
           links.Add(link);
@@ -124,7 +124,7 @@ namespace PrideRen
     /// Limits rescanning to connections that touch the substituted node.
     /// </summary>
     protected override bool IsValidConnectionNodes(RescanConnectionParams param, 
-      TorlafenDiagramNode fromNode, TorlafenDiagramNode toNode) 
+      AlfaDiagramNode fromNode, AlfaDiagramNode toNode) 
     {
       if(fromNode == substituteNode || toNode == substituteNode) 
       {
@@ -140,16 +140,16 @@ namespace PrideRen
     {
       if(CheckSimpleConnections(param) == true) 
       {
-        TorlafenDiagramLink existLink = null;
+        AlfaDiagramLink existLink = null;
         for (int i = 0; i < param.fromNode.Outputs.Count; i++) 
         {
           existLink = param.fromNode.Outputs[i];
           if(existLink.ObjRef.ClassId == 0 &&
             existLink.To != null && existLink.To == param.toNode && links.IndexOf(existLink) != -1) 
           {
-            if (!existLink.Generated && existLink is TorlafenDiagramUserLink)
+            if (!existLink.Generated && existLink is AlfaDiagramUserLink)
             {
-              TorlafenDiagramUserLink uLink = (TorlafenDiagramUserLink)existLink;
+              AlfaDiagramUserLink uLink = (AlfaDiagramUserLink)existLink;
               if (!diagram.DiagramManager.HasUserLink(param.con, uLink.LinkSource))
                 continue;
             }
@@ -162,7 +162,7 @@ namespace PrideRen
     protected override void RescanComplexConnections(RescanConnectionParams param, RefHashArray outputs, RefHashArray inputs) 
     {
       if (outputs == null || inputs == null) return;
-      TorlafenRefArray intraRefs = outputs.Intersection(inputs).RefArray;
+      AlfaRefArray intraRefs = outputs.Intersection(inputs).RefArray;
       if(intraRefs.Count == 0) 
       {
         return;
@@ -170,8 +170,8 @@ namespace PrideRen
       // Runs backwards because entries are removed from intraRefs while iterating.
       for(int j = intraRefs.Count - 1; j >= 0; j--) 
       {
-        TorlafenReference intraRef = intraRefs[j];
-        TorlafenClass cl = ms.FindClassById(intraRef.ClassId);
+        AlfaReference intraRef = intraRefs[j];
+        AlfaClass cl = ms.FindClassById(intraRef.ClassId);
         if(cl == null || !cl.HasParent(param.con.LinkClass)) 
         {
           intraRefs.RemoveAt(j);
@@ -179,7 +179,7 @@ namespace PrideRen
         }
         if(param.con.Rescan) 
         {
-          TorlafenDiagramLink suchLink = FindExistingConnection(allLinks,param.con, param.fromRef, param.toRef, intraRef);
+          AlfaDiagramLink suchLink = FindExistingConnection(allLinks,param.con, param.fromRef, param.toRef, intraRef);
           // An existing link to this intermediate object that is not a candidate already
           // represents it, so the ref is dropped.
           if(suchLink != null && !links.Contains(suchLink)) 
@@ -190,13 +190,13 @@ namespace PrideRen
         }
         for (int i = 0; i < param.fromNode.Outputs.Count; i++) 
         {
-          TorlafenDiagramLink existLink = param.fromNode.Outputs[i];
+          AlfaDiagramLink existLink = param.fromNode.Outputs[i];
           if(existLink.ObjRef.ClassId != 0 &&
             existLink.To != null && existLink.To == param.toNode && links.IndexOf(existLink) != -1) 
           {
-            if (existLink is TorlafenDiagramUserLink) 
+            if (existLink is AlfaDiagramUserLink) 
             {
-              TorlafenDiagramUserLink uLink = (TorlafenDiagramUserLink)existLink;
+              AlfaDiagramUserLink uLink = (AlfaDiagramUserLink)existLink;
               if (!diagram.DiagramManager.HasUserLink(param.con, uLink.LinkSource))
                 continue;
             }
@@ -218,11 +218,11 @@ namespace PrideRen
 
   public class RescanConnectionParams 
   {
-    public TorlafenConnectionDescription con;
-    public TorlafenDiagramNode fromNode;
-    public TorlafenDiagramNode toNode;
-    public TorlafenReference     fromRef;
-    public TorlafenReference     toRef;
+    public AlfaConnectionDescription con;
+    public AlfaDiagramNode fromNode;
+    public AlfaDiagramNode toNode;
+    public AlfaReference     fromRef;
+    public AlfaReference     toRef;
     public RefHashArray implicitFromRefs;
     public RefHashArray implicitToRefs;
     public RefHashArray outputs;

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -10,7 +10,7 @@ namespace PrideRen
         private string treeSelection = "";
         private string dsSelection = "";
 
-        public DocumentDesktopSettings(TorlafenDocumentDesktop aPO)
+        public DocumentDesktopSettings(AlfaDocumentDesktop aPO)
         {
             this.key = CreateHashKey(aPO);
             this.width = aPO.ExplorerWidth;
@@ -23,7 +23,7 @@ namespace PrideRen
             }
             if ((object)aPO.DataSet != null)
             {
-                TorlafenRefArray arr = aPO.DataSet.Selection;
+                AlfaRefArray arr = aPO.DataSet.Selection;
                 // Only the first selected item is kept; an empty selection leaves the empty
                 // string.
                 if (arr.Count != 0)
@@ -36,7 +36,7 @@ namespace PrideRen
         /// The parameter is ignored and the key is always the same constant, so every desktop reads
         /// and writes one shared settings entry.
         /// </summary>
-        public static string CreateHashKey(TorlafenDocumentDesktop aPO)
+        public static string CreateHashKey(AlfaDocumentDesktop aPO)
         {
             return "DOCUMENTDESKTOP";
         }

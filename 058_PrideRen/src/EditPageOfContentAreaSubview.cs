@@ -1,8 +1,8 @@
 using System.Diagnostics.CodeAnalysis;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.InterAppProcessor;
-using TorlafenCore.ModelRuntime;
+using AlfaCore;
+using AlfaCore.InterAppProcessor;
+using AlfaCore.ModelRuntime;
 using PrideRen.ContentArea;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
 using Microsoft.Extensions.DependencyInjection;
@@ -14,9 +14,9 @@ namespace PrideRen;
 /// rebuilds the area and opens the right page.
 /// </summary>
 internal class EditPageOfContentAreaSubview(
-    TorlafenView aView,
+    AlfaView aView,
     ContentAreaPresentationHelper presentationHelper,
-    TorlafenPresentationObject? masterPresentationObject)
+    AlfaPresentationObject? masterPresentationObject)
     : SubView(aView)
 {
     public static bool ShowStructureButton = true;
@@ -30,7 +30,7 @@ internal class EditPageOfContentAreaSubview(
     public const string EditPage = "EditPage";
 
     private readonly ContentAreaPresentationHelper _presentationHelper = presentationHelper;
-    private readonly TorlafenPresentationObject? _masterPresentationObject = masterPresentationObject;
+    private readonly AlfaPresentationObject? _masterPresentationObject = masterPresentationObject;
 
     public override bool SplitOffViewFilters
     {
@@ -46,7 +46,7 @@ internal class EditPageOfContentAreaSubview(
 
     [SuppressMessage("Major Bug", "S1066:Collapsible \"if\" statements should be merged",
         Justification = "<Pending>")]
-    public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+    public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
     {
         try
         {
@@ -101,11 +101,11 @@ internal class EditPageOfContentAreaSubview(
     }
 }
 
-[TorlafenClass("ViewHandler")]
-public class EditPageOfContentAreaSubviewHandler : TorlafenExecutable
+[AlfaClass("ViewHandler")]
+public class EditPageOfContentAreaSubviewHandler : AlfaExecutable
 {
-    private TorlafenPresentationObject mainPo;
-    public void SubmitControls(ITorlafenView aView)
+    private AlfaPresentationObject mainPo;
+    public void SubmitControls(IAlfaView aView)
     {
         var oView = mainPo.View.ObjectView;
         var objectViewDef = oView.ObjectViewDef;
@@ -113,7 +113,7 @@ public class EditPageOfContentAreaSubviewHandler : TorlafenExecutable
         CA_CustomizationManager cAcm =
             base.Cntx.ModelSource.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
 
-        TorlafenViewEntryArray ents = objectViewDef.Entries;
+        AlfaViewEntryArray ents = objectViewDef.Entries;
 
         string caption = null;
 
@@ -128,7 +128,7 @@ public class EditPageOfContentAreaSubviewHandler : TorlafenExecutable
         // never sets the name as caption.
         if (string.IsNullOrWhiteSpace(caption))
         {
-            throw new TorlafenSolutionException(Tr.Translate("You have to enter a caption."));
+            throw new AlfaSolutionException(Tr.Translate("You have to enter a caption."));
         }
         var selName = oView.TabRoot.GetSelectedButton().Name;
         // Caption must be unique; on rename, the selected page itself is excluded so keeping its
@@ -143,13 +143,13 @@ public class EditPageOfContentAreaSubviewHandler : TorlafenExecutable
 
         if (page != null)
         {
-            throw new TorlafenSolutionException(Tr.Translate("A page with this caption already exists in this content area."));
+            throw new AlfaSolutionException(Tr.Translate("A page with this caption already exists in this content area."));
         }
         if (isNew)
         {
             page = objectViewDef.Entries.AddPage(CA_CustomizationManagerDef.GetNewCustomPageName());
             page.ParentCA = objectViewDef.Name;
-            page.ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Expanded;
+            page.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Expanded;
 
             if (string.IsNullOrEmpty(caption))
             {
@@ -168,20 +168,20 @@ public class EditPageOfContentAreaSubviewHandler : TorlafenExecutable
             cAcm.SaveObjectDefinition(objectViewDef, oView);
         }
     }
-    [TorlafenMethod("ViewHandler", "OnGetControlData")]
-    public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl)
+    [AlfaMethod("ViewHandler", "OnGetControlData")]
+    public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl)
     {
     }
 
-    [TorlafenMethod("ViewHandler", "OnEnterView")]
-    public void OnEnterView(ITorlafenView aView)
+    [AlfaMethod("ViewHandler", "OnEnterView")]
+    public void OnEnterView(IAlfaView aView)
     {
-        mainPo = (TorlafenPresentationObject)aView.Globals[
+        mainPo = (AlfaPresentationObject)aView.Globals[
             SubViews.PresObjButtonOpSubviews.PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey];
     }
 
-    [TorlafenMethod("ViewHandler", "OnButtonClick")]
-    public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl)
+    [AlfaMethod("ViewHandler", "OnButtonClick")]
+    public void OnSubmit(IAlfaView aView, IAlfaControl aControl)
     {
         SubmitControls(aView);
     }

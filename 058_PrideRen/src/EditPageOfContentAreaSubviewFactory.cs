@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.ContentArea;
 using PrideRen.Html;
 using PrideRen.Infrastructure;
@@ -13,12 +13,12 @@ namespace PrideRen
     /// <summary>
     /// Summary description for EditPageOfContentAreaSubviewFactory.
     /// </summary>
-    internal class EditPageOfContentAreaSubviewFactory : TorlafenPresentationObjectSubViewFactory
+    internal class EditPageOfContentAreaSubviewFactory : AlfaPresentationObjectSubViewFactory
     {
-        private TorlafenViewDef viewDef;
-        private TorlafenObjectView caObjectView;
+        private AlfaViewDef viewDef;
+        private AlfaObjectView caObjectView;
 
-        public EditPageOfContentAreaSubviewFactory(ITorlafenPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper) : base(aPmAccessor, presentationHelper)
+        public EditPageOfContentAreaSubviewFactory(IAlfaPresentationManagerAccessor aPmAccessor, ContentAreaPresentationHelper presentationHelper) : base(aPmAccessor, presentationHelper)
         {
             
         }
@@ -27,16 +27,16 @@ namespace PrideRen
         /// Builds the rename panel. Its view definition is assembled in code rather than loaded, so
         /// every control comes from CreateControls.
         /// </summary>
-        public override SubView Create(TorlafenPresentationObject po)
+        public override SubView Create(AlfaPresentationObject po)
         {
-            viewDef = new TorlafenViewDef();
+            viewDef = new AlfaViewDef();
             viewDef.Name = "EditPage";
-            viewDef.Type = TorlafenViewDef.Types.Edit;
+            viewDef.Type = AlfaViewDef.Types.Edit;
             CreateControls(viewDef);
             // With the name set above, the view id becomes "EditPage_EditPage".
-            TorlafenView view = new TorlafenView(pm.ModelSource, viewDef, viewDef.Name + "_EditPage");
+            AlfaView view = new AlfaView(pm.ModelSource, viewDef, viewDef.Name + "_EditPage");
             // For any other presentation object the caption field is not prefilled.
-            if (po is TorlafenPresentationProfile caPo)
+            if (po is AlfaPresentationProfile caPo)
             {
                 caObjectView = caPo.ObjectView;
                 // Any non-null "is_page_new" value leaves the field empty. Otherwise it takes the
@@ -48,25 +48,25 @@ namespace PrideRen
                 // Without it FirstOrDefault returns null and this line throws.
                 view.TraverseControls().FirstOrDefault(c => c.Name == EditPageOfContentAreaSubview.PageCaption).Data = cap;
             }
-            view.Globals[TorlafenPresentationObjectSubView.GlobalVarsObjectKey] = po;
+            view.Globals[AlfaPresentationObjectSubView.GlobalVarsObjectKey] = po;
             view.Globals[EditPageOfContentAreaSubview.POObjectDef] = (po).ObjectDef;
             view.InitWithoutGetData();
             view.CompleteInit();
             SubView sv = new EditPageOfContentAreaSubview(view, _presentationHelper);
             RegisterSubView(sv);
-            sv.Caption = TorlafenCore.Tr.Translate(TorlafenUIControlTexts.CaPo_ContentArea_Tab_CAPO.GetDescription());
+            sv.Caption = AlfaCore.Tr.Translate(AlfaUIControlTexts.CaPo_ContentArea_Tab_CAPO.GetDescription());
             sv.Position = ((System.Globalization.CultureInfo.CurrentCulture.TextInfo.IsRightToLeft) ? PositionType.Left : PositionType.Right);
             sv.Boundary = Boundaries.MainContent;
             return sv;
         }
 
-        private void CreateControls(TorlafenViewDef aView)
+        private void CreateControls(AlfaViewDef aView)
         {
             aView.AssemblyName = typeof(EditPageOfContentAreaSubviewHandler).Assembly.GetName().Name;
             // Composed as assembly name, a dot and the handler's short type name, not its full
             // name.
             aView.AssemblyClass = aView.AssemblyName + "." + typeof(EditPageOfContentAreaSubviewHandler).Name;
-            var m = new TorlafenMethod(InternalCvTriggerMethodTypes.OnEnterView.ToString(), "OnEnterView");
+            var m = new AlfaMethod(InternalCvTriggerMethodTypes.OnEnterView.ToString(), "OnEnterView");
             aView.Methods.Add(m);
             // Passed by ref so the caption field gets tab index 0 and the save button 1, in the
             // order they are added.
@@ -76,7 +76,7 @@ namespace PrideRen
             aView.PropagateDesignLightInfo();
         }
 
-        private void CreateControls(TorlafenViewDef aViewDef, ref int tabIndex)
+        private void CreateControls(AlfaViewDef aViewDef, ref int tabIndex)
         { 
             PanelDef panel = new PanelDef();
             aViewDef.Controls.Add(panel);
@@ -85,20 +85,20 @@ namespace PrideRen
             panel.Name = InternalPanelControlNames.pan.ToString();
             panel.Dock = DockingStyle.Top.ToString();
             panel.Height = 60;
-            TorlafenControlDef ceMain = new TorlafenControlDef();
+            AlfaControlDef ceMain = new AlfaControlDef();
             panel.Controls.Add(ceMain);
 
             ceMain.Type = "Edit";
-            ceMain.ValueType = TorlafenValueType.Cha;
+            ceMain.ValueType = AlfaValueType.Cha;
             ceMain.Name = EditPageOfContentAreaSubview.PageCaption;
             ceMain.Height = 22;
             ceMain.TabIndex = tabIndex++;
             ceMain.Left = 10;
             ceMain.Top = 10;
-            ceMain.Caption = Tr.Translate(TorlafenUIControlTexts.CaPo_ContentArea_CAPOCaption);
+            ceMain.Caption = Tr.Translate(AlfaUIControlTexts.CaPo_ContentArea_CAPOCaption);
             ceMain.AutoSize = true;
 
-            TorlafenControlDef pbSubmit = new TorlafenControlDef();
+            AlfaControlDef pbSubmit = new AlfaControlDef();
             panel.Controls.Add(pbSubmit);
 
             pbSubmit.Type = "Button";
@@ -109,10 +109,10 @@ namespace PrideRen
             pbSubmit.Left = 0;
             pbSubmit.Height = 20;
             pbSubmit.AutoSize = true;
-            pbSubmit.Caption = Tr.Translate(TorlafenUIControlTexts.Save);
+            pbSubmit.Caption = Tr.Translate(AlfaUIControlTexts.Save);
             pbSubmit.TabIndex = tabIndex++;
 
-            TorlafenMethod cb = new TorlafenMethod(InputControlTriggerMethodTypes.OnSubmit.ToString(), "OnButtonClick");
+            AlfaMethod cb = new AlfaMethod(InputControlTriggerMethodTypes.OnSubmit.ToString(), "OnButtonClick");
             pbSubmit.Methods.Add(cb);
         }
     }

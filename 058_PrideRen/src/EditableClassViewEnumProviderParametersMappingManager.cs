@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 
 namespace PrideRen
@@ -22,8 +22,8 @@ namespace PrideRen
             internal bool IsMandatory { get; set; }
             internal string ControlCaption { get; set; }
             internal string ControlType { get; set; } = String.Empty;
-            internal TorlafenValueType ControlDefinedValueType { get; set; } = TorlafenValueType.Null;
-            internal TorlafenValue ControlValue { get; set; }
+            internal AlfaValueType ControlDefinedValueType { get; set; } = AlfaValueType.Null;
+            internal AlfaValue ControlValue { get; set; }
 
             /// <summary>
             /// Shallow clone plus a copy of the value, so edits to the copy's ControlValue do not
@@ -46,12 +46,12 @@ namespace PrideRen
             internal ICollection<MapEntry> MapEntries { get; set;}
         }
 
-        public static object InitializeMappingContext(TorlafenView aView, TorlafenDataSet aSourceObjectDataSet)
+        public static object InitializeMappingContext(AlfaView aView, AlfaDataSet aSourceObjectDataSet)
         {
             // The selection is wrapped as an object value and offered as one more input named
             // :SELECTION. The grouping here repeats the one inside GetInputSources, so the array
             // holds at most one entry per name.
-            var mapEntries = GetInputSources(aView, new TorlafenRefCValue(aSourceObjectDataSet.Selection)).GroupBy(e => e.SourceName, ParameterNamesComparer)
+            var mapEntries = GetInputSources(aView, new AlfaRefCValue(aSourceObjectDataSet.Selection)).GroupBy(e => e.SourceName, ParameterNamesComparer)
                                                                                    .Select(g => g.First())
                                                                                    .ToArray();
             return new MappingContext { MapEntries = mapEntries };
@@ -62,13 +62,13 @@ namespace PrideRen
             return aSavedContext as MappingContext;
         }
 
-        private readonly TorlafenModelSource _ms;
+        private readonly AlfaModelSource _ms;
         private string _sqlText;
         private Dictionary<string, MapEntry> _map;
 
         private
-        EditableClassViewEnumProviderParametersMappingManager(TorlafenModelSource aMs, TorlafenReport aReport):
-            base(aMs, TorlafenDbRestrictedUserType.OBJECTTYPE, aReport)
+        EditableClassViewEnumProviderParametersMappingManager(AlfaModelSource aMs, AlfaReport aReport):
+            base(aMs, AlfaDbRestrictedUserType.OBJECTTYPE, aReport)
         {
             _ms = aMs;
             _sqlText = aReport.Query;
@@ -77,7 +77,7 @@ namespace PrideRen
 
         private const string SelectionParameterName = ":SELECTION";
 
-        private static IEnumerable<MapEntry> GetInputSources(TorlafenView aView, TorlafenValue aSelection)
+        private static IEnumerable<MapEntry> GetInputSources(AlfaView aView, AlfaValue aSelection)
         {
             var res = aView.TraverseControls()
                            .Where(c => c.IsInputControl)
@@ -91,7 +91,7 @@ namespace PrideRen
                                                        ControlValue            = aView.GetCntxValue(c.Name)})
                            .Concat(new MapEntry {SourceName              = SelectionParameterName, 
                                                  ControlType             = "CheckedComboBox",
-                                                 ControlDefinedValueType = TorlafenValueType.Object,
+                                                 ControlDefinedValueType = AlfaValueType.Object,
                                                  ControlValue            = aSelection}.ToEnumerable());
             // Sources are deduplicated by name with the parameter-name comparer, so a control
             // sharing a name with another input or with :SELECTION keeps only the first
@@ -99,7 +99,7 @@ namespace PrideRen
             return res.GroupBy(e => e.SourceName, ParameterNamesComparer).Select(g => g.First());
         }
 
-        public static IEnumerable<string> GetInputSourceNamesFromDefs(TorlafenViewDef aViewDef)
+        public static IEnumerable<string> GetInputSourceNamesFromDefs(AlfaViewDef aViewDef)
         {
             return aViewDef.TraverseControlDefs()
                            .Where(c => c.IsInputControl)
@@ -113,17 +113,17 @@ namespace PrideRen
             return aSource.GroupBy(s => s, ParameterNamesComparer).Select(g => g.First());
         }
 
-        public static IEnumerable<string> GetParameterNames(string aQueryText, TorlafenModelSource aMs)
+        public static IEnumerable<string> GetParameterNames(string aQueryText, AlfaModelSource aMs)
         {
             // The text is treated as AQL or native SQL by the parser's own test; either way,
             // duplicate names differing only as the comparer ignores are collapsed to the first.
-            return TorlafenSqlParser.IsAQL(aQueryText) ? GetDistinctParamNames(GetAQLPartameterNames(aQueryText, aMs)) :
+            return AlfaSqlParser.IsAQL(aQueryText) ? GetDistinctParamNames(GetAQLPartameterNames(aQueryText, aMs)) :
                                                      GetDistinctParamNames(GetNativeSQLPartameterNames(aQueryText, aMs));
         }
 
-        private static IEnumerable<string> GetAQLPartameterNames(string aQueryText, TorlafenModelSource aMs)
+        private static IEnumerable<string> GetAQLPartameterNames(string aQueryText, AlfaModelSource aMs)
         {
-            var sqlq = TorlafenSqlParser.GetParser(aQueryText, aMs).CreateQuery(aQueryText);
+            var sqlq = AlfaSqlParser.GetParser(aQueryText, aMs).CreateQuery(aQueryText);
             sqlq.SearchRoot.SetMatchCase(false);
 
             // For a non-standard query the search root name is an alias and is resolved through
@@ -134,21 +134,21 @@ namespace PrideRen
             // A class name that the model does not know stops the parse with a translated error
             // naming the class.
             if (sourceClass == null)
-                throw new TorlafenSolutionException(Tr.Translate("Class") + ": \"" + className + "\" " + Tr.Translate("not found."));
+                throw new AlfaSolutionException(Tr.Translate("Class") + ": \"" + className + "\" " + Tr.Translate("not found."));
 
             // The search root must be prepared against its class before the parameter names can be
             // collected.
             sqlq.PrepareSearchRoot(sourceClass);
 
-            var parameterNames = new TorlafenStrArray();
+            var parameterNames = new AlfaStrArray();
             sqlq.GetParameterNames(parameterNames);
 
             return parameterNames.AsEnumerable();
         }
 
-        private static IEnumerable<string> GetNativeSQLPartameterNames(string aQueryText, TorlafenModelSource aMs)
+        private static IEnumerable<string> GetNativeSQLPartameterNames(string aQueryText, AlfaModelSource aMs)
         {
-            var sql = new TorlafenNativeSql(aQueryText);
+            var sql = new AlfaNativeSql(aQueryText);
             var parser = new NativeSqlParser(aMs);
             parser.Parse(sql.Statement, false);
             return parser.GetParams().Select(p => p.Name);
@@ -184,7 +184,7 @@ namespace PrideRen
             }
         }
 
-        public static EditableClassViewEnumProviderParametersMappingManager Create(TorlafenModelSource aMs, TorlafenReport aReport, EditableClassViewReportDef.EditableClassViewEnumProvider anEnumProvider, object aSavedMappingContext)
+        public static EditableClassViewEnumProviderParametersMappingManager Create(AlfaModelSource aMs, AlfaReport aReport, EditableClassViewReportDef.EditableClassViewEnumProvider anEnumProvider, object aSavedMappingContext)
         {
             var mapper = new EditableClassViewEnumProviderParametersMappingManager(aMs, aReport);
             mapper.Init(anEnumProvider, aSavedMappingContext);
@@ -196,7 +196,7 @@ namespace PrideRen
         /// over the mask hint, so a wildcard input never gets SqlAllowNull. The same name can
         /// appear in several query params and is then yielded once per occurrence.
         /// </summary>
-        protected override IEnumerable<QueryParameterMappingContext> PrepareAQLParameterMappings(TorlafenView aView, IEnumerable<TorlafenQueryParam> aParameters, TorlafenReference aMasterReference)
+        protected override IEnumerable<QueryParameterMappingContext> PrepareAQLParameterMappings(AlfaView aView, IEnumerable<AlfaQueryParam> aParameters, AlfaReference aMasterReference)
         {
             foreach (var p in aParameters)
                 foreach (string parameterName in p.Parameters)
@@ -218,7 +218,7 @@ namespace PrideRen
                 }
         }
 
-        protected override IEnumerable<QueryParameterMappingContext> PrepareNativeSQLParamMappings(TorlafenView aView, IEnumerable<NativeSqlParam> aParams, TorlafenReference aMasterReference)
+        protected override IEnumerable<QueryParameterMappingContext> PrepareNativeSQLParamMappings(AlfaView aView, IEnumerable<NativeSqlParam> aParams, AlfaReference aMasterReference)
         {
             // Native parameters are deduplicated by name first, so each name yields at most one
             // mapping; system parameters are never mapped to inputs.

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using QuanoLix.Utilities;
 using System;
@@ -11,7 +11,7 @@ using System.IO;
 
 namespace PrideRen
 {
-	public class EditableClassViewReportDef : ITorlafenXmlSerializable
+	public class EditableClassViewReportDef : IAlfaXmlSerializable
 	{
 		#region nested types
 
@@ -32,7 +32,7 @@ namespace PrideRen
 
 			#region public methods
 
-			public void WriteXml(QuanoLix.TorlafenXmlWriter writer)
+			public void WriteXml(QuanoLix.AlfaXmlWriter writer)
 			{
 				writer.WriteStartElement(XMLTAG);
 				if (InputControlName.HasContent())
@@ -145,7 +145,7 @@ namespace PrideRen
 
 			#region private methods
 
-			public void WriteXml(QuanoLix.TorlafenXmlWriter writer)
+			public void WriteXml(QuanoLix.AlfaXmlWriter writer)
 			{
 				// A provider that holds nothing but defaults writes no element, so an empty
 				// provider added at design time leaves no trace in the XML.
@@ -261,13 +261,13 @@ namespace PrideRen
 			{
 			}
 
-			public EditableClassViewFieldIdDef(TorlafenQueryProperty aQueryProperty)
+			public EditableClassViewFieldIdDef(AlfaQueryProperty aQueryProperty)
 			{
 				Name = aQueryProperty.Name;
 				FieldType = EditableFieldTypeFromPropetyTypeName(aQueryProperty.Type);
 			}
 
-			public static EditableClassViewFieldIdDef FromTorlafenQueryProperty(TorlafenQueryProperty aQueryProperty)
+			public static EditableClassViewFieldIdDef FromAlfaQueryProperty(AlfaQueryProperty aQueryProperty)
 			{
 				return new EditableClassViewFieldIdDef(aQueryProperty);
 			}
@@ -277,9 +277,9 @@ namespace PrideRen
 				return Name.HasContent();
 			}
 
-			public TorlafenQueryProperty ToTorlafenQueryProperty()
+			public AlfaQueryProperty ToAlfaQueryProperty()
 			{
-				return new TorlafenQueryProperty
+				return new AlfaQueryProperty
 				{
 					Name = Name,
 					Type = EditableFieldTypeToQueryPropertyType(FieldType)
@@ -295,7 +295,7 @@ namespace PrideRen
 					: "Property"));
 			}
 
-			public virtual void WriteXml(QuanoLix.TorlafenXmlWriter writer)
+			public virtual void WriteXml(QuanoLix.AlfaXmlWriter writer)
 			{
 				// An unnamed definition, such as the blank first entry of the master field list,
 				// writes nothing.
@@ -307,7 +307,7 @@ namespace PrideRen
 				writer.WriteEndElement();
 			}
 
-			public void WriteXmlContent(QuanoLix.TorlafenXmlWriter writer)
+			public void WriteXmlContent(QuanoLix.AlfaXmlWriter writer)
 			{
 				writer.WriteAttributeString("FieldType", FieldType.ToString());
 				if (Name.HasContent())
@@ -383,10 +383,10 @@ namespace PrideRen
 				FieldType = anIdDef.FieldType;
 			}
 
-			public EditableClassViewFieldDef(TorlafenQueryProperty anTorlafenQueryProperty)
+			public EditableClassViewFieldDef(AlfaQueryProperty anAlfaQueryProperty)
 			{
-				Name = anTorlafenQueryProperty.Name;
-				FieldType = EditableFieldTypeFromPropetyTypeName(anTorlafenQueryProperty.Type);
+				Name = anAlfaQueryProperty.Name;
+				FieldType = EditableFieldTypeFromPropetyTypeName(anAlfaQueryProperty.Type);
 			}
 
 			#endregion
@@ -401,7 +401,7 @@ namespace PrideRen
 
 			#region public methods
 
-			public override void WriteXml(QuanoLix.TorlafenXmlWriter writer)
+			public override void WriteXml(QuanoLix.AlfaXmlWriter writer)
 			{
 				// Unlike the base class this always writes, even when the name is empty.
 				writer.WriteStartElement(XMLTAG);
@@ -549,10 +549,10 @@ namespace PrideRen
 			/// separate positions.
 			/// </summary>
 			Dictionary<Tuple<string, EditableFieldType>, int> fieldsOrderHash = new Dictionary<Tuple<string, EditableFieldType>, int>();
-			Dictionary<TorlafenReference, int> rowsHash = new Dictionary<TorlafenReference, int>();
+			Dictionary<AlfaReference, int> rowsHash = new Dictionary<AlfaReference, int>();
 			HashSet<Tuple<string, EditableFieldType>> includedHash = new HashSet<Tuple<string, EditableFieldType>>();
 
-			internal PropertiesDataSetHelper(IList<EditableClassViewFieldIdDef> anOrderPivot, TorlafenDataSet aPropDs)
+			internal PropertiesDataSetHelper(IList<EditableClassViewFieldIdDef> anOrderPivot, AlfaDataSet aPropDs)
 			{
 				for (int i = 0; i < anOrderPivot.Count; i++)
 				{
@@ -566,7 +566,7 @@ namespace PrideRen
 				}
 			}
 
-			internal PropertiesDataSetHelper(IList<EditableClassViewFieldIdDef> anOrderPivot, TorlafenDataSet aPropDs, IList<EditableClassViewFieldIdDef> anIncludedFields)
+			internal PropertiesDataSetHelper(IList<EditableClassViewFieldIdDef> anOrderPivot, AlfaDataSet aPropDs, IList<EditableClassViewFieldIdDef> anIncludedFields)
 				: this(anOrderPivot, aPropDs)
 			{
 				var e = anIncludedFields.Select(f => Tuple.Create(f.Name, f.FieldType));
@@ -580,7 +580,7 @@ namespace PrideRen
 			/// Returns the position in the pivot list if the row's field is there, otherwise the
 			/// row's own index in the data set.
 			/// </summary>
-			internal int GetOrderedRowIndex(TorlafenDataSetRow aRow)
+			internal int GetOrderedRowIndex(AlfaDataSetRow aRow)
 			{
 				int result;
 				if (fieldsOrderHash.TryGetValue(MakeKey(aRow), out result))
@@ -588,21 +588,21 @@ namespace PrideRen
 				return GetNaturalRowIndex(aRow);
 			}
 
-			internal int GetNaturalRowIndex(TorlafenDataSetRow aRow)
+			internal int GetNaturalRowIndex(AlfaDataSetRow aRow)
 			{
 				// Throws if the row does not come from the data set given to the constructor.
 				return rowsHash[aRow.Reference];
 			}
 
-			internal bool IsRowIncluded(TorlafenDataSetRow aRow)
+			internal bool IsRowIncluded(AlfaDataSetRow aRow)
 			{
 				return includedHash.Contains(MakeKey(aRow));
 			}
 
-			private Tuple<string, EditableFieldType> MakeKey(TorlafenDataSetRow aRow)
+			private Tuple<string, EditableFieldType> MakeKey(AlfaDataSetRow aRow)
 			{
 				// Every row Tag must be a TorlafenQueryProperty, or the cast throws.
-				var qp = (TorlafenQueryProperty)aRow.Tag;
+				var qp = (AlfaQueryProperty)aRow.Tag;
 				return Tuple.Create(qp.Name, EditableFieldTypeFromPropetyTypeName(qp.Type));
 			}
 		}
@@ -670,17 +670,17 @@ namespace PrideRen
 		private IDictionary<EditableClassViewFieldIdDef, Tuple<string, EditableClassViewFieldIdDef>> depDefs;
 		private bool legacyXmlDefDetected;
 
-		private TorlafenViewDef _viewDefDesignTime;
-		public TorlafenModelSource _msDesignTime;
-		private TorlafenDataSet _propDsDesignTime;
+		private AlfaViewDef _viewDefDesignTime;
+		public AlfaModelSource _msDesignTime;
+		private AlfaDataSet _propDsDesignTime;
 		private IList<EditableClassViewFieldDef> _fieldsWithOptionsDesignTime;
 		private IList<string> _inputControlNamesDesignTime;
 		private EditableClassViewFieldIdDef[] _masterFieldNamesDesignTime;
 		private string[] _enumProviderNamesDesignTime;
 		private string[] _selectorNamesDesignTime;
-		private TorlafenClass _classDesignTime;
+		private AlfaClass _classDesignTime;
 
-		private TorlafenDataSet selectorsDs;
+		private AlfaDataSet selectorsDs;
 
 		#endregion
 
@@ -744,20 +744,20 @@ namespace PrideRen
 			}
 		}
 
-		public bool IsSelectedRow(TorlafenDataSet aPropsDataSet, int aRowIndex)
+		public bool IsSelectedRow(AlfaDataSet aPropsDataSet, int aRowIndex)
 		{
 			bool result = aPropsDataSet.GetBool(aRowIndex, PropSelectedCol);
 			return result;
 		}
 
-		public bool IsViewOnlyProperty(TorlafenQueryProperty aQueryProperty)
+		public bool IsViewOnlyProperty(AlfaQueryProperty aQueryProperty)
 		{
 			var propName = aQueryProperty.Name;
 			var fieldType = EditableFieldTypeFromPropetyTypeName(aQueryProperty.Type);
 			return OrderedFields.Any(f => f.FieldType == fieldType && f.Name == propName && f.IsViewOnly == true);
 		}
 
-		public bool IsHiddenInEditorProperty(TorlafenQueryProperty aQueryProperty)
+		public bool IsHiddenInEditorProperty(AlfaQueryProperty aQueryProperty)
 		{
 			var propName = aQueryProperty.Name;
 			var fieldType = EditableFieldTypeFromPropetyTypeName(aQueryProperty.Type);
@@ -776,17 +776,17 @@ namespace PrideRen
 			return IsMasterProperty(new EditableClassViewFieldIdDef { Name = aName, FieldType = aFieldType });
 		}
 
-		public bool IsMasterProperty(TorlafenQueryProperty aQueryProperty)
+		public bool IsMasterProperty(AlfaQueryProperty aQueryProperty)
 		{
-			return IsMasterProperty(EditableClassViewFieldIdDef.FromTorlafenQueryProperty(aQueryProperty));
+			return IsMasterProperty(EditableClassViewFieldIdDef.FromAlfaQueryProperty(aQueryProperty));
 		}
 
-		public bool IsDependentField(TorlafenQueryProperty aQueryProperty)
+		public bool IsDependentField(AlfaQueryProperty aQueryProperty)
 		{
-			return IsDependentField(EditableClassViewFieldIdDef.FromTorlafenQueryProperty(aQueryProperty));
+			return IsDependentField(EditableClassViewFieldIdDef.FromAlfaQueryProperty(aQueryProperty));
 		}
 
-		public bool IsColorProperty(TorlafenQueryProperty aQueryProperty)
+		public bool IsColorProperty(AlfaQueryProperty aQueryProperty)
 		{
 			var propName = aQueryProperty.Name;
 			return OrderedFields.Any(f => f.FieldType == EditableFieldType.ClassProperty && f.Name == propName && f.IsColor == true);
@@ -827,9 +827,9 @@ namespace PrideRen
 			return dependentFields;
 		}
 
-		public IEnumerable<EditableClassViewFieldDef> GetDependentFields(TorlafenQueryProperty aQueryProperty)
+		public IEnumerable<EditableClassViewFieldDef> GetDependentFields(AlfaQueryProperty aQueryProperty)
 		{
-			return GetDependentFields(EditableClassViewFieldIdDef.FromTorlafenQueryProperty(aQueryProperty));
+			return GetDependentFields(EditableClassViewFieldIdDef.FromAlfaQueryProperty(aQueryProperty));
 		}
 
 		private bool IsDepencencyDefined(EditableClassViewFieldDef aFieldDef)
@@ -847,7 +847,7 @@ namespace PrideRen
 
 		public void SaveSortByList(IEnumerable anItems)
 		{
-			var sortDefs = anItems.Cast<TorlafenQueryProperty>()
+			var sortDefs = anItems.Cast<AlfaQueryProperty>()
 				.Select(item => new EditableClassViewFieldIdDef()
 				{
 					FieldType = EditableFieldTypeFromPropetyTypeName(item.Type),
@@ -861,7 +861,7 @@ namespace PrideRen
 		/// Only the enum provider is carried over from the old definitions; the flags come from the
 		/// data set.
 		/// </summary>
-		public void SaveLayout(TorlafenDataSet aPropDataSet)
+		public void SaveLayout(AlfaDataSet aPropDataSet)
 		{
 			// save the data needed to preserve
 			var existingFieldDefs = OrderedFields.Distinct(FieldIdComparer).Cast<EditableClassViewFieldDef>()
@@ -869,16 +869,16 @@ namespace PrideRen
 
 			OrderedFields.Clear();
 
-			if (!TorlafenDataSet.IsNullOrEmpty(aPropDataSet))
+			if (!AlfaDataSet.IsNullOrEmpty(aPropDataSet))
 			{
 				var columns = aPropDataSet.Columns;
 				var includeColIndex = columns.IndexOf(PropSelectedCol);
 				var viewOnlyColIndex = columns.IndexOf(PropViewOnlyCol);
 				var hiddenInEditorColIndex = columns.IndexOf(PropShowInEditorCol);
 
-				foreach (TorlafenDataSetRow dsr in aPropDataSet.Rows)
+				foreach (AlfaDataSetRow dsr in aPropDataSet.Rows)
 				{
-					var editableFieldDef = new EditableClassViewFieldDef((TorlafenQueryProperty)dsr.Tag)
+					var editableFieldDef = new EditableClassViewFieldDef((AlfaQueryProperty)dsr.Tag)
 					{
 						IsIncludedInDataSet = !dsr.GetBool(includeColIndex),
 						IsViewOnly = dsr.GetBool(viewOnlyColIndex),
@@ -915,11 +915,11 @@ namespace PrideRen
 				.Select(f => (f.CaptionDesignTime.HasContent() ? f.CaptionDesignTime : f.Name) + ((f.FieldType == EditableFieldType.RoleType) ? "(Role type)" : string.Empty))
 				.ToArray();
 			if (fieldsAsMaster.Any())
-				throw new TorlafenSolutionException(Tr.Translate("The following field(s) cannot be master fields because they are dependent:")
+				throw new AlfaSolutionException(Tr.Translate("The following field(s) cannot be master fields because they are dependent:")
 					+ Environment.NewLine + string.Join(Environment.NewLine, fieldsAsMaster));
 
 			if (MaximumNumberRecordsInEditor <= 0)
-				throw new TorlafenSolutionException(Tr.Translate("The maximum number of records must be a positive number."));
+				throw new AlfaSolutionException(Tr.Translate("The maximum number of records must be a positive number."));
 		}
 
 		public void CleanSortByList()
@@ -931,23 +931,23 @@ namespace PrideRen
 			SortBy = sortList;
 		}
 
-		public static void SetAllPropsSelected(TorlafenDataSet aPropsDs, bool bSelected)
+		public static void SetAllPropsSelected(AlfaDataSet aPropsDs, bool bSelected)
 		{
 			var colIndex = aPropsDs.GetColIndex(PropSelectedCol);
-			foreach (TorlafenDataSetRow row in aPropsDs.Rows)
+			foreach (AlfaDataSetRow row in aPropsDs.Rows)
 			{
-				row[colIndex].Set(new TorlafenBoolValue(bSelected));
+				row[colIndex].Set(new AlfaBoolValue(bSelected));
 			}
 		}
 
-		public static void SetPropSelected(TorlafenDataSet aPropsDs, int aPropIndex, bool bSelected)
+		public static void SetPropSelected(AlfaDataSet aPropsDs, int aPropIndex, bool bSelected)
 		{
 			int colIndex = aPropsDs.GetColIndex(PropSelectedCol);
 			var row = aPropsDs.Rows[aPropIndex];
-			row.Values[colIndex].Set(new TorlafenBoolValue(bSelected));
+			row.Values[colIndex].Set(new AlfaBoolValue(bSelected));
 		}
 
-		public static void ApplyGroupSettings(TorlafenDataSet aPropsDs, List<TorlafenQueryProperty> aSortList, EditableClassView_GroupSettingsData aGroupSettings)
+		public static void ApplyGroupSettings(AlfaDataSet aPropsDs, List<AlfaQueryProperty> aSortList, EditableClassView_GroupSettingsData aGroupSettings)
 		{
 			// Nothing happens unless the group setting carries an include value and both an
 			// attribute type and a role.
@@ -962,9 +962,9 @@ namespace PrideRen
 			int propSelIndex = columns.IndexOf(PropSelectedCol);
 			int viewOnlyIndex = columns.IndexOf(PropViewOnlyCol);
 			int showInEditorIndex = columns.IndexOf(PropShowInEditorCol);
-			foreach (TorlafenDataSetRow row in aPropsDs.Rows)
+			foreach (AlfaDataSetRow row in aPropsDs.Rows)
 			{
-				TorlafenQueryProperty qp = row.Tag as TorlafenQueryProperty;
+				AlfaQueryProperty qp = row.Tag as AlfaQueryProperty;
 				// Anything that is neither "Property" nor a role type is treated as an indicator.
 				EditableClassView_GroupSettingsData.AttributeType displayedQpt = 
 					qp.Type == "Property" ? EditableClassView_GroupSettingsData.AttributeType.ClassProperty :
@@ -974,22 +974,22 @@ namespace PrideRen
 				{
 					if (role.HasFlag(EditableClassView_GroupSettingsData.RoleInEditableView.Exclude))
 					{
-						row[propSelIndex].Set(new TorlafenBoolValue(isIncludeAll));
+						row[propSelIndex].Set(new AlfaBoolValue(isIncludeAll));
 						// Excluded fields cannot be sorted on, so they leave the sort list as
 						// well.
 						if (isIncludeAll)
 							aSortList.RemoveAll(p => p.Type == qp.Type && p.Name == qp.Name);
 					}
 					if (role.HasFlag(EditableClassView_GroupSettingsData.RoleInEditableView.ViewOnly))
-						row[viewOnlyIndex].Set(new TorlafenBoolValue(isIncludeAll));
+						row[viewOnlyIndex].Set(new AlfaBoolValue(isIncludeAll));
 					if (role.HasFlag(EditableClassView_GroupSettingsData.RoleInEditableView.ShowInEditor))
-						row[showInEditorIndex].Set(new TorlafenBoolValue(isIncludeAll));
+						row[showInEditorIndex].Set(new AlfaBoolValue(isIncludeAll));
 
 				}
 			}
 		}
 
-		public static void ApplyViewOnlyChangesIfAny(int aPropIndex, int aChangedColumnIndex, TorlafenDataSet aPropDs)
+		public static void ApplyViewOnlyChangesIfAny(int aPropIndex, int aChangedColumnIndex, AlfaDataSet aPropDs)
 		{
 			// Only a change in the ViewOnly column matters; making a field view only also hides it
 			// in the editor, and clearing it restores nothing.
@@ -1000,7 +1000,7 @@ namespace PrideRen
 			{
 				int showInEditorCol = aPropDs.GetColIndex(PropShowInEditorCol);
 				var row = aPropDs.Rows[aPropIndex];
-				row.Values[showInEditorCol].Set(new TorlafenBoolValue(false));
+				row.Values[showInEditorCol].Set(new AlfaBoolValue(false));
 			}
 		}
 
@@ -1013,18 +1013,18 @@ namespace PrideRen
 			return EditableFieldType.ClassProperty;
 		}
 
-		public static bool IsPropertySelected(int aPropIndex, TorlafenDataSet aPropDs)
+		public static bool IsPropertySelected(int aPropIndex, AlfaDataSet aPropDs)
 		{
 			bool isSelected = aPropDs.GetBool(aPropIndex, PropSelectedCol);
 			return isSelected;
 		}
 
-		public static string GetPropertyShowName(TorlafenDataSet aDataSet, int aRowIdex)
+		public static string GetPropertyShowName(AlfaDataSet aDataSet, int aRowIdex)
 		{
 			return aDataSet.GetString(aRowIdex, PropNameCol);
 		}
 
-		public void WriteXml(QuanoLix.TorlafenXmlWriter writer)
+		public void WriteXml(QuanoLix.AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XMLTAG);
 
@@ -1053,7 +1053,7 @@ namespace PrideRen
 			writer.WriteEndElement();
 		}
 
-		public static void WriteEditableFields(QuanoLix.TorlafenXmlWriter writer, string aCollectionXmlTag, IEnumerable<EditableClassViewFieldIdDef> aCollection)
+		public static void WriteEditableFields(QuanoLix.AlfaXmlWriter writer, string aCollectionXmlTag, IEnumerable<EditableClassViewFieldIdDef> aCollection)
 		{
 			writer.WriteStartElement(aCollectionXmlTag);
 			foreach (EditableClassViewFieldIdDef fieldDef in aCollection)
@@ -1431,7 +1431,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenDataSet CreatePropsDataSet(TorlafenModelSource ms, string aClassName, PropDataSetFillMode aFillMode)
+		public AlfaDataSet CreatePropsDataSet(AlfaModelSource ms, string aClassName, PropDataSetFillMode aFillMode)
 		{
 			var classInfo = ms.FindClassByName(aClassName);
 			if (classInfo == null)
@@ -1439,18 +1439,18 @@ namespace PrideRen
 			return CreatePropsDataSet(ms, classInfo, aFillMode);
 		}
 
-		public TorlafenDataSet CreatePropsDataSet(TorlafenModelSource ms, TorlafenClass aClass, PropDataSetFillMode aFillMode)
+		public AlfaDataSet CreatePropsDataSet(AlfaModelSource ms, AlfaClass aClass, PropDataSetFillMode aFillMode)
 		{
 			bool isDesignMode = aFillMode == PropDataSetFillMode.Design;
-			var propDs = new TorlafenDataSet(string.Empty, string.Empty);
-			propDs.AddColumn(PropNameCol, TorlafenValueType.String);
-			propDs.AddColumn(PropTypeCol, TorlafenValueType.String);
-			propDs.AddColumn(PropSelectedCol, TorlafenValueType.Boolean);
-			propDs.AddColumn(PropComputedCol, TorlafenValueType.Boolean);
+			var propDs = new AlfaDataSet(string.Empty, string.Empty);
+			propDs.AddColumn(PropNameCol, AlfaValueType.String);
+			propDs.AddColumn(PropTypeCol, AlfaValueType.String);
+			propDs.AddColumn(PropSelectedCol, AlfaValueType.Boolean);
+			propDs.AddColumn(PropComputedCol, AlfaValueType.Boolean);
 			if (aFillMode == PropDataSetFillMode.Design)
 			{
-				propDs.AddColumn(PropViewOnlyCol, TorlafenValueType.Boolean);
-				propDs.AddColumn(PropShowInEditorCol, TorlafenValueType.Boolean);
+				propDs.AddColumn(PropViewOnlyCol, AlfaValueType.Boolean);
+				propDs.AddColumn(PropShowInEditorCol, AlfaValueType.Boolean);
 			}
 
 			// exit at this point if no class provided
@@ -1460,7 +1460,7 @@ namespace PrideRen
 
 			AddRoleTypesAndIndicatorsToPropDataSet(ms, propDs, aClass, aFillMode);
 
-			TorlafenDataSetInfo info = propDs.Info = new TorlafenDataSetInfo();
+			AlfaDataSetInfo info = propDs.Info = new AlfaDataSetInfo();
 			string selectedColCaption = Tr.TranslateMM(isDesignMode ? "Exclude" : "Show");
 			info.CreateColInfo(selectedColCaption, propDs.Columns.IndexOf(PropSelectedCol), 7, false);
 			if (aFillMode == PropDataSetFillMode.Design)
@@ -1507,7 +1507,7 @@ namespace PrideRen
 		/// Hidden or view-only fields never get options; role types and indicators always can; a
 		/// class property needs string or reference type.
 		/// </summary>
-		private static bool CanFieldHaveOptions(TorlafenClass aClass, EditableClassViewFieldDef aFieldDef)
+		private static bool CanFieldHaveOptions(AlfaClass aClass, EditableClassViewFieldDef aFieldDef)
 		{
 			if (aFieldDef.IsShownInEditor == false || aFieldDef.IsViewOnly)
 				return false;
@@ -1516,7 +1516,7 @@ namespace PrideRen
 			var prop = aClass?.GetProperty(aFieldDef.Name);
 			if (prop == null)
 				return false;
-			return prop.Type == TorlafenValueType.String || prop.Type == TorlafenValueType.Reference;
+			return prop.Type == AlfaValueType.String || prop.Type == AlfaValueType.Reference;
 		}
 
 		/// <summary>
@@ -1524,7 +1524,7 @@ namespace PrideRen
 		/// mapping wins; otherwise a control whose name matches the parameter is preselected.
 		/// Returns null when there is no provider, report or query.
 		/// </summary>
-		public TorlafenDataSet CreateMappingDataSetDesignTime(EditableClassViewEnumProvider aProvider)
+		public AlfaDataSet CreateMappingDataSetDesignTime(EditableClassViewEnumProvider aProvider)
 		{
 			if (aProvider == null || aProvider.ProviderName.IsEmptyOrNull())
 				return null;
@@ -1538,19 +1538,19 @@ namespace PrideRen
 				IEnumerable<string> parameters = EditableClassViewEnumProviderParametersMappingManager.GetParameterNames(report.Query, _msDesignTime);
 				IList<string> inputControlNames = GetInputControlNamesDesignTime();
 
-				var ds = new TorlafenDataSet(string.Empty, string.Empty);
-				ds.AddColumn(ParamMapDsParameterNameColumnName, TorlafenValueType.String);
-				ds.AddColumn(ParamMapDsControlNameColumnName, TorlafenValueType.String);
+				var ds = new AlfaDataSet(string.Empty, string.Empty);
+				ds.AddColumn(ParamMapDsParameterNameColumnName, AlfaValueType.String);
+				ds.AddColumn(ParamMapDsControlNameColumnName, AlfaValueType.String);
 
 				int queryParamNameColumnIndex = ds.Columns.IndexOf(ParamMapDsParameterNameColumnName);
 				int controlNameColumnIndex = ds.Columns.IndexOf(ParamMapDsControlNameColumnName);
 
-				var dsInfo = ds.Info = new TorlafenDataSetInfo();
+				var dsInfo = ds.Info = new AlfaDataSetInfo();
 				dsInfo.CreateColInfo(Tr.Translate("Query Parameter Name"), queryParamNameColumnIndex);
 				var controlNameColInfo = dsInfo.CreateColInfo(Tr.Translate("Control Name"), controlNameColumnIndex);
 				controlNameColInfo.ReadOnly = false;
 				// The Control Name column only offers the input controls of the view.
-				var rangeDs = _msDesignTime.Context.CreateStringDataSet(new TorlafenStrArray(inputControlNames.ToArray()), includeEmpty: false, onlyOneRow: true, moreAllowed: false);
+				var rangeDs = _msDesignTime.Context.CreateStringDataSet(new AlfaStrArray(inputControlNames.ToArray()), includeEmpty: false, onlyOneRow: true, moreAllowed: false);
 				controlNameColInfo.Range = rangeDs;
 
 				foreach (var paramName in parameters)
@@ -1570,9 +1570,9 @@ namespace PrideRen
 
 				return ds;
 			}
-			catch (TorlafenSqlParserException ex)
+			catch (AlfaSqlParserException ex)
 			{
-				throw new TorlafenSqlParserException(Tr.Translate("Error while parsing the query in the report '" + aProvider.ProviderName + "': ") + ex.Message);
+				throw new AlfaSqlParserException(Tr.Translate("Error while parsing the query in the report '" + aProvider.ProviderName + "': ") + ex.Message);
 			}
 		}
 
@@ -1580,10 +1580,10 @@ namespace PrideRen
 		/// Replaces all mappings with the grid rows, including rows with an empty control name;
 		/// those are later skipped on write.
 		/// </summary>
-		public void SaveMappingsDesignTime(ICollection<EditableClassViewEnumProviderParameterMap> maps, TorlafenDataSet aDataSet)
+		public void SaveMappingsDesignTime(ICollection<EditableClassViewEnumProviderParameterMap> maps, AlfaDataSet aDataSet)
 		{
 			maps.Clear();
-			if (TorlafenDataSet.IsNullOrEmpty(aDataSet))
+			if (AlfaDataSet.IsNullOrEmpty(aDataSet))
 				return;
 			int queryParamNameColumnIndex = aDataSet.Columns.IndexOf(ParamMapDsParameterNameColumnName);
 			int controlNameColumnIndex = aDataSet.Columns.IndexOf(ParamMapDsControlNameColumnName);
@@ -1619,7 +1619,7 @@ namespace PrideRen
 				int captionColIndex = _propDsDesignTime.Columns.IndexOf(EditableClassViewReportDef.PropNameCol);
 				var masters = _propDsDesignTime.Rows
 					.Enumerate()
-					.Select(row => new { row, qp = (TorlafenQueryProperty)row.Tag })
+					.Select(row => new { row, qp = (AlfaQueryProperty)row.Tag })
 					.Where(a => refProps.Contains(a.qp.Name))
 					.Select(a => new EditableClassViewFieldIdDef(a.qp) { CaptionDesignTime = a.row.GetString(captionColIndex, true) });
 				_masterFieldNamesDesignTime = new EditableClassViewFieldIdDef().ToEnumerable().Concat(masters).ToArray();
@@ -1634,8 +1634,8 @@ namespace PrideRen
 				// The empty first entry lets the designer choose "no provider"; only native and
 				// AQL query reports are listed.
 				_enumProviderNamesDesignTime = string.Empty.ToEnumerable().Concat(_msDesignTime.ReportManager.Reports
-					.Cast<TorlafenReport>()
-					.Where(r => r.Type == TorlafenReport.Types.NativeQuery || r.Type == TorlafenReport.Types.AQLQuery)
+					.Cast<AlfaReport>()
+					.Where(r => r.Type == AlfaReport.Types.NativeQuery || r.Type == AlfaReport.Types.AQLQuery)
 					.Select(r => r.Name)
 					.OrderBy(n => n)
 					.Select(n => n)
@@ -1651,7 +1651,7 @@ namespace PrideRen
 			if (_selectorNamesDesignTime == null)
 			{
 				_selectorNamesDesignTime = string.Empty.ToEnumerable().Concat(_msDesignTime.ViewManager.Selectors
-					.Cast<TorlafenSelectorDef>()
+					.Cast<AlfaSelectorDef>()
 					.Select(s => s.Name)
 					.OrderBy(n => n)
 					.Select(n => n)
@@ -1666,7 +1666,7 @@ namespace PrideRen
 		/// Must run before the other design-time getters. Only class properties and role types are
 		/// collected for options; indicators are skipped.
 		/// </summary>
-		public void InitDesignTimeProperties(TorlafenDataSet aPropsDs, TorlafenViewDef aViewDef, TorlafenModelSource aMs)
+		public void InitDesignTimeProperties(AlfaDataSet aPropsDs, AlfaViewDef aViewDef, AlfaModelSource aMs)
 		{
 			_msDesignTime = aMs;
 			_viewDefDesignTime = aViewDef;
@@ -1682,7 +1682,7 @@ namespace PrideRen
 			int typeColIndex = GetPropertyTypeColumnIndex(aPropsDs);
 			foreach (var row in aPropsDs.Rows.Enumerate())
 			{
-				var qp = (TorlafenQueryProperty)row.Tag;
+				var qp = (AlfaQueryProperty)row.Tag;
 				if (qp.Type != "Property" && qp.Type != RoleTypeFieldType)
 					continue;
 				var caption = row.GetString(captionColumnIndex, true);
@@ -1702,9 +1702,9 @@ namespace PrideRen
 					if (fieldDef.CustomEnumProvider == null)
 						fieldDef.CustomEnumProvider = new EditableClassViewEnumProvider();
 
-					TorlafenValueType aType;
+					AlfaValueType aType;
 					// Only string class properties can be shown as colors.
-					fieldDef.CanBeColorDesignTime = qp.Type == "Property" && Enum.TryParse(row.GetString(typeColIndex, false), out aType) && aType == TorlafenValueType.String;
+					fieldDef.CanBeColorDesignTime = qp.Type == "Property" && Enum.TryParse(row.GetString(typeColIndex, false), out aType) && aType == AlfaValueType.String;
 
 					fieldDefsWithOptions.Add(fieldDef);
 				}
@@ -1721,12 +1721,12 @@ namespace PrideRen
 			_fieldsWithOptionsDesignTime = fieldDefsWithOptions;
 		}
 
-		public static EditableClassViewFieldIdDef CreateEditableClassViewFieldIdDef(TorlafenQueryProperty aQueryProperty)
+		public static EditableClassViewFieldIdDef CreateEditableClassViewFieldIdDef(AlfaQueryProperty aQueryProperty)
 		{
 			return new EditableClassViewFieldIdDef(aQueryProperty);
 		}
 
-		public List<string> GetExcludedProperties(TorlafenModelSource ms, string aClassName, bool bExcludeDefinedFields)
+		public List<string> GetExcludedProperties(AlfaModelSource ms, string aClassName, bool bExcludeDefinedFields)
 		{
 			if (aClassName.IsEmptyOrNull())
 				return new List<string>();
@@ -1740,10 +1740,10 @@ namespace PrideRen
 			return resultList;
 		}
 
-		public static bool IsEligibleForEditing(TorlafenProperty aProp)
+		public static bool IsEligibleForEditing(AlfaProperty aProp)
 		{
 			return aProp.IsStatic == false && aProp.IsPersistent 
-				&& (aProp.IsSimple() || aProp.Type == TorlafenValueType.Reference);
+				&& (aProp.IsSimple() || aProp.Type == AlfaValueType.Reference);
 		}
 
 		/// <summary>
@@ -1758,34 +1758,34 @@ namespace PrideRen
 			}
 		}
 
-		public void SelectAllProps(TorlafenDataSet aPropsDataSet)
+		public void SelectAllProps(AlfaDataSet aPropsDataSet)
 		{
 			SetAllPropsSelected(aPropsDataSet, true);
 			SetAllFieldsSelected(true);
 		}
 
-		public void UnselectAllProps(TorlafenDataSet aPropsDataSet)
+		public void UnselectAllProps(AlfaDataSet aPropsDataSet)
 		{
 			SetAllPropsSelected(aPropsDataSet, false);
 			SetAllFieldsSelected(false);
 		}
 
-		public int GetPropertyCaptionColumnIndex(TorlafenDataSet aPropsDataSet)
+		public int GetPropertyCaptionColumnIndex(AlfaDataSet aPropsDataSet)
 		{
 			return aPropsDataSet.Columns.IndexOf(PropNameCol);
 		}
 
-		public int GetPropertyTypeColumnIndex(TorlafenDataSet aPropsDataSet)
+		public int GetPropertyTypeColumnIndex(AlfaDataSet aPropsDataSet)
 		{
 			return aPropsDataSet.Columns.IndexOf(PropTypeCol);
 		}
 
-		public int GetSelectedColumnIndex(TorlafenDataSet aPropsDataSet)
+		public int GetSelectedColumnIndex(AlfaDataSet aPropsDataSet)
 		{
 			return aPropsDataSet.Columns.IndexOf(PropSelectedCol);
 		}
 
-		private static void SetAllPropertiesSelectedValue(TorlafenDataSet aPropsDataSet, bool bValue)
+		private static void SetAllPropertiesSelectedValue(AlfaDataSet aPropsDataSet, bool bValue)
 		{
 			var columns = aPropsDataSet.Columns;
 			int selectedColIndex = columns.IndexOf(PropSelectedCol);
@@ -1793,7 +1793,7 @@ namespace PrideRen
 				return;
 			foreach (var row in aPropsDataSet.Rows.Enumerate())
 			{
-				row[selectedColIndex].Set(new TorlafenBoolValue(bValue));
+				row[selectedColIndex].Set(new AlfaBoolValue(bValue));
 			}
 		}
 
@@ -1802,7 +1802,7 @@ namespace PrideRen
 		/// new eligible properties, role types and indicators are added at the end, and the
 		/// existing order is kept. This method throws if the class is no longer found.
 		/// </summary>
-		public void RescanClassDefinition(TorlafenModelSource ms)
+		public void RescanClassDefinition(AlfaModelSource ms)
 		{
 			if (ClassName.IsEmptyOrNull())
 				return;
@@ -1815,7 +1815,7 @@ namespace PrideRen
 
 			var rescannedFields = new HashSet<EditableClassViewFieldDef>(FieldIdComparer);
 			var fieldsToAdd = new List<EditableClassViewFieldDef>();
-			foreach (TorlafenProperty prop in cr.GlobalProperties.Cast<TorlafenProperty>().Where(p => IsEligibleForEditing(p) && !excludedProps.Contains(p.Name)))
+			foreach (AlfaProperty prop in cr.GlobalProperties.Cast<AlfaProperty>().Where(p => IsEligibleForEditing(p) && !excludedProps.Contains(p.Name)))
 			{
 				var newFieldDef = new EditableClassViewFieldDef { FieldType = EditableFieldType.ClassProperty, Name = prop.Name };
 				rescannedFields.Add(newFieldDef);
@@ -1829,7 +1829,7 @@ namespace PrideRen
 				}
 			}
 			// Role types are added before indicators, the same order the designer data set uses.
-			foreach (var qp in ((TorlafenPropPickerFilter)new TorlafenQueryShowPropsFilterEx()).GetAdditionalEntries(ms, cr, string.Empty).Cast<TorlafenQueryProperty>().OrderBy(p => p.Type == RoleTypeFieldType ? 1 : 2))
+			foreach (var qp in ((AlfaPropPickerFilter)new AlfaQueryShowPropsFilterEx()).GetAdditionalEntries(ms, cr, string.Empty).Cast<AlfaQueryProperty>().OrderBy(p => p.Type == RoleTypeFieldType ? 1 : 2))
 			{
 				var fieldType = qp.Type == RoleTypeFieldType ? EditableFieldType.RoleType : EditableFieldType.Indicator;
 				var newFieldDef = new EditableClassViewFieldDef { FieldType = fieldType, Name = qp.Name };
@@ -1859,8 +1859,8 @@ namespace PrideRen
 			GenerateReferenceInfo();
 		}
 
-		private void AddClassPropertiesToPropsDataSet(TorlafenModelSource ms,
-			TorlafenDataSet aDs, TorlafenClass aClass, PropDataSetFillMode aFillMode)
+		private void AddClassPropertiesToPropsDataSet(AlfaModelSource ms,
+			AlfaDataSet aDs, AlfaClass aClass, PropDataSetFillMode aFillMode)
 		{
 			// At runtime the fields excluded by this definition are dropped as well as the
 			// class-level exclusions; at design time they stay so they can be re-included.
@@ -1872,63 +1872,63 @@ namespace PrideRen
 			int viewOnlyColumnIndex = (aFillMode == PropDataSetFillMode.Runtime) ? -1 : columns.IndexOf(PropViewOnlyCol);
 
 			// Sort properties by name
-			var properties = aClass.GlobalProperties.Cast<TorlafenProperty>()
+			var properties = aClass.GlobalProperties.Cast<AlfaProperty>()
 				.Where(p => IsEligibleForEditing(p) && !excludedProps.Contains(p.Name))
 				.OrderBy(p => p.Name);
 
-			foreach (TorlafenProperty torlafenProp in properties)
+			foreach (AlfaProperty alfaProp in properties)
 			{
 				// When new properties are not editable, only properties already present in the
 				// loaded definition get a row; referenceFieldDefs is built by
 				// GenerateReferenceInfo, so ReadXml or RescanClassDefinition must run before this
 				// method.
-				if (!AreNewPropertiesEditable && !referenceFieldDefs.Any(f => f.FieldType == EditableFieldType.ClassProperty && f.Name == torlafenProp.Name))
+				if (!AreNewPropertiesEditable && !referenceFieldDefs.Any(f => f.FieldType == EditableFieldType.ClassProperty && f.Name == alfaProp.Name))
 					continue;
 
 				aDs.AddEmptyRow();
 				var rowIndex = aDs.Count - 1;
 				var row = aDs[rowIndex];
-				var qp = new TorlafenQueryProperty()
+				var qp = new AlfaQueryProperty()
 				{
 					ClassName = aClass.Name,
 					ClassAlias = String.Empty,
 					Type = "Property",
-					Name = torlafenProp.Name,
-					Reference = torlafenProp.Reference
+					Name = alfaProp.Name,
+					Reference = alfaProp.Reference
 				};
 				row.Tag = qp;
-				aDs.PutValue(rowIndex, PropNameCol, ms.Context.GetPropertyCaption(aClass.Name, torlafenProp, true));
+				aDs.PutValue(rowIndex, PropNameCol, ms.Context.GetPropertyCaption(aClass.Name, alfaProp, true));
 
 				aDs.CreateCellInfo(rowIndex, captionColIndex, 
-					TorlafenDataSetColSubType.DisplayIcon
+					AlfaDataSetColSubType.DisplayIcon
 					).Data = "SqlPropProp.gif";
 
-				string propType = Enum.GetName(typeof(TorlafenValueType), torlafenProp.Type);
+				string propType = Enum.GetName(typeof(AlfaValueType), alfaProp.Type);
 				aDs.PutValue(rowIndex, PropTypeCol, propType);
 
 				EditableClassViewFieldDef defaultFieldDef = new EditableClassViewFieldDef
 				{
 					FieldType = EditableFieldType.ClassProperty,
-					Name = torlafenProp.Name,
+					Name = alfaProp.Name,
 				};
 				var fieldDef = OrderedFields.FirstOrDefault(f => FieldIdComparer.Equals(f, defaultFieldDef)) ?? defaultFieldDef;
 				// In the Selected column "true" means excluded at design time but shown at
 				// runtime, so a design row is ticked only when the field is not included in the
 				// data set; SaveLayout inverts it back the same way.
 				bool isSelected = (aFillMode == PropDataSetFillMode.Runtime) || !fieldDef.IsIncludedInDataSet;
-				aDs.PutValue(rowIndex, PropSelectedCol, new TorlafenBoolValue(isSelected));
+				aDs.PutValue(rowIndex, PropSelectedCol, new AlfaBoolValue(isSelected));
 				// A property with mass update disabled is always view only; this writes into the
 				// stored field definition when one exists, not only into the data set.
-				if (torlafenProp.IsMassUpdateDisabled)
+				if (alfaProp.IsMassUpdateDisabled)
 					fieldDef.IsViewOnly = true;
 
 				if (aFillMode == PropDataSetFillMode.Design)
 				{
-					if (torlafenProp.IsMassUpdateDisabled)
+					if (alfaProp.IsMassUpdateDisabled)
 						aDs.CreateCellInfo(rowIndex, viewOnlyColumnIndex, true);
-					aDs.PutValue(rowIndex, PropViewOnlyCol, new TorlafenBoolValue(fieldDef.IsViewOnly));
-					aDs.PutValue(rowIndex, PropShowInEditorCol, new TorlafenBoolValue(fieldDef.IsShownInEditor));
-					aDs.PutValue(rowIndex, PropComputedCol, new TorlafenBoolValue(false));	// class properties are never computed
+					aDs.PutValue(rowIndex, PropViewOnlyCol, new AlfaBoolValue(fieldDef.IsViewOnly));
+					aDs.PutValue(rowIndex, PropShowInEditorCol, new AlfaBoolValue(fieldDef.IsShownInEditor));
+					aDs.PutValue(rowIndex, PropComputedCol, new AlfaBoolValue(false));	// class properties are never computed
 				}
 			}
 		}
@@ -1954,7 +1954,7 @@ namespace PrideRen
 			return fieldDef.CustomEnumProvider.ProviderName;
 		}
 
-		public string GetLookAheadSelectorName(TorlafenQueryProperty aProperty)
+		public string GetLookAheadSelectorName(AlfaQueryProperty aProperty)
 		{
 			return GetLookAheadSelectorName(aProperty.Name, EditableFieldTypeFromPropetyTypeName(aProperty.Type));
 		}
@@ -1967,7 +1967,7 @@ namespace PrideRen
 				.FirstOrDefault();
 		}
 
-		public bool IsLookAheadField(TorlafenQueryProperty aProperty)
+		public bool IsLookAheadField(AlfaQueryProperty aProperty)
 		{
 			return IsLookAheadField(aProperty.Name, EditableFieldTypeFromPropetyTypeName(aProperty.Type));
 		}
@@ -1982,9 +1982,9 @@ namespace PrideRen
 				.First();
 		}
 
-		public EditableClassViewFieldDef GetFieldDef(TorlafenQueryProperty aQueryProperty)
+		public EditableClassViewFieldDef GetFieldDef(AlfaQueryProperty aQueryProperty)
 		{
-			var fieldId = EditableClassViewFieldIdDef.FromTorlafenQueryProperty(aQueryProperty);
+			var fieldId = EditableClassViewFieldIdDef.FromAlfaQueryProperty(aQueryProperty);
 			return OrderedFields.FirstOrDefault(f => FieldIdComparer.Equals(fieldId,f));
 		}
 
@@ -1998,10 +1998,10 @@ namespace PrideRen
 			return OrderedFields.FirstOrDefault(f => FieldIdComparer.Equals(fieldId, f));
 		}
 
-		public ISet<EditableClassViewFieldIdDef> GetMassUpdateDisabledFields(TorlafenModelSource aMs)
+		public ISet<EditableClassViewFieldIdDef> GetMassUpdateDisabledFields(AlfaModelSource aMs)
 		{
 			return new HashSet<EditableClassViewFieldIdDef>(aMs.GetClassProperties(ClassName)
-				.Cast<TorlafenProperty>()
+				.Cast<AlfaProperty>()
 				.Where(p => p.IsMassUpdateDisabled)
 				.Select(p => new EditableClassViewFieldIdDef { Name = p.Name, FieldType = EditableFieldType.ClassProperty}),
 			FieldIdComparer
@@ -2013,17 +2013,17 @@ namespace PrideRen
 		#region private methods
 
 
-		private static ICollection<string> GetPropsOfReferenceType(TorlafenModelSource aMs, string aClassName)
+		private static ICollection<string> GetPropsOfReferenceType(AlfaModelSource aMs, string aClassName)
 		{
-			return aMs.GetClassProperties(aClassName).Cast<TorlafenProperty>().Where(p => p.Type == TorlafenValueType.Reference).Select(p => p.Name).ToArray();
+			return aMs.GetClassProperties(aClassName).Cast<AlfaProperty>().Where(p => p.Type == AlfaValueType.Reference).Select(p => p.Name).ToArray();
 		}
 
-		private static TorlafenDataSet CreateCustomEnumProvidersDataSet(TorlafenModelSource aMs)
+		private static AlfaDataSet CreateCustomEnumProvidersDataSet(AlfaModelSource aMs)
 		{
-			TorlafenDataSet result = new TorlafenDataSet(string.Empty, string.Empty);
-			result.AddColumn("ProviderName", TorlafenValueType.String, true);
+			AlfaDataSet result = new AlfaDataSet(string.Empty, string.Empty);
+			result.AddColumn("ProviderName", AlfaValueType.String, true);
 			result.AddEmptyRow();
-			foreach (string name in aMs.ReportManager.Reports.Cast<TorlafenReport>().Where(r => r.IsAQLQuery() || r.IsNativeQuery()).Select(r => r.Name))
+			foreach (string name in aMs.ReportManager.Reports.Cast<AlfaReport>().Where(r => r.IsAQLQuery() || r.IsNativeQuery()).Select(r => r.Name))
 			{
 				result.AddRow(name);
 			}
@@ -2031,17 +2031,17 @@ namespace PrideRen
 			return result;
 		}
 
-		private TorlafenDataSet CreateMasterFieldsDataSet(TorlafenModelSource aMs, TorlafenDataSet aPropsDataSet)
+		private AlfaDataSet CreateMasterFieldsDataSet(AlfaModelSource aMs, AlfaDataSet aPropsDataSet)
 		{
-			var result = new TorlafenDataSet(string.Empty, string.Empty);
-			result.AddColumn("MasterField", TorlafenValueType.CheckList, true);
+			var result = new AlfaDataSet(string.Empty, string.Empty);
+			result.AddColumn("MasterField", AlfaValueType.CheckList, true);
 			result.AddEmptyRow();
 
 			var refProps = GetPropsOfReferenceType(aMs, ClassName);
 			int propDsPropNameColIndex = aPropsDataSet.Columns.IndexOf(PropNameCol);
 			var fields = aPropsDataSet.Rows
 				.Enumerate()
-				.Select(row => new { row, qp = (TorlafenQueryProperty)row.Tag })
+				.Select(row => new { row, qp = (AlfaQueryProperty)row.Tag })
 				.Where(a => (a.qp.Type == "Property" && refProps.Contains(a.qp.Name)))
 				.Select(a => new { a.row, a.qp.Name, ft = EditableFieldTypeFromPropetyTypeName(a.qp.Type)})
 				.Select(a => new { a.row, a.Name, a.ft, caption = a.row.GetString(propDsPropNameColIndex) })
@@ -2055,23 +2055,23 @@ namespace PrideRen
 				row.Tag = b.fieldDef;
 				// Each master row gets its own reference with a running record number starting at
 				// 1, so the check list can tell rows apart.
-				var aRef = new TorlafenReference(imageId, ++recordIndex);
-				row.Values[0].Set(new TorlafenRefImage(aRef, b.caption));
+				var aRef = new AlfaReference(imageId, ++recordIndex);
+				row.Values[0].Set(new AlfaRefImage(aRef, b.caption));
 				row.Reference = aRef;
 			}
 			return result;
 		}
 
-		private TorlafenDataSet GetSelectorsDataSet(TorlafenModelSource aMs)
+		private AlfaDataSet GetSelectorsDataSet(AlfaModelSource aMs)
 		{
 			// Built once and reused; the selector list is not refreshed afterwards.
 			if (selectorsDs != null)
 				return selectorsDs;
-			var result = new TorlafenDataSet(string.Empty, string.Empty);
-			result.AddColumn("SelectorName", TorlafenValueType.String, true);
+			var result = new AlfaDataSet(string.Empty, string.Empty);
+			result.AddColumn("SelectorName", AlfaValueType.String, true);
 			result.AddEmptyRow();
 			foreach (var name in aMs.ViewManager.Selectors
-				.Cast<TorlafenSelectorDef>()
+				.Cast<AlfaSelectorDef>()
 				.Select(s => s.Name)
 				)
 			{
@@ -2081,10 +2081,10 @@ namespace PrideRen
 			return selectorsDs;
 		}
 
-		private void AddRoleTypesAndIndicatorsToPropDataSet(TorlafenModelSource ms, TorlafenDataSet aDs, TorlafenClass aClass, PropDataSetFillMode aFillMode)
+		private void AddRoleTypesAndIndicatorsToPropDataSet(AlfaModelSource ms, AlfaDataSet aDs, AlfaClass aClass, PropDataSetFillMode aFillMode)
 		{
 
-			var existingQpropsList = new TorlafenQueryShowPropsFilterEx().GetAdditionalEntries(ms, aClass, string.Empty);
+			var existingQpropsList = new AlfaQueryShowPropsFilterEx().GetAdditionalEntries(ms, aClass, string.Empty);
 			var columns = aDs.Columns;
 			int captionColIndex = columns.IndexOf(PropNameCol);
 			int viewOnlyColIndex = columns.IndexOf(PropViewOnlyCol);
@@ -2092,12 +2092,12 @@ namespace PrideRen
 			// at runtime the role types and indicators that are not included in the data set are skipped
 
 			var includedFields = aFillMode == PropDataSetFillMode.Runtime ? OrderedFields.Where(f => f.FieldType != EditableFieldType.ClassProperty && f.IsIncludedInDataSet == false).Cast<EditableClassViewFieldIdDef>().ToList() : new List<EditableClassViewFieldIdDef>();
-			Dictionary<TorlafenReference, IndicatorType> indicatorTypesCache = new Dictionary<TorlafenReference, IndicatorType>();
+			Dictionary<AlfaReference, IndicatorType> indicatorTypesCache = new Dictionary<AlfaReference, IndicatorType>();
 			var evalMan = new EvaluationManager(ms.Context);
 			// Entries are reduced to one per reference so two aliases of the same role type or
 			// indicator do not produce duplicate rows, then role types come before indicators and
 			// each group is sorted by name.
-			foreach (TorlafenQueryProperty aqp 	/* role types and indicators*/ in existingQpropsList.Cast<TorlafenQueryProperty>()
+			foreach (AlfaQueryProperty aqp 	/* role types and indicators*/ in existingQpropsList.Cast<AlfaQueryProperty>()
 				.GroupBy(p=>p.Reference).Select(g=>g.First()) // grouped by reference to resolve alias clash
 				.OrderBy(p => p.Type == RoleTypeFieldType ?  1 : 2)
 				.ThenBy(p => p.Name)
@@ -2141,20 +2141,20 @@ namespace PrideRen
 				// Same inversion as for class properties: at runtime every row that reaches this
 				// point is shown, at design time a ticked row means excluded.
 				bool isSelected = aFillMode == PropDataSetFillMode.Runtime || !fieldDef.IsIncludedInDataSet;
-				aDs.PutValue(rowIndex, PropSelectedCol, new TorlafenBoolValue(isSelected));
+				aDs.PutValue(rowIndex, PropSelectedCol, new AlfaBoolValue(isSelected));
 
 				if (aFillMode == PropDataSetFillMode.Design)
 				{
 					// For indicators a field that cannot be edited is forced to view only and
 					// hidden in the editor whatever the stored definition says.
-					aDs.PutValue(rowIndex, PropViewOnlyCol, new TorlafenBoolValue(fieldDef.IsViewOnly || !isEditable));
-					aDs.PutValue(rowIndex, PropShowInEditorCol, new TorlafenBoolValue(isEditable && fieldDef.IsShownInEditor));
+					aDs.PutValue(rowIndex, PropViewOnlyCol, new AlfaBoolValue(fieldDef.IsViewOnly || !isEditable));
+					aDs.PutValue(rowIndex, PropShowInEditorCol, new AlfaBoolValue(isEditable && fieldDef.IsShownInEditor));
 					// Role types have no indicator type, so isEditable stays false for them; the
 					// stored flags overwrite the values written just above.
 					if (fieldType == EditableFieldType.RoleType)
 					{
-						aDs.PutValue(rowIndex, PropViewOnlyCol, new TorlafenBoolValue(fieldDef.IsViewOnly));
-						aDs.PutValue(rowIndex, PropShowInEditorCol, new TorlafenBoolValue(fieldDef.IsShownInEditor));
+						aDs.PutValue(rowIndex, PropViewOnlyCol, new AlfaBoolValue(fieldDef.IsViewOnly));
+						aDs.PutValue(rowIndex, PropShowInEditorCol, new AlfaBoolValue(fieldDef.IsShownInEditor));
 					}
 					// Read-only indicators get cell info on both flag columns so the designer
 					// cannot switch them back on.
@@ -2166,9 +2166,9 @@ namespace PrideRen
 				}
 				aDs[rowIndex].Tag = aqp;
 				aDs.CreateCellInfo(rowIndex, captionColIndex, 
-					TorlafenDataSetColSubType.DisplayIcon
+					AlfaDataSetColSubType.DisplayIcon
 					).Data = fieldType == EditableFieldType.RoleType ? "SqlPropRole.gif" : "SqlPropIndicator.gif";
-				aDs.PutValue(rowIndex, PropComputedCol, new TorlafenBoolValue(isComputed));
+				aDs.PutValue(rowIndex, PropComputedCol, new AlfaBoolValue(isComputed));
 			}
 		}
 
@@ -2185,7 +2185,7 @@ namespace PrideRen
 			};
 		}
 
-		public List<TorlafenQueryProperty> GetIncludedProperties(TorlafenDataSet aPropertiesDataSet)
+		public List<AlfaQueryProperty> GetIncludedProperties(AlfaDataSet aPropertiesDataSet)
 		{
 			// The row index from Where is used because the selection is read by index, not from
 			// the row.
@@ -2193,7 +2193,7 @@ namespace PrideRen
 				.Enumerate()
 				.Where((r, rowIndex) => IsSelectedRow(aPropertiesDataSet, rowIndex))
 				.Select(r => (object)r.Tag)
-				.Cast<TorlafenQueryProperty>()
+				.Cast<AlfaQueryProperty>()
 				.ToList();
 		}
 	}

@@ -19,8 +19,8 @@ namespace PrideRen
 		{
 			userAttr = GetFieldId();
 			pwdAttr = GetFieldId();
-			pKey = GetEncrString(TorlafenGuid.New() + TorlafenGuid.New());
-			uKey = GetEncrString(TorlafenGuid.New() + TorlafenGuid.New());
+			pKey = GetEncrString(AlfaGuid.New() + AlfaGuid.New());
+			uKey = GetEncrString(AlfaGuid.New() + AlfaGuid.New());
 		}
 
 		public override string ToString()
@@ -99,7 +99,7 @@ namespace PrideRen
 
 		private String GetFieldId()
 		{
-			string tmpGuid = TorlafenGuid.New();
+			string tmpGuid = AlfaGuid.New();
 			char firstLetter = 'p';
 
 			for (int i = 0; i < tmpGuid.Length; i++)

@@ -22,7 +22,7 @@ namespace PrideRen
         /// A null explorer or no selected node leaves selectionPath as "". Otherwise it holds the
         /// selected node's Id.
         /// </summary>
-        public ExplorerSettings(TorlafenExplorer anExpl, string aKey)
+        public ExplorerSettings(AlfaExplorer anExpl, string aKey)
         {
             this.key = aKey;
             if (anExpl != null && anExpl.SelectedNode != null)

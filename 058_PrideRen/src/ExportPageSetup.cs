@@ -5,10 +5,10 @@ using System.Linq;
 using System.Xml;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.Layout;
-using TorlafenCore.Presentation.Interface;
-using TorlafenCore.Utilities;
+using AlfaCore;
+using AlfaCore.Layout;
+using AlfaCore.Presentation.Interface;
+using AlfaCore.Utilities;
 
 namespace PrideRen
 {
@@ -16,7 +16,7 @@ namespace PrideRen
     /// Page setup for document export. Margins are stored in centimetres, or in inches when
     /// MeasurementUnit is Inch, and are persisted as attributes of one XML element.
     /// </summary>
-    public class ExportPageSetup : ITorlafenXmlSerializable
+    public class ExportPageSetup : IAlfaXmlSerializable
     {
         #region XmlReader, XmlWriter implementation
 
@@ -54,7 +54,7 @@ namespace PrideRen
         
         public float RightMargin { get; set; }
 
-        public TorlafenMMCulture.MeasurmentUnits MeasurementUnit { get; set; }
+        public AlfaMMCulture.MeasurmentUnits MeasurementUnit { get; set; }
         
         public bool FitToPage { get; set; }
 
@@ -69,7 +69,7 @@ namespace PrideRen
         {
             get
             {
-                return MeasurementUnit != TorlafenMMCulture.MeasurmentUnits.Inch ? 
+                return MeasurementUnit != AlfaMMCulture.MeasurmentUnits.Inch ? 
                     UnitConversion.CentimetersToLowResPoints(TopMargin) : 
                     UnitConversion.InchesToLowResPoints(TopMargin);
             }
@@ -79,7 +79,7 @@ namespace PrideRen
         {
             get
             {
-                return MeasurementUnit != TorlafenMMCulture.MeasurmentUnits.Inch ? 
+                return MeasurementUnit != AlfaMMCulture.MeasurmentUnits.Inch ? 
                     UnitConversion.CentimetersToLowResPoints(BottomMargin) : 
                     UnitConversion.InchesToLowResPoints(BottomMargin);
             }
@@ -89,7 +89,7 @@ namespace PrideRen
         {
             get
             {
-                return MeasurementUnit != TorlafenMMCulture.MeasurmentUnits.Inch ? 
+                return MeasurementUnit != AlfaMMCulture.MeasurmentUnits.Inch ? 
                     UnitConversion.CentimetersToLowResPoints(LeftMargin) : 
                     UnitConversion.InchesToLowResPoints(LeftMargin);
             }
@@ -99,7 +99,7 @@ namespace PrideRen
         {
             get
             {
-                return MeasurementUnit != TorlafenMMCulture.MeasurmentUnits.Inch ? 
+                return MeasurementUnit != AlfaMMCulture.MeasurmentUnits.Inch ? 
                     UnitConversion.CentimetersToLowResPoints(RightMargin) : 
                     UnitConversion.InchesToLowResPoints(RightMargin);
             }
@@ -156,7 +156,7 @@ namespace PrideRen
                     
                     case "MeasurementUnit":
                         // An unknown unit name is ignored and the previous unit is kept.
-                        if (Enum.TryParse(xmlReader.Value, out TorlafenMMCulture.MeasurmentUnits mu))
+                        if (Enum.TryParse(xmlReader.Value, out AlfaMMCulture.MeasurmentUnits mu))
                         {
                             this.MeasurementUnit = mu;
                         }
@@ -276,7 +276,7 @@ namespace PrideRen
 
        
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
          
@@ -348,17 +348,17 @@ namespace PrideRen
         /// Defaults follow the culture's units: 2.54 cm margins on A4, or 1 inch margins on Letter.
         /// Both margin sizes are one inch.
         /// </summary>
-        public static ExportPageSetup CreateDefaultExportPageSetup(TorlafenModelSource aMs)
+        public static ExportPageSetup CreateDefaultExportPageSetup(AlfaModelSource aMs)
         {
             var measUnit = aMs.MultiCultureManager.MMCultures.Find(aMs.MMCulture).MeasurmentUnit;
             float marginDefaultSize = 2.54f;
             var paperKind = PaperKind.A4;
-            if (measUnit == TorlafenMMCulture.MeasurmentUnits.Inch)
+            if (measUnit == AlfaMMCulture.MeasurmentUnits.Inch)
             {
                 marginDefaultSize = 1f;
                 paperKind = PaperKind.Letter;
             }
-            var pageSizeManager = TorlafenExportDocumentPageSizeManager.GetDefaultExportDocumentPageSizeManager(aMs);
+            var pageSizeManager = AlfaExportDocumentPageSizeManager.GetDefaultExportDocumentPageSizeManager(aMs);
             var enabledPageSizes = pageSizeManager.EnabledPageSizes.ToArray();
             var pageSizeName = enabledPageSizes.Where(ps => ps.PaperKind == paperKind)
                 .Select(ps => ps.Name).FirstOrDefault();

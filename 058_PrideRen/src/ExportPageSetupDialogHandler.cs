@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Utilities;
+using AlfaCore;
+using AlfaCore.Utilities;
 
 namespace PrideRen
 {
@@ -10,13 +10,13 @@ namespace PrideRen
     /// Handles the page setup dialog: it copies the stored setup into the view instance, fills the
     /// lists, converts margins when the unit changes and validates the result on OK.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    public class ExportPageSetupDialogHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class ExportPageSetupDialogHandler : AlfaExecutable
     {
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
-            if (!(aView is TorlafenView view))
+            if (!(aView is AlfaView view))
             {
                 return;
             }
@@ -24,7 +24,7 @@ namespace PrideRen
             // These must be set before GetPageSize runs, which assumes OnEnterView has already
             // happened.
             _ms = Cntx.ModelSource;
-            _pageSizeManager = TorlafenExportDocumentPageSizeManager.GetDefaultExportDocumentPageSizeManager(_ms);
+            _pageSizeManager = AlfaExportDocumentPageSizeManager.GetDefaultExportDocumentPageSizeManager(_ms);
             try
             {
                
@@ -34,24 +34,24 @@ namespace PrideRen
                 var setup = ExportPageSetupManager.GetPageSetupFromGlobalStorage(view);
                 if (setup == null)
                 {
-                    throw new TorlafenSolutionException(Tr.Translate("Page setup data has not been found."));
+                    throw new AlfaSolutionException(Tr.Translate("Page setup data has not been found."));
                 }
 
                 var boundInst = view.BaseInstance;
                 if (boundInst == null)
                 {
-                    throw new TorlafenSolutionException(Tr.Translate("Base instance was not found."));
+                    throw new AlfaSolutionException(Tr.Translate("Base instance was not found."));
                 }
                 
                 ToInstance(boundInst, setup);
-                var unitLabel = setup.MeasurementUnit == TorlafenMMCulture.MeasurmentUnits.Inch ? Tr.Translate("in") : Tr.Translate("cm");
+                var unitLabel = setup.MeasurementUnit == AlfaMMCulture.MeasurmentUnits.Inch ? Tr.Translate("in") : Tr.Translate("cm");
                 
-                foreach (var unitLabelCtrl in EditorControlNames.MarginUnitLabels.Select(n => (TorlafenControl)view.FindControlByName(n)).Where(ctrl => ctrl != null))
+                foreach (var unitLabelCtrl in EditorControlNames.MarginUnitLabels.Select(n => (AlfaControl)view.FindControlByName(n)).Where(ctrl => ctrl != null))
                 {
                     unitLabelCtrl.Data = unitLabel;
                 }
 
-                var ftpCtrl = view.FindControl(EditorControlNames.FitToPageControl) as TorlafenControl;
+                var ftpCtrl = view.FindControl(EditorControlNames.FitToPageControl) as AlfaControl;
                 if (ftpCtrl != null)
                 {
                     // Fit-to-page is hidden when the current view does not allow it.
@@ -66,10 +66,10 @@ namespace PrideRen
         }
         
         
-        private static void SetUnitLabels(TorlafenView aView, TorlafenMMCulture.MeasurmentUnits aUnits)
+        private static void SetUnitLabels(AlfaView aView, AlfaMMCulture.MeasurmentUnits aUnits)
         {
-            var unitLabel = aUnits == TorlafenMMCulture.MeasurmentUnits.Inch ? Tr.Translate("in") : Tr.Translate("cm");
-            foreach (var ctrl in EditorControlNames.MarginUnitLabels.Select(n => (TorlafenControl)aView.FindControlByName(n))
+            var unitLabel = aUnits == AlfaMMCulture.MeasurmentUnits.Inch ? Tr.Translate("in") : Tr.Translate("cm");
+            foreach (var ctrl in EditorControlNames.MarginUnitLabels.Select(n => (AlfaControl)aView.FindControlByName(n))
                          .Where(ctrl => ctrl != null))
             {
                 ctrl.Data = unitLabel;
@@ -127,7 +127,7 @@ namespace PrideRen
             };
         }
 
-        private static void ToInstance(TorlafenInstance anInst, ExportPageSetup aSetup)
+        private static void ToInstance(AlfaInstance anInst, ExportPageSetup aSetup)
         {
             anInst.PutValue(InstPropNames.PageSize, aSetup.PageSizeName);
             anInst.PutValue(InstPropNames.PageOrientation, aSetup.Orientation.ToString());
@@ -139,20 +139,20 @@ namespace PrideRen
             anInst.PutValue(InstPropNames.FitToPage, aSetup.FitToPage);
             // The header and footer items are stored as one comma-separated string and split into
             // an array for the check-list controls.
-            anInst.PutValue(InstPropNames.HeaderItems, new TorlafenStrArray(aSetup.HeaderItems, ','));
-            anInst.PutValue(InstPropNames.FooterItems, new TorlafenStrArray(aSetup.FooterItems, ','));
+            anInst.PutValue(InstPropNames.HeaderItems, new AlfaStrArray(aSetup.HeaderItems, ','));
+            anInst.PutValue(InstPropNames.FooterItems, new AlfaStrArray(aSetup.FooterItems, ','));
             anInst.PutValue(InstPropNames.FontColor, aSetup.FontColor);
             anInst.PutValue(InstPropNames.FontSize, aSetup.FontSize);
         }
 
-        private static void ToExportPageSetup(ExportPageSetup aSetup, TorlafenInstance anInst)
+        private static void ToExportPageSetup(ExportPageSetup aSetup, AlfaInstance anInst)
         {
             aSetup.PageSizeName = anInst.GetStrValue(InstPropNames.PageSize).Datum;
             // Enum.Parse throws on an unrecognised value, and OnExitView reports that as a dialog
             // error.
             aSetup.Orientation = (ExportPageSetup.PageOrientation)Enum.Parse(typeof(ExportPageSetup.PageOrientation), anInst.GetStrValue(InstPropNames.PageOrientation).Datum);
             aSetup.MeasurementUnit = 
-                (TorlafenMMCulture.MeasurmentUnits)Enum.Parse(typeof(TorlafenMMCulture.MeasurmentUnits), anInst.GetStrValue(InstPropNames.MeasurementUnits).Datum);
+                (AlfaMMCulture.MeasurmentUnits)Enum.Parse(typeof(AlfaMMCulture.MeasurmentUnits), anInst.GetStrValue(InstPropNames.MeasurementUnits).Datum);
             // Margins are rounded to two decimals and clamped to be non-negative. For example,
             // -0.3 becomes 0, and 1.237 becomes 1.24.
             aSetup.LeftMargin = Math.Max((float)Math.Round(anInst.GetRealValue(InstPropNames.LeftMargin).Datum, 2), 0);
@@ -160,8 +160,8 @@ namespace PrideRen
             aSetup.TopMargin = Math.Max((float)Math.Round(anInst.GetRealValue(InstPropNames.TopMargin).Datum, 2), 0);
             aSetup.BottomMargin = Math.Max((float)Math.Round(anInst.GetRealValue(InstPropNames.BottomMargin).Datum, 2), 0);
             aSetup.FitToPage = anInst.GetBoolValue(InstPropNames.FitToPage).Datum;
-            aSetup.HeaderItems = ((TorlafenValue)anInst.GetStrCValue(InstPropNames.HeaderItems)).ToStringArray().ToCommaString();
-            aSetup.FooterItems = ((TorlafenValue)anInst.GetStrCValue(InstPropNames.FooterItems)).ToStringArray().ToCommaString();
+            aSetup.HeaderItems = ((AlfaValue)anInst.GetStrCValue(InstPropNames.HeaderItems)).ToStringArray().ToCommaString();
+            aSetup.FooterItems = ((AlfaValue)anInst.GetStrCValue(InstPropNames.FooterItems)).ToStringArray().ToCommaString();
             aSetup.FontColor = anInst.GetStrValue(InstPropNames.FontColor).Datum;
             aSetup.FontSize = anInst.GetIntValue(InstPropNames.FontSize).Datum;
         }
@@ -172,37 +172,37 @@ namespace PrideRen
         
         
 
-        private TorlafenCore.TorlafenModelSource _ms;
+        private AlfaCore.AlfaModelSource _ms;
         
-        private TorlafenExportDocumentPageSizeManager _pageSizeManager;
+        private AlfaExportDocumentPageSizeManager _pageSizeManager;
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void GetPageSize(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void GetPageSize(IAlfaView aView, IAlfaControl aCtrl)
         {
             // Only sizes that are enabled, and supported by the activating object when there is
             // one, are offered.
             var ps = _pageSizeManager.EnabledPageSizes.ToArray();
-            if (aView.Activator is TorlafenPresentationObject torlafenPO)
+            if (aView.Activator is AlfaPresentationObject alfaPO)
             {
-                ps = ps.Where(p => torlafenPO.IsExportPageSizeSupported(p)).ToArray();
+                ps = ps.Where(p => alfaPO.IsExportPageSizeSupported(p)).ToArray();
             }
             
 
-            var psNames = new TorlafenStrArray(ps.Select(ps => ps.Name).ToArray());
+            var psNames = new AlfaStrArray(ps.Select(ps => ps.Name).ToArray());
             var menuDs = Cntx.CreateStringDataSet(psNames, false, false, true);
             aCtrl.DataSet = menuDs;
-            var dataItemName = (((TorlafenView)aView).BaseInstance.GetStrValue(InstPropNames.PageSize)).ToString();
+            var dataItemName = (((AlfaView)aView).BaseInstance.GetStrValue(InstPropNames.PageSize)).ToString();
             // The size saved on the instance is preselected in the list.
             menuDs.Select(dataItemName, true);
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void GetManagementUnits(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void GetManagementUnits(IAlfaView aView, IAlfaControl aCtrl)
         {
-            var msNames = new TorlafenStrArray(Enum.GetNames(typeof(TorlafenMMCulture.MeasurmentUnits)));
+            var msNames = new AlfaStrArray(Enum.GetNames(typeof(AlfaMMCulture.MeasurmentUnits)));
             var menuDs = Cntx.CreateStringDataSet(msNames, true, false, true);
             aCtrl.DataSet = menuDs;
-            var dataItemName = (((TorlafenView)aView).BaseInstance.GetStrValue(InstPropNames.MeasurementUnits)).ToString();
+            var dataItemName = (((AlfaView)aView).BaseInstance.GetStrValue(InstPropNames.MeasurementUnits)).ToString();
             menuDs.Select(dataItemName, true);
         }
         
@@ -212,8 +212,8 @@ namespace PrideRen
         /// The setup is changed in place only after the dialog is confirmed. Validation can still
         /// fail after that, and then the caller is told false.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(TorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(AlfaView aView, bool bRes)
         {
             if (!bRes)
             {
@@ -252,11 +252,11 @@ namespace PrideRen
         /// </summary>
         private void ValidatePageSetup(ExportPageSetup aSetup)
         {
-            var pageSizeDef = TorlafenExportDocumentPageSizeManager
+            var pageSizeDef = AlfaExportDocumentPageSizeManager
                 .GetDefaultExportDocumentPageSizeManager(_ms).FindPageSizeDefByName(aSetup.PageSizeName);
             if (pageSizeDef == null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Unknown page size name: '" + aSetup.PageSizeName + "'"));
+                throw new AlfaSolutionException(Tr.Translate("Unknown page size name: '" + aSetup.PageSizeName + "'"));
             }
 
             var pageSize = pageSizeDef.PageSizeInLowResPoints;
@@ -265,21 +265,21 @@ namespace PrideRen
             // small rather than as margins exceeding the width.
             if (UnitConversion.LowResPointsToPixels(horizSizeInLowResPoints) < 10)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Available page width is too small."));
+                throw new AlfaSolutionException(Tr.Translate("Available page width is too small."));
             }
             if (horizSizeInLowResPoints <= 0)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Horizontal margins exceed the page width."));
+                throw new AlfaSolutionException(Tr.Translate("Horizontal margins exceed the page width."));
             }
                         
             double  vertSizeInLowResPoints = pageSize.Height - aSetup.TopMarginInLowResPoints - aSetup.BottomMarginInLowResPoints;
             if (vertSizeInLowResPoints <= 0)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Vertical margins exceed the page height."));
+                throw new AlfaSolutionException(Tr.Translate("Vertical margins exceed the page height."));
             }
             if (UnitConversion.LowResPointsToPixels(vertSizeInLowResPoints) < 10)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Available page height is too small."));
+                throw new AlfaSolutionException(Tr.Translate("Available page height is too small."));
             }
         }
         
@@ -287,13 +287,13 @@ namespace PrideRen
         /// This runs after the unit has already changed on the instance. The new unit therefore
         /// decides the direction of conversion: Inch means cm to inches.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnButtonClick")]
-        public void OnMeasurementUnitChanged(TorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnButtonClick")]
+        public void OnMeasurementUnitChanged(AlfaView aView, IAlfaControl aCtrl)
         {
             var boundInstWS = aView.BaseInstance;
             var measurementUnits = 
-                (TorlafenMMCulture.MeasurmentUnits)Enum.Parse(typeof(TorlafenMMCulture.MeasurmentUnits), (((TorlafenValue)boundInstWS.GetStrValue(InstPropNames.MeasurementUnits)).ToString()));
-            Func<double, double> convertFunc = measurementUnits == TorlafenMMCulture.MeasurmentUnits.Inch
+                (AlfaMMCulture.MeasurmentUnits)Enum.Parse(typeof(AlfaMMCulture.MeasurmentUnits), (((AlfaValue)boundInstWS.GetStrValue(InstPropNames.MeasurementUnits)).ToString()));
+            Func<double, double> convertFunc = measurementUnits == AlfaMMCulture.MeasurmentUnits.Inch
                                                    ? UnitConversion.CentimetersToInches
                                                    : UnitConversion.InchesToCentimeters;
             foreach (string marginAttrName in InstPropNames.Margins)

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using QuanoLix.Utilities;
 using MibeNor;
@@ -42,7 +42,7 @@ namespace PrideRen
         /// </summary>
         private static readonly string[] _handledExtensions = new[] { ".pdf", ".docx" };
 
-        private static ExportPageSetup ReadFromDb(TorlafenModelSource aMs)
+        private static ExportPageSetup ReadFromDb(AlfaModelSource aMs)
         {
             string xml = aMs.POConfigurationManager.ReadFromDB(aMs.Context.GetCurrentUserName(), DatabaseDummyObjectName,
                 ConfiguredObjectType);
@@ -51,7 +51,7 @@ namespace PrideRen
             return xml.IsEmptyOrNull() ? null : ExportPageSetup.ReadXml(xml);
         }
 
-        private static void WriteToDb(TorlafenModelSource aMs, ExportPageSetup aSetup)
+        private static void WriteToDb(AlfaModelSource aMs, ExportPageSetup aSetup)
         {
             string xml = XmlSerializableUtils.WriteXml(aSetup);
             aMs.POConfigurationManager.WriteToDB(aMs.Context.GetCurrentUserName(), DatabaseDummyObjectName, ConfiguredObjectType, xml);
@@ -61,7 +61,7 @@ namespace PrideRen
         /// Returns false when the export has to wait for the dialog; returns true to export now,
         /// either for an unhandled extension or after the user confirmed the dialog.
         /// </summary>
-        public static bool ShouldCreateExportFile(PresentationEvent ev, TorlafenModelSource aMs)
+        public static bool ShouldCreateExportFile(PresentationEvent ev, AlfaModelSource aMs)
         {
             var fileExtension = ev.ActionInfo?.Button?.OperationInfo;
             if (!_handledExtensions.Contains(fileExtension))
@@ -98,10 +98,10 @@ namespace PrideRen
         /// Rewrites the incoming event in place into a custom action that opens the dialog form,
         /// and keeps a copy of the original request as the pending event.
         /// </summary>
-        private static void PreparePageSetupDialog(PresentationEvent ev, TorlafenModelSource aMs, string aFileExtension)
+        private static void PreparePageSetupDialog(PresentationEvent ev, AlfaModelSource aMs, string aFileExtension)
         {
-            TorlafenPresentationObject po = ev.Sender as TorlafenPresentationObject;
-            TorlafenView view = po as TorlafenView;
+            AlfaPresentationObject po = ev.Sender as AlfaPresentationObject;
+            AlfaView view = po as AlfaView;
             PresentationEvent pendingEvent = new PresentationEvent(ev) { Type = PresentationEventType.Action };
             if (ev.EventPayload != null)
             {
@@ -126,7 +126,7 @@ namespace PrideRen
             ev.Type = PresentationEventType.Action;
             ev.SubType = ButtonOperation.Custom;
 
-            TorlafenButton actionButton = new TorlafenButton(TempClassName)
+            AlfaButton actionButton = new AlfaButton(TempClassName)
             {
                 Operation = ButtonOperation.Custom,
                 ApplyTo = "System",
@@ -134,7 +134,7 @@ namespace PrideRen
                 Transaction = false,
                 OperationInfo = aFileExtension,
             };
-            ev.ActionInfo = new TorlafenActionInfo(actionButton)
+            ev.ActionInfo = new AlfaActionInfo(actionButton)
             {
                 Instance = aMs.CreateTmpInstance(aMs.FindClassByName(TempClassName)),
                 NextOperation = ButtonOperation.SaveProperties,
@@ -150,12 +150,12 @@ namespace PrideRen
 
         private static string GetViewName(IPresentationObject anObject)
         {
-            if (anObject is TorlafenView view)
+            if (anObject is AlfaView view)
                 return view.Name;
-            if (anObject is TorlafenPresentationObject torlafenPo)
+            if (anObject is AlfaPresentationObject alfaPo)
             {
-                string s = torlafenPo.View?.Name;
-                return s.HasContent() ? s : torlafenPo.Name;
+                string s = alfaPo.View?.Name;
+                return s.HasContent() ? s : alfaPo.Name;
             }
             return "(unknown)";
         }
@@ -182,7 +182,7 @@ namespace PrideRen
             var exportPageSetupExchangeData = new ExportPageSetupExchangeData
             {
                 DialogResult = false,
-                AllowFitToPageSetting = aPresentationObject is TorlafenPresentationBusinessGraphics,
+                AllowFitToPageSetting = aPresentationObject is AlfaPresentationBusinessGraphics,
                 PageSetup = aSetup,
             };
             StoreExportPageSetupExchangeDataToGlobalStorage(aPresentationObject, exportPageSetupExchangeData);
@@ -205,7 +205,7 @@ namespace PrideRen
             // which is reported as a solution error.
             if (exchangeData == null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Incorrect storage settings."));
+                throw new AlfaSolutionException(Tr.Translate("Incorrect storage settings."));
             }
             exchangeData.DialogResult = bResult;
         }

@@ -4,7 +4,7 @@ using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using Aspose.Svg;
 using Aspose.Svg.Rendering;
 using Aspose.Svg.Rendering.Image;
@@ -17,7 +17,7 @@ namespace PrideRen
     {
         StringFormat stringFormat;
 
-        TorlafenGalleryDiagram poDiagram;
+        AlfaGalleryDiagram poDiagram;
 
         Color linkLabelColor = Color.Black;
         Color nodeLabelColor = Color.Black;
@@ -27,7 +27,7 @@ namespace PrideRen
         Font nodeLabelFont;
         Font nodeAttrFont;
 
-        public GalleryDiagramConverter(TorlafenGalleryDiagram aDiagram)
+        public GalleryDiagramConverter(AlfaGalleryDiagram aDiagram)
         {
             poDiagram = aDiagram;
             // GenericTypographic drops the extra padding that the default format adds around
@@ -35,7 +35,7 @@ namespace PrideRen
             stringFormat = StringFormat.GenericTypographic;
         }
 
-        public TorlafenPOImage GetImage(string fileExt)
+        public AlfaPOImage GetImage(string fileExt)
         {
             // The extension is matched case-insensitively, and anything other than ".emf" produces
             // a bitmap.
@@ -50,16 +50,16 @@ namespace PrideRen
             }
         }
 
-        public TorlafenPOImage GetMetafile(Size aSize)
+        public AlfaPOImage GetMetafile(Size aSize)
         {
-            TorlafenPOImage img = null;
+            AlfaPOImage img = null;
             // The screen device context is the reference device for the metafile, so its
             // resolution sets the metafile's units.
             Graphics pdrawgraph = Graphics.FromHwnd(0);
             if (pdrawgraph == null)
                 return null;
 
-            TorlafenGraphics pgraphics = null;
+            AlfaGraphics pgraphics = null;
 
             IntPtr ipgraph = new System.IntPtr(0);
             try
@@ -72,9 +72,9 @@ namespace PrideRen
                 // EmfPlusDual records both EMF+ and plain GDI records, so readers without GDI+
                 // support can still play the file.
                 Metafile pmeta = new Metafile(ipgraph, dscaledrect, MetafileFrameUnit.Pixel, EmfType.EmfPlusDual);
-                img = new TorlafenPOImage(pmeta);
+                img = new AlfaPOImage(pmeta);
 
-                pgraphics = new TorlafenGraphics(Graphics.FromImage(pmeta));
+                pgraphics = new AlfaGraphics(Graphics.FromImage(pmeta));
                 SolidBrush pbrush = new SolidBrush(Color.White);
                 pgraphics.FillRectangle(pbrush, drect);
                 pbrush.Dispose();
@@ -99,10 +99,10 @@ namespace PrideRen
             return img;
         }
 
-        public TorlafenPOImage GetBitmap(Size aSize)
+        public AlfaPOImage GetBitmap(Size aSize)
         {
-            TorlafenPOImage img = null;
-            TorlafenGraphics pgraphics = null;
+            AlfaPOImage img = null;
+            AlfaGraphics pgraphics = null;
 
             try
             {
@@ -123,15 +123,15 @@ namespace PrideRen
                     LogHelper.WriteDebug(LogSubjects.GenericError, oe.Message, oe);
                     // Any failure to allocate the bitmap is reported as a too-large image, and the
                     // underlying exception is logged first.
-                    throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+                    throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
                 }
 
-                img = new TorlafenPOImage(pbitmap);
+                img = new AlfaPOImage(pbitmap);
 
                 Graphics pdrawgraph = Graphics.FromImage(pbitmap);
                 pdrawgraph.SmoothingMode = SmoothingMode.HighQuality;
                 pdrawgraph.TextRenderingHint = System.Drawing.Text.TextRenderingHint.ClearTypeGridFit;
-                pgraphics = new TorlafenGraphics(pdrawgraph);
+                pgraphics = new AlfaGraphics(pdrawgraph);
 
                 SolidBrush pbrush = new SolidBrush(Color.White);
                 pgraphics.FillRectangle(pbrush, drect);
@@ -174,38 +174,38 @@ namespace PrideRen
             nodeAttrFont = null;
         }
 
-        void Draw(TorlafenGraphics aGraphics, Size aSize, Rectangle aDrawRect)
+        void Draw(AlfaGraphics aGraphics, Size aSize, Rectangle aDrawRect)
         {
         }
 
         void CreateDiagram()
         {
-            TorlafenModelSource pModelSource = this.poDiagram.ModelSource;
-            TorlafenDiagram pDiagram = new TorlafenDiagram(pModelSource.DiagramManager, pModelSource);
+            AlfaModelSource pModelSource = this.poDiagram.ModelSource;
+            AlfaDiagram pDiagram = new AlfaDiagram(pModelSource.DiagramManager, pModelSource);
             pDiagram.ModelSource = pModelSource;
             // The diagram is set up for rendering to an image, and the initial state is applied
             // before text drawing is changed to ignore pen width.
-            pDiagram.State.DesignRenderType = TorlafenDiagramDesignRenderType.ToImage;
+            pDiagram.State.DesignRenderType = AlfaDiagramDesignRenderType.ToImage;
             pDiagram.State.SetInitialState();
             pDiagram.State.UsePenWidthForTexts = false;
 
         }
 
-        void CreateDiagramNode(TorlafenDiagram aDiagram, TorlafenDataSet ds, int iRow, Point aPos)
+        void CreateDiagramNode(AlfaDiagram aDiagram, AlfaDataSet ds, int iRow, Point aPos)
         {
-            TorlafenModelSource ModelSource = this.poDiagram.ModelSource;
+            AlfaModelSource ModelSource = this.poDiagram.ModelSource;
             GalleryDiagramDef pde = this.poDiagram.DiagramDef;
 
-            TorlafenReference pitemref = TorlafenReference.Empty;
+            AlfaReference pitemref = AlfaReference.Empty;
             String sdefaultClassid = "SystemItems:EmptyItem";
-            TorlafenDRect drect = new TorlafenDRect(aPos.X, aPos.Y, pde.NodeWidth, pde.NodeHeight);
+            AlfaDRect drect = new AlfaDRect(aPos.X, aPos.Y, pde.NodeWidth, pde.NodeHeight);
             // The node starts as an empty system item with no model reference, placed at aPos with
             // the diagram's node size.
-            TorlafenDiagramUserItem pitem = aDiagram.CreateNode(pitemref, sdefaultClassid, drect, false);
+            AlfaDiagramUserItem pitem = aDiagram.CreateNode(pitemref, sdefaultClassid, drect, false);
 
             String sStereoType = "";
             String sClassName = "";
-            TorlafenClass pclass = ModelSource.FindClassById(ds[iRow].Reference.ClassId);
+            AlfaClass pclass = ModelSource.FindClassById(ds[iRow].Reference.ClassId);
             if (pclass != null)
             {
                 sClassName = pclass.Name;
@@ -241,7 +241,7 @@ namespace PrideRen
                     {
                         // A value that cannot be parsed is ignored, and the colour chosen so far
                         // stays.
-                        pColor = TorlafenColorTranslator.FromHtml(sValue);
+                        pColor = AlfaColorTranslator.FromHtml(sValue);
                     }
                     catch { }
                 }
@@ -257,7 +257,7 @@ namespace PrideRen
                 {
                     try
                     {
-                        pColor = TorlafenColorTranslator.FromHtml(sValue);
+                        pColor = AlfaColorTranslator.FromHtml(sValue);
                     }
                     catch { }
                 }
@@ -278,7 +278,7 @@ namespace PrideRen
                 {
                     try
                     {
-                        pColor = TorlafenColorTranslator.FromHtml(sValue);
+                        pColor = AlfaColorTranslator.FromHtml(sValue);
                     }
                     catch { }
                 }

@@ -13,7 +13,7 @@ namespace PrideRen
 	/// <summary>
 	///Class which describes the diagram for mandates with black blue style image in each rectangle
 	/// </summary>
-	public class GalleryDiagramDef : ITorlafenXmlSerializable
+	public class GalleryDiagramDef : IAlfaXmlSerializable
 	{
 
 		public string XmlElementTag { get { return XMLTAG; } }
@@ -685,7 +685,7 @@ namespace PrideRen
 		/// back leaves the unset ones empty and GetColumnName falls back to its defaults. Colours
 		/// are written as HTML strings, which ReadXml reads back with ColorTranslator.FromHtml.
 		/// </summary>
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XMLTAG);
 
@@ -774,7 +774,7 @@ namespace PrideRen
 			{
 				ms = new MemoryStream();
                 
-				TorlafenXmlWriter writer = new TorlafenXmlWriter(ms, System.Text.Encoding.UTF8);
+				AlfaXmlWriter writer = new AlfaXmlWriter(ms, System.Text.Encoding.UTF8);
                 
 				WriteXml(writer);
                 
@@ -798,7 +798,7 @@ namespace PrideRen
         /// Splits the node grid into page-sized rectangles in pixel coordinates. The data set's
         /// count sets the number of columns.
         /// </summary>
-        internal SlicingResult Slice(TorlafenPresentationDataSet poDataSet, Size aPageSizePixels, bool bFitToOneSlice)
+        internal SlicingResult Slice(AlfaPresentationDataSet poDataSet, Size aPageSizePixels, bool bFitToOneSlice)
         {
             SlicingResult oResult = new SlicingResult();
 

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using QuanoLix;
 using MibeNor;
@@ -12,8 +12,8 @@ namespace PrideRen
 {
     public class GalleryDiagramPDFExporter : PDFExporBase
     {
-        private TorlafenGalleryDiagram _diagram => (_po as TorlafenGalleryDiagram);
-        public GalleryDiagramPDFExporter(TorlafenGalleryDiagram aDiagram, string aTitle, string aSubTitle, TorlafenViewSummaryItemArray aViewSummary) :
+        private AlfaGalleryDiagram _diagram => (_po as AlfaGalleryDiagram);
+        public GalleryDiagramPDFExporter(AlfaGalleryDiagram aDiagram, string aTitle, string aSubTitle, AlfaViewSummaryItemArray aViewSummary) :
             base(aDiagram, aTitle, aSubTitle, aViewSummary)
         { }
         /// <summary>
@@ -28,7 +28,7 @@ namespace PrideRen
             Size aClientSize = new Size((int)UnitConversion.LowResPointsToPixels(clientSizeInLowResolutionPoints.Width), (int)UnitConversion.LowResPointsToPixels(clientSizeInLowResolutionPoints.Height));
             var result = _diagram.DiagramDef.Slice(_diagram, aClientSize, false);
             float res = 0;
-            using (var imageEnumerator = TorlafenPublicationGenerator.EssentialObjects.GetPresentationObjectImages(_diagram, result.Slices).Select(t => t.Item3).GetEnumerator())
+            using (var imageEnumerator = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImages(_diagram, result.Slices).Select(t => t.Item3).GetEnumerator())
             {
                 while (imageEnumerator.MoveNext())
                 {

@@ -1,7 +1,7 @@
 using QuanoLix;
 using QuanoLix.GraphHelper;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using System;
 using System.Collections.Generic;
@@ -18,7 +18,7 @@ namespace PrideRen
 {
 	public class GanttDiagramConverter : ImageConverterBase, IDisposable
 	{
-		public GanttDiagramConverter(TorlafenPresentationGanttDiagram aGantt)
+		public GanttDiagramConverter(AlfaPresentationGanttDiagram aGantt)
 			: base()
 		{
 			this.ms = aGantt.ModelSource;
@@ -49,7 +49,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenPresentationGanttDiagram Matrix
+		public AlfaPresentationGanttDiagram Matrix
 			{
 			get
 			{
@@ -58,9 +58,9 @@ namespace PrideRen
 		}
 
 		#region Fields
-		private TorlafenModelSource ms;
+		private AlfaModelSource ms;
 
-		private TorlafenPresentationGanttDiagram gantt;
+		private AlfaPresentationGanttDiagram gantt;
 		private Color backColor = Color.White;
 		private Font defFont;
 
@@ -170,7 +170,7 @@ namespace PrideRen
 		/// Paints every region in a fixed order: admin tree, captions, time headers, row captions,
 		/// content, then delimiters. Each later pass may overdraw the edges of the earlier ones.
 		/// </summary>
-		public void Draw(TorlafenGraphics graph, Rectangle aClipRect)
+		public void Draw(AlfaGraphics graph, Rectangle aClipRect)
 		{
 			Size size = gantt.RealSize;
 			Matrix savedMatrix = graph.Transform;
@@ -255,7 +255,7 @@ namespace PrideRen
 		/// Paints the left admin strip: numbered expand-level boxes in the header, then one tree
 		/// cell per visible row.
 		/// </summary>
-		private void DrawAdminArea(TorlafenGraphics graph, Rectangle aClipRect)
+		private void DrawAdminArea(AlfaGraphics graph, Rectangle aClipRect)
 		{
 			int rowTop = GetZoomedValue(gantt.AdminAreaWidth);
 
@@ -351,11 +351,11 @@ namespace PrideRen
 		/// Draws one row's tree connector: the expand or collapse image, the vertical guides for
 		/// each ancestor level, and a dot at the end for leaves.
 		/// </summary>
-		private void DrawTree(TorlafenGraphics graph, int yStart, int yEnd, int iRow)
+		private void DrawTree(AlfaGraphics graph, int yStart, int yEnd, int iRow)
 		{
 			Pen pen = new Pen(Color.FromArgb(0x6d, 0x7f, 0x8b));
 
-			TorlafenGanttDiagramRowArray diagramRows = gantt.GanttDiagram.Rows;
+			AlfaGanttDiagramRowArray diagramRows = gantt.GanttDiagram.Rows;
 
 			Size boxSize = new Size(gantt.TreeBoxSize.Width, gantt.TreeBoxSize.Height);
 			boxSize.Width = GetZoomedValue(boxSize.Width);
@@ -365,7 +365,7 @@ namespace PrideRen
 			int dir = GetZoomedValue(1);
 
 
-			TorlafenGanttDiagramRow diagramRow = diagramRows[iRow];
+			AlfaGanttDiagramRow diagramRow = diagramRows[iRow];
 			Rectangle boxRect = new Rectangle(
 				diagramRow.Level * boxSize.Width + left,
 				yStart + (yEnd - yStart) / 2 - halfBoxSize.Height,
@@ -447,7 +447,7 @@ namespace PrideRen
 			pen.Dispose();
 		}
 
-		private void DrawAreaDelimiters(TorlafenGraphics graph, Rectangle aClipRect)
+		private void DrawAreaDelimiters(AlfaGraphics graph, Rectangle aClipRect)
 		{
 			Pen pen = new Pen(gridColor);
 
@@ -463,7 +463,7 @@ namespace PrideRen
 			pen.Dispose();
 		}
 
-		internal void DrawCaption(TorlafenGraphics graph, Rectangle aClipRect)
+		internal void DrawCaption(AlfaGraphics graph, Rectangle aClipRect)
 		{
 			Rectangle rcCaption = new Rectangle(0, 0, gantt.RowCaptionWidth, gantt.FixedHeight);
 
@@ -473,14 +473,14 @@ namespace PrideRen
 			DrawDataSetCaptions(graph, aClipRect);
 		}
 
-		internal void DrawDataSetCaptions(TorlafenGraphics graph, Rectangle aClipRect)
+		internal void DrawDataSetCaptions(AlfaGraphics graph, Rectangle aClipRect)
 		{
 			if (gantt.DataSet == null
 				|| gantt.DSWidth == 0
 				|| gantt.EndColumns == null)
 				return;
 
-			TorlafenDataSet ds = gantt.DataSet;
+			AlfaDataSet ds = gantt.DataSet;
 
 			Rectangle colRect = new Rectangle(gantt.RowCaptionWidth, 0, 1, gantt.FixedHeight);
 
@@ -508,7 +508,7 @@ namespace PrideRen
 		/// Fills a header cell, draws its grid lines, then adds a light top-left and dark
 		/// bottom-right inner edge for a raised look.
 		/// </summary>
-		internal void DrawHeaderCell(TorlafenGraphics graph, Rectangle rc, string aStr, Rectangle aClipRect)
+		internal void DrawHeaderCell(AlfaGraphics graph, Rectangle rc, string aStr, Rectangle aClipRect)
 		{
 			Pen pen = new Pen(gridColor);
 			SolidBrush brush = new SolidBrush(headerBColor);
@@ -534,7 +534,7 @@ namespace PrideRen
 			format.LineAlignment = StringAlignment.Center;
 
 			Font font = gantt.CreateCaptionFont();
-			SolidBrush textBrush = new SolidBrush(TorlafenGuiScheme.GetTextColor(textColor));
+			SolidBrush textBrush = new SolidBrush(AlfaGuiScheme.GetTextColor(textColor));
 
 			DrawString(graph, aStr, font, textBrush, rc, format);
 
@@ -553,14 +553,14 @@ namespace PrideRen
 			return gantt.YearPrefix + s;
 		}
 
-		internal void DrawTimeLines(TorlafenGraphics graph, Rectangle aClipRect)
+		internal void DrawTimeLines(AlfaGraphics graph, Rectangle aClipRect)
 		{
 			if (aClipRect.Top >= gantt.FixedHeight)
 				return;
 			if (aClipRect.Right <= gantt.FixedWidth)
 				return;
 
-			TorlafenGanttDateTime begDate = null, endDate = null;
+			AlfaGanttDateTime begDate = null, endDate = null;
 			gantt.GetLayoutDateRange(ref begDate, ref endDate);
 
 			Rectangle cellRect = new Rectangle();
@@ -583,8 +583,8 @@ namespace PrideRen
 
 			long tMax = endDate.Ticks;
 
-			TorlafenGanttDateTime dt = new TorlafenGanttDateTime(begDate);
-			TorlafenGanttDateTime fiscalDate = new TorlafenGanttDateTime(dt);
+			AlfaGanttDateTime dt = new AlfaGanttDateTime(begDate);
+			AlfaGanttDateTime fiscalDate = new AlfaGanttDateTime(dt);
 			int curYear = dt.Year;
 			int curQuarter = dt.Quarter;
 			int curMonth = dt.Month;
@@ -612,7 +612,7 @@ namespace PrideRen
 			if (bFiscalYear)
             {
 				var fdOffset = gantt.FiscalYearDateOffset;
-				TorlafenGanttDateTime snPlusOffset = new TorlafenGanttDateTime(new DateTime(begDate.Ticks) + fdOffset);
+				AlfaGanttDateTime snPlusOffset = new AlfaGanttDateTime(new DateTime(begDate.Ticks) + fdOffset);
 				fiscalDate = snPlusOffset;
 
 				curFiscalYear = fiscalDate.Year;
@@ -654,27 +654,27 @@ namespace PrideRen
 
 				switch (gantt.TimeUnit)
                 {
-					case TorlafenGanttTimeUnit.Year:
+					case AlfaGanttTimeUnit.Year:
 						dt = dt.AddYears(1);
 						fiscalDate = fiscalDate.AddYears(1);
 						break;
 
-					case TorlafenGanttTimeUnit.Quarter:
+					case AlfaGanttTimeUnit.Quarter:
 						dt = dt.AddQuarters(1);
 						fiscalDate = fiscalDate.AddQuarters(1);
 						break;
 
-					case TorlafenGanttTimeUnit.Month:
+					case AlfaGanttTimeUnit.Month:
 						dt = dt.AddMonths(1);
 						fiscalDate = fiscalDate.AddMonths(1);
 						break;
 
-					case TorlafenGanttTimeUnit.Week:
+					case AlfaGanttTimeUnit.Week:
 						dt = dt.AddWeeks(1);
 						fiscalDate = fiscalDate.AddWeeks(1);
 						break;
 
-					case TorlafenGanttTimeUnit.Day:
+					case AlfaGanttTimeUnit.Day:
 						dt = dt.AddDays(1);
 						fiscalDate = fiscalDate.AddDays(1);
 						break;
@@ -686,7 +686,7 @@ namespace PrideRen
 				}
 
 
-				if (gantt.TimeUnit == TorlafenGanttTimeUnit.Day)
+				if (gantt.TimeUnit == AlfaGanttTimeUnit.Day)
                 {
 					Rectangle timeUnitPresentationRectangle = new Rectangle(cellX, 2, 1, 1);
 					if (timeUnitPresentationRectangle.IntersectsWith(cellRect))
@@ -700,7 +700,7 @@ namespace PrideRen
 				// the final step, otherwise the closing header cell would never be drawn.
 				if (isQuarterBreak() || dt.Ticks > tMax)
 				{
-					if (gantt.TimeUnit == TorlafenGanttTimeUnit.Quarter)
+					if (gantt.TimeUnit == AlfaGanttTimeUnit.Quarter)
 					{
 						int offset = bFiscalYear ? fiscalQuarterCellX : quarterCellX;
 						int monthValue = bFiscalYear ? curFiscalQuarter : curQuarter;
@@ -725,7 +725,7 @@ namespace PrideRen
 				// month.
 				if (curMonth != dt.Month || dt.Ticks > tMax)
                 {
-					if (gantt.TimeUnit == TorlafenGanttTimeUnit.Month || gantt.TimeUnit == TorlafenGanttTimeUnit.Day)
+					if (gantt.TimeUnit == AlfaGanttTimeUnit.Month || gantt.TimeUnit == AlfaGanttTimeUnit.Day)
                     {
 						Rectangle timeUnitPresentationRectangle = new Rectangle(cellX - monthCellX, 1, monthCellX, 1);
 						if (timeUnitPresentationRectangle.IntersectsWith(cellRect))
@@ -741,7 +741,7 @@ namespace PrideRen
 
 				if (curWeek != dt.Week || dt.Ticks > tMax)
                 {
-					if (gantt.TimeUnit == TorlafenGanttTimeUnit.Week)
+					if (gantt.TimeUnit == AlfaGanttTimeUnit.Week)
                     {
 						Rectangle timeUnitPresentationRectangle = new Rectangle(cellX - weekCellX, 1, weekCellX, 1);
 						if (timeUnitPresentationRectangle.IntersectsWith(cellRect))
@@ -780,7 +780,7 @@ namespace PrideRen
 			}
 		}
 
-		private void DrawTimeLineCell(TorlafenGraphics graph, Rectangle aCellRect, string aCaption)
+		private void DrawTimeLineCell(AlfaGraphics graph, Rectangle aCellRect, string aCaption)
 		{
 			int yTop = 0;
 			int xLeft = gantt.FixedWidth;
@@ -808,7 +808,7 @@ namespace PrideRen
 			format.FormatFlags |= StringFormatFlags.LineLimit;
 			format.Trimming = StringTrimming.Character;
 
-			SolidBrush textBrush = new SolidBrush(TorlafenGuiScheme.GetTextColor(datasetHeaderFGColor));
+			SolidBrush textBrush = new SolidBrush(AlfaGuiScheme.GetTextColor(datasetHeaderFGColor));
 			Font font = gantt.CreateCaptionFont();
 
 			DrawString(graph, aCaption, font, textBrush, rect, format);
@@ -818,13 +818,13 @@ namespace PrideRen
 			format.Dispose();
 		}
 
-		internal void DrawRowCaptions(TorlafenGraphics graph, Rectangle aClipRect)
+		internal void DrawRowCaptions(AlfaGraphics graph, Rectangle aClipRect)
 		{
 			using (Pen pen = new Pen(gridColor))
             {
 				using (StringFormat format = new StringFormat())
                 {
-					using (SolidBrush textBrush = new SolidBrush(TorlafenGuiScheme.GetTextColor(textColor)))
+					using (SolidBrush textBrush = new SolidBrush(AlfaGuiScheme.GetTextColor(textColor)))
                     {
 
 						using (Pen decPen = new Pen(cllColor))
@@ -834,16 +834,16 @@ namespace PrideRen
 							format.FormatFlags = StringFormatFlags.NoWrap | StringFormatFlags.LineLimit;
 
 
-							TorlafenGanttDiagramRowArray diagramRows = gantt.GanttDiagram.Rows;
-							HashSet<TorlafenGanttDiagramRow> handledRows = new();
+							AlfaGanttDiagramRowArray diagramRows = gantt.GanttDiagram.Rows;
+							HashSet<AlfaGanttDiagramRow> handledRows = new();
 							for (int i = 0; i < diagramRows.Count; i++)
 							{
-								TorlafenGanttDiagramRow row = diagramRows[i];
-								if (gantt.GanttStyle == TorlafenGanttStyle.DetailedFlowGantt)
+								AlfaGanttDiagramRow row = diagramRows[i];
+								if (gantt.GanttStyle == AlfaGanttStyle.DetailedFlowGantt)
 								{
 									DrawDetailedRow(graph, aClipRect, row, pen, decPen, format, textBrush);
 								}
-								else if (gantt.GanttStyle == TorlafenGanttStyle.StackedFlowGantt)
+								else if (gantt.GanttStyle == AlfaGanttStyle.StackedFlowGantt)
 								{
 									DrawStackedRow(graph, aClipRect, row, pen, decPen, format, textBrush, handledRows);
 								}
@@ -851,7 +851,7 @@ namespace PrideRen
 
 							if (bDrawSelection && gantt.IsRowSelected)
 							{
-								TorlafenGanttDiagramRow row = (TorlafenGanttDiagramRow)gantt.SelectedItem;
+								AlfaGanttDiagramRow row = (AlfaGanttDiagramRow)gantt.SelectedItem;
 
 								using (Pen selPen = new Pen(itemSelColor, 3))
                                 {
@@ -870,7 +870,7 @@ namespace PrideRen
         /// In the stacked style a row is drawn as its full chain of ancestors side by side.
         /// handledRows keeps a shared ancestor cell from being painted again for each descendant.
         /// </summary>
-        private void DrawStackedRow(TorlafenGraphics graph, Rectangle aClipRect, TorlafenGanttDiagramRow aRow, Pen aPen, Pen aDecPen, StringFormat format, SolidBrush textBrush, HashSet<TorlafenGanttDiagramRow> handledRows)
+        private void DrawStackedRow(AlfaGraphics graph, Rectangle aClipRect, AlfaGanttDiagramRow aRow, Pen aPen, Pen aDecPen, StringFormat format, SolidBrush textBrush, HashSet<AlfaGanttDiagramRow> handledRows)
         {
 			Rectangle orgRect = aRow.Rectangle;
 			if (!orgRect.IntersectsWith(aClipRect))
@@ -878,7 +878,7 @@ namespace PrideRen
 
 			// The chain is built from the root down, so index 0 is the top level and the last
 			// entry is aRow itself.
-			List<TorlafenGanttDiagramRow> rows = new List<TorlafenGanttDiagramRow>(gantt.TreeLevel);
+			List<AlfaGanttDiagramRow> rows = new List<AlfaGanttDiagramRow>(gantt.TreeLevel);
 			var current = aRow;
 			while (current != null)
             {
@@ -891,7 +891,7 @@ namespace PrideRen
 			float zoom = gantt.Zoom.Factor;
 			for (int i = 0; i < rows.Count; i++)
 			{
-				TorlafenGanttDiagramRow rr = rows[i];
+				AlfaGanttDiagramRow rr = rows[i];
 				// Enterprise milestone rows take the whole row width; other levels use their
 				// zoomed column width.
 				int colWidth = gantt.IsEnterpriseMilestoneRow(rr) ? orgRect.Width : (int)(gantt.ColumnsWidth[rr.Level] * zoom);
@@ -907,7 +907,7 @@ namespace PrideRen
 
         }
 
-        private void CreateSingleCaptionCell(TorlafenGraphics graph, Pen aPen, Pen aDecPen, StringFormat formatTemplate, SolidBrush textBrush, TorlafenGanttDiagramRow rr, Rectangle orgRect, int totatWidth, int colWidth, List<TorlafenGanttDiagramRow> rows, int i)
+        private void CreateSingleCaptionCell(AlfaGraphics graph, Pen aPen, Pen aDecPen, StringFormat formatTemplate, SolidBrush textBrush, AlfaGanttDiagramRow rr, Rectangle orgRect, int totatWidth, int colWidth, List<AlfaGanttDiagramRow> rows, int i)
         {
 			// A parent cell spans all leaf rows below it and starts at the top of its first leaf.
 			int rowspan = rr.Rows.Count > 0 ? CalcRowSpan(rr) : 1;
@@ -1031,7 +1031,7 @@ namespace PrideRen
 							}
 						}
 
-						using (SolidBrush brushUserData = new SolidBrush(TorlafenGuiScheme.GetTextColor(rr.TextColor)))
+						using (SolidBrush brushUserData = new SolidBrush(AlfaGuiScheme.GetTextColor(rr.TextColor)))
 						{
 							DrawString(graph, text, font, brushUserData, textRectangle, format);
 						}
@@ -1053,7 +1053,7 @@ namespace PrideRen
         /// Counts the leaf rows under a row. A row with no children counts 0 here; the caller
         /// substitutes 1 in that case.
         /// </summary>
-        private int CalcRowSpan(TorlafenGanttDiagramRow row)
+        private int CalcRowSpan(AlfaGanttDiagramRow row)
         {
 			int result = 0;
 
@@ -1068,7 +1068,7 @@ namespace PrideRen
 			return result;
         }
 
-        private int CalcRowTop(TorlafenGanttDiagramRow row)
+        private int CalcRowTop(AlfaGanttDiagramRow row)
         {
 			int result = row.Rectangle.Y;
             if (row.Rows.Count > 0)
@@ -1077,7 +1077,7 @@ namespace PrideRen
 			return result;
         }
 
-        private void DrawDetailedRow(TorlafenGraphics graph, Rectangle aClipRect, TorlafenGanttDiagramRow aRow, Pen aPen,
+        private void DrawDetailedRow(AlfaGraphics graph, Rectangle aClipRect, AlfaGanttDiagramRow aRow, Pen aPen,
 			Pen aDecPen, StringFormat format, SolidBrush textBrush)
 		{
 			string text = aRow.Caption;
@@ -1142,7 +1142,7 @@ namespace PrideRen
 				Font font = gantt.CreateRowCaptionFont(aRow);
 				if (aRow.TextColor != Color.Transparent && aRow.TextColor != Color.Empty && aRow.TextColor != Color.White)
 				{
-					SolidBrush brushUserData = new SolidBrush(TorlafenGuiScheme.GetTextColor(aRow.TextColor));
+					SolidBrush brushUserData = new SolidBrush(AlfaGuiScheme.GetTextColor(aRow.TextColor));
 					DrawString(graph, text, font, brushUserData, rect, format);
 					brushUserData.Dispose();
 				}
@@ -1156,13 +1156,13 @@ namespace PrideRen
 			DrawRowDSCells(graph, aRow, aClipRect);
 		}
 
-		internal void DrawRowDSCells(TorlafenGraphics graph, TorlafenGanttDiagramRow aRow, Rectangle aClipRect)
+		internal void DrawRowDSCells(AlfaGraphics graph, AlfaGanttDiagramRow aRow, Rectangle aClipRect)
 		{
 			if (gantt.DataSet == null
 				|| gantt.EndColumns == null)
 				return;
 
-			TorlafenDataSetColInfoList cols = gantt.EndColumns;
+			AlfaDataSetColInfoList cols = gantt.EndColumns;
 
 			Rectangle priorCellRect = aRow.Rectangle;
 
@@ -1172,7 +1172,7 @@ namespace PrideRen
             {
 				for (int i = 0; i < cols.Count; i++)
 				{
-					TorlafenDataSetColInfo colInfo = cols[i];
+					AlfaDataSetColInfo colInfo = cols[i];
 					int colIndex = i;
 					int width = gantt.GetColumnPixelWidth(colIndex);
 
@@ -1191,14 +1191,14 @@ namespace PrideRen
 					int iRow = aRow.DSRowIndex;
 					if (iRow != -1)
 					{
-						TorlafenDataSetCellInfo cellInfo = GetCellInfo(iRow, colIndex);
+						AlfaDataSetCellInfo cellInfo = GetCellInfo(iRow, colIndex);
 
 						// The row's text color overrides the cell's foreground color for every
 						// data column.
 						if (aRow.TextColor != Color.Transparent && aRow.TextColor != Color.Empty)
 							cellInfo.FgColor = aRow.TextColor;
 
-						TorlafenValue val = gantt.DataSet[iRow][colInfo.ColIndex];
+						AlfaValue val = gantt.DataSet[iRow][colInfo.ColIndex];
 						DrawDataCell(graph, cellInfo, cellRect, val);
 					}
 
@@ -1210,7 +1210,7 @@ namespace PrideRen
 
 		}
 
-		internal void DrawContent(TorlafenGraphics graph, Rectangle aClipRect)
+		internal void DrawContent(AlfaGraphics graph, Rectangle aClipRect)
 		{
 			DrawSeparators(graph, aClipRect);
 			DrawCurrTimeSeparator(graph);
@@ -1222,13 +1222,13 @@ namespace PrideRen
 			Pen penLevel = new Pen(gridColor);
 			penLevel.DashStyle = DashStyle.Dot;
 			penLevel.Width = 2;
-			TorlafenGanttDiagramRow prevRow = null;
+			AlfaGanttDiagramRow prevRow = null;
 
-			TorlafenGanttDiagramRowArray diagramRows = gantt.GanttDiagram.Rows;
+			AlfaGanttDiagramRowArray diagramRows = gantt.GanttDiagram.Rows;
 			for (int i = 0; i < diagramRows.Count; i++)
 			{
-				TorlafenGanttDiagramRow row = diagramRows[i];
-				if (gantt.GanttStyle == TorlafenGanttStyle.DetailedFlowGantt)
+				AlfaGanttDiagramRow row = diagramRows[i];
+				if (gantt.GanttStyle == AlfaGanttStyle.DetailedFlowGantt)
 				{
 					int yOffset = bPoint.Y = row.Rectangle.Bottom;
 					ePoint.Y = yOffset;
@@ -1253,16 +1253,16 @@ namespace PrideRen
 
 				for (int j = 0; j < row.Items.Count; j++)
 				{
-					TorlafenGanttItem item = row.Items[j];
+					AlfaGanttItem item = row.Items[j];
 					switch (item.ItemType)
 					{
-						case TorlafenGanttItemType.Rectangle:
+						case AlfaGanttItemType.Rectangle:
 							DrawRectangleItem(graph, item, aClipRect);
 							break;
-						case TorlafenGanttItemType.StartEndLine:
+						case AlfaGanttItemType.StartEndLine:
 							DrawRectangleItem(graph, item, aClipRect);
 							break;
-						case TorlafenGanttItemType.Milestone:
+						case AlfaGanttItemType.Milestone:
 							DrawMilestoneItem(graph, item, aClipRect);
 							break;
 						default: break;
@@ -1275,8 +1275,8 @@ namespace PrideRen
 
 				for (int j = 0; j < row.Items.Count; j++)
 				{
-					TorlafenGanttItem item = row.Items[j];
-					if (item.ItemType == TorlafenGanttItemType.IconLine)
+					AlfaGanttItem item = row.Items[j];
+					if (item.ItemType == AlfaGanttItemType.IconLine)
 						DrawIconLineItem(graph, item, aClipRect);
 				}
 
@@ -1299,7 +1299,7 @@ namespace PrideRen
 				}
 				else if (gantt.IsItemSelected)
 				{
-					TorlafenGanttItem item = (TorlafenGanttItem)gantt.SelectedItem;
+					AlfaGanttItem item = (AlfaGanttItem)gantt.SelectedItem;
 
 					Rectangle orgRect = item.Rectangle;
 					if (orgRect.Width > 0)
@@ -1307,7 +1307,7 @@ namespace PrideRen
 						srcSelRect = orgRect;
 						// A milestone selection uses its visual shape widened by 3 on each side,
 						// but keeps the height of the row item.
-						if (item.ItemType == TorlafenGanttItemType.Milestone)
+						if (item.ItemType == AlfaGanttItemType.Milestone)
 						{
 							srcSelRect = item.VisualRect;
 							srcSelRect.Inflate(3, 0);
@@ -1342,7 +1342,7 @@ namespace PrideRen
 			}
 		}
 
-		public Rectangle GetExpandCollapseRectangle(TorlafenGanttDiagramRow aRow)
+		public Rectangle GetExpandCollapseRectangle(AlfaGanttDiagramRow aRow)
 		{
 			Size boxSize = new Size(gantt.TreeBoxSize.Width, gantt.TreeBoxSize.Height);
 			boxSize.Width = GetZoomedValue(boxSize.Width);
@@ -1359,14 +1359,14 @@ namespace PrideRen
 				boxSize.Width - 1, boxSize.Height - 1);
 		}
 
-		internal void DrawSeparators(TorlafenGraphics graph, Rectangle aClipRect)
+		internal void DrawSeparators(AlfaGraphics graph, Rectangle aClipRect)
 		{
 			if (aClipRect.Top >= gantt.FixedHeight)
 				return;
 			if (aClipRect.Right <= gantt.FixedWidth)
 				return;
 
-			TorlafenGanttDateTime begDate = null, endDate = null;
+			AlfaGanttDateTime begDate = null, endDate = null;
 			gantt.GetLayoutDateRange(ref begDate, ref endDate);
 
 			Rectangle cellRect = new Rectangle();
@@ -1389,8 +1389,8 @@ namespace PrideRen
 
 			long tMin = begDate.Ticks;
 
-			TorlafenGanttDateTime dt = new TorlafenGanttDateTime(begDate);
-			TorlafenGanttDateTime fiscalDate = new TorlafenGanttDateTime(dt);
+			AlfaGanttDateTime dt = new AlfaGanttDateTime(begDate);
+			AlfaGanttDateTime fiscalDate = new AlfaGanttDateTime(dt);
 			int curYear = dt.Year;
 			int curQuarter = dt.Quarter;
 			int curMonth = dt.Month;
@@ -1414,7 +1414,7 @@ namespace PrideRen
 			if (bFiscalYear)
 			{
 				var fdOffset = gantt.FiscalYearDateOffset;
-				TorlafenGanttDateTime snPlusOffset = new TorlafenGanttDateTime(new DateTime(begDate.Ticks) + fdOffset);
+				AlfaGanttDateTime snPlusOffset = new AlfaGanttDateTime(new DateTime(begDate.Ticks) + fdOffset);
 				fiscalDate = snPlusOffset;
 
 				curFiscalYear = fiscalDate.Year;
@@ -1443,27 +1443,27 @@ namespace PrideRen
 
 				switch (gantt.TimeUnit)
 				{
-					case TorlafenGanttTimeUnit.Year:
+					case AlfaGanttTimeUnit.Year:
 						dt = dt.AddYears(1);
 						fiscalDate = fiscalDate.AddYears(1);
 						break;
 
-					case TorlafenGanttTimeUnit.Quarter:
+					case AlfaGanttTimeUnit.Quarter:
 						dt = dt.AddQuarters(1);
 						fiscalDate = fiscalDate.AddQuarters(1);
 						break;
 
-					case TorlafenGanttTimeUnit.Month:
+					case AlfaGanttTimeUnit.Month:
 						dt = dt.AddMonths(1);
 						fiscalDate = fiscalDate.AddMonths(1);
 						break;
 
-					case TorlafenGanttTimeUnit.Week:
+					case AlfaGanttTimeUnit.Week:
 						dt = dt.AddWeeks(1);
 						fiscalDate = fiscalDate.AddWeeks(1);
 						break;
 
-					case TorlafenGanttTimeUnit.Day:
+					case AlfaGanttTimeUnit.Day:
 						dt = dt.AddDays(1);
 						fiscalDate = fiscalDate.AddDays(1);
 						break;
@@ -1478,7 +1478,7 @@ namespace PrideRen
 				// so only the coarsest separator is drawn at a shared boundary.
 				if (isYearBreak())
 				{
-					if (gantt.TimeUnit != TorlafenGanttTimeUnit.Year)
+					if (gantt.TimeUnit != AlfaGanttTimeUnit.Year)
 					{
 						if (cellX >= cellRect.X)
 							DrawYearSeparator(graph, cellX);
@@ -1488,13 +1488,13 @@ namespace PrideRen
 				}
 				else if (isQuarterBreak())
 				{
-					if (gantt.TimeUnit != TorlafenGanttTimeUnit.Year)
+					if (gantt.TimeUnit != AlfaGanttTimeUnit.Year)
 					{
-						if (gantt.TimeUnit != TorlafenGanttTimeUnit.Quarter)
+						if (gantt.TimeUnit != AlfaGanttTimeUnit.Quarter)
 						{
 							if (cellX >= cellRect.X)
 							{
-								if (gantt.TimeUnit == TorlafenGanttTimeUnit.Week)
+								if (gantt.TimeUnit == AlfaGanttTimeUnit.Week)
 								{
 									// At Week resolution a quarter boundary usually falls inside a
 									// week cell, so its x is taken from the exact tick position
@@ -1511,11 +1511,11 @@ namespace PrideRen
 				}
 				else if (curMonth != dt.Month)
 				{
-					if (gantt.TimeUnit != TorlafenGanttTimeUnit.Year && gantt.TimeUnit != TorlafenGanttTimeUnit.Quarter && gantt.TimeUnit != TorlafenGanttTimeUnit.Month)
+					if (gantt.TimeUnit != AlfaGanttTimeUnit.Year && gantt.TimeUnit != AlfaGanttTimeUnit.Quarter && gantt.TimeUnit != AlfaGanttTimeUnit.Month)
 					{
 						if (cellX >= cellRect.X)
 						{
-							if (gantt.TimeUnit == TorlafenGanttTimeUnit.Week)
+							if (gantt.TimeUnit == AlfaGanttTimeUnit.Week)
 							{
 								int cellXDelta = (int)Math.Ceiling(gantt.PixelsInTick * (dt.Ticks - tMin));
 								DrawMonthSeparator(graph, cellXDelta, false);
@@ -1536,7 +1536,7 @@ namespace PrideRen
 			}
 		}
 
-		private void DrawYearSeparator(TorlafenGraphics graph, int aCellX)
+		private void DrawYearSeparator(AlfaGraphics graph, int aCellX)
 		{
 			if (gantt.GanttDiagram.YearSeparatorColor == Color.Empty)
 				return;
@@ -1560,7 +1560,7 @@ namespace PrideRen
 			DrawTimeSeparator(graph, gantt.ModelSource.GuiScheme.GanttYearStyle.LineStyle, gantt.GanttDiagram.YearSeparatorColor, rect);
 		}
 
-		private void DrawQuarterSeparator(TorlafenGraphics graph, int endX, bool bCellOffset)
+		private void DrawQuarterSeparator(AlfaGraphics graph, int endX, bool bCellOffset)
 		{
 			if (gantt.GanttDiagram.QuarterSeparatorColor == Color.Empty)
 				return;
@@ -1582,7 +1582,7 @@ namespace PrideRen
 			DrawTimeSeparator(graph, gantt.ModelSource.GuiScheme.GanttQuarterStyle.LineStyle, gantt.GanttDiagram.QuarterSeparatorColor, rect);
 		}
 
-		private void DrawMonthSeparator(TorlafenGraphics graph, int endX, bool bCellOffset)
+		private void DrawMonthSeparator(AlfaGraphics graph, int endX, bool bCellOffset)
 		{
 			if (gantt.GanttDiagram.MonthSeparatorColor == Color.Empty)
 				return;
@@ -1604,7 +1604,7 @@ namespace PrideRen
 			DrawTimeSeparator(graph, gantt.ModelSource.GuiScheme.GanttMonthStyle.LineStyle, gantt.GanttDiagram.MonthSeparatorColor, rect);
 		}
 
-		private void DrawTimeSeparator(TorlafenGraphics graph, TorlafenGuiScheme.LineStyle aLineStyle, Color aColor, Rectangle rc)
+		private void DrawTimeSeparator(AlfaGraphics graph, AlfaGuiScheme.LineStyle aLineStyle, Color aColor, Rectangle rc)
 		{
 			Pen pen = new Pen(aColor, rc.Width);
 			pen.DashStyle = GetPenDashStyle(aLineStyle);
@@ -1613,22 +1613,22 @@ namespace PrideRen
 			pen.Dispose();
 		}
 
-		private DashStyle GetPenDashStyle(TorlafenGuiScheme.LineStyle aLineStyle)
+		private DashStyle GetPenDashStyle(AlfaGuiScheme.LineStyle aLineStyle)
 		{
 			DashStyle result = DashStyle.Solid;
 			switch (aLineStyle)
 			{
-				case TorlafenGuiScheme.LineStyle.Solid:
+				case AlfaGuiScheme.LineStyle.Solid:
 					{
 						result = DashStyle.Solid;
 						break;
 					}
-				case TorlafenGuiScheme.LineStyle.Dash:
+				case AlfaGuiScheme.LineStyle.Dash:
 					{
 						result = DashStyle.Dash;
 						break;
 					}
-				case TorlafenGuiScheme.LineStyle.Dot:
+				case AlfaGuiScheme.LineStyle.Dot:
 					{
 						result = DashStyle.Dot;
 						break;
@@ -1637,12 +1637,12 @@ namespace PrideRen
 			return result;
 		}
 
-		protected void DrawCurrTimeSeparator(TorlafenGraphics graph)
+		protected void DrawCurrTimeSeparator(AlfaGraphics graph)
 		{
 			if (gantt.GanttDiagram.CurrentTimeColor == Color.Empty)
 				return;
 
-			TorlafenGanttDateTime begDate = null, endDate = null;
+			AlfaGanttDateTime begDate = null, endDate = null;
 			gantt.GetLayoutDateRange(ref begDate, ref endDate);
 			long tMin = begDate.Ticks;
 			DateTime currTime = gantt.GanttDiagram.CurrentTime;
@@ -1675,7 +1675,7 @@ namespace PrideRen
 			brush.Dispose();
 		}
 
-		protected void DrawIconLineItem(TorlafenGraphics graph, TorlafenGanttItem anItem, Rectangle aClipRect)
+		protected void DrawIconLineItem(AlfaGraphics graph, AlfaGanttItem anItem, Rectangle aClipRect)
 		{
 			Rectangle orgRect = anItem.Rectangle;
 			orgRect.Height = gantt.RealSize.Height - orgRect.Y - gantt.YScroll * gantt.RealCellSize.Height;
@@ -1695,7 +1695,7 @@ namespace PrideRen
 			rect = new Rectangle(rect.Left - delta, rect.Top, rect.Width, rect.Height);
 			if (rect.Width == 0)
 				return;
-			TorlafenIcon icon = ms.IconManager.GetIcon(anItem.Icon, TorlafenIconType.Native);
+			AlfaIcon icon = ms.IconManager.GetIcon(anItem.Icon, AlfaIconType.Native);
 			if (icon != null)
 			{
 				DrawIcon(graph, rect, icon);
@@ -1724,7 +1724,7 @@ namespace PrideRen
 			pen.Dispose();
 		}
 
-		protected void DrawRectangleItem(TorlafenGraphics graph, TorlafenGanttItem anItem, Rectangle aClipRect)
+		protected void DrawRectangleItem(AlfaGraphics graph, AlfaGanttItem anItem, Rectangle aClipRect)
 		{
 			// shiftCount is 0, so both edge loops are skipped, leftX and rightX stay at the item's
 			// edges, and the fill covers the whole width.
@@ -1792,7 +1792,7 @@ namespace PrideRen
 					{
 						using (StringFormat format = new StringFormat())
 						{
-							using (SolidBrush textBrush = new SolidBrush(TorlafenGuiScheme.GetTextColor(anItem.TextColor)))
+							using (SolidBrush textBrush = new SolidBrush(AlfaGuiScheme.GetTextColor(anItem.TextColor)))
 							{
 								using (Font font = gantt.CreateItemFont(anItem))
 								{
@@ -1869,19 +1869,19 @@ namespace PrideRen
 			return System.Drawing.Color.FromArgb((~ColorToInvert.R) & 0xFF, (~ColorToInvert.G) & 0xFF, (~ColorToInvert.B) & 0xFF);
 		}
 
-		private static void DrawMilestoneRecangle(TorlafenGraphics graph, Brush aBrush, Pen aPen, Rectangle rc)
+		private static void DrawMilestoneRecangle(AlfaGraphics graph, Brush aBrush, Pen aPen, Rectangle rc)
 		{
 			graph.FillRectangle(aBrush, rc);
 			graph.DrawRectangle(aPen, rc);
 		}
 
-		private static void DrawMilestoneCircle(TorlafenGraphics graph, Brush aBrush, Pen aPen, Rectangle rc)
+		private static void DrawMilestoneCircle(AlfaGraphics graph, Brush aBrush, Pen aPen, Rectangle rc)
 		{
 			graph.FillEllipse(aBrush, rc);
 			graph.DrawEllipse(aPen, rc);
 		}
 
-		private static void DrawMilestoneDiamond(TorlafenGraphics graph, Brush aBrush, Pen aPen, Rectangle rc)
+		private static void DrawMilestoneDiamond(AlfaGraphics graph, Brush aBrush, Pen aPen, Rectangle rc)
 		{
 			var points = CalcDiamondPoints(rc);
 			graph.FillPolygon(aBrush, points);
@@ -1901,7 +1901,7 @@ namespace PrideRen
 			return points;
 		}
 		
-		private static void DrawMilestoneTriangle(TorlafenGraphics graph, Brush aBrush, Pen aPen, Rectangle rc)
+		private static void DrawMilestoneTriangle(AlfaGraphics graph, Brush aBrush, Pen aPen, Rectangle rc)
 		{
 			var points = CalcTrianglePoints(rc);
 			graph.FillPolygon(aBrush, points);
@@ -1920,7 +1920,7 @@ namespace PrideRen
 			return points;
 		}
 
-		private static void DrawMilestoneFlippedTriangle(TorlafenGraphics graph, Brush aBrush, Pen aPen, Rectangle rc)
+		private static void DrawMilestoneFlippedTriangle(AlfaGraphics graph, Brush aBrush, Pen aPen, Rectangle rc)
 		{
 			var points = CalcFlippedTrianglePoints(rc);
 			graph.FillPolygon(aBrush, points);
@@ -1939,7 +1939,7 @@ namespace PrideRen
 			return points;
 		}
 
-		private void DrawMilestoneItem(TorlafenGraphics graph, TorlafenGanttItem anItem, Rectangle aClipRect)
+		private void DrawMilestoneItem(AlfaGraphics graph, AlfaGanttItem anItem, Rectangle aClipRect)
 		{
 			Rectangle orgRect = anItem.VisualRect;
 
@@ -1956,9 +1956,9 @@ namespace PrideRen
 
 			var isText = anItem.Caption.HasContent();
 
-			if (anItem.Shape == TorlafenMilestoneShape.Icon)
+			if (anItem.Shape == AlfaMilestoneShape.Icon)
 			{
-				TorlafenIcon icon = ms.IconManager.GetIcon(anItem.Icon, TorlafenIconType.Native);
+				AlfaIcon icon = ms.IconManager.GetIcon(anItem.Icon, AlfaIconType.Native);
 				if (icon != null)
 					DrawIcon(graph, orgRect, icon);
 			}
@@ -1980,7 +1980,7 @@ namespace PrideRen
 			}
 		}
 
-		private void DrawMilestoneCaption(TorlafenGraphics graph, TorlafenGanttItem anItem, Rectangle orgRectangle)
+		private void DrawMilestoneCaption(AlfaGraphics graph, AlfaGanttItem anItem, Rectangle orgRectangle)
 		{
 			if (orgRectangle.Width <= 0)
 				return;
@@ -1988,7 +1988,7 @@ namespace PrideRen
 			if (string.IsNullOrWhiteSpace(anItem.Caption))
 				return;
 
-			var textColor = TorlafenGuiScheme.GetTextColor(anItem.TextColor);
+			var textColor = AlfaGuiScheme.GetTextColor(anItem.TextColor);
 
 			using (var format = new StringFormat())
 			{
@@ -2006,13 +2006,13 @@ namespace PrideRen
 			}
 		}
 
-		private static void DrawMilestoneShape(TorlafenGraphics graph, TorlafenGanttItem anItem, Rectangle rc, bool bStretchShape = true)
+		private static void DrawMilestoneShape(AlfaGraphics graph, AlfaGanttItem anItem, Rectangle rc, bool bStretchShape = true)
 		{
 			var shapeRect = rc;
 
 			// Without a caption and for shapes other than the diamond, the shape becomes a
 			// centered square whose side is the smaller of the rect's width and height.
-			if (!bStretchShape && anItem.Shape != TorlafenMilestoneShape.Diamond)
+			if (!bStretchShape && anItem.Shape != AlfaMilestoneShape.Diamond)
             {
 				var shapeSize = Math.Min(rc.Height, rc.Width);
 				// Calculate circle position in the center of the parent rectangle
@@ -2032,19 +2032,19 @@ namespace PrideRen
 				{
 					switch (anItem.Shape)
 					{
-						case TorlafenMilestoneShape.Circle:
+						case AlfaMilestoneShape.Circle:
 							DrawMilestoneCircle(graph, brush, pen, shapeRect);
 							break;
 
-						case TorlafenMilestoneShape.Triangle:
+						case AlfaMilestoneShape.Triangle:
 							DrawMilestoneTriangle(graph, brush, pen, shapeRect);
 							break;
 
-						case TorlafenMilestoneShape.FlippedTriangle:
+						case AlfaMilestoneShape.FlippedTriangle:
 							DrawMilestoneFlippedTriangle(graph, brush, pen, shapeRect);
 							break;
 
-						case TorlafenMilestoneShape.Diamond:
+						case AlfaMilestoneShape.Diamond:
 							DrawMilestoneDiamond(graph, brush, pen, shapeRect);
 							break;
 
@@ -2056,7 +2056,7 @@ namespace PrideRen
 			}
 		}
 
-		protected void DrawStartEndLine(TorlafenGraphics graph, TorlafenGanttItem anItem, Rectangle aClipRect)
+		protected void DrawStartEndLine(AlfaGraphics graph, AlfaGanttItem anItem, Rectangle aClipRect)
 		{
 			Rectangle itemRect = anItem.Rectangle;
 			if (itemRect.Width == 0)
@@ -2087,7 +2087,7 @@ namespace PrideRen
 			brush.Dispose();
 		}
 
-		protected void DrawLeftTriangle(TorlafenGraphics graph, Point aLocation, SolidBrush aBrush)
+		protected void DrawLeftTriangle(AlfaGraphics graph, Point aLocation, SolidBrush aBrush)
 		{
 			Point[] arrTriangle = new Point[3];
 			arrTriangle[0] = new Point(aLocation.X, aLocation.Y + 0);
@@ -2096,7 +2096,7 @@ namespace PrideRen
 			graph.FillPolygon(aBrush, arrTriangle);
 		}
 
-		protected void DrawRightTriangle(TorlafenGraphics graph, Point aLocation, SolidBrush aBrush)
+		protected void DrawRightTriangle(AlfaGraphics graph, Point aLocation, SolidBrush aBrush)
 		{
 			Point[] arrTriangle = new Point[3];
 			arrTriangle[0] = new Point(aLocation.X - (int)(4 * gantt.Zoom.Factor), aLocation.Y);
@@ -2105,15 +2105,15 @@ namespace PrideRen
 			graph.FillPolygon(aBrush, arrTriangle);
 		}
 
-		private TorlafenDataSetCellInfo GetCellInfo(int iRow, int iCol)
+		private AlfaDataSetCellInfo GetCellInfo(int iRow, int iCol)
 		{
-			TorlafenDataSetCellInfo cellInfo = gantt.GetCellInfo(iRow, iCol);
+			AlfaDataSetCellInfo cellInfo = gantt.GetCellInfo(iRow, iCol);
 			if (cellInfo.Font == null)
 				cellInfo.Font = gantt.DefZoomedFont;
 			return cellInfo;
 		}
 
-		protected virtual void DrawDataCell(TorlafenGraphics graph, TorlafenDataSetCellInfo aCellInfo, Rectangle aCellRect, TorlafenValue aVal)
+		protected virtual void DrawDataCell(AlfaGraphics graph, AlfaDataSetCellInfo aCellInfo, Rectangle aCellRect, AlfaValue aVal)
 		{
 			SolidBrush brush = null;
 			brush = new SolidBrush(aCellInfo.BgColor);
@@ -2122,7 +2122,7 @@ namespace PrideRen
 			brush.Dispose();
 
 			if (!string.IsNullOrEmpty(aCellInfo.Data))
-				aVal = new TorlafenStrValue(aCellInfo.Data);
+				aVal = new AlfaStrValue(aCellInfo.Data);
 			if (!aVal.Defined())
 				return;
 			String str = aVal.ToString();
@@ -2133,35 +2133,35 @@ namespace PrideRen
 
 			switch (aVal.Type)
 			{
-				case TorlafenValueType.IconName:
-				case TorlafenValueType.EnumName:
+				case AlfaValueType.IconName:
+				case AlfaValueType.EnumName:
 					aCellRect.X += 4;
 					aCellRect.Width -= 4;
 					break;
 
-				case TorlafenValueType.Real:
+				case AlfaValueType.Real:
 					{
-						double num = ((TorlafenRealValue)aVal).Datum;
+						double num = ((AlfaRealValue)aVal).Datum;
 						str = num.ToString("N2");
 						format.Alignment = StringAlignment.Far;
 						aCellRect.Width -= 4;
 						break;
 					}
 
-				case TorlafenValueType.Integer:
+				case AlfaValueType.Integer:
 					format.Alignment = StringAlignment.Far;
 					aCellRect.Width -= 4;
 					break;
 
-				case TorlafenValueType.UserId:
-				case TorlafenValueType.Name:
-				case TorlafenValueType.ColorName:
+				case AlfaValueType.UserId:
+				case AlfaValueType.Name:
+				case AlfaValueType.ColorName:
 					format.Alignment = StringAlignment.Center;
 					break;
 
-				case TorlafenValueType.Boolean:
+				case AlfaValueType.Boolean:
 					format.Alignment = StringAlignment.Center;
-					if (((TorlafenBoolValue)aVal).Datum)
+					if (((AlfaBoolValue)aVal).Datum)
 						str = "x";
 					else
 						str = "";
@@ -2189,15 +2189,15 @@ namespace PrideRen
 					}
 			}
 
-			if (aVal.Type == TorlafenValueType.IconName)
+			if (aVal.Type == AlfaValueType.IconName)
 			{
-				TorlafenDataSetColSubType subType = aCellInfo.SubType;
+				AlfaDataSetColSubType subType = aCellInfo.SubType;
 				switch (subType)
 				{
-					case TorlafenDataSetColSubType.CustomIcon:
-					case TorlafenDataSetColSubType.StandardIcon:
+					case AlfaDataSetColSubType.CustomIcon:
+					case AlfaDataSetColSubType.StandardIcon:
 						{
-							DSIconInfo dsIconInfo = TorlafenDataSet.GetIconName(Matrix.ModelSource, aCellInfo, str);
+							DSIconInfo dsIconInfo = AlfaDataSet.GetIconName(Matrix.ModelSource, aCellInfo, str);
 							if (dsIconInfo != null && !string.IsNullOrEmpty(dsIconInfo.picName))
 							{
 								DrawIconCell(graph, aCellRect, aCellInfo, dsIconInfo);
@@ -2206,20 +2206,20 @@ namespace PrideRen
 							break;
 						}
 
-					case TorlafenDataSetColSubType.ColorName:
+					case AlfaDataSetColSubType.ColorName:
 						{
 							DrawColorCell(graph, aCellRect, aCellInfo, str);
 							return;
 						}
 				}
 			}
-			brush = new SolidBrush(TorlafenGuiScheme.GetTextColor(aCellInfo.FgColor));
+			brush = new SolidBrush(AlfaGuiScheme.GetTextColor(aCellInfo.FgColor));
 			DrawString(graph, str, aCellInfo.Font, brush, aCellRect, format);
 			brush.Dispose();
 			format.Dispose();
 		}
 
-		private void DrawColorCell(TorlafenGraphics g, Rectangle aCellRect, TorlafenDataSetCellInfo aCellInfo, string aStr)
+		private void DrawColorCell(AlfaGraphics g, Rectangle aCellRect, AlfaDataSetCellInfo aCellInfo, string aStr)
 		{
 			Color color = Color.Empty;
 			try
@@ -2240,17 +2240,17 @@ namespace PrideRen
 			brush.Dispose();
 		}
 
-		private void DrawIconCell(TorlafenGraphics g, Rectangle aCellRect, TorlafenDataSetCellInfo aCellInfo, DSIconInfo anIconInfo)
+		private void DrawIconCell(AlfaGraphics g, Rectangle aCellRect, AlfaDataSetCellInfo aCellInfo, DSIconInfo anIconInfo)
 		{
-			if (aCellInfo.SubType == TorlafenDataSetColSubType.CustomIcon)
+			if (aCellInfo.SubType == AlfaDataSetColSubType.CustomIcon)
 			{
-				TorlafenIcon icon = ms.IconManager.GetIcon(anIconInfo.picName, anIconInfo.picType);
+				AlfaIcon icon = ms.IconManager.GetIcon(anIconInfo.picName, anIconInfo.picType);
 				if (icon != null)
 					DrawCustomIcon(g, aCellRect, aCellInfo, icon);
 			}
 		}
 
-		protected void DrawCustomIcon(TorlafenGraphics graph, Rectangle aCellRect, TorlafenDataSetCellInfo aCellInfo, TorlafenIcon anIcon)
+		protected void DrawCustomIcon(AlfaGraphics graph, Rectangle aCellRect, AlfaDataSetCellInfo aCellInfo, AlfaIcon anIcon)
 		{
 			if (anIcon == null)
 				return;
@@ -2289,7 +2289,7 @@ namespace PrideRen
 			img.Dispose();
 		}
 
-		protected void DrawIcon(TorlafenGraphics graph, Rectangle aCellRect, TorlafenIcon anIcon)
+		protected void DrawIcon(AlfaGraphics graph, Rectangle aCellRect, AlfaIcon anIcon)
 		{
 			if (anIcon == null)
 				return;
@@ -2314,7 +2314,7 @@ namespace PrideRen
 			img.Dispose();
 		}
 
-		protected virtual void DrawImage(TorlafenGraphics graph, Rectangle aCellRect, Image anImage, bool bKeepSize)
+		protected virtual void DrawImage(AlfaGraphics graph, Rectangle aCellRect, Image anImage, bool bKeepSize)
 		{
 			// Shrinks the rect by one so the image fits inside the border pixel. Without keepSize
 			// the image is scaled to fit while keeping its aspect ratio.
@@ -2349,16 +2349,16 @@ namespace PrideRen
 			graph.DrawImage(anImage, rect, rectSource, GraphicsUnit.Pixel);
 		}
 
-		protected virtual void DrawConnections(TorlafenGraphics graph, Rectangle aClipRect)
+		protected virtual void DrawConnections(AlfaGraphics graph, Rectangle aClipRect)
 		{
 			for (int i = 0; i < gantt.GanttDiagram.Connections.Count; i++)
 			{
-				TorlafenGanttConnection con = gantt.GanttDiagram.Connections[i];
+				AlfaGanttConnection con = gantt.GanttDiagram.Connections[i];
 				DrawConnection(graph, aClipRect, con);
 			}
 		}
 
-		protected virtual void DrawConnection(TorlafenGraphics graph, Rectangle aClipRect, TorlafenGanttConnection aCon)
+		protected virtual void DrawConnection(AlfaGraphics graph, Rectangle aClipRect, AlfaGanttConnection aCon)
 		{
 			try
 			{
@@ -2397,7 +2397,7 @@ namespace PrideRen
 			}
 		}
 
-		public Rectangle GetRowContentRectangle(TorlafenGanttDiagramRow aRow)
+		public Rectangle GetRowContentRectangle(AlfaGanttDiagramRow aRow)
 		{
 			return new Rectangle(
 				gantt.FixedWidth,
@@ -2458,10 +2458,10 @@ namespace PrideRen
 		/// Records the full diagram without the selection or tree. The flags are restored in
 		/// finally even if drawing fails.
 		/// </summary>
-		public TorlafenPOImage GetMetafile()
+		public AlfaPOImage GetMetafile()
 		{
 			if (gantt.GanttDiagram == null)
-				return new TorlafenPOImage(null);
+				return new AlfaPOImage(null);
 
 			System.Drawing.Imaging.Metafile mFile = null;
 			Graphics g = null;
@@ -2490,7 +2490,7 @@ namespace PrideRen
 				var scaledRect = GetMetafileScaledRectangle(rect);
 				mFile = new Metafile(hWnd, scaledRect, MetafileFrameUnit.Pixel);
 				g = Graphics.FromImage(mFile);
-				TorlafenGraphics graph = new TorlafenGraphics(g);
+				AlfaGraphics graph = new AlfaGraphics(g);
 				SolidBrush b = new SolidBrush(gantt.BColor);
 				graph.FillRectangle(b, rect);
 				b.Dispose();
@@ -2506,13 +2506,13 @@ namespace PrideRen
 					g.Dispose();
 			}
 
-			return new TorlafenPOImage(mFile);
+			return new AlfaPOImage(mFile);
 		}
 
-		public TorlafenPOImage GetBitmap()
+		public AlfaPOImage GetBitmap()
 		{
 			if (gantt.GanttDiagram == null)
-				return new TorlafenPOImage(null);
+				return new AlfaPOImage(null);
 
 			Bitmap img = null;
 			Graphics g = null;
@@ -2539,10 +2539,10 @@ namespace PrideRen
 				catch (Exception exp)
 				{
 					LogHelper.WriteDebug(LogSubjects.Debug, exp.Message, exp);
-					throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+					throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
 				}
 				g = Graphics.FromImage(img);
-				TorlafenGraphics graph = new TorlafenGraphics(g);
+				AlfaGraphics graph = new AlfaGraphics(g);
 				SolidBrush b = new SolidBrush(backColor);
 				graph.FillRectangle(b, rect);
 				b.Dispose();
@@ -2556,12 +2556,12 @@ namespace PrideRen
 				if (g != null)
 					g.Dispose();
 			}
-			return new TorlafenPOImage(img);
+			return new AlfaPOImage(img);
 		}
 
-		public TorlafenPOImage GetSvgImage()
+		public AlfaPOImage GetSvgImage()
 		{
-			TorlafenGraphics graph = null;
+			AlfaGraphics graph = null;
 			bool bPrevDrawSelection = bDrawSelection;
 			bool bPrevExpandCollapse = bDrawExpandCollapse;
 
@@ -2572,8 +2572,8 @@ namespace PrideRen
 
 				var sz = gantt.RealSize;
 
-				var svgGraph = new TorlafenSvgGraphics(sz.Width, sz.Height);
-				graph = new TorlafenGraphics(svgGraph);
+				var svgGraph = new AlfaSvgGraphics(sz.Width, sz.Height);
+				graph = new AlfaGraphics(svgGraph);
 				Rectangle rect = new Rectangle(0, 0, sz.Width + 1, sz.Height + 1);
 				SolidBrush b = new SolidBrush(Color.White);
 				graph.FillRectangle(b, rect.X, rect.Y, rect.Width, rect.Height);
@@ -2584,7 +2584,7 @@ namespace PrideRen
 				graph.DrawRectangle(border, rect);
 				border.Dispose();
 
-				var result = new TorlafenPOImage(svgGraph.GetSvgText(), sz);
+				var result = new AlfaPOImage(svgGraph.GetSvgText(), sz);
 				return result;
 			}
 			finally
@@ -2615,7 +2615,7 @@ namespace PrideRen
 				catch (Exception exp)
 				{
 					LogHelper.WriteDebug(LogSubjects.Debug, exp.Message, exp);
-					throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+					throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
 				}
 				g = Graphics.FromImage(img);
 				// The transform shifts drawing so that aRect's origin lands at 0,0. The clip rect
@@ -2630,7 +2630,7 @@ namespace PrideRen
 				aRect.Width += d1;
 				aRect.Height += d2;
 
-				TorlafenGraphics graph = new TorlafenGraphics(g);
+				AlfaGraphics graph = new AlfaGraphics(g);
 				SolidBrush b = new SolidBrush(backColor);
 				graph.FillRectangle(b, aRect);
 				b.Dispose();
@@ -2644,7 +2644,7 @@ namespace PrideRen
 			return img;
 		}
 
-		public TorlafenPOImage GetBitmap(Size aSize, bool bDrawExpandIcon)
+		public AlfaPOImage GetBitmap(Size aSize, bool bDrawExpandIcon)
 		{
 			Bitmap img = null;
 			Graphics g = null;
@@ -2665,10 +2665,10 @@ namespace PrideRen
 				catch (Exception exp)
 				{
 					LogHelper.WriteDebug(LogSubjects.Debug, exp.Message, exp);
-					throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+					throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
 				}
 				g = Graphics.FromImage(img);
-				TorlafenGraphics graph = new TorlafenGraphics(g);
+				AlfaGraphics graph = new AlfaGraphics(g);
 				SolidBrush b = new SolidBrush(backColor);
 				graph.FillRectangle(b, rect);
 				b.Dispose();
@@ -2682,15 +2682,15 @@ namespace PrideRen
 				if (g != null)
 					g.Dispose();
 			}
-			return new TorlafenPOImage(img);
+			return new AlfaPOImage(img);
 		}
 
-		public TorlafenStrArray GetDataForWebPrint(SizeF aSize,
+		public AlfaStrArray GetDataForWebPrint(SizeF aSize,
 			int aResolution,
 			float aScaling,
 			string aDirectory)
 		{
-			TorlafenStrArray result = new TorlafenStrArray();
+			AlfaStrArray result = new AlfaStrArray();
 
 			if (gantt == null)
 				return result;
@@ -2711,7 +2711,7 @@ namespace PrideRen
 			pageSize.Width = (int)Math.Ceiling(aSize.Width * aResolution / 25.4);
 			pageSize.Height = (int)Math.Ceiling(aSize.Height * aResolution / 25.4);
 			Color backgroundColor = System.Drawing.Color.White;
-			string guid = TorlafenGuid.New();
+			string guid = AlfaGuid.New();
 			try
 			{
 				if (gantt.Legend != null)
@@ -2748,7 +2748,7 @@ namespace PrideRen
 						catch (Exception exp)
 						{
 							LogHelper.WriteDebug(LogSubjects.Debug, exp.Message, exp);
-							throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+							throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
 						}
 						// Pages are numbered row by row, left to right.
 						int rowIndex = (counter - 1) / pageCount.Width;
@@ -2759,7 +2759,7 @@ namespace PrideRen
 						SolidBrush brush = new SolidBrush(backgroundColor);
 						g.FillRectangle(brush, rect);
 						brush.Dispose();
-						TorlafenGraphics graph = new TorlafenGraphics(g);
+						AlfaGraphics graph = new AlfaGraphics(g);
 						g.TranslateTransform(-_srcPos.X, -_srcPos.Y);
 						Draw(graph, _srcRect);
 						g.ResetTransform();
@@ -2838,10 +2838,10 @@ namespace PrideRen
 				catch (Exception exp)
 				{
 					LogHelper.WriteDebug(LogSubjects.Debug, exp.Message, exp);
-					throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+					throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
 				}
 				g = Graphics.FromImage(img);
-				TorlafenGraphics graph = new TorlafenGraphics(g);
+				AlfaGraphics graph = new AlfaGraphics(g);
 				SolidBrush b = new SolidBrush(backColor);
 				graph.FillRectangle(b, rect);
 				b.Dispose();
@@ -2881,7 +2881,7 @@ namespace PrideRen
 				var scaledRect = GetMetafileScaledRectangle(rect);
 				mFile = new Metafile(hWnd, scaledRect, MetafileFrameUnit.Pixel);
 				g = Graphics.FromImage(mFile);
-				TorlafenGraphics graph = new TorlafenGraphics(g);
+				AlfaGraphics graph = new AlfaGraphics(g);
 				SolidBrush b = new SolidBrush(gantt.BColor);
 				graph.FillRectangle(b, rect);
 				b.Dispose();
@@ -2899,7 +2899,7 @@ namespace PrideRen
 			return mFile;
 		}
 
-		public void DrawUsingScroll(TorlafenGraphics graph, Size aSize)
+		public void DrawUsingScroll(AlfaGraphics graph, Size aSize)
 		{
 			Rectangle clipRect = new Rectangle(0, 0, aSize.Width, aSize.Height);
 
@@ -2968,7 +2968,7 @@ namespace PrideRen
 		/// the current offset, so the text reads normally inside the flipped chart. The FormatFlags
 		/// change stays on the StringFormat passed in.
 		/// </summary>
-		private void DrawString(TorlafenGraphics graph, String aStr, Font aFont, Brush aBrush, Rectangle aRect, StringFormat aStringFormat)
+		private void DrawString(AlfaGraphics graph, String aStr, Font aFont, Brush aBrush, Rectangle aRect, StringFormat aStringFormat)
 		{
 			Matrix savedMatrix = graph.Transform;
 			try

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using Syncfusion.DocIO.DLS;
 using System;
@@ -10,8 +10,8 @@ namespace PrideRen
 {
     public class GanttPDFExport : PDFExporBase
     {
-        private TorlafenPresentationGanttDiagram _gantt => (_po as TorlafenPresentationGanttDiagram);
-        public GanttPDFExport(TorlafenPresentationGanttDiagram aGantt, string aTitle, string aSubTitle, TorlafenViewSummaryItemArray aViewSummary) :
+        private AlfaPresentationGanttDiagram _gantt => (_po as AlfaPresentationGanttDiagram);
+        public GanttPDFExport(AlfaPresentationGanttDiagram aGantt, string aTitle, string aSubTitle, AlfaViewSummaryItemArray aViewSummary) :
             base(aGantt, aTitle, aSubTitle, aViewSummary)
         { }
 
@@ -35,7 +35,7 @@ namespace PrideRen
             Size aClientSize = new Size((int)UnitConversion.LowResPointsToPixels(clientSizeInLowResolutionPoints.Width), (int)UnitConversion.LowResPointsToPixels(clientSizeInLowResolutionPoints.Height));
             float res = 0;
 
-            TorlafenPresentationGanttDiagram.GanttExportSlicing slicingInfo = _gantt.CalculateExportSlicing(aClientSize, false);
+            AlfaPresentationGanttDiagram.GanttExportSlicing slicingInfo = _gantt.CalculateExportSlicing(aClientSize, false);
             GanttDiagramConverter converter = new GanttDiagramConverter(_gantt);
             converter.DrawSelection = false;
             converter.DrawExpandCollapse = false;

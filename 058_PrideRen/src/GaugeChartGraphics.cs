@@ -6,11 +6,11 @@ using System.Drawing;
 using Newtonsoft.Json.Linq;
 using System.Drawing.Imaging;
 using QuanoLix.Utilities;
-using MibeNor.Model.Response.TorlafenControlModels.Chart;
+using MibeNor.Model.Response.AlfaControlModels.Chart;
 
 namespace PrideRen
 {
-    public class GaugeChartGraphics : TorlafenFusionChartsBusinessGraphicBase
+    public class GaugeChartGraphics : AlfaFusionChartsBusinessGraphicBase
     {
         #region Constructor
         public GaugeChartGraphics() : base()
@@ -125,15 +125,15 @@ namespace PrideRen
             return strFcName;
         }
 
-        public override MibeNor.Model.Response.TorlafenControlModels.Chart.PlainChartModel CreateDevExpressChartModel(int aWidth, int aHeight, bool  bShowTitleAndLegend)
+        public override MibeNor.Model.Response.AlfaControlModels.Chart.PlainChartModel CreateDevExpressChartModel(int aWidth, int aHeight, bool  bShowTitleAndLegend)
         {
             var scheme = presObject?.ModelSource.GuiScheme;
             var fontFamily = presObject?.ModelSource.GuiScheme.AppFontFamily;
-            var fontModel = new MibeNor.Model.Response.TorlafenControlModels.Chart.ChartFontModel
+            var fontModel = new MibeNor.Model.Response.AlfaControlModels.Chart.ChartFontModel
             {
                 Size = 12,
                 Family = string.IsNullOrEmpty(fontFamily) ? null : fontFamily,
-                Color = scheme != null ? TorlafenCore.TorlafenColorTranslator.ToHtmlHex(scheme.AppFontColor) : null,
+                Color = scheme != null ? AlfaCore.AlfaColorTranslator.ToHtmlHex(scheme.AppFontColor) : null,
             };
 
             // Set this so that device specific values use the serialized 'CreateNavigationLinks' values instead of triggering a view modification, which would cache a destination model of the current view instead.
@@ -185,7 +185,7 @@ namespace PrideRen
                     range.StartValue = def.ColorRange.Colors[i].MinValue;
                     range.EndValue = def.ColorRange.Colors[i].MaxValue;
                 }
-                colorhex = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(def.ColorRange.Colors[i].Color);
+                colorhex = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(def.ColorRange.Colors[i].Color);
                 range.Color = "#" + colorhex;
 
 
@@ -277,7 +277,7 @@ namespace PrideRen
                 string strLabel = "";
                 if (!String.IsNullOrEmpty(Points[i].Text))
                 {
-                    strLabel = TorlafenCore.Tr.TranslateMM(Points[i].Text);
+                    strLabel = AlfaCore.Tr.TranslateMM(Points[i].Text);
                 }
                 subValueData.Caption = strLabel;
                 devExSubValueDatas.Add(subValueData);
@@ -287,7 +287,7 @@ namespace PrideRen
             // gauge without points.
             var subvalueIndicatorModel = new SubvalueIndicatorModel
             {
-                Color = "#" + TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(Points[0].Color),
+                Color = "#" + AlfaSvgChartBusinessGraphics.ColorToFusionCharts(Points[0].Color),
                 Text = new TextModel()
             };
 
@@ -461,7 +461,7 @@ namespace PrideRen
                 jashChart["borderAlpha"] = "100";
                 if (def.ChartBorderColor != Color.Empty)
                 {
-                    jashChart["borderColor"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(def.ChartBorderColor);
+                    jashChart["borderColor"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(def.ChartBorderColor);
                 }
             }
             else
@@ -471,7 +471,7 @@ namespace PrideRen
 
             if (def.ChartBackgroundColor != Color.Empty)
             {
-                jashChart["bgColor"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(def.ChartBackgroundColor);
+                jashChart["bgColor"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(def.ChartBackgroundColor);
                 jashChart["bgAlpha"] = "100";
             }
 
@@ -535,7 +535,7 @@ namespace PrideRen
                         var point = points[0];
                         if (point.Color != Color.Empty)
                         {
-                            jashChart["gaugeFillColor"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(point.Color);
+                            jashChart["gaugeFillColor"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(point.Color);
                         }
                     }
                     break;
@@ -546,7 +546,7 @@ namespace PrideRen
                         var point = points[0];
                         if (point.Color != Color.Empty)
                         {
-                            jashChart["cylFillColor"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(point.Color);
+                            jashChart["cylFillColor"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(point.Color);
                         }
                     }
                     break;
@@ -637,7 +637,7 @@ namespace PrideRen
                                     { "type", "text" },
                                     { "font", SanitizeStringForJson(captionAttr.Name) },
                                     { "fontSize", captionAttr.Size.ToString(CultureInfo.InvariantCulture) },
-                                    { "fontColor", TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(captionAttr.Color) },
+                                    { "fontColor", AlfaSvgChartBusinessGraphics.ColorToFusionCharts(captionAttr.Color) },
                                     { "wrap", "1" },
                                     { "wrapWidth", aWidth.ToString(CultureInfo.InvariantCulture) },
                                     { "wrapHeight", captionSize.Height.ToString(CultureInfo.InvariantCulture) },
@@ -669,7 +669,7 @@ namespace PrideRen
 
             if (!anItem.Color.IsEmpty)
             {
-                jashItem["bgColor"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
+                jashItem["bgColor"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
             }
             if (!anItem.Label.IsEmptyOrNull())
             {
@@ -692,7 +692,7 @@ namespace PrideRen
 
             if (!anItem.Color.IsEmpty)
             {
-                jashItem["color"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
+                jashItem["color"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
             }
             AddItemNavigationLink(jashItem, anItem);
             return jashItem;
@@ -705,7 +705,7 @@ namespace PrideRen
         {
             if (!anItem.Reference.IsEmpty || !anItem.View.IsEmptyOrNull())
             {
-                TorlafenBarchartItem barChartItem = new TorlafenBarchartItem(anItem.Value, anItem.Reference);
+                AlfaBarchartItem barChartItem = new AlfaBarchartItem(anItem.Value, anItem.Reference);
                 barChartItem.Text = SanitizeStringForJson(anItem.Label);
                 barChartItem.View = anItem.View;
                 AddFusionChartLinkJsonProperty(aJsonObject, barChartItem);
@@ -733,7 +733,7 @@ namespace PrideRen
             }
             // The colour is converted even when empty because the marker branch below always
             // writes it.
-            string strColor = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
+            string strColor = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
             if (!anItem.Color.IsEmpty)
             {
                 jashItem["color"] = strColor;
@@ -784,7 +784,7 @@ namespace PrideRen
             }
             if (anItem.Color != Color.Empty)
             {
-                jashItem["code"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
+                jashItem["code"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
             }
             if (anItem.Caption.HasContent())
             {

@@ -5,7 +5,7 @@ using System.Collections;
 using System.Xml;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObveVo;
 
 namespace PrideRen
@@ -373,7 +373,7 @@ namespace PrideRen
     /// One set of colour bands. In XML it is a ColorRange element with attributes and
     /// ColorRangeItem children.
     /// </summary>
-    public class ChartColorRange : ITorlafenXmlSerializable
+    public class ChartColorRange : IAlfaXmlSerializable
     {
         public const string XMLTAG = "ColorRange";
         public string XmlElementTag { get { return XMLTAG; } }
@@ -542,7 +542,7 @@ namespace PrideRen
                     {
                         // StartColor is read with TorlafenColorTranslator to match ToHtml in
                         // WriteXml. Item colours use System.Drawing.ColorTranslator.
-                        this.startColor = TorlafenColorTranslator.FromHtml(reader.Value);
+                        this.startColor = AlfaColorTranslator.FromHtml(reader.Value);
                     }
                     catch (Exception ex)
                     {
@@ -596,7 +596,7 @@ namespace PrideRen
         /// defaults, so ReadXml leaves those fields at their constructor values and a save/load
         /// round trip keeps them unset.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(ChartColorRange.XMLTAG);
             writer.WriteAttributeString("Type", this.type.ToString());
@@ -613,7 +613,7 @@ namespace PrideRen
                 writer.WriteAttributeString("EndLabel", this.endLabel);
             }
             if (this.StartColor != Color.Empty)
-                writer.WriteAttributeString("StartColor", TorlafenColorTranslator.ToHtml(this.startColor));
+                writer.WriteAttributeString("StartColor", AlfaColorTranslator.ToHtml(this.startColor));
             // Items are written in list order, and ReadXml appends them back in that same order.
             for (int i = 0; i < colors.Count; ++i)
                 ((ChartColorRangeItem)(colors[i])).WriteXml(writer);
@@ -879,7 +879,7 @@ namespace PrideRen
         /// Alpha is always written, even at its default. The other attributes are written only when
         /// set or non-empty.
         /// </summary>
-        protected virtual void WriteAttributes(TorlafenXmlWriter writer)
+        protected virtual void WriteAttributes(AlfaXmlWriter writer)
         {
             if (this.caption != "")
                 writer.WriteAttributeString("Caption", this.caption);
@@ -896,7 +896,7 @@ namespace PrideRen
     /// <summary>
     /// A single colour band written as a ColorRangeItem element. It uses only the base attributes.
     /// </summary>
-    public class ChartColorRangeItem : ChartDecorationBase, ITorlafenXmlSerializable
+    public class ChartColorRangeItem : ChartDecorationBase, IAlfaXmlSerializable
     {
         public const string XMLTAG = "ColorRangeItem";
         public string XmlElementTag { get { return XMLTAG; } }
@@ -929,7 +929,7 @@ namespace PrideRen
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(ChartColorRangeItem.XMLTAG);
             this.WriteAttributes(writer);
@@ -997,7 +997,7 @@ namespace PrideRen
     /// A marker on the gauge, written as a TrendPoint element. It adds a Type attribute to the base
     /// attributes.
     /// </summary>
-    public class GaugeChartTrendPoint : ChartDecorationBase, ITorlafenXmlSerializable
+    public class GaugeChartTrendPoint : ChartDecorationBase, IAlfaXmlSerializable
     {
         public const string XMLTAG = "TrendPoint";
         public string XmlElementTag { get { return XMLTAG; } }
@@ -1069,14 +1069,14 @@ namespace PrideRen
             }
         }
 
-        protected override void WriteAttributes(TorlafenXmlWriter writer)
+        protected override void WriteAttributes(AlfaXmlWriter writer)
         {
             // Attribute order does not matter on reading, since ReadAttribute matches by name.
             writer.WriteAttributeString("Type", this.type.ToString());
             base.WriteAttributes(writer);
         }
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(GaugeChartTrendPoint.XMLTAG);
             this.WriteAttributes(writer);

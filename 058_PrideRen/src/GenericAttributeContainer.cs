@@ -2,7 +2,7 @@ using System;
 using System.Text;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Drawing;
 
 namespace PrideRen
@@ -330,7 +330,7 @@ namespace PrideRen
             GenericAttribute va;
             if (this.techDict.TryGetValue(aName, out va))
             {
-                TorlafenDataSet ds = va.ControlInfo as TorlafenDataSet;
+                AlfaDataSet ds = va.ControlInfo as AlfaDataSet;
                 string val = this.GetNativeValue(ds, aValue);
                 
 				va.SetStringEnum(val);
@@ -347,7 +347,7 @@ namespace PrideRen
             GenericAttribute va;
             if (this.techDict.TryGetValue(aName, out va))
             {
-                TorlafenDataSet ds = va.ControlInfo as TorlafenDataSet;
+                AlfaDataSet ds = va.ControlInfo as AlfaDataSet;
                 if (ds != null)
                 {
                     res = this.GetTranslatedValue(ds, va.GetStringEnum());
@@ -360,21 +360,21 @@ namespace PrideRen
 	    /// Maps a stored datum to its translation. The first defined row wins, and the datum is
 	    /// returned unchanged when there is no match or no translation.
 	    /// </summary>
-	    string GetTranslatedValue(TorlafenDataSet ds, string aValue)	
+	    string GetTranslatedValue(AlfaDataSet ds, string aValue)	
 		{
-			if (TorlafenDataSet.IsNullOrEmpty(ds)) {return aValue;}
+			if (AlfaDataSet.IsNullOrEmpty(ds)) {return aValue;}
 
 			if (ds.ValueTypes == null || ds.ValueTypes.Length == 0) {return aValue;}
 			// Only datasets whose first column is a string are translated; any other data set
 			// passes the value through.
-			if (ds.ValueTypes[0] != TorlafenValueType.AVT_STRING) {return aValue;}
+			if (ds.ValueTypes[0] != AlfaValueType.AVT_STRING) {return aValue;}
 
 
 			for (int i=0;i<ds.Count;i++)
 			{
 				// Only column 0 of each row is used. The result is dereferenced without a null
 				// check, so column 0 must hold a TorlafenStrValue.
-				TorlafenStrValue val = ds[i][0]	as TorlafenStrValue;
+				AlfaStrValue val = ds[i][0]	as AlfaStrValue;
 				if (val.Defined())
 				{
 					if (val.Datum== aValue)
@@ -397,17 +397,17 @@ namespace PrideRen
         /// Inverse of GetTranslatedValue. If two rows share a translation, the first row's datum is
         /// returned.
         /// </summary>
-        string GetNativeValue(TorlafenDataSet ds, string aTransValue)
+        string GetNativeValue(AlfaDataSet ds, string aTransValue)
 		{
-			if (TorlafenDataSet.IsNullOrEmpty(ds)) {return aTransValue;}
+			if (AlfaDataSet.IsNullOrEmpty(ds)) {return aTransValue;}
 
 			if (ds.ValueTypes == null || ds.ValueTypes.Length == 0) {return aTransValue;}
-			if (ds.ValueTypes[0] != TorlafenValueType.AVT_STRING) {return aTransValue;}
+			if (ds.ValueTypes[0] != AlfaValueType.AVT_STRING) {return aTransValue;}
 
 
 			for (int i=0;i<ds.Count;i++)
 			{
-				TorlafenStrValue val = ds[i][0]	as TorlafenStrValue;
+				AlfaStrValue val = ds[i][0]	as AlfaStrValue;
 				if (val.Defined())
 				{
 					
@@ -434,18 +434,18 @@ namespace PrideRen
         /// otherwise its datum. Undefined rows are skipped, so list positions can differ from
         /// dataset row indexes.
         /// </summary>
-        public TorlafenStrArray GetCollection(TorlafenDataSet ds)
+        public AlfaStrArray GetCollection(AlfaDataSet ds)
         {
-            TorlafenStrArray res = new TorlafenStrArray();
-            if (TorlafenDataSet.IsNullOrEmpty(ds)) { return res; }
+            AlfaStrArray res = new AlfaStrArray();
+            if (AlfaDataSet.IsNullOrEmpty(ds)) { return res; }
 
             if (ds.ValueTypes == null || ds.ValueTypes.Length == 0) { return res; }
-            if (ds.ValueTypes[0] != TorlafenValueType.AVT_STRING) { return res; }
+            if (ds.ValueTypes[0] != AlfaValueType.AVT_STRING) { return res; }
 
 
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenStrValue val = ds[i][0] as TorlafenStrValue;
+                AlfaStrValue val = ds[i][0] as AlfaStrValue;
                 if (val.Defined())
                 {
                     string k = val.Datum;

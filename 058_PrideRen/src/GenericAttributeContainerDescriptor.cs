@@ -1,6 +1,6 @@
 using System;
 
-using TorlafenCore;
+using AlfaCore;
 using System.ComponentModel;
 using MibeNor;
 using QuanoLix;
@@ -11,11 +11,11 @@ namespace PrideRen
 	/// Adds pick-list support to a grid object descriptor when the described object is a
 	/// GenericAttributeContainer; for other objects it keeps the base behavior.
 	/// </summary>
-	public class GenericAttributeContainerDescriptor:TorlafenObjDescriptor
+	public class GenericAttributeContainerDescriptor:AlfaObjDescriptor
 	{
 
         GenericAttributeContainer attrs;
-        public GenericAttributeContainerDescriptor(ITorlafenPropertyGrid aGrid, object anObject, string aCaption, string aTemplate)
+        public GenericAttributeContainerDescriptor(IAlfaPropertyGrid aGrid, object anObject, string aCaption, string aTemplate)
 				:base(aGrid,anObject,aCaption,aTemplate)
 			{
                 // attrs is null for objects that are not containers, and every override then falls
@@ -24,7 +24,7 @@ namespace PrideRen
 			}
 
 
-		public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+		public override bool HasMemberCollection(AlfaMemberDescriptor md)
 		{
 			
 			if (attrs != null)
@@ -43,7 +43,7 @@ namespace PrideRen
 		}	
 
 
-		public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+		public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 		{
 			
 			if (attrs != null)
@@ -61,7 +61,7 @@ namespace PrideRen
 			return base.IsMemberCollectionExclusive(md);
 		}
 
-		public override System.ComponentModel.TypeConverter.StandardValuesCollection  GetMemberCollection(TorlafenMemberDescriptor md)
+		public override System.ComponentModel.TypeConverter.StandardValuesCollection  GetMemberCollection(AlfaMemberDescriptor md)
 		{
 
 			if (attrs != null)
@@ -72,9 +72,9 @@ namespace PrideRen
 					if (va.Type == AttributeType.StringCollection
                         || va.Type == AttributeType.StringCollectionExclusive)
 					{
-                        if (va.ControlInfo != null && va.ControlInfo is TorlafenDataSet)
+                        if (va.ControlInfo != null && va.ControlInfo is AlfaDataSet)
 						{
-							TorlafenStrArray coll = attrs.GetCollection(va.ControlInfo as TorlafenDataSet);
+							AlfaStrArray coll = attrs.GetCollection(va.ControlInfo as AlfaDataSet);
 							// An empty list falls back to the base collection instead of offering
 							// the grid no choices.
 							if (coll.Count > 0)

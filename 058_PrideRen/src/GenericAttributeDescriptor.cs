@@ -1,7 +1,7 @@
 using System;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -9,11 +9,11 @@ namespace PrideRen
     /// Exposes one GenericAttribute of the owner's object as an editable member. Its value type and
     /// editing style come from the attribute's type.
     /// </summary>
-    public class GenericAttributeDescriptor : TorlafenMemberDescriptor
+    public class GenericAttributeDescriptor : AlfaMemberDescriptor
     {
         private GenericAttribute attr;
 
-        public GenericAttributeDescriptor(ITorlafenObjDescriptor anOwner, string anId, string aGetter, GenericAttribute anAttr)
+        public GenericAttributeDescriptor(IAlfaObjDescriptor anOwner, string anId, string aGetter, GenericAttribute anAttr)
             : base(anOwner, anId, aGetter)
         {
             attr = anAttr;
@@ -25,7 +25,7 @@ namespace PrideRen
 
         protected void CreateMemberAttribute()
         {
-            attribute = new TorlafenDMemberAttribute(attr.Name, attr.TechName);
+            attribute = new AlfaDMemberAttribute(attr.Name, attr.TechName);
             // An empty, whitespace-only or "Common" group is replaced by the translated "Common",
             // so all of these land in one category.
             attribute.Group = !String.IsNullOrWhiteSpace(attr.Group) && attr.Group != "Common"? attr.Group :  Tr.Translate("Common");
@@ -44,7 +44,7 @@ namespace PrideRen
 
                     attribute.HasPicture = true;
                     attribute.EditStyle = "DropDown";
-                    attribute.DesignEditorType = TorlafenPropGridEditorTypes.etDropDownList;
+                    attribute.DesignEditorType = AlfaPropGridEditorTypes.etDropDownList;
 
                     break;
             }
@@ -105,7 +105,7 @@ namespace PrideRen
             {
 
                 if (attr.isReadOnly) return false;
-                return (attr.Type != TorlafenCore.AttributeType.text_html) && (attr.Type != TorlafenCore.AttributeType.dictionary);
+                return (attr.Type != AlfaCore.AttributeType.text_html) && (attr.Type != AlfaCore.AttributeType.dictionary);
             }
             set
             {
@@ -116,37 +116,37 @@ namespace PrideRen
         /// Only boolean, color and date_time map to non-string types. Every other attribute type,
         /// including ones not listed, is edited as a string.
         /// </summary>
-        private static System.Type GetPropertyType(TorlafenCore.GenericAttribute anAttr)
+        private static System.Type GetPropertyType(AlfaCore.GenericAttribute anAttr)
         {
             System.Type retVal = typeof(string);
             switch (anAttr.Type)
             {
-                case TorlafenCore.AttributeType.boolean:
+                case AlfaCore.AttributeType.boolean:
                     retVal = typeof(bool);
                     break;
-                case TorlafenCore.AttributeType.color:
+                case AlfaCore.AttributeType.color:
                     retVal = typeof(System.Drawing.Color);
                     break;
-                case TorlafenCore.AttributeType.date_time:
+                case AlfaCore.AttributeType.date_time:
                     retVal = typeof(System.DateTime);
                     break;
-                case TorlafenCore.AttributeType.decimal_number:
+                case AlfaCore.AttributeType.decimal_number:
                     retVal = typeof(string);
                     break;
-                case TorlafenCore.AttributeType.diapason:
+                case AlfaCore.AttributeType.diapason:
                     retVal = typeof(string);
                     break;
-                case TorlafenCore.AttributeType.flag:
-                case TorlafenCore.AttributeType.obj_id:
-                case TorlafenCore.AttributeType.string_list:
+                case AlfaCore.AttributeType.flag:
+                case AlfaCore.AttributeType.obj_id:
+                case AlfaCore.AttributeType.string_list:
                     retVal = typeof(string);
                     break;
-                case TorlafenCore.AttributeType.text_html:
+                case AlfaCore.AttributeType.text_html:
                     retVal = typeof(string);
                     break;
-                case TorlafenCore.AttributeType.dictionary:
-                case TorlafenCore.AttributeType.text_blue:
-                case TorlafenCore.AttributeType.text_red:
+                case AlfaCore.AttributeType.dictionary:
+                case AlfaCore.AttributeType.text_blue:
+                case AlfaCore.AttributeType.text_red:
                     retVal = typeof(string);
                     break;
             }

@@ -7,7 +7,7 @@ using System.Collections;
 using System.Globalization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 
 namespace PrideRen
@@ -17,9 +17,9 @@ namespace PrideRen
 	/// descriptor keyed by its dictionary key, and methods are not supported.
 	/// </summary>
 	public class GenericAttributeDictionaryDescriptor : GenericAttributeContainer,
-		ITorlafenObjDescriptor
+		IAlfaObjDescriptor
 	{
-		protected ITorlafenPropertyGrid grid;
+		protected IAlfaPropertyGrid grid;
 		
 		protected PropertyDescriptorCollection p_members = null;
 		protected PropertyDescriptorCollection p_methods = null;
@@ -29,7 +29,7 @@ namespace PrideRen
 		/// Member descriptors are built once here, so attributes added to the dictionary later do
 		/// not appear until CreateMemberDescriptors is called again.
 		/// </summary>
-		public GenericAttributeDictionaryDescriptor(ITorlafenPropertyGrid aGrid,GenericAttributeDictionary aTechDict):base(aTechDict)
+		public GenericAttributeDictionaryDescriptor(IAlfaPropertyGrid aGrid,GenericAttributeDictionary aTechDict):base(aTechDict)
 			{
 				grid = aGrid;
 				CreateMemberDescriptors();
@@ -40,7 +40,7 @@ namespace PrideRen
 		/// Returning false means the grid gets no substitute display value and shows the member
 		/// value as it is.
 		/// </summary>
-		public virtual bool GetDisplayMemberValue(TorlafenObjPropDescriptor pd,object val,out object displayVal)
+		public virtual bool GetDisplayMemberValue(AlfaObjPropDescriptor pd,object val,out object displayVal)
 		{
 			displayVal = null;
 			return false;
@@ -85,11 +85,11 @@ namespace PrideRen
 		/// Linear search by Id. p_members must already be built, because a null collection throws
 		/// here.
 		/// </summary>
-		public TorlafenMemberDescriptor FindMemberById(string anId)
+		public AlfaMemberDescriptor FindMemberById(string anId)
 		{
 			for (int i=0;i<p_members.Count;i++)
 			{
-				TorlafenMemberDescriptor md = (TorlafenMemberDescriptor)(p_members[i]);
+				AlfaMemberDescriptor md = (AlfaMemberDescriptor)(p_members[i]);
 				if (md.Id == anId) {return md;}
 			}
 			return null;	
@@ -97,7 +97,7 @@ namespace PrideRen
 		
 		
 		
-		public TorlafenMethodDescriptor FindMethodById(string aPropID)
+		public AlfaMethodDescriptor FindMethodById(string aPropID)
 		{
 			return null;
 
@@ -128,7 +128,7 @@ namespace PrideRen
 		/// For example, "2" selects element 1 of GetMemberCollection. A non-numeric string throws
 		/// FormatException, and "0" or a value beyond the list is out of range.
 		/// </summary>
-		public object GetStringValue(TorlafenMemberDescriptor md,string aNewVal,bool bEditable)
+		public object GetStringValue(AlfaMemberDescriptor md,string aNewVal,bool bEditable)
 		{
 			object strval;
 			// IsMemberCollectionExclusive returns the same result as HasMemberCollection here, so
@@ -155,23 +155,23 @@ namespace PrideRen
 		/// <summary>
 		/// Same search as FindMemberById, but matching ProgName instead of Id.
 		/// </summary>
-		public TorlafenMemberDescriptor FindMember(string aName)
+		public AlfaMemberDescriptor FindMember(string aName)
 		{	
 			for (int i=0;i<p_members.Count;i++)
 			{
-				TorlafenMemberDescriptor md = (TorlafenMemberDescriptor)(p_members[i]);
+				AlfaMemberDescriptor md = (AlfaMemberDescriptor)(p_members[i]);
 				if (md.ProgName == aName) {return md;}
 			}
 			return null;	
 		}
 
-		public ITorlafenDesignLightInfo DesignLightInfo
+		public IAlfaDesignLightInfo DesignLightInfo
 		{
 			get {return null;}
 			set {}
 		}
 
-		public bool ChildChanged(string aFullName, TorlafenObjPropDescriptor md, object aVal)
+		public bool ChildChanged(string aFullName, AlfaObjPropDescriptor md, object aVal)
 		{
 			return false;
 		}
@@ -198,7 +198,7 @@ namespace PrideRen
 		/// The change is always reported as accepted; any failure comes from SetValueInternal
 		/// itself.
 		/// </summary>
-		public bool ChangeMember(TorlafenMemberDescriptor md,object aVal)
+		public bool ChangeMember(AlfaMemberDescriptor md,object aVal)
 		{
 
 			md.SetValueInternal(aVal);
@@ -206,18 +206,18 @@ namespace PrideRen
 		
 		}
 
-		public void CallOnMemberChangeEvent(TorlafenObjPropDescriptor fd, object oldValue, object aNewValue)
+		public void CallOnMemberChangeEvent(AlfaObjPropDescriptor fd, object oldValue, object aNewValue)
 		{
 
 		}
 
 
-		public ITorlafenPropertyGrid Grid
+		public IAlfaPropertyGrid Grid
 		{
-			get {return (ITorlafenPropertyGrid)grid;}
+			get {return (IAlfaPropertyGrid)grid;}
 		}
 
-		public bool ChangeMethod(TorlafenMethodDescriptor md,object aVal)
+		public bool ChangeMethod(AlfaMethodDescriptor md,object aVal)
 		{
 			
 
@@ -225,12 +225,12 @@ namespace PrideRen
 
 		}
 
-		public void CallOnMethodChangeEvent(TorlafenObjPropDescriptor fd)
+		public void CallOnMethodChangeEvent(AlfaObjPropDescriptor fd)
 		{
 
 		}
 
-		public bool HasMemberCollection(TorlafenMemberDescriptor md)
+		public bool HasMemberCollection(AlfaMemberDescriptor md)
 		{
 				GenericAttribute av;
 				// Lookup uses md.Name, which is the dictionary key, because the constructor passes
@@ -246,7 +246,7 @@ namespace PrideRen
 			return false;
 		}
 
-		public bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+		public bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 		{
            
             GenericAttribute av;
@@ -267,20 +267,20 @@ namespace PrideRen
 		/// Always returns a collection and never null; it is empty when the attribute is missing,
 		/// is not a pick-list, or has no TorlafenDataSet as ControlInfo.
 		/// </summary>
-		public System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+		public System.ComponentModel.TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
 		{
 
 
-			TorlafenStrArray coll = new TorlafenStrArray();
+			AlfaStrArray coll = new AlfaStrArray();
             GenericAttribute av;
             if (techDict.TryGetValue(md.Name, out av))
             {
                 if (av.Type == AttributeType.StringCollection ||
                     av.Type == AttributeType.StringCollectionExclusive)
                 {
-                    if (av.ControlInfo != null && av.ControlInfo is TorlafenDataSet)
+                    if (av.ControlInfo != null && av.ControlInfo is AlfaDataSet)
                     {
-                        coll = this.GetCollection(av.ControlInfo as TorlafenDataSet);
+                        coll = this.GetCollection(av.ControlInfo as AlfaDataSet);
 
                         return new TypeConverter.StandardValuesCollection(coll);
 
@@ -296,12 +296,12 @@ namespace PrideRen
 			return new TypeConverter.StandardValuesCollection(coll);
 		}
 
-		public object ConvertMemberFrom(TorlafenMemberDescriptor md,System.Globalization.CultureInfo ci, object val)
+		public object ConvertMemberFrom(AlfaMemberDescriptor md,System.Globalization.CultureInfo ci, object val)
 		{
 			return val;
 		}
 
-		public object ConvertMemberTo(TorlafenMemberDescriptor md,System.Globalization.CultureInfo ci, object val,Type aType)
+		public object ConvertMemberTo(AlfaMemberDescriptor md,System.Globalization.CultureInfo ci, object val,Type aType)
 		{
 			return val;
 		}
@@ -311,7 +311,7 @@ namespace PrideRen
 			return false;
 		}
 
-		public void CallOnMemberChangeEvent(ITorlafenObjDescriptor od, TorlafenDEventArgs earg)
+		public void CallOnMemberChangeEvent(IAlfaObjDescriptor od, AlfaDEventArgs earg)
 		{
 
 		}
@@ -342,45 +342,45 @@ namespace PrideRen
 			}
 		}
 
-		public ITorlafenObjDescriptor Parent
+		public IAlfaObjDescriptor Parent
 		{
 			get {return null;}
 			set{}
 		}
 
-		public System.Collections.IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList attrArray)
+		public System.Collections.IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList attrArray)
 		{
 			return null;
 		}
 
-		public object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, System.Collections.IList resArray)
+		public object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, System.Collections.IList resArray)
 		{
 			return null;
 		}
 
-		public  TorlafenStrArray GetObjectsForSelector(TorlafenObjPropDescriptor pd)
+		public  AlfaStrArray GetObjectsForSelector(AlfaObjPropDescriptor pd)
 		{
 			return null;
 		}
 
-		public  object GetObjectForEditor(TorlafenObjPropDescriptor pd, object iniObject)
+		public  object GetObjectForEditor(AlfaObjPropDescriptor pd, object iniObject)
 		{
 			return null;
 		}
 
-		public  object SetObjectFromEditor(TorlafenObjPropDescriptor pd,object edObject)
+		public  object SetObjectFromEditor(AlfaObjPropDescriptor pd,object edObject)
 		{
 			return null;
 		}
 
 		
 
-		public void ValidateMember(TorlafenMemberDescriptor md, object aVal)
+		public void ValidateMember(AlfaMemberDescriptor md, object aVal)
 		{
 
 		}
 
-		public string GetChangeMemberPrompt(TorlafenMemberDescriptor md)
+		public string GetChangeMemberPrompt(AlfaMemberDescriptor md)
 		{
 			return "";
 		}

@@ -4,9 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataQualityRules;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.DataQualityRules;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.Infrastructure;
 using MibeNor.ResourceProviders;
 using Newtonsoft.Json.Linq;
@@ -14,11 +14,11 @@ using QuanoLix.Cryptography;
 using QuanoLix.Utilities;
 using PrideRen.Helpers;
 using System.Threading;
-using TorlafenCore.TorlafenProjectCommand.Worksets.WorksetItems;
+using AlfaCore.AlfaProjectCommand.Worksets.WorksetItems;
 using PrideRen.InplaceEditing;
 using PrideRen.Model;
 
-using PROPERTY = TorlafenCore.TorlafenClass.PROPERTY;
+using PROPERTY = AlfaCore.AlfaClass.PROPERTY;
 
 #endregion
 
@@ -27,13 +27,13 @@ namespace PrideRen {
   /// This class is used to handle injected services for the ASP.NetCore Middleware version of WebApplication.
   /// </summary>
   public class GenericInlineEditHelper {
-    private TorlafenPresentationManager pm => _pmAccessor.PresentationManager;
+    private AlfaPresentationManager pm => _pmAccessor.PresentationManager;
 
-    private TorlafenModelSource ms => _msAccessor.UserModelSource;
+    private AlfaModelSource ms => _msAccessor.UserModelSource;
 
-    private TorlafenContext cntx => _msAccessor.UserModelSource.Context;
+    private AlfaContext cntx => _msAccessor.UserModelSource.Context;
 
-    private readonly ITorlafenPresentationManagerAccessor _pmAccessor;
+    private readonly IAlfaPresentationManagerAccessor _pmAccessor;
     private readonly IUserSessionModelSourceAccessor _msAccessor;
     private readonly IUploadDownloadFileStorageProvider _storageProvider;
     private readonly ValueFieldFactoryHelper _valueFielHelper;
@@ -45,7 +45,7 @@ namespace PrideRen {
       public const string Status = "Status";
     }
 
-    public GenericInlineEditHelper(ITorlafenPresentationManagerAccessor pmAccessor, IUploadDownloadFileStorageProvider storageProvider, IUserSessionModelSourceAccessor msAccessor, ValueFieldFactoryHelper valueFielHelper, PropertyRangeHelper propertyRangeHelper) {
+    public GenericInlineEditHelper(IAlfaPresentationManagerAccessor pmAccessor, IUploadDownloadFileStorageProvider storageProvider, IUserSessionModelSourceAccessor msAccessor, ValueFieldFactoryHelper valueFielHelper, PropertyRangeHelper propertyRangeHelper) {
       _pmAccessor = pmAccessor;
       _storageProvider = storageProvider;
       _valueFielHelper = valueFielHelper;
@@ -63,9 +63,9 @@ namespace PrideRen {
     /// <returns></returns>
     public (string errorMessage, IList<int>? selectedIndices) SetNewValueFromClientData(JToken jTok,
                                                                                         UpdatedValuesExtractorHelper extractorHelper,
-                                                                                        TorlafenValue aVal,
-                                                                                        TorlafenValue aNewVal,
-                                                                                        TorlafenDataSet aRange,
+                                                                                        AlfaValue aVal,
+                                                                                        AlfaValue aNewVal,
+                                                                                        AlfaDataSet aRange,
                                                                                         InplaceEditChoicePresentationStyle? chStyle,
                                                                                         Func<bool> getIsNullableBoolean) {
 
@@ -73,7 +73,7 @@ namespace PrideRen {
       IList<int>? selectedIndices = null;
       var msg = "";
 
-      void SetValueFromRangeSelection(TorlafenDataSet range) {
+      void SetValueFromRangeSelection(AlfaDataSet range) {
         // The client may send item ids that are shifted against range indices, e.g. id 5 with
         // offset 1 selects range row 4. A missing offset means 0.
         var indexOffset = (int?)jTok["indexToItemIdOffset"] ?? 0;
@@ -84,7 +84,7 @@ namespace PrideRen {
       if (aRange != null) {
         SetValueFromRangeSelection(aRange);
       }
-      else if (aVal.Type == TorlafenValueType.VT_BOOLEAN && _valueFielHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo) {
+      else if (aVal.Type == AlfaValueType.VT_BOOLEAN && _valueFielHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo) {
         var range = ms.Context.CreateStringDataSet(_valueFielHelper.GetBooleanRange(getIsNullableBoolean()), false);
         SetValueFromRangeSelection(range);
         // The combo range is built only for this call, so its indices mean nothing to the caller
@@ -97,10 +97,10 @@ namespace PrideRen {
         msg = ValidateNewValue(aVal.Type, jv);
 
         switch (aVal.Type) {
-          case TorlafenValueType.VT_ENUM:
-          case TorlafenValueType.VT_ENUMARRAY:
+          case AlfaValueType.VT_ENUM:
+          case AlfaValueType.VT_ENUMARRAY:
             break;
-          case TorlafenValueType.VT_BOOLEAN:
+          case AlfaValueType.VT_BOOLEAN:
             if (jv.Type == JTokenType.Boolean) {
               aNewVal.Set((bool)jv);
             }
@@ -117,17 +117,17 @@ namespace PrideRen {
             }
 
             break;
-          case TorlafenValueType.VT_LONGSTRING:
-          case TorlafenValueType.VT_EMAIL:
-          case TorlafenValueType.VT_URL:
-          case TorlafenValueType.VT_STRING: {
+          case AlfaValueType.VT_LONGSTRING:
+          case AlfaValueType.VT_EMAIL:
+          case AlfaValueType.VT_URL:
+          case AlfaValueType.VT_STRING: {
               var value = ((string?)jv) ?? string.Empty;
               // Trailing blanks are dropped, leading ones are kept here; the text update later
               // trims both ends before storing.
               aNewVal.Set(value.TrimEnd());
             }
             break;
-          case TorlafenValueType.VT_INT: {
+          case AlfaValueType.VT_INT: {
 
               if (jv.Type == JTokenType.Integer) {
                 aNewVal.Set((int)jv);
@@ -142,7 +142,7 @@ namespace PrideRen {
             }
 
             break;
-          case TorlafenValueType.VT_FLOAT:
+          case AlfaValueType.VT_FLOAT:
             if (jv.Type == JTokenType.Float) {
               aNewVal.Set((double)jv);
             }
@@ -152,9 +152,9 @@ namespace PrideRen {
             }
 
             break;
-          case TorlafenValueType.VT_DATE:
-          case TorlafenValueType.VT_ABSTIME:
-          case TorlafenValueType.VT_TIMESTAMP:
+          case AlfaValueType.VT_DATE:
+          case AlfaValueType.VT_ABSTIME:
+          case AlfaValueType.VT_TIMESTAMP:
 
 
             // A missing value or an empty date string leaves the new value as it came in, so these
@@ -180,14 +180,14 @@ namespace PrideRen {
             }
 
             break;
-          case TorlafenValueType.VT_REFERENCE: {
+          case AlfaValueType.VT_REFERENCE: {
 
               // The client may send one id or an array of ids; only the first array item is used.
-              var refV = new TorlafenReference(jv.Type == JTokenType.String ? jv.ToObject<string>() : jv.ToObject<string[]>().FirstOrDefault());
+              var refV = new AlfaReference(jv.Type == JTokenType.String ? jv.ToObject<string>() : jv.ToObject<string[]>().FirstOrDefault());
               aNewVal.Set(refV);
             }
             break;
-          case TorlafenValueType.VT_REFIMAGE: {
+          case AlfaValueType.VT_REFIMAGE: {
               var jvstr = jv.Type == JTokenType.String ? jv.ToObject<string>() : jv.ToObject<string[]>().FirstOrDefault();
 
               // An empty picture reference leaves the new value untouched rather than clearing it.
@@ -195,20 +195,20 @@ namespace PrideRen {
                 break;
               }
 
-              var aRef = new TorlafenReference(jvstr);
+              var aRef = new AlfaReference(jvstr);
 
-              if (!TorlafenReference.IsNullOrEmpty(aRef)) {
+              if (!AlfaReference.IsNullOrEmpty(aRef)) {
                 var img = ms.GetRefImage(aRef);
                 aNewVal.Set(img);
               }
               else {
-                aNewVal.Set(new TorlafenRefImage(aRef));
+                aNewVal.Set(new AlfaRefImage(aRef));
               }
 
 
             }
             break;
-          case TorlafenValueType.VT_PICTURE: {
+          case AlfaValueType.VT_PICTURE: {
               // Pictures arrive as an uploaded file id on the event, not in the JSON value. With
               // no file id the picture is cleared.
               var refId = extractorHelper.ev.FileIDs?.FirstOrDefault();
@@ -221,7 +221,7 @@ namespace PrideRen {
               // The upload is limited to 1024 * 100 bytes, i.e. 100 KB.
               var picTypeAndFileInfo = extractorHelper.storageProvider.ValidateAndParsePictureFileDownloadData(refId, 1024 * 100);
               var picType = picTypeAndFileInfo.picType;
-              var img = new TorlafenImage(picTypeAndFileInfo.fileInfo) {
+              var img = new AlfaImage(picTypeAndFileInfo.fileInfo) {
                 SubType = picType
               };
 
@@ -229,19 +229,19 @@ namespace PrideRen {
             }
 
             break;
-          case TorlafenValueType.VT_REFSTRARRAY: {
+          case AlfaValueType.VT_REFSTRARRAY: {
               var jvstrArr = jv.ToObject<string[]>();
-              var aryDataVal = new TorlafenRefArray();
+              var aryDataVal = new AlfaRefArray();
               // Empty references are filtered out before the images are looked up, so an all-empty
               // array gives an empty set.
-              aryDataVal.AddRange(jvstrArr.Select(v => new TorlafenReference(v)).Where(v => !TorlafenReference.IsNullOrEmpty(v)).Select(v => ms.GetRefImage(v)).ToArray());
+              aryDataVal.AddRange(jvstrArr.Select(v => new AlfaReference(v)).Where(v => !AlfaReference.IsNullOrEmpty(v)).Select(v => ms.GetRefImage(v)).ToArray());
               aNewVal.Set(aryDataVal);
             }
             break;
-          case TorlafenValueType.VT_REFIMAGEARRAY: {
+          case AlfaValueType.VT_REFIMAGEARRAY: {
               var jvstrArr = jv.ToObject<string[]>();
-              var aryDataVal = new TorlafenRefImageArray();
-              aryDataVal.AddRange(jvstrArr.Select(v => new TorlafenReference(v)).Where(v => !TorlafenReference.IsNullOrEmpty(v)).Select(v => ms.GetRefImage(v)).ToArray());
+              var aryDataVal = new AlfaRefImageArray();
+              aryDataVal.AddRange(jvstrArr.Select(v => new AlfaReference(v)).Where(v => !AlfaReference.IsNullOrEmpty(v)).Select(v => ms.GetRefImage(v)).ToArray());
               aNewVal.Set(aryDataVal);
             }
             break;
@@ -254,7 +254,7 @@ namespace PrideRen {
       return (msg, selectedIndices);
     }
 
-    public void SetValueFromRange(TorlafenValue aNewVal, TorlafenDataSet aRange, IList<int>? aSelectedIndices, bool isMultiSelect) {
+    public void SetValueFromRange(AlfaValue aNewVal, AlfaDataSet aRange, IList<int>? aSelectedIndices, bool isMultiSelect) {
       aNewVal.Clear();
       // Callers pass the indices from the client, so this method expects a non-null list; an empty
       // list leaves the value cleared.
@@ -267,11 +267,11 @@ namespace PrideRen {
       var row = aRange[aSelectedIndices[0]];
       var value = row[0];
 
-      if (aNewVal.Type == TorlafenValueType.VT_REFERENCE) {
+      if (aNewVal.Type == AlfaValueType.VT_REFERENCE) {
         aNewVal.Set(row.Reference);
       }
-      else if (aNewVal.Type == TorlafenValueType.VT_REFIMAGE) {
-        TorlafenRefImage refImg = new TorlafenRefImage(row.Reference, value.ToString());
+      else if (aNewVal.Type == AlfaValueType.VT_REFIMAGE) {
+        AlfaRefImage refImg = new AlfaRefImage(row.Reference, value.ToString());
         aNewVal.Set(refImg);
       }
       else {
@@ -280,8 +280,8 @@ namespace PrideRen {
             var s = aRange[anIndex][0].ToString();
             return s.IsEmptyOrNull() && anIndex == 0 ? null : s;
           }).Where(s => s != null);
-          if (aNewVal.Type == TorlafenValueType.VT_STRINGARRAY) {
-            var strArr = new TorlafenStrArray();
+          if (aNewVal.Type == AlfaValueType.VT_STRINGARRAY) {
+            var strArr = new AlfaStrArray();
             foreach (var datum in datums) {
               strArr.Add(datum);
             }
@@ -298,14 +298,14 @@ namespace PrideRen {
         else {
           // Boolean ranges hold text labels, so the chosen label is mapped back to a bool through
           // the same helper that built the range.
-          if (aNewVal is TorlafenBoolValue) {
-            var s = ((TorlafenStrValue)value).Datum;
+          if (aNewVal is AlfaBoolValue) {
+            var s = ((AlfaStrValue)value).Datum;
             value = _valueFielHelper.GetBool(s);
           }
-          else if (aNewVal is TorlafenIntValue) {
+          else if (aNewVal is AlfaIntValue) {
             // Integer ranges may hold text or numbers in the first column, so the datum is
             // converted rather than cast.
-            value = new TorlafenIntValue(Convert.ToInt32(row.Values[0].Datum));
+            value = new AlfaIntValue(Convert.ToInt32(row.Values[0].Datum));
           }
 
           aNewVal.Set(value);
@@ -317,14 +317,14 @@ namespace PrideRen {
     /// Returns an empty string when the value passes or when there is no value; otherwise a message
     /// ready to show.
     /// </summary>
-    private string ValidateNewValue(TorlafenValueType aType, JToken jv) {
+    private string ValidateNewValue(AlfaValueType aType, JToken jv) {
       var msg = "";
 
       if (jv != null) {
         var aDatum = "";
 
         switch (aType) {
-          case TorlafenValueType.VT_EMAIL:
+          case AlfaValueType.VT_EMAIL:
             try {
               aDatum = (string)jv;
               SecurityUtils.ValidateEMail(aDatum);
@@ -334,7 +334,7 @@ namespace PrideRen {
             }
 
             break;
-          case TorlafenValueType.VT_URL:
+          case AlfaValueType.VT_URL:
             try {
               aDatum = (string)jv;
 
@@ -343,7 +343,7 @@ namespace PrideRen {
                 break;
               }
 
-              var aStrArr = new TorlafenStrArray();
+              var aStrArr = new AlfaStrArray();
               // The text can hold one or two lines; with two lines the second is the URL and the
               // first is taken as its label.
               aStrArr.SetFromText(aDatum);
@@ -368,12 +368,12 @@ namespace PrideRen {
 
             break;
           // Numbers already typed as JSON numbers need no format check.
-          case TorlafenValueType.VT_INT or TorlafenValueType.VT_FLOAT when (aType == TorlafenValueType.VT_INT && jv.Type == JTokenType.Integer) || (aType == TorlafenValueType.VT_FLOAT && jv.Type == JTokenType.Float):
+          case AlfaValueType.VT_INT or AlfaValueType.VT_FLOAT when (aType == AlfaValueType.VT_INT && jv.Type == JTokenType.Integer) || (aType == AlfaValueType.VT_FLOAT && jv.Type == JTokenType.Float):
             break;
-          case TorlafenValueType.VT_INT or TorlafenValueType.VT_FLOAT: {
+          case AlfaValueType.VT_INT or AlfaValueType.VT_FLOAT: {
               aDatum = ((string?)jv) ?? string.Empty;
               if (!string.IsNullOrEmpty(aDatum)) {
-                var aVal = TorlafenValue.MakeValue(aType);
+                var aVal = AlfaValue.MakeValue(aType);
                 aVal.Set(aDatum.TrimEnd());
 
                 if (!ValidateNumberChange(aVal, aDatum, aType)) {
@@ -394,13 +394,13 @@ namespace PrideRen {
     /// "," as group and "." as decimal, "1,234.50" passes, but "1,23" fails because a group after
     /// the first must have 3 digits.
     /// </summary>
-    bool ValidateNumberChange(TorlafenValue aNewVal, string aStr, TorlafenValueType aType) {
+    bool ValidateNumberChange(AlfaValue aNewVal, string aStr, AlfaValueType aType) {
       try {
         var ci = System.Threading.Thread.CurrentThread.CurrentCulture;
         var aNS = ci.NumberFormat.NumberDecimalSeparator;
         var aNGS = ci.NumberFormat.NumberGroupSeparator;
         var rightString = aStr.Replace(aNGS, "");
-        var aRightNewVal = TorlafenValue.MakeValue(aType);
+        var aRightNewVal = AlfaValue.MakeValue(aType);
         aRightNewVal.Set(rightString.TrimEnd());
         var hasMask = aStr.Contains(aNGS);
         var hasSeparator = aStr.Contains(aNS);
@@ -470,10 +470,10 @@ namespace PrideRen {
     /// <param name="aNewVal"></param>
     /// <param name="aRef"></param>
     /// <param name="bIsBulkEditor"></param>
-    public TorlafenInstance SetNewPropertyValue(TorlafenClass aClass, TorlafenProperty aProp, TorlafenValue aNewVal, TorlafenReference aRef, bool bIsBulkEditor = false) {
+    public AlfaInstance SetNewPropertyValue(AlfaClass aClass, AlfaProperty aProp, AlfaValue aNewVal, AlfaReference aRef, bool bIsBulkEditor = false) {
       // Rich text keeps a long string defined even when its plain text is empty, so it is not
       // cleared.
-      var aTextVal = aNewVal as TorlafenTextValue;
+      var aTextVal = aNewVal as AlfaTextValue;
       var hasRichText = aTextVal?.RichTextDatum != null && aTextVal.RichTextDatum.Count != 0;
       // empty values can be deleted only if rich text is empty
       var isEmptyValue = ((aNewVal == null || !aNewVal.Defined()) && !hasRichText);
@@ -481,7 +481,7 @@ namespace PrideRen {
       var inst = cntx.GetInstanceForUpdate(aRef);
 
       var createDefaultTranslation = false;
-      if (aProp.Type == TorlafenValueType.VT_STRING || aProp.Type == TorlafenValueType.VT_LONGSTRING) {
+      if (aProp.Type == AlfaValueType.VT_STRING || aProp.Type == AlfaValueType.VT_LONGSTRING) {
         if (aClass.EnableInstanceTranslation && aClass.IsPropertyTranslatable(aProp.Name)) {
           // A translatable text property goes through the update path even when empty if the
           // current culture wants instance translations, so that a translation entry is written.
@@ -511,9 +511,9 @@ namespace PrideRen {
       return value?.ToString()?.Replace("'", "''");
     }
 
-    private void UpdateInstanceValue(TorlafenClass aClass, TorlafenProperty aProp, TorlafenValue aNewVal, TorlafenInstance anInstance) {
+    private void UpdateInstanceValue(AlfaClass aClass, AlfaProperty aProp, AlfaValue aNewVal, AlfaInstance anInstance) {
       // we leave empty strings also to non translation property because of wuc text editor
-      if (aProp.Type == TorlafenValueType.VT_STRING || aProp.Type == TorlafenValueType.VT_STRINGARRAY || aProp.Type == TorlafenValueType.VT_LONGSTRING) {
+      if (aProp.Type == AlfaValueType.VT_STRING || aProp.Type == AlfaValueType.VT_STRINGARRAY || aProp.Type == AlfaValueType.VT_LONGSTRING) {
         UpdateTextInstanceValue(aClass, aProp, aNewVal, anInstance);
       }
       else {
@@ -521,20 +521,20 @@ namespace PrideRen {
       }
     }
 
-    private void UpdateTextInstanceValue(TorlafenClass aClass, TorlafenProperty aProp, TorlafenValue aNewVal, TorlafenInstance anInstance) {
+    private void UpdateTextInstanceValue(AlfaClass aClass, AlfaProperty aProp, AlfaValue aNewVal, AlfaInstance anInstance) {
       string aDatum = "";
 
-      if (aNewVal.Type == TorlafenValueType.VT_STRINGARRAY) {
-        aDatum = ((TorlafenStrArray)aNewVal.Datum).ToDelimeterString("\r\n");
+      if (aNewVal.Type == AlfaValueType.VT_STRINGARRAY) {
+        aDatum = ((AlfaStrArray)aNewVal.Datum).ToDelimeterString("\r\n");
       }
       else if (aNewVal.Datum != null) {
         aDatum = aNewVal.Datum.ToString();
       }
 
       var aRichTextDatum = "";
-      var hasRichText = aNewVal.Type == TorlafenValueType.VT_LONGSTRING && aClass.GetEffectiveHasRichText(aProp.Name);
+      var hasRichText = aNewVal.Type == AlfaValueType.VT_LONGSTRING && aClass.GetEffectiveHasRichText(aProp.Name);
       if (hasRichText) {
-        aRichTextDatum = ((TorlafenTextValue)aNewVal).GetRichText(ms.DataCulture, ms.MultiCultureManager.DefaultOrConfigCultureCode);
+        aRichTextDatum = ((AlfaTextValue)aNewVal).GetRichText(ms.DataCulture, ms.MultiCultureManager.DefaultOrConfigCultureCode);
       }
 
       // Whitespace-only plain text counts as empty, unless rich text is present.
@@ -591,11 +591,11 @@ namespace PrideRen {
     /// A picture reference sent to a plain reference property is turned into a reference value, and
     /// an undefined one becomes null so nothing is written.
     /// </summary>
-    private TorlafenValue AdjustNewValueToReferencePropertyType(TorlafenValueType propertyType, TorlafenValue aNewVal) {
-      if (propertyType == TorlafenValueType.VT_REFERENCE) {
-        if (aNewVal is TorlafenRefImageValue aImgRefVal) {
+    private AlfaValue AdjustNewValueToReferencePropertyType(AlfaValueType propertyType, AlfaValue aNewVal) {
+      if (propertyType == AlfaValueType.VT_REFERENCE) {
+        if (aNewVal is AlfaRefImageValue aImgRefVal) {
           if (aNewVal.Defined()) {
-            aNewVal = new TorlafenRefValue((TorlafenReference)aImgRefVal.Datum);
+            aNewVal = new AlfaRefValue((AlfaReference)aImgRefVal.Datum);
           }
           else {
             aNewVal = null;
@@ -603,10 +603,10 @@ namespace PrideRen {
         }
       }
 
-      if (propertyType == TorlafenValueType.VT_REFERENCE) {
-        if (aNewVal is TorlafenRefValue aRefVal) {
+      if (propertyType == AlfaValueType.VT_REFERENCE) {
+        if (aNewVal is AlfaRefValue aRefVal) {
           if (aNewVal.Defined()) {
-            aNewVal = new TorlafenRefValue(aRefVal.Datum);
+            aNewVal = new AlfaRefValue(aRefVal.Datum);
           }
           else {
             aNewVal = null;
@@ -625,28 +625,28 @@ namespace PrideRen {
     /// <param name="aNewVal"></param>
     /// <param name="baseRef"></param>
     /// <exception cref="InvalidOperationException"></exception>
-    private void ValidatePropertyRangeConstraints(TorlafenClass aClass, TorlafenProperty aProp, TorlafenValue aNewVal, TorlafenReference baseRef) {
+    private void ValidatePropertyRangeConstraints(AlfaClass aClass, AlfaProperty aProp, AlfaValue aNewVal, AlfaReference baseRef) {
       // Expects a defined value; callers filter out null and undefined values first.
       if (aNewVal == null || !aNewVal.Defined()) {
         throw new InvalidOperationException("aNewVal must not be null or empty.");
       }
 
-      TorlafenReference[] newValueReferences = null;
+      AlfaReference[] newValueReferences = null;
       {
-        if (aNewVal is TorlafenRefValue refVal) {
+        if (aNewVal is AlfaRefValue refVal) {
           newValueReferences = new[] {
             refVal.Datum
           };
         }
-        else if (aNewVal is TorlafenRefImageValue refImgVal) {
+        else if (aNewVal is AlfaRefImageValue refImgVal) {
           newValueReferences = new[] {
             refImgVal.Datum.Reference
           };
         }
-        else if (aNewVal is TorlafenRefCValue refArrVal) {
+        else if (aNewVal is AlfaRefCValue refArrVal) {
           newValueReferences = refArrVal.Datum.ToBaseArray();
         }
-        else if (aNewVal is TorlafenRefImageArrayValue refImgArrVal) {
+        else if (aNewVal is AlfaRefImageArrayValue refImgArrVal) {
           newValueReferences = refImgArrVal.Datum.Select(img => img.Reference).ToArray();
         }
         else {
@@ -659,7 +659,7 @@ namespace PrideRen {
       });
     }
 
-    private void UpdateNonTextInstanceValue(TorlafenClass aClass, TorlafenProperty aProp, TorlafenValue aNewVal, TorlafenInstance anInstance) {
+    private void UpdateNonTextInstanceValue(AlfaClass aClass, AlfaProperty aProp, AlfaValue aNewVal, AlfaInstance anInstance) {
       aNewVal = AdjustNewValueToReferencePropertyType(aProp.Type, aNewVal);
 
       // An undefined value writes nothing here; clearing is done only by ClearInstanceValue.
@@ -677,14 +677,14 @@ namespace PrideRen {
       // Removing the raltion is not enough, if this property is not a multiple relaton.
       // Otherwise the class property would be visible and editable again. If present, the relation must be removed 
       // before putting a new relation in place. (This is (actually) the old value of this instance)
-      if (aProp.Type == TorlafenValueType.VT_REFERENCE && aProp.HasRefSupport && !string.IsNullOrEmpty(aProp.BackReference)) {
+      if (aProp.Type == AlfaValueType.VT_REFERENCE && aProp.HasRefSupport && !string.IsNullOrEmpty(aProp.BackReference)) {
         // The old single target has to be unlinked before the new value is set, otherwise the
         // back-reference side would still show the old link.
         var curVal = anInstance.GetRefValue(aProp.Name);
         if (curVal != null && curVal.Defined()) {
           // If the other side is a single reference, the old target's back field is not cleared
           // here.
-          if (backProp == null || backProp.Type != TorlafenValueType.VT_REFERENCE) {
+          if (backProp == null || backProp.Type != AlfaValueType.VT_REFERENCE) {
             cntx.ModelSource.RemoveRelation(anInstance.Reference, aProp.Name, curVal.Datum);
           }
         }
@@ -707,11 +707,11 @@ namespace PrideRen {
       // We have to destroy all present single back references of the other property that reference this
       // instance. So this instance will be the only back reference 
       // 3
-      if (aProp.Type == TorlafenValueType.VT_REFERENCE && aProp.HasRefSupport && !string.IsNullOrEmpty(aProp.BackReference)) {
-        if (aNewVal is TorlafenRefValue aRefVal) {
+      if (aProp.Type == AlfaValueType.VT_REFERENCE && aProp.HasRefSupport && !string.IsNullOrEmpty(aProp.BackReference)) {
+        if (aNewVal is AlfaRefValue aRefVal) {
 
           // 2
-          if (aProp.IsShadow && backProp != null && backProp.Type == TorlafenValueType.VT_REFERENCE) {
+          if (aProp.IsShadow && backProp != null && backProp.Type == AlfaValueType.VT_REFERENCE) {
             // For a shadow property whose back side is a single reference, the link is stored as
             // the back value on the target instead of as a relation.
             cntx.GetInstanceForUpdate(aRefVal.Datum).PutValue(backProp.Name, anInstance.Reference);
@@ -726,8 +726,8 @@ namespace PrideRen {
       //
       // Single or multiple reference property, the instance is inserted in the refstr variable
       //
-      if (aProp.Type == TorlafenValueType.VT_ABSTIME || aProp.Type == TorlafenValueType.VT_DATE ||
-          (aProp.Type == TorlafenValueType.VT_REFERENCE && backProp != null && backProp.Type == TorlafenValueType.VT_REFERENCE)) {
+      if (aProp.Type == AlfaValueType.VT_ABSTIME || aProp.Type == AlfaValueType.VT_DATE ||
+          (aProp.Type == AlfaValueType.VT_REFERENCE && backProp != null && backProp.Type == AlfaValueType.VT_REFERENCE)) {
         // Dates and paired single references are also written to the context by their text form.
         cntx.PutValue(anInstance.Reference, aProp.Name, aNewVal.Datum.ToString());
       }
@@ -737,19 +737,19 @@ namespace PrideRen {
       // and for shadow properties
       // Removing the relations is also relevant for MultiRelativityMethodSelector used in a grid
       //  
-      if ((aProp.Type == TorlafenValueType.VT_REFSTRARRAY && aProp.HasRefSupport) ||
-          (aProp.Type == TorlafenValueType.VT_REFERENCE && aProp.IsShadow && backProp != null &&
-           backProp.Type == TorlafenValueType.VT_REFSTRARRAY)) {
-        TorlafenRefArray aryRef = null;
+      if ((aProp.Type == AlfaValueType.VT_REFSTRARRAY && aProp.HasRefSupport) ||
+          (aProp.Type == AlfaValueType.VT_REFERENCE && aProp.IsShadow && backProp != null &&
+           backProp.Type == AlfaValueType.VT_REFSTRARRAY)) {
+        AlfaRefArray aryRef = null;
         {
-          if (aNewVal is TorlafenRefCValue aRefArr) {
-            aryRef = new TorlafenRefArray();
+          if (aNewVal is AlfaRefCValue aRefArr) {
+            aryRef = new AlfaRefArray();
             for (var i = 0; i < aRefArr.Datum?.Count; i++) {
               aryRef.Add(aRefArr.Datum[i]);
             }
           }
-          else if (aNewVal is TorlafenRefImageArrayValue aImgRefArr) {
-            aryRef = new TorlafenRefArray();
+          else if (aNewVal is AlfaRefImageArrayValue aImgRefArr) {
+            aryRef = new AlfaRefArray();
             for (var i = 0; i < aImgRefArr.Datum?.Count; i++) {
               aryRef.Add(aImgRefArr.Datum[i]);
             }
@@ -767,7 +767,7 @@ namespace PrideRen {
             // For example new instance of Organisation has no Organisations yet, then instances for Organisations must be created.
             // If possible an other Organisation instances may have this new Organisation in its setIs set.
             // Then this single reference must be added additionally.
-            if (backProp != null && backProp.Type == TorlafenValueType.VT_REFERENCE) {
+            if (backProp != null && backProp.Type == AlfaValueType.VT_REFERENCE) {
               // Remove references and values from all backProp instances
               var classes = cntx.ModelSource.ClassModelManager.GetBackPropertyClasses(aProp);
 
@@ -831,16 +831,16 @@ namespace PrideRen {
     /// Removes links on both sides before clearing the value, since the links are read from the
     /// current value.
     /// </summary>
-    private void ClearInstanceValue(TorlafenProperty aProp, TorlafenInstance anInstance) {
+    private void ClearInstanceValue(AlfaProperty aProp, AlfaInstance anInstance) {
       var backProp = cntx.ModelSource.ClassModelManager.GetBackProperty(aProp);
 
       //
       // !!! code is doubled for shadow und not shadow properties !!!
       //
-      if ((aProp.Type == TorlafenValueType.VT_REFSTRARRAY && aProp.HasRefSupport) ||
-          (backProp != null && backProp.Type == TorlafenValueType.VT_REFSTRARRAY)) {
-        if (aProp.Type == TorlafenValueType.VT_REFSTRARRAY &&
-            aProp.IsShadow && backProp != null && backProp.Type == TorlafenValueType.VT_REFERENCE) {
+      if ((aProp.Type == AlfaValueType.VT_REFSTRARRAY && aProp.HasRefSupport) ||
+          (backProp != null && backProp.Type == AlfaValueType.VT_REFSTRARRAY)) {
+        if (aProp.Type == AlfaValueType.VT_REFSTRARRAY &&
+            aProp.IsShadow && backProp != null && backProp.Type == AlfaValueType.VT_REFERENCE) {
           // Remove old single backrefs
           var classes = cntx.ModelSource.ClassModelManager.GetBackPropertyClasses(aProp);
 
@@ -862,7 +862,7 @@ namespace PrideRen {
 
         var aRefCVal = anInstance.GetRefCValue(aProp.Name);
         if (aRefCVal != null && aRefCVal.Defined()) {
-          var aryRef = new TorlafenRefArray();
+          var aryRef = new AlfaRefArray();
           // The references are copied before removal so the loop does not depend on the live
           // value.
           for (int i = aRefCVal.Datum.Count, j = 0; j < i; j++) {
@@ -881,11 +881,11 @@ namespace PrideRen {
       }
 
       // remove single ref properties
-      if (aProp.Type == TorlafenValueType.VT_REFERENCE && aProp.HasRefSupport && !string.IsNullOrEmpty(aProp.BackReference)) {
+      if (aProp.Type == AlfaValueType.VT_REFERENCE && aProp.HasRefSupport && !string.IsNullOrEmpty(aProp.BackReference)) {
         // Remove old backrefs
         var curVal = anInstance.GetRefValue(aProp.Name);
         if (curVal != null && curVal.Defined()) {
-          if (backProp != null && backProp.Type == TorlafenValueType.VT_REFERENCE) {
+          if (backProp != null && backProp.Type == AlfaValueType.VT_REFERENCE) {
             cntx.GetInstanceForUpdate(curVal.Datum).ClearValue(backProp.Name);
           }
           else {
@@ -906,12 +906,12 @@ namespace PrideRen {
 
       // Clear the actual value here.
       var multiCultureTrans = anInstance.Class.EnableInstanceTranslation && aProp.IsTranslatable &&
-                              (aProp.Type == TorlafenValueType.VT_LONGSTRING ||
-                               aProp.Type == TorlafenValueType.VT_STRING);
+                              (aProp.Type == AlfaValueType.VT_LONGSTRING ||
+                               aProp.Type == AlfaValueType.VT_STRING);
       anInstance.ClearValue(aProp.Name, multiCultureTrans);
 
       // Also update 'refstr' attribute in the same way. - probably not needed
-      if (aProp.Type == TorlafenValueType.VT_ABSTIME || aProp.Type == TorlafenValueType.VT_DATE) {
+      if (aProp.Type == AlfaValueType.VT_ABSTIME || aProp.Type == AlfaValueType.VT_DATE) {
         cntx.ClearValue(anInstance.Reference, aProp.Name);
       }
     }

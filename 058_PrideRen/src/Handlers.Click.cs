@@ -1,20 +1,20 @@
 using System;
 
-using TorlafenStd;
-using TorlafenAPP;
-using TorlafenView;
-using TorlafenCore;
-using TorlafenData;
-using TorlafenUtil;
+using AlfaStd;
+using AlfaAPP;
+using AlfaView;
+using AlfaCore;
+using AlfaData;
+using AlfaUtil;
 using QuanoLix;
-using TorlafenDataSet;
-using TorlafenProcedure;
+using AlfaDataSet;
+using AlfaProcedure;
 
 namespace PrideRen
 {
-    public class TorlafenPresentationHandlerClick : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerClick : AlfaPresentationHandler
     {
-        public TorlafenPresentationHandlerClick(TorlafenPresentationManager aMngr)
+        public AlfaPresentationHandlerClick(AlfaPresentationManager aMngr)
             : base(aMngr, null)
         {
         }

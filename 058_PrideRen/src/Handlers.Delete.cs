@@ -1,8 +1,8 @@
 using System;
 
-using TorlafenAPP;
-using TorlafenView;
-using TorlafenCore;
+using AlfaAPP;
+using AlfaView;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen
@@ -11,9 +11,9 @@ namespace PrideRen
     /// Deletes through the button's semantic action. It runs at once or after a yes/no
     /// confirmation, and the answer arrives as Message_Close.
     /// </summary>
-    public class TorlafenPresentationHandlerDelete : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerDelete : AlfaPresentationHandler
     {
-        public TorlafenPresentationHandlerDelete(TorlafenPresentationManager aMngr)
+        public AlfaPresentationHandlerDelete(AlfaPresentationManager aMngr)
             : base(aMngr, null)
         {
         }

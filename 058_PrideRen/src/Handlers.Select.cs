@@ -1,14 +1,14 @@
 using System;
 
-using TorlafenStd;
-using TorlafenAPP;
-using TorlafenView;
-using TorlafenCore;
-using TorlafenData;
-using TorlafenUtil;
+using AlfaStd;
+using AlfaAPP;
+using AlfaView;
+using AlfaCore;
+using AlfaData;
+using AlfaUtil;
 using QuanoLix;
-using TorlafenDataSet;
-using TorlafenProcedure;
+using AlfaDataSet;
+using AlfaProcedure;
 
 namespace PrideRen
 {
@@ -16,9 +16,9 @@ namespace PrideRen
     /// Shows a selector and stores the chosen references in the action's RefBlock. An upload close
     /// is treated as a selection close.
     /// </summary>
-    public class TorlafenPresentationHandlerSelect : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerSelect : AlfaPresentationHandler
     {
-        public TorlafenPresentationHandlerSelect(TorlafenPresentationManager aMngr)
+        public AlfaPresentationHandlerSelect(AlfaPresentationManager aMngr)
             : base(aMngr, null)
         {
         }
@@ -59,14 +59,14 @@ namespace PrideRen
                         e.Arg = UploadFiles(e);
                     }
 
-                    if (e.Arg == null || !(e.Arg is TorlafenRefArray) ||
-                            ((TorlafenRefArray)e.Arg).Count == 0)
+                    if (e.Arg == null || !(e.Arg is AlfaRefArray) ||
+                            ((AlfaRefArray)e.Arg).Count == 0)
                     {
                         ClearPostOperation(e);
                         return;
                     }
 
-                    TorlafenRefArray refArray = (TorlafenRefArray)e.Arg;
+                    AlfaRefArray refArray = (AlfaRefArray)e.Arg;
                     // CompleteSelection runs before empty entries are removed, and the count is
                     // checked again because every entry may have been empty.
                     CompleteSelection(refArray);

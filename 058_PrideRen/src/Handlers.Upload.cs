@@ -1,15 +1,15 @@
 using System;
 using System.IO;
 
-using TorlafenStd;
-using TorlafenAPP;
-using TorlafenView;
-using TorlafenCore;
-using TorlafenData;
-using TorlafenUtil;
+using AlfaStd;
+using AlfaAPP;
+using AlfaView;
+using AlfaCore;
+using AlfaData;
+using AlfaUtil;
 using QuanoLix;
-using TorlafenDataSet;
-using TorlafenProcedure;
+using AlfaDataSet;
+using AlfaProcedure;
 
 namespace PrideRen
 {    
@@ -19,9 +19,9 @@ namespace PrideRen
     /// button. If none applies, the first file is passed to the button's semantic action inside a
     /// transaction.
     /// </summary>
-    public class TorlafenPresentationHandlerUploadFile : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerUploadFile : AlfaPresentationHandler
     {
-        public TorlafenPresentationHandlerUploadFile(TorlafenPresentationManager aMngr)
+        public AlfaPresentationHandlerUploadFile(AlfaPresentationManager aMngr)
             : base(aMngr, null)
         {            
         }
@@ -65,13 +65,13 @@ namespace PrideRen
                         // carries data capture info goes through this import path.
                         if (e.ActionInfo != null && e.ActionInfo.Button != null && (
                             e.ActionInfo.Button.Name == PresentationEventType.ADIF_StandardImport.ToString() || 
-                            e.ActionInfo.Button.Tag1 is QuanoLix.TorlafenDataCaptureInfo))
+                            e.ActionInfo.Button.Tag1 is QuanoLix.AlfaDataCaptureInfo))
                         {
                             try
                             {
                                 ErrorState err = null;
 
-                                TorlafenDataCaptureInfo dcIInfo = e.ActionInfo.Button.Tag1 as TorlafenDataCaptureInfo;
+                                AlfaDataCaptureInfo dcIInfo = e.ActionInfo.Button.Tag1 as AlfaDataCaptureInfo;
                                 if (dcIInfo != null)
                                 {
                                     IDataCaptureManager dm = DataCaptureManagerHelper.CreateDataCaptureManager(ms);
@@ -123,7 +123,7 @@ namespace PrideRen
                             // stops without a post-operation.
                             UploadFiles(e);
 
-                            TorlafenStrArray results = e.ActionInfo.ResultFiles;
+                            AlfaStrArray results = e.ActionInfo.ResultFiles;
                             if (results == null || results.Count == 0)
                             {
                                 ClearPostOperation(e);
@@ -133,12 +133,12 @@ namespace PrideRen
 
                             // An ADIF button runs its import here and returns, skipping the
                             // transaction and semantic action below.
-                            if (e.ActionInfo != null && e.ActionInfo.Button != null && e.ActionInfo.Button.Tag is TorlafenCore.ADIF_Button)
+                            if (e.ActionInfo != null && e.ActionInfo.Button != null && e.ActionInfo.Button.Tag is AlfaCore.ADIF_Button)
                             {
                                 // Stop is set before the import, so the event stops even when the
                                 // import throws.
                                 e.Stop = true;
-                                TorlafenCore.ADIF_Button button = (TorlafenCore.ADIF_Button)e.ActionInfo.Button.Tag;
+                                AlfaCore.ADIF_Button button = (AlfaCore.ADIF_Button)e.ActionInfo.Button.Tag;
                                 // The first uploaded file is stored on the button for RunImport to
                                 // use.
                                 button.File = results[0];
@@ -147,9 +147,9 @@ namespace PrideRen
                                 {
                                     // Each run gets a new Guid; the other settings are copied from
                                     // the button before the sender adds its own parameters.
-                                    TorlafenCore.ADIF_Arguments imArgs = new TorlafenCore.ADIF_Arguments()
+                                    AlfaCore.ADIF_Arguments imArgs = new AlfaCore.ADIF_Arguments()
                                     {
-                                        Guid = QuanoLix.TorlafenGuid.New(),
+                                        Guid = QuanoLix.AlfaGuid.New(),
                                         Scheme = button.Scheme,
                                         Verbose = button.Verbose,
                                         WithoutCommit = button.WithoutCommit,
@@ -159,9 +159,9 @@ namespace PrideRen
                                         IndexTables = button.IndexTables
                                     };
 
-                                    ((TorlafenPresentationObject)e.Sender).FillADIFParameters(imArgs);
+                                    ((AlfaPresentationObject)e.Sender).FillADIFParameters(imArgs);
 
-                                    TorlafenCore.ADIF_SchemeManager adifMngr = new TorlafenCore.ADIF_SchemeManager(ms);
+                                    AlfaCore.ADIF_SchemeManager adifMngr = new AlfaCore.ADIF_SchemeManager(ms);
                                     try
                                     {
                                         // A failed import is shown as an error message and does
@@ -179,9 +179,9 @@ namespace PrideRen
 
                                     // A rescan is requested when the control that raised the
                                     // previous event has TreeRescan set.
-                                    if (e.PreviousEvent != null && e.PreviousEvent.SenderControl != null && e.PreviousEvent.SenderControl is TorlafenControl)
+                                    if (e.PreviousEvent != null && e.PreviousEvent.SenderControl != null && e.PreviousEvent.SenderControl is AlfaControl)
                                     {
-                                        TorlafenControl ctrl = e.PreviousEvent.SenderControl as TorlafenControl;
+                                        AlfaControl ctrl = e.PreviousEvent.SenderControl as AlfaControl;
                                         if (ctrl.ControlDef.TreeRescan)
                                             e.NeedRescan = true;
                                     }
@@ -192,7 +192,7 @@ namespace PrideRen
                                     {
                                         if (e.Sender != null && e.Sender.Activator != null)
                                         {
-                                            TorlafenView.TorlafenView v = e.Sender.Activator as TorlafenView.TorlafenView;
+                                            AlfaView.AlfaView v = e.Sender.Activator as AlfaView.AlfaView;
                                             if (v != null && v.ContextInstance != null && v.ContextInstance.Class != null && 
                                                 v.ContextInstance.Class.Name == "CntxAdifJobs")
                                             {
@@ -234,10 +234,10 @@ namespace PrideRen
 
                             if (!string.IsNullOrWhiteSpace(e.ActionInfo.Button.View)) // next view after message
                             {
-                                TorlafenClass clazz = ms.FindClassByName(e.ActionInfo.Button.ClassName);
+                                AlfaClass clazz = ms.FindClassByName(e.ActionInfo.Button.ClassName);
                                 // ShowView needs a temporary instance of the button's class, so a
                                 // missing class is an error.
-                                if (clazz == null) throw new TorlafenException(string.Format(Tr.Translate("Class {0} has not been found."), e.ActionInfo.Button.ClassName));
+                                if (clazz == null) throw new AlfaException(string.Format(Tr.Translate("Class {0} has not been found."), e.ActionInfo.Button.ClassName));
                                 e.ActionInfo.Instance = ms.CreateTmpInstance(clazz);
                                 e.ActionInfo.NextOperation = ButtonOperation.ShowView;
                             }                                
@@ -263,7 +263,7 @@ namespace PrideRen
         /// </summary>
         private ErrorState RegisterADIF_StandardImport(PresentationEvent ev)
         {
-            if (ms.ServerAlias == null) throw new TorlafenException(Tr.Translate("The Briritor application server has not been found."));
+            if (ms.ServerAlias == null) throw new AlfaException(Tr.Translate("The Briritor application server has not been found."));
 
             ms.OpenServerConnection(ms.ServerAlias);
             try

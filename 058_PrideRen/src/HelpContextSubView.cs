@@ -1,5 +1,5 @@
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using QuanoLix.Cryptography;
 
 using PrideRen.Infrastructure;
@@ -31,7 +31,7 @@ namespace PrideRen
         public override bool SplitOffViewFilters { get; protected set; }
         public override bool StackedViewLayout { get; protected set; } = true;
 
-        public HelpContextSubView(TorlafenView aView, IUserSessionModelSourceAccessor msAccessor,
+        public HelpContextSubView(AlfaView aView, IUserSessionModelSourceAccessor msAccessor,
             string helpParentPanelName, string helpAccordianContentName, string helpFooterCtrlName) : base(aView)
         {
             this.view.HostingSubView = null;
@@ -47,7 +47,7 @@ namespace PrideRen
         {   
         }
 
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
         }
 
@@ -55,7 +55,7 @@ namespace PrideRen
         /// Update the help context view with the anDsToShow dataset
         /// </summary>
         /// <param name="anDsToShow">dataset to show</param>
-        internal void RefreshView(PresentationEvent e, IViewModelFactory viewModelFactory, TorlafenCore.TorlafenDataSet anDsToShow, string sIconsPath)
+        internal void RefreshView(PresentationEvent e, IViewModelFactory viewModelFactory, AlfaCore.AlfaDataSet anDsToShow, string sIconsPath)
         {
             this.View.RescanObject();
 
@@ -79,9 +79,9 @@ namespace PrideRen
             var helpimage = firstRow?.GetString(helpImageColnativeIndex);
             // The native image content may contain TorlafenHelpManager.helpReplacePath. That
             // placeholder is replaced by the icons path only when an icons path is given.
-            if (string.IsNullOrWhiteSpace(sIconsPath) == false && helpimage?.Contains(TorlafenHelpManager.helpReplacePath) == true)
+            if (string.IsNullOrWhiteSpace(sIconsPath) == false && helpimage?.Contains(AlfaHelpManager.helpReplacePath) == true)
             {
-                helpimage = helpimage.Replace(TorlafenHelpManager.helpReplacePath, sIconsPath);
+                helpimage = helpimage.Replace(AlfaHelpManager.helpReplacePath, sIconsPath);
             }
 
             // Only the first accordion item is used. It is forced expanded and visible so the help

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using QuanoLix.Exceptions;
 using QuanoLix.Utilities;
@@ -44,7 +44,7 @@ namespace PrideRen
             new Aspose.Html.License().SetLicense(fileStream);
         }
 
-        private static void EnsureInitialized(TorlafenViewManager aViewManager)
+        private static void EnsureInitialized(AlfaViewManager aViewManager)
         {
             void initializeWhiteLists(HtmlValidationWhiteLists aLists)
             {
@@ -107,11 +107,11 @@ namespace PrideRen
         /// <summary>
         /// Reads the configuration directly and does not touch the cached lists.
         /// </summary>
-        public bool IsWhileListsDefined(TorlafenViewManager aViewManager) =>
+        public bool IsWhileListsDefined(AlfaViewManager aViewManager) =>
             !string.IsNullOrEmpty(aViewManager?.GetXmlObjectDef(XmlObjectName)?.XmlDef);
 
 
-        public static ValidatedHtml ValidateRichTextHtmlFragment(string anHtmlFragment, TorlafenViewManager aViewManager)
+        public static ValidatedHtml ValidateRichTextHtmlFragment(string anHtmlFragment, AlfaViewManager aViewManager)
         {
             EnsureInitialized(aViewManager);
             var tagsWhiteList = _whiteListData.TagsWhiteList;
@@ -135,14 +135,14 @@ namespace PrideRen
                     var tagName = node.TagName;
                     // The first disallowed element stops the scan, and the exception carries only
                     // its tag name.
-                    if (!tagsWhiteList.Contains(tagName)) { throw new TorlafenHtmlValidationException(tagName); }
+                    if (!tagsWhiteList.Contains(tagName)) { throw new AlfaHtmlValidationException(tagName); }
                     // Anchor validation
                     if (node is HTMLAnchorElement anchor && !string.IsNullOrEmpty(anchor.Href))
                     {
                         var relAttrsStr = anchor.Rel;
                         if (string.IsNullOrEmpty(relAttrsStr))
                         {
-                            throw new TorlafenHtmlValidationException(tagName);
+                            throw new AlfaHtmlValidationException(tagName);
                         }
                         // Tokens are split on spaces only and compared case-insensitively. Both
                         // obligatory values must be present and extra tokens are allowed. A rel of
@@ -150,7 +150,7 @@ namespace PrideRen
                         var relAttrs = relAttrsStr.Split(' ', StringSplitOptions.RemoveEmptyEntries).ToHashSet(StringComparer.InvariantCultureIgnoreCase);
                         if (relAttrs.Count == 0 || !relAttrs.IsSupersetOf(_obligatoryRelValues))
                         {
-                            throw new TorlafenHtmlValidationException(tagName);
+                            throw new AlfaHtmlValidationException(tagName);
                         }
                     }
                     for (var ndx = 0; ndx < node.Attributes.Length; ndx++)
@@ -171,14 +171,14 @@ namespace PrideRen
                                     if (srcVal.HasContent() && (srcVal.TrimStart().StartsWith("data:", StringComparison.OrdinalIgnoreCase)
                                         || string.Equals(uriScheme, "data", StringComparison.OrdinalIgnoreCase)))
                                     {
-                                        throw new TorlafenHtmlValidationException(tagName, "src");
+                                        throw new AlfaHtmlValidationException(tagName, "src");
                                     }
                                     // An empty scheme passes, so relative URLs and values with no
                                     // readable scheme are allowed. Only a detected scheme is
                                     // checked against the list.
                                     if (uriScheme.HasContent() && !schemesWhiteList.Contains(uriScheme))
                                     {
-                                        throw new TorlafenHtmlValidationException(tagName, uriScheme);
+                                        throw new AlfaHtmlValidationException(tagName, uriScheme);
                                     }
                                 }
                                 else if (string.Equals("href", attrName))
@@ -189,7 +189,7 @@ namespace PrideRen
                                         var uriScheme = GetUriScheme(href);
                                         if (uriScheme.HasContent() && !schemesWhiteList.Contains(uriScheme))
                                         {
-                                            throw new TorlafenHtmlValidationException(tagName, uriScheme);
+                                            throw new AlfaHtmlValidationException(tagName, uriScheme);
                                         }
                                     }
                                 }
@@ -202,7 +202,7 @@ namespace PrideRen
                             }
                             else
                             {
-                                throw new TorlafenHtmlValidationException(tagName, attrName);
+                                throw new AlfaHtmlValidationException(tagName, attrName);
                             }
                         }
                     }
@@ -218,17 +218,17 @@ namespace PrideRen
         /// Only validation failures are turned into a translated message. Any other exception
         /// propagates unchanged.
         /// </summary>
-        public static ValidatedHtml ValidateRichTextHtmlFragmentWithUserFriendlyExceptionMessage(string anHtmlFragment, TorlafenViewManager aViewManager)
+        public static ValidatedHtml ValidateRichTextHtmlFragmentWithUserFriendlyExceptionMessage(string anHtmlFragment, AlfaViewManager aViewManager)
         {
             try
             {
                 return ValidateRichTextHtmlFragment(anHtmlFragment, aViewManager);
             }
-            catch (TorlafenHtmlValidationException ex)
+            catch (AlfaHtmlValidationException ex)
             {
                 string messageTemplate = Tr.Translate("The text provided is not compliant with the HTML-content policy. The following non-permitted HTML-content was detected: {0}. Please correct the content and save again.");
                 var invalidSourceName = BuildUserFriendlyInvalidHtmlSourceName(ex);
-                throw new TorlafenSolutionException(string.Format(messageTemplate, invalidSourceName));
+                throw new AlfaSolutionException(string.Format(messageTemplate, invalidSourceName));
             }
         }
 
@@ -246,7 +246,7 @@ namespace PrideRen
         /// The message depends only on the tag name and ignores attribute or scheme. Any unlisted
         /// tag falls to the active-content text.
         /// </summary>
-        public static string BuildUserFriendlyInvalidHtmlSourceName(TorlafenHtmlValidationException anException)
+        public static string BuildUserFriendlyInvalidHtmlSourceName(AlfaHtmlValidationException anException)
         {
             return anException.TagName.ToUpperInvariant() switch
             {

@@ -408,7 +408,7 @@ namespace PrideRen
 
       style = new OutlineCssStyle(ClassNames.Font);
       styles.Add(style);
-      style.Font = TorlafenGuiScheme.CurrentScheme.ProfileFont;
+      style.Font = AlfaGuiScheme.CurrentScheme.ProfileFont;
 
       style = new OutlineCssStyle(ClassNames.BackColor);
       styles.Add(style);
@@ -420,95 +420,95 @@ namespace PrideRen
 
       style = new OutlineCssStyle(ClassNames.GridLeft1);
       styles.Add(style);
-      style["border-left"] = "Solid 1px " + ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.ProfileGridColor);
+      style["border-left"] = "Solid 1px " + ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.ProfileGridColor);
 
       style = new OutlineCssStyle(ClassNames.GridTop1);
       styles.Add(style);
-      style["border-top"] = "Solid 1px " + ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.ProfileGridColor);
+      style["border-top"] = "Solid 1px " + ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.ProfileGridColor);
 
       style = new OutlineCssStyle(ClassNames.GridRight1);
       styles.Add(style);
-      style["border-right"] = "Solid 1px " + ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.ProfileGridColor);
+      style["border-right"] = "Solid 1px " + ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.ProfileGridColor);
 
       style = new OutlineCssStyle(ClassNames.GridBottom1);
       styles.Add(style);
-      style["border-bottom"] = "Solid 1px " + ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.ProfileGridColor);
+      style["border-bottom"] = "Solid 1px " + ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.ProfileGridColor);
 
       style = new OutlineCssStyle(ClassNames.TopicFont);
       styles.Add(style);
-      style.Font = TorlafenGuiScheme.CurrentScheme.ProfileTopicFont;
+      style.Font = AlfaGuiScheme.CurrentScheme.ProfileTopicFont;
 
       style = new OutlineCssStyle(ClassNames.AttrFont);
       styles.Add(style);
-      style.Font = TorlafenGuiScheme.CurrentScheme.ProfileAttrFont;
+      style.Font = AlfaGuiScheme.CurrentScheme.ProfileAttrFont;
 
       style = new OutlineCssStyle(ClassNames.AttrForeColor);
       styles.Add(style);
-      style.ForeColor = TorlafenGuiScheme.CurrentScheme.ProfileAttrFont.Color;
+      style.ForeColor = AlfaGuiScheme.CurrentScheme.ProfileAttrFont.Color;
 
       style = new OutlineCssStyle(ClassNames.ValueFont);
       styles.Add(style);
-      style.Font = TorlafenGuiScheme.CurrentScheme.ProfileValueFont;
+      style.Font = AlfaGuiScheme.CurrentScheme.ProfileValueFont;
 
       style = new OutlineCssStyle(ClassNames.ValueForeColor);
       styles.Add(style);
-      style.ForeColor = TorlafenGuiScheme.CurrentScheme.ProfileValueFont.Color;
+      style.ForeColor = AlfaGuiScheme.CurrentScheme.ProfileValueFont.Color;
 
       style = new OutlineCssStyle(ClassNames.CaptionFont);
       styles.Add(style);
-      style.Font = TorlafenGuiScheme.CurrentScheme.ProfileCaptionFont;
+      style.Font = AlfaGuiScheme.CurrentScheme.ProfileCaptionFont;
 
       style = new OutlineCssStyle(ClassNames.CommentsFont);
       styles.Add(style);
-      style.Font = TorlafenGuiScheme.CurrentScheme.ProfileCommentsFont;
+      style.Font = AlfaGuiScheme.CurrentScheme.ProfileCommentsFont;
 
       style = new OutlineCssStyle(ClassNames.CaptionBackColor);
       styles.Add(style);
-      style.BackColor = TorlafenGuiScheme.CurrentScheme.ProfileCaptionBackColor;
+      style.BackColor = AlfaGuiScheme.CurrentScheme.ProfileCaptionBackColor;
 
       style = new OutlineCssStyle(ClassNames.AnchorForeColor);
       styles.Add(style);
-      style.ForeColor = TorlafenGuiScheme.CurrentScheme.ProfileAnchorForeColor;
+      style.ForeColor = AlfaGuiScheme.CurrentScheme.ProfileAnchorForeColor;
 
       style = new OutlineCssStyle(ClassNames.CaptionForeColor);
       styles.Add(style);
-      style.ForeColor = TorlafenGuiScheme.CurrentScheme.ProfileCaptionFont.Color;
+      style.ForeColor = AlfaGuiScheme.CurrentScheme.ProfileCaptionFont.Color;
 
       style = new OutlineCssStyle(ClassNames.CommentsBackColor);
       styles.Add(style);
-      style.BackColor = TorlafenGuiScheme.CurrentScheme.ProfileCommentsBackColor;
+      style.BackColor = AlfaGuiScheme.CurrentScheme.ProfileCommentsBackColor;
 
       style = new OutlineCssStyle(ClassNames.CommentsForeColor);
       styles.Add(style);
-      style.ForeColor = TorlafenGuiScheme.CurrentScheme.ProfileCommentsFont.Color;
+      style.ForeColor = AlfaGuiScheme.CurrentScheme.ProfileCommentsFont.Color;
 
       style = new OutlineCssStyle(ClassNames.DSBackColor);
       styles.Add(style);
-      style.BackColor = TorlafenGuiScheme.CurrentScheme.ProfileDSBackColor;
+      style.BackColor = AlfaGuiScheme.CurrentScheme.ProfileDSBackColor;
 
       style = new OutlineCssStyle(ClassNames.DSFont);
       styles.Add(style);
-      style.Font = TorlafenGuiScheme.CurrentScheme.ProfileDSFont;
+      style.Font = AlfaGuiScheme.CurrentScheme.ProfileDSFont;
 
       style = new OutlineCssStyle(ClassNames.DSForeColor);
       styles.Add(style);
-      style.ForeColor = TorlafenGuiScheme.CurrentScheme.ProfileDSFont.Color;
+      style.ForeColor = AlfaGuiScheme.CurrentScheme.ProfileDSFont.Color;
 
       style = new OutlineCssStyle(ClassNames.DSCaptionFont);
       styles.Add(style);
-      style.Font = TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionFont;
+      style.Font = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionFont;
 
       style = new OutlineCssStyle(ClassNames.DSCaptionForeColor);
       styles.Add(style);
-      style.ForeColor = TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionFont.Color;
+      style.ForeColor = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionFont.Color;
 
       style = new OutlineCssStyle(ClassNames.DSCaptionBackColor);
       styles.Add(style);
-      style.BackColor = TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
+      style.BackColor = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
 
       style = new OutlineCssStyle(ClassNames.EntrySpliiterHeight);
       styles.Add(style);
-      style.HeightPx = TorlafenGuiScheme.CurrentScheme.ProfileEntrySpliiterHeight;
+      style.HeightPx = AlfaGuiScheme.CurrentScheme.ProfileEntrySpliiterHeight;
 
       style = new OutlineCssStyle(ClassNames.Padding2);
       styles.Add(style);

@@ -6,7 +6,7 @@ using System.Globalization;
 using System.IO;
 using System.Net;
 
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Html;
 using QuanoLix;
 
@@ -18,10 +18,10 @@ namespace PrideRen
       public const string MainDivId = "OutlineMainDiv";
 
       protected static int scriptPrefixCounter = 0;
-      public static string NavigateObjectViewPrefix = "http://TorlafenProg.html?Navigate_OpenObjectView=";
-      public static string NavigateGraphicViewPrefix = "http://TorlafenProg.html?Navigate_OpenGraphicView=";
-      public static string NavigateReportPrefix = "http://TorlafenProg.html?Navigate_OpenReportView=";
-      public static string NavigateRescanPrefix = "http://TorlafenProg.html?Navigate_Rescan=";
+      public static string NavigateObjectViewPrefix = "http://AlfaProg.html?Navigate_OpenObjectView=";
+      public static string NavigateGraphicViewPrefix = "http://AlfaProg.html?Navigate_OpenGraphicView=";
+      public static string NavigateReportPrefix = "http://AlfaProg.html?Navigate_OpenReportView=";
+      public static string NavigateRescanPrefix = "http://AlfaProg.html?Navigate_Rescan=";
       #endregion
 
       #region Variables
@@ -69,7 +69,7 @@ namespace PrideRen
       protected bool bAllCollapsed = true;
       protected bool bGenerateOnLoadScript = true;
 
-      private TorlafenStrArray runtimeIcons = new TorlafenStrArray();
+      private AlfaStrArray runtimeIcons = new AlfaStrArray();
       #endregion
 
       #region Constructor & destructor
@@ -94,24 +94,24 @@ namespace PrideRen
 
       public void InitLayout()
       {
-         font = TorlafenGuiScheme.CurrentScheme.ProfileFont;
-         BackColor = TorlafenGuiScheme.CurrentScheme.ProfileBackColor;
-         ForeColor = TorlafenGuiScheme.CurrentScheme.ProfileForeColor;
-         gridColor = TorlafenGuiScheme.CurrentScheme.ProfileGridColor;
-         topicFont = TorlafenGuiScheme.CurrentScheme.ProfileTopicFont;
-         attrFont = TorlafenGuiScheme.CurrentScheme.ProfileAttrFont;
-         valueFont = TorlafenGuiScheme.CurrentScheme.ProfileValueFont;
-         captionFont = TorlafenGuiScheme.CurrentScheme.ProfileCaptionFont;
-         commentsFont = TorlafenGuiScheme.CurrentScheme.ProfileCommentsFont;
-         captionBackColor = TorlafenGuiScheme.CurrentScheme.ProfileCaptionBackColor;
-         anchorForeColor = TorlafenGuiScheme.CurrentScheme.ProfileAnchorForeColor;
-         foreOverColor = TorlafenGuiScheme.CurrentScheme.ProfileForeOverColor;
-         commentsBackColor = TorlafenGuiScheme.CurrentScheme.ProfileCommentsBackColor;
-         dsBackColor = TorlafenGuiScheme.CurrentScheme.ProfileDSBackColor;
-         dsFont = TorlafenGuiScheme.CurrentScheme.ProfileDSFont;
-         dsCaptionFont = TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionFont;
-         entrySplitterHeight = TorlafenGuiScheme.CurrentScheme.ProfileEntrySpliiterHeight;
-         dsCaptionBackColor = TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
+         font = AlfaGuiScheme.CurrentScheme.ProfileFont;
+         BackColor = AlfaGuiScheme.CurrentScheme.ProfileBackColor;
+         ForeColor = AlfaGuiScheme.CurrentScheme.ProfileForeColor;
+         gridColor = AlfaGuiScheme.CurrentScheme.ProfileGridColor;
+         topicFont = AlfaGuiScheme.CurrentScheme.ProfileTopicFont;
+         attrFont = AlfaGuiScheme.CurrentScheme.ProfileAttrFont;
+         valueFont = AlfaGuiScheme.CurrentScheme.ProfileValueFont;
+         captionFont = AlfaGuiScheme.CurrentScheme.ProfileCaptionFont;
+         commentsFont = AlfaGuiScheme.CurrentScheme.ProfileCommentsFont;
+         captionBackColor = AlfaGuiScheme.CurrentScheme.ProfileCaptionBackColor;
+         anchorForeColor = AlfaGuiScheme.CurrentScheme.ProfileAnchorForeColor;
+         foreOverColor = AlfaGuiScheme.CurrentScheme.ProfileForeOverColor;
+         commentsBackColor = AlfaGuiScheme.CurrentScheme.ProfileCommentsBackColor;
+         dsBackColor = AlfaGuiScheme.CurrentScheme.ProfileDSBackColor;
+         dsFont = AlfaGuiScheme.CurrentScheme.ProfileDSFont;
+         dsCaptionFont = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionFont;
+         entrySplitterHeight = AlfaGuiScheme.CurrentScheme.ProfileEntrySpliiterHeight;
+         dsCaptionBackColor = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
       }
       #endregion
 
@@ -240,10 +240,10 @@ namespace PrideRen
 
       protected bool IsWebMode
       {
-         get{return TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Web;}
+         get{return AlfaRunTimeEnv.AlfaMode == AlfaMode.Web;}
       }
 
-      public TorlafenStrArray RuntimeIcons
+      public AlfaStrArray RuntimeIcons
       {
          get{return runtimeIcons;}
          set{runtimeIcons = value;}
@@ -344,7 +344,7 @@ namespace PrideRen
 
                   if ( topicContents != null && collapseBox != null )
                   {
-                     collapseBox.Attributes["tocollapse"] = topicContents.TorlafenID;
+                     collapseBox.Attributes["tocollapse"] = topicContents.AlfaID;
                   }
                }
             }
@@ -440,9 +440,9 @@ namespace PrideRen
 
          if ( collapseAll != null )
          {
-            collapseBox.Attributes["caid"] = collapseAll.TorlafenID;
+            collapseBox.Attributes["caid"] = collapseAll.AlfaID;
             string expCollIds = collapseAll.Attributes["tocollapse"];
-            expCollIds = expCollIds == null ? collapseBox.TorlafenID : expCollIds + "," + collapseBox.TorlafenID;
+            expCollIds = expCollIds == null ? collapseBox.AlfaID : expCollIds + "," + collapseBox.AlfaID;
             collapseAll.Attributes["tocollapse"] = expCollIds;
          }
          return collapseBox;
@@ -469,7 +469,7 @@ namespace PrideRen
          }
 
          captionSpan.AddClass("ch");
-         captionSpan.Attributes["onclick"] = "_tcc('" + collapseBox.TorlafenID + "');";
+         captionSpan.Attributes["onclick"] = "_tcc('" + collapseBox.AlfaID + "');";
 
          OutlineText ot = new OutlineText(aTopic.Name);
          captionSpan.Controls.Add(ot);
@@ -559,7 +559,7 @@ namespace PrideRen
                entryImageLink.Controls.Add(entryImage);
             }
             
-	         string entryPictureFile = this.AddRuntimeIconFile(anEntry.Picture, TorlafenIconType.Small);
+	         string entryPictureFile = this.AddRuntimeIconFile(anEntry.Picture, AlfaIconType.Small);
             entryImage.Attributes["src"] = entryPictureFile;
             entryImage.Attributes["border"] = "0";
          }
@@ -595,7 +595,7 @@ namespace PrideRen
             entryRow = new OutlineControl("tr");
             if ( collapseBox != null )
             {
-               collapseBox.Attributes["tocollapse"] = entryRow.TorlafenID;
+               collapseBox.Attributes["tocollapse"] = entryRow.AlfaID;
             }
             mainEntriesTable.Controls.Add(entryRow);
             entryRow.Style["display"] = anEntry.Expanded ? "" : "none";
@@ -623,7 +623,7 @@ namespace PrideRen
             entryRow = new OutlineControl("tr");
             if ( collapseBox != null )
             {
-               collapseBox.Attributes["tocollapse"] = entryRow.TorlafenID;
+               collapseBox.Attributes["tocollapse"] = entryRow.AlfaID;
             }
             mainEntriesTable.Controls.Add(entryRow);
             entryRow.Style["display"] = anEntry.Expanded ? "" : "none";
@@ -833,14 +833,14 @@ namespace PrideRen
             imgLink.Attributes["href"] = anEntry.Href;
             imgLink.Controls.Add(picture);
          }
-         string iconFile = this.AddRuntimeIconFile(anEntry.EntryNavigationPicture, TorlafenIconType.Small);
+         string iconFile = this.AddRuntimeIconFile(anEntry.EntryNavigationPicture, AlfaIconType.Small);
          picture.Attributes["src"] = iconFile;
          picture.Attributes["border"] = "0";
       }
 
-      private void AddTopicEntryOperationPicture(OutlineControl parentCell, HtmlOutlineNode anEntry, TorlafenButton aBtn)
+      private void AddTopicEntryOperationPicture(OutlineControl parentCell, HtmlOutlineNode anEntry, AlfaButton aBtn)
       {
-         string urlString = "http://TorlafenProg.html?Navigate_InlineOperation=" + aBtn.Id + "&" 
+         string urlString = "http://AlfaProg.html?Navigate_InlineOperation=" + aBtn.Id + "&" 
             + anEntry.Parameters;
          OutlineControl picture = new OutlineControl("img");
          if ( IsWebMode )
@@ -859,7 +859,7 @@ namespace PrideRen
             imgLink.Attributes["href"] = urlString;
             imgLink.Controls.Add(picture);
          }
-         string iconFile = this.AddRuntimeIconFile(aBtn.Picture, TorlafenIconType.Small);
+         string iconFile = this.AddRuntimeIconFile(aBtn.Picture, AlfaIconType.Small);
          picture.Attributes["src"] = iconFile;
          picture.Attributes["border"] = "0";
       }
@@ -868,7 +868,7 @@ namespace PrideRen
       {
          try
          {
-            TorlafenHtmlControlCommonBase desCell = null;
+            AlfaHtmlControlCommonBase desCell = null;
 
             OutlineControl datasetTable = new OutlineControl("table");
             mainCell.Controls.Add(datasetTable);
@@ -881,18 +881,18 @@ namespace PrideRen
             datasetTable.Attributes["rtitle"] = dsRowTitle;
             
 
-            TorlafenDataSet ds = anEntry.DataSet;
+            AlfaDataSet ds = anEntry.DataSet;
             if ( ds.Info == null )
             {
                ds.CreateDefaultInfo();
             }
-            TorlafenDataSetColInfoArray dsInfoColumns = ds.Info.GetEndColumns();
+            AlfaDataSetColInfoArray dsInfoColumns = ds.Info.GetEndColumns();
             datasetTable.AddClass("tfl");
             CreateDatasetTableColHeaders(datasetTable, ds, dsInfoColumns);
 
             for ( int index = 0; index < ds.Count; index++)
             {
-               TorlafenDataSetRow dsRow = ds[index];
+               AlfaDataSetRow dsRow = ds[index];
                OutlineControl dsRowControl = new OutlineControl("tr");
                datasetTable.Controls.Add(dsRowControl);
                dsRowControl.AddClass("pdsbkc");
@@ -916,14 +916,14 @@ namespace PrideRen
                                                    + dsRow.Reference.ToString()
                                                    + anEntry.DatasetRowHrefSuffix;
                      dsRowHref.Style["display"] = "none";
-                     dsRowControl.Attributes["onclick"] = dsRowHref.TorlafenID + ".click()";
+                     dsRowControl.Attributes["onclick"] = dsRowHref.AlfaID + ".click()";
                   }
                }
                int countersVal = 0;
                
                for ( int dscol = 0; dscol < dsInfoColumns.Count; dscol++ )
                {
-                  TorlafenDataSetCellInfo cellInfo = ds.GetCellInfo(index, dsInfoColumns[dscol].ColIndex);
+                  AlfaDataSetCellInfo cellInfo = ds.GetCellInfo(index, dsInfoColumns[dscol].ColIndex);
                   if ( countersVal > 0 )
                   {
                      countersVal--;
@@ -942,23 +942,23 @@ namespace PrideRen
                         nameLevelPrefix = new String(' ', dsRow.Level*4);
                      }
                      string dsCellText = "";
-                     TorlafenValue val = dsRow.Values[dsInfoColumns[dscol].ColIndex];
+                     AlfaValue val = dsRow.Values[dsInfoColumns[dscol].ColIndex];
 
                      if ( val != null && val.Defined() )
                      {
                         switch ( val.Type )
                         {
-                           case TorlafenValueType.Real:
-                              dsCellText = ((TorlafenRealValue)val).Datum.ToString("N2");
+                           case AlfaValueType.Real:
+                              dsCellText = ((AlfaRealValue)val).Datum.ToString("N2");
                               break;
-                           case TorlafenValueType.Bool:
-                              if ( ((TorlafenBoolValue)val).Datum == true )
+                           case AlfaValueType.Bool:
+                              if ( ((AlfaBoolValue)val).Datum == true )
                               {
                                  dsCellText = "x";
                               }
                               break;
-                           case TorlafenValueType.RefImage:
-                              dsCellText = ((TorlafenRefImageValue)val).Datum.Image;
+                           case AlfaValueType.RefImage:
+                              dsCellText = ((AlfaRefImageValue)val).Datum.Image;
                               break;
                            default:
                               dsCellText = val.ToTranslatedString();
@@ -975,16 +975,16 @@ namespace PrideRen
                      {
                         desCell = new LiteralControl("&nbsp;");
                      }
-                     else if ( dsInfoColumns[dscol].SubType == TorlafenDataSetColSubType.Text )
+                     else if ( dsInfoColumns[dscol].SubType == AlfaDataSetColSubType.Text )
                      {
                         string dscelRef = "";
                         string dsTxt = "";
                         string htmlTarget = "";
 
-                        if ( val != null && val.Type == TorlafenValueType.RefImage )
+                        if ( val != null && val.Type == AlfaValueType.RefImage )
                         {
                            dsTxt = dsCellText;
-                           TorlafenReference val_ref = ((TorlafenRefImageValue)val).Datum.Reference;
+                           AlfaReference val_ref = ((AlfaRefImageValue)val).Datum.Reference;
                            if ( !val_ref.IsEmpty )
                            {
                               dscelRef = NavigateObjectViewPrefix + val_ref;
@@ -992,7 +992,7 @@ namespace PrideRen
                         }
                         else
                         {
-                           TorlafenStrArray dscellParts = new TorlafenStrArray(dsCellText, '|');
+                           AlfaStrArray dscellParts = new AlfaStrArray(dsCellText, '|');
                            if ( dscellParts.Count == 2 )
                            {
                               dsTxt = dscellParts[0];
@@ -1047,14 +1047,14 @@ namespace PrideRen
 
                         if ( dsCellText.IndexOf("Icon:") == 0 )
                         {
-                           TorlafenDataSetColInfo col = dsInfoColumns[dscol];
+                           AlfaDataSetColInfo col = dsInfoColumns[dscol];
                            dsCellText = dsCellText.Substring(iconPrefix.Length);
                            string iconFile = "";
-                           if ( col.SubType == TorlafenDataSetColSubType.Icon )
+                           if ( col.SubType == AlfaDataSetColSubType.Icon )
                            {
-                              iconFile = this.AddRuntimeIconFile(dsCellText, TorlafenIconType.Small);
+                              iconFile = this.AddRuntimeIconFile(dsCellText, AlfaIconType.Small);
                            }
-                           if ( TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Web || File.Exists(iconFile) )
+                           if ( AlfaRunTimeEnv.AlfaMode == AlfaMode.Web || File.Exists(iconFile) )
                            {
                               descrTr = new OutlineControl("img");
                               descrTr.Attributes["border"] = "0";
@@ -1083,7 +1083,7 @@ namespace PrideRen
                      }
                      else if ( desCell != null )
                      {
-                        TorlafenHtmlControlCommonBase sp = null;
+                        AlfaHtmlControlCommonBase sp = null;
                         if ( bPrependWithLabel )
                         {
                            sp = desCell;
@@ -1107,17 +1107,17 @@ namespace PrideRen
          }
       }
 
-      private void CreateDatasetTableColHeaders(OutlineControl aTable, TorlafenDataSet ds, TorlafenDataSetColInfoArray endCols)
+      private void CreateDatasetTableColHeaders(OutlineControl aTable, AlfaDataSet ds, AlfaDataSetColInfoArray endCols)
       {
-         TorlafenDataSetColInfoArray headersLevel = ds.Info.Columns;
+         AlfaDataSetColInfoArray headersLevel = ds.Info.Columns;
 
          while ( headersLevel.Count > 0 )
          {
             CreateDatasetTableColHeadersRow(aTable, ds, headersLevel);
-            TorlafenDataSetColInfoArray nextLevel = new TorlafenDataSetColInfoArray();
+            AlfaDataSetColInfoArray nextLevel = new AlfaDataSetColInfoArray();
             for ( int i = 0; i < headersLevel.Count; i++ )
             {
-               TorlafenDataSetColInfo topCol = (TorlafenDataSetColInfo)headersLevel[i];
+               AlfaDataSetColInfo topCol = (AlfaDataSetColInfo)headersLevel[i];
                for ( int j = 0; j < topCol.Columns.Count; j++ )
                {
                   nextLevel.Add(topCol.Columns[j]);
@@ -1129,21 +1129,21 @@ namespace PrideRen
       }
 
       private void CreateDatasetTableColHeadersRow(OutlineControl aTable
-                                                  ,TorlafenDataSet ds
-                                                  ,TorlafenDataSetColInfoArray colInfos)
+                                                  ,AlfaDataSet ds
+                                                  ,AlfaDataSetColInfoArray colInfos)
       {
          OutlineControl colCaptRow = new OutlineControl("tr");
 
          aTable.Controls.Add(colCaptRow);
          for ( int i = 0; i < colInfos.Count; i++ )
          {
-            TorlafenDataSetColInfo col = (TorlafenDataSetColInfo)colInfos[i];
+            AlfaDataSetColInfo col = (AlfaDataSetColInfo)colInfos[i];
 
             string colCaptText = col.ShowName;    
 
             OutlineControl colCaptCell = new OutlineControl("td");
             colCaptRow.Controls.Add(colCaptCell);
-            TorlafenDataSetColInfoArray endCols = new TorlafenDataSetColInfoArray();
+            AlfaDataSetColInfoArray endCols = new AlfaDataSetColInfoArray();
             col.GetEndColumns(endCols);
             if ( endCols.Count > 0 )
             {
@@ -1460,9 +1460,9 @@ namespace PrideRen
 
       public virtual string GetHtml()
       {
-         string bkColor = ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.ProfileBackColor);
+         string bkColor = ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.ProfileBackColor);
 
-         string scriptString = TorlafenRunTimeEnv.TorlafenMode == TorlafenCore.TorlafenMode.Web ? GetScript() : ""; 
+         string scriptString = AlfaRunTimeEnv.AlfaMode == AlfaCore.AlfaMode.Web ? GetScript() : ""; 
          string result = "";
 
          result = "<html>\r\n" 
@@ -1473,7 +1473,7 @@ namespace PrideRen
                 + "<body style=\"border:none;overflow:auto;margin:0px;background-color:"
                 + bkColor + ";\"";
 
-         if ( !TorlafenRunTimeEnv.DebugMode )
+         if ( !AlfaRunTimeEnv.DebugMode )
          {
             result += " oncontextmenu='return false'";
          }
@@ -1501,11 +1501,11 @@ namespace PrideRen
          script += "       return " + scriptPrefix + "_settings;\r\n"; 
          script += "    var ss = \"\";\r\n";
          script += "    try {\r\n";
-         script += "      var ol = __ge('" + TorlafenID + "');\r\n";
+         script += "      var ol = __ge('" + AlfaID + "');\r\n";
          script += "      var p = ol.parentElement;\r\n";
          script += "      var x = p.scrollLeft.toString();\r\n";
          script += "      var y = p.scrollTop.toString();\r\n";
-         script += "      ss = \"<settings id=\\\"" + TorlafenID + "\\\" xscroll=\\\"\" + x + \"\\\" yscroll=\\\"\" + y + \"\\\">\\r\\n\";\r\n";
+         script += "      ss = \"<settings id=\\\"" + AlfaID + "\\\" xscroll=\\\"\" + x + \"\\\" yscroll=\\\"\" + y + \"\\\">\\r\\n\";\r\n";
          script += "      var bb = __ge(ol.caid);\r\n";
          script += "      if ( bb )\r\n";
          script += "        ss += \"  <collapseall collapsed=\\\"\" + _ic(bb).toString().toLowerCase() + \"\\\"/>\\r\\n\"\r\n";
@@ -1568,7 +1568,7 @@ namespace PrideRen
          script += "    catch ( er ) {;}\r\n";
          script += "  }\r\n";
 
-         if ( TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Web )
+         if ( AlfaRunTimeEnv.AlfaMode == AlfaMode.Web )
          {
             script += "  function _webclick(arg)\r\n";
             script += "  {\r\n";
@@ -1691,11 +1691,11 @@ namespace PrideRen
 
          script += "  }\r\n";
 
-         if ( TorlafenRunTimeEnv.TorlafenMode != TorlafenCore.TorlafenMode.Web )
+         if ( AlfaRunTimeEnv.AlfaMode != AlfaCore.AlfaMode.Web )
          {
             if ( bGenerateOnLoadScript )
             {
-               script += "  window.setTimeout(\"_adjs('" + TorlafenID 
+               script += "  window.setTimeout(\"_adjs('" + AlfaID 
                   + "|" + scrollLeft.ToString() + "|" + scrollTop.ToString() + "')\", 50);\r\n";
             }
             script += "  window.setTimeout(\"SetupDataRows()\", 50);\r\n";
@@ -1708,7 +1708,7 @@ namespace PrideRen
             script += "\r\n<script language=\"javascript\" for=\"window\" event=\"onload\">\r\n";
             if ( bGenerateOnLoadScript )
             {
-               script += "  window.setTimeout(\"_adjs('" + TorlafenID 
+               script += "  window.setTimeout(\"_adjs('" + AlfaID 
                   + "|" + scrollLeft.ToString() + "|" + scrollTop.ToString() + "')\", 10);\r\n";
             }
             script += "  window.setTimeout(\"SetupDataRows()\", 11);\r\n";
@@ -1771,7 +1771,7 @@ namespace PrideRen
          this.Attributes["cellpadding"] = "0";
          this.Attributes["cellspacing"] = "0";
 
-         if ( TorlafenRunTimeEnv.TorlafenMode == TorlafenCore.TorlafenMode.Web)
+         if ( AlfaRunTimeEnv.AlfaMode == AlfaCore.AlfaMode.Web)
          {
             hiddenWebDiv = new OutlineControl("div");
             this.contentsCell.Controls.Add(hiddenWebDiv);
@@ -1784,7 +1784,7 @@ namespace PrideRen
             hiddenWebDiv.ID = "_settingsgetter";
          }
 
-         if ( TorlafenRunTimeEnv.TorlafenMode != TorlafenCore.TorlafenMode.Web )
+         if ( AlfaRunTimeEnv.AlfaMode != AlfaCore.AlfaMode.Web )
          {
             AddScript();
          }
@@ -1879,8 +1879,8 @@ namespace PrideRen
          CollapseExpandBox cea = CollapseExpandBox.Create();
          cea.Expanded = !bAllCollapsed; 
          cell.Controls.Add(cea);
-         collapseAll.Attributes["boxid"] = cea.TorlafenID;
-         this.Attributes["caid"] = cea.TorlafenID; 
+         collapseAll.Attributes["boxid"] = cea.AlfaID;
+         this.Attributes["caid"] = cea.AlfaID; 
 
          cell = new OutlineControl("td");
          row.Controls.Add(cell);
@@ -1892,7 +1892,7 @@ namespace PrideRen
             this.bAllCollapsed ? Tr.Translate("Expand All") : Tr.Translate("Collapse All"));
          cell.Controls.Add(InfoText);
 
-         collapseAll.Attributes["textcell"] = cell.TorlafenID;
+         collapseAll.Attributes["textcell"] = cell.AlfaID;
       }
 
       protected void AddSeparatorRow(OutlineControl aTable, int aColSpan, int aHeight)
@@ -1919,7 +1919,7 @@ namespace PrideRen
          {
             expLink.Attributes["href"] = expandHref;
          }
-         collapseBox.Attributes["explink"] = expLink.TorlafenID;
+         collapseBox.Attributes["explink"] = expLink.AlfaID;
       }
 
       protected void SetCellBorders(OutlineControl aCell, bool bLeft, bool bTop, bool bRight, bool bBottom)
@@ -1942,15 +1942,15 @@ namespace PrideRen
          }
       }
 
-      protected TorlafenStrArray GetDataSetCaptions(TorlafenDataSet ds)
+      protected AlfaStrArray GetDataSetCaptions(AlfaDataSet ds)
       {
          if ( ds.Info != null )
          {
-            TorlafenStrArray dsColumns = new TorlafenStrArray();
-            TorlafenDataSetColInfoArray endCols = ds.Info.GetEndColumns();
+            AlfaStrArray dsColumns = new AlfaStrArray();
+            AlfaDataSetColInfoArray endCols = ds.Info.GetEndColumns();
             for ( int i = 0; i < endCols.Count; i++ )
             {
-               TorlafenDataSetColInfo col = (TorlafenDataSetColInfo)endCols[i];
+               AlfaDataSetColInfo col = (AlfaDataSetColInfo)endCols[i];
                dsColumns.Add(col.ShowName);
             }
             return dsColumns;
@@ -1958,26 +1958,26 @@ namespace PrideRen
          return ds.Columns;
       }
 
-      protected TorlafenIntArray GetDsColWidths(TorlafenDataSet aDataset)
+      protected AlfaIntArray GetDsColWidths(AlfaDataSet aDataset)
       {
-         TorlafenIntArray result = null;
+         AlfaIntArray result = null;
          if ( aDataset.Info != null )
          {
-            TorlafenDataSetColInfoArray endCols = aDataset.Info.GetEndColumns();
+            AlfaDataSetColInfoArray endCols = aDataset.Info.GetEndColumns();
             int totalWidth = 0;
             for ( int i = 0; i < endCols.Count; i++ )
             {
-               TorlafenDataSetColInfo col = (TorlafenDataSetColInfo)endCols[i];
+               AlfaDataSetColInfo col = (AlfaDataSetColInfo)endCols[i];
                totalWidth += col.Width;
             }
 
             if ( totalWidth > 0 )
             {
-               result = new TorlafenIntArray(endCols.Count);
+               result = new AlfaIntArray(endCols.Count);
                int realTotalWidth = 0;
                for ( int i = 0; i < endCols.Count; i++ )
                {
-                  TorlafenDataSetColInfo col = (TorlafenDataSetColInfo)endCols[i];
+                  AlfaDataSetColInfo col = (AlfaDataSetColInfo)endCols[i];
                   if ( i < endCols.Count-1 )
                   {
                      int width = Math.Max(1, col.Width*100/totalWidth);
@@ -1994,22 +1994,22 @@ namespace PrideRen
          return result;
       }
 
-      protected TorlafenIntArray GetDataSetColIndexes(TorlafenDataSet ds)
+      protected AlfaIntArray GetDataSetColIndexes(AlfaDataSet ds)
       {
          if ( ds.Info != null )
          {
-            TorlafenIntArray dsColumns = new TorlafenIntArray();
-            TorlafenDataSetColInfoArray endCols = ds.Info.GetEndColumns();
+            AlfaIntArray dsColumns = new AlfaIntArray();
+            AlfaDataSetColInfoArray endCols = ds.Info.GetEndColumns();
             for ( int i = 0; i < endCols.Count; i++ )
             {
-               TorlafenDataSetColInfo col = (TorlafenDataSetColInfo)endCols[i];
+               AlfaDataSetColInfo col = (AlfaDataSetColInfo)endCols[i];
                dsColumns.Add(col.ColIndex);
             }
             return dsColumns;
          }
          else
          {
-            TorlafenIntArray result = new TorlafenIntArray();
+            AlfaIntArray result = new AlfaIntArray();
             for ( int i = 0; i < ds.Columns.Count; i++ )
             {
                result.Add(i);
@@ -2018,15 +2018,15 @@ namespace PrideRen
          }
       }
 
-      protected TorlafenStrArray GetDataSetColumns(TorlafenDataSet ds)
+      protected AlfaStrArray GetDataSetColumns(AlfaDataSet ds)
       {
          if ( ds.Info != null )
          {
-            TorlafenStrArray dsColumnsNames = new TorlafenStrArray();
-            TorlafenDataSetColInfoArray endCols = ds.Info.GetEndColumns();
+            AlfaStrArray dsColumnsNames = new AlfaStrArray();
+            AlfaDataSetColInfoArray endCols = ds.Info.GetEndColumns();
             for ( int i = 0; i < endCols.Count; i++ )
             {
-               TorlafenDataSetColInfo col = (TorlafenDataSetColInfo)endCols[i];
+               AlfaDataSetColInfo col = (AlfaDataSetColInfo)endCols[i];
                dsColumnsNames.Add(ds.Columns[col.ColIndex]);
             }
             return dsColumnsNames;
@@ -2040,11 +2040,11 @@ namespace PrideRen
          if ( ids == null ) ids = "";
          if ( ids != "" )
          {
-            ids += "|" + box.TorlafenID;
+            ids += "|" + box.AlfaID;
          }
          else
          {
-            ids += box.TorlafenID;
+            ids += box.AlfaID;
          }
          this.Attributes["bxids"] = ids;
 
@@ -2173,10 +2173,10 @@ namespace PrideRen
 
       public OutlineControl AddImageCell(OutlineControl aRow, string anIconName)
       {
-         return AddImageCell(aRow, anIconName, TorlafenIconType.Medium);
+         return AddImageCell(aRow, anIconName, AlfaIconType.Medium);
       }
 
-      public OutlineControl AddImageCell(OutlineControl aRow, string anIconName, TorlafenIconType anIconType)
+      public OutlineControl AddImageCell(OutlineControl aRow, string anIconName, AlfaIconType anIconType)
       {
          OutlineControl cell = new OutlineControl("td");
          aRow.Controls.Add(cell);
@@ -2190,9 +2190,9 @@ namespace PrideRen
          return cell;
       }
 
-      public string AddRuntimeIconFile(string iconName, TorlafenIconType aType)
+      public string AddRuntimeIconFile(string iconName, AlfaIconType aType)
       {
-         string pictureFile = TorlafenRunTimeEnv.GetGalleryIconFullPath(iconName, aType);
+         string pictureFile = AlfaRunTimeEnv.GetGalleryIconFullPath(iconName, aType);
          this.runtimeIcons.Adjoin(pictureFile);
          return pictureFile;
       }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Collections;
 
 namespace PrideRen;
@@ -45,7 +45,7 @@ public class HtmlOutlineNode
     private HtmlOutlineNodeType type;
     private HtmlOutlineEx outline;
     private HtmlOutlineNode parent;
-    private TorlafenDataSet ds;
+    private AlfaDataSet ds;
     private object tag;
     private bool bAsterisk;
     private string name = "";
@@ -73,7 +73,7 @@ public class HtmlOutlineNode
     private bool bBuilt = true;
     private string hint = "";
     private string parameters = "";
-    private TorlafenButtonArray buttons = new TorlafenButtonArray();
+    private AlfaButtonArray buttons = new AlfaButtonArray();
 
     public HtmlOutlineNode(HtmlOutlineEx anOutline) //create root node
     {
@@ -143,7 +143,7 @@ public class HtmlOutlineNode
         }
     }
 
-    public TorlafenButtonArray Buttons
+    public AlfaButtonArray Buttons
     {
         get
         {
@@ -247,7 +247,7 @@ public class HtmlOutlineNode
         }
     }
 
-    public TorlafenDataSet DataSet
+    public AlfaDataSet DataSet
     {
         get
         {

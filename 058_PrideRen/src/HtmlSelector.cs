@@ -5,7 +5,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Html;
 
 namespace PrideRen
@@ -60,19 +60,19 @@ namespace PrideRen
         /// an inner table in a scrolling div sized to the embedded browser; CreateContents relies
         /// on this split.
         /// </summary>
-        public HtmlSelector() : base(TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Web ? "table" : "div")
+        public HtmlSelector() : base(AlfaRunTimeEnv.AlfaMode == AlfaMode.Web ? "table" : "div")
         {
             // Suppresses the browser context menu over the popup.
             this.Attributes["oncontextmenu"] = "return false";
 
             this.SetMembers();
         }
-        bool IsWebMode { get { return TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Web; } }
+        bool IsWebMode { get { return AlfaRunTimeEnv.AlfaMode == AlfaMode.Web; } }
         void SetMembers()
         {
             if (IsWebMode)
             {
-                Style["border"] = "Solid 1 " + ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.PopupSelectorBorderColor);
+                Style["border"] = "Solid 1 " + ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.PopupSelectorBorderColor);
             }
             else
             {
@@ -80,14 +80,14 @@ namespace PrideRen
                 Style["width"] = "100%";
                 Style["height"] = "100%";
             }
-            Style["background-color"] = ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.PopupSelectorBackColor);
+            Style["background-color"] = ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.PopupSelectorBackColor);
         }
         public HtmlSelectorItem SelectedItem { get { return selectedItem; } set { selectedItem = value; } }
         public HtmlSelectorItem ExitItem { get { return exitItem; } set { exitItem = value; } }
         public string Caption { get { return caption; } set { caption = value; } }
         static public string GetClosePopupImageSource()
         {
-            return Path.Combine(TorlafenRunTimeEnv.SmallIconsPath, ClosePopupImageFileName);
+            return Path.Combine(AlfaRunTimeEnv.SmallIconsPath, ClosePopupImageFileName);
         }
         public HtmlSelectorItem CreateItem(string aName, int anId, string imageUrl)
         {
@@ -217,8 +217,8 @@ namespace PrideRen
             if (!IsWebMode)
             {
                 aSpan = new OutlineText(sCaption);
-                aParentCell.SetFontAttributes(TorlafenGuiScheme.CurrentScheme.PopupSelectorFont);
-                aParentCell.ForeColor = TorlafenGuiScheme.CurrentScheme.PopupSelectorForeColor;
+                aParentCell.SetFontAttributes(AlfaGuiScheme.CurrentScheme.PopupSelectorFont);
+                aParentCell.ForeColor = AlfaGuiScheme.CurrentScheme.PopupSelectorForeColor;
                 aParentCell.Controls.Add(aSpan);
 
                 return;
@@ -236,13 +236,13 @@ namespace PrideRen
             aTable.Controls.Add(aRow);
             aCell = new OutlineControl("td");
             aRow.Controls.Add(aCell);
-            aCell.SetFontAttributes(TorlafenGuiScheme.CurrentScheme.PopupSelectorFont);
+            aCell.SetFontAttributes(AlfaGuiScheme.CurrentScheme.PopupSelectorFont);
             aCell.Attributes["nowrap"] = "true";
             aCell.Style["padding-left"] = "10px";
             aCell.Style["padding-right"] = "40px";
             aCell.Style["padding-top"] = "10px";
             aCell.Controls.Add(captionControl);
-            aCell.ForeColor = TorlafenGuiScheme.CurrentScheme.PopupSelectorForeColor;
+            aCell.ForeColor = AlfaGuiScheme.CurrentScheme.PopupSelectorForeColor;
 
             return;
         }
@@ -318,12 +318,12 @@ namespace PrideRen
             {
                 aCell.Attributes["nowrap"] = "true";
                 aAnchor.Style["cursor"] = (selectedItem == item) ? "default" : "hand";
-                aAnchor.Attributes["onmouseenter"] = "this.style.color='" + ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.PopupSelectorForeOverColor) + "'";
-                aAnchor.Attributes["onmouseleave"] = "this.style.color='" + ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.PopupSelectorForeAnchorColor) + "'";
+                aAnchor.Attributes["onmouseenter"] = "this.style.color='" + ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.PopupSelectorForeOverColor) + "'";
+                aAnchor.Attributes["onmouseleave"] = "this.style.color='" + ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.PopupSelectorForeAnchorColor) + "'";
                 if (selectedItem != item)
                     aAnchor.Attributes["onclick"] = "document.callback(document.actionSource, document.actionName, '" + item.HRef + "');document.pp.hide()";
             }
-            aAnchor.SetFontAttributes(TorlafenGuiScheme.CurrentScheme.PopupSelectorFont);
+            aAnchor.SetFontAttributes(AlfaGuiScheme.CurrentScheme.PopupSelectorFont);
             if (selectedItem == item)
                 aAnchor.Style["font-weight"] = "bolder";
 
@@ -378,12 +378,12 @@ namespace PrideRen
             {
                 aCell.Attributes["nowrap"] = "true";
                 aAnchor.Style["cursor"] = "hand";
-                aAnchor.Attributes["onmouseenter"] = "this.style.color='" + ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.PopupSelectorForeOverColor) + "'";
-                aAnchor.Attributes["onmouseleave"] = "this.style.color='" + ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.PopupSelectorForeAnchorColor) + "'";
+                aAnchor.Attributes["onmouseenter"] = "this.style.color='" + ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.PopupSelectorForeOverColor) + "'";
+                aAnchor.Attributes["onmouseleave"] = "this.style.color='" + ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.PopupSelectorForeAnchorColor) + "'";
                 aAnchor.Attributes["onclick"] = "document.pp.hide();";
             }
-            aAnchor.SetFontAttributes(TorlafenGuiScheme.CurrentScheme.PopupSelectorFont);
-            aAnchor.ForeColor = TorlafenGuiScheme.CurrentScheme.PopupSelectorForeColor;
+            aAnchor.SetFontAttributes(AlfaGuiScheme.CurrentScheme.PopupSelectorFont);
+            aAnchor.ForeColor = AlfaGuiScheme.CurrentScheme.PopupSelectorForeColor;
 
             LiteralControl aText = null;
             if (IsWebMode)
@@ -421,8 +421,8 @@ namespace PrideRen
             string result = "";
             try
             {
-                result += "A:hover { color:" + ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.PopupSelectorForeOverColor) + "; }\r\n";
-                result += "A:link { color:" + ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.PopupSelectorForeAnchorColor) + "; }";
+                result += "A:hover { color:" + ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.PopupSelectorForeOverColor) + "; }\r\n";
+                result += "A:link { color:" + ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.PopupSelectorForeAnchorColor) + "; }";
             }
             catch (Exception e)
             {
@@ -469,7 +469,7 @@ namespace PrideRen
                 "\r\n" + GetCss() + "\r\n" +
                 "</style>\r\n" +
                 "</head>" +
-                "<body scroll=\"no\" style=\"margin:8px;background-color:" + ColorTranslator.ToHtml(TorlafenGuiScheme.CurrentScheme.PopupSelectorBackColor) + ";\">\r\n" +
+                "<body scroll=\"no\" style=\"margin:8px;background-color:" + ColorTranslator.ToHtml(AlfaGuiScheme.CurrentScheme.PopupSelectorBackColor) + ";\">\r\n" +
                 RenderHtml() + "\r\n" +
                 "</body>\r\n" +
                 "</html>";
@@ -483,20 +483,20 @@ namespace PrideRen
         /// One item per culture, with the culture's base culture as its id; the item matching the
         /// model's current culture is marked as selected.
         /// </summary>
-        public void CreateLanguageSelector(TorlafenModelSource ms)
+        public void CreateLanguageSelector(AlfaModelSource ms)
         {
             this.caption = Tr.Translate("Click on one of the languages to change the interface language.");
             HtmlSelectorItem item = null;
             for (int i = 0; i < ms.MultiCultureManager.MMCultures.Count; ++i)
             {
-                TorlafenMMCulture mmCulture = ms.MultiCultureManager.MMCultures[i];
+                AlfaMMCulture mmCulture = ms.MultiCultureManager.MMCultures[i];
                 string flag = mmCulture.Picture;
                 if (flag != "")
                 {
-                    flag = TorlafenRunTimeEnv.GetGalleryIconFullPath(flag, TorlafenIconType.Small);
+                    flag = AlfaRunTimeEnv.GetGalleryIconFullPath(flag, AlfaIconType.Small);
                 }
                 item = CreateItem(mmCulture.DisplayName, mmCulture.BaseCulture, flag);
-                item.HRef = "http://TorlafenProg?ChangeLanguage=" + mmCulture.BaseCulture.ToString();
+                item.HRef = "http://AlfaProg?ChangeLanguage=" + mmCulture.BaseCulture.ToString();
                 if (mmCulture.BaseCulture == ms.MMCulture)
                 {
                     this.selectedItem = item;
@@ -505,10 +505,10 @@ namespace PrideRen
             // The exit item is not in the item list; its id -1 and ChangeLanguage=-1 mean "no
             // change".
             item = new HtmlSelectorItem(Tr.Translate("Click here to exit without changing the language."), -1, "");
-            item.HRef = "http://TorlafenProg?ChangeLanguage=-1";
+            item.HRef = "http://AlfaProg?ChangeLanguage=-1";
             this.exitItem = item;
         }
-        public void CreateHelpSelector(TorlafenStrArray helpEntries)
+        public void CreateHelpSelector(AlfaStrArray helpEntries)
         {
             caption = Tr.Translate("You can navigate to other topics in the online Help.");
             caption = caption + "\r\n";
@@ -522,24 +522,24 @@ namespace PrideRen
             // consecutive. For "A|x", "bad", "B|y" the items get 0 and 1.
             for (int i = 0; i < helpEntries.Count; ++i)
             {
-                TorlafenStrArray arguments = new TorlafenStrArray(helpEntries[i], '|');
+                AlfaStrArray arguments = new AlfaStrArray(helpEntries[i], '|');
                 if (arguments.Count == 2)
                 {
                     item = CreateItem(arguments[0], num, "");
-                    item.HRef = "http://TorlafenProg?HelpEntry=" + num.ToString();
+                    item.HRef = "http://AlfaProg?HelpEntry=" + num.ToString();
                     num++;
                 }
             }
             item = new HtmlSelectorItem(Tr.Translate("Click here to exit without opening the Help"), -1, "");
-            item.HRef = "http://TorlafenProg?HelpEntry=-1";
+            item.HRef = "http://AlfaProg?HelpEntry=-1";
             this.exitItem = item;
         }
-        public void CreateMandateSelector(TorlafenModelSource ms)
+        public void CreateMandateSelector(AlfaModelSource ms)
         {
             this.caption = Tr.Translate("Click on one of the mandates to change the current mandate.");
             this.caption = this.caption + "\r\n" + Tr.Translate("The current mandate is used as the default for newly created objects.");
             HtmlSelectorItem item = null;
-            TorlafenMandateArray userMandates = ms.MandateManager.GetUserMandates(ms.User);
+            AlfaMandateArray userMandates = ms.MandateManager.GetUserMandates(ms.User);
             // With no user mandates the selector stays empty, with no exit item and no close
             // button.
             if (userMandates.Count == 0)
@@ -551,7 +551,7 @@ namespace PrideRen
             if (ms.User.MandateMaster)
             {
                 item = CreateItem("All Mandates", 0, "");
-                item.HRef = "http://TorlafenProg?ChangeMandate=0";
+                item.HRef = "http://AlfaProg?ChangeMandate=0";
                 if (ms.User.CurrentMandate == -1)
                 {
                     selectedItem = item;
@@ -559,19 +559,19 @@ namespace PrideRen
             }
             for (int i = 0; i < userMandates.Count; ++i)
             {
-                TorlafenMandate torlafenMandate = userMandates[i];
+                AlfaMandate alfaMandate = userMandates[i];
                 // The item id is the list position while the HRef carries the mandate's Id, so
                 // FindById looks up positions, not mandate ids; with a mandate master, "All
                 // Mandates" and the first mandate both have id 0.
-                item = CreateItem(torlafenMandate.Name, i, "");
-                item.HRef = "http://TorlafenProg?ChangeMandate=" + torlafenMandate.Id.ToString();
-                if (ms.User.CurrentMandate == torlafenMandate.Id)
+                item = CreateItem(alfaMandate.Name, i, "");
+                item.HRef = "http://AlfaProg?ChangeMandate=" + alfaMandate.Id.ToString();
+                if (ms.User.CurrentMandate == alfaMandate.Id)
                 {
                     selectedItem = item;
                 }
             }
             item = new HtmlSelectorItem(Tr.Translate("Click here to exit without changing the current mandate."), -1, "");
-            item.HRef = "http://TorlafenProg?ChangeMandate=-1";
+            item.HRef = "http://AlfaProg?ChangeMandate=-1";
             this.exitItem = item;
         }
 

@@ -10,7 +10,7 @@ namespace PrideRen
         /// <summary>
         /// The context holds what is needed to build this button.
         /// </summary>
-        TorlafenButton Create(ButtonFactoryContext context);
+        AlfaButton Create(ButtonFactoryContext context);
         ButtonOperation OperationType { get; }
     }
 }

@@ -12,6 +12,6 @@ namespace PrideRen
 		/// <summary>
 		/// Enabled state for one particular button.
 		/// </summary>
-		bool IsEnabled(TorlafenButton aBtn);
+		bool IsEnabled(AlfaButton aBtn);
 	}
 }

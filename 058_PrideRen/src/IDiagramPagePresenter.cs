@@ -7,7 +7,7 @@ using System.Drawing;
 	/// </summary>
 	public interface IDiagramPagePresenter
 	{
-		void Init(TorlafenPresentationDiagram aPO, ImageConverterBase.MetafileOptions aMFOptions);
+		void Init(AlfaPresentationDiagram aPO, ImageConverterBase.MetafileOptions aMFOptions);
 		/// <summary>
 		/// Layout must come first, since it sets DiagramSize and the page grid used by
 		/// GetPageImage.
@@ -18,6 +18,6 @@ using System.Drawing;
 		/// aLogSize is passed by ref so the page's logical size can be returned along with the
 		/// image.
 		/// </summary>
-		Image GetPageImage(int aCol, int aRow, ref QuanoLix.TorlafenDSize aLogSize);
+		Image GetPageImage(int aCol, int aRow, ref QuanoLix.AlfaDSize aLogSize);
 	}
 }

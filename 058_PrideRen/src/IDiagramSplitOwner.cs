@@ -10,6 +10,6 @@ namespace PrideRen
 		/// <summary>
 		/// Returns the parent ids of the given object as an integer array.
 		/// </summary>
-		TorlafenIntArray GetParents(object anObject);
+		AlfaIntArray GetParents(object anObject);
 	}
 }

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen
@@ -18,6 +18,6 @@ namespace PrideRen
 		/// <summary>
 		/// Handles a presentation event with the help of the presentation manager.
 		/// </summary>
-		void HandleExplorerEvent(PresentationEvent e, TorlafenPresentationManager poManager);
+		void HandleExplorerEvent(PresentationEvent e, AlfaPresentationManager poManager);
 	}
 }

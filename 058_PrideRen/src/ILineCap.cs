@@ -11,6 +11,6 @@ namespace PrideRen
         /// Cap length scales with line width, so callers can cut the line short by this much.
         /// </summary>
         double GetLength(double lineWidth);
-        TorlafenSvgElement BuildCap(SvgPathTransformData t, System.Drawing.Color color);
+        AlfaSvgElement BuildCap(SvgPathTransformData t, System.Drawing.Color color);
     }
 }

@@ -12,6 +12,6 @@ namespace PrideRen
 		/// </summary>
 		object JSConverter { get; set; }
 		object EVChunk { get; set; }
-		TorlafenDiagram Diagram { get; set; }
+		AlfaDiagram Diagram { get; set; }
 	}
 }

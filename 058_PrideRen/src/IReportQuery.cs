@@ -1,6 +1,6 @@
 using System.Xml.Serialization;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen
@@ -6,7 +6,7 @@ namespace PrideRen
 	/// <summary>
 	/// One control placed on a view.
 	/// </summary>
-	public interface ITorlafenControl
+	public interface IAlfaControl
 	{
 		//Свойства
 		string Name { get;}
@@ -19,18 +19,18 @@ namespace PrideRen
 		/// Read-only, like ControlDef and XmlDef, which come from the control definition.
 		/// </summary>
 		string CustomAttribute { get; }
-		TorlafenRefImage RefImage { get; set;}
+		AlfaRefImage RefImage { get; set;}
 		bool Enabled { get; set;}
 		bool Visible { get; set;}
-		TorlafenDataSet DataSet { get; set; }
+		AlfaDataSet DataSet { get; set; }
 		ViewDataMode DataMode { get; }
-		TorlafenReference MasterReference { get; }
+		AlfaReference MasterReference { get; }
 		string Parameters { get; }
 		/// <summary>
 		/// Free slot for data owned by the caller.
 		/// </summary>
 		object Tag {get; set;}
-		TorlafenControlDef ControlDef { get;}
+		AlfaControlDef ControlDef { get;}
 		string XmlDef { get;}
 	}
 }

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen
@@ -6,32 +6,32 @@ namespace PrideRen
   /// <summary>
   /// A tree explorer that holds a selection and builds context menu items for object operations.
   /// </summary>
-  public interface ITorlafenExplorer 
+  public interface IAlfaExplorer 
 	{
 		string Name { get; set; }
-		ITorlafenExplNode RootNode { get; }
+		IAlfaExplNode RootNode { get; }
 		/// <summary>
 		/// A whole reference array, so more than one node can be selected at once.
 		/// </summary>
-		TorlafenRefArray Selection { get; set; }
+		AlfaRefArray Selection { get; set; }
 		ErrorState ErrorState { get; }
 		string Parameters { get; }
-		TorlafenGlobalVars Globals { get; }
+		AlfaGlobalVars Globals { get; }
 
 		/// <summary>
 		/// Each CreateMenuItem method gets the menu item passed in and returns a menu item, one
 		/// method per operation.
 		/// </summary>
-		TorlafenAppMenuItem CreateMenuItemCreate(TorlafenAppMenuItem aMenuItem, string aClassName);
+		AlfaAppMenuItem CreateMenuItemCreate(AlfaAppMenuItem aMenuItem, string aClassName);
 		/// <summary>
 		/// Create methods take a class name because no object exists yet, while the others act on
 		/// an existing reference.
 		/// </summary>
-		TorlafenAppMenuItem CreateMenuItemCreateAsCopy(TorlafenAppMenuItem aMenuItem, string aClassName);
-		TorlafenAppMenuItem CreateMenuItemDuplicate(TorlafenAppMenuItem aMenuItem, TorlafenReference aRef);
-		TorlafenAppMenuItem CreateMenuItemDelete(TorlafenAppMenuItem aMenuItem, TorlafenReference aRef);
-		TorlafenAppMenuItem CreateMenuItemDetach(TorlafenAppMenuItem aMenuItem, TorlafenReference aRef);
-		TorlafenAppMenuItem CreateMenuItemEdit(TorlafenAppMenuItem aMenuItem, TorlafenReference aRef);
-		TorlafenAppMenuItem CreateMenuItemRights(TorlafenAppMenuItem aMenuItem, TorlafenReference aRef);
+		AlfaAppMenuItem CreateMenuItemCreateAsCopy(AlfaAppMenuItem aMenuItem, string aClassName);
+		AlfaAppMenuItem CreateMenuItemDuplicate(AlfaAppMenuItem aMenuItem, AlfaReference aRef);
+		AlfaAppMenuItem CreateMenuItemDelete(AlfaAppMenuItem aMenuItem, AlfaReference aRef);
+		AlfaAppMenuItem CreateMenuItemDetach(AlfaAppMenuItem aMenuItem, AlfaReference aRef);
+		AlfaAppMenuItem CreateMenuItemEdit(AlfaAppMenuItem aMenuItem, AlfaReference aRef);
+		AlfaAppMenuItem CreateMenuItemRights(AlfaAppMenuItem aMenuItem, AlfaReference aRef);
 	}
 }

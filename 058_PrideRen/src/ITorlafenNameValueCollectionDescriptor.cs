@@ -5,11 +5,11 @@ namespace PrideRen
 	/// <summary>
 	/// Supplies the list of names offered for one property.
 	/// </summary>
-	public interface ITorlafenNameValueCollectionDescriptor
+	public interface IAlfaNameValueCollectionDescriptor
 	{
 		/// <summary>
 		/// The result depends on the property passed, so each property can have its own name list.
 		/// </summary>
-		TorlafenStrArray GetNameList(TorlafenObjPropDescriptor aProperty);
+		AlfaStrArray GetNameList(AlfaObjPropDescriptor aProperty);
 	}
 }

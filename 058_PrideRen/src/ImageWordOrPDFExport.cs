@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using Syncfusion.DocIO;
 using Syncfusion.DocIO.DLS;
 using Syncfusion.DocToPDFConverter;
@@ -11,8 +11,8 @@ namespace PrideRen
 {
     public class ImageWordOrPDFExport
     {
-        protected readonly TorlafenPresentationObject _po;
-        private readonly TorlafenViewSummary _summary;
+        protected readonly AlfaPresentationObject _po;
+        private readonly AlfaViewSummary _summary;
         protected readonly string _title;
         protected readonly string _subTitle;
         protected System.Drawing.Image _legendImage;
@@ -21,7 +21,7 @@ namespace PrideRen
         /// Measures the usable client size by building a throwaway document with the given page
         /// setup and the same image paragraph spacing used in export.
         /// </summary>
-        public static SizeF GetPageAvailableSize(TorlafenModelSource aMs, ExportPageSetup aPageSetup)
+        public static SizeF GetPageAvailableSize(AlfaModelSource aMs, ExportPageSetup aPageSetup)
         {
             using (var doc = new WordDocument())
             {
@@ -31,7 +31,7 @@ namespace PrideRen
             }
         }
 
-        public ImageWordOrPDFExport(TorlafenPresentationObject aPo, string aTitle, string aSubTitle, TorlafenViewSummary aSummary = null)
+        public ImageWordOrPDFExport(AlfaPresentationObject aPo, string aTitle, string aSubTitle, AlfaViewSummary aSummary = null)
         {
             _po = aPo;
             _title = aTitle ?? string.Empty;
@@ -39,7 +39,7 @@ namespace PrideRen
             _summary = aSummary;
         }
 
-        public string Export(ExportPageSetup aPageSetup, string aFileName, TorlafenPOImage anImage, Image aLegendImage, string fileExt)
+        public string Export(ExportPageSetup aPageSetup, string aFileName, AlfaPOImage anImage, Image aLegendImage, string fileExt)
         {
             using (WordDocument doc = new WordDocument())
             {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 namespace PrideRen;
 

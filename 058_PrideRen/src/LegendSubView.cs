@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenPresentationObjects.Operation;
+using AlfaPresentationObjects.Operation;
 using System.Web;
 
 namespace PrideRen
@@ -14,11 +14,11 @@ namespace PrideRen
 
         public override bool SplitOffViewFilters { get; protected set; }
         public override bool StackedViewLayout { get; protected set; }
-        public LegendSubView(TorlafenView aView) : base(aView) {
+        public LegendSubView(AlfaView aView) : base(aView) {
             SplitOffViewFilters = false;
         }
 
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
         }
     }

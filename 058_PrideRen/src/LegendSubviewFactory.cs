@@ -1,52 +1,52 @@
-using TorlafenCore.ModelSource.ModelSourceServices;
-using TorlafenCore;
+using AlfaCore.ModelSource.ModelSourceServices;
+using AlfaCore;
 using QuanoLix;
-using TorlafenCore.ModelSource.TorlafenClassLib;
+using AlfaCore.ModelSource.AlfaClassLib;
 using MibeNor.Model.Response.DataWorkbench;
 using QuanoLix.Utilities;
 using Microsoft.Extensions.DependencyInjection;
 using QuanoLix.Utilities.Net;
-using TorlafenPresentationObjects.Controls;
+using AlfaPresentationObjects.Controls;
 using PrideRen.UserInterface.Helpers.Security;
 using System;
 using QuanoLix.Cryptography;
-using TorlafenCore.ContentAreaRepository;
+using AlfaCore.ContentAreaRepository;
 using PrideRen.Explorer;
 using PrideRen.Infrastructure;
 using MibeNor.Model;
 using System.Globalization;
-using TorlafenPresentationObjects.Definition.Operation;
-using TorlafenPresentationObjects.Operation;
+using AlfaPresentationObjects.Definition.Operation;
+using AlfaPresentationObjects.Operation;
 
 
 namespace PrideRen
 {
-    internal class LegendSubviewFactory : SubViewFactoryBase<TorlafenPOLegend>
+    internal class LegendSubviewFactory : SubViewFactoryBase<AlfaPOLegend>
     {
                
-        public LegendSubviewFactory(ITorlafenPresentationManagerAccessor aPmAccessor) : base(aPmAccessor) { }
+        public LegendSubviewFactory(IAlfaPresentationManagerAccessor aPmAccessor) : base(aPmAccessor) { }
         /// <summary>
         /// The view id derives from the presentation object id, so a given presentation object
         /// always gets the same legend view id. Example: id "po7" gives "po7_legend_view".
         /// </summary>
-        public static string GetLegendViewId(TorlafenPresentationObject po) => (po.Id + "_legend_view");
+        public static string GetLegendViewId(AlfaPresentationObject po) => (po.Id + "_legend_view");
 
         /// <summary>
         /// Create stores these in fields for CreateControls to use, so a call to Create uses the
         /// fields set at its own start.
         /// </summary>
-        private TorlafenPOLegend legend;
-        private TorlafenViewDef viewDef;
+        private AlfaPOLegend legend;
+        private AlfaViewDef viewDef;
 
 
-        public override SubView Create(TorlafenPOLegend aLegend)
+        public override SubView Create(AlfaPOLegend aLegend)
         {
             legend = aLegend;
-            viewDef = new TorlafenViewDef();
+            viewDef = new AlfaViewDef();
             viewDef.Name = "legend_view";
-            viewDef.Type = TorlafenViewDef.Types.DataNavigator;
+            viewDef.Type = AlfaViewDef.Types.DataNavigator;
             CreateControls();
-            var view = new TorlafenView(pm.ModelSource, viewDef, GetLegendViewId(legend.PresObject));
+            var view = new AlfaView(pm.ModelSource, viewDef, GetLegendViewId(legend.PresObject));
             // The legend view is initialised without fetching data.
             view.InitWithoutGetData();
             view.CompleteInit();
@@ -82,11 +82,11 @@ namespace PrideRen
     /// <summary>
     /// Control definition of type Legend that carries the legend it renders.
     /// </summary>
-    public class LegendControlDef: TorlafenControlDef
+    public class LegendControlDef: AlfaControlDef
     {
-        public TorlafenPOLegend Legend { get; private set; }
-        public LegendControlDef(TorlafenPOLegend aLegend) {
-            Type=TorlafenControlTypes.Legend;
+        public AlfaPOLegend Legend { get; private set; }
+        public LegendControlDef(AlfaPOLegend aLegend) {
+            Type=AlfaControlTypes.Legend;
             Legend = aLegend;
         }
     }

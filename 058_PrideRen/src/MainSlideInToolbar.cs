@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 
@@ -53,7 +53,7 @@ namespace PrideRen
             }
         }
 
-        public class Section : List<TorlafenButton>
+        public class Section : List<AlfaButton>
         {
             private SectionType type = SectionType.Notifications;
 
@@ -85,14 +85,14 @@ namespace PrideRen
             public const string ShowGuidedNavPlay = "play_guidedNavFlow";
         }
 
-        private TorlafenModelSource ms = null;
-        private TorlafenPresentationApp app = null;
+        private AlfaModelSource ms = null;
+        private AlfaPresentationApp app = null;
 
         private int btnIdCounter = 0;
 
         private Dictionary<string, PopupWindowClientSettings> popupWindowsSettings = new Dictionary<string, PopupWindowClientSettings>();
 
-        public MainSlideInToolbar(TorlafenPresentationApp anApp)
+        public MainSlideInToolbar(AlfaPresentationApp anApp)
         {
             app = anApp;
             ms = anApp.ModelSource;
@@ -160,7 +160,7 @@ namespace PrideRen
         /// buttons follow them. For example, with 3 secondary views the notification at index 1 is
         /// at position 4. Returns -1 if the button is in neither section.
         /// </summary>
-        public int GetButtonPosForSlideInTab(TorlafenButton aBtn)
+        public int GetButtonPosForSlideInTab(AlfaButton aBtn)
         {
             int res = -1;
 
@@ -210,10 +210,10 @@ namespace PrideRen
             // instead of adding a duplicate. Every call still takes a new id.
             sect.Clear();
 
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
             btn.Picture = ms.GuiScheme.ChatBotSkin.ButtonPicture;
             btn.Id = CreateBtnId();
-            btn.Caption = Tr.Translate("Show TorlafenBot.");
+            btn.Caption = Tr.Translate("Show AlfaBot.");
             btn.Name = MainSlideInToolbar.ButtonCommands.ShowChatBot;
             sect.Add(btn);
         }
@@ -223,7 +223,7 @@ namespace PrideRen
             Section sect = this.GetSection(SectionType.ExternalVirtualAgent);
             sect.Clear();
 
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
             btn.Picture = ms.GuiScheme.ExternalVirtualAgentSkin.ButtonPicture;
             btn.Id = CreateBtnId();
             btn.Caption = Tr.Translate("Show External Virtual Agent.");
@@ -303,7 +303,7 @@ namespace PrideRen
             Section sect = this.GetSection(SectionType.HelpBot);
             sect.Clear();
 
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
             btn.Picture = ms.GuiScheme.HelpBotSkin.ButtonPicture;
             btn.Id = CreateBtnId();
             btn.Caption = Tr.Translate("Show FAQ Bot.");
@@ -317,7 +317,7 @@ namespace PrideRen
             Section sect = this.GetSection(SectionType.FeedbackBot);
             sect.Clear();
 
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
             btn.Picture = ms.GuiScheme.FeedbackBotSkin.ButtonPicture;
             btn.Id = CreateBtnId();
             btn.Caption = Tr.Translate("Show Feedback Bot.");
@@ -330,7 +330,7 @@ namespace PrideRen
             Section sect = this.GetSection(SectionType.MyLastEventFeedbackBot);
             sect.Clear();
 
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
             btn.Picture = ms.GuiScheme.MyLastEventFeedbackBotSkin.ButtonPicture;
             btn.Id = CreateBtnId();
             btn.Caption = Tr.Translate("Show My Last Event Feedback.");
@@ -343,7 +343,7 @@ namespace PrideRen
         {
             Section sect = this.GetSection(SectionType.HelpAssistanst);
             sect.Clear();
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
             btn.Picture = ms.GuiScheme.AssistantSkin.ButtonPicture;
             btn.Id = CreateBtnId();
             btn.Caption = Tr.Translate("Show Help Assistant.");
@@ -357,7 +357,7 @@ namespace PrideRen
             Section sect = this.GetSection(SectionType.BroadcastMessage);
             sect.Clear();
 
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
             btn.Picture = ms.GuiScheme.BroadcastMessageSkin.ButtonPicture;
             btn.Id = CreateBtnId();
             btn.Caption = Tr.Translate("Show Broadcasted Message.");
@@ -370,13 +370,13 @@ namespace PrideRen
             Section sect = this.GetSection(SectionType.EventFeedback);
             sect.Clear();
 
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
 
             // If the scheme has no skin for this window the button gets an empty picture rather
             // than failing.
             string pic = "";
-            TorlafenGuiScheme gs = ms.GuiScheme;
-            TorlafenGuiScheme.AutomatedHelpWindowSkin asAlert = gs.GetWinSkin(TorlafenGuiScheme.AutomatedWinSkinType.EventFeedbackWindow);
+            AlfaGuiScheme gs = ms.GuiScheme;
+            AlfaGuiScheme.AutomatedHelpWindowSkin asAlert = gs.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.EventFeedbackWindow);
             if (asAlert != null)
                 pic = asAlert.ButtonPicture;
 
@@ -398,11 +398,11 @@ namespace PrideRen
             Section sect = this.GetSection(SectionType.CheckFeedbackObject);
             sect.Clear();
 
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
 
             string pic = "";
-            TorlafenGuiScheme gs = ms.GuiScheme;
-            TorlafenGuiScheme.AutomatedHelpWindowSkin asAlert = gs.GetWinSkin(TorlafenGuiScheme.AutomatedWinSkinType.CheckFeedbackObjectWindow);
+            AlfaGuiScheme gs = ms.GuiScheme;
+            AlfaGuiScheme.AutomatedHelpWindowSkin asAlert = gs.GetWinSkin(AlfaGuiScheme.AutomatedWinSkinType.CheckFeedbackObjectWindow);
             if (asAlert != null)
                 pic = asAlert.ButtonPicture;
 
@@ -419,14 +419,14 @@ namespace PrideRen
         /// <summary>
         /// Rebuilds one button per secondary view of aView, in the view's order.
         /// </summary>
-        public void AddSecondaryViews(TorlafenView aView)
+        public void AddSecondaryViews(AlfaView aView)
         {
             Section sect = this.GetSection(SectionType.SecondaryViews);
             sect.Clear();
             int autoShowCount = 0;
             foreach (SecondaryView secv in aView.SecondaryViews)
             {
-                TorlafenButton btn = new TorlafenButton();
+                AlfaButton btn = new AlfaButton();
                 btn.Picture = GetSecondaryViewButtonImageName(secv);
                 btn.Caption = Tr.TranslateMM(secv.SecondaryViewDefDef.Caption);
                 btn.Id = CreateBtnId();
@@ -455,7 +455,7 @@ namespace PrideRen
             if (!ms.UserActivityTracking.HappyFlowRecording)
                 return; // record tool not active
 
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
             btn.Picture = ms.GuiScheme.GuidedNavigationSkin.ButtonPicture;
             btn.Id = CreateBtnId();
             btn.Caption = Tr.Translate("Recording Guided Navigation Flow");
@@ -470,7 +470,7 @@ namespace PrideRen
             Section sect = this.GetSection(SectionType.PlayGuidedNavFlow);
             sect.Clear();
 
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
             btn.Picture = ms.GuiScheme.GuidedNavigationSkin.ButtonPicture;
             btn.Id = CreateBtnId();
             btn.Caption = Tr.Translate("Playing Guided Navigation...");
@@ -485,7 +485,7 @@ namespace PrideRen
         public void ResetSecondaryViews()
         {
             Section sect = this.GetSection(SectionType.SecondaryViews);
-            foreach (TorlafenButton btn in sect)
+            foreach (AlfaButton btn in sect)
             {
                 SecondaryView secV = SecondaryView.GetFromButton(btn);
                 secV.View = null;
@@ -511,8 +511,8 @@ namespace PrideRen
         public static string GetSecondaryViewButtonImageName(SecondaryView aSecView)
         {
             string res = "";
-            TorlafenGuiScheme gs = aSecView.PrimaryView.ModelSource.GuiScheme;
-            TorlafenGuiScheme.AutomatedHelpWindowSkin h = gs.GetWinSkinForSecondaryViewRow(aSecView.SecondaryViewDefDef.Role);
+            AlfaGuiScheme gs = aSecView.PrimaryView.ModelSource.GuiScheme;
+            AlfaGuiScheme.AutomatedHelpWindowSkin h = gs.GetWinSkinForSecondaryViewRow(aSecView.SecondaryViewDefDef.Role);
             if (h != null)
                 res = h.ButtonPicture;
             return res;
@@ -521,9 +521,9 @@ namespace PrideRen
         /// <summary>
         /// Searches all sections and returns the first button with the id, or null.
         /// </summary>
-        public TorlafenButton GetButtonById(String anId)
+        public AlfaButton GetButtonById(String anId)
         {
-            TorlafenButton res = null;
+            AlfaButton res = null;
 
             foreach (Section sect in this.Values)
             {
@@ -531,7 +531,7 @@ namespace PrideRen
                 {
                     for (int i = 0; i < sect.Count; i++)
                     {
-                        TorlafenButton btn = sect[i];
+                        AlfaButton btn = sect[i];
                         if (btn.Id == anId)
                         {
                             res = btn;

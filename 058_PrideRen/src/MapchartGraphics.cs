@@ -5,14 +5,14 @@ using System.Drawing;
 using System.Xml;
 using System.Globalization;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix.Utilities;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace PrideRen
 {
-	public class MapChartGraphics: TorlafenFusionChartsBusinessGraphicBase
+	public class MapChartGraphics: AlfaFusionChartsBusinessGraphicBase
 	{
 		private ChartPointArray points = new ChartPointArray();
 		private MapChartDef def = new MapChartDef();
@@ -130,7 +130,7 @@ namespace PrideRen
 				&& def.ElementHoverColor != Color.Transparent)
 			{
 				jsonObject["useHoverColor"] = "1";
-				jsonObject["hoverColor"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(def.ElementHoverColor);
+				jsonObject["hoverColor"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(def.ElementHoverColor);
 			}
 			else
 			{
@@ -181,7 +181,7 @@ namespace PrideRen
 
 				if (colorRange.StartColor.IsEmpty == false)
 				{
-					rangeCols["code"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(colorRange.StartColor);
+					rangeCols["code"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(colorRange.StartColor);
 				}
 
 				json["colorrange"] = rangeCols;
@@ -195,7 +195,7 @@ namespace PrideRen
 				{
 				   { "from", SanitizeStringForJson(aCon.From) },
 				   { "to", SanitizeStringForJson(aCon.To) },
-				   { "color", TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(aCon.Color) },
+				   { "color", AlfaSvgChartBusinessGraphics.ColorToFusionCharts(aCon.Color) },
 				   { "thickness", aCon.Thickness.ToString(CultureInfo.InvariantCulture) }
 				};
 
@@ -255,8 +255,8 @@ namespace PrideRen
 				{
 					{ "id", SanitizeStringForJson(aShape.Id) },
 					{ "type", SanitizeStringForJson(aShape.Type) },
-					{ "fillColor", TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(aShape.BackColor) },
-					{ "borderColor", TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(aShape.BorderColor) },
+					{ "fillColor", AlfaSvgChartBusinessGraphics.ColorToFusionCharts(aShape.BackColor) },
+					{ "borderColor", AlfaSvgChartBusinessGraphics.ColorToFusionCharts(aShape.BorderColor) },
 					{ "radius", aShape.Radius.ToString(CultureInfo.InvariantCulture) },
 					{ "sides", aShape.SidesCount.ToString(CultureInfo.InvariantCulture) }
 				};
@@ -265,7 +265,7 @@ namespace PrideRen
 			{
 				if (aShape.Icon.HasContent())
 				{
-					obj["url"] = GetIconUrl(TorlafenCore.TorlafenRunTimeEnv.RuntimePlatformService.AntiXSSUrlEncode(aShape.Icon), aShape.IconType);
+					obj["url"] = GetIconUrl(AlfaCore.AlfaRunTimeEnv.RuntimePlatformService.AntiXSSUrlEncode(aShape.Icon), aShape.IconType);
 				}
 			}
 
@@ -298,7 +298,7 @@ namespace PrideRen
 
 			if (!anItem.Color.IsEmpty)
 			{
-				entry["color"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
+				entry["color"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
 			}
 
 			// Add navigation link.
@@ -311,7 +311,7 @@ namespace PrideRen
 		{
 			if (!anItem.Reference.IsEmpty || !(anItem.View.IsEmptyOrNull()))
 			{
-				TorlafenBarchartItem obj = new TorlafenBarchartItem(anItem.Value, anItem.Reference);
+				AlfaBarchartItem obj = new AlfaBarchartItem(anItem.Value, anItem.Reference);
 
 				obj.Text = SanitizeStringForJson(anItem.Label);
 				obj.View = anItem.View;
@@ -337,7 +337,7 @@ namespace PrideRen
 
 			if (anItem.Color != Color.Empty)
 			{
-				entry["code"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
+				entry["code"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
 			}
 
 			if (anItem.Caption.HasContent())
@@ -348,9 +348,9 @@ namespace PrideRen
 			return entry;
 		}
 
-		private string GetIconUrl(string anIconName, TorlafenIconType anIconType)
+		private string GetIconUrl(string anIconName, AlfaIconType anIconType)
 		{
-			return TorlafenRunTimeEnv.GetGalleryIconFullPath(anIconName, anIconType);
+			return AlfaRunTimeEnv.GetGalleryIconFullPath(anIconName, anIconType);
 		}
 	}
 
@@ -358,7 +358,7 @@ namespace PrideRen
 	{
 		public const String XMLTAG = "MarkerShape";
 
-		private TorlafenIconType iconType;
+		private AlfaIconType iconType;
 		private string id = "";
 		private string type = "Circle";
 		private int radius = 5;
@@ -483,7 +483,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenIconType IconType
+		public AlfaIconType IconType
 		{
 			get
 			{
@@ -507,11 +507,11 @@ namespace PrideRen
 			{
 				try
 				{
-					iconType = (TorlafenIconType)Enum.Parse(typeof(TorlafenIconType), value);
+					iconType = (AlfaIconType)Enum.Parse(typeof(AlfaIconType), value);
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteDebug(LogSubjects.Torlafen, ex.Message, ex);
+					LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
 				}
 			}
 		}
@@ -588,7 +588,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Torlafen, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
 					}
 				}
 				if (reader.Name == "Sides")
@@ -599,7 +599,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Torlafen, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
 					}
 				}
 				if (reader.Name == "BackColor")
@@ -610,7 +610,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Torlafen, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
 					}
 				}
 				if (reader.Name == "BorderColor")
@@ -621,7 +621,7 @@ namespace PrideRen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Torlafen, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
 					}
 				}
 				if (reader.Name == "LegendText")
@@ -636,11 +636,11 @@ namespace PrideRen
 				{
 					try
 					{
-						iconType = (TorlafenIconType)Enum.Parse(typeof(TorlafenIconType), reader.Value);
+						iconType = (AlfaIconType)Enum.Parse(typeof(AlfaIconType), reader.Value);
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteDebug(LogSubjects.Torlafen, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
 					}
 				}
 			}
@@ -660,15 +660,15 @@ namespace PrideRen
 			}
 		}
 
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XMLTAG);
 			writer.WriteAttributeString("Id", id);
 			writer.WriteAttributeString("Type", type);
 			writer.WriteAttributeString("Radius", XmlConvert.ToString(radius));
 			writer.WriteAttributeString("Sides", XmlConvert.ToString(sidesCount));
-			writer.WriteAttributeString("BackColor", TorlafenColorTranslator.ToHtml(backColor));
-			writer.WriteAttributeString("BorderColor", TorlafenColorTranslator.ToHtml(borderColor));
+			writer.WriteAttributeString("BackColor", AlfaColorTranslator.ToHtml(backColor));
+			writer.WriteAttributeString("BorderColor", AlfaColorTranslator.ToHtml(borderColor));
 			writer.WriteAttributeString("LegendText", legendText);
 			writer.WriteAttributeString("Icon", icon);
 			writer.WriteAttributeString("IconType", iconType.ToString());

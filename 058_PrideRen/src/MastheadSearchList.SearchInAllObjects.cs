@@ -1,7 +1,7 @@
 using System.Globalization;
 using System.Security.Cryptography;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Runtime.CompilerServices;
 using System.Collections.Concurrent;
 
@@ -43,7 +43,7 @@ public class Breadcrumb
     /// Revisiting the first step restarts the trail with just that step; revisiting a later step
     /// cuts the trail back to it without adding a copy. A new URL is appended.
     /// </summary>
-    internal void AddStep(string urlParam, TorlafenPresentationApp app)
+    internal void AddStep(string urlParam, AlfaPresentationApp app)
     {
         bool add = true;
         int iStepPos = this.StepPosition(urlParam);
@@ -64,7 +64,7 @@ public class Breadcrumb
         }
     }
 
-    internal void UpdateLastStepTitle(TorlafenPresentationApp app)
+    internal void UpdateLastStepTitle(AlfaPresentationApp app)
     {
         if (path != null && path.Count > 0)
         {
@@ -80,7 +80,7 @@ public class Breadcrumb
         }
     }
 
-    internal void SetCulture(TorlafenPresentationApp app)
+    internal void SetCulture(AlfaPresentationApp app)
     {
         foreach (var step in this.path)
         {
@@ -99,15 +99,15 @@ public class Breadcrumb
         public string Title { get; private set; }
         private Dictionary<int, string> langTitles = new Dictionary<int, string>();
 
-        internal BreadcrumbStep(string urlParam, TorlafenPresentationApp app)
+        internal BreadcrumbStep(string urlParam, AlfaPresentationApp app)
         {
             this.Url = urlParam;
             SetTitle(app);
 		}
 
-        private string GetTitle(TorlafenPresentationApp app)
+        private string GetTitle(AlfaPresentationApp app)
         {
-            TorlafenPresentationExplorer currentExplorerView = app.CurrentView?.GetFirstExplorer();
+            AlfaPresentationExplorer currentExplorerView = app.CurrentView?.GetFirstExplorer();
             if (currentExplorerView != null)
             {
                 return GetTitleFromExplorerView(currentExplorerView, app);
@@ -121,7 +121,7 @@ public class Breadcrumb
             return NextGen.PresentationModelFactories.PageTitleModelFactory.GetTitleFromView(app.CurrentView);
         }
 
-        private string GetTitleFromExplorerView(TorlafenPresentationExplorer poExplorer, TorlafenPresentationApp app)
+        private string GetTitleFromExplorerView(AlfaPresentationExplorer poExplorer, AlfaPresentationApp app)
         {
             string retTitle = Tr.Translate(poExplorer.Caption);
 
@@ -143,12 +143,12 @@ public class Breadcrumb
         /// Stores the title in the current culture and one per model culture so SetCulture can
         /// switch language without rebuilding the view.
         /// </summary>
-        internal void SetTitle(TorlafenPresentationApp app)
+        internal void SetTitle(AlfaPresentationApp app)
         {
             this.Title = GetTitle(app);
             langTitles.Clear();
 
-            TorlafenModelSource ms = app.ModelSource;
+            AlfaModelSource ms = app.ModelSource;
             int initialMMculture = ms.MMCulture;
             // The finally restores the culture that was active before, so building the
             // per-language titles never leaves the app in another language.
@@ -173,7 +173,7 @@ public class Breadcrumb
 
         }
 
-        internal void SetCulture(TorlafenPresentationApp app)
+        internal void SetCulture(AlfaPresentationApp app)
         {
             int lcid = app.ModelSource.MMCulture;
             // With no stored title for this culture, the title stays as it was.

@@ -3,7 +3,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Timers;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using MibeNor.Model.Configuration;
 using MibeNor.Model.Response;
@@ -12,12 +12,12 @@ namespace PrideRen;
 
 public class MastheadSearchList : AutoSuggestList
 {
-	private TorlafenModelSource ms;
+	private AlfaModelSource ms;
 	
 	public EventMessage Message { get; set; }
-    private readonly TorlafenCore.Infrastructure.IRuntimePathManager _pathManager;
+    private readonly AlfaCore.Infrastructure.IRuntimePathManager _pathManager;
 
-    public MastheadSearchList(TorlafenModelSource aMS, TorlafenCore.Infrastructure.IRuntimePathManager pathManager) : base()
+    public MastheadSearchList(AlfaModelSource aMS, AlfaCore.Infrastructure.IRuntimePathManager pathManager) : base()
     {
         ms = aMS;
         BriritorPresentationSessionServiceOptions sessionOptions = new BriritorPresentationSessionServiceOptions();
@@ -27,18 +27,18 @@ public class MastheadSearchList : AutoSuggestList
     public override void CreateNewContent(Dictionary<string, string> inputParams)
 	{
 		
-		var searchButton = (ms.PresentationApp as TorlafenPresentationApp).MainToolBar.FindButtonByName("SearchItem");
+		var searchButton = (ms.PresentationApp as AlfaPresentationApp).MainToolBar.FindButtonByName("SearchItem");
 		string operand = inputParams["Operand"];
 		string bs = inputParams["SearchCategory1"];
-		TorlafenStrArray category = TorlafenStrArray.FromCommaString(bs);
+		AlfaStrArray category = AlfaStrArray.FromCommaString(bs);
 		if(string.IsNullOrWhiteSpace(bs))
-			foreach (TorlafenValue item in (System.Collections.ArrayList)ms.Solution.GetAllSearchableClasses())
+			foreach (AlfaValue item in (System.Collections.ArrayList)ms.Solution.GetAllSearchableClasses())
 				category.Add(item.Datum.ToString());
 		// When no category is given and no class is searchable, an info message is set and
 		// listSource is left unchanged.
 		if(category.Count == 0)
 		{
-			Message = new EventMessage(Tr.Translate(TorlafenInfo.ДляПоискаНетДоступныхИсточниковДанных.GetDescription())) { MessageType = MessageType.Info };
+			Message = new EventMessage(Tr.Translate(AlfaInfo.ДляПоискаНетДоступныхИсточниковДанных.GetDescription())) { MessageType = MessageType.Info };
 			return;	
 		}
 
@@ -48,21 +48,21 @@ public class MastheadSearchList : AutoSuggestList
             string Sql = "";
 
             string stereotype = "";
-            string className = TorlafenClass.ParseClassName(classWithStereotype, ref stereotype);
+            string className = AlfaClass.ParseClassName(classWithStereotype, ref stereotype);
 
-            TorlafenClass torlafenClass = ms.FindClassByName(className);
+            AlfaClass alfaClass = ms.FindClassByName(className);
             // The stereotype filter applies only to classes that have stereotypes; otherwise it is
             // set to null so CreateCondition adds no STEREOTYPE clause.
-            stereotype = torlafenClass.HasStereotypes ? stereotype : null;
-            TorlafenPropertyArray searchableProps = ms.Solution.GetSearchableProperties(torlafenClass);
+            stereotype = alfaClass.HasStereotypes ? stereotype : null;
+            AlfaPropertyArray searchableProps = ms.Solution.GetSearchableProperties(alfaClass);
             if (searchableProps.Count == 0)
                 continue;
 
-            TorlafenClassSettings classSettings = ms.Solution.GetClassSettings(classWithStereotype, false);
+            AlfaClassSettings classSettings = ms.Solution.GetClassSettings(classWithStereotype, false);
 
-            TorlafenClassInfo torlafenClassInfo = new TorlafenClassInfo()
+            AlfaClassInfo alfaClassInfo = new AlfaClassInfo()
             {
-                TorlafenClass = torlafenClass,
+                AlfaClass = alfaClass,
                 ClassSettings = classSettings,
                 ClassWithStereotype = classWithStereotype,
                 ClassName = className,
@@ -72,10 +72,10 @@ public class MastheadSearchList : AutoSuggestList
             // This narrows searchableProps in place to the class settings' search list and to
             // string, multi-string and reference types, and fills ImageProperties before the
             // condition is built.
-            ConsolidateProperties(torlafenClassInfo, searchableProps);
-            List<string> imageProperties = torlafenClassInfo.ImageProperties;
+            ConsolidateProperties(alfaClassInfo, searchableProps);
+            List<string> imageProperties = alfaClassInfo.ImageProperties;
 
-            string conditionPart = CreateCondition(torlafenClass.TechName, searchableProps, operand, imageProperties, stereotype);
+            string conditionPart = CreateCondition(alfaClass.TechName, searchableProps, operand, imageProperties, stereotype);
 
             if (!string.IsNullOrWhiteSpace(conditionPart))
             {
@@ -83,7 +83,7 @@ public class MastheadSearchList : AutoSuggestList
                 // known after the union; quotes are doubled so the key stays a valid string
                 // literal.
                 Sql = " SELECT TOP 9 REFSTR,'" + classWithStereotype.Replace("'", "''") + "' CLASSNAME "
-                + $" FROM {torlafenClass.TechName}" 
+                + $" FROM {alfaClass.TechName}" 
                 + $" WHERE {conditionPart} ";
                 UnionSQLs.Add(Sql);
             }
@@ -93,18 +93,18 @@ public class MastheadSearchList : AutoSuggestList
 		// nine suggestions are shown in total.
 		var searchResultSql = "SELECT TOP 9 REFSTR,CLASSNAME FROM (" + string.Join(" UNION All ", UnionSQLs) + ") AS RESULT";
 
-		TorlafenDataSet resultSet = ms.GetDataSetSql(searchResultSql);
+		AlfaDataSet resultSet = ms.GetDataSetSql(searchResultSql);
 		resultSet.SetRowReferenceFromColumn("REFSTR");
 
 		AutocompleteItem[] arItems = null;
-		if (!TorlafenDataSet.IsNullOrEmpty(resultSet))
+		if (!AlfaDataSet.IsNullOrEmpty(resultSet))
 		{
 			// The result never holds more than nine rows, but the bound is kept so the array size
 			// and loop match whatever the query returns.
 			int maxCount = Math.Min(resultSet.Count, 9);
 			arItems = new AutocompleteItem[maxCount];
 
-			TorlafenInstRefArray instSet = new TorlafenInstRefArray();
+			AlfaInstRefArray instSet = new AlfaInstRefArray();
             Dictionary<string, string> classPicMap = new Dictionary<string, string>();
 
 			// создаем кэш для информации о картинках классов
@@ -116,7 +116,7 @@ public class MastheadSearchList : AutoSuggestList
 			for (int i = 0; i < maxCount; i++)
 			{
 				var imageURI = "";
-				TorlafenInstance ai = instSet[i].Instance;
+				AlfaInstance ai = instSet[i].Instance;
 				if (ai != null)
 					imageURI = ms.GetRefImage(ai).Image;
 				
@@ -157,12 +157,12 @@ public class MastheadSearchList : AutoSuggestList
     /// with spaces. For operand "ab" and props A, B the result is "A LIKE N'%ab%' OR B LIKE
     /// N'%ab%'".
     /// </summary>
-    private static string CreateCondition(string className, TorlafenPropertyArray props, string operand, List<string> imageProperties, string aStereotype)
+    private static string CreateCondition(string className, AlfaPropertyArray props, string operand, List<string> imageProperties, string aStereotype)
     {
         List<string> equations = new List<string>();
-        foreach (TorlafenProperty p in props)
+        foreach (AlfaProperty p in props)
         {
-            equations.Add($"{p.TechName} LIKE N'%{TorlafenSql.GetSqlString(operand)}%'");
+            equations.Add($"{p.TechName} LIKE N'%{AlfaSql.GetSqlString(operand)}%'");
         }
         // The combined image test is added only when every image property is also a searched
         // property; one missing name drops it.
@@ -178,7 +178,7 @@ public class MastheadSearchList : AutoSuggestList
 
         if (imageProperties.Count > 0 & allImagePropsSearchable)
         {
-            equations.Add($"({string.Join("+' '+", imageProperties)}) LIKE N'%{TorlafenSql.GetSqlString(operand)}%'");
+            equations.Add($"({string.Join("+' '+", imageProperties)}) LIKE N'%{AlfaSql.GetSqlString(operand)}%'");
         }
         string expression = string.Join(" OR ", equations);
         // The stereotype and PROJECT filters wrap the whole OR in parentheses so they apply to
@@ -197,42 +197,42 @@ public class MastheadSearchList : AutoSuggestList
     /// column per property, with NULL where a class lacks it so every union branch has the same
     /// column list.
     /// </summary>
-    public static TorlafenDataSet BuildSearchAllQueryDS(TorlafenModelSource ms, string operand, string category)
+    public static AlfaDataSet BuildSearchAllQueryDS(AlfaModelSource ms, string operand, string category)
 	{
-		TorlafenStrArray arClassesWithStereotypes = TorlafenStrArray.FromCommaString(category);
+		AlfaStrArray arClassesWithStereotypes = AlfaStrArray.FromCommaString(category);
 		if(string.IsNullOrWhiteSpace(category))
-			foreach (TorlafenValue item in (System.Collections.ArrayList)ms.Solution.GetAllSearchableClasses())
+			foreach (AlfaValue item in (System.Collections.ArrayList)ms.Solution.GetAllSearchableClasses())
                 arClassesWithStereotypes.Add(item.Datum.ToString());
 
-        List<TorlafenClassInfo> torlafenClassInfos = new List<TorlafenClassInfo>();
+        List<AlfaClassInfo> alfaClassInfos = new List<AlfaClassInfo>();
         Dictionary<string, int> PropertyFrequency = new Dictionary<string, int>();
         foreach (string classWithStereotype in arClassesWithStereotypes)
         {
             string stereotype = "";
-            string className = TorlafenClass.ParseClassName(classWithStereotype, ref stereotype);
+            string className = AlfaClass.ParseClassName(classWithStereotype, ref stereotype);
 
-            TorlafenClass torlafenClass = ms.FindClassByName(className);
+            AlfaClass alfaClass = ms.FindClassByName(className);
 			
-			TorlafenClassSettings classSettings = ms.Solution.GetClassSettings(classWithStereotype, false);
+			AlfaClassSettings classSettings = ms.Solution.GetClassSettings(classWithStereotype, false);
             // Classes without settings are skipped here, unlike the suggestion list, because their
             // preview properties are needed to pick the columns.
             if (classSettings is null)
                 continue;
             
-            TorlafenPropertyArray searchableProps = ms.Solution.GetSearchableProperties(torlafenClass);
+            AlfaPropertyArray searchableProps = ms.Solution.GetSearchableProperties(alfaClass);
             if (searchableProps.Count == 0)
                 continue;
 
-            TorlafenClassInfo torlafenClassInfo = new TorlafenClassInfo();
-            torlafenClassInfo.ClassWithStereotype = classWithStereotype;
-            torlafenClassInfo.ClassName = className;
-            torlafenClassInfo.Stereotype = stereotype;
-            torlafenClassInfo.SearchableProps = searchableProps;
-            torlafenClassInfo.TorlafenClass = torlafenClass;
-            torlafenClassInfo.ClassSettings = classSettings;
-            torlafenClassInfos.Add(torlafenClassInfo);
+            AlfaClassInfo alfaClassInfo = new AlfaClassInfo();
+            alfaClassInfo.ClassWithStereotype = classWithStereotype;
+            alfaClassInfo.ClassName = className;
+            alfaClassInfo.Stereotype = stereotype;
+            alfaClassInfo.SearchableProps = searchableProps;
+            alfaClassInfo.AlfaClass = alfaClass;
+            alfaClassInfo.ClassSettings = classSettings;
+            alfaClassInfos.Add(alfaClassInfo);
 
-            IEnumerable<string> classPropertiesToModify = TorlafenStrArray.FromCommaString(classSettings.PreviewProperties);
+            IEnumerable<string> classPropertiesToModify = AlfaStrArray.FromCommaString(classSettings.PreviewProperties);
             foreach (string previewProperty in classPropertiesToModify)
             {
                 if (!PropertyFrequency.TryAdd(previewProperty, 1))
@@ -258,28 +258,28 @@ public class MastheadSearchList : AutoSuggestList
         List<string> imagePropsInSearchResults = new List<string>();
 
 
-        foreach (TorlafenClassInfo classInfo in torlafenClassInfos)
+        foreach (AlfaClassInfo classInfo in alfaClassInfos)
         {
-            string SqlOfAnTorlafenClass = "";
+            string SqlOfAnAlfaClass = "";
             string classWithStereotype = classInfo.ClassWithStereotype;
             string stereotype = classInfo.Stereotype;
             string className = classInfo.ClassName;
-            TorlafenClass torlafenClass = classInfo.TorlafenClass;
-            TorlafenPropertyArray searchableProps = classInfo.SearchableProps;
-            TorlafenClassSettings classSettings = classInfo.ClassSettings;
+            AlfaClass alfaClass = classInfo.AlfaClass;
+            AlfaPropertyArray searchableProps = classInfo.SearchableProps;
+            AlfaClassSettings classSettings = classInfo.ClassSettings;
             ConsolidateProperties(classInfo, searchableProps);
             var list = new List<string>();
 
             foreach (string prop in mostFrequentProperties)
             {
-                TorlafenProperty propertyDef = torlafenClass.GetProperty(prop);
+                AlfaProperty propertyDef = alfaClass.GetProperty(prop);
                 if (propertyDef is null)
                 { 
                     // property doesn't exist for the class being checked for.
                     list.Add("NULL '" + prop + "'");
                     continue;
                 }
-                if (propertyDef.Type == TorlafenValueType.tRef)
+                if (propertyDef.Type == AlfaValueType.tRef)
                 {
                     // Reference-typed columns are remembered so their values can be swapped for
                     // image text after the query.
@@ -290,20 +290,20 @@ public class MastheadSearchList : AutoSuggestList
             }
             string propDefs = string.Join(",", list);
 
-            string conditionPart = CreateCondition(torlafenClass.TechName, searchableProps, operand, classInfo.ImageProperties, stereotype);
+            string conditionPart = CreateCondition(alfaClass.TechName, searchableProps, operand, classInfo.ImageProperties, stereotype);
 
             if (!string.IsNullOrWhiteSpace(conditionPart))
             {
                 // Column order here must match mostFrequentProperties in every branch, since UNION
                 // matches columns by position.
-                SqlOfAnTorlafenClass = " SELECT REFSTR" + "," + propDefs + $" FROM {torlafenClass.TechName}" + $" WHERE {conditionPart}";
-                unionSQLsOfAllClasses.Add(SqlOfAnTorlafenClass);
+                SqlOfAnAlfaClass = " SELECT REFSTR" + "," + propDefs + $" FROM {alfaClass.TechName}" + $" WHERE {conditionPart}";
+                unionSQLsOfAllClasses.Add(SqlOfAnAlfaClass);
             }
 		}
 
 		string fullSearchSql = "SELECT * FROM (" + string.Join(" UNION All ", unionSQLsOfAllClasses) + ") AS RESULT";
 
-		TorlafenDataSet resultSet = ms.GetDataSetSql(fullSearchSql);
+		AlfaDataSet resultSet = ms.GetDataSetSql(fullSearchSql);
 		// Row references are taken from REFSTR before the column is dropped, so rows still point
 		// at their objects.
 		resultSet.SetRowReferenceFromColumn("REFSTR");
@@ -311,22 +311,22 @@ public class MastheadSearchList : AutoSuggestList
 		resultSet.RemoveColumn("REFSTR");
 
 		if (imagePropsInSearchResults.Count > 0)
-			foreach (TorlafenDataSetRow row in resultSet.Rows)
+			foreach (AlfaDataSetRow row in resultSet.Rows)
 				foreach (string p in imagePropsInSearchResults)
 				{
 					int iProp = resultSet.GetColIndex(p);
-					TorlafenReference r = row.GetReference(iProp);
-					if (!TorlafenReference.IsNullOrEmpty(r))
+					AlfaReference r = row.GetReference(iProp);
+					if (!AlfaReference.IsNullOrEmpty(r))
 						row[iProp].Set(ms.GetRefImage(r).Image);
 				}
 
 		// Instance reference columns are shown as text, matching the image text written into
 		// reference cells above.
 		for (int i = 0; i < resultSet.ValueTypes.Length; i++)
-			if (resultSet.ValueTypes[i] == TorlafenValueType.tInstRef)
-				resultSet.ValueTypes[i] = TorlafenValueType.tText;
+			if (resultSet.ValueTypes[i] == AlfaValueType.tInstRef)
+				resultSet.ValueTypes[i] = AlfaValueType.tText;
 
-        resultSet.Info = new TorlafenDataSetInfo();
+        resultSet.Info = new AlfaDataSetInfo();
 
         foreach (string propName in resultSet.Columns)
         {
@@ -343,16 +343,16 @@ public class MastheadSearchList : AutoSuggestList
     /// searchable set, adding named properties that were not searchable; the type filter then keeps
     /// only string, multi-string and reference properties.
     /// </summary>
-    private static void ConsolidateProperties(TorlafenClassInfo classInfo, TorlafenPropertyArray searchProperties)
+    private static void ConsolidateProperties(AlfaClassInfo classInfo, AlfaPropertyArray searchProperties)
     {
-        TorlafenClass torlafenClass = classInfo.TorlafenClass;
-        TorlafenClassSettings classSettings = classInfo.ClassSettings;
+        AlfaClass alfaClass = classInfo.AlfaClass;
+        AlfaClassSettings classSettings = classInfo.ClassSettings;
 
         //*get the search set of properties from class settings
         //*if there's none, then search all searchable properties
         if (classSettings is not null && !string.IsNullOrWhiteSpace(classSettings.SearchProperties))
         {
-            TorlafenStrArray searchableCSProps = TorlafenStrArray.FromCommaString(classSettings.SearchProperties);
+            AlfaStrArray searchableCSProps = AlfaStrArray.FromCommaString(classSettings.SearchProperties);
 
             searchProperties.RemoveAll(p => !searchableCSProps.Contains(p.Name));
 
@@ -363,17 +363,17 @@ public class MastheadSearchList : AutoSuggestList
                 searchableCSProps.RemoveAll(pName => searchProperties.Exists(p => p.Name.Equals(pName)));
                 foreach (string pName in searchableCSProps)
                 {
-                    TorlafenProperty iProp = torlafenClass.GetProperty(pName);
+                    AlfaProperty iProp = alfaClass.GetProperty(pName);
                     searchProperties.Add(iProp);
                 }
             }
         }
         if (classSettings is not null)
         {
-            TorlafenStrArray imageProperties = TorlafenStrArray.FromCommaString(classSettings.ImageProperties);
+            AlfaStrArray imageProperties = AlfaStrArray.FromCommaString(classSettings.ImageProperties);
             foreach (string p in imageProperties)
             {
-                TorlafenProperty ip = torlafenClass.GlobalProperties.Find(p);
+                AlfaProperty ip = alfaClass.GlobalProperties.Find(p);
                 if (ip is not null)
                     if (_searchablePropTypes.Contains(ip.Type))
                         classInfo.ImageProperties.Add(ip.TechName);
@@ -384,12 +384,12 @@ public class MastheadSearchList : AutoSuggestList
         searchProperties?.RemoveAll(p => !_searchablePropTypes.Contains(p.Type));
     }
 
-    public static TorlafenDataSetCellInfo CreateRefImageCellInfo(TorlafenModelSource ms, List<TorlafenClassInfo> torlafenClassInfos, TorlafenDataSetRow aRow, TorlafenReference aRef, int iCol)
+    public static AlfaDataSetCellInfo CreateRefImageCellInfo(AlfaModelSource ms, List<AlfaClassInfo> alfaClassInfos, AlfaDataSetRow aRow, AlfaReference aRef, int iCol)
     {
-        TorlafenDataSetCellInfo cellInfo = null;
+        AlfaDataSetCellInfo cellInfo = null;
         // A reference whose class is not among torlafenClassInfos makes FirstOrDefault return null
         // and this line throws.
-        TorlafenClassSettings classSettings = torlafenClassInfos.Where(c => c.TorlafenClass.Id == aRef.ClassId).FirstOrDefault().ClassSettings;
+        AlfaClassSettings classSettings = alfaClassInfos.Where(c => c.AlfaClass.Id == aRef.ClassId).FirstOrDefault().ClassSettings;
         if (classSettings is not null)
         {
             cellInfo = aRow.GetCellInfo(iCol);
@@ -398,33 +398,33 @@ public class MastheadSearchList : AutoSuggestList
 
             if (!string.IsNullOrEmpty(classSettings.Picture))
             {
-                cellInfo.SubType = TorlafenDataSetColSubType.Image;
+                cellInfo.SubType = AlfaDataSetColSubType.Image;
                 cellInfo.Data = classSettings.Picture;
             }
 
-            (TorlafenViewType viewType, string viewName) = ms.Solution.GetClassNavigationView(classSettings);
-            cellInfo.LinkFilter = new TorlafenDsFilter("link");
+            (AlfaViewType viewType, string viewName) = ms.Solution.GetClassNavigationView(classSettings);
+            cellInfo.LinkFilter = new AlfaDsFilter("link");
             cellInfo.LinkFilter.LinkType = viewType;
             cellInfo.Reference = aRef;
-            cellInfo.LinkFilter.Arg = TorlafenObjectDef.CreateViewLink(viewType, viewName);
+            cellInfo.LinkFilter.Arg = AlfaObjectDef.CreateViewLink(viewType, viewName);
         }
         return cellInfo;
     }
 
     #region SearchInAllObjects
-    private static readonly List<TorlafenValueType> _searchablePropTypes = new List<TorlafenValueType> { TorlafenValueType.tStr, TorlafenValueType.tMStr, TorlafenValueType.tRef };
+    private static readonly List<AlfaValueType> _searchablePropTypes = new List<AlfaValueType> { AlfaValueType.tStr, AlfaValueType.tMStr, AlfaValueType.tRef };
 
-	public class TorlafenClassInfo
+	public class AlfaClassInfo
 	{
-		public TorlafenClass TorlafenClass;
+		public AlfaClass AlfaClass;
         public string ClassWithStereotype;
         public string ClassName;
         public string Stereotype;
-		public TorlafenPropertyArray SearchableProps;
-        public TorlafenClassSettings ClassSettings;
+		public AlfaPropertyArray SearchableProps;
+        public AlfaClassSettings ClassSettings;
         public List<string> ImageProperties = new List<string>();
 
-        internal TorlafenClassInfo()
+        internal AlfaClassInfo()
         {
         }
 	}

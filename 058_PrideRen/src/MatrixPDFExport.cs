@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using Syncfusion.DocIO.DLS;
 using System;
@@ -9,8 +9,8 @@ namespace PrideRen
 {
     public class MatrixPDFExport : PDFExporBase
     {
-        private TorlafenMatrix _matrix => (_po as TorlafenMatrix);
-        public MatrixPDFExport(TorlafenMatrix aMatrix, string aTitle, string aSubTitle, TorlafenViewSummaryItemArray aViewSummary) :
+        private AlfaMatrix _matrix => (_po as AlfaMatrix);
+        public MatrixPDFExport(AlfaMatrix aMatrix, string aTitle, string aSubTitle, AlfaViewSummaryItemArray aViewSummary) :
             base(aMatrix, aTitle, aSubTitle, aViewSummary)
         { }
 
@@ -47,7 +47,7 @@ namespace PrideRen
 
             SizeF clientSizeInLowResolutionPoints = aClientSizeInLowResolutionPoints;
             Size aClientSize = new Size((int)UnitConversion.LowResPointsToPixels(clientSizeInLowResolutionPoints.Width), (int)UnitConversion.LowResPointsToPixels(clientSizeInLowResolutionPoints.Height));
-            TorlafenMatrix.MatrixExportSlicing slicingInfo = _matrix.CalculateExportSlicing(aClientSize, false);
+            AlfaMatrix.MatrixExportSlicing slicingInfo = _matrix.CalculateExportSlicing(aClientSize, false);
             float res = 0;
 
             MatrixConverter converter = new MatrixConverter(_matrix);

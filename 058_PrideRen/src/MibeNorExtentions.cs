@@ -1,16 +1,16 @@
 using QuanoLix;
-using TorlafenEntity;
-using TorlafenEntityDefinition;
-using TorlafenInterface;
+using AlfaEntity;
+using AlfaEntityDefinition;
+using AlfaInterface;
 using ObdaLix;
-using TorlafenPresentation;
-using TorlafenPresentation.Configurator;
-using TorlafenPresentationModel;
+using AlfaPresentation;
+using AlfaPresentation.Configurator;
+using AlfaPresentationModel;
 using MibeNor.Model;
 using MibeNor.Model.Request;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.Value;
-using TorlafenUserSession;
+using AlfaUserSession;
 using System;
 
 namespace PrideRen

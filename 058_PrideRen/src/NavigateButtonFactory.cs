@@ -1,4 +1,4 @@
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 using QuanoLix;
 
@@ -15,7 +15,7 @@ public class NavigateButtonFactory : ClassOperationButtonFactory
 
 	protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
 	{
-		buttonConfig.Type = TorlafenButtonType.Link;
+		buttonConfig.Type = AlfaButtonType.Link;
 		buttonConfig.Picture = "torlafen torlafen-icon-navigate-arrow";
 		buttonConfig.IsStandard = true;
 		buttonConfig.Location = buttonConfig.Location == ButtonLocation.Undefined ? ButtonLocation.ActionToolbar : buttonConfig.Location;

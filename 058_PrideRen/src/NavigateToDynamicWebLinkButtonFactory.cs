@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 using MibeNor;
 
@@ -17,7 +17,7 @@ public class NavigateToDynamicWebLinkButtonFactory : ClassOperationButtonFactory
 
 	protected override void SetButtonConfig(ButtonFactoryContext context, ButtonConfig buttonConfig)
 	{
-		buttonConfig.Type = TorlafenButtonType.Link;
+		buttonConfig.Type = AlfaButtonType.Link;
 		buttonConfig.Picture = "torlafen torlafen-icon-navigate-arrow";
 		buttonConfig.IsStandard = true;
 		buttonConfig.Location = buttonConfig.Location == ButtonLocation.Undefined ? ButtonLocation.ActionToolbar : buttonConfig.Location;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -9,13 +9,13 @@ namespace PrideRen
     /// Colour editor: lists the objects of the view global ObjectColorDataSet as colour attributes,
     /// and on a confirmed exit writes each changed colour to its object.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    public class ObjectColorGroupEditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class ObjectColorGroupEditorHandler : AlfaExecutable
     {
         #region Private fields
         private AttributeManager am;
-        private TorlafenDataSet dsObjects;
-        private TorlafenDataSet dsAttributes;
+        private AlfaDataSet dsObjects;
+        private AlfaDataSet dsAttributes;
         private AttributeBox attrBox = new AttributeBox();
         /// <summary>
         /// When false, the next OnGetObjectColors reuses dsAttributes as it is, so edits from
@@ -31,15 +31,15 @@ namespace PrideRen
         #endregion
 
         #region Torlafen EditorHandler methods
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public virtual void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public virtual void OnEnterView(IAlfaView aView)
         {
             try
             {
                 am = new AttributeManager(Cntx);
                 // The view must supply this data set before entry; without it the handler records
                 // an error and every later event returns early.
-                dsObjects = (TorlafenDataSet)aView.Globals["ObjectColorDataSet"];
+                dsObjects = (AlfaDataSet)aView.Globals["ObjectColorDataSet"];
                 if (dsObjects == null)
                 {
                     throw new PrideRenException(Tr.Translate("Cannot find the global variable ObjectColorDataSet.'"));
@@ -54,8 +54,8 @@ namespace PrideRen
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public virtual void OnGetObjectColors(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public virtual void OnGetObjectColors(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -65,7 +65,7 @@ namespace PrideRen
                     // rebuilding from dsObjects keeps them.
                     if (dsAttributes != null)
                     {
-                        am.SaveChanges(TorlafenReference.Empty, dsAttributes, attrBox.Values, false);
+                        am.SaveChanges(AlfaReference.Empty, dsAttributes, attrBox.Values, false);
                         UpdateDSObjects();
                     }
                     CreateAttrValues();
@@ -74,7 +74,7 @@ namespace PrideRen
                 // The skip applies to one refresh only; the next refresh rebuilds again.
                 bGetObjectData = true;
                 anObject.DataSet = dsAttributes;
-                TorlafenButton btn = null;
+                AlfaButton btn = null;
                 btn = anObject.FindButtonByName("Export");
                 if (btn != null)
                 {
@@ -93,8 +93,8 @@ namespace PrideRen
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnExecuteAction")]
-        public void OnExecuteAction(TorlafenAttributeDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("EditorHandler", "OnExecuteAction")]
+        public void OnExecuteAction(AlfaAttributeDataSet anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -110,7 +110,7 @@ namespace PrideRen
                             // selected row.
                             for (int i = 0; i < dsAttributes.Count; i++)
                             {
-                                TorlafenDataSetRow row = dsAttributes[i];
+                                AlfaDataSetRow row = dsAttributes[i];
                                 if (row.IsSelected)
                                 {
                                     string val = dsAttributes.GetString(i, "AssignedColor");
@@ -124,7 +124,7 @@ namespace PrideRen
                         {
                             for (int i = 0; i < dsAttributes.Count; i++)
                             {
-                                TorlafenDataSetRow row = dsAttributes[i];
+                                AlfaDataSetRow row = dsAttributes[i];
                                 if (row.IsSelected)
                                 {
                                     // Rows that are already empty are not rewritten, but the
@@ -146,13 +146,13 @@ namespace PrideRen
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnButtonClick")]
-        public virtual void OnClickCopyColors(ITorlafenView aView, ITorlafenControl aBtn)
+        [AlfaMethod("EditorHandler", "OnButtonClick")]
+        public virtual void OnClickCopyColors(IAlfaView aView, IAlfaControl aBtn)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public virtual void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public virtual void OnExitView(IAlfaView aView, bool bRes)
         {
             // A cancelled exit writes nothing to the model.
             if (!bRes)
@@ -167,19 +167,19 @@ namespace PrideRen
                 }
                 // Same save and sync as a refresh, so edits made since the last refresh are
                 // counted.
-                am.SaveChanges(TorlafenReference.Empty, dsAttributes, attrBox.Values, false);
+                am.SaveChanges(AlfaReference.Empty, dsAttributes, attrBox.Values, false);
                 UpdateDSObjects();
                 for (int row = 0; row < dsObjects.Count; row++)
                 {
                     if (dsObjects[row].Changed)
                     {
-                        TorlafenReference refer = dsObjects[row].Reference;
+                        AlfaReference refer = dsObjects[row].Reference;
                         string className = Cntx.GetClassName(refer);
                         // Objects whose class name cannot be resolved are left unchanged.
                         if (className != "")
                         {
                             string colorString = dsObjects.GetString(row, "Color");
-                            TorlafenUpdateSql sql = new TorlafenObjectUpdateSql(className, refer);
+                            AlfaUpdateSql sql = new AlfaObjectUpdateSql(className, refer);
                             // Single quotes are doubled so the colour stays one SQL string
                             // literal; a null colour is stored as an empty string.
                             sql.Update = " Color = '" + (colorString ?? "").Replace("'", "''") + "'";
@@ -205,19 +205,19 @@ namespace PrideRen
             {
                 return;
             }
-            TorlafenRefArray refList = dsObjects.GetRowsReferences();
+            AlfaRefArray refList = dsObjects.GetRowsReferences();
             // Image strings looked up by reference serve as fallback names for rows whose Name is
             // empty.
-            TorlafenRefImageArray refImages = am.GetRefImages(refList, false);
+            AlfaRefImageArray refImages = am.GetRefImages(refList, false);
             Hashtable hashTable = new Hashtable();
             for (int i = 0; i < refImages.Count; i++)
             {
-                TorlafenRefImage rImg = refImages[i];
+                AlfaRefImage rImg = refImages[i];
                 hashTable[rImg.Reference] = rImg.Image;
             }
             for (int i = 0; i < dsObjects.Count; i++)
             {
-                TorlafenReference objReference = dsObjects[i].Reference;
+                AlfaReference objReference = dsObjects[i].Reference;
                 string caption = dsObjects.GetString(i, "Name");
                 if (caption == "")
                 {
@@ -248,7 +248,7 @@ namespace PrideRen
             }
             for (int i = 0; i < dsObjects.Count; i++)
             {
-                TorlafenReference refer = dsObjects[i].Reference;
+                AlfaReference refer = dsObjects[i].Reference;
                 string caption = dsObjects.GetString(i, "Name");
                 string color = dsObjects.GetString(i, "Color");
                 string assignedColor = dsObjects.GetString(i, "AssignedColor");
@@ -294,30 +294,30 @@ namespace PrideRen
             // The attribute data set has one row per attribute, so row i again matches dsObjects
             // row i.
             dsAttributes = am.CreateAttributesDataSet(attrBox.Values, false);
-            dsAttributes.AddColumn("AssignedColor", TorlafenValueType.String, false);
+            dsAttributes.AddColumn("AssignedColor", AlfaValueType.String, false);
             int colImg = dsAttributes.GetColIndex("ValueImage");
             for (int i = 0; i < dsObjects.Count; i++)
             {
                 string assignedColor = dsObjects.GetString(i, "AssignedColor");
                 dsAttributes.SetValue(i, "AssignedColor", assignedColor);
-                TorlafenReference refer = dsObjects[i].Reference;
+                AlfaReference refer = dsObjects[i].Reference;
                 // Only classes with a string Color property can store a colour; other rows get a
                 // read-only colour cell.
                 if (!ObjectEditable(refer))
                 {
-                    TorlafenDataSetCellInfo cellInfo = dsAttributes.GetCellInfo(i, colImg);
+                    AlfaDataSetCellInfo cellInfo = dsAttributes.GetCellInfo(i, colImg);
                     if (cellInfo != null)
                     {
                         cellInfo.ReadOnly = true;
                     }
                 }
             }
-            TorlafenDataSetInfo dsInfo = new TorlafenDataSetInfo();
+            AlfaDataSetInfo dsInfo = new AlfaDataSetInfo();
             // Column widths are 50, 30 and 20, in the order name, colour, assigned colour.
             dsInfo.CreateColInfo(Tr.Translate("Name"), dsAttributes.GetColIndex("Caption"), 50);
             dsInfo.CreateColInfo(Tr.Translate("Color"), dsAttributes.GetColIndex("ValueImage"), 30);
-            TorlafenDataSetColInfo asColInfo = dsInfo.CreateColInfo(Tr.Translate("Assigned Color"), dsAttributes.GetColIndex("AssignedColor"), 20);
-            asColInfo.SubType = TorlafenDataSetColSubType.Color;
+            AlfaDataSetColInfo asColInfo = dsInfo.CreateColInfo(Tr.Translate("Assigned Color"), dsAttributes.GetColIndex("AssignedColor"), 20);
+            asColInfo.SubType = AlfaDataSetColSubType.Color;
             dsAttributes.Info = dsInfo;
             dsAttributes.IsTree = false;
         }
@@ -326,14 +326,14 @@ namespace PrideRen
         /// Returns false for an unknown class as well as for a missing or non-string Color
         /// property.
         /// </summary>
-        private bool ObjectEditable(TorlafenReference aRef)
+        private bool ObjectEditable(AlfaReference aRef)
         {
             bool isEditable = false;
-            TorlafenClass cls = Cntx.ModelSource.FindClassById(aRef.ClassId);
+            AlfaClass cls = Cntx.ModelSource.FindClassById(aRef.ClassId);
             if (cls != null)
             {
-                TorlafenProperty color = cls.GetProperty("Color");
-                isEditable = (color != null && color.Type == TorlafenValueType.String);
+                AlfaProperty color = cls.GetProperty("Color");
+                isEditable = (color != null && color.Type == AlfaValueType.String);
             }
             return isEditable;
         }

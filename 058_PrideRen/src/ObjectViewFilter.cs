@@ -5,7 +5,7 @@ using System.IO;
 using System.Xml;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -15,13 +15,13 @@ namespace PrideRen
     /// </summary>
     public class ObjectViewFilterManager
     {
-        private ITorlafenContext cntx;
+        private IAlfaContext cntx;
         /// <summary>
         /// Keys are class names; each value is a List of filters for that class.
         /// </summary>
         private Hashtable filters = new Hashtable();
 
-        public ObjectViewFilterManager(ITorlafenContext aCntx)
+        public ObjectViewFilterManager(IAlfaContext aCntx)
         {
             cntx = aCntx;
         }
@@ -35,7 +35,7 @@ namespace PrideRen
                 xmlObjName = aFilterName;
             }
 
-            TorlafenXmlObject xmlDef = (TorlafenXmlObject)cntx.ModelSource.ViewManager.GetXmlObjectDef(xmlObjName);
+            AlfaXmlObject xmlDef = (AlfaXmlObject)cntx.ModelSource.ViewManager.GetXmlObjectDef(xmlObjName);
 
             if (xmlDef != null)
             {
@@ -115,7 +115,7 @@ namespace PrideRen
             return filters[aClassName] as List<ObjectViewFilter>;
         }
 
-        public void ApplyFilters(TorlafenObjectView anObjView, TorlafenInstance anInst)
+        public void ApplyFilters(AlfaObjectView anObjView, AlfaInstance anInst)
         {
             var flist = this.FindClassFilters(anInst.Class.Name);
 
@@ -150,7 +150,7 @@ namespace PrideRen
             }
         }
 
-        public void ApplyFilter(ObjectViewFilter aFilter, TorlafenObjectView anObjView)
+        public void ApplyFilter(ObjectViewFilter aFilter, AlfaObjectView anObjView)
         {
             for (int i = 0; i < aFilter.Items.Count; i++)
             {
@@ -164,7 +164,7 @@ namespace PrideRen
                 }
                 else if (item.ViewType == "View")
                 {
-                    TorlafenButton but = anObjView.ContentRoot.FindButtonByName(item.Name);
+                    AlfaButton but = anObjView.ContentRoot.FindButtonByName(item.Name);
 
                     if (but != null)
                     {
@@ -174,13 +174,13 @@ namespace PrideRen
                     {
                         // With no button of that name, the first button whose report name matches,
                         // ignoring case, is removed instead.
-                        TorlafenButtonArray childButtons = new TorlafenButtonArray();
+                        AlfaButtonArray childButtons = new AlfaButtonArray();
                         anObjView.ContentRoot.GetAllChildren(childButtons);
 
                         for (int j = 0; j < childButtons.Count; j++)
                         {
-                            if (childButtons[j].Tag != null && childButtons[j].Tag is TorlafenReport
-                                && ((TorlafenReport)(childButtons[j].Tag as TorlafenReport)).Name.Equals(item.Name, StringComparison.InvariantCultureIgnoreCase))
+                            if (childButtons[j].Tag != null && childButtons[j].Tag is AlfaReport
+                                && ((AlfaReport)(childButtons[j].Tag as AlfaReport)).Name.Equals(item.Name, StringComparison.InvariantCultureIgnoreCase))
                             {
                                 // A top-level button has no parent, so it is left in place.
                                 if (childButtons[j].Parent == null)
@@ -196,7 +196,7 @@ namespace PrideRen
                 }
                 else if (item.ViewType == "Cockpit")
                 {
-                    TorlafenButton but = anObjView.TabRoot.FindButtonByName(item.Name);
+                    AlfaButton but = anObjView.TabRoot.FindButtonByName(item.Name);
 
                     if (but != null)
                     {

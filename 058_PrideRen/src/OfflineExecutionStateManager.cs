@@ -1,10 +1,10 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.ContentAreaRepository;
-using TorlafenCore.DatabaseTableUsageModel;
-using TorlafenCore.Events;
+using AlfaCore;
+using AlfaCore.ContentAreaRepository;
+using AlfaCore.DatabaseTableUsageModel;
+using AlfaCore.Events;
 using PrideRen.OfflineExecution;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,20 +33,20 @@ namespace PrideRen
      */
     private class OfflineExecutionState
     {
-      public TorlafenReference UserRef { get; set; } = TorlafenReference.Empty;
+      public AlfaReference UserRef { get; set; } = AlfaReference.Empty;
       public string ViewName { get; set; }
       public string ContextXmlVars { get; set; }
       public string ContextInstanceClassName { get; set; }
       public string InstanceXmlVars { get; set; }
       public string ViewInstanceClassName { get; set; }
       public string UserProfileName { get; set; } = string.Empty;
-      public int MMCulture { get; set; } = TorlafenMultiCultureManager.Invariant;
-      public int DataCulture { get; set; } = TorlafenMultiCultureManager.Invariant;
-      public TorlafenReference BaseReference { get; set; } = TorlafenReference.Empty;
+      public int MMCulture { get; set; } = AlfaMultiCultureManager.Invariant;
+      public int DataCulture { get; set; } = AlfaMultiCultureManager.Invariant;
+      public AlfaReference BaseReference { get; set; } = AlfaReference.Empty;
       public string ContextArgs { get; set; }
       public string SerializedExecutableDef { get; set; }
 
-      private void PutIntoBuffer(TorlafenBuffer aBuffer)
+      private void PutIntoBuffer(AlfaBuffer aBuffer)
       {
         // Each nullable string is prefixed by a boolean presence flag so that null and empty
         // survive the round trip as different values; UserProfileName is written without a flag
@@ -71,7 +71,7 @@ namespace PrideRen
         putNullableString(SerializedExecutableDef);
       }
 
-      private void GetFromBuffer(TorlafenBuffer aBuffer)
+      private void GetFromBuffer(AlfaBuffer aBuffer)
       {
         string getNullableString() => aBuffer.GetBoolean() ? aBuffer.GetString() : null;
         ViewName = getNullableString();
@@ -97,7 +97,7 @@ namespace PrideRen
       /// </summary>
       internal byte[] Serialize()
       {
-        using (var buffer = new TorlafenBuffer())
+        using (var buffer = new AlfaBuffer())
         {
           PutIntoBuffer(buffer);
           return buffer.ToArray();
@@ -113,7 +113,7 @@ namespace PrideRen
         var result = new OfflineExecutionState();
         if (aContent != null)
         {
-          using (var buffer = new TorlafenBuffer(aContent))
+          using (var buffer = new AlfaBuffer(aContent))
             result.GetFromBuffer(buffer);
         }
         return result;
@@ -123,13 +123,13 @@ namespace PrideRen
     /**
      * Custom context instance manager for an offline execution in a sub-sub-session
      */
-    private class OfflineContextInstanceManager : TorlafenContextInstancesManager
+    private class OfflineContextInstanceManager : AlfaContextInstancesManager
     {
       private readonly OfflineExecutionState _viewState;
-      private readonly TorlafenView _view;
+      private readonly AlfaView _view;
       internal bool IsStateReadOnly { get; set; }
 
-      internal OfflineContextInstanceManager(TorlafenView aView, OfflineExecutionState aViewState, TorlafenModelSource aMs) : base(aMs)
+      internal OfflineContextInstanceManager(AlfaView aView, OfflineExecutionState aViewState, AlfaModelSource aMs) : base(aMs)
       {
         _viewState = aViewState;
         _view = aView;
@@ -139,9 +139,9 @@ namespace PrideRen
       /// The serialized instance variables are used for the bookmark context only when the view's
       /// base reference is user-global; otherwise an empty table is returned.
       /// </summary>
-      public override TorlafenHashTable ReadBookmarkContext(string aClassName)
+      public override AlfaHashTable ReadBookmarkContext(string aClassName)
       {
-        var result = new TorlafenHashTable();
+        var result = new AlfaHashTable();
         if (!_view.IsBaseReferenceUserGlobal() || _viewState.InstanceXmlVars.IsEmptyOrNull())
           return result;
         ReadContextXml(_viewState.InstanceXmlVars, result);
@@ -152,7 +152,7 @@ namespace PrideRen
       /// Stands in for the database: only the stored user is served, and only for the two class
       /// names captured in the state, so every other request sees an empty configuration.
       /// </summary>
-      public override string ReadFromDb(TorlafenReference anUser, string aCntxClassName, ViewConfigurationTable.EntryType eType, string configName = "")
+      public override string ReadFromDb(AlfaReference anUser, string aCntxClassName, ViewConfigurationTable.EntryType eType, string configName = "")
       {
         if (!anUser.Equals(_viewState.UserRef) || aCntxClassName.IsEmptyOrNull())
           return string.Empty;
@@ -169,7 +169,7 @@ namespace PrideRen
       /// </summary>
       public override void WriteToDB(string anUser, string aCntxClassName, ViewConfigurationTable.EntryType eType, string aPropVals, string configName = "")
       {
-        if (!new TorlafenReference(anUser).Equals(_viewState.UserRef) || aCntxClassName.IsEmptyOrNull() || IsStateReadOnly)
+        if (!new AlfaReference(anUser).Equals(_viewState.UserRef) || aCntxClassName.IsEmptyOrNull() || IsStateReadOnly)
           return;
         // Both checks run without else, so if both class names are equal the same value is stored
         // in both fields.
@@ -185,23 +185,23 @@ namespace PrideRen
      * submitted and executed, we store its serialized snapshot with the task. The snapshot
      * is loaded at restoration time with access along the following lines.
      */
-    private class OfflineLoadedReportResolver : TorlafenReportManager.ILoadedReportsResolver, System.IDisposable
+    private class OfflineLoadedReportResolver : AlfaReportManager.ILoadedReportsResolver, System.IDisposable
     {
-      private TorlafenReportManager.ILoadedReportsResolver _parentResolver;
-      private readonly TorlafenReport _offlineReport;
-      private readonly TorlafenReportManager _manager;
+      private AlfaReportManager.ILoadedReportsResolver _parentResolver;
+      private readonly AlfaReport _offlineReport;
+      private readonly AlfaReportManager _manager;
 
       /// <summary>
       /// Registering this resolver in the constructor and restoring the previous one in Dispose
       /// means it must be used in a using block; otherwise the manager keeps resolving to the
       /// snapshot.
       /// </summary>
-      internal OfflineLoadedReportResolver(OfflineExecutionState aState, TorlafenReference anExecutableReference, TorlafenReportManager aManager)
+      internal OfflineLoadedReportResolver(OfflineExecutionState aState, AlfaReference anExecutableReference, AlfaReportManager aManager)
       {
         var serialization = aState.SerializedExecutableDef;
         if (serialization.HasContent())
         {
-          var report = new TorlafenReport(anExecutableReference);
+          var report = new AlfaReport(anExecutableReference);
           XmlSerializableUtils.ReadXml(report, serialization);
           _offlineReport = report;
         }
@@ -213,17 +213,17 @@ namespace PrideRen
       /// A string that parses to a non-empty reference is resolved by reference; otherwise it is
       /// matched against the snapshot's name, and anything else goes to the previous resolver.
       /// </summary>
-      public TorlafenReport GetReport(string aNameOrReference)
+      public AlfaReport GetReport(string aNameOrReference)
       {
-        var refernceFromString = new TorlafenReference(aNameOrReference);
-        if (!TorlafenReference.IsNullOrEmpty(refernceFromString))
+        var refernceFromString = new AlfaReference(aNameOrReference);
+        if (!AlfaReference.IsNullOrEmpty(refernceFromString))
           return GetReport(refernceFromString);
         if (!string.Equals(_offlineReport?.Name, aNameOrReference))
           return _parentResolver.GetReport(aNameOrReference);
         return _offlineReport;
       }
 
-      public TorlafenReport GetReport(TorlafenReference aReference)
+      public AlfaReport GetReport(AlfaReference aReference)
       {
         // When no snapshot was serialized, _offlineReport is null and every lookup passes to the
         // previous resolver.
@@ -243,7 +243,7 @@ namespace PrideRen
      * Create the offline execution state of the view object and package it with the report
      * definition as one serialized blob.
      */
-    private static byte[] GetSerializedViewState(TorlafenView aView)
+    private static byte[] GetSerializedViewState(AlfaView aView)
     {
       // The context instance is updated first so that the instance XML read below reflects the
       // view's current values.
@@ -251,7 +251,7 @@ namespace PrideRen
 
       var viewDef = aView.ViewDef;
       var instanceManager = aView.ModelSource.ContextInstanceManager;
-      var modelSource = aView.ModelSource as TorlafenModelSource;
+      var modelSource = aView.ModelSource as AlfaModelSource;
       var userRef = modelSource.User.Reference;
       var contextInstance = aView.ContextInstance;
       var viewResultKey = aView.IsReportView ? ViewConfigurationTable.EntryType.CustomView : ViewConfigurationTable.EntryType.View;
@@ -259,14 +259,14 @@ namespace PrideRen
       var instClassName = contextInstance?.Class.Name;
       // User-global instances are serialized from the live instance's global properties; otherwise
       // the stored per-user XML is read, and with no context instance the value stays null.
-      var instanceXml = aView.IsContextInstanceUserGlobal() ? TorlafenContextInstancesManager.GetInstanceXml(contextInstance, contextInstance.Class.GetGlobalPropertiesNames())
+      var instanceXml = aView.IsContextInstanceUserGlobal() ? AlfaContextInstancesManager.GetInstanceXml(contextInstance, contextInstance.Class.GetGlobalPropertiesNames())
         : instClassName == null ? null : instanceManager.ReadFromDb(userRef, instClassName, ViewConfigurationTable.EntryType.Instance);
-      var report = ((TorlafenPresentationDef)viewDef).OwnerTag as TorlafenReport;
+      var report = ((AlfaPresentationDef)viewDef).OwnerTag as AlfaReport;
       var serializedReport = report == null ? null : XmlSerializableUtils.WriteXml(report);
       // now adjust the view name
       var viewName = aView.CreationInfo.ViewName;
-      var (viewType, viewRef) = TorlafenObjectDef.ParseViewLink(viewName);
-      if (viewType == TorlafenViewType.ReportResult)
+      var (viewType, viewRef) = AlfaObjectDef.ParseViewLink(viewName);
+      if (viewType == AlfaViewType.ReportResult)
         viewName = ParseResultPath(viewRef).ViewName;
 
       return new OfflineExecutionState
@@ -290,11 +290,11 @@ namespace PrideRen
     /**
      * Queue a report for offline execution.
      */
-    public static void QueueForOfflineExecution(TorlafenView aView, string aName)
+    public static void QueueForOfflineExecution(AlfaView aView, string aName)
     {
       byte[] serializedState = GetSerializedViewState(aView);
       var ms = aView.ModelSource;
-      var report = (TorlafenReport)(aView.ViewDef as TorlafenPresentationDef).OwnerTag;
+      var report = (AlfaReport)(aView.ViewDef as AlfaPresentationDef).OwnerTag;
       QueueForOfflineExecutionImpl(aName, report, serializedState, ms);
       aView.OfflineExecutionInfo = new OfflineExecutionInformation
       {
@@ -309,9 +309,9 @@ namespace PrideRen
     /// which is committed only when both succeed; the token returned is the one stored as the
     /// record's access token.
     /// </summary>
-    private static string QueueForOfflineExecutionImpl(string aName, TorlafenReport report, byte[] aSerializedState, TorlafenModelSource ms)
+    private static string QueueForOfflineExecutionImpl(string aName, AlfaReport report, byte[] aSerializedState, AlfaModelSource ms)
     {
-      var serializedState = new TorlafenBufferValue(aSerializedState);
+      var serializedState = new AlfaBufferValue(aSerializedState);
       var eventTemplate = new AEMF_OfflineExecutionEventTemplate();
       DatabaseTablesUsage.FillDatabaseTablesUsage(report.ClassPropertiesUsageInfo, ms, eventTemplate.TablesUsage);
       if (LogHelper.IsDebugLoggingEnabled(LogSubjects.Events))
@@ -322,7 +322,7 @@ namespace PrideRen
       try
       {
         var eventManager = ms.EventManager as EventManager;
-        var eventObj = eventManager.RegisterEvent(eventTemplate, TorlafenReference.Empty, TorlafenReference.Empty, TorlafenReference.Empty, null, "", default, report.EstimatedExecutionTime, EventTriggerTypes.ObjectCreated);
+        var eventObj = eventManager.RegisterEvent(eventTemplate, AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty, null, "", default, report.EstimatedExecutionTime, EventTriggerTypes.ObjectCreated);
         new OfflineDataRepository.OfflineRecordBuilder
         {
           EventReference = eventObj.Reference,
@@ -351,23 +351,23 @@ namespace PrideRen
       return token;
     }
 
-    public static (string CoordinationToken, System.TimeSpan? EstimatedCompletionTime) API_QueueForOfflineExecution(TorlafenReport aReport, IDictionary<string, object> aParameters, TorlafenModelSource aMs)
+    public static (string CoordinationToken, System.TimeSpan? EstimatedCompletionTime) API_QueueForOfflineExecution(AlfaReport aReport, IDictionary<string, object> aParameters, AlfaModelSource aMs)
     {
-      var contextBaseRef = TorlafenReference.Empty;
+      var contextBaseRef = AlfaReference.Empty;
       // The base reference parameter is accepted under any of its prefixed spellings,
       // case-insensitively, and removed from the parameters so it is not matched against a view
       // variable.
       var baseRefParamKey = aParameters.Keys.FirstOrDefault(k => _baseRefParamVariants.Contains(k));
       if (baseRefParamKey != null)
       {
-        contextBaseRef = new TorlafenReference(aParameters[baseRefParamKey].ToString());
+        contextBaseRef = new AlfaReference(aParameters[baseRefParamKey].ToString());
         aParameters = aParameters.Where(de => de.Key != baseRefParamKey).ToDictionary(de => de.Key, de => de.Value);
       }
 
-      using var view = new TorlafenView(aMs, string.Empty);
-      var reportView = TorlafenObjectDef.CreateViewLink(TorlafenViewType.ReportHeader, aReport.Reference.ToString());
+      using var view = new AlfaView(aMs, string.Empty);
+      var reportView = AlfaObjectDef.CreateViewLink(AlfaViewType.ReportHeader, aReport.Reference.ToString());
       view.CreateFromString(reportView);
-      var vars = new TorlafenStrArray();
+      var vars = new AlfaStrArray();
       var contextInstance = view.CreateContextInstanceFromView(vars);
       for (int j = 0, cnt = vars.Count; j < cnt; j++)
       {
@@ -380,7 +380,7 @@ namespace PrideRen
             || varnm.StartsWith(":") && aParameters.TryGetValue("@" + varnm.Substring(1), out pv))
           contextInstance.Properties[j].Set(pv);
       }
-      var contxtInstanceXml = TorlafenContextInstancesManager.GetInstanceXml(contextInstance, vars);
+      var contxtInstanceXml = AlfaContextInstancesManager.GetInstanceXml(contextInstance, vars);
 
       var userRef = aMs.User.Reference;
       var serialization = new OfflineExecutionState()
@@ -409,7 +409,7 @@ namespace PrideRen
       return (token, apiEstimatedExecTime);
     }
 
-    public static void SetCultureInfoFromOfflineResult(TorlafenModelSource aMs, OfflineExecutionResult aResult)
+    public static void SetCultureInfoFromOfflineResult(AlfaModelSource aMs, OfflineExecutionResult aResult)
     {
       var offlineState = OfflineExecutionState.Deserialize(aResult.SerializedExcutionState);
       aMs.SetMMCulture(offlineState.MMCulture);
@@ -422,26 +422,26 @@ namespace PrideRen
       return offlineState.MMCulture;
     }
 
-    public static OfflineExecutionResult API_TryGettingOfflineResult(string anAccessToken, TorlafenModelSource aMs, bool bWithContent)
+    public static OfflineExecutionResult API_TryGettingOfflineResult(string anAccessToken, AlfaModelSource aMs, bool bWithContent)
     {
       return TryGettingOfflineResultImpl(anAccessToken, aMs, bWithContent);
     }
 
-    internal static OfflineExecutionResult TryGettingOfflineResultImpl(string anAccessToken, TorlafenModelSource aMs, bool bWithContent)
+    internal static OfflineExecutionResult TryGettingOfflineResultImpl(string anAccessToken, AlfaModelSource aMs, bool bWithContent)
     {
       if (anAccessToken.IsEmptyOrNull())
-        throw new TorlafenSolutionException(Tr.Translate("Offline Result Identifier was not provided"));
+        throw new AlfaSolutionException(Tr.Translate("Offline Result Identifier was not provided"));
       try
       {
         return OfflineDataRepository.TryGettingOfflineResult(aMs, anAccessToken, bWithContent);
       }
-      catch (TorlafenOfflineResultException)
+      catch (AlfaOfflineResultException)
       {
-        throw new TorlafenSolutionException(Tr.Translate("Offline Result is expired or Identifier is incorrect."));
+        throw new AlfaSolutionException(Tr.Translate("Offline Result is expired or Identifier is incorrect."));
       }
     }
 
-    public static IOfflineDataStore API_GetDataStore(string anAccessToken, TorlafenModelSource aMs)
+    public static IOfflineDataStore API_GetDataStore(string anAccessToken, AlfaModelSource aMs)
     {
       return new OfflineDataRepository(aMs.DB, anAccessToken);
     }
@@ -449,7 +449,7 @@ namespace PrideRen
     /**
      * Execute the offline report in the current session using the offline execution state.
      */
-    public static void ExecuteFromEvent(TorlafenModelSource aModelSource, TorlafenReference anEventRef, EventExecStatus aResult)
+    public static void ExecuteFromEvent(AlfaModelSource aModelSource, AlfaReference anEventRef, EventExecStatus aResult)
     {
       var environmentData = OfflineDataRepository.GetExecutionEnvironmentDataForEvent(aModelSource.DB, anEventRef);
       var executionInstanceRef = environmentData.ExecutionEnvirontmentInstanceRef;
@@ -470,7 +470,7 @@ namespace PrideRen
           objPublicationManager.PublishObjectOffline(executionInstanceRef, environmentData.AccessToken, aResult);
           break;
         default:
-          throw new TorlafenSolutionException(Tr.Translate("Unsupported Offline Execution Type: " + environmentData.ExecutionType.ToString()));
+          throw new AlfaSolutionException(Tr.Translate("Unsupported Offline Execution Type: " + environmentData.ExecutionType.ToString()));
       }
     }
 
@@ -478,12 +478,12 @@ namespace PrideRen
     /// The report runs in a secondary session logged in as the stored user without password check
     /// and with the stored cultures, so results reflect the submitter's rights and language.
     /// </summary>
-    private static void ExecuteReportOffline(TorlafenModelSource aMasterModelSource, TorlafenReference anOfflineInstRef, ExecutionEnvironmentRestoreData anEnvData, OfflineDataRepository anOfflineDataRepo)
+    private static void ExecuteReportOffline(AlfaModelSource aMasterModelSource, AlfaReference anOfflineInstRef, ExecutionEnvironmentRestoreData anEnvData, OfflineDataRepository anOfflineDataRepo)
     {
       var offlineState = OfflineExecutionState.Deserialize(anEnvData.SerializedState);
       var user = aMasterModelSource.UserManager.ReadUser(offlineState.UserRef);
-      var ams = new TorlafenSecondaryModelSource(aMasterModelSource);
-      var loginInfo = new TorlafenLoginInfo
+      var ams = new AlfaSecondaryModelSource(aMasterModelSource);
+      var loginInfo = new AlfaLoginInfo
       {
         Username = user.Name,
         IsCheckPassword = false,
@@ -505,7 +505,7 @@ namespace PrideRen
         // The resolver must be in place before the view is created so that the report snapshot
         // taken at submission is used instead of the current definition.
         using (new OfflineLoadedReportResolver(offlineState, anEnvData.ExecutableReference, ams.ReportManager))
-        using (var view = new TorlafenView(ams, "objView", isReportView: true))
+        using (var view = new AlfaView(ams, "objView", isReportView: true))
         {
           view.SetBaseReference(offlineState.BaseReference);
           view.ContextArgs = offlineState.ContextArgs ?? string.Empty;
@@ -534,12 +534,12 @@ namespace PrideRen
       }
     }
 
-    public static EventMessage CheckOfflineExecutionResults(TorlafenView aView)
+    public static EventMessage CheckOfflineExecutionResults(AlfaView aView)
     {
       try
       {
         // only do this for the report results
-        if (aView.OfflineExecutionInfo != null || !(((aView.ViewDef as TorlafenPresentationDef).OwnerTag is TorlafenReport report) && report.ExecuteOffline))
+        if (aView.OfflineExecutionInfo != null || !(((aView.ViewDef as AlfaPresentationDef).OwnerTag is AlfaReport report) && report.ExecuteOffline))
           return null;
 
         var offlineResults = OfflineDataRepository.GetExecutionResults(aView.ModelSource, report.Reference);
@@ -548,7 +548,7 @@ namespace PrideRen
           Stage = OfflineExecutionStage.Preparation,
           OfflineExecutionResults = offlineResults
         };
-        if (!TorlafenDataSet.IsNullOrEmpty(offlineResults))
+        if (!AlfaDataSet.IsNullOrEmpty(offlineResults))
         {
           LogHelper.WriteDebug(LogSubjects.WebReport, "Offering offline results for the report '" + report.Name + "' (" + offlineResults.Count.ToString() + " results)");
           return new EventMessage(Tr.Translate("Results for the report already exist. Do you want to reuse those (Yes) or execute a new report (No)?"), MessageType.Question, MessageBoxButtons.YesNo, "")
@@ -569,7 +569,7 @@ namespace PrideRen
       }
     }
 
-    public static void ProcessOfflineResultsConfirmationResponse(PresentationEvent ev, TorlafenView aView)
+    public static void ProcessOfflineResultsConfirmationResponse(PresentationEvent ev, AlfaView aView)
     {
       if (!ev.IsResultPositive)
       {
@@ -579,16 +579,16 @@ namespace PrideRen
       try
       {
         var ds = aView.OfflineExecutionInfo?.OfflineExecutionResults;
-        if (TorlafenDataSet.IsNullOrEmpty(ds))
+        if (AlfaDataSet.IsNullOrEmpty(ds))
         {
           LogHelper.WriteError(LogSubjects.LogicalError, "Application logic error: ProcessOfflineResultsConfirmationResponse is called without OfflineExecutionInfo.OfflineExecutionResults");
           ev.Type = PresentationEventType.None;
           return;
         }
 
-        var report = (aView.ViewDef as TorlafenPresentationDef).OwnerTag as TorlafenReport;
+        var report = (aView.ViewDef as AlfaPresentationDef).OwnerTag as AlfaReport;
         ev.Type = PresentationEventType.Action;
-        ev.SetButton(new TorlafenButton(ButtonOperation.Navigate));
+        ev.SetButton(new AlfaButton(ButtonOperation.Navigate));
         ev.NavigationTarget = NavigationTargetOptions.NewTab;
         var actinf = ev.ActionInfo;
         // Several results lead to a selector data set; a single result is opened directly.
@@ -600,7 +600,7 @@ namespace PrideRen
         else
         {
           actinf.Reference = report.Reference;
-          var reportView = TorlafenObjectDef.CreateViewLink(TorlafenViewType.ReportHeader, report.Reference.ToString());
+          var reportView = AlfaObjectDef.CreateViewLink(AlfaViewType.ReportHeader, report.Reference.ToString());
           actinf.View = CreateViewLink(ds[0].Reference, reportView);
           LogHelper.WriteDebug(LogSubjects.WebReport, "Navigating directly to the results of the offline executed report: " + actinf.View);
         }
@@ -612,9 +612,9 @@ namespace PrideRen
       }
     }
 
-    internal static string CreateViewLink(TorlafenReference aResultRef, string anOriginalViewName)
+    internal static string CreateViewLink(AlfaReference aResultRef, string anOriginalViewName)
     {
-      return TorlafenObjectDef.CreateViewLink(TorlafenViewType.ReportResult, aResultRef.ToString() + "," + anOriginalViewName);
+      return AlfaObjectDef.CreateViewLink(AlfaViewType.ReportResult, aResultRef.ToString() + "," + anOriginalViewName);
     }
 
     private static readonly char[] _resultPathSeparators = new char[] { ',' };
@@ -623,27 +623,27 @@ namespace PrideRen
     /// The path is split only at the first comma, so a view name containing commas stays whole; a
     /// path without a comma is rejected.
     /// </summary>
-    private static (TorlafenReference ResultRef, string ViewName) ParseResultPath(string aResultPath)
+    private static (AlfaReference ResultRef, string ViewName) ParseResultPath(string aResultPath)
     {
       var pathParts = aResultPath.Split(_resultPathSeparators, 2);
       if (pathParts.Length < 2)
-        throw new TorlafenSystemException(Tr.Translate("Invalid offline result path."));
-      var resultRef = new TorlafenReference(pathParts[0]);
+        throw new AlfaSystemException(Tr.Translate("Invalid offline result path."));
+      var resultRef = new AlfaReference(pathParts[0]);
       var viewName = pathParts[1];
       return (resultRef, viewName);
     }
 
-    private static TorlafenDataSet ResultsDsToNavigationDs(TorlafenDataSet aDs, TorlafenModelSource aMs, TorlafenReport aReport)
+    private static AlfaDataSet ResultsDsToNavigationDs(AlfaDataSet aDs, AlfaModelSource aMs, AlfaReport aReport)
     {
       var reportRef = aReport.Reference;
-      var reportView = TorlafenObjectDef.CreateViewLink(TorlafenViewType.ReportHeader, reportRef.ToString());
-      var navDs = aMs.Context.CreateDataSet("VIEW,NAME", string.Empty) as TorlafenDataSet;
+      var reportView = AlfaObjectDef.CreateViewLink(AlfaViewType.ReportHeader, reportRef.ToString());
+      var navDs = aMs.Context.CreateDataSet("VIEW,NAME", string.Empty) as AlfaDataSet;
       var srcNmColIx = aDs.GetColIndex("NAME");
       var destNmColIx = navDs.GetColIndex("NAME");
       var destViewColIx = navDs.GetColIndex("VIEW");
       foreach (var row in aDs.Rows.Enumerate())
       {
-        var newRow = navDs.AddEmptyRow() as TorlafenDataSetRow;
+        var newRow = navDs.AddEmptyRow() as AlfaDataSetRow;
         newRow.Reference = reportRef;
         newRow[destViewColIx].Set(CreateViewLink(row.Reference, reportView));
         newRow[destNmColIx].Set(row.GetString(srcNmColIx, true));
@@ -651,7 +651,7 @@ namespace PrideRen
       return navDs;
     }
 
-    public static (TorlafenViewType OriginalViewType, string ViewLinkRef, bool IsDocumentRef) PrepareOfflineResultView(TorlafenView aView, string aResultPath)
+    public static (AlfaViewType OriginalViewType, string ViewLinkRef, bool IsDocumentRef) PrepareOfflineResultView(AlfaView aView, string aResultPath)
     {
       var (resultRef, originalViewName) = ParseResultPath(aResultPath);
       try
@@ -668,10 +668,10 @@ namespace PrideRen
 
         // Only the user who submitted the report may open its result.
         if (!secondaryMs.User.Reference.Equals(offlineState.UserRef))
-          throw new TorlafenSolutionException(Tr.TranslateMM("You are not authorized to view this content."));
+          throw new AlfaSolutionException(Tr.TranslateMM("You are not authorized to view this content."));
 
         if (offlineState.ViewName.IsEmptyOrNull())
-          throw new TorlafenSolutionException(Tr.TranslateMM("View Name was not found in the offline state."));
+          throw new AlfaSolutionException(Tr.TranslateMM("View Name was not found in the offline state."));
 
         aView.SetBaseReference(offlineState.BaseReference);
         aView.ContextArgs = offlineState.ContextArgs ?? string.Empty;
@@ -684,18 +684,18 @@ namespace PrideRen
         LogHelper.WriteDebug(LogSubjects.WebReport, "Prepared offline result view for view: " + aResultPath);
         return RestoreViewIdentification(offlineData);
       }
-      catch (TorlafenOfflineResultException ex)
+      catch (AlfaOfflineResultException ex)
       {
         LogHelper.WriteDebug(LogSubjects.LogicalError, "Offline result view preparation threw exception: " + ex.Message, ex);
         aView.OfflineExecutionInfo = new OfflineExecutionInformation() { Stage = OfflineExecutionStage.ExecutionResultExpired };
-        var (originalType, refAndView) = TorlafenObjectDef.ParseViewLink(originalViewName);
+        var (originalType, refAndView) = AlfaObjectDef.ParseViewLink(originalViewName);
         return (originalType, refAndView, false);
       }
     }
 
-    private static (TorlafenViewType OriginalViewType, string ViewLinkRef, bool IsDocumentRef) RestoreViewIdentification(ExecutionEnvironmentRestoreData aRestoreData)
+    private static (AlfaViewType OriginalViewType, string ViewLinkRef, bool IsDocumentRef) RestoreViewIdentification(ExecutionEnvironmentRestoreData aRestoreData)
     {
-      var viewType = TorlafenViewType.ReportHeader;
+      var viewType = AlfaViewType.ReportHeader;
       var viewRef = aRestoreData.ExecutableReference.ToString();
       return (viewType, viewRef, true);
     }
@@ -712,11 +712,11 @@ namespace PrideRen
       OfflineExecutionStage.ExecutionResultExpired
     };
 
-    public static bool IsOfflineSetupMessageEvent(PresentationEvent anEvent, TorlafenView aView)
+    public static bool IsOfflineSetupMessageEvent(PresentationEvent anEvent, AlfaView aView)
     {
       if (anEvent.Type != PresentationEventType.Control_Submit || aView.OfflineExecutionInfo == null || !_statesWithSubmitAllowed.Contains(aView.OfflineExecutionInfo.Stage))
         return false;
-      var report = (aView.ViewDef as TorlafenPresentationDef).OwnerTag as TorlafenReport;
+      var report = (aView.ViewDef as AlfaPresentationDef).OwnerTag as AlfaReport;
       if (report == null || !report.ExecuteOffline)
         return false;
       var caption = report.Caption.HasContent() ? report.Caption : report.Name;
@@ -740,8 +740,8 @@ namespace PrideRen
     {
       // The cleaner event is registered once and reregistered on each service start.
       var cleanerEventRef = anEventManager.FindEventByName(OfflineExecutionResultsCleanerName);
-      if (TorlafenReference.IsNullOrEmpty(cleanerEventRef))
-        anEventManager.RegisterEvent(OfflineExecutionResultsCleanerName, TorlafenReference.Empty, TorlafenReference.Empty, TorlafenReference.Empty);
+      if (AlfaReference.IsNullOrEmpty(cleanerEventRef))
+        anEventManager.RegisterEvent(OfflineExecutionResultsCleanerName, AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty);
       else
       {
         var cleanerEvent = anEventManager.ReadEvent(cleanerEventRef);
@@ -751,7 +751,7 @@ namespace PrideRen
 
     public interface IOfflineDataStore
     {
-      void SaveResult(OfflineExecutionResult aResult, TorlafenBuffer anAuxiliaryResultContent);
+      void SaveResult(OfflineExecutionResult aResult, AlfaBuffer anAuxiliaryResultContent);
       OfflineExecutionResult GetResult();
       byte[] GetAuxiliaryResult(long anOffset, int count);
     }
@@ -769,19 +769,19 @@ namespace PrideRen
     internal class ExecutionEnvironmentRestoreData
     {
       internal byte[] SerializedState { get; set; }
-      internal TorlafenReference ExecutableReference { get; set; }
+      internal AlfaReference ExecutableReference { get; set; }
       internal OfflineExecutionType ExecutionType { get; set; }
       internal OfflineDataRepository DataRepository { get; set; }
-      internal TorlafenReference ExecutionEnvirontmentInstanceRef { get; set; }
+      internal AlfaReference ExecutionEnvirontmentInstanceRef { get; set; }
       internal string AccessToken { get; set; }
-      internal TorlafenReference EventReference { get; set; }
+      internal AlfaReference EventReference { get; set; }
     }
 
     public class OfflineExecutionInformation
     {
       public OfflineExecutionStage Stage { get; set; } = OfflineExecutionStage.Preparation;
       public string ExecutionName { get; set; }
-      public TorlafenDataSet OfflineExecutionResults { get; set; }
+      public AlfaDataSet OfflineExecutionResults { get; set; }
       public IOfflineDataStore DataStore { get; set; }
     }
   }

@@ -1,14 +1,14 @@
 using System;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Events;
+using AlfaCore;
+using AlfaCore.Events;
 using PrideRen.ObjectPublication;
 
 namespace PrideRen
 {
-    [TorlafenClass("EvenCodeHandler")]
-    public class OfflineServiceTasksExecutor : TorlafenExecutable
+    [AlfaClass("EvenCodeHandler")]
+    public class OfflineServiceTasksExecutor : AlfaExecutable
     {
         /// <summary>
         /// Both cleanups run before either result is checked, so a failure deleting offline records

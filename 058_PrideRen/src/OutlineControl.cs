@@ -192,7 +192,7 @@ public class OutlineControl : Html.HtmlGenericControl
         }
     }
 
-    public string TorlafenID
+    public string AlfaID
     {
         set
         {
@@ -203,7 +203,7 @@ public class OutlineControl : Html.HtmlGenericControl
             // Assigns a generated ID lazily on first read: the tag name plus a runtime counter.
             // Later reads return the same value.
             if (id == "")
-                ID = TagName.ToLowerInvariant() + TorlafenCore.TorlafenRunTimeEnv.GetCounterAsString();
+                ID = TagName.ToLowerInvariant() + AlfaCore.AlfaRunTimeEnv.GetCounterAsString();
             return ID;
         }
     }

@@ -1,9 +1,9 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.DsInfoBase;
-using TorlafenCore.Interface.Services;
-using TorlafenCore.Interface.Tools;
+using AlfaCore;
+using AlfaCore.DsInfoBase;
+using AlfaCore.Interface.Services;
+using AlfaCore.Interface.Tools;
 using PrideRen.PDFExport;
 using Syncfusion.DocIO.DLS;
 using Syncfusion.DocToPDFConverter;
@@ -25,10 +25,10 @@ namespace PrideRen
     /// </summary>
     public abstract class PDFExporBase : IDisposable
     {
-        protected readonly TorlafenPresentationObject _po;
+        protected readonly AlfaPresentationObject _po;
         protected readonly String _title;
         protected readonly String _subTitle;
-        protected TorlafenViewSummaryItemArray _viewSummary;
+        protected AlfaViewSummaryItemArray _viewSummary;
         protected const float InterElementsGap = 5;
         protected const float _fontHeight = 16;
         protected Image _legendImage;
@@ -87,7 +87,7 @@ namespace PrideRen
             _po.TmpFiles.Add(aFilePath);
         }
 
-        protected PDFExporBase(TorlafenPresentationObject aPo, String aTitle, String aSubTitle, TorlafenViewSummaryItemArray aViewSummary)
+        protected PDFExporBase(AlfaPresentationObject aPo, String aTitle, String aSubTitle, AlfaViewSummaryItemArray aViewSummary)
         {
             _po = aPo;
             // Null title and subtitle become empty strings, so later checks never see null.
@@ -206,7 +206,7 @@ namespace PrideRen
 
         protected SizeF GetPageSizeInLowResPoints(String aPageSizeName)
         {
-            var exportDocumentPageSizeManager = TorlafenExportDocumentPageSizeManager.GetDefaultExportDocumentPageSizeManager(_po.ModelSource);
+            var exportDocumentPageSizeManager = AlfaExportDocumentPageSizeManager.GetDefaultExportDocumentPageSizeManager(_po.ModelSource);
             var pageSizeDef = exportDocumentPageSizeManager.FindPageSizeDefByName(aPageSizeName);
             return pageSizeDef.PageSizeInLowResPoints;
         }

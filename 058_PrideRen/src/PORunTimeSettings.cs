@@ -12,7 +12,7 @@ namespace PrideRen
 		private object solutionSettings;
 		private bool bShowActionButton;
 		private string name = "";
-		private TorlafenReference baseRef=TorlafenReference.Empty;
+		private AlfaReference baseRef=AlfaReference.Empty;
 		private IPSRunTimeSettings ipsSettings;
 		private string navigateBackArg="";
 		private int xScroll = 0;
@@ -57,7 +57,7 @@ namespace PrideRen
 			set { navigateBackArg = value; }
 		}
 
-		public TorlafenReference BaseReference
+		public AlfaReference BaseReference
 		{
 			get { return baseRef; }
 			set { baseRef = value; }

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing;
 using QuanoLix; 
-using QuanoLix.TorlafenGuiScheme; 
+using QuanoLix.AlfaGuiScheme; 
 
 using QuanoLix.TextMeasuring; 
 
@@ -17,8 +17,8 @@ namespace PrideRen
         protected int level;
 
         //reference and description
-        protected TorlafenReference reference = TorlafenReference.Empty;
-        protected TorlafenReference source  = TorlafenReference.Empty;
+        protected AlfaReference reference = AlfaReference.Empty;
+        protected AlfaReference source  = AlfaReference.Empty;
         protected string text = "";
         protected string picture = "";
 
@@ -132,7 +132,7 @@ namespace PrideRen
         public POTreeNode()
         {
         }
-        public POTreeNode(TorlafenReference aRef, string aText)
+        public POTreeNode(AlfaReference aRef, string aText)
         {
             reference = aRef;
             text = aText;
@@ -150,12 +150,12 @@ namespace PrideRen
             get { return id; }
             set { id = value; }
         }
-        public TorlafenReference Reference
+        public AlfaReference Reference
         {
             get { return reference; }
             set { reference = value; }
         }
-        public TorlafenReference Source
+        public AlfaReference Source
         {
             get { return source; }
             set { source = value; }
@@ -276,7 +276,7 @@ namespace PrideRen
         /// <summary>
         /// Same as CreateSubNode(), also setting the reference and text of the new child.
         /// </summary>
-        public POTreeNode CreateSubNode(TorlafenReference aRef, string aText)
+        public POTreeNode CreateSubNode(AlfaReference aRef, string aText)
         {
             POTreeNode node = new POTreeNode();
             node.parent = this;
@@ -398,7 +398,7 @@ namespace PrideRen
         /// Compares with reference.Equals, so the first node in preorder whose reference equals
         /// aRef wins; nodes still holding TorlafenReference.Empty can match an empty aRef.
         /// </summary>
-        public POTreeNode FindNodeByRef(TorlafenReference aRef)
+        public POTreeNode FindNodeByRef(AlfaReference aRef)
         {
             if (reference.Equals(aRef))
                 return this;

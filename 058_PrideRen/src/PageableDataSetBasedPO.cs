@@ -1,26 +1,26 @@
 using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen.PresentationDataSet;
 using PrideRen.DataWorkbench;
 
 namespace PrideRen
 {
-    public abstract class PageableDataSetBasedPO : TorlafenPresentationObject, IPageable
+    public abstract class PageableDataSetBasedPO : AlfaPresentationObject, IPageable
     {
         /// <summary>
         /// Holds the filtered set exposed by FilterDataSet. Nothing in this class assigns it.
         /// </summary>
-        protected TorlafenDataSet filteredDataSet = null;
+        protected AlfaDataSet filteredDataSet = null;
 
         protected POPager pager;
         /// <summary>
         /// While filters are active this keeps the full set and dataSet holds the filtered copy.
         /// When null, dataSet is the only set.
         /// </summary>
-        protected TorlafenDataSet unfilteredDs = null; // if it is not the same as dataSet, it contains unfiltered dataset
+        protected AlfaDataSet unfilteredDs = null; // if it is not the same as dataSet, it contains unfiltered dataset
 
         private Lazy<DataSetIntegralTraitsCollector> _dsIntegralTraitsCollector;
 
@@ -30,7 +30,7 @@ namespace PrideRen
             this.pager = new POPager(this);
         }
 
-        public PageableDataSetBasedPO(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+        public PageableDataSetBasedPO(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
         {
             this.pager = new POPager(this);
         }
@@ -67,7 +67,7 @@ namespace PrideRen
         /// only on first access after the dataset changes. After a null assignment the collector is
         /// null, and reading DsIntegralTraitsCollector then throws.
         /// </summary>
-        protected TorlafenDataSet dataSet
+        protected AlfaDataSet dataSet
         {
             get
             {
@@ -92,7 +92,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenDataSet DataSet
+        public AlfaDataSet DataSet
         {
             get
             {
@@ -104,7 +104,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenDataSet FilterDataSet
+        public AlfaDataSet FilterDataSet
         {
             get
             {
@@ -135,7 +135,7 @@ namespace PrideRen
             }
         }
 
-        TorlafenDataSet shadowDataSet;
+        AlfaDataSet shadowDataSet;
 
         public override void Clear()
         {
@@ -164,7 +164,7 @@ namespace PrideRen
                 // second filter would run against already-filtered rows.
                 this.EnsureUnfilteredDs();
                 UpdateDsFromColHeaderFilters(fSet);
-                var wb = TorlafenDataWorkbench.GetWorkbench(View);
+                var wb = AlfaDataWorkbench.GetWorkbench(View);
                 if (wb != null)
                 {
                     if (fSet.HasApplicableFilters())
@@ -224,7 +224,7 @@ namespace PrideRen
                 // Selection is read from the unfiltered set so it carries over into the new
                 // filtered view, and the pager moves to the page of the first row that is still
                 // visible.
-                TorlafenRefArray selArr = this.unfilteredDs.GetSelection();
+                AlfaRefArray selArr = this.unfilteredDs.GetSelection();
                 if (selArr.Count > 0)
                 {
                     this.SetSelectionAndAdjustPage(selArr);
@@ -232,7 +232,7 @@ namespace PrideRen
             }
         }
 
-        protected void SetSelectionAndAdjustPage(TorlafenRefArray aSel)
+        protected void SetSelectionAndAdjustPage(AlfaRefArray aSel)
         {
             int firstSelectedIndex = -1;
             this.SetSelection(aSel);
@@ -259,17 +259,17 @@ namespace PrideRen
         /// </summary>
         public override object OnBeforeExport(PresentationEvent anExportEvent)
         {
-            TorlafenDataSet result = this.DataSet;
+            AlfaDataSet result = this.DataSet;
             this.DataSet = this.FilterAndOrderRowsAsOnClient(anExportEvent);
             return result;
         }
 
         public override void OnAfterExport(PresentationEvent anExportEvent, object anOnBeforeExportResult)
         {
-            this.DataSet = (TorlafenDataSet)anOnBeforeExportResult;
+            this.DataSet = (AlfaDataSet)anOnBeforeExportResult;
         }
         
-        protected TorlafenDataSet FilterAndOrderRowsAsOnClient(PresentationEvent anExportEvent)
+        protected AlfaDataSet FilterAndOrderRowsAsOnClient(PresentationEvent anExportEvent)
         {
             var jKeysToken = anExportEvent.EventPayload["keys"];
 
@@ -286,7 +286,7 @@ namespace PrideRen
                 return this.DataSet;
             }
 
-            TorlafenDataSet orderedDS = this.DataSet.CreateEmptyCopy(true);
+            AlfaDataSet orderedDS = this.DataSet.CreateEmptyCopy(true);
             
             // Rows follow the order of the client keys. IDs that match no row are dropped.
             foreach (var row in rowIds.Select(rowId => orderedDS.FindRowByRowID(rowId)).WhereNotNull())
@@ -301,12 +301,12 @@ namespace PrideRen
         /// Applies the data workbench internal columns to the dataset when exporting in a data workbench
         /// </summary>
         /// <returns>The dataset to export</returns>
-        protected TorlafenDataSet ApplyDataWorkbenchBeforeExportChanges(TorlafenDataSet ds)
+        protected AlfaDataSet ApplyDataWorkbenchBeforeExportChanges(AlfaDataSet ds)
         {
             if (this.view.IsDataWorkbench)
             {
-                var def = (TorlafenPresentationDef)this.view.ViewDef;
-                if (def?.OwnerTag is TorlafenDataWorkbench wb)
+                var def = (AlfaPresentationDef)this.view.ViewDef;
+                if (def?.OwnerTag is AlfaDataWorkbench wb)
                 {
                     return wb.AddInternalColumnToDataSet(ds, ms);
                 }

@@ -3,11 +3,11 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using QuanoLix;
-using QuanoLix.TorlafenExtensions;
-using QuanoLix.TorlafenGraphicsObjects;
+using QuanoLix.AlfaExtensions;
+using QuanoLix.AlfaGraphicsObjects;
 using QuanoLix.TextMeasuring;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.BusinessGraphicsConverters;
 using PrideRen.Html;
 using Color = System.Drawing.Color;
@@ -17,11 +17,11 @@ namespace PrideRen;
 
 public class PercentageDistributionGraphicsConverter
 {
-    private readonly TorlafenPresentationBusinessGraphics _bg;
+    private readonly AlfaPresentationBusinessGraphics _bg;
     private readonly PercentageDistributionGraphics _gr;
     private readonly string _textAnchor;
         
-    public PercentageDistributionGraphicsConverter(TorlafenPresentationBusinessGraphics aPo)
+    public PercentageDistributionGraphicsConverter(AlfaPresentationBusinessGraphics aPo)
     {
         _bg = aPo;
         _gr = (PercentageDistributionGraphics) aPo.GraphicObject;
@@ -272,7 +272,7 @@ public class PercentageDistributionGraphicsConverter
             
         // The reference context has the form "context:content". Only the first two parts are used;
         // an empty context returns before this point.
-        var ctxAndCont = new TorlafenStrArray(aRefContext, ':');
+        var ctxAndCont = new AlfaStrArray(aRefContext, ':');
         if (ctxAndCont.Count > 0)
         {
             aGroup.Attributes["refcntx"] = ctxAndCont[0];

@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Html;
 using PrideRen.PortfolioElements;
 using System.Collections.Generic;
@@ -14,11 +14,11 @@ namespace PrideRen
     /// midpoints. Call Init, then AddPortfolioItem for every drawn item, then GenerateLinkRefs and
     /// GenerateTrendLinesMarkup, and MakeLabels last.
     /// </summary>
-    public class PortfolioTrendLinesSvg : TorlafenSvgConnectionLines
+    public class PortfolioTrendLinesSvg : AlfaSvgConnectionLines
     {
-        private readonly ICollection<TorlafenPortfolioTrendLine> _trendLines;
-        private IDictionary<TorlafenPortfolioItem, PortfolioItemShape> _connectedItemShapes;
-        private HashSet<TorlafenPortfolioItem> _connectedItems;
+        private readonly ICollection<AlfaPortfolioTrendLine> _trendLines;
+        private IDictionary<AlfaPortfolioItem, PortfolioItemShape> _connectedItemShapes;
+        private HashSet<AlfaPortfolioItem> _connectedItems;
         private TextMeasuringInBox _tm;
         private Font _font;
         private StringFormat _stringFormat;
@@ -29,7 +29,7 @@ namespace PrideRen
         /// Собственно, конструктор
         /// </summary>
         /// <param name="aTextAttributes">Атрибуты текста для подписей ТЛ. Может быть null, в этом случае подписей не будет</param>
-        public PortfolioTrendLinesSvg(ICollection<TorlafenPortfolioTrendLine> aTrendLines, TextAttributes aTextAttributes, bool bIsRightToLeftCulture=false)
+        public PortfolioTrendLinesSvg(ICollection<AlfaPortfolioTrendLine> aTrendLines, TextAttributes aTextAttributes, bool bIsRightToLeftCulture=false)
         {
             _textAttr = aTextAttributes;
             _isRightToLeftCulture = bIsRightToLeftCulture;
@@ -96,8 +96,8 @@ namespace PrideRen
         /// </summary>
         private void ResetItemsData()
         {
-            _connectedItemShapes = new Dictionary<TorlafenPortfolioItem, PortfolioItemShape>();
-            _connectedItems = new HashSet<TorlafenPortfolioItem>(_trendLines.SelectMany(tl=>new[]{tl.StartItem,tl.EndItem}).Distinct());
+            _connectedItemShapes = new Dictionary<AlfaPortfolioItem, PortfolioItemShape>();
+            _connectedItems = new HashSet<AlfaPortfolioItem>(_trendLines.SelectMany(tl=>new[]{tl.StartItem,tl.EndItem}).Distinct());
         }
 
         /// <summary>
@@ -105,7 +105,7 @@ namespace PrideRen
         /// stops a second Dictionary.Add on the same key, which would throw. Init must run before
         /// this method, or the sets are null.
         /// </summary>
-        public void AddPortfolioItem(TorlafenPortfolioItem it, PortfolioItemShape aShape)
+        public void AddPortfolioItem(AlfaPortfolioItem it, PortfolioItemShape aShape)
         {
             if (_connectedItems.Contains(it))
             {
@@ -133,7 +133,7 @@ namespace PrideRen
             }
         }
 
-        public void GenerateLinkRefs(TorlafenSvgChartBusinessGraphics g)
+        public void GenerateLinkRefs(AlfaSvgChartBusinessGraphics g)
         {
             
             foreach (var tl in _trendLines.Where(tl=>_connectedItemShapes.ContainsKey(tl.StartItem)&&_connectedItemShapes.ContainsKey(tl.EndItem)))
@@ -148,7 +148,7 @@ namespace PrideRen
             _connectedItems = null;
         }
 
-        private void MakeTrendLine(HtmlGenericControl aParent, TorlafenPortfolioTrendLine aTrendLine)
+        private void MakeTrendLine(HtmlGenericControl aParent, AlfaPortfolioTrendLine aTrendLine)
         {
             // A line whose ends do not both have a shape is skipped without output.
             if (!_connectedItemShapes.ContainsKey(aTrendLine.StartItem) || !_connectedItemShapes.ContainsKey(aTrendLine.EndItem))
@@ -158,15 +158,15 @@ namespace PrideRen
 
             // Each end is clipped to the shape's outline along the line between the two centres,
             // so the connector touches the shapes instead of overlapping them.
-            TorlafenDPoint startPoint = startShape.GetCenterLineIntersectionPoint(endShape.CenterPoint);
-            TorlafenDPoint endPoint = endShape.GetCenterLineIntersectionPoint(startShape.CenterPoint);
+            AlfaDPoint startPoint = startShape.GetCenterLineIntersectionPoint(endShape.CenterPoint);
+            AlfaDPoint endPoint = endShape.GetCenterLineIntersectionPoint(startShape.CenterPoint);
 
             HtmlGenericControl ctrl = aParent.CreateControl("g");
             if (aTrendLine.ToolTip.HasContent())
             	ctrl.CreateControl("title").InnerText=aTrendLine.ToolTip;
-            MakeLine(new TorlafenDPoint(startPoint.X, startPoint.Y), new TorlafenDPoint(endPoint.X, endPoint.Y), ctrl, aTrendLine);
+            MakeLine(new AlfaDPoint(startPoint.X, startPoint.Y), new AlfaDPoint(endPoint.X, endPoint.Y), ctrl, aTrendLine);
             ctrl.AddClass("alfashape_connector");
-			TorlafenHtmlAttributesCollection attrs = ctrl.Attributes;
+			AlfaHtmlAttributesCollection attrs = ctrl.Attributes;
             attrs["startid"] = startShape.ExternalId;
 			attrs["endid"] = endShape.ExternalId;
 			ctrl.AddClass("torlafen-iactive");
@@ -191,21 +191,21 @@ namespace PrideRen
         /// non-negative coordinates. For example, a 40x12 text with midpoint (100,50) gives a 42x14
         /// box at (74,43).
         /// </summary>
-        private void LayoutTrendLineLabel(TorlafenPortfolioTrendLine aTrendLine, TorlafenDPoint aStartPoint, TorlafenDPoint anEndPoint)
+        private void LayoutTrendLineLabel(AlfaPortfolioTrendLine aTrendLine, AlfaDPoint aStartPoint, AlfaDPoint anEndPoint)
         {
             CreateTextMeasuringTools();
             SizeF fSize = _tm.MeasureString(aTrendLine.Caption, _font);
-            TorlafenDSize size = new TorlafenDSize(fSize.Width + 2, fSize.Height + 2);
+            AlfaDSize size = new AlfaDSize(fSize.Width + 2, fSize.Height + 2);
             double midx = (aStartPoint.X + anEndPoint.X) / 2;
             double midy = (aStartPoint.Y + anEndPoint.Y) / 2;
             double x = midx - size.Width / 2 - 5;
             double y = midy - size.Height / 2;
-            var rect = new TorlafenDRect(System.Math.Max(x, 0), System.Math.Max(y, 0), size.Width, size.Height);
+            var rect = new AlfaDRect(System.Math.Max(x, 0), System.Math.Max(y, 0), size.Width, size.Height);
             // A box covering either end point would hide the line's end. It becomes Empty, and
             // MakeLabels skips Empty boxes.
             if (rect.Contains(aStartPoint) || rect.Contains(anEndPoint))
             {
-                rect = TorlafenDRect.Empty;
+                rect = AlfaDRect.Empty;
             }
 			aTrendLine.CaptionRectangle = rect;
             aTrendLine.CaptionLayout = _tm.LayoutStringInsideBox(aTrendLine.Caption, _font, _stringFormat, (RectangleF)rect, 1);
@@ -219,11 +219,11 @@ namespace PrideRen
         {
             // For right-to-left cultures the text is anchored at its end.
             string anchor = _isRightToLeftCulture ? "end":"start";
-            foreach (var tl in _trendLines.Where(t => t.CaptionRectangle!=TorlafenDRect.Empty))
+            foreach (var tl in _trendLines.Where(t => t.CaptionRectangle!=AlfaDRect.Empty))
             {
-				TorlafenDRect lr = tl.CaptionRectangle;
+				AlfaDRect lr = tl.CaptionRectangle;
                 HtmlGenericControl g = aParent.CreateControl("g");
-                TorlafenHtmlAttributesCollection attr;
+                AlfaHtmlAttributesCollection attr;
                 HtmlGenericControl r = g.CreateControl("rect");
                 attr = r.Attributes;
                 attr["x"] = lr.X.ToString(System.Globalization.CultureInfo.InvariantCulture);
@@ -232,13 +232,13 @@ namespace PrideRen
                 attr["height"] = lr.Height.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 // An empty color means no value was set. The box then gets no fill or stroke, and
                 // the text falls back to black.
-                attr["fill"] = tl.CaptionBackColor != Color.Empty ? TorlafenColorTranslator.ToHtml(tl.CaptionBackColor) : "none";
-                attr["stroke"] = tl.CaptionBorderColor != Color.Empty ? TorlafenColorTranslator.ToHtml(tl.CaptionBorderColor) : "none";
+                attr["fill"] = tl.CaptionBackColor != Color.Empty ? AlfaColorTranslator.ToHtml(tl.CaptionBackColor) : "none";
+                attr["stroke"] = tl.CaptionBorderColor != Color.Empty ? AlfaColorTranslator.ToHtml(tl.CaptionBorderColor) : "none";
                 HtmlGenericControl t = g.CreateControl("text");
                 attr = t.Attributes;
                 attr["font-size"] = _textAttr.Size + "px";
                 attr["font-family"] = _textAttr.Name;
-                attr["fill"] = tl.CaptionForeColor != Color.Empty ? TorlafenColorTranslator.ToHtml(tl.CaptionForeColor) : "black";
+                attr["fill"] = tl.CaptionForeColor != Color.Empty ? AlfaColorTranslator.ToHtml(tl.CaptionForeColor) : "black";
                 attr["stroke"] = "none";
                 if (tl.Caption.HasContent())
                 {

@@ -12,7 +12,7 @@ namespace PrideRen
         private int xScroll = 0;
         private int yScroll = 0;
         private float zoomFactor = 1.0f;
-        private TorlafenReference selectedRef = TorlafenReference.Empty;
+        private AlfaReference selectedRef = AlfaReference.Empty;
         #endregion
 
         #region Public
@@ -40,7 +40,7 @@ namespace PrideRen
             set { zoomFactor = value; }
         }
 
-        public TorlafenReference SelectedRef
+        public AlfaReference SelectedRef
         {
             get { return selectedRef; }
             set { selectedRef = value; }

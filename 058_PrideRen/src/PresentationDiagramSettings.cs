@@ -11,9 +11,9 @@ namespace PrideRen
         /// The "DGRM" suffix keeps the diagram settings key distinct from other settings kept for
         /// the same presentation object.
         /// </summary>
-        public static string CreateHashKey(TorlafenPresentationObject aPO)
+        public static string CreateHashKey(AlfaPresentationObject aPO)
         {
-            return TorlafenPresentationObject.CreateHashKey(aPO, "DGRM");
+            return AlfaPresentationObject.CreateHashKey(aPO, "DGRM");
         }
 
         #region Fields
@@ -29,7 +29,7 @@ namespace PrideRen
         /// selectedArea is not a DataMember, so only selectedItem survives serialization. It is the
         /// id that restore relies on.
         /// </summary>
-        private ITorlafenItemActiveArea selectedArea;
+        private IAlfaItemActiveArea selectedArea;
         #endregion  //Fields
         #region Accessors
         public Point ScrollPos
@@ -42,7 +42,7 @@ namespace PrideRen
             get { return zoomScaling; }
             set { zoomScaling = value; }
         }
-        public ITorlafenItemActiveArea SelectedArea
+        public IAlfaItemActiveArea SelectedArea
         {
             get { return selectedArea; }
             set

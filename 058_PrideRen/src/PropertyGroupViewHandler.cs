@@ -1,5 +1,5 @@
 using System.Linq.Expressions;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen
@@ -8,19 +8,19 @@ namespace PrideRen
 	/// The attributes register this handler and its methods under the view handler names, so the
 	/// method names themselves do not matter.
 	/// </summary>
-	[TorlafenClass("ViewHandler")]
-	public class PropertyGroupViewHandler : TorlafenExecutable
+	[AlfaClass("ViewHandler")]
+	public class PropertyGroupViewHandler : AlfaExecutable
 	{
-		[TorlafenMethod("ViewHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("ViewHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 		}
 
 		/// <summary>
 		/// This is bound to the button click event, although the method is named OnSubmit.
 		/// </summary>
-		[TorlafenMethod("ViewHandler", "OnButtonClick")]
-		public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl)
+		[AlfaMethod("ViewHandler", "OnButtonClick")]
+		public void OnSubmit(IAlfaView aView, IAlfaControl aControl)
 		{
 			
 		}

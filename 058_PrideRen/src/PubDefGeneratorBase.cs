@@ -7,12 +7,12 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.TorlafenBinaryExport;
-using TorlafenCore.DatabaseTableUsageModel;
-using TorlafenPresentation;
+using AlfaCore;
+using AlfaCore.AlfaBinaryExport;
+using AlfaCore.DatabaseTableUsageModel;
+using AlfaPresentation;
 using PrideRen;
-using ImageConverterBase = TorlafenPresentation.ImageConverterBase;
+using ImageConverterBase = AlfaPresentation.ImageConverterBase;
 
 namespace PrideRen
 {
@@ -21,10 +21,10 @@ namespace PrideRen
     /// </summary>
     public class PubDefGeneratorBase : IDisposable
     {
-        protected TorlafenPublicationGenerator pGen;
-        protected TorlafenPublicationDef pubDef;
-        protected TorlafenModelSource ms;
-        protected TorlafenParamStack paramStack;
+        protected AlfaPublicationGenerator pGen;
+        protected AlfaPublicationDef pubDef;
+        protected AlfaModelSource ms;
+        protected AlfaParamStack paramStack;
         protected Dictionary<string, Stream> templateStreams;
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace PrideRen
         /// Web rendering is used only outside client mode and only when the publication manager has
         /// not disabled it.
         /// </summary>
-        protected bool CanGetPresObjInstanceImageViaWeb => TorlafenRunTimeEnv.TorlafenMode != TorlafenMode.Client &&
+        protected bool CanGetPresObjInstanceImageViaWeb => AlfaRunTimeEnv.AlfaMode != AlfaMode.Client &&
                                                                 !ms.PublicationManager.WebCaptionPublicationDisabled;
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace PrideRen
         /// </summary>
         /// <param name="aGen">The generator that performs publication generation.</param>
         /// <param name="aPubDef">The publication definition.</param>
-        public PubDefGeneratorBase(TorlafenPublicationGenerator aGen, TorlafenPublicationDef aPubDef)
+        public PubDefGeneratorBase(AlfaPublicationGenerator aGen, AlfaPublicationDef aPubDef)
         {
             pGen = aGen;
             ms = aGen.ModelSource;
@@ -94,12 +94,12 @@ namespace PrideRen
         {
         }
 
-        public void CollectTableUsageInfo(DatabaseTablesUsage anAccumulator, TorlafenReference aBaseReference)
+        public void CollectTableUsageInfo(DatabaseTablesUsage anAccumulator, AlfaReference aBaseReference)
         {
-            TorlafenReport.StartCollectingTableUsage(anAccumulator);
+            AlfaReport.StartCollectingTableUsage(anAccumulator);
             try
             {
-                TorlafenPublicationEntryArray nodes = pubDef.Nodes;
+                AlfaPublicationEntryArray nodes = pubDef.Nodes;
 
                 if (nodes == null)
                     return;
@@ -108,8 +108,8 @@ namespace PrideRen
                 // enumerators. An entry is handled first, and then its children are pushed, so
                 // they are visited before its next sibling. The enumerator on top is popped once
                 // it runs out.
-                var enumeratorStack = new Stack<IEnumerator<TorlafenPublicationEntry>>();
-                enumeratorStack.Push(nodes.Cast<TorlafenPublicationEntry>().GetEnumerator());
+                var enumeratorStack = new Stack<IEnumerator<AlfaPublicationEntry>>();
+                enumeratorStack.Push(nodes.Cast<AlfaPublicationEntry>().GetEnumerator());
 
                 while (enumeratorStack.Any())
                 {
@@ -117,7 +117,7 @@ namespace PrideRen
 
                     if (enumerator.MoveNext())
                     {
-                        TorlafenPublicationEntry entry = enumerator.Current;
+                        AlfaPublicationEntry entry = enumerator.Current;
 
                         // A failure on one entry is only logged. The entry's children are still
                         // pushed and visited, so one bad query does not stop table usage being
@@ -129,14 +129,14 @@ namespace PrideRen
                             // itself.
                             if (String.IsNullOrEmpty(entry.SourceValue))
                             {
-                                TorlafenMappingInfoArray mInfoArray = entry.Mappings;
+                                AlfaMappingInfoArray mInfoArray = entry.Mappings;
 
                                 if (mInfoArray != null)
                                 {
                                     // Mapping trees are walked the same way as entries: the parent
                                     // mapping first, then its nested mappings.
-                                    var mInfoEnumeratorStack = new Stack<IEnumerator<TorlafenMappingInfo>>();
-                                    mInfoEnumeratorStack.Push(mInfoArray.Cast<TorlafenMappingInfo>().GetEnumerator());
+                                    var mInfoEnumeratorStack = new Stack<IEnumerator<AlfaMappingInfo>>();
+                                    mInfoEnumeratorStack.Push(mInfoArray.Cast<AlfaMappingInfo>().GetEnumerator());
 
                                     while (mInfoEnumeratorStack.Any())
                                     {
@@ -144,7 +144,7 @@ namespace PrideRen
 
                                         if (mInfoEnumerator.MoveNext())
                                         {
-                                            TorlafenMappingInfo mInfo = mInfoEnumerator.Current;
+                                            AlfaMappingInfo mInfo = mInfoEnumerator.Current;
                                             // The view is built only so that the queries it runs
                                             // get recorded by the collector started above. It is
                                             // disposed straight away, and nothing is read from it.
@@ -152,10 +152,10 @@ namespace PrideRen
                                             {
                                             }
 
-                                            TorlafenMappingInfoArray subMInfoArray = mInfo.Nodes;
+                                            AlfaMappingInfoArray subMInfoArray = mInfo.Nodes;
 
                                             if (subMInfoArray != null)
-                                                mInfoEnumeratorStack.Push(subMInfoArray.Cast<TorlafenMappingInfo>().GetEnumerator());
+                                                mInfoEnumeratorStack.Push(subMInfoArray.Cast<AlfaMappingInfo>().GetEnumerator());
                                         }
                                         else
                                         {
@@ -169,17 +169,17 @@ namespace PrideRen
                                 switch (entry.SourceType)
                                 {
                                     case SourceType.ViewName:
-                                        var queryPropertiesUsageCollector = new TorlafenReportClassPropertiesUsageInfo.QueryPropertiesUsageCollector(ms, String.Empty);
+                                        var queryPropertiesUsageCollector = new AlfaReportClassPropertiesUsageInfo.QueryPropertiesUsageCollector(ms, String.Empty);
                                         queryPropertiesUsageCollector.AddFromNativeSql(entry.SourceValue, false);
-                                        var aCollector = new TorlafenReportClassPropertiesUsageInfo();
+                                        var aCollector = new AlfaReportClassPropertiesUsageInfo();
                                         queryPropertiesUsageCollector.FillAccumulatedUsageData(aCollector);
                                         DatabaseTablesUsage.FillDatabaseTablesUsage(aCollector, ms, anAccumulator);
                                         break;
 
                                     case SourceType.QueryString:
-                                        queryPropertiesUsageCollector = new TorlafenReportClassPropertiesUsageInfo.QueryPropertiesUsageCollector(ms, String.Empty);
+                                        queryPropertiesUsageCollector = new AlfaReportClassPropertiesUsageInfo.QueryPropertiesUsageCollector(ms, String.Empty);
                                         queryPropertiesUsageCollector.AddFromAql(entry.SourceValue);
-                                        aCollector = new TorlafenReportClassPropertiesUsageInfo();
+                                        aCollector = new AlfaReportClassPropertiesUsageInfo();
                                         queryPropertiesUsageCollector.FillAccumulatedUsageData(aCollector);
                                         DatabaseTablesUsage.FillDatabaseTablesUsage(aCollector, ms, anAccumulator);
                                         break;
@@ -195,10 +195,10 @@ namespace PrideRen
                                                                    entry.Name, ex.Message, ex.StackTrace ?? " (no stack trace provided)"));
                         }
 
-                        TorlafenPublicationEntryArray subEntries = entry.Nodes;
+                        AlfaPublicationEntryArray subEntries = entry.Nodes;
 
                         if (subEntries != null)
-                            enumeratorStack.Push(subEntries.Cast<TorlafenPublicationEntry>().GetEnumerator());
+                            enumeratorStack.Push(subEntries.Cast<AlfaPublicationEntry>().GetEnumerator());
                     }
                     else
                     {
@@ -210,18 +210,18 @@ namespace PrideRen
             {
                 // Runs on every exit, including the early return when there are no nodes, so table
                 // usage collection never stays switched on after this method.
-                TorlafenReport.StopCollectingTableUsage();
+                AlfaReport.StopCollectingTableUsage();
             }
         }
 
-        internal List<TorlafenPublicationGenerator.PhysicalFileInfo> Publish(TorlafenReference aBaseReference, bool bSingleDocument, bool bTestDocument)
+        internal List<AlfaPublicationGenerator.PhysicalFileInfo> Publish(AlfaReference aBaseReference, bool bSingleDocument, bool bTestDocument)
         {
-            var fileList = new List<TorlafenPublicationGenerator.PhysicalFileInfo>(pubDef.Nodes.Count);
+            var fileList = new List<AlfaPublicationGenerator.PhysicalFileInfo>(pubDef.Nodes.Count);
 
             // BASE starts out empty for the whole run. A Parameter entry binds the base object
             // under its own parameter name and leaves BASE as it is. Because of that, naming in
             // PublishEntry falls back to the current object when BASE is empty.
-            paramStack.Push(TorlafenParamStack.BASE, TorlafenReference.Empty);
+            paramStack.Push(AlfaParamStack.BASE, AlfaReference.Empty);
 
             for (int i = 0; i < pubDef.Nodes.Count; i++)
             {
@@ -233,10 +233,10 @@ namespace PrideRen
                 }
                 else
                 {
-                    paramStack[TorlafenParamStack.BASE] = aBaseReference;
+                    paramStack[AlfaParamStack.BASE] = aBaseReference;
                 }
 
-                List<TorlafenPublicationGenerator.PhysicalFileInfo> publishEntryResult = PublishEntry(entry, bSingleDocument, bTestDocument);
+                List<AlfaPublicationGenerator.PhysicalFileInfo> publishEntryResult = PublishEntry(entry, bSingleDocument, bTestDocument);
 
                 fileList.AddRange(publishEntryResult);
             }
@@ -247,7 +247,7 @@ namespace PrideRen
             return fileList;
         }
 
-        private List<TorlafenPublicationGenerator.PhysicalFileInfo> PublishEntry(TorlafenPublicationEntry anEntry, bool bSingleDocument, bool bTestDocument)
+        private List<AlfaPublicationGenerator.PhysicalFileInfo> PublishEntry(AlfaPublicationEntry anEntry, bool bSingleDocument, bool bTestDocument)
         {
             if (ms.Context.LogWriter != null && ms.Context.LogWriter.IsVerboseMode)
             {
@@ -260,8 +260,8 @@ namespace PrideRen
                                      String.Format(Tr.Translate("Begin Publishing Entry '{0}'"),
                                                    anEntry.Name));
 
-            TorlafenDataSet instanceSet = null;
-            var generatedPublicationEntries = new List<TorlafenPublicationGenerator.PhysicalFileInfo>();
+            AlfaDataSet instanceSet = null;
+            var generatedPublicationEntries = new List<AlfaPublicationGenerator.PhysicalFileInfo>();
 
             using (IDocumentExporter doc = GetTemplateForEntry(anEntry))
             {
@@ -270,11 +270,11 @@ namespace PrideRen
                 if (String.IsNullOrWhiteSpace(anEntry.SourceValue))
                 {
                     string documentFileName = GetEntryLevelDocument(anEntry, doc, bSingleDocument, bTestDocument);
-                    TorlafenReference baseRef = paramStack.Peek();
+                    AlfaReference baseRef = paramStack.Peek();
                     string fileNameWithoutExt =  GetFileNameWithoutExt(baseRef, anEntry.Name);
                     string desirableFileName =
                         $"{fileNameWithoutExt}_{anEntry.Name}{GetFileExtension()}";
-                    generatedPublicationEntries.Add(new TorlafenPublicationGenerator.PhysicalFileInfo
+                    generatedPublicationEntries.Add(new AlfaPublicationGenerator.PhysicalFileInfo
                     {
                         PhysicalFilePath = documentFileName,
                         DesirableFileName = desirableFileName
@@ -303,11 +303,11 @@ namespace PrideRen
                                                                anEntry.Name, ex.Message, ex.StackTrace ?? " (no stack trace provided)"));
                         // Query failures are rethrown with the failing entry attached, so the
                         // caller can report which node broke.
-                        throw new TorlafenPublicationGenerationException(ex.Message) { Node = anEntry };
+                        throw new AlfaPublicationGenerationException(ex.Message) { Node = anEntry };
                     }
 
                     // Publish all child entries
-                    TorlafenPublicationGenerator.PhysicalFileInfo masterFileInfo = null;
+                    AlfaPublicationGenerator.PhysicalFileInfo masterFileInfo = null;
                     var publishedDocs = new List<DocumentAppendData>();
 
                     int testSetSize = instanceSet.Count;
@@ -323,7 +323,7 @@ namespace PrideRen
 
                     for (int i = 0; i < testSetSize; i++)
                     {
-                        TorlafenReference objRef = instanceSet[i].Reference;
+                        AlfaReference objRef = instanceSet[i].Reference;
 
                         // The current object is pushed under the entry's parameter name, so
                         // mappings and child entries resolve that parameter to this object. It is
@@ -344,21 +344,21 @@ namespace PrideRen
                         // this object, and it is skipped.
                         if (!string.IsNullOrEmpty(documentFileName))                        
                         {
-                            if (anEntry.Parent is TorlafenPublicationDef)   // If entry document is on first level of publication definition
+                            if (anEntry.Parent is AlfaPublicationDef)   // If entry document is on first level of publication definition
                             {
                                 // Separate documents: each object gets its own output file. The
                                 // file is named from the BASE reference, or from the object itself
                                 // when BASE is empty.
                                 if (!bSingleDocument)
                                 {
-                                    TorlafenReference refForName = paramStack[TorlafenParamStack.BASE];
+                                    AlfaReference refForName = paramStack[AlfaParamStack.BASE];
                                     if (refForName.IsEmpty)
                                         refForName = objRef;
 
                                     string fileNameWithoutExt = GetFileNameWithoutExt(refForName, anEntry.Name);
                                     string desirableFileName = $"{fileNameWithoutExt}_{anEntry.Name}{GetFileExtension()}";
 
-                                    generatedPublicationEntries.Add(new TorlafenPublicationGenerator.PhysicalFileInfo
+                                    generatedPublicationEntries.Add(new AlfaPublicationGenerator.PhysicalFileInfo
                                     {
                                         PhysicalFilePath = documentFileName,
                                         DesirableFileName = desirableFileName
@@ -371,7 +371,7 @@ namespace PrideRen
                                     string objectsName = $"{instanceSet.Rows.Count}{Tr.Translate("Objects")}";
                                     string desirableFileName = $"{anEntry.TopParent.Name}_{objectsName}_{anEntry.Name}_{DateTime.Now.ToString(dtFormatter)}" + GetFileExtension();
 
-                                    var FileInfo = new TorlafenPublicationGenerator.PhysicalFileInfo
+                                    var FileInfo = new AlfaPublicationGenerator.PhysicalFileInfo
                                     {
                                         PhysicalFilePath = documentFileName,
                                         DesirableFileName = desirableFileName
@@ -398,7 +398,7 @@ namespace PrideRen
                                 // then appends that master into the parent's document.
                                 if (masterFileInfo == null)
                                 {
-                                    masterFileInfo = new TorlafenPublicationGenerator.PhysicalFileInfo
+                                    masterFileInfo = new AlfaPublicationGenerator.PhysicalFileInfo
                                     {
                                         PhysicalFilePath = documentFileName,
                                         DesirableFileName = Path.GetFileName(documentFileName)
@@ -456,16 +456,16 @@ namespace PrideRen
         {
         }
 
-        private IDocumentExporter GetTemplateForEntry(TorlafenPublicationEntry anEntry)
+        private IDocumentExporter GetTemplateForEntry(AlfaPublicationEntry anEntry)
         {
             if (!anEntry.HasTemplate) {
-                throw new TorlafenPublicationGenerationException(Tr.Translate("A publication template has not been assigned."), anEntry);
+                throw new AlfaPublicationGenerationException(Tr.Translate("A publication template has not been assigned."), anEntry);
             }
 
             Stream templateStream = templateStreams[anEntry.TemplateGuid];
 
             if (templateStream == null) {
-                throw new TorlafenPublicationGenerationException(string.Format(Tr.Translate("The publication entry template {0} could not be found."), anEntry.TemplateName), anEntry);
+                throw new AlfaPublicationGenerationException(string.Format(Tr.Translate("The publication entry template {0} could not be found."), anEntry.TemplateName), anEntry);
             }
             // Must clone the template. Copying templateStream to memory steam 
             // doesn't work when generating multiple documents on a test server. 
@@ -490,7 +490,7 @@ namespace PrideRen
             return null;
         }
 
-        private string GetEntryLevelDocument(TorlafenPublicationEntry anEntry, IDocumentExporter aDocPrototype, bool bSingleDocument, bool bTestDocument)
+        private string GetEntryLevelDocument(AlfaPublicationEntry anEntry, IDocumentExporter aDocPrototype, bool bSingleDocument, bool bTestDocument)
         {
             // The entry's own mapped document is built before any children. Child entries are then
             // published recursively and appended in child order, each with its own SeparatePage
@@ -499,7 +499,7 @@ namespace PrideRen
                     
             var publishedDocs = new List<DocumentAppendData>();
 
-            foreach (TorlafenPublicationEntry childEntry in anEntry.Nodes)
+            foreach (AlfaPublicationEntry childEntry in anEntry.Nodes)
             {
                 IEnumerable<string> publishEntryResult = PublishEntry(childEntry, bSingleDocument, bTestDocument).Select(ffi => ffi.PhysicalFilePath).Where(s => s.HasContent());
                 foreach (string filePath in publishEntryResult) {
@@ -521,14 +521,14 @@ namespace PrideRen
 
         internal void CreateTemplateFiles(bool bScanForMalware)
         {
-            TorlafenPublicationTemplateInfoArray templates = pubDef.Templates;
+            AlfaPublicationTemplateInfoArray templates = pubDef.Templates;
 
             templateStreams = new Dictionary<string, Stream>(templates.Count);
             // The scan runs only when the caller asks for it and a scanner is available. A single
             // template failing the scan aborts preparation for the whole publication.
             bool antiMalwareScan = bScanForMalware && AntiMalwareScan.IsScanAvailable();
 
-            foreach (TorlafenPublicationTemplateInfo template in templates)
+            foreach (AlfaPublicationTemplateInfo template in templates)
             {
                 // Empty templates are not stored. An entry that points at one fails later, when
                 // its template is looked up.
@@ -539,7 +539,7 @@ namespace PrideRen
                     {
                         if (!AntiMalwareScan.ScanBuffer(content, template.Name))
                         {
-                            throw new TorlafenSolutionException(string.Format(Tr.Translate("The template {0} has failed the malware scan and cannot be used for the publication."), template.Name));
+                            throw new AlfaSolutionException(string.Format(Tr.Translate("The template {0} has failed the malware scan and cannot be used for the publication."), template.Name));
                         }
                     }
                     // Each template is kept as a MemoryStream, which can be sought. CloneStream
@@ -555,25 +555,25 @@ namespace PrideRen
             return ($"_{DateTime.Now.ToString(dtFormatter)}.zip");
         }
 
-        public string GetPublicationZipFileName(TorlafenRefArray aBaseRefArray)
+        public string GetPublicationZipFileName(AlfaRefArray aBaseRefArray)
         {
             string fileNameWithoutExt = GetFileNameWithoutExt(aBaseRefArray, "");
             return ($"{fileNameWithoutExt}.zip");
         }
 
-        public string GetPublicationZipFileName(TorlafenReference aBaseRef)
+        public string GetPublicationZipFileName(AlfaReference aBaseRef)
         {
             string fileNameWithoutExt = GetFileNameWithoutExt(aBaseRef, "");
             return ($"{fileNameWithoutExt}.zip");
         }
 
-        public string GetFileNameWithoutExt(TorlafenRefArray aBaseRefArray, string anEntryName)
+        public string GetFileNameWithoutExt(AlfaRefArray aBaseRefArray, string anEntryName)
         {
             return GetFileNameWithoutExt(aBaseRefArray, anEntryName, -1);
         }
 
 
-        private string GetFileNameWithoutExt(TorlafenRefArray aBaseRefArray, string anEntryName, int iRefIndex)
+        private string GetFileNameWithoutExt(AlfaRefArray aBaseRefArray, string anEntryName, int iRefIndex)
         {
             string resultString = string.Empty;
 
@@ -600,12 +600,12 @@ namespace PrideRen
             return resultString;
         }
 
-        protected virtual string GetDocumentWithMappings(TorlafenPublicationEntry anEntry, IDocumentExporter aDocPrototype)
+        protected virtual string GetDocumentWithMappings(AlfaPublicationEntry anEntry, IDocumentExporter aDocPrototype)
         {
             return "";
         }
 
-        private string GetFileNameWithoutExt(TorlafenReference aRef, string anEntryName)
+        private string GetFileNameWithoutExt(AlfaReference aRef, string anEntryName)
         {
             //  File name (with extension is limited to 260 characters  
             //  format directory:\\poolName(13)\\objectName_publicationName_timestamp(18)_File extension(5)
@@ -619,7 +619,7 @@ namespace PrideRen
             // name plus a separator and a 10-character extension allowance, and then the timestamp
             // plus a separator. For example, with a 40-character temp path and a 20-character
             // publication name: 256 - 40 - 31 - 20 = 165 characters are left.
-            maxDesirableFilenameLen -= TorlafenRunTimeEnv.TmpPhysicalPath.Length;                                                                          //File Path
+            maxDesirableFilenameLen -= AlfaRunTimeEnv.TmpPhysicalPath.Length;                                                                          //File Path
             maxDesirableFilenameLen -= pubDef.Name.Length + 1 + 10;                                                                                   //Publication Name + '_' + Extension Length (.ppt)
             maxDesirableFilenameLen -= DateTime.Now.ToString(dtFormatter).Length + 1; 
 
@@ -704,19 +704,19 @@ namespace PrideRen
             return resultString;
         }
 
-        protected virtual object GetFormattedObject(TorlafenDataSet aDs, TorlafenMappingInfo aMappingInfo)
+        protected virtual object GetFormattedObject(AlfaDataSet aDs, AlfaMappingInfo aMappingInfo)
         {
             object targetObject = null;
 
             // A null or empty data set gives null whatever formatting is configured.
-            if (TorlafenDataSet.IsNullOrEmpty(aDs))
+            if (AlfaDataSet.IsNullOrEmpty(aDs))
             {
                 return targetObject;
             }
 
             switch (aMappingInfo.StringFormattingType)
             {
-                case TorlafenMappingInfo.MappingStringFormatting.Delimited:
+                case AlfaMappingInfo.MappingStringFormatting.Delimited:
                     // Two-character "\r" and "\n" sequences in the configured delimiter become
                     // real control characters. This lets a definition ask for a line break.
                     string delimiter = aMappingInfo.StringDelimiter.Replace("\\r", "\r").Replace("\\n", "\n");
@@ -745,7 +745,7 @@ namespace PrideRen
 
                     break;
 
-                case TorlafenMappingInfo.MappingStringFormatting.Formatted:
+                case AlfaMappingInfo.MappingStringFormatting.Formatted:
                     result = string.Empty;
                     string formatString = aMappingInfo.StringFormat;
                     // The same escape handling as the delimiter applies to the format string.
@@ -764,7 +764,7 @@ namespace PrideRen
                     targetObject = result;
 
                     break;
-                case TorlafenMappingInfo.MappingStringFormatting.Layered:
+                case AlfaMappingInfo.MappingStringFormatting.Layered:
                     // Layered mappings hand back the whole data set, leaving its layout to the
                     // exporter.
                     targetObject = aDs;
@@ -854,7 +854,7 @@ namespace PrideRen
                         string valueStr = aText.Substring(textStartInd, i - textStartInd);
                         textStartInd = i + 1;
 
-                        TorlafenValue aValue = GetValueFromParameter(valueStr, "");
+                        AlfaValue aValue = GetValueFromParameter(valueStr, "");
 
                         string targetValue = "";
                         if (aValue != null && aValue.Defined())
@@ -872,23 +872,23 @@ namespace PrideRen
             return targetString;
         }
 
-        protected TorlafenDataSet GetDataSetFromQuery(string aQueryString, QueryInfo.QueryType aQueryType, bool bFromMappingLevel)
+        protected AlfaDataSet GetDataSetFromQuery(string aQueryString, QueryInfo.QueryType aQueryType, bool bFromMappingLevel)
         {
             // Query parameters come from the current parameter stack. Empty ones are dropped, and
             // BASE is passed as the query's base reference.
             NameValueCollection sqlParams = paramStack.GetSqlParamList(aQueryType);
-            TorlafenReference refToSendToQuery = paramStack[TorlafenParamStack.BASE];
+            AlfaReference refToSendToQuery = paramStack[AlfaParamStack.BASE];
             var genQueryExec = new GeneralQueryExecutor(ms);
             // Row references are requested because PublishEntry reads each row's Reference to push
             // it as the object parameter.
             genQueryExec.SetRowReference = true;
             genQueryExec.RemoveEmptyParams = true;
-            return genQueryExec.ExecuteQuery(aQueryString, string.Empty, refToSendToQuery, TorlafenReference.Empty, sqlParams);
+            return genQueryExec.ExecuteQuery(aQueryString, string.Empty, refToSendToQuery, AlfaReference.Empty, sqlParams);
         }
 
-        protected TorlafenValue GetValueFromParameter(string aParamPath, string anEntryName)
+        protected AlfaValue GetValueFromParameter(string aParamPath, string anEntryName)
         {
-            TorlafenValue aValue = null;
+            AlfaValue aValue = null;
 
             string[] paramStringArray = aParamPath.Split('.');
             if (string.IsNullOrWhiteSpace(aParamPath) || paramStringArray.Length == 0)
@@ -896,9 +896,9 @@ namespace PrideRen
                 throw new PrideRenException(string.Format(Tr.Translate("No final property found in statement '{0}'."), aParamPath));
             }
 
-            TorlafenReference aCurrRef = TorlafenReference.Empty;
+            AlfaReference aCurrRef = AlfaReference.Empty;
             string paramName = paramStringArray[0];
-            TorlafenValue paramValue = null;
+            AlfaValue paramValue = null;
 
             // A leading "@" or ":" is ignored, so "@BASE.Name" and "BASE.Name" resolve the same
             // way. Keyword matching is case-insensitive.
@@ -912,23 +912,23 @@ namespace PrideRen
             switch (paramWithoutPrefix)
             {
                 case "CURRENT_USER":
-                    paramValue = new TorlafenRefValue(ms.Context.GetCurrentUser().Reference);
+                    paramValue = new AlfaRefValue(ms.Context.GetCurrentUser().Reference);
                     break;
 
                 case "CURRENT_MANDATE":
-                    paramValue = new TorlafenIntValue(ms.Context.GetCurrentUser().CurrentMandate);
+                    paramValue = new AlfaIntValue(ms.Context.GetCurrentUser().CurrentMandate);
                     break;
 
                 case "CURRENT_PROFILE":
-                    paramValue = new TorlafenRefValue(ms.Context.GetCurrentUserProfile());
+                    paramValue = new AlfaRefValue(ms.Context.GetCurrentUserProfile());
                     break;
 
                 case "TODAY":
-                    paramValue = new TorlafenDateTimeValue(DateTime.Today, TorlafenValueType.TorlafenDateType);
+                    paramValue = new AlfaDateTimeValue(DateTime.Today, AlfaValueType.AlfaDateType);
                     break;
 
-                case TorlafenParamStack.BASE:
-                    aCurrRef = paramStack[TorlafenParamStack.BASE];
+                case AlfaParamStack.BASE:
+                    aCurrRef = paramStack[AlfaParamStack.BASE];
                     break;
 
                 default:
@@ -953,7 +953,7 @@ namespace PrideRen
                     throw new PrideRenException(string.Format(Tr.Translate("No reference property {0} is available in the statement {1}"), paramStringArray[0], aParamPath));
                 }
 
-                aCurrRef = ((TorlafenRefValue)paramValue).Datum;
+                aCurrRef = ((AlfaRefValue)paramValue).Datum;
             }
 
             // process all property path levels
@@ -963,25 +963,25 @@ namespace PrideRen
                 // rather than an error.
                 if (aCurrRef == null || aCurrRef.IsEmpty)
                 {
-                    aValue = new TorlafenStrValue();
+                    aValue = new AlfaStrValue();
                     break;
                 }
 
-                TorlafenClass aClass = ms.Context.FindClassById(aCurrRef.ClassId);
+                AlfaClass aClass = ms.Context.FindClassById(aCurrRef.ClassId);
                 if (aClass == null)
                 {
                     throw new PrideRenException(string.Format(Tr.Translate("Class {0} not found in the statement {1}"), paramName, aParamPath));
                 }
 
-                TorlafenProperty aProperty = aClass.GetProperty(paramStringArray[i]);
+                AlfaProperty aProperty = aClass.GetProperty(paramStringArray[i]);
 
                 if (aProperty == null)
                 {
                     throw new PrideRenException(string.Format(Tr.Translate("Property not found {0} in statement {1}"), paramStringArray[i], aParamPath));
                 }
 
-                var sel = new TorlafenSelectSql(aClass.Name, aCurrRef, aProperty.Name);
-                TorlafenDataSet ds = ms.Context.GetDataSet(sel);
+                var sel = new AlfaSelectSql(aClass.Name, aCurrRef, aProperty.Name);
+                AlfaDataSet ds = ms.Context.GetDataSet(sel);
 
                 // Every step reads exactly one property of one object. A missing object is an
                 // error, not an empty result.
@@ -994,15 +994,15 @@ namespace PrideRen
                 // continue from it.
                 if (i < paramStringArray.Length - 1)  // If it is middle level, then result should be reference value
                 {
-                    if (aProperty.Type != TorlafenValueType.TorlafenRefType)
+                    if (aProperty.Type != AlfaValueType.AlfaRefType)
                     {
                         throw new PrideRenException(string.Format(Tr.Translate("No reference property {0} is available in the statement {1}"), aProperty.Name, aParamPath));
                     }
 
                     // REFSTR holds a reference as text, so it is read as a string and turned back
                     // into a reference.
-                    if (aProperty.Name.Equals(TorlafenMandatorySystemNames.PropName.REFSTR))
-                        aCurrRef = new TorlafenReference(ds.GetString(0, aProperty.Name));
+                    if (aProperty.Name.Equals(AlfaMandatorySystemNames.PropName.REFSTR))
+                        aCurrRef = new AlfaReference(ds.GetString(0, aProperty.Name));
                     else
                         aCurrRef = ds.GetReference(0, aProperty.Name);
 
@@ -1012,8 +1012,8 @@ namespace PrideRen
                 }
                 else
                 {
-                    if (aProperty.Name.Equals(TorlafenMandatorySystemNames.PropName.REFSTR))
-                        aValue = new TorlafenRefValue(new TorlafenReference(ds.GetString(0, aProperty.Name)));
+                    if (aProperty.Name.Equals(AlfaMandatorySystemNames.PropName.REFSTR))
+                        aValue = new AlfaRefValue(new AlfaReference(ds.GetString(0, aProperty.Name)));
                     else
                         aValue = ds.GetValue(0, aProperty.Name);
                 }
@@ -1023,7 +1023,7 @@ namespace PrideRen
             return aValue;
         }
 
-        protected object GetPresentationObjectContent(TorlafenPresentationObject aPO)
+        protected object GetPresentationObjectContent(AlfaPresentationObject aPO)
         {
             object returnObject;
 
@@ -1032,7 +1032,7 @@ namespace PrideRen
             var webExportSettings = CanGetPresObjInstanceImageViaWeb ? aPO.GetWebExportSettings() : null;
             if (webExportSettings != null)
             {
-                System.Drawing.Image im = TorlafenPublicationGenerator.EssentialObjects.GetPresentationObjectImage(aPO, aPO.BaseReference);       //  uses browser now
+                System.Drawing.Image im = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(aPO, aPO.BaseReference);       //  uses browser now
                 if (im == null || im.Size.Height < 10)
                     return null;
                 return im;
@@ -1042,17 +1042,17 @@ namespace PrideRen
 
             switch (aPO)
             {
-                case TorlafenPresentationDataSet aDataSet:
+                case AlfaPresentationDataSet aDataSet:
                     returnObject = aDataSet.DataSet ?? aDataSet.Control.DataSet;
                     break;
 
-                case TorlafenPresentationGanttDiagram aGanttDiagram:
+                case AlfaPresentationGanttDiagram aGanttDiagram:
                     if (aGanttDiagram.CaptionBarException != null)
                         returnObject = aGanttDiagram.CaptionBarException.Message;
 
                     else
                     {
-                        TorlafenPOImage image = null;
+                        AlfaPOImage image = null;
                         // The layout must be created before the converter draws.
                         aGanttDiagram.CreateLayout();
 
@@ -1078,21 +1078,21 @@ namespace PrideRen
 
                     break;
 
-                case TorlafenMatrix aMatrix:
+                case AlfaMatrix aMatrix:
 
-                    TorlafenPOImage imageFromMatrix = GetImageFromMatrix(aMatrix);
+                    AlfaPOImage imageFromMatrix = GetImageFromMatrix(aMatrix);
 
                     if (imageFromMatrix != null && imageFromMatrix.Size.Height >= 10)
                         returnObject = imageFromMatrix;
 
                     break;
 
-                case TorlafenPresentationDiagram aDiagram:
+                case AlfaPresentationDiagram aDiagram:
                     // The diagram is truncated before rendering, so the converter works on the
                     // reduced size.
                     aDiagram.TruncateDiagramSize();
 
-                    TorlafenPOImage diagramImage = null;
+                    AlfaPOImage diagramImage = null;
 
                     if (mfOptions != null && mfOptions.Enabled)
                     {
@@ -1109,7 +1109,7 @@ namespace PrideRen
 
                     break;
 
-                case TorlafenPresentationTreeDiagram aDiagram:
+                case AlfaPresentationTreeDiagram aDiagram:
                     using (var conv = new PresentationTreeDiagramConverter(aDiagram, null))
                     {
                         // The graph must be measured first, because LaneBoundRect is only known
@@ -1120,7 +1120,7 @@ namespace PrideRen
                         var size = new System.Drawing.Size((int)(bounds.Right + aDiagram.Margin * 2),
                             (int)(bounds.Bottom + aDiagram.Margin * 2));
                         System.Drawing.Point p = new System.Drawing.Point(0, 0);
-                        TorlafenPOImage image = null;
+                        AlfaPOImage image = null;
 
                         if (mfOptions != null && mfOptions.Enabled)
                         {
@@ -1138,19 +1138,19 @@ namespace PrideRen
 
                     break;
 
-                case TorlafenPresentationBusinessGraphics businessGraphics:
+                case AlfaPresentationBusinessGraphics businessGraphics:
 
                     // Business graphics are only rendered through the web path. Without web export
                     // settings, nothing is inserted.
                     System.Drawing.Image graphImage = (CanGetPresObjInstanceImageViaWeb ? businessGraphics.GetWebExportSettings() : null) != null ?
-                        TorlafenPublicationGenerator.EssentialObjects.GetPresentationObjectImage(businessGraphics, businessGraphics.BaseReference) : null;
+                        AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(businessGraphics, businessGraphics.BaseReference) : null;
 
                     if (graphImage != null && graphImage.Size.Height >= 10)
                         returnObject = graphImage;
 
                     break;
 
-                case TorlafenPublicationGenerator.PublicationTorlafenPresentationObjectImageHolder returnObjectHolder:
+                case AlfaPublicationGenerator.PublicationAlfaPresentationObjectImageHolder returnObjectHolder:
 
                     // A holder carries either a pre-rendered image or an error message. The
                     // message is inserted in place of the image.
@@ -1165,13 +1165,13 @@ namespace PrideRen
             return returnObject;
         }
 
-        protected TorlafenPOImage GetImageFromMatrix(TorlafenMatrix aMatrix)
+        protected AlfaPOImage GetImageFromMatrix(AlfaMatrix aMatrix)
         {
             aMatrix.CreateLayout();
             System.Drawing.Size size = aMatrix.GetSize();
             var matrixConverter = new MatrixConverter(aMatrix);
             matrixConverter.DrawSelection = false;
-            TorlafenPOImage image = null;
+            AlfaPOImage image = null;
 
             if (mfOptions != null && mfOptions.Enabled)
             {
@@ -1186,9 +1186,9 @@ namespace PrideRen
             return image;
         }
 
-        protected bool IsDiagramDataSet(TorlafenDataSet ds)
+        protected bool IsDiagramDataSet(AlfaDataSet ds)
         {
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            if (AlfaDataSet.IsNullOrEmpty(ds))
                 return false;
 
             // Data sets with more than 100 rows are never treated as diagrams. Otherwise the
@@ -1199,15 +1199,15 @@ namespace PrideRen
 
             for (int i = 0; i < ds.Count; i++)
             {
-                var childRowList = new TorlafenDataSetRowArray();
+                var childRowList = new AlfaDataSetRowArray();
                 ds[i].GetAllChildRows(childRowList);
 
                 for (int j = 0; j < childRowList.Count; j++)
                 {
-                    TorlafenReference objRef = childRowList[j].Reference;
-                    TorlafenClass aClass = ms.Context.FindClassById(objRef.ClassId);
+                    AlfaReference objRef = childRowList[j].Reference;
+                    AlfaClass aClass = ms.Context.FindClassById(objRef.ClassId);
 
-                    if (aClass != null && aClass.HasParent(TorlafenMandatorySystemNames.ClassName.UserProject))
+                    if (aClass != null && aClass.HasParent(AlfaMandatorySystemNames.ClassName.UserProject))
                         return true;
                 }
             }
@@ -1215,16 +1215,16 @@ namespace PrideRen
             return false;
         }
 
-        protected object GetObjectToInsert(TorlafenPublicationEntry anEntry, TorlafenMappingInfo mInfo, TorlafenReference aParentBaseRef)
+        protected object GetObjectToInsert(AlfaPublicationEntry anEntry, AlfaMappingInfo mInfo, AlfaReference aParentBaseRef)
         {
             object mInfoObject = null;
-            TorlafenPresentationObject presObj = null;
+            AlfaPresentationObject presObj = null;
             switch (mInfo.SourceType)
             {
-                case TorlafenMappingInfo.MappingSourceType.PresentationObjectInstance:
-                case TorlafenMappingInfo.MappingSourceType.PresentationObject:
-                case TorlafenMappingInfo.MappingSourceType.DefaultInstanceView:
-                case TorlafenMappingInfo.MappingSourceType.SpecifiedInstanceView:
+                case AlfaMappingInfo.MappingSourceType.PresentationObjectInstance:
+                case AlfaMappingInfo.MappingSourceType.PresentationObject:
+                case AlfaMappingInfo.MappingSourceType.DefaultInstanceView:
+                case AlfaMappingInfo.MappingSourceType.SpecifiedInstanceView:
 
                     presObj = pGen.GetPresObject(aParentBaseRef, mInfo.SourceType, mInfo.SourceValue);
 
@@ -1238,43 +1238,43 @@ namespace PrideRen
                         mInfoObject = null;
                     }
 
-                    if (mInfo.SourceType == TorlafenMappingInfo.MappingSourceType.PresentationObjectInstance)
+                    if (mInfo.SourceType == AlfaMappingInfo.MappingSourceType.PresentationObjectInstance)
                     {
                         if (presObj != null)
                             mInfoObject = presObj;
                     }
-                    else if (mInfo.SourceType == TorlafenMappingInfo.MappingSourceType.PresentationObject)
+                    else if (mInfo.SourceType == AlfaMappingInfo.MappingSourceType.PresentationObject)
                     {
                         mInfoObject = presObj;
                     }
-                    else if (mInfo.SourceType == TorlafenMappingInfo.MappingSourceType.DefaultInstanceView)
+                    else if (mInfo.SourceType == AlfaMappingInfo.MappingSourceType.DefaultInstanceView)
                     {
                         // Instance view mappings insert the object's legend rather than the object
                         // itself.
                         mInfoObject = pGen.GetPOLegend(presObj);
                     }
-                    else if (mInfo.SourceType == TorlafenMappingInfo.MappingSourceType.SpecifiedInstanceView)
+                    else if (mInfo.SourceType == AlfaMappingInfo.MappingSourceType.SpecifiedInstanceView)
                     {
                         mInfoObject = pGen.GetPOLegend(presObj);
                     }
 
                     break;
 
-                case TorlafenMappingInfo.MappingSourceType.QueryString:
-                    TorlafenDataSet ds = GetDataSetFromQuery(mInfo.SourceValue, QueryInfo.QueryType.Aql, true);
+                case AlfaMappingInfo.MappingSourceType.QueryString:
+                    AlfaDataSet ds = GetDataSetFromQuery(mInfo.SourceValue, QueryInfo.QueryType.Aql, true);
                     mInfoObject = GetFormattedObject(ds, mInfo);
                     break;
 
-                case TorlafenMappingInfo.MappingSourceType.ViewName:
+                case AlfaMappingInfo.MappingSourceType.ViewName:
                     ds = GetDataSetFromQuery(mInfo.SourceValue, QueryInfo.QueryType.NativeSql, true);
                     mInfoObject = GetFormattedObject(ds, mInfo);
                     break;
 
-                case TorlafenMappingInfo.MappingSourceType.Parameter:
+                case AlfaMappingInfo.MappingSourceType.Parameter:
                     mInfoObject = GetValueFromParameter(mInfo.SourceValue, anEntry.Name);
                     break;
 
-                case TorlafenMappingInfo.MappingSourceType.Expression:
+                case AlfaMappingInfo.MappingSourceType.Expression:
                     // Expression mappings take their text from StringFormat and expand it through
                     // GetFormattedText.
                     mInfoObject = GetFormattedText(mInfo.StringFormat);

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Web;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using PrideRen.PowerPoint;
 
@@ -17,7 +17,7 @@ namespace PrideRen
     public class PubDefPowerPointGenerator : PubDefGeneratorBase
     {
 
-        public PubDefPowerPointGenerator(TorlafenPublicationGenerator aGen, TorlafenPublicationDef aPubDef) : base(aGen, aPubDef)
+        public PubDefPowerPointGenerator(AlfaPublicationGenerator aGen, AlfaPublicationDef aPubDef) : base(aGen, aPubDef)
         {
             mfOptions = null;
             ImageConverterBase.MetafileOptions options = new ImageConverterBase.MetafileOptions();
@@ -118,7 +118,7 @@ namespace PrideRen
         /// <summary>
         /// The returned exporter owns the opened template and carries its GUID for later lookups.
         /// </summary>
-        protected override TorlafenBinaryExport.IDocumentExporter OpenTemplate(Stream aStream, string aTemplateGuid)
+        protected override AlfaBinaryExport.IDocumentExporter OpenTemplate(Stream aStream, string aTemplateGuid)
         {
             AsposeSlideExporter newDoc = new AsposeSlideExporter();
             newDoc.OpenDocument(aStream);
@@ -129,19 +129,19 @@ namespace PrideRen
         public void SetMetafileOptions()
         {
             AsposeSlideExporter doc = new AsposeSlideExporter();
-            doc.OutputPath = TorlafenRunTimeEnv.TmpPhysicalPath;
+            doc.OutputPath = AlfaRunTimeEnv.TmpPhysicalPath;
             doc.SetMetafileOptions(doc.OutputPath);
             mfOptions = doc.MFOptions;
         }
 
-        protected override string GetDocumentWithMappings(TorlafenPublicationEntry anEntry, TorlafenBinaryExport.IDocumentExporter aDocTemplate)
+        protected override string GetDocumentWithMappings(AlfaPublicationEntry anEntry, AlfaBinaryExport.IDocumentExporter aDocTemplate)
         {
             AsposeSlideExporter docPrototype = aDocTemplate as AsposeSlideExporter;
             using (AsposeSlideExporter preparedDoc = ProcessMappings(anEntry, docPrototype))
             {
                 // Each entry goes to its own temporary file named by a fresh GUID with the .pptx
                 // extension, so parallel entries cannot collide.
-                string resDoc = TorlafenRunTimeEnv.TmpPhysicalPath + TorlafenGuid.New();
+                string resDoc = AlfaRunTimeEnv.TmpPhysicalPath + AlfaGuid.New();
                 resDoc = Path.ChangeExtension(resDoc, GetFileExtension());
                 // Sets the deck to open in normal slide view.
                 preparedDoc.Presentation.ViewProperties.LastView = Aspose.Slides.ViewType.SlideView;
@@ -152,7 +152,7 @@ namespace PrideRen
 
         private class PPObjectInfo
         {
-            public TorlafenPresentationObject PO;
+            public AlfaPresentationObject PO;
             public string Caption = "";
             public string Description = "";
         }
@@ -162,39 +162,39 @@ namespace PrideRen
         /// are two passes. The first collects plain values for SlideShape mappings per slide. The
         /// second inserts each content mapping onto its layout slide, seeded with those values.
         /// </summary>
-        private AsposeSlideExporter ProcessMappings(TorlafenPublicationEntry anEntry, AsposeSlideExporter aDocPrototype)
+        private AsposeSlideExporter ProcessMappings(AlfaPublicationEntry anEntry, AsposeSlideExporter aDocPrototype)
         {
             AsposeSlideExporter slideDoc = aDocPrototype.Clone();
             slideDoc.IsCustomLayout = true;
-            slideDoc.OutputPath = TorlafenRunTimeEnv.TmpPhysicalPath;
+            slideDoc.OutputPath = AlfaRunTimeEnv.TmpPhysicalPath;
             slideDoc.MFOptions = mfOptions;
             if (anEntry.Mappings != null)
             {
                 //first we insert slide shapes
                 _ = paramStack["BASE"];
-                TorlafenReference rp = paramStack.Peek();
-                Dictionary<string, TorlafenMappingInfo> slideShapeMapping = new Dictionary<string, TorlafenMappingInfo>();
+                AlfaReference rp = paramStack.Peek();
+                Dictionary<string, AlfaMappingInfo> slideShapeMapping = new Dictionary<string, AlfaMappingInfo>();
                 LayoutDictionary layouts = slideDoc.CreateLayoutInfo();
                 Dictionary<string, Dictionary<string, object>> slideContents = new Dictionary<string, Dictionary<string, object>>();
                 for (int i = 0; i < anEntry.Mappings.Count; i++)
                 {
-                    TorlafenMappingInfo item = anEntry.Mappings[i];
-                    if (item.SourceType == TorlafenMappingInfo.MappingSourceType.SlideShape && item.Nodes.Count > 0)
+                    AlfaMappingInfo item = anEntry.Mappings[i];
+                    if (item.SourceType == AlfaMappingInfo.MappingSourceType.SlideShape && item.Nodes.Count > 0)
                     {
                         // A mapping that names a slide missing from the template is skipped.
                         if (!layouts.TryGetValue(item.SlideName, out ShapeDictionary? sDict))
                         {
-                            TorlafenPublicationGenerationException ex = new TorlafenPublicationGenerationException(string.Format(Tr.Translate("Slide {0} could not be found in publication entry template {1}"), item.SlideName, anEntry.TemplateName), anEntry);
+                            AlfaPublicationGenerationException ex = new AlfaPublicationGenerationException(string.Format(Tr.Translate("Slide {0} could not be found in publication entry template {1}"), item.SlideName, anEntry.TemplateName), anEntry);
                             ex.Mapping = item;
                             continue;
                         }
-                        foreach (TorlafenMappingInfo map_item in item.Nodes)
+                        foreach (AlfaMappingInfo map_item in item.Nodes)
                         {
                             // A shape that is not on the slide is skipped, and the rest of the
                             // slide still fills.
                             if (!sDict.TryGetValue(map_item.SlideShape, out Tuple<uint, Aspose.Slides.PlaceholderType>? shDict))
                             {
-                                TorlafenPublicationGenerationException ex = new TorlafenPublicationGenerationException(string.Format(Tr.Translate("Shape {0} could not be found on slide {1} in publication entry template {2}"), map_item.SlideShape, item.SlideName, anEntry.TemplateName), anEntry);
+                                AlfaPublicationGenerationException ex = new AlfaPublicationGenerationException(string.Format(Tr.Translate("Shape {0} could not be found on slide {1} in publication entry template {2}"), map_item.SlideShape, item.SlideName, anEntry.TemplateName), anEntry);
                                 ex.Mapping = item;
                                 continue;
                             }
@@ -213,12 +213,12 @@ namespace PrideRen
                                 try
                                 {
                                     objToInsert = GetObjectToInsert(anEntry, map_item, rp);
-                                    if (objToInsert is TorlafenPresentationObject)
+                                    if (objToInsert is AlfaPresentationObject)
                                     {
                                         // A presentation object is reduced to its rendered
                                         // content. The original object is then released at once,
                                         // because only the content is kept.
-                                        Object imgObj = GetPresentationObjectContent(objToInsert as TorlafenPresentationObject);
+                                        Object imgObj = GetPresentationObjectContent(objToInsert as AlfaPresentationObject);
                                         DisposeObject(objToInsert);
                                         objToInsert = imgObj;
                                     }
@@ -230,7 +230,7 @@ namespace PrideRen
                                     // Every failure is rewrapped with the entry and mapping so the
                                     // error points at the mapping that caused it. Only the message
                                     // is carried over.
-                                    throw new TorlafenPublicationGenerationException(ex.Message) { Node = anEntry, Mapping = item };
+                                    throw new AlfaPublicationGenerationException(ex.Message) { Node = anEntry, Mapping = item };
                                 }
 
 
@@ -242,10 +242,10 @@ namespace PrideRen
                 for (int i = 0; i < anEntry.Mappings.Count; i++)
                 {
                     Object? objToInsert = null;
-                    TorlafenMappingInfo item = anEntry.Mappings[i];
+                    AlfaMappingInfo item = anEntry.Mappings[i];
                     // Content mappings with an empty slide name, or a slide absent from the
                     // layouts, are skipped without error.
-                    if (item.SourceType != TorlafenMappingInfo.MappingSourceType.SlideShape && item.SlideName != "" && layouts.TryGetValue(item.SlideName, out ShapeDictionary? layout))
+                    if (item.SourceType != AlfaMappingInfo.MappingSourceType.SlideShape && item.SlideName != "" && layouts.TryGetValue(item.SlideName, out ShapeDictionary? layout))
                     {
                         slideDoc.SetLayoutSlide(item.SlideName);
                         slideDoc.ContentShape = item.SlideShape;
@@ -262,24 +262,24 @@ namespace PrideRen
                         try
                         {
                             objToInsert = GetObjectToInsert(anEntry, item, rp);
-                            if (objToInsert != null && objToInsert is TorlafenPresentationObject)
+                            if (objToInsert != null && objToInsert is AlfaPresentationObject)
                             {
                                 // Presentation objects are wrapped together with their caption and
                                 // description so the caption and comment mappings below can use
                                 // them.
-                                extObjInfo = GetExtendedInfo(slideDoc, item, objToInsert as TorlafenPresentationObject);
+                                extObjInfo = GetExtendedInfo(slideDoc, item, objToInsert as AlfaPresentationObject);
                                 objToInsert = extObjInfo;
                             }
                         }
                         catch (Exception ex)
                         {
-                            throw new TorlafenPublicationGenerationException(ex.Message) { Node = anEntry, Mapping = item };
+                            throw new AlfaPublicationGenerationException(ex.Message) { Node = anEntry, Mapping = item };
                         }
                         string captionShape = "";
                         string descriptionShape = "";
                         Dictionary<string, object> sDict = new Dictionary<string, object>();
 
-                        foreach (TorlafenMappingInfo map_item in item.Nodes)
+                        foreach (AlfaMappingInfo map_item in item.Nodes)
                         {
                             if (!string.IsNullOrEmpty(map_item.SlideShape))
                             {
@@ -287,13 +287,13 @@ namespace PrideRen
                                 // not evaluated as sources of their own.
                                 if (extObjInfo != null)
                                 {
-                                    if (map_item.SourceType == TorlafenMappingInfo.MappingSourceType.ViewCaption)
+                                    if (map_item.SourceType == AlfaMappingInfo.MappingSourceType.ViewCaption)
                                     {
                                         captionShape = map_item.SlideShape;
                                         sDict[map_item.SlideShape] = extObjInfo.Caption;
                                         continue;
                                     }
-                                    if (map_item.SourceType == TorlafenMappingInfo.MappingSourceType.ViewComment)
+                                    if (map_item.SourceType == AlfaMappingInfo.MappingSourceType.ViewComment)
                                     {
                                         descriptionShape = map_item.SlideShape;
                                         sDict[map_item.SlideShape] = extObjInfo.Description;
@@ -304,9 +304,9 @@ namespace PrideRen
                                 try
                                 {
                                     objToInsertShape = GetObjectToInsert(anEntry, map_item, rp);
-                                    if (objToInsertShape is TorlafenPresentationObject)
+                                    if (objToInsertShape is AlfaPresentationObject)
                                     {
-                                        Object imgObj = GetPresentationObjectContent(objToInsertShape as TorlafenPresentationObject);
+                                        Object imgObj = GetPresentationObjectContent(objToInsertShape as AlfaPresentationObject);
                                         DisposeObject(objToInsertShape);
                                         objToInsertShape = imgObj;
                                     }
@@ -315,7 +315,7 @@ namespace PrideRen
                                 }
                                 catch (Exception ex)
                                 {
-                                    throw new TorlafenPublicationGenerationException(ex.Message) { Node = anEntry, Mapping = item };
+                                    throw new AlfaPublicationGenerationException(ex.Message) { Node = anEntry, Mapping = item };
                                 }
                             }
                         }
@@ -352,7 +352,7 @@ namespace PrideRen
                         }
                         catch (Exception ex)
                         {
-                            throw new TorlafenPublicationGenerationException(ex.Message) { Node = anEntry, Mapping = item };
+                            throw new AlfaPublicationGenerationException(ex.Message) { Node = anEntry, Mapping = item };
                         }
                         finally
                         {
@@ -394,9 +394,9 @@ namespace PrideRen
                 return;
             if (objToInsert is PPObjectInfo)
                 objToInsert = (objToInsert as PPObjectInfo)!.PO;
-            if (objToInsert is TorlafenPresentationObject)
+            if (objToInsert is AlfaPresentationObject)
             {
-                TorlafenPresentationObject po = objToInsert as TorlafenPresentationObject;
+                AlfaPresentationObject po = objToInsert as AlfaPresentationObject;
                 if (po.View != null)
                 {
                     po.View.Dispose();
@@ -410,7 +410,7 @@ namespace PrideRen
                 (objToInsert as IDisposable).Dispose();
         }
 
-        private void InsertObject(AsposeSlideExporter anExp, TorlafenMappingInfo aMapInfo, Object objToInsert)
+        private void InsertObject(AsposeSlideExporter anExp, AlfaMappingInfo aMapInfo, Object objToInsert)
         {
             // Wrapped presentation objects take their type-specific path. A dataset becomes a real
             // table only with table formatting. Everything else is treated as a simple shape
@@ -420,11 +420,11 @@ namespace PrideRen
                 InsertPresentationObject(anExp, aMapInfo, (objToInsert as PPObjectInfo)!);
                 return;
             }
-            if (objToInsert is TorlafenDataSet)
+            if (objToInsert is AlfaDataSet)
             {
-                if (aMapInfo.StringFormattingType == TorlafenMappingInfo.MappingStringFormatting.StringFormattingOnTable)
+                if (aMapInfo.StringFormattingType == AlfaMappingInfo.MappingStringFormatting.StringFormattingOnTable)
                 {
-                    new DataSetPPPresentation(objToInsert as TorlafenDataSet).Insert(anExp);
+                    new DataSetPPPresentation(objToInsert as AlfaDataSet).Insert(anExp);
                     return;
                 }
             }
@@ -441,13 +441,13 @@ namespace PrideRen
             if (anObjToInsert == null)
                 return string.Empty;
             String objStr;
-            TorlafenDataSet oDs;
+            AlfaDataSet oDs;
             Image oImg;
-            TorlafenBinaryExport.PictureInfo oPic;
-            TorlafenBoolValue oAVal;
-            TorlafenPicValue oPicVal;
-            TorlafenRealValue oaReal;
-            TorlafenValue oaVal;
+            AlfaBinaryExport.PictureInfo oPic;
+            AlfaBoolValue oAVal;
+            AlfaPicValue oPicVal;
+            AlfaRealValue oaReal;
+            AlfaValue oaVal;
             switch (anObjToInsert)
             {
                 case string:
@@ -455,48 +455,48 @@ namespace PrideRen
                     objStr = (string)anObjToInsert;
                     objStr = Tr.Translate(objStr);
                     return objStr;
-                case TorlafenDataSet:
-                    oDs = (TorlafenDataSet)anObjToInsert;
+                case AlfaDataSet:
+                    oDs = (AlfaDataSet)anObjToInsert;
                     return oDs;
                 case Image:
                     oImg = (Image)anObjToInsert;
                     return oImg;
-                case TorlafenBinaryExport.PictureInfo:
-                    oPic = (TorlafenBinaryExport.PictureInfo)anObjToInsert;
+                case AlfaBinaryExport.PictureInfo:
+                    oPic = (AlfaBinaryExport.PictureInfo)anObjToInsert;
                     return oPic;
-                case TorlafenBindataCValue:
+                case AlfaBindataCValue:
                     return string.Empty;
-                case TorlafenBindataValue:
+                case AlfaBindataValue:
                     return string.Empty;
-                case TorlafenBoolValue:
-                    oAVal = (TorlafenBoolValue)anObjToInsert;
+                case AlfaBoolValue:
+                    oAVal = (AlfaBoolValue)anObjToInsert;
                     // A true value is shown as "x". A false value leaves the shape empty.
                     if (oAVal.Datum)
                         return "x";
                     else
                         return string.Empty;
-                case TorlafenPicValue:
-                    oPicVal = (TorlafenPicValue)anObjToInsert;
+                case AlfaPicValue:
+                    oPicVal = (AlfaPicValue)anObjToInsert;
                     // Picture bytes are decoded into a new Image, which the caller later disposes
                     // through DisposeObject.
                     if (oPicVal.Datum != null)
                         return new ImageConverter().ConvertFrom(oPicVal.Datum.Bytes) as Image;
                     return string.Empty;
-                case TorlafenRealValue:
-                    oaReal = (TorlafenRealValue)anObjToInsert;
+                case AlfaRealValue:
+                    oaReal = (AlfaRealValue)anObjToInsert;
                     if (oaReal.Defined())
                         return oaReal.Datum.ToString("N2");
                     else
                         return string.Empty;
-                case TorlafenValue:
-                    oaVal = (TorlafenValue)anObjToInsert;
+                case AlfaValue:
+                    oaVal = (AlfaValue)anObjToInsert;
                     if (oaVal.Defined())
                         return oaVal.ToTranslatedString();
                     else
                         return string.Empty;
-                case TorlafenPublicationGenerator.PublicationTorlafenPresentationObjectImageHolder:
-                    TorlafenPublicationGenerator.PublicationTorlafenPresentationObjectImageHolder ppObjImgHolder =
-                    (TorlafenPublicationGenerator.PublicationTorlafenPresentationObjectImageHolder)anObjToInsert;
+                case AlfaPublicationGenerator.PublicationAlfaPresentationObjectImageHolder:
+                    AlfaPublicationGenerator.PublicationAlfaPresentationObjectImageHolder ppObjImgHolder =
+                    (AlfaPublicationGenerator.PublicationAlfaPresentationObjectImageHolder)anObjToInsert;
                     // A holder with an error message puts that message in the shape in place of
                     // the image.
                     if (!ppObjImgHolder.ErrorMessage.HasContent())
@@ -513,7 +513,7 @@ namespace PrideRen
         /// Writes the value under the mapping's shape name. Clearing ContentShape makes the insert
         /// fill shapes by name rather than a content placeholder.
         /// </summary>
-        private void InsertSimpleObject(AsposeSlideExporter anExp, TorlafenMappingInfo aMapInfo, Object objToInsert)
+        private void InsertSimpleObject(AsposeSlideExporter anExp, AlfaMappingInfo aMapInfo, Object objToInsert)
         {
             if (objToInsert != null)
                 objToInsert = PrepareInsertingObject(objToInsert);
@@ -527,16 +527,16 @@ namespace PrideRen
         /// A caption set on an owning report replaces the view's own caption. The comment is used
         /// as the description only when a caption exists. Without a view, both stay empty.
         /// </summary>
-        private PPObjectInfo GetExtendedInfo(AsposeSlideExporter anExp, TorlafenMappingInfo aMapInfo, TorlafenPresentationObject po)
+        private PPObjectInfo GetExtendedInfo(AsposeSlideExporter anExp, AlfaMappingInfo aMapInfo, AlfaPresentationObject po)
         {
             PPObjectInfo poInfo = new PPObjectInfo();
             poInfo.PO = po;
             if (po.View != null)
             {
-                TorlafenViewDef vDef = po.View.ViewDef;
+                AlfaViewDef vDef = po.View.ViewDef;
                 poInfo.Caption = vDef.Caption;
-                if (vDef.OwnerTag != null && vDef.OwnerTag is TorlafenReportBase)
-                    poInfo.Caption = (vDef.OwnerTag as TorlafenReportBase).Caption;
+                if (vDef.OwnerTag != null && vDef.OwnerTag is AlfaReportBase)
+                    poInfo.Caption = (vDef.OwnerTag as AlfaReportBase).Caption;
                 if (poInfo.Caption != "" && vDef.Comment != "")
                     poInfo.Description = Tr.TranslateMM(vDef.Comment);
             }
@@ -544,46 +544,46 @@ namespace PrideRen
 
         }
 
-        private void InsertPresentationObject(AsposeSlideExporter anExp, TorlafenMappingInfo aMapInfo, PPObjectInfo anInfo)
+        private void InsertPresentationObject(AsposeSlideExporter anExp, AlfaMappingInfo aMapInfo, PPObjectInfo anInfo)
         {
-            TorlafenPresentationObject po = anInfo.PO;
+            AlfaPresentationObject po = anInfo.PO;
             switch (po)
             {
-                case TorlafenGalleryDiagram:
-                    TorlafenGalleryDiagram aGalDiag = po as TorlafenGalleryDiagram;
+                case AlfaGalleryDiagram:
+                    AlfaGalleryDiagram aGalDiag = po as AlfaGalleryDiagram;
                     new GalleryDiagramPPPresentation(aGalDiag) { FitToPlaceholder = aMapInfo.FitToPlaceholder }.Insert(anExp);
                     break;
-                case TorlafenPresentationDataSet:
-                    TorlafenPresentationDataSet aData = po as TorlafenPresentationDataSet;
-                    TorlafenDataSet ds = aData.DataSet;
+                case AlfaPresentationDataSet:
+                    AlfaPresentationDataSet aData = po as AlfaPresentationDataSet;
+                    AlfaDataSet ds = aData.DataSet;
                     new DataSetPPPresentation(aData) { FontHeight = aMapInfo.FontHeight, TextMargin = aMapInfo.TextMargin}.Insert(anExp);
                     break;
-                case TorlafenPresentationGanttDiagram:
-                    TorlafenPresentationGanttDiagram aGDiag = po as TorlafenPresentationGanttDiagram;
+                case AlfaPresentationGanttDiagram:
+                    AlfaPresentationGanttDiagram aGDiag = po as AlfaPresentationGanttDiagram;
                     // Gantt and matrix objects need their layout computed before they can be
                     // rendered onto the slide.
                     aGDiag.CreateLayout();
                     new GanttPPPresentation(aGDiag) { FitToPlaceholder = aMapInfo.FitToPlaceholder }.Insert(anExp);
                     break;
-                case TorlafenMatrix:
-                    TorlafenMatrix aMat = po as TorlafenMatrix;
+                case AlfaMatrix:
+                    AlfaMatrix aMat = po as AlfaMatrix;
                     aMat.CreateLayout();
                     new MatrixPPPresentation(aMat) { FitToPlaceholder = aMapInfo.FitToPlaceholder }.Insert(anExp);
                     break;
-                case TorlafenPresentationDiagram:
-                    TorlafenPresentationDiagram aDiag = po as TorlafenPresentationDiagram;
+                case AlfaPresentationDiagram:
+                    AlfaPresentationDiagram aDiag = po as AlfaPresentationDiagram;
                     new DiagramPPPresentation(aDiag) { FitToPlaceholder = aMapInfo.FitToPlaceholder }.Insert(anExp);
                     break;
-                case TorlafenPresentationBusinessGraphics:
-                    TorlafenPresentationBusinessGraphics aBusG = po as TorlafenPresentationBusinessGraphics;
+                case AlfaPresentationBusinessGraphics:
+                    AlfaPresentationBusinessGraphics aBusG = po as AlfaPresentationBusinessGraphics;
                     new BusinessGraphicsPPPresentation(aBusG) { FitToPlaceholder = aMapInfo.FitToPlaceholder }.Insert(anExp);
                     break;
-                case TorlafenPresentationTreeDiagram:
-                    TorlafenPresentationTreeDiagram aTreeDiag = po as TorlafenPresentationTreeDiagram;
+                case AlfaPresentationTreeDiagram:
+                    AlfaPresentationTreeDiagram aTreeDiag = po as AlfaPresentationTreeDiagram;
                     new TreeDiagramPPPresentation(aTreeDiag) { FitToPlaceholder = aMapInfo.FitToPlaceholder }.Insert(anExp);
                     break;
-                case TorlafenPublicationGenerator.PublicationTorlafenPresentationObjectImageHolder:
-                    InsertSimpleObject(anExp, aMapInfo, (TorlafenPublicationGenerator.PublicationTorlafenPresentationObjectImageHolder)po);
+                case AlfaPublicationGenerator.PublicationAlfaPresentationObjectImageHolder:
+                    InsertSimpleObject(anExp, aMapInfo, (AlfaPublicationGenerator.PublicationAlfaPresentationObjectImageHolder)po);
                     break;
 
             }
@@ -594,17 +594,17 @@ namespace PrideRen
         /// A null or empty dataset yields null, and PrepareInsertingObject later turns that into an
         /// empty string.
         /// </summary>
-        protected override object GetFormattedObject(TorlafenDataSet aDs, TorlafenMappingInfo aMappingInfo)
+        protected override object GetFormattedObject(AlfaDataSet aDs, AlfaMappingInfo aMappingInfo)
         {
             object? o = null;
-            if (TorlafenDataSet.IsNullOrEmpty(aDs))
+            if (AlfaDataSet.IsNullOrEmpty(aDs))
                 return o;
             switch (aMappingInfo.StringFormattingType)
             {
-                case TorlafenMappingInfo.MappingStringFormatting.ColumnFormatting:
+                case AlfaMappingInfo.MappingStringFormatting.ColumnFormatting:
                     o = base.GetFormattedObject(aDs, aMappingInfo);
                     break;
-                case TorlafenMappingInfo.MappingStringFormatting.StringFormattingOnRows:
+                case AlfaMappingInfo.MappingStringFormatting.StringFormattingOnRows:
                     // With one line per row, the rows become a one-column dataset so that each
                     // row's formatted text keeps its own line and its nesting.
                     if (aMappingInfo.UseNewLineForEachRow)
@@ -615,7 +615,7 @@ namespace PrideRen
                     break;
                 // The dataset is passed through unchanged. InsertObject then builds a table from
                 // it.
-                case TorlafenMappingInfo.MappingStringFormatting.StringFormattingOnTable:
+                case AlfaMappingInfo.MappingStringFormatting.StringFormattingOnTable:
                     o = aDs;
                     break;
             }
@@ -627,15 +627,15 @@ namespace PrideRen
         /// formatted text. Top-level rows are added in order, and their children follow as nested
         /// sub-rows at any depth.
         /// </summary>
-        protected TorlafenDataSet ConvertToFormattedDataSet(TorlafenDataSet ds, TorlafenMappingInfo aMappingInfo)
+        protected AlfaDataSet ConvertToFormattedDataSet(AlfaDataSet ds, AlfaMappingInfo aMappingInfo)
         {
-            TorlafenDataSet dsResult = new TorlafenDataSet();
+            AlfaDataSet dsResult = new AlfaDataSet();
             dsResult.ModelSource = ds.ModelSource;
-            dsResult.AddColumn("Image", TorlafenValueType.PictureType);
+            dsResult.AddColumn("Image", AlfaValueType.PictureType);
             // Mapping formats store line breaks as the two-character escapes \r and \n. They are
             // turned into real control characters here, so "A\nB" renders on two lines.
             String format = aMappingInfo.StringFormat.Replace("\\r", "\r").Replace("\\n", "\n");
-            TorlafenIntArray cols = new TorlafenIntArray();
+            AlfaIntArray cols = new AlfaIntArray();
             for (int i = 0; i < ds.Columns.Count; i++)
                 cols.Add(i);
             for (int i = 0; i < ds.Count; i++)
@@ -645,7 +645,7 @@ namespace PrideRen
                 if (ds[i].Level == 0)
                 {
                     String val = ds.GetFormatImage(i, ds.Columns, format);
-                    TorlafenDataSetRow rowResult = dsResult.AddRow(val);
+                    AlfaDataSetRow rowResult = dsResult.AddRow(val);
                     if (ds[i].Rows != null && ds[i].Rows.Count > 0)
                     {
                         AddRowChildren(ds, rowResult, ds[i].Rows, cols, format);
@@ -659,12 +659,12 @@ namespace PrideRen
         /// Recursion depth equals the dataset's nesting depth. Every column is formatted for each
         /// child.
         /// </summary>
-        protected void AddRowChildren(TorlafenDataSet ds, TorlafenDataSetRow aParent, TorlafenDataSetRowArray children, TorlafenIntArray cols, string aFormat)
+        protected void AddRowChildren(AlfaDataSet ds, AlfaDataSetRow aParent, AlfaDataSetRowArray children, AlfaIntArray cols, string aFormat)
         {
             for (int i = 0; i < children.Count; i++)
             {
                 String val = ds.GetFormatImage(children[i], cols, aFormat);
-                TorlafenDataSetRow rowChild = aParent.CreateSubRow();
+                AlfaDataSetRow rowChild = aParent.CreateSubRow();
                 rowChild[0].Set(val);
                 if (children[i].Rows != null && children[i].Rows.Count > 0)
                 {

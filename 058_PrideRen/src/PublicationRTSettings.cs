@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -7,7 +7,7 @@ namespace PrideRen
     /// </summary>
     public class PublicationRTSettings
     {
-        private TorlafenPublicationDef selectedPublication;
+        private AlfaPublicationDef selectedPublication;
         private bool bSingleDocument;
 
         /// <summary>
@@ -38,7 +38,7 @@ namespace PrideRen
         /// </summary>
         /// <value>The selected publication.</value>
 
-        public TorlafenPublicationDef SelectedPublication
+        public AlfaPublicationDef SelectedPublication
         {
             get
             {
@@ -53,6 +53,6 @@ namespace PrideRen
         /// <summary>
         /// Restored together with the other values so a rescan does not reset icon or list view.
         /// </summary>
-        public TorlafenPresentationPublication.PublicationViewModes PublicationViewMode { get; set; }
+        public AlfaPresentationPublication.PublicationViewModes PublicationViewMode { get; set; }
     }
 }

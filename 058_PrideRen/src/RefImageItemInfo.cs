@@ -1,13 +1,13 @@
 namespace PrideRen {
-    using TorlafenCore;
+    using AlfaCore;
     /// <summary>
     /// Wraps a single TorlafenRefImage so it can be passed around as one item; it holds the
     /// reference, not a copy.
     /// </summary>
     public class RefImageItemInfo {
-        TorlafenRefImage datum;
+        AlfaRefImage datum;
 
-        public TorlafenRefImage Datum { // read-write property
+        public AlfaRefImage Datum { // read-write property
             get {
                 return datum;
             }
@@ -16,7 +16,7 @@ namespace PrideRen {
             }
         }
 
-        public RefImageItemInfo(TorlafenRefImage datum) {
+        public RefImageItemInfo(AlfaRefImage datum) {
             this.Datum = datum;
         }
 

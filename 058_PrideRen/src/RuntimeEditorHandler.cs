@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -9,20 +9,20 @@ namespace PrideRen
     /// TorlafenMethod attributes, so each attribute string must stay equal to the name the view
     /// definition registers.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    public class RuntimeEditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class RuntimeEditorHandler : AlfaExecutable
     {
         #region Private members
 
         private IClassHandler _classHandler;
         private ClassOperation _classOper;
-        private TorlafenInstance baseInst;
+        private AlfaInstance baseInst;
 
         #endregion
         
 
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             // The class handler and base instance are captured once per view entry and reused
             // while the view is open.
@@ -31,19 +31,19 @@ namespace PrideRen
         }
 
 
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public void OnGetPresentationData(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public void OnGetPresentationData(AlfaPresentationDataSet anObject)
         {
         }
 
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl)
         {
             
         }
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView (ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView (IAlfaView aView, bool bRes)
         {
             
         }
@@ -53,8 +53,8 @@ namespace PrideRen
         /// register "OnGetSelectorData" under that event, so this attribute pairing must match the
         /// TorlafenMethod built in SetControlDef.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetSelectorData(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetSelectorData(IAlfaView aView, IAlfaControl aCtrl)
         {
             // Any failure is swallowed so that a broken selector never stops the view from
             // rendering. The inner method already records its own errors on the data set.
@@ -72,7 +72,7 @@ namespace PrideRen
         /// entry per allowed target type of the property. The control is then re-initialised so it
         /// picks up the new definition.
         /// </summary>
-        private void UpdateSelectableClassesForSelectorControl(ITorlafenView aView, ITorlafenControl aCtrl)
+        private void UpdateSelectableClassesForSelectorControl(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -83,18 +83,18 @@ namespace PrideRen
                     return;
                 }
 
-                if (TorlafenReference.IsNullOrEmpty(aView.BaseReference))
+                if (AlfaReference.IsNullOrEmpty(aView.BaseReference))
                 {
                     return;
                 }
 
-                TorlafenClass cls = Cntx.FindClassById(aView.BaseReference.ClassId);
+                AlfaClass cls = Cntx.FindClassById(aView.BaseReference.ClassId);
                 if (cls == null)
                 {
                     return;
                 }
 
-                TorlafenProperty prop = cls.GlobalProperties.Find(aCtrl.PropertyName);
+                AlfaProperty prop = cls.GlobalProperties.Find(aCtrl.PropertyName);
                 if (prop == null)
                 {
                     return;
@@ -104,10 +104,10 @@ namespace PrideRen
                 // holds no reference.
                 string selfClassStr = "";
 
-                TorlafenReference selfClsRef = Cntx.GetRefValue(aView.BaseReference, aCtrl.PropertyName);
-                if (!TorlafenReference.IsNullOrEmpty(selfClsRef))
+                AlfaReference selfClsRef = Cntx.GetRefValue(aView.BaseReference, aCtrl.PropertyName);
+                if (!AlfaReference.IsNullOrEmpty(selfClsRef))
                 {
-                    TorlafenClass selfClass = Cntx.ModelSource.FindClassById(selfClsRef.ClassId);
+                    AlfaClass selfClass = Cntx.ModelSource.FindClassById(selfClsRef.ClassId);
                     if (selfClass != null)
                     {
                         selfClassStr = selfClass.Name;
@@ -116,7 +116,7 @@ namespace PrideRen
 
                 // A single XML object is shared by every dynamic lookup control, so each call
                 // overwrites the definition left by the previous control.
-                TorlafenXmlObject stXmlObj = Cntx.ModelSource.ViewManager.XmlObjects.FindByName(
+                AlfaXmlObject stXmlObj = Cntx.ModelSource.ViewManager.XmlObjects.FindByName(
                     RuntimeObjectCreationViewHelper.RuntimeEditor_DynamicSelectorDefName);
                 string stDef = "";
 
@@ -132,8 +132,8 @@ namespace PrideRen
 
                     // The allowed target class names come from the property type info. Sorting
                     // them in place fixes the entry order in the generated selector.
-                    TorlafenStrArray aClassNames = prop.TypeInfo;
-                    TorlafenClassSettings sett = Cntx.ModelSource.Solution.GetClassSettings(selfClassStr, false);
+                    AlfaStrArray aClassNames = prop.TypeInfo;
+                    AlfaClassSettings sett = Cntx.ModelSource.Solution.GetClassSettings(selfClassStr, false);
 
                     //Should be sorted!!!!
                     aClassNames.Sort();
@@ -162,7 +162,7 @@ namespace PrideRen
                             // nothing and the fallback entry from the class settings is used.
                             if (!selectorDefName.Contains(":")) // Selector is defined in the metadata
                             {
-                                TorlafenSelectorDef sEntry = Cntx.ModelSource.ViewManager.GetSelectorDef(selectorDefName);
+                                AlfaSelectorDef sEntry = Cntx.ModelSource.ViewManager.GetSelectorDef(selectorDefName);
                                 if (sEntry != null && sEntry.ClassEntries.Count > 0)
                                 {
                                     stEntry = "";
@@ -184,7 +184,7 @@ namespace PrideRen
                             }
                             else if (!string.IsNullOrEmpty(selectorDefName))
                             {
-                                TorlafenSelectorDef createdSelDef = CreateDefaultSelector(selectorDefName);
+                                AlfaSelectorDef createdSelDef = CreateDefaultSelector(selectorDefName);
                                 if (createdSelDef != null && createdSelDef.ClassEntries.Count > 0)
                                 {
                                     // The entry built from the generic selector is retargeted to
@@ -236,9 +236,9 @@ namespace PrideRen
                     // runs.
                     try
                     {
-                        if (!TorlafenReference.IsNullOrEmpty(selfClsRef))
+                        if (!AlfaReference.IsNullOrEmpty(selfClsRef))
                         {
-                            TorlafenRefImage refImage =
+                            AlfaRefImage refImage =
                                 Cntx.ModelSource.GetRefImage(selfClsRef); //will cache the images to optimize access
 
                             aCtrl.RefImage = refImage;
@@ -252,13 +252,13 @@ namespace PrideRen
                     // Update selector
 
                     //before locking the selector clear ProxySelector value by setting this value to null
-                    ((TorlafenControl)aCtrl).Suggestor = null;
-                    ((TorlafenControl)aCtrl).Init((TorlafenView)aView);
+                    ((AlfaControl)aCtrl).Suggestor = null;
+                    ((AlfaControl)aCtrl).Init((AlfaView)aView);
                 }
             }
             catch (Exception ex)
             {
-                ((TorlafenView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(ex, AppError.NONEXISTENTOBJECT);
+                ((AlfaView)aView).GetFirstDataSetPresentationObject().ErrorState.Set(ex, AppError.NONEXISTENTOBJECT);
             }
         }
         /// <summary>
@@ -266,15 +266,15 @@ namespace PrideRen
         /// part after ':' is used. Returns null when the object is missing, has no class entries,
         /// or fails to parse.
         /// </summary>
-        private TorlafenSelectorDef CreateDefaultSelector(string aSelectorName)
+        private AlfaSelectorDef CreateDefaultSelector(string aSelectorName)
         {
-            TorlafenStrArray xmlObjectNames = new TorlafenStrArray(aSelectorName, ':');
+            AlfaStrArray xmlObjectNames = new AlfaStrArray(aSelectorName, ':');
 
             if (xmlObjectNames.Count>1)
             {
                 aSelectorName = xmlObjectNames[1];
             }
-            TorlafenXmlObject xmlObj = Cntx.ModelSource.ViewManager.GetXmlObjectDef(aSelectorName);
+            AlfaXmlObject xmlObj = Cntx.ModelSource.ViewManager.GetXmlObjectDef(aSelectorName);
             if (xmlObj == null)
             {
                 return null;
@@ -297,7 +297,7 @@ namespace PrideRen
                 objSelector.ReadXml(xmlObj.XmlDef, Cntx.ModelSource);
                 objSelector.ViewName = "SRCH_GenericSearch";
 
-                xmlObjectNames = new TorlafenStrArray();
+                xmlObjectNames = new AlfaStrArray();
                 var selectorDef = objSelector.CreateNewSelectorDef(Cntx.ModelSource, xmlObjectNames);
 
                 for (var i = 0; i < selectorDef.ClassEntries.Count; i++) //select only available explorers

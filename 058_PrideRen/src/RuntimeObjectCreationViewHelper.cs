@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.InplaceEditing;
 using PrideRen.Model;
 using Microsoft.Extensions.DependencyInjection;
@@ -24,7 +24,7 @@ namespace PrideRen
         /// </summary>
         public static readonly List<string> InternalProps = new List<string>()
         {
-            "ID", "Stereotype", "SampleRecordForUseCases", "REFSTR", "TORLAFEN_INSTID", "MANDATEMASK"
+            "ID", "Stereotype", "SampleRecordForUseCases", "REFSTR", "ALFA_INSTID", "MANDATEMASK"
         };
 
         /// <summary>
@@ -40,12 +40,12 @@ namespace PrideRen
         /// <summary>
         /// Creates view def for runtime editor view. If bReadOnly all controls are created read-only. 
         /// </summary>
-        public static TorlafenViewDef CreateRuntimeViewDef(ITorlafenContext aCntx, IClassHandler clsHandler, TorlafenInstance anInst, bool bReadOnly = false)
+        public static AlfaViewDef CreateRuntimeViewDef(IAlfaContext aCntx, IClassHandler clsHandler, AlfaInstance anInst, bool bReadOnly = false)
         {
-            TorlafenViewDef aViewDef = new TorlafenViewDef();
+            AlfaViewDef aViewDef = new AlfaViewDef();
 
             aViewDef.Name = ConstObjectCreationSubViewName;
-            aViewDef.Type = TorlafenViewDef.Types.DATA;
+            aViewDef.Type = AlfaViewDef.Types.DATA;
 
             aViewDef.ViewPosition = ViewPositionType.CURRENT;
 
@@ -53,14 +53,14 @@ namespace PrideRen
             // image, which is already translated; if no image exists the caption stays unset.
             if (aCntx.IsInstanceNew(anInst.Reference))
             {
-                string stFormat = Tr.Translate(TorlafenUIControlTexts.CONTROLCAPTION_MAKE_NEW.GetDescription());
+                string stFormat = Tr.Translate(AlfaUIControlTexts.CONTROLCAPTION_MAKE_NEW.GetDescription());
                 aViewDef.Caption = string.Format(stFormat,
                     aCntx.ModelSource.GetClassAndStereotypeCaption(anInst.Reference, true));
             }
             else
             {
-                TorlafenRefImage refImage = aCntx.ModelSource.GetRefImage(anInst);
-                if (refImage != (TorlafenReference) null)
+                AlfaRefImage refImage = aCntx.ModelSource.GetRefImage(anInst);
+                if (refImage != (AlfaReference) null)
                 {
                     aViewDef.Caption =
                         refImage.Image; // No translation need here. Image is already a translated value!!!
@@ -89,16 +89,16 @@ namespace PrideRen
         }
         #endregion
 
-        private static void CreateControls(TorlafenViewDef aViewDef, ref int tabIndex, TorlafenInstance anInst, TorlafenModelSource ms, 
+        private static void CreateControls(AlfaViewDef aViewDef, ref int tabIndex, AlfaInstance anInst, AlfaModelSource ms, 
             bool bReadOnly)
         {
             var _valueFieldHelper = ms.ServiceProvider.GetRequiredService<ValueFieldFactoryHelper>();
             // Only the preview properties from the class settings become form fields, in their
             // listed order; names that do not match a property are skipped.
-            TorlafenStrArray showProps = new TorlafenStrArray(ms.Context.GetClassSettings(anInst.Reference).PreviewProperties, ",");
+            AlfaStrArray showProps = new AlfaStrArray(ms.Context.GetClassSettings(anInst.Reference).PreviewProperties, ",");
 
-            TorlafenPropertyArray mandatoryProps = new TorlafenPropertyArray();
-            TorlafenPropertyArray optionalProps = new TorlafenPropertyArray();
+            AlfaPropertyArray mandatoryProps = new AlfaPropertyArray();
+            AlfaPropertyArray optionalProps = new AlfaPropertyArray();
 
             for (int i = 0; i < InternalMandatoryProps.Count; i++)
             {
@@ -115,7 +115,7 @@ namespace PrideRen
             }
             for (int i = 0; i < showProps.Count; i++)
             {
-                TorlafenProperty prop = anInst.Class.GlobalProperties.Find(showProps[i]);
+                AlfaProperty prop = anInst.Class.GlobalProperties.Find(showProps[i]);
                 if (prop != null && !InternalMandatoryProps.Contains(prop.Name))
                 {
                     if (prop.Mandatory)
@@ -132,31 +132,31 @@ namespace PrideRen
 
             //Optional props group box
 
-            TorlafenControlDef gbOptional = null;
+            AlfaControlDef gbOptional = null;
             // The optional box is added first but gets TabIndex 1, so the mandatory box (TabIndex
             // 0) still takes focus first. A box is created only when it has fields.
             if (optionalProps.Count > 0)
             {
-                gbOptional = new TorlafenControlDef();
+                gbOptional = new AlfaControlDef();
                 gbOptional.Type = "GroupBox";
                 gbOptional.Name = "groupBoxOptional";
                 gbOptional.TabIndex = 1;
-                gbOptional.Caption = Tr.Translate(TorlafenUIControlTexts.CONTROL_OPTIONALPROPERTIES.GetDescription());
+                gbOptional.Caption = Tr.Translate(AlfaUIControlTexts.CONTROL_OPTIONALPROPERTIES.GetDescription());
 
                 SetControlDefTagObject(gbOptional);
 
                 aViewDef.Controls.Add(gbOptional);
             }
 
-            TorlafenControlDef gbMand = null;
+            AlfaControlDef gbMand = null;
             if (mandatoryProps.Count > 0)
             {
                 //Mandatory props group box
-                gbMand = new TorlafenControlDef();
+                gbMand = new AlfaControlDef();
                 gbMand.Type = "GroupBox";
                 gbMand.Name = "groupBoxMandatory";
                 gbMand.TabIndex = 0;
-                gbMand.Caption = Tr.Translate(TorlafenUIControlTexts.CONTROL_MANDATORYPROPERTIES.GetDescription());
+                gbMand.Caption = Tr.Translate(AlfaUIControlTexts.CONTROL_MANDATORYPROPERTIES.GetDescription());
 
                 SetControlDefTagObject(gbMand);
 
@@ -169,9 +169,9 @@ namespace PrideRen
 
             for (int i = 0; i < mandatoryProps.Count; i++) //mandatory props
             {
-                TorlafenProperty prop = mandatoryProps[i];
+                AlfaProperty prop = mandatoryProps[i];
 
-                TorlafenControlDef cDef = new TorlafenControlDef();
+                AlfaControlDef cDef = new AlfaControlDef();
                 // The tab index restarts at 0 in each group box because it is the child count
                 // before the control is added.
                 int ctrlTabIndex = gbMand.Controls.Count;
@@ -187,9 +187,9 @@ namespace PrideRen
 
             for (int i = 0; i < optionalProps.Count; i++) //optional props
             {
-                TorlafenProperty prop = optionalProps[i];
+                AlfaProperty prop = optionalProps[i];
 
-                TorlafenControlDef cDef = new TorlafenControlDef();
+                AlfaControlDef cDef = new AlfaControlDef();
                 int ctrlTabIndex = gbOptional.Controls.Count;
                 SetControlDef(ref cDef, anInst, prop, ref top, ctrHeight, ref ctrlTabIndex, ms, bReadOnly, _valueFieldHelper);
 
@@ -202,9 +202,9 @@ namespace PrideRen
         /// Stores a copy of the control definition as its TagObject. It must be called after all
         /// properties are set, because later changes are not reflected in the copy.
         /// </summary>
-        private static void SetControlDefTagObject(TorlafenControlDef aControlDef)
+        private static void SetControlDefTagObject(AlfaControlDef aControlDef)
         {
-            TorlafenControlDef cDef = new TorlafenControlDef();
+            AlfaControlDef cDef = new AlfaControlDef();
             XmlSerializableUtils.CopyTo(aControlDef, cDef);
 
             aControlDef.TagObject = cDef;
@@ -215,10 +215,10 @@ namespace PrideRen
         /// switched by value type. aTop advances by the control height plus 10, so rows fall at 0,
         /// 32, 64 and so on.
         /// </summary>
-        static void SetControlDef(ref TorlafenControlDef aControlDef, TorlafenInstance anInst, TorlafenProperty aProp, ref int aTop,
-            int width, ref int tabIndex, TorlafenModelSource ms, bool bReadOnly, ValueFieldFactoryHelper _valueFieldHelper)
+        static void SetControlDef(ref AlfaControlDef aControlDef, AlfaInstance anInst, AlfaProperty aProp, ref int aTop,
+            int width, ref int tabIndex, AlfaModelSource ms, bool bReadOnly, ValueFieldFactoryHelper _valueFieldHelper)
         {
-            TorlafenClass cls = anInst.Class;
+            AlfaClass cls = anInst.Class;
 
             aControlDef.PropertyName = aProp.Name;
             aControlDef.ValueType = aProp.Type;
@@ -233,56 +233,56 @@ namespace PrideRen
                 aControlDef.Presence = PropPresence.Mandatory;
             }
 
-            if (aProp.Type == TorlafenValueType.BOOLEAN)
+            if (aProp.Type == AlfaValueType.BOOLEAN)
             {
                 aControlDef.Type = "CheckBox";
             }
-            else if (aProp.Type == TorlafenValueType.TEXT) //Property type
+            else if (aProp.Type == AlfaValueType.TEXT) //Property type
             {
                 // A text property with enum info becomes a combo of the enum's native values. If
                 // the enum cannot be found, the field stays a plain edit.
                 if (!string.IsNullOrEmpty(aProp.EnumInfo))
                 {
-                    TorlafenStrArray strSet = new TorlafenStrArray();
-                    TorlafenEnum xEnum = ms.EnumManager.FindEnum(aProp.EnumInfo);
+                    AlfaStrArray strSet = new AlfaStrArray();
+                    AlfaEnum xEnum = ms.EnumManager.FindEnum(aProp.EnumInfo);
                     if (xEnum != null)
                     {
                         for (int i = 0; i < xEnum.Items.Count; i++)
                         {
-                            TorlafenEnumItem xEnumItem = xEnum.Items[i];
+                            AlfaEnumItem xEnumItem = xEnum.Items[i];
                             strSet.Add(xEnumItem.NativeValue);
                         }
                         aControlDef.Type = "ComboBox";
                         aControlDef.SubType = "StringEnum";
-                        aControlDef.ValueType = TorlafenValueType.TEXT;
+                        aControlDef.ValueType = AlfaValueType.TEXT;
                         aControlDef.Range = strSet.ToCommaString();
                         aControlDef.RangeValuesTranslatable = true;
                     }
                 }
                 else if (aProp.Name == "Status")
                 {
-                    TorlafenReleaseStatusManager releaseStatusMgr = new TorlafenReleaseStatusManager();
+                    AlfaReleaseStatusManager releaseStatusMgr = new AlfaReleaseStatusManager();
                     releaseStatusMgr.Init(ms);
-                    TorlafenStrArray strSet = releaseStatusMgr.GetObjectStatusSet(anInst.Reference);
+                    AlfaStrArray strSet = releaseStatusMgr.GetObjectStatusSet(anInst.Reference);
                     aControlDef.Type = "ComboBox";
                     aControlDef.SubType = "StringEnum";
-                    aControlDef.ValueType = TorlafenValueType.TEXT;
+                    aControlDef.ValueType = AlfaValueType.TEXT;
                     aControlDef.Range = strSet.ToCommaString();
                     aControlDef.RangeValuesTranslatable = true;
                 }
                 else if (aProp.Name == "ObjectState")
                 {
-                    TorlafenStrArray strSet = ObjectStateManager.GetStateNames(ms.Context);
+                    AlfaStrArray strSet = ObjectStateManager.GetStateNames(ms.Context);
                     aControlDef.Type = "ComboBox";
                     aControlDef.SubType = "StringEnum";
-                    aControlDef.ValueType = TorlafenValueType.TEXT;
+                    aControlDef.ValueType = AlfaValueType.TEXT;
                     aControlDef.Range = strSet.ToCommaString();
                     aControlDef.RangeValuesTranslatable = true;
                 }
                 else if (aProp.Name == "Icon")
                 {
-                    TorlafenStrArray strSet = new TorlafenStrArray();
-                    TorlafenIconArray icons = ms.IconManager.GetAllSmallIcons();
+                    AlfaStrArray strSet = new AlfaStrArray();
+                    AlfaIconArray icons = ms.IconManager.GetAllSmallIcons();
                     for (int i = 0; i < icons.Count; i++)
                     {
                         strSet.Add(icons[i].Name);
@@ -290,18 +290,18 @@ namespace PrideRen
 
                     aControlDef.Type = "ComboBox";
                     aControlDef.SubType = "StringEnum";
-                    aControlDef.ValueType = TorlafenValueType.TEXT;
+                    aControlDef.ValueType = AlfaValueType.TEXT;
                     aControlDef.Range = strSet.ToCommaString();
                     aControlDef.RangeValuesTranslatable = true;
                 }
                 else if (aProp.Name == "Color")
                 {
                     aControlDef.SubType = "Color";
-                    aControlDef.ValueType = TorlafenValueType.TEXT;
+                    aControlDef.ValueType = AlfaValueType.TEXT;
                 }
 
             }
-            else if (aProp.Type == TorlafenValueType.CMPREF) //Property type
+            else if (aProp.Type == AlfaValueType.CMPREF) //Property type
             {
                 aControlDef.Type = "EditSearch";
                 string selector = GetSelector(anInst.Reference, aProp, ms, _valueFieldHelper);
@@ -312,11 +312,11 @@ namespace PrideRen
                 {
                     aControlDef.ObjectSelector = "StandardSelector:" + RuntimeEditor_DynamicSelectorDefName;
 
-                    TorlafenMethod method = new TorlafenMethod("OnGetSelectorData", "OnGetControlData");
+                    AlfaMethod method = new AlfaMethod("OnGetSelectorData", "OnGetControlData");
                     aControlDef.Methods.Add(method);
                 }
             }
-            else if (aProp.Type == TorlafenValueType.MCMPREF) //Property type
+            else if (aProp.Type == AlfaValueType.MCMPREF) //Property type
             {
                 aControlDef.Type = "CheckedListBox";
                 aControlDef.CheckBoxStyle = CheckBoxStyle.CheckBox;
@@ -337,7 +337,7 @@ namespace PrideRen
 
                     for (int i = 0; i < aProp.TypeInfo.Count; i++)
                     {
-                        TorlafenClass aCls = ms.FindClassByName(aProp.TypeInfo[i]);
+                        AlfaClass aCls = ms.FindClassByName(aProp.TypeInfo[i]);
                         if (aCls == null)
                         {
                             continue;
@@ -345,12 +345,12 @@ namespace PrideRen
 
                         // Display columns default to "Name" unless the class settings give image
                         // properties.
-                        TorlafenStrArray imagePropNames = new TorlafenStrArray("Name", ",");
+                        AlfaStrArray imagePropNames = new AlfaStrArray("Name", ",");
 
-                        TorlafenClassSettings clsSett = ms.Context.GetClassSettings(aCls.Name);
+                        AlfaClassSettings clsSett = ms.Context.GetClassSettings(aCls.Name);
                         if (clsSett != null && !string.IsNullOrEmpty(clsSett.ImageProperties))
                         {
-                            imagePropNames = new TorlafenStrArray(clsSett.ImageProperties, ",");
+                            imagePropNames = new AlfaStrArray(clsSett.ImageProperties, ",");
                         }
 
                         string tmpProps = "";
@@ -361,7 +361,7 @@ namespace PrideRen
                             string propName = imagePropNames[j];
                             string colSpecifier = "";
 
-                            TorlafenProperty xProp = aCls.GlobalProperties.Find(propName);
+                            AlfaProperty xProp = aCls.GlobalProperties.Find(propName);
                             string tranColSpecifier = "";
                             // When instances are translated and the current culture is neither
                             // invariant nor the default, the localized column (suffix _LCID, e.g.
@@ -422,11 +422,11 @@ namespace PrideRen
                     aControlDef.Range = sqlExp;
                 }
             }
-            else if (aProp.Type == TorlafenValueType.MEMO) //Property type
+            else if (aProp.Type == AlfaValueType.MEMO) //Property type
             {
                 aControlDef.Type = "Memo";
             }
-            else if (aProp.Type == TorlafenValueType.PICTURE) //Property type
+            else if (aProp.Type == AlfaValueType.PICTURE) //Property type
             {
                 aControlDef.Type = "Picture";
             }
@@ -448,7 +448,7 @@ namespace PrideRen
             aTop = aTop + (aControlDef.Height + 10); //next position
         }
 
-        public static string GetSelector(TorlafenReference aRef, TorlafenProperty aProp, TorlafenModelSource ms,
+        public static string GetSelector(AlfaReference aRef, AlfaProperty aProp, AlfaModelSource ms,
             ValueFieldFactoryHelper _valueFieldHelper)
         {
             string selector = "";
@@ -461,7 +461,7 @@ namespace PrideRen
             }
 
             string clsName = ms.GetClassAndStereotypeName(aRef);
-            TorlafenClassSettings sett = ms.Context.GetClassSettings(clsName);
+            AlfaClassSettings sett = ms.Context.GetClassSettings(clsName);
 
             var helper = ms.ServiceProvider.GetRequiredService<PropertyRangeHelper>();
 

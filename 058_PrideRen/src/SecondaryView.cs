@@ -1,7 +1,7 @@
 using System;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -13,14 +13,14 @@ namespace PrideRen
     {
         public int AddToTop { get => addToTop; set => addToTop = value; }
 
-        private TorlafenView primaryView;
-        private TorlafenView view;
+        private AlfaView primaryView;
+        private AlfaView view;
         private SecondaryViewDef secViewDef;
         private int addToTop = 0;
-        private TorlafenModelSource ms;
+        private AlfaModelSource ms;
 
 
-        public SecondaryView(TorlafenView aPrimaryView, SecondaryViewDef aSecondaryViewDef)
+        public SecondaryView(AlfaView aPrimaryView, SecondaryViewDef aSecondaryViewDef)
         {
             primaryView = aPrimaryView;
             ms = aPrimaryView.ModelSource;
@@ -31,17 +31,17 @@ namespace PrideRen
         /// The secondary view travels in the button's Tag. This returns null when the tag is empty
         /// or holds another type.
         /// </summary>
-        public static SecondaryView GetFromButton(TorlafenButton aBtn)
+        public static SecondaryView GetFromButton(AlfaButton aBtn)
         {
             return aBtn.Tag as SecondaryView;
         }
 
-        public static void AssignToButton(TorlafenButton aBtn, SecondaryView aSecView)
+        public static void AssignToButton(AlfaButton aBtn, SecondaryView aSecView)
         {
             aBtn.Tag = aSecView;
         }
 
-        public TorlafenView PrimaryView
+        public AlfaView PrimaryView
         {
             get
             {
@@ -50,7 +50,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenView View
+        public AlfaView View
         {
             get
             {
@@ -87,21 +87,21 @@ namespace PrideRen
         /// Returns null when the definition or report is not found, or when the view type is
         /// neither Graphic nor Report.
         /// </summary>
-        public TorlafenView CreateView()
+        public AlfaView CreateView()
         {
             view = null;
 
             switch (secViewDef.ViewType)
             {
-                case QuanoLix.TorlafenViewType.Graphic:
+                case QuanoLix.AlfaViewType.Graphic:
 
-                    TorlafenViewDef viewDef = ms.ViewManager.GetGraphicViewDef(secViewDef.ViewName);
+                    AlfaViewDef viewDef = ms.ViewManager.GetGraphicViewDef(secViewDef.ViewName);
 
                     // CanShow throws for restricted or excluded views, so such a view raises
                     // TorlafenSolutionException instead of giving null.
                     if (viewDef != null && CanShow(viewDef))
                     {
-                        view = new TorlafenView(ms, viewDef, Id);
+                        view = new AlfaView(ms, viewDef, Id);
                         view.PrimaryView = primaryView;
                         // The primary's context is set before Init runs.
                         view.LocalVars.Set(primaryView.LocalVars);
@@ -114,18 +114,18 @@ namespace PrideRen
                         view.Init();
                     }
                     else
-                        new TorlafenSolutionException(string.Format(Tr.Translate("View {0} is not found."), secViewDef.ViewName));
+                        new AlfaSolutionException(string.Format(Tr.Translate("View {0} is not found."), secViewDef.ViewName));
                     
 
                     break;
 
-                case QuanoLix.TorlafenViewType.Report:
+                case QuanoLix.AlfaViewType.Report:
 
-                    TorlafenReport report = ms.ReportManager.GetReport(secViewDef.ViewName);
+                    AlfaReport report = ms.ReportManager.GetReport(secViewDef.ViewName);
 
                     if (report != null)
                     {
-                        view = new TorlafenView(ms, Id);
+                        view = new AlfaView(ms, Id);
                         view.PrimaryView = primaryView;
                         view.LocalVars.Set(primaryView.LocalVars);
 
@@ -136,12 +136,12 @@ namespace PrideRen
 
                         // The report is opened from a string id made of the report type prefix
                         // followed by the report reference.
-                        string report_id = PrideRen.TorlafenView.GetPrefixForViewName(TorlafenViewType.Report) + report.Reference;
+                        string report_id = PrideRen.AlfaView.GetPrefixForViewName(AlfaViewType.Report) + report.Reference;
 
                         view.CreateFromString(report_id);
                     }
                     else
-                        new TorlafenSolutionException(string.Format(Tr.Translate("Report {0} is not found."), secViewDef.ViewName));
+                        new AlfaSolutionException(string.Format(Tr.Translate("Report {0} is not found."), secViewDef.ViewName));
 
 
                     break;
@@ -160,15 +160,15 @@ namespace PrideRen
         /// <summary>
         /// Never returns false. It either returns true or throws TorlafenSolutionException.
         /// </summary>
-        private bool CanShow(TorlafenViewDef aViewDef)
+        private bool CanShow(AlfaViewDef aViewDef)
         {
             bool bShow = true;
 
-            if (TorlafenView.IsViewProfileRestricted(ms, aViewDef))
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Your current user profile does not permit navigating to the view {0}."), aViewDef.Name));
+            if (AlfaView.IsViewProfileRestricted(ms, aViewDef))
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Your current user profile does not permit navigating to the view {0}."), aViewDef.Name));
 
             if (ms.Solution.IsViewExcluded(aViewDef))
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Access to the view {0} is denied."), aViewDef.Name));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Access to the view {0} is denied."), aViewDef.Name));
 
             return bShow;
         }

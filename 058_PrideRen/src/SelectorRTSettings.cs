@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -13,7 +13,7 @@ namespace PrideRen
         /// -1 means no page has been recorded yet.
         /// </summary>
         internal int Page = -1;
-        internal TorlafenObjectArray ChildSettings = new TorlafenObjectArray();
+        internal AlfaObjectArray ChildSettings = new AlfaObjectArray();
 
         internal SelectorRTSettings()
         {

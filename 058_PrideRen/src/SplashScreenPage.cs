@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using System.Drawing;
-using TorlafenCore;
+using AlfaCore;
 using System.Globalization;
 
 namespace PrideRen
@@ -11,19 +11,19 @@ namespace PrideRen
     {
         public const string DefTableLayout = "6x8";
 
-        TorlafenControlDef table;
+        AlfaControlDef table;
         string caption = "";
         Size size = new Size(1,1);
 
         List<SplashScreenViewControl> controls = new List<SplashScreenViewControl>();
         List<SplashScreenViewControl> deletedControls = new List<SplashScreenViewControl>();
 
-        public SplashScreenPage(TorlafenPresentationSplashScreenBuilder aBuilder, TorlafenControlDef aDef) : base(aBuilder)
+        public SplashScreenPage(AlfaPresentationSplashScreenBuilder aBuilder, AlfaControlDef aDef) : base(aBuilder)
         {
             if (aDef.Type == "Page")
             {
                 caption = aDef.Caption;
-                table = (TorlafenControlDef)aDef.Controls[0];
+                table = (AlfaControlDef)aDef.Controls[0];
             }
             else { table = aDef; }
 
@@ -35,7 +35,7 @@ namespace PrideRen
             TableLayout = l;
             for(int iControl=0; iControl<table.Controls.Count; iControl++)
             {
-                TorlafenControlDef cDef = table.Controls[iControl];
+                AlfaControlDef cDef = table.Controls[iControl];
 
                 AddControl(cDef,null);
             }
@@ -58,19 +58,19 @@ namespace PrideRen
                 return ret;
             }
         }
-        public TorlafenControlDef Table
+        public AlfaControlDef Table
         { get { return table; } }
         public string TableLayout
         {
             set
             {
                 table.TableLayout = value;
-                Size s = TorlafenControlDef.ParseTableLayout(table.TableLayout);
+                Size s = AlfaControlDef.ParseTableLayout(table.TableLayout);
                 Size min = GetMinSize();
                 // The message gives the minimum as rows x columns, height first, matching the
                 // order the layout string is read in; e.g. controls reaching column 5 and row 3
                 // report "3x5".
-                if ((min.Width > s.Width) || (min.Height > s.Height)) { throw new TorlafenException(string.Format(Tr.Translate("The size minimum for the contents is {0}"), min.Height.ToString(CultureInfo.InvariantCulture) + "x" + min.Width.ToString(CultureInfo.InvariantCulture))); }
+                if ((min.Width > s.Width) || (min.Height > s.Height)) { throw new AlfaException(string.Format(Tr.Translate("The size minimum for the contents is {0}"), min.Height.ToString(CultureInfo.InvariantCulture) + "x" + min.Width.ToString(CultureInfo.InvariantCulture))); }
                 // The stored size changes only after the check passes, but table.TableLayout has
                 // already been overwritten, so a rejected value stays in the definition.
                 size = s;
@@ -105,7 +105,7 @@ namespace PrideRen
 
 
 
-        public SplashScreenViewControl AddControl(TorlafenControlDef aDef, AppBookMark aBmk = null)
+        public SplashScreenViewControl AddControl(AlfaControlDef aDef, AppBookMark aBmk = null)
         {
             SplashScreenViewControl ctrl = new SplashScreenViewControl(this,aDef,aBmk);
             controls.Add(ctrl);

@@ -1,20 +1,20 @@
 namespace PrideRen
 {
-	[TorlafenCore.TorlafenClass("TorlafenDesignTemplate")]
+	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class SplashScreenPageTemplate
 	{
-		[QuanoLix.TorlafenDMember("Caption", "Caption")]
+		[QuanoLix.AlfaDMember("Caption", "Caption")]
 		public bool caption;
 		/// <summary>
 		/// Shown as "Height x Width", the format ParseSizeString expects.
 		/// </summary>
-		[QuanoLix.TorlafenDMember("Table Layout (HxW)", "TableLayout")]
+		[QuanoLix.AlfaDMember("Table Layout (HxW)", "TableLayout")]
 		public bool tableLayout;
 	}
 
-	public class SplashScreenPageDescriptor : TorlafenObjDescriptor
+	public class SplashScreenPageDescriptor : AlfaObjDescriptor
 	{
-		public SplashScreenPageDescriptor(ITorlafenPropertyGrid aGrid, SplashScreenPage aPage) : base(aGrid, aPage, "Splash Screen Page", "PrideRen.SplashScreenPageTemplate,PrideRen")
+		public SplashScreenPageDescriptor(IAlfaPropertyGrid aGrid, SplashScreenPage aPage) : base(aGrid, aPage, "Splash Screen Page", "PrideRen.SplashScreenPageTemplate,PrideRen")
 		{
 		}
 	}

@@ -4,23 +4,23 @@ namespace PrideRen
 	/// Each field names a builder property that the property grid shows; the field values
 	/// themselves are not used.
 	/// </summary>
-	[TorlafenCore.TorlafenClass("TorlafenDesignTemplate")]
+	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class SplashScreenTemplate
 	{
-		[QuanoLix.TorlafenDMember("Caption", "CaptionStr", Description = "Splash Screen Caption")]
+		[QuanoLix.AlfaDMember("Caption", "CaptionStr", Description = "Splash Screen Caption")]
 		public bool caption;
-		[QuanoLix.TorlafenDMember("Active", "Used", Description = "Defines if the splash screen should be used as the home page.")]
+		[QuanoLix.AlfaDMember("Active", "Used", Description = "Defines if the splash screen should be used as the home page.")]
 		public bool used;
-		[QuanoLix.TorlafenDMember("Ignore Common Container Skin", "IgnoreCommonContainerSkin", Description = "Defines if the splash screen should ignore common container skin.")]
+		[QuanoLix.AlfaDMember("Ignore Common Container Skin", "IgnoreCommonContainerSkin", Description = "Defines if the splash screen should ignore common container skin.")]
 		public bool ignore;
 	}
 
-	public class SplashScreenDescriptor : TorlafenObjDescriptor
+	public class SplashScreenDescriptor : AlfaObjDescriptor
 	{
 		/// <summary>
 		/// The last argument is the type name of the template that lists the editable members.
 		/// </summary>
-		public SplashScreenDescriptor(ITorlafenPropertyGrid aGrid, TorlafenPresentationSplashScreenBuilder aBuilder) : base(aGrid, aBuilder, "Splash Screen", "PrideRen.SplashScreenTemplate,PrideRen")
+		public SplashScreenDescriptor(IAlfaPropertyGrid aGrid, AlfaPresentationSplashScreenBuilder aBuilder) : base(aGrid, aBuilder, "Splash Screen", "PrideRen.SplashScreenTemplate,PrideRen")
 		{
 		}
 	}

@@ -6,37 +6,37 @@ using System.ComponentModel;
 
 namespace PrideRen
 {
-	[TorlafenCore.TorlafenClass("TorlafenDesignTemplate")]
+	[AlfaCore.AlfaClass("AlfaDesignTemplate")]
 	public class SplashScreenViewCtrlTemplate
 	{
-		[QuanoLix.TorlafenDMember("Caption", "Caption")]
+		[QuanoLix.AlfaDMember("Caption", "Caption")]
 		public bool caption;
 		/// <summary>
 		/// Position and span are not typed in. They are chosen from the lists built in
 		/// GetMemberCollection below.
 		/// </summary>
-		[QuanoLix.TorlafenDMember("Left", "LeftStr", Group = "Position", IsEditable = false, HasConverter = true)]
+		[QuanoLix.AlfaDMember("Left", "LeftStr", Group = "Position", IsEditable = false, HasConverter = true)]
 		public bool left;
-		[QuanoLix.TorlafenDMember("Top", "TopStr", Group = "Position", IsEditable = false, HasConverter = true)]
+		[QuanoLix.AlfaDMember("Top", "TopStr", Group = "Position", IsEditable = false, HasConverter = true)]
 		public bool top;
-		[QuanoLix.TorlafenDMember("Column Span", "ColSpanStr", Group = "Dimensions", IsEditable = false, HasConverter = true)]
+		[QuanoLix.AlfaDMember("Column Span", "ColSpanStr", Group = "Dimensions", IsEditable = false, HasConverter = true)]
 		public bool colspan;
-		[QuanoLix.TorlafenDMember("Row Span", "RowSpanStr", Group = "Dimensions", IsEditable = false, HasConverter = true)]
+		[QuanoLix.AlfaDMember("Row Span", "RowSpanStr", Group = "Dimensions", IsEditable = false, HasConverter = true)]
 		public bool rowspan;
 	}
 
-	public class SplashScreenViewCtrlDescriptor : TorlafenObjDescriptor
+	public class SplashScreenViewCtrlDescriptor : AlfaObjDescriptor
 	{
 		private SplashScreenViewControl ctrl;
 		private SplashScreenPage page;
 
-		public SplashScreenViewCtrlDescriptor(ITorlafenPropertyGrid aGrid, SplashScreenViewControl aView) : base(aGrid, aView, "Splash Screen View", "PrideRen.SplashScreenViewCtrlTemplate,PrideRen")
+		public SplashScreenViewCtrlDescriptor(IAlfaPropertyGrid aGrid, SplashScreenViewControl aView) : base(aGrid, aView, "Splash Screen View", "PrideRen.SplashScreenViewCtrlTemplate,PrideRen")
 		{
 			ctrl = aView;
 			page = aView.Page;
 		}
 
-		public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+		public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
 		{
 			return base.ChangeMember(md, aVal);
 		}
@@ -44,7 +44,7 @@ namespace PrideRen
 		/// <summary>
 		/// Position and span members offer a drop-down list, and only its values are allowed.
 		/// </summary>
-		public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+		public override bool HasMemberCollection(AlfaMemberDescriptor md)
 		{
 			if (md.Name == "LeftStr" || md.Name == "TopStr" || md.Name == "ColSpanStr" || md.Name == "RowSpanStr")
 			{
@@ -53,7 +53,7 @@ namespace PrideRen
 			return base.HasMemberCollection(md);
 		}
 
-		public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+		public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
 		{
 			if (md.Name == "LeftStr" || md.Name == "TopStr" || md.Name == "ColSpanStr" || md.Name == "RowSpanStr")
 			{
@@ -62,12 +62,12 @@ namespace PrideRen
 			return base.IsMemberCollectionExclusive(md);
 		}
 
-		public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+		public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
 		{
 			System.ComponentModel.TypeConverter.StandardValuesCollection sVals = null;
 			if (md.Name == "LeftStr" || md.Name == "TopStr" || md.Name == "ColSpanStr" || md.Name == "RowSpanStr")
 			{
-				TorlafenIntArray vals = new TorlafenIntArray();
+				AlfaIntArray vals = new AlfaIntArray();
 				switch (md.Name)
 				{
 					// Lists the columns on the control's current row where it fits, leaving out

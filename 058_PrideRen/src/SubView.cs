@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.DataWorkbench;
 using System.Text.Json;
 using PrideRen.Infrastructure;
@@ -15,7 +15,7 @@ namespace PrideRen;
 /// </summary>
 public abstract class SubView
 {
-    public record ToolbarButton(TorlafenButton Button, ToolbarButtonPosition ButtonPosition);
+    public record ToolbarButton(AlfaButton Button, ToolbarButtonPosition ButtonPosition);
 
     public enum ToolbarButtonPosition
     {
@@ -25,8 +25,8 @@ public abstract class SubView
 
     public string Caption { get; set; }
 
-    protected TorlafenView view;
-    public TorlafenView View { get { return view; } }
+    protected AlfaView view;
+    public AlfaView View { get { return view; } }
 
     public Boundaries Boundary { get; set; }
 
@@ -66,7 +66,7 @@ public abstract class SubView
 
     public bool ResizeEnabled { get; set; }
 
-    public SubView(TorlafenView aView)
+    public SubView(AlfaView aView)
     {
         view = aView;
         view.HostingSubView = this;
@@ -75,12 +75,12 @@ public abstract class SubView
     /// <summary>
     /// Prefixes the view id, for example view "42" gives "_svp_42".
     /// </summary>
-    public static string GetModelId(TorlafenView aView)
+    public static string GetModelId(AlfaView aView)
     {
         return "_svp_" + aView.Id;
     }
 
-    public abstract void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm);
+    public abstract void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm);
 
     public abstract bool SplitOffViewFilters { get; protected set; }
 
@@ -95,7 +95,7 @@ public abstract class SubView
         view?.Dispose();
     }
 
-    public virtual TorlafenView ContentArealItemToUpdateOnSubmit()
+    public virtual AlfaView ContentArealItemToUpdateOnSubmit()
     {
         return null;
     }

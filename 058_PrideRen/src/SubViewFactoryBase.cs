@@ -1,4 +1,4 @@
-using static PrideRen.Infrastructure.TorlafenPresentationManagerAccessorExtensions;
+using static PrideRen.Infrastructure.AlfaPresentationManagerAccessorExtensions;
 
 namespace PrideRen;
 
@@ -9,12 +9,12 @@ namespace PrideRen;
 /// <typeparam name="T">The semantic object, the factory creates views for - for example TorlafenHtmlDoc for interactions with StructuredDocuments</typeparam>
 internal abstract class SubViewFactoryBase<T> : ISubViewFactory<T>
 {
-    protected readonly Infrastructure.ITorlafenPresentationManagerAccessor pmAccessor;
+    protected readonly Infrastructure.IAlfaPresentationManagerAccessor pmAccessor;
     /// <summary>
     /// Resolved through the accessor on every use rather than captured at construction.
     /// </summary>
-    protected TorlafenPresentationManager pm => pmAccessor.PresentationManager;
-    public SubViewFactoryBase(Infrastructure.ITorlafenPresentationManagerAccessor aPmAccessor)
+    protected AlfaPresentationManager pm => pmAccessor.PresentationManager;
+    public SubViewFactoryBase(Infrastructure.IAlfaPresentationManagerAccessor aPmAccessor)
     {
         pmAccessor = aPmAccessor;
     }

@@ -14,9 +14,9 @@ internal class SubViewsArray
         _subViews.Add(aSubView);
     }
 
-    internal TorlafenView GetSenderView(string aSenderId)
+    internal AlfaView GetSenderView(string aSenderId)
     {
-        TorlafenView r = null;
+        AlfaView r = null;
         SubView sv = GetSubView(aSenderId);
         if (sv != null)
         {
@@ -45,7 +45,7 @@ internal class SubViewsArray
         return _subViews.OfType<T>().FirstOrDefault();
     }
 
-    public void HandleEvent(PresentationEvent ev, TorlafenPresentationManager pm)
+    public void HandleEvent(PresentationEvent ev, AlfaPresentationManager pm)
     {
         // If no handler adds a response part, including for unknown senders or event types, an
         // empty response is added so the client always gets an answer.
@@ -77,12 +77,12 @@ internal class SubViewsArray
         sv.OnHide(ev);
     }
 
-    private void HandleControlSubmitEvent(PresentationEvent ev, TorlafenPresentationManager pm, SubView sv)
+    private void HandleControlSubmitEvent(PresentationEvent ev, AlfaPresentationManager pm, SubView sv)
     {
         sv.OnAfterSubmitView(ev, pm);
     }
 
-    public List<TorlafenView> GetAllViews(bool bExcludeViewFilters)
+    public List<AlfaView> GetAllViews(bool bExcludeViewFilters)
     {
         return
             _subViews.Where((s) => !bExcludeViewFilters || s is not ViewFilterSubView).Select((sv) => sv.View).Where((v) => v != null).Select((v) => v).ToList();

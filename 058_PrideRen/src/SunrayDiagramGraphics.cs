@@ -15,7 +15,7 @@ using static PrideRen.SunrayDiagramGraphics;
 
 namespace PrideRen
 {
-    public class SunrayDiagramGraphics: TorlafenPortfolioGraphics
+    public class SunrayDiagramGraphics: AlfaPortfolioGraphics
     {
         public const int SectorLineWidth = 1;
         public const int SubsectorLineWidth = 1;
@@ -717,7 +717,7 @@ namespace PrideRen
                 {
                     // The caption starts to the right of the marker, at half its size plus
                     // padding. The box is zero-sized because only the text position is used.
-                    float shift = item.Shape == TorlafenMilestoneShape.Icon && item.ItemIcon != null ? item.ItemIcon.width / 2f : ItemSize / 2f;
+                    float shift = item.Shape == AlfaMilestoneShape.Icon && item.ItemIcon != null ? item.ItemIcon.width / 2f : ItemSize / 2f;
 
                     shift += LabelPadding;
 
@@ -784,7 +784,7 @@ namespace PrideRen
 
 
 
-        public abstract class SunrayDiagramElement : TorlafenPortfolioItem
+        public abstract class SunrayDiagramElement : AlfaPortfolioItem
         {
             /// <summary>
             /// MinValue marks an unset value. Shells with it are dropped, and a sector counts as

@@ -20,16 +20,16 @@ namespace PrideRen
 
         DateTime start = DateTime.MinValue;
         DateTime end = DateTime.MinValue;
-        TorlafenGanttTimeUnit unit = TorlafenGanttTimeUnit.Day;
+        AlfaGanttTimeUnit unit = AlfaGanttTimeUnit.Day;
         SvgCalendarNodeArray nodes = new SvgCalendarNodeArray();
-        public SvgCalendar(DateTime aStart, DateTime anEnd, TorlafenGanttTimeUnit aUnit)
+        public SvgCalendar(DateTime aStart, DateTime anEnd, AlfaGanttTimeUnit aUnit)
         {
             start = aStart;
             end = anEnd;
             unit = aUnit;
             // For day units the range widens to whole months, so the month cells start on the 1st
             // and end on the last day.
-            if (aUnit == TorlafenGanttTimeUnit.Day)
+            if (aUnit == AlfaGanttTimeUnit.Day)
             {
                 start = new DateTime(start.Year, start.Month, 1);
                 end = new DateTime(end.Year, end.Month, DateTime.DaysInMonth(end.Year, end.Month));
@@ -39,7 +39,7 @@ namespace PrideRen
 
         public DateTime Start { get => start; set => start = value; }
         public DateTime End { get => end; set => end = value; }
-        public TorlafenGanttTimeUnit Unit { get => unit; }
+        public AlfaGanttTimeUnit Unit { get => unit; }
         public SvgCalendarNodeArray Nodes { get => nodes; }
 
         public void CreateNodes()
@@ -49,7 +49,7 @@ namespace PrideRen
             int yearEnd = end.Year;
             for (int yearIndex = yearBegin; yearIndex <= yearEnd; yearIndex++)
             {
-                SvgCalendarNode node = new SvgCalendarNode(yearIndex, TorlafenGanttTimeUnit.Year);
+                SvgCalendarNode node = new SvgCalendarNode(yearIndex, AlfaGanttTimeUnit.Year);
                 nodes.Add(node);
                 // DaysInMonth(year, 1) is 31, so the default start is 31 January, not 1 January.
                 // Only its month matters to CreateChildNodes.
@@ -61,7 +61,7 @@ namespace PrideRen
                     endDate = end;
                 // Months are taken from the clipped range, so the first and last years hold only
                 // the months in range.
-                node.CreateChildNodes(beginDate, endDate, TorlafenGanttTimeUnit.Month);
+                node.CreateChildNodes(beginDate, endDate, AlfaGanttTimeUnit.Month);
             }
             for (int i = 0; i < nodes.Count; i++)
             {

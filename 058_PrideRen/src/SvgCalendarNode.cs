@@ -13,9 +13,9 @@ namespace PrideRen
         int number;
         int length;
         SvgCalendarNodeArray nodes;
-        TorlafenGanttTimeUnit unit = TorlafenGanttTimeUnit.Year;
+        AlfaGanttTimeUnit unit = AlfaGanttTimeUnit.Year;
         Rectangle rect = Rectangle.Empty;
-        public SvgCalendarNode(int aNumber, TorlafenGanttTimeUnit aUnit)
+        public SvgCalendarNode(int aNumber, AlfaGanttTimeUnit aUnit)
         {
             number = aNumber;
             unit = aUnit;
@@ -23,7 +23,7 @@ namespace PrideRen
 
         public int Number { get => number; set => number = value; }
         public int Length { get => length; set => length = value; }
-        public TorlafenGanttTimeUnit Unit { get => unit; set => unit = value; }
+        public AlfaGanttTimeUnit Unit { get => unit; set => unit = value; }
         public SvgCalendarNodeArray Nodes { get => nodes; }
         public Rectangle Rect { get => rect; set => rect = value; }
 
@@ -31,27 +31,27 @@ namespace PrideRen
         /// Month children take the year from aStart, so aStart and anEnd must lie in the same year.
         /// The range runs from aStart.Month through anEnd.Month inclusive.
         /// </summary>
-        public void CreateChildNodes(DateTime aStart, DateTime anEnd, TorlafenGanttTimeUnit aUnit)
+        public void CreateChildNodes(DateTime aStart, DateTime anEnd, AlfaGanttTimeUnit aUnit)
         {
             nodes = new SvgCalendarNodeArray();
-            if (aUnit == TorlafenGanttTimeUnit.Day)
+            if (aUnit == AlfaGanttTimeUnit.Day)
             {
-                SvgCalendarNode node = new SvgCalendarNode(aStart.Month, TorlafenGanttTimeUnit.Day);
+                SvgCalendarNode node = new SvgCalendarNode(aStart.Month, AlfaGanttTimeUnit.Day);
                 nodes.Add(node);
                 node.length = DateTime.DaysInMonth(aStart.Year, aStart.Month);
             }
             else
-            if (aUnit == TorlafenGanttTimeUnit.Month)
+            if (aUnit == AlfaGanttTimeUnit.Month)
             {
                 int monthIndex = aStart.Month;
                 int monthEnd = anEnd.Month;
                 for (int i = monthIndex; i <= monthEnd; i++)
                 {
-                    SvgCalendarNode node = new SvgCalendarNode(i, TorlafenGanttTimeUnit.Month);
+                    SvgCalendarNode node = new SvgCalendarNode(i, AlfaGanttTimeUnit.Month);
                     nodes.Add(node);
                     DateTime beginMonthDate = new DateTime(aStart.Year, i, 1);
                     DateTime endMonthDate = new DateTime(aStart.Year, i, DateTime.DaysInMonth(beginMonthDate.Year, beginMonthDate.Month));
-                    node.CreateChildNodes(beginMonthDate, endMonthDate, TorlafenGanttTimeUnit.Day);
+                    node.CreateChildNodes(beginMonthDate, endMonthDate, AlfaGanttTimeUnit.Day);
                 }
             }
         }
@@ -64,12 +64,12 @@ namespace PrideRen
         {
             switch (unit)
             {
-                case TorlafenGanttTimeUnit.Day:
+                case AlfaGanttTimeUnit.Day:
                     {
                         rect = new Rectangle(0, 0, SvgCalendar.DaySize.Width * length, SvgCalendar.DaySize.Height);
                         break;
                     }
-                case TorlafenGanttTimeUnit.Month:
+                case AlfaGanttTimeUnit.Month:
                     {
                         int sumWidth = 0;
                         for (int monthIndex = 0; monthIndex < nodes.Count; monthIndex++)
@@ -80,7 +80,7 @@ namespace PrideRen
                         rect = new Rectangle(0, 0, sumWidth, SvgCalendar.DaySize.Height);
                         break;
                     }
-                case TorlafenGanttTimeUnit.Year:
+                case AlfaGanttTimeUnit.Year:
                     {
                         int sumWidth = 0;
                         for (int monthIndex = 0; monthIndex < nodes.Count; monthIndex++)

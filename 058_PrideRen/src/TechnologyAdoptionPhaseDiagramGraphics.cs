@@ -1,7 +1,7 @@
 using QuanoLix.Utilities;
 using QuanoLix;
 using QuanoLix.Imaging;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Drawing2D;
@@ -18,7 +18,7 @@ namespace PrideRen
     /// <summary>
     /// Технологический цикл адаптации. Графическое представление.
     /// </summary>
-    public class TechnologyAdoptionPhaseDiagramGraphics : TorlafenPortfolioGraphics
+    public class TechnologyAdoptionPhaseDiagramGraphics : AlfaPortfolioGraphics
     {
         #region Типы данных
 
@@ -43,7 +43,7 @@ namespace PrideRen
         /// <summary>
         /// Данные о точке на графике.
         /// </summary>
-        public class DiagramPoint : TorlafenPortfolioItem
+        public class DiagramPoint : AlfaPortfolioItem
         {
             public double Value
             {
@@ -76,7 +76,7 @@ namespace PrideRen
 
             public string LegendCaption { get; set; } = string.Empty;
 
-            public QuanoLix.TorlafenDPoint Center { get; set; } = QuanoLix.TorlafenDPoint.Empty;
+            public QuanoLix.AlfaDPoint Center { get; set; } = QuanoLix.AlfaDPoint.Empty;
 
             public TextLayoutInfo LabelLayout { get; set; }
         }
@@ -143,12 +143,12 @@ namespace PrideRen
             /// <summary>
             /// Точки, описывающие кривизну линии.
             /// </summary>
-            public IList<TorlafenDPoint> ControlPoints { get; set; } = new List<TorlafenDPoint>();
+            public IList<AlfaDPoint> ControlPoints { get; set; } = new List<AlfaDPoint>();
 
             /// <summary>
             /// Точки, описывающие кривизну линии, трансформированные во внутренние координаты.
             /// </summary>
-            public IList<TorlafenDPoint> ControlPointsTransposedToRender { get; set; } = new List<TorlafenDPoint>();
+            public IList<AlfaDPoint> ControlPointsTransposedToRender { get; set; } = new List<AlfaDPoint>();
 
             /// <summary>
             /// Цвет линии.
@@ -185,7 +185,7 @@ namespace PrideRen
             /// <summary>
             /// Стиль конечной точки осей графика(направление движения).
             /// </summary>
-            public TorlafenLinkArrowStyle EndingStyle { get; set; }
+            public AlfaLinkArrowStyle EndingStyle { get; set; }
 
             /// <summary>
             /// Подпись оси.
@@ -211,11 +211,11 @@ namespace PrideRen
         public static readonly Color DefaultLineColor = Color.Red;
 
         public const PortfolioItemShapeType DefaultPointShapeType = PortfolioItemShapeType.GeometricShape;
-        public const TorlafenMilestoneShape DefaultPointShape = TorlafenMilestoneShape.Circle;
+        public const AlfaMilestoneShape DefaultPointShape = AlfaMilestoneShape.Circle;
 
         public const int DefaultLabelPadding = 2;
 
-        private static readonly TorlafenDSize DefaultLegendSamleSize = new TorlafenDSize(50, 22);
+        private static readonly AlfaDSize DefaultLegendSamleSize = new AlfaDSize(50, 22);
 
 
         #endregion // Константы
@@ -305,14 +305,14 @@ namespace PrideRen
             using TemporaryCultureSwitcher cultureSwitcher = new TemporaryCultureSwitcher((CultureInfo)null);
 
             HtmlGenericControl svg = new HtmlGenericControl("svg");
-            TorlafenHtmlAttributesCollection svgAttributes = svg.Attributes;
+            AlfaHtmlAttributesCollection svgAttributes = svg.Attributes;
             svgAttributes["xmlns"] = "http://www.w3.org/2000/svg";
 
             const float frameLineWidth = 1;
 
             float allAps = frameLineWidth + frameLineWidth + aCurve.LineWidth;
 
-            TorlafenDSize svgSampleSize = new TorlafenDSize(DefaultLegendSamleSize);
+            AlfaDSize svgSampleSize = new AlfaDSize(DefaultLegendSamleSize);
             // One uniform scale that fits the whole chart into the 50x22 sample, leaving room for
             // the frame and the curve stroke on both sides.
             double svgAbsoluteWidth = Math.Min((svgSampleSize.Width - allAps) / Width, (svgSampleSize.Height - allAps) / Height);
@@ -323,7 +323,7 @@ namespace PrideRen
 
             //   debug render contour
             float frameLineOffset = frameLineWidth / 2;
-            TorlafenHtmlAttributesCollection debugRect = svg.CreateControl("rect").Attributes;
+            AlfaHtmlAttributesCollection debugRect = svg.CreateControl("rect").Attributes;
             debugRect["fill"] = "none";
             debugRect["stroke"] = "lightgray";
             debugRect["stroke-width"] = frameLineWidth.ToString();
@@ -332,19 +332,19 @@ namespace PrideRen
             debugRect["width"] = (renderWidth - frameLineWidth).ToString();
             debugRect["height"] = (renderHeight - frameLineWidth).ToString();
 
-            IList<TorlafenDPoint> curveControlPoints = LayoutCurve(aCurve.ControlPoints, new TorlafenDRect(0, 0, Width, Height));
+            IList<AlfaDPoint> curveControlPoints = LayoutCurve(aCurve.ControlPoints, new AlfaDRect(0, 0, Width, Height));
 
             HtmlGenericControl g = svg.CreateControl("g");
             // Integer division: an odd LineWidth offsets by its floor half.
             g.Attributes["transform"] = $"translate({frameLineWidth + aCurve.LineWidth / 2}, {frameLineWidth + aCurve.LineWidth / 2}) scale({svgAbsoluteWidth})";
 
-            TorlafenHtmlAttributesCollection pathAttributes = g.CreateControl("path").Attributes;
+            AlfaHtmlAttributesCollection pathAttributes = g.CreateControl("path").Attributes;
             pathAttributes["fill"] = "none";
-            pathAttributes["stroke"] = TorlafenColorTranslator.ToHtml(aCurve.LineColor);
+            pathAttributes["stroke"] = AlfaColorTranslator.ToHtml(aCurve.LineColor);
             // Stroke width is divided by the group scale so the drawn line keeps aCurve.LineWidth
             // pixels after scaling.
             pathAttributes["stroke-width"] = (aCurve.LineWidth / svgAbsoluteWidth).ToString();
-            pathAttributes["d"] = TorlafenBSplineManager.CreateCurvePathMarkup(curveControlPoints);
+            pathAttributes["d"] = AlfaBSplineManager.CreateCurvePathMarkup(curveControlPoints);
 
             return svg.GetOuterHtmlString();
         }
@@ -639,7 +639,7 @@ namespace PrideRen
 
         void LayoutCurves()
         {
-            TorlafenDRect renderBox = new TorlafenDRect(new TorlafenDPoint(_vertAxeAreaWidth, 0), new TorlafenDSize(_contentWidth, _contentHeight));
+            AlfaDRect renderBox = new AlfaDRect(new AlfaDPoint(_vertAxeAreaWidth, 0), new AlfaDSize(_contentWidth, _contentHeight));
 
             foreach (Curve curve in Curves)
             {
@@ -648,12 +648,12 @@ namespace PrideRen
         }
 
 
-        public static IList<TorlafenDPoint> LayoutCurve(IList<TorlafenDPoint> aCurveControlPoints, TorlafenDRect aBox)
+        public static IList<AlfaDPoint> LayoutCurve(IList<AlfaDPoint> aCurveControlPoints, AlfaDRect aBox)
         {
             // Range is read as [offset, width] in the curve's own coordinates. The same width
             // scales both axes, so control points are expected inside one square range that is
             // stretched to fill the box.
-            double[] renderRange = TorlafenBSplineManager.Range.ToArray();
+            double[] renderRange = AlfaBSplineManager.Range.ToArray();
 
             double renderRangeOffset = renderRange[0];
 
@@ -661,22 +661,22 @@ namespace PrideRen
             double scaleX = aBox.Width / renderRangeWidth;
             double scaleY = aBox.Height / renderRangeWidth;
 
-            TorlafenDPoint[] transformedRawCurvePoints = aCurveControlPoints.Select(
-                p => new TorlafenDPoint((p.X - renderRangeOffset) * scaleX + aBox.Left,
+            AlfaDPoint[] transformedRawCurvePoints = aCurveControlPoints.Select(
+                p => new AlfaDPoint((p.X - renderRangeOffset) * scaleX + aBox.Left,
                 (p.Y - renderRangeOffset) * scaleY + aBox.Top)).ToArray();
 
-            return TorlafenBSplineManager.ToBezierPoints(transformedRawCurvePoints);
+            return AlfaBSplineManager.ToBezierPoints(transformedRawCurvePoints);
         }
 
 
         void LayoutPoints(TextMeasuringInBox aTm)
         {
-            Dictionary<string, IList<TorlafenDPoint>> cDict = new Dictionary<string, IList<TorlafenDPoint>>();
+            Dictionary<string, IList<AlfaDPoint>> cDict = new Dictionary<string, IList<AlfaDPoint>>();
             foreach (Curve c in Curves)
             {
                 // cDict.Add throws on a duplicate ID. InitLayout keeps only the first curve per
                 // ID, so this relies on InitLayout having run first.
-                TorlafenDPoint[] fpts = c.ControlPointsTransposedToRender.Select(p => new TorlafenDPoint(p)).ToArray();
+                AlfaDPoint[] fpts = c.ControlPointsTransposedToRender.Select(p => new AlfaDPoint(p)).ToArray();
                 cDict.Add(c.ID, fpts);
             }
 
@@ -707,9 +707,9 @@ namespace PrideRen
                     // ending at 300 with Value 25 gives ptx = 0.25·200 + 300 - 200 = 150.
                     float ptx = (float)(pt.Value / 100.0 * shell.RenderWidth + shell.Boundary.X - shell.RenderWidth);
 
-                    IList<TorlafenDPoint> curvePoints = cDict[pt.CurveID];
+                    IList<AlfaDPoint> curvePoints = cDict[pt.CurveID];
 
-                    TorlafenDPoint[] cpi = null;
+                    AlfaDPoint[] cpi = null;
                     // Control points come from ToBezierPoints as chained cubic segments sharing
                     // end points, so each segment starts every third index. The first segment
                     // whose end X values enclose ptx is used; a ptx beyond the curve's X range
@@ -730,12 +730,12 @@ namespace PrideRen
                         double? yPos = AbscissaToOrdinate(ptx, cpi);
                         if (yPos != null)
                         {
-                            pt.Center = new TorlafenDPoint(ptx, (double)yPos);
+                            pt.Center = new AlfaDPoint(ptx, (double)yPos);
 
                             float dim = (pt.ShapeMaxDimensionPixels > 0) ? pt.ShapeMaxDimensionPixels : DefaultPointDimensionPixels;
                             // Icon shapes take their size from the icon width, overriding
                             // ShapeMaxDimensionPixels.
-                            if (pt.ShapeSource == TorlafenPortfolioItem.ItemShapeSource.Icon && pt.ItemIcon != null)
+                            if (pt.ShapeSource == AlfaPortfolioItem.ItemShapeSource.Icon && pt.ItemIcon != null)
                             {
                                 dim = pt.ItemIcon.width;
                             }
@@ -760,9 +760,9 @@ namespace PrideRen
 
             // Вспомогательная функция. Определяем ординату точки, принадлежащей кривой Безье, для заданной абсциссы.
             // Если кривая на заданной абсциссе не определена, возвращаем null.
-            double? AbscissaToOrdinate(double anAbscissa, TorlafenDPoint[] aControlPoints)
+            double? AbscissaToOrdinate(double anAbscissa, AlfaDPoint[] aControlPoints)
             {
-                TorlafenDPoint[] cvPts = aControlPoints;
+                AlfaDPoint[] cvPts = aControlPoints;
                 double x1 = cvPts[0].X;
                 double x2 = cvPts[1].X;
                 double x3 = cvPts[2].X;
@@ -776,7 +776,7 @@ namespace PrideRen
 
                 // Every real root returned is tried, including any outside 0..1; an empty result
                 // means the segment never reaches this abscissa and the point gets no position.
-                double[] tn = TorlafenPolynominalEquations.CubicRoots(x4, x3t, x2t, xdt);
+                double[] tn = AlfaPolynominalEquations.CubicRoots(x4, x3t, x2t, xdt);
                 if (!tn.Any())
                 {
                     return null;

@@ -1,7 +1,7 @@
 using QuanoLix;
 using QuanoLix.TextMeasuring;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.BusinessGraphicsConverters;
 using PrideRen.Html;
 using PrideRen.PortfolioElements;
@@ -21,16 +21,16 @@ namespace PrideRen;
 /// </summary>
 public class TechnologyAdoptionPhaseDiagramGraphicsConverter
 {
-	private readonly TorlafenPresentationBusinessGraphics _bg;
+	private readonly AlfaPresentationBusinessGraphics _bg;
 	private readonly TechnologyAdoptionPhaseDiagramGraphics _gr;
 	private readonly string _clipID;
 	private readonly string _textAnchor;
 	private HtmlGenericControl _defs;
-	private IDictionary<Tuple<TorlafenLinkArrowStyle, Color>, Tuple<string, double>> _markers;
+	private IDictionary<Tuple<AlfaLinkArrowStyle, Color>, Tuple<string, double>> _markers;
 	private Action<SVGImageCreatingEventArgs> _onCreatingImage;
 	private SVGImageElementProducer _imageProducer;
 
-	public TechnologyAdoptionPhaseDiagramGraphicsConverter(TorlafenPresentationBusinessGraphics anObject, string aClipID, Action<SVGImageCreatingEventArgs> anOnCreatingImage = null)
+	public TechnologyAdoptionPhaseDiagramGraphicsConverter(AlfaPresentationBusinessGraphics anObject, string aClipID, Action<SVGImageCreatingEventArgs> anOnCreatingImage = null)
 	{
 		_bg = anObject;
 		_clipID = aClipID;
@@ -50,7 +50,7 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
             float width = aSize.Width;
             float height = aSize.Height;
 
-            TorlafenHtmlAttributesCollection attr = svg.Attributes;
+            AlfaHtmlAttributesCollection attr = svg.Attributes;
             attr["width"] = width.ToString();
             attr["height"] = height.ToString();
 
@@ -82,13 +82,13 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
     /// </summary>
     private void CreateDefs(HtmlGenericControl aSvg)
     {
-        Dictionary<Tuple<TorlafenLinkArrowStyle, Color>, Tuple<string, double>> defs = new();
+        Dictionary<Tuple<AlfaLinkArrowStyle, Color>, Tuple<string, double>> defs = new();
         HtmlGenericControl defsCtrl = aSvg.CreateControl("defs");
         _defs = defsCtrl;
 
         HtmlGenericControl clip = defsCtrl.CreateControl("clipPath");
         clip.ID = _clipID;
-        TorlafenHtmlAttributesCollection clipPath = clip.CreateControl("rect").Attributes;
+        AlfaHtmlAttributesCollection clipPath = clip.CreateControl("rect").Attributes;
         clipPath["x"] = _gr.VerticalAxeAreaWidth.ToString();
         clipPath["y"] = "0";
         clipPath["width"] = _gr.ContentWidth.ToString();
@@ -99,12 +99,12 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
         // in CreateAxeLineMarkup.
         void createMarkerDef(TechnologyAdoptionPhaseDiagramGraphics.Axe axe)
         {
-            if (axe.EndingStyle == TorlafenLinkArrowStyle.None || axe.LineWidth <= 0 || axe.LineColor == Color.Empty)
+            if (axe.EndingStyle == AlfaLinkArrowStyle.None || axe.LineWidth <= 0 || axe.LineColor == Color.Empty)
             {
                 return;
             }
 
-            Tuple<TorlafenLinkArrowStyle, Color> markerKey = Tuple.Create(axe.EndingStyle, axe.LineColor);
+            Tuple<AlfaLinkArrowStyle, Color> markerKey = Tuple.Create(axe.EndingStyle, axe.LineColor);
             // Both axes often share style and colour; reusing the key keeps a single marker
             // definition.
             if (defs.ContainsKey(markerKey))
@@ -134,12 +134,12 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
         if (_gr.BackgroundColor != Color.Empty)
         {
             HtmlGenericControl bgr = aParent.CreateControl("rect");
-            TorlafenHtmlAttributesCollection bgrAttr = bgr.Attributes;
+            AlfaHtmlAttributesCollection bgrAttr = bgr.Attributes;
             bgrAttr["x"] = "0";
             bgrAttr["y"] = "0";
             bgrAttr["width"] = _gr.ContentWidth.ToString();
             bgrAttr["height"] = _gr.ContentHeight.ToString();
-            bgrAttr["fill"] = TorlafenColorTranslator.ToHtml(_gr.BackgroundColor);
+            bgrAttr["fill"] = AlfaColorTranslator.ToHtml(_gr.BackgroundColor);
             bgrAttr["stroke"] = "none";
             bgrAttr["stroke-width"] = "0";
         }
@@ -162,12 +162,12 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
         {
             HtmlGenericControl g = aParent.CreateControl("g");
             HtmlGenericControl rect = g.CreateControl("rect");
-            TorlafenHtmlAttributesCollection attributes = rect.Attributes;
+            AlfaHtmlAttributesCollection attributes = rect.Attributes;
             attributes["x"] = item.Boundary.X.ToString();
             attributes["y"] = item.Boundary.Y.ToString();
             attributes["width"] = _gr.ContentWidth.ToString();
             attributes["height"] = item.RenderWidth.ToString();
-            attributes["fill"] = TorlafenColorTranslator.ToHtml(item.BackgroundColor);
+            attributes["fill"] = AlfaColorTranslator.ToHtml(item.BackgroundColor);
             attributes["stroke"] = "none";
             attributes["stroke-width"] = "0";
         }
@@ -179,14 +179,14 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
         {
             HtmlGenericControl g = aParent.CreateControl("g");
             HtmlGenericControl rect = g.CreateControl("rect");
-            TorlafenHtmlAttributesCollection attributes = rect.Attributes;
+            AlfaHtmlAttributesCollection attributes = rect.Attributes;
             // Boundary.X is the right edge of a vertical band, so the rectangle starts RenderWidth
             // to its left.
             attributes["x"] = (item.Boundary.X - item.RenderWidth).ToString();
             attributes["y"] = "0";
             attributes["width"] = item.RenderWidth.ToString();
             attributes["height"] = _gr.ContentHeight.ToString();
-            attributes["fill"] = TorlafenColorTranslator.ToHtml(item.BackgroundColor);
+            attributes["fill"] = AlfaColorTranslator.ToHtml(item.BackgroundColor);
             attributes["stroke"] = "none";
             attributes["stroke-width"] = "0";
         }
@@ -232,11 +232,11 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
             return;
         }
 
-        TorlafenHtmlAttributesCollection lineAttrs = aParent.CreateControl("line").Attributes;
+        AlfaHtmlAttributesCollection lineAttrs = aParent.CreateControl("line").Attributes;
         double markerWidthGap = 0;
         // The line is shortened by the marker ratio times the stroke width so the arrow tip ends
         // at AxeLineEnd; e.g. ratio 3 and width 2 pull x2 back by 6.
-        if (anAxe.EndingStyle != TorlafenLinkArrowStyle.None &&
+        if (anAxe.EndingStyle != AlfaLinkArrowStyle.None &&
             _markers.TryGetValue(Tuple.Create(anAxe.EndingStyle, anAxe.LineColor), out Tuple<string, double> pair))
         {
             markerWidthGap = pair.Item2 * anAxe.LineWidth;
@@ -249,7 +249,7 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
         // way and then rotated.
         lineAttrs["x2"] = ((anAxe.AxeLineEnd.X) - markerWidthGap).ToString();
         lineAttrs["y2"] = anAxe.AxeLineEnd.Y.ToString();
-        lineAttrs["stroke"] = TorlafenColorTranslator.ToHtml(anAxe.LineColor);
+        lineAttrs["stroke"] = AlfaColorTranslator.ToHtml(anAxe.LineColor);
         lineAttrs["stroke-width"] = anAxe.LineWidth.ToString();
     }
 
@@ -262,12 +262,12 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
         }
 
         HtmlGenericControl text = aParent.CreateControl("text");
-        TorlafenHtmlAttributesCollection attributes = text.Attributes;
+        AlfaHtmlAttributesCollection attributes = text.Attributes;
         // An empty colour falls back to the diagram foreground colour.
-        attributes["fill"] = (aColor != Color.Empty ? TorlafenColorTranslator.ToHtml(aColor) : TorlafenColorTranslator.ToHtml(_gr.ForegroundColor));
+        attributes["fill"] = (aColor != Color.Empty ? AlfaColorTranslator.ToHtml(aColor) : AlfaColorTranslator.ToHtml(_gr.ForegroundColor));
         attributes["stroke"] = "none";
 
-        TorlafenCssStylesCollection style = text.Style;
+        AlfaCssStylesCollection style = text.Style;
         style["font-size"] = aTextAttr.Size.ToString() + "px";
         style["font-family"] = aTextAttr.Name;
         if (aTextAttr.Italic)
@@ -282,7 +282,7 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
         foreach (StringRectangleObject item in aTextLayoutInfo.LabelLayout)
         {
             HtmlGenericControl span = text.CreateControl("tspan");
-            TorlafenHtmlAttributesCollection runAttr = span.Attributes;
+            AlfaHtmlAttributesCollection runAttr = span.Attributes;
             RectangleF runRect = item.Rectangle;
             runAttr["x"] = runRect.X.ToString();
             runAttr["y"] = runRect.Y.ToString();
@@ -298,14 +298,14 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
         {
             HtmlGenericControl g = aParent.CreateControl("g");
             HtmlGenericControl line = g.CreateControl("line");
-            TorlafenHtmlAttributesCollection attributes = line.Attributes;
+            AlfaHtmlAttributesCollection attributes = line.Attributes;
             attributes["x1"] = item.Boundary.X.ToString();
             attributes["y1"] = item.Boundary.Y.ToString();
             // Horizontal band lines run to the full diagram width, past the content width used for
             // the band fills.
             attributes["x2"] = _gr.Width.ToString();
             attributes["y2"] = item.Boundary.Y.ToString();
-            attributes["stroke"] = TorlafenColorTranslator.ToHtml(item.LineColor);
+            attributes["stroke"] = AlfaColorTranslator.ToHtml(item.LineColor);
             attributes["stroke-width"] = item.LineWidth.ToString();
             if (item.LineStyle != DashStyle.Solid)
             {
@@ -320,13 +320,13 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
         {
             HtmlGenericControl g = aParent.CreateControl("g");
             HtmlGenericControl line = g.CreateControl("line");
-            TorlafenHtmlAttributesCollection attributes = line.Attributes;
+            AlfaHtmlAttributesCollection attributes = line.Attributes;
             attributes["x1"] = item.Boundary.X.ToString();
             attributes["y1"] = item.Boundary.Y.ToString();
             attributes["x2"] = item.Boundary.X.ToString();
             // Vertical band lines run from the band boundary up to the top edge.
             attributes["y2"] = "0";
-            attributes["stroke"] = TorlafenColorTranslator.ToHtml(item.LineColor);
+            attributes["stroke"] = AlfaColorTranslator.ToHtml(item.LineColor);
             attributes["stroke-width"] = item.LineWidth.ToString();
             if (item.LineStyle != DashStyle.Solid)
             {
@@ -361,13 +361,13 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
         // spline overshoot stays within bounds.
         foreach (TechnologyAdoptionPhaseDiagramGraphics.Curve item in _gr.Curves.Where(cu => cu.LineWidth > 0 && cu.LineColor != Color.Empty))
         {
-            IList<TorlafenDPoint> source = item.ControlPointsTransposedToRender;
+            IList<AlfaDPoint> source = item.ControlPointsTransposedToRender;
             HtmlGenericControl curve = aParent.CreateControl("path");
-            TorlafenHtmlAttributesCollection attributes = curve.Attributes;
+            AlfaHtmlAttributesCollection attributes = curve.Attributes;
             attributes["fill"] = "none";
-            attributes["stroke"] = TorlafenColorTranslator.ToHtml(item.LineColor);
+            attributes["stroke"] = AlfaColorTranslator.ToHtml(item.LineColor);
             attributes["stroke-width"] = item.LineWidth.ToString();
-            attributes["d"] = TorlafenBSplineManager.CreateCurvePathMarkup(source);
+            attributes["d"] = AlfaBSplineManager.CreateCurvePathMarkup(source);
             attributes["clip-path"] = "url(#" + _clipID + ")";
         }
     }
@@ -376,7 +376,7 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
     {
         PortfolioItemShapeFactory shapeFactory = new();
         // Points without a computed centre are not drawn.
-        foreach (TechnologyAdoptionPhaseDiagramGraphics.DiagramPoint item in _gr.Points.Where(pt => pt.Center != TorlafenDPoint.Empty))
+        foreach (TechnologyAdoptionPhaseDiagramGraphics.DiagramPoint item in _gr.Points.Where(pt => pt.Center != AlfaDPoint.Empty))
         {
             // The outer group holds the label; the inner group holds the tooltip, shape and
             // drill-down attributes, so only the marker itself is interactive.
@@ -386,16 +386,16 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
 
             // The shape factory receives a radius, so the maximum dimension is halved.
             PortfolioItemShape shape = shapeFactory.CreateShape(item.Shape, item.Center, item.ShapeMaxDimensionPixels / 2d, item.ItemIcon);
-            if (item.Shape != TorlafenMilestoneShape.Icon)
+            if (item.Shape != AlfaMilestoneShape.Icon)
             {
-                TorlafenHtmlAttributesCollection s = shape.GenerateSvgMarkup(ifrm).Attributes;
+                AlfaHtmlAttributesCollection s = shape.GenerateSvgMarkup(ifrm).Attributes;
                 if (item.BackgroundColor != Color.Empty)
                 {
-                    s["fill"] = TorlafenColorTranslator.ToHtml(item.BackgroundColor);
+                    s["fill"] = AlfaColorTranslator.ToHtml(item.BackgroundColor);
                 }
                 if (item.BorderColor != Color.Empty)
                 {
-                    s["stroke"] = TorlafenColorTranslator.ToHtml(item.BorderColor);
+                    s["stroke"] = AlfaColorTranslator.ToHtml(item.BorderColor);
                     s["stroke-width"] = 1.ToString();
                 }
             }
@@ -414,13 +414,13 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
                 if (item.TextBorderColor != Color.Empty)
                 {
                     RectangleF labelBox = item.LabelLayout.LabelBox;
-                    TorlafenHtmlAttributesCollection attributes = parent.CreateControl("rect").Attributes;
+                    AlfaHtmlAttributesCollection attributes = parent.CreateControl("rect").Attributes;
                     attributes["x"] = labelBox.X.ToString();
                     attributes["y"] = labelBox.Y.ToString();
                     attributes["width"] = labelBox.Width.ToString();
                     attributes["height"] = labelBox.Height.ToString();
                     attributes["fill"] = "none";
-                    attributes["stroke"] = TorlafenColorTranslator.ToHtml(item.TextBorderColor);
+                    attributes["stroke"] = AlfaColorTranslator.ToHtml(item.TextBorderColor);
                     attributes["stroke-width"] = 1.ToString();
                 }
 
@@ -469,7 +469,7 @@ public class TechnologyAdoptionPhaseDiagramGraphicsConverter
 
         if (aRefContext.HasContent())
         {
-            TorlafenStrArray refContext = new(aRefContext, ':');
+            AlfaStrArray refContext = new(aRefContext, ':');
             if (refContext.Count > 0)
             {
                 aGroup.Attributes["refcntx"] = refContext[0];

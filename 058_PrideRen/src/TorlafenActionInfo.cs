@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix ;
-using TorlafenCore ;
+using AlfaCore ;
 
 namespace PrideRen
 {
@@ -14,13 +14,13 @@ namespace PrideRen
 
   #region TorlafenActionDropInfo class
   //====================================================================
-  public class TorlafenActionDropInfo
+  public class AlfaActionDropInfo
   {
     private int iRow = -1;
     private int iCol = -1;
     private int itemIndex = -1;
     private bool bCopy;
-    private TorlafenReference reference = TorlafenReference.Empty;
+    private AlfaReference reference = AlfaReference.Empty;
 
     /// <summary>
     /// Holds the id of a row that should be moved into another row.
@@ -37,7 +37,7 @@ namespace PrideRen
     /// <summary>
     /// Copies every field, so the two instances share the same Reference value.
     /// </summary>
-    public TorlafenActionDropInfo ( TorlafenActionDropInfo anInfo)
+    public AlfaActionDropInfo ( AlfaActionDropInfo anInfo)
     {
       iRow = anInfo.iRow;
       iCol = anInfo.iCol;
@@ -49,7 +49,7 @@ namespace PrideRen
       this.IsDroppedInside = anInfo.IsDroppedInside;
     }
 
-    public TorlafenActionDropInfo ( int aRow, int aCol, int anIndex, bool aCopy)
+    public AlfaActionDropInfo ( int aRow, int aCol, int anIndex, bool aCopy)
     {
       iRow = aRow;
       iCol = aCol;
@@ -77,7 +77,7 @@ namespace PrideRen
       get { return bCopy; }
       set { bCopy = value; }
     }
-    public TorlafenReference Reference
+    public AlfaReference Reference
     {
       get { return reference; }
       set { reference = value; }
@@ -86,10 +86,10 @@ namespace PrideRen
   #endregion
 
   //====================================================================
-  public class TorlafenActionInfo
+  public class AlfaActionInfo
   {
     public AreaToRescanType AreaToRescan { get; set; } = AreaToRescanType.WholeContentArea;
-    public TorlafenRefArray RescanIndicatorsForObjects { get; set; } = new TorlafenRefArray();
+    public AlfaRefArray RescanIndicatorsForObjects { get; set; } = new AlfaRefArray();
     private string name = "";
     private string className = "";
     private ButtonOperation operation;
@@ -97,8 +97,8 @@ namespace PrideRen
     private string view = "";
     private string viewCaption = "";
     private string parameters = "";
-    private TorlafenReference reference = TorlafenReference.Empty;
-    private TorlafenButton button;
+    private AlfaReference reference = AlfaReference.Empty;
+    private AlfaButton button;
     private int iRow = -1;
     private int iCol = -1;
     private int itemIndex = -1;
@@ -106,7 +106,7 @@ namespace PrideRen
     private object tag;
     private string message = "";
     private object argument;
-    private TorlafenInstance instance;
+    private AlfaInstance instance;
     private AppViewMode viewMode;
     private bool bShowSelector;
     private bool bAfterEdit;
@@ -116,24 +116,24 @@ namespace PrideRen
     /// Fields created here are never null unless a setter replaces them; SelectorInfo and
     /// RefImageBlock setters can assign null.
     /// </summary>
-    private TorlafenSelectorInfo selectorInfo = new TorlafenSelectorInfo();
+    private AlfaSelectorInfo selectorInfo = new AlfaSelectorInfo();
     private string resultFile = "";
-    public TorlafenStrArray ResultFiles { get; set; } = new TorlafenStrArray();
+    public AlfaStrArray ResultFiles { get; set; } = new AlfaStrArray();
     private bool bSaveSettings;
-    private TorlafenRefArray refBlock = new TorlafenRefArray();
-    private TorlafenRefImageArray refImageBlock = new TorlafenRefImageArray();
+    private AlfaRefArray refBlock = new AlfaRefArray();
+    private AlfaRefImageArray refImageBlock = new AlfaRefImageArray();
     private string javaScript = "";
     private string jsResult = "";
     private string exportString = "";
-    private TorlafenWorkflowInfo wfInfo;
-    private TorlafenLocalVars localVars = new TorlafenLocalVars();
+    private AlfaWorkflowInfo wfInfo;
+    private AlfaLocalVars localVars = new AlfaLocalVars();
     private bool bRescanAfterExecution = true;
     public bool DisableInteraction { get; set; }
     private bool bRescanGUIAfterExecution;
-    private TorlafenNameValueCollection values;
-    private TorlafenDataSet dataSet;
+    private AlfaNameValueCollection values;
+    private AlfaDataSet dataSet;
     private int leadLanguage = Int32.MinValue;
-    internal TorlafenViewDef ViewDef;
+    internal AlfaViewDef ViewDef;
 
     public bool ExecuteOnAfterEdit { get; set; } = true;
 
@@ -150,13 +150,13 @@ namespace PrideRen
     public System.Collections.Generic.ICollection<int> AdditionalRowIdsToApplyTo { get; set; }
     public bool RescanIndicators { get; set; }
     private bool bOnBeforeEdit = true;
-    public TorlafenReference SelectedBookmark { get; set; } = null;
+    public AlfaReference SelectedBookmark { get; set; } = null;
 
-    public TorlafenActionInfo ()
+    public AlfaActionInfo ()
     {
     }
 
-    public TorlafenActionInfo ( string aName, ButtonOperation anOperation)
+    public AlfaActionInfo ( string aName, ButtonOperation anOperation)
     {
       operation = anOperation;
       name = aName;
@@ -165,7 +165,7 @@ namespace PrideRen
     /// <summary>
     /// A button without a View never opens an edit afterwards, whatever its EditAfterCreate says.
     /// </summary>
-    public TorlafenActionInfo ( TorlafenButton aBtn)
+    public AlfaActionInfo ( AlfaButton aBtn)
     {
       button = aBtn;
       name = aBtn.Name;
@@ -186,7 +186,7 @@ namespace PrideRen
     /// Unlike the constructor, an empty View does not clear AfterEdit here. Other action state such
     /// as Reference and Row is kept.
     /// </summary>
-    public void SetButton ( TorlafenButton aBtn)
+    public void SetButton ( AlfaButton aBtn)
     {
       button = aBtn;
       name = aBtn.Name;
@@ -206,7 +206,7 @@ namespace PrideRen
     /// take the contents through Set. selectorInfo, values, dataSet, instance and button are shared
     /// with the source, and workflow info is copied with its own constructor.
     /// </summary>
-    public TorlafenActionInfo ( TorlafenActionInfo anInfo)
+    public AlfaActionInfo ( AlfaActionInfo anInfo)
     {
       name = anInfo.Name;
       className = anInfo.className;
@@ -237,7 +237,7 @@ namespace PrideRen
       bPostNavigation = anInfo.bPostNavigation;
       if ( anInfo.wfInfo != null)
       {
-        this.wfInfo = new TorlafenWorkflowInfo( anInfo.wfInfo);
+        this.wfInfo = new AlfaWorkflowInfo( anInfo.wfInfo);
       }
       this.localVars.Set( anInfo.localVars);
       this.bRescanAfterExecution = anInfo.bRescanAfterExecution;
@@ -256,7 +256,7 @@ namespace PrideRen
     /// </summary>
     public string ModuleFileExt { get; set; }
 
-    public TorlafenNameValueCollection Values {
+    public AlfaNameValueCollection Values {
       get { return values; }
       set { values = value; }
     }
@@ -266,12 +266,12 @@ namespace PrideRen
       set { leadLanguage = value; }
     }
 
-    public TorlafenDataSet DataSet {
+    public AlfaDataSet DataSet {
       get { return dataSet; }
       set { dataSet = value; }
     }
 
-    public TorlafenWorkflowInfo WorkflowInfo
+    public AlfaWorkflowInfo WorkflowInfo
     {
       get { return wfInfo; }
       set { wfInfo= value; }
@@ -282,7 +282,7 @@ namespace PrideRen
       set { className= value; }
     }
 
-    public TorlafenButton Button
+    public AlfaButton Button
     {
       get{ return button;}
       set{ button = value;}
@@ -349,7 +349,7 @@ namespace PrideRen
       set{ viewMode = value;}
     }
 
-    public TorlafenSelectorInfo SelectorInfo
+    public AlfaSelectorInfo SelectorInfo
     {
       get{ return selectorInfo;}
       set{ selectorInfo = value;}
@@ -424,7 +424,7 @@ namespace PrideRen
     /// Setting a reference drops any cached instance, so a later Instance read cannot return an
     /// object for the previous reference.
     /// </summary>
-    public TorlafenReference Reference 
+    public AlfaReference Reference 
     {
       get{ return reference;}
       set
@@ -438,18 +438,18 @@ namespace PrideRen
     /// Takes the contents of the given array, and clears both the single reference and the
     /// instance, so a block and a single target are never held together.
     /// </summary>
-    public TorlafenRefArray RefBlock
+    public AlfaRefArray RefBlock
     {
       get { return refBlock; }
       set
       {
         refBlock.Set( value);
-        this.reference = TorlafenReference.Empty;
+        this.reference = AlfaReference.Empty;
         instance = null;
       }
     }
 
-    public TorlafenRefImageArray RefImageBlock
+    public AlfaRefImageArray RefImageBlock
     {
       get { return refImageBlock; }
       set { refImageBlock = value; }
@@ -499,14 +499,14 @@ namespace PrideRen
     /// Keeps Reference in step with the instance: null gives TorlafenReference.Empty, otherwise the
     /// instance's own reference.
     /// </summary>
-    public TorlafenInstance Instance
+    public AlfaInstance Instance
     {
       get { return instance; }
       set
       {
         instance = value;
         if (instance == null)
-          reference = TorlafenReference.Empty;
+          reference = AlfaReference.Empty;
         else
           reference = instance.Reference;
       }
@@ -518,7 +518,7 @@ namespace PrideRen
       set{ bSaveSettings = value;}
     }
 
-    public TorlafenLocalVars LocalVars
+    public AlfaLocalVars LocalVars
     {
       get { return localVars; }
     }
@@ -558,10 +558,10 @@ namespace PrideRen
       get { return (button != null) ? button.Tag as ClassOperation : null; }
     }
 
-    public TorlafenClass ClassOperationOwner
+    public AlfaClass ClassOperationOwner
     {
       // Null when there is no button or its Tag1 is not a TorlafenClass.
-      get { return (button != null) ? button.Tag1 as TorlafenClass : null; }
+      get { return (button != null) ? button.Tag1 as AlfaClass : null; }
     }
 
 

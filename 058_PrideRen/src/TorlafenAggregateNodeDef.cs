@@ -6,7 +6,7 @@ using ObdaLix;
 
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -15,15 +15,15 @@ namespace PrideRen
 	/// </summary>
 
 	
-	public class TorlafenAggregateNodeDef
+	public class AlfaAggregateNodeDef
 	{
 		private string className = "";
-		private TorlafenStrArray inputProps = new TorlafenStrArray();
-		private TorlafenStrArray outputProps = new TorlafenStrArray();
+		private AlfaStrArray inputProps = new AlfaStrArray();
+		private AlfaStrArray outputProps = new AlfaStrArray();
 		private ArrayList groups = new ArrayList();
-		private TorlafenStrArray showProps = new TorlafenStrArray();
-        private TorlafenClass nodeClass = null;
-        private TorlafenNodeDescription nodeDef = null;
+		private AlfaStrArray showProps = new AlfaStrArray();
+        private AlfaClass nodeClass = null;
+        private AlfaNodeDescription nodeDef = null;
         /// <summary>
         /// -1 means no child-node limit is set; SetChildNodeThreshold and
         /// GetGeneralChildNodeThreshold use the same marker.
@@ -34,11 +34,11 @@ namespace PrideRen
         /// One entry per name in inputProps followed by outputProps, in that order; it stays null
         /// when both lists are empty.
         /// </summary>
-        internal TorlafenValueType[] valueTypes = null;
+        internal AlfaValueType[] valueTypes = null;
                         
         #region Methods
 
-        public TorlafenAggregateNodeDef()
+        public AlfaAggregateNodeDef()
         {
         }
 	
@@ -46,7 +46,7 @@ namespace PrideRen
         /// Copies the property lists and group list into new containers, but the class, node
         /// description and group objects themselves are shared with aDef.
         /// </summary>
-        public TorlafenAggregateNodeDef(TorlafenAggregateNodeDef aDef)
+        public AlfaAggregateNodeDef(AlfaAggregateNodeDef aDef)
         {
             className = aDef.className;
             inputProps.Add(aDef.inputProps);
@@ -89,7 +89,7 @@ namespace PrideRen
             }
         }
         
-        public TorlafenStrArray InputProps
+        public AlfaStrArray InputProps
         {
             get
             {
@@ -97,7 +97,7 @@ namespace PrideRen
             }
         }
         
-        public TorlafenStrArray OutputProps
+        public AlfaStrArray OutputProps
         {
             get
             {
@@ -105,7 +105,7 @@ namespace PrideRen
             }
         }
         
-        public TorlafenClass NodeClass
+        public AlfaClass NodeClass
         {
             set
             {
@@ -118,7 +118,7 @@ namespace PrideRen
             }
         }
         
-        public TorlafenNodeDescription NodeDef
+        public AlfaNodeDescription NodeDef
         {
             set
             {
@@ -139,7 +139,7 @@ namespace PrideRen
             }
         }
         
-        public TorlafenStrArray ShowProps
+        public AlfaStrArray ShowProps
         {
             get
             {
@@ -174,7 +174,7 @@ namespace PrideRen
         /// </summary>
         public void CreateShowProps()
         {
-            showProps = new TorlafenStrArray();
+            showProps = new AlfaStrArray();
             showProps.Adjoin(inputProps);
             showProps.Adjoin(outputProps);
         }
@@ -183,11 +183,11 @@ namespace PrideRen
         /// Matches only groups declared for aClass or one of its parents, then compares by id
         /// string; the first match in list order wins and null means none.
         /// </summary>
-        public TorlafenNodeGroup FindNodeGroup(TorlafenClass aClass, string anIdString)
+        public AlfaNodeGroup FindNodeGroup(AlfaClass aClass, string anIdString)
         {
             for(int i = 0; i < groups.Count; i++)
             {
-                TorlafenNodeGroup group = (TorlafenNodeGroup)groups[i];
+                AlfaNodeGroup group = (AlfaNodeGroup)groups[i];
                 
                 if(aClass.HasParent(group.ClassName))
                 {
@@ -205,11 +205,11 @@ namespace PrideRen
         /// Appends to classGroups rather than replacing it, so any entries already in the list are
         /// sorted along with the new ones.
         /// </summary>
-        public void GetClassNodeGroups(TorlafenClass aClass, List<TorlafenNodeGroup> classGroups)
+        public void GetClassNodeGroups(AlfaClass aClass, List<AlfaNodeGroup> classGroups)
         {
             for(int i = 0; i < groups.Count; i++)
             {
-                TorlafenNodeGroup group = (TorlafenNodeGroup)groups[i];
+                AlfaNodeGroup group = (AlfaNodeGroup)groups[i];
                 
                 if(aClass.HasParent(group.ClassName))
                 {
@@ -241,16 +241,16 @@ namespace PrideRen
         /// Resolves the value type of each shown property, walking dotted paths through the
         /// referenced classes. Throws if the class or any path segment cannot be resolved.
         /// </summary>
-        internal void GetValueTypes(TorlafenModelSource ms)
+        internal void GetValueTypes(AlfaModelSource ms)
         {
-            TorlafenClass nodeClass = ms.FindClassByName(className);
+            AlfaClass nodeClass = ms.FindClassByName(className);
             
             if(nodeClass == null)
             {
-                throw new PrideRenException(String.Format(Tr.Translate("TorlafenDataTree: GetValueTypes Class {0} does not exist."), className));
+                throw new PrideRenException(String.Format(Tr.Translate("AlfaDataTree: GetValueTypes Class {0} does not exist."), className));
             }
 
-            TorlafenStrArray props = new TorlafenStrArray();
+            AlfaStrArray props = new AlfaStrArray();
             props.Adjoin(inputProps);
             props.Adjoin(outputProps);
             
@@ -261,9 +261,9 @@ namespace PrideRen
             
             // Indexes match the combined props list, so callers must read values in the same
             // input-then-output order.
-            valueTypes = new TorlafenValueType[props.Count];
+            valueTypes = new AlfaValueType[props.Count];
             
-            TorlafenStrArray temp = new TorlafenStrArray();
+            AlfaStrArray temp = new AlfaStrArray();
             
             for(int i = 0; i < props.Count; i++)
             {
@@ -271,23 +271,23 @@ namespace PrideRen
                 // they are always read as strings.
                 if(props[i] == "<ClassName>")
                 {
-                    valueTypes[i] = TorlafenValueType.Str;
+                    valueTypes[i] = AlfaValueType.Str;
                     continue;
                 }
                 if (props[i] == "<ClassCaption>")
                 {
-                    valueTypes[i] = TorlafenValueType.Str;
+                    valueTypes[i] = AlfaValueType.Str;
                     continue;
                 }
                 // Splits a path such as "A.B.C" into its segments; each segment except the last
                 // must be a reference property whose first type names the next class.
                 temp.Set(props[i], '.');
                 
-                TorlafenClass cls = nodeClass;
+                AlfaClass cls = nodeClass;
                 
                 for(int j = 0; j < temp.Count; j++)
                 {
-                    TorlafenProperty prop = cls.GetProperty(temp[j]);
+                    AlfaProperty prop = cls.GetProperty(temp[j]);
                     
                     if(prop == null)
                     {
@@ -317,20 +317,20 @@ namespace PrideRen
         /// returns -1 when there is no model source, no definition, no such attribute, or a value
         /// that is not an integer.
         /// </summary>
-        public static int GetGeneralChildNodeThreshold(TorlafenModelSource ms)
+        public static int GetGeneralChildNodeThreshold(AlfaModelSource ms)
         {
             int childNodeThreshold = -1;
 
             if(ms != null)
             {
-                TorlafenXmlObject def = ms.ViewManager.GetXmlObjectDef("DiagramInformationFlowDef");
+                AlfaXmlObject def = ms.ViewManager.GetXmlObjectDef("DiagramInformationFlowDef");
 
                 if(def != null && def.XmlDef != "")
                 {
-                    System.Xml.XPath.XPathNavigator xPath = TorlafenXMLUtils.GetNavigator(def.XmlDef);
+                    System.Xml.XPath.XPathNavigator xPath = AlfaXMLUtils.GetNavigator(def.XmlDef);
                     
                     XmlNodeArray nodes = new XmlNodeArray();
-                    TorlafenXMLUtils.FindAttributeNodes(xPath, "ChildNodeThreshold", nodes);
+                    AlfaXMLUtils.FindAttributeNodes(xPath, "ChildNodeThreshold", nodes);
                     
                     if(nodes.Count > 0)
                     {
@@ -357,18 +357,18 @@ namespace PrideRen
     /// <summary>
     /// List of TorlafenAggregateNodeDef objects that can look up the definition for a class name.
     /// </summary>
-	public class TorlafenAggregateNodeDefArray : ArrayList
+	public class AlfaAggregateNodeDefArray : ArrayList
 	{
         #region Fields
         
-        TorlafenModelSource ms = null;
+        AlfaModelSource ms = null;
         
         #endregion Fields
         
         #region Constructors
 
 
-        public TorlafenAggregateNodeDefArray(TorlafenModelSource aModelSource)
+        public AlfaAggregateNodeDefArray(AlfaModelSource aModelSource)
         {
             ms = aModelSource;
         }
@@ -377,11 +377,11 @@ namespace PrideRen
 
         #region Properties
         
-        public new TorlafenAggregateNodeDef this[int index]
+        public new AlfaAggregateNodeDef this[int index]
         {
             get
             {
-                return (TorlafenAggregateNodeDef)base[index];
+                return (AlfaAggregateNodeDef)base[index];
             }
             
             set
@@ -398,11 +398,11 @@ namespace PrideRen
         /// An exact class-name match is preferred over inheritance. Among parent matches, the first
         /// definition in list order wins, not the closest ancestor.
         /// </summary>
-        public TorlafenAggregateNodeDef Find(string aClassName)
+        public AlfaAggregateNodeDef Find(string aClassName)
         {
             for(int i = 0; i < Count; i++)
             {
-                TorlafenAggregateNodeDef def = this[i];
+                AlfaAggregateNodeDef def = this[i];
                     
                 if(def.ClassName == aClassName)
                 {
@@ -414,13 +414,13 @@ namespace PrideRen
             if(ms != null)
             {
                 // Inheritance lookup needs the model source; without it only exact names match.
-                TorlafenClass cls = ms.FindClassByName(aClassName);
+                AlfaClass cls = ms.FindClassByName(aClassName);
                 
                 if(cls != null)
                 {
                     for(int i = 0; i < Count; i++)
                     {
-                        TorlafenAggregateNodeDef def = this[i];
+                        AlfaAggregateNodeDef def = this[i];
                         
                         if(cls.HasParent(def.ClassName))
                         {
@@ -437,11 +437,11 @@ namespace PrideRen
         /// Uses the same lookup order as Find, but returns the node description, which may itself
         /// be null.
         /// </summary>
-        public TorlafenNodeDescription FindNodeDef(string aClassName)
+        public AlfaNodeDescription FindNodeDef(string aClassName)
         {
             for(int i = 0; i < Count; i++)
             {
-                TorlafenAggregateNodeDef def = this[i];
+                AlfaAggregateNodeDef def = this[i];
                     
                 if(def.ClassName == aClassName)
                 {
@@ -452,13 +452,13 @@ namespace PrideRen
             // try parent classes
             if(ms != null)
             {
-                TorlafenClass cls = ms.FindClassByName(aClassName);
+                AlfaClass cls = ms.FindClassByName(aClassName);
                 
                 if(cls != null)
                 {
                     for(int i = 0; i < Count; i++)
                     {
-                        TorlafenAggregateNodeDef def = this[i];
+                        AlfaAggregateNodeDef def = this[i];
                         
                         if(cls.HasParent(def.ClassName))
                         {
@@ -475,7 +475,7 @@ namespace PrideRen
         {
             for(int i = 0; i < Count; i++)
             {
-                TorlafenAggregateNodeDef def = this[i];
+                AlfaAggregateNodeDef def = this[i];
                 
                 def.CreateShowProps();
             }

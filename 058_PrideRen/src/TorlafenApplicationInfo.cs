@@ -6,7 +6,7 @@ namespace PrideRen
 	/// <summary>
 	/// Branding shown by the desktop: logo, caption and font.
 	/// </summary>
-	public class TorlafenApplicationInfo
+	public class AlfaApplicationInfo
 	{
 		public string LogoImageDatabank;
 		/// <summary>

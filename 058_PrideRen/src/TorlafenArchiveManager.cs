@@ -3,7 +3,7 @@ using System.Text;
 using System.IO;
 using QuanoLix;
 using MibeNor;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -13,31 +13,31 @@ namespace PrideRen
     /// record pointing to it. The rtID counter and tmpFiles live as long as this object, so one
     /// manager serves one archive run.
     /// </summary>
-    public class TorlafenArchiveManager
+    public class AlfaArchiveManager
     {
-        private TorlafenModelSource ms;
+        private AlfaModelSource ms;
         private int rtID;
-        private string archiveClassName = "TORLAFEN_ARCHIVE";
-        private TorlafenStrArray tmpFiles = new TorlafenStrArray();
+        private string archiveClassName = "ALFA_ARCHIVE";
+        private AlfaStrArray tmpFiles = new AlfaStrArray();
 
-        public TorlafenArchiveManager(TorlafenModelSource aMS)
+        public AlfaArchiveManager(AlfaModelSource aMS)
         {
             ms = aMS;
         }
-        public void ArchiveInstance(TorlafenReference aRef, bool bDeleteAfterArchive, String zipFilePath = null)
+        public void ArchiveInstance(AlfaReference aRef, bool bDeleteAfterArchive, String zipFilePath = null)
         {
             Archive(aRef, bDeleteAfterArchive, false, zipFilePath);
         }
-        private void Archive(TorlafenReference aRef, bool bDeleteAfterArchive, bool bLocalMode, String zipFilePath = null)
+        private void Archive(AlfaReference aRef, bool bDeleteAfterArchive, bool bLocalMode, String zipFilePath = null)
         {
-            TorlafenClass cls = ms.FindClassByName(archiveClassName);
+            AlfaClass cls = ms.FindClassByName(archiveClassName);
 
             if (cls == null)
             {
                 throw new PrideRenException(String.Format(Tr.Translate("The class {0} has not been found."), archiveClassName));
             }
 
-            string sGuid = TorlafenGuid.New();
+            string sGuid = AlfaGuid.New();
 
             String zipFilePathValidated = zipFilePath;
 
@@ -80,7 +80,7 @@ namespace PrideRen
                 }
             }
 
-            string tmp = TorlafenRunTimeEnv.TmpPhysicalPath + sGuid;
+            string tmp = AlfaRunTimeEnv.TmpPhysicalPath + sGuid;
             DirectoryInfo dirInfo = new DirectoryInfo(tmp);
             // A folder left over under the same GUID is wiped so that stale files do not end up in
             // the zip.
@@ -88,10 +88,10 @@ namespace PrideRen
                 dirInfo.Delete(true);
             dirInfo.Create();
 
-            TorlafenMMCultureArray mmcArr = ms.MultiCultureManager.MMCultures;
+            AlfaMMCultureArray mmcArr = ms.MultiCultureManager.MMCultures;
             for (int i = 0; i < mmcArr.Count; i++)
             {
-                TorlafenMMCulture mmc = mmcArr[i];
+                AlfaMMCulture mmc = mmcArr[i];
                 // Every culture gets its own subfolder under the temp directory. The zip is built
                 // relative to that directory, so its entries keep the culture folder as a prefix,
                 // for example "<culture>/_Archive.html".
@@ -107,13 +107,13 @@ namespace PrideRen
             {
                 for (int i = 0; i < mmcArr.Count; i++)
                 {
-                    TorlafenMMCulture mmc = mmcArr[i];
+                    AlfaMMCulture mmc = mmcArr[i];
                     ms.SetMMCulture(mmc.BaseCulture);
                     ms.SetDataCulture(mmc.BaseCulture);
 
                     String directoryPath = tmp + "\\" + mmc.BaseCulture;
 
-                    TorlafenTransaction atr = new TorlafenTransaction();
+                    AlfaTransaction atr = new AlfaTransaction();
                     atr.DeleteInstanceCascade(ms, aRef);
                     // The root reference goes to index 0 so that the first rendered instance gets
                     // the fixed entry page "_Archive.html". If pruning below removes the root, the
@@ -125,7 +125,7 @@ namespace PrideRen
                     //First remove instances without an html view
                     for (int j = atr.IntegrityDelete.Count - 1; j >= 0; j--)
                     {
-                        TorlafenClass c = ms.FindClassById(atr.IntegrityDelete[j].ClassId);
+                        AlfaClass c = ms.FindClassById(atr.IntegrityDelete[j].ClassId);
                         if (c == null)
                         {
                             atr.IntegrityDelete.RemoveAt(j);
@@ -137,7 +137,7 @@ namespace PrideRen
                             atr.IntegrityDelete.RemoveAt(j);
                             continue;
                         }
-                        TorlafenObjectViewDef v = ms.ViewManager.GetObjectViewDef(content);
+                        AlfaObjectViewDef v = ms.ViewManager.GetObjectViewDef(content);
                         if (v == null)
                         {
                             atr.IntegrityDelete.RemoveAt(j);
@@ -146,8 +146,8 @@ namespace PrideRen
                     }
                     for (int j = 0; j < atr.IntegrityDelete.Count; j++)
                     {
-                        TorlafenReference aR = atr.IntegrityDelete[j];
-                        TorlafenInstance inst = ms.GetActualInstance(aR);
+                        AlfaReference aR = atr.IntegrityDelete[j];
+                        AlfaInstance inst = ms.GetActualInstance(aR);
                         if (inst == null)
                         {
                             continue;
@@ -209,8 +209,8 @@ namespace PrideRen
                 bCommit = false;
                 try
                 {
-                    TorlafenClass classToArchive = ms.FindClassById(aRef.ClassId);
-                    TorlafenInstance inst = ms.CreateInstance(cls);
+                    AlfaClass classToArchive = ms.FindClassById(aRef.ClassId);
+                    AlfaInstance inst = ms.CreateInstance(cls);
                     inst.PutValue("CLASS", classToArchive.Name);
                     inst.PutValue("OBJECT", aRef + "");
                     inst.PutValue("USER", ms.User.TechName);
@@ -222,7 +222,7 @@ namespace PrideRen
                     // reference.
                     if (ms.Solution.GetClassImageProperties(classToArchive.Name) != "")
                     {
-                        TorlafenRefImage aImage = ms.GetRefImage(aRef);
+                        AlfaRefImage aImage = ms.GetRefImage(aRef);
                         inst.PutValue("NAME", aImage.Image);
                     }
                     else
@@ -283,13 +283,13 @@ namespace PrideRen
         /// area or view. The default file name is "&lt;reference&gt;.html", which is the form the
         /// dataset row links point to.
         /// </summary>
-        private String CreateHtmlText(TorlafenInstance anInst, String aDirName, TorlafenRefArray refs, String aFileName)
+        private String CreateHtmlText(AlfaInstance anInst, String aDirName, AlfaRefArray refs, String aFileName)
         {
             String content = ms.Solution.GetClassContentArea(anInst.Class.Name);
             if (content == "")
                 return "";
 
-            TorlafenObjectViewDef v = ms.ViewManager.GetObjectViewDef(content);
+            AlfaObjectViewDef v = ms.ViewManager.GetObjectViewDef(content);
             if (v == null)
                 return "";
 
@@ -301,57 +301,57 @@ namespace PrideRen
             tree.Caption = anInst.Class.Name;
             if (opd != null)
             {
-                TorlafenProfileView pv = new TorlafenProfileView(ms, anInst, opd);
+                AlfaProfileView pv = new AlfaProfileView(ms, anInst, opd);
                 pv.ActiveLinks = false;
-                ((TorlafenPresentationView)pv).FillHtmlTree(tree);
+                ((AlfaPresentationView)pv).FillHtmlTree(tree);
             }
             for (int i = 0; i < v.Entries.Count; i++)
             {
-                TorlafenViewEntry e = (TorlafenViewEntry)v.Entries[i];
-                if (e.Type == TorlafenViewEntry.Types.Workspace)
+                AlfaViewEntry e = (AlfaViewEntry)v.Entries[i];
+                if (e.Type == AlfaViewEntry.Types.Workspace)
                 {
-                    TorlafenWorkSpaceDef w = ms.ViewManager.GetWorkSpaceDef(e.Name);
+                    AlfaWorkSpaceDef w = ms.ViewManager.GetWorkSpaceDef(e.Name);
                     if (w != null && w.Entries.Count != 0 && w.Visible)
                     {
                         HtmlOutlineNode top = null;
                         for (int j = 0; j < w.Entries.Count; j++)
                         {
-                            TorlafenViewDef vd = null;
+                            AlfaViewDef vd = null;
                             try
                             {
-                                if (((TorlafenViewEntry)w.Entries[j]).Type == TorlafenViewEntry.Types.Report)
+                                if (((AlfaViewEntry)w.Entries[j]).Type == AlfaViewEntry.Types.Report)
                                 {
-                                    TorlafenReport r = ms.ReportManager.GetReport(((TorlafenViewEntry)w.Entries[j]).Name);
+                                    AlfaReport r = ms.ReportManager.GetReport(((AlfaViewEntry)w.Entries[j]).Name);
                                     if (r != null)
                                         vd = r.CreateTmpView(ms);
                                 }
                                 else
-                                    vd = ms.ViewManager.GetGraphicViewDef((TorlafenViewEntry)w.Entries[j]);
+                                    vd = ms.ViewManager.GetGraphicViewDef((AlfaViewEntry)w.Entries[j]);
 
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteDebug(LogSubjects.Error, String.Format(Tr.Translate("Cannot find the view definition for entry {0}"), ((TorlafenViewEntry)w.Entries[j]).Name), ex);
+                                LogHelper.WriteDebug(LogSubjects.Error, String.Format(Tr.Translate("Cannot find the view definition for entry {0}"), ((AlfaViewEntry)w.Entries[j]).Name), ex);
                                 continue;
                             }
 
                             if (vd != null && vd.Visible && vd.UseForArchive)
                             {
-                                TorlafenView view = new TorlafenView(ms, vd, "Solution");
+                                AlfaView view = new AlfaView(ms, vd, "Solution");
                                 view.CreateErrorView = false;
                                 view.RescanMode = PORescanMode.Archive;
                                 try
                                 {
                                     view.SetBaseReference(anInst.Reference);
                                     view.Init();
-                                    TorlafenPresentationObject po = view.GetFirstPresentationObject();
+                                    AlfaPresentationObject po = view.GetFirstPresentationObject();
                                     // A continue inside the try still runs the finally block, so
                                     // the view is always disposed.
                                     if (po == null)
                                         continue;
-                                    if (po is TorlafenPresentationDataSet)
+                                    if (po is AlfaPresentationDataSet)
                                     {
-                                        TorlafenPresentationDataSet pD = (TorlafenPresentationDataSet)po;
+                                        AlfaPresentationDataSet pD = (AlfaPresentationDataSet)po;
                                         if (pD.DataSet != null && pD.DataSet.Count > 0)
                                         {
                                             // A workspace topic is created only once its first
@@ -382,9 +382,9 @@ namespace PrideRen
                                         }
                                         continue;
                                     }
-                                    if (po is TorlafenPresentationHtml)
+                                    if (po is AlfaPresentationHtml)
                                     {
-                                        TorlafenPresentationHtml pH = (TorlafenPresentationHtml)po;
+                                        AlfaPresentationHtml pH = (AlfaPresentationHtml)po;
                                         if (pH.HtmlText != "")
                                         {
                                             if (top == null)
@@ -401,12 +401,12 @@ namespace PrideRen
                                         }
                                         continue;
                                     }
-                                    if (po is TorlafenPresentationGanttDiagram)
+                                    if (po is AlfaPresentationGanttDiagram)
                                     {
-                                        TorlafenPresentationGanttDiagram gPO = (TorlafenPresentationGanttDiagram)po;
+                                        AlfaPresentationGanttDiagram gPO = (AlfaPresentationGanttDiagram)po;
                                         gPO.CreateLayout();
                                         GanttDiagramConverter cv = new GanttDiagramConverter(gPO);
-                                        TorlafenPOImage po3 = cv.GetBitmap();
+                                        AlfaPOImage po3 = cv.GetBitmap();
                                         cv.Dispose();
                                         // Bitmaps shorter than 10 pixels count as empty, so they
                                         // get no topic or entry.
@@ -421,10 +421,10 @@ namespace PrideRen
                                         po3.Image.Dispose();
                                         continue;
                                     }
-                                    if (po is TorlafenMatrix)
+                                    if (po is AlfaMatrix)
                                     {
-                                        TorlafenMatrix m = (TorlafenMatrix)po;
-                                        TorlafenPOImage po3 = GetImageFromMatrix(m);
+                                        AlfaMatrix m = (AlfaMatrix)po;
+                                        AlfaPOImage po3 = GetImageFromMatrix(m);
                                         if (po3 == null || po3.Size.Height < 10)
                                             continue;
                                         if (top == null)
@@ -436,10 +436,10 @@ namespace PrideRen
                                         po3.Image.Dispose();
                                         continue;
                                     }
-                                    if (po is TorlafenPresentationDiagram)
+                                    if (po is AlfaPresentationDiagram)
                                     {
-                                        TorlafenPresentationDiagram di = (TorlafenPresentationDiagram)po;
-                                        TorlafenPOImage po3 = di.Converter.GetBitmap();
+                                        AlfaPresentationDiagram di = (AlfaPresentationDiagram)po;
+                                        AlfaPOImage po3 = di.Converter.GetBitmap();
                                         if (po3 == null || po3.Size.Height < 10)
                                             continue;
                                         if (top == null)
@@ -475,14 +475,14 @@ namespace PrideRen
             return aFileName;
         }
 
-        private HtmlOutlineNode CreateTopic(HtmlOutlineEx aTree, TorlafenWorkSpaceDef ws)
+        private HtmlOutlineNode CreateTopic(HtmlOutlineEx aTree, AlfaWorkSpaceDef ws)
         {
             HtmlOutlineNode top = aTree.AddTopic(Tr.TranslateMM(ws.Caption));
             top.Expanded = true;
             top.Built = true;
             return top;
         }
-        private HtmlOutlineNode CreateEntry(HtmlOutlineNode aTopic, TorlafenViewDef vd)
+        private HtmlOutlineNode CreateEntry(HtmlOutlineNode aTopic, AlfaViewDef vd)
         {
             HtmlOutlineNode entry = aTopic.AddNavigationEntry(Tr.TranslateMM(vd.Caption));
             entry.Description = Tr.TranslateMM(vd.Comment);
@@ -494,10 +494,10 @@ namespace PrideRen
         /// "$Link$" column, downloads each document next to the HTML, and fills the column with
         /// "caption|target" text.
         /// </summary>
-        private bool TranslateAttachmentsDataSet(TorlafenDataSet ds, String aDir)
+        private bool TranslateAttachmentsDataSet(AlfaDataSet ds, String aDir)
         {
-            TorlafenClass docCls = ms.FindClassByName("TORLAFEN_IDOCUMENT");
-            TorlafenClass uriCls = ms.FindClassByName("TORLAFEN_URI");
+            AlfaClass docCls = ms.FindClassByName("ALFA_IDOCUMENT");
+            AlfaClass uriCls = ms.FindClassByName("ALFA_URI");
 
             bool bD = false;
             for (int i = 0; i < ds.Count; i++)
@@ -514,7 +514,7 @@ namespace PrideRen
 
             if (ds.Info == null)
             {
-                ds.Info = new TorlafenDataSetInfo();
+                ds.Info = new AlfaDataSetInfo();
                 // Existing columns share 90 percent of the width and the link column gets the
                 // remaining 10. For example, 3 columns get 30 each; 7 columns get 12 each by
                 // integer division, for a total of 84 plus 10.
@@ -524,14 +524,14 @@ namespace PrideRen
                     ds.Info.CreateColInfo((String)ds.Columns[i], i, colCnt);
                 }
             }
-            ds.AddColumn("$Link$", TorlafenValueType.StringVal, false);
-            ds.Info.CreateColInfo(Tr.Translate("Link"), ds.GetColIndex("$Link$"), 10).SubType = TorlafenDataSetColSubType.HTMLLink;
+            ds.AddColumn("$Link$", AlfaValueType.StringVal, false);
+            ds.Info.CreateColInfo(Tr.Translate("Link"), ds.GetColIndex("$Link$"), 10).SubType = AlfaDataSetColSubType.HTMLLink;
 
             for (int i = 0; i < ds.Count; i++)
             {
                 if (ds[i].Reference.ClassId == docCls.Id)
                 {
-                    TorlafenCore.DocNodeInfo info = ms.DocManager.GetNodeInfoFromRef(ds[i].Reference);
+                    AlfaCore.DocNodeInfo info = ms.DocManager.GetNodeInfoFromRef(ds[i].Reference);
                     // Downloading the document into the page folder lets the bare file name in the
                     // link resolve relative to the HTML and travel inside the zip.
                     ms.DocManager.DownloadDocumentToFolder(info, aDir);
@@ -540,10 +540,10 @@ namespace PrideRen
 
                 if (ds[i].Reference.ClassId == uriCls.Id)
                 {
-                    TorlafenInstance inst = ms.GetInstance((TorlafenReference)ds[i].Reference);
+                    AlfaInstance inst = ms.GetInstance((AlfaReference)ds[i].Reference);
                     if (inst != null)
                     {
-                        TorlafenStrValue sV = inst.GetStrValue("LINK");
+                        AlfaStrValue sV = inst.GetStrValue("LINK");
                         if (sV != null && sV.Defined())
                         {
                             // URI rows link to the stored LINK value. Rows whose LINK is undefined
@@ -556,7 +556,7 @@ namespace PrideRen
             return true;
         }
 
-        private bool CreateCrossReferences(TorlafenDataSet ds, TorlafenRefArray refs)
+        private bool CreateCrossReferences(AlfaDataSet ds, AlfaRefArray refs)
         {
             bool bD = true;
             for (int i = 0; i < ds.Count; i++)
@@ -567,7 +567,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    ds[i].Reference = TorlafenReference.Empty;
+                    ds[i].Reference = AlfaReference.Empty;
                 }
             }
             return bD;
@@ -594,10 +594,10 @@ namespace PrideRen
 
         public String CreateZipArchive(String aGuid)
         {
-            String tmpDir = TorlafenRunTimeEnv.TmpPhysicalPath + aGuid;
+            String tmpDir = AlfaRunTimeEnv.TmpPhysicalPath + aGuid;
 
             DirectoryInfo tmpDirParentInfo = new DirectoryInfo(tmpDir);
-            TorlafenStrArray fileNames = new TorlafenStrArray();
+            AlfaStrArray fileNames = new AlfaStrArray();
 
             DirectoryInfo[] langDirs = tmpDirParentInfo.GetDirectories();
             // When the temp folder has no culture subfolders, the files at its top level are
@@ -624,7 +624,7 @@ namespace PrideRen
 
             // The zip is placed beside the temp folder, not inside it, so it does not include
             // itself and survives the folder's deletion until it is explicitly removed.
-            String zipFile = TorlafenRunTimeEnv.TmpPhysicalPath + aGuid + ".zip";
+            String zipFile = AlfaRunTimeEnv.TmpPhysicalPath + aGuid + ".zip";
             ZipUtils.UpdateZipFileWithRelativePath(zipFile, fileNames.GetAsArray(), tmpDir, "");
 
             return zipFile;
@@ -640,7 +640,7 @@ namespace PrideRen
             return sPicFiel;
         }
 
-        private TorlafenPOImage GetImageFromMatrix(TorlafenMatrix aMatrix)
+        private AlfaPOImage GetImageFromMatrix(AlfaMatrix aMatrix)
         {
             aMatrix.CreateLayout();
             MatrixConverter cv = new MatrixConverter(aMatrix);
@@ -649,7 +649,7 @@ namespace PrideRen
             // produced only if one is obtained; otherwise the method returns null and the entry is
             // skipped.
             System.Drawing.Graphics aGraphics = System.Drawing.Graphics.FromHwnd((IntPtr)0);
-            TorlafenPOImage po3 = null;
+            AlfaPOImage po3 = null;
             System.Drawing.Size si = aMatrix.RealSize;
             try
             {
@@ -671,16 +671,16 @@ namespace PrideRen
     /// Wraps the manager for execution from a context and uses the context's model source for each
     /// call.
     /// </summary>
-    public class TorlafenArchiveManagerExecutable : TorlafenExecutable
+    public class AlfaArchiveManagerExecutable : AlfaExecutable
     {
-        public override void SetContext(ITorlafenContext aCntx)
+        public override void SetContext(IAlfaContext aCntx)
         {
             base.SetContext(aCntx);
         }
 
-        public void ArchiveInstance(TorlafenReference aRef, bool bDeleteAfterArchive, String zipPath = null)
+        public void ArchiveInstance(AlfaReference aRef, bool bDeleteAfterArchive, String zipPath = null)
         {
-            TorlafenArchiveManager tmpAM = new TorlafenArchiveManager(Cntx.ModelSource);
+            AlfaArchiveManager tmpAM = new AlfaArchiveManager(Cntx.ModelSource);
 
             tmpAM.ArchiveInstance(aRef, bDeleteAfterArchive, zipPath);
         }

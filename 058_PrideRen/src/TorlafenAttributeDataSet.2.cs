@@ -16,7 +16,7 @@ namespace PrideRen
 		{
 		}
 
-		public AttributeDef(string aName, TorlafenCore.AttributeType aType)
+		public AttributeDef(string aName, AlfaCore.AttributeType aType)
 		{
 			name = aName;
 			type = aType;
@@ -36,7 +36,7 @@ namespace PrideRen
 			set { bReorderable = value; }
 		}
 
-		public QuanoLix.TorlafenReference Reference
+		public QuanoLix.AlfaReference Reference
 		{
 			get { return reference; }
 			set { reference = value; }
@@ -49,7 +49,7 @@ namespace PrideRen
 			set	{ name = value; }
 		}
 
-		private TorlafenCore.TorlafenStrValue captionVal = new TorlafenCore.TorlafenStrValue();
+		private AlfaCore.AlfaStrValue captionVal = new AlfaCore.AlfaStrValue();
 		public string Caption
 		{
 			get 
@@ -71,31 +71,31 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenCore.TorlafenStrValue CaptionVal
+		public AlfaCore.AlfaStrValue CaptionVal
 		{
 			get	{ return captionVal; }
 		}
 
-		private TorlafenCore.TorlafenTextValue descrVal = new TorlafenCore.TorlafenTextValue();
+		private AlfaCore.AlfaTextValue descrVal = new AlfaCore.AlfaTextValue();
 		public string Description
 		{
 			get { return descrVal.ToTranslatedString(); }
 		}
 
-		public TorlafenCore.TorlafenTextValue DescrVal
+		public AlfaCore.AlfaTextValue DescrVal
 		{
 			get	{ return descrVal; }
 		}
 
-		private TorlafenCore.AttributeType type = TorlafenCore.AttributeType.String;
-		public TorlafenCore.AttributeType Type
+		private AlfaCore.AttributeType type = AlfaCore.AttributeType.String;
+		public AlfaCore.AttributeType Type
 		{
 			get	{ return type; }
 			set	{ type= value; }
 		}
 
-		private TorlafenCore.TorlafenStrValue typeCaptionVal = new TorlafenCore.TorlafenStrValue();
-		public TorlafenCore.TorlafenStrValue TypeCaptionVal
+		private AlfaCore.AlfaStrValue typeCaptionVal = new AlfaCore.AlfaStrValue();
+		public AlfaCore.AlfaStrValue TypeCaptionVal
 		{
 			get	{ return typeCaptionVal; }
 		}
@@ -147,21 +147,21 @@ namespace PrideRen
 		/// <summary> 
 		/// The RefRange contains the possible references for Attribute values
 		/// </summary>
-		private TorlafenCore.TorlafenRefArray refRange = new TorlafenCore.TorlafenRefArray();
-		public TorlafenCore.TorlafenRefArray RefRange
+		private AlfaCore.AlfaRefArray refRange = new AlfaCore.AlfaRefArray();
+		public AlfaCore.AlfaRefArray RefRange
 		{
 			get	{ return refRange; }
 			set { refRange = value;	}
 		}
 
-		private TorlafenCore.TorlafenDataSet dsRange;
-		public TorlafenCore.TorlafenDataSet Range
+		private AlfaCore.AlfaDataSet dsRange;
+		public AlfaCore.AlfaDataSet Range
 		{
 			get	{ return dsRange; }
 			set { dsRange = value; }
 		}
 
-		private QuanoLix.TorlafenReference reference = QuanoLix.TorlafenReference.Empty;
+		private QuanoLix.AlfaReference reference = QuanoLix.AlfaReference.Empty;
 
 		private bool bReorderable = false;
 
@@ -171,9 +171,9 @@ namespace PrideRen
 			{
 				switch ( type )
 				{
-					case TorlafenCore.AttributeType.Integer:
-					case TorlafenCore.AttributeType.Decimal:
-					case TorlafenCore.AttributeType.Amount:
+					case AlfaCore.AttributeType.Integer:
+					case AlfaCore.AttributeType.Decimal:
+					case AlfaCore.AttributeType.Amount:
 						return true;
 					default:
 						return false;
@@ -187,9 +187,9 @@ namespace PrideRen
 			{
 				switch ( type )
 				{
-					case TorlafenCore.AttributeType.String:
-					case TorlafenCore.AttributeType.Text:
-					case TorlafenCore.AttributeType.Url:
+					case AlfaCore.AttributeType.String:
+					case AlfaCore.AttributeType.Text:
+					case AlfaCore.AttributeType.Url:
 						return true;
 					default:
 						return false;
@@ -203,7 +203,7 @@ namespace PrideRen
 			{
 				switch ( type )
 				{
-					case TorlafenCore.AttributeType.Date:
+					case AlfaCore.AttributeType.Date:
 						return true;
 					default:
 						return false;
@@ -217,8 +217,8 @@ namespace PrideRen
 			{
 				switch ( type )
 				{
-					case TorlafenCore.AttributeType.Reference:
-					case TorlafenCore.AttributeType.ReferenceC:
+					case AlfaCore.AttributeType.Reference:
+					case AlfaCore.AttributeType.ReferenceC:
 						return true;
 					default:
 						return false;
@@ -234,8 +234,8 @@ namespace PrideRen
 			get
 			{
 				return !bMultipleValues && 
-						(this.type == TorlafenCore.AttributeType.Reference || 
-						this.type == TorlafenCore.AttributeType.ReferenceC);
+						(this.type == AlfaCore.AttributeType.Reference || 
+						this.type == AlfaCore.AttributeType.ReferenceC);
 			}
 		}
 
@@ -265,7 +265,7 @@ namespace PrideRen
 			// old entries.
 			refRange.Clear();
 			refRange.Add(aDef.refRange);
-			reference = new QuanoLix.TorlafenReference(aDef.Reference);
+			reference = new QuanoLix.AlfaReference(aDef.Reference);
 			bReorderable = aDef.bReorderable;
 		}
 
@@ -274,15 +274,15 @@ namespace PrideRen
 		/// values. Description and TypeCaption are taken even when not defined, while the other
 		/// fields need Defined().
 		/// </summary>
-		public void GetFromInstance(TorlafenCore.TorlafenInstance anInst)
+		public void GetFromInstance(AlfaCore.AlfaInstance anInst)
 		{
 			reference = anInst.Reference;
 
 			// attr. des.
 
-			TorlafenCore.TorlafenStrValue sVal;
-			TorlafenCore.TorlafenBoolValue bVal;
-			TorlafenCore.TorlafenRefCValue rVal;
+			AlfaCore.AlfaStrValue sVal;
+			AlfaCore.AlfaBoolValue bVal;
+			AlfaCore.AlfaRefCValue rVal;
 
 			// Name
 			sVal = anInst.GetStrValue("Name");
@@ -297,7 +297,7 @@ namespace PrideRen
 					captionVal = sVal;
 
 			// Description
-			TorlafenCore.TorlafenTextValue tVal = anInst.GetTextValue("Description");
+			AlfaCore.AlfaTextValue tVal = anInst.GetTextValue("Description");
 			if ( tVal != null )
 				descrVal = tVal;
 
@@ -308,7 +308,7 @@ namespace PrideRen
 				{
 					try
 					{
-						type = (TorlafenCore.AttributeType)Enum.Parse(typeof(TorlafenCore.AttributeType),sVal.Datum);
+						type = (AlfaCore.AttributeType)Enum.Parse(typeof(AlfaCore.AttributeType),sVal.Datum);
 					}
 					catch (Exception ex)
 					{
@@ -349,7 +349,7 @@ namespace PrideRen
 		/// <summary>
 		/// With bWithName false, Name, Caption and Description are left untouched in the instance.
 		/// </summary>
-		public void PutIntoInstance(TorlafenCore.TorlafenInstance anInst, bool bWithName)
+		public void PutIntoInstance(AlfaCore.AlfaInstance anInst, bool bWithName)
 		{
 			// attr. des.
 			if ( bWithName )
@@ -372,10 +372,10 @@ namespace PrideRen
 		/// Example: orgRefRange {A,B} and refRange {B,C} add a relation to C and remove the one to
 		/// A.
 		/// </summary>
-		public void UpdateRefRange(TorlafenCore.ITorlafenContext aCntx, TorlafenCore.TorlafenRefArray orgRefRange)
+		public void UpdateRefRange(AlfaCore.IAlfaContext aCntx, AlfaCore.AlfaRefArray orgRefRange)
 		{
 			// updating RefRange
-			TorlafenCore.TorlafenRefArray resRefRange;
+			AlfaCore.AlfaRefArray resRefRange;
 
 			resRefRange = refRange.Difference(orgRefRange);
 
@@ -383,7 +383,7 @@ namespace PrideRen
 			{
 				for (int i = 0; i < resRefRange.Count; i++)
 				{
-					TorlafenReference bRef = (QuanoLix.TorlafenReference) resRefRange[i];
+					AlfaReference bRef = (QuanoLix.AlfaReference) resRefRange[i];
 					aCntx.AddRelation(reference,"RefRange",bRef);
 				}
 			}
@@ -395,14 +395,14 @@ namespace PrideRen
 			{
 				for (int i = 0; i < resRefRange.Count; i++)
 				{
-					TorlafenReference bRef = (QuanoLix.TorlafenReference) resRefRange[i];
+					AlfaReference bRef = (QuanoLix.AlfaReference) resRefRange[i];
 					aCntx.RemoveRelation(reference,"RefRange",bRef);
 				}
 			}
 
 		}
 
-		public AttributeValue CreateValue(QuanoLix.TorlafenReference aSemObject)
+		public AttributeValue CreateValue(QuanoLix.AlfaReference aSemObject)
 		{
 			AttributeValue attrVal = new AttributeValue(this);
 
@@ -421,15 +421,15 @@ namespace PrideRen
 		public void Reset()
 		{
 			name = "";
-			captionVal = new TorlafenCore.TorlafenStrValue();
-			descrVal = new TorlafenCore.TorlafenTextValue();
-			type = TorlafenCore.AttributeType.String;
+			captionVal = new AlfaCore.AlfaStrValue();
+			descrVal = new AlfaCore.AlfaTextValue();
+			type = AlfaCore.AttributeType.String;
 			bMultipleValues = false;
-			typeCaptionVal = new TorlafenCore.TorlafenStrValue();
+			typeCaptionVal = new AlfaCore.AlfaStrValue();
 			defValue = "";
 			controlInfo = "";
 			refRange.Clear();
-			reference = QuanoLix.TorlafenReference.Empty;
+			reference = QuanoLix.AlfaReference.Empty;
 			dsRange = null;
 
 			bReorderable = false;
@@ -437,7 +437,7 @@ namespace PrideRen
 
 		#region xml function
 
-		public void WriteXml(QuanoLix.TorlafenXmlWriter writer)
+		public void WriteXml(QuanoLix.AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement("AttributeDef");
 			writer.WriteAttributeString("Name",name);
@@ -528,7 +528,7 @@ namespace PrideRen
 				{
 					// An unknown type name throws here and ends the read of the whole list.
 					// GetFromInstance instead logs the error and keeps the previous type.
-					type = (TorlafenCore.AttributeType)Enum.Parse(typeof(TorlafenCore.AttributeType), reader.Value);
+					type = (AlfaCore.AttributeType)Enum.Parse(typeof(AlfaCore.AttributeType), reader.Value);
 					continue;
 				}
 
@@ -565,7 +565,7 @@ namespace PrideRen
 
 				if ( reader.Name == "Reference" )
 				{
-					reference = new QuanoLix.TorlafenReference(reader.Value);
+					reference = new QuanoLix.AlfaReference(reader.Value);
 					continue;
 				}
 
@@ -609,7 +609,7 @@ namespace PrideRen
 		}
 	}
 
-	public class AttributeDefArray : QuanoLix.TorlafenObjectArray
+	public class AttributeDefArray : QuanoLix.AlfaObjectArray
 	{
 		public AttributeDefArray() : base(4) {}
 
@@ -640,7 +640,7 @@ namespace PrideRen
 			return null;
 		}
 
-		public AttributeDef Find(QuanoLix.TorlafenReference aRef)
+		public AttributeDef Find(QuanoLix.AlfaReference aRef)
 		{
 			AttributeDef tDef;
 
@@ -655,9 +655,9 @@ namespace PrideRen
 			return null;
 		}
 
-		public TorlafenCore.TorlafenRefArray GetReferences()
+		public AlfaCore.AlfaRefArray GetReferences()
 		{
-			TorlafenCore.TorlafenRefArray rArray = new TorlafenCore.TorlafenRefArray();
+			AlfaCore.AlfaRefArray rArray = new AlfaCore.AlfaRefArray();
 
 			for ( int i = 0; i < Count; i++ )
 			{
@@ -667,7 +667,7 @@ namespace PrideRen
 			return rArray;
 		}
 
-		public void GetRefRangeReferences(TorlafenCore.RefHashArray refs)
+		public void GetRefRangeReferences(AlfaCore.RefHashArray refs)
 		{
 			for ( int i = 0; i < Count; i++ )
 			{
@@ -677,7 +677,7 @@ namespace PrideRen
 
 		#region xml functions
 		
-		public void WriteXml(QuanoLix.TorlafenXmlWriter writer)
+		public void WriteXml(QuanoLix.AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement("AttributeDefArray");
 
@@ -695,11 +695,11 @@ namespace PrideRen
 		public string GetXmlString()
 		{
 			MemoryStream msRes = new MemoryStream(1024);
-			QuanoLix.TorlafenXmlWriter resWriter = null;
+			QuanoLix.AlfaXmlWriter resWriter = null;
 			
 			try 
 			{
-				resWriter = new QuanoLix.TorlafenXmlWriter(msRes,Encoding.UTF8);
+				resWriter = new QuanoLix.AlfaXmlWriter(msRes,Encoding.UTF8);
 				this.WriteXml(resWriter);
 
 				resWriter.Flush();

@@ -6,7 +6,7 @@ using System.Collections;
 using System.Drawing;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 //==================================================================================
 namespace PrideRen
 	{
@@ -20,10 +20,10 @@ namespace PrideRen
 		private AttributeDef	def;
 		private AttributeType	type = AttributeType.String;
 		private bool			bMultipleValues = false;
-		private	TorlafenReference	reference = TorlafenReference.Empty;
-		private TorlafenReference	semObject = TorlafenReference.Empty;
+		private	AlfaReference	reference = AlfaReference.Empty;
+		private AlfaReference	semObject = AlfaReference.Empty;
 		private	string			textValue = "";
-		private	TorlafenRefArray	refValue = new TorlafenRefArray();
+		private	AlfaRefArray	refValue = new AlfaRefArray();
 		/// <summary>
 		/// DateTime.MinValue marks an unset date, and an empty textValue marks unset text. Defined,
 		/// WriteXml and the display methods all test these sentinels.
@@ -82,7 +82,7 @@ namespace PrideRen
 				}
 			}
 		//-----------------------------------------------------------------------------------------
-		public TorlafenReference Reference
+		public AlfaReference Reference
 			{
 			get
 				{
@@ -106,7 +106,7 @@ namespace PrideRen
 				}
 			}
 		//-----------------------------------------------------------------------------------------
-		public TorlafenReference SemObject
+		public AlfaReference SemObject
 			{
 			get
 				{
@@ -130,7 +130,7 @@ namespace PrideRen
 				}
 			}
 		//-----------------------------------------------------------------------------------------
-        public TorlafenRefArray RefValue
+        public AlfaRefArray RefValue
 			{
 			get
 				{
@@ -170,10 +170,10 @@ namespace PrideRen
             {
             // Every field goes back to its constructor default before the definition is reapplied,
             // so the type and MultipleValues flag from def win whenever def is set.
-            this.reference = TorlafenReference.Empty;
-            this.semObject = TorlafenReference.Empty;
+            this.reference = AlfaReference.Empty;
+            this.semObject = AlfaReference.Empty;
             this.textValue = "";
-            this.refValue = new TorlafenRefArray();
+            this.refValue = new AlfaRefArray();
             this.dateValue = DateTime.MinValue;
             this.numValue = Double.MinValue;
             this.bVisible = true;
@@ -194,7 +194,7 @@ namespace PrideRen
                 }
             }
 		//-----------------------------------------------------------------------------------------
-		public void WriteXml ( TorlafenXmlWriter writer )
+		public void WriteXml ( AlfaXmlWriter writer )
 			{
 			// Only non-default fields are written, so an unset value produces an element carrying
 			// just Name and Type. ReadXml relies on the defaults for the rest.
@@ -323,11 +323,11 @@ namespace PrideRen
                     }
                 else if ( reader.Name == "Reference" )
                     {
-                    this.reference = new TorlafenReference ( reader.Value );
+                    this.reference = new AlfaReference ( reader.Value );
                     }
                 else if ( reader.Name == "SemObject" )
                     {
-                    this.semObject = new TorlafenReference ( reader.Value );
+                    this.semObject = new AlfaReference ( reader.Value );
                     }
                 }
             // Returns the reader to the element node so the caller's next Read moves past this
@@ -710,7 +710,7 @@ namespace PrideRen
 						{
 						try
 							{
-							this.refValue = new TorlafenRefArray ( aValue, ',' );
+							this.refValue = new AlfaRefArray ( aValue, ',' );
 							}
 						catch ( Exception e )
 							{
@@ -722,19 +722,19 @@ namespace PrideRen
                 }
 			}
 		//-----------------------------------------------------------------------------------------
-		public static AttributeValue GetValueObject ( TorlafenDataSet ds, int iRow )
+		public static AttributeValue GetValueObject ( AlfaDataSet ds, int iRow )
 			{
 			AttributeValue av = null;
 			// Returns null for a null or empty set, an out-of-range row, or a row whose Tag holds
 			// something else, so callers need no bounds check of their own.
-			if ( !TorlafenDataSet.IsNullOrEmpty(ds) && (iRow >= 0) && (iRow < ds.Count) && (ds[iRow].Tag is AttributeValue) )
+			if ( !AlfaDataSet.IsNullOrEmpty(ds) && (iRow >= 0) && (iRow < ds.Count) && (ds[iRow].Tag is AttributeValue) )
 				{
 				av = (AttributeValue) ds[iRow].Tag;
 				}
             return av;
 			}
 		//-----------------------------------------------------------------------------------------
-		public static AttributeValue GetValueObject ( TorlafenDataSetRow aRow )
+		public static AttributeValue GetValueObject ( AlfaDataSetRow aRow )
 			{
 			AttributeValue av = null;
 			// aRow must not be null. A null Tag simply gives null.
@@ -747,7 +747,7 @@ namespace PrideRen
 		//-----------------------------------------------------------------------------------------
 		}
 	//---------------------------------------------------------------------------------------------------------------
-	public class AttributeValueArray : 	TorlafenObjectArray
+	public class AttributeValueArray : 	AlfaObjectArray
 		{
 		//-----------------------------------------------------------------------------------------
 		public AttributeValueArray () : base ( 4 )
@@ -772,7 +772,7 @@ namespace PrideRen
                 }
             }
 		//-----------------------------------------------------------------------------------------
-		public AttributeValue Find ( TorlafenReference aRef )
+		public AttributeValue Find ( AlfaReference aRef )
 			{
 			// Linear scan. With duplicate references the first match wins, and null means none was
 			// found.
@@ -786,7 +786,7 @@ namespace PrideRen
 			return null;
 			}
 		//-----------------------------------------------------------------------------------------
-		public int IndexByDefReference ( TorlafenReference aDefRef )
+		public int IndexByDefReference ( AlfaReference aDefRef )
 			{
 			for ( int	i = 0; i < Count; i++ )
 				{
@@ -802,7 +802,7 @@ namespace PrideRen
 			return -1;
 			}
 		//-----------------------------------------------------------------------------------------
-		public AttributeValue FindByDefReference ( TorlafenReference aDefRef )
+		public AttributeValue FindByDefReference ( AlfaReference aDefRef )
 			{
 			for ( int	i = 0; i < Count; i++ )
 				{
@@ -884,7 +884,7 @@ namespace PrideRen
             return attVal.TextValue;
 			}
 		//-----------------------------------------------------------------------------------------
-		public TorlafenReference GetReference ( string aDefName )
+		public AlfaReference GetReference ( string aDefName )
 			{		
 			AttributeValue	attVal = FindByDefName ( aDefName );
 			if ( (attVal == null) || (attVal.Def == null) )
@@ -899,7 +899,7 @@ namespace PrideRen
 			// rather than throwing.
 			if ( attVal.RefValue.Count == 0 )
 				{
-				return TorlafenReference.Empty;
+				return AlfaReference.Empty;
 				}
 			else
 				{
@@ -907,7 +907,7 @@ namespace PrideRen
 				}
 			}
 		//-----------------------------------------------------------------------------------------
-		public TorlafenRefArray GetRefArray ( string aDefName )
+		public AlfaRefArray GetRefArray ( string aDefName )
 			{		
 			AttributeValue	attVal = FindByDefName ( aDefName );
 			if ( (attVal == null) || (attVal.Def == null) )
@@ -1053,7 +1053,7 @@ namespace PrideRen
                 }
             }
         //-----------------------------------------------------------------------------------------
-        public void SetValue ( string aDefName, TorlafenRefArray aValue )
+        public void SetValue ( string aDefName, AlfaRefArray aValue )
             {
             AttributeValue attVal = FindByDefName ( aDefName );
             if ( attVal != null )
@@ -1108,7 +1108,7 @@ namespace PrideRen
             return hash;
             }
 		//-----------------------------------------------------------------------------------------
-		public void WriteXml ( TorlafenXmlWriter writer )
+		public void WriteXml ( AlfaXmlWriter writer )
 			{
 			// Values are written in array order, and the reader appends them back in that same
 			// order.
@@ -1124,11 +1124,11 @@ namespace PrideRen
 		public string GetXmlString()
 			{
 			MemoryStream stream = new MemoryStream ( 1024 );
-			TorlafenXmlWriter writer = null;
+			AlfaXmlWriter writer = null;
 			try
 				{
 				// Any failure while writing yields an empty string instead of an exception.
-				writer = new TorlafenXmlWriter ( stream, Encoding.UTF8 );
+				writer = new AlfaXmlWriter ( stream, Encoding.UTF8 );
 				WriteXml ( writer );
 				// Flush pushes buffered output into the stream before it is rewound and read back.
 				writer.Flush();

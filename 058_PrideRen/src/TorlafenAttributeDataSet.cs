@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using MibeNor;
 using System;
@@ -15,9 +15,9 @@ namespace PrideRen
     /// Defines a data set that represents the Attribute View
     /// </summary>
     /// <seealso cref="TorlafenPresentationDataSet"/>
-    public class TorlafenAttributeDataSet : TorlafenPresentationDataSet
+    public class AlfaAttributeDataSet : AlfaPresentationDataSet
     {
-        protected TorlafenControl inplaceTorlafenControl;
+        protected AlfaControl inplaceAlfaControl;
         /// <summary>
         /// Set only on the helper data set bound to the in-place lookup control, so that its
         /// selector requests are always accepted.
@@ -28,11 +28,11 @@ namespace PrideRen
         /// </summary>
         protected int rowIdCounter = 1;
 
-        public TorlafenAttributeDataSet()
+        public AlfaAttributeDataSet()
         {
         }
 
-        public TorlafenAttributeDataSet(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+        public AlfaAttributeDataSet(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
         {
         }
 
@@ -40,11 +40,11 @@ namespace PrideRen
         /// An unique torlafen control on the Server for each dataset
         /// There are created dynamically 
         /// </summary>
-        public TorlafenControl InplaceSearchControl
+        public AlfaControl InplaceSearchControl
         {
             get
             {
-                return inplaceTorlafenControl;
+                return inplaceAlfaControl;
             }
         }
 
@@ -53,7 +53,7 @@ namespace PrideRen
             base.AfterCreateAllButtons();
         }
 
-        public override bool OnGetSelector(TorlafenActionInfo anInfo)
+        public override bool OnGetSelector(AlfaActionInfo anInfo)
         {
             if (bEditSearchSupportObject)
                 return true;
@@ -63,7 +63,7 @@ namespace PrideRen
         public string GetSearchExceptionMessage(string aValueText)
         {
             string aMessage = Tr.Translate("The object could not be found for {0} with the value {1}.");
-            return string.Format(aMessage, inplaceTorlafenControl.Caption, aValueText) + "\r\n" +
+            return string.Format(aMessage, inplaceAlfaControl.Caption, aValueText) + "\r\n" +
                 Tr.Translate("Original value restored.") + "\r\n" +
                 Tr.Translate("Enter a valid object image.");
         }
@@ -74,12 +74,12 @@ namespace PrideRen
         /// </summary>
         protected void CreateInplaceSearchView(AttributeDef anAttrDef)
         {
-            if (inplaceTorlafenControl == null)
+            if (inplaceAlfaControl == null)
             {
-                TorlafenViewDef viewDef = new TorlafenViewDef();
+                AlfaViewDef viewDef = new AlfaViewDef();
                 viewDef.Name = "tmp";
 
-                TorlafenControlDef cdef = new TorlafenControlDef();
+                AlfaControlDef cdef = new AlfaControlDef();
                 cdef.Name = "ctrl1";
                 cdef.Type = "EditSearch";
                 cdef.ObjectSelector = anAttrDef.ControlInfo;
@@ -88,15 +88,15 @@ namespace PrideRen
 
                 // The temporary view holds a single EditSearch control named ctrl1, which is
                 // looked up again by that name below.
-                TorlafenView tmpView = new TorlafenView(ms, viewDef, "1");//One copy per session is OK
+                AlfaView tmpView = new AlfaView(ms, viewDef, "1");//One copy per session is OK
                 tmpView.CreateControls();
 
-                inplaceTorlafenControl = (TorlafenControl)tmpView.FindControl("ctrl1");
+                inplaceAlfaControl = (AlfaControl)tmpView.FindControl("ctrl1");
 
                 // Support object operations
-                TorlafenAttributeDataSet rds = new TorlafenAttributeDataSet(tmpView, inplaceTorlafenControl);
+                AlfaAttributeDataSet rds = new AlfaAttributeDataSet(tmpView, inplaceAlfaControl);
                 rds.bEditSearchSupportObject = true;
-                inplaceTorlafenControl.PresentationObject = rds;
+                inplaceAlfaControl.PresentationObject = rds;
             }
         }
         /// <summary>
@@ -106,47 +106,47 @@ namespace PrideRen
         /// <param name="ds">Xml DataSet</param>
         /// <param name="iRow">Row means DataSetRow</param>
         /// <returns>TorlafenControl</returns>
-        public TorlafenControl CreateInplaceTorlafenControl(TorlafenDataSet ds, int iRow)
+        public AlfaControl CreateInplaceAlfaControl(AlfaDataSet ds, int iRow)
         {
 
             AttributeValue attrValue = AttributeValue.GetValueObject(ds, iRow);
             if (attrValue == null || attrValue.Def == null)
                 return null;
 
-            if (inplaceTorlafenControl == null)
+            if (inplaceAlfaControl == null)
             {
                 CreateInplaceSearchView(attrValue.Def);
             }
 
-            TorlafenDataSet valueDS = attrValue.Def.Range;
+            AlfaDataSet valueDS = attrValue.Def.Range;
 
-            inplaceTorlafenControl.View.SelectorInfo.DataSet = valueDS;
+            inplaceAlfaControl.View.SelectorInfo.DataSet = valueDS;
 
             // With no range, the suggestion list and the selector settings are cleared so values
             // from a previous row do not carry over.
             if (valueDS == null)
             {
-                inplaceTorlafenControl.Suggestor = null;
-                inplaceTorlafenControl.View.SelectorInfo.Clear();
+                inplaceAlfaControl.Suggestor = null;
+                inplaceAlfaControl.View.SelectorInfo.Clear();
             }
             else
             {
-                TorlafenStrArray cNames = valueDS.GetRowRefClassNames();
-                inplaceTorlafenControl.View.SelectorInfo.SelectableClasses.Set(cNames);
-                inplaceTorlafenControl.Suggestor = new AutoSuggestLists.DataSetSuggestList(valueDS);
+                AlfaStrArray cNames = valueDS.GetRowRefClassNames();
+                inplaceAlfaControl.View.SelectorInfo.SelectableClasses.Set(cNames);
+                inplaceAlfaControl.Suggestor = new AutoSuggestLists.DataSetSuggestList(valueDS);
             }
 
             string cInfo = attrValue.Def.ControlInfo;
             string selectorName = GetSelectorString(cInfo);
-            TorlafenReference cRef = ds.GetReference(iRow, "RefValueRef");
+            AlfaReference cRef = ds.GetReference(iRow, "RefValueRef");
             string cImage = ds.GetString(iRow, "ValueImage");
 
-            inplaceTorlafenControl.ControlDef.ObjectSelector = selectorName;
+            inplaceAlfaControl.ControlDef.ObjectSelector = selectorName;
             // Only single-value attributes show the current reference and image in the control;
             // multi-value ones keep their values in child rows.
             if (!attrValue.MultipleValues)
-                inplaceTorlafenControl.RefImage = new TorlafenRefImage(cRef, cImage);
-            return inplaceTorlafenControl;
+                inplaceAlfaControl.RefImage = new AlfaRefImage(cRef, cImage);
+            return inplaceAlfaControl;
         }
 
         /// <summary>
@@ -176,12 +176,12 @@ namespace PrideRen
         /// Builds a multi-select selector from the control's current selector settings and the
         /// selector name set on its ControlDef.
         /// </summary>
-        public TorlafenSelectorInfo GetSelector(TorlafenControl aControl)
+        public AlfaSelectorInfo GetSelector(AlfaControl aControl)
         {
             //Multi Value selcection
             string cInfo = aControl.ControlDef.ObjectSelector;
 
-            TorlafenSelectorInfo result = new TorlafenSelectorInfo(TorlafenSelectorType.DataSet, TorlafenReference.Empty);
+            AlfaSelectorInfo result = new AlfaSelectorInfo(AlfaSelectorType.DataSet, AlfaReference.Empty);
 
 
             result.Set(aControl.View.SelectorInfo);
@@ -196,11 +196,11 @@ namespace PrideRen
         /// Create a selector XML from the name.
         /// </summary>
         /// <param name="aSelectorName"></param>
-        protected void CreateObjectSelectorDef(TorlafenSelectorInfo anInfo, string aSelectorName)
+        protected void CreateObjectSelectorDef(AlfaSelectorInfo anInfo, string aSelectorName)
         {
             if (aSelectorName == "")
                 return;
-            TorlafenStrArray tokens = new TorlafenStrArray(aSelectorName, ':');
+            AlfaStrArray tokens = new AlfaStrArray(aSelectorName, ':');
 
             if (tokens.Count == 1)
             {
@@ -208,7 +208,7 @@ namespace PrideRen
                 return;
             }
 
-            TorlafenXmlObject xmlObj = ms.ViewManager.GetXmlObjectDef(tokens[1]);
+            AlfaXmlObject xmlObj = ms.ViewManager.GetXmlObjectDef(tokens[1]);
             if (xmlObj == null)
                 throw new PrideRenException(Tr.Translate("Cannot find the XML object: ") + tokens[1]);
             try
@@ -237,10 +237,10 @@ namespace PrideRen
         /// per child row, and the list is empty when there are no child rows. Other types give an
         /// empty string value.
         /// </summary>
-        public TorlafenValue GetEnumValue(AttributeValue aValue, TorlafenDataSet ds, int iRow)
+        public AlfaValue GetEnumValue(AttributeValue aValue, AlfaDataSet ds, int iRow)
         {
-            TorlafenValue newValue = null;
-            TorlafenDataSetRow row = ds[iRow];
+            AlfaValue newValue = null;
+            AlfaDataSetRow row = ds[iRow];
 
             switch (aValue.Type)
             {
@@ -251,7 +251,7 @@ namespace PrideRen
                             newValue = row[colIdx];
                         else
                         {
-                            TorlafenStrArray newValues = new TorlafenStrArray();
+                            AlfaStrArray newValues = new AlfaStrArray();
                             if (row.Rows != null)
                             {
                                 for (int i = 0; i < row.Rows.Count; i++)
@@ -260,7 +260,7 @@ namespace PrideRen
                                     newValues.Add(strValue);
                                 }
                             }
-                            newValue = new TorlafenStrCValue(newValues);
+                            newValue = new AlfaStrCValue(newValues);
                         }
                         break;
                     }
@@ -273,21 +273,21 @@ namespace PrideRen
                         }
                         else
                         {
-                            TorlafenRefArray newValues = new TorlafenRefArray();
+                            AlfaRefArray newValues = new AlfaRefArray();
                             if (row.Rows != null)
                             {
                                 for (int i = 0; i < row.Rows.Count; i++)
                                 {
-                                    TorlafenReference refValue = row.Rows[i].GetReference(colIdx);
+                                    AlfaReference refValue = row.Rows[i].GetReference(colIdx);
                                     newValues.Add(refValue);
                                 }
                             }
-                            newValue = new TorlafenRefCValue(newValues);
+                            newValue = new AlfaRefCValue(newValues);
                         }
                         break;
                     }
                 default:
-                    newValue = new TorlafenStrValue();
+                    newValue = new AlfaStrValue();
                     break;
             }
             return newValue;
@@ -301,7 +301,7 @@ namespace PrideRen
         {
             base.RescanInternal();
             rowIdCounter = 1;
-            if (!TorlafenDataSet.IsNullOrEmpty(dataSet))
+            if (!AlfaDataSet.IsNullOrEmpty(dataSet))
             {
                 for (int i = 0; i < dataSet.Count; i++)
                 {
@@ -317,11 +317,11 @@ namespace PrideRen
         public override void OnToggleDataSetRow(int iRow)
         {
             base.OnToggleDataSetRow(iRow);
-            if (!TorlafenDataSet.IsNullOrEmpty(dataSet))
+            if (!AlfaDataSet.IsNullOrEmpty(dataSet))
             {
                 for (int i = 0; i < dataSet.Count; i++)
                 {
-                    TorlafenDataSetRow aRow = dataSet[i];
+                    AlfaDataSetRow aRow = dataSet[i];
                     if (aRow.RowID == -1)
                         aRow.RowID = rowIdCounter++;
                 }
@@ -334,11 +334,11 @@ namespace PrideRen
         public override void SetDataSetTreeLevel(int iLevel)
         {
             base.SetDataSetTreeLevel(iLevel);
-            if (!TorlafenDataSet.IsNullOrEmpty(dataSet))
+            if (!AlfaDataSet.IsNullOrEmpty(dataSet))
             {
                 for (int i = 0; i < dataSet.Count; i++)
                 {
-                    TorlafenDataSetRow aRow = dataSet[i];
+                    AlfaDataSetRow aRow = dataSet[i];
                     if (aRow.RowID == -1)
                         aRow.RowID = rowIdCounter++;
                 }
@@ -349,14 +349,14 @@ namespace PrideRen
         /// Clears Changed on every row and records the ids present before the edit. Rows with RowID
         /// -1 are skipped, so they can only count as inserted afterwards.
         /// </summary>
-        protected TorlafenIntArray PrepareForEditComplete()
+        protected AlfaIntArray PrepareForEditComplete()
         {
-            TorlafenIntArray orgRowIds = new TorlafenIntArray();
-            if (!TorlafenDataSet.IsNullOrEmpty(dataSet))
+            AlfaIntArray orgRowIds = new AlfaIntArray();
+            if (!AlfaDataSet.IsNullOrEmpty(dataSet))
             {
                 for (int i = 0; i < dataSet.Count; i++)
                 {
-                    TorlafenDataSetRow aRow = dataSet[i];
+                    AlfaDataSetRow aRow = dataSet[i];
                     aRow.Changed = false;
                     if (aRow.RowID != -1)
                         orgRowIds.Add(aRow.RowID);
@@ -371,13 +371,13 @@ namespace PrideRen
         /// and deleted are set differences of the id lists, e.g. before {1,2,3}, after {1,3,4}
         /// gives inserted {4} and deleted {2}.
         /// </summary>
-        protected void FinishGridEditComplete(AttributeEditInfo anEditInfo, TorlafenIntArray orgRowIds)
+        protected void FinishGridEditComplete(AttributeEditInfo anEditInfo, AlfaIntArray orgRowIds)
         {
-            if (TorlafenDataSet.IsNullOrEmpty(dataSet))
+            if (AlfaDataSet.IsNullOrEmpty(dataSet))
                 return;
             for (int i = 0; i < dataSet.Count; i++)
             {
-                TorlafenDataSetRow aRow = dataSet[i];
+                AlfaDataSetRow aRow = dataSet[i];
                 if (aRow.RowID == -1)
                     aRow.RowID = rowIdCounter++;
                 else
@@ -388,10 +388,10 @@ namespace PrideRen
                     }
                 }
             }
-            TorlafenIntArray newRowIds = new TorlafenIntArray();
+            AlfaIntArray newRowIds = new AlfaIntArray();
             for (int i = 0; i < dataSet.Count; i++)
             {
-                TorlafenDataSetRow aRow = dataSet[i];
+                AlfaDataSetRow aRow = dataSet[i];
                 newRowIds.Add(aRow.RowID);
             }
 
@@ -399,22 +399,22 @@ namespace PrideRen
             anEditInfo.DeletedRows = orgRowIds.Difference(newRowIds);
         }
 
-        public void ReorderItem(TorlafenActionInfo anInfo)
+        public void ReorderItem(AlfaActionInfo anInfo)
         {
             try
             {
                 AttributeEditInfo editInfo = (AttributeEditInfo)anInfo.Argument;
-                int parentInfo = ((TorlafenActionDropInfo)editInfo.NewValue).Row;
+                int parentInfo = ((AlfaActionDropInfo)editInfo.NewValue).Row;
                 int row = anInfo.Row;
                 // Dropping a row onto its own position leaves nothing to move.
                 if (parentInfo == row)
                     return;
 
-                if (TorlafenDataSet.IsNullOrEmpty(dataSet))
+                if (AlfaDataSet.IsNullOrEmpty(dataSet))
                     return;
 
-                TorlafenDataSetRow currRow = dataSet[row];
-                TorlafenDataSetRow parent = currRow.Parent;
+                AlfaDataSetRow currRow = dataSet[row];
+                AlfaDataSetRow parent = currRow.Parent;
 
                 // Starts at the moved row and walks upward, because a parent always appears above
                 // its children in the flat list; if no match is found pIdx stays equal to row.
@@ -447,17 +447,17 @@ namespace PrideRen
                 dataSet.ClearSelect();
                 dataSet.Select(parentInfo, true);
 
-                TorlafenReference parentRef = parent.Reference;
+                AlfaReference parentRef = parent.Reference;
                 
                 // Renumbers the third part of each child reference to its 1-based position, so the
                 // order of the values is kept in the references. Only rows whose number moved are
                 // flagged as changed.
                 for (int i = 0; i < parent.Rows.Count; i++)
                 {
-                    TorlafenDataSetRow aRow = parent.Rows[i];
+                    AlfaDataSetRow aRow = parent.Rows[i];
                     if (aRow.Reference.CompanyId != i + 1)
                     {
-                        aRow.Reference = new TorlafenReference(parentRef.ClassId, parentRef.InstanceId, i + 1);
+                        aRow.Reference = new AlfaReference(parentRef.ClassId, parentRef.InstanceId, i + 1);
                         aRow.Changed = true;
                         editInfo.Changed = true;
                     }
@@ -469,11 +469,11 @@ namespace PrideRen
             }
         }
 
-        public void OnReorderItem(TorlafenActionInfo anInfo)
+        public void OnReorderItem(AlfaActionInfo anInfo)
         {
             // Snapshot is taken before the solution event runs so changes made by the event
             // handler are also tracked.
-            TorlafenIntArray orgRowIds = PrepareForEditComplete();
+            AlfaIntArray orgRowIds = PrepareForEditComplete();
             if (!ExecuteActionEvent(ONEXECUTEACTION_METHOD_TYPE, anInfo))
                 ThrowNewException();
             AttributeEditInfo editInfo = (AttributeEditInfo)anInfo.Argument;
@@ -484,9 +484,9 @@ namespace PrideRen
             FinishGridEditComplete(editInfo, orgRowIds);
         }
 
-        public void OnGridEditComplete(TorlafenActionInfo anInfo)
+        public void OnGridEditComplete(AlfaActionInfo anInfo)
         {
-            TorlafenIntArray orgRowIds = PrepareForEditComplete();
+            AlfaIntArray orgRowIds = PrepareForEditComplete();
             if (!ExecuteActionEvent(ONEXECUTEACTION_METHOD_TYPE, anInfo))
                 ThrowNewException();
             AttributeEditInfo editInfo = (AttributeEditInfo)anInfo.Argument;
@@ -497,7 +497,7 @@ namespace PrideRen
             FinishGridEditComplete(editInfo, orgRowIds);
         }
 
-        public void GridEditComplete(TorlafenActionInfo anInfo)
+        public void GridEditComplete(AlfaActionInfo anInfo)
         {
             if (dataSet == null)
                 return;
@@ -505,7 +505,7 @@ namespace PrideRen
             AttributeEditInfo editInfo = (AttributeEditInfo)anInfo.Argument;
             int iRow = anInfo.Row;
             int iCol = anInfo.Column;
-            TorlafenCore.TorlafenDataSet gridDS = dataSet;
+            AlfaCore.AlfaDataSet gridDS = dataSet;
 
             AttributeValue attrValue = AttributeValue.GetValueObject(gridDS, iRow);
             if (attrValue == null)
@@ -538,7 +538,7 @@ namespace PrideRen
                     }
                 case AttributeType.EnumText:
                     {
-                        TorlafenCore.TorlafenDataSet dsRange = (TorlafenCore.TorlafenDataSet)editInfo.NewValue;
+                        AlfaCore.AlfaDataSet dsRange = (AlfaCore.AlfaDataSet)editInfo.NewValue;
                         if (attrValue.MultipleValues)
                         {
                             bChanged = UpdateEnumValues(gridDS, iRow, dsRange);
@@ -549,9 +549,9 @@ namespace PrideRen
                             // the row is not flagged.
                             if (dsRange.SelectedIndexes.Count > 0)
                             {
-                                TorlafenValue curValue = gridDS[iRow][iCol];
+                                AlfaValue curValue = gridDS[iRow][iCol];
                                 int newIndex = dsRange.SelectedIndexes[0];
-                                TorlafenValue newValue =
+                                AlfaValue newValue =
                                     dsRange.GetValue(newIndex,
                                                      dsRange.Columns[0]);
 
@@ -566,7 +566,7 @@ namespace PrideRen
                     }
                 case AttributeType.EnumReference:
                     {
-                        TorlafenCore.TorlafenDataSet dsRange = (TorlafenCore.TorlafenDataSet)editInfo.NewValue;
+                        AlfaCore.AlfaDataSet dsRange = (AlfaCore.AlfaDataSet)editInfo.NewValue;
                         if (attrValue.MultipleValues)
                         {
                             bChanged = UpdateEnumValues(gridDS, iRow, dsRange);
@@ -576,9 +576,9 @@ namespace PrideRen
                             if (dsRange.SelectedIndexes.Count > 0)
                             {
                                 int newIndex = dsRange.SelectedIndexes[0];
-                                TorlafenReference curRef = gridDS.GetReference(iRow,
+                                AlfaReference curRef = gridDS.GetReference(iRow,
                                                                            "RefValueRef");
-                                TorlafenReference newRef = dsRange[newIndex].Reference;
+                                AlfaReference newRef = dsRange[newIndex].Reference;
 
                                 if (!newRef.Equals(curRef))
                                 {
@@ -616,8 +616,8 @@ namespace PrideRen
                     {
                         if (!attrValue.MultipleValues)
                         {
-                            TorlafenRefImage newRefImage = (TorlafenRefImage)editInfo.NewValue;
-                            TorlafenReference oldRef = gridDS.GetReference(iRow,
+                            AlfaRefImage newRefImage = (AlfaRefImage)editInfo.NewValue;
+                            AlfaReference oldRef = gridDS.GetReference(iRow,
                                                                        "RefValueRef");
 
                             if (!newRefImage.Reference.Equals(oldRef))
@@ -629,7 +629,7 @@ namespace PrideRen
                         }
                         else
                         {
-                            TorlafenRefArray dsRange = (TorlafenRefArray)editInfo.NewValue;
+                            AlfaRefArray dsRange = (AlfaRefArray)editInfo.NewValue;
                             bChanged = AddNewReferences(dataSet, iRow, dsRange);
                         }
                         break;
@@ -639,7 +639,7 @@ namespace PrideRen
                         string newText = (string)editInfo.NewValue;
 
                         gridDS[iRow][iCol].Set(newText);
-                        TorlafenStrArray lines = new TorlafenStrArray();
+                        AlfaStrArray lines = new AlfaStrArray();
                         lines.SetFromText(newText);
                         // Row height follows the number of text lines and is at least 1.
                         gridDS[iRow].Height = 1;
@@ -705,11 +705,11 @@ namespace PrideRen
                             {
                                 if (aHint != "")
                                 {
-                                    throw new QuanoLix.TorlafenSolutionException(
+                                    throw new QuanoLix.AlfaSolutionException(
                                         Tr.Translate("The input value has an invalid format.") + "\r\n"
                                         + Tr.TranslateMM(aHint));
                                 }
-                                throw new QuanoLix.TorlafenSolutionException(
+                                throw new QuanoLix.AlfaSolutionException(
                                     string.Format(
                                         Tr.Translate(
                                             "The input string does not match the pattern {0}."),
@@ -738,23 +738,23 @@ namespace PrideRen
                 switch (aValueType)
                 {
                     case AttributeType.DateTime:
-                        throw new QuanoLix.TorlafenSolutionException(Tr.Translate(
+                        throw new QuanoLix.AlfaSolutionException(Tr.Translate(
                                                        "The value you have specified could not be interpreted.") + "\r\n" +
                                                    Tr.Translate(
                                                        "Enter a date in the appropriate format."));
                     case AttributeType.Integer:
-                        throw new QuanoLix.TorlafenSolutionException(Tr.Translate(
+                        throw new QuanoLix.AlfaSolutionException(Tr.Translate(
                                                        "The value you have specified could not be interpreted.") + "\r\n" +
                                                    Tr.Translate("Enter an integer."));
                     case AttributeType.Decimal:
-                        throw new QuanoLix.TorlafenSolutionException(Tr.Translate(
+                        throw new QuanoLix.AlfaSolutionException(Tr.Translate(
                                                        "The value you have specified could not be interpreted.") + "\r\n" +
                                                    Tr.Translate("Enter a decimal number."));
                     case AttributeType.String:
                         {
                             if (aValueSubType == "Color")
                             {
-                                throw new QuanoLix.TorlafenSolutionException(Tr.Translate(
+                                throw new QuanoLix.AlfaSolutionException(Tr.Translate(
                                                                "The value you have specified could not be interpreted.") + "\r\n" +
                                                            Tr.Translate(
                                                                "Enter a color in the appropriate format."));
@@ -769,7 +769,7 @@ namespace PrideRen
 
             // The year check runs only after parsing has succeeded.
             if (aValueType == AttributeType.DateTime)
-                TorlafenDateTimeValue.CheckYear(DateTime.Parse(aStr, savedThreadCI.DateTimeFormat));
+                AlfaDateTimeValue.CheckYear(DateTime.Parse(aStr, savedThreadCI.DateTimeFormat));
         }
 
         /// <summary>
@@ -777,28 +777,28 @@ namespace PrideRen
         /// ones, e.g. 2 existing children give new numbers 3 and 4. Returns whether anything was
         /// added.
         /// </summary>
-        protected bool AddNewReferences(TorlafenCore.TorlafenDataSet gridDS, int iRow, TorlafenRefArray refs)
+        protected bool AddNewReferences(AlfaCore.AlfaDataSet gridDS, int iRow, AlfaRefArray refs)
         {
-            TorlafenReference parent = gridDS[iRow].Reference;
-            TorlafenDataSetRow parentRow = gridDS[iRow];
+            AlfaReference parent = gridDS[iRow].Reference;
+            AlfaDataSetRow parentRow = gridDS[iRow];
             int imgColIdx = gridDS.GetColIndex("ValueImage");
             int refColIdx = gridDS.GetColIndex("RefValueRef");
-            TorlafenRefArray curRefs = new TorlafenRefArray();
+            AlfaRefArray curRefs = new AlfaRefArray();
 
             if (parentRow.Rows != null)
             {
-                foreach (TorlafenDataSetRow gridDSRow in parentRow.Rows)
+                foreach (AlfaDataSetRow gridDSRow in parentRow.Rows)
                 {
-                    TorlafenReference reference = gridDSRow.GetReference(refColIdx);
+                    AlfaReference reference = gridDSRow.GetReference(refColIdx);
                     curRefs.Add(reference);
                 }
             }
 
-            TorlafenRefArray newRefs = refs.Difference(curRefs);
+            AlfaRefArray newRefs = refs.Difference(curRefs);
             if (newRefs.Count > 0)
             {
 
-                TorlafenRefImageArray refImages = ms.GetRefImages(newRefs, " ");
+                AlfaRefImageArray refImages = ms.GetRefImages(newRefs, " ");
                 int offset = curRefs.Count;
                 bool expanded = parentRow.IsExpanded;
                 // Collapsed while sub-rows are added, then expanded again if it was open before or
@@ -808,9 +808,9 @@ namespace PrideRen
 
                 for (int i = 0; i < refImages.Count; i++)
                 {
-                    TorlafenRefImage refImage = refImages[i];
-                    TorlafenDataSetRow newRow = parentRow.CreateSubRow();
-                    newRow.Reference = new TorlafenReference(
+                    AlfaRefImage refImage = refImages[i];
+                    AlfaDataSetRow newRow = parentRow.CreateSubRow();
+                    newRow.Reference = new AlfaReference(
                         parent.ClassId, parent.InstanceId, offset + i + 1);
                     newRow[imgColIdx].Set(refImage.Image);
                     newRow[refColIdx].Set(refImage.Reference);
@@ -826,7 +826,7 @@ namespace PrideRen
         /// prefix, removes surplus rows and appends missing ones, numbering each child 1..n under
         /// the attribute definition's reference. Always returns true once a value object is found.
         /// </summary>
-        protected bool UpdateEnumValues(TorlafenCore.TorlafenDataSet gridDS, int iRow, TorlafenCore.TorlafenDataSet dsRange)
+        protected bool UpdateEnumValues(AlfaCore.AlfaDataSet gridDS, int iRow, AlfaCore.AlfaDataSet dsRange)
         {
             AttributeValue attrValue = AttributeValue.GetValueObject(gridDS, iRow);
             if (attrValue == null)
@@ -834,31 +834,31 @@ namespace PrideRen
 
             int imgColIdx = gridDS.GetColIndex("ValueImage");
             int refColIdx = gridDS.GetColIndex("RefValueRef");
-            TorlafenReference valueDefRef = TorlafenReference.Empty;
+            AlfaReference valueDefRef = AlfaReference.Empty;
             if (attrValue.Def != null)
             {
                 valueDefRef = attrValue.Def.Reference;
             }
-            TorlafenDataSetRow parentRow = gridDS[iRow];
+            AlfaDataSetRow parentRow = gridDS[iRow];
 
             switch (attrValue.Type)
             {
                 case AttributeType.EnumText:
                     {
-                        TorlafenDataSetRowArray rows = parentRow.Rows;
+                        AlfaDataSetRowArray rows = parentRow.Rows;
                         int gridDSRows = 0;
                         if (rows != null)
                         {
                             gridDSRows = rows.Count;
                         }
-                        TorlafenIntArray selIdxs = dsRange.SelectedIndexes;
+                        AlfaIntArray selIdxs = dsRange.SelectedIndexes;
                         int dsRangeRows = selIdxs.Count;
-                        TorlafenValArray values = new TorlafenValArray();
+                        AlfaValArray values = new AlfaValArray();
                         for (int i = 0; i < dsRangeRows; i++)
                         {
                             //Hack for multi column
                             int selIdx = selIdxs[i];
-                            TorlafenValue Val = dsRange[selIdx].Values[0];
+                            AlfaValue Val = dsRange[selIdx].Values[0];
                             values.Add(Val);
                         }
                         bool expanded = parentRow.IsExpanded;
@@ -870,9 +870,9 @@ namespace PrideRen
                         {
                             for (int i = 0; i < gridDSRows && i < dsRangeRows; i++)
                             {
-                                TorlafenDataSetRow gridDsRow = rows[i];
+                                AlfaDataSetRow gridDsRow = rows[i];
                                 gridDsRow[imgColIdx].Set(values[i]);
-                                gridDsRow.Reference = new TorlafenReference(
+                                gridDsRow.Reference = new AlfaReference(
                                     valueDefRef.ClassId, valueDefRef.InstanceId, i + 1);
                                 gridDsRow.Changed = true;
                             }
@@ -896,8 +896,8 @@ namespace PrideRen
                             //if we have less, create the needed extra rows
                             for (int i = gridDSRows; i < dsRangeRows; i++)
                             {
-                                TorlafenDataSetRow gridDsRow = parentRow.CreateSubRow();
-                                gridDsRow.Reference = new TorlafenReference(
+                                AlfaDataSetRow gridDsRow = parentRow.CreateSubRow();
+                                gridDsRow.Reference = new AlfaReference(
                                     valueDefRef.ClassId, valueDefRef.InstanceId, i + 1);
                                 gridDsRow[imgColIdx].Set(values[i]);
                             }
@@ -910,29 +910,29 @@ namespace PrideRen
                         if (expanded || (rows != null && gridDSRows > dsRangeRows))
                             gridDS.ExpandRow(iRow);
                         //Refresh parent value
-                        parentRow[imgColIdx].Set(TorlafenCore.TorlafenDataSet.GetAvailabilityText(dsRange));
+                        parentRow[imgColIdx].Set(AlfaCore.AlfaDataSet.GetAvailabilityText(dsRange));
                         parentRow.Changed = true;
                         break;
                     }
                 case AttributeType.EnumReference:
                     {
 
-                        TorlafenDataSetRowArray rows = parentRow.Rows;
-                        TorlafenDataSetRow aRow = null;
+                        AlfaDataSetRowArray rows = parentRow.Rows;
+                        AlfaDataSetRow aRow = null;
                         int gridDSRows = 0;
                         if (rows != null)
                         {
                             gridDSRows = rows.Count;
                         }
-                        TorlafenIntArray selIdxs = dsRange.SelectedIndexes;
+                        AlfaIntArray selIdxs = dsRange.SelectedIndexes;
                         int dsRangeRows = selIdxs.Count;
-                        TorlafenRefImageArray values = new TorlafenRefImageArray();
+                        AlfaRefImageArray values = new AlfaRefImageArray();
                         for (int i = 0; i < dsRangeRows; i++)
                         {
                             //Hack for multi column
                             int selIdx = selIdxs[i];
                             aRow = dsRange[selIdx];
-                            TorlafenRefImage value = new TorlafenRefImage(aRow.Reference, aRow.GetString(0, true));
+                            AlfaRefImage value = new AlfaRefImage(aRow.Reference, aRow.GetString(0, true));
                             values.Add(value);
                         }
                         bool expanded = parentRow.IsExpanded;
@@ -944,11 +944,11 @@ namespace PrideRen
                         {
                             for (int i = 0; i < gridDSRows && i < dsRangeRows; i++)
                             {
-                                TorlafenRefImage value = values[i];
+                                AlfaRefImage value = values[i];
                                 aRow = rows[i];
                                 aRow[imgColIdx].Set(value.Image);
                                 aRow[refColIdx].Set(value.Reference);
-                                aRow.Reference = new TorlafenReference(
+                                aRow.Reference = new AlfaReference(
                                     valueDefRef.ClassId, valueDefRef.InstanceId, i + 1);
                                 aRow.Changed = true;
                             }
@@ -972,9 +972,9 @@ namespace PrideRen
                             //if we have less, create the needed extra rows
                             for (int i = gridDSRows; i < dsRangeRows; i++)
                             {
-                                TorlafenRefImage value = values[i];
+                                AlfaRefImage value = values[i];
                                 aRow = parentRow.CreateSubRow();
-                                aRow.Reference = new TorlafenReference(
+                                aRow.Reference = new AlfaReference(
                                     valueDefRef.ClassId, valueDefRef.InstanceId, i + 1);
                                 aRow[imgColIdx].Set(value.Image);
                                 aRow[refColIdx].Set(value.Reference);
@@ -987,7 +987,7 @@ namespace PrideRen
                         if (expanded || (rows != null && gridDSRows > dsRangeRows))
                             gridDS.ExpandRow(iRow);
                         //Refresh parent value
-                        parentRow[imgColIdx].Set(TorlafenCore.TorlafenDataSet.GetAvailabilityText(dsRange));
+                        parentRow[imgColIdx].Set(AlfaCore.AlfaDataSet.GetAvailabilityText(dsRange));
                         parentRow.Changed = true;
                         break;
                     }
@@ -1006,9 +1006,9 @@ namespace PrideRen
         private bool bChanged;
         private bool bSolutionHandled;
         private object newValue;
-        private TorlafenIntArray insertedRows;
-        private TorlafenIntArray updatedRows;
-        private TorlafenIntArray deletedRows;
+        private AlfaIntArray insertedRows;
+        private AlfaIntArray updatedRows;
+        private AlfaIntArray deletedRows;
 
 
         public AttributeEditInfo(object aNewValue)
@@ -1034,19 +1034,19 @@ namespace PrideRen
             set { bSolutionHandled = value; }
         }
 
-        public TorlafenIntArray InsertedRows
+        public AlfaIntArray InsertedRows
         {
             get { return insertedRows; }
             set { insertedRows = value; }
         }
 
-        public TorlafenIntArray UpdatedRows
+        public AlfaIntArray UpdatedRows
         {
             get { return updatedRows; }
             set { updatedRows = value; }
         }
 
-        public TorlafenIntArray DeletedRows
+        public AlfaIntArray DeletedRows
         {
             get { return deletedRows; }
             set { deletedRows = value; }
@@ -1055,21 +1055,21 @@ namespace PrideRen
         public void AddUpdatedRow(int aRowId)
         {
             if (updatedRows == null)
-                updatedRows = new TorlafenIntArray();
+                updatedRows = new AlfaIntArray();
             updatedRows.Add(aRowId);
         }
 
         public void AddDeletedRow(int aRowId)
         {
             if (deletedRows == null)
-                deletedRows = new TorlafenIntArray();
+                deletedRows = new AlfaIntArray();
             deletedRows.Add(aRowId);
         }
 
         public void AddInsertedRow(int aRowId)
         {
             if (insertedRows == null)
-                insertedRows = new TorlafenIntArray();
+                insertedRows = new AlfaIntArray();
             insertedRows.Add(aRowId);
         }
     } 

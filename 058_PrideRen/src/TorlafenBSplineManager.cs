@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen;
 
@@ -11,22 +11,22 @@ namespace PrideRen;
 /// Computes cubic Bézier control points for a smooth curve through CurvePoints, with end tangents
 /// given by ControlPoint0 and ControlPointN.
 /// </summary>
-public class TorlafenBSpline
+public class AlfaBSpline
 {
-    public TorlafenDPoint ControlPoint0 { get; set; }
-    public TorlafenDPoint ControlPointN { get; set; }
-    public IList<TorlafenDPoint> CurvePoints { get; set; }
+    public AlfaDPoint ControlPoint0 { get; set; }
+    public AlfaDPoint ControlPointN { get; set; }
+    public IList<AlfaDPoint> CurvePoints { get; set; }
 
-    public TorlafenDPoint[] CalculateSegments()
+    public AlfaDPoint[] CalculateSegments()
     {
         if (CurvePoints == null)
-            throw new TorlafenSolutionException(Tr.Translate("No curve defined."));
+            throw new AlfaSolutionException(Tr.Translate("No curve defined."));
 
         var n = CurvePoints.Count;
         // X values may repeat but must never decrease; the first point that goes below the running
         // minimum throws.
         if (n < 2)
-            throw new TorlafenSolutionException(Tr.Translate("At least two points must be defined."));
+            throw new AlfaSolutionException(Tr.Translate("At least two points must be defined."));
 
         var x = new double[n];
         var y = new double[n];
@@ -38,7 +38,7 @@ public class TorlafenBSpline
             if (i == 0)
                 min_x = xi;
             else if (xi < min_x)
-                throw new TorlafenSolutionException(
+                throw new AlfaSolutionException(
                     Tr.Translate("The points sequence must steadily increase by X."));
             x[i] = xi;
             y[i] = point.Y;
@@ -79,13 +79,13 @@ public class TorlafenBSpline
         }
 
         //Build the points
-        var res = new TorlafenDPoint[0 + 3 * (n - 1) + 1];
+        var res = new AlfaDPoint[0 + 3 * (n - 1) + 1];
         var xp = x[0];
         var yp = y[0];
         var bpp = a[0];
         var bqp = b[0];
 
-        res[0] = new TorlafenDPoint(xp, yp);
+        res[0] = new AlfaDPoint(xp, yp);
 
         for (var i = 1; i < n; i++)
         {
@@ -94,11 +94,11 @@ public class TorlafenBSpline
             var bp = a[i];
             var bq = b[i];
             var i0 = 0 + 3 * (i - 1) + 1;
-            res[i0 + 0] = new TorlafenDPoint(xp + bpp, yp + bqp);
+            res[i0 + 0] = new AlfaDPoint(xp + bpp, yp + bqp);
             // The incoming control point mirrors the tangent at xc, so consecutive segments share
             // a tangent direction.
-            res[i0 + 1] = new TorlafenDPoint(xc - bp, yc - bq);
-            res[i0 + 2] = new TorlafenDPoint(xc, yc);
+            res[i0 + 1] = new AlfaDPoint(xc - bp, yc - bq);
+            res[i0 + 2] = new AlfaDPoint(xc, yc);
             xp = xc;
             yp = yc;
             bpp = bp;
@@ -115,7 +115,7 @@ public class TorlafenBSpline
 /// <summary>
 /// Builds default curves, converts anchor lists to Bézier points and renders them as SVG path data.
 /// </summary>
-public static class TorlafenBSplineManager
+public static class AlfaBSplineManager
 {
     public const double maxY = 100;
 
@@ -124,17 +124,17 @@ public static class TorlafenBSplineManager
     /// mirrored about curve[n-2] to get the end control point. With 5 points, anchors are
     /// curve[0..2], the start control is curve[3], and curve[4] is reflected about curve[2].
     /// </summary>
-    public static IList<TorlafenDPoint> ToBezierPoints(IList<TorlafenDPoint> curve)
+    public static IList<AlfaDPoint> ToBezierPoints(IList<AlfaDPoint> curve)
     {
         var n = curve.Count - 1;
         if (n < 3)
-            throw new TorlafenSolutionException(Tr.Translate(
+            throw new AlfaSolutionException(Tr.Translate(
                 "Curve definition must have at least 4 points."));
         var c0 = n - 1;
         var a = curve[n];
         var b = curve[c0 - 1];
-        var c = new TorlafenDPoint(b.X + b.X - a.X, b.Y + b.Y - a.Y);
-        var n2i = new TorlafenBSpline
+        var c = new AlfaDPoint(b.X + b.X - a.X, b.Y + b.Y - a.Y);
+        var n2i = new AlfaBSpline
         {
             CurvePoints = curve.Take(c0).ToArray(), 
             ControlPoint0= curve[c0], 
@@ -143,7 +143,7 @@ public static class TorlafenBSplineManager
         return n2i;
     }
 
-    private static TorlafenDPoint[] _defaultCurve =
+    private static AlfaDPoint[] _defaultCurve =
     {
         new(1, 10),
         new(50, 50),
@@ -176,7 +176,7 @@ public static class TorlafenBSplineManager
         }
     }
 
-    public static IList<TorlafenDPoint> BuildNewCurve(IEnumerable<ICollection<TorlafenDPoint>> allCurves)
+    public static IList<AlfaDPoint> BuildNewCurve(IEnumerable<ICollection<AlfaDPoint>> allCurves)
     {
         //copy the default curve to our target curve
         var targetCurves = BuildDefaultCurve();
@@ -203,14 +203,14 @@ public static class TorlafenBSplineManager
         }
 
         //shift the curve by dY, capping at 0 and 100
-        targetCurves = targetCurves.Select(p => new TorlafenDPoint(p.X, Math.Max(0, Math.Min(maxY, p.Y + dY)))).ToList();
+        targetCurves = targetCurves.Select(p => new AlfaDPoint(p.X, Math.Max(0, Math.Min(maxY, p.Y + dY)))).ToList();
 
         return targetCurves;
     }
 
-    public static IList<TorlafenDPoint> BuildDefaultCurve()
+    public static IList<AlfaDPoint> BuildDefaultCurve()
     {
-        return _defaultCurve.Select(p => new TorlafenDPoint(p)).ToList();
+        return _defaultCurve.Select(p => new AlfaDPoint(p)).ToList();
     }
 
     /// <summary>
@@ -218,7 +218,7 @@ public static class TorlafenBSplineManager
     /// which the path reflects from the previous control point. Needs at least one point; trailing
     /// points short of a full triple are dropped.
     /// </summary>
-    public static string CreateCurvePathMarkup(IList<TorlafenDPoint> aBezierPoints)
+    public static string CreateCurvePathMarkup(IList<AlfaDPoint> aBezierPoints)
     {
         var sb = new StringBuilder($"M {aBezierPoints[0].X},{aBezierPoints[0].Y}"); // initial point only
         string cmd = "C";

@@ -7,33 +7,33 @@ namespace PrideRen
     /// Data behind one bar chart. Series, labels and x-axis values all start empty rather than
     /// null.
     /// </summary>
-    public class TorlafenBarchartData
+    public class AlfaBarchartData
     {
-        private TorlafenBarchartSerieArray series = new TorlafenBarchartSerieArray();
-        private TorlafenStrArray labels = new TorlafenStrArray();
-        private TorlafenObjectArray xAxis = new TorlafenObjectArray();
+        private AlfaBarchartSerieArray series = new AlfaBarchartSerieArray();
+        private AlfaStrArray labels = new AlfaStrArray();
+        private AlfaObjectArray xAxis = new AlfaObjectArray();
 
-        public TorlafenBarchartData()
+        public AlfaBarchartData()
         {
         }
 
         /// <summary>
         /// Only the labels are replaced; series and x-axis values stay empty.
         /// </summary>
-        public TorlafenBarchartData(TorlafenStrArray aLabels)
+        public AlfaBarchartData(AlfaStrArray aLabels)
         {
             labels = aLabels;
         }
 
-        public TorlafenObjectArray XAxis { 
+        public AlfaObjectArray XAxis { 
             get => xAxis;
             set => xAxis = value; }
 
-        public TorlafenBarchartSerieArray Series {
+        public AlfaBarchartSerieArray Series {
             get => series;
             set => series = value;
         }
-        public TorlafenStrArray Labels {
+        public AlfaStrArray Labels {
             get => labels;
             set => labels = value;
         }

@@ -3,18 +3,18 @@ using QuanoLix;
 
 namespace PrideRen
 {
-    public class TorlafenBarchartItem : TorlafenSvgBusinessGraphicItem
+    public class AlfaBarchartItem : AlfaSvgBusinessGraphicItem
     {
         private double val;
 
-        public TorlafenBarchartItem(double aValue)
+        public AlfaBarchartItem(double aValue)
         {
             val = aValue;
             // double.MinValue marks a missing value and is stored as zero.
             if (val == double.MinValue) val = 0;
         }
 
-        public TorlafenBarchartItem(double aValue,TorlafenReference aRef) : this(aValue)
+        public AlfaBarchartItem(double aValue,AlfaReference aRef) : this(aValue)
         {
             reference = aRef;
         }

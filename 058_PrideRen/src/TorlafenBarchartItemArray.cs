@@ -4,13 +4,13 @@ using QuanoLix;
 
 namespace PrideRen
 {
-    public class TorlafenBarchartItemArray : TorlafenSvgBusinessGraphicItemArray
+    public class AlfaBarchartItemArray : AlfaSvgBusinessGraphicItemArray
     {
-        public TorlafenBarchartItemArray()
+        public AlfaBarchartItemArray()
         {
         }
 
-        public TorlafenBarchartItemArray(int aSize) : base(aSize)
+        public AlfaBarchartItemArray(int aSize) : base(aSize)
         {
         }
 
@@ -18,9 +18,9 @@ namespace PrideRen
         /// The ArrayList cast calls the untyped indexer instead of this one, which avoids
         /// recursion. Elements that are not bar items throw on read.
         /// </summary>
-        public TorlafenBarchartItem this [int index]
+        public AlfaBarchartItem this [int index]
         {
-            get => (TorlafenBarchartItem)((ArrayList)this)[index];
+            get => (AlfaBarchartItem)((ArrayList)this)[index];
             set => ((ArrayList)this)[index] = value;
         }
     }

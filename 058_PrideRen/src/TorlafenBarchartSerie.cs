@@ -3,21 +3,21 @@ using QuanoLix;
 
 namespace PrideRen
 {
-    public class TorlafenBarchartSerie : TorlafenSvgBusinessGraphicSerie
+    public class AlfaBarchartSerie : AlfaSvgBusinessGraphicSerie
     {
-        private TorlafenBarchartItemArray items = new TorlafenBarchartItemArray();
+        private AlfaBarchartItemArray items = new AlfaBarchartItemArray();
 
-        public TorlafenBarchartSerie(string aName) : base(aName)
+        public AlfaBarchartSerie(string aName) : base(aName)
         {
         }
 
-        public TorlafenBarchartSerie(string aName,int aSize) : base(aName)
+        public AlfaBarchartSerie(string aName,int aSize) : base(aName)
         {
             name = aName;
-            items = new TorlafenBarchartItemArray(aSize);
+            items = new AlfaBarchartItemArray(aSize);
 
         }
-        public TorlafenBarchartItemArray Items {
+        public AlfaBarchartItemArray Items {
             get => items;
             set => items = value;
         }

@@ -4,9 +4,9 @@ using QuanoLix;
 
 namespace PrideRen
 {
-    public class TorlafenBarchartSerieArray : ArrayList
+    public class AlfaBarchartSerieArray : ArrayList
     {
-        public TorlafenBarchartSerieArray()
+        public AlfaBarchartSerieArray()
         {
         }
 
@@ -14,9 +14,9 @@ namespace PrideRen
         /// Reads cast to TorlafenBarchartSerie, so any other element added through ArrayList throws
         /// on read.
         /// </summary>
-        public TorlafenBarchartSerie this[int index]
+        public AlfaBarchartSerie this[int index]
         {
-            get => (TorlafenBarchartSerie)base[index];
+            get => (AlfaBarchartSerie)base[index];
             set => base[index] = value;
         }
     }

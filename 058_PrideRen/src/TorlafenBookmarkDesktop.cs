@@ -7,8 +7,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Extensions;
+using AlfaCore;
+using AlfaCore.Extensions;
 
 namespace PrideRen
 {
@@ -17,16 +17,16 @@ namespace PrideRen
     /// left, a two-tab list on the right (folder contents or all bookmarks), icon or list views,
     /// and position, move, delete and usage actions.
     /// </summary>
-    public class TorlafenBookmarkDesktop: TorlafenPresentationDataSet, IExplorer
+    public class AlfaBookmarkDesktop: AlfaPresentationDataSet, IExplorer
     {
         /// <summary>
         /// Keys are image names such as "BMReport_32" or "BMReport_New_32", as filled by
         /// ReadResourceImages. Values are System.Drawing images that Dispose releases.
         /// </summary>
         private Hashtable imageHash = new Hashtable();
-        private TorlafenDataSet tabDataSet;
+        private AlfaDataSet tabDataSet;
         private BookmarkDesktopTab curTab;
-        private TorlafenExplorer explorer;
+        private AlfaExplorer explorer;
         /// <summary>
         /// Set when only the right-hand list has to be redrawn. The host reads it through
         /// RescanRightPart and resets it with ClearRescanFlags.
@@ -37,8 +37,8 @@ namespace PrideRen
         /// moved, created or deleted.
         /// </summary>
         private bool bRescanAll;
-        private TorlafenReference curFolder = TorlafenReference.Empty;
-        private TorlafenClass folderClass;
+        private AlfaReference curFolder = AlfaReference.Empty;
+        private AlfaClass folderClass;
         /// <summary>
         /// Holds the references of tree nodes that were expanded before the tree is rebuilt, so
         /// CreateExplorerNode can expand them again. CreateExplorer clears it once the rebuild is
@@ -52,7 +52,7 @@ namespace PrideRen
         /// tab reference in CreateTabsDataSet. BELONGSTO values that are empty are rewritten to
         /// this reference so that a plain Equals can test whether a row is at the root.
         /// </summary>
-        public static TorlafenReference EmptyFolderRef = new(999, 1, 0);
+        public static AlfaReference EmptyFolderRef = new(999, 1, 0);
         
         public const string BmkTreeMenuName = "BmkTreeMenu";
         
@@ -95,7 +95,7 @@ namespace PrideRen
         /// </summary>
         public bool NavigateToNodeByRefPath(string aPath)
         {
-            TorlafenExplNode node = explorer.NavigateToNodeByRefPath(aPath);
+            AlfaExplNode node = explorer.NavigateToNodeByRefPath(aPath);
             if (node != null)
             {
                 SelectFolder(node.Id);
@@ -104,7 +104,7 @@ namespace PrideRen
             return true;
         }
         
-        public TorlafenExplorer Explorer
+        public AlfaExplorer Explorer
         {
             get
             {
@@ -123,7 +123,7 @@ namespace PrideRen
         /// ExecuteEvent and PreprocessEvent find these buttons by name, so a renamed button also
         /// needs the matching case label changed.
         /// </summary>
-        public TorlafenBookmarkDesktop(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+        public AlfaBookmarkDesktop(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
         {
             // Start at the root folder. GetObjectData and the tree build compare against this
             // value.
@@ -141,7 +141,7 @@ namespace PrideRen
             
             // Used by the instance IsFolder. If the folder class is not in the model this stays
             // null, and IsFolder(TorlafenReference) would then fail.
-            folderClass = ms.FindClassByName(TorlafenCore.AppBookMark.FolderClass);
+            folderClass = ms.FindClassByName(AlfaCore.AppBookMark.FolderClass);
             
             control.PresentationObject = this;
             bShowMode = false;
@@ -150,7 +150,7 @@ namespace PrideRen
             // it with the value saved for this panel.
             bmViewType = ms.User.UserSettings.BookmarkDesktopViewType;
             
-            objDef = new TorlafenPresentationDef();
+            objDef = new AlfaPresentationDef();
             objDef.Name = "StdBookmarkDesktop";
             objDef.HasToolBar = false;
             objDef.HasExportButton = false;
@@ -159,35 +159,35 @@ namespace PrideRen
             id = aControl.Id + "0";
             bHasToolBar = true;
             
-            TorlafenButton newbtn = new TorlafenButton();
+            AlfaButton newbtn = new AlfaButton();
             newbtn.Name = "&New";
             newbtn.Picture = "New";
             newbtn.Caption = Tr.Translate("New");
             objDef.Buttons.Add(newbtn);
             // Child buttons become drop-down entries under New. Their names are matched in
             // PreprocessEvent and ExecuteAfterEditEvent.
-            TorlafenButton created = newbtn.CreateChildButton();
+            AlfaButton created = newbtn.CreateChildButton();
             created.Name = "CreateFolder";
             created.Caption = Tr.Translate("Create New Bookmark Folder...");
             created.Operation = ButtonOperation.Create;
-            created.ClassName = TorlafenCore.AppBookMark.FolderClass;
+            created.ClassName = AlfaCore.AppBookMark.FolderClass;
             created.ApplyTo = "BaseInstance";
             // EditAfterCreate opens the new folder for editing. ExecuteAfterEditEvent then
             // rebuilds the tree when the action name is "CreateFolder".
             created.EditAfterCreate = true;
             created.Transaction = true;
             
-            TorlafenButton editbtn = new TorlafenButton();
+            AlfaButton editbtn = new AlfaButton();
             editbtn.Name = "Edit";
             editbtn.Caption = Tr.Translate("Edit");
             editbtn.Hint = Tr.Translate("Edit details of the selected bookmark folder or bookmark...");
             editbtn.IsStandard = true;
             editbtn.Operation = ButtonOperation.PopupSaveCancel;
-            editbtn.ApplyToClass = TorlafenCore.AppBookMark.BookmarkClass;
+            editbtn.ApplyToClass = AlfaCore.AppBookMark.BookmarkClass;
             editbtn.Shortcut = "Ctrl+E";
             objDef.Buttons.Add(editbtn);
             
-            TorlafenButton deletebtn = new TorlafenButton();
+            AlfaButton deletebtn = new AlfaButton();
             deletebtn.Name = "Delete";
             deletebtn.Caption = Tr.Translate("Delete");
             deletebtn.Hint = Tr.Translate("Delete the selected bookmark folder or bookmark...");
@@ -195,29 +195,29 @@ namespace PrideRen
             deletebtn.Operation = ButtonOperation.Delete;
             // The list is comma separated, so Delete applies to both bookmarks and folders.
             // ExecuteEvent handles each class separately.
-            deletebtn.ApplyToClass = TorlafenCore.AppBookMark.BookmarkClass + "," + TorlafenCore.AppBookMark.FolderClass;
+            deletebtn.ApplyToClass = AlfaCore.AppBookMark.BookmarkClass + "," + AlfaCore.AppBookMark.FolderClass;
             deletebtn.Transaction = false;
             deletebtn.Shortcut = "Del";
             objDef.Buttons.Add(deletebtn);
             
-            TorlafenButton navigatebtn = new TorlafenButton();
+            AlfaButton navigatebtn = new AlfaButton();
             navigatebtn.Name = "Navigate";
             navigatebtn.Caption = Tr.Translate("Navigate");
             navigatebtn.Hint = Tr.Translate("Navigate to the selected bookmark folder or retrieve the selected bookmark");
             navigatebtn.IsStandard = true;
             navigatebtn.ApplyTo = "SingleSelection";
             navigatebtn.Operation = ButtonOperation.Navigate;
-            navigatebtn.ApplyToClass = TorlafenCore.AppBookMark.BookmarkClass + "," + TorlafenCore.AppBookMark.FolderClass;
+            navigatebtn.ApplyToClass = AlfaCore.AppBookMark.BookmarkClass + "," + AlfaCore.AppBookMark.FolderClass;
             navigatebtn.Shortcut = "Ctrl+N";
             objDef.Buttons.Add(navigatebtn);
             
-            TorlafenButton viewbtn = new TorlafenButton();
+            AlfaButton viewbtn = new AlfaButton();
             viewbtn.Name = "View";
             viewbtn.Hint = Tr.Translate("Toggle between displaying bookmarks as icons or as list");
             viewbtn.Picture = "View";
             viewbtn.Caption = Tr.Translate("View");
             objDef.Buttons.Add(viewbtn);
-            TorlafenButton viewIcons = viewbtn.CreateChildButton();
+            AlfaButton viewIcons = viewbtn.CreateChildButton();
             viewIcons.Name = "Icons";
             viewIcons.Caption = Tr.Translate("Show as Icons");
             // Icons and Details both use the BookmarkView operation. ExecuteEvent tells them apart
@@ -226,33 +226,33 @@ namespace PrideRen
             viewIcons.ApplyTo = "BaseInstance";
             viewIcons.Transaction = false;
             
-            TorlafenButton viewDetails = viewbtn.CreateChildButton();
+            AlfaButton viewDetails = viewbtn.CreateChildButton();
             viewDetails.Name = "Details";
             viewDetails.Caption = Tr.Translate("Show as List");
             viewDetails.Operation = ButtonOperation.BookmarkView;
             viewDetails.ApplyTo = "BaseInstance";
             viewDetails.Transaction = false;
             
-            TorlafenButton restructurebtn = new TorlafenButton();
+            AlfaButton restructurebtn = new AlfaButton();
             restructurebtn.Name = "Restructure";
             restructurebtn.Hint = Tr.Translate("Allows to reorder bookmarks/folders");
             restructurebtn.Caption = Tr.Translate("Restructure");
             objDef.Buttons.Add(restructurebtn);
-            TorlafenButton cutItemsBtn = restructurebtn.CreateChildButton();
+            AlfaButton cutItemsBtn = restructurebtn.CreateChildButton();
             cutItemsBtn.Name = "Cut";
             cutItemsBtn.Caption = Tr.Translate("Cut");
             cutItemsBtn.Operation = ButtonOperation.Cut;
             cutItemsBtn.ApplyTo = "Selection";
             cutItemsBtn.Transaction = false;
             
-            TorlafenButton pasteItemsBtn = restructurebtn.CreateChildButton();
+            AlfaButton pasteItemsBtn = restructurebtn.CreateChildButton();
             pasteItemsBtn.Name = "Paste";
             pasteItemsBtn.Caption = Tr.Translate("Paste");
             pasteItemsBtn.Operation = ButtonOperation.Paste;
             pasteItemsBtn.ApplyTo = "BaseInstance";
             pasteItemsBtn.Transaction = false;
             
-            TorlafenButton showBookmarkUsage = new TorlafenButton();
+            AlfaButton showBookmarkUsage = new AlfaButton();
             showBookmarkUsage.Name = "ShowBookmarkUsage";
             showBookmarkUsage.Hint = Tr.Translate("Show the use of bookmarks in bookmark diagrams.");
             showBookmarkUsage.IsStandard = true;
@@ -260,7 +260,7 @@ namespace PrideRen
             // This button shares the BookmarkView operation with the view toggles and is
             // dispatched by its name, "ShowBookmarkUsage".
             showBookmarkUsage.Operation = ButtonOperation.BookmarkView;
-            showBookmarkUsage.ApplyToClass = TorlafenCore.AppBookMark.BookmarkClass;            
+            showBookmarkUsage.ApplyToClass = AlfaCore.AppBookMark.BookmarkClass;            
             showBookmarkUsage.Caption = Tr.Translate("Show Bookmark Usage");
             showBookmarkUsage.Transaction = false;
             objDef.Buttons.Add(showBookmarkUsage);
@@ -269,7 +269,7 @@ namespace PrideRen
             // folder or opening a bookmark.
             objDef.DoubleClickAction = "Navigate";
             
-            TorlafenPresentationItemDef bmitemDef = new TorlafenPresentationItemDef(TorlafenCore.AppBookMark.BookmarkClass);            
+            AlfaPresentationItemDef bmitemDef = new AlfaPresentationItemDef(AlfaCore.AppBookMark.BookmarkClass);            
             objDef.Items.Add(bmitemDef);
             bmitemDef.CanDelete = true;
             bmitemDef.CanEdit = true;
@@ -277,7 +277,7 @@ namespace PrideRen
             bmitemDef.CanShow = false;
             bmitemDef.CanShowUsage = true;
             
-            TorlafenPresentationItemDef folderitemDef = new TorlafenPresentationItemDef(TorlafenCore.AppBookMark.FolderClass);
+            AlfaPresentationItemDef folderitemDef = new AlfaPresentationItemDef(AlfaCore.AppBookMark.FolderClass);
             objDef.Items.Add(folderitemDef);
             folderitemDef.CanDelete = true;
             folderitemDef.CanEdit = true;
@@ -303,8 +303,8 @@ namespace PrideRen
         /// </summary>
         private void CreateExplorer()
         {
-            explorer = new TorlafenExplorer(ms);
-            TorlafenReference userRef = ModelSource.Context.GetCurrentUser().Reference;
+            explorer = new AlfaExplorer(ms);
+            AlfaReference userRef = ModelSource.Context.GetCurrentUser().Reference;
             if (userRef.IsEmpty)
             {
                 return;
@@ -312,14 +312,14 @@ namespace PrideRen
 
             explorer.RootNode.Text = Tr.Translate("Bookmarks");
             explorer.RootNode.Reference = EmptyFolderRef;
-            ((TorlafenExplNode)explorer.RootNode).IsExpanded = true;
-            ((TorlafenExplNode)explorer.RootNode).IsBuild = true;
+            ((AlfaExplNode)explorer.RootNode).IsExpanded = true;
+            ((AlfaExplNode)explorer.RootNode).IsBuild = true;
             
             // Fetches all folders of the user in one query, ordered by NAME. The tree is then
             // built in memory so that only one database round-trip is needed.
-            TorlafenSql explSql = new TorlafenSql("TORLAFEN_SHORTCUT_FOLDER", "NAME,BELONGSTO", "NAME");
+            AlfaSql explSql = new AlfaSql("ALFA_SHORTCUT_FOLDER", "NAME,BELONGSTO", "NAME");
             explSql.Where = "USER CONTAINS '" + userRef + "'";
-            TorlafenDataSet dataSet = ModelSource.Context.GetDataSet(explSql);
+            AlfaDataSet dataSet = ModelSource.Context.GetDataSet(explSql);
             
             // Index of parent to children, built before recursing, so each node finds its children
             // without searching the data set again. Folders with an empty BELONGSTO are not added
@@ -327,13 +327,13 @@ namespace PrideRen
             Hashtable hash = new Hashtable();   //key = reference of parent folder, value = TorlafenIntArray = aray of row indexes of childs   
             for (int iCol = 0; iCol < dataSet.Count; iCol++)
             {
-                TorlafenReference parentFolderRef = dataSet.GetReference(iCol, "BELONGSTO");
+                AlfaReference parentFolderRef = dataSet.GetReference(iCol, "BELONGSTO");
                 if (!parentFolderRef.IsEmpty)
                 {
-                    TorlafenIntArray childsInd = (TorlafenIntArray) hash[parentFolderRef];
+                    AlfaIntArray childsInd = (AlfaIntArray) hash[parentFolderRef];
                     if (childsInd == null)
                     {
-                        childsInd = new TorlafenIntArray();
+                        childsInd = new AlfaIntArray();
                         hash.Add(parentFolderRef, childsInd);
                     }                                                     
                     childsInd.Add(iCol);
@@ -350,7 +350,7 @@ namespace PrideRen
             
             // Shared visited set for the whole build. A cycle in BELONGSTO, or a folder reached
             // twice, is skipped rather than recursing forever.
-            TorlafenRefArray recuStack = new TorlafenRefArray();
+            AlfaRefArray recuStack = new AlfaRefArray();
             for (int i = 0; i < dataSet.Count; i++)
             {
                 // Only folders with no parent start a recursion. A folder whose parent is not in
@@ -377,9 +377,9 @@ namespace PrideRen
         /// Adds one folder node under parentNode and recursively adds its children. stackRef is
         /// never popped, so every folder is added at most once per build.
         /// </summary>
-        private void CreateExplorerNode(ITorlafenExplNode parentNode, TorlafenDataSet ds, int iRow, Hashtable hash, TorlafenRefArray stackRef)
+        private void CreateExplorerNode(IAlfaExplNode parentNode, AlfaDataSet ds, int iRow, Hashtable hash, AlfaRefArray stackRef)
         {            
-            TorlafenReference parentRef = ds[iRow].Reference;
+            AlfaReference parentRef = ds[iRow].Reference;
             if (stackRef.Contains(parentRef))
             {
                 return;
@@ -388,23 +388,23 @@ namespace PrideRen
             stackRef.Add(parentRef);
             
             string nodeText = ds.GetString(iRow, "NAME");
-            ITorlafenExplNode currentNode = parentNode.CreateNode(new TorlafenRefImage(parentRef, nodeText));
-            ((TorlafenExplNode)currentNode).IsBuild = true;
+            IAlfaExplNode currentNode = parentNode.CreateNode(new AlfaRefImage(parentRef, nodeText));
+            ((AlfaExplNode)currentNode).IsBuild = true;
             // Restores the expanded state recorded by CreateExplorerExpandHash before the rebuild.
             if (explorerExpandHash.ContainsKey(parentRef))
             {
-                ((TorlafenExplNode)currentNode).IsExpanded = true;
+                ((AlfaExplNode)currentNode).IsExpanded = true;
             }
 
             currentNode.Picture = "BMFolder_22";
             // Re-selects the previously current folder in the new tree and scrolls it into view.
             if (curFolder.Equals(parentRef))
             {
-                explorer.SelectedNode = (TorlafenExplNode)currentNode;
-                ((TorlafenExplNode)currentNode).MakeVisible();
+                explorer.SelectedNode = (AlfaExplNode)currentNode;
+                ((AlfaExplNode)currentNode).MakeVisible();
             }
 
-            TorlafenIntArray childInd = (TorlafenIntArray)hash[parentRef];
+            AlfaIntArray childInd = (AlfaIntArray)hash[parentRef];
             if (childInd == null || childInd.Count == 0)
             {
                 currentNode.CanHaveNodes = false;
@@ -418,7 +418,7 @@ namespace PrideRen
             }
         }
 
-        public bool IsBookmark(TorlafenReference aRef)
+        public bool IsBookmark(AlfaReference aRef)
         {
             return IsBookmark(ms, aRef);
         }
@@ -426,10 +426,10 @@ namespace PrideRen
         /// <summary>
         /// Looks the class up by id. An unknown class id returns false rather than throwing.
         /// </summary>
-        public static bool IsBookmark(TorlafenModelSource ms, TorlafenReference aRef)
+        public static bool IsBookmark(AlfaModelSource ms, AlfaReference aRef)
         {
-            TorlafenClass cls = ms.FindClassById(aRef.ClassId);
-            if (cls != null && cls.Name == TorlafenCore.AppBookMark.BookmarkClass)
+            AlfaClass cls = ms.FindClassById(aRef.ClassId);
+            if (cls != null && cls.Name == AlfaCore.AppBookMark.BookmarkClass)
             {
                 return true;
             }
@@ -440,7 +440,7 @@ namespace PrideRen
         /// <summary>
         /// Needs folderClass to be set; see the constructor.
         /// </summary>
-        public bool IsFolder(TorlafenReference aRef)
+        public bool IsFolder(AlfaReference aRef)
         {
             return aRef.ClassId == folderClass.Id;
         } 
@@ -449,11 +449,11 @@ namespace PrideRen
         /// Static form that looks the folder class up by name on each call. It returns false when
         /// the model has no folder class.
         /// </summary>
-        public static bool IsFolder(TorlafenModelSource ms, TorlafenReference aRef)
+        public static bool IsFolder(AlfaModelSource ms, AlfaReference aRef)
         {
             bool result = false;
             
-            TorlafenClass cls = ms.FindClassByName(TorlafenCore.AppBookMark.FolderClass);
+            AlfaClass cls = ms.FindClassByName(AlfaCore.AppBookMark.FolderClass);
             if (cls != null && cls.Id == aRef.ClassId)
             {
                 result = true;
@@ -462,12 +462,12 @@ namespace PrideRen
             return result;
         } 
 
-        public TorlafenReference CurrentFolder
+        public AlfaReference CurrentFolder
         {
             get { return curFolder; }
         }
       
-        public TorlafenDataSet TabDataSet
+        public AlfaDataSet TabDataSet
         {
             get { return tabDataSet; }
         }
@@ -556,23 +556,23 @@ namespace PrideRen
                 // Stays null when there is no user, so callers have to handle a missing tab set.
                 tabDataSet = null;
 
-                TorlafenReference userRef = ModelSource.Context.GetCurrentUser().Reference;
+                AlfaReference userRef = ModelSource.Context.GetCurrentUser().Reference;
                 if (userRef.IsEmpty)
                 {
                     EnableAllButtons(false);
                     return;
                 }
 
-                tabDataSet = new TorlafenDataSet();
+                tabDataSet = new AlfaDataSet();
                 tabDataSet.ModelSource = ms;
-                tabDataSet.AddColumn("NAME", TorlafenValueType.String);
+                tabDataSet.AddColumn("NAME", AlfaValueType.String);
                 
                 tabDataSet.InsertRow(0);
                 // Instance ids 1 and 2 are the keys that SelectTab switches on.
-                tabDataSet[0].Reference = new TorlafenReference(999, 1, 0);     //Static id for tab 'Folder Bookmarks'
+                tabDataSet[0].Reference = new AlfaReference(999, 1, 0);     //Static id for tab 'Folder Bookmarks'
                 tabDataSet.PutValue(0, "NAME", Tr.Translate("Folder Bookmarks"));
                 tabDataSet.AddEmptyRow();
-                tabDataSet[tabDataSet.Count - 1].Reference = new TorlafenReference(999, 2, 0);     //Static id for tab 'All Bookmarks'
+                tabDataSet[tabDataSet.Count - 1].Reference = new AlfaReference(999, 2, 0);     //Static id for tab 'All Bookmarks'
                 tabDataSet.PutValue(tabDataSet.Count - 1, "NAME", Tr.Translate("All Bookmarks"));
                 
                 // Row 0 is FolderBookmarks and row 1 is AllBookmarks, matching the enum values
@@ -592,7 +592,7 @@ namespace PrideRen
                 View.ViewMode = AppViewMode.Normal;
                 ViewMode = AppViewMode.Normal;
 
-                TorlafenReference userRef = ms.Context.GetCurrentUser().Reference;
+                AlfaReference userRef = ms.Context.GetCurrentUser().Reference;
                 if (userRef.IsEmpty)
                 {
                     EnableAllButtons(false);
@@ -611,27 +611,27 @@ namespace PrideRen
         /// bookmarks themselves, as a BELONGSTO/REFSTR data set keyed by REFSTR. It adds a REFSTR
         /// column to the caller's data set as a side effect.
         /// </summary>
-        private static TorlafenDataSet CurrentUserFoldersTree(TorlafenModelSource ms, TorlafenDataSet currentBookmarks)
+        private static AlfaDataSet CurrentUserFoldersTree(AlfaModelSource ms, AlfaDataSet currentBookmarks)
         {
             string executedSql = "";
-            TorlafenRefArray allBelongstoRefs = currentBookmarks.GetColumnRefArray("BELONGSTO");
+            AlfaRefArray allBelongstoRefs = currentBookmarks.GetColumnRefArray("BELONGSTO");
             allBelongstoRefs.RemoveEmpty();
             // RemoveEmpty and the explicit removal of TorlafenReference.Empty together make sure
             // no empty parent reaches the IN list.
-            allBelongstoRefs.Remove(TorlafenReference.Empty);
+            allBelongstoRefs.Remove(AlfaReference.Empty);
             allBelongstoRefs.RemoveDuplications();
-            currentBookmarks.AddColumn("REFSTR", TorlafenValueType.TorlafenReference);
+            currentBookmarks.AddColumn("REFSTR", AlfaValueType.AlfaReference);
             for (int i1 = 0; i1 < currentBookmarks.Count; i1++)
             {
                 currentBookmarks.SetValue(i1, "REFSTR", currentBookmarks[i1].Reference);
             }
 
-            TorlafenDataSet allFolderRefs = new TorlafenDataSet("BELONGSTO,REFSTR");
+            AlfaDataSet allFolderRefs = new AlfaDataSet("BELONGSTO,REFSTR");
             // The parents are queried in groups of 10 references, so each IN list stays short. For
             // example, 23 parents give three queries: 10, 10 and 3.
             for (int i = 0; i < allBelongstoRefs.Count; i += 10)
             {
-                TorlafenRefArray tenArr = new TorlafenRefArray();
+                AlfaRefArray tenArr = new AlfaRefArray();
                 for (int j = i; j < i + 10; j++)
                 {
                     if (j >= allBelongstoRefs.Count)
@@ -643,19 +643,19 @@ namespace PrideRen
                 
                 // SQLite and the Oracle ODP driver take the recursive WITH branch. All other
                 // drivers take the CONNECT BY form.
-                if (ms.Alias.DatabaseDriver == TorlafenCore.TorlafenDbDriverType.Sqlite || ms.Alias.DatabaseDriver == TorlafenCore.TorlafenDbDriverType.Oracle_Odp)
+                if (ms.Alias.DatabaseDriver == AlfaCore.AlfaDbDriverType.Sqlite || ms.Alias.DatabaseDriver == AlfaCore.AlfaDbDriverType.Oracle_Odp)
                 {
                     // The anchor picks the folders that directly hold the bookmarks. The recursive
                     // part then adds each folder's parent in turn, up to the top level.
                     executedSql = "";       // SQLite does not support "connect by" - WITH N(nid, npath) AS Select and WITH recursion clause must be used Sqlite supports tested described functionality
                     executedSql += " WITH N(REFSTR, BELONGSTO) AS   \r\n";              // INIT
                     executedSql += "    (SELECT F.REFSTR, F.BELONGSTO   \r\n";          // INIT
-                    executedSql += "     FROM TORLAFEN_SHORTCUT_FOLDER F   \r\n";
+                    executedSql += "     FROM ALFA_SHORTCUT_FOLDER F   \r\n";
                     executedSql += $" \tWHERE A_USER = '{ms.User.Reference.ToString()}' AND F.REFSTR  IN {tenArr.ToString_NativeSql()} \r\n";
                     executedSql += " \tGROUP BY F.REFSTR, F.BELONGSTO   \r\n";          // INIT
                     executedSql += "         UNION ALL   \r\n";                      // JOIN
                     executedSql += "     SELECT NPLUS1.REFSTR,  NPLUS1.BELONGSTO   \r\n";               // JOIN
-                    executedSql += "     FROM TORLAFEN_SHORTCUT_FOLDER NPLUS1, N   \r\n"; // JOIN
+                    executedSql += "     FROM ALFA_SHORTCUT_FOLDER NPLUS1, N   \r\n"; // JOIN
                     executedSql += "     WHERE NPLUS1.REFSTR = N.BELONGSTO   \r\n";        // JOIN
                     executedSql += " )   \r\n";                                      // JOIN
                     // GROUP BY removes duplicate edges when several starting folders share
@@ -666,13 +666,13 @@ namespace PrideRen
                 {
                     executedSql = "";
                     executedSql += $" SELECT BELONGSTO, REFSTR ";
-                    executedSql += $" FROM TORLAFEN_SHORTCUT_FOLDER ";
+                    executedSql += $" FROM ALFA_SHORTCUT_FOLDER ";
                     executedSql += $" CONNECT BY PRIOR BELONGSTO = REFSTR ";
                     executedSql += $" WHERE A_USER = '{ms.User.Reference.ToString()}' \r\n ";
                     executedSql += $" START WITH REFSTR IN {tenArr.ToString_NativeSql()} \r\n  ";
                 }
 
-                TorlafenDataSet ds = ms.GetDataSetSql(executedSql);
+                AlfaDataSet ds = ms.GetDataSetSql(executedSql);
                 // Results from each group are appended without checking for duplicates. Duplicates
                 // are removed once at the end.
                 allFolderRefs.AddDataSet(ds, false);
@@ -695,41 +695,41 @@ namespace PrideRen
         /// BELONGSTO only. It returns an empty data set when there is no user or profile, when the
         /// view type is not filtered, or when an error occurs; the error is logged, not thrown.
         /// </summary>
-        public static TorlafenDataSet CurrentViewBookmarks(TorlafenModelSource ms, TorlafenView aView)
+        public static AlfaDataSet CurrentViewBookmarks(AlfaModelSource ms, AlfaView aView)
         {
             // Empty result with the BELONGSTO column, returned on every early exit.
-            var queriedBookmarks = new TorlafenDataSet("BELONGSTO", ""); 
+            var queriedBookmarks = new AlfaDataSet("BELONGSTO", ""); 
 
-            TorlafenUser aUser = ms.User;
-            if (aUser == null || TorlafenReference.IsNullOrEmpty(aUser.Reference) || aUser.CurrentProfile == null)
+            AlfaUser aUser = ms.User;
+            if (aUser == null || AlfaReference.IsNullOrEmpty(aUser.Reference) || aUser.CurrentProfile == null)
                 return queriedBookmarks;
-            TorlafenUserProfile curProf = aUser.CurrentProfile;
-            if (curProf == null || TorlafenReference.IsNullOrEmpty(curProf.Reference))
+            AlfaUserProfile curProf = aUser.CurrentProfile;
+            if (curProf == null || AlfaReference.IsNullOrEmpty(curProf.Reference))
                 return queriedBookmarks;
 
             try
             {
-                TorlafenReference reportRef = null;
+                AlfaReference reportRef = null;
                 string objectViewName = "";
                 string tabName = "";
                 string viewSchemeName = "";
                 if (ms.Solution != null && ms.Solution.CurrentViewScheme != null)
                     viewSchemeName = ms.Solution.CurrentViewScheme.Name;
-                TorlafenReference baseRef = null;
+                AlfaReference baseRef = null;
                 bool filterBookmarks = false;
                 // Report views are filtered by the report behind the view definition. A failure
                 // while reading it is logged, and filtering is then turned off for the report
                 // case.
-                if (aView.ViewType == TorlafenViewType.ReportView)
+                if (aView.ViewType == AlfaViewType.ReportView)
                 {
                     try
                     {
-                        var report = (TorlafenReport) ((TorlafenViewDef) aView.ObjectDef).OwnerTag;
+                        var report = (AlfaReport) ((AlfaViewDef) aView.ObjectDef).OwnerTag;
                         if (report != null)
                         {
                             baseRef = aView.BaseReference;
                             reportRef = report.Reference;
-                            if (!TorlafenReference.IsNullOrEmpty(reportRef))
+                            if (!AlfaReference.IsNullOrEmpty(reportRef))
                                 filterBookmarks = true;
                         }
                     }
@@ -738,12 +738,12 @@ namespace PrideRen
                         Core.LogHelper.WriteDebug(e.Message);
                     }
                 }
-                else if (aView.ViewType == TorlafenViewType.View) {
+                else if (aView.ViewType == AlfaViewType.View) {
                     objectViewName = aView.Name;
                     baseRef = aView.BaseReference;
                     filterBookmarks = true;
                 }
-                else if (aView.ViewType == TorlafenViewType.ObjectView)
+                else if (aView.ViewType == AlfaViewType.ObjectView)
                 {
                     baseRef = aView.BaseReference;
                     if (aView.ObjectView != null)
@@ -771,17 +771,17 @@ namespace PrideRen
 
                 // Inside an explorer presentation, bookmarks are always filtered, whatever the
                 // view type.
-                if (aView.Parent != null && aView.Parent is TorlafenPresentationExplorer)
+                if (aView.Parent != null && aView.Parent is AlfaPresentationExplorer)
                     filterBookmarks = true;
                 
                 if (filterBookmarks)
                 {
-                    TorlafenSql bookmarkSql = null;
+                    AlfaSql bookmarkSql = null;
                     // Explorer bookmarks are matched by function name. Without a function name
                     // this falls through to the view-type branch below.
-                    if (aView.Parent != null && aView.Parent is TorlafenPresentationExplorer && !String.IsNullOrEmpty(funcName))
+                    if (aView.Parent != null && aView.Parent is AlfaPresentationExplorer && !String.IsNullOrEmpty(funcName))
                     {
-                        bookmarkSql = new TorlafenSql("TORLAFEN_SHORTCUT", "NAME,BELONGSTO", "NAME");
+                        bookmarkSql = new AlfaSql("ALFA_SHORTCUT", "NAME,BELONGSTO", "NAME");
                         // The query uses the Torlafen filter form "(AND ...)": the terms after AND
                         // are combined, and the closing parenthesis is added at the end.
                         bookmarkSql.Where = "(AND TYPE = 'Bookmark' USER CONTAINS '" + aUser.Reference + "' PROFILE = '" + curProf.Name + "' ";
@@ -809,11 +809,11 @@ namespace PrideRen
                         bookmarkSql.Where += "%' ";
                         // A positive base instance must match the last path segment. A negative
                         // one also allows bookmarks without a path.
-                        if (!TorlafenReference.IsNullOrEmpty(baseRef) && baseRef.InstanceId > 0)
+                        if (!AlfaReference.IsNullOrEmpty(baseRef) && baseRef.InstanceId > 0)
                         {
                             bookmarkSql.Where += " ( OR CONTENT LIKE '% Path=\"%|" + baseRef + "\"%' CONTENT LIKE '% Path=\"%:" + baseRef + "\"' )";            
                         }
-                        else if (!TorlafenReference.IsNullOrEmpty(baseRef) && baseRef.InstanceId < 0)
+                        else if (!AlfaReference.IsNullOrEmpty(baseRef) && baseRef.InstanceId < 0)
                         {
                             bookmarkSql.Where += " ( OR CONTENT LIKE '% Path=\"%|" + baseRef + "\"%' CONTENT LIKE '% Path=\"%:" + baseRef + "\"' CONTENT NOT LIKE '% Path=%' )";            
                         }
@@ -832,13 +832,13 @@ namespace PrideRen
                     }
                     else
                     {
-                        bookmarkSql = new TorlafenSql("TORLAFEN_SHORTCUT", "NAME,BELONGSTO", "NAME");
+                        bookmarkSql = new AlfaSql("ALFA_SHORTCUT", "NAME,BELONGSTO", "NAME");
                         bookmarkSql.Where = "(AND TYPE = 'Bookmark' USER CONTAINS '" + aUser.Reference + "' PROFILE = '" + curProf.Name + "' ";
 
-                        if (aView.ViewType == TorlafenViewType.ReportView && !TorlafenReference.IsNullOrEmpty(reportRef))
+                        if (aView.ViewType == AlfaViewType.ReportView && !AlfaReference.IsNullOrEmpty(reportRef))
                         {
                             bookmarkSql.Where += " BOOKMARK_TYPE = 'Report' CONTENT LIKE '";
-                            if (!TorlafenReference.IsNullOrEmpty(baseRef))
+                            if (!AlfaReference.IsNullOrEmpty(baseRef))
                             {
                                 bookmarkSql.Where += "%BaseReference=\"" + baseRef + "\"";
                             }
@@ -849,10 +849,10 @@ namespace PrideRen
                             }
                             bookmarkSql.Where += "%ReportReference=\"" + reportRef + "\"%'";
                         }
-                        else if (aView.ViewType == TorlafenViewType.View && !string.IsNullOrEmpty(objectViewName))
+                        else if (aView.ViewType == AlfaViewType.View && !string.IsNullOrEmpty(objectViewName))
                         {
                             bookmarkSql.Where += " BOOKMARK_TYPE = 'GraphicView' CONTENT LIKE '";
-                            if (!TorlafenReference.IsNullOrEmpty(baseRef))
+                            if (!AlfaReference.IsNullOrEmpty(baseRef))
                             {
                                 bookmarkSql.Where += "%BaseReference=\"" + baseRef + "\"";
                             }
@@ -863,7 +863,7 @@ namespace PrideRen
                             }
                             bookmarkSql.Where += "%'";
                         }
-                        else if (aView.ViewType == TorlafenViewType.ObjectView && !String.IsNullOrEmpty(objectViewName))
+                        else if (aView.ViewType == AlfaViewType.ObjectView && !String.IsNullOrEmpty(objectViewName))
                         {
                             bookmarkSql.Where += " BOOKMARK_TYPE = 'ObjectView' ";
                             bookmarkSql.Where += " CONTENT LIKE '";
@@ -871,7 +871,7 @@ namespace PrideRen
                             {
                                 bookmarkSql.Where += "%Cockpit=\"" + tabName + "\"";
                             }
-                            if (!TorlafenReference.IsNullOrEmpty(baseRef))
+                            if (!AlfaReference.IsNullOrEmpty(baseRef))
                             {
                                 bookmarkSql.Where += "%BaseReference=\"" + baseRef + "\"";
                             }
@@ -892,12 +892,12 @@ namespace PrideRen
 
                         // A bookmark that recorded a base reference for an object view is left out
                         // when the current view has no base.
-                        if (TorlafenReference.IsNullOrEmpty(baseRef))
+                        if (AlfaReference.IsNullOrEmpty(baseRef))
                         {
                             bookmarkSql.Where += " CONTENT NOT LIKE '% BaseReference=\"% Type=\"ObjectView\"%'  ";
                         }
 
-                        if (String.IsNullOrEmpty(tabName) && aView.ViewType == TorlafenViewType.ObjectView)
+                        if (String.IsNullOrEmpty(tabName) && aView.ViewType == AlfaViewType.ObjectView)
                         {
                             bookmarkSql.Where += " CONTENT NOT LIKE '% Cockpit=% Type=\"ObjectView\"%' ";
                         }
@@ -927,9 +927,9 @@ namespace PrideRen
             return queriedBookmarks;
         }
         
-        public static TorlafenDataSet GetDataSetUserFoldersCurrentViewTree(TorlafenModelSource ms, TorlafenDataSet bookmarks)
+        public static AlfaDataSet GetDataSetUserFoldersCurrentViewTree(AlfaModelSource ms, AlfaDataSet bookmarks)
         {
-            return TorlafenBookmarkDesktop.CurrentUserFoldersTree(ms, bookmarks);
+            return AlfaBookmarkDesktop.CurrentUserFoldersTree(ms, bookmarks);
         }
         
         /// <summary>
@@ -937,27 +937,27 @@ namespace PrideRen
         /// instance one at a time. It then applies the same icon, column, colour and root-folder
         /// rules as CreateBookmarkDataSet. The input data set is changed and returned.
         /// </summary>
-        public static TorlafenDataSet CreateBookmarkDataSetCurrentView(TorlafenModelSource ms, TorlafenDataSet allBookmarks)
+        public static AlfaDataSet CreateBookmarkDataSetCurrentView(AlfaModelSource ms, AlfaDataSet allBookmarks)
         {
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
             
-            allBookmarks.AddColumn("NAME", TorlafenValueType.String);
-            allBookmarks.AddColumn("DESCRIPTION", TorlafenValueType.Text);
-            allBookmarks.AddColumn("ROW", TorlafenValueType.Int);
-            allBookmarks.AddColumn("COLUMN", TorlafenValueType.Int);
-            allBookmarks.AddColumn("CREATION_DATE", TorlafenValueType.Date);
-            allBookmarks.AddColumn("BGCOLOR", TorlafenValueType.String);
-            allBookmarks.AddColumn("BOOKMARK_TYPE", TorlafenValueType.String);
-            allBookmarks.AddColumn("FOLDER_NAME", TorlafenValueType.String);
-            allBookmarks.AddColumn("COLOR", TorlafenValueType.String);
+            allBookmarks.AddColumn("NAME", AlfaValueType.String);
+            allBookmarks.AddColumn("DESCRIPTION", AlfaValueType.Text);
+            allBookmarks.AddColumn("ROW", AlfaValueType.Int);
+            allBookmarks.AddColumn("COLUMN", AlfaValueType.Int);
+            allBookmarks.AddColumn("CREATION_DATE", AlfaValueType.Date);
+            allBookmarks.AddColumn("BGCOLOR", AlfaValueType.String);
+            allBookmarks.AddColumn("BOOKMARK_TYPE", AlfaValueType.String);
+            allBookmarks.AddColumn("FOLDER_NAME", AlfaValueType.String);
+            allBookmarks.AddColumn("COLOR", AlfaValueType.String);
             // BGCOLOR is added a second time here.
-            allBookmarks.AddColumn("BGCOLOR", TorlafenValueType.String);                
+            allBookmarks.AddColumn("BGCOLOR", AlfaValueType.String);                
 
-            TorlafenClass fsClass = ms.FindClassByName("TORLAFEN_SHORTCUT_FOLDER");
+            AlfaClass fsClass = ms.FindClassByName("ALFA_SHORTCUT_FOLDER");
 
             for (int i = 0; i < allBookmarks.Count; i++)
             {
-                TorlafenInstance inst = ms.GetInstance(allBookmarks[i].Reference);
+                AlfaInstance inst = ms.GetInstance(allBookmarks[i].Reference);
                 
                 string strName = ms.Context.GetStrValue(inst.Reference, "NAME");
                 allBookmarks.PutValue(i, "NAME", strName);
@@ -984,7 +984,7 @@ namespace PrideRen
                 // of their parent folder.
                 if (allBookmarks[i].Reference.ClassId == fsClass.Id)
 				{
-					if (TorlafenReference.IsNullOrEmpty(allBookmarks.GetReference(i, "BELONGSTO")))
+					if (AlfaReference.IsNullOrEmpty(allBookmarks.GetReference(i, "BELONGSTO")))
 					{
 						// SetColumnValue writes the label to every row, not only to row i.
 						allBookmarks.SetColumnValue("BOOKMARK_TYPE", Tr.Translate("Bookmark Folder"));
@@ -992,10 +992,10 @@ namespace PrideRen
 				}
 				else
 				{
-					TorlafenReference folderRef = allBookmarks.GetReference(i, "BELONGSTO");
-					if (!TorlafenReference.IsNullOrEmpty(folderRef))
+					AlfaReference folderRef = allBookmarks.GetReference(i, "BELONGSTO");
+					if (!AlfaReference.IsNullOrEmpty(folderRef))
 					{
-						TorlafenInstance folderInst = ms.Context.GetInstance(folderRef);
+						AlfaInstance folderInst = ms.Context.GetInstance(folderRef);
 						if(folderInst != null)
 						{
 							strName = ms.Context.GetStrValue(folderInst.Reference, "NAME");
@@ -1008,14 +1008,14 @@ namespace PrideRen
 
             ds = allBookmarks;
             
-            ds.InsertColumn(0, "PIC", TorlafenValueType.String);
+            ds.InsertColumn(0, "PIC", AlfaValueType.String);
 
             // A custom class icon is used for a type only when its class settings define a
             // picture. Otherwise a built-in system icon is used.
             bool bHasFolderIcon = false;
 			bool bHasBookmarkIcon = false;
 			string folderPicture = "SysIcon:Folder_22.gif";
-			TorlafenClassSettings setInst = ms.Solution.GetClassSettings(TorlafenCore.AppBookMark.FolderClass, false);
+			AlfaClassSettings setInst = ms.Solution.GetClassSettings(AlfaCore.AppBookMark.FolderClass, false);
 			if(setInst != null && setInst.Picture != "")
 			{
 				folderPicture = "Icon:" + setInst.Picture;
@@ -1023,7 +1023,7 @@ namespace PrideRen
 			}
 
 			string bookmarkPicture = "SysIcon:Bookmark.gif";
-			setInst = ms.Solution.GetClassSettings(TorlafenCore.AppBookMark.BookmarkClass, false);
+			setInst = ms.Solution.GetClassSettings(AlfaCore.AppBookMark.BookmarkClass, false);
 			if(setInst != null && setInst.Picture != "")
 			{
 				bookmarkPicture = "Icon:" + setInst.Picture;
@@ -1033,7 +1033,7 @@ namespace PrideRen
 			// The column shows the picture itself only when both classes have custom icons.
 			// Otherwise the column is set to colour, and rows with a custom icon override it per
 			// cell.
-			TorlafenDataSetColSubType fieldSubType = bHasFolderIcon && bHasBookmarkIcon ? TorlafenDataSetColSubType.Self : TorlafenDataSetColSubType.Color;
+			AlfaDataSetColSubType fieldSubType = bHasFolderIcon && bHasBookmarkIcon ? AlfaDataSetColSubType.Self : AlfaDataSetColSubType.Color;
 			int imagecol = ds.GetColIndex("PIC");
 
 			ds.SortColumns.Clear();
@@ -1044,7 +1044,7 @@ namespace PrideRen
 			// Sorted by name, then date, folder name and type.
 			ds.TreeInfoType = DSTreeInfoType.VisibleRoot;
 
-			ds.Info = new TorlafenDataSetInfo();
+			ds.Info = new AlfaDataSetInfo();
 
 			ds.Info.CreateColInfo(Tr.Translate("Type"), imagecol, 10).SubType = fieldSubType;
 
@@ -1058,14 +1058,14 @@ namespace PrideRen
 				if (!IsFolder(ms, ds[i].Reference))
 				{
 					ds.PutValue(i, "PIC", bookmarkPicture);
-					if (fieldSubType == TorlafenDataSetColSubType.Color && bHasBookmarkIcon)
-						ds[i].CreateCellInfo(imagecol).SubType = TorlafenDataSetColSubType.Self;
+					if (fieldSubType == AlfaDataSetColSubType.Color && bHasBookmarkIcon)
+						ds[i].CreateCellInfo(imagecol).SubType = AlfaDataSetColSubType.Self;
 					
 					// Bookmarks created today are highlighted. An explicit COLOR/BGCOLOR pair set
 					// afterwards takes precedence.
 					if (ds.GetDate(i, "CREATION_DATE") == DateTime.Today)
 					{
-						ds[i].RowInfo = new TorlafenDataSetRowInfo(Color.Yellow, Color.Green);
+						ds[i].RowInfo = new AlfaDataSetRowInfo(Color.Yellow, Color.Green);
 					}
 
 					string strBGColor = ds.GetString(i, "BGCOLOR");
@@ -1076,7 +1076,7 @@ namespace PrideRen
 					if (!string.IsNullOrEmpty(strBGColor) && !string.IsNullOrEmpty(strColor))
 					{
 						try {
-							ds[i].RowInfo = new TorlafenDataSetRowInfo(System.Drawing.ColorTranslator.FromHtml(strColor),
+							ds[i].RowInfo = new AlfaDataSetRowInfo(System.Drawing.ColorTranslator.FromHtml(strColor),
 								System.Drawing.ColorTranslator.FromHtml(strBGColor));
 						} catch (Exception exception) {
 							Core.LogHelper.WriteDebug(exception.Message, exception);
@@ -1085,8 +1085,8 @@ namespace PrideRen
 				} else
 				{
 					ds.PutValue(i, "PIC", folderPicture);
-                    if (fieldSubType == TorlafenDataSetColSubType.Color && bHasFolderIcon )
-                        ds[i].CreateCellInfo(imagecol).SubType = TorlafenDataSetColSubType.Self;
+                    if (fieldSubType == AlfaDataSetColSubType.Color && bHasFolderIcon )
+                        ds[i].CreateCellInfo(imagecol).SubType = AlfaDataSetColSubType.Self;
 				}
 			}
 
@@ -1094,7 +1094,7 @@ namespace PrideRen
 			// Equals.
 			for (int i = ds.Count - 1; i >= 0; i--)
             {
-                TorlafenReference belongsTo = ds.GetReference(i, "BELONGSTO");
+                AlfaReference belongsTo = ds.GetReference(i, "BELONGSTO");
                 if (belongsTo.IsEmpty)
                 {            
                     belongsTo = EmptyFolderRef;
@@ -1109,15 +1109,15 @@ namespace PrideRen
         /// Returns a copy of dataSet limited to curFolder on the folder tab, or all rows on the
         /// all-bookmarks tab, with missing positions filled in. The source data set is not changed.
         /// </summary>
-        public static TorlafenDataSet FilterBookmarkDataSetCurrentView(TorlafenModelSource ms, TorlafenReference curFolder, BookmarkDesktopTab curTab, TorlafenDataSet dataSet)
+        public static AlfaDataSet FilterBookmarkDataSetCurrentView(AlfaModelSource ms, AlfaReference curFolder, BookmarkDesktopTab curTab, AlfaDataSet dataSet)
         {
-            TorlafenDataSet newDs  = new TorlafenDataSet();
+            AlfaDataSet newDs  = new AlfaDataSet();
 			newDs.CopyFrom(dataSet);
 			
 			// Walks backwards, so removing a row does not shift rows still to be checked.
 			for (int i = newDs.Count - 1; i >= 0; i--)
 			{
-				TorlafenReference belongsTo = newDs.GetReference(i, "BELONGSTO");
+				AlfaReference belongsTo = newDs.GetReference(i, "BELONGSTO");
 				if (curTab == BookmarkDesktopTab.FolderBookmarks && !belongsTo.Equals(curFolder))
 				{
 					newDs.Rows.RemoveAt(i);
@@ -1135,18 +1135,18 @@ namespace PrideRen
         /// all-bookmarks tab they are every bookmark. Rows come back with icons, column layout and
         /// grid positions.
         /// </summary>
-        public static TorlafenDataSet CreateBookmarkDataSet(TorlafenModelSource ms, TorlafenReference aUserRef, TorlafenReference curFolder, BookmarkDesktopTab curTab)
+        public static AlfaDataSet CreateBookmarkDataSet(AlfaModelSource ms, AlfaReference aUserRef, AlfaReference curFolder, BookmarkDesktopTab curTab)
         { 
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
             
-            TorlafenSql aSql = null;
-            TorlafenClass dsClass = ms.FindClassByName("TORLAFEN_SHORTCUT");
+            AlfaSql aSql = null;
+            AlfaClass dsClass = ms.FindClassByName("ALFA_SHORTCUT");
 
             // Folders only show on the folder tab, so the all-bookmarks tab lists bookmarks only.
             if (curTab == BookmarkDesktopTab.FolderBookmarks)
             {
                 
-                aSql = new TorlafenSql("TORLAFEN_SHORTCUT_FOLDER", "NAME,DESCRIPTION,ROW,COLUMN,CREATION_DATE,BELONGSTO", "NAME,CREATION_DATE");
+                aSql = new AlfaSql("ALFA_SHORTCUT_FOLDER", "NAME,DESCRIPTION,ROW,COLUMN,CREATION_DATE,BELONGSTO", "NAME,CREATION_DATE");
                 // At the root, top-level folders are those with a null BELONGSTO. Other folders
                 // are looked up by their parent.
                 if (curFolder.Equals(EmptyFolderRef))
@@ -1160,50 +1160,50 @@ namespace PrideRen
                 ds = ms.Context.GetDataSet(aSql);
                 // Columns are added so the folder rows have the same shape as the bookmark query
                 // after renaming. AddDataSet below depends on this.
-                ds.AddColumn("BOOKMARK_TYPE", TorlafenValueType.String);
-                ds.AddColumn("FOLDER_NAME", TorlafenValueType.String);
-                ds.AddColumn("COLOR", TorlafenValueType.String);
-                ds.AddColumn("BGCOLOR", TorlafenValueType.String);                
+                ds.AddColumn("BOOKMARK_TYPE", AlfaValueType.String);
+                ds.AddColumn("FOLDER_NAME", AlfaValueType.String);
+                ds.AddColumn("COLOR", AlfaValueType.String);
+                ds.AddColumn("BGCOLOR", AlfaValueType.String);                
 
                 ds.SetColumnValue("BOOKMARK_TYPE", Tr.Translate("Bookmark Folder"));
             }
 
             // All bookmarks of the user are loaded, whatever the tab. The folder tab narrows them
             // later, in memory.
-            aSql = new TorlafenSql("TORLAFEN_SHORTCUT", "TORLAFEN_SHORTCUT.NAME,TORLAFEN_SHORTCUT.DESCRIPTION,TORLAFEN_SHORTCUT.ROW,TORLAFEN_SHORTCUT.COLUMN,TORLAFEN_SHORTCUT.CREATION_DATE,TORLAFEN_SHORTCUT.BELONGSTO,TORLAFEN_SHORTCUT.BOOKMARK_TYPE,TORLAFEN_SHORTCUT_FOLDER.NAME", "TORLAFEN_SHORTCUT.NAME");
+            aSql = new AlfaSql("ALFA_SHORTCUT", "ALFA_SHORTCUT.NAME,ALFA_SHORTCUT.DESCRIPTION,ALFA_SHORTCUT.ROW,ALFA_SHORTCUT.COLUMN,ALFA_SHORTCUT.CREATION_DATE,ALFA_SHORTCUT.BELONGSTO,ALFA_SHORTCUT.BOOKMARK_TYPE,ALFA_SHORTCUT_FOLDER.NAME", "ALFA_SHORTCUT.NAME");
             // COLOR and BGCOLOR are only selected when the shortcut class defines them. Otherwise
             // empty columns are added below, so the layout is the same either way.
             if (dsClass.HasProperty("COLOR"))
             {
-                aSql = new TorlafenSql("TORLAFEN_SHORTCUT", "TORLAFEN_SHORTCUT.NAME,TORLAFEN_SHORTCUT.DESCRIPTION,TORLAFEN_SHORTCUT.ROW,TORLAFEN_SHORTCUT.COLUMN,TORLAFEN_SHORTCUT.CREATION_DATE,TORLAFEN_SHORTCUT.BELONGSTO,TORLAFEN_SHORTCUT.BOOKMARK_TYPE,TORLAFEN_SHORTCUT_FOLDER.NAME,TORLAFEN_SHORTCUT.COLOR,TORLAFEN_SHORTCUT.BGCOLOR", "TORLAFEN_SHORTCUT.NAME");
+                aSql = new AlfaSql("ALFA_SHORTCUT", "ALFA_SHORTCUT.NAME,ALFA_SHORTCUT.DESCRIPTION,ALFA_SHORTCUT.ROW,ALFA_SHORTCUT.COLUMN,ALFA_SHORTCUT.CREATION_DATE,ALFA_SHORTCUT.BELONGSTO,ALFA_SHORTCUT.BOOKMARK_TYPE,ALFA_SHORTCUT_FOLDER.NAME,ALFA_SHORTCUT.COLOR,ALFA_SHORTCUT.BGCOLOR", "ALFA_SHORTCUT.NAME");
             }
             // A left join keeps bookmarks that have no folder, with FOLDER_NAME empty.
-            aSql.Join = "LEFTJOIN TORLAFEN_SHORTCUT_FOLDER ON TORLAFEN_SHORTCUT.BELONGSTO = TORLAFEN_SHORTCUT_FOLDER.REFSTR";
-            aSql.Where = "(AND TORLAFEN_SHORTCUT.TYPE = 'Bookmark' TORLAFEN_SHORTCUT.USER CONTAINS '" + aUserRef + "')";
+            aSql.Join = "LEFTJOIN ALFA_SHORTCUT_FOLDER ON ALFA_SHORTCUT.BELONGSTO = ALFA_SHORTCUT_FOLDER.REFSTR";
+            aSql.Where = "(AND ALFA_SHORTCUT.TYPE = 'Bookmark' ALFA_SHORTCUT.USER CONTAINS '" + aUserRef + "')";
             
-            TorlafenDataSet bookmarkDs = ms.Context.GetDataSet(aSql);
+            AlfaDataSet bookmarkDs = ms.Context.GetDataSet(aSql);
 
             if (!dsClass.HasProperty("COLOR"))
             {
-                bookmarkDs.AddColumn("COLOR", TorlafenValueType.String);
-                bookmarkDs.AddColumn("BGCOLOR", TorlafenValueType.String);
+                bookmarkDs.AddColumn("COLOR", AlfaValueType.String);
+                bookmarkDs.AddColumn("BGCOLOR", AlfaValueType.String);
             }
             else
             {
-                bookmarkDs.RenameColumn("TORLAFEN_SHORTCUT.COLOR", "COLOR");
-                bookmarkDs.RenameColumn("TORLAFEN_SHORTCUT.BGCOLOR", "BGCOLOR");
+                bookmarkDs.RenameColumn("ALFA_SHORTCUT.COLOR", "COLOR");
+                bookmarkDs.RenameColumn("ALFA_SHORTCUT.BGCOLOR", "BGCOLOR");
             }
             
             // Qualified column names are shortened to the plain names used everywhere else in this
             // class.
-            bookmarkDs.RenameColumn("TORLAFEN_SHORTCUT.NAME", "NAME");
-            bookmarkDs.RenameColumn("TORLAFEN_SHORTCUT.DESCRIPTION", "DESCRIPTION");
-            bookmarkDs.RenameColumn("TORLAFEN_SHORTCUT.ROW", "ROW");
-            bookmarkDs.RenameColumn("TORLAFEN_SHORTCUT.COLUMN", "COLUMN");
-            bookmarkDs.RenameColumn("TORLAFEN_SHORTCUT.CREATION_DATE", "CREATION_DATE");
-            bookmarkDs.RenameColumn("TORLAFEN_SHORTCUT.BOOKMARK_TYPE", "BOOKMARK_TYPE");
-            bookmarkDs.RenameColumn("TORLAFEN_SHORTCUT.BELONGSTO", "BELONGSTO");
-            bookmarkDs.RenameColumn("TORLAFEN_SHORTCUT_FOLDER.NAME", "FOLDER_NAME");
+            bookmarkDs.RenameColumn("ALFA_SHORTCUT.NAME", "NAME");
+            bookmarkDs.RenameColumn("ALFA_SHORTCUT.DESCRIPTION", "DESCRIPTION");
+            bookmarkDs.RenameColumn("ALFA_SHORTCUT.ROW", "ROW");
+            bookmarkDs.RenameColumn("ALFA_SHORTCUT.COLUMN", "COLUMN");
+            bookmarkDs.RenameColumn("ALFA_SHORTCUT.CREATION_DATE", "CREATION_DATE");
+            bookmarkDs.RenameColumn("ALFA_SHORTCUT.BOOKMARK_TYPE", "BOOKMARK_TYPE");
+            bookmarkDs.RenameColumn("ALFA_SHORTCUT.BELONGSTO", "BELONGSTO");
+            bookmarkDs.RenameColumn("ALFA_SHORTCUT_FOLDER.NAME", "FOLDER_NAME");
             
             
             // Folder rows come first, then bookmark rows.
@@ -1216,11 +1216,11 @@ namespace PrideRen
             }
             
             // The icon column is added at index 0, so it is the first display column.
-            ds.InsertColumn(0, "PIC", TorlafenValueType.String); 
+            ds.InsertColumn(0, "PIC", AlfaValueType.String); 
             bool bHasFolderIcon = false;
 			bool bHasBookmarkIcon = false;
 			string folderPicture = "SysIcon:Folder_22.gif";
-			TorlafenClassSettings setInst = ms.Solution.GetClassSettings(TorlafenCore.AppBookMark.FolderClass, false);
+			AlfaClassSettings setInst = ms.Solution.GetClassSettings(AlfaCore.AppBookMark.FolderClass, false);
 			if(setInst != null && setInst.Picture != "")
 			{
 				folderPicture = "Icon:" + setInst.Picture;
@@ -1228,14 +1228,14 @@ namespace PrideRen
 			}
 
 			string bookmarkPicture = "SysIcon:Bookmark.gif";
-			setInst = ms.Solution.GetClassSettings(TorlafenCore.AppBookMark.BookmarkClass, false);
+			setInst = ms.Solution.GetClassSettings(AlfaCore.AppBookMark.BookmarkClass, false);
 			if(setInst != null && setInst.Picture != "")
 			{
 				bookmarkPicture = "Icon:" + setInst.Picture;
 				bHasBookmarkIcon = true;
 			}
 						
-			TorlafenDataSetColSubType fieldSubType = bHasFolderIcon && bHasBookmarkIcon ? TorlafenDataSetColSubType.Self : TorlafenDataSetColSubType.Color;
+			AlfaDataSetColSubType fieldSubType = bHasFolderIcon && bHasBookmarkIcon ? AlfaDataSetColSubType.Self : AlfaDataSetColSubType.Color;
 			int imagecol = ds.GetColIndex("PIC");
 
 			ds.SortColumns.Clear();
@@ -1244,7 +1244,7 @@ namespace PrideRen
 			ds.SortColumns.Add("FOLDER_NAME");
 			ds.SortColumns.Add("BOOKMARK_TYPE");
 			ds.TreeInfoType = DSTreeInfoType.VisibleRoot;
-			ds.Info = new TorlafenDataSetInfo();
+			ds.Info = new AlfaDataSetInfo();
 			ds.Info.CreateColInfo(Tr.Translate("Type"), imagecol, 10).SubType = fieldSubType;
 			ds.Info.CreateColInfo(Tr.Translate("Bookmark/Folder Name"), ds.GetColIndex("NAME"), 40);
 			ds.Info.CreateColInfo(Tr.Translate("Type"), ds.GetColIndex("BOOKMARK_TYPE"), 10);
@@ -1256,12 +1256,12 @@ namespace PrideRen
 				if (!IsFolder(ms, ds[i].Reference))
 				{
 					ds.PutValue(i, "PIC", bookmarkPicture);
-					if (fieldSubType == TorlafenDataSetColSubType.Color && bHasBookmarkIcon)
-						ds[i].CreateCellInfo(imagecol).SubType = TorlafenDataSetColSubType.Self;
+					if (fieldSubType == AlfaDataSetColSubType.Color && bHasBookmarkIcon)
+						ds[i].CreateCellInfo(imagecol).SubType = AlfaDataSetColSubType.Self;
 					
 					if (ds.GetDate(i, "CREATION_DATE") == DateTime.Today)
 					{
-						ds[i].RowInfo = new TorlafenDataSetRowInfo(Color.Yellow, Color.Green);
+						ds[i].RowInfo = new AlfaDataSetRowInfo(Color.Yellow, Color.Green);
 					}
 
 					string strBGColor = ds.GetString(i, "BGCOLOR");
@@ -1270,7 +1270,7 @@ namespace PrideRen
 					if (!string.IsNullOrEmpty(strBGColor) && !string.IsNullOrEmpty(strColor))
 					{
 						try {
-							ds[i].RowInfo = new TorlafenDataSetRowInfo(ColorTranslator.FromHtml(strColor),
+							ds[i].RowInfo = new AlfaDataSetRowInfo(ColorTranslator.FromHtml(strColor),
 								ColorTranslator.FromHtml(strBGColor));
 						} catch (Exception exception) {
 							Core.LogHelper.WriteDebug(exception.Message, exception);
@@ -1279,8 +1279,8 @@ namespace PrideRen
 				} else
 				{
 					ds.PutValue(i, "PIC", folderPicture);
-                    if (fieldSubType == TorlafenDataSetColSubType.Color && bHasFolderIcon )
-                        ds[i].CreateCellInfo(imagecol).SubType = TorlafenDataSetColSubType.Self;
+                    if (fieldSubType == AlfaDataSetColSubType.Color && bHasFolderIcon )
+                        ds[i].CreateCellInfo(imagecol).SubType = AlfaDataSetColSubType.Self;
 				}
 			}
 
@@ -1288,7 +1288,7 @@ namespace PrideRen
 			// EmptyFolderRef first, so root bookmarks match the root folder.
 			for (int i = ds.Count - 1; i >= 0; i--)
             {
-                TorlafenReference belongsTo = ds.GetReference(i, "BELONGSTO");
+                AlfaReference belongsTo = ds.GetReference(i, "BELONGSTO");
                 if (belongsTo.IsEmpty)
                 {            
                     belongsTo = EmptyFolderRef;
@@ -1320,7 +1320,7 @@ namespace PrideRen
         /// </summary>
         private void SetButtons()
         {
-            TorlafenButton newButton = this.FindButtonByName("&New");
+            AlfaButton newButton = this.FindButtonByName("&New");
             if (newButton != null)
             {
                 newButton.Visible = true;
@@ -1330,7 +1330,7 @@ namespace PrideRen
                 }
             }
 
-            TorlafenButton viewButton = this.FindButtonByName("View");
+            AlfaButton viewButton = this.FindButtonByName("View");
 
             // The button is set visible and then hidden, so it ends up hidden on this tab.
             if (curTab == BookmarkDesktopTab.AllBookmarks)
@@ -1345,8 +1345,8 @@ namespace PrideRen
             }
             
             viewButton.Visible = true;
-            TorlafenButton detailButton = this.FindButtonByName("Details");
-            TorlafenButton iconButton = this.FindButtonByName("Icons");
+            AlfaButton detailButton = this.FindButtonByName("Details");
+            AlfaButton iconButton = this.FindButtonByName("Icons");
             if (bmViewType == BookmarkDesktopViewType.Details)
             {
                 detailButton.Checked = true;
@@ -1361,7 +1361,7 @@ namespace PrideRen
         /// Clearing is done before the null check, so a call with bClearSelect set needs dataSet to
         /// be non-null.
         /// </summary>
-        public void SelectItem(TorlafenReference aRef, bool bFlag, bool bClearSelect)
+        public void SelectItem(AlfaReference aRef, bool bFlag, bool bClearSelect)
         {
             if (bClearSelect)
             {
@@ -1377,7 +1377,7 @@ namespace PrideRen
         /// aRef.InstanceId picks the tab: 1 for folder bookmarks, 2 for all bookmarks, as set in
         /// CreateTabsDataSet. Any other id clears the tab selection but keeps curTab.
         /// </summary>
-        public void SelectTab(TorlafenReference aRef)
+        public void SelectTab(AlfaReference aRef)
         {        
             tabDataSet.ClearSelect();
             
@@ -1403,7 +1403,7 @@ namespace PrideRen
 
         public void SelectFolder(string aNodeId)
         {
-            TorlafenExplNode aNode = explorer.rootNode.FindNodeById(aNodeId);
+            AlfaExplNode aNode = explorer.rootNode.FindNodeById(aNodeId);
             if (aNode == null)
             {
                 return;
@@ -1415,7 +1415,7 @@ namespace PrideRen
         /// Choosing a folder while on the all-bookmarks tab switches back to the folder tab,
         /// because only that tab filters by folder.
         /// </summary>
-        public void SelectFolder(TorlafenExplNode aNode)
+        public void SelectFolder(AlfaExplNode aNode)
         {
             if (aNode == null)
             {
@@ -1441,7 +1441,7 @@ namespace PrideRen
         /// Moves a bookmark into aFolderRef, or hands folders over to MoveFolder. The bookmark's
         /// ROW and COLUMN are cleared, so it gets a free grid cell in its new folder.
         /// </summary>
-        public bool ChangeItemFolder(TorlafenReference anItem, TorlafenReference aFolderRef)
+        public bool ChangeItemFolder(AlfaReference anItem, AlfaReference aFolderRef)
         {
             if (IsFolder(anItem))
             {
@@ -1450,14 +1450,14 @@ namespace PrideRen
 
             if (aFolderRef.Equals(EmptyFolderRef))
             {
-                var updateSql = new TorlafenObjectUpdateSql(AppBookMark.BookmarkClass, anItem);
+                var updateSql = new AlfaObjectUpdateSql(AppBookMark.BookmarkClass, anItem);
                 updateSql.Update = "BELONGSTO = NULL, ROW = NULL, COLUMN = NULL";
                 
                 ms.ExecuteCommandSqlDirect(updateSql, true);
             }
             else
             {
-                var updateSql = new TorlafenObjectUpdateSql(AppBookMark.BookmarkClass, anItem);
+                var updateSql = new AlfaObjectUpdateSql(AppBookMark.BookmarkClass, anItem);
                 updateSql.Update = "BELONGSTO = '" + aFolderRef + "', ROW = NULL, COLUMN = NULL";
                 
                 ms.ExecuteCommandSqlDirect(updateSql, true);
@@ -1471,19 +1471,19 @@ namespace PrideRen
         /// the moved folder, and returns false when the target is already the parent. Both folders
         /// have to be in the current tree.
         /// </summary>
-        public bool MoveFolder(TorlafenReference aFolder, TorlafenReference toFolder)
+        public bool MoveFolder(AlfaReference aFolder, AlfaReference toFolder)
         {
-            TorlafenExplNode folderNode = explorer.rootNode.FindNode(aFolder);
-            TorlafenExplNode toFolderNode = explorer.rootNode.FindNode(toFolder);
-            TorlafenExplNode oldParentNode = (TorlafenExplNode)folderNode.Parent;
+            AlfaExplNode folderNode = explorer.rootNode.FindNode(aFolder);
+            AlfaExplNode toFolderNode = explorer.rootNode.FindNode(toFolder);
+            AlfaExplNode oldParentNode = (AlfaExplNode)folderNode.Parent;
 
-            TorlafenExplNodeArray allSubNodes = new TorlafenExplNodeArray();
+            AlfaExplNodeArray allSubNodes = new AlfaExplNodeArray();
             folderNode.GetAllChildNodes(allSubNodes);
             // GetAllChildNodes collects every node under the folder, so this check stops a folder
             // being moved into itself or one of its descendants.
             if (allSubNodes.IndexOf(toFolderNode) != -1)
             {
-                throw new TorlafenSolutionException(Tr.Translate("A folder cannot be made subordinate to its own sub-folders."));
+                throw new AlfaSolutionException(Tr.Translate("A folder cannot be made subordinate to its own sub-folders."));
             }
             if (toFolderNode == oldParentNode)
             {
@@ -1492,14 +1492,14 @@ namespace PrideRen
 
             if (toFolder.Equals(EmptyFolderRef))
             {
-                var updateSql = new TorlafenObjectUpdateSql(AppBookMark.FolderClass, aFolder);
+                var updateSql = new AlfaObjectUpdateSql(AppBookMark.FolderClass, aFolder);
                 updateSql.Update = "BELONGSTO = NULL";
                 
                 ms.ExecuteCommandSqlDirect(updateSql, true);
             }
             else
             {
-                var updateSql = new TorlafenObjectUpdateSql(AppBookMark.FolderClass, aFolder);
+                var updateSql = new AlfaObjectUpdateSql(AppBookMark.FolderClass, aFolder);
                 updateSql.Update = "BELONGSTO = '" + toFolder + "'";
                 
                 ms.ExecuteCommandSqlDirect(updateSql, true);
@@ -1528,8 +1528,8 @@ namespace PrideRen
         private void CreateExplorerExpandHash()
         {
             explorerExpandHash.Clear();
-            TorlafenExplNodeArray allNodesArray = new TorlafenExplNodeArray();
-            ((TorlafenExplNode)explorer.RootNode).GetAllChildNodes(allNodesArray);
+            AlfaExplNodeArray allNodesArray = new AlfaExplNodeArray();
+            ((AlfaExplNode)explorer.RootNode).GetAllChildNodes(allNodesArray);
             for (int i = 0; i < allNodesArray.Count; i++)
             {
                 if (allNodesArray[i].IsExpanded)
@@ -1543,7 +1543,7 @@ namespace PrideRen
         /// Gives each row without a full ROW/COLUMN pair the first free grid cell. Rows that share
         /// a cell keep it; only the first of them is recorded as holding it.
         /// </summary>
-        public static void SetDefaultPositions(TorlafenDataSet dataSet) 
+        public static void SetDefaultPositions(AlfaDataSet dataSet) 
 		{
 			Hashtable hash = new Hashtable();
 			for (int i = 0; i < dataSet.Count; i++)
@@ -1584,7 +1584,7 @@ namespace PrideRen
         /// Scans row by row, with up to 7 columns and 300 rows, for the first cell not in hash. It
         /// records the cell and returns it through iRow and iCol, or 0:0 when the grid is full.
         /// </summary>
-        private static void GetFreePlace(TorlafenDataSet dataSet, ref int iRow, ref int iCol, Hashtable hash)
+        private static void GetFreePlace(AlfaDataSet dataSet, ref int iRow, ref int iCol, Hashtable hash)
         {
             for (int curRow = iRow; curRow < 300; curRow++)
             {
@@ -1672,7 +1672,7 @@ namespace PrideRen
         /// </summary>
         public static void ReadResourceImages(Hashtable aHash)
         {
-        	TorlafenStrArray names = new TorlafenStrArray("BMExplorer,BMReport,BMObjectView,BMPageView,BMFolder", ',');
+        	AlfaStrArray names = new AlfaStrArray("BMExplorer,BMReport,BMObjectView,BMPageView,BMFolder", ',');
         	
         	for (int i = 0; i < names.Count; i++)
         	{
@@ -1696,7 +1696,7 @@ namespace PrideRen
         public static Image ReadResourceImage(string aResourceName)
         {
             string fullName = "PrideRen.Resources.BookmarkDesktopIcons." + aResourceName + ".png";
-            Assembly asm = typeof(TorlafenBookmarkDesktop).Module.Assembly;
+            Assembly asm = typeof(AlfaBookmarkDesktop).Module.Assembly;
             var allnames = asm.GetManifestResourceNames();
             foreach (string name in allnames)
             {
@@ -1726,7 +1726,7 @@ namespace PrideRen
             {
                 if (e.SubType == ButtonOperation.Navigate)
                 {
-                    TorlafenRefArray selArray = dataSet.Selection;
+                    AlfaRefArray selArray = dataSet.Selection;
                     if (selArray.Count == 0)
                     {
                         return;
@@ -1742,13 +1742,13 @@ namespace PrideRen
                             return;
                         }
                         
-                        TorlafenExplNode aNode = explorer.rootNode.FindNode(e.ActionInfo.Reference);
+                        AlfaExplNode aNode = explorer.rootNode.FindNode(e.ActionInfo.Reference);
                         if (aNode == null)
                         {
                             return;
                         }
                         explorer.SelectedNode = aNode;
-                        ((TorlafenExplNode)aNode.Parent).IsExpanded = true;
+                        ((AlfaExplNode)aNode.Parent).IsExpanded = true;
                         SelectFolder(aNode.Id);
                         bRescanAll = true;
                         e.NeedRescan = true; 
@@ -1765,7 +1765,7 @@ namespace PrideRen
         /// Updates the grid position both in the list shown and in the database. A class id that is
         /// unknown changes only the list.
         /// </summary>
-        public void ChangeItemPosition(TorlafenReference aRef, int aCol, int aRow)
+        public void ChangeItemPosition(AlfaReference aRef, int aCol, int aRow)
         {
             int iRow = dataSet.Rows.IndexOf(aRef);
             if (iRow != -1)
@@ -1774,13 +1774,13 @@ namespace PrideRen
                 dataSet.SetValue(iRow, "COLUMN", aCol);
             }
             
-            TorlafenClass cls = ms.FindClassById(aRef.ClassId);
+            AlfaClass cls = ms.FindClassById(aRef.ClassId);
             if (cls == null)
             {
                 return;
             }         
             
-            var updateSql = new TorlafenObjectUpdateSql(cls.Name, aRef);
+            var updateSql = new AlfaObjectUpdateSql(cls.Name, aRef);
             updateSql.Update = "COLUMN = " + aCol + ", ROW = " + aRow;
 
             ms.ExecuteCommandSqlDirect(updateSql, true);
@@ -1835,7 +1835,7 @@ namespace PrideRen
                     
                     if (dataSet != null && !String.IsNullOrEmpty(setting.DSSelection))
                     {
-                        TorlafenReference aRef = new TorlafenReference(setting.DSSelection);
+                        AlfaReference aRef = new AlfaReference(setting.DSSelection);
                         dataSet.Select(aRef, true);
                     }
                 }
@@ -1854,7 +1854,7 @@ namespace PrideRen
         {
             base.PreprocessEvent(e);
             
-            TorlafenActionInfo aInfo = e.ActionInfo;
+            AlfaActionInfo aInfo = e.ActionInfo;
             
             if (aInfo == null || aInfo.Instance == null)
             {
@@ -1864,7 +1864,7 @@ namespace PrideRen
             switch (aInfo.Name)
             {
                 case "CreateFolder":
-                    TorlafenReference userRef = ms.Context.GetCurrentUser().Reference;
+                    AlfaReference userRef = ms.Context.GetCurrentUser().Reference;
                     if (userRef.IsEmpty) 
                     {
                         throw new PrideRenException(Tr.Translate("Unknown user."));
@@ -1882,7 +1882,7 @@ namespace PrideRen
                     bRescanRightPart = true;
                     // e.Sender is assumed to be a TorlafenBookmarkDesktop. Delete's confirmation
                     // message is cleared on it.
-                    TorlafenBookmarkDesktop bkmDesktop = (TorlafenBookmarkDesktop)e.Sender;
+                    AlfaBookmarkDesktop bkmDesktop = (AlfaBookmarkDesktop)e.Sender;
                     for (int i = 0; i < bkmDesktop.Buttons.Count; i++)
                     { 
                         if (bkmDesktop.Buttons[i].Name == "Delete")
@@ -1896,7 +1896,7 @@ namespace PrideRen
                 case "Navigate":
                     if (aInfo.Instance != null)
                     {
-                        if (aInfo.Instance.Class.Name.Equals("TORLAFEN_SHORTCUT_FOLDER"))
+                        if (aInfo.Instance.Class.Name.Equals("ALFA_SHORTCUT_FOLDER"))
                         {
                             RecreateEvent(e);
                         }
@@ -1912,10 +1912,10 @@ namespace PrideRen
         /// </summary>
         public string GetBookmarkUsage(bool delete)
         {
-            TorlafenRefArray selArr = GetSelection();
-            TorlafenReference bmRef = null;
-            TorlafenDataSet ds = null;
-            TorlafenSql aSql = null;
+            AlfaRefArray selArr = GetSelection();
+            AlfaReference bmRef = null;
+            AlfaDataSet ds = null;
+            AlfaSql aSql = null;
             string bmName = null;
             string messageList = "";
 
@@ -1923,17 +1923,17 @@ namespace PrideRen
             {
                 // Only bookmarks are checked. ds keeps the last bookmark's result, so a folder
                 // that follows a bookmark in the selection repeats that bookmark's usage text.
-                if (ms.FindClassById(selArr[s].ClassId).Name == TorlafenCore.AppBookMark.BookmarkClass)
+                if (ms.FindClassById(selArr[s].ClassId).Name == AlfaCore.AppBookMark.BookmarkClass)
                 {
                     bmRef = selArr[s];
 
                     // get bookmark name
-                    TorlafenNativeSql natSql4 = new TorlafenNativeSql("SELECT NAME FROM TORLAFEN_SHORTCUT WHERE REFSTR =" + bmRef.ToSqlString());
-                    TorlafenDataSet ds4 = ms.GetDataSetSql(natSql4);
+                    AlfaNativeSql natSql4 = new AlfaNativeSql("SELECT NAME FROM ALFA_SHORTCUT WHERE REFSTR =" + bmRef.ToSqlString());
+                    AlfaDataSet ds4 = ms.GetDataSetSql(natSql4);
                     if(ds4.Count >0)
                         bmName = ds4.GetString(0, "NAME");
 
-                    aSql = new TorlafenSql("BookmarkDiagram", "NAME", "NAME");
+                    aSql = new AlfaSql("BookmarkDiagram", "NAME", "NAME");
                     aSql.Where = "SEMOBJECTS CONTAINS " + bmRef.ToSqlString();
                     
                     ds = ms.GetDataSet(aSql);
@@ -1942,7 +1942,7 @@ namespace PrideRen
                 {
                     // A diagram that refers to the bookmark more than once is listed once.
                     ds = ds.RemoveDuplications();
-                    TorlafenStrArray names = ds.GetColumnStrArray("NAME", false);
+                    AlfaStrArray names = ds.GetColumnStrArray("NAME", false);
                     
                     if (names.Count > 0)
                         messageList += "\r\n \r\n Bookmark '" + bmName + "' references: \r\n " + names;
@@ -1986,13 +1986,13 @@ namespace PrideRen
             switch (e.ActionInfo.Name)
             {
                 case "ShowBookmarkUsage":
-                    TorlafenRefArray selArr = GetSelection();
+                    AlfaRefArray selArr = GetSelection();
 
                     // The message covers the whole selection, but it is built once for each
                     // selected bookmark. The last one built is the one that stays.
                     for (int s = 0; s < selArr.Count; s++)
                     {
-                        if (ms.FindClassById(selArr[s].ClassId).Name == TorlafenCore.AppBookMark.BookmarkClass)
+                        if (ms.FindClassById(selArr[s].ClassId).Name == AlfaCore.AppBookMark.BookmarkClass)
                         {
                             ShowBookmarkUsage(e);
                         }
@@ -2009,13 +2009,13 @@ namespace PrideRen
                 // moved to the root first, and then the folder is deleted, so nothing is left
                 // pointing at a missing parent.
                 case "Delete":
-                    TorlafenRefArray aRefArr = GetSelection();
+                    AlfaRefArray aRefArr = GetSelection();
                     for (int s = 0; s < aRefArr.Count; s++)
                     {
-                        TorlafenClass aRefCls = ms.FindClassById(aRefArr[s].ClassId);
-                        if (aRefCls.Name == TorlafenCore.AppBookMark.BookmarkClass)
+                        AlfaClass aRefCls = ms.FindClassById(aRefArr[s].ClassId);
+                        if (aRefCls.Name == AlfaCore.AppBookMark.BookmarkClass)
                         {
-                            var updateSql = new TorlafenDeleteSql(AppBookMark.BookmarkClass);
+                            var updateSql = new AlfaDeleteSql(AppBookMark.BookmarkClass);
                             updateSql.Where = "REFSTR = '" + aRefArr[s] + "'";
                             ms.ExecuteCommandSqlDirect(updateSql, true);
                             int i = dataSet.Rows.IndexOf(aRefArr[s]);
@@ -2025,22 +2025,22 @@ namespace PrideRen
                             }
 
                         }
-                        if (aRefCls.Name == TorlafenCore.AppBookMark.FolderClass)
+                        if (aRefCls.Name == AlfaCore.AppBookMark.FolderClass)
                         {
                             // Direct children of the folder are moved to the root and their
                             // positions cleared, so they get new cells there.
-                            var updateSql = new TorlafenUpdateSql(AppBookMark.BookmarkClass);
+                            var updateSql = new AlfaUpdateSql(AppBookMark.BookmarkClass);
                             updateSql.Where = "BELONGSTO CONTAINS '" + aRefArr[s] + "'";
                             updateSql.Update = "BELONGSTO = NULL, ROW = NULL, COLUMN = NULL";
 
                             ms.ExecuteCommandSqlDirect(updateSql, true);
-                            updateSql = new TorlafenUpdateSql(AppBookMark.FolderClass);
+                            updateSql = new AlfaUpdateSql(AppBookMark.FolderClass);
                             updateSql.Where = "BELONGSTO CONTAINS '" + aRefArr[s] + "'";
                             updateSql.Update = "BELONGSTO = NULL, ROW = NULL, COLUMN = NULL";
 
                             ms.ExecuteCommandSqlDirect(updateSql, true);
                             
-                            var folderDelete = new TorlafenDeleteSql(AppBookMark.FolderClass);
+                            var folderDelete = new AlfaDeleteSql(AppBookMark.FolderClass);
                             folderDelete.Where = "REFSTR = '" + aRefArr[s] + "'";
                             ms.ExecuteCommandSqlDirect(folderDelete, true);
                             // The tree is rebuilt once for each deleted folder, with the expansion
@@ -2089,7 +2089,7 @@ namespace PrideRen
                 return;
             }
             
-            TorlafenActionInfo aInfo = e.ActionInfo;
+            AlfaActionInfo aInfo = e.ActionInfo;
             if (aInfo.Instance == null)
             {
                 return;
@@ -2113,7 +2113,7 @@ namespace PrideRen
                 {   
                     dataSet.PutValue(iRow, "NAME", ms.Context.GetStrValue(aInfo.Instance, "NAME"));   
                     dataSet.PutValue(iRow, "DESCRIPTION", ms.Context.GetStrValue(aInfo.Instance, "DESCRIPTION"));   
-                    TorlafenExplNode aNode = ((TorlafenExplNode)explorer.RootNode).FindNode(dataSet[iRow].Reference);
+                    AlfaExplNode aNode = ((AlfaExplNode)explorer.RootNode).FindNode(dataSet[iRow].Reference);
                     if (aNode != null)
                     { 
                         aNode.Text = ms.Context.GetStrValue(aInfo.Instance, "NAME");
@@ -2138,9 +2138,9 @@ namespace PrideRen
         /// A node whose children are already built is just expanded. Otherwise the explorer builds
         /// them first.
         /// </summary>
-        public TorlafenExplNode ExpandNode(string aNodeId)
+        public AlfaExplNode ExpandNode(string aNodeId)
         {
-            TorlafenExplNode aNode = explorer.rootNode.FindNodeById(aNodeId);
+            AlfaExplNode aNode = explorer.rootNode.FindNodeById(aNodeId);
             if (aNode == null)
             {
                 return null;
@@ -2161,9 +2161,9 @@ namespace PrideRen
         /// When the collapsed node hides the selected folder, the selection moves to the collapsed
         /// node, so the list matches a visible folder.
         /// </summary>
-        public TorlafenExplNode CollapseNode(string aNodeId)
+        public AlfaExplNode CollapseNode(string aNodeId)
         {
-            TorlafenExplNode aNode = explorer.rootNode.FindNodeById(aNodeId);
+            AlfaExplNode aNode = explorer.rootNode.FindNodeById(aNodeId);
             if (aNode == null)
             {
                 return null;
@@ -2182,17 +2182,17 @@ namespace PrideRen
         /// Fills ev as a Navigate action on aRef with no button name. That is the same shape
         /// RecreateEvent handles, with aPresObj as sender.
         /// </summary>
-        public static void SetupNavigateBookmarkEvent(PresentationEvent ev, IPresentationObject aPresObj, TorlafenReference aRef)
+        public static void SetupNavigateBookmarkEvent(PresentationEvent ev, IPresentationObject aPresObj, AlfaReference aRef)
         {
             ev.Type = PresentationEventType.Action;
             ev.SubType = ButtonOperation.Navigate;
             ev.Sender = aPresObj;
-            ev.ActionInfo = new TorlafenActionInfo("", ButtonOperation.Navigate);
+            ev.ActionInfo = new AlfaActionInfo("", ButtonOperation.Navigate);
             ev.ActionInfo.Reference = aRef;
         }
 
         //Delete bookmark
-        public void DeleteFavorite(TorlafenModelSource msSrc, TorlafenReference anSrcRef)
+        public void DeleteFavorite(AlfaModelSource msSrc, AlfaReference anSrcRef)
         {
             if (anSrcRef.IsEmpty)
             {
@@ -2212,7 +2212,7 @@ namespace PrideRen
         }
         
         //Move bookmark
-        public static string MoveFavorites(TorlafenModelSource msSrc, TorlafenReference anSrcRef, TorlafenReference anDstRef, bool bDropInside)
+        public static string MoveFavorites(AlfaModelSource msSrc, AlfaReference anSrcRef, AlfaReference anDstRef, bool bDropInside)
         {
             var errorMsg = String.Empty;
             if (anSrcRef.IsEmpty || anDstRef.IsEmpty)
@@ -2220,11 +2220,11 @@ namespace PrideRen
                 return Tr.Translate("Invalid source or destination, drag & drop cannot be completed.");
             }
             
-            TorlafenInstance srcBookmark = msSrc.GetInstance(anSrcRef);
-            TorlafenReference currentUserRef = msSrc.Context.GetCurrentUser().Reference;
-            TorlafenReference srcUserRef = msSrc.Context.GetRefValue(srcBookmark.Reference, "USER");
-            TorlafenInstance dstDoc = msSrc.GetInstance(anDstRef);
-            TorlafenReference dstUserRef = msSrc.Context.GetRefValue(dstDoc.Reference, "USER");
+            AlfaInstance srcBookmark = msSrc.GetInstance(anSrcRef);
+            AlfaReference currentUserRef = msSrc.Context.GetCurrentUser().Reference;
+            AlfaReference srcUserRef = msSrc.Context.GetRefValue(srcBookmark.Reference, "USER");
+            AlfaInstance dstDoc = msSrc.GetInstance(anDstRef);
+            AlfaReference dstUserRef = msSrc.Context.GetRefValue(dstDoc.Reference, "USER");
             // Both items have to belong to the current user. Items owned by others are treated as
             // public.
             if (!currentUserRef.Equals(srcUserRef))
@@ -2239,7 +2239,7 @@ namespace PrideRen
             
             bool dstIsFolder = IsFolder(msSrc, anDstRef);
             bool srcIsFolder = IsFolder(msSrc, anSrcRef);
-            TorlafenInstance mRef = msSrc.GetInstance(anSrcRef);
+            AlfaInstance mRef = msSrc.GetInstance(anSrcRef);
             var srcRefArray = msSrc.Context.GetRefArrayValue(mRef.Reference, "BELONGSTO");
             var dstRefArray = msSrc.Context.GetRefArrayValue(dstDoc.Reference, "BELONGSTO");
             if (srcRefArray.Count > 1)
@@ -2321,14 +2321,14 @@ namespace PrideRen
         /// bookmarks in all of these, so three levels in total. For a bookmark it returns 1 when it
         /// belongs to the current user and 0 otherwise.
         /// </summary>
-        public static int GetSubordinateBookmarkItemsCount(TorlafenModelSource msSrc, TorlafenReference anSrcRef)
+        public static int GetSubordinateBookmarkItemsCount(AlfaModelSource msSrc, AlfaReference anSrcRef)
         {
             int resultCount = 0;
             var user = msSrc.Context.GetCurrentUser().Reference;
             if (IsFolder(msSrc, anSrcRef))
             {
-                HashSet<TorlafenReference> allChilds = new HashSet<TorlafenReference>();
-                var dstDoc = new TorlafenSql(AppBookMark.FolderClass, "REFSTR");
+                HashSet<AlfaReference> allChilds = new HashSet<AlfaReference>();
+                var dstDoc = new AlfaSql(AppBookMark.FolderClass, "REFSTR");
                 // The folder itself and its direct children are both returned, so the set is empty
                 // only when the folder does not exist.
                 dstDoc.Where = $"(OR BELONGSTO ={anSrcRef.ToSqlString()} REFSTR  ={anSrcRef.ToSqlString()})";
@@ -2336,12 +2336,12 @@ namespace PrideRen
                 allChilds = dataSet.GetColumnRefArray("REFSTR").ToHashSet();
                 if (allChilds.Count > 0)
                 {
-                    var sqlInFolder = new TorlafenSql(AppBookMark.FolderClass, "REFSTR");
+                    var sqlInFolder = new AlfaSql(AppBookMark.FolderClass, "REFSTR");
                     sqlInFolder.Where = $"(OR BELONGSTO IN {allChilds.ToSqlArray()})";
                     dataSet = msSrc.GetDataSet(sqlInFolder);
                     allChilds.UnionWith(dataSet.GetColumnRefArray("REFSTR"));
 
-                    var sqlInBookmark = new TorlafenSql(AppBookMark.BookmarkClass, "REFSTR","NAME");
+                    var sqlInBookmark = new AlfaSql(AppBookMark.BookmarkClass, "REFSTR","NAME");
                     sqlInBookmark.Where = $"(AND BELONGSTO IN {allChilds.ToSqlArray()} USER = {user.ToSqlString()})";
                     var mBookmarkResult = msSrc.GetDataSet(sqlInBookmark);
                     if (mBookmarkResult.Count > 0)
@@ -2351,7 +2351,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    var sqlInBookmark = new TorlafenSql(AppBookMark.BookmarkClass, "REFSTR","NAME");
+                    var sqlInBookmark = new AlfaSql(AppBookMark.BookmarkClass, "REFSTR","NAME");
                     sqlInBookmark.Where = $"(AND REFSTR = {anSrcRef.ToSqlString()} USER = {user.ToSqlString()})";
                     var mBookmarkResult = msSrc.GetDataSet(sqlInBookmark);
                     if (mBookmarkResult.Count > 0)
@@ -2363,7 +2363,7 @@ namespace PrideRen
             }
             else
             {
-                var sqlInBookmark = new TorlafenSql(AppBookMark.BookmarkClass, "REFSTR","NAME");
+                var sqlInBookmark = new AlfaSql(AppBookMark.BookmarkClass, "REFSTR","NAME");
                 sqlInBookmark.Where = $"(AND REFSTR = {anSrcRef.ToSqlString()} USER = {user.ToSqlString()})";
                 var mBookmarkResult = msSrc.GetDataSet(sqlInBookmark);
                 resultCount = mBookmarkResult.Count;

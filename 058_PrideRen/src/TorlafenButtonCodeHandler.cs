@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 
 namespace PrideRen;
@@ -7,7 +7,7 @@ namespace PrideRen;
 /// <summary>
 /// Runs attached button code for the upload, create/copy and edit/modify operations.
 /// </summary>
-public sealed class TorlafenButtonCodeHandler : TorlafenCodeHandler_AutoMethods
+public sealed class AlfaButtonCodeHandler : AlfaCodeHandler_AutoMethods
 {
     public const string CODEHANDLER_CLASS = "ButtonCodeHandler";
     public const string CODEHANDLER_ONINITBUTTON = "OnInitButton";
@@ -15,15 +15,15 @@ public sealed class TorlafenButtonCodeHandler : TorlafenCodeHandler_AutoMethods
     public const string CODEHANDLER_ONEDITINSATNCE = "OnBeforeEdit";
     public const string CODEHANDLER_ONUPLOADFILE = "OnUploadFile";
 
-    private TorlafenPresentationObject presObject;
-    private TorlafenActionInfo actionInfo;
-    private TorlafenButton button;
+    private AlfaPresentationObject presObject;
+    private AlfaActionInfo actionInfo;
+    private AlfaButton button;
 
     /// <summary>
     /// The method type list passed to the base class limits which attributed methods get
     /// registered.
     /// </summary>
-    public TorlafenButtonCodeHandler(TorlafenPresentationObject anObj, TorlafenActionInfo anInfo)
+    public AlfaButtonCodeHandler(AlfaPresentationObject anObj, AlfaActionInfo anInfo)
         : base(CODEHANDLER_CLASS, CODEHANDLER_ONCREATEINSATNCE + ',' + CODEHANDLER_ONEDITINSATNCE + ',' + CODEHANDLER_ONUPLOADFILE + ',' +
                                   CODEHANDLER_ONINITBUTTON)
     {

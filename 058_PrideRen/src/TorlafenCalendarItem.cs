@@ -8,11 +8,11 @@ namespace PrideRen
     /// One entry on a calendar: the object it stands for, its date, caption, hint, colours and
     /// categories.
     /// </summary>
-    public class TorlafenCalendarItem
+    public class AlfaCalendarItem
     {
         private bool bBold = false;
         private bool bSelected = false;
-        private TorlafenReference reference = TorlafenReference.Empty;
+        private AlfaReference reference = AlfaReference.Empty;
         /// <summary>
         /// DateTime.MinValue stands for an entry with no date set.
         /// </summary>
@@ -24,13 +24,13 @@ namespace PrideRen
         /// </summary>
         private Color backColor = Color.LightBlue;
         private Color textColor = Color.Black;
-        private TorlafenStrArray categories = new TorlafenStrArray();
+        private AlfaStrArray categories = new AlfaStrArray();
 
-        public TorlafenCalendarItem()
+        public AlfaCalendarItem()
         {
         }
 
-        public TorlafenCalendarItem(TorlafenReference aRef, DateTime aDate, string aName, string aHint)
+        public AlfaCalendarItem(AlfaReference aRef, DateTime aDate, string aName, string aHint)
         {
             reference = aRef;
             date = aDate;
@@ -38,7 +38,7 @@ namespace PrideRen
             hint = aHint;
         }
 
-        public TorlafenReference Reference
+        public AlfaReference Reference
         {
             get { return reference; }
             set { reference = value; }
@@ -89,7 +89,7 @@ namespace PrideRen
         /// <summary>
         /// Read-only reference; callers add categories to this list rather than replacing it.
         /// </summary>
-        public TorlafenStrArray Categories
+        public AlfaStrArray Categories
         {
             get { return categories; }
         }

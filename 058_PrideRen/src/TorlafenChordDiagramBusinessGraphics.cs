@@ -3,14 +3,14 @@ using System.Drawing;
 using System.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen;
 
 /// <summary>
 /// Builds chord diagram JSON with chart settings, nodes and links for the charting component.
 /// </summary>
-public class TorlafenChordDiagramBusinessGraphics : TorlafenFusionChartsBusinessGraphicBase
+public class AlfaChordDiagramBusinessGraphics : AlfaFusionChartsBusinessGraphicBase
 {
     /// <summary>
     /// Negative or MinValue defaults mean "not set"; each is written to the chart JSON only when it
@@ -28,21 +28,21 @@ public class TorlafenChordDiagramBusinessGraphics : TorlafenFusionChartsBusiness
     public IList<ChordDiagramLink> Links { get; set; } = new List<ChordDiagramLink>();
     public NodeLabelPositionType NodeLabelPosition { get; set; }
 
-    public TorlafenChordDiagramBusinessGraphics()
+    public AlfaChordDiagramBusinessGraphics()
     {
         bSupportSvgExport = false;
     }
 
     public override bool IsEmpty => !Nodes.Any();
 
-    public class ChordDiagramNode : TorlafenSvgBusinessGraphicItem
+    public class ChordDiagramNode : AlfaSvgBusinessGraphicItem
     {
     }
 
-    public class ChordDiagramLink : TorlafenSvgBusinessGraphicItem
+    public class ChordDiagramLink : AlfaSvgBusinessGraphicItem
     {
-        public TorlafenReference FromNode { get; set; } = TorlafenReference.Empty;
-        public TorlafenReference ToNode { get; set; } = TorlafenReference.Empty;
+        public AlfaReference FromNode { get; set; } = AlfaReference.Empty;
+        public AlfaReference ToNode { get; set; } = AlfaReference.Empty;
         public double Value { get; set; } = double.MinValue;
     }
 
@@ -79,7 +79,7 @@ public class TorlafenChordDiagramBusinessGraphics : TorlafenFusionChartsBusiness
     private Newtonsoft.Json.Linq.JObject CreateFusionChartJSON_Impl(int aWidth, int aHeight, bool bCockpit)
     {
         // A blank background color falls back to white.
-        string stringToFusionCharts = string.IsNullOrWhiteSpace(bgColor) ? "FFFFFF" : TorlafenSvgChartBusinessGraphics.ColorStringToFusionCharts(bgColor);
+        string stringToFusionCharts = string.IsNullOrWhiteSpace(bgColor) ? "FFFFFF" : AlfaSvgChartBusinessGraphics.ColorStringToFusionCharts(bgColor);
         string str = fusionMargin.ToString();
         Newtonsoft.Json.Linq.JObject chartObj = new Newtonsoft.Json.Linq.JObject
         {
@@ -133,7 +133,7 @@ public class TorlafenChordDiagramBusinessGraphics : TorlafenFusionChartsBusiness
       },
       {
         "showToolTip",
-        TorlafenFusionChartsBusinessGraphicBase.BoolToIntStr(bShowTooltip)
+        AlfaFusionChartsBusinessGraphicBase.BoolToIntStr(bShowTooltip)
       },
       {
         "enableToggle",
@@ -143,9 +143,9 @@ public class TorlafenChordDiagramBusinessGraphics : TorlafenFusionChartsBusiness
         if (Decimals >= 0)
             chartObj["decimals"] = Decimals.ToString();
         if (NumberPrefix.HasContent())
-            chartObj["numberPrefix"] = TorlafenFusionChartsBusinessGraphicBase.SanitizeStringForJson(NumberPrefix);
+            chartObj["numberPrefix"] = AlfaFusionChartsBusinessGraphicBase.SanitizeStringForJson(NumberPrefix);
         if (NumberSuffix.HasContent())
-            chartObj["numberSuffix"] = TorlafenFusionChartsBusinessGraphicBase.SanitizeStringForJson(NumberSuffix);
+            chartObj["numberSuffix"] = AlfaFusionChartsBusinessGraphicBase.SanitizeStringForJson(NumberSuffix);
         if (NodeSpacing >= 0)
             chartObj["nodeSpacing"] = NodeSpacing.ToString();
         if (NodeThickness > 0)
@@ -172,7 +172,7 @@ public class TorlafenChordDiagramBusinessGraphics : TorlafenFusionChartsBusiness
         SetRenderSpecificProperties(chartObj);
         chartObj["showLegend"] = "0";
         if (!bCockpit)
-            chartObj["caption"] = TorlafenFusionChartsBusinessGraphicBase.SanitizeStringForJson(header);
+            chartObj["caption"] = AlfaFusionChartsBusinessGraphicBase.SanitizeStringForJson(header);
         var (nodes, nodesHash) = CreateNodes();
         Newtonsoft.Json.Linq.JObject json = new Newtonsoft.Json.Linq.JObject
         {
@@ -192,15 +192,15 @@ public class TorlafenChordDiagramBusinessGraphics : TorlafenFusionChartsBusiness
         return json;
     }
 
-    private (Newtonsoft.Json.Linq.JArray, IDictionary<TorlafenReference, string>) CreateNodes()
+    private (Newtonsoft.Json.Linq.JArray, IDictionary<AlfaReference, string>) CreateNodes()
     {
-        Dictionary<TorlafenReference, string> nodesHash = new Dictionary<TorlafenReference, string>();
+        Dictionary<AlfaReference, string> nodesHash = new Dictionary<AlfaReference, string>();
         Newtonsoft.Json.Linq.JArray nodes = new Newtonsoft.Json.Linq.JArray();
         // Nodes without text or reference are skipped. Node text is sanitized in place, so the
         // node object is changed.
-        foreach (ChordDiagramNode node in Nodes.Where(nd=>nd.Text.HasContent() && !TorlafenReference.IsNullOrEmpty(nd.Reference)))
+        foreach (ChordDiagramNode node in Nodes.Where(nd=>nd.Text.HasContent() && !AlfaReference.IsNullOrEmpty(nd.Reference)))
         {
-            node.Text = TorlafenFusionChartsBusinessGraphicBase.SanitizeStringForJson(node.Text);
+            node.Text = AlfaFusionChartsBusinessGraphicBase.SanitizeStringForJson(node.Text);
             Newtonsoft.Json.Linq.JObject chordDiagramNode = new Newtonsoft.Json.Linq.JObject
       {
         {
@@ -209,7 +209,7 @@ public class TorlafenChordDiagramBusinessGraphics : TorlafenFusionChartsBusiness
         }
       };
             if (node.Color != Color.Empty)
-                chordDiagramNode["color"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(node.Color);
+                chordDiagramNode["color"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(node.Color);
             // The first node wins for a duplicate reference; later duplicates are still emitted
             // but cannot be link targets.
             if (!nodesHash.ContainsKey(node.Reference))
@@ -221,7 +221,7 @@ public class TorlafenChordDiagramBusinessGraphics : TorlafenFusionChartsBusiness
         return (nodes, nodesHash);
     }
 
-    private Newtonsoft.Json.Linq.JArray CreateLinks(IDictionary<TorlafenReference, string> aNodesHash)
+    private Newtonsoft.Json.Linq.JArray CreateLinks(IDictionary<AlfaReference, string> aNodesHash)
     {
         // Links label their ends by the node text; an unknown reference gives an empty string
         // rather than an error.

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Reflection;
 
 namespace PrideRen;
@@ -8,38 +8,38 @@ namespace PrideRen;
 /// Registers methods of the configured assembly class whose attribute matches the class category,
 /// for later calls by method type.
 /// </summary>
-public class TorlafenCodeHandler_AutoMethods : TorlafenCodeHandler
+public class AlfaCodeHandler_AutoMethods : AlfaCodeHandler
 {
     protected string classCategory = "";
 
-    protected TorlafenStrArray methodTypes = new TorlafenStrArray();
+    protected AlfaStrArray methodTypes = new AlfaStrArray();
 
-    protected TorlafenMethodArray methods = new TorlafenMethodArray();
+    protected AlfaMethodArray methods = new AlfaMethodArray();
 
-    public TorlafenCodeHandler_AutoMethods(string aClassCategory, string aMethodTypes)
+    public AlfaCodeHandler_AutoMethods(string aClassCategory, string aMethodTypes)
     {
         classCategory = aClassCategory;
         // aMethodTypes is a comma-separated list.
         methodTypes.Set(aMethodTypes, ',');
     }
 
-    public override void InitCodeExecutor(TorlafenAssemblyManager anAsmManager)
+    public override void InitCodeExecutor(AlfaAssemblyManager anAsmManager)
     {
         MethodInfo[] methodInfo = anAsmManager.GetClass(this.assemblyName, this.assemblyClass).GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
         foreach (MethodInfo methodInfo1 in methodInfo)
         {
             // break keeps a method from being added twice when it carries several matching
             // attributes.
-            foreach (TorlafenMethodAttribute customAttribute in methodInfo1.GetCustomAttributes(typeof (TorlafenMethodAttribute), true))
+            foreach (AlfaMethodAttribute customAttribute in methodInfo1.GetCustomAttributes(typeof (AlfaMethodAttribute), true))
             {
                 if (customAttribute.ClassType == classCategory)
                 {
-                    TorlafenMethod torlafenMethod = new TorlafenMethod()
+                    AlfaMethod alfaMethod = new AlfaMethod()
                     {
                         Name = methodInfo1.Name,
                         Type = customAttribute.MethodType
                     };
-                    methods.Add(torlafenMethod);
+                    methods.Add(alfaMethod);
                     break;
                 }
             }
@@ -49,15 +49,15 @@ public class TorlafenCodeHandler_AutoMethods : TorlafenCodeHandler
         base.InitCodeExecutor(anAsmManager);
     }
 
-    public override TorlafenMethodArray GetExecutableMethods()
+    public override AlfaMethodArray GetExecutableMethods()
     {
         return methods;
     }
 
-    public T Execute<T>(ITorlafenContext aCntx, string aMethodType, object[] args)
+    public T Execute<T>(IAlfaContext aCntx, string aMethodType, object[] args)
     {
         ErrorState errorState = new ErrorState();
-        TorlafenMethod methodByType = methods.FindByType(aMethodType);
+        AlfaMethod methodByType = methods.FindByType(aMethodType);
         // The generic version returns default(T) when the method is missing or the result has
         // another type; the void version throws instead.
         if (methodByType == null || methodByType.MethodInfo == (MethodInfo) null)
@@ -66,12 +66,12 @@ public class TorlafenCodeHandler_AutoMethods : TorlafenCodeHandler
         return obj is T ? (T) obj : default (T);
     }
 
-    public void Execute(ITorlafenContext aCntx, string aMethodType, object[] args)
+    public void Execute(IAlfaContext aCntx, string aMethodType, object[] args)
     {
         ErrorState errorState = new ErrorState();
-        TorlafenMethod methodByType = methods.FindByType(aMethodType);
+        AlfaMethod methodByType = methods.FindByType(aMethodType);
         if (methodByType == null || methodByType.MethodInfo == (MethodInfo) null)
-            throw new TorlafenSystemException(string.Format(Tr.Translate("Method {0} not found"), (object) aMethodType));
+            throw new AlfaSystemException(string.Format(Tr.Translate("Method {0} not found"), (object) aMethodType));
         codeExecutor.Execute(aCntx, methodByType.MethodInfo, args);
     }
 }

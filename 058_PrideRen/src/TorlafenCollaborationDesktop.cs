@@ -1,8 +1,8 @@
-using TorlafenCore.Domain;
-using TorlafenCore.Glyph.File;
-using TorlafenCore.Location;
-using TorlafenCore.ModelObjects;
-using TorlafenCore.Properties;
+using AlfaCore.Domain;
+using AlfaCore.Glyph.File;
+using AlfaCore.Location;
+using AlfaCore.ModelObjects;
+using AlfaCore.Properties;
 using MibeNor;
 using MibeNor.Faults.Query;
 
@@ -11,7 +11,7 @@ using System.Collections;
 
 namespace PrideRen
 {
-    public class TorlafenCollaborationDesktop : TorlafenPresentationDataSet
+    public class AlfaCollaborationDesktop : AlfaPresentationDataSet
     {
         protected CollaborationType collaborationType;
         protected CollaborationInfo curInfo;
@@ -31,13 +31,13 @@ namespace PrideRen
             set { collaborationType = value; }
         }
 
-        public QuanoLix.TorlafenReference ObjectReference
+        public QuanoLix.AlfaReference ObjectReference
         {
             get { return objectRef; }
             set { objectRef = value; }
         }
 
-        public TorlafenCore.TorlafenRefImageArray ObjectCollaborations
+        public AlfaCore.AlfaRefImageArray ObjectCollaborations
         {
             get { return objectCollaborations; }
         }
@@ -46,19 +46,19 @@ namespace PrideRen
         /// Reads the Teams configuration for the model source on every call, so the result follows
         /// the current setting rather than a cached one.
         /// </summary>
-        public static TorlafenCollaborationDesktop CreateCollaborationDesktop(TorlafenCore.TorlafenModelSource aMS)
+        public static AlfaCollaborationDesktop CreateCollaborationDesktop(AlfaCore.AlfaModelSource aMS)
         {
-            TorlafenCollaborationDesktop pcol = null;
-            TorlafenCore.MSTeams.MSTeamsConfig msteamsCfg = TorlafenCore.TorlafenMSTeamsConfigurationManager.GetMSTeamsConfig(aMS);
+            AlfaCollaborationDesktop pcol = null;
+            AlfaCore.MSTeams.MSTeamsConfig msteamsCfg = AlfaCore.AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(aMS);
             // Only when Teams collaboration is enabled is a TeamsManager built and handed to the
             // Teams desktop; the built-in desktop takes no manager.
             if (msteamsCfg.TeamsCollaborationEnabled)
             {
-                TorlafenCore.TeamsManager teamsManager = new TorlafenCore.TeamsManager(aMS);
-                pcol = new TorlafenTeamsCollaborationDesktop(aMS, teamsManager);
+                AlfaCore.TeamsManager teamsManager = new AlfaCore.TeamsManager(aMS);
+                pcol = new AlfaTeamsCollaborationDesktop(aMS, teamsManager);
             }
             else
-                pcol = new TorlafenInternalCollaborationDesktop(aMS);
+                pcol = new AlfaInternalCollaborationDesktop(aMS);
             return pcol;
         }
 
@@ -66,37 +66,37 @@ namespace PrideRen
         /// Same choice as the model-source overload, reading the configuration through the view's
         /// ModelSource.
         /// </summary>
-        public static TorlafenCollaborationDesktop CreateCollaborationDesktop(TorlafenView aView, TorlafenControl aControl)
+        public static AlfaCollaborationDesktop CreateCollaborationDesktop(AlfaView aView, AlfaControl aControl)
         {
-            TorlafenCollaborationDesktop pcol = null;
-            TorlafenCore.MSTeams.MSTeamsConfig msteamsCfg = TorlafenCore.TorlafenMSTeamsConfigurationManager.GetMSTeamsConfig(aView.ModelSource);
+            AlfaCollaborationDesktop pcol = null;
+            AlfaCore.MSTeams.MSTeamsConfig msteamsCfg = AlfaCore.AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(aView.ModelSource);
             if (msteamsCfg.TeamsCollaborationEnabled)
             {
-                TorlafenCore.TeamsManager teamsManager = new TorlafenCore.TeamsManager(aView.ModelSource);
-                pcol = new TorlafenTeamsCollaborationDesktop(aView, aControl, teamsManager);
+                AlfaCore.TeamsManager teamsManager = new AlfaCore.TeamsManager(aView.ModelSource);
+                pcol = new AlfaTeamsCollaborationDesktop(aView, aControl, teamsManager);
             }
             else
-                pcol = new TorlafenInternalCollaborationDesktop(aView, aControl);
+                pcol = new AlfaInternalCollaborationDesktop(aView, aControl);
             return pcol;
         }
 
-        public CollaborationUserInfo GetUserInfo(QuanoLix.TorlafenReference aUserRef)
+        public CollaborationUserInfo GetUserInfo(QuanoLix.AlfaReference aUserRef)
         {
             // Hashtable returns null for an unknown key, so a user reference never registered
             // yields null rather than throwing.
             return usersHash[aUserRef] as CollaborationUserInfo;
         }
 
-        public TorlafenCore.TorlafenRefImageArray TempBookmarks
+        public AlfaCore.AlfaRefImageArray TempBookmarks
         {
             get { return tmpBookmarks; }
         }
-        public TorlafenCore.TorlafenRefImageArray TempDocuments
+        public AlfaCore.AlfaRefImageArray TempDocuments
         {
             get { return tmpDocs; }
         }
 
-        public TorlafenCore.TorlafenRefImageArray TempUsers
+        public AlfaCore.AlfaRefImageArray TempUsers
         {
             get { return tmpUsers; }
         }
@@ -104,7 +104,7 @@ namespace PrideRen
         /// <summary>
         /// Null when the post has no entry in bookmarkHash, so callers must check before iterating.
         /// </summary>
-        public System.Collections.Generic.List<CollaborationBookmarkInfo> GetPostBookmarks(QuanoLix.TorlafenReference aPostRef)
+        public System.Collections.Generic.List<CollaborationBookmarkInfo> GetPostBookmarks(QuanoLix.AlfaReference aPostRef)
         {
             return bookmarkHash[aPostRef] as System.Collections.Generic.List<CollaborationBookmarkInfo>;
         }
@@ -112,7 +112,7 @@ namespace PrideRen
         /// <summary>
         /// Null when the post has no entry in docsHash, so callers must check before iterating.
         /// </summary>
-        public System.Collections.Generic.List<CollaborationDocInfo> GetPostDocuments(QuanoLix.TorlafenReference aPostRef)
+        public System.Collections.Generic.List<CollaborationDocInfo> GetPostDocuments(QuanoLix.AlfaReference aPostRef)
         {
             return docsHash[aPostRef] as System.Collections.Generic.List<CollaborationDocInfo>;
         }
@@ -124,17 +124,17 @@ namespace PrideRen
             return false;
         }
 
-        protected TorlafenCore.TorlafenRefImageArray objectCollaborations = new TorlafenCore.TorlafenRefImageArray();
+        protected AlfaCore.AlfaRefImageArray objectCollaborations = new AlfaCore.AlfaRefImageArray();
         protected Hashtable usersHash = new Hashtable();
         protected Hashtable bookmarkHash = new Hashtable();
         protected Hashtable docsHash = new Hashtable();
-        protected TorlafenCore.TorlafenRefImageArray tmpBookmarks = new TorlafenCore.TorlafenRefImageArray();
-        protected TorlafenCore.TorlafenRefImageArray tmpDocs = new TorlafenCore.TorlafenRefImageArray();
-        protected TorlafenCore.TorlafenRefImageArray tmpUsers = new TorlafenCore.TorlafenRefImageArray();
+        protected AlfaCore.AlfaRefImageArray tmpBookmarks = new AlfaCore.AlfaRefImageArray();
+        protected AlfaCore.AlfaRefImageArray tmpDocs = new AlfaCore.AlfaRefImageArray();
+        protected AlfaCore.AlfaRefImageArray tmpUsers = new AlfaCore.AlfaRefImageArray();
         /// <summary>
         /// Starts empty until ObjectReference is assigned.
         /// </summary>
-        protected QuanoLix.TorlafenReference objectRef = QuanoLix.TorlafenReference.Empty;
+        protected QuanoLix.AlfaReference objectRef = QuanoLix.AlfaReference.Empty;
 
         /// <summary>
         /// Returns false for a missing or non-string argument, or one that parses to an empty
@@ -146,7 +146,7 @@ namespace PrideRen
             string sRef = ev.Arg as string;
             if (string.IsNullOrEmpty(sRef))
                 return false;
-            QuanoLix.TorlafenReference aRef = new QuanoLix.TorlafenReference(sRef);
+            QuanoLix.AlfaReference aRef = new QuanoLix.AlfaReference(sRef);
             if (aRef.IsEmpty)
                 return false;
 
@@ -165,6 +165,6 @@ namespace PrideRen
         /// Does nothing here, so CurrentCollaboration stays unchanged unless a derived type sets
         /// curInfo.
         /// </summary>
-        public virtual void SetCollaboration(QuanoLix.TorlafenReference aRef) { }
+        public virtual void SetCollaboration(QuanoLix.AlfaReference aRef) { }
     }
 }

@@ -1,9 +1,9 @@
-using Torlafen.DashboardShared.CumulationSupport;
+using Alfa.DashboardShared.CumulationSupport;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using MibeNor.Model.Response.TorlafenControlModels.Chart;
-using MibeNor.Model.Response.TorlafenControlModels.GanttChart;
+using AlfaCore;
+using MibeNor.Model.Response.AlfaControlModels.Chart;
+using MibeNor.Model.Response.AlfaControlModels.GanttChart;
 using MibeNor.Presentation.ControlsHandler;
 using Newtonsoft.Json.Linq;
 using System;
@@ -19,7 +19,7 @@ namespace PrideRen
     /// Builds a combined column and line chart, with optional stacking, 3D view and a second value
     /// axis, both as a typed widget model and as charting library JSON.
     /// </summary>
-    public class TorlafenCombinationchartBusinessGraphic : TorlafenFusionChartsBusinessGraphicBase
+    public class AlfaCombinationchartBusinessGraphic : AlfaFusionChartsBusinessGraphicBase
     {
         private const string ValueTagFormat = "######0.##;######0.##;0";
         // - swhitch on/off second y axis on roll values
@@ -45,8 +45,8 @@ namespace PrideRen
 
         // Values
         public IList<string> XAxis { get; set; } = Array.Empty<string>();
-        public IList<TorlafenCombinationchartSerie> Series { get; set; } = Array.Empty<TorlafenCombinationchartSerie>();
-        public TorlafenSvgChartBusinessGraphics.DoubleYAxesAndPlotAppearanceDescr DoubleYAxesAndPlotAppearance { get; set; } = new();
+        public IList<AlfaCombinationchartSerie> Series { get; set; } = Array.Empty<AlfaCombinationchartSerie>();
+        public AlfaSvgChartBusinessGraphics.DoubleYAxesAndPlotAppearanceDescr DoubleYAxesAndPlotAppearance { get; set; } = new();
 
         /// <summary>
         /// double.MinValue means "not set": the secondary axis minimum and maximum are written to
@@ -66,8 +66,8 @@ namespace PrideRen
             RefHashArray lRefs = new();
             // Series references and item references are gathered together, with empty ones dropped
             // and duplicates removed, so each distinct reference claims exactly one color.
-            foreach (TorlafenReference r in Series.Select(s => s.Reference).Concat(Series.SelectMany(s => s.Items.Select(it => it.Reference))).Where(
-                         (TorlafenReference r) => !r.IsEmpty).Distinct())
+            foreach (AlfaReference r in Series.Select(s => s.Reference).Concat(Series.SelectMany(s => s.Items.Select(it => it.Reference))).Where(
+                         (AlfaReference r) => !r.IsEmpty).Distinct())
                 lRefs.Adjoin(r);
 
             ObjectColorMap lObjectColors = GetColorMap();
@@ -76,7 +76,7 @@ namespace PrideRen
             lObjectColors.LoadColors(lRefs.RefArray); // loads colors, in order to have one color per reference
             for (int i = 0; i < Series.Count; i++)
             {
-                TorlafenCombinationchartSerie lSerie = Series[i];
+                AlfaCombinationchartSerie lSerie = Series[i];
                 // A color set by the caller is kept; only series whose color is still empty get
                 // one from the map.
                 if (lSerie.Color == Color.Empty)
@@ -86,7 +86,7 @@ namespace PrideRen
                     string lObjectColorId = i.ToString();
                     // The first non-empty item reference wins over the series reference, and the
                     // series reference is used only when every item reference is empty.
-                    TorlafenReference lRef = lSerie.Items.Select(item => item.Reference).FirstOrDefault((TorlafenReference r) => !r.IsEmpty, lSerie.Reference);
+                    AlfaReference lRef = lSerie.Items.Select(item => item.Reference).FirstOrDefault((AlfaReference r) => !r.IsEmpty, lSerie.Reference);
                     if (!lRef.IsEmpty) lObjectColorId = lRef.ToRefString();
                     lSerie.Color = lObjectColors.GetObjectColor(lObjectColorId, lRef);
                     // The new series color is pushed down to the series' items once it is
@@ -121,25 +121,25 @@ namespace PrideRen
 
         public override PlainChartModel CreateDevExpressChartModel(int aWidth, int aHeight, bool bShowTitleAndLegend)
         {
-            TorlafenGuiScheme lGuiScheme = presObject?.ModelSource.GuiScheme;
+            AlfaGuiScheme lGuiScheme = presObject?.ModelSource.GuiScheme;
             string lFontFamily = "var(--torlafen-font-family)";
             var defaultFont = new ChartFontModel
             {
                 Size = 12,
                 Family = string.IsNullOrEmpty(lFontFamily) ? null : lFontFamily,
-                Color = lGuiScheme != null ? TorlafenColorTranslator.ToHtmlHex(lGuiScheme.AppFontColor) : null
+                Color = lGuiScheme != null ? AlfaColorTranslator.ToHtmlHex(lGuiScheme.AppFontColor) : null
             };
             var fontConfigLabel = new ChartFontModel
             {
                 Size = 8,
                 Family = string.IsNullOrEmpty(lFontFamily) ? null : lFontFamily,
-                Color = lGuiScheme != null ? TorlafenColorTranslator.ToHtmlHex(lGuiScheme.AppFontColor) : null
+                Color = lGuiScheme != null ? AlfaColorTranslator.ToHtmlHex(lGuiScheme.AppFontColor) : null
             };
             var fontConfig = new ChartFontModel
             {
                 Size = 10,
                 Family = string.IsNullOrEmpty(lFontFamily) ? null : lFontFamily,
-                Color = lGuiScheme != null ? TorlafenColorTranslator.ToHtmlHex(lGuiScheme.AppFontColor) : null,
+                Color = lGuiScheme != null ? AlfaColorTranslator.ToHtmlHex(lGuiScheme.AppFontColor) : null,
                 Weight = 900
             };
             var titleFont = new ChartFontModel
@@ -147,7 +147,7 @@ namespace PrideRen
                 Family = string.IsNullOrEmpty(lFontFamily) ? null : lFontFamily,
                 Size = 13,
                 Weight = 900,
-                Color = lGuiScheme != null ? TorlafenColorTranslator.ToHtmlHex(lGuiScheme.AppFontColor) : null
+                Color = lGuiScheme != null ? AlfaColorTranslator.ToHtmlHex(lGuiScheme.AppFontColor) : null
             };
             // presObject is dereferenced here without a null check, so it must be set whenever
             // EnableNavigation is true.
@@ -168,7 +168,7 @@ namespace PrideRen
                 PlainChartSeriesModel lChartKvp = new PlainChartSeriesModel();
                 lChartKvp.ValueField = s.Name.ToString();
                 lChartKvp.Name = s.Name.ToString();
-                lChartKvp.Color = TorlafenColorTranslator.ToHtmlHex(s.Color);
+                lChartKvp.Color = AlfaColorTranslator.ToHtmlHex(s.Color);
                 lChartKvp.Point = new PointAttributesModel() { Visible = true, Size = 2 };
                 lChartKvp.Label = new PlainChartSeriesLabelsModel() { Visible = true };
                 lChartKvp.Type = s.ChartType.ToString();
@@ -185,7 +185,7 @@ namespace PrideRen
                         // Values are rounded to two decimals by the runtime method and then
                         // floored, so the widget always shows whole numbers; 12.7 becomes 12, and
                         // -3.2 becomes -4, not -3.
-                        var lDblValue = TorlafenRunTimeEnv.CustomerFacedNumberRoundingMethod(s.Items[index1].Value.Value, 2);
+                        var lDblValue = AlfaRunTimeEnv.CustomerFacedNumberRoundingMethod(s.Items[index1].Value.Value, 2);
                         dataItem.Add(s.Name, Math.Floor(lDblValue));
                         // The label is taken from XAxis at the item's index, so each series must
                         // have no more items than XAxis has categories, or this throws.
@@ -197,7 +197,7 @@ namespace PrideRen
 
                         // A missing link reference is written as a JSON null so that every data
                         // item has the same set of fields.
-                        dataItem.Add("linkRef", TorlafenReference.IsNullOrEmpty(s.Items[index1].LinkRef) ? null : s.Items[index1].LinkRef.ToString());
+                        dataItem.Add("linkRef", AlfaReference.IsNullOrEmpty(s.Items[index1].LinkRef) ? null : s.Items[index1].LinkRef.ToString());
                         dataItemsArray.Add(dataItem);
                     }
                 }
@@ -311,14 +311,14 @@ namespace PrideRen
                 valueAxis.Label = new LabelModel();
                 // A series on the primary axis gets a left axis with the Y1 color and thickness;
                 // every other axis type becomes a right axis with the Y2 settings.
-                if (keyValuePair.Key == TorlafenCombinationchartSerie.YAxisType.Primary.ToString())
+                if (keyValuePair.Key == AlfaCombinationchartSerie.YAxisType.Primary.ToString())
                 {
                     valueAxis.Title = new TitleModel
                     {
                         Font = fontConfig,
                         Text = PrimaryYAxisTitle
                     };
-                    valueAxis.Color = "#" + TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(DoubleYAxesAndPlotAppearance.Y1AxisColor);
+                    valueAxis.Color = "#" + AlfaSvgChartBusinessGraphics.ColorToFusionCharts(DoubleYAxesAndPlotAppearance.Y1AxisColor);
                     valueAxis.Width = DoubleYAxesAndPlotAppearance.Y1AxisThickness;
                     valueAxis.Position = "left";
                 }
@@ -330,7 +330,7 @@ namespace PrideRen
                         Text = SecondaryYAxisTitle
                     };
                     valueAxis.Position = "right";
-                    valueAxis.Color = "#" + TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(DoubleYAxesAndPlotAppearance.Y2AxisColor);
+                    valueAxis.Color = "#" + AlfaSvgChartBusinessGraphics.ColorToFusionCharts(DoubleYAxesAndPlotAppearance.Y2AxisColor);
                     valueAxis.Width = DoubleYAxesAndPlotAppearance.Y2AxisThickness;
                 }
 
@@ -358,7 +358,7 @@ namespace PrideRen
                 NumberSuffixValue = lNumberSuffix,
                 Type = "Combination",
                 Title = title,
-                Export = new MibeNor.Model.Response.TorlafenControlModels.Chart.Exp
+                Export = new MibeNor.Model.Response.AlfaControlModels.Chart.Exp
                 {
                     Enabled = false,
                     FileName = string.IsNullOrEmpty(header) ? presObject?.View?.Caption : header
@@ -379,7 +379,7 @@ namespace PrideRen
             if (aWidth != 0)
             {
                 // A blank background color falls back to white.
-                string lBackgroundColor = string.IsNullOrWhiteSpace(bgColor) ? "FFFFFF": TorlafenSvgChartBusinessGraphics.ColorStringToFusionCharts(bgColor);
+                string lBackgroundColor = string.IsNullOrWhiteSpace(bgColor) ? "FFFFFF": AlfaSvgChartBusinessGraphics.ColorStringToFusionCharts(bgColor);
                 string lMargin = fusionMargin.ToString(CultureInfo.InvariantCulture);
                 chart = new JObject
                 {
@@ -427,8 +427,8 @@ namespace PrideRen
                 if (writeValues)
                 {
                     chart[@"showValues"] = "1";
-                    if (style.ValueTagsTextAttributes.Color != TorlafenSvgChartBusinessGraphics.DefaultValueFontColor)
-                        chart[@"valueFontColor"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(style.ValueTagsTextAttributes.Color);
+                    if (style.ValueTagsTextAttributes.Color != AlfaSvgChartBusinessGraphics.DefaultValueFontColor)
+                        chart[@"valueFontColor"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(style.ValueTagsTextAttributes.Color);
                 }
                 else chart["showValues"] = "0";
                 // A negative Decimals leaves the decimal count to the library.
@@ -484,16 +484,16 @@ namespace PrideRen
         }
         private class JSONDataFactory
         {
-            private readonly TorlafenCombinationchartSerie _series;
-            private readonly TorlafenCombinationchartBusinessGraphic _graphic;
+            private readonly AlfaCombinationchartSerie _series;
+            private readonly AlfaCombinationchartBusinessGraphic _graphic;
 
-            private JSONDataFactory(TorlafenCombinationchartSerie aSeries, TorlafenCombinationchartBusinessGraphic aGraphic)
+            private JSONDataFactory(AlfaCombinationchartSerie aSeries, AlfaCombinationchartBusinessGraphic aGraphic)
             {
                 _series = aSeries;
                 _graphic = aGraphic;
             }
 
-            internal static JObject CreateFusionSeries(TorlafenCombinationchartSerie aSeries, TorlafenCombinationchartBusinessGraphic aGraphic)
+            internal static JObject CreateFusionSeries(AlfaCombinationchartSerie aSeries, AlfaCombinationchartBusinessGraphic aGraphic)
             {
                 var lFactory = new JSONDataFactory(aSeries, aGraphic);
                 return lFactory.CreateFusionSeriesInternal();
@@ -504,31 +504,31 @@ namespace PrideRen
                 JObject lKvPairs = new JObject
                 {
                     { "seriesName", SanitizeStringForJson(_series.Name)},
-                    { "color", TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(_series.Color) },
+                    { "color", AlfaSvgChartBusinessGraphics.ColorToFusionCharts(_series.Color) },
                     { "data", new JArray(_series.Items.Select((s, i) => CreateDataItem(s, i))) }
                 };
                 string lSeriesChartName = _series.GetFusionSeriesChartTypeName();
                 if (!lSeriesChartName.IsEmptyOrNull()) lKvPairs["renderAs"] = lSeriesChartName;
                 
                 // Any axis type other than the default is sent as the secondary axis "S".
-                if (_series.ParentYAxis != default(TorlafenCombinationchartSerie.YAxisType)) lKvPairs["parentyaxis"] = "S"; 
+                if (_series.ParentYAxis != default(AlfaCombinationchartSerie.YAxisType)) lKvPairs["parentyaxis"] = "S"; 
 
                 return lKvPairs;
             }
 
-            private JObject CreateDataItem(TorlafenCombinationchartItem anItem, int anItemIndex)
+            private JObject CreateDataItem(AlfaCombinationchartItem anItem, int anItemIndex)
             {
                 var lKvPairs = new JObject();
                 // An item without a value becomes an empty object, so the point keeps its place in
                 // the category order.
                 if (anItem.Value.HasValue)
                 {
-                    var lDblValue = TorlafenRunTimeEnv.CustomerFacedNumberRoundingMethod(anItem.Value.Value, 2);
+                    var lDblValue = AlfaRunTimeEnv.CustomerFacedNumberRoundingMethod(anItem.Value.Value, 2);
 
                     // Unlike the widget model, the JSON keeps the two-decimal rounded value,
                     // written in the "G" format.
                     lKvPairs["value"] = lDblValue.ToString("G");
-                    if (anItem.Color!= Color.Empty) lKvPairs["color"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
+                    if (anItem.Color!= Color.Empty) lKvPairs["color"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
                     if (_graphic._createNavigationLinks)
                     {
                         var lRef = anItem.Reference;
@@ -544,7 +544,7 @@ namespace PrideRen
                             // series the category label is used, which needs anItemIndex to be
                             // valid in XAxis.
                             string lTooltip = _graphic.Series.Count> 1 ? _series.Name : _graphic.XAxis[anItemIndex];
-                            var lLinkItem = new TorlafenBarchartItem(lDblValue, lRef)
+                            var lLinkItem = new AlfaBarchartItem(lDblValue, lRef)
                             {
                                 Text = SanitizeStringForJson(lTooltip),
                                 View = lView
@@ -579,14 +579,14 @@ namespace PrideRen
             // Returns the first item whose reference equals Selection, or an empty string when
             // none matches.
             var lRef = Series.SelectMany(s => s.Items).Select(item => item.Reference).FirstOrDefault(r => r.Equals(Selection),
-                TorlafenReference.Empty);
+                AlfaReference.Empty);
             return !lRef.IsEmpty ? lRef.ToRefString() : string.Empty;
         }
 
-        public override TorlafenPOLegendItemArray GetLegendItems()
+        public override AlfaPOLegendItemArray GetLegendItems()
         {
-            TorlafenPOLegendItemArray lItems = new TorlafenPOLegendItemArray();
-            lItems.AddRange(Series.Select(s => new TorlafenPOLegendItem(s.Name, s.Color)));
+            AlfaPOLegendItemArray lItems = new AlfaPOLegendItemArray();
+            lItems.AddRange(Series.Select(s => new AlfaPOLegendItem(s.Name, s.Color)));
             return lItems;
         }
 
@@ -596,7 +596,7 @@ namespace PrideRen
         /// True only when every series and every item has an empty reference, which is also true
         /// when there are no series.
         /// </summary>
-        public override bool IsRefEmpty => Series.All((TorlafenCombinationchartSerie s) => s.Reference.IsEmpty)
+        public override bool IsRefEmpty => Series.All((AlfaCombinationchartSerie s) => s.Reference.IsEmpty)
                                              && (Series.SelectMany(s => s.Items).All(it => it.Reference.IsEmpty));
     }
 

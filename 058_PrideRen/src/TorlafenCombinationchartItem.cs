@@ -2,9 +2,9 @@ using System.Text.Json.Serialization;
 
 namespace PrideRen
 {
-    public class TorlafenCombinationchartItem : TorlafenSvgBusinessGraphicItem
+    public class AlfaCombinationchartItem : AlfaSvgBusinessGraphicItem
     {
-        public TorlafenCombinationchartItem()
+        public AlfaCombinationchartItem()
         {
         }
 

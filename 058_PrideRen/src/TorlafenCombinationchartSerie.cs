@@ -5,21 +5,21 @@ using System.Text.Json.Serialization;
 
 namespace PrideRen
 {
-    public class TorlafenCombinationchartSerie : TorlafenSvgBusinessGraphicSerie
+    public class AlfaCombinationchartSerie : AlfaSvgBusinessGraphicSerie
     {
-        public TorlafenCombinationchartSerie()
+        public AlfaCombinationchartSerie()
         {
         }
 
         /// <summary>
         /// Starts as an empty array, so adding items throws until the list is replaced.
         /// </summary>
-        public IList<TorlafenCombinationchartItem> Items { get; set; } = new TorlafenCombinationchartItem[0];
+        public IList<AlfaCombinationchartItem> Items { get; set; } = new AlfaCombinationchartItem[0];
 
         public void PropagateColor()
         {
             // Only points with an empty colour take the series colour.
-            foreach (TorlafenCombinationchartItem item in Items.Where(item => item.Color.IsEmpty))
+            foreach (AlfaCombinationchartItem item in Items.Where(item => item.Color.IsEmpty))
             {
                 item.Color = color;
             }

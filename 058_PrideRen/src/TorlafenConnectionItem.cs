@@ -10,9 +10,9 @@ namespace PrideRen
     /// Holds a connector's style, caption, legend details and references, and works out its end
     /// points from the anchors on its two items.
     /// </summary>
-    public class TorlafenConnectionItem
+    public class AlfaConnectionItem
     {
-        public TorlafenConnectionItem(String name)
+        public AlfaConnectionItem(String name)
         {
             Name = name;
         }
@@ -66,12 +66,12 @@ namespace PrideRen
         /// <summary>
         /// Node nguồn đường kết nối
         /// </summary>
-        public TorlafenMatrixItem FromItem { get; set; }
+        public AlfaMatrixItem FromItem { get; set; }
 
         /// <summary>
         /// Node đích đường kết nối
         /// </summary>
-        public TorlafenMatrixItem ToItem { get; set; }
+        public AlfaMatrixItem ToItem { get; set; }
 
         /// <summary>
         /// Kiểu đổ nét đường kết nối

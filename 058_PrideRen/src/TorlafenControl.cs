@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Model;
 using PrideRen.DummyPO;
 using static PrideRen.AutoSuggestLists.AutoSuggestList;
@@ -13,28 +13,28 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen
 {
-    public class TorlafenControl : IComparable, ITorlafenControl
+    public class AlfaControl : IComparable, IAlfaControl
     {
-        private TorlafenControlDef controlDef = null;
-        private TorlafenControlStyle style = null;
-        private TorlafenView view = null;
+        private AlfaControlDef controlDef = null;
+        private AlfaControlStyle style = null;
+        private AlfaView view = null;
         private string id = "";
         private string caption = "";
         private string hint = "";
         private string validatorMessage = "";
         private string userHint = "";
-        private TorlafenControlArray slaveControls = null;
-        private TorlafenRefImage responsibleImage = new TorlafenRefImage();
-        private TorlafenStrArray menu = null;
-        private TorlafenControlArray masters = new TorlafenControlArray();
+        private AlfaControlArray slaveControls = null;
+        private AlfaRefImage responsibleImage = new AlfaRefImage();
+        private AlfaStrArray menu = null;
+        private AlfaControlArray masters = new AlfaControlArray();
         private IPresentationObject parent = null;
-        private TorlafenPresentationObject presObject = null;
+        private AlfaPresentationObject presObject = null;
         public ViewDataMode dataMode;
-        private TorlafenControlArray controls = new TorlafenControlArray();
+        private AlfaControlArray controls = new AlfaControlArray();
         private bool bEnabled = true;
-        private TorlafenReference baseReference = TorlafenReference.Empty;
-        private TorlafenReference wfs_ArtifactRef = TorlafenReference.Empty;
-        public TorlafenReference LocalBaseReference = TorlafenReference.Empty;
+        private AlfaReference baseReference = AlfaReference.Empty;
+        private AlfaReference wfs_ArtifactRef = AlfaReference.Empty;
+        public AlfaReference LocalBaseReference = AlfaReference.Empty;
         private bool bVisible = true;
         private int width = 0;
         private int height = 0;
@@ -52,11 +52,11 @@ namespace PrideRen
         private string subType = "";
         private string xmlDef = "";
         private string source = "";
-        private TorlafenDataSet dataSet = null;
-        private TorlafenFilterArray filters = new TorlafenFilterArray();
+        private AlfaDataSet dataSet = null;
+        private AlfaFilterArray filters = new AlfaFilterArray();
         private object userData = null;
         private string data = "";
-        private TorlafenRefImage refImage = new TorlafenRefImage();
+        private AlfaRefImage refImage = new AlfaRefImage();
         private string picture = "";
         private string target = "";
         private int rowIndex = -1;
@@ -67,13 +67,13 @@ namespace PrideRen
         public object tag = null;
         private int rtTabIndex = -1;
         private bool bDynamicContent = false;
-        private TorlafenGuiScheme.EditorRenderingOptioins layoutOptions = null;
+        private AlfaGuiScheme.EditorRenderingOptioins layoutOptions = null;
 
 
         public bool IsNativeValueForUITranslatedCulture { get; set; }
         public string CalculatedPropertyViewName { get; set; } = string.Empty;
 
-        public TorlafenControl()
+        public AlfaControl()
         {
         }
 
@@ -81,7 +81,7 @@ namespace PrideRen
         /// Group boxes additionally map their calculated-property children to database views. This
         /// happens after the children exist, because that step walks Controls.
         /// </summary>
-        public TorlafenControl(TorlafenView aView, TorlafenControlDef aControlDef, string anId)
+        public AlfaControl(AlfaView aView, AlfaControlDef aControlDef, string anId)
         {
             SetFromControlDef(aView, aControlDef, anId);
             if (aControlDef.Type == "GroupBox")
@@ -92,13 +92,13 @@ namespace PrideRen
         /// <summary>
         /// False when no property, class or matching global property exists.
         /// </summary>
-        public bool TranslatableControlProperty(TorlafenModelSource ms, TorlafenClass aClass)
+        public bool TranslatableControlProperty(AlfaModelSource ms, AlfaClass aClass)
         {
             if (string.IsNullOrEmpty(this.PropertyName))
                 return false;
             if (aClass == null)
                 return false;
-            TorlafenProperty prop = aClass.GlobalProperties.Find(this.PropertyName);
+            AlfaProperty prop = aClass.GlobalProperties.Find(this.PropertyName);
             if (prop == null)
                 return false;
             return aClass.IsPropertyTranslatable(prop.Name);
@@ -110,12 +110,12 @@ namespace PrideRen
         /// the visible children only. For example, the children of "c1" are "c1_0", "c1_1", and a
         /// hidden definition consumes no number.
         /// </summary>
-        private void SetFromControlDef(TorlafenView aView, TorlafenControlDef aControlDef, string anId)
+        private void SetFromControlDef(AlfaView aView, AlfaControlDef aControlDef, string anId)
         {
             Id = anId;
             view = aView;
             controlDef = aControlDef;
-            style = new TorlafenControlStyle(aControlDef.Style);
+            style = new AlfaControlStyle(aControlDef.Style);
             type = aControlDef.Type;
             subType = aControlDef.SubType;
             source = aControlDef.Source;
@@ -142,24 +142,24 @@ namespace PrideRen
             // menu null, and HasMenuItem then returns false for every item.
             if (controlDef.Rights != "")
             {
-                menu = new TorlafenStrArray();
+                menu = new AlfaStrArray();
                 menu.Set(controlDef.Rights, ',');
             }
 
             if (controlDef.Controls.Count > 0)
             {
-                TorlafenControlDefArray arr = ControlDef.Controls;
-                controls = new TorlafenControlArray();
+                AlfaControlDefArray arr = ControlDef.Controls;
+                controls = new AlfaControlArray();
                 int iCounter = 0;
                 arr.DoForEach(item =>
                 {
                     if (!item.Visible)
                         return;
-                    TorlafenControl ctrl = null;
+                    AlfaControl ctrl = null;
                     if (item.Type == "SimpleTab")
-                        ctrl = new TorlafenSimpleTabControl(aView, item, Id + "_" + iCounter.ToString());
+                        ctrl = new AlfaSimpleTabControl(aView, item, Id + "_" + iCounter.ToString());
                     else
-                        ctrl = new TorlafenControl(aView, item, Id + "_" + iCounter.ToString());
+                        ctrl = new AlfaControl(aView, item, Id + "_" + iCounter.ToString());
                     ctrl.parent = this;
                     controls.Add(ctrl);
                     iCounter++;
@@ -176,12 +176,12 @@ namespace PrideRen
                 || (controlDef.Type == "Presentation" && (controlDef.SubType == "DataSet"
                   || controlDef.SubType == "DataTable" || controlDef.SubType == "AttributeDataSet")))
             {
-                dataSet = new TorlafenDataSet();
+                dataSet = new AlfaDataSet();
             }
             // Table layout children are reordered by the table layout comparer after creation, so
             // their ids reflect definition order, not grid order.
             if (controlDef.IsTableLayoutPanel)
-                controls.Sort(new TorlafenControlTableLayoutComparer());
+                controls.Sort(new AlfaControlTableLayoutComparer());
 
 
             Wfs_ArtifactRef = aControlDef.Wfs_ArtifactRef;
@@ -194,7 +194,7 @@ namespace PrideRen
             set { rtTabIndex = value; }
         }
 
-        public TorlafenRefImage ResponsibleImage { get => responsibleImage; set => responsibleImage = value; }
+        public AlfaRefImage ResponsibleImage { get => responsibleImage; set => responsibleImage = value; }
         public string Picture { get => picture; set => picture = value; }
         public string Target { get => target; set => target = value; }
         public Color BgColor { get => controlDef.BgColor; set => controlDef.BgColor = value; }
@@ -218,13 +218,13 @@ namespace PrideRen
             set { bExpanded = value; }
         }
 
-        public TorlafenControlStyle Style
+        public AlfaControlStyle Style
         {
             get { return style; }
             set { style = value; }
         }
 
-        public TorlafenControlDef ControlDef
+        public AlfaControlDef ControlDef
         {
             get { return controlDef; }
             set { controlDef = value; }
@@ -299,7 +299,7 @@ namespace PrideRen
                 if (presObject != null)
                     presObject.RestoreSettings = value;
 
-                if (!TorlafenControlArray.IsNullOrEmpty(controls))
+                if (!AlfaControlArray.IsNullOrEmpty(controls))
                     for (int i = 0; i < controls.Count; i++)
                         controls[i].RestoreSettings = value;
             }
@@ -313,7 +313,7 @@ namespace PrideRen
         {
             if (presObject != null)
                 presObject.Dispose();
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
                 for (int i = 0; i < controls.Count; i++)
                     controls[i].Dispose();
         }
@@ -366,7 +366,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenPresentationObject ToolBarOwner { get; set; }
+        public AlfaPresentationObject ToolBarOwner { get; set; }
 
         /// <summary>
         /// The order of checks matters. Anchors and hotlinked text get a tab stop before the
@@ -440,7 +440,7 @@ namespace PrideRen
             }
         }
 
-        public bool IsInputControl => TorlafenControlDef.IsInputControlType(Type);
+        public bool IsInputControl => AlfaControlDef.IsInputControlType(Type);
 
         /// <summary>
         /// Determines whether this control contains any input controls in its hierarchy.
@@ -450,7 +450,7 @@ namespace PrideRen
         /// </returns>
         public bool HasInputControls()
         {
-            TorlafenControlArray controls = new TorlafenControlArray();
+            AlfaControlArray controls = new AlfaControlArray();
             GetAllChildControls(controls);
             return controls.Any(c => c.IsInputControl);
         }
@@ -474,7 +474,7 @@ namespace PrideRen
 
         public string Id { get => id; set => id = value; }
 
-        public TorlafenGlobalVars Globals
+        public AlfaGlobalVars Globals
         {
             get
             {
@@ -482,7 +482,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenView View
+        public AlfaView View
         {
             get
             {
@@ -536,27 +536,27 @@ namespace PrideRen
             set { parent = value; }
         }
 
-        public TorlafenPresentationObject PresentationObject
+        public AlfaPresentationObject PresentationObject
         {
             get { return presObject; }
             set { presObject = value; }
         }
 
-        public TorlafenReference BaseReference
+        public AlfaReference BaseReference
         {
             get { return baseReference; }
             set { baseReference = value; }
         }
 
-        public TorlafenReference Wfs_ArtifactRef
+        public AlfaReference Wfs_ArtifactRef
         {
             get => wfs_ArtifactRef;
             set => wfs_ArtifactRef = value;
         }
 
-        public TorlafenReference ContextReference
+        public AlfaReference ContextReference
         {
-            get { return TorlafenReference.Empty; }
+            get { return AlfaReference.Empty; }
             set { }
         }
 
@@ -587,9 +587,9 @@ namespace PrideRen
         /// Assumes user data holds a role array value. Any other non-null type throws an
         /// InvalidCastException.
         /// </summary>
-        public TorlafenRefImageArrayValue GetRoleValue()
+        public AlfaRefImageArrayValue GetRoleValue()
         {
-            TorlafenRefImageArrayValue aValue = (TorlafenRefImageArrayValue)userData;
+            AlfaRefImageArrayValue aValue = (AlfaRefImageArrayValue)userData;
             return aValue;
         }
 
@@ -609,7 +609,7 @@ namespace PrideRen
                 if (view != null)
                     return view.DataCulture;
                 else
-                    return TorlafenMultiCultureManager.Invariant;
+                    return AlfaMultiCultureManager.Invariant;
             }
             set { }
         }
@@ -640,18 +640,18 @@ namespace PrideRen
         /// </summary>
         public string RichTextData { get; set; }
 
-        public TorlafenReference GetRoleEditorSearch_Role()
+        public AlfaReference GetRoleEditorSearch_Role()
         {
             try
             {
-                TorlafenControl ctrl = this;
-                TorlafenReference invoker = ctrl.View.BaseReference;
-                TorlafenModelSource ms = ctrl.View.ModelSource;
+                AlfaControl ctrl = this;
+                AlfaReference invoker = ctrl.View.BaseReference;
+                AlfaModelSource ms = ctrl.View.ModelSource;
                 return ctrl.RefImage.Reference;
             }
             catch (Exception)
             {
-                return TorlafenReference.Empty;
+                return AlfaReference.Empty;
 
             }
         }
@@ -670,30 +670,30 @@ namespace PrideRen
                 return bHasTranslation;
             if (RefImage == null)
                 return bHasTranslation;
-            TorlafenClass roleClass = view.ModelSource.FindClassByName("Role");
+            AlfaClass roleClass = view.ModelSource.FindClassByName("Role");
             if (roleClass == null)
                 return bHasTranslation;
 
             if (RefImage.Reference.IsEmpty || refImage.Reference.ClassId != roleClass.Id)
                 return bHasTranslation;
 
-            TorlafenInstance roleInstance = View.ModelSource.GetInstance(RefImage.Reference);
+            AlfaInstance roleInstance = View.ModelSource.GetInstance(RefImage.Reference);
 
-            TorlafenRefValue resp = roleInstance.GetRefValue("Responsible");
-            TorlafenRefValue roleType = roleInstance.GetRefValue("RoleType");
+            AlfaRefValue resp = roleInstance.GetRefValue("Responsible");
+            AlfaRefValue roleType = roleInstance.GetRefValue("RoleType");
 
-            TorlafenReference newResponsible = TorlafenReference.Empty;
-            TorlafenReference newRoleType = TorlafenReference.Empty;
+            AlfaReference newResponsible = AlfaReference.Empty;
+            AlfaReference newRoleType = AlfaReference.Empty;
             if (resp != null && resp.Defined())
                 newResponsible = resp.Datum;
             if (roleType != null && roleType.Defined())
                 newRoleType = roleType.Datum;
 
-            TorlafenReference roleTypeFromDb = TorlafenReference.Empty;
+            AlfaReference roleTypeFromDb = AlfaReference.Empty;
             // Single quotes are doubled because the name is spliced into the SQL literal. A null
             // role type becomes an empty name.
             string roleTypeName = (ControlDef.RoleType ?? "").Replace("'", "''");
-            TorlafenDataSet ds = View.ModelSource.GetDataSetSql("SELECT REFSTR FROM ROLETYPE WHERE NAME ='" + roleTypeName + "'");
+            AlfaDataSet ds = View.ModelSource.GetDataSetSql("SELECT REFSTR FROM ROLETYPE WHERE NAME ='" + roleTypeName + "'");
             if (ds.Count > 0)
                 roleTypeFromDb = ds.GetReference(0, "REFSTR");
 
@@ -703,8 +703,8 @@ namespace PrideRen
                 bHasTranslation = true;
 
             if (bHasTranslation)
-                newResponsible = TorlafenReference.Empty;
-            TorlafenRefImage newRefImage = View.ModelSource.GetRefImage(newResponsible);
+                newResponsible = AlfaReference.Empty;
+            AlfaRefImage newRefImage = View.ModelSource.GetRefImage(newResponsible);
 
             // A reference with no readable image is shown as "..." so the field does not look
             // empty.
@@ -737,7 +737,7 @@ namespace PrideRen
         {
             if (view.BaseInstance != null && !string.IsNullOrEmpty(PropertyName))
             {
-                TorlafenProperty prop = view.BaseInstance.Class.GetProperty(PropertyName);
+                AlfaProperty prop = view.BaseInstance.Class.GetProperty(PropertyName);
                 if (prop != null && prop.IsTranslatable
                 && view.BaseInstance.Class.EnableInstanceTranslation)
                     return true;
@@ -760,7 +760,7 @@ namespace PrideRen
             get
             {
                 return string.IsNullOrEmpty(data) && refImage.Reference.IsEmpty
-                     && TorlafenDataSet.IsNullOrEmpty(dataSet) && string.IsNullOrEmpty(picture);
+                     && AlfaDataSet.IsNullOrEmpty(dataSet) && string.IsNullOrEmpty(picture);
             }
         }
 
@@ -769,7 +769,7 @@ namespace PrideRen
         /// </summary>
         public int CompareTo(object anObj)
         {
-            TorlafenControl comp = (TorlafenControl)anObj;
+            AlfaControl comp = (AlfaControl)anObj;
             return controlDef.TabIndex.CompareTo(comp.controlDef.TabIndex);
         }
 
@@ -802,7 +802,7 @@ namespace PrideRen
                     ExecuteControlEvent("OnBeforeNavigate", e.ActionInfo);
                     if (e.ActionInfo.Reference.IsEmpty)
                         return;
-                    TorlafenInstance inst = view.GetActualInstance(e.ActionInfo.Reference);
+                    AlfaInstance inst = view.GetActualInstance(e.ActionInfo.Reference);
                     if (inst == null)
                         throw new PrideRenException(Tr.Translate("The object cannot be found."));
                     e.ActionInfo.Instance = inst;
@@ -811,7 +811,7 @@ namespace PrideRen
             }
             // Ensures later handlers always find non-null action info.
             if (e.ActionInfo == null)
-                e.ActionInfo = new TorlafenActionInfo("NoOp", ButtonOperation.Other);
+                e.ActionInfo = new AlfaActionInfo("NoOp", ButtonOperation.Other);
         }
 
         /// <summary>
@@ -819,12 +819,12 @@ namespace PrideRen
         /// nothing when no executor or method exists. Failures are rethrown as their innermost
         /// exception, which also resets the stack trace.
         /// </summary>
-        public void ExecuteControlEvent(string aMethodType, TorlafenActionInfo anInfo)
+        public void ExecuteControlEvent(string aMethodType, AlfaActionInfo anInfo)
         {
-            TorlafenPOCodeHandler ch = view.CodeHandler;
+            AlfaPOCodeHandler ch = view.CodeHandler;
             if (ch == null || ch.CodeExecutor == null)
                 return;
-            TorlafenMethod m = view.FindControlMethodByType(this, aMethodType);
+            AlfaMethod m = view.FindControlMethodByType(this, aMethodType);
             if (m == null || m.MethodInfo == null)
                 return;
             object[] args = { this, anInfo };
@@ -864,9 +864,9 @@ namespace PrideRen
         {
         }
 
-        public string GetNavigationView(TorlafenReference aRef)
+        public string GetNavigationView(AlfaReference aRef)
         {
-            TorlafenClass cls = view.ModelSource.FindClassById(aRef.ClassId);
+            AlfaClass cls = view.ModelSource.FindClassById(aRef.ClassId);
             if (cls == null)
                 return "";
             return GetNavigationView(cls.Name);
@@ -898,7 +898,7 @@ namespace PrideRen
             anArray.Add(this);
             if (presObject != null)
                 presObject.GetChildObjects(anArray);
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
                 for (int i = 0; i < controls.Count; i++)
                     controls[i].GetChildObjects(anArray);
         }
@@ -924,13 +924,13 @@ namespace PrideRen
         /// Collects slave controls transitively. The containment check both avoids duplicates and
         /// stops endless recursion on cyclic master and slave links.
         /// </summary>
-        public void GetSlaveControls(TorlafenControlArray aRes)
+        public void GetSlaveControls(AlfaControlArray aRes)
         {
             if (slaveControls == null)
                 return;
             for (int i = 0; i < slaveControls.Count; i++)
             {
-                TorlafenControl sc = slaveControls[i];
+                AlfaControl sc = slaveControls[i];
                 if (!aRes.ContainsObject(sc))
                 {
                     aRes.Add(sc);
@@ -943,7 +943,7 @@ namespace PrideRen
         {
         }
 
-        public void SetBaseReference(TorlafenReference aRef)
+        public void SetBaseReference(AlfaReference aRef)
         {
             if (controls != null)
             {
@@ -964,45 +964,45 @@ namespace PrideRen
         public bool IsOnCurrentViewPage()
         {
             bool bRes = true;
-            TorlafenControl ctrl = this;
+            AlfaControl ctrl = this;
             while (ctrl != null)
             {
                 if (ctrl != null)
                 {
-                    if (ctrl.Type == "Page" && ctrl.parent is TorlafenControl &&
-                        (ctrl.parent as TorlafenControl).CurrentPageId != ctrl.id)
+                    if (ctrl.Type == "Page" && ctrl.parent is AlfaControl &&
+                        (ctrl.parent as AlfaControl).CurrentPageId != ctrl.id)
                     {
                         bRes = false;
                         break;
                     }
                 }
-                if (!(ctrl.parent is TorlafenControl))
+                if (!(ctrl.parent is AlfaControl))
                     break;
-                ctrl = ctrl.parent as TorlafenControl;
+                ctrl = ctrl.parent as AlfaControl;
             }
             return bRes;
         }
 
-        public void GetConditionMasterControls(TorlafenStrArray controls)
+        public void GetConditionMasterControls(AlfaStrArray controls)
         {
             controlDef.VisibilityConditions.ForEach(item =>
             {
                 if (!item.IsEmpty)
                 {
-                    TorlafenStrArray names = item.GetParameterNames();
+                    AlfaStrArray names = item.GetParameterNames();
                     controls.Adjoin(names);
                     controls.Adjoin(controlDef.GetControlOriginalName());
                 }
             });
             if (controlDef.ReadOnlyCondition != null && !controlDef.ReadOnlyCondition.IsEmpty)
             {
-                TorlafenStrArray names = controlDef.ReadOnlyCondition.GetParameterNames();
+                AlfaStrArray names = controlDef.ReadOnlyCondition.GetParameterNames();
                 controls.Adjoin(names);
                 controls.Adjoin(controlDef.GetControlOriginalName());
             }
             if (controlDef.PresenceCondition != null && !controlDef.PresenceCondition.IsEmpty)
             {
-                TorlafenStrArray names = controlDef.PresenceCondition.GetParameterNames();
+                AlfaStrArray names = controlDef.PresenceCondition.GetParameterNames();
                 controls.Adjoin(names);
                 controls.Adjoin(controlDef.GetControlOriginalName());
             }
@@ -1018,7 +1018,7 @@ namespace PrideRen
                 array.Add(runTimeSettings);
             if (presObject != null)
                 array.Add(presObject.RunTimeSettings);
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
                 for (int i = 0; i < controls.Count; i++)
                     controls[i].GetRunTimeSettings(array);
         }
@@ -1043,7 +1043,7 @@ namespace PrideRen
                 presObject.RunTimeSettings = aSettings;
                 return;
             }
-            else if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            else if (!AlfaControlArray.IsNullOrEmpty(controls))
             {
                 for (int i = 0; i < controls.Count; i++)
                     controls[i].SetRunTimeSettings(aSettings);
@@ -1054,15 +1054,15 @@ namespace PrideRen
         /// Depth-first search. A slider found among the children is skipped, but a slider on this
         /// control itself is returned.
         /// </summary>
-        internal TorlafenPresentationObject GetFirstPresentationObject()
+        internal AlfaPresentationObject GetFirstPresentationObject()
         {
             if (presObject != null)
                 return presObject;
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
             {
                 for (int i = 0; i < controls.Count; i++)
                 {
-                    TorlafenPresentationObject po = controls[i].GetFirstPresentationObject();
+                    AlfaPresentationObject po = controls[i].GetFirstPresentationObject();
                     if (po != null && !(po is PresentationSlider))
                         return po;
                 }
@@ -1076,16 +1076,16 @@ namespace PrideRen
         /// <returns>
         /// The first <see cref="TorlafenDataSet"/> found; otherwise null
         /// </returns>
-        internal TorlafenDataSet GetFirstDataSet()
+        internal AlfaDataSet GetFirstDataSet()
         {
-            if (presObject is TorlafenPresentationDataSet)
-                return (presObject as TorlafenPresentationDataSet).DataSet;
+            if (presObject is AlfaPresentationDataSet)
+                return (presObject as AlfaPresentationDataSet).DataSet;
 
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
             {
                 for (int i = 0; i < controls.Count; i++)
                 {
-                    TorlafenDataSet ds = controls[i].GetFirstDataSet();
+                    AlfaDataSet ds = controls[i].GetFirstDataSet();
                     if (ds != null)
                         return ds;
                 }
@@ -1094,16 +1094,16 @@ namespace PrideRen
             return null;
         }
 
-        internal TorlafenPresentationDataSet GetFirstDataSetPresentationObject()
+        internal AlfaPresentationDataSet GetFirstDataSetPresentationObject()
         {
             if (presObject != null
-                && presObject is TorlafenPresentationDataSet)
-                return presObject as TorlafenPresentationDataSet;
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+                && presObject is AlfaPresentationDataSet)
+                return presObject as AlfaPresentationDataSet;
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
             {
                 for (int i = 0; i < controls.Count; i++)
                 {
-                    TorlafenPresentationDataSet po = controls[i].GetFirstDataSetPresentationObject();
+                    AlfaPresentationDataSet po = controls[i].GetFirstDataSetPresentationObject();
                     if (po != null)
                         return po;
                 }
@@ -1111,16 +1111,16 @@ namespace PrideRen
             return null;
         }
 
-        internal TorlafenPresentationBusinessGraphics GetFirstBusinessGraphicsPresentationObject()
+        internal AlfaPresentationBusinessGraphics GetFirstBusinessGraphicsPresentationObject()
         {
             if (presObject != null
-                && presObject is TorlafenPresentationBusinessGraphics)
-                return presObject as TorlafenPresentationBusinessGraphics;
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+                && presObject is AlfaPresentationBusinessGraphics)
+                return presObject as AlfaPresentationBusinessGraphics;
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
             {
                 for (int i = 0; i < controls.Count; i++)
                 {
-                    TorlafenPresentationBusinessGraphics po = controls[i].GetFirstBusinessGraphicsPresentationObject();
+                    AlfaPresentationBusinessGraphics po = controls[i].GetFirstBusinessGraphicsPresentationObject();
                     if (po != null)
                         return po;
                 }
@@ -1128,15 +1128,15 @@ namespace PrideRen
             return null;
         }
 
-        internal TorlafenPresentationHtml GetFirstHtmlPresentationObject()
+        internal AlfaPresentationHtml GetFirstHtmlPresentationObject()
         {
-            if (presObject != null && presObject is TorlafenPresentationHtml)
-                return presObject as TorlafenPresentationHtml;
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (presObject != null && presObject is AlfaPresentationHtml)
+                return presObject as AlfaPresentationHtml;
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
             {
                 for (int i = 0; i < controls.Count; i++)
                 {
-                    TorlafenPresentationHtml po = controls[i].GetFirstHtmlPresentationObject();
+                    AlfaPresentationHtml po = controls[i].GetFirstHtmlPresentationObject();
                     if (po != null)
                         return po;
                 }
@@ -1166,7 +1166,7 @@ namespace PrideRen
             id = anId;
             if (presObject != null)
                 presObject.Id = id + "_PO";
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
                 for (int i = 0; i < controls.Count; i++)
                     controls[i].SetId(anId + "_" + i.ToString());
         }
@@ -1176,7 +1176,7 @@ namespace PrideRen
         /// activator set elsewhere is kept. The parent is reset to the view for every control in
         /// the subtree, so afterwards no control has a control as its parent.
         /// </summary>
-        public void SetView(TorlafenView aView)
+        public void SetView(AlfaView aView)
         {
             if (presObject != null)
             {
@@ -1186,7 +1186,7 @@ namespace PrideRen
             }
             view = aView;
             parent = aView;
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
                 for (int i = 0; i < controls.Count; i++)
                     controls[i].SetView(aView);
         }
@@ -1196,7 +1196,7 @@ namespace PrideRen
             aStr += new string(' ', level * 4) + "Control : " + type + " - " + id + "\r\n";
             if (presObject != null)
                 aStr = presObject.WriteId(aStr, level + 1);
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
                 for (int i = 0; i < controls.Count; i++)
                     aStr = controls[i].WriteId(aStr, level + 1);
             return aStr;
@@ -1204,22 +1204,22 @@ namespace PrideRen
 
         public string Parameters => controlDef.Parameters;
 
-        public TorlafenControlArray Controls { get => controls; set => controls = value; }
-        public TorlafenControlArray SlaveControls { get => slaveControls; set => slaveControls = value; }
+        public AlfaControlArray Controls { get => controls; set => controls = value; }
+        public AlfaControlArray SlaveControls { get => slaveControls; set => slaveControls = value; }
 
         public string Data { get => data; set => data = value; }
-        public TorlafenRefImage RefImage { get => refImage; set => refImage = value; }
-        public TorlafenDataSet DataSet { get => dataSet; set => dataSet = value; }
+        public AlfaRefImage RefImage { get => refImage; set => refImage = value; }
+        public AlfaDataSet DataSet { get => dataSet; set => dataSet = value; }
         public ViewDataMode DataMode => dataMode;
 
         public string Hint { get => hint; set => hint = value; }
         public string UserHint { get => userHint; set => userHint = value; }
         public string Type { get => type; set => type = value; }
         public string SubType { get => subType; set => subType = value; }
-        public TorlafenControlDef.ButtonSubTypes SubType_Button => controlDef.SubType_Button;
+        public AlfaControlDef.ButtonSubTypes SubType_Button => controlDef.SubType_Button;
         public string HtmlSource { get => source; set => source = value; }
         public string Source { get => source; set => source = value; }
-        public TorlafenControlArray Masters => masters;
+        public AlfaControlArray Masters => masters;
 
         public bool IsMaster  //HasSlaveControl
         {
@@ -1233,7 +1233,7 @@ namespace PrideRen
         {
             get
             {
-                return (controlDef.ValueType != TorlafenValueType.DataSet && controlDef.ValueType != TorlafenValueType.ViewControl);
+                return (controlDef.ValueType != AlfaValueType.DataSet && controlDef.ValueType != AlfaValueType.ViewControl);
             }
         }
 
@@ -1242,22 +1242,22 @@ namespace PrideRen
         /// a non-empty placeholder reference rather than Empty. Empty is returned only when there
         /// is no master. The master is assumed to have a dataset.
         /// </summary>
-        public TorlafenReference MasterReference
+        public AlfaReference MasterReference
         {
             get
             {
                 if (masters.Count > 0)
                 {
-                    TorlafenRefArray arr = masters[0].dataSet.Selection;
+                    AlfaRefArray arr = masters[0].dataSet.Selection;
                     if (arr.Count == 0)
-                        return new TorlafenReference(9999, -1, 0);
+                        return new AlfaReference(9999, -1, 0);
                     return arr[0];
                 }
-                return TorlafenReference.Empty;
+                return AlfaReference.Empty;
             }
         }
 
-        public TorlafenGuiScheme.EditorRenderingOptioins LayoutOptions { get => layoutOptions; set => layoutOptions = value; }
+        public AlfaGuiScheme.EditorRenderingOptioins LayoutOptions { get => layoutOptions; set => layoutOptions = value; }
 
         /// <summary>
         /// Resets all value state. The dataset is cleared but kept as an instance, while the
@@ -1273,7 +1273,7 @@ namespace PrideRen
             picture = "";
             target = "";
             userData = null;
-            refImage = new TorlafenRefImage();
+            refImage = new AlfaRefImage();
         }
 
         /// <summary>
@@ -1281,14 +1281,14 @@ namespace PrideRen
         /// definition, is never re-evaluated, so rules can hide but never re-show it. Children are
         /// checked only while the parent stays visible.
         /// </summary>
-        internal void CheckControlVisibilityRules(TorlafenInstance anInst)
+        internal void CheckControlVisibilityRules(AlfaInstance anInst)
         {
             if (!bVisible)
                 return;
             if (!controlDef.Visible)
                 return;
             bVisible = true;
-            bVisible = TorlafenViewManager.CheckViewControlVisibilityRules(view.ModelSource,
+            bVisible = AlfaViewManager.CheckViewControlVisibilityRules(view.ModelSource,
                     view.ViewDef, controlDef, anInst);
             if (!bVisible)
                 return;
@@ -1304,16 +1304,16 @@ namespace PrideRen
         /// not shift unvisited items. Kept children are processed recursively. Mandatory children
         /// are skipped without recursion.
         /// </summary>
-        internal void ExcludeControlsByProperties(TorlafenStrArray exclProps)
+        internal void ExcludeControlsByProperties(AlfaStrArray exclProps)
         {
             if (controls == null)
                 return;
             for (int i = controls.Count - 1; i >= 0; i--)
             {
-                TorlafenControl ctrl = controls[i];
+                AlfaControl ctrl = controls[i];
                 if (!string.IsNullOrEmpty(ctrl.PropertyName) && !string.IsNullOrEmpty(view.ViewDef.ClassName))
                 {
-                    TorlafenClass targetCls = view.ModelSource.FindClassByName(view.ViewDef.ClassName);
+                    AlfaClass targetCls = view.ModelSource.FindClassByName(view.ViewDef.ClassName);
                     if (targetCls != null && targetCls.IsPropertyMandatory(ctrl.PropertyName))
                         continue; // This property is mandatory. Skipping
                 }
@@ -1330,9 +1330,9 @@ namespace PrideRen
         /// Returns direct children docked to a side. Those with an empty dock or "None" are
         /// excluded.
         /// </summary>
-        public TorlafenControlArray GetDockControls()
+        public AlfaControlArray GetDockControls()
         {
-            TorlafenControlArray arr = new TorlafenControlArray();
+            AlfaControlArray arr = new AlfaControlArray();
             if (controls == null)
                 return arr;
             for (int i = 0; i < controls.Count; i++)
@@ -1349,11 +1349,11 @@ namespace PrideRen
         /// Links both directions. The slave records this control as a master, which MasterReference
         /// reads.
         /// </summary>
-        public void AddSlaveControl(TorlafenControl aControl)
+        public void AddSlaveControl(AlfaControl aControl)
         {
             aControl.masters.Add(this);
             if (slaveControls == null)
-                slaveControls = new TorlafenControlArray();
+                slaveControls = new AlfaControlArray();
             slaveControls.Add(aControl);
         }
 
@@ -1366,7 +1366,7 @@ namespace PrideRen
             return true;
         }
 
-        public TorlafenControl FindControlByProperty(string aName)
+        public AlfaControl FindControlByProperty(string aName)
         {
             if (controlDef.PropertyName == aName)
                 return this;
@@ -1375,14 +1375,14 @@ namespace PrideRen
                 return null;
             for (int i = 0; i < controls.Count; i++)
             {
-                TorlafenControl ctrl = controls[i].FindControlByProperty(aName);
+                AlfaControl ctrl = controls[i].FindControlByProperty(aName);
                 if (ctrl != null)
                     return ctrl;
             }
             return null;
         }
 
-        public TorlafenControl FindControl(string aName)
+        public AlfaControl FindControl(string aName)
         {
             if (controlDef.Name == aName)
                 return this;
@@ -1391,7 +1391,7 @@ namespace PrideRen
                 return null;
             for (int i = 0; i < controls.Count; i++)
             {
-                TorlafenControl ctrl = controls[i].FindControl(aName);
+                AlfaControl ctrl = controls[i].FindControl(aName);
                 if (ctrl != null)
                     return ctrl;
             }
@@ -1399,7 +1399,7 @@ namespace PrideRen
         }
 
 
-        public TorlafenControl FindControlBySubType(string aSubType)
+        public AlfaControl FindControlBySubType(string aSubType)
         {
             if (subType == aSubType)
                 return this;
@@ -1408,21 +1408,21 @@ namespace PrideRen
                 return null;
             for (int i = 0; i < controls.Count; i++)
             {
-                TorlafenControl ctrl = controls[i].FindControlBySubType(aSubType);
+                AlfaControl ctrl = controls[i].FindControlBySubType(aSubType);
                 if (ctrl != null)
                     return ctrl;
             }
             return null;
         }
 
-        public void GetControlMethods(TorlafenMethodArray array)
+        public void GetControlMethods(AlfaMethodArray array)
         {
             if (controlDef.Methods != null)
             {
                 for (int i = 0; i < controlDef.Methods.Count; i++)
                     array.Add(controlDef.Methods[i]);
             }
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
                 for (int i = 0; i < controls.Count; i++)
                     controls[i].GetControlMethods(array);
         }
@@ -1431,9 +1431,9 @@ namespace PrideRen
         /// <summary>
         /// Collects descendants in pre-order, not including this control.
         /// </summary>
-        public void GetAllChildControls(TorlafenControlArray array)
+        public void GetAllChildControls(AlfaControlArray array)
         {
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
             {
                 for (int i = 0; i < controls.Count; i++)
                 {
@@ -1447,11 +1447,11 @@ namespace PrideRen
         /// nest one iterator per level. The yield comes before the push, so a parent always
         /// precedes its descendants.
         /// </summary>
-        public IEnumerable<TorlafenControl> TraverseChildControls()
+        public IEnumerable<AlfaControl> TraverseChildControls()
         {
-            var recursionStack = new Stack<IEnumerator<TorlafenControl>>();
+            var recursionStack = new Stack<IEnumerator<AlfaControl>>();
 
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
             {
                 recursionStack.Push(controls.GetEnumerator());
 
@@ -1468,7 +1468,7 @@ namespace PrideRen
                     yield return currentEl;
                     
                     var subChildren = currentEl.controls;
-                    if (!TorlafenControlArray.IsNullOrEmpty(subChildren))
+                    if (!AlfaControlArray.IsNullOrEmpty(subChildren))
                     {
                         recursionStack.Push(subChildren.GetEnumerator());
                     }
@@ -1476,15 +1476,15 @@ namespace PrideRen
             }
         }
 
-        public TorlafenControlArray GetAllParentControls()
+        public AlfaControlArray GetAllParentControls()
         {
-            TorlafenControlArray arr = new TorlafenControlArray();
-            TorlafenControl aControl = this;
+            AlfaControlArray arr = new AlfaControlArray();
+            AlfaControl aControl = this;
             while (true)
             {
                 if (aControl.Parent == null)
                     break;
-                if (!(aControl.Parent is TorlafenControl ctrl))
+                if (!(aControl.Parent is AlfaControl ctrl))
                     break;
                 arr.Add(ctrl);
                 aControl = ctrl;
@@ -1495,10 +1495,10 @@ namespace PrideRen
         /// <summary>
         /// Yields this control first, unlike TraverseChildControls, which yields only descendants.
         /// </summary>
-        public IEnumerable<TorlafenControl> TraverseControls()
+        public IEnumerable<AlfaControl> TraverseControls()
         {
             yield return this;
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
                 foreach (var item in from ctrl in controls from item in ctrl.TraverseControls() select item)
                     yield return item;
         }
@@ -1533,9 +1533,9 @@ namespace PrideRen
                     && controls.Count == 0);
         }
 
-        public void InitPresViewControl(TorlafenView aView)
+        public void InitPresViewControl(AlfaView aView)
         {
-            TorlafenPresentationView pv = new TorlafenPresentationView(aView, this);
+            AlfaPresentationView pv = new AlfaPresentationView(aView, this);
             pv.Init();
             presObject = pv.InternalPresentationObject;
         }
@@ -1547,9 +1547,9 @@ namespace PrideRen
         /// children with the same view. Cancellation is checked first, so a cancelled load stops
         /// before any object is built.
         /// </summary>
-        public void Init(TorlafenView aView)
+        public void Init(AlfaView aView)
         {
-            TorlafenModelSource ms = aView.ModelSource;
+            AlfaModelSource ms = aView.ModelSource;
             ms?.CancelToken.ThrowIfCancellationRequested();
             CreateUserHint(aView);
 
@@ -1578,16 +1578,16 @@ namespace PrideRen
                         }
                         break;
                     case "AffinityMatrix":
-                        presObject = new TorlafenMatrix(aView, this);
+                        presObject = new AlfaMatrix(aView, this);
                         presObject.Init();
                         break;
                     case "DataGrid":
                     case "DataSet":
-                        presObject = new TorlafenPresentationDataSet(aView, this);
+                        presObject = new AlfaPresentationDataSet(aView, this);
                         presObject.Init();
                         break;
                     case "GanttDiagram":
-                        presObject = new TorlafenPresentationGanttDiagram(aView, this);
+                        presObject = new AlfaPresentationGanttDiagram(aView, this);
                         presObject.Init();
                         break;
                     case "Slider":
@@ -1601,7 +1601,7 @@ namespace PrideRen
                         // also becomes the toolbar owner.
                         if (ControlDef.HasExportMenuBar)
                         {
-                            presObject = new TorlafenPresentationExportBar(aView, this);
+                            presObject = new AlfaPresentationExportBar(aView, this);
                             presObject.Init();
                             presObject.RescanObject();
                             ToolBarOwner = presObject;
@@ -1611,19 +1611,19 @@ namespace PrideRen
                         switch (subType)
                         {
                             case "ActionBar":
-                                presObject = new TorlafenPresentationActionBar(aView, this);
+                                presObject = new AlfaPresentationActionBar(aView, this);
                                 presObject.Init();
                                 break;
                             case "ExportBar":
-                                presObject = new TorlafenPresentationExportBar(aView, this);
+                                presObject = new AlfaPresentationExportBar(aView, this);
                                 presObject.Init();
                                 break;
                             case "AffinityMatrix":
-                                presObject = new TorlafenMatrix(aView, this);
+                                presObject = new AlfaMatrix(aView, this);
                                 presObject.Init();
                                 break;
                             case "AttributeDataSet":
-                                presObject = new TorlafenAttributeDataSet(aView, this);
+                                presObject = new AlfaAttributeDataSet(aView, this);
                                 presObject.Init();
                                 break;
                             case "DataSet":
@@ -1633,26 +1633,26 @@ namespace PrideRen
                                 presObject.Init();
                                 break;
                             case "GanttDiagram":
-                                presObject = new TorlafenPresentationGanttDiagram(aView, this);
+                                presObject = new AlfaPresentationGanttDiagram(aView, this);
                                 presObject.Init();
                                 break;
                             case "BusinessGraphics":
-                                presObject = new TorlafenPresentationBusinessGraphics(aView, this);
+                                presObject = new AlfaPresentationBusinessGraphics(aView, this);
                                 presObject.Init();
                                 break;
                             case "Diagram":
                             case "SvgDiagram":
-                                presObject = new TorlafenPresentationDiagram(aView, this);
+                                presObject = new AlfaPresentationDiagram(aView, this);
                                 presObject.Init();
                                 break;
                             case "ExplorerObject":
                             case "Explorer":
-                                presObject = new TorlafenPresentationExplorer(aView, this);
+                                presObject = new AlfaPresentationExplorer(aView, this);
                                 presObject.Init();
                                 break;
                             case "Application":
                             case "ApplicationObject":
-                                presObject = new TorlafenPresentationApplication(aView, this);
+                                presObject = new AlfaPresentationApplication(aView, this);
                                 presObject.Init();
                                 break;
                             case "SelectorBasedObjectView":
@@ -1661,89 +1661,89 @@ namespace PrideRen
                                 break;
 
                             case "Selector":
-                                presObject = new TorlafenPresentationSelector(aView, this);
+                                presObject = new AlfaPresentationSelector(aView, this);
                                 presObject.Init();
                                 break;
                             case "ExternalHtml":
-                                presObject = new TorlafenPresentationHtml(aView, this);
+                                presObject = new AlfaPresentationHtml(aView, this);
                                 presObject.Init();
                                 break;
                             case "HtmlView":
-                                presObject = new TorlafenPresentationHtml(aView, this);
+                                presObject = new AlfaPresentationHtml(aView, this);
                                 presObject.Init();
                                 break;
                             case "ObjectProfile":
-                                presObject = new TorlafenPresentationProfile(aView, this);
+                                presObject = new AlfaPresentationProfile(aView, this);
                                 presObject.Init();
                                 break;
                             case "ObjectProfileToolBar":
-                                presObject = new TorlafenProfileToolBar(aView, this);
+                                presObject = new AlfaProfileToolBar(aView, this);
                                 presObject.Init();
                                 break;
                             case "VisioDiagram":
-                                presObject = new TorlafenPresentationVisioDiagram(aView, this);
+                                presObject = new AlfaPresentationVisioDiagram(aView, this);
                                 presObject.Init();
                                 break;
                             case "BookmarkDesktop":
-                                presObject = new TorlafenBookmarkDesktop(aView, this);
+                                presObject = new AlfaBookmarkDesktop(aView, this);
                                 presObject.Init();
                                 break;
                             case "DocumentDesktop":
-                                presObject = new TorlafenDocumentDesktop(aView, this);
+                                presObject = new AlfaDocumentDesktop(aView, this);
                                 presObject.Init();
                                 break;
                                 
                         
                             case "CollaborationDesktop":
-                                presObject = TorlafenCollaborationDesktop.CreateCollaborationDesktop(aView, this);
+                                presObject = AlfaCollaborationDesktop.CreateCollaborationDesktop(aView, this);
                                 presObject.Init();
                                 break;
                             case "WPFComponent":
-                                presObject = new TorlafenPresentationWPF(aView, this);
+                                presObject = new AlfaPresentationWPF(aView, this);
                                 presObject.Init();
                                 break;
                             case "PictureMap":
-                                presObject = new TorlafenPictureMap(aView, this);
+                                presObject = new AlfaPictureMap(aView, this);
                                 presObject.Init();
                                 break;
                             case "Publication":
-                                presObject = new TorlafenPresentationPublication(aView, this);
+                                presObject = new AlfaPresentationPublication(aView, this);
                                 presObject.Init();
                                 break;
                             case "DecisionTree":
-                                presObject = new TorlafenPresentationDecisionTree(aView, this);
+                                presObject = new AlfaPresentationDecisionTree(aView, this);
                                 presObject.Init();
                                 break;
                             case "TreeDiagram":
-                                presObject = new TorlafenPresentationTreeDiagram(aView, this);
+                                presObject = new AlfaPresentationTreeDiagram(aView, this);
                                 presObject.Init();
                                 break;
                             case "GalleryDiagram":
-                                presObject = new TorlafenGalleryDiagram(aView, this);
+                                presObject = new AlfaGalleryDiagram(aView, this);
                                 presObject.Init();
                                 break;
                             // Unlike the other cases, the property grid is not initialised here.
                             case "PropertyGrid":
-                                presObject = new TorlafenPresentationPropertyGrid(aView, this);
+                                presObject = new AlfaPresentationPropertyGrid(aView, this);
                                 break;
                             case "DesignTree":
-                                presObject = new TorlafenPresentationDesignTree(aView, this);
+                                presObject = new AlfaPresentationDesignTree(aView, this);
                                 presObject.Init();
                                 break;
                             case "PublicationHtml":
-                                presObject = new TorlafenPresentationPublicationHtml(aView, this);
+                                presObject = new AlfaPresentationPublicationHtml(aView, this);
                                 presObject.Init();
                                 break;
                             case "AQLBuilder":
-                                presObject = new TorlafenPresentationAQLBuilder(aView, this);
+                                presObject = new AlfaPresentationAQLBuilder(aView, this);
                                 presObject.Init();
                                 break;
                             case "NativeSQLBuilderToolbar":
-                                presObject = new TorlafenPresentationAQLBuilder(aView, this, true);
+                                presObject = new AlfaPresentationAQLBuilder(aView, this, true);
                                 presObject.Init();
                                 break;
                             case "SplashScreenBuider":
-                                presObject = new TorlafenPresentationSplashScreenBuilder(aView, this);
+                                presObject = new AlfaPresentationSplashScreenBuilder(aView, this);
                                 presObject.Init();
                                 break;
                             case "ClassPropSelector":
@@ -1751,31 +1751,31 @@ namespace PrideRen
                                 presObject.Init();
                                 break;
                             case "Calendar":
-                                presObject = new TorlafenPresentationCalendar(aView, this);
+                                presObject = new AlfaPresentationCalendar(aView, this);
                                 presObject.Init();
                                 break;
                             case "DataTable":
-                                presObject = new TorlafenPresentationDataTable(aView, this);
+                                presObject = new AlfaPresentationDataTable(aView, this);
                                 presObject.Init();
                                 break;
                             case "Widget":
-                                presObject = new TorlafenPresentationWidget(aView, this);
+                                presObject = new AlfaPresentationWidget(aView, this);
                                 presObject.Init();
                                 break;
                             case "DevExpDashboard":
-                                presObject = new TorlafenDevExpDashboardPresentationObject(aView, this);
+                                presObject = new AlfaDevExpDashboardPresentationObject(aView, this);
                                 presObject.Init();
                                 break;
                             case "CardsView":
-                                presObject = new TorlafenPresentationCardsView(aView, this);
+                                presObject = new AlfaPresentationCardsView(aView, this);
                                 presObject.Init();
                                 break;
                             case "DummyForBFItem":
-                                presObject = new TorlafenPresentationDummyForBFItem(aView, this);
+                                presObject = new AlfaPresentationDummyForBFItem(aView, this);
                                 presObject.Init();
                                 break;
                             case "DummyForCAItem":
-                                presObject = new TorlafenPresentationDummyForCAItem(aView, this);
+                                presObject = new AlfaPresentationDummyForCAItem(aView, this);
                                 presObject.Init();
                                 break;
                             default:
@@ -1795,7 +1795,7 @@ namespace PrideRen
             if (controls == null)
                 return;
 
-            foreach (TorlafenControl child in controls.Cast<TorlafenControl>())
+            foreach (AlfaControl child in controls.Cast<AlfaControl>())
                 child.Init(aView);
         }
 
@@ -1832,25 +1832,25 @@ namespace PrideRen
         {
             try
             {
-                TorlafenViewDef extDef = new TorlafenViewDef();
+                AlfaViewDef extDef = new AlfaViewDef();
                 extDef.Set(controlDef.ExternalViewDef);
                 extDef.OwnerTag = controlDef.ExternalViewDef.OwnerTag;
-                TorlafenControlDefArray arr = extDef.GetAllControls();
+                AlfaControlDefArray arr = extDef.GetAllControls();
 
                 for (int i = 0; i < arr.Count; i++)
                     arr[i].ZoomFactor = controlDef.ZoomFactor;
 
-                TorlafenView extView = new TorlafenView(view.ModelSource, extDef, "NONE");
+                AlfaView extView = new AlfaView(view.ModelSource, extDef, "NONE");
                 extView.SetBaseReference(view.BaseReference);
                 extView.LocalViewScheme = view.LocalViewScheme;
                 extView.GetTabDataSet();
                 extView.Init();
-                extView.SetId(TorlafenGuid.New());
+                extView.SetId(AlfaGuid.New());
 
-                TorlafenControlArray extCtrls = extView.GetAllControls();
+                AlfaControlArray extCtrls = extView.GetAllControls();
                 for (int i = 0; i < extCtrls.Count; i++)
                 {
-                    TorlafenControl ctrl = extCtrls[i];
+                    AlfaControl ctrl = extCtrls[i];
                     if (ctrl.ControlDef.Type == controlDef.Type && ctrl.ControlDef.SubType == controlDef.SubType
                             && ctrl.PresentationObject != null)
                     {
@@ -1879,16 +1879,16 @@ namespace PrideRen
         /// hint, in the form "caption - hint". Raw native values are used when the property is not
         /// multilingual.
         /// </summary>
-        public void CreateUserHint(TorlafenView aView)
+        public void CreateUserHint(AlfaView aView)
         {
-            TorlafenReference cRef = aView.GetViewReference(this);
-            TorlafenClass cls = aView.ModelSource.FindClassById(cRef.ClassId);
+            AlfaReference cRef = aView.GetViewReference(this);
+            AlfaClass cls = aView.ModelSource.FindClassById(cRef.ClassId);
             if (cls == null)
                 return;
 
             if (type == "ValueControl" && SubType == "Property")
             {
-                TorlafenProperty checkProp = cls.GetProperty(controlDef.ValueControlDef.PropName);
+                AlfaProperty checkProp = cls.GetProperty(controlDef.ValueControlDef.PropName);
                 if (checkProp == null)
                     checkProp = cls.GetProperty(controlDef.ValueControlDef.ShowProps);
                 if (checkProp != null)
@@ -1910,7 +1910,7 @@ namespace PrideRen
             if (string.IsNullOrEmpty(PropertyName))
                 return;
 
-            TorlafenProperty prop = cls.GetProperty(PropertyName);
+            AlfaProperty prop = cls.GetProperty(PropertyName);
             if (prop == null)
                 return;
 
@@ -1919,7 +1919,7 @@ namespace PrideRen
             if (SubType == "Enum" && prop != null
                     && !string.IsNullOrEmpty(prop.EnumInfo.Trim()))
             {
-                TorlafenEnum aEnum = View.ModelSource.EnumManager.FindEnum(prop.EnumInfo);
+                AlfaEnum aEnum = View.ModelSource.EnumManager.FindEnum(prop.EnumInfo);
                 if (aEnum != null)
                 {
                     string hint = aEnum.Hint.Trim();
@@ -1931,7 +1931,7 @@ namespace PrideRen
                     }
                     for (int i = 0; i < aEnum.Items.Count; i++)
                     {
-                        TorlafenEnumItem item = aEnum.Items[i];
+                        AlfaEnumItem item = aEnum.Items[i];
                         hint = item.Hint.Trim();
                         if (!string.IsNullOrEmpty(hint))
                         {
@@ -1965,7 +1965,7 @@ namespace PrideRen
         public string GetControlDescription()
         {
             string aStr = "";
-            if (!TorlafenControlArray.IsNullOrEmpty(controls))
+            if (!AlfaControlArray.IsNullOrEmpty(controls))
             {
                 for (int i = 0; i < controls.Count; i++)
                 {
@@ -2032,14 +2032,14 @@ namespace PrideRen
             return aStr;
         }
 
-        public TorlafenControl GetPageFromControl()
+        public AlfaControl GetPageFromControl()
         {
-            TorlafenControl ret = this;
+            AlfaControl ret = this;
             while (ret != null)
             {
                 if (ret.Type == "Page")
                     return ret;
-                ret = ret.parent as TorlafenControl;
+                ret = ret.parent as AlfaControl;
             }
             return null;
         }
@@ -2048,12 +2048,12 @@ namespace PrideRen
         /// Returns the next sibling in the parent's children list, or null at the end, without a
         /// parent control, or when this control is not among them.
         /// </summary>
-        public TorlafenControl GetNextPage()
+        public AlfaControl GetNextPage()
         {
-            TorlafenControl aCtrl = this;
-            if (aCtrl.parent == null || !(aCtrl.parent is TorlafenControl))
+            AlfaControl aCtrl = this;
+            if (aCtrl.parent == null || !(aCtrl.parent is AlfaControl))
                 return null;
-            TorlafenControl aParent = aCtrl.parent as TorlafenControl;
+            AlfaControl aParent = aCtrl.parent as AlfaControl;
             int idx = aParent.controls.IndexOf(aCtrl);
             if (idx == -1)
                 return null;
@@ -2066,12 +2066,12 @@ namespace PrideRen
         /// <summary>
         /// Mirrors GetNextPage and returns null before the first sibling.
         /// </summary>
-        public TorlafenControl GetPreviousPage()
+        public AlfaControl GetPreviousPage()
         {
-            TorlafenControl aCtrl = this;
-            if (aCtrl.parent == null || !(aCtrl.parent is TorlafenControl))
+            AlfaControl aCtrl = this;
+            if (aCtrl.parent == null || !(aCtrl.parent is AlfaControl))
                 return null;
-            TorlafenControl aParent = aCtrl.parent as TorlafenControl;
+            AlfaControl aParent = aCtrl.parent as AlfaControl;
             int idx = aParent.controls.IndexOf(aCtrl);
             if (idx == -1)
                 return null;
@@ -2091,7 +2091,7 @@ namespace PrideRen
                 return;
             for (int i = 0; i < controls.Count; i++)
             {
-                TorlafenControl aCtrl = controls[i];
+                AlfaControl aCtrl = controls[i];
                 if (aCtrl.dock.Equals("Top") || aCtrl.dock.Equals("Bottom") || aCtrl.dock.Equals("Fill"))
                     aCtrl.Width = width;
                 aCtrl.SetChildControlsWidth();
@@ -2100,7 +2100,7 @@ namespace PrideRen
 
         public bool HasDocking
         {
-            get { return TorlafenDocking.IsDocked(dock); }
+            get { return AlfaDocking.IsDocked(dock); }
         }
 
         /// <summary>
@@ -2121,7 +2121,7 @@ namespace PrideRen
             }
         }
 
-        public bool OverrideStyle => TorlafenControlDef.ShallOverrideStyle(controlDef);
+        public bool OverrideStyle => AlfaControlDef.ShallOverrideStyle(controlDef);
 
         /// <summary>
         /// Parses the filter text into colour and picture rules. Semicolons outside double quotes
@@ -2153,7 +2153,7 @@ namespace PrideRen
                         tmp += "\r\n";
                 }
             }
-            TorlafenStrArray arr = new TorlafenStrArray();
+            AlfaStrArray arr = new AlfaStrArray();
             arr.Set(tmp);
             for (int i = 0; i < arr.Count; i++)
             {
@@ -2161,7 +2161,7 @@ namespace PrideRen
                 // Lines starting with // are skipped as comments.
                 if (instrStr.StartsWith("//"))
                     continue;
-                TorlafenDataSetInstruction inst = new TorlafenDataSetInstruction(instrStr);
+                AlfaDataSetInstruction inst = new AlfaDataSetInstruction(instrStr);
 
                 if (inst.Function.Equals("COLORASSIGNMENT", StringComparison.InvariantCultureIgnoreCase))
                 {
@@ -2169,7 +2169,7 @@ namespace PrideRen
                     // others from loading.
                     try
                     {
-                        TorlafenDsFilter f = TorlafenDsFilter.CreateColorFilter(inst);
+                        AlfaDsFilter f = AlfaDsFilter.CreateColorFilter(inst);
                         filters.Add(f);
                     }
                     catch (Exception ex)
@@ -2183,7 +2183,7 @@ namespace PrideRen
                 {
                     try
                     {
-                        TorlafenDsFilter f = TorlafenDsFilter.CreatePictureFilter(inst);
+                        AlfaDsFilter f = AlfaDsFilter.CreatePictureFilter(inst);
                         filters.Add(f);
                     }
                     catch (Exception ex)
@@ -2199,7 +2199,7 @@ namespace PrideRen
         /// the default colours instead of those from an earlier value. A null value stops after the
         /// reset.
         /// </summary>
-        public void ApplyFilters(TorlafenValue aVal)
+        public void ApplyFilters(AlfaValue aVal)
         {
             style.BgColor = controlDef.Style.BgColor;
             style.Font.Color = controlDef.Style.Font.Color;
@@ -2211,7 +2211,7 @@ namespace PrideRen
             // a picture rule and both match, the picture rule never runs.
             for (int i = 0; i < filters.Count; i++)
             {
-                TorlafenDsFilter filter = filters[i];
+                AlfaDsFilter filter = filters[i];
                 if (filter.Evaluate(aVal))
                 {
                     if (filter.Name.Equals("COLORASSIGNMENT"))
@@ -2252,7 +2252,7 @@ namespace PrideRen
         {
             for (int i = controls.Count - 1; i >= 0; i--)
             {
-                TorlafenControl aCtrl = controls[i];
+                AlfaControl aCtrl = controls[i];
                 if (aCtrl.HasInputControls())
                     controls.RemoveAt(i);
                 else
@@ -2296,7 +2296,7 @@ namespace PrideRen
             IPresentationObject parentObject = parent;
             while (parentObject != null)
             {
-                if (!(parentObject is TorlafenControl parentControl))
+                if (!(parentObject is AlfaControl parentControl))
                     break;
                 if (parentControl.type == "GroupBox")
                 {
@@ -2314,10 +2314,10 @@ namespace PrideRen
         /// Uses the nearest ancestor control with layout options. In editor views it falls back to
         /// the view's editor options.
         /// </summary>
-        public TorlafenGuiScheme.EditorRenderingOptioins GetHostingControlLayout()
+        public AlfaGuiScheme.EditorRenderingOptioins GetHostingControlLayout()
         {
-            TorlafenGuiScheme.EditorRenderingOptioins layoutOption = null;
-            if (Parent != null && Parent is TorlafenControl parentControl)
+            AlfaGuiScheme.EditorRenderingOptioins layoutOption = null;
+            if (Parent != null && Parent is AlfaControl parentControl)
             {
                 while (parentControl != null)
                 {
@@ -2327,9 +2327,9 @@ namespace PrideRen
                         break;
                     }
 
-                    if (parentControl.parent is not TorlafenControl)
+                    if (parentControl.parent is not AlfaControl)
                         break;
-                    parentControl = parentControl.parent as TorlafenControl;
+                    parentControl = parentControl.parent as AlfaControl;
                 }
             }
 
@@ -2346,7 +2346,7 @@ namespace PrideRen
             {
                 if (layout == null)
                     return false;
-                return layout.RenderingStyle == TorlafenGuiScheme.EditorRenderingOptioins.Style.Stack;
+                return layout.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.Stack;
             }
             else
                 return false;
@@ -2357,7 +2357,7 @@ namespace PrideRen
             get { return "<break>".Equals(caption, StringComparison.InvariantCultureIgnoreCase); }
         }
 
-        TorlafenActionInfo IPresentationObject.ActivatorAction {get; set;}
+        AlfaActionInfo IPresentationObject.ActivatorAction {get; set;}
 
         /// <summary>
         /// Falls back to the class model's property hint when no hint is set. The result is not
@@ -2368,10 +2368,10 @@ namespace PrideRen
             string hint = this.hint;
             if (string.IsNullOrEmpty(hint))
             {
-                TorlafenModelSource ms = View?.ModelSource;
-                TorlafenReference baseReference = View?.BaseReference;
+                AlfaModelSource ms = View?.ModelSource;
+                AlfaReference baseReference = View?.BaseReference;
 
-                if (!string.IsNullOrEmpty(this.PropertyName) && ms != null && !TorlafenReference.IsNullOrEmpty(baseReference))
+                if (!string.IsNullOrEmpty(this.PropertyName) && ms != null && !AlfaReference.IsNullOrEmpty(baseReference))
                 {
                     string className = ms.GetClassAndStereotypeName(baseReference);
                     hint = ms.Solution.GetClassPropertyHint(className, this.PropertyName);
@@ -2390,10 +2390,10 @@ namespace PrideRen
         {
             try
             {
-                var propertiesList = new TorlafenPropertyArray();
-                 if (View != null && View.ModelSource != null && !TorlafenReference.IsNullOrEmpty(View.BaseReference))
+                var propertiesList = new AlfaPropertyArray();
+                 if (View != null && View.ModelSource != null && !AlfaReference.IsNullOrEmpty(View.BaseReference))
                 {
-                    TorlafenClass aClass = View.ModelSource.FindClassById(View.BaseReference.ClassId);
+                    AlfaClass aClass = View.ModelSource.FindClassById(View.BaseReference.ClassId);
                     
                     if (aClass != null)
                     {
@@ -2403,11 +2403,11 @@ namespace PrideRen
                         {
                             for (int i = 0; i < Controls.Count; i++)
                             {
-                                TorlafenControl ctrl = Controls[i];
+                                AlfaControl ctrl = Controls[i];
                                 if (ctrl != null && !string.IsNullOrEmpty(ctrl.PropertyName)
                                     && aClass != null)
                                 {
-                                    TorlafenProperty prop = aClass.GlobalProperties.Find(ctrl.PropertyName);
+                                    AlfaProperty prop = aClass.GlobalProperties.Find(ctrl.PropertyName);
                                     if (prop != null && prop.IsCalculated && !string.IsNullOrEmpty(prop.TechName))
                                     {
                                         propertiesList.Add(prop);
@@ -2427,7 +2427,7 @@ namespace PrideRen
                             {
                                 if (propToControl.TryGetValue(viewName, out var ctrlName))
                                 {
-                                    TorlafenControl ctrl = Controls.Find(ctrlName);
+                                    AlfaControl ctrl = Controls.Find(ctrlName);
                                     if (ctrl != null)
                                     {
                                         ctrl.CalculatedPropertyViewName = viewName;

@@ -6,13 +6,13 @@ namespace PrideRen
     /// <summary>
     /// Message report by the control to the list of observers
     /// </summary>
-    public class TorlafenControlSubmitMessage
+    public class AlfaControlSubmitMessage
     {
         private readonly System.Collections.Generic.List<string> _messages = new System.Collections.Generic.List<string>();
 
         internal MessageType MessageType;
         
-        public TorlafenControlSubmitMessage()
+        public AlfaControlSubmitMessage()
         {
         }
         

@@ -4,5 +4,5 @@ namespace PrideRen
 	/// Handler signature for events that carry a TorlafenDEventArgs, raised through the object
 	/// descriptor's member-change calls.
 	/// </summary>
-	public delegate void TorlafenObjDescrEventHandler(object sender, TorlafenDEventArgs e);
+	public delegate void AlfaObjDescrEventHandler(object sender, AlfaDEventArgs e);
 }

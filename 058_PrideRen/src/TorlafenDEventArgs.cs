@@ -5,11 +5,11 @@ namespace PrideRen
     /// <summary>
     /// Values are set only by the constructors, and every property is read-only.
     /// </summary>
-    public class TorlafenDEventArgs : System.EventArgs
+    public class AlfaDEventArgs : System.EventArgs
     {
-        TorlafenObjDescriptor descriptor;
-        TorlafenObjPropDescriptor property;
-        TorlafenObjPropDescriptor field;
+        AlfaObjDescriptor descriptor;
+        AlfaObjPropDescriptor property;
+        AlfaObjPropDescriptor field;
         object oldValue;
         object newValue;
 
@@ -17,7 +17,7 @@ namespace PrideRen
         /// Leaves NewValue null, so a null NewValue cannot tell an unset new value from an explicit
         /// null.
         /// </summary>
-        public TorlafenDEventArgs(TorlafenObjDescriptor anObjDescr, TorlafenObjPropDescriptor aProp, TorlafenObjPropDescriptor aField, object anOldValue)
+        public AlfaDEventArgs(AlfaObjDescriptor anObjDescr, AlfaObjPropDescriptor aProp, AlfaObjPropDescriptor aField, object anOldValue)
         {
             descriptor = anObjDescr;
             property = aProp;
@@ -25,7 +25,7 @@ namespace PrideRen
             oldValue = anOldValue;
         }
 
-        public TorlafenDEventArgs(TorlafenObjDescriptor anObjDescr, TorlafenObjPropDescriptor aProp,TorlafenObjPropDescriptor aField, object anOldValue, object aNewValue)
+        public AlfaDEventArgs(AlfaObjDescriptor anObjDescr, AlfaObjPropDescriptor aProp,AlfaObjPropDescriptor aField, object anOldValue, object aNewValue)
         {
             descriptor = anObjDescr;
             property = aProp;
@@ -34,17 +34,17 @@ namespace PrideRen
             newValue = aNewValue;
         }
 
-        public TorlafenObjDescriptor Descriptor
+        public AlfaObjDescriptor Descriptor
         {
             get { return descriptor; }
         }
 
-        public TorlafenObjPropDescriptor Property
+        public AlfaObjPropDescriptor Property
         {
             get { return property; }
         }
 
-        public TorlafenObjPropDescriptor Field
+        public AlfaObjPropDescriptor Field
         {
             get { return field; }
         }

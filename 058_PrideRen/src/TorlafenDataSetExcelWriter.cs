@@ -13,7 +13,7 @@ using Aspose.Svg.Rendering.Image;
 using Aspose.Svg.Saving;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using FlexCel.Core;
 using FlexCel.Draw;
 using FlexCel.XlsAdapter;
@@ -21,7 +21,7 @@ using TXlsCellRange = FlexCel.Core.TXlsCellRange;
 
 namespace PrideRen
 {
-    public class TorlafenDataSetExcelWriter
+    public class AlfaDataSetExcelWriter
     {
         /// <summary>
         /// Name of the data-set column that holds each row's data-quality severity.
@@ -85,14 +85,14 @@ namespace PrideRen
         protected readonly ColorToIndexHash ColorsHash = new ColorToIndexHash();
         protected readonly FormatHash FormatsHash = new FormatHash();
         private bool _bNumberColumn;
-        private readonly TorlafenStrArray _iconUrls = new TorlafenStrArray();
+        private readonly AlfaStrArray _iconUrls = new AlfaStrArray();
         protected int CurRow;
-        protected TorlafenDataSet DataSet;
+        protected AlfaDataSet DataSet;
         protected TFlxFormat DefaultFormat;
         private IDictionary<string, int> dataQualityCounts = new Dictionary<string, int>();
         private string _caption = "";
         private bool _addHeaderFooter;
-        private TorlafenModelSource _ms;
+        private AlfaModelSource _ms;
         /// <summary>
         /// Transparent in Excel color form. It marks "not set" throughout formatting and is
         /// replaced by a default before use.
@@ -108,7 +108,7 @@ namespace PrideRen
         public DataTableRowProvider DataTableRowProvider;
         public bool DataValidation;
 
-        public TorlafenDataSetExcelWriter(TorlafenModelSource aMs, PORenderSettings aRenderSettings)
+        public AlfaDataSetExcelWriter(AlfaModelSource aMs, PORenderSettings aRenderSettings)
         {
             _ms = aMs;
             _renderSettings = aRenderSettings;
@@ -131,15 +131,15 @@ namespace PrideRen
             get { return _dataQualityView; }
             set { _dataQualityView = value; }
         }
-        public static void CheckDataSet(TorlafenDataSet aDs)
+        public static void CheckDataSet(AlfaDataSet aDs)
         {
-            if (TorlafenDataSet.IsNullOrEmpty(aDs))
+            if (AlfaDataSet.IsNullOrEmpty(aDs))
                 throw new PrideRenException(Tr.Translate("Data set is empty."));
             // Limits of 250 columns and 64000 rows apply before export. A null or empty data set
             // throws first.
             bool lTooLarge = aDs.Columns.Count > 250 || aDs.Count > 64000;
             if (lTooLarge)
-                throw new QuanoLix.TorlafenSolutionException(Tr.Translate("Your dataset is too large to be exported to MS Excel."));
+                throw new QuanoLix.AlfaSolutionException(Tr.Translate("Your dataset is too large to be exported to MS Excel."));
         }
 
         public bool AddHeaderFooter
@@ -148,7 +148,7 @@ namespace PrideRen
             set { _addHeaderFooter = value; }
         }
 
-        public TorlafenModelSource Ms
+        public AlfaModelSource Ms
         {
             get { return _ms; }
             set { _ms = value; }
@@ -160,7 +160,7 @@ namespace PrideRen
             set { _xls = value; }
         }
 
-        public TorlafenStrArray IconUrls
+        public AlfaStrArray IconUrls
         {
             get { return _iconUrls; }
         }
@@ -322,7 +322,7 @@ namespace PrideRen
             {
                 SetColFormat(1, true);
             }
-            if (_renderSettings.ExportType == TorlafenExportType.Html)
+            if (_renderSettings.ExportType == AlfaExportType.Html)
             {
                 if (_caption != "")
                 {
@@ -354,7 +354,7 @@ namespace PrideRen
         private void InitColorHash(XlsFile xls1)
         {
             ColorsHash.GetOrCreateColorIndex(xls1, Color.Transparent);
-            ColorsHash.GetOrCreateColorIndex(xls1, TorlafenGuiScheme.CurrentScheme.DSHeaderBackColor1);
+            ColorsHash.GetOrCreateColorIndex(xls1, AlfaGuiScheme.CurrentScheme.DSHeaderBackColor1);
         }
 
         public XlsFile StartDocument()
@@ -365,7 +365,7 @@ namespace PrideRen
         {
             xls1.ActiveSheet = 1;
 
-            if (_renderSettings.ExportType == TorlafenExportType.Html)
+            if (_renderSettings.ExportType == AlfaExportType.Html)
             {
                 if (_ms != null && _addHeaderFooter)
                 {
@@ -389,7 +389,7 @@ namespace PrideRen
 
         public void InsertDocumentHeader(XlsFile xls1, int numberOfSheets)
         {
-            if (_renderSettings.ExportType == TorlafenExportType.Html)
+            if (_renderSettings.ExportType == AlfaExportType.Html)
             {
                 if (_ms != null && _addHeaderFooter)
                 {
@@ -425,14 +425,14 @@ namespace PrideRen
             EndDocument(_xls, numberOfSheets);
         }
 
-        public void WriteXls(string aFileName, TorlafenDataSet aDataSet)
+        public void WriteXls(string aFileName, AlfaDataSet aDataSet)
         {
-            WriteXls(aFileName, aDataSet, (TorlafenPOLegend)null);
+            WriteXls(aFileName, aDataSet, (AlfaPOLegend)null);
         }
 
-        public void WriteXls(Stream xlsStream, TorlafenDataSet aDataSet)
+        public void WriteXls(Stream xlsStream, AlfaDataSet aDataSet)
         {
-            WriteXls(xlsStream, aDataSet, (TorlafenPOLegend)null);
+            WriteXls(xlsStream, aDataSet, (AlfaPOLegend)null);
         }
 
         public void SaveDocument(string aFileName)
@@ -445,42 +445,42 @@ namespace PrideRen
             _xls?.Save(xlsStream);
         }
 
-        public void WriteXls(string aFileName, TorlafenDataSet aDataSet, bool objIdEnabled)
+        public void WriteXls(string aFileName, AlfaDataSet aDataSet, bool objIdEnabled)
         {
             WriteXls(aFileName, aDataSet, null, objIdEnabled);
         }
 
-        public void WriteXls(string aFileName, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend)
+        public void WriteXls(string aFileName, AlfaDataSet aDataSet, AlfaPOLegend aLegend)
         {
             WriteXls(aFileName, aDataSet, aLegend, false);
         }
 
-        public void WriteXls(string aFileName, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend, TorlafenViewSummary aViewSummary)
+        public void WriteXls(string aFileName, AlfaDataSet aDataSet, AlfaPOLegend aLegend, AlfaViewSummary aViewSummary)
         {
             WriteXls(aFileName, aDataSet, aLegend, false, aViewSummary);
         }
 
-        public void WriteXls(string aFileName, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend, bool objIdEnabled)
+        public void WriteXls(string aFileName, AlfaDataSet aDataSet, AlfaPOLegend aLegend, bool objIdEnabled)
         {
             WriteXls(aFileName, aDataSet, aLegend, false, null);
         }
 
-        public void WriteXls(Stream xlsStream, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend)
+        public void WriteXls(Stream xlsStream, AlfaDataSet aDataSet, AlfaPOLegend aLegend)
         {
             WriteXls(xlsStream, aDataSet, aLegend, false);
         }
 
-        public void WriteXls(Stream xlsStream, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend, TorlafenViewSummary aViewSummary)
+        public void WriteXls(Stream xlsStream, AlfaDataSet aDataSet, AlfaPOLegend aLegend, AlfaViewSummary aViewSummary)
         {
             WriteXls(xlsStream, aDataSet, aLegend, false, aViewSummary);
         }
 
-        public void WriteXls(Stream xlsStream, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend, bool objIdEnabled)
+        public void WriteXls(Stream xlsStream, AlfaDataSet aDataSet, AlfaPOLegend aLegend, bool objIdEnabled)
         {
             WriteXls(xlsStream, aDataSet, aLegend, false, null);
         }
 
-        public void WriteXls(string aFileName, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend, bool objIdEnabled, TorlafenViewSummary aViewSummary)
+        public void WriteXls(string aFileName, AlfaDataSet aDataSet, AlfaPOLegend aLegend, bool objIdEnabled, AlfaViewSummary aViewSummary)
         {
             DataSet = aDataSet;
             var xlsFile = _xls;
@@ -516,7 +516,7 @@ namespace PrideRen
             }
         }
 
-        public void WriteXls(Stream xlsStream, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend, bool objIdEnabled, TorlafenViewSummary aViewSummary)
+        public void WriteXls(Stream xlsStream, AlfaDataSet aDataSet, AlfaPOLegend aLegend, bool objIdEnabled, AlfaViewSummary aViewSummary)
         {
             DataSet = aDataSet;
             var xlsFile = _xls;
@@ -537,27 +537,27 @@ namespace PrideRen
             }
         }
 
-        public void WriteXls(XlsFile xlsFile, TorlafenDataSet aDataSet)
+        public void WriteXls(XlsFile xlsFile, AlfaDataSet aDataSet)
         {
-            WriteXls(xlsFile, aDataSet, (TorlafenPOLegend)null);
+            WriteXls(xlsFile, aDataSet, (AlfaPOLegend)null);
         }
 
-        public void WriteXls(XlsFile xlsFile, TorlafenDataSet aDataSet, bool objIdEnabled)
+        public void WriteXls(XlsFile xlsFile, AlfaDataSet aDataSet, bool objIdEnabled)
         {
             WriteXls(xlsFile, aDataSet, null, objIdEnabled);
         }
 
-        public void WriteXls(XlsFile xls1, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend)
+        public void WriteXls(XlsFile xls1, AlfaDataSet aDataSet, AlfaPOLegend aLegend)
         {
             WriteXls(xls1, aDataSet, aLegend, false);
         }
 
-        public void WriteXls(XlsFile xls1, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend, bool objIdEnabled)
+        public void WriteXls(XlsFile xls1, AlfaDataSet aDataSet, AlfaPOLegend aLegend, bool objIdEnabled)
         {
             WriteXls(xls1, aDataSet, aLegend, objIdEnabled, null);
         }
 
-        public void WriteXls(XlsFile xls1, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend, bool objIdEnabled, TorlafenViewSummary aViewSummary)
+        public void WriteXls(XlsFile xls1, AlfaDataSet aDataSet, AlfaPOLegend aLegend, bool objIdEnabled, AlfaViewSummary aViewSummary)
         {
             var lExportSummarySheet = (aViewSummary != null && !aViewSummary.IsEmpty);
             // The summary sheet follows the data sheets: it is sheet 2, or sheet 3 when the
@@ -590,7 +590,7 @@ namespace PrideRen
             }
         }
 
-        public void WriteXls(TorlafenDataSet aDataSet, TorlafenPOLegend aLegend, bool objIdEnabled)
+        public void WriteXls(AlfaDataSet aDataSet, AlfaPOLegend aLegend, bool objIdEnabled)
         {
             if (objIdEnabled)
             {
@@ -613,7 +613,7 @@ namespace PrideRen
             }
         }
 
-        public void WriteDataTable(string aFileName, TorlafenDataSet ds, TorlafenPOLegend aLegend, TorlafenViewSummary aViewSummary)
+        public void WriteDataTable(string aFileName, AlfaDataSet ds, AlfaPOLegend aLegend, AlfaViewSummary aViewSummary)
         {
             try
             {
@@ -632,7 +632,7 @@ namespace PrideRen
                 // holds only the current row, so cell lookups by row index see just that row.
                 for (var iRow = 0; ; iRow++)
                 {
-                    TorlafenDataSetRow row = this.DataTableRowProvider(iRow);
+                    AlfaDataSetRow row = this.DataTableRowProvider(iRow);
                     if (row == null)
                         break;
                     ds.Rows.Clear();
@@ -692,7 +692,7 @@ namespace PrideRen
             }
         }
 
-        private void ExportViewSummary(XlsFile xls1, int aSheetNumber, TorlafenViewSummary aViewSummary)
+        private void ExportViewSummary(XlsFile xls1, int aSheetNumber, AlfaViewSummary aViewSummary)
         {
             xls1.ActiveSheet = aSheetNumber;
             xls1.SheetName = Tr.Translate(@"Filter Summary");
@@ -704,7 +704,7 @@ namespace PrideRen
 
             for (int i = 0; i < summJsonArr.Count; i++)
             {
-                TorlafenViewSummaryItem item = summJsonArr[i];
+                AlfaViewSummaryItem item = summJsonArr[i];
                 // Row row+1 holds the Caption/Value titles, so item i goes on row row+2+i.
                 int inext = i + 1 + row + 1;
 
@@ -728,40 +728,40 @@ namespace PrideRen
             }
         }
 
-        public void WriteTable(XlsFile xls1, TorlafenDataSet ds)
+        public void WriteTable(XlsFile xls1, AlfaDataSet ds)
         {
-            WriteTable(xls1, ds, (TorlafenPOLegend)null);
+            WriteTable(xls1, ds, (AlfaPOLegend)null);
         }
-        public void WriteTable(TorlafenDataSet ds)
+        public void WriteTable(AlfaDataSet ds)
         {
-            WriteTable(_xls, ds, (TorlafenPOLegend)null);
+            WriteTable(_xls, ds, (AlfaPOLegend)null);
         }
 
-        public void WriteTable(XlsFile xls1, TorlafenDataSet ds, bool objIdEnabled)
+        public void WriteTable(XlsFile xls1, AlfaDataSet ds, bool objIdEnabled)
         {
             WriteTable(xls1, ds, null, objIdEnabled);
         }
 
-        public void WriteTable(TorlafenDataSet ds, bool objIdEnabled)
+        public void WriteTable(AlfaDataSet ds, bool objIdEnabled)
         {
             WriteTable(_xls, ds, null, objIdEnabled);
         }
 
-        public void WriteTable(XlsFile xls1, TorlafenDataSet ds, TorlafenPOLegend legend)
+        public void WriteTable(XlsFile xls1, AlfaDataSet ds, AlfaPOLegend legend)
         {
             WriteTable(xls1, ds, legend, false);
         }
 
-        public void WriteTable(TorlafenDataSet ds, TorlafenPOLegend legend)
+        public void WriteTable(AlfaDataSet ds, AlfaPOLegend legend)
         {
             WriteTable(_xls, ds, legend, false);
         }
 
-        public void WriteTable(XlsFile xls1, TorlafenDataSet ds, TorlafenPOLegend legend, bool objIdEnabled)
+        public void WriteTable(XlsFile xls1, AlfaDataSet ds, AlfaPOLegend legend, bool objIdEnabled)
         {
             // Only level-0 rows are passed on; deeper rows are reached through their parents
             // during grouping.
-            var rows = new TorlafenDataSetRowArray();
+            var rows = new AlfaDataSetRowArray();
             for (var i = 0; i < ds.Count; i++)
             {
                 if (ds[i].Level == 0)
@@ -785,7 +785,7 @@ namespace PrideRen
             var lInfo = DataSet.Info;
             if (lInfo == null)
             {
-                throw new PrideRenException(Tr.Translate("An error occurred with the generation of the Excel file because the TorlafenDataSetInfo was not set."));
+                throw new PrideRenException(Tr.Translate("An error occurred with the generation of the Excel file because the AlfaDataSetInfo was not set."));
             }
             _bNumberColumn = lInfo.ShowRowNumbers;
 
@@ -823,7 +823,7 @@ namespace PrideRen
                 // columns.
                 if (item.Value>0)
                 {
-                    var str = string.Format(Tr.Translate(TorlafenUIControlTexts.DataQualityCaptionNumberOfObjects.GetDescription()),
+                    var str = string.Format(Tr.Translate(AlfaUIControlTexts.DataQualityCaptionNumberOfObjects.GetDescription()),
                         Caption, item.Key, item.Value);
 
                     format = (TFlxFormat)DefaultFormat.Clone();
@@ -861,7 +861,7 @@ namespace PrideRen
             }
         }
 
-        private void CreateDataValidations(ref XlsFile xlsFile, TorlafenDataSetColInfoArray cols)
+        private void CreateDataValidations(ref XlsFile xlsFile, AlfaDataSetColInfoArray cols)
         {
             foreach (var colInfo in cols)
             {
@@ -888,7 +888,7 @@ namespace PrideRen
             }
         }
 
-        private void CreateXlsRows(ref XlsFile xls1, TorlafenDataSet ds, TorlafenDataSetRowArray rows, bool objIdEnabled, int firstColumn, ref TFlxFormat format, bool numberColumn)
+        private void CreateXlsRows(ref XlsFile xls1, AlfaDataSet ds, AlfaDataSetRowArray rows, bool objIdEnabled, int firstColumn, ref TFlxFormat format, bool numberColumn)
         {
             var cols = ds.Info.GetEndColumns();
             // Invisible end columns are removed back to front so that removal does not shift
@@ -962,7 +962,7 @@ namespace PrideRen
             }
         }
 
-        private void CreateXlsGroupedRows(ref XlsFile xls1, bool objIdEnabled, int firstColumn, ref int[] colWidths, ref TFlxFormat format, TorlafenDataSetColInfoArray cols, TorlafenDataSetRow dsRow, TorlafenDataSet ds, int iRow)
+        private void CreateXlsGroupedRows(ref XlsFile xls1, bool objIdEnabled, int firstColumn, ref int[] colWidths, ref TFlxFormat format, AlfaDataSetColInfoArray cols, AlfaDataSetRow dsRow, AlfaDataSet ds, int iRow)
         {
             // Rows nested deeper than level 7 are not written. Their children are skipped and an
             // error is recorded, which WriteXls throws after saving.
@@ -997,11 +997,11 @@ namespace PrideRen
             }
         }
 
-        private static Bitmap GetIcon(TorlafenModelSource aMs, TorlafenDataSetColSubType subType, string anIconName)
+        private static Bitmap GetIcon(AlfaModelSource aMs, AlfaDataSetColSubType subType, string anIconName)
         {
             // Only the first matching prefix is stripped, compared without regard to case, and
             // only at the start of the name.
-            var prefixes = new TorlafenStrArray("Icon:,Small:,Large:,Free:", ',');
+            var prefixes = new AlfaStrArray("Icon:,Small:,Large:,Free:", ',');
             for (var i = 0; i < prefixes.Count; i++)
             {
                 var pref = prefixes[i];
@@ -1032,7 +1032,7 @@ namespace PrideRen
                     ActivateLicense();
                     // SVG icons are rendered to a temporary file named after the icon. The file is
                     // then loaded as a bitmap.
-                    var filePath = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, icon.Name + @".bmp");
+                    var filePath = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, icon.Name + @".bmp");
                     using (var doc = new SVGDocument(new MemoryStream(icon.ImageBuffer, false), @"."))
                     {
                         var op = new ImageSaveOptions(ImageFormat.Gif);
@@ -1054,7 +1054,7 @@ namespace PrideRen
             return img;
         }
 
-        private void CreateXlsRowValues(ref XlsFile xls1, bool objIdEnabled, int firstColumn, ref int[] colWidths, ref TFlxFormat format, TorlafenDataSetColInfoArray cols, TorlafenDataSetRow dsRow, TorlafenDataSet ds, int iRow, bool subrow)
+        private void CreateXlsRowValues(ref XlsFile xls1, bool objIdEnabled, int firstColumn, ref int[] colWidths, ref TFlxFormat format, AlfaDataSetColInfoArray cols, AlfaDataSetRow dsRow, AlfaDataSet ds, int iRow, bool subrow)
         {
             var rowInfo = dsRow.RowInfo;
             var isSum = ds.IsSumRow(iRow);
@@ -1087,7 +1087,7 @@ namespace PrideRen
                 {
                     switch (value.Type)
                     {
-                        case TorlafenValueType.Date:
+                        case AlfaValueType.Date:
                             format = GetCellFormat(xls1, cellInfo, rowInfo, colInfo, iRow);
                             format.Format = !String.IsNullOrEmpty(colInfo?.ValueFormat) ? colInfo.ValueFormat : TFlxNumberFormat.RegionalDateString;
                             format.VAlignment = TVFlxAlignment.top;
@@ -1095,7 +1095,7 @@ namespace PrideRen
                             format.Locked = true;
                             xls1.SetCellValue(CurRow, firstColumn + j + 1, value.Datum, FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                             break;
-                        case TorlafenValueType.DateTime:
+                        case AlfaValueType.DateTime:
                             format = GetCellFormat(xls1, cellInfo, rowInfo, colInfo, iRow);
                             format.Format = !String.IsNullOrEmpty(colInfo?.ValueFormat) ? colInfo.ValueFormat : TFlxNumberFormat.RegionalDateTimeString;
                             format.VAlignment = TVFlxAlignment.top;
@@ -1103,7 +1103,7 @@ namespace PrideRen
                             format.Locked = true;
                             xls1.SetCellValue(CurRow, firstColumn + j + 1, value.Datum, FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                             break;
-                        case TorlafenValueType.Time:
+                        case AlfaValueType.Time:
                             format = GetCellFormat(xls1, cellInfo, rowInfo, colInfo, iRow);
                             // A time value without a column format gets "HH24:mm:SS".
                             format.Format = !String.IsNullOrEmpty(colInfo?.ValueFormat) ? colInfo.ValueFormat : "HH24:mm:SS";
@@ -1112,11 +1112,11 @@ namespace PrideRen
                             format.Locked = true;
                             xls1.SetCellValue(CurRow, firstColumn + j + 1, value.Datum, FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                             break;
-                        case TorlafenValueType.String:
-                        case TorlafenValueType.MultiLineText:
-                        case TorlafenValueType.Url:
-                        case TorlafenValueType.IndicatorUnDefined:
-                        case TorlafenValueType.RichText:
+                        case AlfaValueType.String:
+                        case AlfaValueType.MultiLineText:
+                        case AlfaValueType.Url:
+                        case AlfaValueType.IndicatorUnDefined:
+                        case AlfaValueType.RichText:
                             format = GetCellFormat(xls1, cellInfo, rowInfo, colInfo, iRow);
                             format.Format = "";
                             format.VAlignment = TVFlxAlignment.top;
@@ -1135,11 +1135,11 @@ namespace PrideRen
                             else if (cellInfo != null && cellInfo.Data != String.Empty)
                             {
                                 testStr = cellInfo.Data.Replace("\r\n", "\n");
-                                if (cellInfo.SubType == TorlafenDataSetColSubType.ListImage || cellInfo.SubType == TorlafenDataSetColSubType.GridImage)
+                                if (cellInfo.SubType == AlfaDataSetColSubType.ListImage || cellInfo.SubType == AlfaDataSetColSubType.GridImage)
                                 {
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStr);
                                 }
-                                else if (cellInfo.SubType == TorlafenDataSetColSubType.ListFont || cellInfo.SubType == TorlafenDataSetColSubType.GridFont || cellInfo.SubType == TorlafenDataSetColSubType.ListFontDecode || cellInfo.SubType == TorlafenDataSetColSubType.GridFontDecode || cellInfo.Tag is IndicatorType)
+                                else if (cellInfo.SubType == AlfaDataSetColSubType.ListFont || cellInfo.SubType == AlfaDataSetColSubType.GridFont || cellInfo.SubType == AlfaDataSetColSubType.ListFontDecode || cellInfo.SubType == AlfaDataSetColSubType.GridFontDecode || cellInfo.Tag is IndicatorType)
                                 {
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStr);
                                     format.HAlignment = THFlxAlignment.right;
@@ -1157,13 +1157,13 @@ namespace PrideRen
                                 }
                             }
                             // Value is actually hyperlink
-                            else if (Uri.IsWellFormedUriString(testStr, UriKind.Absolute) || value.Type == TorlafenValueType.Url)
+                            else if (Uri.IsWellFormedUriString(testStr, UriKind.Absolute) || value.Type == AlfaValueType.Url)
                             {
                                 var name = testStr;
                                 var uri = testStr;
-                                if (value.Type == TorlafenValueType.Url)
+                                if (value.Type == AlfaValueType.Url)
                                 {
-                                    var urlValue = (TorlafenUrlValue) value;
+                                    var urlValue = (AlfaUrlValue) value;
                                     name = urlValue.Datum.Name.Replace("\r\n", "\n");
                                     uri = urlValue.Datum.Link;
                                 }
@@ -1202,11 +1202,11 @@ namespace PrideRen
                                 xls1.SetCellFormat(CurRow, firstColumn + j + 1, FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                             }
                             break;
-                        case TorlafenValueType.Real:
+                        case AlfaValueType.Real:
                             format = GetCellFormat(xls1, cellInfo, rowInfo, colInfo, iRow);
                             format.Format = "#,##0.00";
                             format.VAlignment = TVFlxAlignment.top;
-                            var realVal = ((TorlafenRealValue)value).Datum;
+                            var realVal = ((AlfaRealValue)value).Datum;
                             // The real value goes through a two-decimal string, so it is rounded
                             // to two places. For example, 1234.567 becomes "1,234.57" and is
                             // written as 1234.57. Parsing uses the current culture.
@@ -1215,11 +1215,11 @@ namespace PrideRen
                             if (cellInfo != null && cellInfo.Data != string.Empty)
                             {
                                 var testStrR = cellInfo.Data.Replace("\r\n", "\n");
-                                if (cellInfo.SubType == TorlafenDataSetColSubType.ListImage || cellInfo.SubType == TorlafenDataSetColSubType.GridImage)
+                                if (cellInfo.SubType == AlfaDataSetColSubType.ListImage || cellInfo.SubType == AlfaDataSetColSubType.GridImage)
                                 {
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStrR);
                                 }
-                                else if (cellInfo.SubType == TorlafenDataSetColSubType.ListFont || cellInfo.SubType == TorlafenDataSetColSubType.GridFont || cellInfo.SubType == TorlafenDataSetColSubType.ListFontDecode || cellInfo.SubType == TorlafenDataSetColSubType.GridFontDecode)
+                                else if (cellInfo.SubType == AlfaDataSetColSubType.ListFont || cellInfo.SubType == AlfaDataSetColSubType.GridFont || cellInfo.SubType == AlfaDataSetColSubType.ListFontDecode || cellInfo.SubType == AlfaDataSetColSubType.GridFontDecode)
                                 {
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStrR);
                                     format.HAlignment = THFlxAlignment.right;
@@ -1241,18 +1241,18 @@ namespace PrideRen
                                 xls1.SetCellValue(CurRow, firstColumn + j + 1, val, FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                             }
                             break;
-                        case TorlafenValueType.Boolean:
+                        case AlfaValueType.Boolean:
                             format = GetCellFormat(xls1, cellInfo, rowInfo, colInfo, iRow);
                             format.Format = "";
                             format.HAlignment = THFlxAlignment.center;
                             if (cellInfo != null && cellInfo.Data != String.Empty)
                             {
                                 var testStrB = cellInfo.Data.Replace("\r\n", "\n");
-                                if (cellInfo.SubType == TorlafenDataSetColSubType.ListImage || cellInfo.SubType == TorlafenDataSetColSubType.GridImage)
+                                if (cellInfo.SubType == AlfaDataSetColSubType.ListImage || cellInfo.SubType == AlfaDataSetColSubType.GridImage)
                                 {
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStrB);
                                 }
-                                else if (cellInfo.SubType == TorlafenDataSetColSubType.ListFont || cellInfo.SubType == TorlafenDataSetColSubType.GridFont || cellInfo.SubType == TorlafenDataSetColSubType.ListFontDecode || cellInfo.SubType == TorlafenDataSetColSubType.GridFontDecode)
+                                else if (cellInfo.SubType == AlfaDataSetColSubType.ListFont || cellInfo.SubType == AlfaDataSetColSubType.GridFont || cellInfo.SubType == AlfaDataSetColSubType.ListFontDecode || cellInfo.SubType == AlfaDataSetColSubType.GridFontDecode)
                                 {
                                     format.HAlignment = THFlxAlignment.right;
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStrB);
@@ -1280,7 +1280,7 @@ namespace PrideRen
                                 xls1.SetCellValue(CurRow, firstColumn + j + 1, btestStrB, FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                             }
                             break;
-                        case TorlafenValueType.Reference:
+                        case AlfaValueType.Reference:
                             var strRef = "";
                             if (colInfo != null)
                             {
@@ -1290,7 +1290,7 @@ namespace PrideRen
                                     // The reference text comes first from the cell's range, then
                                     // from the column's range. When neither holds it, the raw
                                     // datum is written.
-                                    var row1 = cellInf.Range.Rows.IndexOf(((TorlafenRefValue) value).Datum);
+                                    var row1 = cellInf.Range.Rows.IndexOf(((AlfaRefValue) value).Datum);
                                     if (row1!=-1)
                                     {
                                         strRef = cellInf.Range.GetRefImage(row1, " ").Image;
@@ -1298,7 +1298,7 @@ namespace PrideRen
                                 }
                                 if (strRef == "" && (colInfo.Range!=null))
                                 {
-                                    var row1 = colInfo.Range.Rows.IndexOf(((TorlafenRefValue)value).Datum);
+                                    var row1 = colInfo.Range.Rows.IndexOf(((AlfaRefValue)value).Datum);
                                     if (row1 != -1)
                                     {
                                         strRef = colInfo.Range.GetRefImage(row1, " ").Image;
@@ -1321,7 +1321,7 @@ namespace PrideRen
                             format.Locked = true;
                             xls1.SetCellValue(CurRow, firstColumn + j + 1, strRef, FormatsHash.GetOrCreateFormatIndex(ref xls1, format));
                             break;
-                        case TorlafenValueType.Integer:
+                        case AlfaValueType.Integer:
                             format = GetCellFormat(xls1, cellInfo, rowInfo, colInfo, iRow);
                             format.Format = "";
                             format.VAlignment = TVFlxAlignment.top;
@@ -1342,11 +1342,11 @@ namespace PrideRen
                             if (cellInfo != null && cellInfo.Data != String.Empty)
                             {
                                 var testStrI = cellInfo.Data.Replace("\r\n", "\n");
-                                if (cellInfo.SubType == TorlafenDataSetColSubType.ListImage || cellInfo.SubType == TorlafenDataSetColSubType.GridImage)
+                                if (cellInfo.SubType == AlfaDataSetColSubType.ListImage || cellInfo.SubType == AlfaDataSetColSubType.GridImage)
                                 {
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStrI);
                                 }
-                                else if (cellInfo.SubType == TorlafenDataSetColSubType.ListFont || cellInfo.SubType == TorlafenDataSetColSubType.GridFont || cellInfo.SubType == TorlafenDataSetColSubType.ListFontDecode || cellInfo.SubType == TorlafenDataSetColSubType.GridFontDecode)
+                                else if (cellInfo.SubType == AlfaDataSetColSubType.ListFont || cellInfo.SubType == AlfaDataSetColSubType.GridFont || cellInfo.SubType == AlfaDataSetColSubType.ListFontDecode || cellInfo.SubType == AlfaDataSetColSubType.GridFontDecode)
                                 {
                                     format.HAlignment = THFlxAlignment.right;
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStrI);
@@ -1367,7 +1367,7 @@ namespace PrideRen
                                         var relatedRange = dsRow.Cells[colInfo.ColIndex].Range;
                                         if (relatedRange != null)
                                         {
-                                            var correspondingValueRow = relatedRange.FindRowByValue(0, new TorlafenStrValue((string)(cellValue)));
+                                            var correspondingValueRow = relatedRange.FindRowByValue(0, new AlfaStrValue((string)(cellValue)));
                                             if (correspondingValueRow != null)
                                             {
                                                 cellValue = correspondingValueRow.Values[1]?.Datum;
@@ -1412,12 +1412,12 @@ namespace PrideRen
                             defStr = defStr.Replace("\r\n", "\n");
                             if (cellInfo != null && cellInfo.Data != String.Empty)
                             {
-                                if (cellInfo.SubType == TorlafenDataSetColSubType.ListImage || cellInfo.SubType == TorlafenDataSetColSubType.GridImage)
+                                if (cellInfo.SubType == AlfaDataSetColSubType.ListImage || cellInfo.SubType == AlfaDataSetColSubType.GridImage)
                                 {
                                     var testStrD = cellInfo.Data.Replace("\r\n", "\n");
                                     InsertImageIntoCell(xls1, firstColumn, j, ref colWidths, cellInfo, testStrD);
                                 }
-                                else if (cellInfo.SubType == TorlafenDataSetColSubType.ListFont || cellInfo.SubType == TorlafenDataSetColSubType.GridFont || cellInfo.SubType == TorlafenDataSetColSubType.ListFontDecode || cellInfo.SubType == TorlafenDataSetColSubType.GridFontDecode)
+                                else if (cellInfo.SubType == AlfaDataSetColSubType.ListFont || cellInfo.SubType == AlfaDataSetColSubType.GridFont || cellInfo.SubType == AlfaDataSetColSubType.ListFontDecode || cellInfo.SubType == AlfaDataSetColSubType.GridFontDecode)
                                 {
                                     format.HAlignment = THFlxAlignment.right;
                                     if (defStr.Contains("\n"))
@@ -1536,7 +1536,7 @@ namespace PrideRen
             return stringValue;
         }
 
-        private void InsertImageIntoCell(XlsFile xls1, int firstColumn, int j, ref int[] colWidths, TorlafenDataSetCellInfo aCellInfo, string aImgString)
+        private void InsertImageIntoCell(XlsFile xls1, int firstColumn, int j, ref int[] colWidths, AlfaDataSetCellInfo aCellInfo, string aImgString)
         {
             Graphics refgfx = null;
             Image img = null;
@@ -1544,7 +1544,7 @@ namespace PrideRen
             try
             {
                 refgfx = Graphics.FromHwnd(IntPtr.Zero);
-                var sizedImg = (aCellInfo == null) ? GetIcon(_ms, TorlafenDataSetColSubType.ListImage, aImgString) : GetIcon(_ms, aCellInfo.SubType, aImgString);
+                var sizedImg = (aCellInfo == null) ? GetIcon(_ms, AlfaDataSetColSubType.ListImage, aImgString) : GetIcon(_ms, aCellInfo.SubType, aImgString);
                 if (sizedImg != null)
                 {
                     /**
@@ -1585,9 +1585,9 @@ namespace PrideRen
             }
         }
 
-        private static TorlafenDataSetCellInfo GetExtendedCellInfoEx(TorlafenDataSet ds, TorlafenDataSetColInfo aColInfo, TorlafenDataSetRow dsRow, int iRow, int iCol)
+        private static AlfaDataSetCellInfo GetExtendedCellInfoEx(AlfaDataSet ds, AlfaDataSetColInfo aColInfo, AlfaDataSetRow dsRow, int iRow, int iCol)
         {
-            var cellInfo = new TorlafenDataSetCellInfo();
+            var cellInfo = new AlfaDataSetCellInfo();
             // With iCol -1, the cell info stays a fresh default object and only row and scheme
             // fallbacks are applied.
             if (iCol != -1)
@@ -1597,7 +1597,7 @@ namespace PrideRen
                 cellInfo = dsRow.GetCellInfo(aColInfo.ColIndex);
                 if (cellInfo == null)
                 {
-                    cellInfo = new TorlafenDataSetCellInfo
+                    cellInfo = new AlfaDataSetCellInfo
                     {
                         ReadOnly = aColInfo.ReadOnly,
                         Range = aColInfo.Range,
@@ -1623,7 +1623,7 @@ namespace PrideRen
             }
             // Progress-bar cells return before any color fallback, so their colors stay exactly as
             // the cell or column set them.
-            if (cellInfo.SubType == TorlafenDataSetColSubType.ListProgressBar)
+            if (cellInfo.SubType == AlfaDataSetColSubType.ListProgressBar)
             {
                 return cellInfo;
             }
@@ -1655,7 +1655,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    cellInfo.FgColor = TorlafenGuiScheme.CurrentScheme.DSForeColor;
+                    cellInfo.FgColor = AlfaGuiScheme.CurrentScheme.DSForeColor;
                 }
             }
 
@@ -1666,15 +1666,15 @@ namespace PrideRen
                     if (aColInfo != null)
                         cellInfo.BgColor = aColInfo.BgColor;
                 }
-                else if (TorlafenGuiScheme.CurrentScheme.DSBackColor1 != TorlafenGuiScheme.CurrentScheme.DSBackAlterColor1)
+                else if (AlfaGuiScheme.CurrentScheme.DSBackColor1 != AlfaGuiScheme.CurrentScheme.DSBackAlterColor1)
                 {
-                    cellInfo.BgColor = TorlafenGuiScheme.CurrentScheme.DSBackAlterColor1;
+                    cellInfo.BgColor = AlfaGuiScheme.CurrentScheme.DSBackAlterColor1;
                     // For odd iRow the remainder is ±1, so the row gets DSBackColor1. Even rows
                     // keep DSBackAlterColor1. For example, iRow 3 gives -1 and uses DSBackColor1.
                     // Rows alternate only when the two scheme colors differ.
                     if (Math.IEEERemainder(iRow * 1.0, 2.0).CompareTo(0.0) != 0)
                     {
-                        cellInfo.BgColor = TorlafenGuiScheme.CurrentScheme.DSBackColor1;
+                        cellInfo.BgColor = AlfaGuiScheme.CurrentScheme.DSBackColor1;
                     }
                 }
             }
@@ -1722,7 +1722,7 @@ namespace PrideRen
             _xls.SetCellValue(CurRow, 1, aStr, FormatsHash.GetOrCreateFormatIndex(ref _xls, format));
         }
 
-        public static string GetDataSetHeader(TorlafenModelSource aMs)
+        public static string GetDataSetHeader(AlfaModelSource aMs)
         {
             var str = string.Empty;
             try
@@ -1736,7 +1736,7 @@ namespace PrideRen
                 else
                 {
                     str += "<style>\r\n";
-                    str += commonResources.GetResourceAsText(TorlafenRunTimeEnv.SolutionReportResourcePathCss);
+                    str += commonResources.GetResourceAsText(AlfaRunTimeEnv.SolutionReportResourcePathCss);
                     str += "\r\n</style>\r\n";
                 }
             }
@@ -1762,12 +1762,12 @@ namespace PrideRen
             return Convert.ToInt32(Math.Round(width) * 36);
         }
 
-        public void CreateColumnHeaders(XlsFile xlsFile, int level, TorlafenDataSetColInfoArray cols, int row, int col2, int aMinWidth)
+        public void CreateColumnHeaders(XlsFile xlsFile, int level, AlfaDataSetColInfoArray cols, int row, int col2, int aMinWidth)
         {
             CreateColumnHeaders(xlsFile, level, cols, row, col2, aMinWidth, false);
         }
 
-        public void CreateColumnHeaders(XlsFile xlsFile, int level, TorlafenDataSetColInfoArray cols, int row, int col2, int aMinWidth, bool objIdEnabled)
+        public void CreateColumnHeaders(XlsFile xlsFile, int level, AlfaDataSetColInfoArray cols, int row, int col2, int aMinWidth, bool objIdEnabled)
         {
             var lFirstColumn = 0;
             if (objIdEnabled)
@@ -1780,7 +1780,7 @@ namespace PrideRen
                 lFirstColumn++;
             }
 
-            var endColls = new TorlafenDataSetColInfoArray(10);
+            var endColls = new AlfaDataSetColInfoArray(10);
             for (var n = 0; n < cols.Count; n++)
             {
                 var colInfo = cols[n];
@@ -1903,7 +1903,7 @@ namespace PrideRen
             return size;
         }
 
-        public TFlxFormat GetCellFormat(XlsFile xlsFile, TorlafenDataSetCellInfo cellInfo, TorlafenDataSetRowInfo rowInfo, TorlafenDataSetColInfo colInfo, int iRow)
+        public TFlxFormat GetCellFormat(XlsFile xlsFile, AlfaDataSetCellInfo cellInfo, AlfaDataSetRowInfo rowInfo, AlfaDataSetColInfo colInfo, int iRow)
         {
             var format = (TFlxFormat)DefaultFormat.Clone();
             format.Font.Color = _transparentExcelColor;
@@ -1941,7 +1941,7 @@ namespace PrideRen
             return format;
         }
 
-        public List<string> CreateCsvFile(TorlafenDataSet dsIpDs, string sFileName)
+        public List<string> CreateCsvFile(AlfaDataSet dsIpDs, string sFileName)
         {
             var sb = new StringBuilder();
 
@@ -1962,7 +1962,7 @@ namespace PrideRen
             return lResHeaders;
         }
 
-        private TFlxFormat GetFormatFromCellInfo(TorlafenDataSetCellInfo cellInfo, TFlxFormat format)
+        private TFlxFormat GetFormatFromCellInfo(AlfaDataSetCellInfo cellInfo, TFlxFormat format)
         {
             if (cellInfo != null)
             {
@@ -2005,7 +2005,7 @@ namespace PrideRen
             return format;
         }
 
-        private TFlxFormat GetFormatFromRowInfo(TorlafenDataSetRowInfo rowInfo, TFlxFormat format)
+        private TFlxFormat GetFormatFromRowInfo(AlfaDataSetRowInfo rowInfo, TFlxFormat format)
         {
             if (rowInfo != null)
             {
@@ -2046,7 +2046,7 @@ namespace PrideRen
             return format;
         }
 
-        private TFlxFormat GetFormatFromCollInfo(TorlafenDataSetColInfo colInfo, TFlxFormat format)
+        private TFlxFormat GetFormatFromCollInfo(AlfaDataSetColInfo colInfo, TFlxFormat format)
         {
             if (colInfo != null)
             {
@@ -2087,7 +2087,7 @@ namespace PrideRen
             return format;
         }
 
-        private TFlxFormat GetHeaderCellFormat(TorlafenDataSetColInfo colInfo)
+        private TFlxFormat GetHeaderCellFormat(AlfaDataSetColInfo colInfo)
         {
             TFlxFormat xlsTypeFormat;
             TFlxFormat format;
@@ -2138,7 +2138,7 @@ namespace PrideRen
             {
                 // A header without a background color gets the scheme header color, and all four
                 // borders are thin in palette color 1.
-                xlsTypeFormat.FillPattern.FgColor = TExcelColor.FromArgb(TorlafenGuiScheme.CurrentScheme.DSHeaderBackColor1.ToArgb());
+                xlsTypeFormat.FillPattern.FgColor = TExcelColor.FromArgb(AlfaGuiScheme.CurrentScheme.DSHeaderBackColor1.ToArgb());
             }
             xlsTypeFormat.Borders.Bottom.Color = TExcelColor.FromIndex(1);
             xlsTypeFormat.Borders.Bottom.Style = TFlxBorderStyle.Thin;
@@ -2151,7 +2151,7 @@ namespace PrideRen
             return xlsTypeFormat;
         }
 
-        private TFlxFormat GetHeaderCellColSpanFormat(TorlafenDataSetColInfo colInfo)
+        private TFlxFormat GetHeaderCellColSpanFormat(AlfaDataSetColInfo colInfo)
         {
             TFlxFormat formatCol;
             TFlxFormat format;
@@ -2172,7 +2172,7 @@ namespace PrideRen
             formatCol.Font.Color = TExcelColor.FromIndex(1);
             if (formatCol.FillPattern.FgColor == _transparentExcelColor)
             {
-                formatCol.FillPattern.FgColor = TExcelColor.FromArgb(TorlafenGuiScheme.CurrentScheme.DSHeaderBackColor1.ToArgb());
+                formatCol.FillPattern.FgColor = TExcelColor.FromArgb(AlfaGuiScheme.CurrentScheme.DSHeaderBackColor1.ToArgb());
             }
             formatCol.Borders.Bottom.Color = TExcelColor.FromIndex(1);
             formatCol.Borders.Bottom.Style = TFlxBorderStyle.Thin;

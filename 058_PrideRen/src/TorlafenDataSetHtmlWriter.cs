@@ -6,7 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Drawing;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 
@@ -14,7 +14,7 @@ using QuanoLix;
 namespace PrideRen
 {
 	//--------------------------------------------------------------------------
-	public class TorlafenDataSetHtmlWriter
+	public class AlfaDataSetHtmlWriter
 	{
 		//--------------------------------------
 		public string Caption {get {return caption;} set{caption = value;}}
@@ -26,24 +26,24 @@ namespace PrideRen
 		/// Collects every icon URL written into cells, without duplicates, so callers can copy or
 		/// resolve the images. It is cleared at the start of each file export.
 		/// </summary>
-		TorlafenStrArray iconUrls = new QuanoLix.TorlafenStrArray();
+		AlfaStrArray iconUrls = new QuanoLix.AlfaStrArray();
 		string imagesPath = "";
 		string caption = "";
 		string subCaption = "";
 
-		private TorlafenModelSource ms;
+		private AlfaModelSource ms;
 		private PORenderSettings renderSettings;
 
 		//--------------------------------------
-		public TorlafenDataSetHtmlWriter(TorlafenModelSource aMS, PORenderSettings aRenderSettings) 
+		public AlfaDataSetHtmlWriter(AlfaModelSource aMS, PORenderSettings aRenderSettings) 
 		{
 			ms = aMS;
 			renderSettings = aRenderSettings;
-			imagesPath = TorlafenRunTimeEnv.SmallIconsPath;
+			imagesPath = AlfaRunTimeEnv.SmallIconsPath;
 		}
 
 		//--------------------------------------
-		public TorlafenStrArray IconUrls {get {return iconUrls;}}
+		public AlfaStrArray IconUrls {get {return iconUrls;}}
 
 		//--------------------------------------
 		public string ImagesPath {get {return imagesPath;} set {imagesPath = value.Replace("\\","/");}}
@@ -59,7 +59,7 @@ namespace PrideRen
 			wr = new StreamWriter(fi.Create(), Encoding.UTF8);
 			// For any other export type only the bare stream is returned, and the caller writes
 			// just the table fragment.
-			if(renderSettings.ExportType == TorlafenExportType.Html)
+			if(renderSettings.ExportType == AlfaExportType.Html)
 			{
 				wr.WriteLine("<html>");
 				wr.WriteLine("<head>");
@@ -68,7 +68,7 @@ namespace PrideRen
 				wr.WriteLine("</head>");
 				wr.WriteLine("");
 				wr.WriteLine("<body leftmargin=\"0\" topmargin=\"0\" rightmargin=\"0\" bottommargin=\"0\">");
-				QuanoLix.TorlafenXmlObject xmlObj = ms.ViewManager.GetXmlObjectDef("HtmlExportHeader");
+				QuanoLix.AlfaXmlObject xmlObj = ms.ViewManager.GetXmlObjectDef("HtmlExportHeader");
 				if(xmlObj != null && xmlObj.XmlDef != "" )
 				{
 					wr.WriteLine(xmlObj.XmlDef);
@@ -80,11 +80,11 @@ namespace PrideRen
 		//--------------------------------------
 		public void EndDocument(TextWriter wr)
 		{
-			if(renderSettings.ExportType == TorlafenExportType.Html)
+			if(renderSettings.ExportType == AlfaExportType.Html)
 			{
 				if(ms != null )
 				{
-					QuanoLix.TorlafenXmlObject xmlObj = ms.ViewManager.GetXmlObjectDef("HtmlExportFooter");
+					QuanoLix.AlfaXmlObject xmlObj = ms.ViewManager.GetXmlObjectDef("HtmlExportFooter");
 					if(xmlObj != null && xmlObj.XmlDef != "" )
 					{
 						wr.WriteLine(xmlObj.XmlDef);
@@ -96,7 +96,7 @@ namespace PrideRen
 		}
 
 		//--------------------------------------
-		public string GetHtml(TorlafenDataSet ds)
+		public string GetHtml(AlfaDataSet ds)
 		{
 			// This local shadows the model source field, so the field is out of reach inside this
 			// method.
@@ -123,7 +123,7 @@ namespace PrideRen
 		}
 
 		//--------------------------------------
-		public string GetHtmlWithSummary(TorlafenDataSet ds, string aSummaryStyle, string aSummary)
+		public string GetHtmlWithSummary(AlfaDataSet ds, string aSummaryStyle, string aSummary)
 		{
 			MemoryStream ms = null;
 			try
@@ -146,20 +146,20 @@ namespace PrideRen
 		}
 
 		//--------------------------------------
-		public void WriteHtml(string aFileName, TorlafenDataSet aDataSet)
+		public void WriteHtml(string aFileName, AlfaDataSet aDataSet)
 		{
 			WriteHtml(aFileName, aDataSet, null);
 		}
 
 		//--------------------------------------
-		public void WriteHtml(string aFileName, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend)
+		public void WriteHtml(string aFileName, AlfaDataSet aDataSet, AlfaPOLegend aLegend)
 		{
 			WriteHtml(aFileName, aDataSet, aLegend, null);
 		}
 
 
 		//--------------------------------------
-		public void WriteHtml(string aFileName, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend, TorlafenViewSummary aViewSummary)
+		public void WriteHtml(string aFileName, AlfaDataSet aDataSet, AlfaPOLegend aLegend, AlfaViewSummary aViewSummary)
 		{
 			// The icon list is cleared before every file export, so it only reflects this file.
 			iconUrls.Clear();
@@ -193,15 +193,15 @@ namespace PrideRen
 		}
 		
 		//--------------------------------------
-		public void WriteHtml(TextWriter wr, TorlafenDataSet aDataSet)
+		public void WriteHtml(TextWriter wr, AlfaDataSet aDataSet)
 		{
 			WriteHtml(wr, aDataSet, null);
 		}
 
 		//--------------------------------------
-		public void WriteHtml(TextWriter wr, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend)
+		public void WriteHtml(TextWriter wr, AlfaDataSet aDataSet, AlfaPOLegend aLegend)
 		{
-			if(renderSettings.ExportType == TorlafenExportType.Html)
+			if(renderSettings.ExportType == AlfaExportType.Html)
 			{
 				wr.WriteLine("<html>");
 				wr.WriteLine("<head>");
@@ -217,7 +217,7 @@ namespace PrideRen
 				wr.WriteLine("<body leftmargin=\"0\" topmargin=\"0\" rightmargin=\"0\" bottommargin=\"0\" style=\"overflow:auto;\">");
 				if( ms != null )
 				{
-					QuanoLix.TorlafenXmlObject xmlObj = ms.ViewManager.GetXmlObjectDef("HtmlExportHeader");
+					QuanoLix.AlfaXmlObject xmlObj = ms.ViewManager.GetXmlObjectDef("HtmlExportHeader");
 					if(xmlObj != null && xmlObj.XmlDef != "" )
 					{
 						wr.WriteLine(xmlObj.XmlDef);
@@ -244,9 +244,9 @@ namespace PrideRen
 		}
 
 		//--------------------------------------
-		public void WriteHtmlWithSummary(TextWriter wr, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend, string aSummaryStyle, string aSummary)
+		public void WriteHtmlWithSummary(TextWriter wr, AlfaDataSet aDataSet, AlfaPOLegend aLegend, string aSummaryStyle, string aSummary)
 		{
-			if(renderSettings.ExportType == TorlafenExportType.Html)
+			if(renderSettings.ExportType == AlfaExportType.Html)
 			{
 				wr.WriteLine("<html>");
 				wr.WriteLine("<head>");
@@ -260,7 +260,7 @@ namespace PrideRen
 				wr.WriteLine("</head>");
 				wr.WriteLine("");
 				wr.WriteLine("<body leftmargin=\"0\" topmargin=\"0\" rightmargin=\"0\" bottommargin=\"0\">");
-				QuanoLix.TorlafenXmlObject xmlObj = ms.ViewManager.GetXmlObjectDef("HtmlExportHeader");
+				QuanoLix.AlfaXmlObject xmlObj = ms.ViewManager.GetXmlObjectDef("HtmlExportHeader");
 				if(xmlObj != null && xmlObj.XmlDef != "" )
 				{
 					wr.WriteLine(xmlObj.XmlDef);
@@ -273,13 +273,13 @@ namespace PrideRen
 		}
 
 		//--------------------------------------
-		public void WriteTable(TextWriter wr, TorlafenDataSet ds)
+		public void WriteTable(TextWriter wr, AlfaDataSet ds)
 		{
 			WriteTable(wr, ds, null);
 		}
 
 		//--------------------------------------
-		public void WriteTable(TextWriter wr, TorlafenDataSet ds, TorlafenPOLegend legend)
+		public void WriteTable(TextWriter wr, AlfaDataSet ds, AlfaPOLegend legend)
 		{
 			// Nothing is written when there are no columns or no end columns, not even the legend
 			// wrapper.
@@ -306,21 +306,21 @@ namespace PrideRen
 			}
 			
 			// Create lowest level columns.
-			TorlafenDataSetColInfoArray bottomCols = null;
+			AlfaDataSetColInfoArray bottomCols = null;
 			string maxHeight = "";
 			if(ds.Info != null)
 			{
 				// Determine the bottom columns.
-				bottomCols = new TorlafenDataSetColInfoArray();
+				bottomCols = new AlfaDataSetColInfoArray();
 				// Only visible columns that map to a real value index (ColIndex >= 0) produce body
 				// cells. This list decides the body column count and order.
 				bottomCols.AddRange(ds.Info.GetEndColumns()
-					.Cast<TorlafenDataSetColInfo>()
+					.Cast<AlfaDataSetColInfo>()
 					.Where(ci => ci.IsVisible && ci.ColIndex >= 0 )
 					.ToArray());
 				for(int i = 0; i < bottomCols.Count; i++)
 				{
-					TorlafenDataSetColInfo ci = (TorlafenDataSetColInfo)bottomCols[i];
+					AlfaDataSetColInfo ci = (AlfaDataSetColInfo)bottomCols[i];
 					// One vertical caption is enough to switch the whole table to a fixed layout.
 					if(ci.CaptionOrientation == TextOrientation.Vertical 
 						|| ci.CaptionOrientation == TextOrientation.VerticalBottomToTop)
@@ -332,10 +332,10 @@ namespace PrideRen
 			}
 
 			wr.WriteLine("<table cellpadding=\"4\" cellspacing=\"0\" id=\"_content0\" rules=\"cols\" class=\"DS_Table\"" + maxHeight +">");
-			TorlafenDataSetColInfo ci1 = null;
+			AlfaDataSetColInfo ci1 = null;
 
 			// Write Column header
-			TorlafenDataSetInfo dsInfo = ds.Info;
+			AlfaDataSetInfo dsInfo = ds.Info;
 
 			bool bShowNumbering = true;
 			if(dsInfo != null)
@@ -376,7 +376,7 @@ namespace PrideRen
 			else
 			{
 				// Create a header string array equal to the number of levels.
-				TorlafenStrArray headerRows = new QuanoLix.TorlafenStrArray(rows);
+				AlfaStrArray headerRows = new QuanoLix.AlfaStrArray(rows);
 				for(int i = 0; i < rows; i++)
 				{
 					string headerRow = "<tr>";
@@ -411,7 +411,7 @@ namespace PrideRen
 			{
 				colCount = bottomCols.Count;
 			}
-			TorlafenDataSetRowArray bottomRows = new TorlafenDataSetRowArray();
+			AlfaDataSetRowArray bottomRows = new AlfaDataSetRowArray();
 			if(!ds.IsTree)
 			{
 				bottomRows = ds.Rows;
@@ -430,7 +430,7 @@ namespace PrideRen
 			}
 			for(int i = 0; i < bottomRows.Count; i++)
 			{
-				TorlafenDataSetRow row = (TorlafenDataSetRow)bottomRows[i];
+				AlfaDataSetRow row = (AlfaDataSetRow)bottomRows[i];
 				// The sum row check uses the index in the flattened list, not the row's position
 				// in the tree.
 				bool isSumRow = ds.IsSumRow(i);
@@ -453,20 +453,20 @@ namespace PrideRen
 				// write the cells of the row.
 				for(int k = 0 ; k < colCount; k++, alf += cell + "</td>")
 				{
-					TorlafenValue value = null;
+					AlfaValue value = null;
 					// Check if a bottom column exists.
 					var alignment = HorizontalAlignment.Left;
 					Font font = null;
 					// This cell info is indexed by the flat row and column; it is replaced when
 					// bottom column info exists.
-					TorlafenDataSetCellInfo cellInfo = ds.GetCellInfo(i, k);
+					AlfaDataSetCellInfo cellInfo = ds.GetCellInfo(i, k);
 					if(bottomCols != null)
 					{
 						// we need to translate the cell info.
-						ci1 = (TorlafenDataSetColInfo)bottomCols[k];
+						ci1 = (AlfaDataSetColInfo)bottomCols[k];
 						if(ds.Info != null)
 						{
-							cellInfo = TorlafenPresentationDataSet.GetWebCellInfo(ds.Info, row, ci1);
+							cellInfo = AlfaPresentationDataSet.GetWebCellInfo(ds.Info, row, ci1);
 						}
 						if(ci1.TextFont != null )
 						{
@@ -474,19 +474,19 @@ namespace PrideRen
 						}
 						// The value is read through ColIndex, so the order of the visible columns
 						// can differ from the order of the stored values.
-						value = (TorlafenValue)row.Values[ci1.ColIndex];
+						value = (AlfaValue)row.Values[ci1.ColIndex];
 						alignment = ci1.Alignment;
 					}
 					else
 					{
-						value = (TorlafenValue)row.Values[k];
+						value = (AlfaValue)row.Values[k];
 					}
 					string valueStr = value.ToString();
 
 					// For reference values we need to getheir image.
 					if(ci1 != null )
 					{
-						if(value.Defined() && value.Type == TorlafenValueType.Reference)
+						if(value.Defined() && value.Type == AlfaValueType.Reference)
 						{
 							valueStr = "";
 
@@ -494,7 +494,7 @@ namespace PrideRen
 							// range, then from the column's range, and finally as plain text.
 							if(cellInfo != null && cellInfo.Range != null )
 							{
-								int index = cellInfo.Range.Rows.IndexOf(((TorlafenRefValue)value).Datum);
+								int index = cellInfo.Range.Rows.IndexOf(((AlfaRefValue)value).Datum);
 								if(index != -1)
 								{
 									valueStr = cellInfo.Range.GetRefImage(index, " ").Image;
@@ -504,7 +504,7 @@ namespace PrideRen
 							{
 								if(ci1.Range != null )
 								{
-									int index = ci1.Range.Rows.IndexOf(((TorlafenRefValue)value).Datum);
+									int index = ci1.Range.Rows.IndexOf(((AlfaRefValue)value).Datum);
 									if(index != -1)
 									{
 										valueStr = ci1.Range.GetRefImage(index, " ").Image;
@@ -523,9 +523,9 @@ namespace PrideRen
 
 					if(cellInfo != null )
 					{
-						if(cellInfo.SubType == TorlafenDataSetColSubType.Hint
-							|| cellInfo.SubType == TorlafenDataSetColSubType.Inline
-							|| cellInfo.SubType == TorlafenDataSetColSubType.Right
+						if(cellInfo.SubType == AlfaDataSetColSubType.Hint
+							|| cellInfo.SubType == AlfaDataSetColSubType.Inline
+							|| cellInfo.SubType == AlfaDataSetColSubType.Right
 							)
 						{
 							// The icon is looked up from the text before any Real, translation or
@@ -534,11 +534,11 @@ namespace PrideRen
 						}
 					}
 
-					if(value.Defined() && value.Type == TorlafenValueType.Real)
+					if(value.Defined() && value.Type == AlfaValueType.Real)
 					{
 						// Real values always use two decimals with group separators, e.g. 1234.5
 						// becomes "1,234.50" in a culture that uses those separators.
-						valueStr = ((TorlafenRealValue)value).Datum.ToString("N2");
+						valueStr = ((AlfaRealValue)value).Datum.ToString("N2");
 						alignment = HorizontalAlignment.Right;
 					}
 					
@@ -550,12 +550,12 @@ namespace PrideRen
 
 					// A Boolean shows "x" only when it is defined and true; undefined and false
 					// both give an empty cell.
-					if(value.Type == TorlafenValueType.Boolean)
+					if(value.Type == AlfaValueType.Boolean)
 					{
 						bool bVal = false;
 						if(value.Defined())
 						{
-							bVal = ((TorlafenBoolValue)value).Datum; ;
+							bVal = ((AlfaBoolValue)value).Datum; ;
 						}
 						if(bVal)
 						{
@@ -631,8 +631,8 @@ namespace PrideRen
 					{
 						style += GetColorAttributes(cellInfo);
 					}
-					if(value.Type == TorlafenValueType.Double || value.Type == TorlafenValueType.Float 
-						|| value.Type == TorlafenValueType.Xml)
+					if(value.Type == AlfaValueType.Double || value.Type == AlfaValueType.Float 
+						|| value.Type == AlfaValueType.Xml)
 					{
 						// This is a spreadsheet-specific style so these values are not reformatted
 						// when the HTML is opened in a spreadsheet.
@@ -660,7 +660,7 @@ namespace PrideRen
 						{
 							switch (cellInfo.SubType)
 							{
-								case TorlafenDataSetColSubType.Hint:
+								case AlfaDataSetColSubType.Hint:
 									// Icon subtypes without a resolved icon write nothing, not
 									// even the text.
 									if(iconName == "")
@@ -670,7 +670,7 @@ namespace PrideRen
 									cell = cell + "<img border=0 src='" + iconName + "'/>";
 									iconUrls.Adjoin(iconName);
 									continue;
-								case TorlafenDataSetColSubType.Inline:
+								case AlfaDataSetColSubType.Inline:
 									if(iconName == "")
 									{
 										continue;
@@ -678,7 +678,7 @@ namespace PrideRen
 									cell = cell + "<img border=0 src='" + iconName + "'/>" + WebUtility.HtmlEncode(valueStr);
 									iconUrls.Adjoin(iconName);
 									continue;
-								case TorlafenDataSetColSubType.Right:
+								case AlfaDataSetColSubType.Right:
 									if(iconName == "")
 									{
 										continue;
@@ -686,10 +686,10 @@ namespace PrideRen
 									cell = cell + WebUtility.HtmlEncode(valueStr) + "<img border=0 src='" + iconName + "'/>";
 									iconUrls.Adjoin(iconName);
 									continue;
-								case TorlafenDataSetColSubType.Link:
+								case AlfaDataSetColSubType.Link:
 									// A link value has the form "text|url". Any other number of
 									// parts is written as plain encoded text.
-									TorlafenStrArray linkParts = new TorlafenStrArray(valueStr, '|');
+									AlfaStrArray linkParts = new AlfaStrArray(valueStr, '|');
 									if(linkParts.Count == 2)
 									{
 										// A javascript: or vbscript: URL is shown as plain text
@@ -705,7 +705,7 @@ namespace PrideRen
 									cell += WebUtility.HtmlEncode(valueStr);
 									continue;
 								default:
-									TorlafenStrArray cellStrs = new QuanoLix.TorlafenStrArray(valueStr, '\n');
+									AlfaStrArray cellStrs = new QuanoLix.AlfaStrArray(valueStr, '\n');
 													
 									for(int r = 0; r < cellStrs.Count; r++)
 									{
@@ -719,7 +719,7 @@ namespace PrideRen
 							}
 						}
 						// Take the default case.
-						TorlafenStrArray cellStrs1 = new QuanoLix.TorlafenStrArray(valueStr, '\n');
+						AlfaStrArray cellStrs1 = new QuanoLix.AlfaStrArray(valueStr, '\n');
 						
 						for(int r = 0; r < cellStrs1.Count; r++)
 						{
@@ -766,21 +766,21 @@ namespace PrideRen
 		}
 
 		//--------------------------------------
-		private string GetIconName(TorlafenDataSet ds, TorlafenDataSetCellInfo aCellInfo, string aStr)
+		private string GetIconName(AlfaDataSet ds, AlfaDataSetCellInfo aCellInfo, string aStr)
 		{
-			(bool bshowIcon, string picPath) = TorlafenDataSet.GetIconName(ds.ModelSource, aCellInfo, aStr);
+			(bool bshowIcon, string picPath) = AlfaDataSet.GetIconName(ds.ModelSource, aCellInfo, aStr);
 			return picPath;
 		}
 		
 		//--------------------------------------
-		static public string GetDataSetHeader(TorlafenModelSource aMS)
+		static public string GetDataSetHeader(AlfaModelSource aMS)
 		{
 			string str = "";
 			try
 			{
 				QuanoLixResources resources = new QuanoLixResources();
 				// A configured CSS object replaces the built-in stylesheet completely.
-				QuanoLix.TorlafenXmlObject xmlObj = aMS.ViewManager.GetXmlObjectDef("DataSetExportCss");
+				QuanoLix.AlfaXmlObject xmlObj = aMS.ViewManager.GetXmlObjectDef("DataSetExportCss");
 				if(xmlObj != null && xmlObj.XmlDef != "" )
 				{
 					str += xmlObj.XmlDef;
@@ -788,7 +788,7 @@ namespace PrideRen
 				else
 				{
 					str += "<style>\r\n";
-					str += resources.GetResourceAsText(TorlafenRunTimeEnv.SolutionReportResourcePathCss);
+					str += resources.GetResourceAsText(AlfaRunTimeEnv.SolutionReportResourcePathCss);
 					str += "\r\n</style>\r\n";
 				}
 			}
@@ -822,7 +822,7 @@ namespace PrideRen
 		}
 
 		//--------------------------------------
-		private string GetRowFontAttributes(Font aFont, TorlafenDataSetRowInfo aRowInfo)
+		private string GetRowFontAttributes(Font aFont, AlfaDataSetRowInfo aRowInfo)
 		{
 			// The row font takes precedence over the column font.
 			if(aRowInfo.Font != null)
@@ -840,7 +840,7 @@ namespace PrideRen
 		}
 
 		//--------------------------------------
-		private string GetColorAttributes(TorlafenDataSetRowInfo aRowInfo)
+		private string GetColorAttributes(AlfaDataSetRowInfo aRowInfo)
 		{
 			string str = "";
 
@@ -857,7 +857,7 @@ namespace PrideRen
 		}
 		
 		//--------------------------------------
-		private string GetColorAttributes(TorlafenDataSetCellInfo aCellInfo)
+		private string GetColorAttributes(AlfaDataSetCellInfo aCellInfo)
 		{
 			string str = "";
 
@@ -874,7 +874,7 @@ namespace PrideRen
 
 		//--------------------------------------
 		private string CreateHeaderCell(string aCaption, string anAttr, string aStyleClass, 
-			Font captionFont, HorizontalAlignment alignment, TorlafenDataSetColInfo aColInfo)
+			Font captionFont, HorizontalAlignment alignment, AlfaDataSetColInfo aColInfo)
 		{
 			string str = "<td class='" + aStyleClass + "' ";
 			
@@ -953,7 +953,7 @@ namespace PrideRen
 		}
 
 		//--------------------------------------
-		private void CreateColumnHeaders(TorlafenStrArray hRows, int level, TorlafenDataSetColInfoArray cols, bool bRight)
+		private void CreateColumnHeaders(AlfaStrArray hRows, int level, AlfaDataSetColInfoArray cols, bool bRight)
 		{
 			string str = hRows[level];
 
@@ -961,18 +961,18 @@ namespace PrideRen
 			// 3 levels a leaf at level 0 gets rowspan=3.
 			int remainingLevels = hRows.Count -level;
 
-			TorlafenDataSetColInfoArray bottomCols = new TorlafenDataSetColInfoArray(10);
+			AlfaDataSetColInfoArray bottomCols = new AlfaDataSetColInfoArray(10);
 
 			for(int icol = 0; icol < cols.Count; icol++)
 			{
-				TorlafenDataSetColInfo ci = (TorlafenDataSetColInfo)cols[icol];
+				AlfaDataSetColInfo ci = (AlfaDataSetColInfo)cols[icol];
 				if(ci.IsVisible && ci.ColIndex >=0)
 				{
 					bottomCols.Clear();
 					ci.GetEndColumns(bottomCols);
 					for(int i = bottomCols.Count -1; i >=0 ; i--)
 					{
-						if(!((TorlafenDataSetColInfo)(bottomCols[i])).IsVisible || ((TorlafenDataSetColInfo)(bottomCols[i])).ColIndex < 0)
+						if(!((AlfaDataSetColInfo)(bottomCols[i])).IsVisible || ((AlfaDataSetColInfo)(bottomCols[i])).ColIndex < 0)
 						{
 							bottomCols.RemoveAt(i);
 						}

@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Specifies data table render mode
 	/// </summary>
-	public enum TorlafenDataSetRenderMode
+	public enum AlfaDataSetRenderMode
 	{
 		/// <summary>
 		/// Render the table as a grid

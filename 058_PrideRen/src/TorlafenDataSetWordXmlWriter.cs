@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System;
 using System.IO;
@@ -12,43 +12,43 @@ namespace PrideRen
 	/**
 	 * Skriver ut ett dataset i WordXml format
 	 */
-	public class TorlafenDataSetWordXmlWriter : TorlafenWordXmlWriter
+	public class AlfaDataSetWordXmlWriter : AlfaWordXmlWriter
     {
 		#region Variabler
 		private PORenderSettings renderSettings = null;
-		private TorlafenStrArray tableIcons = new TorlafenStrArray();
+		private AlfaStrArray tableIcons = new AlfaStrArray();
 		#endregion
 
 		#region Konstruktorer
 		/**
          * Konstruerar objektet
          */
-		public TorlafenDataSetWordXmlWriter(TorlafenModelSource aMS) : base(aMS)
+		public AlfaDataSetWordXmlWriter(AlfaModelSource aMS) : base(aMS)
 		{
 		}
 
-		public TorlafenDataSetWordXmlWriter(TorlafenModelSource aMS, TorlafenWordXmlStyle aStyle) : base(aMS, aStyle)
+		public AlfaDataSetWordXmlWriter(AlfaModelSource aMS, AlfaWordXmlStyle aStyle) : base(aMS, aStyle)
 		{
 		}
-		public TorlafenDataSetWordXmlWriter(TorlafenModelSource aMS, PORenderSettings aRenderSettings) : base(aMS)
+		public AlfaDataSetWordXmlWriter(AlfaModelSource aMS, PORenderSettings aRenderSettings) : base(aMS)
 		{
 			renderSettings = aRenderSettings;
 		}
 		#endregion
 
-		protected override void WriteDocument(TorlafenXmlWriter wr, object aDataSet)
+		protected override void WriteDocument(AlfaXmlWriter wr, object aDataSet)
 		{
 			try
 			{
 				// Any object that is not a TorlafenDataSet ends here without writing anything.
-				TorlafenDataSet ds = (TorlafenDataSet)aDataSet;
+				AlfaDataSet ds = (AlfaDataSet)aDataSet;
 				WriteDocument(wr, ds);
 			}
 			catch { }
 		}
 		#region Skriv Xml
 		
-		public void WriteXml(TorlafenXmlWriter wr, TorlafenDataSet aDataSet, TorlafenPOLegend aLegend)
+		public void WriteXml(AlfaXmlWriter wr, AlfaDataSet aDataSet, AlfaPOLegend aLegend)
 		{
 			// Skriv dataset
 			WriteTable(wr, aDataSet);
@@ -61,7 +61,7 @@ namespace PrideRen
 		/**
 		 * Skriver ut dokumentet
 		 */
-		public void WriteDocument(TorlafenXmlWriter wr, TorlafenDataSet ds)
+		public void WriteDocument(AlfaXmlWriter wr, AlfaDataSet ds)
 		{
 			// The header and styles have to come before the root and the table, because the table
 			// refers to the style by name.
@@ -76,7 +76,7 @@ namespace PrideRen
 		/**
 		 * Skriver ut dataset tabellen
 		 */
-		public void WriteTable(TorlafenXmlWriter wr, TorlafenDataSet ds)
+		public void WriteTable(AlfaXmlWriter wr, AlfaDataSet ds)
 		{
 			wr.WriteStartElement("w:tbl");
 
@@ -102,8 +102,8 @@ namespace PrideRen
 			wr.WriteEndElement();
 
 			// Spara kolumnerna och kolumnindex
-			TorlafenStrArray columns = new TorlafenStrArray(ds.Columns);
-			TorlafenIntArray colInds = new TorlafenIntArray();
+			AlfaStrArray columns = new AlfaStrArray(ds.Columns);
+			AlfaIntArray colInds = new AlfaIntArray();
 			
 			// Om datasetet har utökade rubriker så används dessa
 			if (ds.Info != null)
@@ -111,10 +111,10 @@ namespace PrideRen
 				columns.Clear();
 
 				// Ta reda på alla kolumnindex som finns
-				TorlafenDataSetColInfoArray acols = ds.Info.GetEndColumns();
+				AlfaDataSetColInfoArray acols = ds.Info.GetEndColumns();
 				for (var i = 0; i < acols.Count; i++)
 				{
-					TorlafenDataSetColInfo acolInfo = acols[i];
+					AlfaDataSetColInfo acolInfo = acols[i];
 					columns.Add(acolInfo.ShowName);
 					colInds.Add(acolInfo.ColIndex);
 				}
@@ -124,7 +124,7 @@ namespace PrideRen
 				// no column has sub-columns.
 				while (true)
 				{
-					TorlafenDataSetColInfoArray aCols2 = new TorlafenDataSetColInfoArray();
+					AlfaDataSetColInfoArray aCols2 = new AlfaDataSetColInfoArray();
 
 					// Hämta alla kolumner på den här nivån
 					for (var i = 0; i < ds.Info.Columns.Count; i++)
@@ -150,7 +150,7 @@ namespace PrideRen
 
 
 					// Skriv kolumnnamnen
-					foreach (TorlafenDataSetColInfo info in aCols2)
+					foreach (AlfaDataSetColInfo info in aCols2)
 					{
 						WriteHeaderCol(wr, info);
 					}
@@ -171,7 +171,7 @@ namespace PrideRen
 					// the index comes from the column's name.
 					int colInd = ds.Columns.IndexOf(col);
 					colInds.Add(colInd);
-					TorlafenStrValue val = new TorlafenStrValue(col);
+					AlfaStrValue val = new AlfaStrValue(col);
 					// The heading cells are written as row 0, so row and cell styling of the first
 					// data row also applies to them.
 					WriteCell(wr, val, ds, i, 0);
@@ -199,7 +199,7 @@ namespace PrideRen
 		/**
 		 * Skriver ut en rad
 		 */
-		void WriteRow(TorlafenXmlWriter wr, TorlafenDataSet ds, TorlafenIntArray indexes, int rwInd)
+		void WriteRow(AlfaXmlWriter wr, AlfaDataSet ds, AlfaIntArray indexes, int rwInd)
 		{
 			wr.WriteStartElement("w:tr");
 
@@ -221,7 +221,7 @@ namespace PrideRen
 			}
 
 			// Hämta dataset raden
-			TorlafenDataSetRow row = ds[rwInd];
+			AlfaDataSetRow row = ds[rwInd];
 
 			// Skriv ut radrubriken om den skall visas
 			if (ds.Info != null && ds.Info.ShowRowNumbers)
@@ -242,7 +242,7 @@ namespace PrideRen
 		/**
 		 *  Radrubrik
 		 */
-		void WriteRowHeaderCell(TorlafenXmlWriter wr, TorlafenDataSet ds, int rwInd)
+		void WriteRowHeaderCell(AlfaXmlWriter wr, AlfaDataSet ds, int rwInd)
 		{
 			// Skriv cellen
 			wr.WriteStartElement("w:tc");
@@ -283,9 +283,9 @@ namespace PrideRen
 		/**
 		 *  Kolumnrubrik
 		 */
-		void WriteHeaderCol(TorlafenXmlWriter wr, TorlafenDataSetColInfo acolInfo)
+		void WriteHeaderCol(AlfaXmlWriter wr, AlfaDataSetColInfo acolInfo)
 		{
-			TorlafenDataSetColInfoArray aCols1 = new TorlafenDataSetColInfoArray();
+			AlfaDataSetColInfoArray aCols1 = new AlfaDataSetColInfoArray();
 			acolInfo.GetEndColumns(aCols1);
 			int colSpan = aCols1.Count;
 
@@ -352,7 +352,7 @@ namespace PrideRen
 			wr.WriteEndElement();
 		}
 
-		void WriteNorthWestCell(TorlafenXmlWriter wr, TorlafenDataSet ds, int level)
+		void WriteNorthWestCell(AlfaXmlWriter wr, AlfaDataSet ds, int level)
 		{
 			if (level == 0)
 			{
@@ -414,19 +414,19 @@ namespace PrideRen
 		/**
 		 * Skriver ut en cell
 		 */
-		void WriteCell(TorlafenXmlWriter wr, TorlafenValue aVal, TorlafenDataSet ds, int colInd, int rwInd)
+		void WriteCell(AlfaXmlWriter wr, AlfaValue aVal, AlfaDataSet ds, int colInd, int rwInd)
 		{
 			// Skriv cellen
 			wr.WriteStartElement("w:tc");
 
 			// Ta reda på de olika stilarna
-			TorlafenDataSetColInfo colInfo = null;
+			AlfaDataSetColInfo colInfo = null;
 			if (ds.Info != null)
 				colInfo = ds.Info.GetEndColumns()[colInd];
 
-			TorlafenDataSetRowInfo rowInfo = ds[rwInd].RowInfo;
+			AlfaDataSetRowInfo rowInfo = ds[rwInd].RowInfo;
 
-			TorlafenDataSetCellInfo cellInfo = ds.GetCellInfo(rwInd, colInd);
+			AlfaDataSetCellInfo cellInfo = ds.GetCellInfo(rwInd, colInd);
 
 			// Bakgrund
 			Color bgColor = Color.Transparent;
@@ -453,7 +453,7 @@ namespace PrideRen
 			// Justering horisontellt
 			if (colInfo == null || colInfo.Alignment == HorizontalAlignment.Auto)
 			{
-				if (aVal.Defined() && aVal.Type == TorlafenValueType.Real)
+				if (aVal.Defined() && aVal.Type == AlfaValueType.Real)
 				{
 					wr.WriteStartElement("w:pPr");
 					wr.WriteStartElement("w:jc");
@@ -462,7 +462,7 @@ namespace PrideRen
 					wr.WriteEndElement();
 				}
 
-				if (aVal.Defined() && aVal.Type == TorlafenValueType.Bool)
+				if (aVal.Defined() && aVal.Type == AlfaValueType.Bool)
 				{
 					wr.WriteStartElement("w:pPr");
 					wr.WriteStartElement("w:jc");
@@ -511,9 +511,9 @@ namespace PrideRen
 				wr.WriteEndElement();
 
 				string pic = null;
-				if ((colInfo != null) && (aVal.Type == TorlafenValueType.Image))
+				if ((colInfo != null) && (aVal.Type == AlfaValueType.Image))
 				{
-					string cell = ((TorlafenStrValue)aVal).Datum;
+					string cell = ((AlfaStrValue)aVal).Datum;
 
 					string prefix = "Icon:";
 
@@ -523,10 +523,10 @@ namespace PrideRen
 
 						cell = cell.Substring(prefix.Length);
 
-						TorlafenIcon i = new TorlafenIcon();
-						if (colInfo.SubType == TorlafenDataSetColSubType.Icon)
+						AlfaIcon i = new AlfaIcon();
+						if (colInfo.SubType == AlfaDataSetColSubType.Icon)
 						{
-							i = Ms.IconManager.GetIcon(cell, TorlafenIconType.IconBWSmall);
+							i = Ms.IconManager.GetIcon(cell, AlfaIconType.IconBWSmall);
 						}
 
 						// The picture name combines the icon name and its type, so different types
@@ -566,7 +566,7 @@ namespace PrideRen
 					wr.WriteStartElement("w:t");
 					switch (aVal.Type)
 					{
-						case TorlafenValueType.Bool:
+						case AlfaValueType.Bool:
 							// A bool is shown as "x" only when its value text is "1". Any other
 							// value gives an empty cell.
 							if (aVal.Datum.ToString() == "1")
@@ -574,9 +574,9 @@ namespace PrideRen
 							else
 								wr.WriteString("");
 							break;
-						case TorlafenValueType.Real:
+						case AlfaValueType.Real:
 							if (aVal.Defined())
-								wr.WriteString(((TorlafenRealValue)aVal).Datum.ToString("N2"));
+								wr.WriteString(((AlfaRealValue)aVal).Datum.ToString("N2"));
 							else
 								wr.WriteString("");
 							break;
@@ -595,7 +595,7 @@ namespace PrideRen
 			wr.WriteEndElement();
 		}
 
-		void WriteFont(TorlafenXmlWriter wr, Font aFont, Color fgColor)
+		void WriteFont(AlfaXmlWriter wr, Font aFont, Color fgColor)
 		{
 			// Textfärg
 			if (fgColor != Color.Transparent)
@@ -658,7 +658,7 @@ namespace PrideRen
 			}
 		}
 
-		void WriteBackGround(TorlafenXmlWriter wr, Color aColor)
+		void WriteBackGround(AlfaXmlWriter wr, Color aColor)
 		{
 			wr.WriteStartElement("w:tcPr");
 			wr.WriteStartElement("w:shd");

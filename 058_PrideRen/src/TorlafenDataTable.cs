@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -13,11 +13,11 @@ namespace PrideRen
     /// fields, and the result is exposed through DsPivot, Columns, Rows and Areas. The hashtables
     /// hold working state between build steps, so an instance is meant for one build at a time.
     /// </summary>
-    public class TorlafenDataTable
+    public class AlfaDataTable
     {
         private DataTableDef dtDef;
-        private TorlafenDataSet ds;
-        private TorlafenDataSet dsPivot;
+        private AlfaDataSet ds;
+        private AlfaDataSet dsPivot;
         private int colHeaderId;
 
         private List<DTHeader> columns = new List<DTHeader>();
@@ -54,11 +54,11 @@ namespace PrideRen
 
         #region PROPERTIES
 
-        public TorlafenDataTable()
+        public AlfaDataTable()
         {
         }
 
-        public TorlafenDataTable(DataTableDef aDef)
+        public AlfaDataTable(DataTableDef aDef)
         {
             this.dtDef = aDef;
         }
@@ -66,10 +66,10 @@ namespace PrideRen
         public DataTableDef          DTDef{get{return this.dtDef;}
                                             set{this.dtDef = value;}
                                           }
-        public TorlafenDataSet           DataSet{get{return this.ds;}
+        public AlfaDataSet           DataSet{get{return this.ds;}
                                              set{this.ds = value;}
                                           }
-        public TorlafenDataSet           DsPivot{get{return this.dsPivot;}
+        public AlfaDataSet           DsPivot{get{return this.dsPivot;}
                                              set{this.dsPivot = value;}
                                             }
         public int                   ColHeaderId{get{return this.colHeaderId;}
@@ -89,10 +89,10 @@ namespace PrideRen
         {
             // The data set must hold rows. Every later step indexes into it without further
             // checks.
-            if (TorlafenDataSet.IsNullOrEmpty(this.ds))
+            if (AlfaDataSet.IsNullOrEmpty(this.ds))
                 throw new PrideRenException(Tr.Translate("Data set is null or empty"));
-            this.dsPivot = new TorlafenDataSet();
-            this.dsPivot.Info = new TorlafenDataSetInfo();
+            this.dsPivot = new AlfaDataSet();
+            this.dsPivot.Info = new AlfaDataSetInfo();
 
             // Row fields take pivot columns 0..rowCount-1 and data fields follow them. The sort
             // comparer relies on these indices, so they must be set before the sort.
@@ -157,7 +157,7 @@ namespace PrideRen
                 for (int i = 0; i < this.rows.Count; i++)
                 {
                     DTHeader header = this.Rows[i];
-                    TorlafenValArray hvals = new TorlafenValArray(16);
+                    AlfaValArray hvals = new AlfaValArray(16);
                     // hvals is a stack of header values from the root to the current header.
                     // CreatePivotRows pushes and pops, so it is empty again after each top-level
                     // header.
@@ -213,9 +213,9 @@ namespace PrideRen
                 this.dtDef.DataFields[i].PivotColIndex = i;
             for (int i = 0; i < this.ds.Count; i++)
             {
-                TorlafenDataSetRow row = this.ds[i];
+                AlfaDataSetRow row = this.ds[i];
                 if (!row.IsEnabled) continue;
-                TorlafenDataSetRow newRow = new TorlafenDataSetRow();
+                AlfaDataSetRow newRow = new AlfaDataSetRow();
                 this.dsPivot.Rows.Add(newRow);
                 for (int j = 0; j < this.dtDef.DataFields.Count; j++)
                 {
@@ -223,7 +223,7 @@ namespace PrideRen
                     // Cell info moves from the source row to the new row with its column
                     // renumbered, so the source row no longer carries it afterwards.
                     newRow.Values.Add(row[field.DSColIndex]);
-                    TorlafenDataSetCellInfo cellInfo = row.GetCellInfo(field.DSColIndex);
+                    AlfaDataSetCellInfo cellInfo = row.GetCellInfo(field.DSColIndex);
                     if (cellInfo != null)
                     {
                         cellInfo.Col = field.PivotColIndex;
@@ -247,10 +247,10 @@ namespace PrideRen
                 this.AddRowAreasInHash(rows[i]);
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenDataSetRow row = ds[i];
+                AlfaDataSetRow row = ds[i];
                 if (!row.IsEnabled) continue;
 
-                TorlafenDataSetRow newRow = new TorlafenDataSetRow();
+                AlfaDataSetRow newRow = new AlfaDataSetRow();
                 dsPivot.Rows.Add(newRow);
                 
                 int colIndex = 0;
@@ -261,7 +261,7 @@ namespace PrideRen
                     // the columns created in BuildTable.
                     rowField.PivotColIndex = colIndex;
                     newRow.Values.Add(row[rowField.DSColIndex]);
-                    TorlafenDataSetCellInfo cellInfo = row.GetCellInfo(rowField.DSColIndex);
+                    AlfaDataSetCellInfo cellInfo = row.GetCellInfo(rowField.DSColIndex);
                     if (cellInfo != null)
                     {
                         cellInfo.Col = colIndex;
@@ -278,7 +278,7 @@ namespace PrideRen
                     DTField dataField = this.dtDef.DataFields[j];
                     dataField.PivotColIndex = colIndex;
                     newRow.Values.Add(row[dataField.DSColIndex]);
-                    TorlafenDataSetCellInfo cellInfo = row.GetCellInfo(dataField.DSColIndex);
+                    AlfaDataSetCellInfo cellInfo = row.GetCellInfo(dataField.DSColIndex);
                     if (cellInfo != null)
                     {
                         cellInfo.Col = colIndex;
@@ -341,7 +341,7 @@ namespace PrideRen
         /// header values along its path plus one aggregated value per matching leaf column header.
         /// aHashKey accumulates the names ids of the path, for example "1_2".
         /// </summary>
-        private void CreatePivotRows(DTHeader aHeader, String aHashKey, TorlafenValArray aHeaderVals)
+        private void CreatePivotRows(DTHeader aHeader, String aHashKey, AlfaValArray aHeaderVals)
         {
             String nameId = namesHash[aHeader.Name] as String;
             // A header whose name was never given an id has no source values and produces no rows.
@@ -375,7 +375,7 @@ namespace PrideRen
                     this.GetHeaderValues(colHeader, aHashKey, list);
                 }
                 // Cells with no matching DTValue stay empty in this row.
-                TorlafenDataSetRow newRow = this.dsPivot.AddEmptyRow(true);
+                AlfaDataSetRow newRow = this.dsPivot.AddEmptyRow(true);
                 for (int i = 0; i < aHeaderVals.Count; i++)
                     newRow.Values[i] = aHeaderVals[i];     
                 for (int i = 0; i < list.Count; i++)
@@ -386,13 +386,13 @@ namespace PrideRen
                     // source value. An aggregate of several values keeps no subtype.
                     if (dval.Values.Count == 1 && ds.Info != null)
                     {
-                        TorlafenDataSetColInfo colInfo = ds.Info.GetColInfo(dval.Field.DSColIndex);
-                        if (colInfo != null && (colInfo.SubType == TorlafenDataSetColSubType.ProgressBar
-                                                || colInfo.SubType == TorlafenDataSetColSubType.RatingBar
-                                                || colInfo.SubType == TorlafenDataSetColSubType.CheckMarks)
+                        AlfaDataSetColInfo colInfo = ds.Info.GetColInfo(dval.Field.DSColIndex);
+                        if (colInfo != null && (colInfo.SubType == AlfaDataSetColSubType.ProgressBar
+                                                || colInfo.SubType == AlfaDataSetColSubType.RatingBar
+                                                || colInfo.SubType == AlfaDataSetColSubType.CheckMarks)
                           )
                         {
-                            TorlafenDataSetCellInfo ci = new TorlafenDataSetCellInfo(dval.PivotCol);
+                            AlfaDataSetCellInfo ci = new AlfaDataSetCellInfo(dval.PivotCol);
                             ci.SubType = colInfo.SubType;
                             newRow.Cells.Add(ci);
                         }
@@ -451,7 +451,7 @@ namespace PrideRen
             {
                 header = new DTHeader(fields[0].ColName);
                 header.IsDummy = true;
-                header.Value = new TorlafenStrValue(fields[0].ColName);
+                header.Value = new AlfaStrValue(fields[0].ColName);
                 list.Add(header);
                 return;
             }
@@ -461,20 +461,20 @@ namespace PrideRen
             CultureInfo ci = System.Threading.Thread.CurrentThread.CurrentCulture;
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenDataSetRow row =  ds[i];
+                AlfaDataSetRow row =  ds[i];
                 if (!row.IsEnabled) continue;
                 rowIndex++;
                 for (int j = 0; j < fields.Count; j++)
                 {
                     DTField field = fields[j];
-                    TorlafenValue val = null;
+                    AlfaValue val = null;
                     if (field.DSColIndex != -1)
                         val = row[field.DSColIndex];
                     else
                     {
                         // A field without a source column contributes its own name as the value,
                         // so every row falls under the same header.
-                        val = new TorlafenStrValue(fields[j].ColName);
+                        val = new AlfaStrValue(fields[j].ColName);
                     }
                     string hashKey = GetValueAsString(val, ci);
                     if (j == 0)
@@ -546,7 +546,7 @@ namespace PrideRen
             for (int i = 0; i < this.ds.Count; i++)
             {
                 string posId = "";
-                TorlafenDataSetRow row = this.ds[i];
+                AlfaDataSetRow row = this.ds[i];
                 if (!row.IsEnabled) continue;
                 for (int j = 0; j < fields.Count; j++)
                 {
@@ -581,7 +581,7 @@ namespace PrideRen
                     // The data field id always comes last, separated by "_", which matches the key
                     // built in GetHeaderValues from the leaf column header name.
                     string hashKey = posId + "_" + hashKeyMs;
-                    TorlafenValue val = row[field.DSColIndex];
+                    AlfaValue val = row[field.DSColIndex];
                     DTValue dtval = valuesHash[hashKey] as DTValue;
                     if (dtval == null)
                     {
@@ -665,7 +665,7 @@ namespace PrideRen
         /// </summary>
         private void ApplyContentFilters()
         {
-            if (TorlafenDataSet.IsNullOrEmpty(this.ds)) return;
+            if (AlfaDataSet.IsNullOrEmpty(this.ds)) return;
             this.ApplyContentFilters(this.dtDef.RowFields);
             if (this.HasColFields) this.ApplyContentFilters(this.dtDef.ColFields);
             this.ApplyContentFilters(this.dtDef.DataFields);
@@ -692,13 +692,13 @@ namespace PrideRen
         /// </summary>
         private void ApplyContentFilter(DTField aField)
         {
-            TorlafenDsFilterOperation op = aField.ContentFilter.Operation;
+            AlfaDsFilterOperation op = aField.ContentFilter.Operation;
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenDataSetRow row = ds[i];
+                AlfaDataSetRow row = ds[i];
                 if (!row.IsEnabled) continue;
                 string fieldValueStr = GetValueAsString(row[aField.DSColIndex], enGB);
-                if (op == TorlafenDsFilterOperation.IncludeSet)
+                if (op == AlfaDsFilterOperation.IncludeSet)
                 {
                     if (!aField.ContentFilter.Items.Contains(fieldValueStr))                    
                         ds.Rows[i].IsEnabled = false;
@@ -728,7 +728,7 @@ namespace PrideRen
             }
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenDataSetRow row = ds[i];
+                AlfaDataSetRow row = ds[i];
                 if (!row.IsEnabled) continue;
                 ok = true;
                 for (int j = 0; j < list.Count; j++)
@@ -749,58 +749,58 @@ namespace PrideRen
         /// day. Text comparisons trim the value but not the argument and follow the current
         /// culture. An unknown operation passes.
         /// </summary>
-        private bool EvaluateFilterItem(TorlafenValue aVal, DTFilterItem anItem)
+        private bool EvaluateFilterItem(AlfaValue aVal, DTFilterItem anItem)
         {
             if (aVal == null) return false;
             switch (anItem.Operation)
             {
-                case TorlafenDsFilterOperation.DefinedValue:
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                case AlfaDsFilterOperation.DefinedValue:
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     return true;
-                case TorlafenDsFilterOperation.NotDefinedValue:
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                case AlfaDsFilterOperation.NotDefinedValue:
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return true;
                     return false;
-                case TorlafenDsFilterOperation.Equals:
-                case TorlafenDsFilterOperation.NotEquals:
+                case AlfaDsFilterOperation.Equals:
+                case AlfaDsFilterOperation.NotEquals:
                     bool equals = true;
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         equals = false;
-                    else if (aVal.Type == TorlafenValueType.Date || aVal.Type == TorlafenValueType.DateTime)
-                        equals = ((TorlafenDateTimeValue)aVal).Datum.Date == anItem.DateArg1.Date;
-                    else if (aVal.Type == TorlafenValueType.Integer)
-                        equals = ((TorlafenIntValue)aVal).Datum == anItem.IntArg1;
-                    else if (aVal.Type == TorlafenValueType.Real)
-                        equals = ((TorlafenRealValue)aVal).Datum == anItem.RealArg1;
-                    else if (aVal.Type == TorlafenValueType.Boolean)
+                    else if (aVal.Type == AlfaValueType.Date || aVal.Type == AlfaValueType.DateTime)
+                        equals = ((AlfaDateTimeValue)aVal).Datum.Date == anItem.DateArg1.Date;
+                    else if (aVal.Type == AlfaValueType.Integer)
+                        equals = ((AlfaIntValue)aVal).Datum == anItem.IntArg1;
+                    else if (aVal.Type == AlfaValueType.Real)
+                        equals = ((AlfaRealValue)aVal).Datum == anItem.RealArg1;
+                    else if (aVal.Type == AlfaValueType.Boolean)
                     {
                         // Boolean arguments match only the exact lowercase text "true"; any other
                         // text counts as false.
                         bool hasVal = anItem.Arg1.Equals("true");
-                        equals = ((TorlafenBoolValue)aVal).Datum == hasVal;
+                        equals = ((AlfaBoolValue)aVal).Datum == hasVal;
                     }
                     else
                         equals = aVal.ToString().Trim().Equals(anItem.Arg1);
-                    if (anItem.Operation == TorlafenDsFilterOperation.Equals)
+                    if (anItem.Operation == AlfaDsFilterOperation.Equals)
                         return equals;
                     return !equals;
-                case TorlafenDsFilterOperation.InBetween:
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                case AlfaDsFilterOperation.InBetween:
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
-                    else if  (aVal.Type == TorlafenValueType.Date || aVal.Type == TorlafenValueType.DateTime)
+                    else if  (aVal.Type == AlfaValueType.Date || aVal.Type == AlfaValueType.DateTime)
                     {
-                        DateTime valDt = ((TorlafenDateTimeValue)aVal).Datum;
+                        DateTime valDt = ((AlfaDateTimeValue)aVal).Datum;
                         return valDt.Date >= anItem.DateArg1.Date && valDt.Date <= anItem.DateArg2.Date;
                     }
-                    else if (aVal.Type == TorlafenValueType.Integer)                    
+                    else if (aVal.Type == AlfaValueType.Integer)                    
                     {
-                        int val = ((TorlafenIntValue)aVal).Datum;
+                        int val = ((AlfaIntValue)aVal).Datum;
                         return val >= anItem.IntArg1 && val <= anItem.IntArg2;
                     }
-                    else if (aVal.Type == TorlafenValueType.Real)                    
+                    else if (aVal.Type == AlfaValueType.Real)                    
                     {
-                        double val = ((TorlafenRealValue)aVal).Datum;
+                        double val = ((AlfaRealValue)aVal).Datum;
                         return val >= anItem.RealArg1 && val <= anItem.RealArg2;
                     }
                     else
@@ -808,64 +808,64 @@ namespace PrideRen
                         string val = aVal.ToString().Trim();
                         return val.CompareTo(anItem.Arg1) >= 0 && val.CompareTo(anItem.Arg2) <= 0;                        
                     }
-                case TorlafenDsFilterOperation.Contains:
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                case AlfaDsFilterOperation.Contains:
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     return aVal.ToString().Trim().IndexOf(anItem.Arg1) != -1;
-                case TorlafenDsFilterOperation.NotContains:
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                case AlfaDsFilterOperation.NotContains:
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     return aVal.ToString().Trim().IndexOf(anItem.Arg1) == -1;
-                case TorlafenDsFilterOperation.StartsWith:
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                case AlfaDsFilterOperation.StartsWith:
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     return aVal.ToString().Trim().StartsWith(anItem.Arg1);
-                case TorlafenDsFilterOperation.EndsWith:
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                case AlfaDsFilterOperation.EndsWith:
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     return aVal.ToString().Trim().EndsWith(anItem.Arg1);
-                case TorlafenDsFilterOperation.LessThan:
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                case AlfaDsFilterOperation.LessThan:
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
-                    else if  (aVal.Type == TorlafenValueType.Date || aVal.Type == TorlafenValueType.DateTime)
-                        return ((TorlafenDateTimeValue)aVal).Datum.Date < anItem.DateArg1.Date;
-                    else if (aVal.Type == TorlafenValueType.Integer)
-                        return ((TorlafenIntValue)aVal).Datum < anItem.IntArg1;
-                    else if (aVal.Type == TorlafenValueType.Real)
-                        return ((TorlafenRealValue)aVal).Datum < anItem.RealArg1;
+                    else if  (aVal.Type == AlfaValueType.Date || aVal.Type == AlfaValueType.DateTime)
+                        return ((AlfaDateTimeValue)aVal).Datum.Date < anItem.DateArg1.Date;
+                    else if (aVal.Type == AlfaValueType.Integer)
+                        return ((AlfaIntValue)aVal).Datum < anItem.IntArg1;
+                    else if (aVal.Type == AlfaValueType.Real)
+                        return ((AlfaRealValue)aVal).Datum < anItem.RealArg1;
                     else
                         return aVal.ToString().Trim().CompareTo(anItem.Arg1) < 0;
-                case TorlafenDsFilterOperation.LesserOrEqualThan:
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                case AlfaDsFilterOperation.LesserOrEqualThan:
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
-                    else if  (aVal.Type == TorlafenValueType.Date || aVal.Type == TorlafenValueType.DateTime)
-                        return ((TorlafenDateTimeValue)aVal).Datum.Date <= anItem.DateArg1.Date;
-                    else if (aVal.Type == TorlafenValueType.Integer)
-                        return ((TorlafenIntValue)aVal).Datum <= anItem.IntArg1;
-                    else if (aVal.Type == TorlafenValueType.Real)
-                        return ((TorlafenRealValue)aVal).Datum <= anItem.RealArg1;
+                    else if  (aVal.Type == AlfaValueType.Date || aVal.Type == AlfaValueType.DateTime)
+                        return ((AlfaDateTimeValue)aVal).Datum.Date <= anItem.DateArg1.Date;
+                    else if (aVal.Type == AlfaValueType.Integer)
+                        return ((AlfaIntValue)aVal).Datum <= anItem.IntArg1;
+                    else if (aVal.Type == AlfaValueType.Real)
+                        return ((AlfaRealValue)aVal).Datum <= anItem.RealArg1;
                     else
                         return aVal.ToString().Trim().CompareTo(anItem.Arg1) <= 0;
-                case TorlafenDsFilterOperation.GreaterThan:
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                case AlfaDsFilterOperation.GreaterThan:
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
-                    else if  (aVal.Type == TorlafenValueType.Date || aVal.Type == TorlafenValueType.DateTime)
-                        return ((TorlafenDateTimeValue)aVal).Datum.Date > anItem.DateArg1.Date;
-                    else if (aVal.Type == TorlafenValueType.Integer)
-                        return ((TorlafenIntValue)aVal).Datum > anItem.IntArg1;
-                    else if (aVal.Type == TorlafenValueType.Real)
-                        return ((TorlafenRealValue)aVal).Datum > anItem.RealArg1;
+                    else if  (aVal.Type == AlfaValueType.Date || aVal.Type == AlfaValueType.DateTime)
+                        return ((AlfaDateTimeValue)aVal).Datum.Date > anItem.DateArg1.Date;
+                    else if (aVal.Type == AlfaValueType.Integer)
+                        return ((AlfaIntValue)aVal).Datum > anItem.IntArg1;
+                    else if (aVal.Type == AlfaValueType.Real)
+                        return ((AlfaRealValue)aVal).Datum > anItem.RealArg1;
                     else
                         return aVal.ToString().Trim().CompareTo(anItem.Arg1) > 0;
-                case TorlafenDsFilterOperation.GreaterOrEqualThan:
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                case AlfaDsFilterOperation.GreaterOrEqualThan:
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
-                    else if  (aVal.Type == TorlafenValueType.Date || aVal.Type == TorlafenValueType.DateTime)
-                        return ((TorlafenDateTimeValue)aVal).Datum.Date >= anItem.DateArg1.Date;
-                    else if (aVal.Type == TorlafenValueType.Integer)
-                        return ((TorlafenIntValue)aVal).Datum >= anItem.IntArg1;
-                    else if (aVal.Type == TorlafenValueType.Real)
-                        return ((TorlafenRealValue)aVal).Datum >= anItem.RealArg1;
+                    else if  (aVal.Type == AlfaValueType.Date || aVal.Type == AlfaValueType.DateTime)
+                        return ((AlfaDateTimeValue)aVal).Datum.Date >= anItem.DateArg1.Date;
+                    else if (aVal.Type == AlfaValueType.Integer)
+                        return ((AlfaIntValue)aVal).Datum >= anItem.IntArg1;
+                    else if (aVal.Type == AlfaValueType.Real)
+                        return ((AlfaRealValue)aVal).Datum >= anItem.RealArg1;
                     else
                         return aVal.ToString().Trim().CompareTo(anItem.Arg1) >= 0;
                 default:
@@ -901,10 +901,10 @@ namespace PrideRen
             if (aHeader.IsDummy || aHeader.Field == null) return;
             if (ds.Info != null)
             {
-                TorlafenDataSetColInfo colInfo = ds.Info.GetColInfo(aHeader.Field.DSColIndex);
-                if (colInfo != null && TorlafenDataSetColInfo.IsIconSubtype(colInfo.SubType))
+                AlfaDataSetColInfo colInfo = ds.Info.GetColInfo(aHeader.Field.DSColIndex);
+                if (colInfo != null && AlfaDataSetColInfo.IsIconSubtype(colInfo.SubType))
                 {
-                    aHeader.CellInfo = new TorlafenDataSetCellInfo();
+                    aHeader.CellInfo = new AlfaDataSetCellInfo();
                     aHeader.CellInfo.SubType = colInfo.SubType;
                     return;
                 }
@@ -927,7 +927,7 @@ namespace PrideRen
                     {
                         item.Caption = field.Caption;
                         if (aHeader.CellInfo == null)
-                            aHeader.CellInfo = new TorlafenDataSetCellInfo();
+                            aHeader.CellInfo = new AlfaDataSetCellInfo();
                         if (item.ItemType == DTFilterItemType.ColorRule)
                             this.ApplyColorRule(aHeader.CellInfo, item);
                         else if (item.ItemType == DTFilterItemType.PictureRule)
@@ -947,8 +947,8 @@ namespace PrideRen
         {
             if (ds.Info != null)
             {
-                TorlafenDataSetColInfo colInfo = ds.Info.GetColInfo(aField.DSColIndex);
-                if (colInfo != null && TorlafenDataSetColInfo.IsIconSubtype(colInfo.SubType))
+                AlfaDataSetColInfo colInfo = ds.Info.GetColInfo(aField.DSColIndex);
+                if (colInfo != null && AlfaDataSetColInfo.IsIconSubtype(colInfo.SubType))
                 {
                     this.CreateIconCellsInfo(aField, colInfo.SubType);
                     return;
@@ -982,7 +982,7 @@ namespace PrideRen
                             DTFilterItem item = list[k];
                             if (this.EvaluateFilterItem(dsPivot[i][pivotInd], item))
                             {
-                                TorlafenDataSetCellInfo ci = dsPivot[i].GetCellInfo(pivotInd);
+                                AlfaDataSetCellInfo ci = dsPivot[i].GetCellInfo(pivotInd);
                                 if (ci == null)
                                     ci = dsPivot[i].CreateCellInfo(pivotInd);
                                 item.Caption = aField.Caption;
@@ -1001,7 +1001,7 @@ namespace PrideRen
                         DTFilterItem item = list[k];
                         if (this.EvaluateFilterItem(dsPivot[i][aField.PivotColIndex], item))
                         {
-                            TorlafenDataSetCellInfo ci = dsPivot[i].GetCellInfo(aField.PivotColIndex);
+                            AlfaDataSetCellInfo ci = dsPivot[i].GetCellInfo(aField.PivotColIndex);
                             if (ci == null)
                                 ci = dsPivot[i].CreateCellInfo(aField.PivotColIndex);
                             item.Caption = aField.Caption;
@@ -1020,7 +1020,7 @@ namespace PrideRen
         /// foreground from being set. The rule is recorded for the legend even if neither colour
         /// parsed.
         /// </summary>
-        private void ApplyColorRule(TorlafenDataSetCellInfo aCellInfo, DTFilterItem anItem)
+        private void ApplyColorRule(AlfaDataSetCellInfo aCellInfo, DTFilterItem anItem)
         {
             try
             {
@@ -1040,7 +1040,7 @@ namespace PrideRen
         }
 
 
-        private void ApplyPictureRule(TorlafenDataSetCellInfo aCellInfo, DTFilterItem anItem)
+        private void ApplyPictureRule(AlfaDataSetCellInfo aCellInfo, DTFilterItem anItem)
         {
             // A picture rule replaces the cell's subtype, so it overrides a subtype set earlier on
             // the same cell.
@@ -1049,7 +1049,7 @@ namespace PrideRen
             legendHash[anItem.Guid] = anItem;
         }
 
-        private void CreateIconCellsInfo(DTField aField, TorlafenDataSetColSubType aSubType)
+        private void CreateIconCellsInfo(DTField aField, AlfaDataSetColSubType aSubType)
         {
             for (int i = 0; i < this.dsPivot.Count; i++)
             {
@@ -1059,7 +1059,7 @@ namespace PrideRen
                 {
                     if (dsPivot[i][j] != null)
                     {
-                        TorlafenDataSetCellInfo cell = new TorlafenDataSetCellInfo(j);
+                        AlfaDataSetCellInfo cell = new AlfaDataSetCellInfo(j);
                         cell.SubType = aSubType;
                         dsPivot[i].Cells.Add(cell);   
                     }
@@ -1075,21 +1075,21 @@ namespace PrideRen
         /// <returns></returns>
         private bool InitFilterItem(DTFilterItem anItem, DTField aField)
         {
-            if (anItem.Operation == TorlafenDsFilterOperation.DefinedValue ||
-                anItem.Operation == TorlafenDsFilterOperation.NotDefinedValue
+            if (anItem.Operation == AlfaDsFilterOperation.DefinedValue ||
+                anItem.Operation == AlfaDsFilterOperation.NotDefinedValue
                )
                 return true;
             if (string.IsNullOrEmpty(anItem.Arg1))
                 return false;
-            if (anItem.Operation == TorlafenDsFilterOperation.InBetween)
+            if (anItem.Operation == AlfaDsFilterOperation.InBetween)
             {
                 if (String.IsNullOrEmpty(anItem.Arg2))
                     return false;
             }
             else
                 anItem.Arg2 = "";
-            TorlafenValueType valType = aField.ValueType;
-            if (valType == TorlafenValueType.Date || valType == TorlafenValueType.DateTime)
+            AlfaValueType valType = aField.ValueType;
+            if (valType == AlfaValueType.Date || valType == AlfaValueType.DateTime)
             {
                 DateTime dateVal1;
                 DateTime dateVal2;
@@ -1103,7 +1103,7 @@ namespace PrideRen
                     return false;
                 anItem.DateArg2 = dateVal2;
             }
-            else if (valType == TorlafenValueType.Integer)
+            else if (valType == AlfaValueType.Integer)
             {
                 int intVal1;
                 int intVal2;
@@ -1116,7 +1116,7 @@ namespace PrideRen
                     return false;
                 anItem.IntArg2 = intVal2;
             }
-            else if (valType == TorlafenValueType.Real)
+            else if (valType == AlfaValueType.Real)
             {
                 // Real arguments are parsed as float, so they carry float precision when compared
                 // with double values.
@@ -1158,7 +1158,7 @@ namespace PrideRen
         /// with the field caption plus either the rule's own legend text or the operation name with
         /// its arguments.
         /// </summary>
-        public void FillLegend(TorlafenPOLegend legend)
+        public void FillLegend(AlfaPOLegend legend)
         {
             if (legendHash.Count == 0) return;
             List<DTFilterItem> colorItems = new List<DTFilterItem>();
@@ -1174,7 +1174,7 @@ namespace PrideRen
             }
             if (colorItems.Count > 0)
             {
-                TorlafenPOLegendGroup group = legend.CreateGroup(Tr.Translate("Cell Colors"));
+                AlfaPOLegendGroup group = legend.CreateGroup(Tr.Translate("Cell Colors"));
                 group.ColumnCount = 3;
                 for (int i = 0; i < colorItems.Count; i++)
                 {
@@ -1191,7 +1191,7 @@ namespace PrideRen
                                 cap2 = cap2 + " '" + item.Arg2 + "'";
                         }
                     }
-                    TorlafenPOLegendItem l = group.CreateRectangleWithCaption(cap2, cap1);
+                    AlfaPOLegendItem l = group.CreateRectangleWithCaption(cap2, cap1);
                     // An unparsable colour leaves the legend entry's default colours; a parse
                     // failure on the background also skips the foreground.
                     try
@@ -1204,7 +1204,7 @@ namespace PrideRen
             }
             if (pictItems.Count > 0)
             {
-                TorlafenPOLegendGroup group = legend.CreateGroup(Tr.Translate("Cell Pictures"));
+                AlfaPOLegendGroup group = legend.CreateGroup(Tr.Translate("Cell Pictures"));
                 group.ColumnCount = 3;
                 for (int i = 0; i < pictItems.Count; i++)
                 {
@@ -1221,7 +1221,7 @@ namespace PrideRen
                                 cap2 = cap2 + " '" + item.Arg2 + "'";
                         }
                     }
-                    TorlafenIconType ft = TorlafenIconType.None;
+                    AlfaIconType ft = AlfaIconType.None;
                     group.CreateIcon(item.Icon, ft, cap1 + " - " + cap2);
                 }
             }
@@ -1235,7 +1235,7 @@ namespace PrideRen
         {
             if (aCap.IndexOf('.') != -1)
             {
-                TorlafenStrArray arr = new TorlafenStrArray(aCap, '.');
+                AlfaStrArray arr = new AlfaStrArray(aCap, '.');
                 if (arr.Count == 2)
                     aCap = Tr.TranslateMM(arr[0]) + "." + Tr.TranslateMM(arr[1]);
                 else
@@ -1254,7 +1254,7 @@ namespace PrideRen
         /// The thread culture is switched to ci so culture-dependent ToString calls follow it, and
         /// it is restored in finally even if formatting throws.
         /// </summary>
-        public static string GetValueAsString(TorlafenValue aVal, CultureInfo ci)
+        public static string GetValueAsString(AlfaValue aVal, CultureInfo ci)
         {
             if (!aVal.Defined())
                 return "(blank)";
@@ -1264,23 +1264,23 @@ namespace PrideRen
                 System.Threading.Thread.CurrentThread.CurrentCulture = ci;
                 switch (aVal.Type)
                 {
-                    case TorlafenValueType.Text:
-                    case TorlafenValueType.Password:
+                    case AlfaValueType.Text:
+                    case AlfaValueType.Password:
                         return aVal.TranslationDefined() ? aVal.ToTranslatedString().Trim() : ((string)aVal.Datum).Trim();
-                    case TorlafenValueType.Date:
+                    case AlfaValueType.Date:
                         // "d" is the short date pattern of ci, so the same date gives different
                         // keys in different cultures.
-                        return ((TorlafenDateTimeValue)aVal).Datum.ToString("d", ci);
-                    case TorlafenValueType.Integer:
-                        return ((TorlafenIntValue)aVal).ToString();
-                    case TorlafenValueType.Real:
-                        return ((TorlafenRealValue)aVal).ToString();
-                    case TorlafenValueType.Boolean:
-                        if ( ((TorlafenBoolValue)aVal).Datum )
+                        return ((AlfaDateTimeValue)aVal).Datum.ToString("d", ci);
+                    case AlfaValueType.Integer:
+                        return ((AlfaIntValue)aVal).ToString();
+                    case AlfaValueType.Real:
+                        return ((AlfaRealValue)aVal).ToString();
+                    case AlfaValueType.Boolean:
+                        if ( ((AlfaBoolValue)aVal).Datum )
                             return "true";
                         return "false";
-                    case TorlafenValueType.ReferenceImage: 
-                        return ((TorlafenRefImageValue)aVal).Datum.Image.Trim();
+                    case AlfaValueType.ReferenceImage: 
+                        return ((AlfaRefImageValue)aVal).Datum.Image.Trim();
                     default:
                         return aVal.ToString().Trim();
                 }

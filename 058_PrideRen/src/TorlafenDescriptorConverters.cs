@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Globalization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -11,9 +11,9 @@ namespace PrideRen
 	/// Text converter that hands lists, validation and conversion to the owner of the member being
 	/// edited.
 	/// </summary>
-	public class TorlafenDCollectionConverter : StringConverter
+	public class AlfaDCollectionConverter : StringConverter
 	{
-		public TorlafenDCollectionConverter()
+		public AlfaDCollectionConverter()
 			: base()
 		{
 		}
@@ -27,7 +27,7 @@ namespace PrideRen
 
 			// The context descriptor must be a member descriptor; any other descriptor makes this
 			// cast throw.
-			TorlafenMemberDescriptor mp = (TorlafenMemberDescriptor)cntx.PropertyDescriptor;
+			AlfaMemberDescriptor mp = (AlfaMemberDescriptor)cntx.PropertyDescriptor;
 			return mp.Owner.HasMemberCollection(mp);
 		}
 
@@ -38,7 +38,7 @@ namespace PrideRen
 				return false;
 			}
 
-			TorlafenMemberDescriptor mp = (TorlafenMemberDescriptor)cntx.PropertyDescriptor;
+			AlfaMemberDescriptor mp = (AlfaMemberDescriptor)cntx.PropertyDescriptor;
 			return mp.Owner.IsMemberCollectionExclusive(mp);
 		}
 
@@ -50,7 +50,7 @@ namespace PrideRen
 				return new StandardValuesCollection(null);
 			}
 
-			TorlafenMemberDescriptor mp = (TorlafenMemberDescriptor)cntx.PropertyDescriptor;
+			AlfaMemberDescriptor mp = (AlfaMemberDescriptor)cntx.PropertyDescriptor;
 			return mp.Owner.GetMemberCollection(mp);
 		}
 
@@ -61,7 +61,7 @@ namespace PrideRen
 				return val;
 			}
 
-			TorlafenMemberDescriptor mp = (TorlafenMemberDescriptor)cntx.PropertyDescriptor;
+			AlfaMemberDescriptor mp = (AlfaMemberDescriptor)cntx.PropertyDescriptor;
 			return mp.Owner.ConvertMemberFrom(mp, ci, val);
 		}
 
@@ -72,7 +72,7 @@ namespace PrideRen
 				return val;
 			}
 
-			TorlafenMemberDescriptor mp = (TorlafenMemberDescriptor)cntx.PropertyDescriptor;
+			AlfaMemberDescriptor mp = (AlfaMemberDescriptor)cntx.PropertyDescriptor;
 			return mp.Owner.ConvertMemberTo(mp, ci, val, aType);
 		}
 
@@ -87,9 +87,9 @@ namespace PrideRen
 	/// <summary>
 	/// Makes nested object descriptors expandable and shows them as their base object's text.
 	/// </summary>
-	public class TorlafenDObjectConverter : ExpandableObjectConverter
+	public class AlfaDObjectConverter : ExpandableObjectConverter
 	{
-		public TorlafenDObjectConverter()
+		public AlfaDObjectConverter()
 			: base()
 		{
 		}
@@ -111,13 +111,13 @@ namespace PrideRen
 				return "";
 			}
 
-			TorlafenObjPropDescriptor mp = (TorlafenObjPropDescriptor)cntx.PropertyDescriptor;
+			AlfaObjPropDescriptor mp = (AlfaObjPropDescriptor)cntx.PropertyDescriptor;
 
 			if (destType == typeof(string))
 			{
 				// Assumes the entry's data is an object descriptor, which holds when this
 				// converter was picked by the data check.
-				return ((TorlafenObjDescriptor)mp.Data).BaseObject.ToString();
+				return ((AlfaObjDescriptor)mp.Data).BaseObject.ToString();
 			}
 			else
 			{
@@ -129,9 +129,9 @@ namespace PrideRen
 	/// <summary>
 	/// Shows multi-line strings as their first line and arrays as comma-separated text.
 	/// </summary>
-	internal class TorlafenDStrConverter : StringConverter
+	internal class AlfaDStrConverter : StringConverter
 	{
-		public TorlafenDStrConverter()
+		public AlfaDStrConverter()
 			: base()
 		{
 		}
@@ -143,7 +143,7 @@ namespace PrideRen
 				return val;
 			}
 
-			TorlafenObjPropDescriptor mp = (TorlafenObjPropDescriptor)cntx.PropertyDescriptor;
+			AlfaObjPropDescriptor mp = (AlfaObjPropDescriptor)cntx.PropertyDescriptor;
 			if (mp.PropertyType == typeof(string))
 			{
 				return val;
@@ -185,7 +185,7 @@ namespace PrideRen
 				else
 				{
 					// Any non-string value must be an array here, or the cast throws.
-					return ((ITorlafenArray)val).ToCommaString();
+					return ((IAlfaArray)val).ToCommaString();
 				}
 			}
 			else
@@ -199,9 +199,9 @@ namespace PrideRen
 	/// Maps text to a three-state bool: "true" or "false" give a value and anything else gives
 	/// null.
 	/// </summary>
-	internal class TorlafenDNullableBoolConverter : StringConverter
+	internal class AlfaDNullableBoolConverter : StringConverter
 	{
-		public TorlafenDNullableBoolConverter()
+		public AlfaDNullableBoolConverter()
 			: base()
 		{
 		}
@@ -213,7 +213,7 @@ namespace PrideRen
 				return val;
 			}
 
-			TorlafenObjPropDescriptor mp = (TorlafenObjPropDescriptor)cntx.PropertyDescriptor;
+			AlfaObjPropDescriptor mp = (AlfaObjPropDescriptor)cntx.PropertyDescriptor;
 
 			if (mp.MemberType != typeof(bool?))
 			{
@@ -232,7 +232,7 @@ namespace PrideRen
 				return "";
 			}
 
-			TorlafenObjPropDescriptor mp = (TorlafenObjPropDescriptor)cntx.PropertyDescriptor;
+			AlfaObjPropDescriptor mp = (AlfaObjPropDescriptor)cntx.PropertyDescriptor;
 
 			if (mp.MemberType != typeof(bool?))
 			{

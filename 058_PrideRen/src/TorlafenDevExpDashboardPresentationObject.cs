@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Model;
 using PrideRen.NextGen;
 using PrideRen.NextGen.ControlInfo;
@@ -22,7 +22,7 @@ namespace PrideRen
     /// Предоставляет механизмы для построения представления объекта, представленного с
     /// помощью технологии DevExpress Dashboard
     /// </summary>
-    public class TorlafenDevExpDashboardPresentationObject : TorlafenPresentationObject
+    public class AlfaDevExpDashboardPresentationObject : AlfaPresentationObject
     {
         public const string LocationXVarName = "Location.X";
         public const string LocationYVarName = "Location.Y";
@@ -83,7 +83,7 @@ namespace PrideRen
             public const string Navigate = "navigate";
         }
 
-        public TorlafenDevExpDashboardPresentationObject(TorlafenView aView, TorlafenControl aControl) : base( aView, aControl)
+        public AlfaDevExpDashboardPresentationObject(AlfaView aView, AlfaControl aControl) : base( aView, aControl)
         {
         }
 
@@ -133,11 +133,11 @@ namespace PrideRen
         /// While changes are unsaved, the selection stays empty even when a reference exists.
         /// Toolbar buttons driven by the selection then act only on the saved dashboard.
         /// </summary>
-        public override TorlafenRefArray GetSelection()
+        public override AlfaRefArray GetSelection()
         {
-            var selection = new TorlafenRefArray();
+            var selection = new AlfaRefArray();
           
-            if (!_hasUnsavedChanges && !TorlafenReference.IsNullOrEmpty(baseReference))
+            if (!_hasUnsavedChanges && !AlfaReference.IsNullOrEmpty(baseReference))
                 selection.Add(baseReference);
 
             return selection;
@@ -147,7 +147,7 @@ namespace PrideRen
         {
             var selection = new POSelectionArray();
           
-            if (!_hasUnsavedChanges && !TorlafenReference.IsNullOrEmpty(baseReference))
+            if (!_hasUnsavedChanges && !AlfaReference.IsNullOrEmpty(baseReference))
                 selection.Add(new POSelection(baseReference));
 
             return selection;
@@ -187,14 +187,14 @@ namespace PrideRen
             // The reference is resolved in this order: own baseReference, then the view's
             // BaseReference, then a reference parsed from ContextArgs. baseReference is
             // overwritten only when one of these is non-empty.
-            if (TorlafenReference.IsNullOrEmpty(reference))
+            if (AlfaReference.IsNullOrEmpty(reference))
             {
                 reference = view?.BaseReference;
-                if (TorlafenReference.IsNullOrEmpty(reference))
+                if (AlfaReference.IsNullOrEmpty(reference))
                     // ContextArgs может содержать (base) ссылку на объект, в которую будет сохранен результат
-                    TorlafenReference.TryParse(view?.ContextArgs, out reference);
+                    AlfaReference.TryParse(view?.ContextArgs, out reference);
 
-                if (!TorlafenReference.IsNullOrEmpty(reference))
+                if (!AlfaReference.IsNullOrEmpty(reference))
                     baseReference = reference;
             }
 
@@ -233,7 +233,7 @@ namespace PrideRen
 
         private void SaveDashboard(XDocument aDoc)
         {
-            var actionInfo = new TorlafenActionInfo
+            var actionInfo = new AlfaActionInfo
             {
                 Name = ActionName.SaveDashboard,
                 Argument = aDoc,
@@ -244,7 +244,7 @@ namespace PrideRen
 
         private DataSet GetDataSet(string aDataSetName)
         {
-            var actionInfo = new TorlafenActionInfo
+            var actionInfo = new AlfaActionInfo
             {
                 Name = ActionName.GetDataSet,
                 Argument = aDataSetName
@@ -262,7 +262,7 @@ namespace PrideRen
         /// <returns> XML-документ дашборда или null</returns>
         private XDocument GetDasboard()
         {
-            var act = new TorlafenActionInfo
+            var act = new AlfaActionInfo
             {
                 Name = ActionName.GetDashboard,
                 Tag = null
@@ -330,7 +330,7 @@ namespace PrideRen
 
         private IEnumerable<string> GetDashboardItemIds()
         {
-            var act = new TorlafenActionInfo
+            var act = new AlfaActionInfo
             {
                 Name = ActionName.GetDashboardItemIds,
                 Tag = null
@@ -343,7 +343,7 @@ namespace PrideRen
 
         private IEnumerable<string> GetDataSetNames()
         {
-            var actionInfo = new TorlafenActionInfo
+            var actionInfo = new AlfaActionInfo
             {
                 Name = ActionName.ListDataSets
             };
@@ -391,7 +391,7 @@ namespace PrideRen
 
                 case Interaction.Navigate:
                     // Команда навигации к объекту в приложении
-                    var actionInfo = new TorlafenActionInfo(ev.ButtonId, ButtonOperation.DevExpressDashboardBtnNavigate)
+                    var actionInfo = new AlfaActionInfo(ev.ButtonId, ButtonOperation.DevExpressDashboardBtnNavigate)
                     {
                         RescanAfterExecution = false,
                         Argument = ev.Arg
@@ -402,7 +402,7 @@ namespace PrideRen
                     // A navigation response is built only when the model put a non-empty reference
                     // in Tag and its actual instance exists. Otherwise an EmptyResponseModel is
                     // sent, so the client still gets a reply.
-                    if (actionInfo.Tag is TorlafenReference navTarget && !TorlafenReference.IsNullOrEmpty(navTarget))
+                    if (actionInfo.Tag is AlfaReference navTarget && !AlfaReference.IsNullOrEmpty(navTarget))
                     {
                         var actualInstance = ms.GetActualInstance(navTarget);
                         if (actualInstance != null)
@@ -487,7 +487,7 @@ namespace PrideRen
                 default:
                     // Request types not listed above are rejected with an exception instead of
                     // being ignored.
-                    throw new TorlafenSolutionException(string.Format(Tr.Translate("Unknown request type: '{0}'"), request.RequestType));
+                    throw new AlfaSolutionException(string.Format(Tr.Translate("Unknown request type: '{0}'"), request.RequestType));
             }
             
             
@@ -611,13 +611,13 @@ namespace PrideRen
         /// На разных представлениях DevExpress Dashboard достпен свой набор форматов экспорта.
         /// </summary>
         /// <returns></returns>
-        protected override TorlafenStrArray GetExportFormatTypes()
+        protected override AlfaStrArray GetExportFormatTypes()
         {
             // Export formats exist only in view mode. In edit mode null is returned.
             if (DashboardMode != DashboardPresentationMode.View)
                 return null;
 
-            var list = new TorlafenStrArray();
+            var list = new AlfaStrArray();
             // The entry has the form "caption|extension".
             list.Add(Tr.Translate("Adobe PDF") + "|.pdf");
             return list;
@@ -658,7 +658,7 @@ namespace PrideRen
             }
         }
         
-        public override bool IsExportPageSizeSupported(TorlafenExportDocumentPageSizeManager.PageSizeDef aPageSizeDef)
+        public override bool IsExportPageSizeSupported(AlfaExportDocumentPageSizeManager.PageSizeDef aPageSizeDef)
         {
             // Every page size except Custom is accepted for export.
             return aPageSizeDef.PaperKind != System.Drawing.Printing.PaperKind.Custom;

@@ -2,7 +2,7 @@ using System.Security.Cryptography;
 using QuanoLix;
 
 using System.Xml.Serialization;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -10,20 +10,20 @@ namespace PrideRen
     /// Carries the name, type, result, references and data of one diagram action; the result starts
     /// true and the references and data set start null.
     /// </summary>
-    public class TorlafenDiagramActionInfo
+    public class AlfaDiagramActionInfo
     {
-        private TorlafenRefArray refs;
-        private TorlafenDataSet dataSet;
+        private AlfaRefArray refs;
+        private AlfaDataSet dataSet;
 
         private string name = "";
         private string actionType = "";
         private bool bActionResult = true;
 
-        public TorlafenDiagramActionInfo()
+        public AlfaDiagramActionInfo()
         {
         }
 
-        public TorlafenDiagramActionInfo(string anActionType)
+        public AlfaDiagramActionInfo(string anActionType)
         {
             actionType = anActionType;
         }
@@ -46,13 +46,13 @@ namespace PrideRen
             set { bActionResult = value; }
         }
 
-        public TorlafenRefArray References
+        public AlfaRefArray References
         {
             get { return refs; }
             set { refs = value; }
         }
 
-        public TorlafenDataSet DataSet
+        public AlfaDataSet DataSet
         {
             get { return dataSet; }
             set { dataSet = value; }

@@ -12,23 +12,23 @@ namespace PrideRen
 	/// deserialization.
 	/// </summary>
 	[Serializable]
-	public class TorlafenDiagramClipInfo
+	public class AlfaDiagramClipInfo
 	{
-		TorlafenBuffer buffer = null;
+		AlfaBuffer buffer = null;
 		[NonSerialized]
-		TorlafenDRect rect = TorlafenDRect.Empty;
+		AlfaDRect rect = AlfaDRect.Empty;
 		[NonSerialized]
 		Rectangle devRect = Rectangle.Empty;
 		[NonSerialized]
-		TorlafenDiagramObjectArray objects = new TorlafenDiagramObjectArray();
+		AlfaDiagramObjectArray objects = new AlfaDiagramObjectArray();
 		[NonSerialized]
-		List<TorlafenDiagramPort> ports = new List<TorlafenDiagramPort>();
+		List<AlfaDiagramPort> ports = new List<AlfaDiagramPort>();
 
-		public TorlafenDiagramClipInfo()
+		public AlfaDiagramClipInfo()
 		{
 		}
 
-		public TorlafenDRect Rect
+		public AlfaDRect Rect
 		{
 			set { rect = value; }
 			get { return rect; }
@@ -43,17 +43,17 @@ namespace PrideRen
 		/// <summary>
 		/// Objects and Ports have no setter; callers fill the collections in place.
 		/// </summary>
-		public TorlafenDiagramObjectArray Objects
+		public AlfaDiagramObjectArray Objects
 		{
 			get { return objects; }
 		}
 
-		public List<TorlafenDiagramPort> Ports
+		public List<AlfaDiagramPort> Ports
 		{
 			get { return ports; }
 		}
 
-		public TorlafenBuffer Buffer
+		public AlfaBuffer Buffer
 		{
 			set { buffer = value; }
 			get { return buffer; }

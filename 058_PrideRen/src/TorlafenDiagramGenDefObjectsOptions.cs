@@ -4,21 +4,21 @@ using QuanoLix;
 
 namespace PrideRen
 {
-	public class TorlafenDiagramGenObjOptions
+	public class AlfaDiagramGenObjOptions
 	{
 		protected bool bHorizontal = false;
 		/// <summary>
 		/// -1 is the initial value for both distances until a caller sets them.
 		/// </summary>
 		protected int hDist = -1, vDist = -1;
-		protected TorlafenDPoint startPoint = TorlafenDPoint.Empty;
+		protected AlfaDPoint startPoint = AlfaDPoint.Empty;
 		protected bool bNaturalFlow;
 
-		public TorlafenDiagramGenObjOptions()
+		public AlfaDiagramGenObjOptions()
 		{
 		}
 
-		public TorlafenDPoint StartPoint
+		public AlfaDPoint StartPoint
 		{
 			set
 			{
@@ -79,11 +79,11 @@ namespace PrideRen
 	/// Options for generating default objects; layout is horizontal unless changed, unlike the base
 	/// class default.
 	/// </summary>
-	public class TorlafenDiagramGenDefObjectsOptions : TorlafenDiagramGenObjOptions
+	public class AlfaDiagramGenDefObjectsOptions : AlfaDiagramGenObjOptions
 	{
 		private List<string> queryReports = new List<string>();
 		private List<Tuple<string, string>> availableQueryReports = new List<Tuple<string, string>>();
-		public TorlafenDiagramGenDefObjectsOptions()
+		public AlfaDiagramGenDefObjectsOptions()
 		{
 			bHorizontal = true;
 		}
@@ -111,14 +111,14 @@ namespace PrideRen
 	/// Options for network generation. Levels starts at 1; the connection arrays start null until
 	/// assigned.
 	/// </summary>
-	public class TorlafenDiagramNetOptions : TorlafenDiagramGenObjOptions
+	public class AlfaDiagramNetOptions : AlfaDiagramGenObjOptions
 	{
 		private int levels = 1;
 		private bool bReverse = false;
-		private TorlafenConnectionDescriptionArray availableConnections;
-		private TorlafenConnectionDescriptionArray connections;
+		private AlfaConnectionDescriptionArray availableConnections;
+		private AlfaConnectionDescriptionArray connections;
 
-		public TorlafenDiagramNetOptions()
+		public AlfaDiagramNetOptions()
 		{
 		}
 
@@ -144,7 +144,7 @@ namespace PrideRen
 				return bReverse;
 			}
 		}
-		public TorlafenConnectionDescriptionArray AvailableConnections
+		public AlfaConnectionDescriptionArray AvailableConnections
 		{
 			set
 			{
@@ -155,7 +155,7 @@ namespace PrideRen
 				return availableConnections;
 			}
 		}
-		public TorlafenConnectionDescriptionArray Connections
+		public AlfaConnectionDescriptionArray Connections
 		{
 			set
 			{

@@ -10,10 +10,10 @@ namespace PrideRen
     /// with optional headers and footers inside the page margins. Every change to the coordinate
     /// system is saved and restored around each step, so the on-screen view comes back unchanged.
     /// </summary>
-    public class TorlafenDiagramPrintBase
+    public class AlfaDiagramPrintBase
     {
-        protected TorlafenDiagram diagram;
-        protected TorlafenDiagramDrawState state;
+        protected AlfaDiagram diagram;
+        protected AlfaDiagramDrawState state;
         protected int currentPage;
         protected bool bHasPrinter;
         protected bool bPhysicalMode;
@@ -21,24 +21,24 @@ namespace PrideRen
         protected double headerLogOffset;
         protected double footerLogOffset;
 
-        protected TorlafenDSize paperSize = TorlafenDSize.Empty;
-        protected TorlafenDSize pageSize = TorlafenDSize.Empty;
+        protected AlfaDSize paperSize = AlfaDSize.Empty;
+        protected AlfaDSize pageSize = AlfaDSize.Empty;
         protected Size pages = new Size(1, 1);
-        protected TorlafenDSize extent100 = TorlafenDSize.Empty;
+        protected AlfaDSize extent100 = AlfaDSize.Empty;
         protected float printScale = 100;
-        protected TorlafenDRect printedRect = TorlafenDRect.Empty;
+        protected AlfaDRect printedRect = AlfaDRect.Empty;
         protected RectangleF clipRect = RectangleF.Empty;
 
-        protected TorlafenDRect logMargins = TorlafenDRect.Empty;
+        protected AlfaDRect logMargins = AlfaDRect.Empty;
         protected Size printOffset = Size.Empty;
 
-        protected TorlafenDRect touchHeaderRect = TorlafenDRect.Empty;
+        protected AlfaDRect touchHeaderRect = AlfaDRect.Empty;
         protected Rectangle clipHeaderRect = Rectangle.Empty;
-        protected TorlafenDRect touchFooterRect = TorlafenDRect.Empty;
+        protected AlfaDRect touchFooterRect = AlfaDRect.Empty;
         protected Rectangle clipFooterRect = Rectangle.Empty;
 
-        protected TorlafenCoordinateSystem baseCS = new TorlafenCoordinateSystem();
-        protected TorlafenCoordinateSystem currCS = new TorlafenCoordinateSystem();
+        protected AlfaCoordinateSystem baseCS = new AlfaCoordinateSystem();
+        protected AlfaCoordinateSystem currCS = new AlfaCoordinateSystem();
 
         protected int resolution = 96;
         protected Size diagramSize = Size.Empty;
@@ -46,14 +46,14 @@ namespace PrideRen
         protected Size pixelPageSize = Size.Empty;
         protected Size pixelDiagramSize = Size.Empty;
 
-        public TorlafenDiagramPrintBase(TorlafenDiagram aDiagram)
+        public AlfaDiagramPrintBase(AlfaDiagram aDiagram)
         {
             diagram = aDiagram;
             state = aDiagram.State;
         }
 
 
-        public TorlafenDSize PaperSize
+        public AlfaDSize PaperSize
         {
             get { return paperSize; }
             set { paperSize = value; }
@@ -158,7 +158,7 @@ namespace PrideRen
                 // Shifts drawing back by the printer's hard offset.
                 aGraphics.TranslateTransform(-printOffset.Width, -printOffset.Height);
 
-                TorlafenGraphics g = new TorlafenGraphics(aGraphics);
+                AlfaGraphics g = new AlfaGraphics(aGraphics);
                 state.SetGraphics(g);
 
                 bool bHeader = IsPrintingHeader();
@@ -168,17 +168,17 @@ namespace PrideRen
                 SetPrintingCoordinateSystem();
 
                 if (bHeader)
-                    PrintDiagramTitle(TorlafenDiagramTitleType.dttHeader);
+                    PrintDiagramTitle(AlfaDiagramTitleType.dttHeader);
                 if (bFooter)
-                    PrintDiagramTitle(TorlafenDiagramTitleType.dttFooter);
+                    PrintDiagramTitle(AlfaDiagramTitleType.dttFooter);
 
                 Point page = GetPagePos(currentPage);
                 int row = page.Y;
                 int col = page.X;
-                TorlafenDPoint winOrg = TorlafenDPoint.Empty;
+                AlfaDPoint winOrg = AlfaDPoint.Empty;
                 // Turns the diagram offset into unscaled logical units; at a print scale of 50 an
                 // offset of 10 becomes 20.
-                TorlafenDPoint pos = new TorlafenDPoint(diagramOffset.X * 100 / printScale, diagramOffset.Y * 100.0 / printScale);
+                AlfaDPoint pos = new AlfaDPoint(diagramOffset.X * 100 / printScale, diagramOffset.Y * 100.0 / printScale);
                 winOrg = pos;
 
                 // In logical mode the origin moves back by the margins, so the content starts
@@ -190,21 +190,21 @@ namespace PrideRen
                 }
 
                 // Page (col, row) begins at col page widths and row page heights into the diagram.
-                TorlafenDPoint off100 = new TorlafenDPoint(pageSize.Width * col, pageSize.Height * row);
+                AlfaDPoint off100 = new AlfaDPoint(pageSize.Width * col, pageSize.Height * row);
                 winOrg.X += off100.X;
                 winOrg.Y += off100.Y;
                 state.CurrCS.WinOrigin = winOrg;
 
                 state.UpdateBaseCoordinateSystem();
 
-                TorlafenDRect touchRect = new TorlafenDRect(pos.X + off100.X, pos.Y + off100.Y, pageSize.Width, pageSize.Height);
+                AlfaDRect touchRect = new AlfaDRect(pos.X + off100.X, pos.Y + off100.Y, pageSize.Width, pageSize.Height);
                 Region oldClip = state.Graphics.Clip;
 
                 // The clip is reset after each object, so clipping from one object cannot carry
                 // into the next.
                 for (int i = 0; i < diagram.Objects.Count; i++)
                 {
-                    TorlafenDiagramObject it = diagram.Objects[i];
+                    AlfaDiagramObject it = diagram.Objects[i];
                     state.Graphics.IntersectClip(clipRect);
                     if (it.Touches(touchRect))
                         it.Draw();
@@ -241,18 +241,18 @@ namespace PrideRen
 
         protected void SetPrintingCoordinateSystem()
         {
-            TorlafenDSize vResolution = TorlafenDSize.Empty;
+            AlfaDSize vResolution = AlfaDSize.Empty;
             // Gives pixels per millimetre; 96 dpi is about 3.78 px/mm, so the logical unit is the
             // millimetre.
             vResolution.Width = resolution / 25.4;     // mm
             vResolution.Height = resolution / 25.4;    // mm
 
-            state.CurrCS.WinExtent = new TorlafenDSize(100, 100);
+            state.CurrCS.WinExtent = new AlfaDSize(100, 100);
 
             extent100.Width = vResolution.Width * 100;
             extent100.Height = vResolution.Height * 100;
 
-            state.CurrCS.Extent = new TorlafenDSize(vResolution.Width * printScale, vResolution.Height * printScale);
+            state.CurrCS.Extent = new AlfaDSize(vResolution.Width * printScale, vResolution.Height * printScale);
             state.UpdateBaseCoordinateSystem();
         }
 
@@ -266,9 +266,9 @@ namespace PrideRen
             diagram.Attributes.FooterMargin = 0;
         }
 
-        public TorlafenDRect GetPaperLayoutMargins() // mm
+        public AlfaDRect GetPaperLayoutMargins() // mm
         {
-            TorlafenDRect margins = TorlafenDRect.Empty;
+            AlfaDRect margins = AlfaDRect.Empty;
             margins.Top = diagram.Attributes.TopMargin;
             margins.Bottom = diagram.Attributes.BottomMargin;
             margins.Left = diagram.Attributes.LeftMargin;
@@ -287,7 +287,7 @@ namespace PrideRen
 
             if (diagram.Header != null)
             {
-                if (diagram.Attributes.RepeatHeader != TorlafenDiagramRepeatTitle.rtNone)
+                if (diagram.Attributes.RepeatHeader != AlfaDiagramRepeatTitle.rtNone)
                 {
                     diagram.Header.SetPaperSize(paperSize);
                     diagram.Header.PrintDate = aTime;
@@ -300,7 +300,7 @@ namespace PrideRen
 
             if (diagram.Footer != null)
             {
-                if (diagram.Attributes.RepeatFooter != TorlafenDiagramRepeatTitle.rtNone)
+                if (diagram.Attributes.RepeatFooter != AlfaDiagramRepeatTitle.rtNone)
                 {
                     diagram.Footer.SetPaperSize(paperSize);
                     diagram.Footer.PrintDate = aTime;
@@ -311,9 +311,9 @@ namespace PrideRen
 
             // page
 
-            TorlafenDSize pageAreaSize = TorlafenDSize.Empty;
+            AlfaDSize pageAreaSize = AlfaDSize.Empty;
 
-            TorlafenDSize pageMargins = TorlafenDSize.Empty;
+            AlfaDSize pageMargins = AlfaDSize.Empty;
             pageMargins.Width = paperSize.Width - (logMargins.Left + logMargins.Right);
             pageMargins.Height = paperSize.Height - (logMargins.Top + logMargins.Bottom);
 
@@ -331,21 +331,21 @@ namespace PrideRen
             // truncates, and a page width under 1 would divide by zero.
             pages.Width = (diagramSize.Width + szPageSize.Width - 1) / szPageSize.Width;
             pages.Height = (diagramSize.Height + szPageSize.Height - 1) / szPageSize.Height;
-            printedRect = new TorlafenDRect(new TorlafenDPoint(logMargins.Left, logMargins.Top), pageMargins);
+            printedRect = new AlfaDRect(new AlfaDPoint(logMargins.Left, logMargins.Top), pageMargins);
 
             pixelPageSize = state.ToDevSize(pageSize);
             pixelDiagramSize = state.ToDevSize(diagramSize);
 
             // additional pages
             if (diagram.Header != null)
-                touchHeaderRect = new TorlafenDRect(new TorlafenDPoint(logMargins.Left, headerLogOffset), new TorlafenDSize(diagram.Header.FormatSize));
+                touchHeaderRect = new AlfaDRect(new AlfaDPoint(logMargins.Left, headerLogOffset), new AlfaDSize(diagram.Header.FormatSize));
 
             if (diagram.Footer != null)
-                touchFooterRect = new TorlafenDRect(new TorlafenDPoint(logMargins.Left, paperSize.Height - (footerLogOffset + diagram.Footer.FormatSize.Height)), new TorlafenDSize(diagram.Footer.FormatSize));
+                touchFooterRect = new AlfaDRect(new AlfaDPoint(logMargins.Left, paperSize.Height - (footerLogOffset + diagram.Footer.FormatSize.Height)), new AlfaDSize(diagram.Footer.FormatSize));
 
             // CS
             state.CurrCS.Extent = extent100;
-            state.CurrCS.WinOrigin = new TorlafenDPoint(0, 0);
+            state.CurrCS.WinOrigin = new AlfaDPoint(0, 0);
             clipRect = (RectangleF)state.ToDevRect(printedRect);
             // Grown by one pixel so edge lines are not cut off by rounding.
             clipRect.Inflate(1, 1);
@@ -366,13 +366,13 @@ namespace PrideRen
             {
                 if (diagram.Header.Objects.Count > 0)
                 {
-                    if (diagram.Attributes.RepeatHeader != TorlafenDiagramRepeatTitle.rtNone)
+                    if (diagram.Attributes.RepeatHeader != AlfaDiagramRepeatTitle.rtNone)
                     {
                         // With rtPerLastPage the title prints on every page except the first, not
                         // only on the last one.
-                        if (diagram.Attributes.RepeatHeader == TorlafenDiagramRepeatTitle.rtPerPage
-                            || (diagram.Attributes.RepeatHeader == TorlafenDiagramRepeatTitle.rtPerFirstPage && currentPage == 1)
-                            || (diagram.Attributes.RepeatHeader == TorlafenDiagramRepeatTitle.rtPerLastPage && currentPage != 1))
+                        if (diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.rtPerPage
+                            || (diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.rtPerFirstPage && currentPage == 1)
+                            || (diagram.Attributes.RepeatHeader == AlfaDiagramRepeatTitle.rtPerLastPage && currentPage != 1))
                         {
                             return true;
                         }
@@ -388,11 +388,11 @@ namespace PrideRen
             {
                 if (diagram.Footer.Objects.Count > 0)
                 {
-                    if (diagram.Attributes.RepeatFooter != TorlafenDiagramRepeatTitle.rtNone)
+                    if (diagram.Attributes.RepeatFooter != AlfaDiagramRepeatTitle.rtNone)
                     {
-                        if (diagram.Attributes.RepeatFooter == TorlafenDiagramRepeatTitle.rtPerPage
-                            || (diagram.Attributes.RepeatFooter == TorlafenDiagramRepeatTitle.rtPerFirstPage && currentPage == 1)
-                            || (diagram.Attributes.RepeatFooter == TorlafenDiagramRepeatTitle.rtPerLastPage && currentPage != 1))
+                        if (diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.rtPerPage
+                            || (diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.rtPerFirstPage && currentPage == 1)
+                            || (diagram.Attributes.RepeatFooter == AlfaDiagramRepeatTitle.rtPerLastPage && currentPage != 1))
                         {
                             return true;
                         }
@@ -409,20 +409,20 @@ namespace PrideRen
             return true;
         }
 
-        protected void PrintDiagramTitle(TorlafenDiagramTitleType titleType)
+        protected void PrintDiagramTitle(AlfaDiagramTitleType titleType)
         {
             // Titles are drawn in paper coordinates at 100%; both systems are put back afterward,
             // the base one from the saved current values.
-            TorlafenDPoint oldWinOrg = state.CurrCS.WinOrigin;
-            TorlafenDSize oldExtent = state.CurrCS.Extent;
-            state.CurrCS.WinOrigin = new TorlafenDPoint(0, 0);
+            AlfaDPoint oldWinOrg = state.CurrCS.WinOrigin;
+            AlfaDSize oldExtent = state.CurrCS.Extent;
+            state.CurrCS.WinOrigin = new AlfaDPoint(0, 0);
             state.CurrCS.Extent = extent100;
-            state.BaseCS.WinOrigin = new TorlafenDPoint(0, 0);
+            state.BaseCS.WinOrigin = new AlfaDPoint(0, 0);
             state.BaseCS.Extent = extent100;
-            TorlafenDiagramTitle title;
-            TorlafenDRect touchRect = TorlafenDRect.Empty;
+            AlfaDiagramTitle title;
+            AlfaDRect touchRect = AlfaDRect.Empty;
             Rectangle nClipRect = Rectangle.Empty;
-            if (titleType == TorlafenDiagramTitleType.dttHeader)
+            if (titleType == AlfaDiagramTitleType.dttHeader)
             {
                 title = diagram.Header;
                 touchRect = touchHeaderRect;
@@ -436,7 +436,7 @@ namespace PrideRen
             }
             // The title borrows the print state while printing and gets its own state back
             // afterward.
-            TorlafenDiagramDrawState oldState = title.State;
+            AlfaDiagramDrawState oldState = title.State;
             title.State = state;
             title.PrintPage = currentPage;
             // Forces a rescan so page-dependent text shows the current page number.
@@ -445,7 +445,7 @@ namespace PrideRen
             Region oldClip = state.Graphics.Clip;
             for (int i = 0; i < title.Objects.Count; i++)
             {
-                TorlafenDiagramObject it = title.Objects[i];
+                AlfaDiagramObject it = title.Objects[i];
                 if (it.Touches(touchRect))
                 {
                     state.Graphics.IntersectClip(nClipRect);

@@ -7,18 +7,18 @@ using Newtonsoft.Json.Linq;
 
 namespace PrideRen
 {
-	public class TorlafenDiagramPositionInfo
+	public class AlfaDiagramPositionInfo
 	{
-		protected TorlafenDiagramObject item = null;
-		protected TorlafenItemActiveArea area = null;
-		protected TorlafenDPoint position = TorlafenDPoint.Empty;
+		protected AlfaDiagramObject item = null;
+		protected AlfaItemActiveArea area = null;
+		protected AlfaDPoint position = AlfaDPoint.Empty;
 		protected Point cellPosition = Point.Empty;
 
-		public TorlafenDiagramPositionInfo()
+		public AlfaDiagramPositionInfo()
 		{
 		}
 
-		public TorlafenDiagramPositionInfo(TorlafenDiagramPositionInfo aSource)
+		public AlfaDiagramPositionInfo(AlfaDiagramPositionInfo aSource)
 		{
 			this.position = aSource.position;
 			this.cellPosition = aSource.cellPosition;
@@ -38,7 +38,7 @@ namespace PrideRen
 			set { this.cellPosition.X = value; }
 		}
 
-		public TorlafenDPoint Position
+		public AlfaDPoint Position
 		{
 			get { return this.position; }
 			set { this.position = value; }
@@ -50,13 +50,13 @@ namespace PrideRen
 			set { this.cellPosition = value; }
 		}
 
-		public TorlafenDiagramObject Item
+		public AlfaDiagramObject Item
 		{
 			get { return this.item; }
 			set { this.item = value; }
 		}
 
-		public TorlafenItemActiveArea Area
+		public AlfaItemActiveArea Area
 		{
 			get { return this.area; }
 			set { this.area = value; }
@@ -100,7 +100,7 @@ namespace PrideRen
 			}
 		}
 
-		public void Set(TorlafenDiagramPositionInfo from)
+		public void Set(AlfaDiagramPositionInfo from)
 		{
 			this.cellPosition = from.cellPosition;
 			this.Position = from.Position;
@@ -111,7 +111,7 @@ namespace PrideRen
 		/// <summary>
 		/// Copies the location only; the item and area are left unchanged.
 		/// </summary>
-		public void SetPosition(TorlafenDiagramPositionInfo from)
+		public void SetPosition(AlfaDiagramPositionInfo from)
 		{
 			this.cellPosition = from.cellPosition;
 			this.Position = from.Position;
@@ -122,10 +122,10 @@ namespace PrideRen
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			if (!(obj is TorlafenDiagramPositionInfo))
+			if (!(obj is AlfaDiagramPositionInfo))
 				return false;
 			
-			TorlafenDiagramPositionInfo info= (TorlafenDiagramPositionInfo) obj;
+			AlfaDiagramPositionInfo info= (AlfaDiagramPositionInfo) obj;
 			return (this.cellPosition == info.cellPosition && this.item == info.item);
 		}
 
@@ -138,13 +138,13 @@ namespace PrideRen
 	}
 
 
-	public class TorlafenDiagramResizePositionInfo : TorlafenDiagramPositionInfo
+	public class AlfaDiagramResizePositionInfo : AlfaDiagramPositionInfo
 	{
 		private bool bEnabled = false;
 		private bool bTopLeft = true;
 		private RectangleF rectangle = RectangleF.Empty;
 
-		public TorlafenDiagramResizePositionInfo(bool aTopLeft)
+		public AlfaDiagramResizePositionInfo(bool aTopLeft)
 			: base()
 		{
 			this.bTopLeft = aTopLeft;
@@ -175,19 +175,19 @@ namespace PrideRen
 		}
 	}
 
-	public class TorlafenDiagramLinkPositionInfo : TorlafenDiagramPositionInfo
+	public class AlfaDiagramLinkPositionInfo : AlfaDiagramPositionInfo
 	{
-		protected TorlafenDiagramPositionInfo target = new TorlafenDiagramPositionInfo();
+		protected AlfaDiagramPositionInfo target = new AlfaDiagramPositionInfo();
 
-		public TorlafenDiagramLinkPositionInfo()
+		public AlfaDiagramLinkPositionInfo()
 		{
 		}
 
-		public TorlafenDiagramLinkPositionInfo(TorlafenDiagramPositionInfo aSource) : base(aSource)
+		public AlfaDiagramLinkPositionInfo(AlfaDiagramPositionInfo aSource) : base(aSource)
 		{
 		}
 
-		public TorlafenDiagramPositionInfo Target
+		public AlfaDiagramPositionInfo Target
 		{
 			get { return this.target; }
 			set { this.target = value; }
@@ -196,26 +196,26 @@ namespace PrideRen
 
 	public class PresentationDiagramConverter : ImageConverterBase
 	{
-		private TorlafenPresentationDiagram poDiagram;
-		protected TorlafenDiagramZoomState zoomState;
-		private TorlafenDiagramDrawState state;
-		protected TorlafenDiagramObjectArray objectsToDraw;
-		protected TorlafenCoordinateSystem svCurr;
-		protected TorlafenCoordinateSystem svBase;
+		private AlfaPresentationDiagram poDiagram;
+		protected AlfaDiagramZoomState zoomState;
+		private AlfaDiagramDrawState state;
+		protected AlfaDiagramObjectArray objectsToDraw;
+		protected AlfaCoordinateSystem svCurr;
+		protected AlfaCoordinateSystem svBase;
 		protected Color backColor = Color.White;
-		protected TorlafenItemActiveAreaArray areas = new TorlafenItemActiveAreaArray();
+		protected AlfaItemActiveAreaArray areas = new AlfaItemActiveAreaArray();
 		protected Point currScrollPosition = new Point (0, 0);
 		protected bool bAntiAliasing = true;
 		protected float devicePixelRatio = 1.0f;
 		protected Point svCurrScrollPos = Point.Empty;
 		protected bool bUpdateActiveAreas = true;
 
-		public PresentationDiagramConverter(TorlafenPresentationDiagram aPODiagram, bool updateActiveAreas = true) : base()
+		public PresentationDiagramConverter(AlfaPresentationDiagram aPODiagram, bool updateActiveAreas = true) : base()
 		{
 			this.bUpdateActiveAreas = updateActiveAreas;
 			this.poDiagram = aPODiagram;
-			this.state = new TorlafenDiagramDrawState(poDiagram.DrawState);
-			this.zoomState = new TorlafenDiagramZoomState(this.state);
+			this.state = new AlfaDiagramDrawState(poDiagram.DrawState);
+			this.zoomState = new AlfaDiagramZoomState(this.state);
 			this.zoomState.SetStepZooming((int)(poDiagram.Zoom.Min * 100), (int)(poDiagram.Zoom.Step * 100), (int)(poDiagram.Zoom.Max * 100));
 			this.ZoomScaling = (int)(poDiagram.Zoom.Factor * 100);
 		}
@@ -226,7 +226,7 @@ namespace PrideRen
 			set { this.devicePixelRatio = value; }
 		}
 
-		public TorlafenDiagramObjectArray ObjectsToDraw
+		public AlfaDiagramObjectArray ObjectsToDraw
 		{
 			get { return this.objectsToDraw; }
 			set { this.objectsToDraw = value; }
@@ -244,12 +244,12 @@ namespace PrideRen
 			set { this.currScrollPosition = value; }
 		}
 
-		public TorlafenDiagramDrawState State
+		public AlfaDiagramDrawState State
 		{
 			get { return this.state; }
 		}
 
-		public TorlafenItemActiveAreaArray Areas
+		public AlfaItemActiveAreaArray Areas
 		{
 			get { return this.areas; }
 		}
@@ -265,7 +265,7 @@ namespace PrideRen
 			get { return this.zoomState.ZoomSize; }
 			set
 			{
-				TorlafenDPoint currPoint = GetTopLeftLogPoint();
+				AlfaDPoint currPoint = GetTopLeftLogPoint();
 				this.zoomState.SetZoomScaling(value);
 				// AdjustSelectionArea copies rectangles from this.areas, so when
 				// bUpdateActiveAreas is false it sees the areas of the previous zoom.
@@ -286,11 +286,11 @@ namespace PrideRen
 		/// the origin is reset to 0,0. Any other code reading CurrCS.Origin outside this call sees
 		/// 0,0.
 		/// </summary>
-		private TorlafenDPoint GetTopLeftLogPoint()
+		private AlfaDPoint GetTopLeftLogPoint()
 		{
-			this.state.CurrCS.Origin = new TorlafenDPoint(-this.currScrollPosition.X, -this.currScrollPosition.Y);
-			TorlafenDPoint logPos = this.state.ToLogPoint(new Point(0, 0));
-			this.state.CurrCS.Origin = new TorlafenDPoint(0, 0);
+			this.state.CurrCS.Origin = new AlfaDPoint(-this.currScrollPosition.X, -this.currScrollPosition.Y);
+			AlfaDPoint logPos = this.state.ToLogPoint(new Point(0, 0));
+			this.state.CurrCS.Origin = new AlfaDPoint(0, 0);
 			return logPos;
 		}
 
@@ -298,7 +298,7 @@ namespace PrideRen
 		/// The result is clamped to 0..virtual size on each axis. It is not reduced by the viewport
 		/// size; AdjustScrollPosition does that.
 		/// </summary>
-		private void UpdateScrollState(TorlafenDPoint currPos)
+		private void UpdateScrollState(AlfaDPoint currPos)
 		{
 			Point devPos = this.state.ToDevPoint(currPos);
 			Size virtSize = GetVirtualSize();
@@ -344,11 +344,11 @@ namespace PrideRen
 		/// The GetArea overloads and GetInfoFromPoint search from the end of the list, so when
 		/// entries overlap or repeat, the one added last wins.
 		/// </summary>
-		public TorlafenItemActiveArea GetArea(int anId)
+		public AlfaItemActiveArea GetArea(int anId)
 		{
 			for (int i = this.areas.Count-1; i >= 0; i--)
 			{
-				TorlafenItemActiveArea area = this.areas[i];
+				AlfaItemActiveArea area = this.areas[i];
 				if (area.Id == anId)
 					return area;
 			}
@@ -356,11 +356,11 @@ namespace PrideRen
 			return null;
 		}
 
-		public TorlafenItemActiveArea GetArea(TorlafenReference aRef)
+		public AlfaItemActiveArea GetArea(AlfaReference aRef)
 		{
 			for (int i = this.areas.Count-1; i >= 0; i--)
 			{
-				TorlafenItemActiveArea area = this.areas[i];
+				AlfaItemActiveArea area = this.areas[i];
 				if (area.Reference.Equals(aRef))
 					return area;
 			}
@@ -368,14 +368,14 @@ namespace PrideRen
 			return null;
 		}
 
-		public TorlafenItemActiveArea GetArea(TorlafenItemActiveArea anArea)
+		public AlfaItemActiveArea GetArea(AlfaItemActiveArea anArea)
 		{
 			if (anArea == null)
 				return null;
 
 			for (int i = this.areas.Count-1; i >= 0; i--)
 			{
-				TorlafenItemActiveArea area = this.areas[i];
+				AlfaItemActiveArea area = this.areas[i];
 				// Matching needs both the same reference and the same rectangle, so an area stored
 				// at an earlier zoom will not match after a rezoom.
 				if (area.Reference.Equals(anArea.Reference) && area.Rect == anArea.Rect)
@@ -385,12 +385,12 @@ namespace PrideRen
 			return null;
 		}
 
-		public void DrawUsingScroll(TorlafenGraphics aGraphics, Rectangle rc)
+		public void DrawUsingScroll(AlfaGraphics aGraphics, Rectangle rc)
 		{
-			this.state.CurrCS.Origin = new TorlafenDPoint(-this.currScrollPosition.X, -this.currScrollPosition.Y);
+			this.state.CurrCS.Origin = new AlfaDPoint(-this.currScrollPosition.X, -this.currScrollPosition.Y);
 			Size size = this.poDiagram.Size;
-			size = TorlafenDiagram.ConvertToMillimeter(size, this.poDiagram.FormatSizeUnit);
-			TorlafenDRect docRect = new TorlafenDRect(new Point(0, 0), size);
+			size = AlfaDiagram.ConvertToMillimeter(size, this.poDiagram.FormatSizeUnit);
+			AlfaDRect docRect = new AlfaDRect(new Point(0, 0), size);
 			docRect = this.state.ToDevDoubleRect(docRect);
 			// The extra unit on each side, together with InflatedRound, makes sure the right and
 			// bottom edge pixels fall inside the document rectangle before it is intersected with
@@ -407,7 +407,7 @@ namespace PrideRen
 			{
 				Region oldClip = aGraphics.Clip;
 				aGraphics.IntersectClip(rcIntersect);
-				TorlafenDRect logRect = this.state.ToLogRect(rc);
+				AlfaDRect logRect = this.state.ToLogRect(rc);
 				// The logical rect is widened by one so objects that only touch its edge are still
 				// drawn.
 				logRect.Inflate(1, 1);
@@ -421,34 +421,34 @@ namespace PrideRen
 			}
 			// The origin is reset even when nothing was drawn, leaving the shared state unscrolled
 			// for later conversions.
-			this.state.CurrCS.Origin = new TorlafenDPoint(0, 0);
+			this.state.CurrCS.Origin = new AlfaDPoint(0, 0);
 		}
 
-		public void Draw(TorlafenGraphics aGraphics, Rectangle rc)
+		public void Draw(AlfaGraphics aGraphics, Rectangle rc)
 		{
 			this.state.SetGraphics(aGraphics);
 			DrawBackground(aGraphics, rc);
-			TorlafenDRect logRect = this.state.ToLogRect(rc);
+			AlfaDRect logRect = this.state.ToLogRect(rc);
 			logRect.Inflate(1, 1);
 			DrawObjects(logRect);
 			this.state.RestoreGraphics();
 		}
 
-		public void DrawBackground(TorlafenGraphics aGraphics, Rectangle rc)
+		public void DrawBackground(AlfaGraphics aGraphics, Rectangle rc)
 		{
 			Brush brush = new SolidBrush(this.backColor);
 			aGraphics.FillRectangle(brush, rc);
 			brush.Dispose();
 		}
 
-		private void DrawObjects(TorlafenDRect logrc)
+		private void DrawObjects(AlfaDRect logrc)
 		{
-			TorlafenDiagram diag = this.poDiagram?.Diagram;
+			AlfaDiagram diag = this.poDiagram?.Diagram;
 			if (diag == null)
 				return;
 			// When ObjectsToDraw is null, every object of the diagram is considered. Setting it
 			// limits drawing to that subset.
-			TorlafenDiagramObjectArray objArray = this.objectsToDraw;
+			AlfaDiagramObjectArray objArray = this.objectsToDraw;
 			if (objArray == null)
 				objArray = diag.Objects;
 
@@ -456,7 +456,7 @@ namespace PrideRen
 			
 			for (int i = 0; i < objArray.Count; i++)
 			{
-				TorlafenDiagramObject obj = objArray[i];
+				AlfaDiagramObject obj = objArray[i];
 				
 				if (obj.Touches(logrc))
 					renderer.DrawObject(obj.Shape);
@@ -472,21 +472,21 @@ namespace PrideRen
 		{
 			if (this.poDiagram != null)
 			{
-				if (this.poDiagram.FormatSizeUnit == TorlafenDiagramFormatSizeUnit.Pixel)
+				if (this.poDiagram.FormatSizeUnit == AlfaDiagramFormatSizeUnit.Pixel)
 				{
 					return this.zoomState.GetZoomedSize(poDiagram.Size);
 				}
 
 				Size size = poDiagram.Size;
 
-				size = TorlafenDiagram.ConvertToMillimeter(size, poDiagram.FormatSizeUnit);
+				size = AlfaDiagram.ConvertToMillimeter(size, poDiagram.FormatSizeUnit);
 
-				TorlafenDSize DevSize = new TorlafenDSize(size);
+				AlfaDSize DevSize = new AlfaDSize(size);
 				DevSize = state.ToDevDoubleSize(DevSize);
 				DevSize.Width++;
 				DevSize.Height++;
 
-				return TorlafenDSize.Ceiling(DevSize);
+				return AlfaDSize.Ceiling(DevSize);
 			}
 
 			return new Size (0, 0);
@@ -508,7 +508,7 @@ namespace PrideRen
 		public void UpdateActiveAreas()
 		{
 			this.areas.Clear();
-			TorlafenDiagram diag = this.poDiagram.Diagram;
+			AlfaDiagram diag = this.poDiagram.Diagram;
 			if (diag == null)
 				return;
 
@@ -528,22 +528,22 @@ namespace PrideRen
 
 			for (int i = 0; i < this.areas.Count; i++)
 			{
-				TorlafenItemActiveArea area = this.areas[i];
-				if (area.Id == this.poDiagram.SelectedArea.Id && this.poDiagram.SelectedArea is TorlafenItemActiveArea)
+				AlfaItemActiveArea area = this.areas[i];
+				if (area.Id == this.poDiagram.SelectedArea.Id && this.poDiagram.SelectedArea is AlfaItemActiveArea)
 				{
-					((TorlafenItemActiveArea) this.poDiagram.SelectedArea).Rect = area.Rect;
+					((AlfaItemActiveArea) this.poDiagram.SelectedArea).Rect = area.Rect;
 					return;
 				}
 			}
 		}
 
-		public bool SetAreaInFocus(TorlafenItemActiveArea anArea)
+		public bool SetAreaInFocus(AlfaItemActiveArea anArea)
 		{
 			if (anArea == null)
 				return false;
 			
 			Point anAreaLoc = anArea.Rect.Location;
-			TorlafenDPoint anAreaInLogCoord = this.state.ToLogPoint(anAreaLoc);
+			AlfaDPoint anAreaInLogCoord = this.state.ToLogPoint(anAreaLoc);
 			// The target is moved 2 logical units up and left, so the selection marker drawn
 			// around the area stays visible after scrolling.
 			anAreaInLogCoord.Offset(-2, -2); //Shift selection marker
@@ -555,15 +555,15 @@ namespace PrideRen
 		/// Position is always filled in. Area stays null when no area contains the point, and Item
 		/// stays null when no object's UniqueId equals the area Id. In those cases IsEmpty is true.
 		/// </summary>
-		public TorlafenDiagramPositionInfo GetInfoFromPoint(Point point)
+		public AlfaDiagramPositionInfo GetInfoFromPoint(Point point)
 		{
-			TorlafenDiagramPositionInfo info = new TorlafenDiagramPositionInfo();
-			TorlafenDPoint logPt = this.state.ToLogPoint(point);
+			AlfaDiagramPositionInfo info = new AlfaDiagramPositionInfo();
+			AlfaDPoint logPt = this.state.ToLogPoint(point);
 			info.Position = logPt;
 			
 			for (int i = this.areas.Count-1; i >= 0; i--)
 			{
-				TorlafenItemActiveArea area = this.areas[i];
+				AlfaItemActiveArea area = this.areas[i];
 				// The test uses the raw device point, with no scroll added, so areas must be in
 				// the same unscrolled device space.
 				if (area.Rect.Contains(point))
@@ -575,13 +575,13 @@ namespace PrideRen
 
 			if (info.Area != null)
 			{
-				TorlafenDiagram diag = this.poDiagram.Diagram;
+				AlfaDiagram diag = this.poDiagram.Diagram;
 				if (diag != null)
 				{
-					TorlafenDiagramObjectArray arr = diag.Objects;
+					AlfaDiagramObjectArray arr = diag.Objects;
 					for (int i = arr.Count-1; i >= 0; i--)
 					{
-						TorlafenDiagramObject obj = arr[i];
+						AlfaDiagramObject obj = arr[i];
 						if (obj.UniqueId == info.Area.Id)
 						{
 							info.Item = obj;
@@ -594,7 +594,7 @@ namespace PrideRen
 			return info;
 		}
 
-		public TorlafenPOImage GetBitmapUsingScroll(Size aDevSize)
+		public AlfaPOImage GetBitmapUsingScroll(Size aDevSize)
 		{
 			Bitmap bmp = null;
 			Graphics graph = null; 
@@ -624,7 +624,7 @@ namespace PrideRen
 					LogHelper.WriteDebug(LogSubjects.ImagesConversion, anException.Message, anException);
 					// Any failure while scaling or allocating the bitmap is reported as a
 					// too-large-image error; the cause is logged only at debug level.
-					throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+					throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
 				}
 				graph = Graphics.FromImage(bmp);
 
@@ -637,7 +637,7 @@ namespace PrideRen
 				graph.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
 				graph.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceOver;
 
-				TorlafenGraphics g = new TorlafenGraphics(graph);
+				AlfaGraphics g = new AlfaGraphics(graph);
 				DrawUsingScroll(g, rect);
 			}
 			finally
@@ -647,10 +647,10 @@ namespace PrideRen
 				RestoreCoordinateSystemState();
 			}
 			
-			return new TorlafenPOImage(bmp);
+			return new AlfaPOImage(bmp);
 		}
 
-		private TorlafenPOImage CreateFallbackImage()
+		private AlfaPOImage CreateFallbackImage()
 		{
 			Bitmap bmp = null;
 			Graphics graph = null;
@@ -665,7 +665,7 @@ namespace PrideRen
 				catch (Exception anException)
 				{
 					LogHelper.WriteDebug(LogSubjects.ImagesConversion, anException.Message, anException);
-					throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+					throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
 				}
 				graph = Graphics.FromImage(bmp);
 				var brush = new SolidBrush(Color.Transparent);
@@ -675,10 +675,10 @@ namespace PrideRen
 			{
 				graph?.Dispose();
 			}
-			return new TorlafenPOImage(bmp);
+			return new AlfaPOImage(bmp);
 		}
 
-		public TorlafenPOImage GetMetafileUsingScroll(Size aDevSize)
+		public AlfaPOImage GetMetafileUsingScroll(Size aDevSize)
 		{
 			Metafile metaf = null;
 			Graphics graphMetaf = null;
@@ -708,7 +708,7 @@ namespace PrideRen
 				graphMetaf.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
 				graphMetaf.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceOver;
 
-				TorlafenGraphics g = new TorlafenGraphics(graphMetaf);
+				AlfaGraphics g = new AlfaGraphics(graphMetaf);
 
 				// Preview mode is forced for metafile output and put back in finally.
 				this.state.PreviewMode = true;
@@ -725,10 +725,10 @@ namespace PrideRen
 
 				RestoreCoordinateSystemState();
 			}
-			return new TorlafenPOImage(metaf);
+			return new AlfaPOImage(metaf);
 		}
 
-		public TorlafenPOImage GetMetafile()
+		public AlfaPOImage GetMetafile()
 		{
 			Metafile metaf = null;
 			Graphics graphMetaf = null;
@@ -761,7 +761,7 @@ namespace PrideRen
 					graphMetaf.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
 				}
 				
-				TorlafenGraphics g = new TorlafenGraphics(graphMetaf);
+				AlfaGraphics g = new AlfaGraphics(graphMetaf);
 				SolidBrush brush = new SolidBrush(this.backColor);
 				g.FillRectangle(brush, rect);
 				brush.Dispose();
@@ -781,10 +781,10 @@ namespace PrideRen
 
 				RestoreCoordinateSystemState();
 			}
-			return new TorlafenPOImage(metaf);
+			return new AlfaPOImage(metaf);
 		}
 
-		public TorlafenPOImage GetBitmap()
+		public AlfaPOImage GetBitmap()
 		{
 			Bitmap bmp = null;
 			Graphics graph = null; 
@@ -805,7 +805,7 @@ namespace PrideRen
 				catch (Exception anException)
 				{
 					LogHelper.WriteDebug(LogSubjects.ImagesConversion, anException.Message, anException);
-					throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+					throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
 				}
 				graph = Graphics.FromImage(bmp);
 
@@ -818,7 +818,7 @@ namespace PrideRen
 				graph.CompositingQuality = System.Drawing.Drawing2D.CompositingQuality.HighQuality;
 				graph.CompositingMode = System.Drawing.Drawing2D.CompositingMode.SourceOver;
 
-				TorlafenGraphics g = new TorlafenGraphics(graph);
+				AlfaGraphics g = new AlfaGraphics(graph);
 
 				SolidBrush brush = new SolidBrush(backColor);
 				g.FillRectangle(brush, rect);
@@ -832,7 +832,7 @@ namespace PrideRen
 					graph.Dispose();
 				RestoreCoordinateSystemState();
 			}
-			return new TorlafenPOImage(bmp);
+			return new AlfaPOImage(bmp);
 		}
 
 		/// <summary>
@@ -847,7 +847,7 @@ namespace PrideRen
 
 			Size size = this.GetVirtualSize();
 
-			TorlafenGraphics g = null;
+			AlfaGraphics g = null;
 			try
 			{
 				Html5SvgGraphics svgGraphics = new Html5SvgGraphics(size.Width, size.Height);
@@ -856,7 +856,7 @@ namespace PrideRen
 				svgGraphics.SetShadowSize(this.poDiagram.DrawState.ShadowSize, this.poDiagram.DrawState.DevShadowSize);
 				svgGraphics.StartElementContent();
 
-				g = new TorlafenGraphics(svgGraphics);
+				g = new AlfaGraphics(svgGraphics);
 				this.poDiagram.DrawState.SetGraphics(g);
 
 				var diag = this.poDiagram.Diagram;
@@ -886,7 +886,7 @@ namespace PrideRen
 		/// into a cleared element list, and only its first element is passed to the callback. The
 		/// return value is the SVG shell without the objects.
 		/// </summary>
-		public JObject ConvertToJson(Action<TorlafenDiagramObject, JObject> anOnConvertedObject)
+		public JObject ConvertToJson(Action<AlfaDiagramObject, JObject> anOnConvertedObject)
 		{
 			JObject json = new JObject();
 			if (this.poDiagram == null || this.poDiagram.Diagram == null)
@@ -896,25 +896,25 @@ namespace PrideRen
 			size.Width++;
 			size.Height++;
 
-			TorlafenSvgGraphics svgGraphics = new TorlafenSvgGraphics(size.Width, size.Height);
-			var g = new TorlafenGraphics(svgGraphics);
+			AlfaSvgGraphics svgGraphics = new AlfaSvgGraphics(size.Width, size.Height);
+			var g = new AlfaGraphics(svgGraphics);
 			try
 			{
 				state.SetGraphics(g);
 				try
 				{
 					Rectangle deviceRectangle = new Rectangle(0, 0, size.Width, size.Height);
-					TorlafenDRect logRect = state.ToLogRect(deviceRectangle);
+					AlfaDRect logRect = state.ToLogRect(deviceRectangle);
 					logRect.Inflate(1, 1);
 
-					foreach (TorlafenDiagramObject obj in poDiagram.Diagram.Objects)
+					foreach (AlfaDiagramObject obj in poDiagram.Diagram.Objects)
 					{
 						if (obj.Touches(logRect))
 						{
-							if (obj is TorlafenDiagramUserItem || obj is TorlafenDiagramUserLink)
+							if (obj is AlfaDiagramUserItem || obj is AlfaDiagramUserLink)
 							{
 								svgGraphics.ClearSvgElements();
-								svgGraphics.StartSemElement(TorlafenReference.Empty);
+								svgGraphics.StartSemElement(AlfaReference.Empty);
 								obj.Draw();
 
 								if (svgGraphics.Elements.Count > 0)
@@ -939,9 +939,9 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenPOImage GetSvgImage()
+		public AlfaPOImage GetSvgImage()
 		{
-			TorlafenGraphics g = null;
+			AlfaGraphics g = null;
 			// Solid colours are forced for SVG output and the previous setting is put back in
 			// finally.
 			bool currParam = this.state.SolidColors;
@@ -953,14 +953,14 @@ namespace PrideRen
 				sizeSvg.Height++;
 				Rectangle rect = new Rectangle(0, 0, sizeSvg.Width, sizeSvg.Height);
 
-				TorlafenSvgGraphics svgGraphics = new TorlafenSvgGraphics(sizeSvg.Width, sizeSvg.Height);
-				g = new TorlafenGraphics(svgGraphics);
+				AlfaSvgGraphics svgGraphics = new AlfaSvgGraphics(sizeSvg.Width, sizeSvg.Height);
+				g = new AlfaGraphics(svgGraphics);
 				SolidBrush brush = new SolidBrush(backColor);
 				g.FillRectangle(brush, rect);
 				brush.Dispose();
 
 				Draw(g, rect);
-				return new TorlafenPOImage(svgGraphics.GetSvgText(), sizeSvg);
+				return new AlfaPOImage(svgGraphics.GetSvgText(), sizeSvg);
 			}
 			finally
 			{
@@ -976,8 +976,8 @@ namespace PrideRen
 		/// </summary>
 		protected void SaveCoordinateSystemState()
 		{
-			this.svCurr = new TorlafenCoordinateSystem(this.state.CurrCS);
-			this.svBase = new TorlafenCoordinateSystem(this.state.BaseCS);
+			this.svCurr = new AlfaCoordinateSystem(this.state.CurrCS);
+			this.svBase = new AlfaCoordinateSystem(this.state.BaseCS);
 			this.svCurrScrollPos = this.currScrollPosition;
 		}
 
@@ -1003,10 +1003,10 @@ namespace PrideRen
 				// unit.
 				var size = new Size((int)(state.InitExtent.Width * ((float)ZoomScaling * DevicePixelRatio) / 100.0f),
 					(int)((state.InitExtent.Height * ((float)ZoomScaling * this.DevicePixelRatio) / 100.0f)));
-				state.CurrCS.Extent = new TorlafenDSize(size);
+				state.CurrCS.Extent = new AlfaDSize(size);
 				this.state.UpdateBaseCoordinateSystem();
 
-				aRect = (Rectangle)new TorlafenDRect((double)(aRect.X * DevicePixelRatio),
+				aRect = (Rectangle)new AlfaDRect((double)(aRect.X * DevicePixelRatio),
 					(double)(aRect.Y * DevicePixelRatio),
 					(double)(aRect.Width * DevicePixelRatio),
 					(double)(aRect.Height * DevicePixelRatio));

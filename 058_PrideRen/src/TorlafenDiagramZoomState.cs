@@ -3,7 +3,7 @@ using ObdaLix;
 using MibeNor;
 using System.Drawing;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObveVo;
 using Newtonsoft.Json;
 
@@ -14,7 +14,7 @@ namespace PrideRen
     /// Holds the zoom percentage and its position in a zero-terminated scale array; a negative
     /// index means the zoom follows the window size instead of a scale step.
     /// </summary>
-    public class TorlafenDiagramZoomState
+    public class AlfaDiagramZoomState
     {
         // constants
         // index in the zoomScalingArray for each tracking mode
@@ -30,7 +30,7 @@ namespace PrideRen
         // false -  by discrete step :
         //   zoomScalingArray[] = { 10, 25, 50, 100, 150, 200, 400, 600, 0 };
 
-        private TorlafenDiagramDrawState state;
+        private AlfaDiagramDrawState state;
         private int zoomSize = 100;
         private int zoomStep = 10;
         /// <summary>
@@ -39,14 +39,14 @@ namespace PrideRen
         /// </summary>
         private int[] zoomScalingArray = { 10, 25, 50, 100, 150, 200, 400, 600, 0 };
 
-        public TorlafenDiagramZoomState(TorlafenDiagramDrawState aState)
+        public AlfaDiagramZoomState(AlfaDiagramDrawState aState)
         {
             state = aState;
             // With the default array, 100 gives index 3.
             zoomIndex = GetZoomIndex(zoomSize);
         }
 
-        public TorlafenDiagramDrawState State
+        public AlfaDiagramDrawState State
         {
             get { return state; }
             set { state = value; }
@@ -258,7 +258,7 @@ namespace PrideRen
 
                 // Fitting always scrolls back to the default origin so the whole drawing is in
                 // view.
-                state.CurrCS.WinOrigin = new TorlafenDPoint(state.DefWinOrigin);
+                state.CurrCS.WinOrigin = new AlfaDPoint(state.DefWinOrigin);
             }// fit to draw
 
             state.UpdateBaseCoordinateSystem();
@@ -320,7 +320,7 @@ namespace PrideRen
 
             // Integer arithmetic truncates, so an initial extent of 333 at 50% gives 166.
             Size s = new Size(state.InitExtent.Width * percents / 100, state.InitExtent.Height * percents / 100);
-            state.CurrCS.Extent = new TorlafenDSize(s);
+            state.CurrCS.Extent = new AlfaDSize(s);
 
             // The index is only refreshed in discrete mode; a tracked (negative) index must
             // survive so that fitting keeps working.

@@ -3,14 +3,14 @@ using System.Collections;
 using System.Linq;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 using Microsoft.Extensions.DependencyInjection;
 
-using TorlafenClass = TorlafenCore.TorlafenClass;
-using TorlafenDataSet = TorlafenCore.TorlafenDataSet;
+using AlfaClass = AlfaCore.AlfaClass;
+using AlfaDataSet = AlfaCore.AlfaDataSet;
 
 namespace PrideRen
 {
@@ -20,13 +20,13 @@ namespace PrideRen
     /// names set here are matched by string in IsButtonEnabled, PreprocessEvent and ExecuteEvent,
     /// so a rename must be made in all of them.
     /// </summary>
-    public class TorlafenDocumentDesktop : TorlafenPresentationDataSet, IExplorer
+    public class AlfaDocumentDesktop : AlfaPresentationDataSet, IExplorer
     {
-        public TorlafenDocumentDesktop()
+        public AlfaDocumentDesktop()
         {
         }
         
-        public TorlafenDocumentDesktop(TorlafenView aView, TorlafenControl aControl) : 
+        public AlfaDocumentDesktop(AlfaView aView, AlfaControl aControl) : 
             base(aView, aControl)
         {
             // The empty folder reference is also the root node's reference. It stands for the
@@ -35,7 +35,7 @@ namespace PrideRen
             this.control = aControl;
             this.parent = aControl;
             this.ms = this.view.ModelSource;
-            this.folderClass = this.ms.FindClassByName(TorlafenDocumentDesktop.FolderClass);
+            this.folderClass = this.ms.FindClassByName(AlfaDocumentDesktop.FolderClass);
             this.bMultiSelect = true;
             this.control.PresentationObject = this;
             this.bShowMode = false;
@@ -43,7 +43,7 @@ namespace PrideRen
             // allow multiple selection either.
             if (this.view.SelectorInfo.Activator != null && !this.view.SelectorInfo.MultiSelect)
                 this.MultiSelect = false;
-            this.objDef = new TorlafenPresentationDef();
+            this.objDef = new AlfaPresentationDef();
             this.objDef.Name = "StdDocumentDesktop";
             this.objDef.HasToolBar = false;
             this.objDef.HasExportButton = false;
@@ -53,90 +53,90 @@ namespace PrideRen
             this.bHasToolBar = true;
             // "New" is only a menu parent. IsButtonEnabled disables it when none of its child
             // items is visible.
-            TorlafenButton torlafenButton1 = new TorlafenButton();
-            torlafenButton1.Name = "&New";
-            torlafenButton1.Picture = "New";
-            torlafenButton1.Caption = Tr.Translate("New");
-            this.objDef.Buttons.Add(torlafenButton1);
-            TorlafenButton torlafenButton2 = torlafenButton1.CreateChildButton();
-            torlafenButton2.Name = "CreateFolder";
-            torlafenButton2.Caption = Tr.Translate("Create New Folder...");
-            torlafenButton2.Operation = ButtonOperation.BaseCreate;
-            torlafenButton2.ClassName = TorlafenDocumentDesktop.FolderClass;
-            torlafenButton2.ApplyTo = "BaseInstance";
-            torlafenButton2.EditAfterCreate = true;
-            torlafenButton2.View = "TORLAFEN_IDOC_FOLDER_Editor";
-            torlafenButton2.Transaction = false;
-            TorlafenButton torlafenButton3 = torlafenButton1.CreateChildButton();
-            torlafenButton3.Name = "UploadDocuments";
-            torlafenButton3.Caption = Tr.Translate("Upload Documents...");
-            torlafenButton3.Operation = ButtonOperation.BaseCreateDocumentsWithRefs;
-            torlafenButton3.ClassName = TorlafenDocumentDesktop.DocumentClass;
-            torlafenButton3.ApplyTo = "BaseInstance";
-            torlafenButton3.EditAfterCreate = false;
-            torlafenButton3.Transaction = false;
-            TorlafenButton torlafenButton4 = new TorlafenButton();
-            torlafenButton4.Name = "Edit";
-            torlafenButton4.Caption = Tr.Translate("Edit");
-            torlafenButton4.Hint = Tr.Translate("Edit details of the selected folder or document...");
-            torlafenButton4.IsStandard = true;
-            torlafenButton4.Operation = ButtonOperation.BaseEdit;
-            torlafenButton4.ApplyToClass = TorlafenDocumentDesktop.DocumentClass;
-            torlafenButton4.Shortcut = "Ctrl+E";
-            torlafenButton4.Transaction = false;
-            this.objDef.Buttons.Add(torlafenButton4);
-            TorlafenButton torlafenButton5 = new TorlafenButton();
-            torlafenButton5.Name = "Delete";
-            torlafenButton5.Caption = Tr.Translate("Delete");
-            torlafenButton5.Hint = Tr.Translate("Delete the selected folder or documents...");
-            torlafenButton5.IsStandard = true;
-            torlafenButton5.Operation = ButtonOperation.BaseDelete;
-            torlafenButton5.ApplyToClass = TorlafenDocumentDesktop.DocumentClass + "," + TorlafenDocumentDesktop.FolderClass;
-            torlafenButton5.Transaction = false;
-            torlafenButton5.Shortcut = "Del";
-            this.objDef.Buttons.Add(torlafenButton5);
+            AlfaButton alfaButton1 = new AlfaButton();
+            alfaButton1.Name = "&New";
+            alfaButton1.Picture = "New";
+            alfaButton1.Caption = Tr.Translate("New");
+            this.objDef.Buttons.Add(alfaButton1);
+            AlfaButton alfaButton2 = alfaButton1.CreateChildButton();
+            alfaButton2.Name = "CreateFolder";
+            alfaButton2.Caption = Tr.Translate("Create New Folder...");
+            alfaButton2.Operation = ButtonOperation.BaseCreate;
+            alfaButton2.ClassName = AlfaDocumentDesktop.FolderClass;
+            alfaButton2.ApplyTo = "BaseInstance";
+            alfaButton2.EditAfterCreate = true;
+            alfaButton2.View = "ALFA_IDOC_FOLDER_Editor";
+            alfaButton2.Transaction = false;
+            AlfaButton alfaButton3 = alfaButton1.CreateChildButton();
+            alfaButton3.Name = "UploadDocuments";
+            alfaButton3.Caption = Tr.Translate("Upload Documents...");
+            alfaButton3.Operation = ButtonOperation.BaseCreateDocumentsWithRefs;
+            alfaButton3.ClassName = AlfaDocumentDesktop.DocumentClass;
+            alfaButton3.ApplyTo = "BaseInstance";
+            alfaButton3.EditAfterCreate = false;
+            alfaButton3.Transaction = false;
+            AlfaButton alfaButton4 = new AlfaButton();
+            alfaButton4.Name = "Edit";
+            alfaButton4.Caption = Tr.Translate("Edit");
+            alfaButton4.Hint = Tr.Translate("Edit details of the selected folder or document...");
+            alfaButton4.IsStandard = true;
+            alfaButton4.Operation = ButtonOperation.BaseEdit;
+            alfaButton4.ApplyToClass = AlfaDocumentDesktop.DocumentClass;
+            alfaButton4.Shortcut = "Ctrl+E";
+            alfaButton4.Transaction = false;
+            this.objDef.Buttons.Add(alfaButton4);
+            AlfaButton alfaButton5 = new AlfaButton();
+            alfaButton5.Name = "Delete";
+            alfaButton5.Caption = Tr.Translate("Delete");
+            alfaButton5.Hint = Tr.Translate("Delete the selected folder or documents...");
+            alfaButton5.IsStandard = true;
+            alfaButton5.Operation = ButtonOperation.BaseDelete;
+            alfaButton5.ApplyToClass = AlfaDocumentDesktop.DocumentClass + "," + AlfaDocumentDesktop.FolderClass;
+            alfaButton5.Transaction = false;
+            alfaButton5.Shortcut = "Del";
+            this.objDef.Buttons.Add(alfaButton5);
             this.ObjectDef.HasNavigateButton = true;
-            TorlafenButton torlafenButton6 = new TorlafenButton();
-            torlafenButton6.Name = "Download";
-            torlafenButton6.Caption = Tr.Translate("Download");
-            torlafenButton6.Picture = "Save";
-            torlafenButton6.Hint = Tr.Translate("Download the selected document");
-            torlafenButton6.IsStandard = false;
-            torlafenButton6.ApplyTo = "SingleSelection";
-            torlafenButton6.Operation = ButtonOperation.BaseDownloadSingleDocument;
-            torlafenButton6.ApplyToClass = TorlafenDocumentDesktop.DocumentClass;
-            this.objDef.Buttons.Add(torlafenButton6);
+            AlfaButton alfaButton6 = new AlfaButton();
+            alfaButton6.Name = "Download";
+            alfaButton6.Caption = Tr.Translate("Download");
+            alfaButton6.Picture = "Save";
+            alfaButton6.Hint = Tr.Translate("Download the selected document");
+            alfaButton6.IsStandard = false;
+            alfaButton6.ApplyTo = "SingleSelection";
+            alfaButton6.Operation = ButtonOperation.BaseDownloadSingleDocument;
+            alfaButton6.ApplyToClass = AlfaDocumentDesktop.DocumentClass;
+            this.objDef.Buttons.Add(alfaButton6);
             // Cut and Paste live under this parent. Paste moves items that were collected by Cut
             // in an earlier request.
-            TorlafenButton torlafenButton7 = new TorlafenButton();
-            torlafenButton7.Name = "Restructure";
-            torlafenButton7.Hint = Tr.Translate("Allows to reorder bookmarks/folders");
-            torlafenButton7.Caption = Tr.Translate("Restructure");
-            this.objDef.Buttons.Add(torlafenButton7);
-            TorlafenButton torlafenButton8 = torlafenButton7.CreateChildButton();
-            torlafenButton8.Name = "Cut";
-            torlafenButton8.Caption = Tr.Translate("Cut");
-            torlafenButton8.Operation = ButtonOperation.ListCutClipboard;
-            torlafenButton8.ApplyTo = "Selection";
-            torlafenButton8.Transaction = false;
-            TorlafenButton torlafenButton9 = torlafenButton7.CreateChildButton();
-            torlafenButton9.Name = "Paste";
-            torlafenButton9.Caption = Tr.Translate("Paste");
-            torlafenButton9.Operation = ButtonOperation.PasteList;
-            torlafenButton9.ApplyTo = "BaseInstance";
-            torlafenButton9.Transaction = false;
-            TorlafenPresentationItemDef torlafenPresentationItemDef1 = new TorlafenPresentationItemDef(TorlafenDocumentDesktop.DocumentClass);
-            this.objDef.Items.Add(torlafenPresentationItemDef1);
-            torlafenPresentationItemDef1.CanDelete = true;
-            torlafenPresentationItemDef1.CanEdit = true;
-            torlafenPresentationItemDef1.CanNavigate = true;
-            torlafenPresentationItemDef1.CanShow = false;
-            TorlafenPresentationItemDef torlafenPresentationItemDef2 = new TorlafenPresentationItemDef(TorlafenDocumentDesktop.FolderClass);
-            this.objDef.Items.Add(torlafenPresentationItemDef2);
-            torlafenPresentationItemDef2.CanDelete = true;
-            torlafenPresentationItemDef2.CanEdit = true;
-            torlafenPresentationItemDef2.CanNavigate = true;
-            torlafenPresentationItemDef2.CanShow = false;
+            AlfaButton alfaButton7 = new AlfaButton();
+            alfaButton7.Name = "Restructure";
+            alfaButton7.Hint = Tr.Translate("Allows to reorder bookmarks/folders");
+            alfaButton7.Caption = Tr.Translate("Restructure");
+            this.objDef.Buttons.Add(alfaButton7);
+            AlfaButton alfaButton8 = alfaButton7.CreateChildButton();
+            alfaButton8.Name = "Cut";
+            alfaButton8.Caption = Tr.Translate("Cut");
+            alfaButton8.Operation = ButtonOperation.ListCutClipboard;
+            alfaButton8.ApplyTo = "Selection";
+            alfaButton8.Transaction = false;
+            AlfaButton alfaButton9 = alfaButton7.CreateChildButton();
+            alfaButton9.Name = "Paste";
+            alfaButton9.Caption = Tr.Translate("Paste");
+            alfaButton9.Operation = ButtonOperation.PasteList;
+            alfaButton9.ApplyTo = "BaseInstance";
+            alfaButton9.Transaction = false;
+            AlfaPresentationItemDef alfaPresentationItemDef1 = new AlfaPresentationItemDef(AlfaDocumentDesktop.DocumentClass);
+            this.objDef.Items.Add(alfaPresentationItemDef1);
+            alfaPresentationItemDef1.CanDelete = true;
+            alfaPresentationItemDef1.CanEdit = true;
+            alfaPresentationItemDef1.CanNavigate = true;
+            alfaPresentationItemDef1.CanShow = false;
+            AlfaPresentationItemDef alfaPresentationItemDef2 = new AlfaPresentationItemDef(AlfaDocumentDesktop.FolderClass);
+            this.objDef.Items.Add(alfaPresentationItemDef2);
+            alfaPresentationItemDef2.CanDelete = true;
+            alfaPresentationItemDef2.CanEdit = true;
+            alfaPresentationItemDef2.CanNavigate = true;
+            alfaPresentationItemDef2.CanShow = false;
             this.bHasPreview = false;
             // In compact mode the toolbar is suppressed. Every other mode keeps it.
             if (aView.ViewDef.ObjectViewMode != ObjectViewMode.Compact)
@@ -176,16 +176,16 @@ namespace PrideRen
         /// <summary>
         /// An unknown class id makes both IsDocument and IsFolder return false.
         /// </summary>
-        public bool IsDocument(TorlafenReference aRef)
+        public bool IsDocument(AlfaReference aRef)
         {
-            TorlafenClass torlafenClassById = this.ms.FindClassById(aRef.ClassId);
-            return torlafenClassById != (TorlafenClass) null && torlafenClassById.Name == TorlafenDocumentDesktop.DocumentClass;
+            AlfaClass alfaClassById = this.ms.FindClassById(aRef.ClassId);
+            return alfaClassById != (AlfaClass) null && alfaClassById.Name == AlfaDocumentDesktop.DocumentClass;
         }
         
-        public bool IsFolder(TorlafenReference aRef)
+        public bool IsFolder(AlfaReference aRef)
         {
-            TorlafenClass torlafenClassById = this.ms.FindClassById(aRef.ClassId);
-            return torlafenClassById != (TorlafenClass) null && torlafenClassById.Name == TorlafenDocumentDesktop.FolderClass;
+            AlfaClass alfaClassById = this.ms.FindClassById(aRef.ClassId);
+            return alfaClassById != (AlfaClass) null && alfaClassById.Name == AlfaDocumentDesktop.FolderClass;
         }
         
         public bool RescanRightPart
@@ -213,7 +213,7 @@ namespace PrideRen
             this.bRescanRightPart = false;
         }
         
-        public TorlafenExplorer Explorer
+        public AlfaExplorer Explorer
         {
             get
             {
@@ -276,7 +276,7 @@ namespace PrideRen
                 if (!string.IsNullOrEmpty(solution.TreeSelection))
                     this.NavigateToNodeByRefPath(solution.TreeSelection);
                 if (this.dataSet != null && !string.IsNullOrEmpty(solution.DSSelection))
-                    this.dataSet.Select(new TorlafenReference(solution.DSSelection), true);
+                    this.dataSet.Select(new AlfaReference(solution.DSSelection), true);
             }
             catch (Exception ex)
             {
@@ -289,7 +289,7 @@ namespace PrideRen
         /// </summary>
         public bool NavigateToNodeByRefPath(string aPath)
         {
-            TorlafenExplNode explNode = this.explorer.NavigateToNodeByRefPath(aPath);
+            AlfaExplNode explNode = this.explorer.NavigateToNodeByRefPath(aPath);
             if (explNode != null)
                 this.SelectFolder(explNode.Id);
             return true;
@@ -320,11 +320,11 @@ namespace PrideRen
         /// </summary>
         private void CreateExplorer()
         {
-            this.explorer = new TorlafenExplorer(this.ms);
+            this.explorer = new AlfaExplorer(this.ms);
             DocNodeInfo docFolders = this.ms.DocManager.ReadAllFolders();
             this.explorer.RootNode.Text = "IDOC:\\";
             this.explorer.RootNode.Reference = this.emptyFolderRef;
-            TorlafenExplNode rootNode = (TorlafenExplNode) this.explorer.RootNode;
+            AlfaExplNode rootNode = (AlfaExplNode) this.explorer.RootNode;
             rootNode.IsExpanded = true;
             rootNode.IsBuild = true;
             rootNode.Tag = docFolders;
@@ -335,7 +335,7 @@ namespace PrideRen
             // One stack is shared by the whole build and entries are never removed. A folder
             // reachable twice appears only at its first position, and reference cycles cannot
             // recurse forever.
-            TorlafenRefArray refStack = new TorlafenRefArray();
+            AlfaRefArray refStack = new AlfaRefArray();
             for (int index = 0; index < docFolders.Folders.Count; ++index)
             {
                 // A subfolder appears in the tree with View rights. Its own children are listed
@@ -354,23 +354,23 @@ namespace PrideRen
             this.curFolder = this.emptyFolderRef;
         }
         
-        private void CreateExplorerNode(ITorlafenExplNode aParentNode, DocNodeInfo aDocInfo, TorlafenRefArray aStack)
+        private void CreateExplorerNode(IAlfaExplNode aParentNode, DocNodeInfo aDocInfo, AlfaRefArray aStack)
         {
             if (aStack.Contains(aDocInfo.Reference))
                 return;
             aStack.Add(aDocInfo.Reference);
-            ITorlafenExplNode nodeEntry = aParentNode.CreateNode(new TorlafenRefImage(aDocInfo.Reference, aDocInfo.Name));
-            TorlafenExplNode torlafenExplNode = (TorlafenExplNode) nodeEntry;
+            IAlfaExplNode nodeEntry = aParentNode.CreateNode(new AlfaRefImage(aDocInfo.Reference, aDocInfo.Name));
+            AlfaExplNode alfaExplNode = (AlfaExplNode) nodeEntry;
             nodeEntry.Tag = aDocInfo;
-            ((TorlafenExplNode) nodeEntry).IsBuild = true;
+            ((AlfaExplNode) nodeEntry).IsBuild = true;
             if (this.explorerExpandHash.ContainsKey(aDocInfo.Reference))
-                ((TorlafenExplNode) nodeEntry).IsExpanded = true;
-            torlafenExplNode.Icon = "dlt dlt-icon-folder";
+                ((AlfaExplNode) nodeEntry).IsExpanded = true;
+            alfaExplNode.Icon = "dlt dlt-icon-folder";
             // The folder that was open before the rebuild is reselected and scrolled into view.
             if (this.curFolder.Equals(aDocInfo.Reference))
             {
-                this.explorer.SelectedNode = (TorlafenExplNode) nodeEntry;
-                ((TorlafenExplNode) nodeEntry).MakeVisible();
+                this.explorer.SelectedNode = (AlfaExplNode) nodeEntry;
+                ((AlfaExplNode) nodeEntry).MakeVisible();
             }
             // Without Read rights a folder shows no expander, even when it has subfolders.
             if (!this.HasRightsOnNode(aDocInfo, IDocRights.Read) || aDocInfo.Folders.Count == 0)
@@ -392,9 +392,9 @@ namespace PrideRen
         /// Returns null when the id is unknown. Nodes that are already built only switch their
         /// flag; unbuilt nodes are loaded by the explorer.
         /// </summary>
-        public TorlafenExplNode ExpandNode(string aNodeId)
+        public AlfaExplNode ExpandNode(string aNodeId)
         {
-            TorlafenExplNode nodeById = this.explorer.rootNode.FindNodeById(aNodeId);
+            AlfaExplNode nodeById = this.explorer.rootNode.FindNodeById(aNodeId);
             if (nodeById == null)
                 return null;
             if (nodeById.IsBuild)
@@ -404,9 +404,9 @@ namespace PrideRen
             return nodeById;
         }
         
-        public TorlafenExplNode CollapseNode(string aNodeId)
+        public AlfaExplNode CollapseNode(string aNodeId)
         {
-            TorlafenExplNode nodeById = this.explorer.rootNode.FindNodeById(aNodeId);
+            AlfaExplNode nodeById = this.explorer.rootNode.FindNodeById(aNodeId);
             if (nodeById == null)
                 return null;
             nodeById.IsExpanded = false;
@@ -435,15 +435,15 @@ namespace PrideRen
                 // Without Read rights on the current folder, nothing is listed.
                 if (!this.HasRightsOnNode(docNodeInfo, IDocRights.Read))
                     return;
-                TorlafenDataSet dataSet = this.ms.Context.CreateDataSet();
-                dataSet.AddColumn("PICTURE", TorlafenValueType.BLOB, true);
-                dataSet.AddColumn("NAME", TorlafenValueType.BLOB, true);
-                dataSet.AddColumn("SIZE", TorlafenValueType.Number, true);
-                dataSet.AddColumn("PATH", TorlafenValueType.BLOB, true);
-                dataSet.AddColumn("CREATION_DATE", TorlafenValueType.Date, true);
-                dataSet.AddColumn("CHANGE_DATE", TorlafenValueType.Date, true);
-                dataSet.AddColumn("EXPIRE_DATE", TorlafenValueType.Date, true);
-                dataSet.AddColumn("CATEGORY", TorlafenValueType.BLOB, true);
+                AlfaDataSet dataSet = this.ms.Context.CreateDataSet();
+                dataSet.AddColumn("PICTURE", AlfaValueType.BLOB, true);
+                dataSet.AddColumn("NAME", AlfaValueType.BLOB, true);
+                dataSet.AddColumn("SIZE", AlfaValueType.Number, true);
+                dataSet.AddColumn("PATH", AlfaValueType.BLOB, true);
+                dataSet.AddColumn("CREATION_DATE", AlfaValueType.Date, true);
+                dataSet.AddColumn("CHANGE_DATE", AlfaValueType.Date, true);
+                dataSet.AddColumn("EXPIRE_DATE", AlfaValueType.Date, true);
+                dataSet.AddColumn("CATEGORY", AlfaValueType.BLOB, true);
                 // Subfolders come first and need Read rights to be listed. Documents follow with
                 // no per-document rights check.
                 for (int index = 0; index < docNodeInfo.Folders.Count; ++index)
@@ -453,7 +453,7 @@ namespace PrideRen
                     {
                         dataSet.AddEmptyRow(folder.Reference);
                         // Column 0 is PICTURE. Its cell carries the icon name from GetPicture.
-                        dataSet.CreateCellInfo(dataSet.Count - 1, 0, TorlafenDataSetColSubType.Image).Data = this.GetPicture(folder);
+                        dataSet.CreateCellInfo(dataSet.Count - 1, 0, AlfaDataSetColSubType.Image).Data = this.GetPicture(folder);
                         if (!string.IsNullOrEmpty(folder.ShowName))
                             dataSet.PutValue(dataSet.Count - 1, "NAME", folder.ShowName);
                         else
@@ -474,7 +474,7 @@ namespace PrideRen
                 {
                     DocNodeInfo document = docNodeInfo.Documents[index];
                     dataSet.AddEmptyRow(document.Reference);
-                    dataSet.CreateCellInfo(dataSet.Count - 1, 0, TorlafenDataSetColSubType.Image).Data = this.GetPicture(document);
+                    dataSet.CreateCellInfo(dataSet.Count - 1, 0, AlfaDataSetColSubType.Image).Data = this.GetPicture(document);
                     if (!string.IsNullOrEmpty(document.ShowName))
                         dataSet.PutValue(dataSet.Count - 1, "NAME", document.ShowName);
                     else
@@ -489,7 +489,7 @@ namespace PrideRen
                     dataSet.PutValue(dataSet.Count - 1, "CATEGORY", document.Category);
                     dataSet[dataSet.Count - 1].UserData = document;
                 }
-                dataSet.Info = new TorlafenDataSetInfo();
+                dataSet.Info = new AlfaDataSetInfo();
                 dataSet.Info.CreateColInfo(Tr.Translate("Type"), dataSet.GetColIndex("PICTURE"));
                 dataSet.Info.CreateColInfo(Tr.Translate("Name"), dataSet.GetColIndex("NAME"));
                 dataSet.Info.CreateColInfo(Tr.Translate("Size (KB)"), dataSet.GetColIndex("SIZE"));
@@ -521,7 +521,7 @@ namespace PrideRen
         public override void AddSelectedItemToClipboard(PresentationEvent e)
         {
             this.clipboard.Clear();
-            if (TorlafenDataSet.IsNullOrEmpty(this.dataSet))
+            if (AlfaDataSet.IsNullOrEmpty(this.dataSet))
                 return;
             for (int index = 0; index < this.dataSet.Count; ++index)
             {
@@ -601,7 +601,7 @@ namespace PrideRen
         /// </summary>
         public void EnableButtons()
         {
-            TorlafenButtonArray aButtons = new TorlafenButtonArray();
+            AlfaButtonArray aButtons = new AlfaButtonArray();
             this.rootButton.GetAllChildren(aButtons);
             for (int index = aButtons.Count - 1; index >= 0; --index)
                 aButtons[index].Enabled = this.IsButtonEnabled(aButtons[index]);
@@ -612,7 +612,7 @@ namespace PrideRen
             return this.explorer.SelectedNode != null ? (DocNodeInfo) this.explorer.SelectedNode.Tag : null;
         }
         
-        public override bool IsButtonEnabled(TorlafenButton aBtn)
+        public override bool IsButtonEnabled(AlfaButton aBtn)
         {
             // With no selected folder, or a folder without node info, every button is off. A menu
             // parent is off when none of its items is visible.
@@ -628,15 +628,15 @@ namespace PrideRen
                     // CanManageFolder).
                     return this.CanManageFolder(currentDocFolder);
                 case "Cut":
-                    if (!this.CanManageFolder(currentDocFolder) || TorlafenDataSet.IsNullOrEmpty(this.dataSet))
+                    if (!this.CanManageFolder(currentDocFolder) || AlfaDataSet.IsNullOrEmpty(this.dataSet))
                         return false;
                     return this.dataSet.SelectedIndexes.Count >= 1;
                 case "Delete":
                     // Deleting needs Write on the open folder. Any selected subfolder also needs
                     // Manage rights on itself, while selected documents need nothing more.
-                    if (!this.HasRightsOnNode(currentDocFolder, IDocRights.Write) || TorlafenDataSet.IsNullOrEmpty(this.dataSet))
+                    if (!this.HasRightsOnNode(currentDocFolder, IDocRights.Write) || AlfaDataSet.IsNullOrEmpty(this.dataSet))
                         return false;
-                    TorlafenIntArray selectedIndexes1 = this.dataSet.SelectedIndexes;
+                    AlfaIntArray selectedIndexes1 = this.dataSet.SelectedIndexes;
                     if (selectedIndexes1.Count == 0)
                         return false;
                     for (int index = 0; index < selectedIndexes1.Count; ++index)
@@ -647,15 +647,15 @@ namespace PrideRen
                     }
                     return true;
                 case "Download":
-                    if (!this.HasRightsOnNode(currentDocFolder, IDocRights.Download) || TorlafenDataSet.IsNullOrEmpty(this.dataSet))
+                    if (!this.HasRightsOnNode(currentDocFolder, IDocRights.Download) || AlfaDataSet.IsNullOrEmpty(this.dataSet))
                         return false;
-                    TorlafenIntArray selectedIndexes2 = this.dataSet.SelectedIndexes;
+                    AlfaIntArray selectedIndexes2 = this.dataSet.SelectedIndexes;
                     // Download needs exactly one selected row, and that row must be a document.
                     return selectedIndexes2.Count == 1 && (this.dataSet[selectedIndexes2[0]].UserData as DocNodeInfo).IsDocument;
                 case "Edit":
-                    if (!this.HasRightsOnNode(currentDocFolder, IDocRights.Write) || TorlafenDataSet.IsNullOrEmpty(this.dataSet))
+                    if (!this.HasRightsOnNode(currentDocFolder, IDocRights.Write) || AlfaDataSet.IsNullOrEmpty(this.dataSet))
                         return false;
-                    TorlafenIntArray selectedIndexes3 = this.dataSet.SelectedIndexes;
+                    AlfaIntArray selectedIndexes3 = this.dataSet.SelectedIndexes;
                     // Edit works on exactly one row. A folder row additionally needs Manage rights
                     // on that folder.
                     if (selectedIndexes3.Count != 1)
@@ -663,7 +663,7 @@ namespace PrideRen
                     DocNodeInfo userData1 = this.dataSet[selectedIndexes3[0]].UserData as DocNodeInfo;
                     return !userData1.IsFolder || this.HasRightsOnNode(userData1, IDocRights.Manage);
                 case "Navigate":
-                    return this.HasRightsOnNode(currentDocFolder, IDocRights.Download) && !TorlafenDataSet.IsNullOrEmpty(this.dataSet) && this.dataSet.SelectedIndexes.Count == 1;
+                    return this.HasRightsOnNode(currentDocFolder, IDocRights.Download) && !AlfaDataSet.IsNullOrEmpty(this.dataSet) && this.dataSet.SelectedIndexes.Count == 1;
                 case "Paste":
                     // Only the first clipboard entry decides whether Paste is enabled. On
                     // execution every entry is checked again, and invalid entries are skipped.
@@ -684,7 +684,7 @@ namespace PrideRen
             }
         }
         
-        public void SelectItem(TorlafenReference aRef, bool bFlag, bool bClearSelect)
+        public void SelectItem(AlfaReference aRef, bool bFlag, bool bClearSelect)
         {
             if (bClearSelect && this.dataSet != null)
                 this.dataSet.ClearSelect();
@@ -695,7 +695,7 @@ namespace PrideRen
         
         public void SelectFolder(string aNodeId)
         {
-            TorlafenExplNode nodeById = this.explorer.rootNode.FindNodeById(aNodeId);
+            AlfaExplNode nodeById = this.explorer.rootNode.FindNodeById(aNodeId);
             if (nodeById == null)
                 return;
             this.SelectFolder(nodeById);
@@ -705,7 +705,7 @@ namespace PrideRen
         /// Selecting a folder rebuilds the list and buttons and flags the right part for a rescan.
         /// A null node is ignored.
         /// </summary>
-        public void SelectFolder(TorlafenExplNode aNode)
+        public void SelectFolder(AlfaExplNode aNode)
         {
             if (aNode == null)
                 return;
@@ -719,12 +719,12 @@ namespace PrideRen
         private void CreateExplorerExpandHash()
         {
             this.explorerExpandHash.Clear();
-            TorlafenExplNodeArray torlafenExplNodeArray = new TorlafenExplNodeArray();
-            ((TorlafenExplNode) this.explorer.RootNode).GetAllChildNodes(torlafenExplNodeArray);
-            for (int index = 0; index < torlafenExplNodeArray.Count; ++index)
+            AlfaExplNodeArray alfaExplNodeArray = new AlfaExplNodeArray();
+            ((AlfaExplNode) this.explorer.RootNode).GetAllChildNodes(alfaExplNodeArray);
+            for (int index = 0; index < alfaExplNodeArray.Count; ++index)
             {
-                if (torlafenExplNodeArray[index].IsExpanded)
-                    this.explorerExpandHash[torlafenExplNodeArray[index].Reference] = true;
+                if (alfaExplNodeArray[index].IsExpanded)
+                    this.explorerExpandHash[alfaExplNodeArray[index].Reference] = true;
             }
         }
         
@@ -741,7 +741,7 @@ namespace PrideRen
             if (presentationEventType != PresentationEventType.Action || e.SubType != ButtonOperation.Sel)
                 return;
             // Only the first selected row counts.
-            TorlafenRefArray selection = this.dataSet.Selection;
+            AlfaRefArray selection = this.dataSet.Selection;
             if (selection.Count == 0)
                 return;
             e.ActionInfo.Reference = selection[0];
@@ -752,11 +752,11 @@ namespace PrideRen
             e.Type = PresentationEventType.None;
             if (e.ActionInfo.Reference.Equals(this.curFolder))
                 return;
-            TorlafenExplNode node = this.explorer.rootNode.FindNode(e.ActionInfo.Reference);
+            AlfaExplNode node = this.explorer.rootNode.FindNode(e.ActionInfo.Reference);
             if (node == null)
                 return;
             this.explorer.SelectedNode = node;
-            ((TorlafenExplNode) node.Parent).IsExpanded = true;
+            ((AlfaExplNode) node.Parent).IsExpanded = true;
             this.SelectFolder(node.Id);
             // A folder change redraws the whole GUI, so the event's own rescan is turned off.
             this.bRescanAll = true;
@@ -766,7 +766,7 @@ namespace PrideRen
         
         public override void PreprocessEvent(PresentationEvent e)
         {
-            TorlafenActionInfo actionInfo = e.ActionInfo;
+            AlfaActionInfo actionInfo = e.ActionInfo;
             if (actionInfo == null)
                 return;
             DocNodeInfo curDocFolder = this.GetCurrentDocFolder();
@@ -779,7 +779,7 @@ namespace PrideRen
                 // folder, so folders created at the root have no parent.
                 actionInfo.Instance = this.ms.CreateTmpInstance(this.folderClass);
                 if (!curDocFolder.Reference.IsEmpty)
-                    this.ms.Context.PutValue((TorlafenCore.ITorlafenInstance) actionInfo.Instance, "PARENT", curDocFolder.Reference);
+                    this.ms.Context.PutValue((AlfaCore.IAlfaInstance) actionInfo.Instance, "PARENT", curDocFolder.Reference);
                 return;
             }
             switch (actionInfo.Name)
@@ -796,7 +796,7 @@ namespace PrideRen
                     base.PreprocessEvent(e);
                     // Navigating to a folder is redirected to in-desktop navigation (see
                     // RecreateEvent).
-                    if (actionInfo.Instance != null && actionInfo.Instance.Class.Name.Equals(TorlafenDocumentDesktop.FolderClass))
+                    if (actionInfo.Instance != null && actionInfo.Instance.Class.Name.Equals(AlfaDocumentDesktop.FolderClass))
                         this.RecreateEvent(e);
                     return;
                 default:
@@ -812,7 +812,7 @@ namespace PrideRen
             {
                 if (name == "Delete")
                 {
-                    if (TorlafenDataSet.IsNullOrEmpty(this.dataSet))
+                    if (AlfaDataSet.IsNullOrEmpty(this.dataSet))
                         return;
                     // Every selected row is deleted, folders and documents through their own
                     // DocManager calls.
@@ -853,7 +853,7 @@ namespace PrideRen
                             if (this.clipboard[index1].UserData is DocNodeInfo userData && this.ValidatePasteOperation(currentDocFolder, userData))
                             {
                                 bool flag = false;
-                                if (!TorlafenDataSet.IsNullOrEmpty(this.dataSet))
+                                if (!AlfaDataSet.IsNullOrEmpty(this.dataSet))
                                 {
                                     for (int index2 = 0; index2 < this.dataSet.Count; ++index2)
                                     {
@@ -870,7 +870,7 @@ namespace PrideRen
 
                                 if (!flag)
                                 {
-                                    TorlafenInstance instanceForUpdate = this.ms.GetInstanceForUpdate(userData.Reference);
+                                    AlfaInstance instanceForUpdate = this.ms.GetInstanceForUpdate(userData.Reference);
                                     if (instanceForUpdate != null)
                                     {
                                         // The new path is the target path combined with the item
@@ -887,12 +887,12 @@ namespace PrideRen
                                             // "R\A") into "R\B" turns "R\A\F\x.pdf" into
                                             // "R\B\F\x.pdf".
                                             string parentPath = userData.ParentPath;
-                                            TorlafenNativeSql torlafenNativeSql1 = new TorlafenNativeSql(string.Format("UPDATE TORLAFEN_IDOC_FOLDER SET PATH = REPLACE(PATH, N'{0}', N'{1}') WHERE PATH LIKE N'{2}%'", TorlafenSql.GetSqlString(parentPath), TorlafenSql.GetSqlString(currentDocFolder.Path), TorlafenSql.GetSqlString(userData.Path)));
-                                            torlafenNativeSql1.ExecutionType = AQLExecutionType.Update;
-                                            this.ms.ExecuteCommandSql(torlafenNativeSql1);
-                                            TorlafenNativeSql torlafenNativeSql2 = new TorlafenNativeSql(string.Format("UPDATE TORLAFEN_IDOCUMENT SET PATH = REPLACE(PATH, N'{0}', N'{1}') WHERE PATH LIKE N'{2}%'", TorlafenSql.GetSqlString(parentPath), TorlafenSql.GetSqlString(currentDocFolder.Path), TorlafenSql.GetSqlString(userData.Path)));
-                                            torlafenNativeSql2.ExecutionType = AQLExecutionType.Update;
-                                            this.ms.ExecuteCommandSql(torlafenNativeSql2);
+                                            AlfaNativeSql alfaNativeSql1 = new AlfaNativeSql(string.Format("UPDATE ALFA_IDOC_FOLDER SET PATH = REPLACE(PATH, N'{0}', N'{1}') WHERE PATH LIKE N'{2}%'", AlfaSql.GetSqlString(parentPath), AlfaSql.GetSqlString(currentDocFolder.Path), AlfaSql.GetSqlString(userData.Path)));
+                                            alfaNativeSql1.ExecutionType = AQLExecutionType.Update;
+                                            this.ms.ExecuteCommandSql(alfaNativeSql1);
+                                            AlfaNativeSql alfaNativeSql2 = new AlfaNativeSql(string.Format("UPDATE ALFA_IDOCUMENT SET PATH = REPLACE(PATH, N'{0}', N'{1}') WHERE PATH LIKE N'{2}%'", AlfaSql.GetSqlString(parentPath), AlfaSql.GetSqlString(currentDocFolder.Path), AlfaSql.GetSqlString(userData.Path)));
+                                            alfaNativeSql2.ExecutionType = AQLExecutionType.Update;
+                                            this.ms.ExecuteCommandSql(alfaNativeSql2);
                                         }
                                     }
                                 }
@@ -923,7 +923,7 @@ namespace PrideRen
                 this.ms.EndInMemoryTransaction(bRes, false);
             if (!bRes)
                 return;
-            TorlafenActionInfo actionInfo = e.ActionInfo;
+            AlfaActionInfo actionInfo = e.ActionInfo;
             if (actionInfo.Instance == null)
                 return;
             // Names or structure may have changed, so the tree is rebuilt on the next data fetch.
@@ -976,8 +976,8 @@ namespace PrideRen
                         // for the life of this object.
                         if (this.userGroups == null)
                         {
-                            this.userGroups = new TorlafenRefArray();
-                            TorlafenRefArray userGroups = this.ms.RightsManager.UserGroups;
+                            this.userGroups = new AlfaRefArray();
+                            AlfaRefArray userGroups = this.ms.RightsManager.UserGroups;
                             this.userGroups = this.ms.RightsManager.GetUserVirtualUserGroups(userGroups);
                         }
                         if (this.userGroups.Contains(userGroupRight.UserGroup))
@@ -998,13 +998,13 @@ namespace PrideRen
                 return false;
             if (!aNode.Reference.IsEmpty)
             {
-                TorlafenInstance instance = this.ms.GetInstance(aNode.Reference);
+                AlfaInstance instance = this.ms.GetInstance(aNode.Reference);
                 if (instance == null)
                     return false;
-                TorlafenRefCValue attrValue = instance.GetRefCValue("MANAGER_USERS");
+                AlfaRefCValue attrValue = instance.GetRefCValue("MANAGER_USERS");
                 if (attrValue == null)
                     return true;
-                if (((TorlafenValue) attrValue).Defined() && attrValue.Datum.Contains(this.ms.User.Reference))
+                if (((AlfaValue) attrValue).Defined() && attrValue.Datum.Contains(this.ms.User.Reference))
                     return true;
                 return false;
             }
@@ -1015,11 +1015,11 @@ namespace PrideRen
         {
             if (this.HasManagerRightsOnFolder(aNode))
                 return true;
-            TorlafenInstance instance = this.ms.GetInstance(aNode.Reference);
+            AlfaInstance instance = this.ms.GetInstance(aNode.Reference);
             if (instance == null)
                 return false;
-            TorlafenRefCValue attrValue = instance.GetRefCValue("EDITOR_USERS");
-            if (attrValue == null || !((TorlafenValue) attrValue).Defined())
+            AlfaRefCValue attrValue = instance.GetRefCValue("EDITOR_USERS");
+            if (attrValue == null || !((AlfaValue) attrValue).Defined())
                 return true;
             if (attrValue.Datum.Contains(this.ms.User.Reference))
                 return true;
@@ -1030,9 +1030,9 @@ namespace PrideRen
         /// Builds the default selector view: a single control of subtype "DocumentDesktop" that
         /// fills the view.
         /// </summary>
-        public static TorlafenViewDef CreateDefaultSelectroViewDef()
+        public static AlfaViewDef CreateDefaultSelectroViewDef()
         {
-            TorlafenViewDef torlafenViewDef = new TorlafenViewDef()
+            AlfaViewDef alfaViewDef = new AlfaViewDef()
             {
                 Name = "_TORLAFEN_IDocSelector",
                 RunTimeId = "_TORLAFEN_IDocSelector",
@@ -1041,13 +1041,13 @@ namespace PrideRen
                 Height = 600,
                 Width = 900
             };
-            TorlafenControlDef torlafenControlDef = new TorlafenControlDef();
-            torlafenViewDef.Controls.Add(torlafenControlDef);
-            torlafenControlDef.Name = "poDocDesktop";
-            torlafenControlDef.Dock = "Fill";
-            torlafenControlDef.Type = "Presentation";
-            torlafenControlDef.SubType = "DocumentDesktop";
-            return torlafenViewDef;
+            AlfaControlDef alfaControlDef = new AlfaControlDef();
+            alfaViewDef.Controls.Add(alfaControlDef);
+            alfaControlDef.Name = "poDocDesktop";
+            alfaControlDef.Dock = "Fill";
+            alfaControlDef.Type = "Presentation";
+            alfaControlDef.SubType = "DocumentDesktop";
+            return alfaViewDef;
         }
         
         /// <summary>
@@ -1067,7 +1067,7 @@ namespace PrideRen
             return !str.Equals(aTargetFolder.Path) && aTargetFolder.Path.IndexOf(aDocInfo.Path) != 0;
         }
         
-        public void HandleExplorerEvent(PresentationEvent e, TorlafenPresentationManager manager)
+        public void HandleExplorerEvent(PresentationEvent e, AlfaPresentationManager manager)
         {
             DocumentDesktopModelFactory modelFactory = manager.GetModelFactory<DocumentDesktopModelFactory>();
             switch (e.Type)
@@ -1101,7 +1101,7 @@ namespace PrideRen
                     // If the explorer reports an update, the whole tree is resent. Otherwise only
                     // the changed nodes are sent, or an empty part when there are none.
                     ResponseModelPart explorerResponseModel = update
-                        ? explorerUpdateModelFactory.CreateExplorerAllNodesUpdateModel(Id, this.Explorer.RootNode as TorlafenExplNode)
+                        ? explorerUpdateModelFactory.CreateExplorerAllNodesUpdateModel(Id, this.Explorer.RootNode as AlfaExplNode)
                         : changedNodes.Any()
                             ? explorerUpdateModelFactory.CreateExplorerUpdateModel(changedNodes, Id)
                             : (ResponseModelPart)EmptyResponseModel.Default;
@@ -1111,7 +1111,7 @@ namespace PrideRen
                     break;
                 case PresentationEventType.Explorer_CollapseNodeInfo:
                 {
-                    TorlafenExplNode selectedNode = this.Explorer.SelectedNode;
+                    AlfaExplNode selectedNode = this.Explorer.SelectedNode;
                     // The event argument holds the id of the node to collapse.
                     string str = (string) e.Arg;
                     this.CollapseNode(str);
@@ -1136,22 +1136,22 @@ namespace PrideRen
             e.ResponseParts.Add(objectToolbarState);
         }
         
-        public static string DocumentClass = "TORLAFEN_IDOCUMENT";
-        public static string FolderClass = "TORLAFEN_IDOC_FOLDER";
-        private TorlafenExplorer explorer;
-        private TorlafenReference curFolder = TorlafenReference.Empty;
+        public static string DocumentClass = "ALFA_IDOCUMENT";
+        public static string FolderClass = "ALFA_IDOC_FOLDER";
+        private AlfaExplorer explorer;
+        private AlfaReference curFolder = AlfaReference.Empty;
         private bool bRescanRightPart;
         private bool bRescanAll;
         /// <summary>
         /// Reference of the virtual root. It also serves as the "no folder" value for curFolder.
         /// </summary>
-        private TorlafenReference emptyFolderRef = new TorlafenReference(999, 1, 0);
-        private TorlafenClass folderClass;
+        private AlfaReference emptyFolderRef = new AlfaReference(999, 1, 0);
+        private AlfaClass folderClass;
         /// <summary>
         /// Maps folder references to true for nodes to reopen expanded during the next tree build.
         /// </summary>
         private System.Collections.Hashtable explorerExpandHash = new System.Collections.Hashtable();
-        private TorlafenRefArray userGroups;
+        private AlfaRefArray userGroups;
         private int explWidth = 300;
         private int savedWidth = 300;
     }

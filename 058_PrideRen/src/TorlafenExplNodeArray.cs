@@ -1,23 +1,23 @@
 using System;
 using System.Collections.Generic;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen;
 
-public class TorlafenExplNodeArray : List<TorlafenExplNode>
+public class AlfaExplNodeArray : List<AlfaExplNode>
 {
-    public TorlafenExplNodeArray() : base()
+    public AlfaExplNodeArray() : base()
     {
     }
 
-    public TorlafenExplNodeArray(int aSize) : base(aSize)
+    public AlfaExplNodeArray(int aSize) : base(aSize)
     {
     }
 
     /// <summary>
     /// Appends the nodes in their order, after the existing entries.
     /// </summary>
-    public void Add(TorlafenExplNodeArray anArray)
+    public void Add(AlfaExplNodeArray anArray)
     {
         for (int a = 0; a < anArray.Count; a++)
         {
@@ -25,7 +25,7 @@ public class TorlafenExplNodeArray : List<TorlafenExplNode>
         }
     }
 
-    public virtual void SetRange(int index, TorlafenExplNodeArray range)
+    public virtual void SetRange(int index, AlfaExplNodeArray range)
     {
         // Overwrites only and never grows the list. With Count 5, index 3 takes at most two nodes,
         // and three throws before any entry changes.

@@ -6,43 +6,43 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 
 
 namespace PrideRen
 {
-    public class TorlafenExplorer : TorlafenCodeHandler, ITorlafenExplorer
+    public class AlfaExplorer : AlfaCodeHandler, IAlfaExplorer
     {
         /// <summary>
         /// Der aktuelle ModelSource.
         /// </summary>
-        private TorlafenModelSource ms = null;
+        private AlfaModelSource ms = null;
 
         /// <summary>
         /// Die Explorer-Definition. Sie legt fest wie der Exploer sich vehlaten soll.
         /// </summary>
-        private TorlafenExplorerDef explDef = null;
+        private AlfaExplorerDef explDef = null;
 
         /// <summary>
         /// Der Wurzelknoten der Baumstruktur des Explorers. Der Wurzelknoten wird vom Explorer verwaltet.
         /// </summary>
-        public TorlafenExplNode rootNode = new TorlafenExplNode();
+        public AlfaExplNode rootNode = new AlfaExplNode();
 
         /// <summary>
         /// Der selektierte Knoten von allen Explorer-Knoten.
         /// </summary>
-        private TorlafenExplNode selectedNode = null;
+        private AlfaExplNode selectedNode = null;
 
         /// <summary>
         /// Die ausgewählte Instanz.
         /// </summary>
-        private TorlafenInstance rootInstance = null;
+        private AlfaInstance rootInstance = null;
 
         /// <summary>
         /// Diese Liste die die ausgewählten Instanzen speichert.
         /// </summary>
-        private TorlafenRefArray selection = new TorlafenRefArray();
+        private AlfaRefArray selection = new AlfaRefArray();
 
         /// <summary>
         /// Der Status der letzten Operation (Fehler).
@@ -54,12 +54,12 @@ namespace PrideRen
         /// </summary>
         private string name = "";
 
-        private TorlafenGlobalVars globals = new TorlafenGlobalVars("Explorer");
+        private AlfaGlobalVars globals = new AlfaGlobalVars("Explorer");
 
-        private TorlafenPresentationObject presObject = null;
+        private AlfaPresentationObject presObject = null;
 
         private Hashtable classIconHash = new Hashtable();
-        private TorlafenExplorerSearchManager searchMngr = new TorlafenExplorerSearchManager();
+        private AlfaExplorerSearchManager searchMngr = new AlfaExplorerSearchManager();
 
         private bool bRestoreSelection = true;
 
@@ -68,7 +68,7 @@ namespace PrideRen
         /// </summary>
         /// <param name="aMS">Das Modellsource-Objekt.</param>
         /// <param name="anExplDef">Die Definition des Explorer-Elements.</param>
-        public TorlafenExplorer(TorlafenModelSource aMS, TorlafenExplorerDef anExplDef)
+        public AlfaExplorer(AlfaModelSource aMS, AlfaExplorerDef anExplDef)
         {
             name = anExplDef.Name;
             ms = aMS;
@@ -80,10 +80,10 @@ namespace PrideRen
                 // With a context class, the root is bound to an instance of it: the first existing
                 // instance, or a temporary one when none exists. Its Name is then overwritten with
                 // the translated caption.
-                TorlafenClass cls = ms.FindClassByName(explDef.ContextClass);
+                AlfaClass cls = ms.FindClassByName(explDef.ContextClass);
                 if (cls != null)
                 {
-                    TorlafenInstArray instArr = new TorlafenInstArray();
+                    AlfaInstArray instArr = new AlfaInstArray();
                     ms.GetClassInstances(cls, instArr);
                     if (instArr.Count == 0)
                         rootInstance = ms.CreateTmpInstance(cls, -1);
@@ -105,7 +105,7 @@ namespace PrideRen
         /// Der zweite Konstruktor.
         /// </summary>
         /// <param name="aMS">Das Modellsource-Objekt.</param>
-        public TorlafenExplorer(TorlafenModelSource aMS)
+        public AlfaExplorer(AlfaModelSource aMS)
         {
             // No explorer definition and no code executor are set up here. GetNodeChildren then
             // returns at once, and the tree stays empty.
@@ -132,7 +132,7 @@ namespace PrideRen
             get { return errorState; }
         }
 
-        public TorlafenExplorerDef ExplorerDef
+        public AlfaExplorerDef ExplorerDef
         {
             get { return explDef; }
         }
@@ -150,7 +150,7 @@ namespace PrideRen
         /// Der aktuelle ModelSorce. 
         /// </summary>
         /// <value>Modell-Quelle.</value>
-        public TorlafenModelSource ModelSource
+        public AlfaModelSource ModelSource
         {
             get { return ms; }
         }
@@ -175,14 +175,14 @@ namespace PrideRen
         /// Gibt die PO zurück.
         /// </summary>
         /// <value>die PO.</value>
-        public TorlafenPresentationObject PresentationObject
+        public AlfaPresentationObject PresentationObject
         {
             set { presObject = value; }
             get { return presObject; }
         }
 
 
-        public TorlafenGlobalVars Globals
+        public AlfaGlobalVars Globals
         {
             get { return globals; }
             set { globals = value; }
@@ -192,7 +192,7 @@ namespace PrideRen
         /// Der Wurzelknoten der Struktur des Lexplorers zurückgeben. Der Knoten wird vom Explorer verwaltet.
         /// </summary>
         /// <value>Der Wurzelknoten.</value>
-        public ITorlafenExplNode RootNode
+        public IAlfaExplNode RootNode
         {
             get { return rootNode; }
         }
@@ -201,7 +201,7 @@ namespace PrideRen
         /// Zurückgeben den selektierten Knoten.
         /// </summary>
         /// <value>Der selektierte Knoten.</value>
-        public TorlafenExplNode SelectedNode
+        public AlfaExplNode SelectedNode
         {
             set { selectedNode = value; }
             get { return selectedNode; }
@@ -211,7 +211,7 @@ namespace PrideRen
         /// Die selektierten Instanzen zurückgeben.
         /// </summary>
         /// <value>Die selektierten Instanzen.</value>
-        public TorlafenRefArray Selection
+        public AlfaRefArray Selection
         {
             get { return selection; }
             // The field is never replaced. The value goes through Set, so holders of Selection
@@ -219,7 +219,7 @@ namespace PrideRen
             set { selection.Set(value); }
         }
 
-        public TorlafenExplorerSearchManager SearchManager 
+        public AlfaExplorerSearchManager SearchManager 
         {
             get 
             {
@@ -235,9 +235,9 @@ namespace PrideRen
             }
         }
 
-        public override TorlafenMethodArray GetExecutableMethods()
+        public override AlfaMethodArray GetExecutableMethods()
         {
-            TorlafenMethodArray methodsList = new TorlafenMethodArray();
+            AlfaMethodArray methodsList = new AlfaMethodArray();
 
             if (explDef == null)
                 return methodsList;
@@ -254,7 +254,7 @@ namespace PrideRen
 
             for (int i = 0; i < explDef.Nodes.Count; i++)
             {
-                TorlafenExplNodeDef explNodeDef = explDef.Nodes[i];
+                AlfaExplNodeDef explNodeDef = explDef.Nodes[i];
                 if (explNodeDef.Methods != null)
                 {
                     for (int j=0; j<explNodeDef.Methods.Count; j++)
@@ -281,7 +281,7 @@ namespace PrideRen
         /// shared by all branches, so a node whose reference was already seen is skipped together
         /// with its subtree.
         /// </summary>
-        public void SearchAllNodes(TorlafenExplNode aRootNode)
+        public void SearchAllNodes(AlfaExplNode aRootNode)
         {
             try {
                 if (!aRootNode.HasSubNodes && aRootNode.CanHaveNodes)
@@ -304,7 +304,7 @@ namespace PrideRen
             }
         }
 
-        public void SearchAllNodes(TorlafenExplNode aNode, Hashtable aHash)
+        public void SearchAllNodes(AlfaExplNode aNode, Hashtable aHash)
         {
             // Nodes without a reference are never deduplicated.
             if (!aNode.Reference.IsEmpty && aHash.ContainsKey(aNode.Reference))
@@ -317,7 +317,7 @@ namespace PrideRen
             // The node that reaches the limit has already been added before the exception is
             // thrown.
             if (searchMngr.SearchCount >= searchMngr.SearchLimit)
-                throw new TorlafenSolutionException(Tr.Translate("Search Limit exhausted"));
+                throw new AlfaSolutionException(Tr.Translate("Search Limit exhausted"));
 
             // Children are loaded on demand, so a full search can run the sub-node handler for
             // every reachable node.
@@ -339,7 +339,7 @@ namespace PrideRen
         /// Bestimmt den Kinderknoten eines bestimmten Knoten.
         /// </summary>
         /// <param name="aNode">der Knoten, für dessen die Kinderknoten es muss bestimmt werden.</param>
-        public void GetNodeChildren(TorlafenExplNode aNode)
+        public void GetNodeChildren(AlfaExplNode aNode)
         {
             if (explDef == null)
                 return;
@@ -360,8 +360,8 @@ namespace PrideRen
             // absent and lets the presentation-object handlers run instead.
             if (codeExecutor != null)
             {
-                TorlafenMethod mth = null;
-                TorlafenExplNodeDef def = GetNodeDefinition(aNode);
+                AlfaMethod mth = null;
+                AlfaExplNodeDef def = GetNodeDefinition(aNode);
                 if (def==null)
                 {
                     mth = explDef.Methods.FindByType("OnGetSubNodes");
@@ -416,8 +416,8 @@ namespace PrideRen
                 // presentation object, the node stays empty and CanHaveNodes is unchanged.
                 if (presObject != null)
                 {
-                    TorlafenPOCodeHandler handler = null;
-                    TorlafenMethod mth = null;
+                    AlfaPOCodeHandler handler = null;
+                    AlfaMethod mth = null;
                     if (presObject.View != null)
                     {
                        mth = presObject.View.FindControlMethodByType(presObject.Control, "OnGetExplorerNodes");
@@ -462,17 +462,17 @@ namespace PrideRen
         }
 
 
-        private void SetNodesIcons(TorlafenExplNodeArray aNodes)
+        private void SetNodesIcons(AlfaExplNodeArray aNodes)
         {
             if (aNodes == null)
                 return;
 
             for (int i=0; i<aNodes.Count; i++)
             {
-                TorlafenExplNode n = aNodes[i];
+                AlfaExplNode n = aNodes[i];
                 // Every node has its picture type reset, including nodes that already have a
                 // picture.
-                n.PictureType = TorlafenIconType.NONE;
+                n.PictureType = AlfaIconType.NONE;
                 // Only nodes that have a reference but no picture get one. It comes from the class
                 // settings, looked up by class and stereotype name.
                 if (n.Picture == "" && !n.Reference.IsEmpty)
@@ -486,7 +486,7 @@ namespace PrideRen
                     // ContainsKey check keeps Add from throwing on that second pass.
                     if (string.IsNullOrWhiteSpace(className))
                     {
-                        TorlafenClassSettings clsSetts = ms.Solution.GetClassSettings(clsName, false);
+                        AlfaClassSettings clsSetts = ms.Solution.GetClassSettings(clsName, false);
                         if (clsSetts != null)
                             className = clsSetts.Picture;
                         else
@@ -495,7 +495,7 @@ namespace PrideRen
                             classIconHash.Add(clsName, className);
                     }
                     // A "Picture" view-map entry replaces the class picture name with its target.
-                    TorlafenViewMapEntry entry = ModelSource.Solution.GetViewMapEntry("Picture", className);
+                    AlfaViewMapEntry entry = ModelSource.Solution.GetViewMapEntry("Picture", className);
                     if (entry != null)
                         className = entry.Target;
                     n.Picture = className;
@@ -507,7 +507,7 @@ namespace PrideRen
         /// Ausklappt der Knoten.
         /// </summary>
         /// <param name="aNode">der zu Expandierende Knoten.</param>
-        public void ExpandNode(TorlafenExplNode aNode)
+        public void ExpandNode(AlfaExplNode aNode)
         {
             // Each call reloads the children, replacing any that exist.
             aNode.IsExpanded = true;
@@ -530,7 +530,7 @@ namespace PrideRen
         /// Neue die Liste von Knoten erzeugen und die Eigenschaft RootNode mit einem Wert belegen.
         /// </summary>
         /// <param name="aNode">Die Knoten.</param>
-        private void CreateNodes(TorlafenExplNode aNode)
+        private void CreateNodes(AlfaExplNode aNode)
         {
             // Any error stops the whole rebuild.
             GetNodeChildren(aNode);
@@ -541,7 +541,7 @@ namespace PrideRen
             {
                 for (int i=0; i<aNode.Nodes.Count; i++)
                 {
-                    TorlafenExplNode n = aNode.Nodes[i];
+                    AlfaExplNode n = aNode.Nodes[i];
                     // The rebuild descends only into children that come back from the handler
                     // already expanded and not yet built.
                     if (n.IsExpanded)
@@ -555,7 +555,7 @@ namespace PrideRen
         /// Neues Lesen die Knoten in einem bestimmten Knote.
         /// </summary>
         /// <param name="aNode">Die Knoten.</param>
-        public void RescanByPath(TorlafenExplNode aNode, TorlafenExplNodeArray aPath)
+        public void RescanByPath(AlfaExplNode aNode, AlfaExplNodeArray aPath)
         {
             // aPath starts with the entry for aNode and is consumed in place, one entry per level.
             // Nodes that are already built are left alone. Each visited node becomes the selected
@@ -568,7 +568,7 @@ namespace PrideRen
 
             selectedNode = aNode;
 
-            TorlafenExplNode path = aPath[0];
+            AlfaExplNode path = aPath[0];
             aPath.RemoveAt(0);
 
             // A collapsed path entry ends the rebuild at this level, and the node keeps its old
@@ -588,8 +588,8 @@ namespace PrideRen
             {
                 for (int i=0; i<aNode.Nodes.Count; i++)
                 {
-                    TorlafenExplNode tmpNode = aNode.Nodes[i];
-                    TorlafenReference tmpRef = aPath[0].Reference;
+                    AlfaExplNode tmpNode = aNode.Nodes[i];
+                    AlfaReference tmpRef = aPath[0].Reference;
                     // Entries with a reference match by reference, others by text. The first
                     // matching child wins.
                     if (!tmpRef.IsEmpty)
@@ -619,7 +619,7 @@ namespace PrideRen
         /// </summary>
         /// <param name="aPath">Der Pfad der ausgeklappten Knoten.</param>
         /// <returns>true, wenn alle neu gebildeten Knoten in der vorherigen Struktur gefunden wurden.</returns>
-        public bool IntelligenceRescan(TorlafenExplNodeArray aPath)
+        public bool IntelligenceRescan(AlfaExplNodeArray aPath)
         {
             // Assuming that the drill down path (aPath) and the new rebuilded tree root node (this.rootNode)
             // are both initialized. Check out the property this.rootNode for null and don't call this method 
@@ -629,18 +629,18 @@ namespace PrideRen
             // The old tree is captured before anything is cleared. Its nodes, keyed by GetHashKey,
             // are the only source of the previous expansion state. DistinctBy keeps the first node
             // for each key, so duplicate keys do not make ToDictionary throw.
-            TorlafenExplNodeArray pendingNodes = new TorlafenExplNodeArray();
+            AlfaExplNodeArray pendingNodes = new AlfaExplNodeArray();
             rootNode.GetAllChildNodes(pendingNodes);
 
             // Nodes hashed by their hierarchical identifier <code>GetHashKey()</code>
-            Dictionary<string, TorlafenExplNode> prevNodesHashed = pendingNodes.Select((TorlafenExplNode el) => {
-                    return new KeyValuePair<string, TorlafenExplNode>(el.GetHashKey(), el);
+            Dictionary<string, AlfaExplNode> prevNodesHashed = pendingNodes.Select((AlfaExplNode el) => {
+                    return new KeyValuePair<string, AlfaExplNode>(el.GetHashKey(), el);
                 })
                 .DistinctBy(kvp => kvp.Key)
                 .ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
 
             // extract the root node of the new tree.
-            TorlafenExplNode treeSegment = aPath[0];
+            AlfaExplNode treeSegment = aPath[0];
             // Removing the root entry means the selection loop below sees only the entries beneath
             // the root. aPath is changed in place.
             aPath.RemoveAt(0);
@@ -679,7 +679,7 @@ namespace PrideRen
                 string nodeHierName = treeSegment.GetHashKey();
 
                 // do certain action on the node have been found in the table
-                if (prevNodesHashed.TryGetValue(nodeHierName, out TorlafenExplNode prevExplNode))
+                if (prevNodesHashed.TryGetValue(nodeHierName, out AlfaExplNode prevExplNode))
                 {
                     // expand the node first
                     if (prevExplNode.IsExpanded)
@@ -722,11 +722,11 @@ namespace PrideRen
                 if (this.selectedNode != null)
                 {
                     // This only sets the flags on the ancestors. No children are loaded.
-                    TorlafenExplNode curr = (TorlafenExplNode)this.selectedNode.Parent;
+                    AlfaExplNode curr = (AlfaExplNode)this.selectedNode.Parent;
                     while (curr != null)
                     {
                         curr.IsExpanded = true;
-                        curr = (TorlafenExplNode)curr.Parent;
+                        curr = (AlfaExplNode)curr.Parent;
                     }
                 }
             }
@@ -737,24 +737,24 @@ namespace PrideRen
         /// Bildet den Pfad vom Wurzelknoten bis zum selektierten Knoten.
         /// </summary>
         /// <returns>Kopien der Knoten auf dem Pfad, beginnend mit dem Wurzelknoten.</returns>
-        public TorlafenExplNodeArray GetSelectionPath()
+        public AlfaExplNodeArray GetSelectionPath()
         {
-            TorlafenExplNodeArray path = new TorlafenExplNodeArray();
+            AlfaExplNodeArray path = new AlfaExplNodeArray();
 
-            TorlafenExplNode node = selectedNode;
+            AlfaExplNode node = selectedNode;
             while (node != null)
             {
                 // Only reference, text, expansion and id are copied. The copies have no parent and
                 // share no state with the tree. The root comes first, which is the entry
                 // RescanByPath and IntelligenceRescan consume first.
-                TorlafenExplNode torlafenNode = new TorlafenExplNode();
-                torlafenNode.Reference = node.Reference;
-                torlafenNode.Text = node.Text;
-                torlafenNode.IsExpanded = node.IsExpanded;
-                torlafenNode.Id = node.Id;
-                path.Insert(0, torlafenNode);
+                AlfaExplNode alfaNode = new AlfaExplNode();
+                alfaNode.Reference = node.Reference;
+                alfaNode.Text = node.Text;
+                alfaNode.IsExpanded = node.IsExpanded;
+                alfaNode.Id = node.Id;
+                path.Insert(0, alfaNode);
 
-                node = (TorlafenExplNode)node.Parent;
+                node = (AlfaExplNode)node.Parent;
             }
             return path;
         }
@@ -766,7 +766,7 @@ namespace PrideRen
             var p = GetNodeReferencePath(selectedNode);
             return ExplorerPathHelper.GetNodeReferencePathString(p);
         }
-        private string GetNodeReferencePath(TorlafenExplNode node)
+        private string GetNodeReferencePath(AlfaExplNode node)
         {
             // Segments run from the root's child down to the node. The root is never included,
             // because the walk stops at the node without a parent. A node without a reference
@@ -775,9 +775,9 @@ namespace PrideRen
             return ExplorerPathHelper.GetRefPath(nodes().Reverse().Select(n => n.Reference.IsEmpty ? n.Text : n.Reference.ToRefString()));
 
             // link the path from the currentNode to the root of a tree with the node reference strings and use that path to link the selected node from a different session
-            IEnumerable<TorlafenExplNode> nodes()
+            IEnumerable<AlfaExplNode> nodes()
             {
-                TorlafenExplNode currentNode = node;
+                AlfaExplNode currentNode = node;
 
                 while (currentNode.Parent != null)
                 {
@@ -788,7 +788,7 @@ namespace PrideRen
                     // by the text property for searching algorithm (as far I'm aware of).
                     yield return currentNode;
 
-                    currentNode = (TorlafenExplNode)currentNode.Parent;
+                    currentNode = (AlfaExplNode)currentNode.Parent;
                 }
             }
         }
@@ -814,13 +814,13 @@ namespace PrideRen
         /// reference is matched against the node text; any other segment is matched against the
         /// node reference. An empty path returns the root.
         /// </summary>
-        public TorlafenExplNode NavigateToNodeByRefPath(string aPath)
+        public AlfaExplNode NavigateToNodeByRefPath(string aPath)
         {
             string path = aPath;
-            TorlafenStrArray strArray = ExplorerPathHelper.GetStringsFromReferencePath(aPath);
+            AlfaStrArray strArray = ExplorerPathHelper.GetStringsFromReferencePath(aPath);
 
-            TorlafenExplNode node = rootNode;
-            TorlafenExplNodeArray expandedNodes = new TorlafenExplNodeArray();
+            AlfaExplNode node = rootNode;
+            AlfaExplNodeArray expandedNodes = new AlfaExplNodeArray();
 
             for (int i = 0; i < strArray.Count; i++)
             {
@@ -837,7 +837,7 @@ namespace PrideRen
                     GetNodeChildren(node);
                 }
 
-                TorlafenReference refe = new TorlafenReference(strArray[i]);
+                AlfaReference refe = new AlfaReference(strArray[i]);
 
                 bool bFoundNode = false;
 
@@ -845,7 +845,7 @@ namespace PrideRen
                 {
                     for (int j = 0; j < node.Nodes.Count; j++)
                     {
-                        TorlafenExplNode tmpNode = node.Nodes[j];
+                        AlfaExplNode tmpNode = node.Nodes[j];
                         if (strArray[i] == "*")
                         {
                             bFoundNode = true;
@@ -884,23 +884,23 @@ namespace PrideRen
                     {
                         if (ErrorState.Exception != null)
                             throw ErrorState.Exception;
-                        throw new TorlafenSolutionException(Tr.Translate("The node has not been found in the explorer."));
+                        throw new AlfaSolutionException(Tr.Translate("The node has not been found in the explorer."));
                     }
                     bFoundNode = true;
                     // Root children carrying the workflow root reference are collapsed. Then every
                     // ancestor of the found node is expanded so the node is visible.
                     for (int k = 0; k < rootNode.Nodes.Count; k++)
                     {
-                        if (rootNode.Nodes[k].Reference == TorlafenWorkflow.WF_EXPLORER_ROOT_REF)
+                        if (rootNode.Nodes[k].Reference == AlfaWorkflow.WF_EXPLORER_ROOT_REF)
                         {
                             rootNode.Nodes[k].IsExpanded = false;
                         }
                     }
-                    TorlafenExplNode n = node;
+                    AlfaExplNode n = node;
                     while (n != null)
                     {
                         n.IsExpanded = true;
-                        n = (TorlafenExplNode)n.Parent;
+                        n = (AlfaExplNode)n.Parent;
                     }
                     return node;
                 }
@@ -913,7 +913,7 @@ namespace PrideRen
         /// method, or when the script fails. In the last case the failure is left in ErrorState for
         /// the caller. A script result that is not a TorlafenExplNode also gives null.
         /// </summary>
-        private TorlafenExplNode ExecuteNavigateToNodeByRefPathMethod(string aPath)
+        private AlfaExplNode ExecuteNavigateToNodeByRefPathMethod(string aPath)
         {
             if (this.explDef == null)
                 return null;
@@ -924,7 +924,7 @@ namespace PrideRen
 
             if (codeExecutor != null)
             {
-                TorlafenMethod mth = explDef.Methods.FindByType("OnNavigateToNodeByPath");
+                AlfaMethod mth = explDef.Methods.FindByType("OnNavigateToNodeByPath");
                 if (mth != null)
                 {
                     if (mth.MethodInfo != null)
@@ -934,7 +934,7 @@ namespace PrideRen
                         pars[1] = aPath;
                         try
                         {
-                            return codeExecutor.Execute(ms.Context, mth.MethodInfo, pars) as TorlafenExplNode;
+                            return codeExecutor.Execute(ms.Context, mth.MethodInfo, pars) as AlfaExplNode;
                         }
                         catch (Exception e)
                         {
@@ -954,12 +954,12 @@ namespace PrideRen
             return true;
         }
 
-        private TorlafenExplNode NavigateToNodeByLevelPathImpl(string aNodePath)
+        private AlfaExplNode NavigateToNodeByLevelPathImpl(string aNodePath)
         {
             var treeNode = rootNode;
             // The first level entry is skipped because the walk already starts at the root.
             // Entries are one-based: 3 picks Nodes[2].
-            var treeNodeEnumerator = TorlafenExplNode.TraceNodeIndicesByLevel(aNodePath).Skip(1);
+            var treeNodeEnumerator = AlfaExplNode.TraceNodeIndicesByLevel(aNodePath).Skip(1);
 
             foreach (var node in treeNodeEnumerator)
             {
@@ -988,9 +988,9 @@ namespace PrideRen
         /// </summary>
         /// <param name="newNode">Der neu gebildete Knoten.</param>
         /// <param name="rescanRoot">Root Knoten der Knoten Struktur.</param>
-        private void RecreateNodes(TorlafenExplNode newNode, TorlafenExplNode rescanRoot)
+        private void RecreateNodes(AlfaExplNode newNode, AlfaExplNode rescanRoot)
         {
-            TorlafenExplNode fNode;
+            AlfaExplNode fNode;
 
             // Expansion state is copied from the equal node in the old tree. The recursion passes
             // that node as the new search root, so later lookups stay inside its subtree.
@@ -1008,21 +1008,21 @@ namespace PrideRen
                     }
                     for (int i=0; i<newNode.Nodes.Count; i++)
                     {
-                        TorlafenExplNode node = newNode.Nodes[i];
+                        AlfaExplNode node = newNode.Nodes[i];
                         RecreateNodes(node, fNode);
                     }
                 }
             }
         }
 
-        public TorlafenExplNode GetNodeByHierarchicalName(string aName)
+        public AlfaExplNode GetNodeByHierarchicalName(string aName)
         {
             // The name is a list of comma-separated zero-based indices whose first entry addresses
             // the root itself: "0" gives the root, "0,2" its third child. An unparseable entry or
             // an index out of range gives null.
             ArrayList list = ParseNodeByHierarchicalName(aName);
-            TorlafenExplNode node = null;
-            TorlafenExplNodeArray subNodes = new TorlafenExplNodeArray();
+            AlfaExplNode node = null;
+            AlfaExplNodeArray subNodes = new AlfaExplNodeArray();
             if (rootNode != null)
             {
                 subNodes.Add(rootNode);
@@ -1072,35 +1072,35 @@ namespace PrideRen
         /// </summary>
         /// <param name="aNode">Der Knoten</param>
         /// <returns>gibt den Name der Klasse vom gefundenen Node zurück.</returns>
-        public string GetNodeClass(TorlafenExplNode aNode)
+        public string GetNodeClass(AlfaExplNode aNode)
         {
             if (aNode.Reference.IsEmpty)
                 return "";
-            TorlafenClass cls = ms.FindClassById(aNode.Reference.ClassId);
+            AlfaClass cls = ms.FindClassById(aNode.Reference.ClassId);
             if (cls != null)
                 return cls.Name;
             return "";
         }
 
-        public TorlafenExplNodeDef GetNodeDefinition(TorlafenExplNode aNode)
+        public AlfaExplNodeDef GetNodeDefinition(AlfaExplNode aNode)
         {
             if (explDef == null)
                 return null;
 
             string className = GetNodeClass(aNode);
-            TorlafenClass cls = ms.FindClassByName(className);
+            AlfaClass cls = ms.FindClassByName(className);
 
             if (cls == null)
                 return null;
 
-            TorlafenClassArray classParentsList = new TorlafenClassArray();
+            AlfaClassArray classParentsList = new AlfaClassArray();
             cls.GetAllParents(classParentsList);
 
             // The first class, in the order GetAllParents returns, that has a node definition
             // wins.
             for (int i=0; i<classParentsList.Count; i++)
             {
-                TorlafenExplNodeDef nodeDef = explDef.Nodes.FindByClass(classParentsList[i].Name);
+                AlfaExplNodeDef nodeDef = explDef.Nodes.FindByClass(classParentsList[i].Name);
                 
                 if (nodeDef != null)
                 {
@@ -1127,7 +1127,7 @@ namespace PrideRen
         /// </summary>
         /// <param name="aNode">Der Knoten</param>
         /// <returns>gibt true zurück wenn der Knoten expandierbar ist, sonst false.</returns>
-        public bool IsNodeExpandable(TorlafenExplNode aNode)
+        public bool IsNodeExpandable(AlfaExplNode aNode)
         {
             if (explDef == null)
                 return true;
@@ -1136,7 +1136,7 @@ namespace PrideRen
 
             // Unlike GetNodeDefinition, this checks only the node's own class. A node without a
             // node definition is not expandable; without an explorer definition, every node is.
-            TorlafenExplNodeDef nodeDef = explDef.Nodes.FindByClass(clsName);
+            AlfaExplNodeDef nodeDef = explDef.Nodes.FindByClass(clsName);
             if (nodeDef == null)
                 return false;
 
@@ -1148,9 +1148,9 @@ namespace PrideRen
         /// </summary>
         /// <param name="aMenuItem">Das Menu.</param>
         /// <param name="aClassName">Der Name der Klasse.</param>
-        public TorlafenAppMenuItem CreateMenuItemCreate(TorlafenAppMenuItem aMenuItem, string aClassName)
+        public AlfaAppMenuItem CreateMenuItemCreate(AlfaAppMenuItem aMenuItem, string aClassName)
         {
-            TorlafenAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.CREATE, "Create" + aClassName, "Create " + aClassName);
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.CREATE, "Create" + aClassName, "Create " + aClassName);
             item.TargetClass = aClassName;
             return item;
         }
@@ -1160,9 +1160,9 @@ namespace PrideRen
         /// </summary>
         /// <param name="aMenuItem">Das Menu.</param>
         /// <param name="aClassName">Der Name der Klasse.</param>
-        public TorlafenAppMenuItem CreateMenuItemCreateAsCopy(TorlafenAppMenuItem aMenuItem, string aClassName)
+        public AlfaAppMenuItem CreateMenuItemCreateAsCopy(AlfaAppMenuItem aMenuItem, string aClassName)
         {
-            TorlafenAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.DUPLICATE, "CreateAsCopy" + aClassName, "Create " + aClassName + " as copy");
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.DUPLICATE, "CreateAsCopy" + aClassName, "Create " + aClassName + " as copy");
             item.TargetClass = aClassName;
             return item;
         }
@@ -1173,12 +1173,12 @@ namespace PrideRen
         /// </summary>
         /// <param name="aMenuItem">Das Menu.</param>
         /// <param name="aRef">die Referenz.</param>
-        public TorlafenAppMenuItem CreateMenuItemDuplicate(TorlafenAppMenuItem aMenuItem, TorlafenReference aRef)
+        public AlfaAppMenuItem CreateMenuItemDuplicate(AlfaAppMenuItem aMenuItem, AlfaReference aRef)
         {
             // Precondition: aRef.ClassId must resolve to a class in the model source. The same
             // holds for the Delete, Detach, Edit and Rights items below.
             string clsName = ms.FindClassById(aRef.ClassId).Name;
-            TorlafenAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.DUPLICATE, "Duplicate" + clsName, "Duplicate " + clsName + "...");
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.DUPLICATE, "Duplicate" + clsName, "Duplicate " + clsName + "...");
             item.TargetClass = clsName;
             return item;
         }
@@ -1187,10 +1187,10 @@ namespace PrideRen
         /// Bildet die Menüs für Löschung der Instanz.
         /// </summary>
         /// <param name="aMenuItem">Das Menu.</param>
-        public TorlafenAppMenuItem CreateMenuItemDelete(TorlafenAppMenuItem aMenuItem, TorlafenReference aRef)
+        public AlfaAppMenuItem CreateMenuItemDelete(AlfaAppMenuItem aMenuItem, AlfaReference aRef)
         {
             string clsName = ms.FindClassById(aRef.ClassId).Name;
-            TorlafenAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.DELETE, "Delete" + clsName, "Delete " + clsName + "...");
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.DELETE, "Delete" + clsName, "Delete " + clsName + "...");
             item.TargetClass = clsName;
             return item;
         }
@@ -1200,10 +1200,10 @@ namespace PrideRen
         /// </summary>
         /// <param name="aMenuItem">Das Menu.</param>
         /// <param name="aRef">die Referenz.</param>
-        public TorlafenAppMenuItem CreateMenuItemDetach(TorlafenAppMenuItem aMenuItem, TorlafenReference aRef)
+        public AlfaAppMenuItem CreateMenuItemDetach(AlfaAppMenuItem aMenuItem, AlfaReference aRef)
         {
             string clsName = ms.FindClassById(aRef.ClassId).Name;
-            TorlafenAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.DETACH, "Detach" + clsName, "Detach " + clsName);
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.DETACH, "Detach" + clsName, "Detach " + clsName);
             item.TargetClass = clsName;
             return item;
         }
@@ -1213,37 +1213,37 @@ namespace PrideRen
         /// </summary>
         /// <param name="aMenuItem">Das Menu.</param>
         /// <param name="aRef">die Referenz.</param>
-        public TorlafenAppMenuItem CreateMenuItemEdit(TorlafenAppMenuItem aMenuItem, TorlafenReference aRef)
+        public AlfaAppMenuItem CreateMenuItemEdit(AlfaAppMenuItem aMenuItem, AlfaReference aRef)
         {
             string clsName = ms.FindClassById(aRef.ClassId).Name;
-            TorlafenAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.EDIT, "Edit" + clsName, "Edit " + clsName + "...");
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.EDIT, "Edit" + clsName, "Edit " + clsName + "...");
             item.TargetClass = clsName;
             return item;
         }
 
-        public TorlafenAppMenuItem CreateMenuItemRights(TorlafenAppMenuItem aMenuItem, TorlafenReference aRef)
+        public AlfaAppMenuItem CreateMenuItemRights(AlfaAppMenuItem aMenuItem, AlfaReference aRef)
         {
             string clsName = ms.FindClassById(aRef.ClassId).Name;
-            TorlafenAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.ACCESS, "SetRights" + clsName, "Set Access Permissions");
+            AlfaAppMenuItem item = aMenuItem.CreateSubItem(InstOperations.ACCESS, "SetRights" + clsName, "Set Access Permissions");
             item.TargetClass = clsName;
             return item;
         }
 
 
-        public TorlafenExplNode FindEqualNode(TorlafenExplNode aNode)
+        public AlfaExplNode FindEqualNode(AlfaExplNode aNode)
         {
             return rootNode.FindEqualNode(aNode);
         }
 
-        public TorlafenViewType GetNodeView(TorlafenExplNode aNode, ref string aViewName)
+        public AlfaViewType GetNodeView(AlfaExplNode aNode, ref string aViewName)
         {
             // A view set on the node wins, then the node definition's view. NONE is returned when
             // neither exists.
             if (aNode.View=="")
             {
-                TorlafenExplNodeDef def = GetNodeDefinition(aNode);
+                AlfaExplNodeDef def = GetNodeDefinition(aNode);
                 if (def == null || def.NodeView == "")
-                    return TorlafenViewType.NONE;
+                    return AlfaViewType.NONE;
                 return def.GetNodeView(ref aViewName);
             }
 
@@ -1257,7 +1257,7 @@ namespace PrideRen
 
             // This local stream hides the model source field inside this method.
             MemoryStream ms = new MemoryStream();
-            string basePath = TorlafenRunTimeEnv.GetRunTimeBasePath();
+            string basePath = AlfaRunTimeEnv.GetRunTimeBasePath();
             // basePath is concatenated directly, so it must end with a separator.
             string cssPath = basePath + @"css\ExplorerDef.css";
             string bgPath = basePath + @"images\SolutionImage.gif";
@@ -1311,7 +1311,7 @@ namespace PrideRen
             writer.Close();
             return snippet;
         }
-        public IEnumerable<TorlafenExplNode> TraverseCreatedNodes()
+        public IEnumerable<AlfaExplNode> TraverseCreatedNodes()
         {
             // traverse all created nodes in depth-first order
             if (rootNode != null)
@@ -1319,8 +1319,8 @@ namespace PrideRen
                 // This is a pre-order walk over nodes already created; no children are loaded. A
                 // stack of enumerators replaces recursion, so deep trees do not grow the call
                 // stack.
-                var traversedTree = new Stack<IEnumerator<TorlafenExplNode>>();
-                traversedTree.Push(new List<TorlafenExplNode> { rootNode }.GetEnumerator());
+                var traversedTree = new Stack<IEnumerator<AlfaExplNode>>();
+                traversedTree.Push(new List<AlfaExplNode> { rootNode }.GetEnumerator());
                 while (traversedTree.Count > 0)
                 {
                     var scope = traversedTree.Peek();
@@ -1340,12 +1340,12 @@ namespace PrideRen
                 }
             }
         }
-        public (bool, IList<TorlafenExplNode>) ExpandNodesByNodeIDs(IEnumerable<string> nodeIds)
+        public (bool, IList<AlfaExplNode>) ExpandNodesByNodeIDs(IEnumerable<string> nodeIds)
         {
             // An empty id in nodeIds stands for the root. When one is present, the flag comes back
             // true and no top-level nodes are collected, so the returned list is empty.
             bool isAllNodesFound = nodeIds.Contains(string.Empty);
-            TorlafenExplNode rootNode = (TorlafenExplNode)this.RootNode;
+            AlfaExplNode rootNode = (AlfaExplNode)this.RootNode;
             string rootNodeId = rootNode.Id;
 
             // Each id is used as a level path, so an ancestor's id is shorter than its
@@ -1358,7 +1358,7 @@ namespace PrideRen
                 .OrderBy(nid => nid.Length);
 
             var matchedNodes = new HashSet<string>();
-            var topLevelNodes = new List<TorlafenExplNode>();
+            var topLevelNodes = new List<AlfaExplNode>();
 
             foreach (var itgt in tgtPaths)
             {
@@ -1377,7 +1377,7 @@ namespace PrideRen
 
                 if (!isAllNodesFound)
                 {
-                    var parentNode = (TorlafenExplNode)requestedNode.Parent;
+                    var parentNode = (AlfaExplNode)requestedNode.Parent;
 
                     // Only ancestors are checked. A requested node counts as top level unless some
                     // ancestor was itself added as a top-level node earlier in this call.
@@ -1388,7 +1388,7 @@ namespace PrideRen
                         if (matchedNodes.Contains(parentNode.Id))
                             break;
 
-                        parentNode = (TorlafenExplNode)parentNode.Parent;
+                        parentNode = (AlfaExplNode)parentNode.Parent;
                     }
 
                     if (parentNode == null)

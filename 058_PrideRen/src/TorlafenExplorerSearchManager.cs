@@ -4,24 +4,24 @@ using System.Text.RegularExpressions;
 using System.Linq;
 using QuanoLix;
 using MibeNor;
-using TorlafenCore;
+using AlfaCore;
 
 
 namespace PrideRen
 {
-    public class TorlafenExplorerSearchManager
+    public class AlfaExplorerSearchManager
     {
         private static Hashtable userPatterns = new Hashtable();
         private int searchLimit = 1000;
         private int searchCount = 0;
-        private TorlafenExplNodeArray result = new TorlafenExplNodeArray();
+        private AlfaExplNodeArray result = new AlfaExplNodeArray();
         private int iRes = -1;
-        private TorlafenObjectView lastObjectView = null;
+        private AlfaObjectView lastObjectView = null;
         private bool bVisible = false;
         private bool bAutoWildCard = false;
         private Regex regex = null;
 
-        public TorlafenExplorerSearchManager()
+        public AlfaExplorerSearchManager()
         {
         }
 
@@ -58,7 +58,7 @@ namespace PrideRen
         public void ClearResult()
         {
             this.searchCount = 0;
-            this.result = new TorlafenExplNodeArray(this.searchLimit);
+            this.result = new AlfaExplNodeArray(this.searchLimit);
             this.iRes = -1;
         }
 
@@ -72,7 +72,7 @@ namespace PrideRen
             get { return this.iRes; }
         }
 
-        internal TorlafenExplNodeArray Result
+        internal AlfaExplNodeArray Result
         {
             get { return this.result; }
         }
@@ -81,7 +81,7 @@ namespace PrideRen
         /// Wraps to the first result after the last. Since iRes starts at -1, the first call
         /// returns index 0.
         /// </summary>
-        public TorlafenExplNode GetNextResult()
+        public AlfaExplNode GetNextResult()
         {
             if (this.result.Count == 0) return null;
             iRes++;
@@ -93,7 +93,7 @@ namespace PrideRen
         /// Wraps to the last result before the first. Right after ClearResult, the first call
         /// returns the last result.
         /// </summary>
-        public TorlafenExplNode GetPreviousResult()
+        public AlfaExplNode GetPreviousResult()
         {
             if (this.result.Count == 0) return null;
             iRes--;
@@ -101,7 +101,7 @@ namespace PrideRen
             return this.result[iRes];
         }
 
-        public TorlafenObjectView LastObjectView
+        public AlfaObjectView LastObjectView
         {
             get { return this.lastObjectView; }
             set { this.lastObjectView = value; }
@@ -125,7 +125,7 @@ namespace PrideRen
         /// Every offered node counts toward searchCount, even one that does not match. Text is
         /// tested before Comment, so a node is added at most once per call.
         /// </summary>
-        public void AddNode(TorlafenExplNode aNode)
+        public void AddNode(AlfaExplNode aNode)
         {
             if (regex == null) return;
             searchCount++;
@@ -185,7 +185,7 @@ namespace PrideRen
         /// </summary>
         public static void SetUserPattern(string aUserRef, string aPattern)
         {
-            lock (typeof(TorlafenExplorerSearchManager))
+            lock (typeof(AlfaExplorerSearchManager))
             {
                 userPatterns[aUserRef] = aPattern;
             }
@@ -193,7 +193,7 @@ namespace PrideRen
 
         public static string GetUserPattern(string aUserRef)
         {
-            lock (typeof(TorlafenExplorerSearchManager))
+            lock (typeof(AlfaExplorerSearchManager))
             {
                 string s = (string)userPatterns[aUserRef];
                 // A missing key gives null from the Hashtable, so an unknown user gets "".

@@ -7,7 +7,7 @@ using System.Linq;
 using System.Xml;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using Newtonsoft.Json.Linq;
 
 namespace PrideRen
@@ -16,13 +16,13 @@ namespace PrideRen
     /// <summary>
     /// Manages custom page size definitions loaded from XML
     /// </summary>
-    public class TorlafenExportDocumentPageSizeManager : ITorlafenXmlSerializable
+    public class AlfaExportDocumentPageSizeManager : IAlfaXmlSerializable
     {
         /// <summary>
         /// Guards replacement of the shared default instance.
         /// </summary>
         private static object _staticLock = new object();
-        private static TorlafenExportDocumentPageSizeManager _defaultManager = null;
+        private static AlfaExportDocumentPageSizeManager _defaultManager = null;
         private const string XmlDefName = "ExportDocumentPageSizeManager";
         private const string PageSizesTag = "AllPageSizes";
         private const string PageSizesLegacyTag = "PageSizes";
@@ -53,7 +53,7 @@ namespace PrideRen
         /// <summary>
         /// Initializes a new instance of TorlafenExportDocumentPageSizeManager
         /// </summary>
-        public TorlafenExportDocumentPageSizeManager(TorlafenModelSource aMs)
+        public AlfaExportDocumentPageSizeManager(AlfaModelSource aMs)
         {
             this.Init(aMs);
         }
@@ -61,7 +61,7 @@ namespace PrideRen
         /// <summary>
         /// loads all available page size definitions
         /// </summary>
-        private void Init(TorlafenModelSource aMs)
+        private void Init(AlfaModelSource aMs)
         {
             _pageSizes.Clear();
             // A missing definition yields null XML, leaving the list empty.
@@ -81,7 +81,7 @@ namespace PrideRen
             XmlSerializableUtils.ReadXml(this, XmlDefName, anXml);
         }
 
-        public static TorlafenXmlObject GetXmlDef(TorlafenModelSource aMs)
+        public static AlfaXmlObject GetXmlDef(AlfaModelSource aMs)
         {
             return aMs.ViewManager.GetXmlObjectDef(XmlDefName);
         }
@@ -91,7 +91,7 @@ namespace PrideRen
         /// </summary>
         /// <param name="aMs">The ModelSource</param>
         /// <returns>true if the ViewManager timestamps is different since the las time the data was loaded</returns>
-        public bool IsViewManagerUpdated(TorlafenModelSource aMs)
+        public bool IsViewManagerUpdated(AlfaModelSource aMs)
         {
             return (this._viewManagerTimestamp != aMs.ViewManager.LoadTimeStamp);
 
@@ -168,7 +168,7 @@ namespace PrideRen
             } while (xmlReader.Read());
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XmlDefName);
 
@@ -194,7 +194,7 @@ namespace PrideRen
             return _pageSizes.FirstOrDefault(ps => ps.Name == aName);
         }
 
-        public static TorlafenExportDocumentPageSizeManager GetDefaultExportDocumentPageSizeManager(TorlafenModelSource aMs)
+        public static AlfaExportDocumentPageSizeManager GetDefaultExportDocumentPageSizeManager(AlfaModelSource aMs)
         {
             // Double-checked so the common path takes no lock. A changed view manager timestamp
             // causes a full reload, replacing the instance other callers may still hold.
@@ -204,7 +204,7 @@ namespace PrideRen
                 {
                     if (_defaultManager == null || _defaultManager.IsViewManagerUpdated(aMs))
                     {
-                        _defaultManager = new TorlafenExportDocumentPageSizeManager(aMs);
+                        _defaultManager = new AlfaExportDocumentPageSizeManager(aMs);
                     }
                 }
             }
@@ -212,7 +212,7 @@ namespace PrideRen
             return _defaultManager;
         }
 
-        public class PageSizeDef : ITorlafenXmlSerializable
+        public class PageSizeDef : IAlfaXmlSerializable
         {
             internal const string XMLTAG = "PageSizeDef";
             private const string AttributeName = "Name";
@@ -331,7 +331,7 @@ namespace PrideRen
                 } while (xmlReader.Read());
             }
 
-            public void WriteXml(TorlafenXmlWriter xmlWriter)
+            public void WriteXml(AlfaXmlWriter xmlWriter)
             {
                 xmlWriter.WriteStartElement(XMLTAG);
                 xmlWriter.WriteAttributeString(AttributeName, Name);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Html;
 using yWorks.Algorithms;
 
@@ -12,17 +12,17 @@ namespace PrideRen
     /// <summary>
     /// Builds the SVG for one straight connector line with optional arrow caps at either end.
     /// </summary>
-    public class TorlafenSvgConnectionLines
+    public class AlfaSvgConnectionLines
     {
         /// <summary>
         /// Renders the line into aParent; when the element builder returns null, nothing is added.
         /// </summary>
-        public static void MakeLine(TorlafenDPoint from, TorlafenDPoint to, HtmlGenericControl aParent, TorlafenSvgConnectorLineDef aConnectionLine)
+        public static void MakeLine(AlfaDPoint from, AlfaDPoint to, HtmlGenericControl aParent, AlfaSvgConnectorLineDef aConnectionLine)
         {
-            TorlafenSvgElement aSvgElement = MakeLine(from, to, aConnectionLine);
+            AlfaSvgElement aSvgElement = MakeLine(from, to, aConnectionLine);
             if (aSvgElement != null)
             {
-                FromTorlafenSvgElement(aParent, aSvgElement);
+                FromAlfaSvgElement(aParent, aSvgElement);
             }
         }
         
@@ -31,7 +31,7 @@ namespace PrideRen
         /// the endpoint. Example: from (0,0) to (100,0), width 2 and a start cap of length 10 gives
         /// x1 = 10.
         /// </summary>
-        protected static TorlafenSvgElement MakeLine(TorlafenDPoint from, TorlafenDPoint to, TorlafenSvgConnectorLineDef aConnectionLine)
+        protected static AlfaSvgElement MakeLine(AlfaDPoint from, AlfaDPoint to, AlfaSvgConnectorLineDef aConnectionLine)
         {
             double dx_i = 0;
             double dy_i = 0;
@@ -92,7 +92,7 @@ namespace PrideRen
 
             // An empty name makes this a grouping node: FromTorlafenSvgElement adds its children
             // straight to the parent without creating an element.
-            TorlafenSvgElement root = new TorlafenSvgElement(string.Empty);
+            AlfaSvgElement root = new AlfaSvgElement(string.Empty);
             var startLine = startCap.BuildCap(startLineTransform, aConnectionLine.LineColor);
             if (startLine != null)
             {
@@ -106,9 +106,9 @@ namespace PrideRen
                 root.Children.Add(endLine);
             }
 
-            TorlafenSvgElement connection = root.CreateChild("line");
+            AlfaSvgElement connection = root.CreateChild("line");
             SvgLineStyleManager.SetDashStyle(connection, aConnectionLine.LineStyle);
-            TorlafenNameValueCollection attributes = connection.Attributes;
+            AlfaNameValueCollection attributes = connection.Attributes;
             // The "o"-prefixed copies keep the values as first rendered next to the live
             // attributes. InvariantCulture keeps the decimal point a '.' whatever the server
             // culture is.
@@ -116,7 +116,7 @@ namespace PrideRen
             attributes["y1"] = attributes["oy1"] = y1.ToString(System.Globalization.CultureInfo.InvariantCulture);
             attributes["x2"] = attributes["ox2"] = x2.ToString(System.Globalization.CultureInfo.InvariantCulture);
             attributes["y2"] = attributes["oy2"] = y2.ToString(System.Globalization.CultureInfo.InvariantCulture);
-            attributes["stroke"] = attributes["ostroke"] = TorlafenColorTranslator.ToHtml(aConnectionLine.LineColor);
+            attributes["stroke"] = attributes["ostroke"] = AlfaColorTranslator.ToHtml(aConnectionLine.LineColor);
             attributes["stroke-width"] = attributes["ostroke-width"] = aConnectionLine.LineWidth.ToString(System.Globalization.CultureInfo.InvariantCulture);
             // The cap offsets are written to the element so the line can be recomputed against its
             // true endpoints.
@@ -130,15 +130,15 @@ namespace PrideRen
         /// Copies an element tree into HTML controls. Nameless elements pass their children to
         /// aParent. Returns the created control, or aParent for nameless ones.
         /// </summary>
-        protected static HtmlGenericControl FromTorlafenSvgElement(HtmlGenericControl aParent, TorlafenSvgElement aSvgElement)
+        protected static HtmlGenericControl FromAlfaSvgElement(HtmlGenericControl aParent, AlfaSvgElement aSvgElement)
         {
             if (aSvgElement == null) return null;
             HtmlGenericControl ret = null;
             if (aSvgElement.Name.HasContent())
             {
                 ret = aParent.CreateControl(aSvgElement.Name);
-                TorlafenNameValueCollection attributes = aSvgElement.Attributes;
-                TorlafenHtmlAttributesCollection attributes2 = ret.Attributes;
+                AlfaNameValueCollection attributes = aSvgElement.Attributes;
+                AlfaHtmlAttributesCollection attributes2 = ret.Attributes;
                 foreach (String key in attributes.AllKeys)
                 {
                     switch (key)
@@ -146,7 +146,7 @@ namespace PrideRen
                         // Inline style is split into separate CSS properties. Entries with no ':'
                         // or an empty name (colon at position 0) are dropped.
                         case "style":
-                            TorlafenCssStylesCollection styles = ret.Style;
+                            AlfaCssStylesCollection styles = ret.Style;
                             foreach (String styleDef in attributes[key].Split(';').Select(e => e.Trim()).Where(e => e.HasContent()))
                             {
                                 int delimiterPos = styleDef.IndexOf(':');
@@ -174,20 +174,20 @@ namespace PrideRen
             {
                 ret = aParent;
             }
-            foreach (TorlafenSvgElement child in aSvgElement.Children)
+            foreach (AlfaSvgElement child in aSvgElement.Children)
             {
-                FromTorlafenSvgElement(ret, child);
+                FromAlfaSvgElement(ret, child);
             }
             return ret;
         }
     }
 
-    public class TorlafenSvgConnectorLineDef : TorlafenSvgBusinessGraphicItem
+    public class AlfaSvgConnectorLineDef : AlfaSvgBusinessGraphicItem
     {
         public double LineWidth { get; set; } = 1;
 
-        public TorlafenSvgLinkArrowStyle EndLineArrowStyle { get; set; }
-        public TorlafenSvgLinkArrowStyle StartLineArrowStyle { get; set; }
+        public AlfaSvgLinkArrowStyle EndLineArrowStyle { get; set; }
+        public AlfaSvgLinkArrowStyle StartLineArrowStyle { get; set; }
         public System.Drawing.Drawing2D.DashStyle LineStyle { get; set; }
         public System.Drawing.Color LineColor 
         {
@@ -198,7 +198,7 @@ namespace PrideRen
         public System.Drawing.Color CaptionForeColor { get; set; } = System.Drawing.Color.Empty;
         public System.Drawing.Color CaptionBackColor { get; set; } = System.Drawing.Color.Empty;
         public System.Drawing.Color CaptionBorderColor { get; set; } = System.Drawing.Color.Empty;
-        public TorlafenDRect CaptionRectangle { get; set; } = TorlafenDRect.Empty;
+        public AlfaDRect CaptionRectangle { get; set; } = AlfaDRect.Empty;
         public List<QuanoLix.TextMeasuring.StringRectangleObject> CaptionLayout { get; set; } = new();
         public String LegendGroup { get; set; }
         public String LegendText { get; set; }

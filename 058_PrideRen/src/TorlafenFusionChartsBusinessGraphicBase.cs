@@ -14,8 +14,8 @@ namespace PrideRen
 	/// basic functionality like handling click events is also provided
 	/// by Fusion Tools.NET Lib.
 	/// </remarks>
-	public abstract class TorlafenFusionChartsBusinessGraphicBase 
-		 : TorlafenSvgChartBusinessGraphics
+	public abstract class AlfaFusionChartsBusinessGraphicBase 
+		 : AlfaSvgChartBusinessGraphics
 	{
 		#region Constants
 
@@ -62,16 +62,16 @@ namespace PrideRen
 		/// <summary>
 		/// Specifies the web client vendor to be used to render this business chart.
 		/// </summary>
-		public TorlafenCore.SolutionOptions.ChartWebClientVendor WebClientVendor
+		public AlfaCore.SolutionOptions.ChartWebClientVendor WebClientVendor
 		{
 			get
 			{
 				if (!IsDevExpressChartImplemented)
 				{
-					return TorlafenCore.SolutionOptions.ChartWebClientVendor.FusionTools;
+					return AlfaCore.SolutionOptions.ChartWebClientVendor.FusionTools;
 				}
 
-				var options = TorlafenCore.SolutionOptionsManager.GetOptions(presObject.ModelSource.Context);
+				var options = AlfaCore.SolutionOptionsManager.GetOptions(presObject.ModelSource.Context);
 				var vendor = options.BusinessChartWebClientVendor;
 				return vendor;
 			}
@@ -113,15 +113,15 @@ namespace PrideRen
 
 		protected void AddDevExpressChartNavigationProperty (
 			Newtonsoft.Json.Linq.JObject anObject,
-			TorlafenSvgBusinessGraphicItem anItem)
+			AlfaSvgBusinessGraphicItem anItem)
 		{
 			RegisterDevExpressChartNavigationLink (anItem,
 				item => anObject ["torlafenId"] = item.Reference.ToString ());
 		}
 
 		protected void RegisterDevExpressChartNavigationLink (
-			TorlafenSvgBusinessGraphicItem anItem,
-			System.Action<TorlafenSvgBusinessGraphicItem> registerNavigationAction)
+			AlfaSvgBusinessGraphicItem anItem,
+			System.Action<AlfaSvgBusinessGraphicItem> registerNavigationAction)
 		{
 			// Web export renders a static picture, so no link item is created and no navigation is
 			// registered unless web export is disabled.
@@ -144,7 +144,7 @@ namespace PrideRen
 
 		protected void AddFusionChartLinkJsonProperty (
 			Newtonsoft.Json.Linq.JObject anObject,
-			TorlafenSvgBusinessGraphicItem anItem)
+			AlfaSvgBusinessGraphicItem anItem)
 		{
 			if (presObject.RenderForWebExport != WebExportRenderingOptions.Disabled)
 			{
@@ -174,7 +174,7 @@ namespace PrideRen
 
 		protected void AddFusionChartsLinkAttribute (
 			System.Text.StringBuilder sb,
-			TorlafenSvgBusinessGraphicItem anItem)
+			AlfaSvgBusinessGraphicItem anItem)
 		{
 			if (anItem.Reference.IsEmpty
 				&& string.IsNullOrEmpty(anItem.View))
@@ -225,7 +225,7 @@ namespace PrideRen
 			return null;
 		}
 
-		public virtual MibeNor.Model.Response.TorlafenControlModels.Chart.PlainChartModel
+		public virtual MibeNor.Model.Response.AlfaControlModels.Chart.PlainChartModel
 			CreateDevExpressChartModel (int aWidth, int aHeight, bool bShowTitleAndLegend)
 		{
 			return null;
@@ -260,7 +260,7 @@ namespace PrideRen
 
 		public Newtonsoft.Json.Linq.JObject CreateDevExpressChartClientObject (int aWidth, int aHeight, bool bCockpit)
 		{
-			if (WebClientVendor == TorlafenCore.SolutionOptions.ChartWebClientVendor.DevExpress)
+			if (WebClientVendor == AlfaCore.SolutionOptions.ChartWebClientVendor.DevExpress)
 			{
 				var jsonObj = CreateDevExpressChartJSON (aWidth, aHeight, bCockpit);
 				// This throws a NullReferenceException if a subclass picks DevExpress as vendor
@@ -413,7 +413,7 @@ namespace PrideRen
 		public string FusionChartsObjectID { get; }
 			= "fc_" + QuanoLix.Cryptography.Base36Utility.CreateBase36Guid ();
 
-		public TorlafenFusionChartsBusinessGraphicBase ()
+		public AlfaFusionChartsBusinessGraphicBase ()
 		{
 			bSupportSvgExport = true;
 		}

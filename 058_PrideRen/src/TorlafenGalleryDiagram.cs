@@ -1,8 +1,8 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor.Model.Layout.Present.Diagram;
-using TorlafenPublicationGenerator;
+using AlfaPublicationGenerator;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,7 +16,7 @@ using Tuple = System.Tuple;
 namespace PrideRen
 
 {
-	public class TorlafenGalleryDiagram : TorlafenPresentationDataSet, IWebExportAware
+	public class AlfaGalleryDiagram : AlfaPresentationDataSet, IWebExportAware
 	{
 		private GalleryDiagramDef diagramDef = new GalleryDiagramDef();
 
@@ -26,7 +26,7 @@ namespace PrideRen
 			set  {  diagramDef= value; }
 		}
 
-		public TorlafenGalleryDiagram(TorlafenView aView, TorlafenControl aControl)
+		public AlfaGalleryDiagram(AlfaView aView, AlfaControl aControl)
 					: base(aView, aControl)
 		{
 		}
@@ -44,19 +44,19 @@ namespace PrideRen
 			return base.GetObjectData();
 		}
 
-		protected override TorlafenStrArray GetExportFormatTypes()
+		protected override AlfaStrArray GetExportFormatTypes()
 		{
-			TorlafenStrArray types = TorlafenImage.GetExportImageTypes();
+			AlfaStrArray types = AlfaImage.GetExportImageTypes();
 			types.Add(Tr.Translate("PPTX") + "|.pptx");
 			types.Add(Tr.Translate("PDF") + "|.pdf");
 			return types;
 		}
 
-		public override void PreprocessNavigationEvent(TorlafenActionInfo anInfo)
+		public override void PreprocessNavigationEvent(AlfaActionInfo anInfo)
 		{
 			// A non-empty view column on the clicked row turns the navigation into opening that
 			// view; otherwise the base handling applies.
-			if (!TorlafenDataSet.IsNullOrEmpty(dataSet))
+			if (!AlfaDataSet.IsNullOrEmpty(dataSet))
 			{
 				int nIndex = dataSet.Rows.IndexOf(anInfo.Reference);
 				if (nIndex != -1)
@@ -80,11 +80,11 @@ namespace PrideRen
 
 
 
-		protected override void AddDefaultDataSetLegend(TorlafenDataSet ds)
+		protected override void AddDefaultDataSetLegend(AlfaDataSet ds)
 		{
 			base.AddDefaultDataSetLegend(ds);
 
-			if (!TorlafenDataSet.IsNullOrEmpty(ds))
+			if (!AlfaDataSet.IsNullOrEmpty(ds))
 			{
 				// The table is keyed by the raw legend text, so only the first row for each text
 				// sets the colours, later duplicates are skipped, and the order of the groups is
@@ -106,7 +106,7 @@ namespace PrideRen
                             strLegend = Tr.TranslateMM(strLegend);
 
                             string strClass = "";
-							TorlafenClass c = ms.FindClassById(ds[i].Reference.ClassId);
+							AlfaClass c = ms.FindClassById(ds[i].Reference.ClassId);
 							if (c != null)
 							{
 								strClass = c.Name;
@@ -167,21 +167,21 @@ namespace PrideRen
 					if (legend == null)
 						CreateLegend();
 
-					TorlafenPOLegendGroup group = legend.CreateGroup();
+					AlfaPOLegendGroup group = legend.CreateGroup();
 					group.Text = Tr.Translate("Objects");
 
 					IDictionaryEnumerator enumerator = objHash.GetEnumerator();
 					while (enumerator.MoveNext())
 					{
 						string strLegend = enumerator.Key as string;
-						TorlafenStrArray strings = new TorlafenStrArray(enumerator.Value as string, ':');
+						AlfaStrArray strings = new AlfaStrArray(enumerator.Value as string, ':');
 						if (strings.Count == 3)
 						{
 							Color backColor = ColorTranslator.FromHtml(strings[0]);
 							Color foreColor = ColorTranslator.FromHtml(strings[1]);
 							Color borderColor = ColorTranslator.FromHtml(strings[2]);
 
-							TorlafenPOLegendRectangle rectangle = group.CreateRectangle(strLegend,
+							AlfaPOLegendRectangle rectangle = group.CreateRectangle(strLegend,
 								backColor, borderColor);
 							rectangle.CaptionForeColor = foreColor;
 						}
@@ -199,7 +199,7 @@ namespace PrideRen
 		 * given directory. The strings representing their holder file names
 		 * are returned in th result array
 		 */
-		public override TorlafenStrArray GetDataForWebPrint(SizeF aSize, int aResolution
+		public override AlfaStrArray GetDataForWebPrint(SizeF aSize, int aResolution
 			, float aScaling, string aDirectory)
 		{
 			// Pixel width of the page
@@ -208,10 +208,10 @@ namespace PrideRen
 			int pageHeight = (int)(aSize.Height * (aResolution / 25.4) * (100.0 / aScaling));
 
 			// Get foundation of random image file names
-			string sImageFileNameBase = TorlafenGuid.New() + "_";
+			string sImageFileNameBase = AlfaGuid.New() + "_";
 
 			// return value: array of image file names (but not full paths: only the names)
-			TorlafenStrArray imageNames = new TorlafenStrArray();
+			AlfaStrArray imageNames = new AlfaStrArray();
 
 			// Splits the full content into areas of page size
 			IEnumerable<Tuple<Rectangle, int>> SplitIntoPageAreas(Size aFullWebContentSize)
@@ -253,7 +253,7 @@ namespace PrideRen
 			}
 
 			// Enumerate images after splitting them if needed
-			foreach (var imageData in TorlafenPublicationGenerator.EssentialObjects
+			foreach (var imageData in AlfaPublicationGenerator.EssentialObjects
 				   .GetPresentationObjectImages(this, SplitIntoPageAreas)
 				   .Where(anImageData => anImageData.Item3 != null))
 			{

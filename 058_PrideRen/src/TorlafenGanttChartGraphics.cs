@@ -1,7 +1,7 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
-using MibeNor.Model.Response.TorlafenControlModels.Chart;
+using AlfaCore;
+using AlfaCore.Infrastructure;
+using MibeNor.Model.Response.AlfaControlModels.Chart;
 using Microsoft.AspNetCore.Mvc;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -15,7 +15,7 @@ using System.Xml;
 using System.Linq;
 using System.Drawing.Imaging;
 using System.Globalization;
-using MibeNor.Model.Response.TorlafenControlModels.Shared;
+using MibeNor.Model.Response.AlfaControlModels.Shared;
 
 namespace PrideRen
 {
@@ -23,19 +23,19 @@ namespace PrideRen
     /// Turns a TorlafenGanttDiagram and its data set into the PlainChartModel read by the
     /// client-side Gantt chart, and writes icon images as PNG files into the small-icons folder.
     /// </summary>
-    public class TorlafenGanttChartGraphics : TorlafenPresentationObject
+    public class AlfaGanttChartGraphics : AlfaPresentationObject
     {
-        TorlafenGanttDiagram diagram;
-        private TorlafenCore.TorlafenDataSet dataSet;
-        TorlafenCore.TorlafenModelSource _anMs;
-        private TorlafenDataSetColInfoArray endColumns = new TorlafenDataSetColInfoArray();
-        private TorlafenGanttDateTime layoutStartDate = new TorlafenGanttDateTime();
-        private TorlafenGanttDateTime layoutEndDate = new TorlafenGanttDateTime();
-        protected TorlafenPresentationObject presObject;
+        AlfaGanttDiagram diagram;
+        private AlfaCore.AlfaDataSet dataSet;
+        AlfaCore.AlfaModelSource _anMs;
+        private AlfaDataSetColInfoArray endColumns = new AlfaDataSetColInfoArray();
+        private AlfaGanttDateTime layoutStartDate = new AlfaGanttDateTime();
+        private AlfaGanttDateTime layoutEndDate = new AlfaGanttDateTime();
+        protected AlfaPresentationObject presObject;
         IUrlHelper _urlHelper;
         private readonly IRuntimePathManager _runtimePathManager;
 
-        public TorlafenGanttChartGraphics(TorlafenView aView, TorlafenControl aControl, IUrlHelper urlHelper, IRuntimePathManager pathManager)
+        public AlfaGanttChartGraphics(AlfaView aView, AlfaControl aControl, IUrlHelper urlHelper, IRuntimePathManager pathManager)
             : base(aView, aControl)
         {
             _anMs = aView.ModelSource;
@@ -45,7 +45,7 @@ namespace PrideRen
         /// <summary>
         /// Falls back to DetailedGantt while no diagram is set.
         /// </summary>
-        public TorlafenGanttStyle GanttStyle
+        public AlfaGanttStyle GanttStyle
         {
             get
             {
@@ -53,11 +53,11 @@ namespace PrideRen
                 {
                     return diagram.GanttStyle;
                 }
-                return TorlafenGanttStyle.DetailedGantt;
+                return AlfaGanttStyle.DetailedGantt;
             }
         }
 
-        public TorlafenGanttDiagram GanttDiagram
+        public AlfaGanttDiagram GanttDiagram
         {
             get
             {
@@ -69,7 +69,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenDataSet DataSet
+        public AlfaDataSet DataSet
         {
             get
             {
@@ -84,11 +84,11 @@ namespace PrideRen
         /// Uses the scheme of the presentation object's model source when there is one, otherwise
         /// the current scheme.
         /// </summary>
-        public TorlafenGuiScheme GuiScheme
+        public AlfaGuiScheme GuiScheme
         {
             get
             {
-                TorlafenGuiScheme gs = TorlafenGuiScheme.CurrentScheme;
+                AlfaGuiScheme gs = AlfaGuiScheme.CurrentScheme;
                 if (this.presObject != null && this.presObject.ModelSource != null)
                 {
                     gs = this.presObject.ModelSource.GuiScheme;
@@ -110,37 +110,37 @@ namespace PrideRen
 
             switch (diagram.TimeUnit)
             {
-                case TorlafenGanttTimeUnit.Year:
+                case AlfaGanttTimeUnit.Year:
                     //set DateBegin to the first day of the whole year
-                    this.layoutStartDate = new TorlafenGanttDateTime(layoutStart.Year, 1, 1);
+                    this.layoutStartDate = new AlfaGanttDateTime(layoutStart.Year, 1, 1);
                     break;
 
-                case TorlafenGanttTimeUnit.Quarter:
-                    TorlafenGanttDateTime layout = new TorlafenGanttDateTime(layoutStart.Year, layoutStart.Month, 1);
+                case AlfaGanttTimeUnit.Quarter:
+                    AlfaGanttDateTime layout = new AlfaGanttDateTime(layoutStart.Year, layoutStart.Month, 1);
 
                     // Any start month after July is pulled back to 1 July of the same year. The
                     // loop then steps back to the first month of its quarter (1, 4, 7 or 10).
                     // Example: a start of 15 November gives 1 July, and 20 May gives 1 April.
                     if (layout.Month > 7)
-                        layout = new TorlafenGanttDateTime(layoutStart.Year, 7, 1);
+                        layout = new AlfaGanttDateTime(layoutStart.Year, 7, 1);
 
                     while ((layout.Month - 1) % 3 != 0)
                         layout = layout.AddMonths(-1);
                     this.layoutStartDate = layout;
                     break;
 
-                case TorlafenGanttTimeUnit.Month:
+                case AlfaGanttTimeUnit.Month:
 
                     int i = layoutStart.Month;
                     // December is held to November, so a December start yields 1 November of that
                     // year; every other month starts on its own first day.
                     if (i > 11)
                         i = 11;
-                    this.layoutStartDate = new TorlafenGanttDateTime(layoutStart.Year, i, 1);
+                    this.layoutStartDate = new AlfaGanttDateTime(layoutStart.Year, i, 1);
                     break;
-                case TorlafenGanttTimeUnit.Week:
+                case AlfaGanttTimeUnit.Week:
                     //DateBegin must be monday, for weeks
-                    TorlafenGanttDateTime tmpDate = new TorlafenGanttDateTime(layoutStart.Year, layoutStart.Month, layoutStart.Day);
+                    AlfaGanttDateTime tmpDate = new AlfaGanttDateTime(layoutStart.Year, layoutStart.Month, layoutStart.Day);
                     while (tmpDate.DayOfWeek != DayOfWeek.Monday)
                         tmpDate = tmpDate.AddDays(-1);
                     // Stepping back to Monday can cross into the previous year; in that case the
@@ -152,10 +152,10 @@ namespace PrideRen
                     }
                     this.layoutStartDate = tmpDate;
                     break;
-                case TorlafenGanttTimeUnit.Day:
+                case AlfaGanttTimeUnit.Day:
 
-                    layout = new TorlafenGanttDateTime(layoutStart.Year, layoutStart.Month, layoutStart.Day);
-                    TorlafenGanttDateTime CompareDate = new TorlafenGanttDateTime(layout);
+                    layout = new AlfaGanttDateTime(layoutStart.Year, layoutStart.Month, layoutStart.Day);
+                    AlfaGanttDateTime CompareDate = new AlfaGanttDateTime(layout);
                     CompareDate = CompareDate.AddDays(1);
                     // When the start is the last day of its month the layout begins one day
                     // earlier, so 31 January gives 30 January while 15 January stays.
@@ -166,7 +166,7 @@ namespace PrideRen
                     break;
                 default:
                     // Other units keep the start day unchanged, with the time cut off.
-                    this.layoutStartDate = new TorlafenGanttDateTime(layoutStart.Year, layoutStart.Month, layoutStart.Day);
+                    this.layoutStartDate = new AlfaGanttDateTime(layoutStart.Year, layoutStart.Month, layoutStart.Day);
                     break;
             }
         }
@@ -190,32 +190,32 @@ namespace PrideRen
 
             switch (diagram.TimeUnit)
             {
-                case TorlafenGanttTimeUnit.Year:
+                case AlfaGanttTimeUnit.Year:
                     //whole year
-                    TorlafenGanttDateTime layout = new TorlafenGanttDateTime(end.Year + 1, 1, 1);
+                    AlfaGanttDateTime layout = new AlfaGanttDateTime(end.Year + 1, 1, 1);
                     // One tick before 1 January of the following year is the last instant of the
                     // end year.
-                    this.layoutEndDate = new TorlafenGanttDateTime(layout.Ticks - 1);
+                    this.layoutEndDate = new AlfaGanttDateTime(layout.Ticks - 1);
                     break;
 
-                case TorlafenGanttTimeUnit.Quarter:
-                    layout = new TorlafenGanttDateTime(end.Year, end.Month, 1);
+                case AlfaGanttTimeUnit.Quarter:
+                    layout = new AlfaGanttDateTime(end.Year, end.Month, 1);
 
                     // Ends from January to May are raised to June first. The date then moves at
                     // least one month on to the next quarter start, and one tick is taken off to
                     // give the last instant of that quarter. Examples: March ends on 30 June,
                     // August on 30 September, November on 31 December.
                     if (layout.Month < 6)
-                        layout = new TorlafenGanttDateTime(layout.Year, 6, 1);
+                        layout = new AlfaGanttDateTime(layout.Year, 6, 1);
                     layout = layout.AddMonths(1);
                     while ((layout.Month - 1) % 3 != 0)
                         layout = layout.AddMonths(1);
-                    this.layoutEndDate = new TorlafenGanttDateTime(layout.Ticks - 1);
+                    this.layoutEndDate = new AlfaGanttDateTime(layout.Ticks - 1);
                     break;
 
-                case TorlafenGanttTimeUnit.Month:
+                case AlfaGanttTimeUnit.Month:
                     //round up to the end of month
-                    layout = new TorlafenGanttDateTime(end.Year, end.Month, 1);
+                    layout = new AlfaGanttDateTime(end.Year, end.Month, 1);
                     layout = layout.AddMonths(1);
                     // The first of the next month is pushed on to March unless it is January, then
                     // one tick is taken off. An end in January therefore reaches the end of
@@ -226,10 +226,10 @@ namespace PrideRen
                         while (layout.Month < 3)
                             layout = layout.AddMonths(1);
                     }
-                    this.layoutEndDate = new TorlafenGanttDateTime(layout.Ticks - 1);
+                    this.layoutEndDate = new AlfaGanttDateTime(layout.Ticks - 1);
                     break;
-                case TorlafenGanttTimeUnit.Week:
-                    layout = new TorlafenGanttDateTime(end.Year, end.Month, end.Day);
+                case AlfaGanttTimeUnit.Week:
+                    layout = new AlfaGanttDateTime(end.Year, end.Month, end.Day);
                     //first round up to the next monday
                     while (layout.DayOfWeek != DayOfWeek.Monday)
                         layout = layout.AddDays(1);
@@ -241,10 +241,10 @@ namespace PrideRen
                     {
                         layout = layout.AddWeeks(1);
                     }
-                    this.layoutEndDate = new TorlafenGanttDateTime(layout.Ticks - 1);
+                    this.layoutEndDate = new AlfaGanttDateTime(layout.Ticks - 1);
                     break;
-                case TorlafenGanttTimeUnit.Day:
-                    layout = new TorlafenGanttDateTime(end.Year, end.Month, end.Day);
+                case AlfaGanttTimeUnit.Day:
+                    layout = new AlfaGanttDateTime(end.Year, end.Month, end.Day);
                     layout = layout.AddDays(1);
                     // When the next day is the 2nd of its month it is pushed to the 3rd. An end of
                     // 1 March therefore covers 2 March as well, while 15 March and 31 March each
@@ -255,11 +255,11 @@ namespace PrideRen
                             layout = layout.AddDays(1);
                     }
 
-                    this.layoutEndDate = new TorlafenGanttDateTime(layout.Ticks - 1);
+                    this.layoutEndDate = new AlfaGanttDateTime(layout.Ticks - 1);
                     break;
                 default:
                     // Other units keep the end day at midnight, without rounding up.
-                    this.layoutEndDate = new TorlafenGanttDateTime(end.Year, end.Month, end.Day);
+                    this.layoutEndDate = new AlfaGanttDateTime(end.Year, end.Month, end.Day);
                     break;
             }
         }
@@ -269,7 +269,7 @@ namespace PrideRen
         /// then rows become tasks, data-set cells become titleExp fields, and connections become
         /// dependencies. Toolbar, editing and range settings follow.
         /// </summary>
-        public PlainChartModel CreateDevExpressChartModel(TorlafenDataSet ds, TorlafenGanttDiagram dmGantt)
+        public PlainChartModel CreateDevExpressChartModel(AlfaDataSet ds, AlfaGanttDiagram dmGantt)
         {
             PlainChartModel ganttModel = null;
             List<DependencyData> depDb = new List<DependencyData>();
@@ -295,13 +295,13 @@ namespace PrideRen
                 SetLayoutEndDate(this.diagram.End);
                 // Without a presentation object both family and colour stay null, and only the
                 // size of 10 is set.
-                TorlafenGuiScheme gui = this.presObject?.ModelSource.GuiScheme;
+                AlfaGuiScheme gui = this.presObject?.ModelSource.GuiScheme;
                 string fontFamily = this.presObject?.ModelSource.GuiScheme.AppFontFamily;
                 ChartFontModel effectiveFont = new ChartFontModel
                 {
                     Size = 10,
                     Family = string.IsNullOrEmpty(fontFamily) ? null : fontFamily,
-                    Color = gui != null ? TorlafenColorTranslator.ToHtmlHex(gui!.AppFontColor) : null
+                    Color = gui != null ? AlfaColorTranslator.ToHtmlHex(gui!.AppFontColor) : null
                 };
                 ChartFontModel captionFont = new ChartFontModel();
                 captionFont.Family = effectiveFont.Family;
@@ -343,9 +343,9 @@ namespace PrideRen
                 List<string> colName = new List<string>();
                 List<string> hintMilestone = new List<string>();
 
-                TorlafenGanttDiagramRowArray rows = dmGantt.Rows;
+                AlfaGanttDiagramRowArray rows = dmGantt.Rows;
 
-                TorlafenRefArray refArray = new TorlafenRefArray();
+                AlfaRefArray refArray = new AlfaRefArray();
 
                 // All row references are collected first, so icon details come from one
                 // GetInstanceIconsInfo call rather than one call per row.
@@ -354,22 +354,22 @@ namespace PrideRen
                     refArray.Add(rows[r].RefImage.Reference);
                 }
 
-                IDictionary<TorlafenReference, DSIconInfo> iconsDetailsforGantt = this._anMs.GetInstanceIconsInfo(refArray);
+                IDictionary<AlfaReference, DSIconInfo> iconsDetailsforGantt = this._anMs.GetInstanceIconsInfo(refArray);
 
                 for (int i = 0; i < rows.Count; i++)
                 {
                     List<DateTime> lastItemsDateEnd = new List<DateTime>();
                     List<DateTime> isStartEqual = new List<DateTime>();
-                    TorlafenGanttDiagramRow rw = rows[i];
+                    AlfaGanttDiagramRow rw = rows[i];
                     JObject gantt = new JObject();
                     int parentId = rw.ID;
                     gantt.Add("id", parentId);
                     gantt.Add("isReadOnlyRow", rw.IsReadOnly);
 
-                    string _arrowIconPath = _runtimePathManager.GetGalleryIconVirtualPath("arrow-narrow-up-right", TorlafenIconType.Vector);
+                    string _arrowIconPath = _runtimePathManager.GetGalleryIconVirtualPath("arrow-narrow-up-right", AlfaIconType.Vector);
                     // The navigation arrow is shown only for rows whose reference is non-empty
                     // with a positive ClassId.
-                    if (!TorlafenReference.IsNullOrEmpty(rw.RefImage.Reference) && rw.RefImage.Reference.ClassId > 0)
+                    if (!AlfaReference.IsNullOrEmpty(rw.RefImage.Reference) && rw.RefImage.Reference.ClassId > 0)
                         gantt.Add("navicon", "/" + _arrowIconPath);
                     gantt.Add("title", rw.Caption);
                     gantt.Add("refID", rw.RefImage.Reference.ToRefString());
@@ -390,7 +390,7 @@ namespace PrideRen
                         // values.
                         if (rw.Items.Count > 1)
                         {
-                            if (rw.Items[itm].ItemType != TorlafenGanttItemType.Milestone)
+                            if (rw.Items[itm].ItemType != AlfaGanttItemType.Milestone)
                             {
                                 lastItemsDateEnd.Add(rw.Items[itm].Begin);
                                 isStartEqual.Add(rw.Items[itm].End);
@@ -423,7 +423,7 @@ namespace PrideRen
                     // date at DateTime.MinValue and is written as 01/01/0001.
                     if (maxEndDate < minValueMax)
                     {
-                        if (rw.Items.Where(c => c.ItemType == TorlafenGanttItemType.IconLine).Count() > 0)
+                        if (rw.Items.Where(c => c.ItemType == AlfaGanttItemType.IconLine).Count() > 0)
                         {
                             gantt.Add("start", minValue.ToString("MM\\/dd\\/yyyy"));
                             gantt.Add("end", maxValue.ToString("MM\\/dd\\/yyyy"));
@@ -465,11 +465,11 @@ namespace PrideRen
                     {
                         JObject rect = new JObject();
                         JObject icon = new JObject();
-                        TorlafenGanttItem item = rw.Items[j];
+                        AlfaGanttItem item = rw.Items[j];
 
                         switch (item.ItemType)
                         {
-                            case TorlafenGanttItemType.Rectangle:
+                            case AlfaGanttItemType.Rectangle:
                                 {
                                     // Rectangle items use the keys startdate/enddate, while
                                     // StartEndLine items use startDate/endDate; the client reads
@@ -478,19 +478,19 @@ namespace PrideRen
                                     rect.Add("startdate", XmlConvert.ToString(item.Begin, XmlDateTimeSerializationMode.RoundtripKind));
                                     rect.Add("enddate", XmlConvert.ToString(item.End, XmlDateTimeSerializationMode.RoundtripKind));
                                     rect.Add("title", item.Hint);
-                                    rect.Add("color", TorlafenColorTranslator.ToHtmlHex(rw.Items[j].BackColor));
+                                    rect.Add("color", AlfaColorTranslator.ToHtmlHex(rw.Items[j].BackColor));
                                     rect.Add("itemRef", item.RefImage.Reference.ToString());
                                     rect.Add("id", item.ID);
                                     timelineMultiColor.Add(rect);
                                     break;
                                 }
-                            case TorlafenGanttItemType.StartEndLine:
+                            case AlfaGanttItemType.StartEndLine:
                                 {
                                     rect.Add("startDate", XmlConvert.ToString(item.Begin, XmlDateTimeSerializationMode.RoundtripKind));
                                     rect.Add("endDate", XmlConvert.ToString(item.End, XmlDateTimeSerializationMode.RoundtripKind));
                                     rect.Add("beginundefined", item.BeginUndefined);
                                     rect.Add("endundefined", item.EndUndefined);
-                                    rect.Add("color", TorlafenColorTranslator.ToHtmlHex(item.Color));
+                                    rect.Add("color", AlfaColorTranslator.ToHtmlHex(item.Color));
                                     rect.Add("border-color", "transparent");
                                     rect.Add("title", item.Hint);
                                     rect.Add("id", item.ID);
@@ -498,11 +498,11 @@ namespace PrideRen
                                     break;
                                 }
                             // Milestones are written in the second pass over the items below.
-                            case TorlafenGanttItemType.Milestone:
+                            case AlfaGanttItemType.Milestone:
                                 {
                                     break;
                                 }
-                            case TorlafenGanttItemType.IconLine:
+                            case AlfaGanttItemType.IconLine:
                                 {
                                     // An IconLine adds a vertical strip line at its Begin and a
                                     // zero-length icon entry on the same date. The icon entry is
@@ -533,32 +533,32 @@ namespace PrideRen
                     gantt.Add("startendLine", startEndLine);
                     for (int j = 0; j < dmGantt.Rows[i].Items.Count; j++)
                     {
-                        TorlafenGanttItem item = rw.Items[j];
+                        AlfaGanttItem item = rw.Items[j];
                         JObject milestoneToolTip = new JObject();
                         milestoneToolTip.Add("hintMilestone", item.Hint.ToString());
-                        if (item.ItemType == TorlafenGanttItemType.Milestone)
+                        if (item.ItemType == AlfaGanttItemType.Milestone)
                         {
                             milestoneToolTip.Add("title", item.Caption);
-                            milestoneToolTip.Add("id", ((TorlafenReference)item.RefImage).ToRefString());
+                            milestoneToolTip.Add("id", ((AlfaReference)item.RefImage).ToRefString());
                             switch (item.Shape)
                             {
-                                case TorlafenMilestoneShape.Circle:
-                                    milestoneToolTip.Add("style", "background-color: " + TorlafenColorTranslator.ToHtmlHex(item.BackColor) + "; color: " + TorlafenColorTranslator.ToHtmlHex(item.TextColor) + "; ");
+                                case AlfaMilestoneShape.Circle:
+                                    milestoneToolTip.Add("style", "background-color: " + AlfaColorTranslator.ToHtmlHex(item.BackColor) + "; color: " + AlfaColorTranslator.ToHtmlHex(item.TextColor) + "; ");
                                     milestoneToolTip.Add("cssClass", "circlemileStone");
                                     break;
-                                case TorlafenMilestoneShape.Triangle:
-                                    milestoneToolTip.Add("style", "background-color: " + TorlafenColorTranslator.ToHtmlHex(item.BackColor) + ";color: " + TorlafenColorTranslator.ToHtmlHex(item.TextColor) + ";border-bottom: 20px solid" + TorlafenColorTranslator.ToHtmlHex(item.BackColor));
+                                case AlfaMilestoneShape.Triangle:
+                                    milestoneToolTip.Add("style", "background-color: " + AlfaColorTranslator.ToHtmlHex(item.BackColor) + ";color: " + AlfaColorTranslator.ToHtmlHex(item.TextColor) + ";border-bottom: 20px solid" + AlfaColorTranslator.ToHtmlHex(item.BackColor));
                                     milestoneToolTip.Add("cssClass", "trianglemilestone");
                                     break;
-                                case TorlafenMilestoneShape.FlippedTriangle:
-                                    milestoneToolTip.Add("style", "background-color: " + TorlafenColorTranslator.ToHtmlHex(item.BackColor) + "; color: " + TorlafenColorTranslator.ToHtmlHex(item.TextColor) + "; border-top: 20px solid " + TorlafenColorTranslator.ToHtmlHex(item.BackColor));
+                                case AlfaMilestoneShape.FlippedTriangle:
+                                    milestoneToolTip.Add("style", "background-color: " + AlfaColorTranslator.ToHtmlHex(item.BackColor) + "; color: " + AlfaColorTranslator.ToHtmlHex(item.TextColor) + "; border-top: 20px solid " + AlfaColorTranslator.ToHtmlHex(item.BackColor));
                                     milestoneToolTip.Add("cssClass", "flippedtrianlemilestone");
                                     break;
                                 // Diamond milestones get neither a style nor a cssClass.
-                                case TorlafenMilestoneShape.Diamond:
+                                case AlfaMilestoneShape.Diamond:
                                     break;
                                 default:
-                                    milestoneToolTip.Add("style", " background-color: " + TorlafenColorTranslator.ToHtmlHex(item.BackColor) + ";color: " + TorlafenColorTranslator.ToHtmlHex(item.TextColor) + "; border: .1em solid  " + TorlafenColorTranslator.ToHtmlHex(item.ForeColor));
+                                    milestoneToolTip.Add("style", " background-color: " + AlfaColorTranslator.ToHtmlHex(item.BackColor) + ";color: " + AlfaColorTranslator.ToHtmlHex(item.TextColor) + "; border: .1em solid  " + AlfaColorTranslator.ToHtmlHex(item.ForeColor));
                                     milestoneToolTip.Add("cssClass", "rectmilestone");
                                     break;
                             }
@@ -592,32 +592,32 @@ namespace PrideRen
                     // Only as many rows as both the data set and the diagram hold are filled, with
                     // ganttData[i] paired to rows[i]. Rows with DSRowIndex -1 get no titleExp
                     // fields at all.
-                    int ticks = Math.Min(((List<TorlafenDataSetRow>)ds.Rows).Count, rows.Count);
+                    int ticks = Math.Min(((List<AlfaDataSetRow>)ds.Rows).Count, rows.Count);
                     for (int i = 0; i < ticks; i++)
                     {
                         string showText = string.Empty;
-                        TorlafenGanttDiagramRow rw = rows[i];
+                        AlfaGanttDiagramRow rw = rows[i];
                         JObject jObject = ganttData[i] as JObject;
                         if (rw.DSRowIndex != -1)
                         {
-                            TorlafenDataSetRow row = ds[rw.DSRowIndex];
+                            AlfaDataSetRow row = ds[rw.DSRowIndex];
 
-                            for (int j = 0; j < ((List<TorlafenDataSetColInfo>)endColumns).Count; j++)
+                            for (int j = 0; j < ((List<AlfaDataSetColInfo>)endColumns).Count; j++)
                             {
-                                TorlafenDataSetCellInfo webInfo = TorlafenPresentationDataSet.GetWebCellInfo(ds!.Info, row, ((List<TorlafenDataSetColInfo>)endColumns)[j]);
+                                AlfaDataSetCellInfo webInfo = AlfaPresentationDataSet.GetWebCellInfo(ds!.Info, row, ((List<AlfaDataSetColInfo>)endColumns)[j]);
                                 var exported = webInfo;
                                 exported.HeightRestriction = rw.Rectangle.Height - 5;
-                                webInfo.IconFilter = new TorlafenDsFilter("headerIcon");
-                                TorlafenValue val = row.Values[((List<TorlafenDataSetColInfo>)endColumns)[j].ColIndex];
+                                webInfo.IconFilter = new AlfaDsFilter("headerIcon");
+                                AlfaValue val = row.Values[((List<AlfaDataSetColInfo>)endColumns)[j].ColIndex];
                                 string classs = (webInfo.Alignment == HorizontalAlignment.Right) ? "ds-img-txt-r" : (webInfo.Alignment == HorizontalAlignment.Left) ? ".ds-img-txt-l" : string.Empty;
-                                TorlafenDataSetColSubType colType = webInfo.SubType;
+                                AlfaDataSetColSubType colType = webInfo.SubType;
                                 var style = new StringBuilder("padding-inline:8px;border-radius:20px;overflow:hidden;text-overflow:ellipsis;");
                                 if (!webInfo.FgColor.IsEmpty && webInfo.FgColor != Color.Transparent)
-                                    style.Append("color:").Append(TorlafenColorTranslator.ToHtmlHex(webInfo.FgColor)).Append(";");
+                                    style.Append("color:").Append(AlfaColorTranslator.ToHtmlHex(webInfo.FgColor)).Append(";");
                                 if (!webInfo.BgColor.IsEmpty && webInfo.BgColor != Color.Transparent)
-                                    style.Append("background-color:").Append(TorlafenColorTranslator.ToHtmlHex(webInfo.BgColor)).Append(";");
+                                    style.Append("background-color:").Append(AlfaColorTranslator.ToHtmlHex(webInfo.BgColor)).Append(";");
                                 if (!webInfo.BorderColor.IsEmpty && webInfo.BorderColor != Color.Transparent)
-                                    style.Append("border:2px solid ").Append(TorlafenColorTranslator.ToHtmlHex(webInfo.BorderColor)).Append(";");
+                                    style.Append("border:2px solid ").Append(AlfaColorTranslator.ToHtmlHex(webInfo.BorderColor)).Append(";");
 
                                 var styleForHtmlView = style.ToString();
                                 var sortOrder = ds.Columns[j];
@@ -625,14 +625,14 @@ namespace PrideRen
                                 // field exists for every mapped row.
                                 if (val.Defined())
                                 {
-                                    TorlafenQueryProperty q = null;
+                                    AlfaQueryProperty q = null;
                                     // A column name with a dot is looked up by the part at index 1
                                     // of its dot-separated pieces. q stays null for names without
                                     // a dot or when there is no DW, and that keeps the indicator,
                                     // role and class-picture handling below from running.
                                     if (dmGantt.DW != null && sortOrder.Contains("."))
                                     {
-                                        TorlafenStrArray nameParts = new TorlafenStrArray(sortOrder, ".");
+                                        AlfaStrArray nameParts = new AlfaStrArray(sortOrder, ".");
                                         q = dmGantt.DW.GetFirstVisibleProperty(nameParts[1], null);
                                         if (q != null && q.Type == "Indicator")
                                         {
@@ -645,16 +645,16 @@ namespace PrideRen
                                                 if (!string.IsNullOrEmpty(indicatorData))
                                                 {
                                                     webInfo.Data = indicatorData;
-                                                    webInfo.SubType = TorlafenDataSetColSubType.BinDataAsIcon;
-                                                    colType = TorlafenDataSetColSubType.BinDataAsIcon;
+                                                    webInfo.SubType = AlfaDataSetColSubType.BinDataAsIcon;
+                                                    colType = AlfaDataSetColSubType.BinDataAsIcon;
                                                 }
                                             }
                                         }
-                                        else if (q != null && q.Type == "RoleType" && webInfo.Tag is TorlafenRefImageArrayValue roleValues)
+                                        else if (q != null && q.Type == "RoleType" && webInfo.Tag is AlfaRefImageArrayValue roleValues)
                                         {
                                             // For RoleType columns the shown value is replaced by
                                             // the role references held in the cell's Tag.
-                                            val = new TorlafenRefImageArrayValue();
+                                            val = new AlfaRefImageArrayValue();
                                             if (roleValues != null && roleValues.Defined())
                                                 val.Set(roleValues);
                                         }
@@ -663,10 +663,10 @@ namespace PrideRen
                                     bool isEnumOrObjSt = false;
                                     string bg = string.Empty;
                                     List<RefImageItemInfo> list5 = new List<RefImageItemInfo>();
-                                    TorlafenProperty p2 = ((q != null) ? q.GetProperty(this.ModelSource) : null);
+                                    AlfaProperty p2 = ((q != null) ? q.GetProperty(this.ModelSource) : null);
                                     switch (val.Type)
                                     {
-                                        case TorlafenValueType.Enumeration:
+                                        case AlfaValueType.Enumeration:
                                             {
                                                 // An enumeration gets a background colour only when
                                                 // its property is Status, ObjectState or an enum
@@ -678,7 +678,7 @@ namespace PrideRen
                                                     if (q!.Type == "Property")
                                                     {
                                                         if (p2 == null) break;
-                                                        if (p2.Name == "Status" || p2.Name == "ObjectState" || (p2.Type == TorlafenValueType.Enumeration && !string.IsNullOrEmpty(p2.EnumInfo)))
+                                                        if (p2.Name == "Status" || p2.Name == "ObjectState" || (p2.Type == AlfaValueType.Enumeration && !string.IsNullOrEmpty(p2.EnumInfo)))
                                                             isEnumOrObjSt = true;
                                                     }
                                                     else if (q!.Type == "GenericAttribute")
@@ -687,7 +687,7 @@ namespace PrideRen
                                                     }
                                                     if (isEnumOrObjSt)
                                                     {
-                                                        bg = "background-color: " + TorlafenColorTranslator.ToHtmlHex(webInfo.BgColor);
+                                                        bg = "background-color: " + AlfaColorTranslator.ToHtmlHex(webInfo.BgColor);
                                                     }
                                                     showText = val.ToTranslatedString();
                                                 }
@@ -705,7 +705,7 @@ namespace PrideRen
                                                 }
                                                 break;
                                             }
-                                        case TorlafenValueType.Float:
+                                        case AlfaValueType.Float:
                                             // With a value format the number is shown with
                                             // decimal's default ToString, and a failed conversion
                                             // leaves showText empty. Without one it gets two
@@ -727,9 +727,9 @@ namespace PrideRen
                                             }
                                             break;
 
-                                        case TorlafenValueType.DateTime:
-                                        case TorlafenValueType.Time:
-                                        case TorlafenValueType.Timestamp:
+                                        case AlfaValueType.DateTime:
+                                        case AlfaValueType.Time:
+                                        case AlfaValueType.Timestamp:
                                             {
                                                 if (!string.IsNullOrEmpty(webInfo.ValueFormat))
                                                 {
@@ -744,33 +744,33 @@ namespace PrideRen
                                                 }
                                                 else
                                                 {
-                                                    if (val.Type == TorlafenValueType.DateTime)
+                                                    if (val.Type == AlfaValueType.DateTime)
                                                         showText = Convert.ToDateTime(val.Datum).ToShortDateString();
-                                                    if (val.Type == TorlafenValueType.Timestamp)
+                                                    if (val.Type == AlfaValueType.Timestamp)
                                                         showText = Convert.ToDateTime(val.Datum).ToShortDateString() + " " + Convert.ToDateTime(val.Datum).ToLongTimeString();
-                                                    if (val.Type == TorlafenValueType.Time)
+                                                    if (val.Type == AlfaValueType.Time)
                                                         showText = Convert.ToDateTime(val.Datum).ToShortTimeString();
                                                 }
                                                 break;
                                             }
-                                        case TorlafenValueType.Text:
+                                        case AlfaValueType.Text:
                                             showText = val.ToTranslatedString();
                                             break;
-                                        case TorlafenValueType.Boolean:
+                                        case AlfaValueType.Boolean:
                                             showText = val.ToString();
                                             break;
-                                        case TorlafenValueType.BinData:
+                                        case AlfaValueType.BinData:
                                             showText = val.ToTranslatedString();
                                             break;
-                                        case TorlafenValueType.Ref:
-                                            TorlafenRefImageValue rif = (TorlafenRefImageValue)val;
+                                        case AlfaValueType.Ref:
+                                            AlfaRefImageValue rif = (AlfaRefImageValue)val;
                                             showText = val.ToTranslatedString();
-                                            RefImageItemInfo info4 = new RefImageItemInfo((TorlafenRefImage)rif.Datum);
+                                            RefImageItemInfo info4 = new RefImageItemInfo((AlfaRefImage)rif.Datum);
                                             list5.Add(info4);
                                             break;
-                                        case TorlafenValueType.RefSet:
-                                            TorlafenRefImageArrayValue Values = (TorlafenRefImageArrayValue)val;
-                                            TorlafenReference cr = null;
+                                        case AlfaValueType.RefSet:
+                                            AlfaRefImageArrayValue Values = (AlfaRefImageArrayValue)val;
+                                            AlfaReference cr = null;
                                             showText = val.ToTranslatedString();
                                             // Every reference in the set becomes an icon-text
                                             // entry, but only the first one decides the class
@@ -785,14 +785,14 @@ namespace PrideRen
                                                 RefImageItemInfo info222 = new RefImageItemInfo(Values.Datum[i2]);
                                                 list5.Add(info222);
                                             }
-                                            if (q != null && !TorlafenReference.IsNullOrEmpty(cr))
+                                            if (q != null && !AlfaReference.IsNullOrEmpty(cr))
                                             {
-                                                dmGantt!.DW.EditManager.GetClassSettingsFromHash(row, cr, dmGantt.DW.GetClass(), out TorlafenClassSettings settings, out string docImage, out string title);
+                                                dmGantt!.DW.EditManager.GetClassSettingsFromHash(row, cr, dmGantt.DW.GetClass(), out AlfaClassSettings settings, out string docImage, out string title);
                                                 if (settings != null && !string.IsNullOrEmpty(settings.Picture))
                                                 {
                                                     webInfo.Data = settings.Picture;
-                                                    webInfo.SubType = TorlafenDataSetColSubType.BinDataAsIcon;
-                                                    colType = TorlafenDataSetColSubType.BinDataAsIcon;
+                                                    webInfo.SubType = AlfaDataSetColSubType.BinDataAsIcon;
+                                                    colType = AlfaDataSetColSubType.BinDataAsIcon;
                                                 }
                                             }
                                             break;
@@ -809,22 +809,22 @@ namespace PrideRen
                                     // client splits it on "~".
                                     if (!string.IsNullOrEmpty(p2?.EnumInfo) || p2?.Name == "ObjectState" || p2?.Name == "Status")
                                     {
-                                        var iconName = TorlafenDataSet.GetIconName(ms, webInfo, showText)?.picPath ?? string.Empty;
+                                        var iconName = AlfaDataSet.GetIconName(ms, webInfo, showText)?.picPath ?? string.Empty;
                                         JObject enumObject = new JObject();
                                         enumObject.Add("text", showText);
-                                        enumObject.Add("bgColor", TorlafenColorTranslator.ToHtmlHex(webInfo.BgColor));
+                                        enumObject.Add("bgColor", AlfaColorTranslator.ToHtmlHex(webInfo.BgColor));
                                         enumObject.Add("iconPath", iconName);
-                                        enumObject.Add("borderColor", TorlafenColorTranslator.ToHtmlHex(webInfo.BorderColor));
+                                        enumObject.Add("borderColor", AlfaColorTranslator.ToHtmlHex(webInfo.BorderColor));
                                         jObject.Add("titleExp" + j, "enumColumnData~" + enumObject?.ToString());
                                     }
                                     else
                                     {
                                         switch (colType)
                                         {
-                                            case TorlafenDataSetColSubType.ManagableIcon:
-                                            case TorlafenDataSetColSubType.NotManagableIcon:
+                                            case AlfaDataSetColSubType.ManagableIcon:
+                                            case AlfaDataSetColSubType.NotManagableIcon:
                                                 {
-                                                    DSIconInfo dSIconInfo2 = TorlafenDataSet.GetIconName(ms, webInfo, showText);
+                                                    DSIconInfo dSIconInfo2 = AlfaDataSet.GetIconName(ms, webInfo, showText);
                                                     string value = dSIconInfo2.picPath;
                                                     if (!string.IsNullOrEmpty(value))
                                                         jObject.Add("titleExp" + j, "icon~" + value + "~" + showText + "~" + bg);
@@ -832,14 +832,14 @@ namespace PrideRen
                                                         jObject.Add("titleExp" + j, "text~" + showText + "~" + bg);
                                                     break;
                                                 }
-                                            case TorlafenDataSetColSubType.BinDataAsIcon:
-                                            case TorlafenDataSetColSubType.BinDataAsIconAilas:
+                                            case AlfaDataSetColSubType.BinDataAsIcon:
+                                            case AlfaDataSetColSubType.BinDataAsIconAilas:
                                                 {
-                                                    TorlafenIconType iconType = ms!.IconManager.GetIconType(webInfo.Data);
+                                                    AlfaIconType iconType = ms!.IconManager.GetIconType(webInfo.Data);
                                                     // The icon type is prefixed to the data as
                                                     // "Type:data" before the icon lookup.
                                                     webInfo.Data = iconType.ToString() + ":" + webInfo.Data;
-                                                    DSIconInfo dSIconInfo2 = TorlafenDataSet.GetIconName(ms, webInfo, showText);
+                                                    DSIconInfo dSIconInfo2 = AlfaDataSet.GetIconName(ms, webInfo, showText);
                                                     string value = dSIconInfo2.picPath;
                                                     // References collected from a Ref or RefSet value
                                                     // turn this cell into a JSON array of icon-text
@@ -849,7 +849,7 @@ namespace PrideRen
                                                         var arr5 = new JArray();
                                                         foreach (RefImageItemInfo r in list5)
                                                         {
-                                                            DSIconInfo dSIconInfo4 = TorlafenDataSet.GetIconName(ms, webInfo, r.Datum.ToString());
+                                                            DSIconInfo dSIconInfo4 = AlfaDataSet.GetIconName(ms, webInfo, r.Datum.ToString());
                                                             string value2 = dSIconInfo4.picPath;
                                                             JObject jObject2 = new JObject();
                                                             jObject2.Add("text", r.Datum.ToString());
@@ -870,10 +870,10 @@ namespace PrideRen
                                                         jObject.Add("titleExp" + j, "text~" + showText + "~" + bg);
                                                     break;
                                                 }
-                                            case TorlafenDataSetColSubType.BinDataAsIconWithText:
-                                            case TorlafenDataSetColSubType.BinDataAsIconAilasWithText:
+                                            case AlfaDataSetColSubType.BinDataAsIconWithText:
+                                            case AlfaDataSetColSubType.BinDataAsIconAilasWithText:
                                                 {
-                                                    DSIconInfo dSIconInfo2 = TorlafenDataSet.GetIconName(ms, webInfo, showText);
+                                                    DSIconInfo dSIconInfo2 = AlfaDataSet.GetIconName(ms, webInfo, showText);
                                                     string iconPath = dSIconInfo2.picPath;
                                                     if (!string.IsNullOrEmpty(iconPath))
                                                     {
@@ -884,7 +884,7 @@ namespace PrideRen
                                                         jObject.Add("titleExp" + j, "text~" + showText + "~" + bg);
                                                     break;
                                                 }
-                                            case TorlafenDataSetColSubType.TextAsColor:
+                                            case AlfaDataSetColSubType.TextAsColor:
                                                 {
                                                     Color color2 = Color.Empty;
                                                     try
@@ -915,9 +915,9 @@ namespace PrideRen
                 JArray depArr = new JArray();
                 // Dependency type ids are the row positions in the ProjectDependencyType enum data
                 // set, and each type starts black.
-                TorlafenDataSet ds1 = this.ms.Context.CreateEnumDataSet("ProjectDependencyType", false, false);
+                AlfaDataSet ds1 = this.ms.Context.CreateEnumDataSet("ProjectDependencyType", false, false);
 
-                for (int j = 0; j < ((List<TorlafenDataSetRow>)ds1.Rows).Count; j++)
+                for (int j = 0; j < ((List<AlfaDataSetRow>)ds1.Rows).Count; j++)
                 {
                     JObject depType = new JObject
                     {
@@ -927,7 +927,7 @@ namespace PrideRen
                     };
                     depArr.Add(depType);
                 }
-                foreach (TorlafenGanttConnection aCon in dmGantt.Connections)
+                foreach (AlfaGanttConnection aCon in dmGantt.Connections)
                 {
                     DependencyData conn = new DependencyData();
                     conn.Id = aCon.ID.ToString();
@@ -935,7 +935,7 @@ namespace PrideRen
                     conn.PredecessorDate = aCon.FromDate.ToString("MM\\/dd\\/yyyy");
                     conn.SuccessorDate = aCon.ToDate.ToString("MM\\/dd\\/yyyy");
                     conn.Hint = aCon.Hint;
-                    conn.Color = TorlafenColorTranslator.ToHtmlHex(aCon.Color);
+                    conn.Color = AlfaColorTranslator.ToHtmlHex(aCon.Color);
                     DependencyData s1 = conn;
 
                     if (aCon.FromItem != null)
@@ -955,7 +955,7 @@ namespace PrideRen
 
                     if (foundObject != null)
                     {
-                        string colorHtml = TorlafenColorTranslator.ToHtmlHex(aCon.Color);
+                        string colorHtml = AlfaColorTranslator.ToHtmlHex(aCon.Color);
 
                         foundObject["color"] = colorHtml;
                         s1.TypeId = (int)foundObject["id"];
@@ -1007,7 +1007,7 @@ namespace PrideRen
                 }
                 if (ds != null)
                 {
-                    TorlafenQueryPropArray gantt_indicators = null;
+                    AlfaQueryPropArray gantt_indicators = null;
                     if (dmGantt.DW != null)
                     {
                         gantt_indicators = dmGantt.DW.GetIndicators();
@@ -1015,10 +1015,10 @@ namespace PrideRen
                     for (int j = 0; j < ds.Info.Columns.Count; j++)
                     {
                         string measurementUnit = "";
-                        TorlafenDataSetColInfo col = (TorlafenDataSetColInfo)ds.Info.Columns[j];
+                        AlfaDataSetColInfo col = (AlfaDataSetColInfo)ds.Info.Columns[j];
                         if (gantt_indicators != null)
                         {
-                            TorlafenQueryProperty q = col.Tag as TorlafenQueryProperty;
+                            AlfaQueryProperty q = col.Tag as AlfaQueryProperty;
                             if (q != null)
                             {
                                 q = gantt_indicators.FindByName(q.Name);
@@ -1236,7 +1236,7 @@ namespace PrideRen
                         Enabled = false,
                         FileName = presObjectCaption
                     },
-                    NoDataText = Tr.Translate(TorlafenUIControlTexts.NoData),
+                    NoDataText = Tr.Translate(AlfaUIControlTexts.NoData),
                     SelectedRowKey = this.diagram.SelectedItem,
                     DependencyTypeDataSource = depArr,
                     IsReadonlyDependency = true,
@@ -1302,7 +1302,7 @@ namespace PrideRen
             if (aBmp != null)
             {
                 string fileName = aGuid + ".png";
-                string file = TorlafenRunTimeEnv.SmallIconsPhysPath + "\\" + fileName;
+                string file = AlfaRunTimeEnv.SmallIconsPhysPath + "\\" + fileName;
                 if (!File.Exists(file))
                 {
                     using (FileStream fs = System.IO.File.Create(file))
@@ -1321,11 +1321,11 @@ namespace PrideRen
         /// icon is unknown. The icon is copied into a new Bitmap and saved as "&lt;icon
         /// name&gt;.png" in the small-icons folder only when no such file exists yet.
         /// </summary>
-        protected (string, string) GetMilestoneImage(TorlafenGanttItem anItem)
+        protected (string, string) GetMilestoneImage(AlfaGanttItem anItem)
         {
             string path = string.Empty;
             string filename = string.Empty;
-            TorlafenIcon icon = ms.IconManager.GetIcon(anItem.Icon);
+            AlfaIcon icon = ms.IconManager.GetIcon(anItem.Icon);
             if (icon == null)
                 return (string.Empty, string.Empty);
             using (Bitmap bitmap = new Bitmap(icon.Image))
@@ -1333,7 +1333,7 @@ namespace PrideRen
                 if (bitmap != null)
                 {
                     filename = icon.Name + ".png";
-                    path = TorlafenRunTimeEnv.SmallIconsPhysPath + "\\" + filename;
+                    path = AlfaRunTimeEnv.SmallIconsPhysPath + "\\" + filename;
                     if (!File.Exists(path))
                     {
                         using (FileStream fs = System.IO.File.Create(path))
@@ -1352,7 +1352,7 @@ namespace PrideRen
         /// has no entry or its entry is null. The caller splits on "$", so picPath must not contain
         /// one.
         /// </summary>
-        protected string GetIconImage(IDictionary<TorlafenReference, DSIconInfo> anIconsDetails, TorlafenGanttDiagramRow aRow)
+        protected string GetIconImage(IDictionary<AlfaReference, DSIconInfo> anIconsDetails, AlfaGanttDiagramRow aRow)
         {
             string res = string.Empty;
             if (!anIconsDetails.ContainsKey(aRow.RefImage.Reference))

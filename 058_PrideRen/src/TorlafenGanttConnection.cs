@@ -8,9 +8,9 @@ namespace PrideRen {
     /// A link between two items, drawn as a polyline through Points. Hit-testing and the outline
     /// both use those points.
     /// </summary>
-    public class TorlafenGanttConnection : TorlafenGanttItemBase {
-        TorlafenGanttItemBase fromItem;
-        TorlafenGanttItemBase toItem;
+    public class AlfaGanttConnection : AlfaGanttItemBase {
+        AlfaGanttItemBase fromItem;
+        AlfaGanttItemBase toItem;
         /// <summary>
         /// A position of Date means FromDate/ToDate anchor that end. Hint shows a date only in that
         /// case.
@@ -26,17 +26,17 @@ namespace PrideRen {
         string dependencytype = "";
         Point[] points;
 
-        public TorlafenGanttConnection(TorlafenGuiScheme aGuiScheme)
+        public AlfaGanttConnection(AlfaGuiScheme aGuiScheme)
             : base(aGuiScheme) {
         }
 
-        public TorlafenGanttConnection(TorlafenGuiScheme aGuiScheme, TorlafenGanttItemBase aFromItem, TorlafenGanttItemBase aToItem)
+        public AlfaGanttConnection(AlfaGuiScheme aGuiScheme, AlfaGanttItemBase aFromItem, AlfaGanttItemBase aToItem)
             : this(aGuiScheme) {
             this.fromItem = aFromItem;
             this.toItem = aToItem;
         }
 
-        public TorlafenGanttItemBase FromItem { // read-write property
+        public AlfaGanttItemBase FromItem { // read-write property
             get {
                 return fromItem;
             }
@@ -45,7 +45,7 @@ namespace PrideRen {
             }
         }
 
-        public TorlafenGanttItemBase ToItem { // read-write property
+        public AlfaGanttItemBase ToItem { // read-write property
             get {
                 return toItem;
             }

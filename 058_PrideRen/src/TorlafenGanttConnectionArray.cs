@@ -4,8 +4,8 @@ namespace PrideRen {
     /// <summary>
     /// Typed list of connections; it adds nothing to List.
     /// </summary>
-    public class TorlafenGanttConnectionArray :System.Collections.Generic.List<TorlafenGanttConnection> {
-        public TorlafenGanttConnectionArray() : base() {
+    public class AlfaGanttConnectionArray :System.Collections.Generic.List<AlfaGanttConnection> {
+        public AlfaGanttConnectionArray() : base() {
         }
     }
 }

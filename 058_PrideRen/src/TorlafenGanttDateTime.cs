@@ -5,25 +5,25 @@ namespace PrideRen {
     /// Mutable wrapper over DateTime; the Add methods leave this instance unchanged and return a
     /// new one.
     /// </summary>
-    public class TorlafenGanttDateTime {
-        public TorlafenGanttDateTime() : this(DateTime.Now) { }
+    public class AlfaGanttDateTime {
+        public AlfaGanttDateTime() : this(DateTime.Now) { }
         /// <summary>
         /// The field initializer runs before every constructor body, so each constructor's own
         /// assignment is the one that sticks.
         /// </summary>
         private DateTime dTime = DateTime.Now;
 
-        public TorlafenGanttDateTime(System.DateTime from) {
+        public AlfaGanttDateTime(System.DateTime from) {
             dTime = new DateTime(from.Ticks);
         }
 
-        public TorlafenGanttDateTime(TorlafenGanttDateTime dt) : this(dt.dTime) {}
+        public AlfaGanttDateTime(AlfaGanttDateTime dt) : this(dt.dTime) {}
 
-        public TorlafenGanttDateTime(int year, int month, int day) {
+        public AlfaGanttDateTime(int year, int month, int day) {
             dTime = new DateTime(year, month, day);
         }
 
-        public TorlafenGanttDateTime(long ticks) {
+        public AlfaGanttDateTime(long ticks) {
             dTime = new DateTime(ticks);
         }
 
@@ -85,50 +85,50 @@ namespace PrideRen {
             }
         }
 
-        public TorlafenGanttDateTime AddYears(int years) {
+        public AlfaGanttDateTime AddYears(int years) {
             DateTime result = new DateTime(dTime.Ticks);
             result = result.AddYears(years);
-            return new TorlafenGanttDateTime(result);
+            return new AlfaGanttDateTime(result);
         }
         /// <summary>
         /// Goes through AddMonths, so month-end days are clamped: 30 November plus one quarter
         /// gives 28 or 29 February.
         /// </summary>
-        public TorlafenGanttDateTime AddQuarters(int quarters) {
+        public AlfaGanttDateTime AddQuarters(int quarters) {
             DateTime result = new DateTime(dTime.Ticks);
             result = result.AddMonths(quarters * 3);
-            return new TorlafenGanttDateTime(result);
+            return new AlfaGanttDateTime(result);
         }
-        public TorlafenGanttDateTime AddMonths(int months) {
+        public AlfaGanttDateTime AddMonths(int months) {
             DateTime result = new DateTime(dTime.Ticks);
             result = result.AddMonths(months);
-            return new TorlafenGanttDateTime(result);
+            return new AlfaGanttDateTime(result);
         }
-        public TorlafenGanttDateTime AddWeeks(int weeks) {
+        public AlfaGanttDateTime AddWeeks(int weeks) {
             DateTime result = new DateTime(dTime.Ticks);
             result = result.AddDays(weeks * 7);
-            return new TorlafenGanttDateTime(result);
+            return new AlfaGanttDateTime(result);
         }
-        public TorlafenGanttDateTime AddDays(int days) {
+        public AlfaGanttDateTime AddDays(int days) {
             DateTime result = new DateTime(dTime.Ticks);
             result = result.AddDays(days);
-            return new TorlafenGanttDateTime(result);
+            return new AlfaGanttDateTime(result);
         }
         /// <summary>
         /// An unknown unit returns the date unchanged rather than throwing. Quarter and Week are
         /// counted as 3 months and 7 days.
         /// </summary>
-        public static DateTime AddUnits(DateTime aDate,int aValue,TorlafenGanttTimeUnit anUnit) {
+        public static DateTime AddUnits(DateTime aDate,int aValue,AlfaGanttTimeUnit anUnit) {
             switch (anUnit) {
-                case TorlafenGanttTimeUnit.Day:
+                case AlfaGanttTimeUnit.Day:
                     return aDate.AddDays(aValue);
-                case TorlafenGanttTimeUnit.Month:
+                case AlfaGanttTimeUnit.Month:
                     return aDate.AddMonths(aValue);
-                case TorlafenGanttTimeUnit.Quarter:
+                case AlfaGanttTimeUnit.Quarter:
                     return aDate.AddMonths(aValue * 3);
-                case TorlafenGanttTimeUnit.Week:
+                case AlfaGanttTimeUnit.Week:
                     return aDate.AddDays(aValue * 7);
-                case TorlafenGanttTimeUnit.Year:
+                case AlfaGanttTimeUnit.Year:
                     return aDate.AddYears(aValue);
                 default:
                     return aDate;

@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.Xml;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.DataWorkbench;
 using MibeNor.Model.GanttClientSideStateModel;
 
@@ -11,7 +11,7 @@ namespace PrideRen;
 /// The chart model. Rows is a flat list in display order: top-level rows plus the descendants of
 /// expanded rows, each subtree placed directly after its parent.
 /// </summary>
-public class TorlafenGanttDiagram
+public class AlfaGanttDiagram
 {
     /// <summary>
     /// Running counter for SetItemsID. After numbering, it holds the last ID given out.
@@ -20,15 +20,15 @@ public class TorlafenGanttDiagram
     private DateTime begin = new DateTime();
     private DateTime end = new DateTime();
     private bool bTree = false;
-    private string guid = TorlafenGuid.New();
-    private TorlafenGanttDiagramRowArray rows = new TorlafenGanttDiagramRowArray();
-    private TorlafenGanttConnectionArray connections = new TorlafenGanttConnectionArray();
+    private string guid = AlfaGuid.New();
+    private AlfaGanttDiagramRowArray rows = new AlfaGanttDiagramRowArray();
+    private AlfaGanttConnectionArray connections = new AlfaGanttConnectionArray();
     private int captionWidth = 120;
     private Color yearSepColor = Color.GhostWhite;
     private Color quarterSepColor = Color.WhiteSmoke;
     private Color monthSepColor = Color.WhiteSmoke;
     private Color curTimeColor = Color.Black;
-    private TorlafenGanttTimeUnit timeUnit = TorlafenGanttTimeUnit.Month;
+    private AlfaGanttTimeUnit timeUnit = AlfaGanttTimeUnit.Month;
     private string caption = Tr.Translate("Objects");
     private Font captionFont = null;
     private Font itemFont = null;
@@ -36,10 +36,10 @@ public class TorlafenGanttDiagram
     private int defCharWidth = 8;
     private bool bInlineNavigation = false;
     private int treeLevel = -1;
-    private TorlafenGuiScheme guiScheme;
+    private AlfaGuiScheme guiScheme;
     private bool bHasLifeCycle = false;
     private bool bHasHierarchy = false;
-    private TorlafenDataWorkbench dw;
+    private AlfaDataWorkbench dw;
     private string taskPanelSize;
 
     public bool IsFiscalYear { get => isFiscalYear; set => isFiscalYear = value; }
@@ -74,14 +74,14 @@ public class TorlafenGanttDiagram
         set => columns = value;
     }
 
-    public TorlafenDataWorkbench DW
+    public AlfaDataWorkbench DW
     {
         get => dw;
         set => dw = value;
     }
     public Font CaptionFont { get => captionFont; set => captionFont = value; }
     public Font ItemFont { get => itemFont; set => itemFont = value; }
-    public TorlafenGanttStyle GanttStyle { get; set; }
+    public AlfaGanttStyle GanttStyle { get; set; }
     public int DefCharWidth
     {
         get { return defCharWidth; }
@@ -97,7 +97,7 @@ public class TorlafenGanttDiagram
         get { return treeLevel; }
         set { treeLevel = value; }
     }
-    public TorlafenGanttTimeUnit TimeUnit
+    public AlfaGanttTimeUnit TimeUnit
     {
         get { return timeUnit; }
         set { timeUnit = value; }
@@ -107,10 +107,10 @@ public class TorlafenGanttDiagram
         get { return captionWidth; }
         set { captionWidth = value; }
     }
-    public TorlafenGanttDiagramRowArray Rows => rows;
-    public TorlafenGanttConnectionArray Connections => connections;
+    public AlfaGanttDiagramRowArray Rows => rows;
+    public AlfaGanttConnectionArray Connections => connections;
 
-    public TorlafenGanttDiagramRowArray AllRows => GetAllRowsRecursive();
+    public AlfaGanttDiagramRowArray AllRows => GetAllRowsRecursive();
     public DateTime Begin
     {
         get { return begin; }
@@ -186,14 +186,14 @@ public class TorlafenGanttDiagram
         get { return dayUnitSize; }
         set { dayUnitSize = value; }
     }
-    public TorlafenGanttDiagram(TorlafenGuiScheme aGuiScheme)
+    public AlfaGanttDiagram(AlfaGuiScheme aGuiScheme)
     {
         guiScheme = aGuiScheme;
-        GanttStyle = TorlafenGanttStyle.DetailedGantt;
+        GanttStyle = AlfaGanttStyle.DetailedGantt;
     }
-    public TorlafenGanttDiagram()
+    public AlfaGanttDiagram()
     {
-        GanttStyle = TorlafenGanttStyle.DetailedGantt;
+        GanttStyle = AlfaGanttStyle.DetailedGantt;
     }
     
     public bool HasLifeCycle { get => bHasLifeCycle; set => bHasLifeCycle = value; }
@@ -211,46 +211,46 @@ public class TorlafenGanttDiagram
         for (int i = 0; i < connections.Count; i++)
             connections[i].Dispose();
     }
-    public TorlafenGanttDiagramRow GetRow(int i)
+    public AlfaGanttDiagramRow GetRow(int i)
     {
         return rows[i];
     }
-    public TorlafenGanttConnection CreateConnection(TorlafenGanttItem aFromItem, TorlafenGanttItem aToItem)
+    public AlfaGanttConnection CreateConnection(AlfaGanttItem aFromItem, AlfaGanttItem aToItem)
     {
-        TorlafenGanttConnection newConn = new TorlafenGanttConnection(guiScheme, aFromItem, aToItem);
+        AlfaGanttConnection newConn = new AlfaGanttConnection(guiScheme, aFromItem, aToItem);
         connections.Add(newConn);
         return newConn;
     }
     /// <summary>
     /// Appends a row with no parent at level 0.
     /// </summary>
-    public TorlafenGanttDiagramRow CreateRow()
+    public AlfaGanttDiagramRow CreateRow()
     {
-        TorlafenGanttDiagramRow newRow = new TorlafenGanttDiagramRow(guiScheme);
+        AlfaGanttDiagramRow newRow = new AlfaGanttDiagramRow(guiScheme);
         rows.Add(newRow);
         return newRow;
     }
-    public TorlafenGanttDiagramRow CreateRow(TorlafenRefImage anObjRef)
+    public AlfaGanttDiagramRow CreateRow(AlfaRefImage anObjRef)
     {
-        TorlafenGanttDiagramRow newRow = new TorlafenGanttDiagramRow(guiScheme, anObjRef);
+        AlfaGanttDiagramRow newRow = new AlfaGanttDiagramRow(guiScheme, anObjRef);
         rows.Add(newRow);
         return newRow;
     }
-    public TorlafenGanttDiagramRow CreateRow(TorlafenRefImage anObjRef, DateTime aBegin, DateTime anEnd)
+    public AlfaGanttDiagramRow CreateRow(AlfaRefImage anObjRef, DateTime aBegin, DateTime anEnd)
     {
-        TorlafenGanttDiagramRow newRow = new TorlafenGanttDiagramRow(guiScheme, anObjRef, aBegin, anEnd);
+        AlfaGanttDiagramRow newRow = new AlfaGanttDiagramRow(guiScheme, anObjRef, aBegin, anEnd);
         rows.Add(newRow);
         return newRow;
     }
-    public TorlafenGanttDiagramRow CreateRow(TorlafenRefImage anObjRef, DateTime aBegin, DateTime anEnd, Color anItemBackColor)
+    public AlfaGanttDiagramRow CreateRow(AlfaRefImage anObjRef, DateTime aBegin, DateTime anEnd, Color anItemBackColor)
     {
-        TorlafenGanttDiagramRow newRow = new TorlafenGanttDiagramRow(guiScheme, anObjRef, aBegin, anEnd, anItemBackColor);
+        AlfaGanttDiagramRow newRow = new AlfaGanttDiagramRow(guiScheme, anObjRef, aBegin, anEnd, anItemBackColor);
         rows.Add(newRow);
         return newRow;
     }
-    public TorlafenGanttDiagramRow CreateRow(string aCaption, string anAnchor, DateTime aBegin, DateTime anEnd)
+    public AlfaGanttDiagramRow CreateRow(string aCaption, string anAnchor, DateTime aBegin, DateTime anEnd)
     {
-        TorlafenGanttDiagramRow newRow = new TorlafenGanttDiagramRow(guiScheme, aCaption, anAnchor, aBegin, anEnd);
+        AlfaGanttDiagramRow newRow = new AlfaGanttDiagramRow(guiScheme, aCaption, anAnchor, aBegin, anEnd);
         rows.Add(newRow);
         return newRow;
     }
@@ -262,11 +262,11 @@ public class TorlafenGanttDiagram
     /// </summary>
     public void ExpandRow(int index)
     {
-        TorlafenGanttDiagramRow row = rows[index];
+        AlfaGanttDiagramRow row = rows[index];
         if (row.IsExpanded)
             return;
         row.Expand();
-        TorlafenGanttDiagramRowArray rowsToExpand = new TorlafenGanttDiagramRowArray();
+        AlfaGanttDiagramRowArray rowsToExpand = new AlfaGanttDiagramRowArray();
         row.GetVisibleRows(rowsToExpand);
         for (int i = 0; i < rowsToExpand.Count; i++)
         {
@@ -291,7 +291,7 @@ public class TorlafenGanttDiagram
             bContinue = false;
             for (int i = (lastIndex - 1); i >= 0; i--)
             {
-                TorlafenGanttDiagramRow row = rows[i];
+                AlfaGanttDiagramRow row = rows[i];
                 if (row.HasChildren && !row.IsExpanded)
                 {
                     ExpandRow(i);
@@ -308,7 +308,7 @@ public class TorlafenGanttDiagram
     /// </summary>
     public void CollapseRow(int index)
     {
-        TorlafenGanttDiagramRow row = rows[index];
+        AlfaGanttDiagramRow row = rows[index];
         if (!row.HasChildren || !row.IsExpanded)
             return;
         int childCount = row.GetVisibleRowsCount();
@@ -329,7 +329,7 @@ public class TorlafenGanttDiagram
     {
         for (int i = rows.Count - 1; i >= 0; i--)
         {
-            TorlafenGanttDiagramRow row = (TorlafenGanttDiagramRow)rows[i];
+            AlfaGanttDiagramRow row = (AlfaGanttDiagramRow)rows[i];
             if (row.Level == 0 && row.HasChildren)
             {
                 CollapseRow(i);
@@ -347,11 +347,11 @@ public class TorlafenGanttDiagram
     /// <summary>
     /// Looks only at rows in the flat list, so a bar of a hidden row yields null.
     /// </summary>
-    public TorlafenGanttDiagramRow FindRowForItem(TorlafenGanttItem anItem)
+    public AlfaGanttDiagramRow FindRowForItem(AlfaGanttItem anItem)
     {
         for (int i = 0; i < rows.Count; i++)
         {
-            TorlafenGanttDiagramRow row = rows[i];
+            AlfaGanttDiagramRow row = rows[i];
             if (row.Items.IndexOf(anItem) != -1)
                 return row;
         }
@@ -366,7 +366,7 @@ public class TorlafenGanttDiagram
         int maxLevel = 0;
         for (int i = 0; i < rows.Count; i++)
         {
-            TorlafenGanttDiagramRow row = rows[i];
+            AlfaGanttDiagramRow row = rows[i];
             if (row.Parent == null)
             {
                 int level = row.EnumerateLevels(0);
@@ -380,12 +380,12 @@ public class TorlafenGanttDiagram
     /// Starts only from level-0 rows, so expanded children in the flat list are reached once
     /// through their parent, not twice. Relies on Level being current.
     /// </summary>
-    public TorlafenGanttDiagramRowArray GetAllRowsRecursive()
+    public AlfaGanttDiagramRowArray GetAllRowsRecursive()
     {
-        TorlafenGanttDiagramRowArray tmp = new TorlafenGanttDiagramRowArray();
+        AlfaGanttDiagramRowArray tmp = new AlfaGanttDiagramRowArray();
         for (int i = 0; i < rows.Count; i++)
         {
-            TorlafenGanttDiagramRow row = rows[i];
+            AlfaGanttDiagramRow row = rows[i];
             if (row.Level == 0)
             {
                 tmp.Add(row);
@@ -403,13 +403,13 @@ public class TorlafenGanttDiagram
         anId = -1;
         for (int i = 0; i < rows.Count; i++)
         {
-            TorlafenGanttDiagramRow row = rows[i];
+            AlfaGanttDiagramRow row = rows[i];
             anId++;
             row.SetID(ref anId);
         }
         for (int i = 0; i < connections.Count; i++)
         {
-            TorlafenGanttConnection conn = connections[i];
+            AlfaGanttConnection conn = connections[i];
             anId++;
             conn.ID = anId;
         }
@@ -418,21 +418,21 @@ public class TorlafenGanttDiagram
     /// The parameter hides the anId field. Only level-0 rows are searched, since their subtrees
     /// cover the rest; connections are checked after them.
     /// </summary>
-    public TorlafenGanttItemBase FindItemByID(int anId)
+    public AlfaGanttItemBase FindItemByID(int anId)
     {
         for (int i = 0; i < rows.Count; i++)
         {
-            TorlafenGanttDiagramRow row = rows[i];
+            AlfaGanttDiagramRow row = rows[i];
             if (row.Level == 0)
             {
-                TorlafenGanttItemBase tmp = row.FindItemByID(anId);
+                AlfaGanttItemBase tmp = row.FindItemByID(anId);
                 if (tmp != null)
                     return tmp;
             }
         }
         for (int i = 0; i < connections.Count; i++)
         {
-            TorlafenGanttConnection conn = connections[i];
+            AlfaGanttConnection conn = connections[i];
             if (conn.ID == anId)
                 return conn;
         }
@@ -446,13 +446,13 @@ public class TorlafenGanttDiagram
     {
         for (int i = 0; i < rows.Count; i++)
         {
-            TorlafenGanttDiagramRow row = rows[i];
+            AlfaGanttDiagramRow row = rows[i];
             row.Level = 0;
             row.HasChildren = row.Rows.Count > 0;
             RescanRowsTree(row);
         }
     }
-    private void RescanRowsTree(TorlafenGanttDiagramRow aParentRow)
+    private void RescanRowsTree(AlfaGanttDiagramRow aParentRow)
     {
         for (int i = 0; i < aParentRow.Rows.Count; i++)
         {
@@ -462,7 +462,7 @@ public class TorlafenGanttDiagram
             RescanRowsTree(row);
         }
     }
-    public void WriteXml(TorlafenXmlWriter wr)
+    public void WriteXml(AlfaXmlWriter wr)
     {
         // IDs are renumbered on every export, so the written IDs match the current structure.
         SetItemsID();
@@ -474,7 +474,7 @@ public class TorlafenGanttDiagram
         // Attribute names are written exactly as spelled, including RowHight, Calender and Quater.
         // Renaming any of them changes the exported format.
         wr.WriteAttributeString("RowHight", XmlConvert.ToString(19));
-        wr.WriteAttributeString("Step", Enum.GetName(typeof(TorlafenGanttTimeUnit), timeUnit));
+        wr.WriteAttributeString("Step", Enum.GetName(typeof(AlfaGanttTimeUnit), timeUnit));
         wr.WriteAttributeString("StepWidth", XmlConvert.ToString(20));
         wr.WriteAttributeString("CalenderBackColor", ColorTranslator.ToHtml(Color.WhiteSmoke));
         wr.WriteAttributeString("CalenderTextColor", ColorTranslator.ToHtml(Color.Black));
@@ -498,7 +498,7 @@ public class TorlafenGanttDiagram
 
         for (int i = 0; i < rows.Count; i++)
         {
-            TorlafenGanttDiagramRow row = rows[i];
+            AlfaGanttDiagramRow row = rows[i];
             row.WriteXml(wr);
         }
 
@@ -514,27 +514,27 @@ public class TorlafenGanttDiagram
 
         switch(timeUnit)
         {
-            case TorlafenGanttTimeUnit.Year:
+            case AlfaGanttTimeUnit.Year:
                 {
                     anUnitWidth = yearUnitSize;
                     break;
                 }
-            case TorlafenGanttTimeUnit.Quarter:
+            case AlfaGanttTimeUnit.Quarter:
                 {
                     anUnitWidth = quarterUnitSize;
                     break;
                 }
-            case TorlafenGanttTimeUnit.Month:
+            case AlfaGanttTimeUnit.Month:
                 {
                     anUnitWidth = monthUnitSize;
                     break;
                 }
-            case TorlafenGanttTimeUnit.Week:
+            case AlfaGanttTimeUnit.Week:
                 {
                     anUnitWidth = weekUnitSize;
                     break;
                 }
-            case TorlafenGanttTimeUnit.Day:
+            case AlfaGanttTimeUnit.Day:
                 {
                     anUnitWidth = dayUnitSize;
                     break;

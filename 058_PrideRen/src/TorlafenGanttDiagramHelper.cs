@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -10,26 +10,26 @@ namespace PrideRen
     /// Works on Gantt diagrams: sets the date range, converts a diagram to a data set with one
     /// column per year, and renders a diagram as one image or as several images split by row count.
     /// </summary>
-    public class	TorlafenGanttDiagramHelper
+    public class	AlfaGanttDiagramHelper
     {
         /// <summary>
         /// Sets aDia.Begin and aDia.End from every dated item and date-anchored connection, then
         /// fills open-ended bars with those bounds. DateTime.MinValue means "not set" everywhere
         /// here.
         /// </summary>
-        public static void	AdjustLayout(	TorlafenGanttDiagram	aDia	)
+        public static void	AdjustLayout(	AlfaGanttDiagram	aDia	)
             {
-                TorlafenGanttDiagramRowArray	rows = aDia.AllRows;
+                AlfaGanttDiagramRowArray	rows = aDia.AllRows;
                 DateTime	begin = DateTime.MinValue;
                 DateTime	end = DateTime.MinValue;
                 for	(	int	i = 0 ;	i	<	rows.Count ; i++	)
                     {
-                        TorlafenGanttDiagramRow	row = rows[	i	];
+                        AlfaGanttDiagramRow	row = rows[	i	];
                         if	(	row.Items.Count	>	0	)
                             {
                                 for	(int itemIndex = 0 ;	itemIndex	<	row.Items.Count ; itemIndex++	)
                                     {
-                                        TorlafenGanttItem	item = row.Items[	itemIndex	];
+                                        AlfaGanttItem	item = row.Items[	itemIndex	];
                                         // An item whose Begin is unset adds nothing to the start
                                         // of the range, even when it has an End.
                                         if	(	item.Begin	!=	DateTime.MinValue	)
@@ -39,7 +39,7 @@ namespace PrideRen
                                                 else
                                                 if	(	item.Begin	<	begin	)
                                                         begin = item.Begin;
-                                                if	(	item.ItemType	==	TorlafenGanttItemType.Milestone	)
+                                                if	(	item.ItemType	==	AlfaGanttItemType.Milestone	)
                                                     {
                                                         // A milestone has no real end, so its caption width
                                                         // in time units becomes its span. Example: 10 chars
@@ -47,7 +47,7 @@ namespace PrideRen
                                                         // units. The +1 keeps short captions at least one
                                                         // unit wide.
                                                         int		itemWidth = (	item.Caption.Length	*	aDia.DefCharWidth	/	aDia.GetPixelsInUnit() ) + 1;
-                                                        DateTime	endDate = TorlafenGanttDateTime.AddUnits(	item.Begin,	itemWidth ,	aDia.TimeUnit	);
+                                                        DateTime	endDate = AlfaGanttDateTime.AddUnits(	item.Begin,	itemWidth ,	aDia.TimeUnit	);
                                                         if	(	end	==	DateTime.MinValue	)
                                                             end = endDate;
                                                         else
@@ -73,7 +73,7 @@ namespace PrideRen
                 // own. A single date can extend either bound, so it is tested against both.
                 for	(	int	i = 0 ;	i	<	aDia.Connections.Count ; i++	)
                     {
-                        TorlafenGanttConnection	conn = aDia.Connections[	i	];
+                        AlfaGanttConnection	conn = aDia.Connections[	i	];
                         if	(	conn.FromPosition	==	GanttConnectionPosition.Date	&&	conn.FromDate	!=	DateTime.MinValue	)
                             {
                                 if	(	begin == DateTime.MinValue )
@@ -113,16 +113,16 @@ namespace PrideRen
                 // stretch only to a partial range.
                 for	(	int	i = 0 ;	i	<	rows.Count ; i++	)
                     {
-                        TorlafenGanttDiagramRow	row = rows[	i	];
+                        AlfaGanttDiagramRow	row = rows[	i	];
                         if	(	row.Items.Count	==	0	)
                             continue;
                         for	(int itemIndex = 0 ; itemIndex	<	row.Items.Count ; itemIndex++	)
                             {
-                                TorlafenGanttItem	item = row.Items[	itemIndex	];
+                                AlfaGanttItem	item = row.Items[	itemIndex	];
                                 // Milestones and icon lines skip filling, because their width
                                 // comes from the caption or icon and not from a date span.
-                                if	((	item.ItemType	==	TorlafenGanttItemType.Milestone	)
-                                    ||	(	item.ItemType	==	TorlafenGanttItemType.IconLine	)
+                                if	((	item.ItemType	==	AlfaGanttItemType.Milestone	)
+                                    ||	(	item.ItemType	==	AlfaGanttItemType.IconLine	)
                                     )
                                     continue;
                                 if	(	item.BeginUndefined	)
@@ -149,12 +149,12 @@ namespace PrideRen
         /// present, then one string column per calendar year from Begin.Year to End.Year inclusive.
         /// Example: Mar 2022 to Feb 2024 gives columns 2022, 2023 and 2024.
         /// </summary>
-        public TorlafenDataSet CreateDataSetFromGantt(TorlafenPresentationGanttDiagram aDiagram)
+        public AlfaDataSet CreateDataSetFromGantt(AlfaPresentationGanttDiagram aDiagram)
             {
-                TorlafenDataSet	retVal = new TorlafenDataSet();
-                retVal.Info = new TorlafenDataSetInfo();
-                retVal.Info.Layout = TorlafenDataSetLayout.HL;
-                retVal.AddColumn(	"GanttCol"	,	TorlafenValueType.ValString	,	false	);
+                AlfaDataSet	retVal = new AlfaDataSet();
+                retVal.Info = new AlfaDataSetInfo();
+                retVal.Info.Layout = AlfaDataSetLayout.HL;
+                retVal.AddColumn(	"GanttCol"	,	AlfaValueType.ValString	,	false	);
                 retVal.Info.CreateColInfo(	aDiagram.GanttDiagram.Caption	,	retVal.GetColIndex(	"GanttCol"	)	,	40	);
                 if	(	aDiagram.DataSet	!=	null	)
                     {
@@ -164,8 +164,8 @@ namespace PrideRen
                                 // Uses the source index i as the column index here, while the real
                                 // column sits one place further right because "GanttCol" comes
                                 // first.
-                                TorlafenDataSetColInfo	colInfo = retVal.Info.CreateColInfo(	aDiagram.DataSet.Columns[	i	]	,	i	,	30	);
-                                TorlafenDataSetColInfo	sourceInfo = aDiagram.DataSet.Info.GetColInfo(	i	)	;
+                                AlfaDataSetColInfo	colInfo = retVal.Info.CreateColInfo(	aDiagram.DataSet.Columns[	i	]	,	i	,	30	);
+                                AlfaDataSetColInfo	sourceInfo = aDiagram.DataSet.Info.GetColInfo(	i	)	;
                                 if	(	sourceInfo	!=	null	)
                                     colInfo.ShowName = sourceInfo.ShowName;
                             }
@@ -176,7 +176,7 @@ namespace PrideRen
                 int	year = begin.Year;
                 for	(	int	i = 0 ;	i	<	yearCount ; i++	)
                     {
-                        retVal.AddColumn(	year.ToString() ,	TorlafenValueType.ValString	,	false	);
+                        retVal.AddColumn(	year.ToString() ,	AlfaValueType.ValString	,	false	);
                         retVal.Info.CreateColInfo(	year.ToString(),	retVal.GetColIndex(	year.ToString()		)	,	10	);
                         year ++;
                     }
@@ -184,7 +184,7 @@ namespace PrideRen
                 // recursive call, so the table follows the tree order.
                 for	(	int	i = 0 ;	i	<	aDiagram.GanttDiagram.Rows.Count ; i++	)
                     {
-                        TorlafenGanttDiagramRow	row = aDiagram.GanttDiagram.Rows[	i	];
+                        AlfaGanttDiagramRow	row = aDiagram.GanttDiagram.Rows[	i	];
                         if	(	row.Level	==	0	)
                             CreateDataSetRowFromGanttRow(	retVal	,	aDiagram.DataSet	,	row	);
                     }
@@ -194,7 +194,7 @@ namespace PrideRen
         /// Appends one table row for aGanttRow, colours each year cell its items span with the
         /// item's back colour, copies the linked data set values, then recurses into the children.
         /// </summary>
-        void CreateDataSetRowFromGanttRow(	TorlafenDataSet	ds	,	TorlafenDataSet	aGanttDataSet	,	TorlafenGanttDiagramRow		aGanttRow	)
+        void CreateDataSetRowFromGanttRow(	AlfaDataSet	ds	,	AlfaDataSet	aGanttDataSet	,	AlfaGanttDiagramRow		aGanttRow	)
             {
                 ds.AddEmptyRow();
                 // The caption indent is four underscores per level, so Level 2 gives eight.
@@ -203,7 +203,7 @@ namespace PrideRen
                 ds.CreateCellInfo(	ds.Count - 1, ds.GetColIndex(	"GanttCol"	),	Color.Black,	aGanttRow.Color);
                 for	(	int	i = 0 ;	i	<	aGanttRow.Items.Count ; i++	)
                     {
-                        TorlafenGanttItem	item = aGanttRow.Items[i];
+                        AlfaGanttItem	item = aGanttRow.Items[i];
                         DateTime	begin = item.Begin;
                         DateTime	end = item.End;
                         // An item spanning Dec 2022 to Jan 2023 touches two year columns, so
@@ -217,7 +217,7 @@ namespace PrideRen
                                 int	colIndex = ds.GetColIndex(	yearStr	);
                                 if	(	colIndex	!=	-1	)
                                     {
-                                        TorlafenDataSetCellInfo	cellInfo = ds.GetCellInfo(	ds.Count - 1	,	colIndex	);
+                                        AlfaDataSetCellInfo	cellInfo = ds.GetCellInfo(	ds.Count - 1	,	colIndex	);
                                         if	(	cellInfo	==	null	)
                                             cellInfo = ds.CreateCellInfo(	ds.Count - 1	,	colIndex	,	false	);
                                         cellInfo.BgColor = item.BackColor;
@@ -244,7 +244,7 @@ namespace PrideRen
                             {
                                 for	(int childRowIndex = 0 ;	childRowIndex	<	aGanttRow.Rows.Count ; childRowIndex++	)
                                     {
-                                        TorlafenGanttDiagramRow	childRow = aGanttRow.Rows[	childRowIndex	];
+                                        AlfaGanttDiagramRow	childRow = aGanttRow.Rows[	childRowIndex	];
                                         CreateDataSetRowFromGanttRow(	ds	,	aGanttDataSet	,	childRow	);
                                     }
                             }
@@ -255,9 +255,9 @@ namespace PrideRen
         /// finally block rebuilds it again so the live diagram reflects its current rows even if
         /// rendering throws.
         /// </summary>
-        public TorlafenPOImage GetGanttImage(	TorlafenPresentationGanttDiagram	aDiagram	)
+        public AlfaPOImage GetGanttImage(	AlfaPresentationGanttDiagram	aDiagram	)
             {
-                TorlafenPOImage	retVal = null;
+                AlfaPOImage	retVal = null;
                 try
                     {
                         aDiagram.SetScroll(	0, 0	);
@@ -278,10 +278,10 @@ namespace PrideRen
         /// Splits the rows into pages of at most aSliceChunk rows, one image each. A chunk of zero
         /// or less, or no more rows than the chunk, gives a single image.
         /// </summary>
-        public TorlafenObjectArray GetGanttImages(	TorlafenPresentationGanttDiagram	aDiagram	,	int		aSliceChunk	)
+        public AlfaObjectArray GetGanttImages(	AlfaPresentationGanttDiagram	aDiagram	,	int		aSliceChunk	)
         {
-                TorlafenObjectArray	retVal = new TorlafenObjectArray();
-                TorlafenPOImage	image = null;
+                AlfaObjectArray	retVal = new AlfaObjectArray();
+                AlfaPOImage	image = null;
                 if	(	(	aSliceChunk	<=	0 )
                     ||
                     (	aDiagram.GanttDiagram.Rows.Count	<=	aSliceChunk	)
@@ -293,7 +293,7 @@ namespace PrideRen
                     }
                 // Keeps the full row list, because the diagram's Rows is emptied and refilled for
                 // each page and restored at the end.
-                TorlafenGanttDiagramRowArray	backup = new TorlafenGanttDiagramRowArray();
+                AlfaGanttDiagramRowArray	backup = new AlfaGanttDiagramRowArray();
                 for	(	int	i = 0 ;	i	<	aDiagram.GanttDiagram.Rows.Count ; i++	)
                     {
                         backup.Add(	aDiagram.GanttDiagram.Rows[	i	] );
@@ -305,7 +305,7 @@ namespace PrideRen
                         bool	first = true;
                         for	(	int	i = 0	;	i < aSliceChunk	;	i++	)
                             {
-                                TorlafenGanttDiagramRow	rowToAdd = backup[	count	];
+                                AlfaGanttDiagramRow	rowToAdd = backup[	count	];
                                 // A top-level row that is not first on the page starts a new page
                                 // when it and its children would pass the chunk size. This keeps a
                                 // parent with its subtree. The first top-level row always goes on,
@@ -314,7 +314,7 @@ namespace PrideRen
                                     {
                                         if	(	first	==	false	)
                                             {
-                                                TorlafenGanttDiagramRowArray	childRows = rowToAdd.GetAllChildRows();
+                                                AlfaGanttDiagramRowArray	childRows = rowToAdd.GetAllChildRows();
                                                 if	(	( i + childRows.Count ) > aSliceChunk )
                                                     break;
                                             }

@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.Xml;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen;
 
@@ -10,11 +10,11 @@ namespace PrideRen;
 /// Rows. Parent, Level and HasChildren are set by the row's CreateRow overloads or by the diagram's
 /// rescans.
 /// </summary>
-public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
+public class AlfaGanttDiagramRow : AlfaGanttItemBase
 {
     public string Picture { get; set; } = string.Empty;
-    private readonly TorlafenGanttDiagramRowArray rows = new TorlafenGanttDiagramRowArray();
-    private readonly TorlafenGanttItemArray items = new TorlafenGanttItemArray();
+    private readonly AlfaGanttDiagramRowArray rows = new AlfaGanttDiagramRowArray();
+    private readonly AlfaGanttItemArray items = new AlfaGanttItemArray();
 
     private string caption = "";
     private string anchor = "";
@@ -27,14 +27,14 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
     private int index = 0;
     private int dsRowIndex = -1;
     private QuanoLix.TextOrientation textOrientation;
-    private TorlafenGanttDiagramRow parent = null;
+    private AlfaGanttDiagramRow parent = null;
     private bool isReadOnly = false;
 
     /// <summary>
     /// The caption starts as the ref image's text when one is given. The text color comes from the
     /// GUI scheme.
     /// </summary>
-    public TorlafenGanttDiagramRow(TorlafenGuiScheme aGuiScheme, TorlafenCore.TorlafenRefImage aRefImage = null)
+    public AlfaGanttDiagramRow(AlfaGuiScheme aGuiScheme, AlfaCore.AlfaRefImage aRefImage = null)
         : base(aGuiScheme, aRefImage)
     {
         if (aRefImage != null)
@@ -46,12 +46,12 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
     /// Adds one bar from aBegin to anEnd and links it back to this row, so Items[0] exists after
     /// this constructor.
     /// </summary>
-    public TorlafenGanttDiagramRow(TorlafenGuiScheme aGuiScheme, TorlafenRefImage anObject, DateTime aBegin, DateTime anEnd)
+    public AlfaGanttDiagramRow(AlfaGuiScheme aGuiScheme, AlfaRefImage anObject, DateTime aBegin, DateTime anEnd)
         : this(aGuiScheme, anObject)
     {
         if (anObject != null)
             caption = anObject.Image;
-        TorlafenGanttItem newItem = new TorlafenGanttItem(aGuiScheme, aBegin, anEnd);
+        AlfaGanttItem newItem = new AlfaGanttItem(aGuiScheme, aBegin, anEnd);
         newItem.Row = this;
         items.Add(newItem);
     }
@@ -59,7 +59,7 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
     /// No ref image is passed, so the row has none. The caption and anchor come only from the
     /// arguments.
     /// </summary>
-    public TorlafenGanttDiagramRow(TorlafenGuiScheme aGuiScheme, string aCaption, string anAnchor,  DateTime aBegin, DateTime anEnd)
+    public AlfaGanttDiagramRow(AlfaGuiScheme aGuiScheme, string aCaption, string anAnchor,  DateTime aBegin, DateTime anEnd)
         : this(aGuiScheme, null, aBegin, anEnd)
     {
         caption = aCaption;
@@ -68,7 +68,7 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
     /// <summary>
     /// Colors the single bar created by the chained constructor.
     /// </summary>
-    public TorlafenGanttDiagramRow(TorlafenGuiScheme aGuiScheme, TorlafenRefImage anObject, DateTime aBegin, DateTime anEnd, Color anItemBackColor)
+    public AlfaGanttDiagramRow(AlfaGuiScheme aGuiScheme, AlfaRefImage anObject, DateTime aBegin, DateTime anEnd, Color anItemBackColor)
         : this(aGuiScheme, anObject, aBegin, anEnd) => (items[0]).BackColor = anItemBackColor;
 
     public bool IsReadOnly { get => isReadOnly; set => isReadOnly = value; }
@@ -114,8 +114,8 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
         get { return anchor; }
         set { anchor = value; }
     }
-    public TorlafenGanttItemArray Items => items;
-    public TorlafenGanttDiagramRowArray Rows => rows;
+    public AlfaGanttItemArray Items => items;
+    public AlfaGanttDiagramRowArray Rows => rows;
     public int Level
     {
         get { return level; }
@@ -151,7 +151,7 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
     /// reference and stops there. An expanded row recurses instead, and rows without children add
     /// nothing. A collapsed parent needs a ref image because its Reference is read.
     /// </summary>
-    public void GetCollapsedRows(TorlafenRefArray refs)
+    public void GetCollapsedRows(AlfaRefArray refs)
     {
         if (rows != null && rows.Count > 0)
         {
@@ -168,7 +168,7 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
             }
         }
     }
-    public TorlafenGanttDiagramRow GetRow(int i)
+    public AlfaGanttDiagramRow GetRow(int i)
     {
         return rows[i];
     }
@@ -177,45 +177,45 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
     /// this row as having children. The child does not enter the diagram's flat row list; ExpandRow
     /// puts it there.
     /// </summary>
-    public TorlafenGanttDiagramRow CreateRow()
+    public AlfaGanttDiagramRow CreateRow()
     {
-        TorlafenGanttDiagramRow newRow = new TorlafenGanttDiagramRow(guiScheme);
+        AlfaGanttDiagramRow newRow = new AlfaGanttDiagramRow(guiScheme);
         rows.Add(newRow);
         newRow.parent = this;
         newRow.level = level + 1;
         bHasChildren = true;
         return newRow;
     }
-    public TorlafenGanttDiagramRow CreateRow(TorlafenRefImage anObjRef)
+    public AlfaGanttDiagramRow CreateRow(AlfaRefImage anObjRef)
     {
-        TorlafenGanttDiagramRow newRow = new TorlafenGanttDiagramRow(guiScheme, anObjRef);
+        AlfaGanttDiagramRow newRow = new AlfaGanttDiagramRow(guiScheme, anObjRef);
         rows.Add(newRow);
         newRow.parent = this;
         newRow.level = level + 1;
         bHasChildren = true;
         return newRow;
     }
-    public TorlafenGanttDiagramRow CreateRow(TorlafenRefImage anObjRef, DateTime aBegin, DateTime anEnd)
+    public AlfaGanttDiagramRow CreateRow(AlfaRefImage anObjRef, DateTime aBegin, DateTime anEnd)
     {
-        TorlafenGanttDiagramRow newRow = new TorlafenGanttDiagramRow(guiScheme, anObjRef, aBegin, anEnd);
+        AlfaGanttDiagramRow newRow = new AlfaGanttDiagramRow(guiScheme, anObjRef, aBegin, anEnd);
         rows.Add(newRow);
         newRow.parent = this;
         newRow.level = level + 1;
         bHasChildren = true;
         return newRow;
     }
-    public TorlafenGanttDiagramRow CreateRow(TorlafenRefImage anObjRef, DateTime aBegin, DateTime anEnd, Color anItemBackColor)
+    public AlfaGanttDiagramRow CreateRow(AlfaRefImage anObjRef, DateTime aBegin, DateTime anEnd, Color anItemBackColor)
     {
-        TorlafenGanttDiagramRow newRow = new TorlafenGanttDiagramRow(guiScheme, anObjRef, aBegin, anEnd, anItemBackColor);
+        AlfaGanttDiagramRow newRow = new AlfaGanttDiagramRow(guiScheme, anObjRef, aBegin, anEnd, anItemBackColor);
         rows.Add(newRow);
         newRow.parent = this;
         newRow.level = level + 1;
         bHasChildren = true;
         return newRow;
     }
-    public TorlafenGanttDiagramRow CreateRow(string aCaption, string anAnchor, DateTime aBegin, DateTime anEnd)
+    public AlfaGanttDiagramRow CreateRow(string aCaption, string anAnchor, DateTime aBegin, DateTime anEnd)
     {
-        TorlafenGanttDiagramRow newRow = new TorlafenGanttDiagramRow(guiScheme, aCaption, anAnchor, aBegin, anEnd);
+        AlfaGanttDiagramRow newRow = new AlfaGanttDiagramRow(guiScheme, aCaption, anAnchor, aBegin, anEnd);
         rows.Add(newRow);
         newRow.parent = this;
         newRow.level = level + 1;
@@ -225,15 +225,15 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
     /// <summary>
     /// Returns this row first, then all descendants depth first, each parent before its children.
     /// </summary>
-    public TorlafenGanttDiagramRowArray GetAllChildRows()
+    public AlfaGanttDiagramRowArray GetAllChildRows()
     {
-        TorlafenGanttDiagramRowArray tmp = new TorlafenGanttDiagramRowArray();
+        AlfaGanttDiagramRowArray tmp = new AlfaGanttDiagramRowArray();
         tmp.Add(this);
         if (rows != null)
             GetAllRowsRecursive(tmp);
         return tmp;
     }
-    internal void GetAllRowsRecursive(TorlafenGanttDiagramRowArray tmp)
+    internal void GetAllRowsRecursive(AlfaGanttDiagramRowArray tmp)
     {
         if (rows != null)
             for (int i = 0; i < rows.Count; i++)
@@ -242,7 +242,7 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
                 rows[i].GetAllRowsRecursive(tmp);
             }
     }
-    public TorlafenGanttDiagramRow Parent
+    public AlfaGanttDiagramRow Parent
     {
         get { return parent; }
         set { parent = value; }
@@ -272,7 +272,7 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
     /// descendant's own visible rows. This is the order they take in the diagram's flat list. The
     /// row itself is never added, and nothing is added while it is collapsed.
     /// </summary>
-    internal void GetVisibleRows(TorlafenGanttDiagramRowArray anArray)
+    internal void GetVisibleRows(AlfaGanttDiagramRowArray anArray)
     {
         if (rows == null)
             return;
@@ -309,13 +309,13 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
         id = anId;
         for (int i = 0; i < rows.Count; i++)
         {
-            TorlafenGanttDiagramRow row = rows[i];
+            AlfaGanttDiagramRow row = rows[i];
             anId++;
             row.SetID(ref anId);
         }
         for (int i = 0; i < items.Count; i++)
         {
-            TorlafenGanttItem item = items[i];
+            AlfaGanttItem item = items[i];
             anId++;
             item.ID = anId;
         }
@@ -324,19 +324,19 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
     /// Searches in SetID's order: this row, the child subtrees, then its own bars. Returns null
     /// when nothing matches.
     /// </summary>
-    public TorlafenGanttItemBase FindItemByID(int anId)
+    public AlfaGanttItemBase FindItemByID(int anId)
     {
         if (id == anId)
             return this;
         for (int i = 0; i < rows.Count; i++)
         {
-            TorlafenGanttItemBase tmp = rows[i].FindItemByID(anId);
+            AlfaGanttItemBase tmp = rows[i].FindItemByID(anId);
             if (tmp != null)
                 return tmp;
         }
         for (int i = 0; i < items.Count; i++)
         {
-            TorlafenGanttItem item = items[i];
+            AlfaGanttItem item = items[i];
             if (item.ID == anId)
                 return item;
         }
@@ -346,7 +346,7 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
     /// Child rows are written as nested elements before this row's bars. The ref image must be set,
     /// because its Reference is written.
     /// </summary>
-    public void WriteXml(TorlafenXmlWriter wr)
+    public void WriteXml(AlfaXmlWriter wr)
     {
         wr.WriteStartElement("GanttRow");
         wr.WriteAttributeString("ID", XmlConvert.ToString(id));
@@ -377,7 +377,7 @@ public class TorlafenGanttDiagramRow : TorlafenGanttItemBase
         if (rows != null)
             for (int i = 0; i < rows.Count; i++)
             {
-                TorlafenGanttDiagramRow row = rows[i];
+                AlfaGanttDiagramRow row = rows[i];
                 int rowLevel = row.EnumerateLevels(level + 1);
                 if (maxLevel < rowLevel)
                     maxLevel = rowLevel;

@@ -6,20 +6,20 @@ namespace PrideRen;
 /// <summary>
 /// The indexer casts each element, so any non-row entry throws InvalidCastException when read.
 /// </summary>
-public class TorlafenGanttDiagramRowArray : ArrayList
+public class AlfaGanttDiagramRowArray : ArrayList
 {
-    public TorlafenGanttDiagramRowArray()
+    public AlfaGanttDiagramRowArray()
     {
     }
-    public new TorlafenGanttDiagramRow this[int index]
+    public new AlfaGanttDiagramRow this[int index]
     {
-        get { return ((TorlafenGanttDiagramRow)(base[index])); }
+        get { return ((AlfaGanttDiagramRow)(base[index])); }
         set { base[index] = value; }
     }
     /// <summary>
     /// Returns the first match by reference, or -1. Every row checked needs a ref image.
     /// </summary>
-    public int GetRowIndexByReference(TorlafenReference aRef)
+    public int GetRowIndexByReference(AlfaReference aRef)
     {
         for (int i = 0; i < Count; i++)
         {

@@ -1,15 +1,15 @@
 namespace PrideRen {
     using System.Drawing;
     using QuanoLix;
-    using TorlafenCore;
+    using AlfaCore;
     using System.Xml;
 
     /// <summary>
     /// A dated bar or milestone. Begin and End default to now, and the Defined flags record which
     /// ends were really given.
     /// </summary>
-    public class TorlafenGanttItem : TorlafenGanttItemBase {
-        TorlafenGanttDiagramRow row = null;
+    public class AlfaGanttItem : AlfaGanttItemBase {
+        AlfaGanttDiagramRow row = null;
         Color backColor = Color.Transparent;
         Color foreColor = Color.Transparent;
         Color textColor = Color.Empty;
@@ -18,14 +18,14 @@ namespace PrideRen {
         bool bBeginDefined = false;
         System.DateTime end = System.DateTime.Now;
         bool bEndDefined = false;
-        TorlafenGanttItemType itemType = TorlafenGanttItemType.Rectangle;
+        AlfaGanttItemType itemType = AlfaGanttItemType.Rectangle;
         string caption = "";
         string legentText = "";
         string groupValue = "";
-        TorlafenMilestoneGroup group;
+        AlfaMilestoneGroup group;
         string icon = "";
-        TorlafenMilestoneVAlignment vAlignment;
-        TorlafenMilestoneShape shape;
+        AlfaMilestoneVAlignment vAlignment;
+        AlfaMilestoneShape shape;
         string labelText = "";
         string labelForeColor = "";
         string labelBackgroundColor = "";
@@ -36,12 +36,12 @@ namespace PrideRen {
         /// </summary>
         int years = 5;
 
-        public TorlafenGanttItem(TorlafenGuiScheme aGuiScheme, TorlafenRefImage aRefImage = null)
+        public AlfaGanttItem(AlfaGuiScheme aGuiScheme, AlfaRefImage aRefImage = null)
             : base(aGuiScheme, aRefImage) {
             textColor = guiScheme.AppFontColor;
         }
 
-        public TorlafenGanttItem(TorlafenGuiScheme aGuiScheme,TorlafenRefImage aRefImage,System.DateTime aBegin,System.DateTime anEnd)
+        public AlfaGanttItem(AlfaGuiScheme aGuiScheme,AlfaRefImage aRefImage,System.DateTime aBegin,System.DateTime anEnd)
             : this(aGuiScheme,aRefImage) {
             begin = aBegin;
             end = anEnd;
@@ -50,7 +50,7 @@ namespace PrideRen {
             CheckBeginEnd();
         }
 
-        public TorlafenGanttItem(TorlafenGuiScheme aGuiScheme,System.DateTime aBegin,System.DateTime anEnd)
+        public AlfaGanttItem(AlfaGuiScheme aGuiScheme,System.DateTime aBegin,System.DateTime anEnd)
             : this(aGuiScheme,null,aBegin,anEnd) {
         }
 
@@ -68,20 +68,20 @@ namespace PrideRen {
         /// replaces that. An explicit aSemRef is used before the image reference. Any exception
         /// leaves the colour it had reached.
         /// </summary>
-        public void SetDefaultTimeLineColor(ITorlafenContext aCntx,TorlafenReference aSemRef = null)
+        public void SetDefaultTimeLineColor(IAlfaContext aCntx,AlfaReference aSemRef = null)
         {
-            if (ItemType == TorlafenGanttItemType.StartEndLine){
+            if (ItemType == AlfaGanttItemType.StartEndLine){
                 this.Color = Color.Red;
                 try
                 {
-                    TorlafenReference clsRef = aSemRef;
-                    if (TorlafenReference.IsNullOrEmpty(clsRef))
+                    AlfaReference clsRef = aSemRef;
+                    if (AlfaReference.IsNullOrEmpty(clsRef))
                     {
                         if (this.RefImage != null) clsRef = this.refImage.Reference;
                     }
-                    if (!TorlafenReference.IsNullOrEmpty(clsRef))
+                    if (!AlfaReference.IsNullOrEmpty(clsRef))
                     {
-                        TorlafenClassSettings classSettings = aCntx.GetClassSettings(clsRef);
+                        AlfaClassSettings classSettings = aCntx.GetClassSettings(clsRef);
                         if (classSettings != null)
                         {
                             if (classSettings.BackColor != Color.Empty)
@@ -94,7 +94,7 @@ namespace PrideRen {
                 }
             }
         }
-        public TorlafenGanttDiagramRow Row { // read-write property
+        public AlfaGanttDiagramRow Row { // read-write property
             get {
                 return row;
             }
@@ -145,7 +145,7 @@ namespace PrideRen {
             }
         }
 
-        public TorlafenMilestoneGroup Group {
+        public AlfaMilestoneGroup Group {
             get {
                 return group;
             }
@@ -154,7 +154,7 @@ namespace PrideRen {
             }
         }
 
-        public TorlafenMilestoneVAlignment VAlignment {
+        public AlfaMilestoneVAlignment VAlignment {
             get {
                 return vAlignment;
             }
@@ -163,7 +163,7 @@ namespace PrideRen {
             }
         }
 
-        public TorlafenMilestoneShape Shape {
+        public AlfaMilestoneShape Shape {
             get {
                 return shape;
             }
@@ -190,7 +190,7 @@ namespace PrideRen {
             }
         }
 
-        public TorlafenGanttItemType ItemType { // read-write property
+        public AlfaGanttItemType ItemType { // read-write property
             get {
                 return itemType;
             }
@@ -368,7 +368,7 @@ namespace PrideRen {
         /// Writes one GanttItem element. Dates are written without time-zone conversion and colours
         /// in HTML form. It reads refImage.Reference directly.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter wr) {
+        public void WriteXml(AlfaXmlWriter wr) {
             wr.WriteStartElement("GanttItem");
             wr.WriteAttributeString("ID",XmlConvert.ToString(id));
             wr.WriteAttributeString("Reference",refImage.Reference.ToString());
@@ -377,7 +377,7 @@ namespace PrideRen {
             wr.WriteAttributeString("EndDate",XmlConvert.ToString(end,XmlDateTimeSerializationMode.Unspecified));
             wr.WriteAttributeString("BackColor",System.Drawing.ColorTranslator.ToHtml(backColor));
             wr.WriteAttributeString("TextColor",System.Drawing.ColorTranslator.ToHtml(textColor));
-            wr.WriteAttributeString("Shape",System.Enum.GetName(typeof(TorlafenGanttItemType),itemType));
+            wr.WriteAttributeString("Shape",System.Enum.GetName(typeof(AlfaGanttItemType),itemType));
             wr.WriteEndElement();
         }
     }

@@ -5,11 +5,11 @@ namespace PrideRen {
     /// <summary>
     /// Typed list of items. The second constructor copies the given sequence.
     /// </summary>
-    public class TorlafenGanttItemArray :System.Collections.Generic.List<TorlafenGanttItem> {
-        public TorlafenGanttItemArray() : base() {
+    public class AlfaGanttItemArray :System.Collections.Generic.List<AlfaGanttItem> {
+        public AlfaGanttItemArray() : base() {
         }
 
-        public TorlafenGanttItemArray(System.Collections.Generic.IEnumerable<TorlafenGanttItem> items) : base(items) {
+        public AlfaGanttItemArray(System.Collections.Generic.IEnumerable<AlfaGanttItem> items) : base(items) {
         }
 
     }

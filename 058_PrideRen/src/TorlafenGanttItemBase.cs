@@ -1,5 +1,5 @@
 namespace PrideRen {
-    using TorlafenCore;
+    using AlfaCore;
     using QuanoLix;
     using System.Drawing;
 
@@ -7,21 +7,21 @@ namespace PrideRen {
     /// Shared state for chart items: the scheme, reference image, logical Rectangle and the screen
     /// VisualRect used for hit-testing.
     /// </summary>
-    public class TorlafenGanttItemBase {
+    public class AlfaGanttItemBase {
         protected int id;
         protected object tag;
-        protected TorlafenGuiScheme guiScheme;
-        protected TorlafenRefImage refImage = new TorlafenRefImage();
+        protected AlfaGuiScheme guiScheme;
+        protected AlfaRefImage refImage = new AlfaRefImage();
         /// <summary>
         /// -1 means no stereotype has been set.
         /// </summary>
         protected int stereotype = -1;
-        protected TorlafenStrArray categories = new TorlafenStrArray();
+        protected AlfaStrArray categories = new AlfaStrArray();
         protected Rectangle rect = new Rectangle(0,0,0,0);
         protected string hint = "";
         protected Rectangle visualRect = new Rectangle(0,0,0,0);
 
-        public TorlafenGanttItemBase(TorlafenGuiScheme aGuiScheme) {
+        public AlfaGanttItemBase(AlfaGuiScheme aGuiScheme) {
             guiScheme = aGuiScheme;
         }
 
@@ -29,14 +29,14 @@ namespace PrideRen {
         /// A null image keeps the default empty TorlafenRefImage, so refImage is not null after
         /// construction. The setter can still assign null.
         /// </summary>
-        public TorlafenGanttItemBase(TorlafenGuiScheme aGuiScheme,TorlafenRefImage aRefImage)
+        public AlfaGanttItemBase(AlfaGuiScheme aGuiScheme,AlfaRefImage aRefImage)
             : this(aGuiScheme) {
             if (aRefImage != null) {
                 refImage = aRefImage;
             }
         }
 
-        public TorlafenRefImage RefImage { // read-write property
+        public AlfaRefImage RefImage { // read-write property
             get {
                 return refImage;
             }
@@ -83,7 +83,7 @@ namespace PrideRen {
         /// <summary>
         /// There is no setter; callers change the list in place.
         /// </summary>
-        public TorlafenStrArray Categories {
+        public AlfaStrArray Categories {
             get { return categories; }
         }
 

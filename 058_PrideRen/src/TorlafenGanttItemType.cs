@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Specifies gantt chart data item draw type
 	/// </summary>
-	public enum TorlafenGanttItemType
+	public enum AlfaGanttItemType
 	{
 		/// <summary>
 		/// Values begin at 1.

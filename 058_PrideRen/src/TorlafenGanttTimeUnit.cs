@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Unknown equals 0, so an unset value counts as unknown.
 	/// </summary>
-	public enum TorlafenGanttTimeUnit
+	public enum AlfaGanttTimeUnit
 	{
 		Unknown = 0,
 		Day = 1,

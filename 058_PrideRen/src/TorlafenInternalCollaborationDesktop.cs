@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using System;
 using System.Collections.Generic;
@@ -16,9 +16,9 @@ namespace PrideRen
   /// and documents linked to those posts. Bookmarks, documents and users picked through the toolbar
   /// are held in tmpBookmarks, tmpDocs and tmpUsers until the next post is published.
   /// </summary>
-  public class TorlafenInternalCollaborationDesktop : TorlafenCollaborationDesktop
+  public class AlfaInternalCollaborationDesktop : AlfaCollaborationDesktop
   {
-    public TorlafenInternalCollaborationDesktop(TorlafenModelSource aMS)
+    public AlfaInternalCollaborationDesktop(AlfaModelSource aMS)
     {
       ms = aMS;
       CompleteCreation();
@@ -28,7 +28,7 @@ namespace PrideRen
     /// Editor-mode constructor. The presentation id is the control id with "0" appended, and the
     /// toolbar id later adds "B" to it.
     /// </summary>
-    public TorlafenInternalCollaborationDesktop(TorlafenView aView, TorlafenControl aControl)
+    public AlfaInternalCollaborationDesktop(AlfaView aView, AlfaControl aControl)
     {
       view = aView;
       viewMode = AppViewMode.Editor;
@@ -69,7 +69,7 @@ namespace PrideRen
       bShowMode = false;
       MultiSelect = false;
 
-      objDef = new TorlafenPresentationDef();
+      objDef = new AlfaPresentationDef();
       objDef.Name = "CollaborationDesktop";
       objDef.HasToolBar = false;
       objDef.HasExportButton = false;
@@ -78,7 +78,7 @@ namespace PrideRen
       bHasToolBar = true;
       bHasPreview = false;
 
-      TorlafenPresentationItemDef itemDef = new TorlafenPresentationItemDef("Collaboration");
+      AlfaPresentationItemDef itemDef = new AlfaPresentationItemDef("Collaboration");
       objDef.Items.Add(itemDef);
       itemDef.CanDelete = true;
       itemDef.CanEdit = true;
@@ -86,21 +86,21 @@ namespace PrideRen
       itemDef.CanNavigate = false;
       itemDef.CanShow = false;
 
-      itemDef = new TorlafenPresentationItemDef("Person");
+      itemDef = new AlfaPresentationItemDef("Person");
       objDef.Items.Add(itemDef);
       itemDef.CanDelete = false;
       itemDef.CanEdit = false;
       itemDef.CanShow = false;
       itemDef.CanNavigate = true;
 
-      itemDef = new TorlafenPresentationItemDef("TORLAFEN_IDOCUMENT");
+      itemDef = new AlfaPresentationItemDef("ALFA_IDOCUMENT");
       objDef.Items.Add(itemDef);
       itemDef.CanDelete = false;
       itemDef.CanEdit = false;
       itemDef.CanShow = false;
       itemDef.CanNavigate = true;
 
-      itemDef = new TorlafenPresentationItemDef(AppBookMark.BookmarkClass);
+      itemDef = new AlfaPresentationItemDef(AppBookMark.BookmarkClass);
       objDef.Items.Add(itemDef);
       itemDef.CanDelete = false;
       itemDef.CanEdit = false;
@@ -148,7 +148,7 @@ namespace PrideRen
 
       CollaborationInfo curInfo = this.curInfo;
 
-      TorlafenButton ab = new TorlafenButton();
+      AlfaButton ab = new AlfaButton();
       ab.Name = "StopCollaboration";
       ab.Caption = Tr.Translate("Stop Collaboration Topic...");
       ab.Operation = ButtonOperation.DesktopCollaboration;
@@ -161,7 +161,7 @@ namespace PrideRen
       // Starting a new topic only makes sense when the panel is attached to an object.
       if (collaborationType == CollaborationType.ObjectBased)
       {
-        ab = new TorlafenButton();
+        ab = new AlfaButton();
         ab.Name = "NewObjectCollaboration";
         ab.Caption = Tr.Translate("New Collaboration Topic...");
         ab.Operation = ButtonOperation.New;
@@ -178,7 +178,7 @@ namespace PrideRen
       // button.
       if (curInfo != null && curInfo.Owner.Equals(ms.User.Reference))
       {
-        ab = new TorlafenButton();
+        ab = new AlfaButton();
         ab.Name = "Edit";
         ab.Caption = Tr.Translate("Edit");
         ab.Hint = Tr.Translate("Edit details of the selected topic...");
@@ -191,7 +191,7 @@ namespace PrideRen
         objDef.Buttons.Add(ab);
       }
 
-      ab = new TorlafenButton();
+      ab = new AlfaButton();
       ab.Name = "AddUser";
       ab.Caption = Tr.Translate("Add User");
       ab.Hint = Tr.Translate("Add user to the topic...");
@@ -203,7 +203,7 @@ namespace PrideRen
       ab.ObjectSelector = "StandardSelector:PERS_SelectorDef";
       objDef.Buttons.Add(ab);
 
-      ab = new TorlafenButton();
+      ab = new AlfaButton();
       ab.Name = "AddBookmark";
       ab.Caption = Tr.Translate("Add Bookmark");
       ab.Hint = Tr.Translate("Add architecture elements...");
@@ -217,7 +217,7 @@ namespace PrideRen
       ab.ObjectSelector = "CLBR_BMK_Selector:CLBR_BMK_SelectorDef";
       objDef.Buttons.Add(ab);
 
-      ab = new TorlafenButton();
+      ab = new AlfaButton();
       ab.Name = "AddDocument";
       ab.Caption = Tr.Translate("Add Document");
       ab.Hint = Tr.Translate("Add document...");
@@ -225,7 +225,7 @@ namespace PrideRen
       ab.Operation = ButtonOperation.Custom;
       ab.ApplyToClass = "Collaboration";
       ab.Transaction = false;
-      ab.ClassName = "TORLAFEN_IDOCUMENT";
+      ab.ClassName = "ALFA_IDOCUMENT";
       ab.ApplyToCategory = "OWNER";
       ab.ApplyTo = "BaseInstance";
       objDef.Buttons.Add(ab);
@@ -249,11 +249,11 @@ namespace PrideRen
     /// <summary>
     /// The context menu offers only Navigate. It stays empty if that button was not created.
     /// </summary>
-    public override TorlafenButtonArray GetContextMenu()
+    public override AlfaButtonArray GetContextMenu()
     {
-      TorlafenButtonArray retVal = new TorlafenButtonArray();
+      AlfaButtonArray retVal = new AlfaButtonArray();
 
-      TorlafenButton btn;
+      AlfaButton btn;
 
       btn = rootButton.FindButtonByName("Navigate");
 
@@ -300,7 +300,7 @@ namespace PrideRen
       return true;
     }
 
-    public override bool IsButtonEnabled(TorlafenButton aBtn)
+    public override bool IsButtonEnabled(AlfaButton aBtn)
     {
       // Navigate is always enabled, bypassing the base rule, so posts and linked items can be
       // opened even on a closed topic.
@@ -322,9 +322,9 @@ namespace PrideRen
       // literal.
       string objectRefStr = objectRef.ToString().Replace("'", "''");
       string sql = $@"SELECT REFSTR REFSTR, NAME NAME FROM COLLABORATION WHERE ARTIFACT = '{objectRefStr}'";
-      TorlafenDataSet dataSet = ms.GetDataSetSql(sql);
+      AlfaDataSet dataSet = ms.GetDataSetSql(sql);
 
-      if (!TorlafenDataSet.IsNullOrEmpty(dataSet))
+      if (!AlfaDataSet.IsNullOrEmpty(dataSet))
       {
         dataSet.SetRowReferenceFromColumn("REFSTR");
 
@@ -357,8 +357,8 @@ WHERE POST.COLLABORATION = '{0}'
 ORDER BY CREATIONDATE";
 
         sql = String.Format(sql, curInfo.Reference.ToString().Replace("'", "''"));
-        TorlafenDataSet workDataSet = ms.GetDataSetSql(sql);
-        TorlafenRefArray refs = new TorlafenRefArray();
+        AlfaDataSet workDataSet = ms.GetDataSetSql(sql);
+        AlfaRefArray refs = new AlfaRefArray();
 
         // The owner is registered even without any posts, so the owner's name and picture are
         // fetched together with the post authors.
@@ -385,7 +385,7 @@ ORDER BY CREATIONDATE";
 
         for (int i = 0; i < workDataSet.Count; i++)
         {
-          TorlafenReference userRef = workDataSet.GetReference(i, "USER");
+          AlfaReference userRef = workDataSet.GetReference(i, "USER");
           CollaborationUserInfo userInfo = usersHash[userRef] as CollaborationUserInfo;
 
           if (userInfo == null)
@@ -424,12 +424,12 @@ ORDER BY CREATIONDATE";
         // A single IN query fetches the pictures for all users that were not cached before.
         if (refs.Count > 0)
         {
-          string sqlA = $@"SELECT REFSTR REFSTR, PICTURE PICTURE, FIRSTNAME FIRSTNAME, NAME LASTNAME FROM PERSON WHERE {TorlafenSql.GetSQLStatement_IN("REFSTR", refs)}";
-          TorlafenDataSet dsA = ms.GetDataSetSql(sqlA);
+          string sqlA = $@"SELECT REFSTR REFSTR, PICTURE PICTURE, FIRSTNAME FIRSTNAME, NAME LASTNAME FROM PERSON WHERE {AlfaSql.GetSQLStatement_IN("REFSTR", refs)}";
+          AlfaDataSet dsA = ms.GetDataSetSql(sqlA);
 
           for (int i = 0; i < dsA.Count; i++)
           {
-            TorlafenReference userRef = dsA.GetReference(i, "REFSTR");
+            AlfaReference userRef = dsA.GetReference(i, "REFSTR");
             CollaborationUserInfo userInfo = usersHash[userRef] as CollaborationUserInfo;
 
             if (userInfo != null)
@@ -451,20 +451,20 @@ ORDER BY CREATIONDATE";
 
               userInfo.Name = userName;
 
-              TorlafenBufferValue bufferValue = dsA.GetValue(i, "PICTURE") as TorlafenBufferValue;
+              AlfaBufferValue bufferValue = dsA.GetValue(i, "PICTURE") as AlfaBufferValue;
 
-              if (!TorlafenValue.IsNullOrEmpty(bufferValue))
+              if (!AlfaValue.IsNullOrEmpty(bufferValue))
                 SaveUserImage(userInfo, bufferValue.Datum);
             }
           }
         }
 
         // The IMAGE column holds the name of the temporary file, not the picture bytes.
-        workDataSet.AddColumn("IMAGE", TorlafenValueType.Image, false);
+        workDataSet.AddColumn("IMAGE", AlfaValueType.Image, false);
 
         for (int i = 0; i < workDataSet.Count; i++)
         {
-          TorlafenReference userRef = workDataSet.GetReference(i, "USER");
+          AlfaReference userRef = workDataSet.GetReference(i, "USER");
           CollaborationUserInfo userInfo = usersHash[userRef] as CollaborationUserInfo;
 
           if ((userInfo != null) && (!String.IsNullOrEmpty(userInfo.Picture)))
@@ -482,19 +482,19 @@ ORDER BY CREATIONDATE";
         sql = @"SELECT POST.REFSTR POST, BMK.REFSTR REFSTR, BMK.NAME NAME 
 FROM COLLABORATIONPOST POST         
 INNER JOIN RELATIONS R ON R.FROMREF = POST.REFSTR AND PROPERTY = N'Bookmarks'
-INNER JOIN TORLAFEN_SHORTCUT BMK ON BMK.REFSTR = R.TOREF
+INNER JOIN ALFA_SHORTCUT BMK ON BMK.REFSTR = R.TOREF
 WHERE POST.COLLABORATION = '{0}'
 ORDER BY NAME";
 
         sql = String.Format(sql, curInfo.Reference.ToString().Replace("'", "''"));
-        TorlafenDataSet ds = ms.GetDataSetSql(sql);
+        AlfaDataSet ds = ms.GetDataSetSql(sql);
 
-        if (!TorlafenDataSet.IsNullOrEmpty(ds))
+        if (!AlfaDataSet.IsNullOrEmpty(ds))
         {
           for (int i = 0; i < ds.Count; i++)
           {
-            TorlafenReference postRef = ds.GetReference(i, "POST");
-            TorlafenReference bmkRef = ds.GetReference(i, "REFSTR");
+            AlfaReference postRef = ds.GetReference(i, "POST");
+            AlfaReference bmkRef = ds.GetReference(i, "REFSTR");
             string bmkName = ds.GetString(i, "NAME");
             CollaborationBookmarkInfo bmkInfo = new CollaborationBookmarkInfo(bmkRef, bmkName);
 
@@ -521,19 +521,19 @@ ORDER BY NAME";
         sql = @"SELECT POST.REFSTR POST, DOC.REFSTR REFSTR, DOC.NAME NAME 
 FROM COLLABORATIONPOST POST         
 INNER JOIN RELATIONS R ON R.FROMREF = POST.REFSTR AND PROPERTY = N'Documents'
-INNER JOIN TORLAFEN_IDOCUMENT DOC ON DOC.REFSTR = R.TOREF
+INNER JOIN ALFA_IDOCUMENT DOC ON DOC.REFSTR = R.TOREF
 WHERE POST.COLLABORATION = '{0}'
 ORDER BY NAME";
 
         sql = String.Format(sql, curInfo.Reference.ToString().Replace("'", "''"));
         ds = ms.GetDataSetSql(sql);
 
-        if (!TorlafenDataSet.IsNullOrEmpty(ds))
+        if (!AlfaDataSet.IsNullOrEmpty(ds))
         {
           for (int i = 0; i < ds.Count; i++)
           {
-            TorlafenReference postRef = ds.GetReference(i, "POST");
-            TorlafenReference docRef = ds.GetReference(i, "REFSTR");
+            AlfaReference postRef = ds.GetReference(i, "POST");
+            AlfaReference docRef = ds.GetReference(i, "REFSTR");
             string docName = ds.GetString(i, "NAME");
             CollaborationDocInfo docInfo = new CollaborationDocInfo(docRef, docName);
 
@@ -563,16 +563,16 @@ ORDER BY NAME";
     /// </summary>
     protected void SaveUserImage(CollaborationUserInfo aUserInfo, byte[] bytes)
     {
-      TorlafenBuffer buf = new TorlafenBuffer(bytes);
-      TorlafenPicValue pv = new TorlafenPicValue();
+      AlfaBuffer buf = new AlfaBuffer(bytes);
+      AlfaPicValue pv = new AlfaPicValue();
 
       pv.GetFromBuffer(buf);
 
-      TorlafenImage img = pv.Datum;
+      AlfaImage img = pv.Datum;
 
-      string fileName = TorlafenGuid.New() + img.GetFileExtension();
+      string fileName = AlfaGuid.New() + img.GetFileExtension();
 
-      string fullFileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, fileName);
+      string fullFileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, fileName);
 
       FileInfo file = new FileInfo(fullFileName);
       FileStream fs = null;
@@ -612,9 +612,9 @@ LEFT JOIN PERSON PRS ON R1.TOREF = PRS.REFSTR
 WHERE CLBR.REFSTR = '{0}'";
 
       sql = string.Format(sql, baseReference.ToString().Replace("'", "''"));
-      TorlafenDataSet ds = ms.GetDataSetSql(sql);
+      AlfaDataSet ds = ms.GetDataSetSql(sql);
 
-      if (TorlafenDataSet.IsNullOrEmpty(ds))
+      if (AlfaDataSet.IsNullOrEmpty(ds))
         return;
 
       string name = ds.GetString(0, "NAME");
@@ -649,7 +649,7 @@ WHERE CLBR.REFSTR = '{0}'";
 
       for (int i = 0; i < ds.Count; i++)
       {
-        TorlafenReference prsRef = ds.GetReference(i, "PRSREF");
+        AlfaReference prsRef = ds.GetReference(i, "PRSREF");
 
         // Adjoin keeps each participant only once.
         if (!prsRef.IsEmpty)
@@ -657,7 +657,7 @@ WHERE CLBR.REFSTR = '{0}'";
       }
     }
 
-    public void SelectItem(TorlafenReference aRef, bool bFlag, bool bClearSelect)
+    public void SelectItem(AlfaReference aRef, bool bFlag, bool bClearSelect)
     {
       if (bClearSelect && dataSet != null)
         dataSet.ClearSelect();
@@ -690,7 +690,7 @@ WHERE CLBR.REFSTR = '{0}'";
 
     public override void ExecuteEvent(PresentationEvent e)
     {
-      TorlafenActionInfo ai = e.ActionInfo;
+      AlfaActionInfo ai = e.ActionInfo;
       CollaborationInfo curInfo = this.curInfo;
 
       switch (ai.Name)
@@ -699,7 +699,7 @@ WHERE CLBR.REFSTR = '{0}'";
         // stored with their names for display until the next post.
         case "AddBookmark":
           {
-            TorlafenRefArray arr = ai.Tag as TorlafenRefArray;
+            AlfaRefArray arr = ai.Tag as AlfaRefArray;
 
             for (int i = arr.Count - 1; i >= 0; i--)
             {
@@ -710,18 +710,18 @@ WHERE CLBR.REFSTR = '{0}'";
             if (arr.Count == 0)
               return;
 
-            string sql = $@"SELECT REFSTR REFSTR,NAME NAME FROM TORLAFEN_SHORTCUT WHERE {TorlafenSql.GetSQLStatement_IN("REFSTR", arr)}";
-            TorlafenDataSet dataSet = ms.GetDataSetSql(sql);
+            string sql = $@"SELECT REFSTR REFSTR,NAME NAME FROM ALFA_SHORTCUT WHERE {AlfaSql.GetSQLStatement_IN("REFSTR", arr)}";
+            AlfaDataSet dataSet = ms.GetDataSetSql(sql);
 
             for (int i = 0; i < dataSet.Count; i++)
-              tmpBookmarks.Adjoin(new TorlafenRefImage(dataSet.GetReference(i, "REFSTR"), dataSet.GetString(i, "NAME")));
+              tmpBookmarks.Adjoin(new AlfaRefImage(dataSet.GetReference(i, "REFSTR"), dataSet.GetString(i, "NAME")));
 
             return;
           }
 
         case "AddDocument":
           {
-            TorlafenRefArray arr = ai.Tag as TorlafenRefArray;
+            AlfaRefArray arr = ai.Tag as AlfaRefArray;
 
             for (int i = arr.Count - 1; i >= 0; i--)
             {
@@ -732,11 +732,11 @@ WHERE CLBR.REFSTR = '{0}'";
             if (arr.Count == 0)
               return;
 
-            string sql = $@"SELECT REFSTR REFSTR,NAME NAME FROM TORLAFEN_IDOCUMENT WHERE {TorlafenSql.GetSQLStatement_IN("REFSTR", arr)}";
-            TorlafenDataSet dataSet = ms.GetDataSetSql(sql);
+            string sql = $@"SELECT REFSTR REFSTR,NAME NAME FROM ALFA_IDOCUMENT WHERE {AlfaSql.GetSQLStatement_IN("REFSTR", arr)}";
+            AlfaDataSet dataSet = ms.GetDataSetSql(sql);
 
             for (int i = 0; i < dataSet.Count; i++)
-              tmpDocs.Adjoin(new TorlafenRefImage(dataSet.GetReference(i, "REFSTR"), dataSet.GetString(i, "NAME")));
+              tmpDocs.Adjoin(new AlfaRefImage(dataSet.GetReference(i, "REFSTR"), dataSet.GetString(i, "NAME")));
 
             return;
           }
@@ -745,7 +745,7 @@ WHERE CLBR.REFSTR = '{0}'";
         // are skipped.
         case "AddUser":
           {
-            TorlafenRefArray arr = ai.Tag as TorlafenRefArray;
+            AlfaRefArray arr = ai.Tag as AlfaRefArray;
 
             for (int i = arr.Count - 1; i >= 0; i--)
             {
@@ -756,13 +756,13 @@ WHERE CLBR.REFSTR = '{0}'";
             if (arr.Count == 0)
               return;
 
-            string sql = $@"SELECT REFSTR REFSTR,FIRSTNAME FNAME, NAME NAME FROM PERSON WHERE {TorlafenSql.GetSQLStatement_IN("REFSTR", arr)}";
-            TorlafenDataSet dataSet = ms.GetDataSetSql(sql);
+            string sql = $@"SELECT REFSTR REFSTR,FIRSTNAME FNAME, NAME NAME FROM PERSON WHERE {AlfaSql.GetSQLStatement_IN("REFSTR", arr)}";
+            AlfaDataSet dataSet = ms.GetDataSetSql(sql);
             // The first and last name are merged into NAME, separated by a space.
             dataSet.JoinColumns("FNAME,NAME", "NAME", " ");
 
             for (int i = 0; i < dataSet.Count; i++)
-              tmpUsers.Adjoin(new TorlafenRefImage(dataSet.GetReference(i, "REFSTR"), dataSet.GetString(i, "NAME")));
+              tmpUsers.Adjoin(new AlfaRefImage(dataSet.GetReference(i, "REFSTR"), dataSet.GetString(i, "NAME")));
 
             return;
           }
@@ -807,7 +807,7 @@ WHERE CLBR.REFSTR = '{0}'";
     /// <summary>
     /// Data is reloaded only when the topic actually changes.
     /// </summary>
-    public override void SetCollaboration(TorlafenReference aRef)
+    public override void SetCollaboration(AlfaReference aRef)
     {
       if (!baseReference.Equals(aRef))
       {
@@ -823,7 +823,7 @@ WHERE CLBR.REFSTR = '{0}'";
     /// </summary>
     protected void CompleteObjectCollaborationCreation(PresentationEvent ev)
     {
-      TorlafenInstance inst = ev.ActionInfo.Instance;
+      AlfaInstance inst = ev.ActionInfo.Instance;
 
       if (inst == null)
         return;
@@ -861,7 +861,7 @@ WHERE CLBR.REFSTR = '{0}'";
         return true;
 
       CollaborationInfo curInfo = this.curInfo;
-      TorlafenClass cpc = ms.FindClassByName("CollaborationPost");
+      AlfaClass cpc = ms.FindClassByName("CollaborationPost");
 
       if (cpc == null)
         return false;
@@ -874,7 +874,7 @@ WHERE CLBR.REFSTR = '{0}'";
 
       try
       {
-        TorlafenInstance inst = ms.CreateInstance(cpc);
+        AlfaInstance inst = ms.CreateInstance(cpc);
 
         inst.PutValue("Collaboration", curInfo.Reference);
         inst.PutValue("PostUser", ms.User.Reference);
@@ -886,7 +886,7 @@ WHERE CLBR.REFSTR = '{0}'";
         // remaining selections for the next try.
         for (int i = 0; i < tmpBookmarks.Count; i++)
         {
-          TorlafenRefImage item = tmpBookmarks[i];
+          AlfaRefImage item = tmpBookmarks[i];
           ms.AddRelation(inst.Reference, "Bookmarks", item.Reference);
         }
 
@@ -894,7 +894,7 @@ WHERE CLBR.REFSTR = '{0}'";
 
         for (int i = 0; i < tmpDocs.Count; i++)
         {
-          TorlafenRefImage item = tmpDocs[i];
+          AlfaRefImage item = tmpDocs[i];
           ms.AddRelation(inst.Reference, "Documents", item.Reference);
         }
 
@@ -902,7 +902,7 @@ WHERE CLBR.REFSTR = '{0}'";
 
         for (int i = 0; i < tmpUsers.Count; i++)
         {
-          TorlafenRefImage item = tmpUsers[i];
+          AlfaRefImage item = tmpUsers[i];
           // Queued users are attached to the topic, not to the post.
           ms.AddRelation(curInfo.Reference, "Users", item.Reference);
         }

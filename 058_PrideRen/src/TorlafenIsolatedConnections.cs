@@ -3,7 +3,7 @@ using System.Collections;
 
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 
 
 namespace PrideRen
@@ -11,12 +11,12 @@ namespace PrideRen
 	/// <summary>
 	/// class TorlafenIsolatedConnections
 	/// </summary>
-	public class TorlafenIsolatedConnections
+	public class AlfaIsolatedConnections
 	{
         #region Fields
         
-        private TorlafenConnectionDescriptionArray conDefs = new TorlafenConnectionDescriptionArray();
-        private TorlafenConnectionDescription con = null;
+        private AlfaConnectionDescriptionArray conDefs = new AlfaConnectionDescriptionArray();
+        private AlfaConnectionDescription con = null;
         private Hashtable outputs = new Hashtable();
         private Hashtable inputs = new Hashtable();
         
@@ -25,7 +25,7 @@ namespace PrideRen
         #endregion Fields
 
         #region Constructors
-        public TorlafenIsolatedConnections()
+        public AlfaIsolatedConnections()
         {
         }
         
@@ -85,11 +85,11 @@ namespace PrideRen
         
         #region Methods
         
-        public bool HasDescription(TorlafenConnectionDescription aConDef)
+        public bool HasDescription(AlfaConnectionDescription aConDef)
         {
             for(int i = 0; i < conDefs.Count; i++)
             {
-                if((TorlafenConnectionDescription)conDefs[i] == aConDef)
+                if((AlfaConnectionDescription)conDefs[i] == aConDef)
                 {
                     return true;
                 }
@@ -103,7 +103,7 @@ namespace PrideRen
         /// FromProperty, ToProperty and both loading methods. Any later descriptions only add node
         /// classes for GetNodeClasses.
         /// </summary>
-        public void Add(TorlafenConnectionDescription aConDef)
+        public void Add(AlfaConnectionDescription aConDef)
         {
             if(conDefs.Count == 0)
             {
@@ -113,7 +113,7 @@ namespace PrideRen
             conDefs.Add(aConDef);
         }
         
-        public TorlafenRefArray GetOutputs(TorlafenReference aRef)
+        public AlfaRefArray GetOutputs(AlfaReference aRef)
         {
             RefHashArray hashRefs = (RefHashArray)outputs[aRef];
 
@@ -125,7 +125,7 @@ namespace PrideRen
             return null;
         }
         
-        public TorlafenRefArray GetInputs(TorlafenReference aRef)
+        public AlfaRefArray GetInputs(AlfaReference aRef)
         {
             RefHashArray hashRefs = (RefHashArray)inputs[aRef];
 
@@ -142,7 +142,7 @@ namespace PrideRen
         /// map is keyed by an endpoint reference and holds the link objects, not the objects at the
         /// far end. Calling this again adds to the existing results.
         /// </summary>
-        public void LoadConnections(TorlafenModelSource ms, TorlafenRefArray refs)
+        public void LoadConnections(AlfaModelSource ms, AlfaRefArray refs)
         {
             if(con == null)
             {
@@ -154,15 +154,15 @@ namespace PrideRen
                 return;
             }
             
-            TorlafenClass cls = ms.FindClassByName(con.LinkClass);
+            AlfaClass cls = ms.FindClassByName(con.LinkClass);
             
             if(cls == null)
             {
                 return;
             }
             
-            TorlafenProperty fromProperty = cls.GetProperty(con.FromProperty);
-            TorlafenProperty toProperty = cls.GetProperty(con.ToProperty);
+            AlfaProperty fromProperty = cls.GetProperty(con.FromProperty);
+            AlfaProperty toProperty = cls.GetProperty(con.ToProperty);
             
             if(fromProperty == null || toProperty == null)
             {
@@ -174,9 +174,9 @@ namespace PrideRen
             
             string selectProps = con.FromProperty + "," + con.ToProperty;
             
-            TorlafenSql sql = null;
+            AlfaSql sql = null;
             
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
             
             // Keeps each IN list at 500 references or fewer; for example, 1200 refs produce
             // queries of 500, 500 and 200.
@@ -185,12 +185,12 @@ namespace PrideRen
             // need to read in chunks to prevent parse errors caused by too large queries
             for(int iChunk = 0; iChunk < refs.Count; iChunk += chunkSize)
             {
-                TorlafenRefArray chunkRefs = new TorlafenRefArray();
+                AlfaRefArray chunkRefs = new AlfaRefArray();
                 for(int j = iChunk; j < refs.Count && j < iChunk + chunkSize; j++)
                 {
                     chunkRefs.Add(refs[j]);
                 }
-                sql = new TorlafenSql(con.LinkClass, selectProps, "");
+                sql = new AlfaSql(con.LinkClass, selectProps, "");
                 
                 sql.Where = con.FromProperty + " IN " + chunkRefs.ToString_AQL();
                 
@@ -204,10 +204,10 @@ namespace PrideRen
                 
                 for(int i = 0; i < ds.Count; i++)
                 {
-                    TorlafenReference aRef = ds[i].Reference;
+                    AlfaReference aRef = ds[i].Reference;
                     // Column 0 is FromProperty and column 1 is ToProperty, following the order of
                     // selectProps.
-                    TorlafenReference conToValue = ds[i].GetReference(0);
+                    AlfaReference conToValue = ds[i].GetReference(0);
 
                     if(!conToValue.IsEmpty)
                     {
@@ -247,13 +247,13 @@ namespace PrideRen
             // already recorded by the first pass from being duplicated.
             for(int iChunk = 0; iChunk < refs.Count; iChunk += chunkSize)
             {
-                TorlafenRefArray chunkRefs = new TorlafenRefArray();
+                AlfaRefArray chunkRefs = new AlfaRefArray();
                 for(int j = iChunk; j < refs.Count && j < iChunk + chunkSize; j++)
                 {
                     chunkRefs.Add(refs[j]);
                 }
                 
-                sql = new TorlafenSql(con.LinkClass, selectProps, "");
+                sql = new AlfaSql(con.LinkClass, selectProps, "");
                 
                 sql.Where = con.ToProperty + " IN " + chunkRefs.ToString_AQL();
                 
@@ -265,8 +265,8 @@ namespace PrideRen
                 
                 for(int i = 0; i < ds.Count; i++)
                 {
-                    TorlafenReference aRef = ds[i].Reference;
-                    TorlafenReference conFromValue = ds[i].GetReference(1);
+                    AlfaReference aRef = ds[i].Reference;
+                    AlfaReference conFromValue = ds[i].GetReference(1);
                     if(!conFromValue.IsEmpty)
                     {
                         if(hashRefs.Contains(conFromValue))
@@ -303,7 +303,7 @@ namespace PrideRen
         /// of all descriptions when any exist. If bReverse is false, it goes from FromProperty to
         /// ToProperty targets; if true, from targets back to sources. The result is never null.
         /// </summary>
-        public TorlafenRefArray GetConnectedObjects(TorlafenModelSource ms, TorlafenRefArray refs, bool bReverse)
+        public AlfaRefArray GetConnectedObjects(AlfaModelSource ms, AlfaRefArray refs, bool bReverse)
         {
             RefHashArray hashRefs = new RefHashArray();
             
@@ -312,7 +312,7 @@ namespace PrideRen
                 return hashRefs.RefArray;
             }
 
-            TorlafenClass cls = ms.FindClassByName(con.LinkClass);
+            AlfaClass cls = ms.FindClassByName(con.LinkClass);
             
             if(cls == null)
             {
@@ -328,7 +328,7 @@ namespace PrideRen
                 fromProperty = con.FromProperty;
             }
             
-            TorlafenStrArray nodeClasses = new TorlafenStrArray();
+            AlfaStrArray nodeClasses = new AlfaStrArray();
             GetNodeClasses(nodeClasses, bReverse);
 
             int chunkSize = 500;
@@ -336,12 +336,12 @@ namespace PrideRen
             // need to read in chunks to prevent parse errors caused by too large queries
             for(int iChunk = 0; iChunk < refs.Count; iChunk += chunkSize)
             {
-                TorlafenRefArray chunkRefs = new TorlafenRefArray();
+                AlfaRefArray chunkRefs = new AlfaRefArray();
                 for(int j = iChunk; j < refs.Count && j < iChunk + chunkSize; j++)
                 {
                     chunkRefs.Add(refs[j]);
                 }
-                TorlafenSql sql = new TorlafenSql(con.LinkClass, fromProperty);
+                AlfaSql sql = new AlfaSql(con.LinkClass, fromProperty);
 
                 // CONTAINSOR with ToSqlString is used here, unlike the IN with ToString_AQL used
                 // in LoadConnections.
@@ -351,11 +351,11 @@ namespace PrideRen
                 {
                     sql.Where = " (AND " + sql.Where + " " + sqlFilter + " )"; 
                 }
-                TorlafenDataSet ds = ms.GetDataSet(sql);
+                AlfaDataSet ds = ms.GetDataSet(sql);
                 
                 for(int i = 0; i < ds.Count; i++)
                 {
-                    TorlafenReference aRef = ds.GetReference(i, fromProperty);
+                    AlfaReference aRef = ds.GetReference(i, fromProperty);
                     
                     if(!aRef.IsEmpty)
                     {
@@ -363,7 +363,7 @@ namespace PrideRen
                         {
                             // Objects whose class cannot be resolved are dropped when a class
                             // filter is active.
-                            TorlafenClass refCls = ms.FindClassById(aRef.ClassId);
+                            AlfaClass refCls = ms.FindClassById(aRef.ClassId);
                             
                             if(refCls != null)
                             {
@@ -389,9 +389,9 @@ namespace PrideRen
             return hashRefs.RefArray;
         }
         
-        private void GetNodeClasses(TorlafenStrArray classes, bool bReverse)
+        private void GetNodeClasses(AlfaStrArray classes, bool bReverse)
         {
-            foreach(TorlafenConnectionDescription conDef in conDefs)
+            foreach(AlfaConnectionDescription conDef in conDefs)
             {
                 if(bReverse)
                 {
@@ -410,15 +410,15 @@ namespace PrideRen
     /// class TorlafenIsolatedConnectionsArray
     /// </summary>
     
-	public class TorlafenIsolatedConnectionsArray : ArrayList
+	public class AlfaIsolatedConnectionsArray : ArrayList
 	{
         #region Constructors
 
-        public TorlafenIsolatedConnectionsArray()
+        public AlfaIsolatedConnectionsArray()
         {
         }
 		
-        public TorlafenIsolatedConnectionsArray(int capacity)
+        public AlfaIsolatedConnectionsArray(int capacity)
             : base(capacity)
         {
         }
@@ -428,11 +428,11 @@ namespace PrideRen
 
         #region Properties
         
-        public new TorlafenIsolatedConnections this[int index]
+        public new AlfaIsolatedConnections this[int index]
         {
             get
             {
-                return (TorlafenIsolatedConnections)base[index];
+                return (AlfaIsolatedConnections)base[index];
             }
             
             set
@@ -445,11 +445,11 @@ namespace PrideRen
 
         #region Methods
         
-        public TorlafenIsolatedConnections Find(TorlafenConnectionDescription aConDef)
+        public AlfaIsolatedConnections Find(AlfaConnectionDescription aConDef)
         {
             for(int i = 0; i < Count; i++)
             {
-                TorlafenIsolatedConnections conns = this[i];
+                AlfaIsolatedConnections conns = this[i];
                 
                 if(conns.HasDescription(aConDef))
                 {
@@ -460,11 +460,11 @@ namespace PrideRen
             return null;
         }
         
-        public TorlafenIsolatedConnections FindByDescription(TorlafenConnectionDescription aConDef)
+        public AlfaIsolatedConnections FindByDescription(AlfaConnectionDescription aConDef)
         {
             for(int i = 0; i < Count; i++)
             {
-                TorlafenIsolatedConnections conns = this[i];
+                AlfaIsolatedConnections conns = this[i];
                 
                 if(conns.LinkClass == aConDef.LinkClass
                     && conns.FromProperty == aConDef.FromProperty
@@ -477,7 +477,7 @@ namespace PrideRen
             return null;
         }
 
-        public void LoadConnections(TorlafenModelSource ms, TorlafenRefArray refs)
+        public void LoadConnections(AlfaModelSource ms, AlfaRefArray refs)
         {
             for(int i = 0; i < Count; i++)
             {
@@ -489,13 +489,13 @@ namespace PrideRen
         /// Returns null when no entry has outputs for aRef; otherwise it returns the union across
         /// all entries.
         /// </summary>
-        public TorlafenRefArray GetOutputs(TorlafenReference aRef)
+        public AlfaRefArray GetOutputs(AlfaReference aRef)
         {
-            TorlafenRefArray refs = null;
+            AlfaRefArray refs = null;
 
             for(int i = 0; i < Count; i++)
             {
-                TorlafenRefArray tempRefs = this[i].GetOutputs(aRef);
+                AlfaRefArray tempRefs = this[i].GetOutputs(aRef);
                 
                 if(refs == null)
                 {
@@ -510,15 +510,15 @@ namespace PrideRen
             return refs;
         }
         
-        public TorlafenRefArray GetInputs(TorlafenReference aRef)
+        public AlfaRefArray GetInputs(AlfaReference aRef)
         {
             // Starts from an empty array rather than null, so the refs == null branch never runs
             // and the result is never null.
-            TorlafenRefArray refs = new TorlafenRefArray();
+            AlfaRefArray refs = new AlfaRefArray();
 
             for(int i = 0; i < Count; i++)
             {
-                TorlafenRefArray tempRefs = this[i].GetInputs(aRef);
+                AlfaRefArray tempRefs = this[i].GetInputs(aRef);
              
                 if(refs == null)
                 {
@@ -537,13 +537,13 @@ namespace PrideRen
         /// Combines connected objects across all link kinds; an empty list returns an empty array
         /// rather than null.
         /// </summary>
-        public TorlafenRefArray GetConnectedObjects(TorlafenModelSource ms, TorlafenRefArray refs, bool bReverse)
+        public AlfaRefArray GetConnectedObjects(AlfaModelSource ms, AlfaRefArray refs, bool bReverse)
         {
-            TorlafenRefArray conRefs = null;
+            AlfaRefArray conRefs = null;
 
             for(int i = 0; i < Count; i++)
             {
-                TorlafenRefArray tempRefs = this[i].GetConnectedObjects(ms, refs, bReverse);
+                AlfaRefArray tempRefs = this[i].GetConnectedObjects(ms, refs, bReverse);
                 
                 if(conRefs == null)
                 {
@@ -557,7 +557,7 @@ namespace PrideRen
             
             if(conRefs == null)
             {
-                conRefs = new TorlafenRefArray();
+                conRefs = new AlfaRefArray();
             }
             
             return conRefs;
@@ -567,11 +567,11 @@ namespace PrideRen
         /// Applies the filter to every entry containing aConDef by reference identity, not to
         /// entries that merely match by link class and properties.
         /// </summary>
-        public void SetSqlFilter(TorlafenConnectionDescription aConDef, string aSqlFilter)
+        public void SetSqlFilter(AlfaConnectionDescription aConDef, string aSqlFilter)
         {
             for (int i = 0; i < Count; i++)
             {
-                TorlafenIsolatedConnections conns = this[i];
+                AlfaIsolatedConnections conns = this[i];
 
                 if (conns.HasDescription(aConDef))
                 {

@@ -1,10 +1,10 @@
 namespace PrideRen
 {
-    public class TorlafenLineChartSerie : TorlafenSvgBusinessGraphicSerie
+    public class AlfaLineChartSerie : AlfaSvgBusinessGraphicSerie
     {
-        private TorlafenLinechartItemArray items = new TorlafenLinechartItemArray();
+        private AlfaLinechartItemArray items = new AlfaLinechartItemArray();
 
-        public TorlafenLineChartSerie(string aName)
+        public AlfaLineChartSerie(string aName)
             : base(aName)
         {
         }
@@ -12,13 +12,13 @@ namespace PrideRen
         /// <summary>
         /// aSize goes to the item array constructor as its initial size.
         /// </summary>
-        public TorlafenLineChartSerie(string aName, int aSize)
+        public AlfaLineChartSerie(string aName, int aSize)
             : base(aName)
         {
-            items = new TorlafenLinechartItemArray(aSize);
+            items = new AlfaLinechartItemArray(aSize);
         }
 
-        public TorlafenLinechartItemArray Items
+        public AlfaLinechartItemArray Items
         {
             get { return items; }
             set { items = value; }

@@ -2,16 +2,16 @@ using System.Collections;
 
 namespace PrideRen {
 
-public class TorlafenLineChartSerieArray : ArrayList
+public class AlfaLineChartSerieArray : ArrayList
 {
-	public TorlafenLineChartSerieArray() : base() {} 
+	public AlfaLineChartSerieArray() : base() {} 
 
 	/// <summary>
 	/// The cast throws InvalidCastException for any element that is not a line chart serie.
 	/// </summary>
-	public TorlafenLineChartSerie this[int index]
+	public AlfaLineChartSerie this[int index]
 	{
-		get { return (TorlafenLineChartSerie)(base[index]); }
+		get { return (AlfaLineChartSerie)(base[index]); }
 		set { base[index] = value; }
 	}
 }

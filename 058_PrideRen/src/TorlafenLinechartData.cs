@@ -2,22 +2,22 @@ using QuanoLix;
 
 namespace PrideRen
 {
-public class TorlafenLinechartData
+public class AlfaLinechartData
     {
-        private TorlafenObjectArray xAxis = new TorlafenObjectArray();
-        private TorlafenLineChartSerieArray series = new TorlafenLineChartSerieArray();
+        private AlfaObjectArray xAxis = new AlfaObjectArray();
+        private AlfaLineChartSerieArray series = new AlfaLineChartSerieArray();
 
-        public TorlafenLinechartData()
+        public AlfaLinechartData()
         {
         }
 
-        public TorlafenObjectArray XAxis
+        public AlfaObjectArray XAxis
         {
             get { return xAxis; }
             set { xAxis = value; }
         }
 
-        public TorlafenLineChartSerieArray Series
+        public AlfaLineChartSerieArray Series
         {
             get { return series; }
             set { series = value; }
@@ -27,9 +27,9 @@ public class TorlafenLinechartData
         /// Appends to the current Series list and returns the new serie so it can be filled after
         /// it is added.
         /// </summary>
-        public TorlafenLineChartSerie CreateNewSerie(string aName)
+        public AlfaLineChartSerie CreateNewSerie(string aName)
         {
-            TorlafenLineChartSerie res = new TorlafenLineChartSerie(aName);
+            AlfaLineChartSerie res = new AlfaLineChartSerie(aName);
             series.Add(res);
             return res;
         }

@@ -5,11 +5,11 @@ using System.Net;
 using System.Text;
 using System.Xml;
 using QuanoLix;
-using TorlafenCore;
-using MibeNor.Model.Response.TorlafenControlModels.Chart;
+using AlfaCore;
+using MibeNor.Model.Response.AlfaControlModels.Chart;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using TorlafenCore.UIThemes;
+using AlfaCore.UIThemes;
 using QuanoLix.Utilities;
 
 namespace PrideRen;
@@ -19,7 +19,7 @@ namespace PrideRen;
 /// produces a XAML chart, a FusionCharts JSON definition and two DevExpress chart definitions, and
 /// assigns theme colours to series that have none.
 /// </summary>
-public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
+public class AlfaLinechartGraphic : AlfaFusionChartsBusinessGraphicBase
 {
     /// <summary>
     /// The theme based background color, ex: "var(--torlafen-background-color-primary);" 
@@ -27,7 +27,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
     public string ThemeBasedBackgroundColor { get; set; }
     
     bool stacked = false;
-    private TorlafenLinechartData linechartData = new();
+    private AlfaLinechartData linechartData = new();
 
     private string xAxisName = "";
     private string yAxisName = "";
@@ -63,7 +63,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
                 return true;
             for (int serieIndex = 0; serieIndex < linechartData.Series.Count; serieIndex++)
             {
-                TorlafenLineChartSerie serie = linechartData.Series[serieIndex];
+                AlfaLineChartSerie serie = linechartData.Series[serieIndex];
                 if (!serie.Reference.IsEmpty)
                     return false;
                 for (int itemIndex = 0; itemIndex < serie.Items.Count; itemIndex++)
@@ -84,16 +84,16 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
     private double minValue = Double.MinValue;
     private double maxValue = Double.MinValue;
 
-    public TorlafenSvgChartBusinessGraphics.AxesAndPlotAppearanceDescr AxesAndPlotAppearance { get; set; } = new();
+    public AlfaSvgChartBusinessGraphics.AxesAndPlotAppearanceDescr AxesAndPlotAppearance { get; set; } = new();
 
-    public TorlafenLinechartGraphic()
+    public AlfaLinechartGraphic()
     {
         // Values are not written on the points unless a caller turns writeValues on.
         LegendItemType = LegendItemType.Rectangle;
         writeValues = false;
     }
 
-    public TorlafenLinechartData LinechartData
+    public AlfaLinechartData LinechartData
     {
         get { return linechartData; }
         set { linechartData = value; }
@@ -159,10 +159,10 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
         double maxValue = double.MinValue;
         for (int serieIndex = 0; serieIndex < linechartData.Series.Count; serieIndex++)
         {
-            TorlafenLineChartSerie serie = linechartData.Series[serieIndex];
+            AlfaLineChartSerie serie = linechartData.Series[serieIndex];
             for (int itemIndex = 0; itemIndex < serie.Items.Count; itemIndex++)
             {
-                TorlafenLinechartItem item = serie.Items[itemIndex];
+                AlfaLinechartItem item = serie.Items[itemIndex];
                 maxValue = Math.Max(maxValue, item.Value);
             }
         }
@@ -185,10 +185,10 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
     {
         for (int serieIndex = 0; serieIndex < linechartData.Series.Count; serieIndex++)
         {
-            TorlafenLineChartSerie serie = linechartData.Series[serieIndex];
+            AlfaLineChartSerie serie = linechartData.Series[serieIndex];
             for (int itemIndex = 0; itemIndex < serie.Items.Count; itemIndex++)
             {
-                TorlafenLinechartItem item = serie.Items[itemIndex];
+                AlfaLinechartItem item = serie.Items[itemIndex];
                 if (item.Reference.Equals(Selection))
                     return item.Id;
             }
@@ -207,12 +207,12 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
         //Collect all references
         for (int serieIndex = 0; serieIndex < linechartData.Series.Count; serieIndex++)
         {
-            TorlafenLineChartSerie serie = linechartData.Series[serieIndex];
+            AlfaLineChartSerie serie = linechartData.Series[serieIndex];
             if (!serie.Reference.IsEmpty)
                 referenceHash.Adjoin(serie.Reference);
             for (int itemIndex = 0; itemIndex < serie.Items.Count; itemIndex++)
             {
-                QuanoLix.TorlafenReference item = serie.Items[itemIndex].Reference;
+                QuanoLix.AlfaReference item = serie.Items[itemIndex].Reference;
                 if (!item.IsEmpty)
                     referenceHash.Adjoin(item);
             }
@@ -222,14 +222,14 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
         List<string> colors = UIGraphicalThemes.GetThemeForGraphic(presObject?.ModelSource);
         for (int serieIndex = 0, choosenColor = 0; serieIndex < linechartData.Series.Count; serieIndex++)
         {
-            TorlafenLineChartSerie serie = linechartData.Series[serieIndex];
+            AlfaLineChartSerie serie = linechartData.Series[serieIndex];
             if (serie.Color == Color.Empty)
             {
                 // The colour key is the series index unless a reference can be found. The series
                 // reference is tried first, then the first non-empty item reference, so a series
                 // keeps the same key across renders as long as its reference stays the same.
                 string referenceKey = serieIndex.ToString();
-                QuanoLix.TorlafenReference reference = serie.Reference;
+                QuanoLix.AlfaReference reference = serie.Reference;
                 if (reference.IsEmpty)
                 {
                     for (int itemIndex = 0; itemIndex < serie.Items.Count; itemIndex++)
@@ -283,22 +283,22 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
         }
     }
 
-    public override TorlafenPOLegendItemArray GetLegendItems()
+    public override AlfaPOLegendItemArray GetLegendItems()
     {
-        TorlafenPOLegendItemArray items = new TorlafenPOLegendItemArray();
+        AlfaPOLegendItemArray items = new AlfaPOLegendItemArray();
         // With a single series the legend shows one entry per item, using the item text and
         // colour. With several series it shows one entry per series.
         bool multipliItem = (linechartData.Series.Count > 1);
         for (int serieIndex = 0; serieIndex < linechartData.Series.Count; serieIndex++)
         {
-            TorlafenLineChartSerie serie = linechartData.Series[serieIndex];
-            TorlafenPOLegendItem item = new TorlafenPOLegendItem(serie.Name, serie.Color);
+            AlfaLineChartSerie serie = linechartData.Series[serieIndex];
+            AlfaPOLegendItem item = new AlfaPOLegendItem(serie.Name, serie.Color);
             
               if (!multipliItem)
               {
                   for (int valueIndex = 0; valueIndex < serie.Items.Count; valueIndex++)
                   {
-                      item = new TorlafenPOLegendItem(serie.Items[valueIndex].Text, serie.Items[valueIndex].Color);
+                      item = new AlfaPOLegendItem(serie.Items[valueIndex].Text, serie.Items[valueIndex].Color);
                       items.Add(item);
                   }
               }
@@ -353,7 +353,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
         sb.Append("<vc:Chart.Series>");
         for (int serieIndex = 0; serieIndex < linechartData.Series.Count; serieIndex++)
         {
-            TorlafenLineChartSerie serie = linechartData.Series[serieIndex];
+            AlfaLineChartSerie serie = linechartData.Series[serieIndex];
             string xvalformatstring = "";
             string serieName = WebUtility.HtmlEncode(ReplaceAngleBrackets(serie.Name));
             // xValueFormat goes into the attribute unencoded.
@@ -369,7 +369,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
                 sb.Append(" XValueType=\"Date\" ");
             sb.Append(xvalformatstring);
             if (serie.Color != Color.Empty)
-                sb.Append(" Color=\"" + TorlafenColorTranslator.ToSilverlight(serie.Color) + "\" ");
+                sb.Append(" Color=\"" + AlfaColorTranslator.ToSilverlight(serie.Color) + "\" ");
             if (!serie.Reference.IsEmpty)
             {
                 bContainsNavigatable = true;
@@ -384,7 +384,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
             {
                 if (valueIndex < serie.Items.Count)
                 {
-                    TorlafenLinechartItem item = serie.Items[valueIndex];
+                    AlfaLinechartItem item = serie.Items[valueIndex];
                     string yvalue = "";
                     // A missing value becomes an empty YValue, so the point keeps its X position.
                     if (item.Value == Double.MinValue)
@@ -424,7 +424,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
 
                     // An item without its own reference falls back to the series reference for
                     // navigation.
-                    QuanoLix.TorlafenReference reference = item.Reference;
+                    QuanoLix.AlfaReference reference = item.Reference;
                     if (reference.IsEmpty)
                         reference = serie.Reference;
                     if (!reference.IsEmpty)
@@ -638,7 +638,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
 
         for (int idx = 0; idx < lineSeries.Count; idx++)
         {
-            TorlafenLineChartSerie item= lineSeries[idx];
+            AlfaLineChartSerie item= lineSeries[idx];
             string seriesValueField = item.Name != "" ? item.Name : "value";
                     
             for (int i = 0; i < item.Items.Count; i++)
@@ -647,7 +647,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
                 // Zero values and missing values are both dropped from the data source, so no
                 // point is drawn for them. Non-zero values are rounded to 2 decimals first.
                 double value = item.Items[i].Value != 0 && item.Items[i].Value != double.MinValue
-                    ? TorlafenRunTimeEnv.CustomerFacedNumberRoundingMethod.Invoke(item.Items[i].Value, 2)
+                    ? AlfaRunTimeEnv.CustomerFacedNumberRoundingMethod.Invoke(item.Items[i].Value, 2)
                     : 0; 
                 if (value != 0)
                 {
@@ -659,7 +659,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
                     }
 
                     dataItem.Add(SanitizeStringForJson("linkRef"), SanitizeStringForJson(
-                        !TorlafenReference.IsNullOrEmpty(item.Items[i].LinkRef) ? item.Items[i].LinkRef.ToString() : null));
+                        !AlfaReference.IsNullOrEmpty(item.Items[i].LinkRef) ? item.Items[i].LinkRef.ToString() : null));
                     // labels[i] requires a series to have no more items than XAxis entries; an
                     // item past the last label throws an index error.
                     dataItem.Add(SanitizeStringForJson("label"), SanitizeStringForJson(labels[i].ToString()));
@@ -743,7 +743,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
             Type = chartName,
             Border = new BorderSettingsModel()
             {
-                Color = "#" + TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(AxesAndPlotAppearance.PlotBorderColor),
+                Color = "#" + AlfaSvgChartBusinessGraphics.ColorToFusionCharts(AxesAndPlotAppearance.PlotBorderColor),
                 Width = AxesAndPlotAppearance.PlotBorderThickness,
                 Visible = true
             }
@@ -844,7 +844,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
         var linechartSeries = linechartData.Series;
         for (int i = 0, n = linechartSeries.Count; i < n; i++)
         {
-            TorlafenLineChartSerie serie = linechartSeries[i];
+            AlfaLineChartSerie serie = linechartSeries[i];
             string serieValueField = "s" + i.ToString(CultureInfo.InvariantCulture);
             var serieEntry = new JObject() { {"seriesId", serieValueField } };
             var seriesDef = new JObject
@@ -874,7 +874,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
 
             for (int serieIndex = 0, serieCount = linechartSeries.Count; serieIndex < serieCount; serieIndex++)
             {
-                TorlafenLineChartSerie serie = linechartSeries[serieIndex];
+                AlfaLineChartSerie serie = linechartSeries[serieIndex];
                 var linechartItems = serie.Items;
                 // Series shorter than the axis, and missing values, simply leave the field out of
                 // the row.
@@ -883,7 +883,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
                     continue;
                 }
 
-                TorlafenLinechartItem item = linechartItems[labelIndex];
+                AlfaLinechartItem item = linechartItems[labelIndex];
                 double value = item.Value;
                 if (value == Double.MinValue)
                 {
@@ -891,7 +891,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
                 }
                 
                 string serieValueField = "s" + serieIndex.ToString(CultureInfo.InvariantCulture);
-                itemObj[serieValueField] = TorlafenRunTimeEnv.CustomerFacedNumberRoundingMethod.Invoke(value, 2);
+                itemObj[serieValueField] = AlfaRunTimeEnv.CustomerFacedNumberRoundingMethod.Invoke(value, 2);
 
                 // The per-point tag entry is created only when there is a point colour or
                 // navigation to store.
@@ -914,7 +914,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
                 }
 
                 // An empty item reference or view falls back to the series value.
-                TorlafenReference linkRef = item.Reference;
+                AlfaReference linkRef = item.Reference;
                 if (linkRef.IsEmpty)
                 {
                     linkRef = serie.Reference;
@@ -930,7 +930,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
                     bContainsNavigatable = true;
                     // A temporary item carries only the link and view needed to build the
                     // navigation property; its value is not used.
-                    var dummy = new TorlafenLinechartItem(0d, linkRef)
+                    var dummy = new AlfaLinechartItem(0d, linkRef)
                     {
                         View = view
                     };
@@ -1048,7 +1048,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
         if (aWidth != 0)
         {
             // A blank background becomes white.
-            string bgHexValue = String.IsNullOrWhiteSpace(bgColor) ? "FFFFFF" : TorlafenSvgChartBusinessGraphics.ColorStringToFusionCharts(bgColor);
+            string bgHexValue = String.IsNullOrWhiteSpace(bgColor) ? "FFFFFF" : AlfaSvgChartBusinessGraphics.ColorStringToFusionCharts(bgColor);
             string marginStr = fusionMargin.ToString(CultureInfo.InvariantCulture);
             chart = new JObject
             {
@@ -1088,8 +1088,8 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
             if (writeValues)
             {
                 chart["showValues"] = "1";
-                if (style.ValueTagsTextAttributes.Color != TorlafenSvgChartBusinessGraphics.DefaultValueFontColor)
-                    chart["valueFontColor"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(style.ValueTagsTextAttributes.Color);
+                if (style.ValueTagsTextAttributes.Color != AlfaSvgChartBusinessGraphics.DefaultValueFontColor)
+                    chart["valueFontColor"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(style.ValueTagsTextAttributes.Color);
             }
             else
             {
@@ -1153,7 +1153,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
         return new JObject
         {
             { "chart", chart },
-            { "dataset", new JArray(linechartData.Series.Cast<TorlafenLineChartSerie>().Select(s=> JSONDataFactory.CreateFusionSeries(s, this, labels))) },
+            { "dataset", new JArray(linechartData.Series.Cast<AlfaLineChartSerie>().Select(s=> JSONDataFactory.CreateFusionSeries(s, this, labels))) },
             { "categories", new JArray(new JObject { { "category", categories } }) }
         };
     }
@@ -1164,15 +1164,15 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
     /// </summary>
     class JSONDataFactory
     {
-        TorlafenLineChartSerie _series;
-        TorlafenLinechartGraphic _graphic;
+        AlfaLineChartSerie _series;
+        AlfaLinechartGraphic _graphic;
         IList<string> _labels;
 
         private JSONDataFactory()
         {
         }
 
-        internal static JObject CreateFusionSeries(TorlafenLineChartSerie aSeries, TorlafenLinechartGraphic aGraphic, IList<string> aLabels)
+        internal static JObject CreateFusionSeries(AlfaLineChartSerie aSeries, AlfaLinechartGraphic aGraphic, IList<string> aLabels)
         {
             var instance = new JSONDataFactory
             {
@@ -1188,8 +1188,8 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
             return new JObject
             {
                 { "seriesName", SanitizeStringForJson(_series.Name)},
-                { "color", TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(_series.Color)},
-                { "data", new JArray(_series.Items.Cast<TorlafenLinechartItem>().Select(CreateDataItem))}
+                { "color", AlfaSvgChartBusinessGraphics.ColorToFusionCharts(_series.Color)},
+                { "data", new JArray(_series.Items.Cast<AlfaLinechartItem>().Select(CreateDataItem))}
             };
         }
 
@@ -1197,19 +1197,19 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
         /// Every item yields an entry, including an empty one for a missing value, so data
         /// positions stay aligned with the categories.
         /// </summary>
-        JObject CreateDataItem(TorlafenLinechartItem anItem, int anItemIndex)
+        JObject CreateDataItem(AlfaLinechartItem anItem, int anItemIndex)
         {
             var entry = new JObject();
             if (anItem.Value != Double.MinValue)
             {
                 double value = anItem.Value;
-                value = TorlafenRunTimeEnv.CustomerFacedNumberRoundingMethod.Invoke(value, 2);
+                value = AlfaRunTimeEnv.CustomerFacedNumberRoundingMethod.Invoke(value, 2);
                 // The value is rounded to 2 decimals and written with the general format, e.g.
                 // 3.14159 becomes "3.14".
                 entry["value"] = value.ToString("G");
                 if (anItem.Color != Color.Empty)
                 {
-                    entry["color"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
+                    entry["color"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(anItem.Color);
                 }
 
                 if (_graphic._createNavigationLinks)
@@ -1234,7 +1234,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
                         var legendLabel = _graphic.linechartData.Series.Count > 1 || anItemIndex >= _labels.Count
                             ? _series.Name
                             : _labels[anItemIndex];
-                        var dummy = new TorlafenBarchartItem(value, link)
+                        var dummy = new AlfaBarchartItem(value, link)
                         {
                             Text = SanitizeStringForJson(legendLabel),
                             View = view
@@ -1276,7 +1276,7 @@ public class TorlafenLinechartGraphic : TorlafenFusionChartsBusinessGraphicBase
                 }
                 return i.ToString(CultureInfo.CurrentCulture);
             case double d:
-                d = TorlafenRunTimeEnv.CustomerFacedNumberRoundingMethod.Invoke(d, 2);
+                d = AlfaRunTimeEnv.CustomerFacedNumberRoundingMethod.Invoke(d, 2);
                 if (xValueFormat.HasContent())
                 {
                     try

@@ -2,19 +2,19 @@ using QuanoLix;
 
 namespace PrideRen
 {
-    public class TorlafenLinechartItem : TorlafenSvgBusinessGraphicItem
+    public class AlfaLinechartItem : AlfaSvgBusinessGraphicItem
     {
         /// <summary>
         /// double.MinValue marks a missing point for the serie's IsEmpty and Approximate methods.
         /// </summary>
         private double val = double.MinValue;
 
-        public TorlafenLinechartItem(double aVal)
+        public AlfaLinechartItem(double aVal)
         {
             val = aVal;
         }
 
-        public TorlafenLinechartItem(double aVal, TorlafenReference aRef)
+        public AlfaLinechartItem(double aVal, AlfaReference aRef)
             : this(aVal)
         {
             reference = aRef;

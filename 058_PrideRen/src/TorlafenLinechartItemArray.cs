@@ -1,15 +1,15 @@
 namespace PrideRen {
-public class TorlafenLinechartItemArray : TorlafenSvgBusinessGraphicItemArray
+public class AlfaLinechartItemArray : AlfaSvgBusinessGraphicItemArray
 {
-	public TorlafenLinechartItemArray() : base() {} 
-	public TorlafenLinechartItemArray(int aSize) : base(aSize){}
+	public AlfaLinechartItemArray() : base() {} 
+	public AlfaLinechartItemArray(int aSize) : base(aSize){}
 
 	/// <summary>
 	/// Hides the base indexer, and the cast throws for elements that are not line chart items.
 	/// </summary>
-	public new TorlafenLinechartItem this[int index]
+	public new AlfaLinechartItem this[int index]
 	{
-		get { return (TorlafenLinechartItem)(base[index]); }
+		get { return (AlfaLinechartItem)(base[index]); }
 		set { base[index] = value; }
 	}
 }

@@ -1,14 +1,14 @@
 using QuanoLix;
 using System;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
-    public class TorlafenMastheadClient : TorlafenPresentationObject
+    public class AlfaMastheadClient : AlfaPresentationObject
     {
         public const string CtrlId = "_mast_head";
 
-        public TorlafenMastheadClient(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+        public AlfaMastheadClient(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
         {
             Id = CtrlId;
         }
@@ -18,18 +18,18 @@ namespace PrideRen
         /// definition of its own. Control and presentation object reference each other, and both
         /// use CtrlId.
         /// </summary>
-        public static TorlafenMastheadClient Create(TorlafenModelSource ms)
+        public static AlfaMastheadClient Create(AlfaModelSource ms)
         {
-            TorlafenViewDef vd = new TorlafenViewDef();
+            AlfaViewDef vd = new AlfaViewDef();
             vd.Name = "MastHeadClientRuntimeViewDef";
-            TorlafenControlDef cd = new TorlafenControlDef();
+            AlfaControlDef cd = new AlfaControlDef();
             cd.Type = "Presentation";
             cd.SubType = "MastHead";
             vd.Controls.Add(cd);
-            TorlafenView view = new TorlafenView(ms, vd, "mastHeadClientRuntimeView");
-            TorlafenControl ctrl = new TorlafenControl(view, cd, CtrlId);
+            AlfaView view = new AlfaView(ms, vd, "mastHeadClientRuntimeView");
+            AlfaControl ctrl = new AlfaControl(view, cd, CtrlId);
             view.Controls.Add(ctrl);
-            TorlafenMastheadClient po = new TorlafenMastheadClient(view, ctrl);
+            AlfaMastheadClient po = new AlfaMastheadClient(view, ctrl);
             ctrl.PresentationObject = po;
             return po;
         }

@@ -7,7 +7,7 @@ using System.Reflection;
 
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -15,17 +15,17 @@ namespace PrideRen
 	/// Grid entry for a data member described by a member attribute, with translated labels and a
 	/// converter chosen per member.
 	/// </summary>
-	public class TorlafenMemberDescriptor : TorlafenObjPropDescriptor
+	public class AlfaMemberDescriptor : AlfaObjPropDescriptor
 	{
-		protected TorlafenDMemberAttribute attribute;
+		protected AlfaDMemberAttribute attribute;
 
-		public TorlafenMemberDescriptor(ITorlafenObjDescriptor anOwner, string anId, string aGetter)
+		public AlfaMemberDescriptor(IAlfaObjDescriptor anOwner, string anId, string aGetter)
 			: base(anOwner, anId, aGetter)
 		{
 		}
 
-		public TorlafenMemberDescriptor(ITorlafenObjDescriptor anOwner, string anId, string aCat,
-													TorlafenDMemberAttribute anAttr, Type memberType, object aData, string templateClassName, string fieldName)
+		public AlfaMemberDescriptor(IAlfaObjDescriptor anOwner, string anId, string aCat,
+													AlfaDMemberAttribute anAttr, Type memberType, object aData, string templateClassName, string fieldName)
 			: base(anOwner, anId, anAttr.Getter, memberType)
 		{
 			id = anId;
@@ -86,7 +86,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenDMemberAttribute MemberAttribute
+		public AlfaDMemberAttribute MemberAttribute
 		{
 			get
 			{
@@ -245,16 +245,16 @@ namespace PrideRen
 					// throws.
 					return (TypeConverter)attribute.ConverterType.GetConstructor(Type.EmptyTypes)!.Invoke(null);
 				}
-				else if (attribute.DesignConverterType != TorlafenPropGridConverterTypes.None)
+				else if (attribute.DesignConverterType != AlfaPropGridConverterTypes.None)
 				{
 					Type convType = null;
 
 					switch (attribute.DesignConverterType)
 					{
-						case TorlafenPropGridConverterTypes.Color:
+						case AlfaPropGridConverterTypes.Color:
 						convType = typeof(ColorConverter);
 						break;
-						case TorlafenPropGridConverterTypes.Font:
+						case AlfaPropGridConverterTypes.Font:
 						convType = typeof(FontConverter.FontNameConverter);
 						break;
 					}
@@ -267,23 +267,23 @@ namespace PrideRen
 
 				if (name == "AssemblyName" || name == "AssemblyClass")
 				{
-					return new TorlafenDCollectionConverter();
+					return new AlfaDCollectionConverter();
 				}
 				else if (attribute.HasConverter)
 				{
-					return new TorlafenDCollectionConverter();
+					return new AlfaDCollectionConverter();
 				}
-				else if (data is TorlafenObjDescriptor)
+				else if (data is AlfaObjDescriptor)
 				{
-					return new TorlafenDObjectConverter();
+					return new AlfaDObjectConverter();
 				}
-				else if (data is string || data is ITorlafenArray)
+				else if (data is string || data is IAlfaArray)
 				{
-					return new TorlafenDStrConverter();
+					return new AlfaDStrConverter();
 				}
 				else if (MemberType == typeof(bool?))
 				{
-					return new TorlafenDNullableBoolConverter();
+					return new AlfaDNullableBoolConverter();
 				}
 				else
 				{
@@ -295,14 +295,14 @@ namespace PrideRen
 
 		public override object GetEditor(Type editorBaseType)
 		{
-			if (attribute == null || (attribute.EditorType == null && attribute.DesignEditorType == TorlafenPropGridEditorTypes.None))
+			if (attribute == null || (attribute.EditorType == null && attribute.DesignEditorType == AlfaPropGridEditorTypes.None))
 			{
 				return base.GetEditor(editorBaseType);
 			}
 
 			// A UI editor is only used when its window type name resolves; otherwise the default
 			// editor is returned.
-			if (attribute.DesignEditorType == TorlafenPropGridEditorTypes.UIEditor && !string.IsNullOrEmpty(attribute.EditorWin))
+			if (attribute.DesignEditorType == AlfaPropGridEditorTypes.UIEditor && !string.IsNullOrEmpty(attribute.EditorWin))
 			{
 				if (Type.GetType(attribute.EditorWin!) != null)
 				{

@@ -8,24 +8,24 @@ namespace PrideRen
 	using System.Reflection;
 	using System.ComponentModel;
 	using QuanoLix;
-	using TorlafenCore;
+	using AlfaCore;
 
 	/// <summary>
 	/// Grid entry for a named method slot: the value is the method name stored under this slot's
 	/// method type in the owner's method array.
 	/// </summary>
-	public class TorlafenMethodDescriptor : TorlafenObjPropDescriptor
+	public class AlfaMethodDescriptor : AlfaObjPropDescriptor
 	{
 		private MethodInfo template;
-		private TorlafenDMethodAttribute attribute;
+		private AlfaDMethodAttribute attribute;
 
-		public TorlafenMethodDescriptor(TorlafenObjDescriptor anOwner, string anId, string aCat, MethodInfo aMethodTemplate, string aMethodName)
+		public AlfaMethodDescriptor(AlfaObjDescriptor anOwner, string anId, string aCat, MethodInfo aMethodTemplate, string aMethodName)
 			: base(anOwner, anId, aMethodTemplate.Name)
 		{
 			category = aCat;
 			template = aMethodTemplate;
 
-			attribute = TorlafenPropGridCodeManager.GetMethodAttribute(template);
+			attribute = AlfaPropGridCodeManager.GetMethodAttribute(template);
 			// ProgName becomes the method type, so ToString and the fallback display name show the
 			// type rather than the template's name.
 			this.ProgName = attribute.MethodType;
@@ -42,7 +42,7 @@ namespace PrideRen
 			data = aMethodTemplate.Name;
 		}
 
-		public TorlafenDMethodAttribute MethodAttribute
+		public AlfaDMethodAttribute MethodAttribute
 		{
 			get
 			{
@@ -122,13 +122,13 @@ namespace PrideRen
 				object methods = getter.Invoke(owner.BaseObject, null);
 
 				// A missing or wrong-typed method array reads as an empty name, not an error.
-				if (!(methods is TorlafenMethodArray))
+				if (!(methods is AlfaMethodArray))
 				{
 					return "";
 				}
 
-				TorlafenMethodArray meths = (TorlafenMethodArray)methods;
-				TorlafenMethod meth = meths.FindByType(attribute.MethodType);
+				AlfaMethodArray meths = (AlfaMethodArray)methods;
+				AlfaMethod meth = meths.FindByType(attribute.MethodType);
 
 				if (meth != null)
 				{
@@ -170,14 +170,14 @@ namespace PrideRen
 			{
 				string methType = attribute.MethodType;
 
-				TorlafenMethodArray methods = null;
+				AlfaMethodArray methods = null;
 
 				object v = getter.Invoke(owner.BaseObject, null);
 
 				if (v != null)
 				{
 					// A non-null value of another type fails this cast.
-					methods = (TorlafenMethodArray)v;
+					methods = (AlfaMethodArray)v;
 				}
 				else
 				{
@@ -185,7 +185,7 @@ namespace PrideRen
 					{
 						// A missing array is created and stored only when a setter exists;
 						// otherwise methods stays null and the lookup below throws.
-						methods = new TorlafenMethodArray();
+						methods = new AlfaMethodArray();
 
 						object[] param = new object[1];
 						param[0] = methods;
@@ -195,7 +195,7 @@ namespace PrideRen
 
 				// At most one method per type: any existing entry is removed before the new one is
 				// added.
-				TorlafenMethod oldMeth = methods.FindByType(methType);
+				AlfaMethod oldMeth = methods.FindByType(methType);
 
 				if (oldMeth != null)
 				{
@@ -207,7 +207,7 @@ namespace PrideRen
 				// An empty name only clears the slot.
 				if (newName != "")
 				{
-					methods.Add(new TorlafenMethod(newName, methType));
+					methods.Add(new AlfaMethod(newName, methType));
 				}
 			}
 		}

@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Kind of milestone entry.
 	/// </summary>
-	public enum TorlafenMilestoneGroup
+	public enum AlfaMilestoneGroup
 	{
 		Milestone = 0,
 		Earmark = 1,

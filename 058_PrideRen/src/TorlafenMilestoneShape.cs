@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Icon shows an image in place of a drawn shape.
 	/// </summary>
-	public enum TorlafenMilestoneShape
+	public enum AlfaMilestoneShape
 	{
 		Rectangle = 0,
 		Triangle = 1,

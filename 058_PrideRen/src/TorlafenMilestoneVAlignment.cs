@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Vertical place of a milestone in its row, centered when 0.
 	/// </summary>
-	public enum TorlafenMilestoneVAlignment
+	public enum AlfaMilestoneVAlignment
 	{
 		Centered = 0,
 		Top = 1,

@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Kind of navigation step.
 	/// </summary>
-	public enum TorlafenNavigationStepType
+	public enum AlfaNavigationStepType
 	{
 		GuideStep = 1,
 		WorkStep = 2,

@@ -1,5 +1,5 @@
 using System.Collections;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen
@@ -7,24 +7,24 @@ namespace PrideRen
 	/// <summary>
 	/// Represents output and input connections of specified node class in one diagram pool
 	/// </summary>
-	public class TorlafenNodeConnections
+	public class AlfaNodeConnections
 	{
-		TorlafenCore.TorlafenModelSource ms;
-        TorlafenClass nodeClass;
+		AlfaCore.AlfaModelSource ms;
+        AlfaClass nodeClass;
 
-        TorlafenConnectionDescriptionArray outputs = new TorlafenConnectionDescriptionArray();
-        TorlafenConnectionDescriptionArray inputs = new TorlafenConnectionDescriptionArray();
+        AlfaConnectionDescriptionArray outputs = new AlfaConnectionDescriptionArray();
+        AlfaConnectionDescriptionArray inputs = new AlfaConnectionDescriptionArray();
 
-        TorlafenIsolatedConnectionsArray isoOutputs = new TorlafenIsolatedConnectionsArray();
-        TorlafenIsolatedConnectionsArray isoInputs = new TorlafenIsolatedConnectionsArray();
+        AlfaIsolatedConnectionsArray isoOutputs = new AlfaIsolatedConnectionsArray();
+        AlfaIsolatedConnectionsArray isoInputs = new AlfaIsolatedConnectionsArray();
 
-        public TorlafenNodeConnections(TorlafenModelSource aMS, TorlafenClass aNodeClass)
+        public AlfaNodeConnections(AlfaModelSource aMS, AlfaClass aNodeClass)
 		{
 			ms = aMS;
             nodeClass = aNodeClass;
 		}
 
-        public TorlafenClass NodeClass
+        public AlfaClass NodeClass
 		{
 			set
 			{
@@ -40,7 +40,7 @@ namespace PrideRen
         /// Connections with committed isolation are grouped by description into isolated sets; the
         /// others go to the plain input list. AddOutput follows the same rule.
         /// </summary>
-        public void AddInput(TorlafenConnectionDescription aConDef)
+        public void AddInput(AlfaConnectionDescription aConDef)
 		{
 			if(!aConDef.CommitedIsolation)
 			{
@@ -48,16 +48,16 @@ namespace PrideRen
 			}
 			else
 			{
-				TorlafenIsolatedConnections isolation = isoInputs.FindByDescription(aConDef);
+				AlfaIsolatedConnections isolation = isoInputs.FindByDescription(aConDef);
 				if(isolation == null)
 				{
-					isolation = new TorlafenIsolatedConnections();
+					isolation = new AlfaIsolatedConnections();
 					isoInputs.Add(isolation);
 				}
 				isolation.Add(aConDef);
 			}
 		}
-        public void AddOutput(TorlafenConnectionDescription aConDef)
+        public void AddOutput(AlfaConnectionDescription aConDef)
 		{
 			if(!aConDef.CommitedIsolation)
 			{
@@ -65,10 +65,10 @@ namespace PrideRen
 			}
 			else
 			{
-				TorlafenIsolatedConnections isolation = isoOutputs.FindByDescription(aConDef);
+				AlfaIsolatedConnections isolation = isoOutputs.FindByDescription(aConDef);
 				if(isolation == null)
 				{
-					isolation = new TorlafenIsolatedConnections();
+					isolation = new AlfaIsolatedConnections();
 					isoOutputs.Add(isolation);
 				}
 				isolation.Add(aConDef);
@@ -78,9 +78,9 @@ namespace PrideRen
 		/// <summary>
 		/// Reverse direction uses the isolated inputs, otherwise the isolated outputs.
 		/// </summary>
-		public TorlafenRefArray GetIsolatedConnectedObjects(TorlafenRefArray pool, bool bReverse)
+		public AlfaRefArray GetIsolatedConnectedObjects(AlfaRefArray pool, bool bReverse)
 		{
-			TorlafenIsolatedConnectionsArray isoCons = isoOutputs;
+			AlfaIsolatedConnectionsArray isoCons = isoOutputs;
 			if(bReverse)
 			{
 				isoCons = isoInputs;
@@ -92,18 +92,18 @@ namespace PrideRen
         /// Merges objects reached through isolated connections with those reached through plain
         /// property paths read in one data set query over the pool.
         /// </summary>
-        public TorlafenRefArray GetConnectedObjects(TorlafenRefArray pool, bool bReverse)
+        public AlfaRefArray GetConnectedObjects(AlfaRefArray pool, bool bReverse)
         {
-			TorlafenRefArray connections = GetIsolatedConnectedObjects(pool, bReverse);
-            TorlafenStrArray showList = GetShowProperties(bReverse);
+			AlfaRefArray connections = GetIsolatedConnectedObjects(pool, bReverse);
+            AlfaStrArray showList = GetShowProperties(bReverse);
             if (showList.Count == 0) return connections;
-            TorlafenDataSet ds = ms.GetDataSet(pool, showList.ToCommaString(), "");
+            AlfaDataSet ds = ms.GetDataSet(pool, showList.ToCommaString(), "");
             // Column i of the data set matches showList[i], because the query lists properties in
             // showList order.
             for (int i = 0; i < showList.Count; i++)
             {
-                TorlafenRefArray column = ds.GetColumnRefArray(i);
-                TorlafenRefArray conns = GetConnectionRefs(column, showList[i], bReverse);
+                AlfaRefArray column = ds.GetColumnRefArray(i);
+                AlfaRefArray conns = GetConnectionRefs(column, showList[i], bReverse);
                 connections = connections.Union(conns);
             }
             return connections;
@@ -113,17 +113,17 @@ namespace PrideRen
         /// Builds property paths such as "Output.To" when a link class sits between the ends, else
         /// just the property name. Adjoin keeps each path once.
         /// </summary>
-        public TorlafenStrArray GetShowProperties(bool bReverse)
+        public AlfaStrArray GetShowProperties(bool bReverse)
         {
-            TorlafenConnectionDescriptionArray col = outputs;
+            AlfaConnectionDescriptionArray col = outputs;
             if (bReverse)
             {
                 col = inputs;
             }
-            TorlafenStrArray showList = new TorlafenStrArray();
+            AlfaStrArray showList = new AlfaStrArray();
             for (int i = 0; i < col.Count; i++)
             {
-                TorlafenConnectionDescription con = col[i];
+                AlfaConnectionDescription con = col[i];
                 if (!con.CommitedIsolation)
                 {
                     string showProperty = "";
@@ -149,19 +149,19 @@ namespace PrideRen
         /// Keeps only refs whose class derives from the far-end class of a connection using the
         /// given path; several connections with the same path can add refs, each added once.
         /// </summary>
-        public TorlafenRefArray GetConnectionRefs(TorlafenRefArray refs, string aProp, bool bReverse)
+        public AlfaRefArray GetConnectionRefs(AlfaRefArray refs, string aProp, bool bReverse)
         {
-            TorlafenConnectionDescriptionArray col = outputs;
+            AlfaConnectionDescriptionArray col = outputs;
             if (bReverse)
             {
                 col = inputs;
             }
 
-            TorlafenRefArray outArr = new TorlafenRefArray();
+            AlfaRefArray outArr = new AlfaRefArray();
 
             for (int i = 0; i < col.Count; i++)
             {
-                TorlafenConnectionDescription con = col[i];
+                AlfaConnectionDescription con = col[i];
                 if (!con.CommitedIsolation)
                 {
                     string prop = "";
@@ -186,7 +186,7 @@ namespace PrideRen
 
                     for (int j = 0; j < refs.Count; j++)
                     {
-                        TorlafenClass cl = ms.FindClassById(refs[j].ClassId);
+                        AlfaClass cl = ms.FindClassById(refs[j].ClassId);
                         if (cl != null && cl.HasParent(con_class))
                             outArr.Adjoin(refs[j]);
                     }
@@ -200,7 +200,7 @@ namespace PrideRen
         /// The filter is passed to both isolated directions; which sets match is decided inside
         /// them.
         /// </summary>
-        public void SetSqlFilter(QuanoLix.TorlafenConnectionDescription aConDef, string aSqlFilter)
+        public void SetSqlFilter(QuanoLix.AlfaConnectionDescription aConDef, string aSqlFilter)
         {
             isoOutputs.SetSqlFilter(aConDef, aSqlFilter);
             isoInputs.SetSqlFilter(aConDef, aSqlFilter);
@@ -211,35 +211,35 @@ namespace PrideRen
     /// Represents an array of TorlafenNodeConnections
     /// </summary>
     /// <seealso cref="TorlafenNodeConnections"/>
-    public class TorlafenNodeConnectionsArray : ArrayList
+    public class AlfaNodeConnectionsArray : ArrayList
     {
 		/// <summary>
 		/// Default constructor. Capacity: 0
 		/// </summary>
-		public TorlafenNodeConnectionsArray() {}
+		public AlfaNodeConnectionsArray() {}
 		/// <summary>
 		/// Constructs TorlafenNodeConnectionsArray object with specified capacity
 		/// </summary>
-		public TorlafenNodeConnectionsArray(int capacity)
+		public AlfaNodeConnectionsArray(int capacity)
 			:base(capacity)
 		{}
 		/// <summary>
 		/// Indexer
 		/// </summary>
-        public new TorlafenNodeConnections this[int index]
+        public new AlfaNodeConnections this[int index]
 		{
 			set { base[index] = value; }
-            get { return (TorlafenNodeConnections)base[index]; }
+            get { return (AlfaNodeConnections)base[index]; }
 		}
         /// <summary>
         /// Matches by reference equality on the class object, not by name. Returns null when
         /// absent.
         /// </summary>
-        public TorlafenNodeConnections Find(TorlafenClass aClass)
+        public AlfaNodeConnections Find(AlfaClass aClass)
         {
             for (int i = 0; i < Count; i++)
             {
-                TorlafenNodeConnections nodeCon = this[i];
+                AlfaNodeConnections nodeCon = this[i];
                 if (nodeCon.NodeClass == aClass)
                 {
                     return nodeCon;
@@ -247,7 +247,7 @@ namespace PrideRen
             }
             return null;
         }
-        public void SetSqlFilter(QuanoLix.TorlafenConnectionDescription aConDef, string aSqlFilter)
+        public void SetSqlFilter(QuanoLix.AlfaConnectionDescription aConDef, string aSqlFilter)
         {
             for (int i = 0; i < Count; i++)
             {

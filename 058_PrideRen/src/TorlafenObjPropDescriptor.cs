@@ -5,7 +5,7 @@ using System.Reflection;
 
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -13,11 +13,11 @@ namespace PrideRen
 	/// Base grid entry for one member of an owner's base object; reads go through the getter,
 	/// writes through SetValueInternal or an owner-driven SetValue in subclasses.
 	/// </summary>
-	public abstract class TorlafenObjPropDescriptor : PropertyDescriptor
+	public abstract class AlfaObjPropDescriptor : PropertyDescriptor
 	{
-		protected TorlafenObjPropDescriptor parent = null;
+		protected AlfaObjPropDescriptor parent = null;
 		protected string masterProp = null;
-		protected ITorlafenObjDescriptor owner;
+		protected IAlfaObjDescriptor owner;
 		protected string id = "";
 		protected string category = "";
 		public string CategoryNative = "";
@@ -31,12 +31,12 @@ namespace PrideRen
 		protected bool bEditable = true;
 		protected bool bVisible = true;
 		public bool IsEditable_CanChange = true;
-		protected TorlafenCharacterCasing charCasing = TorlafenCharacterCasing.Normal;
+		protected AlfaCharacterCasing charCasing = AlfaCharacterCasing.Normal;
 		protected bool bPassword = false;
 		protected bool bExpanded;
 		public Type MemberType = null;
 
-		public TorlafenObjPropDescriptor(ITorlafenObjDescriptor anOwner, string anId, string aName, Type aMemberType = null)
+		public AlfaObjPropDescriptor(IAlfaObjDescriptor anOwner, string anId, string aName, Type aMemberType = null)
 			: base(aName, null)
 		{
 			Owner = anOwner;
@@ -46,7 +46,7 @@ namespace PrideRen
 			MemberType = aMemberType;
 		}
 
-		public TorlafenObjPropDescriptor Parent
+		public AlfaObjPropDescriptor Parent
 		{
 			get
 			{
@@ -72,7 +72,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenObjPropDescriptor GetMasterProperty()
+		public AlfaObjPropDescriptor GetMasterProperty()
 		{
 			// Blank or whitespace-only names mean no master, so no lookup on the owner is made.
 			if (!string.IsNullOrWhiteSpace(this.masterProp))
@@ -181,7 +181,7 @@ namespace PrideRen
 			this.comments = aComment;
 		}
 
-		public ITorlafenObjDescriptor Owner
+		public IAlfaObjDescriptor Owner
 		{
 			get
 			{
@@ -230,7 +230,7 @@ namespace PrideRen
 		{
 			// A nested object descriptor is its own value, so the getter is skipped for expandable
 			// entries.
-			if (this.data is TorlafenObjDescriptor)
+			if (this.data is AlfaObjDescriptor)
 			{
 				return this.data;
 			}
@@ -337,7 +337,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenCharacterCasing CharCasing
+		public AlfaCharacterCasing CharCasing
 		{
 			get
 			{
@@ -368,9 +368,9 @@ namespace PrideRen
 			return false;
 		}
 
-		public TorlafenObjPropDescriptor GetFirstParent()
+		public AlfaObjPropDescriptor GetFirstParent()
 		{
-			TorlafenObjPropDescriptor res = this;
+			AlfaObjPropDescriptor res = this;
 
 			// Walks up to the topmost entry; a parent cycle would never end.
 			while (res.Parent != null)

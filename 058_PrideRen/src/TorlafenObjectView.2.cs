@@ -1,39 +1,39 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Globalization;
-using TorlafenCore.Widget;
+using AlfaCore.Widget;
 
 namespace PrideRen
 {
-    public partial class TorlafenObjectView : TorlafenCodeHandler
+    public partial class AlfaObjectView : AlfaCodeHandler
     {
         const string ProfileId = "Profile";
 
         public void RemoveWorkspace(string aWorkspace)
         {
-            TorlafenWorkSpaceDef wsDef = ms.ViewManager.GetWorkSpaceDef(aWorkspace);
+            AlfaWorkSpaceDef wsDef = ms.ViewManager.GetWorkSpaceDef(aWorkspace);
             if (wsDef == null) return;
             for (int i = 0; i < wsDef.Entries.Count; i++)
             {
                 // Entries found as named buttons are removed directly; report entries otherwise
                 // are located by matching the report name, ignoring case, over every descendant
                 // button.
-                TorlafenButton workspaceContentPage = contentRoot.FindButtonByName(wsDef.Entries[i].Name);
+                AlfaButton workspaceContentPage = contentRoot.FindButtonByName(wsDef.Entries[i].Name);
 
                 if (workspaceContentPage != null)
                     workspaceContentPage.Parent.RemoveChildButton(workspaceContentPage);
                 else if (wsDef.Entries[i].IsReport)
                 {
-                    TorlafenButtonArray allChildrenButtons = new();
+                    AlfaButtonArray allChildrenButtons = new();
                     // The full list of descendants is taken before any removal, so removing a
                     // parent does not stop the scan of its former children in this list.
                     contentRoot.GetAllChildren(allChildrenButtons);
                     for (int j = 0; j < allChildrenButtons.Count; j++)
                     {
-                        TorlafenButton contentButton = allChildrenButtons[j];
+                        AlfaButton contentButton = allChildrenButtons[j];
                         if (contentButton.Tag != null &&
                             contentButton.OvRuntimeOptions().Report != null &&
                             contentButton.OvRuntimeOptions().Report.Name.Equals(wsDef.Entries[i].Name, StringComparison.InvariantCultureIgnoreCase) &&
@@ -45,9 +45,9 @@ namespace PrideRen
                 }
             }
         }
-        private TorlafenButton GetDefaultButton()
+        private AlfaButton GetDefaultButton()
         {
-            TorlafenObjectViewCstm objectViewScheme = GetObjectViewCustomization(objViewDef.Name);
+            AlfaObjectViewCstm objectViewScheme = GetObjectViewCustomization(objViewDef.Name);
 
             if (ms.Solution.CurrentBookMark != null)
             {
@@ -63,7 +63,7 @@ namespace PrideRen
                     if (objectViewScheme != null)
                     {
                         // the visibility has to be evaluated
-                        TorlafenObjectCockpitDef cockpitDef = objViewDef.Cockpits.FindByName(objectViewScheme.DefaultCockpit);
+                        AlfaObjectCockpitDef cockpitDef = objViewDef.Cockpits.FindByName(objectViewScheme.DefaultCockpit);
                         if (cockpitDef != null && ExecutionConditions(cockpitDef.VisibilityConditions, string.Format(Tr.Translate("Object View {0} Cockpit {1}"), objViewDef.Name, cockpitDef.Name)))
                         {
                             if (!string.IsNullOrEmpty(objectViewScheme.DefaultCockpit) && !objectViewScheme.ExcludedCockpits.Contains(objectViewScheme.DefaultCockpit))
@@ -78,7 +78,7 @@ namespace PrideRen
                     // qualifies.
                     for (int i = 0; i < objViewDef.Cockpits.Count; i++)
                     {
-                        TorlafenObjectCockpitDef cockpit = objViewDef.Cockpits[i];
+                        AlfaObjectCockpitDef cockpit = objViewDef.Cockpits[i];
                         if (ExecutionConditions(cockpit.VisibilityConditions, string.Format(Tr.Translate("Object View {0} Cockpit {1}"), objViewDef.Name, cockpit.Name)))
                         {
                             if (objectViewScheme == null || !objectViewScheme.ExcludedCockpits.Contains(cockpit.Name))
@@ -96,7 +96,7 @@ namespace PrideRen
             ObjectViewSettings settings = (ObjectViewSettings)ms.Solution.GetSettings(key);
             if (settings != null)
             {
-                TorlafenButton button = tabRoot.FindButtonByName(settings.Tab);
+                AlfaButton button = tabRoot.FindButtonByName(settings.Tab);
                 if (button != null)
                 {
                     return button;
@@ -118,7 +118,7 @@ namespace PrideRen
 
             for (int i = 0; i < objViewDef.Cockpits.Count; i++)
             {
-                TorlafenObjectCockpitDef cockpit = objViewDef.Cockpits[i];
+                AlfaObjectCockpitDef cockpit = objViewDef.Cockpits[i];
                 // check the visibility
                 if (
                     ExecutionConditions(cockpit.VisibilityConditions,
@@ -135,37 +135,37 @@ namespace PrideRen
         }
 
 
-        private TorlafenViewDef CreatePropertyGroupViewDef(TorlafenViewEntry pageEntry, TorlafenViewEntry grEntry, TorlafenQueryProperty[] associatedQueryProperties)
+        private AlfaViewDef CreatePropertyGroupViewDef(AlfaViewEntry pageEntry, AlfaViewEntry grEntry, AlfaQueryProperty[] associatedQueryProperties)
         {
-            TorlafenReference baseRef = BaseReference;
+            AlfaReference baseRef = BaseReference;
             WorkflowStepRuntimeViewEntry wsEntry = grEntry as WorkflowStepRuntimeViewEntry;
             if (wsEntry != null)
             {
                 baseRef = wsEntry.ArtifactRef;
-                if (TorlafenReference.IsNullOrEmpty(baseRef))
+                if (AlfaReference.IsNullOrEmpty(baseRef))
                 {
                     return null;
                 }
             }
-            TorlafenClass aClass = ms.FindClassById(baseRef.ClassId);
+            AlfaClass aClass = ms.FindClassById(baseRef.ClassId);
             if (aClass == null)
             {
                 // An unknown class yields an empty view definition rather than null, while a
                 // workflow step entry without an artifact returns null; callers must handle both
                 // cases.
-                return new TorlafenViewDef();
+                return new AlfaViewDef();
             }
 
             bool showEmptyValues = ms.User.UserSettings.ShowEmptyProfileValues;
             string caption = "";
             string fullClassName = ms.GetClassAndStereotypeName(baseRef);
-            TorlafenClassSettings aClassSettings = ms.Solution.GetClassSettings(fullClassName, false);
-            List<TorlafenProperty> groupProperties = ms.Solution.GetGroupProperties(aClass, aClassSettings, grEntry);
+            AlfaClassSettings aClassSettings = ms.Solution.GetClassSettings(fullClassName, false);
+            List<AlfaProperty> groupProperties = ms.Solution.GetGroupProperties(aClass, aClassSettings, grEntry);
 
-            TorlafenClassPropGroups classPropSetts = null;
+            AlfaClassPropGroups classPropSetts = null;
             if (aClassSettings != null)
             {
-                classPropSetts = aClassSettings.PropertyGroups.Find((TorlafenClassPropGroups c) => { return c.Name == grEntry.Name; });
+                classPropSetts = aClassSettings.PropertyGroups.Find((AlfaClassPropGroups c) => { return c.Name == grEntry.Name; });
             }
             if (classPropSetts != null)
             {
@@ -176,7 +176,7 @@ namespace PrideRen
                 caption = Tr.TranslateMM(grEntry.Caption);
             else
             {
-                TorlafenPropertyGroup propGroup = ms.ClassModelManager.FindbyPropGrpName(grEntry.Name);
+                AlfaPropertyGroup propGroup = ms.ClassModelManager.FindbyPropGrpName(grEntry.Name);
                 caption = propGroup != null ? Tr.TranslateMM(propGroup.Caption) : grEntry.Name;
             }
             string objViewName = pageEntry.Name;
@@ -191,7 +191,7 @@ namespace PrideRen
             if (settings != null && !string.IsNullOrEmpty(settings.Caption))
                 caption = settings.Caption;
             // create the viewdef and control
-            (TorlafenViewDef viewDef, TorlafenControlDef groupControl) = CreateViewDefAndGroupControlForPropGroup(caption);
+            (AlfaViewDef viewDef, AlfaControlDef groupControl) = CreateViewDefAndGroupControlForPropGroup(caption);
 
             // Class properties are emitted only when class settings exist; without them only
             // generic attributes and associated query properties fill the group.
@@ -200,14 +200,14 @@ namespace PrideRen
                 if (classPropSetts != null)
                 {
                     // reorg the properties, added ones form the beginning of the list
-                    List<TorlafenProperty> propsNew = new List<TorlafenProperty>();
+                    List<AlfaProperty> propsNew = new List<AlfaProperty>();
                     // Properties named in AddedGrpProperties move to the front in that order;
                     // names not found in the group are skipped, and the rest keep their original
                     // order after them. For example, group [A, B, C] with added [C, X] gives [C,
                     // A, B].
                     foreach (string name in classPropSetts.AddedGrpProperties)
                     {
-                        TorlafenProperty p = groupProperties.Where(p => p.Name == name).FirstOrDefault();
+                        AlfaProperty p = groupProperties.Where(p => p.Name == name).FirstOrDefault();
                         if (p != null)
                         {
                             propsNew.Add(p);
@@ -229,10 +229,10 @@ namespace PrideRen
                         List<string> sortedAddedProps = caitSettings?.Properties.Select(p => p.Name).ToList();
                         if (caitSettings != null && caitSettings.Properties.Any())
                         {
-                            List<TorlafenProperty> propsNew = new List<TorlafenProperty>();
+                            List<AlfaProperty> propsNew = new List<AlfaProperty>();
                             foreach (string name in sortedAddedProps)
                             {
-                                TorlafenProperty p = groupProperties.Where(p => p.Name == name).FirstOrDefault();
+                                AlfaProperty p = groupProperties.Where(p => p.Name == name).FirstOrDefault();
                                 if (p != null)
                                 {
                                     propsNew.Add(p);
@@ -245,7 +245,7 @@ namespace PrideRen
                     }
                 }
 
-                foreach (TorlafenProperty p in groupProperties)
+                foreach (AlfaProperty p in groupProperties)
                 {
                     // A property is shown only if it matches workspaces for the empty class name
                     // and its access right is not Empty; the right is checked against
@@ -275,7 +275,7 @@ namespace PrideRen
                     string genAttrName = genAttr.Name;
                     if (genAttr.NameTranslations != null)
                     {
-                        TorlafenTrValue aTrVal = genAttr.NameTranslations.FindByCulture(ms.DataCulture);
+                        AlfaTrValue aTrVal = genAttr.NameTranslations.FindByCulture(ms.DataCulture);
                         if (aTrVal != null && aTrVal.Defined())
                         {
                             genAttrName = aTrVal.Datum;
@@ -297,7 +297,7 @@ namespace PrideRen
                         def.ValueControlDef.DisplayStyle = ValueDisplayStyle.EditControl;
                     }
                     def.ShowEmptyValue = showEmptyValues;
-                    TorlafenMethod method = new TorlafenMethod("OnSubmit", "OnButtonClick");
+                    AlfaMethod method = new AlfaMethod("OnSubmit", "OnButtonClick");
                     def.Methods.Add(method);
                 }
             }
@@ -305,8 +305,8 @@ namespace PrideRen
             if (associatedQueryProperties.Length > 0)
             {
                 var groupControlControls = groupControl.Controls;
-                List<TorlafenControlDef> roleTypeControlDefs = new List<TorlafenControlDef>();
-                foreach (TorlafenQueryProperty prop in associatedQueryProperties)
+                List<AlfaControlDef> roleTypeControlDefs = new List<AlfaControlDef>();
+                foreach (AlfaQueryProperty prop in associatedQueryProperties)
                 {
                     var rvcd = CreateRoleTypeOrIndicatorControlDef(prop);
                     if (prop.Type == "RoleType")
@@ -315,7 +315,7 @@ namespace PrideRen
                     }
                     else
                     {
-                        TorlafenControlDef controlDef = rvcd;
+                        AlfaControlDef controlDef = rvcd;
                         if (prop.Type?.Equals("indicator", StringComparison.OrdinalIgnoreCase) ?? false)
                         {
                             // Take only the part after the "/" as the caption, which is the actual indicator name
@@ -344,7 +344,7 @@ namespace PrideRen
             return viewDef;
         }
 
-        private TorlafenControlDef CreateRoleTypeOrIndicatorControlDef(TorlafenQueryProperty qp)
+        private AlfaControlDef CreateRoleTypeOrIndicatorControlDef(AlfaQueryProperty qp)
         {
             ValueControlDef rvcd;
             if (qp is RoleTypeQueryProperty rtqp)
@@ -363,11 +363,11 @@ namespace PrideRen
             rvcd.PropertyName = qp.Name;
             rvcd.Reference = qp.Reference;
             rvcd.ValueControlDef.PropName = qp.Name;
-            rvcd.Methods.Add(new TorlafenMethod("OnSubmit", "OnButtonClick"));
+            rvcd.Methods.Add(new AlfaMethod("OnSubmit", "OnButtonClick"));
             rvcd.Submit = true;
             return rvcd;
         }
-        void CreatePropControlDef(TorlafenControlDef groupCtrl, TorlafenClass aClass, TorlafenProperty p, TorlafenReference baseRef, string fullClassName, bool showEmptyValues)
+        void CreatePropControlDef(AlfaControlDef groupCtrl, AlfaClass aClass, AlfaProperty p, AlfaReference baseRef, string fullClassName, bool showEmptyValues)
         {
             ValueControlDef def = new ValueControlDef();
             groupCtrl.Controls.Add(def); // NOTE: Must be suceeded by groupControl.HandleGroupChildren();
@@ -377,11 +377,11 @@ namespace PrideRen
             def.Name = p.Name;
             def.PropertyName = p.Name;
             def.ValueControlDef.PropName = p.Name;
-            if (p.Type == TorlafenValueType.LongStringAttribute || p.Type == TorlafenValueType.XML_MODEL)
+            if (p.Type == AlfaValueType.LongStringAttribute || p.Type == AlfaValueType.XML_MODEL)
             {
                 def.ValueControlDef.DisplayStyle = ValueDisplayStyle.EditControl;
             }
-            else if (p.Type == TorlafenValueType.REF_URL)
+            else if (p.Type == AlfaValueType.REF_URL)
             {
                 def.ValueControlDef.DisplayStyle = ValueDisplayStyle.HTML;
                 def.Width = 100;
@@ -391,13 +391,13 @@ namespace PrideRen
                 def.IsRichTextCapable = true;
             }
             def.ShowEmptyValue = showEmptyValues;
-            TorlafenMethod method = new TorlafenMethod("OnSubmit", "OnButtonClick");
+            AlfaMethod method = new AlfaMethod("OnSubmit", "OnButtonClick");
             def.Methods.Add(method);
         }
 
-        private static (TorlafenViewDef viewDef, TorlafenControlDef groupCtrl) CreateViewDefAndGroupControlForPropGroup(string aViewCaption)
+        private static (AlfaViewDef viewDef, AlfaControlDef groupCtrl) CreateViewDefAndGroupControlForPropGroup(string aViewCaption)
         {
-            TorlafenViewDef viewDef = new TorlafenViewDef
+            AlfaViewDef viewDef = new AlfaViewDef
             {
                 Name = "property_group_view_def",
                 Caption = aViewCaption,
@@ -406,9 +406,9 @@ namespace PrideRen
             // The class name is built as assembly name plus handler class name, so the handler
             // type is expected to lie in a namespace equal to its assembly name.
             viewDef.AssemblyClass = viewDef.AssemblyName + "." + nameof(PropertyGroupViewHandler);
-            TorlafenMethod method = new TorlafenMethod("OnEnterView", "OnEnterView");
+            AlfaMethod method = new AlfaMethod("OnEnterView", "OnEnterView");
             viewDef.Methods.Add(method);
-            TorlafenControlDef groupControl = new TorlafenControlDef();
+            AlfaControlDef groupControl = new AlfaControlDef();
             viewDef.Controls.Add(groupControl);
             groupControl.Type = "GroupBox";
             groupControl.SubType = "Attributes";
@@ -425,7 +425,7 @@ namespace PrideRen
             shouldSkipProfileButtonCreate |= !ShouldCreateProfileButton;
 
             shouldSkipProfileButtonCreate |= ObjectViewDef.GetProfileDef() == null &&
-                !ObjectViewDef.Entries.Cast<TorlafenViewEntry>().Any(e => e.Type == TorlafenViewEntry.Types.PropertyGroup);
+                !ObjectViewDef.Entries.Cast<AlfaViewEntry>().Any(e => e.Type == AlfaViewEntry.Types.PropertyGroup);
 
             if (shouldSkipProfileButtonCreate)
             {
@@ -433,7 +433,7 @@ namespace PrideRen
             }
             // Created at index 0 so the profile always comes first among content buttons; its name
             // is what CreateProfileView, CreateWorkspaceButtons and BuildWsViewsDefs look up.
-            TorlafenButton profileButton = contentRoot.CreateChildButton(0);
+            AlfaButton profileButton = contentRoot.CreateChildButton(0);
             profileButton.View = ProfileId;
             profileButton.Name = ProfileId + "_Content_Page";
             if (objViewDef != null && !string.IsNullOrWhiteSpace(objViewDef.Caption))
@@ -446,9 +446,9 @@ namespace PrideRen
             }
         }
 
-        TorlafenButton CreateIndicatorWidgetViewButton(TorlafenButton parentButton, TorlafenViewEntry viewEntry)
+        AlfaButton CreateIndicatorWidgetViewButton(AlfaButton parentButton, AlfaViewEntry viewEntry)
         {
-            TorlafenButton button = parentButton.CreateChildButton();
+            AlfaButton button = parentButton.CreateChildButton();
             button.View = "Widget";
             ObjectViewRuntimeTagOptions ors = button.OvRuntimeOptions();
             ors.ViewDef = CreateIndicatorWidgetViewDefinition(viewEntry);
@@ -462,25 +462,25 @@ namespace PrideRen
             return button;
         }
 
-        TorlafenViewDef CreateIndicatorWidgetViewDefinition(TorlafenViewEntry viewEntry)
+        AlfaViewDef CreateIndicatorWidgetViewDefinition(AlfaViewEntry viewEntry)
         {
-            TorlafenViewDef viewDef = new TorlafenViewDef
+            AlfaViewDef viewDef = new AlfaViewDef
             {
                 Name = "widget_view_def",
                 AssemblyName = "ITPlan",
                 AssemblyClass = "ITPlan.ObjectViews.IndicatorWidgetViews.IndicatorWidgetView",
                 ViewEntry = viewEntry
             };
-            viewDef.Methods.Add(new TorlafenMethod("OnEnterView", "OnEnterView"));
+            viewDef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
             // The definition is registered with the widget manager before being returned and
             // attached to the button.
-            TorlafenWidgetManager.AddPresentationObjectDef(viewDef);
+            AlfaWidgetManager.AddPresentationObjectDef(viewDef);
             return viewDef;
         }
 
-        TorlafenButton CreateEvaluationWidgetButton(TorlafenButton parentButton, TorlafenViewEntry viewEntry)
+        AlfaButton CreateEvaluationWidgetButton(AlfaButton parentButton, AlfaViewEntry viewEntry)
         {
-            TorlafenButton button = parentButton.CreateChildButton();
+            AlfaButton button = parentButton.CreateChildButton();
             button.View = "Widget";
             ObjectViewRuntimeTagOptions ors = button.OvRuntimeOptions();
             ors.ViewDef = CreateEvaluationWidgetViewDefinition(viewEntry);
@@ -494,30 +494,30 @@ namespace PrideRen
             return button;
         }
 
-        private TorlafenViewDef CreateEvaluationWidgetViewDefinition(TorlafenViewEntry viewEntry)
+        private AlfaViewDef CreateEvaluationWidgetViewDefinition(AlfaViewEntry viewEntry)
         {
-            TorlafenViewDef viewDef = new TorlafenViewDef
+            AlfaViewDef viewDef = new AlfaViewDef
             {
                 Name = "widget_view_def",
                 AssemblyName = "ITPlan",
                 AssemblyClass = "ITPlan.ObjectViews.IndicatorWidgetViews.EvaluationWidgetView",
                 ViewEntry = viewEntry
             };
-            viewDef.Methods.Add(new TorlafenMethod("OnEnterView", "OnEnterView"));
-            TorlafenWidgetManager.AddPresentationObjectDef(viewDef);
+            viewDef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
+            AlfaWidgetManager.AddPresentationObjectDef(viewDef);
             return viewDef;
         }
 
         private void CreateProfileView()
         {
-            TorlafenButton profileButton = contentRoot.FindButtonByName(ProfileId + "_Content_Page");
+            AlfaButton profileButton = contentRoot.FindButtonByName(ProfileId + "_Content_Page");
             // Views are built only once; a profile button whose runtime options are already filled
             // is left as is.
             if (profileButton != null && profileButton.OvRuntimeOptions().Empty)
             {
                 var legacyOVSupport = new LegacyObjectViewSupport(this);
 
-                List<TorlafenViewDef> guestItemGroupViews = legacyOVSupport.CreatePropertyGroupViewDefs();
+                List<AlfaViewDef> guestItemGroupViews = legacyOVSupport.CreatePropertyGroupViewDefs();
                 profileButton.OvRuntimeOptions().ViewDefs = guestItemGroupViews;
                 CreateProprtyGroupViewButtons(guestItemGroupViews);
             }
@@ -525,18 +525,18 @@ namespace PrideRen
 
         private void CreateRootViewsButtons()
         {
-            TorlafenObjectViewCstm objectViewScheme = GetObjectViewCustomization(objViewDef.Name);
+            AlfaObjectViewCstm objectViewScheme = GetObjectViewCustomization(objViewDef.Name);
 
             for (int i = 0; i < objViewDef.Entries.Count; i++)   // list of over visualisztions
             {
-                TorlafenViewEntry viewEntry = objViewDef.Entries[i];
+                AlfaViewEntry viewEntry = objViewDef.Entries[i];
 
                 // Only report and graphic view entries get root page buttons; all others are
                 // skipped here.
                 if (!viewEntry.IsReport && !viewEntry.IsGraphicView)
                     continue;
 
-                if (viewEntry.Type == TorlafenViewEntry.Types.View &&
+                if (viewEntry.Type == AlfaViewEntry.Types.View &&
                     ((LocalViewScheme != null && LocalViewScheme.IsViewExcluded(objViewDef.Entries[i].Name)) ||
                      ms.Solution.IsViewExcluded(objViewDef.Entries[i].Name)))
                 {
@@ -549,7 +549,7 @@ namespace PrideRen
                     continue;
                 }
 
-                TorlafenViewEntryCstm viewEntryScheme = null;
+                AlfaViewEntryCstm viewEntryScheme = null;
                 if (objectViewScheme != null)
                 {
                     viewEntryScheme = objectViewScheme.Entries.Find(viewEntry);
@@ -559,11 +559,11 @@ namespace PrideRen
                     continue;
                 }
 
-                TorlafenButton pageButton = contentRoot.CreateChildButton();
+                AlfaButton pageButton = contentRoot.CreateChildButton();
                 pageButton.View = "Page";
                 pageButton.Name = "Page_" + viewEntry.Name;
 
-                TorlafenButton pageObject = CreateViewButton(pageButton, viewEntry, viewEntryScheme);
+                AlfaButton pageObject = CreateViewButton(pageButton, viewEntry, viewEntryScheme);
                 if (pageObject != null)
                 {
                     // The persistent name combines view name, page name, entry type and entry
@@ -585,22 +585,22 @@ namespace PrideRen
         {
             if (ShouldCreateProfileButton)
             {
-                TorlafenButton profileButton = contentRoot.FindButtonByName(ProfileId + "_Content_Page");
-                List<TorlafenViewEntry> wsEntries = GetVisibleWorkspaces();
+                AlfaButton profileButton = contentRoot.FindButtonByName(ProfileId + "_Content_Page");
+                List<AlfaViewEntry> wsEntries = GetVisibleWorkspaces();
                 CreateWorkspaceButtons(profileButton, wsEntries);
             }
         }
 
         // Create Workspace Buttons for children
-        private void CreateWorkspaceButtons(TorlafenButton aParentBtn, List<TorlafenViewEntry> wsEntries)
+        private void CreateWorkspaceButtons(AlfaButton aParentBtn, List<AlfaViewEntry> wsEntries)
         {
-            TorlafenObjectViewCstm objectViewScheme = GetObjectViewCustomization(objViewDef.Name);
+            AlfaObjectViewCstm objectViewScheme = GetObjectViewCustomization(objViewDef.Name);
             for (int i = 0; i < wsEntries.Count; i++)
             {
-                TorlafenViewEntry entry1 = wsEntries[i];
-                TorlafenWorkSpaceDef aWorkSpaceDef = ms.ViewManager.GetWorkSpaceDef(entry1.Name);
+                AlfaViewEntry entry1 = wsEntries[i];
+                AlfaWorkSpaceDef aWorkSpaceDef = ms.ViewManager.GetWorkSpaceDef(entry1.Name);
 
-                TorlafenViewEntryCstm objScheme = null;
+                AlfaViewEntryCstm objScheme = null;
                 if (objectViewScheme != null)
                     objScheme = objectViewScheme.Entries.Find(entry1);
 
@@ -611,7 +611,7 @@ namespace PrideRen
                 // top-level page, in addition to any item under the parent button.
                 if (BaseReference.IsEmpty)
                 {
-                    TorlafenButton aNextBtn = contentRoot.CreateChildButton();
+                    AlfaButton aNextBtn = contentRoot.CreateChildButton();
                     aNextBtn.View = "Page";
                     BuildWsPageButton(aNextBtn, entry1, aWorkSpaceDef, objScheme);
                 }
@@ -620,14 +620,14 @@ namespace PrideRen
                 // items are added under it.
                 if (aParentBtn != null)
                 {
-                    TorlafenButton aNextBtn = aParentBtn.CreateChildButton();
+                    AlfaButton aNextBtn = aParentBtn.CreateChildButton();
                     aNextBtn.View = "WorkSpaceItem";
                     BuildWsButton(aNextBtn, entry1, aWorkSpaceDef, objScheme);
                 }
             }
         }
 
-        void BuildWsButton(TorlafenButton wsBtn, TorlafenViewEntry wsEntry, TorlafenWorkSpaceDef wsDef, TorlafenViewEntryCstm wsCstm)
+        void BuildWsButton(AlfaButton wsBtn, AlfaViewEntry wsEntry, AlfaWorkSpaceDef wsDef, AlfaViewEntryCstm wsCstm)
         {
             wsBtn.Name = wsDef.Name;
             wsBtn.Caption = Tr.TranslateMM(wsDef.Caption);
@@ -640,21 +640,21 @@ namespace PrideRen
                 wsBtn.IsExpanded = wsCstm.ExpandInProfile;
             }
 
-            TorlafenViewDef viewDef = new TorlafenViewDef();
+            AlfaViewDef viewDef = new AlfaViewDef();
             wsBtn.OvRuntimeOptions().PersistentNameForContentArea = OVButtonExtentions.EnsureValidId($"{Name}__{wsEntry.Type}_{wsEntry.Name}");
             viewDef.Name = "workspace_view_def";
-            viewDef.Type = TorlafenViewDef.Types.View;
+            viewDef.Type = AlfaViewDef.Types.View;
 
             var childEntries = GetVisibleWorkspaceChildEntries(wsEntry);
             for (int i = 0; i < childEntries.Count; i++)
             {
-                TorlafenViewEntry viewEntry = childEntries[i];
+                AlfaViewEntry viewEntry = childEntries[i];
                 (string caption, string hint, _, object viewObject) = GetForButtonDataFromViewEntry(viewEntry, string.Empty);
 
                 // Child entries that resolve to no view object get no button.
                 if (viewObject != null)
                 {
-                    TorlafenButton childButton = wsBtn.CreateChildButton();
+                    AlfaButton childButton = wsBtn.CreateChildButton();
                     childButton.Caption = caption;
                     childButton.Hint = hint;
                     childButton.OvRuntimeOptions().ViewObject = viewObject;
@@ -669,14 +669,14 @@ namespace PrideRen
 
         void BuildWsViewsDefs()
         {
-            TorlafenButton profileButton = contentRoot.FindButtonByName(ProfileId + "_Content_Page");
+            AlfaButton profileButton = contentRoot.FindButtonByName(ProfileId + "_Content_Page");
             if (profileButton == null)
             {
                 return;
             }
             // ToList takes a snapshot first, so BuildWsViewLinks may change the profile button's
             // children without breaking the loop.
-            foreach (var workspace in profileButton.MenuItems.Cast<TorlafenButton>()
+            foreach (var workspace in profileButton.MenuItems.Cast<AlfaButton>()
                 .Where(b => b.Tag != null &&
                             b.OvRuntimeOptions().ViewDef != null &&
                             b.OvRuntimeOptions().ViewDef.Name == "workspace_view_def").ToList())

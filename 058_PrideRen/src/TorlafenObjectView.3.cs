@@ -3,30 +3,30 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.DataHandlers;
 using PrideRen.Model;
 using Microsoft.Extensions.DependencyInjection;
-using TorlafenCore.ClassModel;
-using TorlafenCore.Common;
-using TorlafenCore.ContentAreaRepository;
+using AlfaCore.ClassModel;
+using AlfaCore.Common;
+using AlfaCore.ContentAreaRepository;
 using System.Dynamic;
-using TorlafenCore.DataWorkbench;
+using AlfaCore.DataWorkbench;
 using MibeNor.Model.Configuration;
 using Microsoft.Extensions.Options;
-using static QuanoLix.TorlafenViewEntry;
+using static QuanoLix.AlfaViewEntry;
 
 namespace PrideRen
 {
     //Classes starting TorlafenObjectView
-    public partial class TorlafenObjectView : TorlafenCodeHandler
+    public partial class AlfaObjectView : AlfaCodeHandler
     {
-        private void BuildWsViewLinks(TorlafenButton wsBtn)
+        private void BuildWsViewLinks(AlfaButton wsBtn)
         {
             // The panel is attached to the view definition that the workspace button already
             // carries, so the view gains one "ws_links_panel" each time this method runs for the
             // same button.
-            TorlafenViewDef viewDef = wsBtn.OvRuntimeOptions().ViewDef;
+            AlfaViewDef viewDef = wsBtn.OvRuntimeOptions().ViewDef;
 
             PanelDef parentPanel = new PanelDef();
             viewDef.Controls.Add(parentPanel);
@@ -36,53 +36,53 @@ namespace PrideRen
             int x = 20;
             int y = 20;
 
-            foreach (TorlafenButton button in wsBtn.MenuItems)
+            foreach (AlfaButton button in wsBtn.MenuItems)
             {
                 object linkedObject = button.OvRuntimeOptions().ViewObject;
 
-                TorlafenControlDef captionControl = null;
+                AlfaControlDef captionControl = null;
                 if (!string.IsNullOrEmpty(button.Hint))
                 {
-                    captionControl = new TorlafenControlDef();
+                    captionControl = new AlfaControlDef();
                     parentPanel.Controls.Add(captionControl);
                     // The caption control shares the link control's name and adds a "capt" suffix,
                     // so the two controls for one menu item get separate names.
                     captionControl.Name = Id + "_" + wsBtn.Id + "_" + id.ToString(CultureInfo.InvariantCulture) + "_" + "capt";
-                    captionControl.Type = TorlafenControlDefType.StaticText;
+                    captionControl.Type = AlfaControlDefType.StaticText;
                     // The block is only entered when Hint is non-empty, so the caption always
                     // comes from the hint. The fallback to Caption in this expression is never
                     // reached.
                     captionControl.Caption = !string.IsNullOrEmpty(button.Hint) ? Tr.TranslateMM(button.Hint) : Tr.TranslateMM(button.Caption);
                 }
 
-                TorlafenControlDef linkControl = new TorlafenControlDef();
+                AlfaControlDef linkControl = new AlfaControlDef();
                 parentPanel.Controls.Add(linkControl);
                 linkControl.Name = Id + "_" + wsBtn.Id + "_" + id.ToString(CultureInfo.InvariantCulture);
-                linkControl.Type = TorlafenControlDefType.StaticText;
+                linkControl.Type = AlfaControlDefType.StaticText;
                 linkControl.SubType = "Anchor";
                 linkControl.Caption = Tr.TranslateMM(button.Caption);
                 linkControl.Hint = Tr.TranslateMM(button.Hint);
                 string linkViewName = "";
-                TorlafenViewType linkViewType = TorlafenViewType.None;
+                AlfaViewType linkViewType = AlfaViewType.None;
                 // Linked objects that are not a view, report or data workbench keep an empty name
                 // and TorlafenViewType.None, and the link is still built from those values.
                 switch (linkedObject)
                 {
-                    case TorlafenViewDef viewDefLinked:
+                    case AlfaViewDef viewDefLinked:
                         linkViewName = viewDefLinked.Name;
-                        linkViewType = TorlafenViewType.View;
+                        linkViewType = AlfaViewType.View;
                         break;
-                    case TorlafenReport reportLinked:
+                    case AlfaReport reportLinked:
                         linkViewName = reportLinked.Name;
-                        linkViewType = TorlafenViewType.Report;
+                        linkViewType = AlfaViewType.Report;
                         break;
                     case DataWorkbenchDef dataWorkbenchLinked:
                         linkViewName = dataWorkbenchLinked.Name;
-                        linkViewType = TorlafenViewType.DataWorkbench;
+                        linkViewType = AlfaViewType.DataWorkbench;
                         break;
                 }
 
-                linkControl.Source = TorlafenObjectDef.CreateViewLink(TorlafenViewType.Navigation,
+                linkControl.Source = AlfaObjectDef.CreateViewLink(AlfaViewType.Navigation,
                                                                     ApplicationLinkFactory.GetLink(ms,
                                                                                                    linkViewType,
                                                                                                    linkViewName,
@@ -107,7 +107,7 @@ namespace PrideRen
             // and the links are not shown a second time as buttons.
             wsBtn.MenuItems.Clear();
         }
-        private void BuildWsPageButton(TorlafenButton wsBtn, TorlafenViewEntry wsEntry, TorlafenWorkSpaceDef wsDef, TorlafenViewEntryCstm wsCstm)
+        private void BuildWsPageButton(AlfaButton wsBtn, AlfaViewEntry wsEntry, AlfaWorkSpaceDef wsDef, AlfaViewEntryCstm wsCstm)
         {
             wsBtn.Name = wsDef.Name;
             wsBtn.Caption = Tr.TranslateMM(wsDef.Caption);
@@ -122,13 +122,13 @@ namespace PrideRen
             }
             wsBtn.OvRuntimeOptions().ViewEntry = wsEntry;
 
-            List<TorlafenViewEntry> visibleChildEntries = GetVisibleWorkspaceChildEntries(wsEntry);
+            List<AlfaViewEntry> visibleChildEntries = GetVisibleWorkspaceChildEntries(wsEntry);
             // Creating buttons for workspace definitions
             for (int ii = 0; ii < visibleChildEntries.Count; ++ii)
             {
                 //check child exclusions
-                TorlafenViewEntry childEntry = visibleChildEntries[ii];
-                TorlafenViewEntryCstm childCstm = null;
+                AlfaViewEntry childEntry = visibleChildEntries[ii];
+                AlfaViewEntryCstm childCstm = null;
                 if (wsCstm != null)
                 {
                     // Child customizations are looked up only under the workspace customization.
@@ -136,7 +136,7 @@ namespace PrideRen
                     childCstm = wsCstm.Entries.Find(childEntry);
                 }
 
-                TorlafenButton childButton = CreateViewButton(wsBtn, childEntry, childCstm);
+                AlfaButton childButton = CreateViewButton(wsBtn, childEntry, childCstm);
                 if (childButton != null)
                 {
                     // The key joins the view name with the workspace and child type/name, using
@@ -146,16 +146,16 @@ namespace PrideRen
                 }
             }
         }
-        private List<TorlafenViewEntry> GetVisibleWorkspaces()
+        private List<AlfaViewEntry> GetVisibleWorkspaces()
         {
             // The customization-compatible content area will be: workspace
-            TorlafenObjectViewCstm ovCstm = GetObjectViewCustomization(objViewDef.Name);
+            AlfaObjectViewCstm ovCstm = GetObjectViewCustomization(objViewDef.Name);
 
             // Building hierarchy of workspaces and businessfunctions
-            List<TorlafenViewEntry> visibleWorkspaces = new List<TorlafenViewEntry>();
+            List<AlfaViewEntry> visibleWorkspaces = new List<AlfaViewEntry>();
             for (int ii = 0; ii < objViewDef.Entries.Count; ++ii)
             {
-                TorlafenViewEntry viewEntry = objViewDef.Entries[ii];
+                AlfaViewEntry viewEntry = objViewDef.Entries[ii];
                 if (viewEntry.IsWorkspace)
                 {
                     // A workspace must pass three checks to be listed: its visibility conditions,
@@ -163,7 +163,7 @@ namespace PrideRen
                     // Visible. The formatted text only labels the condition evaluation.
                     if (ExecutionConditions(viewEntry.VisibilityConditions, String.Format(Tr.Translate("Object View {0} Entry {1}"), objViewDef.Name, objViewDef.Entries[ii].Name)))
                     {
-                        TorlafenViewEntryCstm viewEntryCstm = null;
+                        AlfaViewEntryCstm viewEntryCstm = null;
                         if (ovCstm != null)
                         {
                             viewEntryCstm = ovCstm.Entries.Find(objViewDef.Entries[ii]);
@@ -171,9 +171,9 @@ namespace PrideRen
 
                         if (viewEntryCstm == null || !viewEntryCstm.IsExcluded)
                         {
-                            TorlafenViewEntry wsEntry = viewEntry;
+                            AlfaViewEntry wsEntry = viewEntry;
                             string wsEntryName = wsEntry.Name;
-                            TorlafenWorkSpaceDef wsDefLocal = ms.ViewManager.GetWorkSpaceDef(wsEntryName);
+                            AlfaWorkSpaceDef wsDefLocal = ms.ViewManager.GetWorkSpaceDef(wsEntryName);
                             // A workspace entry whose definition cannot be resolved is skipped
                             // silently and does not cause an error.
                             if (wsDefLocal != null && wsDefLocal.Visible)
@@ -187,13 +187,13 @@ namespace PrideRen
 
             return visibleWorkspaces;
         }
-        private List<TorlafenViewEntry> GetVisibleWorkspaceChildEntries(TorlafenViewEntry wsEntry)
+        private List<AlfaViewEntry> GetVisibleWorkspaceChildEntries(AlfaViewEntry wsEntry)
         {
             // The customization-compatible content area will be: workspace
-            TorlafenObjectViewCstm ovCstm = GetObjectViewCustomization(objViewDef.Name);
+            AlfaObjectViewCstm ovCstm = GetObjectViewCustomization(objViewDef.Name);
 
-            TorlafenWorkSpaceDef wsDefLocal = ms.ViewManager.GetWorkSpaceDef(wsEntry.Name);
-            TorlafenViewEntryCstm wsCstm = null;
+            AlfaWorkSpaceDef wsDefLocal = ms.ViewManager.GetWorkSpaceDef(wsEntry.Name);
+            AlfaViewEntryCstm wsCstm = null;
             if (ovCstm != null)
             {
                 wsCstm = ovCstm.Entries.Find(wsEntry);
@@ -201,59 +201,59 @@ namespace PrideRen
             // wsDefLocal is dereferenced without a null check, so callers must pass an entry whose
             // workspace definition exists. GetVisibleWorkspaces ensures this for the entries it
             // returns.
-            return GetVisibleEntries(wsDefLocal.Entries, nameof(TorlafenViewEntry.Types.WorkSpace), wsCstm, wsDefLocal.Name);
+            return GetVisibleEntries(wsDefLocal.Entries, nameof(AlfaViewEntry.Types.WorkSpace), wsCstm, wsDefLocal.Name);
         }
        
-        private void AddWorkflowStepRuntimeEntries(ref List<TorlafenViewEntry> itemEntries)
+        private void AddWorkflowStepRuntimeEntries(ref List<AlfaViewEntry> itemEntries)
         {
             try
             {
-                TorlafenStrArray propGroups = new TorlafenStrArray();
+                AlfaStrArray propGroups = new AlfaStrArray();
 
-                if (!TorlafenReference.IsNullOrEmpty(BaseReference))
+                if (!AlfaReference.IsNullOrEmpty(BaseReference))
                 {
-                    TorlafenClass wfStep = ModelSource.FindClassByName("WorkflowStep");
+                    AlfaClass wfStep = ModelSource.FindClassByName("WorkflowStep");
                     // wfStep.Id is read without a null check, so the model must define a class
                     // named "WorkflowStep". A missing class ends in the catch below.
                     if (BaseReference.ClassId == wfStep.Id)
                     {
                         ModelSource.FindClassByName("Workflow");
 
-                        TorlafenReference wfStepWorkflow = ModelSource.Context.GetRefValue(BaseReference, "Workflow");
+                        AlfaReference wfStepWorkflow = ModelSource.Context.GetRefValue(BaseReference, "Workflow");
                         string wfStepName = ModelSource.Context.GetStrValue(BaseReference, "Name");
                         string workflowName = ModelSource.Context.GetStrValue(wfStepWorkflow, "Name");
-                        TorlafenReference artifact = ModelSource.Context.GetRefValue(BaseReference, "Artifact");
-                        TorlafenWorkflowTemplate wfTemplate = ModelSource.WorkflowManager.GetWorkflowTemplate(workflowName);
+                        AlfaReference artifact = ModelSource.Context.GetRefValue(BaseReference, "Artifact");
+                        AlfaWorkflowTemplate wfTemplate = ModelSource.WorkflowManager.GetWorkflowTemplate(workflowName);
                         if (wfTemplate != null)
                         {
-                            TorlafenWorkflowStepTemplate stepTemplate = wfTemplate.StepTemplates.FindByName(wfStepName);
+                            AlfaWorkflowStepTemplate stepTemplate = wfTemplate.StepTemplates.FindByName(wfStepName);
                             if (stepTemplate != null)
                             {
                                 // The preview property groups are resolved in order of precedence:
                                 // step template, then workflow template, then artifact class
                                 // settings, then the default object-details group. Each level is
                                 // tried only while the list is still empty.
-                                propGroups = new TorlafenStrArray(stepTemplate.PreviewPropertyGroup.ToString(","), ",");
+                                propGroups = new AlfaStrArray(stepTemplate.PreviewPropertyGroup.ToString(","), ",");
                             }
                             if (propGroups.Count == 0)
                             {
-                                propGroups = new TorlafenStrArray(wfTemplate.PreviewPropertyGroup.ToString(","), ",");
+                                propGroups = new AlfaStrArray(wfTemplate.PreviewPropertyGroup.ToString(","), ",");
                             }
                             if (propGroups.Count == 0)
                             {
                                 string artifactClassName = ModelSource.GetClassAndStereotypeName(artifact);
-                                TorlafenClassSettings classSetting = ModelSource.Context.GetClassSettings(artifactClassName);
+                                AlfaClassSettings classSetting = ModelSource.Context.GetClassSettings(artifactClassName);
                                 if (classSetting != null)
                                 {
-                                    propGroups = new TorlafenStrArray(classSetting.PreviewPropertyGroup.ToString(","), ",");
+                                    propGroups = new AlfaStrArray(classSetting.PreviewPropertyGroup.ToString(","), ",");
                                 }
                             }
                             // The default group is added only when the feature flag is set and the
                             // group is defined in the class model. Otherwise no runtime entries
                             // are added.
-                            if (propGroups.Count == 0 && bAddDefaultWorkflowStepPropertyGroup && ModelSource.ClassModelManager.PropertyGroupExists(TorlafenWorkflowManager.OBJECT_DETAILS_PROPERTY_GROUP_NAME))
+                            if (propGroups.Count == 0 && bAddDefaultWorkflowStepPropertyGroup && ModelSource.ClassModelManager.PropertyGroupExists(AlfaWorkflowManager.OBJECT_DETAILS_PROPERTY_GROUP_NAME))
                             {
-                                propGroups.Add(TorlafenWorkflowManager.OBJECT_DETAILS_PROPERTY_GROUP_NAME);
+                                propGroups.Add(AlfaWorkflowManager.OBJECT_DETAILS_PROPERTY_GROUP_NAME);
                             }
                         }
                         for (int pgIndex = 0; pgIndex < propGroups.Count; pgIndex++)
@@ -263,11 +263,11 @@ namespace PrideRen
                             // Only existing runtime entries count as duplicates. A configured
                             // property-group entry with the same name does not stop the runtime
                             // entry from being added, so both can appear.
-                            if (itemEntries.Find(viewEntry => viewEntry.Type == TorlafenViewEntry.Types.PropertyGroup && viewEntry.Name == pgName && viewEntry is WorkflowStepRuntimeViewEntry) == null)
+                            if (itemEntries.Find(viewEntry => viewEntry.Type == AlfaViewEntry.Types.PropertyGroup && viewEntry.Name == pgName && viewEntry is WorkflowStepRuntimeViewEntry) == null)
                             {
                                 WorkflowStepRuntimeViewEntry newEntry = new WorkflowStepRuntimeViewEntry();
-                                newEntry.Type = TorlafenViewEntry.Types.PropertyGroup;
-                                TorlafenPropertyGroup pgroup = ms.ClassModelManager.PropertyGroups.Find(g => g.Name == pgName);
+                                newEntry.Type = AlfaViewEntry.Types.PropertyGroup;
+                                AlfaPropertyGroup pgroup = ms.ClassModelManager.PropertyGroups.Find(g => g.Name == pgName);
                                 // The group's caption is used when it is defined and non-empty.
                                 // Otherwise the raw group name is shown.
                                 newEntry.Caption = pgroup != null && !string.IsNullOrEmpty(pgroup.Caption) ? pgroup.Caption : pgName;
@@ -292,15 +292,15 @@ namespace PrideRen
             }
         }
 
-        public List<TorlafenViewEntry> GetVisibleEntries(TorlafenViewEntryArray entries, string parentEntryType, TorlafenViewEntryCstm parentCsm, string parentEntryName, bool bCheckDefaultVisibility = true)
+        public List<AlfaViewEntry> GetVisibleEntries(AlfaViewEntryArray entries, string parentEntryType, AlfaViewEntryCstm parentCsm, string parentEntryName, bool bCheckDefaultVisibility = true)
         {
-            List<TorlafenViewEntry> visibleEntries = new List<TorlafenViewEntry>();
+            List<AlfaViewEntry> visibleEntries = new List<AlfaViewEntry>();
             for (int ii = 0; ii < entries.Count; ++ii)
             {
-                TorlafenViewEntry subEntry = entries[ii];
+                AlfaViewEntry subEntry = entries[ii];
                 // Only View entries are checked against the local view scheme and the solution
                 // exclusions. Other entry types skip this check.
-                var viewExcluded = subEntry.Type == TorlafenViewEntry.Types.View &&
+                var viewExcluded = subEntry.Type == AlfaViewEntry.Types.View &&
                                    (LocalViewScheme?.IsViewExcluded(subEntry.Name) == true || ms.Solution.IsViewExcluded(subEntry.Name));
                 if (!viewExcluded)
                 {
@@ -314,7 +314,7 @@ namespace PrideRen
                                                                                          parentEntryName,
                                                                                          subEntry.Name)))
                     {
-                        TorlafenViewEntryCstm subEntryCstm = null;
+                        AlfaViewEntryCstm subEntryCstm = null;
                         if (parentCsm != null)
                         {
                             subEntryCstm = parentCsm.Entries.Find(subEntry);
@@ -336,10 +336,10 @@ namespace PrideRen
         private void CreatePageButtons()
         {
             ms.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
-            TorlafenObjectViewCstm ovCstm = GetObjectViewCustomization(objViewDef.Name);
+            AlfaObjectViewCstm ovCstm = GetObjectViewCustomization(objViewDef.Name);
 
             int pageIndex = 0;
-            foreach (TorlafenViewEntry entry in ObjectViewDef.Entries.Cast<TorlafenViewEntry>().Where(en => en.Type == TorlafenViewEntry.Types.Page))
+            foreach (AlfaViewEntry entry in ObjectViewDef.Entries.Cast<AlfaViewEntry>().Where(en => en.Type == AlfaViewEntry.Types.Page))
             {
                 // A page needs both Visibility and DefaultVisibility not Hidden, its conditions
                 // met, and a workspace match for the object's class before customizations are
@@ -349,7 +349,7 @@ namespace PrideRen
                     ExecutionConditions(entry.VisibilityConditions, String.Format(Tr.Translate("Object View {0} Entry {1}"), objViewDef.Name, entry.Name)) &&
                     ms.Solution.IsMatchWorkspaces(entry, FullClassName))
                 {
-                    TorlafenViewEntryCstm pageCstm = null;
+                    AlfaViewEntryCstm pageCstm = null;
                     if (ovCstm != null)
                     {
                         pageCstm = ovCstm.Entries.Find(entry);
@@ -360,7 +360,7 @@ namespace PrideRen
                         if (bEnableUserPages || !CA_CustomizationManagerDef.IsCustomPageName(entry.Name, ObjectViewDef.Name))
                         {
                             //Add page button
-                            TorlafenButton pageButton = contentRoot.CreateChildButton();
+                            AlfaButton pageButton = contentRoot.CreateChildButton();
                             pageButton.View = "Page";
                             pageButton.Name = Name + "_" + entry.Name;
                             var pageCaption = (pageCstm != null && !string.IsNullOrWhiteSpace(pageCstm.Caption)) ? pageCstm.Caption : entry.Caption;
@@ -372,7 +372,7 @@ namespace PrideRen
                             pageButton.OperationInfo = objViewMode.ToString();
                             pageButton.OvRuntimeOptions().CAInfo = currentRTInfo;
 
-                            List<TorlafenViewEntry> pageItemEntries = GetVisibleEntries(entry.SubEntries, TorlafenViewEntry.Types.Page.ToString(), pageCstm, entry.Name);
+                            List<AlfaViewEntry> pageItemEntries = GetVisibleEntries(entry.SubEntries, AlfaViewEntry.Types.Page.ToString(), pageCstm, entry.Name);
 
                             // Runtime workflow entries are appended after the configured entries,
                             // so they appear last on the page.
@@ -385,29 +385,29 @@ namespace PrideRen
                             // Roles and indicators properties are computed only once a property
                             // group is actually rendered, then grouped by property group name for
                             // lookup.
-                            var lazyRoleIndRolesProps = new Lazy<Dictionary<string, TorlafenQueryProperty[]>>(()=>
+                            var lazyRoleIndRolesProps = new Lazy<Dictionary<string, AlfaQueryProperty[]>>(()=>
                             {
                                 return propFactory.CreateRolesAndIndicatorsQueryPropertiesForClass(FullClassName, string.Empty, true, "/").GroupBy(qp=>qp.PropertyGroup).ToDictionary(gr=>gr.Key, gr=>gr.ToArray());
                             });
                             // Generating content item views for page groups
-                            foreach (TorlafenViewEntry subEntry in pageItemEntries)
+                            foreach (AlfaViewEntry subEntry in pageItemEntries)
                             {
                                 //visibility according to class and stereotype
                                 if (ms.Solution.IsMatchWorkspaces(subEntry, FullClassName))
                                 {
-                                    TorlafenButton itemButton = null;
+                                    AlfaButton itemButton = null;
                                     switch (subEntry.Type)
                                     {
-                                        case TorlafenViewEntry.Types.PropertyGroup:
-                                            TorlafenPropertyGroup pgDef;
+                                        case AlfaViewEntry.Types.PropertyGroup:
+                                            AlfaPropertyGroup pgDef;
                                             pgDef = ms.ClassModelManager.FindbyPropGrpName(subEntry.Name);
                                             if ((pgDef != null) && ms.Solution.IsMatchWorkspaces(pgDef, ""))
                                             {
                                                 // Groups with no roles or indicators properties get
                                                 // an empty array, so no null is passed on.
                                                 if(!lazyRoleIndRolesProps.Value.TryGetValue(pgDef.Name, out var rolesAndIndicsProps))
-                                                    rolesAndIndicsProps = Array.Empty<TorlafenQueryProperty>();
-                                                TorlafenViewDef pgViewDef = CreatePropertyGroupViewDef(entry, subEntry, rolesAndIndicsProps);
+                                                    rolesAndIndicsProps = Array.Empty<AlfaQueryProperty>();
+                                                AlfaViewDef pgViewDef = CreatePropertyGroupViewDef(entry, subEntry, rolesAndIndicsProps);
                                                 if (pgViewDef != null)
                                                 {
                                                     string addInfo = "";
@@ -435,7 +435,7 @@ namespace PrideRen
                                             }
                                             break;
                                             
-                                        case TorlafenViewEntry.Types.IndicatorWidget:
+                                        case AlfaViewEntry.Types.IndicatorWidget:
                                             if (evalManager.GetIndicatorTypeByNameInvariant(FullClassName, subEntry.Parameter, subEntry.Name) != null)
                                             {
                                                 itemButton = CreateIndicatorWidgetViewButton(pageButton, subEntry);
@@ -447,7 +447,7 @@ namespace PrideRen
                                                 tagOptions.ViewEntry = subEntry;
                                             }
                                             break;
-                                        case TorlafenViewEntry.Types.EvaluationWidget:
+                                        case AlfaViewEntry.Types.EvaluationWidget:
                                             if (evalManager.FindEvaluationTypeByNameInvariant(FullClassName, subEntry.Name) != null)
                                             {
                                                 itemButton = CreateEvaluationWidgetButton(pageButton, subEntry);
@@ -460,7 +460,7 @@ namespace PrideRen
                                                 tagOptions.ViewEntry = subEntry;
                                             }
                                             break;
-                                        case TorlafenViewEntry.Types.CategorizedVisualItem:
+                                        case AlfaViewEntry.Types.CategorizedVisualItem:
                                             if (ms.ViewManager.GetCateorizedVisualItem(subEntry.Name) != null)
                                             {
                                                 itemButton = CreateCategorizedVisualItemButton(pageButton, subEntry);
@@ -475,13 +475,13 @@ namespace PrideRen
                                             break;
                                         default:
                                             //check subentry exclusions and create buttons for subentries
-                                            TorlafenViewEntryCstm subEntryCstm = null;
+                                            AlfaViewEntryCstm subEntryCstm = null;
                                             if (pageCstm != null)
                                             {
                                                 subEntryCstm = pageCstm.Entries.Find(subEntry);
                                             }
 
-                                            if (subEntry.Type == TorlafenViewEntry.Types.BusinessFunction && !IsValidBusinessFunctionEntry(subEntry))
+                                            if (subEntry.Type == AlfaViewEntry.Types.BusinessFunction && !IsValidBusinessFunctionEntry(subEntry))
                                             {
                                                 // A business function that fails validation is
                                                 // skipped entirely. The continue also bypasses the
@@ -523,10 +523,10 @@ namespace PrideRen
             } // Generating page button for each page
         }
 
-        private bool IsValidBusinessFunctionEntry(TorlafenViewEntry subEntry)
+        private bool IsValidBusinessFunctionEntry(AlfaViewEntry subEntry)
         {
             bool result = false;
-            TorlafenBFunction bFunction = ms.ViewManager.BusinessFunctions.FindByName(subEntry.Name);
+            AlfaBFunction bFunction = ms.ViewManager.BusinessFunctions.FindByName(subEntry.Name);
             if (bFunction == null)
             {
                 return result;
@@ -545,14 +545,14 @@ namespace PrideRen
             for (int i = 0; i < bFunction.Items?.Count; i++)
             {
                 string bfItem = bFunction.Items[i];
-                TorlafenViewType viewType = TorlafenViewType.None;
+                AlfaViewType viewType = AlfaViewType.None;
                 try
                 {
-                    viewType = TorlafenObjectDef.ParseViewLink(ref bfItem);
-                    if (viewType == TorlafenViewType.View)
+                    viewType = AlfaObjectDef.ParseViewLink(ref bfItem);
+                    if (viewType == AlfaViewType.View)
                     {
                         string viewName = bfItem.Replace(viewType + ":", "");
-                        TorlafenViewDef viewDef = ms.ViewManager.Views.FindByName(viewName);
+                        AlfaViewDef viewDef = ms.ViewManager.Views.FindByName(viewName);
                         if (viewDef != null)
                         {
                             if (viewDef.RestrictToAdminProfiles && !isUserAdmin)
@@ -567,12 +567,12 @@ namespace PrideRen
                             string[] contentAreaClassInfo = Array.Empty<string>();
                             if (useSpecializedClassName)
                             {
-                                TorlafenReference caReference = BaseReference;
+                                AlfaReference caReference = BaseReference;
                                 ms.Context.GetClassAndStereotypeName(caReference);
-                                TorlafenClass contentAreaClass = ms.Context.FindClassById(caReference.ClassId);
+                                AlfaClass contentAreaClass = ms.Context.FindClassById(caReference.ClassId);
                                 if (contentAreaClass != null)
                                 {
-                                    TorlafenClassArray specializedParents = new TorlafenClassArray();
+                                    AlfaClassArray specializedParents = new AlfaClassArray();
                                     contentAreaClass.GetAllParents(specializedParents);
                                     if(specializedParents.Any())
                                     {
@@ -602,7 +602,7 @@ namespace PrideRen
             return result;
         }
 
-        public static bool CheckIfBaseClassesCompatible(IList<string> contentAreaClassNames, TorlafenStrArray baseClasses)
+        public static bool CheckIfBaseClassesCompatible(IList<string> contentAreaClassNames, AlfaStrArray baseClasses)
         {
             // An empty base class list means the view accepts any class.
             if(baseClasses.Count == 0)
@@ -614,7 +614,7 @@ namespace PrideRen
 
         private void CreateErrorObjectView(string aMessage)
         {
-            TorlafenButton pageButton = contentRoot.CreateChildButton();
+            AlfaButton pageButton = contentRoot.CreateChildButton();
             pageButton.Id = "error_page";
             pageButton.Name = "Profile_Content_Page";
             pageButton.View = "Page";
@@ -624,19 +624,19 @@ namespace PrideRen
             // them.
             CreateTabs("Page");
 
-            TorlafenButton errorButton = pageButton.CreateChildButton();
+            AlfaButton errorButton = pageButton.CreateChildButton();
             errorButton.Id = pageButton.Id + "_item";
             errorButton.Name = "Error";
             errorButton.Caption = Tr.Translate("No content to show.");
-            TorlafenViewDef errorViewDef = new TorlafenViewDef();
+            AlfaViewDef errorViewDef = new AlfaViewDef();
             errorViewDef.Name = "error_view_def";
-            errorViewDef.Type = TorlafenViewDef.Types.Regular;
+            errorViewDef.Type = AlfaViewDef.Types.Regular;
             errorButton.OvRuntimeOptions().ViewDef = errorViewDef;
             //error text
-            TorlafenControlDef errorText = new TorlafenControlDef();
+            AlfaControlDef errorText = new AlfaControlDef();
             errorViewDef.Controls.Add(errorText);
             errorText.Name = errorButton.Id + "_ctrl";
-            errorText.Type = TorlafenControlDefType.StaticText;
+            errorText.Type = AlfaControlDefType.StaticText;
             errorText.Caption = aMessage;
             errorText.Left = 20;
             errorText.Top = 20;
@@ -644,7 +644,7 @@ namespace PrideRen
             errorText.Height = 400;
             // The object view definition is replaced with an empty one, so later steps see no
             // entries.
-            objViewDef = new TorlafenObjectViewDef();
+            objViewDef = new AlfaObjectViewDef();
 
         }
     }

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
 using PrideRen.DataWorkbench;
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using System.Linq;
 
 namespace PrideRen
 {
-public partial class TorlafenObjectView : TorlafenCodeHandler
+public partial class AlfaObjectView : AlfaCodeHandler
 {
 #region Creating Cockpit Buttons
 
@@ -22,16 +22,16 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     {
         // This is fetched once before the loop. The result is cached in currentRTInfo, so later
         // calls return the same customization object.
-        TorlafenObjectViewCstm ovCstm = GetObjectViewCustomization(objViewDef.Name);    
+        AlfaObjectViewCstm ovCstm = GetObjectViewCustomization(objViewDef.Name);    
 
         ms.Solution.GetClassSettings(FullClassName, false);
 
-        TorlafenObjectCockpitDefArray aCockpits = new TorlafenObjectCockpitDefArray();
+        AlfaObjectCockpitDefArray aCockpits = new AlfaObjectCockpitDefArray();
         // Visibility and customization filtering happen first, in their own pass. The ids assigned
         // below then stay contiguous over the buttons that actually appear.
         for (int i = 0; i < objViewDef.Cockpits.Count; i++)
         {
-            TorlafenObjectCockpitDef cockpit = objViewDef.Cockpits[i];
+            AlfaObjectCockpitDef cockpit = objViewDef.Cockpits[i];
 
             // The formatted text names the object view and cockpit. It is passed along with the
             // conditions, so whatever ExecutionConditions reports can be traced to this cockpit.
@@ -46,8 +46,8 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
 
         for (int i = 0; i < aCockpits.Count; i++)
         {
-            TorlafenObjectCockpitDef cockpit = aCockpits[i];
-            TorlafenButton cockpitBtn = contentRoot.CreateChildButton();
+            AlfaObjectCockpitDef cockpit = aCockpits[i];
+            AlfaButton cockpitBtn = contentRoot.CreateChildButton();
             cockpitBtn.View = "Page";
             cockpitBtn.Name = cockpit.Name;
             cockpitBtn.Caption = Tr.TranslateMM(cockpit.Caption);
@@ -64,13 +64,13 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// StaticText "Anchor" control with the same Source supplies the caption in place of the view
     /// control's own caption.
     /// </summary>
-    void CreateCockpitItems(TorlafenButton aCockpitButton, TorlafenObjectCockpitDef aCockpit)
+    void CreateCockpitItems(AlfaButton aCockpitButton, AlfaObjectCockpitDef aCockpit)
     {
-        Dictionary<string, TorlafenControlDef> anchorCtrlDefs = new Dictionary<string, TorlafenControlDef>();
+        Dictionary<string, AlfaControlDef> anchorCtrlDefs = new Dictionary<string, AlfaControlDef>();
         // Anchors are collected first so the view loop can look them up by Source. When several
         // anchors share a Source, the last one found wins. Anchors with an empty Source are
         // skipped and never match.
-        foreach (TorlafenControlDef ctrlDef in aCockpit.ViewDef.GetAllControls().Cast<TorlafenControlDef>().Where(c => c.Type == "StaticText" && c.SubType == "Anchor").ToArray())
+        foreach (AlfaControlDef ctrlDef in aCockpit.ViewDef.GetAllControls().Cast<AlfaControlDef>().Where(c => c.Type == "StaticText" && c.SubType == "Anchor").ToArray())
         {
             if (string.IsNullOrEmpty(ctrlDef.Source) == false)
             {
@@ -78,51 +78,51 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
             }
         }
 
-        foreach (TorlafenControlDef ctrlDef in aCockpit.ViewDef.GetAllControls().Cast<TorlafenControlDef>().Where(c => c.Type == "Presentation" && c.SubType == "View").ToArray())
+        foreach (AlfaControlDef ctrlDef in aCockpit.ViewDef.GetAllControls().Cast<AlfaControlDef>().Where(c => c.Type == "Presentation" && c.SubType == "View").ToArray())
         {
             string viewName = ctrlDef.Source;
             string viewCaption;
             var cd = anchorCtrlDefs.ContainsKey(ctrlDef.Source) ? anchorCtrlDefs[ctrlDef.Source] : null;
             viewCaption = cd != null ? cd.Caption : ctrlDef.Caption;
-            TorlafenViewDef viewDef = null;
+            AlfaViewDef viewDef = null;
             object viewObject = null;
             // ParseViewLink takes viewName by ref. After the call, viewName holds the bare name
             // used for the manager lookups below, not the raw control Source.
-            TorlafenViewType vt = TorlafenObjectDef.ParseViewLink(ref viewName);
+            AlfaViewType vt = AlfaObjectDef.ParseViewLink(ref viewName);
             switch (vt)
             {
-                case TorlafenViewType.Graphic:
+                case AlfaViewType.Graphic:
                     viewDef = ms.ViewManager.GetGraphicViewDef(viewName);
                     viewObject = viewDef;
                     break;
-                case TorlafenViewType.Widget:
-                    QuanoLix.Widgets.TorlafenWidget wDef = ms.ViewManager.GetWidgetDef(viewName);
+                case AlfaViewType.Widget:
+                    QuanoLix.Widgets.AlfaWidget wDef = ms.ViewManager.GetWidgetDef(viewName);
                     if (wDef != null && wDef.ViewDef != null)
                         viewObject = viewDef;
                     break;
-                case TorlafenViewType.Report:
-                    TorlafenReport report = ms.ReportManager.GetReport(viewName);
+                case AlfaViewType.Report:
+                    AlfaReport report = ms.ReportManager.GetReport(viewName);
                     // A report that is missing, not initialized or marked for offline execution
                     // still gets a button. That button shows a one-control error view, so the
                     // cockpit keeps a visible entry rather than dropping the item silently.
-                    if (report == null || report.State != TorlafenReport.States.Initialized || report.ExecuteOffline)
+                    if (report == null || report.State != AlfaReport.States.Initialized || report.ExecuteOffline)
                     {
                         // Only an empty caption is replaced. The report's own caption is
                         // preferred; the generic error text is used only when the report is
                         // missing or has no caption.
                         if (string.IsNullOrEmpty(viewCaption))
                             viewCaption = (report != null && !string.IsNullOrEmpty(report.Caption)) ? report.Caption : Tr.Translate(@"Report Error");
-                        viewDef = new TorlafenViewDef();
+                        viewDef = new AlfaViewDef();
                         viewDef.Name = @"error_view_def";
                         viewDef.Caption = Tr.Translate(@"Report Error");
-                        TorlafenControlDef cDef = new TorlafenControlDef();
+                        AlfaControlDef cDef = new AlfaControlDef();
                         viewDef.Controls.Add(cDef);
                         cDef.Type = @"StaticText";
                         cDef.Left = 20;
                         cDef.Top = 20;
                         // This error text is built with report possibly null. The null case is
                         // handled by that same branch.
-                        cDef.Caption = TorlafenReport.GetReportErrorText(report, false);
+                        cDef.Caption = AlfaReport.GetReportErrorText(report, false);
                     }
                     else
                     {
@@ -130,15 +130,15 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                         viewObject = report;
                     }
                     break;
-                case TorlafenViewType.DataWorkbench:
+                case AlfaViewType.DataWorkbench:
                     DataWorkbenchDef wb = ms.DataWorkbenchManager.GetDataWorkbench(viewName);
-                    viewDef = new TorlafenDataWorkbench(ms, wb, true, "").CreateViewDef();
+                    viewDef = new AlfaDataWorkbench(ms, wb, true, "").CreateViewDef();
                     viewObject = wb;
                     break;
                 // These link types get no button, because viewDef stays null and the check below
                 // skips them.
-                case TorlafenViewType.ODataSource:
-                case TorlafenViewType.SqlQuery:
+                case AlfaViewType.ODataSource:
+                case AlfaViewType.SqlQuery:
                         break;
             }
 
@@ -162,13 +162,13 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// </summary>
     void CreateTabs(string aTypesStr)
     {
-        TorlafenStrArray aTypes = new TorlafenStrArray(aTypesStr, ',');
+        AlfaStrArray aTypes = new AlfaStrArray(aTypesStr, ',');
 
         for (int i = 0; i < aTypes.Count; i++)
         {
             for (int j = 0; j < contentRoot.MenuItems.Count; j++)
             {
-                TorlafenButton cockpitBtn = contentRoot.MenuItems[j];
+                AlfaButton cockpitBtn = contentRoot.MenuItems[j];
                 if (cockpitBtn.View == aTypes[i])
                     tabRoot.CreateChildButton(cockpitBtn).MenuItems.Clear();
             }
@@ -178,7 +178,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// <summary>
     /// Returns the first selected tab, or null when none is selected.
     /// </summary>
-    public TorlafenButton GetSelectedTabButton()
+    public AlfaButton GetSelectedTabButton()
     {
         for (int i = 0; i < tabRoot.MenuItems.Count; i++)
         {
@@ -193,12 +193,12 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// workspaces. It also returns null when the resolved object cannot be found. Callers must
     /// handle a null button.
     /// </summary>
-    TorlafenButton CreateViewButton(TorlafenButton aParentBtn, TorlafenViewEntry aViewEntry, TorlafenViewEntryCstm aViewEntryCstm)
+    AlfaButton CreateViewButton(AlfaButton aParentBtn, AlfaViewEntry aViewEntry, AlfaViewEntryCstm aViewEntryCstm)
     {
         if (ms.Solution.IsMatchWorkspaces(aViewEntry) == false)
             return null;
 
-        TorlafenButton result = null;
+        AlfaButton result = null;
 
         // Captions from class content settings for this page override the entry's own caption
         // before any per-type fallback is applied.
@@ -220,11 +220,11 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                 result.IsExpanded = aViewEntryCstm.ExpandInProfile;
             else
                 result.IsExpanded = aViewEntry.ExpandInProfile;
-            TorlafenViewDef vd = null;
-            if (viewUserObject is TorlafenViewDef)
-                vd = viewUserObject as TorlafenViewDef;
+            AlfaViewDef vd = null;
+            if (viewUserObject is AlfaViewDef)
+                vd = viewUserObject as AlfaViewDef;
 
-            TorlafenReport rep = viewUserObject as TorlafenReport;
+            AlfaReport rep = viewUserObject as AlfaReport;
             if (rep != null)
             {
                 // For reports and workbenches the button name becomes the object reference string,
@@ -244,15 +244,15 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                 if (wb != null)
                 {
                     result.Name = wb.Reference.ToString();
-                    vd = new TorlafenDataWorkbench(ms, wb, true, "").CreateViewDef();
+                    vd = new AlfaDataWorkbench(ms, wb, true, "").CreateViewDef();
                 }
-                else if (viewUserObject is TorlafenObjectViewDef)
+                else if (viewUserObject is AlfaObjectViewDef)
                 {
                     // Object views and business functions have no graphic view of their own. A
                     // placeholder view definition is attached so the button still has one.
                     vd = CreateDummyViewDef();
                 }
-                else if (viewUserObject is TorlafenBFunction)
+                else if (viewUserObject is AlfaBFunction)
                 {
                     vd = CreateDummyViewDefForBusinessFunction();
                 }
@@ -268,12 +268,12 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// Like CreateViewButton, but the button's ViewObject is the drill-down target of the
     /// categorized visual item, not the item itself. The item is kept separately in CVIObject.
     /// </summary>
-    TorlafenButton CreateCategorizedVisualItemButton(TorlafenButton aParentBtn, TorlafenViewEntry aViewEntry)
+    AlfaButton CreateCategorizedVisualItemButton(AlfaButton aParentBtn, AlfaViewEntry aViewEntry)
     {
         if (ms.Solution.IsMatchWorkspaces(aViewEntry) == false)
             return null;
 
-        TorlafenButton result = null;
+        AlfaButton result = null;
 
         var (buttonCaption, buttonHint, buttonPicture, viewUserObject) = GetForButtonDataFromViewEntry(aViewEntry, aParentBtn.Name);
 
@@ -291,7 +291,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
             CategorizedVisualItem cvi = viewUserObject as CategorizedVisualItem;
             // The drill-down type is mapped to a view entry type by enum name. This requires both
             // enums to use the same member names; Enum.Parse throws on a name that has no match.
-            TorlafenViewEntry.Types viewEntryType = (TorlafenViewEntry.Types)Enum.Parse(typeof(TorlafenViewEntry.Types), cvi.DrillDownType.ToString());
+            AlfaViewEntry.Types viewEntryType = (AlfaViewEntry.Types)Enum.Parse(typeof(AlfaViewEntry.Types), cvi.DrillDownType.ToString());
             // The target can be null when its type is not handled by GetViewObject or when the
             // named object does not exist.
             object targetObject = GetViewObject(viewEntryType, cvi.DrillDownTarget);
@@ -310,7 +310,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// </summary>
     void FinalizePreviewItemsCreation()
     {
-        static bool isPreviewOrCategorizedView(TorlafenButton btn)
+        static bool isPreviewOrCategorizedView(AlfaButton btn)
         {
             ObjectViewRuntimeTagOptions rtOptions = btn.OvRuntimeOptions();
             // Buttons without runtime options are neither preview nor categorized items.
@@ -326,10 +326,10 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
         }
     }
 
-    void CreatePresentationObjectForRuntimeToolbar(TorlafenButton aBtn)
+    void CreatePresentationObjectForRuntimeToolbar(AlfaButton aBtn)
     {
-        TorlafenPresentationObject po = CreateDummyPresentatioObject(this, aBtn);
-        TorlafenPresentationObject.AdjustPresentationButtonsObjectForRenderingInCAItem(this, po.View, aBtn);
+        AlfaPresentationObject po = CreateDummyPresentatioObject(this, aBtn);
+        AlfaPresentationObject.AdjustPresentationButtonsObjectForRenderingInCAItem(this, po.View, aBtn);
         po.View.HostingContentArea = this;
         aBtn.OvRuntimeOptions().DummyPO = po;
     }
@@ -338,35 +338,35 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// Maps a button back to the view type and name stored in its runtime options. Buttons without
     /// a Tag, or with an unhandled ViewObject, yield type 0 and an empty name.
     /// </summary>
-    public static (TorlafenViewType AvType, string viewName) GetItemButtonViewTypeAndName(TorlafenButton aBtn)
+    public static (AlfaViewType AvType, string viewName) GetItemButtonViewTypeAndName(AlfaButton aBtn)
     {
         string viewName = @"";
-        TorlafenViewType viewType = (TorlafenViewType)0;
+        AlfaViewType viewType = (AlfaViewType)0;
         if (aBtn.Tag != null)
         {
             ObjectViewRuntimeTagOptions options = aBtn.OvRuntimeOptions();
             switch (options.ViewObject)
             {
-                case TorlafenViewDef:
-                    viewType = TorlafenViewType.Graphic;
-                    viewName = AdjustViewNameToConfiguration((options.ViewObject as TorlafenViewDef).Name, aBtn, TorlafenViewType.Graphic);
+                case AlfaViewDef:
+                    viewType = AlfaViewType.Graphic;
+                    viewName = AdjustViewNameToConfiguration((options.ViewObject as AlfaViewDef).Name, aBtn, AlfaViewType.Graphic);
                     break;
-                case TorlafenObjectViewDef:
-                    viewType = TorlafenViewType.ObjectView;
-                    viewName = (options.ViewObject as TorlafenObjectViewDef).Name;
+                case AlfaObjectViewDef:
+                    viewType = AlfaViewType.ObjectView;
+                    viewName = (options.ViewObject as AlfaObjectViewDef).Name;
                     break;
-                case TorlafenBFunction:
-                    viewType = TorlafenViewType.BusinessFunction;
-                    viewName = (options.ViewObject as TorlafenBFunction).Name;
+                case AlfaBFunction:
+                    viewType = AlfaViewType.BusinessFunction;
+                    viewName = (options.ViewObject as AlfaBFunction).Name;
                     break;
-                case TorlafenReport:
-                    viewType = TorlafenViewType.Report;
+                case AlfaReport:
+                    viewType = AlfaViewType.Report;
                     // Reports are adjusted as Graphic, so the workbench form of the configuration
                     // suffix is never applied to them.
-                    viewName = AdjustViewNameToConfiguration((options.ViewObject as TorlafenReport).Name, aBtn, TorlafenViewType.Graphic);
+                    viewName = AdjustViewNameToConfiguration((options.ViewObject as AlfaReport).Name, aBtn, AlfaViewType.Graphic);
                     break;
                 case DataWorkbenchDef:
-                    viewType = TorlafenViewType.DataWorkbench;
+                    viewType = AlfaViewType.DataWorkbench;
                     viewName = (options.ViewObject as DataWorkbenchDef).Name;
                     // A workbench name is adjusted only when its entry carries a config name.
                     // Otherwise the plain workbench name is returned.
@@ -384,18 +384,18 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// Without a view entry on the button there is no config name, so the name is returned
     /// unchanged. Only DataWorkbench switches the underlying call to its workbench form.
     /// </summary>
-    public static string AdjustViewNameToConfiguration(string viewName, TorlafenButton aBtn, TorlafenViewType aViewType = TorlafenViewType.Graphic)
+    public static string AdjustViewNameToConfiguration(string viewName, AlfaButton aBtn, AlfaViewType aViewType = AlfaViewType.Graphic)
     {
         if (aBtn.OvRuntimeOptions().ViewEntry == null)
             return viewName;
-        return TorlafenViewDef.AdjustViewNameToConfiguration(viewName, aBtn.OvRuntimeOptions().ViewEntry.ConfigName, aViewType == TorlafenViewType.DataWorkbench);
+        return AlfaViewDef.AdjustViewNameToConfiguration(viewName, aBtn.OvRuntimeOptions().ViewEntry.ConfigName, aViewType == AlfaViewType.DataWorkbench);
     }
 
-    public static string AdjustViewNameToConfiguration(string viewName, TorlafenButton aBtn, TorlafenViewEntry.Types aViewEntryType)
+    public static string AdjustViewNameToConfiguration(string viewName, AlfaButton aBtn, AlfaViewEntry.Types aViewEntryType)
     {
         if (aBtn.OvRuntimeOptions().ViewEntry == null)
             return viewName;
-        return TorlafenViewDef.AdjustViewNameToConfiguration(viewName, aBtn.OvRuntimeOptions().ViewEntry.ConfigName, aViewEntryType == TorlafenViewEntry.Types.DataWorkbench);
+        return AlfaViewDef.AdjustViewNameToConfiguration(viewName, aBtn.OvRuntimeOptions().ViewEntry.ConfigName, aViewEntryType == AlfaViewEntry.Types.DataWorkbench);
     }
 
     /// <summary>
@@ -404,14 +404,14 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// caseOf true. For other types, "Sales_vcdlmtrCfg" gives name "Sales" and config "Cfg".
     /// Missing parts come back as empty strings.
     /// </summary>
-    public static (string name, string configName, string variantName, bool caseOf) ParseViewNameForConfiguration(string aViewName, TorlafenViewType aViewType)
+    public static (string name, string configName, string variantName, bool caseOf) ParseViewNameForConfiguration(string aViewName, AlfaViewType aViewType)
     {
-        TorlafenStrArray names = new TorlafenStrArray(aViewName, "_vcdlmtr");
+        AlfaStrArray names = new AlfaStrArray(aViewName, "_vcdlmtr");
         string name = names[0];
         string configName = "";
         string variantName = "";
         bool caseOf = false;
-        if (aViewType == TorlafenViewType.DataWorkbench)
+        if (aViewType == AlfaViewType.DataWorkbench)
         {
             variantName = names.Count > 1 ? names[1] : "";
             configName = names.Count > 2 ? names[2] : "";
@@ -433,7 +433,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// class content settings for the page, then the entry's caption, then type-specific sources.
     /// The object is null when the named target does not exist.
     /// </summary>
-    private (string Caption, string Hint, string Picture, object userObject) GetForButtonDataFromViewEntry(TorlafenViewEntry aViewEntry, string pageName)
+    private (string Caption, string Hint, string Picture, object userObject) GetForButtonDataFromViewEntry(AlfaViewEntry aViewEntry, string pageName)
     {
         string buttonCaption = aViewEntry.Caption;
         if (string.IsNullOrEmpty(pageName) == false)
@@ -455,16 +455,16 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
         object viewUserObject = null;
         switch (aViewEntry.Type)
         {
-            case TorlafenViewEntry.Types.Report:
+            case AlfaViewEntry.Types.Report:
                 viewUserObject = ms.ReportManager.GetReport(aViewEntry.Name);
                 if (viewUserObject != null)
                 {
                     if (string.IsNullOrEmpty(buttonCaption))
-                        buttonCaption = (viewUserObject as TorlafenReport).Caption;
-                    buttonHint = (viewUserObject as TorlafenReport).Description;
+                        buttonCaption = (viewUserObject as AlfaReport).Caption;
+                    buttonHint = (viewUserObject as AlfaReport).Description;
                 }
                 break;
-            case TorlafenViewEntry.Types.DataWorkbench:
+            case AlfaViewEntry.Types.DataWorkbench:
                 viewUserObject = ms.DataWorkbenchManager.GetDataWorkbench(aViewEntry.Name);
                 if(viewUserObject != null)
                 {
@@ -477,7 +477,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                         // With a config name, a separate workbench copy is built so the shared
                         // definition from the manager is not altered. The reference is restored
                         // after the copy.
-                        TorlafenReference wbRef = (viewUserObject as DataWorkbenchDef).Reference;
+                        AlfaReference wbRef = (viewUserObject as DataWorkbenchDef).Reference;
                         DataWorkbenchDef wb = new DataWorkbenchDef();
                         wb.ConfigName = aViewEntry.ConfigName;
                         ((viewUserObject as DataWorkbenchDef)).CopyTo(wb);
@@ -489,13 +489,13 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     }
                 }
                 break;
-            case TorlafenViewEntry.Types.GraphicView:
+            case AlfaViewEntry.Types.GraphicView:
                 viewUserObject = ms.ViewManager.GetGraphicViewDef(aViewEntry.Name);
                 if(viewUserObject != null)
                 {
                     // A copy is checked instead of the manager's instance.
-                    TorlafenViewDef viewDef = new TorlafenViewDef();
-                    viewDef.Set(viewUserObject as TorlafenViewDef);
+                    AlfaViewDef viewDef = new AlfaViewDef();
+                    viewDef.Set(viewUserObject as AlfaViewDef);
                     // In expert mode, only views allowed in expert mode get caption, hint and
                     // picture. Others keep the object, but their caption may stay empty and their
                     // hint and picture stay empty.
@@ -503,7 +503,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     {
                         if (LocalViewScheme != null)
                         {
-                            TorlafenViewCstm viewCstm = LocalViewScheme.GetViewCustomization(aViewEntry.Name, TorlafenViewDef.Types.GraphicView, true);
+                            AlfaViewCstm viewCstm = LocalViewScheme.GetViewCustomization(aViewEntry.Name, AlfaViewDef.Types.GraphicView, true);
                             if (viewCstm != null)
                             {
                                 if (string.IsNullOrEmpty(buttonCaption))
@@ -527,29 +527,29 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     }
                 }
                 break;
-            case TorlafenViewEntry.Types.ObjectView:
+            case AlfaViewEntry.Types.ObjectView:
                 viewUserObject = ms.ViewManager.GetObjectViewDef(aViewEntry.Name);
                 if (viewUserObject != null)
                 {
-                    TorlafenObjectViewDef ovDef = new TorlafenObjectViewDef(viewUserObject as TorlafenObjectViewDef);
+                    AlfaObjectViewDef ovDef = new AlfaObjectViewDef(viewUserObject as AlfaObjectViewDef);
                     if (string.IsNullOrEmpty(buttonCaption))
                         buttonCaption = string.IsNullOrEmpty(ovDef.Caption) ? ovDef.Name : ovDef.Caption;
                     if (buttonHint == "")
                         buttonHint = ovDef.Comment;
                 }
                 break;
-            case TorlafenViewEntry.Types.BusinessFunction:
+            case AlfaViewEntry.Types.BusinessFunction:
                 viewUserObject = ms.ViewManager.GetBusinessFunctionDef(aViewEntry.Name);
                 if (viewUserObject != null)
                 {
-                    TorlafenBFunction bfDef = new TorlafenBFunction(viewUserObject as TorlafenBFunction);
+                    AlfaBFunction bfDef = new AlfaBFunction(viewUserObject as AlfaBFunction);
                     if (string.IsNullOrEmpty(buttonCaption))
                         buttonCaption = string.IsNullOrEmpty(bfDef.Caption) ? bfDef.Name : bfDef.Caption;
                     if (buttonHint == "")
                         buttonHint = bfDef.Comment;
                 }
                 break;
-            case TorlafenViewEntry.Types.CategorizedVisualItem:
+            case AlfaViewEntry.Types.CategorizedVisualItem:
                 viewUserObject = ms.ViewManager.GetCateorizedVisualItem(aViewEntry.Name);
                 if (viewUserObject != null)
                 {
@@ -565,33 +565,33 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// <summary>
     /// Only these five types resolve to an object. Any other type returns null.
     /// </summary>
-    private object GetViewObject(TorlafenViewEntry.Types viewEntryType, string viewName)
+    private object GetViewObject(AlfaViewEntry.Types viewEntryType, string viewName)
     {
         object result = null;
         switch (viewEntryType)
         {
-            case TorlafenViewEntry.Types.Report:
+            case AlfaViewEntry.Types.Report:
                 result = ms.ReportManager.GetReport(viewName);
                 break;
-            case TorlafenViewEntry.Types.DataWorkbench:
+            case AlfaViewEntry.Types.DataWorkbench:
                 result = ms.DataWorkbenchManager.GetDataWorkbench(viewName);
                 break;
-            case TorlafenViewEntry.Types.GraphicView:
+            case AlfaViewEntry.Types.GraphicView:
                 result = ms.ViewManager.GetGraphicViewDef(viewName);
                 break;
-            case TorlafenViewEntry.Types.ObjectView:
+            case AlfaViewEntry.Types.ObjectView:
                 result = ms.ViewManager.GetObjectViewDef(viewName);
                 break;
-            case TorlafenViewEntry.Types.BusinessFunction:
+            case AlfaViewEntry.Types.BusinessFunction:
                 result = ms.ViewManager.GetBusinessFunctionDef(viewName);
                 break;
         }
         return result;
     }
 
-    TorlafenButton CreateViewButton(TorlafenButton aParentBtn, TorlafenViewDef aViewDef, string aCaption)
+    AlfaButton CreateViewButton(AlfaButton aParentBtn, AlfaViewDef aViewDef, string aCaption)
     {
-        TorlafenButton btn = aParentBtn.CreateChildButton();
+        AlfaButton btn = aParentBtn.CreateChildButton();
         btn.Name = aViewDef.Name;
         btn.Caption = aCaption;
         btn.Hint = aViewDef.Comment;
@@ -614,7 +614,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
         Rights = AccessRights.test;
         if (BaseReference.IsEmpty == false)
         {
-            TorlafenInstance i = ms.GetActualInstance(BaseReference);
+            AlfaInstance i = ms.GetActualInstance(BaseReference);
             if (i != null)
             {
                 FullClassName = i.ClassAndStereotypeName;
@@ -622,7 +622,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                 CreateProfileCaption(i);
             }
             else
-                throw new TorlafenSolutionException(Tr.Translate(@"Object does not exist. It might possibly be deleted."));
+                throw new AlfaSolutionException(Tr.Translate(@"Object does not exist. It might possibly be deleted."));
         }
     }
 
@@ -631,7 +631,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// The result is cached in currentRTInfo, and the first call decides it for the rest of the
     /// run. Even a null result is stored, but it is looked up again on the next call.
     /// </summary>
-    public TorlafenObjectViewCstm GetObjectViewCustomization(string ovName)
+    public AlfaObjectViewCstm GetObjectViewCustomization(string ovName)
     { 
         if(currentRTInfo.Customization != null)
             return currentRTInfo.Customization;
@@ -640,30 +640,30 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
         // from class settings keeps the full name.
         if (ovBaseName.StartsWith("ObjectView" + ":"))
             ovBaseName = ovBaseName.Replace("ObjectView" + ":", "");
-        TorlafenObjectViewCstm Cstm = null;
+        AlfaObjectViewCstm Cstm = null;
         if (LocalViewScheme != null)
         {
             Cstm = LocalViewScheme.GetObjectViewCustomization(ovBaseName, true);
         }
         else if (ClassSettings != null)
         {
-            TorlafenObjectViewCstm result = new TorlafenObjectViewCstm();
+            AlfaObjectViewCstm result = new AlfaObjectViewCstm();
             result.Name = ovName;
             Cstm = result;
             foreach(ClassObjectViewWorkspaceSettings wsSetting in ClassSettings.Workspaces)
             {
-                TorlafenWorkSpaceDef wsDef = ms.ViewManager.GetWorkSpaceDef(wsSetting.Name);
+                AlfaWorkSpaceDef wsDef = ms.ViewManager.GetWorkSpaceDef(wsSetting.Name);
                 if (wsDef != null)
                 {
-                    TorlafenViewEntryCstm wsEntryCstm = new TorlafenViewEntryCstm(TorlafenViewEntry.Types.WorkSpace, wsSetting.Name);
+                    AlfaViewEntryCstm wsEntryCstm = new AlfaViewEntryCstm(AlfaViewEntry.Types.WorkSpace, wsSetting.Name);
                     wsEntryCstm.IsExcluded = wsSetting.AccessRight == ViewAccessRight.fortbidden;
                     result.Entries.Add(wsEntryCstm);
                     foreach (ClassContentItemSettings item in wsSetting.Items)
                     {
-                        TorlafenViewEntry wsEntry = wsDef.Entries.Find(item.Name);
+                        AlfaViewEntry wsEntry = wsDef.Entries.Find(item.Name);
                         if(wsEntry != null)
                         {
-                            TorlafenViewEntryCstm wsEntryItemCstm = new TorlafenViewEntryCstm(wsEntry.Type, wsEntry.Name);
+                            AlfaViewEntryCstm wsEntryItemCstm = new AlfaViewEntryCstm(wsEntry.Type, wsEntry.Name);
                             wsEntryItemCstm.IsExcluded = item.AccessRight == ViewAccessRight.fortbidden;
                             wsEntryCstm.Entries.Add(wsEntryItemCstm);
                         }
@@ -674,19 +674,19 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
             {
                 // Only entries marked as pages match. A non-page entry with the same name is
                 // ignored.
-                TorlafenViewEntry pageEntry = objViewDef.Entries.Find(p => p.IsPage && p.Name == pageSet.Name);
+                AlfaViewEntry pageEntry = objViewDef.Entries.Find(p => p.IsPage && p.Name == pageSet.Name);
                 if (pageEntry != null)
                 {
-                    TorlafenViewEntryCstm viewEntryCstm = new TorlafenViewEntryCstm(TorlafenViewEntry.Types.Page, pageSet.Name);
+                    AlfaViewEntryCstm viewEntryCstm = new AlfaViewEntryCstm(AlfaViewEntry.Types.Page, pageSet.Name);
                     viewEntryCstm.Caption = pageSet.Caption;
                     viewEntryCstm.IsExcluded = pageSet.AccessRight == ViewAccessRight.fortbidden;
                     result.Entries.Add(viewEntryCstm);
                     foreach (ClassContentItemSettings item in pageSet.Items)
                     {
-                        TorlafenViewEntry itemEntry = pageEntry.SubEntries.Find(item.Name);
+                        AlfaViewEntry itemEntry = pageEntry.SubEntries.Find(item.Name);
                         if(itemEntry != null)
                         {
-                            TorlafenViewEntryCstm viewEntryItemCstm = new TorlafenViewEntryCstm(itemEntry.Type, itemEntry.Name);
+                            AlfaViewEntryCstm viewEntryItemCstm = new AlfaViewEntryCstm(itemEntry.Type, itemEntry.Name);
                             viewEntryItemCstm.IsExcluded = item.AccessRight == ViewAccessRight.fortbidden;
                             viewEntryCstm.Entries.Add(viewEntryItemCstm);
                         }
@@ -703,10 +703,10 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// A local scheme takes precedence. Otherwise the customization is built from class workspace
     /// settings, and null is returned when the class has none for this name.
     /// </summary>
-    protected TorlafenWorkspaceCstm GetWorkspaceCustomization(string aName)
+    protected AlfaWorkspaceCstm GetWorkspaceCustomization(string aName)
     {
         string wsName = aName;
-        TorlafenWorkspaceCstm wsCstm = null;
+        AlfaWorkspaceCstm wsCstm = null;
         if (LocalViewScheme != null)
         {
             wsCstm = LocalViewScheme.GetWorkspaceCustomization(wsName, true);
@@ -716,13 +716,13 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
             ClassObjectViewWorkspaceSettings workspace = ms.Solution.GetClassWorkspaceSettings(FullClassName, aName);
             if (workspace != null)
             {
-                TorlafenWorkspaceCstm result = new TorlafenWorkspaceCstm();
+                AlfaWorkspaceCstm result = new AlfaWorkspaceCstm();
                 result.Name = workspace.Name;
                 result.IsExcluded = workspace.AccessRight == ViewAccessRight.fortbidden;
                 wsCstm = result;
                 workspace.Items.ForEach(item =>
                 {
-                    TorlafenViewEntryCstm viewEntityCstm = new TorlafenViewEntryCstm();
+                    AlfaViewEntryCstm viewEntityCstm = new AlfaViewEntryCstm();
                     viewEntityCstm.Name = item.Name;
                     viewEntityCstm.IsExcluded = item.AccessRight == ViewAccessRight.fortbidden;
                     result.Entries.Add(viewEntityCstm);

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 
@@ -8,7 +8,7 @@ namespace PrideRen;
 /// <summary>
 ///     Object view implementation
 /// </summary>
-public partial class TorlafenObjectView : TorlafenCodeHandler
+public partial class AlfaObjectView : AlfaCodeHandler
 {
     /// <summary>
     ///     Create object view from string definition
@@ -38,7 +38,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
             string objViewMain = aName;
             // ParseViewLink takes the view type prefix off the link and leaves only the remainder
             // in objViewMain, for example a link of the form "WorkSpace:Name" leaves "Name".
-            TorlafenViewType linkType = TorlafenObjectDef.ParseViewLink(ref objViewMain);
+            AlfaViewType linkType = AlfaObjectDef.ParseViewLink(ref objViewMain);
             objViewMain = objViewMain.Trim();
             // A link with nothing after its type prefix cannot be resolved, so it fails here
             // before any definition lookup.
@@ -50,12 +50,12 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
             
             switch (linkType)
             {
-                case TorlafenViewType.WorkSpace:
+                case AlfaViewType.WorkSpace:
                     ReadBaseReferenceInfo();
 
                     // A workspace link is either "workspace" or "workspace:item"; only an exact
                     // two-part split sets the item, so "A:B:C" is treated as one workspace name.
-                    TorlafenStrArray ss = new TorlafenStrArray(objViewMain, ':');
+                    AlfaStrArray ss = new AlfaStrArray(objViewMain, ':');
                     String wspName = objViewMain;
                     objViewMain = "";
                     if (ss.Count == 2)
@@ -64,7 +64,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                         objViewMain = ss[1];
                     }
 
-                    TorlafenWorkSpaceDef wsr = ms.ViewManager.GetWorkSpaceDef(wspName);
+                    AlfaWorkSpaceDef wsr = ms.ViewManager.GetWorkSpaceDef(wspName);
 
                     // Missing and hidden workspaces give the same error, so callers cannot tell
                     // whether the workspace exists.
@@ -73,7 +73,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                         throw new System.Exception(Tr.Translate("No visible content for content area defined."));
                     }
 
-                    TorlafenReference wsRef = wsr.Reference;
+                    AlfaReference wsRef = wsr.Reference;
 
                     var wsD = ms.ServiceProvider.GetRequiredService<CA_CustomizationManager>().GetObjectDefinitionForRender(this, wsr);
                     wsDef = wsD;
@@ -81,7 +81,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     Name = "WorkSpace:" + wspName;
                     QualifiedName = Name;
 
-                    TorlafenButton b = contentRoot.CreateChildButton();
+                    AlfaButton b = contentRoot.CreateChildButton();
                     b.Name = wsD.Name;
                     b.Caption = Tr.Translate("Views");
                     b.Hint = Tr.TranslateMM(wsD.Comment);
@@ -89,18 +89,18 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     b.IsExpanded = true;
                     b.View = "WorkSpace";
 
-                    TorlafenWorkspaceCstm wsCstmz = GetWorkspaceCustomization(wsD.Name);
+                    AlfaWorkspaceCstm wsCstmz = GetWorkspaceCustomization(wsD.Name);
 
                     // Each workspace entry becomes one menu button unless the local view scheme,
                     // the solution or the user customization excludes it.
                     for (var i = 0; i < wsD.Entries.Count; i++)
                     {
                       
-                        TorlafenViewEntry entry = wsD.Entries[i];
+                        AlfaViewEntry entry = wsD.Entries[i];
 
                         // Only content area entries are checked against the view schemes; other
                         // entry types can only be hidden through the workspace customization.
-                        if (entry.Type == TorlafenViewEntry.Types.ContentArea)
+                        if (entry.Type == AlfaViewEntry.Types.ContentArea)
                         {
                             if (LocalViewScheme != null && LocalViewScheme.IsViewExcluded(entry.Name) || ms.Solution.IsViewExcluded(entry.Name))
                             {
@@ -108,7 +108,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                             }                            
                         }
                         
-                        TorlafenViewEntryCstm entryCstm = null;
+                        AlfaViewEntryCstm entryCstm = null;
                         if(wsCstmz != null)
                         {
                             entryCstm = wsCstmz.Entries.Find(entry);
@@ -119,7 +119,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                         }
                         // CreateViewButton may return null, so the persistent name is set only for
                         // buttons that were really created.
-                        TorlafenButton v = CreateViewButton(b, entry, entryCstm);
+                        AlfaButton v = CreateViewButton(b, entry, entryCstm);
                         if(v != null)
                             v.OvRuntimeOptions().PersistentNameForContentArea = $"workspace_{wsD.Name}__{entry.Type}_{entry.Name}".EnsureValidId();
                     }
@@ -155,20 +155,20 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
 
                     CreateLegacyToolbar(wsRef);
                     break;
-                case TorlafenViewType.ObjectView:
+                case AlfaViewType.ObjectView:
                     // In customization test mode the combined workflow step view is skipped and
                     // the customization data set is read in test form.
-                    bool testMode = View?.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
-                    TorlafenStrArray ss2 = new TorlafenStrArray(objViewMain, ':');
+                    bool testMode = View?.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
+                    AlfaStrArray ss2 = new AlfaStrArray(objViewMain, ':');
 
                     String contentAreaName = ss2[0];
                     ReadBaseReferenceInfo();
-                    TorlafenObjectViewDef v2 = null;
+                    AlfaObjectViewDef v2 = null;
                     String sMess = "";
                     // TORLAFEN_DEFAULT means use the content area assigned to the object's class;
                     // an unknown name also falls back to it, keeping the first message so both
                     // failures are reported together.
-                    if (!contentAreaName.Equals("TORLAFEN_DEFAULT"))
+                    if (!contentAreaName.Equals("ALFA_DEFAULT"))
                     {
                         v2 = ms.ViewManager.GetObjectViewDef(contentAreaName);
 
@@ -176,7 +176,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                         {
                             sMess = string.Format(Tr.Translate("Definition for content area '{0}' not found.{1}"),
                                 contentAreaName, Environment.NewLine);
-                            contentAreaName = "TORLAFEN_DEFAULT";
+                            contentAreaName = "ALFA_DEFAULT";
 
                             // The item part of the link belonged to the missing content area, so
                             // it is blanked to keep it from selecting a button in the fallback
@@ -188,7 +188,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                         }
                     }
 
-                    if (contentAreaName.Equals("TORLAFEN_DEFAULT"))
+                    if (contentAreaName.Equals("ALFA_DEFAULT"))
                     {
                         var p = ms.Solution.GetClassContentArea(FullClassName);
 
@@ -205,7 +205,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
 
                     if (v2 == null)
                     {
-                        throw new TorlafenCore.TorlafenException(!String.IsNullOrEmpty(sMess) ? sMess : Tr.Translate("No content for content area defined."));
+                        throw new AlfaCore.AlfaException(!String.IsNullOrEmpty(sMess) ? sMess : Tr.Translate("No content for content area defined."));
                     }
 
                     // A definition bound to a class is only shown when the solution matches it to
@@ -213,12 +213,12 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     if (!String.IsNullOrEmpty(v2.ClassName))
                     {
                         if(!ms.Solution.IsMatchWorkspaces(v2, v2.ClassName))
-                            throw new TorlafenCore.TorlafenException(Tr.Translate("You are not authorized to view this object."));
+                            throw new AlfaCore.AlfaException(Tr.Translate("You are not authorized to view this object."));
                     }
 
                     
                        
-                    TorlafenReference v2ref = v2.Reference;
+                    AlfaReference v2ref = v2.Reference;
 
                     // TorlafenObjectViewCstm customization, create group layers
                     CA_CustomizationManager customizationManager = ms.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
@@ -240,7 +240,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     SetFromObjectViewDef(v2);
 
                     // if there is a Method_GetBaseReference, get the BaseReference from there
-                    TorlafenReference getByMethodRef = GetBaseReferenceByMethod();
+                    AlfaReference getByMethodRef = GetBaseReferenceByMethod();
                     // A definition method can redirect the view to another object; the base info
                     // is reread only when the reference actually changes, so later steps use the
                     // new object.
@@ -251,7 +251,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     }
 
                     Name = v2.Name;
-                    QualifiedName = TorlafenObjectDef.CreateViewLink(linkType, Name);
+                    QualifiedName = AlfaObjectDef.CreateViewLink(linkType, Name);
                     FormatString = v2.FormatString;
                     FormatSql = v2.FormatSql;
 
@@ -262,16 +262,16 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     // Get settings (ClassTle, Title) for a content area.
                     ClassSettings = ms.Solution.GetClassContentAreaSettings(FullClassName, Name);
 
-                    TorlafenReference stepFlowBase = TorlafenReference.Empty;
+                    AlfaReference stepFlowBase = AlfaReference.Empty;
                     bool wfsCombinedObjectView = false;
                     string stepFlowText = "";
 
                     // Combined object view (WFS + target method) for runtime.
                     // If BaseReference links WFS with a target method, we'll replace the Standard Object View with a WFS Object View.
                     if (!testMode
-                        && FullClassName == TorlafenWorkflowStep.CLASS_NAME)
+                        && FullClassName == AlfaWorkflowStep.CLASS_NAME)
                     {
-                        (stepFlowBase, var stepType, stepFlowText) = TorlafenWorkflow.ReadStepInfo(ms, BaseReference);
+                        (stepFlowBase, var stepType, stepFlowText) = AlfaWorkflow.ReadStepInfo(ms, BaseReference);
 
                         // For a workflow step that targets a method, the standard buttons are
                         // built first and then replaced by the combined view near the end of this
@@ -332,7 +332,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     // remove unused WS's
                     for (int i = contentRoot.MenuItems.Count - 1; i >= 0; i--)
                     {
-                        TorlafenButton bt = contentRoot.MenuItems[i];
+                        AlfaButton bt = contentRoot.MenuItems[i];
                         // Only workspace buttons that ended up with no items are removed; other
                         // empty buttons stay.
                         if (bt.Tag != null
@@ -344,12 +344,12 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     }
 
                     // select the item to open
-                    TorlafenButton objectViewSelectedButton = null;
+                    AlfaButton objectViewSelectedButton = null;
 
                     if (view != null)
                     {
                         // special case for opening an ObjectView in a given tab
-                        TorlafenGlobalVars gvc = TorlafenPresentationObject.GetGlobalsFromHierarchyByKey(view, "_chat_bot_objviewtab");
+                        AlfaGlobalVars gvc = AlfaPresentationObject.GetGlobalsFromHierarchyByKey(view, "_chat_bot_objviewtab");
                         // The chat bot tab request is removed once read, so it applies to one
                         // opening only.
                         if (gvc != null)
@@ -411,7 +411,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     // debug level so the view still opens.
                     try
                     {
-                        TorlafenViewEntryArray lviewent = new TorlafenViewEntryArray();
+                        AlfaViewEntryArray lviewent = new AlfaViewEntryArray();
                         // The null-conditional counts make the comparison false, so missing entry
                         // or sub-entry lists simply end the loop.
                         for (int i = 0; i < ObjectViewDef.Entries?.Count; i++)
@@ -420,9 +420,9 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                                 j < ObjectViewDef.Entries[i].SubEntries?.Count;
                                 j++)
                             {
-                                TorlafenViewEntry vi = ObjectViewDef.Entries[i].SubEntries[j];
-                                if (vi.Type == TorlafenViewEntry.Types.AutoIndicator ||
-                                    vi.Type == TorlafenViewEntry.Types.AutoIndicatorWithHistory
+                                AlfaViewEntry vi = ObjectViewDef.Entries[i].SubEntries[j];
+                                if (vi.Type == AlfaViewEntry.Types.AutoIndicator ||
+                                    vi.Type == AlfaViewEntry.Types.AutoIndicatorWithHistory
                                    )
                                 {
                                     lviewent.Add(ObjectViewDef.Entries[i].SubEntries[j]);
@@ -452,22 +452,22 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     }
                     else
                     {
-                        CreateViewSwitchMenu(TorlafenViewType.ObjectView);
+                        CreateViewSwitchMenu(AlfaViewType.ObjectView);
                         ms.PresUsageManager.RegisterContentArea(objViewDef, BaseReference);
                     }
 
 
                     break;
 
-                case TorlafenViewType.GuidedDataView:
+                case AlfaViewType.GuidedDataView:
                     {
-                        TorlafenStrArray ss3 = new TorlafenStrArray(objViewMain, ':');
+                        AlfaStrArray ss3 = new AlfaStrArray(objViewMain, ':');
 
                         string guidedDataViewName = ss3[0];
                         ReadBaseReferenceInfo();
                         QuanoLix.GuidedDataViewDef v3 = null;
                         String sMess3 = "";
-                        if (!guidedDataViewName.Equals("TORLAFEN_DEFAULT"))
+                        if (!guidedDataViewName.Equals("ALFA_DEFAULT"))
                         {
                             v3 = ms.ViewManager.GetGuidedDataViewDef(guidedDataViewName);
 
@@ -475,7 +475,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                             {
                                 sMess3 = string.Format(Tr.Translate("Definition for guided data view '{0}' not found.{1}"),
                                     guidedDataViewName, Environment.NewLine);
-                                guidedDataViewName = "TORLAFEN_DEFAULT";
+                                guidedDataViewName = "ALFA_DEFAULT";
 
                                 if (ss3.Count > 1)
                                 {
@@ -484,7 +484,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                             }
                         }
 
-                        if (guidedDataViewName.Equals("TORLAFEN_DEFAULT"))
+                        if (guidedDataViewName.Equals("ALFA_DEFAULT"))
                         {
                             var p = ms.Solution.GetClassGuidedDataView(FullClassName);
 
@@ -501,17 +501,17 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
 
                         if (v3 == null)
                         {
-                            throw new TorlafenCore.TorlafenException(!String.IsNullOrEmpty(sMess3) ? sMess3 : Tr.Translate("No content for guided data view defined."));
+                            throw new AlfaCore.AlfaException(!String.IsNullOrEmpty(sMess3) ? sMess3 : Tr.Translate("No content for guided data view defined."));
                         }
 
                         if (!String.IsNullOrEmpty(v3.ClassName))
                         {
                             if (!ms.Solution.IsMatchWorkspaces(v3, v3.ClassName))
-                                throw new TorlafenCore.TorlafenException(Tr.Translate("You are not authorized to view this object."));
+                                throw new AlfaCore.AlfaException(Tr.Translate("You are not authorized to view this object."));
                         }
 
                         // convert to old ObjectView on the fly
-                        TorlafenObjectViewDef av = CreateObjectViewDefFromGuidedDataViewDef(v3);
+                        AlfaObjectViewDef av = CreateObjectViewDefFromGuidedDataViewDef(v3);
 
                         objViewDef = av;
                         GuidedDataViewDef = v3;
@@ -524,7 +524,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                         SetFromObjectViewDef(av);
 
                         // if there is a Method_GetBaseReference, get the BaseReference from there
-                        TorlafenReference getByMethodRef = GetBaseReferenceByMethod();
+                        AlfaReference getByMethodRef = GetBaseReferenceByMethod();
                         if (!getByMethodRef.IsEmpty && !BaseReference.Equals(getByMethodRef))
                         {
                             BaseReference = getByMethodRef;
@@ -532,7 +532,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                         }
 
                         Name = v3.Name;
-                        QualifiedName = TorlafenObjectDef.CreateViewLink(TorlafenViewType.GuidedDataView, Name);
+                        QualifiedName = AlfaObjectDef.CreateViewLink(AlfaViewType.GuidedDataView, Name);
                         FormatString = v3.FormatString;
                         FormatSql = v3.FormatSql;
 
@@ -569,16 +569,16 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
 
                         try
                         {
-                            TorlafenViewEntryArray lviewent = new TorlafenViewEntryArray();
+                            AlfaViewEntryArray lviewent = new AlfaViewEntryArray();
                             for (int i = 0; i < ObjectViewDef.Entries?.Count; i++)
                             {
                                 for (int j = 0;
                                     j < ObjectViewDef.Entries[i].SubEntries?.Count;
                                     j++)
                                 {
-                                    TorlafenViewEntry vi = ObjectViewDef.Entries[i].SubEntries[j];
-                                    if (vi.Type == TorlafenViewEntry.Types.AutoIndicator ||
-                                        vi.Type == TorlafenViewEntry.Types.AutoIndicatorWithHistory
+                                    AlfaViewEntry vi = ObjectViewDef.Entries[i].SubEntries[j];
+                                    if (vi.Type == AlfaViewEntry.Types.AutoIndicator ||
+                                        vi.Type == AlfaViewEntry.Types.AutoIndicatorWithHistory
                                        )
                                     {
                                         lviewent.Add(ObjectViewDef.Entries[i].SubEntries[j]);
@@ -598,7 +598,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                             LogHelper.WriteDebug(LogSubjects.Indicator, e.Message, e);
                         }
                         
-                        CreateViewSwitchMenu(TorlafenViewType.GuidedDataView);
+                        CreateViewSwitchMenu(AlfaViewType.GuidedDataView);
 
                         break;
                     }
@@ -641,13 +641,13 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// Checks if the HideButton context menu action should be enabled.
     /// </summary>
     /// <returns>True if HideButton context menu action is enabled, false otherwise.</returns> 
-    public bool IsCIHideButtonEnabled(TorlafenButton aBtn)
+    public bool IsCIHideButtonEnabled(AlfaButton aBtn)
     {
         var provider = _contentAreaMenuProvider;
         return provider.Create<HideViewMenu>().IsEnabled(aBtn);
     }
 
-    public bool AllowContentItemMove(TorlafenButton aBtn)
+    public bool AllowContentItemMove(AlfaButton aBtn)
     {
         var provider = _contentAreaMenuProvider;
         return provider.Create<MoveItemViewMenu>().IsEnabled(aBtn);
@@ -657,16 +657,16 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     /// Navigation resets the selection in both the menu and tab trees, then marks the tab matching
     /// the button id.
     /// </summary>
-    public void NavigateToItem(TorlafenButton aBtn, bool bFullView = true)
+    public void NavigateToItem(AlfaButton aBtn, bool bFullView = true)
     {
         ms.CacheInstancesTmp = true;
         try
         {
-            TorlafenViewDef v = null;
+            AlfaViewDef v = null;
             contentRoot.SetSelectionRecursive(false);
             TabRoot.SetSelectionRecursive(false);
             
-            TorlafenButton tab = TabRoot.FindButtonById(aBtn.Id);
+            AlfaButton tab = TabRoot.FindButtonById(aBtn.Id);
             if (tab != null)
             {
                 tab.Selected = true;
@@ -681,7 +681,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     ObjectViewSettings set = GetSettings();
                     if (set != null)
                     {
-                        TorlafenButton cbtn = contentRoot.FindButtonById(set.Item);
+                        AlfaButton cbtn = contentRoot.FindButtonById(set.Item);
                         if (cbtn != null)
                         {
                             cbtn.Selected = true;
@@ -689,13 +689,13 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     }
 
                     objViewMode = ObjectViewMode.WorkSpace;
-                    v = new TorlafenViewDef();
+                    v = new AlfaViewDef();
                     if (objViewDef != null)
                     {
                         v.CanCreateBookmark = objViewDef.CanCreateBookmark;
                         v.CanCreateExpressView = objViewDef.CanCreateExpressView;
                     }
-                    CreateCurrentView(v, TorlafenViewType.ObjectView, true);
+                    CreateCurrentView(v, AlfaViewType.ObjectView, true);
                     break;
                 case "Profile":
                     CreateProfileView();
@@ -718,7 +718,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     }
                     else if (aBtn.OvRuntimeOptions().DataWBDef != null)
                     {
-                        var dataWb = new DataWorkbench.TorlafenDataWorkbench(ms, aBtn.OvRuntimeOptions().DataWBDef, true);
+                        var dataWb = new DataWorkbench.AlfaDataWorkbench(ms, aBtn.OvRuntimeOptions().DataWBDef, true);
                         v = dataWb.CreateViewDef();
                     }
 
@@ -730,7 +730,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
                     }
 
                     objViewMode = ObjectViewMode.GraphicView;
-                    CreateCurrentView(v, TorlafenViewType.GraphicView, true);
+                    CreateCurrentView(v, AlfaViewType.GraphicView, true);
                     break;
                 // A page button only changes the selection and builds no view.
                 case "Page":
@@ -745,8 +745,8 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
         {
             // Errors during navigation show an error view in the current view, with details
             // depending on the application's debug mode.
-            TorlafenPresentationApp app = ms.PresentationApp as TorlafenPresentationApp;
-            TorlafenViewDef dv = TorlafenView.CreateErrorViewDef(e, app.DebugMode);
+            AlfaPresentationApp app = ms.PresentationApp as AlfaPresentationApp;
+            AlfaViewDef dv = AlfaView.CreateErrorViewDef(e, app.DebugMode);
             CreateCurrentView(dv);
         }
         finally
@@ -758,7 +758,7 @@ public partial class TorlafenObjectView : TorlafenCodeHandler
     }
 
 
-    void CreateCurrentView(TorlafenViewDef aViewDef, TorlafenViewType aViewType = TorlafenViewType.ObjectView, bool bGetData = true)
+    void CreateCurrentView(AlfaViewDef aViewDef, AlfaViewType aViewType = AlfaViewType.ObjectView, bool bGetData = true)
     {
         CreateNotEmbeddedView(view, aViewDef, aViewType, bGetData);
     }

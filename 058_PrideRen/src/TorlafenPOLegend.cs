@@ -9,7 +9,7 @@ using System.Threading;
 using QuanoLix;
 using QuanoLix.Utilities;
 
-using TorlafenCore;
+using AlfaCore;
 
 using PrideRen.Html;
 
@@ -17,15 +17,15 @@ using static PrideRen.OutlineControl;
 using static PrideRen.ProgressIndicator;
 namespace PrideRen
 {
-    public class TorlafenPOLegendItem : TorlafenPOLegendBase
+    public class AlfaPOLegendItem : AlfaPOLegendBase
     {
-        private TorlafenPOLegendItemType type;
-        private TorlafenMilestoneShape shape;
+        private AlfaPOLegendItemType type;
+        private AlfaMilestoneShape shape;
         private string caption = "";
         private string hint = "";
         private Font captionFont;
         private Color captionForeColor = Color.Black;
-        private TorlafenIconType iconType;
+        private AlfaIconType iconType;
         private Size rectSize = Size.Empty;
         private int rectHeight;
         private int rectWidth;
@@ -33,25 +33,25 @@ namespace PrideRen
         private Color borderColor = Color.Empty;
         private int borderWidth = 1;
         private string unicodeChar = "";
-        private TorlafenCore.DsInfoBase.FontStyleInfo dsFontStyle = new TorlafenCore.DsInfoBase.FontStyleInfo();
+        private AlfaCore.DsInfoBase.FontStyleInfo dsFontStyle = new AlfaCore.DsInfoBase.FontStyleInfo();
 
-        private TorlafenPOImage poImage;
-        private TorlafenPresentationObject pObject;
-        internal TorlafenPOLegendItem(TorlafenPOLegendGroup aGroup, TorlafenPOLegendItemType aType, TorlafenMilestoneShape aShape = TorlafenMilestoneShape.Rectangle)
+        private AlfaPOImage poImage;
+        private AlfaPresentationObject pObject;
+        internal AlfaPOLegendItem(AlfaPOLegendGroup aGroup, AlfaPOLegendItemType aType, AlfaMilestoneShape aShape = AlfaMilestoneShape.Rectangle)
             : base(aGroup)
         {
             type = aType;
             shape = aShape;
         }
 
-        public TorlafenPOLegendItem(string aText, Color aBackColor)
+        public AlfaPOLegendItem(string aText, Color aBackColor)
         {
             text = aText;
             backColor = aBackColor;
         }
-        public TorlafenPOLegendItemType Type { get { return type; } set { type = value; } }
+        public AlfaPOLegendItemType Type { get { return type; } set { type = value; } }
 
-        public TorlafenMilestoneShape Shape { get { return shape; } set { shape = value; } }
+        public AlfaMilestoneShape Shape { get { return shape; } set { shape = value; } }
 
         public string Caption { get { return caption; } set { caption = value; } }
 
@@ -75,7 +75,7 @@ namespace PrideRen
         /// </summary>
         public Color CaptionForeColor { get { if (!captionForeColor.IsEmpty) { return captionForeColor; } return ForeColor; } set { captionForeColor = value; } }
 
-        public TorlafenIconType IconType { get { return iconType; } set { iconType = value; } }
+        public AlfaIconType IconType { get { return iconType; } set { iconType = value; } }
         public Size RectangleSize { get { return rectSize; } set { rectSize = value; } }
         int colRectWidth = 30;
         internal int CellRectWidth { get { return rectWidth; } }
@@ -91,9 +91,9 @@ namespace PrideRen
         public Color RealBorderColor { get { return borderColor; } }
         public int BorderWidth { get { return borderWidth; } set { borderWidth = value; } }
 
-        public TorlafenPOImage POImage { get => poImage; set => poImage = value; }
-        public TorlafenPresentationObject PObject { get => pObject; set => pObject = value; }
-        public TorlafenPOLegendArcItemDescr ArcItemDescr { get; set; }
+        public AlfaPOImage POImage { get => poImage; set => poImage = value; }
+        public AlfaPresentationObject PObject { get => pObject; set => pObject = value; }
+        public AlfaPOLegendArcItemDescr ArcItemDescr { get; set; }
         /// <summary>
         /// Disposes the images and objects this item holds, including the underlying image of
         /// poImage, so they must not be shared with other owners.
@@ -123,7 +123,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenCore.DsInfoBase.FontStyleInfo DsFontStyle => dsFontStyle;
+        public AlfaCore.DsInfoBase.FontStyleInfo DsFontStyle => dsFontStyle;
         /// <summary>
         /// Adds two cells to itemRow: first the visual sample according to the item type, then the
         /// label text.
@@ -133,12 +133,12 @@ namespace PrideRen
             //item
             OutlineControl itemCol = new OutlineControl("td");
             itemRow.Controls.Add(itemCol);
-            TorlafenPOLegend parentLegendLocal = GetLegend();
+            AlfaPOLegend parentLegendLocal = GetLegend();
             string captionCssClass;
 
             switch (type)
             {
-                case TorlafenPOLegendItemType.ShapeWithCaption:
+                case AlfaPOLegendItemType.ShapeWithCaption:
                     itemCol.HorizontalAlign = HorizontalAlign.Center;
                     itemCol.VerticalAlign = VerticalAlign.Middle;
 
@@ -214,7 +214,7 @@ namespace PrideRen
                         td3.Text = GetText(td3, CaptionFont, caption);
                     }
                     break;
-                case TorlafenPOLegendItemType.Icon:
+                case AlfaPOLegendItemType.Icon:
                     if (parentLegendLocal == null || !parentLegendLocal.SvgRender)
                     {
                         itemCol.BackColor = BackgroundColor;
@@ -228,7 +228,7 @@ namespace PrideRen
                     itemCol.Controls.Add(imageControl);
 
                     break;
-                case TorlafenPOLegendItemType.POImage:
+                case AlfaPOLegendItemType.POImage:
                     itemCol.Attributes.Add("align", "center");
                     itemCol.Style.Add("padding", padding.ToString());
                     itemCol.Style.Add("vertical-align", "middle");
@@ -255,7 +255,7 @@ namespace PrideRen
                         itemCol.Controls.Add(imagePOControl);
                     }
                     break;
-                case TorlafenPOLegendItemType.PObject:
+                case AlfaPOLegendItemType.PObject:
                     itemCol.Attributes.Add("align", "center");
                     itemCol.Style.Add("padding", padding.ToString());
                     itemCol.Style.Add("vertical-align", "middle");
@@ -286,11 +286,11 @@ namespace PrideRen
                         }
                     }
                     break;
-                case TorlafenPOLegendItemType.ArcImage:
+                case AlfaPOLegendItemType.ArcImage:
                     itemCol.Style["text-align"] = "center";
                     itemCol.Style["vertical-align"] = "middle";
                     itemCol.Style["padding"] = "1px";
-                    TorlafenPOLegendArcItemDescr anTorlafenPOLegendArcItemDescr = this.ArcItemDescr;
+                    AlfaPOLegendArcItemDescr anAlfaPOLegendArcItemDescr = this.ArcItemDescr;
                     OutlineControl svg = new OutlineControl("svg");
                     itemCol.Controls.Add(svg);
                     svg.Attributes["xmlns"] = "http://www.w3.org/2000/svg";
@@ -299,12 +299,12 @@ namespace PrideRen
                     svg.Attributes["Width"] = 50.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     svg.Attributes["Height"] = 22.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     double deltaX = 0;
-                    float w = anTorlafenPOLegendArcItemDescr.Width;
+                    float w = anAlfaPOLegendArcItemDescr.Width;
                     double l2 = 0;
                     OutlineControl defs = new OutlineControl("defs");
                     svg.Controls.Add(defs);
                     string starCapName = null;
-                    if (anTorlafenPOLegendArcItemDescr.StartCap.Style != TorlafenLinkArrowStyle.None)
+                    if (anAlfaPOLegendArcItemDescr.StartCap.Style != AlfaLinkArrowStyle.None)
                     {
                         // Marker ids are shared across the whole HTML page. Every marker therefore
                         // gets a new process-wide counter value, so two legend items never
@@ -313,21 +313,21 @@ namespace PrideRen
                         // The marker size returned is in stroke-width units, so it is multiplied
                         // by the line width to get pixels. This becomes the offset at which the
                         // visible line starts.
-                        deltaX = SvgMarkers.AddMarkerDefinition(defs, anTorlafenPOLegendArcItemDescr.StartCap.Style, true, starCapName, anTorlafenPOLegendArcItemDescr.Color) * w;
+                        deltaX = SvgMarkers.AddMarkerDefinition(defs, anAlfaPOLegendArcItemDescr.StartCap.Style, true, starCapName, anAlfaPOLegendArcItemDescr.Color) * w;
                     }
                     string endCapName = null;
-                    if (anTorlafenPOLegendArcItemDescr.EndCap.Style != TorlafenLinkArrowStyle.None)
+                    if (anAlfaPOLegendArcItemDescr.EndCap.Style != AlfaLinkArrowStyle.None)
                     {
                         endCapName = "m_end" + nextMarkerId;
-                        l2 = SvgMarkers.AddMarkerDefinition(defs, anTorlafenPOLegendArcItemDescr.EndCap.Style, false, endCapName, anTorlafenPOLegendArcItemDescr.Color) * w;
+                        l2 = SvgMarkers.AddMarkerDefinition(defs, anAlfaPOLegendArcItemDescr.EndCap.Style, false, endCapName, anAlfaPOLegendArcItemDescr.Color) * w;
                     }
                     // Vertical centre of the 22px-high SVG box, shifted up by half the stroke
                     // width: for width 2 the line sits at y = 11 - 1 = 10.
-                    double l3 = 11d - anTorlafenPOLegendArcItemDescr.Width / 2f;
+                    double l3 = 11d - anAlfaPOLegendArcItemDescr.Width / 2f;
                     string yTxt = l3.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     // The line has to be at least long enough to show one full repeat of its dash
                     // pattern, with room added for the arrow markers on both ends.
-                    double l = SvgLineStyleManager.GetMinimumSampleSize(anTorlafenPOLegendArcItemDescr.DashStyle);
+                    double l = SvgLineStyleManager.GetMinimumSampleSize(anAlfaPOLegendArcItemDescr.DashStyle);
                     double l4 = l + deltaX + l2;
                     // When the dash sample plus both marker lengths do not fit in 50px, all three
                     // are scaled by the same factor so that they fill exactly 50. For a total of
@@ -351,9 +351,9 @@ namespace PrideRen
                     line.Attributes["x1"] = deltaX.ToString(System.Globalization.CultureInfo.InvariantCulture);
                     line.Attributes["x2"] = (deltaX + l).ToString(System.Globalization.CultureInfo.InvariantCulture);
                     line.Attributes["y1"] = line.Attributes["y2"] = yTxt;
-                    SvgLineStyleManager.SetDashStyle(line, anTorlafenPOLegendArcItemDescr.DashStyle);
-                    line.Attributes["stroke-width"] = anTorlafenPOLegendArcItemDescr.Width.ToString(System.Globalization.CultureInfo.InvariantCulture);
-                    line.Attributes["stroke"] = TorlafenColorTranslator.ToHtml(anTorlafenPOLegendArcItemDescr.Color);
+                    SvgLineStyleManager.SetDashStyle(line, anAlfaPOLegendArcItemDescr.DashStyle);
+                    line.Attributes["stroke-width"] = anAlfaPOLegendArcItemDescr.Width.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                    line.Attributes["stroke"] = AlfaColorTranslator.ToHtml(anAlfaPOLegendArcItemDescr.Color);
                     if (!StringExtensions.IsEmptyOrNull(starCapName))
                     {
                         line.Attributes["marker-start"] = "url(#" + starCapName + ")";
@@ -441,7 +441,7 @@ namespace PrideRen
         {
             switch (Type)
             {
-                case TorlafenPOLegendItemType.ShapeWithCaption:
+                case AlfaPOLegendItemType.ShapeWithCaption:
                     if (caption != "")
                     {
                         SizeF captionSizeLocal = graph.MeasureString(caption, CaptionFont);
@@ -472,14 +472,14 @@ namespace PrideRen
                     }
 
                     break;
-                case TorlafenPOLegendItemType.Icon:
+                case AlfaPOLegendItemType.Icon:
                     switch (iconType)
                     {
-                        case TorlafenIconType.Small:
+                        case AlfaIconType.Small:
                             rectWidth = 22;
                             rectHeight = 22;
                             break;
-                        case TorlafenIconType.Big:
+                        case AlfaIconType.Big:
                             rectWidth = 32;
                             rectHeight = 32;
                             break;
@@ -517,7 +517,7 @@ namespace PrideRen
             return new Size(width, height);
         }
 
-        internal void Draw(Graphics graph, TorlafenModelSource ms, bool IncludeText = true)
+        internal void Draw(Graphics graph, AlfaModelSource ms, bool IncludeText = true)
         {
             Rectangle rect = new Rectangle(this.x, this.y, this.rectWidth, this.rectHeight);
             // Centres the shape horizontally within the shared ColRectWidth column so that shapes
@@ -534,7 +534,7 @@ namespace PrideRen
 
             switch (type)
             {
-                case TorlafenPOLegendItemType.ShapeWithCaption:
+                case AlfaPOLegendItemType.ShapeWithCaption:
                     DrawLegendShape(graph, rect);
                     if (caption != "")
                     {
@@ -556,10 +556,10 @@ namespace PrideRen
                         }
                     }
                     break;
-                case TorlafenPOLegendItemType.Icon:
+                case AlfaPOLegendItemType.Icon:
                     {
                         Image img = null;
-                        TorlafenIcon icon = ms.IconManager.GetIcon(this.caption, this.iconType);
+                        AlfaIcon icon = ms.IconManager.GetIcon(this.caption, this.iconType);
                         if (icon != null && icon.Image != null)
                         {
                             img = icon.Image;
@@ -583,7 +583,7 @@ namespace PrideRen
                     }
                     break;
 
-                case TorlafenPOLegendItemType.POImage:
+                case AlfaPOLegendItemType.POImage:
                     {
                         Image img = null;
                         if (poImage != null && poImage.IsImage)
@@ -601,7 +601,7 @@ namespace PrideRen
                         }
                     }
                     break;
-                case TorlafenPOLegendItemType.PObject:
+                case AlfaPOLegendItemType.PObject:
                     {
                         Image img = null;
                         if (pObject != null)
@@ -657,18 +657,18 @@ namespace PrideRen
         {
             switch (Shape)
             {
-                case TorlafenMilestoneShape.Circle:
+                case AlfaMilestoneShape.Circle:
                     graph.DrawEllipse(pen, rect);
                     break;
-                case TorlafenMilestoneShape.Triangle:
+                case AlfaMilestoneShape.Triangle:
                     Point[] pts = GanttDiagramConverter.CalcTrianglePoints(rect);
                     graph.DrawPolygon(pen, pts);
                     break;
-                case TorlafenMilestoneShape.FlippedTriangle:
+                case AlfaMilestoneShape.FlippedTriangle:
                     Point[] pts2 = GanttDiagramConverter.CalcFlippedTrianglePoints(rect);
                     graph.DrawPolygon(pen, pts2);
                     break;
-                case TorlafenMilestoneShape.Diamond:
+                case AlfaMilestoneShape.Diamond:
                     Point[] pts3 = GanttDiagramConverter.CalcDiamondPoints(rect);
                     graph.DrawPolygon(pen, pts3);
                     break;
@@ -682,18 +682,18 @@ namespace PrideRen
         {
             switch (Shape)
             {
-                case TorlafenMilestoneShape.Circle:
+                case AlfaMilestoneShape.Circle:
                     graph.FillEllipse(brush, rect);
                     break;
-                case TorlafenMilestoneShape.Triangle:
+                case AlfaMilestoneShape.Triangle:
                     Point[] pts = GanttDiagramConverter.CalcTrianglePoints(rect);
                     graph.FillPolygon(brush, pts);
                     break;
-                case TorlafenMilestoneShape.FlippedTriangle:
+                case AlfaMilestoneShape.FlippedTriangle:
                     Point[] pts2 = GanttDiagramConverter.CalcFlippedTrianglePoints(rect);
                     graph.FillPolygon(brush, pts2);
                     break;
-                case TorlafenMilestoneShape.Diamond:
+                case AlfaMilestoneShape.Diamond:
                     Point[] pts3 = GanttDiagramConverter.CalcDiamondPoints(rect);
                     graph.FillPolygon(brush, pts3);
                     break;
@@ -704,11 +704,11 @@ namespace PrideRen
         }
     }
 
-    public class TorlafenPOLegendGroupArray : List<TorlafenPOLegendGroup>
+    public class AlfaPOLegendGroupArray : List<AlfaPOLegendGroup>
     {
     }
 
-    public class TorlafenPOLegendItemArray : List<TorlafenPOLegendItem>
+    public class AlfaPOLegendItemArray : List<AlfaPOLegendItem>
     {
     }
     /// <summary>
@@ -716,16 +716,16 @@ namespace PrideRen
     /// </summary>
     public class POLegendConverter : ImageConverterBase
     {
-        private TorlafenPOLegend legend;
-        private TorlafenModelSource ms;
-        public POLegendConverter(TorlafenPOLegend aLegend, TorlafenModelSource aMS)
+        private AlfaPOLegend legend;
+        private AlfaModelSource ms;
+        public POLegendConverter(AlfaPOLegend aLegend, AlfaModelSource aMS)
         {
             this.legend = aLegend;
             this.ms = aMS;
         }
-        public TorlafenPOImage GetMetafile()
+        public AlfaPOImage GetMetafile()
         {
-            TorlafenPOImage poImage = null;
+            AlfaPOImage poImage = null;
 
             Graphics graph = null;
             // The screen DC (null hwnd) is used both for text measurement and as the reference
@@ -752,7 +752,7 @@ namespace PrideRen
                     Rectangle contentRect = new Rectangle(0, 0, layoutSize.Width, layoutSize.Height);
                     RectangleF effectiveRect = GetMetafileScaledRectangle(contentRect);
                     Metafile metafile = new Metafile(hdcMetafile, effectiveRect, MetafileFrameUnit.Pixel, EmfType.EmfPlusDual);
-                    poImage = new TorlafenPOImage(metafile);
+                    poImage = new AlfaPOImage(metafile);
                     using (graph = Graphics.FromImage(metafile!))
                     {
                         graph.SmoothingMode = SmoothingMode.HighQuality;
@@ -768,9 +768,9 @@ namespace PrideRen
             }
         }
 
-        public TorlafenPOImage GetBitmap()
+        public AlfaPOImage GetBitmap()
         {
-            TorlafenPOImage poImage = null;
+            AlfaPOImage poImage = null;
 
             Graphics graph = null;
             using (Graphics metaGraph = Graphics.FromHwnd(IntPtr.Zero))
@@ -799,10 +799,10 @@ namespace PrideRen
                     catch (Exception e)
                     {
                         LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
-                        throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+                        throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
                     }
 
-                    poImage = new TorlafenPOImage(bmp);
+                    poImage = new AlfaPOImage(bmp);
                     using (graph = Graphics.FromImage(bmp!))
                     {
                         graph.SmoothingMode = SmoothingMode.HighQuality;
@@ -822,9 +822,9 @@ namespace PrideRen
         /// Renders a single item without its label (IncludeText false), with layout measured the
         /// same way so the sizes agree.
         /// </summary>
-        private TorlafenPOImage GetBitMap(TorlafenPOLegendItem anPoLegendItem)
+        private AlfaPOImage GetBitMap(AlfaPOLegendItem anPoLegendItem)
         {
-            TorlafenPOImage poImage = null;
+            AlfaPOImage poImage = null;
 
             Graphics graph = null;
             using (Graphics metaGraph = Graphics.FromHwnd(IntPtr.Zero))
@@ -851,10 +851,10 @@ namespace PrideRen
                     catch (Exception e)
                     {
                         LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
-                        throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+                        throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
                     }
 
-                    poImage = new TorlafenPOImage(bmp);
+                    poImage = new AlfaPOImage(bmp);
                     using (graph = Graphics.FromImage(bmp!))
                     {
                         graph.SmoothingMode = SmoothingMode.HighQuality;
@@ -870,9 +870,9 @@ namespace PrideRen
                 return poImage;
             }
         }
-        public string GetEncryptedImageSrc(TorlafenPOLegendItem anPoLegendItem)
+        public string GetEncryptedImageSrc(AlfaPOLegendItem anPoLegendItem)
         {
-            TorlafenPOImage poImage = GetBitMap(anPoLegendItem);
+            AlfaPOImage poImage = GetBitMap(anPoLegendItem);
             // An item that produces no image gives an empty src.
             if (poImage == null || poImage.Image == null)
             {
@@ -881,7 +881,7 @@ namespace PrideRen
 
             // Arc items are returned as inline SVG markup for the item cell instead of a PNG data
             // URI. The bitmap above only serves as the non-empty check.
-            if (anPoLegendItem.Type == TorlafenPOLegendItemType.ArcImage)
+            if (anPoLegendItem.Type == AlfaPOLegendItemType.ArcImage)
             {
                 OutlineControl itemRow = new OutlineControl("tr");
                 anPoLegendItem.CreateHtmlControls(itemRow);

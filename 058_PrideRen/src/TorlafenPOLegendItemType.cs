@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Kind of item in a legend.
 	/// </summary>
-	public enum TorlafenPOLegendItemType
+	public enum AlfaPOLegendItemType
 	{
 		Shape = 0,
 		ShapeWithCaption = 1,

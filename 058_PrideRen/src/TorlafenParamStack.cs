@@ -11,24 +11,24 @@ namespace PrideRen
     /// <summary>
     /// The last entry added is the top of the stack. Keys give named access and indexes give order.
     /// </summary>
-    public class TorlafenParamStack : OrderedDictionary
+    public class AlfaParamStack : OrderedDictionary
     {
         public const string BaseKey = "BASE";
 
-        private TorlafenNameValueCollection auxParams;
+        private AlfaNameValueCollection auxParams;
 
-        public TorlafenParamStack()
-            : this(new TorlafenNameValueCollection())
+        public AlfaParamStack()
+            : this(new AlfaNameValueCollection())
         {
         }
 
-        public TorlafenParamStack(TorlafenNameValueCollection auxParams)
+        public AlfaParamStack(AlfaNameValueCollection auxParams)
         {
             this.auxParams = auxParams;
         }
 
         // push a key-value (references)
-        public void Push(string aKey, TorlafenReference aVal)
+        public void Push(string aKey, AlfaReference aVal)
         {
             // OrderedDictionary.Add throws on a duplicate key, so each key can be pushed only once
             // until it is popped.
@@ -36,13 +36,13 @@ namespace PrideRen
         }
 
         // pop a reference from the stack
-        public TorlafenReference Pop()
+        public AlfaReference Pop()
         {
             // obtain the index of the last element
             int ind = this.Count - 1;
 
             // obtain the reference within the last element
-            TorlafenReference al = (TorlafenReference)this[ind];
+            AlfaReference al = (AlfaReference)this[ind];
 
             // remove the reference
             this.RemoveAt(ind);
@@ -52,31 +52,31 @@ namespace PrideRen
         }
 
         // peek the top-most reference (top-down)
-        public TorlafenReference Peek()
+        public AlfaReference Peek()
         {
             // obtain the index of the last element
             int ind = this.Count - 1;
 
             // return the reference present within the element
-            return (TorlafenReference)this[ind];
+            return (AlfaReference)this[ind];
         }
 
         // indexer (int)
-        public new TorlafenReference this[int index]
+        public new AlfaReference this[int index]
         {
-            get { return (TorlafenReference)base[index]; }
+            get { return (AlfaReference)base[index]; }
             set { base[index] = value; }
         }
 
         // indexer (key)
-        public new TorlafenReference this[string aKey]
+        public new AlfaReference this[string aKey]
         {
-            get { return (TorlafenReference)base[aKey]; }
+            get { return (AlfaReference)base[aKey]; }
             set { base[aKey] = value; }
         }
 
         // Auxiliary parameters
-        public TorlafenNameValueCollection AuxiliaryParameters
+        public AlfaNameValueCollection AuxiliaryParameters
         {
             get { return auxParams; }
         }
@@ -121,7 +121,7 @@ namespace PrideRen
                         // Parameter names are the prefix plus the stack key, so key "ID" becomes
                         // ":ID" for Oracle, "@ID" for SQL Server, and stays "ID" for any other
                         // type.
-                        list.Add(sqlGroupingKey + et.Key, ((TorlafenReference)et.Value).ToSqlString());
+                        list.Add(sqlGroupingKey + et.Key, ((AlfaReference)et.Value).ToSqlString());
                     }
                 }
             }

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using MibeNor;
 
@@ -9,13 +9,13 @@ namespace PrideRen
 	/// <summary>
 	/// Owns its Image and remembers the selected item's reference across a rescan.
 	/// </summary>
-	public class TorlafenPictureMap : TorlafenPresentationObject
+	public class AlfaPictureMap : AlfaPresentationObject
 	{
 		private Image image = null;
 		private String pictureFile = "";
-		private TorlafenPictureMapItemArray items = new TorlafenPictureMapItemArray();
+		private AlfaPictureMapItemArray items = new AlfaPictureMapItemArray();
 
-		public TorlafenPictureMap(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+		public AlfaPictureMap(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
 		{
 
 		}
@@ -29,7 +29,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenPictureMapItemArray Items {
+		public AlfaPictureMapItemArray Items {
 			get { return items; }
 		}
 
@@ -51,23 +51,23 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenPictureMapItem AddItem(String aName, int x, int y)
+		public AlfaPictureMapItem AddItem(String aName, int x, int y)
 		{
-			TorlafenPictureMapItem item = new TorlafenPictureMapItem(aName, x, y);
+			AlfaPictureMapItem item = new AlfaPictureMapItem(aName, x, y);
 			items.Add(item);
 			return item;
 		}
 
-		public TorlafenPictureMapItem AddItem(String aName, String aHint, int x, int y)
+		public AlfaPictureMapItem AddItem(String aName, String aHint, int x, int y)
 		{
-			TorlafenPictureMapItem item = new TorlafenPictureMapItem(aName, aHint, x, y);
+			AlfaPictureMapItem item = new AlfaPictureMapItem(aName, aHint, x, y);
 			items.Add(item);
 			return item;
 		}
 
-		public override TorlafenRefArray GetSelection()
+		public override AlfaRefArray GetSelection()
 		{
-			TorlafenRefArray selection = new TorlafenRefArray();
+			AlfaRefArray selection = new AlfaRefArray();
 			for (int i = 0; i < items.Count; i++) {
 				if (items[i].IsSelected) {
 					selection.Add(items[i].Reference);
@@ -80,7 +80,7 @@ namespace PrideRen
 		/// Clears every selection, then selects each item whose reference matches; an empty
 		/// reference leaves nothing selected.
 		/// </summary>
-		public void SelectItem(TorlafenReference aSel)
+		public void SelectItem(AlfaReference aSel)
 		{
 			for (int i = 0; i < items.Count; i++) {
 				items[i].IsSelected = false;
@@ -94,7 +94,7 @@ namespace PrideRen
 		/// <summary>
 		/// Matches by instance, so null or an item from another map just clears the selection.
 		/// </summary>
-		public void SelectItem(TorlafenPictureMapItem aSel)
+		public void SelectItem(AlfaPictureMapItem aSel)
 		{
 			for (int i = 0; i < items.Count; i++) {
 				items[i].IsSelected = false;
@@ -133,7 +133,7 @@ namespace PrideRen
 			base.SaveRunTimeSettings();
 			PictureMapSettings settings = new PictureMapSettings();
 
-			TorlafenRefArray selection = GetSelection();
+			AlfaRefArray selection = GetSelection();
 			// Only the first selected item is remembered.
 			if (selection.Count > 0)
 				settings.SelectedItem = selection[0];
@@ -168,11 +168,11 @@ namespace PrideRen
 
 	public class PictureMapSettings
 	{
-		private TorlafenReference selectedItem = TorlafenReference.Empty;
+		private AlfaReference selectedItem = AlfaReference.Empty;
 
 		public PictureMapSettings() { }
 
-		public TorlafenReference SelectedItem {
+		public AlfaReference SelectedItem {
 			get { return selectedItem; }
 			set { selectedItem = value; }
 		}

@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen
@@ -8,7 +8,7 @@ namespace PrideRen
 	/// A named point on the picture; a new item is visible, unselected, with an empty hint and an
 	/// empty reference.
 	/// </summary>
-	public class TorlafenPictureMapItem
+	public class AlfaPictureMapItem
 	{
 		private bool bSelected = false;
 		private String name = "";
@@ -16,24 +16,24 @@ namespace PrideRen
 		/// While this stays empty, SelectItem(TorlafenReference) can never select the item, since
 		/// it ignores empty references.
 		/// </summary>
-		private TorlafenReference reference = TorlafenReference.Empty;
+		private AlfaReference reference = AlfaReference.Empty;
 		private String hint = "";
 		private bool bVisible = true;
 		private int x = 0;
 		private int y = 0;
 
-		public TorlafenPictureMapItem()
+		public AlfaPictureMapItem()
 		{
 		}
 
-		public TorlafenPictureMapItem(String aName, int aX, int aY)
+		public AlfaPictureMapItem(String aName, int aX, int aY)
 		{
 			name = aName;
 			x = aX;
 			y = aY;
 		}
 
-		public TorlafenPictureMapItem( String aName, String aHint, int aX, int aY)
+		public AlfaPictureMapItem( String aName, String aHint, int aX, int aY)
 		{
 			name = aName;
 			hint = aHint;
@@ -41,7 +41,7 @@ namespace PrideRen
 			y = aY;
 		}
 
-		public TorlafenReference Reference {
+		public AlfaReference Reference {
 			get { return reference; }
 			set { reference = value; }
 		}

@@ -3,13 +3,13 @@ using QuanoLix;
 
 namespace PrideRen
 {
-	public class TorlafenPictureMapItemArray : TorlafenObjectArray
+	public class AlfaPictureMapItemArray : AlfaObjectArray
 	{
-		public TorlafenPictureMapItemArray() : base(4) { }
-		public TorlafenPictureMapItemArray(int aSize) : base(aSize) { }
+		public AlfaPictureMapItemArray() : base(4) { }
+		public AlfaPictureMapItemArray(int aSize) : base(aSize) { }
 
-		public TorlafenPictureMapItem this[int index] {
-			get { return (TorlafenPictureMapItem)base[index]; }
+		public AlfaPictureMapItem this[int index] {
+			get { return (AlfaPictureMapItem)base[index]; }
 			set { base[index] = value; }
 		}
 
@@ -17,7 +17,7 @@ namespace PrideRen
 		/// Returns the first item whose name matches exactly (ordinal, case-sensitive), or null
 		/// when none does.
 		/// </summary>
-		public TorlafenPictureMapItem FindItemByName(String aName)
+		public AlfaPictureMapItem FindItemByName(String aName)
 		{
 			for (int i = 0; i < Count; i++) {
 				if (this[i].Name.Equals(aName)) {

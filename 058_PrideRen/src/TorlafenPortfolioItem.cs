@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Globalization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -12,7 +12,7 @@ namespace PrideRen
     /// A bubble: X/Y position and Power (bubble size) in data units, plus separate Render values
     /// that start equal to them and can be changed on their own.
     /// </summary>
-    public class TorlafenPortfolioItem : TorlafenSvgBusinessGraphicItem
+    public class AlfaPortfolioItem : AlfaSvgBusinessGraphicItem
     {
         public enum ItemShapeSource
         {
@@ -25,7 +25,7 @@ namespace PrideRen
 
         private string cssClass = "";
         private string category = "";
-        private TorlafenMilestoneShape shape = TorlafenMilestoneShape.Circle;
+        private AlfaMilestoneShape shape = AlfaMilestoneShape.Circle;
         private Color borderColor = Color.Empty;
         private double xValue = 0;
         private double yValue = 0;
@@ -38,14 +38,14 @@ namespace PrideRen
         public ItemShapeSource ShapeSource { get; set; } = ItemShapeSource.Enumeration;
         public DSIconInfo ItemIcon { get; set; }
 
-        public TorlafenPortfolioItem() : base()
+        public AlfaPortfolioItem() : base()
         {
         }
 
         /// <summary>
         /// Render values start as copies of the data values, and the tooltip starts as the text.
         /// </summary>
-        public TorlafenPortfolioItem(double anXValue, double anYValue, double aPower, string aText) : this()
+        public AlfaPortfolioItem(double anXValue, double anYValue, double aPower, string aText) : this()
         {
             xValue = anXValue;
             yValue = anYValue;
@@ -59,12 +59,12 @@ namespace PrideRen
             toolTip = aText;
         }
 
-        public TorlafenPortfolioItem(double anXValue, double anYValue, double aPower, string aText, TorlafenReference aRef) : this(anXValue, anYValue, aPower, aText)
+        public AlfaPortfolioItem(double anXValue, double anYValue, double aPower, string aText, AlfaReference aRef) : this(anXValue, anYValue, aPower, aText)
         {
             reference = aRef;
         }
 
-        public TorlafenPortfolioItem(TorlafenPortfolioItem anItem) : this()
+        public AlfaPortfolioItem(AlfaPortfolioItem anItem) : this()
         {
             xValue = anItem.xValue;
             yValue = anItem.yValue;
@@ -84,7 +84,7 @@ namespace PrideRen
             borderColor = anItem.borderColor;
         }
 
-        public TorlafenMilestoneShape Shape
+        public AlfaMilestoneShape Shape
         {
             get { return shape; }
             set { shape = value; }
@@ -156,9 +156,9 @@ namespace PrideRen
             set { borderColor = value; }
         }
 
-        public TorlafenPortfolioItem Copy()
+        public AlfaPortfolioItem Copy()
         {
-            TorlafenPortfolioItem aCopy = new TorlafenPortfolioItem(xValue, yValue, power, text, reference)
+            AlfaPortfolioItem aCopy = new AlfaPortfolioItem(xValue, yValue, power, text, reference)
             {
                 xRenderValue = xRenderValue,
                 yRenderValue = yRenderValue,
@@ -176,9 +176,9 @@ namespace PrideRen
         }
     }
 
-    public class TorlafenPortfolioItemArray : TorlafenSvgBusinessGraphicItemArray
+    public class AlfaPortfolioItemArray : AlfaSvgBusinessGraphicItemArray
     {
-        public TorlafenPortfolioItemArray() : base()
+        public AlfaPortfolioItemArray() : base()
         {
         }
 
@@ -186,18 +186,18 @@ namespace PrideRen
         /// Shallow copy: the new array holds the same item objects, so editing an item shows in
         /// both arrays.
         /// </summary>
-        public TorlafenPortfolioItemArray(TorlafenPortfolioItemArray anArray) : this()
+        public AlfaPortfolioItemArray(AlfaPortfolioItemArray anArray) : this()
         {
             for (int i = 0; i < anArray.Count; i++)
                 Add(anArray[i]);
         }
 
-        public TorlafenPortfolioItem this[int index]
+        public AlfaPortfolioItem this[int index]
         {
             get
             {
                 // Throws InvalidCastException if the slot holds anything but a portfolio item.
-                return (TorlafenPortfolioItem)((ArrayList)this)[index];
+                return (AlfaPortfolioItem)((ArrayList)this)[index];
             }
             set
             {
@@ -212,7 +212,7 @@ namespace PrideRen
 
         public void SortByPower(bool bDescending)
         {
-            TorlafenPortfolioItemPowerComparer aComparer = new TorlafenPortfolioItemPowerComparer(bDescending);
+            AlfaPortfolioItemPowerComparer aComparer = new AlfaPortfolioItemPowerComparer(bDescending);
             Sort(aComparer);
         }
 
@@ -224,7 +224,7 @@ namespace PrideRen
         {
             for (int i = 0; i < Count; i++)
             {
-                TorlafenPortfolioItem anItem = this[i];
+                AlfaPortfolioItem anItem = this[i];
                 string s = (i + 1).ToString(CultureInfo.InvariantCulture);
                 anItem.SymbolInside = s;
             }
@@ -240,7 +240,7 @@ namespace PrideRen
             maxPower = Double.MinValue;
             for (int i = 0; i < Count; i++)
             {
-                TorlafenPortfolioItem anItem = this[i];
+                AlfaPortfolioItem anItem = this[i];
                 // NaN fails both comparisons below, so it never sets a bound.
                 if (anItem.Power != Double.MinValue)
                 {
@@ -268,15 +268,15 @@ namespace PrideRen
     /// <summary>
     /// Orders items by Power, descending unless told otherwise.
     /// </summary>
-    public class TorlafenPortfolioItemPowerComparer : IComparer
+    public class AlfaPortfolioItemPowerComparer : IComparer
     {
         private bool bDescending = true;
 
-        public TorlafenPortfolioItemPowerComparer() : base()
+        public AlfaPortfolioItemPowerComparer() : base()
         {
         }
 
-        public TorlafenPortfolioItemPowerComparer(bool aDescending) : this()
+        public AlfaPortfolioItemPowerComparer(bool aDescending) : this()
         {
             bDescending = aDescending;
         }
@@ -288,8 +288,8 @@ namespace PrideRen
                 return 0;
 
             // Objects that are not portfolio items throw InvalidCastException here.
-            TorlafenPortfolioItem aDimItem1 = (TorlafenPortfolioItem)obj1;
-            TorlafenPortfolioItem aDimItem2 = (TorlafenPortfolioItem)obj2;
+            AlfaPortfolioItem aDimItem1 = (AlfaPortfolioItem)obj1;
+            AlfaPortfolioItem aDimItem2 = (AlfaPortfolioItem)obj2;
             // A null sorts before any item.
             if (aDimItem1 == null)
                 return -1;

@@ -7,7 +7,7 @@ namespace PrideRen
     /// <summary>
     /// Polyline with colour, width (default 0.5) and dash style.
     /// </summary>
-    public class TorlafenPortfolioLine
+    public class AlfaPortfolioLine
     {
         public Color Color = Color.Black;
         public double Width = 0.5;
@@ -21,26 +21,26 @@ namespace PrideRen
         }
     }
 
-    public class TorlafenPortfolioLineArray : ArrayList
+    public class AlfaPortfolioLineArray : ArrayList
     {
-        public TorlafenPortfolioLineArray() : base()
+        public AlfaPortfolioLineArray() : base()
         {
         }
 
         /// <summary>
         /// Shallow copy: both arrays hold the same line objects.
         /// </summary>
-        public TorlafenPortfolioLineArray(TorlafenPortfolioLineArray anArray) : this()
+        public AlfaPortfolioLineArray(AlfaPortfolioLineArray anArray) : this()
         {
             for (int i = 0; i < anArray.Count; i++)
                 Add(anArray[i]);
         }
 
-        public TorlafenPortfolioLine this[int index]
+        public AlfaPortfolioLine this[int index]
         {
             get
             {
-                return (TorlafenPortfolioLine)((ArrayList)this)[index];
+                return (AlfaPortfolioLine)((ArrayList)this)[index];
             }
             set
             {

@@ -1,13 +1,13 @@
 namespace PrideRen
 {
-    public class TorlafenPortfolioTrendLine : TorlafenSvgConnectorLineDef
+    public class AlfaPortfolioTrendLine : AlfaSvgConnectorLineDef
     {
         /// <summary>
         /// Excluded from JSON, so after deserialization both ends are null until linked again.
         /// </summary>
         [Newtonsoft.Json.JsonIgnore]
-        public TorlafenPortfolioItem StartItem { get; set; }
+        public AlfaPortfolioItem StartItem { get; set; }
         [Newtonsoft.Json.JsonIgnore]
-        public TorlafenPortfolioItem EndItem { get; set; }
+        public AlfaPortfolioItem EndItem { get; set; }
     }
 }

@@ -1,17 +1,17 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
-using static PrideRen.TorlafenPresentationAQLBuilder;
+using static PrideRen.AlfaPresentationAQLBuilder;
 
 namespace PrideRen
 {
-    public partial class TorlafenPresentationAQLBuilder : TorlafenPresentationObject
+    public partial class AlfaPresentationAQLBuilder : AlfaPresentationObject
     {
         private bool bCreateOnlyToolBar = false;
         public bool CreateOnlyToolBar
@@ -24,7 +24,7 @@ namespace PrideRen
 
         public static string GlobVar_ShowInstructions = "SHOW_INSTRUCTIONS";
 
-        private TorlafenSqlQuery query = null;
+        private AlfaSqlQuery query = null;
 
         public enum EventType
         {
@@ -47,15 +47,15 @@ namespace PrideRen
 
         public const string TestQueryGlobVarTag = "query_test";
 
-        private TorlafenExplorer queryExplorer;
-        private TorlafenExplorer propExplorer;
+        private AlfaExplorer queryExplorer;
+        private AlfaExplorer propExplorer;
         private SelectedQueryPropsDataset presShowProps;
         private SelectedQueryPropsDataset presSortProps;
         private PresAQLTree presQueryTree;
         private PresAQLTree presPropTree;
-        private TorlafenStrArray classNames;
+        private AlfaStrArray classNames;
         private Response response;
-        private TorlafenSqlItem toSelect;
+        private AlfaSqlItem toSelect;
 
       
         private string menuMark = "[+] ";
@@ -64,12 +64,12 @@ namespace PrideRen
         /// Builds the full editor: the query and property trees, the show and sort property grids,
         /// the class list, and the query parsed from the control's stored text.
         /// </summary>
-        public TorlafenPresentationAQLBuilder(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+        public AlfaPresentationAQLBuilder(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
         {
             bHandleAfterEditEvent = true;
 
-            queryExplorer = new TorlafenExplorer(ModelSource);
-            propExplorer = new TorlafenExplorer(ModelSource);
+            queryExplorer = new AlfaExplorer(ModelSource);
+            propExplorer = new AlfaExplorer(ModelSource);
 
             presShowProps = new SelectedQueryPropsDataset(this, "_showprops");
             presShowProps.MultiSelect = false;
@@ -86,7 +86,7 @@ namespace PrideRen
             // calls SetId on the two grids.
             SetChildObjIds(id);
 
-            classNames = aView.Globals[GlobVar_Classes] as TorlafenStrArray;
+            classNames = aView.Globals[GlobVar_Classes] as AlfaStrArray;
             // If the view supplies no applicable classes, or an empty list, every subclass of
             // SEMANTICCLASS is offered instead.
             if(classNames == null || classNames.Count == 0)
@@ -103,7 +103,7 @@ namespace PrideRen
             {
                 for (int i = classNames.Count - 1; i >= 0; i--)
                 {
-                    TorlafenClass cls = ms.FindClassByName(ClassNames[i]);
+                    AlfaClass cls = ms.FindClassByName(ClassNames[i]);
                     if (cls == null || cls.Visibility == Visibility.Standard)
                         classNames.RemoveAt(i);
                 }
@@ -129,7 +129,7 @@ namespace PrideRen
         /// Light variant for a toolbar-only host. The trees and grids are never created here, so
         /// every path that touches them has to check bCreateOnlyToolBar first.
         /// </summary>
-        public TorlafenPresentationAQLBuilder(TorlafenView aView, TorlafenControl aControl, bool onlyToolbar) : base(aView, aControl)
+        public AlfaPresentationAQLBuilder(AlfaView aView, AlfaControl aControl, bool onlyToolbar) : base(aView, aControl)
         {
             bCreateOnlyToolBar = onlyToolbar;
             // Unlike the full constructor, this one ignores any class list the view supplies.
@@ -140,7 +140,7 @@ namespace PrideRen
             {
                 for (int i = classNames.Count - 1; i >= 0; i--)
                 {
-                    TorlafenClass cls = ms.FindClassByName(ClassNames[i]);
+                    AlfaClass cls = ms.FindClassByName(ClassNames[i]);
                     if (cls == null || cls.Visibility == Visibility.Standard)
                         classNames.RemoveAt(i);
                 }
@@ -182,8 +182,8 @@ namespace PrideRen
             {
                 try
                 {
-                    TorlafenSqlParser parser = TorlafenSqlParser.GetParser(value, ModelSource);
-                    query = (TorlafenSqlQuery)parser.CreateQuery(value);
+                    AlfaSqlParser parser = AlfaSqlParser.GetParser(value, ModelSource);
+                    query = (AlfaSqlQuery)parser.CreateQuery(value);
                     RescanQuery(query);
                 }
                 catch (Exception e)
@@ -239,7 +239,7 @@ namespace PrideRen
             {
                 for(int i = 0; i < query.ShowProperties.Count; i++)
                 {
-                    TorlafenQueryProperty qp = query.ShowProperties[i];
+                    AlfaQueryProperty qp = query.ShowProperties[i];
                     AddShowPropDatasetRow(qp);
                 }
             }
@@ -260,48 +260,48 @@ namespace PrideRen
             {
                 for (int i = 0; i < query.SortProperties.Count; i++)
                 {
-                    TorlafenQueryProperty qp = query.SortProperties[i];
+                    AlfaQueryProperty qp = query.SortProperties[i];
                     AddSortPropDatasetRow(qp);
                 }
             }
         }
 
-        public TorlafenSqlQuery Query
+        public AlfaSqlQuery Query
         {
             get { return query; }
         }
 
-        public TorlafenStrArray ClassNames
+        public AlfaStrArray ClassNames
         {
             get { return classNames; }
         }
 
-        public TorlafenPresentationDataSet ShowPropsDataset
+        public AlfaPresentationDataSet ShowPropsDataset
         {
             get { return presShowProps; }
         }
 
-        public TorlafenPresentationDataSet SortPropsDataset
+        public AlfaPresentationDataSet SortPropsDataset
         {
             get { return presSortProps; }
         }
 
-        public TorlafenExplorer QueryExplorer
+        public AlfaExplorer QueryExplorer
         {
             get { return queryExplorer; }
         }
 
-        public TorlafenExplorer PropExplorer
+        public AlfaExplorer PropExplorer
         {
             get { return propExplorer; }
         }
 
-        public TorlafenPresentationObject PresQueryTree
+        public AlfaPresentationObject PresQueryTree
         {
             get { return presQueryTree; }
         }
 
-        public TorlafenPresentationObject PresPropTree
+        public AlfaPresentationObject PresPropTree
         {
             get { return presPropTree; }
         }
@@ -312,7 +312,7 @@ namespace PrideRen
         /// </summary>
         public static bool IsBuilderEvent(PresentationEvent ev)
         {
-            return (ev.Sender is TorlafenPresentationAQLBuilder) || ((ev.Sender is SelectedQueryPropsDataset) && (((SelectedQueryPropsDataset)(ev.Sender)).ParentObject is TorlafenPresentationAQLBuilder)) ||
+            return (ev.Sender is AlfaPresentationAQLBuilder) || ((ev.Sender is SelectedQueryPropsDataset) && (((SelectedQueryPropsDataset)(ev.Sender)).ParentObject is AlfaPresentationAQLBuilder)) ||
                 (ev.Sender is PresAQLTree);
         }
 
@@ -327,10 +327,10 @@ namespace PrideRen
             private bool bUpdatePropTree;
             private bool bUpdateShowDataset;
             private bool bUpdateSortDataset;
-            private List<TorlafenExplNode> queryNodesToRebuild;
-            private List<TorlafenExplNode> propNodesToRebuild;
+            private List<AlfaExplNode> queryNodesToRebuild;
+            private List<AlfaExplNode> propNodesToRebuild;
             private Expand.WebDesignerMenu menu;
-            private TorlafenPresentationAQLBuilder builder;
+            private AlfaPresentationAQLBuilder builder;
 
             public bool UpdateSortDataset
             {
@@ -361,7 +361,7 @@ namespace PrideRen
                 set { bUpdateShowDataset = value; }
             }
 
-            public TorlafenPresentationAQLBuilder Builder
+            public AlfaPresentationAQLBuilder Builder
             {
                 get { return builder; }
             }
@@ -372,13 +372,13 @@ namespace PrideRen
                 set { menu = value; }
             }
 
-            public List<TorlafenExplNode> QueryNodesToRebuild
+            public List<AlfaExplNode> QueryNodesToRebuild
             {
                 get { return queryNodesToRebuild; }
                 set { queryNodesToRebuild = value; }
             }
 
-            public List<TorlafenExplNode> PropNodesToRebuild
+            public List<AlfaExplNode> PropNodesToRebuild
             {
                 get { return propNodesToRebuild; }
                 set { propNodesToRebuild = value; }
@@ -388,7 +388,7 @@ namespace PrideRen
             /// Every flag starts false and both node lists start empty, so a handler only has to
             /// set what it changed.
             /// </summary>
-            internal static Response Create(TorlafenPresentationAQLBuilder aBuilder)
+            internal static Response Create(AlfaPresentationAQLBuilder aBuilder)
             {
                 Response rez = new Response();
                 rez.builder = aBuilder;
@@ -398,8 +398,8 @@ namespace PrideRen
                 rez.bUpdatePropTree = false;
                 rez.bUpdateShowDataset = false;
                 rez.bUpdateSortDataset = false;
-                rez.propNodesToRebuild = new List<TorlafenExplNode>();
-                rez.queryNodesToRebuild = new List<TorlafenExplNode>();
+                rez.propNodesToRebuild = new List<AlfaExplNode>();
+                rez.queryNodesToRebuild = new List<AlfaExplNode>();
                 return rez;
             }
         }
@@ -475,14 +475,14 @@ namespace PrideRen
         private void OnSelectPropTreeNode(PresentationEvent ev)
         {
             string nodeId = (string)ev.Arg;
-            TorlafenExplNode nd = propExplorer.RootNode.FindNodeById(nodeId);
+            AlfaExplNode nd = propExplorer.RootNode.FindNodeById(nodeId);
             propExplorer.SelectedNode = nd;
         }
 
         private void OnSelectSqlTreeNode(PresentationEvent ev)
         {
             string nodeId = (string)ev.Arg;
-            TorlafenExplNode nd = queryExplorer.RootNode.FindNodeById(nodeId);
+            AlfaExplNode nd = queryExplorer.RootNode.FindNodeById(nodeId);
             SelectQueryExplorerNode(nd);
         }
 
@@ -502,7 +502,7 @@ namespace PrideRen
             string cmdName = ev.XmlAttributes[EventXmlAttributeName];
             if (string.IsNullOrEmpty(cmdName))
             {
-                TorlafenButton btn = rootButton.FindButtonById(ev.ButtonId);
+                AlfaButton btn = rootButton.FindButtonById(ev.ButtonId);
                 if (btn == null)
                 {
                     btn = presShowProps.ToolbarRoot.FindButtonById(ev.ButtonId);
@@ -545,7 +545,7 @@ namespace PrideRen
         {
             if (!cmdName.StartsWith("On", StringComparison.Ordinal))
                 return null;
-            MethodInfo mInfo = typeof(TorlafenPresentationAQLBuilder).GetMethod(cmdName, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, new Type[] { typeof(PresentationEvent) }, null);
+            MethodInfo mInfo = typeof(AlfaPresentationAQLBuilder).GetMethod(cmdName, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly, null, new Type[] { typeof(PresentationEvent) }, null);
             if (mInfo == null || mInfo.ReturnType != typeof(void))
                 return null;
             return mInfo;
@@ -576,29 +576,29 @@ namespace PrideRen
             }
         }
 
-        private TorlafenButton CreateToolbarButton(TorlafenButton aRootButton, string aName, string aCaption, string aHint, ref int aCounter)
+        private AlfaButton CreateToolbarButton(AlfaButton aRootButton, string aName, string aCaption, string aHint, ref int aCounter)
         {
-            TorlafenButton rez = aRootButton.CreateChildButton();
+            AlfaButton rez = aRootButton.CreateChildButton();
             rez.Name = aName;
             rez.Caption = aCaption;
             rez.Hint = aHint;
             // Example: with id "q1", the third button created gets the id "q1btn3".
             rez.Id = id + "btn" + (++aCounter).ToString(CultureInfo.InvariantCulture);
             rez.Operation = ButtonOperation.ExecuteMethod;
-            rez.Type = TorlafenButtonType.Toolbar;
+            rez.Type = AlfaButtonType.Toolbar;
 
             return rez;
         }
 
-        private TorlafenButton CreateToolbarButton(TorlafenButton aRootButton, string aName, string aCaption, string aHint, ref int aCounter, ButtonOperation aBtnOperation)
+        private AlfaButton CreateToolbarButton(AlfaButton aRootButton, string aName, string aCaption, string aHint, ref int aCounter, ButtonOperation aBtnOperation)
         {
-            TorlafenButton rez = aRootButton.CreateChildButton();
+            AlfaButton rez = aRootButton.CreateChildButton();
             rez.Name = aName;
             rez.Caption = aCaption;
             rez.Hint = aHint;
             rez.Id = id + "btn" + (++aCounter).ToString(CultureInfo.InvariantCulture);
             rez.Operation = aBtnOperation;
-            rez.Type = TorlafenButtonType.Toolbar;
+            rez.Type = AlfaButtonType.Toolbar;
 
             return rez;
         }
@@ -621,8 +621,8 @@ namespace PrideRen
 
                 // A new query starts as a plain FIND on the chosen class, with nothing else in it.
                 string sql = "BRIRITOR_QUERY_500 FIND " + cls;
-                TorlafenSqlParser parser = TorlafenSqlParser.GetParser(sql, ModelSource);
-                query = (TorlafenSqlQuery)parser.CreateQuery(sql);
+                AlfaSqlParser parser = AlfaSqlParser.GetParser(sql, ModelSource);
+                query = (AlfaSqlQuery)parser.CreateQuery(sql);
                 RescanQuery(query);
             }
 
@@ -641,7 +641,7 @@ namespace PrideRen
             }
             // The navigation buttons carry the selected class name, or "" after the empty entry is
             // picked.
-            TorlafenButton btn = rootButton.FindButtonByName(EventType.OnClassNavigation.ToString());
+            AlfaButton btn = rootButton.FindButtonByName(EventType.OnClassNavigation.ToString());
             if (btn != null)
                 btn.ClassName = cls;
             btn = rootButton.FindButtonByName(EventType.OnClassDocumentation.ToString());
@@ -659,7 +659,7 @@ namespace PrideRen
             ev.Type = PresentationEventType.AQLBulder_Cmd;
             response.Menu = new Expand.WebDesignerMenu();
             response.Menu.Tag = PresQueryTree;
-            TorlafenSqlItem qItem = (TorlafenSqlItem)GetExplNode(ev).Tag;
+            AlfaSqlItem qItem = (AlfaSqlItem)GetExplNode(ev).Tag;
 
             switch (qItem.Type)
             {
@@ -700,7 +700,7 @@ namespace PrideRen
         /// </summary>
         private void OnGetPropTreeContextMenu(PresentationEvent ev)
         {
-            TorlafenExplNode nd = GetExplNode(ev);
+            AlfaExplNode nd = GetExplNode(ev);
             bool bSelToAdd = PropNodeHasAddToShowPropsMenu(nd.Tag);
             bool bQueryToAdd = PropNodeHasAddToQueryTreeMenu(nd.Tag);
             if (bSelToAdd || bQueryToAdd)
@@ -729,13 +729,13 @@ namespace PrideRen
 
             try
             {
-                TorlafenValue instr = ms.GetValue(view.BaseReference, "Instructions");
+                AlfaValue instr = ms.GetValue(view.BaseReference, "Instructions");
 
                 query.AutoDSInfo = true;
                 query.Instructions = instr.ToString();
-                TorlafenDataSet ds = ms.GetDataSet(query);
+                AlfaDataSet ds = ms.GetDataSet(query);
 
-                if (TorlafenDataSet.IsNullOrEmpty(ds))
+                if (AlfaDataSet.IsNullOrEmpty(ds))
                 {
                     ev.Type = PresentationEventType.SolutionMessage_Show;
                     ev.EventMessage = new EventMessage(Tr.Translate("No data found."));
@@ -754,7 +754,7 @@ namespace PrideRen
             {
                 // Every failure, including a missing query, is reported as a solution message with
                 // a note about query parameters.
-                throw new TorlafenSolutionException(e.Message + Environment.NewLine + string.Format(Tr.Translate("The query is either incomplete or contains the query parameters {0}. The use of query parameters is not supported in the Test function for queries. If you are creating a report, please use the Review Report function instead."), Environment.NewLine));
+                throw new AlfaSolutionException(e.Message + Environment.NewLine + string.Format(Tr.Translate("The query is either incomplete or contains the query parameters {0}. The use of query parameters is not supported in the Test function for queries. If you are creating a report, please use the Review Report function instead."), Environment.NewLine));
             }
             finally
             {
@@ -772,23 +772,23 @@ namespace PrideRen
         /// </summary>
         private void BuildQueryExplorer()
         {
-            List<TorlafenSqlItem> collapsed = new List<TorlafenSqlItem>();
-            TorlafenSqlItem selItem = toSelect;
+            List<AlfaSqlItem> collapsed = new List<AlfaSqlItem>();
+            AlfaSqlItem selItem = toSelect;
             // toSelect applies to one rebuild only; it is cleared as soon as it is read.
             toSelect = null;
             if (queryExplorer.rootNode.HasSubNodes)
             {
                 if ((selItem == null) && (queryExplorer.SelectedNode != null))
-                    selItem = queryExplorer.SelectedNode.Tag as TorlafenSqlItem;
+                    selItem = queryExplorer.SelectedNode.Tag as AlfaSqlItem;
                 SaveSubtreeState(queryExplorer.rootNode, collapsed);
                 queryExplorer.rootNode.ClearNodes();
             }
             if (query != null)
             {
-                TorlafenSqlItem searchRoot = query.SearchRoot;
+                AlfaSqlItem searchRoot = query.SearchRoot;
                 if (searchRoot != null)
                 {
-                    TorlafenExplNode nd = CreateQueryExplorerNode(queryExplorer.rootNode, searchRoot);
+                    AlfaExplNode nd = CreateQueryExplorerNode(queryExplorer.rootNode, searchRoot);
                     BuildQuerySubTree(nd, collapsed);
                     // Nodes start expanded unless their item was collapsed before the rebuild.
                     nd.IsExpanded = (collapsed.IndexOf(searchRoot) == -1);
@@ -803,9 +803,9 @@ namespace PrideRen
         /// The root class node is always the first child of the invisible root, or null when the
         /// tree is empty.
         /// </summary>
-        private TorlafenExplNode GetQueryExplorerRootClassNode()
+        private AlfaExplNode GetQueryExplorerRootClassNode()
         {
-            TorlafenExplNode rez = null;
+            AlfaExplNode rez = null;
             if (queryExplorer.rootNode.HasSubNodes)
                 rez = queryExplorer.rootNode.Nodes[0];
 
@@ -813,13 +813,13 @@ namespace PrideRen
         }
 
 
-        private void BuildQuerySubTree(TorlafenExplNode aParentNode, List<TorlafenSqlItem> collapsed)
+        private void BuildQuerySubTree(AlfaExplNode aParentNode, List<AlfaSqlItem> collapsed)
         {
-            TorlafenSqlItem item = (TorlafenSqlItem)aParentNode.Tag;
+            AlfaSqlItem item = (AlfaSqlItem)aParentNode.Tag;
             for (int i = 0; i < item.Children.Count; i++)
             {
-                TorlafenSqlItem child = (TorlafenSqlItem)item.Children[i];
-                TorlafenExplNode nd = CreateQueryExplorerNode(aParentNode, child);
+                AlfaSqlItem child = (AlfaSqlItem)item.Children[i];
+                AlfaExplNode nd = CreateQueryExplorerNode(aParentNode, child);
                 BuildQuerySubTree(nd, collapsed);
                 nd.IsExpanded = (collapsed.IndexOf(child) == -1);
             }
@@ -832,7 +832,7 @@ namespace PrideRen
         /// </summary>
         private void BuildPropsExplorer()
         {
-            List<TorlafenSqlItem> collapsed = new List<TorlafenSqlItem>();
+            List<AlfaSqlItem> collapsed = new List<AlfaSqlItem>();
             if (propExplorer.rootNode.HasSubNodes)
             {
                 SaveSubtreeState(propExplorer.rootNode, collapsed);
@@ -840,10 +840,10 @@ namespace PrideRen
             }
             if (query != null)
             {
-                TorlafenSqlItem searchRoot = query.SearchRoot;
+                AlfaSqlItem searchRoot = query.SearchRoot;
                 if (searchRoot != null)
                 {
-                    TorlafenExplNode nd = (TorlafenExplNode)propExplorer.RootNode.CreateNode(searchRoot.Name);
+                    AlfaExplNode nd = (AlfaExplNode)propExplorer.RootNode.CreateNode(searchRoot.Name);
                     nd.Tag = searchRoot.Class;
                     SetPropertyTreeNodeImage(nd);
                     BuildPropExplorerNodeChildren(nd);
@@ -851,9 +851,9 @@ namespace PrideRen
                 }
                 if (query.FromRoot != null)
                 {
-                    foreach (TorlafenSqlItem node in ((ArrayList)query.FromRoot.Children))
+                    foreach (AlfaSqlItem node in ((ArrayList)query.FromRoot.Children))
                     {
-                        TorlafenExplNode nd = (TorlafenExplNode)propExplorer.RootNode.CreateNode(node.Name);
+                        AlfaExplNode nd = (AlfaExplNode)propExplorer.RootNode.CreateNode(node.Name);
                         nd.Tag = node.Class;
                         SetPropertyTreeNodeImage(nd);
                         BuildPropExplorerNodeChildren(nd);
@@ -869,15 +869,15 @@ namespace PrideRen
         /// first, then MANDATEMASK if the class has mandates, then the global properties in sorted
         /// order, then the extra entries the show-property filter adds.
         /// </summary>
-        private void BuildPropExplorerNodeChildren(TorlafenExplNode aParNode)
+        private void BuildPropExplorerNodeChildren(AlfaExplNode aParNode)
         {
-            TorlafenPropPickerFilter flt = new TorlafenWhereTreeFilter();
+            AlfaPropPickerFilter flt = new AlfaWhereTreeFilter();
             aParNode.ClearNodes();
-            if (aParNode.Tag is TorlafenClass)
+            if (aParNode.Tag is AlfaClass)
             {
-                TorlafenClass cls = (TorlafenClass)aParNode.Tag;
+                AlfaClass cls = (AlfaClass)aParNode.Tag;
 
-                TorlafenPropertyArray globProps = new TorlafenPropertyArray(cls.GlobalProperties);
+                AlfaPropertyArray globProps = new AlfaPropertyArray(cls.GlobalProperties);
                 globProps.Sort();
                 if (cls.HasMandates)
                 {
@@ -895,9 +895,9 @@ namespace PrideRen
                     clsAlias = aParNode.Text;
                 for (int i = 0; i < globProps.Count; i++)
                 {
-                    TorlafenProperty prop = (TorlafenProperty)globProps[i];
+                    AlfaProperty prop = (AlfaProperty)globProps[i];
 
-                    TorlafenQueryProperty qp = new TorlafenQueryProperty(cls.Name, prop.Name);
+                    AlfaQueryProperty qp = new AlfaQueryProperty(cls.Name, prop.Name);
                     qp.ClassAlias = clsAlias;
                     if (flt.CanShow(ms, qp))
                     {
@@ -906,7 +906,7 @@ namespace PrideRen
                         // RescanPropExplorer adds or removes it as show properties change.
                         string mMark = hasMenu ? menuMark : "";
                         string text = prop.Name + " (" + prop.Type.ToString() + ")";
-                        TorlafenExplNode nd = (TorlafenExplNode)aParNode.CreateNode(mMark + text);
+                        AlfaExplNode nd = (AlfaExplNode)aParNode.CreateNode(mMark + text);
                         nd.Comment = prop.Hint != "" ? prop.Hint : text;
                         nd.Tag = qp;
                         nd.HasMenu = hasMenu;
@@ -915,15 +915,15 @@ namespace PrideRen
                     }
                 }
 
-                TorlafenQueryShowPropsFilterEx filterForExtra = new TorlafenQueryShowPropsFilterEx();
-                TorlafenQueryPropArray extraEntries = filterForExtra.GetAdditionalEntries(ms, (TorlafenClass)aParNode.Tag, clsAlias, null);
+                AlfaQueryShowPropsFilterEx filterForExtra = new AlfaQueryShowPropsFilterEx();
+                AlfaQueryPropArray extraEntries = filterForExtra.GetAdditionalEntries(ms, (AlfaClass)aParNode.Tag, clsAlias, null);
                 for (int i = 0; i < extraEntries.Count; i++)
                 {
-                    TorlafenQueryProperty extra = extraEntries[i];
+                    AlfaQueryProperty extra = extraEntries[i];
                     bool hasMenu = PropNodeHasMenu(extra);
                     string mMark = hasMenu ? menuMark : "";
                     string text = extra.Name + " (" + extra.Type + ")";
-                    TorlafenExplNode nd = (TorlafenExplNode)aParNode.CreateNode(mMark + text);
+                    AlfaExplNode nd = (AlfaExplNode)aParNode.CreateNode(mMark + text);
                     nd.Comment = text;
                     nd.Tag = extra;
                     nd.HasMenu = hasMenu;
@@ -936,7 +936,7 @@ namespace PrideRen
         /// Names that are not EventType values parse to Unknown and stay enabled. Class buttons
         /// require a query; grid buttons depend on the grid state.
         /// </summary>
-        public override bool IsButtonEnabled(TorlafenButton aBtn)
+        public override bool IsButtonEnabled(AlfaButton aBtn)
         {
             bool rez = true;
             EventType evType = EventType.Unknown;
@@ -967,7 +967,7 @@ namespace PrideRen
                     rez = false;
                     if (presShowProps.HasSelection())
                     {
-                        TorlafenDataSetRow row = presShowProps.DataSet[presShowProps.DataSet.SelectedIndexes[0]];
+                        AlfaDataSetRow row = presShowProps.DataSet[presShowProps.DataSet.SelectedIndexes[0]];
                         rez = !presSortProps.HasProp(row.Tag);
                     }
                     break;
@@ -1031,9 +1031,9 @@ namespace PrideRen
 
         private string UploadFile(PresentationEvent ev)
         {
-            TorlafenRequestFile requestFile = (TorlafenRequestFile)ev.Arg;
+            AlfaRequestFile requestFile = (AlfaRequestFile)ev.Arg;
             string tmpFileName = GridUploadFile.GetTmpFileName(new FileInfo(requestFile.FileName).Name);
-            string localFile = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, tmpFileName);
+            string localFile = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, tmpFileName);
             requestFile.SaveAs(localFile);
             string rez = localFile;
             TmpFiles.Add(localFile);
@@ -1045,13 +1045,13 @@ namespace PrideRen
         /// alias back to a class name. Every structural edit calls this before the trees are
         /// rebuilt.
         /// </summary>
-        private void RescanQuery(TorlafenSqlQuery aQuery)
+        private void RescanQuery(AlfaSqlQuery aQuery)
         {
             string clsName = aQuery.SearchRoot.Name;
             if (!aQuery.IsStandardQuery)
                 clsName = aQuery.GetClassByAlias(aQuery.SearchRoot.Name);
 
-            TorlafenClass cls = ms.FindClassByName(clsName);
+            AlfaClass cls = ms.FindClassByName(clsName);
             // An unknown class throws. QueryText catches this; the command handlers let it
             // propagate.
             if (cls == null)
@@ -1059,13 +1059,13 @@ namespace PrideRen
             aQuery.PrepareSearchRoot(cls);
         }
 
-        private TorlafenExplNode CreateQueryExplorerNode(TorlafenExplNode aParentNode, TorlafenSqlItem anItem)
+        private AlfaExplNode CreateQueryExplorerNode(AlfaExplNode aParentNode, AlfaSqlItem anItem)
         {
             string txt = GetQueryExplNodeText(anItem);
 
-            TorlafenExplNode nd = (TorlafenExplNode)aParentNode.CreateNode(txt);
+            AlfaExplNode nd = (AlfaExplNode)aParentNode.CreateNode(txt);
             nd.Tag = anItem;
-            nd.PictureType = TorlafenIconType.KnownIcon;
+            nd.PictureType = AlfaIconType.KnownIcon;
             string iconName = "SqlWhereGeneric";
             switch (anItem.Type)
             {
@@ -1091,7 +1091,7 @@ namespace PrideRen
         /// The class node shows " [Distinct]" while the query is distinct, so OnDistinct has to
         /// rebuild the tree for the label to change.
         /// </summary>
-        private string GetQueryExplNodeText(TorlafenSqlItem anItem)
+        private string GetQueryExplNodeText(AlfaSqlItem anItem)
         {
             string txt = anItem.Image;
             if (anItem.Type == SqlNodeType.Class && query.Distinct)
@@ -1100,7 +1100,7 @@ namespace PrideRen
             return txt;
         }
 
-        public static void SetPropertyTreeNodeImage(TorlafenExplNode aNode)
+        public static void SetPropertyTreeNodeImage(AlfaExplNode aNode)
         {
             string iconName = GetPropertyIconName(aNode.Tag);
             if (!iconName.IsEmptyOrNull())
@@ -1120,12 +1120,12 @@ namespace PrideRen
                 return string.Empty;
             }
 
-            if (aProperty is TorlafenClass cls)
+            if (aProperty is AlfaClass cls)
             {
                 return cls.HasTable ? "SqlPropClass" : "SqlPropClass";
             }
 
-            if (aProperty is TorlafenQueryProperty qProp)
+            if (aProperty is AlfaQueryProperty qProp)
             {
                 // Plain properties get the property icon. Otherwise role and indicator types get
                 // their own icons, and any other type gets none.
@@ -1140,21 +1140,21 @@ namespace PrideRen
         /// skipped because their expansion state is not visible. The invisible root is neither
         /// recorded nor descended into.
         /// </summary>
-        private void SaveSubtreeState(TorlafenExplNode aNode, List<TorlafenSqlItem> collapsed)
+        private void SaveSubtreeState(AlfaExplNode aNode, List<AlfaSqlItem> collapsed)
         {
             if (!aNode.IsRoot)
             {
                 if (!aNode.IsExpanded && aNode.HasSubNodes)
-                    collapsed.Add((TorlafenSqlItem)aNode.Tag);
+                    collapsed.Add((AlfaSqlItem)aNode.Tag);
                 if (aNode.HasSubNodes)
                     for (int i = 0; i < aNode.Nodes.Count; i++)
                         SaveSubtreeState(aNode.Nodes[i], collapsed);
             }
         }
 
-        private void SelectQueryExplorerNodeByItem(TorlafenSqlItem aSelItem)
+        private void SelectQueryExplorerNodeByItem(AlfaSqlItem aSelItem)
         {
-            TorlafenExplNode nd = GetQueryExplorerNodeByItem(aSelItem);
+            AlfaExplNode nd = GetQueryExplorerNodeByItem(aSelItem);
             SelectQueryExplorerNode(nd);
         }
 
@@ -1163,21 +1163,21 @@ namespace PrideRen
         /// reference, not by equality. A null item returns the root class node; an empty tree or an
         /// item not found returns null.
         /// </summary>
-        private TorlafenExplNode GetQueryExplorerNodeByItem(TorlafenSqlItem anItem)
+        private AlfaExplNode GetQueryExplorerNodeByItem(AlfaSqlItem anItem)
         {
-            TorlafenExplNode selNode = GetQueryExplorerRootClassNode();
-            TorlafenExplNode rez = null;
+            AlfaExplNode selNode = GetQueryExplorerRootClassNode();
+            AlfaExplNode rez = null;
             if (selNode != null)
             {
                 if (anItem == null)
                     rez = selNode;
                 else
                 {
-                    List<TorlafenExplNode> queue = new List<TorlafenExplNode>();
+                    List<AlfaExplNode> queue = new List<AlfaExplNode>();
                     queue.Add(selNode);
                     while (queue.Count > 0)
                     {
-                        TorlafenExplNode nd = queue[0];
+                        AlfaExplNode nd = queue[0];
                         queue.RemoveAt(0);
                         if (nd.Tag == anItem)
                         {
@@ -1189,7 +1189,7 @@ namespace PrideRen
                             if (nd.HasSubNodes)
                                 for (int i = 0; i < nd.Nodes.Count; i++)
                                 {
-                                    TorlafenExplNode child = nd.Nodes[i];
+                                    AlfaExplNode child = nd.Nodes[i];
                                     queue.Add(child);
                                 }
                         }
@@ -1199,7 +1199,7 @@ namespace PrideRen
             return rez;
         }
 
-        private void SelectQueryExplorerNode(TorlafenExplNode aNode)
+        private void SelectQueryExplorerNode(AlfaExplNode aNode)
         {
             queryExplorer.SelectedNode = aNode;
         }
@@ -1208,9 +1208,9 @@ namespace PrideRen
         /// Picks the explorer that matches the sender, then looks up the node whose id is in
         /// ev.Arg.
         /// </summary>
-        private TorlafenExplNode GetExplNode(PresentationEvent ev)
+        private AlfaExplNode GetExplNode(PresentationEvent ev)
         {
-            TorlafenExplorer explr = null;
+            AlfaExplorer explr = null;
             if (ev.Sender == presPropTree)
                 explr = propExplorer;
             else
@@ -1219,11 +1219,11 @@ namespace PrideRen
             return GetExplNode(explr, ev);
         }
 
-        private TorlafenExplNode GetExplNode(TorlafenExplorer anExplorer, PresentationEvent ev)
+        private AlfaExplNode GetExplNode(AlfaExplorer anExplorer, PresentationEvent ev)
         {
-            TorlafenExplNode rez = null;
+            AlfaExplNode rez = null;
             if (anExplorer.RootNode != null)
-                rez = (TorlafenExplNode)anExplorer.RootNode.FindNodeById((string)ev.Arg);
+                rez = (AlfaExplNode)anExplorer.RootNode.FindNodeById((string)ev.Arg);
             return rez;
         }
 
@@ -1231,14 +1231,14 @@ namespace PrideRen
         /// Standard queries can only receive a first AND/OR group. Alias queries can add FROM and
         /// WHERE clauses once each and can alias the class.
         /// </summary>
-        private void GenerateClassMenu(TorlafenSqlItem anItem)
+        private void GenerateClassMenu(AlfaSqlItem anItem)
         {
             response.Menu.AddItem("Distinct", "OnDistinct").Checked = query.Distinct;
             if (!query.IsStandardQuery)
             {
                 bool hasFrom = false;
                 bool hasWhere = false;
-                foreach (TorlafenSqlItem childIt in ((ArrayList)anItem.Children))
+                foreach (AlfaSqlItem childIt in ((ArrayList)anItem.Children))
                 {
                     if (childIt.Type == SqlNodeType.FromTree)
                         hasFrom = true;
@@ -1277,7 +1277,7 @@ namespace PrideRen
             }
         }
 
-        private void FillMenuAtOperationItem(TorlafenSqlItem selItem)
+        private void FillMenuAtOperationItem(AlfaSqlItem selItem)
         {
             // UserString passes the group type of the selected node on to OnAddProperty.
             response.Menu.AddItem(Tr.Translate("Property"), "OnAddProperty").UserString = selItem.Type == SqlNodeType.And ? "AND" : "OR";
@@ -1294,7 +1294,7 @@ namespace PrideRen
             AddDeleteMenuItem(response.Menu);
         }
 
-        private void FillMenuAtJoinOperationItem(TorlafenSqlItem selItem)
+        private void FillMenuAtJoinOperationItem(AlfaSqlItem selItem)
         {
             response.Menu.AddItem(Tr.Translate("Property"), "OnAddJoinProperty");
             response.Menu.AddItem("AND", "OnAddNewOperation").UserString = "AND";
@@ -1329,7 +1329,7 @@ namespace PrideRen
         /// Conditions can be added only to a join that has none yet. After that, new conditions go
         /// through the AND/OR child.
         /// </summary>
-        private void GenerateJoinMenu(TorlafenSqlItem anItem)
+        private void GenerateJoinMenu(AlfaSqlItem anItem)
         {
             if (anItem.Children.Count == 0)
             {
@@ -1353,11 +1353,11 @@ namespace PrideRen
         /// AND/OR sub-conditions, and it gets conditions only while it has no children. In an alias
         /// query, a leaf property also gets case conversion and AND/OR wrapping.
         /// </summary>
-        private void FillMenuAtPropertyItem(TorlafenSqlItem anItem)
+        private void FillMenuAtPropertyItem(AlfaSqlItem anItem)
         {
             if (query.IsStandardQuery)
             {
-                TorlafenProperty prop = GetClassItemBelongsTo(anItem).GetProperty(anItem.PropName);
+                AlfaProperty prop = GetClassItemBelongsTo(anItem).GetProperty(anItem.PropName);
                 if (prop.IsReference() && anItem.Operator.Equals(""))
                 {
                     response.Menu.AddItem("AND", "OnAddProperty").UserString = "AND";
@@ -1369,7 +1369,7 @@ namespace PrideRen
             }
             else
             {
-                TorlafenProperty prop = anItem.Property;
+                AlfaProperty prop = anItem.Property;
                 if (anItem.Children.Count == 0)
                 {
                     AddConditions(prop);
@@ -1409,7 +1409,7 @@ namespace PrideRen
             AddDeleteMenuItem(response.Menu);
         }
 
-        private void GenerateWhereMenu(TorlafenSqlItem anItem)
+        private void GenerateWhereMenu(AlfaSqlItem anItem)
         {
             if (anItem.Children.Count <= 0)
             {
@@ -1444,11 +1444,11 @@ namespace PrideRen
         {
             StringSelectorDialogData dlgData = (StringSelectorDialogData)globals["stringselectordlg"];
 
-            TorlafenSqlItem selItem = (TorlafenSqlItem)queryExplorer.SelectedNode.Tag;
+            AlfaSqlItem selItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
 
             if (dlgData == null)
             {
-                TorlafenSqlItem newItem = selItem.AddChild(SqlNodeType.FromTree);
+                AlfaSqlItem newItem = selItem.AddChild(SqlNodeType.FromTree);
                 toSelect = newItem; // ensure selection at rebuild
                 dlgData = ShowClassSelector(ev);
                 dlgData["fromItem"] = newItem;
@@ -1458,7 +1458,7 @@ namespace PrideRen
             {
                 // The dialog data is cleared before use, so the next call opens a new dialog.
                 globals["stringselectordlg"] = null;
-                TorlafenSqlItem joinItem = (dlgData["fromItem"] as TorlafenSqlItem);
+                AlfaSqlItem joinItem = (dlgData["fromItem"] as AlfaSqlItem);
 
                 if (dlgData.DialogResult && (dlgData.SelectedIndex >= 0))
                 {
@@ -1469,7 +1469,7 @@ namespace PrideRen
 
                 RescanQuery(query);
                 BuildQueryExplorer();
-                TorlafenExplNode nd = GetQueryExplorerNodeByItem(selItem);
+                AlfaExplNode nd = GetQueryExplorerNodeByItem(selItem);
                 response.QueryNodesToRebuild.Add(nd);
                 BuildPropsExplorer();
                 ev.Type = PresentationEventType.AQLBulder_Cmd;
@@ -1482,11 +1482,11 @@ namespace PrideRen
         /// </summary>
         private void OnAddWhere(PresentationEvent ev)
         {
-            TorlafenSqlItem selItem = (TorlafenSqlItem)queryExplorer.SelectedNode.Tag;
+            AlfaSqlItem selItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
             toSelect = selItem.AddChild(SqlNodeType.WhereTree);
             toSelect = toSelect.AddChild(SqlNodeType.And);
             BuildQueryExplorer();
-            TorlafenExplNode nd = GetQueryExplorerNodeByItem(selItem);
+            AlfaExplNode nd = GetQueryExplorerNodeByItem(selItem);
             response.QueryNodesToRebuild.Add(nd);
             RescanQuery(query);
             ev.Type = PresentationEventType.AQLBulder_Cmd;
@@ -1501,7 +1501,7 @@ namespace PrideRen
         {
             AQLClassAliasDialogData dlgData = (AQLClassAliasDialogData)globals["aqlclassaliasdlg"];
 
-            TorlafenSqlItem selItem = (TorlafenSqlItem)queryExplorer.SelectedNode.Tag;
+            AlfaSqlItem selItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
 
             if (dlgData == null)
             {
@@ -1536,7 +1536,7 @@ namespace PrideRen
 
                         RescanQuery(query);
                         BuildQueryExplorer();
-                        TorlafenExplNode nd = GetQueryExplorerNodeByItem(selItem);
+                        AlfaExplNode nd = GetQueryExplorerNodeByItem(selItem);
                         response.QueryNodesToRebuild.Add(nd);
 
                         BuildShowDataset();
@@ -1545,10 +1545,10 @@ namespace PrideRen
                         // Finds the prop tree node under its new alias so that only that subtree
                         // is redrawn. If no node matches, the query tree node found above is
                         // reported instead.
-                        TorlafenExplNode rootNode = (TorlafenExplNode)propExplorer.RootNode;
+                        AlfaExplNode rootNode = (AlfaExplNode)propExplorer.RootNode;
                         for (int i = 0; i < rootNode.Nodes.Count; i++)
                         {
-                            TorlafenExplNode cnd = rootNode.Nodes[i];
+                            AlfaExplNode cnd = rootNode.Nodes[i];
                             if (cnd.Text == selItem.Name)
                             {
                                 nd = cnd;
@@ -1572,7 +1572,7 @@ namespace PrideRen
         /// </summary>
         private void OnChangeJoinProperty(PresentationEvent ev)
         {
-            TorlafenSqlItem selItem = (TorlafenSqlItem)queryExplorer.SelectedNode.Tag;
+            AlfaSqlItem selItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
 
             ClassPropertySelector.ClassPropertySelectorData dlgData = (ClassPropertySelector.ClassPropertySelectorData)globals["classpropertyselectordlg"];
             bool itemChanged = false;
@@ -1582,7 +1582,7 @@ namespace PrideRen
                 string strOp = GetCommandUserString(ev);
                 if (string.IsNullOrEmpty(selItem.RightClassName))
                 {
-                    TorlafenFromTreeFilter filter = new TorlafenFromTreeFilter();
+                    AlfaFromTreeFilter filter = new AlfaFromTreeFilter();
 
                     // Keyed by alias. SortedList.Add throws on a duplicate key, so two FROM
                     // entries with the same name would fail here.
@@ -1590,7 +1590,7 @@ namespace PrideRen
                     classes.Add(query.SearchRoot.Name, query.SearchRoot.Class);
                     if (query.FromRoot != null)
                     {
-                        foreach (TorlafenSqlItem childIt in ((ArrayList)query.FromRoot.Children))
+                        foreach (AlfaSqlItem childIt in ((ArrayList)query.FromRoot.Children))
                         {
                             classes.Add(childIt.Name, childIt.Class);
                         }
@@ -1609,13 +1609,13 @@ namespace PrideRen
                 globals["classpropertyselectordlg"] = null;
                 if (dlgData.DialogResult)
                 {
-                    TorlafenQueryPropArray qpArr = dlgData.GetSelection();
+                    AlfaQueryPropArray qpArr = dlgData.GetSelection();
                     if (qpArr.Count > 0)
                     {
                         itemChanged = true;
                         string strOp = (string)dlgData["op"];
 
-                        TorlafenQueryProperty qp = qpArr[0];
+                        AlfaQueryProperty qp = qpArr[0];
                         selItem.Operator = strOp;
                         selItem.RightClassName = qp.GetClassName();
                         selItem.RightPropName = qp.Name;
@@ -1627,7 +1627,7 @@ namespace PrideRen
             {
                 RescanQuery(query);
                 BuildQueryExplorer();
-                TorlafenExplNode nd = GetQueryExplorerNodeByItem(selItem);
+                AlfaExplNode nd = GetQueryExplorerNodeByItem(selItem);
                 response.QueryNodesToRebuild.Add(nd);
                 ev.Type = PresentationEventType.AQLBulder_Cmd;
             }
@@ -1638,7 +1638,7 @@ namespace PrideRen
         /// </summary>
         private void OnChangeStringCase(PresentationEvent ev)
         {
-            TorlafenSqlItem selItem = (TorlafenSqlItem)queryExplorer.SelectedNode.Tag;
+            AlfaSqlItem selItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
             string strCase = GetCommandUserString(ev);
 
             switch (strCase)
@@ -1656,7 +1656,7 @@ namespace PrideRen
 
             RescanQuery(query);
             BuildQueryExplorer();
-            TorlafenExplNode nd = GetQueryExplorerNodeByItem(selItem);
+            AlfaExplNode nd = GetQueryExplorerNodeByItem(selItem);
             response.QueryNodesToRebuild.Add(nd);
             ev.Type = PresentationEventType.AQLBulder_Cmd;
         }
@@ -1667,10 +1667,10 @@ namespace PrideRen
         /// </summary>
         private void OnChangePropToOrAnd(PresentationEvent ev)
         {
-            TorlafenSqlItem selItem = (TorlafenSqlItem)queryExplorer.SelectedNode.Tag;
+            AlfaSqlItem selItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
             string andOr = GetCommandUserString(ev);
-            TorlafenSqlItem andOrItem = selItem.Parent;
-            TorlafenSqlItem parent = andOrItem;
+            AlfaSqlItem andOrItem = selItem.Parent;
+            AlfaSqlItem parent = andOrItem;
             andOrItem.Children.Remove(selItem);
 
             andOrItem = andOrItem.AddChild(andOr.Equals("OR") ? SqlNodeType.Or : SqlNodeType.And);
@@ -1679,7 +1679,7 @@ namespace PrideRen
             toSelect = selItem;
             RescanQuery(query);
             BuildQueryExplorer();
-            TorlafenExplNode nd = GetQueryExplorerNodeByItem(parent);
+            AlfaExplNode nd = GetQueryExplorerNodeByItem(parent);
             response.QueryNodesToRebuild.Add(nd);
             ev.Type = PresentationEventType.AQLBulder_Cmd;
         }
@@ -1689,11 +1689,11 @@ namespace PrideRen
         /// </summary>
         private void OnAddNewOperation(PresentationEvent ev)
         {
-            TorlafenSqlItem selItem = (TorlafenSqlItem)queryExplorer.SelectedNode.Tag;
+            AlfaSqlItem selItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
             string andOr = GetCommandUserString(ev);
             toSelect = selItem.AddChild(andOr.Equals("OR") ? SqlNodeType.Or : SqlNodeType.And);
             BuildQueryExplorer();
-            TorlafenExplNode nd = GetQueryExplorerNodeByItem(selItem);
+            AlfaExplNode nd = GetQueryExplorerNodeByItem(selItem);
             response.QueryNodesToRebuild.Add(nd);
             RescanQuery(query);
             ev.Type = PresentationEventType.AQLBulder_Cmd;
@@ -1724,11 +1724,11 @@ namespace PrideRen
                     string join = (string)dlgData["join"];
                     if (cname != "")
                     {
-                        TorlafenSqlItem fromItem = dlgData["item"] as TorlafenSqlItem;
+                        AlfaSqlItem fromItem = dlgData["item"] as AlfaSqlItem;
                         AddJoinToFrom(join, fromItem, cname);
                         RescanQuery(query);
                         BuildQueryExplorer();
-                        TorlafenExplNode nd = GetQueryExplorerNodeByItem(fromItem);
+                        AlfaExplNode nd = GetQueryExplorerNodeByItem(fromItem);
                         response.QueryNodesToRebuild.Add(nd);
                         BuildPropsExplorer();
                         ev.Type = PresentationEventType.AQLBulder_Cmd;
@@ -1742,7 +1742,7 @@ namespace PrideRen
         /// </summary>
         private void OnChangeJoin(PresentationEvent ev)
         {
-            TorlafenSqlItem selItem = (TorlafenSqlItem)queryExplorer.SelectedNode.Tag;
+            AlfaSqlItem selItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
             string join = GetCommandUserString(ev);
 
             switch (join)
@@ -1763,7 +1763,7 @@ namespace PrideRen
 
             RescanQuery(query);
             BuildQueryExplorer();
-            TorlafenExplNode nd = GetQueryExplorerNodeByItem(selItem);
+            AlfaExplNode nd = GetQueryExplorerNodeByItem(selItem);
             response.QueryNodesToRebuild.Add(nd);
             ev.Type = PresentationEventType.AQLBulder_Cmd;
         }
@@ -1775,10 +1775,10 @@ namespace PrideRen
         /// </summary>
         private void OnChangeItemType(PresentationEvent ev)
         {
-            TorlafenSqlItem selItem = (TorlafenSqlItem)queryExplorer.SelectedNode.Tag;
-            TorlafenSqlItem parent = selItem.Parent;
+            AlfaSqlItem selItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
+            AlfaSqlItem parent = selItem.Parent;
             string andOr = GetCommandUserString(ev);
-            TorlafenSqlItem newItem = null;
+            AlfaSqlItem newItem = null;
             newItem = andOr.Equals("OR") ? parent.AddChild(SqlNodeType.Or) : parent.AddChild(SqlNodeType.And);
             toSelect = newItem;
             parent.Children.Remove(newItem);
@@ -1788,14 +1788,14 @@ namespace PrideRen
                 if (parent.Children[i] == selItem)
                     parent.Children[i] = newItem;
             }
-            foreach (TorlafenSqlItem child in ((ArrayList)selItem.Children))
+            foreach (AlfaSqlItem child in ((ArrayList)selItem.Children))
             {
                 newItem.AddChild(child.Type).Copy(child);
             }
 
             RescanQuery(query);
             BuildQueryExplorer();
-            TorlafenExplNode nd = GetQueryExplorerNodeByItem(parent);
+            AlfaExplNode nd = GetQueryExplorerNodeByItem(parent);
             response.QueryNodesToRebuild.Add(nd);
             ev.Type = PresentationEventType.AQLBulder_Cmd;
         }
@@ -1806,19 +1806,19 @@ namespace PrideRen
         /// </summary>
         private void OnAddProperty(PresentationEvent ev)
         {
-            TorlafenSqlItem selItem = (TorlafenSqlItem)queryExplorer.SelectedNode.Tag;
+            AlfaSqlItem selItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
 
             ClassPropertySelector.ClassPropertySelectorData dlgData = (ClassPropertySelector.ClassPropertySelectorData)globals["classpropertyselectordlg"];
 
             if (dlgData == null)
             {
-                TorlafenWhereTreeFilter filter = new TorlafenWhereTreeFilter();
+                AlfaWhereTreeFilter filter = new AlfaWhereTreeFilter();
 
                 SortedList classes = new SortedList();
                 classes.Add(query.SearchRoot.Name, query.SearchRoot.Class);
                 if (query.FromRoot != null)
                 {
-                    foreach (TorlafenSqlItem childIt in ((ArrayList)query.FromRoot.Children))
+                    foreach (AlfaSqlItem childIt in ((ArrayList)query.FromRoot.Children))
                     {
                         classes.Add(childIt.Name, childIt.Class);
                     }
@@ -1831,18 +1831,18 @@ namespace PrideRen
                 globals["classpropertyselectordlg"] = null;
                 if (dlgData.DialogResult)
                 {
-                    TorlafenQueryPropArray qpArr = dlgData.GetSelection();
+                    AlfaQueryPropArray qpArr = dlgData.GetSelection();
                     if (qpArr.Count > 0)
                     {
                         for (int i = 0; i < qpArr.Count; i++)
                         {
-                            TorlafenQueryProperty qp = qpArr[i];
-                            TorlafenSqlQuery.AddPathToItem_Ext(selItem, qp);
+                            AlfaQueryProperty qp = qpArr[i];
+                            AlfaSqlQuery.AddPathToItem_Ext(selItem, qp);
                         }
 
                         RescanQuery(query);
                         BuildQueryExplorer();
-                        TorlafenExplNode nd = GetQueryExplorerNodeByItem(selItem);
+                        AlfaExplNode nd = GetQueryExplorerNodeByItem(selItem);
                         response.QueryNodesToRebuild.Add(nd);
                         ev.Type = PresentationEventType.AQLBulder_Cmd;
                     }
@@ -1856,19 +1856,19 @@ namespace PrideRen
         /// </summary>
         private void OnAddJoinProperty(PresentationEvent ev)
         {
-            TorlafenSqlItem selItem = (TorlafenSqlItem)queryExplorer.SelectedNode.Tag;
+            AlfaSqlItem selItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
 
             ClassPropertySelector.ClassPropertySelectorData dlgData = (ClassPropertySelector.ClassPropertySelectorData)globals["classpropertyselectordlg"];
 
             if (dlgData == null)
             {
-                TorlafenFromTreeFilter filter = new TorlafenFromTreeFilter();
+                AlfaFromTreeFilter filter = new AlfaFromTreeFilter();
 
                 SortedList classes = new SortedList();
                 classes.Add(query.SearchRoot.Name, query.SearchRoot.Class);
                 if (query.FromRoot != null)
                 {
-                    foreach (TorlafenSqlItem childIt in ((ArrayList)query.FromRoot.Children))
+                    foreach (AlfaSqlItem childIt in ((ArrayList)query.FromRoot.Children))
                     {
                         classes.Add(childIt.Name, childIt.Class);
                     }
@@ -1881,13 +1881,13 @@ namespace PrideRen
                 globals["classpropertyselectordlg"] = null;
                 if (dlgData.DialogResult)
                 {
-                    TorlafenQueryPropArray qpArr = dlgData.GetSelection();
+                    AlfaQueryPropArray qpArr = dlgData.GetSelection();
                     if (qpArr.Count > 0)
                     {
                         if (!dlgData.Multiple)
                         {
-                            TorlafenQueryProperty qp = qpArr[0];
-                            TorlafenSqlItem propItem = selItem.AddChild(SqlNodeType.Property);
+                            AlfaQueryProperty qp = qpArr[0];
+                            AlfaSqlItem propItem = selItem.AddChild(SqlNodeType.Property);
                             propItem.Name = qp.GetClassName();
                             propItem.PropName = qp.Name;
                         }
@@ -1895,14 +1895,14 @@ namespace PrideRen
                         {
                             for (int i = 0; i < qpArr.Count; i++)
                             {
-                                TorlafenQueryProperty qp = qpArr[i];
-                                TorlafenSqlQuery.AddPathToItem_Ext(selItem, qp);
+                                AlfaQueryProperty qp = qpArr[i];
+                                AlfaSqlQuery.AddPathToItem_Ext(selItem, qp);
                             }
                         }
 
                         RescanQuery(query);
                         BuildQueryExplorer();
-                        TorlafenExplNode nd = GetQueryExplorerNodeByItem(selItem);
+                        AlfaExplNode nd = GetQueryExplorerNodeByItem(selItem);
                         response.QueryNodesToRebuild.Add(nd);
                         ev.Type = PresentationEventType.AQLBulder_Cmd;
                     }
@@ -1915,14 +1915,14 @@ namespace PrideRen
         /// class can be joined only once under its own name. The new join is registered as its own
         /// alias and selected.
         /// </summary>
-        private bool AddJoinToFrom(string join, TorlafenSqlItem anItem, string className)
+        private bool AddJoinToFrom(string join, AlfaSqlItem anItem, string className)
         {
             bool rez = false;
             if (ms.FindClassByName(className) != null)
             {
                 if (!query.ClassAliasList.Contains(className))
                 {
-                    TorlafenSqlItem item = null;
+                    AlfaSqlItem item = null;
                     switch (join)
                     {
                         case "innerjoin":
@@ -1954,7 +1954,7 @@ namespace PrideRen
         {
             Expand.WebDesignerMenuItem rez = aParent.AddItem(Tr.Translate("Delete"), "OnDeleteSqlTreeItem");
             rez.Picture = "Delete";
-            rez.PictureType = TorlafenIconType.KnownIcon;
+            rez.PictureType = AlfaIconType.KnownIcon;
             return rez;
         }
 
@@ -1963,7 +1963,7 @@ namespace PrideRen
         /// NOT NULL plus the operators for its value type. The UserString is the operator that
         /// OnCondition stores.
         /// </summary>
-        private void AddConditions(TorlafenProperty aProp)
+        private void AddConditions(AlfaProperty aProp)
         {
             if (response.Menu.Count > 0)
                 response.Menu.AddSeparator();
@@ -1987,9 +1987,9 @@ namespace PrideRen
             response.Menu.AddItem("IS NOT NULL", "OnCondition").UserString = "IS NOT NULL";
             switch (aProp.Type)
             {
-                case TorlafenValueType.Char:
-                case TorlafenValueType.Data:
-                case TorlafenValueType.Form:
+                case AlfaValueType.Char:
+                case AlfaValueType.Data:
+                case AlfaValueType.Form:
                     response.Menu.AddItem("LIKE...", "OnCondition").UserString = "LIKE";
                     response.Menu.AddItem("NOT LIKE...", "OnCondition").UserString = "NOT LIKE";
                     response.Menu.AddItem("CONTAINS...", "OnCondition").UserString = "CONTAINS";
@@ -2001,28 +2001,28 @@ namespace PrideRen
                     response.Menu.AddItem(">=...", "OnCondition").UserString = ">=";
                     response.Menu.AddItem("<>...", "OnCondition").UserString = "<>";
                     break;
-                case TorlafenValueType.Text:
+                case AlfaValueType.Text:
                     response.Menu.AddItem("LIKE...", "OnCondition").UserString = "LIKE";
                     response.Menu.AddItem("NOT LIKE...", "OnCondition").UserString = "NOT LIKE";
                     response.Menu.AddItem("CONTAINS...", "OnCondition").UserString = "CONTAINS";
                     response.Menu.AddItem("CONTAINSOR...", "OnCondition").UserString = "CONTAINSOR";
                     break;
-                case TorlafenValueType.MLString:
-                case TorlafenValueType.MLText:
+                case AlfaValueType.MLString:
+                case AlfaValueType.MLText:
                     response.Menu.AddItem("CONTAINS...", "OnCondition").UserString = "CONTAINS";
                     response.Menu.AddItem("CONTAINSOR...", "OnCondition").UserString = "CONTAINSOR";
-                    if (aProp.Type == TorlafenValueType.MLString)
+                    if (aProp.Type == AlfaValueType.MLString)
                     {
                         response.Menu.AddItem("IN", "OnCondition").UserString = "IN";
                         response.Menu.AddItem("NOT IN", "OnCondition").UserString = "NOT IN";
                     }
                     break;
-                case TorlafenValueType.Logical:
+                case AlfaValueType.Logical:
                     response.Menu.AddItem("=...", "OnCondition").UserString = "=";
                     break;
-                case TorlafenValueType.Int:
-                case TorlafenValueType.Double:
-                case TorlafenValueType.Money:
+                case AlfaValueType.Int:
+                case AlfaValueType.Double:
+                case AlfaValueType.Money:
                     response.Menu.AddItem("=...", "OnCondition").UserString = "=";
                     response.Menu.AddItem("BETWEEN...", "OnCondition").UserString = "BETWEEN";
                     response.Menu.AddItem("NOT BETWEEN...", "OnCondition").UserString = "NOT BETWEEN";
@@ -2032,8 +2032,8 @@ namespace PrideRen
                     response.Menu.AddItem(">=...", "OnCondition").UserString = ">=";
                     response.Menu.AddItem("<>...", "OnCondition").UserString = "<>";
                     break;
-                case TorlafenValueType.Numeric:
-                case TorlafenValueType.Decimal:
+                case AlfaValueType.Numeric:
+                case AlfaValueType.Decimal:
                     response.Menu.AddItem("=...", "OnCondition").UserString = "=";
                     response.Menu.AddItem("IN", "OnCondition").UserString = "IN";
                     response.Menu.AddItem("NOT IN", "OnCondition").UserString = "NOT IN";
@@ -2063,16 +2063,16 @@ namespace PrideRen
         /// </summary>
         private StringSelectorDialogData ShowClassSelector(PresentationEvent ev)
         {
-            TorlafenStrArray classes = ms.GetAllClassNames();
+            AlfaStrArray classes = ms.GetAllClassNames();
             if (ms.ExpandManager.IsExpand)
             {
                 for (int i = classes.Count - 1; i >= 0; i--)
                 {
-                    TorlafenClass cls = ms.FindClassByName(classes[i]);
+                    AlfaClass cls = ms.FindClassByName(classes[i]);
                     if (cls == null || cls.Visibility == Visibility.Standard)
                         classes.RemoveAt(i);
                 }
-                classes.Add("TORLAFEN_IDOCUMENT");
+                classes.Add("ALFA_IDOCUMENT");
             }
             classes.Sort();
             classes.Insert(0, ""); // prepend empty string
@@ -2086,7 +2086,7 @@ namespace PrideRen
             return dld;
         }
 
-        private ClassPropertySelector.ClassPropertySelectorData ShowPropSelector(PresentationEvent ev, SortedList classes, TorlafenPropPickerFilter aFilter, bool bMultiple)
+        private ClassPropertySelector.ClassPropertySelectorData ShowPropSelector(PresentationEvent ev, SortedList classes, AlfaPropPickerFilter aFilter, bool bMultiple)
         {
             ClassPropertySelector.ClassPropertySelectorData dlgData = new ClassPropertySelector.ClassPropertySelectorData(bMultiple ? Tr.Translate("Select Properties") : Tr.Translate("Select Property"), classes, aFilter, bMultiple);
 
@@ -2095,7 +2095,7 @@ namespace PrideRen
             return dlgData;
         }
 
-        private AQLClassAliasDialogData ShowClassAliasDialog(TorlafenSqlQuery aQuery, PresentationEvent ev, string anAlias, string aClassName)
+        private AQLClassAliasDialogData ShowClassAliasDialog(AlfaSqlQuery aQuery, PresentationEvent ev, string anAlias, string aClassName)
         {
             string cap = Tr.Translate("Enter Class Alias");
             AQLClassAliasDialogData dlgData = new AQLClassAliasDialogData(aQuery, cap, anAlias, aClassName);
@@ -2105,7 +2105,7 @@ namespace PrideRen
             return dlgData;
         }
 
-        private AQLInputValueDialogData ShowInputValueDialog(TorlafenSqlQuery aQuery, PresentationEvent ev, string aValue, bool bParam, string cond)
+        private AQLInputValueDialogData ShowInputValueDialog(AlfaSqlQuery aQuery, PresentationEvent ev, string aValue, bool bParam, string cond)
         {
             AQLInputValueDialogData dlgData = new AQLInputValueDialogData(string.Format(Tr.Translate("Enter a value for the {0} operator."), cond), aValue, bParam);
 
@@ -2114,7 +2114,7 @@ namespace PrideRen
             return dlgData;
         }
 
-        private AQLPropertyEditorData ShowPropEditor(PresentationEvent ev, TorlafenQueryProperty qp)
+        private AQLPropertyEditorData ShowPropEditor(PresentationEvent ev, AlfaQueryProperty qp)
         {
             AQLPropertyEditorData dlgData = new AQLPropertyEditorData(Tr.Translate("Edit Show Property"), qp);
 
@@ -2129,18 +2129,18 @@ namespace PrideRen
         /// </summary>
         private void ShowEditor(PresentationEvent ev, string aVieName)
         {
-            TorlafenActionInfo actInfo = ev.ActionInfo;
+            AlfaActionInfo actInfo = ev.ActionInfo;
             actInfo.NextOperation = ButtonOperation.Edit;
             actInfo.View = aVieName;
 
-            TorlafenViewDef def = ms.ViewManager.GetEditViewDef(actInfo.View);
+            AlfaViewDef def = ms.ViewManager.GetEditViewDef(actInfo.View);
             if (def == null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("{0} has not been found."), actInfo.View));
-            TorlafenClass cls = ms.FindClassByName(def.ClassName);
+                throw new AlfaSolutionException(string.Format(Tr.Translate("{0} has not been found."), actInfo.View));
+            AlfaClass cls = ms.FindClassByName(def.ClassName);
             if (cls == null)
-                throw new TorlafenException(string.Format(Tr.Translate("Class {0} has not been found."), def.ClassName));
+                throw new AlfaException(string.Format(Tr.Translate("Class {0} has not been found."), def.ClassName));
 
-            TorlafenButton btn = new TorlafenButton();
+            AlfaButton btn = new AlfaButton();
             btn.Name = "btnAQLEdit";
             btn.Operation = ButtonOperation.Edit;
             btn.View = actInfo.View;
@@ -2168,7 +2168,7 @@ namespace PrideRen
         /// Walks up parents until an item with a class is found. It needs some ancestor with a
         /// class, or the walk reaches a null parent.
         /// </summary>
-        private static TorlafenClass GetItemClass(TorlafenSqlItem anItem)
+        private static AlfaClass GetItemClass(AlfaSqlItem anItem)
         {
             if (anItem.Class == null)
             {
@@ -2181,7 +2181,7 @@ namespace PrideRen
         /// Property items always take their class from the nearest ancestor, even if they carry a
         /// class of their own.
         /// </summary>
-        private static TorlafenClass GetClassItemBelongsTo(TorlafenSqlItem anItem)
+        private static AlfaClass GetClassItemBelongsTo(AlfaSqlItem anItem)
         {
             if (anItem.Type == SqlNodeType.Property)
                 return GetItemClass(anItem.Parent);
@@ -2192,15 +2192,15 @@ namespace PrideRen
         {
             // An existing dataset object is reused, so anything holding it still sees the same
             // instance.
-            TorlafenDataSet ds = presShowProps.DataSet == null ? new TorlafenDataSet() : presShowProps.DataSet;
+            AlfaDataSet ds = presShowProps.DataSet == null ? new AlfaDataSet() : presShowProps.DataSet;
             ds.Info = null;
 
-            ds.AddColumn("Class", TorlafenValueType.Char, false);
-            ds.AddColumn("Property", TorlafenValueType.Char, false);
-            ds.AddColumn("Type", TorlafenValueType.Char, false);
-            ds.AddColumn("Alias", TorlafenValueType.Char, false);
-            ds.AddColumn("Function", TorlafenValueType.Char, false);
-            ds.AddColumn("ShowAsIcon", TorlafenValueType.Logical, false);
+            ds.AddColumn("Class", AlfaValueType.Char, false);
+            ds.AddColumn("Property", AlfaValueType.Char, false);
+            ds.AddColumn("Type", AlfaValueType.Char, false);
+            ds.AddColumn("Alias", AlfaValueType.Char, false);
+            ds.AddColumn("Function", AlfaValueType.Char, false);
+            ds.AddColumn("ShowAsIcon", AlfaValueType.Logical, false);
             ds.CreateDefaultInfoNoTranslation();
 
             ds.Info.GetColInfo("Class").ShowName = Tr.Translate("Class");
@@ -2214,15 +2214,15 @@ namespace PrideRen
             presShowProps.DataSet = ds;
         }
 
-        private TorlafenDataSetRow AddShowPropDatasetRow(TorlafenQueryProperty qp)
+        private AlfaDataSetRow AddShowPropDatasetRow(AlfaQueryProperty qp)
         {
-            TorlafenDataSetRow rez = presShowProps.DataSet.AddEmptyRow();
+            AlfaDataSetRow rez = presShowProps.DataSet.AddEmptyRow();
             SetShowPropDatasetRowFromProp(rez, qp);
 
             return rez;
         }
 
-        private void SetShowPropDatasetRowFromProp(TorlafenDataSetRow aRow, TorlafenQueryProperty qp)
+        private void SetShowPropDatasetRowFromProp(AlfaDataSetRow aRow, AlfaQueryProperty qp)
         {
             SetPropDatasetRowValue(presShowProps.DataSet, aRow, "Class", qp.GetClassName());
             SetPropDatasetRowValue(presShowProps.DataSet, aRow, "Property", qp.Name);
@@ -2239,7 +2239,7 @@ namespace PrideRen
         /// <summary>
         /// Values are set by column name, so rows keep working if the column order changes.
         /// </summary>
-        private static void SetPropDatasetRowValue(TorlafenDataSet ds, TorlafenDataSetRow aRow, string aColName, object aValue)
+        private static void SetPropDatasetRowValue(AlfaDataSet ds, AlfaDataSetRow aRow, string aColName, object aValue)
         {
             int colInd = ds.Columns.IndexOf(aColName);
             aRow[colInd].Set(aValue);
@@ -2247,12 +2247,12 @@ namespace PrideRen
 
         private void CreateSortPropDataset()
         {
-            TorlafenDataSet ds = presSortProps.DataSet == null ? new TorlafenDataSet() : presSortProps.DataSet;
+            AlfaDataSet ds = presSortProps.DataSet == null ? new AlfaDataSet() : presSortProps.DataSet;
             ds.Info = null;
 
-            ds.AddColumn("Class", TorlafenValueType.Char, false);
-            ds.AddColumn("Property", TorlafenValueType.Char, false);
-            ds.AddColumn("Type", TorlafenValueType.Char, false);
+            ds.AddColumn("Class", AlfaValueType.Char, false);
+            ds.AddColumn("Property", AlfaValueType.Char, false);
+            ds.AddColumn("Type", AlfaValueType.Char, false);
             ds.CreateDefaultInfoNoTranslation();
             ds.Info.GetColInfo("Class").ShowName = Tr.Translate("Class");
             ds.Info.GetColInfo("Property").ShowName = Tr.Translate("Property");
@@ -2262,15 +2262,15 @@ namespace PrideRen
             presSortProps.DataSet = ds;
         }
 
-        private TorlafenDataSetRow AddSortPropDatasetRow(TorlafenQueryProperty qp)
+        private AlfaDataSetRow AddSortPropDatasetRow(AlfaQueryProperty qp)
         {
-            TorlafenDataSetRow rez = presSortProps.DataSet.AddEmptyRow();
+            AlfaDataSetRow rez = presSortProps.DataSet.AddEmptyRow();
             SetSortPropDatasetRowFromProp(rez, qp);
 
             return rez;
         }
 
-        private void SetSortPropDatasetRowFromProp(TorlafenDataSetRow aRow, TorlafenQueryProperty qp)
+        private void SetSortPropDatasetRowFromProp(AlfaDataSetRow aRow, AlfaQueryProperty qp)
         {
             SetPropDatasetRowValue(presSortProps.DataSet, aRow, "Class", qp.GetClassName());
             SetPropDatasetRowValue(presSortProps.DataSet, aRow, "Property", qp.Name);
@@ -2283,12 +2283,12 @@ namespace PrideRen
         /// nodes whose flag changed, which are the ones to redraw. The prefix is removed before it
         /// is added back so it never doubles.
         /// </summary>
-        private List<TorlafenExplNode> RescanPropExplorer()
+        private List<AlfaExplNode> RescanPropExplorer()
         {
-            List<TorlafenExplNode> rez = new List<TorlafenExplNode>();
+            List<AlfaExplNode> rez = new List<AlfaExplNode>();
             if (propExplorer.rootNode.HasSubNodes)
             {
-                List<TorlafenExplNode> queue = new List<TorlafenExplNode>();
+                List<AlfaExplNode> queue = new List<AlfaExplNode>();
                 for (int i = 0; i < propExplorer.rootNode.Nodes.Count; i++)
                 {
                     _ = propExplorer.rootNode.Nodes[i];
@@ -2297,7 +2297,7 @@ namespace PrideRen
                 }
                 while (queue.Count > 0)
                 {
-                    TorlafenExplNode nd = queue[0];
+                    AlfaExplNode nd = queue[0];
                     queue.RemoveAt(0);
 
                     bool orgHasMenu = nd.HasMenu;
@@ -2319,9 +2319,9 @@ namespace PrideRen
             return rez;
         }
 
-        private void RemoveSortProperty(TorlafenQueryProperty qp)
+        private void RemoveSortProperty(AlfaQueryProperty qp)
         {
-            TorlafenDataSetRow row = presSortProps.GetRowByProp(qp);
+            AlfaDataSetRow row = presSortProps.GetRowByProp(qp);
             presSortProps.DataSet.Rows.Remove(row);
             query.SortProperties.Remove(qp);
         }
@@ -2345,23 +2345,23 @@ namespace PrideRen
             return false;
         }
 
-        private TorlafenExplNode FindPropNodeByQueryProp(TorlafenQueryProperty aTag)
+        private AlfaExplNode FindPropNodeByQueryProp(AlfaQueryProperty aTag)
         {
-            TorlafenExplNode rez = null;
+            AlfaExplNode rez = null;
             if (propExplorer.rootNode.HasSubNodes)
             {
-                List<TorlafenExplNode> queue = new List<TorlafenExplNode>();
+                List<AlfaExplNode> queue = new List<AlfaExplNode>();
                 for (int i = 0; i < propExplorer.rootNode.Nodes.Count; i++)
                 {
-                    TorlafenExplNode nd = propExplorer.rootNode.Nodes[i];
+                    AlfaExplNode nd = propExplorer.rootNode.Nodes[i];
                     queue.Add(propExplorer.rootNode.Nodes[i]);
 
                 }
                 while (queue.Count > 0)
                 {
-                    TorlafenExplNode nd = queue[0];
+                    AlfaExplNode nd = queue[0];
                     queue.RemoveAt(0);
-                    if ((nd.Tag is TorlafenQueryProperty) && nd.Tag.Equals(aTag))
+                    if ((nd.Tag is AlfaQueryProperty) && nd.Tag.Equals(aTag))
                     {
                         rez = nd;
                         break;
@@ -2389,8 +2389,8 @@ namespace PrideRen
             bool bSortPropChanged = false;
             for (int i = presShowProps.DataSet.Count - 1; i >= 0; i--)
             {
-                TorlafenDataSetRow row = presShowProps.DataSet[i];
-                if (FindPropNodeByQueryProp(row.Tag as TorlafenQueryProperty) == null)
+                AlfaDataSetRow row = presShowProps.DataSet[i];
+                if (FindPropNodeByQueryProp(row.Tag as AlfaQueryProperty) == null)
                 {
                     bSortPropChanged = DeleteShowPropRow(row) || bSortPropChanged;
                     bShownPropChanged = true;
@@ -2410,10 +2410,10 @@ namespace PrideRen
         /// </summary>
         private void OnAddPropertyToShowProps(PresentationEvent ev)
         {
-            TorlafenQueryProperty qEntry = (TorlafenQueryProperty)propExplorer.SelectedNode.Tag;
+            AlfaQueryProperty qEntry = (AlfaQueryProperty)propExplorer.SelectedNode.Tag;
 
             query.ShowProperties.Add(qEntry);
-            TorlafenDataSetRow row = AddShowPropDatasetRow(qEntry);
+            AlfaDataSetRow row = AddShowPropDatasetRow(qEntry);
             presShowProps.DataSet.ClearSelect();
             row.IsSelected = true;
             response.UpdateShowDataset = true;
@@ -2429,7 +2429,7 @@ namespace PrideRen
         private void OnShowPropDelete(PresentationEvent ev)
         {
             int ind = presShowProps.DataSet.SelectedIndexes[0];
-            TorlafenDataSetRow row = presShowProps.DataSet[ind];
+            AlfaDataSetRow row = presShowProps.DataSet[ind];
             bool bSortPropChanged = DeleteShowPropRow(row);
             response.PropNodesToRebuild = RescanPropExplorer();
             response.UpdateShowDataset = true;
@@ -2443,10 +2443,10 @@ namespace PrideRen
         /// clean. A property that is removed from showing is also removed from sorting; returns
         /// true when that happened.
         /// </summary>
-        private bool DeleteShowPropRow(TorlafenDataSetRow aRow)
+        private bool DeleteShowPropRow(AlfaDataSetRow aRow)
         {
             bool bRemovedFromSort = false;
-            TorlafenQueryProperty qp = (TorlafenQueryProperty)aRow.Tag;
+            AlfaQueryProperty qp = (AlfaQueryProperty)aRow.Tag;
             query.ShowProperties.Remove(qp);
             qp.ShowName = "";
             qp.Function = "";
@@ -2467,7 +2467,7 @@ namespace PrideRen
         {
             presShowProps.MoveRowUp();
             query.ClearShowProperties();
-            TorlafenQueryPropArray arr = presShowProps.GetAllProps();
+            AlfaQueryPropArray arr = presShowProps.GetAllProps();
             for (int i = 0; i < arr.Count; i++)
                 query.ShowProperties.Add(arr[i]);
             response.UpdateShowDataset = true;
@@ -2478,7 +2478,7 @@ namespace PrideRen
         {
             presShowProps.MoveRowDown();
             query.ClearShowProperties();
-            TorlafenQueryPropArray arr = presShowProps.GetAllProps();
+            AlfaQueryPropArray arr = presShowProps.GetAllProps();
             for (int i = 0; i < arr.Count; i++)
                 query.ShowProperties.Add(arr[i]);
             response.UpdateShowDataset = true;
@@ -2493,8 +2493,8 @@ namespace PrideRen
         private void OnShowPropEdit(PresentationEvent ev)
         {
             AQLPropertyEditorData dlgData = (AQLPropertyEditorData)globals["aqlpropertyeditor"];
-            TorlafenDataSetRow row = presShowProps.DataSet[presShowProps.DataSet.SelectedIndexes[0]];
-            TorlafenQueryProperty qp = (row.Tag as TorlafenQueryProperty);
+            AlfaDataSetRow row = presShowProps.DataSet[presShowProps.DataSet.SelectedIndexes[0]];
+            AlfaQueryProperty qp = (row.Tag as AlfaQueryProperty);
 
             if (dlgData == null)
             {
@@ -2508,7 +2508,7 @@ namespace PrideRen
                 {
                     if ((qp.ShowName != dlgData.Alias) || (qp.Function != dlgData.Function) || (qp.ShowAsIcon != dlgData.ShowAsIcon))
                     {
-                        TorlafenDataSetRow sortRow = presSortProps.GetRowByProp(qp);
+                        AlfaDataSetRow sortRow = presSortProps.GetRowByProp(qp);
 
                         qp.ShowName = dlgData.Alias;
                         qp.Function = dlgData.Function;
@@ -2533,10 +2533,10 @@ namespace PrideRen
         /// </summary>
         private void OnShowPropAddToSort(PresentationEvent ev)
         {
-            TorlafenQueryProperty qp = presShowProps.DataSet[presShowProps.DataSet.SelectedIndexes[0]].Tag as TorlafenQueryProperty;
+            AlfaQueryProperty qp = presShowProps.DataSet[presShowProps.DataSet.SelectedIndexes[0]].Tag as AlfaQueryProperty;
 
             query.SortProperties.Add(qp);
-            TorlafenDataSetRow row = AddSortPropDatasetRow(qp);
+            AlfaDataSetRow row = AddSortPropDatasetRow(qp);
             presSortProps.DataSet.ClearSelect();
             row.IsSelected = true;
             response.UpdateShowDataset = true;
@@ -2548,7 +2548,7 @@ namespace PrideRen
         private void OnSortPropDelete(PresentationEvent ev)
         {
             int ind = presSortProps.DataSet.SelectedIndexes[0];
-            TorlafenQueryProperty qp = (TorlafenQueryProperty)presSortProps.DataSet[ind].Tag;
+            AlfaQueryProperty qp = (AlfaQueryProperty)presSortProps.DataSet[ind].Tag;
             RemoveSortProperty(qp);
             response.UpdateShowDataset = true;
             response.UpdateSortDataset = true;
@@ -2583,8 +2583,8 @@ namespace PrideRen
         /// </summary>
         private void OnDeleteSqlTreeItem(PresentationEvent ev)
         {
-            TorlafenSqlItem qItem = (TorlafenSqlItem)queryExplorer.SelectedNode.Tag;
-            TorlafenSqlItem parent = qItem.Parent;
+            AlfaSqlItem qItem = (AlfaSqlItem)queryExplorer.SelectedNode.Tag;
+            AlfaSqlItem parent = qItem.Parent;
             bool deleteProps = false;
 
             switch (qItem.Type)
@@ -2614,7 +2614,7 @@ namespace PrideRen
             toSelect = parent;
             RescanQuery(query);
             BuildQueryExplorer();
-            TorlafenExplNode nd = GetQueryExplorerNodeByItem(parent);
+            AlfaExplNode nd = GetQueryExplorerNodeByItem(parent);
             response.QueryNodesToRebuild.Add(nd);
             if (deleteProps)
             {
@@ -2633,8 +2633,8 @@ namespace PrideRen
         private void OnCondition(PresentationEvent ev)
         {
             bool isItemChanged = false;
-            TorlafenExplNode queryNode = queryExplorer.SelectedNode;
-            TorlafenSqlItem propItem = (TorlafenSqlItem)queryNode.Tag;
+            AlfaExplNode queryNode = queryExplorer.SelectedNode;
+            AlfaSqlItem propItem = (AlfaSqlItem)queryNode.Tag;
             AQLInputValueDialogData dlgData = (AQLInputValueDialogData)Globals["aqlinputvaluedialog"];
             if (dlgData == null)
             {
@@ -2642,7 +2642,7 @@ namespace PrideRen
                 propItem.Operator = newOper;
                 if (newOper.Equals("IS NULL") || newOper.Equals("IS NOT NULL"))
                 {
-                    propItem.Value.Set(new TorlafenStrArray());
+                    propItem.Value.Set(new AlfaStrArray());
                     isItemChanged = true;
                 }
                 else
@@ -2663,7 +2663,7 @@ namespace PrideRen
                                 }
                                 else
                                 {
-                                    TorlafenStrArray arr = new TorlafenStrArray(propItem.Value.Values[0], ',');
+                                    AlfaStrArray arr = new AlfaStrArray(propItem.Value.Values[0], ',');
                                     for (int i = 0; i < arr.Count; i++)
                                     {
                                         if (val != "") val += " ";
@@ -2698,7 +2698,7 @@ namespace PrideRen
                 {
                     string cond = (string)dlgData["cond"];
                     isItemChanged = true;
-                    TorlafenStrArray vals = new TorlafenStrArray();
+                    AlfaStrArray vals = new AlfaStrArray();
                     string inVal = dlgData.InputValue;
                     bool bDlgAsParameter = dlgData.AsParameter;
                     switch (cond)
@@ -2707,11 +2707,11 @@ namespace PrideRen
                         case "NOT BETWEEN":
                             // Range and list values are entered separated by spaces. Example: "1
                             // 10" gives two values for BETWEEN.
-                            vals = new TorlafenStrArray(inVal, ' ');
+                            vals = new AlfaStrArray(inVal, ' ');
                             break;
                         case "IN":
                         case "NOT IN":
-                            vals = new TorlafenStrArray(inVal, ' ');
+                            vals = new AlfaStrArray(inVal, ' ');
                             // Literal IN values become one quoted list. Example: "a b" gives the
                             // single value "'a','b'".
                             if (!bDlgAsParameter)
@@ -2728,7 +2728,7 @@ namespace PrideRen
                             }
                             break;
                         default:
-                            vals = new TorlafenStrArray(inVal);
+                            vals = new AlfaStrArray(inVal);
                             break;
                     }
                     if (bDlgAsParameter)
@@ -2746,10 +2746,10 @@ namespace PrideRen
                         // types are single-quoted, except SYSDATE.
                         switch (propItem.Property.Type)
                         {
-                            case TorlafenValueType.Logical:
-                            case TorlafenValueType.Numeric:
-                            case TorlafenValueType.Decimal:
-                            case TorlafenValueType.Int8:
+                            case AlfaValueType.Logical:
+                            case AlfaValueType.Numeric:
+                            case AlfaValueType.Decimal:
+                            case AlfaValueType.Int8:
                                 propItem.Value.Set(vals);
                                 break;
                             default:
@@ -2793,9 +2793,9 @@ namespace PrideRen
         /// Removes one pair of surrounding single quotes. Each entry must be non-empty, because its
         /// first character is read. Example: "'x'" gives "x"; "x'" stays as it is.
         /// </summary>
-        private static TorlafenStrArray StripSingleQuotes(TorlafenStrArray anArray)
+        private static AlfaStrArray StripSingleQuotes(AlfaStrArray anArray)
         {
-            TorlafenStrArray rez = new TorlafenStrArray();
+            AlfaStrArray rez = new AlfaStrArray();
             for (int i = 0; i < anArray.Count; i++)
             {
                 string s = anArray[i];
@@ -2810,9 +2810,9 @@ namespace PrideRen
         /// Wraps each value in single quotes except SYSDATE in any letter case. Example: "abc"
         /// gives "'abc'".
         /// </summary>
-        private static TorlafenStrArray AddSingleQuotes(TorlafenStrArray anArray)
+        private static AlfaStrArray AddSingleQuotes(AlfaStrArray anArray)
         {
-            TorlafenStrArray rez = new TorlafenStrArray();
+            AlfaStrArray rez = new AlfaStrArray();
             for (int i = 0; i < anArray.Count; i++)
             {
                 string s = anArray[i];
@@ -2839,17 +2839,17 @@ namespace PrideRen
 
             private string alias = "";
             private bool bShowAsIcon = true;
-            private TorlafenDataSet functionsDs;
-            private TorlafenQueryProperty qp;
+            private AlfaDataSet functionsDs;
+            private AlfaQueryProperty qp;
 
-            public AQLPropertyEditorData(string dlgCaption, TorlafenQueryProperty aProp) : base(dlgCaption)
+            public AQLPropertyEditorData(string dlgCaption, AlfaQueryProperty aProp) : base(dlgCaption)
             {
                 qp = aProp;
                 bShowAsIcon = qp.ShowAsIcon;
                 alias = qp.ShowName;
                 string func = qp.Function;
 
-                functionsDs = new TorlafenDataSet("Function");
+                functionsDs = new AlfaDataSet("Function");
                 // The first row is the empty function, meaning no aggregate. The row whose name
                 // matches the property's current function starts out selected.
                 CreateDsRow("", func);
@@ -2860,7 +2860,7 @@ namespace PrideRen
                 CreateDsRow("COUNT", func);
             }
 
-            public TorlafenQueryProperty QueryProp
+            public AlfaQueryProperty QueryProp
             {
                 get { return qp; }
             }
@@ -2886,7 +2886,7 @@ namespace PrideRen
                 }
             }
 
-            public TorlafenDataSet FunctionsDs
+            public AlfaDataSet FunctionsDs
             {
                 get { return functionsDs; }
             }
@@ -2905,7 +2905,7 @@ namespace PrideRen
 
             private void CreateDsRow(string aFuncName, string aSelected)
             {
-                TorlafenDataSetRow row = functionsDs.AddEmptyRow();
+                AlfaDataSetRow row = functionsDs.AddEmptyRow();
                 row.Values[0].Set(aFuncName);
                 row.Tag = aFuncName;
                 row.IsSelected = aFuncName == aSelected;
@@ -2918,16 +2918,16 @@ namespace PrideRen
 
             private string alias = "";
             private string className = "";
-            private TorlafenSqlQuery query;
+            private AlfaSqlQuery query;
 
-            public AQLClassAliasDialogData(TorlafenSqlQuery aQuery, string dlgCaption, string anAlias, string aClassName) : base(dlgCaption)
+            public AQLClassAliasDialogData(AlfaSqlQuery aQuery, string dlgCaption, string anAlias, string aClassName) : base(dlgCaption)
             {
                 query = aQuery;
                 alias = anAlias;
                 className = aClassName;
             }
 
-            public TorlafenSqlQuery Query
+            public AlfaSqlQuery Query
             {
                 get { return query; }
             }

@@ -1,21 +1,21 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
-    public class TorlafenPresentationActionBar : TorlafenPresentationObject
+    public class AlfaPresentationActionBar : AlfaPresentationObject
     {
-        public TorlafenPresentationActionBar(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+        public AlfaPresentationActionBar(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
         {
         }
 
         // Retourne la sélection actuelle
-        public override TorlafenRefArray GetSelection()
+        public override AlfaRefArray GetSelection()
         {
             if (control.ControlDef.MasterNames.Count > 0)
             {
                 // Recherche du master
-                TorlafenControl master = (TorlafenControl)view.FindControl(control.ControlDef.MasterNames[0]);
+                AlfaControl master = (AlfaControl)view.FindControl(control.ControlDef.MasterNames[0]);
 
                 // Only the first master is consulted, and one of subtype ActionBar is never asked,
                 // so a bar cannot take its selection from another bar.
@@ -26,7 +26,7 @@ namespace PrideRen
             }
             // Returns an empty array, never null, when there is no master, it is not found, or it
             // is skipped.
-            return new TorlafenRefArray();
+            return new AlfaRefArray();
         }
 
 

@@ -1,7 +1,7 @@
 #nullable enable
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix.Enums;
 using PrideRen.ChatBot;
 using PrideRen.DataWorkbench;
@@ -35,44 +35,44 @@ using System.Web;
 
 namespace PrideRen;
 
-public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
+public partial class AlfaPresentationApp : IPresentationObject, IDisposable
 { 
   public const string ExplorerViewPrefix = "Tmp_Explorer_";
 
   protected string id = "";
 
   protected bool bInitialized;
-  protected TorlafenModelSource ms;
+  protected AlfaModelSource ms;
   protected UrlSecurityMode urlSecurityMode;
   protected bool bDebugMode = false;
-  protected TorlafenWebAppMode webAppMode = TorlafenWebAppMode.Service;
+  protected AlfaWebAppMode webAppMode = AlfaWebAppMode.Service;
   protected AppViewMode viewMode;
   protected AppClientType appClientType = AppClientType.Standard;
-  protected TorlafenViewTestMode testMode;
+  protected AlfaViewTestMode testMode;
   protected IPresentationObject activator;
-  protected TorlafenStrArray helpEntries = new TorlafenStrArray();
-  protected TorlafenCore.AppBookMark externalBookmark;
-  protected TorlafenCore.AppBookMark bookmark;  
-  protected QuanoLix.TorlafenButton mainToolBar;
-  protected int dataCulture = TorlafenMultiCultureManager.Invariant;
+  protected AlfaStrArray helpEntries = new AlfaStrArray();
+  protected AlfaCore.AppBookMark externalBookmark;
+  protected AlfaCore.AppBookMark bookmark;  
+  protected QuanoLix.AlfaButton mainToolBar;
+  protected int dataCulture = AlfaMultiCultureManager.Invariant;
   protected ulong runTimeId = 0;
   protected bool isObjectView = false;
   protected BroadcastMsg? broadcastMessage;
   protected DateTime serverStopTime = DateTime.MinValue;
-  protected TorlafenServerStatus serverStatus = TorlafenServerStatus.Running;
-  protected TorlafenCore.GPStartPageBase startGuidePage;
+  protected AlfaServerStatus serverStatus = AlfaServerStatus.Running;
+  protected AlfaCore.GPStartPageBase startGuidePage;
   protected int gpVersion = 310;
   protected string solutionStartPage = "SolutionStartPage";
   protected string curViewScheme = "";
   protected Hashtable broadcastStore = new Hashtable();
   protected DateTime profileLastUpdate = DateTime.MinValue;
   protected int profileUpdateTime = 600;
-  protected TorlafenCore.TorlafenDataSet dsProfiles;
-  protected TorlafenGlobalVars globals = new TorlafenGlobalVars("Application");
+  protected AlfaCore.AlfaDataSet dsProfiles;
+  protected AlfaGlobalVars globals = new AlfaGlobalVars("Application");
   protected Hashtable settingsHash = new Hashtable();
   protected Hashtable globalsHash = new Hashtable();
   protected int globalsId = 0;
-  protected TorlafenStrArray tmpFiles = new TorlafenStrArray();
+  protected AlfaStrArray tmpFiles = new AlfaStrArray();
   protected string userButtonPicture = "";
   private GPPersonalInfoTopic? persInfoTopic;
   private ChatBotClient? chatBot;
@@ -81,7 +81,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
   private VisibleResponseClient? visibleResponseBot;
   private CheckFeedbackObjectBotClient? checkFeedbackObjectBot;
   private GuidedNavigationClient? guidedNavClient;
-  private TorlafenMastheadClient? mastheadClient;
+  private AlfaMastheadClient? mastheadClient;
   private IServiceProvider _serviceProvider => ms.ServiceProvider;
   internal SubViewsArray SubViews => this._subViews;
 
@@ -92,7 +92,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
   private SubViewsArray _subViews = new SubViewsArray();
   protected ContentAreaBase? _currentContentArea;
 
-  public TorlafenPresentationApp(TorlafenModelSource aMS)
+  public AlfaPresentationApp(AlfaModelSource aMS)
   {
     this.ms = aMS;
     this.ms.ViewManager.UseViewMap = true;
@@ -108,9 +108,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     this.guidedNavClient = GuidedNavigationClient.Create(this.ms);
 
-    this.mastheadClient = TorlafenMastheadClient.Create(this.ms);
+    this.mastheadClient = AlfaMastheadClient.Create(this.ms);
 
-    runTimeId = TorlafenViewManager.GetNextRuntimeID();
+    runTimeId = AlfaViewManager.GetNextRuntimeID();
   }
 
   public void CreateVisibleResponseBot()
@@ -136,7 +136,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       this.helpBot.Dispose();
   }
   
-  public TorlafenView? CurrentView { get; private set; }
+  public AlfaView? CurrentView { get; private set; }
 
   public void ClearSubViews()
   {
@@ -173,8 +173,8 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
      
     for (int i = 0; i < anArray.Count; i++)
     {
-      if (anArray[i] is TorlafenView)
-        ((TorlafenView)anArray[i]).SaveSettings();
+      if (anArray[i] is AlfaView)
+        ((AlfaView)anArray[i]).SaveSettings();
     }
   }
 
@@ -195,13 +195,13 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     set { this.appClientType = value; }
   }
 
-  public TorlafenViewTestMode TestMode
+  public AlfaViewTestMode TestMode
   {
     get { return this.testMode; }
     set { this.testMode = value; }
    }
 
-  public TorlafenWebAppMode WebAppMode
+  public AlfaWebAppMode WebAppMode
   {
     get { return this.webAppMode; }
     set { this.webAppMode = value; }
@@ -231,15 +231,15 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     set { }
   }
 
-  public TorlafenReference BaseReference
+  public AlfaReference BaseReference
   {
-    get { return TorlafenReference.Empty; }
+    get { return AlfaReference.Empty; }
     set { }
   }
 
-  public TorlafenReference ContextReference
+  public AlfaReference ContextReference
   {
-    get { return TorlafenReference.Empty; }
+    get { return AlfaReference.Empty; }
     set { }
   }
 
@@ -255,7 +255,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     set { this.dataCulture = value; }
   }
 
-  public TorlafenModelSource ModelSource
+  public AlfaModelSource ModelSource
   {
     get { return this.ms; }
     set { this.ms = value; }
@@ -267,7 +267,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     set { this.id = value; }
   }
 
-  public TorlafenGlobalVars Globals { get { return this.globals; } }
+  public AlfaGlobalVars Globals { get { return this.globals; } }
 
   public IPresentationObject? Parent
   {
@@ -275,7 +275,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     set { }
   }
 
-  public TorlafenCore.AppBookMark ExternalBookmark
+  public AlfaCore.AppBookMark ExternalBookmark
   {
     get { return externalBookmark; }
     set { externalBookmark = value; }
@@ -286,12 +286,12 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     get { return this.bInitialized; }
   }
 
-  public TorlafenButton MainToolBar
+  public AlfaButton MainToolBar
   {
     get { return this.mainToolBar; }
   }
 
-  public TorlafenStrArray HelpEntries
+  public AlfaStrArray HelpEntries
   {
     get { return this.helpEntries; }
   }
@@ -301,12 +301,12 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     get { return isObjectView; }
   }
 
-  public TorlafenServerStatus ServerStatus
+  public AlfaServerStatus ServerStatus
   {
     get { return serverStatus; }
   }
 
-  public TorlafenCore.GPStartPageBase StartGuidePage
+  public AlfaCore.GPStartPageBase StartGuidePage
   {
     get { return this.startGuidePage; }
   }
@@ -330,7 +330,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     set { this.broadcastMessage = value; }
   }
 
-  public TorlafenCore.UrlSecurityMode UrlSecurityMode
+  public AlfaCore.UrlSecurityMode UrlSecurityMode
   {
     get { return this.urlSecurityMode; }
     set { this.urlSecurityMode = value; }
@@ -347,14 +347,14 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
       if (this.CurrentView != null)
       {
-        TorlafenGlobalVars aGlobals = this.CurrentView.Globals;
+        AlfaGlobalVars aGlobals = this.CurrentView.Globals;
 
         if (aGlobals.HasKeys)
         {
           // The key is the counter's value before it is increased. For example, globalsId 7 gives
           // key "7" and leaves the counter at 8.
           string sKey = (this.globalsId++).ToString();
-          TorlafenGlobalVars aNewGlobals = new TorlafenGlobalVars(sKey);
+          AlfaGlobalVars aNewGlobals = new AlfaGlobalVars(sKey);
           aNewGlobals.Time = DateTime.Now;
           aNewGlobals.Set(aGlobals);
           this.globalsHash[sKey] = aNewGlobals;
@@ -366,7 +366,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       return null;
   }
 
-  public string SaveGlobals(TorlafenView aView)
+  public string SaveGlobals(AlfaView aView)
   {
     if (this.globalsId > 50)
       this.globalsId = 0;
@@ -374,11 +374,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     if ( aView == null )
       return null;
 
-    TorlafenGlobalVars aGlobals = aView.Globals;
+    AlfaGlobalVars aGlobals = aView.Globals;
     if (aGlobals.HasKeys)
     {
       string sKey = (this.globalsId++).ToString();
-      TorlafenGlobalVars aNewGlobals = new TorlafenGlobalVars(sKey);
+      AlfaGlobalVars aNewGlobals = new AlfaGlobalVars(sKey);
       aNewGlobals.Time = DateTime.Now;
       aNewGlobals.Set(aGlobals);
       this.globalsHash[sKey] = aNewGlobals;
@@ -389,9 +389,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return null;
   }
 
-  public TorlafenGlobalVars GetGlobals(string aKey)
+  public AlfaGlobalVars GetGlobals(string aKey)
   {
-    return (TorlafenGlobalVars)this.globalsHash[aKey];
+    return (AlfaGlobalVars)this.globalsHash[aKey];
   }
 
   public void RemoveGlobals(string aKey)
@@ -425,13 +425,13 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     public GuidedNavigationClient GuidedNavClient { get { return this.guidedNavClient; } }
 
-    public TorlafenMastheadClient MastheadClient { get { return this.mastheadClient; } }
+    public AlfaMastheadClient MastheadClient { get { return this.mastheadClient; } }
 
-  public TorlafenPresentationApp? MainApp { get; internal set; }
+  public AlfaPresentationApp? MainApp { get; internal set; }
 
-  TorlafenActionInfo IPresentationObject.ActivatorAction { get; set; }
+  AlfaActionInfo IPresentationObject.ActivatorAction { get; set; }
 
-  public void SetCurrentView(TorlafenView aView)
+  public void SetCurrentView(AlfaView aView)
   {
     this.Reset();
     this.CurrentView = aView;
@@ -563,7 +563,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     LogHelper.WriteDebug(LogSubjects.MpxOutputResult, $"ExecuteNavigationEvent (1) {before2.TotalSeconds} seconds");
 
     this.ms.CacheInstancesTmp = true;
-    TorlafenView aView = null;
+    AlfaView aView = null;
     
     try
     {
@@ -572,7 +572,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         // The profile check runs before any view is built. Without access, an error view takes the
         // place of the requested one. With access, the profile may be switched first so that the
         // requested view opens under it.
-        var (bCheckResult, bChanegeProfile, sProfile) = TorlafenHtmlOperation.CheckProfileAccess(this.ms, e.HtmlOperation);
+        var (bCheckResult, bChanegeProfile, sProfile) = AlfaHtmlOperation.CheckProfileAccess(this.ms, e.HtmlOperation);
 
         if (!bCheckResult)
         {
@@ -600,7 +600,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
             }
           case PresentationEventType.Navigate_OpenBookmark:
             {
-              TorlafenReference refStr = new TorlafenReference(e.HtmlOperation.Target);
+              AlfaReference refStr = new AlfaReference(e.HtmlOperation.Target);
               this.NavigateToPersistentBookMark(this.bookmark);
               e.BookmarkUrl = bookmark.BookmarkUrl;
               break;
@@ -616,11 +616,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
           case PresentationEventType.Design_RunApplication:
             {
               this.ms.Solution.SetCurrentViewScheme(this.curViewScheme);
-              TorlafenHtmlOperation anOper = e.HtmlOperation;
+              AlfaHtmlOperation anOper = e.HtmlOperation;
 
-              var target = new TorlafenReference(anOper.Target);
-              if (e.Type == PresentationEventType.Navigate_OpenObjectView && TorlafenReference.IsNullOrEmpty(target))
-                target = TorlafenObjectView.TryGetBaseReferenceByQuery(this.ms, anOper.View);
+              var target = new AlfaReference(anOper.Target);
+              if (e.Type == PresentationEventType.Navigate_OpenObjectView && AlfaReference.IsNullOrEmpty(target))
+                target = AlfaObjectView.TryGetBaseReferenceByQuery(this.ms, anOper.View);
 
               try
               {
@@ -645,13 +645,13 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
             {
               this.ms.RightsManager.ClearShortTermHash();
               this.ms.Solution.SetCurrentViewScheme(this.curViewScheme);
-              TorlafenHtmlOperation anOper = e.HtmlOperation;
-              TorlafenExplorerDef anExplDef = this.ms.ViewManager.GetExplorerDef(anOper.Target);
+              AlfaHtmlOperation anOper = e.HtmlOperation;
+              AlfaExplorerDef anExplDef = this.ms.ViewManager.GetExplorerDef(anOper.Target);
 
               if (anExplDef == null)
-                throw new TorlafenException(TorlafenError.COMMAND_DIRECTOR_VIEW_NOT_EXISTS, Tr.Translate("The explorer does no longer exist."));
+                throw new AlfaException(AlfaError.COMMAND_DIRECTOR_VIEW_NOT_EXISTS, Tr.Translate("The explorer does no longer exist."));
 
-              this.CreateViewFromDefinition(anExplDef, anOper.ContextArgs, TorlafenReference.Empty);
+              this.CreateViewFromDefinition(anExplDef, anOper.ContextArgs, AlfaReference.Empty);
             }
             break;
           case PresentationEventType.Navigate_BusinessFunction:
@@ -659,17 +659,17 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
               this.ms.RightsManager.ClearShortTermHash();
               this.ms.Solution.SetCurrentViewScheme(this.curViewScheme);
 
-              TorlafenHtmlOperation anOper = e.HtmlOperation;
-              TorlafenBFunction aFun = this.ms.ViewManager.GetBusinessFunctionDef(anOper.Target);
+              AlfaHtmlOperation anOper = e.HtmlOperation;
+              AlfaBFunction aFun = this.ms.ViewManager.GetBusinessFunctionDef(anOper.Target);
 
               if (aFun == null)
-                throw new TorlafenException(string.Format(Tr.Translate(TorlafenError.COMMAND_DIRECTOR_FUNCTION_NOT_EXISTS), anOper.Target));
+                throw new AlfaException(string.Format(Tr.Translate(AlfaError.COMMAND_DIRECTOR_FUNCTION_NOT_EXISTS), anOper.Target));
 
               if (aFun.RestrictToAdminProfiles && this.ms.User != null && this.ms.User.CurrentProfile != null && !this.ms.User.CurrentProfile.IsAdmin)
-                throw new TorlafenException(Tr.Translate("Your current user profile does not permit navigating to the selected business function."));
+                throw new AlfaException(Tr.Translate("Your current user profile does not permit navigating to the selected business function."));
 
               if (aFun.ValidateAccess && this.ms.User != null && !this.ms.User.ExecutableFunctions.Contains(aFun.Name))
-                throw new TorlafenLoginException(TorlafenError.ACCESS_FORBIDDEN);
+                throw new AlfaLoginException(AlfaError.ACCESS_FORBIDDEN);
 
               this.ms.PresUsageManager.RegisterBFunction(aFun.Name);
               this.CreateViewFromFunction(aFun, anOper);
@@ -688,8 +688,8 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       // would keep caching instances into later requests.
       this.ms.CacheInstancesTmp = false;
 
-      var urlManager = this.ms.ServiceProvider.GetRequiredService<TorlafenCore.TorlafenUrlManager>();
-      TorlafenReference? selectedBookmark = null;
+      var urlManager = this.ms.ServiceProvider.GetRequiredService<AlfaCore.AlfaUrlManager>();
+      AlfaReference? selectedBookmark = null;
       if (e != null && e.Arg != null)
       {
         selectedBookmark = PrideRen.Helpers.BookmarksHelper.GetBookmarkRef(e.Arg.ToString(), urlManager);
@@ -727,11 +727,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
 
-  public (bool, TorlafenCore.AppBookMark) CheckBookmarkExists(TorlafenReference refStr)
+  public (bool, AlfaCore.AppBookMark) CheckBookmarkExists(AlfaReference refStr)
   {
     bool bCheckResult = false;
 
-    TorlafenCore.TorlafenClass aClass = ModelSource.FindClassById(refStr.ClassId);
+    AlfaCore.AlfaClass aClass = ModelSource.FindClassById(refStr.ClassId);
 
     if(aClass == null)
       return (bCheckResult, bookmark);
@@ -748,21 +748,21 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return (bCheckResult, bookmark);
   }
 
-  private TorlafenView CreateErrorView(string error)
+  private AlfaView CreateErrorView(string error)
   {
-    var viewDef = new TorlafenViewDef();
-    viewDef.Type = TorlafenViewDef.Types.Standard;
+    var viewDef = new AlfaViewDef();
+    viewDef.Type = AlfaViewDef.Types.Standard;
     viewDef.Name = "ErrorView";
     viewDef.Caption = Tr.Translate("Error");
 
-    var control = new TorlafenControlDef();
+    var control = new AlfaControlDef();
     control.Type = "StaticText";
     control.Caption = error;
     control.Name = "StaticTextErrorMessage";
     control.Width = 1000;
     viewDef.Controls.Add(control);
 
-    TorlafenView errView = new TorlafenView(this.ms, "err_v");
+    AlfaView errView = new AlfaView(this.ms, "err_v");
     errView.SetViewDef(viewDef);
 
     this.CurrentView = errView;
@@ -771,7 +771,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return errView;
   }
 
-  private TorlafenCore.AppBookMark GetCollaborationBookmark(TorlafenReference aRef)
+  private AlfaCore.AppBookMark GetCollaborationBookmark(AlfaReference aRef)
   {    
     var aInst = ms.GetActualInstance(aRef);
 
@@ -785,7 +785,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     try
     {
-      TorlafenCore.AppBookMark bm = new TorlafenCore.AppBookMark();
+      AlfaCore.AppBookMark bm = new AlfaCore.AppBookMark();
       bm.ReadXml(this.ms, v);
 
       return bm;
@@ -801,9 +801,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
   /// This returns false instead of throwing when the target of the bookmark cannot be resolved.
   /// Bookmark types not listed here also count as missing.
   /// </summary>
-  public bool CheckBookmarkExist(TorlafenCore.AppBookMark bm)
+  public bool CheckBookmarkExist(AlfaCore.AppBookMark bm)
   {
-    TorlafenBFunction aFun = null;
+    AlfaBFunction aFun = null;
 
     bool bCheckResult = true;
 
@@ -817,11 +817,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       case BookmarkType.Explorer:
       case BookmarkType.CustomFunction:
         {
-          TorlafenExplorerDef aExplDef = null;
+          AlfaExplorerDef aExplDef = null;
 
           if (aFun != null && aFun.FunctionType == BusinessFunctionType.Custom)
           {
-            aExplDef = (TorlafenExplorerDef)this.GetCustomFunctionObjectDef(aFun);
+            aExplDef = (AlfaExplorerDef)this.GetCustomFunctionObjectDef(aFun);
           }
           else
           {
@@ -838,7 +838,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
       case BookmarkType.Report:
         {
-          TorlafenReport aReport = this.ms.ReportManager.GetReport(bm.ReportReference);
+          AlfaReport aReport = this.ms.ReportManager.GetReport(bm.ReportReference);
 
           if (aReport == null)
           {
@@ -848,7 +848,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         break;
       
       case BookmarkType.ObjectView:
-        TorlafenObjectViewDef objViewDef = this.ms.ViewManager.GetObjectViewDef(bm.View);
+        AlfaObjectViewDef objViewDef = this.ms.ViewManager.GetObjectViewDef(bm.View);
 
         if (objViewDef == null)
         {
@@ -859,7 +859,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       case BookmarkType.GraphicView:
         // Only the view name is used for the lookup. Any configuration part added to the
         // bookmarked view name is stripped first.
-        string sViewname = TorlafenObjectView.ParseViewNameForConfiguration(bm.View, TorlafenViewType.Graphic).Item1;
+        string sViewname = AlfaObjectView.ParseViewNameForConfiguration(bm.View, AlfaViewType.Graphic).Item1;
         if(GetGraphicViewDefForNavigation(this.ms, sViewname)==null)
           bCheckResult = false;
         break;
@@ -872,10 +872,10 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         break;
       
       case BookmarkType.Workflow:
-        TorlafenHtmlOperation anOper = new TorlafenHtmlOperation();
+        AlfaHtmlOperation anOper = new AlfaHtmlOperation();
         anOper.Type = PresentationEventType.Navigate_BusinessFunction;
         anOper.View = aFun.Name;
-        anOper.SubType = TorlafenViewType.Workflow;
+        anOper.SubType = AlfaViewType.Workflow;
         anOper.ContextArgs = bm.ContextArgs;
         this.CreateViewFromFunction(aFun, anOper);
 
@@ -896,9 +896,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return bCheckResult;
   }
 
-  public void CheckBookmark(TorlafenReference aRef)
+  public void CheckBookmark(AlfaReference aRef)
   {
-    TorlafenCore.AppBookMark bm = AppBookMarkManager.ReadBookmark(this.ms, aRef);
+    AlfaCore.AppBookMark bm = AppBookMarkManager.ReadBookmark(this.ms, aRef);
 
     if (bm == null)
       throw new InvalidBookmarkException(Tr.Translate("Invalid bookmark."));
@@ -911,9 +911,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     CheckBookmark_50(bm);
   }
 
-  public void CheckBookmark_50(TorlafenCore.AppBookMark bm)
+  public void CheckBookmark_50(AlfaCore.AppBookMark bm)
   {
-    TorlafenBFunction aFun = null;
+    AlfaBFunction aFun = null;
 
     if (bm.Function != "")
     {
@@ -927,11 +927,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       case BookmarkType.Explorer:
       case BookmarkType.CustomFunction:
         {
-          TorlafenExplorerDef aExplDef = null;
+          AlfaExplorerDef aExplDef = null;
 
           if (aFun != null && aFun.FunctionType == BusinessFunctionType.Custom)
           {
-            aExplDef = (TorlafenExplorerDef)this.GetCustomFunctionObjectDef(aFun);
+            aExplDef = (AlfaExplorerDef)this.GetCustomFunctionObjectDef(aFun);
           }
           else
           {
@@ -939,18 +939,18 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
           }
 
           if (aExplDef == null)
-            throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The explorer does no longer exist."));
+            throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The explorer does no longer exist."));
         }
         break;
 
 
       case BookmarkType.Report:
         {
-          TorlafenReference rptRef = new TorlafenReference(bm.ReportReference);
-          TorlafenReport aReport = this.ms.ReportManager.GetReport(rptRef);
+          AlfaReference rptRef = new AlfaReference(bm.ReportReference);
+          AlfaReport aReport = this.ms.ReportManager.GetReport(rptRef);
 
           if (aReport == null)
-            throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The report no longer exists."));
+            throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The report no longer exists."));
             
           this.CheckBookmarkBaseReference(bm.BaseReference, invBookmark);
         }
@@ -958,15 +958,15 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
       case BookmarkType.DataWorkbench:
         if (this.ms.DataWorkbenchManager.GetDataWorkbench(bm.View) == null)
-          throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The workbench no longer exists."));
+          throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The workbench no longer exists."));
         this.CheckBookmarkBaseReference(bm.BaseReference, invBookmark);
         break;
 
       case BookmarkType.ObjectView:
-        TorlafenObjectViewDef objViewDef = this.ms.ViewManager.GetObjectViewDef(bm.View);
+        AlfaObjectViewDef objViewDef = this.ms.ViewManager.GetObjectViewDef(bm.View);
 
         if (objViewDef == null)
-          throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The object view no longer exists."));
+          throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The object view no longer exists."));
 
         this.CheckBookmarkBaseReference(bm.BaseReference, invBookmark);
         break;
@@ -974,11 +974,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       case BookmarkType.GraphicView:
         string sViewname = bm.View;
         if (GetGraphicViewDefForNavigation(this.ms, sViewname) == null)
-          throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("View does not exist any longer."));        
+          throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("View does not exist any longer."));        
         this.CheckBookmarkBaseReference(bm.BaseReference, invBookmark);
         break;
       default:
-        throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_002, invBookmark + " " + Tr.Translate("Unknown report type."));
+        throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_002, invBookmark + " " + Tr.Translate("Unknown report type."));
     }
   }
   
@@ -988,40 +988,40 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
   /// </summary>
   private void CheckBookmarkBaseReference(string aRefStr, string invBookmark)
   {
-    TorlafenReference aRef = new TorlafenReference(aRefStr);
+    AlfaReference aRef = new AlfaReference(aRefStr);
 
     if (aRef.IsEmpty)
       return;
 
-    TorlafenCore.TorlafenClass aClass = this.ms.FindClassById(aRef.ClassId);
+    AlfaCore.AlfaClass aClass = this.ms.FindClassById(aRef.ClassId);
 
     if (aClass == null)
-      throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_003, invBookmark + " " + Tr.Translate("Base object class no longer exists."));
+      throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_003, invBookmark + " " + Tr.Translate("Base object class no longer exists."));
 
     // Negative instance ids and classes with no table have no row that could be checked, so they
     // pass.
     if(aRef.InstanceId < 0 || !aClass.HasTable)
       return;
 
-    TorlafenSelectSql sql = new TorlafenSelectSql(aClass.Name, aRef, "");
+    AlfaSelectSql sql = new AlfaSelectSql(aClass.Name, aRef, "");
     
-    if (TorlafenCore.TorlafenDataSet.IsNullOrEmpty(this.ms.GetDataSet(sql)))
-      throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK, invBookmark + " " + Tr.Translate("Base object no longer exists."));      
+    if (AlfaCore.AlfaDataSet.IsNullOrEmpty(this.ms.GetDataSet(sql)))
+      throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK, invBookmark + " " + Tr.Translate("Base object no longer exists."));      
   }
   
   public virtual bool CreateFromProfile(string aProfileName, bool bCreateGuidePageView)
   {
     this.startGuidePage = null;
     this.bInitialized = true;
-    id = TorlafenViewManager.GetNextRuntimeID().ToString();
+    id = AlfaViewManager.GetNextRuntimeID().ToString();
 
     this.Reset();
     
     this.ms.Solution.CurrentViewScheme = null;
     this.ms.Solution.CurrentFunction = null;
 
-    TorlafenViewManager aViewMgr = this.ms.ViewManager;
-    TorlafenUserProfile aProfile = ms.User.CurrentProfile;
+    AlfaViewManager aViewMgr = this.ms.ViewManager;
+    AlfaUserProfile aProfile = ms.User.CurrentProfile;
     
     if (!this.ms.User.IsExpert)
     {
@@ -1050,8 +1050,8 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
       
     // Get start page
-    TorlafenCore.GPProject mainProject = this.ms.GPManager.MainRuntimeProject;
-    this.startGuidePage = TorlafenCore.GPProject.GetStartPageByProfile(this.ms, aProfile, mainProject);
+    AlfaCore.GPProject mainProject = this.ms.GPManager.MainRuntimeProject;
+    this.startGuidePage = AlfaCore.GPProject.GetStartPageByProfile(this.ms, aProfile, mainProject);
 
     if (this.startGuidePage != null)
     {
@@ -1064,30 +1064,30 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
   public void CreateGudePageMenuFromProfile()
   {
-    TorlafenUserProfile aProfile = ms.User.CurrentProfile;
+    AlfaUserProfile aProfile = ms.User.CurrentProfile;
             
     // Get start page
-    TorlafenCore.GPProject mainProject = this.ms.GPManager.MainRuntimeProject;
-    this.startGuidePage = TorlafenCore.GPProject.GetStartPageByProfile(this.ms, aProfile, mainProject);
+    AlfaCore.GPProject mainProject = this.ms.GPManager.MainRuntimeProject;
+    this.startGuidePage = AlfaCore.GPProject.GetStartPageByProfile(this.ms, aProfile, mainProject);
   }
 
-  public bool RequestProfile(PresentationEvent ev, TorlafenReference aProfileRef)
+  public bool RequestProfile(PresentationEvent ev, AlfaReference aProfileRef)
   {
     if (this.ms.User.Reference.IsEmpty)
-      throw new TorlafenSolutionException(Tr.Translate("User not found"));
+      throw new AlfaSolutionException(Tr.Translate("User not found"));
 
     // The cache is reset so that the request is checked against fresh data. A profile granted or
     // requested a moment ago will not pass as still available.
     this.profileLastUpdate = DateTime.MinValue;
-    TorlafenDataSet ds = this.GetProfilesForRequest();
+    AlfaDataSet ds = this.GetProfilesForRequest();
     
-    if (TorlafenDataSet.IsNullOrEmpty(ds))
-      throw new TorlafenSolutionException(Tr.Translate("Request for user profile for the selected user profile is no longer possible."));
+    if (AlfaDataSet.IsNullOrEmpty(ds))
+      throw new AlfaSolutionException(Tr.Translate("Request for user profile for the selected user profile is no longer possible."));
     
     int iRow = ds.Rows.IndexOf(aProfileRef);
 
     if (iRow == -1)
-      throw new TorlafenSolutionException(Tr.Translate("Request for user profile for the selected user profile is no longer possible."));
+      throw new AlfaSolutionException(Tr.Translate("Request for user profile for the selected user profile is no longer possible."));
 
     // This is reset again so that the next menu build reloads the list and no longer shows the
     // profile just requested.
@@ -1116,7 +1116,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         this.ms.EndInMemoryTransaction(bRes);
         // The profile is added to the user's executable profiles in finally, so it is added even
         // when the transaction was rolled back.
-        TorlafenCore.TorlafenUserProfileInfo aProfileInfo = new TorlafenCore.TorlafenUserProfileInfo();
+        AlfaCore.AlfaUserProfileInfo aProfileInfo = new AlfaCore.AlfaUserProfileInfo();
         aProfileInfo.Name = sProfileName;
         aProfileInfo.Reference = ds[iRow].Reference;
         this.ms.User.ExecutableProfiles.Add(aProfileInfo);
@@ -1124,17 +1124,17 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
     else
     {
-      TorlafenCore.TorlafenClass aClass = this.ms.FindClassByName("PROFILE_REQUEST");
+      AlfaCore.AlfaClass aClass = this.ms.FindClassByName("PROFILE_REQUEST");
       if (aClass == null)
         throw new PrideRenException(Tr.Translate("Not supported functionality."));
       
       string sWorkflowTemplate = ds.GetString(iRow, "WORKFLOW");
       if (string.IsNullOrEmpty(sWorkflowTemplate))
-        throw new TorlafenSolutionException(Tr.Translate("The workflow template is not defined."));
+        throw new AlfaSolutionException(Tr.Translate("The workflow template is not defined."));
       
-      TorlafenCore.TorlafenWorkflowTemplate aTemplate = TorlafenCore.TorlafenWorkflowManager.ReadFromDatabase(this.ms, sWorkflowTemplate);
+      AlfaCore.AlfaWorkflowTemplate aTemplate = AlfaCore.AlfaWorkflowManager.ReadFromDatabase(this.ms, sWorkflowTemplate);
       if (aTemplate == null)
-        throw new TorlafenSolutionException(Tr.Translate("Workflow template has not been found."));
+        throw new AlfaSolutionException(Tr.Translate("Workflow template has not been found."));
 
       // Without self-admin, this builds a request instance and a RunWorkflow action that the
       // caller runs as a follow-up event. The method returns false so the caller knows no profile
@@ -1143,14 +1143,14 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       bRes = false;
       try
       {
-        TorlafenCore.TorlafenInstance instance = this.ms.CreateInstance(aClass);
+        AlfaCore.AlfaInstance instance = this.ms.CreateInstance(aClass);
         instance.PutValue("Name", string.Format(Tr.Translate("User {0} requests assignment to the user profile '{1}'"), this.ms.GetUserTrackingName(), ds.GetString(iRow, "NAME")));
         instance.PutValue("PROFILE", aProfileRef);
         instance.PutValue("USER", this.ms.User.Reference);
 
-        TorlafenButton btn = new TorlafenButton();
+        AlfaButton btn = new AlfaButton();
         btn.Operation = ButtonOperation.RunWorkflow;
-        TorlafenWorkflowInfo aInfo = new TorlafenWorkflowInfo(aTemplate);
+        AlfaWorkflowInfo aInfo = new AlfaWorkflowInfo(aTemplate);
         aInfo.DeleteArtifact = true;
         aInfo.DeleteWorkflow = true;
         aInfo.Internal = true;
@@ -1160,7 +1160,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         ev.Type = PresentationEventType.Action;
         ev.SubType = btn.Operation;
         ev.ButtonId = btn.Id;
-        ev.ActionInfo = new TorlafenActionInfo(btn);
+        ev.ActionInfo = new AlfaActionInfo(btn);
         ev.ActionInfo.Instance = instance;
         ev.ActionInfo.Button.ApplyTo = "SingleSelection";
         ev.ActionInfo.Button.Tag = aTemplate;
@@ -1178,7 +1178,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return bSelfAdmin;
   }
   
-  public void CreateViewFromFunction(TorlafenBFunction aFun, TorlafenHtmlOperation anOper)
+  public void CreateViewFromFunction(AlfaBFunction aFun, AlfaHtmlOperation anOper)
   {
     this.ms.Solution.CurrentFunction = aFun;
     string contextArgs = anOper.ContextArgs;
@@ -1202,7 +1202,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
       // When the explorer requested differs from the function's first item, the function's item
       // for that explorer is used if it exists. Otherwise the first item stays.
-      if (anOper.SubType == TorlafenViewType.Explorer && anOper.Target != anOper.Argument)
+      if (anOper.SubType == AlfaViewType.Explorer && anOper.Target != anOper.Argument)
       {
         var itemIndex = aFun.Items.IndexOf("Explorer:" + anOper.Argument);
 
@@ -1210,13 +1210,13 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
           viewName = aFun.Items[itemIndex] as string;
       }
 
-      var aViewDefType = TorlafenViewType.Undefined;
+      var aViewDefType = AlfaViewType.Undefined;
 
       // A view link that fails to parse leaves the type Undefined. That reaches the default case
       // and is reported as an unknown function type.
       try
       {
-        aViewDefType = TorlafenObjectDef.ParseViewLink(ref viewName);
+        aViewDefType = AlfaObjectDef.ParseViewLink(ref viewName);
       }
       catch (Exception ex)
       {
@@ -1226,89 +1226,89 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       anOper.View = viewName;
       switch (aViewDefType)
       {
-        case TorlafenViewType.Graphic:
-          TorlafenViewDef aViewDef = this.ms.ViewManager.GetGraphicViewDef(viewName);
+        case AlfaViewType.Graphic:
+          AlfaViewDef aViewDef = this.ms.ViewManager.GetGraphicViewDef(viewName);
 
           if (aViewDef == null || this.ms.Solution.IsViewExcluded(aViewDef))
           {
-            throw new TorlafenException(TorlafenError.ACCESS_FORBIDDEN, string.Format(Tr.Translate("Access to graphic view '{0}' is denied."), aViewDef == null ? viewName: aViewDef.Name));
+            throw new AlfaException(AlfaError.ACCESS_FORBIDDEN, string.Format(Tr.Translate("Access to graphic view '{0}' is denied."), aViewDef == null ? viewName: aViewDef.Name));
           }
 
           anOper.Type = PresentationEventType.Navigate_OpenGraphicView;
           this.CreateCurrentViewFromString(anOper, aViewDef.RunTimeIdStr);
           break;
-        case TorlafenViewType.Report:
-          TorlafenReport aReport = this.ms.ReportManager.GetReport(viewName);
+        case AlfaViewType.Report:
+          AlfaReport aReport = this.ms.ReportManager.GetReport(viewName);
 
           if (aReport == null)
           {
-            throw new TorlafenException(TorlafenError.ACCESS_FORBIDDEN, string.Format(Tr.Translate("Report '{0}' not found."), aReport == null ? viewName : aReport.Name));
+            throw new AlfaException(AlfaError.ACCESS_FORBIDDEN, string.Format(Tr.Translate("Report '{0}' not found."), aReport == null ? viewName : aReport.Name));
           }
 
           anOper.Type = PresentationEventType.Navigate_OpenReportView;
           this.CreateCurrentViewFromString(anOper, aReport.ViewDef.RunTimeIdStr);
           break;
 
-        case TorlafenViewType.DataWorkbench:
+        case AlfaViewType.DataWorkbench:
           anOper.Type = PresentationEventType.Navigate_OpenDataWorkbench;
-          this.CreateCurrentViewFromString(anOper, "RunTimeIdStr_" + TorlafenGuid.New());
+          this.CreateCurrentViewFromString(anOper, "RunTimeIdStr_" + AlfaGuid.New());
           break;
 
-        case TorlafenViewType.ExpandDesigner:
+        case AlfaViewType.ExpandDesigner:
           anOper.Type = PresentationEventType.Navigate_ExpandDesigner;
-          this.CreateCurrentViewFromString(anOper, "RunTimeIdStr_" + TorlafenGuid.New());
+          this.CreateCurrentViewFromString(anOper, "RunTimeIdStr_" + AlfaGuid.New());
           break;
 
-        case TorlafenViewType.Object:
-          TorlafenObjectViewDef aObjDef = this.ms.ViewManager.GetObjectViewDef(viewName);
+        case AlfaViewType.Object:
+          AlfaObjectViewDef aObjDef = this.ms.ViewManager.GetObjectViewDef(viewName);
           
           if (aObjDef == null || this.ms.Solution.IsViewExcluded(aObjDef))
           {
-            throw new TorlafenException(TorlafenError.ACCESS_FORBIDDEN, string.Format(Tr.Translate("Access to object view '{0}' is denied."), aObjDef == null ? viewName : aObjDef.Name));
+            throw new AlfaException(AlfaError.ACCESS_FORBIDDEN, string.Format(Tr.Translate("Access to object view '{0}' is denied."), aObjDef == null ? viewName : aObjDef.Name));
           }
 
-          TorlafenReference aBaseRef = TorlafenObjectView.TryGetBaseReferenceByQuery(this.ms, anOper.View);
+          AlfaReference aBaseRef = AlfaObjectView.TryGetBaseReferenceByQuery(this.ms, anOper.View);
 
           anOper.Type = PresentationEventType.Navigate_OpenObjectView;
           this.CreateCurrentViewFromString(anOper, aObjDef.RunTimeIdStr, aBaseRef);
           // Object and guided data views return here, so they skip the activity tracking and
           // caption handling at the end of the method.
           return;
-        case TorlafenViewType.Application:
-          TorlafenAppDef aAppDef = this.ms.ViewManager.GetApplicationDef(viewName);
+        case AlfaViewType.Application:
+          AlfaAppDef aAppDef = this.ms.ViewManager.GetApplicationDef(viewName);
           
           if (aAppDef == null || this.ms.Solution.IsViewExcluded(aAppDef))
           {
-            throw new TorlafenException(TorlafenError.ACCESS_FORBIDDEN, string.Format(Tr.Translate("Access to application '{0}' is denied."),aAppDef==null ? viewName : aAppDef.Name));
+            throw new AlfaException(AlfaError.ACCESS_FORBIDDEN, string.Format(Tr.Translate("Access to application '{0}' is denied."),aAppDef==null ? viewName : aAppDef.Name));
           }
           oDef = aAppDef;
           vPrefix = "Application:";
           break;
-        case TorlafenViewType.Explorer:
-          TorlafenExplorerDef aExplDef = this.ms.ViewManager.GetExplorerDef(viewName);
+        case AlfaViewType.Explorer:
+          AlfaExplorerDef aExplDef = this.ms.ViewManager.GetExplorerDef(viewName);
 
           if (aExplDef == null || this.ms.Solution.IsViewExcluded(aExplDef))
           {
-            throw new TorlafenException(TorlafenError.ACCESS_FORBIDDEN, string.Format(Tr.Translate("Access to explorer '{0}' is denied."), aExplDef == null ? viewName : aExplDef.Name));
+            throw new AlfaException(AlfaError.ACCESS_FORBIDDEN, string.Format(Tr.Translate("Access to explorer '{0}' is denied."), aExplDef == null ? viewName : aExplDef.Name));
           }
 
           oDef = aExplDef;          
           vPrefix = "Explorer:";
           break;
-        case TorlafenViewType.GuidedData:
+        case AlfaViewType.GuidedData:
 
           GuidedDataViewDef aGuidedDataDef = this.ms.ViewManager.GetGuidedDataViewDef(viewName);
           
           if (aGuidedDataDef == null || this.ms.Solution.IsViewExcluded(aGuidedDataDef))
           {
-            throw new TorlafenException(TorlafenError.ACCESS_FORBIDDEN, string.Format(Tr.Translate("Access to guided data view '{0}' is denied."), aGuidedDataDef == null ? viewName : aGuidedDataDef.Name));
+            throw new AlfaException(AlfaError.ACCESS_FORBIDDEN, string.Format(Tr.Translate("Access to guided data view '{0}' is denied."), aGuidedDataDef == null ? viewName : aGuidedDataDef.Name));
           }
 
           anOper.Type = PresentationEventType.Navigate_OpenGuidedDataView;
           this.CreateCurrentViewFromString(anOper, aGuidedDataDef.RunTimeIdStr);
           return;
         default:
-          throw new TorlafenException(TorlafenError.ACCESS_FORBIDDEN, String.Format(Tr.Translate("Unknown function type '{0}'."), viewName));
+          throw new AlfaException(AlfaError.ACCESS_FORBIDDEN, String.Format(Tr.Translate("Unknown function type '{0}'."), viewName));
       }
     }
     else
@@ -1321,7 +1321,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       this.ms.UserActivityTracking.RegisterFunction(aFun, this.ms.User, DateTime.Today);
     }
 
-    this.CreateViewFromDefinition(oDef, contextArgs, TorlafenReference.Empty);
+    this.CreateViewFromDefinition(oDef, contextArgs, AlfaReference.Empty);
 
     // A data workbench keeps its own caption when it has one. Every other view always takes the
     // function caption.
@@ -1340,17 +1340,17 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
   /// taken from the function. Its node tree comes from the function XML. Bad XML is only logged and
   /// leaves the explorer with no nodes.
   /// </summary>
-  private object GetCustomFunctionObjectDef(TorlafenBFunction aFun)
+  private object GetCustomFunctionObjectDef(AlfaBFunction aFun)
   {
     if (aFun.FunctionType == BusinessFunctionType.Custom)
     {
-      TorlafenExplorerDef aExplDef = new TorlafenExplorerDef();
+      AlfaExplorerDef aExplDef = new AlfaExplorerDef();
 
       aExplDef.ContextClass = "CntxExplorerRoot";
-      aExplDef.Guid = TorlafenGuid.New();
+      aExplDef.Guid = AlfaGuid.New();
       aExplDef.RunTimeId = "CustomExplorer_" + aFun.RunTimeId;
 
-      TorlafenReportManager repMgr = new TorlafenReportManager(this.ms);
+      AlfaReportManager repMgr = new AlfaReportManager(this.ms);
       repMgr.ReadFromDatabaseForRuntime();
 
       try
@@ -1375,7 +1375,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       aExplDef.ExplorerType = ExplorerType.Custom;
       aExplDef.Name = aFun.Name;
       
-      TorlafenMethod beforeGenMeth = new TorlafenMethod("GetExplorerNodes", "OnGetSubNodes");
+      AlfaMethod beforeGenMeth = new AlfaMethod("GetExplorerNodes", "OnGetSubNodes");
       aExplDef.Methods.Add(beforeGenMeth);
       return aExplDef;
     }
@@ -1383,35 +1383,35 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     throw new PrideRenException(Tr.Translate("Invalid custom function type"));
   }
   
-  protected void CreateViewFromDefinition(object aDef, string aContextArgs, TorlafenReference aBaseRef)
+  protected void CreateViewFromDefinition(object aDef, string aContextArgs, AlfaReference aBaseRef)
   {
-    TorlafenViewDef aViewDef = null;
-    TorlafenViewType aViewType = TorlafenViewType.Undefined;
+    AlfaViewDef aViewDef = null;
+    AlfaViewType aViewType = AlfaViewType.Undefined;
 
-    if (aDef is TorlafenViewDef)
+    if (aDef is AlfaViewDef)
     {
-      aViewDef = (TorlafenViewDef)aDef;
-      aViewType = TorlafenViewType.Graphic;
+      aViewDef = (AlfaViewDef)aDef;
+      aViewType = AlfaViewType.Graphic;
     }
 
-    if (aDef is TorlafenAppDef)
+    if (aDef is AlfaAppDef)
     {
-      aViewDef = this.CreateAppViewDef((TorlafenAppDef)aDef);
-      aViewType = TorlafenViewType.Application;
+      aViewDef = this.CreateAppViewDef((AlfaAppDef)aDef);
+      aViewType = AlfaViewType.Application;
     }
       
-    if (aDef is TorlafenExplorerDef)
+    if (aDef is AlfaExplorerDef)
     {
-      var aExplDef = aDef as TorlafenExplorerDef;
+      var aExplDef = aDef as AlfaExplorerDef;
       aViewDef = this.CreateExplorerViewDef(aExplDef);
-      aViewType = TorlafenViewType.Explorer;
+      aViewType = AlfaViewType.Explorer;
     }
     
     // Definition types not handled above produce no view, and the current view stays as it is.
     if (aViewDef == null)
       return;
 
-    TorlafenView alView = new TorlafenView(this.ms, aViewDef, aViewDef.RunTimeIdStr);
+    AlfaView alView = new AlfaView(this.ms, aViewDef, aViewDef.RunTimeIdStr);
     alView.SetBaseReference(aBaseRef);
     alView.OriginalBaseReference = aBaseRef;
     alView.ContextArgs = aContextArgs;
@@ -1432,23 +1432,23 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         alView.HasHeader = true;
 
       // Application and explorer views never show the header, even when they have a caption.
-      if(alView.ViewType == TorlafenViewType.Application || alView.ViewType == TorlafenViewType.Explorer)
+      if(alView.ViewType == AlfaViewType.Application || alView.ViewType == AlfaViewType.Explorer)
         alView.HasHeader = false;
 
       // views that show content in the header (bookmarkdesktop)
       var subObjects = new PresentationObjectArray();
       alView.GetChildObjects(subObjects);
       // A bookmark desktop shows its content in the header area, so the view header is turned off.
-      if (subObjects.FindFirstByType(typeof(TorlafenBookmarkDesktop).ToString()) != null)
+      if (subObjects.FindFirstByType(typeof(AlfaBookmarkDesktop).ToString()) != null)
         alView.HasHeader = false;
     }
 
     this.SetCurrentView(alView);
   }
 
-  protected TorlafenViewDef CreateAppViewDef(TorlafenAppDef anAppDef)
+  protected AlfaViewDef CreateAppViewDef(AlfaAppDef anAppDef)
   {
-    TorlafenViewDef aViewDef = new TorlafenViewDef();
+    AlfaViewDef aViewDef = new AlfaViewDef();
     aViewDef.Name = "Tmp_Application_" + anAppDef.Name;
     // The runtime id is the definition's id followed by the generated view name, so it is unique
     // for each application.
@@ -1457,7 +1457,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     aViewDef.HelpIndex = anAppDef.HelpIndex;
     aViewDef.Caption = anAppDef.Caption;
 
-    var control = new TorlafenControlDef();
+    var control = new AlfaControlDef();
     control.Name = "Tmp_App_Control";
     control.Type = "Presentation";
     control.SubType = "Application";
@@ -1469,9 +1469,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return aViewDef;
   }
 
-  protected TorlafenViewDef CreateExplorerViewDef(TorlafenExplorerDef anExplDef)
+  protected AlfaViewDef CreateExplorerViewDef(AlfaExplorerDef anExplDef)
   {
-    TorlafenViewDef aViewDef = new TorlafenViewDef();
+    AlfaViewDef aViewDef = new AlfaViewDef();
     aViewDef.Name = this.GetRuntimeExplorerViewName(anExplDef.Name);
     aViewDef.RunTimeId = anExplDef.RunTimeId + aViewDef.Name;
     aViewDef.OwnerTag = anExplDef;    
@@ -1485,7 +1485,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     if (anExplDef.ExplorerType == ExplorerType.Custom)
     {
-      TorlafenControlDef control = new TorlafenControlDef();
+      AlfaControlDef control = new AlfaControlDef();
       control.Name = "Tmp_Explorer_Control";
       control.Type = "Presentation";
       control.SubType = "Explorer";
@@ -1497,7 +1497,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     if (anExplDef.ExplorerType == ExplorerType.SelectorBased)
     {
-      TorlafenControlDef control = new TorlafenControlDef();
+      AlfaControlDef control = new AlfaControlDef();
       control.Name = "Tmp_Selector_Control";
       control.Type = "Presentation";
       control.SubType = "SelectorBasedObjectView";
@@ -1528,36 +1528,36 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
   public void CreateBookmarkDesktopView()
   {
-    TorlafenViewDef aViewDef = new TorlafenViewDef();
+    AlfaViewDef aViewDef = new AlfaViewDef();
     aViewDef.Name = "Tmp_BookmarkDesktopView";
-    aViewDef.RunTimeId = TorlafenViewManager.GetNextRuntimeID().ToString();
+    aViewDef.RunTimeId = AlfaViewManager.GetNextRuntimeID().ToString();
     aViewDef.Caption = Tr.Translate("Bookmark Desktop");
     aViewDef.HelpIndex = "BookmarkDesktop.html";
     aViewDef.CanCreateBookmark = false;
     aViewDef.CanCreateExpressView = false;
 
 
-    TorlafenControlDef control = new TorlafenControlDef();
+    AlfaControlDef control = new AlfaControlDef();
     control.Name = "BookmarkDesktop";
     control.Type = "Presentation";
     control.SubType = "BookmarkDesktop";
     control.Dock = "Fill";
-    control.Style.BorderBottom = new TorlafenBorderStyle(1, this.ms.GuiScheme.DataSetBorderColor);
-    control.Style.BorderTop = new TorlafenBorderStyle(1, this.ms.GuiScheme.DataSetBorderColor);
-    control.Style.BorderLeft = new TorlafenBorderStyle(1, this.ms.GuiScheme.DataSetBorderColor);
-    control.Style.BorderRight = new TorlafenBorderStyle(1, this.ms.GuiScheme.DataSetBorderColor);
-    control.Style.Padding = new TorlafenPadding(1);
+    control.Style.BorderBottom = new AlfaBorderStyle(1, this.ms.GuiScheme.DataSetBorderColor);
+    control.Style.BorderTop = new AlfaBorderStyle(1, this.ms.GuiScheme.DataSetBorderColor);
+    control.Style.BorderLeft = new AlfaBorderStyle(1, this.ms.GuiScheme.DataSetBorderColor);
+    control.Style.BorderRight = new AlfaBorderStyle(1, this.ms.GuiScheme.DataSetBorderColor);
+    control.Style.Padding = new AlfaPadding(1);
     aViewDef.Controls.Add(control);
     
-    this.CreateViewFromDefinition(aViewDef, "", TorlafenReference.Empty);
+    this.CreateViewFromDefinition(aViewDef, "", AlfaReference.Empty);
 
     if(aViewDef.StandardHelpVisible)
-      this.CurrentView.HelpFile = TorlafenHelpManager.GetHelpFile(this.ms, aViewDef.HelpFile, aViewDef.HelpIndex);
+      this.CurrentView.HelpFile = AlfaHelpManager.GetHelpFile(this.ms, aViewDef.HelpFile, aViewDef.HelpIndex);
     else
       this.CurrentView.HelpFile = "";
 
     string customHelpFile = aViewDef.CustomHelpIndex;
-    customHelpFile = TorlafenHelpManager.CreateUrlFromUserCustomHelpLink(this.ms, customHelpFile);
+    customHelpFile = AlfaHelpManager.CreateUrlFromUserCustomHelpLink(this.ms, customHelpFile);
     // A custom help link is kept only when it is an absolute, well-formed URI. Anything else
     // clears it.
     if (!string.IsNullOrEmpty(customHelpFile) && Uri.IsWellFormedUriString(customHelpFile, UriKind.Absolute))
@@ -1568,7 +1568,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       this.CurrentView.CustomHelpFile = "";
 
     string automatedHelpFile = aViewDef.AutomatedHelpIndex;
-    automatedHelpFile = TorlafenHelpManager.CreateUrlFromUserCustomHelpLink(this.ms, automatedHelpFile);
+    automatedHelpFile = AlfaHelpManager.CreateUrlFromUserCustomHelpLink(this.ms, automatedHelpFile);
     automatedHelpFile = AutomatedHelp.GetAutomatedHelpFile(this.ms, automatedHelpFile);
     if (!string.IsNullOrEmpty(automatedHelpFile))
     {
@@ -1587,8 +1587,8 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     if (this.ms.User == null || this.ms.User.Name == "" || this.ms.User.Type == UserType.Expert)
       return null;
 
-    TorlafenDataSet ds = this.ms.GetBroadcastMessages(false);
-    if (TorlafenDataSet.IsNullOrEmpty(ds))
+    AlfaDataSet ds = this.ms.GetBroadcastMessages(false);
+    if (AlfaDataSet.IsNullOrEmpty(ds))
       return null;
 
     // The loop runs backwards so that rows removed for messages already shown or dismissed in this
@@ -1618,13 +1618,13 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return aMsg;
   }
 
-  public void DisableBroadcastMessage(TorlafenReference aRef)
+  public void DisableBroadcastMessage(AlfaReference aRef)
   {
-    TorlafenCore.TorlafenClass aClass = ms.FindClassByName("TORLAFEN_BROADCAST_DISABLED");
+    AlfaCore.AlfaClass aClass = ms.FindClassByName("ALFA_BROADCAST_DISABLED");
 
     if (aClass != null)
     {
-      string strSql = "SELECT 1 FROM TORLAFEN_BROADCAST_DISABLED WHERE A_USER = '" + ms.User.Reference + "' AND A_REF = '" + aRef + "'";
+      string strSql = "SELECT 1 FROM ALFA_BROADCAST_DISABLED WHERE A_USER = '" + ms.User.Reference + "' AND A_REF = '" + aRef + "'";
       var dsAux = ms.GetDataSetSql(strSql);
       // A row already in the table means the message is disabled for this user, so no second row
       // is written.
@@ -1636,7 +1636,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
       try
       {
-        TorlafenCore.TorlafenInstance aInst = ms.CreateInstance(aClass);
+        AlfaCore.AlfaInstance aInst = ms.CreateInstance(aClass);
         aInst.PutValue("DISABLED_DATE", DateTime.Now);
         aInst.PutValue("A_USER", ms.User.Reference);
         aInst.PutValue("A_REF", aRef);
@@ -1653,7 +1653,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
 
-  public void CommitBroadcastMessage(TorlafenReference aRef)
+  public void CommitBroadcastMessage(AlfaReference aRef)
   {
     // Storing the reference hides this message for the rest of the session, because
     // GetBroadcastMessage skips every reference in broadcastStore.
@@ -1661,7 +1661,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     this.broadcastMessage = null;
   }
 
-  public void ReloadBroadcastMessage(TorlafenReference aRef, BroadcastMsg newMessage)
+  public void ReloadBroadcastMessage(AlfaReference aRef, BroadcastMsg newMessage)
   {
     // The old message is marked as seen and newMessage takes its place without a new query.
     this.broadcastStore[aRef] = aRef;
@@ -1670,10 +1670,10 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
   public string GetDefaultGuidePageFileName()
   {
-    return TorlafenRunTimeEnv.TmpRelativePath + this.solutionStartPage + ".html";
+    return AlfaRunTimeEnv.TmpRelativePath + this.solutionStartPage + ".html";
   }
 
-  public void CreateGuidePageView(TorlafenCore.GPNavigatorItem anItem)
+  public void CreateGuidePageView(AlfaCore.GPNavigatorItem anItem)
   {
     try
     {
@@ -1681,9 +1681,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         return;
 
       this.Reset();
-      TorlafenViewDef aViewDef = new TorlafenViewDef();
+      AlfaViewDef aViewDef = new AlfaViewDef();
       
-      List<TorlafenCore.GPTopic> aTopics = new List<GPTopic>();
+      List<AlfaCore.GPTopic> aTopics = new List<GPTopic>();
 
       // Topics that are not GPTopic are skipped. Only graphic and report links among the included
       // objects become controls.
@@ -1691,9 +1691,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       {
         GPTopicBase topicBase = anItem.Topics[i];
         
-        if(topicBase is TorlafenCore.GPTopic)
+        if(topicBase is AlfaCore.GPTopic)
         {
-          List<GPTopic> topicList = (topicBase as TorlafenCore.GPTopic).GetAllTopicsWithIncludedObects();
+          List<GPTopic> topicList = (topicBase as AlfaCore.GPTopic).GetAllTopicsWithIncludedObects();
           if(topicList.Count > 0)
             aTopics.AddRange(topicList);                        
         }
@@ -1701,14 +1701,14 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
       for (int i = 0; i < aTopics.Count; i++)
       {
-        TorlafenCore.GPTopic aTopic = aTopics[i];
+        AlfaCore.GPTopic aTopic = aTopics[i];
         string sObjName = aTopic.GetIncludedObjectString();
         string auxObjName = sObjName;
-        TorlafenViewType aObjType = TorlafenObjectDef.ParseViewLink(ref auxObjName);
+        AlfaViewType aObjType = AlfaObjectDef.ParseViewLink(ref auxObjName);
 
-        if (aObjType == TorlafenViewType.Graphic || aObjType == TorlafenViewType.Report)
+        if (aObjType == AlfaViewType.Graphic || aObjType == AlfaViewType.Report)
         {
-          TorlafenControlDef control = new TorlafenControlDef();
+          AlfaControlDef control = new AlfaControlDef();
           control.Source = sObjName;
           control.Name = "gp_ctrl_" + i.ToString(CultureInfo.InvariantCulture);
           control.Type = "Presentation";
@@ -1721,7 +1721,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
       if (aViewDef.Controls.Count > 0)
       {
-        TorlafenView alView = new TorlafenView(this.ms, aViewDef, "GP_View");
+        AlfaView alView = new AlfaView(this.ms, aViewDef, "GP_View");
         // When no topic yields a control, no view is set. Reset above has already cleared the
         // previous view, so none is shown.
         alView.Init();
@@ -1734,12 +1734,12 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }  
   }
 
-  public TorlafenCore.AppBookMark GetBookmarkByReference(TorlafenReference aRef)
+  public AlfaCore.AppBookMark GetBookmarkByReference(AlfaReference aRef)
   {
     string guid = null;
     string xmlDef = AppBookMarkManager.GetBookmarkContent(this.ms, aRef, out guid);
 
-    TorlafenCore.AppBookMark bm = new TorlafenCore.AppBookMark();
+    AlfaCore.AppBookMark bm = new AlfaCore.AppBookMark();
     bm.BookmarkRef = aRef;
     bm.Guid = guid;
     bm.ReadXml(this.ms, xmlDef);
@@ -1747,12 +1747,12 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return bm;
   }
 
-  public TorlafenCore.AppBookMark GetWebMessageByReference(TorlafenReference aRef)
+  public AlfaCore.AppBookMark GetWebMessageByReference(AlfaReference aRef)
   {
     string guid = null;
     string xmlDef = AppBookMarkManager.GetWebMessageContent(this.ms, aRef,out guid);
 
-    TorlafenCore.AppBookMark bm = new TorlafenCore.AppBookMark();
+    AlfaCore.AppBookMark bm = new AlfaCore.AppBookMark();
     bm.BookmarkRef = aRef;
     bm.Guid = guid;
     bm.ReadXml(this.ms, xmlDef);
@@ -1760,12 +1760,12 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return bm;
   }
 
-  public TorlafenCore.AppBookMark GetWebMessageByGuid(string aGuid)
+  public AlfaCore.AppBookMark GetWebMessageByGuid(string aGuid)
   {
-    TorlafenReference aRef;
+    AlfaReference aRef;
     string xmlDef = AppBookMarkManager.GetWebMessageContent(this.ms, aGuid, out aRef);
 
-    TorlafenCore.AppBookMark bm = new TorlafenCore.AppBookMark();
+    AlfaCore.AppBookMark bm = new AlfaCore.AppBookMark();
     bm.BookmarkRef = aRef;
     bm.ReadXml(this.ms, xmlDef);
     // The Guid is set after ReadXml, so the value passed in wins over any Guid stored in the XML.
@@ -1774,7 +1774,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return bm;
   }
   
-  public TorlafenCore.AppBookMark CreateExpressViewBookmark()
+  public AlfaCore.AppBookMark CreateExpressViewBookmark()
   {
     if (this.CurrentView == null)
       return null;
@@ -1784,10 +1784,10 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     for (int i = 0; i < pObjects.Count; i++)
     {
-      if (pObjects[i] is TorlafenView)
+      if (pObjects[i] is AlfaView)
       {
-        TorlafenView alView = (TorlafenView)pObjects[i];
-        if (alView.ViewDef.OwnerTag is TorlafenReport)
+        AlfaView alView = (AlfaView)pObjects[i];
+        if (alView.ViewDef.OwnerTag is AlfaReport)
         {
           return this.CreateBookmark(alView);
         }
@@ -1796,18 +1796,18 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     for (int i = 0; i < pObjects.Count; i++)
     {
-      if (pObjects[i] is TorlafenPresentationSelector)
+      if (pObjects[i] is AlfaPresentationSelector)
       {
-        TorlafenView alView = ((TorlafenPresentationSelector)pObjects[i]).View;
+        AlfaView alView = ((AlfaPresentationSelector)pObjects[i]).View;
         return this.CreateBookmark(alView);
       }
     }
     
     for (int i = pObjects.Count - 1; i >= 0; i--)
     {
-      if (pObjects[i] is TorlafenView)
+      if (pObjects[i] is AlfaView)
       {
-        TorlafenView alView = (TorlafenView)pObjects[i];
+        AlfaView alView = (AlfaView)pObjects[i];
         return this.CreateBookmark(alView);
       }
     }
@@ -1815,9 +1815,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return null;
   }
 
-  public TorlafenCore.AppBookMark CreateSplashScreenBookmark()
+  public AlfaCore.AppBookMark CreateSplashScreenBookmark()
   {
-    TorlafenCore.AppBookMark aRes = null;
+    AlfaCore.AppBookMark aRes = null;
 
     if (this.CurrentView == null)
       return aRes;
@@ -1827,10 +1827,10 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     for (int i = 0; i < pObjects.Count; i++)
     {
-      if (pObjects[i] is TorlafenView)
+      if (pObjects[i] is AlfaView)
       {
-        TorlafenView alView = (TorlafenView)pObjects[i];
-        if (alView.ViewDef.OwnerTag is TorlafenReport)
+        AlfaView alView = (AlfaView)pObjects[i];
+        if (alView.ViewDef.OwnerTag is AlfaReport)
         {
           // Reports that do not allow bookmarks are skipped. The search then goes on to graphic
           // views that are not splash screens.
@@ -1847,11 +1847,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     {
       for (int i = pObjects.Count - 1; i >= 0; i--)
       {
-        if (pObjects[i] is TorlafenView)
+        if (pObjects[i] is AlfaView)
         {
-          TorlafenView alView = (TorlafenView)pObjects[i];
-          if (alView.ViewType == TorlafenViewType.Graphic &&
-            !TorlafenPresentationSplashScreenBuilder.IsSplashScreenView(alView.Name))
+          AlfaView alView = (AlfaView)pObjects[i];
+          if (alView.ViewType == AlfaViewType.Graphic &&
+            !AlfaPresentationSplashScreenBuilder.IsSplashScreenView(alView.Name))
           {
             if (alView.ViewDef == null || !alView.ViewDef.CanCreateBookmark)
               continue;
@@ -1870,7 +1870,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
   {
     AppBookMarkArray aRes = new AppBookMarkArray();
 
-    void addToResult(TorlafenCore.AppBookMark aBm)
+    void addToResult(AlfaCore.AppBookMark aBm)
     {
       if (aBm != null)
       {
@@ -1886,35 +1886,35 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       }
     }
 
-    TorlafenCore.TorlafenClass aClassDef = this.ModelSource.FindClassByName("CntxExplorerRoot");
+    AlfaCore.AlfaClass aClassDef = this.ModelSource.FindClassByName("CntxExplorerRoot");
 
     bool bHasBookmarkForExplView = false;
 
     PresentationObjectArray pObjects = new PresentationObjectArray();
     this.GetChildObjects(pObjects);
 
-    TorlafenView alView = null;
-    TorlafenPresentationObject aObjFromExpl = null;
+    AlfaView alView = null;
+    AlfaPresentationObject aObjFromExpl = null;
     // Bookmark for currently selected report (and corresponding explorer).
     // Highest prioriry
     for (int i = 0; i < pObjects.Count; i++)
     {
-      TorlafenView aAV = pObjects[i] as TorlafenView;
+      AlfaView aAV = pObjects[i] as AlfaView;
       if (aAV != null && !aAV.IsSecondaryView)
       {
-        if (((TorlafenView)pObjects[i]).ViewType == TorlafenViewType.SplashScreen)
+        if (((AlfaView)pObjects[i]).ViewType == AlfaViewType.SplashScreen)
         {
           // A splash screen view ends the report search. Views listed after it are not considered
           // for the report bookmark.
           break;
         }
 
-        alView = (TorlafenView)pObjects[i];
-        if (alView.ViewDef.OwnerTag is TorlafenReport)
+        alView = (AlfaView)pObjects[i];
+        if (alView.ViewDef.OwnerTag is AlfaReport)
         {
           addToResult(this.CreateBookmark(alView, bGenerateDataOnlyInMemory));
 
-          if (alView.Parent is TorlafenPresentationExplorer && !TorlafenReference.IsNullOrEmpty(alView.BaseReference) && alView.ViewDef.OwnerTag is TorlafenReport)
+          if (alView.Parent is AlfaPresentationExplorer && !AlfaReference.IsNullOrEmpty(alView.BaseReference) && alView.ViewDef.OwnerTag is AlfaReport)
           {
             if (alView.BaseReference.InstanceId >= 0 || alView.BaseReference.ClassId == aClassDef.Id)
             {
@@ -1936,9 +1936,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     {
       for (int i = 0; i < pObjects.Count; i++)
       {
-        if (pObjects[i] is TorlafenPresentationSelector)
+        if (pObjects[i] is AlfaPresentationSelector)
         {
-          alView = ((TorlafenPresentationSelector)pObjects[i]).View;
+          alView = ((AlfaPresentationSelector)pObjects[i]).View;
           addToResult(this.CreateBookmark(alView, bGenerateDataOnlyInMemory));
           return aRes;
         }
@@ -1950,13 +1950,13 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     {
       // alView is set here only if the report loop above found no view. The walk runs backwards,
       // so the deepest view is used as the fallback.
-      if (pObjects[i] is TorlafenView && alView == null)
-        alView = (TorlafenView)pObjects[i];
+      if (pObjects[i] is AlfaView && alView == null)
+        alView = (AlfaView)pObjects[i];
 
       // Object from where the user has navigated. Really an explorer
-      if (pObjects[i] is TorlafenPresentationExplorer)
+      if (pObjects[i] is AlfaPresentationExplorer)
       {
-        TorlafenPresentationExplorer aExpl = (TorlafenPresentationExplorer)pObjects[i];
+        AlfaPresentationExplorer aExpl = (AlfaPresentationExplorer)pObjects[i];
         if (aExpl.RightView != null && aExpl.Visible)
         {
           aObjFromExpl = aExpl;
@@ -2001,9 +2001,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return aRes;
   }
   
-  public TorlafenCore.AppBookMark CreateBookmark(TorlafenPresentationObject anObject, bool bGenerateDataOnlyInMemory = false)
+  public AlfaCore.AppBookMark CreateBookmark(AlfaPresentationObject anObject, bool bGenerateDataOnlyInMemory = false)
   {
-    TorlafenCore.AppBookMark aRes = new TorlafenCore.AppBookMark();
+    AlfaCore.AppBookMark aRes = new AlfaCore.AppBookMark();
 
     try
     {
@@ -2019,18 +2019,18 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       if (this.ms.Solution.CurrentFunction != null)
         aRes.Function = this.ms.Solution.CurrentFunction.Name;
 
-      if (anObject is TorlafenPresentationExplorer)
+      if (anObject is AlfaPresentationExplorer)
       {
         aRes.BookmarkType = BookmarkType.Explorer;
-        TorlafenPresentationExplorer aExpl = (TorlafenPresentationExplorer)anObject;
+        AlfaPresentationExplorer aExpl = (AlfaPresentationExplorer)anObject;
         aRes.Explorer = aExpl.ExplorerDef.Name;
         aRes.Path = aExpl.GetSelectedNodeReferencePath();
         aRes.ViewCaption = Tr.TranslateMM(aExpl.ExplorerDef.Caption);
         aRes.Caption = aRes.ViewCaption;
-        TorlafenView rightView = aExpl.RightView;
+        AlfaView rightView = aExpl.RightView;
         if (rightView != null && rightView.ObjectView != null)
         {
-          TorlafenButton aBtn = rightView.ObjectView.TabRoot.GetSelectedButton();
+          AlfaButton aBtn = rightView.ObjectView.TabRoot.GetSelectedButton();
           if (aBtn != null && aBtn.View != "Profile")
             aRes.Cockpit = aBtn.Name;
         }
@@ -2053,27 +2053,27 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         
         aRes.ViewCaption = Tr.TranslateMM(aExpl.ExplorerDef.Caption);
         aRes.Caption = aRes.ViewCaption;
-        TorlafenView rightView = aExpl.RightView;
+        AlfaView rightView = aExpl.RightView;
         if (rightView != null && rightView.ObjectView != null)
         {
-          TorlafenButton aBtn = rightView.ObjectView.TabRoot.GetSelectedButton();
+          AlfaButton aBtn = rightView.ObjectView.TabRoot.GetSelectedButton();
           if (aBtn != null && aBtn.View != "Profile")
             aRes.Cockpit = aBtn.Name;
         }
         return aRes;
       }
 
-      if (anObject is TorlafenView)
+      if (anObject is AlfaView)
       {
-        TorlafenView aView = (TorlafenView)anObject;
+        AlfaView aView = (AlfaView)anObject;
 
-        if (aView.ViewDef.OwnerTag is TorlafenReport)
+        if (aView.ViewDef.OwnerTag is AlfaReport)
         {
           aRes.BookmarkType = BookmarkType.Report;
-          aRes.ReportReference = ((TorlafenReport)aView.ViewDef.OwnerTag).Reference.ToString();
+          aRes.ReportReference = ((AlfaReport)aView.ViewDef.OwnerTag).Reference.ToString();
           aRes.View = aView.Name;
           aRes.BaseReference = aView.BaseReference.ToString();
-          aRes.ViewCaption = Tr.TranslateMM(((TorlafenReport)aView.ViewDef.OwnerTag).Caption);
+          aRes.ViewCaption = Tr.TranslateMM(((AlfaReport)aView.ViewDef.OwnerTag).Caption);
           aRes.Caption = aRes.ViewCaption;
           
           PresentationObjectArray aPOs = new PresentationObjectArray();
@@ -2083,7 +2083,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
           // view, whose caption and base reference take the place of the report's own.
           aPOs.RemoveAt(0);
           
-          TorlafenView theView = (TorlafenView)aPOs.FindFirstByType(typeof(TorlafenView).ToString());
+          AlfaView theView = (AlfaView)aPOs.FindFirstByType(typeof(AlfaView).ToString());
           
           if (theView != null)
           {
@@ -2127,12 +2127,12 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
           return aRes;
         }
 
-        if (aView.ViewType == TorlafenViewType.Graphic || aView.ViewType == TorlafenViewType.DataWorkbench)
+        if (aView.ViewType == AlfaViewType.Graphic || aView.ViewType == AlfaViewType.DataWorkbench)
         {
-          aRes.IsDataWorkbench = aView.ViewType == TorlafenViewType.DataWorkbench;
+          aRes.IsDataWorkbench = aView.ViewType == AlfaViewType.DataWorkbench;
           // Graphic views and data workbenches share this branch. IsDataWorkbench and BookmarkType
           // are set from the same view type.
-          aRes.BookmarkType = aView.ViewType == TorlafenViewType.Graphic ? BookmarkType.GraphicView : BookmarkType.DataWorkbench;
+          aRes.BookmarkType = aView.ViewType == AlfaViewType.Graphic ? BookmarkType.GraphicView : BookmarkType.DataWorkbench;
           aRes.BaseReference = aView.BaseReference.ToString();
           aRes.ViewCaption = Tr.TranslateMM(aView.Caption);
           aRes.Caption = aRes.ViewCaption;
@@ -2142,7 +2142,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
             aRes.Caption = aRes.Caption + " / " + aView.SubCaption;
           // For a data workbench the bookmark stores the workbench definition name, not the
           // runtime view name. Navigation looks the workbench up by that definition name.
-          aRes.View = aView.IsDataWorkbench ? TorlafenDataWorkbench.GetWorkbench(aView).Def.Name : aView.Name;
+          aRes.View = aView.IsDataWorkbench ? AlfaDataWorkbench.GetWorkbench(aView).Def.Name : aView.Name;
           aRes.ViewObject = aView;
           aRes.CreateCaption = Tr.Translate("Create Bookmark to Target View");
 
@@ -2158,18 +2158,18 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       for (int i = pOs.Count - 1; i >= 0; i--)
       {
         IPresentationObject aObj = pOs[i];
-        if (aObj is TorlafenView)
+        if (aObj is AlfaView)
         {
-          TorlafenView aView = (TorlafenView)aObj;
+          AlfaView aView = (AlfaView)aObj;
           if(aView.ContextInstance != null)
             aRes.ContextInstances.Adjoin(aView.ContextInstance);
 
           aRes.ContextValueHash = aView.ContextValueHash;
         }
 
-        if (aObj is TorlafenPresentationObject)
+        if (aObj is AlfaPresentationObject)
         {
-          TorlafenPresentationObject aPObj = (TorlafenPresentationObject)aObj;
+          AlfaPresentationObject aPObj = (AlfaPresentationObject)aObj;
           if (aPObj.CreatorView != null)
           {
             var aCtx = aPObj.CreatorView.GetContextSettingsForBookmark();
@@ -2188,9 +2188,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       {
         IPresentationObject aObj = pOs2[i];
         
-        if (aObj is TorlafenPresentationObject)
+        if (aObj is AlfaPresentationObject)
         {
-          TorlafenPresentationObject aPObj = (TorlafenPresentationObject)aObj;
+          AlfaPresentationObject aPObj = (AlfaPresentationObject)aObj;
           if (aPObj.CreatorView != null)
           {
             var aCtx = aPObj.CreatorView.GetContextSettingsForBookmark();
@@ -2215,14 +2215,14 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
   {
     List<AppBookmarkLink> links = new List<AppBookmarkLink>();
 
-    foreach (TorlafenCore.AppBookMark bm in bms)
+    foreach (AlfaCore.AppBookMark bm in bms)
     {
       AppBookmarkLink link = new AppBookmarkLink(bm);
       // Without the in-memory flag, each bookmark is stored as a web message and gets a link built
       // from its Guid.
       if (!bGenerateDataOnlyInMemory)
       {
-        link.MsgGuid = TorlafenCore.AppBookMarkManager.CreateWebMessage(this.ms, bm.Caption, bm.WriteXml(), "ExpressView");
+        link.MsgGuid = AlfaCore.AppBookMarkManager.CreateWebMessage(this.ms, bm.Caption, bm.WriteXml(), "ExpressView");
         link.Link = this.ms.CreateExpressViewLink("WebMessage", link.MsgGuid);
       }
       links.Add(link);
@@ -2230,9 +2230,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return links;
   }
 
-  public void NavigateToPersistentBookMark(TorlafenReference aBookMarkRef)
+  public void NavigateToPersistentBookMark(AlfaReference aBookMarkRef)
   {
-    TorlafenCore.AppBookMark bm = AppBookMarkManager.ReadBookmark(this.ms, aBookMarkRef);
+    AlfaCore.AppBookMark bm = AppBookMarkManager.ReadBookmark(this.ms, aBookMarkRef);
 
     if (bm == null)
       throw new InvalidBookmarkException(Tr.Translate("Invalid bookmark."));
@@ -2240,7 +2240,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     this.NavigateToPersistentBookMark(bm);
   }
 
-  public void NavigateToPersistentBookMark(TorlafenCore.AppBookMark bm)
+  public void NavigateToPersistentBookMark(AlfaCore.AppBookMark bm)
   {
     // Bookmarks older than version 5 are upgraded in memory before navigation, because the
     // navigation code only reads the version 5 layout.
@@ -2251,9 +2251,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
   }
 
   // Bookmark version 5.0
-  public void NavigateToBookmark_50(TorlafenCore.AppBookMark bm)
+  public void NavigateToBookmark_50(AlfaCore.AppBookMark bm)
   {
-    TorlafenBFunction aFun = null;
+    AlfaBFunction aFun = null;
 
     if (bm.Function != "")
     {
@@ -2277,7 +2277,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         CultureInfo aCulture = new CultureInfo(bm.Culture);
         int aCultureId = this.ms.SetMMCulture(bm.Culture);
         this.ms.SetDataCulture(aCultureId);
-        this.ms.PresUsageManager.SetCurrentEntryPoint(TorlafenCore.PresentationUsageManager.EntryPoints.ServerLinkMessage, bm.Name);
+        this.ms.PresUsageManager.SetCurrentEntryPoint(AlfaCore.PresentationUsageManager.EntryPoints.ServerLinkMessage, bm.Name);
       }
       catch (Exception ex) 
       { 
@@ -2286,7 +2286,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
     else
     {
-      this.ms.PresUsageManager.SetCurrentEntryPoint(TorlafenCore.PresentationUsageManager.EntryPoints.Bookmark, bm.Name);
+      this.ms.PresUsageManager.SetCurrentEntryPoint(AlfaCore.PresentationUsageManager.EntryPoints.Bookmark, bm.Name);
     }    
     
     if (bm.ViewScheme != "")
@@ -2300,7 +2300,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     this.ms.Solution.CurrentBookMark = bm;
 
     var bReadContext = this.ms.Solution.ReadContext;
-    var tmpArray = new TorlafenInstArray();
+    var tmpArray = new AlfaInstArray();
     string invBookmark = Tr.Translate("Invalid bookmark.");
 
     bool bKeepContextOnError = true;
@@ -2313,7 +2313,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       CreateBookMarkContextInstances(this.ms, bm, tmpArray);
       this.ms.Solution.ReadContext = false;
 
-      var aActionInfo = new TorlafenActionInfo();
+      var aActionInfo = new AlfaActionInfo();
       aActionInfo.SelectedBookmark = bm.BookmarkRef;
 
       switch (bm.BookmarkType)
@@ -2321,12 +2321,12 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         case BookmarkType.Explorer:
         case BookmarkType.CustomFunction:
           {
-            TorlafenExplorerDef aExplDef = null;
-            TorlafenHtmlOperation anOper = new TorlafenHtmlOperation();
+            AlfaExplorerDef aExplDef = null;
+            AlfaHtmlOperation anOper = new AlfaHtmlOperation();
 
             if (aFun != null && aFun.FunctionType == BusinessFunctionType.Custom)
             {
-              aExplDef = (TorlafenExplorerDef)this.GetCustomFunctionObjectDef(aFun);
+              aExplDef = (AlfaExplorerDef)this.GetCustomFunctionObjectDef(aFun);
               anOper.Type = PresentationEventType.Navigate_BusinessFunction;
               anOper.View = aFun.Name;
             }
@@ -2344,13 +2344,13 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
             }
 
             if (aExplDef == null)
-              throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The explorer does no longer exist."));
+              throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The explorer does no longer exist."));
 
-            this.CreateViewFromDefinition(aExplDef, bm.ContextArgs, TorlafenReference.Empty);
+            this.CreateViewFromDefinition(aExplDef, bm.ContextArgs, AlfaReference.Empty);
             PresentationObjectArray pObjects = new  PresentationObjectArray();
             CurrentView.GetChildObjects(pObjects);
 
-            TorlafenPresentationExplorer aExpl = pObjects.FindFirstByType(typeof(TorlafenPresentationExplorer).ToString()) as TorlafenPresentationExplorer;
+            AlfaPresentationExplorer aExpl = pObjects.FindFirstByType(typeof(AlfaPresentationExplorer).ToString()) as AlfaPresentationExplorer;
             if(aExpl != null)
             {
               // The explorer is moved to the bookmarked node path. The URL then carries that
@@ -2367,17 +2367,17 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
         case BookmarkType.Report:
           {
-            TorlafenReport aReport = this.ms.ReportManager.GetReport(bm.ReportReference);
+            AlfaReport aReport = this.ms.ReportManager.GetReport(bm.ReportReference);
 
             if (aReport == null)
-              throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The report no longer exists."));
+              throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The report no longer exists."));
             
-            TorlafenReference aRef = new TorlafenReference(bm.BaseReference);
+            AlfaReference aRef = new AlfaReference(bm.BaseReference);
             SetUserMandatesForBookMark(this.ms, aRef);
 
-            TorlafenHtmlOperation anOper = new TorlafenHtmlOperation();
+            AlfaHtmlOperation anOper = new AlfaHtmlOperation();
             anOper.Type = PresentationEventType.Navigate_OpenReportView;
-            anOper.View = string.IsNullOrEmpty(bm.View) ? TorlafenObjectDef.CreateViewLink(TorlafenViewType.Report, aReport.Name) : AdjustBmkViewForConfiguration(bm);
+            anOper.View = string.IsNullOrEmpty(bm.View) ? AlfaObjectDef.CreateViewLink(AlfaViewType.Report, aReport.Name) : AdjustBmkViewForConfiguration(bm);
             anOper.ContextArgs = bm.ContextArgs;
             anOper.Target = aRef.ToString();
 
@@ -2393,12 +2393,12 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         
         case BookmarkType.ObjectView:
           {
-            TorlafenObjectViewDef aViewDef = this.ms.ViewManager.GetObjectViewDef(bm.View);
+            AlfaObjectViewDef aViewDef = this.ms.ViewManager.GetObjectViewDef(bm.View);
 
             if (aViewDef == null)
-              throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The object view no longer exists."));
+              throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The object view no longer exists."));
 
-            TorlafenReference aRef = new TorlafenReference(bm.BaseReference);
+            AlfaReference aRef = new AlfaReference(bm.BaseReference);
             SetUserMandatesForBookMark(this.ms, aRef);
 
             // Modify the view name if the object view contains entries.
@@ -2414,7 +2414,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
               }
             }
 
-            TorlafenHtmlOperation anOper = new TorlafenHtmlOperation();
+            AlfaHtmlOperation anOper = new AlfaHtmlOperation();
             anOper.Type = PresentationEventType.Navigate_OpenObjectView;
             anOper.View = viewName;
             anOper.ContextArgs = bm.ContextArgs;
@@ -2427,17 +2427,17 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         
         case BookmarkType.GraphicView:
           {
-            string sViewname = TorlafenObjectView.ParseViewNameForConfiguration(bm.View, TorlafenViewType.Graphic).Item1;
+            string sViewname = AlfaObjectView.ParseViewNameForConfiguration(bm.View, AlfaViewType.Graphic).Item1;
             
-            TorlafenViewDef aViewDef = GetGraphicViewDefForNavigation(this.ms, sViewname);
+            AlfaViewDef aViewDef = GetGraphicViewDefForNavigation(this.ms, sViewname);
 
             if (aViewDef == null)
-              throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("View does not exist any longer."));
+              throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("View does not exist any longer."));
 
-            TorlafenReference aRef = new TorlafenReference(bm.BaseReference);
+            AlfaReference aRef = new AlfaReference(bm.BaseReference);
             SetUserMandatesForBookMark(this.ms, aRef);
 
-            TorlafenHtmlOperation anOper = new TorlafenHtmlOperation();
+            AlfaHtmlOperation anOper = new AlfaHtmlOperation();
             anOper.Type = PresentationEventType.Navigate_OpenGraphicView;
             anOper.View = this.AdjustBmkViewForConfiguration(bm);
             anOper.ContextArgs = bm.ContextArgs;
@@ -2450,18 +2450,18 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
         case BookmarkType.DataWorkbench:
           {
-            string aWorkbenchName = TorlafenObjectDef.CreateViewLink(TorlafenViewType.DataWorkbench, bm.View);
-            TorlafenReference aRef = new TorlafenReference(bm.BaseReference);
+            string aWorkbenchName = AlfaObjectDef.CreateViewLink(AlfaViewType.DataWorkbench, bm.View);
+            AlfaReference aRef = new AlfaReference(bm.BaseReference);
             SetUserMandatesForBookMark(this.ms, aRef);
-            string cfg = TorlafenCore.AppBookMark.GetViewConfigName(this.ms, bm.BookmarkRef);
+            string cfg = AlfaCore.AppBookMark.GetViewConfigName(this.ms, bm.BookmarkRef);
             // Remove existing DWB bookmark configuration when running this bookmark
             // to ensure that the latest workbench layout, results etc. is used.
             if (!string.IsNullOrEmpty(cfg))
             {
-              var table = new TorlafenCore.ContentAreaRepository.ViewConfigurationTable(this.ms);
+              var table = new AlfaCore.ContentAreaRepository.ViewConfigurationTable(this.ms);
               table.CleanUpDWBBookmarkConfig(bm.View, this.ms.User.Reference, cfg);
             }
-            TorlafenHtmlOperation anOper = new TorlafenHtmlOperation();
+            AlfaHtmlOperation anOper = new AlfaHtmlOperation();
             anOper.Type = PresentationEventType.Navigate_OpenDataWorkbench;
             anOper.View = this.AdjustBmkViewForConfiguration(bm);
             anOper.ContextArgs = bm.ContextArgs;
@@ -2474,10 +2474,10 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
         case BookmarkType.Workflow:
           {
-            TorlafenHtmlOperation anOper = new TorlafenHtmlOperation();
+            AlfaHtmlOperation anOper = new AlfaHtmlOperation();
             anOper.Type = PresentationEventType.Navigate_BusinessFunction;
             anOper.View = aFun.Name;
-            anOper.SubType = TorlafenViewType.Workflow;
+            anOper.SubType = AlfaViewType.Workflow;
             anOper.ContextArgs = bm.ContextArgs;
 
             // A workflow bookmark builds its view on the server before the URL is made, unlike the
@@ -2492,9 +2492,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
             GuidedDataViewDef grdViewDef = this.ms.ViewManager.GetGuidedDataViewDef(bm.View);
 
             if (grdViewDef == null)
-              throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The guided data view no longer exists."));
+              throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_001, invBookmark + " " + Tr.Translate("The guided data view no longer exists."));
 
-            TorlafenReference grdRef = new TorlafenReference(bm.BaseReference);
+            AlfaReference grdRef = new AlfaReference(bm.BaseReference);
             SetUserMandatesForBookMark(this.ms, grdRef);
 
 
@@ -2509,7 +2509,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
               }
             }
 
-            TorlafenHtmlOperation aGrdOper = new TorlafenHtmlOperation();
+            AlfaHtmlOperation aGrdOper = new AlfaHtmlOperation();
             aGrdOper.Type = PresentationEventType.Navigate_OpenGuidedDataView;
             aGrdOper.View = vName;
             aGrdOper.ContextArgs = bm.ContextArgs;
@@ -2521,7 +2521,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
           break;
 
         default:
-          throw new InvalidBookmarkException(TorlafenError.INVALID_BOOKMARK_002, invBookmark + " " + Tr.Translate("Unknown report type."));
+          throw new InvalidBookmarkException(AlfaError.INVALID_BOOKMARK_002, invBookmark + " " + Tr.Translate("Unknown report type."));
       }
     }
     finally
@@ -2541,31 +2541,31 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
 
-  private string AdjustBmkViewForConfiguration(TorlafenCore.AppBookMark bm)
+  private string AdjustBmkViewForConfiguration(AlfaCore.AppBookMark bm)
   {
     var vName = bm.View;
 
-    var viewConfigName = TorlafenCore.AppBookMark.GetViewConfigName(this.ms, bm.BookmarkRef);
+    var viewConfigName = AlfaCore.AppBookMark.GetViewConfigName(this.ms, bm.BookmarkRef);
 
     // When the bookmark has a stored view configuration, its name is folded into the view name.
     // Data workbenches use their own naming form for this.
     if (!string.IsNullOrEmpty(viewConfigName))
     {
-      vName = TorlafenViewDef.AdjustViewNameToConfiguration(bm.View, viewConfigName, bm.BookmarkType == BookmarkType.DataWorkbench);      
+      vName = AlfaViewDef.AdjustViewNameToConfiguration(bm.View, viewConfigName, bm.BookmarkType == BookmarkType.DataWorkbench);      
     }
 
     return vName;
   }
 
-  public static TorlafenViewDef GetGraphicViewDefForNavigation(TorlafenModelSource ms, string aViewName)
+  public static AlfaViewDef GetGraphicViewDefForNavigation(AlfaModelSource ms, string aViewName)
   {
-    TorlafenViewDef aViewDef = ms.ViewManager.GetGraphicViewDef(aViewName);
+    AlfaViewDef aViewDef = ms.ViewManager.GetGraphicViewDef(aViewName);
 
     // When the name is not a graphic view definition, a start view with that name is tried, so
     // bookmarks to guide start views still resolve.
     if (aViewDef == null)
     {
-      GPStartView sView = TorlafenView.GetStarViewForNavigation(ms, aViewName);
+      GPStartView sView = AlfaView.GetStarViewForNavigation(ms, aViewName);
 
       if (sView != null)
       {
@@ -2576,18 +2576,18 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return aViewDef;
   }
 
-  public static void SetUserMandatesForBookMark(TorlafenModelSource ms, TorlafenReference aRef)
+  public static void SetUserMandatesForBookMark(AlfaModelSource ms, AlfaReference aRef)
   {
     if (!aRef.IsEmpty)
     {
-      TorlafenInstance aInst = ms.GetInstance(aRef);
+      AlfaInstance aInst = ms.GetInstance(aRef);
       if (aInst != null)
       {
         // Mandate masters keep their current mandate. Other users move to the first mandate they
         // share with the bookmarked object.
         if (!ms.User.MandateMaster)
         {
-          TorlafenIntArray aMandateArray = ms.MandateManager.GetMandatesIntersection(ms.User, aInst.Mandates);
+          AlfaIntArray aMandateArray = ms.MandateManager.GetMandatesIntersection(ms.User, aInst.Mandates);
           if (aMandateArray.Count > 0)
           {
             ms.User.CurrentMandate = aMandateArray[0];
@@ -2597,12 +2597,12 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
 
-  public static void CreateBookMarkContextInstances(TorlafenModelSource ms, TorlafenCore.AppBookMark bm, TorlafenInstArray tmpArray)
+  public static void CreateBookMarkContextInstances(AlfaModelSource ms, AlfaCore.AppBookMark bm, AlfaInstArray tmpArray)
   {
     for (int i = 0; i < bm.ContextInstances.Count; i++)
     {
-      TorlafenCore.TorlafenInstance aInst = bm.ContextInstances[i];
-      TorlafenCore.TorlafenInstArray aInstArray = new TorlafenCore.TorlafenInstArray();
+      AlfaCore.AlfaInstance aInst = bm.ContextInstances[i];
+      AlfaCore.AlfaInstArray aInstArray = new AlfaCore.AlfaInstArray();
       ms.GetClassInstances(aInst.Class, aInstArray);
       // When no instance of the class is loaded, the bookmark's own instance is added to memory.
       // Otherwise the first loaded instance receives its values. In both cases the instance that
@@ -2624,11 +2624,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
   
-  private TorlafenCore.TorlafenUserProfile GetDefaultExpressViewProfile()
+  private AlfaCore.AlfaUserProfile GetDefaultExpressViewProfile()
   {
-    TorlafenCore.TorlafenSql asql = new TorlafenCore.TorlafenSql("TORLAFEN_USERPROFILE", "NAME");
+    AlfaCore.AlfaSql asql = new AlfaCore.AlfaSql("ALFA_USERPROFILE", "NAME");
     asql.Where = "ANONYMOUS = 1";
-    TorlafenCore.TorlafenDataSet ads = this.ms.GetDataSet(asql);
+    AlfaCore.AlfaDataSet ads = this.ms.GetDataSet(asql);
     
     // The first profile flagged ANONYMOUS is used as the fallback for express views.
     if (ads.Count != 0)
@@ -2640,28 +2640,28 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return null;
   }
 
-  private TorlafenCore.TorlafenUserProfile GetUserPreferredProfile()
+  private AlfaCore.AlfaUserProfile GetUserPreferredProfile()
   {
     // The user's saved default profile is tried first. After that, the first linked profile of
     // Standard type is used, and only then the first linked profile of any type.
     if (ms.User.UserSettings.DefaultProfile != "")
     {
-      TorlafenCore.TorlafenUserProfile profile = this.ModelSource.UserManager.ReadProfile(ms.User.UserSettings.DefaultProfile);
+      AlfaCore.AlfaUserProfile profile = this.ModelSource.UserManager.ReadProfile(ms.User.UserSettings.DefaultProfile);
       if (profile != null)
         return profile;
     }
 
-    TorlafenCore.TorlafenSql asql = new TorlafenCore.TorlafenSql("TORLAFEN_USERPROFILE", "TORLAFEN_USERPROFILE.NAME,TORLAFEN_USERPROFILE.TYPE");
-    asql.Join = "INNERJOIN Person ON Person.PROFILES = TORLAFEN_USERPROFILE.REFSTR";
+    AlfaCore.AlfaSql asql = new AlfaCore.AlfaSql("ALFA_USERPROFILE", "ALFA_USERPROFILE.NAME,ALFA_USERPROFILE.TYPE");
+    asql.Join = "INNERJOIN Person ON Person.PROFILES = ALFA_USERPROFILE.REFSTR";
     asql.Where = "Person.REFSTR CONTAINS '" + this.ms.User.Reference + "'";
-    TorlafenCore.TorlafenDataSet ads = this.ms.GetDataSet(asql);
+    AlfaCore.AlfaDataSet ads = this.ms.GetDataSet(asql);
 
     for (int i = 0; i < ads.Count; i++)
     {
-      if (ads.GetInt(i, "TORLAFEN_USERPROFILE.TYPE") == (int)TorlafenCore.TorlafenUserProfile.Types.Standard)
+      if (ads.GetInt(i, "ALFA_USERPROFILE.TYPE") == (int)AlfaCore.AlfaUserProfile.Types.Standard)
       {
-        string aProfileName = ads.GetString(i, "TORLAFEN_USERPROFILE.NAME");
-        TorlafenCore.TorlafenUserProfile profile = this.ModelSource.UserManager.ReadProfile(aProfileName);
+        string aProfileName = ads.GetString(i, "ALFA_USERPROFILE.NAME");
+        AlfaCore.AlfaUserProfile profile = this.ModelSource.UserManager.ReadProfile(aProfileName);
         if (profile != null)
           return profile;
       }
@@ -2669,14 +2669,14 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     if (ads.Count > 0)
     {
-      string aProfileName = ads.GetString(0, "TORLAFEN_USERPROFILE.NAME");
+      string aProfileName = ads.GetString(0, "ALFA_USERPROFILE.NAME");
       return this.ModelSource.UserManager.ReadProfile(aProfileName);
     }
         
     return null;
   }
   
-  public void InitExternalAccess(TorlafenCore.AppBookMark bm)
+  public void InitExternalAccess(AlfaCore.AppBookMark bm)
   {
     if (bm.Version < 5)
       bm.UpgradeBookmarkTo50(this.ms);
@@ -2686,7 +2686,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     
     // When external access is NotAllowed, only bookmarks with a Guid may pass. A Guid marks a link
     // created as a stored web message.
-    if (this.ms.Alias.ExternalAccess == TorlafenCore.ExternalAccess.NotAllowed && bm.Guid == "")
+    if (this.ms.Alias.ExternalAccess == AlfaCore.ExternalAccess.NotAllowed && bm.Guid == "")
     {
       throw new PrideRenException(Tr.Translate("External access to the application has been denied."));      
     }
@@ -2703,7 +2703,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     if (this.ms.Alias.UseRecipientsProfileForExpressViews && bm.UseRecipientProfile)
       bm.Profile = "";
 
-    TorlafenCore.TorlafenUserProfile profile = null;
+    AlfaCore.AlfaUserProfile profile = null;
     if (bm.Profile != "")
     {
        profile = this.ModelSource.UserManager.ReadProfile(bm.Profile);
@@ -2749,7 +2749,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     if (bm.BookmarkType == BookmarkType.Workflow)
     {
-      TorlafenBFunction aFun = this.ms.ViewManager.GetBusinessFunctionDef(bm.Function);
+      AlfaBFunction aFun = this.ms.ViewManager.GetBusinessFunctionDef(bm.Function);
       // A workflow bookmark that points to a custom function is opened as an explorer, because
       // custom functions are shown through a generated explorer definition.
       if (aFun != null && aFun.FunctionType == BusinessFunctionType.Custom)
@@ -2759,7 +2759,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
 
     this.SetExternalAccessBaseReference(bm);
-    TorlafenReference aRef = new TorlafenReference(bm.BaseReference);
+    AlfaReference aRef = new AlfaReference(bm.BaseReference);
 
     if (bm.BookmarkType == BookmarkType.ObjectView && bm.View == "")
     {
@@ -2769,29 +2769,29 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     this.ms.CacheInstancesTmp = true;
     try
     {
-      TorlafenCore.TorlafenClass cntxExplRootClass = this.ModelSource.FindClassByName("CntxExplorerRoot");
+      AlfaCore.AlfaClass cntxExplRootClass = this.ModelSource.FindClassByName("CntxExplorerRoot");
       // The explorer root class stands for "no real object", so it gets no existence, mandate or
       // rights check.
       if (!aRef.IsEmpty &&  aRef.ClassId != cntxExplRootClass.Id)
       {
-        TorlafenCore.TorlafenInstance aInst = this.ms.GetInstance(aRef);
+        AlfaCore.AlfaInstance aInst = this.ms.GetInstance(aRef);
         if (aInst == null)
-          throw new TorlafenCore.TorlafenException(TorlafenError.INVALID_BOOKMARK, Tr.Translate("The base object of the express view does not exist."));
+          throw new AlfaCore.AlfaException(AlfaError.INVALID_BOOKMARK, Tr.Translate("The base object of the express view does not exist."));
 
         // A user who is not mandate master is moved to the first mandate shared with the object,
         // so the object can be seen. With no shared mandate, the current mandate stays.
         if (!this.ms.User.MandateMaster)
         {
-          TorlafenCore.TorlafenIntArray aMandateArray = this.ms.MandateManager.GetMandatesIntersection(this.ms.User, aInst.Mandates);
+          AlfaCore.AlfaIntArray aMandateArray = this.ms.MandateManager.GetMandatesIntersection(this.ms.User, aInst.Mandates);
           if (aMandateArray.Count > 0)
           {
             this.ms.User.CurrentMandate = aMandateArray[0];
           }
         }
 
-        if (this.ms.ExpandManager != null && this.ms.ExpandManager.IsDeveloper && this.ms.RightsManager.GetInstanceRights(aRef) == TorlafenCore.AccessRights.Deny)
+        if (this.ms.ExpandManager != null && this.ms.ExpandManager.IsDeveloper && this.ms.RightsManager.GetInstanceRights(aRef) == AlfaCore.AccessRights.Deny)
         {
-          throw new QuanoLix.TorlafenSolutionException(Tr.Translate("Your current mandate does not permit access to this object."));
+          throw new QuanoLix.AlfaSolutionException(Tr.Translate("Your current mandate does not permit access to this object."));
         }        
       }
       this.NavigateToBookmark_50(bm);
@@ -2803,24 +2803,24 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
 
-  private string GetDefaultExpressObjectView(string aProfileName, TorlafenReference aRef)
+  private string GetDefaultExpressObjectView(string aProfileName, AlfaReference aRef)
   {
     if (aRef.IsEmpty)
       return "";
 
     string classStereotypeName = this.ms.GetClassAndStereotypeName(aRef);
 
-    TorlafenCore.TorlafenClassSettings aSettings = null;
+    AlfaCore.AlfaClassSettings aSettings = null;
 
-    TorlafenCore.TorlafenViewManager aViewMgr = this.ms.ViewManager;
+    AlfaCore.AlfaViewManager aViewMgr = this.ms.ViewManager;
     // The parameter holds a view scheme name, given by the caller. Class settings in that scheme
     // win over the solution defaults.
     if (aProfileName != "")
     {
-      QuanoLix.TorlafenViewScheme aScheme = aViewMgr.GetViewScheme(aProfileName);
+      QuanoLix.AlfaViewScheme aScheme = aViewMgr.GetViewScheme(aProfileName);
       if (aScheme != null)
       {
-        var strArray = new TorlafenStrArray(classStereotypeName, ':');
+        var strArray = new AlfaStrArray(classStereotypeName, ':');
         var className = classStereotypeName;
         var stereotypeName = "";
 
@@ -2851,9 +2851,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return "";
   }
     
-  private void SetExternalAccessBaseReference(TorlafenCore.AppBookMark bm)
+  private void SetExternalAccessBaseReference(AlfaCore.AppBookMark bm)
   {
-    TorlafenReference aRef = new TorlafenReference(bm.BaseReference);
+    AlfaReference aRef = new AlfaReference(bm.BaseReference);
   
     // A base reference already set wins. The object is looked up from BaseClassName and
     // BaseObjectData only when none is given.
@@ -2863,18 +2863,18 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     if (string.IsNullOrEmpty(bm.BaseClassName) || bm.BaseObjectData == null || bm.BaseObjectData.Count == 0)
       return;
 
-    TorlafenCore.TorlafenClass aClass = this.ms.FindClassByName(bm.BaseClassName);
+    AlfaCore.AlfaClass aClass = this.ms.FindClassByName(bm.BaseClassName);
     if (aClass == null)
-      throw new QuanoLix.TorlafenSolutionException(TorlafenError.INVALID_BOOKMARK_003, String.Format(Tr.Translate("External Access is not possible. Base class '{0}' not found"), bm.BaseClassName));
+      throw new QuanoLix.AlfaSolutionException(AlfaError.INVALID_BOOKMARK_003, String.Format(Tr.Translate("External Access is not possible. Base class '{0}' not found"), bm.BaseClassName));
 
-    string strSql = TorlafenCore.TorlafenNativeSql.CreateObjectSql(this.ms, bm.BaseClassName, bm.BaseObjectData);
+    string strSql = AlfaCore.AlfaNativeSql.CreateObjectSql(this.ms, bm.BaseClassName, bm.BaseObjectData);
     // An empty SQL string from CreateObjectSql leaves the base reference empty without an error.
     if (strSql == "")
         return;
 
-    TorlafenCore.TorlafenDataSet ds = this.ms.GetDataSetSql(strSql);
-    if (TorlafenCore.TorlafenDataSet.IsNullOrEmpty(ds))
-      throw new TorlafenCore.TorlafenException(TorlafenError.INVALID_BOOKMARK, Tr.Translate("The base object of the express view does not exist."));
+    AlfaCore.AlfaDataSet ds = this.ms.GetDataSetSql(strSql);
+    if (AlfaCore.AlfaDataSet.IsNullOrEmpty(ds))
+      throw new AlfaCore.AlfaException(AlfaError.INVALID_BOOKMARK, Tr.Translate("The base object of the express view does not exist."));
 
     aRef = ds.GetReference(0, "REFSTR");
     if (!aRef.IsEmpty)
@@ -2883,16 +2883,16 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
   
   public void ChangeUserProfile(string aProfileName)
   {
-    var licenseManager = TorlafenRunTimeEnv.LicenseManager;
+    var licenseManager = AlfaRunTimeEnv.LicenseManager;
     if (licenseManager != null)
         licenseManager.ChangeUserProfile(this.ms, this.ms.User, aProfileName);
 
     // The switch goes ahead when no license state exists, or the state is Ok, NotProvided or
     // TokenError. Any other result silently leaves the profile unchanged.
     if (this.ms.User.LicenseValidationState == null || 
-      this.ms.User.LicenseValidationState.Result == TorlafenLicenseValidationState.Results.Ok 
-      || this.ms.User.LicenseValidationState.Result == TorlafenLicenseValidationState.Results.NotProvided
-      || this.ms.User.LicenseValidationState.Result == TorlafenLicenseValidationState.Results.TokenError)
+      this.ms.User.LicenseValidationState.Result == AlfaLicenseValidationState.Results.Ok 
+      || this.ms.User.LicenseValidationState.Result == AlfaLicenseValidationState.Results.NotProvided
+      || this.ms.User.LicenseValidationState.Result == AlfaLicenseValidationState.Results.TokenError)
     {
       // Expand capability is read before the profile switch, so the code below can compare the old
       // state with the new one.
@@ -2903,14 +2903,14 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       if (this.ms.User.CurrentProfile.Name != aProfileName)
         return;
 
-      if (this.ModelSource is TorlafenWebModelSource ws)
+      if (this.ModelSource is AlfaWebModelSource ws)
       {
         bool isAdminOrExpandCapableUpdated = this.ms.User.CurrentProfile.HasExpandCapabilities() || this.ms.User.CurrentProfile.IsExpand;
 
         // An expand manager is created only when the switch gains expand capability, and removed
         // only when it loses it. A switch between two profiles of the same kind leaves it alone.
         if (!isAdminOrExpandCapable && isAdminOrExpandCapableUpdated)
-          ws.CreateExpandManager(TorlafenCore.Design.DeveloperMode.Passive);
+          ws.CreateExpandManager(AlfaCore.Design.DeveloperMode.Passive);
         else if (isAdminOrExpandCapable && !isAdminOrExpandCapableUpdated)
           ws.ClearExpandManager();
       }
@@ -2931,7 +2931,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
   
-  public void SetUser(TorlafenCore.TorlafenUser aUser)
+  public void SetUser(AlfaCore.AlfaUser aUser)
   {
     bInitialized = true;
     this.profileLastUpdate = DateTime.MinValue;
@@ -2940,15 +2940,15 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     if (aUser.ChangePassword)
       return;
 
-    var licenseManager = TorlafenRunTimeEnv.LicenseManager;
+    var licenseManager = AlfaRunTimeEnv.LicenseManager;
     if (licenseManager != null)
       licenseManager.LoginUser(this.ms, aUser);
 
     // A declined license still records the login attempt before the exception is thrown.
-    if(aUser.LicenseValidationState != null && aUser.LicenseValidationState.Result == TorlafenLicenseValidationState.Results.Declined)
+    if(aUser.LicenseValidationState != null && aUser.LicenseValidationState.Result == AlfaLicenseValidationState.Results.Declined)
     {
       this.ms.UserManager.UpdateUserLoginDetail_LassAccess(aUser);
-      throw new TorlafenLicenseException(TorlafenError.LICENSE_DENIED);
+      throw new AlfaLicenseException(AlfaError.LICENSE_DENIED);
     }
     
 
@@ -2962,7 +2962,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     this.ms.FlushAllTempInstances();
 
     if (this.ms.User.CurrentProfile.HasExpandCapabilities() || this.ms.User.CurrentProfile.IsExpand)
-      this.ms.CreateExpandManager(TorlafenCore.Design.DeveloperMode.Passive);
+      this.ms.CreateExpandManager(AlfaCore.Design.DeveloperMode.Passive);
 
     this.CreateFromProfile(this.ms.User.CurrentProfile.Name, true);
 
@@ -2976,7 +2976,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     bool isPasswordReset = true;
     string message = string.Empty;
 
-    TorlafenCore.TorlafenUser aUser = this.ms.UserManager.ReadUser(aUserName);
+    AlfaCore.AlfaUser aUser = this.ms.UserManager.ReadUser(aUserName);
     LogHelper.WriteInfo(LogSubjects.Authentication, Tr.Translate("---------------  Forgot Password Action Started."));
     string passwordResetMessage = Tr.Translate("The password has been successfully regenerated and sent to your Email.");
         
@@ -3023,7 +3023,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return (isPasswordReset, message);
   }
 
-  public void SetExpandUser(TorlafenCore.TorlafenUser aUser)
+  public void SetExpandUser(AlfaCore.AlfaUser aUser)
   {
     bInitialized = true;
     this.profileLastUpdate = DateTime.MinValue;
@@ -3038,10 +3038,10 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     if (aUser.ChangePassword)
       return;
 
-    if (aUser.LicenseValidationState != null && aUser.LicenseValidationState.Result == TorlafenLicenseValidationState.Results.Declined)
+    if (aUser.LicenseValidationState != null && aUser.LicenseValidationState.Result == AlfaLicenseValidationState.Results.Declined)
     {
       this.ms.UserManager.UpdateUserLoginDetail_LassAccess(aUser);
-      throw new TorlafenLicenseException(TorlafenError.LICENSE_DENIED);
+      throw new AlfaLicenseException(AlfaError.LICENSE_DENIED);
     }
 
     this.ms.UserManager.UpdateUserLoginDetail_LassAccess(aUser);
@@ -3050,7 +3050,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     this.ms.FlushAllTempInstances();
   }
 
-  public void SetExpressViewUser(TorlafenCore.TorlafenUser aUser)
+  public void SetExpressViewUser(AlfaCore.AlfaUser aUser)
   {
     bInitialized = true;
     this.profileLastUpdate = DateTime.MinValue;
@@ -3059,14 +3059,14 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     // The anonymous login detail is created before the license check and updated after it, so the
     // record exists even when the license is declined.
-    TorlafenReference aLogDetail = this.ms.UserManager.CreateAnonymousLoginDetail(aUser);
+    AlfaReference aLogDetail = this.ms.UserManager.CreateAnonymousLoginDetail(aUser);
 
-    var licenseManager = TorlafenRunTimeEnv.LicenseManager;
+    var licenseManager = AlfaRunTimeEnv.LicenseManager;
     if (licenseManager != null)
       licenseManager.LoginUser(this.ms, aUser);
 
-    if (aUser.LicenseValidationState != null && aUser.LicenseValidationState.Result == TorlafenLicenseValidationState.Results.Declined)
-      throw new TorlafenLicenseException(TorlafenError.LICENSE_DENIED);
+    if (aUser.LicenseValidationState != null && aUser.LicenseValidationState.Result == AlfaLicenseValidationState.Results.Declined)
+      throw new AlfaLicenseException(AlfaError.LICENSE_DENIED);
 
     this.ms.UserManager.UpdateAnonymousLogicDetail(aLogDetail, aUser);
 
@@ -3096,7 +3096,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     this.CreateFromProfile(this.ms.User.CurrentProfile.Name, true);
   }
   
-  public TorlafenCore.TorlafenDataSet GetProfilesForRequest()
+  public AlfaCore.AlfaDataSet GetProfilesForRequest()
   {
     if (this.ms.User.Reference.IsEmpty)
       return null;
@@ -3118,14 +3118,14 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       this.profileLastUpdate = DateTime.Now;
 
 
-      TorlafenCore.TorlafenSql asql = new TorlafenCore.TorlafenSql("TORLAFEN_USERPROFILE", "NAME,SELFADMIN,WORKFLOW");
+      AlfaCore.AlfaSql asql = new AlfaCore.AlfaSql("ALFA_USERPROFILE", "NAME,SELFADMIN,WORKFLOW");
       asql.Where = "(AND ACTIVE = 1 (OR SELFADMIN = 1 WORKFLOW IS NOT NULL))";
       this.dsProfiles = this.ms.GetDataSet(asql);
 
-      asql = new TorlafenCore.TorlafenSql("TORLAFEN_USERPROFILE", "");
-      asql.Join = "INNERJOIN PROFILE_REQUEST ON PROFILE_REQUEST.PROFILE = TORLAFEN_USERPROFILE.REFSTR\r\nINNERJOIN Workflow ON Workflow.Artifact = PROFILE_REQUEST.REFSTR";
+      asql = new AlfaCore.AlfaSql("ALFA_USERPROFILE", "");
+      asql.Join = "INNERJOIN PROFILE_REQUEST ON PROFILE_REQUEST.PROFILE = ALFA_USERPROFILE.REFSTR\r\nINNERJOIN Workflow ON Workflow.Artifact = PROFILE_REQUEST.REFSTR";
       asql.Where = "(AND PROFILE_REQUEST.USER = '" + this.ms.User.Reference + "' Workflow.State NOT LIKE 'Finished')";
-      TorlafenCore.TorlafenDataSet dsOwnWF = this.ms.GetDataSet(asql);
+      AlfaCore.AlfaDataSet dsOwnWF = this.ms.GetDataSet(asql);
     
       // The loop runs backwards so that RemoveAt does not shift rows that are still to be checked.
       // It removes profiles the user already has and profiles with a request whose workflow has
@@ -3146,19 +3146,19 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return this.dsProfiles;
   }
   
-  public TorlafenButton CreateNavigationToolBar()
+  public AlfaButton CreateNavigationToolBar()
   {
-    TorlafenButton mainButton = new TorlafenButton();
+    AlfaButton mainButton = new AlfaButton();
     // The Home menu is left out for express views. Its submenu appears only when more than one
     // kind of start page exists (splash screen, start dashboard, guide page or guide view).
     mainButton.RescanAfterExecution = false;
 
-    TorlafenButton aChildBtn;
-    TorlafenButton aBtn=null;
+    AlfaButton aChildBtn;
+    AlfaButton aBtn=null;
 
     if (externalBookmark == null)
     {
-      TorlafenButton btn = mainButton.CreateChildButton();
+      AlfaButton btn = mainButton.CreateChildButton();
       btn.RescanAfterExecution = false;
       btn.Id = "1_0";
       btn.Name = "Home";
@@ -3176,7 +3176,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
       if (this.StartGuidePage != null )
       {
-        if(this.StartGuidePage is TorlafenCore.GPStartView || !this.StartGuidePage.Empty)
+        if(this.StartGuidePage is AlfaCore.GPStartView || !this.StartGuidePage.Empty)
           iStartPageType++;
       }
 
@@ -3191,11 +3191,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         }
         if (this.StartGuidePage != null)
         {
-          if (this.StartGuidePage is TorlafenCore.GPStartView || !this.StartGuidePage.Empty)
+          if (this.StartGuidePage is AlfaCore.GPStartView || !this.StartGuidePage.Empty)
           {
             aBtn = btn.CreateChildButton();
             aBtn.Id = btn.Id + "_2";
-            if (this.StartGuidePage is TorlafenCore.GPStartView)
+            if (this.StartGuidePage is AlfaCore.GPStartView)
             {
               aBtn.Name = "HomeToGV";
               aBtn.Caption = Tr.Translate("Navigate to Guide View");
@@ -3245,16 +3245,16 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     // Assistance requests need the option enabled, a current view and a named non-expert user. The
     // button is enabled only for views with a real base object.
-    if (TorlafenCore.SolutionOptionsManager.GetOptions(ms.Context).EnableRequestSuperUserAssistance && this.CurrentView != null && ms.User.Name != "")
+    if (AlfaCore.SolutionOptionsManager.GetOptions(ms.Context).EnableRequestSuperUserAssistance && this.CurrentView != null && ms.User.Name != "")
     {
       PresentationObjectArray aPObjects = new PresentationObjectArray();
       this.CurrentView.GetChildObjects(aPObjects);
-      TorlafenView aView = null;
+      AlfaView aView = null;
       for (int i = aPObjects.Count - 1; i >= 0; i--)
       {
-        if (aPObjects[i] is TorlafenView && ((TorlafenView)aPObjects[i]).ViewType != TorlafenViewType.SplashScreen)
+        if (aPObjects[i] is AlfaView && ((AlfaView)aPObjects[i]).ViewType != AlfaViewType.SplashScreen)
         {
-          aView = (TorlafenView)aPObjects[i];
+          aView = (AlfaView)aPObjects[i];
           break;
         }
       }
@@ -3269,9 +3269,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         aBtn.Enabled = false;
         if (ms.User.Type != UserType.Expert)
         {
-          if (aView.ViewType == TorlafenViewType.Report || aView.ViewType == TorlafenViewType.Graphic || aView.ViewType == TorlafenViewType.Object)
+          if (aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.Graphic || aView.ViewType == AlfaViewType.Object)
           {
-            if (aView.ViewDef.OwnerTag is TorlafenReport)
+            if (aView.ViewDef.OwnerTag is AlfaReport)
             {
               aBtn.Enabled = aView.BaseReference.InstanceId >= 0;
             }
@@ -3288,7 +3288,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return mainButton;
   }
 
-  private void CreateUserMenu(QuanoLix.TorlafenButton aParentBtn, string anId)
+  private void CreateUserMenu(QuanoLix.AlfaButton aParentBtn, string anId)
   {
     if (this.IsObjectView)
       return;
@@ -3300,7 +3300,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     if (this.appClientType == AppClientType.Expand && this.ms.ExpandManager != null)
       isExpandInPassiveMode = this.ms.ExpandManager.Changed;
 
-    QuanoLix.TorlafenButton aChildBtn = aParentBtn.CreateChildButton();
+    QuanoLix.AlfaButton aChildBtn = aParentBtn.CreateChildButton();
     // For Background in Expand
     aChildBtn.RescanAfterExecution = this.appClientType == AppClientType.Expand;
     aChildBtn.Name = "User";
@@ -3310,11 +3310,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     aChildBtn.Caption = sUserCaption;
     aChildBtn.Picture = this.ModelSource.GuiScheme.AppHeaderBtnImgUser;
-    if (this.webAppMode == TorlafenWebAppMode.Expand || this.ms.ExpandManager != null)
+    if (this.webAppMode == AlfaWebAppMode.Expand || this.ms.ExpandManager != null)
       aChildBtn.Hint = (ms.GuiScheme.MainToolbarReducedHeight ? GetMainToolbarInfo(ms) + " / " : "") + this.ms.GetRefImage(this.ms.User.Reference).Image + " / " + this.ms.GuiScheme.Name;
     
 
-    TorlafenButton aChildBtn2 = null;
+    AlfaButton aChildBtn2 = null;
     
     if (!ms.User.IsExpert && this.AllowRelogin())
     {
@@ -3331,13 +3331,13 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       
       if (mmCultures.Count > 1)
       {
-        TorlafenButton aLangBtnFather = aChildBtn.CreateChildButton();
+        AlfaButton aLangBtnFather = aChildBtn.CreateChildButton();
         aLangBtnFather.RescanAfterExecution = false;
         aLangBtnFather.Name = "Language";
         aLangBtnFather.Id = anId + "1_9";
         var  aMmc = mmCultures.Find(this.ms.MMCulture);
         if (aMmc == null)
-          aMmc = new TorlafenMMCulture(this.ms.MMCulture);
+          aMmc = new AlfaMMCulture(this.ms.MMCulture);
         aLangBtnFather.Caption = Tr.Translate("Language");
         aLangBtnFather.Enabled = !isExpandInPassiveMode;
 
@@ -3363,7 +3363,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     if (this.appClientType == AppClientType.Standard && ms.User.ExecutableProfiles.Count >= 1 &&
         ms.Solution.PlatformConfiguration.ShowProfileMenu)
     {
-      TorlafenButton aPrbtn = aChildBtn.CreateChildButton();
+      AlfaButton aPrbtn = aChildBtn.CreateChildButton();
       aPrbtn.RescanAfterExecution = false;
       aPrbtn.Name = "Profiles";
       aPrbtn.Id = anId + "1_2";
@@ -3378,10 +3378,10 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         switch (DeviceClient)
         {
           case DeviceClientType.Browser:
-            bShow = userProfile.ApplicableType == TorlafenUserProfile.ApplicableTypes.All || userProfile.ApplicableType == TorlafenUserProfile.ApplicableTypes.Browser;
+            bShow = userProfile.ApplicableType == AlfaUserProfile.ApplicableTypes.All || userProfile.ApplicableType == AlfaUserProfile.ApplicableTypes.Browser;
             break;
           case DeviceClientType.App:
-            bShow = userProfile.ApplicableType == TorlafenUserProfile.ApplicableTypes.All || userProfile.ApplicableType == TorlafenUserProfile.ApplicableTypes.App;
+            bShow = userProfile.ApplicableType == AlfaUserProfile.ApplicableTypes.All || userProfile.ApplicableType == AlfaUserProfile.ApplicableTypes.App;
             break;
         }
 
@@ -3422,12 +3422,12 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
         if (imandates > 1 && this.ms.RightsManager.ManagerDef.MandateMode)
         {
-          TorlafenButton aMandateBtnFather = aChildBtn.CreateChildButton();
+          AlfaButton aMandateBtnFather = aChildBtn.CreateChildButton();
           aMandateBtnFather.RescanAfterExecution = false;
           aMandateBtnFather.Name = "ChangeMandate";
           aMandateBtnFather.Id = anId + "1_4";
           aMandateBtnFather.Caption = Tr.Translate("Change User Mandate");
-         TorlafenCore.TorlafenMandateArray mandates = this.ms.MandateManager.GetUserMandates(this.ms.User);
+         AlfaCore.AlfaMandateArray mandates = this.ms.MandateManager.GetUserMandates(this.ms.User);
           
           // With no mandates, the method returns from here. The later entries and the guided
           // navigation and Teams buttons are then not added.
@@ -3448,7 +3448,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
           }
           for (int j = 0; j < mandates.Count; j++)
           {
-            TorlafenCore.TorlafenMandate aMandate = mandates[j];
+            AlfaCore.AlfaMandate aMandate = mandates[j];
             aChildBtn2 = aMandateBtnFather.CreateChildButton();
             aChildBtn2.RescanAfterExecution = false;
             aChildBtn2.Name = "ChangeMandate_" + aMandate.Id.ToString();
@@ -3473,7 +3473,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         aChildBtn2.RescanAfterExecution = false;
         aChildBtn2.Name = "MyContentItems";
         aChildBtn2.Id = anId + "1_5a";
-        aChildBtn2.Caption = Tr.Translate(TorlafenUIControlTexts.MyContentItems.GetDescription());
+        aChildBtn2.Caption = Tr.Translate(AlfaUIControlTexts.MyContentItems.GetDescription());
       }
       if (ms.Solution.PlatformConfiguration.ShowPersonalInfoMenu && ms.User != null && ms.User.Type != UserType.Expert)
       {
@@ -3494,8 +3494,8 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       {
         if (this.ms.Solution.PlatformConfiguration.ShowProfileSelfAdminMenu)
         {
-          TorlafenCore.TorlafenDataSet ds = this.GetProfilesForRequest();
-          if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(ds))
+          AlfaCore.AlfaDataSet ds = this.GetProfilesForRequest();
+          if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(ds))
           {
             aChildBtn2 = aChildBtn.CreateChildButton();
             aChildBtn2.RescanAfterExecution = false;
@@ -3504,7 +3504,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
             aChildBtn2.Caption = Tr.Translate("Assign User Profile");
             for (int i = 0; i < ds.Count; i++)
             {
-              TorlafenButton aProfileBtn = aChildBtn2.CreateChildButton();
+              AlfaButton aProfileBtn = aChildBtn2.CreateChildButton();
               aProfileBtn.Name = "RequestProfile_" + ds[i].Reference;
               aProfileBtn.RescanAfterExecution = false;
               aProfileBtn.Id = anId + "1_8_" + i.ToString();
@@ -3525,7 +3525,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     this.CreateTeamsAuthorizationButton(aChildBtn, anId);
   }
 
-  private void CreateTeamsAuthorizationButton(QuanoLix.TorlafenButton aUserBtn, string anId)
+  private void CreateTeamsAuthorizationButton(QuanoLix.AlfaButton aUserBtn, string anId)
   {
       try
       {
@@ -3546,10 +3546,10 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
                           return;
                   }
                   
-                  TorlafenCore.TorlafenMSTeamsSharedConfiguration dbConfigs = TorlafenCore.TorlafenMSTeamsConfigurationManager.GetMSTeamsConfig(this.ms);
+                  AlfaCore.AlfaMSTeamsSharedConfiguration dbConfigs = AlfaCore.AlfaMSTeamsConfigurationManager.GetMSTeamsConfig(this.ms);
                   if (dbConfigs.TeamsEnabled)
                   {                      
-                      QuanoLix.TorlafenButton aChildBtn2 = aUserBtn.CreateChildButton();
+                      QuanoLix.AlfaButton aChildBtn2 = aUserBtn.CreateChildButton();
                       aChildBtn2.RescanAfterExecution = false;
                       aChildBtn2.Name = "RequestTeamsAuthorizationCode";
                       aChildBtn2.Id = anId + "1_12";
@@ -3567,7 +3567,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
   }
 
-  public static string GetMainToolbarInfo(TorlafenModelSource ms)
+  public static string GetMainToolbarInfo(AlfaModelSource ms)
   {
     string toolBarString = "";
 
@@ -3590,14 +3590,14 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return toolBarString;
   }
 
-  public static string GetCurrentMandateName(TorlafenModelSource ms)
+  public static string GetCurrentMandateName(AlfaModelSource ms)
   {
     string aMandateName = "";
     // Values of 1 and above are real mandate ids. -1 means all mandates, and only for a mandate
     // master. Any other value gives an empty name.
     if (ms.User.CurrentMandate >= 1)
     {
-      TorlafenCore.TorlafenMandate mandate = ms.MandateManager.GetMandateByID(ms.User.CurrentMandate);
+      AlfaCore.AlfaMandate mandate = ms.MandateManager.GetMandateByID(ms.User.CurrentMandate);
       if (mandate != null)
         aMandateName += mandate.Name;
     }
@@ -3608,7 +3608,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return aMandateName;
   }
 
-  public static string AddDbInfoToPageTitle(TorlafenModelSource? ms, string? aTitle)
+  public static string AddDbInfoToPageTitle(AlfaModelSource? ms, string? aTitle)
   {
     // The database info is added to the page title only in ARIA mode.
     if ((ms != null) && ms.UseAria)
@@ -3629,7 +3629,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return aTitle;
   }
 
-  private void CreateRecordNavButton(TorlafenButton aBtn, TorlafenButton aUserBtn, string anId)
+  private void CreateRecordNavButton(AlfaButton aBtn, AlfaButton aUserBtn, string anId)
   {
     if (!ms.User.CanCreateNavRecordings || !ms.Solution.PlatformConfiguration.ShowProfileMenu ||
         appClientType != AppClientType.Standard)
@@ -3646,9 +3646,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     aBtn.Caption = Tr.Translate("Show Guided Navigation Flow");
   }
 
-  public TorlafenButton CreateAddToBookmarkButton()
+  public AlfaButton CreateAddToBookmarkButton()
   {
-      return new TorlafenButton()
+      return new AlfaButton()
       {
           ApplyTo = "System",
           IsStandard = true,
@@ -3657,15 +3657,15 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
           Name = "addBookmark",
           Caption = Tr.Translate("Add to Favorites"),
           Hint = "",
-          Type = TorlafenButtonType.Button,
+          Type = AlfaButtonType.Button,
           Picture = "FavoritesTeal"
       };
   }
 
-  public void CreateBookMarkMenu(TorlafenButton aParentBtn, string anId)
+  public void CreateBookMarkMenu(AlfaButton aParentBtn, string anId)
   {
     // General favorites    
-    TorlafenButton aSubBtn = aParentBtn.CreateChildButton();
+    AlfaButton aSubBtn = aParentBtn.CreateChildButton();
     aSubBtn.RescanAfterExecution = true;
     aSubBtn.Name = "Bookmarks";
     aSubBtn.Id = "_bmk_top";
@@ -3677,7 +3677,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       this.CreateBookmarksTree(aSubBtn);
     }
 
-    TorlafenButton aCurrentViewBtn = aSubBtn.CreateChildButton();
+    AlfaButton aCurrentViewBtn = aSubBtn.CreateChildButton();
 
     aCurrentViewBtn.RescanAfterExecution = false;
     aCurrentViewBtn.Name = "ShowCurrentViewBookmarks";
@@ -3686,7 +3686,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     aCurrentViewBtn.Picture = this.ModelSource.GuiScheme.AppHeaderBtnImgBookmarkCurrentView;
     aCurrentViewBtn.Enabled = false;
 
-    TorlafenButton aChildBtn = aSubBtn.CreateChildButton();
+    AlfaButton aChildBtn = aSubBtn.CreateChildButton();
     aChildBtn.RescanAfterExecution = false;
     aChildBtn.Name = "ShowBookmarkView";
     aChildBtn.Id = anId + "1";
@@ -3699,12 +3699,12 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     {
       PresentationObjectArray aPObjects = new PresentationObjectArray();
       this.CurrentView.GetChildObjects(aPObjects);
-      TorlafenView aView = null;
+      AlfaView aView = null;
       for (int i = aPObjects.Count - 1; i >= 0; i--)
       {
-        if (aPObjects[i] is TorlafenView && ((TorlafenView)aPObjects[i]).ViewType != TorlafenViewType.SplashScreen)
+        if (aPObjects[i] is AlfaView && ((AlfaView)aPObjects[i]).ViewType != AlfaViewType.SplashScreen)
         {
-          aView = (TorlafenView)aPObjects[i];
+          aView = (AlfaView)aPObjects[i];
           break;
         }
       }
@@ -3718,11 +3718,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         aChildBtn.Picture = this.ModelSource.GuiScheme.AppHeaderMnuImgCreateBookmark;
         aChildBtn.Enabled = false;
 
-        if (aView.ViewType == TorlafenViewType.Object || aView.ViewType == TorlafenViewType.Graphic || aView.ViewType == TorlafenViewType.Report || aView.ViewType == TorlafenViewType.DataWorkbench)
+        if (aView.ViewType == AlfaViewType.Object || aView.ViewType == AlfaViewType.Graphic || aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.DataWorkbench)
         {
           // An explorer that forbids bookmarks disables creation for every view inside it,
           // whatever the inner view allows.
-          if (this.CurrentView.ViewType == TorlafenViewType.Explorer && !this.CurrentView.ViewDef.CanCreateBookmark)
+          if (this.CurrentView.ViewType == AlfaViewType.Explorer && !this.CurrentView.ViewDef.CanCreateBookmark)
           {
             aChildBtn.Enabled = false;
           }
@@ -3750,7 +3750,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
           {
               bool createAdmBtn = true;
               if (this.ms.User.CurrentProfile != null && this.ms.User.CurrentProfile.IsAdmin)
-                  createAdmBtn = TorlafenCore.SolutionOptionsManager.GetOptions(ModelSource.Context).EnableExpressViewForAdminProfiles;
+                  createAdmBtn = AlfaCore.SolutionOptionsManager.GetOptions(ModelSource.Context).EnableExpressViewForAdminProfiles;
 
               if (createAdmBtn)
               {
@@ -3763,17 +3763,17 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
                   if (ms.User.Type != UserType.Expert)
                   {
-                      if (aView.ViewType == TorlafenViewType.Report || aView.ViewType == TorlafenViewType.Graphic || aView.ViewType == TorlafenViewType.Object)
+                      if (aView.ViewType == AlfaViewType.Report || aView.ViewType == AlfaViewType.Graphic || aView.ViewType == AlfaViewType.Object)
                       {
-                          TorlafenCore.TorlafenClass aClass = this.ModelSource.FindClassByName("CntxExplorerRoot");
+                          AlfaCore.AlfaClass aClass = this.ModelSource.FindClassByName("CntxExplorerRoot");
 
-                          if (this.CurrentView.ViewType == TorlafenViewType.Explorer && !this.CurrentView.ViewDef.CanCreateExpressView)
+                          if (this.CurrentView.ViewType == AlfaViewType.Explorer && !this.CurrentView.ViewDef.CanCreateExpressView)
                           {
                               aChildBtn.Enabled = false;
                           }
-                          else if (aView.ViewDef.OwnerTag is TorlafenReport)
+                          else if (aView.ViewDef.OwnerTag is AlfaReport)
                           {
-                              aChildBtn.Enabled = ((TorlafenReport)aView.ViewDef.OwnerTag).CanCreateExpressView && aView.ViewDef.CanCreateExpressView &&
+                              aChildBtn.Enabled = ((AlfaReport)aView.ViewDef.OwnerTag).CanCreateExpressView && aView.ViewDef.CanCreateExpressView &&
                                                   (aView.BaseReference.InstanceId >= 0 || aView.BaseReference.ClassId == aClass.Id);
                           }
                           else
@@ -3789,7 +3789,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       }
     }
     // Splash screen editing is not offered in ARIA mode.
-    if (!this.ModelSource.UseAria && TorlafenCore.SplashScreen.IsFunctionalityEnabled(this.ModelSource))
+    if (!this.ModelSource.UseAria && AlfaCore.SplashScreen.IsFunctionalityEnabled(this.ModelSource))
     {
       aChildBtn = aSubBtn.CreateChildButton();
       aChildBtn.Name = "SplashScreen";
@@ -3799,23 +3799,23 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
 
-  private void CreateBookmarksTree(TorlafenButton aRootBtn)
+  private void CreateBookmarksTree(AlfaButton aRootBtn)
   {
-    TorlafenReference aCurUserRef = ModelSource.Context.GetCurrentUser().Reference;
+    AlfaReference aCurUserRef = ModelSource.Context.GetCurrentUser().Reference;
     
     if (!aCurUserRef.IsEmpty)
     {
-      var sql = new TorlafenSql(TorlafenCore.AppBookMark.BookmarkClass, "NAME", "NAME");
+      var sql = new AlfaSql(AlfaCore.AppBookMark.BookmarkClass, "NAME", "NAME");
       sql.Where = "USER CONTAINS '" + aCurUserRef + "'";
 
       if (ModelSource.Context.GetDataSet(sql).Count > 0)
       {
-        TorlafenButton btn = new TorlafenButton();
-        if (CreateBmkSubtree(btn, TorlafenBookmarkDesktop.EmptyFolderRef))
+        AlfaButton btn = new AlfaButton();
+        if (CreateBmkSubtree(btn, AlfaBookmarkDesktop.EmptyFolderRef))
         {
           btn.Name = "BmkTreeMenu";
           btn.Caption = Tr.Translate("Bookmarks");
-          btn.Id = TorlafenBookmarkDesktop.EmptyFolderRef.ToString();
+          btn.Id = AlfaBookmarkDesktop.EmptyFolderRef.ToString();
           btn.Picture = ModelSource.GuiScheme.AppHeaderMnuImgBmkTreeRoot;
           aRootBtn.MenuItems.Add(btn);
         }
@@ -3823,51 +3823,51 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
 
-  private void CreateBookmarksCurrentViewTree(TorlafenButton aBtn, TorlafenView currentView)
+  private void CreateBookmarksCurrentViewTree(AlfaButton aBtn, AlfaView currentView)
   {
-    TorlafenReference aCurUserRef = ModelSource.Context.GetCurrentUser().Reference;
+    AlfaReference aCurUserRef = ModelSource.Context.GetCurrentUser().Reference;
 
     if (!aCurUserRef.IsEmpty)
     {
-      TorlafenDataSet allBookmarksCV = TorlafenBookmarkDesktop.CurrentViewBookmarks(this.ModelSource, currentView);
+      AlfaDataSet allBookmarksCV = AlfaBookmarkDesktop.CurrentViewBookmarks(this.ModelSource, currentView);
       if (allBookmarksCV != null && allBookmarksCV.Count > 0)
       {
         aBtn.Enabled = true;
-        if (currentView.Parent != null && currentView.Parent is TorlafenPresentationExplorer)
+        if (currentView.Parent != null && currentView.Parent is AlfaPresentationExplorer)
           aBtn.Caption = Tr.Translate("Bookmarks for Current Object");
-        else if (currentView.ViewType == TorlafenViewType.Report)
+        else if (currentView.ViewType == AlfaViewType.Report)
           aBtn.Caption = Tr.Translate("Bookmarks for Current Report");
-        else if (currentView.ViewType == TorlafenViewType.Object)
+        else if (currentView.ViewType == AlfaViewType.Object)
         {
           if (currentView.ObjectView != null)
           {
-            TorlafenButton tabBtn = currentView.ObjectView.GetSelectedTabButton();
+            AlfaButton tabBtn = currentView.ObjectView.GetSelectedTabButton();
             if (tabBtn != null && tabBtn.Name == "Profile")
               aBtn.Caption = Tr.Translate("Bookmarks for Current Object Profile");
             else
               aBtn.Caption = Tr.Translate("Bookmarks for Current Object Cockpit");
           }
         }
-        else if (currentView.ViewType == TorlafenViewType.Graphic)
+        else if (currentView.ViewType == AlfaViewType.Graphic)
           aBtn.Caption = Tr.Translate("Bookmarks for Current Page View");
-        TorlafenDataSet allBookmarksCVFolders = TorlafenBookmarkDesktop.GetDataSetUserFoldersCurrentViewTree(this.ms, allBookmarksCV);
-        TorlafenDataSet aBmkCVDataset = TorlafenBookmarkDesktop.CreateBookmarkDataSetCurrentView(this.ms, allBookmarksCVFolders);
-        CreateBmkSubtreeCurrentView(aBtn, TorlafenBookmarkDesktop.EmptyFolderRef, aBmkCVDataset);
+        AlfaDataSet allBookmarksCVFolders = AlfaBookmarkDesktop.GetDataSetUserFoldersCurrentViewTree(this.ms, allBookmarksCV);
+        AlfaDataSet aBmkCVDataset = AlfaBookmarkDesktop.CreateBookmarkDataSetCurrentView(this.ms, allBookmarksCVFolders);
+        CreateBmkSubtreeCurrentView(aBtn, AlfaBookmarkDesktop.EmptyFolderRef, aBmkCVDataset);
       }
     }
   }
 
-  private bool CreateBmkSubtreeCurrentView(TorlafenButton aParentBtn, TorlafenReference parentFolderRef, TorlafenDataSet allBookmarks)
+  private bool CreateBmkSubtreeCurrentView(AlfaButton aParentBtn, AlfaReference parentFolderRef, AlfaDataSet allBookmarks)
   {
-    TorlafenDataSet aBmkDataset = TorlafenBookmarkDesktop.FilterBookmarkDataSetCurrentView(this.ms, parentFolderRef, BookmarkDesktopTab.FolderBookmarks, allBookmarks);
+    AlfaDataSet aBmkDataset = AlfaBookmarkDesktop.FilterBookmarkDataSetCurrentView(this.ms, parentFolderRef, BookmarkDesktopTab.FolderBookmarks, allBookmarks);
     bool bHasChild = false;
 
     for (int i = 0; i < aBmkDataset.Count; i++)
     {
-      TorlafenDataSetRow aRow = aBmkDataset[i];
-      TorlafenButton aChildBtn = new TorlafenButton();
+      AlfaDataSetRow aRow = aBmkDataset[i];
+      AlfaButton aChildBtn = new AlfaButton();
       
-      if (TorlafenBookmarkDesktop.IsFolder(this.ms, aRow.Reference))
+      if (AlfaBookmarkDesktop.IsFolder(this.ms, aRow.Reference))
       {
         // A folder with no visible children is left out, so empty folders never appear in the
         // menu.
@@ -3888,18 +3888,18 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return bHasChild;
   }
 
-  private bool CreateBmkSubtree(TorlafenButton aParentBtn, TorlafenReference parentFolderRef)
+  private bool CreateBmkSubtree(AlfaButton aParentBtn, AlfaReference parentFolderRef)
   {
-    TorlafenReference aCurUserRef = ModelSource.Context.GetCurrentUser().Reference;
-    TorlafenDataSet aBmkDataset = TorlafenBookmarkDesktop.CreateBookmarkDataSet(this.ms, aCurUserRef, parentFolderRef, BookmarkDesktopTab.FolderBookmarks);
+    AlfaReference aCurUserRef = ModelSource.Context.GetCurrentUser().Reference;
+    AlfaDataSet aBmkDataset = AlfaBookmarkDesktop.CreateBookmarkDataSet(this.ms, aCurUserRef, parentFolderRef, BookmarkDesktopTab.FolderBookmarks);
     bool bHasChild = false;
 
     for (int i = 0; i < aBmkDataset.Count; i++)
     {
-      TorlafenDataSetRow aRow = aBmkDataset[i];
-      TorlafenButton aChildBtn = new TorlafenButton();
+      AlfaDataSetRow aRow = aBmkDataset[i];
+      AlfaButton aChildBtn = new AlfaButton();
 
-      if (TorlafenBookmarkDesktop.IsFolder(this.ms, aRow.Reference))
+      if (AlfaBookmarkDesktop.IsFolder(this.ms, aRow.Reference))
       {
         if (!CreateBmkSubtree(aChildBtn, aRow.Reference))
           aChildBtn = null;
@@ -3916,7 +3916,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return bHasChild;
   }
 
-  private void SetBmkButtonFromDsrow(TorlafenButton aBtn, TorlafenDataSet ds, int iRow)
+  private void SetBmkButtonFromDsrow(AlfaButton aBtn, AlfaDataSet ds, int iRow)
   {
     aBtn.Name = "BmkTreeMenu";
     string caption = ds.GetString(iRow, "NAME");
@@ -3931,7 +3931,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     aBtn.Caption = caption;
   }
 
-  private void SetBmkButtonFromDsrowCurrentView(TorlafenButton aBtn, TorlafenDataSet ds, int iRow)
+  private void SetBmkButtonFromDsrowCurrentView(AlfaButton aBtn, AlfaDataSet ds, int iRow)
   {
     aBtn.Name = "ShowCurrentViewBookmarks";
     string caption = ds.GetString(iRow, "NAME");
@@ -3944,27 +3944,27 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     aBtn.Caption = caption;
   }
 
-  private void CreateCollaborationMenu(TorlafenButton aParentBtn, string anId)
+  private void CreateCollaborationMenu(AlfaButton aParentBtn, string anId)
   {
     if (!this.ms.Alias.Collaboration)
       return;
 
-    TorlafenButton aSubBtn = aParentBtn.CreateChildButton();
+    AlfaButton aSubBtn = aParentBtn.CreateChildButton();
     aSubBtn.RescanAfterExecution = false;
     aSubBtn.Name = "Collaboration";
     aSubBtn.Id = anId + "1";
     aSubBtn.Caption = Tr.Translate("Collaboration");
 
-    TorlafenButton aChildBtn = aSubBtn.CreateChildButton();
+    AlfaButton aChildBtn = aSubBtn.CreateChildButton();
 
     aChildBtn.Name = "CollaborationExplorer";
     aChildBtn.Caption = Tr.Translate("Collaborations Desktop");
     aChildBtn.Id = aSubBtn.Id + "_1";
   }
   
-  public TorlafenNavigationStepArray GetNavigationSteps()
+  public AlfaNavigationStepArray GetNavigationSteps()
   {
-    TorlafenNavigationStepArray aSteps = new TorlafenNavigationStepArray();
+    AlfaNavigationStepArray aSteps = new AlfaNavigationStepArray();
 
     PresentationObjectArray aChildren = new PresentationObjectArray();
     this.GetChildObjects(aChildren);
@@ -3973,13 +3973,13 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     {
       IPresentationObject aObjAux = aChildren[i];
 
-      if (aObjAux is TorlafenView)
+      if (aObjAux is AlfaView)
       {
-        TorlafenView aAux = (TorlafenView)aObjAux;
+        AlfaView aAux = (AlfaView)aObjAux;
 
-        if (aAux.ViewType != TorlafenCore.TorlafenViewType.SplashScreen)
+        if (aAux.ViewType != AlfaCore.AlfaViewType.SplashScreen)
         {
-          TorlafenNavigationStepArray aStepRes = aAux.GetNavigationSteps();
+          AlfaNavigationStepArray aStepRes = aAux.GetNavigationSteps();
 
           for (int j = 0; j < aStepRes.Count; j++)
           {
@@ -4002,7 +4002,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
   {
     this.helpEntries.Clear();
     string anEntry = Tr.Translate("Solution Help") + "|" +
-      TorlafenHelpManager.GetHelpFile(this.ms,"SolutionHelp", "");
+      AlfaHelpManager.GetHelpFile(this.ms,"SolutionHelp", "");
     this.helpEntries.Add(anEntry);
 
     anEntry = Tr.Translate("Solution Help Search") + "|" + "SearchOnHelp";
@@ -4011,31 +4011,31 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       // GuidePage automated help:
       if (this.startGuidePage != null)
       {
-        TorlafenCore.GPStartPageBase gp = this.startGuidePage;
+        AlfaCore.GPStartPageBase gp = this.startGuidePage;
         //Automated Help for Guided View/Page will be called using this key
         string automatedHelpFile = gp.AutomatedHelpIndex;
         if (!string.IsNullOrEmpty(automatedHelpFile))
         {
           string name = gp.Name;
           string key = "";
-          if (gp is TorlafenCore.GPStartView)
+          if (gp is AlfaCore.GPStartView)
           {
             key = "GuideView:" + gp.Name;
             anEntry = Tr.Translate("Automated Assistant on ") + name + "|" 
-              + TorlafenCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + automatedHelpFile +"|" + key;
+              + AlfaCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + automatedHelpFile +"|" + key;
           }
           else
           {
             key = "GuidePage:" + gp.Name;
             anEntry = Tr.Translate("Automated Assistant on ") + name + "|"
-              + TorlafenCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + automatedHelpFile + "|" + key;
+              + AlfaCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + automatedHelpFile + "|" + key;
           }
           helpEntries.Adjoin(anEntry);
         }
       }
 
 
-      TorlafenCore.TorlafenUserProfile aPr = this.ms.User.CurrentProfile;
+      AlfaCore.AlfaUserProfile aPr = this.ms.User.CurrentProfile;
       string helpFile = aPr.GetHelpFile(this.ms);
       if (!string.IsNullOrEmpty(helpFile))
       {
@@ -4059,14 +4059,14 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         string profileName = aPr.Name;
         string helpKey = "Profile:" + aPr.Name;
         anEntry = Tr.Translate("Automated Help on ") + profileName + "|"
-           + TorlafenCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + helpFile + "|"
+           + AlfaCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + helpFile + "|"
            + helpKey;
         helpEntries.Adjoin(anEntry);
       }
 
       if (ms.Solution.CurrentFunction != null)
     {
-      TorlafenBFunction aFun = ms.Solution.CurrentFunction;
+      AlfaBFunction aFun = ms.Solution.CurrentFunction;
 
       string sHelpFile = aFun.HelpFile;
       string sHelpIndex = aFun.HelpIndex;
@@ -4075,7 +4075,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       {
         if (sHelpFile.Trim() != "" || sHelpIndex.Trim() != "")
         {
-          sHelpFile = TorlafenHelpManager.GetHelpFile(ms, sHelpFile.Trim(), sHelpIndex.Trim());
+          sHelpFile = AlfaHelpManager.GetHelpFile(ms, sHelpFile.Trim(), sHelpIndex.Trim());
           anEntry = Tr.Translate("Help on ") + Tr.TranslateMM(aFun.Caption) + "|" + sHelpFile;
           this.helpEntries.Add(anEntry);
         }
@@ -4084,7 +4084,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       sHelpFile = "";
       
       string customHelpFile = aFun.CustomHelpIndex.Trim();
-      customHelpFile = TorlafenHelpManager.CreateUrlFromUserCustomHelpLink(ms, customHelpFile);
+      customHelpFile = AlfaHelpManager.CreateUrlFromUserCustomHelpLink(ms, customHelpFile);
       if (!string.IsNullOrEmpty(customHelpFile) && Uri.IsWellFormedUriString(customHelpFile, UriKind.Absolute))
       {
         sHelpFile = customHelpFile;
@@ -4093,15 +4093,15 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       }
 
       string automatedHelpFile = aFun.AutomatedHelpIndex.Trim();
-      automatedHelpFile = TorlafenHelpManager.CreateUrlFromUserCustomHelpLink(ms, automatedHelpFile);
-      automatedHelpFile = TorlafenCore.AutomatedHelp.GetAutomatedHelpFile(ms, automatedHelpFile);
+      automatedHelpFile = AlfaHelpManager.CreateUrlFromUserCustomHelpLink(ms, automatedHelpFile);
+      automatedHelpFile = AlfaCore.AutomatedHelp.GetAutomatedHelpFile(ms, automatedHelpFile);
       if (!string.IsNullOrEmpty(automatedHelpFile))
       {
         sHelpFile = automatedHelpFile;
         string key = "BusinessFunction:" + aFun.Name;
 
         anEntry = Tr.Translate("Automated Help on ") + Tr.TranslateMM(aFun.Caption) + "|" 
-          + TorlafenCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + sHelpFile +"|" + key;
+          + AlfaCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + sHelpFile +"|" + key;
         this.helpEntries.Add(anEntry);
       }
     } // CurrentFunction != null
@@ -4111,16 +4111,16 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     for (int i = 0; i < aChildObjs.Count; i++)
     {
-      if (aChildObjs[i] is TorlafenPresentationApplication)
+      if (aChildObjs[i] is AlfaPresentationApplication)
       {
-        TorlafenPresentationApplication aApp = (TorlafenPresentationApplication)aChildObjs[i];
+        AlfaPresentationApplication aApp = (AlfaPresentationApplication)aChildObjs[i];
 
           string sHelpFile = aApp.AppDef.HelpFile;
           string sHelpIndex = aApp.AppDef.HelpIndex;
 
           if (sHelpFile.Trim() != "" || sHelpIndex.Trim() != "")
           {
-          sHelpFile = TorlafenHelpManager.GetHelpFile(ms, sHelpFile, sHelpIndex);
+          sHelpFile = AlfaHelpManager.GetHelpFile(ms, sHelpFile, sHelpIndex);
         }
 
           if (sHelpFile == "")
@@ -4130,16 +4130,16 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         this.helpEntries.Adjoin(anEntry);
       }
 
-      if (aChildObjs[i] is TorlafenPresentationExplorer)
+      if (aChildObjs[i] is AlfaPresentationExplorer)
       {
-        TorlafenPresentationExplorer aExpl = (TorlafenPresentationExplorer)aChildObjs[i];
+        AlfaPresentationExplorer aExpl = (AlfaPresentationExplorer)aChildObjs[i];
 
           string sHelpFile = aExpl.ExplorerDef.HelpFile;
           string sHelpIndex = aExpl.ExplorerDef.HelpIndex;
 
           if (sHelpFile.Trim() != "" || sHelpIndex.Trim() != "")
           {
-          sHelpFile = TorlafenHelpManager.GetHelpFile(ms, sHelpFile, sHelpIndex);
+          sHelpFile = AlfaHelpManager.GetHelpFile(ms, sHelpFile, sHelpIndex);
         }
 
           if (sHelpFile == "")
@@ -4149,47 +4149,47 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         this.helpEntries.Adjoin(anEntry);
       }
 
-      if (aChildObjs[i] is TorlafenView)
+      if (aChildObjs[i] is AlfaView)
       {
-        TorlafenView aView = (TorlafenView)aChildObjs[i];
+        AlfaView aView = (AlfaView)aChildObjs[i];
               
-        if (aView.ViewType != TorlafenViewType.SplashScreen)
+        if (aView.ViewType != AlfaViewType.SplashScreen)
         {          
           //Automated assistant help for Composite View
-          if (TorlafenView.IsGuidePageViewDef(aView.ViewDef) && aView.HasTabs)
+          if (AlfaView.IsGuidePageViewDef(aView.ViewDef) && aView.HasTabs)
           {
             // For a composite guide page, only the first help entry of a page control on the
             // selected tab is added.
             string currentPageId = aView.Controls[0].CurrentPageId;
-            TorlafenControlArray aChildren = new TorlafenControlArray();
+            AlfaControlArray aChildren = new AlfaControlArray();
             aView.Controls[0].GetAllChildControls(aChildren);
             for (int j = 0; j < aChildren.Count; j++)
             {
               if (aChildren[j].Id == currentPageId)
               {
-                TorlafenControl childControl = aChildren[j];
-                TorlafenControlArray child = new TorlafenControlArray();
+                AlfaControl childControl = aChildren[j];
+                AlfaControlArray child = new AlfaControlArray();
                 childControl.GetAllChildControls(child);
                 for (int k = 0; k < child.Count; k++)
                 {
-                  QuanoLix.TorlafenControlDef defControl = aView.ViewDef.FindParentControl(child[k].ControlDef);
+                  QuanoLix.AlfaControlDef defControl = aView.ViewDef.FindParentControl(child[k].ControlDef);
                   if (defControl != null && defControl.Type == ControlType.Page.ToString())
                   {
                     string automatedHelpFile = child[k].ControlDef.AutomatedHelpIndex;
                     if (!string.IsNullOrEmpty(automatedHelpFile))
                     {
-                      automatedHelpFile = TorlafenCore.AutomatedHelp.GetAutomatedHelpFile(ms, automatedHelpFile);
+                      automatedHelpFile = AlfaCore.AutomatedHelp.GetAutomatedHelpFile(ms, automatedHelpFile);
                       string key = AutomatedHelpOwner.IncludedComposite.ToString() + ":" + aView.Name + "__" + child[k].Id;
                       string helpCaption = "";
 
                       if (!string.IsNullOrEmpty(defControl.Caption))
-                        helpCaption += TorlafenCore.Tr.TranslateMM(defControl.Caption);
+                        helpCaption += AlfaCore.Tr.TranslateMM(defControl.Caption);
                       else
                         helpCaption += defControl.Name;
 
                       anEntry = Tr.Translate("Automated Help on ")
                         +helpCaption+ "|"                        
-                        + TorlafenCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + automatedHelpFile + "|" + key;
+                        + AlfaCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + automatedHelpFile + "|" + key;
                       helpEntries.Adjoin(anEntry);
                       break;
                     }
@@ -4200,11 +4200,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
             }
           }
           //Object view
-          if (aView.ViewType == TorlafenViewType.Object)
+          if (aView.ViewType == AlfaViewType.Object)
           { 
             if (aView.HelpFile != "" || !string.IsNullOrEmpty(aView.CustomHelpFile) || !string.IsNullOrEmpty(aView.AutomatedHelpFile))
             { 
-              TorlafenCore.TorlafenClass aClass = this.ms.FindClassById(aView.BaseReference.ClassId);
+              AlfaCore.AlfaClass aClass = this.ms.FindClassById(aView.BaseReference.ClassId);
               if (aClass != null && aClass.HasTable)
               {
                 if (!string.IsNullOrEmpty(aView.HelpFile))
@@ -4223,7 +4223,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
                   anEntry = Tr.Translate("Automated Help on ") 
                     +aClass.Caption + "|"
-                    + TorlafenCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + aView.AutomatedHelpFile + "|" + key;
+                    + AlfaCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + aView.AutomatedHelpFile + "|" + key;
                   this.helpEntries.Adjoin(anEntry);
                 }
               }
@@ -4245,7 +4245,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
                   anEntry = Tr.Translate("Automated Help on ") 
                     + aView.Caption + "|" 
-                    + TorlafenCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + aView.AutomatedHelpFile + "|" + key;
+                    + AlfaCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + aView.AutomatedHelpFile + "|" + key;
                   this.helpEntries.Adjoin(anEntry);
                 }
               }              
@@ -4254,7 +4254,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
             {
               if (aView.ObjectView.HelpFile != "")
               {
-                TorlafenCore.TorlafenClass aClass = this.ms.FindClassById(aView.ObjectView.BaseReference.ClassId);
+                AlfaCore.AlfaClass aClass = this.ms.FindClassById(aView.ObjectView.BaseReference.ClassId);
                 if (aClass != null && aClass.HasTable)
                 {
                   anEntry = Tr.Translate("Help on ") + aClass.Caption + "|" + aView.ObjectView.HelpFile;
@@ -4268,7 +4268,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
               }
               if (!string.IsNullOrEmpty(aView.ObjectView.CustomHelpFile))
               {
-                TorlafenCore.TorlafenClass aClass = this.ms.FindClassById(aView.ObjectView.BaseReference.ClassId);
+                AlfaCore.AlfaClass aClass = this.ms.FindClassById(aView.ObjectView.BaseReference.ClassId);
                 if (aClass != null && aClass.HasTable)
                 {
                   anEntry = Tr.Translate("Custom Help on ") + aClass.Caption + "|" + aView.ObjectView.CustomHelpFile;
@@ -4282,13 +4282,13 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
               }
               if (!string.IsNullOrEmpty(aView.ObjectView.AutomatedHelpFile))
               {
-                TorlafenCore.TorlafenClass aClass = this.ms.FindClassById(aView.ObjectView.BaseReference.ClassId);
+                AlfaCore.AlfaClass aClass = this.ms.FindClassById(aView.ObjectView.BaseReference.ClassId);
                 if (aClass != null && aClass.HasTable)
                 {
                   string key = "ObjectViewClass:" + aView.ObjectView.Name;
 
                   anEntry = Tr.Translate("Automated Help on ") + aClass.Caption + "|" 
-                    + TorlafenCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + aView.ObjectView.AutomatedHelpFile + "|" + key;
+                    + AlfaCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + aView.ObjectView.AutomatedHelpFile + "|" + key;
                   this.helpEntries.Adjoin(anEntry);
                 }
                 else if (!string.IsNullOrEmpty(aView.AutomatedHelpFile))
@@ -4296,7 +4296,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
                   string key = "ObjectView:" + aView.Name;
 
                   anEntry = Tr.Translate("Automated Help on ") + aView.ObjectView.Caption + "|" 
-                    + TorlafenCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + aView.AutomatedHelpFile + "|" + key;
+                    + AlfaCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + aView.AutomatedHelpFile + "|" + key;
                   this.helpEntries.Adjoin(anEntry);
                 }
               }
@@ -4304,7 +4304,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
               //Currently only one cockpit helpFile can be used for each cockpit, the one that corresponds with the selected item's Name (legacy and automated)
               if (aView.ObjectView.ObjectViewDef != null && aView.ObjectView.ObjectViewDef.Cockpits.Count > 0)
               {
-                TorlafenButton btn = aView.ObjectView.GetSelectedTabButton();
+                AlfaButton btn = aView.ObjectView.GetSelectedTabButton();
                 string name = "";
                 if(btn != null)
                   name = btn.Name;
@@ -4320,7 +4320,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
                     if (aView.ObjectView.ObjectViewDef.Cockpits[i1].StandardHelpVisible && standardHelpIndex.Trim() != "")
                     {
-                      cockpitHelpFile = TorlafenHelpManager.GetHelpFile(ms, cockpitHelpFile.Trim(), standardHelpIndex.Trim());
+                      cockpitHelpFile = AlfaHelpManager.GetHelpFile(ms, cockpitHelpFile.Trim(), standardHelpIndex.Trim());
                       if (cockpitHelpFile != "")
                       {
                         string aCaption = Tr.TranslateMM(aView.ObjectView.ObjectViewDef.Cockpits[i1].Caption);
@@ -4329,7 +4329,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
                       }
                     }
                     cockpitHelpFile = "";
-                    customHelpIndex = TorlafenHelpManager.CreateUrlFromUserCustomHelpLink(ms, customHelpIndex);
+                    customHelpIndex = AlfaHelpManager.CreateUrlFromUserCustomHelpLink(ms, customHelpIndex);
                     if (!string.IsNullOrEmpty(customHelpIndex) && Uri.IsWellFormedUriString(customHelpIndex, UriKind.Absolute))
                     {
                       cockpitHelpFile = customHelpIndex;
@@ -4339,8 +4339,8 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
                     }
 
                     string automatedHelpFile = aView.ObjectView.ObjectViewDef.Cockpits[i1].AutomatedHelpIndex;
-                    automatedHelpFile = TorlafenHelpManager.CreateUrlFromUserCustomHelpLink(ms, automatedHelpFile);
-                    automatedHelpFile = TorlafenCore.AutomatedHelp.GetAutomatedHelpFile(ms, automatedHelpFile);
+                    automatedHelpFile = AlfaHelpManager.CreateUrlFromUserCustomHelpLink(ms, automatedHelpFile);
+                    automatedHelpFile = AlfaCore.AutomatedHelp.GetAutomatedHelpFile(ms, automatedHelpFile);
                     if (string.IsNullOrEmpty(automatedHelpFile))
                       break;
 
@@ -4349,7 +4349,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
                     string key = "Cockpit:" + aView.ObjectView.ObjectViewDef.Cockpits[i1].Name;
 
                     anEntry = Tr.Translate("Automated Help on ") + helpCaption + "|"
-                      + TorlafenCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + cockpitHelpFile + "|" + key;
+                      + AlfaCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + cockpitHelpFile + "|" + key;
 
                     this.helpEntries.Add(anEntry);
                     break;
@@ -4361,11 +4361,11 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
           }
           else
           {
-            TorlafenViewState aViewState = aView.GetObjectViewFromStack();
+            AlfaViewState aViewState = aView.GetObjectViewFromStack();
             
             if (aViewState != null && aViewState.HelpFile != "")
             {
-              TorlafenCore.TorlafenClass aClass = this.ms.FindClassById(aViewState.BaseReference.ClassId);
+              AlfaCore.AlfaClass aClass = this.ms.FindClassById(aViewState.BaseReference.ClassId);
               if (aClass != null && aClass.HasTable)
               {
                 anEntry = Tr.Translate("Help on ") + aClass.Caption + "|" + aViewState.HelpFile;
@@ -4389,10 +4389,10 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
             }
             if (!string.IsNullOrEmpty(aView.AutomatedHelpFile))
             {
-              string key = "ViewDef:" + ((TorlafenObjectDef)aView.ViewDef).Name;
+              string key = "ViewDef:" + ((AlfaObjectDef)aView.ViewDef).Name;
 
               anEntry = Tr.Translate("Automated Help on ") + Tr.TranslateMM(aView.ViewDef.Caption) + "|" 
-                + TorlafenCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + aView.AutomatedHelpFile + "|" + key;
+                + AlfaCore.AutomatedHelp.AUTOMATED_HELP_PREFIX + aView.AutomatedHelpFile + "|" + key;
               this.helpEntries.Adjoin(anEntry);
             }
           }
@@ -4401,7 +4401,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
 
-  private TorlafenView FindViewByStepPos(int iPos, ref int aViewStackPos)
+  private AlfaView FindViewByStepPos(int iPos, ref int aViewStackPos)
   {
     // aPos counts stack entries of each view, plus the view itself unless it is an explorer,
     // application or report. The first view whose count passes iPos is returned, and aViewStackPos
@@ -4413,9 +4413,9 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
     for (int i = 0; i < aChildren.Count; i++)
     {
-      if (aChildren[i] is TorlafenView)
+      if (aChildren[i] is AlfaView)
       {
-        TorlafenView aAux = (TorlafenView)aChildren[i];
+        AlfaView aAux = (AlfaView)aChildren[i];
 
         aViewStackPos = 0;
         System.Collections.ArrayList aArray = aAux.GetStackObjects();
@@ -4431,7 +4431,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         }
         aViewStackPos = 0;
 
-        if (aAux.ViewType != TorlafenViewType.Explorer && aAux.ViewType != TorlafenViewType.Application && aAux.ViewType != TorlafenViewType.Report)
+        if (aAux.ViewType != AlfaViewType.Explorer && aAux.ViewType != AlfaViewType.Application && aAux.ViewType != AlfaViewType.Report)
         {
           aPos++;
         }
@@ -4446,7 +4446,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     return null;
   }
 
-  public void DeletePersistentBookMark(TorlafenReference aBookMarkRef)
+  public void DeletePersistentBookMark(AlfaReference aBookMarkRef)
   {
     this.ms.StartInMemoryTransaction(true);
     bool bRes = false;
@@ -4469,10 +4469,10 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
   public bool HasStartDashboard()
   {
-    TorlafenReference aCurUserRef = this.ms.User.Reference;
-    var sql = new TorlafenSql("BookmarkDiagram", "NAME", "NAME");
+    AlfaReference aCurUserRef = this.ms.User.Reference;
+    var sql = new AlfaSql("BookmarkDiagram", "NAME", "NAME");
     sql.Where = "UseForStart Contains " + aCurUserRef.ToSqlString();
-    return !TorlafenDataSet.IsNullOrEmpty(this.ms.GetDataSet(sql));
+    return !AlfaDataSet.IsNullOrEmpty(this.ms.GetDataSet(sql));
   }
   
   private void DeleteTmpFiles()
@@ -4502,19 +4502,19 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     
     if (this.ms != null && this.ms.User != null)
     {
-      TorlafenCore.TorlafenInstance aInst = this.ms.GetActualInstance(this.ms.User.Reference);
+      AlfaCore.AlfaInstance aInst = this.ms.GetActualInstance(this.ms.User.Reference);
 
       if (aInst != null)
       {
-        TorlafenCore.TorlafenValue aVal = this.ms.GetValue(aInst, "Picture");
+        AlfaCore.AlfaValue aVal = this.ms.GetValue(aInst, "Picture");
 
         if (aVal != null)
         {
-          if (aVal.Type == QuanoLix.TorlafenValueType.PictureDefinition)
+          if (aVal.Type == QuanoLix.AlfaValueType.PictureDefinition)
           {
             // WriteTmpFile returns the relative path first and the file path second. The file path
             // is kept so Dispose can delete it.
-            List<string> res = TorlafenCore.PictureFactory.WriteTmpFile((TorlafenCore.TorlafenPicValue)aVal);
+            List<string> res = AlfaCore.PictureFactory.WriteTmpFile((AlfaCore.AlfaPicValue)aVal);
             string relPath = res[0];
 
             if (relPath != "")
@@ -4533,13 +4533,13 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
   public void InitPersInfoTopic()
   {
-    TorlafenCore.SolutionHandler aSolHandler = new TorlafenCore.SolutionHandler(this.ms);
+    AlfaCore.SolutionHandler aSolHandler = new AlfaCore.SolutionHandler(this.ms);
 
     // The topic is created once. Later calls only load the personal info again for the current
     // user.
     if (this.persInfoTopic == null)
     {
-      var aProj = new TorlafenCore.GPProject();
+      var aProj = new AlfaCore.GPProject();
       aProj.SecMode = this.urlSecurityMode;
       this.persInfoTopic = aProj.PersonalInfoTopic;
     }
@@ -4547,16 +4547,16 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     aSolHandler.InitPersonalInfo(this.persInfoTopic, this.ms.User.Reference);
   }
   
-  public void SetAncestorContext(TorlafenPresentationApp aDescendant, string aGlobalsId)
+  public void SetAncestorContext(AlfaPresentationApp aDescendant, string aGlobalsId)
   {
     if (!string.IsNullOrEmpty(aGlobalsId))
     {
-      TorlafenGlobalVars aSourceGlobals = this.globalsHash[aGlobalsId] as TorlafenGlobalVars;
+      AlfaGlobalVars aSourceGlobals = this.globalsHash[aGlobalsId] as AlfaGlobalVars;
       if (aSourceGlobals != null)
       {
         // The copy is a new TorlafenGlobalVars with the same name, so changes in the descendant do
         // not reach the ancestor's entry.
-        TorlafenGlobalVars aNewGlobals = new TorlafenGlobalVars(aSourceGlobals.Name);
+        AlfaGlobalVars aNewGlobals = new AlfaGlobalVars(aSourceGlobals.Name);
         aNewGlobals.Set(aSourceGlobals);
         aDescendant.globalsHash[aGlobalsId] = aNewGlobals;
 
@@ -4588,16 +4588,16 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
 
-  private void CreateCurrentViewFromString(TorlafenHtmlOperation anOper, string anId, TorlafenReference aBaseRef = null, TorlafenViewTestMode aTestMode = TorlafenViewTestMode.None, TorlafenActionInfo actionInfo = null)
+  private void CreateCurrentViewFromString(AlfaHtmlOperation anOper, string anId, AlfaReference aBaseRef = null, AlfaViewTestMode aTestMode = AlfaViewTestMode.None, AlfaActionInfo actionInfo = null)
   {
     try
     {
-      TorlafenView alView = new TorlafenView(this.ms, anId);
+      AlfaView alView = new AlfaView(this.ms, anId);
       alView.TestMode = aTestMode;
       alView.Parent = this;
       alView.Activator = this;
       // A null base reference becomes Empty.
-      alView.SetBaseReference(aBaseRef ?? TorlafenReference.Empty);
+      alView.SetBaseReference(aBaseRef ?? AlfaReference.Empty);
       alView.ExternalValueHash = anOper.ExternalValueHash;
 
       if (anOper.ReadOnly)
@@ -4607,7 +4607,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
 
       if (!string.IsNullOrEmpty(anOper.GlobalsKey))
       {
-        QuanoLix.TorlafenGlobalVars aGlobals = this.GetGlobals(anOper.GlobalsKey);
+        QuanoLix.AlfaGlobalVars aGlobals = this.GetGlobals(anOper.GlobalsKey);
 
         if (aGlobals != null)
         {
@@ -4642,7 +4642,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
 
-  private void CreateContentAreaFromView(TorlafenView aView)
+  private void CreateContentAreaFromView(AlfaView aView)
   {
     if (aView != null)
     {
@@ -4652,7 +4652,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
 
-  public void RecreateBookmarkMenu(TorlafenCore.ProfileMenu aMenu)
+  public void RecreateBookmarkMenu(AlfaCore.ProfileMenu aMenu)
   {
     ProfileMenuItem bookmarksMenu = aMenu.Items
       .Where(it => it.Type == ProfileMenuItem.Types.Bookmarks)
@@ -4663,8 +4663,8 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       ProfileMenuItem tempBookmarksMenu = new ProfileMenuItem();
       tempBookmarksMenu.Items.AddRange(bookmarksMenu.Items);
       this.ms.UserManager.CreateBookmarkSubMenu(aMenu, this.ms.User.Reference);
-      (TorlafenReference newFavoriteBaseRef, TorlafenRefArray newItemsBaseRef) = tempBookmarksMenu.GetBookmarkReferences();
-      TorlafenRefArray oldItemsBaseRef = bookmarksMenu.GetBookmarkReferences().Item2;
+      (AlfaReference newFavoriteBaseRef, AlfaRefArray newItemsBaseRef) = tempBookmarksMenu.GetBookmarkReferences();
+      AlfaRefArray oldItemsBaseRef = bookmarksMenu.GetBookmarkReferences().Item2;
 
       if (oldItemsBaseRef.Count != newItemsBaseRef.Count)
       {
@@ -4673,7 +4673,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         // to those snapshots.
         if (oldItemsBaseRef.Count > newItemsBaseRef.Count) // on favorite added
         {
-          TorlafenRefArray newDifferences = oldItemsBaseRef.Difference(newItemsBaseRef); 
+          AlfaRefArray newDifferences = oldItemsBaseRef.Difference(newItemsBaseRef); 
           if (newDifferences.Count > 0) // there is an item added
           {
             newFavoriteBaseRef = newDifferences[0]; // the newly added favorite
@@ -4683,7 +4683,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         {
           // When a bookmark is deleted because the BaseReference has been removed.
           // The (bm) will display the view menu without any entry selected.
-          newFavoriteBaseRef = TorlafenReference.Empty;
+          newFavoriteBaseRef = AlfaReference.Empty;
           aMenu.UnselectAllItem();
           bookmarksMenu.Selected = true;
           if (bookmarksMenu.Items.Count > 0)
@@ -4693,7 +4693,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         }
       }
 
-      if (!TorlafenReference.IsNullOrEmpty(newFavoriteBaseRef))
+      if (!AlfaReference.IsNullOrEmpty(newFavoriteBaseRef))
       {
         // Select the new favorite if it is found in the bookmark menu tree
         ProfileMenuItem newItemMenu = bookmarksMenu.GetItemByBaseRef(newFavoriteBaseRef);
@@ -4707,14 +4707,14 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
     }
   }
 
-  private void SetNavMenuSelection(TorlafenCore.ProfileMenu aMenu, TorlafenReference anBookmarkRef)
+  private void SetNavMenuSelection(AlfaCore.ProfileMenu aMenu, AlfaReference anBookmarkRef)
   {
     if (this.CurrentView != null)
     {
-      TorlafenViewType aViewType = TorlafenViewType.Undefined;
+      AlfaViewType aViewType = AlfaViewType.Undefined;
       string aViewDefTargetName = string.Empty;
       string aConfigName = string.Empty;
-      TorlafenReference aBaseReference = this.CurrentView.BaseReference;
+      AlfaReference aBaseReference = this.CurrentView.BaseReference;
 
       // An object view in the content area takes priority. Otherwise the view name tells apart
       // explorer, report, workbench and graphic view for the menu match.
@@ -4722,7 +4722,7 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
       {
         if (this.CurrentView.ObjectViewForContenArea.ObjectViewDef != null)
         {
-          aViewType = TorlafenViewType.Object;
+          aViewType = AlfaViewType.Object;
           aViewDefTargetName = this.CurrentView.ObjectViewForContenArea.ObjectViewDef.Name;
         }
       }
@@ -4731,22 +4731,22 @@ public partial class TorlafenPresentationApp : IPresentationObject, IDisposable
         aConfigName = this.CurrentView.ConfigName;
         if (this.IsRuntimExplorerView(this.CurrentView.Name))
         {
-          aViewType = TorlafenViewType.Explorer;
+          aViewType = AlfaViewType.Explorer;
           aViewDefTargetName = this.GetExplorerNameFromViewName(this.CurrentView.Name);
         }
         else if (this.CurrentView.IsReportView)
         {
-          aViewType = TorlafenViewType.Report;
-          aViewDefTargetName = TorlafenReport.GetReportNameFromViewName(this.CurrentView.ViewDef.Name);
+          aViewType = AlfaViewType.Report;
+          aViewDefTargetName = AlfaReport.GetReportNameFromViewName(this.CurrentView.ViewDef.Name);
         }
         else if (this.CurrentView.IsDataWorkbench)
         {
-          aViewType = TorlafenViewType.DataWorkbench;
-          aViewDefTargetName = TorlafenDataWorkbench.GetDefName(this.CurrentView.ViewDef.Name);
+          aViewType = AlfaViewType.DataWorkbench;
+          aViewDefTargetName = AlfaDataWorkbench.GetDefName(this.CurrentView.ViewDef.Name);
         }
         else
         {
-          aViewType = TorlafenViewType.Graphic;
+          aViewType = AlfaViewType.Graphic;
           aViewDefTargetName = this.CurrentView.ViewDef.Name;
         }
       }

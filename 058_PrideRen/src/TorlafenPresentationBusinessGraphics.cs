@@ -8,14 +8,14 @@ using System.Collections.Generic;
 using System.Globalization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
 	/// <summary>
 	/// Summary description for TorlafenPresentationBusinessGraphics.
 	/// </summary>
-	public class TorlafenPresentationBusinessGraphics : TorlafenPresentationObject, IWebExportAware
+	public class AlfaPresentationBusinessGraphics : AlfaPresentationObject, IWebExportAware
 	{
         public const string ColorGroupEditorName = "ObjectColorGroupEditor_7213794732FF4F8495C95CB409DBCE91";
         public const string EditColorsButtonName = "EditColor";
@@ -33,9 +33,9 @@ namespace PrideRen
             void SvgMarkupReady(string anOutput); 
         }
         
-		private TorlafenSvgChartBusinessGraphics graphicObject;
+		private AlfaSvgChartBusinessGraphics graphicObject;
 		private string htmlData = "";
-		private TorlafenStrArray filesToDelete = new TorlafenStrArray();
+		private AlfaStrArray filesToDelete = new AlfaStrArray();
 		private Size realSize = new Size(0, 0);
 		private string htmlFile = "";
 		private int xScroll;
@@ -45,15 +45,15 @@ namespace PrideRen
 		
 		private Bitmap image;
 		private int legendWidth;
-		private TorlafenItemActiveAreaArray areas = new TorlafenItemActiveAreaArray();
-		protected QuanoLix.TorlafenItemActiveArea selectedArea;
-		protected TorlafenReference selectedRef = TorlafenReference.Empty;
+		private AlfaItemActiveAreaArray areas = new AlfaItemActiveAreaArray();
+		protected QuanoLix.AlfaItemActiveArea selectedArea;
+		protected AlfaReference selectedRef = AlfaReference.Empty;
 		
 		private bool bStandardLegend = true;
-		private TorlafenReference selectedLinkRef = TorlafenReference.Empty;
+		private AlfaReference selectedLinkRef = AlfaReference.Empty;
 
         #region lifecycle
-		public TorlafenPresentationBusinessGraphics(TorlafenView aView, TorlafenControl aControl)
+		public AlfaPresentationBusinessGraphics(AlfaView aView, AlfaControl aControl)
 			: base (aView, aControl)
 		{
 			InitZoom ();
@@ -77,13 +77,13 @@ namespace PrideRen
 
         #endregion//IWebExportAware
 
-        public override bool ShouldShowButton(TorlafenButton button)
+        public override bool ShouldShowButton(AlfaButton button)
         {
             // Link buttons are shown only when they are the item's default menu button.
             return button.Operation != ButtonOperation.Link || IsCAItemDefaultMenuButton(button);
         }
 
-        public static void DownloadResources(TorlafenModelSource aMainMS)
+        public static void DownloadResources(AlfaModelSource aMainMS)
         {
             LoadDynamicDefs(aMainMS);
         }
@@ -91,7 +91,7 @@ namespace PrideRen
 		
 		#region Load dynamic defs
 		
-		public static void LoadDynamicDefs( TorlafenModelSource aMainMS)
+		public static void LoadDynamicDefs( AlfaModelSource aMainMS)
 		{
 			// The editor definition is loaded only once, and later calls return early when the
 			// view manager already has it.
@@ -99,7 +99,7 @@ namespace PrideRen
 			if (vdColorGroup != null)
 				return;
 			
-			System.Reflection.Assembly assembly = typeof( TorlafenPresentationBusinessGraphics).Assembly;
+			System.Reflection.Assembly assembly = typeof( AlfaPresentationBusinessGraphics).Assembly;
 			string strAssemblyName = assembly.GetName().Name;
 			string strResourceName = "";
 			
@@ -109,7 +109,7 @@ namespace PrideRen
 			if (stream != null)
 			{
 				XmlTextReader reader = null;
-				TorlafenViewManager viewManager = new TorlafenViewManager();
+				AlfaViewManager viewManager = new AlfaViewManager();
 				
 				try
 				{
@@ -129,7 +129,7 @@ namespace PrideRen
 				}
 				
 				string editorViewName = ColorGroupEditorName;
-				TorlafenViewDef editorViewDef = (TorlafenViewDef) viewManager.EditViews.FindByName(editorViewName);
+				AlfaViewDef editorViewDef = (AlfaViewDef) viewManager.EditViews.FindByName(editorViewName);
 				if (editorViewDef != null)
 					aMainMS.ViewManager.AddDynamicObject(editorViewDef);
 			}
@@ -191,7 +191,7 @@ namespace PrideRen
 			get { return legendWidth; }
 		}
 
-		public TorlafenSvgChartBusinessGraphics GraphicObject
+		public AlfaSvgChartBusinessGraphics GraphicObject
 		{
 			get { return graphicObject; }
 			set 
@@ -202,12 +202,12 @@ namespace PrideRen
 			}
 		}
 		
-		public TorlafenItemActiveAreaArray Areas
+		public AlfaItemActiveAreaArray Areas
 		{
 			get { return areas; }
 		}
 		
-		public TorlafenItemActiveArea SelectedArea
+		public AlfaItemActiveArea SelectedArea
 		{
 			get { return selectedArea; }
 			set 
@@ -219,7 +219,7 @@ namespace PrideRen
 				}
 				else
 				{
-					selectedRef = TorlafenReference.Empty;
+					selectedRef = AlfaReference.Empty;
 				}
 			}
 		}
@@ -282,7 +282,7 @@ namespace PrideRen
 			Clear ();
 			bool bRes = base.GetObjectData ();
             
-            if (!TorlafenPublicationGenerator.EssentialObjects.CanGeneratePresentationObjectImage(this))
+            if (!AlfaPublicationGenerator.EssentialObjects.CanGeneratePresentationObjectImage(this))
             {
                 RemoveExportButton();
             }
@@ -351,9 +351,9 @@ namespace PrideRen
 		}
 		
 		
-		public override TorlafenRefArray GetSelection()
+		public override AlfaRefArray GetSelection()
 		{
-			TorlafenRefArray selection = new TorlafenRefArray();
+			AlfaRefArray selection = new AlfaRefArray();
 			if (!selectedRef.IsEmpty)
 				selection.Add(selectedRef);
 			return selection;
@@ -367,25 +367,25 @@ namespace PrideRen
 			return selection;
 		}
 		
-		public override void SetSelection(TorlafenRefArray aSel)
+		public override void SetSelection(AlfaRefArray aSel)
 		{
 			// All selection state is reset first, so an empty or unmatched selection leaves
 			// nothing selected.
-			selectedRef = TorlafenReference.Empty;
+			selectedRef = AlfaReference.Empty;
 			selectedArea = null;
-			selectedLinkRef = TorlafenReference.Empty;
+			selectedLinkRef = AlfaReference.Empty;
 			
 			if (aSel.Count > 0)
 			{
 				// Only the first reference is used. References of class BGClassId are link items;
 				// their own target reference is selected, and the link is kept for navigation.
-				TorlafenReference aRef = aSel[0];
+				AlfaReference aRef = aSel[0];
 				if (aRef.IsEmpty)
 					return;
 				
 				if (aRef.ClassId == BGClassId)
 				{
-					TorlafenSvgBusinessGraphicItem b = graphicObject.GetLinkItem (aRef);
+					AlfaSvgBusinessGraphicItem b = graphicObject.GetLinkItem (aRef);
 					if (b != null && !b.Reference.IsEmpty)
 					{
 						selectedRef = b.Reference;
@@ -402,12 +402,12 @@ namespace PrideRen
 			OnSelectionCommited();
 		}
 		
-		public override void PreprocessNavigationEvent(TorlafenActionInfo anInfo)
+		public override void PreprocessNavigationEvent(AlfaActionInfo anInfo)
 		{
 			if (anInfo.Instance != null || graphicObject == null)
 				return;
 			
-			TorlafenSvgBusinessGraphicItem b = graphicObject.GetLinkItem (anInfo.Reference);
+			AlfaSvgBusinessGraphicItem b = graphicObject.GetLinkItem (anInfo.Reference);
 			// When the event's reference is not a link item, the link remembered from the last
 			// selection is used instead.
 			if(b == null && !selectedLinkRef.IsEmpty)
@@ -514,7 +514,7 @@ namespace PrideRen
 			// visited yet. areas[i + 1] is already the processed neighbour that comes next.
 			for(int i = areas.Count - 1; i >= 0; i--)
 			{
-				TorlafenItemActiveArea area = areas[i];
+				AlfaItemActiveArea area = areas[i];
 				if (!area.Visible)
 				{
 					//Correct position of neigbouring area
@@ -524,7 +524,7 @@ namespace PrideRen
 						// area. This only happens when both areas have the same number of
 						// coordinates. For example a radius of 4 gives the neighbour a radius of
 						// 7.
-						TorlafenItemActiveArea nextArea = areas[i + 1];
+						AlfaItemActiveArea nextArea = areas[i + 1];
 						int[] coords = area.Coords;
 						int[] newCoords = nextArea.Coords;
 						if (coords.Length == newCoords.Length)
@@ -571,7 +571,7 @@ namespace PrideRen
 		
 		private void ReadAreaXml(XmlTextReader reader)
 		{
-			TorlafenItemActiveArea area = new TorlafenItemActiveArea();
+			AlfaItemActiveArea area = new AlfaItemActiveArea();
 
 			for (int m=0; m < reader.AttributeCount; m++)
 			{
@@ -598,7 +598,7 @@ namespace PrideRen
 				{
 					// Coordinates are a comma-separated list. Their meaning depends on the shape:
 					// for a circle, index 2 is the radius.
-					TorlafenStrArray coords = new TorlafenStrArray(reader.Value, ',');
+					AlfaStrArray coords = new AlfaStrArray(reader.Value, ',');
 					if (coords.Count > 0)
 					{
 						int[] coordValues = new int[coords.Count];
@@ -635,7 +635,7 @@ namespace PrideRen
 				}
 				else if (reader.Name == "reference")
 				{
-					area.Reference = new TorlafenReference(reader.Value);
+					area.Reference = new AlfaReference(reader.Value);
                 }
 				else if (reader.Name == "title")
 				{
@@ -645,13 +645,13 @@ namespace PrideRen
 			areas.Add (area);
 		}
 		
-		public TorlafenItemActiveArea GetAreaFromPoint(Point point)
+		public AlfaItemActiveArea GetAreaFromPoint(Point point)
 		{			
 			// Areas are searched from last to first, so when areas overlap the one added later,
 			// which is drawn on top, wins.
 			for (int i = areas.Count-1; i >= 0; i--)
 			{
-				TorlafenItemActiveArea area = areas[i];
+				AlfaItemActiveArea area = areas[i];
 
 				if (area.Contains(point))
 					return area;
@@ -660,24 +660,24 @@ namespace PrideRen
 			return null;
 		}
 		
-		public TorlafenItemActiveArea GetArea(TorlafenReference aRef)
+		public AlfaItemActiveArea GetArea(AlfaReference aRef)
 		{
 			for (int i = areas.Count-1; i >= 0; i--)
 			{
-				TorlafenItemActiveArea area = areas[i];
+				AlfaItemActiveArea area = areas[i];
 				if (area.Reference.Equals(aRef))
 					return area;
 			}
 			return null;
 		}
 		
-		public TorlafenItemActiveArea GetArea(TorlafenItemActiveArea anArea)
+		public AlfaItemActiveArea GetArea(AlfaItemActiveArea anArea)
 		{
             if (anArea == null)
                 return null;
 			for (int i = areas.Count-1; i >= 0; i--)
 			{
-				TorlafenItemActiveArea area = areas[i];
+				AlfaItemActiveArea area = areas[i];
 				// An area counts as the same only when both its reference and its rectangle match,
 				// because one reference can own several areas.
 				if (area.Reference.Equals(anArea.Reference) && area.Rect == anArea.Rect)
@@ -701,7 +701,7 @@ namespace PrideRen
 			selectedArea = null;
 			for (int i = 0; i < areas.Count; i++)
 			{
-				TorlafenItemActiveArea area = areas[i];
+				AlfaItemActiveArea area = areas[i];
 				if (area.Name == areaName)
 				{
 					selectedArea = area;
@@ -737,17 +737,17 @@ namespace PrideRen
 		
 		protected string AdjustHtmlForExport(string html)
 		{
-			html = html.Replace(TorlafenRunTimeEnv.TmpRelativePath, "");
-			html = html.Replace(TorlafenRunTimeEnv.SmallIconsPath, "");
-			html = html.Replace(TorlafenRunTimeEnv.LargeIconsPath, "");
-			html = html.Replace(TorlafenRunTimeEnv.FreeIconsPath, "");
-			html = html.Replace(TorlafenRunTimeEnv.OriginalImagePath, "");
+			html = html.Replace(AlfaRunTimeEnv.TmpRelativePath, "");
+			html = html.Replace(AlfaRunTimeEnv.SmallIconsPath, "");
+			html = html.Replace(AlfaRunTimeEnv.LargeIconsPath, "");
+			html = html.Replace(AlfaRunTimeEnv.FreeIconsPath, "");
+			html = html.Replace(AlfaRunTimeEnv.OriginalImagePath, "");
 			return html;
 		}
 		
-		protected override TorlafenStrArray GetExportFormatTypes()
+		protected override AlfaStrArray GetExportFormatTypes()
 		{
-			TorlafenStrArray formatTypes = TorlafenImage.GetExportImageTypes();
+			AlfaStrArray formatTypes = AlfaImage.GetExportImageTypes();
 			if (graphicObject != null && !graphicObject.IsEmpty && graphicObject.SupportSvgExport)
 			    formatTypes.Add("SVG" + "|.svg");
             formatTypes.Add("BusinessCharts" + "|.bs");
@@ -814,7 +814,7 @@ namespace PrideRen
 			if (graphicObject == null) 
 				return;
 			
-			TorlafenPOLegend newLegend = CreateLegend();
+			AlfaPOLegend newLegend = CreateLegend();
 			graphicObject.CreateDefaultLegend(newLegend);
 			
 			// A legend with no groups is dropped, so nothing empty is drawn.
@@ -824,33 +824,33 @@ namespace PrideRen
 		
 		public void PrepareColorDataSet()
 		{
-			TorlafenDataSet ds = null;
+			AlfaDataSet ds = null;
 			
 			if (graphicObject != null)
 			{
 				ds = ms.Context.CreateDataSet();
-				ds.AddColumn ("Name", TorlafenValueType.String, false);
-				ds.AddColumn ("AssignedColor", TorlafenValueType.String, false);
-				ds.AddColumn ("Color", TorlafenValueType.String, false);
+				ds.AddColumn ("Name", AlfaValueType.String, false);
+				ds.AddColumn ("AssignedColor", AlfaValueType.String, false);
+				ds.AddColumn ("Color", AlfaValueType.String, false);
 
 				ObjectColorMap colorMap = graphicObject.GetColorMap();
 				// Shared across all chart kinds, so that each reference gives at most one row even
 				// if a series and an item share it.
-				HashSet<TorlafenReference> refSet = new HashSet<TorlafenReference>();
+				HashSet<AlfaReference> refSet = new HashSet<AlfaReference>();
 				
-				if (graphicObject is TorlafenCombinationchartBusinessGraphic)
+				if (graphicObject is AlfaCombinationchartBusinessGraphic)
 				{
-					var graphic = (TorlafenCombinationchartBusinessGraphic)graphicObject;
+					var graphic = (AlfaCombinationchartBusinessGraphic)graphicObject;
 					if (graphic.Series.Count > 0)
 					{	
-						foreach (TorlafenCombinationchartSerie serie in graphic.Series)
+						foreach (AlfaCombinationchartSerie serie in graphic.Series)
 						{
-							TorlafenReference serieRef = serie.Reference;
+							AlfaReference serieRef = serie.Reference;
 							if (!serieRef.IsEmpty && !refSet.Contains(serieRef))
 							{																
 								refSet.Add(serieRef);
 								
-								TorlafenDataSetRow row = ds.AddEmptyRow(serieRef); 
+								AlfaDataSetRow row = ds.AddEmptyRow(serieRef); 
 								ds.SetValue(row, "Name", serie.Name);
 								ds.SetValue(row, "AssignedColor", GetColorString(serie.Color));
 								// "AssignedColor" is the colour carried by the chart element.
@@ -859,14 +859,14 @@ namespace PrideRen
 								ds.SetValue(row, "Color", GetColorString(colorMap.GetDBColor(serieRef)));
 							}
 							
-							foreach (TorlafenCombinationchartItem item in serie.Items)
+							foreach (AlfaCombinationchartItem item in serie.Items)
 							{
-								TorlafenReference itemRef = item.Reference;
+								AlfaReference itemRef = item.Reference;
 								if (!itemRef.IsEmpty && !refSet.Contains(itemRef))
 								{																
 									refSet.Add(itemRef);
 									
-									TorlafenDataSetRow row = ds.AddEmptyRow(itemRef); 
+									AlfaDataSetRow row = ds.AddEmptyRow(itemRef); 
 									ds.SetValue(row, "Name", item.Text);
 									ds.SetValue(row, "AssignedColor", GetColorString(item.Color));
 									ds.SetValue(row, "Color", GetColorString(colorMap.GetDBColor(itemRef)));
@@ -876,21 +876,21 @@ namespace PrideRen
 					}
 				}
 
-				if (graphicObject is TorlafenPortfolioGraphics)
+				if (graphicObject is AlfaPortfolioGraphics)
 				{
-					var graphic = (TorlafenPortfolioGraphics)graphicObject;
+					var graphic = (AlfaPortfolioGraphics)graphicObject;
 					if (graphic.PortfolioData != null && graphic.PortfolioData.Count > 0)
 					{					
 						for (int j = 0; j < graphic.PortfolioData.Count ; j++)
 						{
 							var pi = graphic.PortfolioData[j];
 							
-							TorlafenReference itemRef = pi.Reference;
+							AlfaReference itemRef = pi.Reference;
 							if (!itemRef.IsEmpty && !refSet.Contains(itemRef))
 							{																
 								refSet.Add(itemRef);
 								
-								TorlafenDataSetRow row = ds.AddEmptyRow(itemRef); 
+								AlfaDataSetRow row = ds.AddEmptyRow(itemRef); 
 								ds.SetValue(row, "Name", pi.Text);
                                 ds.SetValue(row, "AssignedColor", GetColorString(pi.Color));
                                 ds.SetValue(row, "Color", GetColorString(colorMap.GetDBColor(itemRef)));
@@ -899,21 +899,21 @@ namespace PrideRen
 					}
 				}
 				
-				if (graphicObject is TorlafenPiechartGraphics)
+				if (graphicObject is AlfaPiechartGraphics)
 				{
-					var graphic = (TorlafenPiechartGraphics)graphicObject;
+					var graphic = (AlfaPiechartGraphics)graphicObject;
 					if (graphic.PiechartData != null && graphic.PiechartData.Count > 0)
 					{					
 						for (int j = 0; j < graphic.PiechartData.Count ; j++)
 						{
 							var pi = graphic.PiechartData[j];
 							
-							TorlafenReference itemRef = pi.Reference;
+							AlfaReference itemRef = pi.Reference;
 							if (!itemRef.IsEmpty && !refSet.Contains(itemRef))
 							{																
 								refSet.Add(itemRef);
 								
-								TorlafenDataSetRow row = ds.AddEmptyRow(itemRef); 
+								AlfaDataSetRow row = ds.AddEmptyRow(itemRef); 
 								ds.SetValue(row, "Name", pi.Text);
                                 ds.SetValue(row, "AssignedColor", GetColorString(pi.Color));
                                 ds.SetValue(row, "Color", GetColorString(colorMap.GetDBColor(itemRef)));
@@ -922,17 +922,17 @@ namespace PrideRen
 					}
 				}
 				
-				if (graphicObject is TorlafenBarchartGraphics)
+				if (graphicObject is AlfaBarchartGraphics)
 				{
-					var graphic = (TorlafenBarchartGraphics)graphicObject;
+					var graphic = (AlfaBarchartGraphics)graphicObject;
 					if (graphic.BarchartData != null && graphic.BarchartData.Series.Count > 0)
 					{					
 						for (int j = 0; j < graphic.BarchartData.Series.Count ; j++)
 						{
 							var serie = graphic.BarchartData.Series[j];
 							
-							TorlafenReference itemRef = serie.Reference;
-							TorlafenDataSetRow row = null;
+							AlfaReference itemRef = serie.Reference;
+							AlfaDataSetRow row = null;
 							if (!itemRef.IsEmpty && !refSet.Contains(itemRef))
 							{																
 								refSet.Add(itemRef);
@@ -962,17 +962,17 @@ namespace PrideRen
 					}
 				}
 				
-				if (graphicObject is TorlafenLinechartGraphic)
+				if (graphicObject is AlfaLinechartGraphic)
 				{
-					TorlafenLinechartGraphic graphic = (TorlafenLinechartGraphic)graphicObject;
+					AlfaLinechartGraphic graphic = (AlfaLinechartGraphic)graphicObject;
 					if (graphic.LinechartData != null && graphic.LinechartData.Series.Count > 0)
 					{					
 						for (int j = 0; j < graphic.LinechartData.Series.Count ; j++)
 						{
 							var serie = graphic.LinechartData.Series[j];
 							
-							TorlafenReference itemRef = serie.Reference;
-							TorlafenDataSetRow row = null;
+							AlfaReference itemRef = serie.Reference;
+							AlfaDataSetRow row = null;
 							if (!itemRef.IsEmpty && !refSet.Contains(itemRef))
 							{																
 								refSet.Add(itemRef);
@@ -1002,17 +1002,17 @@ namespace PrideRen
 					}
 				}
 				
-				if (graphicObject is TorlafenRadarchartGraphics)
+				if (graphicObject is AlfaRadarchartGraphics)
 				{
-					TorlafenRadarchartGraphics graphic = (TorlafenRadarchartGraphics)graphicObject;
+					AlfaRadarchartGraphics graphic = (AlfaRadarchartGraphics)graphicObject;
 					if (graphic.ChartData != null && graphic.ChartData.Series.Count > 0)
 					{					
 						for (int j = 0; j < graphic.ChartData.Series.Count ; j++)
 						{
 							var serie = graphic.ChartData.Series[j];
 							
-							TorlafenReference itemRef = serie.Reference;
-							TorlafenDataSetRow row = null;
+							AlfaReference itemRef = serie.Reference;
+							AlfaDataSetRow row = null;
 							if (!itemRef.IsEmpty && !refSet.Contains(itemRef))
 							{																
 								refSet.Add(itemRef);
@@ -1045,12 +1045,12 @@ namespace PrideRen
 				ds.SortColumns.Add("Name");
 				ds.Sort();
 				
-				ds.Info = new TorlafenDataSetInfo();
+				ds.Info = new AlfaDataSetInfo();
 				ds.Info.CreateColInfo (Tr.Translate("Name"), ds.GetColIndex("Name"), 60);
-				TorlafenDataSetColInfo colorInfo = ds.Info.CreateColInfo (Tr.Translate("Color"), ds.GetColIndex("Color"), 30);
-				colorInfo.SubType = TorlafenDataSetColSubType.ColorDialog;
+				AlfaDataSetColInfo colorInfo = ds.Info.CreateColInfo (Tr.Translate("Color"), ds.GetColIndex("Color"), 30);
+				colorInfo.SubType = AlfaDataSetColSubType.ColorDialog;
 				colorInfo.ReadOnly = false;
-				ds.Info.CreateColInfo (Tr.Translate("Assigned Color"), ds.GetColIndex("AssignedColor"), 10).SubType = TorlafenDataSetColSubType.ColorDialog;
+				ds.Info.CreateColInfo (Tr.Translate("Assigned Color"), ds.GetColIndex("AssignedColor"), 10).SubType = AlfaDataSetColSubType.ColorDialog;
 			}
 			
 			// Set even when there is no graphic; the editor then gets a null data set.
@@ -1074,7 +1074,7 @@ namespace PrideRen
 			bool isDataWorkbench = view.IsDataWorkbench;
 		}
 		
-		protected override bool IsStdButtonEnabled (TorlafenButton aBtn)
+		protected override bool IsStdButtonEnabled (AlfaButton aBtn)
 		{
 			if (!aBtn.Enabled)
 				return false;
@@ -1109,7 +1109,7 @@ namespace PrideRen
 			
 			if (e.ActionInfo != null && e.ActionInfo.Button != null && e.ActionInfo.Button.Name == EditColorsButtonName && e.ActionInfo.Button.IsStandard)
 			{
-				TorlafenClass semanticClass = ms.FindClassByName("SEMANTICCLASS");
+				AlfaClass semanticClass = ms.FindClassByName("SEMANTICCLASS");
 				if (semanticClass == null && ms.Classes.Count > 0)
 					semanticClass = ms.Classes[0];
 				
@@ -1118,8 +1118,8 @@ namespace PrideRen
 					// A fixed negative component id is used, so every edit-colours action reuses
 					// the same temporary instance when one exists.
 					int tmpComponentId = -1000;
-					TorlafenReference instanceRef = new TorlafenReference(semanticClass.Id, tmpComponentId);
-					TorlafenInstance instance = ms.GetInstance( instanceRef);
+					AlfaReference instanceRef = new AlfaReference(semanticClass.Id, tmpComponentId);
+					AlfaInstance instance = ms.GetInstance( instanceRef);
 					if (instance == null)
 						instance = ms.CreateTmpInstance(semanticClass, tmpComponentId);
 					if (instance != null)
@@ -1138,12 +1138,12 @@ namespace PrideRen
         /// millimetres) at aResolution. The images are saved in aDirectory, and their file names
         /// are returned in page order.
         /// </summary>
-        public override TorlafenStrArray GetDataForWebPrint(SizeF aSize, int aResolution, float aScaling, string aDirectory)
+        public override AlfaStrArray GetDataForWebPrint(SizeF aSize, int aResolution, float aScaling, string aDirectory)
         {
             if (graphicObject == null)
-                return new TorlafenStrArray();
+                return new AlfaStrArray();
 
-            TorlafenStrArray images = new TorlafenStrArray();
+            AlfaStrArray images = new AlfaStrArray();
 
             double savedZoomFactor = graphicObject.ZoomFactor;
             int savedResolution = graphicObject.Resolution;
@@ -1160,7 +1160,7 @@ namespace PrideRen
 
             try
             {
-                img = TorlafenPublicationGenerator.EssentialObjects.GetPresentationObjectImage(this) as Bitmap;
+                img = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(this) as Bitmap;
                 // The resolution is forced to 96 dpi so that DrawImage maps pixels one to one. Any
                 // other dpi would make it rescale the source.
                 img.SetResolution(96f, 96f);
@@ -1196,7 +1196,7 @@ namespace PrideRen
 
                 Color back = Color.White;
 
-                string imageBaseName = TorlafenGuid.New();
+                string imageBaseName = AlfaGuid.New();
                 Size numPages = new Size();
 
                 // Ceiling division, so a partial last page still gets its own page. For example a

@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using ObdaLix;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Html;
+using AlfaCore;
+using AlfaCore.Html;
 using System.Drawing;
 using System.Globalization;
 namespace PrideRen
@@ -12,17 +12,17 @@ namespace PrideRen
     /// <summary>
     /// Summary description for TorlafenPresentationCalendar.
     /// </summary>
-    public class TorlafenPresentationCalendar : TorlafenPresentationObject
+    public class AlfaPresentationCalendar : AlfaPresentationObject
     {
-        public TorlafenPresentationCalendar(TorlafenView aView, TorlafenControl aControl)
+        public AlfaPresentationCalendar(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
         }
 
-        TorlafenCalendarItem selectedItem;
+        AlfaCalendarItem selectedItem;
 
-        List<TorlafenCalendarItem> items = new List<TorlafenCalendarItem>();
-        public List<TorlafenCalendarItem> Items
+        List<AlfaCalendarItem> items = new List<AlfaCalendarItem>();
+        public List<AlfaCalendarItem> Items
         {
             get
             {
@@ -98,8 +98,8 @@ namespace PrideRen
             }
         }
 
-        TorlafenStrArray itemCategories = new TorlafenStrArray();
-        public TorlafenStrArray ItemCategories
+        AlfaStrArray itemCategories = new AlfaStrArray();
+        public AlfaStrArray ItemCategories
         {
             get
             {
@@ -107,7 +107,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenCalendarItem SelectedItem
+        public AlfaCalendarItem SelectedItem
         {
             get
             {
@@ -174,22 +174,22 @@ namespace PrideRen
             if (aSel.StartsWith("D:"))
             {
                 selectedDate = ParseDate(aSel);
-                TorlafenCalendarItem item = items.Find(i => i.Date == selectedDate);
-                if (item != null && !TorlafenReference.IsNullOrEmpty(item.Reference))
+                AlfaCalendarItem item = items.Find(i => i.Date == selectedDate);
+                if (item != null && !AlfaReference.IsNullOrEmpty(item.Reference))
                 {
                     selectedItem = item;
                 }
             }
             else
             {
-                TorlafenReference r = new TorlafenReference(aSel);
+                AlfaReference r = new AlfaReference(aSel);
                 selectedItem = FindItemByReference(r);
             }
             // This is raised even when no item or date matched.
             OnSelectionCommited();
         }
 
-        TorlafenCalendarItem FindItemByReference(TorlafenReference aRef)
+        AlfaCalendarItem FindItemByReference(AlfaReference aRef)
         {
             for (int i = 0; i < items.Count; i++)
             {
@@ -211,19 +211,19 @@ namespace PrideRen
             {
                 // A date with no item is reported with an empty reference and the calendar-wide
                 // categories.
-                res.Add(new POSelection(TorlafenReference.Empty, itemCategories));
+                res.Add(new POSelection(AlfaReference.Empty, itemCategories));
             }
             return res;
         }
 
 
-        public override TorlafenRefArray GetSelection()
+        public override AlfaRefArray GetSelection()
         {
             // A date-only selection, or an item without a reference, gives an empty array.
-            TorlafenRefArray arr = new TorlafenRefArray();
+            AlfaRefArray arr = new AlfaRefArray();
             if (selectedItem != null)
             {
-                TorlafenReference r = selectedItem.Reference;
+                AlfaReference r = selectedItem.Reference;
                 if (!r.IsEmpty)
                 {
                     arr.Add(r);
@@ -338,16 +338,16 @@ namespace PrideRen
                 {                    
                     result[items[i].Date] = items[i];
                 }
-                else if (datehash is TorlafenCalendarItem)
+                else if (datehash is AlfaCalendarItem)
                 {
-                    List<TorlafenCalendarItem> li = new List<TorlafenCalendarItem>();                    
-                    li.Add(datehash as TorlafenCalendarItem); // add the old one
+                    List<AlfaCalendarItem> li = new List<AlfaCalendarItem>();                    
+                    li.Add(datehash as AlfaCalendarItem); // add the old one
                     li.Add(items[i]); // now the new one
                     result[items[i].Date] = li;
                 }
-                else if (datehash is List<TorlafenCalendarItem>)
+                else if (datehash is List<AlfaCalendarItem>)
                 {
-                    (datehash as List<TorlafenCalendarItem>).Add(items[i]);
+                    (datehash as List<AlfaCalendarItem>).Add(items[i]);
                 }
             }
             return result;

@@ -1,8 +1,8 @@
 using System;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenPresentationCardsView;
+using AlfaCore;
+using AlfaPresentationCardsView;
 
 namespace PrideRen
 {
@@ -11,35 +11,35 @@ namespace PrideRen
     /// Property-page template. Each member maps a displayed caption to a property name on
     /// CardsViewReportDef, grouped under "Layout".
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class CardViewReportTemplate
     {
-        [TorlafenDMember("Control Layout", "ControlLayout", Group = "Layout")]
+        [AlfaDMember("Control Layout", "ControlLayout", Group = "Layout")]
         public string ctrlLayout;
 
-        [TorlafenDMember("Card Width", "CardWidth", Group = "Layout")]
+        [AlfaDMember("Card Width", "CardWidth", Group = "Layout")]
         public string cardWidth;
 
-        [TorlafenDMember("Max Value Item Width", "MaxValueItemWidth", Group = "Layout")]
+        [AlfaDMember("Max Value Item Width", "MaxValueItemWidth", Group = "Layout")]
         public string maxValueItemWidth;
 
-        [TorlafenDMember("Min Value Item Width", "MinValueItemWidth", Group = "Layout")]
+        [AlfaDMember("Min Value Item Width", "MinValueItemWidth", Group = "Layout")]
         public string minValueItemWidth;
 
-        [TorlafenDMember("Show Undefined Values", "ShowUndefinedValues", Group = "Layout")]
+        [AlfaDMember("Show Undefined Values", "ShowUndefinedValues", Group = "Layout")]
         public string showUndefinedValues;
 
-        [TorlafenDMember("Show Data-Set Row Numbers", "ShowRowNumbers", Group = "Layout")]
+        [AlfaDMember("Show Data-Set Row Numbers", "ShowRowNumbers", Group = "Layout")]
         public string showRowNumbers;
 
-        [TorlafenDMember("Apply Common Container Skin", "ApplyCommonContainerSkin", Group = "Layout")]
+        [AlfaDMember("Apply Common Container Skin", "ApplyCommonContainerSkin", Group = "Layout")]
         public string applyCommonContainerSkin;
 
-        [TorlafenDMember("Values with no captions", "CaptionlessColumns",
+        [AlfaDMember("Values with no captions", "CaptionlessColumns",
             Description = "Comma separated column names of values with no captions.", Group = "Layout")]
         public string captionlessColumns;
 
-        [TorlafenDMember("Values followed by new lines", "ColsFollowedByNewLines",
+        [AlfaDMember("Values followed by new lines", "ColsFollowedByNewLines",
             Description = "Comma separated column names of values followed by new lines.", Group = "Layout")]
         public string colsFollowedByNewLines;
     }
@@ -48,9 +48,9 @@ namespace PrideRen
     /// Property-page descriptor for a card-view report. It clamps the item widths and shows
     /// CardWidth only for flow layout.
     /// </summary>
-    public class CardsViewReportDescriptor : TorlafenObjDescriptor
+    public class CardsViewReportDescriptor : AlfaObjDescriptor
     {
-        public CardsViewReportDescriptor(ITorlafenPropertyGrid aGrid, CardsViewReportDef anObject)
+        public CardsViewReportDescriptor(IAlfaPropertyGrid aGrid, CardsViewReportDef anObject)
             : base(aGrid, anObject, "Report Description", "PrideRen.CardViewReportTemplate,PrideRen")
         {
             ShowHideEnableMembers();
@@ -62,7 +62,7 @@ namespace PrideRen
         /// </summary>
         /// <param name="md"></param>
         /// <param name="aVal"></param>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             CardsViewReportDef t = baseObject as CardsViewReportDef;
             string name = md.Name;
@@ -97,18 +97,18 @@ namespace PrideRen
 
     }
 
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class CardViewPictureTemplate
     {
-        [TorlafenDMember("Column Name", "ColName")]
+        [AlfaDMember("Column Name", "ColName")]
         public string colName;
 
-        [TorlafenDMember("Height", "Height")]
+        [AlfaDMember("Height", "Height")]
         public string height;
     }
-    public class CardViewPictureDescriptor : TorlafenObjDescriptor
+    public class CardViewPictureDescriptor : AlfaObjDescriptor
     {
-        public CardViewPictureDescriptor(ITorlafenPropertyGrid aGrid, CardsViewReportDef.CardViewPictureDef anObject)
+        public CardViewPictureDescriptor(IAlfaPropertyGrid aGrid, CardsViewReportDef.CardViewPictureDef anObject)
             : base(aGrid, anObject, "Picture Description", "PrideRen.CardViewPictureTemplate,PrideRen")
         {
             ShowHideEnableMembers();
@@ -120,7 +120,7 @@ namespace PrideRen
         /// </summary>
         /// <param name="md"></param>
         /// <param name="aVal"></param>
-        public override bool ChangeMember(TorlafenMemberDescriptor md, object aVal)
+        public override bool ChangeMember(AlfaMemberDescriptor md, object aVal)
         {
             CardsViewReportDef.CardViewPictureDef t = baseObject as CardsViewReportDef.CardViewPictureDef;
             string name = md.Name;
@@ -133,7 +133,7 @@ namespace PrideRen
                     // Keeping the current name on the same definition is allowed.
                     if (f != null && f != t)
                     {
-                        throw new TorlafenSolutionException(Tr.Translate("Definition for this column name already existrs."));
+                        throw new AlfaSolutionException(Tr.Translate("Definition for this column name already existrs."));
                     }
                     break;
                 case "Height":

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.ChatBot;
 using Newtonsoft.Json.Linq;
 using Drawing = System.Drawing;
@@ -12,7 +12,7 @@ namespace PrideRen
     /// Card view that stores sort, selection and filter panel state per user and sizes exported
     /// images from the client's card layout.
     /// </summary>
-    public class TorlafenPresentationCardsView : PageableDataSetBasedPO, IWebExportAware
+    public class AlfaPresentationCardsView : PageableDataSetBasedPO, IWebExportAware
     {
         #region Private fields
         private CardsViewReportDef reportDef;
@@ -26,7 +26,7 @@ namespace PrideRen
         #endregion
 
         #region Public
-        public TorlafenPresentationCardsView(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+        public AlfaPresentationCardsView(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
         {
             // web-specific
             ClientEventOnExport = "alfacardview_export";
@@ -80,13 +80,13 @@ namespace PrideRen
             return this;
         }
 
-        public override TorlafenRefArray GetSelection()
+        public override AlfaRefArray GetSelection()
         {
-            if (!TorlafenDataSet.IsNullOrEmpty(DataSet))
+            if (!AlfaDataSet.IsNullOrEmpty(DataSet))
             {
                 return DataSet.Selection;
             }
-            return new TorlafenRefArray();
+            return new AlfaRefArray();
         }
         #endregion
 
@@ -98,7 +98,7 @@ namespace PrideRen
                 // A non-numeric or out-of-range column index throws and is swallowed, leaving the
                 // sort unchanged.
                 int colIndex = int.Parse(ev.Result);
-                TorlafenReference selectedReference = TorlafenReference.Empty;
+                AlfaReference selectedReference = AlfaReference.Empty;
                 if (DataSet.Selection.Count > 0)
                 {
                     selectedReference = DataSet.Selection[0];
@@ -136,14 +136,14 @@ namespace PrideRen
         {
             if (dataSet != null)
             {
-                TorlafenRefArray selection = dataSet.Selection;
-                TorlafenReference torlafenRef = selection.Count > 0 ? selection[0] : TorlafenReference.Empty;
+                AlfaRefArray selection = dataSet.Selection;
+                AlfaReference alfaRef = selection.Count > 0 ? selection[0] : AlfaReference.Empty;
 
                 string key = DSBasedWebSettings.CreateHashKey(this);
                 // Existing settings are updated in place so fields not set here keep their stored
                 // values.
                 var webSettings = (CVWebSettings)ms.Solution.GetSettings(key) ?? new CVWebSettings();
-                webSettings.SelectedItem = torlafenRef.ToString();
+                webSettings.SelectedItem = alfaRef.ToString();
                 webSettings.FilterSortPanelShown = FilterSortPanelShown;
                 // With no current sort column, the stored sort is left as it was.
                 if (!string.IsNullOrEmpty(dataSet.CurrentSortColumn))
@@ -188,15 +188,15 @@ namespace PrideRen
                     }
                     if (!string.IsNullOrEmpty(webSettings.SelectedItem))
                     {
-                        TorlafenReference aRef = new TorlafenReference(webSettings.SelectedItem);
-                        SetSelectionAndAdjustPage(new TorlafenRefArray(aRef));
+                        AlfaReference aRef = new AlfaReference(webSettings.SelectedItem);
+                        SetSelectionAndAdjustPage(new AlfaRefArray(aRef));
                     }
                     FilterSortPanelShown = webSettings.FilterSortPanelShown;
                 }
             }
         }
 
-        public override void SetSelection(TorlafenRefArray aSel)
+        public override void SetSelection(AlfaRefArray aSel)
         {
             if (dataSet != null)
             {
@@ -220,10 +220,10 @@ namespace PrideRen
                 {
                     e.ActionInfo.Reference = refs[0];
                 }
-                if (TorlafenReportBase.IsReportReference(ModelSource, e.ActionInfo.Reference))
+                if (AlfaReportBase.IsReportReference(ModelSource, e.ActionInfo.Reference))
                 {
                     DefaultPresentationObject.Create(ModelSource, "");
-                    CustomReportExecutor.SetupNavigateReportEvent(e, this, "facet_search", e.ActionInfo.Reference, TorlafenReference.Empty);
+                    CustomReportExecutor.SetupNavigateReportEvent(e, this, "facet_search", e.ActionInfo.Reference, AlfaReference.Empty);
                 }
             }
 
@@ -300,9 +300,9 @@ namespace PrideRen
         }
         #endregion
 
-        protected override TorlafenStrArray GetExportFormatTypes()
+        protected override AlfaStrArray GetExportFormatTypes()
         {
-            TorlafenStrArray exportTypes = TorlafenImage.GetExportImageTypes();
+            AlfaStrArray exportTypes = AlfaImage.GetExportImageTypes();
             exportTypes.Add(Tr.Translate("Adobe PDF") + "|.pdf");
             return exportTypes;
         }

@@ -1,13 +1,13 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.TorlafenDataSetImplementation;
-using TorlafenCore.TorlafenDataSetImplementation.DataShaping;
-using TorlafenCore.ClassModel;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.Resources;
-using TorlafenCore.ResourceTypes.Runtime;
+using AlfaCore;
+using AlfaCore.AlfaDataSetImplementation;
+using AlfaCore.AlfaDataSetImplementation.DataShaping;
+using AlfaCore.ClassModel;
+using AlfaCore.DataWorkbench;
+using AlfaCore.Infrastructure;
+using AlfaCore.Resources;
+using AlfaCore.ResourceTypes.Runtime;
 using ObdaLix;
 using PrideRen.AutoSuggestLists.AutoSuggestSearchList;
 using PrideRen.DataWorkbench;
@@ -22,8 +22,8 @@ using MibeNor.Model.Configuration;
 using MibeNor.Model.Configuration.DataSetConfiguration;
 using MibeNor.Model.DatasetClientSideStateModel;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
-using MibeNor.Model.Response.TorlafenControlModels.Dataset;
+using MibeNor.Model.Response.AlfaControlModels;
+using MibeNor.Model.Response.AlfaControlModels.Dataset;
 using MibeNor.ResourceProviders;
 using DevExpress.DashboardAspNetCore.Data;
 using DevExpress.XtraRichEdit;
@@ -49,7 +49,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Serialization;
-using static TorlafenCore.DataSetXmlUIProperties;
+using static AlfaCore.DataSetXmlUIProperties;
 
 namespace PrideRen
 {
@@ -57,7 +57,7 @@ namespace PrideRen
     /// Grid presentation object. It loads a TorlafenDataSet and handles selection, inline and bulk
     /// edits, tree state, cell navigation, client-side state and export.
     /// </summary>
-    public class TorlafenPresentationDataSet : PageableDataSetBasedPO
+    public class AlfaPresentationDataSet : PageableDataSetBasedPO
     {
         public const string BulkUpdateDialogViewDefName = "BulkUpdateDialog";
         public const string BulkUpdateDialogSenderVar = "dw-bulkupdate-sender";
@@ -73,7 +73,7 @@ namespace PrideRen
 
         public DataFeedMode DataProvidingMode { get; set; }
 
-        protected TorlafenDataSetRenderMode renderMode;
+        protected AlfaDataSetRenderMode renderMode;
 
         protected string detailsHtml = "";
 
@@ -85,7 +85,7 @@ namespace PrideRen
 
         private bool bShowFloatingToolInEditMode;
 
-        protected TorlafenStrArray extFiles = new TorlafenStrArray();
+        protected AlfaStrArray extFiles = new AlfaStrArray();
 
         /// <summary>
         /// Cell updates from the last edit. Reset to the shared empty array before each edit is
@@ -105,13 +105,13 @@ namespace PrideRen
         /// Called with rows before they are edited in bulk or returned to the client. The default
         /// does nothing.
         /// </summary>
-        public Action<IEnumerable<TorlafenDataSetRow>> PrepareRowsChunkForEditing { get; set; } = DefaultPrepareRowsChunkForEditing;
+        public Action<IEnumerable<AlfaDataSetRow>> PrepareRowsChunkForEditing { get; set; } = DefaultPrepareRowsChunkForEditing;
 
         /// <summary>
         /// DataProvidingMode falls back to the enum default when no value is configured. The inline
         /// edit helper is resolved on first use.
         /// </summary>
-        public TorlafenPresentationDataSet(TorlafenView aView, TorlafenControl aControl)
+        public AlfaPresentationDataSet(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
             var ms = ModelSource;
@@ -123,7 +123,7 @@ namespace PrideRen
             this.DataProvidingMode = configuredMode.GetValueOrDefault();
         }
 
-        public TorlafenPresentationDataSet()
+        public AlfaPresentationDataSet()
         {
 
         }
@@ -141,7 +141,7 @@ namespace PrideRen
             set => this.bInlineEdit = value;
         }
 
-        public TorlafenDataSetRenderMode RenderMode
+        public AlfaDataSetRenderMode RenderMode
         {
             get
             {
@@ -182,12 +182,12 @@ namespace PrideRen
         /// </summary>
         protected override void AfterCreateAllButtons()
         {
-            if (this is TorlafenBookmarkDesktop)
+            if (this is AlfaBookmarkDesktop)
             {
                 return;
             }
 
-            if (this.view != null && this.view.ViewDef.OwnerTag is TorlafenReport)
+            if (this.view != null && this.view.ViewDef.OwnerTag is AlfaReport)
             {
                 return;
             }
@@ -232,9 +232,9 @@ namespace PrideRen
             }
         }
 
-        public static Action<IEnumerable<TorlafenDataSetRow>> DefaultPrepareRowsChunkForEditing
+        public static Action<IEnumerable<AlfaDataSetRow>> DefaultPrepareRowsChunkForEditing
         {
-            get => (IEnumerable<TorlafenDataSetRow> _) => { };
+            get => (IEnumerable<AlfaDataSetRow> _) => { };
         }
         public bool ShowFloatingToolInEditMode
         {
@@ -290,7 +290,7 @@ namespace PrideRen
         /// rows. The pivot table needs a flat, non-empty data set. In Html render mode every other
         /// button is off.
         /// </summary>
-        public override bool IsButtonEnabled(TorlafenButton aBtn)
+        public override bool IsButtonEnabled(AlfaButton aBtn)
         {
             if (aBtn.ApplyTo.Equals("System"))
             {
@@ -320,7 +320,7 @@ namespace PrideRen
                     }
                 case "ShowPivotTable":
                     {
-                        if (TorlafenDataSet.IsNullOrEmpty(this.dataSet) || this.dataSet.IsTree)
+                        if (AlfaDataSet.IsNullOrEmpty(this.dataSet) || this.dataSet.IsTree)
                         {
                             return false;
                         }
@@ -329,7 +329,7 @@ namespace PrideRen
                     }
             }
 
-            if (this.renderMode == TorlafenDataSetRenderMode.Html)
+            if (this.renderMode == AlfaDataSetRenderMode.Html)
             {
                 return false;
             }
@@ -337,7 +337,7 @@ namespace PrideRen
             return base.IsButtonEnabled(aBtn);
         }
 
-        protected override bool IsCustomButtonEnabled(TorlafenButton aBtn)
+        protected override bool IsCustomButtonEnabled(AlfaButton aBtn)
         {
             switch (aBtn.Name)
             {
@@ -350,7 +350,7 @@ namespace PrideRen
             }
 
 
-            if (this.renderMode == TorlafenDataSetRenderMode.Html)
+            if (this.renderMode == AlfaDataSetRenderMode.Html)
             {
                 return false;
             }
@@ -374,7 +374,7 @@ namespace PrideRen
                     {
                         if (View != null && View.IsDataWorkbench)
                         {
-                            var dw = View.ViewDef.OwnerTag as TorlafenDataWorkbench;
+                            var dw = View.ViewDef.OwnerTag as AlfaDataWorkbench;
                             if (dw is not null)
                             {
                                 DatasetClientSideStateInternal state = null;
@@ -403,7 +403,7 @@ namespace PrideRen
             // stops the scan and leaves it off.
             if (aBtn.Name.Equals("CopyData"))
             {
-                TorlafenRefArray sel = GetSelection();
+                AlfaRefArray sel = GetSelection();
                 bool bCopyEnabled = false;
                 if (sel.Count == 0 || this.DataSet == null)
                 {
@@ -440,7 +440,7 @@ namespace PrideRen
             // starts with "Target".
             if (aBtn.Name.Equals("NavigateTargetObject"))
             {
-                TorlafenRefArray sel = GetSelection();
+                AlfaRefArray sel = GetSelection();
                 bool bNavigationEnabled = false;
                 if (sel.Count != 1 || this.DataSet == null)
                 {
@@ -478,7 +478,7 @@ namespace PrideRen
             {
                 if (aBtn.Name.Equals("_torlafenReportToolsClipboard") || aBtn.Name.Equals("_torlafenSelectorToolsClipboard"))
                 {
-                    TorlafenRefArray sel = GetSelection();
+                    AlfaRefArray sel = GetSelection();
                     bool bCopyEnabled = false;
                     if (sel.Count == 0 || this.DataSet == null)
                     {
@@ -492,7 +492,7 @@ namespace PrideRen
                             {
                                 try
                                 {
-                                    if (!QuanoLix.TorlafenReference.IsNullOrEmpty(this.DataSet[k].Reference))
+                                    if (!QuanoLix.AlfaReference.IsNullOrEmpty(this.DataSet[k].Reference))
                                     {
                                         bCopyEnabled = true;
                                         break;
@@ -530,14 +530,14 @@ namespace PrideRen
         /// </summary>
         private bool IsBookmarkSubfolderCreationButtonEnabled()
         {
-            TorlafenRefArray sel = GetSelection();
+            AlfaRefArray sel = GetSelection();
 
             if (sel.Count != 1)
             {
                 return true;
             }
 
-            TorlafenDataSetRow row = dataSet.FindRowsByReference(sel[0]).FirstOrDefault();
+            AlfaDataSetRow row = dataSet.FindRowsByReference(sel[0]).FirstOrDefault();
 
             int folderLevel = AppBookMark.MaximumAllowedSubfoldersDepths;
             while (folderLevel > 0)
@@ -568,7 +568,7 @@ namespace PrideRen
                         // Row indexes change when the tree is expanded or collapsed, so the
                         // selected index is reset.
                         this.iSelectedRow = -1;
-                        TorlafenDataSetSettings settings = (TorlafenDataSetSettings)this.runTimeSettings.CoreSettings;
+                        AlfaDataSetSettings settings = (AlfaDataSetSettings)this.runTimeSettings.CoreSettings;
                         this.runTimeSettings.CoreSettings = null;
                         settings = this.dataSet.GetSettings();
                         // Per-row tree info is cleared, so ApplySettings restores the other
@@ -589,7 +589,7 @@ namespace PrideRen
                         }
 
                         this.iSelectedRow = -1;
-                        TorlafenDataSetSettings settings = (TorlafenDataSetSettings)this.runTimeSettings.CoreSettings;
+                        AlfaDataSetSettings settings = (AlfaDataSetSettings)this.runTimeSettings.CoreSettings;
                         this.runTimeSettings.CoreSettings = null;
                         settings = this.dataSet.GetSettings();
                         // Same reason as in ExpandAll: the old expand state must not come back
@@ -617,7 +617,7 @@ namespace PrideRen
             {
                 if (control.ControlDef.Type == "DataGrid")
                 {
-                    TorlafenMethod met = view.FindControlMethodByType(control, "OnGetControlData");
+                    AlfaMethod met = view.FindControlMethodByType(control, "OnGetControlData");
                     if (met is not null && view.CodeHandler is not null)
                     {
                         control.ClearData();
@@ -677,7 +677,7 @@ namespace PrideRen
                     {
                         // If the application's globals hold a reference found among the rows, it
                         // becomes the selection.
-                        TorlafenReference senderReference = GPStartView.CreateObjectConstants.GetReference(this.Application.Globals);
+                        AlfaReference senderReference = GPStartView.CreateObjectConstants.GetReference(this.Application.Globals);
                         if (!senderReference.IsEmpty)
                         {
                             for (int i = 0; i < this.dataSet.Count; i++)
@@ -696,13 +696,13 @@ namespace PrideRen
         /// <summary>
         /// Query errors are logged and give null. A non-empty result is sorted by all its columns.
         /// </summary>
-        protected TorlafenDataSet ExecuteQuery(string anSql)
+        protected AlfaDataSet ExecuteQuery(string anSql)
         {
             try
             {
                 CustomReportExecutor executor = new CustomReportExecutor(ms);
                 var ds = executor.ExecuteQuery(this, anSql, "", baseReference, ContextReference);
-                if (!TorlafenDataSet.IsNullOrEmpty(ds))
+                if (!AlfaDataSet.IsNullOrEmpty(ds))
                 {
                     ds.SortColumns.Set(ds.Columns);
                 }
@@ -724,7 +724,7 @@ namespace PrideRen
         public override void AddSelectedItemToClipboard(PresentationEvent e)
         {
             clipboard.Clear();
-            if (TorlafenDataSet.IsNullOrEmpty(this.dataSet))
+            if (AlfaDataSet.IsNullOrEmpty(this.dataSet))
             {
                 return;
             }
@@ -744,7 +744,7 @@ namespace PrideRen
         /// Header colors depend on aNum, 0 or 1 by column position, and the rule recurses into
         /// sub-columns. Only transparent colors and missing fonts are filled.
         /// </summary>
-        protected void SetColInfoDefaultAttributes(TorlafenDataSetColInfo aColInfo, Font aFont, int aNum)
+        protected void SetColInfoDefaultAttributes(AlfaDataSetColInfo aColInfo, Font aFont, int aNum)
         {
             if (aColInfo.BgColor == Color.Transparent)
             {
@@ -794,7 +794,7 @@ namespace PrideRen
 
             this.bRescaned = true;
             EnableAllButtons(true);
-            TorlafenDataSetSettings settings = null;
+            AlfaDataSetSettings settings = null;
 
 
             if (this.dataSet is not null)
@@ -843,9 +843,9 @@ namespace PrideRen
                     settings.Selection.Add(this.newRefs);
 
                     var rowKeyList = new List<string>();
-                    foreach (TorlafenReference newRef in this.newRefs)
+                    foreach (AlfaReference newRef in this.newRefs)
                     {
-                        TorlafenDataSetRow row = this.dataSet.FindRowsByReference(newRef).FirstOrDefault();
+                        AlfaDataSetRow row = this.dataSet.FindRowsByReference(newRef).FirstOrDefault();
                         if (row != null)
                         {
                             rowKeyList.Add(row.RowID.ToString(CultureInfo.InvariantCulture));
@@ -878,9 +878,9 @@ namespace PrideRen
             {
                 if (this.dataSet.Info == null)
                 {
-                    this.dataSet.Info = new TorlafenDataSetInfo();
+                    this.dataSet.Info = new AlfaDataSetInfo();
                     this.dataSet.Info.ShowRowNumbers =  this.view.HostingContentAreaItemType
-                    == TorlafenView.HostingContentAreaItemTypes.NotEmbedded;
+                    == AlfaView.HostingContentAreaItemTypes.NotEmbedded;
                     for (int i = 0; i < this.dataSet.Columns.Count; ++i)
                     {
                         this.dataSet.Info.CreateColInfo((string)this.dataSet.Columns[i], i);
@@ -916,7 +916,7 @@ namespace PrideRen
         {
             this.bInlineEdit = false;
 
-            if (TorlafenDataSet.IsNullOrEmpty(this.dataSet) || (this.dataSet.Info == null))
+            if (AlfaDataSet.IsNullOrEmpty(this.dataSet) || (this.dataSet.Info == null))
             {
                 return;
             }
@@ -925,19 +925,19 @@ namespace PrideRen
 
             if (this.view.IsIncludedView == false)
             {
-                if (this.control.ControlDef.InlineEdit || this.view.ViewType == TorlafenViewType.Wizard || this.view.ViewType == TorlafenViewType.EmbeddedDialog)
+                if (this.control.ControlDef.InlineEdit || this.view.ViewType == AlfaViewType.Wizard || this.view.ViewType == AlfaViewType.EmbeddedDialog)
                 {
                     for (int i = 0; i < this.dataSet.Count; ++i)
                     {
-                        TorlafenDataSetRowArray rows = new TorlafenDataSetRowArray();
+                        AlfaDataSetRowArray rows = new AlfaDataSetRowArray();
                         this.dataSet[i].GetAllChildRows(rows);
 
                         for (int k = 0; k < rows.Count; k++)
                         {
                             for (int j = 0; j < cols.Count; ++j)
                             {
-                                TorlafenDataSetColInfo colInfo = cols[j];
-                                TorlafenDataSetCellInfo cellInfo = rows[k].GetCellInfo(colInfo.ColIndex);
+                                AlfaDataSetColInfo colInfo = cols[j];
+                                AlfaDataSetCellInfo cellInfo = rows[k].GetCellInfo(colInfo.ColIndex);
 
                                 bool cond = false;
                                 if (cellInfo is null)
@@ -971,7 +971,7 @@ namespace PrideRen
                 return;
             }
 
-            TorlafenReference selectedItem = TorlafenReference.Empty;
+            AlfaReference selectedItem = AlfaReference.Empty;
             if (this.iSelectedRow != -1)
             {
                 selectedItem = this.dataSet.Rows[this.iSelectedRow].Reference;
@@ -994,7 +994,7 @@ namespace PrideRen
             {
                 if (this.View.ViewDef is not null)
                 {
-                    var dw = this.View.ViewDef.OwnerTag as TorlafenDataWorkbench;
+                    var dw = this.View.ViewDef.OwnerTag as AlfaDataWorkbench;
                     if (dw is not null)
                     {
                         if (dw.CurrentPerspective is not null)
@@ -1067,14 +1067,14 @@ namespace PrideRen
 
             if (!string.IsNullOrEmpty(o.SelectedItem))
             {
-                TorlafenReference newSelection = new TorlafenReference(o.SelectedItem);
+                AlfaReference newSelection = new AlfaReference(o.SelectedItem);
 
                 if (this.dataSet.IsTree)
                 {
                     this.dataSet.ExpandRowToReference(newSelection);
                 }
 
-                SetSelectionAndAdjustPage(new TorlafenRefArray(newSelection));
+                SetSelectionAndAdjustPage(new AlfaRefArray(newSelection));
             }
         }
         public void SaveUserColWidth(string clientString)
@@ -1086,9 +1086,9 @@ namespace PrideRen
             return UserColWidths.ReadDromDB(this);
         }
 
-        public override TorlafenRefArray GetSelection()
+        public override AlfaRefArray GetSelection()
         {
-            TorlafenRefArray sel = new TorlafenRefArray();
+            AlfaRefArray sel = new AlfaRefArray();
             if (this.dataSet is not null)
             {
                 sel = DataSet.GetSelection();
@@ -1114,7 +1114,7 @@ namespace PrideRen
                 {
                     if (dataSet[i].Category != "")
                     {
-                        sel.Add(new POSelection(dataSet[i].Reference, new TorlafenStrArray(dataSet[i].Category, ',')));
+                        sel.Add(new POSelection(dataSet[i].Reference, new AlfaStrArray(dataSet[i].Category, ',')));
                     }
                     else
                     {
@@ -1132,13 +1132,13 @@ namespace PrideRen
         {
             this.iSelectedRow = -1;
             base.ClearSelect();
-            this.NotifySelectionChanges?.Invoke(this, new SelectionChangedEventArgs(Array.Empty<TorlafenReference>()));
+            this.NotifySelectionChanges?.Invoke(this, new SelectionChangedEventArgs(Array.Empty<AlfaReference>()));
         }
         /// <summary>
         /// Listeners are notified only when a data set exists. iSelectedRow ends with the index
         /// returned for the last reference.
         /// </summary>
-        public override void SetSelection(TorlafenRefArray aSel)
+        public override void SetSelection(AlfaRefArray aSel)
         {
             if (this.dataSet is not null)
             {
@@ -1155,7 +1155,7 @@ namespace PrideRen
         /// <summary>
         /// Listeners are notified even without a data set, in which case -1 is returned.
         /// </summary>
-        public int SetSelection(TorlafenReference aSel)
+        public int SetSelection(AlfaReference aSel)
         {
             this.iSelectedRow = -1;
             if (this.dataSet is not null)
@@ -1230,7 +1230,7 @@ namespace PrideRen
                 return false;
             }
 
-            if (TorlafenDataSet.IsNullOrEmpty(dataSet))
+            if (AlfaDataSet.IsNullOrEmpty(dataSet))
             {
                 return false;
             }
@@ -1254,7 +1254,7 @@ namespace PrideRen
             }
 
             var r = rowId.Value;
-            TorlafenDataSetRow row = this.DataSet.FindRowByRowID(r);
+            AlfaDataSetRow row = this.DataSet.FindRowByRowID(r);
             if (row is null)
             {
                 return false;
@@ -1266,7 +1266,7 @@ namespace PrideRen
                 return false;
             }
 
-            TorlafenDataSetColInfo colInfo = dataSet.Info.FindColumnById(colName);
+            AlfaDataSetColInfo colInfo = dataSet.Info.FindColumnById(colName);
             if (colInfo is null)
             {
                 return false;
@@ -1274,7 +1274,7 @@ namespace PrideRen
 
             int icol = colInfo.ColIndex;
 
-            var actionInfo = e.ActionInfo = new TorlafenActionInfo("EditSearch", ButtonOperation.DataGridEdit) 
+            var actionInfo = e.ActionInfo = new AlfaActionInfo("EditSearch", ButtonOperation.DataGridEdit) 
             { 
                 Reference = row.Reference, 
                 Row = r, 
@@ -1293,7 +1293,7 @@ namespace PrideRen
                     throw this.ErrorState.Exception;
                 }
 
-                throw new TorlafenSolutionException(this.ErrorState.Message);
+                throw new AlfaSolutionException(this.ErrorState.Message);
             }
 
             var sinfo = actionInfo.SelectorInfo;
@@ -1304,13 +1304,13 @@ namespace PrideRen
 
             if (sinfo.SelectorDef is null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Unable to find a selector."));
+                throw new AlfaSolutionException(Tr.Translate("Unable to find a selector."));
             }
 
             // A selector without its own view is accepted only when every class entry has one.
-            if (sinfo.SelectorDef.ViewDef is null && sinfo.SelectorDef.ClassEntries.Cast<TorlafenSelectorClassEntry>().Any((TorlafenSelectorClassEntry ce) => ce.ViewDef is null))
+            if (sinfo.SelectorDef.ViewDef is null && sinfo.SelectorDef.ClassEntries.Cast<AlfaSelectorClassEntry>().Any((AlfaSelectorClassEntry ce) => ce.ViewDef is null))
             {
-                throw new TorlafenSolutionException(Tr.Translate("No visual selector is defined."));
+                throw new AlfaSolutionException(Tr.Translate("No visual selector is defined."));
             }
 
             return true;
@@ -1335,7 +1335,7 @@ namespace PrideRen
             {
                 var refs = ms.ServiceProvider.GetRequiredService<DataShapingHelper>()
                              .GetFilteredDataRowReferences(filterValue, dataSet, ms);
-                var filteredRefs = refs != null ? refs.ToHashSet() : new HashSet<TorlafenReference>();
+                var filteredRefs = refs != null ? refs.ToHashSet() : new HashSet<AlfaReference>();
 
                 var rids = dataSet.GetAllRowIdsByRef(filteredRefs).Select(int.Parse).ToArray();
                 if (deSelectedRows is not null && deSelectedRows.Any())
@@ -1375,7 +1375,7 @@ namespace PrideRen
         /// The "visual_state" attribute is passed on as the "VisualState" local var when it has
         /// content.
         /// </summary>
-        public void PreprocessVisualState(PresentationEvent anEvent, TorlafenActionInfo anActionInfo)
+        public void PreprocessVisualState(PresentationEvent anEvent, AlfaActionInfo anActionInfo)
         {
             string itemID = anEvent.XmlAttributes[DsVisualStateEventAttrName];
 
@@ -1391,9 +1391,9 @@ namespace PrideRen
         /// update is applied. Ref and Image cells take the first reference and are cleared by an
         /// empty result.
         /// </summary>
-        public void SetSelectorResult(PresentationEvent ev, TorlafenRefArray aResult)
+        public void SetSelectorResult(PresentationEvent ev, AlfaRefArray aResult)
         {
-            TorlafenActionInfo actionInfo = ev.ActionInfo;
+            AlfaActionInfo actionInfo = ev.ActionInfo;
             if (this.dataSet is null)
             {
                 return;
@@ -1405,7 +1405,7 @@ namespace PrideRen
                 return;
             }
 
-            TorlafenDataSetRow row = this.dataSet.FindRowByRowID(actionInfo.Row);
+            AlfaDataSetRow row = this.dataSet.FindRowByRowID(actionInfo.Row);
             // Reset before the row check, so a missing row leaves no earlier update pending.
             this.LatestUpdateInfo = EmptyUpdateInfo;
             if (row is null)
@@ -1413,15 +1413,15 @@ namespace PrideRen
                 return;
             }
 
-            TorlafenValue value = row.Values[c].GetCopy();
+            AlfaValue value = row.Values[c].GetCopy();
             switch (value.Type)
             {
-                case TorlafenValueType.DatumArray:
+                case AlfaValueType.DatumArray:
                     {
                         value.Set(aResult);
                         break;
                     }
-                case TorlafenValueType.Ref:
+                case AlfaValueType.Ref:
                     {
                         if (aResult.Count > 0)
                         {
@@ -1434,11 +1434,11 @@ namespace PrideRen
 
                         break;
                     }
-                case TorlafenValueType.Image:
+                case AlfaValueType.Image:
                     {
                         if (aResult.Count > 0)
                         {
-                            TorlafenRefImage refImage = ms.GetRefImage(aResult[0]);
+                            AlfaRefImage refImage = ms.GetRefImage(aResult[0]);
                             value.Set(refImage);
                         }
                         else
@@ -1448,16 +1448,16 @@ namespace PrideRen
 
                         break;
                     }
-                case TorlafenValueType.ImageArray:
+                case AlfaValueType.ImageArray:
                     {
                         if (aResult.Count > 0)
                         {
-                            TorlafenRefImageArray array = new TorlafenRefImageArray();
+                            AlfaRefImageArray array = new AlfaRefImageArray();
                             for (int i = 0; i < aResult.Count; ++i)
                             {
                                 if (!array.Contains(aResult[i]))
                                 {
-                                    TorlafenRefImage refImage = ms.GetRefImage(aResult[i]);
+                                    AlfaRefImage refImage = ms.GetRefImage(aResult[i]);
                                     array.Add(refImage);
                                 }
                             }
@@ -1482,7 +1482,7 @@ namespace PrideRen
 
             // A second value of the same type is built so the update does not share the edited
             // copy.
-            TorlafenValue newValue = TorlafenValue.MakeValue(value.Type);
+            AlfaValue newValue = AlfaValue.MakeValue(value.Type);
             newValue.Set(value);
 
             row.Changed = true;
@@ -1504,7 +1504,7 @@ namespace PrideRen
 
             if (bulkEditMode == CheckingForBulkEditingContinuationResult.NotBulkEditing)
             {
-                TorlafenActionInfo info = new TorlafenActionInfo(SubmitActionName, ButtonOperation.DataGridSubmit);
+                AlfaActionInfo info = new AlfaActionInfo(SubmitActionName, ButtonOperation.DataGridSubmit);
                 this.OnMasterPropertyValueChanged(info);
             }
             else
@@ -1521,7 +1521,7 @@ namespace PrideRen
 
         public override void ExecuteEvent(PresentationEvent e)
         {
-            TorlafenActionInfo actionInfo = e.ActionInfo;
+            AlfaActionInfo actionInfo = e.ActionInfo;
             switch (actionInfo.Operation)
             {
                 // A failed OnMoveItem throws.
@@ -1581,7 +1581,7 @@ namespace PrideRen
 
             bool canEditMultipleRowsAtOnce = true;
 
-            var sender = e.Sender as TorlafenPresentationDataSet;
+            var sender = e.Sender as AlfaPresentationDataSet;
 
             if (sender is null || sender.View is null || (!sender.View.IsDataWorkbench && sender.View.Name != BulkUpdateDialogViewDefName))
             {
@@ -1590,7 +1590,7 @@ namespace PrideRen
 
             // When the sender's view is owned by a data workbench, the workbench's own setting
             // decides, replacing the result of the view check above.
-            var dw = sender?.View?.ViewDef.OwnerTag as TorlafenDataWorkbench;
+            var dw = sender?.View?.ViewDef.OwnerTag as AlfaDataWorkbench;
             if (dw is not null)
             {
                 canEditMultipleRowsAtOnce = dw.CanEditMultipleRowsAtOnce();
@@ -1638,7 +1638,7 @@ namespace PrideRen
         /// property is not of type "Property". A PropertyRangeValidationException becomes false;
         /// any other exception propagates.
         /// </summary>
-        public bool ExamineIfCanEditCell(CellUpdateInfo cellUpdateInfo, TorlafenDataSet ds)
+        public bool ExamineIfCanEditCell(CellUpdateInfo cellUpdateInfo, AlfaDataSet ds)
         {
             var newValue = cellUpdateInfo.NewValue;
             if (newValue is null || !newValue.Defined())
@@ -1658,7 +1658,7 @@ namespace PrideRen
 
             try
             {
-                rangeHelper.ValidateTorlafenValueAgainstRangeDefinitions(newValue, qp.Name, cellUpdateInfo.Row.Reference.ToEnumerable());
+                rangeHelper.ValidateAlfaValueAgainstRangeDefinitions(newValue, qp.Name, cellUpdateInfo.Row.Reference.ToEnumerable());
 
                 return true;
             }
@@ -1686,7 +1686,7 @@ namespace PrideRen
         {
             e.Type = PresentationEventType.Action;
             e.SubType = ButtonOperation.Edit;
-            e.ActionInfo = new TorlafenActionInfo(string.Empty, ButtonOperation.Edit) { View = BulkUpdateDialogViewDefName, Button = new TorlafenButton(ButtonOperation.Edit) { Transaction = false } };
+            e.ActionInfo = new AlfaActionInfo(string.Empty, ButtonOperation.Edit) { View = BulkUpdateDialogViewDefName, Button = new AlfaButton(ButtonOperation.Edit) { Transaction = false } };
             Globals[BulkUpdateDialogSenderVar] = this;
             Globals[BulkUpdateIsWizardStep] = View.HasWizardParent();
         }
@@ -1706,7 +1706,7 @@ namespace PrideRen
 
             if (iRow >= this.dataSet.Count)
             {
-                throw new PrideRenException(Tr.Translate("TorlafenPresentationDataSet:SetSelectedIndex index out of range."));
+                throw new PrideRenException(Tr.Translate("AlfaPresentationDataSet:SetSelectedIndex index out of range."));
             }
 
             this.runTimeSettings.CoreSettings = null;
@@ -1735,18 +1735,18 @@ namespace PrideRen
         /// <summary>
         /// NewTab 1 opens a tab, 2 a window.
         /// </summary>
-        private void MakeNavigateToReferenceEvent(PresentationEvent ev, TorlafenReference aRef)
+        private void MakeNavigateToReferenceEvent(PresentationEvent ev, AlfaReference aRef)
         {
             ApplicationLinkFactory.MakeNavigateToReferenceEvent(ev, aRef, ModelSource);
 
             ev.Sender = this.Application;
             ev.Stop = false;
             ev.Type = PresentationEventType.Navigate_OpenObjectView;
-            ev.HtmlOperation = new TorlafenHtmlOperation()
+            ev.HtmlOperation = new AlfaHtmlOperation()
             {
                 Type = ev.Type,
                 View = ev.ActionInfo.View,
-                Target = !TorlafenReference.IsNullOrEmpty(aRef) ? aRef.ToString() : string.Empty
+                Target = !AlfaReference.IsNullOrEmpty(aRef) ? aRef.ToString() : string.Empty
             };
 
             if (ev.NavigationTarget == NavigationTargetOptions.NewTab)
@@ -1763,7 +1763,7 @@ namespace PrideRen
         {
             ev.Type = PresentationEventType.Action;
             ev.SubType = ButtonOperation.Navigate;
-            ev.ActionInfo = new TorlafenActionInfo("Navigate", ButtonOperation.Navigate);
+            ev.ActionInfo = new AlfaActionInfo("Navigate", ButtonOperation.Navigate);
             ev.ActionInfo.View = aLink;
             ev.Sender = this.Application;
             ev.Stop = false;
@@ -1776,7 +1776,7 @@ namespace PrideRen
         /// accessor's permission and a successful OnDeleteInstance. That handler can change the
         /// operation to skip the cascade delete.
         /// </summary>
-        protected override void DeleteInstances(TorlafenRefArray aRefArray, TorlafenActionInfo anInfo)
+        protected override void DeleteInstances(AlfaRefArray aRefArray, AlfaActionInfo anInfo)
         {
             this.ms.StartInMemoryTransaction(true);
             bool successfulyCommited = false;
@@ -1788,18 +1788,18 @@ namespace PrideRen
                 {
                     for (int i = 0; i < aRefArray.Count; ++i)
                     {
-                        TorlafenReference instance = aRefArray[i];
+                        AlfaReference instance = aRefArray[i];
                         anInfo.Reference = instance;
                         anInfo.Row = this.dataSet.Rows.IndexOf(instance);
                         anInfo.SetOperation(ButtonOperation.DataGridObjectDelete);
-                        TorlafenInstRef instRef = new TorlafenInstRef(instance);
+                        AlfaInstRef instRef = new AlfaInstRef(instance);
                         anInfo.Instance = this.ms.GetActualInstance(instRef);
                         if (anInfo.Instance is not null)
                         {
-                            TorlafenInstanceAccessor acc = new TorlafenInstanceAccessor(this.ms);
+                            AlfaInstanceAccessor acc = new AlfaInstanceAccessor(this.ms);
                             if (!acc.CanDeleteInstance(instance))
                             {
-                                throw new TorlafenSolutionException(acc.Error);
+                                throw new AlfaSolutionException(acc.Error);
                             }
 
                             if (!this.ExecuteActionEvent("OnDeleteInstance", anInfo))
@@ -1822,8 +1822,8 @@ namespace PrideRen
                         for (int i = 0; i < cells.Length; i++)
                         {
                             int r = cells[i].Y, c = cells[i].X;
-                            TorlafenDataSetCellInfo cellInfo = this.dataSet.GetCellInfo(r, c);
-                            if (cellInfo is not null && cellInfo.Reference != (TorlafenReference)null)
+                            AlfaDataSetCellInfo cellInfo = this.dataSet.GetCellInfo(r, c);
+                            if (cellInfo is not null && cellInfo.Reference != (AlfaReference)null)
                             {
                                 anInfo.Reference = cellInfo.Reference;
                                 anInfo.Row = r;
@@ -1832,10 +1832,10 @@ namespace PrideRen
                                 anInfo.Instance = this.ms.GetActualInstance(anInfo.Reference);
                                 if (anInfo.Instance is not null)
                                 {
-                                    TorlafenInstanceAccessor acc = new TorlafenInstanceAccessor(this.ms);
+                                    AlfaInstanceAccessor acc = new AlfaInstanceAccessor(this.ms);
                                     if (!acc.CanDeleteInstance(anInfo.Reference))
                                     {
-                                        throw new TorlafenSolutionException(acc.Error);
+                                        throw new AlfaSolutionException(acc.Error);
                                     }
 
                                     if (!this.ExecuteActionEvent("OnDeleteInstance", anInfo))
@@ -1883,7 +1883,7 @@ namespace PrideRen
 
                         if (View != null && View.IsDataWorkbench && View.ViewDef is not null)
                         {
-                            var dw = this.View.ViewDef.OwnerTag as TorlafenDataWorkbench;
+                            var dw = this.View.ViewDef.OwnerTag as AlfaDataWorkbench;
                             this.ms.RuntimeDataWorkbenchManager.ClearSelectedIndexes(dw.Def);
                         }
                         this.ClearSelect();
@@ -1900,7 +1900,7 @@ namespace PrideRen
         /// Same transaction rule as DeleteInstances, but without permission checks and without a
         /// selection reset. With no references and no selected cells, no transaction starts.
         /// </summary>
-        protected override void DetachInstances(TorlafenRefArray aRefArray, TorlafenActionInfo anInfo)
+        protected override void DetachInstances(AlfaRefArray aRefArray, AlfaActionInfo anInfo)
         {
             if (aRefArray.Count > 0)
             {
@@ -1938,8 +1938,8 @@ namespace PrideRen
                         for (int i = 0; i < cells.Length; i++)
                         {
                             int r = cells[i].Y, c = cells[i].X;
-                            TorlafenDataSetCellInfo cellInfo = this.dataSet.GetCellInfo(r, c);
-                            if (cellInfo is not null && cellInfo.Reference != (TorlafenReference)null)
+                            AlfaDataSetCellInfo cellInfo = this.dataSet.GetCellInfo(r, c);
+                            if (cellInfo is not null && cellInfo.Reference != (AlfaReference)null)
                             {
                                 anInfo.Reference = cellInfo.Reference;
                                 anInfo.Row = r;
@@ -1981,7 +1981,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    TorlafenMethod met = this.codeHandler.FindMethodByType("OnToggleDataSetRow");
+                    AlfaMethod met = this.codeHandler.FindMethodByType("OnToggleDataSetRow");
                     if (met is null || met.MethodInfo is null)
                     {
                         this.dataSet.ToggleRow(iRow);
@@ -2023,13 +2023,13 @@ namespace PrideRen
                     return;
                 }
 
-                TorlafenMethod met = this.codeHandler.FindMethodByType("OnClickHotSpot");
+                AlfaMethod met = this.codeHandler.FindMethodByType("OnClickHotSpot");
                 if (met is null || met.MethodInfo is null)
                 {
                     return;
                 }
 
-                TorlafenActionInfo ai = new TorlafenActionInfo();
+                AlfaActionInfo ai = new AlfaActionInfo();
                 ai.Reference = this.dataSet[aRow].Reference;
 
                 ai.Row = aRow;
@@ -2075,7 +2075,7 @@ namespace PrideRen
                     {
                         for (int i = this.dataSet.Count - 1; i >= 0; --i)
                         {
-                            TorlafenDataSetRow row = this.dataSet[i];
+                            AlfaDataSetRow row = this.dataSet[i];
                             if (row.Level == level && row.Rows is not null && row.Rows.Count > 0)
                             {
                                 this.dataSet.ExpandRow(i);
@@ -2107,8 +2107,8 @@ namespace PrideRen
                     var info = this.dataSet.Info.GetEndColumns();
                     for (int i = 0; i < info.Count; ++i)
                     {
-                        TorlafenDataSetColInfo colInfo = info[i];
-                        if (colInfo.SubType == TorlafenDataSetColSubType.Image)
+                        AlfaDataSetColInfo colInfo = info[i];
+                        if (colInfo.SubType == AlfaDataSetColSubType.Image)
                         {
                             return true;
                         }
@@ -2133,11 +2133,11 @@ namespace PrideRen
         /// </summary>
         public void CreateZipArchive(string zipFileName)
         {
-            TorlafenDataSetHtmlWriter dsw = new TorlafenDataSetHtmlWriter(this.ModelSource, this.renderSettings);
-            string html = TorlafenRunTimeEnv.TmpPhysicalPath + @"dataset" + TorlafenRunTimeEnv.GetCounterAsString() + @".html";
+            AlfaDataSetHtmlWriter dsw = new AlfaDataSetHtmlWriter(this.ModelSource, this.renderSettings);
+            string html = AlfaRunTimeEnv.TmpPhysicalPath + @"dataset" + AlfaRunTimeEnv.GetCounterAsString() + @".html";
 
             dsw.WriteHtml(html, this.DataSet, this.Legend);
-            TorlafenStrArray files = new TorlafenStrArray();
+            AlfaStrArray files = new AlfaStrArray();
             string s = this.ReadFile(html, false);
 
             s = AdjustHtmlForExport(s);
@@ -2146,7 +2146,7 @@ namespace PrideRen
 
             this.WriteFile(html, s);
 
-            if (TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.WebService)
+            if (AlfaRunTimeEnv.AlfaMode == AlfaMode.WebService)
             {
                 this.TmpFiles.Add(zipFileName);
             }
@@ -2163,10 +2163,10 @@ namespace PrideRen
         {
             switch (this.renderSettings.RenderFormat)
             {
-                case TorlafenRenderFormat.Html:
-                case TorlafenRenderFormat.Excel:
+                case AlfaRenderFormat.Html:
+                case AlfaRenderFormat.Excel:
                     {
-                        TorlafenDataSetHtmlWriter dsw = new TorlafenDataSetHtmlWriter(this.ModelSource, this.renderSettings);
+                        AlfaDataSetHtmlWriter dsw = new AlfaDataSetHtmlWriter(this.ModelSource, this.renderSettings);
                         using (MemoryStream stm = new MemoryStream(1024))
                         {
                             using (StreamWriter w = new StreamWriter(stm))
@@ -2185,15 +2185,15 @@ namespace PrideRen
                             }
                         }
                     }
-                case TorlafenRenderFormat.ExcelXml:
+                case AlfaRenderFormat.ExcelXml:
                     {
-                        TorlafenDataSetWordXmlWriter dsw = new TorlafenDataSetWordXmlWriter(this.ModelSource, this.renderSettings);
+                        AlfaDataSetWordXmlWriter dsw = new AlfaDataSetWordXmlWriter(this.ModelSource, this.renderSettings);
                         using (MemoryStream stm = new MemoryStream(1024))
                         {
-                            TorlafenXmlWriter xw = null;
+                            AlfaXmlWriter xw = null;
                             try
                             {
-                                xw = new TorlafenXmlWriter(stm, Encoding.UTF8);
+                                xw = new AlfaXmlWriter(stm, Encoding.UTF8);
                                 xw.Formatting = Formatting.None;
 
                                 dsw.WriteXml(xw, this.DataSet, this.Legend);
@@ -2218,7 +2218,7 @@ namespace PrideRen
                     }
             }
         }
-        public TorlafenStrArray GetExternalFilesForXmlExport()
+        public AlfaStrArray GetExternalFilesForXmlExport()
         {
             return this.extFiles;
         }
@@ -2226,14 +2226,14 @@ namespace PrideRen
         /// In web service mode, the runtime base path in each icon URL is replaced by the physical
         /// runtime directory.
         /// </summary>
-        public void GetIconsFiles(TorlafenStrArray files, TorlafenDataSetHtmlWriter dsWriter)
+        public void GetIconsFiles(AlfaStrArray files, AlfaDataSetHtmlWriter dsWriter)
         {
             for (int i = 0; i < dsWriter.IconUrls.Count; ++i)
             {
                 string url = (string)dsWriter.IconUrls[i];
-                if (TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.WebService)
+                if (AlfaRunTimeEnv.AlfaMode == AlfaMode.WebService)
                 {
-                    url = url.Replace(TorlafenRunTimeEnv.GetRunTimeBasePath(), TorlafenRunTimeEnv.WebRuntimePhysDir);
+                    url = url.Replace(AlfaRunTimeEnv.GetRunTimeBasePath(), AlfaRunTimeEnv.WebRuntimePhysDir);
                 }
 
                 try
@@ -2258,24 +2258,24 @@ namespace PrideRen
         /// </summary>
         protected string AdjustHtmlForExport(string html)
         {
-            html = html.Replace(TorlafenRunTimeEnv.TmpRelativePath.Replace("\\", "/"), "");
-            html = html.Replace(TorlafenRunTimeEnv.SmallIconsPath.Replace("\\", "/"), "");
-            html = html.Replace(TorlafenRunTimeEnv.LargeIconsPath.Replace("\\", "/"), "");
-            html = html.Replace(TorlafenRunTimeEnv.FreeIconsPath.Replace("\\", "/"), "");
-            html = html.Replace(TorlafenRunTimeEnv.OriginalImagePath.Replace("\\", "/"), "");
+            html = html.Replace(AlfaRunTimeEnv.TmpRelativePath.Replace("\\", "/"), "");
+            html = html.Replace(AlfaRunTimeEnv.SmallIconsPath.Replace("\\", "/"), "");
+            html = html.Replace(AlfaRunTimeEnv.LargeIconsPath.Replace("\\", "/"), "");
+            html = html.Replace(AlfaRunTimeEnv.FreeIconsPath.Replace("\\", "/"), "");
+            html = html.Replace(AlfaRunTimeEnv.OriginalImagePath.Replace("\\", "/"), "");
 
             return html;
         }
         /// <summary>
         /// XLSX is offered only in web service mode; CSV, XLS and PDF always.
         /// </summary>
-        protected override TorlafenStrArray GetExportFormatTypes()
+        protected override AlfaStrArray GetExportFormatTypes()
         {
-            TorlafenStrArray types = new TorlafenStrArray();
+            AlfaStrArray types = new AlfaStrArray();
             if (this.NeedsZipping)
             {
                 types.Add(Tr.Translate("CSV") + "|.csv");
-                if (!TorlafenRunTimeEnv.IsWebService)
+                if (!AlfaRunTimeEnv.IsWebService)
                 {
                     types.Add(Tr.Translate("XLS") + "|.xls");
                 }
@@ -2289,7 +2289,7 @@ namespace PrideRen
             else
             {
                 types.Add(Tr.Translate("CSV") + "|.csv");
-                if (!TorlafenRunTimeEnv.IsWebService)
+                if (!AlfaRunTimeEnv.IsWebService)
                 {
                     types.Add(Tr.Translate("XLS") + "|.xls");
                 }
@@ -2315,15 +2315,15 @@ namespace PrideRen
             }
         }
 
-        public static TorlafenDataSetCellInfo GetWebCellInfo(TorlafenDataSetInfo dsInfo, TorlafenDataSetRow aRow, TorlafenDataSetColInfo aColInfo)
+        public static AlfaDataSetCellInfo GetWebCellInfo(AlfaDataSetInfo dsInfo, AlfaDataSetRow aRow, AlfaDataSetColInfo aColInfo)
         {
-            TorlafenDataSetCellInfo cellInfo = TorlafenDataSet.GetOrCreateCellInfo(aRow, aColInfo);
+            AlfaDataSetCellInfo cellInfo = AlfaDataSet.GetOrCreateCellInfo(aRow, aColInfo);
 
-            if (cellInfo.SubType != TorlafenDataSetColSubType.Link && aRow.Tag is not null && (aRow.Tag is AttributeValue) &&
+            if (cellInfo.SubType != AlfaDataSetColSubType.Link && aRow.Tag is not null && (aRow.Tag is AttributeValue) &&
                 cellInfo.ReadOnly == false && (((AttributeValue)aRow.Tag).Type == AttributeType.Enumeration))
             {
                 // This is special display type for enums, so that they are presented as combo box.
-                cellInfo.SubType = TorlafenDataSetColSubType.ComboBoxOrHyperlink;
+                cellInfo.SubType = AlfaDataSetColSubType.ComboBoxOrHyperlink;
             }
 
             return cellInfo;
@@ -2336,7 +2336,7 @@ namespace PrideRen
         [return: MaybeNull]
         public override AutoSuggestList GetSuggestor(PresentationEvent ev)
         {
-            if (TorlafenDataSet.IsNullOrEmpty(this.dataSet))
+            if (AlfaDataSet.IsNullOrEmpty(this.dataSet))
             {
                 return null;
             }
@@ -2355,7 +2355,7 @@ namespace PrideRen
             }
 
             int row = -1;
-            TorlafenDataSetRow Drow = null;
+            AlfaDataSetRow Drow = null;
             JToken ridToken;
             if (ev.EventPayload.TryGetValue("rid", out ridToken))
             {
@@ -2369,7 +2369,7 @@ namespace PrideRen
             }
             else
             {
-                TorlafenDataSetCellInfo cellInfo = Drow.GetCellInfo(icol);
+                AlfaDataSetCellInfo cellInfo = Drow.GetCellInfo(icol);
                 return this.GetSuggestorForCell(cellInfo, Drow.Reference, icol);
             }
         }
@@ -2380,7 +2380,7 @@ namespace PrideRen
         /// classes. Returns null without cell info or classes.
         /// </summary>
         [return: MaybeNull]
-        public AutoSuggestList GetSuggestorForCell([MaybeNull] TorlafenDataSetCellInfo cellInfo, TorlafenReference rowReference, int columnIndex)
+        public AutoSuggestList GetSuggestorForCell([MaybeNull] AlfaDataSetCellInfo cellInfo, AlfaReference rowReference, int columnIndex)
         {
             
             if (cellInfo is not null)
@@ -2404,7 +2404,7 @@ namespace PrideRen
                     {
                         return new AutoSuggestSearchList(ms, classes, ms.ServiceProvider.GetService<IRuntimePathManager>())
                         {
-                            BaseReference = rowReference ?? TorlafenReference.Empty
+                            BaseReference = rowReference ?? AlfaReference.Empty
                         };
                     }
                 }
@@ -2419,16 +2419,16 @@ namespace PrideRen
         /// precedence. Image array columns become multi-select. The column's query property is
         /// copied whenever the row and column exist.
         /// </summary>
-        private void FillSelectorInfo(TorlafenSelectorInfo aSelectorInfo, int iRow, int iCol, string aClassName = "")
+        private void FillSelectorInfo(AlfaSelectorInfo aSelectorInfo, int iRow, int iCol, string aClassName = "")
         {
             if (this.dataSet.Info is not null)
             {
-                TorlafenDataSetColInfo colInfo = this.dataSet.Info.FindColumnByIndex(iCol);
-                TorlafenDataSetRow Drow = this.dataSet.FindRowByRowID(iRow);
+                AlfaDataSetColInfo colInfo = this.dataSet.Info.FindColumnByIndex(iCol);
+                AlfaDataSetRow Drow = this.dataSet.FindRowByRowID(iRow);
 
                 if (colInfo is not null && Drow is not null)
                 {
-                    TorlafenDataSetCellInfo cellInfo = GetWebCellInfo(this.dataSet.Info, Drow, colInfo);
+                    AlfaDataSetCellInfo cellInfo = GetWebCellInfo(this.dataSet.Info, Drow, colInfo);
                     if (cellInfo.ChoicePresentationStyle == InplaceEditChoicePresentationStyle.ComoboboxAndSelectorDialog && cellInfo.IsObjectSelector)
                     {
                         {
@@ -2450,7 +2450,7 @@ namespace PrideRen
                                 this.FillSelectorInfo(aSelectorInfo, cellInfo.ObjectSelector, Array.Empty<string>(), classNames);
                             }
 
-                            if (this.DataSet.GetColumnType(iCol) == TorlafenValueType.ImageArray)
+                            if (this.DataSet.GetColumnType(iCol) == AlfaValueType.ImageArray)
                             {
                                 aSelectorInfo.MultiSelect = true;
                                 aSelectorInfo.SingleSelectionClasses = cellInfo.SelectorSingleSelectionClassNames;
@@ -2461,7 +2461,7 @@ namespace PrideRen
 
                     if (colInfo.QueryProperty != null)
                     {
-                        aSelectorInfo.QueryProperty = new TorlafenQueryProperty(colInfo.QueryProperty);
+                        aSelectorInfo.QueryProperty = new AlfaQueryProperty(colInfo.QueryProperty);
                     }
                 }
             }
@@ -2471,20 +2471,20 @@ namespace PrideRen
         /// Returns the reference of a single image value, or of each image in an array. Any other
         /// value gives an empty list.
         /// </summary>
-        private TorlafenRefArray GetSelectedRefs(TorlafenDataSetRow aRow, int iCol)
+        private AlfaRefArray GetSelectedRefs(AlfaDataSetRow aRow, int iCol)
         {
-            TorlafenRefArray sel = new TorlafenRefArray();
-            TorlafenRefImage value = aRow.Values[iCol].Datum as TorlafenRefImage;
+            AlfaRefArray sel = new AlfaRefArray();
+            AlfaRefImage value = aRow.Values[iCol].Datum as AlfaRefImage;
             if (value is not null)
             {
                 sel.Add(value.Reference);
             }
             else
             {
-                TorlafenRefImageArray arr = aRow.Values[iCol].Datum as TorlafenRefImageArray;
+                AlfaRefImageArray arr = aRow.Values[iCol].Datum as AlfaRefImageArray;
                 if (arr is not null)
                 {
-                    foreach (TorlafenRefImage image in arr)
+                    foreach (AlfaRefImage image in arr)
                     {
                         sel.Add(image.Reference);
                     }
@@ -2511,16 +2511,16 @@ namespace PrideRen
         /// Returns the references of rows whose new value fails the property range check. A query
         /// property that is not of type "Property" gives an empty set.
         /// </summary>
-        public HashSet<TorlafenReference> GetInvalidRowRefsForPropertyRangeDefinitions
+        public HashSet<AlfaReference> GetInvalidRowRefsForPropertyRangeDefinitions
         (
-            TorlafenValue newValue,
-            TorlafenQueryProperty qp,
+            AlfaValue newValue,
+            AlfaQueryProperty qp,
             IEnumerable<CellUpdateInfo> updInfos
         )
         {
             if (qp is not { Type: "Property" })
             {
-                return new HashSet<TorlafenReference>();
+                return new HashSet<AlfaReference>();
             }
 
             var rangeHelper = ms.ServiceProvider.GetRequiredService<PropertyRangeHelper>();
@@ -2531,7 +2531,7 @@ namespace PrideRen
 
             try
             {
-                rangeHelper.ValidateTorlafenValueAgainstRangeDefinitions(newValue, qp.Name, updatedRefs);
+                rangeHelper.ValidateAlfaValueAgainstRangeDefinitions(newValue, qp.Name, updatedRefs);
                 invalidOnes = Array.Empty<PropertyRangeValidationException.InvalidRange>();
             }
             catch (PropertyRangeValidationException rvex)
@@ -2550,7 +2550,7 @@ namespace PrideRen
         /// </summary>
         private bool PutControlValuesImpl(JToken data, PresentationEvent ev, IUploadDownloadFileStorageProvider storageProvider, bool bCheckForConfirmBeforeApplying)
         {
-            if (TorlafenDataSet.IsNullOrEmpty(dataSet))
+            if (AlfaDataSet.IsNullOrEmpty(dataSet))
             {
                 return true;
             }
@@ -2567,9 +2567,9 @@ namespace PrideRen
             {
                 var newVal = toUpdate.First().NewValue;
 
-                if (newVal.Type == TorlafenValueType.Picture && !newVal.Defined())
+                if (newVal.Type == AlfaValueType.Picture && !newVal.Defined())
                 {
-                    ev.ActionInfo = new TorlafenActionInfo(new TorlafenButton()
+                    ev.ActionInfo = new AlfaActionInfo(new AlfaButton()
                     {
                         Operation = ButtonOperation.DataGridMasterPropertyValueChanged,
                         RescanAfterExecution = false,
@@ -2601,7 +2601,7 @@ namespace PrideRen
             }
         }
 
-        private void ApplyBulkChanges(TorlafenDataSet ds, IEnumerable<CellUpdateInfo> updInfos)
+        private void ApplyBulkChanges(AlfaDataSet ds, IEnumerable<CellUpdateInfo> updInfos)
         {
             var updInfosArr = updInfos.ToArray();
 
@@ -2622,7 +2622,7 @@ namespace PrideRen
         }
 
 
-        private void ApplyDiverseChanges(TorlafenDataSet ds, IEnumerable<CellUpdateInfo> updInfos)
+        private void ApplyDiverseChanges(AlfaDataSet ds, IEnumerable<CellUpdateInfo> updInfos)
         {
             ApplyChangesImpl(updInfos, (updateInfo) => ExamineIfCanEditCell(updateInfo, ds));
         }
@@ -2715,8 +2715,8 @@ namespace PrideRen
                 return null;
             }
 
-            TorlafenDataSetColInfo colInfo = null;
-            TorlafenDataSetInfo dsInfo = DataSet.Info;
+            AlfaDataSetColInfo colInfo = null;
+            AlfaDataSetInfo dsInfo = DataSet.Info;
 
             string colNameStr = (string)jTok["colName"];
 
@@ -2750,12 +2750,12 @@ namespace PrideRen
                 return null;
             }
 
-            TorlafenDataSetCellInfo cellInfo = GetWebCellInfo(dataSet.Info, row, colInfo);
+            AlfaDataSetCellInfo cellInfo = GetWebCellInfo(dataSet.Info, row, colInfo);
 
             // The current value is only read; the parsed client value goes into a fresh value of
             // the same type.
             var aValue = row[colInfo.ColIndex];
-            TorlafenValue newValue = TorlafenValue.MakeValue(aValue.Type);
+            AlfaValue newValue = AlfaValue.MakeValue(aValue.Type);
 
             var range = cellInfo.Range;
 
@@ -2764,9 +2764,9 @@ namespace PrideRen
             // Rich text is validated only when parsing succeeded. The plain text becomes the value
             // and the validated HTML is stored as the text for the current culture. Empty text
             // clears the value.
-            if (aValue.Type == TorlafenValueType.RichText && cellInfo.RichTextSupport && string.IsNullOrEmpty(failMessage))
+            if (aValue.Type == AlfaValueType.RichText && cellInfo.RichTextSupport && string.IsNullOrEmpty(failMessage))
             {
-                TorlafenTextValue arv = (TorlafenTextValue)newValue;
+                AlfaTextValue arv = (AlfaTextValue)newValue;
 
                 if (!string.IsNullOrEmpty(arv.Datum))
                 {
@@ -2827,7 +2827,7 @@ namespace PrideRen
         /// selIndices holds row IDs, and unknown IDs are skipped. SelectedRow ends on the last row
         /// found and decides the page. Settings are saved afterwards.
         /// </summary>
-        public void SetClientSelection(TorlafenPresentationManager aPm, List<int> selIndices)
+        public void SetClientSelection(AlfaPresentationManager aPm, List<int> selIndices)
         {
             this.ClearSelect();
             if (selIndices.Count > 0)
@@ -2835,7 +2835,7 @@ namespace PrideRen
                 for (int i = 0; i < selIndices.Count; ++i)
                 {
                     int rowId = selIndices[i];
-                    TorlafenDataSetRow row = this.DataSet.FindRowByRowID(rowId);
+                    AlfaDataSetRow row = this.DataSet.FindRowByRowID(rowId);
                     if (row != null)
                     {
                         row.IsSelected = true;
@@ -2870,9 +2870,9 @@ namespace PrideRen
         /// <summary>
         /// Nothing is saved for an empty data set or for a data set inside a modal selector.
         /// </summary>
-        public void SaveSettings(TorlafenPresentationManager aPm)
+        public void SaveSettings(AlfaPresentationManager aPm)
         {
-            if (TorlafenDataSet.IsNullOrEmpty(this.DataSet))
+            if (AlfaDataSet.IsNullOrEmpty(this.DataSet))
             {
                 return;
             }
@@ -2892,7 +2892,7 @@ namespace PrideRen
         /// </summary>
         public static void UpdateFilterPreselection(PageableDataSetBasedPO presDs, InplaceColumnFilter aFilter)
         {
-            TorlafenDataSet ds = presDs.DataSet;
+            AlfaDataSet ds = presDs.DataSet;
             var isFilterPatternDefined = !string.IsNullOrEmpty(aFilter.Pattern);
 
             bool emptyValueFound = false;
@@ -2938,10 +2938,10 @@ namespace PrideRen
             }
         }
 
-        private PresentationEvent HandleRowNavigationEvent(PresentationEvent ev, TorlafenPresentationManager pm, TorlafenDataSetRow row)
+        private PresentationEvent HandleRowNavigationEvent(PresentationEvent ev, AlfaPresentationManager pm, AlfaDataSetRow row)
         {
-            TorlafenReference selectedReference = row.Reference;
-            if (TorlafenReference.IsNullOrEmpty(selectedReference))
+            AlfaReference selectedReference = row.Reference;
+            if (AlfaReference.IsNullOrEmpty(selectedReference))
             {
                 return null;
             }
@@ -2954,9 +2954,9 @@ namespace PrideRen
         /// data column index; it must be an integer or int.Parse throws. Returns null when there is
         /// nothing to navigate to. URL values without a link filter open as external links.
         /// </summary>
-        public PresentationEvent HandleDataSetCellNavigation(PresentationEvent ev, TorlafenPresentationManager pm)
+        public PresentationEvent HandleDataSetCellNavigation(PresentationEvent ev, AlfaPresentationManager pm)
         {
-            TorlafenDataSetRow row = GetCellNavigationEventRow(ev, this.DataSet);
+            AlfaDataSetRow row = GetCellNavigationEventRow(ev, this.DataSet);
 
             var cp = ev.EventPayload;
 
@@ -2969,13 +2969,13 @@ namespace PrideRen
                 colInd = this.DataSet.Info.Columns[colInd].ColIndex;
             }
 
-            TorlafenDataSetCellInfo cellInfo = row.GetCellInfo(colInd);
+            AlfaDataSetCellInfo cellInfo = row.GetCellInfo(colInd);
 
             if (cellInfo is null || cellInfo.MakeRefValueFilter is null && cellInfo.LinkFilter is null)
             {
-                TorlafenValue value = row.Values[colInd];
+                AlfaValue value = row.Values[colInd];
 
-                if (value is not null && value is TorlafenUrlValue uv && value.Defined())
+                if (value is not null && value is AlfaUrlValue uv && value.Defined())
                 {
                     string reference = uv.Datum.Link;
 
@@ -2987,20 +2987,20 @@ namespace PrideRen
             }
             else if (cellInfo?.LinkFilter is not null)
             {
-                TorlafenReference aRef = row.Reference;
+                AlfaReference aRef = row.Reference;
 
                 var lType = cellInfo.LinkFilter.LinkType;
 
                 switch (lType)
                 {
-                    case TorlafenViewType.IDocument:
-                        TorlafenClass idocClass = ms.FindClassByName("TORLAFEN_IDOCUMENT");
+                    case AlfaViewType.IDocument:
+                        AlfaClass idocClass = ms.FindClassByName("ALFA_IDOCUMENT");
 
-                        if (idocClass is not null && !TorlafenReference.IsNullOrEmpty(cellInfo.Reference) && cellInfo.Reference.ClassId == idocClass.Id)
+                        if (idocClass is not null && !AlfaReference.IsNullOrEmpty(cellInfo.Reference) && cellInfo.Reference.ClassId == idocClass.Id)
                         {
                             ev.Type = PresentationEventType.Action;
                             ev.SubType = ButtonOperation.DataGridNavigation;
-                            ev.ActionInfo = new TorlafenActionInfo("DownloadIDoc", ButtonOperation.DataGridNavigation);
+                            ev.ActionInfo = new AlfaActionInfo("DownloadIDoc", ButtonOperation.DataGridNavigation);
                             ev.ActionInfo.Reference = cellInfo.Reference;
 
                             return ev;
@@ -3008,10 +3008,10 @@ namespace PrideRen
 
                         break;
 
-                    case TorlafenViewType.Url:
-                        TorlafenValue cv = row.Values[colInd];
+                    case AlfaViewType.Url:
+                        AlfaValue cv = row.Values[colInd];
 
-                        if (cv is not null && cv is TorlafenUrlValue av)
+                        if (cv is not null && cv is AlfaUrlValue av)
                         {
                             if (av is not null && cv.Defined())
                             {
@@ -3037,10 +3037,10 @@ namespace PrideRen
 
                         return null;
 
-                    case TorlafenViewType.ObjectView:
-                    case TorlafenViewType.GraphicView:
-                    case TorlafenViewType.Report:
-                    case TorlafenViewType.DataWorkbench:
+                    case AlfaViewType.ObjectView:
+                    case AlfaViewType.GraphicView:
+                    case AlfaViewType.Report:
+                    case AlfaViewType.DataWorkbench:
                         {
                             aRef = cellInfo.GetReferenceFromTagArray(elementInd, true);
 
@@ -3053,41 +3053,41 @@ namespace PrideRen
 
                             if(dataInd > 0)
                             {
-                                var strings = new TorlafenStrArray(viewName, "___");
+                                var strings = new AlfaStrArray(viewName, "___");
                                 if(strings.Count > dataInd)
                                 {
                                     viewName = strings[dataInd];
                                 }
                             }
 
-                            TorlafenObjectDef.ParseViewLink(ref viewName);
+                            AlfaObjectDef.ParseViewLink(ref viewName);
 
-                            if (cellInfo.LinkFilter.LinkType == TorlafenViewType.ObjectView)
+                            if (cellInfo.LinkFilter.LinkType == AlfaViewType.ObjectView)
                             {
                                 ev.Type = PresentationEventType.Navigate_OpenObjectView;
                             }
-                            else if (cellInfo.LinkFilter.LinkType == TorlafenViewType.GraphicView)
+                            else if (cellInfo.LinkFilter.LinkType == AlfaViewType.GraphicView)
                             {
                                 ev.Type = PresentationEventType.Navigate_OpenGraphicView;
                             }
-                            else if (cellInfo.LinkFilter.LinkType == TorlafenViewType.Report)
+                            else if (cellInfo.LinkFilter.LinkType == AlfaViewType.Report)
                             {
                                 ev.Type = PresentationEventType.Navigate_OpenReportView;
                             }
-                            else if (cellInfo.LinkFilter.LinkType == TorlafenViewType.DataWorkbench)
+                            else if (cellInfo.LinkFilter.LinkType == AlfaViewType.DataWorkbench)
                             {
                                 ev.Type = PresentationEventType.Navigate_OpenDataWorkbench;
                             }
-                            else if (cellInfo.LinkFilter.LinkType == TorlafenViewType.GuidedDataView)
+                            else if (cellInfo.LinkFilter.LinkType == AlfaViewType.GuidedDataView)
                             {
                                 ev.Type = PresentationEventType.Navigate_OpenGuidedDataView;
                             }
 
-                            ev.HtmlOperation = new TorlafenHtmlOperation { Type = ev.Type };
+                            ev.HtmlOperation = new AlfaHtmlOperation { Type = ev.Type };
 
-                            if (!TorlafenReference.IsNullOrEmpty(aRef))
+                            if (!AlfaReference.IsNullOrEmpty(aRef))
                             {
-                                if (cellInfo.LinkFilter.LinkType == TorlafenViewType.ObjectView || cellInfo.LinkFilter.LinkType == TorlafenViewType.Report || cellInfo.LinkFilter.LinkType == TorlafenViewType.GuidedDataView)
+                                if (cellInfo.LinkFilter.LinkType == AlfaViewType.ObjectView || cellInfo.LinkFilter.LinkType == AlfaViewType.Report || cellInfo.LinkFilter.LinkType == AlfaViewType.GuidedDataView)
                                 {
                                     ev.HtmlOperation.Target = aRef.ToString();
                                 }
@@ -3095,15 +3095,15 @@ namespace PrideRen
 
                             // Data holds "key:value" pairs separated by "|". "UseBaseObject:false"
                             // leaves the target unset for resolution navigation to a graphic view.
-                            if (!TorlafenReference.IsNullOrEmpty(aRef) && cellInfo.LinkFilter.Name == "NAVIGATETORESOLUTION" && cellInfo.LinkFilter.LinkType == TorlafenViewType.GraphicView)
+                            if (!AlfaReference.IsNullOrEmpty(aRef) && cellInfo.LinkFilter.Name == "NAVIGATETORESOLUTION" && cellInfo.LinkFilter.LinkType == AlfaViewType.GraphicView)
                             {
                                 bool useBaseObj = true;
                                 if (!String.IsNullOrEmpty(cellInfo.LinkFilter.Data))
                                 {
-                                    var strArr = new TorlafenStrArray(cellInfo.LinkFilter.Data, "|");
+                                    var strArr = new AlfaStrArray(cellInfo.LinkFilter.Data, "|");
                                     for (int i = 0; i < strArr.Count; i++)
                                     {
-                                        var strArr2 = new TorlafenStrArray(strArr[i], ":");
+                                        var strArr2 = new AlfaStrArray(strArr[i], ":");
                                         if (strArr2.Count == 2)
                                         {
                                             if (strArr2[0] == "UseBaseObject")
@@ -3127,10 +3127,10 @@ namespace PrideRen
                             {
                                 var navigateSelectedButtonKey = "";
                                 var navigateTargetPropertiesKey = "";
-                                var strArr = new TorlafenStrArray(data, "|");
+                                var strArr = new AlfaStrArray(data, "|");
                                 for (int i = 0; i < strArr.Count; i++)
                                 {
-                                    var strArr2 = new TorlafenStrArray(strArr[i], ":");
+                                    var strArr2 = new AlfaStrArray(strArr[i], ":");
                                     if (strArr2.Count == 2)
                                     {
                                         if (strArr2[0] == "argselectedbuttonkey")
@@ -3150,7 +3150,7 @@ namespace PrideRen
                                 }
                             }
 
-                            TorlafenActionInfo actionInfo = new TorlafenActionInfo("DSCellNavigation", ButtonOperation.DataGridNavigation);
+                            AlfaActionInfo actionInfo = new AlfaActionInfo("DSCellNavigation", ButtonOperation.DataGridNavigation);
                             actionInfo.View = cellInfo.LinkFilter.Arg;
                             actionInfo.Reference = aRef;
                             ev.ActionInfo = actionInfo;
@@ -3160,14 +3160,14 @@ namespace PrideRen
                             if (!String.IsNullOrEmpty(cellInfo.LinkFilter.Data))
                             {
                                 actionInfo.LocalVars["@COLUMN"] = this.DataSet.Columns[colInd];
-                                TorlafenStrArray cols = new TorlafenStrArray(cellInfo.LinkFilter.Data, ',');
+                                AlfaStrArray cols = new AlfaStrArray(cellInfo.LinkFilter.Data, ',');
                                 for (int i = 0; i < cols.Count; ++i)
                                 {
                                     colInd = this.DataSet.GetColIndex(cols[i]);
                                     if (colInd != -1)
                                     {
-                                        TorlafenValue value = row[colInd];
-                                        if (!TorlafenValue.IsNullOrEmpty(value))
+                                        AlfaValue value = row[colInd];
+                                        if (!AlfaValue.IsNullOrEmpty(value))
                                         {
                                             actionInfo.LocalVars["@" + cols[i]] = value.ToString();
                                         }
@@ -3183,9 +3183,9 @@ namespace PrideRen
                             }
                             return ev;
                         }
-                    case TorlafenViewType.EmbeddedDialog:
+                    case AlfaViewType.EmbeddedDialog:
                         {
-                            TorlafenReference sel = row.Reference;
+                            AlfaReference sel = row.Reference;
                             // For resolution links the target comes from the cell's tag array at
                             // the element index instead of from the row.
                             if (cellInfo.LinkFilter.Name == "NAVIGATETORESOLUTION")
@@ -3193,12 +3193,12 @@ namespace PrideRen
                                 sel = cellInfo.GetReferenceFromTagArray(elementInd, true);
                             }
 
-                            TorlafenPresentationObject.CreateEditEvent(ms, ev, "dseditlink", cellInfo.LinkFilter.Arg, sel, true);
+                            AlfaPresentationObject.CreateEditEvent(ms, ev, "dseditlink", cellInfo.LinkFilter.Arg, sel, true);
                             ev.CurrentObject = this;
                             
                             if (!string.IsNullOrEmpty(cellInfo.LinkFilter.Data))
                             {
-                                var stepPageArgs = TorlafenDsFilter.GetStepPageArgsForEditLink(cellInfo.LinkFilter.Data);
+                                var stepPageArgs = AlfaDsFilter.GetStepPageArgsForEditLink(cellInfo.LinkFilter.Data);
                                 // The page argument is 1-based and stored 0-based, so page 3
                                 // becomes "2". Values below 1 are not stored.
                                 if (stepPageArgs.Item2 >= 1)
@@ -3208,20 +3208,20 @@ namespace PrideRen
                             }
                             return ev;
                         }
-                    case TorlafenViewType.Wizard:
+                    case AlfaViewType.Wizard:
                         {
-                            TorlafenReference sel = row.Reference;
+                            AlfaReference sel = row.Reference;
                             if (cellInfo.LinkFilter.Name == "NAVIGATETORESOLUTION")
                             {
                                 sel = cellInfo.GetReferenceFromTagArray(elementInd, true);
                             }
 
-                            TorlafenPresentationObject.CreateWizardEvent(ms, ev, "dseditlink", cellInfo.LinkFilter.Arg, sel, true);
+                            AlfaPresentationObject.CreateWizardEvent(ms, ev, "dseditlink", cellInfo.LinkFilter.Arg, sel, true);
                             ev.CurrentObject = this;
                             
                             if (!string.IsNullOrEmpty(cellInfo.LinkFilter.Data))
                             {
-                                var stepPageArgs = TorlafenDsFilter.GetStepPageArgsForEditLink(cellInfo.LinkFilter.Data);
+                                var stepPageArgs = AlfaDsFilter.GetStepPageArgsForEditLink(cellInfo.LinkFilter.Data);
                                 if (!string.IsNullOrEmpty(stepPageArgs.Item1))
                                 {
                                     this.Globals["LocalVarsCurrentStepKey"] = stepPageArgs.Item1;
@@ -3237,7 +3237,7 @@ namespace PrideRen
             }
             else if (cellInfo?.MakeRefValueFilter is not null)
             {
-                TorlafenReference aRef = cellInfo.GetReferenceFromTagArray(elementInd, true);
+                AlfaReference aRef = cellInfo.GetReferenceFromTagArray(elementInd, true);
 
                 MakeNavigateToReferenceEvent(ev, aRef);
                 return ev;
@@ -3259,14 +3259,14 @@ namespace PrideRen
         /// "row" throws.
         /// </summary>
         [return: MaybeNull]
-        public static TorlafenDataSetRow GetCellNavigationEventRow(PresentationEvent ev, TorlafenDataSet ds)
+        public static AlfaDataSetRow GetCellNavigationEventRow(PresentationEvent ev, AlfaDataSet ds)
         {
             if (ds is null)
             {
                 return null;
             }
 
-            TorlafenDataSetRow row = null;
+            AlfaDataSetRow row = null;
             string rowS = (string)ev.EventPayload["row"];
             if (!string.IsNullOrEmpty(rowS))
             {
@@ -3277,13 +3277,13 @@ namespace PrideRen
             return row;
         }
 
-        private TorlafenPresentationObject GetClientSideSettingsOwner()
+        private AlfaPresentationObject GetClientSideSettingsOwner()
         {
-            TorlafenPresentationObject owner = this;
+            AlfaPresentationObject owner = this;
 
             if (View.IsDataWorkbench)
             {
-                var dataWorkbench = View.Tag as TorlafenDataWorkbench;
+                var dataWorkbench = View.Tag as AlfaDataWorkbench;
 
                 if (dataWorkbench?.CurrentPerspective is DataWorkbenchDataQualityDef)
                 {
@@ -3323,9 +3323,9 @@ namespace PrideRen
 
         internal class SelectionChangedEventArgs : EventArgs
         {
-            internal ICollection<TorlafenReference> SelectedReferences { get; }
+            internal ICollection<AlfaReference> SelectedReferences { get; }
 
-            internal SelectionChangedEventArgs(ICollection<TorlafenReference> selectedReferences)
+            internal SelectionChangedEventArgs(ICollection<AlfaReference> selectedReferences)
             {
                 this.SelectedReferences = selectedReferences;
             }
@@ -3352,7 +3352,7 @@ namespace PrideRen
             var prevState = ClientSideSettingsManager.GetClientSideState(ms.DataCulture);
 
             var selectAll = state.IsSelectAll;
-            var selectedReferences = new HashSet<TorlafenReference>();
+            var selectedReferences = new HashSet<AlfaReference>();
 
             // In server mode the filter is evaluated here. With select-all, the client's selection
             // is replaced by every filtered row ID minus the deselected ones.
@@ -3361,7 +3361,7 @@ namespace PrideRen
                 var refs = ms.ServiceProvider.GetRequiredService<DataShapingHelper>()
                              .GetFilteredDataRowReferences(state.FilterValue, dataSet, ms);
 
-                selectedReferences = refs != null ? refs.ToHashSet() : new HashSet<TorlafenReference>();
+                selectedReferences = refs != null ? refs.ToHashSet() : new HashSet<AlfaReference>();
 
                 if (selectAll == true)
                 {
@@ -3377,7 +3377,7 @@ namespace PrideRen
 
             var stateo = state.FromClientState();
 
-            if (!TorlafenDataSet.IsNullOrEmpty(dataSet))
+            if (!AlfaDataSet.IsNullOrEmpty(dataSet))
             {
                 stateo.UICulture = this.ms.DataCulture;
                 if (this.DataProvidingMode == DataFeedMode.Client)
@@ -3461,7 +3461,7 @@ namespace PrideRen
                 }
 
                 this.ClearSelect();
-                var selectedRefs = new HashSet<TorlafenReference>();
+                var selectedRefs = new HashSet<AlfaReference>();
                 // SelectedRow ends on whichever selected row comes last in hash set order. Row IDs
                 // that no longer exist are skipped.
                 foreach (var row in rowIdsHashset
@@ -3517,11 +3517,11 @@ namespace PrideRen
         /// selection clears the stored one, and the usage record is rewritten only if the
         /// perspective still held references.
         /// </summary>
-        private void SaveDataWorkbenchSelectedIndexes(TorlafenDataSet dataSet, HashSet<int> selectedRowIds)
+        private void SaveDataWorkbenchSelectedIndexes(AlfaDataSet dataSet, HashSet<int> selectedRowIds)
         {
-            if (View.IsDataWorkbench && !(View.Tag is TorlafenDataWorkbench) && View.HostingContentAreaItemType == TorlafenView.HostingContentAreaItemTypes.NotEmbedded)
+            if (View.IsDataWorkbench && !(View.Tag is AlfaDataWorkbench) && View.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.NotEmbedded)
             {
-                var dw = this.View.ViewDef.OwnerTag as TorlafenDataWorkbench;
+                var dw = this.View.ViewDef.OwnerTag as AlfaDataWorkbench;
                 if (dw is null)
                 {
                     return;
@@ -3529,8 +3529,8 @@ namespace PrideRen
 
                 if (selectedRowIds.Count > 0)
                 {
-                    TorlafenIntArray selIndex = new TorlafenIntArray();
-                    TorlafenRefArray selReference = new TorlafenRefArray();
+                    AlfaIntArray selIndex = new AlfaIntArray();
+                    AlfaRefArray selReference = new AlfaRefArray();
                     foreach (int rid in selectedRowIds)
                     {
                         int index = dataSet.FindRowIndexByRowId(rid);
@@ -3583,15 +3583,15 @@ namespace PrideRen
                 // response for them.
                 if (string.IsNullOrEmpty(captionState.CaptionBarType) || captionState.CaptionBarType == CaptionBarType.Info.ToString())
                 {
-                    string masterLabel = Tr.Translate(TorlafenInfo.Rows.GetDescription());
-                    string label = Tr.Translate(TorlafenInfo.Rows_Selected.GetDescription());
+                    string masterLabel = Tr.Translate(AlfaInfo.Rows.GetDescription());
+                    string label = Tr.Translate(AlfaInfo.Rows_Selected.GetDescription());
                     var selCount = this.dataSet is not null ? this.dataSet.SelectedIndexes.Count : 0;
                     int rowsCount = 0;
                     bool rowsCountedByPerspective = false;
 
                     if (this.View is not null && this.View.ViewDef is not null)
                     {
-                        var dw = this.View.ViewDef.OwnerTag as TorlafenDataWorkbench;
+                        var dw = this.View.ViewDef.OwnerTag as AlfaDataWorkbench;
 
                         if (dw is not null && dw is not null)
                         {
@@ -3635,7 +3635,7 @@ namespace PrideRen
 
                     if (View is not null && View.ViewDef is not null)
                     {
-                        var dw = this.View.ViewDef.OwnerTag as TorlafenDataWorkbench;
+                        var dw = this.View.ViewDef.OwnerTag as AlfaDataWorkbench;
                         if (dw is not null && dw is not null)
                         {
                             // Hide DataSet::n Rows for hierarchical RddeDatasets
@@ -3680,7 +3680,7 @@ namespace PrideRen
         private bool ExecuteMasterPropertyValueChanged(PresentationEvent ev)
         {
             // Without an action info, a submit action that does not rescan is created.
-            TorlafenActionInfo actionInfo = ev.ActionInfo ?? (ev.ActionInfo = new TorlafenActionInfo(SubmitActionName, ButtonOperation.DataGridSubmit) { RescanAfterExecution = false });
+            AlfaActionInfo actionInfo = ev.ActionInfo ?? (ev.ActionInfo = new AlfaActionInfo(SubmitActionName, ButtonOperation.DataGridSubmit) { RescanAfterExecution = false });
             bool success = false;
 
             if (this.OnMasterPropertyValueChanged(actionInfo) && string.IsNullOrWhiteSpace(this.ErrorState.Message))
@@ -3719,7 +3719,7 @@ namespace PrideRen
         /// </summary>
         public void GetPresentationUpdateModel(PresentationEvent ev, bool bForceReload, IServiceProvider serviceProvider)
         {
-            ICollection<TorlafenDataSetRow> updatedRows = (this.LatestUpdateInfo ?? Array.Empty<CellUpdateInfo>())
+            ICollection<AlfaDataSetRow> updatedRows = (this.LatestUpdateInfo ?? Array.Empty<CellUpdateInfo>())
                 .Select((cui) => cui.Row)
                 .DistinctBy(row => row.RowID)
                 .ToArray();
@@ -3748,7 +3748,7 @@ namespace PrideRen
                 return;
             }
 
-            TorlafenDataSetRow dRow = this.dataSet.FindRowByRowID(row.Value);
+            AlfaDataSetRow dRow = this.dataSet.FindRowByRowID(row.Value);
             if (dRow is null)
             {
                 return;
@@ -3760,7 +3760,7 @@ namespace PrideRen
                 return;
             }
 
-            TorlafenDataSetColInfo colInfo = this.dataSet.Info.FindColumnById(colName);
+            AlfaDataSetColInfo colInfo = this.dataSet.Info.FindColumnById(colName);
 
             if (colInfo is null)
             {
@@ -3783,19 +3783,19 @@ namespace PrideRen
         /// </summary>
         private class RowPos
         {
-            internal TorlafenDataSetRow Row { get; set; }
+            internal AlfaDataSetRow Row { get; set; }
 
             internal Dictionary<int, int> Pos { get; set; }
 
             internal List<RowPos> SubRows { get; set; }
         }
 
-        private void MakeRowPos(RowPos rp, IEnumerable<TorlafenDataSetRow> source)
+        private void MakeRowPos(RowPos rp, IEnumerable<AlfaDataSetRow> source)
         {
-            foreach (TorlafenDataSetRow row in source)
+            foreach (AlfaDataSetRow row in source)
             {
-                List<TorlafenDataSetRow> path = new List<TorlafenDataSetRow>();
-                TorlafenDataSetRow p = row.Parent;
+                List<AlfaDataSetRow> path = new List<AlfaDataSetRow>();
+                AlfaDataSetRow p = row.Parent;
                 var rowID = row.RowID;
                 while (p is not null)
                 {
@@ -3808,7 +3808,7 @@ namespace PrideRen
                 RowPos r = rp;
                 for (int k = path.Count - 1; k >= 0; k--)
                 {
-                    TorlafenDataSetRow pathRow = path[k];
+                    AlfaDataSetRow pathRow = path[k];
 
                     int pathRowInd;
 
@@ -3830,7 +3830,7 @@ namespace PrideRen
 
                         for (int h = k - 1; h >= 0; h--)
                         {
-                            TorlafenDataSetRow pathRow2 = path[h];
+                            AlfaDataSetRow pathRow2 = path[h];
                             RowPos rp3 = new RowPos
                             {
                                 Row = pathRow2,
@@ -3895,7 +3895,7 @@ namespace PrideRen
         /// Returns null when either row ID is missing or the row to move has a negative ID; the
         /// target ID is not checked here. Indexes come from the row IDs, and the column is -1.
         /// </summary>
-        private static TorlafenActionDropInfo DropInfoFromRowReorderRequest(RowReorderRequestData requestData, TorlafenDataSet ds)
+        private static AlfaActionDropInfo DropInfoFromRowReorderRequest(RowReorderRequestData requestData, AlfaDataSet ds)
         {
             if (requestData == null || requestData.insertAfterRowId == null || requestData.rowId == null)
             {
@@ -3909,7 +3909,7 @@ namespace PrideRen
             }
 
             int rowIdToInsert = (int)requestData.insertAfterRowId;
-            return new TorlafenActionDropInfo(
+            return new AlfaActionDropInfo(
                 ds.FindRowIndexByRowId(rowIdToInsert),
                 -1,
                 ds.FindRowIndexByRowId(rowIdToMove),
@@ -3935,7 +3935,7 @@ namespace PrideRen
                 return;
             }
 
-            var actionInfo = new TorlafenActionInfo(new TorlafenButton(ButtonOperation.DataWorkbenchReorderRows) { Transaction = true })
+            var actionInfo = new AlfaActionInfo(new AlfaButton(ButtonOperation.DataWorkbenchReorderRows) { Transaction = true })
             {
                 Argument = dropInfo,
             };
@@ -3957,7 +3957,7 @@ namespace PrideRen
 
             if (level == null || level < 0)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Incorrect expand to level request"));
+                throw new AlfaSolutionException(Tr.Translate("Incorrect expand to level request"));
             }
 
             int levelq = (int)level;
@@ -3976,14 +3976,14 @@ namespace PrideRen
         /// The row comes from "rowId" when present, otherwise from "row" as in cell navigation. The
         /// selection is set and saved before the reference is returned.
         /// </summary>
-        public override (bool success, TorlafenReference reference) PreprocessRedirectedToButtonEvent(PresentationEvent ev, TorlafenPresentationManager pm, TorlafenButton anAssociatedButton)
+        public override (bool success, AlfaReference reference) PreprocessRedirectedToButtonEvent(PresentationEvent ev, AlfaPresentationManager pm, AlfaButton anAssociatedButton)
         {
-            if (ev.EventPayload is null || TorlafenDataSet.IsNullOrEmpty(this.dataSet))
+            if (ev.EventPayload is null || AlfaDataSet.IsNullOrEmpty(this.dataSet))
             {
-                return (success: false, TorlafenReference.Empty);
+                return (success: false, AlfaReference.Empty);
             }
 
-            TorlafenReference selectedRef;
+            AlfaReference selectedRef;
             var rowId = ((JToken)ev.EventPayload).Value<int?>("rowId");
             if (rowId.HasValue)
             {
@@ -3994,21 +3994,21 @@ namespace PrideRen
                 selectedRef = GetCellNavigationEventRow(ev, this.DataSet)?.Reference;
             }
 
-            if (TorlafenReference.IsNullOrEmpty(selectedRef))
+            if (AlfaReference.IsNullOrEmpty(selectedRef))
             {
-                return (success: false, TorlafenReference.Empty);
+                return (success: false, AlfaReference.Empty);
             }
             
-            this.SetSelection(new TorlafenRefArray(selectedRef));
+            this.SetSelection(new AlfaRefArray(selectedRef));
             this.SaveSettings(pm);
 
-            var reference = this.GetSelection().FirstOrDefault() ?? TorlafenReference.Empty;
+            var reference = this.GetSelection().FirstOrDefault() ?? AlfaReference.Empty;
 
             return (success: true, reference: reference);
         }
 
         [return: MaybeNull]
-        public override TorlafenButton GetDefaultClickNavigationButton(PresentationEvent ev)
+        public override AlfaButton GetDefaultClickNavigationButton(PresentationEvent ev)
         {
             var row = GetCellNavigationEventRow(ev, this.DataSet);
 
@@ -4017,7 +4017,7 @@ namespace PrideRen
                 return null;
             }
 
-            return new TorlafenButton(ButtonOperation.DataGridNavigation) { Name = "Navigate" };
+            return new AlfaButton(ButtonOperation.DataGridNavigation) { Name = "Navigate" };
         }
 
         /// <summary>
@@ -4034,7 +4034,7 @@ namespace PrideRen
 
             return showColumn && 
                 this.dataSet.Info.ShowSelectRowColumn && 
-                this.dataSet.SelectionMode is not TorlafenCore.DataSetSelMode.None;
+                this.dataSet.SelectionMode is not AlfaCore.DataSetSelMode.None;
         }
 
         /// <summary>
@@ -4055,7 +4055,7 @@ namespace PrideRen
 
         private bool IsSelectorViewDataSet()
         {
-            return this.view is { ViewType: TorlafenViewType.Selector };
+            return this.view is { ViewType: AlfaViewType.Selector };
         }
 
         /// <summary>
@@ -4078,13 +4078,13 @@ namespace PrideRen
         /// Multi for a multi-selection selector or when MultiSelect is set, which it is by default;
         /// otherwise the data set's own mode.
         /// </summary>
-        public TorlafenCore.DataSetSelMode GetSelectionMode()
+        public AlfaCore.DataSetSelMode GetSelectionMode()
         {
-            var mode = TorlafenCore.DataSetSelMode.None;
+            var mode = AlfaCore.DataSetSelMode.None;
 
             if (this.IsMultipleSelectionSelectorViewDataSet() || this.MultiSelect)
             {
-                mode = TorlafenCore.DataSetSelMode.Multi;
+                mode = AlfaCore.DataSetSelMode.Multi;
             }
             else if (this.dataSet is not null)
             {
@@ -4104,8 +4104,8 @@ namespace PrideRen
         public bool ShowNavigateColumn()
         {
             var isNamedScreenSelectorEmbedding =
-                this.View?.Activator is TorlafenView { Id: "Selector" } &&
-                this.View.ViewType == TorlafenViewType.Selector;
+                this.View?.Activator is AlfaView { Id: "Selector" } &&
+                this.View.ViewType == AlfaViewType.Selector;
 
             if (this.DataSet is null                            ||
                 isNamedScreenSelectorEmbedding                  || 
@@ -4116,15 +4116,15 @@ namespace PrideRen
 
             if (this.HasNavigateButton == false && this.ClickNavigationDefined == false)
             {
-                var report = this.View.ViewDef.OwnerTag as TorlafenReport;
+                var report = this.View.ViewDef.OwnerTag as AlfaReport;
                 if (report is null || !report.InplaceNavigation)
                 {
                     return false;
                 }
             }
 
-            TorlafenPOCodeHandler handler = null;
-            TorlafenMethod met = null;
+            AlfaPOCodeHandler handler = null;
+            AlfaMethod met = null;
             bool found = false;
             this.GetCodeHandler(ref handler,ref met, "OnBeforeNavigate");
 
@@ -4136,7 +4136,7 @@ namespace PrideRen
             {
                 var classNames = this.dataSet
                     .GetRowReferences()
-                    .Select((TorlafenReference rf) => rf.ClassId)
+                    .Select((AlfaReference rf) => rf.ClassId)
                     .Distinct()
                     .Select((clid) => ms.FindClassById(clid))
                     .WhereNotNull()
@@ -4144,17 +4144,17 @@ namespace PrideRen
 
                 foreach (var cl in classNames)
                 {
-                    if(cl == TorlafenDocumentDesktop.DocumentClass || cl == TorlafenDocumentDesktop.FolderClass)
+                    if(cl == AlfaDocumentDesktop.DocumentClass || cl == AlfaDocumentDesktop.FolderClass)
                     {
                         found = true;
                         break;
                     }
 
-                    (TorlafenViewType viewType, string viewName) = ms.Solution.GetClassNavigationView(cl);
+                    (AlfaViewType viewType, string viewName) = ms.Solution.GetClassNavigationView(cl);
 
                     if (viewName.IsEmptyOrNull() is false)
                     {
-                        if(viewType == TorlafenViewType.GuidedDataView)
+                        if(viewType == AlfaViewType.GuidedDataView)
                         {
                             // A guided data view name that does not exist skips the class.
                             if(!ms.ViewManager.GuidedDataViews.Any(o => o.Name == viewName))
@@ -4190,7 +4190,7 @@ namespace PrideRen
                 return base.OnBeforeExport(anExportEvent);
             }
 
-            TorlafenDataSet oldDataSet = this.DataSet;
+            AlfaDataSet oldDataSet = this.DataSet;
             var filteredDs = this.ApplyClientFilteringAndSorting(anExportEvent);
 
             this.DataSet = this.ApplyDataWorkbenchBeforeExportChanges(filteredDs);
@@ -4201,9 +4201,9 @@ namespace PrideRen
         /// Returns the current data set unchanged when the payload has neither filter nor sort.
         /// Otherwise it returns an empty copy of the data set holding the shaped rows.
         /// </summary>
-        private TorlafenDataSet ApplyClientFilteringAndSorting(PresentationEvent anExportEvent)
+        private AlfaDataSet ApplyClientFilteringAndSorting(PresentationEvent anExportEvent)
         {
-            TorlafenDataSet oldDataSet = this.DataSet;
+            AlfaDataSet oldDataSet = this.DataSet;
 
             JObject eventPayload = anExportEvent.EventPayload;
             if (eventPayload is null)
@@ -4234,9 +4234,9 @@ namespace PrideRen
 
             var shaped = ms.ServiceProvider.GetRequiredService<DataShapingHelper>().ShapeDataSet(dataSet.TraverseAllRows(), dataSet, parameters, ms);
 
-            TorlafenDataSet newDataSet = oldDataSet.CreateEmptyCopy(saveSortColumns: true);
+            AlfaDataSet newDataSet = oldDataSet.CreateEmptyCopy(saveSortColumns: true);
 
-            foreach (TorlafenDataSetRow row in shaped.Rows)
+            foreach (AlfaDataSetRow row in shaped.Rows)
             {
                 newDataSet.AddRow(row, inheritSortAttributes: false);
             }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using System;
 using System.Collections.Generic;
@@ -11,33 +11,33 @@ namespace PrideRen
 	/// Paged pivot-table presentation over the query result set, keeping each user's layout,
 	/// paging, scroll and expanded-group state between rescans.
 	/// </summary>
-	public class TorlafenPresentationDataTable : TorlafenPresentationDataSet
+	public class AlfaPresentationDataTable : AlfaPresentationDataSet
 	{
 		//=========================================================
 		// Variables
 		//=========================================================
-		protected TorlafenDataTable dataTable = null;
-		protected TorlafenReference selectedRef = TorlafenReference.Empty;
+		protected AlfaDataTable dataTable = null;
+		protected AlfaReference selectedRef = AlfaReference.Empty;
 		DTWebSettings settings = null;
 		TimeSpan dsTime = TimeSpan.MinValue;
 		TimeSpan pvTime = TimeSpan.MinValue;
 		List<DTPage> pages = new List<DTPage>();
 		DTConfig dtConfig = new DTConfig();
-		TorlafenSqlQuery torlafenQuery = null;
+		AlfaSqlQuery alfaQuery = null;
 		Color bgHeader = Color.White;
 		Color fgHeader = Color.Black;
 
 		//=========================================================
 		// TorlafenPresentationDataTable
 		//=========================================================
-		public TorlafenPresentationDataTable()
+		public AlfaPresentationDataTable()
 		{
 		}
 
 		//=========================================================
 		// TorlafenPresentationDataTable
 		//=========================================================
-		public TorlafenPresentationDataTable(TorlafenView aView, TorlafenControl aControl) :
+		public AlfaPresentationDataTable(AlfaView aView, AlfaControl aControl) :
 			base(aView, aControl)
 		{
 		    // Assigned through the property so the field is set before the key is computed from
@@ -53,15 +53,15 @@ namespace PrideRen
 		//=========================================================
 		// Properties
 		//=========================================================
-		public TorlafenDataTable DataTable
+		public AlfaDataTable DataTable
 		{
 			get { return dataTable; }
 			set { dataTable = value; }
 		}
-		public TorlafenSqlQuery TorlafenQuery
+		public AlfaSqlQuery AlfaQuery
 		{
-			get { return torlafenQuery; }
-			set { torlafenQuery = value; }
+			get { return alfaQuery; }
+			set { alfaQuery = value; }
 		}
 		public TimeSpan DsTime
 		{
@@ -114,22 +114,22 @@ namespace PrideRen
 		//=========================================================
 		// PreprocessRedirected
 		//---------------------------------------------------------
-		public override (bool, TorlafenReference) PreprocessRedirectedToButtonEvent(
-			PresentationEvent ev, TorlafenPresentationManager pm, TorlafenButton anAssociatedButton
+		public override (bool, AlfaReference) PreprocessRedirectedToButtonEvent(
+			PresentationEvent ev, AlfaPresentationManager pm, AlfaButton anAssociatedButton
 		)
 		{
 			// Nothing can be selected without a payload or a non-empty result set; the false
 			// result leaves the event unhandled here.
-			if (ev.EventPayload == null || TorlafenDataSet.IsNullOrEmpty(dataSet))
+			if (ev.EventPayload == null || AlfaDataSet.IsNullOrEmpty(dataSet))
 			{
-				return (false, TorlafenReference.Empty);
+				return (false, AlfaReference.Empty);
 			}
-			TorlafenReference aRef = new TorlafenReference((string)ev.EventPayload["result"]);
-			if (TorlafenReference.IsNullOrEmpty(aRef))
+			AlfaReference aRef = new AlfaReference((string)ev.EventPayload["result"]);
+			if (AlfaReference.IsNullOrEmpty(aRef))
 			{
-				return (false, TorlafenReference.Empty);
+				return (false, AlfaReference.Empty);
 			}
-			SetSelection(new TorlafenRefArray(aRef));
+			SetSelection(new AlfaRefArray(aRef));
 			// The payload must carry "cell_pos", "xscroll" and "yscroll", and the scroll values
 			// must be boxed ints or the casts throw.
 			settings.CellPos = (string)ev.EventPayload["cell_pos"];
@@ -146,7 +146,7 @@ namespace PrideRen
 		public override string PreprocessQuery(string aQuery)
 		{
 			// Only structured queries are rewritten; any other text passes through unchanged.
-			if (TorlafenSqlParser.IsAQL(aQuery))
+			if (AlfaSqlParser.IsAQL(aQuery))
 			{
 				return AnalyzeAQL(aQuery);
 			}
@@ -172,7 +172,7 @@ namespace PrideRen
 			// "rgb(10,20,30)" gives 10, 20, 30.
 			char[] ma = new char[] { '(', ')' };
 			aBGStr = aBGStr.Substring(3).Trim(ma);
-			List<string> cv = new TorlafenStrArray(aBGStr, ',');
+			List<string> cv = new AlfaStrArray(aBGStr, ',');
 			// Int32.Parse throws on non-numeric parts, and Color.FromArgb throws for components
 			// outside 0..255.
 			int nr = Int32.Parse(cv[0].Trim());
@@ -180,7 +180,7 @@ namespace PrideRen
 			int b = Int32.Parse(cv[2].Trim());
 			bgHeader = Color.FromArgb(nr, en, b);
 			aFGStr = aFGStr.Substring(3).Trim(ma);
-			List<string> av = new TorlafenStrArray(aFGStr, ',');
+			List<string> av = new AlfaStrArray(aFGStr, ',');
 			nr = Int32.Parse(av[0].Trim());
 			en = Int32.Parse(av[1].Trim());
 			b = Int32.Parse(av[2].Trim());
@@ -234,7 +234,7 @@ namespace PrideRen
 
 			// These navigation buttons are removed for this presentation each time the data is
 			// loaded.
-			TorlafenButton ar = FindButtonByName("NavigationViews");
+			AlfaButton ar = FindButtonByName("NavigationViews");
 			if (ar != null)
 			{
 				ar.Parent.RemoveChildButton(ar);
@@ -273,11 +273,11 @@ namespace PrideRen
 		//=========================================================
 		// SetFieldCaption
 		//---------------------------------------------------------
-		private void SetFieldCaption(DTField aField, TorlafenDataSet ds)
+		private void SetFieldCaption(DTField aField, AlfaDataSet ds)
 		{
 			if (ds.Info != null)
 			{
-				TorlafenDataSetColInfo dsi = ds.Info.FindColumnByIndex(aField.DSColIndex);
+				AlfaDataSetColInfo dsi = ds.Info.FindColumnByIndex(aField.DSColIndex);
 				if (dsi != null)
 				{
 					aField.Caption = dsi.ShowName;
@@ -288,7 +288,7 @@ namespace PrideRen
 		//=========================================================
 		// CheckTableDefinition
 		//---------------------------------------------------------
-		private void CheckTableDefinition(DataTableDef aDef, TorlafenDataSet ds)
+		private void CheckTableDefinition(DataTableDef aDef, AlfaDataSet ds)
 		{
 			// Loops run backwards so RemoveAt does not shift entries still to be visited; fields
 			// whose column is missing from the data set are dropped.
@@ -367,7 +367,7 @@ namespace PrideRen
 		{
 			// 1. Analyze Primary DataSet
 			dataTable = null;
-			if (TorlafenDataSet.IsNullOrEmpty(dataSet) || dataSet.Columns.Count == 0)
+			if (AlfaDataSet.IsNullOrEmpty(dataSet) || dataSet.Columns.Count == 0)
 			{
 				return;
 			}
@@ -403,7 +403,7 @@ namespace PrideRen
 				dummyField.IsDummy = true;
 				dtDef.ColFields.Add(dummyField);
 			}
-			dataTable = new TorlafenDataTable(dtDef);
+			dataTable = new AlfaDataTable(dtDef);
 			dataTable.DataSet = dataSet;
 			dataTable.BuildTable();
 			int cnt = 0;
@@ -420,7 +420,7 @@ namespace PrideRen
 			//5. Prepare Legend
 			if (dataTable.HasLegend())
 			{
-				this.legend = new TorlafenPOLegend(this);
+				this.legend = new AlfaPOLegend(this);
 				dataTable.FillLegend(legend);
 			}
 		}
@@ -456,13 +456,13 @@ namespace PrideRen
 		{
 			// Uses the first data-table control in the owning report; an empty or unreadable
 			// definition stops the search, so later controls are never tried.
-			TorlafenReport report = View.ViewDef.OwnerTag as TorlafenReport;
+			AlfaReport report = View.ViewDef.OwnerTag as AlfaReport;
 			if (report != null)
 			{
-				TorlafenControlDefArray list = report.ViewDef.GetAllControls();
+				AlfaControlDefArray list = report.ViewDef.GetAllControls();
 				for (int i = 0; i < list.Count; ++i)
 				{
-					TorlafenControlDef dsDef = list[i];
+					AlfaControlDef dsDef = list[i];
 					if (dsDef.Type == "Presentation" && dsDef.SubType == "DataTable")
 					{
 						string dtXml = dsDef.XmlDef.Trim();
@@ -489,7 +489,7 @@ namespace PrideRen
 		//=========================================================
 		// SetSelection
 		//---------------------------------------------------------
-		public int SetSelection(TorlafenReference aRef)
+		public int SetSelection(AlfaReference aRef)
 		{
 			selectedRef = aRef;
 			OnSelectionCommited();
@@ -497,9 +497,9 @@ namespace PrideRen
 			// Always returns -1; callers get no position from this.
 			return -1;
 		}
-		public override TorlafenRefArray GetSelection()
+		public override AlfaRefArray GetSelection()
 		{
-			TorlafenRefArray rr = new TorlafenRefArray();
+			AlfaRefArray rr = new AlfaRefArray();
 			// An empty reference means nothing is selected, so an empty array is returned.
 			if (!selectedRef.IsEmpty)
 			{
@@ -507,9 +507,9 @@ namespace PrideRen
 			}
 			return rr;
 		}
-		protected override TorlafenStrArray GetExportFormatTypes()
+		protected override AlfaStrArray GetExportFormatTypes()
 		{
-			TorlafenStrArray fe = new TorlafenStrArray();
+			AlfaStrArray fe = new AlfaStrArray();
             fe.Add(Tr.Translate("XLSX") + "|.xlsx");
             return fe;
 		}
@@ -531,7 +531,7 @@ namespace PrideRen
 			{
 				return (this.Application == null) ?
 					false : (this.Application.TestMode == 
-					TorlafenViewTestMode.CustomizeReport);
+					AlfaViewTestMode.CustomizeReport);
 			}
 		}
 
@@ -553,7 +553,7 @@ namespace PrideRen
 			{
 				// 2. Set definition to routine
 				string str = dataTable.DTDef.GetXml();
-				View.PutCntxValue("DTDef", new TorlafenStrValue(str));
+				View.PutCntxValue("DTDef", new AlfaStrValue(str));
                 View.UpdateContextInstance();
 			}
 		}
@@ -672,13 +672,13 @@ namespace PrideRen
 		{
 			try
 			{
-				TorlafenSqlParser sp = TorlafenSqlParser.GetParser(aStr, ms);
-				TorlafenSqlQuery q = sp.CreateQuery(aStr);
+				AlfaSqlParser sp = AlfaSqlParser.GetParser(aStr, ms);
+				AlfaSqlQuery q = sp.CreateQuery(aStr);
 				if (q == null || q.SearchRoot == null)
 				{
 					return aStr;
 				}
-				TorlafenClass cls = null;
+				AlfaClass cls = null;
 				if (q.IsStandardQuery)
 				{
 					cls = ms.FindClassByName(q.SearchRoot.Name);
@@ -695,7 +695,7 @@ namespace PrideRen
 				}
 				q.PrepareSearchRoot(cls);
 				// The parsed query is stored even when no rewrite follows.
-				torlafenQuery = q;
+				alfaQuery = q;
 				DataTableDef dtDef = null;
 				if (IsTestMode)
 				{
@@ -738,7 +738,7 @@ namespace PrideRen
 				bool changeFlaf = false;
 				for (int i = 0; i < cFields.Count; i++)
 				{
-					TorlafenStrArray rr = new TorlafenStrArray(cFields[i].ColName, '.');
+					AlfaStrArray rr = new AlfaStrArray(cFields[i].ColName, '.');
 					// Only two-part "alias.property" names are considered; others are ignored.
 					if (rr.Count == 2)
 					{
@@ -749,7 +749,7 @@ namespace PrideRen
 							cls = ms.FindClassByName(classAlias);
 							if (cls != null)
 							{
-								TorlafenProperty p = cls.GetProperty(rr[1]);
+								AlfaProperty p = cls.GetProperty(rr[1]);
 								if (p != null)
 								{
 									if (!p.IsReference())
@@ -758,8 +758,8 @@ namespace PrideRen
 										// are added to or removed from the query.
 										if (p.IsSortable || p.IsText())
 										{
-											TorlafenStrArray clsSet = ms.Solution.GetClassExcludedProperties(cls.Name);
-											TorlafenQueryProperty qp = q.ShowProperties.FindByClassAliasAndName(className, rr[1]);
+											AlfaStrArray clsSet = ms.Solution.GetClassExcludedProperties(cls.Name);
+											AlfaQueryProperty qp = q.ShowProperties.FindByClassAliasAndName(className, rr[1]);
 											if (qp != null)
 											{
 												if (clsSet.Contains(p.Name))
@@ -770,7 +770,7 @@ namespace PrideRen
 											}
 											else if (!clsSet.Contains(p.Name))
 											{
-												qp = new TorlafenQueryProperty(cls.Name, p.Name);
+												qp = new AlfaQueryProperty(cls.Name, p.Name);
 												// The alias is kept only when it differs from the
 												// class name, so plain class references stay
 												// unaliased.

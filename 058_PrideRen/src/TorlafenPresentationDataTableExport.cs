@@ -5,22 +5,22 @@ using System.Drawing;
 using System.Runtime;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 
 namespace PrideRen
 {
-	public class TorlafenPresentationDataTableExport : TorlafenPresentationExport
+	public class AlfaPresentationDataTableExport : AlfaPresentationExport
 	{
-		TorlafenPresentationDataTable po;
+		AlfaPresentationDataTable po;
 
-		public TorlafenPresentationDataTableExport(TorlafenPresentationDataTable aPO)
+		public AlfaPresentationDataTableExport(AlfaPresentationDataTable aPO)
 			: base(aPO)
 		{
 			po = aPO;
 		}
 
-		public override void CreateExportFileWeb(string fileName, string fileExt, TorlafenActionInfo anInfo)
+		public override void CreateExportFileWeb(string fileName, string fileExt, AlfaActionInfo anInfo)
 		{
 			string ext = fileExt.ToLowerInvariant();
 			// Only Excel formats are written here; other extensions just register the file in Rest
@@ -32,22 +32,22 @@ namespace PrideRen
 				// The older xls format has limits on the data set, so it is checked first.
 				if (f.Extension.ToLowerInvariant().Equals(".xls"))
 				{
-					TorlafenDataSetExcelWriter.CheckDataSet(po.DataSet);
+					AlfaDataSetExcelWriter.CheckDataSet(po.DataSet);
 				}
 
-				TorlafenViewSummary summary = null;
+				AlfaViewSummary summary = null;
 				if (po.IncludeFilterSummary && po.View != null)
 				{
 					summary = po.View.GetViewSummary(false);
 				}
 
-				TorlafenDataSetExcelWriter x = new TorlafenDataSetExcelWriter(po.ModelSource, presObect.RenderSettings);
+				AlfaDataSetExcelWriter x = new AlfaDataSetExcelWriter(po.ModelSource, presObect.RenderSettings);
 				x.Caption = caption;
 				x.SubCaption = subCaption;
 				x.DataTableRowProvider += new DataTableRowProvider(GetDataRowForExcel);
-				TorlafenDataSet dset = new TorlafenDataSet();
-				dset.Info = new TorlafenDataSetInfo();
-				TorlafenDataTable dt = po.DataTable;
+				AlfaDataSet dset = new AlfaDataSet();
+				dset.Info = new AlfaDataSetInfo();
+				AlfaDataTable dt = po.DataTable;
 				// The export data set only carries the pivot column names and types; the rows come
 				// from GetDataRowForExcel.
 				for (int i = 0; i < dt.DsPivot.Columns.Count; i++)
@@ -64,15 +64,15 @@ namespace PrideRen
 				GC.Collect();
 			}
 
-			if (TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Rest)
+			if (AlfaRunTimeEnv.AlfaMode == AlfaMode.Rest)
 			{
 				presObect.TmpFiles.Add(fileName);
 			}
 		}
 
-		protected override TorlafenStrArray GetExternalFilesForXmlExport()
+		protected override AlfaStrArray GetExternalFilesForXmlExport()
 		{
-			return new TorlafenStrArray();
+			return new AlfaStrArray();
 		}
 
 		protected override string GetTextXmlExport()
@@ -84,9 +84,9 @@ namespace PrideRen
 		/// Returns row rowNum of the export, header rows first, then pivot rows; null past the last
 		/// row ends the export.
 		/// </summary>
-		private TorlafenDataSetRow GetDataRowForExcel(int rowNum)
+		private AlfaDataSetRow GetDataRowForExcel(int rowNum)
 		{
-			TorlafenDataTable dataTable = po.DataTable;
+			AlfaDataTable dataTable = po.DataTable;
 
 			int colHeaderRows = 1;
 			// One header row per column field plus one for the data field captions; without column
@@ -97,15 +97,15 @@ namespace PrideRen
 			if (rowNum >= dataTable.DsPivot.Count + colHeaderRows)
 				return null;
 
-			TorlafenDataSetRow row = new TorlafenDataSetRow();
+			AlfaDataSetRow row = new AlfaDataSetRow();
 			if (rowNum < colHeaderRows) // het is (een van de) column header(s)
 			{
 				// lege cellen voor de kolom-labels
 				for (int i = 0; i < dataTable.DTDef.RowFields.Count; i++)
 				{
-					TorlafenStrValue v = new TorlafenStrValue();
+					AlfaStrValue v = new AlfaStrValue();
 					row.Values.Add(v);
-					TorlafenDataSetCellInfo info = row.CreateCellInfo(row.Values.Count - 1);
+					AlfaDataSetCellInfo info = row.CreateCellInfo(row.Values.Count - 1);
 					info.BgColor = Color.White;
 					// Only the bottom header row shows the row field captions; rows above stay
 					// blank and white.
@@ -134,16 +134,16 @@ namespace PrideRen
 							row.Values.Add(h.Value);
 							if (h.Area != null)
 							{
-								TorlafenDataSetCellInfo ci = h.CellInfo;
+								AlfaDataSetCellInfo ci = h.CellInfo;
 								if (ci is not null)
 								{
 									// The header's cell info is copied so colours set for the
 									// export do not change the header.
-									ci = new TorlafenDataSetCellInfo(ci);
+									ci = new AlfaDataSetCellInfo(ci);
 								}
 								else
 								{
-									ci = new TorlafenDataSetCellInfo();
+									ci = new AlfaDataSetCellInfo();
 								}
 
 								ci.Col = row.Values.Count - 1;
@@ -163,7 +163,7 @@ namespace PrideRen
 									ci.ColSpan = span;
 									for (int s = 0; s < span; s++)
 									{
-										TorlafenStrValue v = new TorlafenStrValue();
+										AlfaStrValue v = new AlfaStrValue();
 										row.Values.Add(v);
 									}
 								}
@@ -171,7 +171,7 @@ namespace PrideRen
 							}
 							else
 							{
-								TorlafenDataSetCellInfo ci = row.CreateCellInfo(row.Values.Count - 1);
+								AlfaDataSetCellInfo ci = row.CreateCellInfo(row.Values.Count - 1);
 								ci.BgColor = po.BgHeader;
 								ci.FgColor = po.FgHeader;
 							}
@@ -182,9 +182,9 @@ namespace PrideRen
 				{
 					for (int i = 0; i < dataTable.DTDef.DataFields.Count; i++)
 					{
-						TorlafenStrValue v = new TorlafenStrValue(dataTable.DTDef.DataFields[i].Caption);
+						AlfaStrValue v = new AlfaStrValue(dataTable.DTDef.DataFields[i].Caption);
 						row.Values.Add(v);
-						TorlafenDataSetCellInfo info = row.CreateCellInfo(row.Values.Count - 1);
+						AlfaDataSetCellInfo info = row.CreateCellInfo(row.Values.Count - 1);
 						info.BgColor = po.BgHeader;
 						info.FgColor = po.FgHeader;
 					}
@@ -199,12 +199,12 @@ namespace PrideRen
 				int nRowFieldColumns = dataTable.DTDef.RowFields.Count;
 				for (int i = 0; i < dataTable.DsPivot.Columns.Count; i++)
 				{
-					TorlafenValue v = dataTable.DsPivot[rowNum][i];
+					AlfaValue v = dataTable.DsPivot[rowNum][i];
 					int span = 1;
 
 					if (v is null)
 					{
-						v = TorlafenValue.MakeValue(dataTable.DsPivot.ValueTypes[i]);
+						v = AlfaValue.MakeValue(dataTable.DsPivot.ValueTypes[i]);
 					}
 					else if (rowNum < dataTable.DsPivot.Count - 1 && dataTable.DsPivot[rowNum+1][i] is null)
 					{
@@ -217,16 +217,16 @@ namespace PrideRen
 					}
 
 					row.Values.Add(v);
-					TorlafenDataSetCellInfo ci = dataTable.DsPivot[rowNum].GetCellInfo(i); // kopie al gemaakt door de DataTable
+					AlfaDataSetCellInfo ci = dataTable.DsPivot[rowNum].GetCellInfo(i); // kopie al gemaakt door de DataTable
 					if (ci is not null)
 					{
 						// required for correct RowSpanning.
-						if (!v.Defined() &&	!string.IsNullOrEmpty(ci.Data) && (ci.SubType == TorlafenDataSetColSubType.Normal || ci.SubType == TorlafenDataSetColSubType.Total))
+						if (!v.Defined() &&	!string.IsNullOrEmpty(ci.Data) && (ci.SubType == AlfaDataSetColSubType.Normal || ci.SubType == AlfaDataSetColSubType.Total))
 							CreateDummyValue(v);
 					}
 					else
 					{
-						ci = new TorlafenDataSetCellInfo(i);
+						ci = new AlfaDataSetCellInfo(i);
 					}
 					row.Cells.Add(ci);
 					ci.RowSpan = span;
@@ -253,28 +253,28 @@ namespace PrideRen
 		/// <summary>
 		/// Only the listed types get a dummy; other types stay undefined.
 		/// </summary>
-		private void CreateDummyValue(TorlafenValue aVal)
+		private void CreateDummyValue(AlfaValue aVal)
 		{
 			switch (aVal.Type)
 			{
-				case TorlafenValueType.StrTr:
-				case TorlafenValueType.Rtf:
+				case AlfaValueType.StrTr:
+				case AlfaValueType.Rtf:
                     aVal.Set(" ");
 					break;
-				case TorlafenValueType.Int:
-				case TorlafenValueType.Real:
+				case AlfaValueType.Int:
+				case AlfaValueType.Real:
                     aVal.Set(0);
 					break;
-				case TorlafenValueType.Bool:
+				case AlfaValueType.Bool:
 					aVal.Set(true);
 					break;
-				case TorlafenValueType.Date:
-				case TorlafenValueType.Time:
+				case AlfaValueType.Date:
+				case AlfaValueType.Time:
 					aVal.Set(DateTime.Now);
 					break;
 				// Niet leeg laten want raakt de rijhoogte af ==> langer dan nodig scrollen.
-				case TorlafenValueType.Ref:
-					aVal.Set(new TorlafenReference(-1, 1));
+				case AlfaValueType.Ref:
+					aVal.Set(new AlfaReference(-1, 1));
 					break;
 			}
 		}

@@ -1,19 +1,19 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
     /// <summary>
     /// provides a wizard like application of a decision tree
     /// </summary>
-    public class TorlafenPresentationDecisionTree : TorlafenPresentationObject
+    public class AlfaPresentationDecisionTree : AlfaPresentationObject
     {
         #region Fields
         protected DecisionTreeDef decisionTree;
         private DecisionTreeStateManager dtsm;
         #endregion //Fields
 
-        public TorlafenPresentationDecisionTree(TorlafenView aView, TorlafenControl aControl)
+        public AlfaPresentationDecisionTree(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
             bHasToolBar = false;
@@ -77,9 +77,9 @@ namespace PrideRen
         #endregion IplatformIndependent        
         #endregion Platform Implemented
 
-        protected override QuanoLix.TorlafenStrArray GetExportFormatTypes()
+        protected override QuanoLix.AlfaStrArray GetExportFormatTypes()
         {
-            QuanoLix.TorlafenStrArray res = new QuanoLix.TorlafenStrArray();
+            QuanoLix.AlfaStrArray res = new QuanoLix.AlfaStrArray();
             return res;
         }
 
@@ -130,9 +130,9 @@ namespace PrideRen
         #endregion RuntimeSettings        
         #region Selection Handling
 
-        public override TorlafenRefArray GetSelection()
+        public override AlfaRefArray GetSelection()
         {
-            TorlafenRefArray res = new TorlafenRefArray();
+            AlfaRefArray res = new AlfaRefArray();
             return res;
         }
 
@@ -142,7 +142,7 @@ namespace PrideRen
             return res;
         }
 
-        public override void SetSelection(TorlafenRefArray aSel)
+        public override void SetSelection(AlfaRefArray aSel)
         {
         }
         #endregion //Selection Handling

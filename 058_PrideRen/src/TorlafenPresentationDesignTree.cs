@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Expand;
 using PrideRen.Model;
 using PrideRen.NextGen.PresentationModelFactories;
@@ -16,7 +16,7 @@ namespace PrideRen
     /// Designer explorer tree. Each event goes either to an ExpandDesigner taken from the view
     /// definition or, when there is none, to the script methods named by the METHOD_ constants.
     /// </summary>
-    public class TorlafenPresentationDesignTree : TorlafenPresentationObject, IExplorer
+    public class AlfaPresentationDesignTree : AlfaPresentationObject, IExplorer
     {
         #region Constant
         public const string METHOD_OnGetExplorerNodes = "OnGetExplorerNodes";
@@ -26,10 +26,10 @@ namespace PrideRen
         public const string METHOD_OnGetCommandPrompt = "OnGetCommandPrompt";
         #endregion //Constant
         #region Fields
-        protected TorlafenExplorer explorer;
+        protected AlfaExplorer explorer;
 
-        protected TorlafenPresentationPropertyGrid grid;
-        protected TorlafenExplNode searchNode;
+        protected AlfaPresentationPropertyGrid grid;
+        protected AlfaExplNode searchNode;
         protected bool bTreeCreated = false;
         protected int treeWidth = 400;
         private string _lastCmd = "";
@@ -37,7 +37,7 @@ namespace PrideRen
 
         #region Accessor 
 
-        internal TorlafenView DetailView { get; set; }
+        internal AlfaView DetailView { get; set; }
 
 
         public WebDesignerState State_OLD { get; set; } = new WebDesignerState();
@@ -45,17 +45,17 @@ namespace PrideRen
 
         public ExpandDesigner Designer { get; set; }
 
-        internal TorlafenControl GridControl { get; set; }
+        internal AlfaControl GridControl { get; set; }
 
 
 
 
-        public TorlafenExplorer Explorer
+        public AlfaExplorer Explorer
         {
             get { return explorer; }
         }
 
-        public TorlafenPresentationPropertyGrid Grid
+        public AlfaPresentationPropertyGrid Grid
         {
             get { return grid; }
             set { grid = value; }
@@ -66,7 +66,7 @@ namespace PrideRen
             get { return treeWidth; }
             set { treeWidth = value; }
         }
-        public TorlafenExplNode SelectedNode
+        public AlfaExplNode SelectedNode
         {
             get { return explorer.SelectedNode; }
             set { explorer.SelectedNode = value; }
@@ -75,7 +75,7 @@ namespace PrideRen
         private bool bInit;
 
         #region Constructors
-        public TorlafenPresentationDesignTree(TorlafenView aView, TorlafenControl aControl)
+        public AlfaPresentationDesignTree(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
         }
@@ -85,7 +85,7 @@ namespace PrideRen
         public override void Init()
         {
             base.Init();
-            explorer = new TorlafenExplorer(ms);
+            explorer = new AlfaExplorer(ms);
         }
 
         public override bool GetObjectData()
@@ -113,7 +113,7 @@ namespace PrideRen
                 {
                     // The detail view gets this view's runtime id with an "_OV" suffix and a child
                     // Globals scope, so its identity stays separate from this view.
-                    TorlafenView dw = new TorlafenView(ms, d.DetailViewDefinition, d.RunTimeIdStr + "_OV");
+                    AlfaView dw = new AlfaView(ms, d.DetailViewDefinition, d.RunTimeIdStr + "_OV");
                     dw.Globals = View.Globals.CreateNext("View");
                     dw.Init();
                     this.DetailView = dw;
@@ -137,7 +137,7 @@ namespace PrideRen
             }
         }
 
-        public void HandleExplorerEvent(PresentationEvent ev, TorlafenPresentationManager poManager)
+        public void HandleExplorerEvent(PresentationEvent ev, AlfaPresentationManager poManager)
         {
             switch (ev.Type)
             {
@@ -154,7 +154,7 @@ namespace PrideRen
 
                     if (isFullNodeSetUpdateRequired)
                     {
-                        explorerUpdateResponse = explorerUpdateModelFactory.CreateExplorerAllNodesUpdateModel(Id, (TorlafenExplNode)explorer.RootNode);
+                        explorerUpdateResponse = explorerUpdateModelFactory.CreateExplorerAllNodesUpdateModel(Id, (AlfaExplNode)explorer.RootNode);
                     }
                     else if (expandNodes.Any())
                     {
@@ -297,7 +297,7 @@ namespace PrideRen
                             }
                             else
                             {
-                                var updateNodesResponse = poManager.BriritorServicesProvider.GetRequiredService<PresentationExplorerUpdateModelFactory>().CreateExplorerAllNodesUpdateModel(Id, (TorlafenExplNode)Explorer.RootNode);
+                                var updateNodesResponse = poManager.BriritorServicesProvider.GetRequiredService<PresentationExplorerUpdateModelFactory>().CreateExplorerAllNodesUpdateModel(Id, (AlfaExplNode)Explorer.RootNode);
                                 ev.ResponseParts.Add(updateNodesResponse);
                             }
 
@@ -335,7 +335,7 @@ namespace PrideRen
         /// </summary>
         /// <param name="ev"></param>
         /// <returns></returns>
-        protected virtual TorlafenExplNode GetNodeByEvent(PresentationEvent ev)
+        protected virtual AlfaExplNode GetNodeByEvent(PresentationEvent ev)
         {
             var nodeResult = ev.Result;
             if (string.IsNullOrEmpty(nodeResult))
@@ -351,7 +351,7 @@ namespace PrideRen
             return node;
         }
 
-        public TorlafenExplNode GetTreeNodeById(string aNodeId)
+        public AlfaExplNode GetTreeNodeById(string aNodeId)
         {
             if (explorer == null || explorer.RootNode == null)
             {
@@ -377,8 +377,8 @@ namespace PrideRen
         /// </summary>
         private void CallMethod(string aMethodType, params object[] args)
         {
-            TorlafenPOCodeHandler aCodeHandler = null;
-            TorlafenMethod method = null;
+            AlfaPOCodeHandler aCodeHandler = null;
+            AlfaMethod method = null;
 
             GetCodeHandler(ref aCodeHandler, ref method, aMethodType, "");
             if (aCodeHandler != null && aCodeHandler.CodeExecutor != null && method != null && method.MethodInfo != null)

@@ -10,11 +10,11 @@ namespace PrideRen
     using System.Linq;
     using QuanoLix;
     using QuanoLix.Utilities;
-    using TorlafenCore;
+    using AlfaCore;
 
     using Newtonsoft.Json.Linq;
 
-    public class TorlafenPresentationDiagram : TorlafenPresentationObject
+    public class AlfaPresentationDiagram : AlfaPresentationObject
     {
         public const string LayouterManagerButton = "DiagramLayouterManager";
         /// <summary>
@@ -129,11 +129,11 @@ namespace PrideRen
         }
 
         //***********************************************
-        protected TorlafenDiagram diagram;
-        protected TorlafenDiagramDrawState drawState;
+        protected AlfaDiagram diagram;
+        protected AlfaDiagramDrawState drawState;
         internal PresentationDiagramConverter converter;
-        protected TorlafenReference selectedRef = TorlafenReference.Empty;
-        protected ITorlafenItemActiveArea selectedArea;
+        protected AlfaReference selectedRef = AlfaReference.Empty;
+        protected IAlfaItemActiveArea selectedArea;
         protected bool bLayouterManagerEnabled;
         protected string silverLightFileName = "";
         protected string webHtmlObject = "";
@@ -150,7 +150,7 @@ namespace PrideRen
         public bool IsDashboardView { get; set; }
         public bool? UseInteractionDictionaries = true;
 
-        public TorlafenPresentationDiagram(TorlafenModelSource aMS, TorlafenGlobalVars aGlobals, string anId) : base(aMS, aGlobals, anId)
+        public AlfaPresentationDiagram(AlfaModelSource aMS, AlfaGlobalVars aGlobals, string anId) : base(aMS, aGlobals, anId)
         {
             // The draw state is built before the converter. Until the next line, converter is
             // null, so SetDiagramState would skip the smoothing sync.
@@ -162,7 +162,7 @@ namespace PrideRen
         /// Конструктор
         /// </summary>
         /// <param name="aView"></param>
-        public TorlafenPresentationDiagram(TorlafenView aView, TorlafenControl aControl)
+        public AlfaPresentationDiagram(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
             this.InitDrawState();
@@ -226,7 +226,7 @@ namespace PrideRen
         /// <summary>
         /// Диаграмма
         /// </summary>
-        public TorlafenDiagram Diagram
+        public AlfaDiagram Diagram
         {
             get { return diagram; }
             set
@@ -256,12 +256,12 @@ namespace PrideRen
         /// <summary>
         /// Единица измерения размера диаграммы
         /// </summary>
-        public TorlafenDiagramFormatSizeUnit FormatSizeUnit
+        public AlfaDiagramFormatSizeUnit FormatSizeUnit
         {
             get
             {
                 if (this.diagram == null)
-                {   return TorlafenDiagramFormatSizeUnit.MilliMeters;
+                {   return AlfaDiagramFormatSizeUnit.MilliMeters;
                 }
 
                 return this.diagram.FormatSizeUnit;
@@ -271,7 +271,7 @@ namespace PrideRen
         /// <summary>
         /// Выбранная активная зона
         /// </summary>
-        public ITorlafenItemActiveArea SelectedArea
+        public IAlfaItemActiveArea SelectedArea
         {
             get
             {
@@ -287,12 +287,12 @@ namespace PrideRen
                 {   selectedRef = selectedArea.Reference;
                 }
                 else
-                {   selectedRef = TorlafenReference.Empty;
+                {   selectedRef = AlfaReference.Empty;
                 }
             }
         }
 
-        public TorlafenReference SelectedRef
+        public AlfaReference SelectedRef
         {
             get { return selectedRef; }
             set { selectedRef = value; }
@@ -343,14 +343,14 @@ namespace PrideRen
             }
         }
 
-        protected override TorlafenStrArray GetExportFormatTypes()
+        protected override AlfaStrArray GetExportFormatTypes()
         {
-            var array = TorlafenImage.GetExportImageTypes();
+            var array = AlfaImage.GetExportImageTypes();
             array.Add("SVG|.svg");
             array.Add($"{Tr.Translate("PPTX")}|.pptx");
             // The ".ppt2" entry is offered only outside client mode, and DOCX only in dashboard
             // views. Entries have the form "caption|.extension".
-            if (TorlafenRunTimeEnv.TorlafenMode != TorlafenMode.Client)
+            if (AlfaRunTimeEnv.AlfaMode != AlfaMode.Client)
             {   array.Add($"{Tr.Translate("PPTX")}|.ppt2");
             }
             array.Add($"{Tr.Translate("PDF")}|.pdf");
@@ -366,7 +366,7 @@ namespace PrideRen
             string nl = Environment.NewLine;
             // The client-mode script shows the error in an alert. The other branch throws a
             // JavaScript Error. Both ignore image and media errors.
-            if (TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Client)
+            if (AlfaRunTimeEnv.AlfaMode == AlfaMode.Client)
             {
                 script = nl;
                 script += "function onSilverlightError(sender, args) {" + nl;
@@ -441,19 +441,19 @@ namespace PrideRen
             return script;
         }
 
-        public TorlafenDiagram CreateDiagram()
+        public AlfaDiagram CreateDiagram()
         {   return this.CreateDiagram(false);
         }
 
         // bPixelUnits - в пикселях
-        public TorlafenDiagram CreateDiagram(bool bPixelUnits)
+        public AlfaDiagram CreateDiagram(bool bPixelUnits)
         {
             return this.CreateDiagram(this.BaseReference, this.ContextReference, bPixelUnits);
         }
 
-        public TorlafenDiagram CreateDiagram(TorlafenReference aBaseRef, TorlafenReference aContextRef, bool bPixelUnits = false)
+        public AlfaDiagram CreateDiagram(AlfaReference aBaseRef, AlfaReference aContextRef, bool bPixelUnits = false)
         {
-            TorlafenDiagram diag = new TorlafenDiagram(ms.DiagramManager, ms);
+            AlfaDiagram diag = new AlfaDiagram(ms.DiagramManager, ms);
             diag.ModelSource = ms;
             diag.BaseReference = aBaseRef;
             diag.ContextReference = aContextRef;
@@ -462,7 +462,7 @@ namespace PrideRen
             // defaults are left as they are.
             if (bPixelUnits)
             {   diag.PixelUnits = bPixelUnits;
-                diag.FormatSizeUnit = TorlafenDiagramFormatSizeUnit.Pixels;
+                diag.FormatSizeUnit = AlfaDiagramFormatSizeUnit.Pixels;
             }
 
             SetDiagramState(diag);
@@ -471,11 +471,11 @@ namespace PrideRen
         }
 
         // 23.04.25 Прототипный диаграммный документ (диаграмма в аттрибуте)
-        public TorlafenDiagram CreatePrototypeDiagram(
-            TorlafenReference aBaseRef, TorlafenReference aContextRef,
+        public AlfaDiagram CreatePrototypeDiagram(
+            AlfaReference aBaseRef, AlfaReference aContextRef,
             string aDiagramDefName, bool bPixelUnits = false)
         {
-            TorlafenDiagram diag = CreateDiagram(aBaseRef, aContextRef, bPixelUnits);
+            AlfaDiagram diag = CreateDiagram(aBaseRef, aContextRef, bPixelUnits);
             diag.DiagramDefName = aDiagramDefName;
             // The definition is set up after the base and context references are in place.
             diag.InitDiagramDefinition(ms.AssemblyManager);
@@ -483,14 +483,14 @@ namespace PrideRen
             return diag;
         }
 
-        public TorlafenDiagram GetDiagram(string aDiagramSource)
+        public AlfaDiagram GetDiagram(string aDiagramSource)
         {
-            TorlafenDiagramManager dm = ms.DiagramManager;
-            TorlafenDiagram res = null;
-            TorlafenDiagramSource ds = new TorlafenDiagramSource(aDiagramSource);
+            AlfaDiagramManager dm = ms.DiagramManager;
+            AlfaDiagram res = null;
+            AlfaDiagramSource ds = new AlfaDiagramSource(aDiagramSource);
             if (ds.StaticDiagram == false)
             {
-                TorlafenDiagram diag = dm.GetDiagram(ds.GroupName, ds.DiagramName);
+                AlfaDiagram diag = dm.GetDiagram(ds.GroupName, ds.DiagramName);
                 if (diag == null)
                 {
                     this.errorState.SetError(Tr.Translate("The diagram has not been found: ") + aDiagramSource);
@@ -501,11 +501,11 @@ namespace PrideRen
                 // item that covers the whole page and points at the same group and name.
                 if (diag.IsToolbox)
                 {
-                    res = new TorlafenDiagram(dm, ms);
+                    res = new AlfaDiagram(dm, ms);
                     res.Format = diag.Format;
                     res.FormatSize = diag.FormatSize;
-                    var docRect = new TorlafenDRect(new Point(0, 0), res.FormatSize);
-                    string userItemSource = TorlafenDiagramSource.GetSourceString(ds.GroupName, ds.DiagramName);
+                    var docRect = new AlfaDRect(new Point(0, 0), res.FormatSize);
+                    string userItemSource = AlfaDiagramSource.GetSourceString(ds.GroupName, ds.DiagramName);
                     res.CreateUserItem(BaseReference,
                                        userItemSource,
                                        docRect,
@@ -517,7 +517,7 @@ namespace PrideRen
                     // Other diagrams are cloned, so the copy held by the diagram manager is not
                     // changed. Every object on the clone is rebound to this presentation's
                     // BaseReference.
-                    res = (TorlafenDiagram)diag.Clone();
+                    res = (AlfaDiagram)diag.Clone();
                     res.ModelSource = ms;
                     res.InitCodeExecutor(ms.AssemblyManager);
                     res.InitDiagramDefinition(ms.AssemblyManager);
@@ -538,8 +538,8 @@ namespace PrideRen
                 }
 
                 // Version 100 diagrams measured in pixels are drawn with the Sl_100 render type.
-                if (res.FormatSizeUnit == TorlafenDiagramFormatSizeUnit.Pixels && res.Version == 100)
-                {   res.DesignRenderType = TorlafenDiagramDesignRenderType.Sl_100;
+                if (res.FormatSizeUnit == AlfaDiagramFormatSizeUnit.Pixels && res.Version == 100)
+                {   res.DesignRenderType = AlfaDiagramDesignRenderType.Sl_100;
                 }
             }
 
@@ -563,17 +563,17 @@ namespace PrideRen
             return res;
         }
 
-        public TorlafenDiagram LoadStaticDiagram(TorlafenReference aDiagramRef)
+        public AlfaDiagram LoadStaticDiagram(AlfaReference aDiagramRef)
         {
-            TorlafenDiagramManager dm = ms.DiagramManager;
-            TorlafenDiagram res = dm.LoadRuntimeDiagram(aDiagramRef, ms);
+            AlfaDiagramManager dm = ms.DiagramManager;
+            AlfaDiagram res = dm.LoadRuntimeDiagram(aDiagramRef, ms);
             if (res.ErrorState.IsError == true)
             {   this.errorState = new ErrorState(res.ErrorState);
                 res.Dispose();
                 return null;
             }
-            if (res.FormatSizeUnit == TorlafenDiagramFormatSizeUnit.Pixels && res.Version == 100)
-            {   res.DesignRenderType = TorlafenDiagramDesignRenderType.Sl_100;
+            if (res.FormatSizeUnit == AlfaDiagramFormatSizeUnit.Pixels && res.Version == 100)
+            {   res.DesignRenderType = AlfaDiagramDesignRenderType.Sl_100;
             }
 
             // Unlike GetDiagram, this method does not rescan or mark the diagram dirty.
@@ -586,7 +586,7 @@ namespace PrideRen
             return res;
         }
 
-        public TorlafenDiagramDrawState DrawState
+        public AlfaDiagramDrawState DrawState
         {
             get
             {
@@ -596,7 +596,7 @@ namespace PrideRen
 
         private void InitDrawState()
         {
-            drawState = new TorlafenDiagramDrawState(null, null, ms.GuiScheme);
+            drawState = new AlfaDiagramDrawState(null, null, ms.GuiScheme);
             drawState.DefWinOrigin = new Point(0, 0);
             drawState.SetInitialState();
         }
@@ -605,7 +605,7 @@ namespace PrideRen
         /// Every diagram built here is given this presentation's single drawState object. Setting
         /// it again resets that shared state for the new diagram's units and smoothing.
         /// </summary>
-        private void SetDiagramState(TorlafenDiagram aDiagram)
+        private void SetDiagramState(AlfaDiagram aDiagram)
         {
             if (drawState != null)
             {
@@ -690,7 +690,7 @@ namespace PrideRen
         {
             if ((this.ModelSource.ExpandManager != null) && this.ModelSource.ExpandManager.IsDeveloper)
             {
-                TorlafenButton b = rootButton.CreateChildButton();
+                AlfaButton b = rootButton.CreateChildButton();
                 b.ApplyTo = "BaseInstance";
                 b.IsStandard = true;
                 b.Id = LayouterManagerButton;
@@ -705,14 +705,14 @@ namespace PrideRen
 
         protected void CheckLayouterManagerButton()
         {
-            TorlafenButton btn = FindButtonByName(LayouterManagerButton);
+            AlfaButton btn = FindButtonByName(LayouterManagerButton);
             if (btn != null)
             {
                 btn.Visible = bLayouterManagerEnabled;
             }
         }
 
-        public override bool IsButtonEnabled(TorlafenButton aBtn)
+        public override bool IsButtonEnabled(AlfaButton aBtn)
         {
             // The layouter button is always enabled. Whether it shows is set by
             // CheckLayouterManagerButton from LayouterManagerEnabled.
@@ -722,7 +722,7 @@ namespace PrideRen
             }
 
             // While a navigation diagram area is selected, Edit and Goto are forced on.
-            if (selectedArea != null && TorlafenItemActiveArea.IsNavigationDiagram(selectedArea))
+            if (selectedArea != null && AlfaItemActiveArea.IsNavigationDiagram(selectedArea))
             {
                 if (aBtn.Operation == ButtonOperation.Edit ||
                     aBtn.Operation == ButtonOperation.Goto)
@@ -738,8 +738,8 @@ namespace PrideRen
             }
         }
 
-        public override TorlafenRefArray GetSelection()
-        {   var sel = new TorlafenRefArray();
+        public override AlfaRefArray GetSelection()
+        {   var sel = new AlfaRefArray();
             if (this.selectedRef.IsEmpty == false)
             {   sel.Add(selectedRef);
             }
@@ -764,7 +764,7 @@ namespace PrideRen
             return sel;
         }
 
-        public override void SetSelection(TorlafenRefArray aSel)
+        public override void SetSelection(AlfaRefArray aSel)
         {
             if (aSel.Count > 0)
             {
@@ -775,7 +775,7 @@ namespace PrideRen
                     // One reference can map to several areas, and the last one in the list becomes
                     // the selection. Only the first reference in aSel is used, and an empty array
                     // clears the selection.
-                    if (diagram != null && diagram.IDicts.RefDict.TryGetValue(selectedRef, out List<ITorlafenItemActiveArea> areaList))
+                    if (diagram != null && diagram.IDicts.RefDict.TryGetValue(selectedRef, out List<IAlfaItemActiveArea> areaList))
                     {
                         selectedArea = areaList.Last();
 
@@ -788,7 +788,7 @@ namespace PrideRen
             }
             else
             {
-                selectedRef = TorlafenReference.Empty;
+                selectedRef = AlfaReference.Empty;
                 selectedArea = null;
             }
             this.OnSelectionCommited();
@@ -797,11 +797,11 @@ namespace PrideRen
         public void SetSelection(int anId)
         {
             // Selection is cleared first, so an unknown id leaves nothing selected.
-            selectedRef = TorlafenReference.Empty;
+            selectedRef = AlfaReference.Empty;
             selectedArea = null;
             if (this.UseInteractionDictionaries == true)
             {
-                if (diagram != null && diagram.IDicts.IdDict.TryGetValue(anId, out ITorlafenItemActiveArea areaSt))
+                if (diagram != null && diagram.IDicts.IdDict.TryGetValue(anId, out IAlfaItemActiveArea areaSt))
                 {
                     selectedArea = areaSt;
                 }
@@ -821,7 +821,7 @@ namespace PrideRen
         /// Установить выделение (c клиента)
         /// </summary>
         /// <param name="anId">Идентификатор выделенной области</param>
-        public void SetClientSelection(TorlafenPresentationManager pm, int anId)
+        public void SetClientSelection(AlfaPresentationManager pm, int anId)
         {
             SetSelection(anId);
 
@@ -829,13 +829,13 @@ namespace PrideRen
             SaveRunTimeSettings();
         }
 
-        public override bool EnableItemOperation(TorlafenReference aRef, ButtonOperation anOperation)
+        public override bool EnableItemOperation(AlfaReference aRef, ButtonOperation anOperation)
         {
             // For the selected navigation area, only Edit and Goto are allowed on its reference.
             // Every other operation is refused.
             if (selectedArea != null
                 && selectedArea.Reference.Equals(aRef)
-                && TorlafenItemActiveArea.IsNavigationDiagram(selectedArea))
+                && AlfaItemActiveArea.IsNavigationDiagram(selectedArea))
             {
                 if (anOperation == (ButtonOperation.Edit) || anOperation == (ButtonOperation.Goto))
                 {
@@ -850,11 +850,11 @@ namespace PrideRen
             }
         }
 
-        public override void PreprocessNavigationEvent(TorlafenActionInfo anInfo)
+        public override void PreprocessNavigationEvent(AlfaActionInfo anInfo)
         {
             if (this.selectedArea != null)
             {
-                if (TorlafenItemActiveArea.IsNavigationDiagram(selectedArea))
+                if (AlfaItemActiveArea.IsNavigationDiagram(selectedArea))
                 {
                     // The target view is picked in this order. A dashboard uses the control's
                     // source. A report view uses its bare view name. Any other view gets a
@@ -862,8 +862,8 @@ namespace PrideRen
                     // default report link and takes the definition from its DIAGRAMDEF value, and
                     // a USERPROJECT class switches to its class GraphicView when one is set.
                     string url = "";
-                    TorlafenClass cls;
-                    if (this.View.ViewType == TorlafenViewType.Dashboard)
+                    AlfaClass cls;
+                    if (this.View.ViewType == AlfaViewType.Dashboard)
                     {
                         if (this.Control != null)
                         {   url = this.Control.Source;
@@ -871,14 +871,14 @@ namespace PrideRen
                     }
                     else
                     {
-                        TorlafenViewType viewType = TorlafenViewType.GraphicView;
+                        AlfaViewType viewType = AlfaViewType.GraphicView;
                         if (this.View.IsReportView)
                         {
-                            viewType = TorlafenViewType.ReportGraphicView;
+                            viewType = AlfaViewType.ReportGraphicView;
                             url = this.View.Name;
                         }
                         else
-                        {   url = TorlafenObjectDef.CreateViewLink(viewType, this.View.Name);
+                        {   url = AlfaObjectDef.CreateViewLink(viewType, this.View.Name);
                         }
                     }
 
@@ -893,9 +893,9 @@ namespace PrideRen
                         }
                         else if (cls.HasParent("USERPROJECT"))
                         {
-                            TorlafenClassSettings settings = this.ModelSource.Solution.GetClassSettings(cls.Name, false);
+                            AlfaClassSettings settings = this.ModelSource.Solution.GetClassSettings(cls.Name, false);
                             if (settings != null && !string.IsNullOrEmpty(settings.GraphicView))
-                            {   url = TorlafenObjectDef.CreateViewLink(TorlafenViewType.GraphicView, settings.GraphicView);
+                            {   url = AlfaObjectDef.CreateViewLink(AlfaViewType.GraphicView, settings.GraphicView);
                             }
                         }
 
@@ -982,7 +982,7 @@ namespace PrideRen
             return bZoomed;
         }
 
-        public bool SetAreaInFocus(TorlafenItemActiveArea anArea)
+        public bool SetAreaInFocus(AlfaItemActiveArea anArea)
         {
             return converter.SetAreaInFocus(anArea);
         }
@@ -1007,12 +1007,12 @@ namespace PrideRen
             {   return;
             }
 
-            TorlafenDRect r = new TorlafenDRect();
+            AlfaDRect r = new AlfaDRect();
             // Union of all the occupied rectangles. With no objects, the size comes from a
             // default-constructed rectangle.
             for (int i = 0; i < diagram.Objects.Count; i++)
             {
-                TorlafenDRect rect = diagram.Objects[i].OccupiedRectangle();
+                AlfaDRect rect = diagram.Objects[i].OccupiedRectangle();
                 if (i == 0)
                 {   r = rect;
                 }
@@ -1028,21 +1028,21 @@ namespace PrideRen
 
             diagram.CustomFormatSize = new Size(height, width);
             diagram.Landscape = true;
-            diagram.SetFormat(TorlafenDiagramFormat.CustomFormatName);
+            diagram.SetFormat(AlfaDiagramFormat.CustomFormatName);
         }
 
 
-        public override TorlafenStrArray GetDataForWebPrint(SizeF aSize, int aResolution, float aScaling, string aDirectory)
+        public override AlfaStrArray GetDataForWebPrint(SizeF aSize, int aResolution, float aScaling, string aDirectory)
         {
-            TorlafenStrArray res = new TorlafenStrArray();
+            AlfaStrArray res = new AlfaStrArray();
 
             if (diagram == null)
             {
                 return res;
             }
             Color bkgColor = Color.White;
-            string imageBaseName = TorlafenGuid.New();
-            var da = new TorlafenDiagramAttributes();
+            string imageBaseName = AlfaGuid.New();
+            var da = new AlfaDiagramAttributes();
             // Copy of the diagram attributes, written back in the outer finally, so whatever the
             // printing setup changes, such as the zeroed margins, is undone even when a page
             // fails.
@@ -1055,11 +1055,11 @@ namespace PrideRen
             Rectangle rLegend = Rectangle.Empty;
             try
             {
-                TorlafenDRect r = diagram.Objects.OccupiedRectangle();
+                AlfaDRect r = diagram.Objects.OccupiedRectangle();
                 r.Inflate(1, 1);
                 Rectangle rc = r;
 
-                TorlafenDiagramPrintBase printBase = new TorlafenDiagramPrintBase(diagram);
+                AlfaDiagramPrintBase printBase = new AlfaDiagramPrintBase(diagram);
                 // обнуление полей
                 printBase.SetAttributesNullMargins();
                 printBase.DiagramOffset = rc.Location;
@@ -1067,7 +1067,7 @@ namespace PrideRen
                 printBase.Resolution = aResolution;
                 printBase.PrintScale = aScaling;
                 printBase.PhysicalMode = false;
-                printBase.PaperSize = new TorlafenDSize(aSize.Width, aSize.Height);
+                printBase.PaperSize = new AlfaDSize(aSize.Width, aSize.Height);
                 printBase.BeginPrint();
                 Size paperSize = printBase.PixelPageSize;
 
@@ -1124,7 +1124,7 @@ namespace PrideRen
                             LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
                             // Any failure to allocate the page bitmap is logged and reported as
                             // the too-large-image message.
-                            throw new PrideRenException(TorlafenPresentationObject.TooLargeImageMessage);
+                            throw new PrideRenException(AlfaPresentationObject.TooLargeImageMessage);
                         }
 
                         graphics = Graphics.FromImage(bmpTmp);
@@ -1223,7 +1223,7 @@ namespace PrideRen
             }
 
             // Null when there is no converter or it produced no image.
-            TorlafenPOImage poImage = converter.GetBitmap();
+            AlfaPOImage poImage = converter.GetBitmap();
             if (poImage != null)
             {   return poImage.Image;
             }
@@ -1232,7 +1232,7 @@ namespace PrideRen
             }
         }
 
-        public void SetDiagramSizeByWebContext(TorlafenDiagram aDiagram, bool bUseConstraints)
+        public void SetDiagramSizeByWebContext(AlfaDiagram aDiagram, bool bUseConstraints)
         {
             if (aDiagram != null && (ModelSource.WebDC != null))
             {
@@ -1258,14 +1258,14 @@ namespace PrideRen
             // Screen pixels are turned into diagram units with DefPXMM and rounded up. With a
             // ratio r, 1001 px becomes ceil(1001 / r), so the result never falls below the screen
             // size.
-            return (int)Math.Ceiling(aDevValue / TorlafenDiagramDrawState.DefPXMM);
+            return (int)Math.Ceiling(aDevValue / AlfaDiagramDrawState.DefPXMM);
         }
 
-        public override (bool, TorlafenReference) PreprocessRedirectedToButtonEvent(PresentationEvent ev, TorlafenPresentationManager aPm, TorlafenButton anAssociatedButton)
+        public override (bool, AlfaReference) PreprocessRedirectedToButtonEvent(PresentationEvent ev, AlfaPresentationManager aPm, AlfaButton anAssociatedButton)
         {
             // With no payload, the event is reported as not handled.
             if (ev.EventPayload == null)
-            {   return (false, TorlafenReference.Empty);
+            {   return (false, AlfaReference.Empty);
             }
 
             // A numeric itemid takes priority over the "result" reference string. The returned
@@ -1277,14 +1277,14 @@ namespace PrideRen
             }
             else
             {
-                var itemRef = new TorlafenReference(ev.EventPayload.Value<string>("result"));
-                if (TorlafenReference.IsNullOrEmpty(itemRef) == false)
-                {   this.SetSelection(new TorlafenRefArray(itemRef));
+                var itemRef = new AlfaReference(ev.EventPayload.Value<string>("result"));
+                if (AlfaReference.IsNullOrEmpty(itemRef) == false)
+                {   this.SetSelection(new AlfaRefArray(itemRef));
                 }
             }
 
             this.SaveRunTimeSettings();
-            var idNew = this.GetSelection().FirstOrDefault() ?? TorlafenReference.Empty;
+            var idNew = this.GetSelection().FirstOrDefault() ?? AlfaReference.Empty;
 
             return (true, idNew);
         }

@@ -4,27 +4,27 @@ using System.Drawing;
 using System.Linq;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
-    public class TorlafenPresentationGroupEditor : TorlafenPresentationDataSet
+    public class AlfaPresentationGroupEditor : AlfaPresentationDataSet
     {
         private bool bAllowCreate = false;
         private bool bAllowDelete = false;
 
         private bool bResetButtonEnabled = false;
 
-        private TorlafenRefArray references = new TorlafenRefArray();
+        private AlfaRefArray references = new AlfaRefArray();
 
-        private TorlafenReference curEditRef = TorlafenReference.Empty;
+        private AlfaReference curEditRef = AlfaReference.Empty;
 
-        public TorlafenPresentationGroupEditor(TorlafenModelSource aMS, TorlafenView aView)
+        public AlfaPresentationGroupEditor(AlfaModelSource aMS, AlfaView aView)
         {
             ms = aMS;
             view = aView;
             objDef = aView.ViewDef;
-            id = "GroupEditor_" + TorlafenRunTimeEnv.GetCounterAsString();
+            id = "GroupEditor_" + AlfaRunTimeEnv.GetCounterAsString();
         }
 
         public override void Init()
@@ -36,7 +36,7 @@ namespace PrideRen
         {
             view.Dispose();
 
-            TorlafenMemTransaction actTransaction = ms.GetActiveTransaction();
+            AlfaMemTransaction actTransaction = ms.GetActiveTransaction();
 
             // Transactions may be nested, so rollback repeats until none is active; every pending
             // edit is discarded without saving.
@@ -47,7 +47,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenRefArray References
+        public AlfaRefArray References
         {
             get { return references; }
         }
@@ -73,7 +73,7 @@ namespace PrideRen
         }
 
 
-        public TorlafenReference CurrentEditReference
+        public AlfaReference CurrentEditReference
         {
             get { return (curEditRef); }
         }
@@ -113,7 +113,7 @@ namespace PrideRen
         }
 
 
-        public void StartEdit(TorlafenReference aRef)
+        public void StartEdit(AlfaReference aRef)
         {
             ClearErrorState();
             view.InstanceChanged = false;
@@ -131,7 +131,7 @@ namespace PrideRen
             try
             {
                 ms.StartInMemoryTransaction(true);
-                TorlafenInstanceAccessor accessor = new TorlafenInstanceAccessor(ms);
+                AlfaInstanceAccessor accessor = new AlfaInstanceAccessor(ms);
 
                 if (accessor.GetInstanceForEdit(aRef) == null)
                 {
@@ -196,7 +196,7 @@ namespace PrideRen
             }
 
             errorState.Clear();
-            TorlafenRefArray refs = new TorlafenRefArray();
+            AlfaRefArray refs = new AlfaRefArray();
 
             // The current selection is captured before the script hook may replace dataSet, then
             // reapplied to the new data set so the user keeps the same selected records.
@@ -207,7 +207,7 @@ namespace PrideRen
 
             try
             {
-                TorlafenMethod method = ((TorlafenPresentationDef)view.ViewDef).Methods.FindByType("GE_OnGetDataSet");
+                AlfaMethod method = ((AlfaPresentationDef)view.ViewDef).Methods.FindByType("GE_OnGetDataSet");
 
                 // Without a GE_OnGetDataSet hook or a code handler, dataSet keeps its previous
                 // contents; script errors are recorded rather than thrown.
@@ -261,7 +261,7 @@ namespace PrideRen
 
             ClearErrorState();
 
-            TorlafenMethod method = ((TorlafenPresentationDef)view.ViewDef).Methods.FindByType("GE_OnCreateInstance");
+            AlfaMethod method = ((AlfaPresentationDef)view.ViewDef).Methods.FindByType("GE_OnCreateInstance");
 
             if ( method == null || view.CodeHandler == null )
             {
@@ -276,12 +276,12 @@ namespace PrideRen
 
             try
             {
-                TorlafenActionInfo info = new TorlafenActionInfo("CreateNewInstance", ButtonOperation.New);
+                AlfaActionInfo info = new AlfaActionInfo("CreateNewInstance", ButtonOperation.New);
 
                 object[] args = new object[] { this, info };
                 view.CodeHandler.CodeExecutor.Execute(ms.Context, method.MethodInfo, args);
 
-                TorlafenInstance instance = info.Instance;
+                AlfaInstance instance = info.Instance;
 
                 // The script reports its result through info.Instance; a null value counts as
                 // failure and takes the rollback path in the finally block.
@@ -333,7 +333,7 @@ namespace PrideRen
 
             try
             {
-                TorlafenMethod method = ((TorlafenPresentationDef)view.ViewDef).Methods.FindByType("GE_OnDeleteInstance");
+                AlfaMethod method = ((AlfaPresentationDef)view.ViewDef).Methods.FindByType("GE_OnDeleteInstance");
 
                 // With no delete hook or no code handler, the instance is deleted directly;
                 // otherwise the script is fully responsible for the delete.
@@ -343,7 +343,7 @@ namespace PrideRen
                 }
                 else
                 {
-                    TorlafenActionInfo info = new TorlafenActionInfo("DeleteInstance", ButtonOperation.Delete);
+                    AlfaActionInfo info = new AlfaActionInfo("DeleteInstance", ButtonOperation.Delete);
                     info.Reference = curEditRef;
 
                     object[] args = new object[] { this, info };
@@ -354,7 +354,7 @@ namespace PrideRen
                 // is saved together with any pending edits; if no transaction is open, this call
                 // still runs.
                 ms.EndInMemoryTransaction(true, false);
-                curEditRef = TorlafenReference.Empty;
+                curEditRef = AlfaReference.Empty;
 
                 view.ResetBaseReference(curEditRef);
                 CreateDataSet();
@@ -381,14 +381,14 @@ namespace PrideRen
                 // translation.
                 if (ms.MultiCultureManager.DataCultures.Count > 0)
                 {
-                    TorlafenClass instClass = ms.FindClassById(curEditRef.ClassId);
+                    AlfaClass instClass = ms.FindClassById(curEditRef.ClassId);
 
                     if (instClass != null)
                     {
-                        TorlafenControlArray controlArray = view.GetAllControls();
+                        AlfaControlArray controlArray = view.GetAllControls();
                         for (int i = 0; i < controlArray.Count; i++)
                         {
-                            TorlafenControl ctrl = controlArray[i];
+                            AlfaControl ctrl = controlArray[i];
                             bRes = instClass.EnableInstanceTranslation && instClass.IsPropertyTranslatable(ctrl.PropertyName);
 
                             if (bRes)
@@ -407,33 +407,33 @@ namespace PrideRen
     /// <summary>
     /// Class containing settings for the HTML preview.
     /// </summary>
-    public class TorlafenPOHtmlSettings
+    public class AlfaPOHtmlSettings
     {
         /// <summary>
         /// Constructor.
         /// </summary>
-        public TorlafenPOHtmlSettings() { }
+        public AlfaPOHtmlSettings() { }
         private string name = "";
         /// <summary>
         /// Currently selected item.
         /// </summary>
-        private TorlafenRefArray selection = new TorlafenRefArray();
+        private AlfaRefArray selection = new AlfaRefArray();
 
         public string Name { get { return (name); } set { name = value; } }
 
         /// <summary>
         /// Seleced item
         /// </summary>
-        public TorlafenRefArray Selection { get { return(selection); } }
+        public AlfaRefArray Selection { get { return(selection); } }
     }
 
     public class POWebSettings
     {
         public POWebSettings() { }
 
-        public static string CreateHashKey(TorlafenPresentationObject aPO)
+        public static string CreateHashKey(AlfaPresentationObject aPO)
         {
-            return TorlafenPresentationObject.CreateHashKey(aPO, "PO");
+            return AlfaPresentationObject.CreateHashKey(aPO, "PO");
         }
 
         private string selectedItem = "";

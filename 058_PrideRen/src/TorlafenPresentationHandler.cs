@@ -6,7 +6,7 @@ using System.Text;
 
 using System.Xml;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.IO;
 using System.Linq;
@@ -14,17 +14,17 @@ using System.Linq;
 namespace PrideRen
 {
   /// <summary>The Base class for the transaction handlers that represent a view state.</summary>
-	public class TorlafenPresentationHandler
+	public class AlfaPresentationHandler
 	{
 		#region DataMembers
 
 		//! @cond DOXYGEN_SHOULD_SKIP_THIS
 
-		protected TorlafenPresentationManager manager = null;
+		protected AlfaPresentationManager manager = null;
 
 		protected int id = 0;
 
-		protected TorlafenModelSource ms = null;
+		protected AlfaModelSource ms = null;
 		protected IPresentationObject presObject = null;
 		protected PresentationEvent curEvent = null;
 		protected PresentationEvent modalEvent = null;
@@ -32,7 +32,7 @@ namespace PrideRen
 		
 
 		protected AccessRights savedRights = AccessRights.Modifyable;
-		protected TorlafenBFunction curFunction = null;
+		protected AlfaBFunction curFunction = null;
 		protected IPresentationObject sender = null;
 
 		protected int iTrans = 0;
@@ -43,16 +43,16 @@ namespace PrideRen
     private PresentationEvent continueEvent = null;
 
     /// <summary>Uploaded files.</summary>
-    protected IList<TorlafenRequestFile> files = null;
+    protected IList<AlfaRequestFile> files = null;
 
     /// <summary>License validation state.</summary>
-    public TorlafenLicenseValidationState LicenseState = null;
+    public AlfaLicenseValidationState LicenseState = null;
     #endregion
 
     #region Construction and initialization
 
     /// <summary>The files uploaded from a browser form.</summary>
-    public IList<TorlafenRequestFile> Files
+    public IList<AlfaRequestFile> Files
     {
       get { return files; }
       set { files = value; }
@@ -72,7 +72,7 @@ namespace PrideRen
 		}
 
 		/// <summary>Currently executed registered function.</summary>
-		public TorlafenBFunction CurrentFunction
+		public AlfaBFunction CurrentFunction
 		{
 			get {return curFunction;}
 			set {curFunction = value;}
@@ -94,7 +94,7 @@ namespace PrideRen
 		}
 
 		/// <summary>Model source</summary>
-		public TorlafenModelSource ModelSource
+		public AlfaModelSource ModelSource
 		{
 			get {return ms;}
 			set {ms = value;}
@@ -113,7 +113,7 @@ namespace PrideRen
 		/// <summary>Constructor.</summary>
 		/// <param name="aMngr">Presentation manager.</param>
 		/// <param name="anObj">Associated presentation object.</param>
-		public TorlafenPresentationHandler(TorlafenPresentationManager aMngr, IPresentationObject anObj)
+		public AlfaPresentationHandler(AlfaPresentationManager aMngr, IPresentationObject anObj)
 		{
 			manager = aMngr;
 			ms = aMngr.ModelSource; 
@@ -220,11 +220,11 @@ namespace PrideRen
 					break;
 
 				case PresentationEventType.Explorer_PrepareSearch:
-					((TorlafenPresentationExplorer)e.Sender).PrepareSearch(e);
+					((AlfaPresentationExplorer)e.Sender).PrepareSearch(e);
 					break;
 
 				case PresentationEventType.Explorer_FindNextNode:
-					TorlafenPresentationExplorer expl = e.Sender as TorlafenPresentationExplorer;
+					AlfaPresentationExplorer expl = e.Sender as AlfaPresentationExplorer;
 					// With no previous results the search is executed; later calls step to the
 					// next hit.
 					if (expl.SearchResultCount == 0) expl.ExecuteSearch(e);
@@ -240,8 +240,8 @@ namespace PrideRen
 
 						SubmitControl(e);
 
-						if (e.Sender is TorlafenView) {
-							TorlafenView cview = e.Sender as TorlafenView;
+						if (e.Sender is AlfaView) {
+							AlfaView cview = e.Sender as AlfaView;
 							// A pending Ok or Warning error state takes precedence over collected
 							// submit messages. Each is cleared after copying so it is not shown
 							// again on the next submit.
@@ -270,13 +270,13 @@ namespace PrideRen
 					switch(e.SubType)
 					{
 						case ButtonOperation.Copy:
-							((TorlafenPresentationObject)e.Sender).AddSelectedItemToClipboard(e);
+							((AlfaPresentationObject)e.Sender).AddSelectedItemToClipboard(e);
 							break;
 
 						// Cut puts the selection on the clipboard like Copy, but also requests a
 						// rescan of the sender.
 						case ButtonOperation.Cut:
-							((TorlafenPresentationObject)e.Sender).AddSelectedItemToClipboard(e);
+							((AlfaPresentationObject)e.Sender).AddSelectedItemToClipboard(e);
 							e.NeedRescan = true;
 							break;
 
@@ -289,7 +289,7 @@ namespace PrideRen
 							// The sender preprocesses the event before its type is switched to a
 							// file download.
 							e.Type = PresentationEventType.Download_File;
-						  TorlafenClass cls = ms.FindClassById(e.ActionInfo.Reference.ClassId);
+						  AlfaClass cls = ms.FindClassById(e.ActionInfo.Reference.ClassId);
 							manager.PrepareDocumentEvent(e, cls);
 							break;
 
@@ -324,13 +324,13 @@ namespace PrideRen
 
 				case PresentationEventType.ChangeDataCulture_TrToPrimaryMessage_Close:
 				  // skip operation
-				  TorlafenView viewChangeCultureTr;
-          if (presObject is TorlafenWizard)
+				  AlfaView viewChangeCultureTr;
+          if (presObject is AlfaWizard)
           {
-            TorlafenWizard wizChangeCultureTr = (TorlafenWizard)presObject;
+            AlfaWizard wizChangeCultureTr = (AlfaWizard)presObject;
             viewChangeCultureTr = wizChangeCultureTr.CurrentView;
           }
-          else viewChangeCultureTr = (TorlafenView)presObject;
+          else viewChangeCultureTr = (AlfaView)presObject;
 
           // e.Arg must hold a boxed bool with the user's answer. This branch needs continueEvent
           // from a preceding ChangeDataCultureCheckTrToPrimary. It restores that stored event into
@@ -345,13 +345,13 @@ namespace PrideRen
 				  // check tr to primary
 				  try
 				  {
-            TorlafenView viewChangeCultureTrVal;
-				    if (presObject is TorlafenWizard)
+            AlfaView viewChangeCultureTrVal;
+				    if (presObject is AlfaWizard)
 				    {
-				      TorlafenWizard wizChangeCultureTrVal = (TorlafenWizard)presObject;
+				      AlfaWizard wizChangeCultureTrVal = (AlfaWizard)presObject;
 				      viewChangeCultureTrVal = wizChangeCultureTrVal.CurrentView;
 				    }
-				    else viewChangeCultureTrVal = (TorlafenView)presObject;
+				    else viewChangeCultureTrVal = (AlfaView)presObject;
 
             // The original event, with its XML attributes and result, is copied before e is turned
             // into a question. The close branch resumes from this copy.
@@ -399,10 +399,10 @@ namespace PrideRen
     /// manager or the view, in show mode, for data culture 127 or the default base culture, or when
     /// the event has no "data" XML.
     /// </summary>
-    public static bool ValidateControlDataTranslationToPrimaryValues(TorlafenView aView, PresentationEvent ev)
+    public static bool ValidateControlDataTranslationToPrimaryValues(AlfaView aView, PresentationEvent ev)
     {
       bool isShowTranslationDialog = false;
-      TorlafenTranslationManager trMan = new TorlafenTranslationManager(aView.ModelSource);
+      AlfaTranslationManager trMan = new AlfaTranslationManager(aView.ModelSource);
       if (!trMan.CheckTranslateToPrimary()) return isShowTranslationDialog;
       if (!aView.TranslateToPrimary) return isShowTranslationDialog;
       if (aView.IsShowMode) return isShowTranslationDialog;
@@ -421,11 +421,11 @@ namespace PrideRen
         XmlElement changedValue = root.ChildNodes[i] as XmlElement;
         if (changedValue == null || !changedValue.Name.Equals("CtrlVal")) continue;
 
-        TorlafenControl ctrl = aView.FindControlById(changedValue.GetAttribute("id"));
+        AlfaControl ctrl = aView.FindControlById(changedValue.GetAttribute("id"));
         // Hidden or disabled controls and non multi-culture value types never trigger the prompt.
         if (ctrl == null || !ctrl.Visible || !ctrl.Enabled) continue;
-        if (ctrl.ControlDef.ValueType != TorlafenValueType.MultiCultureString &&
-          ctrl.ControlDef.ValueType != TorlafenValueType.MultiCultureMemo) continue;
+        if (ctrl.ControlDef.ValueType != AlfaValueType.MultiCultureString &&
+          ctrl.ControlDef.ValueType != AlfaValueType.MultiCultureMemo) continue;
 
         switch(ctrl.Type)
         {
@@ -486,7 +486,7 @@ namespace PrideRen
 			if (iTrans == 0) return;
 			iTrans--;
 
-			TorlafenMemTransaction ta = ms.GetActiveTransaction();
+			AlfaMemTransaction ta = ms.GetActiveTransaction();
 			if (ta != null) 
 				ms.EndInMemoryTransaction(bRes);
 		}
@@ -498,7 +498,7 @@ namespace PrideRen
 			while(iTrans > 0) 
 			{
 				iTrans--;
-				TorlafenMemTransaction ta = ms.GetActiveTransaction();
+				AlfaMemTransaction ta = ms.GetActiveTransaction();
 				if (ta != null) 
 					ms.EndInMemoryTransaction(bRes);
 			}
@@ -516,12 +516,12 @@ namespace PrideRen
 			return e.ActionInfo.ViewMode;
 		}
 
-		private TorlafenView GetViewForNavigateEvent(IPresentationObject anObj)
+		private AlfaView GetViewForNavigateEvent(IPresentationObject anObj)
 		{
-			if (anObj is TorlafenControl) return ((TorlafenControl)anObj).View;
+			if (anObj is AlfaControl) return ((AlfaControl)anObj).View;
 			// Anything other than a control must have a TorlafenView as activator, or the cast
 			// throws.
-			return (TorlafenView)anObj.Activator;
+			return (AlfaView)anObj.Activator;
 		}
 
 		#endregion Private and protected methods
@@ -546,24 +546,24 @@ namespace PrideRen
 
 			e.EditorType = EditorType.Instance;
 
-      TorlafenClass cls = ms.FindClassById(e.ActionInfo.Reference.ClassId);
+      AlfaClass cls = ms.FindClassById(e.ActionInfo.Reference.ClassId);
 			if (cls == null)
 				throw new PrideRenException(
 					string.Format(Tr.Translate("Class for {0} does not exists"), e.ActionInfo.Reference));
 
-			TorlafenInstance inst = null;
+			AlfaInstance inst = null;
 			// RTF and HTML documents are locked for update and handed to the document editor. No
 			// view is created and presObject is not replaced.
-			if (cls.HasParent("TORLAFEN_RTFDOCUMENT") || cls.HasParent("TORLAFEN_HTMLDOCUMENT"))
+			if (cls.HasParent("ALFA_RTFDOCUMENT") || cls.HasParent("ALFA_HTMLDOCUMENT"))
 			{
 				inst = ms.GetInstanceForUpdate(e.ActionInfo.Reference);
 				if (inst == null)
-					throw new TorlafenSolutionException(Tr.Translate("The instance has not been found."));
+					throw new AlfaSolutionException(Tr.Translate("The instance has not been found."));
 
 				e.ActionInfo.Instance = inst;
 				e.EditorType = EditorType.WordDocument;
 			}
-			else if (e.SubType == ButtonOperation.EditFromDesktop && cls.HasParent("TORLAFEN_IDOCUMENT"))
+			else if (e.SubType == ButtonOperation.EditFromDesktop && cls.HasParent("ALFA_IDOCUMENT"))
 			{
 				// Editing an iDocument from the desktop loads no instance and creates no view.
 				e.EditorType = EditorType.IDocument;
@@ -575,7 +575,7 @@ namespace PrideRen
         else inst = ms.GetInstanceForUpdate(e.ActionInfo.Reference);
         
         if (inst == null)
-          throw new TorlafenSolutionException(Tr.Translate("Cannot find the object."));
+          throw new AlfaSolutionException(Tr.Translate("Cannot find the object."));
 
 				e.ActionInfo.Instance = inst;
 
@@ -585,38 +585,38 @@ namespace PrideRen
         // GetEditInfo fills View only when it was empty, so an empty value here means the class
         // has no edit view.
         if (e.ActionInfo.View == "")
-					throw new TorlafenSolutionException(Tr.Translate("The Edit view has not been defined."));
+					throw new AlfaSolutionException(Tr.Translate("The Edit view has not been defined."));
 
-				TorlafenViewDef vdef = null;
+				AlfaViewDef vdef = null;
 				// get the view definition from the test view or from normal view scheme
-				if (e.TestMode == TorlafenViewTestMode.None || e.TestView != null)
+				if (e.TestMode == AlfaViewTestMode.None || e.TestView != null)
 					vdef = ms.ViewManager.GetEditViewDef(e.ActionInfo.View);
 				else
 				{
-					if (e.TestMode  == TorlafenViewTestMode.CustomizeReport)
+					if (e.TestMode  == AlfaViewTestMode.CustomizeReport)
 					{
-						TorlafenReport rep = ms.ReportManager.GetReport(e.ActionInfo.View);
-						if (rep == null) throw new TorlafenSolutionException(
+						AlfaReport rep = ms.ReportManager.GetReport(e.ActionInfo.View);
+						if (rep == null) throw new AlfaSolutionException(
 								 string.Format(Tr.Translate("The report {0} does not exist."), e.ActionInfo.View));
 						vdef = rep.ViewDef;
 					}
-					else if (e.TestMode == TorlafenViewTestMode.CustomizeCustomEditor)
+					else if (e.TestMode == AlfaViewTestMode.CustomizeCustomEditor)
 						vdef = ms.ViewManager.GetCustomEditorDef(e.ActionInfo.View);
 					else vdef = ms.ViewManager.GetEditViewDef(e.ActionInfo.View);
 				}
 
-				if (vdef == null) throw new TorlafenSolutionException(
+				if (vdef == null) throw new AlfaSolutionException(
 						string.Format(Tr.Translate("The Edit view {0} does not exist."), e.ActionInfo.View));
 
 				// Rights are checked only for transactional edits of views that ask for it.
 				if (e.ActionInfo.Button.Transaction && vdef.CheckRights)
 				{
-					TorlafenInstanceAccessor ia = new TorlafenInstanceAccessor(ms);
+					AlfaInstanceAccessor ia = new AlfaInstanceAccessor(ms);
 					if (!ia.CanEditInstance(inst.Reference))
-						throw new TorlafenSolutionException(ia.Error);
+						throw new AlfaSolutionException(ia.Error);
 				}
 
-        TorlafenViewDef custEditor = null;
+        AlfaViewDef custEditor = null;
 
 				// With workflow info, only the workflow's custom editor is merged; the class
 				// custom editor is ignored even when AddCustomEditor is set.
@@ -637,10 +637,10 @@ namespace PrideRen
 				if (custEditor != null)
 					vdef = ms.ViewManager.MergeViewDefs(vdef, custEditor);
 
-				TorlafenGlobalVars glob = parent.Globals;
+				AlfaGlobalVars glob = parent.Globals;
 				string viewID = "edt" + id.ToString() + "_" + vdef.RunTimeId;
 
-				TorlafenView view = new TorlafenView(ms, vdef, viewID);
+				AlfaView view = new AlfaView(ms, vdef, viewID);
 				view.TestMode = e.TestMode;
 				view.TestView = e.TestView;
 
@@ -682,14 +682,14 @@ namespace PrideRen
 		/// instance action info.</summary>
 		/// <param name="anInfo">Action info.</param>
     private void GetEditInfo(
-			TorlafenActionInfo anInfo)
+			AlfaActionInfo anInfo)
 		{
 			if (anInfo.View != "") return;
 			string name = anInfo.Instance.Class.Name;
 
 			if (anInfo.Instance.Class.HasStereotypes)
 			{
-				TorlafenStrValue v = anInfo.Instance.GetStrValue("Stereotype");
+				AlfaStrValue v = anInfo.Instance.GetStrValue("Stereotype");
 
 				// A defined stereotype makes the lookup name "Class:Stereotype", e.g.
 				// "Order:Urgent". Without one, the plain class name is used.
@@ -697,7 +697,7 @@ namespace PrideRen
 			}
 			else name = anInfo.Instance.Class.Name;
 
-			TorlafenViewDef viewDef = ms.Solution.GetClassEditView(name);
+			AlfaViewDef viewDef = ms.Solution.GetClassEditView(name);
 
 			if (viewDef != null) anInfo.View = viewDef.Name;
 		}
@@ -717,28 +717,28 @@ namespace PrideRen
 			IPresentationObject parent = e.Sender;
 
 			if (e.ActionInfo.View == "")
-				throw new TorlafenSolutionException(
+				throw new AlfaSolutionException(
 					Tr.Translate("The Edit view has not been defined."));
 
-			TorlafenViewDef vdef = ms.ViewManager.GetEditViewDef(e.ActionInfo.View);
+			AlfaViewDef vdef = ms.ViewManager.GetEditViewDef(e.ActionInfo.View);
 			if (vdef == null)
-				throw new TorlafenSolutionException(
+				throw new AlfaSolutionException(
 					string.Format(Tr.Translate("The Edit view {0} does not exist."), e.ActionInfo.View));
 
 			e.EditorType = EditorType.GroupEditor;
 
       // Apply group editor
-			TorlafenGlobalVars glob = parent.Globals;
+			AlfaGlobalVars glob = parent.Globals;
 
 			// Unlike the single edit view, the group editor's view always has the id "Editor".
-			TorlafenView view = new TorlafenView(ms, vdef, "Editor");
+			AlfaView view = new AlfaView(ms, vdef, "Editor");
 			view.TestMode = e.TestMode;
 
 			view.Globals = glob.CreateNext("Editor");
 			view.Activator = parent;
 			view.Init();
 
-			TorlafenPresentationGroupEditor geditor = new TorlafenPresentationGroupEditor(ms, view);
+			AlfaPresentationGroupEditor geditor = new AlfaPresentationGroupEditor(ms, view);
 
 			geditor.SetBaseReference (e.ActionInfo.Reference);
 			geditor.References.Set(e.ActionInfo.RefBlock);
@@ -755,10 +755,10 @@ namespace PrideRen
 			IPresentationObject parent = e.Sender;
 
 			if (e.ActionInfo.Reference.IsEmpty)
-				throw new TorlafenSolutionException(
+				throw new AlfaSolutionException(
 					Tr.Translate("No instance to be shown."));
 
-			TorlafenClass cls = ms.FindClassById(e.ActionInfo.Reference.ClassId);
+			AlfaClass cls = ms.FindClassById(e.ActionInfo.Reference.ClassId);
 			if (cls == null)
 				throw new PrideRenException(
 					Tr.Translate("The class of reference is not known."));
@@ -767,33 +767,33 @@ namespace PrideRen
 			// type, or throws for classes that cannot be shown.
 			e.ActionInfo.Instance = ms.GetInstance(e.ActionInfo.Reference);
 			if (e.ActionInfo.Instance == null)
-				throw new TorlafenSolutionException(
+				throw new AlfaSolutionException(
 					Tr.Translate("The object cannot be found."));
 
 			e.ShowViewerType = ShowViewerType.None;
 			
 			// Is an iDocument
-			if (cls.HasParent("TORLAFEN_IDOCUMENT"))
+			if (cls.HasParent("ALFA_IDOCUMENT"))
 			{
 				e.ShowViewerType = ShowViewerType.IDocument;
 			}
-			else if (cls.HasParent("TORLAFEN_URI"))
+			else if (cls.HasParent("ALFA_URI"))
 			{
 				e.ShowViewerType = ShowViewerType.Url;
 
 				// Get the link from the URL
-				TorlafenValue link = e.ActionInfo.Instance.GetValue("LINK");
+				AlfaValue link = e.ActionInfo.Instance.GetValue("LINK");
 
 				// The URL comes from the LINK value with server variables applied. An empty result
 				// is rejected.
 				if (link != null && link.Defined())
 					e.Message = ms.ApplyServerVarsTo(link.ToString(), false);
 				
-				if (e.Message == "") throw new TorlafenSolutionException(
+				if (e.Message == "") throw new AlfaSolutionException(
 						Tr.Translate("URL is not defined."));
 			}
 			else
-				throw new TorlafenSolutionException(
+				throw new AlfaSolutionException(
 					Tr.Translate("The object cannot be displayed."));
 
 		}
@@ -803,7 +803,7 @@ namespace PrideRen
 		/// <param name="aWizardDef">A wizard definition that is connected to the class</param>
 		/// <param name="bCreateMode">Flag if the wizard</param>
 		protected void CreateObjectWizard(PresentationEvent e,
-			TorlafenWizardDef aWizardDef, bool bCreateMode)
+			AlfaWizardDef aWizardDef, bool bCreateMode)
 		{
 			SetModalEvent(e);
 
@@ -812,19 +812,19 @@ namespace PrideRen
 			if (e.ActionInfo.ViewMode == AppViewMode.Edit && 
 				!e.ActionInfo.Reference.IsEmpty && aWizardDef.CheckRights)
 			{
-				TorlafenInstanceAccessor ia = new TorlafenInstanceAccessor(ms);
+				AlfaInstanceAccessor ia = new AlfaInstanceAccessor(ms);
 				if (!ia.CanEditInstance(e.ActionInfo.Reference))
-					throw new TorlafenSolutionException(ia.Error);
+					throw new AlfaSolutionException(ia.Error);
 			}
 
 			IPresentationObject parent = e.Sender;
 
-			TorlafenClass cls = ms.FindClassById(e.ActionInfo.Reference.ClassId);
-			TorlafenGlobalVars glob = parent.Globals.CreateNext("Wizard");
+			AlfaClass cls = ms.FindClassById(e.ActionInfo.Reference.ClassId);
+			AlfaGlobalVars glob = parent.Globals.CreateNext("Wizard");
 
 			// The wizard id is the parent id plus "0", e.g. "edt3_X" gives "edt3_X0".
 			string widID = parent.Id + "0";
-			TorlafenWizard wiz = new TorlafenWizard(manager, glob, widID);
+			AlfaWizard wiz = new AlfaWizard(manager, glob, widID);
 			wiz.TestMode = e.TestMode;
 			if (e.ActionInfo != null && e.ActionInfo.WorkflowInfo != null)
 				wiz.WorkflowStep = e.ActionInfo.WorkflowInfo.Step;
@@ -853,19 +853,19 @@ namespace PrideRen
 			e.ActionInfo.SelectorInfo.Parameters = e.ActionInfo.Parameters;
       // An iDocument selector without a definition uses a file selector when documents are not
       // stored in the database. No view is created in that case.
-      if (e.ActionInfo.SelectorInfo.SelectorDef == null && e.ActionInfo.ClassName.Equals("TORLAFEN_IDOCUMENT"))
+      if (e.ActionInfo.SelectorInfo.SelectorDef == null && e.ActionInfo.ClassName.Equals("ALFA_IDOCUMENT"))
       {
         e.ActionInfo.SelectorInfo.Activator = parent;
         e.ActionInfo.SelectorInfo.Caption = Tr.Translate("Internal Document Selector");
-        e.ActionInfo.SelectorInfo.SelectableClasses.Add("TORLAFEN_IDOCUMENT");
+        e.ActionInfo.SelectorInfo.SelectableClasses.Add("ALFA_IDOCUMENT");
         if (ms.DocManager.StorageType != DocStorageType.Database)
         {
           e.SelectorType = SelectorType.File;
           return;
         }
 
-        TorlafenViewDef vdef = TorlafenDocumentDesktop.CreateDefaultSelectroViewDef();
-        TorlafenView view = new TorlafenView(ms, vdef, "Selector");
+        AlfaViewDef vdef = AlfaDocumentDesktop.CreateDefaultSelectroViewDef();
+        AlfaView view = new AlfaView(ms, vdef, "Selector");
         view.ShowDeveloperInfo = false;
         view.SetBaseReference(e.ActionInfo.Reference);
         view.SetSelectorInfo(e.ActionInfo.SelectorInfo);
@@ -879,13 +879,13 @@ namespace PrideRen
         e.SelectorType = SelectorType.Instance;
         if (e.ActionInfo.SelectorInfo.SelectorDef == null)
         {
-          throw new TorlafenSolutionException(Tr.Translate("Selector is not defined"));
+          throw new AlfaSolutionException(Tr.Translate("Selector is not defined"));
         }
 
         // Validation may replace SelectorDef with a narrowed copy before the view reads it.
         ValidateSelectableClasses(e);
         e.ActionInfo.SelectorInfo.Activator = parent;
-        TorlafenViewDef vdef = TorlafenSelectorDef.CreateDefaultSelectroViewDef();
+        AlfaViewDef vdef = AlfaSelectorDef.CreateDefaultSelectroViewDef();
         // if custom view, set viewdef name and save context. This is important for 
         // remembering the width/height of dialog
         if (!string.IsNullOrEmpty(e.ActionInfo.SelectorInfo.SelectorDef.Guid))
@@ -895,8 +895,8 @@ namespace PrideRen
           vdef.Name = e.ActionInfo.SelectorInfo.SelectorDef.Guid;
           vdef.SaveContext = true;
         }
-        TorlafenView view = new TorlafenView(ms, vdef, "Selector");
-        view.ViewType = TorlafenViewType.Selector;
+        AlfaView view = new AlfaView(ms, vdef, "Selector");
+        view.ViewType = AlfaViewType.Selector;
         view.ShowDeveloperInfo = false;
         view.SetBaseReference(e.ActionInfo.Reference);
         view.SetSelectorInfo(e.ActionInfo.SelectorInfo);
@@ -936,8 +936,8 @@ namespace PrideRen
       if (bIsTypeInfo && ms != null)
       {
         // check if custom selector class is ubclasss of valid toolbarbutton selector class
-        TorlafenClassArray parents = new TorlafenClassArray();
-        TorlafenClass customSelectorClass1 = ms.FindClassByName(baseSelectorClassName);
+        AlfaClassArray parents = new AlfaClassArray();
+        AlfaClass customSelectorClass1 = ms.FindClassByName(baseSelectorClassName);
         if (customSelectorClass1 != null)
         {
           customSelectorClass1.GetAllParents(parents);
@@ -965,22 +965,22 @@ namespace PrideRen
         bool isCustomSelector = ms.ViewManager.Selectors.FindByName(e.ActionInfo.SelectorInfo.SelectorDef.Name) != null;
         if (isCustomSelector)
         {
-          TorlafenView aView = null;
-          TorlafenPresentationDataSet aDS = null;
-          TorlafenProfileToolBar aPT = null;
+          AlfaView aView = null;
+          AlfaPresentationDataSet aDS = null;
+          AlfaProfileToolBar aPT = null;
           if (e.Sender != null)
           {
-            if (e.Sender is TorlafenView)
+            if (e.Sender is AlfaView)
             {
-              aView = (TorlafenView)e.Sender;
+              aView = (AlfaView)e.Sender;
             }
-            else if (e.Sender is TorlafenPresentationDataSet)
+            else if (e.Sender is AlfaPresentationDataSet)
             {
-              aDS = (TorlafenPresentationDataSet)e.Sender;
+              aDS = (AlfaPresentationDataSet)e.Sender;
             }
-            else if (e.Sender is TorlafenProfileToolBar)
+            else if (e.Sender is AlfaProfileToolBar)
             {
-              aPT = (TorlafenProfileToolBar)e.Sender;
+              aPT = (AlfaProfileToolBar)e.Sender;
             }
           }
           if (aView != null && !string.IsNullOrEmpty(e.ButtonId))
@@ -1015,7 +1015,7 @@ namespace PrideRen
                   {
                     try
                     {
-                      TorlafenXmlObject selector = ms.ViewManager.XmlObjects.FindByName(objSelectorName);
+                      AlfaXmlObject selector = ms.ViewManager.XmlObjects.FindByName(objSelectorName);
                       if (selector != null)
                       {
                         ObjectSelectorDef selDef = new ObjectSelectorDef();
@@ -1044,7 +1044,7 @@ namespace PrideRen
             if (classes.Count > 0)
             {
               // if custom selector, then remove anything not looked up in the automatic selector
-              TorlafenSelectorDef selectorDef = new TorlafenSelectorDef();
+              AlfaSelectorDef selectorDef = new AlfaSelectorDef();
               // The filtering works on a copy. The copy then replaces the event's SelectorDef, and
               // the definition found by name is not edited here.
               e.ActionInfo.SelectorInfo.SelectorDef.CopyTo(selectorDef);
@@ -1053,7 +1053,7 @@ namespace PrideRen
               // checked yet.
               for (int i = selectorDef.ClassEntries.Count - 1; i >= 0; i--)
               {
-                TorlafenSelectorClassEntry customSelectorClass = selectorDef.ClassEntries[i];
+                AlfaSelectorClassEntry customSelectorClass = selectorDef.ClassEntries[i];
                 if (!ValidCustomSelectorClassEntry(classes, customSelectorClass.ClassName, bIsTypeInfo))
                   selectorDef.ClassEntries.RemoveAt(i);
               }
@@ -1083,7 +1083,7 @@ namespace PrideRen
                 {
                   try
                   {
-                    TorlafenXmlObject selector = ms.ViewManager.XmlObjects.FindByName(objSelectorName);
+                    AlfaXmlObject selector = ms.ViewManager.XmlObjects.FindByName(objSelectorName);
                     if (selector != null)
                     {
                       ObjectSelectorDef selDef = new ObjectSelectorDef();
@@ -1105,12 +1105,12 @@ namespace PrideRen
               if (!string.IsNullOrEmpty(selectableClasses))
                 classes.AddRange(selectableClasses.Split(new char[] { ',' }));
               // if custom selector, then remove anything not looked up in the automatic selector
-              TorlafenSelectorDef selectorDef = new TorlafenSelectorDef();
+              AlfaSelectorDef selectorDef = new AlfaSelectorDef();
               e.ActionInfo.SelectorInfo.SelectorDef.CopyTo(selectorDef);
 
               for (int i = selectorDef.ClassEntries.Count - 1; i >= 0; i--)
               {
-                TorlafenSelectorClassEntry customSelectorClass = selectorDef.ClassEntries[i];
+                AlfaSelectorClassEntry customSelectorClass = selectorDef.ClassEntries[i];
                 // Button and toolbar paths never use parent-class matching; only exact or
                 // base-name matches survive.
                 if (!ValidCustomSelectorClassEntry(classes, customSelectorClass.ClassName, false))
@@ -1135,7 +1135,7 @@ namespace PrideRen
       // The throw sits outside the try, so a class mismatch always reaches the caller. Any other
       // exception above is only logged, and the selector definition is then left as it was.
       if (!bControlValid)
-        throw new TorlafenSolutionException(message);
+        throw new AlfaSolutionException(message);
     }
 
 		/// <summary>Sends an event for preprocessing to the sender. Return always, if
@@ -1206,9 +1206,9 @@ namespace PrideRen
 		{
 			// This local id shadows the handler's id field.
 			string id = e.ButtonId;
-			TorlafenView anObj = (TorlafenView)e.Sender;
+			AlfaView anObj = (AlfaView)e.Sender;
 
-			TorlafenControl ctrl = anObj.FindControlById(id);
+			AlfaControl ctrl = anObj.FindControlById(id);
 			if (ctrl == null)
 				 throw new PrideRenException(
            string.Format(Tr.Translate("Control {0} does not exist."), id));
@@ -1219,7 +1219,7 @@ namespace PrideRen
 			// with a positive instance id are registered.
 			if (ctrl.ControlDef.SubType == "Apply")
 			{
-				TorlafenReference aRef = anObj.GetControlBaseReference(ctrl);
+				AlfaReference aRef = anObj.GetControlBaseReference(ctrl);
 				if (!aRef.IsEmpty && aRef.InstanceId > 0)
 				{
 					ms.StartInMemoryTransaction(true);
@@ -1227,7 +1227,7 @@ namespace PrideRen
 					bool res = false;
 					try
 					{
-            TorlafenInstRef ir = new TorlafenInstRef(aRef);
+            AlfaInstRef ir = new AlfaInstRef(aRef);
             ms.RegisterInstanceForSave(ir);
 						if (ir.Instance == null) 
 							throw new PrideRenException(
@@ -1254,9 +1254,9 @@ namespace PrideRen
           {
             var obj = list[i];
 
-            if (obj is TorlafenPresentationExplorer)
+            if (obj is AlfaPresentationExplorer)
             {
-              var explorer = (TorlafenPresentationExplorer)obj;
+              var explorer = (AlfaPresentationExplorer)obj;
               explorer.RescanBaseReference(e, explorer.RightView);
               break;
             }
@@ -1273,8 +1273,8 @@ namespace PrideRen
 			// e.Arg must be a numeric string; int.Parse throws otherwise.
 			int newValue = int.Parse((string)e.Arg);
 
-			TorlafenView aView = (TorlafenView)e.Sender;
-			TorlafenSimpleTabControl anObj = (TorlafenSimpleTabControl)aView.FindControlById(e.ButtonId);
+			AlfaView aView = (AlfaView)e.Sender;
+			AlfaSimpleTabControl anObj = (AlfaSimpleTabControl)aView.FindControlById(e.ButtonId);
 
 			anObj.SelectedIndex = newValue;
 
@@ -1289,18 +1289,18 @@ namespace PrideRen
 
 		/// <summary>Aded the passed reference to recent object.</summary>
 		/// <param name="aRef">Reference to the recent selected object.</param>
-		protected void SaveAsRecentObject(TorlafenReference aRef)
+		protected void SaveAsRecentObject(AlfaReference aRef)
 		{
 			if (!ms.Alias.ServerOptions.SaveRecentObjects) return;
 
 			if (ms.User == null || ms.User.Name == "") return;
-			string user = TorlafenSql.GetSqlString(ms.User.Name);
+			string user = AlfaSql.GetSqlString(ms.User.Name);
 
-			TorlafenStrArray ar = new TorlafenStrArray();
+			AlfaStrArray ar = new AlfaStrArray();
 			// Deleting before inserting keeps one row per user, class and instance, carrying the
 			// latest access. The date is stored as year and day of year, e.g. day 32 for the first
 			// of February.
-			string sqlStr = "DELETE FROM TORLAFEN_RECENTOBJECTS WHERE USER_NAME = '" +
+			string sqlStr = "DELETE FROM ALFA_RECENTOBJECTS WHERE USER_NAME = '" +
 				user +
 				"' AND CLASSID = " +
 				aRef.ClassId.ToString() +
@@ -1310,7 +1310,7 @@ namespace PrideRen
 			ar.Add(sqlStr);
 
 			DateTime dt = DateTime.Now;
-			sqlStr = "INSERT INTO TORLAFEN_RECENTOBJECTS (USER_NAME, CLASSID, INSTID, " + 
+			sqlStr = "INSERT INTO ALFA_RECENTOBJECTS (USER_NAME, CLASSID, INSTID, " + 
 				"UPDATE_YEAR, UPDATE_DAY) VALUES( '" + user + "', " + aRef.ClassId.ToString() + 
         ", " + aRef.InstanceId.ToString() + ", " + dt.Year.ToString() + 
         ", " + dt.DayOfYear.ToString() + " )";
@@ -1322,11 +1322,11 @@ namespace PrideRen
 
 		///<summary>Sets the selection if any from the presentation objects.</summary>
 		///<param name="aSelection">Current selection.</param>
-		protected void CompleteSelection(TorlafenRefArray aSelection)
+		protected void CompleteSelection(AlfaRefArray aSelection)
 		{
-			if (!(presObject is TorlafenView)) return;
+			if (!(presObject is AlfaView)) return;
 
-			TorlafenView view = (TorlafenView)presObject;
+			AlfaView view = (AlfaView)presObject;
 			// The selection passes through the view's exit method, which may change it, and is
 			// copied back. The view is disposed before any stored error is rethrown.
 			view.SelectorInfo.Selection.Set(aSelection);
@@ -1341,7 +1341,7 @@ namespace PrideRen
 				Exception exc = view.ErrorState.Exception;
 				// Solution exceptions are rethrown as a new TorlafenSolutionException; any other
 				// exception is rethrown as is.
-				if (exc is TorlafenSolutionException) throw new TorlafenSolutionException(exc);
+				if (exc is AlfaSolutionException) throw new AlfaSolutionException(exc);
 				throw exc;
 			}
 		}
@@ -1391,33 +1391,33 @@ namespace PrideRen
       // Issue 6497, in case of an close error while editing, we need to save the current
       // column widths and sort informations so that they will be shown to the user 
       // again when the grid is presented
-      if (e.Sender is TorlafenPresentationObject)
+      if (e.Sender is AlfaPresentationObject)
       {
-        ((TorlafenPresentationObject)(e.Sender)).SaveRunTimeSettings();
+        ((AlfaPresentationObject)(e.Sender)).SaveRunTimeSettings();
       }
 		}
 
-    protected TorlafenRefArray UploadFiles(PresentationEvent ev)
+    protected AlfaRefArray UploadFiles(PresentationEvent ev)
     {
-      TorlafenRefArray doclist = new TorlafenRefArray();
+      AlfaRefArray doclist = new AlfaRefArray();
       // With no uploaded files, an empty list is returned and no state changes.
       if (files == null || files.Count == 0) return doclist;
 
-      var po = (TorlafenPresentationObject)ev.Sender;
+      var po = (AlfaPresentationObject)ev.Sender;
       switch (ev.Type)
       {
         case PresentationEventType.UploadFile_Close:
-          if (po is TorlafenDocumentDesktop)
+          if (po is AlfaDocumentDesktop)
           {
             FileExtensionLists lists = DownloadManager.GetFileExtensionList(ms);
             ev.NeedRescan = true;
-            TorlafenDocumentDesktop dt = po as TorlafenDocumentDesktop;
+            AlfaDocumentDesktop dt = po as AlfaDocumentDesktop;
             DocNodeInfo folder = dt.GetCurrentDocFolder();
-            TorlafenSql sql = new TorlafenSql("TORLAFEN_IDOCUMENT", "PATH,EXTERNAL_SOURCE_ID");
+            AlfaSql sql = new AlfaSql("ALFA_IDOCUMENT", "PATH,EXTERNAL_SOURCE_ID");
             if (!folder.Reference.IsEmpty) sql.Where = string.Format("PARENT = '{0}'", folder.Reference);
             else sql.Where = "PARENT IS NULL";
 
-            TorlafenDataSet check = ms.GetDataSet(sql);
+            AlfaDataSet check = ms.GetDataSet(sql);
             // Existing documents in the folder are indexed by PATH. A matching path reloads the
             // first matching row's document; a new path uploads a new document.
             Hashtable ht = check.CreateHashTableForColumn("PATH");
@@ -1428,7 +1428,7 @@ namespace PrideRen
               if (!lists.IsExtensionAllowed(filename)) continue;
 
               string path = Path.Combine(folder.Path, filename);
-              TorlafenIntArray list = ht[path] as TorlafenIntArray;
+              AlfaIntArray list = ht[path] as AlfaIntArray;
               if (list == null || list.Count == 0)
               {
                 ms.DocManager.UploadDocument(folder, filename, file.InputStream, DateTime.Now, DateTime.Now, null, null, null);
@@ -1463,7 +1463,7 @@ namespace PrideRen
           if (ms.DocManager.StorageType != DocStorageType.Database)
           {
             // Upload new documents into the defined folder
-            string folderPath = ms.DocManager.StorageType == DocStorageType.External ? TorlafenDocMan.ExternalStorageFolderPath : ms.DocManager.DefaultStoragePath;
+            string folderPath = ms.DocManager.StorageType == DocStorageType.External ? AlfaDocMan.ExternalStorageFolderPath : ms.DocManager.DefaultStoragePath;
             DocNodeInfo dni = ms.DocManager.FindFolderByPath(folderPath);
             if (dni != null)
             {
@@ -1472,7 +1472,7 @@ namespace PrideRen
               {
                 string filename = file.FileName;
                 // In the selector, a disallowed extension stops the whole upload with an error.
-                if (!lists.IsExtensionAllowed(filename)) throw new TorlafenSolutionException(Tr.Translate(string.Format("File blocked from upload: {0}", filename)));
+                if (!lists.IsExtensionAllowed(filename)) throw new AlfaSolutionException(Tr.Translate(string.Format("File blocked from upload: {0}", filename)));
                 try
                 {
                   var newDocInfo = ms.DocManager.UploadDocument(dni, file.InputStream, filename);
@@ -1497,12 +1497,12 @@ namespace PrideRen
       return doclist;
     }
 
-    private string SaveTempFile(TorlafenPresentationObject aPO, TorlafenRequestFile file)
+    private string SaveTempFile(AlfaPresentationObject aPO, AlfaRequestFile file)
     {
       // A Guid between name and extension keeps temp names unique, e.g. "report.pdf" becomes
       // "report_<guid>.pdf". The path is tracked in TmpFiles.
-      string toBeWritten = Path.GetFileNameWithoutExtension(file.FileName) + "_" + TorlafenGuid.New() + Path.GetExtension(file.FileName);
-      string outFileName = TorlafenRunTimeEnv.GetTmpPhysFileName(toBeWritten);
+      string toBeWritten = Path.GetFileNameWithoutExtension(file.FileName) + "_" + AlfaGuid.New() + Path.GetExtension(file.FileName);
+      string outFileName = AlfaRunTimeEnv.GetTmpPhysFileName(toBeWritten);
       file.SaveAs(outFileName);
       aPO.TmpFiles.Add(outFileName);
       return outFileName;

@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen
@@ -8,13 +8,13 @@ namespace PrideRen
   /// <summary>
   /// This class implements the required processing for action Create.
   /// </summary>
-  public class TorlafenPresentationHandlerCreate : TorlafenPresentationHandlerEdit
+  public class AlfaPresentationHandlerCreate : AlfaPresentationHandlerEdit
   {
     /// <summary>
     /// Constructor.
     /// </summary>
     /// <param name="aMngr"></param>
-    public TorlafenPresentationHandlerCreate(TorlafenPresentationManager aMngr) : base(aMngr)
+    public AlfaPresentationHandlerCreate(AlfaPresentationManager aMngr) : base(aMngr)
     {
     }
 
@@ -44,7 +44,7 @@ namespace PrideRen
             {
                 throw new PrideRenException(Tr.Translate("Cannot create the instance."));
             }
-            manager.WorkflowHandler.CompleteCreateInstance(e.ActionInfo.Instance, new TorlafenRefArray());
+            manager.WorkflowHandler.CompleteCreateInstance(e.ActionInfo.Instance, new AlfaRefArray());
             // Only a positive lead language is written to the new instance; zero or a negative
             // value leaves LEADLANGUAGE untouched.
             if (e.ActionInfo.LeadLanguage > 0)
@@ -74,14 +74,14 @@ namespace PrideRen
   /// <summary>
   /// This class implements the processing of Duplicate action.
   /// </summary>
-  public class TorlafenPresentationHandlerDuplicate : TorlafenPresentationHandlerEdit
+  public class AlfaPresentationHandlerDuplicate : AlfaPresentationHandlerEdit
   {
     /// <summary>
     /// Constructor.
     /// </summary>
     /// <param name="aMngr"></param>
     /// 
-    public TorlafenPresentationHandlerDuplicate(TorlafenPresentationManager aMngr) : base(aMngr)
+    public AlfaPresentationHandlerDuplicate(AlfaPresentationManager aMngr) : base(aMngr)
     {
     }
     // Handle the event.
@@ -101,7 +101,7 @@ namespace PrideRen
                 StartTransactionIfAny(e);
                 e.ActionInfo.ExecuteOnBeforeEdit = false;
                 ExecuteSemanticAction(e);
-                TorlafenRefArray ids1 = new TorlafenRefArray();
+                AlfaRefArray ids1 = new AlfaRefArray();
                 manager.WorkflowHandler.CompleteCreateInstance(e.ActionInfo.Instance, ids1);
                 if (!e.ActionInfo.AfterEdit)
                 {
@@ -132,13 +132,13 @@ namespace PrideRen
             e.Type = PresentationEventType.Selector_Close;
             // A null result, a result of another type, or an empty array means the selector was
             // cancelled, so the pending post operation is dropped.
-            if (e.Arg == null || !(e.Arg is TorlafenRefArray) || ((TorlafenRefArray)e.Arg).Count == 0)
+            if (e.Arg == null || !(e.Arg is AlfaRefArray) || ((AlfaRefArray)e.Arg).Count == 0)
             {
                 ClearPostOperation(e);
                 e.Stop = true;
                 break;
             }
-            TorlafenRefArray ids = (TorlafenRefArray)e.Arg;
+            AlfaRefArray ids = (AlfaRefArray)e.Arg;
             CompleteSelection(ids);
             // CompleteSelection may leave empty references in the array; they are removed, and a
             // selection that becomes empty is treated like a cancel.
@@ -181,13 +181,13 @@ namespace PrideRen
   /// <summary>
   /// This class implements the processing of Add action.
   /// </summary>
-  public class TorlafenPresentationHandlerAdd : TorlafenPresentationHandlerEdit
+  public class AlfaPresentationHandlerAdd : AlfaPresentationHandlerEdit
   {
     /// <summary>
     /// Constructor.
     /// </summary>
     /// <param name="aMngr"></param>
-    public TorlafenPresentationHandlerAdd(TorlafenPresentationManager aMngr) : base(aMngr)
+    public AlfaPresentationHandlerAdd(AlfaPresentationManager aMngr) : base(aMngr)
     {
     }
 
@@ -276,13 +276,13 @@ namespace PrideRen
             {
                 e.Arg = UploadFiles(e);
             }
-            if (e.Arg == null || !(e.Arg is TorlafenRefArray) || ((TorlafenRefArray)e.Arg).Count == 0)
+            if (e.Arg == null || !(e.Arg is AlfaRefArray) || ((AlfaRefArray)e.Arg).Count == 0)
             {
                 ClearPostOperation(e);
                 e.Stop = true;
                 break;
             }
-            TorlafenRefArray ids = (TorlafenRefArray)e.Arg;
+            AlfaRefArray ids = (AlfaRefArray)e.Arg;
             CompleteSelection(ids);
             ids.RemoveEmpty();
             if (ids.Count == 0)
@@ -344,7 +344,7 @@ namespace PrideRen
         {
             // A message closed from an explorer belongs to the base handler, not to this
             // confirmation.
-            if ((e.Sender != null) && (e.Sender is TorlafenPresentationExplorer))
+            if ((e.Sender != null) && (e.Sender is AlfaPresentationExplorer))
             {
                 base.HandleEvent(e);
                 break;
@@ -384,13 +384,13 @@ namespace PrideRen
   /// <summary>
   /// This class implements the processing of ordinary action which usually do not result in data edits.
   /// </summary>
-  public class TorlafenPresentationHandlerAction : TorlafenPresentationHandlerEdit
+  public class AlfaPresentationHandlerAction : AlfaPresentationHandlerEdit
   {
     /// <summary>
     /// Constructor.
     /// </summary>
     /// <param name="aMngr"></param>
-    public TorlafenPresentationHandlerAction(TorlafenPresentationManager aMngr) : base(aMngr)
+    public AlfaPresentationHandlerAction(AlfaPresentationManager aMngr) : base(aMngr)
     {
     }
 
@@ -523,13 +523,13 @@ namespace PrideRen
   /// <summary>
   /// This class implements the processing of Paste action.
   /// </summary>
-  public class TorlafenPresentationHandlerPaste : TorlafenPresentationHandlerEdit
+  public class AlfaPresentationHandlerPaste : AlfaPresentationHandlerEdit
   {
     /// <summary>
     /// Constructor.
     /// </summary>
     /// <param name="aMngr"></param>
-    public TorlafenPresentationHandlerPaste(TorlafenPresentationManager aMngr) : base(aMngr)
+    public AlfaPresentationHandlerPaste(AlfaPresentationManager aMngr) : base(aMngr)
     {
     }
 
@@ -541,7 +541,7 @@ namespace PrideRen
         case PresentationEventType.Start:
         {
           // The sender must be a TorlafenPresentationObject, otherwise this cast throws.
-          TorlafenPresentationObject po = (TorlafenPresentationObject)e.Sender;
+          AlfaPresentationObject po = (AlfaPresentationObject)e.Sender;
           // Pasting with an empty clipboard stops the event before any preprocessing or
           // transaction starts.
           if (po.Clipboard.Count == 0)
@@ -638,7 +638,7 @@ namespace PrideRen
   /// This class handles the Control_StartEdit action triggered when the user starts editing a search
   /// interface control that uses a selector to search for the value.
   /// </summary>
-  public class TorlafenPresentationHandlerEditSearch : TorlafenPresentationHandler 
+  public class AlfaPresentationHandlerEditSearch : AlfaPresentationHandler 
   {
     private IPresentationObject realSender = null;
 
@@ -646,7 +646,7 @@ namespace PrideRen
     /// Constructor.
     /// </summary>
     /// <param name="aMngr"></param>
-    public TorlafenPresentationHandlerEditSearch(TorlafenPresentationManager aMngr) : base(aMngr, null)
+    public AlfaPresentationHandlerEditSearch(AlfaPresentationManager aMngr) : base(aMngr, null)
     {
     }
 
@@ -663,14 +663,14 @@ namespace PrideRen
         {
           realSender = e.Sender;
           //Save the original sender
-          TorlafenView sv = e.Sender as TorlafenView;
-          TorlafenControl ctrl = sv.FindControlById(e.ButtonId);
+          AlfaView sv = e.Sender as AlfaView;
+          AlfaControl ctrl = sv.FindControlById(e.ButtonId);
           // FindControlById returns null when e.ButtonId matches no control in the view; the
           // editor cannot continue without the selector control, so this throws.
           if ((object)ctrl == null) throw new PrideRenException(Tr.Translate("Cannot find selector interface control for the editor."));
           // A selector-based object view always takes over as the target, but a data set only when
           // the event is a Selector sub-operation; otherwise the view itself receives the result.
-          if ((ctrl.PresentationObject as SelectorBasedObjectView != null) || (((ctrl.PresentationObject as TorlafenPresentationDataSet != null) && (e.SubType == ButtonOperation.Selector))))
+          if ((ctrl.PresentationObject as SelectorBasedObjectView != null) || (((ctrl.PresentationObject as AlfaPresentationDataSet != null) && (e.SubType == ButtonOperation.Selector))))
           {
               realSender = ctrl.PresentationObject;
               // The sender is swapped only for the duration of PreprocessEvent so that rescans
@@ -712,16 +712,16 @@ namespace PrideRen
             e.Arg = arg;
             e.NeedRescan = false;
             e.Type = PresentationEventType.Control_EditSearchClosed;
-            if (e.Arg == null || !(e.Arg is TorlafenRefArray) || ((TorlafenRefArray)e.Arg).Count == 0)
+            if (e.Arg == null || !(e.Arg is AlfaRefArray) || ((AlfaRefArray)e.Arg).Count == 0)
             {
                 try
                 {
                     // An empty but non-null selection on a data workbench clears the data set's
                     // selector result, and a rescan is requested only if no other event is
                     // pending.
-                    if (e.Arg != null && e.Arg is TorlafenRefArray && realSender as TorlafenPresentationDataSet != null && ((TorlafenPresentationDataSet)realSender).View.IsDataWorkbench && ((TorlafenRefArray)e.Arg).Count == 0)
+                    if (e.Arg != null && e.Arg is AlfaRefArray && realSender as AlfaPresentationDataSet != null && ((AlfaPresentationDataSet)realSender).View.IsDataWorkbench && ((AlfaRefArray)e.Arg).Count == 0)
                     {
-                        ((TorlafenPresentationDataSet)realSender).SetSelectorResult(e.ActionInfo, new TorlafenRefArray());
+                        ((AlfaPresentationDataSet)realSender).SetSelectorResult(e.ActionInfo, new AlfaRefArray());
                         e.NeedRescan = (e.PendingEvent == null);
                     }
                 }
@@ -729,7 +729,7 @@ namespace PrideRen
                 ClearPostOperation(e);
                 break;
             }
-            TorlafenRefArray ids = (TorlafenRefArray)e.Arg;
+            AlfaRefArray ids = (AlfaRefArray)e.Arg;
             CompleteSelection(ids);
             ids.RemoveEmpty();
             if (ids.Count == 0) {
@@ -737,8 +737,8 @@ namespace PrideRen
             }
             // Only the first selected reference is used for the search value and the base
             // reference; the data set receives the whole list.
-            TorlafenReference selid = ids[0];
-            if (realSender as TorlafenView != null) ((TorlafenView)realSender).SetEditSearchValue(e.ButtonId, selid);
+            AlfaReference selid = ids[0];
+            if (realSender as AlfaView != null) ((AlfaView)realSender).SetEditSearchValue(e.ButtonId, selid);
 
             if (realSender as SelectorBasedObjectView != null)
             {
@@ -746,7 +746,7 @@ namespace PrideRen
               e.NeedRescan = true;
             }
 
-            TorlafenPresentationDataSet ds = realSender as TorlafenPresentationDataSet;
+            AlfaPresentationDataSet ds = realSender as AlfaPresentationDataSet;
             if (ds != null)
             {
                 ds.SetSelectorResult(e.ActionInfo, ids);

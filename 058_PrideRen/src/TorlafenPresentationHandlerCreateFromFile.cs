@@ -5,7 +5,7 @@ using ObdaLix.Flow;
 
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen{
 
@@ -14,7 +14,7 @@ namespace PrideRen{
 	/// </summary>
 	/// <stereotype>stateless</stereotype>
 	/// <supplierCardinality>1</supplierCardinality>
-	public class TorlafenPresentationHandlerCreateFromFile : TorlafenPresentationHandlerCreate
+	public class AlfaPresentationHandlerCreateFromFile : AlfaPresentationHandlerCreate
 	{
 
 		
@@ -22,7 +22,7 @@ namespace PrideRen{
 		/// Constructs a new handler working within a presentation manager.
 		/// </summary>
 		/// <param name="aMngr" > The presentation manager.</param>
-		public TorlafenPresentationHandlerCreateFromFile(TorlafenPresentationManager aMngr) : base(aMngr)
+		public AlfaPresentationHandlerCreateFromFile(AlfaPresentationManager aMngr) : base(aMngr)
 		{
 			
 		}

@@ -3,7 +3,7 @@ using ObdaLix;
 using ObdaLix.Flow;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -11,10 +11,10 @@ namespace PrideRen
 	/// Event handler that opens the customization dialog.
 	/// </summary>
 	/// <stereotype>stateless</stereotype>
-	public class TorlafenPresentationHandlerCustomize : TorlafenPresentationHandlerEdit
+	public class AlfaPresentationHandlerCustomize : AlfaPresentationHandlerEdit
 	{
 		public const string ButtonName = "Customize";
-		public TorlafenPresentationHandlerCustomize(TorlafenPresentationManager aMngr) : base(aMngr)
+		public AlfaPresentationHandlerCustomize(AlfaPresentationManager aMngr) : base(aMngr)
 		{
 			ms = aMngr.ModelSource;
 		}
@@ -28,16 +28,16 @@ namespace PrideRen
 					e.SubType = ButtonOperation.ViewDetails;
 					// The customization dialog is not opened from inside a customize editor, which
 					// would cause endless nesting.
-					if(e.TestMode != TorlafenViewTestMode.CustomizeEditor &&
-					   e.TestMode != TorlafenViewTestMode.CustomizeCustomEditor &&
+					if(e.TestMode != AlfaViewTestMode.CustomizeEditor &&
+					   e.TestMode != AlfaViewTestMode.CustomizeCustomEditor &&
 					   !IsCustomizeEditor(e))
 					{
-						TorlafenButton b = new TorlafenButton();
+						AlfaButton b = new AlfaButton();
 						b.Name = ButtonName;
 						b.Operation = ButtonOperation.ViewDetails;
 						b.Transaction = false;
-						e.ActionInfo = new TorlafenActionInfo(b);
-						TorlafenClass lc = ms.FindClassByName("CntxCustomization");
+						e.ActionInfo = new AlfaActionInfo(b);
+						AlfaClass lc = ms.FindClassByName("CntxCustomization");
 						e.ActionInfo.Instance = ms.CreateTmpInstance(lc);
 						e.ActionInfo.View = "CustomizationDialog";
 					}

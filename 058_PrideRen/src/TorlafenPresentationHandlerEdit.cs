@@ -1,13 +1,13 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 
 namespace PrideRen
 {
-    public class TorlafenPresentationHandlerEdit : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerEdit : AlfaPresentationHandler
     {
         protected bool bReadOnly = false;
-        protected TorlafenInstance wizardInstance = null;
+        protected AlfaInstance wizardInstance = null;
         protected bool bCreateMode = false;
         /// <summary>
         /// The event to replay once the user answers a question. Each *_Close handler clears it
@@ -20,7 +20,7 @@ namespace PrideRen
         /// </summary>
         protected WizardState wizardState = WizardState.Normal;
 
-        public TorlafenPresentationHandlerEdit( TorlafenPresentationManager aMngr ) : base( aMngr, null ) { }
+        public AlfaPresentationHandlerEdit( AlfaPresentationManager aMngr ) : base( aMngr, null ) { }
 
         /// <summary>
         /// True only while the current presentation object is a wizard.
@@ -29,7 +29,7 @@ namespace PrideRen
         {
             get
             {
-                return presObject is TorlafenWizard;
+                return presObject is AlfaWizard;
             }
         }
 
@@ -51,13 +51,13 @@ namespace PrideRen
                     }
                     PreprocessEvent( e );
                     manager.WorkflowHandler.CompleteEditInstance( e.ActionInfo.Instance );
-                    if (e.ActionInfo.View == "") throw new TorlafenEditorNotDefinedException();
+                    if (e.ActionInfo.View == "") throw new AlfaEditorNotDefinedException();
                     // Unless the server option allows it, Edit on the current user's own record is
                     // refused. Records are matched by class id, then by the string form of the
                     // reference.
                     if( !ms.Alias.ServerOptions.EnableChangesToOwnAuthorization && e.ActionInfo.Button != null && e.ActionInfo.Button.Name == "Edit" && ms.User != null )
                     {
-                        TorlafenReference ref1 = ms.User.Reference;
+                        AlfaReference ref1 = ms.User.Reference;
                         if( e.ActionInfo.Reference.ClassId == ref1.ClassId )
                         {
                             if( ref1.ToString() == e.ActionInfo.Reference.ToString() )
@@ -70,7 +70,7 @@ namespace PrideRen
                     {
                         if (e.SubType == ButtonOperation.OpWizard)
                         {
-							TorlafenMemTransaction aSession = ms.GetActiveTransaction();
+							AlfaMemTransaction aSession = ms.GetActiveTransaction();
                             // The wizard runs in create mode when its instance is new in the
                             // active transaction.
                             if( aSession != null && aSession.IsInstanceNew( e.ActionInfo.Reference ) )
@@ -96,7 +96,7 @@ namespace PrideRen
                 case PresentationEventType.Editor_Next:
                     {
                         if (bReadOnly) throw new PrideRenException(Tr.Translate("System Error: Can't use Next/Previous operations in non transactional environment."));
-                        TorlafenView av = (TorlafenView)e.Sender;
+                        AlfaView av = (AlfaView)e.Sender;
                         e.CurrentObject = av;
                         // With no next record, Next acts like Close. The Editor_Close branch reads
                         // e.Arg as a bool.
@@ -117,17 +117,17 @@ namespace PrideRen
                             // Each record gets its own transaction: the current record is
                             // committed before the next is loaded.
                             EndTransaction(true);
-                            TorlafenReference curRef = av.GetNextBaseReference();
+                            AlfaReference curRef = av.GetNextBaseReference();
                             StartTransaction();
-                            TorlafenInstanceAccessor tmpAccesor = new TorlafenInstanceAccessor(ms);
-                            TorlafenInstance newInstance = tmpAccesor.GetInstanceForEdit(curRef, av.ViewDef.CheckRights);
+                            AlfaInstanceAccessor tmpAccesor = new AlfaInstanceAccessor(ms);
+                            AlfaInstance newInstance = tmpAccesor.GetInstanceForEdit(curRef, av.ViewDef.CheckRights);
                             // Only the new transaction is rolled back; the previous record is
                             // already committed.
                             if (newInstance == null)
                             {
                                 EndTransaction(false);
                                 e.Stop = true;
-                                throw new TorlafenSolutionException(Tr.Translate("Cannot edit the instance: ") + tmpAccesor.Error);
+                                throw new AlfaSolutionException(Tr.Translate("Cannot edit the instance: ") + tmpAccesor.Error);
                             }
                             av.ResetBaseReference(newInstance.Reference);
                         }
@@ -137,22 +137,22 @@ namespace PrideRen
                 case PresentationEventType.Editor_Previous:
                     {
                         if (bReadOnly) throw new PrideRenException(Tr.Translate("System Error: Can't use Next/Previous operations in non transactional environment."));
-                        TorlafenView av = (TorlafenView)e.Sender;
+                        AlfaView av = (AlfaView)e.Sender;
                         e.CurrentObject = av;
                         if (!CompleteEditOperation(e))
                         {
                             break;
                         }
                         EndTransaction(true);
-                        TorlafenReference curRef = av.GetPreviousBaseReference();
+                        AlfaReference curRef = av.GetPreviousBaseReference();
                         StartTransaction();
-                        TorlafenInstanceAccessor tmpAccesor = new TorlafenInstanceAccessor(ms);
-                        TorlafenInstance newInstance = tmpAccesor.GetInstanceForEdit(curRef, av.ViewDef.CheckRights);
+                        AlfaInstanceAccessor tmpAccesor = new AlfaInstanceAccessor(ms);
+                        AlfaInstance newInstance = tmpAccesor.GetInstanceForEdit(curRef, av.ViewDef.CheckRights);
                         if (newInstance == null)
                         {
                             EndTransaction(false);
                             e.Stop = true;
-                            throw new TorlafenSolutionException(Tr.Translate("Cannot edit the instance: ") + tmpAccesor.Error);
+                            throw new AlfaSolutionException(Tr.Translate("Cannot edit the instance: ") + tmpAccesor.Error);
                         }
                         av.ResetBaseReference(newInstance.Reference);
                     }
@@ -164,7 +164,7 @@ namespace PrideRen
                 case PresentationEventType.Editor_Close_CheckTrToPrimary:
                     {   
                         bool close = (bool)e.Arg;        
-                        TorlafenView av = (TorlafenView)e.CurrentObject;
+                        AlfaView av = (AlfaView)e.CurrentObject;
                         if (close)
                         {
                             // Saves the close request to replay after the user answers the
@@ -199,7 +199,7 @@ namespace PrideRen
                             // A read-only editor opened in a customize test mode closes without
                             // validation.
                             bool isReadOnlyCustomize = bReadOnly &&
-                                        (e.TestMode == TorlafenViewTestMode.CustomizeEditor || e.TestMode == TorlafenViewTestMode.CustomizeCustomEditor);                           
+                                        (e.TestMode == AlfaViewTestMode.CustomizeEditor || e.TestMode == AlfaViewTestMode.CustomizeCustomEditor);                           
                             if (!isReadOnlyCustomize)
                             {
                                 if (!CompleteEditOperation(e))
@@ -245,8 +245,8 @@ namespace PrideRen
 
                 case PresentationEventType.Wizard_Reset:
                     {
-                        TorlafenWizard wizard = (TorlafenWizard)presObject;
-                        TorlafenWizardStep curStep = wizard.CurrentStep;
+                        AlfaWizard wizard = (AlfaWizard)presObject;
+                        AlfaWizardStep curStep = wizard.CurrentStep;
                         e.NeedRescan = true;
                         // Reset discards edits by rolling back and reloading the current step's
                         // instance. This is not done in create mode, where the instance exists
@@ -261,12 +261,12 @@ namespace PrideRen
                     break;
 
                 case PresentationEventType.Wizard_For_Inplace_Control_Close:
-                    if (presObject is TorlafenWizard wizard0)
+                    if (presObject is AlfaWizard wizard0)
                     {
-                        TorlafenWizardStep currentStep = wizard0.CurrentStep;
+                        AlfaWizardStep currentStep = wizard0.CurrentStep;
                         // Decision tree steps are neither validated nor committed here.
                         bool underTransaction = ms.GetActiveTransaction() != null &&
-                            currentStep.StepType != TorlafenWizardStepType.DecisionTree;
+                            currentStep.StepType != AlfaWizardStepType.DecisionTree;
                         continueEvent = new PresentationEvent(e);
                         continueEvent.CopyXmlAttributesFrom(e);
                         if (underTransaction)
@@ -291,8 +291,8 @@ namespace PrideRen
                 case PresentationEventType.Wizard_Back_CheckTrToPrimary:
                 case PresentationEventType.Wizard_NavigateToItem_CheckTrToPrimary:
                     {
-                        TorlafenWizard aWizard = (TorlafenWizard)presObject;
-                        TorlafenWizardStep curStep = aWizard.CurrentStep;
+                        AlfaWizard aWizard = (AlfaWizard)presObject;
+                        AlfaWizardStep curStep = aWizard.CurrentStep;
                         // Remembers the navigation that triggered the question, mapped to its
                         // plain event type. It is replayed once the user answers.
                         continueEvent = new PresentationEvent(e);
@@ -320,8 +320,8 @@ namespace PrideRen
                 case PresentationEventType.Wizard_NavigateToItem:
                     {
                         ms.RightsManager.ClearShortTermHash();
-                        TorlafenWizard wizard = (TorlafenWizard)presObject;
-                        TorlafenWizardStep step = wizard.CurrentStep;
+                        AlfaWizard wizard = (AlfaWizard)presObject;
+                        AlfaWizardStep step = wizard.CurrentStep;
                         if (e.Type == PresentationEventType.Wizard_NavigateToItem)
                         {
                             // ButtonId holds the target step index. -1 or the current index does
@@ -341,7 +341,7 @@ namespace PrideRen
                             }
                         }
 
-                        if (step.StepType == TorlafenWizardStepType.DecisionTree)
+                        if (step.StepType == AlfaWizardStepType.DecisionTree)
                         {
                             // Leaving a decision tree node updates the tree state. Once the tree
                             // is left outside create mode, the unique key is checked before moving
@@ -359,7 +359,7 @@ namespace PrideRen
                                     continueEvent.CopyXmlAttributesFrom( e );
                                     EventMessage eMsg = new EventMessage( wizard.ErrorMessage, MessageType.Error, MessageBoxButtons.OK );
                                     e.Arg = eMsg;
-                                    e.ActionInfo = new TorlafenActionInfo();
+                                    e.ActionInfo = new AlfaActionInfo();
                                     e.ActionInfo.Message = eMsg.Message;
                                     e.Type = PresentationEventType.Wizard_Message_Show;
                                     break;
@@ -376,7 +376,7 @@ namespace PrideRen
                         continueEvent = new PresentationEvent( e );
                         continueEvent.CopyXmlAttributesFrom( e );
                         bool underTransaction = ms.GetActiveTransaction() != null &&
-                            step.StepType != TorlafenWizardStepType.DecisionTree;
+                            step.StepType != AlfaWizardStepType.DecisionTree;
                         if (underTransaction)
                         {
                             if (!CompleteEditOperation(e)) return;
@@ -406,9 +406,9 @@ namespace PrideRen
                             {
                                 EndTransaction(true);
                             }
-                            catch (TorlafenSolutionException ex)
+                            catch (AlfaSolutionException ex)
                             {
-                                TorlafenTACondition taCondition = ex.Subject as TorlafenTACondition;
+                                AlfaTACondition taCondition = ex.Subject as AlfaTACondition;
                                 if (taCondition != null)
                                 {
                                     // The commit failed on a transaction condition. iTrans is
@@ -418,7 +418,7 @@ namespace PrideRen
                                     iTrans++;
                                     e.Type = PresentationEventType.Wizard_Message_Show;
                                     EventMessage eMsg = new EventMessage(Tr.TranslateMM(taCondition.Message), MessageType.Error, MessageBoxButtons.OK);
-                                    if (taCondition.Presence == TorlafenWizardCheckType.WarnIfFalse)
+                                    if (taCondition.Presence == AlfaWizardCheckType.WarnIfFalse)
                                     {
                                         eMsg.MessageType = MessageType.Warning;
                                         eMsg.Caption = Tr.Translate("Warning");
@@ -435,7 +435,7 @@ namespace PrideRen
                             }
                         }
                         wizardState = WizardState.Normal;
-                        wizard.ExecuteStepActions( step, TorlafenWizardOperation.Next, step.PostActions );
+                        wizard.ExecuteStepActions( step, AlfaWizardOperation.Next, step.PostActions );
                         manager.WorkflowHandler.CompleteWizardFirstStep();                   
                         // Forward from the last step closes the wizard and commits.
                         if (e.Type == PresentationEventType.Wizard_Forward && !wizard.HasNextStep())
@@ -461,7 +461,7 @@ namespace PrideRen
                             {
                                 // The target step's instance is loaded, and its transaction opened
                                 // if needed, before the wizard switches to it.
-                                TorlafenWizardStep nextStep = wizard.TargetStep;
+                                AlfaWizardStep nextStep = wizard.TargetStep;
                                 if( nextStep != null ) GetInstanceForEdit( e, nextStep );
                                 wizard.ExecuteEvent( e );
                             }
@@ -472,8 +472,8 @@ namespace PrideRen
                 case PresentationEventType.Wizard_Close:
                     {
                         bool close = (bool)e.Arg;
-                        TorlafenWizard wizard = (TorlafenWizard)presObject;
-                        TorlafenWizardStep step = wizard.CurrentStep;
+                        AlfaWizard wizard = (AlfaWizard)presObject;
+                        AlfaWizardStep step = wizard.CurrentStep;
                         if (!close && !wizard.IsCreateMode)
                         {
                             // Cancel step actions run only once per cancel. The attribute is set
@@ -513,7 +513,7 @@ namespace PrideRen
                         wizard.OnExit( close );
                         // In edit mode the cancel actions of the current step run after OnExit.
                         if( !close && !wizard.IsCreateMode )
-                            wizard.ExecuteStepActions( step, TorlafenWizardOperation.Next, step.CancelActions );
+                            wizard.ExecuteStepActions( step, AlfaWizardOperation.Next, step.CancelActions );
                         if (e.ActionInfo != null) e.ActionInfo.Instance = wizardInstance;
                         ExecuteAfterEditEvent( e, close );
 
@@ -533,7 +533,7 @@ namespace PrideRen
 
                 case PresentationEventType.Wizard_TrToPrimaryMessage_Close:
                     {
-                        TorlafenWizard wizard = (TorlafenWizard)presObject;
+                        AlfaWizard wizard = (AlfaWizard)presObject;
                         bool cancel = (bool)e.Arg;
                         // Setting Continue makes the replayed navigation skip post conditions. The
                         // Yes/No answer is stored on the view before the original event is
@@ -553,7 +553,7 @@ namespace PrideRen
 
                 case PresentationEventType.Editor_TrToPrimaryMessage_Close:
                     {
-                        TorlafenView ev = (TorlafenView)presObject;
+                        AlfaView ev = (AlfaView)presObject;
                         bool cancel = (bool)e.Arg;
                         ev.TranslateToPrimary_Current = cancel;
                         if (continueEvent != null)
@@ -569,7 +569,7 @@ namespace PrideRen
 
                 case PresentationEventType.Wizard_Message_Close:
                      {
-                        TorlafenWizard wizard = (TorlafenWizard)presObject;
+                        AlfaWizard wizard = (AlfaWizard)presObject;
                         bool cancel = (bool)e.Arg;
                         if (cancel) wizardState = WizardState.Continue;
                         if (cancel && continueEvent != null)
@@ -582,7 +582,7 @@ namespace PrideRen
                             // committing, so the same conditions are not checked again.
                             if (wizard.WizardDef.DoCheckInTransaction)
                             {
-                                TorlafenMemTransaction transaction = ms.GetActiveTransaction();
+                                AlfaMemTransaction transaction = ms.GetActiveTransaction();
                                 if (transaction != null && !transaction.RollbackTransactionIfFailed)
                                 {
                                     transaction.PostConditions.Clear();
@@ -602,7 +602,7 @@ namespace PrideRen
                                 if (!wizard.WizardDef.DoCheckInTransaction)
                                 {
                                     StartTransaction();
-                                    TorlafenMemTransaction transaction = ms.GetActiveTransaction();
+                                    AlfaMemTransaction transaction = ms.GetActiveTransaction();
                                     wizardInstance = transaction.RegisterInstanceForUpdate(wizardInstance);
                                     wizard.CurrentView.DeepRescan();
                                 }
@@ -614,7 +614,7 @@ namespace PrideRen
 
                 case PresentationEventType.Wizard_CancelStepMessage_Close:
                 {
-                    TorlafenWizard wizard = (TorlafenWizard) presObject;
+                    AlfaWizard wizard = (AlfaWizard) presObject;
                     // A true argument replays the saved close. Otherwise the wizard stays open.
                     // Both branches read continueEvent, so Wizard_Close must have set it before
                     // the message was shown.
@@ -664,36 +664,36 @@ namespace PrideRen
             // Only the first comma-separated entry is used. It must have the form
             // "prefix:wizardName". For example, "Wizard:Order,Other" becomes "Wizard:Order", which
             // loads the wizard def "Order".
-            TorlafenStrArray arr = new TorlafenStrArray(e.ActionInfo.View, ',');
+            AlfaStrArray arr = new AlfaStrArray(e.ActionInfo.View, ',');
             if (arr.Count > 1)
             {
                 e.ActionInfo.View = arr[0];
             }
             arr.Set( e.ActionInfo.View, ':' );
             if (arr.Count != 2) throw new PrideRenException(string.Format(Tr.Translate("Invalid wizard name {0}"), e.ActionInfo.View));
-            TorlafenWizardDef wizardDef = ms.ViewManager.GetWizardDef( arr[1] );
+            AlfaWizardDef wizardDef = ms.ViewManager.GetWizardDef( arr[1] );
             // ViewPrefix and ViewSuffix add an editor step before the first step and after the
             // last step. The steps go on a new def built from the loaded one. A view name with no
             // edit view def adds nothing.
             if (!String.IsNullOrWhiteSpace(e.ActionInfo.Button.ViewPrefix) || !String.IsNullOrWhiteSpace(e.ActionInfo.Button.ViewSuffix))
             {
-                TorlafenWizardDef wd = new TorlafenWizardDef(wizardDef);
+                AlfaWizardDef wd = new AlfaWizardDef(wizardDef);
                 if (!String.IsNullOrWhiteSpace(e.ActionInfo.Button.ViewPrefix))
                 {
-                    TorlafenViewDef vd = ms.ViewManager.GetEditViewDef(e.ActionInfo.Button.ViewPrefix);
+                    AlfaViewDef vd = ms.ViewManager.GetEditViewDef(e.ActionInfo.Button.ViewPrefix);
                     if (vd != null)
                     {
-                        TorlafenWizardStep step = new TorlafenWizardStep(e.ActionInfo.Button.ViewPrefix, TorlafenWizardStepType.Editor);
+                        AlfaWizardStep step = new AlfaWizardStep(e.ActionInfo.Button.ViewPrefix, AlfaWizardStepType.Editor);
                         step.Caption = vd.Caption;
                         wd.Steps.Insert(0, step);
                     }
                 }
                 if (!String.IsNullOrWhiteSpace(e.ActionInfo.Button.ViewSuffix))
                 {
-                    TorlafenViewDef vd = ms.ViewManager.GetEditViewDef(e.ActionInfo.Button.ViewSuffix);
+                    AlfaViewDef vd = ms.ViewManager.GetEditViewDef(e.ActionInfo.Button.ViewSuffix);
                     if (vd != null)
                     {
-                        TorlafenWizardStep step = new TorlafenWizardStep(e.ActionInfo.Button.ViewSuffix, TorlafenWizardStepType.Editor);
+                        AlfaWizardStep step = new AlfaWizardStep(e.ActionInfo.Button.ViewSuffix, AlfaWizardStepType.Editor);
                         step.Caption = vd.Caption;
                         wd.Steps.Add(step);
                     }
@@ -710,8 +710,8 @@ namespace PrideRen
                 CreateObjectWizard(e, wizardDef, bCreateMode );
                 if( presObject == null) return;
                 e.CurrentObject = presObject;
-                TorlafenWizard wizard = (TorlafenWizard)presObject;
-                TorlafenWizardStep step = wizard.CurrentStep;
+                AlfaWizard wizard = (AlfaWizard)presObject;
+                AlfaWizardStep step = wizard.CurrentStep;
                 // A create needs an editable first step (an editor or a decision tree), because
                 // the new instance is filled there.
                 if (bCreateMode && (step.IsReadOnly || (!step.IsEditor && !step.IsDecisionTree)))
@@ -726,11 +726,11 @@ namespace PrideRen
                 ms.CacheInstancesTmp = false;
             }
         }
-        private void GetInstanceForEdit(PresentationEvent e, TorlafenWizardStep aStep)
+        private void GetInstanceForEdit(PresentationEvent e, AlfaWizardStep aStep)
         {
-            TorlafenWizard wizard = (TorlafenWizard)presObject;
+            AlfaWizard wizard = (AlfaWizard)presObject;
             // In test mode no instance is loaded and wizardInstance is left unchanged.
-            if(wizard.TestMode != TorlafenViewTestMode.None) return;
+            if(wizard.TestMode != AlfaViewTestMode.None) return;
             bool startTransaction = aStep.IsEditor && !aStep.IsReadOnly;
             // A decision tree step opens a transaction only outside create mode and once the tree
             // has been left.
@@ -742,16 +742,16 @@ namespace PrideRen
             if (startTransaction)
             {
                 StartTransaction();
-                TorlafenInstance newInstance = ms.GetInstanceForUpdate(aStep.BaseReference);
+                AlfaInstance newInstance = ms.GetInstanceForUpdate(aStep.BaseReference);
                 if (newInstance == null )
-                    throw new TorlafenSolutionException( Tr.Translate( "Cannot edit the instance." ) );
+                    throw new AlfaSolutionException( Tr.Translate( "Cannot edit the instance." ) );
                 wizardInstance = newInstance;
             }
             else
             {
-                TorlafenInstance newInstance = ms.GetInstance( aStep.BaseReference );
+                AlfaInstance newInstance = ms.GetInstance( aStep.BaseReference );
                 if (newInstance == null)
-                    throw new TorlafenSolutionException( Tr.Translate( "Cannot find the object." ) );
+                    throw new AlfaSolutionException( Tr.Translate( "Cannot find the object." ) );
                 wizardInstance = newInstance;               
             }
             if (e.ActionInfo != null) e.ActionInfo.Instance = wizardInstance;
@@ -763,12 +763,12 @@ namespace PrideRen
         /// </summary>
         protected bool CompleteEditOperation(PresentationEvent ev)
         {
-            TorlafenView av = null;
-            if (presObject is TorlafenView ) av = (TorlafenView)presObject;
-            if (presObject is TorlafenWizard ) av = ((TorlafenWizard)presObject).CurrentView;
+            AlfaView av = null;
+            if (presObject is AlfaView ) av = (AlfaView)presObject;
+            if (presObject is AlfaWizard ) av = ((AlfaWizard)presObject).CurrentView;
             if(av != null)
             {
-                TorlafenControlArray aUnboundCol = av.ValidateControls();
+                AlfaControlArray aUnboundCol = av.ValidateControls();
                 if (aUnboundCol.Count > 0)
                 {
                     ev.Type = PresentationEventType.Editor_Validation_Error;
@@ -785,7 +785,7 @@ namespace PrideRen
                         tit += "\r\n" + Tr.TranslateMM( aUnboundCol[i].Caption );
                     }
 
-                    if (presObject is TorlafenWizard) tit += "\r\n" + Tr.Translate( "Define the fields before you proceed." );
+                    if (presObject is AlfaWizard) tit += "\r\n" + Tr.Translate( "Define the fields before you proceed." );
                     else tit += "\r\n" + Tr.Translate( "Define the fields and then click the OK button." );
 
                     ev.EventMessage = new EventMessage( tit, MessageType.Stop, MessageBoxButtons.OK );
@@ -828,8 +828,8 @@ namespace PrideRen
             {
                 if (av == null)
                 {
-                    TorlafenException contextException = new TorlafenException( Tr.Translate( "CurrentObject is neither TorlafenWizard nor TorlafenView" ) );
-                    LogHelper.WriteDebug( LogSubjects.Presentation, "TorlafenPresentationHandlerEdit.CompleteEditOperation - aView object is null", contextException, false );
+                    AlfaException contextException = new AlfaException( Tr.Translate( "CurrentObject is neither AlfaWizard nor AlfaView" ) );
+                    LogHelper.WriteDebug( LogSubjects.Presentation, "AlfaPresentationHandlerEdit.CompleteEditOperation - aView object is null", contextException, false );
                     throw contextException;
                 }
             }
@@ -842,8 +842,8 @@ namespace PrideRen
         /// </summary>
         protected void CompleteLicenseOperation(PresentationEvent ev)
         {
-            TorlafenLicenseValidationState state = LicenseState;
-            if ( state != null && state.Result == TorlafenLicenseValidationState.Results.Valid)
+            AlfaLicenseValidationState state = LicenseState;
+            if ( state != null && state.Result == AlfaLicenseValidationState.Results.Valid)
             {
                 ev.ActionInfo.NextOperation = ButtonOperation.OpShowLicense;
                 ev.LicenseState = LicenseState;

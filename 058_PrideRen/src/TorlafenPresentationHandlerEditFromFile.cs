@@ -4,20 +4,20 @@ using ObdaLix.Flow;
 
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen{
 	/// <summary>
 	/// Event handler that uploads a file and then opens the instance.
 	/// </summary>
-	public class TorlafenPresentationHandlerEditFromFile : TorlafenPresentationHandlerEdit
+	public class AlfaPresentationHandlerEditFromFile : AlfaPresentationHandlerEdit
 	{
 		
 		/// <summary>
 		/// Constructs a new handler working within a presentation manager.
 		/// </summary>
 		/// <param name="aMngr" > The presentation manager.</param>
-		public TorlafenPresentationHandlerEditFromFile(TorlafenPresentationManager aMngr) : base(aMngr)
+		public AlfaPresentationHandlerEditFromFile(AlfaPresentationManager aMngr) : base(aMngr)
 		{
 			
 		}

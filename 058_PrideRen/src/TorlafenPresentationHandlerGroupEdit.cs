@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using ObdaLix;
 
@@ -9,9 +9,9 @@ namespace PrideRen
     /// Group editor handler: Start opens the editor and queues its close event, and Editor_Close
     /// stops the chain and rescans the sender's object.
     /// </summary>
-    public class TorlafenPresentationHandlerGroupEdit : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerGroupEdit : AlfaPresentationHandler
     {
-        public TorlafenPresentationHandlerGroupEdit(TorlafenPresentationManager aMngr)
+        public AlfaPresentationHandlerGroupEdit(AlfaPresentationManager aMngr)
             : base(aMngr, null)
         {
         }
@@ -47,7 +47,7 @@ namespace PrideRen
         /// Reuses e as an error message. The message text is read before ClearErrorState, and
         /// clearing the selection first leaves only the reference being edited selected.
         /// </summary>
-        private void CreateErrorEvent(TorlafenPresentationGroupEditor aGroupEditor, PresentationEvent e)
+        private void CreateErrorEvent(AlfaPresentationGroupEditor aGroupEditor, PresentationEvent e)
         {
             e.Type = PresentationEventType.Message_Show;
             e.EventMessage = new EventMessage(aGroupEditor.ErrorState.Message, MessageType.Error);

@@ -3,7 +3,7 @@ using ObdaLix;
 using ObdaLix.Flow;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -11,14 +11,14 @@ namespace PrideRen
 	/// Event handler that handles license event and license errors.
 	/// </summary>
 	/// <stereotype>stateless</stereotype>
-	public class TorlafenPresentationHandlerLicense : TorlafenPresentationHandlerEdit
+	public class AlfaPresentationHandlerLicense : AlfaPresentationHandlerEdit
 	{
 		public const string LIC_WARNING_DLG = "CntxLicenseDialog_WarningMsg";
 		public const string LIC_ERROR_DLG = "CntxLicenseDialog_ErrorMsg";
 
-		protected TorlafenLicenseValidationState licState = null;
+		protected AlfaLicenseValidationState licState = null;
 
-		public TorlafenPresentationHandlerLicense(TorlafenPresentationManager aMngr) : base(aMngr)
+		public AlfaPresentationHandlerLicense(AlfaPresentationManager aMngr) : base(aMngr)
 		{
 			ms = aMngr.ModelSource;
 		}
@@ -32,8 +32,8 @@ namespace PrideRen
 					// The state is kept across the modal editor so that Editor_Close can read it.
 					licState = e.LicenseState;
 					SetModalEvent(e);
-					e.ActionInfo = new TorlafenActionInfo();
-					e.ActionInfo.Button = new TorlafenButton();
+					e.ActionInfo = new AlfaActionInfo();
+					e.ActionInfo.Button = new AlfaButton();
 					e.ActionInfo.Button.Transaction = false;
 					e.Type = PresentationEventType.Start;
 					e.ActionInfo.SetOperation(ButtonOperation.ViewDetails);
@@ -41,24 +41,24 @@ namespace PrideRen
 					e.ActionInfo.View = LIC_WARNING_DLG;
 					// An Error result uses the error dialog. Any other result uses the warning
 					// dialog.
-					if(licState.Result == TorlafenLicenseValidationState.Results.Error)
+					if(licState.Result == AlfaLicenseValidationState.Results.Error)
 					{
 						e.ActionInfo.View = LIC_ERROR_DLG;
 					}
 					e.ActionInfo.Button.Transaction = false;
-					TorlafenClass lc = ms.FindClassByName("CntxLicense");
+					AlfaClass lc = ms.FindClassByName("CntxLicense");
 					// A temporary instance holds the licence message for the dialog, so nothing is
 					// stored.
 					e.ActionInfo.Instance = ms.CreateTmpInstance(lc);
 					ms.Context.PutValue(e.ActionInfo.Instance, "Message", licState.Message);
-					LogHelper.WriteInfo(LogSubjects.Presentation , "TorlafenPresentationHandlerLicense HandleEvent Start.");
+					LogHelper.WriteInfo(LogSubjects.Presentation , "AlfaPresentationHandlerLicense HandleEvent Start.");
 					base.HandleEvent(e);
 					break;
 
 				case PresentationEventType.Editor_Close:
 					// An Exit result closes the dialog as a cancelled wizard and drops any
 					// post-operation.
-					if(licState != null && licState.Result == TorlafenLicenseValidationState.Results.Exit)
+					if(licState != null && licState.Result == AlfaLicenseValidationState.Results.Exit)
 					{
 						licState = null;
 						e.Set(modalEvent, false );
@@ -80,19 +80,19 @@ namespace PrideRen
 						e.Type = PresentationEventType.LicenseForm_Close;
 						// After a licence error, a message is shown and then the workflow restarts
 						// through a new Start event.
-						if(licState.Result == TorlafenLicenseValidationState.Results.Error)
+						if(licState.Result == AlfaLicenseValidationState.Results.Error)
 						{
 							e.PendingEvent = new PresentationEvent();
 							e.Type = PresentationEventType.Message_Close;
 							e.EventMessage = new EventMessage("License Error");
-							e.EventMessage.MessageType = (MessageType)(licState.Result == TorlafenLicenseValidationState.Results.Error ? MessageType.Error : MessageType.Warning);
+							e.EventMessage.MessageType = (MessageType)(licState.Result == AlfaLicenseValidationState.Results.Error ? MessageType.Error : MessageType.Warning);
 							e.PendingEvent.Type = PresentationEventType.Start;
 						}
 
 						// The state is reset to Ok, so the same result does not open the dialog
 						// again.
-						licState.Result = TorlafenLicenseValidationState.Results.Ok;
-						LogHelper.WriteInfo(LogSubjects.Presentation , "TorlafenPresentationHandlerLicense HandleEvent Close.");
+						licState.Result = AlfaLicenseValidationState.Results.Ok;
+						LogHelper.WriteInfo(LogSubjects.Presentation , "AlfaPresentationHandlerLicense HandleEvent Close.");
 						e.Arg = lastEventResult;
 						e.Stop = true;
 					}

@@ -2,9 +2,9 @@ using System;
 
 namespace PrideRen
 {
-	public class TorlafenPresentationHandlerOpenDiagram : TorlafenPresentationHandler
+	public class AlfaPresentationHandlerOpenDiagram : AlfaPresentationHandler
 	{
-		public TorlafenPresentationHandlerOpenDiagram(TorlafenPresentationManager aMngr) : base(aMngr, null)
+		public AlfaPresentationHandlerOpenDiagram(AlfaPresentationManager aMngr) : base(aMngr, null)
 		{
 		}
 		

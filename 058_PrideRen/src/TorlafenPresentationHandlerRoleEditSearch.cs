@@ -6,7 +6,7 @@ using ObdaLix;
 using ObdaLix.Flow;
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -15,13 +15,13 @@ namespace PrideRen
 	/// </summary>
 	/// <supplierCardinality>1</supplierCardinality>
 	/// <supplierCardinality>1</supplierCardinality>
-	public class TorlafenPresentationHandlerRoleEditSearch : TorlafenPresentationHandler
+	public class AlfaPresentationHandlerRoleEditSearch : AlfaPresentationHandler
 	{
 		/// <summary>
 		/// Constructs a new role editor handler working within a presentation manager.
 		/// </summary>
 		/// <param name="aMngr"> The presentation manager.</param>
-		public TorlafenPresentationHandlerRoleEditSearch(TorlafenPresentationManager aMngr)
+		public AlfaPresentationHandlerRoleEditSearch(AlfaPresentationManager aMngr)
 			: base(aMngr, null)
 		{
 		}
@@ -39,31 +39,31 @@ namespace PrideRen
 		/// </summary>
 		protected bool CompleteEditOperation(PresentationEvent ev)
 		{
-        	TorlafenView aView = null;
-            if (presObject is TorlafenView) aView = (TorlafenView)presObject;
+        	AlfaView aView = null;
+            if (presObject is AlfaView) aView = (AlfaView)presObject;
             // A wizard is checked through its current view, so only the step on screen is
             // validated.
-            if (presObject is TorlafenWizard) aView = ((TorlafenWizard)presObject).CurrentView;
+            if (presObject is AlfaWizard) aView = ((AlfaWizard)presObject).CurrentView;
 
 			if ( aView != null ) {
-				TorlafenControlArray aca = aView.ValidateControls();
+				AlfaControlArray aca = aView.ValidateControls();
 				// Any control that fails validation stops the operation. ev.Result lists their ids
 				// separated by spaces, for example "Name Code".
 				if (((ArrayList)aca).Count > 0 )
 				{
 					ev.Type = PresentationEventType.Editor_Validation_Error;
 					ev.Result = "";
-					String mess = TorlafenCore.Tr.Translate("The following fields are mandatory:");
+					String mess = AlfaCore.Tr.Translate("The following fields are mandatory:");
 					for (int i=0;i<((ArrayList)aca).Count; i++ )
 					{
 						// A separator goes in only after the first id, so the list has no leading
 						// space.
 						if (ev.Result!="") ev.Result+=" ";
 						ev.Result+=aca[i].Id;
-						mess = mess + "\r\n" + TorlafenCore.Tr.TranslateMM(aca[i].Caption);
+						mess = mess + "\r\n" + AlfaCore.Tr.TranslateMM(aca[i].Caption);
 					}
-					if (presObject is TorlafenWizard) mess = mess + "\r\n" + TorlafenCore.Tr.Translate("Define the fields before you proceed.");
-					else mess = mess + "\r\n" + TorlafenCore.Tr.Translate("Define the fields and then click the OK button.");
+					if (presObject is AlfaWizard) mess = mess + "\r\n" + AlfaCore.Tr.Translate("Define the fields before you proceed.");
+					else mess = mess + "\r\n" + AlfaCore.Tr.Translate("Define the fields and then click the OK button.");
 					ev.EventMessage = new EventMessage(mess, MessageType.Stop, MessageBoxButtons.OK );
 					return false;
 				}
@@ -109,8 +109,8 @@ namespace PrideRen
 				// This branch is reached only when aView is null, so the condition is always true.
 				if(aView == null)
 				{
-					TorlafenCore.TorlafenException e = new TorlafenCore.TorlafenException(TorlafenCore.Tr.Translate("CurrentObject is neither TorlafenWizard nor TorlafenView"));
-					LogHelper.WriteDebug(LogSubjects.Presentation, "TorlafenPresentationHandlerRoleEditSearch.CompleteEditOperation - aView object is null", e, false);
+					AlfaCore.AlfaException e = new AlfaCore.AlfaException(AlfaCore.Tr.Translate("CurrentObject is neither AlfaWizard nor AlfaView"));
+					LogHelper.WriteDebug(LogSubjects.Presentation, "AlfaPresentationHandlerRoleEditSearch.CompleteEditOperation - aView object is null", e, false);
 					throw e;
 				}
 			}
@@ -130,14 +130,14 @@ namespace PrideRen
 				// selector to pick one.
 				case PresentationEventType.Start:
 					realSender = e.Sender;
-					TorlafenView theView = e.Sender as TorlafenView;
-					TorlafenControl aLabelControl = theView.FindControlById(e.ButtonId);
+					AlfaView theView = e.Sender as AlfaView;
+					AlfaControl aLabelControl = theView.FindControlById(e.ButtonId);
 					if(aLabelControl == null) 
-						throw new PrideRenException(TorlafenCore.Tr.Translate("Cannot find interface control to search for role in editor."));
+						throw new PrideRenException(AlfaCore.Tr.Translate("Cannot find interface control to search for role in editor."));
 					// For selector-based views and data sets that use a selector, the result is
 					// delivered to that object and not to the editor.
 					if (aLabelControl.PresentationObject is SelectorBasedObjectView || 
-					   (aLabelControl.PresentationObject is TorlafenPresentationDataSet && e.SubType == ButtonOperation.UseSelector)) 
+					   (aLabelControl.PresentationObject is AlfaPresentationDataSet && e.SubType == ButtonOperation.UseSelector)) 
 					{
 						realSender = aLabelControl.PresentationObject;
 						e.Sender = aLabelControl.PresentationObject; // pass the TorlafenPresentationDataSet
@@ -145,13 +145,13 @@ namespace PrideRen
 					
 					if(e.SubType == ButtonOperation.ViewDetails)
 					{
-						TorlafenReference selectedTitleRef = aLabelControl.GetRoleEditorSearch_Role();
-						if( !TorlafenReference.IsNullOrEmpty(selectedTitleRef))
+						AlfaReference selectedTitleRef = aLabelControl.GetRoleEditorSearch_Role();
+						if( !AlfaReference.IsNullOrEmpty(selectedTitleRef))
 						{
-							e.ActionInfo = new TorlafenActionInfo();
+							e.ActionInfo = new AlfaActionInfo();
 							e.ActionInfo.Reference = selectedTitleRef;
 							e.ActionInfo.Instance = ms.GetInstance(selectedTitleRef);
-							e.ActionInfo.Button = new TorlafenButton(ButtonOperation.ViewDetails);
+							e.ActionInfo.Button = new AlfaButton(ButtonOperation.ViewDetails);
 							e.ActionInfo.Button.Transaction = true;
 							// A transaction is opened only when none is active, so a nested editor
 							// joins the outer one.
@@ -226,11 +226,11 @@ namespace PrideRen
 					e.NeedRescan = false;
 					if (lastEventResult)
 					{ 
-						if(realSender is TorlafenView)
+						if(realSender is AlfaView)
 						{
-							TorlafenView senderView = realSender as TorlafenView;
-							TorlafenControl roleControl = senderView.FindControlById(e.ButtonId);
-							TorlafenReference selectedTitleRef = roleControl.GetRoleEditorSearch_Role();
+							AlfaView senderView = realSender as AlfaView;
+							AlfaControl roleControl = senderView.FindControlById(e.ButtonId);
+							AlfaReference selectedTitleRef = roleControl.GetRoleEditorSearch_Role();
 							senderView.RefreshRoleEditSearchValue(e.ButtonId);
 						}
 					}
@@ -252,12 +252,12 @@ namespace PrideRen
 					e.Type = PresentationEventType.Control_RoleEditSearchClosed;
 
 					// A missing, wrongly typed or empty result is handled as a cancel.
-					if(e.Arg == null || !(e.Arg is TorlafenRefArray) || ((TorlafenRefArray)e.Arg).Count == 0)
+					if(e.Arg == null || !(e.Arg is AlfaRefArray) || ((AlfaRefArray)e.Arg).Count == 0)
 					{
 						ClearPostOperation(e);
 					}else
 					{
-						TorlafenRefArray objances = (TorlafenRefArray)e.Arg;
+						AlfaRefArray objances = (AlfaRefArray)e.Arg;
 						CompleteSelection(objances);
 						objances.RemoveEmpty();
 						if (((ArrayList)objances).Count == 0)
@@ -267,17 +267,17 @@ namespace PrideRen
 						{
 							// Only the first reference goes to the editor and the selector-based
 							// view. The data set gets the whole array.
-							TorlafenReference objance = objances[0];
+							AlfaReference objance = objances[0];
 
 							// only for TorlafenView
-							if(realSender is TorlafenView) ((TorlafenView)realSender).SetRoleEditSearchValue(e.ButtonId, objance); 
+							if(realSender is AlfaView) ((AlfaView)realSender).SetRoleEditSearchValue(e.ButtonId, objance); 
 
 							if (realSender is SelectorBasedObjectView)
 							{
 								((SelectorBasedObjectView)realSender).SetBaseReference(objance);
 								e.NeedRescan = true;
 							}
-							TorlafenPresentationDataSet dsView = realSender as TorlafenPresentationDataSet;
+							AlfaPresentationDataSet dsView = realSender as AlfaPresentationDataSet;
 							if (dsView != null) 
 							{
 								dsView.SetSelectorResult(e.ActionInfo , objances);

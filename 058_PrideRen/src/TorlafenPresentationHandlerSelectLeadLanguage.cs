@@ -2,7 +2,7 @@ using System;
 using ObdaLix;
 using ObdaLix.Flow;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 
 namespace PrideRen
@@ -10,14 +10,14 @@ namespace PrideRen
 	/// <summary>
 	/// Summary description for TorlafenPresentationHandlerSelectLeadLanguage
 	/// </summary>
-	public class TorlafenPresentationHandlerSelectLeadLanguage : TorlafenPresentationHandler
+	public class AlfaPresentationHandlerSelectLeadLanguage : AlfaPresentationHandler
 	{	
 		/// <summary>
 		/// Filled on Show. The index returned on Close points into this array.
 		/// </summary>
-		TorlafenMMCultureArray cultures = new TorlafenMMCultureArray();
+		AlfaMMCultureArray cultures = new AlfaMMCultureArray();
 
-		public  TorlafenPresentationHandlerSelectLeadLanguage(TorlafenPresentationManager aMngr) : base (aMngr ,null)
+		public  AlfaPresentationHandlerSelectLeadLanguage(AlfaPresentationManager aMngr) : base (aMngr ,null)
 		{		
 		}
 
@@ -27,7 +27,7 @@ namespace PrideRen
 			switch(e.Type)
 			{
 				case PresentationEventType.LeadLanguageSelector_Show:
-					cultures = (TorlafenMMCultureArray)e.Arg;
+					cultures = (AlfaMMCultureArray)e.Arg;
 					SetModalEvent(e);
 					break;
 
@@ -59,14 +59,14 @@ namespace PrideRen
 
 				case PresentationEventType.Wizard_Show:
 					QuanoLix.DecisionTreeDef dt = (QuanoLix.DecisionTreeDef)(e.Arg);
-					TorlafenWizard wizard = TorlafenWizard.CreateDecisionTreeWizard(ms, dt.Name);
+					AlfaWizard wizard = AlfaWizard.CreateDecisionTreeWizard(ms, dt.Name);
 					presObject = wizard;
 					SetModalEvent(e);
 					break;
 
 				case PresentationEventType.Wizard_Forward:
 				case PresentationEventType.Wizard_Back:
-					TorlafenWizard curW = (TorlafenWizard)presObject;
+					AlfaWizard curW = (AlfaWizard)presObject;
 
 					// automatically close wizard if we don't show results
 					if (e.Type == PresentationEventType.Wizard_Forward && !curW.HasNextStep())
@@ -77,7 +77,7 @@ namespace PrideRen
 						break;
 					}
 
-					TorlafenWizardStep currentStep = curW.CurrentStep;
+					AlfaWizardStep currentStep = curW.CurrentStep;
 					DecisionTreeStateManager dStateManager = (DecisionTreeStateManager)currentStep.Tag;
 					dStateManager.LeaveNode(null,e.Type);					
 					curW.PreprocessEvent(e);
@@ -94,10 +94,10 @@ namespace PrideRen
 						e.PendingEvent = null;
 					}else
 					{
-						TorlafenWizard curW1 = (TorlafenWizard)presObject;
-						TorlafenWizardStep currentStep1 = curW1.CurrentStep;
+						AlfaWizard curW1 = (AlfaWizard)presObject;
+						AlfaWizardStep currentStep1 = curW1.CurrentStep;
 						DecisionTreeStateManager dStateManager1 = (DecisionTreeStateManager)currentStep1.Tag;
-						TorlafenNameValueCollection currentValues = dStateManager1.GetSelectedValues();
+						AlfaNameValueCollection currentValues = dStateManager1.GetSelectedValues();
 						string culture = currentValues["Culture"];
 						// Without a "Culture" value the pending event is dropped. Otherwise all
 						// values chosen in the wizard are passed on.
@@ -106,7 +106,7 @@ namespace PrideRen
 						}else
 						{
 							PresentationEvent pe = e.PendingEvent;
-							TorlafenCore.TorlafenClass theClass  = ms.FindClassByName(e.ActionInfo.ClassName);
+							AlfaCore.AlfaClass theClass  = ms.FindClassByName(e.ActionInfo.ClassName);
 							if (theClass != null) 
 							{
 								pe.ActionInfo.Values = currentValues;

@@ -2,7 +2,7 @@ using System;
 using ObdaLix;
 using ObdaLix.Flow;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 
 namespace PrideRen
@@ -10,15 +10,15 @@ namespace PrideRen
 	/// <summary>
 	/// Summary description for TorlafenPresentationHandlerSelectStereotype.
 	/// </summary>
-	public class TorlafenPresentationHandlerSelectStereotype : TorlafenPresentationHandler
+	public class AlfaPresentationHandlerSelectStereotype : AlfaPresentationHandler
 	{
 			
 		/// <summary>
 		/// Filled on Show. The index returned on Close points into this array.
 		/// </summary>
-		TorlafenStereotypeArray stereotypes = new TorlafenStereotypeArray();
+		AlfaStereotypeArray stereotypes = new AlfaStereotypeArray();
 
-		public  TorlafenPresentationHandlerSelectStereotype(TorlafenPresentationManager aMngr) : base (aMngr ,null)
+		public  AlfaPresentationHandlerSelectStereotype(AlfaPresentationManager aMngr) : base (aMngr ,null)
 		{		
 		}
 
@@ -29,7 +29,7 @@ namespace PrideRen
 			{
 				case PresentationEventType.StereotypeSelector_Show:
 					// Remembered so that Close can turn the chosen index into a stereotype name.
-					stereotypes = (TorlafenStereotypeArray)e.Arg;
+					stereotypes = (AlfaStereotypeArray)e.Arg;
 					SetModalEvent(e);
 					break;
 
@@ -49,7 +49,7 @@ namespace PrideRen
 							break;
 						}
 						PresentationEvent pe = e.PendingEvent;
-						TorlafenCore. TorlafenClass theClass  = ms.FindClassByName(e.ActionInfo.ClassName);
+						AlfaCore. AlfaClass theClass  = ms.FindClassByName(e.ActionInfo.ClassName);
 						// The pending event's class becomes "Class:Stereotype", for example
 						// "Order:Express". It is left unchanged when the class cannot be found.
 						if (theClass != null) pe.ActionInfo.ClassName = theClass.Name + ":" + stereotypes[sIndex].Name;
@@ -60,14 +60,14 @@ namespace PrideRen
 
 				case PresentationEventType.Wizard_Show:
 					QuanoLix.DecisionTreeDef dt = (QuanoLix.DecisionTreeDef)(e.Arg);
-					TorlafenWizard wizard = TorlafenWizard.CreateDecisionTreeWizard(ms, dt.Name);
+					AlfaWizard wizard = AlfaWizard.CreateDecisionTreeWizard(ms, dt.Name);
 					presObject = wizard;
 					SetModalEvent(e);
 					break;
 
 				case PresentationEventType.Wizard_Forward:
 				case PresentationEventType.Wizard_Back:
-					TorlafenWizard curW = (TorlafenWizard)presObject;
+					AlfaWizard curW = (AlfaWizard)presObject;
 
 					// automatically close wizard if we don't show results
 					if (e.Type == PresentationEventType.Wizard_Forward && !curW.HasNextStep())
@@ -78,7 +78,7 @@ namespace PrideRen
 						break;
 					}
 
-					TorlafenWizardStep currentStep = curW.CurrentStep;
+					AlfaWizardStep currentStep = curW.CurrentStep;
 					DecisionTreeStateManager dStateManager = (DecisionTreeStateManager)currentStep.Tag;
 					// The current node is left before the wizard moves, so the selection made on
 					// this step is recorded.
@@ -97,10 +97,10 @@ namespace PrideRen
 						e.PendingEvent = null;
 					}else
 					{
-						TorlafenWizard curW1 = (TorlafenWizard)presObject;
-						TorlafenWizardStep currentStep1 = curW1.CurrentStep;
+						AlfaWizard curW1 = (AlfaWizard)presObject;
+						AlfaWizardStep currentStep1 = curW1.CurrentStep;
 						DecisionTreeStateManager dStateManager1 = (DecisionTreeStateManager)currentStep1.Tag;
-						TorlafenNameValueCollection currentValues = dStateManager1.GetSelectedValues();
+						AlfaNameValueCollection currentValues = dStateManager1.GetSelectedValues();
 						string stereotype = currentValues["Stereotype"];
 						// Without a "Stereotype" value the pending event is dropped, even though
 						// the wizard was confirmed.
@@ -109,7 +109,7 @@ namespace PrideRen
 						}else
 						{
 							PresentationEvent pe = e.PendingEvent;
-							TorlafenCore.TorlafenClass theClass  = ms.FindClassByName(e.ActionInfo.ClassName);
+							AlfaCore.AlfaClass theClass  = ms.FindClassByName(e.ActionInfo.ClassName);
 							if (theClass != null) 
 							{
 								pe.ActionInfo.Values = currentValues;

@@ -3,9 +3,9 @@ using QuanoLix;
 using ObdaLix;
 namespace PrideRen
 {
-    public class TorlafenPresentationHandlerShow : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerShow : AlfaPresentationHandler
     {
-        public TorlafenPresentationHandlerShow(TorlafenPresentationManager aMngr)
+        public AlfaPresentationHandlerShow(AlfaPresentationManager aMngr)
             : base(aMngr, null)
         {
         }

@@ -1,12 +1,12 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen
 {
-    public class TorlafenPresentationHandlerSysEdit : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerSysEdit : AlfaPresentationHandler
     {
-        public TorlafenPresentationHandlerSysEdit(TorlafenPresentationManager aMngr)
+        public AlfaPresentationHandlerSysEdit(AlfaPresentationManager aMngr)
             : base(aMngr, null)
 		{
 		}
@@ -20,14 +20,14 @@ namespace PrideRen
 					SetModalEvent(e);
                      // An empty reference or a missing actual instance turns the event into Stop,
                      // so no transaction is started.
-                     TorlafenReference reference = new TorlafenReference(e.Result);
+                     AlfaReference reference = new AlfaReference(e.Result);
                     if (reference.IsEmpty)
                     {
                         e.Type = PresentationEventType.Stop;
                     }
                     else
                     {
-                        TorlafenInstance instance = ms.GetActualInstance(reference);
+                        AlfaInstance instance = ms.GetActualInstance(reference);
                         if (instance == null)
                         {
                             e.Type = PresentationEventType.Stop;
@@ -35,7 +35,7 @@ namespace PrideRen
                         else
                         {
                             StartTransaction();
-	                        TorlafenMemTransaction tr = ms.GetActiveTransaction();
+	                        AlfaMemTransaction tr = ms.GetActiveTransaction();
 	                        // The editor receives the instance registered for update in the new
 	                        // transaction, not the one read before it.
 	                        instance = tr.RegisterInstanceForUpdate(instance);

@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
     /// <summary>
     /// Runs an action directly, or asks a yes/no question first and runs it after the answer.
     /// </summary>
-    public class TorlafenPresentationHandlerYesNoAction : TorlafenPresentationHandlerEdit
+    public class AlfaPresentationHandlerYesNoAction : AlfaPresentationHandlerEdit
     {
         /// <summary>
         /// Answers are compared ignoring case, so "Yes" and "YES" both count. Any other result,
@@ -16,7 +16,7 @@ namespace PrideRen
         /// </summary>
         private static readonly HashSet<string> _processableAnswers = new HashSet<string>(StringComparer.InvariantCultureIgnoreCase) { "yes", "no" };
 
-        public TorlafenPresentationHandlerYesNoAction(TorlafenPresentationManager aMngr)
+        public AlfaPresentationHandlerYesNoAction(AlfaPresentationManager aMngr)
             : base(aMngr)
         {
         }

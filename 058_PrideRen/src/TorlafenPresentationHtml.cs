@@ -2,34 +2,34 @@ using System;
 using System.IO;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 
 namespace PrideRen
 {
-    public class TorlafenPresentationHtml : TorlafenPresentationObject
+    public class AlfaPresentationHtml : AlfaPresentationObject
     {
         protected string htmlFileName = "";
         protected string htmlText = "";
-        private TorlafenStrArray curFiles = new TorlafenStrArray();
-        private TorlafenRefArray selection = new TorlafenRefArray();
+        private AlfaStrArray curFiles = new AlfaStrArray();
+        private AlfaRefArray selection = new AlfaRefArray();
         private string onLoadScript = "";
 
         public string OnGetValue { get; set; } = String.Empty;
 
-        public TorlafenPresentationHtml()
+        public AlfaPresentationHtml()
         {
             htmlFileName = GetHtmlFileName();
         }
 
-        public TorlafenPresentationHtml(TorlafenModelSource aMS, TorlafenPresentationDef anObjDef)
+        public AlfaPresentationHtml(AlfaModelSource aMS, AlfaPresentationDef anObjDef)
         {
             ms = aMS;
             objDef = anObjDef;
             htmlFileName = GetHtmlFileName();
         }
 
-        public TorlafenPresentationHtml(TorlafenView aView, TorlafenControl aControl)
+        public AlfaPresentationHtml(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
             htmlFileName = GetHtmlFileName();
@@ -43,12 +43,12 @@ namespace PrideRen
         {
             string counter = "";
             
-            if(TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Web)
+            if(AlfaRunTimeEnv.AlfaMode == AlfaMode.Web)
             {
-                counter = TorlafenGuid.New();
+                counter = AlfaGuid.New();
             }
             else
-                counter = TorlafenRunTimeEnv.GetCounterAsString();
+                counter = AlfaRunTimeEnv.GetCounterAsString();
 
             return counter + ".html";
         }
@@ -79,7 +79,7 @@ namespace PrideRen
             htmlText = "";
         }
 
-        public TorlafenStrArray ExternalFiles
+        public AlfaStrArray ExternalFiles
         {
             get { return curFiles; }
         }
@@ -90,7 +90,7 @@ namespace PrideRen
             tmpFiles.Adjoin(aFileName);
         }
 
-        public void AddExternalFiles(TorlafenStrArray anArray)
+        public void AddExternalFiles(AlfaStrArray anArray)
         {
             for (int i = 0; i < anArray.Count; ++i)
                 AddExternalFile(anArray[i]);
@@ -109,22 +109,22 @@ namespace PrideRen
             get { return base.NeedsZipping || curFiles.Count > 0; }
         }
 
-        public override void SetSelection(TorlafenRefArray refs)
+        public override void SetSelection(AlfaRefArray refs)
         {
             selection.Set(refs);
             OnSelectionCommited();
         }
 
-        public override TorlafenRefArray GetSelection()
+        public override AlfaRefArray GetSelection()
         {
             // Returns a copy so callers cannot change the stored selection.
-            return new TorlafenRefArray(selection);
+            return new AlfaRefArray(selection);
         }
 
         public override POSelectionArray GetSelectionWithCategoryForEnablingToolbarButtons()
         {
             POSelectionArray res = new POSelectionArray();
-            TorlafenRefArray arr = GetSelection();
+            AlfaRefArray arr = GetSelection();
             for (int i = 0; i < arr.Count; ++i)
                 res.Add(new POSelection(arr[i]));
             return res;
@@ -142,7 +142,7 @@ namespace PrideRen
             if (control != null && control.SubType == "ExternalHtml")
                 htmlText = GetHtmlData();
 
-            if(htmlText != "" && TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Web)
+            if(htmlText != "" && AlfaRunTimeEnv.AlfaMode == AlfaMode.Web)
             {
                 try
                 {
@@ -154,9 +154,9 @@ namespace PrideRen
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.TorlafenObject, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.AlfaObject, ex.Message, ex);
                     WriteCurrFile(htmlFileName, htmlText);
-                    htmlText = TorlafenRunTimeEnv.GetRuntimeRelFilePath(htmlFileName);
+                    htmlText = AlfaRunTimeEnv.GetRuntimeRelFilePath(htmlFileName);
                 }
             }
 
@@ -177,7 +177,7 @@ namespace PrideRen
             }
         }
 
-        public string GetExportHtml(TorlafenActionInfo anInfo)
+        public string GetExportHtml(AlfaActionInfo anInfo)
         {
             ExecuteActionEvent("OnExport", anInfo);
 
@@ -191,7 +191,7 @@ namespace PrideRen
         {
             string html = htmlText;
 
-            TorlafenXmlObject xmlObject = ms.ViewManager.GetXmlObjectDef("HtmlExportHeader");
+            AlfaXmlObject xmlObject = ms.ViewManager.GetXmlObjectDef("HtmlExportHeader");
             // The placeholder comment is replaced only when a header definition exists. Otherwise
             // it stays in the html.
             if (xmlObject != null && xmlObject.XmlDef != "")
@@ -204,9 +204,9 @@ namespace PrideRen
             return html;
         }
 
-        protected override TorlafenStrArray GetExportFormatTypes()
+        protected override AlfaStrArray GetExportFormatTypes()
         {
-            TorlafenStrArray strs = new TorlafenStrArray();
+            AlfaStrArray strs = new AlfaStrArray();
             if (NeedsZipping)
                 strs.Add(Tr.Translate("ZIP File") + "|.zip");
             else
@@ -229,7 +229,7 @@ namespace PrideRen
                 path += "?NavigationBack=" + runTimeSettings.NavigateBackArg;
 
             
-            if(view != null && view.ViewType == TorlafenViewType.ExtRuler)
+            if(view != null && view.ViewType == AlfaViewType.ExtRuler)
             {
                 // The LangId argument is joined with the ALFADELIMITER token when the path already
                 // has a query, and with "?" otherwise.
@@ -255,35 +255,35 @@ namespace PrideRen
                 }   
                 catch(Exception ex)
                 {
-                    LogHelper.WriteDebug(QuanoLix.LogSubjects.TorlafenObject, ex.Message, ex);
+                    LogHelper.WriteDebug(QuanoLix.LogSubjects.AlfaObject, ex.Message, ex);
                 }                
              }
 
             if (path == "")
                 return "";
 
-            TorlafenViewType type = TorlafenViewType.None;
+            AlfaViewType type = AlfaViewType.None;
             try
             {
-                type = TorlafenObjectDef.ParseViewLink(ref path);
+                type = AlfaObjectDef.ParseViewLink(ref path);
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenObject, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.AlfaObject, ex.Message, ex);
             }
 
             switch (type)
             {
                 // An unrecognised link, or one whose parsing threw, yields no content.
-                case TorlafenViewType.None:
+                case AlfaViewType.None:
                     path = "";
                     break;
-                case TorlafenViewType.Document:
+                case AlfaViewType.Document:
                     {
-                        TorlafenSql sQL = new TorlafenSql("TORLAFEN_IDOCUMENT", "PATH", "");
+                        AlfaSql sQL = new AlfaSql("ALFA_IDOCUMENT", "PATH", "");
                         // Single quotes are doubled for the SQL literal, so a'b becomes 'a''b'.
                         sQL.Where = "PATH = '" + path.Replace("'", "''") + "'";
-                        TorlafenDataSet r = ms.GetDataSet(sQL);
+                        AlfaDataSet r = ms.GetDataSet(sQL);
                         // Only the first matching document is read. If the download fails, path
                         // keeps the link value from ParseViewLink.
                         if (r.Count != 0)
@@ -299,7 +299,7 @@ namespace PrideRen
                             }
                             catch (Exception ex)
                             {
-                                LogHelper.WriteDebug(LogSubjects.TorlafenObject, ex.Message, ex);
+                                LogHelper.WriteDebug(LogSubjects.AlfaObject, ex.Message, ex);
                             }
                             finally
                             {
@@ -308,18 +308,18 @@ namespace PrideRen
                         }
                         break;
                     }
-                case TorlafenViewType.Help:
+                case AlfaViewType.Help:
                     {
-                        string serverPath = TorlafenHelpManager.GetHelpPath(ms, false);
+                        string serverPath = AlfaHelpManager.GetHelpPath(ms, false);
                         if (serverPath == "")
                             path = "Help/Web Server has not been found.";
                         else
                             path = serverPath + path;
                         break;
                     }
-                case TorlafenViewType.WebURL:
+                case AlfaViewType.WebURL:
                     break;
-                case TorlafenViewType.WebFile:
+                case AlfaViewType.WebFile:
                     break;
 
             }
@@ -333,12 +333,12 @@ namespace PrideRen
             htmlFileName = GetHtmlFileName();
             
             WriteCurrFile(htmlFileName, aHtmlText);
-            return TorlafenRunTimeEnv.GetTmpRelFilePath(htmlFileName);
+            return AlfaRunTimeEnv.GetTmpRelFilePath(htmlFileName);
         }
 
         protected void WriteCurrFile(string aFileName, string text)
         {
-            string physName = TorlafenRunTimeEnv.GetTmpPhysFileName(aFileName);
+            string physName = AlfaRunTimeEnv.GetTmpPhysFileName(aFileName);
             curFiles.Add(physName);
             tmpFiles.Adjoin(physName);
             WriteFile(physName, text);
@@ -346,7 +346,7 @@ namespace PrideRen
 
         protected void WriteTmpCurrFile(string aFileName, string text)
         {
-            string physName = TorlafenRunTimeEnv.GetTmpPhysFileName(aFileName);
+            string physName = AlfaRunTimeEnv.GetTmpPhysFileName(aFileName);
             curFiles.Add(physName);
             tmpFiles.Adjoin(physName);
             WriteFile(physName, text);
@@ -356,7 +356,7 @@ namespace PrideRen
         public void CreateZipArchive(string zipFileName)
         {
             // Works on a copy so curFiles itself is not changed by the filtering.
-            TorlafenStrArray zipFiles = new TorlafenStrArray(curFiles);
+            AlfaStrArray zipFiles = new AlfaStrArray(curFiles);
             string mainFile = "";
 
             // remove zip files from the archive
@@ -390,7 +390,7 @@ namespace PrideRen
             GetIconsFiles(zipFiles);
 
             // save the adjusted main html file and add it to the zip files
-            string htmlFileName = "Object_" + TorlafenRunTimeEnv.GetCounterAsString() + ".html";
+            string htmlFileName = "Object_" + AlfaRunTimeEnv.GetCounterAsString() + ".html";
             WriteTmpCurrFile(htmlFileName, html);
             
             // WriteTmpCurrFile appended the physical path last, so the last entry is the adjusted
@@ -400,7 +400,7 @@ namespace PrideRen
             tmpFiles.RemoveAt(tmpFiles.Count-1);
             curFiles.RemoveAt(curFiles.Count-1);
 
-            if (TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Web)
+            if (AlfaRunTimeEnv.AlfaMode == AlfaMode.Web)
             {
                 // In web mode the archive itself is registered as a temporary file.
                 TmpFiles.Add(zipFileName);
@@ -419,7 +419,7 @@ namespace PrideRen
         // the exported string in html
         public string GetTextXmlExport()
         {
-            TorlafenPresentationHtml anHtml = this;
+            AlfaPresentationHtml anHtml = this;
             string html = "";
             // When zipping, the first .html external file is read. Otherwise the export is built
             // from htmlText.
@@ -450,15 +450,15 @@ namespace PrideRen
 
             // adjust the result ! remove all references to the tmp folders
             html = AdjustHtmlForExport(html);
-            if (renderSettings.RenderFormat == TorlafenRenderFormat.XMLRss)
+            if (renderSettings.RenderFormat == AlfaRenderFormat.XMLRss)
                 html = GetHtmlBody(html);
 
             return html;
         }
 
-        public TorlafenStrArray GetExternalFilesForXmlExport()
+        public AlfaStrArray GetExternalFilesForXmlExport()
         {
-            TorlafenStrArray files = new TorlafenStrArray(curFiles);
+            AlfaStrArray files = new AlfaStrArray(curFiles);
             // The html and zip files are dropped because the html is exported as text and a zip is
             // never nested.
             for (int i = files.Count - 1; i >= 0; --i)
@@ -478,18 +478,18 @@ namespace PrideRen
         {
             // Files sit flat in the archive, so temp and icon folder prefixes are removed to leave
             // bare file names.
-            html = html.Replace(TorlafenRunTimeEnv.TmpRelativePath, "");
-            if (TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Web)
+            html = html.Replace(AlfaRunTimeEnv.TmpRelativePath, "");
+            if (AlfaRunTimeEnv.AlfaMode == AlfaMode.Web)
             {
-                html = html.Replace(TorlafenRunTimeEnv.SmallIconsPath, "");
-                html = html.Replace(TorlafenRunTimeEnv.LargeIconsPath, "");
-                html = html.Replace(TorlafenRunTimeEnv.FreeIconsPath, "");
+                html = html.Replace(AlfaRunTimeEnv.SmallIconsPath, "");
+                html = html.Replace(AlfaRunTimeEnv.LargeIconsPath, "");
+                html = html.Replace(AlfaRunTimeEnv.FreeIconsPath, "");
             }
 
-            html = html.Replace(TorlafenRunTimeEnv.SmallIconsPath, "");
-            html = html.Replace(TorlafenRunTimeEnv.LargeIconsPath, "");
-            html = html.Replace(TorlafenRunTimeEnv.FreeIconsPath, "");
-            html = html.Replace(TorlafenRunTimeEnv.OriginalImagePath, "");
+            html = html.Replace(AlfaRunTimeEnv.SmallIconsPath, "");
+            html = html.Replace(AlfaRunTimeEnv.LargeIconsPath, "");
+            html = html.Replace(AlfaRunTimeEnv.FreeIconsPath, "");
+            html = html.Replace(AlfaRunTimeEnv.OriginalImagePath, "");
 
             // remove the onclick action from all control for easy validation in browsers
             html = html.Replace("onclick", "_onclick");
@@ -528,17 +528,17 @@ namespace PrideRen
             return html;
         }
 
-        public void GetIconsFiles(TorlafenStrArray files)
+        public void GetIconsFiles(AlfaStrArray files)
         {
             for(int i = 0; i < runtimeIcons.Count; ++i)
             {
                 string fileName = runtimeIcons[i];
-                if (TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Web)
+                if (AlfaRunTimeEnv.AlfaMode == AlfaMode.Web)
                 {
                     // Web mode maps icon paths from the runtime base path to the physical web
                     // directory so the files can be read for the archive.
                     fileName = fileName.Replace(
-                       TorlafenRunTimeEnv.GetRunTimeBasePath(), TorlafenRunTimeEnv.WebRuntimePhysDir);
+                       AlfaRunTimeEnv.GetRunTimeBasePath(), AlfaRunTimeEnv.WebRuntimePhysDir);
                 }
 
                 files.Add(fileName);
@@ -550,8 +550,8 @@ namespace PrideRen
         {
             // Only the first selected reference is persisted. With nothing selected, the empty
             // reference is stored.
-            TorlafenReference sRef = TorlafenReference.Empty;
-            TorlafenRefArray refs = GetSelection();
+            AlfaReference sRef = AlfaReference.Empty;
+            AlfaRefArray refs = GetSelection();
             if (refs.Count > 0)
                 sRef = refs[0];
 
@@ -575,9 +575,9 @@ namespace PrideRen
             // An empty stored value or empty reference leaves the selection untouched.
             if (!String.IsNullOrEmpty(settings.SelectedItem))
             {
-                TorlafenReference sRef = new TorlafenReference(settings.SelectedItem);
+                AlfaReference sRef = new AlfaReference(settings.SelectedItem);
                 if (!sRef.IsEmpty)
-                    SetSelection(new TorlafenRefArray(sRef));
+                    SetSelection(new AlfaRefArray(sRef));
             }
         }
     }

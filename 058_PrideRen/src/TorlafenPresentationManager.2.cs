@@ -16,19 +16,19 @@ using NLog;
 
 namespace PrideRen
 {
-   public partial class TorlafenPresentationManager
+   public partial class AlfaPresentationManager
    {
       /// <summary>
       /// Handles the DQF event originated from the GQM bar.
       /// </summary>
       /// <param name="e"></param>
       /// <param name="aRef">Briritor key of the base object for the Gui query</param>
-      public void HandleDataQualityFindingsEvent(PresentationEvent e, QuanoLix.TorlafenReference aRef, string viewName)
+      public void HandleDataQualityFindingsEvent(PresentationEvent e, QuanoLix.AlfaReference aRef, string viewName)
       {
          // Resolves the findings sub-view factory per call from the service provider, so a missing
          // registration fails here with an exception rather than returning null.
-         ISubViewFactory<TorlafenCore.DataQualityRules.DataQualityFindingsParameters> subviewFactory = BriritorServicesProvider.GetRequiredService<ISubViewFactory<TorlafenCore.DataQualityRules.DataQualityFindingsParameters>>();
-         TorlafenCore.DataQualityRules.DataQualityFindingsParameters viewParameters = new TorlafenCore.DataQualityRules.DataQualityFindingsParameters();
+         ISubViewFactory<AlfaCore.DataQualityRules.DataQualityFindingsParameters> subviewFactory = BriritorServicesProvider.GetRequiredService<ISubViewFactory<AlfaCore.DataQualityRules.DataQualityFindingsParameters>>();
+         AlfaCore.DataQualityRules.DataQualityFindingsParameters viewParameters = new AlfaCore.DataQualityRules.DataQualityFindingsParameters();
          viewParameters.BaseObjectRef = aRef;
          viewParameters.ViewName = viewName;
          SubView dqfContentArea = subviewFactory.Create(viewParameters);
@@ -39,7 +39,7 @@ namespace PrideRen
          e.ResponseParts.Add(dqfContentAreaPart);
       }
 
-      private void HandleBookmarkMenuClick(PresentationEvent e, QuanoLix.TorlafenReference anParenRef)
+      private void HandleBookmarkMenuClick(PresentationEvent e, QuanoLix.AlfaReference anParenRef)
       {
          // Rewrites the menu click into an Add action sent from the masthead, so HandleEvent
          // routes it through the ordinary create path instead of a bookmark-specific one.
@@ -47,25 +47,25 @@ namespace PrideRen
          e.SubType = QuanoLix.ButtonOperation.Add;
          e.Sender = App.MastheadClient;
 
-         QuanoLix.TorlafenButton btn = new QuanoLix.TorlafenButton(QuanoLix.ButtonOperation.Add);
+         QuanoLix.AlfaButton btn = new QuanoLix.AlfaButton(QuanoLix.ButtonOperation.Add);
          btn.Name = "CreateFolder";
          btn.Transaction = true;
          btn.ApplyTo = "BaseInstance";
-         btn.View = TorlafenCore.AppBookMark.FolderClass_Editor;
+         btn.View = AlfaCore.AppBookMark.FolderClass_Editor;
          btn.EditAfterCreate = true;
          btn.Operation = QuanoLix.ButtonOperation.Add;
-         btn.ClassName = TorlafenCore.AppBookMark.FolderClass;
+         btn.ClassName = AlfaCore.AppBookMark.FolderClass;
 
          // The action info is built from the button, and the class name is then set again on the
          // action info itself so both carry the folder class.
-         e.ActionInfo = new TorlafenActionInfo(btn);
-         e.ActionInfo.ClassName = TorlafenCore.AppBookMark.FolderClass;
+         e.ActionInfo = new AlfaActionInfo(btn);
+         e.ActionInfo.ClassName = AlfaCore.AppBookMark.FolderClass;
 
          // An empty parent reference means a top-level folder: no BELONGSTO value is passed and
          // the new folder gets no parent.
          if (!anParenRef.IsEmpty)
          {
-            QuanoLix.TorlafenNameValueCollection loc_values = new QuanoLix.TorlafenNameValueCollection();
+            QuanoLix.AlfaNameValueCollection loc_values = new QuanoLix.AlfaNameValueCollection();
             loc_values["BELONGSTO"] = anParenRef.ToString();
             e.ActionInfo.Values = loc_values;
          }
@@ -74,7 +74,7 @@ namespace PrideRen
 
       #region PendingEvent Processing
 
-      private MibeNor.Model.Response.ResponseModelPart RefreshContentArea(TorlafenView aView, MibeNor.Model.Response.ViewHostingLocation location)
+      private MibeNor.Model.Response.ResponseModelPart RefreshContentArea(AlfaView aView, MibeNor.Model.Response.ViewHostingLocation location)
       {
          ContentAreaPresentationHelper helper = this.ModelSource.ServiceProvider.GetRequiredService<ContentAreaPresentationHelper>();
          return helper.RefreshContentArea(aView, location);
@@ -121,7 +121,7 @@ namespace PrideRen
                
                   // For a data-capture button, a message already set on the original event
                   // replaces the generic tip text built from ActionInfo.
-                  if (e.ActionInfo.Button.Tag1 is QuanoLix.TorlafenDataCaptureInfo info)
+                  if (e.ActionInfo.Button.Tag1 is QuanoLix.AlfaDataCaptureInfo info)
                      if(e.EventMessage != null)
                         ev.EventMessage = e.EventMessage;                 
                }
@@ -147,7 +147,7 @@ namespace PrideRen
                   // The design-status path produces a response part instead of a follow-up event
                   // and returns early, so PendingEvent is left unchanged.
                   string message = App.Globals["DESIGN_MESSAGE"] as string;
-                  MibeNor.Model.TorlafenDesignViewModel design = new MibeNor.Model.TorlafenDesignViewModel();
+                  MibeNor.Model.AlfaDesignViewModel design = new MibeNor.Model.AlfaDesignViewModel();
                   design.Message = message;
 
                   e.ResponseParts.Add(design);
@@ -211,7 +211,7 @@ namespace PrideRen
             ev.WindowsControl = e.WindowsControl;
             // The ActionInfo is built anew from the original's and ShowConfirmation is turned off;
             // without this the repeated action would ask for the same confirmation again and loop.
-            ev.ActionInfo = new TorlafenActionInfo(e.ActionInfo);
+            ev.ActionInfo = new AlfaActionInfo(e.ActionInfo);
             ev.ActionInfo.ShowConfirmation = false;
             ev.ActionInfo.SetOperation(op);
             ev.Arg = null;
@@ -238,15 +238,15 @@ namespace PrideRen
             // ends up in curHandler after the loop is the bottom-most one and is not disposed
             // here.
             curHandler.Dispose();
-            curHandler = (PrideRen.PresentationEventHandlers.TorlafenPresentationHandler)handlerStack.Pop();
+            curHandler = (PrideRen.PresentationEventHandlers.AlfaPresentationHandler)handlerStack.Pop();
          }
          CloseAllTransactions(false);
          handlerId = 0;
-         objectsToRescan = new QuanoLix.TorlafenStrArray();
-         webData = new QuanoLix.TorlafenNameObjectCollection();
+         objectsToRescan = new QuanoLix.AlfaStrArray();
+         webData = new QuanoLix.AlfaNameObjectCollection();
          PendingEvent = null;
          wizardsStack = new Stack();
-         workflowHandler = new TorlafenWorkflowHandler(this);
+         workflowHandler = new AlfaWorkflowHandler(this);
       }
 
       /// <summary>
@@ -281,13 +281,13 @@ namespace PrideRen
          string res = "";
          if (e.Sender != null)
          {
-            if (e.Sender is TorlafenPresentationObject)
+            if (e.Sender is AlfaPresentationObject)
             {
-               res += ((TorlafenPresentationObject)e.Sender).Name;
+               res += ((AlfaPresentationObject)e.Sender).Name;
             }
-            if (e.Sender is TorlafenObjectView)
+            if (e.Sender is AlfaObjectView)
             {
-               res += ((TorlafenObjectView)e.Sender).Name;
+               res += ((AlfaObjectView)e.Sender).Name;
             }
             if (res == "") { res += e.Sender.ToString(); }
          }
@@ -300,11 +300,11 @@ namespace PrideRen
       /// Records the solution's current function on the handler, so that RestoreHandlerContext can
       /// put it back once nested handling has changed it.
       /// </summary>
-      protected void SaveHandlerContext(PrideRen.PresentationEventHandlers.TorlafenPresentationHandler aHandler)
+      protected void SaveHandlerContext(PrideRen.PresentationEventHandlers.AlfaPresentationHandler aHandler)
       {
          aHandler.CurrentFunction = ms.Solution.CurrentFunction;
       }
-      protected void RestoreHandlerContext(PrideRen.PresentationEventHandlers.TorlafenPresentationHandler aHandler)
+      protected void RestoreHandlerContext(PrideRen.PresentationEventHandlers.AlfaPresentationHandler aHandler)
       {
          ms.Solution.CurrentFunction = aHandler.CurrentFunction;
       }
@@ -314,9 +314,9 @@ namespace PrideRen
       /// <param name="e">the event that will be process by the handler.</param>
       /// <returns>a specialized TorlafenPresentationHandler object; The events's Type member will be changed 
       /// to PresentationEventType.Start</returns>
-      private PrideRen.PresentationEventHandlers.TorlafenPresentationHandler CreateActionPresentationHandler(PresentationEvent e)
+      private PrideRen.PresentationEventHandlers.AlfaPresentationHandler CreateActionPresentationHandler(PresentationEvent e)
       {
-         PrideRen.PresentationEventHandlers.TorlafenPresentationHandler hnd = null;
+         PrideRen.PresentationEventHandlers.AlfaPresentationHandler hnd = null;
          // First pass: for create-like operations the user may first need to choose a stereotype
          // or a lead language. In that case the original event is copied into PendingEvent, e is
          // turned into a selector event, and the selector handler is returned. When a selector is
@@ -332,7 +332,7 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.DataScienceWizard:
                {
                   string msg = "";
-                  TorlafenCore.TorlafenStereotypeArray styps = GetActionStereotypes(e, ref msg);
+                  AlfaCore.AlfaStereotypeArray styps = GetActionStereotypes(e, ref msg);
                   // A choice is only needed when more than one stereotype applies; with zero or
                   // one, the action goes on directly.
                   if (styps.Count > 1)
@@ -348,7 +348,7 @@ namespace PrideRen
                         e.Arg = dDef;
                         e.Message = msg;
 
-                        hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerSelectStereotype(this);
+                        hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerSelectStereotype(this);
                      }
                      else if (e.ActionInfo.ClassOperation is null || e.ActionInfo.ClassOperation.Type != QuanoLix.ButtonOperation.Duplicate)
                      {
@@ -358,7 +358,7 @@ namespace PrideRen
                         e.Arg = styps;
                         e.Message = msg;
 
-                        hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerSelectStereotype(this);
+                        hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerSelectStereotype(this);
                      }
 
                      if (hnd is not null)
@@ -369,7 +369,7 @@ namespace PrideRen
                   // The lead-language check is reached only when no stereotype selector was
                   // returned; like the stereotype choice, it applies only when more than one
                   // language is available.
-                  TorlafenCore.TorlafenMMCultureArray langs = GetActionLeadLanguages(e, ref msg);
+                  AlfaCore.AlfaMMCultureArray langs = GetActionLeadLanguages(e, ref msg);
                   if (langs.Count > 1)
                   {
                      PresentationEvent pendingEvent = new PresentationEvent(e);
@@ -378,7 +378,7 @@ namespace PrideRen
                      e.Arg = langs;
                      e.Message = msg;
 
-                     hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerSelectLeadLanguage(this);
+                     hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerSelectLeadLanguage(this);
                      return hnd;
                   }
                }
@@ -390,16 +390,16 @@ namespace PrideRen
          switch (e.SubType)
          {
             case QuanoLix.ButtonOperation.ChangePassword:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerUserChangePassword(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerUserChangePassword(this); break;
             case QuanoLix.ButtonOperation.Group_Edit:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerGroupEdit(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerGroupEdit(this); break;
             case QuanoLix.ButtonOperation.Edit:
             case QuanoLix.ButtonOperation.Edit_rel:
             case QuanoLix.ButtonOperation.Edit_rev:
             case QuanoLix.ButtonOperation.QuickEdit:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerEdit(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerEdit(this); break;
             case QuanoLix.ButtonOperation.TreeSelect:
-            case QuanoLix.ButtonOperation.TabSelect: hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerAdd(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
+            case QuanoLix.ButtonOperation.TabSelect: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAdd(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
             case QuanoLix.ButtonOperation.Close:
             case QuanoLix.ButtonOperation.Postback:
             case QuanoLix.ButtonOperation.Find:
@@ -412,71 +412,71 @@ namespace PrideRen
             case QuanoLix.ButtonOperation.Add:
             case QuanoLix.ButtonOperation.Add_rel:
             case QuanoLix.ButtonOperation.DataScienceWizard:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerCreate(this);
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerCreate(this);
                // The license state from the event is handed to the handler here, because the
                // create handler does not read it from the event itself.
                hnd.LicenseState = e.LicenseState; break;
             case QuanoLix.ButtonOperation.Duplicate:
             case QuanoLix.ButtonOperation.Duplicate_TwoSteps:
             case QuanoLix.ButtonOperation.DuplicateVersion:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerDuplicate(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerDuplicate(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
             case QuanoLix.ButtonOperation.ImportFile:
             case QuanoLix.ButtonOperation.ImportFileAndClose:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerCreateFromFile(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerCreateFromFile(this); break;
             case QuanoLix.ButtonOperation.SaveAs:
             case QuanoLix.ButtonOperation.SaveAsAndClose:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerEditFromFile(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerEditFromFile(this); break;
             case QuanoLix.ButtonOperation.Delete:
             case QuanoLix.ButtonOperation.Delete_rel:
             case QuanoLix.ButtonOperation.ReverseAssociation:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerDelete(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerDelete(this); break;
             case QuanoLix.ButtonOperation.Action:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerAction(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAction(this); break;
             case QuanoLix.ButtonOperation.DeleteAll_rel:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerAction(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAction(this); break;
             case QuanoLix.ButtonOperation.Paste:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerPaste(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerPaste(this); break;
             case QuanoLix.ButtonOperation.Click:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerClick(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerClick(this); break;
             case QuanoLix.ButtonOperation.DownloadModuleFile:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerDownloadFile(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerDownloadFile(this); break;
             case QuanoLix.ButtonOperation.UploadModuleFileAndShowMessage:
             {
                // This variant limits the upload to Excel file extensions; the other upload
                // variants leave ModuleFileExt unchanged.
                e.ModuleFileExt = ".xls,.xlsx";
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerUploadFile(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerUploadFile(this); break;
             }
             case QuanoLix.ButtonOperation.UploadModuleFile:
             case QuanoLix.ButtonOperation.UploadModuleFileAndClose:
             {
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerUploadFile(this); break;
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerUploadFile(this); break;
             }
-            case QuanoLix.ButtonOperation.DiagramOpen: hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerOpenDiagram(this); break;
-            case QuanoLix.ButtonOperation.List: hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerSelect(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
-            case QuanoLix.ButtonOperation.Drillthrough: hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerAction(this); break;
-            case QuanoLix.ButtonOperation.YesNo: hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerYesNoAction(this); break;
-            case QuanoLix.ButtonOperation.License: hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerLicense(this);
+            case QuanoLix.ButtonOperation.DiagramOpen: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerOpenDiagram(this); break;
+            case QuanoLix.ButtonOperation.List: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerSelect(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>()); break;
+            case QuanoLix.ButtonOperation.Drillthrough: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAction(this); break;
+            case QuanoLix.ButtonOperation.YesNo: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerYesNoAction(this); break;
+            case QuanoLix.ButtonOperation.License: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerLicense(this);
                hnd.LicenseState = e.LicenseState; break;
-            case QuanoLix.ButtonOperation.Export: hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerExport(this, e.Sender); break;
-            case QuanoLix.ButtonOperation.BookMark_Delete: hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerBookMarkDelete(this, e.Sender); break;
+            case QuanoLix.ButtonOperation.Export: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerExport(this, e.Sender); break;
+            case QuanoLix.ButtonOperation.BookMark_Delete: hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerBookMarkDelete(this, e.Sender); break;
             case QuanoLix.ButtonOperation.ChangeClassRelation:
             case QuanoLix.ButtonOperation.ChangeClassRelationElement:
             case QuanoLix.ButtonOperation.RepositionClassRelationElement:
             case QuanoLix.ButtonOperation.RepositionClassRelationRow:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerCAChange(this, e.Sender);
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerCAChange(this, e.Sender);
                break;
             case QuanoLix.ButtonOperation.ChangeRoleRelationRow:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerAction(this);
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerAction(this);
                break;
             case QuanoLix.ButtonOperation.ShowQuickCutoffDiagnosticParameterDialog:
-               hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerRecreateObjectView(this);
+               hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerRecreateObjectView(this);
                break;
          }
 
          if (hnd == null)
          {
-            throw new PrideRenException(TorlafenCore.Tr.Translate("Cannot create the action event handler."));
+            throw new PrideRenException(AlfaCore.Tr.Translate("Cannot create the action event handler."));
          }
 
          hnd.Sender = e.Sender;
@@ -493,9 +493,9 @@ namespace PrideRen
       /// <param name="e">the event to be process by the handler.</param>
       /// <returns>a specialized TorlafenPresentationHandler object; The events's Type member will be changed 
       /// to PresentationEventType.Start</returns>
-      private PrideRen.PresentationEventHandlers.TorlafenPresentationHandler CreateEditSearchPresentationHandler(PresentationEvent e)
+      private PrideRen.PresentationEventHandlers.AlfaPresentationHandler CreateEditSearchPresentationHandler(PresentationEvent e)
       {
-         PrideRen.PresentationEventHandlers.TorlafenPresentationHandler hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerEditSearch(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>());
+         PrideRen.PresentationEventHandlers.AlfaPresentationHandler hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerEditSearch(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>());
          e.BaseType = e.Type;
          e.Type = PresentationEventType.Start;
          SaveHandlerContext(hnd);
@@ -507,9 +507,9 @@ namespace PrideRen
       /// <param name="e">the event to be process by the handler.</param>
       /// <returns>a specialized TorlafenPresentationHandler object; The events's Type member will be changed 
       /// to PresentationEventType.Start</returns>
-      private PrideRen.PresentationEventHandlers.TorlafenPresentationHandler CreateEditPresentationHandler(PresentationEvent e)
+      private PrideRen.PresentationEventHandlers.AlfaPresentationHandler CreateEditPresentationHandler(PresentationEvent e)
       {
-         PrideRen.PresentationEventHandlers.TorlafenPresentationHandler hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerEdit(this);
+         PrideRen.PresentationEventHandlers.AlfaPresentationHandler hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerEdit(this);
          e.BaseType = e.Type;
          e.Type = PresentationEventType.Start;
          SaveHandlerContext(hnd);
@@ -521,9 +521,9 @@ namespace PrideRen
       /// <param name="e">the event to be process by the handler.</param>
       /// <returns>a specialized TorlafenPresentationHandler object; The events's Type member will be changed 
       /// to PresentationEventType.Start</returns>
-      private PrideRen.PresentationEventHandlers.TorlafenPresentationHandler CreateRoleEditSearchPresentationHandler(PresentationEvent e)
+      private PrideRen.PresentationEventHandlers.AlfaPresentationHandler CreateRoleEditSearchPresentationHandler(PresentationEvent e)
       {
-         PrideRen.PresentationEventHandlers.TorlafenPresentationHandler hnd = new PrideRen.PresentationEventHandlers.TorlafenPresentationHandlerRoleEditSearch(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>());
+         PrideRen.PresentationEventHandlers.AlfaPresentationHandler hnd = new PrideRen.PresentationEventHandlers.AlfaPresentationHandlerRoleEditSearch(this, BriritorServicesProvider.GetRequiredService<SelectionValidationHelper>());
          e.BaseType = e.Type;
          e.Type = PresentationEventType.Start;
          SaveHandlerContext(hnd);
@@ -534,7 +534,7 @@ namespace PrideRen
       /// </summary>
       /// <param name="e">the event to be process by the handler.</param>
       /// <returns>an TorlafenPresentationHandler object created as for an action;</returns>
-      private PrideRen.PresentationEventHandlers.TorlafenPresentationHandler CreateUndockPresentationHandler(PresentationEvent e)
+      private PrideRen.PresentationEventHandlers.AlfaPresentationHandler CreateUndockPresentationHandler(PresentationEvent e)
       {
          // Undocking is treated exactly like an action, so it is dispatched on e.SubType.
          return CreateActionPresentationHandler(e);
@@ -547,7 +547,7 @@ namespace PrideRen
       /// <summary>
       /// Convinient property to retrive the presentation object as an instance of TorlafenPresentationApp 
       /// </summary>
-      public TorlafenPresentationApp App { get { return presObject as TorlafenPresentationApp; } }
+      public AlfaPresentationApp App { get { return presObject as AlfaPresentationApp; } }
       /// <summary>
       /// The current event, that is actually handled by the current TorlafenPresentationHandler
       /// </summary>
@@ -557,7 +557,7 @@ namespace PrideRen
       /// and need to be rescan on the client side are listed here as Briritor Key strings (e.g. H.4000 or M.3.4000 or A.4000_4_4001) 
       /// The string does not include the schema ID and "AXX" object type code has been replaced with generic alias "A"
       /// </summary>
-      public QuanoLix.TorlafenStrArray ObjectsToRescan { get { return objectsToRescan; } }
+      public QuanoLix.AlfaStrArray ObjectsToRescan { get { return objectsToRescan; } }
       /// <summary>
       /// Note: Each modified object's view is rescan again. After the event is handled the modified objects are given in parameter objModifiedRef
       /// </summary>
@@ -579,7 +579,7 @@ namespace PrideRen
 
          // A masthead sender has no view of its own, so the current view stands in for parent-view
          // and explorer lookups.
-         if (sender is TorlafenMastheadClient)
+         if (sender is AlfaMastheadClient)
             sender = App.CurrentView;
 
          if (sender == null)
@@ -592,9 +592,9 @@ namespace PrideRen
          ms.CacheInstancesTmp = true;
          try
          {
-            if (e.Sender is TorlafenPresentationDiagramEditor)
+            if (e.Sender is AlfaPresentationDiagramEditor)
                return;
-            else if (e.Sender is TorlafenTeamsCollaborationDesktop)
+            else if (e.Sender is AlfaTeamsCollaborationDesktop)
             {
                if (e.Result != "cancel")
                {
@@ -602,7 +602,7 @@ namespace PrideRen
                }
                return;
             }
-            else if (e.Sender is TorlafenCollaborationDesktop)
+            else if (e.Sender is AlfaCollaborationDesktop)
             {
                e.Sender.RescanObject();
                return;
@@ -610,31 +610,31 @@ namespace PrideRen
 
             bool bMustRescanParentViews = false;
 
-            if (e.Sender is TorlafenPresentationObject presObj)
+            if (e.Sender is AlfaPresentationObject presObj)
                bMustRescanParentViews = presObj.MustRescanParentViews(e);
             else
                bMustRescanParentViews = true;
 
-            TorlafenView viewToRescan = null;
-            TorlafenPresentationExplorer aExplorer = null;
+            AlfaView viewToRescan = null;
+            AlfaPresentationExplorer aExplorer = null;
             // Parent views are only looked up when no modal handler is active, because a view
             // under a modal dialog is not refreshed here.
             if (ModalLevel == 0 && bMustRescanParentViews)
             {
 
                IPresentationObject senderView;
-               if (sender is TorlafenView av)
+               if (sender is AlfaView av)
                   senderView = av;
-               else if (sender is TorlafenPresentationObject pobj)
+               else if (sender is AlfaPresentationObject pobj)
                   senderView = pobj.View;
-               else if (sender is TorlafenControl ctrl)
+               else if (sender is AlfaControl ctrl)
                   senderView = ctrl.View;
                else
                   senderView = sender;
                
                PresentationObjectArray arr = new PresentationObjectArray();
                sender.GetParentObjects(arr);
-               aExplorer = arr.OfType<TorlafenPresentationExplorer>().FirstOrDefault();
+               aExplorer = arr.OfType<AlfaPresentationExplorer>().FirstOrDefault();
 
                if (aExplorer == null)
                {
@@ -642,23 +642,23 @@ namespace PrideRen
                   // therefore we try to locate the parent explorer in a more expensive way but using
                   // some methods that reside in TorlafenView class
 
-                  if (senderView is TorlafenView cView)
+                  if (senderView is AlfaView cView)
                   {
                      // When the explorer is not among the sender's parents, the view's activator
                      // is tried next. A view activated by another view only matches the first
                      // explorer of the current view if that explorer shows it as its right view.
                      if (cView.Activator != null && cView.Activator != null)
                      {
-                        if (cView.Activator is TorlafenPresentationExplorer cWrapperExplorer)
+                        if (cView.Activator is AlfaPresentationExplorer cWrapperExplorer)
                         {
                            aExplorer = cWrapperExplorer;
                         }
-                        else if (cView.Activator is TorlafenView)
+                        else if (cView.Activator is AlfaView)
                         {
                            IPresentationObject firstExplorer = this.App.CurrentView.GetFirstExplorer();
                            if (firstExplorer != null)
                            {
-                              if (firstExplorer is TorlafenPresentationExplorer cRealExplorer)
+                              if (firstExplorer is AlfaPresentationExplorer cRealExplorer)
                               {
                                  // the explorer might be in the parent object hierarchy or visible elsewhere
                                  if (cRealExplorer.RightView == cView)
@@ -677,14 +677,14 @@ namespace PrideRen
             {
                if (aExplorer.RightView != null)
                {
-                  TorlafenPresentationObject firstPresObject = aExplorer.RightView.GetFirstPresentationObject();
+                  AlfaPresentationObject firstPresObject = aExplorer.RightView.GetFirstPresentationObject();
                   // New references from the right view's first object are copied to the right
                   // view, so they survive the rescan.
                   if (firstPresObject != null && firstPresObject.NewReferences.Count > 0)
                      aExplorer.RightView.NewReferences = firstPresObject.NewReferences;
                   // A data-workbench perspective switch recreates the view instead of doing a
                   // plain rescan.
-                  if (aExplorer.RightView.IsDataWorkbench && TorlafenDataWorkbench.IsSwitchPerspectiveEvent(e))
+                  if (aExplorer.RightView.IsDataWorkbench && AlfaDataWorkbench.IsSwitchPerspectiveEvent(e))
                   {
                      viewToRescan = aExplorer.RightView;
                   }
@@ -694,15 +694,15 @@ namespace PrideRen
                if (viewToRescan == null)
                   e.Sender.RescanObject();
             }
-            else if (e.Sender is TorlafenProfileToolBar)
+            else if (e.Sender is AlfaProfileToolBar)
             {
-               ((TorlafenProfileToolBar)e.Sender).View.RecreateView();
+               ((AlfaProfileToolBar)e.Sender).View.RecreateView();
             }
             else
             {
-               if (TorlafenDataWorkbench.IsSwitchPerspectiveEvent(e))
+               if (AlfaDataWorkbench.IsSwitchPerspectiveEvent(e))
                {
-                  if (sender is TorlafenPresentationObject aPresentationObj)
+                  if (sender is AlfaPresentationObject aPresentationObj)
                   {
                      if (aPresentationObj.View != null && aPresentationObj.View.IsDataWorkbench)
                      {
@@ -714,28 +714,28 @@ namespace PrideRen
                if(viewToRescan == null)
                {
                   e.Sender.RescanObject();
-                  if(e.Sender is TorlafenPresentationObject cPresentationObj)
+                  if(e.Sender is AlfaPresentationObject cPresentationObj)
                   {
                      // Data quality findings are read again only for a view with a base reference
                      // that is hosted directly in its content area.
-                     if (cPresentationObj.View != null && (QuanoLix.TorlafenReference.IsNullOrEmpty(cPresentationObj.View.BaseReference) == false) &&
+                     if (cPresentationObj.View != null && (QuanoLix.AlfaReference.IsNullOrEmpty(cPresentationObj.View.BaseReference) == false) &&
                         cPresentationObj.View.HostingContentAreaItemType == MibeNor.ContentArea.SinglePaneContentAreaLayout.ContainerType.Self
                         /*doesn't make sense for embedded views*/)
                      {
-                        cPresentationObj.View.ViolatedDataQualityRules = TorlafenCore.DataQualityRules.DataQualityRulesManager.ReadDataQualityFromDB(cPresentationObj.View.BaseReference, cPresentationObj.View.ModelSource);
+                        cPresentationObj.View.ViolatedDataQualityRules = AlfaCore.DataQualityRules.DataQualityRulesManager.ReadDataQualityFromDB(cPresentationObj.View.BaseReference, cPresentationObj.View.ModelSource);
                      }
                   }
 
-                  if (!QuanoLix.TorlafenReference.IsNullOrEmpty(e.Sender.BaseReference))
+                  if (!QuanoLix.AlfaReference.IsNullOrEmpty(e.Sender.BaseReference))
                   {
-                     TorlafenView aView = App.CurrentView;
+                     AlfaView aView = App.CurrentView;
                      if(aView != null)
                      {
-                        TorlafenPresentationExplorer cFirstExplorer = aView.GetFirstExplorer();
+                        AlfaPresentationExplorer cFirstExplorer = aView.GetFirstExplorer();
                         if (cFirstExplorer != null)
                         {
-                           TorlafenNode selectedNode = cFirstExplorer.Explorer.SelectedNode;
-                           if (selectedNode != null && !QuanoLix.TorlafenReference.IsNullOrEmpty(selectedNode.Reference))
+                           AlfaNode selectedNode = cFirstExplorer.Explorer.SelectedNode;
+                           if (selectedNode != null && !QuanoLix.AlfaReference.IsNullOrEmpty(selectedNode.Reference))
                            {
                               // This extra rescan is also important if the current explorer had disappeared due to delete or movement
                               // to another Model, in which case we should destroy the right view
@@ -753,7 +753,7 @@ namespace PrideRen
 
             if (viewToRescan != null)
             {
-               var parsedViewName = TorlafenObjectView.ParseViewNameForConfiguration(viewToRescan.CreationInfo.ViewName, QuanoLix.TorlafenViewType.DataWorkbench);
+               var parsedViewName = AlfaObjectView.ParseViewNameForConfiguration(viewToRescan.CreationInfo.ViewName, QuanoLix.AlfaViewType.DataWorkbench);
                // The perspective name comes from the action. A button operand that parses as a
                // business chart report type is appended, for example "Chart" plus "_Bar" gives
                // "Chart_Bar".
@@ -762,14 +762,14 @@ namespace PrideRen
                if(e.ActionInfo.Button != null)
                {
                   string ButtonOperand = e.ActionInfo.Button.Tag1 as string;
-                  TorlafenCore.DataWorkbench.DataWorkbenchBusinessChartDef.DWBBusinessChartReportType cDWBReportType;
+                  AlfaCore.DataWorkbench.DataWorkbenchBusinessChartDef.DWBBusinessChartReportType cDWBReportType;
                   if (!string.IsNullOrEmpty(ButtonOperand) && Enum.TryParse(ButtonOperand, out cDWBReportType))
                   {
                      parsedViewName.Item3 += "_" + ButtonOperand;
                   }
                }
 
-               viewToRescan.CreationInfo.ViewName = QuanoLix.TorlafenViewDef.AdjustViewNameToConfiguration(parsedViewName.Item1, parsedViewName.Item2, true, parsedViewName.Item3, parsedViewName.Item4); ;
+               viewToRescan.CreationInfo.ViewName = QuanoLix.AlfaViewDef.AdjustViewNameToConfiguration(parsedViewName.Item1, parsedViewName.Item2, true, parsedViewName.Item3, parsedViewName.Item4); ;
                viewToRescan.RecreateView();
             }
          }
@@ -801,35 +801,35 @@ namespace PrideRen
          // The argument is a comma-separated list of references; each item becomes one dragged
          // reference.
          if (e.Arg == null || e.Arg is not string)
-            throw new PrideRenException(TorlafenCore.Tr.Translate("Invalid event argument for DropExternalObject. Expected is a string 'PresentationObjectID:Reference'"));
+            throw new PrideRenException(AlfaCore.Tr.Translate("Invalid event argument for DropExternalObject. Expected is a string 'PresentationObjectID:Reference'"));
 
          //convert the reference ids into an array of references
-         QuanoLix.TorlafenStrArray arrRefs = new QuanoLix.TorlafenStrArray((string)e.Arg, ',');
-         TorlafenCore.TorlafenRefArray dragSource = new TorlafenCore.TorlafenRefArray();
+         QuanoLix.AlfaStrArray arrRefs = new QuanoLix.AlfaStrArray((string)e.Arg, ',');
+         AlfaCore.AlfaRefArray dragSource = new AlfaCore.AlfaRefArray();
          for (int i = 0; i < arrRefs.Count; i++)
          {
-            dragSource.Add(new QuanoLix.TorlafenReference(arrRefs[i]));
+            dragSource.Add(new QuanoLix.AlfaReference(arrRefs[i]));
          }
 
-         if (!(e.Sender is TorlafenPresentationObject))
-            throw new PrideRenException(TorlafenCore.Tr.Translate("Sender is not TorlafenPresentationObject."));
+         if (!(e.Sender is AlfaPresentationObject))
+            throw new PrideRenException(AlfaCore.Tr.Translate("Sender is not AlfaPresentationObject."));
 
-         TorlafenInplaceSelector selector = ((TorlafenPresentationObject)e.Sender).InplaceSelector;
+         AlfaInplaceSelector selector = ((AlfaPresentationObject)e.Sender).InplaceSelector;
 
          if (selector == null)
-            throw new PrideRenException(TorlafenCore.Tr.Translate("Sender does not have inplace selector."));
+            throw new PrideRenException(AlfaCore.Tr.Translate("Sender does not have inplace selector."));
 
          if (e.ActionInfo == null)
-            throw new PrideRenException(TorlafenCore.Tr.Translate("Event must have ActionInfo"));
+            throw new PrideRenException(AlfaCore.Tr.Translate("Event must have ActionInfo"));
 
-         QuanoLix.TorlafenButton button = selector.CurrentOperation;
+         QuanoLix.AlfaButton button = selector.CurrentOperation;
          if (button == null)
-            throw new PrideRenException(TorlafenCore.Tr.Translate("Inplace Selector does not have current button"));
+            throw new PrideRenException(AlfaCore.Tr.Translate("Inplace Selector does not have current button"));
 
-         QuanoLix.TorlafenReference baseRef = selector.MasterObject;
+         QuanoLix.AlfaReference baseRef = selector.MasterObject;
 
          if (button.ApplyTo != "BaseInstance")
-            throw new PrideRenException(TorlafenCore.Tr.Translate("The selector is not allowed for non-base instance operations."));
+            throw new PrideRenException(AlfaCore.Tr.Translate("The selector is not allowed for non-base instance operations."));
 
 
          if (selector.CurrentView != null)
@@ -858,9 +858,9 @@ namespace PrideRen
       }
       private void ShowInplaceSelector(PresentationEvent e)
       {
-         if (e.Sender is TorlafenPresentationObject)
+         if (e.Sender is AlfaPresentationObject)
          {
-            TorlafenPresentationObject po = (TorlafenPresentationObject)e.Sender;
+            AlfaPresentationObject po = (AlfaPresentationObject)e.Sender;
 
             if (po.InplaceSelector == null)
             {
@@ -875,9 +875,9 @@ namespace PrideRen
       }
       private void CloseInplaceSelector(PresentationEvent e)
       {
-         if (e.Sender is TorlafenPresentationObject)
+         if (e.Sender is AlfaPresentationObject)
          {
-            TorlafenPresentationObject po = (TorlafenPresentationObject)e.Sender;
+            AlfaPresentationObject po = (AlfaPresentationObject)e.Sender;
 
             if (po.InplaceSelector != null)
             {

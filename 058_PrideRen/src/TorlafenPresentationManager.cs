@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.UserNotifications;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.UserNotifications;
 using PrideRen.DataWorkbench;
 using PrideRen.Infrastructure;
 using PrideRen.Model;
@@ -27,14 +27,14 @@ namespace PrideRen
     /// <remarks>
     /// Coordinates page rendering and event handling.
     /// </remarks>
-    public partial class TorlafenPresentationManager
+    public partial class AlfaPresentationManager
     {
         /// <summary>
         /// Load page dynamically when a method was called.
         /// </summary>
         private void GanttCalendarChanged(PresentationEvent e)
         {
-            var ganttPO = e.Sender as TorlafenPresentationGanttDiagram;
+            var ganttPO = e.Sender as AlfaPresentationGanttDiagram;
             if (ganttPO != null)
             {
                 try
@@ -81,7 +81,7 @@ namespace PrideRen
         {
             var po = e.Sender;
 
-            if (TorlafenPresentationDataSet.IsRowNavigationEvent(e))
+            if (AlfaPresentationDataSet.IsRowNavigationEvent(e))
             {
                 // A row navigation event is handled only by the navigation handler.
                 this.HandleClickNavigationActionEvent(e);
@@ -96,13 +96,13 @@ namespace PrideRen
         /// Performs the data quality refresh processing chain.
         /// </summary>
         /// <returns>True, if the processing has been successful, false, in which case the regular processing continues.</returns>
-        private bool HandleDataWorkbenchDataQualityRefresh(TorlafenPresentationDataSet pods, PresentationEvent e)
+        private bool HandleDataWorkbenchDataQualityRefresh(AlfaPresentationDataSet pods, PresentationEvent e)
         {
             try
             {
                 if (pods.View != null && pods.View.IsDataWorkbench)
                 {
-                    var dw = pods.View.Tag as TorlafenDataWorkbench;
+                    var dw = pods.View.Tag as AlfaDataWorkbench;
 
                     if (dw != null && dw.CurrentPerspective is DataWorkbenchDataQualityDef)
                     {
@@ -188,7 +188,7 @@ namespace PrideRen
                         // The stack holds the handler that was current when a new one was pushed
                         // (for example by PrepareFileDownload), so popping here returns control to
                         // it once the pushed handler stops.
-                        curHandler = (TorlafenPresentationHandler)handlerStack.Pop();
+                        curHandler = (AlfaPresentationHandler)handlerStack.Pop();
 
                         if (curHandler.CurrentEvent != null)
                         {
@@ -214,7 +214,7 @@ namespace PrideRen
 
                     // Like the DW base view RescanObjects is never done after a PV change on server side, therefore if the new state is stopped, 
                     // we need to to it after the view has changed
-                    if (TorlafenDataWorkbench.IsSwitchPerspectiveEvent(e))
+                    if (AlfaDataWorkbench.IsSwitchPerspectiveEvent(e))
                     {
                         // NeedRescan has to be set before RescanObjects runs, because the server
                         // does not rescan after a perspective switch on its own.
@@ -223,7 +223,7 @@ namespace PrideRen
 
                     this.RescanObjects(e);
                     
-                    if (TorlafenDataWorkbench.IsSwitchPerspectiveEvent(e))
+                    if (AlfaDataWorkbench.IsSwitchPerspectiveEvent(e))
                     {
                         // The presentation model for the rescan is built only after RescanObjects,
                         // so it reflects the view after the switch.
@@ -248,14 +248,14 @@ namespace PrideRen
         
         protected virtual void ShowADIFLog(PresentationEvent ev)
         {
-            TorlafenPresentationObject po = ev.Sender as TorlafenPresentationObject;
+            AlfaPresentationObject po = ev.Sender as AlfaPresentationObject;
             if (po != null)
             {
                 po.PreprocessEvent(ev);
             }
 
             var aText = ev.Message;
-            var torlafenEvcls = this.ModelSource.FindClassByName("TORLAFEN_EVENT_BUS");
+            var alfaEvcls = this.ModelSource.FindClassByName("ALFA_EVENT_BUS");
             // An empty message means there is no log text, so no file is created and an
             // informational message is shown instead.
             if (!string.IsNullOrEmpty(aText))
@@ -266,11 +266,11 @@ namespace PrideRen
                 // ahead with whatever fileName holds at that point, which is ADIF_LOG.txt at
                 // first.
                 try{
-                    TorlafenReference selectedRef = null;
+                    AlfaReference selectedRef = null;
                     if (ev?.Sender?.Activator != null){
-                        TorlafenView view = ev.Sender.Activator as TorlafenView;
+                        AlfaView view = ev.Sender.Activator as AlfaView;
                         if (view != null){
-                            TorlafenPresentationObject pso = view.GetFirstPresentationObject();
+                            AlfaPresentationObject pso = view.GetFirstPresentationObject();
                             if(pso!=null){
                                 var sel = pso.GetSelection();
                                 if (sel != null && sel.Count > 0){
@@ -279,28 +279,28 @@ namespace PrideRen
                             }
                         }
                     }
-                    if (!TorlafenReference.IsNullOrEmpty(selectedRef)){
+                    if (!AlfaReference.IsNullOrEmpty(selectedRef)){
                         // A selection from the event bus class is named from the event bus row;
                         // any other selected class is looked up as an import session.
-                        if (selectedRef.ClassId == torlafenEvcls.Id){
-                            fileName = "TORLAFEN_EVENT_BUS.txt";
+                        if (selectedRef.ClassId == alfaEvcls.Id){
+                            fileName = "ALFA_EVENT_BUS.txt";
                             // Single quotes in the reference text are doubled so they stay inside
                             // the SQL literal, for example O'X becomes O''X.
-                            TorlafenNativeSql torlafenEventSql = new TorlafenNativeSql(@"SELECT NAME, OCCURRENCE_TIME FROM TORLAFEN_EVENT_BUS WHERE REFSTR = '" + selectedRef.ToString().Replace("'", "''") + "'" );
-                            TorlafenDataSet torlafenEventDataSet = this.ModelSource.GetDataSetSql(torlafenEventSql);
-                            if (torlafenEventDataSet != null && torlafenEventDataSet.Count > 0)
+                            AlfaNativeSql alfaEventSql = new AlfaNativeSql(@"SELECT NAME, OCCURRENCE_TIME FROM ALFA_EVENT_BUS WHERE REFSTR = '" + selectedRef.ToString().Replace("'", "''") + "'" );
+                            AlfaDataSet alfaEventDataSet = this.ModelSource.GetDataSetSql(alfaEventSql);
+                            if (alfaEventDataSet != null && alfaEventDataSet.Count > 0)
                             {
-                                var pName = torlafenEventDataSet.GetString(0, "NAME");
+                                var pName = alfaEventDataSet.GetString(0, "NAME");
                                 var pId = selectedRef.ToString();
-                                var pDate = torlafenEventDataSet.GetDate(0, "OCCURRENCE_TIME");
+                                var pDate = alfaEventDataSet.GetDate(0, "OCCURRENCE_TIME");
                                 // Colons in the name become underscores; name "Import:1" with id
                                 // 42 gives "Import:1" → "Import_1_42.txt".
                                 fileName = pName.Replace(":", "_") + "_" + pId + ".txt";
                             }
                         }
                         else { 
-                            TorlafenNativeSql asSql = new TorlafenNativeSql(@"SELECT SESSION_ID, SCHEME_NAME, START_TIME FROM TORLAFEN_ADIF_SESSION WHERE REFSTR = '" + selectedRef.ToString().Replace("'", "''") + "'");
-                            TorlafenDataSet asDs = this.ModelSource.GetDataSetSql(asSql);
+                            AlfaNativeSql asSql = new AlfaNativeSql(@"SELECT SESSION_ID, SCHEME_NAME, START_TIME FROM ALFA_ADIF_SESSION WHERE REFSTR = '" + selectedRef.ToString().Replace("'", "''") + "'");
+                            AlfaDataSet asDs = this.ModelSource.GetDataSetSql(asSql);
                             if(asDs!=null && asDs.Count > 0)
                             {
                                 var pName = asDs.GetString(0, "SCHEME_NAME");
@@ -366,7 +366,7 @@ namespace PrideRen
             // first step.
             e.Type = PresentationEventType.Start;
             e.Stop = false;
-            TorlafenPresentationHandlerFileDownload h = new TorlafenPresentationHandlerFileDownload(this, null, aPath, aFinalName, aPrompt);
+            AlfaPresentationHandlerFileDownload h = new AlfaPresentationHandlerFileDownload(this, null, aPath, aFinalName, aPrompt);
             // The current handler is pushed rather than replaced; ExecuteCurrentHandler pops it
             // back once the download handler sets Stop.
             handlerStack.Push(curHandler);
@@ -380,14 +380,14 @@ namespace PrideRen
         /// <returns></returns>
         protected PresentationEvent HandleADIFOperation(PresentationEvent ev)
         {
-            TorlafenPresentationObject po = ev.Sender as TorlafenPresentationObject;
+            AlfaPresentationObject po = ev.Sender as AlfaPresentationObject;
             // A sender that is not a presentation object cannot be preprocessed, so the caller
             // gets null and the button does nothing.
             if (po == null) return null;
 
             po.PreprocessEvent(ev);
 
-            TorlafenButton btn = ev.ActionInfo.Button;
+            AlfaButton btn = ev.ActionInfo.Button;
             if (btn.Tag == null)
             {
                 // A button with no tag still lets a message produced during preprocessing reach
@@ -404,8 +404,8 @@ namespace PrideRen
                 bool handled = false;
 
                 ADIF_Button ab = btn.Tag as ADIF_Button;
-                TorlafenDataCaptureInfo dci = btn.Tag1 as TorlafenDataCaptureInfo;
-                TorlafenControl ctrl = btn.Tag1 as TorlafenControl;
+                AlfaDataCaptureInfo dci = btn.Tag1 as AlfaDataCaptureInfo;
+                AlfaControl ctrl = btn.Tag1 as AlfaControl;
 
                 // "Export" buttons are turned into a file download. The original button's Tag is
                 // cleared so that a second click does not start the same export again.
@@ -416,8 +416,8 @@ namespace PrideRen
                     if (!string.IsNullOrEmpty(btn.Id))
                         po.FindButtonById(btn.Id).Tag = null;
 
-                    btn = new TorlafenButton();
-                    btn.Type = TorlafenButtonType.Upload_File;
+                    btn = new AlfaButton();
+                    btn.Type = AlfaButtonType.Upload_File;
                     btn.Operation = ButtonOperation.ADIF_Export;
                     btn.Tag1 = dci;
 
@@ -427,7 +427,7 @@ namespace PrideRen
                         btn.Tag1 = ab;
 
                     ev = new PresentationEvent(po, PresentationEventType.Download_File);
-                    ev.ActionInfo = new TorlafenActionInfo(btn);
+                    ev.ActionInfo = new AlfaActionInfo(btn);
                     ev.ActionInfo.ResultFile = ab.File;
                     ev.NeedRescan = false;
                     handled = true;
@@ -437,8 +437,8 @@ namespace PrideRen
                     // A button that needs a file is copied into an upload button and parked as the
                     // pending event. ev.Type None keeps this round trip from doing anything else;
                     // the client asks for the file and then calls back with the pending event.
-                    btn = new TorlafenButton(btn);
-                    btn.Type = TorlafenButtonType.Upload_File;
+                    btn = new AlfaButton(btn);
+                    btn.Type = AlfaButtonType.Upload_File;
                     btn.Operation = ButtonOperation.ADIF_Import;
                     btn.Tag1 = dci;
 
@@ -454,10 +454,10 @@ namespace PrideRen
                         // File is a comma-separated list, and each item may carry a "|" part. Only
                         // the part after "|" is used, and items with more than one "|" are
                         // skipped. Example: "*.csv, Data|*.xml" → FileExt "*.csv,*.xml".
-                        foreach (string fs in new TorlafenStrArray(ab.File, ","))
+                        foreach (string fs in new AlfaStrArray(ab.File, ","))
                         {
                             string filter = fs.Trim();
-                            var filterParts = new TorlafenStrArray(filter, "|");
+                            var filterParts = new AlfaStrArray(filter, "|");
 
                             if (filterParts.Count <= 2)
                             {
@@ -487,9 +487,9 @@ namespace PrideRen
                     bool messageSwitch = !string.IsNullOrEmpty(ev.Message) && ev.Type == PresentationEventType.Message_Show;
                     ev.Type = PresentationEventType.None;
 
-                    if (ev.PreviousEvent != null && ev.PreviousEvent.Type == PresentationEventType.Control_Submit && ev.PreviousEvent.SenderControl != null && ev.PreviousEvent.SenderControl is TorlafenControl)
+                    if (ev.PreviousEvent != null && ev.PreviousEvent.Type == PresentationEventType.Control_Submit && ev.PreviousEvent.SenderControl != null && ev.PreviousEvent.SenderControl is AlfaControl)
                     {
-                        TorlafenControl keyControl = ev.PreviousEvent.SenderControl as TorlafenControl;
+                        AlfaControl keyControl = ev.PreviousEvent.SenderControl as AlfaControl;
 
                         // A button pressed right after a control submit replays that submit first,
                         // so the control's value is applied before the result is shown.
@@ -513,12 +513,12 @@ namespace PrideRen
                 {
                     try
                     {
-                        TorlafenView view = ctrl.View;
+                        AlfaView view = ctrl.View;
 
                         if (view != null && view.ContextInstance != null && view.ContextInstance.Class != null &&
                             view.ContextInstance.Class.Name == "CntxAdifJobs")
                         {
-                            TorlafenPresentationObject cntxPO = view.GetFirstPresentationObject();
+                            AlfaPresentationObject cntxPO = view.GetFirstPresentationObject();
 
                             if (cntxPO != null)
                             {
@@ -559,7 +559,7 @@ namespace PrideRen
         /// <param name="ev"></param>
         private void NavigateGPAppLink(PresentationEvent ev)
         {
-            var urlm = ms.ServiceProvider.GetRequiredService<TorlafenUrlManager>();
+            var urlm = ms.ServiceProvider.GetRequiredService<AlfaUrlManager>();
 
             var encryptedAppLinkQuery = (string)ev.Arg;
             // The link arrives encrypted. It is decrypted and encrypted again with this session's
@@ -653,7 +653,7 @@ namespace PrideRen
 
                     App.Breadcrumb.Clear();
                     App.ChangeUserProfile(actProfId);
-                    App.TestMode = TorlafenViewTestMode.None;
+                    App.TestMode = AlfaViewTestMode.None;
 
                     //Skin is set only when manager is created, so it must be updated after user profile was changed.
                     UpgradeSkinVersion();
@@ -667,7 +667,7 @@ namespace PrideRen
                     // The part after the first "_" is read as a culture id, for example
                     // "SelectLanguage_1033" → 1033. If it does not parse, the culture stays as it
                     // is, but the home page is still reloaded.
-                    var ss = new TorlafenStrArray(s, "_");
+                    var ss = new AlfaStrArray(s, "_");
                     int langId;
 
                     if (int.TryParse(ss[1], out langId))
@@ -713,14 +713,14 @@ namespace PrideRen
                                 {
                                     e.SubType = ButtonOperation.OpenWorkflow;
                                     var wft = ms.WorkflowManager.GetWorkflowTemplate(classSettings.Workflow);
-                                    var btnx = new TorlafenButton()
+                                    var btnx = new AlfaButton()
                                     {
                                         Name = classSettings.Workflow,
                                         Operation = ButtonOperation.OpenWorkflow,
-                                        Tag = new TorlafenWorkflowInfo(wft, wft.CanStartForNewObject)
+                                        Tag = new AlfaWorkflowInfo(wft, wft.CanStartForNewObject)
                                     };
 
-                                    e.ActionInfo = new TorlafenActionInfo(classSettings.Workflow, ButtonOperation.OpenWorkflow) { Button = btnx };
+                                    e.ActionInfo = new AlfaActionInfo(classSettings.Workflow, ButtonOperation.OpenWorkflow) { Button = btnx };
 
                                     // When a workflow is already running, a new handler is put in
                                     // front of it and keeps the running one as PreviousHandler;
@@ -728,7 +728,7 @@ namespace PrideRen
                                     // closes.
                                     if (workflowHandler.IsActive)
                                     {
-                                        var oldWorkflowHandler = new TorlafenWorkflowHandler(this);
+                                        var oldWorkflowHandler = new AlfaWorkflowHandler(this);
                                         oldWorkflowHandler.PreviousHandler = workflowHandler;
                                         workflowHandler = oldWorkflowHandler;
                                     }
@@ -742,7 +742,7 @@ namespace PrideRen
                                 {
                                     e.SubType = ButtonOperation.New;
 
-                                    var btnx = new TorlafenButton(ButtonOperation.New);
+                                    var btnx = new AlfaButton(ButtonOperation.New);
 
                                     btnx.Name = btn.Name;
                                     btnx.Transaction = btn.Transaction;
@@ -752,7 +752,7 @@ namespace PrideRen
                                     btnx.ClassName = className;
 
                                     string clsRef = null;
-                                    string shortClassName = TorlafenClass.ParseClassName(className, ref clsRef);
+                                    string shortClassName = AlfaClass.ParseClassName(className, ref clsRef);
                                     var clsx = ms.FindClassByName(shortClassName);
                                     // The class's own New operation, when there is one, is
                                     // attached through Tag and Tag1, so creating an object uses
@@ -764,7 +764,7 @@ namespace PrideRen
                                         btnx.Tag1 = clsx;
                                     }
 
-                                    e.ActionInfo = new TorlafenActionInfo(btnx);
+                                    e.ActionInfo = new AlfaActionInfo(btnx);
                                     e.ActionInfo.ClassName = className;
                                 }
 
@@ -774,34 +774,34 @@ namespace PrideRen
                             }
                         case "UserSettings":
                             {
-                                var cls = App.ModelSource.FindClassByName("TORLAFEN_USER_SETTINGS");
+                                var cls = App.ModelSource.FindClassByName("ALFA_USER_SETTINGS");
                                 e.Sender = App;
                                 e.Type = PresentationEventType.Action;
                                 e.SubType = ButtonOperation.UserSettings;
-                                var btnx = new TorlafenButton("TORLAFEN_USER_SETTINGS");
+                                var btnx = new AlfaButton("ALFA_USER_SETTINGS");
                                 btnx.Operation = ButtonOperation.UserSettings;
 
                                 btnx.ApplyTo = "System";
 
                                 btnx.Transaction = false;
-                                e.ActionInfo = new TorlafenActionInfo(btnx);
+                                e.ActionInfo = new AlfaActionInfo(btnx);
                                 e.ActionInfo.Instance = App.ModelSource.CreateTmpInstance(cls);
                                 HandleEvent(e);
                                 break;
                             }
                         case "User":
                             {
-                                var cls = App.ModelSource.FindClassByName("TORLAFEN_USER_SETTINGS");
+                                var cls = App.ModelSource.FindClassByName("ALFA_USER_SETTINGS");
                                 e.Sender = App;
                                 e.Type = PresentationEventType.Action;
                                 e.SubType = ButtonOperation.ShowUserPersonalInformation;
-                                var btnx = new TorlafenButton("TORLAFEN_PERSONAL_INFO");
+                                var btnx = new AlfaButton("ALFA_PERSONAL_INFO");
                                 btnx.Operation = ButtonOperation.ShowUserPersonalInformation;
 
                                 btnx.ApplyTo = "System";
 
                                 btnx.Transaction = false;
-                                e.ActionInfo = new TorlafenActionInfo(btnx);
+                                e.ActionInfo = new AlfaActionInfo(btnx);
                                 e.ActionInfo.Instance = App.ModelSource.CreateTmpInstance(cls);
                                 HandleEvent(e);
                                 break;
@@ -812,7 +812,7 @@ namespace PrideRen
                                 e.Type = PresentationEventType.Action;
                                 e.SubType = ButtonOperation.Select;
 
-                                var btnx = new TorlafenButton("MyContentItems");
+                                var btnx = new AlfaButton("MyContentItems");
                                 btnx.Operation = ButtonOperation.Select;
                                 btnx.ApplyTo = "System";
 
@@ -820,7 +820,7 @@ namespace PrideRen
 
                                 btnx.Transaction = false;
 
-                                e.ActionInfo = new TorlafenActionInfo(btnx);
+                                e.ActionInfo = new AlfaActionInfo(btnx);
 
                                 HandleEvent(e);
                                 break;
@@ -831,14 +831,14 @@ namespace PrideRen
                                 
                                 var searchString = e.EventPayload["data"]?.ToObject<string>();
 
-                                string navigateToViewLink = ApplicationLinkFactory.GetLink(App.ModelSource, TorlafenViewType.TABLE, btn.NavigateView, null, searchString);
+                                string navigateToViewLink = ApplicationLinkFactory.GetLink(App.ModelSource, AlfaViewType.TABLE, btn.NavigateView, null, searchString);
 
                                 // evNav refers to the same event as e, so everything set here
                                 // changes the toolbar event itself.
                                 var evNav = e;
                                 evNav.Type = PresentationEventType.Navigate_OpenObjectView;
                                 evNav.Arg = navigateToViewLink;
-                                evNav.HtmlOperation = new TorlafenHtmlOperation();
+                                evNav.HtmlOperation = new AlfaHtmlOperation();
                                 evNav.HtmlOperation.View = btn.NavigateView;
                                 evNav.HtmlOperation.Type = PresentationEventType.Navigate_OpenGraphicView;
                                 evNav.EventPayload = e.EventPayload;
@@ -864,22 +864,22 @@ namespace PrideRen
                                     return;
                                 }
 
-                                TorlafenReference itemRef = new TorlafenReference(itemRefStr);
-                                TorlafenInstance item = ms.GetInstance(itemRef);
+                                AlfaReference itemRef = new AlfaReference(itemRefStr);
+                                AlfaInstance item = ms.GetInstance(itemRef);
                                 if (item == null)
                                 {
                                     return;
                                 }
 
                                 PresentationEventType viewType = PresentationEventType.Navigate_OpenObjectView;
-                                (TorlafenViewType viewType, string view) ci = ms.Solution.GetClassNavigationView(item.ClassAndStereotypeName);
+                                (AlfaViewType viewType, string view) ci = ms.Solution.GetClassNavigationView(item.ClassAndStereotypeName);
                                 if (string.IsNullOrWhiteSpace(ci.view))
                                 {
                                     return;
                                 }
                                 // Classes whose navigation view is a DS view open as a guided data
                                 // view; all others open as an object view.
-                                if (ci.viewType == TorlafenViewType.DS)
+                                if (ci.viewType == AlfaViewType.DS)
                                 {
                                     viewType = PresentationEventType.Navigate_OpenGuidedDataView;
                                 }
@@ -888,7 +888,7 @@ namespace PrideRen
 
                                 e.Type = viewType;
                                 e.Arg = navigateToViewLink;
-                                e.HtmlOperation = new TorlafenHtmlOperation();
+                                e.HtmlOperation = new AlfaHtmlOperation();
                                 e.HtmlOperation.Type = viewType;
                                 e.HtmlOperation.View = ci.view;
                                 e.HtmlOperation.Target = itemRefStr;
@@ -940,13 +940,13 @@ namespace PrideRen
                             // through HandleEvent.
                             if (bookmarks.Count > 0)
                             {
-                                TorlafenInstance bookmark = bookmarks[0];
+                                AlfaInstance bookmark = bookmarks[0];
 
                                 e.Type = PresentationEventType.Action;
                                 e.SubType = ButtonOperation.New;
                                 e.Sender = App.MastheadClient;
 
-                                var btnx = new TorlafenButton(ButtonOperation.New);
+                                var btnx = new AlfaButton(ButtonOperation.New);
                                 btnx.Name = "createBookmark";
                                 btnx.Transaction = true;
                                 btnx.ApplyTo = "System";
@@ -954,7 +954,7 @@ namespace PrideRen
                                 btnx.EditAfterCreate = true;
                                 btnx.ClassName = AppBookMark.BookmarkClass;
 
-                                e.ActionInfo = new TorlafenActionInfo(btnx);
+                                e.ActionInfo = new AlfaActionInfo(btnx);
                                 e.ActionInfo.ClassName = AppBookMark.BookmarkClass;
 
                                 e.ActionInfo.Tag = bookmarks;
@@ -974,7 +974,7 @@ namespace PrideRen
                             e.SubType = ButtonOperation.Select;
                             e.Sender = App;
 
-                            e.Arg = TorlafenHtmlOperation.CreateViewNavigationLink(ms, TorlafenViewType.TABLE, AppBookMark.BMK_Administration, null, "");
+                            e.Arg = AlfaHtmlOperation.CreateViewNavigationLink(ms, AlfaViewType.TABLE, AppBookMark.BMK_Administration, null, "");
                             HandleEventInternal(e);
                             break;
                         }

@@ -3,12 +3,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Xml;
 
 namespace PrideRen
 {
-	public class TorlafenMatrixItem
+	public class AlfaMatrixItem
 	{
 		private int id;
 		private bool bDrag;
@@ -27,22 +27,22 @@ namespace PrideRen
 		private float dOffset;
 		private float dWidth;
 		private float gaugeValue;
-		private TorlafenMatrixItem parent;
-		private TorlafenMatrixItemArray children;
+		private AlfaMatrixItem parent;
+		private AlfaMatrixItemArray children;
 		private MatrixAttributeArray attributes;
 		private int marker;
-		private TorlafenGuiScheme guiScheme;
+		private AlfaGuiScheme guiScheme;
 		private Rectangle itemRect;
 		private bool bHasBorder=true;
-		private TorlafenReference reference = TorlafenReference.Empty;
-		private TorlafenReference reference1 = TorlafenReference.Empty;
-		private TorlafenReference reference2 = TorlafenReference.Empty;
-		private TorlafenReference reference3 = TorlafenReference.Empty;
+		private AlfaReference reference = AlfaReference.Empty;
+		private AlfaReference reference1 = AlfaReference.Empty;
+		private AlfaReference reference2 = AlfaReference.Empty;
+		private AlfaReference reference3 = AlfaReference.Empty;
 		private int stereotype = -1;
 		private string hint = "";
 		private MatrixItemShape shape=MatrixItemShape.Default;
 		private string picture="";
-		private TorlafenStrArray pictures = new TorlafenStrArray();
+		private AlfaStrArray pictures = new AlfaStrArray();
 		private Color bColor = Color.Transparent;
 		private Color fColor = Color.Empty;
 		private Color attrColor = Color.Empty;
@@ -52,7 +52,7 @@ namespace PrideRen
 		private StringAlignment captionAlignment = StringAlignment.Center;
 		private ArrayList textItems = new ArrayList(5);
 		private string category = "";
-		private TorlafenStrArray categories = new TorlafenStrArray();
+		private AlfaStrArray categories = new AlfaStrArray();
 		private int headerWidth = 36;
 		private int sortValue;
         public string NavigatorView { get; set; } = "";
@@ -65,7 +65,7 @@ namespace PrideRen
         /// <summary>
         /// With a cell, the item spans just that cell; without one, all four bounds stay 0.
         /// </summary>
-        public TorlafenMatrixItem(TorlafenGuiScheme aGuiScheme, TorlafenMatrixCell aCell=null)
+        public AlfaMatrixItem(AlfaGuiScheme aGuiScheme, AlfaMatrixCell aCell=null)
 		{
 			guiScheme=aGuiScheme;
 			fColor = guiScheme.AppFontColor;
@@ -79,14 +79,14 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenMatrixItem(TorlafenGuiScheme aGuiScheme, TorlafenMatrixCell aCell, TorlafenRefImage aRefImage) 
+		public AlfaMatrixItem(AlfaGuiScheme aGuiScheme, AlfaMatrixCell aCell, AlfaRefImage aRefImage) 
 			: this(aGuiScheme, aCell)
 		{
 			this.image=aRefImage.Image;
 			this.reference=aRefImage.Reference;
 		}
 
-		public TorlafenMatrixItem(TorlafenGuiScheme aGuiScheme, TorlafenMatrixCell aCell, string aName) : this(aGuiScheme, aCell)
+		public AlfaMatrixItem(AlfaGuiScheme aGuiScheme, AlfaMatrixCell aCell, string aName) : this(aGuiScheme, aCell)
 		{
 			image = aName;
 		}
@@ -120,11 +120,11 @@ namespace PrideRen
 			set
 			{
 				category = value;
-				categories = new TorlafenStrArray(category, ',');
+				categories = new AlfaStrArray(category, ',');
 			}
 		}
 
-		public TorlafenStrArray Categories
+		public AlfaStrArray Categories
 		{
 			get
 			{				
@@ -179,16 +179,16 @@ namespace PrideRen
 		/// <summary>
 		/// Null until the first AddChild; check HasChildren before iterating.
 		/// </summary>
-		public TorlafenMatrixItemArray Children
+		public AlfaMatrixItemArray Children
 		{
 			get { return children; }
 		}
 
-		public TorlafenMatrixItem Parent
+		public AlfaMatrixItem Parent
 		{
 			get { return parent; }
 		}
-		public void AddParent(TorlafenMatrixItem aParent)
+		public void AddParent(AlfaMatrixItem aParent)
 		{
 			aParent.AddChild(this);
 		}
@@ -198,11 +198,11 @@ namespace PrideRen
 		/// here. The child is not taken out of a previous parent's Children; call RemoveParent
 		/// first when moving it.
 		/// </summary>
-		public void AddChild(TorlafenMatrixItem aChild)
+		public void AddChild(AlfaMatrixItem aChild)
 		{
 			aChild.parent = this;
 			if(children == null)
-				children = new TorlafenMatrixItemArray();
+				children = new AlfaMatrixItemArray();
 
 			if(children.IndexOfObject(aChild) == -1)
 				children.Add(aChild);
@@ -217,7 +217,7 @@ namespace PrideRen
 		/// <summary>
 		/// Clears aChild's Parent even when aChild is not in this list.
 		/// </summary>
-		public void RemoveChild(TorlafenMatrixItem aChild)
+		public void RemoveChild(AlfaMatrixItem aChild)
 		{
 			aChild.parent = null;
 			if(children!=null)
@@ -230,25 +230,25 @@ namespace PrideRen
 			set { image = value; }
 		}
 
-		public TorlafenReference Reference
+		public AlfaReference Reference
 		{
 			get { return reference; }
 			set { reference = value; }
 		}
 
-		public TorlafenReference Reference1
+		public AlfaReference Reference1
 		{
 			get { return reference1; }
 			set { reference1 = value; }
 		}
 
-		public TorlafenReference Reference2
+		public AlfaReference Reference2
 		{
 			get { return reference2; }
 			set { reference2 = value; }
 		}
 
-		public TorlafenReference Reference3
+		public AlfaReference Reference3
 		{
 			get { return reference3; }
 			set { reference3 = value; }
@@ -433,8 +433,8 @@ namespace PrideRen
 			set { picture = value; }
 		}
 
-        public TorlafenImage PictureImage { get; set; }
-		public TorlafenStrArray Pictures
+        public AlfaImage PictureImage { get; set; }
+		public AlfaStrArray Pictures
 		{
 			get { return pictures; }
 			set { pictures = value; }
@@ -555,7 +555,7 @@ namespace PrideRen
 		/// from the constructor. Border, background, border flag and picture are always taken from
 		/// the definition.
 		/// </summary>
-		public void SetDefaultValues(TorlafenPresentationItemDef anItemDef)
+		public void SetDefaultValues(AlfaPresentationItemDef anItemDef)
 		{
 			borderColor = anItemDef.BorderColor;
 			Color elemColor = anItemDef.TextColor;
@@ -574,7 +574,7 @@ namespace PrideRen
 		/// </summary>
 		public int CompareTo(object anObj)
 		{
-			TorlafenMatrixItem aitem = (TorlafenMatrixItem)anObj;
+			AlfaMatrixItem aitem = (AlfaMatrixItem)anObj;
 			return sortValue.CompareTo(aitem.sortValue);
 		}
 
@@ -804,28 +804,28 @@ namespace PrideRen
 		}
 	}
 
-	public class TorlafenMatrixItemArray : TorlafenObjectArray
+	public class AlfaMatrixItemArray : AlfaObjectArray
 	{
-		public TorlafenMatrixItemArray() : base(4)
+		public AlfaMatrixItemArray() : base(4)
 		{		
 		}
 
-		public TorlafenMatrixItemArray(int aSize) : base(aSize)
+		public AlfaMatrixItemArray(int aSize) : base(aSize)
 		{		
 		}
 
 		
-		public TorlafenMatrixItem this[int index]
+		public AlfaMatrixItem this[int index]
 		{
-			get{return (TorlafenMatrixItem)base[index];}
-			set{base[index]=(TorlafenMatrixItem)value;}
+			get{return (AlfaMatrixItem)base[index];}
+			set{base[index]=(AlfaMatrixItem)value;}
 		}
 
 		/// <summary>
 		/// Index is set to the position in this array. An item added to a second array takes its
 		/// position there instead.
 		/// </summary>
-		public int Add(TorlafenMatrixItem anItem)
+		public int Add(AlfaMatrixItem anItem)
 		{
 			int index=base.Add(anItem);
 			anItem.Index = index;
@@ -872,7 +872,7 @@ namespace PrideRen
 				this[a].Offset(x,y);
 		}
 
-		public void Add(TorlafenMatrixItemArray anArray)
+		public void Add(AlfaMatrixItemArray anArray)
 		{
 			for(int a=0; a<anArray.Count; a++)
 				Add(anArray[a]);
@@ -882,7 +882,7 @@ namespace PrideRen
 		/// Unlike Add, this skips items already present by reference, so the same item is not
 		/// listed twice. New items are still renumbered by Add.
 		/// </summary>
-		public void Adjoin(TorlafenMatrixItemArray anArray)
+		public void Adjoin(AlfaMatrixItemArray anArray)
 		{
 			for(int a=0; a<anArray.Count; a++)
 				if(base.IndexOfObject(anArray[a])==-1)
@@ -890,7 +890,7 @@ namespace PrideRen
 		}
 	}
 
-	public class TorlafenMatrixCell
+	public class AlfaMatrixCell
 	{
 		private int id;
 		public const int LaneCount = 8;
@@ -899,26 +899,26 @@ namespace PrideRen
 		private bool bShowDetails;
 		private Rectangle cellRect;
 		private Color bColor = Color.Transparent;
-		private TorlafenMatrixItemArray items = new TorlafenMatrixItemArray();
-		private TorlafenButtonArray menu;
+		private AlfaMatrixItemArray items = new AlfaMatrixItemArray();
+		private AlfaButtonArray menu;
 		private string hint = "";
 		private int[] lanes;
 		private string allowedCategory = "";
-		private TorlafenStrArray categories = new TorlafenStrArray();
+		private AlfaStrArray categories = new AlfaStrArray();
 		private string picture = "";
 		private MatrixCellImageType imageType = MatrixCellImageType.Foreground;
 
 		/// <summary>
 		/// Every lane starts at -1, which GetFreeLane treats as free.
 		/// </summary>
-		public TorlafenMatrixCell()
+		public AlfaMatrixCell()
 		{
 			lanes = new int[LaneCount];
 			for(int a=0; a<LaneCount; a++)
 				lanes[a] = -1;
 		}
 
-		public TorlafenMatrixCell(int aRow, int aCol)
+		public AlfaMatrixCell(int aRow, int aCol)
 		{
 			row = aRow;
 			col = aCol;
@@ -990,7 +990,7 @@ namespace PrideRen
 			set { cellRect.Width = value; }
 		}
 
-		public TorlafenButtonArray Menu
+		public AlfaButtonArray Menu
 		{
 			get { return menu; }
 			set { menu = value; }
@@ -1006,7 +1006,7 @@ namespace PrideRen
 			cellRect.Offset(x, y);
 		}
 
-		public TorlafenMatrixItemArray Items
+		public AlfaMatrixItemArray Items
 		{
 			get { return items; }
 		}
@@ -1036,11 +1036,11 @@ namespace PrideRen
 			set
 			{
 				allowedCategory = value;
-				categories = new TorlafenStrArray(allowedCategory, ',');
+				categories = new AlfaStrArray(allowedCategory, ',');
 			}
 		}
 
-		public TorlafenStrArray Categories
+		public AlfaStrArray Categories
 		{
 			get
 			{				
@@ -1067,7 +1067,7 @@ namespace PrideRen
 		/// Each added item gets a level one above the last item's. The first item keeps its own
 		/// level (0 unless set), so three items added to an empty cell get levels 0, 1 and 2.
 		/// </summary>
-		public void AddItem(TorlafenMatrixItem anItem)
+		public void AddItem(AlfaMatrixItem anItem)
 		{
 			if(items.Count!=0)
 			{
@@ -1088,7 +1088,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenMatrixItem FindItemByID(int anId)
+		public AlfaMatrixItem FindItemByID(int anId)
 		{
 			for(int a=0; a<items.Count; a++)
 			{
@@ -1111,14 +1111,14 @@ namespace PrideRen
 		/// <summary>
 		/// Returns null past the end rather than throwing.
 		/// </summary>
-		public TorlafenMatrixItem GetItemByIndex(int index)
+		public AlfaMatrixItem GetItemByIndex(int index)
 		{
 			if(index>=items.Count)
 				return null;
 			return items[index];
 		}
 
-		public TorlafenMatrixItem GetItemByLevel(int iLevel)
+		public AlfaMatrixItem GetItemByLevel(int iLevel)
 		{
 			for(int a=0; a<items.Count; a++)
 			{
@@ -1185,21 +1185,21 @@ namespace PrideRen
 		}
 	}
 
-	public class TorlafenMatrixCellArray : TorlafenObjectArray
+	public class AlfaMatrixCellArray : AlfaObjectArray
 	{
-		public TorlafenMatrixCellArray() : base(4)
+		public AlfaMatrixCellArray() : base(4)
 		{		
 		}
 
-		public TorlafenMatrixCellArray(int aSize) : base(aSize)
+		public AlfaMatrixCellArray(int aSize) : base(aSize)
 		{		
 		}
 
 		
-		public TorlafenMatrixCell this[int index]
+		public AlfaMatrixCell this[int index]
 		{
-			get{return (TorlafenMatrixCell)base[index];}
-			set{base[index]=(TorlafenMatrixCell)value;}
+			get{return (AlfaMatrixCell)base[index];}
+			set{base[index]=(AlfaMatrixCell)value;}
 		}
 
 		public void Offset(int x, int y)
@@ -1208,7 +1208,7 @@ namespace PrideRen
 				this[a].Offset(x,y);
 		}
 
-		public void Add(TorlafenMatrixCellArray anArray)
+		public void Add(AlfaMatrixCellArray anArray)
 		{
 			for(int a=0; a<anArray.Count; a++)
 				base.Add(anArray[a]);
@@ -1217,7 +1217,7 @@ namespace PrideRen
 		/// <summary>
 		/// Skips cells already present by reference.
 		/// </summary>
-		public void Adjoin(TorlafenMatrixCellArray anArray)
+		public void Adjoin(AlfaMatrixCellArray anArray)
 		{
 			for(int a=0; a<anArray.Count; a++)
 				if(base.IndexOfObject(anArray[a])==-1)
@@ -1230,18 +1230,18 @@ namespace PrideRen
 	/// Summary description for MatrixDragEntry defines a object that is 
 	/// dragged from one Matrix to another.
 	/// </summary>
-	public class TorlafenMatrixDragEntry
+	public class AlfaMatrixDragEntry
 	{
-		private TorlafenMatrix matrix;
+		private AlfaMatrix matrix;
 		private object dragObject;		
 	
-		public TorlafenMatrixDragEntry(TorlafenMatrix aMatrix, object aDragObject)
+		public AlfaMatrixDragEntry(AlfaMatrix aMatrix, object aDragObject)
 		{
 			matrix = aMatrix;
 			dragObject = aDragObject;
 		}
 
-		public TorlafenMatrix Matrix
+		public AlfaMatrix Matrix
 		{
 			get { return matrix; }
 			set { matrix = value; }

@@ -12,18 +12,18 @@ using Razor.Templating.Core;
 
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.Administration.Services.UsersService;
-using TorlafenCore.TorlafenLibrary;
-using TorlafenCore.TorlafenLibrary.ADIF;
-using TorlafenCore.Licensing;
+using AlfaCore;
+using AlfaCore.Administration.Services.UsersService;
+using AlfaCore.AlfaLibrary;
+using AlfaCore.AlfaLibrary.ADIF;
+using AlfaCore.Licensing;
 using PrideRen.Nodes;
 using PrideRen.PresentationEventHandlers;
 using ObdaLix;
 
 namespace PrideRen;
 
-public partial class TorlafenPresentationObject : IPresentationObject, IDisposable
+public partial class AlfaPresentationObject : IPresentationObject, IDisposable
 {
     #region Processing events
 
@@ -37,7 +37,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
         // from this event.
         NewReferences.Clear();
 
-        TorlafenButton button = null;
+        AlfaButton button = null;
         if (e.ActionInfo != null && e.ActionInfo.Button != null) {
             button = e.ActionInfo.Button;
         }
@@ -50,53 +50,53 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
         // ids. Any other id leaves ActionInfo null and fails below.
         if (e.ActionInfo == null) {
             if (button != null) {
-                e.ActionInfo = new TorlafenActionInfo(button);
+                e.ActionInfo = new AlfaActionInfo(button);
             }
             else {
                 switch (e.ButtonId) {
                 case "Edit":
                 {
-                    e.ActionInfo = new TorlafenActionInfo("Edit", ButtonOperation.ClassOperation_Edit);
+                    e.ActionInfo = new AlfaActionInfo("Edit", ButtonOperation.ClassOperation_Edit);
                     break;
                 }
                 case "GroupEdit":
                 {
-                    e.ActionInfo = new TorlafenActionInfo("GroupEdit", ButtonOperation.Group_Edit);
+                    e.ActionInfo = new AlfaActionInfo("GroupEdit", ButtonOperation.Group_Edit);
                     break;
                 }
                 case "Show":
                 {
-                    e.ActionInfo = new TorlafenActionInfo("Show", ButtonOperation.ClassOperation_Show);
+                    e.ActionInfo = new AlfaActionInfo("Show", ButtonOperation.ClassOperation_Show);
                     break;
                 }
                 case "Navigate":
                 {
-                    e.ActionInfo = new TorlafenActionInfo("Navigate", ButtonOperation.ClassOperation_Navigate);
+                    e.ActionInfo = new AlfaActionInfo("Navigate", ButtonOperation.ClassOperation_Navigate);
                     break;
                 }
                 case "Delete":
                 {
-                    e.ActionInfo = new TorlafenActionInfo("Delete", ButtonOperation.Group_Delete);
+                    e.ActionInfo = new AlfaActionInfo("Delete", ButtonOperation.Group_Delete);
                     break;
                 }
                 case "Detach":
                 {
-                    e.ActionInfo = new TorlafenActionInfo("Detach", ButtonOperation.Group_Remove);
+                    e.ActionInfo = new AlfaActionInfo("Detach", ButtonOperation.Group_Remove);
                     break;
                 }
                 case "Export":
                 {
-                    e.ActionInfo = new TorlafenActionInfo("Export", ButtonOperation.File_Export);
+                    e.ActionInfo = new AlfaActionInfo("Export", ButtonOperation.File_Export);
                     break;
                 }
                 case "Zoomin":
                 {
-                    e.ActionInfo = new TorlafenActionInfo("Zoomin", ButtonOperation.Action_Mouse_ZoomIn);
+                    e.ActionInfo = new AlfaActionInfo("Zoomin", ButtonOperation.Action_Mouse_ZoomIn);
                     break;
                 }
                 case "Zoomout":
                 {
-                    e.ActionInfo = new TorlafenActionInfo("Zoomout", ButtonOperation.Action_Mouse_ZoomIn);
+                    e.ActionInfo = new AlfaActionInfo("Zoomout", ButtonOperation.Action_Mouse_ZoomIn);
                     break;
                 }
                 case "AsyncOperationPoll":
@@ -104,8 +104,8 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
                     // Polling uses a button built on the spot, named after the operation and
                     // flagged as a transaction.
                     e.ActionInfo = 
-                        new TorlafenActionInfo(
-                            new TorlafenButton(ButtonOperation.Action_GetAsyncOperationInfo) {
+                        new AlfaActionInfo(
+                            new AlfaButton(ButtonOperation.Action_GetAsyncOperationInfo) {
                                 Name = ButtonOperation.Action_GetAsyncOperationInfo.ToString(),
                                 Transaction = true
                             }
@@ -115,8 +115,8 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
                 case "AsyncOperationCancel":
                 {
                     e.ActionInfo =
-                        new TorlafenActionInfo(
-                            new TorlafenButton(ButtonOperation.Action_CancelAsyncOperation) {
+                        new AlfaActionInfo(
+                            new AlfaButton(ButtonOperation.Action_CancelAsyncOperation) {
                                 Name = ButtonOperation.Action_CancelAsyncOperation.ToString()
                             }
                         );
@@ -126,7 +126,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             }
         }
 
-        TorlafenActionInfo actionInfo = e.ActionInfo;
+        AlfaActionInfo actionInfo = e.ActionInfo;
         if (actionInfo == null) {
             throw new PrideRenException(Tr.Translate("Cannot identify the action."));
         }
@@ -134,7 +134,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
         if (bShowMode == true)
             e.ActionInfo.ViewMode = AppViewMode.Presentation;
 
-        TorlafenRefArray t_ao = GetOperationObjects(actionInfo);
+        AlfaRefArray t_ao = GetOperationObjects(actionInfo);
         // An explicitly set Reference wins; otherwise the first operation object becomes the
         // reference.
         if (t_ao.Count > 0 && actionInfo.Reference.IsEmpty)
@@ -241,14 +241,14 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
 
             // The report is resolved in this order: the status report of the button's data capture
             // info, then a report held in the button's Tag, then the action's own reference.
-            TorlafenReference reportRef = TorlafenReference.Empty;
-            TorlafenDataCaptureInfo dataCaptureInfo = button.Tag1 as TorlafenDataCaptureInfo;
+            AlfaReference reportRef = AlfaReference.Empty;
+            AlfaDataCaptureInfo dataCaptureInfo = button.Tag1 as AlfaDataCaptureInfo;
             if (dataCaptureInfo != null) {
-                reportRef = ((TorlafenReportBase)ms.ReportManager.GetReport(dataCaptureInfo.DataCaptureTemplateStatusReport)).Reference;
+                reportRef = ((AlfaReportBase)ms.ReportManager.GetReport(dataCaptureInfo.DataCaptureTemplateStatusReport)).Reference;
             }
             else {
                 if (View != null) {
-                    TorlafenReport report = actionInfo.Button.Tag as TorlafenReport;
+                    AlfaReport report = actionInfo.Button.Tag as AlfaReport;
                     if (report != null) {
                         Dictionary<string, object> dict = actionInfo.Tag as Dictionary<string, object>;
                         if (dict != null) {
@@ -256,9 +256,9 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
                             // InternalCntxParam_ entries and the two DataWorkbench keys are copied
                             // into the view globals. Other entries are ignored.
                             foreach (KeyValuePair<string, object> entry in dict) {
-                                TorlafenRefArray refArr = entry.Value as TorlafenRefArray;
+                                AlfaRefArray refArr = entry.Value as AlfaRefArray;
                                 if (refArr != null) {
-                                    TorlafenRefCValue v = new TorlafenRefCValue(refArr);
+                                    AlfaRefCValue v = new AlfaRefCValue(refArr);
                                     View.Globals[entry.Key] = v;
                                     continue;
                                 }
@@ -310,11 +310,11 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             if (reportRef.IsEmpty)
                 return;
 
-            TorlafenReport rep = ms.ReportManager.GetReport(reportRef);
+            AlfaReport rep = ms.ReportManager.GetReport(reportRef);
             if (rep == null) {
                 throw new PrideRenException(Tr.Translate("The report no longer exists."));
             }
-            if (rep.Type == TorlafenReport.Types.Navigation) {
+            if (rep.Type == AlfaReport.Types.Navigation) {
                 if (!rep.InplaceNavigation) {
                     e.Type = PresentationEventType.Action;
                     e.SubType = ButtonOperation.ClassOperation_Navigate;
@@ -346,9 +346,9 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             string retName = "";
             // Splits the qualified name into the class name and the name returned in retName,
             // which is passed to CreateInstance.
-            string className = TorlafenClass.ParseClassName(actionInfo.ClassName, out retName);
+            string className = AlfaClass.ParseClassName(actionInfo.ClassName, out retName);
 
-            TorlafenClass cl = ms.FindClassByName(className);
+            AlfaClass cl = ms.FindClassByName(className);
             if (cl == null) {
                 throw new PrideRenException(String.Format(Tr.Translate("The class {0} has not been found."), className));
             }
@@ -362,10 +362,10 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             // checksum is updated before OnCreateInstance and the button handler run, so it stays
             // updated even if either of them aborts the action.
             if (e.LicenseState != null && !e.LicenseState.PolicyReference.IsEmpty) {
-                if (e.LicenseState.Result == TorlafenLicenseValidationState.Results.New || e.LicenseState.Result == TorlafenLicenseValidationState.Results.Ok) {
-                    actionInfo.Instance.PutValue("TORLAFEN_LICENSE_POLICY", e.LicenseState.PolicyReference);
+                if (e.LicenseState.Result == AlfaLicenseValidationState.Results.New || e.LicenseState.Result == AlfaLicenseValidationState.Results.Ok) {
+                    actionInfo.Instance.PutValue("ALFA_LICENSE_POLICY", e.LicenseState.PolicyReference);
 
-                    var licenseProcessor = new TorlafenLicenseProcessor(ms);
+                    var licenseProcessor = new AlfaLicenseProcessor(ms);
                     licenseProcessor.UpdateCheckSum(e.LicenseState.PolicyReference, e.LicenseState.InstanceCount);
                 }
             }
@@ -403,9 +403,9 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             }
 
             string retName = "";
-            string className = TorlafenClass.ParseClassName(actionInfo.ClassName, out retName);
+            string className = AlfaClass.ParseClassName(actionInfo.ClassName, out retName);
 
-            TorlafenClass cl = ms.FindClassByName(className);
+            AlfaClass cl = ms.FindClassByName(className);
             if (cl == null) {
                 throw new PrideRenException(String.Format(Tr.Translate("The class {0} has not been found."), className));
             }
@@ -418,7 +418,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
 
                 actionInfo.ShowSelector = false;
                 if (t_ao.Count == 0) {
-                    throw new TorlafenSolutionException(Tr.Translate("You must select an object."));
+                    throw new AlfaSolutionException(Tr.Translate("You must select an object."));
                 }
 
                 actionInfo.Tag = t_ao;
@@ -431,13 +431,13 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             }
             else if (actionInfo.ClassOperation != null && actionInfo.Button.ApplyTo == ClassOperSources.Base.ToString()) {
                 actionInfo.ShowSelector = false;
-                t_ao = new TorlafenRefArray(baseReference);
+                t_ao = new AlfaRefArray(baseReference);
                 actionInfo.Tag = t_ao;
             }
             else if (actionInfo.Button.ApplyTo == ClassOperSources.Design.ToString() && !actionInfo.Reference.IsEmpty) {
 
                 actionInfo.ShowSelector = false;
-                t_ao = new TorlafenRefArray(actionInfo.Reference);
+                t_ao = new AlfaRefArray(actionInfo.Reference);
                 actionInfo.Tag = t_ao;
             }
             else if (!actionInfo.Button.ObjectSelector.IsEmptyOrNull() && actionInfo.Button.ApplyTo == ClassOperSources.Design.ToString()) {
@@ -445,7 +445,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             }
             else if (actionInfo.Button.ApplyTo == ClassOperSources.Design.ToString() && !this.baseReference.IsEmpty) {
                 actionInfo.ShowSelector = false;
-                t_ao = new TorlafenRefArray(this.baseReference);
+                t_ao = new AlfaRefArray(this.baseReference);
                 actionInfo.Tag = t_ao;
             }
             else {
@@ -467,7 +467,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
 
             // A ForcedResult holding a reference array replaces the selector dialog. It is cleared
             // so it is used for this event only.
-            if (actionInfo.ForcedResult != null && actionInfo.ForcedResult is TorlafenRefArray) {
+            if (actionInfo.ForcedResult != null && actionInfo.ForcedResult is AlfaRefArray) {
                 actionInfo.ShowSelector = false;
                 actionInfo.Tag = actionInfo.ForcedResult;
                 actionInfo.ForcedResult = null;
@@ -500,7 +500,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             }
 
             if (actionInfo.ClassOperation == null) {
-                var handler = new TorlafenClassOperationButtonHandler(ButtonOperation.ClassOperation_Remove, ms, ContextReference, tmpFiles);
+                var handler = new AlfaClassOperationButtonHandler(ButtonOperation.ClassOperation_Remove, ms, ContextReference, tmpFiles);
                 handler.Process(e, button);
             }
 
@@ -511,7 +511,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             // An empty selection is rejected. Confirmation is always shown, with the message taken
             // from the class operation, then the button, then a default for remove or delete.
             if (t_ao.Count == 0) {
-                throw new TorlafenSolutionException(Tr.Translate("You have to select items for this operation."));
+                throw new AlfaSolutionException(Tr.Translate("You have to select items for this operation."));
             }
 
             actionInfo.ShowConfirmation = true;
@@ -537,19 +537,19 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
 
             // If the parse fails, fileRef stays null. The null is still put into Tag, then
             // rejected by the check below with the same message as an empty selection.
-            TorlafenReference fileRef = null;
+            AlfaReference fileRef = null;
             try {
-                fileRef = new TorlafenReference(pId);
+                fileRef = new AlfaReference(pId);
             }
             catch (Exception ex) {
             }
 
-            var t_refs = new TorlafenRefArray();
+            var t_refs = new AlfaRefArray();
             t_refs.Add(fileRef);
             actionInfo.Tag = t_refs;
 
-            if (TorlafenReference.IsNullOrEmpty(fileRef)) {
-                throw new TorlafenSolutionException(Tr.Translate("You have to select items for this operation."));
+            if (AlfaReference.IsNullOrEmpty(fileRef)) {
+                throw new AlfaSolutionException(Tr.Translate("You have to select items for this operation."));
             }
 
             actionInfo.ShowConfirmation = false;
@@ -565,21 +565,21 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             // OperationInfo is split on ':' and only the second part is parsed, so "x:ref" yields
             // "ref". Any failure reading or parsing that part leaves folderRef null, which ends in
             // the error below.
-            TorlafenStrArray strA = new TorlafenStrArray(e.ActionInfo.Button.OperationInfo, ":");
+            AlfaStrArray strA = new AlfaStrArray(e.ActionInfo.Button.OperationInfo, ":");
 
-            TorlafenReference folderRef = null;
+            AlfaReference folderRef = null;
             try {
-                folderRef = new TorlafenReference(strA[1]);
+                folderRef = new AlfaReference(strA[1]);
             }
             catch (Exception ex) {
             }
 
-            var t_refs = new TorlafenRefArray();
+            var t_refs = new AlfaRefArray();
             t_refs.Add(folderRef);
             actionInfo.Tag = t_refs;
 
-            if (TorlafenReference.IsNullOrEmpty(folderRef)) {
-                throw new TorlafenSolutionException(Tr.Translate("You have to select items for this operation."));
+            if (AlfaReference.IsNullOrEmpty(folderRef)) {
+                throw new AlfaSolutionException(Tr.Translate("You have to select items for this operation."));
             }
 
             actionInfo.ShowConfirmation = false;
@@ -615,7 +615,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
                     actionInfo.Tag = t_ao;
                 }
                 else if (actionInfo.Button.ApplyTo == ClassOperSources.Base.ToString()) {
-                    actionInfo.Tag = new TorlafenRefArray { this.baseReference };
+                    actionInfo.Tag = new AlfaRefArray { this.baseReference };
                 }
             }
 
@@ -646,9 +646,9 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             }
 
             string retName = "";
-            string className = TorlafenClass.ParseClassName(actionInfo.ClassName, out retName);
+            string className = AlfaClass.ParseClassName(actionInfo.ClassName, out retName);
 
-            TorlafenClass cl = ms.FindClassByName(className);
+            AlfaClass cl = ms.FindClassByName(className);
             if (cl == null) {
                 throw new PrideRenException(String.Format(Tr.Translate("The class {0} has not been found."), className));
             }
@@ -693,17 +693,17 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             ADIF_Arguments adifArgs = new ADIF_Arguments();
             this.FillADIFParameters(adifArgs);
 
-            TorlafenReference template_r = TorlafenReference.Empty;
+            AlfaReference template_r = AlfaReference.Empty;
 
-            TorlafenDataCaptureInfo dataCaptureInfo = button.Tag1 as TorlafenDataCaptureInfo;
+            AlfaDataCaptureInfo dataCaptureInfo = button.Tag1 as AlfaDataCaptureInfo;
             if (dataCaptureInfo != null) {   // if data capture button
                 // The base reference falls back to the action's reference when empty. Only the
                 // first row of the template query is used.
-                TorlafenReference baseRef = !this.BaseReference.IsEmpty ? this.BaseReference : e.ActionInfo.Reference;
-                TorlafenDataSet ds = 
+                AlfaReference baseRef = !this.BaseReference.IsEmpty ? this.BaseReference : e.ActionInfo.Reference;
+                AlfaDataSet ds = 
                     new GeneralQueryExecutor(
                         this.ms, 
-                        TorlafenDbRestrictedUserType.None,
+                        AlfaDbRestrictedUserType.None,
                         null)
                     .ExecuteQuery(
                         dataCaptureInfo.TemplateQuery,
@@ -716,7 +716,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
                 if (ds.Count == 0) {
                     if (e.ActionInfo != null) {
                         e.Type = PresentationEventType.Message_Show;
-                        e.Message = TorlafenCore.Tr.Translate("Data Capture Template has not been found");
+                        e.Message = AlfaCore.Tr.Translate("Data Capture Template has not been found");
                         e.EventMessage = new EventMessage(e.Message, MessageType.Warning, MessageBoxButtons.OK, "");
                     }
                     return;
@@ -769,16 +769,16 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             // missing-file case. With no template row, this branch asks for
             // GenerateADIFTemplateFile as the next operation instead of showing a message.
             const string ERR_TXT = "Data Capture Template has not been found";
-            string t = TorlafenCore.Tr.Translate(ERR_TXT);
+            string t = AlfaCore.Tr.Translate(ERR_TXT);
 
-            TorlafenReference template_r = TorlafenReference.Empty;
+            AlfaReference template_r = AlfaReference.Empty;
 
-            TorlafenDataCaptureInfo dataCaptureInfo = button.Tag1 as TorlafenDataCaptureInfo;
+            AlfaDataCaptureInfo dataCaptureInfo = button.Tag1 as AlfaDataCaptureInfo;
             if (dataCaptureInfo != null) {   // if data capture button
-                TorlafenReference baseRef = !this.BaseReference.IsEmpty ? this.BaseReference : e.ActionInfo.Reference;
+                AlfaReference baseRef = !this.BaseReference.IsEmpty ? this.BaseReference : e.ActionInfo.Reference;
 
-                TorlafenDataSet ds =
-                    new GeneralQueryExecutor(this.ms, TorlafenDbRestrictedUserType.None, null)
+                AlfaDataSet ds =
+                    new GeneralQueryExecutor(this.ms, AlfaDbRestrictedUserType.None, null)
                     .ExecuteQuery(
                         dataCaptureInfo.TemplateQuery,
                         "",
@@ -826,7 +826,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
             button.Tag = adifBtn;
 
             // Replaces any data capture info the button held with a new, empty instance.
-            button.Tag1 = new TorlafenDataCaptureInfo();
+            button.Tag1 = new AlfaDataCaptureInfo();
 
             break;
         }
@@ -836,7 +836,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
     /// <summary>
     /// The same selector setup as the group selector path, but without the ForcedResult shortcut.
     /// </summary>
-    private void GenerateSelectorInfo(TorlafenActionInfo anInfo) {
+    private void GenerateSelectorInfo(AlfaActionInfo anInfo) {
         if (!this.OnGetSelector(anInfo)) {
             this.ThrowNewException();
         }
@@ -849,7 +849,7 @@ public partial class TorlafenPresentationObject : IPresentationObject, IDisposab
     /// Returns true only when the button exists and must confirm. A missing button counts as no
     /// confirmation.
     /// </summary>
-    private bool AddConfirmationIfNeeded(TorlafenActionInfo anInfo) {
+    private bool AddConfirmationIfNeeded(AlfaActionInfo anInfo) {
         if (anInfo.Button?.MustConfirm ?? false) {
             anInfo.ShowConfirmation = true;
             anInfo.Message = Tr.TranslateMM(anInfo.Button.ConfirmMessage);

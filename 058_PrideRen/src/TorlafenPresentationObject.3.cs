@@ -6,25 +6,25 @@ using QuanoLix.Configuration.Presentation.RemarkTable;
 using QuanoLix.Generators.Info;
 using QuanoLix.Presentation;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.DataWorkbench;
-using TorlafenCore.Server.ClientLib;
+using AlfaCore.Server.ClientLib;
 using DevExpress.Printing;
 using yWorks.Drawing;
 using GraphAttack;
 using Microsoft.AspNetCore.Http;
-using static TorlafenCore.ObjectAssociationsManager;
-using TorlafenCore.Filtering;
-using TorlafenCore.Main;
-using TorlafenCore.ParsingHelpers;
-using TorlafenCore.Server;
-using TorlafenCore.Server.AppRunTime;
-using TorlafenCore.SQLizer;
+using static AlfaCore.ObjectAssociationsManager;
+using AlfaCore.Filtering;
+using AlfaCore.Main;
+using AlfaCore.ParsingHelpers;
+using AlfaCore.Server;
+using AlfaCore.Server.AppRunTime;
+using AlfaCore.SQLizer;
 using MibeNor.ActivityLogging;
 using MibeNor.IgrReporting.Adapters;
 using MibeNor.Model;
 using MibeNor.Model.Configuration;
-using TorlafenProfiles;
+using AlfaProfiles;
 using DevExpress.Export.Xl;
 using DevExpress.Pdf;
 using GraphAttack.DataAccess.Support;
@@ -39,13 +39,13 @@ using System.Linq;
 using System.Security.Policy;
 using System.Security.Principal;
 using System.Web;
-using TorlafenCore.StandardData;
-using TorlafenCore.Contracts;
-using TorlafenCore.Storage;
+using AlfaCore.StandardData;
+using AlfaCore.Contracts;
+using AlfaCore.Storage;
 
 namespace PrideRen
 {
-    public partial class TorlafenPresentationObject : IPresentationObject, IDisposable
+    public partial class AlfaPresentationObject : IPresentationObject, IDisposable
     {
 
         protected virtual void CreateButtonsForStandardOperations()
@@ -57,19 +57,19 @@ namespace PrideRen
             string applyToClass = "";
             string applyToClassName = "";
             string defaultApplyTo = "";
-            TorlafenClass classToApply = null, rootClass=null;
+            AlfaClass classToApply = null, rootClass=null;
             IEnumerable<ButtonOperation> listOfRootBuilders;
 
             // ако съществуват класови операции, те трябва да имат приоритет пред стандартните операции
             if ((View != null) && View.IsDataWorkbench)
             {
-                var dwb = View.ViewDef.OwnerTag as TorlafenDataWorkbench;
+                var dwb = View.ViewDef.OwnerTag as AlfaDataWorkbench;
                 defaultApplyTo = ApplyToType.DataWorkbench.ToString();
                 bHasOperations = dwb.Def.EnableClassOperations;
                 if (bHasOperations)
                 {
                     className = dwb.Def.ClassName;
-                    root = TorlafenClass.ParseClassName(className, ref className1);
+                    root = AlfaClass.ParseClassName(className, ref className1);
                     classToApply = ms.FindClassByName(root);
                     rootClass = ms.FindClassById(baseReference.ClassId);
                     if (rootClass != null)
@@ -79,7 +79,7 @@ namespace PrideRen
                     }
                 }
             }
-            else if (ObjectViewMode == ObjectViewMode.ContentArea && this is TorlafenPresentationProfile pr)
+            else if (ObjectViewMode == ObjectViewMode.ContentArea && this is AlfaPresentationProfile pr)
             {
                 defaultApplyTo = ApplyToType.ContentArea.ToString();
                 if (pr.ObjectView.ObjectViewDef != null)
@@ -95,7 +95,7 @@ namespace PrideRen
                     if (classToApply != null)
                     {
                         className = ms.GetClassAndStereotypeName(baseReference);
-                        TorlafenClass.ParseClassName(className, ref className1);
+                        AlfaClass.ParseClassName(className, ref className1);
                         root = classToApply.Name;
                         applyToClass = className;
                         applyToClassName = classToApply.Name;
@@ -125,10 +125,10 @@ namespace PrideRen
                 btn.IsStandard = true;
                 btn.Operation = ButtonOperation.Detach;
                 btn.Name = "Detach";
-                btn.Caption = TorlafenCore.Tr.Translate("Detach");
+                btn.Caption = AlfaCore.Tr.Translate("Detach");
                 btn.Picture = "Detach";
                 btn.Shortcut = "Ctrl+X";
-                btn.Hint = TorlafenCore.Tr.Translate("Detach the selected object(s) from the current object, i.e., remove the associated reference(s)");
+                btn.Hint = AlfaCore.Tr.Translate("Detach the selected object(s) from the current object, i.e., remove the associated reference(s)");
                 btn.Location = ButtonLocation.Toolbar;
             }
 
@@ -141,9 +141,9 @@ namespace PrideRen
                 btn.Shortcut = "Del";
 
 
-                btn.Hint = TorlafenCore.Tr.Translate("Delete the selected object(s)");
+                btn.Hint = AlfaCore.Tr.Translate("Delete the selected object(s)");
                 btn.Name = "Delete";
-                btn.Caption = TorlafenCore.Tr.Translate("Delete");
+                btn.Caption = AlfaCore.Tr.Translate("Delete");
                 // root stays empty unless class operations were enabled and resolved, so the
                 // delete button then carries no class name.
                 btn.ClassName = root;
@@ -158,10 +158,10 @@ namespace PrideRen
                 btn.DisableInShowMode = false;
                 btn.Operation = ButtonOperation.ShowDetails;
                 btn.Name = "Show";
-                btn.Caption = TorlafenCore.Tr.Translate("Show");
+                btn.Caption = AlfaCore.Tr.Translate("Show");
                 btn.Shortcut = "Ctrl+S";
 
-                btn.Hint = TorlafenCore.Tr.Translate("Show");
+                btn.Hint = AlfaCore.Tr.Translate("Show");
             }
 
             if (HasEditButton && !listOfRootBuilders.Contains(ButtonOperation.EditObject))
@@ -180,14 +180,14 @@ namespace PrideRen
                 btn.Picture = "torlafen torlafen-icon-edit";
 
                 btn.Name = "Edit";
-                btn.Hint = TorlafenCore.Tr.Translate("Edit the selected object");
+                btn.Hint = AlfaCore.Tr.Translate("Edit the selected object");
 
-                btn.Caption = TorlafenCore.Tr.Translate("Edit");
+                btn.Caption = AlfaCore.Tr.Translate("Edit");
             }
 
             // Inside a wizard Navigate is not added here. Datasets are excluded unless they are
             // also a TorlafenPresentationDataTable.
-            if (!(this.Parent != null && this.Parent.Activator is TorlafenWizard) && (!(this is TorlafenPresentationDataSet) || this is TorlafenPresentationDataTable)) // Navigate се добавя в Wizared-a aко се зададе NavigateButton..
+            if (!(this.Parent != null && this.Parent.Activator is AlfaWizard) && (!(this is AlfaPresentationDataSet) || this is AlfaPresentationDataTable)) // Navigate се добавя в Wizared-a aко се зададе NavigateButton..
             {
                 if (this.HasNavigateButton || bInlineNavigation)
                 {
@@ -198,10 +198,10 @@ namespace PrideRen
                     // Navigate acts on a single selected object only.
                     btn.ApplyTo = "SingleSelection";
                     btn.Name = "Navigate";
-                    btn.Caption = TorlafenCore.Tr.Translate("Navigate");
+                    btn.Caption = AlfaCore.Tr.Translate("Navigate");
                     btn.Picture = "Navigate";
                     btn.Shortcut = "Ctrl+N";
-                    btn.Hint = TorlafenCore.Tr.Translate(QuanoLix.TorlafenUIControlTexts.NavigateTooltip);
+                    btn.Hint = AlfaCore.Tr.Translate(QuanoLix.AlfaUIControlTexts.NavigateTooltip);
                 }
             }
 
@@ -213,27 +213,27 @@ namespace PrideRen
                 btnZoomIn.DisableInShowMode = false;
                 btnZoomIn.Operation = ButtonOperation.Zoomin;
                 btnZoomIn.Name = "Zoomin";
-                btnZoomIn.Caption = TorlafenCore.Tr.Translate("Zoom In");
+                btnZoomIn.Caption = AlfaCore.Tr.Translate("Zoom In");
                 btnZoomIn.Shortcut = "Ctrl+Add";
-                btnZoomIn.Hint = TorlafenCore.Tr.Translate("Zoom In");
+                btnZoomIn.Hint = AlfaCore.Tr.Translate("Zoom In");
 
                 var btnZoomOut = this.rootButton.CreateChildButton();
                 btnZoomOut.IsStandard = true;
                 btnZoomOut.DisableInShowMode = false;
                 btnZoomOut.Operation = ButtonOperation.Zoomout;
                 btnZoomOut.Name = "Zoomout";
-                btnZoomOut.Caption = TorlafenCore.Tr.Translate("Zoom Out");
+                btnZoomOut.Caption = AlfaCore.Tr.Translate("Zoom Out");
                 btnZoomOut.Shortcut = "Ctrl+Subtract";
-                btnZoomOut.Hint = TorlafenCore.Tr.Translate("Zoom Out");
+                btnZoomOut.Hint = AlfaCore.Tr.Translate("Zoom Out");
             }
 
             // бутона за разширен изглед на ДБ е достъпен в раегион от интрефейса (в дясно от името на ДБ) и е зависим от правата на Expand Access, а не на Full View Access и Edit Access
-            if (TorlafenCore.TorlafenRunTimeEnv.AppRuntimeMode == RuntimeMode.UserMode && ms.User.HasExpandAccess && ObjectViewMode != ObjectViewMode.ContentArea && view != null && !view.IsDataWorkbench)
+            if (AlfaCore.AlfaRunTimeEnv.AppRuntimeMode == RuntimeMode.UserMode && ms.User.HasExpandAccess && ObjectViewMode != ObjectViewMode.ContentArea && view != null && !view.IsDataWorkbench)
             { 
                 // An empty Id is set on this button.
                 var btn = this.rootButton.CreateChildButton();
                 btn.Id = "";
-                btn.Caption = TorlafenCore.Tr.Translate(QuanoLix.TorlafenUIControlTexts.ExpandView.GetDescription());
+                btn.Caption = AlfaCore.Tr.Translate(QuanoLix.AlfaUIControlTexts.ExpandView.GetDescription());
                 btn.Location = ButtonLocation.Toolbar;
                 btn.Enabled = true; 
                 btn.DisableInShowMode = false;
@@ -246,9 +246,9 @@ namespace PrideRen
             // the root's children.
             for (int i = 0; i < objDef.Buttons.Count; i++)
             {
-                if (this is TorlafenProfileToolBar)
+                if (this is AlfaProfileToolBar)
                 {
-                    TorlafenButton objButton = objDef.Buttons[i];
+                    AlfaButton objButton = objDef.Buttons[i];
                     // Because && binds tighter than ||, a configured button is skipped in two
                     // cases: it is the plain standard Edit (not a class operation) while class
                     // operations already supply EditObject, or it is any AddObject while class
@@ -282,9 +282,9 @@ namespace PrideRen
             // This settings pass runs only after every standard, class-operation and configured
             // button exists, so configured settings can override all of them, including the
             // defaults set above.
-            var btnsA = new TorlafenButtonArray();
+            var btnsA = new AlfaButtonArray();
             rootButton.GetAllChildren(btnsA);
-            foreach (TorlafenButton aBtn in btnsA)
+            foreach (AlfaButton aBtn in btnsA)
             {
                 // Unnamed buttons are skipped, because the settings lookups match buttons by name.
                 if (string.IsNullOrWhiteSpace(aBtn.Name)) continue;
@@ -296,8 +296,8 @@ namespace PrideRen
                     // The lookup returns a whole Operations array, defaulting to an empty one; the
                     // second Find picks the entry whose OperName equals the button name, and gives
                     // null when none matches.
-                    var operSet = ms.Solution.GetClassSettingsAttrValue(className2, (TorlafenClassSettings cs) => cs.Operations
-                    , (TorlafenClassSettings cs) => cs.Operations.Find(o => o.OperName == anOperName) != null
+                    var operSet = ms.Solution.GetClassSettingsAttrValue(className2, (AlfaClassSettings cs) => cs.Operations
+                    , (AlfaClassSettings cs) => cs.Operations.Find(o => o.OperName == anOperName) != null
                     , new ClassOperSettingsArray()).Find(o => o.OperName == anOperName);
 
                     
@@ -353,7 +353,7 @@ namespace PrideRen
         /// Settings specific to this presentation object win. Content-area settings matched by
         /// button name and owner are the fallback, and null means neither exists.
         /// </summary>
-        private ClassButtonSettings GetButtonSettings(string className, TorlafenButton anButton, string ownerType, string ownerName)
+        private ClassButtonSettings GetButtonSettings(string className, AlfaButton anButton, string ownerType, string ownerName)
         {
             var res = ms.Solution.GetClassPOButtonSettings(className, anButton, Name, ownerType, ownerName);
 
@@ -370,7 +370,7 @@ namespace PrideRen
         /// Selector and View are replaced only as the rules below allow. A null settings object
         /// leaves the button unchanged.
         /// </summary>
-        private void UpdatePOButtonSettings(TorlafenButton torlafenButton, ClassButtonSettings buttonSettings)
+        private void UpdatePOButtonSettings(AlfaButton alfaButton, ClassButtonSettings buttonSettings)
         {
             if (buttonSettings == null)
             {
@@ -378,18 +378,18 @@ namespace PrideRen
             }
 
             if (buttonSettings.Caption.IsDefined())
-                torlafenButton.Caption = buttonSettings.Caption;
+                alfaButton.Caption = buttonSettings.Caption;
             // The selector is replaced only when the button already has one, so buttons without a
             // selector never gain one from settings.
-            if (torlafenButton.ObjectSelector.IsDefined() && buttonSettings.Selector.IsDefined())
-                torlafenButton.ObjectSelector = buttonSettings.Selector;
+            if (alfaButton.ObjectSelector.IsDefined() && buttonSettings.Selector.IsDefined())
+                alfaButton.ObjectSelector = buttonSettings.Selector;
             if (buttonSettings.View.IsDefined())
-                torlafenButton.View= buttonSettings.View;
+                alfaButton.View= buttonSettings.View;
             if (buttonSettings.Picture.IsDefined())
-                torlafenButton.Picture = buttonSettings.Picture;
+                alfaButton.Picture = buttonSettings.Picture;
 
-            torlafenButton.Location = buttonSettings.Location;
-            torlafenButton.Visible = buttonSettings.AccessRight == ButtonAccessRight.Enabled;
+            alfaButton.Location = buttonSettings.Location;
+            alfaButton.Visible = buttonSettings.AccessRight == ButtonAccessRight.Enabled;
         }
 
         /// <summary>
@@ -399,28 +399,28 @@ namespace PrideRen
         /// comes ApplyToClass, and ClassName only for buttons without menu items. The result may be
         /// empty.
         /// </summary>
-        private string GetClassName(TorlafenButton torlafenButton)
+        private string GetClassName(AlfaButton alfaButton)
         {
             string className = "";
-            if (!TorlafenReference.IsNullOrEmpty(baseReference))
+            if (!AlfaReference.IsNullOrEmpty(baseReference))
             {
-                if (torlafenButton.ApplyTo == ClassOperSources.ContentAreaInstance.ToString())
+                if (alfaButton.ApplyTo == ClassOperSources.ContentAreaInstance.ToString())
                 { 
                     className = ms.GetClassAndStereotypeName(baseReference);
                 }
 
                 // A profile never falls back to the reference's class for buttons that are not
                 // ContentAreaInstance; it uses FullClassName instead.
-                if (string.IsNullOrWhiteSpace(className) && this is TorlafenPresentationProfile)
+                if (string.IsNullOrWhiteSpace(className) && this is AlfaPresentationProfile)
                 {
                     //Ако има зададен съответен обект - базов клас
-                    if (this is TorlafenPresentationProfile profP)
+                    if (this is AlfaPresentationProfile profP)
                     {
                         className = profP.ObjectView.FullClassName;
                     }
                 }
 
-                if (string.IsNullOrWhiteSpace(className) && !(this is TorlafenPresentationProfile))
+                if (string.IsNullOrWhiteSpace(className) && !(this is AlfaPresentationProfile))
                 {
                     className = ms.GetClassAndStereotypeName(baseReference);
                 }
@@ -428,12 +428,12 @@ namespace PrideRen
 
             if (string.IsNullOrWhiteSpace(className))
             {
-                className = torlafenButton.ApplyToClass;
+                className = alfaButton.ApplyToClass;
             }
 
-            if (string.IsNullOrWhiteSpace(className) && torlafenButton.MenuItems.Count == 0)
+            if (string.IsNullOrWhiteSpace(className) && alfaButton.MenuItems.Count == 0)
             {
-                className = torlafenButton.ClassName;
+                className = alfaButton.ClassName;
             }
 
             return className;
@@ -449,7 +449,7 @@ namespace PrideRen
             var btn = this.rootButton.CreateChildButton();
             btn.ApplyTo = ApplyToType.BaseInstance.ToString();
             btn.Name = "ShowInplaceSelector";
-            var hintText = TorlafenCore.Tr.Translate("Quick Selector");
+            var hintText = AlfaCore.Tr.Translate("Quick Selector");
             btn.Hint = hintText;
             btn.IsStandard = true;
             btn.DisableInShowMode = false;
@@ -499,11 +499,11 @@ namespace PrideRen
             btnLeg.Operation = ButtonOperation.ShowLegend;
             btnLeg.Picture = "ViewLegend";
             btnLeg.Name = "showLegend";
-            btnLeg.Caption = TorlafenCore.Tr.Translate("Show Legend");
+            btnLeg.Caption = AlfaCore.Tr.Translate("Show Legend");
             // The hint reuses the already translated caption.
             btnLeg.Hint = btnLeg.Caption;
 
-            btnLeg.Type = TorlafenButtonType.Item;
+            btnLeg.Type = AlfaButtonType.Item;
             btnLeg.Picture = "torlafen torlafen-icon-show-legend";
         }
 
@@ -511,18 +511,18 @@ namespace PrideRen
         {
             if (this.View == null && this.View?.ViewDef == null) return;
 
-            var existingButton = rootButton.FindButtonByName(QuanoLix.TorlafenUIControlTexts.UpdateContentText.ToString());
+            var existingButton = rootButton.FindButtonByName(QuanoLix.AlfaUIControlTexts.UpdateContentText.ToString());
             if (existingButton != null)
             {
                 rootButton.RemoveChildButton(existingButton);
-                existingButton = rootButton.FindButtonByName(QuanoLix.TorlafenUIControlTexts.UpdateContentText.ToString());
+                existingButton = rootButton.FindButtonByName(QuanoLix.AlfaUIControlTexts.UpdateContentText.ToString());
             }
 
             if (existingButton == null)
             {
                 if (this.View.IsDataWorkbench)
                 {
-                    var dwb = this.View.ViewDef.OwnerTag as TorlafenDataWorkbench;
+                    var dwb = this.View.ViewDef.OwnerTag as AlfaDataWorkbench;
 
                     // Only workbenches that do not persist changes get this button. It stays
                     // visible only while the perspective is marked changed.
@@ -530,8 +530,8 @@ namespace PrideRen
                     {
                         var btn = this.rootButton.CreateChildButton();
                         btn.Operation = ButtonOperation.ShowDialog;
-                        btn.Name = TorlafenDataWorkbench.EventType.UpdateContentItem.ToString();
-                        btn.Caption = TorlafenCore.Tr.Translate(QuanoLix.TorlafenUIControlTexts.UpdateContentText.GetDescription());
+                        btn.Name = AlfaDataWorkbench.EventType.UpdateContentItem.ToString();
+                        btn.Caption = AlfaCore.Tr.Translate(QuanoLix.AlfaUIControlTexts.UpdateContentText.GetDescription());
                         btn.Picture = "SVG:Save";
                         btn.DisableInShowMode = false;
                         btn.ApplyTo = "System";
@@ -558,11 +558,11 @@ namespace PrideRen
 
             // The existing button is removed and recreated, so repeated calls leave a single one
             // built from the current view.
-            var existingButton = rootButton.FindButtonByName(QuanoLix.TorlafenUIControlTexts.AddToContentRepository.ToString());
+            var existingButton = rootButton.FindButtonByName(QuanoLix.AlfaUIControlTexts.AddToContentRepository.ToString());
             if (existingButton != null)
             {
                 rootButton.RemoveChildButton(existingButton);
-                existingButton = rootButton.FindButtonByName(QuanoLix.TorlafenUIControlTexts.AddToContentRepository.ToString());
+                existingButton = rootButton.FindButtonByName(QuanoLix.AlfaUIControlTexts.AddToContentRepository.ToString());
             }
 
             if (existingButton == null)
@@ -575,8 +575,8 @@ namespace PrideRen
                     var btn = this.rootButton.CreateChildButton();
                     btn.Operation = ButtonOperation.CreateContentRepository;
                     btn.View = "ADWU_Editor";
-                    btn.Name = QuanoLix.TorlafenUIControlTexts.AddToContentRepository.ToString();
-                    btn.Caption = TorlafenCore.Tr.Translate(QuanoLix.TorlafenUIControlTexts.AddToContentRepository.GetDescription());
+                    btn.Name = QuanoLix.AlfaUIControlTexts.AddToContentRepository.ToString();
+                    btn.Caption = AlfaCore.Tr.Translate(QuanoLix.AlfaUIControlTexts.AddToContentRepository.GetDescription());
                     btn.Picture = "torlafen torlafen-icon-add-to-content-repository";
                     btn.DisableInShowMode = false;
                     btn.ApplyTo = "System";
@@ -616,16 +616,16 @@ namespace PrideRen
             btn.DisableInShowMode = false;
             btn.Operation = ButtonOperation.AddBookmark;
             btn.Name = "addBookmark";
-            btn.Caption = TorlafenCore.Tr.Translate("Add to Favorites");
-            btn.Hint = TorlafenCore.Tr.Translate("Add the selected object(s) to the favorites.");
-            btn.Type = TorlafenButtonType.Item;
+            btn.Caption = AlfaCore.Tr.Translate("Add to Favorites");
+            btn.Hint = AlfaCore.Tr.Translate("Add the selected object(s) to the favorites.");
+            btn.Type = AlfaButtonType.Item;
             btn.Picture = "torlafen torlafen-icon-add-to-favorites";
         }
 
         /// <summary>
         /// The owner is null unless a delegating object is passed in.
         /// </summary>
-        private QuanoLix.TorlafenButton BuildExportButton(TorlafenPresentationObject aDelegateOwner = null)
+        private QuanoLix.AlfaButton BuildExportButton(AlfaPresentationObject aDelegateOwner = null)
         {
             var btnExport = this.rootButton.CreateChildButton();
             btnExport.IsStandard = true;
@@ -635,9 +635,9 @@ namespace PrideRen
 
             btnExport.Picture = "torlafen torlafen-icon-export";
 
-            var cptn = TorlafenCore.Tr.Translate("Export");
+            var cptn = AlfaCore.Tr.Translate("Export");
             btnExport.Caption = cptn;
-            btnExport.Hint = TorlafenCore.Tr.Translate("Export the information available in the current view into one of the available output formats");
+            btnExport.Hint = AlfaCore.Tr.Translate("Export the information available in the current view into one of the available output formats");
             btnExport.DelegatingOwner = aDelegateOwner;
             btnExport.Location = ButtonLocation.Toolbar;
 
@@ -646,7 +646,7 @@ namespace PrideRen
 
 
 
-        protected void CreateExportSubMenu(TorlafenButton aBtn)
+        protected void CreateExportSubMenu(AlfaButton aBtn)
         {
             CreateExportSubMenu(aBtn, GetExportFormatTypes());
         }
@@ -668,12 +668,12 @@ namespace PrideRen
         /// Each top-level menu item of the other object is recreated under this root and tagged
         /// with that object as its delegating owner.
         /// </summary>
-        public void AddDelegatingMenu(TorlafenPresentationObject aDelegateOwner)
+        public void AddDelegatingMenu(AlfaPresentationObject aDelegateOwner)
         {
             foreach (var menuItem in aDelegateOwner.RootButton.MenuItems)
             {
-                var torlafenButton = this.rootButton.CreateChildButton(menuItem);
-                torlafenButton.DelegatingOwner = aDelegateOwner;
+                var alfaButton = this.rootButton.CreateChildButton(menuItem);
+                alfaButton.DelegatingOwner = aDelegateOwner;
             }
         }
 
@@ -682,7 +682,7 @@ namespace PrideRen
         /// gives name Export_0, the translated caption PDF and OperationInfo ".pdf". A null list
         /// adds nothing.
         /// </summary>
-        protected void CreateExportSubMenu(TorlafenButton aBtn, TorlafenStrArray aTypes)
+        protected void CreateExportSubMenu(AlfaButton aBtn, AlfaStrArray aTypes)
         {
             if (aTypes == null)
                 return;
@@ -695,10 +695,10 @@ namespace PrideRen
                 exportSubmenu.IsStandard = true;
                 // The index keeps submenu names unique within the export menu.
                 exportSubmenu.Name = "Export_" + aExportType;
-                var formatDef = new TorlafenStrArray(aTypes[aExportType], '|');
+                var formatDef = new AlfaStrArray(aTypes[aExportType], '|');
                 exportSubmenu.Operation = ButtonOperation.Export;
                 exportSubmenu.OperationInfo = formatDef[1];
-                exportSubmenu.Caption = TorlafenCore.Tr.Translate(formatDef[0]);
+                exportSubmenu.Caption = AlfaCore.Tr.Translate(formatDef[0]);
                 if (ClientEventOnExport.HasContent())
                 {
                     exportSubmenu.ClientEvent = ClientEventOnExport;
@@ -719,7 +719,7 @@ namespace PrideRen
             if (groups == null || groups.Count == 0)
                 return;
 
-            TorlafenButton assocSubmenu = new TorlafenButton();
+            AlfaButton assocSubmenu = new AlfaButton();
 
             for (int i = 0; i < groups.Count; i++)
             {
@@ -727,8 +727,8 @@ namespace PrideRen
 
                 if (!groups[i].EmptyParent)
                 {
-                    assocSubmenu = new TorlafenButton();
-                    assocSubmenu.Name = "TorlafenObjectAssociationsGroup_" + summaryName;
+                    assocSubmenu = new AlfaButton();
+                    assocSubmenu.Name = "AlfaObjectAssociationsGroup_" + summaryName;
                     assocSubmenu.DisableInShowMode = !groups[i].EnableForReadOnly;
                     assocSubmenu.Operation = ButtonOperation.ShowDialog;
                     assocSubmenu.ApplyTo = "BaseInstance";
@@ -739,11 +739,11 @@ namespace PrideRen
 
                 for (int j = 0; j < groups[i].ViewItems.Count; j++)
                 {
-                    TorlafenCore.ObjectAssociationItem item = groups[i].ViewItems[j];
+                    AlfaCore.ObjectAssociationItem item = groups[i].ViewItems[j];
 
                     if (!item.IsDeleteItem)
                     {
-                        QuanoLix.TorlafenButton items = new QuanoLix.TorlafenButton();
+                        QuanoLix.AlfaButton items = new QuanoLix.AlfaButton();
                         if (!groups[i].EmptyParent)
                         {
                             items = assocSubmenu.CreateChildButton();
@@ -754,7 +754,7 @@ namespace PrideRen
                         items.DisableInShowMode = !item.EnableForReadOnly || !groups[i].EnableForReadOnly;
                         items.ApplyTo = ApplyToType.BaseInstance.ToString();
                         items.IsStandard = false;
-                        items.Name = "TorlafenObjectAssociationsItem_" + summaryName + "_" + item.Name.ToString();
+                        items.Name = "AlfaObjectAssociationsItem_" + summaryName + "_" + item.Name.ToString();
                         var editAfterCreate = item.EditAfterCreate;
 
                         items.View = "";
@@ -791,14 +791,14 @@ namespace PrideRen
                     else
                     {
 
-                        TorlafenStrArray assocs;
-                        assocs = new TorlafenStrArray(item.ReferencesDelete, ",");
+                        AlfaStrArray assocs;
+                        assocs = new AlfaStrArray(item.ReferencesDelete, ",");
                         // A delete entry is created only when ReferencesDelete lists at least one
                         // comma-separated value, and only the first value becomes its
                         // OperationInfo.
                         if (assocs.Count != 0)
                         {
-                            QuanoLix.TorlafenButton submenu = new QuanoLix.TorlafenButton();
+                            QuanoLix.AlfaButton submenu = new QuanoLix.AlfaButton();
                             if (!groups[i].EmptyParent)
                             {
                                 submenu = assocSubmenu.CreateChildButton();
@@ -807,7 +807,7 @@ namespace PrideRen
                             submenu.DisableInShowMode = !item.EnableForReadOnly || !groups[i].EnableForReadOnly;
                             submenu.ApplyTo = ApplyToType.BaseInstance.ToString();
                             submenu.IsStandard = false;
-                            submenu.Name = "TorlafenObjectAssociationsItem_" + summaryName + "_" + item.Name.ToString();
+                            submenu.Name = "AlfaObjectAssociationsItem_" + summaryName + "_" + item.Name.ToString();
                             submenu.View = "";
                             submenu.Operation = ButtonOperation.DeleteObjectAssociation;
                             submenu.ApplyTo = ApplyToType.System.ToString();
@@ -863,7 +863,7 @@ namespace PrideRen
             var btn = this.FindButtonByName(IncludeFilterSummaryButtonName);
             if (btn != null)
             {
-                TorlafenPresentationObject pObj = btn.DelegatingOwner as TorlafenPresentationObject;
+                AlfaPresentationObject pObj = btn.DelegatingOwner as AlfaPresentationObject;
                 if (pObj != null)
                     btn.Checked = pObj.IncludeFilterSummary = !pObj.IncludeFilterSummary;
                 else
@@ -878,7 +878,7 @@ namespace PrideRen
         /// The base class offers no export formats, so CreateExportSubMenu(aBtn) adds nothing
         /// unless a subclass overrides this.
         /// </summary>
-        protected virtual TorlafenStrArray GetExportFormatTypes()
+        protected virtual AlfaStrArray GetExportFormatTypes()
         {
             return null;
         }

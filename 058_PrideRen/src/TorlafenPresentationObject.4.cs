@@ -1,7 +1,7 @@
 using QuanoLix;
 using QuanoLix.Settings;
-using TorlafenCore;
-using TorlafenInterface;
+using AlfaCore;
+using AlfaInterface;
 using MibeNor;
 using ObdaLix;
 using ObdaLix.WebBrowser;
@@ -17,7 +17,7 @@ using System.Text.RegularExpressions;
 
 namespace PrideRen
 {
-    public partial class TorlafenPresentationObject : IPresentationObject, IDisposable
+    public partial class AlfaPresentationObject : IPresentationObject, IDisposable
     {
         /// <summary>
         /// Returns the configured operation groups that apply to the given class and stereotype. An
@@ -50,7 +50,7 @@ namespace PrideRen
                             {
                                 continue;
                             }
-                            TorlafenStrArray classesStrArr = new TorlafenStrArray(operItem.ApplicableClasses, ",");                            
+                            AlfaStrArray classesStrArr = new AlfaStrArray(operItem.ApplicableClasses, ",");                            
                             // An item matches either the "Class:Stereotype" form or the bare class
                             // name. For class "Process" with stereotype "Main", an
                             // ApplicableClasses list of "Process" or of "Process:Main" both match.
@@ -58,7 +58,7 @@ namespace PrideRen
                             {
                                 if (operItem.ApplyToSubclasses)
                                 {
-                                    TorlafenStrArray classesSubClassesStrArr = GetSubclasses(classesStrArr, bStereotype);
+                                    AlfaStrArray classesSubClassesStrArr = GetSubclasses(classesStrArr, bStereotype);
                                     if (!classesSubClassesStrArr.Contains(classStereotypeName) && !classesSubClassesStrArr.Contains(className))
                                     {
                                         continue;
@@ -92,17 +92,17 @@ namespace PrideRen
         /// Collects the subclasses of every listed class, keeping only those that have a table,
         /// without duplicates. Empty entries in the list are skipped.
         /// </summary>
-        private TorlafenStrArray GetSubclasses(TorlafenStrArray classes, bool bStereotype)
+        private AlfaStrArray GetSubclasses(AlfaStrArray classes, bool bStereotype)
         {
-            TorlafenStrArray retValue = new TorlafenStrArray();
+            AlfaStrArray retValue = new AlfaStrArray();
             for (int i = 0; i < classes.Count; i++)
             {
                 if (!string.IsNullOrEmpty(classes[i]))
                 {
-                    TorlafenStrArray subClassesStrArr = ModelSource.GetAllSubClassesNames(classes[i], bStereotype);
+                    AlfaStrArray subClassesStrArr = ModelSource.GetAllSubClassesNames(classes[i], bStereotype);
                     for (int j = 0; j < subClassesStrArr.Count; j++)
                     {
-                        TorlafenClass subClass = ModelSource.FindClassByName(subClassesStrArr[j]);
+                        AlfaClass subClass = ModelSource.FindClassByName(subClassesStrArr[j]);
                         if (subClass != null && subClass.HasTable)
                         {
                             if (!retValue.Contains(subClassesStrArr[j]))
@@ -122,9 +122,9 @@ namespace PrideRen
             // The list is reset before any check, so after this call it is never null and never
             // holds the operations of a previously selected object.
             currentObjectOperations = new List<ObjectAssociationGroupInfo>();
-            if (!TorlafenReference.IsNullOrEmpty(baseReference))
+            if (!AlfaReference.IsNullOrEmpty(baseReference))
             {
-                TorlafenInstance selected = ms.GetInstance(baseReference);
+                AlfaInstance selected = ms.GetInstance(baseReference);
                 if (selected != null)
                 {
                     currentObjectOperations = GetObjectOperations(selected.Class.Name, selected.StereotypeName);
@@ -151,18 +151,18 @@ namespace PrideRen
             List<ObjectAssociationGroupInfo> retValue = new List<ObjectAssociationGroupInfo>();
             if (!baseReference.IsEmpty && view != null)
             {
-                if (view.ViewType == TorlafenViewType.Diagram || view.ViewType == TorlafenViewType.Grid || view.ViewType == TorlafenViewType.ERView)
+                if (view.ViewType == AlfaViewType.Diagram || view.ViewType == AlfaViewType.Grid || view.ViewType == AlfaViewType.ERView)
                 {
                     ms.FindClassById(baseReference.ClassId);
                     // This reads currentObjectOperations as last filled, which HasObjectOperations
                     // does, so that call has to come first for the base object.
                     List<ObjectAssociationGroupInfo> operGroups = currentObjectOperations;
-                    TorlafenSql association_Sql = new TorlafenSql("ObjectAssociations", "Type,User,Comment");
+                    AlfaSql association_Sql = new AlfaSql("ObjectAssociations", "Type,User,Comment");
                     // The association rows are filtered to the current base object and to the
                     // current user, so the existence checks below only see that user's own
                     // associations on this object.
                     association_Sql.Where = " ( AND Object CONTAINS '" + baseReference.ToString() + "' User CONTAINS '" + ms.User.Reference.ToString() + "' ) ";
-                    TorlafenDataSet ds = ms.GetDataSet(association_Sql);
+                    AlfaDataSet ds = ms.GetDataSet(association_Sql);
                     for (int i = 0; i < operGroups.Count; i++)
                     {
                         ObjectAssociationGroupInfo operGroup = operGroups[i];
@@ -213,10 +213,10 @@ namespace PrideRen
                                         else if (sTypeName == ObjectAssociationsManager.ObjectAssociationTypes.Vote.ToString() && !string.IsNullOrEmpty(newItemDel.IconGallery))
                                         {
                                             string voteValue = ms.Context.GetStrValue(ds[k].Reference, "Vote");
-                                            TorlafenIconGroupDef groupDef = ms.ViewManager.IconGroups.FindByName(newItemDel.IconGallery);
+                                            AlfaIconGroupDef groupDef = ms.ViewManager.IconGroups.FindByName(newItemDel.IconGallery);
                                             if(groupDef != null)
                                             {
-                                                TorlafenIconDef iconDef = groupDef.Icons.FindByName(voteValue);
+                                                AlfaIconDef iconDef = groupDef.Icons.FindByName(voteValue);
                                                 if(iconDef != null)
                                                 {
                                                     newItemDel.VotePicture = iconDef.Picture;
@@ -250,17 +250,17 @@ namespace PrideRen
             return GetExportFormatTypes()?.AsEnumerable() ?? Enumerable.Empty<string>();
         }
 
-        public static TorlafenViewDefArray FilterViews(TorlafenModelSource ms, TorlafenViewEntryArray views)
+        public static AlfaViewDefArray FilterViews(AlfaModelSource ms, AlfaViewEntryArray views)
         {
-            TorlafenViewDefArray retValue = new TorlafenViewDefArray();
+            AlfaViewDefArray retValue = new AlfaViewDefArray();
             // Keeps only resolvable Normal view definitions that the solution does not exclude, in
             // their original order.
             if (views.Count == 0)
             { return retValue; }
             for (int i = 0; i < views.Count; i++)
             {
-                TorlafenViewDef viewDef = ms.ViewManager.GetGraphicViewDef(views[i]);
-                if (viewDef != null && viewDef.Type == TorlafenViewDef.Types.Normal)
+                AlfaViewDef viewDef = ms.ViewManager.GetGraphicViewDef(views[i]);
+                if (viewDef != null && viewDef.Type == AlfaViewDef.Types.Normal)
                 {
                     if (!ms.Solution.IsViewExcluded(viewDef))
                     {
@@ -331,9 +331,9 @@ namespace PrideRen
             // parent.
             for (int i = 1; i < ctrls.Count; i++)
             {
-                if (ctrls[i] is TorlafenObjectView)
+                if (ctrls[i] is AlfaObjectView)
                 {
-                    parentCtrl = ((TorlafenObjectView)ctrls[i]).Name;
+                    parentCtrl = ((AlfaObjectView)ctrls[i]).Name;
                     break;
                 }
             }
@@ -362,7 +362,7 @@ namespace PrideRen
                     retValue += "Methods:\r\n";
                     for (int i = 0; i < control.ControlDef.Methods.Count; i++)
                     {
-                        TorlafenMethod meth = control.ControlDef.Methods[i];
+                        AlfaMethod meth = control.ControlDef.Methods[i];
                         string activeStr = "true";
                         // A method counts as active only when its MethodInfo was resolved.
                         if(meth.MethodInfo == null)
@@ -385,7 +385,7 @@ namespace PrideRen
             return retValue;
         }
 
-        protected virtual string GetDesignCodeInfo(TorlafenPresentationDef anObjDef)
+        protected virtual string GetDesignCodeInfo(AlfaPresentationDef anObjDef)
         {
             string retValue = "";
 
@@ -431,7 +431,7 @@ namespace PrideRen
                 retValue += "Methods:\r\n";
                 for (int i = 0; i < anObjDef.Methods.Count; i++)
                 {
-                    TorlafenMethod meth = anObjDef.Methods[i];
+                    AlfaMethod meth = anObjDef.Methods[i];
                     string activeStr = "true";
                     if (meth.MethodInfo == null)
                     {
@@ -448,12 +448,12 @@ namespace PrideRen
         {
             string retValue = "";
 
-            TorlafenReference contRef = ContextReference;
+            AlfaReference contRef = ContextReference;
             if (!contRef.IsEmpty)
             {
                 retValue = "============================================\r\n";
                 retValue += "Context Instance: ";
-                TorlafenInstance contInst = ReadInstance(contRef);
+                AlfaInstance contInst = ReadInstance(contRef);
                 if (contInst != null)
                 {
                     retValue += contInst.DebugImage() + "\r\n";
@@ -469,12 +469,12 @@ namespace PrideRen
                 retValue += "Context Instance: <undefined>\r\n";
             }
 
-            TorlafenReference baseRef = baseReference;
+            AlfaReference baseRef = baseReference;
             if (!baseRef.IsEmpty)
             {
                 retValue += "============================================\r\n";
                 retValue += "Base Instance: ";
-                TorlafenInstance baseInst = ReadInstance(baseRef);
+                AlfaInstance baseInst = ReadInstance(baseRef);
                 if (baseInst != null)
                 {
                     retValue += baseInst.DebugImage() + "\r\n";
@@ -510,18 +510,18 @@ namespace PrideRen
                 GetParentObjects(ctrls);
                 for (int i = 0; i < ctrls.Count; i++)
                 {
-                    if (ctrls[i] is TorlafenWizard)
+                    if (ctrls[i] is AlfaWizard)
                     {
                         wizardExist = true;
                         break;
                     }
                 }
             }
-            TorlafenButtonArray btns = new TorlafenButtonArray();
+            AlfaButtonArray btns = new AlfaButtonArray();
             rootButton.GetAllChildren(btns);
             for (int i = 0; i < btns.Count; i++)
             {
-                TorlafenButton btn = btns[i];
+                AlfaButton btn = btns[i];
                 if (!btn.IsWizardOperation)
                 {
                     continue;
@@ -548,13 +548,13 @@ namespace PrideRen
         /// </summary>
         public bool CreateWorkflowButton()
         {
-            TorlafenButtonArray btns = rootButton.MenuItems;
-            TorlafenButton workflowGroup = null;
+            AlfaButtonArray btns = rootButton.MenuItems;
+            AlfaButton workflowGroup = null;
             for (int i = 0; i < btns.Count; i++)
             {
                 if (btns[i].Operation == ButtonOperation.ProcessWorkflow && String.IsNullOrWhiteSpace(btns[i].Parameters) && btns[i].Parameters.ToUpper() != "SYSTEM")
                 {
-                    TorlafenWorkflowInfo wfInfo = btns[i].Tag as TorlafenWorkflowInfo;
+                    AlfaWorkflowInfo wfInfo = btns[i].Tag as AlfaWorkflowInfo;
                     if (wfInfo == null || (wfInfo.ClassOperation) == null)
                     {
                         workflowGroup = btns[i];
@@ -564,21 +564,21 @@ namespace PrideRen
             }
             // Only a profile creates a workflow group of its own. Other objects need a configured
             // ProcessWorkflow button without a class operation to serve as the group.
-            if(workflowGroup == null && !(this is TorlafenPresentationProfile))
+            if(workflowGroup == null && !(this is AlfaPresentationProfile))
             {
                 return false;
             }
             if (workflowGroup == null)
             {
                 workflowGroup = rootButton.CreateChildButton();
-                workflowGroup.Type = TorlafenButtonType.Button;
+                workflowGroup.Type = AlfaButtonType.Button;
                 workflowGroup.Operation = ButtonOperation.ProcessWorkflow;
                 workflowGroup.ApplyTo = ClassOperSources.System.ToString();
                 workflowGroup.Name = "Workflow";
                 workflowGroup.Caption = "Workflow";
                 workflowGroup.Picture = "Workflow";
             }
-            List<TorlafenWorkflowTemplate> workFlows = TorlafenWorkflowManager.GetUserWorkflowTemplates(ms, ms.User, MMUseCaseManager.UseCases.Undefined);
+            List<AlfaWorkflowTemplate> workFlows = AlfaWorkflowManager.GetUserWorkflowTemplates(ms, ms.User, MMUseCaseManager.UseCases.Undefined);
             string mmClass = ms.GetClassAndStereotypeName(baseReference);
             string mmClassWithoutStereotype = ms.GetClassName(baseReference);
             int cnt = 0;
@@ -588,7 +588,7 @@ namespace PrideRen
             }
             for (int i = 0; i < workFlows.Count; i++)
             {
-                TorlafenWorkflowTemplate currenFlow = workFlows[i];
+                AlfaWorkflowTemplate currenFlow = workFlows[i];
                 if (!ms.Solution.IsMatchWorkspaces(currenFlow, ""))
                 {
                     continue;
@@ -603,15 +603,15 @@ namespace PrideRen
                         // ObjectPermission is WriteAccess still get a button. The new-object
                         // branch applies the same test, so leaving the template here loses no
                         // button.
-                        if (!bLicWriteAccess && currenFlow.ObjectPermission != TorlafenWorkflowTemplate.Permissions.WriteAccess)
+                        if (!bLicWriteAccess && currenFlow.ObjectPermission != AlfaWorkflowTemplate.Permissions.WriteAccess)
                         {
                             continue;
                         }
                         // One template can add two buttons with the same Name and Id, one for an
                         // existing object and one for a new one. The flag given to
                         // TorlafenWorkflowInfo tells them apart.
-                        TorlafenButton newWFButt = workflowGroup.CreateChildButton();
-                        newWFButt.Tag = new TorlafenWorkflowInfo(currenFlow, false);
+                        AlfaButton newWFButt = workflowGroup.CreateChildButton();
+                        newWFButt.Tag = new AlfaWorkflowInfo(currenFlow, false);
                         newWFButt.Operation = ButtonOperation.ProcessWorkflow;
                         newWFButt.ApplyTo = workflowGroup.ApplyTo;
                         newWFButt.Name = currenFlow.Name;
@@ -625,12 +625,12 @@ namespace PrideRen
                 {
                     if (currenFlow.SourceBaseClass.Equals(mmClass) || currenFlow.SourceBaseClass.Equals(mmClassWithoutStereotype))
                     {
-                        if (!bLicWriteAccess && currenFlow.ObjectPermission != TorlafenWorkflowTemplate.Permissions.WriteAccess)
+                        if (!bLicWriteAccess && currenFlow.ObjectPermission != AlfaWorkflowTemplate.Permissions.WriteAccess)
                         {
                             continue;
                         }
-                        TorlafenButton newWFButt = workflowGroup.CreateChildButton();
-                        newWFButt.Tag = new TorlafenWorkflowInfo(currenFlow, true);
+                        AlfaButton newWFButt = workflowGroup.CreateChildButton();
+                        newWFButt.Tag = new AlfaWorkflowInfo(currenFlow, true);
                         newWFButt.Operation = ButtonOperation.ProcessWorkflow;
                         newWFButt.ApplyTo = workflowGroup.ApplyTo;
                         newWFButt.Name = currenFlow.Name;
@@ -659,7 +659,7 @@ namespace PrideRen
         {
             CockpitEmbeddedFilteSummaryDef summary = new CockpitEmbeddedFilteSummaryDef();
             view.GetFilterSummaryForCockpitEmbeddedView(summary);
-            TorlafenButton filterBtn = rootButton.CreateChildButton();
+            AlfaButton filterBtn = rootButton.CreateChildButton();
             filterBtn.Operation = ButtonOperation.ShowViewFilter;
             filterBtn.Name = Name + "_sow_filter_btn";
             // Names and Ids are derived from this object's own, so an Id of "v1" gives "v1_sfb".
@@ -673,7 +673,7 @@ namespace PrideRen
         }
         private void CreateDwbFilterButton()
         {
-            TorlafenButton filterBtn = rootButton.CreateChildButton();
+            AlfaButton filterBtn = rootButton.CreateChildButton();
             filterBtn.Operation = ButtonOperation.ShowDBFilter;
             filterBtn.Name = Name + "_dwb_filter_btn";
             filterBtn.Id = Id + "_dwb_fb";
@@ -689,7 +689,7 @@ namespace PrideRen
         {
             if(view != null && view.ViewDef != null)
             {
-                TorlafenReport report = view.ViewDef.OwnerTag as TorlafenReport;
+                AlfaReport report = view.ViewDef.OwnerTag as AlfaReport;
                 if(report != null && report.DataCaptureInfo != null)
                 {
                     // The group is created when at least one of template creation, upload or a
@@ -710,48 +710,48 @@ namespace PrideRen
                         {
                             // Generate and Download always come as a pair when template creation
                             // is enabled.
-                            TorlafenButton downloadTemplateBtn = dataCaptureBtn.CreateChildButton();
+                            AlfaButton downloadTemplateBtn = dataCaptureBtn.CreateChildButton();
                             downloadTemplateBtn.DisableInShowMode = true;
                             downloadTemplateBtn.ApplyTo = report.DataCaptureInfo.ApplyTo;
                             downloadTemplateBtn.Name = "DataCapture_GenerateTemplate";
-                            downloadTemplateBtn.Type = TorlafenButtonType.Button;
+                            downloadTemplateBtn.Type = AlfaButtonType.Button;
                             downloadTemplateBtn.Operation = ButtonOperation.GenerateCapturingTemplate;
                             downloadTemplateBtn.Caption = Tr.Translate("Generate XLSX File");
                             downloadTemplateBtn.Tag1 = report.DataCaptureInfo;
-                            TorlafenButton downloadTemplateLinkBtn = dataCaptureBtn.CreateChildButton();
+                            AlfaButton downloadTemplateLinkBtn = dataCaptureBtn.CreateChildButton();
                             downloadTemplateLinkBtn.DisableInShowMode = true;
                             downloadTemplateLinkBtn.ApplyTo = report.DataCaptureInfo.ApplyTo;
                             downloadTemplateLinkBtn.Name = "DataCapture_DownloadTemplate";
-                            downloadTemplateLinkBtn.Type = TorlafenButtonType.Button;
+                            downloadTemplateLinkBtn.Type = AlfaButtonType.Button;
                             downloadTemplateLinkBtn.Operation = ButtonOperation.DownloadDataCaptureTemplate;
                             downloadTemplateLinkBtn.Caption = Tr.Translate("Download XLSX File");
                             downloadTemplateLinkBtn.Tag1 = report.DataCaptureInfo;
                         }
                         if(report.DataCaptureInfo.EnableDataCaptureUpload)
                         {
-                            TorlafenButton uploadTemplateBtn = dataCaptureBtn.CreateChildButton();
+                            AlfaButton uploadTemplateBtn = dataCaptureBtn.CreateChildButton();
                             uploadTemplateBtn.DisableInShowMode = true;
                             // Upload uses the fixed "Action" target, while the other children take
                             // ApplyTo from the data capture settings.
                             uploadTemplateBtn.ApplyTo = "Action";
                             uploadTemplateBtn.Name = "DataCapture_UploadTemplate";
-                            uploadTemplateBtn.Type = TorlafenButtonType.Button;
+                            uploadTemplateBtn.Type = AlfaButtonType.Button;
                             uploadTemplateBtn.Operation = ButtonOperation.UploadDataCaptureTemplate;
                             uploadTemplateBtn.Caption = Tr.Translate("Import Data from XLSX File");
                             uploadTemplateBtn.Tag1 = report.DataCaptureInfo;
                         }
                         if (!string.IsNullOrWhiteSpace(report.DataCaptureInfo.DataCaptureTemplateStatusReport))
                         {
-                            TorlafenReport statusReport = ms.ReportManager.GetReport(report.DataCaptureInfo.DataCaptureTemplateStatusReport);
+                            AlfaReport statusReport = ms.ReportManager.GetReport(report.DataCaptureInfo.DataCaptureTemplateStatusReport);
                             // The status report button is added only when the named report
                             // resolves.
                             if(statusReport != null)
                             {
-                                TorlafenButton openTemplateStatusReport = dataCaptureBtn.CreateChildButton();
+                                AlfaButton openTemplateStatusReport = dataCaptureBtn.CreateChildButton();
                                 openTemplateStatusReport.DisableInShowMode = true;
                                 openTemplateStatusReport.ApplyTo = report.DataCaptureInfo.ApplyTo;
                                 openTemplateStatusReport.Name = "DataCaptureTemplateStatusReport";
-                                openTemplateStatusReport.Type = TorlafenButtonType.Button;
+                                openTemplateStatusReport.Type = AlfaButtonType.Button;
                                 openTemplateStatusReport.Operation = ButtonOperation.OpenView;
                                 openTemplateStatusReport.View = "Report:" + statusReport.Reference?.ToString();
                                 openTemplateStatusReport.Caption = Tr.Translate("Open Data Capture Status Report");
@@ -771,7 +771,7 @@ namespace PrideRen
             {
                 return;
             }
-            if (ms.GuiMode != TorlafenGuiMode.Cockpit)
+            if (ms.GuiMode != AlfaGuiMode.Cockpit)
             {
                 return;
             }
@@ -783,10 +783,10 @@ namespace PrideRen
             {
                 return;
             }
-            TorlafenButton torlafenButton = new TorlafenButton();
-            torlafenButton.Name = "Action";
-            torlafenButton.Caption = Tr.Translate("Action");
-            actionButton = torlafenButton;
+            AlfaButton alfaButton = new AlfaButton();
+            alfaButton.Name = "Action";
+            alfaButton.Caption = Tr.Translate("Action");
+            actionButton = alfaButton;
         }
 
         public bool HasWizardParent()
@@ -796,7 +796,7 @@ namespace PrideRen
             // parent.
             do
             {
-                if (currentObj is TorlafenWizard)
+                if (currentObj is AlfaWizard)
                 {
                     return true;
                 }
@@ -811,7 +811,7 @@ namespace PrideRen
             if (view == null) { return false; }
             if (viewMode == AppViewMode.Design) { return false; }
             // No inplace selector for Debugger
-            if (view.ViewType == TorlafenViewType.Debugger) { return false; }
+            if (view.ViewType == AlfaViewType.Debugger) { return false; }
             if (GetInplaceSelectorButtons().Count == 0) { return false; }
             return true;
         }
@@ -829,7 +829,7 @@ namespace PrideRen
             {
                 return false;
             }
-            inplaceSelector = new TorlafenInplaceSelector(this);
+            inplaceSelector = new AlfaInplaceSelector(this);
             // Settings saved by CloseInplaceSelector are handed to the new selector, so reopening
             // it keeps the user's last state.
             inplaceSelector.IPSRunTimeSettings = ipsSettings;
@@ -852,9 +852,9 @@ namespace PrideRen
             }
         }
 
-        public TorlafenButtonArray GetInplaceSelectorButtons()
+        public AlfaButtonArray GetInplaceSelectorButtons()
         {
-            TorlafenButtonArray selectorBtns = new TorlafenButtonArray();
+            AlfaButtonArray selectorBtns = new AlfaButtonArray();
             rootButton.GetAllChildren(selectorBtns);
             // Iterates backwards so RemoveAt does not shift entries that are still to be checked.
             for (int i = selectorBtns.Count - 1; i >= 0; i--)
@@ -874,7 +874,7 @@ namespace PrideRen
         /// <summary>
         /// A hidden ancestor hides the whole branch below it.
         /// </summary>
-        protected bool IsButtonVisible(TorlafenButton aBtn)
+        protected bool IsButtonVisible(AlfaButton aBtn)
         {
             if (!aBtn.Visible) { return false; }
             if (aBtn.Parent == null) { return true; }
@@ -883,10 +883,10 @@ namespace PrideRen
 
         protected void RescanInplaceSelectorButton()
         {
-            TorlafenButton selectBtn = rootButton.FindButtonByName("ShowInplaceSelector");
+            AlfaButton selectBtn = rootButton.FindButtonByName("ShowInplaceSelector");
             if (selectBtn != null)
             {
-                TorlafenButtonArray selectorBtns = GetInplaceSelectorButtons();
+                AlfaButtonArray selectorBtns = GetInplaceSelectorButtons();
                 // Without qualifying buttons the selector button is hidden. Otherwise it is
                 // enabled when at least one qualifying button is enabled.
                 if (selectorBtns.Count == 0)
@@ -903,33 +903,33 @@ namespace PrideRen
             }
         }
 
-        private TorlafenInstance ReadInstance(TorlafenReference aRef)
+        private AlfaInstance ReadInstance(AlfaReference aRef)
         {
             if (aRef.IsEmpty)
             { return null; }
-            TorlafenInstance retInst = ms.GetInstance(aRef);
+            AlfaInstance retInst = ms.GetInstance(aRef);
             // A negative InstanceId with nothing stored yields a temporary instance of the
             // reference's class with that id. An unknown class gives null.
             if (retInst == null && aRef.InstanceId < 0)
             {
-                TorlafenClass cls = ms.FindClassById(aRef.ClassId);
-                if (cls == TorlafenClass.Null)
+                AlfaClass cls = ms.FindClassById(aRef.ClassId);
+                if (cls == AlfaClass.Null)
                 { return null; }
                 retInst = ms.CreateTmpInstance(cls, aRef.InstanceId);
             }
             return retInst;
         }
 
-        protected TorlafenInstance ReadActualInstance(TorlafenReference aRef)
+        protected AlfaInstance ReadActualInstance(AlfaReference aRef)
         {
             if (aRef.IsEmpty)
             { return null; }
-            TorlafenInstance retInst = ms.GetActualInstance(aRef);
+            AlfaInstance retInst = ms.GetActualInstance(aRef);
             // Same rule as ReadInstance, but starting from GetActualInstance.
             if (retInst == null && aRef.InstanceId < 0)
             {
-                TorlafenClass cls = ms.FindClassById(aRef.ClassId);
-                if (cls == TorlafenClass.Null)
+                AlfaClass cls = ms.FindClassById(aRef.ClassId);
+                if (cls == AlfaClass.Null)
                 { return null; }
                 retInst = ms.CreateTmpInstance(cls, aRef.InstanceId);
             }
@@ -939,15 +939,15 @@ namespace PrideRen
         public void FilterWebServiceButtons()
         {
             // The filtering applies only in server mode and only to leaf buttons.
-            if (TorlafenRunTimeEnv.TorlafenMode != TorlafenMode.Server)
+            if (AlfaRunTimeEnv.AlfaMode != AlfaMode.Server)
             { return; }
             if (rootButton == null)
             { return; }
-            TorlafenButtonArray btns = new TorlafenButtonArray();
+            AlfaButtonArray btns = new AlfaButtonArray();
             rootButton.GetEndChildren(btns);
             for (int i = btns.Count - 1; i >= 0; i--)
             {
-                TorlafenButton aBtn = btns[i];
+                AlfaButton aBtn = btns[i];
                 if (aBtn.Operation != ButtonOperation.OpenDiagramDesigner)
                 { continue; }
                 // Diagram designer buttons stay only in edit mode for users with designer access.

@@ -2,18 +2,18 @@ using System;
 using QuanoLix;
 using QuanoLix.Utilities;
 using QuanoLix.Utilities.StringFormatter;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
-    public partial class TorlafenPresentationObject : IPresentationObject, IDisposable
+    public partial class AlfaPresentationObject : IPresentationObject, IDisposable
     {
         /// <summary>
         /// An empty ApplyToClass enables the button even with nothing selected. Otherwise every
         /// selected object's class, or one of its ancestors, must be named in the comma-separated
         /// list. An object whose class cannot be found fails the check.
         /// </summary>
-        public bool CheckButtonClasses(TorlafenButton aBtn, POSelectionArray aSelection)
+        public bool CheckButtonClasses(AlfaButton aBtn, POSelectionArray aSelection)
         {
             if (aBtn.ApplyToClass.Trim() == "")
                 return true;
@@ -21,14 +21,14 @@ namespace PrideRen
             if (aSelection.Count == 0)
                 return false;
 
-            TorlafenStrArray classList = new TorlafenStrArray(aBtn.ApplyToClass.Trim(), ',');
+            AlfaStrArray classList = new AlfaStrArray(aBtn.ApplyToClass.Trim(), ',');
             for (int i = 0; i < aSelection.Count; i++)
             {
                 bool cb = false;
-                TorlafenClass cpath = ms.FindClassById(aSelection[i].Reference.ClassId);
+                AlfaClass cpath = ms.FindClassById(aSelection[i].Reference.ClassId);
                 if (cpath != null)
                 {
-                    TorlafenClassArray cArr = new TorlafenClassArray();
+                    AlfaClassArray cArr = new AlfaClassArray();
                     cpath.GetAllParents(cArr);
                     for (int j = 0; j < cArr.Count; j++)
                     {
@@ -51,7 +51,7 @@ namespace PrideRen
         /// Unlike the class check, an empty selection passes here. Each selected object must share
         /// at least one category with the button.
         /// </summary>
-        public bool CheckButtonCategories(TorlafenButton aBtn, POSelectionArray aSelection)
+        public bool CheckButtonCategories(AlfaButton aBtn, POSelectionArray aSelection)
         {
             if (aBtn.Categories.Count == 0)
                 return true;
@@ -73,11 +73,11 @@ namespace PrideRen
         /// </summary>
         public string GetParameterValue(string aParamName)
         {
-            TorlafenStrArray paramlist = new TorlafenStrArray(objDef.Parameters);
+            AlfaStrArray paramlist = new AlfaStrArray(objDef.Parameters);
 
             for (int i = 0; i < paramlist.Count; i++)
             {
-                TorlafenStrArray p = new TorlafenStrArray(paramlist[i], ' ');
+                AlfaStrArray p = new AlfaStrArray(paramlist[i], ' ');
 
                 if (p.Count == 2 && p[0] == aParamName)
                 {
@@ -88,34 +88,34 @@ namespace PrideRen
             return "";
         }
 
-        public TorlafenPresentationItemDef GetItemDef(TorlafenReference aRef)
+        public AlfaPresentationItemDef GetItemDef(AlfaReference aRef)
         {
             if (aRef.IsEmpty)
                 return null;
 
-            TorlafenClass cpath = ms.FindClassById(aRef.ClassId);
+            AlfaClass cpath = ms.FindClassById(aRef.ClassId);
             if (cpath == null)
                 return null;
 
             return GetItemDef(cpath);
         }
 
-        public TorlafenPresentationItemDef GetItemDef(string aClassName)
+        public AlfaPresentationItemDef GetItemDef(string aClassName)
         {
-            TorlafenClass cpath = ms.FindClassByName(aClassName);
+            AlfaClass cpath = ms.FindClassByName(aClassName);
             if (cpath == null)
                 return null;
 
             return GetItemDef(cpath);
         }
 
-        public TorlafenPresentationItemDef GetItemDef(TorlafenClass aClass)
+        public AlfaPresentationItemDef GetItemDef(AlfaClass aClass)
         {
-            TorlafenPresentationItemDef itemdef = objDef.Items.FindByName(aClass.Name);
+            AlfaPresentationItemDef itemdef = objDef.Items.FindByName(aClass.Name);
             if (itemdef != null)
                 return itemdef;
 
-            TorlafenClassArray cArr = new TorlafenClassArray();
+            AlfaClassArray cArr = new AlfaClassArray();
             aClass.GetAllParents(cArr);
             // The first entry is skipped because the class's own name was already looked up above.
             // The remaining ancestors are searched in the order GetAllParents returns them, and
@@ -134,9 +134,9 @@ namespace PrideRen
         /// <summary>
         /// This returns a new array, so callers can change it without altering objDef.Methods.
         /// </summary>
-        public virtual TorlafenMethodArray GetExecutableMethods()
+        public virtual AlfaMethodArray GetExecutableMethods()
         {
-            TorlafenMethodArray ret = new TorlafenMethodArray();
+            AlfaMethodArray ret = new AlfaMethodArray();
 
             if (objDef.Methods != null)
             {
@@ -147,7 +147,7 @@ namespace PrideRen
             return ret;
         }
 
-        public string GetDefaultIcon(TorlafenReference aRef)
+        public string GetDefaultIcon(AlfaReference aRef)
         {
             return GetDefaultIcon(aRef, -1);
         }
@@ -156,22 +156,22 @@ namespace PrideRen
         /// The item picture is looked up by the exact class name only, without the ancestor search
         /// in GetItemDef. After that it falls back to the class settings picture.
         /// </summary>
-        public string GetDefaultIcon(TorlafenReference aRef, int iStereotype)
+        public string GetDefaultIcon(AlfaReference aRef, int iStereotype)
         {
             if (aRef.IsEmpty)
                 return "";
 
-            TorlafenClass cpath = ms.FindClassById(aRef.ClassId);
+            AlfaClass cpath = ms.FindClassById(aRef.ClassId);
             if (cpath == null)
                 return "";
 
-            TorlafenPresentationItemDef itemdef = objDef.Items.FindByName(cpath.Name);
+            AlfaPresentationItemDef itemdef = objDef.Items.FindByName(cpath.Name);
             if (itemdef != null && itemdef.Picture != "")
                 return itemdef.Picture;
 
             //get class default icon
             string stereotypename = ms.GetClassAndStereotypeName(aRef, iStereotype);
-            TorlafenClassSettings classsettings = ms.Solution.GetClassSettings(stereotypename, false);
+            AlfaClassSettings classsettings = ms.Solution.GetClassSettings(stereotypename, false);
             if (classsettings != null)
             {
                 return classsettings.Picture;
@@ -183,32 +183,32 @@ namespace PrideRen
         /// The image properties come from the item definition, or else from the class default. If
         /// no data set is returned, the Name value is shown instead.
         /// </summary>
-        public string GetDefaultImage(TorlafenReference aRef)
+        public string GetDefaultImage(AlfaReference aRef)
         {
             if (aRef.IsEmpty)
                 return "";
 
-            TorlafenClass cpath = ms.FindClassById(aRef.ClassId);
+            AlfaClass cpath = ms.FindClassById(aRef.ClassId);
             if (cpath == null)
                 return "";
 
-            TorlafenPresentationItemDef itemdef = objDef.Items.FindByName(cpath.Name);
+            AlfaPresentationItemDef itemdef = objDef.Items.FindByName(cpath.Name);
             string properties = "";
             if (itemdef != null && itemdef.ImageProperties != "")
                 properties = itemdef.ImageProperties;
             else
                 properties = ms.Solution.GetClassImageProperties(cpath.Name);    //class default
 
-            TorlafenRefArray refs = new TorlafenRefArray();
+            AlfaRefArray refs = new AlfaRefArray();
             refs.Add(aRef);
 
-            TorlafenDataSet ds = ms.GetDataSet(refs, properties, "");
+            AlfaDataSet ds = ms.GetDataSet(refs, properties, "");
             if (ds != null)
             {
                 return ds.GetRefImage(0, " ").Image;
             }
 
-            TorlafenValue v = ms.GetValue(aRef, "Name");    //default
+            AlfaValue v = ms.GetValue(aRef, "Name");    //default
             if (v != null && v.Defined())
                 return v.ToString();
 
@@ -220,12 +220,12 @@ namespace PrideRen
         /// Navigate can be true. In Build mode, Navigate is also allowed by CanShow, and Refresh is
         /// always allowed.
         /// </summary>
-        public virtual bool EnableItemOperation(TorlafenReference aRef, ButtonOperation anOperation)
+        public virtual bool EnableItemOperation(AlfaReference aRef, ButtonOperation anOperation)
         {
             if (aRef.IsEmpty)
                 return false;
 
-            TorlafenPresentationItemDef itemdef = GetItemDef(aRef);
+            AlfaPresentationItemDef itemdef = GetItemDef(aRef);
             if (itemdef == null)
                 return false;
 
@@ -267,12 +267,12 @@ namespace PrideRen
             return false;
         }
 
-        public virtual TorlafenRefArray GetSelection()
+        public virtual AlfaRefArray GetSelection()
         {
-            return new TorlafenRefArray();
+            return new AlfaRefArray();
         }
 
-        public virtual TorlafenRefArray GetSelectionForEnablingToolbarButtons()
+        public virtual AlfaRefArray GetSelectionForEnablingToolbarButtons()
         {
             return GetSelection();
         }
@@ -282,7 +282,7 @@ namespace PrideRen
             return new POSelectionArray();
         }
 
-        public virtual void SetSelection(TorlafenRefArray aSel)
+        public virtual void SetSelection(AlfaRefArray aSel)
         {
         }
 
@@ -305,13 +305,13 @@ namespace PrideRen
             if (inner != null)
             {
                 errorState.Clear();
-                throw new TorlafenSolutionException(inner);
+                throw new AlfaSolutionException(inner);
             }
 
             string message = errorState.Message;
             string stack = errorState.ErrorStack;
             errorState.Clear();
-            throw new TorlafenSolutionException(message, stack);
+            throw new AlfaSolutionException(message, stack);
         }
 
         public virtual void RecreateEvent(PresentationEvent e)
@@ -333,11 +333,11 @@ namespace PrideRen
 
             if (e.SubType == ButtonOperation.Edit)
             {
-                TorlafenActionInfo info = e.ActionInfo;
+                AlfaActionInfo info = e.ActionInfo;
                 if (info == null || info.View != "")
                     return;
 
-                TorlafenPresentationItemDef itemdef = GetItemDef(info.Reference);
+                AlfaPresentationItemDef itemdef = GetItemDef(info.Reference);
                 if (itemdef != null && itemdef.EditView != "")
                     return;
 
@@ -376,9 +376,9 @@ namespace PrideRen
         /// "System" and unrecognised ApplyTo values give an empty array. Both selection modes
         /// return the whole current selection.
         /// </summary>
-        public virtual TorlafenRefArray GetOperationObjects(TorlafenActionInfo anInfo)
+        public virtual AlfaRefArray GetOperationObjects(AlfaActionInfo anInfo)
         {
-            TorlafenRefArray ret = new TorlafenRefArray();
+            AlfaRefArray ret = new AlfaRefArray();
 
             if (anInfo.Button != null)
             {

@@ -2,22 +2,22 @@ using System;
 using System.Text;
 using System.Net;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
-	public class TorlafenPresentationProfile : TorlafenPresentationObject
+	public class AlfaPresentationProfile : AlfaPresentationObject
 	{
 
-		protected TorlafenObjectView objView;
+		protected AlfaObjectView objView;
 		protected ObjectProfileDef profileDef;
-		protected TorlafenView attrView;
+		protected AlfaView attrView;
 
 		protected bool bShouldClear = true;
 
 		protected PresentationProfileType type = PresentationProfileType.Profile;
 
-		public TorlafenPresentationProfile(TorlafenView aView, TorlafenControl aControl)
+		public AlfaPresentationProfile(AlfaView aView, AlfaControl aControl)
 			: base(aView, aControl)
 		{
 			objView = view.ObjectView;
@@ -27,7 +27,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenObjectView ObjectView
+		public AlfaObjectView ObjectView
 		{
 			get
 			{
@@ -35,7 +35,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenView AttributeView
+		public AlfaView AttributeView
 		{
 			get
 			{
@@ -75,7 +75,7 @@ namespace PrideRen
 
 		public override void Init()
 		{
-			QuanoLix.TorlafenObjectViewDef ovd = null;
+			QuanoLix.AlfaObjectViewDef ovd = null;
 			if (objView != null)
 				ovd = objView.ObjectViewDef;
 			// The object view's own buttons are appended after a separator, before base.Init, so
@@ -84,12 +84,12 @@ namespace PrideRen
 			if (ovd != null && ovd.Buttons.Count > 0)
 			{
 				//Merge with TorlafenObjectViewDef
-				QuanoLix.TorlafenButton bdef = new QuanoLix.TorlafenButton();
+				QuanoLix.AlfaButton bdef = new QuanoLix.AlfaButton();
 				bdef.Caption = "-"; //separator
 				objDef.Buttons.Add(bdef);
 				for (int i = 0; i < ovd.Buttons.Count; i++)
 				{
-					bdef = new QuanoLix.TorlafenButton(ovd.Buttons[i]);
+					bdef = new QuanoLix.AlfaButton(ovd.Buttons[i]);
 					objDef.Buttons.Add(bdef);
 				}
 			}
@@ -150,12 +150,12 @@ namespace PrideRen
 				attrView.Dispose();
 				attrView = null;
 			}
-			TorlafenInstance anInst = ms.GetActualInstance(baseReference);
+			AlfaInstance anInst = ms.GetActualInstance(baseReference);
 			// With no actual instance there is nothing to show, and attrView stays null.
 			if (anInst == null)
 				return;
 
-			QuanoLix.TorlafenObjectViewCstm profileCstm = GetProfileCustomization(anInst);
+			QuanoLix.AlfaObjectViewCstm profileCstm = GetProfileCustomization(anInst);
 			if (control == null)
 				return;
 
@@ -168,26 +168,26 @@ namespace PrideRen
 				CreateAttributeView(anInst, profileCstm);
 		}
 
-		private void CreateAttributeView(TorlafenCore.TorlafenInstance anInst, QuanoLix.TorlafenObjectViewCstm aCstm)
+		private void CreateAttributeView(AlfaCore.AlfaInstance anInst, QuanoLix.AlfaObjectViewCstm aCstm)
 		{
-			QuanoLix.TorlafenViewCstm profileCstm = null;
+			QuanoLix.AlfaViewCstm profileCstm = null;
 			if (aCstm != null)
 				profileCstm = aCstm.GetProfileCstm();
 
-			QuanoLix.TorlafenViewDef viewDef = new QuanoLix.TorlafenViewDef();
+			QuanoLix.AlfaViewDef viewDef = new QuanoLix.AlfaViewDef();
 			int tabIndex = 0;
 			// Stays true unless at least one profile entry survives rights and customisation, and
 			// only then is the "access denied" text shown. The personal info group built above
 			// does not count.
 			bool bNoAccess = true;
-			TorlafenCore.SolutionHandler shand = new TorlafenCore.SolutionHandler(ms);
-			QuanoLix.TorlafenControlDefArray arrCtrl = new QuanoLix.TorlafenControlDefArray();
+			AlfaCore.SolutionHandler shand = new AlfaCore.SolutionHandler(ms);
+			QuanoLix.AlfaControlDefArray arrCtrl = new QuanoLix.AlfaControlDefArray();
 			shand.GetPersonalInfoControls(this, arrCtrl);
 			// The personal info group is added only when the solution handler supplied controls,
 			// and it always comes first with tab index 0.
 			if (arrCtrl.Count > 0)
 			{
-				QuanoLix.TorlafenControlDef cdef = new QuanoLix.TorlafenControlDef();
+				QuanoLix.AlfaControlDef cdef = new QuanoLix.AlfaControlDef();
 				cdef.Name = "torlafenPersonalInfoGroup";
 				cdef.Caption = Tr.Translate("Assignments / Open Workflows / Validation / Collaborations / Meetings");
 				cdef.TabIndex = tabIndex++;
@@ -221,13 +221,13 @@ namespace PrideRen
 			{
 				CreateNoAccessControl(viewDef.Controls, ref tabIndex);
 			}
-			TorlafenView av = new TorlafenView(ms, viewDef, id);
+			AlfaView av = new AlfaView(ms, viewDef, id);
 			av.SetBaseReference(anInst.Reference);
 			av.Init();
 			attrView = av;
 		}
 
-		private QuanoLix.ProfileEntryDef GetCustomizedEntryDef(QuanoLix.ProfileEntryDef anEntry, QuanoLix.TorlafenViewCstm aProfileCstm)
+		private QuanoLix.ProfileEntryDef GetCustomizedEntryDef(QuanoLix.ProfileEntryDef anEntry, QuanoLix.AlfaViewCstm aProfileCstm)
 		{
 			if (anEntry is QuanoLix.ProfileGroupDef)
 			{
@@ -254,7 +254,7 @@ namespace PrideRen
 					// With read-only rights, only properties marked ShowInPreview remain. A group
 					// whose entries are all removed is still returned, empty, and still counts as
 					// visible content.
-					if (objView.Rights == TorlafenCore.AccessRights.Read && !pde.ShowInPreview)
+					if (objView.Rights == AlfaCore.AccessRights.Read && !pde.ShowInPreview)
 					{
 						pgCopy.Entries.RemoveAt(i);
 						continue;
@@ -274,7 +274,7 @@ namespace PrideRen
 			else
 			{
 				QuanoLix.ProfilePropertyDef pde = (QuanoLix.ProfilePropertyDef)anEntry;
-				if (objView.Rights == TorlafenCore.AccessRights.Read && !pde.ShowInPreview)
+				if (objView.Rights == AlfaCore.AccessRights.Read && !pde.ShowInPreview)
 					return null;
 				if (aProfileCstm != null)
 				{
@@ -285,9 +285,9 @@ namespace PrideRen
 			}
 		}
 
-		private void CreateContolDefinitionFromAttribute(TorlafenCore.TorlafenInstance anInst, QuanoLix.ProfileEntryDef anEntry, QuanoLix.TorlafenControlDefArray aParentContainer, ref int aTabIndex)
+		private void CreateContolDefinitionFromAttribute(AlfaCore.AlfaInstance anInst, QuanoLix.ProfileEntryDef anEntry, QuanoLix.AlfaControlDefArray aParentContainer, ref int aTabIndex)
 		{
-			QuanoLix.TorlafenControlDef cdef = new QuanoLix.TorlafenControlDef();
+			QuanoLix.AlfaControlDef cdef = new QuanoLix.AlfaControlDef();
 			cdef.Name = anEntry.Name;
 			cdef.Caption = anEntry.Caption;
 			// Tab indexes are handed out in creation order: the parent takes its index before its
@@ -332,7 +332,7 @@ namespace PrideRen
 					cdef.MaxItemWidth = 580;
 					cdef.MinItemWidth = 500;
 
-					QuanoLix.TorlafenControlDef subdef = new QuanoLix.TorlafenControlDef();
+					QuanoLix.AlfaControlDef subdef = new QuanoLix.AlfaControlDef();
 					subdef.Name = anEntry.Name;
 					subdef.Caption = "";
 					subdef.Type = "ValueControl";
@@ -359,8 +359,8 @@ namespace PrideRen
 					cdef.ValueControlDef.ShowProps = pDef.ShowProps;
 					cdef.ValueControlDef.FormatString = pDef.FormatString;
 					cdef.InlineNavigation = pDef.Navigate;
-					TorlafenCore.TorlafenClass acls = anInst.Class;
-					TorlafenCore.TorlafenProperty aprp = acls.GetProperty(pDef.PropName);
+					AlfaCore.AlfaClass acls = anInst.Class;
+					AlfaCore.AlfaProperty aprp = acls.GetProperty(pDef.PropName);
 					// If PropName does not resolve, the class is also asked for ShowProps. When
 					// neither resolves, no display style is set and the value keeps the default
 					// rendering.
@@ -368,11 +368,11 @@ namespace PrideRen
 						aprp = acls.GetProperty(pDef.ShowProps);
 					if (aprp != null)
 					{
-						if ((aprp.Type == QuanoLix.TorlafenValueType.Url) || (aprp.Type == QuanoLix.TorlafenValueType.Email))
+						if ((aprp.Type == QuanoLix.AlfaValueType.Url) || (aprp.Type == QuanoLix.AlfaValueType.Email))
 						{
 							cdef.ValueControlDef.DisplayStyle = QuanoLix.ValueDisplayStyle.AsLink;
 						}
-						else if (aprp.Type == QuanoLix.TorlafenValueType.Color)
+						else if (aprp.Type == QuanoLix.AlfaValueType.Color)
 						{
 							cdef.ValueControlDef.DisplayStyle = QuanoLix.ValueDisplayStyle.AsColor;
 							// Colour values take a fixed narrow width instead of the group width.
@@ -392,9 +392,9 @@ namespace PrideRen
 			}
 		}
 
-		private void CreateNoAccessControl(QuanoLix.TorlafenControlDefArray aContainer, ref int aTabIndex)
+		private void CreateNoAccessControl(QuanoLix.AlfaControlDefArray aContainer, ref int aTabIndex)
 		{
-			QuanoLix.TorlafenControlDef cdef = new QuanoLix.TorlafenControlDef();
+			QuanoLix.AlfaControlDef cdef = new QuanoLix.AlfaControlDef();
 			cdef.Name = "NoDataAccess";
 			cdef.Type = "StaticText";
 			cdef.AutoSize = true;
@@ -418,14 +418,14 @@ namespace PrideRen
 			return true;
 		}
 
-		protected virtual QuanoLix.TorlafenObjectViewCstm GetProfileCustomization(TorlafenCore.TorlafenInstance anInst)
+		protected virtual QuanoLix.AlfaObjectViewCstm GetProfileCustomization(AlfaCore.AlfaInstance anInst)
 		{
 			// JSON object views never use a customisation, so every profile entry is taken as
 			// defined.
 			if (view != null && view.ViewDef != null && view.ViewDef.ObjectViewMode == QuanoLix.ObjectViewMode.Json)
 				return null; //ignore when we have a json view
 
-			QuanoLix.TorlafenObjectViewCstm cstm = null;
+			QuanoLix.AlfaObjectViewCstm cstm = null;
 			// Without a local view scheme there is no customisation, and null is returned.
 			if(localViewScheme != null)
 			{
@@ -446,7 +446,7 @@ namespace PrideRen
 			return cstm;
 		}
 
-		private void CreatePreview(TorlafenCore.TorlafenInstance anInst)
+		private void CreatePreview(AlfaCore.AlfaInstance anInst)
 		{
 		}
 
@@ -454,15 +454,15 @@ namespace PrideRen
 		/// Writes one table row of caption and value for a mobile viewer. Any exception is only
 		/// logged, so a failing property may leave a partly written row in sb.
 		/// </summary>
-		private void GenerateAttributeValueForMobileViewer(StringBuilder sb, TorlafenCore.TorlafenInstance anInst, QuanoLix.ProfilePropertyDef aPropDef)
+		private void GenerateAttributeValueForMobileViewer(StringBuilder sb, AlfaCore.AlfaInstance anInst, QuanoLix.ProfilePropertyDef aPropDef)
 		{
 			try
 			{
 				if (aPropDef.Sql != "")
 				{
-					TorlafenCore.GeneralQueryExecutor gqe = new TorlafenCore.GeneralQueryExecutor(ms);
-					TorlafenCore.TorlafenDataSet ds = gqe.ExecuteQuery(aPropDef.Sql, "", anInst.Reference, QuanoLix.TorlafenReference.Empty, null, null);
-					if (TorlafenCore.TorlafenDataSet.IsNullOrEmpty(ds))
+					AlfaCore.GeneralQueryExecutor gqe = new AlfaCore.GeneralQueryExecutor(ms);
+					AlfaCore.AlfaDataSet ds = gqe.ExecuteQuery(aPropDef.Sql, "", anInst.Reference, QuanoLix.AlfaReference.Empty, null, null);
+					if (AlfaCore.AlfaDataSet.IsNullOrEmpty(ds))
 					{
 						// An empty result writes nothing unless the user setting asks for empty
 						// profile values. In that case the row is written with an empty value
@@ -476,7 +476,7 @@ namespace PrideRen
 					sb.Append("</td>");
 
 					sb.AppendLine("<td class=\"objViewPropValue\">");
-					if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(ds))
+					if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(ds))
 					{
 						GenerateDataSetForMobileViewer(sb, ds, aPropDef);
 					}
@@ -486,11 +486,11 @@ namespace PrideRen
 				}
 				else if (string.IsNullOrEmpty(aPropDef.PropName.Trim()))
 				{
-					TorlafenCore.TorlafenRefArray chlds = new TorlafenCore.TorlafenRefArray(anInst.Reference);
-					QuanoLix.TorlafenStrArray showProps = new QuanoLix.TorlafenStrArray(aPropDef.ShowProps, ',');
-					QuanoLix.TorlafenStrArray sortProps = new QuanoLix.TorlafenStrArray(aPropDef.SortProps, ',');
-					TorlafenCore.TorlafenDataSet ds = ms.GetDataSet(chlds, showProps.ToCommaString(), sortProps.ToCommaString());
-					if (TorlafenCore.TorlafenDataSet.IsNullOrEmpty(ds))
+					AlfaCore.AlfaRefArray chlds = new AlfaCore.AlfaRefArray(anInst.Reference);
+					QuanoLix.AlfaStrArray showProps = new QuanoLix.AlfaStrArray(aPropDef.ShowProps, ',');
+					QuanoLix.AlfaStrArray sortProps = new QuanoLix.AlfaStrArray(aPropDef.SortProps, ',');
+					AlfaCore.AlfaDataSet ds = ms.GetDataSet(chlds, showProps.ToCommaString(), sortProps.ToCommaString());
+					if (AlfaCore.AlfaDataSet.IsNullOrEmpty(ds))
 					{
 						if (!ms.User.UserSettings.ShowEmptyProfileValues)
 							return;
@@ -504,8 +504,8 @@ namespace PrideRen
 					// References are blanked before rendering so these rows are shown as plain
 					// values.
 					for (int k = 0; k < ds.Count; k++)
-						ds[k].Reference = QuanoLix.TorlafenReference.Empty;
-					if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(ds))
+						ds[k].Reference = QuanoLix.AlfaReference.Empty;
+					if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(ds))
 					{
 						GenerateDataSetForMobileViewer(sb, ds, aPropDef);
 					}
@@ -514,12 +514,12 @@ namespace PrideRen
 				}
 				else if (!string.IsNullOrEmpty(aPropDef.PropName.Trim()))
 				{
-					TorlafenCore.TorlafenProperty aprp = anInst.Class.GetProperty(aPropDef.PropName);
+					AlfaCore.AlfaProperty aprp = anInst.Class.GetProperty(aPropDef.PropName);
 					if (aprp == null)
 						return;
 
-					TorlafenCore.TorlafenValue val = ms.GetValue(anInst, aPropDef.PropName);
-					if (TorlafenCore.TorlafenValue.IsNullOrEmpty(val))
+					AlfaCore.AlfaValue val = ms.GetValue(anInst, aPropDef.PropName);
+					if (AlfaCore.AlfaValue.IsNullOrEmpty(val))
 					{
 						if (!ms.User.UserSettings.ShowEmptyProfileValues)
 							return;
@@ -530,25 +530,25 @@ namespace PrideRen
 					sb.Append("</td>");
 
 					sb.AppendLine("<td class=\"objViewPropValue\">");
-					if (TorlafenCore.TorlafenValue.IsNullOrEmpty(val))
+					if (AlfaCore.AlfaValue.IsNullOrEmpty(val))
 					{
 						sb.Append("</td>");
 						sb.Append("</tr>");
 						return;
 					}
 
-					QuanoLix.TorlafenValueType t = val.Type;
+					QuanoLix.AlfaValueType t = val.Type;
 					switch (t)
 					{
-						case QuanoLix.TorlafenValueType.HyperRelationship:
-						case QuanoLix.TorlafenValueType.RelationshipSet:
-							TorlafenCore.TorlafenRefArray refs = val.GetReferences();
+						case QuanoLix.AlfaValueType.HyperRelationship:
+						case QuanoLix.AlfaValueType.RelationshipSet:
+							AlfaCore.AlfaRefArray refs = val.GetReferences();
 							if (refs.Count == 0)
 								return;
 
 							string shwProps = aPropDef.ShowProps;
 							string srtProps = aPropDef.SortProps;
-							TorlafenCore.TorlafenClass url_cls = ms.FindClassByName("TORLAFEN_URI");
+							AlfaCore.AlfaClass url_cls = ms.FindClassByName("ALFA_URI");
 							if (url_cls != null)
 							{
 								// URI targets always show NAME and LINK, sorted by NAME, whatever
@@ -560,7 +560,7 @@ namespace PrideRen
 									srtProps = "NAME";
 								}
 							}
-							TorlafenCore.TorlafenClass refClass = ms.FindClassById(refs[0].ClassId);
+							AlfaCore.AlfaClass refClass = ms.FindClassById(refs[0].ClassId);
 							// With no show properties configured, the class's image properties are
 							// used for both display and sorting.
 							if (shwProps == "")
@@ -568,15 +568,15 @@ namespace PrideRen
 								shwProps = ms.Solution.GetClassImageProperties(refClass.Name);
 								srtProps = shwProps;
 							}
-							TorlafenCore.TorlafenDataSet dts = ms.GetDataSet(refs, shwProps, srtProps);
-							if (TorlafenCore.TorlafenDataSet.IsNullOrEmpty(dts))
+							AlfaCore.AlfaDataSet dts = ms.GetDataSet(refs, shwProps, srtProps);
+							if (AlfaCore.AlfaDataSet.IsNullOrEmpty(dts))
 							{
 								return;
 							}
 							GenerateDataSetForMobileViewer(sb, dts, aPropDef);
 							break;
-						case QuanoLix.TorlafenValueType.SmallText:
-						case QuanoLix.TorlafenValueType.Text:
+						case QuanoLix.AlfaValueType.SmallText:
+						case QuanoLix.AlfaValueType.Text:
 							string strv = val.ToString();
 							if (val.TranslationDefined())
 								strv = val.ToTranslatedString();
@@ -585,38 +585,38 @@ namespace PrideRen
 							strv = WebUtility.HtmlEncode(strv);
 							sb.AppendLine(strv);
 							break;
-						case QuanoLix.TorlafenValueType.RichText:
+						case QuanoLix.AlfaValueType.RichText:
 							string strrv = val.ToString();
 							strrv = WebUtility.HtmlEncode(strrv);
 							sb.AppendLine(strrv);
 							break;
-						case QuanoLix.TorlafenValueType.Real:
+						case QuanoLix.AlfaValueType.Real:
 							// Reals use the property's precision as the number of decimals. For
 							// example, precision 2 turns 1234.5 into "N2", which formats as
 							// 1,234.50 in a culture using commas for grouping.
 							string fmt = "N" + aprp.Precision.ToString();
-							double rval = ((TorlafenCore.TorlafenRealValue)val).Datum;
+							double rval = ((AlfaCore.AlfaRealValue)val).Datum;
 							string rs = rval.ToString(fmt);
 							rs = WebUtility.HtmlEncode(rs);
 							sb.AppendLine(rs);
 							break;
-						case QuanoLix.TorlafenValueType.Bool:
-							bool bval = ((TorlafenCore.TorlafenBoolValue)val).Datum;
+						case QuanoLix.AlfaValueType.Bool:
+							bool bval = ((AlfaCore.AlfaBoolValue)val).Datum;
 							string bs = Tr.Translate("yes");
 							if (!bval)
 								bs = Tr.Translate("no");
 							bs = WebUtility.HtmlEncode(bs);
 							sb.AppendLine(bs);
 							break;
-						case QuanoLix.TorlafenValueType.Url:
-							QuanoLix.TorlafenUri uri = ((TorlafenCore.TorlafenUrlValue)val).Datum;
+						case QuanoLix.AlfaValueType.Url:
+							QuanoLix.AlfaUri uri = ((AlfaCore.AlfaUrlValue)val).Datum;
 							string nuri = uri.Name;
 							if (nuri == "")
 								nuri = uri.Link;
 							nuri = WebUtility.HtmlEncode(nuri);
 							sb.AppendLine("<a href=\"" + WebUtility.HtmlEncode(uri.Link) + "\">" + nuri + "</a>");
 							break;
-						case QuanoLix.TorlafenValueType.Email:
+						case QuanoLix.AlfaValueType.Email:
 							string emadr = "";
 							if (val.Defined())
 								emadr = (string)val.Datum;
@@ -642,7 +642,7 @@ namespace PrideRen
 			}
 		}
 
-		private void GenerateDataSetForMobileViewer(StringBuilder sb, TorlafenCore.TorlafenDataSet ds, QuanoLix.ProfilePropertyDef aPropDef)
+		private void GenerateDataSetForMobileViewer(StringBuilder sb, AlfaCore.AlfaDataSet ds, QuanoLix.ProfilePropertyDef aPropDef)
 		{
 		}
 	}

@@ -13,7 +13,7 @@ namespace PrideRen
     /// Handles the grid's client commands and holds one property edit at a time, from StartEdit
     /// until StopEdit or ClearEdit.
     /// </summary>
-    public class TorlafenPresentationPropertyGrid : TorlafenPresentationObject, ITorlafenPropertyGrid
+    public class AlfaPresentationPropertyGrid : AlfaPresentationObject, IAlfaPropertyGrid
         {
         //
         public const string CMD_STARTEDIT = "PropertyGrid_StartEdit";
@@ -42,16 +42,16 @@ namespace PrideRen
         //
         public const string EventTag = "prop_grid";
         //
-        protected ITorlafenObjDescriptor objDescr;
+        protected IAlfaObjDescriptor objDescr;
         protected ContentTypes contentType;
         protected ViewTypes viewType;
         protected bool bDescSort;
-        protected TorlafenObjPropDescriptor curEditedProp;
+        protected AlfaObjPropDescriptor curEditedProp;
         protected object curEditedValue;
         protected string curSysEditor = "";
         protected IPresentationObject gridOwner;
         //
-        public TorlafenObjPropDescriptor LastEditedProp;
+        public AlfaObjPropDescriptor LastEditedProp;
         public object LastEditedValue;
         //
         public bool IsOneValueEditor { get; set; }
@@ -104,9 +104,9 @@ namespace PrideRen
             //
             public int Compare(object obj1, object obj2)
                 {
-                TorlafenObjPropDescriptor pd1, pd2;
-                pd1 = obj1 as TorlafenObjPropDescriptor;
-                pd2 = obj2 as TorlafenObjPropDescriptor;
+                AlfaObjPropDescriptor pd1, pd2;
+                pd1 = obj1 as AlfaObjPropDescriptor;
+                pd2 = obj2 as AlfaObjPropDescriptor;
                 //
                 if (viewType == ViewTypes.Alphabetical)
                     {
@@ -140,16 +140,16 @@ namespace PrideRen
             }
 
         //
-        public TorlafenPresentationPropertyGrid(TorlafenView aView, TorlafenControl aControl)
+        public AlfaPresentationPropertyGrid(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
             {
             }
         //
-        public TorlafenPresentationPropertyGrid(TorlafenCore.TorlafenModelSource aMS, IPresentationObject anOwner)
+        public AlfaPresentationPropertyGrid(AlfaCore.AlfaModelSource aMS, IPresentationObject anOwner)
             {
             this.gridOwner = anOwner;
             this.ms = aMS;
-            this.objDef = new TorlafenPresentationDef();
+            this.objDef = new AlfaPresentationDef();
             }
         //
         public IPresentationObject GridOwner { get { return this.gridOwner; } set { this.gridOwner = value; } }
@@ -158,11 +158,11 @@ namespace PrideRen
         public ViewTypes ViewType { get { return viewType; } set { viewType = value; } }
         public bool Descending { get { return bDescSort; } set { bDescSort = value; } }
         //
-        public object SelectedObject { get { return this.objDescr; } set { objDescr = (ITorlafenObjDescriptor)value; } }
+        public object SelectedObject { get { return this.objDescr; } set { objDescr = (IAlfaObjDescriptor)value; } }
         //
-        public TorlafenObjPropDescriptor CurrentEditedProperty { get { return curEditedProp; } }
-        public TorlafenMemberDescriptor CurrentMember { get { return curEditedProp as TorlafenMemberDescriptor; } }
-        public TorlafenMethodDescriptor CurrentMethod { get { return curEditedProp as TorlafenMethodDescriptor; } }
+        public AlfaObjPropDescriptor CurrentEditedProperty { get { return curEditedProp; } }
+        public AlfaMemberDescriptor CurrentMember { get { return curEditedProp as AlfaMemberDescriptor; } }
+        public AlfaMethodDescriptor CurrentMethod { get { return curEditedProp as AlfaMethodDescriptor; } }
         //
         public object CurrentEditedValue { get { return curEditedValue; } }
         //
@@ -245,7 +245,7 @@ namespace PrideRen
                         string sId = GetPropertyID(ev);
                         // An unknown id is ignored, so a stale client request after a rescan
                         // changes nothing.
-                        TorlafenObjPropDescriptor expPD = objDescr.FindMemberById(sId);
+                        AlfaObjPropDescriptor expPD = objDescr.FindMemberById(sId);
                         if (expPD == null)
                             break;
                         expPD.IsExpanded = true;
@@ -254,7 +254,7 @@ namespace PrideRen
                     case CMD_COLLAPSE:
                         {
                         string sId = (string)ev.EventPayload["pg_id"];
-                        TorlafenObjPropDescriptor expPD = objDescr.FindMemberById(sId);
+                        AlfaObjPropDescriptor expPD = objDescr.FindMemberById(sId);
                         if (expPD == null)
                             break;
                         expPD.IsExpanded = false;
@@ -304,7 +304,7 @@ namespace PrideRen
             {
             if(this.SelectedObject != null)
                 {
-                TorlafenObjDescriptor objDesc = this.SelectedObject as TorlafenObjDescriptor;
+                AlfaObjDescriptor objDesc = this.SelectedObject as AlfaObjDescriptor;
                 if (objDesc != null)
                     {
                     // The keys are copied first because assigning through the indexer while
@@ -317,7 +317,7 @@ namespace PrideRen
                     // every entry in Members must be one.
                     foreach (System.ComponentModel.PropertyDescriptor member in objDesc.Members)
                         {
-                        TorlafenObjPropDescriptor prop  = member as TorlafenObjPropDescriptor;
+                        AlfaObjPropDescriptor prop  = member as AlfaObjPropDescriptor;
                         prop.IsExpanded = false;
                         }
                     }
@@ -341,7 +341,7 @@ namespace PrideRen
             // so StopEdit can apply the submitted value.
             if (this.contentType == ContentTypes.Methods)
                 {
-                TorlafenMethodDescriptor method = this.objDescr.FindMethodById(sId);
+                AlfaMethodDescriptor method = this.objDescr.FindMethodById(sId);
                 if(method != null)
                     {
                     curEditedProp = method;
@@ -350,7 +350,7 @@ namespace PrideRen
                 return;
                 }
 
-            TorlafenMemberDescriptor prop = objDescr.FindMemberById(sId);
+            AlfaMemberDescriptor prop = objDescr.FindMemberById(sId);
             if (prop == null)
                 return;
 
@@ -361,7 +361,7 @@ namespace PrideRen
             // here open nothing and are committed through PutControlValue.
             switch (prop.MemberAttribute.DesignEditorType)
                 {
-                case TorlafenPropGridEditorTypes.ValueTypeInfoEdit:  // Значение TorlafenValueType
+                case AlfaPropGridEditorTypes.ValueTypeInfoEdit:  // Значение TorlafenValueType
                     {
                     curSysEditor = "PropGridValueTypeInfoDialog";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
@@ -370,128 +370,128 @@ namespace PrideRen
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть                    
                     break;
                     }
-                case TorlafenPropGridEditorTypes.PropAnonymInfo: // Информация о свойстве и формуле
+                case AlfaPropGridEditorTypes.PropAnonymInfo: // Информация о свойстве и формуле
                     {
                     curSysEditor = "PropGridPropAnonymInfoDialog";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.PropAutoTransInfo: // свойство пркседура автогенерации
+                case AlfaPropGridEditorTypes.PropAutoTransInfo: // свойство пркседура автогенерации
                     {
                     curSysEditor = "PropGridPropAutoTrInfoDialog";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.ReorderEdit: // Переупорядочение списка объектов - oneless        
+                case AlfaPropGridEditorTypes.ReorderEdit: // Переупорядочение списка объектов - oneless        
                     {
                     curSysEditor = "PropGridReorderDialog";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.CheckCocllectionValue: // чек коллекции экземпляров-пересечения групп - oneless        
+                case AlfaPropGridEditorTypes.CheckCocllectionValue: // чек коллекции экземпляров-пересечения групп - oneless        
                     {
                     curSysEditor = "PropGridCheckObjectsDialog";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.TextEdit:
+                case AlfaPropGridEditorTypes.TextEdit:
                     {
                     curSysEditor = "PropGridTextEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.MMTagEdit:
+                case AlfaPropGridEditorTypes.MMTagEdit:
                     {
                     curSysEditor = "PropGridMMTagEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.ControlSourceEdit: // контрол контена редактора
+                case AlfaPropGridEditorTypes.ControlSourceEdit: // контрол контена редактора
                     {
                     curSysEditor = "PropGridControlSourceEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.ViewSourceEdit: // контрол контена редактора
+                case AlfaPropGridEditorTypes.ViewSourceEdit: // контрол контена редактора
                     {
                     curSysEditor = "PropGridViewSourceEditorHandler";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.ConditionUseHnadlerEdit: // одиночная  завпись условия атрибута
+                case AlfaPropGridEditorTypes.ConditionUseHnadlerEdit: // одиночная  завпись условия атрибута
                     {
                     curSysEditor = "PropGridConditionUseEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.ConditionsUseHnadlerEdit: // группа записей условий атрибута (здесь же используется для триггтера)
+                case AlfaPropGridEditorTypes.ConditionsUseHnadlerEdit: // группа записей условий атрибута (здесь же используется для триггтера)
                     {
                     curSysEditor = "PropGridConditionsUseEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.ClassLocSettingsHnadlerEdit: // регионные настройки класса
+                case AlfaPropGridEditorTypes.ClassLocSettingsHnadlerEdit: // регионные настройки класса
                     {
                     curSysEditor = "PropGridClassLocalSettingsEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.AqlEdit:
+                case AlfaPropGridEditorTypes.AqlEdit:
                     {
                     curSysEditor = "PropGridAQLBuilder";
                     // The globals are set before CreateEditEvent so the builder dialog can read
                     // them when it opens. AQL and native variants share a dialog and differ only
                     // by these flags.
-                    Globals[TorlafenPresentationAQLBuilder.GlobVar_SqlType] = "aql"; 
+                    Globals[AlfaPresentationAQLBuilder.GlobVar_SqlType] = "aql"; 
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.AqlEditSimple:   
+                case AlfaPropGridEditorTypes.AqlEditSimple:   
                     {
                     curSysEditor = "PropGridAQLBuilder";
-                    Globals[TorlafenPresentationAQLBuilder.GlobVar_SqlType] = "aql";
-                    Globals[TorlafenPresentationAQLBuilder.GlobVar_ShowInstructions] = "false";
+                    Globals[AlfaPresentationAQLBuilder.GlobVar_SqlType] = "aql";
+                    Globals[AlfaPresentationAQLBuilder.GlobVar_ShowInstructions] = "false";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.NativeEdit:
+                case AlfaPropGridEditorTypes.NativeEdit:
                     {
                     curSysEditor = "PropGridQueryInstructionsEditor";
-                    Globals[TorlafenPresentationAQLBuilder.GlobVar_SqlType] = "native";
+                    Globals[AlfaPresentationAQLBuilder.GlobVar_SqlType] = "native";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.NativeEditSimple: 
+                case AlfaPropGridEditorTypes.NativeEditSimple: 
                     {
                     curSysEditor = "PropGridQueryInstructionsEditor";
-                    Globals[TorlafenPresentationAQLBuilder.GlobVar_SqlType] = "native";
-                    Globals[TorlafenPresentationAQLBuilder.GlobVar_ShowInstructions] = "false";
+                    Globals[AlfaPresentationAQLBuilder.GlobVar_SqlType] = "native";
+                    Globals[AlfaPresentationAQLBuilder.GlobVar_ShowInstructions] = "false";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.Editor:
+                case AlfaPropGridEditorTypes.Editor:
                     {
                     curSysEditor = "PropGridValueEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.MMDeployConfigEdit:
+                case AlfaPropGridEditorTypes.MMDeployConfigEdit:
                     {
                     curSysEditor = "PropGridMMDeployEditor";
                     // The deploy and update editors share one dialog, and this flag is the only
@@ -501,7 +501,7 @@ namespace PrideRen
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.MMUpdateConfigEdit:
+                case AlfaPropGridEditorTypes.MMUpdateConfigEdit:
                     {
                     curSysEditor = "PropGridMMDeployEditor";
                     Globals["IsUpdateMMConfigEditor"] = true;
@@ -509,14 +509,14 @@ namespace PrideRen
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.ViewSchemeEdit:
+                case AlfaPropGridEditorTypes.ViewSchemeEdit:
                     {
                     curSysEditor = "PropGridViewSchemeEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.CollectionEdit:
+                case AlfaPropGridEditorTypes.CollectionEdit:
                     {
                     curSysEditor = "PropGridCollectionEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
@@ -524,14 +524,14 @@ namespace PrideRen
                     break;
                     }
 
-                case TorlafenPropGridEditorTypes.TorlafenIconSelectionEdit:
+                case AlfaPropGridEditorTypes.AlfaIconSelectionEdit:
                     {
-                    curSysEditor = "TorlafenPropGridIconSelectorEditor";
+                    curSysEditor = "AlfaPropGridIconSelectorEditor";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
                     SetStopEditCommand(ev); // чтобы при одном клике по кнопке происходил и закрыть
                     break;
                     }
-                case TorlafenPropGridEditorTypes.FileUpload:
+                case AlfaPropGridEditorTypes.FileUpload:
                     {
                     curSysEditor = "PropertyGridFileUploadDialog";
                     this.CreateEditEvent(ev, "btnPropGridEdit", curSysEditor);
@@ -586,7 +586,7 @@ namespace PrideRen
                 // id is null if no property had been resolved.
                 exp = ErrorState.GetInnerException(exp);
                 string propName = curEditedProp?.Id;
-                throw new TorlafenCore.TorlafenDesignException(TorlafenError.PRESENTATION_PUTVALUE, exp.Message, propName);
+                throw new AlfaCore.AlfaDesignException(AlfaError.PRESENTATION_PUTVALUE, exp.Message, propName);
                 }
             LastEditedProp = curEditedProp;
             // LastEditedValue keeps the value captured before the write, not the submitted one.
@@ -597,13 +597,13 @@ namespace PrideRen
             curSysEditor = "";
             }
         //
-        public object GetPropertyValue(TorlafenObjPropDescriptor md)
+        public object GetPropertyValue(AlfaObjPropDescriptor md)
             {
             // Nested descriptors are unwrapped down to their base object, so callers and
             // comparisons see the underlying value.
             object res = md.GetValue(objDescr);
-            while(res != null && res is TorlafenObjDescriptor)
-                res = ((TorlafenObjDescriptor)res).BaseObject;
+            while(res != null && res is AlfaObjDescriptor)
+                res = ((AlfaObjDescriptor)res).BaseObject;
             return res;
             }
         //
@@ -630,21 +630,21 @@ namespace PrideRen
                 if (this.curEditedProp == null)
                     {
                     string sId = (string)ev.EventPayload["pg_id"];
-                    TorlafenMemberDescriptor prop = objDescr.FindMemberById(sId);
+                    AlfaMemberDescriptor prop = objDescr.FindMemberById(sId);
                     if (prop != null)
                         {
                         curEditedProp = prop;
                         curEditedValue = this.GetPropertyValue(prop);
                         }
                     }
-                else if (this.curEditedProp is TorlafenMemberDescriptor member)
+                else if (this.curEditedProp is AlfaMemberDescriptor member)
                     {
                     switch (member.MemberAttribute.DesignEditorType)
                         {
-                        case TorlafenPropGridEditorTypes.EnumEdit:
+                        case AlfaPropGridEditorTypes.EnumEdit:
                             {
                             // The client sends selected positions in the enum's name list.
-                            TorlafenIntArray arr = new TorlafenIntArray(val);
+                            AlfaIntArray arr = new AlfaIntArray(val);
                             // Для того, чтобы UI не паниковал, пропустим 0-ое значение в Enum-ах. см. TorlafenEnumObjIdMemberEditor
                             Type et = this.CurrentEditedValue.GetType();
                             bool ignZeroMember = IsIgnoreZeroMemberEnum(et);
@@ -692,36 +692,36 @@ namespace PrideRen
                             }
                         // These editors submit a string that is stored as is: an object reference,
                         // an uploaded file path or an id list.
-                        case TorlafenPropGridEditorTypes.TorlafenObjRefEdit:
-                        case TorlafenPropGridEditorTypes.FileUpload:
-                        case TorlafenPropGridEditorTypes.TorlafenObjIdListEdit:
+                        case AlfaPropGridEditorTypes.AlfaObjRefEdit:
+                        case AlfaPropGridEditorTypes.FileUpload:
+                        case AlfaPropGridEditorTypes.AlfaObjIdListEdit:
                             {
                             res = val;
                             break;
                             }
-                        case TorlafenPropGridEditorTypes.TorlafenValueImageSelectionEdit: // знач имя идентификатра иконки
+                        case AlfaPropGridEditorTypes.AlfaValueImageSelectionEdit: // знач имя идентификатра иконки
                             {
                             // The four image editors differ only in which icon set the submitted
                             // index is looked up in.
-                            res = GetSelIconName(val, TorlafenIconType.TorlafenValueImage);
+                            res = GetSelIconName(val, AlfaIconType.AlfaValueImage);
                             break;
                             }
-                        case TorlafenPropGridEditorTypes.TorlafenListImageSelectionEdit: // знач имя идентификатра иконки
+                        case AlfaPropGridEditorTypes.AlfaListImageSelectionEdit: // знач имя идентификатра иконки
                             {
-                            res = GetSelIconName(val, TorlafenIconType.TorlafenListImage);
+                            res = GetSelIconName(val, AlfaIconType.AlfaListImage);
                             break;
                             }
-                        case TorlafenPropGridEditorTypes.TorlafenFaceImageSelectionEdit: // знач имя идентификатра иконки
+                        case AlfaPropGridEditorTypes.AlfaFaceImageSelectionEdit: // знач имя идентификатра иконки
                             {
-                            res = GetSelIconName(val, TorlafenIconType.TorlafenFaceImage);
+                            res = GetSelIconName(val, AlfaIconType.AlfaFaceImage);
                             break;
                             }
-                        case TorlafenPropGridEditorTypes.TorlafenDecorationImageSelectionEdit: // знач имя идентификатра иконки
+                        case AlfaPropGridEditorTypes.AlfaDecorationImageSelectionEdit: // знач имя идентификатра иконки
                             {
-                            res = GetSelIconName(val, TorlafenIconType.TorlafenDecorationsImage);
+                            res = GetSelIconName(val, AlfaIconType.AlfaDecorationsImage);
                             break;
                             }
-                        case TorlafenPropGridEditorTypes.NoEditor:
+                        case AlfaPropGridEditorTypes.NoEditor:
                             {
                             // Only enum types reach this branch. An editable combobox sends the
                             // member name, while a fixed list sends a position in Enum.GetValues,
@@ -788,7 +788,7 @@ namespace PrideRen
             return res;
             }
         //
-        private string GetSelIconName(string strIndex, TorlafenIconType aType)
+        private string GetSelIconName(string strIndex, AlfaIconType aType)
             {
             string sid = "";
             if (strIndex != "")
@@ -823,12 +823,12 @@ namespace PrideRen
         //---------------------------------------
         //      PROPERTY VIEWING
         //---------------------------------------
-        public bool IsEditableCombobox(TorlafenObjPropDescriptor aPropDesc)
+        public bool IsEditableCombobox(AlfaObjPropDescriptor aPropDesc)
             {
             // Free text is allowed for methods, for properties marked editable, and for a current
             // member that is not exclusive to the selected object's collection. When no member is
             // being edited, this clause is skipped.
-            return aPropDesc is TorlafenMethodDescriptor || aPropDesc.IsEditable || ( this.CurrentMember != null && !((ITorlafenObjDescriptor)this.SelectedObject).IsMemberCollectionExclusive(this.CurrentMember));
+            return aPropDesc is AlfaMethodDescriptor || aPropDesc.IsEditable || ( this.CurrentMember != null && !((IAlfaObjDescriptor)this.SelectedObject).IsMemberCollectionExclusive(this.CurrentMember));
             }
 
         //
@@ -847,11 +847,11 @@ namespace PrideRen
         //----------------------------------------
         private string UploadFile(PresentationEvent ev)
             {
-            TorlafenRequestFile file = (TorlafenRequestFile)ev.Arg;
+            AlfaRequestFile file = (AlfaRequestFile)ev.Arg;
             // Only the file name part of the client's name is used for the temporary name, so any
             // path the client sent is dropped.
             string tmpFileName = GridUploadFile.GetTmpFileName(new System.IO.FileInfo(file.FileName).Name);
-            string strFullPath = System.IO.Path.Combine(TorlafenCore.TorlafenRunTimeEnv.TmpPhysicalPath, tmpFileName);
+            string strFullPath = System.IO.Path.Combine(AlfaCore.AlfaRunTimeEnv.TmpPhysicalPath, tmpFileName);
             file.SaveAs(strFullPath);
             //            
             string res = strFullPath;
@@ -872,7 +872,7 @@ namespace PrideRen
             }
         //
         //read-only mode for property prop descriptor
-        public void SetReadOnlyMode(TorlafenObjPropDescriptor pd)
+        public void SetReadOnlyMode(AlfaObjPropDescriptor pd)
             {
             }
 

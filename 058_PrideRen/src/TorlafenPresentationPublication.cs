@@ -1,7 +1,7 @@
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.LicenseHandling;
-using TorlafenCore.WorkflowIntegration;
+using AlfaCore;
+using AlfaCore.LicenseHandling;
+using AlfaCore.WorkflowIntegration;
 using PrideRen.OfflineExecution;
 using System;
 using System.Collections.Generic;
@@ -16,14 +16,14 @@ namespace PrideRen
     /// report and starts new publications for the selected definition, either built in-process or
     /// queued for background generation and polled.
     /// </summary>
-    public class TorlafenPresentationPublication : TorlafenPresentationDataSet
+    public class AlfaPresentationPublication : AlfaPresentationDataSet
     {
         #region Data Members
 
         protected bool bSingleDocument;
 
-        protected TorlafenPublicationDefArray publications = new TorlafenPublicationDefArray();
-        protected TorlafenPublicationDef selectedPublication;
+        protected AlfaPublicationDefArray publications = new AlfaPublicationDefArray();
+        protected AlfaPublicationDef selectedPublication;
         protected bool bClearOnPublish;
 
         protected string docCategory = "";
@@ -35,7 +35,7 @@ namespace PrideRen
 
         #region Constructor: TorlafenPresentationPublication(aView, aControl)
 
-        public TorlafenPresentationPublication(TorlafenView aView, TorlafenControl aControl)
+        public AlfaPresentationPublication(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
             this.bHasToolBar = false;
@@ -64,7 +64,7 @@ namespace PrideRen
         #endregion
 
         #region Property: Publications
-        public TorlafenPublicationDefArray Publications
+        public AlfaPublicationDefArray Publications
         {
             get
             {
@@ -102,7 +102,7 @@ namespace PrideRen
         #endregion
 
         #region Property: SelectedPublication
-        public TorlafenPublicationDef SelectedPublication
+        public AlfaPublicationDef SelectedPublication
         {
             get
             {
@@ -127,7 +127,7 @@ namespace PrideRen
         #region Method: IsEmpty()
         public override bool IsEmpty()
         {
-            return this.selectedPublication == null && TorlafenDataSet.IsNullOrEmpty(this.dataSet);
+            return this.selectedPublication == null && AlfaDataSet.IsNullOrEmpty(this.dataSet);
         }
 
         #endregion
@@ -157,9 +157,9 @@ namespace PrideRen
         /// </summary>
         /// <returns>List of export format types
         /// </returns>
-        protected override TorlafenStrArray GetExportFormatTypes()
+        protected override AlfaStrArray GetExportFormatTypes()
         {
-            return new TorlafenStrArray();
+            return new AlfaStrArray();
         }
         #endregion
 
@@ -168,9 +168,9 @@ namespace PrideRen
         {
             base.Init();
 
-            this.rootButton = new TorlafenButton();
+            this.rootButton = new AlfaButton();
 
-            TorlafenButton subButton = this.rootButton.CreateChildButton();
+            AlfaButton subButton = this.rootButton.CreateChildButton();
 
             subButton.Name = "Publish";
             subButton.Operation = ButtonOperation.EventOperation;
@@ -207,7 +207,7 @@ namespace PrideRen
 
             this.objDef.Buttons.Add(subButton);
 
-            TorlafenButton button2 = subButton.CreateChildButton();
+            AlfaButton button2 = subButton.CreateChildButton();
 
             button2.Name = "Icons";
             button2.Caption = Tr.Translate("Show as Icons");
@@ -217,7 +217,7 @@ namespace PrideRen
             button2.Checked = this.publicationViewMode == PublicationViewModes.Icons;
             button2.DisableInShowMode = false;
 
-            TorlafenButton button3 = subButton.CreateChildButton();
+            AlfaButton button3 = subButton.CreateChildButton();
 
             button3.Name = "Details";
             button3.Caption = Tr.Translate("Show as List");
@@ -267,13 +267,13 @@ namespace PrideRen
 
             // Without a report as the view's owner nothing is loaded, yet true is still returned,
             // so the presentation simply shows no documents.
-            TorlafenReport report = this.view?.ViewDef?.OwnerTag as TorlafenReport;
+            AlfaReport report = this.view?.ViewDef?.OwnerTag as AlfaReport;
             if (report != null)
             {
                 // The report name becomes the document category; queries and uploads are filtered
                 // by it, so documents of different reports stay apart.
                 this.docCategory = report.Name;
-                TorlafenPublicationDefArray array = this.GetAvailablePublications(report.PublicationDefs);
+                AlfaPublicationDefArray array = this.GetAvailablePublications(report.PublicationDefs);
                 this.publications.Set(array);
                 this.GetAvailableDocuments();
                 this.RememberMasterRightsForDocuments();
@@ -333,9 +333,9 @@ namespace PrideRen
 
         #region Method: GetSelection
 
-        public override TorlafenRefArray GetSelection()
+        public override AlfaRefArray GetSelection()
         {
-            TorlafenRefArray selection = new TorlafenRefArray();
+            AlfaRefArray selection = new AlfaRefArray();
             if (this.dataSet != null)
             {
                 return this.dataSet.Selection;
@@ -355,7 +355,7 @@ namespace PrideRen
                     POSelection pos = new POSelection(this.dataSet[i].Reference);
                     if (!(this.dataSet[i].Category == ""))
                     {
-                        pos.Categories.Set(new TorlafenStrArray(this.dataSet[i].Category, ','));
+                        pos.Categories.Set(new AlfaStrArray(this.dataSet[i].Category, ','));
                     }
                     posArray.Add(pos);
                 }
@@ -369,7 +369,7 @@ namespace PrideRen
 
         #region Method: SetSelection
 
-        public override void SetSelection(TorlafenRefArray aSel)
+        public override void SetSelection(AlfaRefArray aSel)
         {
             if (this.dataSet == null)
             {
@@ -389,18 +389,18 @@ namespace PrideRen
 
         #region Method: GetAvailablePublications
 
-        private TorlafenPublicationDefArray GetAvailablePublications(TorlafenStrArray checkPubs)
+        private AlfaPublicationDefArray GetAvailablePublications(AlfaStrArray checkPubs)
         {
-            TorlafenPublicationDefArray pubs = new TorlafenPublicationDefArray();
+            AlfaPublicationDefArray pubs = new AlfaPublicationDefArray();
 
             for (int i = 0; i < checkPubs.Count; i++)
             {
                 string ps = checkPubs[i];
-                TorlafenPublicationDef pub = ms.PublicationManager.GetPublicationDef(ms, ps);
+                AlfaPublicationDef pub = ms.PublicationManager.GetPublicationDef(ms, ps);
 
                 // Definitions that cannot be resolved or are not Active are dropped silently, so
                 // the list can be shorter than the report's definition names.
-                if (pub != null && pub.State == TorlafenReport.States.Active)
+                if (pub != null && pub.State == AlfaReport.States.Active)
                 {
                     pubs.Add(pub);
                 }
@@ -412,49 +412,49 @@ namespace PrideRen
         #region GetAvailableDocuments
         public void GetAvailableDocuments()
         {
-            TorlafenSql sql = new TorlafenSql("TORLAFEN_IDOCUMENT", "TORLAFEN_IDOCUMENT.SHOW_NAME, TORLAFEN_IDOCUMENT.SIZE, TORLAFEN_IDOCUMENT.NAME, Person.Name, TORLAFEN_IDOCUMENT.CREATION_DATE, TORLAFEN_IDOCUMENT.EXPIRE_DATE, TORLAFEN_IDOCUMENT.BASEOBJ",
-                                   "Person.Name, TORLAFEN_IDOCUMENT.NAME, TORLAFEN_IDOCUMENT.CREATION_DATE, TORLAFEN_IDOCUMENT.EXPIRE_DATE");
-            TorlafenUser user = this.ms.Context.GetCurrentUser();
+            AlfaSql sql = new AlfaSql("ALFA_IDOCUMENT", "ALFA_IDOCUMENT.SHOW_NAME, ALFA_IDOCUMENT.SIZE, ALFA_IDOCUMENT.NAME, Person.Name, ALFA_IDOCUMENT.CREATION_DATE, ALFA_IDOCUMENT.EXPIRE_DATE, ALFA_IDOCUMENT.BASEOBJ",
+                                   "Person.Name, ALFA_IDOCUMENT.NAME, ALFA_IDOCUMENT.CREATION_DATE, ALFA_IDOCUMENT.EXPIRE_DATE");
+            AlfaUser user = this.ms.Context.GetCurrentUser();
 
-            sql.Join = "LEFTJOIN Person on Person.REFSTR = TORLAFEN_IDOCUMENT.USER";
+            sql.Join = "LEFTJOIN Person on Person.REFSTR = ALFA_IDOCUMENT.USER";
 
             // Only documents of the current user in this category are listed. Single quotes in the
             // category are doubled so a name like O'Brien stays inside the string literal.
-            string whereClause = "(AND TORLAFEN_IDOCUMENT.USER = " + user.Reference.ToSqlString() + " TORLAFEN_IDOCUMENT.CATEGORY = '" + (this.docCategory ?? string.Empty).Replace("'", "''") + "'";
+            string whereClause = "(AND ALFA_IDOCUMENT.USER = " + user.Reference.ToSqlString() + " ALFA_IDOCUMENT.CATEGORY = '" + (this.docCategory ?? string.Empty).Replace("'", "''") + "'";
             // Selection-based views list only documents without a base object; otherwise documents
             // for this base object are listed as well as those without one.
             if (IsSelectionBased())
             {
-                whereClause +=" TORLAFEN_IDOCUMENT.BASEOBJ IS NULL";
+                whereClause +=" ALFA_IDOCUMENT.BASEOBJ IS NULL";
             }
             else
             {
-                whereClause += "(OR TORLAFEN_IDOCUMENT.BASEOBJ IS NULL TORLAFEN_IDOCUMENT.BASEOBJ = " + this.BaseReference.ToSqlString() + ")";
+                whereClause += "(OR ALFA_IDOCUMENT.BASEOBJ IS NULL ALFA_IDOCUMENT.BASEOBJ = " + this.BaseReference.ToSqlString() + ")";
             }
 
             whereClause += ")";
 
             sql.Where = whereClause;
 
-            TorlafenDataSet userDocs = this.ms.GetDataSet(sql);
-            userDocs.Info = new TorlafenDataSetInfo();
+            AlfaDataSet userDocs = this.ms.GetDataSet(sql);
+            userDocs.Info = new AlfaDataSetInfo();
             userDocs.Info.CreateColInfo(Tr.Translate("User"), userDocs.GetColIndex("Person.Name"), 20);
-            userDocs.Info.CreateColInfo(Tr.Translate("Name"), userDocs.GetColIndex("TORLAFEN_IDOCUMENT.NAME"), 20);
-            userDocs.Info.CreateColInfo(Tr.Translate("Size"), userDocs.GetColIndex("TORLAFEN_IDOCUMENT.SIZE"), 20);
-            userDocs.Info.CreateColInfo(Tr.Translate("Creation Date"), userDocs.GetColIndex("TORLAFEN_IDOCUMENT.CREATION_DATE"), 20);
-            userDocs.Info.CreateColInfo(Tr.Translate("Expiration Date"), userDocs.GetColIndex("TORLAFEN_IDOCUMENT.EXPIRE_DATE"), 20);
-            userDocs.Info.CreateColInfo("tmpName", userDocs.GetColIndex("TORLAFEN_IDOCUMENT.SHOW_NAME"), 20).IsVisible = false;
+            userDocs.Info.CreateColInfo(Tr.Translate("Name"), userDocs.GetColIndex("ALFA_IDOCUMENT.NAME"), 20);
+            userDocs.Info.CreateColInfo(Tr.Translate("Size"), userDocs.GetColIndex("ALFA_IDOCUMENT.SIZE"), 20);
+            userDocs.Info.CreateColInfo(Tr.Translate("Creation Date"), userDocs.GetColIndex("ALFA_IDOCUMENT.CREATION_DATE"), 20);
+            userDocs.Info.CreateColInfo(Tr.Translate("Expiration Date"), userDocs.GetColIndex("ALFA_IDOCUMENT.EXPIRE_DATE"), 20);
+            userDocs.Info.CreateColInfo("tmpName", userDocs.GetColIndex("ALFA_IDOCUMENT.SHOW_NAME"), 20).IsVisible = false;
 
             // Rows without a base object are flagged as Legacy so the list view can tell them
             // apart from documents tied to the current object.
             if (!this.IsSelectionBased())
             {
-                int baseObjidx = userDocs.GetColIndex("TORLAFEN_IDOCUMENT.BASEOBJ");
-                userDocs.AddColumn("Legacy", TorlafenValueType.Boolean, false);
+                int baseObjidx = userDocs.GetColIndex("ALFA_IDOCUMENT.BASEOBJ");
+                userDocs.AddColumn("Legacy", AlfaValueType.Boolean, false);
                 int legacyObjIdx = userDocs.GetColIndex("Legacy");
                 userDocs.Info.CreateColInfo(Tr.Translate("Legacy"), legacyObjIdx, 20);
 
-                foreach (TorlafenDataSetRow newRow in userDocs.Rows)
+                foreach (AlfaDataSetRow newRow in userDocs.Rows)
                 {
                     if (!newRow[baseObjidx].Defined())
                     {
@@ -484,7 +484,7 @@ namespace PrideRen
             // download rights on their own documents after a refresh.
             for (int i = 0; i < this.dataSet.Count; i++)
             {
-                TorlafenReference rf = this.dataSet[i].Reference;
+                AlfaReference rf = this.dataSet[i].Reference;
 
                 this.ms.RightsManager.RememberLongTermRights(rf, AccessRights.All);
             }
@@ -495,7 +495,7 @@ namespace PrideRen
 
         public override void ExecuteEvent(PresentationEvent e)
         {
-            TorlafenActionInfo ai = e.ActionInfo;
+            AlfaActionInfo ai = e.ActionInfo;
             switch (ai.Name)
             {
                 case "Publish":
@@ -568,7 +568,7 @@ namespace PrideRen
             {
                 if (this._publicationEnvironment == null)
                 {
-                    throw new TorlafenSolutionException(Tr.Translate("No publication is running."));
+                    throw new AlfaSolutionException(Tr.Translate("No publication is running."));
                 }
 
                 using (var result =
@@ -585,7 +585,7 @@ namespace PrideRen
                     this._publicationEnvironment = null;
                     if (result.IsSuccessful)
                     {
-                        var pubRefImage = new TorlafenRefImage();
+                        var pubRefImage = new AlfaRefImage();
                         pubRefImage.GetFromBuffer(result.Result);
                         this.AddNewPublicationToDataSet(pubRefImage.Reference, pubRefImage.Image);
                     }
@@ -599,7 +599,7 @@ namespace PrideRen
                             msg = Tr.Translate("Unknown error occurred during the publication.");
                         }
 
-                        throw new TorlafenSolutionException(msg);
+                        throw new AlfaSolutionException(msg);
                     }
                 }
             }
@@ -629,8 +629,8 @@ namespace PrideRen
         {
             this.publicationViewMode = aType;
 
-            TorlafenButton icons = this.FindButtonByName("Icons");
-            TorlafenButton details = this.FindButtonByName("Details");
+            AlfaButton icons = this.FindButtonByName("Icons");
+            AlfaButton details = this.FindButtonByName("Details");
 
             icons.Checked = this.publicationViewMode == PublicationViewModes.Icons;
             details.Checked = this.publicationViewMode == PublicationViewModes.Details;
@@ -646,28 +646,28 @@ namespace PrideRen
         public bool PublishDocuments(PresentationEvent e, bool bExecuteOffline = false)
         {
             // A scripted action handler replaces the built-in publishing entirely.
-            if (this.HasHandlerMethod(TorlafenPresentationObject.ONEXECUTEACTION_METHOD_TYPE, TorlafenPresentationObject.ONEXECUTEACTION_METHOD_TYPE))
+            if (this.HasHandlerMethod(AlfaPresentationObject.ONEXECUTEACTION_METHOD_TYPE, AlfaPresentationObject.ONEXECUTEACTION_METHOD_TYPE))
             {
-                TorlafenActionInfo actInfo = new TorlafenActionInfo("Publish", ButtonOperation.EventOperation);
-                this.ExecuteActionEvent(TorlafenPresentationObject.ONEXECUTEACTION_METHOD_TYPE, actInfo);
+                AlfaActionInfo actInfo = new AlfaActionInfo("Publish", ButtonOperation.EventOperation);
+                this.ExecuteActionEvent(AlfaPresentationObject.ONEXECUTEACTION_METHOD_TYPE, actInfo);
 
                 return false;
             }
 
             if (this.selectedPublication == null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Publication definition not selected"));
+                throw new AlfaSolutionException(Tr.Translate("Publication definition not selected"));
             }
 
-            TorlafenRefArray pubRefs = this.GetPublishingObjects();
+            AlfaRefArray pubRefs = this.GetPublishingObjects();
             if (pubRefs.Count == 0)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Selected publication(s) require selection of objects as input."));
+                throw new AlfaSolutionException(Tr.Translate("Selected publication(s) require selection of objects as input."));
             }
 
             // The definition is looked up again by name because the selected one may come from
             // restored settings and could have been removed or changed since.
-            TorlafenPublicationDef pubDef = this.ms.PublicationManager.GetPublicationDef(this.ms, this.selectedPublication.Name);
+            AlfaPublicationDef pubDef = this.ms.PublicationManager.GetPublicationDef(this.ms, this.selectedPublication.Name);
             if (pubDef == null)
             {
                 throw new PrideRenException(string.Format(Tr.Translate("Publication definition {0} has not been found."), this.selectedPublication));
@@ -684,7 +684,7 @@ namespace PrideRen
             // environment tracks it.
             if (!this.publishOffline && this._publicationEnvironment != null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Another publication is running for the selected presentation object."));
+                throw new AlfaSolutionException(Tr.Translate("Another publication is running for the selected presentation object."));
             }
 
             string docCategoryPublication = this.docCategory;
@@ -692,7 +692,7 @@ namespace PrideRen
             // files the document under the report.
             if (docCategoryPublication.IsEmptyOrNull())
             {
-                docCategoryPublication = (this.view?.ViewDef?.OwnerTag as TorlafenReport)?.Name ?? string.Empty;
+                docCategoryPublication = (this.view?.ViewDef?.OwnerTag as AlfaReport)?.Name ?? string.Empty;
             }
 
             var eventText = string.Format(Tr.Translate("The publication {0}"), pubDef.Caption).TrimEnd();
@@ -702,7 +702,7 @@ namespace PrideRen
             {
                 //Show additional info about refer
                 var pubRef = pubRefs[0];
-                if (!TorlafenReference.IsNullOrEmpty(pubRef))
+                if (!AlfaReference.IsNullOrEmpty(pubRef))
                 {
                     var dataClassName = CommonUtil.GetClassTrCaption(this.ms.Context, pubRef);
                     var refAsString = this.ms.Context.GetInstanceImage(pubRef);
@@ -740,14 +740,14 @@ namespace PrideRen
         #endregion
 
         #region Method: PublishDocumentsCore()
-        private void PublishDocumentsCore(TorlafenPublicationDef aDef, TorlafenRefArray refs)
+        private void PublishDocumentsCore(AlfaPublicationDef aDef, AlfaRefArray refs)
         {
-            TorlafenReference pubRef = TorlafenReference.Empty;
+            AlfaReference pubRef = AlfaReference.Empty;
             string showDocName = string.Empty;
 
             // Generates the file, uploads it as a document under the current category, then
             // deletes the local temporary file.
-            using (TorlafenPublicationGenerator apg = new TorlafenPublicationGenerator(this.ms))
+            using (AlfaPublicationGenerator apg = new AlfaPublicationGenerator(this.ms))
             {
                 string zipFileName = apg.GeneratePublication(aDef, refs, this.bSingleDocument).PhysicalFilePath;
                 string fileName;
@@ -777,13 +777,13 @@ namespace PrideRen
         /// Adds a row for a just-created document without requerying; a minimal data set with one
         /// column is created if none is loaded.
         /// </summary>
-        private void AddNewPublicationToDataSet(TorlafenReference aDocRef, string aDocShowName)
+        private void AddNewPublicationToDataSet(AlfaReference aDocRef, string aDocShowName)
         {
             var de = this.dataSet;
             if (de == null)
             {
                 de = this.ms.Context.CreateDataSet();
-                de.AddColumn("NAME", TorlafenValueType.String);
+                de.AddColumn("NAME", AlfaValueType.String);
                 this.dataSet = de;
             }
 
@@ -798,15 +798,15 @@ namespace PrideRen
 
             newRow.Category = "Document";
 
-            de.SetValue(newRow, "TORLAFEN_IDOCUMENT.SHOW_NAME", aDocShowName);
+            de.SetValue(newRow, "ALFA_IDOCUMENT.SHOW_NAME", aDocShowName);
         }
         #endregion
 
         #region Method: GetPublishingObjects
 
-        protected TorlafenRefArray GetPublishingObjects()
+        protected AlfaRefArray GetPublishingObjects()
         {
-            TorlafenRefArray pubRefs = new TorlafenRefArray();
+            AlfaRefArray pubRefs = new AlfaRefArray();
 
             if (this.IsSelectionBased())
             {

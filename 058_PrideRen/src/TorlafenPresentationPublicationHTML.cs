@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using QuanoLix;
 
@@ -8,9 +8,9 @@ namespace PrideRen
     /// Publication presentation built on the design tree; after loading it reapplies saved settings
     /// and hides the export button.
     /// </summary>
-    public class TorlafenPresentationPublicationHtml : TorlafenPresentationDesignTree
+    public class AlfaPresentationPublicationHtml : AlfaPresentationDesignTree
     {
-        private TorlafenPublicationEntry pubEntry;
+        private AlfaPublicationEntry pubEntry;
         private string publicationPath = "";
 
         /// <summary>
@@ -18,7 +18,7 @@ namespace PrideRen
         /// </summary>
         /// <param name="aView"></param>
         /// <param name="aControl"></param>
-        public TorlafenPresentationPublicationHtml(TorlafenView aView, TorlafenControl aControl)
+        public AlfaPresentationPublicationHtml(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
         }
@@ -43,7 +43,7 @@ namespace PrideRen
         /// Gets or sets the pub entry.
         /// </summary>
         /// <value>The pub entry.</value>
-        public TorlafenPublicationEntry PubEntry
+        public AlfaPublicationEntry PubEntry
         {
             get
             {

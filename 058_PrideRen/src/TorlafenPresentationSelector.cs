@@ -1,23 +1,23 @@
 using QuanoLix;
-using QuanoLix.TorlafenAuthorization;
-using TorlafenCore;
-using TorlafenCore.TorlafenSchema;
+using QuanoLix.AlfaAuthorization;
+using AlfaCore;
+using AlfaCore.AlfaSchema;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace PrideRen
 {
-  public class TorlafenPresentationSelector : TorlafenPresentationObject
+  public class AlfaPresentationSelector : AlfaPresentationObject
   {
     public const string CLASS_VAR = ":START_CLASS";
 
     protected System.Collections.Hashtable classHash = new System.Collections.Hashtable();
-    protected TorlafenView searchView;
+    protected AlfaView searchView;
     protected string curClass = "";
-    protected QuanoLix.TorlafenStrArray classCaptions = new QuanoLix.TorlafenStrArray();
-    protected Dictionary<int, TorlafenRefArray> _dtselectedObjects = new Dictionary<int, TorlafenRefArray>();
-    public TorlafenPresentationSelector(TorlafenView aView, TorlafenControl aControl)
+    protected QuanoLix.AlfaStrArray classCaptions = new QuanoLix.AlfaStrArray();
+    protected Dictionary<int, AlfaRefArray> _dtselectedObjects = new Dictionary<int, AlfaRefArray>();
+    public AlfaPresentationSelector(AlfaView aView, AlfaControl aControl)
     {
       view = aView;
       control = aControl;
@@ -25,11 +25,11 @@ namespace PrideRen
       ms = aView.ModelSource;
       control.PresentationObject = this;
       id = aControl.Id + "_PO";
-      objDef = new QuanoLix.TorlafenPresentationDef();
+      objDef = new QuanoLix.AlfaPresentationDef();
       objDef.Name = "PresentationObject";
       objDef.HasToolBar = false;
       selectorInfo = aView.SelectorInfo;
-      TorlafenIntArray selectableClassIds = GetSelectableClassIds();
+      AlfaIntArray selectableClassIds = GetSelectableClassIds();
 
       // Groups the incoming selection by class id. When no selectable class resolves, the id list
       // is empty, so every item is kept.
@@ -39,7 +39,7 @@ namespace PrideRen
         {
           if (!_dtselectedObjects.ContainsKey(classId))
           {
-            _dtselectedObjects.Add(classId, new TorlafenRefArray());
+            _dtselectedObjects.Add(classId, new AlfaRefArray());
           }
           _dtselectedObjects[classId].Add(item);
         }
@@ -83,7 +83,7 @@ namespace PrideRen
     {
       if (selectorInfo == null)
         return;
-      TorlafenViewDef viewDef = null;
+      AlfaViewDef viewDef = null;
       // Restored run-time settings take precedence over the class stored in the view context. The
       // start class from the selector info is the last fallback.
       if (RestoreSettings && runTimeSettings != null && runTimeSettings.CoreSettings is SelectorRTSettings)
@@ -107,7 +107,7 @@ namespace PrideRen
           return;
         else
         {
-          TorlafenSelectorClassEntry entry = null;
+          AlfaSelectorClassEntry entry = null;
           if (!String.IsNullOrEmpty(curClass))
             entry = selectorInfo.SelectorDef.ClassEntries.FindByClassName(curClass);
           // An unknown or empty class name falls back to the first class entry.
@@ -137,8 +137,8 @@ namespace PrideRen
       string id = viewDef.RunTimeIdStr;
       if (addMyObjects)
         viewDef = AddMyObjects(viewDef);
-      searchView = new TorlafenView(ms, viewDef, id);
-      searchView.ViewType = QuanoLix.TorlafenViewType.AUX;
+      searchView = new AlfaView(ms, viewDef, id);
+      searchView.ViewType = QuanoLix.AlfaViewType.AUX;
       searchView.Globals = searchView.Globals.CreateNext("Selector");
       searchView.SelectorInfo = this.view.SelectorInfo;
       searchView.SetBaseReference(view.BaseReference);
@@ -160,10 +160,10 @@ namespace PrideRen
       }
       // Stores the class in the view context, where the next rescan reads it when no run-time
       // settings are restored.
-      this.view.PutCntxValue(CLASS_VAR, new TorlafenStrValue(curClass));
+      this.view.PutCntxValue(CLASS_VAR, new AlfaStrValue(curClass));
     }
 
-    private QuanoLix.TorlafenViewDef AddMyObjects(QuanoLix.TorlafenViewDef aViewDef)
+    private QuanoLix.AlfaViewDef AddMyObjects(QuanoLix.AlfaViewDef aViewDef)
     {
       // A "My Objects" tab is only added when the current class has default class settings;
       // otherwise the definition comes back unchanged.
@@ -172,37 +172,37 @@ namespace PrideRen
       try
       {
         // копируем аViewDef, чтобы не портить настоящее определение
-        QuanoLix.TorlafenViewDef viewDef = new QuanoLix.TorlafenViewDef();
+        QuanoLix.AlfaViewDef viewDef = new QuanoLix.AlfaViewDef();
         // Works on a copy, so the shared definition stays unchanged while controls are moved into
         // a tab and the height is raised.
         viewDef.Set(aViewDef);
         // создаем контрол новых объектов
-        QuanoLix.TorlafenControlDef myObjAdminCtrlDef = new QuanoLix.TorlafenControlDef();
+        QuanoLix.AlfaControlDef myObjAdminCtrlDef = new QuanoLix.AlfaControlDef();
         myObjAdminCtrlDef.RefreshOnSubmit = true;
         myObjAdminCtrlDef.Type = "Page";
         myObjAdminCtrlDef.Name = "RecentPage_Runtime";
         myObjAdminCtrlDef.Caption = Tr.Translate("My Objects");
-        QuanoLix.TorlafenControlDef myObjDSCtrlDef = new QuanoLix.TorlafenControlDef();
+        QuanoLix.AlfaControlDef myObjDSCtrlDef = new QuanoLix.AlfaControlDef();
         myObjDSCtrlDef.Name = "dsRecent";
         myObjDSCtrlDef.Type = "Presentation";
         myObjDSCtrlDef.SubType = "DataSet";
         myObjDSCtrlDef.Dock = "Fill";
         myObjDSCtrlDef.TabIndex = 1;
         myObjDSCtrlDef.RefreshOnSubmit = true;
-        myObjDSCtrlDef.Methods.Add(new QuanoLix.TorlafenMethod("OnGetRecentObjectsDataSet", "OnGetPresentationData"));
+        myObjDSCtrlDef.Methods.Add(new QuanoLix.AlfaMethod("OnGetRecentObjectsDataSet", "OnGetPresentationData"));
         myObjAdminCtrlDef.Controls.Add(myObjDSCtrlDef);
         // вставляем созданный контрол куда-нибудь
         int newHeight = viewDef.Height;
-        QuanoLix.TorlafenControlDef myObjTab = null;
+        QuanoLix.AlfaControlDef myObjTab = null;
         // A view whose first control is not a tab gets all its top-level controls wrapped in a new
         // tab page. This costs 40 extra units of height: a 300-high view becomes 340.
         if (viewDef.Controls[0].Type != "Tab")
         {
           newHeight += 40;
-          QuanoLix.TorlafenControlDef mainTab = new QuanoLix.TorlafenControlDef();
+          QuanoLix.AlfaControlDef mainTab = new QuanoLix.AlfaControlDef();
           mainTab.Type = "Tab";
           mainTab.Name = "Base_Tab";
-          QuanoLix.TorlafenControlDef mainPage = new QuanoLix.TorlafenControlDef();
+          QuanoLix.AlfaControlDef mainPage = new QuanoLix.AlfaControlDef();
           mainPage.RefreshOnSubmit = true;
           mainPage.Type = "Page";
           mainPage.Name = "Base_Page";
@@ -240,8 +240,8 @@ namespace PrideRen
       for (int i = 0; i < po.Count; i++)
       {
         // Only explorer presentations inside the search view get a preview.
-        if (po[i] is TorlafenPresentationExplorer)
-          ((TorlafenPresentationExplorer)po[i]).HasPreview = true;
+        if (po[i] is AlfaPresentationExplorer)
+          ((AlfaPresentationExplorer)po[i]).HasPreview = true;
       }
     }
 
@@ -270,9 +270,9 @@ namespace PrideRen
           yield return child;
     }
 
-    public QuanoLix.TorlafenStrArray GetSelectableClasses()
+    public QuanoLix.AlfaStrArray GetSelectableClasses()
     {
-      QuanoLix.TorlafenStrArray classes = new QuanoLix.TorlafenStrArray();
+      QuanoLix.AlfaStrArray classes = new QuanoLix.AlfaStrArray();
       if (selectorInfo == null)
         return classes;
       for (int i = 0; i < selectorInfo.SelectableClasses.Count; i++)
@@ -281,24 +281,24 @@ namespace PrideRen
         string tmp = "";
         // Any stereotype part is parsed off only to look the class up; the full name, including
         // the stereotype, is what gets returned.
-        string className1 = TorlafenClass.ParseClassName(className, ref tmp);
+        string className1 = AlfaClass.ParseClassName(className, ref tmp);
         if (ms.FindClassByName(className1) != null)
           classes.Add(className);
       }
       return classes;
     }
 
-    public TorlafenIntArray GetSelectableClassIds()
+    public AlfaIntArray GetSelectableClassIds()
     {
-      TorlafenIntArray ids = new TorlafenIntArray();
+      AlfaIntArray ids = new AlfaIntArray();
       if (selectorInfo == null)
         return ids;
       for (int i = 0; i < selectorInfo.SelectableClasses.Count; i++)
       {
         string className = selectorInfo.SelectableClasses[i];
         string tmp = "";
-        string className1 = TorlafenClass.ParseClassName(className, ref tmp);
-        TorlafenClass c = ms.FindClassByName(className1);
+        string className1 = AlfaClass.ParseClassName(className, ref tmp);
+        AlfaClass c = ms.FindClassByName(className1);
 
         if (c != null)
           ids.Add(c.Id);
@@ -306,9 +306,9 @@ namespace PrideRen
       return ids;
     }
 
-    public QuanoLix.TorlafenStrArray GetClassNames()
+    public QuanoLix.AlfaStrArray GetClassNames()
     {
-      QuanoLix.TorlafenStrArray classNames = new QuanoLix.TorlafenStrArray();
+      QuanoLix.AlfaStrArray classNames = new QuanoLix.AlfaStrArray();
       if (selectorInfo == null || selectorInfo.SelectorDef == null)
         return classNames;
       for (int i = 0; i < selectorInfo.SelectorDef.ClassEntries.Count; i++)
@@ -316,7 +316,7 @@ namespace PrideRen
       return classNames;
     }
 
-    public QuanoLix.TorlafenStrArray GetClassesForComboBox()
+    public QuanoLix.AlfaStrArray GetClassesForComboBox()
     {
       classHash.Clear();
       classCaptions.Clear();
@@ -331,16 +331,16 @@ namespace PrideRen
           
         string className = classEntry.ClassName;
         string strStereo = "";
-        className = TorlafenClass.ParseClassName(className, ref strStereo);
+        className = AlfaClass.ParseClassName(className, ref strStereo);
         string caption = className;
-        TorlafenClass cl = ms.FindClassByName(className);
+        AlfaClass cl = ms.FindClassByName(className);
         if (cl != null)
         {
           if (String.IsNullOrEmpty(strStereo))
             caption = Tr.TranslateMM(cl.Caption);
           else
           {
-            TorlafenStereotype stereo = cl.Stereotypes.Find(strStereo);
+            AlfaStereotype stereo = cl.Stereotypes.Find(strStereo);
             if (stereo != null)
               caption = Tr.TranslateMM(stereo.Caption);
             else
@@ -372,14 +372,14 @@ namespace PrideRen
         System.Collections.IDictionaryEnumerator enumerator = classHash.GetEnumerator();
         while (enumerator.MoveNext())
         {
-          if (((TorlafenSelectorClassEntry)enumerator.Value).ClassName.Equals(curClass))
+          if (((AlfaSelectorClassEntry)enumerator.Value).ClassName.Equals(curClass))
             return classCaptions.IndexOf((string)enumerator.Key);
         }
         return -1;
       }
     }
 
-    public TorlafenView SearchView
+    public AlfaView SearchView
     {
       get { return searchView; }
       set { searchView = value; }
@@ -405,7 +405,7 @@ namespace PrideRen
       if (selectorInfo.SelectorDef.ClassEntries.Count == 0)
         return;
       // Only captions produced by the last GetClassesForComboBox call can be found here.
-      TorlafenSelectorClassEntry entry = (TorlafenSelectorClassEntry)classHash[aClassCaption];
+      AlfaSelectorClassEntry entry = (AlfaSelectorClassEntry)classHash[aClassCaption];
       if (entry == null)
         return;
       curClass = entry.ClassName;
@@ -414,7 +414,7 @@ namespace PrideRen
       // built.
       try
       {
-        view.PutCntxValue(CLASS_VAR, new TorlafenStrValue(curClass));
+        view.PutCntxValue(CLASS_VAR, new AlfaStrValue(curClass));
         view.UpdateContextInstance();
       }
       catch (Exception e)
@@ -422,7 +422,7 @@ namespace PrideRen
         LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
       }
 
-      TorlafenViewDef viewDef = null;
+      AlfaViewDef viewDef = null;
       if (selectorInfo.SelectorDef.ViewDef != null)
       {
         viewDef = selectorInfo.SelectorDef.ViewDef;
@@ -442,8 +442,8 @@ namespace PrideRen
 
       // Unlike in RescanObject, the id here is prefixed with this object's id, and the base
       // reference and context args are not copied.
-      searchView = new TorlafenView(ms, viewDef, id + viewDef.RunTimeIdStr);
-      searchView.ViewType = QuanoLix.TorlafenViewType.AUX;
+      searchView = new AlfaView(ms, viewDef, id + viewDef.RunTimeIdStr);
+      searchView.ViewType = QuanoLix.AlfaViewType.AUX;
       searchView.Globals = searchView.Globals.CreateNext("Selector");
       searchView.SelectorInfo = this.SelectorInfo;
       searchView.ShowDeveloperInfo = false;
@@ -459,10 +459,10 @@ namespace PrideRen
       SetDragClasses();
     }
 
-    private void SetActivator(TorlafenView aView)
+    private void SetActivator(AlfaView aView)
     {
       aView.Activator = view;
-      TorlafenControlArray cntrls = aView.GetAllControls();
+      AlfaControlArray cntrls = aView.GetAllControls();
       for (int i = 0; i < cntrls.Count; i++)
       {
         cntrls[i].Activator = view;
@@ -479,7 +479,7 @@ namespace PrideRen
       // selectable classes that exist in the model.
       var classesToAdd = GetSelectableClasses();
 
-      QuanoLix.TorlafenControlArray controls = searchView.GetAllControls();
+      QuanoLix.AlfaControlArray controls = searchView.GetAllControls();
       for (int i = 0; i < controls.Count; i++)
       {
         if (controls[i].PresentationObject != null)
@@ -495,7 +495,7 @@ namespace PrideRen
     /// nothing is selected. With an empty selection and no current class the key becomes -1, and an
     /// empty array is still stored under it.
     /// </summary>
-    public override void SetSelection(TorlafenRefArray aSel)
+    public override void SetSelection(AlfaRefArray aSel)
     {
       int curClassId = GetCurClassID(aSel);
       if (_dtselectedObjects.ContainsKey(curClassId))
@@ -510,9 +510,9 @@ namespace PrideRen
       view.SelectorInfo.Selection = GetSelection();
     }
 
-    public override TorlafenRefArray GetSelection()
+    public override AlfaRefArray GetSelection()
     {
-      TorlafenRefArray result = new TorlafenRefArray();
+      AlfaRefArray result = new AlfaRefArray();
       _dtselectedObjects.DoForEach(item =>
       {
         // A class id that the model source cannot resolve is dropped from the result but stays in
@@ -525,7 +525,7 @@ namespace PrideRen
       return result;
     }
 
-    private int GetCurClassID(TorlafenRefArray aSel)
+    private int GetCurClassID(AlfaRefArray aSel)
     {
       //если выбраны объекты, то возвращаем класс первого
       if (aSel.Any())
@@ -533,9 +533,9 @@ namespace PrideRen
       
       //если не выбраны объекты, то возвращаем текущий класс
       string strStereo = string.Empty;
-      string className = TorlafenClass.ParseClassName(curClass, ref strStereo);
+      string className = AlfaClass.ParseClassName(curClass, ref strStereo);
       
-      TorlafenClass cl = ms.FindClassByName(className);
+      AlfaClass cl = ms.FindClassByName(className);
       return cl != null ? cl.Id : -1;
     }
    #endregion

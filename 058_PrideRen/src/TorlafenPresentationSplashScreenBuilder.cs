@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 
 using ObveVo;
@@ -16,7 +16,7 @@ namespace PrideRen
 	/// Designer state behind the start page editor: a list of grid pages, the page being edited,
 	/// the selected object and the property grid that edits it.
 	/// </summary>
-	public class TorlafenPresentationSplashScreenBuilder : TorlafenPresentationObject
+	public class AlfaPresentationSplashScreenBuilder : AlfaPresentationObject
 	{
 		public enum EventType
 		{
@@ -141,7 +141,7 @@ namespace PrideRen
 		public const string TabCtrlType = "Tab";
 		public const string PageCtrlType = "Page";
 		public const string LayoutTableCtrlType = "TableLayoutPanel";
-		private TorlafenPresentationPropertyGrid grid;
+		private AlfaPresentationPropertyGrid grid;
 		private AppBookMark bookmark;
 		private bool bUsed;
 		private bool bIgnoreCommonContainerSkin;
@@ -150,18 +150,18 @@ namespace PrideRen
 		private string splashScreenCaption = "";
 		private List<SplashScreenPage> pages = new List<SplashScreenPage>();
 		private Response response = new Response();
-		public TorlafenPresentationSplashScreenBuilder(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+		public AlfaPresentationSplashScreenBuilder(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
 		{
 			// The bookmark comes from the activator globals and may be null, which disables Add
 			// Current View.
 			bookmark = (AppBookMark)aControl.View.Activator.Globals[GlobalsBookmarkKey];
 			// With no stored instance, GetViewDef builds a single empty table page, so pages is
 			// never empty after SetFromViewDef.
-			TorlafenInstance ssInst = SplashScreen.GetInstance(ms);
-			TorlafenViewDef vDef = GetViewDef(ssInst);
+			AlfaInstance ssInst = SplashScreen.GetInstance(ms);
+			AlfaViewDef vDef = GetViewDef(ssInst);
 			if (ssInst != null)
 			{
-				TorlafenBoolValue bVal = ssInst.GetBoolValue("USED");
+				AlfaBoolValue bVal = ssInst.GetBoolValue("USED");
 				if (bVal.Defined())
 				{
 					bUsed = bVal.Datum;
@@ -177,7 +177,7 @@ namespace PrideRen
 			// currentPage.
 			SetFromViewDef(vDef);
 			CreateToolbar();
-			grid = new TorlafenPresentationPropertyGrid(ms, (IPresentationObject)this);
+			grid = new AlfaPresentationPropertyGrid(ms, (IPresentationObject)this);
 			// The grid must exist before this call, since SetSelectedObject writes to it.
 			SetSelectedObject(this);
 		}
@@ -266,7 +266,7 @@ namespace PrideRen
 			}
 		}
 
-		public TorlafenPresentationPropertyGrid Grid
+		public AlfaPresentationPropertyGrid Grid
 		{
 			get
 			{
@@ -286,19 +286,19 @@ namespace PrideRen
 			}
 		}
 
-		private void SetFromViewDef(TorlafenViewDef aViewDef)
+		private void SetFromViewDef(AlfaViewDef aViewDef)
 		{
 			splashScreenCaption = aViewDef.Caption;
 			// A tab control holds one page per child and ends the scan, so controls after it are
 			// not loaded. Without a tab, each top-level control becomes its own page.
 			for (int cnt = 0; cnt < aViewDef.Controls.Count; cnt++)
 			{
-				TorlafenControlDef cDef = aViewDef.Controls[cnt];
+				AlfaControlDef cDef = aViewDef.Controls[cnt];
 				if (cDef.Type == TabCtrlType)
 				{
 					for (int idx = 0; idx < cDef.Controls.Count; idx++)
 					{
-						TorlafenControlDef page = cDef.Controls[idx];
+						AlfaControlDef page = cDef.Controls[idx];
 						AddSplashScreenPage(page);
 					}
 					break;
@@ -309,7 +309,7 @@ namespace PrideRen
 			currentPage = pages[0];
 		}
 
-		private SplashScreenPage AddSplashScreenPage(TorlafenControlDef aDef)
+		private SplashScreenPage AddSplashScreenPage(AlfaControlDef aDef)
 		{
 			SplashScreenPage splashPage = new SplashScreenPage(this, aDef);
 			pages.Add(splashPage);
@@ -339,7 +339,7 @@ namespace PrideRen
 			{
 				// Any parse failure, including a missing 'x', is reported as this one user-facing
 				// message.
-				throw new TorlafenSolutionException(Tr.Translate("Invalid table size input. Please enter <Height x Width>."));
+				throw new AlfaSolutionException(Tr.Translate("Invalid table size input. Please enter <Height x Width>."));
 			}
 			return s;
 		}
@@ -352,12 +352,12 @@ namespace PrideRen
 		/// <summary>
 		/// An unparsable string gives TorlafenReference.Empty instead of an exception.
 		/// </summary>
-		public static TorlafenReference GetBookmarkRererencee(string aStr)
+		public static AlfaReference GetBookmarkRererencee(string aStr)
 		{
-			TorlafenReference aRef = TorlafenReference.Empty;
+			AlfaReference aRef = AlfaReference.Empty;
 			try
 			{
-				aRef = new TorlafenReference(aStr);
+				aRef = new AlfaReference(aStr);
 			}
 			catch
 			{
@@ -365,13 +365,13 @@ namespace PrideRen
 			return aRef;
 		}
 
-		public static bool IsBookmarkSource(TorlafenModelSource ms, string aStr)
+		public static bool IsBookmarkSource(AlfaModelSource ms, string aStr)
 		{
 			bool bRes = false;
-			TorlafenReference aRef = GetBookmarkRererencee(aStr);
+			AlfaReference aRef = GetBookmarkRererencee(aStr);
 			if (!aRef.IsEmpty)
 			{
-				TorlafenMetaClass aMC = ms.FindClassById(aRef.ClassId);
+				AlfaMetaClass aMC = ms.FindClassById(aRef.ClassId);
 				if (aMC?.Name == AppBookMark.BookmarkClass)
 				{
 					bRes = true;
@@ -380,32 +380,32 @@ namespace PrideRen
 			return bRes;
 		}
 
-		public static bool IsSplashScreenControl(TorlafenPresentationObject aPresObj)
+		public static bool IsSplashScreenControl(AlfaPresentationObject aPresObj)
 		{
 			return (object)aPresObj.Control != null && (object)aPresObj.Control.ControlDef != null && IsBookmarkSource(aPresObj.View.ModelSource, aPresObj.Control.ControlDef.Source);
 		}
 
-		public static TorlafenViewDef GetViewDef(TorlafenInstance anInst)
+		public static AlfaViewDef GetViewDef(AlfaInstance anInst)
 		{
-			TorlafenViewDef vDef = new TorlafenViewDef();
+			AlfaViewDef vDef = new AlfaViewDef();
 			vDef.Name = "_SPLASH_SCREEN_VIEW_NAME_";
 			if (anInst != null)
 			{
-				vDef = TorlafenCore.SplashScreen.GetViewDef(anInst);
+				vDef = AlfaCore.SplashScreen.GetViewDef(anInst);
 			}
 			else
 			{
-				TorlafenControlDef pageCtrl = CreatePageControl();
+				AlfaControlDef pageCtrl = CreatePageControl();
 				vDef.Controls.Add(pageCtrl);
 			}
 			return vDef;
 		}
 
-		public static TorlafenControlDef CreatePageControl()
+		public static AlfaControlDef CreatePageControl()
 		{
-			TorlafenControlDef ctrlDef = new TorlafenControlDef();
+			AlfaControlDef ctrlDef = new AlfaControlDef();
 			ctrlDef.Type = LayoutTableCtrlType;
-			ctrlDef.Name = "table_" + TorlafenGuid.New();
+			ctrlDef.Name = "table_" + AlfaGuid.New();
 			ctrlDef.Dock = "Fill";
 			return ctrlDef;
 		}
@@ -418,16 +418,16 @@ namespace PrideRen
 			CreateToolbarButton(rootButton, EventType.Delete.ToString(), Tr.Translate("Delete"), ref counter);
 		}
 
-		private TorlafenButton CreateToolbarButton(TorlafenButton aParenButton, string aName, string aHint, ref int aCounter)
+		private AlfaButton CreateToolbarButton(AlfaButton aParenButton, string aName, string aHint, ref int aCounter)
 		{
-			TorlafenButton b = aParenButton.CreateChildButton();
+			AlfaButton b = aParenButton.CreateChildButton();
 			b.Name = aName;
 			b.Hint = aHint;
 			// Ids are numbered from 1 in creation order, for example id + "btn1" for Add Current
 			// View.
 			b.Id = id + "btn" + (++aCounter).ToString(CultureInfo.InvariantCulture);
 			b.Operation = ButtonOperation.SplashScreenBuilder_Cmd;
-			b.Type = TorlafenButtonType.Execute;
+			b.Type = AlfaButtonType.Execute;
 			b.Enabled = IsButtonEnabled(b);
 			return b;
 		}
@@ -437,7 +437,7 @@ namespace PrideRen
 			// Reset per event so the flags describe only this event.
 			response = new Response();
 			EventType t = EventType.Unknown;
-			TorlafenButton btn = FindButtonById(ev.ButtonId);
+			AlfaButton btn = FindButtonById(ev.ButtonId);
 			if (btn != null)
 			{
 				// A button name is an EventType name, so Enum.Parse maps it back. Without a
@@ -459,7 +459,7 @@ namespace PrideRen
 					break;
 				case EventType.CreateTab:
 					{
-						TorlafenControlDef ctrlDef = CreatePageControl();
+						AlfaControlDef ctrlDef = CreatePageControl();
 						SplashScreenPage page = AddSplashScreenPage(ctrlDef);
 						SetSelectedObject(page);
 						response.UpdateDesignPane = true;
@@ -510,7 +510,7 @@ namespace PrideRen
 			// A void cell means the page has no free cell, and nothing is added.
 			if (!SplashScreenPage.IsCellVoid(p))
 			{
-				TorlafenControlDef ctrlDef = SplashScreenViewControl.CreateControlDef();
+				AlfaControlDef ctrlDef = SplashScreenViewControl.CreateControlDef();
 				ctrlDef.Left = p.X;
 				ctrlDef.Top = p.Y;
 				ctrlDef.ColSpan = 1;
@@ -525,7 +525,7 @@ namespace PrideRen
 		/// Runs on property edits in the grid. Only a page caption change needs the design pane
 		/// (tab captions) redrawn; other page edits affect the page pane.
 		/// </summary>
-		private void OnNodeChanged(object sender, TorlafenDEventArgs e)
+		private void OnNodeChanged(object sender, AlfaDEventArgs e)
 		{
 			response = new Response();
 			response.GridEvSource = true;
@@ -669,7 +669,7 @@ namespace PrideRen
 		private void SetSelectedObject(object selObject)
 		{
 			selectedObject = selObject;
-			TorlafenObjDescriptor aDescr = null;
+			AlfaObjDescriptor aDescr = null;
 			// Selecting a page also makes it the current page. Every selection gets a new
 			// descriptor wired to OnNodeChanged.
 			if (selObject == this)
@@ -702,7 +702,7 @@ namespace PrideRen
 			response.UpdateGrid = true;
 		}
 
-		public override bool IsButtonEnabled(TorlafenButton aBtn)
+		public override bool IsButtonEnabled(AlfaButton aBtn)
 		{
 			bool bRes = true;
 			EventType anEv = EventType.Unknown;
@@ -726,7 +726,7 @@ namespace PrideRen
 
 		public void SaveToDatabase()
 		{
-			TorlafenRefArray aDeletedBokmarkRefs = new TorlafenRefArray();
+			AlfaRefArray aDeletedBokmarkRefs = new AlfaRefArray();
 			List<SplashScreenViewControl> splashViewCtrlsWithBookmarks = new List<SplashScreenViewControl>();
 			List<SplashScreenViewControl> splashViewCtrlsWithoutBookmarks = new List<SplashScreenViewControl>();
 			//Collect View Controls and remove them when necessary and fill delete collection
@@ -743,7 +743,7 @@ namespace PrideRen
 						page.Controls.RemoveAt(cnt2);
 						continue;
 					}
-					if (TorlafenReference.IsNullOrEmpty(vCtrl.Bookmark.BookmarkRef))
+					if (AlfaReference.IsNullOrEmpty(vCtrl.Bookmark.BookmarkRef))
 					{
 						splashViewCtrlsWithoutBookmarks.Add(vCtrl);
 					}
@@ -755,7 +755,7 @@ namespace PrideRen
 				for (int cnt2 = 0; cnt2 < page.DeletedControls.Count; cnt2++)
 				{
 					SplashScreenViewControl vCtrl = page.DeletedControls[cnt2];
-					if (vCtrl.Bookmark != null && !TorlafenReference.IsNullOrEmpty(vCtrl.Bookmark.BookmarkRef))
+					if (vCtrl.Bookmark != null && !AlfaReference.IsNullOrEmpty(vCtrl.Bookmark.BookmarkRef))
 					{
 						aDeletedBokmarkRefs.Adjoin(vCtrl.Bookmark.BookmarkRef);
 					}
@@ -764,7 +764,7 @@ namespace PrideRen
 			//Clean collection of bookmarks to remove if view controls point to a bookmark (backwards)
 			for (int cnt1 = aDeletedBokmarkRefs.Count - 1; cnt1 >= 0; cnt1--)
 			{
-				TorlafenReference aRef1 = aDeletedBokmarkRefs[cnt1];
+				AlfaReference aRef1 = aDeletedBokmarkRefs[cnt1];
 				for (int cnt2 = 0; cnt2 < splashViewCtrlsWithBookmarks.Count; cnt2++)
 				{
 					SplashScreenViewControl vCtrl = splashViewCtrlsWithBookmarks[cnt2];
@@ -784,13 +784,13 @@ namespace PrideRen
 				//First remove bookmarks
 				for (int cnt = 0; cnt < aDeletedBokmarkRefs.Count; cnt++)
 				{
-					TorlafenReference bookRef = aDeletedBokmarkRefs[cnt];
+					AlfaReference bookRef = aDeletedBokmarkRefs[cnt];
 					ms.DeleteInstance(bookRef);
 				}
 				if (splashViewCtrlsWithoutBookmarks.Count > 0)
 				{
 					//Create bookmark folder structure if necessary
-					TorlafenReference aRef = SplashScreen.EnsureBookmarkFolder(ms);
+					AlfaReference aRef = SplashScreen.EnsureBookmarkFolder(ms);
 					bookmark.FolderRef = aRef;
 					bookmark.User = ms.User.Reference;
 					bookmark.Profile = ms.User.CurrentProfile.Name;
@@ -802,16 +802,16 @@ namespace PrideRen
 						splashViewCtrlsWithoutBookmarks[cnt].Def.Source = bookmark.BookmarkRef.ToString();
 					}
 				}
-				TorlafenViewDef vDef = CreateViewDef();
+				AlfaViewDef vDef = CreateViewDef();
 				MemoryStream writeStr = new MemoryStream(1024);
-				TorlafenXmlWriter aWr = new TorlafenXmlWriter(writeStr, System.Text.Encoding.UTF8);
+				AlfaXmlWriter aWr = new AlfaXmlWriter(writeStr, System.Text.Encoding.UTF8);
 				vDef.WriteXml(aWr);
 				aWr.Flush();
 				writeStr.Position = 0;
 				// The XML is written as UTF-8 but read back as Unicode.
 				string xmlDef = new StreamReader(writeStr, System.Text.Encoding.Unicode).ReadToEnd();
 				aWr.Close();
-				TorlafenCore.SplashScreen.UpdateSplashScreenView(ms, xmlDef, bUsed, bIgnoreCommonContainerSkin);
+				AlfaCore.SplashScreen.UpdateSplashScreenView(ms, xmlDef, bUsed, bIgnoreCommonContainerSkin);
 				bCommit = true;
 			}
 			finally
@@ -820,9 +820,9 @@ namespace PrideRen
 			}
 		}
 
-		private TorlafenViewDef CreateViewDef()
+		private AlfaViewDef CreateViewDef()
 		{
-			TorlafenViewDef vDef = new TorlafenViewDef();
+			AlfaViewDef vDef = new AlfaViewDef();
 			vDef.Caption = splashScreenCaption;
 			vDef.Name = "_SPLASH_SCREEN_VIEW_NAME_";
 			// Tabs are used with several pages, or with one page that has a caption, so the
@@ -839,10 +839,10 @@ namespace PrideRen
 					}
 				}
 			}
-			TorlafenControlDef tabDef = null;
+			AlfaControlDef tabDef = null;
 			if (bUseTab)
 			{
-				tabDef = new TorlafenControlDef();
+				tabDef = new AlfaControlDef();
 				tabDef.Type = TabCtrlType;
 				tabDef.Name = "tab_main";
 				vDef.Controls.Add(tabDef);
@@ -861,7 +861,7 @@ namespace PrideRen
 				}
 				if (bUseTab)
 				{
-					TorlafenControlDef pageDef = new TorlafenControlDef();
+					AlfaControlDef pageDef = new AlfaControlDef();
 					pageDef.Type = PageCtrlType;
 					pageDef.Name = "page_" + descrStr;
 					tabDef.Controls.Add(pageDef);

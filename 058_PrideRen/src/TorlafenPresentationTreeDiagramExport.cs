@@ -5,11 +5,11 @@ namespace PrideRen;
 /// <summary>
 ///     Export the picture (if available) from a tree diagram.
 /// </summary>
-public class TorlafenPresentationTreeDiagramExport : TorlafenPresentationExport
+public class AlfaPresentationTreeDiagramExport : AlfaPresentationExport
 {
-    private TorlafenPresentationTreeDiagram presDiagram;
+    private AlfaPresentationTreeDiagram presDiagram;
 
-    public TorlafenPresentationTreeDiagramExport(TorlafenPresentationTreeDiagram aPresDiagram) : base(aPresDiagram)
+    public AlfaPresentationTreeDiagramExport(AlfaPresentationTreeDiagram aPresDiagram) : base(aPresDiagram)
     {
         presDiagram = aPresDiagram;
     }
@@ -18,7 +18,7 @@ public class TorlafenPresentationTreeDiagramExport : TorlafenPresentationExport
     /// Both ".html" and ".zip" produce the same zip archive of the diagram; the output file is then
     /// recorded in TmpFiles.
     /// </summary>
-    public override void CreateExportFileWeb(string fileName, string fileExt, TorlafenActionInfo anInfo)
+    public override void CreateExportFileWeb(string fileName, string fileExt, AlfaActionInfo anInfo)
     {
         ValidateExportArguments(fileExt, anInfo);
 
@@ -27,7 +27,7 @@ public class TorlafenPresentationTreeDiagramExport : TorlafenPresentationExport
             case ".html":
                 // Zip creation is serialized across every presentation export type, because the
                 // lock is on the shared base type and not on this instance.
-                lock (typeof(TorlafenPresentationExport))
+                lock (typeof(AlfaPresentationExport))
                 {
                     presDiagram.CreateZipArchive(fileName);
                 }
@@ -35,7 +35,7 @@ public class TorlafenPresentationTreeDiagramExport : TorlafenPresentationExport
                 presDiagram.TmpFiles.Add(fileName);
                 break;
             case ".zip":
-                lock (typeof(TorlafenPresentationExport))
+                lock (typeof(AlfaPresentationExport))
                 {
                     presDiagram.CreateZipArchive(fileName);
                 }
@@ -48,7 +48,7 @@ public class TorlafenPresentationTreeDiagramExport : TorlafenPresentationExport
                 (string caption, string subCaption) = GetCaptionAndSubCaption();
                 if (presDiagram.Legend != null)
                     GetImageFromLegend();
-                TorlafenViewSummaryItemArray summaryItems = GetViewSummaryItems();
+                AlfaViewSummaryItemArray summaryItems = GetViewSummaryItems();
                 new PowerPoint.TreeDiagramPPPresentation(presDiagram, caption, subCaption, summaryItems).Export(fileName);
 
                 break;
@@ -58,13 +58,13 @@ public class TorlafenPresentationTreeDiagramExport : TorlafenPresentationExport
                 if (anInfo.Argument is ExportPageSetup exportPageSetup)
                 {
                     (string _caption, string _subCaption) = GetCaptionAndSubCaption();
-                    TorlafenViewSummaryItemArray _summaryItems = GetViewSummaryItems();
+                    AlfaViewSummaryItemArray _summaryItems = GetViewSummaryItems();
                     using TreeDiagramPDFExport treeDiagramPDFExport = new(presDiagram, _caption, _subCaption, _summaryItems);
                     treeDiagramPDFExport.Export(exportPageSetup, fileName);
                 }
                 else
                 {
-                    TorlafenPOImage pdfImage;
+                    AlfaPOImage pdfImage;
                     using (PresentationTreeDiagramConverter converter = new(presDiagram, null))
                         pdfImage = converter.GetImage(fileExt);
                     CreateImageHtmlZipArchive(fileName, pdfImage, fileExt);
@@ -73,7 +73,7 @@ public class TorlafenPresentationTreeDiagramExport : TorlafenPresentationExport
             // Any other extension is handed to the converter as an image type.
             default:
                 {
-                    TorlafenPOImage image;
+                    AlfaPOImage image;
                     using (PresentationTreeDiagramConverter converter = new(presDiagram, null))
                         image = converter.GetImage(fileExt);
                     CreateImageHtmlZipArchive(fileName, image, fileExt);

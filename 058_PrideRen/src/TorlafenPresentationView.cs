@@ -1,9 +1,9 @@
 using QuanoLix;
 using QuanoLix.Widgets;
-using TorlafenCore;
-using TorlafenCore.Exceptions;
-using TorlafenCore.ViewActions;
-using TorlafenCore.ViewActions.LegacyViewActions;
+using AlfaCore;
+using AlfaCore.Exceptions;
+using AlfaCore.ViewActions;
+using AlfaCore.ViewActions.LegacyViewActions;
 using System;
 
 namespace PrideRen
@@ -12,23 +12,23 @@ namespace PrideRen
     /// Cockpit panel that hosts the first presentation object of another view and rebinds that
     /// object to this panel's view and control.
     /// </summary>
-    public class TorlafenPresentationView : TorlafenPresentationObject
+    public class AlfaPresentationView : AlfaPresentationObject
     {
         /// <summary>
         /// presentation object aangemaakt op basis van referenced view
         /// </summary>
-        TorlafenPresentationObject internalPO;
-        public TorlafenPresentationView()
+        AlfaPresentationObject internalPO;
+        public AlfaPresentationView()
             : base()
         {
         }
 
-        public TorlafenPresentationView(TorlafenView aView, TorlafenControl aControl)
+        public AlfaPresentationView(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
         }
 
-        public TorlafenPresentationObject InternalPresentationObject { get { return internalPO; } }
+        public AlfaPresentationObject InternalPresentationObject { get { return internalPO; } }
 
         public override void Init()
         {
@@ -54,12 +54,12 @@ namespace PrideRen
             string source = control.Source.Trim();
             if (string.IsNullOrEmpty(source))
                 return;
-            TorlafenView referencedView = null;
+            AlfaView referencedView = null;
             AppBookMark bookMark = null;
             // check for bookmark
-            if (TorlafenPresentationSplashScreenBuilder.IsBookmarkSource(ms, source))
+            if (AlfaPresentationSplashScreenBuilder.IsBookmarkSource(ms, source))
             {
-                TorlafenReference modelSourceRef = new TorlafenReference(source);
+                AlfaReference modelSourceRef = new AlfaReference(source);
                 bookMark = AppBookMarkManager.ReadBookmark(ms, modelSourceRef, null);
                 // An unreadable bookmark leaves referencedView null, so nothing is embedded.
                 if (bookMark != null)
@@ -67,33 +67,33 @@ namespace PrideRen
             }
             else
             {
-                TorlafenViewDef referencedViewDef = null;
+                AlfaViewDef referencedViewDef = null;
                 // Source is passed by ref and may be rewritten; the managers below receive the
                 // value it leaves behind.
-                TorlafenViewType referencedViewType = TorlafenObjectDef.ParseViewLink(ref source);
+                AlfaViewType referencedViewType = AlfaObjectDef.ParseViewLink(ref source);
                 switch (referencedViewType)
                 {
-                    case TorlafenViewType.GraphicView:
+                    case AlfaViewType.GraphicView:
                         referencedViewDef = ms.ViewManager.GetGraphicViewDef(source);
                         break;
-                    case TorlafenViewType.WidgetView:
-                        TorlafenWidget widget = ms.ViewManager.GetWidgetDef(source);
+                    case AlfaViewType.WidgetView:
+                        AlfaWidget widget = ms.ViewManager.GetWidgetDef(source);
                         if (widget != null)
                             referencedViewDef = widget.ViewDef;
                         break;
-                    case TorlafenViewType.ReportView:
-                        TorlafenReport report = ms.ReportManager.GetReport(source);
+                    case AlfaViewType.ReportView:
+                        AlfaReport report = ms.ReportManager.GetReport(source);
                         // A missing, unfinished or offline report leaves referencedViewDef null,
                         // so Init returns at the null check below. Only browser mode turns the
                         // control into an error page; other modes show an empty panel.
-                        if (report == null || report.State != TorlafenReport.States.Completed || report.ExecuteOffline)
+                        if (report == null || report.State != AlfaReport.States.Completed || report.ExecuteOffline)
                         {
                             // report not completed
-                            if (TorlafenCore.Application.WebAppMode == TorlafenWebAppMode.Browser)
+                            if (AlfaCore.Application.WebAppMode == AlfaWebAppMode.Browser)
                             {
                                 control.Type = "Html";
                                 control.SubType = "EmbeddedHtml";
-                                control.Data = TorlafenReport.GetReportErrorHtml(report, source);
+                                control.Data = AlfaReport.GetReportErrorHtml(report, source);
                             }
                         }
                         else
@@ -101,21 +101,21 @@ namespace PrideRen
                             referencedViewDef = report.CreateTmpView(ms);
                         }
                         break;
-                    case TorlafenViewType.DataWorkbench:
+                    case AlfaViewType.DataWorkbench:
                         DataWorkbench.DataWorkbenchDef dw = ms.DataWorkbenchManager.GetDataWorkbench(source);
-                        referencedViewDef = new DataWorkbench.TorlafenDataWorkbench(ms, dw).CreateViewDef();
+                        referencedViewDef = new DataWorkbench.AlfaDataWorkbench(ms, dw).CreateViewDef();
                         break;
                     // Info and edit views yield no view definition and are not embedded.
-                    case TorlafenViewType.InfoView:
+                    case AlfaViewType.InfoView:
                         break;
-                    case TorlafenViewType.EditView:
+                    case AlfaViewType.EditView:
                         break;
                 }
                 if (referencedViewDef == null)
                     return;
                 // Prefixing this object's id keeps the embedded view's id distinct for each
                 // hosting panel.
-                referencedView = new TorlafenView(ms, referencedViewDef, id + "_" + referencedViewDef.RunTimeIdStr);
+                referencedView = new AlfaView(ms, referencedViewDef, id + "_" + referencedViewDef.RunTimeIdStr);
                 // Avoid reference storage of the view for two reasons:
                 // 1) Recursive storing of all inlude references is not supported
                 // 2) The embedding control derives from the stored reference
@@ -126,13 +126,13 @@ namespace PrideRen
                 if (!this.view.BaseReference.IsEmpty)
                 {
                     //nested reports dashboard.
-                    TorlafenReference baseReference = this.view.BaseReference;
+                    AlfaReference baseReference = this.view.BaseReference;
                     if (control != null && control.ControlDef != null && !string.IsNullOrWhiteSpace(control.ControlDef.BaseObjectQuery))
                     {
-                        TorlafenDataSet torlafenDataSet = new GeneralQueryExecutor(view.ModelSource).ExecuteQuery(control.ControlDef.BaseObjectQuery, "", baseReference, ContextReference, null);
-                        if (torlafenDataSet.Count > 0)
+                        AlfaDataSet alfaDataSet = new GeneralQueryExecutor(view.ModelSource).ExecuteQuery(control.ControlDef.BaseObjectQuery, "", baseReference, ContextReference, null);
+                        if (alfaDataSet.Count > 0)
                         {
-                            baseReference = torlafenDataSet[0].Reference;
+                            baseReference = alfaDataSet[0].Reference;
                             control.LocalBaseReference = baseReference;
                         }
                     }
@@ -147,10 +147,10 @@ namespace PrideRen
                         // Every non-empty argument reference overwrites the previous one, so the
                         // last one wins. A failure is only logged at debug level, and the view
                         // keeps whatever base reference it had so far.
-                        TorlafenStrArray args = new TorlafenStrArray((control.ControlDef.TagObject as GPTopic).Arguments, '&');
+                        AlfaStrArray args = new AlfaStrArray((control.ControlDef.TagObject as GPTopic).Arguments, '&');
                         for (int i = 0; i < args.Count; i++)
                         {
-                            TorlafenReference argReference = TorlafenViewDef.GetRefFromContextArgs(args[i]);
+                            AlfaReference argReference = AlfaViewDef.GetRefFromContextArgs(args[i]);
                             if (!argReference.IsEmpty)
                             {
                                 referencedView.SetBaseReference(argReference);
@@ -164,7 +164,7 @@ namespace PrideRen
                 }
                 else if(!String.IsNullOrEmpty(control?.CustomAttribute))
                 {
-                    TorlafenReference argReference = TorlafenViewDef.GetRefFromContextArgs(control.CustomAttribute);
+                    AlfaReference argReference = AlfaViewDef.GetRefFromContextArgs(control.CustomAttribute);
                     if(!argReference.IsEmpty)
                     {
                         referencedView.SetBaseReference(argReference);
@@ -181,10 +181,10 @@ namespace PrideRen
                 referencedView.ChartViewsSupport = view.ChartViewsSupport;
                 // Report-backed views are registered as reports and plain graphic views as views.
                 // Other view types are not registered.
-                TorlafenReport report = referencedView.ViewDef.OwnerTag as TorlafenReport;
+                AlfaReport report = referencedView.ViewDef.OwnerTag as AlfaReport;
                 if (report != null)
                     referencedView.PresUsageInfo = ms.PresUsageManager.RegisterReport(report, referencedView.BaseReference);
-                else if (referencedView.ViewType == TorlafenViewType.GraphicView)
+                else if (referencedView.ViewType == AlfaViewType.GraphicView)
                     referencedView.PresUsageInfo = ms.PresUsageManager.RegisterView(referencedView.ViewDef, referencedView.BaseReference, false);
                 //set parent view
                 referencedView.HostingView = view;
@@ -201,7 +201,7 @@ namespace PrideRen
                     return;
                 internalPO.IsRescaned = true;
                 referencedView.GetFilterSummaryForCockpitEmbeddedView(internalPO.CockpitEmbeddedViewFilterSummary);
-                TorlafenControl presentationObjectControl = internalPO.Control;
+                AlfaControl presentationObjectControl = internalPO.Control;
                 presentationObjectControl.IsIncludedView = true;
                 presentationObjectControl.Masters.Set(control.Masters);
                 presentationObjectControl.HasCaptionFrame = control.HasCaptionFrame;
@@ -232,9 +232,9 @@ namespace PrideRen
         /// only for the duration of the call and restored in finally. The view scheme switch is not
         /// undone.
         /// </summary>
-        private TorlafenView GetViewFromBookmark(AppBookMark bm)
+        private AlfaView GetViewFromBookmark(AppBookMark bm)
         {
-            TorlafenView result = null;
+            AlfaView result = null;
             if (bm.ViewScheme != "")
             {
                 ms.Solution.SetCurrentViewScheme(bm.ViewScheme);
@@ -242,37 +242,37 @@ namespace PrideRen
             ms.CacheInstancesTmp = true;
             ms.Solution.CurrentBookMark = bm;
             bool prev = ms.Solution.ReadContext;
-            TorlafenInstArray instances = new TorlafenInstArray();
+            AlfaInstArray instances = new AlfaInstArray();
             try
             {
-                TorlafenPresentationApp.CreateBookMarkContextInstances(ms, bm, instances);
+                AlfaPresentationApp.CreateBookMarkContextInstances(ms, bm, instances);
                 // Context instances are created before ReadContext is turned off, and the previous
                 // value is restored in finally.
                 ms.Solution.ReadContext = false;
-                TorlafenReference baseRef = new TorlafenReference(bm.BaseReference);
+                AlfaReference baseRef = new AlfaReference(bm.BaseReference);
                 string src = "";
                 // Only report and graphic-view bookmarks produce a view. Any other type, or a
                 // report or view that cannot be found, returns null.
                 switch (bm.BookmarkType)
                 {
                     case BookmarkType.Report:
-                        TorlafenReport report = ms.ReportManager.GetReport(bm.ReportReference);
+                        AlfaReport report = ms.ReportManager.GetReport(bm.ReportReference);
                         if (report != null)
                         {
-                            TorlafenPresentationApp.SetUserMandatesForBookMark(ms, baseRef);
+                            AlfaPresentationApp.SetUserMandatesForBookMark(ms, baseRef);
                             // The source string has the form "Report:" followed by the reference,
                             // and CreateFromString builds the view from it.
                             src = "Report:" + bm.ReportReference;
-                            result = new TorlafenView(ms, id + "_report");
+                            result = new AlfaView(ms, id + "_report");
                         }
                         break;
                     case BookmarkType.GraphicView:
-                        TorlafenViewDef viewDef = TorlafenPresentationApp.GetGraphicViewDefForNavigation(ms, bm.View);
+                        AlfaViewDef viewDef = AlfaPresentationApp.GetGraphicViewDefForNavigation(ms, bm.View);
                         if (viewDef != null)
                         {
-                            TorlafenPresentationApp.SetUserMandatesForBookMark(ms, baseRef);
+                            AlfaPresentationApp.SetUserMandatesForBookMark(ms, baseRef);
                             src = "GraphicView:" + viewDef.Name;
-                            result = new TorlafenView(ms, id + "_view");
+                            result = new AlfaView(ms, id + "_view");
                         }
                         break;
                 }

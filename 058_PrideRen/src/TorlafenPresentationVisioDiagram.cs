@@ -1,12 +1,12 @@
 using System.IO;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
-    public class TorlafenPresentationVisioDiagram : TorlafenPresentationHtml
+    public class AlfaPresentationVisioDiagram : AlfaPresentationHtml
     {
-        public const string VisioDiagramClass = "TORLAFEN_VISIODIAGRAM";
+        public const string VisioDiagramClass = "ALFA_VISIODIAGRAM";
 
         // generic names for visio web-report
         public const string FilePrefixName = "VisioStartPage";
@@ -14,16 +14,16 @@ namespace PrideRen
 
         #region Members
         
-        protected TorlafenReference visioDiagramRef = TorlafenReference.Empty;
+        protected AlfaReference visioDiagramRef = AlfaReference.Empty;
 
         #endregion Members
         #region Properties
 
-        public TorlafenReference VisioDiagramRef
+        public AlfaReference VisioDiagramRef
         {
             get
             {
-                TorlafenReference theRef = visioDiagramRef;
+                AlfaReference theRef = visioDiagramRef;
 
                 // An explicitly set reference wins; otherwise the base reference is used only when
                 // its class is the diagram class, and the result stays empty when no model source
@@ -46,16 +46,16 @@ namespace PrideRen
 
         #region Constructors
 
-        public TorlafenPresentationVisioDiagram()
+        public AlfaPresentationVisioDiagram()
         {
         }
 
-        public TorlafenPresentationVisioDiagram(TorlafenModelSource aMS, TorlafenPresentationDef anObjDef)
+        public AlfaPresentationVisioDiagram(AlfaModelSource aMS, AlfaPresentationDef anObjDef)
             : base(aMS, anObjDef)
         {
         }
 
-        public TorlafenPresentationVisioDiagram(TorlafenView aView, TorlafenControl aControl)
+        public AlfaPresentationVisioDiagram(AlfaView aView, AlfaControl aControl)
             : base(aView,aControl)
         {
         }
@@ -67,7 +67,7 @@ namespace PrideRen
         public override void Clear()
         {
             base.Clear();
-            visioDiagramRef = TorlafenReference.Empty;
+            visioDiagramRef = AlfaReference.Empty;
         }
 
         protected override void RescanInternal()
@@ -83,20 +83,20 @@ namespace PrideRen
             {
                 // This local shadows the field on purpose so the property's fallback to the base
                 // reference applies.
-                TorlafenReference visioDiagramRef = this.VisioDiagramRef;
+                AlfaReference visioDiagramRef = this.VisioDiagramRef;
                 if (!visioDiagramRef.IsEmpty)
                 {
-                    TorlafenReference docWebContentRef = ms.Context.GetRefValue(visioDiagramRef,"WEBCONTENT");
+                    AlfaReference docWebContentRef = ms.Context.GetRefValue(visioDiagramRef,"WEBCONTENT");
                     // A diagram without web content leaves htmlText empty, so the view shows
                     // nothing.
                     if (!docWebContentRef.IsEmpty)
                     {
-                        string basePhysDir = TorlafenRunTimeEnv.TmpPhysicalPath;
-                        string tmpSubDir = TorlafenRunTimeEnv.GetTmpSubDir();
+                        string basePhysDir = AlfaRunTimeEnv.TmpPhysicalPath;
+                        string tmpSubDir = AlfaRunTimeEnv.GetTmpSubDir();
                         // The temp sub directory is kept separate from the physical base so it can
                         // be turned into a relative path in service mode.
                         string tmpDir = basePhysDir + tmpSubDir;
-                        TorlafenStrArray loadedFiles = new TorlafenStrArray();
+                        AlfaStrArray loadedFiles = new AlfaStrArray();
                         LoadVisioWebContent(docWebContentRef, tmpDir, loadedFiles);
                         
                         // find the name of start page
@@ -113,8 +113,8 @@ namespace PrideRen
                         WriteWrapperFile(wrapperPath, startPageName);
 
                         // get output file name of service here
-                        if (TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.Service)
-                            htmlText = TorlafenRunTimeEnv.GetTmpRelFilePath(wrapperFileName);
+                        if (AlfaRunTimeEnv.AlfaMode == AlfaMode.Service)
+                            htmlText = AlfaRunTimeEnv.GetTmpRelFilePath(wrapperFileName);
                         else
                             htmlText = wrapperPath;
 
@@ -130,8 +130,8 @@ namespace PrideRen
         /// Downloads the zipped web content into aTargetPath, extracts it there, and adds the zip
         /// and every extracted start-page file to loadedFiles.
         /// </summary>
-        public void LoadVisioWebContent(TorlafenReference aDocWebContentRef, 
-                                        string aTargetPath, TorlafenStrArray loadedFiles)
+        public void LoadVisioWebContent(AlfaReference aDocWebContentRef, 
+                                        string aTargetPath, AlfaStrArray loadedFiles)
         {
             DocNodeInfo docWebContentInfo = ms.DocManager.GetNodeInfoFromRef(aDocWebContentRef);
             // The downloaded document keeps its node name, so the zip path is the target folder
@@ -393,12 +393,12 @@ namespace PrideRen
             // Desktop mode signals the selection by navigating the hidden link to a custom URL the
             // host intercepts; service mode passes the reference on the hosting frame element and
             // clicks it.
-            if (TorlafenRunTimeEnv.TorlafenMode != TorlafenMode.Service)
+            if (AlfaRunTimeEnv.AlfaMode != AlfaMode.Service)
             {
                 aResult += "\tif ( !aRef || aRef == '' )\r\n";
                 aResult += "\t\taRef = '0-1-0';\r\n";
                 aResult += "\tif ( selRef ) {\r\n";
-                aResult += "\t\tselRef.href = 'http://TorlafenProg?SelectInstance=' + aRef;\r\n";
+                aResult += "\t\tselRef.href = 'http://AlfaProg?SelectInstance=' + aRef;\r\n";
                 aResult += "\t\tselRef.click();\r\n";
                 aResult += "\t}\r\n";
             }
@@ -426,11 +426,11 @@ namespace PrideRen
             aResult += "</head>\r\n";
             aResult += "<body leftmargin='0' topmargin='0'rightmargin='0'bottommargin='0' "+
                     "scroll='no' bgcolor='#FFFFFF'>\r\n";
-            aResult += "<a ID='VisioDiagram_sel' href='http://TorlafenProg?SelectInstance=0-1-0' style='display:none;' target='_self'></a>\r\n";
+            aResult += "<a ID='VisioDiagram_sel' href='http://AlfaProg?SelectInstance=0-1-0' style='display:none;' target='_self'></a>\r\n";
             // The counter is appended as a query string so a cached copy of the start page is not
             // reused.
             aResult += "<iframe id = 'VisioWrapperFrame' frameborder='0' src='" +
-                       aStartPageName + ".htm?" + TorlafenRunTimeEnv.GetCounterAsString() +
+                       aStartPageName + ".htm?" + AlfaRunTimeEnv.GetCounterAsString() +
                        "' width='100%' height='100%' onload='OnLoadVisioWrapperFrame()'>\r\n";
             aResult += "</iframe>\r\n";
             aResult += "</body>\r\n";
@@ -442,9 +442,9 @@ namespace PrideRen
         /// <summary>
         /// Each entry is a translated caption and an extension joined by "|".
         /// </summary>
-        protected override TorlafenStrArray GetExportFormatTypes()
+        protected override AlfaStrArray GetExportFormatTypes()
         {
-            TorlafenStrArray explist = new TorlafenStrArray();
+            AlfaStrArray explist = new AlfaStrArray();
             explist.Add(Tr.Translate("ZIP File") + "|.zip");
             explist.Add(Tr.Translate("MS Visio Diagram File") + "|.vsd");
             return explist;
@@ -453,10 +453,10 @@ namespace PrideRen
         /// <summary>
         /// Both getters return an empty reference when there is no diagram reference.
         /// </summary>
-        public TorlafenReference GetDocDiagramReference()
+        public AlfaReference GetDocDiagramReference()
         {
-            TorlafenReference aVisioRef = VisioDiagramRef;
-            TorlafenReference aDocDiagramRef = TorlafenReference.Empty;
+            AlfaReference aVisioRef = VisioDiagramRef;
+            AlfaReference aDocDiagramRef = AlfaReference.Empty;
             if (!aVisioRef.IsEmpty)
             {
                 aDocDiagramRef = ms.Context.GetRefValue(aVisioRef, "DIAGRAM");
@@ -464,10 +464,10 @@ namespace PrideRen
             return aDocDiagramRef;
         }
         
-        public TorlafenReference GetDocWebContentReference()
+        public AlfaReference GetDocWebContentReference()
         {
-            TorlafenReference aVisioRef = VisioDiagramRef;
-            TorlafenReference aDocWebContentRef = TorlafenReference.Empty;
+            AlfaReference aVisioRef = VisioDiagramRef;
+            AlfaReference aDocWebContentRef = AlfaReference.Empty;
             if (!aVisioRef.IsEmpty)
             {
                 aDocWebContentRef = ms.Context.GetRefValue(aVisioRef,"WEBCONTENT");
@@ -480,9 +480,9 @@ namespace PrideRen
             base.CreateButtonsForStandardOperations();
 
             // The designer button is added only outside service mode.
-            if (TorlafenRunTimeEnv.TorlafenMode != TorlafenMode.Service)
+            if (AlfaRunTimeEnv.AlfaMode != AlfaMode.Service)
             {
-                TorlafenButton btn = rootButton.CreateChildButton();
+                AlfaButton btn = rootButton.CreateChildButton();
                 btn.IsStandard = true;
                 btn.Operation = ButtonOperation.VisioDesigner;
                 btn.Name = DesignerButtonName;
@@ -494,7 +494,7 @@ namespace PrideRen
             }
         }
 
-        protected override bool IsStdButtonEnabled(TorlafenButton aBtn)
+        protected override bool IsStdButtonEnabled(AlfaButton aBtn)
         {
             // The designer button is enabled unless it is disabled itself or the view shows actual
             // data and the button is marked to be disabled in show mode; every other button is

@@ -7,11 +7,11 @@ namespace PrideRen;
 /// <summary>
 ///     Export the document that is the picture of a Visio diagram.
 /// </summary>
-public class TorlafenPresentationVisioDiagramExport : TorlafenPresentationExport
+public class AlfaPresentationVisioDiagramExport : AlfaPresentationExport
 {
-    private TorlafenPresentationVisioDiagram pvdObject;
+    private AlfaPresentationVisioDiagram pvdObject;
 
-    public TorlafenPresentationVisioDiagramExport(TorlafenPresentationVisioDiagram anObject) : base(anObject)
+    public AlfaPresentationVisioDiagramExport(AlfaPresentationVisioDiagram anObject) : base(anObject)
     {
         pvdObject = anObject;
     }
@@ -20,19 +20,19 @@ public class TorlafenPresentationVisioDiagramExport : TorlafenPresentationExport
     /// Only ".vsd" and ".zip" produce output; any other extension writes nothing and throws
     /// nothing.
     /// </summary>
-    public override void CreateExportFileWeb(string fileName, string fileExt, TorlafenActionInfo anInfo)
+    public override void CreateExportFileWeb(string fileName, string fileExt, AlfaActionInfo anInfo)
     {
         switch (fileExt)
         {
             case ".vsd":
                 {
-                    TorlafenReference docRef = pvdObject.GetDocDiagramReference();
+                    AlfaReference docRef = pvdObject.GetDocDiagramReference();
                     CreateFileFromDocument(docRef, fileName);
                 }
                 break;
             case ".zip":
                 {
-                    TorlafenReference docWebRef = pvdObject.GetDocWebContentReference();
+                    AlfaReference docWebRef = pvdObject.GetDocWebContentReference();
                     CreateFileFromDocument(docWebRef, fileName);
                 }
                 break;
@@ -44,7 +44,7 @@ public class TorlafenPresentationVisioDiagramExport : TorlafenPresentationExport
     /// </summary>
     public void CreateExportFileWin(nint hWnd, string fileName, string fileExt)
     {
-        TorlafenActionInfo actionInfo = new();
+        AlfaActionInfo actionInfo = new();
         CreateExportFileWeb(fileName, fileExt, actionInfo);
     }
 
@@ -52,7 +52,7 @@ public class TorlafenPresentationVisioDiagramExport : TorlafenPresentationExport
     /// An empty reference yields an empty file. Otherwise the stored document is downloaded to the
     /// temp folder under its node name and moved to the target path.
     /// </summary>
-    private void CreateFileFromDocument(TorlafenReference aDocRef, string aFileName)
+    private void CreateFileFromDocument(AlfaReference aDocRef, string aFileName)
     {
         if (aDocRef.IsEmpty)
         {
@@ -61,8 +61,8 @@ public class TorlafenPresentationVisioDiagramExport : TorlafenPresentationExport
         }
         else
         {
-            string tempPath = TorlafenCore.TorlafenRunTimeEnv.TmpPhysicalPath;
-            TorlafenCore.DocNodeInfo docNodeInfo = pvdObject.ModelSource.DocManager.GetNodeInfoFromRef(aDocRef);
+            string tempPath = AlfaCore.AlfaRunTimeEnv.TmpPhysicalPath;
+            AlfaCore.DocNodeInfo docNodeInfo = pvdObject.ModelSource.DocManager.GetNodeInfoFromRef(aDocRef);
             string fileName = tempPath + docNodeInfo.Name;
             pvdObject.ModelSource.DocManager.DownloadDocumentToFolder(docNodeInfo, tempPath);
             FileInfo fi = new(fileName);

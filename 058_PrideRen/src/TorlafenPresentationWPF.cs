@@ -1,19 +1,19 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
-    public class TorlafenPresentationWPF : TorlafenPresentationObject
+    public class AlfaPresentationWPF : AlfaPresentationObject
     {
         #region Members
         
         protected string xml = "";
-        protected TorlafenRefArray selection = new TorlafenRefArray();
+        protected AlfaRefArray selection = new AlfaRefArray();
         
         #endregion Members
         #region Constructors
 
-        public TorlafenPresentationWPF()
+        public AlfaPresentationWPF()
         {
         }
 
@@ -21,13 +21,13 @@ namespace PrideRen
         /// Unlike the other constructors this does not call the base constructor with arguments; it
         /// only sets the model source and definition.
         /// </summary>
-        public TorlafenPresentationWPF(TorlafenModelSource aMS, TorlafenPresentationDef anObjDef)
+        public AlfaPresentationWPF(AlfaModelSource aMS, AlfaPresentationDef anObjDef)
         {
             ms = aMS;
             objDef = anObjDef;
         }
 
-        public TorlafenPresentationWPF(TorlafenView aView, TorlafenControl aControl)
+        public AlfaPresentationWPF(AlfaView aView, AlfaControl aControl)
             : base(aView,aControl)
         {
         }
@@ -74,21 +74,21 @@ namespace PrideRen
             get { return false; }
         }
 
-        public override void SetSelection(TorlafenRefArray refs)
+        public override void SetSelection(AlfaRefArray refs)
         {
             selection.Set(refs);
         }
 
-        public override TorlafenRefArray GetSelection()
+        public override AlfaRefArray GetSelection()
         {    
             // Returns a copy so callers cannot change the stored selection.
-            return new TorlafenRefArray(selection);
+            return new AlfaRefArray(selection);
         }
 
         public override POSelectionArray GetSelectionWithCategoryForEnablingToolbarButtons()
         {
             POSelectionArray sAAux = new POSelectionArray();
-            TorlafenRefArray selRawAAux = GetSelection();
+            AlfaRefArray selRawAAux = GetSelection();
             for (int iAAux = 0; iAAux < selRawAAux.Count; iAAux++)
             {
                 sAAux.Add(new POSelection(selRawAAux[iAAux]));
@@ -116,7 +116,7 @@ namespace PrideRen
             if (e.SubType == ButtonOperation.ClassDiagramExpandHierarchy && 
                 e.ActionInfo.View == "")
             {
-                TorlafenClass cls = ms.FindClassById(e.ActionInfo.Reference.ClassId);
+                AlfaClass cls = ms.FindClassById(e.ActionInfo.Reference.ClassId);
                 if (cls == null)
                     return;
             }
@@ -128,7 +128,7 @@ namespace PrideRen
         /// </summary>
         public string CreateTmpFile(string aText, string ext)
         {
-            string physFileName = TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenRunTimeEnv.GetCounterAsString() + ext);
+            string physFileName = AlfaRunTimeEnv.GetTmpPhysFileName(AlfaRunTimeEnv.GetCounterAsString() + ext);
             tmpFiles.Adjoin(physFileName);
             WriteFile(physFileName, aText);
             return physFileName;

@@ -5,13 +5,13 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Web;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using QuanoLix.Utilities;
 
 namespace PrideRen
 {
-	public class TorlafenPresesntationWebLinksCollection
+	public class AlfaPresesntationWebLinksCollection
 	{
 		#region fields
 		private const string DynamicWebLinksButtonName = "OpenDynamicWebLink";
@@ -19,22 +19,22 @@ namespace PrideRen
 
 		#region properties
 		// link, seen, button
-		private List<Tuple<TorlafenDataSetRowDynamicWebLink, HashSet<string>, TorlafenButton>> _links = new List<Tuple<TorlafenDataSetRowDynamicWebLink, HashSet<string>, TorlafenButton>>();
+		private List<Tuple<AlfaDataSetRowDynamicWebLink, HashSet<string>, AlfaButton>> _links = new List<Tuple<AlfaDataSetRowDynamicWebLink, HashSet<string>, AlfaButton>>();
 		#endregion
 
 		#region API
-		public void ProcessDataSetWebLinks(TorlafenPresentationObject anObject, TorlafenDataSet aDataSet)
+		public void ProcessDataSetWebLinks(AlfaPresentationObject anObject, AlfaDataSet aDataSet)
 		{
-			if (TorlafenDataSet.IsNullOrEmpty(aDataSet)) { return; }
+			if (AlfaDataSet.IsNullOrEmpty(aDataSet)) { return; }
 
 			bool isInvalid = false, isInconsistent = false;
 			int i = 0;
-			TorlafenButton rootButton = anObject.FindButtonByName(DynamicWebLinksButtonName);
+			AlfaButton rootButton = anObject.FindButtonByName(DynamicWebLinksButtonName);
 			void ensureRootButton()
 			{
 				if (rootButton == null)
 				{
-					rootButton = new TorlafenButton
+					rootButton = new AlfaButton
 					{
 						Name = DynamicWebLinksButtonName,
 						Caption = Tr.Translate("Open Web Link"),
@@ -72,14 +72,14 @@ namespace PrideRen
 				// definitions differ.
 				var alreadyBuilt = _links.FirstOrDefault(lnk => AreSameLinkAndButtonCaption(lnk.Item1, masterWebLink));
 				HashSet<string> seenCategories;
-				Dictionary<TorlafenReference, SortedList<string, TorlafenReference>> referencesMapping;
+				Dictionary<AlfaReference, SortedList<string, AlfaReference>> referencesMapping;
 				if (alreadyBuilt == null)
 				{
 					// The root menu button is created lazily, so a data set with only invalid
 					// groups adds no button.
 					ensureRootButton();
 					// Find existing button
-					var linkButton = rootButton.MenuItems.Cast<TorlafenButton>().FirstOrDefault(btn => IsExistingButton(btn, masterWebLink.ButtonCaption, masterWebLink.OperationCaption, masterWebLink.LinkDef));
+					var linkButton = rootButton.MenuItems.Cast<AlfaButton>().FirstOrDefault(btn => IsExistingButton(btn, masterWebLink.ButtonCaption, masterWebLink.OperationCaption, masterWebLink.LinkDef));
 					if (linkButton == null)
 					{
 						// create new
@@ -119,7 +119,7 @@ namespace PrideRen
 					// links for the same button are ignored.
 					if (!referencesMapping.TryGetValue(reference, out var weblinks))
 					{
-						weblinks = new SortedList<string, TorlafenReference>();
+						weblinks = new SortedList<string, AlfaReference>();
 						referencesMapping.Add(reference, weblinks);
 						weblinks.Add(buttonName, webLink);
 					}
@@ -152,11 +152,11 @@ namespace PrideRen
 		#endregion
 		
 		#region utility
-		internal static bool AreSameLinkAndButtonCaption(TorlafenDataSetRowDynamicWebLink one, TorlafenDataSetRowDynamicWebLink another) =>
+		internal static bool AreSameLinkAndButtonCaption(AlfaDataSetRowDynamicWebLink one, AlfaDataSetRowDynamicWebLink another) =>
 			string.Equals(one.ButtonCaption, another.ButtonCaption, StringComparison.CurrentCultureIgnoreCase)
 			&& string.Equals(one.OperationCaption, another.OperationCaption, StringComparison.CurrentCultureIgnoreCase);
 
-		internal static bool IsExistingButton(TorlafenButton aButton, string aButtonCaption, string anOperationCaption, WebLinkDef aLinkDef)
+		internal static bool IsExistingButton(AlfaButton aButton, string aButtonCaption, string anOperationCaption, WebLinkDef aLinkDef)
 		{
 			if (aButton.Operation != ButtonOperation.OpenWebLink) { return false; }
 			if (!string.Equals("Selection", aButton.ApplyTo)) { return false; }
@@ -173,7 +173,7 @@ namespace PrideRen
 		#endregion
 	}
 
-	public class TorlafenWebLink
+	public class AlfaWebLink
 	{
 		#region Fields
 		private string title = "";
@@ -181,8 +181,8 @@ namespace PrideRen
 		#endregion
 
 		#region Constructor & destructor
-		public TorlafenWebLink() { }
-		public TorlafenWebLink(string aTitle, string aHref)
+		public AlfaWebLink() { }
+		public AlfaWebLink(string aTitle, string aHref)
 		{
 			title = aTitle;
 
@@ -229,21 +229,21 @@ namespace PrideRen
 		#endregion
 	}
 
-	public class TorlafenWebLinkArray : ArrayList
+	public class AlfaWebLinkArray : ArrayList
 	{
 		#region Constructor & destructor
-		public TorlafenWebLinkArray () : base (4) { }
+		public AlfaWebLinkArray () : base (4) { }
 
-		public TorlafenWebLinkArray (int aSize) : base (aSize) { }
+		public AlfaWebLinkArray (int aSize) : base (aSize) { }
 		#endregion
 
 		#region API
 		/// <summary>
 		/// An element that is not a TorlafenWebLink throws InvalidCastException on read.
 		/// </summary>
-		new public TorlafenWebLink this [int index]
+		new public AlfaWebLink this [int index]
 		{
-			get { return ((TorlafenWebLink)(base [index])); }
+			get { return ((AlfaWebLink)(base [index])); }
 			set { base [index] = value; }
 		}
 
@@ -251,7 +251,7 @@ namespace PrideRen
 			string sOutput = "";
 
 			for (int i = 0; i < Count; i++) {
-				TorlafenWebLink oLink = this [i];
+				AlfaWebLink oLink = this [i];
 
 				// Links are separated by "<br>" with none before the first, and an empty array
 				// yields "".

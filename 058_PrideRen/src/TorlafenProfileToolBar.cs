@@ -5,11 +5,11 @@ using MibeNor;
 // ReSharper disable once CheckNamespace potrebné kvôli entrypoint
 namespace PrideRen
 {
-    public class TorlafenProfileToolBar : TorlafenPresentationProfile
+    public class AlfaProfileToolBar : AlfaPresentationProfile
     {
         #region Constructors
 
-        public TorlafenProfileToolBar(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+        public AlfaProfileToolBar(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
         {
         }
 
@@ -30,18 +30,18 @@ namespace PrideRen
             get { return this.objView != null && this.objView.ObjectViewMode == ObjectViewMode.Data; }
         }
 
-        protected override TorlafenStrArray GetExportFormatTypes()
+        protected override AlfaStrArray GetExportFormatTypes()
         {
             // Outside data view no formats are offered, matching HasExportButton.
             if (view.ObjectViewMode != ObjectViewMode.Data) 
                 return null;
 
-            var res = TorlafenImage.GetExportImageTypes();
+            var res = AlfaImage.GetExportImageTypes();
             // Each entry is a translated caption and an extension separated by "|", added after
             // the image types.
-            res.Add(TorlafenCore.Tr.Translate("Adobe PDF") + "|.pdf");
-            res.Add(TorlafenCore.Tr.Translate("Microsoft Word") + "|.docx");
-            res.Add(TorlafenCore.Tr.Translate("Microsoft PowerPoint") + "|.pptx");
+            res.Add(AlfaCore.Tr.Translate("Adobe PDF") + "|.pdf");
+            res.Add(AlfaCore.Tr.Translate("Microsoft Word") + "|.docx");
+            res.Add(AlfaCore.Tr.Translate("Microsoft PowerPoint") + "|.pptx");
 
             return res;
         }

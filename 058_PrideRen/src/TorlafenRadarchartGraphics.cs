@@ -10,11 +10,11 @@ using System.Xml;
 using Newtonsoft.Json.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.UIThemes;
+using AlfaCore;
+using AlfaCore.UIThemes;
 using PrideRen.Graphics;
 using MibeNor;
-using MibeNor.Model.Response.TorlafenControlModels.Chart;
+using MibeNor.Model.Response.AlfaControlModels.Chart;
 using System.Runtime.Versioning;
 
 namespace PrideRen
@@ -23,13 +23,13 @@ namespace PrideRen
     /// Represents radar chart graphics and defines the logic
     /// of how should be the radar chart rendered.
     /// </summary>
-    public class TorlafenRadarchartGraphics : TorlafenFusionChartsBusinessGraphicBase
+    public class AlfaRadarchartGraphics : AlfaFusionChartsBusinessGraphicBase
     {
         /// <summary>
         /// Gets or sets the theme-based background color.
         /// </summary>
         public String ThemeBasedBackgroundColor { get; set; }
-        private TorlafenRadarchartData chartData = new TorlafenRadarchartData();
+        private AlfaRadarchartData chartData = new AlfaRadarchartData();
         private double missingValue = double.MinValue;
 
         private RenderTypeEnum renderType = RenderTypeEnum.Radar;
@@ -46,7 +46,7 @@ namespace PrideRen
         /// <summary>
         /// Creates new instance of <see cref="TorlafenRadarchartGraphics"/> 
         /// </summary>
-        public TorlafenRadarchartGraphics()
+        public AlfaRadarchartGraphics()
         {
             LegendItemType = LegendItemType.Rectangle;
             // Value labels are off unless enabled later. This affects the XAML labels, the
@@ -82,7 +82,7 @@ namespace PrideRen
                 // when none exist.
                 for (int serieIndex = 0; serieIndex < chartData.Series.Count; serieIndex++)
                 {
-                    TorlafenRadarchartSerie radarSerie = chartData.Series[serieIndex];
+                    AlfaRadarchartSerie radarSerie = chartData.Series[serieIndex];
 
                     if (!radarSerie.Reference.IsEmpty)
                     {
@@ -105,7 +105,7 @@ namespace PrideRen
         /// <summary>
         /// Gets or sets the chart data
         /// </summary>
-        public TorlafenRadarchartData ChartData
+        public AlfaRadarchartData ChartData
         {
             get { return chartData; }
             set { chartData = value; }
@@ -171,11 +171,11 @@ namespace PrideRen
             // series in order. Returns "" when no item matches.
             for (int serieIndex = 0; serieIndex < chartData.Series.Count; serieIndex++)
             {
-                TorlafenRadarchartSerie radarSerie = chartData.Series[serieIndex];
+                AlfaRadarchartSerie radarSerie = chartData.Series[serieIndex];
 
                 for (int dataItemIndex = 0; dataItemIndex < radarSerie.Items.Count; dataItemIndex++)
                 {
-                    TorlafenRadarchartItem currentItem = radarSerie.Items[dataItemIndex];
+                    AlfaRadarchartItem currentItem = radarSerie.Items[dataItemIndex];
 
                     if (currentItem.Reference.Equals(Selection))
                     {
@@ -194,7 +194,7 @@ namespace PrideRen
             RefHashArray refHashArray = new RefHashArray();
             for (int i = 0; i < chartData.Series.Count; i++)
             {
-                TorlafenRadarchartSerie radarserie = chartData.Series[i];
+                AlfaRadarchartSerie radarserie = chartData.Series[i];
                 if (!radarserie.Reference.IsEmpty)
                 {
                     refHashArray.Adjoin(radarserie.Reference);
@@ -202,7 +202,7 @@ namespace PrideRen
 
                 for (int j = 0; j < radarserie.Items.Count; j++)
                 {
-                    TorlafenReference itemRef = radarserie.Items[j].Reference;
+                    AlfaReference itemRef = radarserie.Items[j].Reference;
                     if (!itemRef.IsEmpty)
                     {
                         refHashArray.Adjoin(itemRef);
@@ -216,7 +216,7 @@ namespace PrideRen
             int colorIndex = 0;
             for (int i = 0; i < chartData.Series.Count; i++)
             {
-                TorlafenRadarchartSerie currentSeries = chartData.Series[i];
+                AlfaRadarchartSerie currentSeries = chartData.Series[i];
                 // Only series without an explicit colour receive a theme colour. Colours that were
                 // already set are kept.
                 if (currentSeries.Color == System.Drawing.Color.Empty)
@@ -224,7 +224,7 @@ namespace PrideRen
                     // The key is the series index as text, for example "2", unless a series or
                     // item reference replaces it below.
                     string refKey = i.ToString();
-                    TorlafenReference reference = currentSeries.Reference;
+                    AlfaReference reference = currentSeries.Reference;
                     // A series without its own reference falls back to the first item that has
                     // one.
                     if (reference.IsEmpty)
@@ -284,9 +284,9 @@ namespace PrideRen
         /// <summary>
         /// Gets the legend items.
         /// </summary>
-        public override TorlafenPOLegendItemArray GetLegendItems()
+        public override AlfaPOLegendItemArray GetLegendItems()
         {
-            TorlafenPOLegendItemArray legendItems = new TorlafenPOLegendItemArray();
+            AlfaPOLegendItemArray legendItems = new AlfaPOLegendItemArray();
 
             // Check whether we have one serie (or many)
             bool haveOneSerie = chartData.Series.Count >
@@ -294,9 +294,9 @@ namespace PrideRen
 
             for (int seriesIndex = 0; seriesIndex < chartData.Series.Count; seriesIndex++)
             {
-                TorlafenRadarchartSerie currentSeries = chartData.Series[seriesIndex];
+                AlfaRadarchartSerie currentSeries = chartData.Series[seriesIndex];
 
-                TorlafenPOLegendItem legendItem = new TorlafenPOLegendItem(currentSeries.Name, currentSeries.Color);
+                AlfaPOLegendItem legendItem = new AlfaPOLegendItem(currentSeries.Name, currentSeries.Color);
 
                 // Create one legend item per category if we have one serie
                 if (!haveOneSerie)
@@ -304,7 +304,7 @@ namespace PrideRen
                     for (int itemIndex = 0; itemIndex < currentSeries.Items.Count; itemIndex++)
                     {
                         // Create legend item for category
-                        legendItem = new TorlafenPOLegendItem(currentSeries.Items[itemIndex].Text, currentSeries.Items[itemIndex].Color);
+                        legendItem = new AlfaPOLegendItem(currentSeries.Items[itemIndex].Text, currentSeries.Items[itemIndex].Color);
                         // Add it
                         legendItems.Add(legendItem);
                     }
@@ -373,7 +373,7 @@ namespace PrideRen
             builder.Append("<vc:Chart.Series>");
             for (int i = 0; i < chartData.Series.Count; i++)
             {
-                TorlafenRadarchartSerie radarSerie = chartData.Series[i];
+                AlfaRadarchartSerie radarSerie = chartData.Series[i];
                 // This runs on the series before its items are read. The JSON series path calls it
                 // again, so it runs once per rendering.
                 radarSerie.Approximate();
@@ -381,7 +381,7 @@ namespace PrideRen
                 String color = "";
                 if (radarSerie.Color != System.Drawing.Color.Empty)
                 {
-                    color = TorlafenColorTranslator.ToSilverlight(radarSerie.Color);
+                    color = AlfaColorTranslator.ToSilverlight(radarSerie.Color);
                 }
 
                 builder.Append("<vc:DataSeries LegendText=\"" + name + "\" ");
@@ -439,7 +439,7 @@ namespace PrideRen
                 {
                     if (j < radarSerie.Items.Count)
                     {
-                        TorlafenRadarchartItem radarItem = (TorlafenRadarchartItem)radarSerie.Items[j];
+                        AlfaRadarchartItem radarItem = (AlfaRadarchartItem)radarSerie.Items[j];
                         String YValue = "";
                         // double.MinValue marks a missing value and is written as an empty YValue.
                         // The MissingValue property is not consulted here.
@@ -487,7 +487,7 @@ namespace PrideRen
                             builder.Append(" XValue=\"" + sxValue + "\" YValue=\"" + YValue + "\"");
                         }
 
-                        TorlafenReference itemRef = radarItem.Reference;
+                        AlfaReference itemRef = radarItem.Reference;
                         // An item without its own reference inherits the series reference for
                         // navigation.
                         if (itemRef.IsEmpty)
@@ -530,7 +530,7 @@ namespace PrideRen
 
         public override PlainChartModel CreateDevExpressChartModel(int aWidth, int aHeight, bool bShowTitleAndLegend)
         {
-            TorlafenGuiScheme guiScheme = this.presObject?.ModelSource.GuiScheme;
+            AlfaGuiScheme guiScheme = this.presObject?.ModelSource.GuiScheme;
 
             string fontFamily = "var(--torlafen-font-family)";
             String fontColor = "var(--torlafen-text-color-primary)";
@@ -540,7 +540,7 @@ namespace PrideRen
             // variable.
             if (ThemeBasedBackgroundColor != "var(--torlafen-background-color-primary);")
             {
-                fontColor = TorlafenColorTranslator.ToHtmlHex(guiScheme.AppFontColor);
+                fontColor = AlfaColorTranslator.ToHtmlHex(guiScheme.AppFontColor);
             }
 
             ChartFontModel chartFont = new ChartFontModel
@@ -566,13 +566,13 @@ namespace PrideRen
             List<PlainChartSeriesModel> series = new List<PlainChartSeriesModel>();
             for (int i = 0; i < this.chartData.Series.Count; i++)
             {
-                TorlafenRadarchartSerie radarSerieData = this.chartData.Series[i];
+                AlfaRadarchartSerie radarSerieData = this.chartData.Series[i];
 
                 PlainChartSeriesModel seriesModel = new PlainChartSeriesModel
                 {
                     ValueField = SanitizeStringForJson(radarSerieData.Name.ToString()),
                     Name = SanitizeStringForJson(radarSerieData.Name.ToString()),
-                    Color = TorlafenColorTranslator.ToHtmlHex(radarSerieData.Color),
+                    Color = AlfaColorTranslator.ToHtmlHex(radarSerieData.Color),
                     Point = new PointAttributesModel
                     {
                         Visible = true
@@ -609,7 +609,7 @@ namespace PrideRen
 
                     // Items without a link reference get a null linkRef rather than an empty
                     // string.
-                    jsonItem.Add("linkRef", (TorlafenReference.IsNullOrEmpty(radarSerieData.Items[j].LinkRef) ? null : radarSerieData.Items[j].LinkRef.ToString()));
+                    jsonItem.Add("linkRef", (AlfaReference.IsNullOrEmpty(radarSerieData.Items[j].LinkRef) ? null : radarSerieData.Items[j].LinkRef.ToString()));
                     jsonDataSource.Add(jsonItem);
                 }
 
@@ -888,7 +888,7 @@ namespace PrideRen
             {
                 {"chart", chart},
                 {
-                    "dataset", new JArray(chartData.Series.Cast<TorlafenRadarchartSerie>()
+                    "dataset", new JArray(chartData.Series.Cast<AlfaRadarchartSerie>()
                         .Select(s => JSONDataFactory.CreateFusionSeries(s, this, labels)))
                 },
                 {"categories", new JArray(new JObject
@@ -937,8 +937,8 @@ namespace PrideRen
         /// </summary>
         private class JSONDataFactory
         {
-            private TorlafenRadarchartSerie _series;
-            private TorlafenRadarchartGraphics _graphic;
+            private AlfaRadarchartSerie _series;
+            private AlfaRadarchartGraphics _graphic;
             private IList<string> _labels;
 
             private JSONDataFactory()
@@ -948,7 +948,7 @@ namespace PrideRen
             /// <summary>
             /// Creates a FusionCharts compatible JSON for a radar chart series.
             /// </summary>
-            internal static JObject CreateFusionSeries(TorlafenRadarchartSerie aSeries, TorlafenRadarchartGraphics aGraphic, IList<string> aLabels)
+            internal static JObject CreateFusionSeries(AlfaRadarchartSerie aSeries, AlfaRadarchartGraphics aGraphic, IList<string> aLabels)
             {
                 // A new factory is created for each series, bound to this graphic and the shared
                 // label list.
@@ -969,7 +969,7 @@ namespace PrideRen
                     {"seriesName", SanitizeStringForJson(_series.Name)},
                     {"color", ColorToFusionCharts(_series.Color)},
                     {
-                        "data", new JArray(_series.Items.Cast<TorlafenRadarchartItem>().Select(CreateDataItem))
+                        "data", new JArray(_series.Items.Cast<AlfaRadarchartItem>().Select(CreateDataItem))
                     }
                 };
             }
@@ -978,7 +978,7 @@ namespace PrideRen
             /// This method is used with the indexed Select overload, so anItemIndex is the item's
             /// position in the series and is matched against the category labels.
             /// </summary>
-            private JObject CreateDataItem(TorlafenRadarchartItem anItem, int anItemIndex)
+            private JObject CreateDataItem(AlfaRadarchartItem anItem, int anItemIndex)
             {
                 var item = new JObject();
                 // Zero and double.MinValue both produce an item with no "value", so a real zero is
@@ -998,7 +998,7 @@ namespace PrideRen
 
                     if (_graphic._createNavigationLinks)
                     {
-                        TorlafenReference refToUse = anItem.Reference;
+                        AlfaReference refToUse = anItem.Reference;
                         string viewToUse = anItem.View;
                         // Missing item reference and view each fall back to the series values. A
                         // link is added only if at least one of them is present.
@@ -1021,7 +1021,7 @@ namespace PrideRen
                             // The data is wrapped in a bar chart item so the shared link helper
                             // can be used. It carries the rounded value, the chosen reference, the
                             // text and the view.
-                            _graphic.AddFusionChartLinkJsonProperty(item, new TorlafenBarchartItem(rounded, refToUse)
+                            _graphic.AddFusionChartLinkJsonProperty(item, new AlfaBarchartItem(rounded, refToUse)
                             {
                                 Text = SanitizeStringForJson(itemText),
                                 View = viewToUse

@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Тип селектора списка значений
 	/// </summary>
-	public enum TorlafenSelectorType
+	public enum AlfaSelectorType
 	{
 		DataSet = 1,	// селектор таблицы данных
 		DataTree = 2	// селектор дерева данных

@@ -5,7 +5,7 @@ namespace PrideRen
 	/// <summary>
 	/// Server state, numbered from 1.
 	/// </summary>
-	public enum TorlafenServerStatus
+	public enum AlfaServerStatus
 	{
 		Running = 1,
 		Shutdown = 2,

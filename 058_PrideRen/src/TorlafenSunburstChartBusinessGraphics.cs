@@ -12,7 +12,7 @@ namespace PrideRen
     /// <summary>
     /// Represents a sunburst chart.
     /// </summary>
-    public class TorlafenSunburstChartBusinessGraphics : TorlafenFusionChartsBusinessGraphicBase
+    public class AlfaSunburstChartBusinessGraphics : AlfaFusionChartsBusinessGraphicBase
     {
         /// <summary>
         /// Inner radius for sunburst chart.
@@ -37,7 +37,7 @@ namespace PrideRen
         /// <summary>
         /// Constructor.
         /// </summary>
-        public TorlafenSunburstChartBusinessGraphics()
+        public AlfaSunburstChartBusinessGraphics()
         {
             this.selectionEnabled = true;
         }
@@ -60,7 +60,7 @@ namespace PrideRen
         {
             // Counts as reference-empty if the chart is empty, which also guards against a null
             // Items list before it is enumerated.
-            get { return IsEmpty || Items.All(it => TorlafenReference.IsNullOrEmpty(it.Reference)); }
+            get { return IsEmpty || Items.All(it => AlfaReference.IsNullOrEmpty(it.Reference)); }
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace PrideRen
             {
                 // Falls back to white when no background colour is set. The same colour is used
                 // for the canvas, so both areas match.
-                var strBgColor = String.IsNullOrWhiteSpace(this.bgColor) ? "FFFFFF" : TorlafenSvgChartBusinessGraphics.ColorStringToFusionCharts(this.bgColor);
+                var strBgColor = String.IsNullOrWhiteSpace(this.bgColor) ? "FFFFFF" : AlfaSvgChartBusinessGraphics.ColorStringToFusionCharts(this.bgColor);
                 string strFusionMargins = fusionMargin.ToString();
                 jsonConfig = new JObject
                 {
@@ -203,7 +203,7 @@ namespace PrideRen
                         // item.
                         if (item.Color != Color.Empty)
                         {
-                            jsonItem["color"] = TorlafenSvgChartBusinessGraphics.ColorToFusionCharts(item.Color);
+                            jsonItem["color"] = AlfaSvgChartBusinessGraphics.ColorToFusionCharts(item.Color);
                         }
                         // Link properties are added only when navigation is enabled. Otherwise
                         // items are not clickable.
@@ -225,7 +225,7 @@ namespace PrideRen
         /// <summary>
         /// Represents an item for the sunburst chart.
         /// </summary>
-        public class SunburstChartItem : TorlafenSvgBusinessGraphicItem
+        public class SunburstChartItem : AlfaSvgBusinessGraphicItem
         {
             /// <summary>
             /// Identifier.

@@ -5,7 +5,7 @@ using System.Text;
 using System.Drawing;
 using System.IO.Compression;
 using Newtonsoft.Json;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using MibeNor;
 using MibeNor.Common;
@@ -18,11 +18,11 @@ namespace PrideRen
     /// Base for SVG business charts. It holds layout, legend, label and selection settings and
     /// builds the link and tooltip scripts. Subclasses override the virtual hooks to render.
     /// </summary>
-    public class TorlafenSvgBusinessGraphic 
+    public class AlfaSvgBusinessGraphic 
     {
         protected string uniqueName="";
         public string LegendTitle {get;set;}
-        protected TorlafenReference selection = TorlafenReference.Empty;
+        protected AlfaReference selection = AlfaReference.Empty;
         protected bool selectionEnabled;
         protected int hMargin = 10;
         protected int vMargin = 10;
@@ -37,7 +37,7 @@ namespace PrideRen
         protected int minSvgChartHeight = 100;
 
         protected bool bView3D;
-        protected TorlafenSvgBusinessGraphicStyle style = new TorlafenSvgBusinessGraphicStyle();
+        protected AlfaSvgBusinessGraphicStyle style = new AlfaSvgBusinessGraphicStyle();
         protected bool supportHints = true;
         protected int linkId = 0;
         protected Hashtable linkHash = new Hashtable();
@@ -47,7 +47,7 @@ namespace PrideRen
         protected int legendItemsProRow = 1;
         protected int legendItemsProCol =3;
 
-        protected TorlafenPresentationObject presObject;
+        protected AlfaPresentationObject presObject;
 
         //FONT & COLOR
         protected string bgColor="";
@@ -56,21 +56,21 @@ namespace PrideRen
         protected string wpfAssembly="SLVisifire.Charts";
 
 
-        public TorlafenSvgBusinessGraphic()
+        public AlfaSvgBusinessGraphic()
 		{
 			// The counter value is the base for UniqueName and GetImageMapName.
-			uniqueName = TorlafenRunTimeEnv.GetCounterAsString();
+			uniqueName = AlfaRunTimeEnv.GetCounterAsString();
 		}
 
 
 
         [JsonIgnore()]
-        public TorlafenGuiScheme GuiScheme
+        public AlfaGuiScheme GuiScheme
         {
             // Falls back to the current scheme when no model source is reachable.
             get
             {
-                TorlafenGuiScheme aScheme = TorlafenGuiScheme.CurrentScheme;
+                AlfaGuiScheme aScheme = AlfaGuiScheme.CurrentScheme;
                 if (presObject != null && presObject.ModelSource != null)
                 {
                     aScheme = presObject.ModelSource.GuiScheme;
@@ -90,15 +90,15 @@ namespace PrideRen
       linkId = 0;
     }
 
-    public TorlafenSvgBusinessGraphicItem GetLinkItem(TorlafenReference aRef)
+    public AlfaSvgBusinessGraphicItem GetLinkItem(AlfaReference aRef)
     {
       // The 'as' cast yields null both for an unknown reference and for a value that is not an
       // item.
-      return linkHash[aRef] as TorlafenSvgBusinessGraphicItem;
+      return linkHash[aRef] as AlfaSvgBusinessGraphicItem;
     }
 
     [JsonIgnore()]
-    public TorlafenSvgBusinessGraphicStyle Style
+    public AlfaSvgBusinessGraphicStyle Style
     {
       get { return style; }      
     }
@@ -130,7 +130,7 @@ namespace PrideRen
 
 
     [JsonIgnore()]
-    public TorlafenReference Selection 
+    public AlfaReference Selection 
 	{
       get { return selection; }
       set { selection = value; }
@@ -164,7 +164,7 @@ namespace PrideRen
     {
       get
       {
-          string xmlns = "xmlns:svg" + TorlafenSvgMessageResources.SVGNS_PREFFIX;
+          string xmlns = "xmlns:svg" + AlfaSvgMessageResources.SVGNS_PREFFIX;
         return
           "<meta http-equiv='X-UA-Compatible' content='IE=edge,chrome=1'/>\r\n" +
           "<meta http-equiv='Content-Script-Type' content='application/ecmascript' />\r\n" +
@@ -178,13 +178,13 @@ namespace PrideRen
           "<object data='hintscript.svg' type='image/svg+zip'" + 
                     " id='hints' style='position:absolute;width:0;height:0;visibility:hidden'/>\r\n" +
 			  
-			  "<object data='SVGFilesJS/TorlafenSvgChartBase.js' xmlns='http://www.w3.org/1999/xhtml' type='image/svg+zip'" + 
-                    " id='TorlafenSvgChartBase' style='position:absolute' onload='return false'/>\r\n"+
-	  		  "<object data='SVGFilesJS/TorlafenSvgFlChart.js' xmlns='http://www.w3.org/1999/xhtml' type='image/svg+zip'" + 
-                    " id='TorlafenSvgFlChart' style='position:absolute' onload='return false'/>\r\n"+
+			  "<object data='SVGFilesJS/AlfaSvgChartBase.js' xmlns='http://www.w3.org/1999/xhtml' type='image/svg+zip'" + 
+                    " id='AlfaSvgChartBase' style='position:absolute' onload='return false'/>\r\n"+
+	  		  "<object data='SVGFilesJS/AlfaSvgFlChart.js' xmlns='http://www.w3.org/1999/xhtml' type='image/svg+zip'" + 
+                    " id='AlfaSvgFlChart' style='position:absolute' onload='return false'/>\r\n"+
 			  
-			  "<script id='TorlafenSvgChartBaseScript' xlink:href='SVGFilesJS/TorlafenSvgChartBase.js' type='text/javascript' />\r\n" +
-	  		  "<script id='TorlafenSvgFlChartScript' xlink:href='SVGFilesJS/TorlafenSvgFlChart.js' type='text/javascript' />\r\n"+
+			  "<script id='AlfaSvgChartBaseScript' xlink:href='SVGFilesJS/AlfaSvgChartBase.js' type='text/javascript' />\r\n" +
+	  		  "<script id='AlfaSvgFlChartScript' xlink:href='SVGFilesJS/AlfaSvgFlChart.js' type='text/javascript' />\r\n"+
 
       	  "<svg:svg " + xmlns + "='http://www.w3.org/2000/svg' xmlns:xlink='http://www.w3.org/1999/xlink' \r\n";
 
@@ -194,7 +194,7 @@ namespace PrideRen
     
         //WPF
     [JsonIgnore()]
-    public TorlafenPresentationObject PresentationObject
+    public AlfaPresentationObject PresentationObject
     {
       get { return presObject; }
       set { presObject=value;}
@@ -325,12 +325,12 @@ namespace PrideRen
         "    if(hyperlink==null) return;\r\n" +
         "    hyperlink.classid=aClassId;\r\n" +
         "    if(numClicks > 1) {\r\n" +
-        "      hyperlink.href = 'http://TorlafenProg?DoubleClickInstance=' + ref;\r\n" +
+        "      hyperlink.href = 'http://AlfaProg?DoubleClickInstance=' + ref;\r\n" +
         "      hyperlink.click();\r\n" +
         "    }\r\n" +
 
         "    else {\r\n" +
-        "      hyperlink.href = 'http://TorlafenProg?SelectInstance=' + ref;\r\n" +
+        "      hyperlink.href = 'http://AlfaProg?SelectInstance=' + ref;\r\n" +
         "      hyperlink.click();\r\n" +
         "    }\r\n" +
 			  "  }\r\n" +
@@ -462,9 +462,9 @@ namespace PrideRen
 		/// <summary>
 		/// Base has no legend and returns an empty array, never null.
 		/// </summary>
-		public virtual TorlafenPOLegendItemArray GetLegendItems()
+		public virtual AlfaPOLegendItemArray GetLegendItems()
     {
-      return new TorlafenPOLegendItemArray();
+      return new AlfaPOLegendItemArray();
     }
   
     public virtual void PreRender()
@@ -503,11 +503,11 @@ namespace PrideRen
 			}
 		}
 
-		public virtual bool UseTorlafenSvgGraphicsRendering { get { return false; } }
+		public virtual bool UseAlfaSvgGraphicsRendering { get { return false; } }
 		/// <summary>
 		/// Base returns null and UseTorlafenSvgGraphicsRendering returns false.
 		/// </summary>
-		public virtual TorlafenSvgGraphics RenderToTorlafenSvgGraphics()
+		public virtual AlfaSvgGraphics RenderToAlfaSvgGraphics()
 		{
 			return null;
 		}
@@ -650,12 +650,12 @@ namespace PrideRen
 		/// Only items whose colour is Color.Empty get one. Items with a preset colour keep it and
 		/// take no colour from the collection.
 		/// </summary>
-		public void SetColors(TorlafenSvgBusinessGraphicItemArray array)
+		public void SetColors(AlfaSvgBusinessGraphicItemArray array)
 		{
 			ColorCollection colorCollection = new ColorCollection();
 			for (int i=0; i<array.Count;i++)
 			{
-				TorlafenSvgBusinessGraphicItem item = array[i];
+				AlfaSvgBusinessGraphicItem item = array[i];
 				if(item.Color == Color.Empty)
 				  item.Color = colorCollection.NextColor();
 			}

@@ -3,12 +3,12 @@ using System.Collections;
 using System.Drawing;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using Newtonsoft.Json;
 
 namespace PrideRen
 {
-	public class TorlafenSvgBusinessGraphicItem
+	public class AlfaSvgBusinessGraphicItem
 	{
 		protected double transparency;
 		protected double boundarywidth;
@@ -17,13 +17,13 @@ namespace PrideRen
 		public string LabelHeight { get; set; } = string.Empty;
 
 		protected Color color = Color.Empty;
-		protected TorlafenReference reference = TorlafenReference.Empty;
-		protected TorlafenReference linkRef = TorlafenReference.Empty;
+		protected AlfaReference reference = AlfaReference.Empty;
+		protected AlfaReference linkRef = AlfaReference.Empty;
 		protected String text = "";
 		/// <summary>
 		/// Each instance takes a fresh counter value, so ids stay distinct unless Id is assigned.
 		/// </summary>
-		protected String id = "torlafenIt" + TorlafenRunTimeEnv.GetCounterAsString();
+		protected String id = "torlafenIt" + AlfaRunTimeEnv.GetCounterAsString();
 		protected String toolTip = "";
 		protected String view = "";
 		protected String refContext = "";
@@ -31,12 +31,12 @@ namespace PrideRen
 		protected String legendtext = "";
 		protected String legendgroup = "";
 
-		public TorlafenSvgBusinessGraphicItem(TorlafenReference aRef)
+		public AlfaSvgBusinessGraphicItem(AlfaReference aRef)
 		{
 			this.reference = aRef;
 		}
 
-		protected TorlafenSvgBusinessGraphicItem()
+		protected AlfaSvgBusinessGraphicItem()
 		{
 		}
 
@@ -53,14 +53,14 @@ namespace PrideRen
 		}
 
 		[JsonIgnore]
-		public TorlafenReference Reference
+		public AlfaReference Reference
 		{
 			get => reference;
 			set => reference = value;
 		}
 
 		[JsonIgnore]
-		public TorlafenReference LinkRef
+		public AlfaReference LinkRef
 		{
 			get => linkRef;
 			set => linkRef = value;
@@ -142,26 +142,26 @@ namespace PrideRen
 		}
 	}
 
-	public class TorlafenSvgBusinessGraphicItemArray : ArrayList
+	public class AlfaSvgBusinessGraphicItemArray : ArrayList
 	{
-		public TorlafenSvgBusinessGraphicItemArray()
+		public AlfaSvgBusinessGraphicItemArray()
 		{
 		}
-		public TorlafenSvgBusinessGraphicItemArray(int aSize) : base(aSize)
+		public AlfaSvgBusinessGraphicItemArray(int aSize) : base(aSize)
 		{
 		}
 		/// <summary>
 		/// Casts on read, so a non-item stored through the base ArrayList methods throws
 		/// InvalidCastException here.
 		/// </summary>
-		public new TorlafenSvgBusinessGraphicItem this[int index]
+		public new AlfaSvgBusinessGraphicItem this[int index]
 		{
-			get { return (TorlafenSvgBusinessGraphicItem)base[index]; }
+			get { return (AlfaSvgBusinessGraphicItem)base[index]; }
 			set { base[index] = value; }
 		}
 	}
 
-	public class TorlafenSvgBusinessGraphicStyle
+	public class AlfaSvgBusinessGraphicStyle
 	{
 		private TextAttributes headerTextAttributes = new TextAttributes();
 		private TextAttributes footerTextAttributes = new TextAttributes();
@@ -176,14 +176,14 @@ namespace PrideRen
 		/// The field initializers are overwritten here with the current scheme's fonts, so the
 		/// style follows whichever scheme is active at construction.
 		/// </summary>
-		public TorlafenSvgBusinessGraphicStyle()
+		public AlfaSvgBusinessGraphicStyle()
 		{
-			labelsTextAttributes = TorlafenGuiScheme.CurrentScheme.SvgLabelFont;
-			headerTextAttributes = TorlafenGuiScheme.CurrentScheme.SvgHeaderFont;
-			footerTextAttributes = TorlafenGuiScheme.CurrentScheme.SvgFooterFont;
-			legendTextAttributes = TorlafenGuiScheme.CurrentScheme.SvgLegendFont;
-			valueTagsTextAttributes = TorlafenGuiScheme.CurrentScheme.SvgValueFont;
-			captionsTextAttributes = TorlafenGuiScheme.CurrentScheme.SvgCaptionFont;
+			labelsTextAttributes = AlfaGuiScheme.CurrentScheme.SvgLabelFont;
+			headerTextAttributes = AlfaGuiScheme.CurrentScheme.SvgHeaderFont;
+			footerTextAttributes = AlfaGuiScheme.CurrentScheme.SvgFooterFont;
+			legendTextAttributes = AlfaGuiScheme.CurrentScheme.SvgLegendFont;
+			valueTagsTextAttributes = AlfaGuiScheme.CurrentScheme.SvgValueFont;
+			captionsTextAttributes = AlfaGuiScheme.CurrentScheme.SvgCaptionFont;
 		}
 
 		public TextAttributes HeaderTextAttributes

@@ -5,7 +5,7 @@ namespace PrideRen
     /// <summary>
     /// Represents a serie inside a business graphic.
     /// </summary>
-    public class TorlafenSvgBusinessGraphicSerie
+    public class AlfaSvgBusinessGraphicSerie
     {
         /// <summary>
         /// Serie name.
@@ -20,7 +20,7 @@ namespace PrideRen
         /// <summary>
         /// TorlafenDocs reference.
         /// </summary>
-        protected QuanoLix.TorlafenReference reference = QuanoLix.TorlafenReference.Empty;
+        protected QuanoLix.AlfaReference reference = QuanoLix.AlfaReference.Empty;
 
         /// <summary>
         /// For logic TorlafenDocs programming
@@ -30,7 +30,7 @@ namespace PrideRen
         /// <summary>
         /// Constructor.
         /// </summary>
-        public TorlafenSvgBusinessGraphicSerie()
+        public AlfaSvgBusinessGraphicSerie()
         {
         }
 
@@ -38,7 +38,7 @@ namespace PrideRen
         /// Constructor.
         /// </summary>
         /// <param name="aName">Name of the serie.</param>
-        public TorlafenSvgBusinessGraphicSerie(string aName)
+        public AlfaSvgBusinessGraphicSerie(string aName)
         {
             // The name is stored as given. No check is made for null or empty.
             this.name = aName;
@@ -65,7 +65,7 @@ namespace PrideRen
         /// <summary>
         /// Gets or sets the TorlafenDocs reference.
         /// </summary>
-        public QuanoLix.TorlafenReference Reference
+        public QuanoLix.AlfaReference Reference
         {
             get { return reference; }
             set { reference = value; }

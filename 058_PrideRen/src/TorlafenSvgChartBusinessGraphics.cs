@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Threading;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using System.Net;
 using Newtonsoft.Json;
@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 
 namespace PrideRen
 {
-	public abstract class TorlafenSvgChartBusinessGraphics : TorlafenSvgBusinessGraphic, IWebExportAware
+	public abstract class AlfaSvgChartBusinessGraphics : AlfaSvgBusinessGraphic, IWebExportAware
 	{
 		public class AxesAndPlotAppearanceDescr
 		{
@@ -59,7 +59,7 @@ namespace PrideRen
 					if (anAxisColor != Color.Empty && anAxisThickness > 0)
 					{
 						axisProp["visible"] = true;
-						axisProp["color"] = TorlafenColorTranslator.ToHtmlHex(anAxisColor);
+						axisProp["color"] = AlfaColorTranslator.ToHtmlHex(anAxisColor);
 						axisProp["width"] = anAxisThickness;
 					}
 					else
@@ -88,7 +88,7 @@ namespace PrideRen
 				panesDescriptor["border"] = borderProp;
 				if(PlotBorderColor != Color.Empty && PlotBorderThickness > 0)
 				{
-					borderProp["color"] = TorlafenColorTranslator.ToHtmlHex(PlotBorderColor);
+					borderProp["color"] = AlfaColorTranslator.ToHtmlHex(PlotBorderColor);
 					borderProp["width"] = PlotBorderThickness;
 					borderProp["visible"] = true;
 				}
@@ -169,7 +169,7 @@ namespace PrideRen
 			}
 		}
 
-		static public Color DefaultValueFontColor = TorlafenGuiScheme.CurrentScheme.AppFontColor;
+		static public Color DefaultValueFontColor = AlfaGuiScheme.CurrentScheme.AppFontColor;
 		
 
 		public const int DefaultWidth = 500;
@@ -226,7 +226,7 @@ namespace PrideRen
 		protected string numberPrefix = "";
 		protected bool showTotalDWB = true;
 
-		public TorlafenSvgChartBusinessGraphics()
+		public AlfaSvgChartBusinessGraphics()
 		{
 		}
 
@@ -236,14 +236,14 @@ namespace PrideRen
 			return "1";
 		}
 
-		public virtual TorlafenPOLegendGroup CreateDefaultLegend(TorlafenPOLegend aLegend)
+		public virtual AlfaPOLegendGroup CreateDefaultLegend(AlfaPOLegend aLegend)
 		{
-			TorlafenPOLegendItemArray legendItems = GetLegendItems();
+			AlfaPOLegendItemArray legendItems = GetLegendItems();
 
 			// Returns null when there is nothing to show, so callers must handle a missing group.
 			if (legendItems.Count == 0)
 				return null;
-			TorlafenPOLegendGroup grp = aLegend.CreateGroup("");
+			AlfaPOLegendGroup grp = aLegend.CreateGroup("");
 			if (!string.IsNullOrEmpty(LegendTitle))
 			{
 				grp.Text = LegendTitle;
@@ -255,17 +255,17 @@ namespace PrideRen
 				grp.ColumnCount = 2;
 			for (int i = 0; i < legendItems.Count; i++)
 			{
-				TorlafenPOLegendItem sli = legendItems[i];
+				AlfaPOLegendItem sli = legendItems[i];
 				if (sli != null)
 				{
-					TorlafenPOLegendItem aItem = grp.CreateRectangle(sli.Text, sli.BackgroundColor);
+					AlfaPOLegendItem aItem = grp.CreateRectangle(sli.Text, sli.BackgroundColor);
 					SetLegendItemProperties(aItem, sli);
 				}
 			}
 			return grp;
 		}
 
-		protected virtual void SetLegendItemProperties(TorlafenPOLegendItem aPOItem, TorlafenPOLegendItem anItem)
+		protected virtual void SetLegendItemProperties(AlfaPOLegendItem aPOItem, AlfaPOLegendItem anItem)
 		{
 			aPOItem.Shape = anItem.Shape;
 		}
@@ -458,13 +458,13 @@ namespace PrideRen
 		/// <summary>
 		/// Generates the next available unique navigation reference.
 		/// </summary>
-		protected TorlafenReference MakeNextRef()
+		protected AlfaReference MakeNextRef()
 		{
 			// Interlocked keeps ids unique when several threads create links at once.
-			return new TorlafenReference(8969, Interlocked.Increment(ref linkId), 0);
+			return new AlfaReference(8969, Interlocked.Increment(ref linkId), 0);
 		}
 
-		public void CreateLinkItem(TorlafenSvgBusinessGraphicItem anItem)
+		public void CreateLinkItem(AlfaSvgBusinessGraphicItem anItem)
 		{
 			// Only elements the presentation object can navigate to get a link reference and a
 			// place in the link table.

@@ -8,17 +8,17 @@ namespace PrideRen
     /// <summary>
     /// Renders a TorlafenDiagram as SVG, with click selection, hover hints and hyperlink handlers.
     /// </summary>
-    public class TorlafenSvgDiagramGraphic : TorlafenSvgBusinessGraphic
+    public class AlfaSvgDiagramGraphic : AlfaSvgBusinessGraphic
     {
-        private TorlafenDiagram diagram;
+        private AlfaDiagram diagram;
         private System.Globalization.CultureInfo ci = new System.Globalization.CultureInfo("en-US");
 
-        public TorlafenSvgDiagramGraphic()
+        public AlfaSvgDiagramGraphic()
             : base()
         {
         }
 
-        public TorlafenDiagram Diagram
+        public AlfaDiagram Diagram
         {
             set { diagram = value; }
             get { return diagram; }
@@ -43,15 +43,15 @@ namespace PrideRen
             style.Width = GetSize().Width;
         }
 
-        public override bool UseTorlafenSvgGraphicsRendering => true;
+        public override bool UseAlfaSvgGraphicsRendering => true;
 
-        public override TorlafenSvgGraphics RenderToTorlafenSvgGraphics()
+        public override AlfaSvgGraphics RenderToAlfaSvgGraphics()
         {
             // With no diagram nothing is rendered, and GetRawSvgText then returns "".
             if (diagram == null) return null;
             Size ps = diagram.State.ToDevSize(diagram.FormatSize);
-            TorlafenSvgGraphics g = new TorlafenSvgGraphics(ps.Width, ps.Height);
-            TorlafenGraphics ag = new TorlafenGraphics(g);
+            AlfaSvgGraphics g = new AlfaSvgGraphics(ps.Width, ps.Height);
+            AlfaGraphics ag = new AlfaGraphics(g);
 
             // Objects draw through the diagram state's graphics, so the SVG target has to be
             // swapped in before rendering and restored afterwards.
@@ -65,7 +65,7 @@ namespace PrideRen
             g.AddJavaScript(GetTooltipScripts());
             g.AddJavaScript(GetHyperlinkScripts());
 
-            TorlafenSvgSemElementArray semElements = g.GetSemElements();
+            AlfaSvgSemElementArray semElements = g.GetSemElements();
             // highlight selection
             string curSel = "null", selPath = "";
             // The pre-selected shape is the first semantic element whose reference equals the
@@ -73,7 +73,7 @@ namespace PrideRen
             if (!selection.IsEmpty) {
                 for (int i = 0; i < semElements.Count; i++)
                 {
-                    TorlafenSvgSemElement se = semElements[i];
+                    AlfaSvgSemElement se = semElements[i];
                     if (se.Reference.Equals(selection))
                     {
                         curSel = se.Id;
@@ -83,7 +83,7 @@ namespace PrideRen
                 }
             }
 
-            TorlafenSvgElement selPathPath = new TorlafenSvgElement("path");
+            AlfaSvgElement selPathPath = new AlfaSvgElement("path");
             g.Elements.Add(selPathPath);
             selPathPath.AddAttribute("id", "selPath");
             selPathPath.AddAttribute("stroke", "black");
@@ -96,11 +96,11 @@ namespace PrideRen
             else selPathPath.AddAttribute("style", "visibility:hidden");
 
             // add hint
-            TorlafenSvgElement hint = new TorlafenSvgElement("g");
+            AlfaSvgElement hint = new AlfaSvgElement("g");
             g.Elements.Add(hint);
             hint.AddAttribute("id", "torlafenHint");
 
-            TorlafenSvgElement eM = new TorlafenSvgElement("rect");
+            AlfaSvgElement eM = new AlfaSvgElement("rect");
             hint.Children.Add(eM);
             eM.AddAttribute("id", "ttr");
             eM.AddAttribute("x", "0");
@@ -109,7 +109,7 @@ namespace PrideRen
             eM.AddAttribute("height", "16");
             eM.AddAttribute("style", "visibility:hidden");
 
-            eM = new TorlafenSvgElement("text");
+            eM = new AlfaSvgElement("text");
             hint.Children.Add(eM);
             eM.AddAttribute("id", "ttt");
             eM.AddAttribute("x", "0");
@@ -146,7 +146,7 @@ namespace PrideRen
             // name objects and add handlers
             for (int i = 0; i < semElements.Count; ++i)
             {
-                TorlafenSvgSemElement se = semElements[i];
+                AlfaSvgSemElement se = semElements[i];
                 String shape = g.CreatePathData(se.Shape);
                 // Only elements with a non-empty outline get torlafenShape, so selection can find
                 // a shape on an ancestor.
@@ -156,10 +156,10 @@ namespace PrideRen
 
             for (int i = 0; i < semElements.Count; ++i)
             {
-                TorlafenSvgSemElement se = semElements[i];
+                AlfaSvgSemElement se = semElements[i];
                 for (int j = 0; j < se.Children.Count; ++j)
                 {
-                    TorlafenSvgElement se2 = se.Children[j];
+                    AlfaSvgElement se2 = se.Children[j];
 
                     // Handlers go on each child of a semantic element rather than on the element
                     // itself. Elements with no children therefore get no hint and no click
@@ -186,7 +186,7 @@ namespace PrideRen
 
         public override String GetRawSvgText()
         {
-            TorlafenSvgGraphics g = RenderToTorlafenSvgGraphics();
+            AlfaSvgGraphics g = RenderToAlfaSvgGraphics();
             if (g == null) return "";
             return g.GetSvgText();
         }

@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Defines the look and feel of an <see cref="SvgLinkObject"/> arrowhead.
 	/// </summary>
-	public enum TorlafenSvgLinkArrowStyle
+	public enum AlfaSvgLinkArrowStyle
 	{
 		/// <summary>
 		/// Values are not contiguous, so store them by number rather than by position.

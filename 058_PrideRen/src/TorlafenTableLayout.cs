@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Drawing;
 
@@ -9,24 +9,24 @@ namespace PrideRen
     /// Grid of cells indexed [column, row]. A control spanning several cells is referenced by each
     /// of them, and IsItemBase is set only on its top-left cell.
     /// </summary>
-    public abstract class TorlafenTableLayoutBase
+    public abstract class AlfaTableLayoutBase
     {
         protected Size size = new Size(1, 1);
         protected int[] rows;
         protected int[] columns;
         protected bool bExpanded = true;
-        protected TorlafenTableCell[,] cells;
+        protected AlfaTableCell[,] cells;
         public const int DefaultRowHeight = 40;
 
 
         /// <summary>
         /// If the layout string cannot be parsed, the size stays 1x1 and the error is only logged.
         /// </summary>
-        public TorlafenTableLayoutBase(String aLayoutSize)
+        public AlfaTableLayoutBase(String aLayoutSize)
         {
             try
             {
-                size = TorlafenControlDef.ParseTableLayout(aLayoutSize);
+                size = AlfaControlDef.ParseTableLayout(aLayoutSize);
             }
             catch (Exception ex)
             {
@@ -52,7 +52,7 @@ namespace PrideRen
         /// <summary>
         /// Column comes first, matching the cells array; there is no bounds check.
         /// </summary>
-        public TorlafenTableCell GetCell(int aCol, int aRow)
+        public AlfaTableCell GetCell(int aCol, int aRow)
         {
             return cells[aCol, aRow];
         }
@@ -62,11 +62,11 @@ namespace PrideRen
         /// the item's own spanned cells. The result can be null if the first differing cell is
         /// empty.
         /// </summary>
-        public ITorlafenControlItem GetSiblingLeft(ITorlafenControlItem anItem)
+        public IAlfaControlItem GetSiblingLeft(IAlfaControlItem anItem)
         {
             for (int i = anItem.ColIndex - 1; i >= 0; i--)
             {
-                ITorlafenControlItem item = cells[i, anItem.RowIndex].Item;
+                IAlfaControlItem item = cells[i, anItem.RowIndex].Item;
                 if (item != anItem)
                 {
                     return item;
@@ -75,11 +75,11 @@ namespace PrideRen
             return null;
         }
 
-        public ITorlafenControlItem GetSiblingRight(ITorlafenControlItem anItem)
+        public IAlfaControlItem GetSiblingRight(IAlfaControlItem anItem)
         {
             for (int i = anItem.ColIndex + 1; i < size.Width; i++)
             {
-                ITorlafenControlItem item = cells[i, anItem.RowIndex].Item;
+                IAlfaControlItem item = cells[i, anItem.RowIndex].Item;
                 if (item != anItem)
                 {
                     return item;
@@ -88,11 +88,11 @@ namespace PrideRen
             return null;
         }
 
-        public ITorlafenControlItem GetSiblingTop(ITorlafenControlItem anItem)
+        public IAlfaControlItem GetSiblingTop(IAlfaControlItem anItem)
         {
             for (int i = anItem.RowIndex - 1; i >= 0; i--)
             {
-                ITorlafenControlItem item = cells[anItem.ColIndex, i].Item;
+                IAlfaControlItem item = cells[anItem.ColIndex, i].Item;
                 if (item != anItem)
                 {
                     return item;
@@ -101,11 +101,11 @@ namespace PrideRen
             return null;
         }
 
-        public ITorlafenControlItem GetSiblingBottom(ITorlafenControlItem anItem)
+        public IAlfaControlItem GetSiblingBottom(IAlfaControlItem anItem)
         {
             for (int i = anItem.RowIndex + 1; i < size.Height; i++)
             {
-                ITorlafenControlItem item = cells[anItem.ColIndex, i].Item;
+                IAlfaControlItem item = cells[anItem.ColIndex, i].Item;
                 if (item != anItem)
                 {
                     return item;
@@ -121,7 +121,7 @@ namespace PrideRen
         /// Places a control at its own RowIndex/ColIndex. Returns false if that anchor is outside
         /// the grid or already taken. Spans are shrunk to fit.
         /// </summary>
-        public bool PlaceControl(ITorlafenControlItem aCtrl)
+        public bool PlaceControl(IAlfaControlItem aCtrl)
         {
             int row = aCtrl.RowIndex;
             int col = aCtrl.ColIndex;
@@ -130,7 +130,7 @@ namespace PrideRen
 
             if (IsValidRow(row) && IsValidColumn(col))
             {
-                TorlafenTableCell cell = cells[col, row];
+                AlfaTableCell cell = cells[col, row];
                 if (cell.Item != null)
                 {
                     return false;
@@ -198,13 +198,13 @@ namespace PrideRen
         /// Puts the control in the first empty cell, scanning row by row from the top left. It
         /// overwrites RowIndex/ColIndex, and sets both to -1 when the grid is full.
         /// </summary>
-        public bool PlaceControlFree(ITorlafenControlItem aCtrl)
+        public bool PlaceControlFree(IAlfaControlItem aCtrl)
         {
             int rowSpan = aCtrl.RowSpan;
             int colSpan = aCtrl.ColSpan;
 
 
-            TorlafenTableCell cell;
+            AlfaTableCell cell;
             //Se busca espacio libre en el criterio de tomar las celdas de izquierda a derecha y de arriba hacia abajo 
             for (int row = 0; row < size.Height; row++)
             {
@@ -298,12 +298,12 @@ namespace PrideRen
         public virtual int GetRowMaxHeight(int aRow, int aColWidth)
         {
             int max = int.MinValue;
-            TorlafenObjectArray lst = new TorlafenObjectArray();
+            AlfaObjectArray lst = new AlfaObjectArray();
 
             //Obtengo la referencia de todos los controles en una fila
             for (int i = 0; i < size.Width; i++)
             {
-                TorlafenTableCell cell = cells[i, aRow];
+                AlfaTableCell cell = cells[i, aRow];
                 if (cell.Item != null && lst.IndexOfObject(cell.Item) == -1)
                 {
                     lst.Add(cell.Item);
@@ -312,7 +312,7 @@ namespace PrideRen
             //Me fijo cual es el que mide más, ya que se utilizará esa medida como alto de la fila
             for (int i = 0; i < lst.Count; i++)
             {
-                ITorlafenControlItem item = (ITorlafenControlItem)lst[i];
+                IAlfaControlItem item = (IAlfaControlItem)lst[i];
                 int width = item.ColSpan * aColWidth;
                 Size s = MeasureItem(item, width);
                 max = Math.Max(max, s.Height);
@@ -328,7 +328,7 @@ namespace PrideRen
             //Calculo cual es el control que se extiende más en la columna
             for (int i = 0; i < size.Height; i++)
             {
-                TorlafenTableCell cell = cells[aCol, i];
+                AlfaTableCell cell = cells[aCol, i];
                 if (cell.Item != null)
                 {
                     max = Math.Max(max, cell.Item.Width);
@@ -337,7 +337,7 @@ namespace PrideRen
             return max;
         }
 
-        protected virtual Size MeasureItem(ITorlafenControlItem anItem, int aWidth)
+        protected virtual Size MeasureItem(IAlfaControlItem anItem, int aWidth)
         {
             return new Size(anItem.Width, anItem.Height);
         }
@@ -347,7 +347,7 @@ namespace PrideRen
         /// would leave the grid or overlap another control. A span no larger than the current one
         /// is always accepted.
         /// </summary>
-        public void ValidateControlSpan(ITorlafenControlItem aControl, String aSpanDirection, int aNewSpan)
+        public void ValidateControlSpan(IAlfaControlItem aControl, String aSpanDirection, int aNewSpan)
         {
             if (aNewSpan < 1)
                 throw new PrideRenException(Tr.Translate("Span value is invalid. Must be integer value >= 1"));
@@ -378,7 +378,7 @@ namespace PrideRen
                         if (!IsValidRow(nRow))
                             throw new PrideRenException(Tr.Translate("Invalid row span. Out of table size."));
 
-                        TorlafenTableCell cell = cells[nCol, nRow];
+                        AlfaTableCell cell = cells[nCol, nRow];
                         if (cell.Item != null && cell.Item != aControl)
                             throw new PrideRenException(Tr.Translate("Invalid row span. Rows are occupied by other objects."));
                     }
@@ -399,7 +399,7 @@ namespace PrideRen
                         if (!IsValidColumn(nCol))
                             throw new PrideRenException(Tr.Translate("Invalid column span. Out of table size."));
 
-                        TorlafenTableCell cell = cells[nCol, nRow];
+                        AlfaTableCell cell = cells[nCol, nRow];
                         if (cell.Item != null && cell.Item != aControl)
                             throw new PrideRenException(Tr.Translate("Invalid column span. Columns are occupied by other objects."));
                     }
@@ -409,12 +409,12 @@ namespace PrideRen
 
     }
 
-    public class TorlafenTableCell
+    public class AlfaTableCell
     {
         private int width;
         private int height;
-        private ITorlafenControlItem item;
-        public TorlafenTableCell()
+        private IAlfaControlItem item;
+        public AlfaTableCell()
         {
         }
 
@@ -443,7 +443,7 @@ namespace PrideRen
             }
         }
 
-        public ITorlafenControlItem Item
+        public IAlfaControlItem Item
         {
             get
             {
@@ -481,17 +481,17 @@ namespace PrideRen
         }
     }
 
-    public class TorlafenTableLayout : TorlafenTableLayoutBase
+    public class AlfaTableLayout : AlfaTableLayoutBase
     {
-        protected TorlafenControl control;
+        protected AlfaControl control;
 
-        public TorlafenTableLayout(TorlafenControl aControl)
+        public AlfaTableLayout(AlfaControl aControl)
             : base(aControl.ControlDef.TableLayout)
         {
             control = aControl;
         }
 
-        public TorlafenControl Control { get => control; set => control = value; }
+        public AlfaControl Control { get => control; set => control = value; }
 
         /// <summary>
         /// Rebuilds the whole grid from the control's children: sizes columns, places controls,
@@ -505,7 +505,7 @@ namespace PrideRen
                 //Leo las definiciones de layout
                 try
                 {
-                    size = TorlafenControlDef.ParseTableLayout(control.ControlDef.TableLayout);
+                    size = AlfaControlDef.ParseTableLayout(control.ControlDef.TableLayout);
                 }
                 catch (Exception ex)
                 {
@@ -521,7 +521,7 @@ namespace PrideRen
                 //para forzar al reflow del contenedor en la medida de lo posible
                 for (int i = 0; i < control.Controls.Count; i++)
                 {
-                    TorlafenControl c = control.Controls[i];
+                    AlfaControl c = control.Controls[i];
                     c.Width = c.ControlDef.Width;
                     c.Height = c.ControlDef.Height;
                     if (c.Visible && c.ControlDef.IsTableLayoutPanel) c.AutoSize = false;
@@ -534,7 +534,7 @@ namespace PrideRen
                 //Computo las dimensiones de filas y columnas
                 rows = new int[size.Height];
                 columns = new int[size.Width];
-                cells = new TorlafenTableCell[size.Width, size.Height];
+                cells = new AlfaTableCell[size.Width, size.Height];
                 int totaw = 0;
                 for (int j = 0; j < size.Width; j++)
                 {
@@ -561,7 +561,7 @@ namespace PrideRen
                 {
                     for (int ix = 0; ix < size.Height; ix++)
                     {
-                        cells[jy, ix] = new TorlafenTableCell();
+                        cells[jy, ix] = new AlfaTableCell();
                     }
                 }
 
@@ -573,7 +573,7 @@ namespace PrideRen
                 int nColIdx = 0;
                 for (int i = 0; i < control.Controls.Count; i++)
                 {
-                    TorlafenControl ctrl = control.Controls[i];
+                    AlfaControl ctrl = control.Controls[i];
                     ctrl.Width = w;
                     ctrl.Dock = "Fill";
 
@@ -634,15 +634,15 @@ namespace PrideRen
                 {
                     for (int k = 0; k < size.Width; k++)
                     {
-                        TorlafenTableCell cell = GetCell(k, j);
+                        AlfaTableCell cell = GetCell(k, j);
                         if ((cell != null) && cell.IsItemBase && (cell.Item != null))
                         {
-                            if (cell.Item is TorlafenControlDef cd)
+                            if (cell.Item is AlfaControlDef cd)
                             {
                                 // control def
                                 cd.TabIndex = (tabIdx++);
                             }
-                            if (cell.Item is TorlafenControl c)
+                            if (cell.Item is AlfaControl c)
                             {
                                 // control
                                 c.ControlDef.TabIndex = (tabIdx++);
@@ -705,7 +705,7 @@ namespace PrideRen
                 return;
             }
 
-            TorlafenTableCell[,] newCells = new TorlafenTableCell[size.Width, size.Height - 1];
+            AlfaTableCell[,] newCells = new AlfaTableCell[size.Width, size.Height - 1];
             int[] newRows = new int[size.Height - 1];
 
             for (int j = 0; j < aRow; j++)
@@ -713,7 +713,7 @@ namespace PrideRen
                 newRows[j] = rows[j];
                 for (int k = 0; k < size.Width; k++)
                 {
-                    TorlafenTableCell cell = cells[k, j];
+                    AlfaTableCell cell = cells[k, j];
                     newCells[k, j] = cell; //copio cada una de las celdas de las filas superiores
                 }
             }
@@ -723,7 +723,7 @@ namespace PrideRen
                 newRows[j - 1] = rows[j]; //muevo la siguiente fila hacia atrás
                 for (int k = 0; k < size.Width; k++)
                 {
-                    TorlafenTableCell cell = cells[k, j];
+                    AlfaTableCell cell = cells[k, j];
 
                     //En todas las celdas que se muevan
                     if ((cell.Item != null) && cell.IsItemBase)

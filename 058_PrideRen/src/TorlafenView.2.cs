@@ -6,67 +6,67 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Extensions;
+using AlfaCore;
+using AlfaCore.Extensions;
 
 namespace PrideRen
 {
-  public partial class TorlafenView: TorlafenPresentationObject, ITorlafenView
+  public partial class AlfaView: AlfaPresentationObject, IAlfaView
 	{
     /// <summary>
     /// Builds the context value of the given control from its current data
     /// </summary>
     /// <param name="aCtrl"></param>
     /// <returns></returns>
-    public TorlafenValue GetContextValue(TorlafenControl aCtrl)
+    public AlfaValue GetContextValue(AlfaControl aCtrl)
     {
       // Null means the control carries no context value at all. A non-null result can still be
       // undefined when the control has no data or nothing selected, so callers must check
       // Defined() and not just test for null.
-      if (aCtrl.ControlDef.ValueType == TorlafenValueType.Undefined) return null;
-      TorlafenValue val = TorlafenValue.MakeValue(aCtrl.ControlDef.ValueType);
+      if (aCtrl.ControlDef.ValueType == AlfaValueType.Undefined) return null;
+      AlfaValue val = AlfaValue.MakeValue(aCtrl.ControlDef.ValueType);
 
       switch (aCtrl.Type)
       {
-        case TorlafenObjectType.Edit:
-        case TorlafenObjectType.Memo:
-        case TorlafenObjectType.EditableComboBox:
-        case TorlafenObjectType.CheckBox:
+        case AlfaObjectType.Edit:
+        case AlfaObjectType.Memo:
+        case AlfaObjectType.EditableComboBox:
+        case AlfaObjectType.CheckBox:
           if (aCtrl.Data != "") val.Set(aCtrl.Data);
           break;
 
-        case TorlafenObjectType.RadioButtonGroup:
-        case TorlafenObjectType.ComboBox:
+        case AlfaObjectType.RadioButtonGroup:
+        case AlfaObjectType.ComboBox:
           if (aCtrl.DataSet == null) break;
           Ints sel = aCtrl.DataSet?.SelectedIndexes;
           if ((sel?.Count??0) == 0) break;
           switch (aCtrl.ControlDef.ValueType)
           {
-            case TorlafenValueType.Int:
-            case TorlafenValueType.DateTime:
-            case TorlafenValueType.Real:
-            case TorlafenValueType.String:
+            case AlfaValueType.Int:
+            case AlfaValueType.DateTime:
+            case AlfaValueType.Real:
+            case AlfaValueType.String:
               val.Set(aCtrl.Data);
               break;
-            case TorlafenValueType.RefTorlafen:
+            case AlfaValueType.RefAlfa:
               // Only the first selected index is used, so a multi-selection yields a single
               // reference. An empty reference leaves the value unset.
-              TorlafenReference reference = aCtrl.DataSet?[sel[0]].Reference;
+              AlfaReference reference = aCtrl.DataSet?[sel[0]].Reference;
               if (reference == null || reference.IsEmpty) break;
               val.Set(reference);
               break;
           }
           break;
 
-        case TorlafenObjectType.CheckedListBox:
-        case TorlafenObjectType.CheckedComboBox:
-        case TorlafenObjectType.CheckedReorderControl:
+        case AlfaObjectType.CheckedListBox:
+        case AlfaObjectType.CheckedComboBox:
+        case AlfaObjectType.CheckedReorderControl:
           if (aCtrl.DataSet == null) break;
           switch(aCtrl.ControlDef.ValueType)
           {
-            case TorlafenValueType.Text:
-            case TorlafenValueType.StringArray:
-              TorlafenStrArray sval = new TorlafenStrArray();
+            case AlfaValueType.Text:
+            case AlfaValueType.StringArray:
+              AlfaStrArray sval = new AlfaStrArray();
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
                 if (aCtrl.DataSet[i].IsSelected)
@@ -77,8 +77,8 @@ namespace PrideRen
               if (sval.Count == 0) break;	//don't set empty array
               val.Set(sval);
               break;
-            case TorlafenValueType.RefTorlafenArray:
-              TorlafenRefArray ralfa = new TorlafenRefArray();
+            case AlfaValueType.RefAlfaArray:
+              AlfaRefArray ralfa = new AlfaRefArray();
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
                 if (aCtrl.DataSet[i].IsSelected && !aCtrl.DataSet[i].Reference.IsEmpty)
@@ -87,8 +87,8 @@ namespace PrideRen
               if (ralfa.Count == 0) break;	//не установливаем пустой массив
               val.Set(ralfa);
               break;
-            case TorlafenValueType.IntArray:
-              TorlafenIntArray ival = new TorlafenIntArray();
+            case AlfaValueType.IntArray:
+              AlfaIntArray ival = new AlfaIntArray();
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
                 if (aCtrl.DataSet[i].IsSelected)
@@ -110,8 +110,8 @@ namespace PrideRen
               if (ival.Count == 0) break;	//не установливаем пустой массив
               val.Set(ival);
               break;
-            case TorlafenValueType.RealArray:
-              TorlafenRealArray rval = new TorlafenRealArray();
+            case AlfaValueType.RealArray:
+              AlfaRealArray rval = new AlfaRealArray();
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
                 if (aCtrl.DataSet[i].IsSelected)
@@ -132,7 +132,7 @@ namespace PrideRen
               if (rval.Count == 0) break;	//не установливаем пустой массив
               val.Set(rval);
               break;
-            case TorlafenValueType.String:
+            case AlfaValueType.String:
               string strval = "";
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
@@ -151,13 +151,13 @@ namespace PrideRen
           }
           break;
 
-        case TorlafenObjectType.ReorderControl:
+        case AlfaObjectType.ReorderControl:
           if (aCtrl.DataSet == null) break;
           switch(aCtrl.ControlDef.ValueType)
           {
-            case TorlafenValueType.Text:
-            case TorlafenValueType.StringArray:
-              TorlafenStrArray sval = new TorlafenStrArray();
+            case AlfaValueType.Text:
+            case AlfaValueType.StringArray:
+              AlfaStrArray sval = new AlfaStrArray();
               // Unlike the checked variants, a reorder control contributes every item in its
               // current display order, whether selected or not. Order is the meaningful part of
               // its value.
@@ -168,8 +168,8 @@ namespace PrideRen
               if (sval.Count == 0) break;	//don't set empty array
               val.Set(sval);
               break;
-            case TorlafenValueType.RefTorlafenArray:
-              TorlafenRefArray ralfa = new TorlafenRefArray();
+            case AlfaValueType.RefAlfaArray:
+              AlfaRefArray ralfa = new AlfaRefArray();
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
                 // Items with empty references are skipped, so the array length can be less than
@@ -180,8 +180,8 @@ namespace PrideRen
               if (ralfa.Count == 0) break;	//не установливаем пустой массив
               val.Set(ralfa);
               break;
-            case TorlafenValueType.IntArray:
-              TorlafenIntArray ival = new TorlafenIntArray();
+            case AlfaValueType.IntArray:
+              AlfaIntArray ival = new AlfaIntArray();
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
                 try
@@ -197,8 +197,8 @@ namespace PrideRen
               if (ival.Count == 0) break;	//не установливаем пустой массив
               val.Set(ival);
               break;
-            case TorlafenValueType.RealArray:
-              TorlafenRealArray rval = new TorlafenRealArray();
+            case AlfaValueType.RealArray:
+              AlfaRealArray rval = new AlfaRealArray();
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
                 try
@@ -214,7 +214,7 @@ namespace PrideRen
               if (rval.Count == 0) break;	//не установливаем пустой массив
               val.Set(rval);
               break;
-            case TorlafenValueType.String:
+            case AlfaValueType.String:
               string strval = "";
               for (int i = 0; i < aCtrl.DataSet.Count; i++)
               {
@@ -227,12 +227,12 @@ namespace PrideRen
           }
           break;
 
-        case TorlafenObjectType.EditSearch:
+        case AlfaObjectType.EditSearch:
           if (aCtrl.RefImage.Reference.IsEmpty)
             break;
           val.Set(aCtrl.RefImage.Reference);
           break;
-        case TorlafenObjectType.RoleEditSearch:
+        case AlfaObjectType.RoleEditSearch:
           // Each step of the chain is checked, so a missing responsible image leaves the value
           // undefined instead of throwing.
           if (aCtrl.ResponsibleImage != null && aCtrl.ResponsibleImage.Reference != null && !aCtrl.ResponsibleImage.Reference.IsEmpty )
@@ -243,48 +243,48 @@ namespace PrideRen
     }
 
     #region Properties
-    public TorlafenViewType ViewType
+    public AlfaViewType ViewType
     {
       get { return viewType; }
       set { viewType = value; }
     }
 
-    public TorlafenControlArray Controls
+    public AlfaControlArray Controls
     {
       get { return controls; } 
     }
 
-    public TorlafenControl CurrentControl
+    public AlfaControl CurrentControl
     {
       get { return curControl; }
       set { curControl = value; }
     }
     #endregion Properties
 
-    public TorlafenReference GetViewReference(TorlafenControl aControl)
+    public AlfaReference GetViewReference(AlfaControl aControl)
     {
       // Priority order: the control's own base reference first, then its workflow artifact
       // reference, then the view's context reference when a context instance exists. The view's
       // base reference is the last resort.
       if (!aControl.BaseReference.IsEmpty)
         return aControl.BaseReference;
-      if (!TorlafenReference.IsNullOrEmpty(aControl.Wfs_ArtifactRef))
+      if (!AlfaReference.IsNullOrEmpty(aControl.Wfs_ArtifactRef))
         return aControl.Wfs_ArtifactRef;
       if (contextInstance != null)
         return ContextReference;
       return baseReference;
     }
-    public override TorlafenMethodArray GetExecutableMethods()
+    public override AlfaMethodArray GetExecutableMethods()
     {
       // View-level methods come first, then each control appends its own. Consumers that take the
       // first match therefore prefer view methods.
-      TorlafenMethodArray methArr = new TorlafenMethodArray();
+      AlfaMethodArray methArr = new AlfaMethodArray();
 
       if (viewDef?.Methods != null)
-        foreach (var torlafenMethod in viewDef.Methods)
-          methArr.Add(torlafenMethod);
+        foreach (var alfaMethod in viewDef.Methods)
+          methArr.Add(alfaMethod);
 
-      if (TorlafenControlArray.IsNullOrEmpty(controls)) return methArr;
+      if (AlfaControlArray.IsNullOrEmpty(controls)) return methArr;
 
       for (int i = 0; i < controls.Count; i++)
         controls[i].GetControlMethods(methArr);
@@ -292,14 +292,14 @@ namespace PrideRen
       return methArr;
     }
 
-    public TorlafenMethod FindControlMethodByType(TorlafenControl aControl, string aMethodType)
+    public AlfaMethod FindControlMethodByType(AlfaControl aControl, string aMethodType)
     {
       if (aControl == null) return null;
       if (aControl.ControlDef == null) return null;
       if (aControl.ControlDef.Methods == null) return null;
       for (int i = 0; i < aControl.ControlDef.Methods.Count; i++)
       {
-        TorlafenMethod mth = aControl.ControlDef.Methods[i];
+        AlfaMethod mth = aControl.ControlDef.Methods[i];
         // Only the first method with the given type is considered. If that method has no
         // MethodInfo, null is returned even when a later method of the same type has one.
         if (mth.Type == aMethodType)
@@ -317,7 +317,7 @@ namespace PrideRen
     /// </summary>
     /// <param name="aName"></param>
     /// <returns></returns>
-    public ITorlafenControl FindControl(string aName)
+    public IAlfaControl FindControl(string aName)
     {
       return FindControlByName(aName);
     }
@@ -330,7 +330,7 @@ namespace PrideRen
     /// <exception cref="PrideRenException"></exception>
     public void SetControlValue(string aCtrlName, string aValue)
     {
-      TorlafenControl ctrl = FindControlByName(aCtrlName);
+      AlfaControl ctrl = FindControlByName(aCtrlName);
       if (ctrl == null)
         throw new PrideRenException(Tr.Translate("Cannot find the control ") + aCtrlName);
       // An unknown name throws instead of being ignored, so scripts find out about misspelled
@@ -346,7 +346,7 @@ namespace PrideRen
     /// <exception cref="PrideRenException"></exception>
     public void SetControlEnabled(string aCtrlName, bool bEnabled)
     {
-      TorlafenControl ctrl = FindControlByName(aCtrlName);
+      AlfaControl ctrl = FindControlByName(aCtrlName);
       if (ctrl == null)
         throw new PrideRenException(Tr.Translate("Cannot find the control ") + aCtrlName);
       ctrl.Enabled = bEnabled;
@@ -360,7 +360,7 @@ namespace PrideRen
     /// <exception cref="PrideRenException"></exception>
     public void SetControlVisible(string aCtrlName, bool bEnabled)
     {
-      TorlafenControl ctrl = FindControlByName(aCtrlName);
+      AlfaControl ctrl = FindControlByName(aCtrlName);
       if (ctrl == null)
         throw new PrideRenException(Tr.Translate("Cannot find the control ") + aCtrlName);
       ctrl.Visible = bEnabled;
@@ -375,19 +375,19 @@ namespace PrideRen
     /// <exception cref="PrideRenException"></exception>
     public string GetControlValue(string aCtrlName, bool bGetTranslated = true)
     {
-      TorlafenControl ctrl = FindControlByName(aCtrlName);
+      AlfaControl ctrl = FindControlByName(aCtrlName);
       if (ctrl == null)
         throw new PrideRenException(Tr.Translate("Cannot find the control ") + aCtrlName);
-      if (ctrl.Type == TorlafenObjectType.Edit || ctrl.Type == TorlafenObjectType.Memo ||
-          ctrl.Type == TorlafenObjectType.EditableComboBox || ctrl.Type == TorlafenObjectType.FileSelector)
+      if (ctrl.Type == AlfaObjectType.Edit || ctrl.Type == AlfaObjectType.Memo ||
+          ctrl.Type == AlfaObjectType.EditableComboBox || ctrl.Type == AlfaObjectType.FileSelector)
         return ctrl.Data;
-      if (ctrl.Type == TorlafenObjectType.ListBox)
+      if (ctrl.Type == AlfaObjectType.ListBox)
       {
         // A single selection is returned as one reference string, and several are returned
         // comma-separated. An empty data set gives "".
-        if (!TorlafenDataSet.IsNullOrEmpty(ctrl.DataSet))
+        if (!AlfaDataSet.IsNullOrEmpty(ctrl.DataSet))
         {
-          TorlafenRefArray aSelection = ctrl.DataSet.Selection;
+          AlfaRefArray aSelection = ctrl.DataSet.Selection;
 
           if (aSelection.Count == 1)
             return aSelection[0].ToString();
@@ -396,11 +396,11 @@ namespace PrideRen
         }
         return "";
       }
-      if (ctrl.Type == TorlafenObjectType.CheckBox)
+      if (ctrl.Type == AlfaObjectType.CheckBox)
         return ctrl.Data;
-      if (ctrl.Type == TorlafenObjectType.ComboBox || ctrl.Type == TorlafenObjectType.RadioButtonGroup)
+      if (ctrl.Type == AlfaObjectType.ComboBox || ctrl.Type == AlfaObjectType.RadioButtonGroup)
       {
-        if (TorlafenDataSet.IsNullOrEmpty(ctrl.DataSet))
+        if (AlfaDataSet.IsNullOrEmpty(ctrl.DataSet))
           return "";
         // Only the first selected item is returned. By default it is the translated text, unlike
         // GetContextValue, which always uses the untranslated form.
@@ -422,7 +422,7 @@ namespace PrideRen
     /// <exception cref="PrideRenException"></exception>
     public object GetControlUserData(string aCtrlName)
     {
-      TorlafenControl ctrl = FindControlByName(aCtrlName);
+      AlfaControl ctrl = FindControlByName(aCtrlName);
       if (ctrl == null)
         throw new PrideRenException(Tr.Translate("Cannot find the control ") + aCtrlName);
       return ctrl.UserData;
@@ -439,9 +439,9 @@ namespace PrideRen
     /// </summary>
     /// <param name="aCtrlName"></param>
     /// <returns>the TorlafenValue object that contains the value of the named context variable and that is defined </returns>
-    public TorlafenValue GetCntxValue(string aCtrlName)
+    public AlfaValue GetCntxValue(string aCtrlName)
     {
-      return (TorlafenValue)cntxValueHash[aCtrlName];
+      return (AlfaValue)cntxValueHash[aCtrlName];
     }
 
     /// <summary>
@@ -453,13 +453,13 @@ namespace PrideRen
     public string GetCntxStrValue(string aCtrlName)
     {
       string strValue = "";
-      TorlafenValue val = (TorlafenValue)cntxValueHash[aCtrlName];
+      AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
         // For names recognised as reference-list context variables, a reference array is rendered
         // in SQL IN-clause form instead of the plain ToString output.
         if (ReportChartViewsSupport.IsRefsContextVarName(aCtrlName) &&
-            val is TorlafenRefCValue refCValue)
+            val is AlfaRefCValue refCValue)
           strValue = refCValue.ToSqlInClauseString();
         else
           strValue = val.ToString();
@@ -472,12 +472,12 @@ namespace PrideRen
     /// </summary>
     /// <param name="aCtrlName"></param>
     /// <returns> the TorlafenStrArray obtained  from the context variable, or an empty TorlafenStrArray otherwise</returns>
-    public TorlafenStrArray GetCntxStrArrayValue(string aCtrlName)
+    public AlfaStrArray GetCntxStrArrayValue(string aCtrlName)
     {
-      TorlafenValue val = (TorlafenValue)cntxValueHash[aCtrlName];
-      if (val != null && val.Defined() && val is TorlafenStrCValue)
-        return ((TorlafenStrCValue)val).Datum;
-      return new TorlafenStrArray();
+      AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
+      if (val != null && val.Defined() && val is AlfaStrCValue)
+        return ((AlfaStrCValue)val).Datum;
+      return new AlfaStrArray();
     }
 
     /// <summary>
@@ -490,13 +490,13 @@ namespace PrideRen
       // int.MinValue marks "not defined or not parsable". A stored value equal to int.MinValue
       // cannot be told apart from a missing one.
       int retInt = int.MinValue;
-      TorlafenValue val = (TorlafenValue)cntxValueHash[aCtrlName];
+      AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
-        if (val.Type == TorlafenValueType.Int)
-          retInt = ((TorlafenIntValue)val).Datum;
+        if (val.Type == AlfaValueType.Int)
+          retInt = ((AlfaIntValue)val).Datum;
         else
-          if (val.Type == TorlafenValueType.String)
+          if (val.Type == AlfaValueType.String)
         {
           int parsedInt = int.MinValue;
           // A string-typed value is accepted when it parses. Any other type leaves the sentinel.
@@ -517,13 +517,13 @@ namespace PrideRen
       // double.MinValue is the "not defined" sentinel. Callers must compare against it, not
       // against zero.
       double retVal = double.MinValue;
-      TorlafenValue val = (TorlafenValue)cntxValueHash[aCtrlName];
+      AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
-        if (val.Type == TorlafenValueType.Real)
-          retVal = ((TorlafenRealValue)val).Datum;
+        if (val.Type == AlfaValueType.Real)
+          retVal = ((AlfaRealValue)val).Datum;
         else
-          if (val.Type == TorlafenValueType.String)
+          if (val.Type == AlfaValueType.String)
         {
           double parsedVal = double.MinValue;
           if (double.TryParse((string)val.Datum, out parsedVal))
@@ -543,13 +543,13 @@ namespace PrideRen
       // Undefined, unparsable and false values all read as false. Use GetCntxBoolValueIfDefined
       // when the difference matters.
       bool retVal = false;
-      TorlafenValue val = (TorlafenValue)cntxValueHash[aCtrlName];
+      AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
-        if (val.Type == TorlafenValueType.Bool)
-          retVal = ((TorlafenBoolValue)val).Datum;
+        if (val.Type == AlfaValueType.Bool)
+          retVal = ((AlfaBoolValue)val).Datum;
         else
-          if (val.Type == TorlafenValueType.String)
+          if (val.Type == AlfaValueType.String)
         {
           bool parsedVal = false;
           if (bool.TryParse((string)val.Datum, out parsedVal))
@@ -568,13 +568,13 @@ namespace PrideRen
       // Null results for an undefined value, for a string that is not "true" or "false"
       // (case-insensitive), and for any other value type.
       object retVal = null;
-      TorlafenValue val = (TorlafenValue)cntxValueHash[aCtrlName];
+      AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
-        if (val.Type == TorlafenValueType.Bool)
-          retVal = ((TorlafenBoolValue)val).Datum;
+        if (val.Type == AlfaValueType.Bool)
+          retVal = ((AlfaBoolValue)val).Datum;
         else
-          if (val.Type == TorlafenValueType.String)
+          if (val.Type == AlfaValueType.String)
         {
           bool parsedVal = false;
           if (bool.TryParse((string)val.Datum, out parsedVal))
@@ -594,14 +594,14 @@ namespace PrideRen
     public DateTime GetCntxDateValue(string aCtrlName)
     {
       var retVal = DateTime.MinValue;
-      TorlafenValue val = (TorlafenValue)cntxValueHash[aCtrlName];
+      AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
         // Both DateTime and TimeSpan values are read through the date-time value type.
-        if (val.Type == TorlafenValueType.DateTime || val.Type == TorlafenValueType.TimeSpan)
-          retVal = ((TorlafenDateTimeValue)val).Datum;
+        if (val.Type == AlfaValueType.DateTime || val.Type == AlfaValueType.TimeSpan)
+          retVal = ((AlfaDateTimeValue)val).Datum;
         else
-          if (val.Type == TorlafenValueType.String)
+          if (val.Type == AlfaValueType.String)
           {
             DateTime parsedVal = DateTime.MinValue;
             if (DateTime.TryParse((string)val.Datum, out parsedVal))
@@ -612,36 +612,36 @@ namespace PrideRen
     }
 
 
-    public TorlafenReference GetCntxRefValue(string aCtrlName)
+    public AlfaReference GetCntxRefValue(string aCtrlName)
     {
-      TorlafenReference retRef = TorlafenReference.Empty;
-      TorlafenValue val = (TorlafenValue)cntxValueHash[aCtrlName];
+      AlfaReference retRef = AlfaReference.Empty;
+      AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
-        if (val.Type == TorlafenValueType.RefTorlafen)
-          retRef = ((TorlafenRefValue)val).Datum;
+        if (val.Type == AlfaValueType.RefAlfa)
+          retRef = ((AlfaRefValue)val).Datum;
         else
-          if (val.Type == TorlafenValueType.String)
+          if (val.Type == AlfaValueType.String)
         {
           // A string that fails to build a reference is silently ignored, and the result stays
           // TorlafenReference.Empty.
-          try { retRef = new TorlafenReference((string)val.Datum); }
+          try { retRef = new AlfaReference((string)val.Datum); }
           catch(Exception){}
         }
       }
       return retRef;
     }
 
-    public TorlafenRefArray GetCntxRefArrayValue(string aCtrlName)
+    public AlfaRefArray GetCntxRefArrayValue(string aCtrlName)
     {
-      TorlafenRefArray refArrayValue = new TorlafenRefArray();
-      TorlafenValue val = (TorlafenValue)cntxValueHash[aCtrlName];
+      AlfaRefArray refArrayValue = new AlfaRefArray();
+      AlfaValue val = (AlfaValue)cntxValueHash[aCtrlName];
       if (val != null && val.Defined())
       {
-        if (val.Type == TorlafenValueType.RefTorlafenArray)
-          refArrayValue = ((TorlafenRefCValue)val).Datum;
+        if (val.Type == AlfaValueType.RefAlfaArray)
+          refArrayValue = ((AlfaRefCValue)val).Datum;
         else
-          if (val.Type == TorlafenValueType.String)
+          if (val.Type == AlfaValueType.String)
         {
           // Parse failures are swallowed, so the result may be empty or hold whatever Set accepted
           // before failing.
@@ -651,7 +651,7 @@ namespace PrideRen
       }
       return refArrayValue;
     }
-    public void PutCntxValue(string aName, TorlafenValue aVal)
+    public void PutCntxValue(string aName, AlfaValue aVal)
     {
       // Storing under an existing name replaces the previous value. Storing null makes
       // ContainsCntxValue report false for that name.
@@ -670,29 +670,29 @@ namespace PrideRen
       }
     }
 
-    public TorlafenDataSet GetControlDataSet(string aCtrlName)
+    public AlfaDataSet GetControlDataSet(string aCtrlName)
     {
-      TorlafenControl control = FindControlByName(aCtrlName);
+      AlfaControl control = FindControlByName(aCtrlName);
       if (control == null)
         return null;
       // A control backed by a presentation data set exposes that data set in preference to its own
       // DataSet property.
-      if (control.PresentationObject != null && control.PresentationObject is TorlafenPresentationDataSet)
-        return ((TorlafenPresentationDataSet)control.PresentationObject).DataSet;
+      if (control.PresentationObject != null && control.PresentationObject is AlfaPresentationDataSet)
+        return ((AlfaPresentationDataSet)control.PresentationObject).DataSet;
       return control.DataSet;
     }
     /// <summary>
     /// Makes an TorlafenControlArray containing all the controls of the view
     /// </summary>
     /// <returns></returns>
-    public TorlafenControlArray GetAllControls()
+    public AlfaControlArray GetAllControls()
     {
-      TorlafenControlArray retArr = new TorlafenControlArray();
+      AlfaControlArray retArr = new AlfaControlArray();
       if (controls == null) return retArr;
       for (int i = 0; i < controls.Count; ++i)
       {
         // The parent is added before its children, giving a depth-first, parent-first order.
-        TorlafenControl aCtrl = controls[i];
+        AlfaControl aCtrl = controls[i];
         retArr.Add(aCtrl);
         aCtrl.GetAllChildControls(retArr);
       }
@@ -701,9 +701,9 @@ namespace PrideRen
     /// <summary>
     /// Return an enumerator for all controls of the view, including child controls
     /// </summary>
-    public IEnumerable<TorlafenControl> TraverseControls()
+    public IEnumerable<AlfaControl> TraverseControls()
     {
-      if (TorlafenControlArray.IsNullOrEmpty(controls))
+      if (AlfaControlArray.IsNullOrEmpty(controls))
         yield break;
       // Each top-level control yields itself and its descendants. Traversal is lazy, so changes to
       // controls during enumeration affect the result.
@@ -716,14 +716,14 @@ namespace PrideRen
     /// </summary>
     /// <param name="aName"></param>
     /// <returns></returns>
-    public TorlafenControl FindControlByName(string aName)
+    public AlfaControl FindControlByName(string aName)
     {
       if (controls == null) return null;
       for (int i = 0; i < controls.Count; ++i)
       {
         // Top-level controls are searched in order, and the first match wins. This includes
         // matches nested inside an earlier control.
-        TorlafenControl ctrl = controls[i].FindControl(aName);
+        AlfaControl ctrl = controls[i].FindControl(aName);
         if (ctrl != null) return ctrl;
       }
       return null;
@@ -734,12 +734,12 @@ namespace PrideRen
     /// </summary>
     /// <param name="aName"></param>
     /// <returns></returns>
-    public TorlafenControl FindControlByProperty(string aName)
+    public AlfaControl FindControlByProperty(string aName)
     {
       if (controls == null) return null;
       for (int i = 0; i < controls.Count; ++i)
       {
-        TorlafenControl ctrl = controls[i].FindControlByProperty(aName);
+        AlfaControl ctrl = controls[i].FindControlByProperty(aName);
         if (ctrl != null) return ctrl;
       }
       return null;
@@ -750,12 +750,12 @@ namespace PrideRen
     /// </summary>
     /// <param name="aSubType"></param>
     /// <returns></returns>
-    public TorlafenControl FindControlBySubType(string aSubType)
+    public AlfaControl FindControlBySubType(string aSubType)
     {
       if (controls == null) return null;
       for (int i = 0; i < controls.Count; ++i)
       {
-        TorlafenControl c = controls[i].FindControlBySubType(aSubType);
+        AlfaControl c = controls[i].FindControlBySubType(aSubType);
         if (c != null) return c;
       }
       return null;
@@ -766,9 +766,9 @@ namespace PrideRen
     /// </summary>
     /// <param name="aParamName"></param>
     /// <returns>the searched control or null if the control is not found</returns>
-    public TorlafenControl FindControlBySqlParamName(string aParamName)
+    public AlfaControl FindControlBySqlParamName(string aParamName)
     {
-      TorlafenControl retCtrl = null;
+      AlfaControl retCtrl = null;
       string searchedParamName = aParamName.GetParamNameWithoutDbIdentifier();
       // The search includes nested child controls, not just the top-level ones.
       var allControls = GetAllControls();
@@ -800,19 +800,19 @@ namespace PrideRen
       if (viewDef.Controls.Count == 0) return;
       // The array is replaced, not cleared, so a second call drops the earlier control instances.
       // With no definitions, or a null viewDef, the existing controls stay as they are.
-      controls = new TorlafenControlArray();
+      controls = new AlfaControlArray();
       for (int i = 0; i < viewDef.Controls.Count; i++)
       {
-        TorlafenControlDef cDef = viewDef.Controls[i];
+        AlfaControlDef cDef = viewDef.Controls[i];
         if (cDef.Visible)
         {
-          TorlafenControl ctrl = null;
+          AlfaControl ctrl = null;
           // Only definitions with Visible set get a control. A hidden definition never becomes a
           // control, so name lookups on this view cannot find it.
-          if (cDef.Type == TorlafenObjectType.SimpleTab)
-            ctrl = new TorlafenSimpleTabControl(this, cDef, id + "_" + i);
+          if (cDef.Type == AlfaObjectType.SimpleTab)
+            ctrl = new AlfaSimpleTabControl(this, cDef, id + "_" + i);
           else
-            ctrl = new TorlafenControl(this, cDef, id + "_" + i);
+            ctrl = new AlfaControl(this, cDef, id + "_" + i);
           ctrl.Parent = this;
           controls.Add(ctrl);
         }
@@ -831,7 +831,7 @@ namespace PrideRen
       if (Controls == null) return;
       // Only top-level group boxes are processed. Group boxes nested inside other controls are not
       // visited here.
-      var groupBoxControls = Controls.ToList().FindAll(c => c.Type == TorlafenObjectType.GroupBox);
+      var groupBoxControls = Controls.ToList().FindAll(c => c.Type == AlfaObjectType.GroupBox);
       for (int ctrlIndex = 0; ctrlIndex < groupBoxControls?.Count; ++ctrlIndex)
         groupBoxControls[ctrlIndex].SetCalculatedPropertiesViewsInGroupBoxControls();
     }

@@ -1,12 +1,12 @@
 using QuanoLix;
 using QuanoLix.TextTemplates;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.DataQualityRules;
-using TorlafenCore.Design.ExpandModule;
-using TorlafenCore.GP;
-using TorlafenCore.OrgLocalization;
-using TorlafenCore.XML;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.DataQualityRules;
+using AlfaCore.Design.ExpandModule;
+using AlfaCore.GP;
+using AlfaCore.OrgLocalization;
+using AlfaCore.XML;
 using ObdaLix;
 using PrideRen.DataWorkbench;
 using PrideRen.DataExplorer;
@@ -27,7 +27,7 @@ namespace PrideRen
     /// <summary>
     /// Implements view logic.
     /// </summary>
-    public partial class TorlafenView : TorlafenPresentationObject, ITorlafenView
+    public partial class AlfaView : AlfaPresentationObject, IAlfaView
     {
         /// <summary>
         /// Adds the data workbench toolbar menu to the first presentation object when this view was
@@ -42,10 +42,10 @@ namespace PrideRen
                 return;
             if (string.IsNullOrEmpty((string?)Globals["DataWorkbench_Name"]))
                 return;
-            TorlafenDataWorkbench? wb = Globals["DataWorkbench_Object"] as TorlafenDataWorkbench;
+            AlfaDataWorkbench? wb = Globals["DataWorkbench_Object"] as AlfaDataWorkbench;
             if (wb != null)
             {
-                TorlafenPresentationObject? po = GetFirstPresentationObject();
+                AlfaPresentationObject? po = GetFirstPresentationObject();
                 if (po != null)
                     wb.CreateToolbarMenu(po);
             }
@@ -85,9 +85,9 @@ namespace PrideRen
 
                 // The drill-down marker is copied on its own, whichever branch ran above, so a
                 // drill-down navigation keeps its flag in either case.
-                if (Globals.Parent.AllKeys.Contains(TorlafenDataWorkbench.IsNavToDrillDown))
+                if (Globals.Parent.AllKeys.Contains(AlfaDataWorkbench.IsNavToDrillDown))
                 {
-                    Globals[TorlafenDataWorkbench.IsNavToDrillDown] = globals.Parent[TorlafenDataWorkbench.IsNavToDrillDown];
+                    Globals[AlfaDataWorkbench.IsNavToDrillDown] = globals.Parent[AlfaDataWorkbench.IsNavToDrillDown];
                 }
             }
         }
@@ -101,13 +101,13 @@ namespace PrideRen
             // Resolves the view link and builds the view definition for its type, then applies it.
             // CacheInstancesTmp stays on for the whole build and is always reset in the finally
             // block, even when SetupViewByViewDef throws.
-            TorlafenViewManager vm = ms.ViewManager;
-            TorlafenViewDef? aViewDef = null;
+            AlfaViewManager vm = ms.ViewManager;
+            AlfaViewDef? aViewDef = null;
             ms.CacheInstancesTmp = true;
             try
             {
                 string aViewName;
-                TorlafenViewType aViewType;
+                AlfaViewType aViewType;
                 bool bShowModeLocal;
                 (aViewName, aViewType, aStr, bShowModeLocal) = PrepareViewFromViewLink(aStr);
                 try
@@ -118,26 +118,26 @@ namespace PrideRen
                     switch (aViewType)
                     {
                         // Object view or class hierarchy view
-                        case TorlafenViewType.ObjectView:
-                        case TorlafenViewType.HierarchyView:
-                        case TorlafenViewType.GuidedDataView:
+                        case AlfaViewType.ObjectView:
+                        case AlfaViewType.HierarchyView:
+                        case AlfaViewType.GuidedDataView:
                             {
                                 RecreateObjectView(aStr);
                                 ViewType = aViewType;
                                 break;
                             }
                         // Picture
-                        case TorlafenViewType.Picture:
+                        case AlfaViewType.Picture:
                             {
                                 // The picture caption comes from the base reference image alone,
                                 // with no view caption added. The generated view holds one Html
                                 // control that fills the view and uses the view name as its
                                 // source.
                                 Caption = CreateBaseRefImage(baseReference);
-                                aViewDef = new TorlafenViewDef();
-                                aViewDef.SetRunTimeId(TorlafenViewManager.GetNextRuntimeID());
+                                aViewDef = new AlfaViewDef();
+                                aViewDef.SetRunTimeId(AlfaViewManager.GetNextRuntimeID());
                                 aViewDef.Name = "ShowView_" + aViewName;
-                                TorlafenControlDef aControlDef = new TorlafenControlDef();
+                                AlfaControlDef aControlDef = new AlfaControlDef();
                                 aControlDef.Name = "_torlafenInstanceShow";
                                 aControlDef.Type = "Html";
                                 aControlDef.Dock = "Fill";
@@ -147,31 +147,31 @@ namespace PrideRen
                                 break;
                             }
                         // Report
-                        case TorlafenViewType.Report:
+                        case AlfaViewType.Report:
                             {
                                 // SetViewConfigName strips any configuration suffix from the name
                                 // and stores it in ConfigName. It must run before the report
                                 // lookup, which expects the bare name.
                                 aViewName = SetViewConfigName(aViewName, aViewType);
-                                TorlafenReport? photonReport = ms.ReportManager.GetReport(aViewName);
+                                AlfaReport? photonReport = ms.ReportManager.GetReport(aViewName);
                                 // A missing report, or an admin-only report opened by a non-admin
                                 // profile, still produces a view: an error view shown as a graphic
                                 // view. The last argument passed to GetReportErrorView tells the
                                 // two cases apart.
                                 if (photonReport == null)
                                 {
-                                    aViewDef = TorlafenReport.GetReportErrorView(photonReport, aViewName, false);
-                                    viewType = TorlafenViewType.GraphicView;
+                                    aViewDef = AlfaReport.GetReportErrorView(photonReport, aViewName, false);
+                                    viewType = AlfaViewType.GraphicView;
                                 }
                                 else if (photonReport.IsRestrictedToAdminProfiles && ms.User != null && ms.User.CurrentProfile != null && !ms.User.CurrentProfile.IsAdmin)
                                 {
-                                    aViewDef = TorlafenReport.GetReportErrorView(photonReport, aViewName, true);
-                                    viewType = TorlafenViewType.GraphicView;
+                                    aViewDef = AlfaReport.GetReportErrorView(photonReport, aViewName, true);
+                                    viewType = AlfaViewType.GraphicView;
                                 }
                                 else
                                 {
                                     aViewDef = PrepareReportViewDef(photonReport, aViewName);
-                                    this.chartViewsSupport = (aViewDef?.OwnerTag as TorlafenReport)?.ChartVewsSupport;
+                                    this.chartViewsSupport = (aViewDef?.OwnerTag as AlfaReport)?.ChartVewsSupport;
                                     PresUsageInfo = ms.PresUsageManager.RegisterReport(photonReport, BaseReference);
                                     // A read-only user always gets rights checking on the report
                                     // view, even if the definition turned it off.
@@ -181,7 +181,7 @@ namespace PrideRen
                                 break;
                             }
                         // Graphic view
-                        case TorlafenViewType.GraphicView:
+                        case AlfaViewType.GraphicView:
                             {
                                 aViewName = SetViewConfigName(aViewName, aViewType);
 
@@ -190,7 +190,7 @@ namespace PrideRen
                                 break;
                             }
                         // Data Workbench
-                        case TorlafenViewType.DataWorkbench:
+                        case AlfaViewType.DataWorkbench:
                             {
                                 // The loader and factory are passed in, so
                                 // PrepareDataWorkbenchViewDef can reuse or create workbench
@@ -198,13 +198,13 @@ namespace PrideRen
                                 aViewDef = PrepareDataWorkbenchViewDef(
                                     aViewName,
                                     ms.DataWorkbenchManager.GetDataWorkbench,
-                                    (TorlafenModelSource ms, DataWorkbenchDef wbDef, bool bEmbedded, string perspectiveName) => new TorlafenDataWorkbench(ms, wbDef, bEmbedded, perspectiveName, false)
+                                    (AlfaModelSource ms, DataWorkbenchDef wbDef, bool bEmbedded, string perspectiveName) => new AlfaDataWorkbench(ms, wbDef, bEmbedded, perspectiveName, false)
                                 );
                                 PresUsageInfo = ms.PresUsageManager.RegisterDataWorkbench(aViewName, BaseReference);
                                 break;
                             }
                         //Expand Designer
-                        case TorlafenViewType.ExpandDesigner:
+                        case AlfaViewType.ExpandDesigner:
                             {
                                 aViewDef = PrepareExpandDesignerViewDef(aViewName);
                                 break;
@@ -213,7 +213,7 @@ namespace PrideRen
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteError(LogSubjects.Ui, "TorlafenView.CreateFromString Exception: ", e, false);
+                    LogHelper.WriteError(LogSubjects.Ui, "AlfaView.CreateFromString Exception: ", e, false);
                     if (Application != null)
                     {
                         aViewDef = CreateErrorViewDef(e, Application.DebugMode);
@@ -233,30 +233,30 @@ namespace PrideRen
         /// Throws "Invalid URL" when no name can be resolved, even after falling back to the base
         /// instance's default view.
         /// </summary>
-        internal (string viewName, TorlafenViewType viewType, string link, bool bShowModeLocal) PrepareViewFromViewLink(string viewLink)
+        internal (string viewName, AlfaViewType viewType, string link, bool bShowModeLocal) PrepareViewFromViewLink(string viewLink)
         {
             bool shouldForceShowMode = false;
             string aViewName = viewLink;
-            TorlafenViewType viewType = TorlafenObjectDef.ParseViewLink(ref aViewName);
+            AlfaViewType viewType = AlfaObjectDef.ParseViewLink(ref aViewName);
             aViewName = aViewName.Trim();
             // An empty target with a base instance falls back to the class's content area, or to
             // its guided data view. The link is then rebuilt so it names that view explicitly.
             if (string.IsNullOrEmpty(aViewName) &&
                 (null != baseInstance))
             {
-                if (viewType == TorlafenViewType.ObjectView ||
-                    viewType == TorlafenViewType.LinkObjectOrReportView)
+                if (viewType == AlfaViewType.ObjectView ||
+                    viewType == AlfaViewType.LinkObjectOrReportView)
                 {
                     // no navigation target, use default object view
                     aViewName = this.ms.Solution.GetClassContentArea(baseInstance.ClassAndStereotypeName);
-                    viewLink = TorlafenObjectDef.CreateViewLink(viewType, aViewName);
+                    viewLink = AlfaObjectDef.CreateViewLink(viewType, aViewName);
                 }
 
-                if (viewType == TorlafenViewType.GuidedDataView)
+                if (viewType == AlfaViewType.GuidedDataView)
                 {
                     // no navigation target, use default object view
                     aViewName = this.ms.Solution.GetClassGuidedDataView(baseInstance.ClassAndStereotypeName);
-                    viewLink = TorlafenObjectDef.CreateViewLink(viewType, aViewName);
+                    viewLink = AlfaObjectDef.CreateViewLink(viewType, aViewName);
                 }
             }
 
@@ -269,7 +269,7 @@ namespace PrideRen
             // the type and the name. When PrepareOfflineResultView asks for it, the view is forced
             // into show mode, and the fourth tuple value returned tells the caller to hide the
             // command buttons.
-            if (viewType == TorlafenViewType.OfflineExecutionStateResult)
+            if (viewType == AlfaViewType.OfflineExecutionStateResult)
             {
                 _bUseCapturedContext = true;
                 (viewType, aViewName, shouldForceShowMode) = this.OfflineExecutionStateManager.PrepareOfflineResultView(this, aViewName);
@@ -282,9 +282,9 @@ namespace PrideRen
                 }
             }
 
-            if (IsDataWorkbench && viewType == TorlafenViewType.DataWorkbench)
+            if (IsDataWorkbench && viewType == AlfaViewType.DataWorkbench)
             {
-                viewLink = TorlafenObjectDef.CreateViewLink(viewType, aViewName);
+                viewLink = AlfaObjectDef.CreateViewLink(viewType, aViewName);
             }
             // Recorded after every rewrite above, so creationInfo holds the final link together
             // with the current show mode.
@@ -296,7 +296,7 @@ namespace PrideRen
         /// <summary>
         /// Applies a built definition to this view. A null definition leaves the view untouched.
         /// </summary>
-        internal void SetupViewByViewDef(TorlafenViewDef? aViewDef, TorlafenViewType aViewType, bool bHideCommandButtons)
+        internal void SetupViewByViewDef(AlfaViewDef? aViewDef, AlfaViewType aViewType, bool bHideCommandButtons)
         {
             if (aViewDef == null)
                 return;
@@ -352,9 +352,9 @@ namespace PrideRen
         /// Splits a view name into the bare name and an optional configuration name. ConfigName is
         /// changed only when a configuration name is present.
         /// </summary>
-        private string SetViewConfigName(string aViewName, TorlafenViewType aViewType)
+        private string SetViewConfigName(string aViewName, AlfaViewType aViewType)
         {
-            var result = TorlafenObjectView.ParseViewNameForConfiguration(aViewName, aViewType);
+            var result = AlfaObjectView.ParseViewNameForConfiguration(aViewName, aViewType);
             if (!string.IsNullOrEmpty(result.configName))
             {
                 ConfigName = result.configName;
@@ -370,8 +370,8 @@ namespace PrideRen
         {
             // Rebuilds the current view's link from whichever definition it holds, checked in this
             // order: workspace (hierarchy), then guided data view, then the plain object view.
-            string viewName = TorlafenObjectDef.CreateViewLink(
-                ObjectView!.WorkSpaceDef != null ? TorlafenViewType.HierarchyView : ObjectView!.GuidedDataViewDef != null ? TorlafenViewType.GuidedDataView : TorlafenViewType.ObjectView,
+            string viewName = AlfaObjectDef.CreateViewLink(
+                ObjectView!.WorkSpaceDef != null ? AlfaViewType.HierarchyView : ObjectView!.GuidedDataViewDef != null ? AlfaViewType.GuidedDataView : AlfaViewType.ObjectView,
                 ObjectView!.WorkSpaceDef != null ? ObjectView!.WorkSpaceDef.Name : ObjectView!.GuidedDataViewDef != null ? ObjectView!.GuidedDataViewDef.Name : ObjectView!.ObjectViewDef!.Name);
 
             RecreateObjectView(viewName);
@@ -389,9 +389,9 @@ namespace PrideRen
             string selectedViewEntry = "";
             if (!string.IsNullOrEmpty(contextArgs))
             {
-                foreach (string s in new TorlafenStrArray(contextArgs, "|"))
+                foreach (string s in new AlfaStrArray(contextArgs, "|"))
                 {
-                    TorlafenStrArray sa = new TorlafenStrArray(s, ":");
+                    AlfaStrArray sa = new AlfaStrArray(s, ":");
                     if (sa.Count == 2)
                     {
                         string aNome = sa[0]; //nome
@@ -432,10 +432,10 @@ namespace PrideRen
                     selectedIndex = 0;
                 }
 
-                TorlafenButton tabCB = objectView.ContentRoot.MenuItems[selectedIndex];
+                AlfaButton tabCB = objectView.ContentRoot.MenuItems[selectedIndex];
                 for (int i = 0; i < tabCB.MenuItems.Count; i++)
                 {
-                    TorlafenViewEntry? viewEntry = tabCB.MenuItems[i].OvRuntimeOptions().ViewEntry;
+                    AlfaViewEntry? viewEntry = tabCB.MenuItems[i].OvRuntimeOptions().ViewEntry;
                     visibleViewEntries.Add(viewEntry.QualifiedName);
                 }
             }
@@ -446,7 +446,7 @@ namespace PrideRen
                 {
                     for (int i = 0; i < objectView.TabRoot.MenuItems.Count; i++)
                     {
-                        TorlafenButton cbTab = objectView.TabRoot.MenuItems[i];
+                        AlfaButton cbTab = objectView.TabRoot.MenuItems[i];
                         if (cbTab.Selected)
                         {
                             selectedViewEntry = cbTab.Name;
@@ -463,28 +463,28 @@ namespace PrideRen
                 objectView.Clear();
             }
 
-            objectView = new TorlafenObjectView(this);
+            objectView = new AlfaObjectView(this);
             objectView.LastActionViewEntry = lastActionViewEntry;
             objectView.VisibleViewEntries = visibleViewEntries;
             objectView.CreateFromString(objViewName, selectedViewEntry);
         }
 
-        internal TorlafenViewDef? PrepareDataWorkbenchViewDef(string aViewName, Func<string, DataWorkbenchDef?> loadWorkBenchDef, Func<TorlafenModelSource, DataWorkbenchDef, bool, string, TorlafenDataWorkbench> createNewWorkBench)
+        internal AlfaViewDef? PrepareDataWorkbenchViewDef(string aViewName, Func<string, DataWorkbenchDef?> loadWorkBenchDef, Func<AlfaModelSource, DataWorkbenchDef, bool, string, AlfaDataWorkbench> createNewWorkBench)
         {
             // The configuration name is parsed twice: the first call also sets ConfigName, and the
             // second gives access to the page (perspective) part.
-            var viewName = SetViewConfigName(aViewName, TorlafenViewType.DataWorkbench);
-            var viewNameInfo = TorlafenObjectView.ParseViewNameForConfiguration(aViewName, TorlafenViewType.DataWorkbench);
+            var viewName = SetViewConfigName(aViewName, AlfaViewType.DataWorkbench);
+            var viewNameInfo = AlfaObjectView.ParseViewNameForConfiguration(aViewName, AlfaViewType.DataWorkbench);
 
             DataWorkbenchDef? wbDef = loadWorkBenchDef.Invoke(viewName);
             if (wbDef == null)
             {
-                throw new TorlafenException(TorlafenError.GenericError_DataWorkbenchNotFound, string.Format(Tr.Translate("Data Workbench'{0}' is not found."), viewName));
+                throw new AlfaException(AlfaError.GenericError_DataWorkbenchNotFound, string.Format(Tr.Translate("Data Workbench'{0}' is not found."), viewName));
             }
 
             if (!ms.Solution.IsMatchWorkspaces(wbDef, wbDef.ClassName))
             {
-                throw new TorlafenException(Tr.Translate("You are not authorized to view this Data Workbench."));
+                throw new AlfaException(Tr.Translate("You are not authorized to view this Data Workbench."));
             }
             string perspective = string.Empty;
             bool perspectiveDataCollected = false;
@@ -492,7 +492,7 @@ namespace PrideRen
             // A page equal to the database-perspective switch event means the perspective data was
             // already collected. The perspective is reset to empty, and the existing workbench is
             // not reused.
-            if (perspective == DataWorkbench.TorlafenDataWorkbench.EventType.OnSwitchToDatabasePerspective.ToString())
+            if (perspective == DataWorkbench.AlfaDataWorkbench.EventType.OnSwitchToDatabasePerspective.ToString())
             {
                 perspective = string.Empty;
                 perspectiveDataCollected = true;
@@ -503,9 +503,9 @@ namespace PrideRen
             // definition the loader returned.
             wbDef = new DataWorkbenchDef(wbDef) { Reference = wbDef.Reference, ConfigName = configName };
 
-            TorlafenDataWorkbench? dataWorkbench = null;
+            AlfaDataWorkbench? dataWorkbench = null;
 
-            TorlafenDataWorkbench? globalDataWorkbench = (TorlafenDataWorkbench?)Globals["DataWorkbench_Object"];
+            AlfaDataWorkbench? globalDataWorkbench = (AlfaDataWorkbench?)Globals["DataWorkbench_Object"];
             bool? initialEmbeddingMode = (bool?)Globals["Initial_DataWorkbench_Embedded"];
 
             var embedded = HostingContentAreaItemType != HostingContentAreaItemTypes.None;
@@ -518,7 +518,7 @@ namespace PrideRen
                 if (globalDataWorkbench != null && !perspectiveDataCollected && globalDataWorkbench.InitialEmbedded && globalDataWorkbench.Def.Name.Equals(wbDef.Name))
                 {
                     globalDataWorkbench.PersistChanges = false;
-                    dataWorkbench = TorlafenDataWorkbench.SetupDataWorkbenchFromExisting(globalDataWorkbench, embedded, perspective);
+                    dataWorkbench = AlfaDataWorkbench.SetupDataWorkbenchFromExisting(globalDataWorkbench, embedded, perspective);
 
                     createNewWorkBenchObject = false;
                 }
@@ -541,43 +541,43 @@ namespace PrideRen
             // the same session.
             Globals["DataWorkbench_Object"] = dataWorkbench;
 
-            TorlafenViewDef aViewDef = dataWorkbench!.CreateViewDef();
+            AlfaViewDef aViewDef = dataWorkbench!.CreateViewDef();
 
             bHasHeader = aViewDef.HasObjectCaption && aViewDef.ShowHeader;
-            viewType = TorlafenViewType.GraphicView;
+            viewType = AlfaViewType.GraphicView;
             Caption = aViewDef.Caption;
             SubCaption = aViewDef.Comment;
 
             return aViewDef;
         }
 
-        private TorlafenViewDef PrepareExpandDesignerViewDef(string aViewName)
+        private AlfaViewDef PrepareExpandDesignerViewDef(string aViewName)
         {
             // The view name must exactly match a member name of the Designers enum; anything else
             // throws.
             if (!Enum.TryParse(aViewName, out Designers designer))
-                throw new TorlafenException(string.Format(Tr.Translate("Unknown Expand Designer '{0}'"), aViewName));
+                throw new AlfaException(string.Format(Tr.Translate("Unknown Expand Designer '{0}'"), aViewName));
             var viewDef = this.ms.ServiceProvider
                 .GetRequiredService<IExpandDesignerFactory>()
                 .CreateViewDef(this.ms, designer);
             bHasHeader = viewDef.HasObjectCaption && viewDef.ShowHeader;
-            viewType = TorlafenViewType.GraphicView;
+            viewType = AlfaViewType.GraphicView;
             Caption = viewDef.Caption;
             SubCaption = viewDef.Comment;
             return viewDef;
         }
 
-        private TorlafenViewDef? PrepareReportViewDef(TorlafenReport aReport, string aViewName)
+        private AlfaViewDef? PrepareReportViewDef(AlfaReport aReport, string aViewName)
         {
             Caption = "";
             subCaption = "";
 
-            TorlafenViewDef? aViewDef;
+            AlfaViewDef? aViewDef;
             // A report that is not installed gets an error view and skips the caption and help
             // setup below. It is still recorded in user activity tracking.
-            if (aReport.State != TorlafenReport.States.Installed)
+            if (aReport.State != AlfaReport.States.Installed)
             {
-                aViewDef = TorlafenReport.GetReportErrorView(aReport, aViewName, false);
+                aViewDef = AlfaReport.GetReportErrorView(aReport, aViewName, false);
             }
             else
             {
@@ -590,7 +590,7 @@ namespace PrideRen
                 bHasHeader = aViewDef.HasObjectCaption && aViewDef.ShowHeader;
                 // A report with a base reference query moves the view to the first row that query
                 // returns. If the query returns no rows, the current reference is kept.
-                TorlafenReference reportBaseReference = GetReportBaseReference(aReport, baseReference);
+                AlfaReference reportBaseReference = GetReportBaseReference(aReport, baseReference);
                 if (!reportBaseReference.Equals(baseReference))
                 {
                     SetBaseReference(reportBaseReference);
@@ -602,7 +602,7 @@ namespace PrideRen
                 {
                     try
                     {
-                        TorlafenReference r = new TorlafenReference(contextArgs);
+                        AlfaReference r = new AlfaReference(contextArgs);
                         if (!r.IsEmpty)
                             SetBaseReference(r);
                     }
@@ -621,11 +621,11 @@ namespace PrideRen
 
                 if (aViewDef.StandardHelpVisible)
                 {
-                    helpFile = TorlafenHelpManager.GetHelpFile(ms, aViewDef.HelpFile, aViewDef.HelpIndex);
+                    helpFile = AlfaHelpManager.GetHelpFile(ms, aViewDef.HelpFile, aViewDef.HelpIndex);
                 }
 
                 string help = aViewDef.CustomHelpIndex;
-                help = TorlafenHelpManager.CreateUrlFromUserCustomHelpLink(ms, help);
+                help = AlfaHelpManager.CreateUrlFromUserCustomHelpLink(ms, help);
 
                 // Only an absolute, well-formed URI is kept as the custom help link; anything else
                 // clears it to an empty string.
@@ -639,7 +639,7 @@ namespace PrideRen
                 }
 
                 string automatedHelp = aViewDef.AutomatedHelpIndex;
-                automatedHelp = TorlafenHelpManager.CreateUrlFromUserCustomHelpLink(ms, automatedHelp);
+                automatedHelp = AlfaHelpManager.CreateUrlFromUserCustomHelpLink(ms, automatedHelp);
                 automatedHelp = AutomatedHelp.GetAutomatedHelpFile(ms, automatedHelp);
                 if (!string.IsNullOrEmpty(automatedHelp))
                 {
@@ -651,20 +651,20 @@ namespace PrideRen
                 }
             }
 
-            viewType = TorlafenViewType.GraphicView;
+            viewType = AlfaViewType.GraphicView;
             ms.UserActivityTracking.RegisterReport(aReport, ms.User, DateTime.Today);
             return aViewDef;
         }
 
-        private TorlafenViewDef? PrepareGraphicViewDef(string aViewName)
+        private AlfaViewDef? PrepareGraphicViewDef(string aViewName)
         {
-            TorlafenViewDef? aViewDef = ms.ViewManager.GetGraphicViewDef(aViewName);
+            AlfaViewDef? aViewDef = ms.ViewManager.GetGraphicViewDef(aViewName);
 
             // A name not found in the view manager falls back first to the splash screen view,
             // then to a guided-project start view.
             if (aViewDef == null)
             {
-                if (TorlafenPresentationSplashScreenBuilder.IsSplashScreenView(aViewName))
+                if (AlfaPresentationSplashScreenBuilder.IsSplashScreenView(aViewName))
                 {
                     aViewDef = SplashScreen.GetViewDef(ms);
                 }
@@ -690,13 +690,13 @@ namespace PrideRen
             }
             else if (IsViewProfileRestricted(ms, aViewDef))
             {
-                throw new TorlafenException(Tr.Translate("Your current user profile does not permit navigating to the selected view."));
+                throw new AlfaException(Tr.Translate("Your current user profile does not permit navigating to the selected view."));
             }
             else if (ms.Solution.IsViewExcluded(aViewDef))
             {
                 throw new PrideRenException(String.Format(Tr.Translate("Access to the view {0} is denied."), aViewName));
             }
-            else if (aViewDef.Type == TorlafenViewDef.Types.FormView)
+            else if (aViewDef.Type == AlfaViewDef.Types.FormView)
             {
                 throw new PrideRenException(Tr.Translate("Cannot navigate to the editor."));
             }
@@ -726,11 +726,11 @@ namespace PrideRen
 
             if (aViewDef.StandardHelpVisible)
             {
-                helpFile = TorlafenHelpManager.GetHelpFile(ms, aViewDef.HelpFile!, aViewDef.HelpIndex!);
+                helpFile = AlfaHelpManager.GetHelpFile(ms, aViewDef.HelpFile!, aViewDef.HelpIndex!);
             }
 
             string help = aViewDef.CustomHelpIndex;
-            help = TorlafenHelpManager.CreateUrlFromUserCustomHelpLink(ms, help);
+            help = AlfaHelpManager.CreateUrlFromUserCustomHelpLink(ms, help);
 
             if (!string.IsNullOrEmpty(help) && Uri.IsWellFormedUriString(help, UriKind.Absolute))
             {
@@ -742,7 +742,7 @@ namespace PrideRen
             }
 
             string automatedHelp = aViewDef.AutomatedHelpIndex;
-            automatedHelp = TorlafenHelpManager.CreateUrlFromUserCustomHelpLink(ms, automatedHelp);
+            automatedHelp = AlfaHelpManager.CreateUrlFromUserCustomHelpLink(ms, automatedHelp);
             automatedHelp = AutomatedHelp.GetAutomatedHelpFile(ms, automatedHelp);
             if (!string.IsNullOrEmpty(automatedHelp))
             {
@@ -758,11 +758,11 @@ namespace PrideRen
             {
                 subCaption = Tr.TranslateMM(aViewDef.Comment);
             }
-            viewType = TorlafenViewType.GraphicView;
+            viewType = AlfaViewType.GraphicView;
             return aViewDef;
         }
 
-        private void SetViewCaption(TorlafenViewDef aViewDef)
+        private void SetViewCaption(AlfaViewDef aViewDef)
         {
             Caption = GetViewCaption(aViewDef);
         }
@@ -778,7 +778,7 @@ namespace PrideRen
         /// <summary>
         /// This method gets the view caption.
         /// </summary>
-        public string GetViewCaption(TorlafenViewDef? aViewDef)
+        public string GetViewCaption(AlfaViewDef? aViewDef)
         {
             // Example: a base image "Order 42" and a view caption "Details" give "Order 42
             // (Details)". With an empty image, only "Details" is returned.
@@ -797,7 +797,7 @@ namespace PrideRen
         /// <summary>
         /// Returns true if the view is restricted to admin profile.
         /// </summary>
-        public static bool IsViewProfileRestricted(TorlafenModelSource ms, TorlafenViewDef? aViewDef)
+        public static bool IsViewProfileRestricted(AlfaModelSource ms, AlfaViewDef? aViewDef)
         {
             return IsViewProfileRestricted(ms, aViewDef.RestrictToAdminProfiles);
         }
@@ -805,7 +805,7 @@ namespace PrideRen
         /// <summary>
         /// Returns true if the view is restricted to admin profile.
         /// </summary>
-        public static bool IsViewProfileRestricted(TorlafenModelSource ms, bool restrictedByObject)
+        public static bool IsViewProfileRestricted(AlfaModelSource ms, bool restrictedByObject)
         {
             // An admin profile is never restricted. Without a user or profile, the object's own
             // flag decides.
@@ -820,7 +820,7 @@ namespace PrideRen
         /// Gets the star view for the specified name.
         /// </summary>
         /// <param name="aViewName">The view name.</param>
-        public static GPStartView? GetStarViewForNavigation(TorlafenModelSource ms, string aViewName)
+        public static GPStartView? GetStarViewForNavigation(AlfaModelSource ms, string aViewName)
         {
             GPStartView? aStartViewFound = null;
 
@@ -836,7 +836,7 @@ namespace PrideRen
                 {
                     if (!ms.User.CurrentProfile.IsGuideViewAllowed(aStartView.Name))
                     {
-                        throw new TorlafenException(TorlafenError.GenericError_BlockedExecutableAccess, String.Format(Tr.Translate("Your current user profile has no access to {0}."), aStartView.Name));
+                        throw new AlfaException(AlfaError.GenericError_BlockedExecutableAccess, String.Format(Tr.Translate("Your current user profile has no access to {0}."), aStartView.Name));
                     }
                     else
                     {
@@ -851,7 +851,7 @@ namespace PrideRen
         /// Returns the given reference unchanged when there is no query or when it returns no rows.
         /// Otherwise it returns the reference of the first row.
         /// </summary>
-        private TorlafenReference GetReportBaseReference(TorlafenReport aReport, TorlafenReference aBaseRef)
+        private AlfaReference GetReportBaseReference(AlfaReport aReport, AlfaReference aBaseRef)
         {
             if (string.IsNullOrEmpty(aReport.BaseRefQuery))
             {
@@ -861,8 +861,8 @@ namespace PrideRen
             {
                 CustomReportExecutor re = new CustomReportExecutor(ms);
                 re.SetRowReference = true;
-                TorlafenDataSet? ds = re.ExecuteQuery(aReport.BaseRefQuery, "", aBaseRef, TorlafenReference.Empty);
-                if (TorlafenDataSet.IsNullOrEmpty(ds))
+                AlfaDataSet? ds = re.ExecuteQuery(aReport.BaseRefQuery, "", aBaseRef, AlfaReference.Empty);
+                if (AlfaDataSet.IsNullOrEmpty(ds))
                 {
                     return aBaseRef;
                 }
@@ -877,7 +877,7 @@ namespace PrideRen
         /// <summary>
         /// Creates the display image of the specified base reference.
         /// </summary>
-        public string CreateBaseRefImage(TorlafenReference aBaseRef)
+        public string CreateBaseRefImage(AlfaReference aBaseRef)
         {
             // Any failure while formatting the image is logged at debug level and gives an empty
             // string, so the caption still falls back to the plain view caption.
@@ -895,7 +895,7 @@ namespace PrideRen
         /// <summary>
         /// Returns the base reference image.
         /// </summary>
-        public static string GetBaseRefImage(TorlafenModelSource ms, TorlafenReference aBaseRef, string aFormatStr, string aFormatSql)
+        public static string GetBaseRefImage(AlfaModelSource ms, AlfaReference aBaseRef, string aFormatStr, string aFormatSql)
         {
             return GetBaseRefImage(ms, aBaseRef, aFormatStr, aFormatSql, true);
         }

@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 namespace PrideRen
 {
-    public partial class TorlafenView : TorlafenPresentationObject, ITorlafenView
+    public partial class AlfaView : AlfaPresentationObject, IAlfaView
     {
         #region static Members 
 
@@ -18,7 +18,7 @@ namespace PrideRen
         /// comes from the format template. Without one, it is the class image properties joined by
         /// single spaces.
         /// </summary>
-        public static string GetBaseRefImage(TorlafenCore.TorlafenModelSource ms, QuanoLix.TorlafenReference aBaseRef, string aFormatStr,
+        public static string GetBaseRefImage(AlfaCore.AlfaModelSource ms, QuanoLix.AlfaReference aBaseRef, string aFormatStr,
              string aFormatSql, bool bWithClassName)
         {
             if (aBaseRef.IsEmpty)
@@ -26,7 +26,7 @@ namespace PrideRen
                 return "";
             }
 
-            TorlafenCore.TorlafenClass class1 = ms.FindClassById(aBaseRef.ClassId);
+            AlfaCore.AlfaClass class1 = ms.FindClassById(aBaseRef.ClassId);
             // The class name is compared case-insensitively, so "userglobaldata" is skipped too.
             if (class1 == null || !class1.HasTable || class1.Name.Equals("UserGlobalData", StringComparison.InvariantCultureIgnoreCase))
             {
@@ -36,7 +36,7 @@ namespace PrideRen
             // The actual instance can belong to a derived class or stereotype. Its
             // ClassAndStereotypeName, not the class from the reference, picks the solution's
             // format string and image properties.
-            TorlafenCore.TorlafenInstance actualInstance = ms.GetActualInstance(aBaseRef);
+            AlfaCore.AlfaInstance actualInstance = ms.GetActualInstance(aBaseRef);
             if (actualInstance == null)
             {
                 return "";
@@ -55,7 +55,7 @@ namespace PrideRen
             // makes of an empty template.
             if (aFormatStr != "")
             {
-                QuanoLix.TorlafenStrArray formatStrs = new QuanoLix.TorlafenStrArray();
+                QuanoLix.AlfaStrArray formatStrs = new QuanoLix.AlfaStrArray();
                 formatStrs.Set(aFormatStr);
 
                 if (formatStrs.Count == 0)
@@ -70,10 +70,10 @@ namespace PrideRen
                     if (formatStrs.Count > 1)
                     {
                         formatImage = formatStrs[1];
-                        formatImage = TorlafenCore.Tr.TranslateMM(formatImage);
+                        formatImage = AlfaCore.Tr.TranslateMM(formatImage);
                     }
 
-                    TorlafenCore.TorlafenDataSet dataSet = null;
+                    AlfaCore.AlfaDataSet dataSet = null;
 
                     // A non-empty aFormatSql replaces the property list entirely. The query is
                     // parametrized with the base reference, and its result set supplies the
@@ -81,7 +81,7 @@ namespace PrideRen
                     if (aFormatSql != "")
                     {
 
-                        aFormatSql = TorlafenCore.TorlafenSql.GetParametrizedSql(ms, aFormatSql, aBaseRef, QuanoLix.TorlafenReference.Empty, null);
+                        aFormatSql = AlfaCore.AlfaSql.GetParametrizedSql(ms, aFormatSql, aBaseRef, QuanoLix.AlfaReference.Empty, null);
                         dataSet = ms.GetDataSet(aFormatSql);
                     }
                     else
@@ -89,32 +89,32 @@ namespace PrideRen
                         // The property names become string-typed columns of a single row, in the
                         // same order. Column i therefore always matches propertieNames[i] in the
                         // fill loop below.
-                        QuanoLix.TorlafenStrArray propertieNames = new(formatStrs[0], ',');
+                        QuanoLix.AlfaStrArray propertieNames = new(formatStrs[0], ',');
 
-                        dataSet = new TorlafenCore.TorlafenDataSet();
+                        dataSet = new AlfaCore.AlfaDataSet();
                         for (i = 0; i < propertieNames.Count; i++)
                         {
-                            dataSet.AddColumn(propertieNames[i], QuanoLix.TorlafenValueType.TypeString, false);
+                            dataSet.AddColumn(propertieNames[i], QuanoLix.AlfaValueType.TypeString, false);
                         }
                         dataSet.AddEmptyRow();
                         for (i = 0; i < propertieNames.Count; i++)
                         {
-                            TorlafenCore.TorlafenValue v;
+                            AlfaCore.AlfaValue v;
                             v = ms.GetValue(actualInstance, propertieNames[i]);
                             // Null or empty values leave their cell unset in the empty row.
-                            if (!TorlafenCore.TorlafenValue.IsNullOrEmpty(v))
+                            if (!AlfaCore.AlfaValue.IsNullOrEmpty(v))
                             {
                                 // For the "Stereotype" property, the stereotype's translated
                                 // caption is shown instead of its stored name. When the stereotype
                                 // is not found or has no caption, the raw value is used.
                                 if (propertieNames[i].Equals("Stereotype"))
                                 {
-                                    TorlafenCore.TorlafenStereotype stereotype = actualInstance.Class.Stereotypes.Find((string)v.Datum);
+                                    AlfaCore.AlfaStereotype stereotype = actualInstance.Class.Stereotypes.Find((string)v.Datum);
                                     if (stereotype is not null)
                                     {
                                         if (stereotype.Caption != "")
                                         {
-                                            dataSet[0][i].Set(TorlafenCore.Tr.TranslateMM(stereotype.Caption));
+                                            dataSet[0][i].Set(AlfaCore.Tr.TranslateMM(stereotype.Caption));
                                             continue;
                                         }
                                     }
@@ -124,19 +124,19 @@ namespace PrideRen
                                 dataSet[0][i].Set(v.GetCopy());
                                 if (actualInstance.Class is not null)
                                 {
-                                    TorlafenCore.TorlafenProperty propertie = actualInstance.Class.GetProperty(propertieNames[i]);
+                                    AlfaCore.AlfaProperty propertie = actualInstance.Class.GetProperty(propertieNames[i]);
                                     if (propertie is not null && propertie.IsTranslatableMM)
                                     {
                                         // Translatable properties keep their raw datum, with the
                                         // translation alongside in TranslatedDatum.
-                                        dataSet[0][i].TranslatedDatum = TorlafenCore.Tr.TranslateMM(v.ToString());
+                                        dataSet[0][i].TranslatedDatum = AlfaCore.Tr.TranslateMM(v.ToString());
                                     }
                                 }
                             }
                         }
 
                     }
-                    if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(dataSet))
+                    if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(dataSet))
                     {
                         // The result is trimmed, so cells left empty by missing values do not
                         // leave leading or trailing spaces.
@@ -159,19 +159,19 @@ namespace PrideRen
                 // With no format string, the caption is built from the class's image properties.
                 // For example, values "Smith" and "John" give "Smith John". Null or empty values
                 // are skipped, so no double spaces appear.
-                QuanoLix.TorlafenStrArray propertieNames = new QuanoLix.TorlafenStrArray(ms.Solution.GetClassImageProperties(instanceClassName), ',');
+                QuanoLix.AlfaStrArray propertieNames = new QuanoLix.AlfaStrArray(ms.Solution.GetClassImageProperties(instanceClassName), ',');
 
                 // classImage is only used below as the ID fallback when bWithClassName is set.
-                string classImage = TorlafenCore.Tr.TranslateMM(actualInstance.Class.Caption);
-                TorlafenCore.TorlafenStrValue stereotype = actualInstance.GetStrValue("Stereotype");
-                if (!TorlafenCore.TorlafenValue.IsNullOrEmpty(stereotype))
+                string classImage = AlfaCore.Tr.TranslateMM(actualInstance.Class.Caption);
+                AlfaCore.AlfaStrValue stereotype = actualInstance.GetStrValue("Stereotype");
+                if (!AlfaCore.AlfaValue.IsNullOrEmpty(stereotype))
                 {
-                    TorlafenCore.TorlafenStereotype stereotype1 = actualInstance.Class.Stereotypes.Find(stereotype.Datum);
+                    AlfaCore.AlfaStereotype stereotype1 = actualInstance.Class.Stereotypes.Find(stereotype.Datum);
                     if (stereotype1 is not null)
                     {
                         if (stereotype1.Caption != "")
                         {
-                            classImage = TorlafenCore.Tr.TranslateMM(stereotype1.Caption);
+                            classImage = AlfaCore.Tr.TranslateMM(stereotype1.Caption);
                         }
                     }
                 }
@@ -181,8 +181,8 @@ namespace PrideRen
                     string img = "";
                     for (int i = 0; i < propertieNames.Count; i++)
                     {
-                        TorlafenCore.TorlafenValue v = actualInstance.GetValue(propertieNames[i]);
-                        if (!TorlafenCore.TorlafenValue.IsNullOrEmpty(v))
+                        AlfaCore.AlfaValue v = actualInstance.GetValue(propertieNames[i]);
+                        if (!AlfaCore.AlfaValue.IsNullOrEmpty(v))
                         {
                             if (img != "")
                             {
@@ -196,7 +196,7 @@ namespace PrideRen
                     // Add the ID if not in the test above?
                     if (actualInstance.Class.HasProperty("ID") && !(propertieNames.Contains("ID")))
                     {
-                        string id = ((TorlafenCore.TorlafenStrValue)actualInstance.GetStrValue("ID")).ToString();
+                        string id = ((AlfaCore.AlfaStrValue)actualInstance.GetStrValue("ID")).ToString();
                         if (string.IsNullOrEmpty(id))
                             id = classImage;
                         return id + ": " + img;
@@ -209,8 +209,8 @@ namespace PrideRen
                     string img = "";
                     for (int i = 0; i < propertieNames.Count; i++)
                     {
-                        TorlafenCore.TorlafenValue v = actualInstance.GetValue(propertieNames[i]);
-                        if (!TorlafenCore.TorlafenValue.IsNullOrEmpty(v))
+                        AlfaCore.AlfaValue v = actualInstance.GetValue(propertieNames[i]);
+                        if (!AlfaCore.AlfaValue.IsNullOrEmpty(v))
                         {
                             if (img != "")
                             {
@@ -236,12 +236,12 @@ namespace PrideRen
             // Turns this view in place into a guide page that shows aFileName in a single HTML
             // control filling the view. The runtime id is kept, so the view stays the same runtime
             // object.
-            QuanoLix.TorlafenViewDef viewDef = new();
+            QuanoLix.AlfaViewDef viewDef = new();
 
             viewDef.RunTimeId = this.viewDef.RunTimeId;
             viewDef.Name = "GuideView_" + viewDef.RunTimeId;
 
-            QuanoLix.TorlafenControlDef contrDef = new();
+            QuanoLix.AlfaControlDef contrDef = new();
             contrDef.Name = viewDef.Name + "_Html";
             contrDef.Type = "Presentation";
             contrDef.SubType = "HtmlView";
@@ -263,15 +263,15 @@ namespace PrideRen
 
             // A guide page has no base record or context. Clearing them before Init keeps Init
             // from loading data for the old record.
-            baseReference = QuanoLix.TorlafenReference.Empty;
-            originalBaseRef = QuanoLix.TorlafenReference.Empty;
+            baseReference = QuanoLix.AlfaReference.Empty;
+            originalBaseRef = QuanoLix.AlfaReference.Empty;
             contextInstance = null;
             stereotypeName = "";
-            viewType = QuanoLix.TorlafenViewType.Guide;
+            viewType = QuanoLix.AlfaViewType.Guide;
             Init();
 
             // Only in run-time mode is the caption taken from the guide file's <title>.
-            if (TorlafenCore.TorlafenRunTimeEnv.TorlafenMode == TorlafenCore.TorlafenMode.RunTime)
+            if (AlfaCore.AlfaRunTimeEnv.AlfaMode == AlfaCore.AlfaMode.RunTime)
             {
                 GetGuidePageTitle(aFileName);
             }
@@ -293,7 +293,7 @@ namespace PrideRen
 
             // Only the file name is kept. The file is looked up in the guide folder for the
             // current culture, for example <guide dir>\<culture>\intro.htm.
-            string fileArgs = TorlafenCore.TorlafenRunTimeEnv.PhysicalSolutionGuideDir + ms.MMCulture.ToString() + @"\" + fi.Name;
+            string fileArgs = AlfaCore.AlfaRunTimeEnv.PhysicalSolutionGuideDir + ms.MMCulture.ToString() + @"\" + fi.Name;
             fi = new FileInfo(fileArgs);
             if (!fi.Exists)
                 return;
@@ -372,7 +372,7 @@ namespace PrideRen
         protected string GetButtonIdFromNavigationString(string arg)
         {
             string result;
-            QuanoLix.TorlafenStrArray list = new QuanoLix.TorlafenStrArray(arg, '&');
+            QuanoLix.AlfaStrArray list = new QuanoLix.AlfaStrArray(arg, '&');
             result = "";
             if (list.Count > 0)
             {
@@ -388,7 +388,7 @@ namespace PrideRen
         protected string GetContextArgsFromNavigationString(string arg)
         {
             string result;
-            QuanoLix.TorlafenStrArray list = new QuanoLix.TorlafenStrArray(arg, '&');
+            QuanoLix.AlfaStrArray list = new QuanoLix.AlfaStrArray(arg, '&');
             result = "";
             if (list.Count > 1)
             {
@@ -402,7 +402,7 @@ namespace PrideRen
         /// Rebuilds this view from a saved navigation state. The fields are copied first, because
         /// SetViewDef, GetTabDataSet and the init calls read them.
         /// </summary>
-        private void RestoreFromState(TorlafenViewState aState)
+        private void RestoreFromState(AlfaViewState aState)
         {
             bViewChanged = true;
 
@@ -449,7 +449,7 @@ namespace PrideRen
 
                 // Restore build state and RestoreSettings are reset in finally. A failed restore
                 // must not leave the view in restore mode.
-                buildState = TorlafenViewBuildState.Restore;
+                buildState = AlfaViewBuildState.Restore;
                 cntxValueHash.Clear();
                 ContextValueHash = aState.ContextValueHash;
                 // Tab data is loaded before the base reference is restored, because
@@ -469,7 +469,7 @@ namespace PrideRen
             }
             finally
             {
-                buildState = TorlafenViewBuildState.Normal;
+                buildState = AlfaViewBuildState.Normal;
                 RestoreSettings = false;
             }
             // The focused control is looked up by name once the controls have been rebuilt.
@@ -484,9 +484,9 @@ namespace PrideRen
         /// when no record was saved, the first row becomes the base reference. Without tab data,
         /// the baseReference set before is kept.
         /// </summary>
-        private void RestoreBaseRefFromState(TorlafenViewState aState)
+        private void RestoreBaseRefFromState(AlfaViewState aState)
         {
-            if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(TabDataSet))
+            if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(TabDataSet))
             {
                 if (!aState.BaseReference.IsEmpty)
                 {
@@ -549,15 +549,15 @@ namespace PrideRen
         /// Returns the last child that is a view, in GetChildObjects order, or null when there is
         /// none.
         /// </summary>
-        public TorlafenView GetLastChildView()
+        public AlfaView GetLastChildView()
         {
             PresentationObjectArray tmp = new PresentationObjectArray();
             GetChildObjects(tmp);
             for (int i = tmp.Count - 1; i >= 0; i--)
             {
-                if (tmp[i] is TorlafenView)
+                if (tmp[i] is AlfaView)
                 {
-                    return (TorlafenView)tmp[i];
+                    return (AlfaView)tmp[i];
                 }
             }
             return null;
@@ -574,7 +574,7 @@ namespace PrideRen
             }
             else
             {
-                return ((TorlafenViewState)GetStackObjects()[0]).Settings;
+                return ((AlfaViewState)GetStackObjects()[0]).Settings;
             }
         }
 
@@ -596,18 +596,18 @@ namespace PrideRen
             return tmp;
         }
 
-        public TorlafenPresentationExplorer GetFirstExplorer()
+        public AlfaPresentationExplorer GetFirstExplorer()
         {
-            TorlafenPresentationExplorer result;
+            AlfaPresentationExplorer result;
             int i;
-            TorlafenControlArray controls;
+            AlfaControlArray controls;
             controls = GetAllControls();
             for (i = 0; i < controls.Count; i++)
             {
                 if (controls[i].PresentationObject != null &&
-                 controls[i].PresentationObject is TorlafenPresentationExplorer)
+                 controls[i].PresentationObject is AlfaPresentationExplorer)
                 {
-                    result = (TorlafenPresentationExplorer)
+                    result = (AlfaPresentationExplorer)
                         controls[i].PresentationObject;
                     return result;
                 }
@@ -619,11 +619,11 @@ namespace PrideRen
         /// A presentation object that provides the toolbar for the current item wins. Otherwise the
         /// first one found in traversal order is returned.
         /// </summary>
-        public TorlafenPresentationObject GetFirstPresentationObject()
+        public AlfaPresentationObject GetFirstPresentationObject()
         {
-            TorlafenPresentationObject result;
+            AlfaPresentationObject result;
             result = null;
-            foreach (TorlafenControl control in TraverseControls())
+            foreach (AlfaControl control in TraverseControls())
             {
                 if (control.PresentationObject != null)
                 {
@@ -641,9 +641,9 @@ namespace PrideRen
             return result;
         }
 
-        public TorlafenCore.TorlafenDataSet GetFirstDataSet()
+        public AlfaCore.AlfaDataSet GetFirstDataSet()
         {
-            TorlafenCore.TorlafenDataSet result;
+            AlfaCore.AlfaDataSet result;
             int i;
             for (i = 0; i < controls.Count; i++)
             {
@@ -656,9 +656,9 @@ namespace PrideRen
             return null;
         }
 
-        public TorlafenPresentationDataSet GetFirstDataSetPresentationObject()
+        public AlfaPresentationDataSet GetFirstDataSetPresentationObject()
         {
-            TorlafenPresentationDataSet result;
+            AlfaPresentationDataSet result;
             int i;
             for (i = 0; i < controls.Count; i++)
             {
@@ -671,10 +671,10 @@ namespace PrideRen
             return null;
         }
 
-        public TorlafenPresentationBusinessGraphics
+        public AlfaPresentationBusinessGraphics
          GetFirstBusinessGraphicsPresentationObject()
         {
-            TorlafenPresentationBusinessGraphics result;
+            AlfaPresentationBusinessGraphics result;
             int i;
             for (i = 0; i < controls.Count; i++)
             {
@@ -687,9 +687,9 @@ namespace PrideRen
             return null;
         }
 
-        public TorlafenPresentationHtml GetFirstHtmlPresentationObject()
+        public AlfaPresentationHtml GetFirstHtmlPresentationObject()
         {
-            TorlafenPresentationHtml result;
+            AlfaPresentationHtml result;
             int i;
             for (i = 0; i < controls.Count; i++)
             {
@@ -702,20 +702,20 @@ namespace PrideRen
             return null;
         }
 
-        public TorlafenPresentationSelector GetPresentationSelector()
+        public AlfaPresentationSelector GetPresentationSelector()
         {
-            TorlafenPresentationSelector result;
+            AlfaPresentationSelector result;
             int i;
-            TorlafenControlArray controls;
-            TorlafenControl control;
+            AlfaControlArray controls;
+            AlfaControl control;
             controls = GetAllControls();
             for (i = 0; i < controls.Count; i++)
             {
                 control = controls[i];
                 if (control.PresentationObject is
-                 TorlafenPresentationSelector)
+                 AlfaPresentationSelector)
                 {
-                    result = ((TorlafenPresentationSelector)
+                    result = ((AlfaPresentationSelector)
                      control.PresentationObject);
                     return result;
                 }
@@ -732,7 +732,7 @@ namespace PrideRen
             int i;
             for (i = 0; i < controls.Count; i++)
             {
-                TorlafenPresentationHtml control =
+                AlfaPresentationHtml control =
                  controls[i].GetFirstHtmlPresentationObject();
                 if (control != null)
                 {
@@ -782,7 +782,7 @@ namespace PrideRen
             {
                 base.RestoreSettings = value;
 
-                if (!TorlafenControlArray.IsNullOrEmpty(controls))
+                if (!AlfaControlArray.IsNullOrEmpty(controls))
                 {
                     for (int i = 0; i < controls.Count; i++)
                     {
@@ -812,7 +812,7 @@ namespace PrideRen
         /// <summary>
         /// Первичное представление
         /// </summary>
-        public TorlafenView PrimaryView
+        public AlfaView PrimaryView
         {
             get { return this.primaryView; }
             set { this.primaryView = value; }
@@ -820,7 +820,7 @@ namespace PrideRen
         /// <summary>
         /// Настройки связи графических представлений с модулами 4.1
         /// </summary>
-        public TorlafenCore.ReportChartViewsSupport ChartViewsSupport
+        public AlfaCore.ReportChartViewsSupport ChartViewsSupport
         {
             get { return this.chartViewsSupport; }
             set { this.chartViewsSupport = value; }
@@ -828,7 +828,7 @@ namespace PrideRen
         /// <summary>
         /// View containing this View
         /// </summary>
-        public TorlafenView? HostingView { get; set; } = null;
+        public AlfaView? HostingView { get; set; } = null;
 
         /// <summary>
         /// Pops entries until a guide state is found and restores it. The entries above it are
@@ -843,8 +843,8 @@ namespace PrideRen
 
             while (stack.Count != 0)
             {
-                TorlafenViewState state = (TorlafenViewState)stack.Pop();
-                if (state.ViewType == QuanoLix.TorlafenViewType.Guide)
+                AlfaViewState state = (AlfaViewState)stack.Pop();
+                if (state.ViewType == QuanoLix.AlfaViewType.Guide)
                 {
                     RestoreFromState(state);
                     return true;
@@ -869,10 +869,10 @@ namespace PrideRen
             int count = 0;
             while (stack.Count != 0)
             {
-                TorlafenViewState state = (TorlafenViewState)stack.Peek();
-                if (state.ViewType == QuanoLix.TorlafenViewType.Guide)
+                AlfaViewState state = (AlfaViewState)stack.Peek();
+                if (state.ViewType == QuanoLix.AlfaViewType.Guide)
                 {
-                    state.BaseReference = QuanoLix.TorlafenReference.Empty;
+                    state.BaseReference = QuanoLix.AlfaReference.Empty;
                     state.StereotypeName = "";
                     // Returns false when the guide state was already on top, because nothing was
                     // removed.
@@ -891,14 +891,14 @@ namespace PrideRen
         /// Appends the current context instance, then those of saved states in stack enumeration
         /// order, so the latest pushed comes first. Null contexts are skipped.
         /// </summary>
-        public void GetContextInstances(TorlafenCore.TorlafenInstArray tmp)
+        public void GetContextInstances(AlfaCore.AlfaInstArray tmp)
         {
             if (contextInstance != null)
                 tmp.Add(contextInstance);
             IEnumerator e = stack.GetEnumerator();
             while (e.MoveNext())
             {
-                TorlafenViewState state = (TorlafenViewState)e.Current;
+                AlfaViewState state = (AlfaViewState)e.Current;
                 if (state.ContextInstance != null)
                     tmp.Add(state.ContextInstance);
             }
@@ -907,17 +907,17 @@ namespace PrideRen
         /// <summary>
         /// Returns the first object view met while enumerating, so the latest pushed one, or null.
         /// </summary>
-        public TorlafenViewState GetObjectViewFromStack()
+        public AlfaViewState GetObjectViewFromStack()
         {
-            TorlafenViewState result = null;
+            AlfaViewState result = null;
 
             //заглушка для оболочки № 2 при открытии объекта из окна связей или 
             //при типизации - возвращаем родительский список объекта, чтобы он обновился
             IEnumerator e = stack.GetEnumerator();
             while (e.MoveNext())
             {
-                TorlafenViewState state = (TorlafenViewState)e.Current;
-                if (state.ViewType == QuanoLix.TorlafenViewType.Object)
+                AlfaViewState state = (AlfaViewState)e.Current;
+                if (state.ViewType == QuanoLix.AlfaViewType.Object)
                 {
                     result = state;
                     break;
@@ -929,7 +929,7 @@ namespace PrideRen
 
         public override string GetDesignInfo()
         {
-            string result = ((QuanoLix.TorlafenObjectDef)this.objDef).Name;
+            string result = ((QuanoLix.AlfaObjectDef)this.objDef).Name;
             if (objDef.Group != "")
             {
                 result = result + " Group = " + objDef.Group;
@@ -952,10 +952,10 @@ namespace PrideRen
         {
             string result = "============================================\r\n";
             result = result + "Base Instance: ";
-            QuanoLix.TorlafenReference baseRef = baseReference;
+            QuanoLix.AlfaReference baseRef = baseReference;
             if (!baseRef.IsEmpty)
             {
-                TorlafenCore.TorlafenInstance instBase = ms.GetInstance(baseRef);
+                AlfaCore.AlfaInstance instBase = ms.GetInstance(baseRef);
                 if (instBase == null)
                 {
                     result = result + baseRef.ToString() +
@@ -991,9 +991,9 @@ namespace PrideRen
                 while (e.MoveNext())
                 {
                     result = result + (string)e.Key + " = ";
-                    TorlafenCore.TorlafenValue aValue =
-                     e.Value as TorlafenCore.TorlafenValue;
-                    if (TorlafenCore.TorlafenValue.IsNullOrEmpty(aValue))
+                    AlfaCore.AlfaValue aValue =
+                     e.Value as AlfaCore.AlfaValue;
+                    if (AlfaCore.AlfaValue.IsNullOrEmpty(aValue))
                     {
                         result = result + "<undefined>";
                     }
@@ -1013,8 +1013,8 @@ namespace PrideRen
                 while (e.MoveNext())
                 {
                     result = result + (string)e.Key + " = ";
-                    TorlafenCore.TorlafenValue aValue = e.Value as TorlafenCore.TorlafenValue;
-                    if (TorlafenCore.TorlafenValue.IsNullOrEmpty(aValue))
+                    AlfaCore.AlfaValue aValue = e.Value as AlfaCore.AlfaValue;
+                    if (AlfaCore.AlfaValue.IsNullOrEmpty(aValue))
                     {
                         result = result + "<undefined>";
                     }
@@ -1032,14 +1032,14 @@ namespace PrideRen
         /// When the first control is a selector, the call goes to its search view and the code
         /// handler here is not used.
         /// </summary>
-        public void GetDraggedObjects(TorlafenCore.TorlafenRefArray refs)
+        public void GetDraggedObjects(AlfaCore.AlfaRefArray refs)
         {
             if (BlockEventCalls)
                 return;
 
-            if (!TorlafenControlArray.IsNullOrEmpty(controls) && controls[0].PresentationObject is not null && controls[0].PresentationObject is TorlafenPresentationSelector)
+            if (!AlfaControlArray.IsNullOrEmpty(controls) && controls[0].PresentationObject is not null && controls[0].PresentationObject is AlfaPresentationSelector)
             {
-                TorlafenPresentationSelector? selector = (TorlafenPresentationSelector)controls[0].PresentationObject;
+                AlfaPresentationSelector? selector = (AlfaPresentationSelector)controls[0].PresentationObject;
                 if (selector.SearchView != null)
                 {
                     selector.SearchView.GetDraggedObjects(refs);
@@ -1053,7 +1053,7 @@ namespace PrideRen
             {
                 return;
             }
-            QuanoLix.TorlafenMethod aMethod =
+            QuanoLix.AlfaMethod aMethod =
              this.codeHandler.FindMethodByType("OnGetDraggedObjects");
             if (aMethod == null ||
              aMethod.MethodInfo is null)
@@ -1089,7 +1089,7 @@ namespace PrideRen
         /// The innermost exception is reported. The plain text view is always returned, so the
         /// HTML-building code below it never runs.
         /// </summary>
-        public static QuanoLix.TorlafenViewDef CreateErrorViewDef(Exception ex, bool bDebugMode)
+        public static QuanoLix.AlfaViewDef CreateErrorViewDef(Exception ex, bool bDebugMode)
         {
             while (ex.InnerException != null)
             {
@@ -1100,13 +1100,13 @@ namespace PrideRen
             {
                 return CreatePlainErrorViewDef(ex, bDebugMode);
             }
-            QuanoLix.TorlafenViewDef viewDef = new();
-            viewDef.SetRunTimeId(TorlafenCore.TorlafenViewManager.GetNextRuntimeID());
+            QuanoLix.AlfaViewDef viewDef = new();
+            viewDef.SetRunTimeId(AlfaCore.AlfaViewManager.GetNextRuntimeID());
             viewDef.Name = "ErrorView";
             viewDef.IsCustomizable = false;
             viewDef.IsConfigurable = false;
             viewDef.Error = ex;
-            QuanoLix.TorlafenControlDef control = new();
+            QuanoLix.AlfaControlDef control = new();
             control.Name = ErrorControlName;
             control.Type = "Html";
             control.SubType = "EmbeddedHtml";
@@ -1124,7 +1124,7 @@ namespace PrideRen
                 writer.WriteLine("<table style=\"margin:40px;\">");
                 writer.WriteLine("<tr>");
                 writer.WriteLine("<td style=\"vertical-align:middle;text-align:right;\">");
-                writer.WriteLine("<img src=\"" + TorlafenCore.TorlafenRunTimeEnv.GetSystemIconFullPath("warning32.png") + "\"/>");
+                writer.WriteLine("<img src=\"" + AlfaCore.AlfaRunTimeEnv.GetSystemIconFullPath("warning32.png") + "\"/>");
                 writer.WriteLine("</td>");
                 writer.WriteLine("<td style=\"text-align:center;text-align:left;\">");
                 string html = System.Net.WebUtility.HtmlEncode(ex.Message);
@@ -1150,7 +1150,7 @@ namespace PrideRen
             }
             catch (Exception ex1)
             {
-                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.General, "TorlafenViewDef : Exception was thrown " + ex1.Message, ex1);
+                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.General, "AlfaViewDef : Exception was thrown " + ex1.Message, ex1);
             }
             finally
             {
@@ -1163,19 +1163,19 @@ namespace PrideRen
         /// Builds a static text view showing the innermost exception's message, HTML-encoded. In
         /// debug mode the stack trace follows after a blank line.
         /// </summary>
-        public static QuanoLix.TorlafenViewDef CreatePlainErrorViewDef(Exception ex, bool bDebugMode)
+        public static QuanoLix.AlfaViewDef CreatePlainErrorViewDef(Exception ex, bool bDebugMode)
         {
             while (ex.InnerException != null)
             {
                 ex = ex.InnerException;
             }
-            QuanoLix.TorlafenViewDef viewDef = new();
-            viewDef.SetRunTimeId(TorlafenCore.TorlafenViewManager.GetNextRuntimeID());
+            QuanoLix.AlfaViewDef viewDef = new();
+            viewDef.SetRunTimeId(AlfaCore.AlfaViewManager.GetNextRuntimeID());
             viewDef.Name = "ErrorView";
             viewDef.IsCustomizable = false;
             viewDef.IsConfigurable = false;
             viewDef.Error = ex;
-            QuanoLix.TorlafenControlDef control = new();
+            QuanoLix.AlfaControlDef control = new();
             control.Name = ErrorControlName;
             control.Type = "StaticText";
             control.Dock = "Fill";
@@ -1192,7 +1192,7 @@ namespace PrideRen
             }
             catch (Exception ex1)
             {
-                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.General, "TorlafenViewDef : Exception was thrown " + ex1.Message, ex1);
+                QuanoLix.LogHelper.WriteError(QuanoLix.LogSubjects.General, "AlfaViewDef : Exception was thrown " + ex1.Message, ex1);
             }
 
             return viewDef;
@@ -1220,13 +1220,13 @@ namespace PrideRen
 
             // With no tab rows, the original reference is used. Otherwise the existing selection
             // is used, or else the first row is selected.
-            if (TorlafenCore.TorlafenDataSet.IsNullOrEmpty(tabDataSet))
+            if (AlfaCore.AlfaDataSet.IsNullOrEmpty(tabDataSet))
             {
                 baseReference = originalBaseRef;
             }
             else
             {
-                TorlafenCore.TorlafenRefArray sel = tabDataSet.Selection;
+                AlfaCore.AlfaRefArray sel = tabDataSet.Selection;
                 if (sel.Count >= 1)
                 {
                     baseReference = sel[0];
@@ -1243,7 +1243,7 @@ namespace PrideRen
         /// Does nothing when the reference is unchanged. Instance caching stays on only while the
         /// view is rebuilt for the new record.
         /// </summary>
-        public void ChangeBaseReference(QuanoLix.TorlafenReference aRef)
+        public void ChangeBaseReference(QuanoLix.AlfaReference aRef)
         {
             if (baseReference.Equals(aRef))
                 return;
@@ -1269,17 +1269,17 @@ namespace PrideRen
         /// may then adjust it. Script errors are only logged, and null is returned when no panel is
         /// relevant.
         /// </summary>
-        public TorlafenViewSummary? GetViewSummary(bool bPopupPreview = true)
+        public AlfaViewSummary? GetViewSummary(bool bPopupPreview = true)
         {
-            TorlafenViewSummary? result = null;
+            AlfaViewSummary? result = null;
 
-            TorlafenControlArray controls = GetAllControls();
+            AlfaControlArray controls = GetAllControls();
             for (int i = 0; i < controls.Count; i++)
             {
-                TorlafenControl control = controls[i];
+                AlfaControl control = controls[i];
                 if (control.ControlDef is not null && control.ControlDef.Type == "Panel" && control.ControlDef.SummaryRelevant)
                 {
-                    TorlafenViewSummary psummary = new(control, bPopupPreview);
+                    AlfaViewSummary psummary = new(control, bPopupPreview);
                     if (result is null)
                     {
                         result = psummary;
@@ -1293,7 +1293,7 @@ namespace PrideRen
             if (result is not null && !BlockEventCalls)
             {
                 this.ErrorState.Clear();
-                QuanoLix.TorlafenMethod aMethod = this.viewDef.Methods.FindByType("OnGetSummary");
+                QuanoLix.AlfaMethod aMethod = this.viewDef.Methods.FindByType("OnGetSummary");
                 if (aMethod is not null && aMethod.MethodInfo is not null && CodeExecutorDefined())
                     {
                     object[] args = new Object[2];

@@ -13,18 +13,18 @@ using QuanoLix.Cryptography;
 using QuanoLix.HtmlUtil;
 using QuanoLix.Resources;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.DataQuality;
-using TorlafenCore.Graph;
-using TorlafenCore.Graph.GraphServices;
-using TorlafenCore.LicensingModule;
+using AlfaCore;
+using AlfaCore.DataQuality;
+using AlfaCore.Graph;
+using AlfaCore.Graph.GraphServices;
+using AlfaCore.LicensingModule;
 using ObdaLix;
-using PrideRen.TorlafenViewRelatedClasses;
+using PrideRen.AlfaViewRelatedClasses;
 using PrideRen.ContainerServices;
 using PrideRen.DashboardAndReport.DashboardData;
 using PrideRen.JoinViews;
 using MibeNor;
-using MibeNor.TorlafenLog;
+using MibeNor.AlfaLog;
 using MibeNor.Interface;
 using HtmlSanitizationLibrary;
 using Microsoft.AspNetCore.WebUtilities;
@@ -37,13 +37,13 @@ using yWorks.Algorithms;
 
 namespace PrideRen
 {
-    public partial class TorlafenView : TorlafenPresentationObject, ITorlafenView
+    public partial class AlfaView : AlfaPresentationObject, IAlfaView
     {
         #region public method
         /// <summary>
         /// Automated Q27192:API The DeleteErroneousValues API should also clear the values and not only the Data in the Listview
         /// </summary>
-        public void ClearControlValues(TorlafenControl aControl)
+        public void ClearControlValues(AlfaControl aControl)
         {
             if (aControl == null)
             {
@@ -53,11 +53,11 @@ namespace PrideRen
             // are always reset, but isChanged is set only when a stored context value was actually
             // cleared.
             var isChanged = false;
-            TorlafenControlArray aControlArray = new TorlafenControlArray();
+            AlfaControlArray aControlArray = new AlfaControlArray();
             aControl.GetAllChildControls(aControlArray);
             for (int i = 0; i < aControlArray.Count; i++)
             {
-                TorlafenControl ctrl = aControlArray[i];
+                AlfaControl ctrl = aControlArray[i];
                 if (ctrl.ControlDef.AllowClearValue)
                 {
                     if (ctrl.DataSet != null)
@@ -65,14 +65,14 @@ namespace PrideRen
                         ctrl.DataSet.ClearSelect();
                     }
                     ctrl.Data = "";
-                    ctrl.RefImage = new TorlafenRefImage();
+                    ctrl.RefImage = new AlfaRefImage();
                     if (!string.IsNullOrEmpty(ctrl.PropertyName))
                     {
                         // data context set in design mode in property
                         if (contextInstance != null)
                         {
-                            TorlafenValue val = contextInstance.GetValue(ctrl.PropertyName);
-                            if (!TorlafenValue.IsNullOrEmpty(val))
+                            AlfaValue val = contextInstance.GetValue(ctrl.PropertyName);
+                            if (!AlfaValue.IsNullOrEmpty(val))
                             {
                                 val.Clear();
                                 isChanged = true;
@@ -83,7 +83,7 @@ namespace PrideRen
                     {
                         // Controls without a property keep their value in the context hash under
                         // the control name, so the entry is removed there.
-                        if (!TorlafenValue.IsNullOrEmpty((TorlafenValue)cntxValueHash[ctrl.Name]))
+                        if (!AlfaValue.IsNullOrEmpty((AlfaValue)cntxValueHash[ctrl.Name]))
                         {
                             cntxValueHash.Remove(ctrl.Name);
                             isChanged = true;
@@ -100,20 +100,20 @@ namespace PrideRen
                 CheckControlsVisibilityRules();
             }
         }
-        public TorlafenExplNodeDef GetExplorerNodeDefinition(QuanoLix.TorlafenExplorerDef anExplDef, TorlafenReference aRef)
+        public AlfaExplNodeDef GetExplorerNodeDefinition(QuanoLix.AlfaExplorerDef anExplDef, AlfaReference aRef)
         {
-            TorlafenClass cls = ms.FindClassById(aRef.ClassId);
+            AlfaClass cls = ms.FindClassById(aRef.ClassId);
             if (cls == null)
             {
                 return null;
             }
-            TorlafenClassArray supers = new TorlafenClassArray();
+            AlfaClassArray supers = new AlfaClassArray();
             cls.GetAllParents(supers);
             for (int i = 0; i < supers.Count; i++)
             {
                 // Returns the node of the first class in the order GetAllParents fills the array.
                 // An unknown class, or no matching node, gives null.
-                QuanoLix.TorlafenExplNodeDef node = anExplDef.Nodes.FindByClass(supers[i].Name);
+                QuanoLix.AlfaExplNodeDef node = anExplDef.Nodes.FindByClass(supers[i].Name);
                 if (node != null)
                 {
                     return node;
@@ -121,18 +121,18 @@ namespace PrideRen
             }
             return null;
         }
-        public TorlafenExplNodeDef GetExplorerNodeDefinition(QuanoLix.TorlafenExplorerDef anExplDef, String aClassName)
+        public AlfaExplNodeDef GetExplorerNodeDefinition(QuanoLix.AlfaExplorerDef anExplDef, String aClassName)
         {
-            TorlafenClass cls = ms.FindClassByName(aClassName);
+            AlfaClass cls = ms.FindClassByName(aClassName);
             if (cls == null)
             {
                 return null;
             }
-            TorlafenClassArray supers = new TorlafenClassArray();
+            AlfaClassArray supers = new AlfaClassArray();
             cls.GetAllParents(supers);
             for (int i = 0; i < supers.Count; i++)
             {
-                QuanoLix.TorlafenExplNodeDef node = anExplDef.Nodes.FindByClass(supers[i].Name);
+                QuanoLix.AlfaExplNodeDef node = anExplDef.Nodes.FindByClass(supers[i].Name);
                 if (node != null)
                 {
                     return node;
@@ -144,7 +144,7 @@ namespace PrideRen
         {
             AutoSuggestList list = null;
             string ctrlId = ev.XmlAttributes["ctrlid"];
-            TorlafenControl ctrl = FindControlById(ctrlId);
+            AlfaControl ctrl = FindControlById(ctrlId);
             if (ctrl == null)
             {
                 // When the "ctrlid" attribute finds no control, "torlafen_ctrlid" is tried, and
@@ -163,7 +163,7 @@ namespace PrideRen
             return list;
         }
 
-        public TorlafenControl GetColeEditSearchControl(PresentationEvent ev)
+        public AlfaControl GetColeEditSearchControl(PresentationEvent ev)
         {
             try
             {
@@ -177,11 +177,11 @@ namespace PrideRen
         }
 
 
-        public TorlafenGuiScheme.EditorRenderingOptioins GetEditorRenderingOptions()
+        public AlfaGuiScheme.EditorRenderingOptioins GetEditorRenderingOptions()
         {
-            TorlafenGuiScheme.EditorRenderingOptioins style = ms.GuiScheme.EditorStyle;
+            AlfaGuiScheme.EditorRenderingOptioins style = ms.GuiScheme.EditorStyle;
 
-            TorlafenClassSettings settings = GetViewClassSettings();
+            AlfaClassSettings settings = GetViewClassSettings();
             // Class settings replace the scheme's editor style only when they are marked to
             // override it.
             if (settings != null && settings.EditorStyle.OverrideGuiScheme)
@@ -191,11 +191,11 @@ namespace PrideRen
 
             return style;
         }
-        public TorlafenClassSettings GetViewClassSettings()
+        public AlfaClassSettings GetViewClassSettings()
         {
-            TorlafenClassSettings settings = null;
-            TorlafenInstance ins = null;
-            if (!TorlafenReference.IsNullOrEmpty(BaseReference))
+            AlfaClassSettings settings = null;
+            AlfaInstance ins = null;
+            if (!AlfaReference.IsNullOrEmpty(BaseReference))
             {
                 ins = ms.GetInstance(BaseReference);
             }
@@ -217,12 +217,12 @@ namespace PrideRen
         public bool DoShowHintsInline()
         {
             bool bRes = false;
-            if (viewType == TorlafenViewType.Editor)
+            if (viewType == AlfaViewType.Editor)
             {
-                TorlafenGuiScheme.EditorRenderingOptioins Ero = GetEditorRenderingOptions();
+                AlfaGuiScheme.EditorRenderingOptioins Ero = GetEditorRenderingOptions();
                 // Inline hints apply only to editor views using the card grid style, and never
                 // with the traditional layout.
-                bRes = !viewDef.KeepTraditionalLayout && Ero.RenderingStyle == TorlafenGuiScheme.EditorRenderingOptioins.Style.CARD_GRID && Ero.ShowHintInLine;
+                bRes = !viewDef.KeepTraditionalLayout && Ero.RenderingStyle == AlfaGuiScheme.EditorRenderingOptioins.Style.CARD_GRID && Ero.ShowHintInLine;
             }
             return bRes;
         }
@@ -235,7 +235,7 @@ namespace PrideRen
 
             // Get list of all controls in this none recursive way to avoid long recursive path and stack exception
             // Tab control and GroupBox can have long control path so it is better to not use recusion to go over whole applcity tree
-            var controls = new List<TorlafenControl>();
+            var controls = new List<AlfaControl>();
 
             for (int i = 0; i < this.controls.Count; i++)
             {
@@ -278,8 +278,8 @@ namespace PrideRen
             return calculatedMinWidth;
         }
 
-        public static Tuple<TorlafenReference, TorlafenClass, TorlafenProperty> DoesControlShowTranslationSign(TorlafenControl aCtrl) {
-            Tuple<TorlafenReference, TorlafenClass, TorlafenProperty> result = null;
+        public static Tuple<AlfaReference, AlfaClass, AlfaProperty> DoesControlShowTranslationSign(AlfaControl aCtrl) {
+            Tuple<AlfaReference, AlfaClass, AlfaProperty> result = null;
 
             bool controlIsInProperties = false;
             if (aCtrl.View.ModelSource != null) {
@@ -304,15 +304,15 @@ namespace PrideRen
             
 
             if (!string.IsNullOrEmpty(aCtrl.ControlDef.PropertyName) && controlIsInProperties) {
-                TorlafenReference baseRef = aCtrl.View.GetViewReference(aCtrl);
-                TorlafenClass baseCls = aCtrl.View.ModelSource.FindClassById(baseRef.ClassId);
+                AlfaReference baseRef = aCtrl.View.GetViewReference(aCtrl);
+                AlfaClass baseCls = aCtrl.View.ModelSource.FindClassById(baseRef.ClassId);
                 if (baseCls != null) {
-                    TorlafenProperty prop = baseCls.GetProperty(aCtrl.ControlDef.PropertyName);
+                    AlfaProperty prop = baseCls.GetProperty(aCtrl.ControlDef.PropertyName);
                     // A result is returned only when the property exists on the referenced class,
                     // the class enables instance translation, and the property is translatable. In
                     // every other case the result is null.
-                    if (prop != null && baseCls.EnableInstanceTranslation && prop.DataTranslation != TorlafenProperty.DataTranslatableOption.NotTranslatable) {
-                        result = new Tuple<TorlafenReference, TorlafenClass, TorlafenProperty>(baseRef, baseCls, prop);
+                    if (prop != null && baseCls.EnableInstanceTranslation && prop.DataTranslation != AlfaProperty.DataTranslatableOption.NotTranslatable) {
+                        result = new Tuple<AlfaReference, AlfaClass, AlfaProperty>(baseRef, baseCls, prop);
                     }
                 }
             }
@@ -329,28 +329,28 @@ namespace PrideRen
             if (ViewMode == AppViewMode.Show)
             {
                 bool bConsiderViewObject = ObjectViewMode == ObjectViewMode.Edit;
-                TorlafenControlArray ctrls = GetAllControls();
+                AlfaControlArray ctrls = GetAllControls();
                 for (int i = 0; i < ctrls.Count; i++)
                 {
-                    TorlafenControl ctrl = ctrls[i];
+                    AlfaControl ctrl = ctrls[i];
                     if (ctrl.Visible)
                     {
                         if (ctrl.PresentationObject != null)
                         {
-                            TorlafenPresentationObject presObj = ctrl.PresentationObject;
+                            AlfaPresentationObject presObj = ctrl.PresentationObject;
                             // When the object view is in edit mode, presentation views are left
                             // out of the padlock check.
-                            if (!(presObj is TorlafenPresentationView && bConsiderViewObject))
+                            if (!(presObj is AlfaPresentationView && bConsiderViewObject))
                             {
                                 if (presObj.HasToolBar)
                                 {
-                                    TorlafenButtonArray btns = new TorlafenButtonArray();
+                                    AlfaButtonArray btns = new AlfaButtonArray();
                                     presObj.RootButton.GetAllChildren(btns);
                                     // Index 0 of the collected buttons is skipped; only the
                                     // entries after it are tested.
                                     for (int b = 1; b < btns.Count; b++)//SKIP ALL
                                     {
-                                        TorlafenButton btn=btns[b];
+                                        AlfaButton btn=btns[b];
                                         if ( btn.Visible && btn.MenuItems.Count == 0 && btn.DisableInShowMode){
                                             bRes = true;
                                             break;
@@ -378,21 +378,21 @@ namespace PrideRen
             foreach (string ctrlName in ContextValueHash.Keys)
             {
                 // The base artifact selector is never listed as a filter.
-                if (ctrlName == TorlafenReport.BASEARTIFACTSELECTOR) continue;
+                if (ctrlName == AlfaReport.BASEARTIFACTSELECTOR) continue;
                 string ctxVal = ContextValueHash[ctrlName].ToString();
                 if (!string.IsNullOrEmpty(ctxVal))
                 {
-                    TorlafenControl ctrl = FindControlByName(ctrlName);
+                    AlfaControl ctrl = FindControlByName(ctrlName);
                     if (ctrl != null && ctrl.IsValueSet())
                     {
                         strFilterSummary.AppendLine(FormatCtrCaptionForFilterSummary(Tr.TranslateMM(ctrl.Caption), false));
                         // try parse
-                        TorlafenRefArray refs = TryParseRefsForFilterSummary(ctxVal);
+                        AlfaRefArray refs = TryParseRefsForFilterSummary(ctxVal);
                         if (refs.Count > 0)
                         {
                             for (int i = 0; i < refs.Count; i++)
                             {
-                                TorlafenRefImage image = ModelSource.GetRefImage(refs[i]);
+                                AlfaRefImage image = ModelSource.GetRefImage(refs[i]);
                                 strFilterSummary.AppendLine(sPaddin + image.Image);
                             }
                         }
@@ -416,16 +416,16 @@ namespace PrideRen
                 }
             }
             // so undefined is also filtere
-            TorlafenControlArray ctrls = GetAllControls();
+            AlfaControlArray ctrls = GetAllControls();
             // The sign is reset before scanning, so a value from an earlier call never survives.
             aSummaryDef.Sign = CockpitEmbeddedFilteSummaryDef.FilterSign.none;
             for (int i = 0; i < ctrls.Count; i++)
             {
-                TorlafenControl ctrl = ctrls[i];
+                AlfaControl ctrl = ctrls[i];
                 bool bSet = ContextValueHash.ContainsKey(ctrl.Name);//when not set filter - it shoud be undef... when undef control set to control but not in  filter
                 if (bSet)
                 {
-                    TorlafenValue val = ContextValueHash[ctrl.Name] as TorlafenValue;
+                    AlfaValue val = ContextValueHash[ctrl.Name] as AlfaValue;
                     bSet = val != null && val.Defined();
                     if (bSet)
                         aSummaryDef.Sign = CockpitEmbeddedFilteSummaryDef.FilterSign.Green;
@@ -456,10 +456,10 @@ namespace PrideRen
         public bool IsSomeFilterValueSet() {
             // Checks values held in the view's context hash.
             return TraverseControls().Select(ctrl => ctrl.Name)
-                .Where(ctrn => ctrn != TorlafenReport.BASEARTIFACTSELECTOR)
+                .Where(ctrn => ctrn != AlfaReport.BASEARTIFACTSELECTOR)
                 .Where(ctrn => ContextValueHash.ContainsKey(ctrn))
                 .Select(ctrn => ContextValueHash[ctrn])
-                .OfType<TorlafenValue>()
+                .OfType<AlfaValue>()
                 .Where(val => val.Defined()).Any();
         }
 
@@ -467,9 +467,9 @@ namespace PrideRen
             // Checks the global filter manager's values for property-bound controls present in the
             // hash, not the hash values themselves.
             return TraverseControls()
-                .Where(ctrl => ctrl.Name != TorlafenReport.BASEARTIFACTSELECTOR && ContextValueHash.ContainsKey(ctrl.Name) && !ctrl.PropertyName.IsEmptyOrNull())
+                .Where(ctrl => ctrl.Name != AlfaReport.BASEARTIFACTSELECTOR && ContextValueHash.ContainsKey(ctrl.Name) && !ctrl.PropertyName.IsEmptyOrNull())
                 .Select(ctrl => ms.GlobalFilterManager.GetValueFromGlobalFilter(ctrl.PropertyName))
-                .OfType<TorlafenValue>()
+                .OfType<AlfaValue>()
                 .Where(val => val.Defined()).Any();
         }
         /// <param name="bMandatory">shall we add * when mandatory</param>
@@ -487,7 +487,7 @@ namespace PrideRen
             }
             return aCapt;
         }
-        private string GetDatasetStringForCockpitEmbeddedView(TorlafenControl aControl)
+        private string GetDatasetStringForCockpitEmbeddedView(AlfaControl aControl)
         {
             string sRes = "";
             if (aControl.DataSet != null)
@@ -496,7 +496,7 @@ namespace PrideRen
                 {
                     if (aControl.DataSet[i].IsSelected)
                     {
-                        TorlafenRefImage img = aControl.DataSet.GetRefImage(i, " ");
+                        AlfaRefImage img = aControl.DataSet.GetRefImage(i, " ");
                         // A newline goes only between selected entries, so there is no leading or
                         // trailing line break.
                         if (!string.IsNullOrEmpty(sRes))
@@ -507,9 +507,9 @@ namespace PrideRen
             }
             return sRes;
         }
-        static TorlafenRefArray TryParseRefsForFilterSummary(string aStr)
+        static AlfaRefArray TryParseRefsForFilterSummary(string aStr)
         {
-            TorlafenRefArray res = new TorlafenRefArray();
+            AlfaRefArray res = new AlfaRefArray();
             // Any failure while parsing or building a reference ends in an empty array rather than
             // an exception, which sends the caller to the next branch.
             try
@@ -525,7 +525,7 @@ namespace PrideRen
                     {
                         for (int i = 0; i < mc.Count; i++)
                         {
-                            TorlafenReference aRef = new TorlafenReference(mc[i].Value);
+                            AlfaReference aRef = new AlfaReference(mc[i].Value);
                             res.Add(aRef);
                         }
                         Console.WriteLine("hop");
@@ -541,10 +541,10 @@ namespace PrideRen
         /// <summary>
         /// False if the presentation object is hosted neither in the main nor in the current chart view
         /// </summary>
-        public bool CVShallRescan(TorlafenPresentationObject aPo)
+        public bool CVShallRescan(AlfaPresentationObject aPo)
         {
             bool bRes = true;
-            TorlafenReport report = aPo.View.ViewDef?.OwnerTag as TorlafenReport;
+            AlfaReport report = aPo.View.ViewDef?.OwnerTag as AlfaReport;
             if (report != null && aPo.View.ChartViewsSupport != null)
             {
                 CVReport cvr = aPo.View.ChartViewsSupport.GetByReportName(report.Name);
@@ -561,7 +561,7 @@ namespace PrideRen
         /// <summary>
         /// Hides the control when it is not the current chart view
         /// </summary>
-        public void CVSetVisibility(TorlafenPresentationObject aPo)
+        public void CVSetVisibility(AlfaPresentationObject aPo)
         {
             if (aPo.View.ChartViewsSupport != null && aPo.View.ChartViewsSupport.Current.PresObj != aPo)
             {
@@ -569,22 +569,22 @@ namespace PrideRen
             }
         }
 
-        public static string GetSubcaptionForDesignMode(ITorlafenView aView)
+        public static string GetSubcaptionForDesignMode(IAlfaView aView)
         {
 
             string captionSubTitle;
-            if (aView.ViewDef.OwnerTag is TorlafenReport)
+            if (aView.ViewDef.OwnerTag is AlfaReport)
             {
                 // Invalid XML characters are removed first, and then the text is HTML-encoded for
                 // the caption.
-                captionSubTitle = WebUtility.HtmlEncode("Report: " + ((TorlafenReport)aView.ViewDef.OwnerTag).Name.CleanInvalidXmlChars());
+                captionSubTitle = WebUtility.HtmlEncode("Report: " + ((AlfaReport)aView.ViewDef.OwnerTag).Name.CleanInvalidXmlChars());
             }
-            else if (aView.ViewDef.OwnerTag is PrideRen.DataWorkbench.TorlafenDataWorkbench)
+            else if (aView.ViewDef.OwnerTag is PrideRen.DataWorkbench.AlfaDataWorkbench)
             {
                
                 try
                 {
-                    captionSubTitle = WebUtility.HtmlEncode("Data Workbench: " + ((PrideRen.DataWorkbench.TorlafenDataWorkbench)aView.ViewDef.OwnerTag).Def.Name.CleanInvalidXmlChars());
+                    captionSubTitle = WebUtility.HtmlEncode("Data Workbench: " + ((PrideRen.DataWorkbench.AlfaDataWorkbench)aView.ViewDef.OwnerTag).Def.Name.CleanInvalidXmlChars());
                 }
                 catch (Exception e)
                 {
@@ -610,7 +610,7 @@ namespace PrideRen
         #endregion
 
         #region InBehaviour
-        public TorlafenObjectView ObjectViewForContenArea
+        public AlfaObjectView ObjectViewForContenArea
         {
             get
             {
@@ -634,14 +634,14 @@ namespace PrideRen
                 ctrl.GetAllParentControls();
                 if (ctrl.Parent != null)
                 {
-                    TorlafenControl parCtrl = ctrl.Parent as TorlafenControl;
+                    AlfaControl parCtrl = ctrl.Parent as AlfaControl;
                     if (parCtrl != null)
                     {
                         bool bMove = true;
                         //don't remove dq wrapped ctrl 
                         if (IsDataWorkbench && viewDef != null)
                         {
-                            var dw= viewDef.OwnerTag as PrideRen.DataWorkbench.TorlafenDataWorkbench;
+                            var dw= viewDef.OwnerTag as PrideRen.DataWorkbench.AlfaDataWorkbench;
 
                             // The data-quality dataset control of a workbench stays in its parent.
                             if  (dw!=null &&  ctrl.Name == dw.DataQualityDataSetControlName())
@@ -669,13 +669,13 @@ namespace PrideRen
         }
 
         // returns the first presentation object and the control hosting it
-        public (TorlafenPresentationObject Item1, TorlafenControl Item2) GetPresObjForContentAreaItemView()
+        public (AlfaPresentationObject Item1, AlfaControl Item2) GetPresObjForContentAreaItemView()
         {
-            TorlafenPresentationObject presObj = GetFirstPresentationObject();
-            TorlafenControl ctrl = null;
+            AlfaPresentationObject presObj = GetFirstPresentationObject();
+            AlfaControl ctrl = null;
             if (presObj != null)
             {
-                ctrl = GetAllControls().Cast<TorlafenControl>().Where(c => c.PresentationObject == presObj).ToList().First();
+                ctrl = GetAllControls().Cast<AlfaControl>().Where(c => c.PresentationObject == presObj).ToList().First();
             }
             return (presObj, ctrl);
         }
@@ -689,7 +689,7 @@ namespace PrideRen
             return bRes;
         }
 
-        public static bool IsHostingSubViewStackLayout(TorlafenView aView)
+        public static bool IsHostingSubViewStackLayout(AlfaView aView)
         {
             return aView.HostingSubView != null && !(aView.HostingSubView is ViewFilterSubView) && aView.HostingSubView.StackedViewLayout;
         }
@@ -697,7 +697,7 @@ namespace PrideRen
         /// <summary>
         /// Called after this.ViewDef was obtained from DB and this.CreateFromString was invoked
         /// </summary>
-        public void FinalizeViewCreationForContentAreaItemIfNeeded(DataQuality violatedDataQualityRules, TorlafenButton button)
+        public void FinalizeViewCreationForContentAreaItemIfNeeded(DataQuality violatedDataQualityRules, AlfaButton button)
         {
             // The preview id joins this view's Id and the button's Id with an underscore, e.g.
             // "V1" and "B7" give "V1_B7".
@@ -722,21 +722,21 @@ namespace PrideRen
                 }
 
                 var viewEntry = button.OvRuntimeOptions().ViewEntry;
-                TorlafenViewType viewType = GetViewTypeFromViewEntry(viewEntry);
-                if (viewType != TorlafenViewType.None)
+                AlfaViewType viewType = GetViewTypeFromViewEntry(viewEntry);
+                if (viewType != AlfaViewType.None)
                 {
                     // visualization is not creted in TorlafenPresentationManager.OnViewResourceEvent where first View is created anymore and adjusted for the widget, so we still adjust it here
-                    if (viewType == TorlafenViewType.Visualisation)
+                    if (viewType == AlfaViewType.Visualisation)
                     {
                         SetViewDef(button.OvRuntimeOptions().ViewDef);
                     }
                     else
                     {
-                        String viewDefString = TorlafenObjectDef.CreateViewLink(viewType, viewEntry.Name);
+                        String viewDefString = AlfaObjectDef.CreateViewLink(viewType, viewEntry.Name);
                         if (IsDataWorkbench) {
-                            var dataWorkbench = this.ViewDef.OwnerTag as PrideRen.DataWorkbench.TorlafenDataWorkbench;
+                            var dataWorkbench = this.ViewDef.OwnerTag as PrideRen.DataWorkbench.AlfaDataWorkbench;
                             if (dataWorkbench != null) {
-                                viewDefString = TorlafenObjectView.AdjustViewNameToConfiguration(viewDefString, button, viewEntry.Type);
+                                viewDefString = AlfaObjectView.AdjustViewNameToConfiguration(viewDefString, button, viewEntry.Type);
 
                                 Globals["DataWorkbench_Object"] = dataWorkbench;
 
@@ -752,9 +752,9 @@ namespace PrideRen
 
                         // The view type is forced to Cockpit after loading, whatever type the view
                         // entry named.
-                        this.ViewType = TorlafenViewType.Cockpit;
+                        this.ViewType = AlfaViewType.Cockpit;
 
-                        if (viewEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+                        if (viewEntry.Type == AlfaViewEntry.Types.DataWorkbench)
                         {
                             // For data workbench entries the button's runtime view definition gets
                             // the same owner tag as this view.
@@ -762,19 +762,19 @@ namespace PrideRen
                         }
                     }
 
-                    TorlafenView previewView = null;
+                    AlfaView previewView = null;
                     if (!string.IsNullOrEmpty(viewEntry.PreviewImage))
                     {
                         previewView = CreateViewForPreviewImage(viewEntry, ms, this.Name, getPreviewViewID());
                     }
                     else if (!string.IsNullOrEmpty(viewEntry.PreviewReport))
                     {
-                        String viewDefStringForPreview = TorlafenObjectDef.CreateViewLink(TorlafenViewType.Report, viewEntry.PreviewReport);
+                        String viewDefStringForPreview = AlfaObjectDef.CreateViewLink(AlfaViewType.Report, viewEntry.PreviewReport);
 
-                        previewView = new TorlafenView(ms, getPreviewViewID());
+                        previewView = new AlfaView(ms, getPreviewViewID());
                         previewView.SetBaseReference(this.BaseReference);
                         previewView.CreateFromString(viewDefStringForPreview);
-                        previewView.ViewType = TorlafenViewType.Cockpit;
+                        previewView.ViewType = AlfaViewType.Cockpit;
                     }
 
                     if (previewView != null)
@@ -816,21 +816,21 @@ namespace PrideRen
 
         private void WriteGlobalParamterFilterValues()
         {
-            Dictionary<string, TorlafenValue> parameterFilterValues = new Dictionary<string, TorlafenValue>();
+            Dictionary<string, AlfaValue> parameterFilterValues = new Dictionary<string, AlfaValue>();
             bool parameterFilterValueChanged = false;
-            foreach (TorlafenControl ctrl in GetAllControls())
+            foreach (AlfaControl ctrl in GetAllControls())
             {
                 if (!string.IsNullOrWhiteSpace(ctrl.PropertyName))
                 {
                     string fName = ctrl.PropertyName ?? "";
                     if (ms.GlobalFilterManager_design.IsGlobalFilterParameter(fName))
                     {
-                        TorlafenValue val = cntxValueHash[ctrl.Name] as TorlafenValue;
+                        AlfaValue val = cntxValueHash[ctrl.Name] as AlfaValue;
                         if (string.Equals(ctrl.Type, "Slider", StringComparison.OrdinalIgnoreCase))
                         {
                             // Slider values come from the presentation object's string, not from
                             // the context hash.
-                            val = new TorlafenStrValue(((PresentationSlider)ctrl.PresentationObject).GetValuesStr());
+                            val = new AlfaStrValue(((PresentationSlider)ctrl.PresentationObject).GetValuesStr());
                         }
                         if (val != null && val.Datum != null)
                         {
@@ -859,18 +859,18 @@ namespace PrideRen
 
         }
 
-        private TorlafenHashTable ReadCurrentGlobalFilterValue(TorlafenHashTable aViewHash)
+        private AlfaHashTable ReadCurrentGlobalFilterValue(AlfaHashTable aViewHash)
         {
-            Dictionary<string, TorlafenValue> parameterFilterValues = new Dictionary<string, TorlafenValue>();
+            Dictionary<string, AlfaValue> parameterFilterValues = new Dictionary<string, AlfaValue>();
 
-            foreach (TorlafenControl ctrl in GetAllControls())
+            foreach (AlfaControl ctrl in GetAllControls())
             {
                 if (!string.IsNullOrWhiteSpace(ctrl.PropertyName))
                 {
                     string fName = ctrl.PropertyName ?? "";
                     if (ms.GlobalFilterManager_design.IsGlobalFilterParameter(fName))
                     {
-                        TorlafenValue val = ms.GlobalFilterManager.GetValueFromGlobalFilter(fName);
+                        AlfaValue val = ms.GlobalFilterManager.GetValueFromGlobalFilter(fName);
                         if (val != null)
                         {
                             if (!string.Equals(ctrl.Type, "Slider", StringComparison.OrdinalIgnoreCase))
@@ -893,7 +893,7 @@ namespace PrideRen
                                         // Each slider part is stored under its own indexed context
                                         // name, numbered 0, 1, and so on.
                                         string name = PresentationSlider.GetValueCntxVarName(ctrl, i);
-                                        aViewHash[name] = new TorlafenStrValue(valS);
+                                        aViewHash[name] = new AlfaStrValue(valS);
                                     }
                                 }
                             }
@@ -914,7 +914,7 @@ namespace PrideRen
         /// <summary>
         /// Checks if current view has any rules violations
         /// </summary>
-        public bool HasViolatedDataQualityFindingsCurrentView(TorlafenViewEntry aViewEntry = null)
+        public bool HasViolatedDataQualityFindingsCurrentView(AlfaViewEntry aViewEntry = null)
         {
             if (this.ViolatedDataQualityRules == null || this.ViolatedDataQualityRules.DataQualityFindings == null)
             {
@@ -924,7 +924,7 @@ namespace PrideRen
             var viewId = aViewEntry == null ? this.Name : aViewEntry.Name;
             if (this.IsDataWorkbench && aViewEntry == null && this.viewDef != null)
             {
-                var dataWb = this.viewDef.OwnerTag as PrideRen.DataWorkbench.TorlafenDataWorkbench;
+                var dataWb = this.viewDef.OwnerTag as PrideRen.DataWorkbench.AlfaDataWorkbench;
                 if (dataWb != null && dataWb != null) {
                     viewId = dataWb.Def.Name;
                 }

@@ -1,5 +1,5 @@
 using MibeNor;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using PrideRen.CustomControls.DataField;
@@ -23,7 +23,7 @@ using static PrideRen.ExtendedObjectSelectorManager;
 
 namespace PrideRen
 {
-    public partial class TorlafenView : TorlafenPresentationObject, ITorlafenView
+    public partial class AlfaView : AlfaPresentationObject, IAlfaView
     {
         public string GetAutomatedContentUrl(out string aKey, out string anUrl, out AutomatedHelpOwner aHelpOwner)
         {
@@ -32,13 +32,13 @@ namespace PrideRen
             aHelpOwner = AutomatedHelpOwner.None;
 
             string automatedContentUrl = "";
-            TorlafenViewDef viewDef = this.viewDef;
-            TorlafenViewType viewTypeToUse = ViewType;
+            AlfaViewDef viewDef = this.viewDef;
+            AlfaViewType viewTypeToUse = ViewType;
             string viewName = Name;
 
-            if (viewTypeToUse == TorlafenViewType.WebNavigationFrame)
+            if (viewTypeToUse == AlfaViewType.WebNavigationFrame)
             {
-                TorlafenPresentationExplorer explorer = GetFirstExplorer();
+                AlfaPresentationExplorer explorer = GetFirstExplorer();
                 if (explorer != null && explorer.RightView != null)
                 {
                     // A navigation frame has no help of its own and hands the lookup to its
@@ -56,7 +56,7 @@ namespace PrideRen
                     // "Editor:Editor:Foo".
                     switch (viewTypeToUse)
                     {
-                        case TorlafenViewType.ObjectGraphView:
+                        case AlfaViewType.ObjectGraphView:
                             {
                                 if (viewDef.Name.StartsWith("Report:") == false)
                                 {
@@ -71,12 +71,12 @@ namespace PrideRen
                                 aHelpOwner = AutomatedHelpOwner.DataDefinition;
                                 break;
                             }
-                        case TorlafenViewType.DataWorkbench:
+                        case AlfaViewType.DataWorkbench:
                             {
                                 // Help for a workbench is keyed by the workbench definition name,
                                 // not the view name, but the prefix test still looks at the view
                                 // definition name.
-                                TorlafenDataWorkbench dataWorkbench = viewDef.OwnerTag as TorlafenDataWorkbench;
+                                AlfaDataWorkbench dataWorkbench = viewDef.OwnerTag as AlfaDataWorkbench;
                                 if (dataWorkbench != null && dataWorkbench.Def != null)
                                 {
                                     string dwName = dataWorkbench.Def.Name;
@@ -94,14 +94,14 @@ namespace PrideRen
                                 }
                                 break;
                             }
-                        case TorlafenViewType.SimpleFrame:
+                        case AlfaViewType.SimpleFrame:
                             {
                                 {
                                     // The repeated SimpleFrame test is always true inside this
                                     // case; what decides the branch is whether objectView is set.
-                                    if (viewTypeToUse == TorlafenViewType.SimpleFrame && objectView != null)
+                                    if (viewTypeToUse == AlfaViewType.SimpleFrame && objectView != null)
                                     {
-                                        TorlafenButton selectedTabButton = objectView.GetSelectedTabButton();
+                                        AlfaButton selectedTabButton = objectView.GetSelectedTabButton();
                                         string selectedTabButtonName = "";
                                         if (selectedTabButton != null)
                                         {
@@ -157,7 +157,7 @@ namespace PrideRen
                                     break;
                                 }
                             }
-                        case TorlafenViewType.Editor:
+                        case AlfaViewType.Editor:
                             {
                                 if (viewDef.Name.StartsWith("Editor:") == false)
                                 {
@@ -172,7 +172,7 @@ namespace PrideRen
                                 aHelpOwner = AutomatedHelpOwner.Editor;
                                 break;
                             }
-                        case TorlafenViewType.GraphicView:
+                        case AlfaViewType.GraphicView:
                             {
                                 // Guide pages, the start dashboard and the splash screen all use
                                 // the help of the user's current profile.
@@ -214,19 +214,19 @@ namespace PrideRen
                                     {
                                         string currentTabControlId = controls[0].CurrentPageId;
 
-                                        TorlafenControlArray tempCtrlList = new TorlafenControlArray();
+                                        AlfaControlArray tempCtrlList = new AlfaControlArray();
                                         controls[0].GetAllChildControls(tempCtrlList);
                                         for (int i = 0; i < tempCtrlList.Count; i++)
                                         {
                                             if (tempCtrlList[i].Id == currentTabControlId)
                                             {
-                                                TorlafenControl crtCtrl = tempCtrlList[i];
-                                                TorlafenControlArray pageControls = new TorlafenControlArray();
+                                                AlfaControl crtCtrl = tempCtrlList[i];
+                                                AlfaControlArray pageControls = new AlfaControlArray();
                                                 crtCtrl.GetAllChildControls(pageControls);
                                                 for (int j = 0; j < pageControls.Count; j++)
                                                 {
-                                                    TorlafenControlDef parentCtrlDef = viewDef.FindParentControl(pageControls[j].ControlDef);
-                                                    if (parentCtrlDef != null && parentCtrlDef.Type == TorlafenControlType.Page.ToString())
+                                                    AlfaControlDef parentCtrlDef = viewDef.FindParentControl(pageControls[j].ControlDef);
+                                                    if (parentCtrlDef != null && parentCtrlDef.Type == AlfaControlType.Page.ToString())
                                                     {
                                                         string anomatedHelpIndex = pageControls[j].ControlDef.AutomatedHelpIndex;
                                                         if (string.IsNullOrEmpty(anomatedHelpIndex) == false)
@@ -284,7 +284,7 @@ namespace PrideRen
                 return;
             }
 
-            TorlafenInstance instance = ms.GetInstance(baseReference);
+            AlfaInstance instance = ms.GetInstance(baseReference);
 
             if(instance == null)
             {
@@ -300,9 +300,9 @@ namespace PrideRen
         /// Returns the top-level controls that have docking, or an empty array when the view has no
         /// controls yet.
         /// </summary>
-        public TorlafenControlArray GetDockControls()
+        public AlfaControlArray GetDockControls()
         {
-            TorlafenControlArray array = new TorlafenControlArray();
+            AlfaControlArray array = new AlfaControlArray();
             if (controls == null)
             {
                 return array;
@@ -319,9 +319,9 @@ namespace PrideRen
         /// <summary>
         /// Complement of GetDockControls: both together cover every top-level control.
         /// </summary>
-        public TorlafenControlArray GetNoDockControls()
+        public AlfaControlArray GetNoDockControls()
         {
-            TorlafenControlArray array = new TorlafenControlArray();
+            AlfaControlArray array = new AlfaControlArray();
             if (controls == null)
             {
                 return array;
@@ -340,7 +340,7 @@ namespace PrideRen
         /// </summary>
         public void SubmitControl(string aControlId)
         {
-            TorlafenControl ctrl = FindControlById(aControlId);
+            AlfaControl ctrl = FindControlById(aControlId);
             if (ctrl != null)
             {
                 SubmitControl(ctrl);
@@ -352,7 +352,7 @@ namespace PrideRen
         /// view is marked submitted and its context instance updated first, so the handler sees
         /// current data.
         /// </summary>
-        public void SubmitControl(TorlafenControl aControl)
+        public void SubmitControl(AlfaControl aControl)
         {
             MarkEmbeddedViewSubmitted(this);
             this.UpdateContextInstance();
@@ -385,7 +385,7 @@ namespace PrideRen
             }
 
             {
-                TorlafenControlArray controlsForSearchHistory = GetControlsForSearchHistoryOnSubmit(aControl);
+                AlfaControlArray controlsForSearchHistory = GetControlsForSearchHistoryOnSubmit(aControl);
                 UpdateSearchStringHistory(controlsForSearchHistory);
             }
 
@@ -396,7 +396,7 @@ namespace PrideRen
                 aControl.Tag = true;
             }
 
-            TorlafenControlArray array = GetControlsForRescanOnSubmit(aControl);
+            AlfaControlArray array = GetControlsForRescanOnSubmit(aControl);
             if (array.Count == 0)
             {
                 // With nothing to refresh, indicators are not prefetched and the visibility rules
@@ -404,8 +404,8 @@ namespace PrideRen
                 return;
             }
             PrefetchIndicatorsAndRolesValues(this.controls);
-            TorlafenControlArray controlArray = new TorlafenControlArray();
-            TorlafenControlArray resetControlsList = new TorlafenControlArray();
+            AlfaControlArray controlArray = new AlfaControlArray();
+            AlfaControlArray resetControlsList = new AlfaControlArray();
             // A master with slaves refreshes exactly its slave controls; the rescan list in array
             // only decides whether a refresh happens at all.
             if (aControl.SlaveControls != null && aControl.SlaveControls.Count != 0)
@@ -425,7 +425,7 @@ namespace PrideRen
                 {
                     for (int k = 0; k < array.Count; k++)
                     {
-                        TorlafenControl ctrl = array[k];
+                        AlfaControl ctrl = array[k];
                         if (chartViewsSupport.GetByObject(ctrl.PresentationObject) != null)
                         {
                             ctrl.Visible = true;
@@ -434,7 +434,7 @@ namespace PrideRen
                 }
                 for (int k = 0; k < array.Count; k++)
                 {
-                    TorlafenControl ctrl = array[k];
+                    AlfaControl ctrl = array[k];
                     ctrl.ClearRescanFlag();
                     GetControlData(ctrl, controlArray);
                     resetControlsList.Add(ctrl);
@@ -452,9 +452,9 @@ namespace PrideRen
         /// else the controls marked RefreshOnSubmit on the same tab page, or in the whole view when
         /// aControl is not on a page.
         /// </summary>
-        public TorlafenControlArray GetControlsForRescanOnSubmit(TorlafenControl aControl)
+        public AlfaControlArray GetControlsForRescanOnSubmit(AlfaControl aControl)
         {
-            TorlafenControlArray dependantControls = new TorlafenControlArray();
+            AlfaControlArray dependantControls = new AlfaControlArray();
             if (aControl.IsMaster)
             {
                 aControl.GetSlaveControls(dependantControls);
@@ -467,24 +467,24 @@ namespace PrideRen
                 }
                 PresentationObjectArray parentList = new PresentationObjectArray();
                 aControl.GetParentObjects(parentList);
-                TorlafenControl parentControl = null;
+                AlfaControl parentControl = null;
                 // Goes up the parents only while they are controls; the first page found sets the
                 // scope.
                 for (int i = 0; i < parentList.Count; i++)
                 {
-                    if ((parentList[i] is TorlafenControl) == false)
+                    if ((parentList[i] is AlfaControl) == false)
                     {
                         break;
                     }
-                    TorlafenControl ctrl = (TorlafenControl)parentList[i];
-                    if (ctrl.Type == TorlafenControlType.Page)
+                    AlfaControl ctrl = (AlfaControl)parentList[i];
+                    if (ctrl.Type == AlfaControlType.Page)
                     {
                         parentControl = ctrl;
                         break;
                     }
                 }
                 
-                TorlafenControlArray worklist = new TorlafenControlArray();
+                AlfaControlArray worklist = new AlfaControlArray();
                 if (parentControl != null)
                 {
                     parentControl.GetAllChildControls(worklist);
@@ -495,7 +495,7 @@ namespace PrideRen
                 }
                     for (int i = 0; i < worklist.Count; i++)
                     {
-                        TorlafenControl ctrl = worklist[i];
+                        AlfaControl ctrl = worklist[i];
                         // Containers are skipped unless their content is dynamic or they are group
                         // boxes, so only leaf-like controls are reloaded.
                         if (ctrl.Controls.Count > 0 && ctrl.DynamicContent == false && ctrl.Type != "GroupBox")
@@ -509,7 +509,7 @@ namespace PrideRen
                         }
                         // Controls driven by a master are refreshed by that master, except sliders
                         // and controls in the customize-columns subview.
-                        if (ctrl.Masters.Count > 0 && ctrl.Type != TorlafenControlType.Slider && ctrl.View.Name != DataWorkbenchCustomizeColumnsSubView.CustomizeDataWorkbenchColumns)
+                        if (ctrl.Masters.Count > 0 && ctrl.Type != AlfaControlType.Slider && ctrl.View.Name != DataWorkbenchCustomizeColumnsSubView.CustomizeDataWorkbenchColumns)
                         {
                             continue;
                         }
@@ -522,7 +522,7 @@ namespace PrideRen
             }
             // The submitted control is never its own dependant, except a simple tab control, which
             // stays in the list so its pages reload.
-            if (!(aControl is TorlafenSimpleTabControl))
+            if (!(aControl is AlfaSimpleTabControl))
                 dependantControls.RemoveObject(aControl);
             return dependantControls;
         }
@@ -533,9 +533,9 @@ namespace PrideRen
         /// history. Nothing is collected for non-submit controls, editors, multi-editors or when
         /// UseAria is on.
         /// </summary>
-        public TorlafenControlArray GetControlsForSearchHistoryOnSubmit(TorlafenControl aControl)
+        public AlfaControlArray GetControlsForSearchHistoryOnSubmit(AlfaControl aControl)
         {
-            TorlafenControlArray searchHistoryControls = new TorlafenControlArray();
+            AlfaControlArray searchHistoryControls = new AlfaControlArray();
             if (aControl.ControlDef.Submit == false || this.IsEditor || this.IsMultiEditor)
             {
                 return searchHistoryControls;
@@ -548,21 +548,21 @@ namespace PrideRen
 
             PresentationObjectArray parentList = new PresentationObjectArray();
             aControl.GetParentObjects(parentList);
-            TorlafenControl parentControl = null;
+            AlfaControl parentControl = null;
             for (int i = 0; i < parentList.Count; i++)
             {
-                if ((parentList[i] is TorlafenControl) == false)
+                if ((parentList[i] is AlfaControl) == false)
                 {
                     break;
                 }
-                TorlafenControl ctrl = (TorlafenControl)parentList[i];
-                if (ctrl.Type == TorlafenControlType.Page)
+                AlfaControl ctrl = (AlfaControl)parentList[i];
+                if (ctrl.Type == AlfaControlType.Page)
                 {
                     parentControl = ctrl;
                     break;
                 }
             }
-            TorlafenControlArray worklist = new TorlafenControlArray();
+            AlfaControlArray worklist = new AlfaControlArray();
             if (parentControl != null)
             {
                 parentControl.GetAllChildControls(worklist);
@@ -581,7 +581,7 @@ namespace PrideRen
                 {
                     continue;
                 }
-                if (worklist[i].Type == "Edit" && worklist[i].ControlDef.EnableLookAheadTyping && worklist[i].ControlDef.ValueType == TorlafenValueType.Enum && !string.IsNullOrEmpty(worklist[i].Data))
+                if (worklist[i].Type == "Edit" && worklist[i].ControlDef.EnableLookAheadTyping && worklist[i].ControlDef.ValueType == AlfaValueType.Enum && !string.IsNullOrEmpty(worklist[i].Data))
                 {
                     searchHistoryControls.Add(worklist[i]);
                 }
@@ -595,7 +595,7 @@ namespace PrideRen
         /// loading each one's data. The membership check stops cycles among master and slave
         /// controls.
         /// </summary>
-        void GetSlaveControlData(TorlafenControl aControl, TorlafenControlArray aStack)
+        void GetSlaveControlData(AlfaControl aControl, AlfaControlArray aStack)
         {
             if(aControl.Visible == false)
             {
@@ -623,11 +623,11 @@ namespace PrideRen
         /// Searches the view, its controls, the clbrPO object and secondary views; the cast throws
         /// if the id belongs to an object that is not a TorlafenControl, such as the view itself.
         /// </summary>
-        public TorlafenControl FindControlById(string anId)
+        public AlfaControl FindControlById(string anId)
         {
             PresentationObjectArray poList = new PresentationObjectArray();
             GetChildObjects(poList);
-            return (TorlafenControl)poList.FindByID(anId);
+            return (AlfaControl)poList.FindByID(anId);
         }
         /// <summary>
         /// Flattens the view tree into anArray with the view first, then controls in order, then
@@ -636,7 +636,7 @@ namespace PrideRen
         public override void GetChildObjects(PresentationObjectArray anArray)
         {
             anArray.Add(this);
-            if (TorlafenControlArray.IsNullOrEmpty(controls) == false)
+            if (AlfaControlArray.IsNullOrEmpty(controls) == false)
             {
                 for (int i = 0; i < controls.Count; i++)
                 {
@@ -664,7 +664,7 @@ namespace PrideRen
             yield return this;
             if (controls != null)
             {
-                foreach (TorlafenControl control in controls)
+                foreach (AlfaControl control in controls)
                 {
                     foreach (var _item in control.TraverseChildObjects())
                     {
@@ -716,7 +716,7 @@ namespace PrideRen
         public override void SetId(string anId)
         {
             id = anId;
-            if (TorlafenControlArray.IsNullOrEmpty(controls) == false)
+            if (AlfaControlArray.IsNullOrEmpty(controls) == false)
             {
                 for (int i = 0; i < controls.Count; i++)
                 {
@@ -731,7 +731,7 @@ namespace PrideRen
         public override string WriteId(string aStr,int level)
         {
             aStr += (new string(' ', level * 4)) + "View: " + id + "\r\n";
-            if (TorlafenControlArray.IsNullOrEmpty(controls) == false)
+            if (AlfaControlArray.IsNullOrEmpty(controls) == false)
             {
                 for (int i = 0; i < controls.Count; i++)
                 {
@@ -755,41 +755,41 @@ namespace PrideRen
                         PresentationEventType eventTypeToUse = (e.Type == PresentationEventType.Start ? e.BaseType : e.Type);
                         if (eventTypeToUse == PresentationEventType.Control_RoleEditSearch)
                         {
-                            e.ActionInfo = new TorlafenActionInfo("RoleEditSearch", ButtonOperation.EditSearch);
+                            e.ActionInfo = new AlfaActionInfo("RoleEditSearch", ButtonOperation.EditSearch);
                         }
                         else if (eventTypeToUse == PresentationEventType.Control_Edit)
                         {
-                            e.ActionInfo = new TorlafenActionInfo("Edit", ButtonOperation.EditSearch);
+                            e.ActionInfo = new AlfaActionInfo("Edit", ButtonOperation.EditSearch);
                         }
                         else
                         {
-                            e.ActionInfo = new TorlafenActionInfo("EditSearch", ButtonOperation.EditSearch);
+                            e.ActionInfo = new AlfaActionInfo("EditSearch", ButtonOperation.EditSearch);
                         }
                         e.ActionInfo.Reference = baseReference;
-                        e.ActionInfo.SelectorInfo = new TorlafenSelectorInfo(this.selectorInfo);
+                        e.ActionInfo.SelectorInfo = new AlfaSelectorInfo(this.selectorInfo);
                        
                         // A plain Edit needs only the reference and selector info set above.
                         if (eventTypeToUse == PresentationEventType.Control_Edit)
                         {
                             break;
                         }
-                        TorlafenControl control = this.FindControlById(e.ButtonId);
+                        AlfaControl control = this.FindControlById(e.ButtonId);
                         if (control == null)
                         {
                             throw new PrideRenException(Tr.Translate("Cannot find the control ") + e.ButtonId);
                         }
-                        TorlafenReference refImage = TorlafenReference.Empty;
+                        AlfaReference refImage = AlfaReference.Empty;
                         if (eventTypeToUse == PresentationEventType.Control_RoleEditSearch)
                         {
                             if (control.ResponsibleImage != null && control.ResponsibleImage.IsEmpty == false)
                             {
-                                TorlafenClass torlafenClass = ms.FindClassById(control.ResponsibleImage.ClassId);
-                                if (torlafenClass != null)
+                                AlfaClass alfaClass = ms.FindClassById(control.ResponsibleImage.ClassId);
+                                if (alfaClass != null)
                                 {
                                     // Moving the referenced class to index 0 makes it the default
                                     // selectable class without adding a second entry.
-                                    e.ActionInfo.SelectorInfo.SelectableClasses.Remove(torlafenClass.Name);
-                                    e.ActionInfo.SelectorInfo.SelectableClasses.Insert(0, torlafenClass.Name);
+                                    e.ActionInfo.SelectorInfo.SelectableClasses.Remove(alfaClass.Name);
+                                    e.ActionInfo.SelectorInfo.SelectableClasses.Insert(0, alfaClass.Name);
                                 }
                             }
                         }
@@ -797,11 +797,11 @@ namespace PrideRen
                         {
                             if (control.RefImage != null && control.RefImage.IsEmpty == false)
                             {
-                                TorlafenClass torlafenClass = ms.FindClassById(control.RefImage.ClassId);
-                                if (torlafenClass != null)
+                                AlfaClass alfaClass = ms.FindClassById(control.RefImage.ClassId);
+                                if (alfaClass != null)
                                 {
-                                    e.ActionInfo.SelectorInfo.SelectableClasses.Remove(torlafenClass.Name);
-                                    e.ActionInfo.SelectorInfo.SelectableClasses.Insert(0, torlafenClass.Name);
+                                    e.ActionInfo.SelectorInfo.SelectableClasses.Remove(alfaClass.Name);
+                                    e.ActionInfo.SelectorInfo.SelectableClasses.Insert(0, alfaClass.Name);
                                     refImage = control.RefImage.Reference;
                                 }
                             }
@@ -817,14 +817,14 @@ namespace PrideRen
                             }
                             else
                             {
-                                throw new TorlafenSolutionException(ErrorState.Message);
+                                throw new AlfaSolutionException(ErrorState.Message);
                             }
                         }
                         // Value controls without a selector definition get a selector built from
                         // the control itself and skip the object selector setup.
                         if (e.ActionInfo.SelectorInfo.SelectorDef == null && control.ControlDef is ValueControlDef)
                         {
-                            TorlafenSelectorInfo selInfo = ms.ServiceProvider.GetRequiredService<ValueFieldFactoryHelper>().CreateControlSelectorInfo(control);
+                            AlfaSelectorInfo selInfo = ms.ServiceProvider.GetRequiredService<ValueFieldFactoryHelper>().CreateControlSelectorInfo(control);
                             if (selInfo == null)
                             {
                                 throw new PrideRenException(Tr.Translate("Cannot create selector for property ") + control.PropertyName);
@@ -848,12 +848,12 @@ namespace PrideRen
                                 }
                             }
 
-                            TorlafenStrArray array = new TorlafenStrArray(objectSelector,':');
+                            AlfaStrArray array = new AlfaStrArray(objectSelector,':');
                             // Selectors with at most two colon-separated parts need a temporary
                             // Add button so CreateObjectSelectorDef has a button to build from.
                             if (array.Count <= 2)
                             {
-                                e.ActionInfo.Button = new TorlafenButton("Add");
+                                e.ActionInfo.Button = new AlfaButton("Add");
                                 e.ActionInfo.Button.Operation = ButtonOperation.EditSearch;
 								e.ActionInfo.Button.ObjectSelector = objectSelector;
                                 e.ActionInfo.Name = control.ControlDef.Name;
@@ -866,12 +866,12 @@ namespace PrideRen
                             }
                             if (this.Name == RuntimeObjectCreationViewHelper.ConstObjectCreationSubViewName)
                             {
-                                TorlafenReference currentCreationBaseReference = this.baseReference;
-                                TorlafenClass ownerCreationClass = ms.FindClassById(currentCreationBaseReference.ClassId);
+                                AlfaReference currentCreationBaseReference = this.baseReference;
+                                AlfaClass ownerCreationClass = ms.FindClassById(currentCreationBaseReference.ClassId);
                                 // When creating an object, a reverse relation list property allows
                                 // more than one object to be picked. GetProperty is used without a
                                 // null check here.
-                                if(ownerCreationClass != null && ownerCreationClass.GetProperty(control.PropertyName).Type == TorlafenValueType.ReverseRelationList)
+                                if(ownerCreationClass != null && ownerCreationClass.GetProperty(control.PropertyName).Type == AlfaValueType.ReverseRelationList)
                                 {
                                     e.ActionInfo.SelectorInfo.MultiSelect = true;
                                 }
@@ -881,7 +881,7 @@ namespace PrideRen
                             // view and then to the context reference.
                             if (e.ActionInfo.SelectorInfo.SelectorDef == null && e.ActionInfo.SelectorInfo.SelectorName == "")
                             {
-                                TorlafenReference baseRef = this.GetControlBaseReference(control);
+                                AlfaReference baseRef = this.GetControlBaseReference(control);
                                 if (baseRef.IsEmpty)
                                 {
                                     baseRef = this.baseReference;
@@ -890,20 +890,20 @@ namespace PrideRen
                                 {
                                     baseRef = this.ContextReference;
                                 }
-                                TorlafenClass torlafenClass = ms.FindClassById(baseRef.ClassId);
-                                if (torlafenClass == null)
+                                AlfaClass alfaClass = ms.FindClassById(baseRef.ClassId);
+                                if (alfaClass == null)
                                 {
                                     throw new PrideRenException(Tr.Translate("Cannot find the class."));
                                 }
-                                TorlafenProperty property = torlafenClass.GetProperty(control.PropertyName);
+                                AlfaProperty property = alfaClass.GetProperty(control.PropertyName);
                                 // Only Object properties get past this check, so the
                                 // ReverseRelationList test below can never match.
-                                if (property == null || property.Type != TorlafenValueType.Object || property.TypeInfo.Count == 0)
+                                if (property == null || property.Type != AlfaValueType.Object || property.TypeInfo.Count == 0)
                                 {
                                     throw new PrideRenException(Tr.Translate("The control property has not been defined or has an invalid type or type info."));
                                 }
 
-                                if (property.Type == TorlafenValueType.ReverseRelationList)
+                                if (property.Type == AlfaValueType.ReverseRelationList)
                                 {
                                     e.ActionInfo.SelectorInfo.MultiSelect = true;
                                 }
@@ -915,15 +915,15 @@ namespace PrideRen
                     }
                 case ButtonOperation.OpenDiagram:
                     {
-                        e.ActionInfo = new TorlafenActionInfo("OpenDiagram", ButtonOperation.OpenDiagram);
+                        e.ActionInfo = new AlfaActionInfo("OpenDiagram", ButtonOperation.OpenDiagram);
                         break;
                     }
                 case ButtonOperation.Show:
                     {
-                        e.ActionInfo = new TorlafenActionInfo("Show", ButtonOperation.Show);
-                        if (e.Arg is TorlafenReference)
+                        e.ActionInfo = new AlfaActionInfo("Show", ButtonOperation.Show);
+                        if (e.Arg is AlfaReference)
                         {
-                            e.ActionInfo.Reference = (TorlafenReference)e.Arg;
+                            e.ActionInfo.Reference = (AlfaReference)e.Arg;
                         }
                         break;
                     }
@@ -940,7 +940,7 @@ namespace PrideRen
                         // GV_CREATE_INSTANCE button.
                         if (e.ActionInfo == null)
                         {
-                            e.ActionInfo = new TorlafenActionInfo("NoOp", ButtonOperation.None);
+                            e.ActionInfo = new AlfaActionInfo("NoOp", ButtonOperation.None);
                         }
                         else
                         {
@@ -965,13 +965,13 @@ namespace PrideRen
                 bool ret = false;
                 if (ms.MultiCultureManager.DataCultures.Count > 0)
                 {
-                    TorlafenClass instanceClass = ms.FindClassById(BaseReference.ClassId);
+                    AlfaClass instanceClass = ms.FindClassById(BaseReference.ClassId);
                     if (instanceClass != null)
                     {
-                        TorlafenControlArray controls = GetAllControls();
+                        AlfaControlArray controls = GetAllControls();
                         for (int i = 0; i < controls.Count; i++)
                         {
-                            TorlafenControl control = controls[i];
+                            AlfaControl control = controls[i];
                             ret = (instanceClass.EnableInstanceTranslation && instanceClass.IsPropertyTranslatable(control.PropertyName));
                             if (ret == true) break;
                         }
@@ -980,7 +980,7 @@ namespace PrideRen
                 return ret;
             }
         }
-        public TorlafenViewDef ViewDef
+        public AlfaViewDef ViewDef
         {
             get
             {
@@ -988,7 +988,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenView ActiveView
+        public AlfaView ActiveView
         {
             get
             {
@@ -1037,14 +1037,14 @@ namespace PrideRen
         /// current page is reloaded instead and returned. The page's parent is taken to be its tab
         /// control.
         /// </summary>
-        public TorlafenControl SetCurrentPage(string aPageId)
+        public AlfaControl SetCurrentPage(string aPageId)
         {
-            TorlafenControl pageControl = FindControlById(aPageId);
+            AlfaControl pageControl = FindControlById(aPageId);
             if (pageControl == null)
             {
                 throw new PrideRenException(Tr.Translate("Page control has not been found."));
             }
-            TorlafenControl tabControl = (TorlafenControl)pageControl.Parent;
+            AlfaControl tabControl = (AlfaControl)pageControl.Parent;
             if (pageControl.Visible)
             {
                 tabControl.CurrentPageId = aPageId;
@@ -1066,14 +1066,14 @@ namespace PrideRen
             {
                 for (int i = 0; i < array.Count; i++)
                 {
-                    if (array[i] is TorlafenPresentationObject)
+                    if (array[i] is AlfaPresentationObject)
                     {
-                        ((TorlafenPresentationObject)array[i]).IsRescaned = false;
+                        ((AlfaPresentationObject)array[i]).IsRescaned = false;
                     }
                 }
             }
             PrefetchIndicatorsAndRolesValues(pageControl.Controls);
-            TorlafenControlArray controlArray = new TorlafenControlArray();
+            AlfaControlArray controlArray = new AlfaControlArray();
             GetControlData(pageControl, controlArray);
             // The selected page is saved in the view settings so it is restored next time.
             ViewSettings viewSettings = new ViewSettings(this);
@@ -1086,15 +1086,15 @@ namespace PrideRen
         /// null when there is no page, or the target is out of range. The target page's visibility
         /// is not checked.
         /// </summary>
-        public TorlafenControl MoveToPage(TorlafenControl aCtrl, int aDirection)
+        public AlfaControl MoveToPage(AlfaControl aCtrl, int aDirection)
         {
-            TorlafenControl pageControl = aCtrl.GetPageFromControl();
+            AlfaControl pageControl = aCtrl.GetPageFromControl();
             if (pageControl == null)
             {
                 return null;
             }
 
-            TorlafenControl tabControl = pageControl.Parent as TorlafenControl;
+            AlfaControl tabControl = pageControl.Parent as AlfaControl;
 
             int idx = tabControl.Controls.IndexOfObject(pageControl);
 
@@ -1119,14 +1119,14 @@ namespace PrideRen
             {
                 for (int i = 0; i < array.Count; i++)
                 {
-                    if (array[i] is TorlafenPresentationObject)
+                    if (array[i] is AlfaPresentationObject)
                     {
-                        ((TorlafenPresentationObject)array[i]).IsRescaned = false;
+                        ((AlfaPresentationObject)array[i]).IsRescaned = false;
                     }
                 }
             }
             this.PrefetchIndicatorsAndRolesValues(pageControl.Controls);
-            TorlafenControlArray controlArray = new TorlafenControlArray();
+            AlfaControlArray controlArray = new AlfaControlArray();
             this.GetControlData(pageControl, controlArray);
 
             ViewSettings viewSettings = new ViewSettings(this);
@@ -1138,15 +1138,15 @@ namespace PrideRen
         /// Switches the view to another instance: every control's data is cleared and rebased
         /// before the enter method runs, and the controls are initialised again afterwards.
         /// </summary>
-        public void ResetBaseReference(TorlafenReference aRef)
+        public void ResetBaseReference(AlfaReference aRef)
         {
             bInstanceChanged = false;
             baseReference = aRef;
             originalBaseRef = aRef;
-            TorlafenControlArray controlList = this.GetAllControls();
+            AlfaControlArray controlList = this.GetAllControls();
             for (int i = 0; i < controlList.Count; i++)
             {
-                TorlafenControl control = controlList[i];
+                AlfaControl control = controlList[i];
                 control.ClearData();
                 control.BaseReference = aRef;
                 if (control.PresentationObject != null)
@@ -1198,7 +1198,7 @@ namespace PrideRen
         /// Throws when the current reference is not in the list or is already the last one; check
         /// HasNextBaseReference first.
         /// </summary>
-        public TorlafenReference GetNextBaseReference()
+        public AlfaReference GetNextBaseReference()
         {
             int index = baseReferences.IndexOf(baseReference);
             if (index == -1)

@@ -1,6 +1,6 @@
 namespace PrideRen
 {
-	public enum TorlafenViewBuildState
+	public enum AlfaViewBuildState
 	{
 		Normal = 0,
 		Restore = 1		// while restore from cache

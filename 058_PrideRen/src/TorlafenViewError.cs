@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Why a view could not be built.
 	/// </summary>
-	public enum TorlafenViewError
+	public enum AlfaViewError
 	{
 		None = 0,
 		InstanceNotFound = 1,

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections;
 
@@ -10,47 +10,47 @@ namespace PrideRen
     /// Most members are kept as the view's own objects; the context instance and context value hash
     /// are rebuilt.
     /// </summary>
-    public class TorlafenViewState
+    public class AlfaViewState
     {
         private string id = "";
-        private TorlafenViewDef viewDef = null;
+        private AlfaViewDef viewDef = null;
         private string caption = "";
         private string subCaption = "";
         private string stereotypeName = "";
         private string comments = "";
-        private TorlafenLocalVars localVars = new TorlafenLocalVars();
+        private AlfaLocalVars localVars = new AlfaLocalVars();
         private ArrayList settings = new ArrayList();
         private string objectView = "";
         private string curControl = "";
         private string helpFile = "";
-        private TorlafenReference baseRef = TorlafenReference.Empty;
-        private TorlafenReference originalBaseRef = TorlafenReference.Empty;
+        private AlfaReference baseRef = AlfaReference.Empty;
+        private AlfaReference originalBaseRef = AlfaReference.Empty;
         private string contextArgs = "";
-        private TorlafenHashTable cntxValueHash = new TorlafenHashTable();
+        private AlfaHashTable cntxValueHash = new AlfaHashTable();
         private string formatStr = "";
-        private TorlafenViewType viewType;
-        private TorlafenButton cockpitMenu = null;
+        private AlfaViewType viewType;
+        private AlfaButton cockpitMenu = null;
 
-        private TorlafenGlobalVars globals = null;
+        private AlfaGlobalVars globals = null;
         private bool bHasHeader = false;
-        private TorlafenButton navigator = null;
+        private AlfaButton navigator = null;
         private bool bShowTabNavigator = false;
-        private TorlafenInstance contextInsance = null;
+        private AlfaInstance contextInsance = null;
         private bool bShowMode = false;
-        private TorlafenViewTestMode testMode = TorlafenViewTestMode.None;
-        private TorlafenViewScheme localViewScheme = null;
+        private AlfaViewTestMode testMode = AlfaViewTestMode.None;
+        private AlfaViewScheme localViewScheme = null;
         private object explorer = null;
         private string staticHeaderHtml = "";
         private string viewScheme = "";
-        private TorlafenWizardStep wizardStep = null;
-        private TorlafenWorkflowStep workflowStep = null;
+        private AlfaWizardStep wizardStep = null;
+        private AlfaWorkflowStep workflowStep = null;
         private ViewCreationInfo creationInfo = new ViewCreationInfo();
 
         /// <summary>
         /// Reading the state has a side effect: the view's run-time settings move into this
         /// snapshot and the view gets a new, empty PORunTimeSettings.
         /// </summary>
-        public TorlafenViewState(TorlafenView aView)
+        public AlfaViewState(AlfaView aView)
         {
             id = aView.Id;
             viewDef = aView.ViewDef;
@@ -106,10 +106,10 @@ namespace PrideRen
 
             // A menu view with exactly one control takes that control's run-time caption and drops
             // the sub caption. This overrides the caption chosen above, so it must stay after it.
-            if (aView.ViewType == TorlafenViewType.Menu &&
+            if (aView.ViewType == AlfaViewType.Menu &&
                 aView.Controls.Count == 1)
             {
-                TorlafenControl menuItem = aView.Controls[0];
+                AlfaControl menuItem = aView.Controls[0];
 
                 if (menuItem.PresentationObject != null &&
                     menuItem.PresentationObject.RunTimeCaption != "")
@@ -124,7 +124,7 @@ namespace PrideRen
             // reused.
             if (aView.ContextInstance != null)
             {
-                contextInsance = new TorlafenInstance();
+                contextInsance = new AlfaInstance();
                 contextInsance.ClassId = aView.ContextInstance.ClassId;
                 contextInsance.Guid = aView.ContextInstance.Guid;
                 contextInsance.Class = aView.ContextInstance.Class;
@@ -132,7 +132,7 @@ namespace PrideRen
 
                 for (int i = 0; i < aView.ContextInstance.Properties.Count; i++)
                 {
-                    TorlafenValue properyValue = aView.ContextInstance.Properties[i];
+                    AlfaValue properyValue = aView.ContextInstance.Properties[i];
                     contextInsance.Properties.Add(properyValue.GetCopy());
                 }
             }
@@ -216,7 +216,7 @@ namespace PrideRen
         /// The setter stores the result of GetCopy, not the passed table. Null is stored as null,
         /// so the getter can return null.
         /// </summary>
-        public TorlafenHashTable ContextValueHash
+        public AlfaHashTable ContextValueHash
         {
             get
             {
@@ -271,7 +271,7 @@ namespace PrideRen
         }
 
 
-        public TorlafenButton CockpitMenu
+        public AlfaButton CockpitMenu
         {
             get
             {
@@ -308,7 +308,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenViewDef ViewDef
+        public AlfaViewDef ViewDef
         {
             get
             {
@@ -320,7 +320,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenReference BaseReference
+        public AlfaReference BaseReference
         {
             get
             {
@@ -332,7 +332,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenReference OriginalBaseRef
+        public AlfaReference OriginalBaseRef
         {
             get
             {
@@ -345,7 +345,7 @@ namespace PrideRen
         }
 
 
-        public TorlafenViewType ViewType
+        public AlfaViewType ViewType
         {
             get
             {
@@ -357,27 +357,27 @@ namespace PrideRen
             }
         }
 
-        public TorlafenGlobalVars Globals { get => globals; set => globals = value; }
+        public AlfaGlobalVars Globals { get => globals; set => globals = value; }
         /// <summary>
         /// No setter; filled by Set in the constructor.
         /// </summary>
-        public TorlafenLocalVars LocalVars => localVars;
+        public AlfaLocalVars LocalVars => localVars;
         /// <summary>
         /// The list taken from the view in the constructor; there is no setter.
         /// </summary>
         public ArrayList Settings => settings;
         public bool HasHeader { get => bHasHeader; set => bHasHeader = value; }
         public bool IsShowMode { get => bShowMode; set => bShowMode = value; }
-        public TorlafenButton Navigator { get => navigator; set => navigator = value; }
+        public AlfaButton Navigator { get => navigator; set => navigator = value; }
         public bool ShowTabNavigator { get => bShowTabNavigator; set => bShowTabNavigator = value; }
         public string HelpFile { get => helpFile; set => helpFile = value; }
-        public TorlafenInstance ContextInstance { get => contextInsance; set => contextInsance = value; }
-        public TorlafenViewScheme LocalViewScheme { get => localViewScheme; set => localViewScheme = value; }
-        public TorlafenViewTestMode TestMode { get => testMode; set => testMode = value; }
+        public AlfaInstance ContextInstance { get => contextInsance; set => contextInsance = value; }
+        public AlfaViewScheme LocalViewScheme { get => localViewScheme; set => localViewScheme = value; }
+        public AlfaViewTestMode TestMode { get => testMode; set => testMode = value; }
         public string StaticHeaderHtml { get => staticHeaderHtml; set => staticHeaderHtml = value; }
         public string ViewScheme { get => viewScheme; set => viewScheme = value; }
-        public TorlafenWizardStep WizardStep { get => wizardStep; set => wizardStep = value; }
-        public TorlafenWorkflowStep WorkflowStep { get => workflowStep; set => workflowStep = value; }
+        public AlfaWizardStep WizardStep { get => wizardStep; set => wizardStep = value; }
+        public AlfaWorkflowStep WorkflowStep { get => workflowStep; set => workflowStep = value; }
         public ViewCreationInfo CreationInfo { get => creationInfo; set => creationInfo = value; }
     }
 }

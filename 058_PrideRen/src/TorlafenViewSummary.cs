@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Drawing;
-using TorlafenCore;
+using AlfaCore;
 
 using QuanoLix;
 
@@ -10,14 +10,14 @@ namespace PrideRen
 	/// <summary>
 	/// Summary daten.
 	/// </summary>
-	public class TorlafenViewSummary
+	public class AlfaViewSummary
 	{
 		/// <summary>
 		/// The form's model source. GetSummaryHtml declares a local MemoryStream with the same
 		/// name, so this field is reached there as this.ms.
 		/// </summary>
-		private TorlafenCore.TorlafenModelSource ms;
-		private TorlafenViewSummaryItem rootItem = new TorlafenViewSummaryItem();
+		private AlfaCore.AlfaModelSource ms;
+		private AlfaViewSummaryItem rootItem = new AlfaViewSummaryItem();
 		private bool bPopupPreview;
 
 		/// <summary>
@@ -25,7 +25,7 @@ namespace PrideRen
 		/// </summary>
 		/// <param name="aPanel">Ctrl panel.</param>
 		/// <param name="aPopupPreview">View for popup preview vs. preview.</param>
-		public TorlafenViewSummary(TorlafenControl aPanel, bool aPopupPreview)
+		public AlfaViewSummary(AlfaControl aPanel, bool aPopupPreview)
 		{
 			// Only the model source is kept from the panel. The item tree below is built once
 			// here, so later changes to the controls do not show in the summary.
@@ -40,7 +40,7 @@ namespace PrideRen
 		/// <summary>
 		/// Root item.
 		/// </summary>
-		public TorlafenViewSummaryItem RootItem { get { return rootItem; } }
+		public AlfaViewSummaryItem RootItem { get { return rootItem; } }
 
 		/// <summary>
 		/// Empty indicator.
@@ -51,7 +51,7 @@ namespace PrideRen
 		/// Add item for another summary.
 		/// </summary>
 		/// <param name="aSummary">Summary.</param>
-		public void AddItems(TorlafenViewSummary aSummary)
+		public void AddItems(AlfaViewSummary aSummary)
 		{
 			// Items are added by reference, not copied. Both summaries then share the same child
 			// items.
@@ -64,7 +64,7 @@ namespace PrideRen
 		/// </summary>
 		/// <param name="aParentItem">Parent item.</param>
 		/// <param name="aCtrl">Controller.</param>
-		private void CreateItem(TorlafenViewSummaryItem aParentItem, TorlafenControl aCtrl)
+		private void CreateItem(AlfaViewSummaryItem aParentItem, AlfaControl aCtrl)
 			{
 			// The switch matches on the control type string exactly. Any type not listed here,
 			// including a new one, is left out of the summary.
@@ -81,7 +81,7 @@ namespace PrideRen
 				// survived the filtering, so groups that are empty after filtering disappear.
 				case "GroupBox":
 					// new item group
-					TorlafenViewSummaryItem item = new TorlafenViewSummaryItem();
+					AlfaViewSummaryItem item = new AlfaViewSummaryItem();
 					item.Caption = aCtrl.Caption;
 					for (int i = 0; i < aCtrl.Controls.Count; i++)
 						CreateItem(item, aCtrl.Controls[i]);
@@ -106,7 +106,7 @@ namespace PrideRen
 						// empty values
 						if (!String.IsNullOrEmpty(val))
 							{
-							TorlafenViewSummaryItem vitem = new TorlafenViewSummaryItem();
+							AlfaViewSummaryItem vitem = new AlfaViewSummaryItem();
 							vitem.Caption = aCtrl.Caption;
 							vitem.Value = val;
 							aParentItem.Items.Add(vitem);
@@ -124,7 +124,7 @@ namespace PrideRen
 		/// </summary>
 		/// <param name="aControl">Control.</param>
 		/// <returns>Value.</returns>
-		private string GetControlValue(TorlafenControl aControl)
+		private string GetControlValue(AlfaControl aControl)
 			{
 			// The order of checks matters. A data set wins over a reference image, and the plain
 			// Data is only the last fallback.
@@ -160,10 +160,10 @@ namespace PrideRen
 			// html
 			try
 				{
-				TextWriter wr = TorlafenHtmlUtility.CreateHtmlWriter(ms);
+				TextWriter wr = AlfaHtmlUtility.CreateHtmlWriter(ms);
 				wr.WriteLine("<html>");
-				TorlafenHtmlUtility.WriteHtmlStyleHeadForPreview(wr, bPopupPreview);
-				TorlafenHtmlUtility.WriteHtmlBodyForPreview(wr, TorlafenCore.TorlafenRunTimeEnv.DebugMode, bPopupPreview);
+				AlfaHtmlUtility.WriteHtmlStyleHeadForPreview(wr, bPopupPreview);
+				AlfaHtmlUtility.WriteHtmlBodyForPreview(wr, AlfaCore.AlfaRunTimeEnv.DebugMode, bPopupPreview);
 				// content table
 				if (bPopupPreview)
 					{
@@ -181,7 +181,7 @@ namespace PrideRen
 				wr.WriteLine("</body>");
 				wr.WriteLine("</html>");
 				wr.Flush();
-				str = TorlafenHtmlUtility.GetStreamText(ms);
+				str = AlfaHtmlUtility.GetStreamText(ms);
 				}
 			catch (Exception ex)
 				{
@@ -205,10 +205,10 @@ namespace PrideRen
 			// html
 			try
 				{
-				TextWriter wr = TorlafenHtmlUtility.CreateHtmlWriter(ms);
-				TorlafenHtmlUtility.WriteHtmlStyleElementForPreview(wr);
+				TextWriter wr = AlfaHtmlUtility.CreateHtmlWriter(ms);
+				AlfaHtmlUtility.WriteHtmlStyleElementForPreview(wr);
 				wr.Flush();
-				str = TorlafenHtmlUtility.GetStreamText(ms);
+				str = AlfaHtmlUtility.GetStreamText(ms);
 				}
 			catch (Exception ex)
 				{
@@ -232,7 +232,7 @@ namespace PrideRen
 			// html
 			try
 				{
-				TextWriter wr = TorlafenHtmlUtility.CreateHtmlWriter(ms);
+				TextWriter wr = AlfaHtmlUtility.CreateHtmlWriter(ms);
 				// wrapper div to allow for page break
 				wr.WriteLine("<div style=\"overflow:visible;page-break-after:always;\">");
 				// No html or body wrapper is written here. The caller combines this with
@@ -241,7 +241,7 @@ namespace PrideRen
 				WriteControlGroupSummaryHtml(rootItem, wr);	// content
 				wr.WriteLine("</div>");
 				wr.Flush();
-				str = TorlafenHtmlUtility.GetStreamText(ms);
+				str = AlfaHtmlUtility.GetStreamText(ms);
 				}
 			catch (Exception ex)
 				{
@@ -259,13 +259,13 @@ namespace PrideRen
 		/// </summary>
 		/// <param name="anItem">Group item.</param>
 		/// <param name="wr">Writer.</param>
-		private void WriteControlGroupSummaryHtml(TorlafenViewSummaryItem anItem, TextWriter wr)
+		private void WriteControlGroupSummaryHtml(AlfaViewSummaryItem anItem, TextWriter wr)
 			{
 			// Groups with no children write nothing at all, not even an empty table.
 			if (anItem.IsEmpty) return;
 			// Only the root table gets the fixed id "_maintable". Nested tables get a new GUID on
 			// each call, so their ids differ between renderings.
-			string id = anItem.IsRoot ? "_maintable" : TorlafenGuid.New();	// top level has fixed id
+			string id = anItem.IsRoot ? "_maintable" : AlfaGuid.New();	// top level has fixed id
 			string style = "width:100%";	// don't restrict inner tables to main table width (padding!)
 			// group box is surounded by border
 			if (!anItem.IsRoot) style += ";border:Solid 1 #CCCCCC";
@@ -276,21 +276,21 @@ namespace PrideRen
 			bool bToggle = false;
 			for (int i = 0; i < anItem.Items.Count; i++)
 				{
-				TorlafenViewSummaryItem item = anItem.Items[i];
+				AlfaViewSummaryItem item = anItem.Items[i];
 				// An item with no children is a value leaf. An item with children is a nested
 				// group.
 				if (item.IsEmpty)
 					{
 					// The value is HTML-encoded before the whitespace check, so values that are
 					// only blanks are skipped.
-					string val = TorlafenHtmlUtility.HtmlEncodeText(item.Value);
+					string val = AlfaHtmlUtility.HtmlEncodeText(item.Value);
 					// only non empty values
 					if (val.Trim() != "")
 						{
 						// make 2 column table
 						if (!bToggle)
 							wr.WriteLine("<tr>");
-						WriteSumaryCaptionValuePair(wr, TorlafenHtmlUtility.HtmlEncodeText(Tr.TranslateMM(item.Caption)), val);
+						WriteSumaryCaptionValuePair(wr, AlfaHtmlUtility.HtmlEncodeText(Tr.TranslateMM(item.Caption)), val);
 						if (!bToggle)	// close tr if not spanning two cells
 							wr.WriteLine("</tr>");
 						}	// if
@@ -312,7 +312,7 @@ namespace PrideRen
 					wr.WriteLine("<table style='width:100%;'>");
 					wr.WriteLine("<tr>");
 					wr.WriteLine("<td align='left' class='grouplabel'>");
-					wr.WriteLine(TorlafenHtmlUtility.HtmlEncodeText(Tr.TranslateMM(item.Caption)));
+					wr.WriteLine(AlfaHtmlUtility.HtmlEncodeText(Tr.TranslateMM(item.Caption)));
 					wr.WriteLine("</td>");
 					wr.WriteLine("</tr>");
 					wr.WriteLine("<tr>");
@@ -356,9 +356,9 @@ namespace PrideRen
 		/// Get summary items.
 		/// </summary>
 		/// <returns>Items.</returns>
-		public TorlafenViewSummaryItemArray GetAllItems()
+		public AlfaViewSummaryItemArray GetAllItems()
 			{
-			TorlafenViewSummaryItemArray aitems = new TorlafenViewSummaryItemArray();
+			AlfaViewSummaryItemArray aitems = new AlfaViewSummaryItemArray();
 			// An empty summary still returns an empty array, never null.
 			if (rootItem != null)
 				rootItem.GetAllChildren(aitems);

@@ -6,12 +6,12 @@ namespace PrideRen
     /// <summary>
     /// Node in a tree of summary entries; Items holds the children.
     /// </summary>
-    public class TorlafenViewSummaryItem
+    public class AlfaViewSummaryItem
     {
         private string caption = "";
         private string value = "";
         private bool bIsRoot = false;
-        private TorlafenViewSummaryItemArray items = new TorlafenViewSummaryItemArray();
+        private AlfaViewSummaryItemArray items = new AlfaViewSummaryItemArray();
 
         public String Caption
         {
@@ -49,7 +49,7 @@ namespace PrideRen
             }
         }
 
-        public TorlafenViewSummaryItemArray Items
+        public AlfaViewSummaryItemArray Items
         {
             get
             {
@@ -73,13 +73,13 @@ namespace PrideRen
         /// entries already in children. Example: A with children B (which has child C) and D gives
         /// B, C, D.
         /// </summary>
-        public void GetAllChildren(TorlafenViewSummaryItemArray children)
+        public void GetAllChildren(AlfaViewSummaryItemArray children)
         {
             if (items == null || items.Count == 0) return;
 
             for (int i = 0; i < items.Count; i++)
             {
-                TorlafenViewSummaryItem item = (TorlafenViewSummaryItem)items[i];
+                AlfaViewSummaryItem item = (AlfaViewSummaryItem)items[i];
                 children.Add(item);
                 item.GetAllChildren(children);
             }

@@ -5,25 +5,25 @@ namespace PrideRen
     /// <summary>
     /// Typed array of summary items with a default capacity of 4.
     /// </summary>
-    public class TorlafenViewSummaryItemArray : TorlafenObjectArray
+    public class AlfaViewSummaryItemArray : AlfaObjectArray
     {
 
-        public TorlafenViewSummaryItemArray() : base(4)
+        public AlfaViewSummaryItemArray() : base(4)
         {
         }
 
-        public TorlafenViewSummaryItemArray(int aSize) : base(aSize)
+        public AlfaViewSummaryItemArray(int aSize) : base(aSize)
         {
         }
 
         /// <summary>
         /// Reading an entry that is not a TorlafenViewSummaryItem throws InvalidCastException.
         /// </summary>
-        public new TorlafenViewSummaryItem this[int index]
+        public new AlfaViewSummaryItem this[int index]
         {
             get
             {
-                return (TorlafenViewSummaryItem)base[index];
+                return (AlfaViewSummaryItem)base[index];
             }
             set
             {

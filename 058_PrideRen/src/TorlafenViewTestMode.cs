@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Which customize or run mode the view is tested in.
 	/// </summary>
-	public enum TorlafenViewTestMode
+	public enum AlfaViewTestMode
 	{
 		None = 0,
 		CustomizeEditor = 1,

@@ -11,7 +11,7 @@ using System.Drawing.Drawing2D;
 
 namespace PrideRen
 {
-    public class TorlafenWebDiagramConnectors : TorlafenSvgConnectionLines, IDisposable
+    public class AlfaWebDiagramConnectors : AlfaSvgConnectionLines, IDisposable
     {
         #region class SvgDropShadowFilter
 
@@ -24,13 +24,13 @@ namespace PrideRen
             private static int _idCounter = 0;
             private readonly int dx;
             private readonly int dy;
-            private TorlafenSvgElement _svgElement = null;
+            private AlfaSvgElement _svgElement = null;
 
             // properties
 
             internal int ShadowSize { get; private set; }
             internal string id { get; private set; }
-            internal SvgDropShadowFilter(TorlafenDiagramDrawState aDrawState, int aShadowSize)
+            internal SvgDropShadowFilter(AlfaDiagramDrawState aDrawState, int aShadowSize)
             {
                 ShadowSize = aShadowSize;
                 id = "dropshadow" + Interlocked.Increment(ref _idCounter).ToString(CultureInfo.InvariantCulture);
@@ -57,7 +57,7 @@ namespace PrideRen
             /// ]]>
             /// [1] https://issues.chromium.org/issues/41497933
             /// </summary>
-            internal TorlafenSvgElement AsSvgElement
+            internal AlfaSvgElement AsSvgElement
             {
                 get
                 {
@@ -66,7 +66,7 @@ namespace PrideRen
                     if (_svgElement is not null)
                         return _svgElement;
 
-                    var chromeBugWrapper = new TorlafenSvgElement("filter");
+                    var chromeBugWrapper = new AlfaSvgElement("filter");
                     chromeBugWrapper.AddAttribute("id", id);
 
                     chromeBugWrapper.CreateChild("feGaussianBlur");
@@ -96,17 +96,17 @@ namespace PrideRen
 
         #endregion
 
-        private readonly TorlafenDiagramDrawState _drawState;
+        private readonly AlfaDiagramDrawState _drawState;
 
-        private readonly TorlafenSvgGraphics _g;
+        private readonly AlfaSvgGraphics _g;
         private readonly Size _size;
         private List<SvgDropShadowFilter> _filters = new List<SvgDropShadowFilter>();
 
-        public TorlafenWebDiagramConnectors(TorlafenDiagramDrawState aDrawState, Size aDiagramSize)
+        public AlfaWebDiagramConnectors(AlfaDiagramDrawState aDrawState, Size aDiagramSize)
         {
             _drawState = aDrawState;
             _size = aDiagramSize;
-            _g = new TorlafenSvgGraphics(aDiagramSize.Width, aDiagramSize.Height);
+            _g = new AlfaSvgGraphics(aDiagramSize.Width, aDiagramSize.Height);
         }
 
         /// <summary>
@@ -118,16 +118,16 @@ namespace PrideRen
         /// A callback to handle mapping the SVG element to the original diagram item.
         /// </param>
         public HtmlGenericControl CreateSvgConnectorsLayer(
-            IEnumerable<TorlafenDiagramUserLink> aConnectors,
+            IEnumerable<AlfaDiagramUserLink> aConnectors,
             HtmlGenericControl aParent,
-            Action<TorlafenDiagramUserLink, TorlafenSvgElement> anOnConnectorCreated)
+            Action<AlfaDiagramUserLink, AlfaSvgElement> anOnConnectorCreated)
         {
-            foreach (TorlafenDiagramUserLink dulink in aConnectors)
+            foreach (AlfaDiagramUserLink dulink in aConnectors)
             {
                 // Each connector is wrapped in its own semantic group element. The finally block
                 // ends it even when a cast or callback throws, so later connectors are not nested
                 // inside it.
-                var node = _g.StartSemElement(TorlafenReference.Empty);
+                var node = _g.StartSemElement(AlfaReference.Empty);
                 try
                 {
                     if (dulink.ToolTip.HasContent())
@@ -135,7 +135,7 @@ namespace PrideRen
 
                     // This cast assumes every user link's shape is a line shape. Any other shape
                     // throws InvalidCastException here.
-                    var line = (TorlafenDiagramLineShape)dulink.Shape;
+                    var line = (AlfaDiagramLineShape)dulink.Shape;
                     var aUsrP = line.GetStartPoint(false);
                     aUsrP = _drawState.ToDevDoublePoint(aUsrP);
 
@@ -151,7 +151,7 @@ namespace PrideRen
                         penAttr.Width = pen.Width;
                     }
 
-                    var lineDef = new TorlafenSvgConnectorLineDef()
+                    var lineDef = new AlfaSvgConnectorLineDef()
                     {
                         StartLineArrowStyle = SvgLineCaps.GetSvgArrowStylrFromBitmapArrowStyle(dulink.StartArrow.Style),
                         EndLineArrowStyle = SvgLineCaps.GetSvgArrowStylrFromBitmapArrowStyle(dulink.EndArrow.Style),
@@ -164,7 +164,7 @@ namespace PrideRen
                     node.AddChild(lineElement);
                     // Attached text boxes are drawn into the same semantic group as the line, so
                     // the callback maps them to the connector too.
-                    foreach (TorlafenDiagramTextBox textBox in dulink.AttachedBoxes)
+                    foreach (AlfaDiagramTextBox textBox in dulink.AttachedBoxes)
                         MakeAttachedTextBox(textBox);
 
                     anOnConnectorCreated(dulink, node);
@@ -192,17 +192,17 @@ namespace PrideRen
             var defs = svgParent.CreateControl("defs");
             foreach (SvgDropShadowFilter aShadowFilter in _filters)
             {
-                FromTorlafenSvgElement(defs, aShadowFilter.AsSvgElement);
+                FromAlfaSvgElement(defs, aShadowFilter.AsSvgElement);
             }
             // Clips without a region are left out of defs.
-            foreach (TorlafenClip clip in _g.Clips.Where(c => c.ClipRegion is not null))
+            foreach (AlfaClip clip in _g.Clips.Where(c => c.ClipRegion is not null))
             {
-                FromTorlafenSvgElement(defs, clip.AsSvgElement);
+                FromAlfaSvgElement(defs, clip.AsSvgElement);
             }
 
-            foreach (TorlafenSvgElement e in _g.Elements)
+            foreach (AlfaSvgElement e in _g.Elements)
             {
-                FromTorlafenSvgElement(svgParent, e);
+                FromAlfaSvgElement(svgParent, e);
             }
             return svgParent;
         }
@@ -221,10 +221,10 @@ namespace PrideRen
         }
 
         private void MakeAttachedTextBox(
-            TorlafenDiagramTextBox aTextBox)
+            AlfaDiagramTextBox aTextBox)
         {
-            var shape = (TorlafenDiagramNodeShape)aTextBox.GetConsistentShape();
-            TorlafenDRect usrR = new TorlafenDRect(aTextBox.Box);
+            var shape = (AlfaDiagramNodeShape)aTextBox.GetConsistentShape();
+            AlfaDRect usrR = new AlfaDRect(aTextBox.Box);
             Rectangle aDevR = _drawState.ToDevRect(usrR);
 
             Color nbcolr = shape.BackColor;
@@ -237,7 +237,7 @@ namespace PrideRen
                 nbcolr == Color.Transparent && charcolr == Color.Transparent)
                 return;
 
-            TorlafenDRect ur2 = TorlafenDRect.Empty;
+            AlfaDRect ur2 = AlfaDRect.Empty;
             double roundSize2 = 0;
             shape.GetDoubleBorderRectangleAndRoundSize(ref usrR, ref ur2, ref roundSize2);
 
@@ -297,10 +297,10 @@ namespace PrideRen
                 }
             }
 
-            TorlafenDRect rt = TorlafenDRect.Empty;
+            AlfaDRect rt = AlfaDRect.Empty;
             if (shape.GetTextRectangle(usrR, ref rt))
             {
-                TorlafenDRect drt = _drawState.ToDevDoubleRect(rt);
+                AlfaDRect drt = _drawState.ToDevDoubleRect(rt);
 
                 RectangleF textRectangle = RectangleF.Empty;     // intial infinite
                 // A clone is passed in so GetTextRectangleInfo can add the text rotation without

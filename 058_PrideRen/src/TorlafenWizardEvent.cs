@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 
 using QuanoLix;
@@ -8,21 +8,21 @@ namespace PrideRen
     /// <summary>
     /// Wizard event.
     /// </summary>
-    public class TorlafenWizardEvent
+    public class AlfaWizardEvent
     {
         /// <summary>
         /// Both fields are mutable through their setters, so handlers that receive the event can
         /// change the operation or the step.
         /// </summary>
-        private TorlafenWizardOperation operation;
-        private TorlafenWizardStep step;
+        private AlfaWizardOperation operation;
+        private AlfaWizardStep step;
 
         /// <summary>
         /// Constructor.
         /// </summary>
         /// <param name="anOper">Operation.</param>
         /// <param name="aStep">Step.</param>
-        public TorlafenWizardEvent(TorlafenWizardOperation anOper, TorlafenWizardStep aStep)
+        public AlfaWizardEvent(AlfaWizardOperation anOper, AlfaWizardStep aStep)
         {
             operation = anOper;
             step = aStep;
@@ -31,7 +31,7 @@ namespace PrideRen
         /// <summary>
         /// Operation.
         /// </summary>
-        public TorlafenWizardOperation Operation
+        public AlfaWizardOperation Operation
         {
             get { return operation; }
             set { operation = value; }
@@ -40,7 +40,7 @@ namespace PrideRen
         /// <summary>
         /// Currrent step.
         /// </summary>
-        public TorlafenWizardStep Step
+        public AlfaWizardStep Step
         {
             get { return step; }
             set { step = value; }

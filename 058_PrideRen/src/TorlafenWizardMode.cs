@@ -3,7 +3,7 @@ namespace PrideRen
 	/// <summary>
 	/// Runs as a step-by-step wizard or as free navigation.
 	/// </summary>
-	public enum TorlafenWizardMode
+	public enum AlfaWizardMode
 	{
 		Wizard = 0,
 		Navigation = 1

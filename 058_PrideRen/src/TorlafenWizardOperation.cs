@@ -4,7 +4,7 @@ namespace PrideRen
 	/// No values given, so numbers follow declaration order starting at Next = 0, and inserting
 	/// entries shifts them.
 	/// </summary>
-	public enum TorlafenWizardOperation
+	public enum AlfaWizardOperation
 	{
 		Next,
 		Back,

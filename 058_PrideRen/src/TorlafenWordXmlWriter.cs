@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System;
 using System.Drawing;
@@ -18,18 +18,18 @@ namespace PrideRen {
    /// <summary>
    /// Summary description for TorlafenWordXmlWriter.
    /// </summary>
-   public class TorlafenWordXmlWriter {
-      private TorlafenModelSource ms;
-      private TorlafenWordXmlStyle style = new TorlafenWordXmlStyle();
+   public class AlfaWordXmlWriter {
+      private AlfaModelSource ms;
+      private AlfaWordXmlStyle style = new AlfaWordXmlStyle();
 
       /// <summary>
       /// Constructor by default
       /// </summary>
       /// <param name="aMS">Model source context</param>
-      public TorlafenWordXmlWriter(TorlafenModelSource aMS) {
+      public AlfaWordXmlWriter(AlfaModelSource aMS) {
          ms = aMS;
       }
-      public TorlafenWordXmlWriter(TorlafenModelSource aMS, TorlafenWordXmlStyle aStyle) {
+      public AlfaWordXmlWriter(AlfaModelSource aMS, AlfaWordXmlStyle aStyle) {
          ms = aMS;
          style = aStyle;
       }
@@ -37,7 +37,7 @@ namespace PrideRen {
       /// <summary>
       /// Get or set an TorlafenWordXmlStyle object.
       /// </summary>
-      public TorlafenWordXmlStyle WordStyle {
+      public AlfaWordXmlStyle WordStyle {
          get { return style; }
          set { style = value; }
       }
@@ -45,7 +45,7 @@ namespace PrideRen {
       /// <summary>
       /// Get the TorlafenModelSource associated to this writer
       /// </summary>
-      public TorlafenModelSource Ms {
+      public AlfaModelSource Ms {
          get { return ms; }
       }
       /// <summary>
@@ -54,12 +54,12 @@ namespace PrideRen {
       /// <param name="aFileName">Filename target</param>
       /// <param name="obj">Method parameter not yet used</param>
       public void WriteDocument(string aFileName, object obj) {
-         TorlafenXmlWriter wr = null;
+         AlfaXmlWriter wr = null;
          try {
             FileInfo fI = new FileInfo(aFileName);
             // FileInfo.Create overwrites any existing file. The encoding is UTF-8, matching the
             // XML declaration.
-            wr = new TorlafenXmlWriter(fI.Create(), System.Text.Encoding.UTF8);
+            wr = new AlfaXmlWriter(fI.Create(), System.Text.Encoding.UTF8);
             WriteDocument(wr, obj);
          } finally {
             // The writer is closed even if writing fails, which releases the file. A partial file
@@ -73,7 +73,7 @@ namespace PrideRen {
       /// The order is fixed. Fonts and styles have to come after the root opens and before w:docPr
       /// and w:body. The footer must close exactly the elements the header left open.
       /// </summary>
-      protected virtual void WriteDocument(TorlafenXmlWriter wr, object obj) {
+      protected virtual void WriteDocument(AlfaXmlWriter wr, object obj) {
          WriteXmlHeader(wr);
          // Attributes, styles, template, etc
          WriteXmlStyles(wr);
@@ -85,7 +85,7 @@ namespace PrideRen {
       /// <summary>
       /// Writes header of XML document
       /// </summary>
-      public void WriteXmlHeader(TorlafenXmlWriter wr) {
+      public void WriteXmlHeader(AlfaXmlWriter wr) {
          wr.WriteStartDocument();
          // The processing instruction has to come right after the XML declaration and before the
          // root element, so that the file opens in Word and not in a generic XML viewer.
@@ -111,7 +111,7 @@ namespace PrideRen {
       /// <summary>
       /// Writes body of a document in XML file format
       /// </summary>
-      public void WriteDocumentHeader(TorlafenXmlWriter wr) {
+      public void WriteDocumentHeader(AlfaXmlWriter wr) {
          // Writes body of a document
          wr.WriteStartElement("w:docPr");
          wr.WriteStartElement("w:trackRevisions");
@@ -130,7 +130,7 @@ namespace PrideRen {
          // written between WriteDocumentHeader and WriteDocumentFooter.
          wr.WriteStartElement("wx:sect");
       }
-      public void WriteDocumentFooter(TorlafenXmlWriter wr) {
+      public void WriteDocumentFooter(AlfaXmlWriter wr) {
          // This closes wx:sect, then w:body, then w:wordDocument. It relies on no other element
          // being left open in between.
          wr.WriteEndElement();
@@ -141,7 +141,7 @@ namespace PrideRen {
       /// <summary>
       /// Convert the internal style to an XML element w;styles.
       /// </summary>
-      public void WriteXmlStyles(TorlafenXmlWriter wr) {
+      public void WriteXmlStyles(AlfaXmlWriter wr) {
          WriteXmlStyles(wr, true);
       }
       /// <summary>
@@ -149,7 +149,7 @@ namespace PrideRen {
       /// </summary>
       /// <param name="wr">XmlWriter</param>
       /// <param name="stFontDefault">Defines if the generation should be override the default style (true) or not</param>
-      public void WriteXmlStyles(TorlafenXmlWriter wr, bool stFontDefault) {
+      public void WriteXmlStyles(AlfaXmlWriter wr, bool stFontDefault) {
          // If this is false, neither w:fonts nor the Normal paragraph style is written. Only the
          // table style is emitted, so the document keeps its existing defaults.
          if (stFontDefault) {

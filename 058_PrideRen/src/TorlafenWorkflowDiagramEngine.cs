@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 using System.Collections;
@@ -9,17 +9,17 @@ using System.Reflection;
 using System.Xml;
 namespace PrideRen;
 
-public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
+public class AlfaWorkflowDiagramEngine : DiagramBaseEngine {
   public const string WorkflowItemsGroup = "WorkflowItems";
   public const string WorkflowStep = "Step";
   public const string WorkflowRuntimeStep = "RuntimeStep";
   public const string WorkflowSequenceFlow = "SequenceFlow";
   public const string WorkflowToRefuseStep = "ToRefuseStep";
   public const string WorkflowToExpireStep = "ToExpireStep";
-  protected TorlafenWorkflowTemplate wfTemplate;
-  public TorlafenWorkflowDiagramEngine(TorlafenDiagram aDiagram) : base(aDiagram) {
-    ms = (TorlafenModelSource)(object)diagram.ModelSource;
-    wfTemplate = (TorlafenWorkflowTemplate)(object)diagram.SystemTag;
+  protected AlfaWorkflowTemplate wfTemplate;
+  public AlfaWorkflowDiagramEngine(AlfaDiagram aDiagram) : base(aDiagram) {
+    ms = (AlfaModelSource)(object)diagram.ModelSource;
+    wfTemplate = (AlfaWorkflowTemplate)(object)diagram.SystemTag;
     InitResources();
   }
   protected override void Dispose(bool disposing) {
@@ -34,20 +34,20 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
     CheckUserItems();
   }
   protected void CheckUserItems() {
-    TorlafenDiagramGroup aWFItem = null;
+    AlfaDiagramGroup aWFItem = null;
     // The workflow toolbox group is loaded only once; if the runtime step item is already
     // registered the embedded file is not read again.
     if (ms.DiagramManager.GetToolboxItem(WorkflowItemsGroup, WorkflowRuntimeStep) != null) {
       return;
     }
-    Assembly myAssembly = typeof(TorlafenWorkflowDiagramEngine).Assembly;
+    Assembly myAssembly = typeof(AlfaWorkflowDiagramEngine).Assembly;
     string assemblyName = myAssembly.GetName().Name;
     string wfItemFile = "";
     wfItemFile = assemblyName + ".Resources.WFItems.xml";
     Stream resourseStream = myAssembly.GetManifestResourceStream(wfItemFile);
     if (resourseStream != null) {
       XmlTextReader rReader = null;
-      TorlafenDiagramManager tmpManager = new TorlafenDiagramManager(ms.DiagramManager);
+      AlfaDiagramManager tmpManager = new AlfaDiagramManager(ms.DiagramManager);
       try {
         rReader = new XmlTextReader(new StreamReader(resourseStream, System.Text.Encoding.UTF8));
         tmpManager.ReadXml(rReader);
@@ -62,7 +62,7 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
       if (aWFItem != null) {
         aWFItem.SetConsistentShapes();
         diagram.InternalToolboxItems.Add(aWFItem);
-        aWFItem.DiagramManager = (ITorlafenDiagramManager)ms.DiagramManager;
+        aWFItem.DiagramManager = (IAlfaDiagramManager)ms.DiagramManager;
         // The group is detached from the temporary manager before its content is disposed, so the
         // group now held by the toolbox is not part of what gets disposed.
         tmpManager.Groups.Remove(aWFItem);
@@ -74,23 +74,23 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
   /// A node counts as existing only when it is a user item already tagged with a step template,
   /// unlike IsStepDiagramNode, which checks only its toolbox item name.
   /// </summary>
-  protected bool IsExistingStepNode(TorlafenDiagramObject anObj) {
-    if (!(anObj is TorlafenDiagramUserItem)) {
+  protected bool IsExistingStepNode(AlfaDiagramObject anObj) {
+    if (!(anObj is AlfaDiagramUserItem)) {
       return false;
     }
     if ((object)anObj.SystemTag == null) {
       return false;
     }
-    if (!(anObj.SystemTag is TorlafenWorkflowStepTemplate)) {
+    if (!(anObj.SystemTag is AlfaWorkflowStepTemplate)) {
       return false;
     }
     return true;
   }
-  protected bool IsStepDiagramNode(TorlafenDiagramObject anObj) {
-    if (!(anObj is TorlafenDiagramUserItem)) {
+  protected bool IsStepDiagramNode(AlfaDiagramObject anObj) {
+    if (!(anObj is AlfaDiagramUserItem)) {
       return false;
     }
-    TorlafenDiagramUserItem item = (TorlafenDiagramUserItem)anObj;
+    AlfaDiagramUserItem item = (AlfaDiagramUserItem)anObj;
     if (item.GroupName == WorkflowItemsGroup) {
       if (item.ItemName == WorkflowStep || item.ItemName == WorkflowRuntimeStep) {
         return true;
@@ -98,26 +98,26 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
     }
     return false;
   }
-  protected TorlafenWorkflowStepTemplate GetWorkflowStep(TorlafenDiagramObject anObj) {
+  protected AlfaWorkflowStepTemplate GetWorkflowStep(AlfaDiagramObject anObj) {
     if ((object)anObj.SystemTag == null) {
       return null;
     }
-    if (!(anObj.SystemTag is TorlafenWorkflowStepTemplate)) {
+    if (!(anObj.SystemTag is AlfaWorkflowStepTemplate)) {
       return null;
     }
-    return (TorlafenWorkflowStepTemplate)anObj.SystemTag;
+    return (AlfaWorkflowStepTemplate)anObj.SystemTag;
   }
   public override void Rescan() {
     var templateNodes = new Hashtable();
-    TorlafenDiagramObjectArray strangeItems = new TorlafenDiagramObjectArray();
+    AlfaDiagramObjectArray strangeItems = new AlfaDiagramObjectArray();
     for (int ii = 0; ii < diagram.Objects.Count; ii++) {
-      TorlafenDiagramObject itemWk = diagram.Objects[ii];
-      if (itemWk is TorlafenDiagramUserItem) {
-        ((TorlafenDiagramUserItem)itemWk).VisibleBackgroundShape = true;
+      AlfaDiagramObject itemWk = diagram.Objects[ii];
+      if (itemWk is AlfaDiagramUserItem) {
+        ((AlfaDiagramUserItem)itemWk).VisibleBackgroundShape = true;
       }
       itemWk.Rescan();
       if (IsStepDiagramNode(itemWk)) {
-        TorlafenWorkflowStepTemplate wkStep = (TorlafenWorkflowStepTemplate)wfTemplate.StepTemplates.FindByName(itemWk.DesignName);
+        AlfaWorkflowStepTemplate wkStep = (AlfaWorkflowStepTemplate)wfTemplate.StepTemplates.FindByName(itemWk.DesignName);
         // A second node that resolves to a step already claimed is treated like a node with no
         // step, so each step template ends up with at most one node.
         if (wkStep != null && templateNodes[wkStep] == null) {
@@ -132,9 +132,9 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
         }
       }
     }
-    TorlafenWorkflowStepTemplateArray newTemplates = new TorlafenWorkflowStepTemplateArray();
+    AlfaWorkflowStepTemplateArray newTemplates = new AlfaWorkflowStepTemplateArray();
     for (int t1 = 0; t1 < wfTemplate.StepTemplates.Count; t1++) {
-      TorlafenWorkflowStepTemplate wkStep = (TorlafenWorkflowStepTemplate)wfTemplate.StepTemplates[t1];
+      AlfaWorkflowStepTemplate wkStep = (AlfaWorkflowStepTemplate)wfTemplate.StepTemplates[t1];
       if (templateNodes[wkStep] == null) {
         newTemplates.Add(wkStep);
       }
@@ -142,39 +142,39 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
     if (newTemplates.Count > 0) {
       // New nodes are placed in a grid starting at the diagram origin; CreateStepNodes also tags
       // each one with its step, which the Add below relies on.
-      TorlafenDiagramObjectArray newNodes = CreateStepNodes(newTemplates, new TorlafenDPoint(0, 0));
+      AlfaDiagramObjectArray newNodes = CreateStepNodes(newTemplates, new AlfaDPoint(0, 0));
       for (int t2 = 0; t2 < newNodes.Count; t2++) {
-        TorlafenDiagramObject newNode = newNodes[t2];
+        AlfaDiagramObject newNode = newNodes[t2];
         templateNodes.Add(newNode.SystemTag, newNode);
       }
     }
-    TorlafenDiagramObjectArray stepNodes = new TorlafenDiagramObjectArray();
+    AlfaDiagramObjectArray stepNodes = new AlfaDiagramObjectArray();
     Hashtable nodeByName = new Hashtable();
     // The Hashtable enumerates in no fixed order, so stepNodes and the links created below follow
     // no particular step order.
     IDictionaryEnumerator enum1 = templateNodes.GetEnumerator();
     while (enum1.MoveNext()) {
-      var itemWk = (TorlafenDiagramObject)enum1.Value;
+      var itemWk = (AlfaDiagramObject)enum1.Value;
       stepNodes.Add(itemWk);
       // Hashtable.Add throws on a duplicate key, so every step node must have a distinct
       // DesignName by this point.
       nodeByName.Add(itemWk.DesignName, itemWk);
     }
     RescanStepNodes(stepNodes);
-    TorlafenDiagramObjectArray existingLinks = GetAllDiagramLinks();
-    string srcFlow = TorlafenDiagramSource.GetSourceString(WorkflowItemsGroup, WorkflowSequenceFlow);
-    string srcRefuse = TorlafenDiagramSource.GetSourceString(WorkflowItemsGroup, WorkflowToRefuseStep);
-    string srcExpire = TorlafenDiagramSource.GetSourceString(WorkflowItemsGroup, WorkflowToExpireStep);
+    AlfaDiagramObjectArray existingLinks = GetAllDiagramLinks();
+    string srcFlow = AlfaDiagramSource.GetSourceString(WorkflowItemsGroup, WorkflowSequenceFlow);
+    string srcRefuse = AlfaDiagramSource.GetSourceString(WorkflowItemsGroup, WorkflowToRefuseStep);
+    string srcExpire = AlfaDiagramSource.GetSourceString(WorkflowItemsGroup, WorkflowToExpireStep);
     for (int ii = 0; ii < stepNodes.Count; ii++) {
-      var sNode = (TorlafenDiagramNode)stepNodes[ii];
-      var sourceStep = (TorlafenWorkflowStepTemplate)sNode.SystemTag;
-      TorlafenDiagramLink foundLink;
-      TorlafenDiagramNode destNode;
+      var sNode = (AlfaDiagramNode)stepNodes[ii];
+      var sourceStep = (AlfaWorkflowStepTemplate)sNode.SystemTag;
+      AlfaDiagramLink foundLink;
+      AlfaDiagramNode destNode;
       // Next-step names with no matching node are skipped, so no link is drawn to a step missing
       // from the template.
       for (int t1 = 0; t1 < sourceStep.NextStepNames.Count; t1++) {
         string stepName = (string)sourceStep.NextStepNames[t1];
-        destNode = (TorlafenDiagramNode)nodeByName[stepName];
+        destNode = (AlfaDiagramNode)nodeByName[stepName];
         if (destNode != null) {
           foundLink = FindExistingLink(sNode, destNode, srcFlow);
           if (foundLink != null) {
@@ -185,7 +185,7 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
         }
       }
       if (sourceStep.RefuseStepName != "") {
-        destNode = (TorlafenDiagramNode)nodeByName[sourceStep.RefuseStepName];
+        destNode = (AlfaDiagramNode)nodeByName[sourceStep.RefuseStepName];
         if (destNode != null) {
           foundLink = FindExistingLink(sNode, destNode, srcRefuse);
           if (foundLink != null) {
@@ -196,7 +196,7 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
         }
       }
       if (sourceStep.ExpireStepName != "") {
-        destNode = (TorlafenDiagramNode)nodeByName[sourceStep.ExpireStepName];
+        destNode = (AlfaDiagramNode)nodeByName[sourceStep.ExpireStepName];
         if (destNode != null) {
           foundLink = FindExistingLink(sNode, destNode, srcExpire);
           if (foundLink != null) {
@@ -214,73 +214,73 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
     // Every link ends up read-only, including the ones created above, so the links can only change
     // through the template.
     for (int ii = 0; ii < diagram.Objects.Count; ii++) {
-      TorlafenDiagramObject obj = diagram.Objects[ii];
+      AlfaDiagramObject obj = diagram.Objects[ii];
       if (obj.IsLink) {
         obj.CanEdit = false;
       }
     }
   }
-  private TorlafenDiagramLink CreateConnection(TorlafenDiagramNode aFrom, TorlafenDiagramNode aTo, string aLinkSource) {
-    TorlafenDiagramLink link = diagram.CreateUserLink(aFrom, aTo, TorlafenReference.Empty, aLinkSource, -1);
+  private AlfaDiagramLink CreateConnection(AlfaDiagramNode aFrom, AlfaDiagramNode aTo, string aLinkSource) {
+    AlfaDiagramLink link = diagram.CreateUserLink(aFrom, aTo, AlfaReference.Empty, aLinkSource, -1);
     link.SetInitialConfiguration();
-    TorlafenDiagramCommand command;
+    AlfaDiagramCommand command;
     var fromPort = aFrom.CreatePort();
     var toPort = aTo.CreatePort();
-    command = new TorlafenDiagramCommandCreatePort(diagram, aFrom, fromPort);
+    command = new AlfaDiagramCommandCreatePort(diagram, aFrom, fromPort);
     diagram.UndoManager.AddCommand(command);
-    command = new TorlafenDiagramCommandCreatePort(diagram, aTo, toPort);
+    command = new AlfaDiagramCommandCreatePort(diagram, aTo, toPort);
     diagram.UndoManager.AddCommand(command);
-    command = new TorlafenDiagramCommandCreate(diagram, link);
+    command = new AlfaDiagramCommandCreate(diagram, link);
     diagram.UndoManager.AddCommand(command);
-    command = new TorlafenDiagramCommandLinkRelation(diagram, aFrom, link, true, true);
+    command = new AlfaDiagramCommandLinkRelation(diagram, aFrom, link, true, true);
     diagram.UndoManager.AddCommand(command);
-    command = new TorlafenDiagramCommandLinkRelation(diagram, aTo, link, false, true);
+    command = new AlfaDiagramCommandLinkRelation(diagram, aTo, link, false, true);
     diagram.UndoManager.AddCommand(command);
-    command = new TorlafenDiagramCommandLinkPortRelation(diagram, link, fromPort, true, true);
+    command = new AlfaDiagramCommandLinkPortRelation(diagram, link, fromPort, true, true);
     diagram.UndoManager.AddCommand(command);
     // Only the two port relations are executed here; the other commands are just recorded on the
     // undo manager.
     command.Execute();
-    command = new TorlafenDiagramCommandLinkPortRelation(diagram, link, toPort, false, true);
+    command = new AlfaDiagramCommandLinkPortRelation(diagram, link, toPort, false, true);
     diagram.UndoManager.AddCommand(command);
     command.Execute();
     link.UpdatePortLocations();
     return link;
   }
-  private TorlafenDiagramLink FindExistingLink(TorlafenDiagramNode aFrom, TorlafenDiagramNode aTo, string aLinkSource) {
+  private AlfaDiagramLink FindExistingLink(AlfaDiagramNode aFrom, AlfaDiagramNode aTo, string aLinkSource) {
     for (int ii = 0; ii < aFrom.Outputs.Count; ii++) {
-      TorlafenDiagramLink link = aFrom.Outputs[ii];
+      AlfaDiagramLink link = aFrom.Outputs[ii];
       if (link.To == aTo) {
-        if (link is TorlafenDiagramUserLink && (((TorlafenDiagramUserLink)link).LinkSource == aLinkSource)) {
+        if (link is AlfaDiagramUserLink && (((AlfaDiagramUserLink)link).LinkSource == aLinkSource)) {
           return link;
         }
       }
     }
     return null;
   }
-  protected virtual void RescanStepNodes(TorlafenDiagramObjectArray stepNodes) {
+  protected virtual void RescanStepNodes(AlfaDiagramObjectArray stepNodes) {
     // Each of these guards leaves the nodes untouched: a diagram with no base reference is shown
     // as a plain template with no live state.
     if (stepNodes.Count == 0) {
       return;
     }
-    TorlafenReference baseReference = diagram.BaseReference;
+    AlfaReference baseReference = diagram.BaseReference;
     if (baseReference.IsEmpty) {
       return;
     }
-    TorlafenClass stepClass = ms.FindClassByName("WorkflowStep");
+    AlfaClass stepClass = ms.FindClassByName("WorkflowStep");
     if (stepClass == null) {
       return;
     }
-    TorlafenDiagram aFld = diagram.FindToolboxItem(WorkflowItemsGroup, WorkflowRuntimeStep);
+    AlfaDiagram aFld = diagram.FindToolboxItem(WorkflowItemsGroup, WorkflowRuntimeStep);
     if (aFld == null) {
       return;
     }
-    string itemSource = TorlafenDiagramSource.GetSourceString(WorkflowItemsGroup, WorkflowRuntimeStep);
-    TorlafenDiagramObjectArray propertyNodes = aFld.GetPropertyValueNodes();
+    string itemSource = AlfaDiagramSource.GetSourceString(WorkflowItemsGroup, WorkflowRuntimeStep);
+    AlfaDiagramObjectArray propertyNodes = aFld.GetPropertyValueNodes();
     UserItemPropDefArray itemProps = new UserItemPropDefArray(propertyNodes.Count);
     for (int ii = 0; ii < propertyNodes.Count; ii++) {
-      TorlafenDiagramNodeBase node = (TorlafenDiagramNodeBase)propertyNodes[ii];
+      AlfaDiagramNodeBase node = (AlfaDiagramNodeBase)propertyNodes[ii];
       if (node.ContentControlInfo != "") {
         UserItemPropDef itemProp = new UserItemPropDef(stepClass, node, node.ContentControlInfo);
         itemProp.ShortDateTimeFormat = true;
@@ -294,11 +294,11 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
     // Property rescanning is turned off so the values written below are not reloaded from the data
     // source.
     diagram.ObjectRescanProperties = false;
-    var wfStepSql = new TorlafenSql("WorkflowStep", "", "");
+    var wfStepSql = new AlfaSql("WorkflowStep", "", "");
     wfStepSql.Where = "Workflow Contains " + baseReference.ToSqlString();
-    TorlafenDataSet aSet = ms.GetDataSet(wfStepSql);
-    TorlafenRefArray stepRefs = aSet.GetRowsReferences();
-    TorlafenStrArray baseProps = new TorlafenStrArray();
+    AlfaDataSet aSet = ms.GetDataSet(wfStepSql);
+    AlfaRefArray stepRefs = aSet.GetRowsReferences();
+    AlfaStrArray baseProps = new AlfaStrArray();
     itemProps.GetShowProperties(baseProps);
     // Adjoin is used so these columns are requested even if no property definition asks for them,
     // without adding a column twice.
@@ -311,16 +311,16 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
     // entries.
     Hashtable hashStepTime = aSet.CreateHashTableForColumn("Name");
     for (int ii = 0; ii < stepNodes.Count; ii++) {
-      TorlafenDiagramObject stepNode = stepNodes[ii];
+      AlfaDiagramObject stepNode = stepNodes[ii];
       if (IsExistingStepNode(stepNode)) {
-        var nodeRt = (TorlafenDiagramUserItem)stepNode;
+        var nodeRt = (AlfaDiagramUserItem)stepNode;
         var stepRt= GetWorkflowStep(stepNode);
-        TorlafenIntArray codes = (TorlafenIntArray)hashStepTime[nodeRt.DesignName];
+        AlfaIntArray codes = (AlfaIntArray)hashStepTime[nodeRt.DesignName];
         if (codes == null) {
           //no step row in DB
-          TorlafenDataSetRow newRow = aSet.AddEmptyRow();
+          AlfaDataSetRow newRow = aSet.AddEmptyRow();
           // The (0, 0) reference marks the placeholder as having no stored step object.
-          newRow.Reference = new TorlafenReference(0, 0);
+          newRow.Reference = new AlfaReference(0, 0);
           string caption = stepRt.Caption;
           if (caption == "") {
             caption = stepRt.Name;
@@ -328,7 +328,7 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
           caption = Tr.TranslateMM(caption);
           aSet.SetValue(newRow, "Caption", caption);
           aSet.SetValue(newRow, "Name", nodeRt.DesignName);
-          codes = new TorlafenIntArray();
+          codes = new AlfaIntArray();
           // The row was just appended, so its index is Count - 1; with 4 rows already loaded it is
           // 4.
           codes.Add(aSet.Count - 1);
@@ -337,11 +337,11 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
       }
     }
     for (int ii = 0; ii < stepNodes.Count; ii++) {
-      TorlafenDiagramObject stepNode = stepNodes[ii];
+      AlfaDiagramObject stepNode = stepNodes[ii];
       if (IsExistingStepNode(stepNode)) {
-        var nodeRt = (TorlafenDiagramUserItem)stepNode;
+        var nodeRt = (AlfaDiagramUserItem)stepNode;
         var stepRt = GetWorkflowStep(stepNode);
-        TorlafenIntArray codes = (TorlafenIntArray)hashStepTime[nodeRt.DesignName];
+        AlfaIntArray codes = (AlfaIntArray)hashStepTime[nodeRt.DesignName];
         if (codes != null && codes.Count > 0) {
           nodeRt.ItemSource = itemSource;
           nodeRt.VisibleBackgroundShape = true;
@@ -355,7 +355,7 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
           // logged.
           if (state != "") {
             try {
-              TorlafenWorkflowStep.States st = (TorlafenWorkflowStep.States)Enum.Parse(typeof(TorlafenWorkflowStep.States), state);
+              AlfaWorkflowStep.States st = (AlfaWorkflowStep.States)Enum.Parse(typeof(AlfaWorkflowStep.States), state);
               SetBackColor(nodeRt, st);
             } catch (Exception ex) {
               LogHelper.WriteDebug(LogSubjects.All, ex.Message, ex);
@@ -369,17 +369,17 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
           nodeRt.ToolTip = stepCaption;
           for (int ii1 = 0; ii1 < itemProps.Count; ii1++) {
             UserItemPropDef itemProp = (UserItemPropDef)itemProps[ii1];
-            TorlafenDiagramNodeBase node = itemProp.Item;
+            AlfaDiagramNodeBase node = itemProp.Item;
             object[] imageVals = itemProp.GetImageValues(aSet, rt);
             switch (node.ContentType) {
-              case TorlafenDiagramObjectContentType.Text:
+              case AlfaDiagramObjectContentType.Text:
                 string theVal = "";
                 if (itemProp.IsImageDefined(imageVals)) {
                   theVal = Tr.TranslateMM(node.OriginalContent);
                 }
                 nodeRt.SetText(node.DesignName, theVal);
                 break;
-              case TorlafenDiagramObjectContentType.VisualElement:
+              case AlfaDiagramObjectContentType.VisualElement:
                 string fileName = itemProp.GetImage(imageVals);
                 nodeRt.SetText(node.DesignName, fileName);
                 break;
@@ -389,45 +389,45 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
       }
     }
   }
-  protected void SetBackColor(TorlafenDiagramObject anObj, TorlafenWorkflowStep.States aState) {
+  protected void SetBackColor(AlfaDiagramObject anObj, AlfaWorkflowStep.States aState) {
     var aBrush = (System.Drawing.Color)anObj.BackColor;
     // States not listed here keep the object's existing back colour.
     switch (aState) {
-      case TorlafenWorkflowStep.States.Completed:
+      case AlfaWorkflowStep.States.Completed:
         aBrush = System.Drawing.Color.FromArgb(183, 242, 168);
         break;
-      case TorlafenWorkflowStep.States.Refused:
+      case AlfaWorkflowStep.States.Refused:
         aBrush = System.Drawing.Color.FromArgb(244, 191, 176);
         break;
-      case TorlafenWorkflowStep.States.MailError:
-      case TorlafenWorkflowStep.States.Started:
-      case TorlafenWorkflowStep.States.Stopped:
-      case TorlafenWorkflowStep.States.Cancelled:
+      case AlfaWorkflowStep.States.MailError:
+      case AlfaWorkflowStep.States.Started:
+      case AlfaWorkflowStep.States.Stopped:
+      case AlfaWorkflowStep.States.Cancelled:
         aBrush = System.Drawing.Color.LightGray;
         break;
-      case TorlafenWorkflowStep.States.Prepared:
-      case TorlafenWorkflowStep.States.Queued:
-      case TorlafenWorkflowStep.States.Running:
+      case AlfaWorkflowStep.States.Prepared:
+      case AlfaWorkflowStep.States.Queued:
+      case AlfaWorkflowStep.States.Running:
         aBrush = System.Drawing.Color.LemonChiffon;
         break;
     }
     anObj.BackColor = aBrush;
   }
-  protected void RescanStepTemplateNodes(TorlafenDiagramObjectArray stepNodes) {
+  protected void RescanStepTemplateNodes(AlfaDiagramObjectArray stepNodes) {
     if (stepNodes.Count == 0) {
       return;
     }
-    TorlafenDiagram aFld = diagram.FindToolboxItem(WorkflowItemsGroup, WorkflowStep);
+    AlfaDiagram aFld = diagram.FindToolboxItem(WorkflowItemsGroup, WorkflowStep);
     if (aFld == null) {
       return;
     }
-    Type typeObj = typeof(TorlafenWorkflowStepTemplate);
-    TorlafenDiagramObjectArray propertyNodes = aFld.GetPropertyValueNodes();
+    Type typeObj = typeof(AlfaWorkflowStepTemplate);
+    AlfaDiagramObjectArray propertyNodes = aFld.GetPropertyValueNodes();
     Hashtable getters = new Hashtable();
     // The loop runs backwards so RemoveAt does not shift the nodes still to be checked; a node is
     // kept only if it names a readable property of the step template.
     for (int ii = propertyNodes.Count - 1; ii >= 0; ii--) {
-      TorlafenDiagramNodeBase node = (TorlafenDiagramNodeBase)propertyNodes[ii];
+      AlfaDiagramNodeBase node = (AlfaDiagramNodeBase)propertyNodes[ii];
       if (node.ContentControlInfo != "") {
         PropertyInfo prop = typeObj.GetProperty(node.ContentControlInfo);
         if (prop != null) {
@@ -444,18 +444,18 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
       return;
     }
     for (int ii = 0; ii < stepNodes.Count; ii++) {
-      TorlafenDiagramObject stepNode = stepNodes[ii];
+      AlfaDiagramObject stepNode = stepNodes[ii];
       if (IsExistingStepNode(stepNode)) {
-        var nodeRt = (TorlafenDiagramUserItem)stepNode;
+        var nodeRt = (AlfaDiagramUserItem)stepNode;
         var stepRt = GetWorkflowStep(stepNode);
         for (int ii1 = 0; ii1 < propertyNodes.Count; ii1++) {
-          TorlafenDiagramNodeBase node = (TorlafenDiagramNodeBase)propertyNodes[ii1];
+          AlfaDiagramNodeBase node = (AlfaDiagramNodeBase)propertyNodes[ii1];
           MethodInfo getter = (MethodInfo)getters[node];
           if (getter != null) {
             object val = getter.Invoke(stepRt, null);
             if (val != null) {
               switch (node.ContentType) {
-                case TorlafenDiagramObjectContentType.Text:
+                case AlfaDiagramObjectContentType.Text:
                   string theVal = "";
                   // A text element is shown only when its property is true or has a non-empty
                   // string form; otherwise its text is cleared.
@@ -470,7 +470,7 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
                   }
                   nodeRt.SetText(node.DesignName, theVal);
                   break;
-                case TorlafenDiagramObjectContentType.VisualElement:
+                case AlfaDiagramObjectContentType.VisualElement:
                   string fileName = val.ToString();
                   nodeRt.SetText(node.DesignName, fileName);
                   break;
@@ -481,30 +481,30 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
       }
     }
   }
-  protected TorlafenDiagramObjectArray GetAllDiagramLinks() {
-    TorlafenDiagramObjectArray result = new TorlafenDiagramObjectArray(diagram.Objects.Count);
+  protected AlfaDiagramObjectArray GetAllDiagramLinks() {
+    AlfaDiagramObjectArray result = new AlfaDiagramObjectArray(diagram.Objects.Count);
     for (int ii = 0; ii < diagram.Objects.Count; ii++) {
-      TorlafenDiagramObject obj = diagram.Objects[ii];
+      AlfaDiagramObject obj = diagram.Objects[ii];
       if (obj.IsLink) {
         result.Add(obj);
       }
     }
     return result;
   }
-  public TorlafenDiagramObjectArray CreateStepNodes(TorlafenWorkflowStepTemplateArray toCreate, TorlafenDPoint startPoint) {
-    TorlafenDSize maxSize = TorlafenDSize.Empty;
-    TorlafenDPoint orgPoint = new TorlafenDPoint(0, 0);
-    TorlafenDiagramObjectArray newNodes = new TorlafenDiagramObjectArray(toCreate.Count);
-    string stepSource = TorlafenDiagramSource.GetSourceString(WorkflowItemsGroup, WorkflowStep);
+  public AlfaDiagramObjectArray CreateStepNodes(AlfaWorkflowStepTemplateArray toCreate, AlfaDPoint startPoint) {
+    AlfaDSize maxSize = AlfaDSize.Empty;
+    AlfaDPoint orgPoint = new AlfaDPoint(0, 0);
+    AlfaDiagramObjectArray newNodes = new AlfaDiagramObjectArray(toCreate.Count);
+    string stepSource = AlfaDiagramSource.GetSourceString(WorkflowItemsGroup, WorkflowStep);
     for (int ii = 0; ii < toCreate.Count; ii++) {
-      TorlafenWorkflowStepTemplate t = toCreate[ii];
-      TorlafenDiagramNode node = diagram.CreateUserItem(stepSource, orgPoint);
+      AlfaWorkflowStepTemplate t = toCreate[ii];
+      AlfaDiagramNode node = diagram.CreateUserItem(stepSource, orgPoint);
       if (node != null) {
         node.DesignName = t.Name;
         node.SystemTag = t;
-        TorlafenDiagramCommand aCommand = new TorlafenDiagramCommandCreate(diagram, node);
+        AlfaDiagramCommand aCommand = new AlfaDiagramCommandCreate(diagram, node);
         diagram.UndoManager.AddCommand(aCommand);
-        TorlafenDSize nodeSize = node.Box.Size;
+        AlfaDSize nodeSize = node.Box.Size;
         if (maxSize.Width < nodeSize.Width) {
           maxSize.Width = nodeSize.Width;
         }
@@ -539,7 +539,7 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
       countX = -1;
     }
     for (int ii = 0; ii < newNodes.Count; ii++) {
-      TorlafenDiagramObject p = newNodes[ii];
+      AlfaDiagramObject p = newNodes[ii];
       // In wrapping mode maxY counts the position along the row and maxX the row; a row is wrapped
       // once the next node would cross the right edge.
       if (countX == -1 && maxY > 0 && ((startPoint.X + maxY * (maxSize.Width + xGap) + maxSize.Width > diagram.Width))) {
@@ -556,7 +556,7 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
       // Each node was created at the origin, so shifting it by the start point plus its cell
       // offset places it; with 100 by 40 nodes the cell in row 1, column 2 is shifted by (220, 50)
       // from the start.
-      TorlafenDSize shft = new TorlafenDSize(startPoint.X, startPoint.Y);
+      AlfaDSize shft = new AlfaDSize(startPoint.X, startPoint.Y);
       shft.Width = shft.Width + maxY * (maxSize.Width + xGap);
       shft.Height = shft.Height + maxX * (maxSize.Height + yGap);
       p.Shift(ref shft);
@@ -568,11 +568,11 @@ public class TorlafenWorkflowDiagramEngine : DiagramBaseEngine {
     }
     return newNodes;
   }
-  public override TorlafenDiagramObject FindGroupOwner(TorlafenDiagramObject obj, TorlafenDRect objRect) {
+  public override AlfaDiagramObject FindGroupOwner(AlfaDiagramObject obj, AlfaDRect objRect) {
     // Objects are searched from the end of the list backwards, so the last-added aggregate
     // containing the rectangle wins; links and attached objects never get an owner.
     for (int ii = diagram.Objects.Count - 1; ii >= 0; ii--) {
-      TorlafenDiagramObject anObj = diagram.Objects[ii];
+      AlfaDiagramObject anObj = diagram.Objects[ii];
       if (anObj.ActionComplete && obj != anObj) {
         if (anObj.IsAggregate) {
           if (!obj.IsLink && !obj.IsAttached) {

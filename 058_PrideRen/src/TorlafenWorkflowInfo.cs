@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen
 {
@@ -7,16 +7,16 @@ namespace PrideRen
     /// Settings for one run of a workflow step: either a step or a template is given, plus what the
     /// user may do and how the run was started.
     /// </summary>
-    public class TorlafenWorkflowInfo
+    public class AlfaWorkflowInfo
     {
-        private QuanoLix.TorlafenViewScheme viewScheme;
+        private QuanoLix.AlfaViewScheme viewScheme;
         /// <summary>
         /// Editor and header start empty rather than null, so their getters return null only after
         /// null is set.
         /// </summary>
         private string customEditor = "";
         private string stepHeader = "";
-        private TorlafenCore.TorlafenWorkflowStep step;
+        private AlfaCore.AlfaWorkflowStep step;
         /// <summary>
         /// Confirm, refuse and continue start allowed, so callers have to clear them to restrict
         /// the user.
@@ -29,19 +29,19 @@ namespace PrideRen
         /// </summary>
         private bool bDeleteArtifact;
         private bool bDeleteWorkflow;
-        private TorlafenCore.TorlafenWorkflowTemplate wft;
+        private AlfaCore.AlfaWorkflowTemplate wft;
         private bool bStartForNewObject; // Запускается для нового объекта
         private bool bSystem; // Запускается ли он системно
         private bool bInternal; // Запускается ли он внутренне
         private bool bWizardRes;
         private bool bGuidePageLink;
-        public TorlafenCore.ClassOperation ClassOperation;
-        public TorlafenWorkflowInfo() { }
+        public AlfaCore.ClassOperation ClassOperation;
+        public AlfaWorkflowInfo() { }
         #region Конструкторы
         /// <summary>
         /// Run from a step; the template stays null.
         /// </summary>
-        public TorlafenWorkflowInfo(TorlafenCore.TorlafenWorkflowStep aStep)
+        public AlfaWorkflowInfo(AlfaCore.AlfaWorkflowStep aStep)
             : this()
         {
             this.step = aStep;
@@ -49,7 +49,7 @@ namespace PrideRen
         /// <summary>
         /// Run from a template; the step stays null. The flag marks a run started for a new object.
         /// </summary>
-        public TorlafenWorkflowInfo(TorlafenCore.TorlafenWorkflowTemplate aTemplate, bool bStartForNewObject)
+        public AlfaWorkflowInfo(AlfaCore.AlfaWorkflowTemplate aTemplate, bool bStartForNewObject)
             : this()
         {
             this.wft = aTemplate;
@@ -58,7 +58,7 @@ namespace PrideRen
         /// <summary>
         /// Fields are assigned, not cloned; passing null throws NullReferenceException.
         /// </summary>
-        public TorlafenWorkflowInfo(TorlafenWorkflowInfo anInfo)
+        public AlfaWorkflowInfo(AlfaWorkflowInfo anInfo)
             : this()
         {
             this.viewScheme = anInfo.viewScheme;
@@ -87,7 +87,7 @@ namespace PrideRen
             get { return bInternal; }
             set { bInternal = value; }
         }
-        public QuanoLix.TorlafenViewScheme ViewScheme
+        public QuanoLix.AlfaViewScheme ViewScheme
         {
             get { return viewScheme; }
             set { viewScheme = value; }
@@ -102,12 +102,12 @@ namespace PrideRen
             get { return stepHeader; }
             set { stepHeader = value; }
         }
-        public TorlafenCore.TorlafenWorkflowStep Step
+        public AlfaCore.AlfaWorkflowStep Step
         {
             get { return step; }
             set { step = value; }
         }
-        public TorlafenCore.TorlafenWorkflowTemplate Template
+        public AlfaCore.AlfaWorkflowTemplate Template
         {
             get { return wft; }
             set { wft = value; }

@@ -3,7 +3,7 @@ using System;
 using System.Reflection;
 using System.Collections.Specialized;
 using System.Xml;
-using TorlafenCore;
+using AlfaCore;
 using System.IO;
 using System.Linq;
 using System.Drawing;
@@ -11,12 +11,12 @@ using System.Net;
 
 namespace PrideRen
 {	
-    public class TorlafenXHtmlDocument : XmlDocument
+    public class AlfaXHtmlDocument : XmlDocument
     {
-        protected TorlafenModelSource ms;
+        protected AlfaModelSource ms;
 
-        protected TorlafenInstance baseInst;
-        protected TorlafenReference baseRef = TorlafenReference.Empty;
+        protected AlfaInstance baseInst;
+        protected AlfaReference baseRef = AlfaReference.Empty;
         protected bool bAllowNavigation = true;
         protected string tmpPath = "";
 
@@ -24,7 +24,7 @@ namespace PrideRen
         protected NameValueCollection jsFiles = new NameValueCollection();
         protected NameValueCollection imageFiles = new NameValueCollection();
 
-        public TorlafenXHtmlDocument(TorlafenModelSource aMS)
+        public AlfaXHtmlDocument(AlfaModelSource aMS)
             : base()
         {
             ms = aMS;
@@ -113,17 +113,17 @@ namespace PrideRen
             if (nl != null && nl.Count != 0) {
                 XmlNode culture = nl[0];
                 if (!culture.HasChildNodes) {
-                    throw new PrideRenException(TorlafenCore.Tr.Translate("Invalid HTML document: The XML node Culture must have a subordinate node <html>."));
+                    throw new PrideRenException(AlfaCore.Tr.Translate("Invalid HTML document: The XML node Culture must have a subordinate node <html>."));
                 }
                 aHtmlNode = culture.ChildNodes[0];
                 if (!aHtmlNode.Name.Equals("html", StringComparison.InvariantCultureIgnoreCase)) {
-                    throw new PrideRenException(TorlafenCore.Tr.Translate("Invalid HTML document: The first node under the XML node Culture must be the node <html>."));
+                    throw new PrideRenException(AlfaCore.Tr.Translate("Invalid HTML document: The first node under the XML node Culture must be the node <html>."));
                 }
             }
             else {
                 nl = GetElementsByTagName("html");
                 if (nl == null || nl.Count == 0) {
-                    throw new PrideRenException(TorlafenCore.Tr.Translate("Invalid HTML document: The node <html> has not been found in the document."));
+                    throw new PrideRenException(AlfaCore.Tr.Translate("Invalid HTML document: The node <html> has not been found in the document."));
                 }
                 aHtmlNode = nl[0];                
             }
@@ -168,7 +168,7 @@ namespace PrideRen
                 return;
             }
             aText = aText.Replace("\r", "");
-            TorlafenStrArray arr = new TorlafenStrArray(aText, (char)'\n');
+            AlfaStrArray arr = new AlfaStrArray(aText, (char)'\n');
             aText = "";
             for (int i = 0; i < arr.Count; i++) {
                 if (i > 0) {
@@ -212,7 +212,7 @@ namespace PrideRen
                         // DownloadTempFiles later iterates.
                         string filename = cssFiles[attrHref.Value];
                         if (filename == null) {
-                            filename = TorlafenGuid.New() + Path.GetExtension(attrHref.Value);
+                            filename = AlfaGuid.New() + Path.GetExtension(attrHref.Value);
                             cssFiles[attrHref.Value] = filename;
                         }
                         ((XmlElement)aNode).SetAttribute("href", tmpPath + filename);
@@ -227,7 +227,7 @@ namespace PrideRen
                     if (attrSrc != null && attrSrc.Value.StartsWith("IDOC:")) {
                         string filename = jsFiles[attrSrc.Value];
                         if (filename == null) {
-                            filename = TorlafenGuid.New() + Path.GetExtension(attrSrc.Value);
+                            filename = AlfaGuid.New() + Path.GetExtension(attrSrc.Value);
                             jsFiles[attrSrc.Value] = filename;
                         }
                         ((XmlElement)aNode).SetAttribute("src", tmpPath + filename);
@@ -240,21 +240,21 @@ namespace PrideRen
                 if (attrSrc != null && attrSrc.Value.StartsWith("IDOC:")) {
                     string filename = imageFiles[attrSrc.Value];
                     if (filename == null) {
-                        filename = TorlafenGuid.New() + Path.GetExtension(attrSrc.Value);
+                        filename = AlfaGuid.New() + Path.GetExtension(attrSrc.Value);
                         imageFiles[attrSrc.Value] = filename;
                     }
-                    ((XmlElement)aNode).SetAttribute("src", Path.Combine(TorlafenRunTimeEnv.TmpRelativePath, filename));
+                    ((XmlElement)aNode).SetAttribute("src", Path.Combine(AlfaRunTimeEnv.TmpRelativePath, filename));
                 }
             }
             // sets DATA-dependent elements
-            if (aNode.Name.Equals("TorlafenHtmlElement", StringComparison.InvariantCultureIgnoreCase)) {
+            if (aNode.Name.Equals("AlfaHtmlElement", StringComparison.InvariantCultureIgnoreCase)) {
                 XmlNode nParent = aNode.ParentNode;
                 // The placeholder's parent is emptied first, which also removes the placeholder
                 // itself, so the parent then holds only the generated content. If there is no base
                 // instance the parent stays empty.
                 nParent.InnerText = ""; // element to be substituted
                 if (baseInst != null) {
-                    TorlafenReference refApply = baseInst.Reference;
+                    AlfaReference refApply = baseInst.Reference;
                     string formatStr = "";
                     XmlAttribute attr = aNode.Attributes["FormatString"];
                     if (attr != null && !string.IsNullOrEmpty(attr.Value)) {
@@ -285,15 +285,15 @@ namespace PrideRen
                     attr = aNode.Attributes["PropName"]; // if PropName is given, it overrides ApplyTo
                     if (attr != null) {
                         // the starting Reference is defined by ApplyTo attribute or main class of the context document designation
-                        TorlafenValue refVal = GetValue(refApply, attr.Value);
-                        if (!TorlafenValue.IsNullOrEmpty(refVal) && (refVal.Type == TorlafenValueType.Reference)) {
-                            refApply = ((TorlafenRefValue)refVal).Datum;
+                        AlfaValue refVal = GetValue(refApply, attr.Value);
+                        if (!AlfaValue.IsNullOrEmpty(refVal) && (refVal.Type == AlfaValueType.Reference)) {
+                            refApply = ((AlfaRefValue)refVal).Datum;
                         }
                         else {
                             return;
                         }
                     }
-                    TorlafenClass aClassApply = null;
+                    AlfaClass aClassApply = null;
                     string sql = GetSqlText(aNode);
                     // A query-based element always returns after building its table, so ShowProps,
                     // FormatString substitution and the element-level onclick are skipped. Any
@@ -304,22 +304,22 @@ namespace PrideRen
                         // Report generates HTML text defining a table from the query Sql      
                         try {
                             var objExecutor = new CustomReportExecutor(ms);
-                            TorlafenDataSet ds = objExecutor.ExecuteQuery(sql, "", refApply, TorlafenReference.Empty, aParams);
-                            if (TorlafenDataSet.IsNullOrEmpty(ds) || ds.Columns.Count == 0) {
+                            AlfaDataSet ds = objExecutor.ExecuteQuery(sql, "", refApply, AlfaReference.Empty, aParams);
+                            if (AlfaDataSet.IsNullOrEmpty(ds) || ds.Columns.Count == 0) {
                                 return;
                             }
-                            TorlafenRefImageArray arr = new TorlafenRefImageArray();
+                            AlfaRefImageArray arr = new AlfaRefImageArray();
                             for (int i = 0; i < ds.Count; i++) {
                                 string tmpImg = ds.GetFormatImage(i, ds.Columns, formatStr);
                                 if (!String.IsNullOrEmpty(tmpImg)) {
-                                    arr.Add(new TorlafenRefImage(ds[i].Reference, tmpImg));
+                                    arr.Add(new AlfaRefImage(ds[i].Reference, tmpImg));
                                     // Once MaxCount non-empty rows are collected and rows remain,
                                     // a final row reports the rest. Example: MaxCount 5 with 12
                                     // rows gives 5 rows plus "... + 7 more ...". The remainder
                                     // counts every row after the first MaxCount, including rows
                                     // whose format image is empty.
                                     if ((nMaxCount != -1) && (arr.Count >= nMaxCount) && (i < ds.Count - 1)) {
-                                        arr.Add(new TorlafenRefImage(String.Format(TorlafenCore.Tr.Translate("... + {0} more ..."), ds.Count - nMaxCount)));
+                                        arr.Add(new AlfaRefImage(String.Format(AlfaCore.Tr.Translate("... + {0} more ..."), ds.Count - nMaxCount)));
                                         break;
                                     }
                                 }
@@ -332,15 +332,15 @@ namespace PrideRen
                                     nNew.AppendChild(nTr);
                                     XmlElement nTd = CreateElement("td");
                                     nTr.AppendChild(nTd);
-                                    SetInnerText(nTd, ((TorlafenRefImage)arr[i]).Image);                            
-                                    aClassApply = ms.FindClassById(((TorlafenRefImage)arr[i]).Reference.ClassId);
+                                    SetInnerText(nTd, ((AlfaRefImage)arr[i]).Image);                            
+                                    aClassApply = ms.FindClassById(((AlfaRefImage)arr[i]).Reference.ClassId);
                                     // Apply the onclick defined in the node only if the class is naviable (Uri or Document) or the allow navigation flag has been set from outside
-                                    if (aClassApply != null && (bAllowNavigation || aClassApply.Name.Equals("TORLAFEN_IDOCUMENT") || aClassApply.Name.Equals("TORLAFEN_URI"))) {
+                                    if (aClassApply != null && (bAllowNavigation || aClassApply.Name.Equals("ALFA_IDOCUMENT") || aClassApply.Name.Equals("ALFA_URI"))) {
                                         attr = aNode.Attributes["onclick"];                            
                                         // This casts the array element to TorlafenReference, while
                                         // the other lines in this loop use it as TorlafenRefImage.
-                                        if (attr != null && !string.IsNullOrEmpty(attr.Value) && !((TorlafenReference)arr[i]).IsEmpty) {                                
-                                            string script = attr.Value.Replace("@REF", ((TorlafenRefImage)arr[i]).Reference.ToString());
+                                        if (attr != null && !string.IsNullOrEmpty(attr.Value) && !((AlfaReference)arr[i]).IsEmpty) {                                
+                                            string script = attr.Value.Replace("@REF", ((AlfaRefImage)arr[i]).Reference.ToString());
                                             nTd.SetAttribute("onclick", script);
                                             nTd.SetAttribute("style", "cursor:pointer;");
                                         }
@@ -357,15 +357,15 @@ namespace PrideRen
                     // ShowProps attribute defines the list of properties 
                     attr = aNode.Attributes["ShowProps"];
                     if (attr != null) {
-                        TorlafenStrArray propArr = new TorlafenStrArray(attr.Value, ',');
-                        TorlafenNameValueCollection propColl = new TorlafenNameValueCollection(propArr.Count);
+                        AlfaStrArray propArr = new AlfaStrArray(attr.Value, ',');
+                        AlfaNameValueCollection propColl = new AlfaNameValueCollection(propArr.Count);
                         for (int i = 0; i < propArr.Count; i++) {
-                            TorlafenValue val = GetValue(refApply, propArr[i]);
+                            AlfaValue val = GetValue(refApply, propArr[i]);
                             // Filters are only checked when exactly one property is listed. A
                             // matching colour or picture filter replaces the formatted text with a
                             // styled table.
                             if (propArr.Count == 1) {
-                                TorlafenFilterResult aFarbCol = ApplyFilters(aNode, val);
+                                AlfaFilterResult aFarbCol = ApplyFilters(aNode, val);
                                 if (!aFarbCol.IsEmpty) {
                                     InsertFilterResultIntoHtml(nParent, aFarbCol, val);                                
                                     return;
@@ -373,7 +373,7 @@ namespace PrideRen
                             }
 
                             string valStr = "";
-                            if (!TorlafenValue.IsNullOrEmpty(val)) {
+                            if (!AlfaValue.IsNullOrEmpty(val)) {
                                 valStr = val.ToString();
                                 if (val.TranslationDefined()) {
                                     valStr = val.ToTranslatedString();
@@ -396,10 +396,10 @@ namespace PrideRen
 
                     aClassApply = ms.FindClassById(refApply.ClassId);
                     // Apply the onclick defined in the node only if the class is naviable (Uri or Document) or the allow navigation flag has been set from outside
-                    if (aClassApply != null && (bAllowNavigation || aClassApply.Name.Equals("TORLAFEN_IDOCUMENT") || aClassApply.Name.Equals("TORLAFEN_URI"))) {
+                    if (aClassApply != null && (bAllowNavigation || aClassApply.Name.Equals("ALFA_IDOCUMENT") || aClassApply.Name.Equals("ALFA_URI"))) {
                         attr = aNode.Attributes["onclick"];                    
                         if (attr != null && !string.IsNullOrEmpty(attr.Value)) {                            
-                            string script = attr.Value.Replace("@REF", ((TorlafenReference)refApply).ToString());
+                            string script = attr.Value.Replace("@REF", ((AlfaReference)refApply).ToString());
                             XmlAttribute nNew = CreateAttribute("onclick");
                             nParent.Attributes.SetNamedItem(nNew);
                             nNew.Value = script;
@@ -447,7 +447,7 @@ namespace PrideRen
             }
             return null;
         }
-        protected string GetFormattedString(TorlafenNameValueCollection aValues, string aFormatStr)
+        protected string GetFormattedString(AlfaNameValueCollection aValues, string aFormatStr)
         {
             // Units are replaced only in a non-empty format string.
             if (aFormatStr != "") {
@@ -481,63 +481,63 @@ namespace PrideRen
             return aStr;
         }
 
-        protected TorlafenReference GetRefFromString(string aStr)
+        protected AlfaReference GetRefFromString(string aStr)
         {
             aStr = aStr.Trim().Trim('\'');
-            return new TorlafenReference(aStr);
+            return new AlfaReference(aStr);
         }
-        protected TorlafenValue GetValue(TorlafenReference aRef, string aPropName)
+        protected AlfaValue GetValue(AlfaReference aRef, string aPropName)
         {
             // This returns null when the instance cannot be found. The special names return the
             // translated class caption, optionally with the stereotype caption, instead of a
             // property value.
-            TorlafenInstance pInst = ms.GetInstance(aRef);
+            AlfaInstance pInst = ms.GetInstance(aRef);
             if (pInst == null) {
                 return null;
             }
             switch (aPropName)
             {
-                case "TorlafenClass":
-                    return new TorlafenStrValue(Tr.TranslateMM(pInst.Class.Caption));                    
-                case "TorlafenStereotype":
+                case "AlfaClass":
+                    return new AlfaStrValue(Tr.TranslateMM(pInst.Class.Caption));                    
+                case "AlfaStereotype":
                     if (!pInst.Class.HasStereotypes) {                        
-                        return new TorlafenStrValue(Tr.TranslateMM(pInst.Class.Caption));
+                        return new AlfaStrValue(Tr.TranslateMM(pInst.Class.Caption));
                     }
                     string name = pInst.ClassAndStereotypeName;
                     string stereotypeName = "";
-                    TorlafenClass.ParseClassName(name, ref stereotypeName);
+                    AlfaClass.ParseClassName(name, ref stereotypeName);
                     if (!string.IsNullOrEmpty(stereotypeName)) {
-                        TorlafenStereotype st = pInst.Class.Stereotypes.Find(stereotypeName);
+                        AlfaStereotype st = pInst.Class.Stereotypes.Find(stereotypeName);
                         if (st != null) {
-                            return new TorlafenStrValue(Tr.TranslateMM(st.Caption));                               
+                            return new AlfaStrValue(Tr.TranslateMM(st.Caption));                               
                         }
                     }
-                    return new TorlafenStrValue(Tr.TranslateMM(pInst.Class.Caption));
+                    return new AlfaStrValue(Tr.TranslateMM(pInst.Class.Caption));
 
-                case "TorlafenClassAndStereotype":
+                case "AlfaClassAndStereotype":
                     if (!pInst.Class.HasStereotypes) {                        
-                        return new TorlafenStrValue(Tr.TranslateMM(pInst.Class.Caption));
+                        return new AlfaStrValue(Tr.TranslateMM(pInst.Class.Caption));
                     }
                     string name1 = pInst.ClassAndStereotypeName;
                     string stereotypeName1 = "";
-                    TorlafenClass.ParseClassName(name1, ref stereotypeName1);
+                    AlfaClass.ParseClassName(name1, ref stereotypeName1);
                     if (!string.IsNullOrEmpty(stereotypeName1)) {
-                        TorlafenStereotype st1 = pInst.Class.Stereotypes.Find(stereotypeName1);
+                        AlfaStereotype st1 = pInst.Class.Stereotypes.Find(stereotypeName1);
                         if (st1 != null) {
-                            return new TorlafenStrValue(Tr.TranslateMM(pInst.Class.Caption) + " (" + Tr.TranslateMM(st1.Caption) + ")");
+                            return new AlfaStrValue(Tr.TranslateMM(pInst.Class.Caption) + " (" + Tr.TranslateMM(st1.Caption) + ")");
                         }
                     }
-                    return new TorlafenStrValue(Tr.TranslateMM(pInst.Class.Caption));
+                    return new AlfaStrValue(Tr.TranslateMM(pInst.Class.Caption));
             }
-            TorlafenValue val = ms.GetValue(pInst, aPropName);
-            if (TorlafenValue.IsNullOrEmpty(val)) {
+            AlfaValue val = ms.GetValue(pInst, aPropName);
+            if (AlfaValue.IsNullOrEmpty(val)) {
                 return val;
             }
             // Key values are given a translated datum only when the property is marked
             // translatable.
-            if (val.Type == TorlafenValueType.KeyValue)
+            if (val.Type == AlfaValueType.KeyValue)
             {
-                TorlafenProperty aProp = pInst.Class.GetProperty(aPropName);
+                AlfaProperty aProp = pInst.Class.GetProperty(aPropName);
                 if (aProp != null && aProp.IsTranslatableMM) {
                     val.TranslatedDatum = Tr.TranslateMM(val.ToString());
                 }
@@ -545,9 +545,9 @@ namespace PrideRen
             return val;
         }
 
-        protected TorlafenFilterResult ApplyFilters(XmlNode aNode, TorlafenValue aVal)
+        protected AlfaFilterResult ApplyFilters(XmlNode aNode, AlfaValue aVal)
         {
-            TorlafenFilterResult aRes = new TorlafenFilterResult();
+            AlfaFilterResult aRes = new AlfaFilterResult();
 
             if (aNode.HasChildNodes) {
                 for (int i = 0; i < aNode.ChildNodes.Count; i++) {
@@ -555,13 +555,13 @@ namespace PrideRen
                     if (aChd.Name.Equals("Filter", StringComparison.InvariantCultureIgnoreCase)
                         && aChd.HasChildNodes && aChd.ChildNodes[0].NodeType == XmlNodeType.CDATA)
                     {
-                        TorlafenDataSetInstruction inst = new TorlafenDataSetInstruction(aChd.ChildNodes[0].Value);
+                        AlfaDataSetInstruction inst = new AlfaDataSetInstruction(aChd.ChildNodes[0].Value);
                         // When several filters match, the later ones overwrite the earlier colours
                         // or picture. A filter that fails to build or evaluate is ignored.
                         if (inst.Function.Equals("COLORASSIGNMENT", StringComparison.InvariantCultureIgnoreCase)) {
                             try
                             {
-                                TorlafenDsFilter flt = TorlafenDsFilter.CreateColorFilter(inst);
+                                AlfaDsFilter flt = AlfaDsFilter.CreateColorFilter(inst);
                                 if (flt.Evaluate(aVal)) {
                                     aRes.BgColor = flt.BgColor;
                                     aRes.FgColor = flt.FgColor;
@@ -572,7 +572,7 @@ namespace PrideRen
                         if (inst.Function.Equals("PICTUREASSIGNMENT", StringComparison.InvariantCultureIgnoreCase)) {
                             try
                             {
-                                TorlafenDsFilter flt = TorlafenDsFilter.CreatePictureFilter(inst);
+                                AlfaDsFilter flt = AlfaDsFilter.CreatePictureFilter(inst);
                                 if (flt.Evaluate(aVal)) {
                                     aRes.Picture = flt.Data;
                                 }
@@ -585,10 +585,10 @@ namespace PrideRen
 
             return aRes;
         }
-        private void InsertFilterResultIntoHtml(XmlNode aNode, TorlafenFilterResult aRes, TorlafenValue aVal)
+        private void InsertFilterResultIntoHtml(XmlNode aNode, AlfaFilterResult aRes, AlfaValue aVal)
         {
             string valStr = "";
-            if (!TorlafenValue.IsNullOrEmpty(aVal)) {
+            if (!AlfaValue.IsNullOrEmpty(aVal)) {
                 valStr = aVal.ToString();
                 if (aVal.TranslationDefined()) {
                     valStr = aVal.ToTranslatedString();
@@ -622,40 +622,40 @@ namespace PrideRen
                 nTd.AppendChild(nImg);
                 nImg.IsEmpty = false;
                 string aPicDescr = aRes.Picture;
-                TorlafenIconType iconType = TorlafenIconType.Small;
+                AlfaIconType iconType = AlfaIconType.Small;
                 // The prefix selects the icon size, and a picture with no known prefix is treated
                 // as a small icon.
                 if (aPicDescr.StartsWith("Icon:", StringComparison.InvariantCultureIgnoreCase)) {
-                    iconType = TorlafenIconType.Small;
+                    iconType = AlfaIconType.Small;
                     aPicDescr = aPicDescr.Replace("Icon:", "");
                 } else
                 if (aPicDescr.StartsWith("SmallIcon:", StringComparison.InvariantCultureIgnoreCase)) {
-                    iconType = TorlafenIconType.Small;
+                    iconType = AlfaIconType.Small;
                     aPicDescr = aPicDescr.Replace("SmallIcon:", "");
                 } else
                 if (aPicDescr.StartsWith("LargeIcon:", StringComparison.InvariantCultureIgnoreCase)) {
-                    iconType = TorlafenIconType.Large;
+                    iconType = AlfaIconType.Large;
                     aPicDescr = aPicDescr.Replace("LargeIcon:", "");
                 } else
                 if (aPicDescr.StartsWith("FreeIcon:", StringComparison.InvariantCultureIgnoreCase)) {
-                    iconType = TorlafenIconType.Free;
+                    iconType = AlfaIconType.Free;
                     aPicDescr = aPicDescr.Replace("FreeIcon:", "");
                 }
-                nImg.SetAttribute("src", TorlafenRunTimeEnv.GetGalleryIconFullPath(aPicDescr, iconType));
+                nImg.SetAttribute("src", AlfaRunTimeEnv.GetGalleryIconFullPath(aPicDescr, iconType));
             }            
         }
 
-        public void DownloadTempFiles(string aPath, TorlafenPresentationObject anObject)
+        public void DownloadTempFiles(string aPath, AlfaPresentationObject anObject)
         {
             // css style files
             for (int i = 0; i < cssFiles.Count; i++){
                 string idocPath =  cssFiles.GetKey(i);
-                TorlafenSql sql = new TorlafenSql("TORLAFEN_IDOCUMENT", "");
+                AlfaSql sql = new AlfaSql("ALFA_IDOCUMENT", "");
                 // Single quotes are doubled for the SQL literal. A path with no matching document
                 // is skipped silently and is not added to TmpFiles.
                 sql.Where = "PATH = '" + idocPath.Replace("'", "''") + "'";                
-                TorlafenDataSet ds = ms.GetDataSet(sql);
-                if (!TorlafenDataSet.IsNullOrEmpty(ds)) {
+                AlfaDataSet ds = ms.GetDataSet(sql);
+                if (!AlfaDataSet.IsNullOrEmpty(ds)) {
                     DocNodeInfo ndi = new DocNodeInfo(DocNodeType.dntDocument, ds[0].Reference);
                     // The file name comes from the same map SetVariables filled, so the file
                     // downloaded here is the one the page links to.
@@ -667,10 +667,10 @@ namespace PrideRen
             // javascript files
             for (int i = 0; i < jsFiles.Count; i++) {
                 string idocPath = jsFiles.GetKey(i);
-                TorlafenSql sql = new TorlafenSql("TORLAFEN_IDOCUMENT", "");
+                AlfaSql sql = new AlfaSql("ALFA_IDOCUMENT", "");
                 sql.Where = "PATH = '" + idocPath.Replace("'", "''") + "'";
-                TorlafenDataSet ds = ms.GetDataSet(sql);
-                if (!TorlafenDataSet.IsNullOrEmpty(ds)) {
+                AlfaDataSet ds = ms.GetDataSet(sql);
+                if (!AlfaDataSet.IsNullOrEmpty(ds)) {
                     DocNodeInfo ndi = new DocNodeInfo(DocNodeType.dntDocument, ds[0].Reference);
                     string docFullPath = Path.Combine(aPath, jsFiles[idocPath]);
                     ms.DocManager.DownloadDocument(ndi, docFullPath);
@@ -681,10 +681,10 @@ namespace PrideRen
             // Image files
             for (int i = 0; i < imageFiles.Count; i++){
                 string idocPath =  imageFiles.GetKey(i);
-                TorlafenSql sql = new TorlafenSql("TORLAFEN_IDOCUMENT", "");
+                AlfaSql sql = new AlfaSql("ALFA_IDOCUMENT", "");
                 sql.Where = "PATH = '" + idocPath.Replace("'", "''") + "'";                
-                TorlafenDataSet ds = ms.GetDataSet(sql);
-                if (!TorlafenDataSet.IsNullOrEmpty(ds)) {
+                AlfaDataSet ds = ms.GetDataSet(sql);
+                if (!AlfaDataSet.IsNullOrEmpty(ds)) {
                     DocNodeInfo ndi = new DocNodeInfo(DocNodeType.dntDocument, ds[0].Reference);
                     string docFullPath = Path.Combine(aPath, imageFiles[idocPath]);
                     ms.DocManager.DownloadDocument(ndi, docFullPath);

@@ -2,7 +2,7 @@ using System.Xml.Xsl;
 using System.Xml;
 using System.IO;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Text;
 
 namespace PrideRen
@@ -10,7 +10,7 @@ namespace PrideRen
 	/// <summary>
 	/// Summary description for TorlafenXslTransformer.
 	/// </summary>
-	public class TorlafenXslTransformer
+	public class AlfaXslTransformer
 	{
 		/// <summary>
 		/// An empty string means "not set"; the checks below compare against "" rather than null.
@@ -21,27 +21,27 @@ namespace PrideRen
 		Stream xslStream = null;
 		string resultHtml = "";
 
-		public TorlafenXslTransformer()
+		public AlfaXslTransformer()
 		{
 
 		}
-		public TorlafenXslTransformer(string anXmlFile, string anXslFile)
+		public AlfaXslTransformer(string anXmlFile, string anXslFile)
 		{
 			xmlFileName = anXmlFile;
 			xslFileName = anXslFile;
 		}
-		public TorlafenXslTransformer(string anXmlFile, Stream anXslStream)
+		public AlfaXslTransformer(string anXmlFile, Stream anXslStream)
 		{
 			xmlFileName = anXmlFile;
 			xslStream = anXslStream;
 		}
-		public TorlafenXslTransformer(string anXmlFile, string anXslFile, string anHtmlFile)
+		public AlfaXslTransformer(string anXmlFile, string anXslFile, string anHtmlFile)
 		{
 			xmlFileName = anXmlFile;
 			xslFileName = anXslFile;
 			htmlFileName = anHtmlFile;
 		}
-		public TorlafenXslTransformer(string anXmlFile, Stream anXslStream, string anHtmlFile)
+		public AlfaXslTransformer(string anXmlFile, Stream anXslStream, string anHtmlFile)
 		{
 			xmlFileName = anXmlFile;
 			xslStream = anXslStream;
@@ -107,7 +107,7 @@ namespace PrideRen
 				else
 				{
                     MemoryStream htmlResultStream = new MemoryStream();
-                    TorlafenXmlWriter htmlWriter = new TorlafenXmlWriter(htmlResultStream, Encoding.UTF8);
+                    AlfaXmlWriter htmlWriter = new AlfaXmlWriter(htmlResultStream, Encoding.UTF8);
 					xslComp.Transform(xmlFileName, htmlWriter);
 					// Rewinds so the reader starts at the beginning of the transformed output.
 					htmlResultStream.Seek(0, SeekOrigin.Begin);

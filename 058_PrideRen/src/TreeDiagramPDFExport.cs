@@ -14,8 +14,8 @@ namespace PrideRen
     /// </summary>
     public class TreeDiagramPDFExport: PDFExporBase, IDiagramSplitOwner
     {
-        private TorlafenPresentationTreeDiagram _treeDiagram => _po as TorlafenPresentationTreeDiagram;
-        public TreeDiagramPDFExport(TorlafenPresentationTreeDiagram aTreeDiagram, String aTitle, String aSubTitle, TorlafenViewSummaryItemArray aViewSummary): base(aTreeDiagram, aTitle, aSubTitle, aViewSummary)
+        private AlfaPresentationTreeDiagram _treeDiagram => _po as AlfaPresentationTreeDiagram;
+        public TreeDiagramPDFExport(AlfaPresentationTreeDiagram aTreeDiagram, String aTitle, String aSubTitle, AlfaViewSummaryItemArray aViewSummary): base(aTreeDiagram, aTitle, aSubTitle, aViewSummary)
         {
 
         }
@@ -23,9 +23,9 @@ namespace PrideRen
         /// <summary>
         /// A tree node reports its own id as its only parent; any other object reports none.
         /// </summary>
-        public TorlafenIntArray GetParents(object anObject)
+        public AlfaIntArray GetParents(object anObject)
         {
-            TorlafenIntArray result = new TorlafenIntArray();
+            AlfaIntArray result = new AlfaIntArray();
             if (anObject is POTreeNode)
             {
                 result.Add(((POTreeNode)anObject).Id);
@@ -65,7 +65,7 @@ namespace PrideRen
                     {
                         // GetPageInfo takes row then column. This helper takes column then row, so
                         // watch the argument order.
-                        Tuple<TorlafenDPoint, TorlafenDSize, object> info = tds.GetPageInfo(aRow, aCol);
+                        Tuple<AlfaDPoint, AlfaDSize, object> info = tds.GetPageInfo(aRow, aCol);
                         location = (Point)info.Item1;
                         size = (Size)info.Item2;
                         // The lane objects are set for each tile before rendering, so the

@@ -11,7 +11,7 @@ namespace PrideRen
   /// Column widths per column name for one presentation dataset, stored per user as "name:width"
   /// pairs joined by '|'.
   /// </summary>
-  public class UserColWidths : Dictionary<string, int>, ITorlafenXmlSerializable
+  public class UserColWidths : Dictionary<string, int>, IAlfaXmlSerializable
   {
     public const string ObjectTypeName = "DsColWidths";
     public const string XmlTagNameName = "DsColWidths";
@@ -21,7 +21,7 @@ namespace PrideRen
     /// Example: view "Plan" and control "Grid" give "col_widths::Plan:Grid"; a missing view or
     /// control falls back to the dataset name.
     /// </summary>
-    public static string GetObjectName( TorlafenPresentationDataSet presDs)
+    public static string GetObjectName( AlfaPresentationDataSet presDs)
     {
       string viewName = presDs.View != null ? presDs.View.Name : presDs.Name;
       string contrlName = presDs.Control != null ? presDs.Control.Name : presDs.Name;
@@ -32,7 +32,7 @@ namespace PrideRen
     /// The string is parsed first, so malformed pairs are dropped before anything is written for
     /// the current user.
     /// </summary>
-    public static void SaveToDB( TorlafenPresentationDataSet presDs, string widthsStr)
+    public static void SaveToDB( AlfaPresentationDataSet presDs, string widthsStr)
     {
       UserColWidths userDsColWidths = new UserColWidths();
       userDsColWidths.Parse( widthsStr);
@@ -40,7 +40,7 @@ namespace PrideRen
       string name = GetObjectName( presDs);
       presDs.ModelSource.POConfigurationManager.WriteToDB( presDs.ModelSource.User.Name, name, XmlTagNameName, xmlStr);
     }
-    public static UserColWidths ReadDromDB( TorlafenPresentationDataSet presDs)
+    public static UserColWidths ReadDromDB( AlfaPresentationDataSet presDs)
     {
       string name = GetObjectName( presDs);
       string xmlStr = presDs.ModelSource.POConfigurationManager.ReadFromDB( presDs.ModelSource.User.Name, name, XmlTagNameName);
@@ -109,7 +109,7 @@ namespace PrideRen
       string widthsStr = xmlReader.GetAttribute( XmlWidthsAttributeName);
       this.Parse( widthsStr);
     }
-    public void WriteXml( TorlafenXmlWriter xmlWriter)
+    public void WriteXml( AlfaXmlWriter xmlWriter)
     {
       xmlWriter.WriteStartElement( XmlTagNameName);
       string widthsStr = ToString();

@@ -1,9 +1,9 @@
-using TorlafenControlDefinitions;
-using TorlafenCore;
-using TorlafenCore.UserNotifications;
-using TorlafenCore.UIThemes.Models;
+using AlfaControlDefinitions;
+using AlfaCore;
+using AlfaCore.UserNotifications;
+using AlfaCore.UIThemes.Models;
 using QuanoLix;
-using TorlafenHebCal;
+using AlfaHebCal;
 using MibeNor;
 using DevExpress.Utils;
 using System;
@@ -14,12 +14,12 @@ namespace PrideRen
     /// Handles the personal info sub view, where the user submits e-mail, password and picture,
     /// each through its own button.
     /// </summary>
-    [TorlafenClass("ViewHandler")]
-    public class UserPersonalInfoSubViewHandler : TorlafenExecutable
+    [AlfaClass("ViewHandler")]
+    public class UserPersonalInfoSubViewHandler : AlfaExecutable
     {
 
-        private TorlafenUser user;
-        private TorlafenValue initialPictureVal;
+        private AlfaUser user;
+        private AlfaValue initialPictureVal;
         
 
         public UserPersonalInfoSubViewHandler()
@@ -33,8 +33,8 @@ namespace PrideRen
         /// Only when the view closes with a positive result (bRes true), the user button picture is
         /// rebuilt if a submit flagged a picture change in the view globals.
         /// </summary>
-        [TorlafenMethod("ViewHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("ViewHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             if (!bRes)
                 return;
@@ -44,7 +44,7 @@ namespace PrideRen
                 // its value is never read.
                 if (pic != null && pic is bool)
                 {
-                    ((TorlafenView)aView).Application.CreateUserButtonPicture();
+                    ((AlfaView)aView).Application.CreateUserButtonPicture();
                 }
             }
             return;
@@ -52,8 +52,8 @@ namespace PrideRen
         #endregion OnExitView
 
         #region OnEnterView
-        [TorlafenMethod("ViewHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("ViewHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             try
             {
@@ -61,13 +61,13 @@ namespace PrideRen
                 // loaded when the view opened.
                 user = Cntx.ModelSource.User;
 
-                TorlafenControl lControlChangePassword = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.ChangePassword);
+                AlfaControl lControlChangePassword = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.ChangePassword);
                 if (lControlChangePassword != null)
                 {
                     lControlChangePassword.Data = user.ChangePassword ? "True" : "False";
                 }
 
-                TorlafenControl lControlEmail = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.Email);
+                AlfaControl lControlEmail = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.Email);
                 if (lControlEmail != null)
                 {
                     lControlEmail.Data = user.EMail;
@@ -75,7 +75,7 @@ namespace PrideRen
 
                 // A copy is kept so that later edits to the instance value cannot change the
                 // baseline used to detect a picture change.
-                initialPictureVal = ((TorlafenView)aView).BaseInstance.GetValue("Picture").GetCopy();
+                initialPictureVal = ((AlfaView)aView).BaseInstance.GetValue("Picture").GetCopy();
 
             }
             catch (Exception e)
@@ -89,8 +89,8 @@ namespace PrideRen
 
         #region OnClickSubmit
         
-        [TorlafenMethod("ViewHandler", "OnButtonClick")]
-        public void OnClickSubmit(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("ViewHandler", "OnButtonClick")]
+        public void OnClickSubmit(IAlfaView aView, IAlfaControl aCtrl)
         {
             bool bProfilesChanged = false;
             bool bPasswordChangeSelected = false;
@@ -101,7 +101,7 @@ namespace PrideRen
             string newPasswd2 = "";
             string newEmail = "";
             bool errOnPictureSaveInMemory = false;
-            TorlafenValue currentPicture = null;
+            AlfaValue currentPicture = null;
 
             try
             {
@@ -109,10 +109,10 @@ namespace PrideRen
                 // returns before anything is saved.
                 if (aCtrl.Name == UserInfoSubviewsDefinitions.SubmitPicturePersonalSettingsButtonControlName)
                 {
-                    TorlafenControl userPictureControl = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.UserPicture);
+                    AlfaControl userPictureControl = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.UserPicture);
                     if (userPictureControl != null)
                     {
-                        currentPicture = ((TorlafenView)aView).BaseInstance.GetValue("Picture");
+                        currentPicture = ((AlfaView)aView).BaseInstance.GetValue("Picture");
                         if (currentPicture != null)
                             currentPicture = currentPicture.GetCopy();
                         else
@@ -126,7 +126,7 @@ namespace PrideRen
                 }
                 else if (aCtrl.Name == UserInfoSubviewsDefinitions.SubmitPassPersonalSettingsButtonControlName)
                 {
-                    TorlafenControl cc = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.ChangePassword);
+                    AlfaControl cc = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.ChangePassword);
                     if (cc != null)
                     {
                         // The control holds "True" or "False", so the comparison ignores case.
@@ -136,9 +136,9 @@ namespace PrideRen
                         bProfilesChanged = true;
                     }
 
-                    TorlafenControl oldPasswdControl = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.OldPassword);
-                    TorlafenControl newPasswd1Control = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.NewPassword1);
-                    TorlafenControl newPasswd2Control = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.NewPassword2);
+                    AlfaControl oldPasswdControl = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.OldPassword);
+                    AlfaControl newPasswd1Control = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.NewPassword1);
+                    AlfaControl newPasswd2Control = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.NewPassword2);
 
                     if (oldPasswdControl != null && newPasswd1Control != null && newPasswd2Control != null)
                     {
@@ -155,7 +155,7 @@ namespace PrideRen
                 }
                 else if (aCtrl.Name == UserInfoSubviewsDefinitions.SubmitEmailPersonalSettingsButtonControlName)
                 {
-                    TorlafenControl emailControl = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.Email);
+                    AlfaControl emailControl = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.Email);
 
                     if (emailControl != null)
                     {
@@ -183,9 +183,9 @@ namespace PrideRen
                     Cntx.ModelSource.UserManager.ChangePassword(user, newPasswd1, newPasswd2, oldPasswd,
                         DateTime.Now, false, true);
                     {
-                        TorlafenControl staticPwdMessageControl = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.StaticPwdMessage);
+                        AlfaControl staticPwdMessageControl = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.StaticPwdMessage);
                         if (staticPwdMessageControl != null)
-                            staticPwdMessageControl.Data = Tr.Translate(TorlafenInfo.PasswordModified.GetDescription());
+                            staticPwdMessageControl.Data = Tr.Translate(AlfaInfo.PasswordModified.GetDescription());
                     }
                 }
 
@@ -245,7 +245,7 @@ namespace PrideRen
                 // Tag marks the view as changed only when the picture write reached its end.
                 if (bUserImageChanged && errOnPictureSaveInMemory)
                 {
-                    ((TorlafenView)aView).Tag = true;
+                    ((AlfaView)aView).Tag = true;
                 }
             }
             catch (Exception e)

@@ -1,8 +1,8 @@
-using TorlafenControlDefinitions;
-using TorlafenCore;
-using TorlafenCore.UIThemes.Models;
-using TorlafenCore.UserNotifications;
-using TorlafenHebCal;
+using AlfaControlDefinitions;
+using AlfaCore;
+using AlfaCore.UIThemes.Models;
+using AlfaCore.UserNotifications;
+using AlfaHebCal;
 using MibeNor;
 using DevExpress.Utils;
 using System;
@@ -16,8 +16,8 @@ namespace PrideRen
     /// Handles the settings sub view: language, animations, default profile, theme, password,
     /// picture and event notifications.
     /// </summary>
-    [TorlafenClass("ViewHandler")]
-    public class UserSettingsSubViewHandler : TorlafenExecutable
+    [AlfaClass("ViewHandler")]
+    public class UserSettingsSubViewHandler : AlfaExecutable
     {
         /// <summary>
         /// Column names shared by the list definitions, the data sets built for them and the submit
@@ -31,14 +31,14 @@ namespace PrideRen
             internal const string Selected = "Selected";
         }
 
-        private TorlafenPresentationApp presentationApp;
-        private TorlafenUser user;
-        private TorlafenUserSettings us;
+        private AlfaPresentationApp presentationApp;
+        private AlfaUser user;
+        private AlfaUserSettings us;
 
-        private TorlafenDataSet dsProfiles;
-        private TorlafenDataSet dsThemes;
-        private TorlafenDataSet dsCultures;
-        private TorlafenValue initialPictureVal;
+        private AlfaDataSet dsProfiles;
+        private AlfaDataSet dsThemes;
+        private AlfaDataSet dsCultures;
+        private AlfaValue initialPictureVal;
         
 
         public UserSettingsSubViewHandler()
@@ -48,8 +48,8 @@ namespace PrideRen
 
         #region Systemfunktionen
         #region OnExitView
-        [TorlafenMethod("ViewHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("ViewHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             if (!bRes)
                 return;
@@ -76,8 +76,8 @@ namespace PrideRen
         #endregion OnExitView
 
         #region OnEnterView
-        [TorlafenMethod("ViewHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("ViewHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             try
             {
@@ -86,14 +86,14 @@ namespace PrideRen
 
                 // The current profile is added to the executable profiles so it can always be
                 // picked as default.
-                TorlafenStrArray array = new TorlafenStrArray(user.ExecutableProfiles);
+                AlfaStrArray array = new AlfaStrArray(user.ExecutableProfiles);
                 array.Adjoin(user.CurrentProfile.Name);
 
                 dsProfiles = Cntx.CreateStringDataSet(array, true, true, false);
                 dsProfiles.Select(us.DefaultProfile, true);
 
-                array = new TorlafenStrArray();
-                TorlafenStrArray captions = new TorlafenStrArray();
+                array = new AlfaStrArray();
+                AlfaStrArray captions = new AlfaStrArray();
 
                 foreach (UITheme ui in Cntx.ModelSource.ThemeManager.Themes)
                 {
@@ -114,10 +114,10 @@ namespace PrideRen
                     dsThemes.Select(dtu.Name, true);
                 }
 
-                TorlafenMMCultureArray cultures = Cntx.ModelSource.MultiCultureManager.MMCultures;
+                AlfaMMCultureArray cultures = Cntx.ModelSource.MultiCultureManager.MMCultures;
 
                 dsCultures = Cntx.CreateDataSet();
-                dsCultures.AddColumn("Name", TorlafenValueType.STRING);
+                dsCultures.AddColumn("Name", AlfaValueType.STRING);
 
                 for (int i = 0; i < cultures.Count; i++)
                 {
@@ -128,7 +128,7 @@ namespace PrideRen
                     {
                         string name = ci.TextInfo.ToTitleCase(ci.NativeName);
                         dsCultures.AddEmptyRow();
-                        dsCultures.PutValue(dsCultures.Count - 1, "Name", new TorlafenStrValue() { Datum = cultures[i].BaseCulture.ToString(), TranslatedDatum = name });
+                        dsCultures.PutValue(dsCultures.Count - 1, "Name", new AlfaStrValue() { Datum = cultures[i].BaseCulture.ToString(), TranslatedDatum = name });
                         if (cultures[i].BaseCulture == us.DefaultCulture)
                         {
                             // The selection uses the loop index, which matches the row index only
@@ -138,19 +138,19 @@ namespace PrideRen
                     }
                 }
 
-                TorlafenControl lControlVisualizations = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.EnableAnimations);
+                AlfaControl lControlVisualizations = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.EnableAnimations);
                 if (lControlVisualizations != null)
                 {
                     lControlVisualizations.Data = us.AnimatedVisualizations ? "True" : "False";
                 }
 
-                TorlafenControl lControlChangePassword = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.ChangePassword);
+                AlfaControl lControlChangePassword = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.ChangePassword);
                 if (lControlChangePassword != null)
                 {
                     lControlChangePassword.Data = user.ChangePassword ? "True" : "False";
                 }
 
-                initialPictureVal = ((TorlafenView)aView).BaseInstance.GetValue("Picture").GetCopy();
+                initialPictureVal = ((AlfaView)aView).BaseInstance.GetValue("Picture").GetCopy();
 
                 // notifications
                 bool allNotifications = false;
@@ -164,7 +164,7 @@ namespace PrideRen
                 {
                     // Check boxes are found by the name "chk_" plus the enum name, so renaming an
                     // enum member breaks the match.
-                    TorlafenControl lEventNotificationControl = (TorlafenControl)aView.FindControl("chk_" + evNotificationType.ToString());
+                    AlfaControl lEventNotificationControl = (AlfaControl)aView.FindControl("chk_" + evNotificationType.ToString());
                     if (lEventNotificationControl != null)
                     {
                         var selected = allNotifications;
@@ -176,7 +176,7 @@ namespace PrideRen
                     }
                 }
 
-                TorlafenControl lcontrolSystemPreferences = aView.FindControl(UserInfoSubviewsDefinitions.ListSystemPreferencesControlName) as TorlafenControl;
+                AlfaControl lcontrolSystemPreferences = aView.FindControl(UserInfoSubviewsDefinitions.ListSystemPreferencesControlName) as AlfaControl;
                 if (lcontrolSystemPreferences != null)
                 {
                     GenericListDef listDef = lcontrolSystemPreferences.ControlDef as GenericListDef;
@@ -184,7 +184,7 @@ namespace PrideRen
                     lcontrolSystemPreferences.DataSet = GetDataSet(listDef);
                 }
 
-                TorlafenControl lcontrolNotifications = aView.FindControl(UserInfoSubviewsDefinitions.ListNotificationsControlName) as TorlafenControl;
+                AlfaControl lcontrolNotifications = aView.FindControl(UserInfoSubviewsDefinitions.ListNotificationsControlName) as AlfaControl;
                 if (lcontrolNotifications != null)
                 {
                     GenericListDef listDef = lcontrolNotifications.ControlDef as GenericListDef;
@@ -218,19 +218,19 @@ namespace PrideRen
         /// Builds the rows for either list, chosen by the control name; any other name gives an
         /// empty set with columns only.
         /// </summary>
-        public TorlafenDataSet GetDataSet(QuanoLix.GenericListDef control)
+        public AlfaDataSet GetDataSet(QuanoLix.GenericListDef control)
         {
-            TorlafenDataSet ds = new TorlafenDataSet();
+            AlfaDataSet ds = new AlfaDataSet();
 
-            ds.AddColumn(ColNames.PropertyName, TorlafenValueType.STRING);
-            ds.AddColumn(ColNames.Selected, TorlafenValueType.BOOLEAN);
-            ds.AddColumn(ColNames.Hint, TorlafenValueType.STRING);
+            ds.AddColumn(ColNames.PropertyName, AlfaValueType.STRING);
+            ds.AddColumn(ColNames.Selected, AlfaValueType.BOOLEAN);
+            ds.AddColumn(ColNames.Hint, AlfaValueType.STRING);
 
             var lPropertyNameCol = ds.GetColIndex(ColNames.PropertyName);
             var lSelectedCol = ds.GetColIndex(ColNames.Selected);
             var lHintCol = ds.GetColIndex(ColNames.Hint);
 
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.ShowRowNumbers = false;
             ds.Info.ShowSelectRowColumn = false;
             ds.Info.PersistClientSideState = false;
@@ -243,9 +243,9 @@ namespace PrideRen
                 ds.AddEmptyRow();
                 // The system preferences list has a single row, animations, which the submit reads
                 // as row 0.
-                ds[ds.Count - 1].Values[lPropertyNameCol] = new TorlafenStrValue(Tr.Translate(TorlafenUIControlTexts.Animations.GetDescription()));
-                ds[ds.Count - 1].Values[lSelectedCol] = new TorlafenBoolValue(us.AnimatedVisualizations);
-                ds[ds.Count - 1].Values[lHintCol] = new TorlafenStrValue(Tr.Translate(TorlafenUIControlTexts.AnimationsInfo.GetDescription()));
+                ds[ds.Count - 1].Values[lPropertyNameCol] = new AlfaStrValue(Tr.Translate(AlfaUIControlTexts.Animations.GetDescription()));
+                ds[ds.Count - 1].Values[lSelectedCol] = new AlfaBoolValue(us.AnimatedVisualizations);
+                ds[ds.Count - 1].Values[lHintCol] = new AlfaStrValue(Tr.Translate(AlfaUIControlTexts.AnimationsInfo.GetDescription()));
                 // The selected cell raises a property change so that edits are reported while the
                 // list is open.
                 ds.CreateCellInfo(ds.Count - 1, ds.GetColIndex(ColNames.Selected)).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.FirePropertyChanged;
@@ -261,9 +261,9 @@ namespace PrideRen
                     ds.AddEmptyRow();
                     // The datum keeps the enum name for parsing on submit, while the display text
                     // is the translated description.
-                    ds[ds.Count - 1].Values[lPropertyNameCol] = new TorlafenStrValue(evNotificationType.ToString(), Tr.Translate(evNotificationType.GetDescription()));
+                    ds[ds.Count - 1].Values[lPropertyNameCol] = new AlfaStrValue(evNotificationType.ToString(), Tr.Translate(evNotificationType.GetDescription()));
                     bool selected = allNotifications || Cntx.ModelSource.User.UserPermissions.HasNotificationAccess(evNotificationType);
-                    ds[ds.Count - 1].Values[lSelectedCol] = new TorlafenBoolValue(selected);
+                    ds[ds.Count - 1].Values[lSelectedCol] = new AlfaBoolValue(selected);
                     ds[ds.Count - 1].Tag = evNotificationType.ToString();
                     ds.CreateCellInfo(ds.Count - 1, ds.GetColIndex(ColNames.Selected)).ValueChangeBehaviour = DsInfoBase.ValueChangeAction.FirePropertyChanged;
                 }
@@ -278,8 +278,8 @@ namespace PrideRen
         /// The profile and theme editors each receive their own copy, so edits in the control do
         /// not change the cached set.
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public virtual void OnGetProfiles(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public virtual void OnGetProfiles(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -296,8 +296,8 @@ namespace PrideRen
 
 
         #region onGetThemes
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public virtual void OnGetThemes(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public virtual void OnGetThemes(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -313,8 +313,8 @@ namespace PrideRen
         #endregion onGetThemes
 
         #region onGetLanguages
-        [TorlafenMethod("ViewHandler", "OnGetControlData")]
-        public void OnGetLanguages(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
+        public void OnGetLanguages(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -327,10 +327,10 @@ namespace PrideRen
 
                 for (int i = 0; i < dsCultures.Count; i++)
                 {
-                    TorlafenStrValue obj = dsCultures[i].Values[0] as TorlafenStrValue;
+                    AlfaStrValue obj = dsCultures[i].Values[0] as AlfaStrValue;
                     if (obj != null)
                     {
-                        TorlafenStrValue v = obj as TorlafenStrValue;
+                        AlfaStrValue v = obj as AlfaStrValue;
                         if (v != null)
                         {
                             if (v.Datum == us.DefaultCulture.ToString())
@@ -350,8 +350,8 @@ namespace PrideRen
         #endregion onGetLanguages
 
         #region OnClickSubmit
-        [TorlafenMethod("ViewHandler", "OnButtonClick")]
-        public void OnClickSubmit(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("ViewHandler", "OnButtonClick")]
+        public void OnClickSubmit(IAlfaView aView, IAlfaControl aCtrl)
         {
             bool bProfilesChanged = false;
             bool bUsPropValueChanged = false;
@@ -362,7 +362,7 @@ namespace PrideRen
             string newPasswd1 = "";
             string newPasswd2 = "";
             bool errOnPictureSaveInMemory = false;
-            TorlafenValue currentPicture = null;
+            AlfaValue currentPicture = null;
 
             try
             {
@@ -370,7 +370,7 @@ namespace PrideRen
                 // anything is saved.
                 if (aCtrl.Name == UserInfoSubviewsDefinitions.SubmitLanguageButtonControlName)
                 {
-                    ITorlafenControl cc = aView.FindControl(UserInfoSubviewsDefinitions.RadioButtonLanguages);
+                    IAlfaControl cc = aView.FindControl(UserInfoSubviewsDefinitions.RadioButtonLanguages);
                     if (cc != null)
                     {
                         var iSelection = cc.DataSet.SelectedIndexes;
@@ -381,7 +381,7 @@ namespace PrideRen
                             // with the flag set but without storing a culture.
                             aView.Globals[UserInfoSubviewsDefinitions.LanguageChanged] = true;
                             int val;
-                            if (!int.TryParse(((TorlafenStrValue)(cc.DataSet[iSelection[0]].Values[0])).Datum, out val))
+                            if (!int.TryParse(((AlfaStrValue)(cc.DataSet[iSelection[0]].Values[0])).Datum, out val))
                                 return;
                             us.DefaultCulture = val;
                         }
@@ -390,14 +390,14 @@ namespace PrideRen
                 else
                 if (aCtrl.Name == UserInfoSubviewsDefinitions.SubmitSystemPreferencesButtonControlName)
                 {
-                    TorlafenControl cc = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.ListSystemPreferencesControlName);
+                    AlfaControl cc = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.ListSystemPreferencesControlName);
                     if (cc != null && cc.DataSet != null && cc.DataSet.Count > 0)
                     {
                         bUsPropValueChanged = true;
                         // Row 0 is the animations row built in GetDataSet.
                         us.AnimatedVisualizations = cc.DataSet.GetBool(0, ColNames.Selected);
                     }
-                    cc = (TorlafenControl)aView.FindControl("cmbProfile");
+                    cc = (AlfaControl)aView.FindControl("cmbProfile");
                     if (cc != null)
                     {
                         var iSelection = cc.DataSet.SelectedIndexes;
@@ -410,7 +410,7 @@ namespace PrideRen
                             us.DefaultProfile = lActivity;
                         }
                     }
-                    cc = (TorlafenControl)aView.FindControl("cmbTheme");
+                    cc = (AlfaControl)aView.FindControl("cmbTheme");
                     if (cc != null)
                     {
                         var iSelection = cc.DataSet.SelectedIndexes;
@@ -424,17 +424,17 @@ namespace PrideRen
                 }
                 else if (aCtrl.Name == UserInfoSubviewsDefinitions.SubmitPersonalSettingsButtonControlName)
                 {
-                    TorlafenControl cc = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.ChangePassword);
+                    AlfaControl cc = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.ChangePassword);
                     if (cc != null)
                     {
                         user.ChangePassword = cc.Data.Equals("true", StringComparison.InvariantCultureIgnoreCase);
                         bProfilesChanged = true;
                     }
 
-                    TorlafenControl userPictureControl = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.UserPicture);
+                    AlfaControl userPictureControl = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.UserPicture);
                     if (userPictureControl != null)
                     {
-                        currentPicture = ((TorlafenView)aView).BaseInstance.GetValue("Picture");
+                        currentPicture = ((AlfaView)aView).BaseInstance.GetValue("Picture");
                         if (currentPicture != null)
                             currentPicture = currentPicture.GetCopy();
                         else
@@ -444,9 +444,9 @@ namespace PrideRen
                             bUserImageChanged = true;
                     }
 
-                    TorlafenControl oldPasswdControl = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.OldPassword);
-                    TorlafenControl newPasswd1Control = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.NewPassword1);
-                    TorlafenControl newPasswd2Control = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.NewPassword2);
+                    AlfaControl oldPasswdControl = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.OldPassword);
+                    AlfaControl newPasswd1Control = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.NewPassword1);
+                    AlfaControl newPasswd2Control = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.NewPassword2);
 
                     if (oldPasswdControl != null && newPasswd1Control != null && newPasswd2Control != null)
                     {
@@ -466,7 +466,7 @@ namespace PrideRen
                     // case nothing is saved, so only the in-memory permissions are emptied.
                     user.UserPermissions.Notifications.Clear();
 
-                    TorlafenControl lcontrolNotifications = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.ListNotificationsControlName);
+                    AlfaControl lcontrolNotifications = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.ListNotificationsControlName);
                     if (lcontrolNotifications != null && lcontrolNotifications.DataSet != null && lcontrolNotifications.DataSet.Count > 0)
                     {
                         bNotificationsValueChanged = true;
@@ -475,7 +475,7 @@ namespace PrideRen
                         {
                             if (lcontrolNotifications.DataSet.GetBool(i, ColNames.Selected))
                             {
-                                if (lcontrolNotifications.DataSet.GetValue(i, ColNames.PropertyName) is TorlafenStrValue lPropertyName)
+                                if (lcontrolNotifications.DataSet.GetValue(i, ColNames.PropertyName) is AlfaStrValue lPropertyName)
                                 {
                                     string propName = lPropertyName.Datum;
                                     UserNotificationsManager.EventNotificationTypes type;
@@ -502,9 +502,9 @@ namespace PrideRen
                     Cntx.ModelSource.UserManager.ChangePassword(user, newPasswd1, newPasswd2, oldPasswd,
                         DateTime.Now, false, true);
                     {
-                        TorlafenControl staticPwdMessageControl = (TorlafenControl)aView.FindControl(UserInfoSubviewsDefinitions.StaticPwdMessage);
+                        AlfaControl staticPwdMessageControl = (AlfaControl)aView.FindControl(UserInfoSubviewsDefinitions.StaticPwdMessage);
                         if (staticPwdMessageControl != null)
-                            staticPwdMessageControl.Data = Tr.Translate(TorlafenInfo.PasswordModified.GetDescription());
+                            staticPwdMessageControl.Data = Tr.Translate(AlfaInfo.PasswordModified.GetDescription());
                     }
                 }
 
@@ -562,7 +562,7 @@ namespace PrideRen
                 // settings change.
                 if ((bUserImageChanged && errOnPictureSaveInMemory) || bUsPropValueChanged)
                 {
-                    ((TorlafenView)aView).Tag = true;
+                    ((AlfaView)aView).Tag = true;
                 }
             }
             catch (Exception e)

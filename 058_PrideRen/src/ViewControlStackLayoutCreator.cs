@@ -10,10 +10,10 @@ namespace PrideRen
     /// </summary>
     internal class ViewControlStackLayoutCreator
     {
-        private TorlafenControlArray controls;
-        private List<List<TorlafenControl>> cols = new List<List<TorlafenControl>>();
+        private AlfaControlArray controls;
+        private List<List<AlfaControl>> cols = new List<List<AlfaControl>>();
 
-        private ViewControlStackLayoutCreator(TorlafenControlArray Controls)
+        private ViewControlStackLayoutCreator(AlfaControlArray Controls)
         {
             controls = Controls;
         }
@@ -77,7 +77,7 @@ namespace PrideRen
         /// Controls whose type is in neither set are left out of the result. Excluded controls are
         /// appended after the laid-out ones, in their original order.
         /// </summary>
-        public static TorlafenControlArray AdjustControlsForStackLayout(TorlafenControlArray controls)
+        public static AlfaControlArray AdjustControlsForStackLayout(AlfaControlArray controls)
         {
             var controlsToExcludeFromLayout = controls.Where(c => ExcludeFromLayout(c))
                 .ToList();
@@ -86,21 +86,21 @@ namespace PrideRen
             return adjustedControls;
         }
 
-        private static TorlafenControlArray CreateLayout(TorlafenControlArray controls)
+        private static AlfaControlArray CreateLayout(AlfaControlArray controls)
         {
-            return GetOrdered(GetColumns(GetRows(new TorlafenControlArray(controls.Where(c => TakesPartInLayout(c)).ToList()))));
+            return GetOrdered(GetColumns(GetRows(new AlfaControlArray(controls.Where(c => TakesPartInLayout(c)).ToList()))));
         }
 
-        private static List<List<TorlafenControl>> GetRows(TorlafenControlArray controls)
+        private static List<List<AlfaControl>> GetRows(AlfaControlArray controls)
         {
             // Top-bottom pass.
-            var rows = new List<List<TorlafenControl>>(controls.Count);
+            var rows = new List<List<AlfaControl>>(controls.Count);
             // Bands include both ends, so a Top of 10 goes to band 0..10, not 10..20. Example:
             // Tops 0, 10, 15 give rows [0, 10] and [15]. The number of passes grows with the
             // largest Top: a Top of 1000 takes about 100.
             for (int baseTop = 0; controls.Count > 0; baseTop += VertStep)
             {
-                List<TorlafenControl> row = null;
+                List<AlfaControl> row = null;
                 for (int i = controls.Count - 1; i >= 0; i--)
                 {
                     var current = controls[i];
@@ -109,7 +109,7 @@ namespace PrideRen
                     {
                         if (row == null)
                         {
-                            row = new List<TorlafenControl>();
+                            row = new List<AlfaControl>();
                         }
 
                         row.Add(current);
@@ -126,10 +126,10 @@ namespace PrideRen
             return rows;
         }
 
-        private static List<List<TorlafenControl>> GetColumns(List<List<TorlafenControl>> rows)
+        private static List<List<AlfaControl>> GetColumns(List<List<AlfaControl>> rows)
         {
             // Left-right pass.
-            var cols = new List<List<TorlafenControl>>();
+            var cols = new List<List<AlfaControl>>();
             foreach (var row in rows)
             {
                 // Rows are sorted by Left descending and then scanned from the end, so each row is
@@ -141,7 +141,7 @@ namespace PrideRen
             // controls from every row, in row order.
             for (int baseLeft = 0; rows.Where(r => r.Count > 0).Any(); baseLeft += HorStep)
             {
-                List<TorlafenControl> col = null;
+                List<AlfaControl> col = null;
                 foreach (var currentRow in rows)
                 {
                     for (int i = currentRow.Count - 1; i >= 0; i--)
@@ -152,7 +152,7 @@ namespace PrideRen
                         {
                             if (col == null)
                             {
-                                col = new List<TorlafenControl>();
+                                col = new List<AlfaControl>();
                             }
 
                             col.Add(current);
@@ -170,11 +170,11 @@ namespace PrideRen
             return cols;
         }
 
-        private static TorlafenControlArray GetOrdered(List<List<TorlafenControl>> cols)
+        private static AlfaControlArray GetOrdered(List<List<AlfaControl>> cols)
         {
             // Sort columns top-bottom and compose a list
             // that keeps cells in order.
-            var ordered = new TorlafenControlArray();
+            var ordered = new AlfaControlArray();
             // Each column is sorted by Top descending and scanned backwards, so cells come out by
             // ascending Top. Each band is read across all columns before moving to the next band.
             // Unlike GetRows, the bands are half-open here.
@@ -210,12 +210,12 @@ namespace PrideRen
             return ordered;
         }
 
-        private static bool TakesPartInLayout(TorlafenControl c)
+        private static bool TakesPartInLayout(AlfaControl c)
         {
             return _controlTypesThatParticipateInLayout.Contains(c.Type);
         }
 
-        private static bool ExcludeFromLayout(TorlafenControl c)
+        private static bool ExcludeFromLayout(AlfaControl c)
         {
             return _controlTypesToExcludeFromLayout.Contains(c.Type);
         }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,7 +12,7 @@ namespace PrideRen
     class ViewFilterHelper
     {
         const string filterViewModelPrefix = "_filter_view_";
-        TorlafenView view;
+        AlfaView view;
         internal enum ViewSplitResult
         {
             None,
@@ -20,7 +20,7 @@ namespace PrideRen
             HasEmptyFilter,
         };
 
-        public ViewFilterHelper(TorlafenView aView) {
+        public ViewFilterHelper(AlfaView aView) {
             view = aView;
         }
 
@@ -49,15 +49,15 @@ namespace PrideRen
         /// HasEmptyFilter means the filter controls are all buttons. Otherwise the result is None,
         /// while the returned arrays can still be non-null.
         /// </summary>
-        public (ViewSplitResult, TorlafenControlArray, TorlafenControlArray) TrySplitOffFilter() 
+        public (ViewSplitResult, AlfaControlArray, AlfaControlArray) TrySplitOffFilter() 
         {
             var splitResult = ViewSplitResult.None;
-            TorlafenControlArray tmpControls = null;
-            TorlafenControlArray controlsInFilter = null;
+            AlfaControlArray tmpControls = null;
+            AlfaControlArray controlsInFilter = null;
 
             if (view.SplitOffFilter) 
             {
-                if ((view.IsReportView || view.ViewType == TorlafenViewType.Graphic) && 
+                if ((view.IsReportView || view.ViewType == AlfaViewType.Graphic) && 
                     !view.HostedByWizardOrEditor) 
                 {
                     var allControls = view.GetAllControls();
@@ -65,10 +65,10 @@ namespace PrideRen
                     // if the view has tabs, no need to split. let's keep the view as it is
                     if (!allControls.Any(c => c.Type == "Tab"))
                     {
-                        var filterControls = allControls.Where(c => TorlafenViewDef.IsFilterControl(c.Type)).ToList();
+                        var filterControls = allControls.Where(c => AlfaViewDef.IsFilterControl(c.Type)).ToList();
                         if (filterControls.Count > 0)
                         {
-                            controlsInFilter = new TorlafenControlArray();
+                            controlsInFilter = new AlfaControlArray();
                             // When every filter control is a button, the filter array stays empty,
                             // which leads to HasEmptyFilter.
                             if (filterControls.Any(c => c.Type != "Button"))
@@ -77,7 +77,7 @@ namespace PrideRen
 
                         // For a hosted graphic view, only its presentation control becomes the
                         // main content.
-                        if (view.HostingContentAreaItemType == TorlafenView.HostingContentAreaItemTypes.GraphicView)
+                        if (view.HostingContentAreaItemType == AlfaView.HostingContentAreaItemTypes.GraphicView)
                         {                            
                             var graphicView = view.GetPresObjForContentAreaItemView().Item2;
 
@@ -87,7 +87,7 @@ namespace PrideRen
                             // controls at the same coordinates
                             if (graphicView != null)
                             {
-                                tmpControls = new TorlafenControlArray();
+                                tmpControls = new AlfaControlArray();
                                 tmpControls.Add(graphicView);
                             }
                         }
@@ -96,12 +96,12 @@ namespace PrideRen
                             // Controls without a presentation object are left out of the main
                             // content.
                             var primaryControls = allControls.Where(c => c.PresentationObject != null &&
-                                                                         !TorlafenViewDef.IsFilterControl(c.Type)).ToList();
+                                                                         !AlfaViewDef.IsFilterControl(c.Type)).ToList();
 
                             if (primaryControls.Count > 0)
                             {
                                 PositionPrimaryControls(primaryControls);
-                                tmpControls = new TorlafenControlArray(primaryControls);
+                                tmpControls = new AlfaControlArray(primaryControls);
                             }
                         }
 
@@ -121,7 +121,7 @@ namespace PrideRen
         /// fills the rest. Example: with three controls, two are Top at 800 each and the third is
         /// Fill.
         /// </summary>
-        void PositionPrimaryControls(List<TorlafenControl> controls) 
+        void PositionPrimaryControls(List<AlfaControl> controls) 
         {
             for (var i = 0; i < controls.Count; i++) 
             {

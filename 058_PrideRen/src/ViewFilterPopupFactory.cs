@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using PrideRen.SubViews;
 
@@ -8,16 +8,16 @@ namespace PrideRen
     /// <summary>
     /// Creates the filter popup for a view, placed at the bottom right of the main content area.
     /// </summary>
-    internal class ViewFilterPopupFactory : SubViewFactoryBase<TorlafenView>
+    internal class ViewFilterPopupFactory : SubViewFactoryBase<AlfaView>
     {
         private ContentAreaGlobalFilterSubviewFactory _contentAreaGlobalFilterSubviewFactory;
 
-        public ViewFilterPopupFactory(ITorlafenPresentationManagerAccessor aPmAccessor, ContentAreaGlobalFilterSubviewFactory contentAreaGlobalFilterSubviewFactory) : base(aPmAccessor)
+        public ViewFilterPopupFactory(IAlfaPresentationManagerAccessor aPmAccessor, ContentAreaGlobalFilterSubviewFactory contentAreaGlobalFilterSubviewFactory) : base(aPmAccessor)
         {
             _contentAreaGlobalFilterSubviewFactory = contentAreaGlobalFilterSubviewFactory;
         }
 
-        public override SubView Create(TorlafenView aView)
+        public override SubView Create(AlfaView aView)
         {
             SubView subView = new ViewFilterSubView(aView);
             // The sub view is registered before its position, boundary and caption are set.
@@ -35,7 +35,7 @@ namespace PrideRen
 
         public override bool StackedViewLayout { get; protected set; } = true;
 
-        public ViewFilterSubView(TorlafenView aView) : base(aView)
+        public ViewFilterSubView(AlfaView aView) : base(aView)
         {
             // Filters are always split off in this popup, overriding the initializer's false.
             SplitOffViewFilters = true;
@@ -47,7 +47,7 @@ namespace PrideRen
         {
         }
 
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
         }
     }

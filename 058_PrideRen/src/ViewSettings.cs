@@ -6,20 +6,20 @@ namespace PrideRen
     {
         private string key = "";
         private string page = "";
-        private TorlafenReference collaborationRef = TorlafenReference.Empty;
+        private AlfaReference collaborationRef = AlfaReference.Empty;
 
         /// <summary>
         /// Keys the settings by view id and base reference. It also records the current page and
         /// the collaboration object's reference, which is Empty when there is none.
         /// </summary>
-        public ViewSettings(TorlafenView aView)
+        public ViewSettings(AlfaView aView)
         {
             key = CreateHashKey(aView);
             page = aView.GetCurrentPageId();
             if (aView.CollaborationPO != null)
                 collaborationRef = aView.CollaborationPO.BaseReference;
             else
-                collaborationRef = TorlafenReference.Empty;
+                collaborationRef = AlfaReference.Empty;
 
         }
 
@@ -27,7 +27,7 @@ namespace PrideRen
         /// Example: id "V1" with a null base reference gives "VIEW_V1_", since ?. yields null and
         /// concatenation treats null as empty.
         /// </summary>
-        public static string CreateHashKey(TorlafenView aView)
+        public static string CreateHashKey(AlfaView aView)
         {
             return "VIEW_" + aView.Id + "_" + aView.BaseReference?.ToString();
 
@@ -55,6 +55,6 @@ namespace PrideRen
             }
 
         }
-        public TorlafenReference CollaborationRef { get => collaborationRef; set => collaborationRef = value; }
+        public AlfaReference CollaborationRef { get => collaborationRef; set => collaborationRef = value; }
     }
 }

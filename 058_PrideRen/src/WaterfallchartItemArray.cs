@@ -1,6 +1,6 @@
 namespace PrideRen
 {
-	public class WaterfallchartItemArray : TorlafenSvgBusinessGraphicItemArray
+	public class WaterfallchartItemArray : AlfaSvgBusinessGraphicItemArray
 	{
 		public WaterfallchartItemArray() : base()
 		{

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Globalization;
 
 namespace PrideRen
@@ -54,7 +54,7 @@ namespace PrideRen
         public WebDesignerMenuItem CreateCutItem()
         {
             WebDesignerMenuItem mi = AddItem(Tr.Translate("Cut"), "CmCut");
-            mi.PictureType = TorlafenIconType.Predefined;
+            mi.PictureType = AlfaIconType.Predefined;
             mi.Picture = "Cut";
 
             return mi;
@@ -63,7 +63,7 @@ namespace PrideRen
         public WebDesignerMenuItem CreateCopyItem()
         {
             WebDesignerMenuItem mi = AddItem(Tr.Translate("Copy"), "CmCopy");
-            mi.PictureType = TorlafenIconType.Predefined;
+            mi.PictureType = AlfaIconType.Predefined;
             mi.Picture = "Copy";
 
             return mi;
@@ -72,7 +72,7 @@ namespace PrideRen
         public WebDesignerMenuItem CreatePasteItem()
         {
             WebDesignerMenuItem mi = AddItem(Tr.Translate("Paste"), "CmPaste");
-            mi.PictureType = TorlafenIconType.Predefined;
+            mi.PictureType = AlfaIconType.Predefined;
             mi.Picture = "Paste";
 
             return mi;
@@ -83,7 +83,7 @@ namespace PrideRen
             WebDesignerMenuItem mi = AddItem(Tr.Translate("Delete..."), "CmDelete");
             // Unlike cut, copy and paste, which use predefined icons, the delete entry uses an
             // image icon.
-            mi.PictureType = TorlafenIconType.Image;
+            mi.PictureType = AlfaIconType.Image;
             mi.Picture = "Delete";
 
             return mi;

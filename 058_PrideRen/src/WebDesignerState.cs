@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Diagnostics;
 using System.Linq.Expressions;
@@ -21,7 +21,7 @@ using DevExpress.Dashboard;
 using DevExpress.Dashboard.Web;
 using DevExpress.Utils;
 using PrideRen;
-using TorlafenWin;
+using AlfaWin;
 using System.Data.SqlClient;
 using System.Data.Common;
 using System.Reflection.Emit;
@@ -30,7 +30,7 @@ namespace PrideRen
 {
     public class WebDesignerState
     {
-        TorlafenExplNode node = null;
+        AlfaExplNode node = null;
         bool bFocusSelection = true;
 
         bool bTree = false;
@@ -45,13 +45,13 @@ namespace PrideRen
 
         string exportFilePath = "";
 
-        TorlafenCore.TorlafenDataSet reportDataSet = null;
+        AlfaCore.AlfaDataSet reportDataSet = null;
         object resultObj = null;
 
         public WebDesignerState() { }
 
 
-        public TorlafenExplNode Node
+        public AlfaExplNode Node
         {
             get { return node; }
             set { node = value; }
@@ -139,7 +139,7 @@ namespace PrideRen
         }
 
 
-        public TorlafenDataSet ReportDataSet
+        public AlfaDataSet ReportDataSet
         {
             get { return reportDataSet; }
             set { reportDataSet = value; }

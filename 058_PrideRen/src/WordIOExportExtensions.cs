@@ -7,11 +7,11 @@ using Syncfusion.DocIO.DLS;
 
 	public static class WordIOExportExtensions
 	{
-		public static IWSection SetupNewSection(this WordDocument aDocument, ExportPageSetup aPageSetup, TorlafenCore.TorlafenModelSource aMs)
+		public static IWSection SetupNewSection(this WordDocument aDocument, ExportPageSetup aPageSetup, AlfaCore.AlfaModelSource aMs)
 		{
 			// First throws InvalidOperationException when no enabled page size has the name in the
 			// page setup.
-			SizeF vSize = TorlafenExportDocumentPageSizeManager.GetDefaultExportDocumentPageSizeManager(aMs).EnabledPageSizes.First(ps => ps.Name == aPageSetup.PageSizeName).PageSizeInLowResPoints;
+			SizeF vSize = AlfaExportDocumentPageSizeManager.GetDefaultExportDocumentPageSizeManager(aMs).EnabledPageSizes.First(ps => ps.Name == aPageSetup.PageSizeName).PageSizeInLowResPoints;
 			IWSection vSection = aDocument.AddSection();
 			WPageSetup vPageSetup = vSection.PageSetup;
 			vPageSetup.PageSize = vSize;

@@ -9,9 +9,9 @@ using QuanoLix.Utilities;
 
 namespace PrideRen
 {
-    public class WordsCloudGraphics : TorlafenPortfolioGraphics
+    public class WordsCloudGraphics : AlfaPortfolioGraphics
     {
-        public class WordsCloudItem : TorlafenPortfolioItem
+        public class WordsCloudItem : AlfaPortfolioItem
         {
             public int WordFontSizePx { get; set; } = -1;
             public double WordRotationDegr { get; set;} = double.MinValue;

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 
 namespace PrideRen;
@@ -24,7 +24,7 @@ public class WorkflowCreateButtonFactory : ClassOperationButtonFactory
 			|| (wf.CanStartForNewObject 
 				&& (wf.SourceBaseClass.Equals(context.FullClassName) || wf.SourceBaseClass.Equals(context.ClassName))))
 		{
-			var tag = new TorlafenWorkflowInfo(wf, wf.CanStartForNewObject)
+			var tag = new AlfaWorkflowInfo(wf, wf.CanStartForNewObject)
 			{
 				ClassOperation = context.ClassOperation
 			};

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 namespace PrideRen;
 public class WorkflowCreateCOButtonPermissionStrategy : ButtonPermissionStrategy
@@ -33,7 +33,7 @@ public class WorkflowCreateCOButtonPermissionStrategy : ButtonPermissionStrategy
 		{
 			hasRestrictedRight = _rightsValidatorService.HasEditRights(context.BaseReference);
 		}
-		if(!hasRestrictedRight && wf.ObjectPermission != TorlafenCore.TorlafenWorkflowTemplate.Permissions.UseGeneralPermissions)
+		if(!hasRestrictedRight && wf.ObjectPermission != AlfaCore.AlfaWorkflowTemplate.Permissions.UseGeneralPermissions)
 			return false;
 		if(wf.CanStartForExistingObject 
 			&& (wf.StartBaseClass.Equals(context.FullClassName) || wf.StartBaseClass.Equals(context.ClassName)))

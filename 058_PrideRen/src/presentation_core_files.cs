@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using NLog;
 using PresentationTreeDiagramConverter;
 using System;
@@ -18,8 +18,8 @@ namespace PrideRen
 		protected IDiagramSplitOwner owner;
 
 		protected Size diagramSize = Size.Empty;
-		protected TorlafenRealArray horOffsets = new TorlafenRealArray();
-        protected TorlafenRealArray verOffsets = new TorlafenRealArray();
+		protected AlfaRealArray horOffsets = new AlfaRealArray();
+        protected AlfaRealArray verOffsets = new AlfaRealArray();
 
 		protected List<Tuple<double, double, int>> horList = new List<Tuple<double, double, int>>();
 		protected List<Tuple<double, double, int>> verList = new List<Tuple<double, double, int>>();
@@ -33,8 +33,8 @@ namespace PrideRen
 		}
 
         public Size DiagramSize { get => diagramSize; set => diagramSize = value; }
-        public TorlafenRealArray HorOffsets => horOffsets;
-        public TorlafenRealArray VerOffsets => verOffsets;
+        public AlfaRealArray HorOffsets => horOffsets;
+        public AlfaRealArray VerOffsets => verOffsets;
 
         public List<Tuple<double, double, int>> HorList => horList;
 
@@ -122,14 +122,14 @@ namespace PrideRen
 			CalculateOffsets(diagramSize.Height, aLogPageSize.Height, verList, verOffsets, verDict);
 		}
 
-		protected void CalculateOffsets(double aFullLength, double aSideLength, List<Tuple<double, double, int>> aList, TorlafenRealArray offsets, Dictionary<int, Tuple<double, double, object>> dict)
+		protected void CalculateOffsets(double aFullLength, double aSideLength, List<Tuple<double, double, int>> aList, AlfaRealArray offsets, Dictionary<int, Tuple<double, double, object>> dict)
 		{
 			aList.Sort(new StartEndComparer());
-			var groups = new List<Tuple<double, double, TorlafenIntArray>>();
+			var groups = new List<Tuple<double, double, AlfaIntArray>>();
 			double start = double.MaxValue;
 			double end = double.MinValue;
 
-			TorlafenIntArray items = new TorlafenIntArray();
+			AlfaIntArray items = new AlfaIntArray();
             for (int i = 0; i < aList.Count; i++)
 			{
 				var interval = aList[i];
@@ -148,11 +148,11 @@ namespace PrideRen
 				}
 				else
 				{
-					var group = new Tuple<double, double, TorlafenIntArray>(start, end, items);
+					var group = new Tuple<double, double, AlfaIntArray>(start, end, items);
 					groups.Add(group);
 					start = startPos;
 					end = endPos;
-					items = new TorlafenIntArray();
+					items = new AlfaIntArray();
 					items.Add(interval.Item3);
 				}
 			}
@@ -161,7 +161,7 @@ namespace PrideRen
 			// leading 0 offset is written.
 			if (start != double.MaxValue)
 			{
-				var group = new Tuple<double, double, TorlafenIntArray>(start, end, items);
+				var group = new Tuple<double, double, AlfaIntArray>(start, end, items);
 				groups.Add(group);
 			}
 
@@ -253,7 +253,7 @@ namespace PrideRen
 		/// and reading stops at the first parent past either limit. With bIgnoreItem the first
 		/// entry of the parents list is skipped.
 		/// </summary>
-		protected double FindMaxClosedPosition(TorlafenIntArray groupItems, double aMaxEnd, double aSideEnd, double aNextStart, Dictionary<int, Tuple<double, double, object>> dict, bool bIgnoreItem)
+		protected double FindMaxClosedPosition(AlfaIntArray groupItems, double aMaxEnd, double aSideEnd, double aNextStart, Dictionary<int, Tuple<double, double, object>> dict, bool bIgnoreItem)
 		{
             for (int i = 0; i < groupItems.Count; i++)
 			{
@@ -350,20 +350,20 @@ namespace PrideRen
 		/// must be below verOffsets.Count - 1. With Vertical the roles swap. Item3 is the page's
 		/// node dictionary, or null when the pages came from plain offsets.
 		/// </summary>
-		public Tuple<TorlafenDPoint, TorlafenDSize, object> GetPageInfo(int aRow, int aCol)
+		public Tuple<AlfaDPoint, AlfaDSize, object> GetPageInfo(int aRow, int aCol)
 		{
 			if (!Vertical)
 			{
 				var tuple = pages[aCol];
-				var pos = new TorlafenDPoint(tuple.Item1, verOffsets[aRow]);
-				var sz = new TorlafenDSize(tuple.Item2, verOffsets[aRow + 1] - pos.Y);
-				return new Tuple<TorlafenDPoint, TorlafenDSize, object>(pos, sz, tuple.Item3);
+				var pos = new AlfaDPoint(tuple.Item1, verOffsets[aRow]);
+				var sz = new AlfaDSize(tuple.Item2, verOffsets[aRow + 1] - pos.Y);
+				return new Tuple<AlfaDPoint, AlfaDSize, object>(pos, sz, tuple.Item3);
 			}
 
 			var tuple2 = pages[aRow];
-			var pos2 = new TorlafenDPoint(horOffsets[aCol], tuple2.Item1);
-			var sz2 = new TorlafenDSize(horOffsets[aCol + 1] - pos2.X, tuple2.Item2);
-			return new Tuple<TorlafenDPoint, TorlafenDSize, object>(pos2, sz2, tuple2.Item3);
+			var pos2 = new AlfaDPoint(horOffsets[aCol], tuple2.Item1);
+			var sz2 = new AlfaDSize(horOffsets[aCol + 1] - pos2.X, tuple2.Item2);
+			return new Tuple<AlfaDPoint, AlfaDSize, object>(pos2, sz2, tuple2.Item3);
 		}
 
         public override Size Split(Size aLogPageSize)
@@ -415,10 +415,10 @@ namespace PrideRen
 				return;
 			}
 
-			TorlafenRealArray rightLimits = new TorlafenRealArray();
-            List<TorlafenIntArray> lanesByPage =new List<TorlafenIntArray>();
-            TorlafenIntArray lanes = new TorlafenIntArray();
-			TorlafenRealArray indents = new TorlafenRealArray();
+			AlfaRealArray rightLimits = new AlfaRealArray();
+            List<AlfaIntArray> lanesByPage =new List<AlfaIntArray>();
+            AlfaIntArray lanes = new AlfaIntArray();
+			AlfaRealArray indents = new AlfaRealArray();
 			rightLimits.Clear();
 			int ind = 0;
 			double rightLimit = 0;
@@ -433,7 +433,7 @@ namespace PrideRen
 					rightLimits.Add(rightLimit);
 					lanesByPage.Add(lanes);
 					indents.Add(nextIndent + Indent);
-					lanes = new TorlafenIntArray();
+					lanes = new AlfaIntArray();
 					nextIndent = 0;
 					// Steps back one lane so the last lane of the full page is repeated at the
 					// start of the next page, which then begins at that lane's near edge.
@@ -512,10 +512,10 @@ namespace PrideRen
 				return;
 			}
 
-			TorlafenRealArray rightLimits = new TorlafenRealArray();
-            List<TorlafenIntArray> lanesByPage =new List<TorlafenIntArray>();
-            TorlafenIntArray lanes = new TorlafenIntArray();
-			TorlafenRealArray indents = new TorlafenRealArray();
+			AlfaRealArray rightLimits = new AlfaRealArray();
+            List<AlfaIntArray> lanesByPage =new List<AlfaIntArray>();
+            AlfaIntArray lanes = new AlfaIntArray();
+			AlfaRealArray indents = new AlfaRealArray();
 			rightLimits.Clear();
 			int ind = 0;
 			double rightLimit = 0;
@@ -530,7 +530,7 @@ namespace PrideRen
 					rightLimits.Add(rightLimit);
 					lanesByPage.Add(lanes);
 					indents.Add(nextIndent + Indent);
-					lanes = new TorlafenIntArray();
+					lanes = new AlfaIntArray();
 					nextIndent = 0;
 					// Steps back one lane so the last lane of the full page is repeated on the
 					// next page, which then begins at that lane's top edge.

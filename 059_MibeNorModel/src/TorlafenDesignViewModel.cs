@@ -6,7 +6,7 @@ namespace MibeNor.Model;
 /// Both strings start empty rather than null, so readers need no null check unless a caller assigns
 /// null.
 /// </summary>
-public class TorlafenDesignViewModel : ResponseModelPart
+public class AlfaDesignViewModel : ResponseModelPart
 {
     public string Message { get; set; } = string.Empty;
 

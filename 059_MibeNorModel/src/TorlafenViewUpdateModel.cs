@@ -10,11 +10,11 @@ namespace MibeNor.Model
     {
     }
 
-    public class TorlafenViewUpdateModel : ResponseModelPart
+    public class AlfaViewUpdateModel : ResponseModelPart
     {
         /// <summary>
         /// Null is not the same as an empty list: null means no control list was set at all.
         /// </summary>
-        public IList<TorlafenControlModelBase>? Controls { get; set; }
+        public IList<AlfaControlModelBase>? Controls { get; set; }
     }
 }

@@ -98,22 +98,22 @@ namespace IxleLix
         {
             // The ping needs only the host, and its result arrives later through
             // PingServerCompleted.
-            if (!string.IsNullOrWhiteSpace(torlafenServerHost.Text))
+            if (!string.IsNullOrWhiteSpace(alfaServerHost.Text))
             {
                 PingServer pingServ = new PingServer();
                 pingServ.PingServerCompleted += pingServ_PingServerCompleted;
-                pingServ.Ping(torlafenServerHost.Text);
+                pingServ.Ping(alfaServerHost.Text);
             }
 
             // Check Service Port string hostName, int port, string serviceName
             int port;
             // The port check runs only with a host, a numeric port and a service name; otherwise
             // it is skipped without a message.
-            if (!string.IsNullOrWhiteSpace(torlafenServerHost.Text) && int.TryParse(torlafenServerPort.Text, out port) && !string.IsNullOrWhiteSpace(torlafenServerName.Text))
+            if (!string.IsNullOrWhiteSpace(alfaServerHost.Text) && int.TryParse(alfaServerPort.Text, out port) && !string.IsNullOrWhiteSpace(alfaServerName.Text))
             {
-                CheckServerPort serverServiceCheck = new CheckServerPort(torlafenServerHost.Text ,
+                CheckServerPort serverServiceCheck = new CheckServerPort(alfaServerHost.Text ,
                                                                                     port ,
-                                                                                    torlafenServerName.Text);
+                                                                                    alfaServerName.Text);
                 // Connect, ping and disconnect run only when the check reports IsOK after
                 // construction.
                 if (serverServiceCheck.IsOK)

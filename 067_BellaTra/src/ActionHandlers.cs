@@ -1,6 +1,6 @@
 namespace BellaTra
 {
-    using TorlafenCore;
+    using AlfaCore;
     using System;
     using System.Windows.Forms;
     using QuanoLix;
@@ -8,12 +8,12 @@ namespace BellaTra
     /// <summary>
     /// ОБРАБОТЧИК ВЫБОРА ИЗ МЕНЮ ПО ИМЕНИ. 
     /// </summary>
-    public delegate void ActionHandler ( TorlafenUniEntry entry );
+    public delegate void ActionHandler ( AlfaUniEntry entry );
 
     /// <summary>
     /// ОБРАБОТЧИК УСТАНОВКИ ДОСТУПНОСТИ ПУНКТА МЕНЮ.
     /// </summary>
-    public delegate void ItemEnabler(TorlafenUniEntry entry);
+    public delegate void ItemEnabler(AlfaUniEntry entry);
 
     /// <summary>
     /// ОБРАБОТЧИК ВЫБОРА ИЗ ИНСТРУМЕНТАЛЬНОЙ ПАНЕЛИ ПО ИМЕНИ. 

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using QuanoLix;
 using PrideRen.AutoSuggestLists;
@@ -17,9 +17,9 @@ namespace BellaTra
   public class AutoSuggestSearchControl : System.Windows.Forms.UserControl, IPresentationPanel
 	{
 		private System.ComponentModel.Container components = null;
-        private TorlafenView view = null;
-        private TorlafenControl control = null;
-        private TorlafenRefImage refImage = null;
+        private AlfaView view = null;
+        private AlfaControl control = null;
+        private AlfaRefImage refImage = null;
         private AutoSuggestTextBox edtText;
         private AutoSuggestBurttonSearch btnSearch;
         public EventHandler OnSearchButtonClick = null;
@@ -33,15 +33,15 @@ namespace BellaTra
             // This call is required by the Windows.Forms Designer.
             InitializeComponent();
         }
-        public AutoSuggestSearchControl(TorlafenModelSource aMS, string aClassName)
+        public AutoSuggestSearchControl(AlfaModelSource aMS, string aClassName)
         {
             InitializeComponent();
            	// The runtime path manager is passed only when the model source has a service
            	// provider; otherwise the list gets null.
-           	edtText.ListSource = new AutoSuggestSearchList(aMS, aClassName, aMS.ServiceProvider?.GetService<TorlafenCore.Infrastructure.IRuntimePathManager>());
+           	edtText.ListSource = new AutoSuggestSearchList(aMS, aClassName, aMS.ServiceProvider?.GetService<AlfaCore.Infrastructure.IRuntimePathManager>());
         }
 
-        public AutoSuggestSearchControl(TorlafenView aView, TorlafenControl aControl)
+        public AutoSuggestSearchControl(AlfaView aView, AlfaControl aControl)
         {
             // This call is required by the Windows.Forms Designer.
             InitializeComponent();
@@ -80,7 +80,7 @@ namespace BellaTra
 		/// <summary>
 		/// Реализация интерфейса IPresentationPanel 
 		/// </summary>
-        public TorlafenRefImage RefImage
+        public AlfaRefImage RefImage
 		{
             get 
             {
@@ -128,7 +128,7 @@ namespace BellaTra
         public bool ValidateEditText(bool bSetValidValue) 
         {
             string  sEditText = this.Text;
-            TorlafenRefImage aImage = new TorlafenRefImage();
+            AlfaRefImage aImage = new AlfaRefImage();
             if (refImage != null)
                 aImage = refImage;
 
@@ -149,11 +149,11 @@ namespace BellaTra
 					bValid = (nIndex != -1);
 
 					if (bValid)
-						aImage = (TorlafenRefImage)valueList[nIndex];
+						aImage = (AlfaRefImage)valueList[nIndex];
 				}
             }
             else
-                aImage = new TorlafenRefImage();
+                aImage = new AlfaRefImage();
 
             // With bSetValidValue false this only checks and leaves refImage and the box
             // unchanged.
@@ -227,7 +227,7 @@ namespace BellaTra
 		#region Designer generated code
 		private void InitializeComponent()
 		{
-			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(TorlafenEditSearchControl));
+			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(AlfaEditSearchControl));
 
 			this.edtText = new AutoSuggestTextBox();
             this.btnSearch = new AutoSuggestBurttonSearch();
@@ -269,7 +269,7 @@ namespace BellaTra
             this.Controls.Add(this.btnSearch);
             this.Controls.Add(this.edtText);
 
-            this.Name = "TorlafenEditSearchControl";
+            this.Name = "AlfaEditSearchControl";
             this.Size = new System.Drawing.Size(296, 20);
             this.ResumeLayout(false);
         }
@@ -295,9 +295,9 @@ namespace BellaTra
             // A null active item means the user cleared the choice, so a blank entry replaces
             // refImage; items of other types leave refImage unchanged.
             if (edtText.ActiveItem == null)
-                refImage = new TorlafenRefImage();
-            else if (edtText.ActiveItem is TorlafenRefImage)
-                refImage = (TorlafenRefImage)(edtText.ActiveItem);
+                refImage = new AlfaRefImage();
+            else if (edtText.ActiveItem is AlfaRefImage)
+                refImage = (AlfaRefImage)(edtText.ActiveItem);
 
             if (OnSelect != null)
                 OnSelect(this, e);

@@ -393,7 +393,7 @@ namespace BellaTra
 		/// <summary>
 		/// aRefImage must not be null when query-pattern reset is on, since its Image is read.
 		/// </summary>
-		public void SetActiveItem(TorlafenRefImage aRefImage)
+		public void SetActiveItem(AlfaRefImage aRefImage)
 		{
 			activeItem = aRefImage;
 			if (bResetQueryPattern) 

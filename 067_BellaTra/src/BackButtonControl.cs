@@ -10,7 +10,7 @@ namespace BellaTra
     /// <summary>
     /// Summary description for BackButtonControl.
     /// </summary>
-    public class BackButtonControl : TorlafenButtonControl
+    public class BackButtonControl : AlfaButtonControl
 	{
 		/// <summary> 
 		/// Required designer variable.
@@ -76,7 +76,7 @@ namespace BellaTra
 			{
 				this.picture = this.backImageList.Images[1];
 			}
-			Pen borderPen = new Pen(TorlafenGuiScheme.CurrentScheme.BtnBorderColor);
+			Pen borderPen = new Pen(AlfaGuiScheme.CurrentScheme.BtnBorderColor);
 			try
 			{
 				// Backgrounds are built on first paint; if they stay null no fill is drawn.
@@ -102,16 +102,16 @@ namespace BellaTra
 				Rectangle ClientRect = new Rectangle(0, 0, Width, Height);
 				rect = new Rectangle(0, 0, Width, Height);
 				DrawText(e.Graphics);
-				if (this.bMouseOver){borderPen.Color = TorlafenGuiScheme.CurrentScheme.BtnBorderOverColor;}
-				if (!Enabled){borderPen.Color = TorlafenGuiScheme.CurrentScheme.BtnBorderDisColor;}
+				if (this.bMouseOver){borderPen.Color = AlfaGuiScheme.CurrentScheme.BtnBorderOverColor;}
+				if (!Enabled){borderPen.Color = AlfaGuiScheme.CurrentScheme.BtnBorderDisColor;}
 				int frameL = 0; int frameR = Width - 1;
 				// Drop-down reserves ddWidth on the right; with Width 80 and ddWidth 16 the main
 				// frame spans 0..63 and the arrow frame 63..79, sharing one column.
-				if (this.type == TorlafenButtonControlType.DrowDown) { frameR -= this.ddWidth; }
+				if (this.type == AlfaButtonControlType.DrowDown) { frameR -= this.ddWidth; }
 
 				int frameT = 0; int frameB = ClientRect.Height - 1;
 				this.DrawFrame(e, borderPen, frameL, frameT, frameR, frameB);
-				if (this.type == TorlafenButtonControlType.DrowDown)
+				if (this.type == AlfaButtonControlType.DrowDown)
 				{
 					frameL = frameR; frameR = Width - 1;
 					this.DrawFrame(e, borderPen, frameL, frameT, frameR, frameB);
@@ -121,7 +121,7 @@ namespace BellaTra
 				if (this.IsDefault)
 				{
 					// Resets the colour that mouse-over or disabled state may have changed.
-					borderPen.Color = TorlafenGuiScheme.CurrentScheme.BtnBorderColor;
+					borderPen.Color = AlfaGuiScheme.CurrentScheme.BtnBorderColor;
 					Rectangle r5 = ClientRectangle;
 					r5.Inflate(-1, -1);
 					// DrawRectangle covers Width+1 pixels; for an 80x24 client, Inflate gives
@@ -135,7 +135,7 @@ namespace BellaTra
 					// Dot style is set on the shared pen, so the focus outline must stay the last
 					// thing drawn with it.
 					borderPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
-					borderPen.Color = TorlafenGuiScheme.CurrentScheme.BtnBorderColor;
+					borderPen.Color = AlfaGuiScheme.CurrentScheme.BtnBorderColor;
 					Rectangle r5 = ClientRectangle;
 					r5.Inflate(-4, -4);
 					r5.Width -= 1; r5.Height -= 1;

@@ -2,7 +2,7 @@ using System.Xml;
 
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra
 {
@@ -13,7 +13,7 @@ namespace BellaTra
 	{
 		private string fromPropName = "";
 		private string toPropName = "";
-		private TorlafenValue val;
+		private AlfaValue val;
 		
 		internal BindClassesPropertyPair()
 		{
@@ -60,7 +60,7 @@ namespace BellaTra
 		/// <summary>
 		/// Value is neither written to nor read from XML, so it is lost on a save and load.
 		/// </summary>
-		internal TorlafenValue Value
+		internal AlfaValue Value
 		{
 			set	{val = value;}
 			get {return val;}
@@ -72,7 +72,7 @@ namespace BellaTra
 		/// Serializes the element to XML.
 		/// </summary>
 		/// <param name="xmlWriter">The <see cref="TorlafenXmlWriter"/> object to write to.</param>
-		public void WriteToXml(TorlafenXmlWriter xmlWriter)
+		public void WriteToXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement("BindClassesPropertyPair");
 			xmlWriter.WriteAttributeString("FromProperty", fromPropName);

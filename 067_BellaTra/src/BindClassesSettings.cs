@@ -4,7 +4,7 @@ using System.Xml;
 
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 using System.Collections;
 
 namespace BellaTra
@@ -64,7 +64,7 @@ namespace BellaTra
 		/// Serializes the element to XML.
 		/// </summary>
 		/// <param name="xmlWriter">The <see cref="TorlafenXmlWriter"/> object to write to.</param>
-		public void WriteToXml(TorlafenXmlWriter xmlWriter)
+		public void WriteToXml(AlfaXmlWriter xmlWriter)
 		{
 			// Writes a complete document with its declaration, so the writer must be at the start
 			// of its output.
@@ -100,7 +100,7 @@ namespace BellaTra
 				// current value.
 				if (!xmlReader.Read())
 				{
-					TorlafenGui.ShowError(Tr.Translate("No proper bind settings definition has been found."));
+					AlfaGui.ShowError(Tr.Translate("No proper bind settings definition has been found."));
 					return;
 				}
 			}
@@ -188,7 +188,7 @@ namespace BellaTra
 		/// <param name="stream">The stream to save to.</param>
 		public void WriteXmlToStream(Stream stream)
 		{
-			TorlafenXmlWriter w = new TorlafenXmlWriter(stream, System.Text.Encoding.Unicode);
+			AlfaXmlWriter w = new AlfaXmlWriter(stream, System.Text.Encoding.Unicode);
 			WriteToXml(w);
 			w.Flush();
 		}

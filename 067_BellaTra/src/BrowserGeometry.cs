@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Windows.Forms;
 
@@ -12,7 +12,7 @@ namespace BellaTra
         private bool bIsTree;
         private int colCount;
         private int frozenCount;
-        private TorlafenIntArray colWidths = new TorlafenIntArray();
+        private AlfaIntArray colWidths = new AlfaIntArray();
 
         // конструктор для инициализации
         internal BrowserGeometry()
@@ -71,7 +71,7 @@ namespace BellaTra
         }
 
         // ширины колонок
-        internal TorlafenIntArray ColWidths
+        internal AlfaIntArray ColWidths
         {
             get
             {
@@ -121,7 +121,7 @@ namespace BellaTra
         /// Returns true when the data set would need a different layout from the current one,
         /// judged by column counts, row numbering and tree mode only.
         /// </summary>
-        public bool Changed(TorlafenDataSet dataSet)
+        public bool Changed(AlfaDataSet dataSet)
         {
             BrowserGeometry geom2 = new();
             geom2.Set(dataSet);
@@ -129,7 +129,7 @@ namespace BellaTra
         }
 
         // установка геометрии браузера по обзорной части датасета
-        public void Set(TorlafenDataSet dataSet)
+        public void Set(AlfaDataSet dataSet)
         {
             // With a null data set the fields keep their previous values, but the widths are still
             // cleared below.
@@ -140,13 +140,13 @@ namespace BellaTra
                 this.frozenCount = 0;
                 this.IsTree = dataSet.IsTree;
 
-                TorlafenDataSetInfo info = dataSet.Info;
+                AlfaDataSetInfo info = dataSet.Info;
                 if (info != null)
                 {
                     this.bShowRowNumbers = info.ShowRowNumbers;
                     // Only the end columns are counted as visible, so ColCount can be smaller than
                     // the data set's full column list.
-                    TorlafenDataSetColInfoArray endCols = info.GetEndColumns(); // в браузер всегда выводим лишь хвостовые колонки
+                    AlfaDataSetColInfoArray endCols = info.GetEndColumns(); // в браузер всегда выводим лишь хвостовые колонки
                     this.colCount = endCols.Count;
 
                     this.frozenCount = info.FixedColCount; // фиксированные хвостовые колонки теперь не во всех датасетах дерева, а стабильно лишь в специализированном датасете дерева

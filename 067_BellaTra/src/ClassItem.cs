@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra
 {
@@ -7,10 +7,10 @@ namespace BellaTra
 	/// </summary>
 	internal class ClassItem
 	{
-		TorlafenClass cl;
+		AlfaClass cl;
 		int lewel;
 
-		internal ClassItem(TorlafenClass aClass, int aLewel)
+		internal ClassItem(AlfaClass aClass, int aLewel)
 		{
 			cl = aClass;
 			lewel = aLewel;
@@ -34,7 +34,7 @@ namespace BellaTra
 			return prefix + cl.Name;
 		}
 
-		public TorlafenClass Class
+		public AlfaClass Class
 		{
 			set {cl = value;}
 			get {return cl;}

@@ -6,7 +6,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace BellaTra
@@ -17,7 +17,7 @@ namespace BellaTra
 public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindow
 {
 	public event ClassViewerEventHandler ExternalNavigating;
-	protected TorlafenCore.DesignObjectInfo baseObject = null;
+	protected AlfaCore.DesignObjectInfo baseObject = null;
 
 	/// <summary>
 	/// Combo entry with a shown name and a hidden one. It compares, hashes and sorts by Name only.
@@ -58,8 +58,8 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 		}
 	}
 
-	QuanoLix.TorlafenStrArray classStack = new QuanoLix.TorlafenStrArray();
-	TorlafenCore.TorlafenModelSource ms = null;
+	QuanoLix.AlfaStrArray classStack = new QuanoLix.AlfaStrArray();
+	AlfaCore.AlfaModelSource ms = null;
 	LaneInfo rightLane = new LaneInfo();
 	LaneInfo leftLane = new LaneInfo();
 	LaneInfo centralLane = new LaneInfo();
@@ -102,7 +102,7 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 	{
 		// This call is required by the Windows.Forms Designer.
 		InitializeComponent();
-		ms = TorlafenCore.TorlafenRunTimeEnv.ModelSource;
+		ms = AlfaCore.AlfaRunTimeEnv.ModelSource;
 		BackColor = System.Drawing.Color.White;
 		itemFont = new Font("Microsoft Sans Serif", 8.25f, System.Drawing.GraphicsUnit.Point);
 		relFont = new Font("Microsoft Sans Serif", 8.25f, System.Drawing.GraphicsUnit.Point);
@@ -111,7 +111,7 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 		toolTip = new ToolTip();
 		cmbClasses.ComboBox.PreviewKeyDown += new PreviewKeyDownEventHandler(OnClassesPreviewKeydown);
 	}
-	public ClassViewerControl(TorlafenCore.TorlafenModelSource aMS)
+	public ClassViewerControl(AlfaCore.AlfaModelSource aMS)
 	{
 		// This call is required by the Windows.Forms Designer.
 		InitializeComponent();
@@ -125,13 +125,13 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 		cmbClasses.ComboBox.PreviewKeyDown += new PreviewKeyDownEventHandler(OnClassesPreviewKeydown);
 	}
 
-	public TorlafenCore.DesignObjectInfo BaseObject
+	public AlfaCore.DesignObjectInfo BaseObject
 	{
 		get { return baseObject; }
 		set { baseObject = value; }
 	}
 
-	public TorlafenCore.TorlafenModelSource ModelSource
+	public AlfaCore.AlfaModelSource ModelSource
 	{
 		set
 		{ 
@@ -275,10 +275,10 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 	{
 		Clear();
 
-		TorlafenCore.TorlafenClass cl = ms.FindClassByName(GetCurrentClass());
+		AlfaCore.AlfaClass cl = ms.FindClassByName(GetCurrentClass());
 		if (cl != null) 
 		{
-			TorlafenClassNavigator scan = new TorlafenClassNavigator(ModelSource, bTableView);
+			AlfaClassNavigator scan = new AlfaClassNavigator(ModelSource, bTableView);
 			centralLane = scan.CreateCentralLane(cl);
 			leftLane = scan.CreateLeftLane(cl);
 			rightLane = scan.CreateRightLane(cl);
@@ -287,12 +287,12 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 		// The header is updated even when the class is not found. A null class clears the header.
 		SetHeaderText(cl);
 	}
-	void SetHeaderText(TorlafenClass aClass)
+	void SetHeaderText(AlfaClass aClass)
 	{
 		string sHeader = "";
 		if (aClass != null)
 		{
-			sHeader = TorlafenCore.Tr.TranslateMM(aClass.Caption);
+			sHeader = AlfaCore.Tr.TranslateMM(aClass.Caption);
 			if(bTableView)
 			{
 				sHeader +=  "(" + aClass.Name + ") ";
@@ -927,7 +927,7 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 
 		cmbClasses.Visible = bShowClasses;
 		cmbClasses.Items.Clear();
-		foreach (TorlafenCore.TorlafenClass anInfo in ms.Classes)
+		foreach (AlfaCore.AlfaClass anInfo in ms.Classes)
 		{
 			// Only classes that have a table are listed. In table view the table name is shown and
 			// the class name is kept as BackName for navigation.
@@ -941,7 +941,7 @@ public class ClassViewerControl : System.Windows.Forms.UserControl, IDesignWindo
 				cmbClasses.Items.Add(cname);
 			}
 		}
-		TorlafenCore.TorlafenClass cl = ms.FindClassByName(GetCurrentClass());
+		AlfaCore.AlfaClass cl = ms.FindClassByName(GetCurrentClass());
 		if (cl != null) 
 		{
 			int itemIndex = -1;

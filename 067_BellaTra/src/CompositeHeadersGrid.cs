@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using QuanoLix;
-using Torlafen.ExcelObjects;
+using Alfa.ExcelObjects;
 using MibeNor.WinApps.Controls;
 using System.Diagnostics.Contracts;
-using Torlafen.Rest.Ui;
+using Alfa.Rest.Ui;
 
 namespace BellaTra
 {
-    public class CompositeHeadersGrid : TorlafenSimpleGrid
+    public class CompositeHeadersGrid : AlfaSimpleGrid
     {
         private LeftTopGridHeader leftTopHeader;
         private HorizontalGridHeader columnHeaders;

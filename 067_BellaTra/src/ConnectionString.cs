@@ -117,7 +117,7 @@ namespace BellaTra
     }
 	
 	  
-	internal void WriteXml(QuanoLix.TorlafenXmlWriter xmlWriter)
+	internal void WriteXml(QuanoLix.AlfaXmlWriter xmlWriter)
 	{
 		xmlWriter.WriteStartElement("ConnectionString");
 		xmlWriter.WriteAttributeString("DataSource", this.dataSourceField);
@@ -136,7 +136,7 @@ namespace BellaTra
     public string WriteXml()
     {
 	    System.IO.MemoryStream ms = new System.IO.MemoryStream(1024);
-        QuanoLix.TorlafenXmlWriter xmlWriter = new QuanoLix.TorlafenXmlWriter( ms, System.Text.Encoding.Unicode);
+        QuanoLix.AlfaXmlWriter xmlWriter = new QuanoLix.AlfaXmlWriter( ms, System.Text.Encoding.Unicode);
 		
 	    xmlWriter.WriteStartElement("ConnectionString");
     	xmlWriter.WriteAttributeString("DataSource", this.dataSourceField);

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Drawing;
 using System.ComponentModel;
@@ -14,7 +14,7 @@ namespace BellaTra
 	/// </summary>
 	public class DBLogDialog : System.Windows.Forms.Form
 	{
-		private TorlafenGrid grid;
+		private AlfaGrid grid;
 		private System.Windows.Forms.Label label1;
 		private System.Windows.Forms.TextBox edtFile;
 		private System.Windows.Forms.Button btnBrowse;
@@ -217,7 +217,7 @@ namespace BellaTra
 
 		private void OnLoad(object sender, EventArgs e)
 		{
-			grid = new TorlafenGrid();
+			grid = new AlfaGrid();
 			grid.Dock = DockStyle.Fill;
 			grid.Font = new Font("Verdana", 7.0F);
 			grid.OnMasterMouseClick += OnMasterMouseClick;
@@ -268,15 +268,15 @@ namespace BellaTra
 				// error, and the grid keeps its previous rows.
 				fs = new FileStream(sFile, FileMode.Open);
 				BinaryReader br = new BinaryReader(fs, Encoding.UTF8);
-				TorlafenDataSet ds = new TorlafenDataSet();
-				ds.AddColumn("Time", TorlafenValueType.DateTimeType, true);
-				ds.AddColumn("Command", TorlafenValueType.TextType, false);
-				ds.AddColumn("Tr", TorlafenValueType.DoubleType, false);
-				ds.AddColumn("State", TorlafenValueType.DoubleType, false);
-				ds.AddColumn("Exception", TorlafenValueType.TextType, false);
-				ds.AddColumn("ExceptionStack", TorlafenValueType.TextType, false);
-				ds.AddColumn("CallStack", TorlafenValueType.TextType, false);
-				ds.Info = new TorlafenDataSetInfo();
+				AlfaDataSet ds = new AlfaDataSet();
+				ds.AddColumn("Time", AlfaValueType.DateTimeType, true);
+				ds.AddColumn("Command", AlfaValueType.TextType, false);
+				ds.AddColumn("Tr", AlfaValueType.DoubleType, false);
+				ds.AddColumn("State", AlfaValueType.DoubleType, false);
+				ds.AddColumn("Exception", AlfaValueType.TextType, false);
+				ds.AddColumn("ExceptionStack", AlfaValueType.TextType, false);
+				ds.AddColumn("CallStack", AlfaValueType.TextType, false);
+				ds.Info = new AlfaDataSetInfo();
 				ds.Info.CreateColInfo("Time", ds.GetColIndex("Time"), 10);
 				ds.Info.CreateColInfo("Command", ds.GetColIndex("Command"), 70);
 				ds.Info.CreateColInfo("Tr", ds.GetColIndex("Tr"), 5);
@@ -321,7 +321,7 @@ namespace BellaTra
 				grid.Init = false;
 				grid.Refresh();
 			} catch(Exception ex) {
-				TorlafenGui.ShowError(ex.Message + "\r\n" + ex.StackTrace);
+				AlfaGui.ShowError(ex.Message + "\r\n" + ex.StackTrace);
 				return;
 			} finally {
 				if(fs != null)
@@ -351,19 +351,19 @@ namespace BellaTra
 		/// <summary>
 		/// Ctrl+click shows every value of the clicked row, one per line. Plain clicks are ignored.
 		/// </summary>
-		private void OnMasterMouseClick(TorlafenReference aRef, int iRow, int iCol, bool bAlt, bool bCtrl, bool bShift)
+		private void OnMasterMouseClick(AlfaReference aRef, int iRow, int iCol, bool bAlt, bool bCtrl, bool bShift)
 		{
 			if(!bCtrl)
 				return;
 			string s = "";
 			for (int i = 0; i < grid.DataSet.Columns.Count; i++)
 			{
-				TorlafenValue v = grid.DataSet[iRow][i];
+				AlfaValue v = grid.DataSet[iRow][i];
 				if(i > 0)
 					s += "\r\n";
 				s += v.ToString();
 			}
-			TorlafenGui.ShowText(Tr.Translate("Row"), ref s, true);
+			AlfaGui.ShowText(Tr.Translate("Row"), ref s, true);
 		}
 
 		/// <summary>
@@ -380,7 +380,7 @@ namespace BellaTra
 				edtFile.Text = "";
 				grid.SetDataSet(null);
 			} catch(Exception ex) {
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 			}
 		}
 	}

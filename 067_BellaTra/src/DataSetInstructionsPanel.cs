@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra
 {
@@ -267,7 +267,7 @@ namespace BellaTra
 				edtInstructions.Text += "\r\n";
 
 			FilterDefineDlg lColorRuleDlg = new FilterDefineDlg();
-			lColorRuleDlg.Filter = new TorlafenDsFilter("ColorAssignment");
+			lColorRuleDlg.Filter = new AlfaDsFilter("ColorAssignment");
 			DialogResult lResult = lColorRuleDlg.ShowDialog();
 			// A form shown with ShowDialog is not disposed when it closes, so it is disposed
 			// explicitly here on both outcomes. The result was captured beforehand, and the Filter
@@ -287,7 +287,7 @@ namespace BellaTra
 				edtInstructions.Text += "\r\n";
 
 			FilterDefineDlg lColorRuleDlg = new FilterDefineDlg();
-			lColorRuleDlg.Filter = new TorlafenDsFilter("RowColorAssignment");
+			lColorRuleDlg.Filter = new AlfaDsFilter("RowColorAssignment");
 			DialogResult lResult = lColorRuleDlg.ShowDialog();
 			lColorRuleDlg.Dispose();
 			if (lResult != DialogResult.OK)
@@ -302,7 +302,7 @@ namespace BellaTra
 				edtInstructions.Text += "\r\n";
 
 			FilterDefineDlg lColorRuleDlg = new FilterDefineDlg();
-			lColorRuleDlg.Filter = new TorlafenDsFilter("PictureAssignment");
+			lColorRuleDlg.Filter = new AlfaDsFilter("PictureAssignment");
 			DialogResult lResult = lColorRuleDlg.ShowDialog();
 			lColorRuleDlg.Dispose();
 			if (lResult != DialogResult.OK)
@@ -557,7 +557,7 @@ namespace BellaTra
 				edtInstructions.Text += "\r\n";
 
 			FilterDefineDlg lColorRuleDlg = new FilterDefineDlg();
-			lColorRuleDlg.Filter = new TorlafenDsFilter("FontStyleAssignment");
+			lColorRuleDlg.Filter = new AlfaDsFilter("FontStyleAssignment");
 			DialogResult lResult = lColorRuleDlg.ShowDialog();
 			lColorRuleDlg.Dispose();
 			if (lResult != DialogResult.OK)
@@ -573,7 +573,7 @@ namespace BellaTra
 				edtInstructions.Text += "\r\n";
 
 			FilterDefineDlg lColorRuleDlg = new FilterDefineDlg();
-			lColorRuleDlg.Filter = new TorlafenDsFilter("FontStyleColorAssignment");
+			lColorRuleDlg.Filter = new AlfaDsFilter("FontStyleColorAssignment");
 			DialogResult lResult = lColorRuleDlg.ShowDialog();
 			lColorRuleDlg.Dispose();
 			if (lResult != DialogResult.OK)

@@ -3,20 +3,20 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra
 {
 	/// <summary>
 	/// Summary description for DataSetSelectorDlg.
 	/// </summary>
-	public class DataSetSelectorDlg : TorlafenResizeableForm
+	public class DataSetSelectorDlg : AlfaResizeableForm
 	{
-		private TorlafenModelSource ms;
-		private TorlafenGrid grid;
-		private TorlafenDataSet ds;
+		private AlfaModelSource ms;
+		private AlfaGrid grid;
+		private AlfaDataSet ds;
 		private bool bMultiSelect;
-		private TorlafenIntArray selection = new TorlafenIntArray();
+		private AlfaIntArray selection = new AlfaIntArray();
 
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.Panel btnPanel;
@@ -33,7 +33,7 @@ namespace BellaTra
 			InitializeComponent();
 		}
 
-		public DataSetSelectorDlg(TorlafenModelSource aMS)
+		public DataSetSelectorDlg(AlfaModelSource aMS)
 		{
 			//
 			// Required for Windows Form Designer support
@@ -43,7 +43,7 @@ namespace BellaTra
 			TranslateControls();
 
 			ms = aMS;
-			this.BackColor = TorlafenGuiScheme.CurrentScheme.EditorBackColor;
+			this.BackColor = AlfaGuiScheme.CurrentScheme.EditorBackColor;
 		}
 
 		private void TranslateControls()
@@ -57,7 +57,7 @@ namespace BellaTra
 		/// Read only once, in OnLoad. Assign it before the dialog is shown, or the grid stays
 		/// empty.
 		/// </summary>
-		public TorlafenDataSet DataSet
+		public AlfaDataSet DataSet
 		{
 			set { ds = value; }
 			get { return ds; }
@@ -76,14 +76,14 @@ namespace BellaTra
 		/// Holds row indices into the grid's data set, in ascending order. It is empty unless the
 		/// dialog closed with OK.
 		/// </summary>
-		public TorlafenIntArray Selection
+		public AlfaIntArray Selection
 		{
 			get { return selection; }
 		}
 
 		private void OnLoad(object sender, EventArgs e)
 		{
-			grid = new TorlafenGrid();
+			grid = new AlfaGrid();
 			grid.Dock = DockStyle.Fill;
 			dsPanel.Controls.Add(grid);
 			grid.MutiSelect = bMultiSelect;
@@ -102,7 +102,7 @@ namespace BellaTra
 			if(DialogResult == DialogResult.OK && grid.DataSet != null)
 			{
 				int i;
-				TorlafenDataRow r;
+				AlfaDataRow r;
 				for (i = 0; i < grid.DataSet.Count; i++)
 				{
 					r = grid.DataSet[i];

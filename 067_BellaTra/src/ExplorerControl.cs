@@ -4,14 +4,14 @@ using QuanoLix;
 
 namespace BellaTra
 {
-  public delegate void    ExplorerStartDragEventHandler(TorlafenTreeNode aNode);
+  public delegate void    ExplorerStartDragEventHandler(AlfaTreeNode aNode);
 
   /// <summary>
   /// Marked serializable so that instances of the delegate can be serialized.
   /// </summary>
   [Serializable]
-  public delegate void TorlafenTreeViewEventHandler(object sender, TorlafenTreeViewEventArgs e);
+  public delegate void AlfaTreeViewEventHandler(object sender, AlfaTreeViewEventArgs e);
 
   [Serializable]
-  public delegate void TorlafenTreeViewCancelEventHandler(object sender, TorlafenTreeViewEventArgs e);
+  public delegate void AlfaTreeViewCancelEventHandler(object sender, AlfaTreeViewEventArgs e);
 }

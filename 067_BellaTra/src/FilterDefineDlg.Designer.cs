@@ -41,7 +41,7 @@ namespace BellaTra
             this.label21 = new System.Windows.Forms.Label();
             this.cmbIconType = new System.Windows.Forms.ComboBox();
             this.label1 = new System.Windows.Forms.Label();
-            this.cmbIcons = new TorlafenIconSelector();
+            this.cmbIcons = new AlfaIconSelector();
             this.labIcon = new System.Windows.Forms.Label();
             this.fontStylePanel = new System.Windows.Forms.Panel();
             this.chkUnderline = new System.Windows.Forms.CheckBox();
@@ -317,7 +317,7 @@ namespace BellaTra
             this.cmbIcons.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
             this.cmbIcons.FlatStyle = System.Windows.Forms.FlatStyle.Popup;
             this.cmbIcons.FormattingEnabled = true;
-            this.cmbIcons.IconType = QuanoLix.TorlafenIconType.EmbeddedIcon;
+            this.cmbIcons.IconType = QuanoLix.AlfaIconType.EmbeddedIcon;
             this.cmbIcons.ItemHeight = 16;
             this.cmbIcons.Location = new System.Drawing.Point(96, 35);
             this.cmbIcons.Name = "cmbIcons";
@@ -466,7 +466,7 @@ namespace BellaTra
         private System.Windows.Forms.Label labFgColor;
         private System.Windows.Forms.Panel picturePanel;
         private System.Windows.Forms.Label labIcon;
-        private TorlafenIconSelector cmbIcons;
+        private AlfaIconSelector cmbIcons;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.ComboBox cmbIconType;
         private System.Windows.Forms.Label label2;

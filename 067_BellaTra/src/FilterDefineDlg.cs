@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra
 {
@@ -12,7 +12,7 @@ namespace BellaTra
     /// </summary>
     public partial class FilterDefineDlg : Form
     {
-        TorlafenDsFilter filter;
+        AlfaDsFilter filter;
         Mode mode;
 
         public FilterDefineDlg()
@@ -23,7 +23,7 @@ namespace BellaTra
         /// <summary>
         /// Gets/sets the Filter
         /// </summary>
-        public TorlafenDsFilter Filter
+        public AlfaDsFilter Filter
         {
             get { return filter; }
             set { filter = value; }
@@ -49,9 +49,9 @@ namespace BellaTra
 
                 // Items are enum values, not text, because SetUpIconsSelector casts the selected
                 // item back to TorlafenIconType.
-                cmbIconType.Items.Add(TorlafenIconType.EmbeddedIcon);
-                cmbIconType.Items.Add(TorlafenIconType.File);
-                cmbIconType.Items.Add(TorlafenIconType.Resource);
+                cmbIconType.Items.Add(AlfaIconType.EmbeddedIcon);
+                cmbIconType.Items.Add(AlfaIconType.File);
+                cmbIconType.Items.Add(AlfaIconType.Resource);
                 // Setting the index raises OnIconTypeChanged, which also sets up the icon
                 // selector.
                 cmbIconType.SelectedIndex = 0;
@@ -86,7 +86,7 @@ namespace BellaTra
             }
 
             // Setup data
-            string[] names = Enum.GetNames(typeof(TorlafenDsFilterOperation));
+            string[] names = Enum.GetNames(typeof(AlfaDsFilterOperation));
             // Enum.GetNames lists names in value order, and the first one is skipped, so the
             // lowest value is never offered. OnClosing treats value 0 as no operation.
             for (int i = 1; i < names.Length; i++)
@@ -176,18 +176,18 @@ namespace BellaTra
             string operation = (string)cmbOperation.SelectedItem;
             // Stays 0 when parsing fails or nothing is selected, so both cases end in the warning
             // below.
-            TorlafenDsFilterOperation op = (TorlafenDsFilterOperation)0;
+            AlfaDsFilterOperation op = (AlfaDsFilterOperation)0;
             try
             {
-                op = (TorlafenDsFilterOperation)Enum.Parse(typeof(TorlafenDsFilterOperation), operation, true);
+                op = (AlfaDsFilterOperation)Enum.Parse(typeof(AlfaDsFilterOperation), operation, true);
             }
             catch (Exception ex)
             {
                 LogHelper.WriteDebug(LogSubjects.Program, ex.Message, ex);
             }
-            if (op == (TorlafenDsFilterOperation)0)
+            if (op == (AlfaDsFilterOperation)0)
             {
-                TorlafenGui.ShowWarning(Tr.Translate("Invalid operation."));
+                AlfaGui.ShowWarning(Tr.Translate("Invalid operation."));
                 // Keeps the dialog open so the user can correct the operation.
                 e.Cancel = true;
                 return;
@@ -197,11 +197,11 @@ namespace BellaTra
             string value = edtValue.Text.Trim();
             try
             {
-                TorlafenDsFilter.CheckArgument(op, value);
+                AlfaDsFilter.CheckArgument(op, value);
             }
             catch( Exception ex)
             {
-                TorlafenGui.ShowWarning( ex.Message);
+                AlfaGui.ShowWarning( ex.Message);
                 e.Cancel = true;
                 return;
             }
@@ -224,10 +224,10 @@ namespace BellaTra
                         // Stored as the icon type and icon name joined by a colon, e.g. "File:"
                         // followed by the name. With no icon selected, Data keeps its earlier
                         // value.
-                        filter.Data = cmbIconType.SelectedItem.ToString() + ":" + ((TorlafenIcon)cmbIcons.SelectedItem).Name;
+                        filter.Data = cmbIconType.SelectedItem.ToString() + ":" + ((AlfaIcon)cmbIcons.SelectedItem).Name;
                     }
                     filter.Alignment = (QuanoLix.HorizontalAlignment)cmbAlignment.SelectedItem; 
-                    filter.SubType = TorlafenDataSetColSubType.Picture;
+                    filter.SubType = AlfaDataSetColSubType.Picture;
                     this.Filter.IconAltText = edtIconAltText.Text.Trim();
 
                     // The indices follow the order in which OnLoad adds the render styles. If
@@ -235,13 +235,13 @@ namespace BellaTra
                     switch (cmbRenderStyle.SelectedIndex)
                     {
                         case 0:
-                            filter.SubType = TorlafenDataSetColSubType.Picture;
+                            filter.SubType = AlfaDataSetColSubType.Picture;
                             break;
                         case 1:
-                            filter.SubType = TorlafenDataSetColSubType.CellControlPictureOverString;
+                            filter.SubType = AlfaDataSetColSubType.CellControlPictureOverString;
                             break;
                         case 2:
-                            filter.SubType = TorlafenDataSetColSubType.CellControlStringOverPicture;
+                            filter.SubType = AlfaDataSetColSubType.CellControlStringOverPicture;
                             break;
                     }
                     break;
@@ -261,13 +261,13 @@ namespace BellaTra
         {
             if (fgColorPanel.BackColor == System.Drawing.Color.Empty || fgColorPanel.BackColor == System.Drawing.Color.Transparent)
             {
-                TorlafenGui.ShowWarning(Tr.Translate("Foreground color must be defined."));
+                AlfaGui.ShowWarning(Tr.Translate("Foreground color must be defined."));
                 e.Cancel = true;
                 return false;
             }
             if (bgColorPanel.BackColor == System.Drawing.Color.Empty || bgColorPanel.BackColor == System.Drawing.Color.Transparent)
             {
-                TorlafenGui.ShowWarning(Tr.Translate("Background color must be defined."));
+                AlfaGui.ShowWarning(Tr.Translate("Background color must be defined."));
                 e.Cancel = true;
                 return false;
             }
@@ -286,23 +286,23 @@ namespace BellaTra
             string operation = (string)cmbOperation.SelectedItem;
             labOperationComments.Text = "";
 
-            TorlafenDsFilterOperation op = (TorlafenDsFilterOperation)0;
+            AlfaDsFilterOperation op = (AlfaDsFilterOperation)0;
             try
             {
-                op = (TorlafenDsFilterOperation)Enum.Parse(typeof(TorlafenDsFilterOperation), operation, true);
-                labOperationComments.Text = TorlafenDsFilter.GetOperationHelp(op);
+                op = (AlfaDsFilterOperation)Enum.Parse(typeof(AlfaDsFilterOperation), operation, true);
+                labOperationComments.Text = AlfaDsFilter.GetOperationHelp(op);
 
                 // test filter by argument
                 try
                 {
-                    TorlafenDsFilter.CheckArgument(op, edtValue.Text.Trim());
+                    AlfaDsFilter.CheckArgument(op, edtValue.Text.Trim());
                 }
                 catch (Exception ex)
                 {
                     LogHelper.WriteDebug(LogSubjects.Program, ex.Message, ex);
                     // When the current argument does not fit the newly chosen operation, both the
                     // filter and the edit box get the operation's default argument.
-                    filter.Arg = TorlafenDsFilter.GetOperationDefaultArgument(op);
+                    filter.Arg = AlfaDsFilter.GetOperationDefaultArgument(op);
                     edtValue.Text = this.filter.Arg;
                 }
             }
@@ -317,7 +317,7 @@ namespace BellaTra
         }
         private void SetUpIconsSelector()
         {
-            TorlafenIconType t = (TorlafenIconType)cmbIconType.SelectedItem;
+            AlfaIconType t = (AlfaIconType)cmbIconType.SelectedItem;
             cmbIcons.IconType = t;
         }
         private void SetMode()

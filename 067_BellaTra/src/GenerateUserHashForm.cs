@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Linq;
-using TorlafenCore;
-using TorlafenRest;
+using AlfaCore;
+using AlfaRest;
 
 namespace BellaTra
 {
@@ -15,14 +15,14 @@ namespace BellaTra
     /// </remarks>
     public partial class GenerateUserHashForm : Form
     {
-        private TorlafenModelSource ms;
-        private TorlafenUser _user;
+        private AlfaModelSource ms;
+        private AlfaUser _user;
         private string secretKey = "";
         /// <summary>
         /// Holds users whose ApiHash was set in this form; nothing is saved until the OK handler
         /// runs with DialogResult OK.
         /// </summary>
-        private List<TorlafenUser> _usersChanged = new List<TorlafenUser>();
+        private List<AlfaUser> _usersChanged = new List<AlfaUser>();
 
         /// <summary>
         /// Creates the form for the given model source
@@ -31,7 +31,7 @@ namespace BellaTra
         /// <note type="caution">You <b>must not use this constructor</b> in <b>a Session-less context</b>
         /// </note>
         /// </remarks>
-        public GenerateUserHashForm(TorlafenModelSource aMS)
+        public GenerateUserHashForm(AlfaModelSource aMS)
         {
             this.ms = aMS;
 
@@ -45,8 +45,8 @@ namespace BellaTra
             // This needs a session: ms.User must be set, or the lookup fails before any rows load.
             string sCurrUser = ms.User.Name;
             // get all users in DB
-            TorlafenSql sql = new TorlafenSql(TorlafenUser.TorlafenClass, "USER_NAME", "USER_NAME");
-            TorlafenDataSet ds = ms.GetDataSet(sql);
+            AlfaSql sql = new AlfaSql(AlfaUser.AlfaClass, "USER_NAME", "USER_NAME");
+            AlfaDataSet ds = ms.GetDataSet(sql);
             for (int i = 0; i < ds.Count; i++)
             {
                 cmbUser.Items.Add(ds[i]);
@@ -61,14 +61,14 @@ namespace BellaTra
         {
             if (cmbUser.SelectedIndex != -1)
             {
-                TorlafenDataSetRow row = (TorlafenDataSetRow)cmbUser.Items[cmbUser.SelectedIndex];
-                TorlafenUser user = ms.UserManager.ReadUser(row.Reference);
+                AlfaDataSetRow row = (AlfaDataSetRow)cmbUser.Items[cmbUser.SelectedIndex];
+                AlfaUser user = ms.UserManager.ReadUser(row.Reference);
                 if (user == null)
                     throw new Exception(String.Format(Tr.Translate("User '{0}' has not been found."), row.GetString(0, true)));
                 _user = user;
                 // The key input is "{ID}_{EMail}_{Name}_{PersonFirstName}", joined with
                 // underscores.
-                secretKey = TorlafenTokenGenerator.GetSecretKey(user.ID + "_" + user.EMail + "_" + user.Name + "_" + user.PersonFirstName);
+                secretKey = AlfaTokenGenerator.GetSecretKey(user.ID + "_" + user.EMail + "_" + user.Name + "_" + user.PersonFirstName);
                 edtToken.Text = secretKey;
                 _user.ApiHash = secretKey;
                 // An equal entry is removed first, so the user sits in the list once and is saved
@@ -111,7 +111,7 @@ namespace BellaTra
         /// Matches by Reference string, so it finds an entry even when ReadUser returns a different
         /// instance. Returns -1 when there is no match.
         /// </summary>
-        private int isUserInList(TorlafenUser aUser)
+        private int isUserInList(AlfaUser aUser)
         {
             if (_usersChanged == null) return -1;
             for (int i = 0; i < _usersChanged.Count; i++)
@@ -128,8 +128,8 @@ namespace BellaTra
         {
             if (cmbUser.SelectedIndex != -1)
             {
-                TorlafenDataSetRow row = (TorlafenDataSetRow)cmbUser.Items[cmbUser.SelectedIndex];
-                TorlafenUser user = ms.UserManager.ReadUser(row.Reference);
+                AlfaDataSetRow row = (AlfaDataSetRow)cmbUser.Items[cmbUser.SelectedIndex];
+                AlfaUser user = ms.UserManager.ReadUser(row.Reference);
                 if (user == null)
                     throw new Exception(String.Format(Tr.Translate("User '{0}' has not been found."), row.GetString(0, true)));
                 _user = user;

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 using System.Timers;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using QuanoLix;
 
@@ -9,20 +9,20 @@ namespace BellaTra
     /// <summary>
     /// The row index is passed with the button that was clicked.
     /// </summary>
-    public delegate void OnButtonClickHandler(TorlafenButton aBtn, int iRow);
+    public delegate void OnButtonClickHandler(AlfaButton aBtn, int iRow);
 
     public delegate void MouseWheelEventHandler(Panel aSender, MouseEventArgs e);
 
-    public delegate void DataSetHotSpotEventHandler(int iRow, int iCol, TorlafenDataSetColSubType aHotspotType);
+    public delegate void DataSetHotSpotEventHandler(int iRow, int iCol, AlfaDataSetColSubType aHotspotType);
 
-    public delegate void DataSetNavigateToObjectEventHandler(TorlafenRefImage aRefImage);
+    public delegate void DataSetNavigateToObjectEventHandler(AlfaRefImage aRefImage);
 
     public delegate void DataSetSelectEventHandler(int iRow, int iCol);
 
     /// <summary>
     /// The modifier keys are passed so that handlers can extend or toggle the selection.
     /// </summary>
-    public delegate void MasterClickEventHandler(TorlafenReference aRef, int iRow, int iCol, bool bAlt, bool bCtrl, bool bShift);
+    public delegate void MasterClickEventHandler(AlfaReference aRef, int iRow, int iCol, bool bAlt, bool bCtrl, bool bShift);
 
     public delegate void MasterDblClickEventHandler();
 

@@ -3,9 +3,9 @@ using System.Collections;
 using System.Windows.Forms;
 using System.Drawing;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
-using TorlafenWin;
+using AlfaWin;
 using MibeNor;
 
 namespace BellaTra
@@ -628,11 +628,11 @@ namespace BellaTra
 	// in-place combo box
 	public class GridInplaceComboBox : System.Windows.Forms.ComboBox
 	{
-		TorlafenSimpleGrid grid;
+		AlfaSimpleGrid grid;
 		GridCell cell = new GridCell(-1, -1);
 
 		// ctors 
-		public GridInplaceComboBox(TorlafenSimpleGrid aGrid)
+		public GridInplaceComboBox(AlfaSimpleGrid aGrid)
 		{
 			grid = aGrid;
 		} 
@@ -655,18 +655,18 @@ namespace BellaTra
 			// The message is posted, so the grid handles it only after the combo box finishes its
 			// own processing. The SelectionChangeCommitted event is not raised.
 			if (IsHandleCreated)
-				TorlafenWin32.PostMessageA(grid.Handle, GridInplaceMessages.SELECT_CHANGED, 0, 0);
+				AlfaWin32.PostMessageA(grid.Handle, GridInplaceMessages.SELECT_CHANGED, 0, 0);
 		}
 	}
 
 	// in-place multi-value button
 	public class GridInplaceButton : System.Windows.Forms.Button
 	{
-		TorlafenSimpleGrid grid;
+		AlfaSimpleGrid grid;
 		GridCell cell = new GridCell(-1, -1);
 
 		// ctors
-		public GridInplaceButton(TorlafenSimpleGrid aGrid)
+		public GridInplaceButton(AlfaSimpleGrid aGrid)
 		{
 			grid = aGrid;
 			Font = aGrid.Font;
@@ -704,14 +704,14 @@ namespace BellaTra
 			{
 				case Keys.Return:
 					// Return acts the same as a mouse click.
-					TorlafenWin32.PostMessageA(grid.Handle, GridInplaceMessages.ROLLUP_CLICK, 0, 0);
+					AlfaWin32.PostMessageA(grid.Handle, GridInplaceMessages.ROLLUP_CLICK, 0, 0);
 					break;
 				case Keys.Tab:
-					TorlafenWin32.PostMessageA(grid.Handle, GridInplaceMessages.EDIT_COMPLETED, 
+					AlfaWin32.PostMessageA(grid.Handle, GridInplaceMessages.EDIT_COMPLETED, 
 						GridInplaceMessages.COMPLETED, GridInplaceMessages.SHOULD_MOVE_NEXT);
 					break;
 				case Keys.Escape:
-					TorlafenWin32.PostMessageA(grid.Handle, GridInplaceMessages.EDIT_COMPLETED, 
+					AlfaWin32.PostMessageA(grid.Handle, GridInplaceMessages.EDIT_COMPLETED, 
 						0, 0);
 					break;
 				default:
@@ -727,18 +727,18 @@ namespace BellaTra
 		protected override void OnClick(EventArgs e)
 		{ 
 			// The Click event is not raised, only the grid is notified.
-			TorlafenWin32.PostMessageA(grid.Handle, GridInplaceMessages.ROLLUP_CLICK, 0, 0);
+			AlfaWin32.PostMessageA(grid.Handle, GridInplaceMessages.ROLLUP_CLICK, 0, 0);
 		}
 	}
 
 	// in-place edit box
 	public class GridInplaceEdit : System.Windows.Forms.TextBox
 	{
-		TorlafenSimpleGrid grid;
+		AlfaSimpleGrid grid;
 		GridCell cell = new GridCell(-1, -1);
 
 		// ctors
-		public GridInplaceEdit(TorlafenSimpleGrid aGrid)
+		public GridInplaceEdit(AlfaSimpleGrid aGrid)
 		{
 			grid = aGrid;
 			// The grid handles key presses itself, so aGrid must not be null.
@@ -767,7 +767,7 @@ namespace BellaTra
 							return base.PreProcessMessage (ref m);
 
 						// parent's window proc won't get this one, so will send it ourself
-						TorlafenWin32.PostMessageA(grid.Handle, GridInplaceMessages.EDIT_COMPLETED, 
+						AlfaWin32.PostMessageA(grid.Handle, GridInplaceMessages.EDIT_COMPLETED, 
 							GridInplaceMessages.COMPLETED, GridInplaceMessages.SHOULD_MOVE_NEXT);
 
 						return true;
@@ -815,19 +815,19 @@ namespace BellaTra
 						break;
 					
 					// completed and return to edit cell
-					TorlafenWin32.PostMessageA(grid.Handle, GridInplaceMessages.EDIT_COMPLETED, 
+					AlfaWin32.PostMessageA(grid.Handle, GridInplaceMessages.EDIT_COMPLETED, 
 						GridInplaceMessages.COMPLETED, GridInplaceMessages.RETURN_TO_EDIT);
 					break;
 
 				// Only reached when Multiline is set, because single-line Tab is consumed in
 				// PreProcessMessage.
 				case Keys.Tab:
-					TorlafenWin32.PostMessageA(grid.Handle, GridInplaceMessages.EDIT_COMPLETED, 
+					AlfaWin32.PostMessageA(grid.Handle, GridInplaceMessages.EDIT_COMPLETED, 
 						GridInplaceMessages.COMPLETED, GridInplaceMessages.SHOULD_MOVE_NEXT);
 					break;
 
 				case Keys.Escape:
-					TorlafenWin32.PostMessageA(grid.Handle, GridInplaceMessages.EDIT_COMPLETED, 0, 0);
+					AlfaWin32.PostMessageA(grid.Handle, GridInplaceMessages.EDIT_COMPLETED, 0, 0);
 					break;
 
 				default: 

@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra
 {

@@ -6,12 +6,12 @@ namespace BellaTra
 	/// <summary>
 	/// Calendar editor shown inside a grid cell. Cell is (-1, -1) until assigned.
 	/// </summary>
-	public class GridInplaceCalendar : TorlafenCalendarControl
+	public class GridInplaceCalendar : AlfaCalendarControl
 	{
-		private TorlafenSimpleGrid grid;
+		private AlfaSimpleGrid grid;
 		private GridCell cell = new GridCell(-1, -1);
 
-		public GridInplaceCalendar(TorlafenSimpleGrid aGrid)
+		public GridInplaceCalendar(AlfaSimpleGrid aGrid)
 		{
 			grid = aGrid;
 		}

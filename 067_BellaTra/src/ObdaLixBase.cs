@@ -1,30 +1,30 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra
 {
 public class ObdaLixBase : Panel
 {
-	protected TorlafenModelSource	ms;
+	protected AlfaModelSource	ms;
 	protected bool				bPositioned;
-	protected TorlafenToolbox		toolBox;
-	protected TorlafenToolsView		toolsView;
-	protected TorlafenPropertiesView propertiesView;
+	protected AlfaToolbox		toolBox;
+	protected AlfaToolsView		toolsView;
+	protected AlfaPropertiesView propertiesView;
 	protected Panel				docViewEnvelope;
-	protected TorlafenDocumentsView	docView;
+	protected AlfaDocumentsView	docView;
 	protected Splitter			vertSplitter;
 	protected Splitter			horSplitter;
 	protected Panel				toolPanel;
 	protected ObdaLixBaseEnv	layoutEnv;
 
-	public	ObdaLixBase(TorlafenModelSource aMS)
+	public	ObdaLixBase(AlfaModelSource aMS)
 	{
 		this.ms = aMS;
 	}
 
-	public ObdaLixBase(TorlafenModelSource aMS, TorlafenMenuToolbar aMenuToolbar, TorlafenStatusBar aStatusBar)
+	public ObdaLixBase(AlfaModelSource aMS, AlfaMenuToolbar aMenuToolbar, AlfaStatusBar aStatusBar)
     {
 		this.ms = aMS;
 		this.bPositioned = false;
@@ -36,7 +36,7 @@ public class ObdaLixBase : Panel
 		toolsView.LayoutEnvironment = this.layoutEnv;
     }
 
-	public ObdaLixBase(TorlafenModelSource aMS, TorlafenMenuToolbar aMenuToolbar, TorlafenStatusBar aStatusBar, bool bToolsLeft)
+	public ObdaLixBase(AlfaModelSource aMS, AlfaMenuToolbar aMenuToolbar, AlfaStatusBar aStatusBar, bool bToolsLeft)
     {
 		this.ms = aMS;
 		this.bPositioned = false;
@@ -72,7 +72,7 @@ public class ObdaLixBase : Panel
 		this.docViewEnvelope.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 		this.docViewEnvelope.Dock = System.Windows.Forms.DockStyle.Fill;
 
-		docView = new TorlafenDocumentsView();
+		docView = new AlfaDocumentsView();
 		this.docView.Dock = System.Windows.Forms.DockStyle.Fill;
 		docViewEnvelope.Controls.Add(this.docView);
 
@@ -81,7 +81,7 @@ public class ObdaLixBase : Panel
 		// the tool panel.
 		this.vertSplitter.Dock = ds;
 
-		this.toolsView = new TorlafenToolsView();
+		this.toolsView = new AlfaToolsView();
 		this.toolsView.Dock = System.Windows.Forms.DockStyle.Fill;
 
 		this.horSplitter = new System.Windows.Forms.Splitter();
@@ -102,8 +102,8 @@ public class ObdaLixBase : Panel
 		Panel envelope = new Panel();
 		envelope.BorderStyle = BorderStyle.None;
 		envelope.Controls.Add(this.docViewEnvelope);
-		this.toolBox = new TorlafenToolbox();
-		this.toolBox.PaletteLocation = TorlafenPaletteLocation.Right;
+		this.toolBox = new AlfaToolbox();
+		this.toolBox.PaletteLocation = AlfaPaletteLocation.Right;
 		this.toolBox.Dock = System.Windows.Forms.DockStyle.Left;
 		// Added after docViewEnvelope so the toolbox claims the left strip before the documents
 		// fill the rest.
@@ -114,9 +114,9 @@ public class ObdaLixBase : Panel
 		this.Controls.Add(this.toolPanel );
 	}
 
-	protected virtual TorlafenPropertiesView CreatePropertiesView()
+	protected virtual AlfaPropertiesView CreatePropertiesView()
 	{
-	  return new TorlafenPropertiesView(ms);
+	  return new AlfaPropertiesView(ms);
 	}
 
 	protected override void OnResize(EventArgs e)

@@ -6,50 +6,50 @@ namespace BellaTra
 /// </summary>
 public class ObdaLixBaseEnv
 {
-	TorlafenMenuToolbar		menuToolbar;
-	TorlafenStatusBar		torlafenStatusBar;
-	TorlafenToolbox			toolBox;
-	TorlafenToolsView		toolsView;
-	TorlafenPropertiesView	propertiesView;
-	TorlafenDocumentsView	docView;
+	AlfaMenuToolbar		menuToolbar;
+	AlfaStatusBar		alfaStatusBar;
+	AlfaToolbox			toolBox;
+	AlfaToolsView		toolsView;
+	AlfaPropertiesView	propertiesView;
+	AlfaDocumentsView	docView;
 
-	public ObdaLixBaseEnv(TorlafenMenuToolbar aMenuToolbar, TorlafenStatusBar aStatusBar, TorlafenToolbox aToolBox,
-			TorlafenToolsView aToolsView, TorlafenPropertiesView aPropertiesView, TorlafenDocumentsView aDocView)
+	public ObdaLixBaseEnv(AlfaMenuToolbar aMenuToolbar, AlfaStatusBar aStatusBar, AlfaToolbox aToolBox,
+			AlfaToolsView aToolsView, AlfaPropertiesView aPropertiesView, AlfaDocumentsView aDocView)
     {
 		this.menuToolbar = aMenuToolbar;
-		this.torlafenStatusBar = aStatusBar;
+		this.alfaStatusBar = aStatusBar;
 		this.toolBox = aToolBox;
 		this.toolsView = aToolsView;
 		this.propertiesView = aPropertiesView;
 		this.docView = aDocView;
     }
 
-    public TorlafenMenuToolbar MenuToolbar
+    public AlfaMenuToolbar MenuToolbar
     {
 		get { return this.menuToolbar; }
     }
 
-    public TorlafenStatusBar StatusBar
+    public AlfaStatusBar StatusBar
     {
-		get { return this.torlafenStatusBar; }
+		get { return this.alfaStatusBar; }
     }
 
-    public TorlafenToolbox ToolBox
+    public AlfaToolbox ToolBox
     {
 		get { return this.toolBox; }
     }
 
-    public TorlafenToolsView ToolsView
+    public AlfaToolsView ToolsView
     {
 		get { return this.toolsView; }
     }
 
-    public TorlafenPropertiesView PropertiesView
+    public AlfaPropertiesView PropertiesView
     {
 		get { return this.propertiesView; }
     }
 
-    public TorlafenDocumentsView DocView
+    public AlfaDocumentsView DocView
     {
 		get { return this.docView; }
     }

@@ -270,7 +270,7 @@ namespace BellaTra
     public string WriteXml()
     {
 	    System.IO.MemoryStream ms = new System.IO.MemoryStream(1024);
-        QuanoLix.TorlafenXmlWriter xmlWriter = new QuanoLix.TorlafenXmlWriter( ms, System.Text.Encoding.Unicode);
+        QuanoLix.AlfaXmlWriter xmlWriter = new QuanoLix.AlfaXmlWriter( ms, System.Text.Encoding.Unicode);
 		if (Options.ParseConfiguration())
 		{
 			xmlWriter.WriteStartElement("Options");
@@ -302,7 +302,7 @@ namespace BellaTra
         return str;
     }	
 	
-	internal void WriteXml(QuanoLix.TorlafenXmlWriter xmlWriter)
+	internal void WriteXml(QuanoLix.AlfaXmlWriter xmlWriter)
 	{
 		if (Options.ParseConfiguration())
 		{

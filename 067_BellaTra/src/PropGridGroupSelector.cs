@@ -8,81 +8,81 @@ using System.Text.RegularExpressions;
 namespace BellaTra
 {
 	using QuanoLix;
-	using TorlafenCore;
+	using AlfaCore;
 	using PrideRen;
-	using TorlafenWin;
+	using AlfaWin;
 
-	public class PropGridGroupSelector : TorlafenResizeableForm, TorlafenIDEditor
+	public class PropGridGroupSelector : AlfaResizeableForm, AlfaIDEditor
 	{
-		private TorlafenModelSource ms;
+		private AlfaModelSource ms;
 		private IWindowsFormsEditorService edSvc;
-		private TorlafenObjDescriptor descriptor;
-		private TorlafenObjPropDescriptor property;
+		private AlfaObjDescriptor descriptor;
+		private AlfaObjPropDescriptor property;
 		private object editValue;
-		private TorlafenPropertyGroupArray selection = new TorlafenPropertyGroupArray();
-		private TorlafenViewEntryArray hiddenEntries = new TorlafenViewEntryArray();
+		private AlfaPropertyGroupArray selection = new AlfaPropertyGroupArray();
+		private AlfaViewEntryArray hiddenEntries = new AlfaViewEntryArray();
 
 		private System.ComponentModel.IContainer components;
-		private TorlafenGrid torlafenPropGrpGrid;
+		private AlfaGrid alfaPropGrpGrid;
 		private System.Windows.Forms.TextBox txtSearchStr;
-		private TorlafenButtonControl btnSearch;
-		private TorlafenButtonControl btnCancel;
-		private TorlafenButtonControl btnOk;
+		private AlfaButtonControl btnSearch;
+		private AlfaButtonControl btnCancel;
+		private AlfaButtonControl btnOk;
 
-		public PropGridGroupSelector(TorlafenModelSource aMS)
+		public PropGridGroupSelector(AlfaModelSource aMS)
 		{
 			ms = aMS;
 			InitializeComponent();
 
-			torlafenPropGrpGrid.MutiSelect = false;
+			alfaPropGrpGrid.MutiSelect = false;
 			PopulateGrid();
 		}
 
-		public PropGridGroupSelector(TorlafenModelSource aMS, TorlafenViewEntryArray doNotShow)
+		public PropGridGroupSelector(AlfaModelSource aMS, AlfaViewEntryArray doNotShow)
 		{
 			ms = aMS;
 			InitializeComponent();
 			hiddenEntries = doNotShow;
 
-			torlafenPropGrpGrid.MutiSelect = false;
+			alfaPropGrpGrid.MutiSelect = false;
 			PopulateGrid();
 		}
 
-		public TorlafenModelSource ModelSource
+		public AlfaModelSource ModelSource
 		{
 			get { return ms; }
 		}
 
-		IWindowsFormsEditorService TorlafenIDEditor.Service
+		IWindowsFormsEditorService AlfaIDEditor.Service
 		{
 			get { return edSvc; }
 			set { edSvc = value; }
 		}
 
-		TorlafenObjDescriptor TorlafenIDEditor.Descriptor
+		AlfaObjDescriptor AlfaIDEditor.Descriptor
 		{
 			get { return descriptor; }
 			set { descriptor = value; }
 		}
 
-		TorlafenObjPropDescriptor TorlafenIDEditor.Property
+		AlfaObjPropDescriptor AlfaIDEditor.Property
 		{
 			get { return property; }
 			set { property = value; }
 		}
 
-		object TorlafenIDEditor.EditValue
+		object AlfaIDEditor.EditValue
 		{
 			get { return editValue; }
 			set { editValue = value; }
 		}
 
-		public TorlafenPropertyGroupArray SelectedGrps
+		public AlfaPropertyGroupArray SelectedGrps
 		{
 			get { return selection; }
 		}
 
-		bool TorlafenIDEditor.ReadOnly
+		bool AlfaIDEditor.ReadOnly
 		{
 			get { return false; }
 			set {  }
@@ -95,10 +95,10 @@ namespace BellaTra
 		private static string lastSearch = "";
 		private void PopulateGrid()
 		{
-			TorlafenDataSet ds = new TorlafenDataSet("", "");
-			ds.AddColumn("NAME", TorlafenValueType.vtString, true);
-			ds.AddColumn("CAPTION", TorlafenValueType.vtString, true);
-			ds.Info = new TorlafenDataSetInfo();
+			AlfaDataSet ds = new AlfaDataSet("", "");
+			ds.AddColumn("NAME", AlfaValueType.vtString, true);
+			ds.AddColumn("CAPTION", AlfaValueType.vtString, true);
+			ds.Info = new AlfaDataSetInfo();
 			ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("NAME"));
 			ds.Info.CreateColInfo(Tr.Translate("Caption"), ds.GetColIndex("CAPTION"));
 
@@ -125,12 +125,12 @@ namespace BellaTra
 
 				// Only Group-type entries with the same name hide a group; other entry types are
 				// ignored.
-				if (hiddenEntries.Find(e => e.Name == item.Name && e.Type == TorlafenViewEntry.Types.Group) != null)
+				if (hiddenEntries.Find(e => e.Name == item.Name && e.Type == AlfaViewEntry.Types.Group) != null)
 				{
 					return;
 				}
 
-				TorlafenDataSetRow newDSRow = ds.AddEmptyRow();
+				AlfaDataSetRow newDSRow = ds.AddEmptyRow();
 
 				newDSRow.Values[ds.GetColIndex("NAME")].Set(item.Name);
 				newDSRow.Values[ds.GetColIndex("CAPTION")].Set(item.Caption);
@@ -140,9 +140,9 @@ namespace BellaTra
 			});
 
 			ds.SortByColumn("NAME");
-			torlafenPropGrpGrid.SetDataSet(ds);
+			alfaPropGrpGrid.SetDataSet(ds);
 
-			TorlafenResizeableForm.ForceResize(this);
+			AlfaResizeableForm.ForceResize(this);
 		}
 
 		private void btnSearch_Click(object sender, EventArgs e)
@@ -158,28 +158,28 @@ namespace BellaTra
 			}
 			catch (Exception anExcep)
 			{
-				TorlafenGui.ShowError(this, anExcep);
+				AlfaGui.ShowError(this, anExcep);
 			}
 		}
 
 		private void OnClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
 		{
 			// Reset on every close so an earlier selection never carries over.
-			selection = new TorlafenPropertyGroupArray();
+			selection = new AlfaPropertyGroupArray();
 
 			// Only Cancel leaves the selection empty; any other result takes every selected row.
 			if (DialogResult != DialogResult.Cancel)
 			{
-				for (int i = 0; i < torlafenPropGrpGrid.DataSet.Count; i++)
+				for (int i = 0; i < alfaPropGrpGrid.DataSet.Count; i++)
 				{
-					if (torlafenPropGrpGrid.DataSet[i].IsSelected)
+					if (alfaPropGrpGrid.DataSet[i].IsSelected)
 					{
-						selection.Add((TorlafenPropertyGroup)torlafenPropGrpGrid.DataSet[i].Tag);
+						selection.Add((AlfaPropertyGroup)alfaPropGrpGrid.DataSet[i].Tag);
 					}
 				}
 			}
 
-			TorlafenStrArray anSelPropGrps = new TorlafenStrArray();
+			AlfaStrArray anSelPropGrps = new AlfaStrArray();
 			if (selection.Count > 0)
 			{
 				selection.ForEach(item =>
@@ -206,36 +206,36 @@ namespace BellaTra
 		}
 		private void InitializeComponent()
 		{
-			this.torlafenPropGrpGrid = new TorlafenGrid();
+			this.alfaPropGrpGrid = new AlfaGrid();
 			this.txtSearchStr = new System.Windows.Forms.TextBox();
-			this.btnSearch = new TorlafenButtonControl();
-			this.btnCancel = new TorlafenButtonControl();
-			this.btnOk = new TorlafenButtonControl();
+			this.btnSearch = new AlfaButtonControl();
+			this.btnCancel = new AlfaButtonControl();
+			this.btnOk = new AlfaButtonControl();
 			this.SuspendLayout();
 			// 
 			// torlafenPropGrpGrid
 			// 
-			this.torlafenPropGrpGrid.AllowCellSelection = false;
-			this.torlafenPropGrpGrid.AllowDrag = false;
-			this.torlafenPropGrpGrid.AllowHeaderSelection = false;
-			this.torlafenPropGrpGrid.AllowReoder = false;
-			this.torlafenPropGrpGrid.AllowResize = true;
-			this.torlafenPropGrpGrid.AllowSort = false;
-			this.torlafenPropGrpGrid.BackColor = System.Drawing.Color.White;
-			this.torlafenPropGrpGrid.DataSet = null;
-			this.torlafenPropGrpGrid.DefColWidth = 100;
-			this.torlafenPropGrpGrid.DefRowHeight = 18;
-			this.torlafenPropGrpGrid.Font = new System.Drawing.Font("Arial", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
-			this.torlafenPropGrpGrid.GridSelMode = GridSelectionMode.Horizontal;
-			this.torlafenPropGrpGrid.GridStyle = DataSetGridStyle.Small;
-			this.torlafenPropGrpGrid.Init = true;
-			this.torlafenPropGrpGrid.LastSelectedRow = -1;
-			this.torlafenPropGrpGrid.Location = new System.Drawing.Point(-2, 84);
-			this.torlafenPropGrpGrid.MaxRowsShow = -1;
-			this.torlafenPropGrpGrid.MutiSelect = false;
-			this.torlafenPropGrpGrid.Name = "torlafenPropGrpGrid";
-			this.torlafenPropGrpGrid.Size = new System.Drawing.Size(614, 286);
-			this.torlafenPropGrpGrid.TabIndex = 0;
+			this.alfaPropGrpGrid.AllowCellSelection = false;
+			this.alfaPropGrpGrid.AllowDrag = false;
+			this.alfaPropGrpGrid.AllowHeaderSelection = false;
+			this.alfaPropGrpGrid.AllowReoder = false;
+			this.alfaPropGrpGrid.AllowResize = true;
+			this.alfaPropGrpGrid.AllowSort = false;
+			this.alfaPropGrpGrid.BackColor = System.Drawing.Color.White;
+			this.alfaPropGrpGrid.DataSet = null;
+			this.alfaPropGrpGrid.DefColWidth = 100;
+			this.alfaPropGrpGrid.DefRowHeight = 18;
+			this.alfaPropGrpGrid.Font = new System.Drawing.Font("Arial", 11F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Pixel);
+			this.alfaPropGrpGrid.GridSelMode = GridSelectionMode.Horizontal;
+			this.alfaPropGrpGrid.GridStyle = DataSetGridStyle.Small;
+			this.alfaPropGrpGrid.Init = true;
+			this.alfaPropGrpGrid.LastSelectedRow = -1;
+			this.alfaPropGrpGrid.Location = new System.Drawing.Point(-2, 84);
+			this.alfaPropGrpGrid.MaxRowsShow = -1;
+			this.alfaPropGrpGrid.MutiSelect = false;
+			this.alfaPropGrpGrid.Name = "torlafenPropGrpGrid";
+			this.alfaPropGrpGrid.Size = new System.Drawing.Size(614, 286);
+			this.alfaPropGrpGrid.TabIndex = 0;
 			// 
 			// txtSearchStr
 			// 
@@ -262,7 +262,7 @@ namespace BellaTra
 			this.btnSearch.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnSearch.TabIndex = 2;
 			this.btnSearch.Text = "Search";
-			this.btnSearch.Type = TorlafenButtonControlType.Simple;
+			this.btnSearch.Type = AlfaButtonControlType.Simple;
 			this.btnSearch.UserData = null;
 			this.btnSearch.UseVisualStyleBackColor = false;
 			this.btnSearch.Click += new System.EventHandler(this.btnSearch_Click);
@@ -285,7 +285,7 @@ namespace BellaTra
 			this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnCancel.TabIndex = 3;
 			this.btnCancel.Text = "Cancel";
-			this.btnCancel.Type = TorlafenButtonControlType.Simple;
+			this.btnCancel.Type = AlfaButtonControlType.Simple;
 			this.btnCancel.UserData = null;
 			this.btnCancel.UseVisualStyleBackColor = false;
 			// 
@@ -308,7 +308,7 @@ namespace BellaTra
 			this.btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
 			this.btnOk.TabIndex = 4;
 			this.btnOk.Text = "OK";
-			this.btnOk.Type = TorlafenButtonControlType.Simple;
+			this.btnOk.Type = AlfaButtonControlType.Simple;
 			this.btnOk.UserData = null;
 			this.btnOk.UseVisualStyleBackColor = false;
 			// 
@@ -323,7 +323,7 @@ namespace BellaTra
 			this.Controls.Add(this.btnCancel);
 			this.Controls.Add(this.btnSearch);
 			this.Controls.Add(this.txtSearchStr);
-			this.Controls.Add(this.torlafenPropGrpGrid);
+			this.Controls.Add(this.alfaPropGrpGrid);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
 			this.Name = "PropGridGroupSelector";
 			this.Text = "Property Group Selector";

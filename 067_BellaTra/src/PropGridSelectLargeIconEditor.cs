@@ -1,26 +1,26 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra {
   /// <summary>
   /// Each subclass only fixes the icon kind the base selector offers, set after the base
   /// constructor has run.
   /// </summary>
-  public class TorlafenPropGridSelectLargeIconEditor : TorlafenPropGridSelectIconEditor {
-    public TorlafenPropGridSelectLargeIconEditor(TorlafenModelSource aMS) : base(aMS) {
-      this.iconType = TorlafenIconType.Large;
+  public class AlfaPropGridSelectLargeIconEditor : AlfaPropGridSelectIconEditor {
+    public AlfaPropGridSelectLargeIconEditor(AlfaModelSource aMS) : base(aMS) {
+      this.iconType = AlfaIconType.Large;
     }
   }
 
-  public class TorlafenPropGridSelectFreeIconEditor : TorlafenPropGridSelectIconEditor {
-    public TorlafenPropGridSelectFreeIconEditor(TorlafenModelSource aMS) : base(aMS) {
-      this.iconType = TorlafenIconType.Free;
+  public class AlfaPropGridSelectFreeIconEditor : AlfaPropGridSelectIconEditor {
+    public AlfaPropGridSelectFreeIconEditor(AlfaModelSource aMS) : base(aMS) {
+      this.iconType = AlfaIconType.Free;
     }
   }
 
-  public class TorlafenPropGridSelectOriginalImageEditor : TorlafenPropGridSelectIconEditor {
-    public TorlafenPropGridSelectOriginalImageEditor(TorlafenModelSource aMS) : base(aMS) {
-      this.iconType = TorlafenIconType.OriginalImage;
+  public class AlfaPropGridSelectOriginalImageEditor : AlfaPropGridSelectIconEditor {
+    public AlfaPropGridSelectOriginalImageEditor(AlfaModelSource aMS) : base(aMS) {
+      this.iconType = AlfaIconType.OriginalImage;
     }
   }
 }

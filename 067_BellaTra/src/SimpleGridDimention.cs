@@ -2,8 +2,8 @@ using System;
 using System.Drawing;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenWin;
+using AlfaCore;
+using AlfaWin;
 
 namespace BellaTra
 {
@@ -36,7 +36,7 @@ namespace BellaTra
 		/// changing DefLength resizes every unsized element.
 		/// </summary>
 		protected GridIndexedValueArray sized = new GridIndexedValueArray();
-		protected TorlafenIntArray selected = new TorlafenIntArray();
+		protected AlfaIntArray selected = new AlfaIntArray();
 		protected int resizeThreshold = 3;
 		protected GridSelectionType selectionType;
 		protected bool bAllowResize = true;
@@ -114,7 +114,7 @@ namespace BellaTra
 			get { return bDrawGrid; }
 			set { bDrawGrid = value; }
 		}
-		public TorlafenIntArray Selected 
+		public AlfaIntArray Selected 
 		{
 			get { return selected; }
 		}

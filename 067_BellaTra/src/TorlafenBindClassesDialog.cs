@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 
 namespace BellaTra
@@ -13,13 +13,13 @@ namespace BellaTra
 	/// <summary>
 	/// Summary description for TorlafenBindClassesDialog.
 	/// </summary>
-	public class TorlafenBindClassesDialog : System.Windows.Forms.Form
+	public class AlfaBindClassesDialog : System.Windows.Forms.Form
 	{
 		private System.ComponentModel.Container components = null!;
 		private Panel panel1 = null!;
 		private ListView listPropPairs = null!;
 
-		public TorlafenBindClassesDialog()
+		public AlfaBindClassesDialog()
 		{
 			//
 			// Required for Win Form Designer support
@@ -27,7 +27,7 @@ namespace BellaTra
 			InitializeComponent();
 		}
 
-		public TorlafenBindClassesDialog(TorlafenModelSource aModelSource)
+		public AlfaBindClassesDialog(AlfaModelSource aModelSource)
 		{
 			//
 			// Required for Win Form Designer support
@@ -52,7 +52,7 @@ namespace BellaTra
 			chkSubclasses.Checked = false;
 				
 			// create menus and toolbar
-			TorlafenMenuToolbar toolbar1 = new TorlafenMenuToolbar(this, false, true);
+			AlfaMenuToolbar toolbar1 = new AlfaMenuToolbar(this, false, true);
 			SetMainMenu(toolbar1);
 			EnableControls();
 		}
@@ -79,7 +79,7 @@ namespace BellaTra
 		/// </summary>
 		private void InitializeComponent()
 		{
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenBindClassesDialog));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaBindClassesDialog));
 			panel1 = new System.Windows.Forms.Panel();
 			listPropPairs = new System.Windows.Forms.ListView();
 			columnHeader1 = new System.Windows.Forms.ColumnHeader();
@@ -321,7 +321,7 @@ namespace BellaTra
 			Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
 			MaximizeBox = false;
 			MinimizeBox = false;
-			Name = "TorlafenBindClassesDialog";
+			Name = "AlfaBindClassesDialog";
 			StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			Text = "Bind Classes";
 			panel1.ResumeLayout(false);
@@ -343,13 +343,13 @@ namespace BellaTra
 			cmbToProperty.Items.Clear();
 			cmbFromProperty.Items.Clear();
 			listPropPairs.Items.Clear();
-			TorlafenClass? cl = ms.FindClassByName(cmbFromClass.Text);
+			AlfaClass? cl = ms.FindClassByName(cmbFromClass.Text);
 			
 			if ( cl != null )
 			{
 				for ( int i = 0; i < cl.GlobalProperties.Count; i++ )
 				{
-                    TorlafenProperty  prop = cl.GlobalProperties[i];
+                    AlfaProperty  prop = cl.GlobalProperties[i];
 					// Only reference properties that name at least one target class are offered,
 					// since TypeInfo supplies the to class choices.
 					if ( prop.IsReference() && prop.TypeInfo.Count > 0 )
@@ -371,13 +371,13 @@ namespace BellaTra
 		{
 			cmbToProperty.Items.Clear();
 			listPropPairs.Items.Clear();
-			TorlafenClass? cl = ms.FindClassByName(cmbToClass.Text);
+			AlfaClass? cl = ms.FindClassByName(cmbToClass.Text);
 			
 			if ( cl != null )
 			{
 				for ( int i = 0; i < cl.GlobalProperties.Count; i++ )
 				{
-                    TorlafenProperty  prop = cl.GlobalProperties[i];
+                    AlfaProperty  prop = cl.GlobalProperties[i];
 					if ( !prop.IsReference() && !prop.IsContainer() )
 						cmbToProperty.Items.Add(prop.Name);
 				}
@@ -390,11 +390,11 @@ namespace BellaTra
 			cmbToClass.Items.Clear();
 			cmbToProperty.Items.Clear();
 			listPropPairs.Items.Clear();
-			TorlafenClass? cl1 = ms.FindClassByName(cmbFromClass.Text);
+			AlfaClass? cl1 = ms.FindClassByName(cmbFromClass.Text);
 			
 			if ( cl1 != null )
 			{
-                TorlafenProperty? prop = cl1.GetProperty(cmbRefProperty.Text);
+                AlfaProperty? prop = cl1.GetProperty(cmbRefProperty.Text);
                 if (prop != null)
 				{
 					for ( int i = 0; i < prop.TypeInfo.Count; i++ )
@@ -402,7 +402,7 @@ namespace BellaTra
 						string clName = prop.TypeInfo[i];
                         // Every name in the reference property's TypeInfo must resolve to a class
                         // in the model, or the next line throws.
-                        TorlafenClass cl2 = ms.FindClassByName(clName)!;
+                        AlfaClass cl2 = ms.FindClassByName(clName)!;
                         // Target classes without properties are left out because no pair could be
                         // formed with them.
                         if ( cl2.GlobalProperties.Count > 0 )
@@ -467,7 +467,7 @@ namespace BellaTra
 		// Menu and toolbar clients
 		
 		// File
-		protected void CmReadSettings(TorlafenUniEntry anEntry)
+		protected void CmReadSettings(AlfaUniEntry anEntry)
 		{
 			OpenFileDialog dlg = new OpenFileDialog();
 			dlg.Filter = "xml files (*.xml)|*.xml";
@@ -486,14 +486,14 @@ namespace BellaTra
 			}
 			catch ( Exception ex ) 
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 				return;
 			}
 			
 			SetFromXml(file);
 		}
 		
-		protected void CmSaveSettings(TorlafenUniEntry anEntry)
+		protected void CmSaveSettings(AlfaUniEntry anEntry)
 		{
 			SaveFileDialog dlg = new SaveFileDialog();
 			dlg.Filter = "xml files (*.xml)|*.xml";
@@ -516,7 +516,7 @@ namespace BellaTra
 			}
 			catch ( Exception ex )
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 				return;
 			}
 			
@@ -528,14 +528,14 @@ namespace BellaTra
 			}
 			catch ( Exception ex )
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 				file.Close();
 				return;
 			}
 		}
 
 		// Edit
-		protected void CmCopySettings(TorlafenUniEntry anEntry)
+		protected void CmCopySettings(AlfaUniEntry anEntry)
 		{
 			BindClassesSettings settings = GetBindSettings();
 			string xml = "";
@@ -546,14 +546,14 @@ namespace BellaTra
 			}
 			catch ( Exception ex ) 
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 				return;
 			}
 			// Passing true keeps the text on the clipboard after the application exits.
 			Clipboard.SetDataObject(xml, true);
 		}
 
-		protected void CmPasteSettings(TorlafenUniEntry anEntry)
+		protected void CmPasteSettings(AlfaUniEntry anEntry)
 		{
 			string xml = "";
 			
@@ -567,7 +567,7 @@ namespace BellaTra
 			}
 			catch (Exception ex) 
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 				return;
 			}
 			// The clipboard text is written as UTF-16 characters with no length prefix.
@@ -578,7 +578,7 @@ namespace BellaTra
 			SetFromXml(stream);			
 		}
 		
-		private void PasteChanger(TorlafenUniEntry entry)
+		private void PasteChanger(AlfaUniEntry entry)
 		{
 			IDataObject data = Clipboard.GetDataObject();
 			// Paste is offered only while the clipboard holds Unicode text.
@@ -617,7 +617,7 @@ namespace BellaTra
 			int indexOfFoundItem = cmbFromClass.Items.IndexOf(settings.FromClassName);
 			if ( indexOfFoundItem < 0 )
 			{
-				TorlafenGui.ShowError(Tr.Translate("From class has not been found."));
+				AlfaGui.ShowError(Tr.Translate("From class has not been found."));
 				return;
 			}
 			cmbFromClass.SelectedIndex = indexOfFoundItem;
@@ -625,7 +625,7 @@ namespace BellaTra
 			indexOfFoundItem = cmbRefProperty.Items.IndexOf(settings.RefPropName);
 			if ( indexOfFoundItem < 0 )
 			{
-				TorlafenGui.ShowError(Tr.Translate("The reference property has not been found."));
+				AlfaGui.ShowError(Tr.Translate("The reference property has not been found."));
 				return;
 			}
 			cmbRefProperty.SelectedIndex = indexOfFoundItem;
@@ -633,7 +633,7 @@ namespace BellaTra
 			indexOfFoundItem = cmbToClass.Items.IndexOf(settings.ToClassName);
 			if ( indexOfFoundItem < 0 )
 			{
-				TorlafenGui.ShowError(Tr.Translate("To class has not been found."));
+				AlfaGui.ShowError(Tr.Translate("To class has not been found."));
 				return;
 			}
 			cmbToClass.SelectedIndex = indexOfFoundItem;
@@ -659,7 +659,7 @@ namespace BellaTra
 			listPropPairs.EndUpdate();
 			if ( error ) 
 			{
-				TorlafenGui.ShowWarning(errorString);
+				AlfaGui.ShowWarning(errorString);
 			}
 			
 			EnableControls();
@@ -706,14 +706,14 @@ namespace BellaTra
 
 		private bool PropertyPairValid(string fromPropName, string toPropName)
 		{
-			TorlafenClass? cl1 = ms.FindClassByName(cmbFromClass.Text);
-			TorlafenClass? cl2 = ms.FindClassByName(cmbToClass.Text);
+			AlfaClass? cl1 = ms.FindClassByName(cmbFromClass.Text);
+			AlfaClass? cl2 = ms.FindClassByName(cmbToClass.Text);
 			
 			if ( cl1 == null ||  cl2 == null )
 				return false;
 			
-			TorlafenProperty? prop1 = cl1.GetProperty(fromPropName);
-			TorlafenProperty? prop2 = cl2.GetProperty(toPropName);
+			AlfaProperty? prop1 = cl1.GetProperty(fromPropName);
+			AlfaProperty? prop2 = cl2.GetProperty(toPropName);
 	
 			// A pair is accepted only if both properties exist on the selected classes, have the
 			// same type, and are not already in the list by BindClassesPropertyPair.Equals.
@@ -737,28 +737,28 @@ namespace BellaTra
 		}
 
 		#region MenuToolbar
-		private void SetMainMenu(TorlafenMenuToolbar toolbar)
+		private void SetMainMenu(AlfaMenuToolbar toolbar)
 		{
 			// Create File menu and return toolbar entries 
-	 		TorlafenUniEntry fileEntry = new TorlafenUniEntry("File", Tr.Translate("File"), null, false);
+	 		AlfaUniEntry fileEntry = new AlfaUniEntry("File", Tr.Translate("File"), null, false);
 	 		toolbar.AddToFirstPart(fileEntry);
-			TorlafenUniEntry entry = TorlafenMenuManager.CreateOpenEntry();
+			AlfaUniEntry entry = AlfaMenuManager.CreateOpenEntry();
 			entry.Text = Tr.Translate("Read Bind Settings from File...");
 			entry.Handler += CmReadSettings;
 			fileEntry.AddEntry(entry);
-			entry = TorlafenMenuManager.CreateSaveEntry();
+			entry = AlfaMenuManager.CreateSaveEntry();
 			entry.Text = Tr.Translate("Save Bind Settings...");
 			entry.Handler += CmSaveSettings;
 			fileEntry.AddEntry(entry);
 
 			// Create Edit menu and return toolbar entries 	 			
-	 		TorlafenUniEntry editEntry = new TorlafenUniEntry("Edit", Tr.Translate("Edit"), null, false);
+	 		AlfaUniEntry editEntry = new AlfaUniEntry("Edit", Tr.Translate("Edit"), null, false);
 	 		toolbar.AddToSecondPart(editEntry);
-			entry = TorlafenMenuManager.CreateCopyEntry();
+			entry = AlfaMenuManager.CreateCopyEntry();
 			entry.Text = Tr.Translate("Copy Import Settings to Clipboard...");
 			entry.Handler += CmCopySettings;
 			editEntry.AddEntry(entry);
-			entry = TorlafenMenuManager.CreatePasteEntry();
+			entry = AlfaMenuManager.CreatePasteEntry();
 			entry.Text = Tr.Translate("Paste Bind Settings from Clipboard...");
 			entry.Handler += CmPasteSettings;
 			entry.Enabler += PasteChanger;
@@ -777,8 +777,8 @@ namespace BellaTra
 			edtProtocol.Enabled = false;
 			btnApply.Enabled = false;
 			
-			TorlafenClass? cl1 = ms.FindClassByName(cmbFromClass.Text);
-			TorlafenClass? cl2 = ms.FindClassByName(cmbToClass.Text);
+			AlfaClass? cl1 = ms.FindClassByName(cmbFromClass.Text);
+			AlfaClass? cl2 = ms.FindClassByName(cmbToClass.Text);
 			
 			if ( cl1 == null || cl2 == null )
 				return;
@@ -804,7 +804,7 @@ namespace BellaTra
 				}
 				catch ( Exception ex )
 				{
-					TorlafenGui.ShowError(ex.Message);
+					AlfaGui.ShowError(ex.Message);
 					return;
 				}
 							
@@ -818,7 +818,7 @@ namespace BellaTra
 				}
 				catch ( Exception ex ) 
 				{
-					TorlafenGui.ShowError(ex.Message);
+					AlfaGui.ShowError(ex.Message);
 					return;
 				}
 
@@ -829,11 +829,11 @@ namespace BellaTra
 		 	{
 		 		// The log lives in the current working directory and is truncated on every Apply.
 		 		string logFilePath = Directory.GetCurrentDirectory() + "\\BindClasses.log";
-		 		TorlafenClass? fromClass = ms.FindClassByName(settings.FromClassName);
-		 		TorlafenClass? toClass = ms.FindClassByName(settings.ToClassName);
+		 		AlfaClass? fromClass = ms.FindClassByName(settings.FromClassName);
+		 		AlfaClass? toClass = ms.FindClassByName(settings.ToClassName);
 		 		if ( fromClass == null || toClass == null )
 		 			return;
-				TorlafenProperty? refProp = fromClass.GetProperty(settings.RefPropName);
+				AlfaProperty? refProp = fromClass.GetProperty(settings.RefPropName);
 				if ( refProp == null )
 					return;
 				
@@ -846,7 +846,7 @@ namespace BellaTra
 				{
 		            // A log that cannot be opened does not stop binding; results then go only to
 		            // the protocol box.
-		            TorlafenGui.ShowError(ex.Message);
+		            AlfaGui.ShowError(ex.Message);
 				}
 				StreamWriter? writer = null;
 				
@@ -865,7 +865,7 @@ namespace BellaTra
 		 		Cursor keepCursor = Cursor;
 		 		Cursor = Cursors.WaitCursor;
 		 		
-		 		TorlafenClassArray clList = new TorlafenClassArray();
+		 		AlfaClassArray clList = new AlfaClassArray();
 		 		// With child classes included, the classes to process are gathered by
 		 		// GetAllChildren; each one gets its own log line.
 		 		if ( settings.Subclasses )
@@ -875,15 +875,15 @@ namespace BellaTra
 				
 				for ( int cci = 0; cci < clList.Count; cci++ )
 				{
-					TorlafenClass cls = clList[cci];
-                    TorlafenInstArray instList = new TorlafenInstArray();
+					AlfaClass cls = clList[cci];
+                    AlfaInstArray instList = new AlfaInstArray();
                     ms.ReloadAllClassInstances(cls, instList);
 					int relationsCount = 0;
 					bool refPropIsUnique = true;
 					
 					for ( int iii = 0; iii < instList.Count; iii++ )
 					{
-                        TorlafenInstance instance = instList[iii];
+                        AlfaInstance instance = instList[iii];
 						for ( int ppi = 0; ppi < settings.PropPairs.Count; ppi++ )
 						{
 							BindClassesPropertyPair pair = (BindClassesPropertyPair) settings.PropPairs[ppi];
@@ -892,7 +892,7 @@ namespace BellaTra
 							pair.Value = instance.GetValue(pair.FromPropName);
 						}
 						
-                        TorlafenSql sql = new TorlafenSql(toClass.Name);
+                        AlfaSql sql = new AlfaSql(toClass.Name);
 						// The condition uses prefix form, one "property = value" line per pair
 						// inside "(AND ...)".
 						string whereCondition = "(AND ";
@@ -906,7 +906,7 @@ namespace BellaTra
 							{
 								whereCondition += "\r\n" + pair.ToPropName;
 								sqlOk = true;
-								if ( pair.Value.Type == TorlafenValueType.Text || pair.Value.Type == TorlafenValueType.WebUrl || pair.Value.Type == TorlafenValueType.EmailAddr )
+								if ( pair.Value.Type == AlfaValueType.Text || pair.Value.Type == AlfaValueType.WebUrl || pair.Value.Type == AlfaValueType.EmailAddr )
 								{
 									// An empty text value is matched as IS NULL rather than as an
 									// empty literal.
@@ -935,7 +935,7 @@ namespace BellaTra
 							whereCondition += ")";
 							sql.Where = whereCondition;
 							
-							TorlafenDataSet? ds = null;
+							AlfaDataSet? ds = null;
 							try
 							{
 								ds = ms.GetDataSet(sql);
@@ -951,7 +951,7 @@ namespace BellaTra
 							if ( ds == null )
 								continue;
 							
-							TorlafenRefArray refs = ds.GetRowsReferences();
+							AlfaRefArray refs = ds.GetRowsReferences();
 							// All relations of one instance share a single in-memory transaction;
 							// an exception while adding ends it with commit false.
 							ms.StartInMemoryTransaction(true);
@@ -1027,6 +1027,6 @@ namespace BellaTra
 		private ComboBox cmbFromClass = null!;
 		private Label label1 = null!;
 		// current model database
-		TorlafenModelSource ms = null!;
+		AlfaModelSource ms = null!;
 	}
 }

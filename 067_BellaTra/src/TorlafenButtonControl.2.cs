@@ -5,14 +5,14 @@ namespace BellaTra
     using System.Windows.Forms;
 
     using QuanoLix;
-    using TorlafenCore;
+    using AlfaCore;
     using PrideRen;
     using MibeNor;
 
     /// <summary>
     /// Members after Simple take consecutive values.
     /// </summary>
-    public enum TorlafenButtonControlType
+    public enum AlfaButtonControlType
     {
         Simple = 0,
         DrowDown,
@@ -27,5 +27,5 @@ namespace BellaTra
     /// <summary>
     /// The int identifies which drop-down entry was chosen.
     /// </summary>
-    public delegate void TorlafenButtonEventHandler(object sender, int aDropDownIndex);
+    public delegate void AlfaButtonEventHandler(object sender, int aDropDownIndex);
 }

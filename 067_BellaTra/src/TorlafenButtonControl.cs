@@ -11,7 +11,7 @@ namespace BellaTra
 	/// <summary>
 	/// A themed button with an optional drop-down list and glyph.
 	/// </summary>
-	public class TorlafenButtonControl : Button
+	public class AlfaButtonControl : Button
 	{
 		protected ArrayList dropDownList;
 		protected StringFormat format = new StringFormat();
@@ -29,17 +29,17 @@ namespace BellaTra
 		protected StringAlignment stringAlignment = StringAlignment.Center;
 		protected DockStyle popupAlignment = DockStyle.Right;
 		protected bool bPictureFrame = true;
-		protected TorlafenButtonControlType type;
-		public TorlafenButtonEventHandler OnButtonClick;
+		protected AlfaButtonControlType type;
+		public AlfaButtonEventHandler OnButtonClick;
 
-		public TorlafenButtonControl()
+		public AlfaButtonControl()
 		{
 			InitializeComponent();
 			this.DoubleBuffered = true;
 			// Resize does not repaint by itself; OnResize invalidates explicitly.
 			this.ResizeRedraw = false;
 			this.Height = 22;
-			this.BackColor = TorlafenGuiScheme.CurrentScheme.BtnBackColor;
+			this.BackColor = AlfaGuiScheme.CurrentScheme.BtnBackColor;
 
 			format.Alignment = stringAlignment;
 			format.LineAlignment = StringAlignment.Near;
@@ -100,42 +100,42 @@ namespace BellaTra
 					typeImage.Dispose();
 					typeImage = null;
 				}
-				TorlafenImageGenerator Gen = new TorlafenImageGenerator();
+				AlfaImageGenerator Gen = new AlfaImageGenerator();
 
 				bgImage = Gen.CreateStrip(
 					Height - 2,
-					TorlafenGuiScheme.CurrentScheme.BtnBackColor1,
-					TorlafenGuiScheme.CurrentScheme.BtnBackColor2,
-					TorlafenGuiScheme.CurrentScheme.BtnBackColor3);
+					AlfaGuiScheme.CurrentScheme.BtnBackColor1,
+					AlfaGuiScheme.CurrentScheme.BtnBackColor2,
+					AlfaGuiScheme.CurrentScheme.BtnBackColor3);
 
 				activeBgImage = Gen.CreateStrip(
 					Height - 2,
-					TorlafenGuiScheme.CurrentScheme.BtnBackSelColor1,
-					TorlafenGuiScheme.CurrentScheme.BtnBackSelColor2,
-					TorlafenGuiScheme.CurrentScheme.BtnBackSelColor3);
+					AlfaGuiScheme.CurrentScheme.BtnBackSelColor1,
+					AlfaGuiScheme.CurrentScheme.BtnBackSelColor2,
+					AlfaGuiScheme.CurrentScheme.BtnBackSelColor3);
 
 				switch (type)
 				{
-					case TorlafenButtonControlType.DrowDown:
-						typeImage = Gen.CreateArrow(7, 4, TorlafenGuiScheme.CurrentScheme.BtnForeColor, "Down");
+					case AlfaButtonControlType.DrowDown:
+						typeImage = Gen.CreateArrow(7, 4, AlfaGuiScheme.CurrentScheme.BtnForeColor, "Down");
 						break;
-					case TorlafenButtonControlType.Expand:
-						typeImage = Gen.CreateArrow(4, 7, TorlafenGuiScheme.CurrentScheme.BtnForeColor, "Right");
+					case AlfaButtonControlType.Expand:
+						typeImage = Gen.CreateArrow(4, 7, AlfaGuiScheme.CurrentScheme.BtnForeColor, "Right");
 						break;
-					case TorlafenButtonControlType.Collapse:
-						typeImage = Gen.CreateArrow(4, 7, TorlafenGuiScheme.CurrentScheme.BtnForeColor, "Left");
+					case AlfaButtonControlType.Collapse:
+						typeImage = Gen.CreateArrow(4, 7, AlfaGuiScheme.CurrentScheme.BtnForeColor, "Left");
 						break;
-					case TorlafenButtonControlType.Refresh:
-						typeImage = Gen.CreateRefreshImage(TorlafenGuiScheme.CurrentScheme.BtnForeColor);
+					case AlfaButtonControlType.Refresh:
+						typeImage = Gen.CreateRefreshImage(AlfaGuiScheme.CurrentScheme.BtnForeColor);
 						break;
-					case TorlafenButtonControlType.Close:
-						typeImage = Gen.CreateCross(9, 8, TorlafenGuiScheme.CurrentScheme.BtnForeColor);
+					case AlfaButtonControlType.Close:
+						typeImage = Gen.CreateCross(9, 8, AlfaGuiScheme.CurrentScheme.BtnForeColor);
 						break;
-					case TorlafenButtonControlType.Find:
-						typeImage = Gen.CreateFind(12, 11, TorlafenGuiScheme.CurrentScheme.BtnForeColor);
+					case AlfaButtonControlType.Find:
+						typeImage = Gen.CreateFind(12, 11, AlfaGuiScheme.CurrentScheme.BtnForeColor);
 						break;
-					case TorlafenButtonControlType.FindNext:
-						typeImage = Gen.CreateFindNext(10, 7, TorlafenGuiScheme.CurrentScheme.BtnForeColor);
+					case AlfaButtonControlType.FindNext:
+						typeImage = Gen.CreateFindNext(10, 7, AlfaGuiScheme.CurrentScheme.BtnForeColor);
 						break;
 				}
 			}
@@ -283,13 +283,13 @@ namespace BellaTra
 				// the type unchanged.
 				if (DropDownList != null)
 				{
-					type = TorlafenButtonControlType.DrowDown;
+					type = AlfaButtonControlType.DrowDown;
 					GenerateImages();
 				}
 			}
 		}
 
-		public TorlafenButtonControlType Type
+		public AlfaButtonControlType Type
 		{
 			get
 			{
@@ -318,7 +318,7 @@ namespace BellaTra
 
 		protected virtual void OnPaint(object sender, PaintEventArgs e)
 		{
-			Pen aPen = new Pen(TorlafenGuiScheme.CurrentScheme.BtnBorderColor);
+			Pen aPen = new Pen(AlfaGuiScheme.CurrentScheme.BtnBorderColor);
 
 			try
 			{
@@ -365,11 +365,11 @@ namespace BellaTra
 
 				if (bMouseOver)
 				{
-					aPen.Color = TorlafenGuiScheme.CurrentScheme.BtnBorderOverColor;
+					aPen.Color = AlfaGuiScheme.CurrentScheme.BtnBorderOverColor;
 				}
 				if (!Enabled)
 				{
-					aPen.Color = TorlafenGuiScheme.CurrentScheme.BtnBorderDisColor;
+					aPen.Color = AlfaGuiScheme.CurrentScheme.BtnBorderDisColor;
 				}
 
 				int x1, y1, x2, y2;
@@ -387,7 +387,7 @@ namespace BellaTra
 				// For a drop-down, the main frame ends ddWidth pixels early and the arrow part
 				// gets its own frame below. With Width 100, the frames span x 0..85 and 85..99 and
 				// share column 85.
-				if (type == TorlafenButtonControlType.DrowDown)
+				if (type == AlfaButtonControlType.DrowDown)
 				{
 					x2 -= ddWidth;
 				}
@@ -403,22 +403,22 @@ namespace BellaTra
 
 				switch (type)
 				{
-					case TorlafenButtonControlType.Refresh:
+					case AlfaButtonControlType.Refresh:
 						x1 = (Width - typeImage.Width) / 2;
 						y1 = (Height - typeImage.Height) / 2 + 1;
 						e.Graphics.DrawImage(typeImage, x1, y1);
 						break;
-					case TorlafenButtonControlType.Find:
+					case AlfaButtonControlType.Find:
 						x1 = (Width - typeImage.Width) / 2;
 						y1 = (Height - typeImage.Height) / 2 + 1;
 						e.Graphics.DrawImage(typeImage, x1, y1);
 						break;
-					case TorlafenButtonControlType.FindNext:
+					case AlfaButtonControlType.FindNext:
 						x1 = (Width - typeImage.Width) / 2 + 1;
 						y1 = (Height - typeImage.Height) / 2 + 1;
 						e.Graphics.DrawImage(typeImage, x1, y1);
 						break;
-					case TorlafenButtonControlType.DrowDown:
+					case AlfaButtonControlType.DrowDown:
 						// x1 takes the old x2, so the arrow lands 4 px inside the drop-down frame.
 						// With Height 22 it is drawn at y 10.
 						x1 = x2;
@@ -427,7 +427,7 @@ namespace BellaTra
 						y1 = Height / 2;
 						e.Graphics.DrawImage(typeImage, x1 + 4, y1 - 1);
 						break;
-					case TorlafenButtonControlType.Expand:
+					case AlfaButtonControlType.Expand:
 						// Without text the glyph is centred. With text it sits in the right
 						// ddWidth area: Width 100 gives x = 100 - 7 - 3 = 90.
 						if (Text == "")
@@ -441,7 +441,7 @@ namespace BellaTra
 						y1 = Height / 2 - 3;
 						e.Graphics.DrawImage(typeImage, x2, y1);
 						break;
-					case TorlafenButtonControlType.Collapse:
+					case AlfaButtonControlType.Collapse:
 						y1 = Height / 2 - 3;
 						if (Text == "")
 						{
@@ -453,7 +453,7 @@ namespace BellaTra
 						}
 						e.Graphics.DrawImage(typeImage, x2, y1);
 						break;
-					case TorlafenButtonControlType.Close:
+					case AlfaButtonControlType.Close:
 						y1 = (Height - typeImage.Height) / 2;
 						x2 = (Width - typeImage.Width) / 2 + 1;
 						e.Graphics.DrawImage(typeImage, x2, y1);
@@ -489,14 +489,14 @@ namespace BellaTra
 
 				if (IsDefault)
 				{
-					aPen.Color = TorlafenGuiScheme.CurrentScheme.BtnBorderColor;
+					aPen.Color = AlfaGuiScheme.CurrentScheme.BtnBorderColor;
 					e.Graphics.DrawRectangle(aPen, ClientRectangle.X+1, ClientRectangle.Y+1, ClientRectangle.Width-3, ClientRectangle.Height-3);
 				}
 
 				if (this.Focused)
 				{
 					aPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
-					aPen.Color = TorlafenGuiScheme.CurrentScheme.BtnBorderColor;
+					aPen.Color = AlfaGuiScheme.CurrentScheme.BtnBorderColor;
 					e.Graphics.DrawRectangle(aPen, ClientRectangle.X+4, ClientRectangle.Y+4, ClientRectangle.Width-9, ClientRectangle.Height-9);
 				}
 			}
@@ -530,22 +530,22 @@ namespace BellaTra
 				Area.Width -= Area.X;
 			}
 			// Every type except Normal reserves ddWidth on the right for its glyph.
-			if (type != TorlafenButtonControlType.Normal)
+			if (type != AlfaButtonControlType.Normal)
 			{
 				Area.Width -= ddWidth;
 			}
 			if (bActive)
 			{
-				textBrush.Color = TorlafenGuiScheme.CurrentScheme.BtnForeOverColor;
+				textBrush.Color = AlfaGuiScheme.CurrentScheme.BtnForeOverColor;
 			}
 			else
 			{
-				textBrush.Color = TorlafenGuiScheme.CurrentScheme.BtnForeColor;
+				textBrush.Color = AlfaGuiScheme.CurrentScheme.BtnForeColor;
 			}
 			// The disabled colour is applied last, so it overrides the active colour.
 			if (!Enabled)
 			{
-				textBrush.Color = TorlafenGuiScheme.CurrentScheme.BtnForeDisColor;
+				textBrush.Color = AlfaGuiScheme.CurrentScheme.BtnForeDisColor;
 			}
 			SizeF strSize = gr.MeasureString(Text, Font);
 			// The text rectangle is centred vertically from the measured height. This is why the
@@ -681,7 +681,7 @@ namespace BellaTra
 			{
 				return;
 			}
-			TorlafenDropDownForm aForm = new TorlafenDropDownForm();
+			AlfaDropDownForm aForm = new AlfaDropDownForm();
 			aForm.Closed += new EventHandler(BreadcrumbWindowClosed);
 			aForm.Alignment = popupAlignment;
 			aForm.Items = dropDownList;
@@ -705,7 +705,7 @@ namespace BellaTra
 			bActive = false;
 			Invalidate();
 
-			int iIndex = ((TorlafenDropDownForm) sender).SelectedIndex;
+			int iIndex = ((AlfaDropDownForm) sender).SelectedIndex;
 
 			// -1 means the list closed without a selection, so no handler is called.
 			if (iIndex == -1)

@@ -8,14 +8,14 @@ namespace BellaTra
 	/// <summary>
 	/// Text box with a button that opens a calendar.
 	/// </summary>
-	public class TorlafenCalendarControl : System.Windows.Forms.UserControl
+	public class AlfaCalendarControl : System.Windows.Forms.UserControl
 	{
 		protected GridEnabledTextBox edtText;
 		protected GridEnabledButton btnCalender;
 		private System.ComponentModel.Container components = null;
 		public EventHandler OnCalendarButtonClick;
 
-		public TorlafenCalendarControl()
+		public AlfaCalendarControl()
 		{
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
@@ -38,7 +38,7 @@ namespace BellaTra
 
 		private void InitializeComponent()
 		{
-			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(TorlafenCalendarControl));
+			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(AlfaCalendarControl));
 			this.edtText = new GridEnabledTextBox();
 			this.btnCalender = new GridEnabledButton();
 			this.SuspendLayout();
@@ -69,7 +69,7 @@ namespace BellaTra
 			BackColor = Color.White;
 			this.Controls.Add(this.btnCalender);
 			this.Controls.Add(this.edtText);
-			this.Name = "TorlafenCalendarControl";
+			this.Name = "AlfaCalendarControl";
 			this.Size = new System.Drawing.Size(296, 20);
 			this.ResumeLayout(false);
 

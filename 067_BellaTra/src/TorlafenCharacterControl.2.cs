@@ -7,5 +7,5 @@ namespace BellaTra
     /// <summary>
     /// Reports the text that was selected.
     /// </summary>
-    public delegate void TorlafenCharacterControlSelectionHandler(object sender, string selection);
+    public delegate void AlfaCharacterControlSelectionHandler(object sender, string selection);
 }

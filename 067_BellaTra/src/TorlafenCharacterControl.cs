@@ -6,29 +6,29 @@ namespace BellaTra
   using System.Windows.Forms;
 
   using QuanoLix;
-  using TorlafenCore;
-  using TorlafenCore.TorlafenForms;
+  using AlfaCore;
+  using AlfaCore.AlfaForms;
 
 	/// <summary>
 	/// A strip of clickable labels built from a comma-separated list, optionally led by an "all"
 	/// entry, that reports the tag of the clicked label.
 	/// </summary>
-	public class TorlafenCharacterControl : System.Windows.Forms.UserControl
+	public class AlfaCharacterControl : System.Windows.Forms.UserControl
 	{
-    private TorlafenStrArray parts = new TorlafenStrArray();
+    private AlfaStrArray parts = new AlfaStrArray();
     private System.Windows.Forms.Panel pnContainer;
     private string fontFace = "Microsoft Sans Serif";
     private float fontSize = 8;
     private bool needAll = true;
     private System.Windows.Forms.Label selectedLab;
-    private TorlafenCharacterControlSelectionHandler selectionChanged;
+    private AlfaCharacterControlSelectionHandler selectionChanged;
 
     /// <summary>
     /// Required designer variable.
     /// </summary>
     private System.ComponentModel.Container components = null;
 
-		public TorlafenCharacterControl()
+		public AlfaCharacterControl()
 		{
 			InitializeComponent();
 		}
@@ -70,7 +70,7 @@ namespace BellaTra
       // TorlafenCharacterControl
       // 
       this.Controls.Add(this.pnContainer);
-      this.Name = "TorlafenCharacterControl";
+      this.Name = "AlfaCharacterControl";
       this.Size = new System.Drawing.Size(300, 20);
       this.ResumeLayout(false);
 		}
@@ -85,7 +85,7 @@ namespace BellaTra
         if(this.selectedLab != null)EmitSelectionChanged("");
         selectedLab = null;
         // For example "A,B,C" gives three labels, and the getter joins them back with commas.
-        this.parts = new TorlafenStrArray(value,',');
+        this.parts = new AlfaStrArray(value,',');
         BuildParts();
       }
       get
@@ -94,7 +94,7 @@ namespace BellaTra
       }
     }
   
-    public TorlafenCharacterControlSelectionHandler SelectionChanged
+    public AlfaCharacterControlSelectionHandler SelectionChanged
     {
       set { this.selectionChanged = value; }
       get { return this.selectionChanged; }
@@ -113,7 +113,7 @@ namespace BellaTra
       for(int i = this.parts.Count - 1; i >= 0; i--)
       {
         Label lab = new Label();
-        lab.ForeColor = TorlafenGuiScheme.CurrentScheme.DSForeColor;
+        lab.ForeColor = AlfaGuiScheme.CurrentScheme.DSForeColor;
         lab.AutoSize = true;
         lab.TextAlign = ContentAlignment.MiddleLeft;
         lab.Dock = DockStyle.Left;
@@ -131,7 +131,7 @@ namespace BellaTra
       if(this.needAll)
       {
         Label lab = new Label();
-        lab.ForeColor = TorlafenGuiScheme.CurrentScheme.DSForeColor;
+        lab.ForeColor = AlfaGuiScheme.CurrentScheme.DSForeColor;
         lab.AutoSize = true;
         lab.TextAlign = ContentAlignment.MiddleLeft;
         lab.Dock = DockStyle.Left;
@@ -165,7 +165,7 @@ namespace BellaTra
         lab.Font =      GetMouseOverSelectedFont();
       else
         lab.Font =      GetMouseOverFont();
-      lab.ForeColor = TorlafenGuiScheme.CurrentScheme.DSForeOverColor;
+      lab.ForeColor = AlfaGuiScheme.CurrentScheme.DSForeOverColor;
     }
 
     protected void MouseLeaveLab(object sender,EventArgs e)
@@ -175,7 +175,7 @@ namespace BellaTra
         lab.Font =      GetSelectedFont();
       else
         lab.Font =      GetNormalFont();
-      lab.ForeColor = TorlafenGuiScheme.CurrentScheme.DSForeColor;
+      lab.ForeColor = AlfaGuiScheme.CurrentScheme.DSForeColor;
     }
 
     protected void ClickLab(object sender,EventArgs e)

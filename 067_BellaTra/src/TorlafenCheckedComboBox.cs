@@ -3,19 +3,19 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenWin;
-using TorlafenCore;
-using TorlafenCore.TorlafenForms;
+using AlfaWin;
+using AlfaCore;
+using AlfaCore.AlfaForms;
 
 namespace BellaTra
 {
-	public class TorlafenCheckedComboBox : System.Windows.Forms.Panel
+	public class AlfaCheckedComboBox : System.Windows.Forms.Panel
 	{
 		private GridEnabledButton btnSearch;
-		private TorlafenCheckedComboBoxPopUp popWindow;
+		private AlfaCheckedComboBoxPopUp popWindow;
 		private GridEnabledTextBox txtBox;
 
-		private TorlafenDataSet ds;
+		private AlfaDataSet ds;
 
 		public EventHandler SelectionChanged;
 
@@ -24,7 +24,7 @@ namespace BellaTra
         private System.ComponentModel.IContainer components;
 
 
-        public TorlafenCheckedComboBox()
+        public AlfaCheckedComboBox()
         {
             // This call is required by the Windows.Forms Designer.
             InitializeComponent();
@@ -58,9 +58,9 @@ namespace BellaTra
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(TorlafenCheckedComboBox));
-            this.btnSearch = new TorlafenWin.GridEnabledButton();
-            this.txtBox = new TorlafenWin.GridEnabledTextBox();
+            System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(AlfaCheckedComboBox));
+            this.btnSearch = new AlfaWin.GridEnabledButton();
+            this.txtBox = new AlfaWin.GridEnabledTextBox();
             this.imageList = new System.Windows.Forms.ImageList(this.components);
             this.SuspendLayout();
             // 
@@ -102,7 +102,7 @@ namespace BellaTra
             this.BackColor = System.Drawing.Color.White;
             this.Controls.Add(this.btnSearch);
             this.Controls.Add(this.txtBox);
-            this.Name = "TorlafenCheckedComboBox";
+            this.Name = "AlfaCheckedComboBox";
             this.Size = new System.Drawing.Size(248, 24);
             this.ResumeLayout(false);
 
@@ -115,7 +115,7 @@ namespace BellaTra
 		/// </summary>
 		public void ShowChdList(object sender,EventArgs e)
 		{
-			this.popWindow = new TorlafenCheckedComboBoxPopUp();
+			this.popWindow = new AlfaCheckedComboBoxPopUp();
 			this.popWindow.Location = new System.Drawing.Point(this.PointToScreen(this.txtBox.Location).X,this.PointToScreen(this.txtBox.Location).Y + this.txtBox.Height);
 			this.popWindow.btnSearchLoc = this.btnSearch.Location;
 			this.popWindow.Closed +=new EventHandler(PopWindowClosed);
@@ -140,7 +140,7 @@ namespace BellaTra
 			base.Dispose( disposing );
 		}
 
-		public TorlafenIntArray SelectedIndexes
+		public AlfaIntArray SelectedIndexes
 		{
 			get
 			{
@@ -159,7 +159,7 @@ namespace BellaTra
             set { this.txtBox.BackColor = value; }
         }
 
-		public TorlafenDataSet DataSet
+		public AlfaDataSet DataSet
 		{
 			get
 			{

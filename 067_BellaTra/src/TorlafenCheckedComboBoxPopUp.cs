@@ -3,15 +3,15 @@ using System.Data;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Resources;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.ComponentModel;
-using TorlafenWin;
+using AlfaWin;
 
 
 namespace BellaTra {
-  public class TorlafenCheckedComboBoxPopUp : Form {
-    private TorlafenCore.TorlafenDataSet ds;
+  public class AlfaCheckedComboBoxPopUp : Form {
+    private AlfaCore.AlfaDataSet ds;
     private IContainer components;      // Required designer variable.
     private System.Windows.Forms.Button btnOk;
     private System.Windows.Forms.Button btnCancel;
@@ -19,18 +19,18 @@ namespace BellaTra {
     private System.Windows.Forms.Button btnClearSelection;
     private System.Windows.Forms.CheckedListBox chdList;
     private System.Windows.Forms.ImageList imageList;
-    private TorlafenDoubleBufferedPanel panelDown;
-    private TorlafenDoubleBufferedPanel panelUp;
-    private TorlafenDoubleBufferedPanel panelLine;
-    private TorlafenDoubleBufferedPanel panelMain;
+    private AlfaDoubleBufferedPanel panelDown;
+    private AlfaDoubleBufferedPanel panelUp;
+    private AlfaDoubleBufferedPanel panelLine;
+    private AlfaDoubleBufferedPanel panelMain;
     private Point pLocation;
     private int pWidth;
     private int screenWidth;
     public Point btnSearchLoc;
-    private TorlafenIntArray oldIndexes = new TorlafenIntArray();
+    private AlfaIntArray oldIndexes = new AlfaIntArray();
     private int maxHeight = 200;
 
-    public TorlafenCheckedComboBoxPopUp() {
+    public AlfaCheckedComboBoxPopUp() {
       StartPosition = FormStartPosition.Manual;
       FormBorderStyle = FormBorderStyle.None;
       ShowInTaskbar = false;
@@ -41,7 +41,7 @@ namespace BellaTra {
       components = new Container();
 
       ResourceManager resources;
-      resources = new ResourceManager(typeof(TorlafenCheckedComboBox));
+      resources = new ResourceManager(typeof(AlfaCheckedComboBox));
       imageList = new ImageList(this.components);
       imageList.ImageSize = new Size(15, 15);
       // The image stream comes from TorlafenCheckedComboBox's resources and must hold at least two
@@ -49,7 +49,7 @@ namespace BellaTra {
       imageList.ImageStream = (ImageListStreamer) (resources.GetObject("imageList.ImageStream"));
       imageList.TransparentColor = Color.Transparent;
 
-      panelUp = new TorlafenDoubleBufferedPanel();
+      panelUp = new AlfaDoubleBufferedPanel();
 
       panelUp.Location = new Point(0, 0);
       panelUp.BorderStyle = BorderStyle.None;
@@ -116,18 +116,18 @@ namespace BellaTra {
       chdList.SelectedIndex = -1;
       chdList.Dock = DockStyle.Fill;
       
-      panelDown = new TorlafenDoubleBufferedPanel();
+      panelDown = new AlfaDoubleBufferedPanel();
       panelDown.BorderStyle = BorderStyle.None;
       panelDown.Height = btnOk.Height + 10;
       panelDown.BackColor = Color.FromArgb(249, 248, 247);
       panelDown.Dock = DockStyle.Bottom;
       
-      panelLine = new TorlafenDoubleBufferedPanel();
+      panelLine = new AlfaDoubleBufferedPanel();
       panelLine.BorderStyle = BorderStyle.FixedSingle;
       panelLine.Height = 1;
       panelLine.Dock = DockStyle.Bottom;
 
-      panelMain = new TorlafenDoubleBufferedPanel();
+      panelMain = new AlfaDoubleBufferedPanel();
       panelMain.Dock = DockStyle.Fill;
       panelMain.BorderStyle = BorderStyle.FixedSingle;
       
@@ -288,7 +288,7 @@ namespace BellaTra {
       return new Size(maxWidth, totHeight);
     }
 
-    public TorlafenCore.TorlafenDataSet DataSet {
+    public AlfaCore.AlfaDataSet DataSet {
       get {
         return ds;
       }

@@ -6,12 +6,12 @@ namespace BellaTra
 	/// Toggles an item's tick on the click that newly selects it, so one click both selects and
 	/// ticks.
 	/// </summary>
-	public class TorlafenCheckedListBox : CheckedListBox
+	public class AlfaCheckedListBox : CheckedListBox
 	{
 		private bool bSelectedOnClick;
 		private int lastSelectedIndex = -1;
 
-		public TorlafenCheckedListBox()
+		public AlfaCheckedListBox()
 		{
 		}
 

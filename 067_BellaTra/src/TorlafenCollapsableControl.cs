@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace BellaTra
 {
-	public class TorlafenCollapsableControl : Panel
+	public class AlfaCollapsableControl : Panel
 	{
 		private int contentSize = 100;
 		private int contentHeight = 0;
@@ -16,16 +16,16 @@ namespace BellaTra
         private Panel pnContent;
         private Panel pnContentContainer;
 		private Panel pnSplitter;
-        private TorlafenTCHeaderButton btnCollapse;
-        private TorlafenTCHeaderButton btnScrollDown;
-        private TorlafenTCHeaderButton btnScrollUp;
+        private AlfaTCHeaderButton btnCollapse;
+        private AlfaTCHeaderButton btnScrollDown;
+        private AlfaTCHeaderButton btnScrollUp;
         private Cursor saveCursor = null;
 		private System.ComponentModel.IContainer components;
         private System.Windows.Forms.ImageList imlCollControlButtons;
         private int prevPos;
         private bool collapsed = true;
 
-		public TorlafenCollapsableControl()
+		public AlfaCollapsableControl()
 		{
 			InitializeComponent();
 			SuspendLayout();
@@ -56,19 +56,19 @@ namespace BellaTra
 
             // Image pairs index into imlCollControlButtons: 2/3 mark the collapsed state, 4/5
             // expanded, 6/7 scroll down, 8/9 scroll up.
-            btnCollapse = new TorlafenTCHeaderButton(imlCollControlButtons.Images[2], imlCollControlButtons.Images[3]);
+            btnCollapse = new AlfaTCHeaderButton(imlCollControlButtons.Images[2], imlCollControlButtons.Images[3]);
             btnCollapse.Dock = DockStyle.Right;
             btnCollapse.Size = new Size(16, 16);
             btnCollapse.Click += new EventHandler(OnCollButtonClick);
             pnSign.Controls.Add(btnCollapse);
 
-            btnScrollDown = new TorlafenTCHeaderButton(imlCollControlButtons.Images[6], imlCollControlButtons.Images[7]);
+            btnScrollDown = new AlfaTCHeaderButton(imlCollControlButtons.Images[6], imlCollControlButtons.Images[7]);
             btnScrollDown.Dock = DockStyle.Bottom;
             btnScrollDown.Size = new Size(16, 16);
             btnScrollDown.Click += new EventHandler(OnScrollDownButtonClick);
             pnSign.Controls.Add(btnScrollDown);
 
-            btnScrollUp = new TorlafenTCHeaderButton(imlCollControlButtons.Images[8], imlCollControlButtons.Images[9]);
+            btnScrollUp = new AlfaTCHeaderButton(imlCollControlButtons.Images[8], imlCollControlButtons.Images[9]);
             btnScrollUp.Dock = DockStyle.Bottom;
             btnScrollUp.Size = new Size(16, 16);
             btnScrollUp.Click += new EventHandler(OnScrollUpButtonClick);
@@ -96,7 +96,7 @@ namespace BellaTra
 		private void InitializeComponent()
 		{
             this.components = new System.ComponentModel.Container();
-            System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(TorlafenCollapsableControl));
+            System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(AlfaCollapsableControl));
             this.imlCollControlButtons = new System.Windows.Forms.ImageList(this.components);
             // 
             // imlCollControlButtons

@@ -10,7 +10,7 @@ namespace BellaTra
     /// Text box for a web colour code, with a swatch that is refreshed when focus leaves the box. A
     /// button click or a double-click on the text raises OnColorButtonClick.
     /// </summary>
-    public class TorlafenColorControl : UserControl
+    public class AlfaColorControl : UserControl
     {
         private TextBox edtText;
         private Button btnCalender;
@@ -18,7 +18,7 @@ namespace BellaTra
         private System.ComponentModel.Container components = null;
 
         public EventHandler OnColorButtonClick;
-        public TorlafenColorControl()
+        public AlfaColorControl()
         {
             InitializeComponent();
 
@@ -47,7 +47,7 @@ namespace BellaTra
         /// </summary>
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenColorControl));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaColorControl));
             this.edtText = new System.Windows.Forms.TextBox();
             this.btnCalender = new System.Windows.Forms.Button();
             this.colorPanel = new System.Windows.Forms.Panel();
@@ -90,7 +90,7 @@ namespace BellaTra
             this.Controls.Add(this.colorPanel);
             this.Controls.Add(this.btnCalender);
             this.Controls.Add(this.edtText);
-            this.Name = "TorlafenColorControl";
+            this.Name = "AlfaColorControl";
             this.Size = new System.Drawing.Size(296, 20);
             this.ResumeLayout(false);
             this.PerformLayout();

@@ -10,20 +10,20 @@ namespace BellaTra
     /// Menu whose visible items are rebuilt from Entries every time it opens, so entry changes and
     /// enablers take effect on the next opening.
     /// </summary>
-    public class TorlafenContextMenu : ContextMenuStrip
+    public class AlfaContextMenu : ContextMenuStrip
     {
-        private TorlafenUniEntryArray entries = new TorlafenUniEntryArray();
+        private AlfaUniEntryArray entries = new AlfaUniEntryArray();
 
         #region class constructors & destructors
-        public TorlafenContextMenu() : base() {}
+        public AlfaContextMenu() : base() {}
         #endregion
 
-        public TorlafenUniEntryArray Entries
+        public AlfaUniEntryArray Entries
         {
             get { return entries; }
         }
 
-        public void AddEntry(TorlafenUniEntry entry)
+        public void AddEntry(AlfaUniEntry entry)
         {
             entries.Add(entry);
         }
@@ -35,25 +35,25 @@ namespace BellaTra
         {
             // A separator is added only after a non-separator entry, so the list never starts with
             // one or holds two in a row.
-            if (entries.Count > 0 && entries[entries.Count - 1].ItemType != TorlafenMenuItemType.Separator)
+            if (entries.Count > 0 && entries[entries.Count - 1].ItemType != AlfaMenuItemType.Separator)
             {
-                TorlafenUniEntry entry = new TorlafenUniEntry("-", "-");
-                entry.ItemType = TorlafenMenuItemType.Separator;
+                AlfaUniEntry entry = new AlfaUniEntry("-", "-");
+                entry.ItemType = AlfaMenuItemType.Separator;
                 this.AddEntry(entry);
             }
         }
 
-        public TorlafenUniEntry Add(string aShowName, ActionHandler aHandler)
+        public AlfaUniEntry Add(string aShowName, ActionHandler aHandler)
         {
             return Add(aShowName, null, aHandler, null);
         }
 
-        public TorlafenUniEntry Add(string aShowName, string aName, ActionHandler aHandler)
+        public AlfaUniEntry Add(string aShowName, string aName, ActionHandler aHandler)
         {
             return Add(aShowName, aName, null, aHandler, null);
         }
 
-        public TorlafenUniEntry Add(string aShowName, ActionHandler aHandler, ItemEnabler anEnabler)
+        public AlfaUniEntry Add(string aShowName, ActionHandler aHandler, ItemEnabler anEnabler)
         {
             return Add(aShowName, null, aHandler, anEnabler);
         }
@@ -61,14 +61,14 @@ namespace BellaTra
         /// <summary>
         /// With no name given, the entry is named by TorlafenGuid.New().
         /// </summary>
-        public TorlafenUniEntry Add(string aShowName, Image image, ActionHandler aHandler, ItemEnabler anEnabler)
+        public AlfaUniEntry Add(string aShowName, Image image, ActionHandler aHandler, ItemEnabler anEnabler)
         {
-            return Add(aShowName, TorlafenGuid.New(), image, aHandler, anEnabler);
+            return Add(aShowName, AlfaGuid.New(), image, aHandler, anEnabler);
         }
 
-        public TorlafenUniEntry Add(string aShowName, string aName, Image image, ActionHandler aHandler, ItemEnabler anEnabler)
+        public AlfaUniEntry Add(string aShowName, string aName, Image image, ActionHandler aHandler, ItemEnabler anEnabler)
         {
-            TorlafenUniEntry entry       = new TorlafenUniEntry();
+            AlfaUniEntry entry       = new AlfaUniEntry();
 
             entry.Name               = aName;
             entry.Image              = image;
@@ -111,15 +111,15 @@ namespace BellaTra
             this.Items.Clear();
             for (int i = 0; i < entries.Count; i++)
             {
-                TorlafenUniEntry item = entries[i];
+                AlfaUniEntry item = entries[i];
 
                 this.CreateMenuItem(null, item);
             }
         }
 
-        protected void CreateMenuItem(ToolStripMenuItem aRootItem, TorlafenUniEntry anEntry)
+        protected void CreateMenuItem(ToolStripMenuItem aRootItem, AlfaUniEntry anEntry)
         {
-            if (anEntry.ItemType == TorlafenMenuItemType.Separator)
+            if (anEntry.ItemType == AlfaMenuItemType.Separator)
             {
                 ToolStripSeparator separator = new ToolStripSeparator();
 
@@ -171,9 +171,9 @@ namespace BellaTra
         /// Standard entry from TorlafenMenuManager. The given handler and enabler are added to it,
         /// and it is appended at the end of Entries.
         /// </summary>
-        public TorlafenUniEntry CreateCutItem(ActionHandler aHandler, ItemEnabler anEnabler = null)
+        public AlfaUniEntry CreateCutItem(ActionHandler aHandler, ItemEnabler anEnabler = null)
         {
-           TorlafenUniEntry entry = TorlafenMenuManager.CreateCutEntry();
+           AlfaUniEntry entry = AlfaMenuManager.CreateCutEntry();
 
             if (aHandler != null)
                 entry.Handler += aHandler;
@@ -185,9 +185,9 @@ namespace BellaTra
 
             return entry;
         }
-        public TorlafenUniEntry CreateCopyItem(ActionHandler aHandler, ItemEnabler anEnabler = null)
+        public AlfaUniEntry CreateCopyItem(ActionHandler aHandler, ItemEnabler anEnabler = null)
         {
-            TorlafenUniEntry entry = TorlafenMenuManager.CreateCopyEntry();
+            AlfaUniEntry entry = AlfaMenuManager.CreateCopyEntry();
 
             if (aHandler != null)
                 entry.Handler += aHandler;
@@ -199,9 +199,9 @@ namespace BellaTra
 
             return entry;
         }
-        public TorlafenUniEntry CreatePasteItem(ActionHandler aHandler, ItemEnabler anEnabler = null)
+        public AlfaUniEntry CreatePasteItem(ActionHandler aHandler, ItemEnabler anEnabler = null)
         {
-            TorlafenUniEntry entry = TorlafenMenuManager.CreatePasteEntry();
+            AlfaUniEntry entry = AlfaMenuManager.CreatePasteEntry();
 
             if (aHandler != null)
                 entry.Handler += aHandler;
@@ -213,9 +213,9 @@ namespace BellaTra
 
             return entry;
         }
-        public TorlafenUniEntry CreateDeleteItem(ActionHandler aHandler, ItemEnabler anEnabler = null)
+        public AlfaUniEntry CreateDeleteItem(ActionHandler aHandler, ItemEnabler anEnabler = null)
         {
-            TorlafenUniEntry entry = TorlafenMenuManager.CreateDeleteEntry();
+            AlfaUniEntry entry = AlfaMenuManager.CreateDeleteEntry();
 
             if (aHandler != null)
                 entry.Handler += aHandler;
@@ -235,7 +235,7 @@ namespace BellaTra
         protected void OnClickMenuItem(object sender, EventArgs e)
         {
             ToolStripItem item      = (ToolStripItem)sender;
-            TorlafenUniEntry uniEntry   = (TorlafenUniEntry)item.Tag;
+            AlfaUniEntry uniEntry   = (AlfaUniEntry)item.Tag;
 
             if (uniEntry != null && uniEntry.Handler != null)
             {
@@ -247,7 +247,7 @@ namespace BellaTra
                 }
                 catch (Exception exc)
                 {
-                    TorlafenGui.ShowWarning(exc.Message);
+                    AlfaGui.ShowWarning(exc.Message);
                 }
                 uniEntry.EvSender = null;
                 uniEntry.EvParent = null;

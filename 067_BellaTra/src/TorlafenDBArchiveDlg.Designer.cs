@@ -1,6 +1,6 @@
 namespace BellaTra
 {
-	partial class TorlafenDBArchiveDlg
+	partial class AlfaDBArchiveDlg
 	{
 		/// <summary>
 		/// Required designer variable.
@@ -29,7 +29,7 @@ namespace BellaTra
 		/// </summary>
 		private void InitializeComponent()
 		{
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenDBArchiveDlg));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaDBArchiveDlg));
             this.btnOk = new System.Windows.Forms.Button();
             this.fileChooserCaption = new System.Windows.Forms.Label();
             this.txtFile = new System.Windows.Forms.TextBox();
@@ -222,7 +222,7 @@ namespace BellaTra
             this.Controls.Add(this.btnOk);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
-            this.Name = "TorlafenDBArchiveDlg";
+            this.Name = "AlfaDBArchiveDlg";
             this.ShowIcon = false;
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
@@ -247,7 +247,7 @@ namespace BellaTra
 		private System.Windows.Forms.ProgressBar progressBar;
 		private System.Windows.Forms.Button btnAbort;
 		private System.ComponentModel.BackgroundWorker worker;
-		private TorlafenCore.TorlafenDBArchiveManager mngr;
+		private AlfaCore.AlfaDBArchiveManager mngr;
 		private System.Exception errorException;
 		private System.DateTime startTime = System.DateTime.MinValue;
 		private System.Windows.Forms.CheckBox cbxAudit;

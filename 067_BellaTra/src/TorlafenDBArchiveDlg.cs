@@ -6,20 +6,20 @@ using System.Threading;
 using System.Globalization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.ArchiveRestore;
 
 namespace BellaTra
 {
-	public partial class TorlafenDBArchiveDlg : System.Windows.Forms.Form
+	public partial class AlfaDBArchiveDlg : System.Windows.Forms.Form
 	{
 
-		public TorlafenDBArchiveDlg( TorlafenDBArchiveManager aMngr )
+		public AlfaDBArchiveDlg( AlfaDBArchiveManager aMngr )
 		{
 			mngr=aMngr;
 			InitializeComponent();
-			dbImage.Image = TorlafenImageUtils.CreateTransparentBitmap(dbImage.Image);
+			dbImage.Image = AlfaImageUtils.CreateTransparentBitmap(dbImage.Image);
 
 			FormsTr.TranslateControl(this);
 		}
@@ -86,7 +86,7 @@ namespace BellaTra
 			string filename = this.txtFile.Text;
 			if(filename=="")
 			{
-				TorlafenGui.ShowError(Tr.Translate("The file has not been defined."));
+				AlfaGui.ShowError(Tr.Translate("The file has not been defined."));
 				return;
 			}
 
@@ -211,14 +211,14 @@ namespace BellaTra
 				if(errorException!=null)
 				{
 					Exception ex = new Exception( Tr.Translate("Exception has been thrown by Backup/Restore manager:")+"\r\n" + errorException.Message, errorException);
-					TorlafenGui.ShowError(this.Parent, ex);
+					AlfaGui.ShowError(this.Parent, ex);
 				}
-				TorlafenGui.ShowWarning(Tr.Translate("The archiving process was stopped.")+"\r\n"+Tr.Translate("The content of the file may be corrupted or inconsistent.") );
+				AlfaGui.ShowWarning(Tr.Translate("The archiving process was stopped.")+"\r\n"+Tr.Translate("The content of the file may be corrupted or inconsistent.") );
 				this.Close();
 			}
 			else
 			{
-				TorlafenGui.ShowInfo(string.Format(Tr.Translate("The archive process is complete. Elapsed time {0}."),sWork ));
+				AlfaGui.ShowInfo(string.Format(Tr.Translate("The archive process is complete. Elapsed time {0}."),sWork ));
 				this.Close();
 			}
 

@@ -4,14 +4,14 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra
 {
 	/// <summary>
 	/// Grid to visualize the contents of a caption datum.
 	/// </summary>
-	public class TorlafenDataSetBrowserGrid : CompositeHeadersGrid
+	public class AlfaDataSetBrowserGrid : CompositeHeadersGrid
 	{
 		public event MasterClickEventHandler OnMasterMouseClick;
 		public event DataSetSelectEventHandler OnSelectRow;
@@ -21,8 +21,8 @@ namespace BellaTra
 		public event DataSetStartDragEventHandler OnStartDrag;
 		public event DataSetHotSpotEventHandler OnClickHotSpot;
 
-		private TorlafenModelSource ms;
-		private TorlafenDataSet dataSet;
+		private AlfaModelSource ms;
+		private AlfaDataSet dataSet;
 		private bool bRecalculate = true;
 		private bool bAllowDrag;
 		private bool bShowReferences;
@@ -43,7 +43,7 @@ namespace BellaTra
 		/// Initializes a new instance of the class.
 		/// </summary>
 		/// <param name="aMS">The data model.</param>
-		public TorlafenDataSetBrowserGrid(TorlafenModelSource aMS)
+		public AlfaDataSetBrowserGrid(AlfaModelSource aMS)
 		{
 			ms = aMS;
 			RowCount = 0;
@@ -126,7 +126,7 @@ namespace BellaTra
 		/// <summary>
 		/// Gets or sets the active data set.
 		/// </summary>
-		public TorlafenDataSet DataSet
+		public AlfaDataSet DataSet
 		{
 			get { return dataSet; }
 			set
@@ -152,7 +152,7 @@ namespace BellaTra
 		/// <param name="aDataset">The data set.</param>
 		/// <param name="aFirstRow">The data set first visible row.</param>
 		/// <param name="aRowsToShow">The data set rows number.</param>
-		public void SetDataSet(TorlafenDataSet aDataset, int aFirstRow, int aRowsToShow)
+		public void SetDataSet(AlfaDataSet aDataset, int aFirstRow, int aRowsToShow)
 		{
 			// firstRow is the offset of grid data row 0 inside the data set; every
 			// grid-to-data-set row mapping adds it, so it must be set before any selection is
@@ -179,7 +179,7 @@ namespace BellaTra
 			ClearContents();
 			if (dataSet != null)
 			{
-				TorlafenDataSetInfo info = dataSet.Info;
+				AlfaDataSetInfo info = dataSet.Info;
 				if (info != null)
 				{
 					// Any failure while reading the column layout is logged and swallowed, leaving
@@ -201,8 +201,8 @@ namespace BellaTra
 						// column infos become grouped headers.
 						for (int j = 0; j < info.Columns.Count; j++)
 						{
-							TorlafenDataSetColInfo torlafenDataSetColInfo = info.Columns[j];
-							CreateColHeaders(torlafenDataSetColInfo, null);
+							AlfaDataSetColInfo alfaDataSetColInfo = info.Columns[j];
+							CreateColHeaders(alfaDataSetColInfo, null);
 						}
 
 						FrozenColsCount = info.FixedColCount;
@@ -334,12 +334,12 @@ namespace BellaTra
 			DataSet = null;
 			DefColWidth = 60;
 			Dock = System.Windows.Forms.DockStyle.Fill;
-			Font = TorlafenGuiScheme.CurrentScheme.DSFont.CreateFont();
+			Font = AlfaGuiScheme.CurrentScheme.DSFont.CreateFont();
 			DefRowHeight = 18;
 			GridInColHeader = true;
 			GridInRowHeader = true;
 			HorGrid = true;
-			HorGridColor = TorlafenGuiScheme.CurrentScheme.DSGridColor;
+			HorGridColor = AlfaGuiScheme.CurrentScheme.DSGridColor;
 			HorGridFrame = false;
 			HorGridFramePenWidth = 2;
 			HorGridStyle = GridLinesStyle.Dotted;
@@ -350,14 +350,14 @@ namespace BellaTra
 			RowCount = 0;
 			RowHeaderType = GridHeaderType.Flat;
 			RowSelectionType = GridSelectionType.Multi;
-			SelBgColor = TorlafenGuiScheme.CurrentScheme.DSBackSelColor;
-			SelForeColor = TorlafenGuiScheme.CurrentScheme.DSForeSelColor;
-			TextColor = TorlafenGuiScheme.CurrentScheme.DSForeColor;
+			SelBgColor = AlfaGuiScheme.CurrentScheme.DSBackSelColor;
+			SelForeColor = AlfaGuiScheme.CurrentScheme.DSForeSelColor;
+			TextColor = AlfaGuiScheme.CurrentScheme.DSForeColor;
 			ShowReferences = false;
 			Size = new System.Drawing.Size(784, 347);
 			TabIndex = 1;
 			VertGrid = true;
-			VertGridColor = TorlafenGuiScheme.CurrentScheme.DSGridColor;
+			VertGridColor = AlfaGuiScheme.CurrentScheme.DSGridColor;
 			VertGridFrame = false;
 			VertGridFramePenWidth = 2;
 			VertGridStyle = GridLinesStyle.Dotted;
@@ -373,14 +373,14 @@ namespace BellaTra
 		/// recurses for the children one row lower. Returns the column just past this group; a leaf
 		/// column adds no region and returns 0.
 		/// </summary>
-		private int CreateHeaderRegions(TorlafenDataSetColInfo aColInfo, int aRow, int aCol)
+		private int CreateHeaderRegions(AlfaDataSetColInfo aColInfo, int aRow, int aCol)
 		{
 			if (aColInfo.Columns.Count == 0)
 			{
 				return 0;
 			}
 
-			TorlafenDataSetColInfoArray leafColumns = new TorlafenDataSetColInfoArray();
+			AlfaDataSetColInfoArray leafColumns = new AlfaDataSetColInfoArray();
 			aColInfo.GetEndColumns(leafColumns);
 			MergedRegion region;
 			// A group with 3 leaf columns starting at column 2 merges columns 2 to 4 in this
@@ -393,7 +393,7 @@ namespace BellaTra
 			int newCol = aCol;
 			for (int i = 0; i < aColInfo.Columns.Count; i++)
 			{
-				TorlafenDataSetColInfo child = aColInfo.Columns[i];
+				AlfaDataSetColInfo child = aColInfo.Columns[i];
 				newCol = CreateHeaderRegions(child, aRow + 1, newCol);
 			}
 			return aCol + leafColumns.Count;
@@ -404,13 +404,13 @@ namespace BellaTra
 		/// </summary>
 		/// <param name="aColInfo">Column information.</param>
 		/// <param name="aParent">Parent datum.</param>
-		private void CreateColHeaders(TorlafenDataSetColInfo aColInfo, GridHeaderCell aParent)
+		private void CreateColHeaders(AlfaDataSetColInfo aColInfo, GridHeaderCell aParent)
 		{
 			GridHeaderCell currentColumn = ColumnsHeader.CreateCell(aParent);
 			currentColumn.Tag = aColInfo;
 			for (int i = 0; i < aColInfo.Columns.Count; i++)
 			{
-				TorlafenDataSetColInfo child = aColInfo.Columns[i];
+				AlfaDataSetColInfo child = aColInfo.Columns[i];
 				CreateColHeaders(child, currentColumn);
 			}
 		}
@@ -420,7 +420,7 @@ namespace BellaTra
 		/// </summary>
 		/// <param name="aColInfo">Column information.</param>
 		/// <param name="aRow">Column headers number.</param>
-		private void SetColHeaderHight(TorlafenDataSetColInfo aColInfo, int aRow)
+		private void SetColHeaderHight(AlfaDataSetColInfo aColInfo, int aRow)
 		{
 			// Height is measured in text lines: a header 2 lines high with a 13 pixel font gives 2
 			// * 13 + 6 = 32 pixels.
@@ -478,7 +478,7 @@ namespace BellaTra
 				return;
 			}
 
-			TorlafenDataSetInfo info = dataSet.Info;
+			AlfaDataSetInfo info = dataSet.Info;
 			// Data columns start after the row header columns, so their widths are written from
 			// FirstDataCol and the header columns are sized afterwards from the total.
 			int firstCol = FirstDataCol;
@@ -488,12 +488,12 @@ namespace BellaTra
 				try
 				{
 					//Gets the last header columns.
-					TorlafenDataSetColInfoArray colInfoArray = info.GetEndColumns();
+					AlfaDataSetColInfoArray colInfoArray = info.GetEndColumns();
 					//calculates the widths of the fixed columns
 					for (int j = 0; j < info.FixedColCount; j++)
 					{
 						int width = colInfoArray[j].Width;
-						if (info.Layout == TorlafenDataSetLayout.Vertical)
+						if (info.Layout == AlfaDataSetLayout.Vertical)
 						{
 							// In the vertical layout widths are given in characters and are
 							// converted to pixels here.
@@ -507,7 +507,7 @@ namespace BellaTra
 					for (int j = info.FixedColCount; j < colInfoArray.Count; j++)
 					{
 						int width = colInfoArray[j].Width;
-						if (info.Layout == TorlafenDataSetLayout.Vertical)
+						if (info.Layout == AlfaDataSetLayout.Vertical)
 						{
 							width = width * charWidth;
 						}
@@ -524,7 +524,7 @@ namespace BellaTra
 			{
 				for (int j = 0; j < DataSet.Columns.Count; j++)
 				{
-					TorlafenValue value = new TorlafenStrValue();
+					AlfaValue value = new AlfaStrValue();
 					// With no rows the column is sized as a string column, so an empty data set
 					// still gets usable widths.
 					if (dataSet.Count > 0)
@@ -534,21 +534,21 @@ namespace BellaTra
 					string col = DataSet.Columns[j];
 					switch (value.Type)
 					{
-						case TorlafenValueType.Str:
+						case AlfaValueType.Str:
 							// String columns are at least 64 pixels wide; the header name length
 							// counts in characters, not pixels, so it only wins past 64
 							// characters.
 							SetColWidth(firstCol + j, Math.Max(64, col.Length));
 							break;
-						case TorlafenValueType.Bool:
-						case TorlafenValueType.Char:
-						case TorlafenValueType.Filter:
-						case TorlafenValueType.Month:
-						case TorlafenValueType.Real:
-						case TorlafenValueType.Time:
+						case AlfaValueType.Bool:
+						case AlfaValueType.Char:
+						case AlfaValueType.Filter:
+						case AlfaValueType.Month:
+						case AlfaValueType.Real:
+						case AlfaValueType.Time:
 							SetColWidth(firstCol + j, 14);
 							break;
-						case TorlafenValueType.Memo:
+						case AlfaValueType.Memo:
 							SetColWidth(firstCol + j, 30);
 							break;
 						default:
@@ -588,13 +588,13 @@ namespace BellaTra
 		/// <summary>
 		/// Selection of the PG.
 		/// </summary>
-		public TorlafenRefArray Selection
+		public AlfaRefArray Selection
 		{
 			get
 			{
 				// The capacity comes from the grid selection count, but the content is rebuilt
 				// from the data set rows' IsSelected flags.
-				TorlafenRefArray sel = new TorlafenRefArray(RowSelCount);
+				AlfaRefArray sel = new AlfaRefArray(RowSelCount);
 				if (dataSet == null)
 				{
 					return sel;
@@ -682,7 +682,7 @@ namespace BellaTra
 		/// <param name="cellRect">Cell position and size.</param>
 		protected override void DrawColumnHeaderCell(Graphics graph, MergedRegion aRegion, GridHeaderCell cellObject, GridCell cell, Rectangle cellRect)
 		{
-			textColor = TorlafenGuiScheme.CurrentScheme.DSHeaderForeColor1;
+			textColor = AlfaGuiScheme.CurrentScheme.DSHeaderForeColor1;
 			DrawColumnHeaderShape(graph, cellRect, false);
 
 			// Starts from the column at the cell's data position; the layout branches below may
@@ -690,9 +690,9 @@ namespace BellaTra
 			string colName = dataSet.Columns[(int)cellObject.DataPosition];
 			Font normalFont = new Font(Font.FontFamily, Font.Size, FontStyle.Bold);
 
-			if (cellObject.Tag is TorlafenDataSetColInfo) //Column in column layout header
+			if (cellObject.Tag is AlfaDataSetColInfo) //Column in column layout header
 			{
-				TorlafenDataSetColInfo colInfo = (TorlafenDataSetColInfo)cellObject.Tag;
+				AlfaDataSetColInfo colInfo = (AlfaDataSetColInfo)cellObject.Tag;
 
 				string text = colInfo.ShowName;
 				if (colInfo.CaptionFont != null)
@@ -713,7 +713,7 @@ namespace BellaTra
 					}
 				}
 
-				if ((colInfo.Accessibility == TorlafenAccessibility.NotUsed) || (colInfo.Accessibility == TorlafenAccessibility.Disabled))
+				if ((colInfo.Accessibility == AlfaAccessibility.NotUsed) || (colInfo.Accessibility == AlfaAccessibility.Disabled))
 				{
 					textColor = Color.Gray;
 				}
@@ -771,10 +771,10 @@ namespace BellaTra
 		/// <param name="cellRect">Cell position and size.</param>
 		protected override void DrawRowHeaderCell(Graphics graph, MergedRegion aRegion, GridHeaderCell cellObject, GridCell gridCell, Rectangle cellRect)
 		{
-			textColor = TorlafenGuiScheme.CurrentScheme.DSForeColor;
+			textColor = AlfaGuiScheme.CurrentScheme.DSForeColor;
 			if (cellObject.HierarchicalPos.Length != 0)
 			{
-				TorlafenDataSetInfo dataSetInfo = dataSet.Info;
+				AlfaDataSetInfo dataSetInfo = dataSet.Info;
 				Font orgFont = Font;
 				// The position of the cell within its header hierarchy picks the row header
 				// column: order column or tree column.
@@ -786,15 +786,15 @@ namespace BellaTra
 
 				if (bSel)
 				{
-					textColor = TorlafenGuiScheme.CurrentScheme.DSForeSelColor;
+					textColor = AlfaGuiScheme.CurrentScheme.DSForeSelColor;
 				}
 
 				if (!bSel && (curRow == gridCell.Row))
 				{
-					TextColor = TorlafenGuiScheme.CurrentScheme.DSForeOverColor;
+					TextColor = AlfaGuiScheme.CurrentScheme.DSForeOverColor;
 				}
 
-				TorlafenDataSetRowInfo rowInfo = dataSet[dataRow].RowInfo;
+				AlfaDataSetRowInfo rowInfo = dataSet[dataRow].RowInfo;
 				DrawCustomCellShape(graph, gridCell, cellRect, dataSetInfo, rowInfo, null, null);
 
 				if (IsOrderColumn(headerPos))
@@ -810,7 +810,7 @@ namespace BellaTra
 				}
 				else if (IsTreeColumn(headerPos))
 				{
-					TorlafenDataSetRow dataSetRow = dataSet[dataRow];
+					AlfaDataSetRow dataSetRow = dataSet[dataRow];
 
 					if (dataSetRow.HasChildren)
 					{
@@ -878,22 +878,22 @@ namespace BellaTra
 				{
 					return;
 				}
-				textColor = TorlafenGuiScheme.CurrentScheme.DSForeColor;
+				textColor = AlfaGuiScheme.CurrentScheme.DSForeColor;
 
 				int dataRow = GetDsRowFromDataRow(dataCell.Row);
 				int dataCol = dataCell.Col;
-				TorlafenDataSetInfo dataSetInfo = dataSet.Info;
+				AlfaDataSetInfo dataSetInfo = dataSet.Info;
 				Font stdFont = Font;
 				bool bSel = IsRowSelected(gridCell.Row);
 
 				if (bSel)
 				{
-					textColor = TorlafenGuiScheme.CurrentScheme.DSForeSelColor;
+					textColor = AlfaGuiScheme.CurrentScheme.DSForeSelColor;
 				}
 
-				TorlafenDataSetRowInfo rowInfo = dataSet[dataRow].RowInfo;
-				TorlafenDataSetCellInfo cellInfo = null;
-				TorlafenDataSetColInfo colInfo = null;
+				AlfaDataSetRowInfo rowInfo = dataSet[dataRow].RowInfo;
+				AlfaDataSetCellInfo cellInfo = null;
+				AlfaDataSetColInfo colInfo = null;
 				if (dataSetInfo != null)
 				{
 					if (dataCol >= 0)
@@ -920,7 +920,7 @@ namespace BellaTra
 					return;
 				}
 
-				TorlafenValue fieldValue = null;
+				AlfaValue fieldValue = null;
 				if (colInfo != null)
 				{
 					if (colInfo.TextFont != null)
@@ -935,12 +935,12 @@ namespace BellaTra
 					fieldValue = dataSet[dataRow].Values[dataCol];
 				}
 
-				if (fieldValue.Type == TorlafenValueType.Bool)
+				if (fieldValue.Type == AlfaValueType.Bool)
 				{
 					bool bValue = false;
 					if (fieldValue.Defined())
 					{
-						bValue = ((TorlafenBoolValue)fieldValue).Datum;
+						bValue = ((AlfaBoolValue)fieldValue).Datum;
 					}
 					// Read-only booleans show an "x" only when true; editable ones, by column or
 					// cell, draw a check box instead.
@@ -974,9 +974,9 @@ namespace BellaTra
 					return;
 				}
 				#region Shows a icon
-				if ((colInfo != null) && (fieldValue.Type == TorlafenValueType.Str) && (colInfo.SubType == TorlafenDataSetColSubType.Color))
+				if ((colInfo != null) && (fieldValue.Type == AlfaValueType.Str) && (colInfo.SubType == AlfaDataSetColSubType.Color))
 				{
-					string icon = ((TorlafenStrValue)fieldValue).Datum;
+					string icon = ((AlfaStrValue)fieldValue).Datum;
 					Color dColor = Color.Empty;
 					try
 					{
@@ -1004,9 +1004,9 @@ namespace BellaTra
 					return;
 				}
 
-				if ((colInfo != null) && (fieldValue.Type == TorlafenValueType.Str))
+				if ((colInfo != null) && (fieldValue.Type == AlfaValueType.Str))
 				{
-					string icon = ((TorlafenStrValue)fieldValue).Datum;
+					string icon = ((AlfaStrValue)fieldValue).Datum;
 					string iconStr = "Icon:";
 					// Only values starting with the "Icon:" prefix in Image columns become icons;
 					// other strings fall through and are drawn as text.
@@ -1014,20 +1014,20 @@ namespace BellaTra
 					{
 						icon = icon.Substring(iconStr.Length);
 
-						if (colInfo.SubType == TorlafenDataSetColSubType.Image)
+						if (colInfo.SubType == AlfaDataSetColSubType.Image)
 						{
-							TorlafenIcon image = ms.IconManager.GetIcon(icon, TorlafenIconType.IC_UNASSIGNED);
+							AlfaIcon image = ms.IconManager.GetIcon(icon, AlfaIconType.IC_UNASSIGNED);
 							DrawCustomIcon(graph, aCellRect, colInfo, image);
 							return;
 						}
 					}
 				}
 
-				if ((colInfo != null) && (fieldValue.Type == TorlafenValueType.Str) && (colInfo.SubType == TorlafenDataSetColSubType.HotSpot))
+				if ((colInfo != null) && (fieldValue.Type == AlfaValueType.Str) && (colInfo.SubType == AlfaDataSetColSubType.HotSpot))
 				{
 					// Hot spot values have the form "target|caption"; the caption is shown when
 					// present, otherwise the whole first part.
-					TorlafenStrArray s = new TorlafenStrArray(((TorlafenStrValue)fieldValue).Datum.Trim(), '|');
+					AlfaStrArray s = new AlfaStrArray(((AlfaStrValue)fieldValue).Datum.Trim(), '|');
 					if (s.Count == 0)
 					{
 						return;
@@ -1054,11 +1054,11 @@ namespace BellaTra
 				string value = fieldValue.ToString();
 
 				#region Manages alignment for moneys
-				if (fieldValue.Defined() && (fieldValue.Type == TorlafenValueType.Real))
+				if (fieldValue.Defined() && (fieldValue.Type == AlfaValueType.Real))
 				{
 					// Defined real values always display with two decimals and right aligned,
 					// overriding the column alignment.
-					value = ((TorlafenRealValue)fieldValue).Datum.ToString("N2");
+					value = ((AlfaRealValue)fieldValue).Datum.ToString("N2");
 					assignAlignment = QuanoLix.HorizontalAlignment.Right;
 				}
 				#endregion
@@ -1073,10 +1073,10 @@ namespace BellaTra
 				#endregion
 
 				#region Manages references
-				if (fieldValue.Type == TorlafenValueType.Ref)
+				if (fieldValue.Type == AlfaValueType.Ref)
 				{
-					TorlafenReference reference = ((TorlafenRefValue)fieldValue).Datum;
-					TorlafenDataSet range = null;
+					AlfaReference reference = ((AlfaRefValue)fieldValue).Datum;
+					AlfaDataSet range = null;
 					if (colInfo != null)
 					{
 						range = colInfo.Range;
@@ -1141,12 +1141,12 @@ namespace BellaTra
 
 				if (bSel)
 				{
-					textColor = TorlafenGuiScheme.CurrentScheme.DSForeSelColor;
+					textColor = AlfaGuiScheme.CurrentScheme.DSForeSelColor;
 				}
 
 				if (!bSel && (curRow == gridCell.Row))
 				{
-					TextColor = TorlafenGuiScheme.CurrentScheme.DSForeOverColor;
+					TextColor = AlfaGuiScheme.CurrentScheme.DSForeOverColor;
 				}
 				#endregion
 
@@ -1178,7 +1178,7 @@ namespace BellaTra
 		/// <param name="aCellRect">Cell size and position.</param>
 		/// <param name="aColInfo">Column information.</param>
 		/// <param name="anIcon">The icon to show.</param>
-		protected void DrawCustomIcon(Graphics graph, Rectangle aCellRect, TorlafenDataSetColInfo aColInfo, TorlafenIcon anIcon)
+		protected void DrawCustomIcon(Graphics graph, Rectangle aCellRect, AlfaDataSetColInfo aColInfo, AlfaIcon anIcon)
 		{
 			if (anIcon == null)
 			{
@@ -1228,7 +1228,7 @@ namespace BellaTra
 				return;
 			}
 
-			brush = new SolidBrush(TorlafenGuiScheme.CurrentScheme.DSHeaderBackColor1);
+			brush = new SolidBrush(AlfaGuiScheme.CurrentScheme.DSHeaderBackColor1);
 			g.FillRectangle(brush, aCellRect);
 			brush.Dispose();
 			g.Flush();
@@ -1244,7 +1244,7 @@ namespace BellaTra
 		/// <param name="aRowInfo">Information for a row.</param>
 		/// <param name="aColInfo">Information for a column.</param>
 		/// <param name="aCellInfo">Information for the current cell.</param>
-		private void DrawCustomCellShape(Graphics g, GridCell aCell, RectangleF aCellRect, TorlafenDataSetInfo anInfo, TorlafenDataSetRowInfo aRowInfo, TorlafenDataSetColInfo aColInfo, TorlafenDataSetCellInfo aCellInfo)
+		private void DrawCustomCellShape(Graphics g, GridCell aCell, RectangleF aCellRect, AlfaDataSetInfo anInfo, AlfaDataSetRowInfo aRowInfo, AlfaDataSetColInfo aColInfo, AlfaDataSetCellInfo aCellInfo)
 		{
 			// Selected rows get the selection colour and skip all per-row, column and cell
 			// colours.
@@ -1257,7 +1257,7 @@ namespace BellaTra
 				return;
 			}
 
-			Color color = TorlafenGuiScheme.CurrentScheme.DSBackColor1;
+			Color color = AlfaGuiScheme.CurrentScheme.DSBackColor1;
 
 			if (anInfo != null)
 			{
@@ -1268,13 +1268,13 @@ namespace BellaTra
 
 				// Alternate row colouring is used only when the scheme defines two different
 				// background colours, and then it overrides the data set background colour.
-				if (TorlafenGuiScheme.CurrentScheme.DSBackColor1 != TorlafenGuiScheme.CurrentScheme.DSBackAlterColor1)
+				if (AlfaGuiScheme.CurrentScheme.DSBackColor1 != AlfaGuiScheme.CurrentScheme.DSBackAlterColor1)
 				{
-					color = TorlafenGuiScheme.CurrentScheme.DSBackAlterColor1;
+					color = AlfaGuiScheme.CurrentScheme.DSBackAlterColor1;
 					// Odd grid rows use the primary colour and even rows the alternate one.
 					if (Math.IEEERemainder(aCell.Row * 1.0, 2) != 0)
 					{
-						color = TorlafenGuiScheme.CurrentScheme.DSBackColor1;
+						color = AlfaGuiScheme.CurrentScheme.DSBackColor1;
 					}
 				}
 			}
@@ -1443,16 +1443,16 @@ namespace BellaTra
 
 					SelectRowInternal(ght.Cell.Row);
 
-					TorlafenDataSetInfo info = dataSet.Info;
+					AlfaDataSetInfo info = dataSet.Info;
 					if (info == null)
 					{
 						return;
 					}
 
-					TorlafenDataSetColInfo colInfo = info.GetEndColumns()[dsCol];
-					TorlafenValue value = dataSet[dsRow].Values[colInfo.ColIndex];
+					AlfaDataSetColInfo colInfo = info.GetEndColumns()[dsCol];
+					AlfaValue value = dataSet[dsRow].Values[colInfo.ColIndex];
 					// Button columns raise the hot spot event and never start an edit.
-					if (colInfo.SubType == TorlafenDataSetColSubType.ButtonColumn)
+					if (colInfo.SubType == AlfaDataSetColSubType.ButtonColumn)
 					{
 						if (OnClickHotSpot != null)
 						{
@@ -1461,14 +1461,14 @@ namespace BellaTra
 						return;
 					}
 
-					if (colInfo.SubType == TorlafenDataSetColSubType.HotSpot)
+					if (colInfo.SubType == AlfaDataSetColSubType.HotSpot)
 					{
-						if (value.Defined() && (value.Type == TorlafenValueType.Str))
+						if (value.Defined() && (value.Type == AlfaValueType.Str))
 						{
-							string sValue = ((TorlafenStrValue)value).Datum;
+							string sValue = ((AlfaStrValue)value).Datum;
 							if (OnDataSetNavigateToUrl != null)
 							{
-								TorlafenStrArray s = new TorlafenStrArray(sValue, '|');
+								AlfaStrArray s = new AlfaStrArray(sValue, '|');
 								// Only the part before "|" is the navigation target; the caption
 								// after it is display text.
 								OnDataSetNavigateToUrl(s[0]);
@@ -1477,7 +1477,7 @@ namespace BellaTra
 						return;
 					}
 
-					TorlafenDataSetCellInfo cInfo = null;
+					AlfaDataSetCellInfo cInfo = null;
 					if (colInfo == null)
 					{
 						cInfo = dataSet.GetCellInfo(dsRow, dsCol);
@@ -1488,7 +1488,7 @@ namespace BellaTra
 					}
 
 					// Gets if is possible to change the value.
-					TorlafenDataSet range = null;
+					AlfaDataSet range = null;
 					// Cell info, when present, decides editability instead of the column info.
 					if (cInfo != null)
 					{
@@ -1502,14 +1502,14 @@ namespace BellaTra
 						}
 
 						// If value is boolean changes automatically the value.
-						if (value.Type == TorlafenValueType.Bool)
+						if (value.Type == AlfaValueType.Bool)
 						{
 							bool bValue = false;
 							if (value.Defined())
 							{
-								bValue = ((TorlafenBoolValue)value).Datum;
+								bValue = ((AlfaBoolValue)value).Datum;
 							}
-							((TorlafenBoolValue)value).Set(!bValue);
+							((AlfaBoolValue)value).Set(!bValue);
 							dataSet[dsRow].Changed = true;
 							RepaintCell(ght.Cell);
 							return;
@@ -1528,14 +1528,14 @@ namespace BellaTra
 						}
 
 						// If value is boolean changes automatically the value.
-						if (value.Type == TorlafenValueType.Bool)
+						if (value.Type == AlfaValueType.Bool)
 						{
 							bool bValue = false;
 							if (value.Defined())
 							{
-								bValue = ((TorlafenBoolValue)value).Datum;
+								bValue = ((AlfaBoolValue)value).Datum;
 							}
-							((TorlafenBoolValue)value).Set(!bValue);
+							((AlfaBoolValue)value).Set(!bValue);
 							dataSet[dsRow].Changed = true;
 							RepaintCell(ght.Cell);
 							return;
@@ -1575,7 +1575,7 @@ namespace BellaTra
 						// chosen index back to a row of it.
 						inplaceCombo.Tag = range;
 					}
-					else if (value.Type == TorlafenValueType.Month)
+					else if (value.Type == AlfaValueType.Month)
 					{
 						// Month values are edited with the calendar.
 						ShowCalendar(ght.Cell.Col, ght.Cell.Row);
@@ -1587,7 +1587,7 @@ namespace BellaTra
 					else
 					{
 						// Memo values open a multi-line editor; other types use a single line.
-						ShowEdit(ght.Cell.Col, ght.Cell.Row, System.Windows.Forms.HorizontalAlignment.Left, value.Type == TorlafenValueType.Memo);
+						ShowEdit(ght.Cell.Col, ght.Cell.Row, System.Windows.Forms.HorizontalAlignment.Left, value.Type == AlfaValueType.Memo);
 
 						string txt = value.ToString();
 
@@ -1604,7 +1604,7 @@ namespace BellaTra
 
 		private void SelectRowInternal(int gridRow)
 		{
-			if (TorlafenDataSet.IsNullOrEmpty(dataSet) || (gridRow < 0))
+			if (AlfaDataSet.IsNullOrEmpty(dataSet) || (gridRow < 0))
 			{
 				return;
 			}
@@ -1765,14 +1765,14 @@ namespace BellaTra
 				int dsRow = GetDsRow(FocusCell.Row);
 				int dsCol = GetDsCol(FocusCell.Col);
 
-				TorlafenDataSetInfo dataSetInfo = dataSet.Info;
+				AlfaDataSetInfo dataSetInfo = dataSet.Info;
 				if (dataSetInfo == null)
 				{
 					return;
 				}
 
-				TorlafenDataSetColInfo colInfo = dataSetInfo.GetEndColumns()[dsCol];
-				TorlafenDataSetCellInfo cInfo = null;
+				AlfaDataSetColInfo colInfo = dataSetInfo.GetEndColumns()[dsCol];
+				AlfaDataSetCellInfo cInfo = null;
 				if (colInfo == null)
 				{
 					cInfo = dataSet.GetCellInfo(dsRow, dsCol);
@@ -1824,16 +1824,16 @@ namespace BellaTra
 			}
 
 			colNum = GetDsCol(colNum);
-			TorlafenDataSetInfo dataSetInfo = dataSet.Info;
+			AlfaDataSetInfo dataSetInfo = dataSet.Info;
 			if (dataSetInfo == null)
 			{
 				return;
 			}
 
-			TorlafenDataSetColInfo colInfo = dataSetInfo.GetEndColumns()[colNum];
+			AlfaDataSetColInfo colInfo = dataSetInfo.GetEndColumns()[colNum];
 			string editingString = GetEditText();
-			TorlafenDataSetRow row = dataSet[GetDsRow(rowNum)];
-			TorlafenValue assignValue = row.Values[colInfo.ColIndex];
+			AlfaDataSetRow row = dataSet[GetDsRow(rowNum)];
+			AlfaValue assignValue = row.Values[colInfo.ColIndex];
 			try
 			{
 				// The value is only set and the row marked changed when the text differs; parse
@@ -1847,7 +1847,7 @@ namespace BellaTra
 			catch (Exception ex)
 			{
 				LogHelper.WriteDebug(LogSubjects.DSComb, ex.Message, ex);
-				TorlafenGui.ShowError(Tr.Translate("Invalid format of input value."));
+				AlfaGui.ShowError(Tr.Translate("Invalid format of input value."));
 			}
 		}
 
@@ -1860,39 +1860,39 @@ namespace BellaTra
 		protected override void ComboBoxSelectionMade(int colNum, int rowNum, ComboBox comboBox)
 		{
 			colNum = GetDsCol(colNum);
-			TorlafenDataSetInfo dataSetInfo = dataSet.Info;
+			AlfaDataSetInfo dataSetInfo = dataSet.Info;
 			if (dataSetInfo == null)
 			{
 				return;
 			}
 
-			TorlafenDataSetColInfo colInfo = dataSetInfo.GetEndColumns()[colNum];
+			AlfaDataSetColInfo colInfo = dataSetInfo.GetEndColumns()[colNum];
 			int selIndex = comboBox.SelectedIndex;
-			TorlafenDataSet auxDs = (TorlafenDataSet)comboBox.Tag;
+			AlfaDataSet auxDs = (AlfaDataSet)comboBox.Tag;
 			if ((auxDs == null) || (auxDs.Count == 0))
 			{
 				return;
 			}
 
-			TorlafenDataSetRow row = dataSet[GetDsRow(rowNum)];
-			TorlafenValue assignValue = row.Values[colInfo.ColIndex];
+			AlfaDataSetRow row = dataSet[GetDsRow(rowNum)];
+			AlfaValue assignValue = row.Values[colInfo.ColIndex];
 
 			auxDs.ClearSelect();
 			auxDs.Select(selIndex, true);
 
-			TorlafenValue cbValue = null;
+			AlfaValue cbValue = null;
 
 			// Reference values take the chosen range row's reference, an empty reference becoming
 			// an empty value; other types take the range's first column.
-			if (assignValue.Type == TorlafenValueType.Ref)
+			if (assignValue.Type == AlfaValueType.Ref)
 			{
 				if (auxDs[selIndex].Reference.IsEmpty)
 				{
-					cbValue = new TorlafenRefValue();
+					cbValue = new AlfaRefValue();
 				}
 				else
 				{
-					cbValue = new TorlafenRefValue(auxDs[selIndex].Reference);
+					cbValue = new AlfaRefValue(auxDs[selIndex].Reference);
 				}
 			}
 			else
@@ -1950,10 +1950,10 @@ namespace BellaTra
 					}
 					EnterRow(ght.Cell.Row);
 
-					TorlafenDataSetInfo dataSetInfo = dataSet.Info;
+					AlfaDataSetInfo dataSetInfo = dataSet.Info;
 					if ((dataSetInfo != null) && (dsCol >= 0))
 					{
-						TorlafenDataSetColInfo colInfo = dataSetInfo.GetEndColumns()[dsCol];
+						AlfaDataSetColInfo colInfo = dataSetInfo.GetEndColumns()[dsCol];
 						if (colInfo.ColIndex == -1)
 						{
 							return true;
@@ -1961,7 +1961,7 @@ namespace BellaTra
 						if (dataSet[dsRow].Values[colInfo.ColIndex].Defined())
 						{
 							// A hand cursor marks hot spot cells with a defined value.
-							if (colInfo.SubType == TorlafenDataSetColSubType.HotSpot)
+							if (colInfo.SubType == AlfaDataSetColSubType.HotSpot)
 							{
 								Cursor = Cursors.Hand;
 								return false;
@@ -2017,14 +2017,14 @@ namespace BellaTra
 			}
 
 			string sortColumn = "";
-			TorlafenDataSetInfo info = dataSet.Info;
+			AlfaDataSetInfo info = dataSet.Info;
 			if (info == null)
 			{
 				sortColumn = dataSet.Columns[iCol];
 			}
 			else
 			{
-				TorlafenDataSetColInfo colInfo = info.GetEndColumns()[iCol];
+				AlfaDataSetColInfo colInfo = info.GetEndColumns()[iCol];
 				sortColumn = dataSet.Columns[colInfo.ColIndex];
 			}
 
@@ -2063,7 +2063,7 @@ namespace BellaTra
 			}
 
 			int dsRow = GetDsRow(ght.Cell.Row);
-			TorlafenReference itemreference = dataSet[dsRow].Reference;
+			AlfaReference itemreference = dataSet[dsRow].Reference;
 
 			if (OnStartDrag != null)
 			{
@@ -2074,7 +2074,7 @@ namespace BellaTra
 		private void InitializeComponent()
 		{
 			this.components = new global::System.ComponentModel.Container();
-			global::System.Resources.ResourceManager resources = new global::System.Resources.ResourceManager(typeof(global::BellaTra.TorlafenDataSetBrowserGrid));
+			global::System.Resources.ResourceManager resources = new global::System.Resources.ResourceManager(typeof(global::BellaTra.AlfaDataSetBrowserGrid));
 			this.imageList = new global::System.Windows.Forms.ImageList(this.components);
 			this.SuspendLayout();
 			// 
@@ -2104,7 +2104,7 @@ namespace BellaTra
 			// 
 			// TorlafenDataSetBrowserGrid
 			// 
-			this.Name = "TorlafenDataSetBrowserGrid";
+			this.Name = "AlfaDataSetBrowserGrid";
 			this.ResumeLayout(false);
 
 		}
@@ -2119,7 +2119,7 @@ namespace BellaTra
 			// imageList
 			//
 			this.components = new System.ComponentModel.Container();
-			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(TorlafenDataSetBrowserGrid));
+			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(AlfaDataSetBrowserGrid));
 			this.imageList = new System.Windows.Forms.ImageList(this.components);
 
 			this.imageList.ImageSize = new System.Drawing.Size(16, 16);
@@ -2135,14 +2135,14 @@ namespace BellaTra
 			}
 
 			string sortColumn = "";
-			TorlafenDataSetInfo info = dataSet.Info;
+			AlfaDataSetInfo info = dataSet.Info;
 			if (info == null)
 			{
 				sortColumn = dataSet.Columns[iCol];
 			}
 			else
 			{
-				TorlafenDataSetColInfo colInfo = info.GetEndColumns()[iCol];
+				AlfaDataSetColInfo colInfo = info.GetEndColumns()[iCol];
 				sortColumn = dataSet.Columns[colInfo.ColIndex];
 			}
 
@@ -2180,7 +2180,7 @@ namespace BellaTra
 					// Columns stretch to the client width only without saved geometry and outside
 					// the vertical layout, whose widths are in characters.
 					if ((dataSet != null) &&
-						((dataSet.Info == null) || (dataSet.Info.Layout != TorlafenDataSetLayout.Vertical)))
+						((dataSet.Info == null) || (dataSet.Info.Layout != AlfaDataSetLayout.Vertical)))
 					{
 						AdjustColumnsToClient();
 					}

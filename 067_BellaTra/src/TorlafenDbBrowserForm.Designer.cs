@@ -2,19 +2,19 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using PrideRen;
 
 namespace BellaTra
 {
-	public class TorlafenDbBrowserForm : System.Windows.Forms.Form 
+	public class AlfaDbBrowserForm : System.Windows.Forms.Form 
 	{
-		public TorlafenDbBrowserForm( TorlafenCore.TorlafenModelSource aMS )
+		public AlfaDbBrowserForm( AlfaCore.AlfaModelSource aMS )
 		{
 			InitializeComponent();
 
-			browserGrid = new TorlafenDataSetBrowserGrid(aMS);
+			browserGrid = new AlfaDataSetBrowserGrid(aMS);
 			browserGrid.Dock=DockStyle.Fill;
 			browserGrid.BackColor = SystemColors.Window;
 			browserGrid.HorScrollMode = GridScrollMode.Smart;
@@ -26,7 +26,7 @@ namespace BellaTra
 			this.mainPanel.Controls.Add(browserGrid);
 		}
 
-		public TorlafenCore.TorlafenDataSet DataSet
+		public AlfaCore.AlfaDataSet DataSet
 		{
 			get
 			{
@@ -73,7 +73,7 @@ namespace BellaTra
 		/// </summary>
 		private void InitializeComponent()
 		{
-            System.ComponentModel.ComponentResourceManager res = new ComponentResourceManager(typeof(TorlafenDbBrowserForm));
+            System.ComponentModel.ComponentResourceManager res = new ComponentResourceManager(typeof(AlfaDbBrowserForm));
             this.mainPanel = new Panel();
             this.btnPanel = new Panel();
             this.btnCancel = new Button();
@@ -129,7 +129,7 @@ namespace BellaTra
             this.Controls.Add(this.btnPanel);
             this.Controls.Add(this.mainPanel);
             this.Icon = ((Icon)(res.GetObject("$this.Icon")));
-            this.Name = "TorlafenDbBrowserForm";
+            this.Name = "AlfaDbBrowserForm";
             this.Text = "Briritor Database Browser";
             this.btnPanel.ResumeLayout(false);
             ResumeLayout(false);
@@ -141,7 +141,7 @@ namespace BellaTra
 		private System.Windows.Forms.Panel btnPanel;
 		private System.Windows.Forms.Button btnOk;
 		private System.Windows.Forms.Button btnCancel;
-		private TorlafenDataSetBrowserGrid browserGrid;
+		private AlfaDataSetBrowserGrid browserGrid;
 		private System.ComponentModel.Container components = null;
 
 	}

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Collections;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -11,28 +11,28 @@ namespace BellaTra
 	/// Turns designer requests into TorlafenDesignEvent calls on a single EventHandler, so the
 	/// designer code never touches the host window directly.
 	/// </summary>
-	public class TorlafenDesignManager 
+	public class AlfaDesignManager 
 	{
-		private TorlafenModelSource ms;
-        private TorlafenPropertyGrid propertyGrid;
+		private AlfaModelSource ms;
+        private AlfaPropertyGrid propertyGrid;
 
         /// <summary>
         /// Every request method checks this for null first, so with no subscriber each request is
         /// silently dropped and nothing is shown, saved or removed.
         /// </summary>
-        public event TorlafenDesignEventHandler EventHandler;
+        public event AlfaDesignEventHandler EventHandler;
 
 		/// <summary>
 		/// Both references are only stored and handed back through ModelSource and PropertyGrid;
 		/// nothing here checks them for null.
 		/// </summary>
-		public TorlafenDesignManager(TorlafenModelSource aMS, TorlafenPropertyGrid aPropGrid)
+		public AlfaDesignManager(AlfaModelSource aMS, AlfaPropertyGrid aPropGrid)
 		{
 			this.ms = aMS;
 			this.propertyGrid = aPropGrid;
 		}
 
-		public TorlafenModelSource ModelSource
+		public AlfaModelSource ModelSource
 		{
 			get { return ms; } 
 		}
@@ -44,13 +44,13 @@ namespace BellaTra
         public void Rescan()
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.Rescan, null));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.Rescan, null));
         }
 
         public void AddMenu(MenuStrip aMenu)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.AddMenu, aMenu));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.AddMenu, aMenu));
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace BellaTra
         public void RemoveMenu(object anOwner)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.RemoveMenu, anOwner));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.RemoveMenu, anOwner));
         }
 
         /// <summary>
@@ -70,25 +70,25 @@ namespace BellaTra
         public void AddToolBar1(ToolStrip aToolBar)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.AddToolBar1, aToolBar));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.AddToolBar1, aToolBar));
         }
 
         public void RemoveToolBar1(object anOwner)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.RemoveToolBar1, anOwner));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.RemoveToolBar1, anOwner));
         }
 
         public void AddToolBar2(ToolStrip aToolBar)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.AddToolBar2, aToolBar));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.AddToolBar2, aToolBar));
         }
 
         public void RemoveToolBar2(object anOwner)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.RemoveToolBar2, anOwner));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.RemoveToolBar2, anOwner));
         }
 
 		/// <summary>
@@ -98,31 +98,31 @@ namespace BellaTra
 		public void SetStatusString1(string aStr)
 		{
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.StatusString1, aStr));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.StatusString1, aStr));
 		}
 
 		public void SetStatusString2(string aStr)
 		{
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.StatusString2, aStr));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.StatusString2, aStr));
 		}
 
 		public void SetStatusString3(string aStr)
 		{
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.StatusString3, aStr));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.StatusString3, aStr));
 		}
 
         public void SetStatusString4(string aStr)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.StatusString4, aStr));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.StatusString4, aStr));
         }
 
 		public void SetGridCaption(string aStr)
 		{
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.GridCaption, aStr));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.GridCaption, aStr));
 		}
 
 		/// <summary>
@@ -131,7 +131,7 @@ namespace BellaTra
 		public void DocumentClosed(string aStr)
 		{
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.DocumentClosed, aStr));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.DocumentClosed, aStr));
 		}
 
 		/// <summary>
@@ -141,31 +141,31 @@ namespace BellaTra
 		public void ClearDocumentContainer()
 		{
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.ClearDocumentContainer, null));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.ClearDocumentContainer, null));
 		}
 
-		public void GenerateCustomEditor(TorlafenClass aClass)
+		public void GenerateCustomEditor(AlfaClass aClass)
 		{
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.GenerateCustomEditor, aClass));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.GenerateCustomEditor, aClass));
 		}
 
 		public void ShowInfo(string aMessage)
 		{
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.ShowInfo,aMessage));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.ShowInfo,aMessage));
 		}
 
 		public void ShowWarning(string aMessage)
 		{
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.ShowWarning, aMessage));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.ShowWarning, aMessage));
 		}
 
 		public void ShowError(string aMessage)
 		{
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.ShowError, aMessage));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.ShowError, aMessage));
 		}
 
         /// <summary>
@@ -175,13 +175,13 @@ namespace BellaTra
         public void SaveChanges()
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.SaveChanges, null));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.SaveChanges, null));
         }
 
         public void SetMetaModelChanged()
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.MetaModelChanged, null));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.MetaModelChanged, null));
         }
 
         /// <summary>
@@ -190,10 +190,10 @@ namespace BellaTra
         public void HandleSaveChangesError(Exception ex)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.HandleSaveChangesError, ex));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.HandleSaveChangesError, ex));
         }
 
-        public TorlafenPropertyGrid PropertyGrid
+        public AlfaPropertyGrid PropertyGrid
         {
             get { return propertyGrid; }
         }
@@ -216,9 +216,9 @@ namespace BellaTra
         /// <summary>
         /// Returned by reference like Documents, so callers add to and clear the same error list.
         /// </summary>
-        TorlafenStrArray errors = new TorlafenStrArray();
+        AlfaStrArray errors = new AlfaStrArray();
 
-        public TorlafenStrArray Errors
+        public AlfaStrArray Errors
         {
             get { return errors; }
         }
@@ -230,43 +230,43 @@ namespace BellaTra
         public void AddDocument(System.Windows.Forms.Control aDocControl)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.AddDocument, aDocControl));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.AddDocument, aDocControl));
         }
 
         public void DocumentChanged(System.Windows.Forms.Control aDocControl)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.DocumentChanged, aDocControl));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.DocumentChanged, aDocControl));
         }
 
         public void SelectDocument(System.Windows.Forms.Control aDocControl)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.SelectDocument, aDocControl));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.SelectDocument, aDocControl));
         }
 
         public void RemoveDocument(System.Windows.Forms.Control aDocControl)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.RemoveDocument, aDocControl));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.RemoveDocument, aDocControl));
         }
 
         public void RemoveAllDocuments()
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.RemoveAllDocuments, null));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.RemoveAllDocuments, null));
         }
 
         public void RescanDocuments()
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.RescanDocuments, null));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.RescanDocuments, null));
         }
 
         public void RescanDocument(object anObj)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.RescanDocument, anObj));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.RescanDocument, anObj));
         }
 
         /// <summary>
@@ -275,43 +275,43 @@ namespace BellaTra
         public void ReopenDatabase(object anObj)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.ReopenDatabase, anObj));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.ReopenDatabase, anObj));
         }
 
         public void RescanDesignExplorers()
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.RescanDesignExplorers, null));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.RescanDesignExplorers, null));
         }
 
         public void MetamodelSynchronized()
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.MetaModelSynchronized, null));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.MetaModelSynchronized, null));
         }
 
         public void OpenWebAppDesignPage(string aPage)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.OpenWebAppDesignPage, aPage));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.OpenWebAppDesignPage, aPage));
         }
 
         public void OpenWebExpandPage(string aPage)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.OpenWebExpandPage, aPage));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.OpenWebExpandPage, aPage));
         }
 
         public void FindDesignObject(IPresentationObject anObject)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.FindDesignObject, anObject));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.FindDesignObject, anObject));
         }
 
         public void ObjectDeleted(object anObject)
         {
             if (EventHandler != null)
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.ObjectDeleted, anObject));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.ObjectDeleted, anObject));
         }
         /// <summary>
         /// Unlike the other requests, these two only toggle visibility in the host; the grid
@@ -321,7 +321,7 @@ namespace BellaTra
         {
             if (EventHandler != null)
             {
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.ShowPropertyGrid, null));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.ShowPropertyGrid, null));
             }
         }
 
@@ -329,7 +329,7 @@ namespace BellaTra
         {
             if (EventHandler != null)
             {
-                EventHandler(new TorlafenDesignEvent(TorlafenDesignEventType.HidePropertyGrid, null));
+                EventHandler(new AlfaDesignEvent(AlfaDesignEventType.HidePropertyGrid, null));
             }
 
         }

@@ -14,14 +14,14 @@ namespace BellaTra
     /// Code category makes Visual Studio open the file as code, not as a designer surface.
     /// </summary>
     [DesignerCategory("Code")]
-	public class TorlafenDesignToolButton : ToolStripButton
+	public class AlfaDesignToolButton : ToolStripButton
 	{
 		private object designWindow = null;
 		private bool bDevelopmentOnly = false;
 
         public event DesignToolStripItemEnabler Enabler;
 
-		public TorlafenDesignToolButton() : base()
+		public AlfaDesignToolButton() : base()
 		{
 		}
 
@@ -29,7 +29,7 @@ namespace BellaTra
 		/// The caption becomes the tooltip only, because with DisplayStyle set to Image no text is
 		/// drawn.
 		/// </summary>
-		public TorlafenDesignToolButton(string aName, string aCaption, Image anImage, object aDesignWindow) : base ()
+		public AlfaDesignToolButton(string aName, string aCaption, Image anImage, object aDesignWindow) : base ()
 		{
 			base.Name = aName;
 			base.ToolTipText = aCaption;
@@ -62,7 +62,7 @@ namespace BellaTra
 
 
     [DesignerCategory("Code")]
-    public class TorlafenDesignMenuItem : ToolStripMenuItem
+    public class AlfaDesignMenuItem : ToolStripMenuItem
     {
         private object designWindow = null;
         private bool bDevelopmentOnly = false;
@@ -70,7 +70,7 @@ namespace BellaTra
 
         public event DesignToolStripItemEnabler Enabler;
 
-        public TorlafenDesignMenuItem() : base()
+        public AlfaDesignMenuItem() : base()
         {
         }
 
@@ -78,7 +78,7 @@ namespace BellaTra
         /// Without an image the item is text-only, so a later Image assignment does not show until
         /// DisplayStyle changes.
         /// </summary>
-        public TorlafenDesignMenuItem(string aName, string aCaption, object aDesignWindow)
+        public AlfaDesignMenuItem(string aName, string aCaption, object aDesignWindow)
             : base()
         {
             base.Name = aName;
@@ -87,7 +87,7 @@ namespace BellaTra
             this.designWindow = aDesignWindow;
         }
 
-        public TorlafenDesignMenuItem(string aName, string aCaption, Image anImage, object aDesignWindow)
+        public AlfaDesignMenuItem(string aName, string aCaption, Image anImage, object aDesignWindow)
             : base()
         {
             base.Name = aName;
@@ -126,16 +126,16 @@ namespace BellaTra
         /// Sub-items get this item's design window but not its development-only flag or Enabler, so
         /// both must be set on each child.
         /// </summary>
-        public TorlafenDesignMenuItem CreateSubItem(string aName, string aCaption)
+        public AlfaDesignMenuItem CreateSubItem(string aName, string aCaption)
         {
-            TorlafenDesignMenuItem aMenuItem = new TorlafenDesignMenuItem(aName, aCaption, this.designWindow);
+            AlfaDesignMenuItem aMenuItem = new AlfaDesignMenuItem(aName, aCaption, this.designWindow);
             this.DropDownItems.Add(aMenuItem);
             return aMenuItem;
         }
 
-        public TorlafenDesignMenuItem CreateSubItem(string aName, string aCaption, Image anImage)
+        public AlfaDesignMenuItem CreateSubItem(string aName, string aCaption, Image anImage)
         {
-            TorlafenDesignMenuItem aMenuItem = new TorlafenDesignMenuItem(aName, aCaption, anImage, this.designWindow);
+            AlfaDesignMenuItem aMenuItem = new AlfaDesignMenuItem(aName, aCaption, anImage, this.designWindow);
             this.DropDownItems.Add(aMenuItem);
             return aMenuItem;
         }

@@ -6,13 +6,13 @@ namespace BellaTra
 	/// A separator that carries the development-only flag, so it can be hidden together with the
 	/// items it divides.
 	/// </summary>
-	public class TorlafenDesignMenuSeparator : ToolStripSeparator
+	public class AlfaDesignMenuSeparator : ToolStripSeparator
 	{
 		// attributebut - true if the design menuItem should not be
 		// shown in run-time, only in Briritor Studio
 		private bool bDevelopmentOnly = false;
 
-		public TorlafenDesignMenuSeparator()
+		public AlfaDesignMenuSeparator()
 		{
 		}
 

@@ -1,14 +1,14 @@
 namespace BellaTra
 {
     using QuanoLix;
-    using TorlafenCore;
+    using AlfaCore;
     using PrideRen;
 
     /// <summary>
     /// Tells a design window's host what to do with documents, menus, toolbars, the status bar and
     /// panels.
     /// </summary>
-    public enum TorlafenDesignEventType
+    public enum AlfaDesignEventType
     {
         None,    
         ClearDocumentContainer,  // Удаление документа не были, просто очистить. 
@@ -56,7 +56,7 @@ namespace BellaTra
     /// <summary>
     /// Single event signature used for every TorlafenDesignEventType.
     /// </summary>
-    public delegate void TorlafenDesignEventHandler(TorlafenDesignEvent e);
+    public delegate void AlfaDesignEventHandler(AlfaDesignEvent e);
 
     /// <summary>
     /// Contract that each document window in the designer implements.
@@ -76,23 +76,23 @@ namespace BellaTra
     /// <summary>
     /// Editor plugged into the property grid through the Windows Forms editor service.
     /// </summary>
-    public interface TorlafenIDEditor
+    public interface AlfaIDEditor
     {
         System.Windows.Forms.Design.IWindowsFormsEditorService Service { get; set; }
 
-        TorlafenModelSource ModelSource   { get; }
-        TorlafenObjDescriptor Descriptor   { get; set; }
-        TorlafenObjPropDescriptor Property { get; set; }
+        AlfaModelSource ModelSource   { get; }
+        AlfaObjDescriptor Descriptor   { get; set; }
+        AlfaObjPropDescriptor Property { get; set; }
         
         object EditValue { get; set; }
         bool ReadOnly  { get; set; }
     }
 
-    public interface ITorlafenCollectionObjDescriptorEx : ITorlafenCollectionObjDescriptor
+    public interface IAlfaCollectionObjDescriptorEx : IAlfaCollectionObjDescriptor
     {
         /// <summary>
         /// The index of the selected item in the collection is passed in along with the collection.
         /// </summary>
-        object CreatePropertyInstance(TorlafenObjPropDescriptor aProperty, System.Collections.ArrayList aCollection, int aSelIndex);
+        object CreatePropertyInstance(AlfaObjPropDescriptor aProperty, System.Collections.ArrayList aCollection, int aSelIndex);
     }
 }

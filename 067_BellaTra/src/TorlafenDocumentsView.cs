@@ -5,7 +5,7 @@ using System.Resources;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 
 namespace BellaTra
@@ -13,26 +13,26 @@ namespace BellaTra
 	/// <summary>
 	/// Summary description for TorlafenDocumentsView.
 	/// </summary>
-	public class TorlafenDocumentsView : UserControl
+	public class AlfaDocumentsView : UserControl
 	{
 		private System.Windows.Forms.ImageList mainImageList;
 		private System.Windows.Forms.ImageList toolboxImageList;
 		private System.ComponentModel.IContainer components;
 
-		private TorlafenPlaceHolder placeHolder;	// show when there is nothing open yet
-		private TorlafenTabControl tabControl;
+		private AlfaPlaceHolder placeHolder;	// show when there is nothing open yet
+		private AlfaTabControl tabControl;
 		private ObdaLixBaseEnv layoutEnv;
 
 		#region Initialization and Termination
-		public TorlafenDocumentsView()
+		public AlfaDocumentsView()
 		{
 			// Required for Windows Form Designer support
 			InitializeComponent();
-			tabControl = new TorlafenTabControl();
+			tabControl = new AlfaTabControl();
 			Controls.Add(tabControl);
 			tabControl.Dock = DockStyle.Fill;
-			tabControl.TabDelete += new TorlafenTabActionHandler(this.OnTabDelete);
-			tabControl.TabSelect += new TorlafenTabActionHandler(this.OnTabSelect);
+			tabControl.TabDelete += new AlfaTabActionHandler(this.OnTabDelete);
+			tabControl.TabSelect += new AlfaTabActionHandler(this.OnTabSelect);
 
 			// Must be null before the call, or SetPlaceHolder returns without creating it. The
 			// view starts showing the placeholder.
@@ -55,7 +55,7 @@ namespace BellaTra
 		private void InitializeComponent()
 		{
 			this.components = new System.ComponentModel.Container();
-			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(TorlafenDocumentsView));
+			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(AlfaDocumentsView));
 			this.mainImageList = new System.Windows.Forms.ImageList(this.components);
 			this.toolboxImageList = new System.Windows.Forms.ImageList(this.components);
 
@@ -73,7 +73,7 @@ namespace BellaTra
 			// 
 			// TorlafenDocumentsView
 			// 
-			this.Name = "TorlafenDocumentsView";
+			this.Name = "AlfaDocumentsView";
 		}
 		#endregion
 		public ObdaLixBaseEnv LayoutEnvironment {
@@ -81,14 +81,14 @@ namespace BellaTra
 			get { return layoutEnv;   }
 		}
 
-		public TorlafenTabControl DocViewTabControl {
+		public AlfaTabControl DocViewTabControl {
 			get { return tabControl; }
 		}
 
 		/// <summary>
 		/// The placeholder returns once at most one tab is counted when a delete is reported.
 		/// </summary>
-		private void OnTabDelete(TorlafenTabControl sender, int iTab)
+		private void OnTabDelete(AlfaTabControl sender, int iTab)
 		{
 			SetPlaceHolder(tabControl.TabCount <= 1);
 		}
@@ -96,7 +96,7 @@ namespace BellaTra
 		/// <summary>
 		/// Selecting any tab hides the placeholder.
 		/// </summary>
-		private void OnTabSelect(TorlafenTabControl sender, int iTab)
+		private void OnTabSelect(AlfaTabControl sender, int iTab)
 		{
 			SetPlaceHolder(false);
 		}
@@ -109,7 +109,7 @@ namespace BellaTra
 		{	if (bSet) {
 				if (placeHolder != null)
 					return;
-				placeHolder = new TorlafenPlaceHolder();
+				placeHolder = new AlfaPlaceHolder();
 				placeHolder.Dock = DockStyle.Fill;
 				Controls.Add(placeHolder);
 				// Index 0 puts it at the front of the z-order, so it covers the tab control, which

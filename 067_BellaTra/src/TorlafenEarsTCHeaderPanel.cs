@@ -10,7 +10,7 @@ namespace BellaTra
 	/// <summary>
 	/// Summary description for TorlafenEarsTCHeaderPanel
 	/// </summary>
-	public class TorlafenEarsTCHeaderPanel : System.Windows.Forms.Panel
+	public class AlfaEarsTCHeaderPanel : System.Windows.Forms.Panel
 	{
 		// Private Members
 		private System.ComponentModel.IContainer components;
@@ -31,19 +31,19 @@ namespace BellaTra
 		/// -1 means no tab is selected, so no tab gets the selected look or the bold font.
 		/// </summary>
 		private int iSelected;
-		private TorlafenTabAppearanceType appType;
+		private AlfaTabAppearanceType appType;
 		private bool bDistribProportionally;
 		private System.Windows.Forms.ToolTip toolTip;
-		private TorlafenEarClickedHandler earClickHandler;
+		private AlfaEarClickedHandler earClickHandler;
 
 		// constructor
-		public TorlafenEarsTCHeaderPanel()
+		public AlfaEarsTCHeaderPanel()
 		{
 			components = new System.ComponentModel.Container();
 			drawFormat = new System.Drawing.StringFormat();
 		    iFirst = 0;
 		    iSelected = -1; //default is no selection
-		    appType = TorlafenTabAppearanceType.eDotNet; //default to .Net Appearance
+		    appType = AlfaTabAppearanceType.eDotNet; //default to .Net Appearance
 		    bDistribProportionally = false; //default to normal headers sizes
 			BackColor = Color.Transparent;
 			// Double buffering plus painting only in WM_PAINT keeps the many per-pixel lines of
@@ -94,7 +94,7 @@ namespace BellaTra
 			}
 		}
 
-		public TorlafenEarClickedHandler EarClick {
+		public AlfaEarClickedHandler EarClick {
 			get {
 				return earClickHandler;
 			}
@@ -107,7 +107,7 @@ namespace BellaTra
 			return names.Count;
 		}
 		    
-		public TorlafenTabAppearanceType AppearanceType {
+		public AlfaTabAppearanceType AppearanceType {
 			get {
 				return appType;
 			}
@@ -186,8 +186,8 @@ namespace BellaTra
 		
 		private void Prepaint(Graphics g)
 		{
-			if (appType == TorlafenTabAppearanceType.eAdvanced) {
-				TorlafenTabUtils.DrawLine(g, TorlafenTabUtils.Color255, 0, Height - 2, Width - 1, Height - 2);
+			if (appType == AlfaTabAppearanceType.eAdvanced) {
+				AlfaTabUtils.DrawLine(g, AlfaTabUtils.Color255, 0, Height - 2, Width - 1, Height - 2);
 				return;
 			}
 
@@ -204,7 +204,7 @@ namespace BellaTra
 
 		private void DrawSelected(Graphics g, Rectangle aRect, int iEar, Image anImage)
 		{
-			if (appType == TorlafenTabAppearanceType.eAdvanced) {
+			if (appType == AlfaTabAppearanceType.eAdvanced) {
 				DrawSelectedAdv(g, aRect, iEar, anImage);
 				return;
 			}
@@ -214,7 +214,7 @@ namespace BellaTra
 
 		private void DrawUnSelected(Graphics g, Rectangle aRect, int iEar, Image anImage, bool bDravSeparator)
 		{
-			if (appType == TorlafenTabAppearanceType.eAdvanced) {
+			if (appType == AlfaTabAppearanceType.eAdvanced) {
 				DrawUnSelectedAdv(g, aRect, iEar, anImage, bDravSeparator);
 				return;
 			}
@@ -239,7 +239,7 @@ namespace BellaTra
 		    g.DrawLine(leftPen, aRect.X, aRect.Y, aRect.X + aRect.Width - 1, aRect.Y);
 		    leftPen.Dispose();
 		    
-		    int iPos = TorlafenTCConstants.TCBeforeEarContent;
+		    int iPos = AlfaTCConstants.TCBeforeEarContent;
 		    
 		    if (anImage != null) {
 		        int iWidth = anImage.Width;
@@ -248,7 +248,7 @@ namespace BellaTra
 		        }
 		        Rectangle imRect = new Rectangle(aRect.X + iPos, aRect.Y + 1, iWidth, aRect.Height);
 		        iPos += iWidth;
-		        iPos += TorlafenTCConstants.TCAfterEarImage; 
+		        iPos += AlfaTCConstants.TCAfterEarImage; 
 		        // If the icon alone already overflows the tab, neither icon nor text is drawn.
 		        if (iPos > aRect.Width) {
 		            return;
@@ -263,7 +263,7 @@ namespace BellaTra
 		    float y = aRect.Y + 2;
 		    string sText;
 		    if (bDistribProportionally) {
-		    	sText = FitString(iEar, aRect.Width - iPos - TorlafenTCConstants.TCAfterEarContent);
+		    	sText = FitString(iEar, aRect.Width - iPos - AlfaTCConstants.TCAfterEarContent);
 		    } else {
 		    	sText = PreprocessShowName((string)showNames[iEar]);		    
 		    }
@@ -277,7 +277,7 @@ namespace BellaTra
 			//The correction of X, Y points
 			aRect.Y += 2;
 		    aRect.Height -= 4;
-		    int iPos = TorlafenTCConstants.TCBeforeEarContent;
+		    int iPos = AlfaTCConstants.TCBeforeEarContent;
 		    
 		    if (anImage != null) {
 		        int iWidth = anImage.Width;
@@ -286,20 +286,20 @@ namespace BellaTra
 		        }
 		        Rectangle imRect = new Rectangle(aRect.X + iPos, aRect.Y + 1, iWidth, aRect.Height);
 		        iPos += iWidth;
-		        iPos += TorlafenTCConstants.TCAfterEarImage; 
+		        iPos += AlfaTCConstants.TCAfterEarImage; 
 		        if (iPos < aRect.Width) {
 					DrawImage(g, imRect, anImage);
 		        }
 		    }
 		
 		    // This brush is disposed after drawing; the one in DrawSelectedDotNet is not.
-		    SolidBrush btxtBrush = new SolidBrush( TorlafenTCConstants.OutlineColor);
+		    SolidBrush btxtBrush = new SolidBrush( AlfaTCConstants.OutlineColor);
 		    float x = aRect.X + iPos;
 		    float y = aRect.Y + 2;
 		    Font aFont = GetFont(iEar);
 			string sText;
 		    if (bDistribProportionally) {
-		    	sText = FitString(iEar, aRect.Width - iPos - TorlafenTCConstants.TCAfterEarContent);
+		    	sText = FitString(iEar, aRect.Width - iPos - AlfaTCConstants.TCAfterEarContent);
 		    } else {
 		    	sText = PreprocessShowName((string)showNames[iEar]);
 		    }
@@ -308,7 +308,7 @@ namespace BellaTra
 		    aFont.Dispose();
 		    
 		    if (bDravSeparator) {
-		        Pen sepPen = new Pen (TorlafenTCConstants.OutlineColor);
+		        Pen sepPen = new Pen (AlfaTCConstants.OutlineColor);
 		        g.DrawLine(sepPen, aRect.X + aRect.Width - 1, aRect.Y + 2, 
 						    aRect.X + aRect.Width - 1, aRect.Y + aRect.Height - 3);
 				sepPen.Dispose();
@@ -319,29 +319,29 @@ namespace BellaTra
 		private void DrawSelectedAdv(Graphics g, Rectangle aIniRect, int iEar, Image anImage)
 		{
 			Rectangle aRect = new Rectangle(aIniRect.X + 1, aIniRect.Y + 2, aIniRect.Width - 2, aIniRect.Height - 3);
-		    Pen c255pen = new Pen(TorlafenTabUtils.Color255, 1);
+		    Pen c255pen = new Pen(AlfaTabUtils.Color255, 1);
 		    g.DrawLine(c255pen, aRect.X, aRect.Y + 2, aRect.X, aRect.Y + (aRect.Height - 1));
 		    g.DrawLine(c255pen, aRect.X + 2, aRect.Y, aRect.X + aRect.Width - 6, aRect.Y);
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color255, aRect.X + 1, aRect.Y + 1);
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color255, aRect.X + 1, aRect.Y + 1);
 		    c255pen.Dispose();
-		    Pen c228pen = new Pen(TorlafenTabUtils.Color228, 1);
+		    Pen c228pen = new Pen(AlfaTabUtils.Color228, 1);
 		    g.DrawLine(c228pen, aRect.X + 2, aRect.Y + 1, aRect.X + aRect.Width - 5, aRect.Y + 1);
 		    c228pen.Dispose();
-		    Pen c225pen = new Pen(TorlafenTabUtils.Color225, 1);
+		    Pen c225pen = new Pen(AlfaTabUtils.Color225, 1);
 		    g.DrawLine(c225pen, aRect.X + 1, aRect.Y + 2, aRect.X + 1, aRect.Y + (aRect.Height - 1));
 		    g.DrawLine(c225pen, aRect.X + (aRect.Width - 4), aRect.Y + 2, 
 					   aRect.X + (aRect.Width - 4), aRect.Y + (aRect.Height - 1));
 		    c225pen.Dispose();
 		    	    
-		    Pen c131pen = new Pen(TorlafenTabUtils.Color131, 1);
+		    Pen c131pen = new Pen(AlfaTabUtils.Color131, 1);
 		    g.DrawLine(c131pen, aRect.X + (aRect.Width - 3), aRect.Y + 4, 
 					   aRect.X + (aRect.Width - 3), aRect.Y + (aRect.Height - 2));
 		    c131pen.Dispose();
-		    Pen c154pen = new Pen(TorlafenTabUtils.Color154, 1);
+		    Pen c154pen = new Pen(AlfaTabUtils.Color154, 1);
 		    g.DrawLine(c154pen, aRect.X + (aRect.Width - 2), aRect.Y + 4, 
 					   aRect.X + (aRect.Width - 2), aRect.Y + (aRect.Height - 2));
 		    c154pen.Dispose();
-		    Pen c201pen = new Pen(TorlafenTabUtils.Color201, 1);
+		    Pen c201pen = new Pen(AlfaTabUtils.Color201, 1);
 		    g.DrawLine(c201pen, aRect.X + (aRect.Width - 1), aRect.Y + 4, 
 					   aRect.X + (aRect.Width - 1), aRect.Y + (aRect.Height - 2));
 		    c201pen.Dispose();
@@ -371,29 +371,29 @@ namespace BellaTra
 					       aRect.X + aRect.Width - 5, aRect.Y + 2 + i);
 			    iPen.Dispose();
 		    }
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color201, 
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color201, 
 			aRect.X + aRect.Width - 5, aRect.Y);
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color207, 
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color207, 
 			aRect.X + aRect.Width - 4, aRect.Y);
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color219, 
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color219, 
 			aRect.X + aRect.Width - 3, aRect.Y);
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color166, 
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color166, 
 			aRect.X + aRect.Width - 4, aRect.Y + 1);
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color195, 
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color195, 
 			aRect.X + aRect.Width - 3, aRect.Y + 1);
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color219, 
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color219, 
 			aRect.X + aRect.Width - 2, aRect.Y + 1);
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color161, 
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color161, 
 			aRect.X + aRect.Width - 3, aRect.Y + 2);
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color195, 
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color195, 
 			aRect.X + aRect.Width - 2, aRect.Y + 2);
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color219, 
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color219, 
 			aRect.X + aRect.Width - 1, aRect.Y + 2);
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color137, 
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color137, 
 			aRect.X + aRect.Width - 3, aRect.Y + 3);
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color166, 
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color166, 
 			aRect.X + aRect.Width - 2, aRect.Y + 3);
-		    TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color207, 
+		    AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color207, 
 			aRect.X + aRect.Width - 1, aRect.Y + 3);
 		    		    		    
 		    // Fixed left padding for the advanced style, which matches the 8 added in
@@ -408,7 +408,7 @@ namespace BellaTra
 		        Rectangle imRect = new Rectangle(aRect.X + iPos, aRect.Y + 7, iWidth, 16);
 		        int iPos1 = iPos;
 		        iPos1 += iWidth;
-		        iPos1 += TorlafenTCConstants.TCAfterEarImage; 
+		        iPos1 += AlfaTCConstants.TCAfterEarImage; 
 		        if (iPos1 < aRect.Width) {
 					DrawImage(g, imRect, anImage);
 		            iPos = iPos1;
@@ -453,9 +453,9 @@ namespace BellaTra
 				aRect.Width - 1, aRect.Height - 3);
 			eBrush.Dispose();
 
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color190, 
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color190, 
 				aRect.X + aRect.Width - 2, aRect.Y + 1);
-			TorlafenTabUtils.DrawLine(g, TorlafenTabUtils.Color190, 
+			AlfaTabUtils.DrawLine(g, AlfaTabUtils.Color190, 
 				aRect.X + aRect.Width - 1, aRect.Y + 2, 
 				aRect.X + aRect.Width - 1, aRect.Y + aRect.Height - 2);
 
@@ -471,7 +471,7 @@ namespace BellaTra
 					iWidth, 16);
 		        int iPos1 = iPos;
 		        iPos1 += iWidth;
-		        iPos1 += TorlafenTCConstants.TCAfterEarImage; 
+		        iPos1 += AlfaTCConstants.TCAfterEarImage; 
 		        // This compares against the full tab width, aIniRect, while the selected variant
 		        // uses the inset aRect.
 		        if (iPos1 < aIniRect.Width) {
@@ -566,7 +566,7 @@ namespace BellaTra
 	
 		private int GetItemWidth(int aNum)
 		{
-			if (appType == TorlafenTabAppearanceType.eAdvanced) {
+			if (appType == AlfaTabAppearanceType.eAdvanced) {
 		    	return GetItemWidthAdv(aNum);
 			}
 			return GetItemWidthDotNet(aNum);
@@ -582,7 +582,7 @@ namespace BellaTra
 		    	return iRet;
 		    }
 			
-			iRet += TorlafenTCConstants.TCBeforeEarContent;
+			iRet += AlfaTCConstants.TCBeforeEarContent;
 		    
 		    if (images[aNum] != null) {
 		        Image anImage = (Image)images[aNum];
@@ -593,7 +593,7 @@ namespace BellaTra
 		        else {
 		            iRet += 16;
 		        }
-		        iRet += TorlafenTCConstants.TCAfterEarImage;
+		        iRet += AlfaTCConstants.TCAfterEarImage;
 		    }
 		                    
 		    Font aFont = GetFont(aNum);
@@ -604,7 +604,7 @@ namespace BellaTra
 		    g.Dispose();
 		    iRet += width;
 		    
-		    iRet += TorlafenTCConstants.TCAfterEarContent;
+		    iRet += AlfaTCConstants.TCAfterEarContent;
 		    
 		    return iRet;
 		}
@@ -630,7 +630,7 @@ namespace BellaTra
 		        else {
 		            iRet += 16;
 		        }
-		        iRet += TorlafenTCConstants.TCAfterEarImage;
+		        iRet += AlfaTCConstants.TCAfterEarImage;
 		    }
 		                    
 		    Font aFont = GetFont(aNum);
@@ -713,7 +713,7 @@ namespace BellaTra
 		private Font GetFont(int iEar) {
 			string familyFont;
 			float fontSize;
-			if (appType == TorlafenTabAppearanceType.eAdvanced) {
+			if (appType == AlfaTabAppearanceType.eAdvanced) {
 				familyFont = "Arial";
 				fontSize = 10;
 			}
@@ -793,7 +793,7 @@ namespace BellaTra
 
 	        names.Insert(iPos, aName);
 	        showNames.Insert(iPos, aShowName);
-	        Image cpy = TorlafenImageUtils.CreateTransparentBitmap(anImage);
+	        Image cpy = AlfaImageUtils.CreateTransparentBitmap(anImage);
 	        images.Insert(iPos, cpy);
 	        AjustWidth();
 	    }
@@ -804,7 +804,7 @@ namespace BellaTra
 
 			names[iItem] = aName;
 			showNames[iItem] = aShowName;
-			Image cpy = TorlafenImageUtils.CreateTransparentBitmap(anImage);
+			Image cpy = AlfaImageUtils.CreateTransparentBitmap(anImage);
 			images[iItem] = cpy;
 			AjustWidth();
 		}

@@ -3,19 +3,19 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using HorizontalAlignment = QuanoLix.HorizontalAlignment;
 
 namespace BellaTra
 {
-	public partial class TorlafenGrid : UserControl
+	public partial class AlfaGrid : UserControl
 	{
 		/// <summary>
 		/// Paints one scrolling data cell: background first, then content by column subtype or
 		/// value type, then the drop-down and hot-spot markers. The finally block disposes the cell
 		/// font whenever DisposeFont is set, so every early return still releases it.
 		/// </summary>
-		protected virtual void DrawDataCell(PaintEventArgs e, TorlafenDataSetCellInfo aCellInfo, Rectangle aCellRect, TorlafenDataSetRow aRow, int iCol)
+		protected virtual void DrawDataCell(PaintEventArgs e, AlfaDataSetCellInfo aCellInfo, Rectangle aCellRect, AlfaDataSetRow aRow, int iCol)
 		{
 			try
 			{
@@ -43,7 +43,7 @@ namespace BellaTra
 				else
 				{
 					LBrush = new SolidBrush(aCellInfo.BgColor);
-					if (aCellInfo.SubType == TorlafenDataSetColSubType.MultiLineText)
+					if (aCellInfo.SubType == AlfaDataSetColSubType.MultiLineText)
 					{
 						aCellRect.Inflate(-2, -2);
 					}
@@ -52,12 +52,12 @@ namespace BellaTra
 				// The value column comes from endColumns by the visible column index, while the
 				// row value is read through ColIndex; the two indexes differ, so neither can stand
 				// in for the other.
-				TorlafenDataSetColInfo LInfo = endColumns[iCol];
-				TorlafenValue LData = null;
+				AlfaDataSetColInfo LInfo = endColumns[iCol];
+				AlfaValue LData = null;
 				// better safe than sorry
 				if (LInfo.ColIndex < 0 || LInfo.ColIndex >= aRow.Values.Count)
 				{
-					LData = new TorlafenStrValue("Column does not exist: " + LInfo.ShowName);
+					LData = new AlfaStrValue("Column does not exist: " + LInfo.ShowName);
 				}
 				else
 				{
@@ -88,9 +88,9 @@ namespace BellaTra
 
 				switch (aCellInfo.SubType)
 				{
-					case TorlafenDataSetColSubType.Icon:
-					case TorlafenDataSetColSubType.TextIcon:
-					case TorlafenDataSetColSubType.IconText:
+					case AlfaDataSetColSubType.Icon:
+					case AlfaDataSetColSubType.TextIcon:
+					case AlfaDataSetColSubType.IconText:
 						{
 							bool tbOk = DrawIconCell(e.Graphics, aCellRect, aCellInfo, LStr);
 							DrawHotSpotIfAny(e, aCellInfo, CopyCellRect);
@@ -103,7 +103,7 @@ namespace BellaTra
 						}
 					// end of case Icon, TextIcon, IconText
 
-					case TorlafenDataSetColSubType.Color:
+					case AlfaDataSetColSubType.Color:
 						{
 							DrawColorCell(e.Graphics, aCellRect, aCellInfo, LStr);
 							DrawColorEditSymbolIfAny(e, aCellInfo, aCellRect);
@@ -130,7 +130,7 @@ namespace BellaTra
 
 				switch (LData.Type)
 				{
-					case TorlafenValueType.Real:
+					case AlfaValueType.Real:
 						double LFloat;
 						{
 							// An invalid format string is logged and the cell keeps the translated
@@ -140,7 +140,7 @@ namespace BellaTra
 							{
 								try
 								{
-									LFloat = ((TorlafenRealValue)LData).Datum;
+									LFloat = ((AlfaRealValue)LData).Datum;
 									LStr = LFloat.ToString(LInfo.ValueFormat);
 								}
 								catch (Exception e2)
@@ -150,7 +150,7 @@ namespace BellaTra
 							}
 							else
 							{
-								LFloat = ((TorlafenRealValue)LData).Datum;
+								LFloat = ((AlfaRealValue)LData).Datum;
 								LStr = LFloat.ToString("N2");
 							}
 
@@ -167,7 +167,7 @@ namespace BellaTra
 							break;
 						}
 
-					case TorlafenValueType.Int:
+					case AlfaValueType.Int:
 						{
 							stringFormat.Alignment = StringAlignment.Far;
 							LTextFormatFlags = TextFormatFlags.Right | TextFormatFlags.VerticalCenter;
@@ -180,13 +180,13 @@ namespace BellaTra
 							break;
 						}
 
-					case TorlafenValueType.DateTime:
-					case TorlafenValueType.Date:
-					case TorlafenValueType.Time:
+					case AlfaValueType.DateTime:
+					case AlfaValueType.Date:
+					case AlfaValueType.Time:
 						{
 							if (LInfo.ValueFormat != "")
 							{
-								DateTime LDate = ((TorlafenDateTimeValue)LData).Datum;
+								DateTime LDate = ((AlfaDateTimeValue)LData).Datum;
 								try
 								{
 									LStr = LDate.ToString(LInfo.ValueFormat);
@@ -202,12 +202,12 @@ namespace BellaTra
 							break;
 						}
 
-					case TorlafenValueType.Boolean:
+					case AlfaValueType.Boolean:
 						{
 							stringFormat.Alignment = StringAlignment.Center;
 							LTextFormatFlags = TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter;
 
-							bool LBool = ((TorlafenBoolValue)LData).Datum;
+							bool LBool = ((AlfaBoolValue)LData).Datum;
 							// When booleans are drawn as colour, a true value fills the text area
 							// and ends drawing, so no drop-down or hot-spot marker follows; false
 							// shows an empty cell.
@@ -223,9 +223,9 @@ namespace BellaTra
 							break;
 						}
 
-					case TorlafenValueType.Ref:
+					case AlfaValueType.Ref:
 						{
-							TorlafenReference LRef = ((TorlafenRefValue)LData).Datum;
+							AlfaReference LRef = ((AlfaRefValue)LData).Datum;
 
 							// Without a non-empty range the reference keeps its translated text; a
 							// reference not found in the range falls back to its own ToString.
@@ -244,14 +244,14 @@ namespace BellaTra
 							}
 							break;
 						}
-					case TorlafenValueType.RefImg:
+					case AlfaValueType.RefImg:
 						{
-							TorlafenRefImage LRefImg = ((TorlafenRefImageValue)LData).Datum;
+							AlfaRefImage LRefImg = ((AlfaRefImageValue)LData).Datum;
 							LStr = LRefImg.Image;
 							// Only a non-empty image reference with a positive instance id becomes
 							// a blue underlined link; the new font is marked for disposal in the
 							// finally block.
-							if (!LRefImg.IsEmpty && LRefImg.Reference.InstanceId > 0 && LRefImg.Image != "" && aCellInfo.SubType == TorlafenDataSetColSubType.TextHyperLink)
+							if (!LRefImg.IsEmpty && LRefImg.Reference.InstanceId > 0 && LRefImg.Image != "" && aCellInfo.SubType == AlfaDataSetColSubType.TextHyperLink)
 							{
 								aCellInfo.Font = new Font(aCellInfo.Font, aCellInfo.Font.Style | FontStyle.Underline);
 								aCellInfo.DisposeFont = true;
@@ -284,7 +284,7 @@ namespace BellaTra
 						}
 				}
 
-				if (aCellInfo.SubType == TorlafenDataSetColSubType.MultiLineText)
+				if (aCellInfo.SubType == AlfaDataSetColSubType.MultiLineText)
 				{
 					// Gives back one of the two pixels per side taken from multi-line cells before
 					// filling, so the text uses a slightly taller area.
@@ -328,12 +328,12 @@ namespace BellaTra
 		/// Only editable colour cells get the edit symbol, drawn at the top right corner from image
 		/// list entry 9.
 		/// </summary>
-		protected virtual void DrawColorEditSymbolIfAny(PaintEventArgs e, TorlafenDataSetCellInfo aCellInfo, Rectangle aCellRect)
+		protected virtual void DrawColorEditSymbolIfAny(PaintEventArgs e, AlfaDataSetCellInfo aCellInfo, Rectangle aCellRect)
 		{
 			if (aCellInfo.ReadOnly)
 				return;
 
-			if (aCellInfo.SubType == TorlafenDataSetColSubType.Color)
+			if (aCellInfo.SubType == AlfaDataSetColSubType.Color)
 			{
 				Image LPic = imageList.Images[9];
 				Rectangle LRec = new Rectangle(
@@ -349,9 +349,9 @@ namespace BellaTra
 		/// Any cell with a non-empty range gets the drop-down arrow from image list entry 4 at its
 		/// top right corner.
 		/// </summary>
-		protected virtual void DrawComboBoxIfAny(PaintEventArgs e, TorlafenDataSetCellInfo aCellInfo, Rectangle aCellRect)
+		protected virtual void DrawComboBoxIfAny(PaintEventArgs e, AlfaDataSetCellInfo aCellInfo, Rectangle aCellRect)
 		{
-			if (!TorlafenDataSet.IsNullOrEmpty(aCellInfo.Range))
+			if (!AlfaDataSet.IsNullOrEmpty(aCellInfo.Range))
 			{
 				Image LPic = imageList.Images[4];
 				Rectangle LRec = new Rectangle(
@@ -363,7 +363,7 @@ namespace BellaTra
 			}
 		}
 
-		protected virtual void DrawPlaceHolder(PaintEventArgs e, TorlafenDataSetCellInfo aCellInfo, Rectangle aCellRect)
+		protected virtual void DrawPlaceHolder(PaintEventArgs e, AlfaDataSetCellInfo aCellInfo, Rectangle aCellRect)
 		{
 			if (String.IsNullOrEmpty(aCellInfo.Placeholder)) return;
 
@@ -393,11 +393,11 @@ namespace BellaTra
 		/// vertically and two pixels right of centre. A 100x20 cell at (0,0) gives a square at
 		/// (46,4).
 		/// </summary>
-		protected void DrawHotSpotIfAny(PaintEventArgs e, TorlafenDataSetCellInfo aCellInfo, Rectangle aCellRect)
+		protected void DrawHotSpotIfAny(PaintEventArgs e, AlfaDataSetCellInfo aCellInfo, Rectangle aCellRect)
 		{
-			if ((aCellInfo.SubType == TorlafenDataSetColSubType.Account) ||
-				(aCellInfo.SubType == TorlafenDataSetColSubType.SubAccount) ||
-				(aCellInfo.SubType == TorlafenDataSetColSubType.Person))
+			if ((aCellInfo.SubType == AlfaDataSetColSubType.Account) ||
+				(aCellInfo.SubType == AlfaDataSetColSubType.SubAccount) ||
+				(aCellInfo.SubType == AlfaDataSetColSubType.Person))
 			{
 				Pen LPen = new Pen(Color.Black);
 				LPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
@@ -429,7 +429,7 @@ namespace BellaTra
 		/// The value is read as an HTML colour; text that does not parse is logged and draws
 		/// nothing, and the background stays visible.
 		/// </summary>
-		protected void DrawColorCell(Graphics g, Rectangle aCellRect, TorlafenDataSetCellInfo aCellInfo, String aStr)
+		protected void DrawColorCell(Graphics g, Rectangle aCellRect, AlfaDataSetCellInfo aCellInfo, String aStr)
 		{
 			Color LColor = Color.Empty;
 			try
@@ -457,7 +457,7 @@ namespace BellaTra
 		/// Buttons are laid out 26 pixels apart; a "-" caption or an icon that cannot be found
 		/// still uses a slot, so later buttons keep their positions.
 		/// </summary>
-		protected void DrawButtonsCell(Graphics g, Rectangle aCellRect, TorlafenButtonArray anArray)
+		protected void DrawButtonsCell(Graphics g, Rectangle aCellRect, AlfaButtonArray anArray)
 		{
 			const int tiSpace = 4;
 
@@ -484,7 +484,7 @@ namespace BellaTra
 				var LPic = LButton.Picture;
 				// A button without a picture name falls back to the "Edit" icon.
 				if (String.IsNullOrEmpty(LPic)) LPic = "Edit";
-				var LIcon = TorlafenRunTimeEnv.ModelSource.IconManager.GetIcon(LPic, TorlafenIconType.S);
+				var LIcon = AlfaRunTimeEnv.ModelSource.IconManager.GetIcon(LPic, AlfaIconType.S);
 				if (LIcon == null)
 				{
 					tiLeft += 26;
@@ -502,7 +502,7 @@ namespace BellaTra
 		/// with "Icon:", "IconText:" or "TextIcon:"; the prefix is removed. A name mapped under
 		/// "Picture" is replaced by its target. Returns false when no marker is found.
 		/// </summary>
-		protected bool DrawIconCell(Graphics g, Rectangle aCellRect, TorlafenDataSetCellInfo aCellInfo, String aStr)
+		protected bool DrawIconCell(Graphics g, Rectangle aCellRect, AlfaDataSetCellInfo aCellInfo, String aStr)
 		{
 			const string cstrMarker = "Icon:";
 			const string cstrMarker2 = "IconText:";
@@ -525,7 +525,7 @@ namespace BellaTra
 				LStr = LStr.Substring(LMarker.Length);
 			}
 
-			TorlafenViewMapEntry LEntry = TorlafenRunTimeEnv.ModelSource.Solution.GetViewMapEntry("Picture", LStr);
+			AlfaViewMapEntry LEntry = AlfaRunTimeEnv.ModelSource.Solution.GetViewMapEntry("Picture", LStr);
 			if (LEntry != null)
 			{
 				LStr = LEntry.Target;
@@ -533,10 +533,10 @@ namespace BellaTra
 
 			switch (aCellInfo.SubType)
 			{
-				case TorlafenDataSetColSubType.Icon:
-				case TorlafenDataSetColSubType.TextIcon:
-				case TorlafenDataSetColSubType.IconText:
-					TorlafenIcon LIcon = TorlafenRunTimeEnv.ModelSource.IconManager.GetIcon(LStr, TorlafenIconType.S);
+				case AlfaDataSetColSubType.Icon:
+				case AlfaDataSetColSubType.TextIcon:
+				case AlfaDataSetColSubType.IconText:
+					AlfaIcon LIcon = AlfaRunTimeEnv.ModelSource.IconManager.GetIcon(LStr, AlfaIconType.S);
 					DrawCustomIcon(g, aCellRect, aCellInfo, LIcon, aStr);
 					return true;
 			}
@@ -548,7 +548,7 @@ namespace BellaTra
 		/// Works on a copy of the icon so that making the bottom-left pixel colour transparent
 		/// leaves the shared icon image as it is.
 		/// </summary>
-		protected void DrawCustomIcon(Graphics graph, Rectangle aCellRect, TorlafenDataSetCellInfo aCellInfo, TorlafenIcon anIcon, String aStr)
+		protected void DrawCustomIcon(Graphics graph, Rectangle aCellRect, AlfaDataSetCellInfo aCellInfo, AlfaIcon anIcon, String aStr)
 		{
 			if (anIcon == null)
 			{
@@ -562,7 +562,7 @@ namespace BellaTra
 			Color LColor = LBitmap.GetPixel(0, LBitmap.Height - 1);
 			LBitmap.MakeTransparent(LColor);
 
-			if (aCellInfo.SubType == TorlafenDataSetColSubType.TextIcon)
+			if (aCellInfo.SubType == AlfaDataSetColSubType.TextIcon)
 			{
 				TextFormatFlags flags = 0 | TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix;
 				// Text is measured and drawn with the control's font, not the cell font, so the
@@ -593,7 +593,7 @@ namespace BellaTra
 				LRec = new Rectangle(tiLeft, tiTop, anIcon.Image.Width + 1, anIcon.Image.Height + 1);
 				DrawImage(graph, LRec, LBitmap, true);
 			}
-			if (aCellInfo.SubType == TorlafenDataSetColSubType.Icon)
+			if (aCellInfo.SubType == AlfaDataSetColSubType.Icon)
 			{
 				switch (aCellInfo.Alignment)
 				{
@@ -612,7 +612,7 @@ namespace BellaTra
 				var LRec = new Rectangle(tiLeft, tiTop, anIcon.Image.Width + 1, anIcon.Image.Height + 1);
 				DrawImage(graph, LRec, LBitmap, true);
 			}
-			if (aCellInfo.SubType == TorlafenDataSetColSubType.IconText)
+			if (aCellInfo.SubType == AlfaDataSetColSubType.IconText)
 			{
 				TextFormatFlags flags = 0 | TextFormatFlags.NoPadding | TextFormatFlags.NoPrefix;
 				SizeF LSize = TextRenderer.MeasureText(graph, aStr, this.Font);
@@ -689,7 +689,7 @@ namespace BellaTra
 
 		private void DrawFocusCell(PaintEventArgs e, Rectangle aCellRect)
 		{
-			Pen LPen = new Pen(TorlafenGuiScheme.CurrentScheme.DSForeColor);
+			Pen LPen = new Pen(AlfaGuiScheme.CurrentScheme.DSForeColor);
 			LPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
 			aCellRect.Inflate(-1, -1);
 			e.Graphics.DrawRectangle(LPen, aCellRect);
@@ -706,13 +706,13 @@ namespace BellaTra
 
 			int tiLeft = 0, tiTop = 0;
 
-			TorlafenObjectArray LArray = new TorlafenObjectArray();
+			AlfaObjectArray LArray = new AlfaObjectArray();
 
 			// Several fixed columns can share one top parent header; each parent is painted only
 			// once, left to right.
 			for (int ti = 0; ti < FixedColCount; ti++)
 			{
-				TorlafenDataSetColInfo LColInfo = endColumns[ti].GetTopParent();
+				AlfaDataSetColInfo LColInfo = endColumns[ti].GetTopParent();
 				if (LArray.IndexOfObject(LColInfo) == -1)
 				{
 					LArray.Add(LColInfo);
@@ -721,7 +721,7 @@ namespace BellaTra
 
 			for (int ti = 0; ti < LArray.Count; ti++)
 			{
-				TorlafenDataSetColInfo LColInfo = (TorlafenDataSetColInfo)LArray[ti];
+				AlfaDataSetColInfo LColInfo = (AlfaDataSetColInfo)LArray[ti];
 
 				PaintDataHeader(e, LColInfo, tiLeft, tiTop, 0);
 				tiLeft += LColInfo.Rectangle.Width;
@@ -762,7 +762,7 @@ namespace BellaTra
 					int tiWidth = GetColWidth(iCol1);
 
 					Rectangle LCell = new Rectangle(tiLeft, tiTop, tiWidth, tiHeight);
-					TorlafenDataSetCellInfo tiCellInfo = GetCellInfo(iRow, iCol1);
+					AlfaDataSetCellInfo tiCellInfo = GetCellInfo(iRow, iCol1);
 					DrawFixColDataCell(e, tiCellInfo, LCell, iRow, iCol1);
 					// The focus mark is drawn after the cell content so the fill does not cover
 					// it.
@@ -783,7 +783,7 @@ namespace BellaTra
 		/// formatting, and a cell with no value and no translation stays empty without a
 		/// placeholder.
 		/// </summary>
-		protected virtual void DrawFixColDataCell(PaintEventArgs e, TorlafenDataSetCellInfo aCellInfo, Rectangle aCellRect, int iRow, int iCol)
+		protected virtual void DrawFixColDataCell(PaintEventArgs e, AlfaDataSetCellInfo aCellInfo, Rectangle aCellRect, int iRow, int iCol)
 		{
 			if (bInit) return;
 
@@ -806,12 +806,12 @@ namespace BellaTra
 				e.Graphics.FillRectangle(LBrush, aCellRect);
 				LBrush.Dispose();
 			}
-			TorlafenDataSetColInfo LInfo = endColumns[iCol];
-			TorlafenValue LData = null;
+			AlfaDataSetColInfo LInfo = endColumns[iCol];
+			AlfaValue LData = null;
 			// better safe than sorry
 			if (LInfo.ColIndex < 0 || LInfo.ColIndex >= ds[iRow].Values.Count)
 			{
-				LData = new TorlafenStrValue("Column does not exist: " + LInfo.ShowName);
+				LData = new AlfaStrValue("Column does not exist: " + LInfo.ShowName);
 			}
 			else
 			{

@@ -5,16 +5,16 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Printing;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
-using TorlafenWin;
+using AlfaWin;
 using ZalveDor;
 
 #pragma warning disable 1591
 
 namespace BellaTra
 {
-    public partial class TorlafenGrid : UserControl
+    public partial class AlfaGrid : UserControl
     {
         protected virtual void OnPaintAdminHeader(object sender, PaintEventArgs e)
         {
@@ -26,7 +26,7 @@ namespace BellaTra
             // below it.
             Rectangle rcBack = new(0, 0, adminHeaderPanel.Width, adminHeaderPanel.Height - headerRowsHeight);
 
-            SolidBrush br = new(TorlafenGuiScheme.CurrentScheme.DSHeaderBackColor2);
+            SolidBrush br = new(AlfaGuiScheme.CurrentScheme.DSHeaderBackColor2);
             e.Graphics.FillRectangle(br, rcBack);
             br.Dispose();
 
@@ -34,13 +34,13 @@ namespace BellaTra
 
             if (gridStyle != DataSetGridStyle.Invisible)
             {
-                gridPen.Color = TorlafenGuiScheme.CurrentScheme.DSHeaderGridColor;
+                gridPen.Color = AlfaGuiScheme.CurrentScheme.DSHeaderGridColor;
                 e.Graphics.DrawLine(gridPen, rcBack.Left, rcBack.Bottom - 1, rcBack.Right, rcBack.Bottom - 1);
             }
 
             if (ds != null && headerRowsHeight > 0)
             {
-                gridPen.Color = TorlafenGuiScheme.CurrentScheme.DSHeaderGridColor;
+                gridPen.Color = AlfaGuiScheme.CurrentScheme.DSHeaderGridColor;
                 int yStart = rcBack.Bottom;
                 for (int iHr = 0; iHr < ds.HeaderRows.Count; iHr++)
                 {
@@ -72,21 +72,21 @@ namespace BellaTra
             int boxBottom = boxTop + s.Height;
 
             br = new SolidBrush(Color.LightGray);
-            gridPen.Color = TorlafenGuiScheme.CurrentScheme.DSTreeColor;
+            gridPen.Color = AlfaGuiScheme.CurrentScheme.DSTreeColor;
             for (int level = 0; level < treeLevel; level++)
             {
                 rcBack = new Rectangle(boxLeft, boxTop, boxRight - boxLeft, boxBottom - boxTop);
-                br.Color = TorlafenGuiScheme.CurrentScheme.DSBackAlterColor1;
+                br.Color = AlfaGuiScheme.CurrentScheme.DSBackAlterColor1;
                 e.Graphics.FillRectangle(br, rcBack);
                 e.Graphics.DrawRectangle(gridPen, rcBack);
 
                 string text = (level + 1).ToString();
                 stringFormat.Alignment = StringAlignment.Center;
                 stringFormat.LineAlignment = StringAlignment.Center;
-                br.Color = TorlafenGuiScheme.CurrentScheme.DSTreeColor;
+                br.Color = AlfaGuiScheme.CurrentScheme.DSTreeColor;
 
                 TextFormatFlags flags = TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPrefix | TextFormatFlags.NoPadding | TextFormatFlags.EndEllipsis;
-                TextRenderer.DrawText(e.Graphics, text, treeFont, rcBack, TorlafenGuiScheme.CurrentScheme.DSForeColor,
+                TextRenderer.DrawText(e.Graphics, text, treeFont, rcBack, AlfaGuiScheme.CurrentScheme.DSForeColor,
                     flags);
                 boxLeft += s.Width + 2;
                 boxRight = boxLeft + s.Width;
@@ -117,14 +117,14 @@ namespace BellaTra
 
                 Rectangle rcCell = new(0, yStart, adminPanel.Width, currentHeight);
 
-                TorlafenDataSetCellInfo cellInfo = GetCellInfo(iRow, -1);
+                AlfaDataSetCellInfo cellInfo = GetCellInfo(iRow, -1);
                 DrawAdminCell(e, cellInfo, rcCell, iRow);
 
                 yStart += currentHeight;
             }
         }
 
-        protected virtual void DrawAdminCell(PaintEventArgs e, TorlafenDataSetCellInfo aCellInfo, Rectangle aCellRect, int iRow)
+        protected virtual void DrawAdminCell(PaintEventArgs e, AlfaDataSetCellInfo aCellInfo, Rectangle aCellRect, int iRow)
         {
             if (bInit)
             {
@@ -198,9 +198,9 @@ namespace BellaTra
                 return;
             }
 
-            Pen gridPen = new(TorlafenGuiScheme.CurrentScheme.DSForeColor);
+            Pen gridPen = new(AlfaGuiScheme.CurrentScheme.DSForeColor);
 
-            TorlafenDataSetRow r = ds[iRow];
+            AlfaDataSetRow r = ds[iRow];
             if (r.HasChildren)
             {
                 // The expand box is indented one tree box width per level, past treeBoxOffset.
@@ -220,7 +220,7 @@ namespace BellaTra
             }
 
             int iIndent = treeBoxOffset;
-            gridPen.Color = TorlafenGuiScheme.CurrentScheme.DSTreeColor;
+            gridPen.Color = AlfaGuiScheme.CurrentScheme.DSTreeColor;
             // The next row's level decides each guide line: levels below it continue down to yEnd,
             // the others stop at mid row with an elbow. The last row has -1, so every line ends in
             // an elbow.
@@ -574,21 +574,21 @@ namespace BellaTra
                 RECT fixedRect = new RECT(0, 0, dataPanel1.Width, dataPanel1.Height);
                 // ScrollWindow moves the existing pixels and invalidates only the uncovered strip,
                 // so only one row is repainted per line step.
-                TorlafenWin32.ScrollWindow(dataPanel1.Handle, 0, Amount, ref rect, ref fixedRect);
+                AlfaWin32.ScrollWindow(dataPanel1.Handle, 0, Amount, ref rect, ref fixedRect);
             }
 
             if (dataPanel2.Visible)
             {
                 RECT rect = new RECT(0, 0, dataPanel2.Width, dataPanel2.Height);
                 RECT fixedRect = new RECT(0, 0, dataPanel2.Width, dataPanel2.Height);
-                TorlafenWin32.ScrollWindow(dataPanel2.Handle, 0, Amount, ref rect, ref fixedRect);
+                AlfaWin32.ScrollWindow(dataPanel2.Handle, 0, Amount, ref rect, ref fixedRect);
             }
 
             if (adminPanel.Visible)
             {
                 RECT rect = new RECT(0, 0, adminDataPanel.Width, adminDataPanel.Height);
                 RECT fixedRect = new RECT(0, 0, adminDataPanel.Width, adminDataPanel.Height);
-                TorlafenWin32.ScrollWindow(adminDataPanel.Handle, 0, Amount, ref rect, ref fixedRect);
+                AlfaWin32.ScrollWindow(adminDataPanel.Handle, 0, Amount, ref rect, ref fixedRect);
             }
         }
 
@@ -632,7 +632,7 @@ namespace BellaTra
             {
                 RECT rect = new RECT(0, 0, dataPanel2.Width, dataPanel2.Height);
                 RECT fixedRect = new RECT(0, 0, dataPanel2.Width, dataPanel2.Height);
-                TorlafenWin32.ScrollWindow(dataPanel2.Handle, amount, 0, ref rect, ref fixedRect);
+                AlfaWin32.ScrollWindow(dataPanel2.Handle, amount, 0, ref rect, ref fixedRect);
             }
 
             // Scrolling a zero-width header is skipped.
@@ -640,7 +640,7 @@ namespace BellaTra
             {
                 RECT rect = new RECT(0, 0, headerPanel2.Width, headerPanel2.Height);
                 RECT fixedRect = new RECT(0, 0, headerPanel2.Width, headerPanel2.Height);
-                TorlafenWin32.ScrollWindow(headerPanel2.Handle, amount, 0, ref rect, ref fixedRect);
+                AlfaWin32.ScrollWindow(headerPanel2.Handle, amount, 0, ref rect, ref fixedRect);
             }
         }
 
@@ -793,7 +793,7 @@ namespace BellaTra
             if (hit.Position == GridPosition.RowButton || hit.Position == GridPosition.HeaderRowButton)
             {
                 // Row and header buttons are expected to be TorlafenButton.
-                TorlafenButton oLButton = hit.HotSpot.Button as TorlafenButton;
+                AlfaButton oLButton = hit.HotSpot.Button as AlfaButton;
                 if (oLButton.Enabled)
                 {
                     panel.Cursor = Cursors.Hand;
@@ -812,7 +812,7 @@ namespace BellaTra
 
             if (hit.Position == GridPosition.DataCell)
             {
-                TorlafenDataSetCellInfo cellInfo = GetCellInfo(hit.Row, hit.Col);
+                AlfaDataSetCellInfo cellInfo = GetCellInfo(hit.Row, hit.Col);
                 if (!cellInfo.ReadOnly)
                 {
                     panel.Cursor = Cursors.Hand;
@@ -832,12 +832,12 @@ namespace BellaTra
 
                 // Se la cella contiene un immagine da visualizzare
                 // imposta il puntatore a mano
-                if (endColumns[hit.Col].SubType == TorlafenDataSetColSubType.Image)
+                if (endColumns[hit.Col].SubType == AlfaDataSetColSubType.Image)
                 {
-                    TorlafenValue cellValue = ds[hit.Row][hit.Col];
+                    AlfaValue cellValue = ds[hit.Row][hit.Col];
                     if (cellValue.Defined())
                     {
-                        TorlafenRefImage image = ((TorlafenRefImageValue)cellValue).Datum;
+                        AlfaRefImage image = ((AlfaRefImageValue)cellValue).Datum;
 
                         if (!image.IsEmpty && image.InstanceId > 0)
                         {

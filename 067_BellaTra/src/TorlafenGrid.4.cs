@@ -6,11 +6,11 @@ using System.Windows.Forms;
 using System.ComponentModel;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Drawing.Drawing2D;
 
 namespace BellaTra {
-  public partial class TorlafenGrid : System.Windows.Forms.UserControl
+  public partial class AlfaGrid : System.Windows.Forms.UserControl
   {
     #region Event Handlers
     protected virtual bool RightMouseDown(object sender, System.Windows.Forms.MouseEventArgs e, GridHit aHit) {
@@ -19,13 +19,13 @@ namespace BellaTra {
           return false;
         }
 
-        TorlafenDataSetColInfoArray hiddenColumns = ds.Info.GetHiddenColumns();
-        this.currentContextMenu = new TorlafenContextMenu();
+        AlfaDataSetColInfoArray hiddenColumns = ds.Info.GetHiddenColumns();
+        this.currentContextMenu = new AlfaContextMenu();
 
         // Hide is offered only while more than one column would stay visible. For example, with 5
         // columns it is offered only while at most 3 are hidden.
         if (aHit.ColInfo.CanHide && hiddenColumns.Count < (ds.Info.Columns.Count - 1)) {
-          TorlafenUniEntry entry = new TorlafenUniEntry("hideColumn", Tr.Translate("Hide"), null, false);
+          AlfaUniEntry entry = new AlfaUniEntry("hideColumn", Tr.Translate("Hide"), null, false);
           entry.Handler += new ActionHandler(CmHideColumn);
           entry.Tag = aHit.ColInfo;
           this.currentContextMenu.AddEntry(entry);
@@ -38,7 +38,7 @@ namespace BellaTra {
             this.currentContextMenu.AddSeparator();
           }
           for (int i = 0; i < hiddenColumns.Count; i++) {
-            TorlafenUniEntry entry = new TorlafenUniEntry("unhideColumn" + i.ToString(), Tr.Translate("Unhide") + " '" + hiddenColumns[i].ShowName + "'", null, false);
+            AlfaUniEntry entry = new AlfaUniEntry("unhideColumn" + i.ToString(), Tr.Translate("Unhide") + " '" + hiddenColumns[i].ShowName + "'", null, false);
             entry.Handler += new ActionHandler(CmUnhideColumn);
             entry.Tag = hiddenColumns[i];
             this.currentContextMenu.AddEntry(entry);
@@ -49,15 +49,15 @@ namespace BellaTra {
           if (this.currentContextMenu.Entries.Count > 0) {
             this.currentContextMenu.AddSeparator();
           }
-          TorlafenUniEntry entry = new TorlafenUniEntry("CopyColumn", Tr.Translate("Copy Column Values"), null, false);
+          AlfaUniEntry entry = new AlfaUniEntry("CopyColumn", Tr.Translate("Copy Column Values"), null, false);
           entry.Handler += new ActionHandler(CmCopyColumn);
           entry.Tag = aHit.ColInfo;
           this.currentContextMenu.AddEntry(entry);
         }
         // Paste is offered only when the clipboard holds a column. A copied row does not enable
         // it.
-        if (aHit.ColInfo.CanPaste && clipboard.Count != 0 && clipboard[0] is TorlafenDataSetColInfo) {
-          TorlafenUniEntry entry = new TorlafenUniEntry("PasteIntoColumn", Tr.Translate("Paste Column Values"), null, false);
+        if (aHit.ColInfo.CanPaste && clipboard.Count != 0 && clipboard[0] is AlfaDataSetColInfo) {
+          AlfaUniEntry entry = new AlfaUniEntry("PasteIntoColumn", Tr.Translate("Paste Column Values"), null, false);
           entry.Handler += new ActionHandler(CmPasteIntoColumn);
           entry.Tag = aHit.ColInfo;
           this.currentContextMenu.AddEntry(entry);
@@ -74,7 +74,7 @@ namespace BellaTra {
         var cellInfo = this.GetCellInfo(aHit.Row, aHit.Col);
         if (cellInfo != null)
         {
-          this.currentContextMenu = new TorlafenContextMenu();
+          this.currentContextMenu = new AlfaContextMenu();
 
           if (cellInfo.CanCopy)
           {
@@ -82,14 +82,14 @@ namespace BellaTra {
             {
               this.currentContextMenu.AddSeparator();
             }
-            TorlafenUniEntry entry = new TorlafenUniEntry("CopyRow", Tr.Translate("Copy Row Values"), null, false);
+            AlfaUniEntry entry = new AlfaUniEntry("CopyRow", Tr.Translate("Copy Row Values"), null, false);
             entry.Handler += new ActionHandler(CmCopyRow);
             entry.Tag = ds[aHit.Row];
             this.currentContextMenu.AddEntry(entry);
           }
-          if (cellInfo.CanPaste && clipboard.Count != 0 && clipboard[0] is TorlafenDataSetRow)
+          if (cellInfo.CanPaste && clipboard.Count != 0 && clipboard[0] is AlfaDataSetRow)
           {
-            TorlafenUniEntry entry = new TorlafenUniEntry("PasteIntoRow", Tr.Translate("Paste Row Values"), null, false);
+            AlfaUniEntry entry = new AlfaUniEntry("PasteIntoRow", Tr.Translate("Paste Row Values"), null, false);
             entry.Handler += new ActionHandler(CmPasteIntoRow);
             entry.Tag = ds[aHit.Row];
             this.currentContextMenu.AddEntry(entry);
@@ -113,33 +113,33 @@ namespace BellaTra {
     /// The scroll range and hot spots depend on the visible columns, so both are rebuilt before
     /// repainting.
     /// </summary>
-    private void CmHideColumn(TorlafenUniEntry anEntry) {
-      (anEntry.Tag as TorlafenCore.TorlafenDataSetColInfo).Hide();
+    private void CmHideColumn(AlfaUniEntry anEntry) {
+      (anEntry.Tag as AlfaCore.AlfaDataSetColInfo).Hide();
       InitHorScroll();
       InitHotSpots();
       Refresh();
     }
 
-    private void CmUnhideColumn(TorlafenUniEntry anEntry) {
-      (anEntry.Tag as TorlafenCore.TorlafenDataSetColInfo).Unhide();
+    private void CmUnhideColumn(AlfaUniEntry anEntry) {
+      (anEntry.Tag as AlfaCore.AlfaDataSetColInfo).Unhide();
       InitHorScroll();
       InitHotSpots();
       Refresh();
     }
 
-    private void CmCopyColumn(TorlafenUniEntry anEntry) {
-      TorlafenCore.TorlafenDataSetColInfo aColInfo = anEntry.Tag as TorlafenCore.TorlafenDataSetColInfo;
+    private void CmCopyColumn(AlfaUniEntry anEntry) {
+      AlfaCore.AlfaDataSetColInfo aColInfo = anEntry.Tag as AlfaCore.AlfaDataSetColInfo;
       this.clipboard.Clear();
       this.clipboard.Add(aColInfo);
     }
 
-    private void CmPasteIntoColumn(TorlafenUniEntry anEntry) {
-      if (clipboard.Count == 0 || !(clipboard[0] is TorlafenDataSetColInfo)) {
+    private void CmPasteIntoColumn(AlfaUniEntry anEntry) {
+      if (clipboard.Count == 0 || !(clipboard[0] is AlfaDataSetColInfo)) {
         return;
       }
 
-      TorlafenCore.TorlafenDataSetColInfo sourceInfo = (TorlafenCore.TorlafenDataSetColInfo)clipboard[0];
-      TorlafenCore.TorlafenDataSetColInfo targetInfo = anEntry.Tag as TorlafenCore.TorlafenDataSetColInfo;
+      AlfaCore.AlfaDataSetColInfo sourceInfo = (AlfaCore.AlfaDataSetColInfo)clipboard[0];
+      AlfaCore.AlfaDataSetColInfo targetInfo = anEntry.Tag as AlfaCore.AlfaDataSetColInfo;
 
       // Check handmade columns
       if (sourceInfo.ColIndex == -1 || targetInfo.ColIndex == -1) {
@@ -150,12 +150,12 @@ namespace BellaTra {
       // Target cells without cell info or marked read-only are left unchanged.
       for (int rowIndex = 0; rowIndex < this.ds.Count; rowIndex++) {
         if (this.ds[rowIndex].Level == 0) {
-          TorlafenDataSetRowArray rows = new TorlafenDataSetRowArray();
+          AlfaDataSetRowArray rows = new AlfaDataSetRowArray();
           this.ds[rowIndex].GetAllChildRows(rows);
           for (int i = 0; i < rows.Count; i++) {
-            TorlafenCore.TorlafenDataSetCellInfo cellInfo = rows[i].GetCellInfo(targetInfo.ColIndex);
+            AlfaCore.AlfaDataSetCellInfo cellInfo = rows[i].GetCellInfo(targetInfo.ColIndex);
             if (cellInfo != null && !cellInfo.ReadOnly) {
-              TorlafenValue aValue = rows[i][sourceInfo.ColIndex];
+              AlfaValue aValue = rows[i][sourceInfo.ColIndex];
               rows[i][targetInfo.ColIndex].Set(aValue);
             }
           }
@@ -165,19 +165,19 @@ namespace BellaTra {
       Refresh();
     }
 
-    private void CmCopyRow(TorlafenUniEntry anEntry) {
-      TorlafenCore.TorlafenDataSetRow aRow = anEntry.Tag as TorlafenCore.TorlafenDataSetRow;
+    private void CmCopyRow(AlfaUniEntry anEntry) {
+      AlfaCore.AlfaDataSetRow aRow = anEntry.Tag as AlfaCore.AlfaDataSetRow;
       this.clipboard.Clear();
       this.clipboard.Add(aRow);
     }
 
-    private void CmPasteIntoRow(TorlafenUniEntry anEntry) {
-      if (clipboard.Count == 0 || !(clipboard[0] is TorlafenDataSetRow)) {
+    private void CmPasteIntoRow(AlfaUniEntry anEntry) {
+      if (clipboard.Count == 0 || !(clipboard[0] is AlfaDataSetRow)) {
         return;
       }
 
-      TorlafenCore.TorlafenDataSetRow sourceRow = (TorlafenCore.TorlafenDataSetRow)clipboard[0];
-      TorlafenCore.TorlafenDataSetRow targetRow = anEntry.Tag as TorlafenCore.TorlafenDataSetRow;
+      AlfaCore.AlfaDataSetRow sourceRow = (AlfaCore.AlfaDataSetRow)clipboard[0];
+      AlfaCore.AlfaDataSetRow targetRow = anEntry.Tag as AlfaCore.AlfaDataSetRow;
 
       // Values are matched by position, up to the source row's value count. Read-only target cells
       // are skipped.
@@ -378,9 +378,9 @@ namespace BellaTra {
         }
       }
 
-      int colIndex = ((TorlafenDataSetColInfo)this.endColumns[aHit.Col]).ColIndex;
-      TorlafenValue aValue = ds.HeaderRows[aHit.Row][colIndex];
-      TorlafenDataSetCellInfo aCellInfo = GetHeaderRowCellInfo(ds.HeaderRows[aHit.Row], aHit.Col);
+      int colIndex = ((AlfaDataSetColInfo)this.endColumns[aHit.Col]).ColIndex;
+      AlfaValue aValue = ds.HeaderRows[aHit.Row][colIndex];
+      AlfaDataSetCellInfo aCellInfo = GetHeaderRowCellInfo(ds.HeaderRows[aHit.Row], aHit.Col);
 
       this.EditCellValue(aPanel, aCellInfo, aValue);
     }
@@ -399,11 +399,11 @@ namespace BellaTra {
         return;
       }
 
-      TorlafenCore.TorlafenDataSetCellInfo aCellInfo = GetCellInfo(iRow, iCol);
-      TorlafenCore.TorlafenDataSetColInfo aColInfo = null;
+      AlfaCore.AlfaDataSetCellInfo aCellInfo = GetCellInfo(iRow, iCol);
+      AlfaCore.AlfaDataSetColInfo aColInfo = null;
 
       try {
-        aColInfo = (TorlafenCore.TorlafenDataSetColInfo)endColumns[iCol];
+        aColInfo = (AlfaCore.AlfaDataSetColInfo)endColumns[iCol];
       } catch (Exception ex) {
         LogHelper.WriteDebug(LogSubjects.Trace, ex.Message, ex);
       }
@@ -440,14 +440,14 @@ namespace BellaTra {
         this.OnDataColSelect(iCol, this.isColumnSelected);
       }
 
-      TorlafenValue aValue = ds[iRow][colIndex];
+      AlfaValue aValue = ds[iRow][colIndex];
       if (this.OnMasterMouseClick != null) {
         this.OnMasterMouseClick(ds[iRow].Reference, iRow, colIndex, bCtrl, bShift, bAlt);
       }
 
-      if (aCellInfo.SubType == TorlafenDataSetColSubType.Link ||
-          aCellInfo.SubType == TorlafenDataSetColSubType.DateLink ||
-          aCellInfo.SubType == TorlafenDataSetColSubType.TimeLink) {
+      if (aCellInfo.SubType == AlfaDataSetColSubType.Link ||
+          aCellInfo.SubType == AlfaDataSetColSubType.DateLink ||
+          aCellInfo.SubType == AlfaDataSetColSubType.TimeLink) {
         int top = GetRowOffset(iRow);
         int left = GetColOffset(iCol);
         int width = GetCellDrawWidth(iCol, aCellInfo);
@@ -467,23 +467,23 @@ namespace BellaTra {
         }
       }
 
-      if (aCellInfo.SubType == TorlafenDataSetColSubType.Graphics) {
+      if (aCellInfo.SubType == AlfaDataSetColSubType.Graphics) {
         if (!aValue.Defined()) {
           return;
         }
 
         switch (aValue.Type) {
-          case TorlafenValueType.Image:
-            string strValue = ((TorlafenCore.TorlafenStrValue)aValue).Datum;
+          case AlfaValueType.Image:
+            string strValue = ((AlfaCore.AlfaStrValue)aValue).Datum;
             if (this.OnDataSetNavigateToUrl != null) {
               // An image value may hold several '|'-separated parts, and only the first one is
               // passed on.
-              TorlafenStrArray objList = new TorlafenStrArray(strValue, '|');
+              AlfaStrArray objList = new AlfaStrArray(strValue, '|');
               this.OnDataSetNavigateToUrl(objList[0]);
             }
             break;
-          case TorlafenValueType.Object:
-            TorlafenRefImage imgValue = ((TorlafenCore.TorlafenRefImageValue)aValue).Datum;
+          case AlfaValueType.Object:
+            AlfaRefImage imgValue = ((AlfaCore.AlfaRefImageValue)aValue).Datum;
             if (this.OnDataSetNavigateToObject != null) {
               this.OnDataSetNavigateToObject(imgValue);
             }
@@ -884,19 +884,19 @@ namespace BellaTra {
     }
 
     protected int GetColWidth(int iCol) {
-      return ((TorlafenDataSetColInfo)endColumns[iCol]).Rectangle.Width;
+      return ((AlfaDataSetColInfo)endColumns[iCol]).Rectangle.Width;
     }
 
     /// <summary>
     /// A spanned cell draws across the following columns, but never past the last column. With 6
     /// columns, iCol 4 and ColSpan 4, only columns 4 and 5 are summed.
     /// </summary>
-    private int GetCellDrawWidth(int iCol, TorlafenCore.TorlafenDataSetCellInfo aCellInfo) {
+    private int GetCellDrawWidth(int iCol, AlfaCore.AlfaDataSetCellInfo aCellInfo) {
       if (aCellInfo.ColSpan == 1) {
-        return ((TorlafenCore.TorlafenDataSetColInfo)endColumns[iCol]).Rectangle.Width;
+        return ((AlfaCore.AlfaDataSetColInfo)endColumns[iCol]).Rectangle.Width;
       } else  // DATA is the in the spanned cell
       {
-        int width = ((TorlafenCore.TorlafenDataSetColInfo)endColumns[iCol]).Rectangle.Width;
+        int width = ((AlfaCore.AlfaDataSetColInfo)endColumns[iCol]).Rectangle.Width;
         int colSpan = Math.Min(endColumns.Count, iCol + aCellInfo.ColSpan);
         for (int i = iCol + 1; i < colSpan; i++) {
           width += GetColWidth(i);
@@ -917,7 +917,7 @@ namespace BellaTra {
       if (iCol < FixedColCount) {
         int panelWidth = 0;
         for (int i = 0; i < FixedColCount; i++) {
-          panelWidth += ((TorlafenDataSetColInfo)endColumns[i]).Rectangle.Width;
+          panelWidth += ((AlfaDataSetColInfo)endColumns[i]).Rectangle.Width;
         }
         gridPanel1.Width = panelWidth;
       }

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using System.Security;
 
@@ -14,18 +14,18 @@ namespace BellaTra
 	// torlafenGrid
 	//
 	/////////////////////////////////////////////////////////////////////////////
-	public partial class TorlafenGrid : UserControl
+	public partial class AlfaGrid : UserControl
 	{
 		/// <summary>
 		/// Builds a fresh cell style for one data cell. iCol is a grid column index mapped through
 		/// endColumns, and -1 means no column, which skips the per-column lookup and leaves only
 		/// row, scheme and selection styling.
 		/// </summary>
-		private TorlafenCore.TorlafenDataSetCellInfo GetCellInfo(int iRow, int iCol)
+		private AlfaCore.AlfaDataSetCellInfo GetCellInfo(int iRow, int iCol)
 		{
-			TorlafenCore.TorlafenDataSetCellInfo cellInfo = new TorlafenCore.TorlafenDataSetCellInfo();
+			AlfaCore.AlfaDataSetCellInfo cellInfo = new AlfaCore.AlfaDataSetCellInfo();
 
-			TorlafenDataSetColInfo colInfo = null;
+			AlfaDataSetColInfo colInfo = null;
 
 			if (iCol != -1)
 			{
@@ -47,17 +47,17 @@ namespace BellaTra
 				// copied so the colour and font changes below never write back into the data set.
 				if (cellInfo == null)
 				{
-					cellInfo = new TorlafenCore.TorlafenDataSetCellInfo();
+					cellInfo = new AlfaCore.AlfaDataSetCellInfo();
 					cellInfo.ReadOnly = colInfo.ReadOnly;
 					cellInfo.Range = colInfo.Range;
 					cellInfo.SubType = colInfo.SubType;
 					cellInfo.Alignment = colInfo.Alignment;
 				}
 				else
-					cellInfo = new TorlafenCore.TorlafenDataSetCellInfo(cellInfo);
+					cellInfo = new AlfaCore.AlfaDataSetCellInfo(cellInfo);
 			}
 
-			TorlafenCore.TorlafenDataSetRowInfo rowInfo = (ds[iRow] as TorlafenCore.TorlafenDataSetRow).RowInfo;
+			AlfaCore.AlfaDataSetRowInfo rowInfo = (ds[iRow] as AlfaCore.AlfaDataSetRow).RowInfo;
 
 			// set font
 			if (cellInfo.Font == null)
@@ -81,7 +81,7 @@ namespace BellaTra
 
 			// Html cells return here with only their font resolved. Their colours stay as stored,
 			// and neither selection nor hover colouring is applied.
-			if (cellInfo.SubType == TorlafenCore.TorlafenDataSetColSubType.Html)
+			if (cellInfo.SubType == AlfaCore.AlfaDataSetColSubType.Html)
 			{
 				return cellInfo;
 			}
@@ -98,7 +98,7 @@ namespace BellaTra
 			
 			if (cellInfo.FgColor == Color.Transparent)
 			{
-				cellInfo.FgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSForeColor;
+				cellInfo.FgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSForeColor;
 			}
 			
 			if (cellInfo.BgColor == Color.Transparent)
@@ -108,16 +108,16 @@ namespace BellaTra
 				if ((iRow % 2) == 0)
 				{
 					if ((iCol % 2) == 0)
-						cellInfo.BgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSBackColor1;
+						cellInfo.BgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSBackColor1;
 					else
-						cellInfo.BgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSBackColor2;
+						cellInfo.BgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSBackColor2;
 				}
 				else
 				{
 					if ((iCol % 2) == 0)
-						cellInfo.BgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSBackAlterColor1;
+						cellInfo.BgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSBackAlterColor1;
 					else
-						cellInfo.BgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSBackAlterColor2;
+						cellInfo.BgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSBackAlterColor2;
 				}
 			}
 
@@ -126,21 +126,21 @@ namespace BellaTra
 			{
 				if (ds.IsCellSelected(iRow, colInfo.ColIndex))
 				{
-					cellInfo.BgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSBackSelColor;
+					cellInfo.BgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSBackSelColor;
 				}
 			}
 			// check selection
-			else if (iCol != -1 && (ds[iRow] as TorlafenCore.TorlafenDataSetRow).IsSelected)
+			else if (iCol != -1 && (ds[iRow] as AlfaCore.AlfaDataSetRow).IsSelected)
 			{
-				cellInfo.BgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSBackSelColor;
-				cellInfo.FgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSForeSelColor;
+				cellInfo.BgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSBackSelColor;
+				cellInfo.FgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSForeSelColor;
 			}
 			// check over
 			if (rowOverInfo != null && iRow == rowOverInfo.Row)
 			{
 				if (ds.Info == null || ds.Info.AllowCellSelection == false)
 				{
-					cellInfo.FgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSForeOverColor;
+					cellInfo.FgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSForeOverColor;
 				}
 			}
 			return cellInfo;
@@ -150,11 +150,11 @@ namespace BellaTra
 		/// backgrounds always take DSBackColor1 with no checkerboard, and there is no cell
 		/// selection or hover state.
 		/// </summary>
-		private TorlafenCore.TorlafenDataSetCellInfo GetHeaderRowCellInfo(TorlafenCore.TorlafenDataSetRow aRow, int iCol)
+		private AlfaCore.AlfaDataSetCellInfo GetHeaderRowCellInfo(AlfaCore.AlfaDataSetRow aRow, int iCol)
 		{
-			TorlafenCore.TorlafenDataSetCellInfo cellInfo = new TorlafenCore.TorlafenDataSetCellInfo();
+			AlfaCore.AlfaDataSetCellInfo cellInfo = new AlfaCore.AlfaDataSetCellInfo();
 
-			TorlafenDataSetColInfo colInfo = null;
+			AlfaDataSetColInfo colInfo = null;
 			if (iCol != -1)
 			{
 				try
@@ -171,7 +171,7 @@ namespace BellaTra
 				cellInfo = aRow.GetCellInfo(colInfo.ColIndex);
 				if (cellInfo == null)
 				{
-					cellInfo = new TorlafenCore.TorlafenDataSetCellInfo();
+					cellInfo = new AlfaCore.AlfaDataSetCellInfo();
 					
 					cellInfo.ReadOnly = colInfo.ReadOnly;
 					cellInfo.Range = colInfo.Range;
@@ -180,10 +180,10 @@ namespace BellaTra
 					cellInfo.Alignment = colInfo.Alignment;
 				}
 				else
-					cellInfo = new TorlafenCore.TorlafenDataSetCellInfo(cellInfo);
+					cellInfo = new AlfaCore.AlfaDataSetCellInfo(cellInfo);
 			}
 
-			TorlafenCore.TorlafenDataSetRowInfo rowInfo = aRow.RowInfo;
+			AlfaCore.AlfaDataSetRowInfo rowInfo = aRow.RowInfo;
 
 			// set font
 			if (cellInfo.Font == null)
@@ -202,7 +202,7 @@ namespace BellaTra
 				cellInfo.Font = this.Font;
 			}
 
-			if (cellInfo.SubType == TorlafenCore.TorlafenDataSetColSubType.Html)
+			if (cellInfo.SubType == AlfaCore.AlfaDataSetColSubType.Html)
 			{
 				return cellInfo;
 			}
@@ -219,17 +219,17 @@ namespace BellaTra
 			
 			if (cellInfo.FgColor == Color.Transparent)
 			{
-				cellInfo.FgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSForeColor;
+				cellInfo.FgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSForeColor;
 			}
 			if (cellInfo.BgColor == Color.Transparent)
 			{
-				cellInfo.BgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSBackColor1;
+				cellInfo.BgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSBackColor1;
 			}
 			// check selection
 			if (iCol != -1 && aRow.IsSelected)
 			{
-				cellInfo.BgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSBackSelColor;
-				cellInfo.FgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSForeSelColor;
+				cellInfo.BgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSBackSelColor;
+				cellInfo.FgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSForeSelColor;
 			}
 			return cellInfo;
 		}
@@ -386,7 +386,7 @@ namespace BellaTra
 							// headers
 							if (aMousePoint.X >= hs.X && aMousePoint.X < hs.Right)
 							{
-								TorlafenDataSetColInfo parent = hs.ColInfo.Parent;
+								AlfaDataSetColInfo parent = hs.ColInfo.Parent;
 								// Walks up the column's ancestors, so a click on any spanning
 								// group header above the column resolves to that leaf column's
 								// hotspot.
@@ -509,7 +509,7 @@ namespace BellaTra
 		/// </summary>
 		protected virtual void SelectCell(Panel aPanel, int iRow, int iCol)
 		{
-			TorlafenDataSetColInfo colInfo = null;
+			AlfaDataSetColInfo colInfo = null;
 			try
 			{
 				colInfo = endColumns[iCol];
@@ -625,7 +625,7 @@ namespace BellaTra
 		/// </summary>
 		protected virtual void SelectRow(Panel aPanel, int iRow)
 		{
-			if (ds.SelectionMode == TorlafenCore.DataSetSelMode.None)
+			if (ds.SelectionMode == AlfaCore.DataSetSelMode.None)
 			{
 				this.RepaintCell(focusCell.Y, focusCell.X);
 				return;
@@ -723,7 +723,7 @@ namespace BellaTra
 					// remove old selected rows
 					int downEnd = Math.Min(iRow, selBaseRow);
 					int downStart = Math.Max(iRow, selBaseRow);
-					TorlafenIntArray invalidRows = new TorlafenIntArray();
+					AlfaIntArray invalidRows = new AlfaIntArray();
 
 					// Only visible rows whose state will change are collected for repainting, and
 					// this is computed before ClearSelect wipes the old state.

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using System;
 using System.ComponentModel;
@@ -8,13 +8,13 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
 namespace BellaTra {
-	public partial class TorlafenGrid : UserControl {
+	public partial class AlfaGrid : UserControl {
 		/// <summary>
 		/// Keyboard handling for the grid. Any open inline editor is closed first, so a navigation
 		/// key always acts on the committed value rather than on text still being typed.
 		/// </summary>
 		protected override void OnKeyDown(KeyEventArgs e) {
-			if (TorlafenDataSet.IsNullOrEmpty(ds)) {
+			if (AlfaDataSet.IsNullOrEmpty(ds)) {
 				return;
 			}
 			if (IsEditMode) {
@@ -421,8 +421,8 @@ namespace BellaTra {
 			}
 
 			int colIndex = curHit.ColInfo.ColIndex;
-			TorlafenDataSetCellInfo cellInfo = null;
-			TorlafenDataSetRow currentRow = null;
+			AlfaDataSetCellInfo cellInfo = null;
+			AlfaDataSetRow currentRow = null;
 			if (curHit.Position == GridPosition.DataCell) {
 				cellInfo = GetCellInfo(row, col);
 				currentRow = ds[row];
@@ -441,8 +441,8 @@ namespace BellaTra {
 
 			// A Bool cell toggles in place on space and opens no editor. It returns false, so the
 			// key press stays unhandled.
-			TorlafenValue val = currentRow[colIndex].GetCopy();
-			if (val.Type == TorlafenValueType.Bool) {
+			AlfaValue val = currentRow[colIndex].GetCopy();
+			if (val.Type == AlfaValueType.Bool) {
 				if (aChar == ' ') {
 					currentRow[colIndex].Set(currentRow.GetBool(colIndex) == false);
 					RepaintCell(row, col);
@@ -461,7 +461,7 @@ namespace BellaTra {
 				return true;
 			}
 
-			if (val.Type == TorlafenValueType.RefTime) {
+			if (val.Type == AlfaValueType.RefTime) {
 				ShowCalendar(aPanel, cellInfo, val);
 				return true;
 			}
@@ -471,7 +471,7 @@ namespace BellaTra {
 			return true;
 		}
 
-		protected void ShowCalendar(Panel aPanel, TorlafenDataSetCellInfo aCellInfo, TorlafenValue aVal) {
+		protected void ShowCalendar(Panel aPanel, AlfaDataSetCellInfo aCellInfo, AlfaValue aVal) {
 			inplaceCalendar = new GridCalendar(this);
 			this.inplaceCalendar.SetBorderStyle(BorderStyle.FixedSingle);
 			inplaceCalendar.OnCalendarButtonClick += new EventHandler(OnCalendarClick);
@@ -495,7 +495,7 @@ namespace BellaTra {
 				LogHelper.WriteDebug(LogSubjects.General, ex.Message, ex);
 			}
 
-			TorlafenCalendarDlg dlg = new TorlafenCalendarDlg();
+			AlfaCalendarDlg dlg = new AlfaCalendarDlg();
 			if (val != DateTime.MinValue) {
 				dlg.SelectedDate = val;
 			}
@@ -516,11 +516,11 @@ namespace BellaTra {
 			EndEdit(1, (int)Keys.Return);
 		}
 
-		protected virtual void ShowObjectSelector(Panel aPanel, int iRow, int iCol, TorlafenValue aVal) {
-            if (TorlafenDataSet.IsNullOrEmpty(ds)) {
+		protected virtual void ShowObjectSelector(Panel aPanel, int iRow, int iCol, AlfaValue aVal) {
+            if (AlfaDataSet.IsNullOrEmpty(ds)) {
 				return;
 			}
-			if (aVal is not TorlafenRefImageValue) {
+			if (aVal is not AlfaRefImageValue) {
 				return;
 			}
 			objectSelector = new GridSearchControl(this, ds.ModelSource, "");
@@ -528,7 +528,7 @@ namespace BellaTra {
 			aPanel.Controls.Add(objectSelector);
 			Rectangle r = GetCellRectangle(iRow, iCol);
 			objectSelector.PutIntoCell(r);
-			objectSelector.RefImage = ((TorlafenRefImageValue)aVal).Datum;
+			objectSelector.RefImage = ((AlfaRefImageValue)aVal).Datum;
 			objectSelector.Focus();
 			objectSelector.OnSearchButtonClick += new EventHandler(OnEditSearchButtonClick);
 			objectSelector.OnSelect += new EventHandler(OnEditSearchComboboxSelected);
@@ -540,7 +540,7 @@ namespace BellaTra {
 		private void OnEditSearchComboboxSelected(object sender, EventArgs e) {
         }
 
-		protected virtual void ShowCombobox(Panel aParent, TorlafenDataSetCellInfo aCellInfo, TorlafenValue aVal) {
+		protected virtual void ShowCombobox(Panel aParent, AlfaDataSetCellInfo aCellInfo, AlfaValue aVal) {
 			inplaceCombobox = new GridComboBox(this);
 			this.inplaceCombobox.LostFocus += new System.EventHandler(this.inplaceCombobox_LostFocus);
 			inplaceCombobox.Hit = curHit;
@@ -549,13 +549,13 @@ namespace BellaTra {
 			Rectangle r = curHit.HotSpot.Rectangle;
 			inplaceCombobox.PutIntoCell(r);
 			string s = aVal.ToString();
-			TorlafenDataSet range = aCellInfo.Range;
+			AlfaDataSet range = aCellInfo.Range;
 			for (int i = 0; i < range.Count; i++) {
 				string val = range.GetRefImage(i, " ", false).Image;
 				string image = range.GetRefImage(i, " ", true).Image;
 				inplaceCombobox.Items.Add(image);
-				if (aVal.Defined() && aVal.Type == TorlafenValueType.Ref) {
-					if (range[i].Reference.Equals(((TorlafenRefValue)aVal).Datum)) {
+				if (aVal.Defined() && aVal.Type == AlfaValueType.Ref) {
+					if (range[i].Reference.Equals(((AlfaRefValue)aVal).Datum)) {
 						inplaceCombobox.SelectedIndex = i;
 					}
 				} else {
@@ -564,7 +564,7 @@ namespace BellaTra {
 					}
 				}
 			}
-			TorlafenIntArray selectedIndexes = range.SelectedIndexes;
+			AlfaIntArray selectedIndexes = range.SelectedIndexes;
 			// A selection already made in the range data set takes priority over the match on the
 			// current value.
 			if (selectedIndexes.Count > 0) {
@@ -578,7 +578,7 @@ namespace BellaTra {
 		private void inplaceCombobox_LostFocus(object sender, System.EventArgs e) {
 		}
 
-		protected virtual void EditCellValue(Panel aPanel, TorlafenDataSetCellInfo aCellInfo, TorlafenValue aVal) {
+		protected virtual void EditCellValue(Panel aPanel, AlfaDataSetCellInfo aCellInfo, AlfaValue aVal) {
 			if (aCellInfo.ShowValue == false) {
 				return;
 			}
@@ -592,15 +592,15 @@ namespace BellaTra {
 			}
 			int iCol = curHit.ColInfo.ColIndex;
 
-			TorlafenDataSetRowArray rows = ds.Rows;
+			AlfaDataSetRowArray rows = ds.Rows;
 			if (curHit.Position == GridPosition.HeaderRowCell) {
 				rows = ds.HeaderRows;
 			}
 
-			if (aVal.Type == TorlafenValueType.Bool) {
+			if (aVal.Type == AlfaValueType.Bool) {
 				bool bEnabled = false;
 				if (aVal.Defined()) {
-					bEnabled = ((TorlafenBoolValue)aVal).Datum;
+					bEnabled = ((AlfaBoolValue)aVal).Datum;
 				}
 				bool bNewEnabled = !bEnabled;
 
@@ -615,7 +615,7 @@ namespace BellaTra {
 					if (aCellInfo.EditColExclusive) {
 						for (int i = 0; i < rows.Count; i++) {
 							if (i != iRow) {
-								TorlafenDataSetCellInfo ci = rows[i].GetCellInfo(iCol);
+								AlfaDataSetCellInfo ci = rows[i].GetCellInfo(iCol);
 								if (ci != null && ci.ReadOnly == false) {
 									rows[i][iCol].Clear();
 									rows[iRow][iCol].SetChanged();
@@ -628,7 +628,7 @@ namespace BellaTra {
 					if (aCellInfo.EditRowExclusive) {
 						for (int i = 0; i < endColumns.Count; i++) {
 							if (i != curHit.Col) {
-								TorlafenDataSetCellInfo ci = rows[iRow].GetCellInfo(i);
+								AlfaDataSetCellInfo ci = rows[iRow].GetCellInfo(i);
 								if (ci != null && ci.ReadOnly == false) {
 									rows[iRow][i].Clear();
 									rows[iRow][iCol].SetChanged();
@@ -656,11 +656,11 @@ namespace BellaTra {
 				ShowCombobox(aPanel, aCellInfo, aVal);
 				return;
 			}
-			if (aVal.Type == TorlafenValueType.RefTime) {
+			if (aVal.Type == AlfaValueType.RefTime) {
 				ShowCalendar(aPanel, aCellInfo, aVal);
 				return;
 			}
-            if (aVal.Type == TorlafenValueType.Color && aCellInfo.SubType == TorlafenDataSetColSubType.IntervalMarkerColor) {
+            if (aVal.Type == AlfaValueType.Color && aCellInfo.SubType == AlfaDataSetColSubType.IntervalMarkerColor) {
                 ShowColorControl(aPanel, aCellInfo, aVal.ToString());
                 return;
             }
@@ -668,7 +668,7 @@ namespace BellaTra {
             ShowEdit(aPanel, aCellInfo, aVal, true);
 		}
 
-		protected virtual void ShowEdit(Panel aParent, TorlafenDataSetCellInfo aCellInfo, TorlafenValue aVal, bool bSelect) {
+		protected virtual void ShowEdit(Panel aParent, AlfaDataSetCellInfo aCellInfo, AlfaValue aVal, bool bSelect) {
 			inplaceEdit = new GridEdit(this);
 			inplaceEdit.Name = "inplaceEdit";
 			inplaceEdit.BorderStyle = BorderStyle.FixedSingle;
@@ -679,7 +679,7 @@ namespace BellaTra {
 			// Text values get a multiline editor that takes Return and Tab. Its size is set to the
 			// cell rectangle minus 3 by 1 pixels, and AutoSize is turned off, before PutIntoCell
 			// is called.
-			if (aVal.Type == TorlafenValueType.Text) {
+			if (aVal.Type == AlfaValueType.Text) {
 				inplaceEdit.Multiline = true;
 				inplaceEdit.Size = new Size((r.Width - 3), r.Height - 1);
                 inplaceEdit.AutoSize = false;

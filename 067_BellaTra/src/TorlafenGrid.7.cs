@@ -5,13 +5,13 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using MibeNor;
 
 namespace BellaTra
 {
-	public partial class TorlafenGrid : UserControl
+	public partial class AlfaGrid : UserControl
 	{
 		/// <summary>
 		/// Commits or cancels whichever in-place editor is open; bRes of 0 cancels, and the editor
@@ -33,7 +33,7 @@ namespace BellaTra
 				if (r < 0)
 					return;
 				string neuVal = inplaceEdit.Text;
-				TorlafenDataSetRow row = null;
+				AlfaDataSetRow row = null;
 				if (hit.Position == GridPosition.DataCell)
 					row = ds[r];
 				else
@@ -61,7 +61,7 @@ namespace BellaTra
 				catch (Exception e)
 				{
 					LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e);
-					TorlafenGui.ShowError(Tr.Translate("Invalid format of input value."));
+					AlfaGui.ShowError(Tr.Translate("Invalid format of input value."));
 				}
 				finally
 				{
@@ -100,23 +100,23 @@ namespace BellaTra
 					int c = hit.ColInfo.ColIndex;
 					// The Tag holds the list the combobox was filled from, and row indices of the
 					// selection map into it.
-					TorlafenDataSet lista = (TorlafenDataSet)inplaceCombobox.Tag;
-					TorlafenDataSetRow row = null;
+					AlfaDataSet lista = (AlfaDataSet)inplaceCombobox.Tag;
+					AlfaDataSetRow row = null;
 					if (hit.Position == GridPosition.DataCell)
 						row = ds[r];
 					else
 						row = ds.HeaderRows[r];
-					TorlafenValue aVal = row[c];
+					AlfaValue aVal = row[c];
 					lista.ClearSelect();
-					TorlafenValue neuVal = null;
+					AlfaValue neuVal = null;
 					// Enum cells store a reference; an empty reference in the list becomes an
 					// empty reference value rather than a copy.
-					if (aVal.Type == TorlafenValueType.EnumValue)
+					if (aVal.Type == AlfaValueType.EnumValue)
 					{
 						if (lista[info].Reference.IsEmpty)
-							neuVal = new TorlafenRefValue();
+							neuVal = new AlfaRefValue();
 						else
-							neuVal = new TorlafenRefValue(lista[info].Reference);
+							neuVal = new AlfaRefValue(lista[info].Reference);
 					}
 					else
 						neuVal = lista.GetValue(info, lista.Columns[0]);
@@ -124,11 +124,11 @@ namespace BellaTra
 					{
 						// The old value is copied before Set, because aVal is the cell object
 						// itself and Set overwrites it.
-						TorlafenValue oldVal = aVal.GetCopy();
+						AlfaValue oldVal = aVal.GetCopy();
 						aVal.Set(neuVal);//сетим им новое значение
 						row[c].SetChanged();
 						row.Changed = true;
-						TorlafenDataSetCellInfo cInfo = row.GetCellInfo(c);
+						AlfaDataSetCellInfo cInfo = row.GetCellInfo(c);
 						if (cInfo != null)
 							cInfo.Reference = lista[info].Reference;
 						AfterEdit(r, c);
@@ -156,7 +156,7 @@ namespace BellaTra
 				int r = hit.Row;
 				int c = hit.ColInfo.ColIndex;
 				string neuVal = inplaceCalendar.Text;
-				TorlafenDataSetRow row = null;
+				AlfaDataSetRow row = null;
 				if (hit.Position == GridPosition.DataCell)
 					row = ds[r];
 				else
@@ -180,7 +180,7 @@ namespace BellaTra
 				catch (Exception e)
 				{
 					LogHelper.WriteDebug(LogSubjects.Exceptions, e.Message, e);
-					TorlafenGui.ShowError(Tr.Translate("Invalid format of input value."));
+					AlfaGui.ShowError(Tr.Translate("Invalid format of input value."));
 				}
 				finally
 				{
@@ -198,7 +198,7 @@ namespace BellaTra
 				int r = hit.Row;
 				int c = hit.ColInfo.ColIndex;
 				string neuVal = inplaceColorControl.Text;
-				TorlafenDataSetRow row = null;
+				AlfaDataSetRow row = null;
 				if (hit.Position == GridPosition.DataCell)
 					row = ds[r];
 				else
@@ -226,7 +226,7 @@ namespace BellaTra
 				}
 				catch (Exception e)
 				{
-					TorlafenGui.ShowError(this, e);
+					AlfaGui.ShowError(this, e);
 					bIsReal = false;
 				}
 				finally
@@ -250,7 +250,7 @@ namespace BellaTra
 			}
 		}
 
-		private bool IsColSortable(TorlafenDataSetColInfo aColInfo)
+		private bool IsColSortable(AlfaDataSetColInfo aColInfo)
 		{
 			// A column index of -1 or one beyond the dataset columns marks a column that has no
 			// sortable dataset column.
@@ -264,7 +264,7 @@ namespace BellaTra
 			return true;
 		}
 
-		private void SortDataSet(TorlafenDataSetColInfo aColInfo)
+		private void SortDataSet(AlfaDataSetColInfo aColInfo)
 		{
 			if (aColInfo == null || ds == null || aColInfo.ColIndex == -1 || aColInfo.ColIndex >= ds.Columns.Count)
 				return;
@@ -310,7 +310,7 @@ namespace BellaTra
 			aControl.PutIntoCell(aRect);
 		}
 
-		protected void ShowColorControl(Panel aPanel, TorlafenDataSetCellInfo anInfo, string aText)
+		protected void ShowColorControl(Panel aPanel, AlfaDataSetCellInfo anInfo, string aText)
 		{
 			inplaceColorControl = new GridColorControl(this) { Name = "inplaceColorControl" };
 			inplaceColorControl.OnColorButtonClick += OnColorButtonClick;

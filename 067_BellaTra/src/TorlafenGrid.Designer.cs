@@ -3,7 +3,7 @@ namespace BellaTra
     using System.ComponentModel;
     using System.Windows.Forms;
 
-    public partial class TorlafenGrid
+    public partial class AlfaGrid
     {
         #region WinForms Designer generated code
         /// <summary>
@@ -13,24 +13,24 @@ namespace BellaTra
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenGrid));
-            this.mainPanel = new BellaTra.TorlafenDoubleBufferedPanel();
-            this.gridPanel = new BellaTra.TorlafenDoubleBufferedPanel();
-            this.gridPanel2 = new BellaTra.TorlafenDoubleBufferedPanel();
-            this.dataPanel2 = new BellaTra.TorlafenDoubleBufferedPanel();
-            this.headerPanel2 = new BellaTra.TorlafenDoubleBufferedPanel();
-            this.gridPanel1 = new BellaTra.TorlafenDoubleBufferedPanel();
-            this.dataPanel1 = new BellaTra.TorlafenDoubleBufferedPanel();
-            this.headerPanel1 = new BellaTra.TorlafenDoubleBufferedPanel();
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaGrid));
+            this.mainPanel = new BellaTra.AlfaDoubleBufferedPanel();
+            this.gridPanel = new BellaTra.AlfaDoubleBufferedPanel();
+            this.gridPanel2 = new BellaTra.AlfaDoubleBufferedPanel();
+            this.dataPanel2 = new BellaTra.AlfaDoubleBufferedPanel();
+            this.headerPanel2 = new BellaTra.AlfaDoubleBufferedPanel();
+            this.gridPanel1 = new BellaTra.AlfaDoubleBufferedPanel();
+            this.dataPanel1 = new BellaTra.AlfaDoubleBufferedPanel();
+            this.headerPanel1 = new BellaTra.AlfaDoubleBufferedPanel();
             this.hScrollBar = new System.Windows.Forms.HScrollBar();
-            this.vScrollPanel = new BellaTra.TorlafenDoubleBufferedPanel();
+            this.vScrollPanel = new BellaTra.AlfaDoubleBufferedPanel();
             this.vScrollBar = new System.Windows.Forms.VScrollBar();
-            this.vScrollBottomPanel = new BellaTra.TorlafenDoubleBufferedPanel();
-            this.leftPanel = new BellaTra.TorlafenDoubleBufferedPanel();
-            this.adminPanel = new BellaTra.TorlafenDoubleBufferedPanel();
-            this.adminDataPanel = new BellaTra.TorlafenDoubleBufferedPanel();
-            this.adminHeaderPanel = new BellaTra.TorlafenDoubleBufferedPanel();
-            this.countPanel = new BellaTra.TorlafenDoubleBufferedPanel();
+            this.vScrollBottomPanel = new BellaTra.AlfaDoubleBufferedPanel();
+            this.leftPanel = new BellaTra.AlfaDoubleBufferedPanel();
+            this.adminPanel = new BellaTra.AlfaDoubleBufferedPanel();
+            this.adminDataPanel = new BellaTra.AlfaDoubleBufferedPanel();
+            this.adminHeaderPanel = new BellaTra.AlfaDoubleBufferedPanel();
+            this.countPanel = new BellaTra.AlfaDoubleBufferedPanel();
             this.countLabel = new System.Windows.Forms.Label();
             this.imageList = new System.Windows.Forms.ImageList(this.components);
             this.sortImageList = new System.Windows.Forms.ImageList(this.components);
@@ -260,7 +260,7 @@ namespace BellaTra
             this.imageList.Images.SetKeyName(1, "");
             this.imageList.Images.SetKeyName(2, "");
             this.imageList.Images.SetKeyName(3, "");
-            this.imageList.Images.SetKeyName(4, "TorlafenGridComboBox.bmp");
+            this.imageList.Images.SetKeyName(4, "AlfaGridComboBox.bmp");
             this.imageList.Images.SetKeyName(5, "CheckCombo.gif");
             this.imageList.Images.SetKeyName(6, "EditSearch.gif");
             this.imageList.Images.SetKeyName(7, "ellipsis.gif");
@@ -288,7 +288,7 @@ namespace BellaTra
             this.BackColor = System.Drawing.Color.Transparent;
             this.Controls.Add(this.mainPanel);
             this.Controls.Add(this.leftPanel);
-            this.Name = "TorlafenGrid";
+            this.Name = "AlfaGrid";
             this.Size = new System.Drawing.Size(739, 482);
             this.Leave += new System.EventHandler(this.OnLeave);
             this.mainPanel.ResumeLayout(false);

@@ -1,14 +1,14 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 namespace BellaTra
 {
     /// <summary>
     /// Summary description for TorlafenGrid.
     /// </summary>
-    public partial class TorlafenGrid : UserControl
+    public partial class AlfaGrid : UserControl
     {
         /// <summary>
         /// Sets up the horizontal scroll bar so each step scrolls the scrollable columns by one
@@ -100,7 +100,7 @@ namespace BellaTra
                 {
                     break;
                 }
-                TorlafenDataSetColInfo aColInfo = endColumns[iCol];
+                AlfaDataSetColInfo aColInfo = endColumns[iCol];
                 if (!aColInfo.IsVisible)
                 {
                     continue;
@@ -125,7 +125,7 @@ namespace BellaTra
                 {
                     break;
                 }
-                TorlafenDataSetColInfo aColInfo = endColumns[iCol];
+                AlfaDataSetColInfo aColInfo = endColumns[iCol];
                 if (!aColInfo.IsVisible)
                 {
                     continue;
@@ -309,11 +309,11 @@ namespace BellaTra
             {
                 horzOffset += GetColWidth(x);
             }
-            TorlafenDataSetColInfoArray toDraw = new TorlafenDataSetColInfoArray();
+            AlfaDataSetColInfoArray toDraw = new AlfaDataSetColInfoArray();
             //get list of 1st level columns
             for (int x = FixedColCount; x < endColumns.Count; x++)
             {
-                TorlafenDataSetColInfo c = endColumns[x];
+                AlfaDataSetColInfo c = endColumns[x];
                 // Walks up from each end column to its root, so a parent shared by several end
                 // columns is added only once, in the order of its first child.
                 while (c != null)
@@ -348,7 +348,7 @@ namespace BellaTra
         /// Draws a header and then its children one level lower, laid out from left to right. Leaf
         /// headers always record their run-time rectangle, even when they fall outside the clip.
         /// </summary>
-        private void PaintDataHeader(PaintEventArgs e, TorlafenDataSetColInfo aColInfo, 
+        private void PaintDataHeader(PaintEventArgs e, AlfaDataSetColInfo aColInfo, 
             int x, int y, int aScrollOffset)
         {
             if (aColInfo.Columns == null || aColInfo.Columns.Count == 0)
@@ -385,7 +385,7 @@ namespace BellaTra
         /// Paints one header cell: its background, grid lines and caption. For end columns it also
         /// paints a sort arrow when the column name matches the current sort column.
         /// </summary>
-        protected virtual void DrawHeaderCell(PaintEventArgs e, TorlafenDataSetColInfo aColInfo, Rectangle aCellRect, 
+        protected virtual void DrawHeaderCell(PaintEventArgs e, AlfaDataSetColInfo aColInfo, Rectangle aCellRect, 
                     bool bEndCol)
         {
             if (this.bInit)
@@ -429,7 +429,7 @@ namespace BellaTra
             brush.Dispose();
             if (gridStyle == DataSetGridStyle.Border || gridStyle == DataSetGridStyle.Column)
             {
-                Pen gridPen = new Pen(TorlafenGuiScheme.CurrentScheme.DSHeaderGridColor);
+                Pen gridPen = new Pen(AlfaGuiScheme.CurrentScheme.DSHeaderGridColor);
                 if (gridStyle == DataSetGridStyle.Border)
                 {
                     e.Graphics.DrawLine(gridPen, aCellRect.Left, aCellRect.Bottom, aCellRect.Left, 
@@ -510,16 +510,16 @@ namespace BellaTra
             int xOffset = fromX;
             for (int iRow = 0; iRow < ds.HeaderRows.Count; iRow++)
             {
-                TorlafenDataSetRow aRow = ds.HeaderRows[iRow];
+                AlfaDataSetRow aRow = ds.HeaderRows[iRow];
                 int height = aRow.Height * defRowHeight;
                 xOffset = fromX;
                 for (int iCol = firstCol; iCol <= lastCol; iCol++)
                 {
-                    TorlafenDataSetCellInfo cellInfo = GetHeaderRowCellInfo(aRow, iCol);
+                    AlfaDataSetCellInfo cellInfo = GetHeaderRowCellInfo(aRow, iCol);
                     int wDraw = GetCellDrawWidth(iCol, cellInfo);
                     Rectangle rc = new Rectangle(xOffset, yOffset, wDraw, height);
                     DrawDataCell(e, cellInfo, rc, aRow, iCol);
-                    if (cellInfo.HintType != TorlafenDataSetCellHintType.None)
+                    if (cellInfo.HintType != AlfaDataSetCellHintType.None)
                     {
                         DrawHintIcon(e, cellInfo, rc, iRow, iCol);
                     }
@@ -609,16 +609,16 @@ namespace BellaTra
             {
                 // xOffset ends after the last drawn cell, so the buttons cell is placed right
                 // after it, not at a fixed panel position.
-                TorlafenDataSetRow aRow = ds[iRow];
+                AlfaDataSetRow aRow = ds[iRow];
                 int rowHeight = GetRowHeight(iRow);
                 int xOffset = fromX;
                 for (int iCol = firstCol; iCol <= lastCol; iCol++)
                 {
-                    TorlafenDataSetCellInfo cellInfo = GetCellInfo(iRow, iCol);
+                    AlfaDataSetCellInfo cellInfo = GetCellInfo(iRow, iCol);
                     int wDraw = GetCellDrawWidth(iCol, cellInfo);
                     Rectangle rc = new Rectangle(xOffset, yOffset, wDraw, rowHeight);
                     DrawDataCell(e, cellInfo, rc, aRow, iCol);
-                    if (cellInfo.HintType != TorlafenDataSetCellHintType.None)
+                    if (cellInfo.HintType != AlfaDataSetCellHintType.None)
                     {
                         DrawHintIcon(e, cellInfo, rc, iRow, iCol);
                     }
@@ -646,7 +646,7 @@ namespace BellaTra
         /// Draws the error icon 2 px inside the cell's top-left corner. Other hint types and empty
         /// hints draw nothing, and a drawing failure is logged instead of breaking the paint.
         /// </summary>
-        protected virtual void DrawHintIcon(PaintEventArgs e, TorlafenDataSetCellInfo aCellInfo, Rectangle aCellRect, int iRow, int iCol)
+        protected virtual void DrawHintIcon(PaintEventArgs e, AlfaDataSetCellInfo aCellInfo, Rectangle aCellRect, int iRow, int iCol)
         {
             if (string.IsNullOrEmpty(aCellInfo.Hint))
             {
@@ -663,7 +663,7 @@ namespace BellaTra
             }
             try
             {
-                if(aCellInfo.HintType==TorlafenDataSetCellHintType.Error && errorHintBmp!=null)
+                if(aCellInfo.HintType==AlfaDataSetCellHintType.Error && errorHintBmp!=null)
                 {
                     Image img = errorHintBmp;
                     Rectangle imgRec = new Rectangle(aCellRect.X+2, aCellRect.Y + 2, img.Width, img.Height);

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra
 {

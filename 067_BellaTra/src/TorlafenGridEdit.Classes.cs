@@ -1,6 +1,6 @@
 using System.Windows.Forms;
-using TorlafenWin;
-using TorlafenCore;
+using AlfaWin;
+using AlfaCore;
 
 namespace BellaTra
 {
@@ -28,7 +28,7 @@ namespace BellaTra
 		public GridPosition Position{ get { return position;} set { position = value; } }
 		public GridHotSpot HotSpot	{ get { return hotSpot; } set { hotSpot = value; } }
 
-		public TorlafenDataSetColInfo ColInfo { get { return hotSpot.ColInfo; } }
+		public AlfaDataSetColInfo ColInfo { get { return hotSpot.ColInfo; } }
 
 		#endregion
 

@@ -1,19 +1,19 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using TorlafenCore;
-using TorlafenWin;
+using AlfaCore;
+using AlfaWin;
 
 namespace BellaTra
 {
 	public class GridButton : Button, IGridControl 
 	{
-		private TorlafenGrid	grid;
+		private AlfaGrid	grid;
 		private GridHit		hit;
 
 		#region "Constructors"
 
-		public GridButton(TorlafenGrid aGrid)
+		public GridButton(AlfaGrid aGrid)
 		{
 			grid 		= aGrid; 
             
@@ -66,12 +66,12 @@ namespace BellaTra
 
 	public class GridEdit : GridEnabledTextBox, IGridControl 
 	{
-		private TorlafenGrid	grid;
+		private AlfaGrid	grid;
 		private GridHit		hit;
 
 		#region "Constructors"
 
-		public GridEdit(TorlafenGrid aGrid)
+		public GridEdit(AlfaGrid aGrid)
 		{
 			grid 		= aGrid; 
 			GridControl = aGrid;
@@ -126,12 +126,12 @@ namespace BellaTra
 		/// </summary>
 		private const uint WmIgnoreMessage = 1124;
 
-		private TorlafenGrid	grid;
+		private AlfaGrid	grid;
 		private GridHit		hit;
 
 		#region "Constructors"
 
-		public GridComboBox(TorlafenGrid aGrid)
+		public GridComboBox(AlfaGrid aGrid)
 		{
 			// Only list items can be chosen; no free text is typed.
 			DropDownStyle 	= ComboBoxStyle.DropDownList;
@@ -159,7 +159,7 @@ namespace BellaTra
 		/// </summary>
 		protected override void OnSelectionChangeCommitted(EventArgs e)
 		{
-		    TorlafenWin32.PostMessageA(grid.Handle, WmIgnoreMessage, 1, (int)Keys.Return);
+		    AlfaWin32.PostMessageA(grid.Handle, WmIgnoreMessage, 1, (int)Keys.Return);
 		}
 
 		protected override void OnKeyDown(KeyEventArgs e)
@@ -171,13 +171,13 @@ namespace BellaTra
 			switch(e.KeyCode)
 			{
 			    case Keys.Return:
-			 		TorlafenWin32.PostMessageA(grid.Handle, WmIgnoreMessage, 1, (int)Keys.Return);
+			 		AlfaWin32.PostMessageA(grid.Handle, WmIgnoreMessage, 1, (int)Keys.Return);
 					 break;
 			    case Keys.Tab:
-			 		TorlafenWin32.PostMessageA(grid.Handle, WmIgnoreMessage, 1, (int)Keys.Tab);
+			 		AlfaWin32.PostMessageA(grid.Handle, WmIgnoreMessage, 1, (int)Keys.Tab);
 					 break;
 				case Keys.Escape:
-					TorlafenWin32.PostMessageA(grid.Handle, WmIgnoreMessage, 0, (int)Keys.Escape);
+					AlfaWin32.PostMessageA(grid.Handle, WmIgnoreMessage, 0, (int)Keys.Escape);
 					break;
 			}
 		}
@@ -206,14 +206,14 @@ namespace BellaTra
 
 	}
 	
-	public class GridCalendar : TorlafenCalendarControl, IGridControl 
+	public class GridCalendar : AlfaCalendarControl, IGridControl 
 	{
-		private TorlafenGrid	grid;
+		private AlfaGrid	grid;
 		private GridHit		hit;
 
 		#region "Constructors"
 
-		public GridCalendar(TorlafenGrid aGrid)
+		public GridCalendar(AlfaGrid aGrid)
 		{
 			grid = aGrid;
 		    // Both inner controls get the grid as their GridControl, as GridEdit does for itself.

@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using Microsoft.Win32;
 
 namespace BellaTra
@@ -12,7 +12,7 @@ namespace BellaTra
     /// <summary>
     /// application utility functions
     /// </summary>
-    public class TorlafenGui
+    public class AlfaGui
     {
 
         #region ActivateIE  
@@ -94,7 +94,7 @@ namespace BellaTra
         public static bool ShowCheckBoxMessage(string aDialogCaption, string aStaticMsg, string aCheckBoxMsg)
         {
             bool bRes = false;
-            using (TorlafenCheckBoxDlg dlg = new TorlafenCheckBoxDlg 
+            using (AlfaCheckBoxDlg dlg = new AlfaCheckBoxDlg 
             {
                 Text = aDialogCaption,
                 StaticTextContent = aStaticMsg,
@@ -121,7 +121,7 @@ namespace BellaTra
         /// <returns>true of Ok pressed</returns>
         public static bool ShowText(string aCaption, ref string aText, bool bEditable)
         {
-            using (TorlafenTextDlg dlg = new TorlafenTextDlg())
+            using (AlfaTextDlg dlg = new AlfaTextDlg())
             {
                 dlg.Text = aCaption;
                 dlg.IsEditable = bEditable;
@@ -143,7 +143,7 @@ namespace BellaTra
 
         public static bool ShowText(IWin32Window owner, string aCaption, ref string aText, bool bEditable)
         {
-            using (TorlafenTextDlg dlg = new TorlafenTextDlg())
+            using (AlfaTextDlg dlg = new AlfaTextDlg())
             {
                 dlg.Text = aCaption;
                 dlg.IsEditable = bEditable;
@@ -165,7 +165,7 @@ namespace BellaTra
         /// <returns>selected elements of given list or null</returns>
         public static IList SelectObjects(IList aList)
         {
-            using (TorlafenObjectSelectDlg dlgSelect = new TorlafenObjectSelectDlg())
+            using (AlfaObjectSelectDlg dlgSelect = new AlfaObjectSelectDlg())
             {
                 dlgSelect.Items = aList;
                 dlgSelect.MultiSelect = true;
@@ -179,9 +179,9 @@ namespace BellaTra
             }
         }
 
-        public static object SelectObject(TorlafenStrArray aList)
+        public static object SelectObject(AlfaStrArray aList)
         {
-            using (TorlafenObjectSelectDlg dlgSelect = new TorlafenObjectSelectDlg())
+            using (AlfaObjectSelectDlg dlgSelect = new AlfaObjectSelectDlg())
             {
                 dlgSelect.Items = aList;
                 dlgSelect.MultiSelect = false;
@@ -195,7 +195,7 @@ namespace BellaTra
 
         public static object SelectObject(IList aList, bool bCanCreateItems, IList listToAppend, object itemToSelect, out IList newItems)
         {
-            using (TorlafenObjectSelectDlg dlgSelect = new TorlafenObjectSelectDlg(bCanCreateItems, listToAppend, itemToSelect))
+            using (AlfaObjectSelectDlg dlgSelect = new AlfaObjectSelectDlg(bCanCreateItems, listToAppend, itemToSelect))
             {
                 dlgSelect.Items = aList;
                 dlgSelect.MultiSelect = false;
@@ -214,7 +214,7 @@ namespace BellaTra
         /// </summary>
         /// <param name="aCaption">caption</param>
         /// <param name="ds"></param>
-        public static void ShowDataSet(IWin32Window owner, string aCaption, TorlafenDataSet ds)
+        public static void ShowDataSet(IWin32Window owner, string aCaption, AlfaDataSet ds)
         {
             using (DataSetDialog dialog = new DataSetDialog(aCaption, ds))
             {
@@ -338,7 +338,7 @@ namespace BellaTra
         /// <summary>
         /// convert to winforms padding
         /// </summary>
-        public static Padding ToWinPadding(TorlafenPadding aPadding)
+        public static Padding ToWinPadding(AlfaPadding aPadding)
         {
             // Arguments go in Left, Top, Right, Bottom order, matching the Padding constructor.
             return new Padding(aPadding.Left, aPadding.Top, aPadding.Right, aPadding.Bottom);
@@ -347,9 +347,9 @@ namespace BellaTra
         /// <summary>
         /// convert TorlafenPadding
         /// </summary>
-        public static TorlafenPadding ToTorlafenPadding(Padding aPadding)
+        public static AlfaPadding ToAlfaPadding(Padding aPadding)
         {
-            return new TorlafenPadding(aPadding.Left, aPadding.Top, aPadding.Right, aPadding.Bottom);
+            return new AlfaPadding(aPadding.Left, aPadding.Top, aPadding.Right, aPadding.Bottom);
         }
     }
 }

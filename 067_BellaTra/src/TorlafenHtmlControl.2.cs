@@ -3,7 +3,7 @@ namespace BellaTra
     /// <summary>
     /// Raised when the control finishes loading.
     /// </summary>
-    public delegate void TorlafenHtmlControlCompleteHandler(TorlafenHtmlControl aCtrl);
+    public delegate void AlfaHtmlControlCompleteHandler(AlfaHtmlControl aCtrl);
 
-    public delegate void TorlafenHtmlControlCompleteHandlerEX(TorlafenHtmlControlEX aCtrl);
+    public delegate void AlfaHtmlControlCompleteHandlerEX(AlfaHtmlControlEX aCtrl);
 }

@@ -2,15 +2,15 @@ using System;
 using System.Reflection;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 
 namespace BellaTra
 {
-    public class TorlafenHtmlControl : WebBrowser
+    public class AlfaHtmlControl : WebBrowser
     {
         public WebBrowserNavigatingEventHandler BeforeNavigateEvent;
-        public TorlafenHtmlControlCompleteHandler AfterNavigateEvent;
+        public AlfaHtmlControlCompleteHandler AfterNavigateEvent;
         private bool initialized = false;
         private string urlString = "";
         private string html = "";
@@ -23,7 +23,7 @@ namespace BellaTra
 
         public event ActionKeyDownEventHandler OnActionKeyDown;
 
-        public TorlafenHtmlControl()
+        public AlfaHtmlControl()
         {
             DoubleBuffered = true;
             ScriptErrorsSuppressed = true;
@@ -33,7 +33,7 @@ namespace BellaTra
             {
                 // Passing -1 for both sizes asks Windows to trim the working set of the process. A
                 // failure is only logged.
-                TorlafenWin.TorlafenWin32.SetProcessWorkingSetSize(TorlafenWin.TorlafenWin32.GetCurrentProcess(), -1, -1);
+                AlfaWin.AlfaWin32.SetProcessWorkingSetSize(AlfaWin.AlfaWin32.GetCurrentProcess(), -1, -1);
             }
             catch (Exception ex)
             {
@@ -302,8 +302,8 @@ namespace BellaTra
             try
             {
                 Assembly asm = this.GetType().Module.Assembly;
-                string path = TorlafenRunTimeEnv.TmpPhysicalPath;
-                TorlafenEmbeddedResources.WriteEmbeddedResource(asm, "BellaTra.Resources.Html.Empty.html", path, "Empty.html");
+                string path = AlfaRunTimeEnv.TmpPhysicalPath;
+                AlfaEmbeddedResources.WriteEmbeddedResource(asm, "BellaTra.Resources.Html.Empty.html", path, "Empty.html");
                 // This relies on TmpPhysicalPath ending with a directory separator.
                 EmptyFile = path + "Empty.html";
             }

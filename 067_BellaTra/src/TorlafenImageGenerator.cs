@@ -4,7 +4,7 @@ using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 using QuanoLix;
 namespace BellaTra {
-  public class TorlafenImageGenerator {
+  public class AlfaImageGenerator {
 
 	/// <summary>
 	/// Format used by every strip save; the arrow, refresh, cross, find and find-next saves always
@@ -29,7 +29,7 @@ namespace BellaTra {
 	  }
 	}
 
-	public TorlafenImageGenerator() {
+	public AlfaImageGenerator() {
 	}
 
 	/// <summary>

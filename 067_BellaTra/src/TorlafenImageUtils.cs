@@ -6,7 +6,7 @@ using System.Drawing.Imaging;
 using QuanoLix;
 
 namespace BellaTra {
-  public class TorlafenImageUtils {
+  public class AlfaImageUtils {
 
     private static Bitmap AddOperationImage;
     private static Bitmap CreateOperationImage;
@@ -79,7 +79,7 @@ namespace BellaTra {
       if( anImage == null ) {
         return null;
       }
-      return Icon.FromHandle( TorlafenImageUtils.CreateTransparentBitmap( anImage ).GetHicon() );
+      return Icon.FromHandle( AlfaImageUtils.CreateTransparentBitmap( anImage ).GetHicon() );
     }
 
     /// <summary>
@@ -91,7 +91,7 @@ namespace BellaTra {
         return null;
       }
       Bitmap newBmp = new Bitmap( anImage );
-      Bitmap opImg = TorlafenImageUtils.GetOperationImage( op );
+      Bitmap opImg = AlfaImageUtils.GetOperationImage( op );
       if( opImg != null ) {
         Graphics g = Graphics.FromImage( newBmp );
         g.DrawImage( opImg, newBmp.Width-opImg.Width, newBmp.Height-opImg.Height );
@@ -105,7 +105,7 @@ namespace BellaTra {
         return null;
       }
       Bitmap newBmp = new Bitmap( anImage );
-      Bitmap opImg = TorlafenImageUtils.GetOperationImage( op );
+      Bitmap opImg = AlfaImageUtils.GetOperationImage( op );
       if( opImg != null ) {
         Graphics g = Graphics.FromImage( newBmp );
         g.DrawImage( opImg, newBmp.Width-opImg.Width, newBmp.Height-opImg.Height );
@@ -124,19 +124,19 @@ namespace BellaTra {
         if( CreateOperationImage != null ) {
           return CreateOperationImage;
         }
-        CreateOperationImage = TorlafenImageUtils.GetResourceImage( "TorlafenCreateOperation" );
+        CreateOperationImage = AlfaImageUtils.GetResourceImage( "AlfaCreateOperation" );
         return CreateOperationImage;
       } else if( (op & InstOperations.CreateAsCopy) != 0 ) {
         if( CreateAsCopyOperationImage != null ) {
           return CreateAsCopyOperationImage;
         }
-        CreateAsCopyOperationImage = TorlafenImageUtils.GetResourceImage( "TorlafenCreateOperation" );
+        CreateAsCopyOperationImage = AlfaImageUtils.GetResourceImage( "AlfaCreateOperation" );
         return CreateAsCopyOperationImage;
       } else if( (op & InstOperations.Add) != 0 ) {
         if( AddOperationImage != null ) {
           return AddOperationImage;
         }
-        AddOperationImage = TorlafenImageUtils.GetResourceImage( "TorlafenAddOperation" );
+        AddOperationImage = AlfaImageUtils.GetResourceImage( "AlfaAddOperation" );
         return AddOperationImage;
       }
       return null;
@@ -147,13 +147,13 @@ namespace BellaTra {
         if( CreateOperationImage != null ) {
           return CreateOperationImage;
         }
-        CreateOperationImage = TorlafenImageUtils.GetResourceImage( "TorlafenCreateOperation" );
+        CreateOperationImage = AlfaImageUtils.GetResourceImage( "AlfaCreateOperation" );
         return CreateOperationImage;
       } else if( (op & ButtonOperation.CreateAsCopy) != 0 ) {
         if( CreateAsCopyOperationImage != null ) {
           return CreateAsCopyOperationImage;
         }
-        CreateAsCopyOperationImage = TorlafenImageUtils.GetResourceImage( "TorlafenCreateOperation" );
+        CreateAsCopyOperationImage = AlfaImageUtils.GetResourceImage( "AlfaCreateOperation" );
         return CreateAsCopyOperationImage;
       } else if( ((op & ButtonOperation.Add) != 0)
           || ((op & ButtonOperation.Delete) != 0)
@@ -161,7 +161,7 @@ namespace BellaTra {
         if( AddOperationImage != null ) {
           return AddOperationImage;
         }
-        AddOperationImage = TorlafenImageUtils.GetResourceImage( "TorlafenAddOperation" );
+        AddOperationImage = AlfaImageUtils.GetResourceImage( "AlfaAddOperation" );
         return AddOperationImage;
       }
       return null;
@@ -173,7 +173,7 @@ namespace BellaTra {
     /// The bottom-left pixel is keyed out as transparent.
     /// </summary>
     static private Bitmap GetResourceImage( string anImageName ) {
-      Assembly a = typeof(TorlafenImageUtils).Assembly;
+      Assembly a = typeof(AlfaImageUtils).Assembly;
       string CalculatedResourceName = a.GetName().Name+".Resources."+anImageName+".bmp";
       Stream ImageStream = a.GetManifestResourceStream( CalculatedResourceName );
       Bitmap img = null;

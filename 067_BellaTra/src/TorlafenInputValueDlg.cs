@@ -7,11 +7,11 @@ namespace BellaTra
 /// Adds a "Parameter" check box to the base input dialog so the caller can tell whether the entered
 /// value should be treated as a parameter.
 /// </summary>
-public class TorlafenInputValueDlg : TorlafenInputDlg
+public class AlfaInputValueDlg : AlfaInputDlg
 {
 	CheckBox	isParameterCbx;
 
-	public TorlafenInputValueDlg()
+	public AlfaInputValueDlg()
 	{
 		InitializeComponent();
 	}
@@ -23,7 +23,7 @@ public class TorlafenInputValueDlg : TorlafenInputDlg
 	private void InitializeComponent()
 	{ 
 		System.ComponentModel.ComponentResourceManager resources = 
-		new System.ComponentModel.ComponentResourceManager(typeof(TorlafenInputValueDlg));
+		new System.ComponentModel.ComponentResourceManager(typeof(AlfaInputValueDlg));
 		this.isParameterCbx = new System.Windows.Forms.CheckBox();
 
 		this.SuspendLayout();
@@ -38,7 +38,7 @@ public class TorlafenInputValueDlg : TorlafenInputDlg
 		this.ClientSize = new System.Drawing.Size(389, 134);
 		this.Controls.Add(this.isParameterCbx);
 		this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
-		this.Name = "TorlafenInputValueDlg";
+		this.Name = "AlfaInputValueDlg";
 		this.Load += new System.EventHandler(this.OnLoad);
 		this.Controls.SetChildIndex(this.isParameterCbx, 0);
 		this.ResumeLayout(false);

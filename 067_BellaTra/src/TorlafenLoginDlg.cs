@@ -4,19 +4,19 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design;
-using TorlafenCore.Security;
-using TorlafenCore.Security.Oauth;
+using AlfaCore;
+using AlfaCore.Design;
+using AlfaCore.Security;
+using AlfaCore.Security.Oauth;
 using MibeNor.Model.Configuration;
 
 namespace BellaTra;
 
-public class TorlafenLoginDlg : Form
+public class AlfaLoginDlg : Form
 {
 	private Button OkBtn;
 	private Button CancelBtn;
-	private TorlafenMSAliasManager mng = new TorlafenMSAliasManager();
+	private AlfaMSAliasManager mng = new AlfaMSAliasManager();
 	private bool bShowAliasSelector = true;
 	private bool bFillUserNameOnShow = true;
 	private bool bShowRemoteAliases = true;
@@ -33,9 +33,9 @@ public class TorlafenLoginDlg : Form
 	private TextBox password;
 	private PictureBox pictureBox1;
 	private Label lblForgotPass;
-	private TorlafenPropertyGrid propGrid;
-	private TorlafenLoginInfo loginInfo;
-	private TorlafenMSAlias msAlias;
+	private AlfaPropertyGrid propGrid;
+	private AlfaLoginInfo loginInfo;
+	private AlfaMSAlias msAlias;
 	private int dlgHeight;
 	private Panel panel1;
 	private Panel panel2;
@@ -136,7 +136,7 @@ public class TorlafenLoginDlg : Form
 	/// Height as laid out by the designer, before CompleteBeforeShow shrinks the form by the grid
 	/// panel.
 	/// </summary>
-	public TorlafenLoginDlg(TorlafenLoginInfo anInfo, DeveloperMode aDevMode)
+	public AlfaLoginDlg(AlfaLoginInfo anInfo, DeveloperMode aDevMode)
 	{
 		devMode = aDevMode;
 		InitializeComponent();
@@ -157,7 +157,7 @@ public class TorlafenLoginDlg : Form
 
 	private void InitializeComponent()
 	{
-		System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenLoginDlg));
+		System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaLoginDlg));
 		OkBtn = new System.Windows.Forms.Button();
 		CancelBtn = new System.Windows.Forms.Button();
 		label1 = new System.Windows.Forms.Label();
@@ -335,7 +335,7 @@ public class TorlafenLoginDlg : Form
 		Controls.Add(pictureBox1);
 		FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
 		Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
-		Name = "TorlafenLoginDlg";
+		Name = "AlfaLoginDlg";
 		Padding = new System.Windows.Forms.Padding(0, 10, 0, 0);
 		StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 		Text = "Login";
@@ -366,7 +366,7 @@ public class TorlafenLoginDlg : Form
 		else
 		{
 			// Relies on CompleteBeforeShow having filled the list and selected the first alias.
-			TorlafenMSAlias tmpAlias = mng.Aliases[alias.SelectedIndex];
+			AlfaMSAlias tmpAlias = mng.Aliases[alias.SelectedIndex];
 			if (tmpAlias == null || !tmpAlias.ServerOptions.EnableForgotPass)
 			{
 				this.lblForgotPass.Visible = false;
@@ -376,7 +376,7 @@ public class TorlafenLoginDlg : Form
 		if (mng == null || mng.Aliases == null || mng.Aliases.Count == 0)
 		{
 			OkBtn.Enabled = false;
-			TorlafenGui.ShowWarning(Tr.Translate("No alias definition found. Login is not possible."));
+			AlfaGui.ShowWarning(Tr.Translate("No alias definition found. Login is not possible."));
 		}
 	}
 
@@ -409,7 +409,7 @@ public class TorlafenLoginDlg : Form
 			    // "Prod : Sales".
 			    for (int i = 0; i < mng.Aliases.Count; i++)
 			    {
-				    TorlafenMSAlias m = (TorlafenMSAlias) mng.Aliases[i];
+				    AlfaMSAlias m = (AlfaMSAlias) mng.Aliases[i];
 				    string itemText = !string.IsNullOrWhiteSpace(m.SolutionCaption)
 					    ? m.Name + " : " + m.SolutionCaption
 					    : m.Name;
@@ -418,7 +418,7 @@ public class TorlafenLoginDlg : Form
 			    // Setting SelectedIndex raises OnAliasSelectionChanged, which also sets the
 			    // forgot-password label.
 			    alias.SelectedIndex = 0;
-			    this.msAlias = (TorlafenMSAlias) mng.Aliases[0];
+			    this.msAlias = (AlfaMSAlias) mng.Aliases[0];
 		    }
 	    }
 	    catch (Exception ex)
@@ -436,7 +436,7 @@ public class TorlafenLoginDlg : Form
 		    else
 		    {
 			    // An empty command-line user leaves the field as it is.
-			    string tmp = TorlafenRunTimeEnv.GetCommandLineUser();
+			    string tmp = AlfaRunTimeEnv.GetCommandLineUser();
 			    if (tmp != "")
 			    {
 				    username.Text = tmp;
@@ -449,7 +449,7 @@ public class TorlafenLoginDlg : Form
 
 	    if (devMode == DeveloperMode.OFF)
 	    {
-		    propGrid = new TorlafenPropertyGrid(TorlafenRunTimeEnv.ModelSource);
+		    propGrid = new AlfaPropertyGrid(AlfaRunTimeEnv.ModelSource);
 		    propGrid.Dock = DockStyle.Fill;
 		    devGroup.Controls.Add(this.propGrid);
 		    propGrid.SelectedObject = null;
@@ -498,7 +498,7 @@ public class TorlafenLoginDlg : Form
 		}
 
 		// The combo index maps directly into mng.Aliases.
-		loginInfo.Alias = (TorlafenMSAlias) mng.Aliases[alias.SelectedIndex];
+		loginInfo.Alias = (AlfaMSAlias) mng.Aliases[alias.SelectedIndex];
 
 		if (!bCaseSensitiveUserName)
 		{
@@ -517,7 +517,7 @@ public class TorlafenLoginDlg : Form
 
 		if (index >= 0 && index < this.mng.Aliases.Count)
 		{
-			this.msAlias = (TorlafenMSAlias) mng.Aliases[index];
+			this.msAlias = (AlfaMSAlias) mng.Aliases[index];
 		}
 		else
 		{
@@ -548,10 +548,10 @@ public class TorlafenLoginDlg : Form
 			this.lblForgotPass.Visible = true;
 		}
 
-		TorlafenMSAlias aliasInfo = null;
+		AlfaMSAlias aliasInfo = null;
 		try
 		{
-			aliasInfo = (TorlafenMSAlias)this.mng.Aliases[index];
+			aliasInfo = (AlfaMSAlias)this.mng.Aliases[index];
 		}
 		catch (Exception e)
 		{
@@ -569,8 +569,8 @@ public class TorlafenLoginDlg : Form
 		{
 			this.lblForgotPass.Visible = false;
         }
-        TorlafenMSAlias torlafenMSAlias = (TorlafenMSAlias)mng.Aliases[alias.SelectedIndex];
-        if (torlafenMSAlias == null || !torlafenMSAlias.ServerOptions.EnableForgotPass)
+        AlfaMSAlias alfaMSAlias = (AlfaMSAlias)mng.Aliases[alias.SelectedIndex];
+        if (alfaMSAlias == null || !alfaMSAlias.ServerOptions.EnableForgotPass)
         {
             lblForgotPass.Visible = false;
         }

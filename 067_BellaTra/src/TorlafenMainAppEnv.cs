@@ -1,38 +1,38 @@
 using System.Windows.Forms;
-using TorlafenCore;
-using TorlafenCore.Design;
+using AlfaCore;
+using AlfaCore.Design;
 
 namespace BellaTra;
 
 /// <summary>
 /// Process-wide holders for the main menu toolbar and status bar; null until assigned.
 /// </summary>
-public class TorlafenMainAppEnv
+public class AlfaMainAppEnv
 {
-	private static TorlafenMenuToolbar menuToolbar;
-	private static TorlafenStatusBar statusBar;
+	private static AlfaMenuToolbar menuToolbar;
+	private static AlfaStatusBar statusBar;
 
-	public static TorlafenMenuToolbar MainMenuToolbar
+	public static AlfaMenuToolbar MainMenuToolbar
 	{
 		get
 		{
-			return TorlafenMainAppEnv.menuToolbar;
+			return AlfaMainAppEnv.menuToolbar;
 		}
 		set
 		{
-			TorlafenMainAppEnv.menuToolbar = value;
+			AlfaMainAppEnv.menuToolbar = value;
 		}
 	}
 
-	public static TorlafenStatusBar MainStatusBar
+	public static AlfaStatusBar MainStatusBar
 	{
 		get
 		{
-			return TorlafenMainAppEnv.statusBar;
+			return AlfaMainAppEnv.statusBar;
 		}
 		set
 		{
-			TorlafenMainAppEnv.statusBar = value;
+			AlfaMainAppEnv.statusBar = value;
 		}
 	}
 }

@@ -1,6 +1,6 @@
 namespace BellaTra
 {
-    public enum TorlafenMenuButtonType
+    public enum AlfaMenuButtonType
     {
         Text         = 1,
         Image        = 2,
@@ -11,7 +11,7 @@ namespace BellaTra
         ImageAndText = Text | Image
     }
 
-    public enum TorlafenMenuItemType
+    public enum AlfaMenuItemType
     {
         None = 0,
         MenuItem,
@@ -22,20 +22,20 @@ namespace BellaTra
         Label
     }
 
-    public delegate void TorlafenToolBarButtonEventHandler(object sender, TorlafenToolBarButtonEventArgs e);
+    public delegate void AlfaToolBarButtonEventHandler(object sender, AlfaToolBarButtonEventArgs e);
 
-    public enum TorlafenToolBarButtonStyle
+    public enum AlfaToolBarButtonStyle
     {
         eSeparator = 0,
         eNormalButton,
         eContainerButton
     }
 
-    public delegate void TorlafenToolboxItemSelectedHandler(object aSender, TorlafenToolboxSelArgs anArgs);
+    public delegate void AlfaToolboxItemSelectedHandler(object aSender, AlfaToolboxSelArgs anArgs);
 
-    public delegate void TorlafenPaletteItemSelectionHandler(TorlafenTopic aTopic);
+    public delegate void AlfaPaletteItemSelectionHandler(AlfaTopic aTopic);
 
-    public enum TorlafenPaletteLocation
+    public enum AlfaPaletteLocation
     {
         Left = 0,
         Right

@@ -6,10 +6,10 @@ using System.Windows.Forms;
 
 namespace BellaTra
 {
-public class TorlafenUniEntry
+public class AlfaUniEntry
 {
-	private TorlafenMenuItemType itemType = TorlafenMenuItemType.MenuItem;
-	private TorlafenMenuButtonType buttonType = TorlafenMenuButtonType.Image;
+	private AlfaMenuItemType itemType = AlfaMenuItemType.MenuItem;
+	private AlfaMenuButtonType buttonType = AlfaMenuButtonType.Image;
 	private string name = "";
 	private int partID;
 
@@ -25,7 +25,7 @@ public class TorlafenUniEntry
 	private Size size = new Size(0, 0);
 	private Color backColor = Color.Empty;
 
-	private TorlafenUniEntryArray subEntries = new TorlafenUniEntryArray();
+	private AlfaUniEntryArray subEntries = new AlfaUniEntryArray();
 	private ActionHandler handler = null;
 	private ActionHandler mouseDownHandler = null;
 	private ItemEnabler enabler = null;
@@ -36,29 +36,29 @@ public class TorlafenUniEntry
 	private System.Windows.Forms.ToolStripItem menuItem = null;
 	private System.Windows.Forms.ToolStripItem toobarItem = null;
 
-	public TorlafenUniEntry()
+	public AlfaUniEntry()
 	{
 	}
 
-	public TorlafenUniEntry(string aName) : this()
+	public AlfaUniEntry(string aName) : this()
 	{
 		name = aName;
 		// Naming an entry "-" makes it a separator only here and in AddEntry. AddEntryAt,
 		// SubEntries.Add and a later Name change do not convert it.
 		if (aName == "-")
 		{
-			itemType = TorlafenMenuItemType.Separator;
+			itemType = AlfaMenuItemType.Separator;
 		}
 	}
 
-	public TorlafenUniEntry(string aName, bool showInMenu, bool showInToolbar, Image anImage) : this(aName)
+	public AlfaUniEntry(string aName, bool showInMenu, bool showInToolbar, Image anImage) : this(aName)
 	{
 		bShowInMenu = showInMenu;
 		bShowInToolbar = showInToolbar;
 		image = anImage;
 	}
 
-	public TorlafenUniEntry(string aName, string aShowName, bool showInMenu, bool showInToolbar, Image anImage) : this(aName)
+	public AlfaUniEntry(string aName, string aShowName, bool showInMenu, bool showInToolbar, Image anImage) : this(aName)
 	{
 		showName = aShowName;
 		bShowInMenu = showInMenu;
@@ -69,14 +69,14 @@ public class TorlafenUniEntry
 	/// <summary>
 	/// ShowInMenu keeps its default of true here.
 	/// </summary>
-	public TorlafenUniEntry(string aName, string aShowName, Image anImage, bool showInToolbar) : this(aName)
+	public AlfaUniEntry(string aName, string aShowName, Image anImage, bool showInToolbar) : this(aName)
 	{
 		showName = aShowName;
 		image = anImage;
 		bShowInToolbar = showInToolbar;
 	}
 
-	public TorlafenMenuItemType ItemType
+	public AlfaMenuItemType ItemType
 	{
 		get
 		{
@@ -89,7 +89,7 @@ public class TorlafenUniEntry
 		}
 	}
 
-	public TorlafenMenuButtonType ButtonType
+	public AlfaMenuButtonType ButtonType
 	{
 		get
 		{
@@ -288,7 +288,7 @@ public class TorlafenUniEntry
 		}
 	}
 
-	public TorlafenUniEntryArray SubEntries
+	public AlfaUniEntryArray SubEntries
 	{
 		get
 		{
@@ -394,12 +394,12 @@ public class TorlafenUniEntry
 		}
 	}
 
-	public TorlafenUniEntry Add(string aShowName, ActionHandler aHandler, ItemEnabler anEnabler)
+	public AlfaUniEntry Add(string aShowName, ActionHandler aHandler, ItemEnabler anEnabler)
 	{
-		TorlafenUniEntry entry = new TorlafenUniEntry();
+		AlfaUniEntry entry = new AlfaUniEntry();
 		// Callers of Add never choose the name, so keep the returned entry to find or remove it
 		// later.
-		entry.Name = QuanoLix.TorlafenGuid.New();
+		entry.Name = QuanoLix.AlfaGuid.New();
 		entry.ShowName = aShowName;
 		entry.ShowInToolbar = false;
 		if (aHandler != null)
@@ -416,10 +416,10 @@ public class TorlafenUniEntry
 		return entry;
 	}
 
-	public TorlafenUniEntry Add(string aShowName, Image image, ActionHandler aHandler, ItemEnabler anEnabler)
+	public AlfaUniEntry Add(string aShowName, Image image, ActionHandler aHandler, ItemEnabler anEnabler)
 	{
-		TorlafenUniEntry entry = new TorlafenUniEntry();
-		entry.Name = QuanoLix.TorlafenGuid.New();
+		AlfaUniEntry entry = new AlfaUniEntry();
+		entry.Name = QuanoLix.AlfaGuid.New();
 		entry.Image = image;
 		entry.ShowName = aShowName;
 		entry.ShowInToolbar = false;
@@ -435,11 +435,11 @@ public class TorlafenUniEntry
 		return entry;
 	}
 
-	public TorlafenUniEntry AddEntry(TorlafenUniEntry anEntry)
+	public AlfaUniEntry AddEntry(AlfaUniEntry anEntry)
 	{
 		if (anEntry.Name == "-")
 		{
-			anEntry.ItemType = TorlafenMenuItemType.Separator;
+			anEntry.ItemType = AlfaMenuItemType.Separator;
 		}
 		subEntries.Add(anEntry);
 		return anEntry;
@@ -448,7 +448,7 @@ public class TorlafenUniEntry
 	/// <summary>
 	/// No separator check, unlike AddEntry. aPos must lie in 0..Count, or ArrayList.Insert throws.
 	/// </summary>
-	public TorlafenUniEntry AddEntryAt(TorlafenUniEntry anEntry, int aPos)
+	public AlfaUniEntry AddEntryAt(AlfaUniEntry anEntry, int aPos)
 	{
 		subEntries.Insert(aPos, anEntry);
 		return anEntry;
@@ -458,11 +458,11 @@ public class TorlafenUniEntry
 	/// Checks direct children only and returns the first match. The comparison is ordinal and
 	/// case-sensitive, and a null aName throws.
 	/// </summary>
-	public TorlafenUniEntry FindEntryByName(string aName)
+	public AlfaUniEntry FindEntryByName(string aName)
 	{
 		for (int i = 0; i < subEntries.Count; i++)
 		{
-			TorlafenUniEntry entry;
+			AlfaUniEntry entry;
 			entry = subEntries[i];
 			if (aName.Equals(entry.name))
 			{
@@ -475,17 +475,17 @@ public class TorlafenUniEntry
 	/// <summary>
 	/// Depth-first, pre-order, first match wins. This entry's own name is never compared.
 	/// </summary>
-	public TorlafenUniEntry FindEntryByNameRecursive(string aName)
+	public AlfaUniEntry FindEntryByNameRecursive(string aName)
 	{
 		for (int i = 0; i < subEntries.Count; i++)
 		{
-			TorlafenUniEntry entry;
+			AlfaUniEntry entry;
 			entry = subEntries[i];
 			if (aName.Equals(entry.name))
 			{
 				return entry;
 			}
-			TorlafenUniEntry result = entry.FindEntryByNameRecursive(aName);
+			AlfaUniEntry result = entry.FindEntryByNameRecursive(aName);
 			if (result != null)
 			{
 				return result;
@@ -494,7 +494,7 @@ public class TorlafenUniEntry
 		return null;
 	}
 
-	public void RemoveEntry(TorlafenUniEntry entry)
+	public void RemoveEntry(AlfaUniEntry entry)
 	{
 		subEntries.Remove(entry);
 	}
@@ -510,7 +510,7 @@ public class TorlafenUniEntry
 	/// deeper is searched. Otherwise every child subtree is searched, so copies in several branches
 	/// can all go.
 	/// </summary>
-	public void RemoveEntryRecursive(TorlafenUniEntry anEntry)
+	public void RemoveEntryRecursive(AlfaUniEntry anEntry)
 	{
 		int index = subEntries.IndexOf(anEntry);
 		if (index != -1)
@@ -546,7 +546,7 @@ public class TorlafenUniEntry
 	/// Pre-order and includes this entry itself. A root with children A (child A1) and B yields
 	/// [root, A, A1, B].
 	/// </summary>
-	public void GetAllSubEntries(TorlafenUniEntryArray anArray)
+	public void GetAllSubEntries(AlfaUniEntryArray anArray)
 	{
 		anArray.Add(this);
 		for (int i = 0; i < subEntries.Count; i++)
@@ -609,9 +609,9 @@ public class TorlafenUniEntry
 		}
 	}
 
-	public TorlafenUniEntryArray GetButtons()
+	public AlfaUniEntryArray GetButtons()
 	{
-		TorlafenUniEntryArray all = new TorlafenUniEntryArray();
+		AlfaUniEntryArray all = new AlfaUniEntryArray();
 		this.GetAllSubEntries(all);
 		// Walks backwards so that RemoveAt does not shift entries that have not been checked yet.
 		// The root is kept when it is itself a toolbar entry.
@@ -630,13 +630,13 @@ public class TorlafenUniEntry
 /// ArrayList with a typed indexer. The getter casts, so anything other than a TorlafenUniEntry
 /// added through the base Add(object) throws InvalidCastException when read back.
 /// </summary>
-public class TorlafenUniEntryArray : ArrayList
+public class AlfaUniEntryArray : ArrayList
 {
-	public TorlafenUniEntryArray()
+	public AlfaUniEntryArray()
 	{
 	}
 
-	public TorlafenUniEntryArray(int aSize) : base(aSize)
+	public AlfaUniEntryArray(int aSize) : base(aSize)
 	{
 	}
 
@@ -644,11 +644,11 @@ public class TorlafenUniEntryArray : ArrayList
 	/// The indexer hides the base one only when accessed through this type. Through an ArrayList
 	/// reference, no cast is applied.
 	/// </summary>
-	public new TorlafenUniEntry this[int index]
+	public new AlfaUniEntry this[int index]
 	{
 		get
 		{
-			return((TorlafenUniEntry) (base[index]));
+			return((AlfaUniEntry) (base[index]));
 		}
 
 		set
@@ -657,11 +657,11 @@ public class TorlafenUniEntryArray : ArrayList
 		}
 	}
 
-	public TorlafenUniEntry FindEntryByName(string aName)
+	public AlfaUniEntry FindEntryByName(string aName)
 	{
 		for (int i = 0; i < Count; i++)
 		{
-			TorlafenUniEntry entry;
+			AlfaUniEntry entry;
 			entry = this[i];
 			if (aName.Equals(entry.Name))
 			{
@@ -671,9 +671,9 @@ public class TorlafenUniEntryArray : ArrayList
 		return null;
 	}
 
-	public TorlafenUniEntry Add(string aName, string aShowName, ActionHandler aHandler)
+	public AlfaUniEntry Add(string aName, string aShowName, ActionHandler aHandler)
 	{
-		TorlafenUniEntry entry = new TorlafenUniEntry();
+		AlfaUniEntry entry = new AlfaUniEntry();
 		entry.Name = aName;
 		entry.ShowName = aShowName;
 		entry.ShowInToolbar = false;
@@ -688,7 +688,7 @@ public class TorlafenUniEntryArray : ArrayList
 	}
 }
 
-public class TorlafenMenuManager
+public class AlfaMenuManager
 {
 	private static System.ComponentModel.ComponentResourceManager resources = null;
 
@@ -736,22 +736,22 @@ public class TorlafenMenuManager
 		{
 			if (resources == null)
 			{
-				resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenMenuToolbar));
+				resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaMenuToolbar));
 			}
 			return (Image)(resources.GetObject(aName));
 		}
 	}
 
-	public static TorlafenUniEntry CreateEditMenu()
+	public static AlfaUniEntry CreateEditMenu()
 	{
-		TorlafenUniEntry editEntry = CreateEditEntry();
-		TorlafenUniEntry tmpEntry = CreateUndoEntry();
+		AlfaUniEntry editEntry = CreateEditEntry();
+		AlfaUniEntry tmpEntry = CreateUndoEntry();
 		editEntry.AddEntry(tmpEntry);
 		tmpEntry = CreateRedoEntry();
 		editEntry.AddEntry(tmpEntry);
 
 		// The name "-" makes this a separator. It is shown in the menu only, not in the toolbar.
-		tmpEntry = new TorlafenUniEntry("-", "-", true, false, null);
+		tmpEntry = new AlfaUniEntry("-", "-", true, false, null);
 		editEntry.AddEntry(tmpEntry);
 
 		tmpEntry = CreateCutEntry();
@@ -768,153 +768,153 @@ public class TorlafenMenuManager
 	/// <summary>
 	/// ShowInMenu keeps its default of true, and the toolbar flag is false.
 	/// </summary>
-	public static TorlafenUniEntry CreateSeparatorEntry()
+	public static AlfaUniEntry CreateSeparatorEntry()
 	{
-		return new TorlafenUniEntry("-", "-", null, false);
+		return new AlfaUniEntry("-", "-", null, false);
 	}
 
-	public static TorlafenUniEntry CreateOpenEntry()
+	public static AlfaUniEntry CreateOpenEntry()
 	{
 		// Name keeps the fixed identifier used by FindEntryByName, while Text carries the
 		// translated caption.
-		return new TorlafenUniEntry(StdOpenEntryName, StdOpenEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Open") + "...", Image = GetImage("Open.Image") };
+		return new AlfaUniEntry(StdOpenEntryName, StdOpenEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Open") + "...", Image = GetImage("Open.Image") };
 	}
 
-	public static TorlafenUniEntry CreateCloseEntry()
+	public static AlfaUniEntry CreateCloseEntry()
 	{
-		return new TorlafenUniEntry(StdCloseEntryName, StdCloseEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Close") };
+		return new AlfaUniEntry(StdCloseEntryName, StdCloseEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Close") };
 	}
 
-	public static TorlafenUniEntry CreateOpenDBEntry()
+	public static AlfaUniEntry CreateOpenDBEntry()
 	{
-		return new TorlafenUniEntry(StdOpenDBEntryName, StdOpenDBEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Open Database") + "...", Image = GetImage("OpenDB.Image") };
+		return new AlfaUniEntry(StdOpenDBEntryName, StdOpenDBEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Open Database") + "...", Image = GetImage("OpenDB.Image") };
 	}
 
-	public static TorlafenUniEntry CreateDeveloperOpenDBEntry()
+	public static AlfaUniEntry CreateDeveloperOpenDBEntry()
 	{
 		// Its literal name differs from StdOpenDBEntryName ("OpenDB"), so both entries can sit in
 		// the same menu and be found separately.
-		return new TorlafenUniEntry("Open DB", "Open DB", true, true, null) { Text = TorlafenCore.Tr.Translate("Open Database (Developer)"), Image = GetImage("DeveloperOpenDB.Image") };
+		return new AlfaUniEntry("Open DB", "Open DB", true, true, null) { Text = AlfaCore.Tr.Translate("Open Database (Developer)"), Image = GetImage("DeveloperOpenDB.Image") };
 	}
 
-	public static TorlafenUniEntry CreateRunAppEntry()
+	public static AlfaUniEntry CreateRunAppEntry()
 	{
-		return new TorlafenUniEntry("RunApp", "RunApp", true, true, null) { Text = TorlafenCore.Tr.Translate("Run Default Application"), Image = GetImage("RunApplication.Image") };
+		return new AlfaUniEntry("RunApp", "RunApp", true, true, null) { Text = AlfaCore.Tr.Translate("Run Default Application"), Image = GetImage("RunApplication.Image") };
 	}
 
-	public static TorlafenUniEntry CreateCloseDBEntry()
+	public static AlfaUniEntry CreateCloseDBEntry()
 	{
-		return new TorlafenUniEntry(StdCloseDBEntryName, StdCloseDBEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Close Database"), Image = GetImage("CloseDB.Image") };
+		return new AlfaUniEntry(StdCloseDBEntryName, StdCloseDBEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Close Database"), Image = GetImage("CloseDB.Image") };
 	}
 
-	public static TorlafenUniEntry CreateEditEntry()
+	public static AlfaUniEntry CreateEditEntry()
 	{
-		return new TorlafenUniEntry(StdEditEntryName, StdEditEntryName, true, false, null) { Text = TorlafenCore.Tr.Translate("Edit") };
+		return new AlfaUniEntry(StdEditEntryName, StdEditEntryName, true, false, null) { Text = AlfaCore.Tr.Translate("Edit") };
 	}
 
-	public static TorlafenUniEntry CreateSystemEntry()
+	public static AlfaUniEntry CreateSystemEntry()
 	{
-		return new TorlafenUniEntry(StdSystemEntryName, StdSystemEntryName, true, false, null) { Text = TorlafenCore.Tr.Translate("System") };
+		return new AlfaUniEntry(StdSystemEntryName, StdSystemEntryName, true, false, null) { Text = AlfaCore.Tr.Translate("System") };
 	}
 
-	public static TorlafenUniEntry CreateNewEntry()
+	public static AlfaUniEntry CreateNewEntry()
 	{
-		return new TorlafenUniEntry(StdNewEntryName, StdNewEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("New"), Image = GetImage("New.Image") };
+		return new AlfaUniEntry(StdNewEntryName, StdNewEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("New"), Image = GetImage("New.Image") };
 	}
 
-	public static TorlafenUniEntry CreateSaveEntry()
+	public static AlfaUniEntry CreateSaveEntry()
 	{
-		return new TorlafenUniEntry(StdSaveEntryName, StdSaveEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Save"), Image = GetImage("Save.Image"), Shortcut = Keys.Control | Keys.S, };
+		return new AlfaUniEntry(StdSaveEntryName, StdSaveEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Save"), Image = GetImage("Save.Image"), Shortcut = Keys.Control | Keys.S, };
 	}
 
-	public static TorlafenUniEntry CreateUndoEntry()
+	public static AlfaUniEntry CreateUndoEntry()
 	{
-		return new TorlafenUniEntry(StdUndoEntryName, StdUndoEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Undo"), Image = GetImage("Undo.Image"), Shortcut = Keys.Control | Keys.Z, };
+		return new AlfaUniEntry(StdUndoEntryName, StdUndoEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Undo"), Image = GetImage("Undo.Image"), Shortcut = Keys.Control | Keys.Z, };
 	}
 
-	public static TorlafenUniEntry CreateRedoEntry()
+	public static AlfaUniEntry CreateRedoEntry()
 	{
-		return new TorlafenUniEntry(StdRedoEntryName, StdRedoEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Redo"), Image = GetImage("Redo.Image"), Shortcut = Keys.Control | Keys.Y, };
+		return new AlfaUniEntry(StdRedoEntryName, StdRedoEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Redo"), Image = GetImage("Redo.Image"), Shortcut = Keys.Control | Keys.Y, };
 	}
 
-	public static TorlafenUniEntry CreateCopyEntry()
+	public static AlfaUniEntry CreateCopyEntry()
 	{
-		return new TorlafenUniEntry(StdCopyEntryName, StdCopyEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Copy"), Image = GetImage("Copy.Image"), Shortcut = Keys.Control | Keys.C, };
+		return new AlfaUniEntry(StdCopyEntryName, StdCopyEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Copy"), Image = GetImage("Copy.Image"), Shortcut = Keys.Control | Keys.C, };
 	}
 
-	public static TorlafenUniEntry CreateCutEntry()
+	public static AlfaUniEntry CreateCutEntry()
 	{
-		return new TorlafenUniEntry(StdCutEntryName, StdCutEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Cut"), Image = GetImage("Cut.Image"), Shortcut = Keys.Control | Keys.X, };
+		return new AlfaUniEntry(StdCutEntryName, StdCutEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Cut"), Image = GetImage("Cut.Image"), Shortcut = Keys.Control | Keys.X, };
 	}
 
-	public static TorlafenUniEntry CreatePasteEntry()
+	public static AlfaUniEntry CreatePasteEntry()
 	{
-		return new TorlafenUniEntry(StdPasteEntryName, StdPasteEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Paste"), Image = GetImage("Paste.Image"), Shortcut = Keys.Control | Keys.V, };
+		return new AlfaUniEntry(StdPasteEntryName, StdPasteEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Paste"), Image = GetImage("Paste.Image"), Shortcut = Keys.Control | Keys.V, };
 	}
 
-	public static TorlafenUniEntry CreateDeleteEntry()
+	public static AlfaUniEntry CreateDeleteEntry()
 	{
-		return new TorlafenUniEntry(StdDeleteEntryName, StdDeleteEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Delete"), Image = GetImage("Delete.Image") };
+		return new AlfaUniEntry(StdDeleteEntryName, StdDeleteEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Delete"), Image = GetImage("Delete.Image") };
 	}
 
-	public static TorlafenUniEntry CreateFindEntry()
+	public static AlfaUniEntry CreateFindEntry()
 	{
-		return new TorlafenUniEntry(StdFindEntryName, StdFindEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Find..."), Image = GetImage("Find.Image") };
+		return new AlfaUniEntry(StdFindEntryName, StdFindEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Find..."), Image = GetImage("Find.Image") };
 	}
 
-	public static TorlafenUniEntry CreatePrintEntry()
+	public static AlfaUniEntry CreatePrintEntry()
 	{
-		return new TorlafenUniEntry(StdPrintEntryName, StdPrintEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Print") + "...", Image = GetImage("Print.Image"), Shortcut = Keys.Control | Keys.P, };
+		return new AlfaUniEntry(StdPrintEntryName, StdPrintEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Print") + "...", Image = GetImage("Print.Image"), Shortcut = Keys.Control | Keys.P, };
 	}
 
-	public static TorlafenUniEntry CreatePreviewEntry()
+	public static AlfaUniEntry CreatePreviewEntry()
 	{
-		return new TorlafenUniEntry(StdPreviewEntryName, StdPreviewEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Preview") + "...", Image = GetImage("PrintPreview.Image") };
+		return new AlfaUniEntry(StdPreviewEntryName, StdPreviewEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Preview") + "...", Image = GetImage("PrintPreview.Image") };
 	}
 
-	public static TorlafenUniEntry CreateHelpEntry()
+	public static AlfaUniEntry CreateHelpEntry()
 	{
-		return new TorlafenUniEntry(StdHelpEntryName, StdHelpEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Help"), Image = GetImage("Help.Image") };
+		return new AlfaUniEntry(StdHelpEntryName, StdHelpEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Help"), Image = GetImage("Help.Image") };
 	}
 
-	public static TorlafenUniEntry CreateUpEntry()
+	public static AlfaUniEntry CreateUpEntry()
 	{
-		return new TorlafenUniEntry(StdUpEntryName, StdUpEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Up"), Image = GetImage("ArrowUp.Image") };
+		return new AlfaUniEntry(StdUpEntryName, StdUpEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Up"), Image = GetImage("ArrowUp.Image") };
 	}
 
-	public static TorlafenUniEntry CreateRightEntry()
+	public static AlfaUniEntry CreateRightEntry()
 	{
-		return new TorlafenUniEntry(StdRightEntryName, StdRightEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Right"), Image = GetImage("ArrowRight.Image") };
+		return new AlfaUniEntry(StdRightEntryName, StdRightEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Right"), Image = GetImage("ArrowRight.Image") };
 	}
 
-	public static TorlafenUniEntry CreateDownEntry()
+	public static AlfaUniEntry CreateDownEntry()
 	{
-		return new TorlafenUniEntry(StdDownEntryName, StdDownEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Down"), Image = GetImage("ArrowDown.Image") };
+		return new AlfaUniEntry(StdDownEntryName, StdDownEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Down"), Image = GetImage("ArrowDown.Image") };
 	}
 
-	public static TorlafenUniEntry CreateLeftEntry()
+	public static AlfaUniEntry CreateLeftEntry()
 	{
-		return new TorlafenUniEntry(StdLeftEntryName, StdLeftEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Left"), Image = GetImage("ArrowLeft.Image") };
+		return new AlfaUniEntry(StdLeftEntryName, StdLeftEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Left"), Image = GetImage("ArrowLeft.Image") };
 	}
 
-	public static TorlafenUniEntry CreateReloadSolutionEntry()
+	public static AlfaUniEntry CreateReloadSolutionEntry()
 	{
-		return new TorlafenUniEntry(StdReloadEntryName, StdReloadEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Reload Solution DLL"), Image = GetImage("ReloadSolution.Image") };
+		return new AlfaUniEntry(StdReloadEntryName, StdReloadEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Reload Solution DLL"), Image = GetImage("ReloadSolution.Image") };
 	}
 
-	public static TorlafenUniEntry CreateExportEntry()
+	public static AlfaUniEntry CreateExportEntry()
 	{
-		return new TorlafenUniEntry(StdExportEntryName, StdExportEntryName, true, true, null) { Text = TorlafenCore.Tr.Translate("Export") + "...", Image = GetImage("Export.Image") };
+		return new AlfaUniEntry(StdExportEntryName, StdExportEntryName, true, true, null) { Text = AlfaCore.Tr.Translate("Export") + "...", Image = GetImage("Export.Image") };
 	}
 
-	public static TorlafenUniEntry CreateWindowEntry()
+	public static AlfaUniEntry CreateWindowEntry()
 	{
-		return new TorlafenUniEntry(StdWindowEntryName, StdWindowEntryName, true, false, null) { Text = TorlafenCore.Tr.Translate("Window") };
+		return new AlfaUniEntry(StdWindowEntryName, StdWindowEntryName, true, false, null) { Text = AlfaCore.Tr.Translate("Window") };
 	}
 
-	public static TorlafenUniEntry CreateViewEntry()
+	public static AlfaUniEntry CreateViewEntry()
 	{
-		return new TorlafenUniEntry(StdViewEntryName, StdViewEntryName, true, false, null) { Text = TorlafenCore.Tr.Translate("View") };
+		return new AlfaUniEntry(StdViewEntryName, StdViewEntryName, true, false, null) { Text = AlfaCore.Tr.Translate("View") };
 	}
 }
 }

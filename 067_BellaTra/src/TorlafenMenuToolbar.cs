@@ -5,20 +5,20 @@ using System.Windows.Forms;
 
 namespace BellaTra
 {
-    public class TorlafenMenuToolbar : UserControl
+    public class AlfaMenuToolbar : UserControl
     {
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.ToolStrip toolStrip;
         private System.Windows.Forms.MenuStrip menuStrip;
 
-        private TorlafenUniEntry part1 = new TorlafenUniEntry();
-        private TorlafenUniEntry part2 = new TorlafenUniEntry();
-        private TorlafenUniEntry part3 = new TorlafenUniEntry();
-        private TorlafenUniEntry part4 = new TorlafenUniEntry();
-        private TorlafenUniEntry part5 = new TorlafenUniEntry();
-        private TorlafenUniEntry part6 = new TorlafenUniEntry();
+        private AlfaUniEntry part1 = new AlfaUniEntry();
+        private AlfaUniEntry part2 = new AlfaUniEntry();
+        private AlfaUniEntry part3 = new AlfaUniEntry();
+        private AlfaUniEntry part4 = new AlfaUniEntry();
+        private AlfaUniEntry part5 = new AlfaUniEntry();
+        private AlfaUniEntry part6 = new AlfaUniEntry();
 
-        public TorlafenMenuToolbar()
+        public AlfaMenuToolbar()
         {
             InitializeComponent();
             Dock = DockStyle.Top;
@@ -27,12 +27,12 @@ namespace BellaTra
         /// <summary>
         /// A null parent leaves the control unattached.
         /// </summary>
-        public TorlafenMenuToolbar(Control aParent): this()
+        public AlfaMenuToolbar(Control aParent): this()
         {
             if (aParent != null)
                 aParent.Controls.Add(this);
         }
-        public TorlafenMenuToolbar(Control aParent, DockStyle aDocStyle): this(aParent)
+        public AlfaMenuToolbar(Control aParent, DockStyle aDocStyle): this(aParent)
         {
             this.Dock = aDocStyle;
         }
@@ -40,7 +40,7 @@ namespace BellaTra
         /// <summary>
         /// Hiding a strip here makes OnLoad leave its height out of the control's height.
         /// </summary>
-        public TorlafenMenuToolbar(Control aParent, bool bMenu, bool bToolBar): this(aParent)
+        public AlfaMenuToolbar(Control aParent, bool bMenu, bool bToolBar): this(aParent)
         {
             if ( !bMenu )
                 menuStrip.Visible = false;
@@ -66,51 +66,51 @@ namespace BellaTra
             get { return toolStrip.BackColor; }
             set { toolStrip.BackColor = value; }
         }
-        public TorlafenUniEntry Part1 { get { return part1; } }
-        public TorlafenUniEntry Part2 { get { return part2; } }
-        public TorlafenUniEntry Part3 { get { return part3; } }
-        public TorlafenUniEntry Part4 { get { return part4; } }
-        public TorlafenUniEntry Part5 { get { return part5; } }
-        public TorlafenUniEntry Part6 { get { return part6; } }
+        public AlfaUniEntry Part1 { get { return part1; } }
+        public AlfaUniEntry Part2 { get { return part2; } }
+        public AlfaUniEntry Part3 { get { return part3; } }
+        public AlfaUniEntry Part4 { get { return part4; } }
+        public AlfaUniEntry Part5 { get { return part5; } }
+        public AlfaUniEntry Part6 { get { return part6; } }
 
         /// <summary>
         /// Every entry named "-" becomes a separator and skips the duplicate-name check, so a part
         /// may hold any number of separators. Every other name must be unique within the part, or
         /// an exception is thrown.
         /// </summary>
-        private TorlafenUniEntry AddEntry(TorlafenUniEntry aPart, TorlafenUniEntry anEntry)
+        private AlfaUniEntry AddEntry(AlfaUniEntry aPart, AlfaUniEntry anEntry)
         {
             // A null entry is rejected with a translated message instead of failing later inside
             // the part.
             if (anEntry == null)
-                throw new Exception(TorlafenCore.Tr.Translate("Menu Entry is null"));
+                throw new Exception(AlfaCore.Tr.Translate("Menu Entry is null"));
 
             // At this time we don't check for the equality
             if (anEntry.Name == "-")
             {
-                anEntry.ItemType = TorlafenMenuItemType.Separator;
+                anEntry.ItemType = AlfaMenuItemType.Separator;
                 aPart.AddEntry(anEntry);
                 return anEntry;
             }
             if (aPart.FindEntryByName(anEntry.Name) != null)
-                throw new Exception(TorlafenCore.Tr.Translate("An entry with the same name already exists."));
+                throw new Exception(AlfaCore.Tr.Translate("An entry with the same name already exists."));
 
             if (anEntry.Name == "-")
-                anEntry.ItemType = TorlafenMenuItemType.Separator;
+                anEntry.ItemType = AlfaMenuItemType.Separator;
 
             aPart.AddEntry(anEntry);
             return anEntry;
         }
 
-        public TorlafenUniEntry AddToFirstPart(TorlafenUniEntry anEntry)
+        public AlfaUniEntry AddToFirstPart(AlfaUniEntry anEntry)
         {
             return AddEntry(part1, anEntry);
         }
-        public TorlafenUniEntry AddToSecondPart(TorlafenUniEntry anEntry)
+        public AlfaUniEntry AddToSecondPart(AlfaUniEntry anEntry)
         {
             return AddEntry(part2, anEntry);
         }
-        public TorlafenUniEntry AddToThirdPart(TorlafenUniEntry anEntry)
+        public AlfaUniEntry AddToThirdPart(AlfaUniEntry anEntry)
         {
             return AddEntry(part3, anEntry);
         }
@@ -119,31 +119,31 @@ namespace BellaTra
         /// </summary>
         public void ClearFirstPart()
         {
-            part1 = new TorlafenUniEntry();
+            part1 = new AlfaUniEntry();
         }
         public void ClearSecondPart()
         {
-            part2 = new TorlafenUniEntry();
+            part2 = new AlfaUniEntry();
         }
         public void ClearThirdPart()
         {
-            part3 = new TorlafenUniEntry();
+            part3 = new AlfaUniEntry();
         }
         public void ClearFourthPart()
         {
-            part4 = new TorlafenUniEntry();
+            part4 = new AlfaUniEntry();
         }
         public void ClearFifthPart()
         {
-            part5 = new TorlafenUniEntry();
+            part5 = new AlfaUniEntry();
         }
         public void ClearSixthPart()
         {
-            part6 = new TorlafenUniEntry();
+            part6 = new AlfaUniEntry();
         }
-        public TorlafenUniEntryArray GetRootItems()
+        public AlfaUniEntryArray GetRootItems()
         {
-            TorlafenUniEntryArray rootItems = new TorlafenUniEntryArray();
+            AlfaUniEntryArray rootItems = new AlfaUniEntryArray();
             rootItems.Add(part1);
             rootItems.Add(part2);
             rootItems.Add(part3);
@@ -158,7 +158,7 @@ namespace BellaTra
         /// </summary>
         void RescanID()
         {
-            TorlafenUniEntryArray rootItems = GetRootItems();
+            AlfaUniEntryArray rootItems = GetRootItems();
             for (int i = 0; i < rootItems.Count; i++)
             {
                 rootItems[i].SetPartID(i);
@@ -171,26 +171,26 @@ namespace BellaTra
         /// exists in the part is skipped whole, and its children are not merged. New menu items are
         /// inserted live, and new buttons are appended to the end of the toolbar.
         /// </summary>
-        public void MergeMenu(TorlafenMenuToolbar aMenu)
+        public void MergeMenu(AlfaMenuToolbar aMenu)
         {
             // The part IDs must equal the root indexes before GetMenuEntryIndex compares them.
             RescanID();
             aMenu.RescanID();
 
             // Iterate over all root items and search for the same root in aMenu parameter
-            TorlafenUniEntryArray rootItems = GetRootItems();
-            TorlafenUniEntryArray rootItems1 = aMenu.GetRootItems();
+            AlfaUniEntryArray rootItems = GetRootItems();
+            AlfaUniEntryArray rootItems1 = aMenu.GetRootItems();
             // According to PartID we merge the same items
             for (int i = 0; i < rootItems.Count; i++)
             {
                 // Take items under the roots
-                TorlafenUniEntry oldEntry = rootItems[i];
-                TorlafenUniEntry newEntry = rootItems1[i];
+                AlfaUniEntry oldEntry = rootItems[i];
+                AlfaUniEntry newEntry = rootItems1[i];
 
                 // Add each FIRST SUBENTRIES of new entry into old entry, if there is no the same branch
                 for (int j = 0; j < newEntry.SubEntries.Count; j++)
                 {
-                    TorlafenUniEntry entry = newEntry.SubEntries[j];
+                    AlfaUniEntry entry = newEntry.SubEntries[j];
                     if (oldEntry.FindEntryByName(entry.Name) == null)
                     {
                         oldEntry.AddEntry(entry);
@@ -202,7 +202,7 @@ namespace BellaTra
                         CreateMenuItem(null, entry, iPlace);
 
                         // Button, not menu item
-                        TorlafenUniEntryArray buttonItems = entry.GetButtons();
+                        AlfaUniEntryArray buttonItems = entry.GetButtons();
                         if (buttonItems.Count > 0)
                         {
                             // A separator is placed before the merged group's buttons only when
@@ -211,7 +211,7 @@ namespace BellaTra
                             if (toolStrip.Items.Count > 0) CreateToolbarSeparator();
                             for (int m = 0; m < buttonItems.Count; m++)
                             {
-                                TorlafenUniEntry anEntry = buttonItems[m];
+                                AlfaUniEntry anEntry = buttonItems[m];
                                 // Unlike Apply, merging skips buttons whose ShowInToolbar is
                                 // false.
                                 if (!anEntry.ShowInToolbar) continue;
@@ -226,13 +226,13 @@ namespace BellaTra
         /// Recursive merge: children with a matching name are merged deeper, and the others are
         /// attached under oldEntry. Only the entry tree changes; no strip items are created here.
         /// </summary>
-        private void MergeMenuItem(TorlafenUniEntry oldEntry, TorlafenUniEntry newEntry)
+        private void MergeMenuItem(AlfaUniEntry oldEntry, AlfaUniEntry newEntry)
         {
             // When adding a new subitem one after another update the tree branches
             for (int j = 0; j < newEntry.SubEntries.Count; j++)
             {
-                TorlafenUniEntry entry = newEntry.SubEntries[j];
-                TorlafenUniEntry thisEntry = oldEntry.FindEntryByName(entry.Name);
+                AlfaUniEntry entry = newEntry.SubEntries[j];
+                AlfaUniEntry thisEntry = oldEntry.FindEntryByName(entry.Name);
                 if (thisEntry != null)
                     MergeMenuItem(thisEntry, entry);
                 else
@@ -244,27 +244,27 @@ namespace BellaTra
         /// Each one is detached from the matching part, and its menu and toolbar items are removed
         /// from the top level of both strips.
         /// </summary>
-        public void RemoveMenu(TorlafenMenuToolbar aMenu)
+        public void RemoveMenu(AlfaMenuToolbar aMenu)
         {
             RescanID();
             aMenu.RescanID();
 
-            TorlafenUniEntryArray rootItems = GetRootItems();
-            TorlafenUniEntryArray rootItems1 = aMenu.GetRootItems();
+            AlfaUniEntryArray rootItems = GetRootItems();
+            AlfaUniEntryArray rootItems1 = aMenu.GetRootItems();
 
             for (int i = rootItems.Count - 1; i >= 0; i--)
             {
-                TorlafenUniEntry oldEntry = rootItems[i];
-                TorlafenUniEntry newEntry = rootItems1[i];
+                AlfaUniEntry oldEntry = rootItems[i];
+                AlfaUniEntry newEntry = rootItems1[i];
 
                 for (int j = 0; j < newEntry.SubEntries.Count; j++)
                 {
-                    TorlafenUniEntryArray allSubEntries = new TorlafenUniEntryArray();
-                    TorlafenUniEntry entry = newEntry.SubEntries[j];
+                    AlfaUniEntryArray allSubEntries = new AlfaUniEntryArray();
+                    AlfaUniEntry entry = newEntry.SubEntries[j];
                     entry.GetAllSubEntries(allSubEntries);
                     for (int k = 0; k < allSubEntries.Count; k++)
                     {
-                        TorlafenUniEntry entry1 = allSubEntries[k];
+                        AlfaUniEntry entry1 = allSubEntries[k];
                         oldEntry.RemoveEntry(entry1);
                         if (entry1.MenuItem != null)
                             menuStrip.Items.Remove(entry1.MenuItem);
@@ -294,14 +294,14 @@ namespace BellaTra
             menuStrip.Items.Clear();
             toolStrip.Items.Clear();
 
-            TorlafenUniEntryArray rootItems = GetRootItems();
+            AlfaUniEntryArray rootItems = GetRootItems();
 
             for (int i = 0; i < rootItems.Count; i++)
             {
-                TorlafenUniEntry entry = rootItems[i];
+                AlfaUniEntry entry = rootItems[i];
                 CreateMenuItems(entry);
                 // Button, not menu item
-                TorlafenUniEntryArray buttonItems = entry.GetButtons();
+                AlfaUniEntryArray buttonItems = entry.GetButtons();
                 if (buttonItems.Count > 0)
                 {
                     // Separators go only between button groups, never before the first one.
@@ -309,7 +309,7 @@ namespace BellaTra
 
                     for (int j = 0; j < buttonItems.Count; j++)
                     {
-                        TorlafenUniEntry anEntry = buttonItems[j];
+                        AlfaUniEntry anEntry = buttonItems[j];
                         CreateToolbarItem(anEntry);
                     }
                 }
@@ -317,11 +317,11 @@ namespace BellaTra
             menuStrip.ResumeLayout();
             toolStrip.ResumeLayout();
         }
-        private void CreateMenuItems(TorlafenUniEntry aPart)
+        private void CreateMenuItems(AlfaUniEntry aPart)
         {
             for (int i = 0; i < aPart.SubEntries.Count; i++)
             {
-                TorlafenUniEntry x = aPart.SubEntries[i];
+                AlfaUniEntry x = aPart.SubEntries[i];
                 // The part number is stamped onto each first-level entry, because
                 // GetMenuEntryIndex reads it back from the strip items.
                 x.PartID = aPart.PartID;
@@ -333,12 +333,12 @@ namespace BellaTra
         /// any other value inserts at that position. Children are built recursively as drop-down
         /// items.
         /// </summary>
-        private void CreateMenuItem(ToolStripMenuItem aRootItem, TorlafenUniEntry anEntry, int iPlace)
+        private void CreateMenuItem(ToolStripMenuItem aRootItem, AlfaUniEntry anEntry, int iPlace)
         {
-            TorlafenMenuItemType type = anEntry.ItemType;
+            AlfaMenuItemType type = anEntry.ItemType;
             switch (type)
             {
-                case TorlafenMenuItemType.MenuItem:
+                case AlfaMenuItemType.MenuItem:
                     {
                         // An entry hidden from the menu also hides its whole subtree.
                         if (!anEntry.ShowInMenu) break;
@@ -390,7 +390,7 @@ namespace BellaTra
                     }
                 // A separator still gets MenuItem set at the top level, but it is added only
                 // inside a drop-down.
-                case TorlafenMenuItemType.Separator:
+                case AlfaMenuItemType.Separator:
                     {
                         ToolStripSeparator item = new ToolStripSeparator();
                         anEntry.MenuItem = item;
@@ -402,7 +402,7 @@ namespace BellaTra
                     }
                 // Label entries found while building the menu are placed on the toolbar, not in
                 // the menu.
-                case TorlafenMenuItemType.Label:
+                case AlfaMenuItemType.Label:
                     {
                         ToolStripLabel item = new ToolStripLabel();
                         anEntry.MenuItem = item;
@@ -419,16 +419,16 @@ namespace BellaTra
             ToolStripSeparator item = new ToolStripSeparator();
             toolStrip.Items.Add(item);
         }
-        private void CreateToolbarItem(TorlafenUniEntry anEntry)
+        private void CreateToolbarItem(AlfaUniEntry anEntry)
         {
-            TorlafenMenuItemType type = anEntry.ItemType;
+            AlfaMenuItemType type = anEntry.ItemType;
             switch (type)
             {
-                case TorlafenMenuItemType.MenuItem:
+                case AlfaMenuItemType.MenuItem:
                     {
                         // The DropDown flag selects a drop-down button. Only that kind uses
                         // SizeToFit image scaling.
-                        if ((anEntry.ButtonType & TorlafenMenuButtonType.DropDown) != 0)
+                        if ((anEntry.ButtonType & AlfaMenuButtonType.DropDown) != 0)
                         {
                             ToolStripDropDownButton item = new ToolStripDropDownButton();
                             anEntry.ToolbarItem = item;
@@ -480,7 +480,7 @@ namespace BellaTra
 
                         break;
                     }
-                case TorlafenMenuItemType.Label:
+                case AlfaMenuItemType.Label:
                     {
                         ToolStripLabel item = new ToolStripLabel();
                         anEntry.ToolbarItem = item;
@@ -497,18 +497,18 @@ namespace BellaTra
         /// When neither flag is set, the style is Image. Text alone gives Text, and Image together
         /// with Text gives ImageAndText.
         /// </summary>
-        private ToolStripItemDisplayStyle GetButtonDisplayStyle(TorlafenUniEntry anEntry)
+        private ToolStripItemDisplayStyle GetButtonDisplayStyle(AlfaUniEntry anEntry)
         {
             ToolStripItemDisplayStyle style = ToolStripItemDisplayStyle.Image;
 
-            if ( (anEntry.ButtonType & TorlafenMenuButtonType.Image) != 0 )
+            if ( (anEntry.ButtonType & AlfaMenuButtonType.Image) != 0 )
                 style = ToolStripItemDisplayStyle.Image;
 
-            if ( (anEntry.ButtonType & TorlafenMenuButtonType.Text) != 0 )
+            if ( (anEntry.ButtonType & AlfaMenuButtonType.Text) != 0 )
                 style = ToolStripItemDisplayStyle.Text;
 
-            if ((anEntry.ButtonType & TorlafenMenuButtonType.Image) != 0 &&
-                (anEntry.ButtonType & TorlafenMenuButtonType.Text) != 0 )
+            if ((anEntry.ButtonType & AlfaMenuButtonType.Image) != 0 &&
+                (anEntry.ButtonType & AlfaMenuButtonType.Text) != 0 )
                 style = ToolStripItemDisplayStyle.ImageAndText;
 
             return style;
@@ -522,7 +522,7 @@ namespace BellaTra
         private void OnClickItem(object sender, EventArgs e)
         {
             ToolStripItem control = (ToolStripItem)sender;
-            TorlafenUniEntry entry = (TorlafenUniEntry)control.Tag;
+            AlfaUniEntry entry = (AlfaUniEntry)control.Tag;
             if (entry == null)
                 return;
 
@@ -561,7 +561,7 @@ namespace BellaTra
                 if (itemChild is ToolStripSeparator)
                     continue;
 
-                TorlafenUniEntry entry = (TorlafenUniEntry)itemChild.Tag;
+                AlfaUniEntry entry = (AlfaUniEntry)itemChild.Tag;
                 if (entry != null && itemChild is ToolStripMenuItem)
                 {
                     ToolStripMenuItem itemChild1 = (ToolStripMenuItem)itemChild;
@@ -580,13 +580,13 @@ namespace BellaTra
         /// </summary>
         protected void IdleEventHandler(object sender, System.EventArgs e)
         {
-            TorlafenUniEntryArray allEntries = new TorlafenUniEntryArray();
+            AlfaUniEntryArray allEntries = new AlfaUniEntryArray();
             for (int i = 0; i < menuStrip.Items.Count; i++)
             {
                 ToolStripItem item = menuStrip.Items[i];
                 if (item is ToolStripMenuItem)
                 {
-                    TorlafenUniEntry entry = (TorlafenUniEntry)item.Tag;
+                    AlfaUniEntry entry = (AlfaUniEntry)item.Tag;
                     if (entry != null)
                     {
                         allEntries.Add(entry);
@@ -601,7 +601,7 @@ namespace BellaTra
             for (int i = 0; i < toolStrip.Items.Count; i++)
             {
                 ToolStripItem item = toolStrip.Items[i];
-                TorlafenUniEntry entry = (TorlafenUniEntry)item.Tag;
+                AlfaUniEntry entry = (AlfaUniEntry)item.Tag;
                 if (entry != null)
                 {
                     // We don't want to process the same events twice
@@ -615,13 +615,13 @@ namespace BellaTra
         /// <summary>
         /// Searches the six parts in order and returns the first match at any depth, or null.
         /// </summary>
-        public TorlafenUniEntry FindEntryByName(string aName)
+        public AlfaUniEntry FindEntryByName(string aName)
         {
-            TorlafenUniEntryArray items = GetRootItems();
+            AlfaUniEntryArray items = GetRootItems();
             for (int i = 0; i < items.Count; i++)
             {
-                TorlafenUniEntry item = items[i];
-                TorlafenUniEntry item1 = item.FindEntryByNameRecursive(aName);
+                AlfaUniEntry item = items[i];
+                AlfaUniEntry item1 = item.FindEntryByNameRecursive(aName);
                 if (item1 != null)
                     return item1;
             }
@@ -673,7 +673,7 @@ namespace BellaTra
             {
                 // Every top-level menu item is expected to carry its TorlafenUniEntry in Tag, as
                 // CreateMenuItem sets it.
-                TorlafenUniEntry entry = (TorlafenUniEntry)menuStrip.Items[i].Tag;
+                AlfaUniEntry entry = (AlfaUniEntry)menuStrip.Items[i].Tag;
                 if (entry.PartID <= aPartID)
                     return i + 1;
             }
@@ -734,7 +734,7 @@ namespace BellaTra
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.Controls.Add(this.toolStrip);
             this.Controls.Add(this.menuStrip);
-            this.Name = "TorlafenMenuToolbar";
+            this.Name = "AlfaMenuToolbar";
             this.Size = new System.Drawing.Size(776, 50);
             this.Load += new System.EventHandler(this.OnLoad);
             this.ResumeLayout(false);

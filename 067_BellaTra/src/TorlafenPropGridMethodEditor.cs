@@ -3,7 +3,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System.Windows.Forms.Design;
 
@@ -11,18 +11,18 @@ namespace BellaTra {
   /// <summary>
   /// Drop-down editor that lists the methods available for the edited property.
   /// </summary>
-  public class TorlafenPropGridMethodEditor : System.Windows.Forms.UserControl, TorlafenIDEditor {
+  public class AlfaPropGridMethodEditor : System.Windows.Forms.UserControl, AlfaIDEditor {
     private ListBox listBox;
     private System.ComponentModel.Container components = null;
-    private TorlafenModelSource ms;
+    private AlfaModelSource ms;
 
-    public TorlafenPropGridMethodEditor(TorlafenModelSource aMS) {
+    public AlfaPropGridMethodEditor(AlfaModelSource aMS) {
       this.ms = aMS;
       InitializeComponent();
       this.listBox.Items.Clear();
     }
 
-    public TorlafenModelSource ModelSource { get { return ms; } }
+    public AlfaModelSource ModelSource { get { return ms; } }
 
     /// <summary>
     /// Clean up any resources being used.
@@ -60,7 +60,7 @@ namespace BellaTra {
       // TorlafenDMethodsEditor
       // 
       this.Controls.AddRange(new Control[] { listBox });
-      this.Name = "TorlafenDMethodsEditor";
+      this.Name = "AlfaDMethodsEditor";
       this.Size = new System.Drawing.Size(216, 120);
       this.ResumeLayout(false);
     }
@@ -77,19 +77,19 @@ namespace BellaTra {
       svc.CloseDropDown();
     }
 
-    IWindowsFormsEditorService TorlafenIDEditor.Service {
+    IWindowsFormsEditorService AlfaIDEditor.Service {
       get { return svc; }
       set { svc = value; }
     }
-    TorlafenObjDescriptor TorlafenIDEditor.Descriptor {
+    AlfaObjDescriptor AlfaIDEditor.Descriptor {
       get { return descriptor; }
       set { descriptor = value; }
     }
-    TorlafenObjPropDescriptor TorlafenIDEditor.Property {
+    AlfaObjPropDescriptor AlfaIDEditor.Property {
       get { return property; }
       set { property = value; }
     }
-    object TorlafenIDEditor.EditValue { 
+    object AlfaIDEditor.EditValue { 
       get { return editValue; }
       set { 
         editValue = value;
@@ -98,8 +98,8 @@ namespace BellaTra {
         // drop-down before it opens.
         bInSetValue = true;
         // The edited property must be a method descriptor here, or this cast throws.
-        TorlafenMethodDescriptor pdesc = (TorlafenMethodDescriptor)(object)property;
-        TorlafenStrArray sa = descriptor.GetMethodCollection(pdesc);
+        AlfaMethodDescriptor pdesc = (AlfaMethodDescriptor)(object)property;
+        AlfaStrArray sa = descriptor.GetMethodCollection(pdesc);
         for (int i = 0; i < sa.Count; i++)
                 listBox.Items.Add(sa[i]);
         listBox.Text = (string)editValue;
@@ -113,14 +113,14 @@ namespace BellaTra {
     /// <summary>
     /// The list is always editable; assigned values are ignored.
     /// </summary>
-    bool TorlafenIDEditor.ReadOnly { 
+    bool AlfaIDEditor.ReadOnly { 
       get { return false; }
       set { }
     }
 
    private IWindowsFormsEditorService svc = null;
-   private TorlafenObjDescriptor descriptor = null;
-   private TorlafenObjPropDescriptor property = null;
+   private AlfaObjDescriptor descriptor = null;
+   private AlfaObjPropDescriptor property = null;
    private object editValue = null;
 
  }

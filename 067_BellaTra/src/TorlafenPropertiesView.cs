@@ -6,19 +6,19 @@ using System.Windows.Forms;
 namespace BellaTra
 {
 	using QuanoLix;
-	using TorlafenCore;
-	using TorlafenWin;
+	using AlfaCore;
+	using AlfaWin;
 
-	public class TorlafenPropertiesView : UserControl
+	public class AlfaPropertiesView : UserControl
 	{
-		protected TorlafenModelSource ms;
+		protected AlfaModelSource ms;
 
 		private ObdaLixBaseEnv layoutEnv;
 
-		private TorlafenPropertyGrid propertyGrid;
+		private AlfaPropertyGrid propertyGrid;
 		private System.ComponentModel.Container components = null;
 
-		public TorlafenPropertiesView(TorlafenModelSource aMS)
+		public AlfaPropertiesView(AlfaModelSource aMS)
 		{
 			// Assigned before InitializeComponent because CreatePropertyGrid hands ms to the grid
 			// it builds.
@@ -31,9 +31,9 @@ namespace BellaTra
 		/// Runs from the constructor, so an override runs before the derived class's constructor
 		/// body and sees only fields set here.
 		/// </summary>
-		protected virtual TorlafenPropertyGrid CreatePropertyGrid()
+		protected virtual AlfaPropertyGrid CreatePropertyGrid()
 		{
-			return new TorlafenPropertyGrid(ms);
+			return new AlfaPropertyGrid(ms);
 		}
 
 		protected override void Dispose(bool disposing)
@@ -85,7 +85,7 @@ namespace BellaTra
 			set { layoutEnv = value; }
 		}
 
-		public TorlafenPropertyGrid PropertyGrid
+		public AlfaPropertyGrid PropertyGrid
 		{
 			get { return propertyGrid; }
 		}

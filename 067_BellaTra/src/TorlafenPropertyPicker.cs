@@ -3,29 +3,29 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra
 {
-	public class TorlafenPropertyPicker: System.Windows.Forms.Form
+	public class AlfaPropertyPicker: System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.Panel pnBottom;
 		private System.Windows.Forms.Button btnCancel;
 		private System.Windows.Forms.Button btnOK;
 		private System.Windows.Forms.Panel pnTop;
 		private System.ComponentModel.IContainer components = null;
-		private	TorlafenModelSource ms;
+		private	AlfaModelSource ms;
         private System.Windows.Forms.ImageList propPickerImageList;
 		private System.Windows.Forms.ListBox lbSelection;
 		private System.Windows.Forms.Splitter splitter1;
         private System.Windows.Forms.TreeView tvProps;
 		private System.Windows.Forms.Panel pnSelection;
-		private	TorlafenContextMenu currentContextMenu = null;
-		private TorlafenPropPickerFilter filter = new TorlafenPropPickerFilter();
+		private	AlfaContextMenu currentContextMenu = null;
+		private AlfaPropPickerFilter filter = new AlfaPropPickerFilter();
 		private SortedList allClasses = new SortedList();
-		private	TorlafenQueryPropArray selection = new TorlafenQueryPropArray();
+		private	AlfaQueryPropArray selection = new AlfaQueryPropArray();
 
-		private TorlafenPropertyPicker()
+		private AlfaPropertyPicker()
 		{
 			//
 			// Required for Windows Form Designer support
@@ -33,7 +33,7 @@ namespace BellaTra
 			InitializeComponent();
 
 			// fix the image list transparency
-			TorlafenImageUtils.MakeImageListTransparent( propPickerImageList );
+			AlfaImageUtils.MakeImageListTransparent( propPickerImageList );
 			
 			CreateMyControls();
 			
@@ -43,7 +43,7 @@ namespace BellaTra
 		/// <summary>
 		/// The chained parameterless constructor creates the controls before the tree is built.
 		/// </summary>
-		public TorlafenPropertyPicker(TorlafenModelSource	aMs, TorlafenClass aClass): this()
+		public AlfaPropertyPicker(AlfaModelSource	aMs, AlfaClass aClass): this()
 		{
 			ms = aMs;
 			allClasses.Add(aClass.Name,aClass);
@@ -55,7 +55,7 @@ namespace BellaTra
 		/// The filter is assigned before BuildRoot, because building the tree consults it for every
 		/// property.
 		/// </summary>
-		public TorlafenPropertyPicker(TorlafenModelSource	aMs, TorlafenClass aClass, TorlafenPropPickerFilter aFilter):this()
+		public AlfaPropertyPicker(AlfaModelSource	aMs, AlfaClass aClass, AlfaPropPickerFilter aFilter):this()
 		{
 			ms = aMs;
 			allClasses.Add(aClass.Name,aClass);
@@ -68,7 +68,7 @@ namespace BellaTra
 		/// The caller's list is used as is. Its keys become the root node texts in key order, and a
 		/// key that differs from the class name becomes the class alias of that class's properties.
 		/// </summary>
-		public TorlafenPropertyPicker(TorlafenModelSource	aMs, SortedList aClassArray, TorlafenPropPickerFilter aFilter): this()
+		public AlfaPropertyPicker(AlfaModelSource	aMs, SortedList aClassArray, AlfaPropPickerFilter aFilter): this()
 		{
 			ms = aMs;
 			allClasses = aClassArray;
@@ -100,7 +100,7 @@ namespace BellaTra
 		private void InitializeComponent()
 		{
             components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenPropertyPicker));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaPropertyPicker));
             pnBottom = new Panel();
             btnOK = new Button();
             btnCancel = new Button();
@@ -224,7 +224,7 @@ namespace BellaTra
             Controls.Add(pnTop);
             Controls.Add(pnBottom);
             Icon = ((Icon)(resources.GetObject("$this.Icon")));
-            Name = "TorlafenPropertyPicker";
+            Name = "AlfaPropertyPicker";
             StartPosition = FormStartPosition.CenterParent;
             Text = "Properties Browser";
             pnBottom.ResumeLayout(false);
@@ -237,23 +237,23 @@ namespace BellaTra
 		
 		private void CreateMyControls()
 		{
-			TorlafenMenuToolbar	mtb = new TorlafenMenuToolbar(pnSelection,false,true);
+			AlfaMenuToolbar	mtb = new AlfaMenuToolbar(pnSelection,false,true);
 			
 			// Create navigation menu entries
-			TorlafenUniEntry	arrowRoot  = new TorlafenUniEntry("arrowRoot");
+			AlfaUniEntry	arrowRoot  = new AlfaUniEntry("arrowRoot");
 			mtb.AddToFirstPart(arrowRoot);
-			TorlafenUniEntry	epUp		= TorlafenMenuManager.CreateUpEntry();
+			AlfaUniEntry	epUp		= AlfaMenuManager.CreateUpEntry();
 			epUp.Handler			   += new ActionHandler(UpHandler);
 			epUp.Enabler			   += new ItemEnabler(UpChanger);
 			arrowRoot.AddEntry(epUp);
-			TorlafenUniEntry	epDown		= TorlafenMenuManager.CreateDownEntry();
+			AlfaUniEntry	epDown		= AlfaMenuManager.CreateDownEntry();
 			epDown.Handler			   += new ActionHandler(DownHandler);
 			epDown.Enabler			   += new ItemEnabler(DownChanger);
 			arrowRoot.AddEntry(epDown);
 			
-			TorlafenUniEntry operationRoot = new TorlafenUniEntry("operationRoot");
+			AlfaUniEntry operationRoot = new AlfaUniEntry("operationRoot");
 			mtb.AddToFirstPart(operationRoot);
-			TorlafenUniEntry epDelete = TorlafenMenuManager.CreateDeleteEntry();
+			AlfaUniEntry epDelete = AlfaMenuManager.CreateDeleteEntry();
 			epDelete.Handler		+= new ActionHandler(DeleteHandler);
 			epDelete.Enabler		+= new ItemEnabler(DeleteChanger);
 			operationRoot.AddEntry(epDelete);
@@ -273,8 +273,8 @@ namespace BellaTra
 			{
 				tvProps.BeginUpdate();
 				TreeNode tn = new TreeNode((string)myEnumerator.Key);
-				tn.Tag = (TorlafenClass)myEnumerator.Value;
-				SetClassNodeImage(tn, (TorlafenClass)myEnumerator.Value);
+				tn.Tag = (AlfaClass)myEnumerator.Value;
+				SetClassNodeImage(tn, (AlfaClass)myEnumerator.Value);
 				tvProps.Nodes.Add(tn);
 				tvProps.EndUpdate();
 				BuildChildren(tn);
@@ -307,11 +307,11 @@ namespace BellaTra
 		{
 			tvProps.BeginUpdate();
 			aParNode.Nodes.Clear();
-			if (aParNode.Tag is TorlafenClass)
+			if (aParNode.Tag is AlfaClass)
 			{
-				TorlafenClass cl = (TorlafenClass)aParNode.Tag;
+				AlfaClass cl = (AlfaClass)aParNode.Tag;
 				
-				TorlafenPropertyArray ap = new TorlafenPropertyArray(cl.GlobalProperties);
+				AlfaPropertyArray ap = new AlfaPropertyArray(cl.GlobalProperties);
 				ap.Sort();
 
 				// The inserts at index 0 go after the sort and in this order. The result is REFSTR
@@ -331,8 +331,8 @@ namespace BellaTra
 				}
 				for (int i=0; i < ap.Count; i++)
 				{
-					TorlafenProperty		prop = (TorlafenProperty)ap[i];
-					TorlafenQueryProperty	qrg  = new TorlafenQueryProperty(cl.Name, prop.Name);
+					AlfaProperty		prop = (AlfaProperty)ap[i];
+					AlfaQueryProperty	qrg  = new AlfaQueryProperty(cl.Name, prop.Name);
 					qrg.ClassAlias = s;
 					if (filter.CanShow(ms, qrg))
 					{
@@ -343,11 +343,11 @@ namespace BellaTra
 					}
 				}
 				// Add links properties
-				TorlafenQueryPropArray apa = filter.GetAdditionalEntries(ms, cl, s, null);
+				AlfaQueryPropArray apa = filter.GetAdditionalEntries(ms, cl, s, null);
 				// Link entries come from the filter and are added without a CanShow check.
 				for (int i=0; i < apa.Count; i++)
 				{
-					TorlafenQueryProperty	aqp   = (TorlafenQueryProperty)apa[i];
+					AlfaQueryProperty	aqp   = (AlfaQueryProperty)apa[i];
 					TreeNode		chnode = new TreeNode(aqp.Name+" ("+aqp.Type+")");
 					chnode.Tag = aqp;
 					SetPropertyNodeImage(chnode);
@@ -357,7 +357,7 @@ namespace BellaTra
 			tvProps.EndUpdate();
 		}
 		
-		private void SetClassNodeImage(TreeNode aNode, TorlafenClass aClass)
+		private void SetClassNodeImage(TreeNode aNode, AlfaClass aClass)
 		{
 			if ( ! aClass.HasTable)
 			{
@@ -377,7 +377,7 @@ namespace BellaTra
 		{
 			if (aNode.Tag != null)
 			{
-				TorlafenQueryProperty qprop = (TorlafenQueryProperty)aNode.Tag;
+				AlfaQueryProperty qprop = (AlfaQueryProperty)aNode.Tag;
 				if (qprop.IsProperty)
 				{
 					aNode.ImageIndex = 8;
@@ -412,7 +412,7 @@ namespace BellaTra
 		/// Setting the selection rebuilds the list and the OK state, which the raw field assignment
 		/// alone would leave stale.
 		/// </summary>
-		public TorlafenQueryPropArray Selection
+		public AlfaQueryPropArray Selection
 		{
 			get {return selection;}
 			set
@@ -429,7 +429,7 @@ namespace BellaTra
 			{
 				return;
 			}
-			currentContextMenu = new TorlafenContextMenu();
+			currentContextMenu = new AlfaContextMenu();
 			TreeNode nd = tvProps.GetNodeAt(e.X, e.Y);
 			if (nd == null)
 			{
@@ -438,14 +438,14 @@ namespace BellaTra
 			// OnSelectPath reads the node from SelectedNode, so it must be set before the menu
 			// opens.
 			tvProps.SelectedNode = nd;
-			if (nd.Tag is TorlafenQueryProperty)
+			if (nd.Tag is AlfaQueryProperty)
 			{
-				TorlafenQueryProperty qprop = (TorlafenQueryProperty)nd.Tag;
+				AlfaQueryProperty qprop = (AlfaQueryProperty)nd.Tag;
 				// Select is offered only when the filter allows it and an equal entry is not
 				// already selected. This keeps duplicates out of the selection.
 				if (filter.CanSelect(ms, qprop) && selection.FindEqual(qprop) == null)
 				{
-					TorlafenUniEntry	entry = new TorlafenUniEntry("select", true, false, null);
+					AlfaUniEntry	entry = new AlfaUniEntry("select", true, false, null);
 					entry.Text			  = Tr.Translate("Select");
 					entry.Handler			 += new ActionHandler(OnSelectPath);
 					currentContextMenu.AddEntry(entry);
@@ -458,9 +458,9 @@ namespace BellaTra
 			}
 		}
 		
-		private void OnSelectPath(TorlafenUniEntry entry)
+		private void OnSelectPath(AlfaUniEntry entry)
 		{
-			TorlafenQueryProperty qprop = (TorlafenQueryProperty)tvProps.SelectedNode.Tag;
+			AlfaQueryProperty qprop = (AlfaQueryProperty)tvProps.SelectedNode.Tag;
 			if (qprop != null)
 			{
 				selection.Add(qprop);
@@ -469,19 +469,19 @@ namespace BellaTra
 			}
 		}
 		
-		private void AddNavigationMenu(TorlafenContextMenu aCntMenu)
+		private void AddNavigationMenu(AlfaContextMenu aCntMenu)
 		{
 			if (aCntMenu.Entries.Count > 0)
 			{
-				aCntMenu.AddEntry(TorlafenMenuManager.CreateSeparatorEntry());
+				aCntMenu.AddEntry(AlfaMenuManager.CreateSeparatorEntry());
 			}
-			TorlafenUniEntry	entry = new TorlafenUniEntry("collapse", true, false, null);
+			AlfaUniEntry	entry = new AlfaUniEntry("collapse", true, false, null);
 			entry.Text			  = Tr.Translate("Collapse All");
 			entry.Handler			 += new ActionHandler(OnCollapseAll);
 			aCntMenu.AddEntry(entry);
 		}
 		
-		private void OnCollapseAll(TorlafenUniEntry entry)
+		private void OnCollapseAll(AlfaUniEntry entry)
 		{
 			tvProps.BeginUpdate();
 			tvProps.CollapseAll();
@@ -489,20 +489,20 @@ namespace BellaTra
 		}
 		
 		// - - - - - - - - - - - - - - - - - - - Operations - - - - - - - - - - - - - - - - - - -
-		private void UpHandler(TorlafenUniEntry entry)
+		private void UpHandler(AlfaUniEntry entry)
 		{
 		}
 		
-		private void UpChanger(TorlafenUniEntry entry)
+		private void UpChanger(AlfaUniEntry entry)
 		{
 			entry.Enabled = (lbSelection.SelectedIndex > 0);
 		}
 
-		private void DownHandler(TorlafenUniEntry entry)
+		private void DownHandler(AlfaUniEntry entry)
 		{
 		}
 
-		private void DownChanger(TorlafenUniEntry entry)
+		private void DownChanger(AlfaUniEntry entry)
 		{
 			entry.Enabled = (lbSelection.SelectedIndex >= 0 && lbSelection.SelectedIndex < lbSelection.Items.Count-1);
 		}
@@ -513,7 +513,7 @@ namespace BellaTra
 		/// the last item was removed. For example, deleting index 2 of 3 selects index 1, and
 		/// deleting the only item sets -1.
 		/// </summary>
-		private void DeleteHandler(TorlafenUniEntry entry)
+		private void DeleteHandler(AlfaUniEntry entry)
 		{
 			int	ind = lbSelection.SelectedIndex;
 			selection.RemoveAt(ind);
@@ -526,7 +526,7 @@ namespace BellaTra
 			SetButtons();
 		}
 		
-		private void DeleteChanger(TorlafenUniEntry entry)
+		private void DeleteChanger(AlfaUniEntry entry)
 		{
 			entry.Enabled = (lbSelection.SelectedIndex != -1);
 		}

@@ -6,7 +6,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 
 namespace BellaTra
@@ -14,7 +14,7 @@ namespace BellaTra
 	/// <summary>
 	/// Summary description for TorlafenPropertyPickerEx.
 	/// </summary>
-	public class TorlafenPropertyPickerEx : System.Windows.Forms.Form
+	public class AlfaPropertyPickerEx : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.Panel pnBottom;
 		private System.Windows.Forms.Button btnCancel;
@@ -23,27 +23,27 @@ namespace BellaTra
 
 		private System.ComponentModel.IContainer components;
 
-		private TorlafenModelSource ms;
+		private AlfaModelSource ms;
 
 		private System.Windows.Forms.ImageList propPickerImageList;
 		private System.Windows.Forms.ListBox lbSelection;
 		private System.Windows.Forms.Splitter splitter1;
 		private MultiSelectTreeview tvProps;
 		private System.Windows.Forms.Panel pnSelection;
-		private TorlafenContextMenu currentContextMenu;
+		private AlfaContextMenu currentContextMenu;
 
-		private TorlafenPropPickerFilter filter = new TorlafenPropPickerFilter();
+		private AlfaPropPickerFilter filter = new AlfaPropPickerFilter();
 		private SortedList allClasses = new SortedList();
-		private TorlafenQueryPropArray selection = new TorlafenQueryPropArray();
+		private AlfaQueryPropArray selection = new AlfaQueryPropArray();
 
 		/*----------------------------------------------------------------*/
-		private TorlafenPropertyPickerEx()
+		private AlfaPropertyPickerEx()
 		{
 			// Required for Windows Form Designer support.
 			InitializeComponent();
 
 			// This changes all the image list colors to transparent values.
-			TorlafenImageUtils.MakeImageListTransparent(propPickerImageList);
+			AlfaImageUtils.MakeImageListTransparent(propPickerImageList);
 
 			// Needs pnSelection, which InitializeComponent creates, to host the toolbar.
 			CreateMyControls();
@@ -52,7 +52,7 @@ namespace BellaTra
 		}	//  TorlafenPropertyPickerEx()
 		/*-----------------------------------------------------------------
 		/*-----------------------------------------------------------------*/
-		public TorlafenPropertyPickerEx(TorlafenModelSource aMs, TorlafenClass aClass) :
+		public AlfaPropertyPickerEx(AlfaModelSource aMs, AlfaClass aClass) :
 			this()
 		{
 			ms = aMs;
@@ -62,7 +62,7 @@ namespace BellaTra
 			SetButtons();
 		}	//  TorlafenPropertyPickerEx()
 		/*-----------------------------------------------------------------*/
-		public TorlafenPropertyPickerEx(TorlafenModelSource aMs, TorlafenClass aClass, TorlafenPropPickerFilter aFilter) :
+		public AlfaPropertyPickerEx(AlfaModelSource aMs, AlfaClass aClass, AlfaPropPickerFilter aFilter) :
 			this()
 		{
 			ms = aMs;
@@ -75,7 +75,7 @@ namespace BellaTra
 			SetButtons();
 		}	//  TorlafenPropertyPickerEx()
 		/*-----------------------------------------------------------------*/
-		public TorlafenPropertyPickerEx(TorlafenModelSource aMs, SortedList aClassArray, TorlafenPropPickerFilter aFilter) :
+		public AlfaPropertyPickerEx(AlfaModelSource aMs, SortedList aClassArray, AlfaPropPickerFilter aFilter) :
 			this()
 		{
 			ms = aMs;
@@ -108,7 +108,7 @@ namespace BellaTra
 		private void InitializeComponent()
 		{
 			this.components = new System.ComponentModel.Container();
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenPropertyPickerEx));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaPropertyPickerEx));
 			this.pnBottom = new System.Windows.Forms.Panel();
 			this.btnOK = new System.Windows.Forms.Button();
 			this.btnCancel = new System.Windows.Forms.Button();
@@ -236,7 +236,7 @@ namespace BellaTra
 			this.Controls.Add(this.pnTop);
 			this.Controls.Add(this.pnBottom);
 			this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
-			this.Name = "TorlafenPropertyPickerEx";
+			this.Name = "AlfaPropertyPickerEx";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "Properties Browser";
 			this.pnBottom.ResumeLayout(false);
@@ -250,24 +250,24 @@ namespace BellaTra
 		/*-----------------------------------------------------------------*/
 		private void CreateMyControls()
 		{
-			TorlafenMenuToolbar menuToolbar = new TorlafenMenuToolbar(pnSelection, false, true);
-			TorlafenUniEntry entry1 = new TorlafenUniEntry("arrowRoot");
+			AlfaMenuToolbar menuToolbar = new AlfaMenuToolbar(pnSelection, false, true);
+			AlfaUniEntry entry1 = new AlfaUniEntry("arrowRoot");
 			menuToolbar.AddToFirstPart(entry1);
 
-			TorlafenUniEntry entry = TorlafenMenuManager.CreateUpEntry();
+			AlfaUniEntry entry = AlfaMenuManager.CreateUpEntry();
 			entry.Handler += new ActionHandler(UpHandler);
 			entry.Enabler += new ItemEnabler(UpChanger);
 			entry1.AddEntry(entry);
 
-			entry = TorlafenMenuManager.CreateDownEntry();
+			entry = AlfaMenuManager.CreateDownEntry();
 			entry.Handler += new ActionHandler(DownHandler);
 			entry.Enabler += new ItemEnabler(DownChanger);
 			entry1.AddEntry(entry);
 
-			TorlafenUniEntry entry2 = new TorlafenUniEntry("operationRoot");
+			AlfaUniEntry entry2 = new AlfaUniEntry("operationRoot");
 			menuToolbar.AddToFirstPart(entry2);
 
-			entry = TorlafenMenuManager.CreateDeleteEntry();
+			entry = AlfaMenuManager.CreateDeleteEntry();
 			entry.Handler += new ActionHandler(DeleteHandler);
 			entry.Enabler += new ItemEnabler(DeleteChanger);
 			entry2.AddEntry(entry);
@@ -284,8 +284,8 @@ namespace BellaTra
 			{
 				tvProps.BeginUpdate();
 				TreeNode firstLevelNode = new TreeNode((string) classEnum.Key);
-				firstLevelNode.Tag = (TorlafenClass) classEnum.Value;
-				SetClassNodeImage(firstLevelNode, (TorlafenClass) classEnum.Value);
+				firstLevelNode.Tag = (AlfaClass) classEnum.Value;
+				SetClassNodeImage(firstLevelNode, (AlfaClass) classEnum.Value);
 				tvProps.Nodes.Add(firstLevelNode);
 				tvProps.EndUpdate();
 
@@ -315,10 +315,10 @@ namespace BellaTra
 			tvProps.BeginUpdate();
 			aParNode.Nodes.Clear();
 
-			if(aParNode.Tag is TorlafenClass)
+			if(aParNode.Tag is AlfaClass)
 			{
-				TorlafenClass aClass = (TorlafenClass) aParNode.Tag;
-				TorlafenPropertyArray props = new TorlafenPropertyArray(aClass.GlobalProperties);
+				AlfaClass aClass = (AlfaClass) aParNode.Tag;
+				AlfaPropertyArray props = new AlfaPropertyArray(aClass.GlobalProperties);
 				// Sort before the two inserts, or the fixed entries would be sorted in among the
 				// rest.
 				props.Sort();
@@ -336,13 +336,13 @@ namespace BellaTra
 					defaultClassAlias = aParNode.Text;
 				for(int i = 0 ; i < props.Count ; ++i)
 				{
-					TorlafenProperty prop = props[i];
+					AlfaProperty prop = props[i];
 
 					// A reference property is listed only when it has ref support; every other
 					// type goes on to the filter.
-					if(prop.Type != TorlafenValueType.Reference || prop.HasRefSupport)
+					if(prop.Type != AlfaValueType.Reference || prop.HasRefSupport)
 					{
-						TorlafenQueryProperty aQueryProp = new TorlafenQueryProperty(aClass.Name, prop.Name);
+						AlfaQueryProperty aQueryProp = new AlfaQueryProperty(aClass.Name, prop.Name);
 						aQueryProp.ClassAlias = defaultClassAlias;
 
 						if(filter.CanShow(ms, aQueryProp))
@@ -357,10 +357,10 @@ namespace BellaTra
 
 				// Extra entries from the filter are added after the class's own properties and are
 				// not checked with CanShow.
-				TorlafenQueryPropArray additionalEntries = filter.GetAdditionalEntries(ms, aClass, defaultClassAlias, null);
+				AlfaQueryPropArray additionalEntries = filter.GetAdditionalEntries(ms, aClass, defaultClassAlias, null);
 				for(int i = 0 ; i < additionalEntries.Count ; ++i)
 				{
-					TorlafenQueryProperty prop = additionalEntries[i];
+					AlfaQueryProperty prop = additionalEntries[i];
 					TreeNode propNode = new TreeNode(prop.Name + " (" + prop.Type + ")");
 					propNode.Tag = prop;
 					SetPropertyNodeImage(propNode);
@@ -370,7 +370,7 @@ namespace BellaTra
 			tvProps.EndUpdate();
 		}	// BuildChildren()
 		/*-----------------------------------------------------------------*/
-		private void SetClassNodeImage(TreeNode aNode, TorlafenClass aClass)
+		private void SetClassNodeImage(TreeNode aNode, AlfaClass aClass)
 		{
 			if(!aClass.HasTable)
 			{
@@ -389,7 +389,7 @@ namespace BellaTra
 		{
 			if(aNode.Tag != null)
 			{
-				TorlafenQueryProperty prop = (TorlafenQueryProperty) aNode.Tag;
+				AlfaQueryProperty prop = (AlfaQueryProperty) aNode.Tag;
 
 				if(prop.IsProperty)
 				{
@@ -427,7 +427,7 @@ namespace BellaTra
 		}	//	OnBeforeExpand()
 		/*-----------------------------------------------------------------
 		/*-----------------------------------------------------------------*/
-		public TorlafenQueryPropArray Selection
+		public AlfaQueryPropArray Selection
 		{
 			get { return selection; }
 			set
@@ -450,14 +450,14 @@ namespace BellaTra
 			if(e.Button != MouseButtons.Right)
 			{
 				// Manage Dragging
-				List<TorlafenQueryProperty> draggedFields = new List<TorlafenQueryProperty>();
+				List<AlfaQueryProperty> draggedFields = new List<AlfaQueryProperty>();
 				if(tvProps.SelectedNodes.Count > 0)
 				{
 					foreach(TreeNode curNode in tvProps.SelectedNodes)
 					{
-						if(curNode.Tag is TorlafenQueryProperty)
+						if(curNode.Tag is AlfaQueryProperty)
 						{
-							TorlafenQueryProperty prop = (TorlafenQueryProperty) curNode.Tag;
+							AlfaQueryProperty prop = (AlfaQueryProperty) curNode.Tag;
 							if(filter.CanSelect(ms, prop))
 							{
 								// Fields already in the selection are left out of the drag. When
@@ -473,7 +473,7 @@ namespace BellaTra
 				return;
 			}
 			//...else Right Mouse Button management
-			currentContextMenu = new TorlafenContextMenu();
+			currentContextMenu = new AlfaContextMenu();
 
 			// A right-click on empty space shows no menu.
 			TreeNode currentNode = tvProps.GetNodeAt(e.X, e.Y);
@@ -485,15 +485,15 @@ namespace BellaTra
 			//...mark as selected the node on wich we are positioned
 			tvProps.SelectedNode = currentNode;
 
-			if(currentNode.Tag is TorlafenQueryProperty)
+			if(currentNode.Tag is AlfaQueryProperty)
 			{
-				TorlafenQueryProperty aQueryProp = (TorlafenQueryProperty) currentNode.Tag;
+				AlfaQueryProperty aQueryProp = (AlfaQueryProperty) currentNode.Tag;
 
 				if(filter.CanSelect(ms, aQueryProp))
 				{
 					if(selection.FindEqual(aQueryProp) == null)
 					{
-						TorlafenUniEntry addEntry = new TorlafenUniEntry("select", true, false, null);
+						AlfaUniEntry addEntry = new AlfaUniEntry("select", true, false, null);
 						addEntry.Text = Tr.Translate("Select");
 						addEntry.Handler += new ActionHandler(OnSelectPath);
 						currentContextMenu.AddEntry(addEntry);
@@ -506,11 +506,11 @@ namespace BellaTra
 				currentContextMenu.Show(tvProps, new Point(e.X, e.Y));
 		}	//	OnTreeViewMouseDown()
 		/*-----------------------------------------------------------------*/
-		private void OnSelectPath(TorlafenUniEntry entry)
+		private void OnSelectPath(AlfaUniEntry entry)
 		{
 			// SelectedNode was set to the node under the cursor when the menu opened. The Select
 			// entry is offered only for a selectable field not already picked.
-			TorlafenQueryProperty prop = (TorlafenQueryProperty) tvProps.SelectedNode.Tag;
+			AlfaQueryProperty prop = (AlfaQueryProperty) tvProps.SelectedNode.Tag;
 			if(prop != null)
 			{
 				selection.Add(prop);
@@ -519,19 +519,19 @@ namespace BellaTra
 			}
 		}	//	OnSelectPath()
 		/*-----------------------------------------------------------------*/
-		private void AddNavigationMenu(TorlafenContextMenu aCntMenu)
+		private void AddNavigationMenu(AlfaContextMenu aCntMenu)
 		{
 			// A separator is added only when an entry comes before it.
 			if(aCntMenu.Entries.Count > 0)
-				aCntMenu.AddEntry(TorlafenMenuManager.CreateSeparatorEntry());
+				aCntMenu.AddEntry(AlfaMenuManager.CreateSeparatorEntry());
 
-			TorlafenUniEntry collapseAllEntry = new TorlafenUniEntry("collapse", true, false, null);
+			AlfaUniEntry collapseAllEntry = new AlfaUniEntry("collapse", true, false, null);
 			collapseAllEntry.Text = Tr.Translate("Collapse All");
 			collapseAllEntry.Handler += new ActionHandler(OnCollapseAll);
 			aCntMenu.AddEntry(collapseAllEntry);
 		}	//	AddNavigationMenu()
 		/*-----------------------------------------------------------------*/
-		private void OnCollapseAll(TorlafenUniEntry entry)
+		private void OnCollapseAll(AlfaUniEntry entry)
 		{
 			tvProps.BeginUpdate();
 			tvProps.CollapseAll();
@@ -542,14 +542,14 @@ namespace BellaTra
 		 * Up / Down / Delete
 		 *
 		/*-----------------------------------------------------------------*/
-		private void UpHandler(TorlafenUniEntry entry)
+		private void UpHandler(AlfaUniEntry entry)
 		{
 			int index = lbSelection.SelectedIndex;
 
 			// Relies on UpChanger, which enables Up only when SelectedIndex is at least 1.
 			// Reselecting the moved item lets repeated Up keep moving it, for example from 3 to 2
 			// to 1.
-			TorlafenQueryProperty tmpProp = selection[index];
+			AlfaQueryProperty tmpProp = selection[index];
 			selection[index]     = selection[index - 1];
 			selection[index - 1] = tmpProp;
 
@@ -557,16 +557,16 @@ namespace BellaTra
 			lbSelection.SelectedIndex = index - 1;
 		}	//  UpHandler()
 		/*-----------------------------------------------------------------*/
-		private void UpChanger(TorlafenUniEntry entry)
+		private void UpChanger(AlfaUniEntry entry)
 		{
 			entry.Enabled = (lbSelection.SelectedIndex >= 1);
 		}	//	UpChanger()
 		/*-----------------------------------------------------------------*/
-		private void DownHandler(TorlafenUniEntry entry)
+		private void DownHandler(AlfaUniEntry entry)
 		{
 			int index = lbSelection.SelectedIndex;
 
-			TorlafenQueryProperty tmpProp = selection[index];
+			AlfaQueryProperty tmpProp = selection[index];
 			// Relies on DownChanger, which enables Down only when a following item exists.
 			selection[index]     = selection[index + 1];
 			selection[index + 1] = tmpProp;
@@ -575,12 +575,12 @@ namespace BellaTra
 			lbSelection.SelectedIndex = index + 1;
 		}	//  DownHandler()
 		/*-----------------------------------------------------------------*/
-		private void DownChanger(TorlafenUniEntry entry)
+		private void DownChanger(AlfaUniEntry entry)
 		{
 			entry.Enabled = ((lbSelection.SelectedIndex >= 0) && (lbSelection.SelectedIndex < lbSelection.Items.Count - 1));
 		}	//	DownChanger()
 		/*-----------------------------------------------------------------*/
-		private void DeleteHandler(TorlafenUniEntry entry)
+		private void DeleteHandler(AlfaUniEntry entry)
 		{
 			int index = lbSelection.SelectedIndex;
 			selection.RemoveAt(index);
@@ -593,7 +593,7 @@ namespace BellaTra
 			SetButtons();
 		}	//  DeleteHandler()
 		/*-----------------------------------------------------------------*/
-		private void DeleteChanger(TorlafenUniEntry entry)
+		private void DeleteChanger(AlfaUniEntry entry)
 		{
 			entry.Enabled = (lbSelection.SelectedIndex != -1);
 		}	//	DeleteChanger()
@@ -606,7 +606,7 @@ namespace BellaTra
 		{
 			// Only a list of query properties offered with exactly Copy is accepted, which is what
 			// the tree's DoDragDrop sends.
-			if((e.Data.GetDataPresent(typeof(List<TorlafenQueryProperty>))) && (e.AllowedEffect == DragDropEffects.Copy))
+			if((e.Data.GetDataPresent(typeof(List<AlfaQueryProperty>))) && (e.AllowedEffect == DragDropEffects.Copy))
 				e.Effect = DragDropEffects.Copy;
 			else e.Effect = DragDropEffects.None;
 		}	//	lbSelection_DragEnter()
@@ -614,12 +614,12 @@ namespace BellaTra
 		private void lbSelection_DragDrop(object sender, DragEventArgs e)
 		{
 			// Verify that what we are dropping is a field (an TorlafenQueryProperty)
-			if(e.Data.GetDataPresent(typeof(List<TorlafenQueryProperty>)))
+			if(e.Data.GetDataPresent(typeof(List<AlfaQueryProperty>)))
 			{
-				List<TorlafenQueryProperty> draggedProps = (List<TorlafenQueryProperty>) e.Data.GetData(typeof(List<TorlafenQueryProperty>));
+				List<AlfaQueryProperty> draggedProps = (List<AlfaQueryProperty>) e.Data.GetData(typeof(List<AlfaQueryProperty>));
 				if(draggedProps.Count > 0)
 				{
-					foreach(TorlafenQueryProperty prop in draggedProps)
+					foreach(AlfaQueryProperty prop in draggedProps)
 					{
 						// Duplicates are screened when the drag starts, not here; only null
 						// entries are skipped.

@@ -6,31 +6,31 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra
 {
-  public class TorlafenPropertyPickerWithSearch : Form
+  public class AlfaPropertyPickerWithSearch : Form
   {
     private Panel pnBottom;
     private Button btnCancel;
     private Button btnOK;
     private Panel pnTop;
     private IContainer components;
-    private TorlafenModelSource ms;
+    private AlfaModelSource ms;
     private ImageList propPickerImageList;
     private ListBox lbSelection;
-    private TorlafenPropPickerFilter filter = new TorlafenPropPickerFilter(); //by default we use empty filter
+    private AlfaPropPickerFilter filter = new AlfaPropPickerFilter(); //by default we use empty filter
 
-    private SortedList<string, TorlafenClass> allClasses = new SortedList<string, TorlafenClass>();
-    private SortedList<string, TorlafenClass> foundClasses = new SortedList<string, TorlafenClass>();
-    private TorlafenQueryPropArray selection = new TorlafenQueryPropArray();
+    private SortedList<string, AlfaClass> allClasses = new SortedList<string, AlfaClass>();
+    private SortedList<string, AlfaClass> foundClasses = new SortedList<string, AlfaClass>();
+    private AlfaQueryPropArray selection = new AlfaQueryPropArray();
     private Splitter splitter1;
     private MultiSelectTreeview tvProps;
     private Panel pnSelection;
     private Panel searchPanel;
     private InputSearchControl txtClassesToSearchFor;
-    private TorlafenContextMenu currentContextMenu;
+    private AlfaContextMenu currentContextMenu;
     private const int minClassCountForSearch = 3;
     private const int minSearchTextLength = 3;
     private CompareInfo compareInfo;
@@ -39,7 +39,7 @@ namespace BellaTra
     /// Setting the selection refreshes the list box and the OK state, so callers can preload
     /// entries.
     /// </summary>
-    public TorlafenQueryPropArray Selection
+    public AlfaQueryPropArray Selection
     {
       get { return selection; }
       set
@@ -51,10 +51,10 @@ namespace BellaTra
     }
 
 
-    private TorlafenPropertyPickerWithSearch()
+    private AlfaPropertyPickerWithSearch()
     {
       this.InitializeComponent();
-      TorlafenImageUtils.MakeImageListTransparent(propPickerImageList);
+      AlfaImageUtils.MakeImageListTransparent(propPickerImageList);
 
       // This needs pnSelection from InitializeComponent, because the toolbar is placed on it.
       this.CreateMyControls();
@@ -66,7 +66,7 @@ namespace BellaTra
       FormsTr.TranslateControl(this);
     }
 
-    public TorlafenPropertyPickerWithSearch(TorlafenModelSource aMs, TorlafenClass aClass, string aClassCaption = null) : this()
+    public AlfaPropertyPickerWithSearch(AlfaModelSource aMs, AlfaClass aClass, string aClassCaption = null) : this()
     {
       this.ms = aMs;
       string displayClassName = aClassCaption ?? aClass.Name;
@@ -77,7 +77,7 @@ namespace BellaTra
       this.SetButtons();
     }
 
-    public TorlafenPropertyPickerWithSearch(TorlafenModelSource aMs, TorlafenClass aClass, TorlafenPropPickerFilter aFilter, string aClassCaption = null) : this()
+    public AlfaPropertyPickerWithSearch(AlfaModelSource aMs, AlfaClass aClass, AlfaPropPickerFilter aFilter, string aClassCaption = null) : this()
     {
       this.ms = aMs;
       string displayClassName = aClassCaption ?? aClass.Name;
@@ -89,7 +89,7 @@ namespace BellaTra
       this.SetButtons();
     }
 
-    public TorlafenPropertyPickerWithSearch(TorlafenModelSource aMs, SortedList<string, TorlafenClass> aClassArray, TorlafenPropPickerFilter aFilter) : this()
+    public AlfaPropertyPickerWithSearch(AlfaModelSource aMs, SortedList<string, AlfaClass> aClassArray, AlfaPropPickerFilter aFilter) : this()
     {
       this.ms = aMs;
       // The caller's list is used as is, not copied, so later changes to it by the caller show up
@@ -111,7 +111,7 @@ namespace BellaTra
     {
       if (this.allClasses.Count <= minClassCountForSearch)
       {
-        this.foundClasses = new SortedList<string, TorlafenClass>(this.allClasses);
+        this.foundClasses = new SortedList<string, AlfaClass>(this.allClasses);
         this.searchPanel.Visible = false;
       }
       else
@@ -130,7 +130,7 @@ namespace BellaTra
     private void InitializeComponent()
     {
       this.components = (IContainer) new System.ComponentModel.Container();
-      ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof (TorlafenPropertyPickerWithSearch));
+      ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof (AlfaPropertyPickerWithSearch));
       this.pnBottom = new System.Windows.Forms.Panel();
       this.btnOK = new System.Windows.Forms.Button();
       this.btnCancel = new System.Windows.Forms.Button();
@@ -279,7 +279,7 @@ namespace BellaTra
       this.Controls.Add((Control) this.pnTop);
       this.Controls.Add((Control) this.pnBottom);
       this.Controls.Add((Control) this.searchPanel);
-      this.Name = "TorlafenPropertyPickerWithSearch";
+      this.Name = "AlfaPropertyPickerWithSearch";
       this.StartPosition = FormStartPosition.CenterParent;
       this.Text = "Properties Browser";
       this.pnBottom.ResumeLayout(false);
@@ -292,27 +292,27 @@ namespace BellaTra
     private void CreateMyControls()
     {
       // menu bar for selection control
-      TorlafenMenuToolbar bar = new TorlafenMenuToolbar(this.pnSelection, false, true);
+      AlfaMenuToolbar bar = new AlfaMenuToolbar(this.pnSelection, false, true);
       // edit parts
-      TorlafenUniEntry editPart = new TorlafenUniEntry("arrowRoot");
+      AlfaUniEntry editPart = new AlfaUniEntry("arrowRoot");
       // Handlers run only when their Enabler allows, and those checks keep the list indexes in
       // range.
       bar.AddToFirstPart(editPart);
       // up
-      TorlafenUniEntry entry = TorlafenMenuManager.CreateUpEntry();
+      AlfaUniEntry entry = AlfaMenuManager.CreateUpEntry();
       entry.Handler += new ActionHandler(this.UpHandler);
       entry.Enabler += new ItemEnabler(this.UpChanger);
       editPart.AddEntry(entry);
       // down
-      entry = TorlafenMenuManager.CreateDownEntry();
+      entry = AlfaMenuManager.CreateDownEntry();
       entry.Handler += new ActionHandler(this.DownHandler);
       entry.Enabler += new ItemEnabler(this.DownChanger);
       editPart.AddEntry(entry);
       // operation part
-      TorlafenUniEntry operationPart = new TorlafenUniEntry("operationRoot");
+      AlfaUniEntry operationPart = new AlfaUniEntry("operationRoot");
       bar.AddToFirstPart(operationPart);
       // delete
-      entry = TorlafenMenuManager.CreateDeleteEntry();
+      entry = AlfaMenuManager.CreateDeleteEntry();
       entry.Handler += new ActionHandler(this.DeleteHandler);
       entry.Enabler += new ItemEnabler(this.DeleteChanger);
       operationPart.AddEntry(entry);
@@ -328,7 +328,7 @@ namespace BellaTra
 
       // Class nodes also pass through the filter. Each root gets its children at once so it can be
       // expanded.
-      foreach(KeyValuePair<string, TorlafenClass> pair in this.foundClasses.Where((e) => filter.CanShow(e.Value)))
+      foreach(KeyValuePair<string, AlfaClass> pair in this.foundClasses.Where((e) => filter.CanShow(e.Value)))
       {
         this.tvProps.BeginUpdate();
         TreeNode node = new TreeNode(pair.Key);
@@ -372,7 +372,7 @@ namespace BellaTra
       if (aStr.Length >= minSearchTextLength)
       {
         // linear search :(
-        foreach (KeyValuePair<string, TorlafenClass> pair in this.allClasses.Where((e) => this.compareInfo.IndexOf(e.Key, aStr, CompareOptions.OrdinalIgnoreCase) >= 0))
+        foreach (KeyValuePair<string, AlfaClass> pair in this.allClasses.Where((e) => this.compareInfo.IndexOf(e.Key, aStr, CompareOptions.OrdinalIgnoreCase) >= 0))
         {
           this.foundClasses.Add(pair.Key, pair.Value);
         }
@@ -386,21 +386,21 @@ namespace BellaTra
     {
       this.tvProps.BeginUpdate();
       aParNode.Nodes.Clear();
-      if (aParNode.Tag is TorlafenClass)
+      if (aParNode.Tag is AlfaClass)
       {
-        TorlafenClass classAnchor = (TorlafenClass) aParNode.Tag;
+        AlfaClass classAnchor = (AlfaClass) aParNode.Tag;
         string classNameOrAlias = classAnchor.Name;
         if (this.filter.CanProvideProperetiesList) // when filter can provide list of properties - just add it
         {
             // The class name, not the alias, is passed as the third argument here.
-            foreach (KeyValuePair<string, TorlafenQueryProperty> pair in this.filter.GetEligibleClassProperties(this.ms, classAnchor, classNameOrAlias))
+            foreach (KeyValuePair<string, AlfaQueryProperty> pair in this.filter.GetEligibleClassProperties(this.ms, classAnchor, classNameOrAlias))
             {
                 var node = new TreeNode(pair.Key) { Tag = pair.Value };
                 this.SetPropertyNodeImage(node);
                 aParNode.Nodes.Add(node);
             }
         } else { // otherwise - traverse (else statement)
-            TorlafenPropertyArray classProps = new TorlafenPropertyArray(classAnchor.GlobalProperties);
+            AlfaPropertyArray classProps = new AlfaPropertyArray(classAnchor.GlobalProperties);
             // Sort first, then insert at index 0: MANDATEMASK goes in first and REFSTR in front of
             // it, so the list begins REFSTR, MANDATEMASK, then the sorted properties.
             classProps.Sort();
@@ -420,11 +420,11 @@ namespace BellaTra
 
             for (int i = 0; i < classProps.Count; i++)
             {
-                TorlafenProperty prop = classProps[i];
+                AlfaProperty prop = classProps[i];
                 // for now skip string arrays
-                if (prop.Type == TorlafenValueType.StringArray && !prop.HasRefSupport)
+                if (prop.Type == AlfaValueType.StringArray && !prop.HasRefSupport)
                     continue;
-                TorlafenQueryProperty queryProp = new TorlafenQueryProperty(classAnchor.Name, prop.Name);
+                AlfaQueryProperty queryProp = new AlfaQueryProperty(classAnchor.Name, prop.Name);
                 queryProp.ClassAlias = alias;
 
                 // filter only those that are properties or roles
@@ -441,10 +441,10 @@ namespace BellaTra
 
 
             // get additional entries
-            TorlafenQueryPropArray additions = this.filter.GetAdditionalEntries(this.ms, classAnchor, alias, null);
+            AlfaQueryPropArray additions = this.filter.GetAdditionalEntries(this.ms, classAnchor, alias, null);
             for(int i = 0; i < additions.Count; i ++)
             {
-                TorlafenQueryProperty symbol = additions[i];
+                AlfaQueryProperty symbol = additions[i];
                 TreeNode node = new TreeNode(symbol.Name + " (" + symbol.Type + ")");
                 node.Tag = symbol;
                 this.SetPropertyNodeImage(node);
@@ -455,7 +455,7 @@ namespace BellaTra
       this.tvProps.EndUpdate();
     }
 
-    private void SetClassNodeImage(TreeNode aNode, TorlafenClass aClass)
+    private void SetClassNodeImage(TreeNode aNode, AlfaClass aClass)
     {
       // Classes without a table get a different icon from those with one.
       if (aClass.HasTable == false)
@@ -475,7 +475,7 @@ namespace BellaTra
       if (aNode.Tag != null)
       {
         // special case for references
-        TorlafenQueryProperty queryProp = (TorlafenQueryProperty) aNode.Tag;
+        AlfaQueryProperty queryProp = (AlfaQueryProperty) aNode.Tag;
         // A non-property whose type is neither RoleType nor Indicator keeps the tree's default
         // image.
         if (queryProp.IsProperty)
@@ -518,17 +518,17 @@ namespace BellaTra
       // so it can be empty.
       if (e.Button != MouseButtons.Right)
       {
-        List<TorlafenQueryProperty> paths = new List<TorlafenQueryProperty>();
+        List<AlfaQueryProperty> paths = new List<AlfaQueryProperty>();
         // add possibility to drag selection items
         if (this.tvProps.SelectedNodes.Count > 0)
         {
           foreach (TreeNode node in this.tvProps.SelectedNodes)
           {
-            if (node.Tag is TorlafenQueryProperty)
+            if (node.Tag is AlfaQueryProperty)
             {
-              TorlafenQueryProperty queryProp = (TorlafenQueryProperty) node.Tag;
+              AlfaQueryProperty queryProp = (AlfaQueryProperty) node.Tag;
               // arrity and entity check
-              if (this.filter.CanSelect((TorlafenModelSource) this.ms, queryProp) &&
+              if (this.filter.CanSelect((AlfaModelSource) this.ms, queryProp) &&
                   this.selection.FindEqual(queryProp) == null)
               {
                 paths.Add(queryProp);
@@ -542,7 +542,7 @@ namespace BellaTra
       else
       {
         // context menu
-        this.currentContextMenu = new TorlafenContextMenu();
+        this.currentContextMenu = new AlfaContextMenu();
 
         // find the node under the cursor
         TreeNode node = this.tvProps.GetNodeAt(e.X, e.Y);
@@ -550,13 +550,13 @@ namespace BellaTra
           return;
         // select the node - required by context menu
         this.tvProps.SelectedNode = node;
-        if (node.Tag is TorlafenQueryProperty)
+        if (node.Tag is AlfaQueryProperty)
         {
-          TorlafenQueryProperty queryProp = (TorlafenQueryProperty) node.Tag;
-          if (this.filter.CanSelect((TorlafenModelSource) this.ms, queryProp) &&
+          AlfaQueryProperty queryProp = (AlfaQueryProperty) node.Tag;
+          if (this.filter.CanSelect((AlfaModelSource) this.ms, queryProp) &&
               this.selection.FindEqual(queryProp) == null)
           {
-            TorlafenUniEntry entry = new TorlafenUniEntry("select", true, false);
+            AlfaUniEntry entry = new AlfaUniEntry("select", true, false);
             entry.Text = Tr.Translate("Select");
             entry.Handler += new ActionHandler(this.OnSelectPath);
             this.currentContextMenu.AddEntry(entry);
@@ -572,10 +572,10 @@ namespace BellaTra
       }
     }
 
-    private void OnSelectPath(TorlafenUniEntry entry)
+    private void OnSelectPath(AlfaUniEntry entry)
     {
       // we need a valid selected 
-      TorlafenQueryProperty queryProp = (TorlafenQueryProperty) this.tvProps.SelectedNode.Tag;
+      AlfaQueryProperty queryProp = (AlfaQueryProperty) this.tvProps.SelectedNode.Tag;
       if (queryProp != null)
       {
         this.selection.Add(queryProp);
@@ -584,30 +584,30 @@ namespace BellaTra
       }
     }
 
-    private void AddNavigationMenu(TorlafenContextMenu aCntMenu)
+    private void AddNavigationMenu(AlfaContextMenu aCntMenu)
     {
       // check if navigation menu should be shown
       if (aCntMenu.Entries.Count > 0)
-        aCntMenu.AddEntry(TorlafenMenuManager.CreateSeparatorEntry());
+        aCntMenu.AddEntry(AlfaMenuManager.CreateSeparatorEntry());
 
-      TorlafenUniEntry entry = new TorlafenUniEntry("collapse", true, false);
+      AlfaUniEntry entry = new AlfaUniEntry("collapse", true, false);
       entry.Text = Tr.Translate("Collapse All");
       entry.Handler += new ActionHandler(this.OnCollapseAll);
       aCntMenu.AddEntry(entry);
     }
 
-    private void OnCollapseAll(TorlafenUniEntry entry)
+    private void OnCollapseAll(AlfaUniEntry entry)
     {
       this.tvProps.BeginUpdate();
       this.tvProps.CollapseAll();
       this.tvProps.EndUpdate();
     }
 
-    private void UpHandler(TorlafenUniEntry entry)
+    private void UpHandler(AlfaUniEntry entry)
     {
       int index = this.lbSelection.SelectedIndex;
       // UpChanger enables this only for index >= 1, so index - 1 is valid.
-      TorlafenQueryProperty sep = this.selection[index];
+      AlfaQueryProperty sep = this.selection[index];
       this.selection[index] = this.selection[index - 1];
       this.selection[index - 1] = sep;
 
@@ -617,15 +617,15 @@ namespace BellaTra
       this.lbSelection.SelectedIndex = index - 1;
     }
 
-    private void UpChanger(TorlafenUniEntry entry)
+    private void UpChanger(AlfaUniEntry entry)
     {
       entry.Enabled = this.lbSelection.SelectedIndex >= 1;
     }
 
-    private void DownHandler(TorlafenUniEntry entry)
+    private void DownHandler(AlfaUniEntry entry)
     {
       int index = this.lbSelection.SelectedIndex;
-      TorlafenQueryProperty sep = this.selection[index];
+      AlfaQueryProperty sep = this.selection[index];
       // DownChanger keeps index at most Count - 2, so index + 1 is valid.
       this.selection[index] = this.selection[index + 1];
       this.selection[index + 1] = sep;
@@ -634,13 +634,13 @@ namespace BellaTra
       this.lbSelection.SelectedIndex = index + 1;
     }
 
-    private void DownChanger(TorlafenUniEntry entry)
+    private void DownChanger(AlfaUniEntry entry)
     {
       entry.Enabled = this.lbSelection.SelectedIndex >= 0 &&
                       this.lbSelection.SelectedIndex < this.lbSelection.Items.Count - 1;
     }
 
-    private void DeleteHandler(TorlafenUniEntry entry)
+    private void DeleteHandler(AlfaUniEntry entry)
     {
       int index = this.lbSelection.SelectedIndex;
       this.selection.RemoveAt(index);
@@ -652,7 +652,7 @@ namespace BellaTra
       SetButtons();
     }
 
-    private void DeleteChanger(TorlafenUniEntry entry)
+    private void DeleteChanger(AlfaUniEntry entry)
     {
       entry.Enabled = this.lbSelection.SelectedIndex != -1;
     }
@@ -661,7 +661,7 @@ namespace BellaTra
     {
       // A drop is accepted only when the source allows exactly Copy and carries a List of
       // TorlafenQueryProperty, which is what the tree drag produces.
-      if (e.Data.GetDataPresent(typeof(List<TorlafenQueryProperty>)) && e.AllowedEffect == DragDropEffects.Copy)
+      if (e.Data.GetDataPresent(typeof(List<AlfaQueryProperty>)) && e.AllowedEffect == DragDropEffects.Copy)
         e.Effect = DragDropEffects.Copy;
       else
         e.Effect = DragDropEffects.None;
@@ -669,12 +669,12 @@ namespace BellaTra
 
     private void lbSelection_DragDrop(object sender, DragEventArgs e)
     {
-      if (e.Data.GetDataPresent(typeof(List<TorlafenQueryProperty>)))
+      if (e.Data.GetDataPresent(typeof(List<AlfaQueryProperty>)))
       {
-        List<TorlafenQueryProperty> paths = (List<TorlafenQueryProperty>) e.Data.GetData(typeof(List<TorlafenQueryProperty>));
+        List<AlfaQueryProperty> paths = (List<AlfaQueryProperty>) e.Data.GetData(typeof(List<AlfaQueryProperty>));
         if (paths.Count > 0)
         {
-          foreach (TorlafenQueryProperty queryPropPath in paths)
+          foreach (AlfaQueryProperty queryPropPath in paths)
             if (queryPropPath != null)
               this.selection.Add(queryPropPath);
 

@@ -8,7 +8,7 @@ namespace BellaTra {
     /// <summary>
     /// Dialog to select one or multiple entries from a list.
     /// </summary>
-    public class TorlafenSelectObjectsDlg : System.Windows.Forms.Form {
+    public class AlfaSelectObjectsDlg : System.Windows.Forms.Form {
         /// <summary>Listbox with checkable items, containing the given list.</summary>
         private System.Windows.Forms.CheckedListBox lbxObjects;
         /// <summary>Button to confirm the selection.</summary>
@@ -33,7 +33,7 @@ namespace BellaTra {
         /// The initial selection is the intersection between the <paramref name="anOrgArray"/> and the <paramref name="checkedArray"/>.
         /// If the user closes the dialog by hitting [OK] it contains the values that were checked when the dialog were closed.
         /// </remarks>
-        public TorlafenSelectObjectsDlg(System.Collections.IList anOrgArray, System.Collections.IList checkedArray)
+        public AlfaSelectObjectsDlg(System.Collections.IList anOrgArray, System.Collections.IList checkedArray)
         {
             //
             // Required for Windows Form Designer support
@@ -85,7 +85,7 @@ namespace BellaTra {
         /// </summary>
         private void InitializeComponent()
         {
-            ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenSelectObjectsDlg));
+            ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaSelectObjectsDlg));
             lbxObjects = new System.Windows.Forms.CheckedListBox();
             btnOk = new System.Windows.Forms.Button();
             btnCancel = new System.Windows.Forms.Button();
@@ -141,7 +141,7 @@ namespace BellaTra {
             Controls.Add(lbxObjects);
             Icon = (Icon)resources.GetObject("$this.Icon");
             MinimumSize = new System.Drawing.Size(600, 500);
-            Name = "TorlafenSelectObjectsDlg";
+            Name = "AlfaSelectObjectsDlg";
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterScreen;
             Text = "Select Entries";

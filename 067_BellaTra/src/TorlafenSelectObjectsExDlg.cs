@@ -8,7 +8,7 @@ namespace BellaTra {
     /// <summary>
     /// Dialog to select one or multiple entries from a list.
     /// </summary>
-    public class TorlafenSelectObjectsExDlg : System.Windows.Forms.Form {
+    public class AlfaSelectObjectsExDlg : System.Windows.Forms.Form {
         /// <summary>Listbox with checkable items, containing the given list.</summary>
         private System.Windows.Forms.CheckedListBox lbxObjects;
         /// <summary>Button to confirm the selection.</summary>
@@ -24,7 +24,7 @@ namespace BellaTra {
         /// <summary>The selected items, if the user didn't cancel the dialog.</summary>
         private System.Collections.ArrayList selection = new System.Collections.ArrayList();
 
-        public TorlafenSelectObjectsExDlg(System.Collections.IList anOrgArray, System.Collections.IList checkedArray)
+        public AlfaSelectObjectsExDlg(System.Collections.IList anOrgArray, System.Collections.IList checkedArray)
         {
             //
             // Required for Windows Form Designer support
@@ -69,7 +69,7 @@ namespace BellaTra {
         /// </summary>
         private void InitializeComponent()
         {
-            ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenSelectObjectsExDlg));
+            ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaSelectObjectsExDlg));
             lbxObjects = new System.Windows.Forms.CheckedListBox();
             btnOk = new System.Windows.Forms.Button();
             btnCancel = new System.Windows.Forms.Button();
@@ -124,7 +124,7 @@ namespace BellaTra {
             Controls.Add(btnOk);
             Controls.Add(lbxObjects);
             Icon = (Icon)resources.GetObject("$this.Icon");
-            Name = "TorlafenSelectObjectsExDlg";
+            Name = "AlfaSelectObjectsExDlg";
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterScreen;
             Text = "Select Objects";

@@ -8,7 +8,7 @@ namespace BellaTra
   /// Starts the message loop on the splash form, then swaps MainForm to the real main form when the
   /// splash closes, so the application only exits once the main form is closed.
   /// </summary>
-  public class TorlafenSplashApplicationContext : ApplicationContext
+  public class AlfaSplashApplicationContext : ApplicationContext
   {
     private Timer appTimer;
 
@@ -17,11 +17,11 @@ namespace BellaTra
     private Form appSplashForm;
 
 
-    public TorlafenSplashApplicationContext(Form aMainForm, Form aSplashForm) :
+    public AlfaSplashApplicationContext(Form aMainForm, Form aSplashForm) :
       this(aMainForm,aSplashForm,3000)  // wait for 3 secs
     { }
 
-    public TorlafenSplashApplicationContext(Form aMainForm, Form aSplashForm, int timeout)
+    public AlfaSplashApplicationContext(Form aMainForm, Form aSplashForm, int timeout)
       : base(aSplashForm)
     {
       appMainForm = aMainForm;

@@ -2,23 +2,23 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenPresentation;
-using TorlafenPresentation.Forms;
-using TorlafenConfigTool.Utils;
+using AlfaCore;
+using AlfaPresentation;
+using AlfaPresentation.Forms;
+using AlfaConfigTool.Utils;
 
 namespace BellaTra
 {
   /// <summary>
   /// Super step Sql Builder for creation of DbView
   /// </summary>
-  public class TorlafenSqlBuilderDbViewExDlg : TorlafenSqlBuilderExDlg
+  public class AlfaSqlBuilderDbViewExDlg : AlfaSqlBuilderExDlg
   {
     /// <summary>
     /// Order matters: the model source and view mode must be set before InitControls builds the
     /// controls, and translation runs last so it reaches every created control.
     /// </summary>
-    public TorlafenSqlBuilderDbViewExDlg(TorlafenModelSource aMS)
+    public AlfaSqlBuilderDbViewExDlg(AlfaModelSource aMS)
     {
       MS = aMS;
       DbViewMode = true;

@@ -4,9 +4,9 @@ using System.Windows.Forms;
 
 namespace BellaTra
 {
-    public class TorlafenStatusBar : StatusStrip
+    public class AlfaStatusBar : StatusStrip
     {
-        public TorlafenStatusBar()
+        public AlfaStatusBar()
         {
             InitializeComponent();
         }

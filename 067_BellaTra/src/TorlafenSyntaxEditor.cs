@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing.Drawing2D;
 
 using System.Windows.Forms;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 using QuaneniaSoftware.Text;

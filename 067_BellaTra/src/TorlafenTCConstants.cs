@@ -7,7 +7,7 @@ namespace BellaTra
 	/// Shared layout sizes in pixels and colours for the tab header; the ear padding values must
 	/// match between the width calculation and the drawing code.
 	/// </summary>
-	public class TorlafenTCConstants
+	public class AlfaTCConstants
 	{
 	    public static readonly int TCHeaderDotNetContentHeight = 24;
 	    public static readonly int TCHeaderAdvContentHeight = 34;

@@ -9,7 +9,7 @@ namespace BellaTra
 	/// A small header button that draws the enabled or disabled image centred, plus a 1-pixel bevel
 	/// while the mouse is over it; the bevel turns inward while pressed.
 	/// </summary>
-	public class TorlafenTCHeaderButton : System.Windows.Forms.Panel
+	public class AlfaTCHeaderButton : System.Windows.Forms.Panel
     {
         // Private Attributes
         private System.Drawing.Image enabledImage;
@@ -18,7 +18,7 @@ namespace BellaTra
         private bool pressed;
         
         //constructor
-        public TorlafenTCHeaderButton(Image imEnab, Image imDisab)
+        public AlfaTCHeaderButton(Image imEnab, Image imDisab)
         {
             BackColor = Color.Transparent;
             mouseIn = false;
@@ -36,12 +36,12 @@ namespace BellaTra
 	    	set {
 	    		// The image is kept as a transparent copy made by TorlafenImageUtils, not as the
 	    		// passed-in instance.
-	    		enabledImage = TorlafenImageUtils.CreateTransparentBitmap(value);
+	    		enabledImage = AlfaImageUtils.CreateTransparentBitmap(value);
 		    }
 	    }
 	    public Image DisabledImage {
 	    	set {
-	    		diasabledImage = TorlafenImageUtils.CreateTransparentBitmap(value);
+	    		diasabledImage = AlfaImageUtils.CreateTransparentBitmap(value);
 		    }
 	    }
 
@@ -65,11 +65,11 @@ namespace BellaTra
             // Swapping the two pens reverses the light and dark edges, so the pressed state looks
             // sunken and the hover state looks raised.
             if (pressed) {
-                mrkPenDn = new Pen(TorlafenTCConstants.OutlineColor, 1);
+                mrkPenDn = new Pen(AlfaTCConstants.OutlineColor, 1);
                 mrkPenUp = new Pen(SystemColors.Control, 1);            
             } else {
                 mrkPenDn = new Pen(SystemColors.Control, 1);
-                mrkPenUp = new Pen(TorlafenTCConstants.OutlineColor, 1);        
+                mrkPenUp = new Pen(AlfaTCConstants.OutlineColor, 1);        
             }
             g.DrawLine(mrkPenUp, 0, Height - 1, Width - 1, Height - 1);
             g.DrawLine(mrkPenUp, Width - 1, 0, Width - 1, Height - 1);

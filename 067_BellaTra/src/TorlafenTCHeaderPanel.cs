@@ -7,22 +7,22 @@ namespace BellaTra
 {
     #region TorlafenTCHeaderPanel class
 
-    public class TorlafenTCHeaderPanel : Panel
+    public class AlfaTCHeaderPanel : Panel
     {
         #region Variables
-        private TorlafenTCHeaderContentPanel content = null;
+        private AlfaTCHeaderContentPanel content = null;
         private Panel buttonsPan = null;
 
-        private TorlafenTCHeaderButton leftButton = null, rightButton = null, christButton = null;
+        private AlfaTCHeaderButton leftButton = null, rightButton = null, christButton = null;
 
-        private TorlafenTabHeaderEventHandler tabDelHandler = null;
-        private TorlafenTabHeaderMouseEventHandler buttonDownHandler = null;
+        private AlfaTabHeaderEventHandler tabDelHandler = null;
+        private AlfaTabHeaderMouseEventHandler buttonDownHandler = null;
         #endregion
 
         #region Constructors
-        public TorlafenTCHeaderPanel(ImageList buttonsList)
+        public AlfaTCHeaderPanel(ImageList buttonsList)
         {
-            this.content = new TorlafenTCHeaderContentPanel(buttonsList);
+            this.content = new AlfaTCHeaderContentPanel(buttonsList);
             Controls.Add(this.content);
 
             this.buttonsPan = new Panel();
@@ -32,20 +32,20 @@ namespace BellaTra
             // close buttons.
             FormButtons(buttonsList);
 
-            Height = TorlafenTCConstants.TCHeaderDotNetContentHeight;
+            Height = AlfaTCConstants.TCHeaderDotNetContentHeight;
             this.BackColor = Color.FromArgb(212, 220, 222);
 
             // Wide enough for the three square buttons side by side.
-            this.buttonsPan.Width = TorlafenTCConstants.TCHeaderButtSize * 3;
+            this.buttonsPan.Width = AlfaTCConstants.TCHeaderButtSize * 3;
 
-            TorlafenEarsTCHeaderPanel earsPanel = this.content.EarsPanel;
+            AlfaEarsTCHeaderPanel earsPanel = this.content.EarsPanel;
             // Subscribes to tab clicks so they can be re-raised through ButtonDown.
-            earsPanel.EarClick = (TorlafenEarClickedHandler)System.Delegate.Combine(earsPanel.EarClick, new TorlafenEarClickedHandler(OnEarClicked));
+            earsPanel.EarClick = (AlfaEarClickedHandler)System.Delegate.Combine(earsPanel.EarClick, new AlfaEarClickedHandler(OnEarClicked));
         }
         #endregion
 
         #region Properties
-        public TorlafenTabAppearanceType AppearanceType
+        public AlfaTabAppearanceType AppearanceType
         {
             get { return this.content.EarsPanel.AppearanceType; }
             set { ResetAppearanceType(value); }
@@ -70,13 +70,13 @@ namespace BellaTra
             }
         }
 
-        public TorlafenTabHeaderEventHandler TabDelete
+        public AlfaTabHeaderEventHandler TabDelete
         {
             get { return this.tabDelHandler; }
             set { this.tabDelHandler = value; }
         }
 
-        public TorlafenTabHeaderMouseEventHandler ButtonDown
+        public AlfaTabHeaderMouseEventHandler ButtonDown
         {
             get { return this.buttonDownHandler; }
             set { this.buttonDownHandler = value; }
@@ -88,44 +88,44 @@ namespace BellaTra
         {
             SuspendLayout();
 
-            this.leftButton = new TorlafenTCHeaderButton(buttonsList.Images[0], buttonsList.Images[1]);
+            this.leftButton = new AlfaTCHeaderButton(buttonsList.Images[0], buttonsList.Images[1]);
             this.buttonsPan.Controls.Add(this.leftButton);
 
             this.leftButton.Location = new Point(0, 0);
-            this.leftButton.Size = new Size(TorlafenTCConstants.TCHeaderButtSize, TorlafenTCConstants.TCHeaderButtSize);
+            this.leftButton.Size = new Size(AlfaTCConstants.TCHeaderButtSize, AlfaTCConstants.TCHeaderButtSize);
             this.leftButton.Click += new EventHandler(OnLeftButtClicked);
 
-            this.rightButton = new TorlafenTCHeaderButton(buttonsList.Images[2], buttonsList.Images[3]);
+            this.rightButton = new AlfaTCHeaderButton(buttonsList.Images[2], buttonsList.Images[3]);
             this.buttonsPan.Controls.Add(this.rightButton);
 
-            this.rightButton.Location = new Point(TorlafenTCConstants.TCHeaderButtSize, 0);
-            this.rightButton.Size = new Size(TorlafenTCConstants.TCHeaderButtSize, TorlafenTCConstants.TCHeaderButtSize);
+            this.rightButton.Location = new Point(AlfaTCConstants.TCHeaderButtSize, 0);
+            this.rightButton.Size = new Size(AlfaTCConstants.TCHeaderButtSize, AlfaTCConstants.TCHeaderButtSize);
             this.rightButton.Click += new EventHandler(OnRightButtClicked);
 
-            this.christButton = new TorlafenTCHeaderButton(buttonsList.Images[4], buttonsList.Images[5]);
+            this.christButton = new AlfaTCHeaderButton(buttonsList.Images[4], buttonsList.Images[5]);
             this.buttonsPan.Controls.Add(this.christButton);
 
-            this.christButton.Location = new Point(TorlafenTCConstants.TCHeaderButtSize * 2, 0);
-            this.christButton.Size = new Size(TorlafenTCConstants.TCHeaderButtSize, TorlafenTCConstants.TCHeaderButtSize);
+            this.christButton.Location = new Point(AlfaTCConstants.TCHeaderButtSize * 2, 0);
+            this.christButton.Size = new Size(AlfaTCConstants.TCHeaderButtSize, AlfaTCConstants.TCHeaderButtSize);
             this.christButton.Click += new EventHandler(OnChristButtClicked);
 
             ResumeLayout();
         }
 
-        private void ResetAppearanceType(TorlafenTabAppearanceType appType)
+        private void ResetAppearanceType(AlfaTabAppearanceType appType)
         {
             this.content.EarsPanel.AppearanceType = appType;
             // The rounded style is taller and draws over a transparent background. The flat style
             // uses the fixed header colour.
-            if (appType == TorlafenTabAppearanceType.eAdvanced)
+            if (appType == AlfaTabAppearanceType.eAdvanced)
             {
-                Height = TorlafenTCConstants.TCHeaderAdvContentHeight;
+                Height = AlfaTCConstants.TCHeaderAdvContentHeight;
                 this.BackColor = Color.Transparent;
             }
             else
             {
-                Height = TorlafenTCConstants.TCHeaderDotNetContentHeight;
-                this.BackColor = TorlafenTCConstants.HeaderBackgroundColor;
+                Height = AlfaTCConstants.TCHeaderDotNetContentHeight;
+                this.BackColor = AlfaTCConstants.HeaderBackgroundColor;
             }
         }
 
@@ -186,15 +186,15 @@ namespace BellaTra
             {
                 int iDif = 0;
                 if (NeedCloseButton)
-                    iDif = TorlafenTCConstants.TCHeaderButtSize * 3 + 2;
+                    iDif = AlfaTCConstants.TCHeaderButtSize * 3 + 2;
                 else
-                    iDif = TorlafenTCConstants.TCHeaderButtSize * 2 + 2;
+                    iDif = AlfaTCConstants.TCHeaderButtSize * 2 + 2;
 
                 // The buttons are right-aligned with a 2-pixel margin and centred vertically. For
                 // example, with a button size of 16 and the close button present, iDif is 16 * 3 +
                 // 2 = 50, so the buttons start at Width - 50.
-                this.buttonsPan.Location = new Point(Width - iDif, (Height - TorlafenTCConstants.TCHeaderButtSize) / 2);
-                this.buttonsPan.Height = TorlafenTCConstants.TCHeaderButtSize;
+                this.buttonsPan.Location = new Point(Width - iDif, (Height - AlfaTCConstants.TCHeaderButtSize) / 2);
+                this.buttonsPan.Height = AlfaTCConstants.TCHeaderButtSize;
 
                 // When the buttons need the whole width or more, the content is pushed to a
                 // negative X with zero width, so it takes no space and does not overlap the
@@ -235,7 +235,7 @@ namespace BellaTra
             base.OnPaint(e);
             Graphics g = e.Graphics;
 
-            if (AppearanceType == TorlafenTabAppearanceType.eDotNet)
+            if (AppearanceType == AlfaTabAppearanceType.eDotNet)
                 DrawBoundsDotNet(g);
             else
                 DrawBoundsAdv(g);
@@ -264,18 +264,18 @@ namespace BellaTra
         /// </summary>
         private void DrawBoundsAdv(Graphics g)
         {
-            TorlafenTabUtils.DrawLine(g, TorlafenTabUtils.Color255, 2, Height - 2, Width - 5, Height - 2);
+            AlfaTabUtils.DrawLine(g, AlfaTabUtils.Color255, 2, Height - 2, Width - 5, Height - 2);
 
-            TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color255, 1, Height - 1);
+            AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color255, 1, Height - 1);
 
-            TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color201, Width - 4, Height - 2);
-            TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color207, Width - 3, Height - 2);
-            TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color219, Width - 2, Height - 2);
+            AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color201, Width - 4, Height - 2);
+            AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color207, Width - 3, Height - 2);
+            AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color219, Width - 2, Height - 2);
 
-            TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color255, Width - 4, Height - 1);
-            TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color184, Width - 3, Height - 1);
-            TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color201, Width - 2, Height - 1);
-            TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color219, Width - 1, Height - 1);
+            AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color255, Width - 4, Height - 1);
+            AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color184, Width - 3, Height - 1);
+            AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color201, Width - 2, Height - 1);
+            AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color219, Width - 1, Height - 1);
         }
         #endregion
 
@@ -369,16 +369,16 @@ namespace BellaTra
 
     #region TorlafenTCHeaderContentPanel class
 
-    public class TorlafenTCHeaderContentPanel : Panel
+    public class AlfaTCHeaderContentPanel : Panel
     {
         #region Variables
-        TorlafenEarsTCHeaderPanel earsPanel = null;
+        AlfaEarsTCHeaderPanel earsPanel = null;
         #endregion
 
         #region Constructors
-        public TorlafenTCHeaderContentPanel(ImageList buttonsList)
+        public AlfaTCHeaderContentPanel(ImageList buttonsList)
         {
-            this.earsPanel = new TorlafenEarsTCHeaderPanel();
+            this.earsPanel = new AlfaEarsTCHeaderPanel();
             Controls.Add(this.earsPanel);
 
             this.earsPanel.Location = new Point(0, 0);
@@ -388,7 +388,7 @@ namespace BellaTra
         #endregion
 
         #region Properties
-        public TorlafenEarsTCHeaderPanel EarsPanel
+        public AlfaEarsTCHeaderPanel EarsPanel
         {
             get { return this.earsPanel; }
         }
@@ -416,7 +416,7 @@ namespace BellaTra
 
             Graphics g = e.Graphics;
 
-            if (this.earsPanel.AppearanceType == TorlafenTabAppearanceType.eDotNet)
+            if (this.earsPanel.AppearanceType == AlfaTabAppearanceType.eDotNet)
                 DrawBottomLineDotNet(g);
             else
                 DrawBottomLineAdv(g);
@@ -440,7 +440,7 @@ namespace BellaTra
 
         private void DrawBottomLineAdv(Graphics g)
         {
-            TorlafenTabUtils.DrawLine(g, TorlafenTabUtils.Color255, 0, Height - 2, Width - 1, Height - 2);
+            AlfaTabUtils.DrawLine(g, AlfaTabUtils.Color255, 0, Height - 2, Width - 1, Height - 2);
         }
         #endregion
 
@@ -484,7 +484,7 @@ namespace BellaTra
         {
             int xPos = this.earsPanel.Location.X;
 
-            xPos -= TorlafenTCConstants.TCHeaderScrollStep;
+            xPos -= AlfaTCConstants.TCHeaderScrollStep;
 
             // Clamps so that the right edge of the ears panel never moves left of the visible
             // right edge. An ears panel narrower than the view ends up at a positive X.
@@ -498,7 +498,7 @@ namespace BellaTra
         {
             int xPos = this.earsPanel.Location.X;
 
-            xPos += TorlafenTCConstants.TCHeaderScrollStep;
+            xPos += AlfaTCConstants.TCHeaderScrollStep;
 
             // X never goes above 0, so the first tab can't move right of the visible left edge.
             if (xPos > 0)

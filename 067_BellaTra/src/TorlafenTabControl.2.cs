@@ -4,20 +4,20 @@ namespace BellaTra
     using System.Drawing;
     using System.Windows.Forms;
 
-    public delegate void TorlafenEarClickedHandler(int iEar, MouseButtons aButton, Point aPoint);
+    public delegate void AlfaEarClickedHandler(int iEar, MouseButtons aButton, Point aPoint);
 
-    public delegate void TorlafenTabActionHandler(TorlafenTabControl sender, int iTab);
+    public delegate void AlfaTabActionHandler(AlfaTabControl sender, int iTab);
 
     /// <summary>
     /// A handler sets bAllow to false to cancel the tab action.
     /// </summary>
-    public delegate void TorlafenTabBeforeActionHandler(TorlafenTabControl sender, int iTab, ref bool bAllow);
+    public delegate void AlfaTabBeforeActionHandler(AlfaTabControl sender, int iTab, ref bool bAllow);
 
-    public delegate void TorlafenTabHeaderEventHandler();
+    public delegate void AlfaTabHeaderEventHandler();
 
-    public delegate void TorlafenTabHeaderMouseEventHandler(int iTab, MouseButtons aButton, Point aPoint);
+    public delegate void AlfaTabHeaderMouseEventHandler(int iTab, MouseButtons aButton, Point aPoint);
 
-    public enum TorlafenTabAppearanceType
+    public enum AlfaTabAppearanceType
     {
         eDotNet = 0,
         eAdvanced
@@ -26,7 +26,7 @@ namespace BellaTra
     /// <summary>
     /// Contract for a page hosted in a tab, including its part in the ear context menu.
     /// </summary>
-    public interface TorlafenStdTabPageInterface
+    public interface AlfaStdTabPageInterface
     {
         EventHandler AttributesChanged { get; set; }
         Image TabImage { get; }
@@ -41,6 +41,6 @@ namespace BellaTra
         /// </summary>
         bool Close();
         void AfterClosed();
-        void FillEarMenu(TorlafenContextMenu aMenu);
+        void FillEarMenu(AlfaContextMenu aMenu);
     }
 }

@@ -4,7 +4,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra
 {
@@ -12,37 +12,37 @@ namespace BellaTra
 	/// Tab container whose pages live as children of an inner workspace panel, with the tabs list
 	/// mirroring them in tab order; selectedTab is -1 only while no page is selected.
 	/// </summary>
-	public class TorlafenTabControl : ContainerControl
+	public class AlfaTabControl : ContainerControl
 	{
 		private System.ComponentModel.IContainer components;
 		private ImageList tabControlButtons;
 
-		private TorlafenTCHeaderPanel header;
+		private AlfaTCHeaderPanel header;
 		private Panel workspace;
 
-		private TorlafenTabControlWorkspaceHolder wsHolder;
+		private AlfaTabControlWorkspaceHolder wsHolder;
 		
 		private ImageList menuImageList;
 
-		private TorlafenMenuToolbar menuToolbar;
-		private TorlafenMenuToolbar myMenu;
+		private AlfaMenuToolbar menuToolbar;
+		private AlfaMenuToolbar myMenu;
 
-		private TorlafenContextMenu currentContextMenu;
+		private AlfaContextMenu currentContextMenu;
 
-		public TorlafenTabControl()
+		public AlfaTabControl()
 		{
 			InitializeComponent();
 			//
-			header = new TorlafenTCHeaderPanel(tabControlButtons);
+			header = new AlfaTCHeaderPanel(tabControlButtons);
 			header.Dock = DockStyle.Top;
 			
-			wsHolder = new TorlafenTabControlWorkspaceHolder();
+			wsHolder = new AlfaTabControlWorkspaceHolder();
 			wsHolder.Dock = DockStyle.Fill;
 			workspace = new Panel();
 			workspace.Dock = DockStyle.None;
 			//
-			header.ButtonDown += new TorlafenTabHeaderMouseEventHandler(OnButtonDown);
-			header.TabDelete  += new TorlafenTabHeaderEventHandler(OnTabDelete);
+			header.ButtonDown += new AlfaTabHeaderMouseEventHandler(OnButtonDown);
+			header.TabDelete  += new AlfaTabHeaderEventHandler(OnTabDelete);
 			//
 			workspace.ControlAdded += new ControlEventHandler(FakeControlAdded);
 			workspace.ControlRemoved += new ControlEventHandler(FakeControlRemoved);
@@ -55,7 +55,7 @@ namespace BellaTra
 			base.Controls.Add(header);
 			//
 			DistribProportionally = false;
-			AppearanceType = TorlafenTabAppearanceType.eDotNet;
+			AppearanceType = AlfaTabAppearanceType.eDotNet;
 			menuToolbar = null;
 			//
 			Width = 3000;
@@ -76,7 +76,7 @@ namespace BellaTra
 				// сотри все подписки
 				for(int i = 0; i < TabCount; i++)
 				{
-					TorlafenStdTabPageInterface standardPage = StdInterfaceByPage(i);
+					AlfaStdTabPageInterface standardPage = StdInterfaceByPage(i);
 					if(standardPage != null)
 					{
 						standardPage.AttributesChanged -= new EventHandler(OnStdTabPageAttrChanged);
@@ -94,7 +94,7 @@ namespace BellaTra
 		private void InitializeComponent()
 		{
 			this.components = new System.ComponentModel.Container();
-			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(TorlafenTabControl));
+			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(AlfaTabControl));
 			this.tabControlButtons = new System.Windows.Forms.ImageList(components);
 			this.menuImageList = new System.Windows.Forms.ImageList(components);
 			//
@@ -114,14 +114,14 @@ namespace BellaTra
 			//
 			// TorlafenTabControl
 			//
-			this.Name = "TorlafenTabControl";
+			this.Name = "AlfaTabControl";
 			this.Size = new System.Drawing.Size(328, 384);
 		}
 		#endregion
 
 		//-------------------------------------------------------------------------------------------
 		#region Public Props
-		public TorlafenTabAppearanceType AppearanceType
+		public AlfaTabAppearanceType AppearanceType
 		{
 			get { return header.AppearanceType; }
 			set
@@ -166,37 +166,37 @@ namespace BellaTra
 			}
 		}
 		//
-		public TorlafenTabBeforeActionHandler BeforeTabSelect
+		public AlfaTabBeforeActionHandler BeforeTabSelect
 		{
 			get { return beforeSelect; }
 			set { beforeSelect = value; }
 		}
 		//
-		public TorlafenTabActionHandler TabSelect
+		public AlfaTabActionHandler TabSelect
 		{
 			get { return select; }
 			set { select = value; }
 		}
 		//
-		public TorlafenTabBeforeActionHandler BeforeTabUnselect
+		public AlfaTabBeforeActionHandler BeforeTabUnselect
 		{
 			get { return beforeUnselect; }
 			set { beforeUnselect = value; }
 		}
 		//
-		public TorlafenTabActionHandler TabUnselect
+		public AlfaTabActionHandler TabUnselect
 		{
 			get { return unselect; }
 			set { unselect = value; }
 		}
 		//
-		public TorlafenTabBeforeActionHandler BeforeTabDelete
+		public AlfaTabBeforeActionHandler BeforeTabDelete
 		{
 			get { return beforeDelete; }
 			set { beforeDelete = value; }
 		}
 		//
-		public TorlafenTabActionHandler TabDelete
+		public AlfaTabActionHandler TabDelete
 		{
 			get { return delete; }
 			set { delete = value; }
@@ -333,7 +333,7 @@ namespace BellaTra
 			workspace.Controls.Add(aPage);
 			tabs.Insert(anIndex, aPage);
 			//
-			TorlafenStdTabPageInterface spInterface = StdInterfaceByControl(aPage);
+			AlfaStdTabPageInterface spInterface = StdInterfaceByControl(aPage);
 			Image image = null;
 			//
 			if(spInterface != null)
@@ -361,7 +361,7 @@ namespace BellaTra
 		//
 		public bool DeleteTabPage(int aPage)
 		{
-			TorlafenStdTabPageInterface spInterface = StdInterfaceByPage(aPage);
+			AlfaStdTabPageInterface spInterface = StdInterfaceByPage(aPage);
 			if(spInterface != null)
 			{
 				// A page that implements the interface can veto its own close by returning false;
@@ -388,7 +388,7 @@ namespace BellaTra
 				else if(tabs.Count > 1)
 					newSelected = aPage - 1;
 				//
-				if(TorlafenFocusUtil.FocusInSubcontrols((Control)tabs[aPage]))
+				if(AlfaFocusUtil.FocusInSubcontrols((Control)tabs[aPage]))
 				{
 					Focus();
 				}
@@ -440,7 +440,7 @@ namespace BellaTra
 		#endregion
 
 		#region Menu
-		public void AttachToMenuToolbar(TorlafenMenuToolbar aMenuToolbar)
+		public void AttachToMenuToolbar(AlfaMenuToolbar aMenuToolbar)
 		{
 			this.menuToolbar = aMenuToolbar;
 		}
@@ -455,16 +455,16 @@ namespace BellaTra
 		#endregion
 
 		#region Private Functions
-		private TorlafenStdTabPageInterface StdInterfaceByControl(Control aPage)
+		private AlfaStdTabPageInterface StdInterfaceByControl(Control aPage)
 		{
-			if(aPage is TorlafenStdTabPageInterface)
+			if(aPage is AlfaStdTabPageInterface)
 			{
-				return (TorlafenStdTabPageInterface)aPage;
+				return (AlfaStdTabPageInterface)aPage;
 			}
 			//
 			return null;
 		}
-		private TorlafenStdTabPageInterface StdInterfaceByPage(int aPage)
+		private AlfaStdTabPageInterface StdInterfaceByPage(int aPage)
 		{
 			Control ctl = PageByIndex(aPage);
 			//
@@ -496,7 +496,7 @@ namespace BellaTra
 			// handlers run first.
 			Focus(); // - in handler chnage Focus will run
 			//
-			TorlafenStdTabPageInterface spInterface = StdInterfaceByPage(selectedTab);
+			AlfaStdTabPageInterface spInterface = StdInterfaceByPage(selectedTab);
 			if(spInterface != null)
 			{
 				spInterface.Deactivate();
@@ -521,7 +521,7 @@ namespace BellaTra
 			Control cur = PageByIndex(selectedTab);
 			cur.Focus();
 			//
-			TorlafenStdTabPageInterface spInterface = StdInterfaceByControl(cur);
+			AlfaStdTabPageInterface spInterface = StdInterfaceByControl(cur);
 			if(spInterface != null)
 			{
 				spInterface.Activate();
@@ -574,14 +574,14 @@ namespace BellaTra
 				}
 			}
 			//
-			TorlafenStdTabPageInterface stdPageInterface = StdInterfaceByPage(iTab);
+			AlfaStdTabPageInterface stdPageInterface = StdInterfaceByPage(iTab);
 			if(stdPageInterface != null)
 			{
 				if(aButton == MouseButtons.Right)
 				{
 					// Menu entries act on selectedTab, so a right-click on a tab whose selection
 					// was vetoed uses the current page.
-					currentContextMenu = new TorlafenContextMenu();
+					currentContextMenu = new AlfaContextMenu();
 					stdPageInterface.FillEarMenu(currentContextMenu);
 					//
 					if(stdPageInterface.NeedStandartEarMenupart == true)
@@ -611,42 +611,42 @@ namespace BellaTra
 			// Assumes the sender is a registered page that implements the interface, since only
 			// such pages are subscribed.
 			int index = IndexByPage((Control)sender);
-			TorlafenStdTabPageInterface spInterface =  StdInterfaceByControl((Control)sender);
+			AlfaStdTabPageInterface spInterface =  StdInterfaceByControl((Control)sender);
 			header.UpdateItem(index, ((Control)sender).Name, ((Control)sender).Text, spInterface.TabImage);
 			RefreshMenu();
 		}
 		//
-		private void FillEarStandartMenu(TorlafenContextMenu aMenu)
+		private void FillEarStandartMenu(AlfaContextMenu aMenu)
 		{
 			// add separator if something before
 			if(aMenu.Entries.Count > 0)
 			{
-				TorlafenUniEntry v = TorlafenMenuManager.CreateSeparatorEntry();
+				AlfaUniEntry v = AlfaMenuManager.CreateSeparatorEntry();
 				aMenu.AddEntry(v);
 			}
 			//
 			// nou give save item
 			Control c = PageByIndex(selectedTab);
 			// The Save entry uses the first image in menuImageList.
-			TorlafenUniEntry uni = new TorlafenUniEntry("Save", "Save " + c.Text, menuImageList.Images[0], false);
+			AlfaUniEntry uni = new AlfaUniEntry("Save", "Save " + c.Text, menuImageList.Images[0], false);
 			uni.Handler = (ActionHandler)Delegate.Combine(uni.Handler, new ActionHandler(SaveMenuResponce));
 			aMenu.AddEntry(uni);
 			//
-			TorlafenUniEntry savvvv = new TorlafenUniEntry("Close", "Close", null, false);
+			AlfaUniEntry savvvv = new AlfaUniEntry("Close", "Close", null, false);
 			savvvv.Handler = (ActionHandler)Delegate.Combine(savvvv.Handler, new ActionHandler(CloseMenuResponse));
 			aMenu.AddEntry(savvvv);
 		}
 		//
-		private void SaveMenuResponce(TorlafenUniEntry entry)
+		private void SaveMenuResponce(AlfaUniEntry entry)
 		{
-			TorlafenStdTabPageInterface spInterface = StdInterfaceByPage(selectedTab);
+			AlfaStdTabPageInterface spInterface = StdInterfaceByPage(selectedTab);
 			if(spInterface != null)
 			{
 				spInterface.Save();
 			}
 		}
 		//
-		private void CloseMenuResponse(TorlafenUniEntry entry)
+		private void CloseMenuResponse(AlfaUniEntry entry)
 		{
 			if(CanTabDelete(selectedTab))
 			{
@@ -659,7 +659,7 @@ namespace BellaTra
 			int index = IndexByPage((Control)sender);
 			//image?
 			Image image = null;
-			TorlafenStdTabPageInterface spInterface =  StdInterfaceByPage(index);
+			AlfaStdTabPageInterface spInterface =  StdInterfaceByPage(index);
 			if(spInterface != null)
 			{
 				image = spInterface.TabImage;
@@ -688,7 +688,7 @@ namespace BellaTra
 				selectedTab++;
 			}
 			//
-			TorlafenStdTabPageInterface spInterface = StdInterfaceByControl(c);
+			AlfaStdTabPageInterface spInterface = StdInterfaceByControl(c);
 			Image img = null;
 			if(spInterface != null)
 			{
@@ -712,7 +712,7 @@ namespace BellaTra
 		{
 			Control c = e.Control;
 			//
-			TorlafenStdTabPageInterface spInterface = StdInterfaceByControl(c);
+			AlfaStdTabPageInterface spInterface = StdInterfaceByControl(c);
 			if(spInterface != null)
 			{
 				spInterface.AttributesChanged -= new EventHandler(OnStdTabPageAttrChanged);
@@ -729,7 +729,7 @@ namespace BellaTra
 				else if(tabs.Count > 1)
 					newSelected = index - 1;
 				//
-				if(TorlafenFocusUtil.FocusInSubcontrols((Control)tabs[index]))
+				if(AlfaFocusUtil.FocusInSubcontrols((Control)tabs[index]))
 				{
 					Focus();
 				}
@@ -790,14 +790,14 @@ namespace BellaTra
 				return;
 			}
 			//
-			myMenu = new TorlafenMenuToolbar();
-			TorlafenUniEntry windowsEntry = TorlafenMenuManager.CreateWindowEntry();
+			myMenu = new AlfaMenuToolbar();
+			AlfaUniEntry windowsEntry = AlfaMenuManager.CreateWindowEntry();
 			myMenu.Part4.AddEntry(windowsEntry);
 			//
 			for(int i = 0; i < tabs.Count; i++)
 			{
 				Control c = (Control)tabs[i];
-				TorlafenUniEntry uni = new TorlafenUniEntry(i.ToString(), c.Text, null, false);
+				AlfaUniEntry uni = new AlfaUniEntry(i.ToString(), c.Text, null, false);
 				// Each entry carries its page, so selecting one goes through SelectedTab.
 				uni.Tag = c;
 				uni.Checked = (i == selectedTab);
@@ -813,7 +813,7 @@ namespace BellaTra
 			CreateWindowsMenu();
 		}
 		//
-		private void OnWindowMenu(TorlafenUniEntry anEntry)
+		private void OnWindowMenu(AlfaUniEntry anEntry)
 		{
 			// Selection from this menu bypasses the before-select and before-unselect vetoes.
 			SelectedTab = (Control)anEntry.Tag;
@@ -829,12 +829,12 @@ namespace BellaTra
 		/// </summary>
 		private int selectedTab = -1;
 		//
-		TorlafenTabBeforeActionHandler beforeSelect = null;
-		TorlafenTabActionHandler	   select = null;
-		TorlafenTabBeforeActionHandler beforeUnselect = null;
-		TorlafenTabActionHandler	   unselect = null;
-		TorlafenTabBeforeActionHandler beforeDelete = null;
-		TorlafenTabActionHandler	   delete = null;
+		AlfaTabBeforeActionHandler beforeSelect = null;
+		AlfaTabActionHandler	   select = null;
+		AlfaTabBeforeActionHandler beforeUnselect = null;
+		AlfaTabActionHandler	   unselect = null;
+		AlfaTabBeforeActionHandler beforeDelete = null;
+		AlfaTabActionHandler	   delete = null;
 		#endregion
 	}
 }

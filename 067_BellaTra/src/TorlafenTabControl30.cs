@@ -6,21 +6,21 @@ using System.Windows.Forms;
 
 namespace BellaTra
 	{
-	public class TorlafenTabUtils
+	public class AlfaTabUtils
 		{
 		public static Color ExtraLightControl => Color.FromArgb(250, 250, 250);
 
-		public static Color TorlafenLightLightControl => Color.FromArgb(240, 240, 240);
+		public static Color AlfaLightLightControl => Color.FromArgb(240, 240, 240);
 
-		public static Color TorlafenLightControl => Color.FromArgb(217, 217, 217);
+		public static Color AlfaLightControl => Color.FromArgb(217, 217, 217);
 
-		public static Color TorlafenControl => Color.FromArgb(224, 224, 224);
+		public static Color AlfaControl => Color.FromArgb(224, 224, 224);
 
-		public static Color TorlafenDarkControl => Color.FromArgb(200, 200, 200);
+		public static Color AlfaDarkControl => Color.FromArgb(200, 200, 200);
 
-		public static Color TorlafenDarkDarkControl => Color.FromArgb(150, 150, 150);
+		public static Color AlfaDarkDarkControl => Color.FromArgb(150, 150, 150);
 
-		public static Color TorlafenRedControl => Color.FromArgb(255, 0, 0);
+		public static Color AlfaRedControl => Color.FromArgb(255, 0, 0);
 
 		public static Color Color131 => Color.FromArgb(131, 131, 131);
 
@@ -80,7 +80,7 @@ namespace BellaTra
 		}
 
 
-	public class TorlafenTabControl30 : UserControl
+	public class AlfaTabControl30 : UserControl
 		{
 		public CancelEventHandler OnBeforeSelectPage;
 		public EventHandler OnSelectPage;
@@ -102,22 +102,22 @@ namespace BellaTra
 		private int pageUnderMouse = -1;
 
 		private IContainer components;
-		private TorlafenDoubleBufferedPanel topPanel;
-		private TorlafenDoubleBufferedPanel scrollPanel;
-		private TorlafenDoubleBufferedPanel tabContainer;
-		private TorlafenDoubleBufferedPanel contentPanel;
+		private AlfaDoubleBufferedPanel topPanel;
+		private AlfaDoubleBufferedPanel scrollPanel;
+		private AlfaDoubleBufferedPanel tabContainer;
+		private AlfaDoubleBufferedPanel contentPanel;
 		private ImageList imageList1;
 		private ToolStrip toolStrip1;
 		private ToolStripDropDownButtonEx sbPages;
 
-		public TorlafenTabControl30()
+		public AlfaTabControl30()
 			{
 			InitializeComponent();
 			format.Alignment = StringAlignment.Center;
 			format.LineAlignment = StringAlignment.Center;
 			BackColor = tabBackColor;
 			DoubleBuffered = true;
-			sbPages.ToolTipText = TorlafenCore.Tr.Translate("Switch Page");
+			sbPages.ToolTipText = AlfaCore.Tr.Translate("Switch Page");
 			toolTip = new ToolTip();
 			toolTip.IsBalloon = true;
 			toolTip.UseFading = true;
@@ -135,7 +135,7 @@ namespace BellaTra
 				// control and would not be disposed with contentPanel.
 				for (int i = 0; i < pages.Count; ++i)
 					{
-					((TorlafenPage30)pages[i]).Dispose();
+					((AlfaPage30)pages[i]).Dispose();
 					}
 				if (toolTip != null)
 					{
@@ -231,9 +231,9 @@ namespace BellaTra
 		/// Only an active page is added to contentPanel and becomes selectedPage. Other pages are
 		/// held in the list until selected.
 		/// </summary>
-		public TorlafenPage30 CreatePage(string aPageCaption, bool bActive)
+		public AlfaPage30 CreatePage(string aPageCaption, bool bActive)
 			{
-			TorlafenPage30 lPage = new TorlafenPage30(this, aPageCaption);
+			AlfaPage30 lPage = new AlfaPage30(this, aPageCaption);
 			lPage.Dock = DockStyle.Fill;
 			lPage.BackColor = pageBackColor;
 			pages.Add(lPage);
@@ -265,13 +265,13 @@ namespace BellaTra
 		/// <summary>
 		/// Returns null for any index outside 0 to Count - 1.
 		/// </summary>
-		public TorlafenPage30 FindPageByIndex(int aPageIndex)
+		public AlfaPage30 FindPageByIndex(int aPageIndex)
 			{
 			for (int i = 0; i < pages.Count; ++i)
 				{
 				if (i == aPageIndex)
 					{
-					return (TorlafenPage30)pages[i];
+					return (AlfaPage30)pages[i];
 					}
 				}
 			return null;
@@ -286,7 +286,7 @@ namespace BellaTra
 			int totalWidth = 0;
 			for (int i = 0; i < pages.Count; ++i)
 				{
-				TorlafenPage30 lPage = (TorlafenPage30)pages[i];
+				AlfaPage30 lPage = (AlfaPage30)pages[i];
 				if (lPage.Visible)
 					{
 					totalWidth += lPage.ButtonWidth + pageInterval;
@@ -310,7 +310,7 @@ namespace BellaTra
 		/// </summary>
 		public void SelectPage(int aPageIndex)
 			{
-			TorlafenPage30 lPage = FindPageByIndex(aPageIndex);
+			AlfaPage30 lPage = FindPageByIndex(aPageIndex);
 			if (lPage != null)
 				{
 				selectedPage = aPageIndex;
@@ -340,7 +340,7 @@ namespace BellaTra
 		/// and a content width of 200. The sums from index 2 are 106 and then 212, which reaches
 		/// 200 at i = 1, so xScroll = 2 and the strip starts at aPage.
 		/// </summary>
-		private void MakePageVisible(TorlafenPage30 aPage)
+		private void MakePageVisible(AlfaPage30 aPage)
 			{
 			// With no overflow the strip stays unscrolled.
 			xScroll = 0;
@@ -348,7 +348,7 @@ namespace BellaTra
 			int poscount = 0;
 			for (int i = index; i >= 0; --i)
 				{
-				TorlafenPage30 page = (TorlafenPage30)pages[i];
+				AlfaPage30 page = (AlfaPage30)pages[i];
 				if (page.Visible)
 					{
 					poscount += (page.ButtonWidth + pageInterval);
@@ -373,7 +373,7 @@ namespace BellaTra
 				// Walks from the first scrolled tab and lays tabs out left to right. Each visible
 				// tab takes ButtonWidth, then a 3-pixel shadow sits at the start of the
 				// pageInterval gap. Drawing stops once xpos reaches the panel width.
-				TorlafenPage30 lPage = (TorlafenPage30)pages[i];
+				AlfaPage30 lPage = (AlfaPage30)pages[i];
 				if (lPage.Visible)
 					{
 					Color lBackColor = inactivePageBackColor;
@@ -412,7 +412,7 @@ namespace BellaTra
 			int xpos = 0;
 			for (int i = xScroll; i < pages.Count; ++i)
 				{
-				TorlafenPage30 lPage = (TorlafenPage30)pages[i];
+				AlfaPage30 lPage = (AlfaPage30)pages[i];
 				if (lPage.Visible)
 					{
 					if (e.X >= xpos && e.X <= (xpos + lPage.ButtonWidth))
@@ -462,7 +462,7 @@ namespace BellaTra
 			int xpos = 0;
 			for (int i = xScroll; i < pages.Count; ++i)
 				{
-				TorlafenPage30 lPage = (TorlafenPage30)pages[i];
+				AlfaPage30 lPage = (AlfaPage30)pages[i];
 				if (lPage.Visible)
 					{
 					if (e.X >= xpos && e.X <= (xpos + lPage.ButtonWidth))
@@ -501,7 +501,7 @@ namespace BellaTra
 			{
 			// The index comes from the page's current list position, not its position when the
 			// menu was built.
-			int index = ((TorlafenPage30)((ToolStripMenuItem)sender).Tag).PageIndex;
+			int index = ((AlfaPage30)((ToolStripMenuItem)sender).Tag).PageIndex;
 			if (index == selectedPage)
 				{
 				return;
@@ -527,7 +527,7 @@ namespace BellaTra
 			sbPages.DropDownItems.Clear();
 			for (int i = 0; i < pages.Count; ++i)
 				{
-				TorlafenPage30 lPage = (TorlafenPage30)pages[i];
+				AlfaPage30 lPage = (AlfaPage30)pages[i];
 				if (lPage.Visible)
 					{
 					ToolStripMenuItem lMenu = new ToolStripMenuItem();
@@ -591,7 +591,7 @@ namespace BellaTra
 				int xpos = 0;
 				for (int i = xScroll; i < pages.Count; ++i)
 					{
-					TorlafenPage30 lPage = (TorlafenPage30)pages[i];
+					AlfaPage30 lPage = (AlfaPage30)pages[i];
 					if (lPage.Visible)
 						{
 						if (lPoint2.X >= xpos && lPoint2.X <= (xpos + lPage.ButtonWidth))
@@ -612,7 +612,7 @@ namespace BellaTra
 		/// names the same page. Example: in A,B,C,D, moving 0 to 2 gives B,C,A,D. A selected C at 2
 		/// becomes 1, and a selected B at 1 becomes 0.
 		/// </summary>
-		public void MovePageToPos(TorlafenPage30 aPage, int newPos)
+		public void MovePageToPos(AlfaPage30 aPage, int newPos)
 			{
 			int curPos = pages.IndexOf(aPage);
 			if (curPos >= 0 && curPos != newPos)
@@ -654,14 +654,14 @@ namespace BellaTra
 		private void InitializeComponent()
 			{
 			components = new System.ComponentModel.Container();
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenTabControl30));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaTabControl30));
 			this.imageList1 = new System.Windows.Forms.ImageList(this.components);
-			this.contentPanel = new BellaTra.TorlafenDoubleBufferedPanel();
-			this.topPanel = new BellaTra.TorlafenDoubleBufferedPanel();
-			this.scrollPanel = new BellaTra.TorlafenDoubleBufferedPanel();
+			this.contentPanel = new BellaTra.AlfaDoubleBufferedPanel();
+			this.topPanel = new BellaTra.AlfaDoubleBufferedPanel();
+			this.scrollPanel = new BellaTra.AlfaDoubleBufferedPanel();
 			this.toolStrip1 = new System.Windows.Forms.ToolStrip();
 			this.sbPages = new BellaTra.ToolStripDropDownButtonEx();
-			this.tabContainer = new BellaTra.TorlafenDoubleBufferedPanel();
+			this.tabContainer = new BellaTra.AlfaDoubleBufferedPanel();
 			this.topPanel.SuspendLayout();
 			this.scrollPanel.SuspendLayout();
 			this.toolStrip1.SuspendLayout();
@@ -750,7 +750,7 @@ namespace BellaTra
 			// 
 			this.Controls.Add(this.contentPanel);
 			this.Controls.Add(this.topPanel);
-			this.Name = "TorlafenTabControl30";
+			this.Name = "AlfaTabControl30";
 			this.Size = new System.Drawing.Size(464, 306);
 			this.topPanel.ResumeLayout(false);
 			this.scrollPanel.ResumeLayout(false);
@@ -765,19 +765,19 @@ namespace BellaTra
 
 		}
 
-	public class TorlafenPage30 : Control
+	public class AlfaPage30 : Control
 		{
 		private int btnWidth;
-		private TorlafenTabControl30 tabControl;
+		private AlfaTabControl30 tabControl;
 		private string caption = "";
 
-		internal TorlafenPage30(TorlafenTabControl30 aTabControl)
+		internal AlfaPage30(AlfaTabControl30 aTabControl)
 			{
 			tabControl = aTabControl;
 			DoubleBuffered = true;
 			}
 
-		internal TorlafenPage30(TorlafenTabControl30 aTabControl, string aCaption)
+		internal AlfaPage30(AlfaTabControl30 aTabControl, string aCaption)
 			{
 			BackColor = Color.WhiteSmoke;
 			tabControl = aTabControl;
@@ -806,7 +806,7 @@ namespace BellaTra
 			set { base.Visible = value;   if (tabControl != null)tabControl.RescanVisiblePages(); }
 			}
 
-		public TorlafenTabControl30 TabControl
+		public AlfaTabControl30 TabControl
 			{
 			get { return tabControl; }
 			}

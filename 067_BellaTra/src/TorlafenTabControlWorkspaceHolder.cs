@@ -8,13 +8,13 @@ namespace BellaTra
 	/// Holder that sizes the workspace inside it and, in the non-dotNet appearances, draws a framed
 	/// edge around it.
 	/// </summary>
-	public class TorlafenTabControlWorkspaceHolder : Panel
+	public class AlfaTabControlWorkspaceHolder : Panel
 	{
-		public TorlafenTabControlWorkspaceHolder()
+		public AlfaTabControlWorkspaceHolder()
 		{
 		}
 		//
-		public TorlafenTabAppearanceType AppearanceType
+		public AlfaTabAppearanceType AppearanceType
 		{
 			get
 			{
@@ -49,7 +49,7 @@ namespace BellaTra
 			// The advanced appearance leaves a 2-pixel margin on the top and left and a 4-pixel
 			// one on the right and bottom for the frame. For example, a 100x80 holder gives the
 			// child 94x74 at (2,2).
-			if(appType == TorlafenTabAppearanceType.eAdvanced)
+			if(appType == AlfaTabAppearanceType.eAdvanced)
 			{
 				// Fit children
 				for(int i = 0; i < Controls.Count; i++)
@@ -71,16 +71,16 @@ namespace BellaTra
 		{
 			base.OnPaint (e);
 			//
-			if(appType != TorlafenTabAppearanceType.eDotNet)
+			if(appType != AlfaTabAppearanceType.eDotNet)
 			{
 				DrawAdvBounds(e.Graphics);
 			}
 		}
 		private void DrawAdvBounds(Graphics g)
 		{
-			Pen p177 = new Pen(TorlafenTabUtils.Color177);
-			Pen p201 = new Pen(TorlafenTabUtils.Color201);
-			Pen p255 = new Pen(TorlafenTabUtils.Color255);
+			Pen p177 = new Pen(AlfaTabUtils.Color177);
+			Pen p201 = new Pen(AlfaTabUtils.Color201);
+			Pen p255 = new Pen(AlfaTabUtils.Color255);
 			//
 			g.DrawLine(p255, 0, 0, 0, Height - 4);
 			g.DrawLine(p255, Width - 4, 0, Width - 4, Height - 4);
@@ -98,29 +98,29 @@ namespace BellaTra
 			p201.Dispose();
 			p255.Dispose();
 			//
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color190, Width - 3, 0);
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color184, Width - 2, 0);
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color207, Width - 1, 0);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color190, Width - 3, 0);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color184, Width - 2, 0);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color207, Width - 1, 0);
 
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color219, 1, Height - 2);
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color201, 2, Height - 2);
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color219, 2, Height - 1);
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color184, 3, Height - 2);
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color207, 3, Height - 1);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color219, 1, Height - 2);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color201, 2, Height - 2);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color219, 2, Height - 1);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color184, 3, Height - 2);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color207, 3, Height - 1);
 
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color201, Width - 4, Height - 3);
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color190, Width - 3, Height - 3);
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color184, Width - 2, Height - 3);
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color207, Width - 1, Height - 3);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color201, Width - 4, Height - 3);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color190, Width - 3, Height - 3);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color184, Width - 2, Height - 3);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color207, Width - 1, Height - 3);
 
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color184, Width - 3, Height - 2);
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color201, Width - 2, Height - 2);
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color219, Width - 1, Height - 2);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color184, Width - 3, Height - 2);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color201, Width - 2, Height - 2);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color219, Width - 1, Height - 2);
 
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color207, Width - 3, Height - 1);
-			TorlafenTabUtils.DrawPixel(g, TorlafenTabUtils.Color219, Width - 2, Height - 1);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color207, Width - 3, Height - 1);
+			AlfaTabUtils.DrawPixel(g, AlfaTabUtils.Color219, Width - 2, Height - 1);
 		}
 		//
-		private TorlafenTabAppearanceType appType;
+		private AlfaTabAppearanceType appType;
 	}
 }

@@ -8,12 +8,12 @@ namespace BellaTra
     /// Panel that fills its parent and serves as one page of a TorlafenTabControl, notifying
     /// listeners when its displayed attributes change.
     /// </summary>
-    public class TorlafenTabPage : System.Windows.Forms.Panel, TorlafenStdTabPageInterface
+    public class AlfaTabPage : System.Windows.Forms.Panel, AlfaStdTabPageInterface
     {
         private Image image;
         private System.EventHandler attrChanged;
         private bool bNeedStandartMenuPart;
-        public TorlafenTabPage()
+        public AlfaTabPage()
         {
             image = null;
             bNeedStandartMenuPart = true;
@@ -79,7 +79,7 @@ namespace BellaTra
         public virtual void AfterClosed()
         {
         }
-        public virtual void FillEarMenu(TorlafenContextMenu aMenu)
+        public virtual void FillEarMenu(AlfaContextMenu aMenu)
         {
         }
         public void EmitAttrChanged()
@@ -93,7 +93,7 @@ namespace BellaTra
         /// The owning tab control is expected three parents up; any other nesting, or a page not
         /// yet parented, yields null.
         /// </summary>
-        public TorlafenTabControl TabControl
+        public AlfaTabControl TabControl
         {
             get
             {
@@ -109,11 +109,11 @@ namespace BellaTra
                 {
                     return null;
                 }
-                if (!(this.Parent.Parent.Parent is TorlafenTabControl))
+                if (!(this.Parent.Parent.Parent is AlfaTabControl))
                 {
                     return null;
                 }
-                return (TorlafenTabControl)(this.Parent.Parent.Parent);
+                return (AlfaTabControl)(this.Parent.Parent.Parent);
             }
         }
         /// <summary>
@@ -124,7 +124,7 @@ namespace BellaTra
         {
             get
             {
-                TorlafenTabControl tabCtrl = TabControl;
+                AlfaTabControl tabCtrl = TabControl;
                 if (tabCtrl == null)
                 {
                     return -1;

@@ -9,19 +9,19 @@ namespace BellaTra;
 /// Panel docked to the top by default, whose buttons run along its long edge and whose remaining
 /// space is handed to UserPanel.
 /// </summary>
-public class TorlafenToolBar : System.Windows.Forms.Panel
+public class AlfaToolBar : System.Windows.Forms.Panel
 {
-    private int normalButonDimension = TorlafenToolBarConsts.DefNormalButtonDimension;
+    private int normalButonDimension = AlfaToolBarConsts.DefNormalButtonDimension;
     private System.Windows.Forms.Panel freeSpacePan;
     private bool gradientBackground;
     private System.Drawing.Color startGradientColor;
     private System.Drawing.Color endGradientColor;
     private Bitmap bitmap;
-    private TorlafenToolBarControlsCollection tbControls;
-    private TorlafenToolBarButtonEventHandler buttonClick;
-    private TorlafenToolBarButtonEventHandler buttonDown;
+    private AlfaToolBarControlsCollection tbControls;
+    private AlfaToolBarButtonEventHandler buttonClick;
+    private AlfaToolBarButtonEventHandler buttonDown;
     private System.Windows.Forms.PaintEventHandler backgroundPaint;
-    public TorlafenToolBar()
+    public AlfaToolBar()
     {
         bitmap = null;
         this.freeSpacePan = new System.Windows.Forms.Panel();
@@ -29,13 +29,13 @@ public class TorlafenToolBar : System.Windows.Forms.Panel
         // The free panel is added before any button, so it always exists when ArrangeSizes
         // positions it.
         this.Controls.Add(this.freeSpacePan);
-        this.tbControls = new TorlafenToolBarControlsCollection(this);
+        this.tbControls = new AlfaToolBarControlsCollection(this);
         this.BackColor = System.Drawing.Color.Transparent;
         this.Dock = DockStyle.Top;
         this.gradientBackground = false;
         // Two extra pixels leave room for the one-pixel offset buttons are placed at, plus a pixel
         // on the far side.
-        this.Height = TorlafenToolBarConsts.DefNormalButtonDimension + 2;
+        this.Height = AlfaToolBarConsts.DefNormalButtonDimension + 2;
         // Painting is done entirely by this control from a cached bitmap, double buffered and
         // repainted on every resize.
         this.SetStyle(ControlStyles.UserPaint, true);
@@ -81,14 +81,14 @@ public class TorlafenToolBar : System.Windows.Forms.Panel
             ArrangeSizes();
         }
     }
-    public TorlafenToolBarButtonEventHandler ButtonClick
+    public AlfaToolBarButtonEventHandler ButtonClick
     {
         get
         { return buttonClick; }
         set
         { buttonClick = value; }
     }
-    public TorlafenToolBarButtonEventHandler ButtonDown
+    public AlfaToolBarButtonEventHandler ButtonDown
     {
         get
         { return buttonDown; }
@@ -107,7 +107,7 @@ public class TorlafenToolBar : System.Windows.Forms.Panel
             Invalidate();
         }
     }
-    public TorlafenToolBarControlsCollection Buttons => tbControls;
+    public AlfaToolBarControlsCollection Buttons => tbControls;
     public System.Windows.Forms.Panel UserPanel => freeSpacePan;
     public bool GradientBackground
     {
@@ -273,28 +273,28 @@ public class TorlafenToolBar : System.Windows.Forms.Panel
     /// </summary>
     internal void ButtonClicked(object sender, System.EventArgs e)
     {
-        EmitButtonClicked((TorlafenToolBarButton)sender);
+        EmitButtonClicked((AlfaToolBarButton)sender);
     }
     internal void ButtonDowned(object sender, System.EventArgs e)
     {
-        EmitButtonDowned((TorlafenToolBarButton)sender);
+        EmitButtonDowned((AlfaToolBarButton)sender);
     }
 
 
     // message emitters
-    protected void EmitButtonClicked(TorlafenToolBarButton aBtn)
+    protected void EmitButtonClicked(AlfaToolBarButton aBtn)
     {
         if (buttonClick != null)
         {
-            var toolBarButtonEventArgs = new TorlafenToolBarButtonEventArgs(aBtn);
+            var toolBarButtonEventArgs = new AlfaToolBarButtonEventArgs(aBtn);
             buttonClick(this, toolBarButtonEventArgs);
         }
     }
-    protected void EmitButtonDowned(TorlafenToolBarButton aBtn)
+    protected void EmitButtonDowned(AlfaToolBarButton aBtn)
     {
         if (buttonDown != null)
         {
-            var toolBarButtonEventArgs = new TorlafenToolBarButtonEventArgs(aBtn);
+            var toolBarButtonEventArgs = new AlfaToolBarButtonEventArgs(aBtn);
             buttonDown(this, toolBarButtonEventArgs);
         }
     }

@@ -7,13 +7,13 @@ namespace BellaTra;
 /// Owner-drawn toolbar button; its size comes from the owning toolbar's normal dimension and its
 /// style, and clicks are reported only when the mouse is released over the button.
 /// </summary>
-public class TorlafenToolBarButton : Panel {
-	private TorlafenToolBar				toolbar;
+public class AlfaToolBarButton : Panel {
+	private AlfaToolBar				toolbar;
 	private EventHandler			buttonClicked = null;
 	private EventHandler			buttonDowned = null;
 	private EventHandler			buttonSizeChanged = null;
 	private ToolTip					toolTip = null;
-	private TorlafenToolBarButtonStyle	buttonStyle = TorlafenToolBarButtonStyle.eNormalButton;
+	private AlfaToolBarButtonStyle	buttonStyle = AlfaToolBarButtonStyle.eNormalButton;
 	private int						buttonDimension = 0;
 	private bool					bHorizontal = true;
 	private bool					bChecked = false;
@@ -23,8 +23,8 @@ public class TorlafenToolBarButton : Panel {
 	private bool					pressed = false;
 	private string					toolTipText = "";
 
-	public TorlafenToolBarButton() {
-		Size = new Size(TorlafenToolBarConsts.DefNormalButtonDimension, TorlafenToolBarConsts.DefNormalButtonDimension);
+	public AlfaToolBarButton() {
+		Size = new Size(AlfaToolBarConsts.DefNormalButtonDimension, AlfaToolBarConsts.DefNormalButtonDimension);
 		BackColor = Color.Transparent;
 		toolTip = new ToolTip();
 		toolTip.AutoPopDelay = 5000;
@@ -60,7 +60,7 @@ public class TorlafenToolBarButton : Panel {
 		base.Dispose(disposing);
 	}
 
-	public TorlafenToolBarButtonStyle	ButtonStyle {
+	public AlfaToolBarButtonStyle	ButtonStyle {
 		get {return buttonStyle;}
 		set {
 			if ( buttonStyle == value )  {
@@ -93,7 +93,7 @@ public class TorlafenToolBarButton : Panel {
 		}
 	}
 
-	internal TorlafenToolBar ToolBar {
+	internal AlfaToolBar ToolBar {
 		get {return toolbar;}
 		set {toolbar = value;}
 	}
@@ -148,7 +148,7 @@ public class TorlafenToolBarButton : Panel {
 		}
 		disabledImage = null;
 		if ( image != null )  {
-			disabledImage = TorlafenImageUtils.CreateDisabledImage(image);
+			disabledImage = AlfaImageUtils.CreateDisabledImage(image);
 		}
 	}
 
@@ -160,8 +160,8 @@ public class TorlafenToolBarButton : Panel {
 	internal void SetButtonSize() {
 		int width = Width;
 		int height = Height;
-		int dim = TorlafenToolBarConsts.DefNormalButtonDimension;
-		int toolBarDim = TorlafenToolBarConsts.DefNormalButtonDimension;
+		int dim = AlfaToolBarConsts.DefNormalButtonDimension;
+		int toolBarDim = AlfaToolBarConsts.DefNormalButtonDimension;
 		if ( toolbar != null )  {
 			dim = toolbar.NormalButtonDimension;
 			toolBarDim = toolbar.NormalButtonDimension;
@@ -169,10 +169,10 @@ public class TorlafenToolBarButton : Panel {
 		if ( buttonDimension != 0 )  {
 			dim = buttonDimension;
 		}
-		if ( buttonStyle == TorlafenToolBarButtonStyle.eSeparator )  {
-			width = TorlafenToolBarConsts.DefSeparatorButtonDimension;
+		if ( buttonStyle == AlfaToolBarButtonStyle.eSeparator )  {
+			width = AlfaToolBarConsts.DefSeparatorButtonDimension;
 			height = toolBarDim;
-		} else if ( buttonStyle == TorlafenToolBarButtonStyle.eNormalButton )  {
+		} else if ( buttonStyle == AlfaToolBarButtonStyle.eNormalButton )  {
 			width = dim;
 			height = toolBarDim;
 		} else {
@@ -305,9 +305,9 @@ public class TorlafenToolBarButton : Panel {
 
 	protected override void OnPaint(PaintEventArgs e)  {
 		base.OnPaint(e);
-		if ( buttonStyle == TorlafenToolBarButtonStyle.eSeparator )  {
+		if ( buttonStyle == AlfaToolBarButtonStyle.eSeparator )  {
 			DrawSeparatorButton(e.Graphics);
-		} else if ( buttonStyle == TorlafenToolBarButtonStyle.eNormalButton )  {
+		} else if ( buttonStyle == AlfaToolBarButtonStyle.eNormalButton )  {
 			DrawNormalButton(e.Graphics);
 		}
 	}

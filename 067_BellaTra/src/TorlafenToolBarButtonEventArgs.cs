@@ -3,8 +3,8 @@ namespace BellaTra;
 /// <summary>
 /// Carries the toolbar button that was clicked or pressed.
 /// </summary>
-public class TorlafenToolBarButtonEventArgs(TorlafenToolBarButton aButton) : System.EventArgs
+public class AlfaToolBarButtonEventArgs(AlfaToolBarButton aButton) : System.EventArgs
 {
-    private TorlafenToolBarButton button = aButton;
-    public TorlafenToolBarButton Button => button;
+    private AlfaToolBarButton button = aButton;
+    public AlfaToolBarButton Button => button;
 }

@@ -1,5 +1,5 @@
 namespace BellaTra;
-public class TorlafenToolBarConsts
+public class AlfaToolBarConsts
 {
 	/// <summary>
 	/// Default square size of a normal button and the thickness of a separator, in pixels.

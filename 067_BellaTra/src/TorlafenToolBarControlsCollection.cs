@@ -8,18 +8,18 @@ namespace BellaTra;
 /// <summary>
 /// Ordered list of toolbar buttons; list order is the order they are laid out in along the toolbar.
 /// </summary>
-public class TorlafenToolBarControlsCollection
+public class AlfaToolBarControlsCollection
 {
     private bool orientationHorizontal;
     private ArrayList array;
-    private TorlafenToolBar toolbar;
-    public TorlafenToolBarControlsCollection(TorlafenToolBar aToolbar)
+    private AlfaToolBar toolbar;
+    public AlfaToolBarControlsCollection(AlfaToolBar aToolbar)
     {
         orientationHorizontal = true;
         array = new ArrayList();
         toolbar = aToolbar;
     }
-    public TorlafenToolBarButton this[int index] => (TorlafenToolBarButton)array[index];
+    public AlfaToolBarButton this[int index] => (AlfaToolBarButton)array[index];
     public int Count => array.Count;
     internal bool OrientationHorizontal
     {
@@ -35,7 +35,7 @@ public class TorlafenToolBarControlsCollection
         get
         { return orientationHorizontal; }
     }
-    public void Add(TorlafenToolBarButton aButton)
+    public void Add(AlfaToolBarButton aButton)
     {
         Add(aButton, 0);
     }
@@ -43,7 +43,7 @@ public class TorlafenToolBarControlsCollection
     /// A new button goes right after the current last one, one pixel in from the edge across the
     /// dock direction.
     /// </summary>
-    public void Add(TorlafenToolBarButton aButton, int aDimension)
+    public void Add(AlfaToolBarButton aButton, int aDimension)
     {
         int btnsLen = ButtonsLength();
         if ((toolbar.Dock == DockStyle.Left) || (toolbar.Dock == DockStyle.Right))
@@ -67,7 +67,7 @@ public class TorlafenToolBarControlsCollection
         aButton.ButtonSizeChanged = aButton.ButtonSizeChanged + new System.EventHandler(this.ButtonSizeChanged);
         toolbar.ArrangeSizes();
     }
-    public void Remove(TorlafenToolBarButton aButton)
+    public void Remove(AlfaToolBarButton aButton)
     {
         // The button leaves the list and the toolbar's controls, and the remaining ones close up
         // the gap.
@@ -81,7 +81,7 @@ public class TorlafenToolBarControlsCollection
     }
     public void RemoveAt(int aPos)
     {
-        var toolBarButton = (TorlafenToolBarButton)array[aPos];
+        var toolBarButton = (AlfaToolBarButton)array[aPos];
         this.Remove(toolBarButton);
     }
     internal void ButtonSizeChanged(object sender, System.EventArgs e)
@@ -99,7 +99,7 @@ public class TorlafenToolBarControlsCollection
         {
             for (int i = 0; i < array.Count; i++)
             {
-                var btn = (TorlafenToolBarButton)array[i];
+                var btn = (AlfaToolBarButton)array[i];
                 var loc = btn.Location;
                 if (loc.Y != btnsLen)
                 {
@@ -112,7 +112,7 @@ public class TorlafenToolBarControlsCollection
         {
             for (int i = 0; i < array.Count; i++)
             {
-                var btn = (TorlafenToolBarButton)array[i];
+                var btn = (AlfaToolBarButton)array[i];
                 if (btn.Location.X != btnsLen)
                 {
                     btn.Location = new System.Drawing.Point(btnsLen, 1);
@@ -126,7 +126,7 @@ public class TorlafenToolBarControlsCollection
     {
         for (int i = 0; i < array.Count; i++)
         {
-            ((TorlafenToolBarButton)array[i]).Refresh();
+            ((AlfaToolBarButton)array[i]).Refresh();
         }
     }
 
@@ -134,7 +134,7 @@ public class TorlafenToolBarControlsCollection
     {
         for (int i = 0; i < array.Count; i++)
         {
-            ((TorlafenToolBarButton)array[i]).SetButtonSize();
+            ((AlfaToolBarButton)array[i]).SetButtonSize();
         }
         RecalculateButtonsLocation();
     }
@@ -148,7 +148,7 @@ public class TorlafenToolBarControlsCollection
         {
             return 0;
         }
-        var rect = ((TorlafenToolBarButton)array[array.Count - 1]).Bounds;
+        var rect = ((AlfaToolBarButton)array[array.Count - 1]).Bounds;
         if ((toolbar.Dock == DockStyle.Left) || (toolbar.Dock == DockStyle.Right))
         {
             return rect.Y + rect.Height;

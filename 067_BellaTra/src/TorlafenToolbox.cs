@@ -8,10 +8,10 @@ namespace BellaTra;
 /// Narrow side toolbox of topic tabs; hovering a tab shows a shared palette of that topic's
 /// sections and items beside it.
 /// </summary>
-public class TorlafenToolbox : UserControl {
+public class AlfaToolbox : UserControl {
 	private System.ComponentModel.IContainer components;
 	private System.Windows.Forms.ImageList toolbarImageList;
-	private TorlafenToolboxItemSelectedHandler itemSelectedHandler = null;
+	private AlfaToolboxItemSelectedHandler itemSelectedHandler = null;
 	private System.Windows.Forms.Panel topicContainerPanel;
 	/// <summary>
 	/// topicPanels and topics are parallel lists; entry i of one belongs to entry i of the other,
@@ -19,21 +19,21 @@ public class TorlafenToolbox : UserControl {
 	/// </summary>
 	private System.Collections.ArrayList topicPanels = new System.Collections.ArrayList();
 	private System.Collections.ArrayList topics = new System.Collections.ArrayList();
-	private TorlafenToolboxPalettePanel palette = null;
-	private TorlafenPaletteLocation paletteLocation = TorlafenPaletteLocation.Right;
+	private AlfaToolboxPalettePanel palette = null;
+	private AlfaPaletteLocation paletteLocation = AlfaPaletteLocation.Right;
 
-	public TorlafenToolbox() {
+	public AlfaToolbox() {
 		InitializeComponent();
 		Dock = DockStyle.Left;
 		Width = ToolboxConstants.ToolboxWidth;
 		topicContainerPanel.Width = ToolboxConstants.ToolboxTopic;
 		MouseLeave += MouseLeftToolboxOrPalette;
-		palette = new TorlafenToolboxPalettePanel();
+		palette = new AlfaToolboxPalettePanel();
 		// Leaving either the toolbox or the palette triggers the same hit test, so moving between
 		// them keeps the palette open.
 		palette.MouseLeave += MouseLeftToolboxOrPalette;
 		palette.ItemSelected += OnPaletteItemSelected;
-		paletteLocation = TorlafenPaletteLocation.Right;
+		paletteLocation = AlfaPaletteLocation.Right;
 		// Polling on idle also closes the palette when the pointer leaves without a MouseLeave,
 		// for example by moving fast over another window. It is unhooked in Dispose, because the
 		// static event would otherwise keep this control alive.
@@ -73,18 +73,18 @@ public class TorlafenToolbox : UserControl {
 		BackColor = System.Drawing.Color.OldLace;
 		this.Controls.AddRange(new System.Windows.Forms.Control[] {
 			this.topicContainerPanel});
-		this.Name = "TorlafenToolbox";
+		this.Name = "AlfaToolbox";
 		this.Size = new System.Drawing.Size(112, 520);
 		this.ResumeLayout(false);
 
 	}
 	
-	public TorlafenToolboxItemSelectedHandler ItemSelected {
+	public AlfaToolboxItemSelectedHandler ItemSelected {
 		get {return itemSelectedHandler;}
 		set {itemSelectedHandler = value;}
 	}
 
-	public TorlafenPaletteLocation PaletteLocation {
+	public AlfaPaletteLocation PaletteLocation {
 		get {return paletteLocation;}
 		set {
 			paletteLocation = value;
@@ -102,11 +102,11 @@ public class TorlafenToolbox : UserControl {
 	public bool AddTopic(string aName, String showName, Image anImage) {
 		// Topic names must be unique; a duplicate is rejected with false.
 		for ( int i = 0; i < topicPanels.Count; i++ )  {
-			if ( ((TorlafenTopic) topics[i]).Name == aName )  {
+			if ( ((AlfaTopic) topics[i]).Name == aName )  {
 				return false;
 			}
 		}
-		TorlafenTopicPanel tpane = new TorlafenTopicPanel(showName, anImage);
+		AlfaTopicPanel tpane = new AlfaTopicPanel(showName, anImage);
 		tpane.Dock = DockStyle.Top;
 		tpane.TabIndex = topicPanels.Count;
 		topicPanels.Add(tpane);
@@ -114,15 +114,15 @@ public class TorlafenToolbox : UserControl {
 		// Index 0 docks last, so every new topic is stacked below the earlier ones.
 		topicContainerPanel.Controls.SetChildIndex(tpane, 0);
 		tpane.MouseEnter += MouseEnteredTopic;
-		TorlafenTopic topic = new TorlafenTopic(aName);
+		AlfaTopic topic = new AlfaTopic(aName);
 		topics.Add(topic);
 		return true;
 	}
 
 	public bool AddSection(string aTopicName, string aSectionName, string aSectionShowName) {
-		TorlafenTopic theTopic = null;
+		AlfaTopic theTopic = null;
 		for ( int i = 0; i < topics.Count; i++ )  {
-			TorlafenTopic topic = (TorlafenTopic) topics[i];
+			AlfaTopic topic = (AlfaTopic) topics[i];
 			if ( topic.Name == aTopicName )  {
 				theTopic = topic;
 				break;
@@ -134,10 +134,10 @@ public class TorlafenToolbox : UserControl {
 		return theTopic.AddSection(aSectionName, aSectionShowName);
 	}
 
-	public bool AddItem(TorlafenToolboxItemDescr itDescr) {
-		TorlafenTopic theTopic = null;
+	public bool AddItem(AlfaToolboxItemDescr itDescr) {
+		AlfaTopic theTopic = null;
 		for ( int i = 0; i < topics.Count; i++ )  {
-			TorlafenTopic topic = (TorlafenTopic) topics[i];
+			AlfaTopic topic = (AlfaTopic) topics[i];
 			if (topic.Name == itDescr.TopicName)  {
 				theTopic = topic;
 				break;
@@ -149,12 +149,12 @@ public class TorlafenToolbox : UserControl {
 		return theTopic.AddItem(itDescr.SectionName, itDescr.ItemName, itDescr.ItemShowName, itDescr.ItemImage, itDescr.Object);
 	}
 	
-	public bool GetSelectedItem(ref TorlafenToolboxItemDescr itDescr) {
+	public bool GetSelectedItem(ref AlfaToolboxItemDescr itDescr) {
 		for ( int i = 0; i < topics.Count; i++ )  {
-			TorlafenTopic topic = (TorlafenTopic) topics[i];
+			AlfaTopic topic = (AlfaTopic) topics[i];
 			for ( int j = 0; j < topic.Sections.Count; j++ )  {
-				TorlafenTopicSection section = (TorlafenTopicSection) topic.Sections[j];
-				TorlafenTopicItem item = section.SelectedItem;
+				AlfaTopicSection section = (AlfaTopicSection) topic.Sections[j];
+				AlfaTopicItem item = section.SelectedItem;
 				if ( item != null )  {
 					itDescr.TopicName = topic.Name;
 					itDescr.SectionName = section.Name;
@@ -173,19 +173,19 @@ public class TorlafenToolbox : UserControl {
 	/// All selection is cleared first; a null descriptor, or one that matches nothing, leaves
 	/// nothing selected.
 	/// </summary>
-	public void SetSelectedItem(TorlafenToolboxItemDescr itDescr) {
+	public void SetSelectedItem(AlfaToolboxItemDescr itDescr) {
 		for (int i = 0; i < topics.Count; i++) {
-			((TorlafenTopic)topics[i]).UnselectAll();
+			((AlfaTopic)topics[i]).UnselectAll();
 		}
 		if ( itDescr != null )  {
 			for ( int i = 0; i < topics.Count; i++ )  {
-				TorlafenTopic topic = (TorlafenTopic) topics[i];
+				AlfaTopic topic = (AlfaTopic) topics[i];
 				if ( topic.Name.Equals(itDescr.TopicName) )  {
 					for ( int j = 0; j < topic.Sections.Count; j++ )  {
-						TorlafenTopicSection section = (TorlafenTopicSection) topic.Sections[j];
+						AlfaTopicSection section = (AlfaTopicSection) topic.Sections[j];
 						if ( section.Name.Equals(itDescr.SectionName) )  {
 							for ( int k = 0; k < section.Items.Count; k++ )  {
-								TorlafenTopicItem item = (TorlafenTopicItem) section.Items[k];
+								AlfaTopicItem item = (AlfaTopicItem) section.Items[k];
 								if ( item.Name.Equals(itDescr.ItemName) )  {
 									topic.SelectedSection = section;
 									section.SelectedItem = item;
@@ -205,7 +205,7 @@ public class TorlafenToolbox : UserControl {
 		// Collapse all topics, except the one to be painted
 		int index = -1;
 		for ( int i = 0; i < topicPanels.Count; i++ )  {
-			TorlafenTopicPanel panel = (TorlafenTopicPanel) topicPanels[i];
+			AlfaTopicPanel panel = (AlfaTopicPanel) topicPanels[i];
 			if ( panel == sender )  {
 				panel.Collapsed = false;
 				index = i;
@@ -215,8 +215,8 @@ public class TorlafenToolbox : UserControl {
 		}
 
 		// Check Palette
-		if ( palette.CurrentTopic != (TorlafenTopic) topics[index] )  {
-			palette.CurrentTopic = (TorlafenTopic) topics[index];
+		if ( palette.CurrentTopic != (AlfaTopic) topics[index] )  {
+			palette.CurrentTopic = (AlfaTopic) topics[index];
 		}
 
 		// Display Palette
@@ -231,26 +231,26 @@ public class TorlafenToolbox : UserControl {
 	/// Only one item stays selected across the toolbox; other topics are cleared before the handler
 	/// is told.
 	/// </summary>
-	protected void OnPaletteItemSelected(TorlafenTopic aTopic) {
+	protected void OnPaletteItemSelected(AlfaTopic aTopic) {
 		for ( int i = 0; i < topics.Count; i++ )  {
-			TorlafenTopic t = (TorlafenTopic) topics[i];
+			AlfaTopic t = (AlfaTopic) topics[i];
 			if (t != aTopic)  {
 				t.UnselectAll();
 			}
 		}
 		if ( itemSelectedHandler != null )  {
-			TorlafenTopicSection section = aTopic.SelectedSection;
+			AlfaTopicSection section = aTopic.SelectedSection;
 			if ( section == null )  {
 				return;
 			}
-			TorlafenTopicItem item = section.SelectedItem;
+			AlfaTopicItem item = section.SelectedItem;
 			if ( item == null )  {
 				return;
 			}
-			TorlafenToolboxItemDescr	itDescr = new TorlafenToolboxItemDescr(aTopic.Name, section.Name, item.Name,
+			AlfaToolboxItemDescr	itDescr = new AlfaToolboxItemDescr(aTopic.Name, section.Name, item.Name,
 																		item.ShowName, item.Image,
 																		item.AttachedObject);
-			itemSelectedHandler(this, new TorlafenToolboxSelArgs(itDescr));
+			itemSelectedHandler(this, new AlfaToolboxSelArgs(itDescr));
 		}
 	}
 
@@ -277,17 +277,17 @@ public class TorlafenToolbox : UserControl {
 		SlipInPalette(palette);
 		// Focus is taken back before removal so it does not stay in a control that is about to
 		// leave the form.
-		if ( TorlafenFocusUtil.FocusInSubcontrols(palette) )  {
+		if ( AlfaFocusUtil.FocusInSubcontrols(palette) )  {
 			Focus();
 		}
 		Parent.Controls.Remove(palette);
 	}
 			
-	private void SlipOutPalette(TorlafenToolboxPalettePanel pal) {
+	private void SlipOutPalette(AlfaToolboxPalettePanel pal) {
 		int w = pal.MeasureWidth();
 		// The palette spans the whole height of the parent and is as wide as its content measures.
 		pal.Size = new Size(w, Parent.Height);
-		if ( paletteLocation == TorlafenPaletteLocation.Right )  {
+		if ( paletteLocation == AlfaPaletteLocation.Right )  {
 			Point pt = new Point();
 			pt.X = Location.X + Width;
 			pt.Y = Location.Y;
@@ -306,7 +306,7 @@ public class TorlafenToolbox : UserControl {
 		pal.Show();
 	}
 
-	private void SlipInPalette(TorlafenToolboxPalettePanel pal) {
+	private void SlipInPalette(AlfaToolboxPalettePanel pal) {
 		pal.Hide();
 	}
 
@@ -315,7 +315,7 @@ public class TorlafenToolbox : UserControl {
 	}
 
 	private void	ProcessSize() {
-		if ( paletteLocation == TorlafenPaletteLocation.Right )  {
+		if ( paletteLocation == AlfaPaletteLocation.Right )  {
 			// Topics start 2 px down (26 - 24) and, with the palette on the left, 2 px in from the
 			// left, so there is a gap on the side that faces the palette.
 			topicContainerPanel.Location = new Point(0, ToolboxConstants.ToolboxWidth - ToolboxConstants.ToolboxTopic);

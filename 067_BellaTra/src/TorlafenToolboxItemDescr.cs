@@ -6,7 +6,7 @@ namespace BellaTra;
 /// Identifies a toolbox item by topic, section and item name. Show name, image and attached object
 /// travel with it, but only the three names are used for matching.
 /// </summary>
-public class TorlafenToolboxItemDescr {
+public class AlfaToolboxItemDescr {
 	private string topicName = null,
 					sectionName = null,
 					itemName = null,
@@ -14,10 +14,10 @@ public class TorlafenToolboxItemDescr {
 	private System.Drawing.Image itemImage = null;
 	private object attObject = null;
 	
-	public TorlafenToolboxItemDescr() {
+	public AlfaToolboxItemDescr() {
 	}
 
-	public TorlafenToolboxItemDescr(string aTopicName, string aSectionName, string anItemName,
+	public AlfaToolboxItemDescr(string aTopicName, string aSectionName, string anItemName,
 								string anItemShowName, Image anImage, object anObject) {
 		topicName = aTopicName;
 		sectionName = aSectionName;

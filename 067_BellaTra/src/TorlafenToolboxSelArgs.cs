@@ -4,14 +4,14 @@ namespace BellaTra;
 /// <summary>
 /// Carries the descriptor of the item chosen in the palette.
 /// </summary>
-public class TorlafenToolboxSelArgs : EventArgs  {
-	private TorlafenToolboxItemDescr itDescr;
+public class AlfaToolboxSelArgs : EventArgs  {
+	private AlfaToolboxItemDescr itDescr;
 
-	internal TorlafenToolboxSelArgs(TorlafenToolboxItemDescr anItem)  {
+	internal AlfaToolboxSelArgs(AlfaToolboxItemDescr anItem)  {
 		this.itDescr = anItem;
 	}
 
-	public TorlafenToolboxItemDescr Item  {
+	public AlfaToolboxItemDescr Item  {
 		get {return itDescr;}
 	}
 }

@@ -7,14 +7,14 @@ namespace BellaTra;
 /// Vertical tab for one topic; it is square when collapsed and grows to show its rotated caption
 /// when expanded.
 /// </summary>
-public class TorlafenTopicPanel : Panel {
+public class AlfaTopicPanel : Panel {
 	private string showName;
 	private bool bCollapsed = true;
 	private StringFormat drawFormat = null;
 	private int textWidth = 0;
 	private PictureBox pictureBox = null;
 
-	public TorlafenTopicPanel(String aShowName, Image anImage) {
+	public AlfaTopicPanel(String aShowName, Image anImage) {
 		Font = new Font("Microsoft Sans Serif", 9, FontStyle.Regular, GraphicsUnit.Point, ((Byte) (0)));
 		drawFormat = new StringFormat();
 		drawFormat.FormatFlags = StringFormatFlags.DirectionVertical;
@@ -36,7 +36,7 @@ public class TorlafenTopicPanel : Panel {
 		pictureBox.BackColor = Color.Transparent;
 		pictureBox.SizeMode = PictureBoxSizeMode.CenterImage;
 		pictureBox.MouseEnter += MouseEnteredChild;
-		pictureBox.Image = TorlafenImageUtils.CreateTransparentBitmap(anImage);
+		pictureBox.Image = AlfaImageUtils.CreateTransparentBitmap(anImage);
 	}
 
 	protected override void Dispose(bool disposing) {

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 namespace BellaTra
 {
-	public class TorlafenTreeView : System.Windows.Forms.UserControl
+	public class AlfaTreeView : System.Windows.Forms.UserControl
 	{
 		// image handling
 		protected System.Windows.Forms.ListBox listBox;
@@ -18,7 +18,7 @@ namespace BellaTra
 		private StringFormat	drawFormat	= new StringFormat();
 
 		// node-handling
-		private TorlafenTreeNode rootNode;
+		private AlfaTreeNode rootNode;
       private bool bWindowsLikeTree;
 
 		// colors
@@ -31,7 +31,7 @@ namespace BellaTra
 
 		// other
 		protected bool bActivateEvents = true;
-		protected TorlafenContextMenu currentContextMenu;
+		protected AlfaContextMenu currentContextMenu;
 
 		// for drag&drop
 		protected Rectangle dragBox = Rectangle.Empty;
@@ -39,18 +39,18 @@ namespace BellaTra
 		public event ExplorerStartDragEventHandler OnStartDrag;
 
 		// event handling
-		public event TorlafenTreeViewEventHandler GetNodes;
-		public event TorlafenTreeViewEventHandler AfterCheck;
-		public event TorlafenTreeViewEventHandler AfterSelect;
-		public event TorlafenTreeViewCancelEventHandler BeforeCheck;
-		public event TorlafenTreeViewEventHandler OnExpandNode;
-		public event TorlafenTreeViewEventHandler OnCollapseNode;
-		public event TorlafenTreeViewEventHandler DoubleClickEvent;
+		public event AlfaTreeViewEventHandler GetNodes;
+		public event AlfaTreeViewEventHandler AfterCheck;
+		public event AlfaTreeViewEventHandler AfterSelect;
+		public event AlfaTreeViewCancelEventHandler BeforeCheck;
+		public event AlfaTreeViewEventHandler OnExpandNode;
+		public event AlfaTreeViewEventHandler OnCollapseNode;
+		public event AlfaTreeViewEventHandler DoubleClickEvent;
 
-      public TorlafenTreeView()
+      public AlfaTreeView()
       {
 			// init nodes
-			rootNode =new TorlafenTreeNode();
+			rootNode =new AlfaTreeNode();
 			// The root is linked to this tree before the list box exists, so that nodes can reach
 			// the tree.
 			rootNode.tree = this;
@@ -93,7 +93,7 @@ namespace BellaTra
 		private void InitializeComponent()
 		{
 			this.components = new System.ComponentModel.Container();
-			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(TorlafenTreeView));
+			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(AlfaTreeView));
 			this.listBox = new System.Windows.Forms.ListBox();
 			this._images = new System.Windows.Forms.ImageList(this.components);
 			this.SuspendLayout();
@@ -127,7 +127,7 @@ namespace BellaTra
 			// 
 			this.Controls.AddRange(new System.Windows.Forms.Control[] {
 																		  this.listBox});
-			this.Name = "TorlafenTreeView";
+			this.Name = "AlfaTreeView";
 			this.Size = new System.Drawing.Size(280, 456);
 			this.ResumeLayout(false);
 			this.QueryContinueDrag += new System.Windows.Forms.QueryContinueDragEventHandler(this.OnQueryContinueDrag);
@@ -169,12 +169,12 @@ namespace BellaTra
 			set { bWindowsLikeTree = value; }
 		}
 
-		public TorlafenTreeNode Root
+		public AlfaTreeNode Root
 		{
 			get { return rootNode; }
 		}
 
-		public TorlafenTreeNode SelectedNode
+		public AlfaTreeNode SelectedNode
 		{
 			get
 			{
@@ -183,7 +183,7 @@ namespace BellaTra
 				if (iIndex < 0)
 					return null;
 
-				return (TorlafenTreeNode)listBox.Items[iIndex];
+				return (AlfaTreeNode)listBox.Items[iIndex];
 			}
 
 			// A node with no row in the list leaves the selection unchanged.
@@ -249,7 +249,7 @@ namespace BellaTra
 		/// <summary>
 		/// clears the children of an expanded node and marks it as built
 		/// </summary>
-		public void RescanTaggledNode(TorlafenTreeNode aNode)
+		public void RescanTaggledNode(AlfaTreeNode aNode)
 		{
 			// A collapsed node is left as it is.
 			if (!aNode.IsExpanded)
@@ -304,7 +304,7 @@ namespace BellaTra
 		/// <summary>
 		/// This adds a node and, when it is expanded, all of its descendants in display order.
 		/// </summary>
-		private void OpenNodeRecursive(TorlafenTreeNode aNode)
+		private void OpenNodeRecursive(AlfaTreeNode aNode)
 		{
 			listBox.Items.Add(aNode);
 
@@ -319,7 +319,7 @@ namespace BellaTra
 		/// return array of all checked nodes
 		/// </summary>
 		/// <returns></returns>
-		public TorlafenTreeNodeArray GetCheckedNodes()
+		public AlfaTreeNodeArray GetCheckedNodes()
 		{
 			return rootNode.GetCheckedNodes();
 		}
@@ -328,9 +328,9 @@ namespace BellaTra
 		/// returns array of all nodes
 		/// </summary>
 		/// <returns></returns>
-		public TorlafenTreeNodeArray GetAllNodes()
+		public AlfaTreeNodeArray GetAllNodes()
 		{
-			TorlafenTreeNodeArray retArray = new TorlafenTreeNodeArray();
+			AlfaTreeNodeArray retArray = new AlfaTreeNodeArray();
 
 			rootNode.GetAllChildNodes(retArray);
 		
@@ -338,24 +338,24 @@ namespace BellaTra
 		}
 
 
-		public TorlafenTreeNode GetNodeAt(Point pt)
+		public AlfaTreeNode GetNodeAt(Point pt)
 		{
 			int index = listBox.IndexFromPoint(pt);
 
 			if (index < 0)
 				return null;
 	
-			return (TorlafenTreeNode) listBox.Items[index];
+			return (AlfaTreeNode) listBox.Items[index];
 		}
 
-		public TorlafenTreeNode GetNodeAt(int x, int y)
+		public AlfaTreeNode GetNodeAt(int x, int y)
 		{
 			return GetNodeAt(new Point(x, y));
 		}
 
-		public void EnsureVisible(TorlafenTreeNode aNode)
+		public void EnsureVisible(AlfaTreeNode aNode)
 		{
-			TorlafenTreeNode parent = aNode.Parent;
+			AlfaTreeNode parent = aNode.Parent;
 			/// expand all parents 
 			while (parent != null)
 			{
@@ -373,7 +373,7 @@ namespace BellaTra
 			listBox.TopIndex = iIndex;
 		}
 
-		public void ScrollNodeInView(TorlafenTreeNode aNode)
+		public void ScrollNodeInView(AlfaTreeNode aNode)
 		{
 			int iIndex = listBox.Items.IndexOf(aNode);
 			int iTopIndex = listBox.TopIndex;
@@ -400,10 +400,10 @@ namespace BellaTra
 		}
 
 
-		public void GetNodesInternal(TorlafenTreeNode aNode)
+		public void GetNodesInternal(AlfaTreeNode aNode)
 		{
 			/// fire event
-			TorlafenTreeViewEventArgs argument = new TorlafenTreeViewEventArgs(aNode);
+			AlfaTreeViewEventArgs argument = new AlfaTreeViewEventArgs(aNode);
 			OnGetNodes(argument);
 
 			if (GetNodes != null)
@@ -440,12 +440,12 @@ namespace BellaTra
 			{
 				bContinue = false;
 
-				TorlafenTreeNodeArray aNodes = this.GetAllNodes();
+				AlfaTreeNodeArray aNodes = this.GetAllNodes();
 				aNodes.Remove(this.Root);
 
 				for (int i=0;i<aNodes.Count;i++)
 				{
-					TorlafenTreeNode aNode = aNodes[i];
+					AlfaTreeNode aNode = aNodes[i];
 					if (aNode.IsExpanded)
 						continue;
 		
@@ -462,7 +462,7 @@ namespace BellaTra
 		/// publicly callable method for expanding tree nodes
 		/// </summary>
 		/// <param name="aNode"></param>
-		public void ExpandNode(TorlafenTreeNode aNode)
+		public void ExpandNode(AlfaTreeNode aNode)
 		{
 			if (aNode.IsExpanded)
 				return;
@@ -479,12 +479,12 @@ namespace BellaTra
 
 		public void CollapseAll()
 		{
-			TorlafenTreeNodeArray aNodes = this.GetAllNodes();
+			AlfaTreeNodeArray aNodes = this.GetAllNodes();
 			aNodes.Remove(this.Root);
 
 			for (int i=0;i<aNodes.Count;i++)
 			{
-				TorlafenTreeNode aNode = aNodes[i];
+				AlfaTreeNode aNode = aNodes[i];
 				if (! aNode.IsExpanded)
 					continue;
 		
@@ -500,7 +500,7 @@ namespace BellaTra
 		/// </summary>
 		/// <param name="aNode"></param>
 
-		public void CollapseNode(TorlafenTreeNode aNode)
+		public void CollapseNode(AlfaTreeNode aNode)
 		{
 			if (!aNode.IsExpanded)
 				return;
@@ -519,7 +519,7 @@ namespace BellaTra
 		/// </summary>
 		/// <param name="aNode"></param>
 		/// <param name="index"></param>
-		internal bool ExpandNode(TorlafenTreeNode aNode, ref int index)
+		internal bool ExpandNode(AlfaTreeNode aNode, ref int index)
 		{
 			// The node is marked expanded before the event fires, so it stays expanded even when a
 			// handler cancels.
@@ -528,7 +528,7 @@ namespace BellaTra
 			/// fire event
 			if (this.OnExpandNode!=null)
 			{
-				TorlafenTreeViewEventArgs argument = new TorlafenTreeViewEventArgs(aNode);
+				AlfaTreeViewEventArgs argument = new AlfaTreeViewEventArgs(aNode);
 				this.OnExpandNode(this, argument);
 				
 				// Whenever an OnExpandNode handler exists, the node counts as built. The handler
@@ -551,7 +551,7 @@ namespace BellaTra
 
 				for (int i=0;i<aNode.Nodes.Count;i++)
 				{
-					TorlafenTreeNode child = aNode.Nodes[i];
+					AlfaTreeNode child = aNode.Nodes[i];
 
 					listBox.Items.Insert(++index, child);
 
@@ -575,7 +575,7 @@ namespace BellaTra
 			// insert new nodes into list
 			for (int i=0;i<aNode.Nodes.Count;i++)
 			{
-				TorlafenTreeNode child = aNode.Nodes[i];
+				AlfaTreeNode child = aNode.Nodes[i];
 				listBox.Items.Insert(++index, child);
 			}
 
@@ -591,7 +591,7 @@ namespace BellaTra
 		/// </summary>
 		/// <param name="aNode"></param>
 		/// <param name="index"></param>
-		internal bool CollapseNode(TorlafenTreeNode aNode, int index)
+		internal bool CollapseNode(AlfaTreeNode aNode, int index)
 		{
 			int j;
 
@@ -600,7 +600,7 @@ namespace BellaTra
 			/// fire event
 			if (this.OnCollapseNode!=null)
 			{
-				TorlafenTreeViewEventArgs argument = new TorlafenTreeViewEventArgs(aNode);
+				AlfaTreeViewEventArgs argument = new AlfaTreeViewEventArgs(aNode);
 				this.OnCollapseNode(this, argument);
 				
 				// A cancel here leaves the node flagged collapsed while its child rows stay in the
@@ -665,7 +665,7 @@ namespace BellaTra
 				return;
 			}
 
-			TorlafenTreeNode item = (TorlafenTreeNode)listBox.Items[iIndex];
+			AlfaTreeNode item = (AlfaTreeNode)listBox.Items[iIndex];
 
 			// A double-click only raises DoubleClickEvent. It never toggles or checks, even when
 			// it lands on a toggle or check box.
@@ -673,7 +673,7 @@ namespace BellaTra
 			{	
 				if (DoubleClickEvent != null)
 				{
-					TorlafenTreeViewEventArgs argument = new TorlafenTreeViewEventArgs(item);
+					AlfaTreeViewEventArgs argument = new AlfaTreeViewEventArgs(item);
                     DoubleClickEvent(this, argument);
 				}
 				return;
@@ -681,7 +681,7 @@ namespace BellaTra
 
 			// The horizontal scroll offset is subtracted so the hit zones move with the drawn
 			// content when the list is scrolled sideways.
-			int iHPos = TorlafenWin.TorlafenWin32.GetScrollPos(this.listBox.Handle, 0);
+			int iHPos = AlfaWin.AlfaWin32.GetScrollPos(this.listBox.Handle, 0);
 
 			// handle toggle
 			int iBorderLeft = (item.Level-1) * 16 - iHPos;
@@ -745,7 +745,7 @@ namespace BellaTra
 
 		#region General event handling
 
-		private bool CheckNode(TorlafenTreeNode aNode)
+		private bool CheckNode(AlfaTreeNode aNode)
 		{
 			// Returns true only when the check state actually changed; callers repaint only then.
 			if (!aNode.CanBeChecked)
@@ -755,10 +755,10 @@ namespace BellaTra
 			if (aNode.IsChecked && aNode.KeepCheck)
 				return false;
 
-			TorlafenTreeViewEventArgs argument = new TorlafenTreeViewEventArgs(aNode);
+			AlfaTreeViewEventArgs argument = new AlfaTreeViewEventArgs(aNode);
 			// Separate argument objects keep a Cancel set before the check from carrying into the
 			// after-check events.
-			TorlafenTreeViewEventArgs argument2 = new TorlafenTreeViewEventArgs(aNode);
+			AlfaTreeViewEventArgs argument2 = new AlfaTreeViewEventArgs(aNode);
 		
 			// call internal event, which takes care of checking all child-nodes
 			OnBeforeCheck(argument);
@@ -792,7 +792,7 @@ namespace BellaTra
 			return true;
 		}
 
-		private bool ToggleNode(TorlafenTreeNode aNode)
+		private bool ToggleNode(AlfaTreeNode aNode)
 		{
 			bool bRet = false;
 
@@ -828,7 +828,7 @@ namespace BellaTra
 					return;
 
 				// get node
-				TorlafenTreeNode node = (TorlafenTreeNode)listBox.Items[index];
+				AlfaTreeNode node = (AlfaTreeNode)listBox.Items[index];
 
 				// open
 				if (!node.IsExpanded)
@@ -850,7 +850,7 @@ namespace BellaTra
 					return;
 
 				// get node
-				TorlafenTreeNode node = (TorlafenTreeNode)listBox.Items[index];
+				AlfaTreeNode node = (AlfaTreeNode)listBox.Items[index];
 
 				// collapes
 				if (node.IsExpanded && node.Nodes.Count>0)
@@ -872,7 +872,7 @@ namespace BellaTra
 					return;
 
 				// get node
-				TorlafenTreeNode node = (TorlafenTreeNode)listBox.Items[index];		
+				AlfaTreeNode node = (AlfaTreeNode)listBox.Items[index];		
 
 				if (CheckNode(node))
 				{
@@ -895,7 +895,7 @@ namespace BellaTra
 			if (e.Index < 0)
 				return;
 	
-			TorlafenTreeNode item = (TorlafenTreeNode)listBox.Items[e.Index];
+			AlfaTreeNode item = (AlfaTreeNode)listBox.Items[e.Index];
 			
 			// clear background
 			bool bIsSelected = (e.State & DrawItemState.Selected) == DrawItemState.Selected;
@@ -904,7 +904,7 @@ namespace BellaTra
 			// With the default back color, each level gets its own shade derived from the list box
 			// color.
 			if (bUseDefaultBackColor)
-				bkColor = TorlafenTreeNode.GetLevelColor(this.listBox.BackColor, item.Level-1);
+				bkColor = AlfaTreeNode.GetLevelColor(this.listBox.BackColor, item.Level-1);
 
 			if (bIsSelected)
 			{
@@ -1017,7 +1017,7 @@ namespace BellaTra
 
 			for (int i=0;i<listBox.Items.Count;i++)
 			{
-				TorlafenTreeNode item = (TorlafenTreeNode)listBox.Items[i];
+				AlfaTreeNode item = (AlfaTreeNode)listBox.Items[i];
 
 				SizeF ret = measureGraphics.MeasureString(item.Text, listBox.Font);
 
@@ -1050,7 +1050,7 @@ namespace BellaTra
 			if (iIndex < 0)
 				return;
 
-			TorlafenTreeViewEventArgs argument = new TorlafenTreeViewEventArgs((TorlafenTreeNode)listBox.Items[iIndex]);
+			AlfaTreeViewEventArgs argument = new AlfaTreeViewEventArgs((AlfaTreeNode)listBox.Items[iIndex]);
 			OnAfterSelect(argument);
 
 			if (AfterSelect!=null)
@@ -1079,7 +1079,7 @@ namespace BellaTra
 		/// can be overridden to receive GetNodes-events
 		/// </summary>
 		/// <param name="e"></param>
-		protected virtual void OnGetNodes(TorlafenTreeViewEventArgs e)
+		protected virtual void OnGetNodes(AlfaTreeViewEventArgs e)
 		{
 		}
 
@@ -1087,7 +1087,7 @@ namespace BellaTra
 		/// is called when item is gonna expanded
 		/// </summary>
 		/// <param name="e"></param>
-		protected virtual void OnBeforeExpand(TorlafenTreeViewEventArgs e)
+		protected virtual void OnBeforeExpand(AlfaTreeViewEventArgs e)
 		{
 		}
 
@@ -1095,7 +1095,7 @@ namespace BellaTra
 		/// is called after item has expanded
 		/// </summary>
 		/// <param name="e"></param>
-		protected virtual void OnAfterExpand(TorlafenTreeViewEventArgs e)
+		protected virtual void OnAfterExpand(AlfaTreeViewEventArgs e)
 		{
 		}
 
@@ -1103,7 +1103,7 @@ namespace BellaTra
 		/// is called when node is going to collapses
 		/// </summary>
 		/// <param name="e"></param>
-		protected virtual void OnBeforeCollapse(TorlafenTreeViewEventArgs e)
+		protected virtual void OnBeforeCollapse(AlfaTreeViewEventArgs e)
 		{
 		}
 		
@@ -1111,19 +1111,19 @@ namespace BellaTra
 		/// is called after node has collapsed
 		/// </summary>
 		/// <param name="e"></param>
-		protected virtual void OnAfterCollapse(TorlafenTreeViewEventArgs e)
+		protected virtual void OnAfterCollapse(AlfaTreeViewEventArgs e)
 		{
 		}
 
-		protected virtual void OnBeforeCheck(TorlafenTreeViewEventArgs e)
+		protected virtual void OnBeforeCheck(AlfaTreeViewEventArgs e)
 		{
 		}
 		
-		protected virtual void OnAfterCheck(TorlafenTreeViewEventArgs e)
+		protected virtual void OnAfterCheck(AlfaTreeViewEventArgs e)
 		{
 		}
 
-		protected virtual void OnAfterSelect(TorlafenTreeViewEventArgs e)
+		protected virtual void OnAfterSelect(AlfaTreeViewEventArgs e)
 		{
 		}
 

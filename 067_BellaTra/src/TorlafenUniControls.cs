@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Drawing.Design;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using Microsoft.Win32;
 
 namespace BellaTra

@@ -5,11 +5,11 @@ using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenRest;
+using AlfaCore;
+using AlfaRest;
 using PrideRen;
 using ZalveDor;
-using TorlafenWin;
+using AlfaWin;
 
 namespace BellaTra
 {

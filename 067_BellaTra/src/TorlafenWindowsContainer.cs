@@ -7,7 +7,7 @@ using QuanoLix;
 
 namespace BellaTra
 {
-	public class TorlafenWindowsContainer : UserControl
+	public class AlfaWindowsContainer : UserControl
 	{
 		private System.ComponentModel.IContainer components;
 		private System.Windows.Forms.Panel topPanel;
@@ -18,12 +18,12 @@ namespace BellaTra
 		private System.Windows.Forms.ToolStripDropDownButton sbDocuments;
 		private System.Windows.Forms.ToolStripButton sbClose;
 		protected System.Collections.ArrayList items = new System.Collections.ArrayList();
-		protected TorlafenIntArray itemWidths = new TorlafenIntArray();
+		protected AlfaIntArray itemWidths = new AlfaIntArray();
 		protected int offset = 10;
 
 		protected System.Collections.ArrayList mainControls = new System.Collections.ArrayList();
 
-		public TorlafenWindowsContainer()
+		public AlfaWindowsContainer()
 		{
 			InitializeComponent();
 			DoubleBuffered = true;
@@ -434,7 +434,7 @@ namespace BellaTra
 			menuItem = new ToolStripMenuItem();
 			menuItem.ForeColor = Color.FromArgb(51, 51, 51);
 			menuItem.Name = "CLOSE_ALL";
-			menuItem.Text = TorlafenCore.Tr.Translate("Close All Pages");
+			menuItem.Text = AlfaCore.Tr.Translate("Close All Pages");
 			menuItem.AutoToolTip = false;
 			menuItem.DisplayStyle = ToolStripItemDisplayStyle.Text;
 			menuItem.Click += new System.EventHandler(this.OnCloseAllDocuments);
@@ -521,7 +521,7 @@ namespace BellaTra
 
 		private void InitializeComponent()
 		{
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenWindowsContainer));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaWindowsContainer));
 			this.topPanel = new System.Windows.Forms.Panel();
 			this.tabPanel = new System.Windows.Forms.Panel();
 			this.toolPanel = new System.Windows.Forms.Panel();
@@ -621,7 +621,7 @@ namespace BellaTra
 			this.BackColor = System.Drawing.Color.Transparent;
 			this.Controls.Add(this.workPanel);
 			this.Controls.Add(this.topPanel);
-			this.Name = "TorlafenWindowsContainer";
+			this.Name = "AlfaWindowsContainer";
 			this.Size = new System.Drawing.Size(768, 634);
 			this.topPanel.ResumeLayout(false);
 			this.toolPanel.ResumeLayout(false);

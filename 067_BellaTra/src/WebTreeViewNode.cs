@@ -1,15 +1,15 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra;
 
 
-    public class TorlafenTreeNode
+    public class AlfaTreeNode
     {
         private string text = "";
-        internal TorlafenTreeView tree;
-        internal TorlafenTreeNode parent;
-        private TorlafenTreeNodeArray nodes;
+        internal AlfaTreeView tree;
+        internal AlfaTreeNode parent;
+        private AlfaTreeNodeArray nodes;
         private bool bChecked;
         private bool bCanBeChecked;
         private bool bKeepCheck;
@@ -21,14 +21,14 @@ namespace BellaTra;
         internal bool isBuild;
         internal int level;
 
-        internal TorlafenTreeNode()
+        internal AlfaTreeNode()
         {
-            nodes = new TorlafenTreeNodeArray(this);
+            nodes = new AlfaTreeNodeArray(this);
         }
 
-        internal TorlafenTreeNode(string aText)
+        internal AlfaTreeNode(string aText)
         {
-            nodes = new TorlafenTreeNodeArray(this);
+            nodes = new AlfaTreeNodeArray(this);
             text = aText;
         }
 
@@ -48,7 +48,7 @@ namespace BellaTra;
             {
                 string fullPath = "";
 
-                TorlafenTreeNode node = this;
+                AlfaTreeNode node = this;
                 while (node.level > 0)
                 {
                     if (fullPath == "")
@@ -93,12 +93,12 @@ namespace BellaTra;
             set { bExpanded = value; }
         }
 
-        public TorlafenTreeNodeArray Nodes
+        public AlfaTreeNodeArray Nodes
         {
             get { return nodes; }
         }
 
-        public TorlafenTreeNode Parent
+        public AlfaTreeNode Parent
         {
             get { return parent; }
         }
@@ -106,7 +106,7 @@ namespace BellaTra;
         /// <summary>
         /// Returns null for the last sibling or for a node without a parent.
         /// </summary>
-        public TorlafenTreeNode NextNode
+        public AlfaTreeNode NextNode
         {
             get
             {
@@ -125,7 +125,7 @@ namespace BellaTra;
             set { tag = value; }
         }
 
-        public TorlafenTreeView TreeView
+        public AlfaTreeView TreeView
         {
             get { return tree; }
         }
@@ -151,11 +151,11 @@ namespace BellaTra;
         /// Walks up through parents to the ancestor at level 1. Returns null when no ancestor has
         /// level 1, such as for a level-0 node.
         /// </summary>
-        public TorlafenTreeNode Root
+        public AlfaTreeNode Root
         {
             get
             {
-                TorlafenTreeNode theNode = this;
+                AlfaTreeNode theNode = this;
                 for (theNode = this; theNode != null; theNode = theNode.parent)
                     if (theNode.level == 1)
                         return theNode;
@@ -226,7 +226,7 @@ namespace BellaTra;
             /// <summary>
             /// Adds this node before its descendants, in pre-order. tmp must not be null.
             /// </summary>
-            public void GetAllChildNodes(TorlafenTreeNodeArray tmp)
+            public void GetAllChildNodes(AlfaTreeNodeArray tmp)
             {
                 tmp.Add(this);
                 if (nodes != null)
@@ -243,7 +243,7 @@ namespace BellaTra;
         /// whose tag is the same object reference. A null tag never matches, so passing null
         /// returns null.
         /// </summary>
-        public TorlafenTreeNode FindNodeByTag(object anObj)
+        public AlfaTreeNode FindNodeByTag(object anObj)
         {
             if (tag != null)
             { 
@@ -252,7 +252,7 @@ namespace BellaTra;
             }
             for (int i = 0; i < nodes.Count; i++)
             {
-                TorlafenTreeNode n = nodes[i].FindNodeByTag(anObj);
+                AlfaTreeNode n = nodes[i].FindNodeByTag(anObj);
                 if (n != null)
                     return n;
             }
@@ -263,9 +263,9 @@ namespace BellaTra;
         /// The new node gets this node's tree and a level one deeper, which FullPath, Root and
         /// IsRoot rely on.
         /// </summary>
-        public TorlafenTreeNode CreateNode(string aText)
+        public AlfaTreeNode CreateNode(string aText)
         {
-            TorlafenTreeNode n = new TorlafenTreeNode(aText);
+            AlfaTreeNode n = new AlfaTreeNode(aText);
             nodes.Add(n);
             n.parent = this;
             n.tree = this.TreeView;
@@ -273,9 +273,9 @@ namespace BellaTra;
             return n;
         }
 
-        public TorlafenTreeNode CreateNode(string aText, object aTag)
+        public AlfaTreeNode CreateNode(string aText, object aTag)
         {
-            TorlafenTreeNode n = this.CreateNode(aText);
+            AlfaTreeNode n = this.CreateNode(aText);
             n.tag = aTag;
             return n;
         }
@@ -298,14 +298,14 @@ namespace BellaTra;
         /// <summary>
         /// The result includes this node if it is checked. Order is pre-order.
         /// </summary>
-        public TorlafenTreeNodeArray GetCheckedNodes()
+        public AlfaTreeNodeArray GetCheckedNodes()
         {
-            TorlafenTreeNodeArray ar = new TorlafenTreeNodeArray(null);
+            AlfaTreeNodeArray ar = new AlfaTreeNodeArray(null);
             GetCheckedNodes(ar);
             return ar;
         }
 
-        private void GetCheckedNodes(TorlafenTreeNodeArray anArray)
+        private void GetCheckedNodes(AlfaTreeNodeArray anArray)
         {
             if (bChecked)
                 anArray.Add(this);
@@ -372,22 +372,22 @@ namespace BellaTra;
 
         public void Collapse()
         {
-            throw new Exception(Tr.Translate("TorlafenTreeView.Collapse() is not implemented."));
+            throw new Exception(Tr.Translate("AlfaTreeView.Collapse() is not implemented."));
         }
 
         public void Expand()
         {
-            throw new Exception(Tr.Translate("TorlafenTreeNode.Collapse() is not implemented."));
+            throw new Exception(Tr.Translate("AlfaTreeNode.Collapse() is not implemented."));
         }
 
         public void ExpandAll()
         {
-            throw new Exception(Tr.Translate("TorlafenTreeNode.ExpandAll() is not implemented."));
+            throw new Exception(Tr.Translate("AlfaTreeNode.ExpandAll() is not implemented."));
         }
 
         public void Toggle()
         {
-            throw new Exception(Tr.Translate("TorlafenTreeNode.Tagle() is not implemented."));
+            throw new Exception(Tr.Translate("AlfaTreeNode.Tagle() is not implemented."));
         }
 
         /// <summary>
@@ -422,7 +422,7 @@ namespace BellaTra;
             return System.Drawing.Color.FromArgb((byte)r, (byte)g, (byte)b);
         }
 
-        internal void SetParent(TorlafenTreeNode aParent)
+        internal void SetParent(AlfaTreeNode aParent)
         {
             parent = aParent;
         }
@@ -432,9 +432,9 @@ namespace BellaTra;
         /// source's parent without being added to its Nodes, so Index on the copy returns -1. Tag
         /// is shared by reference, not duplicated.
         /// </summary>
-        public TorlafenTreeNode DeepCopy()
+        public AlfaTreeNode DeepCopy()
         {
-            TorlafenTreeNode n = new TorlafenTreeNode();
+            AlfaTreeNode n = new AlfaTreeNode();
             n.tree = this.tree;
             n.parent = this.parent;
             n.text = text;
@@ -449,7 +449,7 @@ namespace BellaTra;
             n.level = this.level;
             for (int i = 0; i < this.nodes.Count; i++)
             {
-                TorlafenTreeNode aNode = this.nodes[i].DeepCopy();
+                AlfaTreeNode aNode = this.nodes[i].DeepCopy();
                 n.nodes.Add(aNode);
                 aNode.parent = n;
             }
@@ -457,22 +457,22 @@ namespace BellaTra;
         }
     }
 
-    public class TorlafenTreeNodeArray : System.Collections.ArrayList
+    public class AlfaTreeNodeArray : System.Collections.ArrayList
     {
-        public TorlafenTreeNodeArray()
+        public AlfaTreeNodeArray()
         {
         }
 
-        internal TorlafenTreeNodeArray(TorlafenTreeNode anOwner)
+        internal AlfaTreeNodeArray(AlfaTreeNode anOwner)
         {
         }
 
         /// <summary>
         /// The cast throws if a non-node object was stored through the base ArrayList.
         /// </summary>
-        public new TorlafenTreeNode this[int index]
+        public new AlfaTreeNode this[int index]
         {
-            get { return (TorlafenTreeNode)base[index]; }
+            get { return (AlfaTreeNode)base[index]; }
             set { base[index] = value; }
         }
 
@@ -495,17 +495,17 @@ namespace BellaTra;
     /// Cancel starts false; a handler sets it to veto the action for Node.
     /// </summary>
     [Serializable]
-    public class TorlafenTreeViewEventArgs
+    public class AlfaTreeViewEventArgs
     {
-        private TorlafenTreeNode node;
+        private AlfaTreeNode node;
         private bool bCancel;
 
-        public TorlafenTreeViewEventArgs(TorlafenTreeNode aNode)
+        public AlfaTreeViewEventArgs(AlfaTreeNode aNode)
         {
             node = aNode;
         }
 
-        public TorlafenTreeNode Node
+        public AlfaTreeNode Node
         {
             get { return node; }
         }

@@ -1,12 +1,12 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections.Generic;
 using System.IO;
 
 namespace ValbeDor
 {
-    class Program : TorlafenInterfaceArguments
+    class Program : AlfaInterfaceArguments
     {
         static void ShowHelp()
         {
@@ -23,10 +23,10 @@ namespace ValbeDor
         static void ShowVars(string aFileName)
         {
             var xml = File.ReadAllText(aFileName);
-            var val = new TorlafenServerVars();
+            var val = new AlfaServerVars();
             XmlSerializableUtils.ReadXml(val, "ServerVars", xml);
-            TorlafenStrArray names = new TorlafenStrArray();
-            List<TorlafenServerVar> vars = val.GetVarList();
+            AlfaStrArray names = new AlfaStrArray();
+            List<AlfaServerVar> vars = val.GetVarList();
             vars.ForEach(v => names.Add(v.Name));
 
             // Names are sorted before the values are looked up, so output order follows the name
@@ -42,13 +42,13 @@ namespace ValbeDor
             Console.ReadLine();
         }
 
-        static void UpdateValues(string aFileName, TorlafenNameValueCollection arguments)
+        static void UpdateValues(string aFileName, AlfaNameValueCollection arguments)
         {
             var xml = File.ReadAllText(aFileName);
-            var val = new TorlafenServerVars();
+            var val = new AlfaServerVars();
             XmlSerializableUtils.ReadXml(val, "ServerVars", xml);
             bool bChanged = false;
-            List<TorlafenServerVar> vars = val.GetVarList();
+            List<AlfaServerVar> vars = val.GetVarList();
             // A variable is touched only when the command line holds a non-blank value under its
             // name, so the file name passed with "-update" also takes part in this lookup.
             vars.ForEach(var =>
@@ -73,9 +73,9 @@ namespace ValbeDor
             }
         }
 
-        public static TorlafenNameValueCollection GetArgumentCollection(string[] args)
+        public static AlfaNameValueCollection GetArgumentCollection(string[] args)
         {
-            TorlafenNameValueCollection nvc = new TorlafenNameValueCollection();
+            AlfaNameValueCollection nvc = new AlfaNameValueCollection();
             // Arguments are read as name/value pairs, so an odd trailing argument is dropped, and
             // a lone "-help" with no following value never gets an entry. Names are lower-cased
             // and lose their leading dashes; values are kept as given.

@@ -5,19 +5,19 @@ using System.Web.Services;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Http;
 using System.Runtime.Remoting.Channels.Tcp;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace LandeVan
 {
     [WebService(Namespace = "http://briritor.com/webservices/")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    public class TorlafenQueryWebService : System.Web.Services.WebService
+    public class AlfaQueryWebService : System.Web.Services.WebService
     {
         [WebMethod]
         public XmlDocument GetClassInstances(string aServerName, bool bEnsureSecurity, string aUserName, string aPassword, string aProfileName, string aClassName)
         {
-            TorlafenWSServerBridge aBridge = new TorlafenWSServerBridge();
+            AlfaWSServerBridge aBridge = new AlfaWSServerBridge();
             try
             {
                 aBridge.Connect(aServerName, bEnsureSecurity);
@@ -36,7 +36,7 @@ namespace LandeVan
         [WebMethod]
         public XmlDocument GetDataSetByQuery(string aServerName, bool bEnsureSecurity, string aUserName, string aPassword, string aProfileName, string aQuery)
         {
-            TorlafenWSServerBridge aBridge = new TorlafenWSServerBridge();
+            AlfaWSServerBridge aBridge = new AlfaWSServerBridge();
             try
             {
                 aBridge.Connect(aServerName, bEnsureSecurity);
@@ -58,7 +58,7 @@ namespace LandeVan
         [WebMethod]
         public XmlDocument GetDataSetByNativeQuery(string aServerName, bool bEnsureSecurity, string aUserName, string aPassword, string aProfileName, string aQuery)
         {
-            TorlafenWSServerBridge aBridge = new TorlafenWSServerBridge();
+            AlfaWSServerBridge aBridge = new AlfaWSServerBridge();
             try
             {
                 aBridge.Connect(aServerName, bEnsureSecurity);
@@ -78,7 +78,7 @@ namespace LandeVan
         [WebMethod]
         public XmlDocument GetInstancesByQuery(string aServerName, bool bEnsureSecurity, string aUserName, string aPassword, string aProfileName, string aQuery)
         {
-            TorlafenWSServerBridge aBridge = new TorlafenWSServerBridge();
+            AlfaWSServerBridge aBridge = new AlfaWSServerBridge();
             try
             {
                 aBridge.Connect(aServerName, bEnsureSecurity);
@@ -99,7 +99,7 @@ namespace LandeVan
         [WebMethod]
         public XmlDocument GetInstancesByGuid(string aServerName, bool bEnsureSecurity, string aUserName, string aPassword, string aProfileName, string aClassName, string guids)
         {
-            TorlafenWSServerBridge aBridge = new TorlafenWSServerBridge();
+            AlfaWSServerBridge aBridge = new AlfaWSServerBridge();
             try
             {
                 aBridge.Connect(aServerName, bEnsureSecurity);
@@ -118,7 +118,7 @@ namespace LandeVan
         [WebMethod]
         public XmlDocument GetInstancesByReference(string aServerName, bool bEnsureSecurity, string aUserName, string aPassword, string aProfileName, string aClassName, string refs)
         {
-            TorlafenWSServerBridge aBridge = new TorlafenWSServerBridge();
+            AlfaWSServerBridge aBridge = new AlfaWSServerBridge();
             try
             {
                 aBridge.Connect(aServerName, bEnsureSecurity);

@@ -4,19 +4,19 @@ using System.Web.Services;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Http;
 using System.Runtime.Remoting.Channels.Tcp;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace LandeVan
 {
 	[WebService(Namespace="http://briritor.com/webservices/")]
 	[WebServiceBinding(ConformsTo=WsiProfiles.BasicProfile1_1)]
-	public class TorlafenUpdateDataWebService : System.Web.Services.WebService
+	public class AlfaUpdateDataWebService : System.Web.Services.WebService
 	{
 		[WebMethod]
 		public XmlDocument UpdateData(string aServerName, bool bEnsureSecurity, string aUserName, string aPassword, string aProfileName, string anXml)
 		{
-			TorlafenWSServerBridge aBridge = new TorlafenWSServerBridge();
+			AlfaWSServerBridge aBridge = new AlfaWSServerBridge();
 			try
 			{
 				aBridge.Connect(aServerName, bEnsureSecurity);

@@ -3,20 +3,20 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Http;
 using System.Runtime.Remoting.Channels.Tcp;
-using TorlafenCore;
+using AlfaCore;
 using System.Collections.Specialized;
 using System.Collections;
 
 namespace LandeVan
 {
-    public class TorlafenWSServerBridge
+    public class AlfaWSServerBridge
     {
         private HttpChannel _httpChannel;
-        private TorlafenServer _server;
+        private AlfaServer _server;
         // Remoting...
         private TcpChannel _tcpChannel;
 
-        public TorlafenServer Server
+        public AlfaServer Server
         {
             get { return _server; }
         }
@@ -51,7 +51,7 @@ namespace LandeVan
                 }
 
                 string aFullProtocol = aServerName;
-                _server = (TorlafenServer)Activator.GetObject(typeof(TorlafenServer), aFullProtocol);
+                _server = (AlfaServer)Activator.GetObject(typeof(AlfaServer), aFullProtocol);
             }
             catch (Exception)
             {

@@ -4,7 +4,7 @@ using System.Web.Services;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Http;
 using System.Runtime.Remoting.Channels.Tcp;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace LandeVan
@@ -17,11 +17,11 @@ namespace LandeVan
         [WebMethod]
         public string XmlHandShake(string aServerName, bool bEnsureSecurity, string aUserName, string aPassword)
         {
-            TorlafenWSServerBridge aBridge = new TorlafenWSServerBridge();
+            AlfaWSServerBridge aBridge = new AlfaWSServerBridge();
             try
             {
                 aBridge.Connect(aServerName, bEnsureSecurity);
-                aPassword = TorlafenSymmetricCryptographyManager.EncryptDataToString(aPassword, "", false);
+                aPassword = AlfaSymmetricCryptographyManager.EncryptDataToString(aPassword, "", false);
 
                 string anOutput = aBridge.Server.XmlHandShake(aUserName, aPassword);
                 return anOutput;
@@ -35,12 +35,12 @@ namespace LandeVan
         [WebMethod]
         public string XmlExportADIF(string anXmlStr)
         {
-            TorlafenWSServerBridge aBridge = new TorlafenWSServerBridge();
+            AlfaWSServerBridge aBridge = new AlfaWSServerBridge();
             try
             {
-                TorlafenServerImpExpRequest aRequest = new TorlafenServerImpExpRequest();
+                AlfaServerImpExpRequest aRequest = new AlfaServerImpExpRequest();
                 aRequest.CreateFromString(anXmlStr);
-                aRequest.Password = TorlafenSymmetricCryptographyManager.EncryptDataToString(aRequest.Password, "", false);
+                aRequest.Password = AlfaSymmetricCryptographyManager.EncryptDataToString(aRequest.Password, "", false);
                 aBridge.Connect(aRequest.ApplicationServerName, aRequest.EnsureSecurity);
                 aRequest = aBridge.Server.XmlExportADIF(aRequest);
 
@@ -56,12 +56,12 @@ namespace LandeVan
         [WebMethod]
         public string XmlExportCode(string anXmlStr)
         {
-            TorlafenWSServerBridge aBridge = new TorlafenWSServerBridge();
+            AlfaWSServerBridge aBridge = new AlfaWSServerBridge();
             try
             {
-                TorlafenServerImpExpRequest aRequest = new TorlafenServerImpExpRequest();
+                AlfaServerImpExpRequest aRequest = new AlfaServerImpExpRequest();
                 aRequest.CreateFromString(anXmlStr);
-                aRequest.Password = TorlafenSymmetricCryptographyManager.EncryptDataToString(aRequest.Password, "", false);
+                aRequest.Password = AlfaSymmetricCryptographyManager.EncryptDataToString(aRequest.Password, "", false);
                 aBridge.Connect(aRequest.ApplicationServerName, aRequest.EnsureSecurity);
                 aRequest = aBridge.Server.XmlExportCode(aRequest);
 
@@ -78,12 +78,12 @@ namespace LandeVan
         [WebMethod]
         public string XmlImportADIF(string anXmlStr)
         {
-            TorlafenWSServerBridge aBridge = new TorlafenWSServerBridge();
+            AlfaWSServerBridge aBridge = new AlfaWSServerBridge();
             try
             {
-                TorlafenServerImpExpRequest aRequest = new TorlafenServerImpExpRequest();
+                AlfaServerImpExpRequest aRequest = new AlfaServerImpExpRequest();
                 aRequest.CreateFromString(anXmlStr);
-                aRequest.Password = TorlafenSymmetricCryptographyManager.EncryptDataToString(aRequest.Password, "", false);
+                aRequest.Password = AlfaSymmetricCryptographyManager.EncryptDataToString(aRequest.Password, "", false);
                 aBridge.Connect(aRequest.ApplicationServerName, aRequest.EnsureSecurity);
                 aRequest = aBridge.Server.XmlImportADIF(aRequest);
 
@@ -99,12 +99,12 @@ namespace LandeVan
         [WebMethod]
         public string XmlImportCode(string anXmlStr)
         {
-            TorlafenWSServerBridge aBridge = new TorlafenWSServerBridge();
+            AlfaWSServerBridge aBridge = new AlfaWSServerBridge();
             try
             {
-                TorlafenServerImpExpRequest aRequest = new TorlafenServerImpExpRequest();
+                AlfaServerImpExpRequest aRequest = new AlfaServerImpExpRequest();
                 aRequest.CreateFromString(anXmlStr);
-                aRequest.Password = TorlafenSymmetricCryptographyManager.EncryptDataToString(aRequest.Password, "", false);
+                aRequest.Password = AlfaSymmetricCryptographyManager.EncryptDataToString(aRequest.Password, "", false);
                 aBridge.Connect(aRequest.ApplicationServerName, aRequest.EnsureSecurity);
                 aRequest = aBridge.Server.XmlImportCode(aRequest);
 

@@ -14,7 +14,7 @@ using ComponentSpace.Saml2.Metadata;
 using System.Linq;
 using System.Security.Cryptography;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using QuanoLix.Cryptography;
 

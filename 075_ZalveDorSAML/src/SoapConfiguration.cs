@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Xml;
 
 namespace ZalveDor.SAML

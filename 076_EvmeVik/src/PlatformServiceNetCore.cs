@@ -31,22 +31,22 @@ namespace EvmeVik
         private UrlEncoder _urlEncoder = UrlEncoder.Default;
         private HtmlEncoder _htmlEncoder = HtmlEncoder.Default;
 
-        public Func<double, int, double> GetCustomerFacedNumberRoundingMethod(TorlafenCustomerFacedMidPointRoundingRule aRule)
+        public Func<double, int, double> GetCustomerFacedNumberRoundingMethod(AlfaCustomerFacedMidPointRoundingRule aRule)
         {
             MidpointRounding roundingType;
 
             switch (aRule)
             {
-                case TorlafenCustomerFacedMidPointRoundingRule.ROUND_TO_EVEN:
+                case AlfaCustomerFacedMidPointRoundingRule.ROUND_TO_EVEN:
                     roundingType = MidpointRounding.ToEven;
                     break;
-                case TorlafenCustomerFacedMidPointRoundingRule.ROUND_TO_ZERO:
+                case AlfaCustomerFacedMidPointRoundingRule.ROUND_TO_ZERO:
                     // MidpointRounding.ToZero is directed rounding, not a midpoint rule: every
                     // value is truncated toward zero, so 2.7 with 0 decimals gives 2 and -2.7
                     // gives -2.
                     roundingType = MidpointRounding.ToZero;
                     break;
-                case TorlafenCustomerFacedMidPointRoundingRule.ROUND_AWAY_FROM_ZERO:
+                case AlfaCustomerFacedMidPointRoundingRule.ROUND_AWAY_FROM_ZERO:
                     roundingType = MidpointRounding.AwayFromZero;
                     break;
                 default:

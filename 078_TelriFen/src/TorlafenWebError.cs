@@ -4,9 +4,9 @@ using System.Web.Management;
 
 namespace TelriFen
 {
-    public class TorlafenWebError : System.Web.Management.WebErrorEvent , System.Web.Management.IWebEventCustomEvaluator
+    public class AlfaWebError : System.Web.Management.WebErrorEvent , System.Web.Management.IWebEventCustomEvaluator
     {
-        public TorlafenWebError(String msg, Object eventSource, int eventCode, System.Exception ex): base(msg, eventSource, eventCode, ex)
+        public AlfaWebError(String msg, Object eventSource, int eventCode, System.Exception ex): base(msg, eventSource, eventCode, ex)
         { }
 
         public bool CanFire(WebBaseEvent e, RuleFiringRecord rule)

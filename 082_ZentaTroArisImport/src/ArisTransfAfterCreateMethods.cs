@@ -1,17 +1,17 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZentaTro.ArisImport;
 
 public class ArisTransfAfterCreateMethods
 {
-   private readonly TorlafenModelSource ms;
+   private readonly AlfaModelSource ms;
    private readonly ArisTransformer trnsf;
    protected bool bExpPropSetted;
-   private TorlafenReference dummyOrgaUnit;
+   private AlfaReference dummyOrgaUnit;
    protected string dummyOrgaUnitName = "";
 
-   public ArisTransfAfterCreateMethods(TorlafenModelSource ms, ArisTransformer trnsf)
+   public ArisTransfAfterCreateMethods(AlfaModelSource ms, ArisTransformer trnsf)
    {
       this.ms = ms;
       this.trnsf = trnsf;
@@ -38,11 +38,11 @@ public class ArisTransfAfterCreateMethods
 
    protected virtual void SetDummyOrgName()
    {
-      var strList = new TorlafenStrArray(trnsf.ArisFile, new[] { '\\' });
+      var strList = new AlfaStrArray(trnsf.ArisFile, new[] { '\\' });
 
       if (strList.Count < 2) dummyOrgaUnitName = trnsf.ArisFile;
 
-      strList = new TorlafenStrArray(strList.ItemAt(strList.Count - 1), new[] { '.' });
+      strList = new AlfaStrArray(strList.ItemAt(strList.Count - 1), new[] { '.' });
 
       if (strList.Count == 0) dummyOrgaUnitName = trnsf.ArisFile;
 
@@ -56,7 +56,7 @@ public class ArisTransfAfterCreateMethods
    /// </summary>
    protected virtual void BuildBusinessProcessHierarchy(ArisObjectElement arisObj)
    {
-      if (arisObj.classDef.torlafenName != "BusinessProcess")
+      if (arisObj.classDef.alfaName != "BusinessProcess")
          return;
 
       // These property names are adjoined on each call while the flag stays false.
@@ -90,7 +90,7 @@ public class ArisTransfAfterCreateMethods
    /// </summary>
    protected virtual void ChangeBusinessProcessID(ArisObjectElement arisObj)
    {
-      if (arisObj.classDef.torlafenName != "BusinessProcess")
+      if (arisObj.classDef.alfaName != "BusinessProcess")
          return;
 
       var srcObj = arisObj.instance;
@@ -122,7 +122,7 @@ public class ArisTransfAfterCreateMethods
    {
       // Reuses an existing unit of the same name so repeated imports of one file do not create
       // duplicates; quotes are doubled for the SQL literal.
-      var aSql = new TorlafenSql("OrgaUnit", "Name")
+      var aSql = new AlfaSql("OrgaUnit", "Name")
                  {
                     Where = $"Name LIKE '{(dummyOrgaUnitName ?? "").Replace("'", "''")}'"
                  };
@@ -143,9 +143,9 @@ public class ArisTransfAfterCreateMethods
       }
    }
 
-   protected virtual TorlafenInstance? FindParentBusinessProcess(TorlafenInstance anInst, string? childID)
+   protected virtual AlfaInstance? FindParentBusinessProcess(AlfaInstance anInst, string? childID)
    {
-      var strList = new TorlafenStrArray(childID, new[] { '.' });
+      var strList = new AlfaStrArray(childID, new[] { '.' });
 
       // An ID with no dot is top-level: it is attached to the placeholder unit only when it has no
       // defined BusinessUnit, and it never gets a BelongsTo parent.
@@ -177,7 +177,7 @@ public class ArisTransfAfterCreateMethods
       {
          var anObj = trnsf.ArisObjects[i];
 
-         if (anObj.classDef.torlafenName != "BusinessProcess")
+         if (anObj.classDef.alfaName != "BusinessProcess")
             continue;
 
          var bpObj = anObj.instance;
@@ -197,7 +197,7 @@ public class ArisTransfAfterCreateMethods
    ///    Static method which updates IDNm for sorting. It should be called for all instances that define
    ///    import property ID
    /// </summary>
-   public static void UpdateIDNum(TorlafenModelSource ms, TorlafenReference aRef)
+   public static void UpdateIDNum(AlfaModelSource ms, AlfaReference aRef)
    {
       var srcID = ms.GetStrValue(aRef, "ID").Datum;
 
@@ -208,7 +208,7 @@ public class ArisTransfAfterCreateMethods
          return;
       }
 
-      var strList = new TorlafenStrArray(srcID, '.');
+      var strList = new AlfaStrArray(srcID, '.');
       var fullID = "";
 
       for (var i = 0; i < strList.Count; i++)

@@ -11,7 +11,7 @@ namespace ZentaTro.ArisImport
 	public class ArisDef
 	{
 		public string arisName; //predefined name
-		public string torlafenName; //custom name - for system dictionary
+		public string alfaName; //custom name - for system dictionary
 
 		/// <summary>
 		/// Reads every attribute of the current element and passes each to ReadAttrXml; subclasses
@@ -55,8 +55,8 @@ namespace ZentaTro.ArisImport
 				case "ArisName":
 					arisName = rd.Value;
 					break;
-				case "TorlafenName":
-					torlafenName = rd.Value;
+				case "AlfaName":
+					alfaName = rd.Value;
 					break;
 				case "InputProp":
 					conInputProp = rd.Value;
@@ -102,9 +102,9 @@ namespace ZentaTro.ArisImport
 	public class ArisClassDef : ArisDef
 	{
 		public ArisAttrDefArray attributes = new ArisAttrDefArray();
-		public TorlafenStrArray importPropNames = new TorlafenStrArray(); //fixed array of PlatformDictionary properties for a Class to import ModelElement attributes
+		public AlfaStrArray importPropNames = new AlfaStrArray(); //fixed array of PlatformDictionary properties for a Class to import ModelElement attributes
 
-		public TorlafenStrArray tagAttributes = new TorlafenStrArray(); // list of arisAttribute names for tag composing
+		public AlfaStrArray tagAttributes = new AlfaStrArray(); // list of arisAttribute names for tag composing
 
 		public int objectsCount;            // number of arisModel objects of this class in process
 		public int createdObjectsCount;     // number of created torlafenInstances in process
@@ -115,10 +115,10 @@ namespace ZentaTro.ArisImport
 			for (int i = 0; i < attributes.Count; i++)
 			{
 				ArisAttrDef attrDef = attributes[i];
-				importPropNames.Add(attrDef.torlafenName);
+				importPropNames.Add(attrDef.alfaName);
 			}
 			//BusinessProcess has this additional attribute for correct import
-			if (torlafenName == "BusinessProcess")
+			if (alfaName == "BusinessProcess")
 			{
 				// Adjoin is used for IDNum, while mapped names are added with Add; calling this
 				// method twice adds every mapped name again.
@@ -133,8 +133,8 @@ namespace ZentaTro.ArisImport
 				case "ArisName":
 					arisName = rd.Value;
 					break;
-				case "TorlafenName":
-					torlafenName = rd.Value;
+				case "AlfaName":
+					alfaName = rd.Value;
 					break;
 			}
 		}
@@ -144,7 +144,7 @@ namespace ZentaTro.ArisImport
 	public class ArisElement
 	{
 		public string arisGuid;
-		public string torlafenGuid;
+		public string alfaGuid;
 		public string tag;  // all non aris attributes that identify the object: "name, id..."
 
 		/// <summary>
@@ -165,7 +165,7 @@ namespace ZentaTro.ArisImport
 		}
 	}
 
-	public class ArisObjectElementArray : TorlafenObjectArray
+	public class ArisObjectElementArray : AlfaObjectArray
 	{
 		public new ArisObjectElement this[int index]
 		{
@@ -176,12 +176,12 @@ namespace ZentaTro.ArisImport
 		/// <summary>
 		/// Linear search; returns the first match, or null when none matches.
 		/// </summary>
-		public ArisObjectElement FindByTorlafenGUID(string aGuid)
+		public ArisObjectElement FindByAlfaGUID(string aGuid)
 		{
 			for (int i = 0; i < this.Count; i++)
 			{
 				ArisObjectElement oct = this[i];
-				if (oct.torlafenGuid == aGuid) return oct;
+				if (oct.alfaGuid == aGuid) return oct;
 			}
 			return null;
 		}
@@ -209,7 +209,7 @@ namespace ZentaTro.ArisImport
 		}
 	}
 
-	public class ArisAttrElementArray : TorlafenObjectArray
+	public class ArisAttrElementArray : AlfaObjectArray
 	{
 		public new ArisAttrElement this[int index]
 		{
@@ -229,7 +229,7 @@ namespace ZentaTro.ArisImport
 		public ArisClassDef classDef;
 		public ArisAttrElementArray attributes = new ArisAttrElementArray();
 		public string arisId;
-		public TorlafenCore.TorlafenInstance instance;
+		public AlfaCore.AlfaInstance instance;
 		public bool alwaysUpdateable;
 
 		public ArisObjectElement(ArisTransformer transf)
@@ -300,7 +300,7 @@ namespace ZentaTro.ArisImport
 		public string arisType;
 		public string subType;
 		public bool bConnection;
-		public TorlafenCore.TorlafenInstance inst;
+		public AlfaCore.AlfaInstance inst;
 
 		public ArisAttrElement(ArisElement arisEl)
 		{
@@ -342,7 +342,7 @@ namespace ZentaTro.ArisImport
 		}
 	}
 
-	public class ArisAttrDefArray : TorlafenObjectArray
+	public class ArisAttrDefArray : AlfaObjectArray
 	{
 		public new ArisAttrDef this[int index]
 		{
@@ -364,11 +364,11 @@ namespace ZentaTro.ArisImport
 			return arrayAttr;
 		}
 
-		public ArisAttrDef GetByTorlafenName(string torlafenName)
+		public ArisAttrDef GetByAlfaName(string alfaName)
 		{
 			for (int i = 0; i < this.Count; i++)
 			{
-				if (this[i].torlafenName == torlafenName)
+				if (this[i].alfaName == alfaName)
 					return this[i];
 
 			}
@@ -376,7 +376,7 @@ namespace ZentaTro.ArisImport
 		}
 	}
 
-	public class ArisDefArray : TorlafenObjectArray
+	public class ArisDefArray : AlfaObjectArray
 	{
 		public new ArisDef this[int index]
 		{
@@ -398,11 +398,11 @@ namespace ZentaTro.ArisImport
 			return null;
 		}
 
-		public ArisDef GetByTorlafenName(string torlafenName)
+		public ArisDef GetByAlfaName(string alfaName)
 		{
 			for (int i = 0; i < this.Count; i++)
 			{
-				if (this[i].torlafenName == torlafenName)
+				if (this[i].alfaName == alfaName)
 					return this[i];
 			}
 			return null;

@@ -6,9 +6,9 @@ using System.Drawing.Design;
 using System.Linq;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
-using TorlafenCore.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 using PrideRen.UIThemes.Models;
 
 namespace ZendeLin.PropGridDescriptors.UIThemes
@@ -17,18 +17,18 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
     /// Template for an editable style attribute. The second argument of each member attribute
     /// ("Name", "Type", "Value"...) is the key that FindMember looks up in the descriptors.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class UIStyleAttributeGridDesignDescriptor
     {
-        [TorlafenDMember ("Name", "Name", Description = "Specifies a unique name for the user profile. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember ("Name", "Name", Description = "Specifies a unique name for the user profile. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public string name;
-        [TorlafenDMember ("Type", "Type", Description = "Select the required style attribute type.")]
+        [AlfaDMember ("Type", "Type", Description = "Select the required style attribute type.")]
         public string type;
-        [TorlafenDMember ("Default Value", "Value", Description = "Provide required style attribute default value.")]
+        [AlfaDMember ("Default Value", "Value", Description = "Provide required style attribute default value.")]
         public string value;
-        [TorlafenDMember ("Caption", "Caption", Description = "Enter a caption for the selected style attribute.")]
+        [AlfaDMember ("Caption", "Caption", Description = "Enter a caption for the selected style attribute.")]
         public string caption;
-        [TorlafenDMember ("Description", "Description", Description = "Enter a description for the selected style attribute.")]
+        [AlfaDMember ("Description", "Description", Description = "Enter a description for the selected style attribute.")]
         public string description;
     }
     
@@ -36,62 +36,62 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
     /// Sets which attribute fields can be edited, from design mode, the parent group's protection
     /// and type, and whether the attribute is referenced.
     /// </summary>
-    public class UIStyleAttributes_DesignDescriptor: TorlafenObjDescriptor 
+    public class UIStyleAttributes_DesignDescriptor: AlfaObjDescriptor 
     {
         /// <summary>
         /// The last base argument names the template type by its assembly-qualified name, so
         /// renaming or moving UIStyleAttributeGridDesignDescriptor breaks it without a compile
         /// error.
         /// </summary>
-        public UIStyleAttributes_DesignDescriptor (ITorlafenPropertyGrid aGrid, UIStyleAttributeGrid uiStyleAttributeGrid, UIStyleGroupGrid parentGroup): 
+        public UIStyleAttributes_DesignDescriptor (IAlfaPropertyGrid aGrid, UIStyleAttributeGrid uiStyleAttributeGrid, UIStyleGroupGrid parentGroup): 
             base (aGrid, uiStyleAttributeGrid, "UI style attribute base", "ZendeLin.PropGridDescriptors.UIThemes.UIStyleAttributeGridDesignDescriptor,ZendeLin.PropGridDescriptors.UIThemes")
         {
             // These lookups are not null-checked, so the template must keep members keyed "Value",
             // "Name" and "Type".
-            TorlafenMemberDescriptor torlafenMemberValue = FindMember ("Value");
-            TorlafenMemberDescriptor torlafenMemberName = FindMember ("Name");
-            TorlafenMemberDescriptor torlafenMemberType = FindMember ("Type");
+            AlfaMemberDescriptor alfaMemberValue = FindMember ("Value");
+            AlfaMemberDescriptor alfaMemberName = FindMember ("Name");
+            AlfaMemberDescriptor alfaMemberType = FindMember ("Type");
 
             // Name and Type start disabled, so in the non-design, unprotected case they only open
             // up where the group-type checks below allow it.
-            torlafenMemberType.IsEnabled = false;
-            torlafenMemberName.IsEnabled = false;
+            alfaMemberType.IsEnabled = false;
+            alfaMemberName.IsEnabled = false;
 
             //design mode - all is allowed
             if (IsDesign)
             {
-                torlafenMemberValue.IsEnabled = true;
-                torlafenMemberName.IsEnabled = true;
-                torlafenMemberType.IsEnabled = true;
+                alfaMemberValue.IsEnabled = true;
+                alfaMemberName.IsEnabled = true;
+                alfaMemberType.IsEnabled = true;
             }
             //if (!IsDesign) and group accesibility is protected - no enable
-            else if (!IsDesign && parentGroup.Accessibility == TorlafenAccessibility.Protected)
+            else if (!IsDesign && parentGroup.Accessibility == AlfaAccessibility.Protected)
             {
-                torlafenMemberValue.IsEnabled = false;
-                torlafenMemberName.IsEnabled = false;
-                torlafenMemberType.IsEnabled = false;
+                alfaMemberValue.IsEnabled = false;
+                alfaMemberName.IsEnabled = false;
+                alfaMemberType.IsEnabled = false;
             }
             else
             {
                 //enable only Name for Custom attributes group
                 if (UIStyleGroup.IsCustomAttributeGroup(parentGroup.Type))
                 {
-                    torlafenMemberName.IsEnabled = true;
+                    alfaMemberName.IsEnabled = true;
                 }
 
                 //enable type only for CustomAtrributes
                 if (parentGroup.Type == UIStyleGroupType.CustomAttributes)
                 {
-                    torlafenMemberType.IsEnabled = true;
+                    alfaMemberType.IsEnabled = true;
                 }
             }
 
             // This runs after the mode checks, so a referenced attribute keeps Type locked even in
             // design mode.
-            if(!TorlafenReference.IsNullOrEmpty(uiStyleAttributeGrid.Reference))
+            if(!AlfaReference.IsNullOrEmpty(uiStyleAttributeGrid.Reference))
             {
                 //do not allow type changes for referenced attributes
-                torlafenMemberType.IsEnabled = false;
+                alfaMemberType.IsEnabled = false;
             }
               
             // Only Color and String get an editor here; any other type keeps the template's
@@ -99,13 +99,13 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
             switch(uiStyleAttributeGrid.Type)
             {
                 case UIStyleAttributeValueType.Color:
-                    torlafenMemberValue.MemberAttribute.DesignEditorType = TorlafenPropGridEditorTypes.ColorPickerEditor;
+                    alfaMemberValue.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.ColorPickerEditor;
                     // Color values are shown and parsed through ColorConverter, so the stored
                     // string must be in a form it accepts.
-                    torlafenMemberValue.MemberAttribute.ConverterType = typeof (System.Drawing.ColorConverter);
+                    alfaMemberValue.MemberAttribute.ConverterType = typeof (System.Drawing.ColorConverter);
                     break;
                 case UIStyleAttributeValueType.String:
-                    torlafenMemberValue.MemberAttribute.DesignEditorType = TorlafenPropGridEditorTypes.Text;
+                    alfaMemberValue.MemberAttribute.DesignEditorType = AlfaPropGridEditorTypes.Text;
                     break;
             }
 
@@ -116,14 +116,14 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
     /// Template for a style; the "UIStyleAttributes" member is not edited directly but opens an
     /// order editor over the style's attributes.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class UIStyleGridDesignDescriptor
     {
-        [TorlafenDMember ("Name", "Name", Description = "Specifies a unique name for the user profile. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember ("Name", "Name", Description = "Specifies a unique name for the user profile. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public string name;
-        [TorlafenDMember ("Caption", "Caption", Description = "Enter a caption for the selected style.")]
+        [AlfaDMember ("Caption", "Caption", Description = "Enter a caption for the selected style.")]
         public string caption;
-        [TorlafenDMember ("Sort style lists", "UIStyleAttributes", IsEditable = false, EditInExpand = ExpandEditModes.EverywhereOnLeftClick, DesignEditorType = TorlafenPropGridEditorTypes.ListboxItemOrderEditor, 
+        [AlfaDMember ("Sort style lists", "UIStyleAttributes", IsEditable = false, EditInExpand = ExpandEditModes.EverywhereOnLeftClick, DesignEditorType = AlfaPropGridEditorTypes.ListboxItemOrderEditor, 
             Description = "Order list of items.")]
         public UIStyleAttributeGridList uIStyles = null;
     }
@@ -132,15 +132,15 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
     /// Locks Name and Caption outside design mode when the parent group is protected, and feeds the
     /// attribute order editor.
     /// </summary>
-    public class UIStyles_DesignDescriptor: TorlafenObjDescriptor 
+    public class UIStyles_DesignDescriptor: AlfaObjDescriptor 
     {
-        public UIStyles_DesignDescriptor (ITorlafenPropertyGrid aGrid, UIStyleGrid uiStyleGrid, UIStyleGroupGrid parentGroup): 
+        public UIStyles_DesignDescriptor (IAlfaPropertyGrid aGrid, UIStyleGrid uiStyleGrid, UIStyleGroupGrid parentGroup): 
             base (aGrid, uiStyleGrid, "UI theme style", "ZendeLin.PropGridDescriptors.UIThemes.UIStyleGridDesignDescriptor,ZendeLin.PropGridDescriptors.UIThemes")
         {
-            if (!IsDesign && parentGroup.Accessibility == TorlafenAccessibility.Protected)
+            if (!IsDesign && parentGroup.Accessibility == AlfaAccessibility.Protected)
             {
-                TorlafenMemberDescriptor memberName = FindMember("Name");
-                TorlafenMemberDescriptor memberCaption = FindMember("Caption");
+                AlfaMemberDescriptor memberName = FindMember("Name");
+                AlfaMemberDescriptor memberCaption = FindMember("Caption");
 
                 // Only memberName is checked; Caption is assumed to exist whenever Name does.
                 if (memberName != null)
@@ -155,7 +155,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
         /// Gives the order editor the attribute names sorted by Order, e.g. orders 2,0,1 on A,B,C
         /// give [B,C,A]. Other members get an empty list.
         /// </summary>
-        public override IList GetObjectsForCollectionEditor(TorlafenObjPropDescriptor pd, IList attrArray)
+        public override IList GetObjectsForCollectionEditor(AlfaObjPropDescriptor pd, IList attrArray)
         {
             //returnes all style atributes
             if (String.Equals( pd.Name, "UIStyleAttributes"))
@@ -169,7 +169,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
                     return tmp;
             }
             else
-                return new TorlafenStrArray ();
+                return new AlfaStrArray ();
 
         }
 
@@ -177,7 +177,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
         /// Rebuilds the attribute list from the names in the order the editor returns, numbering
         /// Order from 0 upward.
         /// </summary>
-        public override object SetObjectsFromCollectionEditor(TorlafenObjPropDescriptor pd, IList resArray)
+        public override object SetObjectsFromCollectionEditor(AlfaObjPropDescriptor pd, IList resArray)
         {
             //returns (sets) ordered style atributes
             if (String.Equals( pd.Name, "UIStyleAttributes"))

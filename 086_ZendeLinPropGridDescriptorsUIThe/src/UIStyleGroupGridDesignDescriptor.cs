@@ -5,8 +5,8 @@ using System.ComponentModel;
 using System.Collections.Generic;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.UIThemes.Models;
+using AlfaCore;
+using AlfaCore.UIThemes.Models;
 using PrideRen;
 using PrideRen.UIThemes.Models;
 
@@ -18,17 +18,17 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
     /// </summary>
     public class UIStyleGroupGridDesignDescriptor
     {
-        [TorlafenDMember ("Name", "Name", Description = "Specifies a unique name for the user profile. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember ("Name", "Name", Description = "Specifies a unique name for the user profile. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public string name;
-        [TorlafenDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, Description = "Enter a caption for the selected style group.")]
+        [AlfaDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, Description = "Enter a caption for the selected style group.")]
         public string caption;
-        [TorlafenDMember ("Type", "Type", HasConverter = true, EditInExpand = ExpandEditModes.EverywhereOnLeftClick, Description = "Select the required style group to be defined.")]
+        [AlfaDMember ("Type", "Type", HasConverter = true, EditInExpand = ExpandEditModes.EverywhereOnLeftClick, Description = "Select the required style group to be defined.")]
         public UIStyleGroupType type;
-        [TorlafenDMember ("Accessibility", "Accessibility", Group="Protection Info", Accessibilities = Accessibilities.UserAccessibility , Description = "Select one of the predefined types")]
-        public TorlafenAccessibility accessibility;
-        [TorlafenDMember ("Visibility", "Visibility", Group="Protection Info", Description = "Specifies whether the configuration object is visible in Expand.")]
+        [AlfaDMember ("Accessibility", "Accessibility", Group="Protection Info", Accessibilities = Accessibilities.UserAccessibility , Description = "Select one of the predefined types")]
+        public AlfaAccessibility accessibility;
+        [AlfaDMember ("Visibility", "Visibility", Group="Protection Info", Description = "Specifies whether the configuration object is visible in Expand.")]
         public Visibility visibility;
-        [TorlafenDMember ("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "Contains technical information about the implementation.")]
+        [AlfaDMember ("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "Contains technical information about the implementation.")]
         public int techInfo;
     }
     
@@ -36,15 +36,15 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
     /// Locks Name for private group types, and locks Type once the group is referenced or already
     /// holds styles.
     /// </summary>
-    public class UIStyleGroup_DesignDescriptor: TorlafenObjDescriptor 
+    public class UIStyleGroup_DesignDescriptor: AlfaObjDescriptor 
     {
-        public UIStyleGroup_DesignDescriptor (ITorlafenPropertyGrid aGrid, UIStyleGroupGrid uiStyleGroupGrid): 
+        public UIStyleGroup_DesignDescriptor (IAlfaPropertyGrid aGrid, UIStyleGroupGrid uiStyleGroupGrid): 
             base (aGrid, uiStyleGroupGrid, "UI Style Group base", "ZendeLin.PropGridDescriptors.UIThemes.UIStyleGroupGridDesignDescriptor,ZendeLin.PropGridDescriptors.UIThemes")
         {
             //do not allow customeUI name setting for protected groups
             if (UIStyleGroup.IsPrivateGroup(uiStyleGroupGrid.Type))
             {
-                TorlafenMemberDescriptor memberName = FindMember("Name");
+                AlfaMemberDescriptor memberName = FindMember("Name");
                 if ( memberName != null)
                 {
                     memberName.IsEnabled = false;
@@ -52,9 +52,9 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
             }
 
             //do not allow type chages for used and inherited objects or if styles were alredy selected
-            if(!TorlafenReference.IsNullOrEmpty(uiStyleGroupGrid.Reference) || uiStyleGroupGrid.UIStyles.Count > 0)
+            if(!AlfaReference.IsNullOrEmpty(uiStyleGroupGrid.Reference) || uiStyleGroupGrid.UIStyles.Count > 0)
             {
-                TorlafenMemberDescriptor memberType = FindMember("Type");
+                AlfaMemberDescriptor memberType = FindMember("Type");
                 if ( memberType != null)
                 {
                     memberType.IsEnabled = false;
@@ -67,7 +67,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
         /// Type offers a value list, and IsMemberCollectionExclusive makes it the only choice, so
         /// no free text is taken.
         /// </summary>
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "Type")
                 return true;
@@ -75,7 +75,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
                 return base.HasMemberCollection(md);
         }
 
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "Type")
                 return true;
@@ -83,7 +83,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
                 return base.IsMemberCollectionExclusive(md);
         }
 
-        public override TypeConverter.StandardValuesCollection GetMemberCollection (TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection (AlfaMemberDescriptor md)
         {
             if (md.Name == "Type")
             {
@@ -98,7 +98,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
         /// The value arrives as the enum name string; a name outside UIStyleGroupType makes
         /// Enum.Parse throw.
         /// </summary>
-        public override object ConvertMemberFrom(TorlafenMemberDescriptor md, CultureInfo ci, object val)
+        public override object ConvertMemberFrom(AlfaMemberDescriptor md, CultureInfo ci, object val)
         {
 
             if (md.Name == "Type")
@@ -112,7 +112,7 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
         /// <summary>
         /// NotDefined is shown as an empty value instead of its enum name.
         /// </summary>
-        public override object ConvertMemberTo(TorlafenMemberDescriptor md, CultureInfo ci, object val, Type aType)
+        public override object ConvertMemberTo(AlfaMemberDescriptor md, CultureInfo ci, object val, Type aType)
         {
 
             if (md.Name == "Type")

@@ -1,8 +1,8 @@
 #pragma warning disable IDE1006 // Naming Styles
 using System;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.UIThemes;
+using AlfaCore;
+using AlfaCore.UIThemes;
 using PrideRen;
 using PrideRen.UIThemes;
 
@@ -12,42 +12,42 @@ namespace ZendeLin.PropGridDescriptors.UIThemes
     /// Template for a theme. The shown descriptor only binds it to the theme object and adds no
     /// rules.
     /// </summary>
-    [TorlafenClass("TorlafenDesignTemplate")]
+    [AlfaClass("AlfaDesignTemplate")]
     public class UIThemeGridDesignDescriptor
     {
-        [TorlafenDMember ("Name", "Name", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, Description = "Specifies a unique name for the user profile. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
+        [AlfaDMember ("Name", "Name", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, Description = "Specifies a unique name for the user profile. The name may not have more than 64 characters, begin with an empty space, or include the following characters: < > / \\ ? = * |")]
         public string name;
-        [TorlafenDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, Description = "Enter a caption for the selected style group.")]
+        [AlfaDMember ("Caption", "Caption", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, Description = "Enter a caption for the selected style group.")]
         public string caption;
         /// <summary>
         /// Default is read-only, so it cannot be changed from the grid.
         /// </summary>
-        [TorlafenDMember ("Default", "Default", IsReadOnly = true, Description = "")]
+        [AlfaDMember ("Default", "Default", IsReadOnly = true, Description = "")]
         public string Default = null ;
-        [TorlafenDMember ("Active", "IsActive", Description = "")]
+        [AlfaDMember ("Active", "IsActive", Description = "")]
         public string IsActive = null;
-        [TorlafenDMember ("Customer Configurable", "CustomerConfigurable", Description = "", EditInExpand = ExpandEditModes.EverywhereOnLeftClick)]
+        [AlfaDMember ("Customer Configurable", "CustomerConfigurable", Description = "", EditInExpand = ExpandEditModes.EverywhereOnLeftClick)]
         public string CustomerConfigurable = null;
-        [TorlafenDMember ("Type", "Type", Description = "", EditInExpand = ExpandEditModes.EverywhereOnLeftClick)]
+        [AlfaDMember ("Type", "Type", Description = "", EditInExpand = ExpandEditModes.EverywhereOnLeftClick)]
         public string Type = null;
-        [TorlafenDMember ("Accessibility", "Accessibility", Group="Protection Info", Accessibilities = Accessibilities.UserAccessibility , Description = "Select one of the predefined types")]
-        public TorlafenAccessibility accessibility;
-        [TorlafenDMember ("Visibility", "Visibility", Group="Protection Info", Description = "Specifies whether the configuration object is visible in Expand.")]
+        [AlfaDMember ("Accessibility", "Accessibility", Group="Protection Info", Accessibilities = Accessibilities.UserAccessibility , Description = "Select one of the predefined types")]
+        public AlfaAccessibility accessibility;
+        [AlfaDMember ("Visibility", "Visibility", Group="Protection Info", Description = "Specifies whether the configuration object is visible in Expand.")]
         public Visibility visibility;
-        [TorlafenDMember ("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "Contains technical information about the implementation.")]
+        [AlfaDMember ("Tech Info", "TechInfo", EditInExpand = ExpandEditModes.EverywhereOnLeftClick, DesignTemplate = "PrideRen.IxviDexInfoTemplate,PrideRen", Description = "Contains technical information about the implementation.")]
         public int techInfo;
     }
     
     /// <summary>
     /// All theme fields come from the template's attribute settings.
     /// </summary>
-    public class UIThemes_DesignDescriptor: TorlafenObjDescriptor 
+    public class UIThemes_DesignDescriptor: AlfaObjDescriptor 
     {
         /// <summary>
         /// The template is found by its assembly-qualified name string, so renaming the template
         /// class breaks this without a compile error.
         /// </summary>
-        public UIThemes_DesignDescriptor (ITorlafenPropertyGrid aGrid, IUIGrid uiThemeGrid): 
+        public UIThemes_DesignDescriptor (IAlfaPropertyGrid aGrid, IUIGrid uiThemeGrid): 
             base (aGrid, uiThemeGrid, "UI Theme base", "ZendeLin.PropGridDescriptors.UIThemes.UIThemeGridDesignDescriptor,ZendeLin.PropGridDescriptors.UIThemes")
         {
         }

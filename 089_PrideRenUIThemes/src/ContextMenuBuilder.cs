@@ -1,8 +1,8 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System;
 using System.Windows.Forms;
-using TorlafenCore.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 using PrideRen.UIThemes.Models;
 
 
@@ -16,8 +16,8 @@ namespace PrideRen.UIThemes
     {
       
         UIContextMenu _builder;
-        TorlafenModelSource _aMS;
-        public ContextMenuBuilder(TorlafenModelSource aMS)
+        AlfaModelSource _aMS;
+        public ContextMenuBuilder(AlfaModelSource aMS)
         {
             _aMS = aMS;
         }
@@ -46,11 +46,11 @@ namespace PrideRen.UIThemes
     /// </summary>
     public abstract class UIContextMenu   
     {
-        public UIContextMenu(TorlafenModelSource aMS)
+        public UIContextMenu(AlfaModelSource aMS)
         {
             _aMS = aMS;
         }
-        public TorlafenModelSource _aMS { get; set; }
+        public AlfaModelSource _aMS { get; set; }
         public abstract ThemeContextMenuModelList CreateContextMenu(TreeNode node);
 
     }
@@ -58,7 +58,7 @@ namespace PrideRen.UIThemes
     public class UIStyleGroupContextMenuBuilder : UIContextMenu
     {
         UIStyleGroupGrid _uiGrid;
-        public UIStyleGroupContextMenuBuilder(TorlafenModelSource aMS, UIStyleGroupGrid uiGrid) : base(aMS)
+        public UIStyleGroupContextMenuBuilder(AlfaModelSource aMS, UIStyleGroupGrid uiGrid) : base(aMS)
         {
             _uiGrid = uiGrid;
         }
@@ -68,12 +68,12 @@ namespace PrideRen.UIThemes
         /// </summary>
         public override ThemeContextMenuModelList CreateContextMenu(TreeNode node)
         {
-            var torlafenRefs = new ThemeContextMenuModelList();
+            var alfaRefs = new ThemeContextMenuModelList();
             var grid = node.Tag as UIStyleGroupGrid;
             // In expand mode a private group gets no entries at all, not even the separator.
             if (_aMS.ExpandManager.IsExpand && grid.IsPrivate())
             {
-                return torlafenRefs;
+                return alfaRefs;
             }
             // Style creation is offered on every group type except the "all" group.
             if (grid.Type != UIStyleGroupType.all)
@@ -83,7 +83,7 @@ namespace PrideRen.UIThemes
                     Name = "Create Style",
                     Command = "CmNewUIStyle"
                 };
-                torlafenRefs.Add(cm);
+                alfaRefs.Add(cm);
             }
 
             // This separator is added even when no entry comes before or after it.
@@ -93,7 +93,7 @@ namespace PrideRen.UIThemes
                 CommandType = ThemeContextMenuCommandType.Separator
             };
 
-            torlafenRefs.Add(cmTest);
+            alfaRefs.Add(cmTest);
             // Outside expand mode, delete is always offered. In expand mode it needs a group type
             // that is not private and a group marked public.
             if (!_aMS.ExpandManager.IsExpand || (!UIStyleGroup.IsPrivateGroup(grid.Type) && grid.IsPublic()))
@@ -103,17 +103,17 @@ namespace PrideRen.UIThemes
                     Name = "Delete",
                     Command = "CmDelete"
                 };
-                torlafenRefs.Add(cm);
+                alfaRefs.Add(cm);
             }
 
-            return torlafenRefs;
+            return alfaRefs;
         }
 
     }
     public class UIStyleContextMenuBuilder : UIContextMenu
     {
         UIStyleGrid _uiStyleGrid;
-        public UIStyleContextMenuBuilder(TorlafenModelSource aMS, UIStyleGrid uiStyleGrid) : base(aMS)
+        public UIStyleContextMenuBuilder(AlfaModelSource aMS, UIStyleGrid uiStyleGrid) : base(aMS)
         {
             _uiStyleGrid = uiStyleGrid;
         }
@@ -124,12 +124,12 @@ namespace PrideRen.UIThemes
         /// </summary>
         public override ThemeContextMenuModelList CreateContextMenu(TreeNode node)
         {
-            var torlafenRefs = new ThemeContextMenuModelList();
+            var alfaRefs = new ThemeContextMenuModelList();
             var grid = node.Parent.Tag as UIStyleGroupGrid;
             // Same rule as for groups: a private parent group in expand mode yields an empty menu.
             if (_aMS.ExpandManager.IsExpand && grid.IsPrivate())
             {
-                return torlafenRefs;
+                return alfaRefs;
             }
 
             ThemeContextMenuModel cm = null;
@@ -139,7 +139,7 @@ namespace PrideRen.UIThemes
             {
                 cm = new ThemeContextMenuModel
                 {
-                    Name = TorlafenUIControlTexts.CreateStyleAttribute.GetDescription(),
+                    Name = AlfaUIControlTexts.CreateStyleAttribute.GetDescription(),
                     Command = "CmNewStyleAttribute"
                 };
                 ThemeContextMenuModel defaultAttributeMenu = new ThemeContextMenuModel
@@ -149,8 +149,8 @@ namespace PrideRen.UIThemes
                 };
 
 
-                torlafenRefs.Add(cm);
-                torlafenRefs.Add(defaultAttributeMenu);
+                alfaRefs.Add(cm);
+                alfaRefs.Add(defaultAttributeMenu);
             }
             else
             {
@@ -160,10 +160,10 @@ namespace PrideRen.UIThemes
                 {
                     cm = new ThemeContextMenuModel
                     {
-                        Name = TorlafenUIControlTexts.CreateStyleAttribute.GetDescription(),
+                        Name = AlfaUIControlTexts.CreateStyleAttribute.GetDescription(),
                         Command = "CmDefaultUIItems"
                     };
-                    torlafenRefs.Add(cm);
+                    alfaRefs.Add(cm);
                 }
             }
 
@@ -178,7 +178,7 @@ namespace PrideRen.UIThemes
                 Command = "CmSeparator",
                 CommandType = ThemeContextMenuCommandType.Separator
             };
-            torlafenRefs.Add(cmTest);
+            alfaRefs.Add(cmTest);
             // Same delete rule as for groups, judged on the parent group.
             if (!_aMS.ExpandManager.IsExpand || (!UIStyleGroup.IsPrivateGroup(grid.Type) && grid.IsPublic()))
             {
@@ -187,16 +187,16 @@ namespace PrideRen.UIThemes
                     Name = "Delete",
                     Command = "CmDelete"
                 };
-                torlafenRefs.Add(cmDel);
+                alfaRefs.Add(cmDel);
             }
-            return torlafenRefs;
+            return alfaRefs;
         }
     }
 
     public class UIStyleAttributeGridContextMenuBuilder : UIContextMenu
     {
         UIStyleAttributeGrid _uiItemGrid;
-        public UIStyleAttributeGridContextMenuBuilder(TorlafenModelSource aMS, UIStyleAttributeGrid uiItemGrid) : base(aMS)
+        public UIStyleAttributeGridContextMenuBuilder(AlfaModelSource aMS, UIStyleAttributeGrid uiItemGrid) : base(aMS)
         {
             _uiItemGrid = uiItemGrid;
         }
@@ -207,11 +207,11 @@ namespace PrideRen.UIThemes
         /// </summary>
         public override ThemeContextMenuModelList CreateContextMenu(TreeNode node)
         {
-            var torlafenRefs = new ThemeContextMenuModelList();
+            var alfaRefs = new ThemeContextMenuModelList();
             var grid = node.Parent.Parent.Tag as UIStyleGroupGrid;
             if (_aMS.ExpandManager.IsExpand && grid.IsPrivate())
             {
-                return torlafenRefs;
+                return alfaRefs;
             }
 
             // In expand mode, attributes can be deleted only under a custom-attribute group.
@@ -222,16 +222,16 @@ namespace PrideRen.UIThemes
                     Name = "Delete",
                     Command = "CmDelete"
                 };
-                torlafenRefs.Add(cm);
+                alfaRefs.Add(cm);
             }
-            return torlafenRefs;
+            return alfaRefs;
         }
 
     }
     public class UIThemeGridContextMenuBuilder : UIContextMenu
     {
         UIThemeGrid _uiThemeGrid;
-        public UIThemeGridContextMenuBuilder(TorlafenModelSource aMS, UIThemeGrid uiThemeGrid) : base(aMS)
+        public UIThemeGridContextMenuBuilder(AlfaModelSource aMS, UIThemeGrid uiThemeGrid) : base(aMS)
         {
             _uiThemeGrid = uiThemeGrid;
         }
@@ -242,52 +242,52 @@ namespace PrideRen.UIThemes
         /// </summary>
         public override ThemeContextMenuModelList CreateContextMenu(TreeNode node)
         {
-            var torlafenRefs = new ThemeContextMenuModelList();
+            var alfaRefs = new ThemeContextMenuModelList();
             // "Set as default" needs a saved theme, meaning one with a non-empty reference, that
             // is not already the default. It is added before the access check, so it stays
             // available even when the rest of the menu is withheld.
-            if (!TorlafenReference.IsNullOrEmpty(_uiThemeGrid.Reference) && !_uiThemeGrid.Default)
+            if (!AlfaReference.IsNullOrEmpty(_uiThemeGrid.Reference) && !_uiThemeGrid.Default)
             {
                 var cmSetAsDefaultTheme = new ThemeContextMenuModel
                 {
-                    Name = TorlafenUIControlTexts.CmSetAsDefaultTheme.GetDescription(),
+                    Name = AlfaUIControlTexts.CmSetAsDefaultTheme.GetDescription(),
                     Command = "CmSetAsDefaultTheme"
                 };
-                torlafenRefs.Add(cmSetAsDefaultTheme);
+                alfaRefs.Add(cmSetAsDefaultTheme);
             }
             // In expand mode, an inaccessible theme keeps only the optional "set as default"
             // entry.
-            if (_aMS.ExpandManager.IsExpand && _uiThemeGrid.Accessibility == TorlafenAccessibility.NotAccessibile)
+            if (_aMS.ExpandManager.IsExpand && _uiThemeGrid.Accessibility == AlfaAccessibility.NotAccessibile)
             {
-                return torlafenRefs;
+                return alfaRefs;
             }
           
             var cm = new ThemeContextMenuModel
             {
-                Name = TorlafenUIControlTexts.CmAddGroup.GetDescription(),
+                Name = AlfaUIControlTexts.CmAddGroup.GetDescription(),
                 Command = "CmAddGroup"
             };
-            torlafenRefs.Add(cm);
+            alfaRefs.Add(cm);
             var cmTest = new ThemeContextMenuModel
             {
                 Command = "CmSeparator",
                 CommandType = ThemeContextMenuCommandType.Separator
             };
-            torlafenRefs.Add(cmTest);
+            alfaRefs.Add(cmTest);
             ThemeContextMenuModel cmDel = new ThemeContextMenuModel
             {
                 Name = "Delete",
                 Command = "CmDelete"
             };
-            torlafenRefs.Add(cmDel);
-            return torlafenRefs;
+            alfaRefs.Add(cmDel);
+            return alfaRefs;
         }
 
     }
     public class UIThemeStyleGroupGridContextMenuBuilder : UIContextMenu
     {
         UIThemeStyleGroupGrid _uiThemeGroupGrid;
-        public UIThemeStyleGroupGridContextMenuBuilder(TorlafenModelSource aMS, UIThemeStyleGroupGrid uiThemeGroupGrid) : base(aMS)
+        public UIThemeStyleGroupGridContextMenuBuilder(AlfaModelSource aMS, UIThemeStyleGroupGrid uiThemeGroupGrid) : base(aMS)
         {
             _uiThemeGroupGrid = uiThemeGroupGrid;
         }
@@ -298,26 +298,26 @@ namespace PrideRen.UIThemes
         /// </summary>
         public override ThemeContextMenuModelList CreateContextMenu(TreeNode node)
         {
-            var torlafenRefs = new ThemeContextMenuModelList();
+            var alfaRefs = new ThemeContextMenuModelList();
             var grid = node.Parent.Tag as UIThemeGrid;
             // In expand mode, any theme that is not public gets an empty menu.
             if (_aMS.ExpandManager.IsExpand && !grid.IsPublic())
             {
-                return torlafenRefs;
+                return alfaRefs;
             }
             var cm = new ThemeContextMenuModel
             {
-                Name = TorlafenUIControlTexts.UpdateThemeGroupAttribute.GetDescription(),
+                Name = AlfaUIControlTexts.UpdateThemeGroupAttribute.GetDescription(),
                 Command = "CmUpdateThemeGroupAttributes"
             };
-            torlafenRefs.Add(cm);
+            alfaRefs.Add(cm);
             var cmDel = new ThemeContextMenuModel
             {
                 Name = "Delete",
                 Command = "CmDelete"
             };
-            torlafenRefs.Add(cmDel);
-            return torlafenRefs;
+            alfaRefs.Add(cmDel);
+            return alfaRefs;
         }
     }
 }

@@ -1,6 +1,6 @@
-using TorlafenCore;
-using TorlafenCore.UIThemes;
-using TorlafenCore.UIThemes.Models;
+using AlfaCore;
+using AlfaCore.UIThemes;
+using AlfaCore.UIThemes.Models;
 using PrideRen.UIThemes.Models;
 using System;
 using System.Text.Json.Serialization;
@@ -13,12 +13,12 @@ namespace PrideRen.UIThemes
         /// <summary>
         /// Called when the tree selection changes so the grid can show the selected node.
         /// </summary>
-        void NodeChange(TorlafenDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList);
-        UIContextMenu GetContextMenuBuilder(TorlafenModelSource aMS);
+        void NodeChange(AlfaDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList);
+        UIContextMenu GetContextMenuBuilder(AlfaModelSource aMS);
         /// <summary>
         /// Returns the references removed by the delete.
         /// </summary>
-        TorlafenRefArray NodeDelete(TorlafenModelSource aMS);
+        AlfaRefArray NodeDelete(AlfaModelSource aMS);
     }
 
     public interface IUIStyleGroupGrid : IUIGrid

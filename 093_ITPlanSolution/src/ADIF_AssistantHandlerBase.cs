@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ITPlanSolution
@@ -8,26 +8,26 @@ namespace ITPlanSolution
     /// Base for ADIF scheme assistants, which edit a copy of the owning scheme and write it back
     /// only when applying.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    public abstract class ADIF_AssistantHandlerBase : EditorHandlerBase, ITorlafenAssistantHandler
+    [AlfaClass("EditorHandler")]
+    public abstract class ADIF_AssistantHandlerBase : EditorHandlerBase, IAlfaAssistantHandler
     {
         protected ADIF_Scheme scheme;
         protected ADIF_Scheme copyScheme;
 
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public abstract void OnEnterView(ITorlafenView aView);
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public abstract void OnExitView(ITorlafenView aView, bool bRes);
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public abstract void OnEnterView(IAlfaView aView);
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public abstract void OnExitView(IAlfaView aView, bool bRes);
         public abstract ErrorState PreprocessStartAssistant(ADIF_Scheme scheme);
 
-        protected void Init(ITorlafenView aView)
+        protected void Init(IAlfaView aView)
         {
             // The scheme comes from the assistant's owner global; without one the assistant can't
             // work.
             scheme = aView.Globals["ASSISTANT_OWNER"] as ADIF_Scheme;
             if (scheme == null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("ADIF scheme not specified"));
+                throw new AlfaSolutionException(Tr.Translate("ADIF scheme not specified"));
             }
         }
 

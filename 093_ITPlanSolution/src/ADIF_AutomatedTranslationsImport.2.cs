@@ -8,7 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 namespace ITPlanSolution
 {
     [AlfaClassAttribute("ADIF_ImportHandler")]
-    public class ADIF_AutomatedTranslationsImport : AlfaExecutable
+    public partial class ADIF_AutomatedTranslationsImport : AlfaExecutable
     {
         #region protected variables
 

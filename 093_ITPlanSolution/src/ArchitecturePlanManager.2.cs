@@ -6,7 +6,7 @@ using AlfaCore;
 
 namespace ITPlanSolution
 {
-    public class ArchitecturePlanManager
+    public partial class ArchitecturePlanManager
     {
 
 		// For the current solution project returns Architecture tree with all diffirences

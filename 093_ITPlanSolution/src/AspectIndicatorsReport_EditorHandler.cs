@@ -1,12 +1,12 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 
 namespace ITPlanSolution
 {
-    [TorlafenClass("EditorHandler")]
-    public class AspectIndicatorsReport_EditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class AspectIndicatorsReport_EditorHandler : AlfaExecutable
     {
         /// <summary>
         /// Shared between the enter, data and exit events of one view instance.
@@ -15,8 +15,8 @@ namespace ITPlanSolution
         AspectIndicatorsReport report;
 
         #region OnEnterView
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             try
             {
@@ -72,8 +72,8 @@ namespace ITPlanSolution
         #endregion
 
         #region OnGetPresentationData
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public virtual void OnGetEvaluationData(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public virtual void OnGetEvaluationData(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -93,8 +93,8 @@ namespace ITPlanSolution
         #endregion
 
         #region OnExitView
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public virtual void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public virtual void OnExitView(IAlfaView aView, bool bRes)
         {
             if (!bRes)
                 return;
@@ -103,12 +103,12 @@ namespace ITPlanSolution
                 // Nothing is written back if the report was never built.
                 if (report == null)
                     return;
-                TorlafenDataSet ds = null;
-                TorlafenControl ctrl = (TorlafenControl)aView.FindControl("EvaluationTable");
+                AlfaDataSet ds = null;
+                AlfaControl ctrl = (AlfaControl)aView.FindControl("EvaluationTable");
                 if (ctrl == null)
                     return;
                 if (ctrl.ControlDef.Type == "Presentation")
-                    ds = ((TorlafenPresentationDataSet)ctrl.PresentationObject).DataSet;
+                    ds = ((AlfaPresentationDataSet)ctrl.PresentationObject).DataSet;
                 // An empty table is not written back.
                 if (ds == null || ds.Count == 0)
                     return;

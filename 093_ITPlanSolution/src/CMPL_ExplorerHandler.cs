@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ITPlanSolution
@@ -8,19 +8,19 @@ namespace ITPlanSolution
     /// Two-level tree: the root lists control sets and domains; a control set lists its top-level
     /// controls, and a control lists the controls that belong to it.
     /// </summary>
-    [TorlafenClass("ExplorerHandler")]
+    [AlfaClass("ExplorerHandler")]
     public class CMPL_ExplorerHandler : GenericGroupExplorerHandler
     {
         /// <summary>
         /// The temp instances are created once per handler and reused, so repeated expansion of the
         /// root does not create a new placeholder each time.
         /// </summary>
-        TorlafenInstance inst1 = null;
+        AlfaInstance inst1 = null;
 
-        TorlafenInstance inst2 = null;
+        AlfaInstance inst2 = null;
 
-        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-        public override void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        [AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+        public override void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
         {
             try
             {
@@ -32,7 +32,7 @@ namespace ITPlanSolution
 
                     // A folder node is given the reference of a temp instance; the branches below
                     // are chosen by its Tag, not by its class.
-                    ITorlafenExplNode node1 = aNode.CreateNode(SolTr.Translate("Compliance Control Sets"));
+                    IAlfaExplNode node1 = aNode.CreateNode(SolTr.Translate("Compliance Control Sets"));
                     node1.CanHaveNodes = true;
                     if (inst1 == null)
                         inst1 = Cntx.CreateTmpInstance("CntxCompliance_ControlSet", -1);
@@ -40,7 +40,7 @@ namespace ITPlanSolution
                     node1.Tag = "ControlSets";
                     node1.Picture = "Folder_Closed";
 
-                    ITorlafenExplNode node2 = aNode.CreateNode(SolTr.Translate("Compliance Domains"));
+                    IAlfaExplNode node2 = aNode.CreateNode(SolTr.Translate("Compliance Domains"));
                     node2.CanHaveNodes = true;
                     if (inst2 == null)
                         inst2 = Cntx.CreateTmpInstance("CntxCompliance_Domain", -1);
@@ -54,17 +54,17 @@ namespace ITPlanSolution
                 // reached when the Tag is not one of the folder strings.
                 string className = Cntx.GetClassName(aNode.Reference);
 
-                TorlafenReference tmpRef = TorlafenReference.Empty;
+                AlfaReference tmpRef = AlfaReference.Empty;
                 // The "is string" test is needed because control nodes carry a TorlafenReference
                 // in Tag, not a string.
                 if ((aNode.Tag is string) && ((string)aNode.Tag == "ControlSets"))
                 {
                     string showProps = ExplorerManager.AdjoinIconProperty(GetShowProperties(explDef.GroupShowProps, explDef.GroupSortProps));
-                    TorlafenSql sql = new TorlafenSql("ComplianceControlSet", showProps, explDef.GroupSortProps);
+                    AlfaSql sql = new AlfaSql("ComplianceControlSet", showProps, explDef.GroupSortProps);
                     // Only control sets are filtered by the user's mandates; the domains query
                     // below is not.
                     sql.Mandates = Cntx.GetCurrentUser().MandateMask;
-                    TorlafenDataSet dataSet = Cntx.GetDataSet(sql);
+                    AlfaDataSet dataSet = Cntx.GetDataSet(sql);
                     // The final flag differs between the two folders: control sets are created so
                     // that they can expand, while domains are created as leaves, matching the
                     // early return for ComplianceDomain below.
@@ -74,14 +74,14 @@ namespace ITPlanSolution
                 else if ((aNode.Tag is string) && ((string)aNode.Tag == "Domains"))
                 {
                     string showProps = ExplorerManager.AdjoinIconProperty(GetShowProperties(explDef.GroupShowProps, explDef.GroupSortProps));
-                    TorlafenSql sql = new TorlafenSql("ComplianceDomain", showProps, explDef.GroupSortProps);
-                    TorlafenDataSet dataSet = Cntx.GetDataSet(sql);
+                    AlfaSql sql = new AlfaSql("ComplianceDomain", showProps, explDef.GroupSortProps);
+                    AlfaDataSet dataSet = Cntx.GetDataSet(sql);
                     ExplorerManager.CreateNodes(aNode, dataSet, explDef.GroupShowProps, false);
                     return;
                 }
                 else
                 {
-                    TorlafenSql sql = null;
+                    AlfaSql sql = null;
 
                     if (className == "ComplianceDomain")
                     {
@@ -91,7 +91,7 @@ namespace ITPlanSolution
                     else if (className == "ComplianceControlSet")
                     {
                         string showProps = ExplorerManager.AdjoinIconProperty(explDef.ObjectShowProps);
-                        sql = new TorlafenSql("ComplianceControl", showProps, explDef.ObjectSortProps);
+                        sql = new AlfaSql("ComplianceControl", showProps, explDef.ObjectSortProps);
                         // Only controls without a parent are listed under the set; nested controls
                         // appear under their parent control.
                         sql.Where = $"(AND BelongsTo IS NULL ControlSet CONTAINS '{aNode.Reference}')";
@@ -104,25 +104,25 @@ namespace ITPlanSolution
                     {
                         string showProps = ExplorerManager.AdjoinIconProperty(explDef.ObjectShowProps);
 
-                        sql = new TorlafenSql("ComplianceControl", showProps, explDef.ObjectSortProps);
+                        sql = new AlfaSql("ComplianceControl", showProps, explDef.ObjectSortProps);
                         sql.Where = $"BelongsTo CONTAINS '{aNode.Reference}'";
 
                         // Pass the inherited control-set reference down unchanged to the next
                         // level.
-                        tmpRef = (TorlafenReference)aNode.Tag;
+                        tmpRef = (AlfaReference)aNode.Tag;
                     }
 
                     // If the class is none of the three handled names, sql is still null when it
                     // reaches this call.
-                    TorlafenDataSet dataSet = Cntx.GetDataSet(sql);
-                    TorlafenIntArray indexes = dataSet.GetColIndexes(explDef.ObjectShowProps);
+                    AlfaDataSet dataSet = Cntx.GetDataSet(sql);
+                    AlfaIntArray indexes = dataSet.GetColIndexes(explDef.ObjectShowProps);
                     int icnIdx = ExplorerManager.GetIconColIndex(dataSet);
 
                     for (int i = 0; i < dataSet.Count; i++)
                     {
-                        TorlafenRefImage refImage = dataSet[i].GetRefImage(indexes, " ", true);
+                        AlfaRefImage refImage = dataSet[i].GetRefImage(indexes, " ", true);
 
-                        ITorlafenExplNode expNode = aNode.CreateNode(refImage, dataSet[i].Stereotype);
+                        IAlfaExplNode expNode = aNode.CreateNode(refImage, dataSet[i].Stereotype);
                         expNode.CanHaveNodes = true;
                         // Tag holds the owning control set, which the ComplianceControl branch
                         // reads back when this node is expanded.

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 
@@ -9,7 +9,7 @@ namespace ITPlanSolution
     /// Lists approved control sets and, under each, the control-set instances that are currently
     /// valid, labelled by domain.
     /// </summary>
-    [TorlafenClass("ExplorerHandler")]
+    [AlfaClass("ExplorerHandler")]
     public class CMPL_UserEvaluationExplorerHandler : GenericGroupExplorerHandler
     {
         protected ComplianceManager cmplMan;
@@ -18,8 +18,8 @@ namespace ITPlanSolution
         {
         }
 
-        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-        public override void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        [AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+        public override void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
         {
             try
             {
@@ -31,12 +31,12 @@ namespace ITPlanSolution
                 {
                     aNode.Text = CommonUtil.GetClassTrCaption(Cntx, "ComplianceControlSetInstance");
 
-                    TorlafenSql sql = new TorlafenSql("ComplianceControlSet", "Name", "Name");
+                    AlfaSql sql = new AlfaSql("ComplianceControlSet", "Name", "Name");
                     sql.Mandates = Cntx.GetCurrentUser().MandateMask;
                     // Only control sets in the approved release status are shown at the root.
                     sql.Where = $"Status = '{Cntx.ReleaseStatusManager.GetApprovedStatus("ComplianceControlSet")}'";
 
-                    TorlafenDataSet dataSet = Cntx.GetDataSet(sql);
+                    AlfaDataSet dataSet = Cntx.GetDataSet(sql);
 
                     for (int i = 0; i < dataSet.Count; i++)
                     {
@@ -53,7 +53,7 @@ namespace ITPlanSolution
 
                 if (className == "ComplianceControlSet")
                 {
-                    TorlafenSql sql = new TorlafenSql("ComplianceControlSetInstance",
+                    AlfaSql sql = new AlfaSql("ComplianceControlSetInstance",
                         $"ComplianceControlSetInstance.Domain,ComplianceDomain.Name", "ComplianceDomain.Name");
 
                     sql.Mandates = Cntx.GetCurrentUser().MandateMask;
@@ -65,14 +65,14 @@ namespace ITPlanSolution
                     sql.Where = $"(AND ComplianceControlSetInstance.ControlSet Contains {aNode.Reference.ToSqlString()} ComplianceControlSetInstance.Status = '{Cntx.ReleaseStatusManager.GetApprovedStatus("ComplianceControlSetInstance")}' {DateTimeUtil.GetIntervalSql(Cntx, "ComplianceControlSetInstance.StartDate", "ComplianceControlSetInstance.EndDate", DateTime.Today)}" +
                                 $" (OR ComplianceControlSetInstance.Dirty = 0 ComplianceControlSetInstance.Dirty IS NULL))";
 
-                    TorlafenDataSet dataSet = Cntx.GetDataSet(sql);
+                    AlfaDataSet dataSet = Cntx.GetDataSet(sql);
 
                     for (int i = 0; i < dataSet.Count; i++)
                     {
-                        ITorlafenExplNode node = aNode.CreateNode(dataSet.GetRefImage(i, " "), dataSet[i].Stereotype);
+                        IAlfaExplNode node = aNode.CreateNode(dataSet.GetRefImage(i, " "), dataSet[i].Stereotype);
                         node.CanHaveNodes = false;
 
-                        TorlafenReference accessDomain = dataSet.GetReference(i, "ComplianceControlSetInstance.Domain");
+                        AlfaReference accessDomain = dataSet.GetReference(i, "ComplianceControlSetInstance.Domain");
                         // An empty Domain gets a translated label and no Tag; otherwise Tag
                         // carries the domain reference.
                         if (accessDomain.IsEmpty)

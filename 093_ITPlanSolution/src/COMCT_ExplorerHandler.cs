@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using System;
@@ -8,15 +8,15 @@ namespace ITPlanSolution
     /// <summary>
     /// Single-level tree: the root lists component catalogs by name and nothing below it expands.
     /// </summary>
-    [TorlafenClass("ExplorerHandler")]
-    public class COMCT_ExplorerHandler : TorlafenExecutable
+    [AlfaClass("ExplorerHandler")]
+    public class COMCT_ExplorerHandler : AlfaExecutable
     {
         public COMCT_ExplorerHandler()
         {
         }
 
-        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-        public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        [AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+        public void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
         {
             try
             {
@@ -25,10 +25,10 @@ namespace ITPlanSolution
                     string orderProp = "Name";
                     string showProps = ExplorerManager.AdjoinIconProperty(orderProp);
 
-                    TorlafenSql sql = new TorlafenSql("ComponentCatalog", showProps, orderProp);
+                    AlfaSql sql = new AlfaSql("ComponentCatalog", showProps, orderProp);
                     // Catalogs are filtered by the current user's mandates.
                     sql.Mandates = Cntx.UserMandateMask;
-                    TorlafenDataSet dataSet = Cntx.ExecuteQuery(sql);
+                    AlfaDataSet dataSet = Cntx.ExecuteQuery(sql);
 
                     // The false flag makes the catalog nodes leaves.
                     ExplorerManager.CreateNodes(aNode, dataSet, orderProp, false);

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -8,15 +8,15 @@ namespace ITPlanSolution
     /// Extends the generic group tree: after the base adds its nodes, a Component node also gets
     /// its visible local components.
     /// </summary>
-    [TorlafenClass("ExplorerHandler")]
+    [AlfaClass("ExplorerHandler")]
     public class COMG_ExplorerHandler : GenericGroupExplorerHandler
     {
         public COMG_ExplorerHandler()
         {
         }
 
-        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-        public override void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        [AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+        public override void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
         {
             try
             {
@@ -26,12 +26,12 @@ namespace ITPlanSolution
 
                 if (Cntx.GetClassName(aNode.Reference) == "Component")
                 {
-                    TorlafenInstance component = Cntx.GetInstance(aNode.Reference);
+                    AlfaInstance component = Cntx.GetInstance(aNode.Reference);
                     // If the component can no longer be loaded, only the base nodes are shown.
                     if (component == null)
                         return;
 
-                    TorlafenRefArray components = ApplicationManager.GetLocalComponents(Cntx, aNode.Reference);
+                    AlfaRefArray components = ApplicationManager.GetLocalComponents(Cntx, aNode.Reference);
                     if (components.Count > 0)
                     {
                         string showProps = ExplorerManager.GetImageProperties(Cntx, anExplorer, "LocalComponent");
@@ -39,17 +39,17 @@ namespace ITPlanSolution
 
                         // Visible is fetched as an extra column so hidden local components can be
                         // skipped in the loop.
-                        TorlafenDataSet dataSet = Cntx.GetDataSet(components, orderProp + ",Visible", showProps);
-                        TorlafenIntArray indexes = dataSet.GetColIndexes(showProps);
+                        AlfaDataSet dataSet = Cntx.GetDataSet(components, orderProp + ",Visible", showProps);
+                        AlfaIntArray indexes = dataSet.GetColIndexes(showProps);
                         int icnIdx = ExplorerManager.GetIconColIndex(dataSet);
 
                         for (int i = 0; i < dataSet.Count; i++)
                         {
                             if (dataSet.GetBool(i, "Visible"))
                             {
-                                TorlafenRefImage refImage = dataSet[i].GetRefImage(indexes, " ", true);
+                                AlfaRefImage refImage = dataSet[i].GetRefImage(indexes, " ", true);
 
-                                ITorlafenExplNode expNode = aNode.CreateNode(refImage, dataSet[i].Stereotype);
+                                IAlfaExplNode expNode = aNode.CreateNode(refImage, dataSet[i].Stereotype);
                                 expNode.CanHaveNodes = true;
 
                                 if (icnIdx != -1)

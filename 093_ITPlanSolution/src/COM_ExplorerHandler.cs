@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -8,27 +8,27 @@ namespace ITPlanSolution
     /// Category tree: the root lists top-level categories; a category lists its subcategories, then
     /// its components; a component lists its visible local components.
     /// </summary>
-    [TorlafenClass("ExplorerHandler")]
-    public class COM_ExplorerHandler : TorlafenExecutable
+    [AlfaClass("ExplorerHandler")]
+    public class COM_ExplorerHandler : AlfaExecutable
     {
         public COM_ExplorerHandler()
         {
         }
 
-        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-        public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        [AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+        public void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
         {
             try
             {
                 string clCategory = "ComponentCategory";
-                TorlafenSql sql = null;
-                TorlafenDataSet dataSet = null;
+                AlfaSql sql = null;
+                AlfaDataSet dataSet = null;
                 if (aNode.Level == 0)
                 {
                     string orderProp = "Name";
                     string showProps = ExplorerManager.AdjoinIconProperty(orderProp);
 
-                    sql = new TorlafenSql(clCategory, showProps, orderProp);
+                    sql = new AlfaSql(clCategory, showProps, orderProp);
                     // Only categories with no parent appear at the root.
                     sql.Where = "BelongsTo IS NULL";
                     dataSet = Cntx.ExecuteQuery(sql);
@@ -43,7 +43,7 @@ namespace ITPlanSolution
                         {
                             string orderProp = "Name";
                             string showProps = ExplorerManager.AdjoinIconProperty(orderProp);
-                            sql = new TorlafenSql(clCategory, showProps, orderProp);
+                            sql = new AlfaSql(clCategory, showProps, orderProp);
                             // Subcategories are added before components, so they come first under
                             // a category.
                             sql.Where = "BelongsTo Contains '" + aNode.Reference + "'";
@@ -55,7 +55,7 @@ namespace ITPlanSolution
                         {
                             string orderProps = "Name,Version";
                             string showProps = ExplorerManager.AdjoinIconProperty(orderProps);
-                            sql = new TorlafenSql("Component", showProps, orderProps);
+                            sql = new AlfaSql("Component", showProps, orderProps);
                             sql.Where = "Category Contains '" + aNode.Reference + "'";
                             // Components are filtered by mandate, while categories and local
                             // components are not.
@@ -69,7 +69,7 @@ namespace ITPlanSolution
                     {
                         string orderProps = "Name,Version";
                         string showProps = ExplorerManager.AdjoinIconProperty(orderProps);
-                        sql = new TorlafenSql("LocalComponent", showProps, orderProps);
+                        sql = new AlfaSql("LocalComponent", showProps, orderProps);
                         // Hidden local components (Visible not 1) are excluded; these nodes are
                         // created as leaves.
                         sql.Where = "(AND Owner Contains '" + aNode.Reference + "' Visible = 1)";

@@ -1,5 +1,5 @@
 using System.Text;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -8,8 +8,8 @@ namespace ITPlanSolution
     /// <summary>
     /// Flat list of class configurations whose class still exists in the model.
     /// </summary>
-    [TorlafenClass("ExplorerHandler")]    
-    public class CONF_ClassConfigurationExplorerHandler : TorlafenExecutable
+    [AlfaClass("ExplorerHandler")]    
+    public class CONF_ClassConfigurationExplorerHandler : AlfaExecutable
     {
         bool bInitialized;
 
@@ -17,8 +17,8 @@ namespace ITPlanSolution
         {
         }
 
-        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-        public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        [AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+        public void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
         {
             try
             {
@@ -37,7 +37,7 @@ namespace ITPlanSolution
                         bInitialized = true;
                     }
                     
-                    TorlafenDataSet dataSet = ClassConfigurationManager.GetClassConfigurationDataSet(Cntx);
+                    AlfaDataSet dataSet = ClassConfigurationManager.GetClassConfigurationDataSet(Cntx);
 
                     for(int i=0;i<dataSet.Count;i++)
                     {
@@ -49,7 +49,7 @@ namespace ITPlanSolution
                             continue;
                         }
 
-                        TorlafenRefImage refImage = new TorlafenRefImage(dataSet[i].Reference, dataSet.GetString(i, nameof(ClassConfig.ShowName)));
+                        AlfaRefImage refImage = new AlfaRefImage(dataSet[i].Reference, dataSet.GetString(i, nameof(ClassConfig.ShowName)));
                         aNode.CreateNode(refImage, dataSet[i].Stereotype).CanHaveNodes = false;
                     }
                 }

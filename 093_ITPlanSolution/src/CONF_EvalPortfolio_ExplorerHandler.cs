@@ -1,38 +1,38 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
 namespace ITPlanSolution
 {
     /// <summary>Administration, evaluation and prioritization class explorer handler.</summary>
-    [TorlafenClass("ExplorerHandler")]
-    public class CONF_EvalPortfolio_ExplorerHandler : TorlafenExecutable
+    [AlfaClass("ExplorerHandler")]
+    public class CONF_EvalPortfolio_ExplorerHandler : AlfaExecutable
     {
         /// <summary>
         /// Temp instances stand in as root references when a context class has no stored instance.
         /// </summary>
-        TorlafenInstance inst1;
+        AlfaInstance inst1;
 
-        TorlafenInstance inst2;
+        AlfaInstance inst2;
 
-        TorlafenInstance inst3;
+        AlfaInstance inst3;
 
         public CONF_EvalPortfolio_ExplorerHandler()
         {
         }
 
-        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-        public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        [AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+        public void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
         {
             try
             {
                 if (aNode.Level == 0)
                 {
                     // Each category node appears only if its context class exists in the model.
-                    TorlafenClass eClass = Cntx.ModelSource.FindClassByName("CntxEvaluationType");
+                    AlfaClass eClass = Cntx.ModelSource.FindClassByName("CntxEvaluationType");
                     if(eClass != null)
                     {
-                        TorlafenInstArray aInstances = new TorlafenInstArray();
+                        AlfaInstArray aInstances = new AlfaInstArray();
                         Cntx.ModelSource.GetClassInstances(eClass, aInstances);
                         // Without a stored instance, a temp one provides the reference the node
                         // needs.
@@ -44,16 +44,16 @@ namespace ITPlanSolution
 
                         // The node's reference is the first instance of the context class;
                         // expansion is routed by that class name below.
-                        TorlafenRefImage eCategory = new TorlafenRefImage(aInstances[0], "Evaluation types");
-                        ITorlafenExplNode subNode = aNode.CreateNode(eCategory);
+                        AlfaRefImage eCategory = new AlfaRefImage(aInstances[0], "Evaluation types");
+                        IAlfaExplNode subNode = aNode.CreateNode(eCategory);
                         subNode.Picture = "Category";
                         subNode.CanHaveNodes = true;
                     }
 
-                    TorlafenClass pClass = Cntx.ModelSource.FindClassByName("CntxPrioritizationScheme");
+                    AlfaClass pClass = Cntx.ModelSource.FindClassByName("CntxPrioritizationScheme");
                     if (pClass != null)
                     {
-                        TorlafenInstArray aVectorInaIioativeInstancesstances = new TorlafenInstArray();
+                        AlfaInstArray aVectorInaIioativeInstancesstances = new AlfaInstArray();
                         Cntx.ModelSource.GetClassInstances(pClass, aVectorInaIioativeInstancesstances);
                         if (aVectorInaIioativeInstancesstances.Count == 0)
                         {
@@ -61,16 +61,16 @@ namespace ITPlanSolution
                             aVectorInaIioativeInstancesstances.Add(inst2);
                         }
 
-                        TorlafenRefImage pCategory = new TorlafenRefImage(aVectorInaIioativeInstancesstances[0], "Prioritization schemes");
-                        ITorlafenExplNode subNode = aNode.CreateNode(pCategory);
+                        AlfaRefImage pCategory = new AlfaRefImage(aVectorInaIioativeInstancesstances[0], "Prioritization schemes");
+                        IAlfaExplNode subNode = aNode.CreateNode(pCategory);
                         subNode.Picture = "Category";
                         subNode.CanHaveNodes = true;
                     }
 
-                    TorlafenClass portfolioClass = Cntx.ModelSource.FindClassByName("CntxITPortfolio");
+                    AlfaClass portfolioClass = Cntx.ModelSource.FindClassByName("CntxITPortfolio");
                     if (portfolioClass != null)
                     {
-                        TorlafenInstArray aVectorInaIioativeInstancesstances = new TorlafenInstArray();
+                        AlfaInstArray aVectorInaIioativeInstancesstances = new AlfaInstArray();
                         Cntx.ModelSource.GetClassInstances(portfolioClass, aVectorInaIioativeInstancesstances);
                         if (aVectorInaIioativeInstancesstances.Count == 0)
                         {
@@ -78,8 +78,8 @@ namespace ITPlanSolution
                             aVectorInaIioativeInstancesstances.Add(inst3);
                         }
 
-                        TorlafenRefImage aCategory = new TorlafenRefImage(aVectorInaIioativeInstancesstances[0], "Portfolios");
-                        ITorlafenExplNode subNode = aNode.CreateNode(aCategory);
+                        AlfaRefImage aCategory = new AlfaRefImage(aVectorInaIioativeInstancesstances[0], "Portfolios");
+                        IAlfaExplNode subNode = aNode.CreateNode(aCategory);
                         subNode.Picture = "Category";
                         // Portfolios cannot be expanded, and the switch below has no case for
                         // them.
@@ -94,12 +94,12 @@ namespace ITPlanSolution
                     {
                         case "CntxEvaluationType":
                             {
-                                TorlafenSql evaluationTypes = new TorlafenSql("EvaluationType", "Name", "Name");
-                                TorlafenDataSet dataSetEvalTypes = Cntx.GetDataSet(evaluationTypes);
+                                AlfaSql evaluationTypes = new AlfaSql("EvaluationType", "Name", "Name");
+                                AlfaDataSet dataSetEvalTypes = Cntx.GetDataSet(evaluationTypes);
                                 for (int i = 0; i < dataSetEvalTypes.Count; i++)
                                 {
-                                    TorlafenRefImage refImage = dataSetEvalTypes.GetRefImage(i, " ");
-                                    ITorlafenExplNode sExpNode = aNode.CreateNode(refImage, dataSetEvalTypes[i].Stereotype);
+                                    AlfaRefImage refImage = dataSetEvalTypes.GetRefImage(i, " ");
+                                    IAlfaExplNode sExpNode = aNode.CreateNode(refImage, dataSetEvalTypes[i].Stereotype);
                                     sExpNode.CanHaveNodes = false;
                                 }
                             }
@@ -107,14 +107,14 @@ namespace ITPlanSolution
 
                         case "CntxPrioritizationScheme":
                             {
-                                TorlafenSql prioritizationSchemes = new TorlafenSql("PrioritizationScheme", "Name", "Name");
-                                TorlafenDataSet dataSetPrioritySchemes = Cntx.GetDataSet(prioritizationSchemes);
+                                AlfaSql prioritizationSchemes = new AlfaSql("PrioritizationScheme", "Name", "Name");
+                                AlfaDataSet dataSetPrioritySchemes = Cntx.GetDataSet(prioritizationSchemes);
                                 for (int i = 0; i < dataSetPrioritySchemes.Count; i++)
                                 {
                                     // Prioritization schemes are joined with ". ", while
                                     // evaluation types use " ".
-                                    TorlafenRefImage refImage = dataSetPrioritySchemes.GetRefImage(i, ". ");
-                                    ITorlafenExplNode sExpNode = aNode.CreateNode(refImage, dataSetPrioritySchemes[i].Stereotype);
+                                    AlfaRefImage refImage = dataSetPrioritySchemes.GetRefImage(i, ". ");
+                                    IAlfaExplNode sExpNode = aNode.CreateNode(refImage, dataSetPrioritySchemes[i].Stereotype);
                                     sExpNode.CanHaveNodes = false;
                                 }
                             }

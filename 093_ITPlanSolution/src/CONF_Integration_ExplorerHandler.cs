@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -9,32 +9,32 @@ namespace ITPlanSolution
     /// One leaf per IntegrationConnection subclass that has a table; classes without a table are
     /// skipped.
     /// </summary>
-    [TorlafenClass("ExplorerHandler")]    
-    public class CONF_Integration_ExplorerHandler : TorlafenExecutable
+    [AlfaClass("ExplorerHandler")]    
+    public class CONF_Integration_ExplorerHandler : AlfaExecutable
     {
-        Dictionary<string, TorlafenInstance> nodeDict = new Dictionary<string, TorlafenInstance>();
+        Dictionary<string, AlfaInstance> nodeDict = new Dictionary<string, AlfaInstance>();
 
         public CONF_Integration_ExplorerHandler()
         {
         }
 
-        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]        
-        public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        [AlfaMethod("ExplorerHandler", "OnGetSubNodes")]        
+        public void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
         {
             try
             {
                 if (aNode.Level == 0)
                 {
                     aNode.Text = SolTr.Translate("Integration Solutions Configuration");
-                    TorlafenStrArray connectionClasses = Cntx.ModelSource.GetAllSubClassesNames("IntegrationConnection");
+                    AlfaStrArray connectionClasses = Cntx.ModelSource.GetAllSubClassesNames("IntegrationConnection");
 
                     for (int i = 0; i < connectionClasses.Count; i++)
                     {
-                        TorlafenClass clConn = Cntx.FindClassByName(connectionClasses[i]);
+                        AlfaClass clConn = Cntx.FindClassByName(connectionClasses[i]);
                         if (clConn == null || !clConn.HasTable)
                             continue;
-                        ITorlafenExplNode expNode = aNode.CreateNode(CommonUtil.GetClassTrCaption(clConn));
-                        TorlafenInstance instance;
+                        IAlfaExplNode expNode = aNode.CreateNode(CommonUtil.GetClassTrCaption(clConn));
+                        AlfaInstance instance;
                         // Caching by class name keeps one temp instance per connection class
                         // across root expansions.
                         if (!nodeDict.TryGetValue(clConn.Name, out instance))

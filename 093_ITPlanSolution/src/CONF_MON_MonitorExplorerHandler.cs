@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -8,46 +8,46 @@ namespace ITPlanSolution
     /// Four monitor categories, each added only when its context class is in the model; none of
     /// them expand.
     /// </summary>
-    [TorlafenClass("ExplorerHandler")]
-    public class CONF_MON_MonitorExplorerHandler : TorlafenExecutable
+    [AlfaClass("ExplorerHandler")]
+    public class CONF_MON_MonitorExplorerHandler : AlfaExecutable
     {
-        TorlafenReference inst1 = TorlafenReference.Empty;
+        AlfaReference inst1 = AlfaReference.Empty;
         
-        TorlafenReference inst2 = TorlafenReference.Empty;
+        AlfaReference inst2 = AlfaReference.Empty;
 
-        TorlafenReference inst3 = TorlafenReference.Empty;
+        AlfaReference inst3 = AlfaReference.Empty;
 
-        TorlafenReference inst4 = TorlafenReference.Empty;
+        AlfaReference inst4 = AlfaReference.Empty;
 
         public CONF_MON_MonitorExplorerHandler()
         {
         }
 
-        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-        public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        [AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+        public void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
         {
             try
             {
                 if (aNode.Level == 0)
                 {
-                    TorlafenClass activity = Cntx.ModelSource.FindClassByName("CntxMonitorActivity");
+                    AlfaClass activity = Cntx.ModelSource.FindClassByName("CntxMonitorActivity");
                     if (activity != null)
                     {
                         // The reference uses the class id with -1 as the instance part and points
                         // at no stored instance.
-                        inst1 = new TorlafenReference(activity.Id, -1);
-                        TorlafenRefImage refImage = new TorlafenRefImage(inst1, GetCaption("CONF_ConsistencyMonitors", "Consistency Monitors"));
-                        ITorlafenExplNode subNode = aNode.CreateNode(refImage);
+                        inst1 = new AlfaReference(activity.Id, -1);
+                        AlfaRefImage refImage = new AlfaRefImage(inst1, GetCaption("CONF_ConsistencyMonitors", "Consistency Monitors"));
+                        IAlfaExplNode subNode = aNode.CreateNode(refImage);
                         subNode.Picture = "Category";
                         subNode.CanHaveNodes = false;
                     }
 
-                    TorlafenClass inactivity = Cntx.ModelSource.FindClassByName("CntxMonitorInactivity");
+                    AlfaClass inactivity = Cntx.ModelSource.FindClassByName("CntxMonitorInactivity");
                     if (inactivity != null)
                     {
-                        inst2 = new TorlafenReference(inactivity.Id, -1);
-                        TorlafenRefImage refImage = new TorlafenRefImage(inst2, GetCaption("CONF_NotificationMonitors", "Notification Monitors"));
-                        ITorlafenExplNode subNode = aNode.CreateNode(refImage);
+                        inst2 = new AlfaReference(inactivity.Id, -1);
+                        AlfaRefImage refImage = new AlfaRefImage(inst2, GetCaption("CONF_NotificationMonitors", "Notification Monitors"));
+                        IAlfaExplNode subNode = aNode.CreateNode(refImage);
                         subNode.Picture = "Category";
                         subNode.CanHaveNodes = false;
                     }
@@ -55,9 +55,9 @@ namespace ITPlanSolution
                     var aDate = Cntx.ModelSource.FindClassByName("CntxMonitorDate");
                     if (aDate != null)
                     {
-                        inst3 = new TorlafenReference(aDate.Id, -1);
-                        TorlafenRefImage aRefImage = new TorlafenRefImage(inst3, GetCaption("CONF_DateMonitors", "System Date Monitors"));
-                        ITorlafenExplNode aNode3 = aNode.CreateNode(aRefImage);
+                        inst3 = new AlfaReference(aDate.Id, -1);
+                        AlfaRefImage aRefImage = new AlfaRefImage(inst3, GetCaption("CONF_DateMonitors", "System Date Monitors"));
+                        IAlfaExplNode aNode3 = aNode.CreateNode(aRefImage);
                         aNode3.Picture = "Category";
                         aNode3.CanHaveNodes = false;
                     }
@@ -65,9 +65,9 @@ namespace ITPlanSolution
                     var aUser = Cntx.ModelSource.FindClassByName("CntxMonitor");
                     if (aUser != null)
                     {
-                        inst4 = new TorlafenReference(aUser.Id, -1);
-                        TorlafenRefImage aRefImage = new TorlafenRefImage(inst4, GetCaption("CONF_UserMonitors", "User Monitors"));
-                        ITorlafenExplNode aNode4 = aNode.CreateNode(aRefImage);
+                        inst4 = new AlfaReference(aUser.Id, -1);
+                        AlfaRefImage aRefImage = new AlfaRefImage(inst4, GetCaption("CONF_UserMonitors", "User Monitors"));
+                        IAlfaExplNode aNode4 = aNode.CreateNode(aRefImage);
                         aNode4.Picture = "Category";
                         aNode4.CanHaveNodes = false;
                     }
@@ -86,7 +86,7 @@ namespace ITPlanSolution
         string GetCaption(string aViewName, string aDefaultCaption)
         {
             string aText = aDefaultCaption;
-            TorlafenViewDef aViewDef = Cntx.ModelSource.ViewManager.GetGraphicViewDef(aViewName);
+            AlfaViewDef aViewDef = Cntx.ModelSource.ViewManager.GetGraphicViewDef(aViewName);
             if (aViewDef != null && !string.IsNullOrEmpty(aViewDef.Caption))
             {
                 aText = Tr.TranslateMM(aViewDef.Caption);

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -9,34 +9,34 @@ namespace ITPlanSolution
     /// One leaf per subclass of the overridden-configuration class that has a table, each backed by
     /// a cached temp instance.
     /// </summary>
-    [TorlafenClass("ExplorerHandler")]    
-    public class CONF_OverridenConfiguration_ExplorerHandler : TorlafenExecutable
+    [AlfaClass("ExplorerHandler")]    
+    public class CONF_OverridenConfiguration_ExplorerHandler : AlfaExecutable
     {
-        Dictionary<string, TorlafenInstance> nodeDict = new Dictionary<string, TorlafenInstance>();
+        Dictionary<string, AlfaInstance> nodeDict = new Dictionary<string, AlfaInstance>();
 
         public CONF_OverridenConfiguration_ExplorerHandler()
         {
         }
 
-        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]        
-        public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        [AlfaMethod("ExplorerHandler", "OnGetSubNodes")]        
+        public void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
         {
             try
             {
                 if (aNode.Level == 0)
                 {
-                    TorlafenClass clOverridenConf = Cntx.ModelSource.FindClassByName("BriritorOverridenConfiguration");
+                    AlfaClass clOverridenConf = Cntx.ModelSource.FindClassByName("BriritorOverridenConfiguration");
                     // If the class is not found, clOverridenConf is null at this call.
                     aNode.Text = CommonUtil.GetClassTrCaption(clOverridenConf);
-                    TorlafenStrArray overridenConfClasses = Cntx.ModelSource.GetAllSubClassesNames("BriritorOverridenConfiguration");
+                    AlfaStrArray overridenConfClasses = Cntx.ModelSource.GetAllSubClassesNames("BriritorOverridenConfiguration");
 
                     for (int i = 0; i < overridenConfClasses.Count; i++)
                     {
-                        TorlafenClass clConn = Cntx.FindClassByName(overridenConfClasses[i]);
+                        AlfaClass clConn = Cntx.FindClassByName(overridenConfClasses[i]);
                         if (clConn == null || !clConn.HasTable)
                             continue;
-                        ITorlafenExplNode expNode = aNode.CreateNode(CommonUtil.GetClassTrCaption(clConn));
-                        TorlafenInstance instance;
+                        IAlfaExplNode expNode = aNode.CreateNode(CommonUtil.GetClassTrCaption(clConn));
+                        AlfaInstance instance;
                         // Temp instances are cached by class name, so re-expanding the root reuses
                         // them.
                         if (!nodeDict.TryGetValue(clConn.Name, out instance))

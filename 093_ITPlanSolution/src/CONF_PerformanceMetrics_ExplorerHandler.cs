@@ -1,6 +1,6 @@
 using System;
 using System.Text;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -12,20 +12,20 @@ namespace ITPlanSolution
     /// When the tag is SCT the Scorecard are listed
     /// when the tag is IDCT the Indicators are listed
     /// </summary>
-    [TorlafenClass("ExplorerHandler")]
-    public class CONF_PerformanceMetrics_ExplorerHandler : TorlafenExecutable
+    [AlfaClass("ExplorerHandler")]
+    public class CONF_PerformanceMetrics_ExplorerHandler : AlfaExecutable
     {
         /// <summary>
         /// Root instances are resolved once and then reused on later expansions.
         /// </summary>
-        TorlafenInstance inst1;
-        TorlafenInstance inst2;
+        AlfaInstance inst1;
+        AlfaInstance inst2;
 
         public CONF_PerformanceMetrics_ExplorerHandler()
         {
         }
-        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-        public void GetExplorerNodes(PrideRen.TorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        [AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+        public void GetExplorerNodes(PrideRen.AlfaExplorer anExplorer, IAlfaExplNode aNode)
         {
             try
             {
@@ -34,18 +34,18 @@ namespace ITPlanSolution
                     aNode.Text = "Administration";
                     // The child node is created before the root class is looked up, so it remains
                     // without reference or Tag if the lookup fails.
-                    ITorlafenExplNode subNode = aNode.CreateNode(SolTr.Translate("Scorecard Templates"));
+                    IAlfaExplNode subNode = aNode.CreateNode(SolTr.Translate("Scorecard Templates"));
 
                     //If Scorecards are defined:
                     if (inst1 == null)
                     {
-                        TorlafenClass clExplRoot = Cntx.ModelSource.FindClassByName("CntxAdminSCTExplorerRoot");
+                        AlfaClass clExplRoot = Cntx.ModelSource.FindClassByName("CntxAdminSCTExplorerRoot");
                         // A missing SCT root class returns early, so the Indicator Templates node
                         // is never created either.
                         if (clExplRoot == null)
                             return;
 
-                        TorlafenInstArray instances = new TorlafenInstArray();
+                        AlfaInstArray instances = new AlfaInstArray();
 
                         Cntx.ModelSource.GetClassInstances(clExplRoot, instances);
                         // The first stored instance is preferred; a temp instance is created only
@@ -73,11 +73,11 @@ namespace ITPlanSolution
                     // If Indicators are defined:
                     if (inst2 == null)
                     {
-                        TorlafenClass clExplRoot = Cntx.ModelSource.FindClassByName("CntxAdminIDCTExplorerRoot");
+                        AlfaClass clExplRoot = Cntx.ModelSource.FindClassByName("CntxAdminIDCTExplorerRoot");
                         if (clExplRoot == null)
                             return;
 
-                        TorlafenInstArray instances = new TorlafenInstArray();
+                        AlfaInstArray instances = new AlfaInstArray();
                         Cntx.ModelSource.GetClassInstances(clExplRoot, instances);
                         if (instances.Count == 0)
                         {
@@ -116,14 +116,14 @@ namespace ITPlanSolution
         /// Search for the Scorecards by class and add them to the node
         /// </summary>
         /// <param name="aNode"></param>
-        private void GetAllSCT(ITorlafenExplNode aNode)
+        private void GetAllSCT(IAlfaExplNode aNode)
         {
-            TorlafenSql sql = new TorlafenSql("ScorecardTemplate", "Name", "Name");
-            TorlafenDataSet metrics = Cntx.ExecuteQuery(sql);
+            AlfaSql sql = new AlfaSql("ScorecardTemplate", "Name", "Name");
+            AlfaDataSet metrics = Cntx.ExecuteQuery(sql);
             for (int j = 0; j < metrics.Count; j++)
             {
                 string aText = metrics.GetString(j, "Name");
-                ITorlafenExplNode childNode = aNode.CreateNode(new TorlafenRefImage(metrics[j].Reference, aText), metrics[j].Stereotype);
+                IAlfaExplNode childNode = aNode.CreateNode(new AlfaRefImage(metrics[j].Reference, aText), metrics[j].Stereotype);
                 childNode.CanHaveNodes = false;
             }
         }
@@ -132,16 +132,16 @@ namespace ITPlanSolution
         /// Search for the Indicators by class and add them to the node
         /// </summary>
         /// <param name="aNode"></param>
-        private void GetAllGIDCT(ITorlafenExplNode aNode)
+        private void GetAllGIDCT(IAlfaExplNode aNode)
         {
-            TorlafenSql sql = new TorlafenSql("GoalIndicatorTemplate", "Name", "Name");
+            AlfaSql sql = new AlfaSql("GoalIndicatorTemplate", "Name", "Name");
             // Only templates not attached to a goal are listed.
             sql.Where = "Goal IS NULL";
-            TorlafenDataSet metrics = Cntx.ExecuteQuery(sql);
+            AlfaDataSet metrics = Cntx.ExecuteQuery(sql);
             for (int j = 0; j < metrics.Count; j++)
             {
                 string aText = metrics.GetString(j, "Name");
-                ITorlafenExplNode childNode = aNode.CreateNode(new TorlafenRefImage(metrics[j].Reference, aText), metrics[j].Stereotype);
+                IAlfaExplNode childNode = aNode.CreateNode(new AlfaRefImage(metrics[j].Reference, aText), metrics[j].Stereotype);
                 childNode.CanHaveNodes = false;
             }
         }

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Xml;
 using System.IO;
 using System.Text;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -291,7 +291,7 @@ namespace ITPlanSolution
 		/// The ShowLegend, ShowClassIcon and ShowIndicator flags are always written. The other
 		/// settings are written only when they differ from their defaults.
 		/// </summary>
-		public virtual void WriteAttributes(TorlafenXmlWriter writer)
+		public virtual void WriteAttributes(AlfaXmlWriter writer)
 		{
 			writer.WriteAttributeString("ShowLegend",XmlConvert.ToString(bShowLegend));
 			writer.WriteAttributeString("ShowClassIcon",XmlConvert.ToString(bShowClassIcon));
@@ -344,7 +344,7 @@ namespace ITPlanSolution
 	/// <summary>
 	/// Summary for DynamicLaneReportDef.
 	/// </summary>
-	public class DynamicLaneReportDef : CustomReportBaseDef, ITorlafenXmlSerializable
+	public class DynamicLaneReportDef : CustomReportBaseDef, IAlfaXmlSerializable
 	{	
 		public const string XMLTAG="DynamicLaneReportDef";
 		public string XmlElementTag{get{return XMLTAG;}}
@@ -534,7 +534,7 @@ namespace ITPlanSolution
 					}
 					case "CaptionBackColor":
 					{
-						try{captionBackColor=TorlafenColorTranslator.FromHtml(reader.Value);}catch{}
+						try{captionBackColor=AlfaColorTranslator.FromHtml(reader.Value);}catch{}
 						break;
 					}
 				}
@@ -585,7 +585,7 @@ namespace ITPlanSolution
 		public string WriteXml()
 		{
 			MemoryStream stream=new MemoryStream();
-			TorlafenXmlWriter writer=new TorlafenXmlWriter(stream, Encoding.UTF8);
+			AlfaXmlWriter writer=new AlfaXmlWriter(stream, Encoding.UTF8);
 			WriteXml(writer);
 			// The writer is flushed before the stream is rewound, or buffered output would be
 			// missing from the returned string.
@@ -601,7 +601,7 @@ namespace ITPlanSolution
 			return aDef;
 		}
 
-		public override void WriteAttributes(TorlafenXmlWriter writer)
+		public override void WriteAttributes(AlfaXmlWriter writer)
 		{
 			base.WriteAttributes(writer);
 
@@ -631,10 +631,10 @@ namespace ITPlanSolution
 			// CaptionBackColor is written only when it is not White, its Reset value. It uses
 			// TorlafenColorTranslator in both directions, not ColorTranslator. The two must stay
 			// paired.
-			if (captionBackColor!=Color.White) writer.WriteAttributeString("CaptionBackColor",TorlafenColorTranslator.ToHtml(captionBackColor));
+			if (captionBackColor!=Color.White) writer.WriteAttributeString("CaptionBackColor",AlfaColorTranslator.ToHtml(captionBackColor));
 		}
 
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XMLTAG);
 

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Xml;
 
 namespace ITPlanSolution
@@ -123,8 +123,8 @@ namespace ITPlanSolution
 					// Membership is tested against the show list only, so a sort property listed
 					// twice is appended twice.
 					string cols = showProps;
-					TorlafenStrArray sa = new TorlafenStrArray(showProps);
-					TorlafenStrArray sr = new TorlafenStrArray(sortProps);
+					AlfaStrArray sa = new AlfaStrArray(showProps);
+					AlfaStrArray sr = new AlfaStrArray(sortProps);
 					int i;
 					for (i = 0; i < sr.Count; i++)
 					{
@@ -168,8 +168,8 @@ namespace ITPlanSolution
 			// An empty list leaves showProps unchanged.
 			if (aProps == "")
 				return;
-			TorlafenStrArray asa = new TorlafenStrArray(aProps);
-			TorlafenStrArray sa = new TorlafenStrArray(showProps);
+			AlfaStrArray asa = new AlfaStrArray(aProps);
+			AlfaStrArray sa = new AlfaStrArray(showProps);
 			int i;
 			for (i = 0; i < asa.Count; i++)
 			{
@@ -233,7 +233,7 @@ namespace ITPlanSolution
 			reader.MoveToElement();
 		}
 
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement("DataSetSourceDef");
 			// Empty strings are omitted, and a missing attribute reads back as the field's empty
@@ -285,11 +285,11 @@ namespace ITPlanSolution
 		/// Reuses an existing Info object and only creates one when it is null, so column infos are
 		/// added to what is already there.
 		/// </summary>
-		public void CreateDataSetInfo(TorlafenDataSet ds)
+		public void CreateDataSetInfo(AlfaDataSet ds)
 		{
 			if (ds.Info == null)
-				ds.Info = new TorlafenDataSetInfo();
-			TorlafenStrArray sa = new TorlafenStrArray(showProps);
+				ds.Info = new AlfaDataSetInfo();
+			AlfaStrArray sa = new AlfaStrArray(showProps);
 			int i;
 			for (i = 0; i < sa.Count; i++)
 			{
@@ -306,9 +306,9 @@ namespace ITPlanSolution
 		/// Keeps only the columns named in showProps; the sort properties added by DataSetColumns
 		/// are removed as well.
 		/// </summary>
-		public void RemoveNonShowProperties(TorlafenDataSet ds)
+		public void RemoveNonShowProperties(AlfaDataSet ds)
 		{
-			TorlafenStrArray sa = new TorlafenStrArray(showProps);
+			AlfaStrArray sa = new AlfaStrArray(showProps);
 			int i;
 			// Walks from the last column down so that removing column i does not shift the indices
 			// still to be visited.

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using CyriZa;
 using ZendeLin;
 using PrideRen;
@@ -14,8 +14,8 @@ namespace ITPlanSolution
 	/// <summary>
 	/// This class is a handler to expand nodes in the Glossary explorer
 	/// </summary>
-	[TorlafenClass("ExplorerHandler")]
-	public class GL_ExplorerHandler : TorlafenExecutable
+	[AlfaClass("ExplorerHandler")]
+	public class GL_ExplorerHandler : AlfaExecutable
 	{
 
 		public GL_ExplorerHandler()
@@ -28,20 +28,20 @@ namespace ITPlanSolution
 		/// subfolders in the same glossary. Every node is marked expandable whether or not it has
 		/// children.
 		/// </summary>
-		[TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-		public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+		[AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+		public void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
 		{
 			try
 			{
-				TorlafenDataSet ds = null;
+				AlfaDataSet ds = null;
 
 				if (aNode.Level == 0)
 				{
-					TorlafenSql sql = new TorlafenSql("Glossary", "Name", "Name");
+					AlfaSql sql = new AlfaSql("Glossary", "Name", "Name");
 					ds = Cntx.ExecuteQuery(sql);
 					for (int i = 0; i < ds.Count; i++)
 					{
-						TorlafenRefImage refImg = ds.GetRefImage(i, " ");
+						AlfaRefImage refImg = ds.GetRefImage(i, " ");
 						aNode.CreateNode(refImg, ds[i].Stereotype).CanHaveNodes = true;
 					}
 					return;
@@ -55,7 +55,7 @@ namespace ITPlanSolution
 				{
 					case ("Glossary"):
 
-						TorlafenSql querySt = new TorlafenSql("GlossaryFolder", "Name");
+						AlfaSql querySt = new AlfaSql("GlossaryFolder", "Name");
 						// Folders with an empty BelongsTo are the top level of the glossary.
 						querySt.Where = "(AND Glossary Contains '" + aNode.Reference + "' BelongsTo IS NULL)";
 						ds = Cntx.GetDataSet(querySt);
@@ -65,9 +65,9 @@ namespace ITPlanSolution
 					case ("GlossaryFolder"):
 						// The folder's glossary is read so that subfolders are also restricted to
 						// that same glossary.
-						TorlafenReference r1 = Cntx.GetRefValue(aNode.Reference, "Glossary");
+						AlfaReference r1 = Cntx.GetRefValue(aNode.Reference, "Glossary");
 
-						TorlafenSql q = new TorlafenSql("GlossaryFolder", "Name");
+						AlfaSql q = new AlfaSql("GlossaryFolder", "Name");
 						q.Where = "(AND Glossary Contains '" + r1 + "' BelongsTo Contains '" + aNode.Reference + "')";
 						ds = Cntx.GetDataSet(q);
 
@@ -86,7 +86,7 @@ namespace ITPlanSolution
 
 				for (int i = 0; i < ds.Count; i++)
 				{
-					TorlafenRefImage refImg = ds.GetRefImage(i, " ");
+					AlfaRefImage refImg = ds.GetRefImage(i, " ");
 					aNode.CreateNode(refImg, ds[i].Stereotype).CanHaveNodes = true;
 				}
 			}

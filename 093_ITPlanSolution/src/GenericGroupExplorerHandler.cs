@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using CyriZa;
 using ZendeLin;
 using PrideRen;
@@ -16,8 +16,8 @@ namespace ITPlanSolution
     /// Generic explorer handler whose whole behaviour comes from an XML definition read once per
     /// handler instance into explDef.
     /// </summary>
-    [TorlafenClass("ExplorerHandler")]
-    public class GenericGroupExplorerHandler : TorlafenExecutable
+    [AlfaClass("ExplorerHandler")]
+    public class GenericGroupExplorerHandler : AlfaExecutable
     {
         protected GroupExplorerDef explDef = new GroupExplorerDef();
 
@@ -29,17 +29,17 @@ namespace ITPlanSolution
         /// Loads the definition only on the first call; later calls reuse explDef even if the
         /// explorer's definition changes.
         /// </summary>
-        protected void Init(ITorlafenExplorer anExplorer)
+        protected void Init(IAlfaExplorer anExplorer)
         {
             if ( ! explDef.Initialized )
             {
-                string explXml = ((TorlafenExplorer)anExplorer).ExplorerDef.XmlDef;
+                string explXml = ((AlfaExplorer)anExplorer).ExplorerDef.XmlDef;
                 // The explorer's own XML definition takes precedence; the Parameters string is
                 // only a fallback when that definition is empty.
                 if (explXml == "") explXml = anExplorer.Parameters;
                 // With neither source filled there is nothing to configure the tree from, so
                 // expansion stops here and the error reaches the explorer's error state.
-                if (explXml == "") throw new TorlafenSolutionException(SolTr.Translate("XML explorer definition does not exist."));
+                if (explXml == "") throw new AlfaSolutionException(SolTr.Translate("XML explorer definition does not exist."));
                 explDef.ReadXml(explXml);
             }
         }
@@ -51,8 +51,8 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anExplorer">Generic explorer in which the method is called</param>
         /// <param name="aNode">Selected node for expanding</param>
-        [TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-        public virtual void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+        [AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+        public virtual void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
         {
             try
             {
@@ -67,10 +67,10 @@ namespace ITPlanSolution
 
                         string showPropsWithIcon = ExplorerManager.AdjoinIconProperty(Cntx, explDef.GroupClassName, showProps);
 
-                        TorlafenSql sql = new TorlafenSql(explDef.GroupClassName, showPropsWithIcon, explDef.GroupSortProps);
+                        AlfaSql sql = new AlfaSql(explDef.GroupClassName, showPropsWithIcon, explDef.GroupSortProps);
                         // The root node's reference is passed as the query parameter, so the
                         // configured SQL can refer to it.
-                        sql.Where = TorlafenSql.GetParametrizedSql(Cntx, explDef.GroupDataSetSql, aNode.Reference, TorlafenReference.Empty);
+                        sql.Where = AlfaSql.GetParametrizedSql(Cntx, explDef.GroupDataSetSql, aNode.Reference, AlfaReference.Empty);
                         sql.Mandates = Cntx.UserMandateMask;
 
                         var classList = Cntx.ExecuteQuery(sql);
@@ -83,10 +83,10 @@ namespace ITPlanSolution
 
                         string showPropsWithIcon = ExplorerManager.AdjoinIconProperty(Cntx, explDef.GroupClassName, showProps);
 
-                        TorlafenSql sql = new TorlafenSql(explDef.GroupClassName, showPropsWithIcon, explDef.GroupSortProps);
+                        AlfaSql sql = new AlfaSql(explDef.GroupClassName, showPropsWithIcon, explDef.GroupSortProps);
                         // The back-relation expression is combined with IS NULL so that only
                         // groups with no parent group appear at the root.
-                        sql.Where = TorlafenSql.GetParametrizedSql(Cntx, explDef.GroupGroupBackRelation, TorlafenReference.Empty, TorlafenReference.Empty);
+                        sql.Where = AlfaSql.GetParametrizedSql(Cntx, explDef.GroupGroupBackRelation, AlfaReference.Empty, AlfaReference.Empty);
                         sql.Where += " IS NULL";
                         sql.Mandates = Cntx.UserMandateMask;
 
@@ -114,13 +114,13 @@ namespace ITPlanSolution
                         // first configured source is used for subgroups.
                         if (explDef.GroupGroupSql != "")
                         {
-                            string where = TorlafenSql.GetParametrizedSql(Cntx, explDef.GroupGroupSql, aNode.Reference, TorlafenReference.Empty);
+                            string where = AlfaSql.GetParametrizedSql(Cntx, explDef.GroupGroupSql, aNode.Reference, AlfaReference.Empty);
 
                             string showProps = GetShowProperties(explDef.GroupShowProps, explDef.GroupSortProps);
 
                             string showPropsWithIcon = ExplorerManager.AdjoinIconProperty(Cntx, explDef.GroupClassName, showProps);
 
-                            TorlafenSql sql = new TorlafenSql(explDef.GroupClassName, showPropsWithIcon, explDef.GroupSortProps);
+                            AlfaSql sql = new AlfaSql(explDef.GroupClassName, showPropsWithIcon, explDef.GroupSortProps);
                             sql.Where = where;
 
                             var classList = Cntx.ExecuteQuery(sql);
@@ -150,7 +150,7 @@ namespace ITPlanSolution
 
                             string showPropsWithIcon = ExplorerManager.AdjoinIconProperty(Cntx, explDef.GroupClassName, showProps);
 
-                            TorlafenSql sql = new TorlafenSql(explDef.GroupClassName, showPropsWithIcon, explDef.GroupSortProps);
+                            AlfaSql sql = new AlfaSql(explDef.GroupClassName, showPropsWithIcon, explDef.GroupSortProps);
                             // Subgroups are those whose back-relation property points at this
                             // node.
                             sql.Where = $"{explDef.GroupGroupBackRelation} = '{aNode.Reference}'";
@@ -168,7 +168,7 @@ namespace ITPlanSolution
                         // Configured object SQL takes precedence over the object relation.
                         if (explDef.GroupObjectSql != "")
                         {
-                            string where = TorlafenSql.GetParametrizedSql(Cntx, explDef.GroupObjectSql, aNode.Reference, TorlafenReference.Empty);
+                            string where = AlfaSql.GetParametrizedSql(Cntx, explDef.GroupObjectSql, aNode.Reference, AlfaReference.Empty);
 
                             string showProps = GetShowProperties(explDef.ObjectShowProps, explDef.ObjectSortProps);
 
@@ -176,7 +176,7 @@ namespace ITPlanSolution
                             // query selects the object class.
                             string showPropsWithIcon = ExplorerManager.AdjoinIconProperty(Cntx, explDef.GroupClassName, showProps);
 
-                            TorlafenSql sql = new TorlafenSql(explDef.ObjectClassName, showPropsWithIcon, explDef.ObjectSortProps);
+                            AlfaSql sql = new AlfaSql(explDef.ObjectClassName, showPropsWithIcon, explDef.ObjectSortProps);
                             sql.Where = where;
 
                             var classList = Cntx.ExecuteQuery(sql);
@@ -234,8 +234,8 @@ namespace ITPlanSolution
         /// </summary>
         protected string GetShowProperties(string aShowProps, string aSortProps)
         {
-            var showProps = new TorlafenStrArray(aShowProps, ',');
-            var sortProps = new TorlafenStrArray(aSortProps, ',');
+            var showProps = new AlfaStrArray(aShowProps, ',');
+            var sortProps = new AlfaStrArray(aSortProps, ',');
 
             for (int i = 0; i < sortProps.Count; i++)
             {

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using CyriZa;
 using ZendeLin;
 using PrideRen;
@@ -16,8 +16,8 @@ namespace ITPlanSolution
 	/// Category tree: root categories, then subcategories followed by the ICT objects in each
 	/// category, then the related items of each object, then application variants.
 	/// </summary>
-	[TorlafenClass("ExplorerHandler")]
-	public class ICTOC_ExplorerHandler : TorlafenExecutable
+	[AlfaClass("ExplorerHandler")]
+	public class ICTOC_ExplorerHandler : AlfaExecutable
 	{
 
 		public ICTOC_ExplorerHandler()
@@ -25,8 +25,8 @@ namespace ITPlanSolution
 
 		}
 
-		[TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-		public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+		[AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+		public void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
 		{
 			try
 			{
@@ -36,12 +36,12 @@ namespace ITPlanSolution
 
 					string showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
 
-					TorlafenSql sql = new TorlafenSql("ICTObjectCategory", showPropsWithIcon, showProperties);
+					AlfaSql sql = new AlfaSql("ICTObjectCategory", showPropsWithIcon, showProperties);
 					// Only top-level categories appear at the root; nested ones appear under their
 					// parent.
 					sql.Where = "BelongsTo IS NULL";
 
-					TorlafenDataSet classObjectsDS = Cntx.ExecuteQuery(sql);
+					AlfaDataSet classObjectsDS = Cntx.ExecuteQuery(sql);
 					ExplorerManager.CreateNodes(aNode, classObjectsDS, showProperties, subNodes: true);
 
 					return;
@@ -56,17 +56,17 @@ namespace ITPlanSolution
 
 						string showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
 
-						TorlafenSql sql = new TorlafenSql("ICTObjectCategory", showPropsWithIcon, showProperties);
+						AlfaSql sql = new AlfaSql("ICTObjectCategory", showPropsWithIcon, showProperties);
 						sql.Where = "BelongsTo Contains '" + aNode.Reference + "'";
 
-						TorlafenDataSet ds = Cntx.GetDataSet(sql);
+						AlfaDataSet ds = Cntx.GetDataSet(sql);
 						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
 
 						showProperties = "Name";
 
 						showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
 
-						sql = new TorlafenSql("ICTObject", showPropsWithIcon, showProperties);
+						sql = new AlfaSql("ICTObject", showPropsWithIcon, showProperties);
 						sql.Where = "Category Contains '" + aNode.Reference + "'";
 						// Only the object query is filtered by the user's mandates; the
 						// subcategory query above is not.
@@ -80,10 +80,10 @@ namespace ITPlanSolution
 					case ("ICTObject"):
 						// Each class is looked up in the model and skipped if it does not exist
 						// there, so the list may name classes a model lacks.
-						TorlafenStrArray sa = new TorlafenStrArray("Application,Component,StandardPlatform,VendorProduct", ',');
+						AlfaStrArray sa = new AlfaStrArray("Application,Component,StandardPlatform,VendorProduct", ',');
 						for (int i = 0; i < sa.Count; i++)
 						{
-							TorlafenClass ac = Cntx.ModelSource.FindClassByName(sa[i]);
+							AlfaClass ac = Cntx.ModelSource.FindClassByName(sa[i]);
 							if (ac != null)
 							{
 								showProperties = "Name";
@@ -94,20 +94,20 @@ namespace ITPlanSolution
 
 								// Here the icon-extended list is also passed as the sort argument,
 								// unlike the sibling handlers.
-								var query = new TorlafenSql(sa[i], showPropsWithIcon, showPropsWithIcon);
+								var query = new AlfaSql(sa[i], showPropsWithIcon, showPropsWithIcon);
 								query.Where = "ICTObject CONTAINS '" + aNode.Reference + "'";
 
 								// Only base applications are listed under the object; variants
 								// appear under their base application.
 								if (sa[i] == "Application") query.Where = "(AND VariantOf IS NULL " + query.Where + ")";
 
-								TorlafenDataSet ds1 = Cntx.GetDataSet(query);
+								AlfaDataSet ds1 = Cntx.GetDataSet(query);
 								ds1.GetColIndexes(showProperties);
 								int imgIx = ExplorerManager.GetIconColIndex(ds1);
 
 								for (int j = 0; j < ds1.Count; j++)
 								{
-									TorlafenRefImage refImg = null;
+									AlfaRefImage refImg = null;
 
 									if (ac.HasProperty("Version"))
 									{
@@ -120,7 +120,7 @@ namespace ITPlanSolution
 										refImg = ds1.GetRefImage(j, "Name", " v.");
 									}
 
-									ITorlafenExplNode nd = aNode.CreateNode(refImg, ds1[j].Stereotype);
+									IAlfaExplNode nd = aNode.CreateNode(refImg, ds1[j].Stereotype);
 									if(imgIx != -1) nd.Picture = ds1[j].GetString(imgIx, false);
 
 									// Only applications can expand, to show their variants; the
@@ -147,7 +147,7 @@ namespace ITPlanSolution
 
 						showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
 
-						sql = new TorlafenSql("Application", showPropsWithIcon, showProperties);
+						sql = new AlfaSql("Application", showPropsWithIcon, showProperties);
 						sql.Where = "VariantOf CONTAINS '" + aNode.Reference + "'";
 
 						ds = Cntx.GetDataSet(sql);

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using CyriZa;
 using ZendeLin;
 using PrideRen;
@@ -16,8 +16,8 @@ namespace ITPlanSolution
 	/// Group tree: root groups filtered by mandate, then subgroups and member objects, then object
 	/// contents, then application variants.
 	/// </summary>
-	[TorlafenClass("ExplorerHandler")]
-	public class ICTOG_ExplorerHandler : TorlafenExecutable
+	[AlfaClass("ExplorerHandler")]
+	public class ICTOG_ExplorerHandler : AlfaExecutable
 	{
 
 		public ICTOG_ExplorerHandler()
@@ -25,8 +25,8 @@ namespace ITPlanSolution
 
 		}
 
-		[TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-		public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+		[AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+		public void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
 		{
 			try
 			{
@@ -36,11 +36,11 @@ namespace ITPlanSolution
 
 					string showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
 				
-					TorlafenSql sql = new TorlafenSql("ICTObjectGroup", showPropsWithIcon, showProperties);
+					AlfaSql sql = new AlfaSql("ICTObjectGroup", showPropsWithIcon, showProperties);
 					sql.Where = "BelongsTo IS NULL";
 					sql.Mandates = Cntx.UserMandateMask;
 
-					TorlafenDataSet classObjectsDS = Cntx.ExecuteQuery(sql);
+					AlfaDataSet classObjectsDS = Cntx.ExecuteQuery(sql);
 					ExplorerManager.CreateNodes(aNode, classObjectsDS, showProperties, subNodes: true);
 
 					return;
@@ -56,9 +56,9 @@ namespace ITPlanSolution
 						// shared scope and the later cases reuse these variables.
 						string showProperties;
 						string showPropsWithIcon;
-						TorlafenDataSet ds;
+						AlfaDataSet ds;
 
-						TorlafenRefArray ra = Cntx.GetRefArrayValue(aNode.Reference, "ConsistsOf");
+						AlfaRefArray ra = Cntx.GetRefArrayValue(aNode.Reference, "ConsistsOf");
 
 						// Subgroups from ConsistsOf are listed before member objects; both are
 						// marked expandable.
@@ -85,10 +85,10 @@ namespace ITPlanSolution
 						break;
 
 					case ("ICTObject"):
-						TorlafenStrArray sa = new TorlafenStrArray("Application,Component,StandardPlatform,VendorProduct", ',');
+						AlfaStrArray sa = new AlfaStrArray("Application,Component,StandardPlatform,VendorProduct", ',');
 						for (int i = 0; i < sa.Count; i++)
 						{
-							TorlafenClass ac = Cntx.ModelSource.FindClassByName(sa[i]);
+							AlfaClass ac = Cntx.ModelSource.FindClassByName(sa[i]);
 							// Classes missing from the model are skipped.
 							if (ac != null)
 							{
@@ -98,20 +98,20 @@ namespace ITPlanSolution
 
 								showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
 
-								var query = new TorlafenSql(sa[i], showPropsWithIcon, showProperties);
+								var query = new AlfaSql(sa[i], showPropsWithIcon, showProperties);
 								query.Where = "ICTObject CONTAINS '" + aNode.Reference + "'";
 
 								// Variants are excluded here and shown under their base
 								// application instead.
 								if (sa[i] == "Application") query.Where = "(AND VariantOf IS NULL " + query.Where + ")";
 
-								TorlafenDataSet ds1 = Cntx.GetDataSet(query);
+								AlfaDataSet ds1 = Cntx.GetDataSet(query);
 								ds1.GetColIndexes(showProperties);
 								int imgIx = ExplorerManager.GetIconColIndex(ds1);
 
 							for (int j = 0; j < ds1.Count; j++)
 								{
-									TorlafenRefImage refImg = null;
+									AlfaRefImage refImg = null;
 
 									if (ac.HasProperty("Version"))
 									{
@@ -122,7 +122,7 @@ namespace ITPlanSolution
 										refImg = ds1.GetRefImage(j, "Name", " v.");
 									}
 
-									ITorlafenExplNode nd = aNode.CreateNode(refImg, ds1[j].Stereotype);
+									IAlfaExplNode nd = aNode.CreateNode(refImg, ds1[j].Stereotype);
 
 									if (imgIx != -1) nd.Picture = ds1[j].GetString(imgIx, false);
 
@@ -150,7 +150,7 @@ namespace ITPlanSolution
 
 						showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
 
-						TorlafenSql sql = new TorlafenSql("Application", showPropsWithIcon, showProperties);
+						AlfaSql sql = new AlfaSql("Application", showPropsWithIcon, showProperties);
 						sql.Where = "VariantOf CONTAINS '" + aNode.Reference + "'";
 
 						ds = Cntx.GetDataSet(sql);

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using CyriZa;
 using ZendeLin;
 using PrideRen;
@@ -15,8 +15,8 @@ namespace ITPlanSolution
 	/// <summary>
 	/// This class is a handler to expand nodes in ICTObject - Application explorer
 	/// </summary>
-	[TorlafenClass("ExplorerHandler")]
-	public class ICTO_APP_ExplorerHandler : TorlafenExecutable
+	[AlfaClass("ExplorerHandler")]
+	public class ICTO_APP_ExplorerHandler : AlfaExecutable
 	{
 
 		public ICTO_APP_ExplorerHandler()
@@ -30,8 +30,8 @@ namespace ITPlanSolution
 		/// </summary>
 		/// <param name="anExplorer">Explorer in which this method is triggered</param>
 		/// <param name="aNode">Parent node which is expanded in the explorer</param>
-		[TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-		public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+		[AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+		public void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
 		{
 			try
 			{
@@ -45,10 +45,10 @@ namespace ITPlanSolution
 					showProperties = ExplorerManager.GetImageProperties(Cntx, anExplorer,"ICTObject");
 					showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
 
-					TorlafenSql sql = new TorlafenSql("ICTObject", showPropsWithIcon, showProperties);
+					AlfaSql sql = new AlfaSql("ICTObject", showPropsWithIcon, showProperties);
 					sql.Mandates = Cntx.UserMandateMask;
 
-					TorlafenDataSet dsClass = Cntx.ExecuteQuery(sql);
+					AlfaDataSet dsClass = Cntx.ExecuteQuery(sql);
 					ExplorerManager.CreateNodes(aNode, dsClass, showProperties, subNodes: true);
 
 					return;
@@ -62,19 +62,19 @@ namespace ITPlanSolution
 						showProperties = ExplorerManager.GetImageProperties(Cntx, anExplorer, "Application");
 						showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
 
-						TorlafenSql sql = new TorlafenSql("Application", showPropsWithIcon, showProperties);
+						AlfaSql sql = new AlfaSql("Application", showPropsWithIcon, showProperties);
 						// Unlike the other handlers, this lists variants as well as base
 						// applications directly under the object.
 						sql.Where = "ICTObject Contains '" + aNode.Reference + "'";
 
-						TorlafenDataSet ds = Cntx.GetDataSet(sql);
+						AlfaDataSet ds = Cntx.GetDataSet(sql);
 						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
 
 						break;
 
 					case ("Application"):
 
-						TorlafenInstance inst = Cntx.GetInstance(aNode.Reference);
+						AlfaInstance inst = Cntx.GetInstance(aNode.Reference);
 
 						// A reference that no longer resolves to an instance yields no children
 						// and no error.
@@ -83,17 +83,17 @@ namespace ITPlanSolution
 						showProperties = ExplorerManager.GetImageProperties(Cntx, anExplorer, "Application");
 						// Variants come first, then local components, and both are marked
 						// expandable.
-						TorlafenRefArray arr = ApplicationManager.GetVariants(Cntx, inst.Reference);
-						TorlafenDataSet appDS = ExplorerManager.GetDataSetWithIcon(Cntx, arr, showProperties, showProperties);
+						AlfaRefArray arr = ApplicationManager.GetVariants(Cntx, inst.Reference);
+						AlfaDataSet appDS = ExplorerManager.GetDataSetWithIcon(Cntx, arr, showProperties, showProperties);
 						ExplorerManager.CreateNodes(aNode, appDS, showProperties, subNodes: true);
 
 						showProperties = ExplorerManager.GetImageProperties(Cntx, anExplorer, "LocalComponent");
 						arr = ApplicationManager.GetLocalComponents(Cntx, aNode.Reference);
 						// Visible is fetched as an extra column only to filter rows; it is not
 						// part of the displayed text.
-						TorlafenDataSet locDS = ExplorerManager.GetDataSetWithIcon(Cntx, arr, showProperties+",Visible", showProperties);
+						AlfaDataSet locDS = ExplorerManager.GetDataSetWithIcon(Cntx, arr, showProperties+",Visible", showProperties);
 
-						TorlafenIntArray cols = locDS.GetColIndexes(showProperties);
+						AlfaIntArray cols = locDS.GetColIndexes(showProperties);
 						int imgIx = ExplorerManager.GetIconColIndex(locDS);
 						
 						for (int ix = 0; ix < locDS.Count; ix++)
@@ -104,8 +104,8 @@ namespace ITPlanSolution
 							{
 								// The name text is built from the show-property columns only,
 								// joined by a space.
-								TorlafenRefImage ri = ((ITorlafenCollectionValue)locDS[ix]).GetRefImage(cols, " ", true);
-								ITorlafenExplNode nd = aNode.CreateNode(ri, locDS[ix].Stereotype);
+								AlfaRefImage ri = ((IAlfaCollectionValue)locDS[ix]).GetRefImage(cols, " ", true);
+								IAlfaExplNode nd = aNode.CreateNode(ri, locDS[ix].Stereotype);
 								nd.CanHaveNodes = true;
 
 								if (imgIx != -1)

@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using CyriZa;
 using ZendeLin;
 using PrideRen;
@@ -15,8 +15,8 @@ namespace ITPlanSolution
 	/// <summary>
 	/// This class defines handler to expand nodes in the ICTObject - Owner explorer
 	/// </summary>
-	[TorlafenClass("ExplorerHandler")]
-	public class ICTO_OwnerExplorerHandler : TorlafenExecutable
+	[AlfaClass("ExplorerHandler")]
+	public class ICTO_OwnerExplorerHandler : AlfaExecutable
 	{
 		/// <summary>
 		/// Owner tree: top-level organisational units, then subunits and owned ICT objects, then
@@ -32,25 +32,25 @@ namespace ITPlanSolution
 		/// </summary>
 		/// <param name="anExplorer">Explorer in which this method is triggered</param>
 		/// <param name="aNode">Node which is expanded in the explorer</param>
-		[TorlafenMethod("ExplorerHandler", "OnGetSubNodes")]
-		public void GetExplorerSubNodes(ITorlafenExplorer anExplorer, ITorlafenExplNode aNode)
+		[AlfaMethod("ExplorerHandler", "OnGetSubNodes")]
+		public void GetExplorerSubNodes(IAlfaExplorer anExplorer, IAlfaExplNode aNode)
 		{
 			try
 			{
 				string showProperties;
 				string showPropsWithIcon;
-				ITorlafenInstance unitInst;
+				IAlfaInstance unitInst;
 
 				if (aNode.Level == 0)
 				{
 					showProperties = ExplorerManager.GetImageProperties(Cntx, anExplorer, "OrgaUnit");
 					showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
 
-					TorlafenSql sql = new TorlafenSql ("OrgaUnit",showPropsWithIcon, showProperties);
+					AlfaSql sql = new AlfaSql ("OrgaUnit",showPropsWithIcon, showProperties);
 					sql.Where ="BelongsTo IS NULL";
 					sql.Mandates = Cntx.UserMandateMask;
 
-					TorlafenDataSet classObjectsDS = Cntx.ExecuteQuery(sql);
+					AlfaDataSet classObjectsDS = Cntx.ExecuteQuery(sql);
 					ExplorerManager.CreateNodes(aNode, classObjectsDS, showProperties, subNodes: true);
 
 					return;
@@ -69,18 +69,18 @@ namespace ITPlanSolution
 
 						// Subunits are not filtered by rights or mandates; only the owned objects
 						// below are.
-						TorlafenRefArray ra = Cntx.GetRefArrayValue(unitInst, "ConsistsOf");
+						AlfaRefArray ra = Cntx.GetRefArrayValue(unitInst, "ConsistsOf");
 
 						showProperties = ExplorerManager.GetImageProperties(Cntx, anExplorer, "OrgaUnit");
 
-						TorlafenDataSet ds = ExplorerManager.GetDataSetWithIcon(Cntx, ra, showProperties, showProperties);
+						AlfaDataSet ds = ExplorerManager.GetDataSetWithIcon(Cntx, ra, showProperties, showProperties);
 
 						ExplorerManager.CreateNodes(aNode, ds, showProperties, subNodes: true);
 
 						showProperties = ExplorerManager.GetImageProperties(Cntx, anExplorer, "ICTObject");
 						showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
 
-						TorlafenSql sql = new TorlafenSql("ICTObject", showPropsWithIcon, showProperties);
+						AlfaSql sql = new AlfaSql("ICTObject", showPropsWithIcon, showProperties);
 						sql.Where = "Owner Contains '" + aNode.Reference + "'";
 
 						//First we take all instances without mandate filter then we apply it to the dataset
@@ -95,10 +95,10 @@ namespace ITPlanSolution
 					case ("ICTObject"):
 						// Same expansion as in the other ICT explorers; classes missing from the
 						// model are skipped.
-						TorlafenStrArray sa = new TorlafenStrArray("Application,Component,StandardPlatform,VendorProduct", ',');
+						AlfaStrArray sa = new AlfaStrArray("Application,Component,StandardPlatform,VendorProduct", ',');
 						for (int i = 0; i < sa.Count; i++)
 						{
-							TorlafenClass ac = Cntx.ModelSource.FindClassByName(sa[i]);
+							AlfaClass ac = Cntx.ModelSource.FindClassByName(sa[i]);
 							if (ac != null)
 							{
 								showProperties = "Name";
@@ -107,20 +107,20 @@ namespace ITPlanSolution
 
 								showPropsWithIcon = ExplorerManager.AdjoinIconProperty(showProperties);
 
-								var query = new TorlafenSql(sa[i],showPropsWithIcon, showProperties);
+								var query = new AlfaSql(sa[i],showPropsWithIcon, showProperties);
 
 								query.Where ="ICTObject CONTAINS '" + aNode.Reference + "'";
 
 								// Base applications only; their variants appear one level deeper.
 								if (sa[i] == "Application") query.Where = "(AND VariantOf IS NULL " + query.Where + ")";
 
-								TorlafenDataSet ds1 = Cntx.GetDataSet(query);
+								AlfaDataSet ds1 = Cntx.GetDataSet(query);
 								ds1.GetColIndexes(showProperties);
 								int imgIx = ExplorerManager.GetIconColIndex(ds1);
 
 								for (int j = 0; j < ds1.Count; j++)
 								{
-									TorlafenRefImage refImg = null;
+									AlfaRefImage refImg = null;
 
 									if (ac.HasProperty("Version"))
 										refImg = ds1.GetRefImage(j, "Name,Version", " v.");
@@ -129,7 +129,7 @@ namespace ITPlanSolution
 
 
 
-									ITorlafenExplNode nd = aNode.CreateNode(refImg, ds1[j].Stereotype);
+									IAlfaExplNode nd = aNode.CreateNode(refImg, ds1[j].Stereotype);
 
 									if (imgIx != -1)
                                     {
@@ -160,7 +160,7 @@ namespace ITPlanSolution
 
 						// Reuses the sql variable declared in the OrgaUnit case, which is legal
 						// because all switch cases share one scope.
-						sql = new TorlafenSql("Application", showPropsWithIcon, showProperties);
+						sql = new AlfaSql("Application", showPropsWithIcon, showProperties);
 						sql.Where = "VariantOf CONTAINS '" + aNode.Reference + "'";
 
 						ds = Cntx.GetDataSet(sql);

@@ -4,15 +4,15 @@ using System.Data;
 using System.Linq;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using ZendeLin;
 using MibeNor;
 
 namespace ITPlanSolution
 {
-    [TorlafenClass( "EditorHandler" )]
-    public class ITPedia_ComponentSelectorHandler : TorlafenExecutable
+    [AlfaClass( "EditorHandler" )]
+    public class ITPedia_ComponentSelectorHandler : AlfaExecutable
     {
         #region CONSTANTS
 
@@ -34,11 +34,11 @@ namespace ITPlanSolution
         private string _srcSchemeName = string.Empty;
         private string _srcSchemeLifecycleName = string.Empty;
 
-        private TorlafenControl _ctrlFilter1 = null;
-        private TorlafenControl _ctrlFilter2 = null;
-        private TorlafenControl _ctrlFilter3 = null;
-        private TorlafenControl _ctrlFilter4 = null;
-        private TorlafenControl _ctrlFilter5 = null;
+        private AlfaControl _ctrlFilter1 = null;
+        private AlfaControl _ctrlFilter2 = null;
+        private AlfaControl _ctrlFilter3 = null;
+        private AlfaControl _ctrlFilter4 = null;
+        private AlfaControl _ctrlFilter5 = null;
 
         private ADIF_ImportEntry _anPrimaryEntry = null;
         private ADIF_ImportEntry _anLifeCycleEntry = null;
@@ -62,8 +62,8 @@ namespace ITPlanSolution
 
         #region HANDLER METHODS
 
-        [TorlafenMethod( "EditorHandler", "OnEnterView" )]
-        public void OnEnterView( ITorlafenView aView )
+        [AlfaMethod( "EditorHandler", "OnEnterView" )]
+        public void OnEnterView( IAlfaView aView )
         {
             try
             {
@@ -89,18 +89,18 @@ namespace ITPlanSolution
         }
 
 
-        [TorlafenMethod( "EditorHandler", "OnGetControlData" )]
-        public virtual void GetEndPointFetchType( ITorlafenView aView, ITorlafenControl aCtrl )
+        [AlfaMethod( "EditorHandler", "OnGetControlData" )]
+        public virtual void GetEndPointFetchType( IAlfaView aView, IAlfaControl aCtrl )
         {
-            TorlafenDataSet anCurDst = Cntx.CreateEnumDataSet(_Enum_ITPediaFetchType, false, false );
+            AlfaDataSet anCurDst = Cntx.CreateEnumDataSet(_Enum_ITPediaFetchType, false, false );
             // The first fetch type is preselected, and GetSelectedFetchEndPoint falls back to the
             // same index when nothing is selected.
             anCurDst.Select( 0, true );
             aCtrl.DataSet = anCurDst;
         }
 
-        [TorlafenMethod( "EditorHandler", "OnGetPresentationData" )]
-        public void OnGetSourceObjects( TorlafenPresentationDataSet anObject )
+        [AlfaMethod( "EditorHandler", "OnGetPresentationData" )]
+        public void OnGetSourceObjects( AlfaPresentationDataSet anObject )
         {
             if (_anPrimaryEntry == null || string.IsNullOrWhiteSpace( _anPrimaryEntry.TempDBTable ))
                 return;
@@ -117,13 +117,13 @@ namespace ITPlanSolution
 
             try
             {
-                TorlafenDataSet anDtSet = Cntx.CreateDataSet();
+                AlfaDataSet anDtSet = Cntx.CreateDataSet();
                 Dictionary<int,string> dtDBColumns = new Dictionary<int, string>();
                 int iColDx = 0;
 
                 _lstKeyColumns = new List<string>();
 
-                anDtSet.Info = new TorlafenDataSetInfo();
+                anDtSet.Info = new AlfaDataSetInfo();
                 anDtSet.Info.ShowRowNumbers = true;
                 anDtSet.Info.PersistClientSideState = false;
 
@@ -148,14 +148,14 @@ namespace ITPlanSolution
                     LogHelper.WriteDebug( LogSubjects.Configurator, "Fetching ITPedia data from temp tables using : " + psSql );
                 }
 
-                TorlafenDataSet anITPediaDst = Cntx.ModelSource.GetDataSetSql( psSql );
+                AlfaDataSet anITPediaDst = Cntx.ModelSource.GetDataSetSql( psSql );
 
                 if (anITPediaDst == null || anITPediaDst.Rows == null || !anITPediaDst.Rows.Any())
                     return;
 
                 for (int iRowDx = 0; iRowDx < anITPediaDst.Rows.Count; iRowDx++)
                 {
-                    TorlafenDataSetRow anRow = anDtSet.AddEmptyRow();
+                    AlfaDataSetRow anRow = anDtSet.AddEmptyRow();
                     // Each row gets a reference to a temporary dummy instance.
                     anRow.Reference = Cntx.CreateTmpInstance( "CntxDummy" ).Reference;
 
@@ -163,7 +163,7 @@ namespace ITPlanSolution
                     // tables resolves to whatever the joined result returns for that name.
                     foreach (KeyValuePair<int, string> anColKeyPar in dtDBColumns)
                     {
-                        TorlafenValue anCurVal = anITPediaDst.GetValue( iRowDx, anColKeyPar.Value );
+                        AlfaValue anCurVal = anITPediaDst.GetValue( iRowDx, anColKeyPar.Value );
                         anRow.Values[anColKeyPar.Key].Set( anCurVal );
                     }
                 }
@@ -177,8 +177,8 @@ namespace ITPlanSolution
             }
         }
 
-        [TorlafenMethod( "EditorHandler", "OnButtonClick" )]
-        public virtual void OnFilterClick( ITorlafenView aView, ITorlafenControl aCtrl )
+        [AlfaMethod( "EditorHandler", "OnButtonClick" )]
+        public virtual void OnFilterClick( IAlfaView aView, IAlfaControl aCtrl )
         {
             ADIF_SchemeManager aSchemeManager = new ADIF_SchemeManager( Cntx.ModelSource );
 
@@ -224,8 +224,8 @@ namespace ITPlanSolution
             ExecuteAIDFImport( aSchemeManager, _srcSchemeLifecycleName, args );
         }
 
-        [TorlafenMethod( "EditorHandler", "OnButtonClick" )]
-        public virtual void OnFetchTypeSelect( ITorlafenView aView, ITorlafenControl aCtrl )
+        [AlfaMethod( "EditorHandler", "OnButtonClick" )]
+        public virtual void OnFetchTypeSelect( IAlfaView aView, IAlfaControl aCtrl )
         {
             SelectADIFSchemes( aView );
             PrepareFilterControls( aView );
@@ -234,8 +234,8 @@ namespace ITPlanSolution
         /// <summary>
         /// On Exit handler for the view 
         /// </summary>
-        [TorlafenMethod( "EditorHandler", "OnExitView" )]
-        public void OnExitView( ITorlafenView aView, bool bRes )
+        [AlfaMethod( "EditorHandler", "OnExitView" )]
+        public void OnExitView( IAlfaView aView, bool bRes )
         {
             // A cancelled view returns before the try block. The in-memory transaction opened in
             // OnEnterView is then not ended here, and the view instance is not deleted here.
@@ -246,7 +246,7 @@ namespace ITPlanSolution
 
             try
             {
-                TorlafenDataSet anDatst = aView.GetControlDataSet( _presControl );
+                AlfaDataSet anDatst = aView.GetControlDataSet( _presControl );
                 if (anDatst == null || anDatst.SelectedIndexes == null || anDatst.SelectedIndexes.Count == 0)
                     return;
 
@@ -255,13 +255,13 @@ namespace ITPlanSolution
                 // The keys of this dictionary are the new component references. They are handed to
                 // the activating object and, when the activator is another component, copied as
                 // local components.
-                if ( _aITPediaMgr.dtProdTorlafenObj_IDs != null && _aITPediaMgr.dtProdTorlafenObj_IDs.Any() )
+                if ( _aITPediaMgr.dtProdAlfaObj_IDs != null && _aITPediaMgr.dtProdAlfaObj_IDs.Any() )
                 {
-                    if ( aView.Activator is TorlafenPresentationObject aPO )
+                    if ( aView.Activator is AlfaPresentationObject aPO )
                     {
-                        var dtDictionaryKeys = _aITPediaMgr.dtProdTorlafenObj_IDs.Keys;
+                        var dtDictionaryKeys = _aITPediaMgr.dtProdAlfaObj_IDs.Keys;
 
-                        TorlafenRefArray anComponentRefs = new TorlafenRefArray();
+                        AlfaRefArray anComponentRefs = new AlfaRefArray();
                         anComponentRefs.AddRange( dtDictionaryKeys );
 
                         aPO.NewReferences.AddRange(anComponentRefs);
@@ -291,7 +291,7 @@ namespace ITPlanSolution
         #endregion
         #region METHODS
 
-        private void CreateLocalComponentsUponComponentCreation(ITorlafenView aView, TorlafenRefArray anComponentRefs)
+        private void CreateLocalComponentsUponComponentCreation(IAlfaView aView, AlfaRefArray anComponentRefs)
         {
             // If the activator has the same base reference as this view, no local copies are made.
             // Otherwise the activator's component receives local copies of the new components.
@@ -302,7 +302,7 @@ namespace ITPlanSolution
             aComponentMgr.CreateLocalComponentAsCopyFromComponent( aView.Activator.BaseReference, anComponentRefs );
         }
 
-        private void SelectADIFSchemes(ITorlafenView aView)
+        private void SelectADIFSchemes(IAlfaView aView)
         {
             // Both entries are cleared first, so a fetch type with no matching scheme leaves them
             // null and the callers stop at their null checks.
@@ -368,9 +368,9 @@ namespace ITPlanSolution
             _aITPediaMgr.ReadLifeCycleKeyColumn( _anPrimaryEntry, _anLifeCycleEntry );
         }
 
-        private string GetSelectedFetchEndPoint(ITorlafenView aView)
+        private string GetSelectedFetchEndPoint(IAlfaView aView)
         {
-            TorlafenControl aRdoSrc = (TorlafenControl) aView.FindControl( _ctrlName_rdoImportSource );
+            AlfaControl aRdoSrc = (AlfaControl) aView.FindControl( _ctrlName_rdoImportSource );
             // Without a selection, the first enum item is used, in line with the first item being
             // selected in GetEndPointFetchType.
             int iSelSrcDx = aRdoSrc.DataSet.SelectedIndexes.Count > 0 ? aRdoSrc.DataSet.SelectedIndexes[0] : 0;
@@ -399,25 +399,25 @@ namespace ITPlanSolution
             }
         }
 
-        private void ConstructViewDataTable( TorlafenDataSet anDatast, ADIF_ImportEntry anCurEntry, ITPediaClassMapping anClassMapping,
+        private void ConstructViewDataTable( AlfaDataSet anDatast, ADIF_ImportEntry anCurEntry, ITPediaClassMapping anClassMapping,
             ref int iColDx, ref Dictionary<int, string> dtDBColumns )
         {
             foreach (ADIF_Attribute anAttrib in anCurEntry.Attributes)
             {
-                TorlafenValueType anValTyp;
+                AlfaValueType anValTyp;
 
                 // Attributes whose data type name does not parse as a TorlafenValueType get no
                 // column and no index, and they are left out of the query mapping.
-                if (Enum.TryParse( typeof( TorlafenValueType ), anAttrib.DataType.ToString(), out object? objValType ) && objValType != null)
+                if (Enum.TryParse( typeof( AlfaValueType ), anAttrib.DataType.ToString(), out object? objValType ) && objValType != null)
                 {
-                    anValTyp = (TorlafenValueType) objValType;
+                    anValTyp = (AlfaValueType) objValType;
 
                     // The property name is used as the caption when set, else the raw column name.
                     string sVisibleColName = (string.IsNullOrWhiteSpace(anAttrib.PropertyName )) ? anAttrib.Column : anAttrib.PropertyName;
 
                     anDatast.AddColumn( sVisibleColName, anValTyp, false );
 
-                    TorlafenDataSetColInfo anColInfo = anDatast.Info.CreateColInfo( sVisibleColName, iColDx );
+                    AlfaDataSetColInfo anColInfo = anDatast.Info.CreateColInfo( sVisibleColName, iColDx );
 
                     // Add the column to list for searching when querying
                     dtDBColumns.Add( iColDx, anAttrib.DBColumn );
@@ -438,13 +438,13 @@ namespace ITPlanSolution
             }
         }
 
-        private void PrepareFilterControls( ITorlafenView aView )
+        private void PrepareFilterControls( IAlfaView aView )
         {
-            _ctrlFilter1 = (TorlafenControl) aView.FindControl( "edtFilter1" );
-            _ctrlFilter2 = (TorlafenControl) aView.FindControl( "edtFilter2" );
-            _ctrlFilter3 = (TorlafenControl) aView.FindControl( "edtFilter3" );
-            _ctrlFilter4 = (TorlafenControl) aView.FindControl( "edtFilter4" );
-            _ctrlFilter5 = (TorlafenControl) aView.FindControl( "edtFilter5" );
+            _ctrlFilter1 = (AlfaControl) aView.FindControl( "edtFilter1" );
+            _ctrlFilter2 = (AlfaControl) aView.FindControl( "edtFilter2" );
+            _ctrlFilter3 = (AlfaControl) aView.FindControl( "edtFilter3" );
+            _ctrlFilter4 = (AlfaControl) aView.FindControl( "edtFilter4" );
+            _ctrlFilter5 = (AlfaControl) aView.FindControl( "edtFilter5" );
 
             // Get the filter names
             List<ITPediaFilterObject> filtersList = _aITPediaMgr.GetFilterControlDetails( _sClassName );
@@ -573,7 +573,7 @@ namespace ITPlanSolution
             string sReturn = string.Empty;
             // The key column is read from the primary temp table that the preceding import filled.
             string sSql = "SELECT " + _aITPediaMgr.sLifeCycleKeyCol + " FROM " + _anPrimaryEntry.TempDBTable;
-            TorlafenDataSet anDtSet = Cntx.ModelSource.GetDataSetSql( sSql );
+            AlfaDataSet anDtSet = Cntx.ModelSource.GetDataSetSql( sSql );
             if (anDtSet != null && anDtSet.Rows.Count > 0)
             {
                 List<int> lstUniqueValues = new List<int>();

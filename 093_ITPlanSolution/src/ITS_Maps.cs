@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using QuanoLix;
 using ZendeLin;
@@ -9,15 +9,15 @@ namespace ITPlanSolution
     /// <summary>
     /// Map Handling within the IT strategy.
     /// </summary>
-    [TorlafenClass("PresentationObjectHandler")]
-    public class ITS_Maps : TorlafenExecutable
+    [AlfaClass("PresentationObjectHandler")]
+    public class ITS_Maps : AlfaExecutable
     {
         /// <summary>
         /// OnGetData method is called when a fetch for new data is taking place in the data set
         /// <param name="anObject"> Get Data for the strategy maps of an IT strategy or a map folder</param>
         /// </summary>
-        [TorlafenMethod("PresentationObjectHandler", "OnGetData")]
-        public void OnGetData(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("PresentationObjectHandler", "OnGetData")]
+        public void OnGetData(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -33,7 +33,7 @@ namespace ITPlanSolution
                 {
                     case "ITStrategy":
                         {
-                            TorlafenSql sql = new TorlafenSql("ITStrategyMap", "ID,Name", "Name");
+                            AlfaSql sql = new AlfaSql("ITStrategyMap", "ID,Name", "Name");
                             // Maps filed in a folder are excluded here, so a strategy lists only
                             // its unfiled maps and each map shows in exactly one place.
                             sql.Where = "(AND ITStrategy Contains '" + anObject.BaseReference + "' Folder IS NULL)";
@@ -43,7 +43,7 @@ namespace ITPlanSolution
 
                     case "ITStrategyMapFolder":
                         {
-                            TorlafenSql sql = new TorlafenSql("ITStrategyMap", "ID,Name", "Name");
+                            AlfaSql sql = new AlfaSql("ITStrategyMap", "ID,Name", "Name");
                             // Folder maps are matched by folder alone; the strategy is not checked
                             // because a folder belongs to one strategy.
                             sql.Where = "Folder Contains '" + anObject.BaseReference + "'";
@@ -64,8 +64,8 @@ namespace ITPlanSolution
         /// This is called when an object is created from the parent
         /// </summary>
         /// <param name="anObject">parent object</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnCreateInstance")]
-        public void OnCreateInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnCreateInstance")]
+        public void OnCreateInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -82,7 +82,7 @@ namespace ITPlanSolution
                         // A map created in a folder is linked to both the folder and the folder's
                         // strategy, so it still belongs to the strategy it is listed under.
                         Cntx.AddRelation(anInfo.Reference, MetaAtt.ITStrategyMap.Folder, anObject.BaseReference);
-                        TorlafenInstance folder = Cntx.GetInstance(anObject.BaseReference);
+                        AlfaInstance folder = Cntx.GetInstance(anObject.BaseReference);
                         Cntx.AddRelation(anInfo.Reference, MetaAtt.ITStrategyMap.ITStrategy, Cntx.GetRefValue(folder, MetaAtt.ITStrategyMapFolder.ITStrategy));
                         break;
                 }
@@ -98,14 +98,14 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anObject">parent object</param>
         /// <param name="anInfo"> Action info</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnAddInstance")]
-        public void OnAddInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
+        public void OnAddInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
             {
                 string className = Cntx.GetClassName(anObject.BaseReference);
 
-                TorlafenReference parentITStrategy = anObject.BaseReference;
+                AlfaReference parentITStrategy = anObject.BaseReference;
 
                 // If anObject is an ITStrategyMapFolder, we have to take its parent strategy for comparison below.
                 if (className == MetaDef.ITStrategyMapFolder.Class)
@@ -115,12 +115,12 @@ namespace ITPlanSolution
                     parentITStrategy = Cntx.GetRefValue(anObject.BaseReference, MetaDef.ITStrategyMapFolder.ITStrategy);
                 }
 
-                TorlafenReference itStrategy = Cntx.GetRefValue(anInfo.Reference, MetaDef.ITStrategyMap.ITStrategy);
+                AlfaReference itStrategy = Cntx.GetRefValue(anInfo.Reference, MetaDef.ITStrategyMap.ITStrategy);
 
                 // You can't add a strategic map of another IT strategy
                 if (!parentITStrategy.Equals(itStrategy))
                 {
-                    throw new TorlafenSolutionException(SolTr.Translate("You cannot add a strategic map that is assigned to another IT strategy."));
+                    throw new AlfaSolutionException(SolTr.Translate("You cannot add a strategic map that is assigned to another IT strategy."));
                 }
 
                 if (className == MetaDef.ITStrategyMapFolder.Class)
@@ -153,8 +153,8 @@ namespace ITPlanSolution
         /// <param name="anObject">parent object</param>
         /// <param name="anInfo"> Action info</param>
         /// <param name="aFromRef"> reference to the "from" object</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnDuplicateInstance")]
-        public void OnDuplicateInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo, TorlafenReference aFromRef)
+        [AlfaMethod("PresentationObjectHandler", "OnDuplicateInstance")]
+        public void OnDuplicateInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo, AlfaReference aFromRef)
         {
             try
             {
@@ -177,7 +177,7 @@ namespace ITPlanSolution
 
                                 case MetaClass.ITStrategyMapFolder:
                                     Cntx.AddRelation(anInfo.Reference, MetaAtt.ITStrategyMap.Folder, anObject.BaseReference);
-                                    TorlafenInstance folder = Cntx.GetInstance(anObject.BaseReference);
+                                    AlfaInstance folder = Cntx.GetInstance(anObject.BaseReference);
                                     Cntx.AddRelation(anInfo.Reference, MetaAtt.ITStrategyMap.ITStrategy, Cntx.GetRefValue(folder, MetaAtt.ITStrategyMapFolder.ITStrategy));
                                     break;
                             }
@@ -186,7 +186,7 @@ namespace ITPlanSolution
                             // attribute.
                             string originalName = Cntx.GetStrValue(aFromRef, MetaAtt.ValueNode.Name);
                             anInfo.Instance.PutValue(MetaAtt.ITStrategyMap.Name, originalName);
-                            TorlafenRefArray publishedRefs = new TorlafenRefArray();
+                            AlfaRefArray publishedRefs = new AlfaRefArray();
                             // when the Strategy map is created from a value node, the objects of the value node
                             // are taken over as X and Y objects
                             if (Cntx.GetClassName(aFromRef) == MetaClass.ValueNode)
@@ -194,7 +194,7 @@ namespace ITPlanSolution
                                 // One row per architecture object of the value node; each object
                                 // fills at most one of the four left-joined columns and the rest
                                 // stay empty.
-                                TorlafenSql sqlLEP = new TorlafenSql(MetaClass.ValueNode, "OrgaUnit.RefStr," +
+                                AlfaSql sqlLEP = new AlfaSql(MetaClass.ValueNode, "OrgaUnit.RefStr," +
                                                                                   "BusinessProcess.RefStr," +
                                                                                   "MarketProduct.RefStr," +
                                                                                   "Domain.RefStr",
@@ -210,16 +210,16 @@ namespace ITPlanSolution
                                     "LEFTJOIN Domain " +
                                     "ON ValueNodeArch.Object = Domain.REFSTR";
                                 sqlLEP.Where = "ValueNode.REFSTR = " + aFromRef.ToSqlString();
-                                TorlafenDataSet dsLEPVM = Cntx.GetDataSet(sqlLEP);
+                                AlfaDataSet dsLEPVM = Cntx.GetDataSet(sqlLEP);
                                 // The four columns are merged into one list; the false argument is
                                 // passed unchanged for each column.
-                                TorlafenStrArray strArrayLEPVM = dsLEPVM.GetColumnStrArray("OrgaUnit.RefStr", false);
+                                AlfaStrArray strArrayLEPVM = dsLEPVM.GetColumnStrArray("OrgaUnit.RefStr", false);
                                 strArrayLEPVM.Add(dsLEPVM.GetColumnStrArray("BusinessProcess.RefStr", false));
                                 strArrayLEPVM.Add(dsLEPVM.GetColumnStrArray("MarketProduct.RefStr", false));
                                 strArrayLEPVM.Add(dsLEPVM.GetColumnStrArray("Domain.RefStr", false));
                                 for (int i = 0; i < strArrayLEPVM.Count; i++)
                                 {
-                                    TorlafenRefArray raLEPVM = new TorlafenRefArray(strArrayLEPVM[i]);
+                                    AlfaRefArray raLEPVM = new AlfaRefArray(strArrayLEPVM[i]);
                                     publishedRefs.Add(raLEPVM);
                                 }
                                 // An object reached through several rows would otherwise be linked
@@ -264,17 +264,17 @@ namespace ITPlanSolution
                         break;
 
                     case "CopyMap":
-                        TorlafenInstance sourceInstance = Cntx.ModelSource.GetActualInstance(aFromRef);
+                        AlfaInstance sourceInstance = Cntx.ModelSource.GetActualInstance(aFromRef);
 
                         // Copying stops with a message when the source cannot be read instead of
                         // creating an empty map.
                         if (sourceInstance == null)
                         {
-                            throw new TorlafenSolutionException(SolTr.Translate("The source instance has not been found."));
+                            throw new AlfaSolutionException(SolTr.Translate("The source instance has not been found."));
                         }
 
-                        TorlafenInstance targetInstance = anInfo.Instance;
-                        TorlafenReference targetInstanceRef = anInfo.Reference;
+                        AlfaInstance targetInstance = anInfo.Instance;
+                        AlfaReference targetInstanceRef = anInfo.Reference;
                         // The content is copied before the strategy and folder are set, so those
                         // parent links come from the target location, not the source.
                         ITStrategyManager.CreateMapAsCopy(Cntx, sourceInstance, targetInstance);
@@ -287,7 +287,7 @@ namespace ITPlanSolution
                                 break;
 
                             case MetaClass.ITStrategyMapFolder:
-                                TorlafenReference itStrategyRef = Cntx.GetRefValue(anObject.BaseReference, MetaAtt.ITStrategyMapFolder.ITStrategy);
+                                AlfaReference itStrategyRef = Cntx.GetRefValue(anObject.BaseReference, MetaAtt.ITStrategyMapFolder.ITStrategy);
                                 Cntx.AddRelation(targetInstanceRef, MetaAtt.ITStrategyMap.ITStrategy, itStrategyRef);
                                 Cntx.AddRelation(anInfo.Reference, MetaAtt.ITStrategyMap.Folder, anObject.BaseReference);
                                 break;
@@ -306,8 +306,8 @@ namespace ITPlanSolution
         /// This is called when an object is detached from the parent
         /// </summary>
         /// <param name="anObject">parent object</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnDetachInstance")]
-        public void OnDetachInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnDetachInstance")]
+        public void OnDetachInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -318,7 +318,7 @@ namespace ITPlanSolution
                     case MetaClass.ITStrategy:
                         // A map always belongs to a strategy, so detaching it from the strategy is
                         // refused; only deletion removes it there.
-                        throw new TorlafenSolutionException(SolTr.Translate("The IT strategy map can only be deleted from the IT strategy. It cannot be detached from the IT strategy."));
+                        throw new AlfaSolutionException(SolTr.Translate("The IT strategy map can only be deleted from the IT strategy. It cannot be detached from the IT strategy."));
 
                     case MetaClass.ITStrategyMapFolder:
                         // Detaching from a folder only takes the map out of the folder; its
@@ -337,15 +337,15 @@ namespace ITPlanSolution
         /// This is called when a selector is wishing to be retrieved
         /// </summary>
         /// <param name="anObject">parent object</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnGetSelector")]
-        public void OnGetSelector(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnGetSelector")]
+        public void OnGetSelector(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
             {
                 if (anInfo.Name == "CreateFromVM")
                 {
                     // get only the value nodes with the right stereotype
-                    TorlafenStrArray stereotypes = SolutionFactory.CreateValueManager(Cntx).GetStereotypes4MappingClass(MetaClass.ITStrategyMap);
+                    AlfaStrArray stereotypes = SolutionFactory.CreateValueManager(Cntx).GetStereotypes4MappingClass(MetaClass.ITStrategyMap);
                     string stereoSql = "";
                     // With no mapped stereotype only value nodes without a stereotype can be
                     // chosen, rather than all of them.
@@ -372,7 +372,7 @@ namespace ITPlanSolution
                 {
                     string className = Cntx.GetClassName(anObject.BaseReference);
 
-                    TorlafenReference parentITStrategy = anObject.BaseReference;
+                    AlfaReference parentITStrategy = anObject.BaseReference;
                     // If anObject is an ITStrategyMapFolder, we have to take its parent strategy for comparison below.
                     if (className == MetaDef.ITStrategyMapFolder.Class)
                     {

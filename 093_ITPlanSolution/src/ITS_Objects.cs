@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ITPlanSolution
@@ -8,7 +8,7 @@ namespace ITPlanSolution
     /// <summary>
     /// Contains methods that passes data which are relevant to the IT Strategy
     /// </summary>
-    [TorlafenClass("PresentationObjectHandler")]
+    [AlfaClass("PresentationObjectHandler")]
     public class ITS_Objects : ObjectRelationDataSet
     {
         /// <summary>
@@ -17,8 +17,8 @@ namespace ITPlanSolution
         /// <param name="anObject">parent object</param>
         /// <param name="anInfo"> Action info</param>
         /// <param name="aSrcRef"> Source refference</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnDuplicateInstance")]
-        public override void OnDuplicateInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo, TorlafenReference aSrcRef)
+        [AlfaMethod("PresentationObjectHandler", "OnDuplicateInstance")]
+        public override void OnDuplicateInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo, AlfaReference aSrcRef)
         {
             try
             {
@@ -37,8 +37,8 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anObject">parent object</param>
         /// <param name="anInfo"> Action info</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnDeleteInstance")]
-        public override void OnDeleteInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnDeleteInstance")]
+        public override void OnDeleteInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
             {

@@ -1,6 +1,6 @@
 using PrideRen;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Drawing;
 using System;
 
@@ -9,37 +9,37 @@ namespace ITPlanSolution
     /// <summary>
     /// Provides data about the IT strategy Rules place in the Matrix
     /// </summary>
-    [TorlafenClass("PresentationObjectHandler")]
-    public class ITS_StrategyRulesMatrix : TorlafenExecutable
+    [AlfaClass("PresentationObjectHandler")]
+    public class ITS_StrategyRulesMatrix : AlfaExecutable
     {
         /// <summary>
         /// Rows of the last OnGetData call; the add, detach and move handlers map matrix rows to
         /// rules through it, so they depend on data having been loaded first.
         /// </summary>
-        private TorlafenDataSet dsRules;
+        private AlfaDataSet dsRules;
 
         /// <summary>
         /// Fills the matrix with the strategy rules and their current and replacement objects
         /// </summary>
         /// <param name="anObject">Object to handle</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnGetData")]
-        public void OnGetData(TorlafenMatrix anObject)
+        [AlfaMethod("PresentationObjectHandler", "OnGetData")]
+        public void OnGetData(AlfaMatrix anObject)
         {
             try
             {
-                TorlafenReference biRef = anObject.BaseReference;
-                TorlafenSql sqlRules = new TorlafenSql(MetaClass.ITStrategyRule, MetaAtt.ITStrategyRule.Name + "," +
+                AlfaReference biRef = anObject.BaseReference;
+                AlfaSql sqlRules = new AlfaSql(MetaClass.ITStrategyRule, MetaAtt.ITStrategyRule.Name + "," +
                     MetaAtt.ITStrategyRule.SourceObjects + "," + MetaAtt.ITStrategyRule.TargetObjects, MetaDef.ITStrategyRule.Name);
                 sqlRules.Where = MetaAtt.ITStrategyRule.ITStrategy + " Contains '" + biRef + "'";
                 dsRules = Cntx.GetDataSet(sqlRules);
 
                 // All current and replacement objects of every rule are read in one query, so
                 // their names are fetched once for the whole matrix.
-                TorlafenRefArray ra = dsRules.GetColumnRefArray(MetaAtt.ITStrategyRule.SourceObjects);
+                AlfaRefArray ra = dsRules.GetColumnRefArray(MetaAtt.ITStrategyRule.SourceObjects);
                 ra.Add(dsRules.GetColumnRefArray(MetaAtt.ITStrategyRule.TargetObjects));
                 ra.RemoveDuplications();
 
-                TorlafenDataSet ds = Cntx.GetDataSet(ra, MetaDef.ValueNode.Name, "");
+                AlfaDataSet ds = Cntx.GetDataSet(ra, MetaDef.ValueNode.Name, "");
 
                 // Three columns (rule, current, replacement) and one header row plus one row per
                 // rule; for 4 rules the size is 3 by 5.
@@ -47,11 +47,11 @@ namespace ITPlanSolution
                 anObject.CreateItem(0, 1, SolTr.Translate("Current")).Picture = "arrow_right";
                 anObject.CreateItem(0, 2, SolTr.Translate("Replacement")).Picture = "arrow_right";
 
-                TorlafenRefArray xaOfWholeARMatrix = new TorlafenRefArray();
+                AlfaRefArray xaOfWholeARMatrix = new AlfaRefArray();
 
                 for (int i = 0; i < dsRules.Count; i++)
                 {
-                    TorlafenRefImage ri = dsRules.GetRefImage(i, MetaAtt.ITStrategyRule.Name, "");
+                    AlfaRefImage ri = dsRules.GetRefImage(i, MetaAtt.ITStrategyRule.Name, "");
                     anObject.CreateItem(i + 1, 0, ri);
 
                     ra = dsRules.GetRefArray(i, MetaAtt.ITStrategyRule.SourceObjects);
@@ -99,12 +99,12 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anObject">Object to handle</param>
         /// <param name="anInfo">Details about the action</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnCreateInstance")]
-        public void OnCreateInstance(TorlafenMatrix anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnCreateInstance")]
+        public void OnCreateInstance(AlfaMatrix anObject, AlfaActionInfo anInfo)
         {
             try
             {
-                TorlafenReference biRef = anObject.BaseReference;
+                AlfaReference biRef = anObject.BaseReference;
                 // A new rule is attached to the strategy shown in the matrix.
                 Cntx.PutValue(anInfo.Instance, MetaAtt.ITStrategyRule.ITStrategy, biRef);
             }
@@ -119,8 +119,8 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anObject">Object to handle</param>
         /// <param name="anInfo">Details about the action</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnAddInstance")]
-        public void OnAddInstance(TorlafenMatrix anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
+        public void OnAddInstance(AlfaMatrix anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -136,7 +136,7 @@ namespace ITPlanSolution
                     return;
                 }
 
-                TorlafenReference ruleRef = dsRules[row].Reference;
+                AlfaReference ruleRef = dsRules[row].Reference;
                 int column = anInfo.Column;
                 switch (column)
                 {
@@ -170,8 +170,8 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anObject">Object to handle</param>
         /// <param name="anInfo">Details about the action</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnDetachInstance")]
-        public void OnDetachInstance(TorlafenMatrix anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnDetachInstance")]
+        public void OnDetachInstance(AlfaMatrix anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -186,7 +186,7 @@ namespace ITPlanSolution
                     return;
                 }
 
-                TorlafenReference ruleRef = dsRules[row].Reference;
+                AlfaReference ruleRef = dsRules[row].Reference;
                 int column = anInfo.Column;
                 switch (column)
                 {
@@ -213,15 +213,15 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anObject">Object to handle</param>
         /// <param name="anInfo">Details about the action</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnCanDropItem")]
-        public void OnCanDropItem(TorlafenMatrix anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnCanDropItem")]
+        public void OnCanDropItem(AlfaMatrix anObject, AlfaActionInfo anInfo)
         {
             try
             {
                 // Dropping on the header row or the rule name column is rejected.
                 if (anInfo.Row == 0 || anInfo.Column == 0)
                 {
-                    throw new TorlafenSolutionException(SolTr.Translate("Invalid operation."));
+                    throw new AlfaSolutionException(SolTr.Translate("Invalid operation."));
                 }
             }
             catch (Exception exception)
@@ -235,12 +235,12 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anObject">Object to handle</param>
         /// <param name="anInfo">Details about the action</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnMoveItem")]
-        public void OnMoveItem(TorlafenMatrix anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnMoveItem")]
+        public void OnMoveItem(AlfaMatrix anObject, AlfaActionInfo anInfo)
         {
             try
             {
-                TorlafenActionDropInfo dinfo = (TorlafenActionDropInfo)anInfo.Argument;
+                AlfaActionDropInfo dinfo = (AlfaActionDropInfo)anInfo.Argument;
                 // Both rows are shifted by one for the header row, as in OnAddInstance.
                 int targetRow = anInfo.Row - 1;
                 int targetColumn = anInfo.Column;
@@ -254,15 +254,15 @@ namespace ITPlanSolution
 
                 if (targetRow < 0 || targetRow >= dsRules.Count || sourceRow < 0 || sourceRow >= dsRules.Count)
                 {
-                    throw new TorlafenSolutionException(SolTr.Translate("Invalid operation."));
+                    throw new AlfaSolutionException(SolTr.Translate("Invalid operation."));
                 }
 
-                TorlafenReference targetRuleRef = dsRules[targetRow].Reference;
-                TorlafenReference sourceRuleRef = dsRules[sourceRow].Reference;
+                AlfaReference targetRuleRef = dsRules[targetRow].Reference;
+                AlfaReference sourceRuleRef = dsRules[sourceRow].Reference;
 
                 if (targetColumn <= 0 || sourceColumn <= 0)
                 {
-                    throw new TorlafenSolutionException(SolTr.Translate("Invalid operation."));
+                    throw new AlfaSolutionException(SolTr.Translate("Invalid operation."));
                 }
 
                 // The names are crossed: sourceRelName follows the target column and targetRelName

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ITPlanSolution
@@ -8,22 +8,22 @@ namespace ITPlanSolution
     /// <summary>
     /// All methods that passes data to IT Sub unit model.
     /// </summary>
-    [TorlafenClass("PresentationObjectHandler")]
-    public class ITUnitSubUnitsDataSet : TorlafenExecutable
+    [AlfaClass("PresentationObjectHandler")]
+    public class ITUnitSubUnitsDataSet : AlfaExecutable
     {
         /// <summary>
         /// OnGetData method is called when a fetch for new data is taking place in the data set
         /// <param name="anObject"> Get Data for the sub-units of an IT unit</param>
         /// </summary>
-        [TorlafenMethod("PresentationObjectHandler", "OnGetData")]
-        public void OnGetData(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("PresentationObjectHandler", "OnGetData")]
+        public void OnGetData(AlfaPresentationDataSet anObject)
         {
             try
             {
                 // Only direct sub-units are listed, not the whole hierarchy below the unit.
-                TorlafenRefArray ra = Cntx.GetRefArrayValue(anObject.BaseReference, MetaRel.ITUnit.ConsistsOf);
-                TorlafenDataSet ds = Cntx.GetDataSet(ra, MetaAtt.ITUnit.Name + "," + MetaAtt.ITUnit.Description, MetaDef.ITUnit.Name);
-                ds.Info = new TorlafenDataSetInfo();
+                AlfaRefArray ra = Cntx.GetRefArrayValue(anObject.BaseReference, MetaRel.ITUnit.ConsistsOf);
+                AlfaDataSet ds = Cntx.GetDataSet(ra, MetaAtt.ITUnit.Name + "," + MetaAtt.ITUnit.Description, MetaDef.ITUnit.Name);
+                ds.Info = new AlfaDataSetInfo();
                 // Column captions are set by position: 0 is the name and 1 the description.
                 ds.Info.CreateColInfo(SolTr.Translate("Sub-Units"), 0, 50, true);
                 ds.Info.CreateColInfo(SolTr.Translate("Description"), 1, 50, true);
@@ -41,8 +41,8 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anObject">parent object</param>
         /// <param name="anInfo"> Action info</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnCreateInstance")]
-        public void OnCreateInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnCreateInstance")]
+        public void OnCreateInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -59,8 +59,8 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anObject">parent object</param>
         /// <param name="anInfo"> Action info</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnAddInstance")]
-        public void OnAddInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
+        public void OnAddInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -69,7 +69,7 @@ namespace ITPlanSolution
                 if (Cntx.GetAllObjectsRecursive(anObject.BaseReference, MetaDef.ITUnit.BelongsTo).Contains(anInfo.Reference))
                 {
                     //This operation is not allowed as it would create a loop in the organization's hierarchy.
-                    throw new TorlafenSolutionException(SolTr.Translate("Attempt to create a loop in the organization hierarchy.") +
+                    throw new AlfaSolutionException(SolTr.Translate("Attempt to create a loop in the organization hierarchy.") +
                         SolTr.Translate("You have either selected the same organization that you are currently working with or a parent of that organization.") +
                         SolTr.Translate("You cannot define the selected organization's parent to be subordinate to the organization. Please select a subordinate organization."));
                 }
@@ -86,8 +86,8 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anObject">parent object</param>
         /// <param name="anInfo"> detached instance information</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnDetachInstance")]
-        public void OnDetachInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnDetachInstance")]
+        public void OnDetachInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -104,8 +104,8 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anObject">parent object</param>
         /// <param name="anInfo">Action details </param>
-        [TorlafenMethod("PresentationObjectHandler", "OnGetSelector")]
-        public void OnGetSelector(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnGetSelector")]
+        public void OnGetSelector(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
             {

@@ -1,6 +1,6 @@
 using PrideRen;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections.Generic;
 
@@ -9,20 +9,20 @@ namespace ITPlanSolution
     /// <summary>
     /// Handles contract items
     /// </summary>
-    [TorlafenClass("PresentationObjectHandler")]
+    [AlfaClass("PresentationObjectHandler")]
     public class LCS_CNTR_Items : ObjectRelationDataSet
     {
         /// <summary>
         /// OnGetData method is called when a fetch for new data is taking place in the data set
         /// </summary>
         /// <param name="anObject"> Get Data for the items of a contract</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnGetData")]
-        public override void OnGetData(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("PresentationObjectHandler", "OnGetData")]
+        public override void OnGetData(AlfaPresentationDataSet anObject)
         {
             try
             {
                 this.ReadDefinition(anObject);
-                TorlafenStrArray columns = new TorlafenStrArray(vx.GetClassShowProps(MetaClass.ContractItem), ',');
+                AlfaStrArray columns = new AlfaStrArray(vx.GetClassShowProps(MetaClass.ContractItem), ',');
                 // Currency is removed as a property column and shown as the currency symbol next
                 // to the cost columns.
                 columns.Remove(MetaDef.ContractItem.Currency);
@@ -40,23 +40,23 @@ namespace ITPlanSolution
                 if (costIndex != Constants.UnknownIndex)
                     columns.Insert(costIndex + 1, "Currency.Symbol");
 
-                TorlafenSql sql = new TorlafenSql(MetaClass.ContractItem, columns.ToCommaString(), columns.ToCommaString());
+                AlfaSql sql = new AlfaSql(MetaClass.ContractItem, columns.ToCommaString(), columns.ToCommaString());
                 sql.Join = "LEFTJOIN Currency ON Currency.REFSTR = ContractItem.Currency";
                 sql.Where = String.Format("ContractItem.Contract = '{0}'", anObject.BaseReference);
 
-                TorlafenDataSet ds = Cntx.GetDataSet(sql);
-                ds.Info = new TorlafenDataSetInfo() { FixedColCount = vx.NumberOfFixedColumns };
+                AlfaDataSet ds = Cntx.GetDataSet(sql);
+                ds.Info = new AlfaDataSetInfo() { FixedColCount = vx.NumberOfFixedColumns };
 
                 for (int ii = 0; ii < ds.Columns.Count; ii++)
                 {
-                    columns = new TorlafenStrArray(ds.Columns[ii], '.');
+                    columns = new AlfaStrArray(ds.Columns[ii], '.');
                     //only columns of the form Class.Property get a caption
                     if (columns.Count == 2)
                     {
-                        TorlafenClass cls = Cntx.FindClassByName(columns[0]);
+                        AlfaClass cls = Cntx.FindClassByName(columns[0]);
                         if (cls != null)
                         {
-                            TorlafenProperty prop = cls.GetProperty(columns[1]);
+                            AlfaProperty prop = cls.GetProperty(columns[1]);
                             if (prop != null)
                             {
                                 if (cls.Name == MetaClass.Currency)
@@ -83,21 +83,21 @@ namespace ITPlanSolution
         /// <param name="anObject">Object to handle</param>
         /// <param name="anInfo">New object's details </param>
         /// <param name="ictObj">Item to duplicate</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnDuplicateInstance")]
-        public override void OnDuplicateInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo, TorlafenReference ictObj)
+        [AlfaMethod("PresentationObjectHandler", "OnDuplicateInstance")]
+        public override void OnDuplicateInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo, AlfaReference ictObj)
         {
             try
             {
                 // The new item is first created through the normal create handler so it is linked
                 // to the contract before values are copied.
                 this.OnCreateInstance(anObject, anInfo);
-                TorlafenReference newContractItemRef = anInfo.Instance.Reference;
+                AlfaReference newContractItemRef = anInfo.Instance.Reference;
                 // Only name, start and end date are copied onto the new item.
                 Cntx.CopyInstance(ictObj, newContractItemRef, MetaAtt.ContractItem.Name + "," +                                                              
                                    MetaAtt.ContractItem.StartDate + "," + MetaAtt.ContractItem.EndDate);
 
                 //create the contract deliverable
-                TorlafenInstance newDeliverable = Cntx.CreateInstance(MetaClass.ContractDeliverable);
+                AlfaInstance newDeliverable = Cntx.CreateInstance(MetaClass.ContractDeliverable);
                 // A deliverable links the new item to the architecture element it was duplicated
                 // from, taking that element's name.
                 Cntx.CopyInstance(ictObj, newDeliverable.Reference, MetaAtt.ContractDeliverable.Name);

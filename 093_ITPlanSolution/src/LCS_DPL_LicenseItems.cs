@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ITPlanSolution
@@ -8,8 +8,8 @@ namespace ITPlanSolution
     /// <summary>
     /// Deployment Manager
     /// </summary>
-    [TorlafenClass("PresentationObjectHandler")]
-    public class LCS_DPL_LicenseItems : TorlafenExecutable
+    [AlfaClass("PresentationObjectHandler")]
+    public class LCS_DPL_LicenseItems : AlfaExecutable
     {
         protected LicenseServerManager _lcsManager;
 
@@ -31,8 +31,8 @@ namespace ITPlanSolution
         /// OnGetData is called when a fetch for new data is taking place in the data set
         /// <param name="anObject"> Data set to fill</param>
         /// </summary>
-        [TorlafenMethod("EditorHandler", "OnGetData")]
-        public void OnGetData(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetData")]
+        public void OnGetData(AlfaPresentationDataSet anObject)
         {
         }
 
@@ -45,8 +45,8 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="anObject">Parent Object</param>
         /// <param name="anInfo">Action details </param>
-        [TorlafenMethod("PresentationObjectHandler", "OnExecuteAction")]
-        public void OnExecuteAction(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnExecuteAction")]
+        public void OnExecuteAction(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
             {

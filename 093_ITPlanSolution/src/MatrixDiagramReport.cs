@@ -1,7 +1,7 @@
 #nullable enable
 namespace ITPlanSolution
 {
-    using TorlafenCore;
+    using AlfaCore;
     using QuanoLix;
     using System.Collections;
     using System.Drawing;
@@ -35,14 +35,14 @@ namespace ITPlanSolution
         public bool CanDragContentItem { get; set; }
 
         // the TorlafenClassSettings the Pseudo Class inherits
-        public TorlafenClassSettings? PseudoClassSettings { get; set; }
-        private TorlafenDataSet? dsRowHeaders;
-        private TorlafenDataSet? dsColHeaders;
+        public AlfaClassSettings? PseudoClassSettings { get; set; }
+        private AlfaDataSet? dsRowHeaders;
+        private AlfaDataSet? dsColHeaders;
         string userItemSource = "ReportItems:ObjectIconItem";
         private PictureFactory? _pictureFactory;
         bool bUseColumnIndex = true;
 
-        public MatrixDiagramReport(ITorlafenContext aCntx, MatrixDiagramReportDef aDef) : base(aCntx)
+        public MatrixDiagramReport(IAlfaContext aCntx, MatrixDiagramReportDef aDef) : base(aCntx)
         {
             this.reportDef = aDef;
             this.defItemSize = this.reportDef.ItemSize;
@@ -52,8 +52,8 @@ namespace ITPlanSolution
 			userItemSource = SolutionOptionsManager.GetUserItemSource(aCntx, "ReportItems:ObjectIconItem");
         }
 
-        public TorlafenDataSet? RowHeaders { get => dsRowHeaders; set => dsRowHeaders = value; }
-        public TorlafenDataSet? ColHeaders { get => dsColHeaders; set => dsColHeaders = value; }
+        public AlfaDataSet? RowHeaders { get => dsRowHeaders; set => dsRowHeaders = value; }
+        public AlfaDataSet? ColHeaders { get => dsColHeaders; set => dsColHeaders = value; }
 
         private MatrixDiagramReportDef ReportDef
         {
@@ -95,8 +95,8 @@ namespace ITPlanSolution
 		private MatrixReportItem CreateItem(
             int aRow,
             int aCol,
-            TorlafenRefImage aRefImage,
-            TorlafenDataSetRow? dsRow,
+            AlfaRefImage aRefImage,
+            AlfaDataSetRow? dsRow,
             int aPictureColIndex = -1)
         {
             MatrixReportCell cell = GetCell(aRow, aCol);
@@ -106,12 +106,12 @@ namespace ITPlanSolution
                 item.SetAttributesFromRow(dsRow);
                 if (aPictureColIndex >= 0)
                 {
-                    item.PictureImage = this._pictureFactory!.GetPictureAsTorlafenImage(dsRow.Values[aPictureColIndex]);
+                    item.PictureImage = this._pictureFactory!.GetPictureAsAlfaImage(dsRow.Values[aPictureColIndex]);
                 }
             }
             else if(!aRefImage.IsEmpty)
             {
-				item.Stereotype = TorlafenDiagramManager.GetClassStereotypeIndex(this.cntx.ModelSource, aRefImage);
+				item.Stereotype = AlfaDiagramManager.GetClassStereotypeIndex(this.cntx.ModelSource, aRefImage);
             }
 
             SetItemAttributes(item);
@@ -128,7 +128,7 @@ namespace ITPlanSolution
         {
         }
 
-        public void CreateReport(TorlafenReference aBaseRef, TorlafenReference aContextRef, TorlafenPresentationObject anObject)
+        public void CreateReport(AlfaReference aBaseRef, AlfaReference aContextRef, AlfaPresentationObject anObject)
         {
             this.cells.Clear();
             this.baseRef = aBaseRef;
@@ -147,8 +147,8 @@ namespace ITPlanSolution
 			if (this.reportDef.ShowLegend)
             {
                 this.legend = anObject.CreateLegend();
-                this.legendGroups = new Dictionary<string, TorlafenPOLegendGroup>();
-                this.legendGroupEntries = new Dictionary<Tuple<string, string>, TorlafenPOLegendItem>();
+                this.legendGroups = new Dictionary<string, AlfaPOLegendGroup>();
+                this.legendGroupEntries = new Dictionary<Tuple<string, string>, AlfaPOLegendItem>();
             }
 
             this.PrepareReportContext();
@@ -334,8 +334,8 @@ namespace ITPlanSolution
         private void CreateHeaderItems()
         {
             var sqlParams = new NameValueCollection();
-            var rowEndRows = new TorlafenDataSetRowArray();
-            var colEndRows = new TorlafenDataSetRowArray();
+            var rowEndRows = new AlfaDataSetRowArray();
+            var colEndRows = new AlfaDataSetRowArray();
             Size headerSize = new Size(1, 1);
             bool bTreeRows = false;
             bool bTreeCols = false;
@@ -380,12 +380,12 @@ namespace ITPlanSolution
 			// of 2 gives a header depth of 3.
 			if (bTreeRows)
             {
-                int n = rowEndRows.Cast<TorlafenDataSetRow>().Max(aRow => aRow.Level);
+                int n = rowEndRows.Cast<AlfaDataSetRow>().Max(aRow => aRow.Level);
                 headerSize.Width = n + 1;
             }
             if (bTreeCols)
             {
-                int n = colEndRows.Cast<TorlafenDataSetRow>().Max(aRow => aRow.Level);
+                int n = colEndRows.Cast<AlfaDataSetRow>().Max(aRow => aRow.Level);
                 headerSize.Height = n + 1;
             }
             // The header band is added on top of the body size, so body cell (r, c) lives at (r +
@@ -418,8 +418,8 @@ namespace ITPlanSolution
             // a text "Name" property.
             if (!this.baseRef.IsEmpty)
             {
-                TorlafenClass? cls = this.cntx.FindClassById(this.baseRef.ClassId);
-                if (cls == null || cls.Name == "TORLAFEN_REPORT")
+                AlfaClass? cls = this.cntx.FindClassById(this.baseRef.ClassId);
+                if (cls == null || cls.Name == "ALFA_REPORT")
                 {
                     return;
                 }
@@ -430,7 +430,7 @@ namespace ITPlanSolution
                     clsName = this.cntx.ModelSource.GetClassAndStereotypeName(baseRef);
                 }
                 string imgSearch = "";
-                TorlafenClassSettings? settings = this.cntx.ModelSource.Solution.GetClassSettings(clsName, false);
+                AlfaClassSettings? settings = this.cntx.ModelSource.Solution.GetClassSettings(clsName, false);
                 if (settings != null && settings.ImageProperties != "")
                 {
                     imgSearch = settings.ImageProperties;
@@ -447,8 +447,8 @@ namespace ITPlanSolution
 
                 if (imgSearch == "")
                 {
-                    TorlafenProperty? prop = cls.GetProperty("Name");
-                    if (prop != null && prop.Type == TorlafenValueType.Text)
+                    AlfaProperty? prop = cls.GetProperty("Name");
+                    if (prop != null && prop.Type == AlfaValueType.Text)
                     {
                         imgSearch = prop.Name;
                     }
@@ -458,10 +458,10 @@ namespace ITPlanSolution
                 {
                     return;
                 }
-                TorlafenRefImage refImage = new TorlafenRefImage();
+                AlfaRefImage refImage = new AlfaRefImage();
                 // A caption is used only when the query returns exactly one row for the base
                 // reference.
-                TorlafenDataSet ds = this.cntx.ModelSource.GetTransactionalDataSet(new TorlafenRefArray(baseRef), imgSearch, "");
+                AlfaDataSet ds = this.cntx.ModelSource.GetTransactionalDataSet(new AlfaRefArray(baseRef), imgSearch, "");
                 if (ds != null && ds.Count == 1)
                 {
                     refImage = ds.GetRefImage(0, " ");
@@ -478,7 +478,7 @@ namespace ITPlanSolution
         /// This returns whether any header source is a tree. A preset dataset replaces the
         /// configured row queries.
         /// </summary>
-        protected virtual bool GetRowHeaderEndRows(TorlafenDataSetRowArray rowEndRows, NameValueCollection sqlParams)
+        protected virtual bool GetRowHeaderEndRows(AlfaDataSetRowArray rowEndRows, NameValueCollection sqlParams)
         {
             if (this.dsRowHeaders != null)
             {
@@ -489,8 +489,8 @@ namespace ITPlanSolution
             // enough to turn on tree layout.
             for (int i = 0; i < reportDef!.RowQueries.Count; i++)
             {
-                TorlafenSearchEntry entry = (TorlafenSearchEntry)reportDef.RowQueries[i];
-                TorlafenDataSet ds = this.GetDataSet(entry, sqlParams);
+                AlfaSearchEntry entry = (AlfaSearchEntry)reportDef.RowQueries[i];
+                AlfaDataSet ds = this.GetDataSet(entry, sqlParams);
                 if (GetEndRows(ds, rowEndRows))
                 {
                     bTreeRows = true;
@@ -499,7 +499,7 @@ namespace ITPlanSolution
             return bTreeRows;
         }
 
-        protected virtual bool GetColumnHeaderEndRows(TorlafenDataSetRowArray colEndRows, NameValueCollection sqlParams)
+        protected virtual bool GetColumnHeaderEndRows(AlfaDataSetRowArray colEndRows, NameValueCollection sqlParams)
         {
             if(this.dsColHeaders != null)
             {
@@ -508,8 +508,8 @@ namespace ITPlanSolution
             bool bTreeCols = false;
             for (int i = 0; i < reportDef!.ColumnQueries.Count; i++)
             {
-                TorlafenSearchEntry entry = (TorlafenSearchEntry)reportDef.ColumnQueries[i];
-                TorlafenDataSet ds = this.GetDataSet(entry, sqlParams);
+                AlfaSearchEntry entry = (AlfaSearchEntry)reportDef.ColumnQueries[i];
+                AlfaDataSet ds = this.GetDataSet(entry, sqlParams);
                 if (GetEndRows(ds, colEndRows))
                 {
                     bTreeCols = true;
@@ -518,7 +518,7 @@ namespace ITPlanSolution
             return bTreeCols;
         }
 
-        private void CreateRowHeaderItems(TorlafenDataSetRowArray rowEndRows, Size aHeaderSize, bool bTreeRows, bool bRowSpanItems)
+        private void CreateRowHeaderItems(AlfaDataSetRowArray rowEndRows, Size aHeaderSize, bool bTreeRows, bool bRowSpanItems)
         {
             MatrixReportItem? item = null;
             // Leaf row headers start just below the column header band. Each leaf's column is its
@@ -526,14 +526,14 @@ namespace ITPlanSolution
             int row = aHeaderSize.Height;
             int col = aHeaderSize.Width - 1;
 
-            TorlafenDataSetRowArray parentRows = new TorlafenDataSetRowArray();
-            var refs = new TorlafenRefArray(rowEndRows.Select(r => r.Reference).ToList());
+            AlfaDataSetRowArray parentRows = new AlfaDataSetRowArray();
+            var refs = new AlfaRefArray(rowEndRows.Select(r => r.Reference).ToList());
             // This loads the instances of all leaf references in one call before items are created
             // for them.
-            this.cntx.ModelSource.GetInstances(new TorlafenInstRefArray(refs));
+            this.cntx.ModelSource.GetInstances(new AlfaInstRefArray(refs));
             for (int j = 0; j < rowEndRows.Count; j++)
             {
-                TorlafenDataSetRow aRow = rowEndRows[j];
+                AlfaDataSetRow aRow = rowEndRows[j];
                 col = aRow.Level;
                 item = this.CreateHeaderItem(row, col, aRow, false, true);
                 this.GetCell(row, col).Hint = item.Image; // merely used for creation of stereotype images
@@ -556,12 +556,12 @@ namespace ITPlanSolution
                 col = aHeaderSize.Width - 1;
                 while (parentRows.Count > 0)
                 {
-                    TorlafenDataSetRowArray currRows = parentRows;
-                    parentRows = new TorlafenDataSetRowArray();
+                    AlfaDataSetRowArray currRows = parentRows;
+                    parentRows = new AlfaDataSetRowArray();
                     col--;
                     for (int i = 0; i < currRows.Count; i++)
                     {
-                        TorlafenDataSetRow aRow = currRows[i];
+                        AlfaDataSetRow aRow = currRows[i];
                         if (aRow.Level < col)
                         {
                             parentRows.Add(aRow);
@@ -616,20 +616,20 @@ namespace ITPlanSolution
             }
         }
 
-        private void CreateColumnHeaderItems(TorlafenDataSetRowArray colEndRows, Size aHeaderSize, bool bTreeColumns, bool bColSpanItems)
+        private void CreateColumnHeaderItems(AlfaDataSetRowArray colEndRows, Size aHeaderSize, bool bTreeColumns, bool bColSpanItems)
         {
             // Leaf column headers start right of the row header band. Each leaf's row is its tree
             // level.
             int col = aHeaderSize.Width;
             int row = aHeaderSize.Height - 1;
 
-            TorlafenDataSetRowArray parentRows = new TorlafenDataSetRowArray();
+            AlfaDataSetRowArray parentRows = new AlfaDataSetRowArray();
             MatrixReportItem? item;
-            var refs = new TorlafenRefArray(colEndRows.Select(r => r.Reference).ToList());
-            this.cntx.ModelSource.GetInstances(new TorlafenInstRefArray(refs));
+            var refs = new AlfaRefArray(colEndRows.Select(r => r.Reference).ToList());
+            this.cntx.ModelSource.GetInstances(new AlfaInstRefArray(refs));
             for (int j = 0; j < colEndRows.Count; j++)
             {
-                TorlafenDataSetRow aRow = colEndRows[j];
+                AlfaDataSetRow aRow = colEndRows[j];
                 row = aRow.Level;
                 item = this.CreateHeaderItem(row, col, aRow, true, false);
                 this.GetCell(row, col).Hint = item.Image; // merely used for creation of stereotype images
@@ -648,12 +648,12 @@ namespace ITPlanSolution
                 row = aHeaderSize.Height - 1;
                 while (parentRows.Count > 0)
                 {
-                    TorlafenDataSetRowArray currRows = parentRows;
-                    parentRows = new TorlafenDataSetRowArray();
+                    AlfaDataSetRowArray currRows = parentRows;
+                    parentRows = new AlfaDataSetRowArray();
                     row--;
                     for (int i = 0; i < currRows.Count; i++)
                     {
-                        TorlafenDataSetRow aRow = currRows[i];
+                        AlfaDataSetRow aRow = currRows[i];
                         if (aRow.Level < row)
                         {
                             parentRows.Add(aRow);
@@ -710,7 +710,7 @@ namespace ITPlanSolution
         /// duplicates, so GetIndex gives a stable header position and -1 when the string is
         /// missing.
         /// </summary>
-        protected class StringDictArray : TorlafenStrArray
+        protected class StringDictArray : AlfaStrArray
         {
             Dictionary<string, int> indexDict = new Dictionary<string, int>();
             public StringDictArray()
@@ -755,10 +755,10 @@ namespace ITPlanSolution
         /// Header rows without a reference get ids under the reserved pseudo class. Ids start at 1
         /// for each CreateReport call because the counter is reset there.
         /// </summary>
-        public TorlafenReference GetNextPseudoRef()
+        public AlfaReference GetNextPseudoRef()
         {
             this.pseudoInstId++;
-            return new TorlafenReference(pseudoClassId, pseudoInstId);
+            return new AlfaReference(pseudoClassId, pseudoInstId);
         }
 
         /// <summary>
@@ -767,9 +767,9 @@ namespace ITPlanSolution
         /// is a reference to the <see cref="TorlafenReference"/> for that item.
         /// Probable this will change in the future to keep more information about the row.
         /// </summary>
-        private MatrixReportItem CreateHeaderItem(int iRow, int iCol, TorlafenDataSetRow aRow, bool bAddXObj, bool bAddYObj)
+        private MatrixReportItem CreateHeaderItem(int iRow, int iCol, AlfaDataSetRow aRow, bool bAddXObj, bool bAddYObj)
         {
-            TorlafenReference aRef = aRow.Reference;
+            AlfaReference aRef = aRow.Reference;
             // The pseudo reference is written back to the dataset row, so later uses of the row
             // see the same reference.
             if (aRef.IsEmpty)
@@ -814,7 +814,7 @@ namespace ITPlanSolution
             {
                 img = aRow.ToString(true);
             }
-            TorlafenRefImage refImage = new TorlafenRefImage(aRef, img);
+            AlfaRefImage refImage = new AlfaRefImage(aRef, img);
 
             MatrixReportItem item = this.CreateItem(iRow, iCol, refImage, aRow);
             if(this.reportDef is KanbanReportDataWorkbenchDef)
@@ -828,7 +828,7 @@ namespace ITPlanSolution
             string val = img;
             if (aRef.ClassId != pseudoClassId)
                 val = aRef.ToString();
-            TorlafenValue? refVal = null;
+            AlfaValue? refVal = null;
             if (custRow != null && custRow.HeaderValueColumn != -1)
             {
                 refVal = aRow[custRow.HeaderValueColumn];
@@ -841,7 +841,7 @@ namespace ITPlanSolution
             // items, enum, status and state markers set colours only.
             if(this.reportDef is KanbanReportDataWorkbenchDef)
             {
-				if (!TorlafenReference.IsNullOrEmpty(item.Reference) && item.Reference.ClassId != pseudoClassId)
+				if (!AlfaReference.IsNullOrEmpty(item.Reference) && item.Reference.ClassId != pseudoClassId)
 				{
                     // is a kanban item
 					item.Tag = null;
@@ -869,7 +869,7 @@ namespace ITPlanSolution
 							indicatorIdx = this.dsColHeaders.GetColIndex("__RoleTypeRef__");
 							if (indicatorIdx >= 0)
 							{
-								TorlafenReference roleRef = aRow.GetReference(indicatorIdx);
+								AlfaReference roleRef = aRow.GetReference(indicatorIdx);
 								item.RelItemRef = roleRef;
 							}
 						}
@@ -880,7 +880,7 @@ namespace ITPlanSolution
 							indicatorIdx = this.dsColHeaders.GetColIndex("__GenericAttributeRef__");
 							if (indicatorIdx >= 0)
 							{
-								TorlafenReference gaRef = aRow.GetReference(indicatorIdx);
+								AlfaReference gaRef = aRow.GetReference(indicatorIdx);
 								item.RelItemRef = gaRef;
 							}
 							indicatorIdx = this.dsColHeaders.GetColIndex("__IsEnum__");
@@ -927,7 +927,7 @@ namespace ITPlanSolution
 							indicatorIdx = this.dsRowHeaders.GetColIndex("__RoleTypeRef__");
 							if (indicatorIdx >= 0)
 							{
-								TorlafenReference roleRef = aRow.GetReference(indicatorIdx);
+								AlfaReference roleRef = aRow.GetReference(indicatorIdx);
 								item.RelItemRef = roleRef;
 							}
 						}
@@ -938,7 +938,7 @@ namespace ITPlanSolution
 							indicatorIdx = this.dsRowHeaders.GetColIndex("__GenericAttributeRef__");
 							if (indicatorIdx >= 0)
 							{
-								TorlafenReference gaRef = aRow.GetReference(indicatorIdx);
+								AlfaReference gaRef = aRow.GetReference(indicatorIdx);
 								item.RelItemRef = gaRef;
 							}
 							indicatorIdx = this.dsRowHeaders.GetColIndex("__IsEnum__");
@@ -1062,16 +1062,16 @@ namespace ITPlanSolution
             return item;
         }
 
-        private bool GetEndRows(TorlafenDataSet ds, TorlafenDataSetRowArray endRows)
+        private bool GetEndRows(AlfaDataSet ds, AlfaDataSetRowArray endRows)
         {
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
                 return false;
             }
             // Rows are expanded first so that every nested level is listed. Only rows without
             // children are collected, in expanded order.
             ds.ExpandAllRows();
-            foreach (TorlafenDataSetRow row in ds.Rows!)
+            foreach (AlfaDataSetRow row in ds.Rows!)
             {
                 if (row.Rows == null || row.Rows.Count == 0)
                 {
@@ -1081,17 +1081,17 @@ namespace ITPlanSolution
             return ds.IsTree;
         }
 
-		protected virtual void FilterCellItemsDataSet(TorlafenDataSet ds)
+		protected virtual void FilterCellItemsDataSet(AlfaDataSet ds)
         {
 
         }
 
-		protected virtual void HandleRefImageArrayCells(TorlafenDataSet ds)
+		protected virtual void HandleRefImageArrayCells(AlfaDataSet ds)
         {
 
         }
 
-		protected virtual void HandleCellItemsDataSet(TorlafenDataSet ds)
+		protected virtual void HandleCellItemsDataSet(AlfaDataSet ds)
         {
 
         }
@@ -1119,14 +1119,14 @@ namespace ITPlanSolution
                             sqlParams[":COLUMNREF"] = x.ToString();
                             for (int m = 0; m < reportDef.CellQueries.Count; m++)
                             {
-                                TorlafenSearchEntry entry = (TorlafenSearchEntry)reportDef.CellQueries[m];
-                                TorlafenDataSet ds = this.GetDataSet(entry, sqlParams, this.reportDef);
-                                if (!TorlafenDataSet.IsNullOrEmpty(ds))
+                                AlfaSearchEntry entry = (AlfaSearchEntry)reportDef.CellQueries[m];
+                                AlfaDataSet ds = this.GetDataSet(entry, sqlParams, this.reportDef);
+                                if (!AlfaDataSet.IsNullOrEmpty(ds))
                                 {
                                     int pictureColIndex = this.reportDef.PictureColName.HasContent() ? ds.GetColIndex(this.reportDef.PictureColName) : -1;
                                     for (int n = 0; n < ds.Count; n++)
                                     {
-                                        TorlafenDataSetRow dsRow = ds[n];
+                                        AlfaDataSetRow dsRow = ds[n];
                                         // i indexes columns and j indexes rows, so the row
                                         // argument is j offset by the header band height.
                                         item = this.CreateItem(j + this.headerSize.Height, i + this.headerSize.Width, ds.GetRefImage(n, " "), dsRow , pictureColIndex);
@@ -1149,9 +1149,9 @@ namespace ITPlanSolution
                     int rowIdx = reportDef.RowRefIndex - 1;
                     for (int m = 0; m < reportDef.CellQueries.Count; m++)
                     {
-                        TorlafenSearchEntry entry = (TorlafenSearchEntry)reportDef.CellQueries[m];
-                        TorlafenDataSet ds = this.GetDataSet(entry, sqlParams, this.reportDef);
-                        if (!TorlafenDataSet.IsNullOrEmpty(ds))
+                        AlfaSearchEntry entry = (AlfaSearchEntry)reportDef.CellQueries[m];
+                        AlfaDataSet ds = this.GetDataSet(entry, sqlParams, this.reportDef);
+                        if (!AlfaDataSet.IsNullOrEmpty(ds))
                         {
                             this.FilterCellItemsDataSet(ds);
                             this.HandleRefImageArrayCells(ds);
@@ -1163,7 +1163,7 @@ namespace ITPlanSolution
                             {
                                 if (this.reportDef is KanbanReportDataWorkbenchDef kanbanDef)
                                 {
-                                    TorlafenStrArray visibleColNames = new TorlafenStrArray();
+                                    AlfaStrArray visibleColNames = new AlfaStrArray();
                                     for (int k = 0; k < (kanbanDef.ImageColumns?.Count ?? 0); k++)
                                     {
                                         string colName = kanbanDef.DataWorkbench.GetFirstVisiblePropertyColName(kanbanDef.ImageColumns![k], null);
@@ -1193,14 +1193,14 @@ namespace ITPlanSolution
                                 {
                                     pictureColIndex = this.reportDef.PictureColName.HasContent() ? ds.GetColIndex(this.reportDef.PictureColName) : -1;
                                 }
-                                TorlafenStrArray imgCols = new TorlafenStrArray();
+                                AlfaStrArray imgCols = new AlfaStrArray();
                                 if (info!.ImageColumn != -1)
                                 {
                                     imgCols.Add(ds.Columns[info.ImageColumn]);
                                 }
                                 else
                                 {
-                                    TorlafenStrArray? limitedColumnNames = null;
+                                    AlfaStrArray? limitedColumnNames = null;
                                     if (info!.ImageColumns?.Count > 0)
                                     {
                                         limitedColumnNames = info!.ImageColumns;
@@ -1268,8 +1268,8 @@ namespace ITPlanSolution
                                             y = 0;
                                         }
                                     }
-                                    TorlafenRefImage refImage = ds.GetRefImage(n, strImgCols, " ");
-                                    TorlafenDataSetRow row = ds[n];
+                                    AlfaRefImage refImage = ds.GetRefImage(n, strImgCols, " ");
+                                    AlfaDataSetRow row = ds[n];
                                     item = this.CreateItem(x + this.headerSize.Height, y + this.headerSize.Width, refImage, row, pictureColIndex);
                                     SetItemCategories(item, row);
                                     item.CanDrag = CanDragContentItem;
@@ -1292,7 +1292,7 @@ namespace ITPlanSolution
             this._pictureFactory = null;
         }
 
-        void SetItemCategories(MatrixReportItem anItem, TorlafenDataSetRow aRow )
+        void SetItemCategories(MatrixReportItem anItem, AlfaDataSetRow aRow )
         {
             anItem.AddCategories("SEMOBJ", aRow.Category);
 		}
@@ -1446,14 +1446,14 @@ namespace ITPlanSolution
             return ok;
         }
 
-        public void CreateLegend(TorlafenPresentationObject anObject)
+        public void CreateLegend(AlfaPresentationObject anObject)
         {
-            TorlafenPOLegend legend = anObject.CreateLegend();
+            AlfaPOLegend legend = anObject.CreateLegend();
             ReportColorRule.AddToLegend(legend, reportDef!.ColorRules);
             ReportIndicatorRule.AddToLegend(legend, reportDef.IndicatorRules);
-            if(anObject is TorlafenMatrix)
+            if(anObject is AlfaMatrix)
             {
-				TorlafenMatrix aMatrix = (TorlafenMatrix)anObject;
+				AlfaMatrix aMatrix = (AlfaMatrix)anObject;
 				ReportConnectionRule.AddToLegend(legend, aMatrix.ConnectionItems);
 			}
             if(!string.IsNullOrWhiteSpace(reportDef.CellElementHeightCaption))
@@ -1464,7 +1464,7 @@ namespace ITPlanSolution
             }
         }
 
-        public void RenderToMatrix(TorlafenMatrix aMatrix)
+        public void RenderToMatrix(AlfaMatrix aMatrix)
         {
             aMatrix.MatrixSize = matrixSize;
             aMatrix.BColor = reportDef!.BackColor;
@@ -1479,7 +1479,7 @@ namespace ITPlanSolution
             aMatrix.IndicatorBarMargins = reportDef.IndicatorBarMargins;
             aMatrix.ItemBorderColor = this.reportDef.BorderColor;
 
-            Dictionary<TorlafenReference, string> instanceIconCache = new Dictionary<TorlafenReference, string>();
+            Dictionary<AlfaReference, string> instanceIconCache = new Dictionary<AlfaReference, string>();
             for (int i = 0; i < this.cells.Count; i++)
             {
                 MatrixReportCell cell = this.cells[i];
@@ -1499,7 +1499,7 @@ namespace ITPlanSolution
             this.RenderItemConnections(aMatrix);
         }
 
-        private void RenderItemConnections(TorlafenMatrix aMatrix)
+        private void RenderItemConnections(AlfaMatrix aMatrix)
         {
 			this.connectionRuleManager.BuildItemsHash(aMatrix);
 
@@ -1507,12 +1507,12 @@ namespace ITPlanSolution
 
 			foreach (ReportConnectionRuleInfo info in this.connectionRuleManager.RulesInfo)
             {
-                TorlafenMatrixItem? itemFrom = this.connectionRuleManager.FindItemByRef(info.XRefFrom, info.YRefFrom, info.ItemRefFrom);
-                TorlafenMatrixItem? itemTo = this.connectionRuleManager.FindItemByRef(info.XRefTo, info.YRefTo, info.ItemRefTo);
+                AlfaMatrixItem? itemFrom = this.connectionRuleManager.FindItemByRef(info.XRefFrom, info.YRefFrom, info.ItemRefFrom);
+                AlfaMatrixItem? itemTo = this.connectionRuleManager.FindItemByRef(info.XRefTo, info.YRefTo, info.ItemRefTo);
 
                 if (itemFrom != null && itemTo != null)
                 {
-                    TorlafenConnectionItem link = aMatrix.CreateConnection(itemFrom, itemTo, info.Name);
+                    AlfaConnectionItem link = aMatrix.CreateConnection(itemFrom, itemTo, info.Name);
                     link.LineWidth = info.LineWidth;
                     link.BackColor = info.BackColor;
                     link.DashStyle = info.DashStyle;
@@ -1568,9 +1568,9 @@ namespace ITPlanSolution
             }
         }
 
-        private void RenderSingleItem(TorlafenMatrix aMatrix, MatrixReportCell aCell, MatrixReportItem anItem, Dictionary<TorlafenReference, string> instanceIconCache)
+        private void RenderSingleItem(AlfaMatrix aMatrix, MatrixReportCell aCell, MatrixReportItem anItem, Dictionary<AlfaReference, string> instanceIconCache)
         {
-            TorlafenMatrixItem item = aMatrix.CreateItem(aCell.Row, aCell.Column, new TorlafenRefImage(anItem.Reference, anItem.Image));
+            AlfaMatrixItem item = aMatrix.CreateItem(aCell.Row, aCell.Column, new AlfaRefImage(anItem.Reference, anItem.Image));
             item.HeightMultiplier = anItem.HeightMultiplier;
             item.Stereotype = anItem.Stereotype;
             item.Category = anItem.Category;
@@ -1589,7 +1589,7 @@ namespace ITPlanSolution
             // real objects.
             if (anItem.Reference.ClassId == pseudoClassId)
             {
-                item.Reference = TorlafenReference.Empty;
+                item.Reference = AlfaReference.Empty;
             }
 
             if(anItem.BorderColor == Color.Empty)
@@ -1653,13 +1653,13 @@ namespace ITPlanSolution
             }
         }
 
-        private void SetIndicator(TorlafenMatrixItem anUserItem, IndicatorInfo indicatorInfo, int aPosition)
+        private void SetIndicator(AlfaMatrixItem anUserItem, IndicatorInfo indicatorInfo, int aPosition)
         {
             indicatorInfo.IndicatorIndex = aPosition;
             anUserItem.Indicators.Add(indicatorInfo);
         }
 
-        public static TorlafenPresentationDiagram.UserItemIndicatorDef GetIndicatorDef(double indicatorVal, string indicatorStr)
+        public static AlfaPresentationDiagram.UserItemIndicatorDef GetIndicatorDef(double indicatorVal, string indicatorStr)
         {
             string position = "I1";
             string legacyValue = "";
@@ -1679,13 +1679,13 @@ namespace ITPlanSolution
             }
 
             return
-                new TorlafenPresentationDiagram.UserItemIndicatorDef(
+                new AlfaPresentationDiagram.UserItemIndicatorDef(
                     position,
                     indicatorStr,
                     legacyValue);
         }
 
-        public void RenderToDiagram(TorlafenDiagram aDiagram)
+        public void RenderToDiagram(AlfaDiagram aDiagram)
         {
             SizeF max = SizeF.Empty;
             this.RenderGridArea(aDiagram);
@@ -1710,7 +1710,7 @@ namespace ITPlanSolution
             aDiagram.PagePresenter = new DiagramPagePresenterLeafNode();
         }
 
-        private void RenderGridArea(TorlafenDiagram aDiagram)
+        private void RenderGridArea(AlfaDiagram aDiagram)
         {
             if (matrixSize.Width <= 0 || matrixSize.Height <= 0)
             {
@@ -1727,15 +1727,15 @@ namespace ITPlanSolution
             bounds.Width = rect.Right - bounds.X;
             bounds.Height = rect.Bottom - bounds.Y;
 
-            TorlafenDiagramNode rectangleItem = (TorlafenDiagramNode)aDiagram.CreateObject("Rectangle");
-            rectangleItem.Box = new TorlafenDRect(bounds.X, bounds.Y, bounds.Width, bounds.Height);
+            AlfaDiagramNode rectangleItem = (AlfaDiagramNode)aDiagram.CreateObject("Rectangle");
+            rectangleItem.Box = new AlfaDRect(bounds.X, bounds.Y, bounds.Width, bounds.Height);
 
             rectangleItem.PenAttr.Color = this.reportDef!.BorderColor;
             rectangleItem.BackColor = this.reportDef!.BackColor;
-            rectangleItem.SetStateFlags(TorlafenDiagramObjectState.noReverse, true);
+            rectangleItem.SetStateFlags(AlfaDiagramObjectState.noReverse, true);
 
-            TorlafenDPoint p0 = new TorlafenDPoint();
-            TorlafenDPoint p1 = new TorlafenDPoint();
+            AlfaDPoint p0 = new AlfaDPoint();
+            AlfaDPoint p1 = new AlfaDPoint();
 
             // vert lines
             p0.Y = bounds.Top;
@@ -1747,7 +1747,7 @@ namespace ITPlanSolution
                 cell = this.GetCell(0, i);
                 p0.X = cell.X;
                 p1.X = cell.X;
-                TorlafenDiagramLine l = (TorlafenDiagramLine)aDiagram.CreateObject("Line");
+                AlfaDiagramLine l = (AlfaDiagramLine)aDiagram.CreateObject("Line");
                 l.PenAttr.Color = this.reportDef!.GridColor;
                 l.Points.Add(p0);
                 l.Points.Add(p1);
@@ -1761,14 +1761,14 @@ namespace ITPlanSolution
                 p0.Y = cell.Y;
                 p1.Y = cell.Y;
 
-                TorlafenDiagramLine l = (TorlafenDiagramLine)aDiagram.CreateObject("Line");
+                AlfaDiagramLine l = (AlfaDiagramLine)aDiagram.CreateObject("Line");
                 l.PenAttr.Color = this.reportDef!.GridColor;
                 l.Points.Add(p0);
                 l.Points.Add(p1);
             }
         }
 
-        private void RenderCell(MatrixReportCell aCell, TorlafenDiagram aDiagram)
+        private void RenderCell(MatrixReportCell aCell, AlfaDiagram aDiagram)
         {
             for (int j = 0; j < aCell.Items.Count; j++)
             {
@@ -1780,13 +1780,13 @@ namespace ITPlanSolution
             }
         }
 
-        private void RenderItemToDiagram(TorlafenDiagram aDiagram, MatrixReportItem anItem)
+        private void RenderItemToDiagram(AlfaDiagram aDiagram, MatrixReportItem anItem)
         {
             RectangleF rect = anItem.Rectangle;
             string sourceNode = this.userItemSource;
 
             var itemRect =
-                new TorlafenDRect(
+                new AlfaDRect(
                     rect.Left,
                     rect.Top,
                     rect.Width,
@@ -1800,7 +1800,7 @@ namespace ITPlanSolution
                 itemRect.Inflate(-borderWidthInMM / 2, -borderWidthInMM / 2);
             }
 
-            TorlafenDiagramUserItem item = aDiagram.CreateNode(anItem.Reference, sourceNode, itemRect, false);
+            AlfaDiagramUserItem item = aDiagram.CreateNode(anItem.Reference, sourceNode, itemRect, false);
             anItem.RenderToDiagramItem(
                 item,
                 renderCategories: true,
@@ -1812,7 +1812,7 @@ namespace ITPlanSolution
 
 		#region data methods
 
-		protected virtual string PreprocessSearchEntryQuery(TorlafenSearchEntry aSearchEntry)
+		protected virtual string PreprocessSearchEntryQuery(AlfaSearchEntry aSearchEntry)
         {
             return aSearchEntry.Query.Trim();
         }
@@ -1821,13 +1821,13 @@ namespace ITPlanSolution
         /// When instances are used for retrieving query data, only load instances if the
         /// <paramref name="reportDef"/>'s PictureColName is non-empty and <paramref name="ds"/> doesn't contain that column.
         /// </summary>
-        public bool LoadInstancesForReport(MatrixDiagramReportDef reportDef, TorlafenDataSet ds)
+        public bool LoadInstancesForReport(MatrixDiagramReportDef reportDef, AlfaDataSet ds)
         {
             if (reportDef == null)
             {
                 return false;
             }
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
                 return false;
             }
@@ -1847,7 +1847,7 @@ namespace ITPlanSolution
 			return true;
         }
 
-		public virtual TorlafenDataSet? GetDataSet(TorlafenSearchEntry aSearchEntry, NameValueCollection sqlParams, MatrixDiagramReportDef? reportDef = null)
+		public virtual AlfaDataSet? GetDataSet(AlfaSearchEntry aSearchEntry, NameValueCollection sqlParams, MatrixDiagramReportDef? reportDef = null)
         {
             string sqlStr = PreprocessSearchEntryQuery(aSearchEntry);
             if (sqlStr == "")
@@ -1856,16 +1856,16 @@ namespace ITPlanSolution
             }
             // The query is first bound to the row and column parameters. When there is no
             // presentation object it is bound a second time to the base and context references.
-            sqlStr = TorlafenSql.GetParametrizedSql(this.Cntx.ModelSource, sqlStr, new TorlafenRefArray() { TorlafenReference.Empty }, TorlafenReference.Empty, sqlParams, useQueryProtection: false);
+            sqlStr = AlfaSql.GetParametrizedSql(this.Cntx.ModelSource, sqlStr, new AlfaRefArray() { AlfaReference.Empty }, AlfaReference.Empty, sqlParams, useQueryProtection: false);
 
-            TorlafenReport? localReport = null;
+            AlfaReport? localReport = null;
             if (this.pObject != null)
             {
-                localReport = this.pObject.View.ViewDef.OwnerTag as TorlafenReport;
+                localReport = this.pObject.View.ViewDef.OwnerTag as AlfaReport;
             }
-            CustomReportExecutor aExecutor = new CustomReportExecutor(cntx.ModelSource, TorlafenDbRestrictedUserType.User, localReport);
+            CustomReportExecutor aExecutor = new CustomReportExecutor(cntx.ModelSource, AlfaDbRestrictedUserType.User, localReport);
 
-            TorlafenDataSet? ds = null;
+            AlfaDataSet? ds = null;
             if (this.pObject != null)
             {
                 ds = aExecutor.ExecuteQuery(this.pObject, sqlStr, "", this.baseRef, this.contextRef);
@@ -1886,7 +1886,7 @@ namespace ITPlanSolution
             }
             else
             {
-                sqlStr = TorlafenSql.GetParametrizedSql(this.Cntx.ModelSource, sqlStr, this.baseRef, this.contextRef, null!);
+                sqlStr = AlfaSql.GetParametrizedSql(this.Cntx.ModelSource, sqlStr, this.baseRef, this.contextRef, null!);
                 ds = aExecutor.GetDataSetByBriritorQuery(sqlStr);
             }
 
@@ -1895,9 +1895,9 @@ namespace ITPlanSolution
             return ds;
         }
 
-        public void SetColumnInfoToDataSet(TorlafenDataSet? ds)
+        public void SetColumnInfoToDataSet(AlfaDataSet? ds)
         {
-            if (!TorlafenDataSet.IsNullOrEmpty(ds))
+            if (!AlfaDataSet.IsNullOrEmpty(ds))
             {
                 // All rows share one column info object, which CreateItem and CreateHeaderItem
                 // read back through UserData.
@@ -1908,7 +1908,7 @@ namespace ITPlanSolution
                 // can use it later when we create the matrix items
                 // and gather the information like SetAttributesFromRow and SetCategoryFromRow
                 ds!.Tag = info;
-                foreach (TorlafenDataSetRow row in ds.Rows!)
+                foreach (AlfaDataSetRow row in ds.Rows!)
                 {
                     row.UserData = info;
                 }
@@ -1918,7 +1918,7 @@ namespace ITPlanSolution
 
         private void SetItemAttributes(MatrixReportItem anItem)
         {
-            TorlafenClassSettings? settings = null;
+            AlfaClassSettings? settings = null;
             if (anItem.Reference.ClassId == pseudoClassId)
             {
                 settings = this.PseudoClassSettings;
@@ -1988,9 +1988,9 @@ namespace ITPlanSolution
             connectionRuleManager.InitRules(this.reportDef!.ConnectionRules, this.cells);
         }
 
-		protected TorlafenMatrixItem? FindItem(TorlafenMatrix anObject, int iRow, int iCol)
+		protected AlfaMatrixItem? FindItem(AlfaMatrix anObject, int iRow, int iCol)
         {
-            TorlafenMatrixCell? cell = anObject.GetCell(iRow, iCol);
+            AlfaMatrixCell? cell = anObject.GetCell(iRow, iCol);
             if (cell == null)
             {
                 return null;
@@ -2001,14 +2001,14 @@ namespace ITPlanSolution
             }
             else
             {
-                return (TorlafenMatrixItem)cell.Items[0];
+                return (AlfaMatrixItem)cell.Items[0];
             }
         }
 
         // used by invert mappings
-        public TorlafenMatrixItem? FindItem(TorlafenMatrix anObject, int iRow, int iCol, TorlafenReference aRef)
+        public AlfaMatrixItem? FindItem(AlfaMatrix anObject, int iRow, int iCol, AlfaReference aRef)
         {
-            TorlafenMatrixCell? cell = anObject.GetCell(iRow, iCol);
+            AlfaMatrixCell? cell = anObject.GetCell(iRow, iCol);
             if (cell == null)
             {
                 return null;
@@ -2017,7 +2017,7 @@ namespace ITPlanSolution
             {
                 return null;
             }
-            foreach (TorlafenMatrixItem item in cell.Items)
+            foreach (AlfaMatrixItem item in cell.Items)
             {
                 if (item.Reference.Equals(aRef))
                 {
@@ -2027,11 +2027,11 @@ namespace ITPlanSolution
             return null;
         }
 
-        public Tuple<TorlafenMatrixItem, TorlafenMatrixItem?>? GetAxisItems(TorlafenMatrix anObject, int iRow, int iCol)
+        public Tuple<AlfaMatrixItem, AlfaMatrixItem?>? GetAxisItems(AlfaMatrix anObject, int iRow, int iCol)
         {
-            TorlafenMatrixItem? xItem = null;
-            TorlafenMatrixItem? yItem = null;
-            TorlafenMatrixItem? item;
+            AlfaMatrixItem? xItem = null;
+            AlfaMatrixItem? yItem = null;
+            AlfaMatrixItem? item;
             if (anObject.FixedRowCount > 0 && iCol >= 0)
             {
                 // The nearest header row above the body that has an item gives the column header
@@ -2058,7 +2058,7 @@ namespace ITPlanSolution
                     }
                 }
             }
-            return new Tuple<TorlafenMatrixItem, TorlafenMatrixItem?>(xItem!, yItem);
+            return new Tuple<AlfaMatrixItem, AlfaMatrixItem?>(xItem!, yItem);
         }
 
         public class MatrixReportItem : DiagramItemBase
@@ -2072,7 +2072,7 @@ namespace ITPlanSolution
                 this.borderColor = Color.Empty;
             }
 
-            public MatrixReportItem(MatrixReportCell aCell, TorlafenRefImage aRefImage)
+            public MatrixReportItem(MatrixReportCell aCell, AlfaRefImage aRefImage)
             {
                 this.cell = aCell;
                 this.reference = aRefImage.Reference;
@@ -2103,7 +2103,7 @@ namespace ITPlanSolution
             }
         }
 
-        public class MatrixReportItemArray : TorlafenObjectArray
+        public class MatrixReportItemArray : AlfaObjectArray
         {
             public MatrixReportItemArray()
                 : base(4)
@@ -2190,7 +2190,7 @@ namespace ITPlanSolution
             }
         }
 
-        public class MatrixReportCellArray : TorlafenObjectArray
+        public class MatrixReportCellArray : AlfaObjectArray
         {
             public MatrixReportCellArray() : base(4)
             {

@@ -5,11 +5,11 @@ using System.IO.Compression;
 using System.Linq;
 using System.Xml;
 using QuanoLix;
-using QuanoLix.TorlafenVib;
+using QuanoLix.AlfaVib;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
-using Util = QuanoLix.TorlafenUtil;
+using Util = QuanoLix.AlfaUtil;
 
 namespace ITPlanSolution
 {
@@ -19,7 +19,7 @@ namespace ITPlanSolution
     /// the element tag from GetXMLTAG, so a subclass that overrides it reads and writes its own
     /// tag.
     /// </summary>
-    public class MatrixDiagramReportDef : CustomReportBaseDef, ITorlafenXmlSerializable
+    public class MatrixDiagramReportDef : CustomReportBaseDef, IAlfaXmlSerializable
     {
         /// <summary>
         /// The XML stores the member name ("Explicit" or "Implicit") through ToString, not the byte
@@ -42,11 +42,11 @@ namespace ITPlanSolution
         /// MarginsLRBDesign show. The lookup is null-conditional and type-tested, so a missing
         /// member or a non-descriptor Data value changes nothing.
         /// </summary>
-        public static void SetPartialMarginsVisibility(TorlafenObjDescriptor anObjDescr)
+        public static void SetPartialMarginsVisibility(AlfaObjDescriptor anObjDescr)
         {
             void hideMarginMember(string aMarginName, string aMemgerName)
             {
-                if (((TorlafenObjPropDescriptor)anObjDescr.FindMember(aMarginName))?.Data is TorlafenObjDescriptor aObjDescriptor)
+                if (((AlfaObjPropDescriptor)anObjDescr.FindMember(aMarginName))?.Data is AlfaObjDescriptor aObjDescriptor)
                 {
                     aObjDescriptor.SetMemberVisible(aMemgerName, false);
                 }
@@ -56,7 +56,7 @@ namespace ITPlanSolution
             hideMarginMember(nameof(IndicatorBarMarginsDesign), "Top");
         }
 
-        protected readonly TorlafenModelSource _ms;
+        protected readonly AlfaModelSource _ms;
         protected string name = "";
 
         protected CellReferenceType cellReference = CellReferenceType.Implicit;
@@ -80,9 +80,9 @@ namespace ITPlanSolution
         /// The constructor overwrites this static default with the value from the model source's
         /// GUI scheme.
         /// </summary>
-        public Rectangle InsetMargins { get; set; } = TorlafenGuiScheme.DefaultMatrixItemInsetMargins;
-        public Rectangle RightIconMargins { get; set; } = TorlafenMatrix.DefaultRightIconMargins;
-        public Rectangle IndicatorBarMargins { get; set; } = TorlafenMatrix.DefaultIndicatorBarMargins;
+        public Rectangle InsetMargins { get; set; } = AlfaGuiScheme.DefaultMatrixItemInsetMargins;
+        public Rectangle RightIconMargins { get; set; } = AlfaMatrix.DefaultRightIconMargins;
+        public Rectangle IndicatorBarMargins { get; set; } = AlfaMatrix.DefaultIndicatorBarMargins;
 
         public string PictureColName { get; set; } = string.Empty;
 
@@ -98,7 +98,7 @@ namespace ITPlanSolution
 
         public const string XMLTAG = "MatrixReportDef";
 
-        public MatrixDiagramReportDef(TorlafenModelSource aMs)
+        public MatrixDiagramReportDef(AlfaModelSource aMs)
         {
             this._ms = aMs;
             this.InsetMargins = aMs.GuiScheme.MatrixItemInsetMargins;
@@ -350,8 +350,8 @@ namespace ITPlanSolution
             itemPadding = Rectangle.FromLTRB(2, 2, 2, 2);
             margin = Rectangle.FromLTRB(5, 5, 5, 5);
             InsetMargins = _ms.GuiScheme.MatrixItemInsetMargins;
-            RightIconMargins = TorlafenMatrix.DefaultRightIconMargins;
-            IndicatorBarMargins = TorlafenMatrix.DefaultIndicatorBarMargins;
+            RightIconMargins = AlfaMatrix.DefaultRightIconMargins;
+            IndicatorBarMargins = AlfaMatrix.DefaultIndicatorBarMargins;
             rowQueries.Clear();
             columnQueries.Clear();
             cellQueries.Clear();
@@ -554,17 +554,17 @@ namespace ITPlanSolution
                     case nameof(InsetMargins):
                         // The fallback is the static default, not the scheme value that Reset
                         // assigned.
-                        InsetMargins = AttributeManager.ParseEdgeRectangle(reader.Value, TorlafenGuiScheme.DefaultMatrixItemInsetMargins);
+                        InsetMargins = AttributeManager.ParseEdgeRectangle(reader.Value, AlfaGuiScheme.DefaultMatrixItemInsetMargins);
                         break;
 
                     case nameof(RightIconMargins):
-                        RightIconMargins = AttributeManager.ParseEdgeRectangle(reader.Value, PrideRen.TorlafenMatrix.DefaultRightIconMargins);
+                        RightIconMargins = AttributeManager.ParseEdgeRectangle(reader.Value, PrideRen.AlfaMatrix.DefaultRightIconMargins);
                         break;
 
                     case nameof(IndicatorBarMargins):
                         try
                         {
-                            IndicatorBarMargins = AttributeManager.ParseEdgeRectangle(reader.Value, PrideRen.TorlafenMatrix.DefaultIndicatorBarMargins);
+                            IndicatorBarMargins = AttributeManager.ParseEdgeRectangle(reader.Value, PrideRen.AlfaMatrix.DefaultIndicatorBarMargins);
                         }
                         catch { }
                         break;
@@ -666,7 +666,7 @@ namespace ITPlanSolution
         /// and after reading it becomes White. A border width of 1.0 is not written and reads back
         /// as 1.0.
         /// </summary>
-        public override void WriteAttributes(TorlafenXmlWriter writer)
+        public override void WriteAttributes(AlfaXmlWriter writer)
         {
             base.WriteAttributes(writer);
 
@@ -681,11 +681,11 @@ namespace ITPlanSolution
             writer.WriteAttributeString("ItemPadding", itemPadding.ConvertToXmlString());
             writer.WriteAttributeString("Margin", margin.ConvertToXmlString());
             if (backColor != Color.Empty)
-                writer.WriteAttributeString("BackColor", TorlafenColorTranslator.ToHtml(backColor));
+                writer.WriteAttributeString("BackColor", AlfaColorTranslator.ToHtml(backColor));
             if (gridColor != Color.Empty)
-                writer.WriteAttributeString("GridColor", TorlafenColorTranslator.ToHtml(gridColor));
+                writer.WriteAttributeString("GridColor", AlfaColorTranslator.ToHtml(gridColor));
             if (borderColor != Color.Empty)
-                writer.WriteAttributeString("BorderColor", TorlafenColorTranslator.ToHtml(borderColor));
+                writer.WriteAttributeString("BorderColor", AlfaColorTranslator.ToHtml(borderColor));
             writer.WriteAttributeString("ItemSize", XmlConvert.ToString(itemSize.Width) + ", " + XmlConvert.ToString(itemSize.Height));
             if (itemBorderWidth != 1.0F)
                 writer.WriteAttributeString("ItemBorderWidth", XmlConvert.ToString(itemBorderWidth));
@@ -707,7 +707,7 @@ namespace ITPlanSolution
         /// The start element, then attributes, then children. Attributes have to be written before
         /// any child element is started.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(GetXMLTAG());
             this.WriteAttributes(writer);
@@ -721,7 +721,7 @@ namespace ITPlanSolution
         /// order: connection, then color, then indicator. The casts require every list entry to
         /// have the matching rule or query type.
         /// </summary>
-        protected virtual void WriteXmlElements(TorlafenXmlWriter writer)
+        protected virtual void WriteXmlElements(AlfaXmlWriter writer)
         {
             if (rowQueries.Count > 0)
             {

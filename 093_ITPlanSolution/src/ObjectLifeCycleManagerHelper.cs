@@ -5,7 +5,7 @@ using System.Collections;
 
 using QuanoLix;
 using CyriZa;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using MibeNor;
 
@@ -18,7 +18,7 @@ namespace ITPlanSolution
         /// coloured by the matching phase definition of the class lifecycle, and then one centre
         /// item for the active period. A missing entry in lcHash adds no phase items.
         /// </summary>
-        public static void FillGanttRow(ITorlafenContext aCntx, TorlafenGanttDiagramRow aGanttRow, TorlafenReference aSemRef, DateTime aStart, DateTime anEnd,
+        public static void FillGanttRow(IAlfaContext aCntx, AlfaGanttDiagramRow aGanttRow, AlfaReference aSemRef, DateTime aStart, DateTime anEnd,
             Hashtable lcHash, bool bShowPhaseLifeCycle=true)
         {
             if(bShowPhaseLifeCycle)
@@ -32,8 +32,8 @@ namespace ITPlanSolution
                     for(int i = 0; i < olcHash.Count; i++)
                     {
                         ObjectPhase phase = olcHash[i];
-                        TorlafenRefImage ri = new TorlafenRefImage(phase.Reference, phase.NameTr);
-                        TorlafenGanttItem anItem = new TorlafenGanttItem(aCntx.ModelSource.GuiScheme, ri, phase.Start, phase.End);
+                        AlfaRefImage ri = new AlfaRefImage(phase.Reference, phase.NameTr);
+                        AlfaGanttItem anItem = new AlfaGanttItem(aCntx.ModelSource.GuiScheme, ri, phase.Start, phase.End);
                         // When the class has no lifecycle, or no definition matches the phase
                         // name, the item keeps its default colour.
                         if(lc != null)
@@ -50,14 +50,14 @@ namespace ITPlanSolution
             // when both ends are known.
             if(aStart != DateTime.MinValue && anEnd != DateTime.MinValue)
             {
-                TorlafenGanttItem anItem = new TorlafenGanttItem(aCntx.ModelSource.GuiScheme, aStart, anEnd);
-                anItem.ItemType = TorlafenGanttItemType.center;
+                AlfaGanttItem anItem = new AlfaGanttItem(aCntx.ModelSource.GuiScheme, aStart, anEnd);
+                anItem.ItemType = AlfaGanttItemType.center;
                 anItem.SetDefaultTimeLineColor(aCntx, aSemRef);
                 aGanttRow.Items.Add(anItem);
             }
         }
         
-        public static void PrepareShiftOperation(ITorlafenContext aCntx, TorlafenRefArray refs, TorlafenActionInfo anInfo)
+        public static void PrepareShiftOperation(IAlfaContext aCntx, AlfaRefArray refs, AlfaActionInfo anInfo)
         {
             PrepareShiftOperation(aCntx, refs, anInfo, true);
         }
@@ -67,29 +67,29 @@ namespace ITPlanSolution
         /// the user cannot edit are dropped without notice, and an error is raised only when none
         /// are left.
         /// </summary>
-        public static void PrepareShiftOperation(ITorlafenContext aCntx, TorlafenRefArray refs, TorlafenActionInfo anInfo, bool bCheckRights)
+        public static void PrepareShiftOperation(IAlfaContext aCntx, AlfaRefArray refs, AlfaActionInfo anInfo, bool bCheckRights)
         {
-            TorlafenClass aClass = aCntx.ModelSource.FindClassByName("CntxShiftTime");
+            AlfaClass aClass = aCntx.ModelSource.FindClassByName("CntxShiftTime");
             if(aClass == null)
-                throw new TorlafenSolutionException(SolTr.Translate("Class <CntxShiftTime> does not exist"));
+                throw new AlfaSolutionException(SolTr.Translate("Class <CntxShiftTime> does not exist"));
 
             // Without rights checking, the caller's array is stored as it is.
-            TorlafenRefArray objects = refs;
+            AlfaRefArray objects = refs;
             if(bCheckRights == true)
             {
-                TorlafenRefArray newList = new TorlafenRefArray();
+                AlfaRefArray newList = new AlfaRefArray();
                 for(int i=0; i < refs.Count; i++)
                 {
-                    TorlafenReference reference = refs[i];
+                    AlfaReference reference = refs[i];
                     if(aCntx.RightsManager.HasEditRights(reference))
                         newList.Add(reference);
                 }
                 if(newList.Count == 0)
-                    throw new TorlafenSolutionException(Tr.Translate("You do not have the required access permissions to edit the selected objects."));
+                    throw new AlfaSolutionException(Tr.Translate("You do not have the required access permissions to edit the selected objects."));
                 objects = newList;
             }
 
-            TorlafenInstance anInstance = aCntx.ModelSource.CreateTmpInstance(aClass);
+            AlfaInstance anInstance = aCntx.ModelSource.CreateTmpInstance(aClass);
             anInstance.PutValue("Objects", objects);
 
             anInfo.NextOperation = ButtonOperation.TopWindow;
@@ -100,7 +100,7 @@ namespace ITPlanSolution
         /// Moves the object's StartDate and EndDate by the given offset, then applies the same
         /// offset to the dependents listed by GetTimeShiftInfo.
         /// </summary>
-        public static void ShiftObjectInTime(ITorlafenContext aCntx, TorlafenReference anObjRef, DateTime aStart, DateTime anEnd,
+        public static void ShiftObjectInTime(IAlfaContext aCntx, AlfaReference anObjRef, DateTime aStart, DateTime anEnd,
             int iYears, int iMonths, int iDays)
         {
             // Objects without both dates are skipped silently, and so are their dependents,
@@ -114,7 +114,7 @@ namespace ITPlanSolution
             if(iMonths == int.MinValue)   iMonths = 0;
             if(iDays == int.MinValue)     iDays = 0;
 
-            TorlafenClass aClass = aCntx.ModelSource.FindClassById(anObjRef.ClassId);
+            AlfaClass aClass = aCntx.ModelSource.FindClassById(anObjRef.ClassId);
             if(aClass == null)
                 return;
 
@@ -130,7 +130,7 @@ namespace ITPlanSolution
             }
             catch(Exception)
             {
-                throw new TorlafenSolutionException(string.Format(SolTr.Translate("The resulting date is less than {0} or more than {1} ({2})"),
+                throw new AlfaSolutionException(string.Format(SolTr.Translate("The resulting date is less than {0} or more than {1} ({2})"),
                     DateTime.MinValue.ToShortDateString(), DateTime.MaxValue.ToShortDateString(), Tr.TranslateMM("Start Date")));
             }
             try
@@ -141,13 +141,13 @@ namespace ITPlanSolution
             }
             catch(Exception)
             {
-                throw new TorlafenSolutionException(string.Format(SolTr.Translate("The resulting date is less than {0} or more than {1} ({2})"),
+                throw new AlfaSolutionException(string.Format(SolTr.Translate("The resulting date is less than {0} or more than {1} ({2})"),
                     DateTime.MinValue.ToShortDateString(), DateTime.MaxValue.ToShortDateString(), Tr.TranslateMM("End Date")));
             }
 
-            TorlafenObjectUpdateSql updSql = new TorlafenObjectUpdateSql(aClass.Name, anObjRef);
-            updSql.Update = "StartDate = " + TorlafenSql.GetDateSql(aStart, aCntx.ModelSource.DatabaseDriver) +
-                ", EndDate = " + TorlafenSql.GetDateSql(anEnd, aCntx.ModelSource.DatabaseDriver);
+            AlfaObjectUpdateSql updSql = new AlfaObjectUpdateSql(aClass.Name, anObjRef);
+            updSql.Update = "StartDate = " + AlfaSql.GetDateSql(aStart, aCntx.ModelSource.DatabaseDriver) +
+                ", EndDate = " + AlfaSql.GetDateSql(anEnd, aCntx.ModelSource.DatabaseDriver);
 
             // This object's row is written before its dependents are processed. If a dependent
             // later fails, for example on a date overflow, the objects already updated stay
@@ -166,14 +166,14 @@ namespace ITPlanSolution
                 if(aClass == null)
                     continue;
 
-                TorlafenSql ssql = new TorlafenSql(info.ClassName, "StartDate,EndDate");
+                AlfaSql ssql = new AlfaSql(info.ClassName, "StartDate,EndDate");
                 int j = 0;
 
                 for(int i = 0; i < info.PropNames.Count; i++)
                 {
                     string name = info.PropNames[i];
-                    TorlafenProperty prop = aClass.GetProperty(name);
-                    if(prop != null && prop.Type == TorlafenValueType.ReferenceArray)
+                    AlfaProperty prop = aClass.GetProperty(name);
+                    if(prop != null && prop.Type == AlfaValueType.ReferenceArray)
                     {
                         // Each qualifying property adds its own "Contains" clause holding the
                         // shifted object's reference; with two or more clauses, they are wrapped
@@ -192,7 +192,7 @@ namespace ITPlanSolution
                 if(j > 1)
                     ssql.Where = "(OR " + ssql.Where + ")";
 
-                TorlafenDataSet aSet = aCntx.GetDataSet(ssql);
+                AlfaDataSet aSet = aCntx.GetDataSet(ssql);
                 for(int i = 0; i < aSet.Count; i++)
                 {
                     aStart = aSet.GetDate(i, "StartDate");
@@ -225,56 +225,56 @@ namespace ITPlanSolution
                 case "Application":
                     info = new IntegrityInfo();
                     info.ClassName = "InformationFlow";
-                    info.PropNames.Set(new TorlafenStrArray("FromOwner,ToOwner"));
+                    info.PropNames.Set(new AlfaStrArray("FromOwner,ToOwner"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "TimeStatus";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "BusinessSupport";
-                    info.PropNames.Set(new TorlafenStrArray("Object"));
+                    info.PropNames.Set(new AlfaStrArray("Object"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "LocalComponent";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
                     break;
 
                 case "SolutionApplication":
                     info = new IntegrityInfo();
                     info.ClassName = "SolutionInformationFlow";
-                    info.PropNames.Set(new TorlafenStrArray("FromOwner,ToOwner"));
+                    info.PropNames.Set(new AlfaStrArray("FromOwner,ToOwner"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "TimeStatus";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "SolutionBusinessSupport";
-                    info.PropNames.Set(new TorlafenStrArray("Object"));
+                    info.PropNames.Set(new AlfaStrArray("Object"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "SolutionLocalComponent";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
                     break;
 
                 case "Peripheral":
                     info = new IntegrityInfo();
                     info.ClassName = "InformationFlow";
-                    info.PropNames.Set(new TorlafenStrArray("FromOwner,ToOwner"));
+                    info.PropNames.Set(new AlfaStrArray("FromOwner,ToOwner"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "TimeStatus";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
                     break;
 
@@ -283,41 +283,41 @@ namespace ITPlanSolution
                 case "SolutionBusinessSupport":
                     info = new IntegrityInfo();
                     info.ClassName = "TimeStatus";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
                     break;
 
                 case "Component":
                     info = new IntegrityInfo();
                     info.ClassName = "InformationFlow";
-                    info.PropNames.Set(new TorlafenStrArray("FromOwner,ToOwner"));
+                    info.PropNames.Set(new AlfaStrArray("FromOwner,ToOwner"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "TimeStatus";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "LocalComponent";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
                     break;
 
                 case "SolutionComponent":
                     info = new IntegrityInfo();
                     info.ClassName = "SolutionInformationFlow";
-                    info.PropNames.Set(new TorlafenStrArray("FromOwner,ToOwner"));
+                    info.PropNames.Set(new AlfaStrArray("FromOwner,ToOwner"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "TimeStatus";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "SolutionLocalComponent";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
                     break;
 
@@ -325,19 +325,19 @@ namespace ITPlanSolution
                 case "SolutionPeripheral":
                     info = new IntegrityInfo();
                     info.ClassName = "SolutionInformationFlow";
-                    info.PropNames.Set(new TorlafenStrArray("FromOwner,ToOwner"));
+                    info.PropNames.Set(new AlfaStrArray("FromOwner,ToOwner"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "TimeStatus";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
                     break;
 
                 case "ICTObject":
                     info = new IntegrityInfo();
                     info.ClassName = "TimeStatus";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
                     break;
 
@@ -345,14 +345,14 @@ namespace ITPlanSolution
                 case "StandardPlatform":
                     info = new IntegrityInfo();
                     info.ClassName = "TimeStatus";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
                     break;
                     
                 case "Technology":
                     info = new IntegrityInfo();
                     info.ClassName = "TimeStatus";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
                     break;
 
@@ -361,26 +361,26 @@ namespace ITPlanSolution
                 case "LocalComponent":
                     info = new IntegrityInfo();
                     info.ClassName = "Service";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
                     break;
                     
                 case "Device":
                     info = new IntegrityInfo();
                     info.ClassName = "TimeStatus";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
 
                     info = new IntegrityInfo();
                     info.ClassName = "InformationFlow";
-                    info.PropNames.Set(new TorlafenStrArray("FromOwner,ToOwner"));
+                    info.PropNames.Set(new AlfaStrArray("FromOwner,ToOwner"));
                     infoArray.Add(info);
                     break;
                     
                 case "Stack":
                     info = new IntegrityInfo();
                     info.ClassName = "TimeStatus";
-                    info.PropNames.Set(new TorlafenStrArray("Owner"));
+                    info.PropNames.Set(new AlfaStrArray("Owner"));
                     infoArray.Add(info);
                     break;
             }
@@ -391,12 +391,12 @@ namespace ITPlanSolution
         /// <summary>
         /// Adds a single default-type bar with the given back colour, only when both dates are set.
         /// </summary>
-        public static void FillGanttDefaultRow(ITorlafenContext aCntx, TorlafenGanttDiagramRow aGanttRow, DateTime aStart, DateTime anEnd, Color backColor)
+        public static void FillGanttDefaultRow(IAlfaContext aCntx, AlfaGanttDiagramRow aGanttRow, DateTime aStart, DateTime anEnd, Color backColor)
         {
             if(aStart != DateTime.MinValue && anEnd != DateTime.MinValue)
             {
-                TorlafenGanttItem anItem = new TorlafenGanttItem(aCntx.ModelSource.GuiScheme, aStart, anEnd);
-                anItem.ItemType = TorlafenGanttItemType.defaultItem;
+                AlfaGanttItem anItem = new AlfaGanttItem(aCntx.ModelSource.GuiScheme, aStart, anEnd);
+                anItem.ItemType = AlfaGanttItemType.defaultItem;
                 anItem.BackColor = backColor;
                 aGanttRow.Items.Add(anItem);
             }

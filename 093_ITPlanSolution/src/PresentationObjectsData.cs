@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using TorlafenCore;
+using AlfaCore;
 
 using QuanoLix;
 using QuanoLix.Utilities;
@@ -11,7 +11,7 @@ using MibeNor;
 
 namespace ITPlanSolution
 {
-  [TorlafenClass("PresentationObjectHandler")]
+  [AlfaClass("PresentationObjectHandler")]
   public class SVC_Operations : ObjectRelationDataSet
   {
     protected TechServiceManager mngr = null;
@@ -22,8 +22,8 @@ namespace ITPlanSolution
       operClassName = "ServiceOperation";
     }
 
-    [TorlafenMethod("PresentationObjectHandler", "OnGetData")]
-    public override void OnGetData(TorlafenPresentationDataSet anObject)
+    [AlfaMethod("PresentationObjectHandler", "OnGetData")]
+    public override void OnGetData(AlfaPresentationDataSet anObject)
     {
       try
       {
@@ -42,9 +42,9 @@ namespace ITPlanSolution
             String cName = "";
             // Only the class part of the combined class and stereotype name is used to look up
             // sub-stereotypes.
-            TorlafenClass.ParseClassName(objCls, ref cName);
+            AlfaClass.ParseClassName(objCls, ref cName);
             ArtifactStereotypeArray arr = mngr.GetSubStereotypes(cName);
-            TorlafenStrArray ssArr = new TorlafenStrArray();
+            AlfaStrArray ssArr = new AlfaStrArray();
             String capts = "";
             for (int i = 0; i < arr.Count; i++)
             {
@@ -54,7 +54,7 @@ namespace ITPlanSolution
               capts += Tr.TranslateMM(arr[i].Caption);
               ssArr.Add(arr[i].Name);
             }
-            TorlafenButton btn = anObject.FindButtonByName("CreateNewOperation");
+            AlfaButton btn = anObject.FindButtonByName("CreateNewOperation");
             if (btn is not null)
             {
               // Both buttons are limited to the operation class and to the stereotypes allowed for
@@ -83,7 +83,7 @@ namespace ITPlanSolution
     }
   }
 
-  [TorlafenClass("PresentationObjectHandler")]
+  [AlfaClass("PresentationObjectHandler")]
   public class SVC_SOL_BusinessData : ObjectRelationDataSet
   {
     protected bool bCreateCRUDColumns = true;
@@ -92,8 +92,8 @@ namespace ITPlanSolution
     {
     }
 
-    [TorlafenMethod("PresentationObjectHandler", "OnGetData")]
-    public override void OnGetData(TorlafenPresentationDataSet anObject)
+    [AlfaMethod("PresentationObjectHandler", "OnGetData")]
+    public override void OnGetData(AlfaPresentationDataSet anObject)
     {
       try
       {
@@ -101,8 +101,8 @@ namespace ITPlanSolution
 
         String cName = Cntx.GetClassName(anObject.BaseReference);
 
-        TorlafenDataSet dsAvailableBD = GetAvailableBusinessData(anObject.BaseReference); // get all business data that are available for operations/tasks
-        TorlafenDataSet ds = GetDataSet(anObject, anObject.BaseReference, dsAvailableBD);
+        AlfaDataSet dsAvailableBD = GetAvailableBusinessData(anObject.BaseReference); // get all business data that are available for operations/tasks
+        AlfaDataSet ds = GetDataSet(anObject, anObject.BaseReference, dsAvailableBD);
 
         ((PageableDataSetBasedPO)anObject).DataSet = ds;
       }
@@ -112,8 +112,8 @@ namespace ITPlanSolution
       }
     }
 
-    [TorlafenMethod("PresentationObjectHandler", "OnDetachInstance")]
-    public override void OnDetachInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+    [AlfaMethod("PresentationObjectHandler", "OnDetachInstance")]
+    public override void OnDetachInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
     {
       try
       {
@@ -130,8 +130,8 @@ namespace ITPlanSolution
       }
     }
 
-    [TorlafenMethod("PresentationObjectHandler", "OnBeforeEdit")]
-    public override void OnBeforeEdit(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+    [AlfaMethod("PresentationObjectHandler", "OnBeforeEdit")]
+    public override void OnBeforeEdit(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
     {
       base.OnBeforeEdit(anObject, anInfo);
 
@@ -147,7 +147,7 @@ namespace ITPlanSolution
               // they are.
               if (cName != "BusinessDataUsage") break;
 
-              TorlafenReference refObj = Cntx.GetRefValue(anInfo.Reference, "Data");
+              AlfaReference refObj = Cntx.GetRefValue(anInfo.Reference, "Data");
               // The row is a usage record, so the edit is redirected to the business data it
               // points to.
               anInfo.Instance = Cntx.GetInstanceForUpdate(refObj);
@@ -157,8 +157,8 @@ namespace ITPlanSolution
             {
               // A single edit is handled as a group of one, so the same helper can turn a business
               // data row into a new usage record.
-              TorlafenRefArray initial = new TorlafenRefArray(anInfo.Reference);
-              TorlafenRefArray outRef = GetEditableDataUsage(initial, anObject.BaseReference);
+              AlfaRefArray initial = new AlfaRefArray(anInfo.Reference);
+              AlfaRefArray outRef = GetEditableDataUsage(initial, anObject.BaseReference);
               // The dialog edits the usage record, not the row that was clicked, which may have
               // been business data with no usage yet.
               anInfo.Reference = outRef[0];
@@ -171,14 +171,14 @@ namespace ITPlanSolution
             // after base.OnBeforeEdit is left as is.
             if (((PageableDataSetBasedPO)anObject).DataSet is null || ((PageableDataSetBasedPO)anObject).DataSet.Count == 0) return;
             anInfo.Reference = anObject.BaseReference; // force current service context
-            TorlafenRefArray refs = anObject.GetSelection();
+            AlfaRefArray refs = anObject.GetSelection();
             // With nothing selected, every row of the grid is edited as a group.
             if (refs.Count == 0)
               refs = ((PageableDataSetBasedPO)anObject).DataSet.GetRowsReferences();
 
             // Business data rows that have no usage yet get a new BusinessDataUsage here, so the
             // edit dialog always works on usage records, in the same order as the rows passed in.
-            TorlafenRefArray outRefs = GetEditableDataUsage(refs, anObject.BaseReference);
+            AlfaRefArray outRefs = GetEditableDataUsage(refs, anObject.BaseReference);
             anObject.Globals["BusinessDataUsageArray"] = outRefs;
             // OnAfterEdit pairs these two arrays by index, so the order here must stay the same as
             // in the usage array.
@@ -192,13 +192,13 @@ namespace ITPlanSolution
       }
     }
 
-    [TorlafenMethod("PresentationObjectHandler", "OnAfterEdit")]
-    public void OnAfterEdit(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo, bool bRes)
+    [AlfaMethod("PresentationObjectHandler", "OnAfterEdit")]
+    public void OnAfterEdit(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo, bool bRes)
     {
       if (!bRes) return;
 
-      TorlafenRefArray bdUseRefs = (TorlafenRefArray)anObject.Globals["BusinessDataUsageArray"];
-      TorlafenRefArray svcRefs = (TorlafenRefArray)anObject.Globals["ServiceContext"];
+      AlfaRefArray bdUseRefs = (AlfaRefArray)anObject.Globals["BusinessDataUsageArray"];
+      AlfaRefArray svcRefs = (AlfaRefArray)anObject.Globals["ServiceContext"];
 
       // The arrays are paired by index, so counts that differ mean the mapping cannot be trusted
       // and the grid is left unchanged.
@@ -206,7 +206,7 @@ namespace ITPlanSolution
       {
         anObject.NewReferences.Clear();
 
-        Dictionary<TorlafenReference, TorlafenReference> dict = new Dictionary<TorlafenReference, TorlafenReference>();
+        Dictionary<AlfaReference, AlfaReference> dict = new Dictionary<AlfaReference, AlfaReference>();
         for (int i = 0; i < svcRefs.Count; i++)
         {
           // Dictionary.Add throws on a duplicate key, so the same row reference may not appear
@@ -215,8 +215,8 @@ namespace ITPlanSolution
         }
         for (int i = 0; i < ((PageableDataSetBasedPO)anObject).DataSet.Count; i++)
         {
-          TorlafenDataSetRow row = ((PageableDataSetBasedPO)anObject).DataSet[i];
-          TorlafenReference newRef;
+          AlfaDataSetRow row = ((PageableDataSetBasedPO)anObject).DataSet[i];
+          AlfaReference newRef;
           if (dict.TryGetValue(row.Reference, out newRef))
           {
             // A row that showed only available business data now points to the usage record
@@ -228,8 +228,8 @@ namespace ITPlanSolution
       }
     }
 
-    [TorlafenMethod("PresentationObjectHandler", "OnBeforeNavigate")]
-    public void OnBeforeNavigate(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+    [AlfaMethod("PresentationObjectHandler", "OnBeforeNavigate")]
+    public void OnBeforeNavigate(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
     {
       try
       {
@@ -238,7 +238,7 @@ namespace ITPlanSolution
           // Only usage rows are redirected to their business data; other rows navigate to
           // themselves.
           if (Cntx.GetClassName(anInfo.Reference) != "BusinessDataUsage") return;
-          TorlafenReference refObj = Cntx.GetRefValue(anInfo.Reference, "Data");
+          AlfaReference refObj = Cntx.GetRefValue(anInfo.Reference, "Data");
           anInfo.Reference = refObj;
         }
       }
@@ -254,12 +254,12 @@ namespace ITPlanSolution
     /// </summary>
     /// <param name="aSvcRef"></param>
     /// <returns></returns>
-    private TorlafenDataSet GetAvailableBusinessData(TorlafenReference aSvcRef)
+    private AlfaDataSet GetAvailableBusinessData(AlfaReference aSvcRef)
     {
-      TorlafenDataSet dsData = null;
-      TorlafenReference refCtx = TorlafenReference.Empty;
+      AlfaDataSet dsData = null;
+      AlfaReference refCtx = AlfaReference.Empty;
 
-      TorlafenClass cls = Cntx.ModelSource.FindClassById(aSvcRef.ClassId);
+      AlfaClass cls = Cntx.ModelSource.FindClassById(aSvcRef.ClassId);
       if (cls is not null)
       {
         if (cls.HasParent("ServiceOperation"))
@@ -292,15 +292,15 @@ namespace ITPlanSolution
           dsData = GetComponentBusinessData(refCtx);
           // A local component with no business data of its own falls back to the component it
           // refers to, and then to its owner.
-          if (TorlafenDataSet.IsNullOrEmpty(dsData))
+          if (AlfaDataSet.IsNullOrEmpty(dsData))
           {
-            TorlafenReference compRef = Cntx.GetRefValue(refCtx, "Component");
+            AlfaReference compRef = Cntx.GetRefValue(refCtx, "Component");
             if (!compRef.IsEmpty)
               dsData = GetComponentBusinessData(compRef);
           }
-          if (TorlafenDataSet.IsNullOrEmpty(dsData))
+          if (AlfaDataSet.IsNullOrEmpty(dsData))
           {
-            TorlafenReference compRef = Cntx.GetRefValue(refCtx, "Owner");
+            AlfaReference compRef = Cntx.GetRefValue(refCtx, "Owner");
             if (!compRef.IsEmpty)
               dsData = GetComponentBusinessData(compRef);
           }
@@ -309,56 +309,56 @@ namespace ITPlanSolution
       return dsData;
     }
 
-    private TorlafenRefArray GetEditableDataUsage(TorlafenRefArray refs, TorlafenReference anObjRef)
+    private AlfaRefArray GetEditableDataUsage(AlfaRefArray refs, AlfaReference anObjRef)
     {
       int iUseCls = Cntx.GetClassId("BusinessDataUsage");
       int iDataCls = Cntx.GetClassId("BusinessData");
       int iCompDataCls = Cntx.GetClassId("SolutionBusinessData");
-      TorlafenRefArray outRefs = new TorlafenRefArray(refs.Count);
+      AlfaRefArray outRefs = new AlfaRefArray(refs.Count);
       for (int i = 0; i < refs.Count; i++)
       {
-        TorlafenReference refObj = refs[i];
+        AlfaReference refObj = refs[i];
         if (refObj.ClassId == iUseCls)
         {
           outRefs.Add(refObj);
         }
         else if (refObj.ClassId == iDataCls || refObj.ClassId == iCompDataCls)
         {
-          TorlafenReference refNewUse = CreateBusinessDataUsage(refObj, anObjRef);
+          AlfaReference refNewUse = CreateBusinessDataUsage(refObj, anObjRef);
           outRefs.Add(refNewUse);
         }
       }
       return outRefs;
     }
 
-    private TorlafenReference CreateBusinessDataUsage(TorlafenReference aDataRef, TorlafenReference anObjRef)
+    private AlfaReference CreateBusinessDataUsage(AlfaReference aDataRef, AlfaReference anObjRef)
     {
-      TorlafenInstance usageObj = (TorlafenInstance)Cntx.CreateInstance("BusinessDataUsage");
+      AlfaInstance usageObj = (AlfaInstance)Cntx.CreateInstance("BusinessDataUsage");
       Cntx.PutValue(usageObj, "Data", aDataRef);
       Cntx.PutValue(usageObj, "Object", anObjRef);
       return usageObj.Reference;
     }
 
-    private TorlafenDataSet GetComponentBusinessData(TorlafenReference aCompRef)
+    private AlfaDataSet GetComponentBusinessData(AlfaReference aCompRef)
     {
       String propList = vx.GetClassShowProps("BusinessData");
-      TorlafenStrArray sa = new TorlafenStrArray(propList, ',');
+      AlfaStrArray sa = new AlfaStrArray(propList, ',');
       sa.Adjoin("Name");
       sa.Adjoin("Version");
       sa.AddPrefix("BusinessData.");
-      TorlafenSql sql = new TorlafenSql("BusinessData", sa.ToCommaString(), sa.ToCommaString());
+      AlfaSql sql = new AlfaSql("BusinessData", sa.ToCommaString(), sa.ToCommaString());
       // The inner join keeps only business data that has a usage record pointing at the component.
       sql.Join = "INNERJOIN BusinessDataUsage ON BusinessDataUsage.Data = BusinessData.REFSTR\r\n";
       sql.Where = "BusinessDataUsage.Object = " + aCompRef.ToSqlString();
-      TorlafenDataSet ds = Cntx.GetDataSet(sql);
-      sa = new TorlafenStrArray(propList, ',');
+      AlfaDataSet ds = Cntx.GetDataSet(sql);
+      sa = new AlfaStrArray(propList, ',');
       sa.Adjoin("Name");
       sa.Adjoin("Version");
       sa.AddPrefix("SolutionBusinessData.");
-      sql = new TorlafenSql("SolutionBusinessData", sa.ToCommaString(), sa.ToCommaString());
+      sql = new AlfaSql("SolutionBusinessData", sa.ToCommaString(), sa.ToCommaString());
       sql.Join = "INNERJOIN BusinessDataUsage ON BusinessDataUsage.Data = SolutionBusinessData.REFSTR\r\n";
       sql.Where = "BusinessDataUsage.Object = " + aCompRef.ToSqlString();
-      TorlafenDataSet ds2 = Cntx.GetDataSet(sql);
+      AlfaDataSet ds2 = Cntx.GetDataSet(sql);
       // Renaming lets the solution business data rows line up with the plain business data columns
       // when both sets are merged.
       ds2.RenameColumn("SolutionBusinessData.Name", "BusinessData.Name");
@@ -370,13 +370,13 @@ namespace ITPlanSolution
       return ds;
     }
 
-    private TorlafenDataSet GetDataSet(TorlafenPresentationDataSet anObject, TorlafenReference aRef, TorlafenDataSet dsData)
+    private AlfaDataSet GetDataSet(AlfaPresentationDataSet anObject, AlfaReference aRef, AlfaDataSet dsData)
     {
       // dsData can be null when the service has no owning component, and this call then throws,
       // which OnGetData reports as a fatal error.
       dsData.GetRowsReferences();
 
-      TorlafenStrArray arr = new TorlafenStrArray(vx.GetClassShowProps("BusinessData"), ',');
+      AlfaStrArray arr = new AlfaStrArray(vx.GetClassShowProps("BusinessData"), ',');
       arr.Adjoin("Name");
       arr.Adjoin("Version");
       arr.AddPrefix("BusinessData.");
@@ -386,12 +386,12 @@ namespace ITPlanSolution
       // columns go, just after the business data columns.
       int bdColCount = arr.Count;
 
-      TorlafenStrArray crud = new TorlafenStrArray("Create,Read,Update,Delete,Processing,IsInput,IsOutput", ',');
+      AlfaStrArray crud = new AlfaStrArray("Create,Read,Update,Delete,Processing,IsInput,IsOutput", ',');
 
-      TorlafenStrArray ufprops = new TorlafenStrArray();
+      AlfaStrArray ufprops = new AlfaStrArray();
       if (bCreateCRUDColumns)
       {
-        ufprops = new TorlafenStrArray(vx.GetClassShowProps("BusinessDataUsage"), ',');
+        ufprops = new AlfaStrArray(vx.GetClassShowProps("BusinessDataUsage"), ',');
         ufprops.Adjoin(crud);
         ufprops.AddPrefix("BusinessDataUsage.");
         arr.Add(ufprops);
@@ -401,7 +401,7 @@ namespace ITPlanSolution
       String retProps = "";
       if (!String.IsNullOrWhiteSpace(retProps))
       {
-        TorlafenStrArray retArr = new TorlafenStrArray(retProps, ',');
+        AlfaStrArray retArr = new AlfaStrArray(retProps, ',');
         retArr.AddPrefix("DataRetentionPolicy.");
         arr.Add(retArr);
         ufprops.Add(retArr);
@@ -410,34 +410,34 @@ namespace ITPlanSolution
       // A null reference becomes an empty SQL string literal, so the filter matches no usage rows.
       String refSql = aRef is null ? "''" : aRef.ToSqlString();
 
-      TorlafenSql sql = new TorlafenSql("BusinessDataUsage", arr.ToCommaString(), arr.ToCommaString());
+      AlfaSql sql = new AlfaSql("BusinessDataUsage", arr.ToCommaString(), arr.ToCommaString());
       sql.Join = "INNERJOIN BusinessData ON BusinessDataUsage.Data = BusinessData.REFSTR\r\n";
       if (!String.IsNullOrWhiteSpace(retProps))
       {
         sql.Join += "\r\nLEFTJOIN DataRetentionPolicy ON DataRetentionPolicy.REFSTR = BusinessDataUsage.DataRetentionPolicy";
       }
       sql.Where = "BusinessDataUsage.Object = " + refSql;
-      TorlafenDataSet ds = Cntx.GetDataSet(sql);
+      AlfaDataSet ds = Cntx.GetDataSet(sql);
       if (ds is null) return null;
 
       // replace stereotypes with captions
       ds.TranslateStereotype(Cntx.ModelSource, "BusinessData.REFSTR", "BusinessData.Stereotype");
 
-      arr = new TorlafenStrArray(vx.GetClassShowProps("BusinessData"), ',');
+      arr = new AlfaStrArray(vx.GetClassShowProps("BusinessData"), ',');
       arr.Adjoin("Name");
       arr.Adjoin("Version");
       arr.AddPrefix("SolutionBusinessData.");
       arr.Adjoin("SolutionBusinessData.REFSTR");
       arr.Add(ufprops);
 
-      sql = new TorlafenSql("BusinessDataUsage", arr.ToCommaString(), arr.ToCommaString());
+      sql = new AlfaSql("BusinessDataUsage", arr.ToCommaString(), arr.ToCommaString());
       sql.Join = "INNERJOIN SolutionBusinessData ON BusinessDataUsage.Data = SolutionBusinessData.REFSTR";
       sql.Where = "BusinessDataUsage.Object = " + refSql;
       if (!String.IsNullOrWhiteSpace(retProps))
       {
         sql.Join += "\r\nLEFTJOIN DataRetentionPolicy ON DataRetentionPolicy.REFSTR = BusinessDataUsage.DataRetentionPolicy";
       }
-      TorlafenDataSet ds2 = Cntx.GetDataSet(sql);
+      AlfaDataSet ds2 = Cntx.GetDataSet(sql);
       // The solution data columns are renamed to the BusinessData names so both result sets share
       // one column layout before they are merged.
       ds2.RenameColumn("SolutionBusinessData.Name", "BusinessData.Name");
@@ -454,8 +454,8 @@ namespace ITPlanSolution
 
       if (bCreateCRUDColumns)
       {
-        ds.InsertColumn(bdColCount, "CRUDP", TorlafenValueType.String, true);
-        ds.InsertColumn(bdColCount + 1, "In/Out", TorlafenValueType.String, true);
+        ds.InsertColumn(bdColCount, "CRUDP", AlfaValueType.String, true);
+        ds.InsertColumn(bdColCount + 1, "In/Out", AlfaValueType.String, true);
         for (int i = 0; i < ds.Count; i++)
         {
           // The flags are joined in a fixed order, for example Create, Read and Processing give
@@ -479,7 +479,7 @@ namespace ITPlanSolution
       }
 
       // set column captions
-      ds.Info = new TorlafenDataSetInfo();
+      ds.Info = new AlfaDataSetInfo();
       ds.Info.FixedColCount = vx.NumberOfFixedColumns;
       for (int i = 0; i < ds.Columns.Count; i++)
       {
@@ -504,14 +504,14 @@ namespace ITPlanSolution
           }
           else
           {
-            TorlafenStrArray arrFl = new TorlafenStrArray(ds.Columns[i], '.');
+            AlfaStrArray arrFl = new AlfaStrArray(ds.Columns[i], '.');
             // CRUD flag columns are left without captions, and only names of the form
             // Class.Property get one.
             if (arrFl.Count == 2 && !crud.Contains(arrFl[1]))
             {
-              TorlafenClass rootCls = Cntx.FindClassByName(arrFl[0]);
-              TorlafenProperty prp = rootCls.GetProperty(arrFl[1]);
-              int iSize = TorlafenDataSet.GetDataSetColDefaultWidth(prp);
+              AlfaClass rootCls = Cntx.FindClassByName(arrFl[0]);
+              AlfaProperty prp = rootCls.GetProperty(arrFl[1]);
+              int iSize = AlfaDataSet.GetDataSetColDefaultWidth(prp);
               ds.Info.CreateColInfo(Cntx.GetPropertyCaption(rootCls, prp, true), i, iSize);
             }
           }
@@ -524,12 +524,12 @@ namespace ITPlanSolution
       String dsDataProps = dsData.Columns.ToCommaString();
       for (int i = 0; i < dsData.Count; i++)
       {
-        TorlafenReference refObj = dsData[i].Reference;
+        AlfaReference refObj = dsData[i].Reference;
         // The lookup is by reference string, so data already used by the service is not listed
         // twice.
         if (htData[refObj.ToRefString()] == null)
         {
-          TorlafenDataSetRow r = ds.AddEmptyRow(refObj);
+          AlfaDataSetRow r = ds.AddEmptyRow(refObj);
           ds.CopyRowValues(dsData[i], r, dsDataProps);
         }
       }
@@ -539,7 +539,7 @@ namespace ITPlanSolution
     }
   }
 
-  [TorlafenClass("PresentationObjectHandler")]
+  [AlfaClass("PresentationObjectHandler")]
   public class SVC_SOL_IFUsage : SVC_IFUsage
   {
     public SVC_SOL_IFUsage()
@@ -550,7 +550,7 @@ namespace ITPlanSolution
     }
   }
 
-  [TorlafenClass("PresentationObjectHandler")]
+  [AlfaClass("PresentationObjectHandler")]
   public class SVC_SOL_Operations : SVC_Operations
   {
     public SVC_SOL_Operations() : base()
@@ -558,8 +558,8 @@ namespace ITPlanSolution
       operClassName = "SolutionServiceOperation";
     }
 
-    [TorlafenMethod("PresentationObjectHandler", "OnCreateInstance")]
-    public override void OnCreateInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+    [AlfaMethod("PresentationObjectHandler", "OnCreateInstance")]
+    public override void OnCreateInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
     {
       try
       {
@@ -576,46 +576,46 @@ namespace ITPlanSolution
     }
   }
 
-  [TorlafenClass("PresentationObjectHandler")]
-  public class SYS_CustomRelationsManagement : TorlafenExecutable
+  [AlfaClass("PresentationObjectHandler")]
+  public class SYS_CustomRelationsManagement : AlfaExecutable
   {
-    private TorlafenCustomRelation relation;
+    private AlfaCustomRelation relation;
 
     public SYS_CustomRelationsManagement() : base()
     {
     }
 
-    [TorlafenMethod("PresentationObjectHandler", "OnGetData")]
-    public void OnGetData(TorlafenPresentationDataSet anObject)
+    [AlfaMethod("PresentationObjectHandler", "OnGetData")]
+    public void OnGetData(AlfaPresentationDataSet anObject)
     {
       try
       {
-        TorlafenPresentationDef presDef = anObject.ObjectDef;
+        AlfaPresentationDef presDef = anObject.ObjectDef;
         // The definition is copied so that clearing its items and adding the related class item
         // does not change the shared definition.
-        TorlafenPresentationDef presDefMod = Cntx.ModelSource.ViewManager.CopyPresentationDef(presDef);
+        AlfaPresentationDef presDefMod = Cntx.ModelSource.ViewManager.CopyPresentationDef(presDef);
         presDefMod.Items.Clear();
         anObject.ObjectDef = presDefMod;
         ((PageableDataSetBasedPO)anObject).DataSet = null;
 
         // The view's context arguments hold the name of the custom relation to show.
         String relName = anObject.View.ContextArgs;
-        TorlafenClass cls = Cntx.ModelSource.FindClassById(anObject.BaseReference.ClassId);
+        AlfaClass cls = Cntx.ModelSource.FindClassById(anObject.BaseReference.ClassId);
         if (cls is null) return;
 
-        TorlafenCustomRelationArray arr = TorlafenCustomRelationsManager.GetClassRelations(Cntx.ModelSource, cls.Name);
+        AlfaCustomRelationArray arr = AlfaCustomRelationsManager.GetClassRelations(Cntx.ModelSource, cls.Name);
         if (arr is null || arr.Count == 0) return;
 
         relation = arr.FindByName(relName);
         if (relation is null) return;
 
-        TorlafenClass relCls = null;
+        AlfaClass relCls = null;
         if (relation.Property != "")
         {
-          TorlafenProperty prp = cls.GetProperty(relation.Property);
+          AlfaProperty prp = cls.GetProperty(relation.Property);
           // A forward relation needs a public reference property whose first type entry names the
           // related class.
-          if (prp is null || !prp.IsPublic || prp.Type != TorlafenValueType.Reference
+          if (prp is null || !prp.IsPublic || prp.Type != AlfaValueType.Reference
             || prp.TypeInfo.Count == 0) return;
 
           relCls = Cntx.ModelSource.FindClassByName(prp.TypeInfo[0]);
@@ -629,11 +629,11 @@ namespace ITPlanSolution
         }
         else return;
 
-        TorlafenClassSettings settings = Cntx.ModelSource.Solution.GetClassSettings(relCls.Name, false);
+        AlfaClassSettings settings = Cntx.ModelSource.Solution.GetClassSettings(relCls.Name, false);
 
         // Detach and Add stay disabled unless the relation is editable.
         anObject.EnableButton("Detach", false);
-        TorlafenButton btn = anObject.FindButtonByName("Add");
+        AlfaButton btn = anObject.FindButtonByName("Add");
         if (btn is not null)
         {
           btn.ClassName = relCls.Name;
@@ -654,16 +654,16 @@ namespace ITPlanSolution
         if (!view.IsEmptyOrNull())
         {
           string profile = "";
-          if (viewType != TorlafenViewType.DiagramLink)
+          if (viewType != AlfaViewType.DiagramLink)
           {
-            TorlafenObjectViewDef viewDef = Cntx.ModelSource.ViewManager.GetObjectViewDef(view);
+            AlfaObjectViewDef viewDef = Cntx.ModelSource.ViewManager.GetObjectViewDef(view);
             if (viewDef is not null) profile = viewDef.Profile;
           }
-          TorlafenPresentationItemDef itm = new TorlafenPresentationItemDef(relCls.Name);
+          AlfaPresentationItemDef itm = new AlfaPresentationItemDef(relCls.Name);
           presDefMod.Items.Add(itm);
           itm.CanNavigate = true;
           itm.Preview = profile;
-          itm.NavigatorView = TorlafenObjectDef.CreateViewLink(viewType, view);
+          itm.NavigatorView = AlfaObjectDef.CreateViewLink(viewType, view);
           // Rows can be detached only when the relation is editable.
           if (relation.Editable)
           {
@@ -671,7 +671,7 @@ namespace ITPlanSolution
           }
         }
 
-        ((PageableDataSetBasedPO)anObject).DataSet = TorlafenCustomRelationsManager.GetCustomRelationDataSet(Cntx.ModelSource, 
+        ((PageableDataSetBasedPO)anObject).DataSet = AlfaCustomRelationsManager.GetCustomRelationDataSet(Cntx.ModelSource, 
           anObject.BaseReference, relation);
       }
       catch (Exception ex)
@@ -680,8 +680,8 @@ namespace ITPlanSolution
       }
     }
 
-    [TorlafenMethod("PresentationObjectHandler", "OnAddInstance")]
-    public void OnAddInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+    [AlfaMethod("PresentationObjectHandler", "OnAddInstance")]
+    public void OnAddInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
     {
       try
       {
@@ -704,8 +704,8 @@ namespace ITPlanSolution
       }
     }
 
-    [TorlafenMethod("PresentationObjectHandler", "OnDetachInstance")]
-    public void OnDetachInstance(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+    [AlfaMethod("PresentationObjectHandler", "OnDetachInstance")]
+    public void OnDetachInstance(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
     {
       try
       {

@@ -1,31 +1,31 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
-using TorlafenCore.Licensing;
+using AlfaCore.Licensing;
 
 namespace ITPlanSolution
 {
-    [TorlafenClass("EditorHandler")]
-    public class ProductCatalog_EditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class ProductCatalog_EditorHandler : AlfaExecutable
     {
-        TorlafenXmlObject xmlObj;
+        AlfaXmlObject xmlObj;
         /// <summary>
         /// Starts empty, so a blank XmlDef still gives a valid catalog to serialize.
         /// </summary>
-        private TorlafenProductCatalog catalog = new TorlafenProductCatalog();
+        private AlfaProductCatalog catalog = new AlfaProductCatalog();
         #region OnEnterView
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             try
             {
                 // A missing owner or one of another type leaves xmlObj null, and the next line
                 // then throws into ErrorState.
-                xmlObj = aView.Globals["ASSISTANT_OWNER"] as TorlafenXmlObject;
+                xmlObj = aView.Globals["ASSISTANT_OWNER"] as AlfaXmlObject;
                 if (!string.IsNullOrWhiteSpace(xmlObj.XmlDef))
                 {
-                    catalog = XmlSerializableUtils.DeserializeFromXml<TorlafenProductCatalog>(xmlObj.XmlDef);
+                    catalog = XmlSerializableUtils.DeserializeFromXml<AlfaProductCatalog>(xmlObj.XmlDef);
                 }
             }
             catch (Exception ex)
@@ -35,16 +35,16 @@ namespace ITPlanSolution
         }
         #endregion
         #region OnGetControlData
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public virtual void OnGetSubjects(ITorlafenView aView, TorlafenControl aControl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public virtual void OnGetSubjects(IAlfaView aView, AlfaControl aControl)
         {
             try
             {
-                TorlafenStrArray values = new TorlafenStrArray();
+                AlfaStrArray values = new AlfaStrArray();
                 values.Add("Products");
                 values.Add("Capabilities");
                 // Products is selected by default.
-                TorlafenDataSet ds = Cntx.CreateStringDataSet(values, true, false, false);
+                AlfaDataSet ds = Cntx.CreateStringDataSet(values, true, false, false);
                 ds.Select("Products", true);
                 aControl.DataSet = ds;
             }
@@ -56,12 +56,12 @@ namespace ITPlanSolution
         #endregion
 
         #region OnGetPresentationData
-        [TorlafenMethod("EditorHandler", "OnGetPresentationData")]
-        public virtual void OnGetDataSet(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("EditorHandler", "OnGetPresentationData")]
+        public virtual void OnGetDataSet(AlfaPresentationDataSet anObject)
         {
             try
             {
-                TorlafenDataSet ds = Cntx.CreateDataSet("Name", "");
+                AlfaDataSet ds = Cntx.CreateDataSet("Name", "");
                 ds.IsTree = true;
                 anObject.DataSet = ds;
             }
@@ -73,8 +73,8 @@ namespace ITPlanSolution
         #endregion
 
         #region OnExitView
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             if (!bRes)
                 return;

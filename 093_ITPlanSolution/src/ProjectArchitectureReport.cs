@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using CyriZa.Utilities;
 
 namespace ITPlanSolution
@@ -11,9 +11,9 @@ namespace ITPlanSolution
 	/// </summary>
 	public class ProjectArchitectureReport
 	{
-		ITorlafenContext cntx;
+		IAlfaContext cntx;
 
-		public ProjectArchitectureReport(ITorlafenContext aCntx)
+		public ProjectArchitectureReport(IAlfaContext aCntx)
 		{
 			cntx = aCntx;
 		}
@@ -22,31 +22,31 @@ namespace ITPlanSolution
 		/// Builds one row per project in dsPrj, with every count column typed as text such as "3
 		/// new" or "2 retired".
 		/// </summary>
-		public TorlafenDataSet CreateScenariosArchitectureReport(TorlafenDataSet dsPrj)
+		public AlfaDataSet CreateScenariosArchitectureReport(AlfaDataSet dsPrj)
 		{
-			TorlafenDataSet ret = cntx.CreateDataSet();
-			ret.AddColumn("Project", TorlafenValueType.String, false);
-			ret.AddColumn("NewApp", TorlafenValueType.String, false);
-			ret.AddColumn("RetApp", TorlafenValueType.String, false);
-			ret.AddColumn("NewComp", TorlafenValueType.String, false);
-			ret.AddColumn("RetComp", TorlafenValueType.String, false);
-			ret.AddColumn("NewIF", TorlafenValueType.String, false);
-			ret.AddColumn("RetIF", TorlafenValueType.String, false);
-			ret.AddColumn("NewPlatform", TorlafenValueType.String, false);
-			ret.AddColumn("RetPlatform", TorlafenValueType.String, false);
-			ret.AddColumn("NewBS", TorlafenValueType.String, false);
-			ret.AddColumn("RetBS", TorlafenValueType.String, false);
-			ret.AddColumn("NewDevice", TorlafenValueType.String, false);
-			ret.AddColumn("RetDevice", TorlafenValueType.String, false);
+			AlfaDataSet ret = cntx.CreateDataSet();
+			ret.AddColumn("Project", AlfaValueType.String, false);
+			ret.AddColumn("NewApp", AlfaValueType.String, false);
+			ret.AddColumn("RetApp", AlfaValueType.String, false);
+			ret.AddColumn("NewComp", AlfaValueType.String, false);
+			ret.AddColumn("RetComp", AlfaValueType.String, false);
+			ret.AddColumn("NewIF", AlfaValueType.String, false);
+			ret.AddColumn("RetIF", AlfaValueType.String, false);
+			ret.AddColumn("NewPlatform", AlfaValueType.String, false);
+			ret.AddColumn("RetPlatform", AlfaValueType.String, false);
+			ret.AddColumn("NewBS", AlfaValueType.String, false);
+			ret.AddColumn("RetBS", AlfaValueType.String, false);
+			ret.AddColumn("NewDevice", AlfaValueType.String, false);
+			ret.AddColumn("RetDevice", AlfaValueType.String, false);
 
-			ret.Info = new TorlafenDataSetInfo();
+			ret.Info = new AlfaDataSetInfo();
 			// The header is a tree: an empty top cell over "Project", then "New" and "Retired"
 			// groups whose leaves map to data columns. Index -1 marks a pure grouping header with
 			// no data column of its own.
 			ret.Info.CreateColInfo("", -1).
 				CreateColInfo(SolTr.Translate("Project"), ret.GetColIndex("Project"));
 
-			TorlafenDataSetColInfo cinewStandard = ret.Info.CreateColInfo(SolTr.Translate("New"), -1);
+			AlfaDataSetColInfo cinewStandard = ret.Info.CreateColInfo(SolTr.Translate("New"), -1);
 			cinewStandard.CreateColInfo(SolTr.Translate("Applications"), ret.GetColIndex("NewApp"));
 			cinewStandard.CreateColInfo(SolTr.Translate("Components"), ret.GetColIndex("NewComp"));
 			cinewStandard.CreateColInfo(SolTr.Translate("Platforms"), ret.GetColIndex("NewPlatform"));
@@ -54,7 +54,7 @@ namespace ITPlanSolution
 			cinewStandard.CreateColInfo(SolTr.Translate("Devices"), ret.GetColIndex("NewDevice"));
 			cinewStandard.CreateColInfo(SolTr.Translate("Business Support"), ret.GetColIndex("NewBS"));
 
-			TorlafenDataSetColInfo ciretStandard = ret.Info.CreateColInfo(SolTr.Translate("Retired"), -1);
+			AlfaDataSetColInfo ciretStandard = ret.Info.CreateColInfo(SolTr.Translate("Retired"), -1);
 			ciretStandard.CreateColInfo(SolTr.Translate("Applications"), ret.GetColIndex("RetApp"));
 			ciretStandard.CreateColInfo(SolTr.Translate("Components"), ret.GetColIndex("RetComp"));
 			ciretStandard.CreateColInfo(SolTr.Translate("Platforms"), ret.GetColIndex("RetPlatform"));
@@ -143,9 +143,9 @@ namespace ITPlanSolution
 		/// <summary>
 		/// Counts the project's objects of the named class that are not marked deleted.
 		/// </summary>
-		int GetNewObjects(string aClassName, TorlafenReference aPrjRef)
+		int GetNewObjects(string aClassName, AlfaReference aPrjRef)
 		{
-			TorlafenClass itemClass = cntx.FindClassByName(aClassName);
+			AlfaClass itemClass = cntx.FindClassByName(aClassName);
 			// New means not deleted, and a NULL DELETED counts as not deleted. Rows with any
 			// DELETED value other than 0, 1 or NULL are counted neither as new nor as retired.
 			string sql = String.Format(@"SELECT COUNT(REFSTR) FROM {0} WHERE PROJECT = '{1}' AND (DELETED = 0 OR DELETED IS NULL)", itemClass.DBTableName, EscapeSql(aPrjRef));
@@ -163,9 +163,9 @@ namespace ITPlanSolution
 		/// <summary>
 		/// Counts the project's objects of the named class that are marked deleted.
 		/// </summary>
-		int GetRetiredObjects(string aClassName, TorlafenReference aPrjRef)
+		int GetRetiredObjects(string aClassName, AlfaReference aPrjRef)
 		{
-			TorlafenClass itemClass = cntx.FindClassByName(aClassName);
+			AlfaClass itemClass = cntx.FindClassByName(aClassName);
 			// Retired means DELETED = 1 only, the counterpart of the new count for the same
 			// project and class.
 			string sql = String.Format(@"SELECT COUNT(REFSTR) FROM {0} WHERE PROJECT = '{1}' AND DELETED = 1", itemClass.DBTableName, EscapeSql(aPrjRef));

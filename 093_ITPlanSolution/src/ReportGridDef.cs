@@ -5,7 +5,7 @@ using System.Collections;
 using System.Xml;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ITPlanSolution
@@ -197,17 +197,17 @@ namespace ITPlanSolution
 					break;
 
 				case "BackColor":
-					try { backColor = TorlafenColorTranslator.FromHtml(reader.Value); }
+					try { backColor = AlfaColorTranslator.FromHtml(reader.Value); }
 					catch {}
 					break;
 
 				case "ForeColor":
-					try { foreColor = TorlafenColorTranslator.FromHtml(reader.Value); }
+					try { foreColor = AlfaColorTranslator.FromHtml(reader.Value); }
 					catch {}
 					break;
 
 				case "BorderColor":
-					try { borderColor = TorlafenColorTranslator.FromHtml(reader.Value); }
+					try { borderColor = AlfaColorTranslator.FromHtml(reader.Value); }
 					catch {}
 					break;
 
@@ -295,16 +295,16 @@ namespace ITPlanSolution
 			}
 		}
 
-		protected virtual void WriteAttributes(TorlafenXmlWriter xmlWriter)
+		protected virtual void WriteAttributes(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteAttributeString("Name", name);
 			// Empty colours are left out. When read back, the field stays Color.Empty from Reset.
 			if (backColor != Color.Empty)
-				xmlWriter.WriteAttributeString("BackColor", TorlafenColorTranslator.ToHtml(backColor));
+				xmlWriter.WriteAttributeString("BackColor", AlfaColorTranslator.ToHtml(backColor));
 			if (foreColor != Color.Empty)
-				xmlWriter.WriteAttributeString("ForeColor", TorlafenColorTranslator.ToHtml(foreColor));
+				xmlWriter.WriteAttributeString("ForeColor", AlfaColorTranslator.ToHtml(foreColor));
 			if (borderColor != Color.Empty)
-				xmlWriter.WriteAttributeString("BorderColor", TorlafenColorTranslator.ToHtml(borderColor));
+				xmlWriter.WriteAttributeString("BorderColor", AlfaColorTranslator.ToHtml(borderColor));
 			xmlWriter.WriteAttributeString("LineCount", XmlConvert.ToString(lineCount));
 			xmlWriter.WriteAttributeString("ItemSpacing", XmlConvert.ToString(itemSpacing.Width) + ", " + XmlConvert.ToString(itemSpacing.Height));
 			// Padding is stored as four edges, not as a true rectangle. FromLTRB(2, 2, 2, 2) gives
@@ -390,7 +390,7 @@ namespace ITPlanSolution
 	}
 
 	//---------------------------
-	public class GridReportItemDef : GridReportItemBaseDef, ITorlafenXmlSerializable
+	public class GridReportItemDef : GridReportItemBaseDef, IAlfaXmlSerializable
 	{
 		public const string XMLTAG = "GridReportItemDef";
 
@@ -500,7 +500,7 @@ namespace ITPlanSolution
 			}
 		}
 		//---------------------------
-		protected override void WriteAttributes(TorlafenXmlWriter xmlWriter)
+		protected override void WriteAttributes(AlfaXmlWriter xmlWriter)
 		{
 			base.WriteAttributes(xmlWriter);
 			if (!string.IsNullOrEmpty(className))
@@ -511,7 +511,7 @@ namespace ITPlanSolution
 				xmlWriter.WriteAttributeString("Picture", picture);
 		}
 		//---------------------------
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			// Children are written as items, then queries, then text attributes. ReadXml accepts
 			// them in any order.
@@ -583,7 +583,7 @@ namespace ITPlanSolution
 		//---------------------------
 	}
 	//---------------------------
-	public class GridReportCellDef : GridReportItemBaseDef, ITorlafenXmlSerializable
+	public class GridReportCellDef : GridReportItemBaseDef, IAlfaXmlSerializable
 	{
 		public const string XMLTAG = "GridReportCellDef";
 		public string XmlElementTag
@@ -689,7 +689,7 @@ namespace ITPlanSolution
 					break;
 
 				case "TreeColor":
-					try { treeColor = TorlafenColorTranslator.FromHtml(reader.Value); }
+					try { treeColor = AlfaColorTranslator.FromHtml(reader.Value); }
 					catch {}
 					break;
 
@@ -759,7 +759,7 @@ namespace ITPlanSolution
 			}
 		}
 		//---------------------------
-		protected override void WriteAttributes(TorlafenXmlWriter xmlWriter)
+		protected override void WriteAttributes(AlfaXmlWriter xmlWriter)
 		{
 			base.WriteAttributes(xmlWriter);
 			// Omitted when equal to the default. On read, Reset has already restored the default,
@@ -769,14 +769,14 @@ namespace ITPlanSolution
 			xmlWriter.WriteAttributeString("LayoutType", layoutType.ToString());
 			xmlWriter.WriteAttributeString("AutoFit", XmlConvert.ToString(autoFit));
 			if (treeColor != Color.Empty)
-				xmlWriter.WriteAttributeString("TreeColor", TorlafenColorTranslator.ToHtml(treeColor));
+				xmlWriter.WriteAttributeString("TreeColor", AlfaColorTranslator.ToHtml(treeColor));
 			xmlWriter.WriteAttributeString("TreeFontHeight", XmlConvert.ToString(treeFontHeight));
 			xmlWriter.WriteAttributeString("CaptionHeight", XmlConvert.ToString(captionHeight));
 			// Always written, even when empty.
 			xmlWriter.WriteAttributeString("Caption", caption);
 		}
 		//---------------------------
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 			WriteAttributes(xmlWriter);
@@ -837,7 +837,7 @@ namespace ITPlanSolution
 				for (int j = 0; j < itemDef.Queries.Count; j++)
 				{
 					// Contains a "Current object" specific query. No root!
-					if (((TorlafenSearchEntry)itemDef.Queries[j]).Query.Contains(":BASE"))
+					if (((AlfaSearchEntry)itemDef.Queries[j]).Query.Contains(":BASE"))
 					{
 						return true;
 					}

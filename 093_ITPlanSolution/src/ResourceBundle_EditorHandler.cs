@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ResourceBundles;
+using AlfaCore;
+using AlfaCore.ResourceBundles;
 using PrideRen;
 using System.Collections.Generic;
 
@@ -9,12 +9,12 @@ namespace ITPlanSolution
     /// <summary>
     /// Base for resource bundle assistants; Init must run before SaveOASBundleSet.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
+    [AlfaClass("EditorHandler")]
     public class ResourceBundle_EditorHandler : ArtifactEditorHandler
     {
         protected OASResourceBundleSet OASResourceBundles;
 
-        protected void Init(ITorlafenView aView)
+        protected void Init(IAlfaView aView)
         {
             OASResourceBundles = aView.Globals["ASSISTANT_OWNER"] as OASResourceBundleSet;
         }

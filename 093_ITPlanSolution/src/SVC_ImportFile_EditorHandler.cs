@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using ITPlanSolution.OpenAPI;
 using System;
@@ -11,21 +11,21 @@ namespace ITPlanSolution
     /// Handles the import-service-file assistant step and keeps the chosen upload in the wizard
     /// globals, so the import runs once and a revisit shows the earlier file.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    public class SVC_ImportFile_EditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class SVC_ImportFile_EditorHandler : AlfaExecutable
     {
         String _FileControl = "flSelSvcDefinitionFiles";
 
         //Event handler to Enter View on Import Service File Assistant
         #region OnEnterView
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public virtual void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public virtual void OnEnterView(IAlfaView aView)
         {
             try
             {
-                string stereotypeName = ((TorlafenView)aView).StereotypeName;
+                string stereotypeName = ((AlfaView)aView).StereotypeName;
                 String className = String.Empty;
-                TorlafenClass.ParseClassName(stereotypeName, ref className);
+                AlfaClass.ParseClassName(stereotypeName, ref className);
 
                 // The manager reads the XML that maps each stereotype class to one accepted file
                 // extension.
@@ -38,7 +38,7 @@ namespace ITPlanSolution
 
                 // A null extension becomes an empty string, so the control never gets a null
                 // filter.
-                TorlafenControl uploadCtrl = aView.FindControl(_FileControl) as TorlafenControl;
+                AlfaControl uploadCtrl = aView.FindControl(_FileControl) as AlfaControl;
                 if (uploadCtrl != null)
                     uploadCtrl.AcceptFiles = fileExt ?? "";
 
@@ -55,8 +55,8 @@ namespace ITPlanSolution
 
         //Event handler to Exit View on Import Service File Assistant
         #region OnExitView
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public virtual void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public virtual void OnExitView(IAlfaView aView, bool bRes)
         {
             try
             {
@@ -67,17 +67,17 @@ namespace ITPlanSolution
                     return;
 
                 UploadedFilesArray uploadedFiles;
-                TorlafenControl uploadCtrl = aView.FindControl("flSelSvcDefinitionFiles") as TorlafenControl;
+                AlfaControl uploadCtrl = aView.FindControl("flSelSvcDefinitionFiles") as AlfaControl;
                 if (uploadCtrl == null)
                     return;
                 uploadedFiles = uploadCtrl.UserData as UploadedFilesArray;
-                ((TorlafenWizard)((TorlafenPresentationObject)aView).Activator).Globals[_FileControl] = uploadedFiles;
+                ((AlfaWizard)((AlfaPresentationObject)aView).Activator).Globals[_FileControl] = uploadedFiles;
 
-                TorlafenReference aSvcReference = Cntx.GetInstance(aView.BaseReference).GetRefValue("Owner").Datum;
+                AlfaReference aSvcReference = Cntx.GetInstance(aView.BaseReference).GetRefValue("Owner").Datum;
 
-                string stereotypeName = ((TorlafenView)aView).StereotypeName;
+                string stereotypeName = ((AlfaView)aView).StereotypeName;
                 String className = String.Empty;
-                TorlafenClass.ParseClassName(stereotypeName, ref className);
+                AlfaClass.ParseClassName(stereotypeName, ref className);
 
                 TechServiceManager teManager = new TechServiceManager(Cntx);
                 TechServiceManagerXML txmlManager = teManager.ReadTechSvcManagerXML();
@@ -87,7 +87,7 @@ namespace ITPlanSolution
                 {
                     // Only the first uploaded file is imported; any further files are ignored.
                     var fileInfo = new FileInfo(uploadedFiles[0].PhysFilePath);
-                    TorlafenStrArray arr = new TorlafenStrArray() { uploadedFiles[0].PhysFilePath };
+                    AlfaStrArray arr = new AlfaStrArray() { uploadedFiles[0].PhysFilePath };
                     
                     // The file's extension has to match both the format and the extension set up
                     // for this stereotype, so a JSON file is refused where WSDL is configured.
@@ -95,11 +95,11 @@ namespace ITPlanSolution
                         && string.Equals(fileInfo.Extension, fileExt, StringComparison.OrdinalIgnoreCase))
                     { 
                         OpenAPIManager oaManager = new OpenAPIManager();
-                        var actionInfo = new TorlafenActionInfo
+                        var actionInfo = new AlfaActionInfo
                         {
                             Reference = aView.BaseReference,
-                            ResultFiles = new TorlafenStrArray() { arr },
-                            ClassName = ((TorlafenView)aView).StereotypeName,
+                            ResultFiles = new AlfaStrArray() { arr },
+                            ClassName = ((AlfaView)aView).StereotypeName,
                         };
 
                         oaManager.CreateServiceFromOpenAPI(actionInfo, Cntx, aSvcReference);
@@ -108,7 +108,7 @@ namespace ITPlanSolution
                     else if (String.Equals(fileInfo.Extension, ".wsdl", StringComparison.OrdinalIgnoreCase)
                         && string.Equals(fileInfo.Extension, fileExt, StringComparison.OrdinalIgnoreCase))
                     {
-                        SolutionFactory.CreateServiceManager(Cntx).CreateServiceFromWSDL(aSvcReference, arr, aView.BaseReference, ((TorlafenView)aView).StereotypeName, "ServiceOperation");
+                        SolutionFactory.CreateServiceManager(Cntx).CreateServiceFromWSDL(aSvcReference, arr, aView.BaseReference, ((AlfaView)aView).StereotypeName, "ServiceOperation");
                     }
                     else
                     {
@@ -118,7 +118,7 @@ namespace ITPlanSolution
                         string message = string.Format(SolTr.Translate("You must select a valid {0} file to import."), fileExt);
                         aView.ErrorState.SetError(message);
                         aView.ErrorState.Error = AppError.Fatal;
-                        ((TorlafenWizard)((TorlafenPresentationObject)aView).Activator)?.Globals.Clear();
+                        ((AlfaWizard)((AlfaPresentationObject)aView).Activator)?.Globals.Clear();
                         return;
                     }
                 }
@@ -128,7 +128,7 @@ namespace ITPlanSolution
                     string message = string.Format(SolTr.Translate("You must select a valid {0} file to import."), fileExt);
                     aView.ErrorState.SetError(message);
                     aView.ErrorState.Error = AppError.Fatal;
-                    ((TorlafenWizard)((TorlafenPresentationObject)aView).Activator)?.Globals.Clear();
+                    ((AlfaWizard)((AlfaPresentationObject)aView).Activator)?.Globals.Clear();
                 }
                 
             }
@@ -136,7 +136,7 @@ namespace ITPlanSolution
             {
                 bRes = false;
                 aView.ErrorState.Set(exc, AppError.Fatal);
-                ((TorlafenWizard)((TorlafenPresentationObject)aView).Activator)?.Globals.Clear();
+                ((AlfaWizard)((AlfaPresentationObject)aView).Activator)?.Globals.Clear();
             }
         }
         #endregion
@@ -145,19 +145,19 @@ namespace ITPlanSolution
         /// True once OnExitView has stored the upload for this wizard, including a null value it
         /// has put there.
         /// </summary>
-        private Boolean StepCompleted(ITorlafenView aView)
+        private Boolean StepCompleted(IAlfaView aView)
         {
-            if (((TorlafenWizard)((TorlafenPresentationObject)aView)?.Activator)?.Globals[_FileControl] is not null)
+            if (((AlfaWizard)((AlfaPresentationObject)aView)?.Activator)?.Globals[_FileControl] is not null)
                 return true;
             return false;
         }
 
-        void PrepareFileControl(ITorlafenView aView)
+        void PrepareFileControl(IAlfaView aView)
         {
             // Restores the earlier upload into the control and locks it, so the file the import
             // used can't be changed.
-            TorlafenControl uploadCtrl = ((aView?.FindControl(_FileControl)) as TorlafenControl);
-            object controlValue = ((TorlafenWizard)((TorlafenPresentationObject)aView)?.Activator)?.Globals[_FileControl];
+            AlfaControl uploadCtrl = ((aView?.FindControl(_FileControl)) as AlfaControl);
+            object controlValue = ((AlfaWizard)((AlfaPresentationObject)aView)?.Activator)?.Globals[_FileControl];
             if (controlValue is null)
                 return;
             if(uploadCtrl is null)  

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 
@@ -8,7 +8,7 @@ namespace ITPlanSolution
     /// <summary>
     /// This is the basic class for SolutionComponents and BusinessServices
     /// </summary>
-    [TorlafenClass("EditorHandler")]
+    [AlfaClass("EditorHandler")]
     public class SVC_SOL_EditorHandler : ArtifactEditorHandler
     {
         public SVC_SOL_EditorHandler() : base() { }
@@ -18,8 +18,8 @@ namespace ITPlanSolution
         /// </summary>
         /// <param name="aView"></param>
         #region OnEnterView
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public override void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public override void OnEnterView(IAlfaView aView)
         {
             // The base handler runs before the date copy, so its setup is already applied.
             base.OnEnterView(aView);
@@ -43,8 +43,8 @@ namespace ITPlanSolution
         /// <param name="aView"></param>
         /// <param name="bRes"></param>
         #region OnExitView
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public override void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public override void OnExitView(IAlfaView aView, bool bRes)
         {
             // Date checks run only when the view is confirmed, and the base exit logic is skipped
             // on cancel.

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 
@@ -9,11 +9,11 @@ namespace ITPlanSolution
     /// Editor for a SystemDateMonitor that picks a monitor definition, a context item and a date
     /// property, and refuses duplicates.
     /// </summary>
-    [TorlafenClass("EditorHandler")]
-    public class SystemDateMonitorEditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class SystemDateMonitorEditorHandler : AlfaExecutable
     {
         //The state monitor def from the selected monitor def, null if the selected object is not a monitor def
-        TorlafenStateMonitorDef monitorDef = null;
+        AlfaStateMonitorDef monitorDef = null;
         //The name of the monitor def from the reference
         string monitorDefName = "";
         //The selected item name on enter view (if exists)
@@ -22,8 +22,8 @@ namespace ITPlanSolution
         string propertyName = "";
         #region Event handlers
         #region OnEnterView
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             try
             {
@@ -51,8 +51,8 @@ namespace ITPlanSolution
         }
         #endregion
         #region OnGetControlData
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetMonitorName(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetMonitorName(IAlfaView aView, IAlfaControl aCtrl)
         {
             // If the definition can't be found, the raw name is shown instead of a translated
             // caption.
@@ -63,14 +63,14 @@ namespace ITPlanSolution
             }
             aCtrl.Data = Tr.TranslateMM(monitorDef.Caption);
         }
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetMonitorItems(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetMonitorItems(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
                 string selItem = Cntx.GetStrValue(aView.BaseReference, "Item");
-                TorlafenStrArray values = new TorlafenStrArray();
-                TorlafenStrArray captions = new TorlafenStrArray();
+                AlfaStrArray values = new AlfaStrArray();
+                AlfaStrArray captions = new AlfaStrArray();
                 // With no definition, the stored item is offered as the only choice, so the saved
                 // value is kept.
                 if (monitorDef == null)
@@ -89,7 +89,7 @@ namespace ITPlanSolution
                     }
                     for (int _i = 0; _i < monitorDef.Items.Count; _i++)
                     {
-                        TorlafenStateMonitorItemDef item = monitorDef.Items[_i];
+                        AlfaStateMonitorItemDef item = monitorDef.Items[_i];
                         if (item.Enabled == true && HasDateProperties(item.Name))
                         {
                             values.Add(item.Name);
@@ -97,7 +97,7 @@ namespace ITPlanSolution
                         }
                     }
                 }
-                TorlafenDataSet ds = Cntx.CreateStringDataSet(values, false, false, false);
+                AlfaDataSet ds = Cntx.CreateStringDataSet(values, false, false, false);
                 // The dataset rows are in the same order as values, so captions[_i] belongs to row
                 // _i.
                 for (int _i = 0; _i < ds.Count; _i++)
@@ -122,8 +122,8 @@ namespace ITPlanSolution
                 aView.ErrorState.Set(exc, AppError.Fatal);
             }
         }
-        [TorlafenMethod("EditorHandler", "OnGetControlData")]
-        public void OnGetProperties(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("EditorHandler", "OnGetControlData")]
+        public void OnGetProperties(IAlfaView aView, IAlfaControl aCtrl)
         {
             try
             {
@@ -132,7 +132,7 @@ namespace ITPlanSolution
                     return;
                 }
                 string className = "";
-                TorlafenPropertyArray properties = new TorlafenPropertyArray();
+                AlfaPropertyArray properties = new AlfaPropertyArray();
                 StateMonitor.GetMonitoredDateProperties(Cntx, monitorDef.ClassName, monitorDef.Properties, properties);
                 string selItem = Cntx.GetStrValue(aView.BaseReference, "Item");
                 // Any item other than the root resolves its properties through its context
@@ -140,10 +140,10 @@ namespace ITPlanSolution
                 if (selItem != "" && selItem != monitorDef.Name)
                 {
                     properties.Clear();
-                    TorlafenStateMonitorItemDef item = monitorDef.Items.FindByName(selItem);
+                    AlfaStateMonitorItemDef item = monitorDef.Items.FindByName(selItem);
                     if (item != null)
                     {
-                        TorlafenStateMonitorDef _monitor = Cntx.ModelSource.ViewManager.GetMonitorDef(item.ContextMonitor);
+                        AlfaStateMonitorDef _monitor = Cntx.ModelSource.ViewManager.GetMonitorDef(item.ContextMonitor);
                         if (_monitor != null)
                         {
                             StateMonitor.GetMonitoredDateProperties(Cntx, _monitor.ClassName, _monitor.Properties, properties);
@@ -153,11 +153,11 @@ namespace ITPlanSolution
                 }
                 string selProp = Cntx.GetStrValue(aView.BaseReference, "Property");
                 bool bExists = false;
-                TorlafenDataSet ds = Cntx.CreateDataSet("", "");
-                ds.AddColumn("Name", TorlafenValueType.String, false);
+                AlfaDataSet ds = Cntx.CreateDataSet("", "");
+                ds.AddColumn("Name", AlfaValueType.String, false);
                 for (int _i = 0; _i < properties.Count; _i++)
                 {
-                    TorlafenProperty property = properties[_i];
+                    AlfaProperty property = properties[_i];
                     if (selProp == property.Name)
                     {
                         bExists = true;
@@ -185,8 +185,8 @@ namespace ITPlanSolution
         }
         #endregion
         #region OnExitView
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             if (bRes == false)
             {
@@ -212,9 +212,9 @@ namespace ITPlanSolution
                 // The name is put straight into the SQL text, so a quote in it would change the
                 // statement.
                 string where = "MonitorDef = '" + monitorDef.Name + "'";
-                TorlafenSql sql = new TorlafenSql("SystemDateMonitor", "");
+                AlfaSql sql = new AlfaSql("SystemDateMonitor", "");
                 sql.Where = where;
-                TorlafenDataSet ds = Cntx.GetDataSet(sql);
+                AlfaDataSet ds = Cntx.GetDataSet(sql);
                 bool bExists = false;
                 for (int i = 0; i < ds.Count; i++)
                 {
@@ -231,7 +231,7 @@ namespace ITPlanSolution
                     }
                 }
                 if (bExists)
-                    throw new TorlafenSolutionException(string.Format(SolTr.Translate("The monitor of the type {0} with the context {1} for the attribute {2} already exists."), monitorDef.Name, item, property));
+                    throw new AlfaSolutionException(string.Format(SolTr.Translate("The monitor of the type {0} with the context {1} for the attribute {2} already exists."), monitorDef.Name, item, property));
                 // A changed item or property makes the existing date review stale, so it is
                 // removed.
                 if (itemName != item || propertyName != property)
@@ -257,15 +257,15 @@ namespace ITPlanSolution
             {
                 return false;
             }
-            TorlafenPropertyArray properties = new TorlafenPropertyArray();
+            AlfaPropertyArray properties = new AlfaPropertyArray();
             StateMonitor.GetMonitoredDateProperties(Cntx, monitorDef.ClassName, monitorDef.Properties, properties);
             if (anItemName != "" && anItemName != monitorDef.Name)
             {
                 properties.Clear();
-                TorlafenStateMonitorItemDef item = monitorDef.Items.FindByName(anItemName);
+                AlfaStateMonitorItemDef item = monitorDef.Items.FindByName(anItemName);
                 if (item != null)
                 {
-                    TorlafenStateMonitorDef _monitor = Cntx.ModelSource.ViewManager.GetMonitorDef(item.ContextMonitor);
+                    AlfaStateMonitorDef _monitor = Cntx.ModelSource.ViewManager.GetMonitorDef(item.ContextMonitor);
                     if (_monitor != null)
                     {
                         StateMonitor.GetMonitoredDateProperties(Cntx, _monitor.ClassName, _monitor.Properties, properties);

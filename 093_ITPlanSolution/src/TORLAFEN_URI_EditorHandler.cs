@@ -1,31 +1,31 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using MibeNor;
 using System;
 
 namespace ITPlanSolution
 {
-    [TorlafenClass("EditorHandler")]
-    public class TORLAFEN_URI_EditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class ALFA_URI_EditorHandler : AlfaExecutable
     {
         #region OnEnterView
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public virtual void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public virtual void OnEnterView(IAlfaView aView)
         {
         }
         #endregion
 
         #region OnExitView
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             // Cancelling skips the check.
             if (!bRes)
                 return;
             try
             {
-                TorlafenControl linkTitle = aView.FindControl("Edit1") as TorlafenControl;
+                AlfaControl linkTitle = aView.FindControl("Edit1") as AlfaControl;
                 if (!string.IsNullOrEmpty(linkTitle?.Data))
                 {
                     // A dot must have text on both sides to count, so "a.b" is refused while
@@ -33,7 +33,7 @@ namespace ITPlanSolution
                     var dotIndex = linkTitle.Data.IndexOf('.');
                     if (Uri.IsWellFormedUriString(linkTitle.Data, UriKind.RelativeOrAbsolute)
                         && dotIndex > 0 && dotIndex < (linkTitle.Data.Length - 1))
-                        throw new TorlafenSolutionException(Tr.Translate("Strings formatted as a URL cannot be entered in the Title field in the URL editor. Please note that the title may not contain the character '.' without a leading or trailing blank."));
+                        throw new AlfaSolutionException(Tr.Translate("Strings formatted as a URL cannot be entered in the Title field in the URL editor. Please note that the title may not contain the character '.' without a leading or trailing blank."));
                 }
             }
             catch (Exception ex)

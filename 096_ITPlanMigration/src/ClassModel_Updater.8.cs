@@ -21,7 +21,7 @@ using System.Text.RegularExpressions;
 namespace ITPlanMigration
 {
 [AlfaClassAttribute("ScriptHandler")]
-public class ClassModel_Updater: AlfaCore.AlfaExecutable
+public partial class ClassModel_Updater: AlfaCore.AlfaExecutable
 {
 
 ////ISCRIPT_BEGIN

@@ -1,13 +1,13 @@
 using System;
 using System.IO;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
-using TorlafenInterfaceCommon;
+using AlfaInterfaceCommon;
 using PrideRen;
 
 namespace QueryExecutor
 {
-    public class QueryExecutor : TorlafenInterface
+    public class QueryExecutor : AlfaInterface
     {
         public QueryExecutor():base()
         {
@@ -28,7 +28,7 @@ namespace QueryExecutor
             string sXmlFile = (string)arguments.ResultArguments["xmlfile"];
             if (string.IsNullOrEmpty(sXmlFile))
             {
-                throw new System.Exception(TorlafenCore.Tr.Translate("Configuration xml file is not defined."));
+                throw new System.Exception(AlfaCore.Tr.Translate("Configuration xml file is not defined."));
             }
             return true;
         }
@@ -77,7 +77,7 @@ namespace QueryExecutor
                 {
                     try
                     {
-                        TorlafenReport report = ms.ReportManager.GetReport(def.ReportRef);
+                        AlfaReport report = ms.ReportManager.GetReport(def.ReportRef);
                         if (report == null)
                         {
                             logWriter.WriteError(string.Format("Report {0} has not been found.", def.Name));
@@ -96,12 +96,12 @@ namespace QueryExecutor
                 }
                 if (sSql == "" && def.ReportName != "")
                 {
-                    TorlafenSql torlafenSql = new TorlafenSql("TORLAFEN_REPORT", "");
+                    AlfaSql alfaSql = new AlfaSql("ALFA_REPORT", "");
                     // Single quotes are doubled before the name goes into the WHERE text, e.g.
                     // O'Brien becomes 'O''Brien'.
-                    torlafenSql.Where = "NAME = '" + def.ReportName.Replace("'", "''") + "'";
-                    TorlafenDataSet ds = ms.GetDataSet(torlafenSql);
-                    if (TorlafenDataSet.IsNullOrEmpty(ds))
+                    alfaSql.Where = "NAME = '" + def.ReportName.Replace("'", "''") + "'";
+                    AlfaDataSet ds = ms.GetDataSet(alfaSql);
+                    if (AlfaDataSet.IsNullOrEmpty(ds))
                     {
                         logWriter.WriteError(string.Format("Report {0} has not been found.", def.Name));
                         continue;
@@ -110,7 +110,7 @@ namespace QueryExecutor
                     {
                         // When several rows share the name, only the first row's reference is
                         // used.
-                        TorlafenReport report = ms.ReportManager.GetReport(ds[0].Reference);
+                        AlfaReport report = ms.ReportManager.GetReport(ds[0].Reference);
                         if (report == null)
                         {
                             logWriter.WriteError(string.Format("Report {0} has not been found.", def.Name));
@@ -133,12 +133,12 @@ namespace QueryExecutor
                 }
                 try
                 {
-                    TorlafenSqlParser parser = TorlafenSqlParser.GetParser(sSql, ms);
-                    TorlafenSqlQuery query = parser.CreateQuery(sSql);
+                    AlfaSqlParser parser = AlfaSqlParser.GetParser(sSql, ms);
+                    AlfaSqlQuery query = parser.CreateQuery(sSql);
                     // A value of -1 is passed so the row count is not capped for batch output.
                     query.MaxRecCount = -1;
                     query.AutoDSInfo = true;
-                    TorlafenStrArray paramNames = new TorlafenStrArray();
+                    AlfaStrArray paramNames = new AlfaStrArray();
                     query.GetParameterNames(paramNames);
                     if (paramNames.Count > 0)
                     {
@@ -156,7 +156,7 @@ namespace QueryExecutor
                     // with empty references; this is how a lone :TODAY gets a value before
                     // execution.
                     sSql = query.GetBriritorText();
-                    sSql = TorlafenSql.GetParametrizedSql(ms, sSql, TorlafenReference.Empty,TorlafenReference.Empty);
+                    sSql = AlfaSql.GetParametrizedSql(ms, sSql, AlfaReference.Empty,AlfaReference.Empty);
                 }
                 catch (Exception e)
                 {
@@ -166,7 +166,7 @@ namespace QueryExecutor
                 try
                 {
                     logWriter.WriteInfo(string.Format("Executing report {0}.", def.Name));
-                    TorlafenDataSet dataSet = ms.GetDataSet(sSql);
+                    AlfaDataSet dataSet = ms.GetDataSet(sSql);
                     logWriter.WriteInfo(string.Format("Report {0} has {1} records", def.Name, dataSet.Count));
                     // No file is written when a query returns no rows.
                     if (dataSet.Count == 0)
@@ -181,23 +181,23 @@ namespace QueryExecutor
                         case "HTML":
                         case "HTM":
                             PORenderSettings htmlSettings = new PORenderSettings();
-                            TorlafenDataSetHtmlWriter htmlWriter = new TorlafenDataSetHtmlWriter(ms, htmlSettings);
+                            AlfaDataSetHtmlWriter htmlWriter = new AlfaDataSetHtmlWriter(ms, htmlSettings);
                             htmlWriter.WriteHtml(sFileName + "." + def.OutputType, dataSet);
                         break;
                         case "XLS":
                             PORenderSettings xlsSettings = new PORenderSettings();
-                            TorlafenDataSetExcelWriter xlsWriter = new TorlafenDataSetExcelWriter(ms, xlsSettings);
+                            AlfaDataSetExcelWriter xlsWriter = new AlfaDataSetExcelWriter(ms, xlsSettings);
                             xlsWriter.WriteXls(sFileName + "." + def.OutputType, dataSet, null);
                             break;
                         case "XML":
                             {
-                                TorlafenXmlWriter writer = null;
+                                AlfaXmlWriter writer = null;
                                 try
                                 {
                                     // The finally block closes the writer even when WriteXml
                                     // throws, so the file handle is released before the error is
                                     // logged.
-                                    writer = new TorlafenXmlWriter(sFileName + ".xml", System.Text.Encoding.UTF8);
+                                    writer = new AlfaXmlWriter(sFileName + ".xml", System.Text.Encoding.UTF8);
                                     dataSet.WriteXml(writer);
                                 }
                                 finally

@@ -11,7 +11,7 @@ using System.Text;
 
 namespace Briritor.Extensions.Core.DCT
 {
-    public class Utility
+    public partial class Utility
     {
         #region Public Methods
 

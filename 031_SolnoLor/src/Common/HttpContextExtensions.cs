@@ -3,7 +3,7 @@ using AlfaCore;
 
 namespace SolnoLor.Common
 {
-    public static class HttpContextExtensions
+    public static partial class HttpContextExtensions
     {
         public static AlfaUser GetUser(this HttpContext context)
         {

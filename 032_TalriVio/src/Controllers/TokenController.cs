@@ -3,10 +3,10 @@ using TalriVio.Code.BriritorActionResults;
 using TalriVio.Code.Authentication;
 using TalriVio.Code.Authentication.JwtHelpers;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.AuthenticationService;
-using TorlafenCore.Rest;
-using TorlafenCore.Rest.v2;
+using AlfaCore;
+using AlfaCore.AuthenticationService;
+using AlfaCore.Rest;
+using AlfaCore.Rest.v2;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using System;
@@ -28,9 +28,9 @@ namespace TalriVio.Controllers
     {
         private readonly ILogger<TokenController> _logger;
         private readonly Microsoft.AspNetCore.Http.IHttpContextAccessor _httpContextAccessor;
-        private readonly TorlafenApiExecutor _apiExecutor;
+        private readonly AlfaApiExecutor _apiExecutor;
 
-        public TokenController(ILogger<TokenController> logger, TorlafenApiExecutor apiExecutor, Microsoft.AspNetCore.Http.IHttpContextAccessor httpContextAccessor)
+        public TokenController(ILogger<TokenController> logger, AlfaApiExecutor apiExecutor, Microsoft.AspNetCore.Http.IHttpContextAccessor httpContextAccessor)
         {
             _logger = logger;
             _apiExecutor = apiExecutor;
@@ -64,24 +64,24 @@ namespace TalriVio.Controllers
             }
             try
             {
-                TorlafenUserAccounts aTempAccount = default;
-                if (Enum.TryParse(userLogins.Account_Type, true, out TorlafenUserAccounts aAccount))
+                AlfaUserAccounts aTempAccount = default;
+                if (Enum.TryParse(userLogins.Account_Type, true, out AlfaUserAccounts aAccount))
                 {
                     aTempAccount = aAccount;
                 }
-                (TorlafenUser aUser, _, _) = await _apiExecutor.ReadUserAsync(userLogins.Username, aTempAccount).ConfigureAwait(false);
+                (AlfaUser aUser, _, _) = await _apiExecutor.ReadUserAsync(userLogins.Username, aTempAccount).ConfigureAwait(false);
 
                 if (aUser == null || ApiPasswordMatches(aUser.ApiHash, userLogins.Password) == false)
                 {
                     LogHelper.WriteInfo(LogSubjects.REST, "User : " + userLogins.Username + " authentication error.", "Login");
-                    return Unauthorized(TorlafenError.INVALID_USER_TOKEN.GetDescription());
+                    return Unauthorized(AlfaError.INVALID_USER_TOKEN.GetDescription());
                 }
                 if (!Enum.TryParse<RestEndPoints>(userLogins.Access_Type, true, out RestEndPoints aAccessType))
                 {
                     aAccessType = RestEndPoints.DEFAULT;
                 }
 
-                if (!Enum.TryParse(userLogins.Account_Type, true, out TorlafenUserAccounts aUtilityType))
+                if (!Enum.TryParse(userLogins.Account_Type, true, out AlfaUserAccounts aUtilityType))
                 {
                     aUtilityType = default;
                 }
@@ -162,10 +162,10 @@ namespace TalriVio.Controllers
                     RestErrorResult errorResult = new RestErrorResult() { ErrorMessage = ((RestException)ex).RestExceptionError.message, ErrorCode = ((RestException)ex).RestExceptionError.code };
                     return Problem(statusCode: 403, detail: JsonUtils.SerializeObject(errorResult, false, false));
                 }
-                else if (ex is TorlafenExceptionBaseException alfEx)
+                else if (ex is AlfaExceptionBaseException alfEx)
                 {
                     var aErrResul = new RestErrorResult() { ErrorMessage = alfEx.Message };
-                    if (alfEx.HasError && alfEx.Error != TorlafenError.INPROCESSMANAGER_CHAIN_INTERRUPTED)
+                    if (alfEx.HasError && alfEx.Error != AlfaError.INPROCESSMANAGER_CHAIN_INTERRUPTED)
                     {
                         aErrResul.ErrorCode = (int)alfEx.Error;
                         aErrResul.ErrorCodeIntelligible = alfEx.Error.ToString();
@@ -178,7 +178,7 @@ namespace TalriVio.Controllers
                 }
                 else
                 {
-                    ex = TorlafenExceptionHelper.GetInnerException(ex);
+                    ex = AlfaExceptionHelper.GetInnerException(ex);
                     RestErrorResult errorResult = new RestErrorResult() { ErrorMessage = ex.Message };
                     return Problem(statusCode: 400, detail: JsonUtils.SerializeObject(errorResult, false, false));
                 }

@@ -4,7 +4,7 @@ using AlfaCore;
 namespace SolnoLor.Common
 {
 
-  public static class HttpContextExtensions
+  public static partial class HttpContextExtensions
   {
     /// <summary>
     /// These values are stored per request in HttpContext.Items, so they never carry over between

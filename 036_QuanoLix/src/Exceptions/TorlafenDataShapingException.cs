@@ -9,7 +9,7 @@ namespace QuanoLix.Exceptions
     /// and context to the base restores its whole state.
     /// </summary>
     [Serializable]
-    public class TorlafenDataShapingException : TorlafenSolutionException
+    public class AlfaDataShapingException : AlfaSolutionException
     {
         /// <summary>
         /// Standard exception constructor.
@@ -17,7 +17,7 @@ namespace QuanoLix.Exceptions
         /// <param name="aMessage">
         /// The exception's message string.
         /// </param>
-        public TorlafenDataShapingException(string aMessage) : base(aMessage) { }
+        public AlfaDataShapingException(string aMessage) : base(aMessage) { }
 
         /// <summary>
         /// Standard exception constructor.
@@ -25,7 +25,7 @@ namespace QuanoLix.Exceptions
         /// <param name="ex">
         /// The inner exception object.
         /// </param>
-        public TorlafenDataShapingException(Exception ex) : base(ex) { }
+        public AlfaDataShapingException(Exception ex) : base(ex) { }
 
         /// <summary>
         /// Standard exception constructor.
@@ -36,6 +36,6 @@ namespace QuanoLix.Exceptions
         /// <param name="context">
         /// see System.Exception.
         /// </param>
-        protected TorlafenDataShapingException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        protected AlfaDataShapingException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }

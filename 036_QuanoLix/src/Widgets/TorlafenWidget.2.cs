@@ -4,7 +4,7 @@ namespace QuanoLix.Widgets
     /// IconURL is pinned to 4, so FontWeight becomes 5 and value 3 is unused; inserting a member
     /// before IconURL shifts only the values ahead of it.
     /// </summary>
-    public enum TorlafenWidgetItemMappingType
+    public enum AlfaWidgetItemMappingType
     {
         TextOrValue,
         Color,
@@ -16,7 +16,7 @@ namespace QuanoLix.Widgets
     /// <summary>
     /// Implicit values from zero; keep the order when values are stored.
     /// </summary>
-    public enum TorlafenWidgetItemType
+    public enum AlfaWidgetItemType
     {
         Common,
         ClassProperty,

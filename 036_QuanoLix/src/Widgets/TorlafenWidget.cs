@@ -8,7 +8,7 @@ using System.Text;
 
 namespace QuanoLix.Widgets
 {
-    public class TorlafenWidget : TorlafenObjectDef, IComparable, IIxviDexInfo, ITorlafenXmlSerializable, IDisposable
+    public class AlfaWidget : AlfaObjectDef, IComparable, IIxviDexInfo, IAlfaXmlSerializable, IDisposable
     {
         public enum Types
         {
@@ -16,7 +16,7 @@ namespace QuanoLix.Widgets
           , Card
         }
 
-        public const string XMLTAG = "TorlafenWidget";
+        public const string XMLTAG = "AlfaWidget";
 
         public override string XmlElementTag
         {
@@ -36,13 +36,13 @@ namespace QuanoLix.Widgets
 
         public string UIGroup { get; set; } = "";
 
-        public TorlafenWidget.Types Type { get; set; }
+        public AlfaWidget.Types Type { get; set; }
 
-        public TorlafenWidgetItemArray Items { get; set; } = new TorlafenWidgetItemArray();
+        public AlfaWidgetItemArray Items { get; set; } = new AlfaWidgetItemArray();
 
         public Color? BackgroundColor { get; set; } = Color.White;
 
-        public TorlafenViewDef ViewDef { get; set; }
+        public AlfaViewDef ViewDef { get; set; }
 
         public bool IsWorkbenchCard { get; set; }
 
@@ -81,7 +81,7 @@ namespace QuanoLix.Widgets
         protected IxviDexInfo techInfo = new IxviDexInfo(true, true);
 
 
-        public TorlafenWidget()
+        public AlfaWidget()
         {
 
         }
@@ -93,7 +93,7 @@ namespace QuanoLix.Widgets
         /// </summary>
         public int CompareTo(Object anObj)
         {
-            TorlafenWidget aObj = (TorlafenWidget)anObj;
+            AlfaWidget aObj = (AlfaWidget)anObj;
             return name.CompareTo(aObj.name);
         }
 
@@ -123,7 +123,7 @@ namespace QuanoLix.Widgets
         /// Copies identity and display fields from the view and sets the widget as the view's owner
         /// tag, linking the two both ways.
         /// </summary>
-        public void SetFromView(TorlafenViewDef aDef)
+        public void SetFromView(AlfaViewDef aDef)
         {
             ViewDef = aDef;
             this.name = ViewDef.Name;
@@ -140,21 +140,21 @@ namespace QuanoLix.Widgets
         /// </summary>
         public override void ReadXml(XmlReader reader)
         {
-            this.Type = XmlSerializableUtils.GetEnum<TorlafenWidget.Types>(reader, "Type", TorlafenWidget.Types.View);
+            this.Type = XmlSerializableUtils.GetEnum<AlfaWidget.Types>(reader, "Type", AlfaWidget.Types.View);
             this.Name = XmlSerializableUtils.GetString(reader, "Name");
             this.Group = XmlSerializableUtils.GetString(reader, "Group");
             this.Content = XmlSerializableUtils.GetString(reader, "Content");
             this.Caption = XmlSerializableUtils.GetString(reader, "Caption");
             this.Hint = XmlSerializableUtils.GetString(reader, "Hint");
             this.UIGroup = XmlSerializableUtils.GetString(reader, "UIGroup");
-            this.Accessibility = XmlSerializableUtils.GetEnum<TorlafenAccessibility>(reader, "Accessibility", TorlafenAccessibility.Public);
+            this.Accessibility = XmlSerializableUtils.GetEnum<AlfaAccessibility>(reader, "Accessibility", AlfaAccessibility.Public);
             this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(reader, "Visibility", QuanoLix.Visibility.Visible);
             this.IsWorkbenchCard = XmlSerializableUtils.GetBoolean(reader, "IsWorkbenchCard", false);
             // The view is parsed from Content but adopted only when no name was read. A named
             // widget keeps its current ViewDef.
             if (this.Type == Types.View)
             {
-                var viewDef = new TorlafenViewDef();
+                var viewDef = new AlfaViewDef();
                 if (!string.IsNullOrWhiteSpace(Content))
                     XmlSerializableUtils.ReadXml(viewDef, Content);
                 if (string.IsNullOrWhiteSpace(name))
@@ -171,10 +171,10 @@ namespace QuanoLix.Widgets
                     {
                         case XmlNodeType.Element:
                             {
-                                if (reader.Name == TorlafenWidgetItem.XMLTAG)
+                                if (reader.Name == AlfaWidgetItem.XMLTAG)
                                 {
-                                    TorlafenWidgetItem item = new TorlafenWidgetItem();
-                                    (item as ITorlafenXmlSerializable).ReadXml(reader);
+                                    AlfaWidgetItem item = new AlfaWidgetItem();
+                                    (item as IAlfaXmlSerializable).ReadXml(reader);
                                     Items.Add(item);
                                 }
                                 else if (reader.Name == "IxviDexInfo")
@@ -191,7 +191,7 @@ namespace QuanoLix.Widgets
                 }
         }
 
-        public override void WriteXml(TorlafenXmlWriter writer)
+        public override void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(XMLTAG);
             XmlSerializableUtils.WriteEnum(writer, "Type", this.Type);
@@ -212,9 +212,9 @@ namespace QuanoLix.Widgets
             XmlSerializableUtils.WriteBoolean(writer, "IsWorkbenchCard", this.IsWorkbenchCard);
             // Tech info and items follow the named values, in the order ReadXml expects.
             this.techInfo.WriteXml(writer);
-            foreach (TorlafenWidgetItem item in Items)
+            foreach (AlfaWidgetItem item in Items)
             {
-                (item as ITorlafenXmlSerializable).WriteXml(writer);
+                (item as IAlfaXmlSerializable).WriteXml(writer);
             }
             writer.WriteEndElement();
         }
@@ -231,17 +231,17 @@ namespace QuanoLix.Widgets
         private Image customLogo=null;
     }
 
-    public class TorlafenWidgetArray : List<TorlafenWidget>
+    public class AlfaWidgetArray : List<AlfaWidget>
     {
         /// <summary>
         /// Starts with a capacity of four.
         /// </summary>
-        public TorlafenWidgetArray()
+        public AlfaWidgetArray()
         : base(4)
         {
         }
 
-        public TorlafenWidgetArray(int aSize)
+        public AlfaWidgetArray(int aSize)
         : base(aSize)
         {
         }
@@ -249,12 +249,12 @@ namespace QuanoLix.Widgets
         /// <summary>
         /// Exact, case-sensitive match. Returns the first hit, or null when none matches.
         /// </summary>
-        public TorlafenWidget FindByName(string aName)
+        public AlfaWidget FindByName(string aName)
         {
             return this.Find(i => (i).Name == aName);
         }
 
-        public TorlafenWidget FindByReference(TorlafenReference aRef)
+        public AlfaWidget FindByReference(AlfaReference aRef)
         {
             return Find(i => (i).Reference.Equals(aRef));
         }

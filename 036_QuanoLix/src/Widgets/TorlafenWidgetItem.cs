@@ -5,13 +5,13 @@ using System.Linq;
 
 namespace QuanoLix.Widgets
 {
-    public class TorlafenWidgetItem : TorlafenWidgetItemMappedProperty, ITorlafenXmlSerializable
+    public class AlfaWidgetItem : AlfaWidgetItemMappedProperty, IAlfaXmlSerializable
     {
         /// <summary>
         /// new hides the base class tag, so items and their mapped properties use different element
         /// names.
         /// </summary>
-        public new const string XMLTAG = "TorlafenWidgetItem";
+        public new const string XMLTAG = "AlfaWidgetItem";
 
         public const string IndicatorClassName = "Indicator";
         public const string IndicatorValuePropertyName = "Value";
@@ -27,12 +27,12 @@ namespace QuanoLix.Widgets
         public const string DataworkBenchConfigurationClassName = "CntxDataworkBenchCard";
         public const string DataworkBenchConfigurationUnitPropertyName = "Unit";
 
-        String ITorlafenXmlSerializable.XmlElementTag
+        String IAlfaXmlSerializable.XmlElementTag
         {
             get { return XMLTAG; }
         }
 
-        void ITorlafenXmlSerializable.ReadXml(XmlReader xmlReader)
+        void IAlfaXmlSerializable.ReadXml(XmlReader xmlReader)
         {
             // Cleared first so that reading replaces the mapped properties rather than appending
             // to them.
@@ -48,10 +48,10 @@ namespace QuanoLix.Widgets
                     {
                         case XmlNodeType.Element:
                             {
-                                if (xmlReader.Name == TorlafenWidgetItemMappedProperty.XMLTAG)
+                                if (xmlReader.Name == AlfaWidgetItemMappedProperty.XMLTAG)
                                 {
-                                    TorlafenWidgetItemMappedProperty aMappedProperty = new TorlafenWidgetItemMappedProperty();
-                                    (aMappedProperty as ITorlafenXmlSerializable).ReadXml(xmlReader);
+                                    AlfaWidgetItemMappedProperty aMappedProperty = new AlfaWidgetItemMappedProperty();
+                                    (aMappedProperty as IAlfaXmlSerializable).ReadXml(xmlReader);
                                     MappedProperties.Add(aMappedProperty);
                                 }
                             }
@@ -60,7 +60,7 @@ namespace QuanoLix.Widgets
                             {
                                 // Only the item's own end tag ends reading. End tags of nested
                                 // mapped properties are passed over.
-                                if (xmlReader.Name == TorlafenWidgetItem.XMLTAG)
+                                if (xmlReader.Name == AlfaWidgetItem.XMLTAG)
                                     return;
                             }
                             break;
@@ -68,29 +68,29 @@ namespace QuanoLix.Widgets
                 }
         }
 
-        void ITorlafenXmlSerializable.WriteXml(TorlafenXmlWriter xmlWriter)
+        void IAlfaXmlSerializable.WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement(TorlafenWidgetItem.XMLTAG);
+            xmlWriter.WriteStartElement(AlfaWidgetItem.XMLTAG);
             // Base attribute values come before ClassName and the mapped properties, matching the
             // read order.
             this.WriteAttributeValues(xmlWriter);
             XmlSerializableUtils.WriteString(xmlWriter, "ClassName", this.ClassName);
             if (MappedProperties.Any())
-                foreach (TorlafenWidgetItemMappedProperty anMProperty in MappedProperties)
+                foreach (AlfaWidgetItemMappedProperty anMProperty in MappedProperties)
                 {
-                    (anMProperty as ITorlafenXmlSerializable).WriteXml(xmlWriter);
+                    (anMProperty as IAlfaXmlSerializable).WriteXml(xmlWriter);
                 }
             xmlWriter.WriteEndElement();
         }
 
         public String ClassName { get; set; } = string.Empty;
 
-        public List<TorlafenWidgetItemMappedProperty> MappedProperties = new List<TorlafenWidgetItemMappedProperty>();
+        public List<AlfaWidgetItemMappedProperty> MappedProperties = new List<AlfaWidgetItemMappedProperty>();
     }
 
-    public class TorlafenWidgetItemArray : List<TorlafenWidgetItem>
+    public class AlfaWidgetItemArray : List<AlfaWidgetItem>
     {
-        public TorlafenWidgetItemArray() : base()
+        public AlfaWidgetItemArray() : base()
         {
         }
     }

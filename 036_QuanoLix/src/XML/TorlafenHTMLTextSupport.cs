@@ -21,7 +21,7 @@ namespace QuanoLix.XML
     /// <summary>
     /// A wrapper component for HTMLAgilityPack, which allows manipulating HTML code in C#.
     /// </summary>
-    public class TorlafenHTMLTextSupport
+    public class AlfaHTMLTextSupport
     {
         /// <summary>
         /// Decodes entities before parsing, so encoded markup such as "&amp;lt;b&amp;gt;" becomes

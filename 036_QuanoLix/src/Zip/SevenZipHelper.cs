@@ -35,7 +35,7 @@ namespace QuanoLix.Zip
             catch (InvalidDataException InvalidDataEx)
             {
                 LogHelper.WriteError(LogSubjects.System, InvalidDataEx.Message, InvalidDataEx);
-                throw new TorlafenSevenZipException("7z file is damaged or not archive");
+                throw new AlfaSevenZipException("7z file is damaged or not archive");
             }
         }
 
@@ -60,7 +60,7 @@ namespace QuanoLix.Zip
             catch (InvalidDataException InvalidDataEx)
             {
                 LogHelper.WriteError(LogSubjects.System, InvalidDataEx.Message, InvalidDataEx);
-                throw new TorlafenSevenZipException("7z file is damaged or not archive");
+                throw new AlfaSevenZipException("7z file is damaged or not archive");
             }
         }
 
@@ -68,7 +68,7 @@ namespace QuanoLix.Zip
         {
             var zippedFile = new FileInfo(aZipFileName);
             if (!zippedFile.Exists)
-                throw new TorlafenSevenZipException(aZipFileName + " does not exist.");
+                throw new AlfaSevenZipException(aZipFileName + " does not exist.");
             ulong sizeToExtractBytes;
             string targetDir;
             try
@@ -80,14 +80,14 @@ namespace QuanoLix.Zip
                 // half a GiB never fail, however high the ratio. Example: a 10 MiB archive
                 // declaring 1.2 GiB has a ratio of about 123 and rounds to 1, so it is rejected.
                 if (result.SizeToExtractGBytes > 0 && compressionRatio.CompareTo(SizeFactorLimit) >= 0)
-                    throw new TorlafenSevenZipException(aZipFileName + " possible 7z bomb");
+                    throw new AlfaSevenZipException(aZipFileName + " possible 7z bomb");
             }
             catch (Exception ex)
             {
                 // The bomb exception thrown above also lands here and is rethrown as is. Only
                 // InvalidOperationException gets the replacement message.
                 if (ex is InvalidOperationException)
-                    throw new TorlafenSevenZipException(aZipFileName + " modified possible 7z bomb");
+                    throw new AlfaSevenZipException(aZipFileName + " modified possible 7z bomb");
                 else
                     throw;
             }
@@ -97,7 +97,7 @@ namespace QuanoLix.Zip
             // At least 1 GiB must remain after extraction. Example: with 5 GiB free and 4.5 GiB to
             // extract, 0.5 GiB is left, so it throws.
             if ((long)extractPathDrive.AvailableFreeSpace - (long)sizeToExtractBytes <= GigaByte) // 1Gb free space
-                throw new TorlafenSevenZipException("Extracting of " + aZipFileName + " will use all the space on the drive.");
+                throw new AlfaSevenZipException("Extracting of " + aZipFileName + " will use all the space on the drive.");
         }
 
         public static void CheckLimits(Stream aZipStream)
@@ -107,12 +107,12 @@ namespace QuanoLix.Zip
                 SevenZipCheckResult result = CalculateZipExtractSize(aZipStream);
                 double compressionRatio = (double)result.SizeToExtractBytes / aZipStream.Length;
                 if (result.SizeToExtractGBytes > 0 && compressionRatio.CompareTo(SizeFactorLimit) >= 0)
-                    throw new TorlafenSevenZipException("Possible zip bomb");
+                    throw new AlfaSevenZipException("Possible zip bomb");
             }
             catch (Exception ex)
             {
                 if (ex is InvalidOperationException)
-                    throw new TorlafenSevenZipException("Possible modified zip bomb");
+                    throw new AlfaSevenZipException("Possible modified zip bomb");
                 else
                     throw;
             }

@@ -39,7 +39,7 @@ namespace QuanoLix.Zip
             catch (InvalidDataException InvalidDataEx)
             {
                 LogHelper.WriteError(LogSubjects.System, InvalidDataEx.Message, InvalidDataEx);
-                throw new TorlafenZipException("Zip file is damaged or not archive");
+                throw new AlfaZipException("Zip file is damaged or not archive");
             }
         }
 
@@ -68,7 +68,7 @@ namespace QuanoLix.Zip
                 {
                     LogHelper.WriteError(LogSubjects.System, InvalidDataEx.Message, InvalidDataEx);
 
-                    throw new TorlafenZipException("Zip file is damaged or not archive");
+                    throw new AlfaZipException("Zip file is damaged or not archive");
                 }
             }
         }
@@ -77,7 +77,7 @@ namespace QuanoLix.Zip
         {
             var zippedFile = new FileInfo(aZipFileName);
             if (!zippedFile.Exists)
-                throw new TorlafenZipException(aZipFileName + " does not exist.");
+                throw new AlfaZipException(aZipFileName + " does not exist.");
             long sizeToExtractBytes;
             string targetDir;
             try
@@ -89,14 +89,14 @@ namespace QuanoLix.Zip
                 // Example: a 2 MiB archive declaring 300 MiB has a ratio of 150 but rounds to 0
                 // GiB and passes.
                 if (result.SizeToExtractGBytes > 0 && compressionRatio.CompareTo(SizeFactorLimit) >= 0)
-                    throw new TorlafenZipException(aZipFileName + " possible zip bomb");
+                    throw new AlfaZipException(aZipFileName + " possible zip bomb");
             }
             catch (Exception ex)
             {
                 // The bomb exception raised in the try block is caught here too and rethrown
                 // unchanged by the else branch.
                 if (ex is InvalidOperationException)
-                    throw new TorlafenZipException(aZipFileName + " modified possible zip bomb");
+                    throw new AlfaZipException(aZipFileName + " modified possible zip bomb");
                 else
                     throw;
             }
@@ -106,7 +106,7 @@ namespace QuanoLix.Zip
             // Signed arithmetic: a size larger than the free space gives a negative difference,
             // which also throws. At least 1 GiB must stay free after extraction.
             if (extractPathDrive.AvailableFreeSpace - sizeToExtractBytes <= GigaByte) // 1Gb free space
-                throw new TorlafenZipException("Extracting of " + aZipFileName + " will use all the space on the drive.");
+                throw new AlfaZipException("Extracting of " + aZipFileName + " will use all the space on the drive.");
         }
 
         public static void CheckLimits(Stream aZipStream)
@@ -116,12 +116,12 @@ namespace QuanoLix.Zip
                 var result = CalculateZipExtractSize(aZipStream);
                 double compressionRatio = (double)result.SizeToExtractBytes / aZipStream.Length;
                 if (result.SizeToExtractGBytes > 0 && compressionRatio.CompareTo(SizeFactorLimit) >= 0)
-                    throw new TorlafenZipException("Possible zip bomb");
+                    throw new AlfaZipException("Possible zip bomb");
             }
             catch (Exception ex)
             {
                 if (ex is InvalidOperationException)
-                    throw new TorlafenZipException("Possible modified zip bomb");
+                    throw new AlfaZipException("Possible modified zip bomb");
                 else
                     throw;
             }
@@ -156,15 +156,15 @@ namespace QuanoLix.Zip
     }
 
     [Serializable]
-    public class TorlafenZipException : Exception
+    public class AlfaZipException : Exception
     {
-        public TorlafenZipException(string message) : base(message) { }
+        public AlfaZipException(string message) : base(message) { }
 
         /// <summary>
         /// Serialization constructor so the exception can be rebuilt from serialized data, as the
         /// Serializable attribute requires.
         /// </summary>
-        protected TorlafenZipException(SerializationInfo info, StreamingContext context) : base(info, context)
+        protected AlfaZipException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
     }

@@ -13,7 +13,7 @@ using QuanoLix;
 using Novell.Directory.Ldap;
 
 
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   ///  Import set of Active Directory.
@@ -23,7 +23,7 @@ namespace TordaFen
   {
     public const string XMLTAG = "ADImportSet";
 
-    TorlafenNovelLDAPConnector _anNovelLDAPCon;
+    AlfaNovelLDAPConnector _anNovelLDAPCon;
 
     /// <summary>
     /// Connection string for external database
@@ -56,7 +56,7 @@ namespace TordaFen
       set { authenticationMode = value; }
     }
 
-    public void Init(TorlafenModelSource aMS)
+    public void Init(AlfaModelSource aMS)
     {
     }
 
@@ -158,7 +158,7 @@ namespace TordaFen
     /// Writes the xml.
     /// </summary>
     /// <param name="writer">The writer.</param>
-    public override void WriteXml(TorlafenXmlWriter writer)
+    public override void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement(XMLTAG);
       WriteXmlAttributes(writer);
@@ -278,12 +278,12 @@ namespace TordaFen
     }
 
 
-    public void UploadTables(TorlafenModelSource aMS)
+    public void UploadTables(AlfaModelSource aMS)
     {
       if (string.IsNullOrEmpty(connectionString))
         return;
 
-      TorlafenModelSource MS = scheme.Owner.Cntx.ModelSource;
+      AlfaModelSource MS = scheme.Owner.Cntx.ModelSource;
       string ConnStrToApply = MS.ApplyServerVarsTo(connectionString, false);
       ConnStrToApply = scheme.Owner.GetParametrizedSql(ConnStrToApply);
 
@@ -296,7 +296,7 @@ namespace TordaFen
         bool bSSLMode = GetAuthTypeFromString(authenticationMode);
         // The raw connection string is used here, not ConnStrToApply; server variables and
         // parameters applied above affect only the log message.
-        _anNovelLDAPCon = new TorlafenNovelLDAPConnector(bSSLMode, connectionString);
+        _anNovelLDAPCon = new AlfaNovelLDAPConnector(bSSLMode, connectionString);
         _anNovelLDAPCon.OpenConnection(connectionString, sLDAPUserNameApplied, sLDAPPasswordApplied).Wait();
 
         message = Tr.Translate("Connect to Active Directory completed.");
@@ -334,7 +334,7 @@ namespace TordaFen
     {
       string basePath = string.Empty;     
       string sMsg = string.Empty;
-      TorlafenStrArray ad_attributes = new();      
+      AlfaStrArray ad_attributes = new();      
       for (int j = 0; j < anEntry.Attributes.Count; j++)
       {
         if (!String.IsNullOrEmpty(anEntry.Attributes[j].Column))
@@ -406,7 +406,7 @@ namespace TordaFen
 
       bool bulkProcessing = scheme.DbBulkProccessing;
 
-      TorlafenDbWriter writer = null;
+      AlfaDbWriter writer = null;
 
 
       bool isCommitted = false;

@@ -4,12 +4,12 @@ using System.Data;
 
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Class descs ADIF Attribute
 	/// </summary>
-	public class ADIF_Attribute : QuanoLix.ITorlafenXmlSerializable
+	public class ADIF_Attribute : QuanoLix.IAlfaXmlSerializable
 	{
     public const string XMLTAG = "Attribute";
     
@@ -35,7 +35,7 @@ namespace TordaFen
     private int size = 32;
     protected ADIF_XmlAttributeArray xmlAttributes = new ADIF_XmlAttributeArray();
     private string propertyName = "";
-    TorlafenProperty property;
+    AlfaProperty property;
     private string language = "";
     private string propTechName = "";
     private bool   bRescanBackRelations = true;
@@ -310,7 +310,7 @@ namespace TordaFen
       }
     }
 
-    public TorlafenProperty Property
+    public AlfaProperty Property
     {
       get
       {
@@ -750,7 +750,7 @@ namespace TordaFen
       }
     }
 
-    private void WriteSqlText( TorlafenXmlWriter writer)
+    private void WriteSqlText( AlfaXmlWriter writer)
     {
       if (!string.IsNullOrEmpty(range))
       {
@@ -760,7 +760,7 @@ namespace TordaFen
       }
     }
 
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       WriteXml( writer, XMLTAG);
     }
@@ -769,7 +769,7 @@ namespace TordaFen
     /// The full set of mapping attributes is written only under the default Attribute tag. Any
     /// other tag gets just Column, Property and Language, plus the shared ones below.
     /// </summary>
-    public void WriteXml(TorlafenXmlWriter writer, string anXmlTag)
+    public void WriteXml(AlfaXmlWriter writer, string anXmlTag)
     {
       writer.WriteStartElement( anXmlTag);
       if (!string.IsNullOrEmpty(column))
@@ -953,50 +953,50 @@ namespace TordaFen
     /// Email only; other types keep the current Size. Value types not listed keep the current
     /// DataType.
     /// </summary>
-    public void SetFromProperty( TorlafenProperty aProp)
+    public void SetFromProperty( AlfaProperty aProp)
     {
       propertyName = aProp.Name;
       switch ( aProp.Type)
       {
-        case TorlafenValueType.String:
+        case AlfaValueType.String:
           DataType = ADIF_DataType.String;
           Size = aProp.Size;
           break;
 
-        case TorlafenValueType.Email:
+        case AlfaValueType.Email:
           DataType = ADIF_DataType.Email;
           Size = aProp.Size;
           break;
 
-        case TorlafenValueType.StringArray:
+        case AlfaValueType.StringArray:
           DataType = ADIF_DataType.StringArray;
           break;
 
-        case TorlafenValueType.Date:
+        case AlfaValueType.Date:
           DataType = ADIF_DataType.Date;
           break;
         
-        case TorlafenValueType.DateTime:
+        case AlfaValueType.DateTime:
           DataType = ADIF_DataType.DateTime;
           break;
         
-        case TorlafenValueType.Boolean:
+        case AlfaValueType.Boolean:
           DataType = ADIF_DataType.Boolean;
           break;
         
-        case TorlafenValueType.Long:
+        case AlfaValueType.Long:
           DataType = ADIF_DataType.Integer;
           break;
         
-        case TorlafenValueType.Double:
+        case AlfaValueType.Double:
           DataType = ADIF_DataType.Real;
           break;
         
-        case TorlafenValueType.Object:
+        case AlfaValueType.Object:
           DataType = ADIF_DataType.Reference;
           break;
         
-        case TorlafenValueType.Text:
+        case AlfaValueType.Text:
           DataType = ADIF_DataType.Text;
           break;
       }

@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.Globalization;
 
-namespace TordaFen
+namespace AlfaCore
 {
-  public class ADIF_AttributeArray: QuanoLix.TorlafenObjectArray
+  public class ADIF_AttributeArray: QuanoLix.AlfaObjectArray
   {
     #region Construction
 

@@ -2,27 +2,27 @@ using System;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
-  public abstract class ADIF_BaseObject : ADIF_IBase, ITorlafenDesignLightInfo
+  public abstract class ADIF_BaseObject : ADIF_IBase, IAlfaDesignLightInfo
   {
     public const int MAX_CHUNK = 1000;
 
     /// <summary>
     /// String view of the same field as TorlafenUIBehaviour, so setting either changes both.
     /// </summary>
-    public string TorlafenUIBehaviourDesc
+    public string AlfaUIBehaviourDesc
     {
       get
-      { return TorlafenUIBehaviourTypesUtils.ToString(this.torlafenUIBehaviour); }
+      { return AlfaUIBehaviourTypesUtils.ToString(this.alfaUIBehaviour); }
       set
-      { this.torlafenUIBehaviour = TorlafenUIBehaviourTypesUtils.ParseDesc(value); }
+      { this.alfaUIBehaviour = AlfaUIBehaviourTypesUtils.ParseDesc(value); }
     }
 
-    public TorlafenUIBehaviourTypes TorlafenUIBehaviour
+    public AlfaUIBehaviourTypes AlfaUIBehaviour
     {
-      get { return this.torlafenUIBehaviour ; }
-      set { this.torlafenUIBehaviour = value; }
+      get { return this.alfaUIBehaviour ; }
+      set { this.alfaUIBehaviour = value; }
     }
 
 
@@ -41,25 +41,25 @@ namespace TordaFen
 
     protected string name = "";
     public string Name { get { return this.name; } set { this.name = value; } }
-    protected TorlafenAccessibility accessibility;
-    public TorlafenAccessibility Accessibility { get { return this.accessibility; } set { this.accessibility = value; } }
+    protected AlfaAccessibility accessibility;
+    public AlfaAccessibility Accessibility { get { return this.accessibility; } set { this.accessibility = value; } }
     protected Visibility visibility;
 
     public Visibility Visibility { get { return this.visibility; } set { this.visibility = value; } }
-    protected TorlafenUIBehaviourTypes torlafenUIBehaviour;
+    protected AlfaUIBehaviourTypes alfaUIBehaviour;
 
 
     /// <summary>
     /// Overrides should call this base so the shared attributes are written under the names
     /// ReadXmlAttributes expects.
     /// </summary>
-    protected virtual void WriteXmlAttributes(TorlafenXmlWriter aWriter)
+    protected virtual void WriteXmlAttributes(AlfaXmlWriter aWriter)
     {
       aWriter.WriteAttributeString("Name", this.name);
       aWriter.WriteAttributeString("Accessibility", this.accessibility.ToString());
       aWriter.WriteAttributeString("Visibility", this.visibility.ToString());
       aWriter.WriteAttributeString("ExecutionInstructions", this.ExecutionInstructions);
-      aWriter.WriteAttributeString("TorlafenUIBehaviour", this.torlafenUIBehaviour.ToString());
+      aWriter.WriteAttributeString("AlfaUIBehaviour", this.alfaUIBehaviour.ToString());
       aWriter.WriteAttributeString("Assistant", this.Assistant);
     }
 
@@ -72,14 +72,14 @@ namespace TordaFen
     {
       string s = aReader.GetAttribute("Name");
       this.name = s ==null ? "": s;
-      if (!Enum.TryParse<TorlafenAccessibility>(aReader.GetAttribute("Accessibility"), true, out this.accessibility))
-        this.accessibility = TorlafenAccessibility.ReadOnly;
+      if (!Enum.TryParse<AlfaAccessibility>(aReader.GetAttribute("Accessibility"), true, out this.accessibility))
+        this.accessibility = AlfaAccessibility.ReadOnly;
       if (!Enum.TryParse<Visibility>(aReader.GetAttribute("Visibility"), true, out this.visibility))
         this.visibility = Visibility.All;
       s = aReader.GetAttribute("ExecutionInstructions");
       this.ExecutionInstructions = s == null ? "" : s;
-      if (!Enum.TryParse<TorlafenUIBehaviourTypes>(aReader.GetAttribute("TorlafenUIBehaviour"), true, out this.torlafenUIBehaviour))
-        this.torlafenUIBehaviour = TorlafenUIBehaviourTypes.Default;
+      if (!Enum.TryParse<AlfaUIBehaviourTypes>(aReader.GetAttribute("AlfaUIBehaviour"), true, out this.alfaUIBehaviour))
+        this.alfaUIBehaviour = AlfaUIBehaviourTypes.Default;
       s = aReader.GetAttribute("Assistant");
       this.Assistant = s == null ? "" : s;
     }

@@ -2,25 +2,25 @@ using System;
 using System.Xml;
 using QuanoLix;
 using QuanoLix.Data;
-using TorlafenDataSetInterface;
-using TorlafenDatabase;
+using AlfaDataSetInterface;
+using AlfaDatabase;
 using System.IO;
 using System.Data;
 using System.Text;
-using TorlafenModels;
+using AlfaModels;
 using System.Collections.Specialized;
-using TorlafenWorkflowService;
-using TorlafenProject.V6.ServerObjects.Interfaces;
-using TorlafenRankMackServices;
-using TorlafenAdapterDOORS;
-using TorlafenLuceneService;
+using AlfaWorkflowService;
+using AlfaProject.V6.ServerObjects.Interfaces;
+using AlfaRankMackServices;
+using AlfaAdapterDOORS;
+using AlfaLuceneService;
 using Gudusoft.SqlParser;
 using Microsoft.Graph.Models;
 using Newtonsoft.Json;
 using System.Dynamic;
 using System.Data.Common;
 
-namespace TordaFen
+namespace AlfaCore
 {
     //-------------------------------------------------------------------------
 
@@ -190,7 +190,7 @@ namespace TordaFen
         }
 
         //---------------------------------------------------------------------
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(ADIF_UpdateEntry.XMLTAG);
 
@@ -208,7 +208,7 @@ namespace TordaFen
     }
 
     //-----------------------------------------------------------------------------
-    public class ADIF_UpdateEntryArray : TorlafenObjectArray
+    public class ADIF_UpdateEntryArray : AlfaObjectArray
     {
         public ADIF_UpdateEntryArray() : base(2) { }
 
@@ -230,7 +230,7 @@ namespace TordaFen
     }
 
     //-----------------------------------------------------------------------------
-    public class ADIF_WorkflowEntry : ADIF_BaseObject, ADIF_ICommandContainer, QuanoLix.ITorlafenXmlSerializable
+    public class ADIF_WorkflowEntry : ADIF_BaseObject, ADIF_ICommandContainer, QuanoLix.IAlfaXmlSerializable
     {
         public const string XMLTAG = "Workflow";
         public string XmlElementTag { get { return ADIF_WorkflowEntry.XMLTAG; } }
@@ -401,7 +401,7 @@ namespace TordaFen
         }
 
         //-----------------------------------------------------------------------------
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(ADIF_WorkflowEntry.XMLTAG);
 
@@ -423,7 +423,7 @@ namespace TordaFen
     };
 
     //------------------------------------------------------------------------
-    public class ADIF_EventEntry : ADIF_BaseObject, ADIF_ICommandContainer, QuanoLix.ITorlafenXmlSerializable
+    public class ADIF_EventEntry : ADIF_BaseObject, ADIF_ICommandContainer, QuanoLix.IAlfaXmlSerializable
     {
         public const string XMLTAG = "Event";
         public string XmlElementTag { get { return ADIF_EventEntry.XMLTAG; } }
@@ -607,7 +607,7 @@ namespace TordaFen
         }
 
         //-----------------------------------------------------------------------------
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(ADIF_EventEntry.XMLTAG);
 
@@ -629,7 +629,7 @@ namespace TordaFen
     };
 
     //-----------------------------------------------------------------------------
-    public class ADIF_WorkflowEntryArray : TorlafenObjectArray
+    public class ADIF_WorkflowEntryArray : AlfaObjectArray
     {
         public ADIF_WorkflowEntryArray() : base(2) { }
 
@@ -677,7 +677,7 @@ namespace TordaFen
         }
     }
     //-----------------------------------------------------------------------------
-    public class ADIF_EventEntryArray : TorlafenObjectArray
+    public class ADIF_EventEntryArray : AlfaObjectArray
     {
         public ADIF_EventEntryArray() : base(2) { }
 
@@ -726,7 +726,7 @@ namespace TordaFen
     }
 
     //-----------------------------------------------------------------------------
-    public class ADIF_Button : ITorlafenXmlSerializable
+    public class ADIF_Button : IAlfaXmlSerializable
     {
         public const string XMLTAG = "ADIF_Button";
         public string XmlElementTag { get { return ADIF_Button.XMLTAG; } }
@@ -949,7 +949,7 @@ namespace TordaFen
         }
 
         //-----------------------------------------------------------------------------
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(ADIF_Button.XMLTAG);
 
@@ -991,9 +991,9 @@ namespace TordaFen
             return (aStr);
         }
 
-        public static string GetTempTableName(TorlafenModelSource aMS)
+        public static string GetTempTableName(AlfaModelSource aMS)
         {            
-            return ("TMP_" + TorlafenGuid.New(24));
+            return ("TMP_" + AlfaGuid.New(24));
         }
     }
     //-----------------------------------------------------------------------------
@@ -1009,13 +1009,13 @@ namespace TordaFen
         {
             // A new file name per instance keeps two storages in the same directory apart.
             // FileInfo.Create opens the file for both reading and writing.
-            fileName = Path.Combine(aTempDir, TorlafenGuid.New() + ".inst");
+            fileName = Path.Combine(aTempDir, AlfaGuid.New() + ".inst");
             FileInfo fInfo = new FileInfo(fileName);
             fs = fInfo.Create();
             sw = new BinaryWriter(fs);
         }
 
-        public void WriteInstance(TorlafenInstance anInst)
+        public void WriteInstance(AlfaInstance anInst)
         {
             anInst.PutIntoStreamComplete(sw);
             // Flushing pushes the buffered bytes into the file stream, so a later ReadInstance on
@@ -1023,7 +1023,7 @@ namespace TordaFen
             sw.Flush();
         }
 
-        public TorlafenInstance ReadInstance()
+        public AlfaInstance ReadInstance()
         {
             if (sr == null)
             {
@@ -1034,7 +1034,7 @@ namespace TordaFen
                 fs.Position = 0;
                 sr = new BinaryReader(fs);
             }
-            TorlafenInstance anInst = new TorlafenInstance();
+            AlfaInstance anInst = new AlfaInstance();
 
             anInst.GetFromStreamComplete(sr);
             return anInst;

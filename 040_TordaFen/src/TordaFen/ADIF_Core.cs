@@ -12,7 +12,7 @@ using System.Text;
 using HtmlAgilityPack;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Rückgabewert der Debug-Infofunktion des Exporter Sets
@@ -418,7 +418,7 @@ namespace TordaFen
             {
                 using (MemoryStream memStream = new MemoryStream(1024))
                 {
-                    using (TorlafenXmlWriter xmlWriter = new TorlafenXmlWriter(memStream, Encoding.UTF8))
+                    using (AlfaXmlWriter xmlWriter = new AlfaXmlWriter(memStream, Encoding.UTF8))
                     {
                         xmlWriter.WriteStartDocument();
                         WriteXml(xmlWriter);
@@ -445,7 +445,7 @@ namespace TordaFen
 
 		} // GetXml
 
-		protected void WriteXml(TorlafenXmlWriter xmlWriter)
+		protected void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(ADIF_Arguments.XMLTAG);
 			xmlWriter.WriteAttributeString("Scheme", Scheme);
@@ -511,10 +511,10 @@ namespace TordaFen
 
 				// Each comma-separated part is split at '='. A part with no '=' gives one piece
 				// and is dropped.
-				TorlafenStrArray args = new TorlafenStrArray(aStr, ',');
+				AlfaStrArray args = new AlfaStrArray(aStr, ',');
 				for (int i = 0; i < args.Count; i++)
 				{
-					TorlafenStrArray innerArgs = new TorlafenStrArray(args[i], '=');
+					AlfaStrArray innerArgs = new AlfaStrArray(args[i], '=');
 
 					if (innerArgs.Count == 2)
 					{
@@ -625,7 +625,7 @@ namespace TordaFen
 		public String GetUserArgsAsText()
 		{
 			StringBuilder result = new StringBuilder();
-			TorlafenStrArray keylist = new TorlafenStrArray(UserArgs.Keys);
+			AlfaStrArray keylist = new AlfaStrArray(UserArgs.Keys);
 			
 			// Sort values to make it more easy to compare with others
 			keylist.Sort();
@@ -646,7 +646,7 @@ namespace TordaFen
 		public Dictionary<string, string> GetUserArgs()
 		{
 			Dictionary<string, string> result = new Dictionary<string, string>();
-			TorlafenStrArray keylist = new TorlafenStrArray(UserArgs.Keys);
+			AlfaStrArray keylist = new AlfaStrArray(UserArgs.Keys);
 
 			// Sort values to make it more easy to compare with others
 			keylist.Sort();
@@ -682,7 +682,7 @@ namespace TordaFen
 	/// <summary>
 	/// ADIF_ImportSet.
 	/// </summary>
-	public abstract class ADIF_ImportSet : ADIF_BaseObject, ITorlafenXmlSerializable, ADIF_ICommandContainer
+	public abstract class ADIF_ImportSet : ADIF_BaseObject, IAlfaXmlSerializable, ADIF_ICommandContainer
 	{
 		public string XmlElementTag
 		{
@@ -783,7 +783,7 @@ namespace TordaFen
 		/// Generate XmlStream from internal object's data.
 		/// </summary>
 		/// <param name="writer">Requires an open (see generateInterface) Xml-write interface.</param>
-		public virtual void WriteXml(TorlafenXmlWriter writer) {}
+		public virtual void WriteXml(AlfaXmlWriter writer) {}
 
 		public void AddCommand(ADIF_SqlCommand aCmd)
 		{
@@ -844,7 +844,7 @@ namespace TordaFen
 	/// <summary>
 	/// A collection of import sets.
 	/// </summary>
-	public class ADIF_ImportSetArray : TorlafenObjectArray
+	public class ADIF_ImportSetArray : AlfaObjectArray
 	{
 		public ADIF_ImportSetArray() : base(2) { }
 		public ADIF_ImportSetArray(int aSize) : base(aSize) { }

@@ -5,7 +5,7 @@ using QuanoLix;
 using QuanoLix.Cryptography;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Represents a set of ADIF_ImportEntry that should be uploaded from database.
@@ -15,19 +15,19 @@ namespace TordaFen
 	{
 		public new const string XMLTAG = "DBImportSet";
 
-		protected TorlafenDbDriverType driverType;
-		protected TorlafenDbDriverSubType driverSubType = TorlafenDbDriverSubType.Unspecified;
+		protected AlfaDbDriverType driverType;
+		protected AlfaDbDriverSubType driverSubType = AlfaDbDriverSubType.Unspecified;
 		protected string connectionString = "";
 	
-		protected TorlafenDatabase importDB;
+		protected AlfaDatabase importDB;
 
 		public ADIF_DatabaseImportSet(ADIF_ImportScheme aScheme)
 			: base(aScheme) { }
 
 		public string ConnectionString { get { return connectionString; } set { connectionString = value; } }
-		public TorlafenDbDriverType DriverType { get { return driverType; } set { driverType = value; } }
+		public AlfaDbDriverType DriverType { get { return driverType; } set { driverType = value; } }
 
-		public TorlafenDbDriverSubType DriverSubType { get { return TorlafenDbDriverSubType.MSSqlClient; } }
+		public AlfaDbDriverSubType DriverSubType { get { return AlfaDbDriverSubType.MSSqlClient; } }
 
   #region Xml 
 		public override void ReadXml(XmlReader reader)
@@ -43,16 +43,16 @@ namespace TordaFen
 				if(reader.Name == "Comments")
 					comments = reader.Value;
 				else if(reader.Name == "Driver")
-					driverType = ((TorlafenDbDriverType)(Enum.Parse(typeof(TorlafenDbDriverType),reader.Value,true)));
+					driverType = ((AlfaDbDriverType)(Enum.Parse(typeof(AlfaDbDriverType),reader.Value,true)));
 				else if(reader.Name == "DriverSubType")
-					driverSubType = reader.GetEnum("DriverSubType",TorlafenDbDriverSubType.Unspecified);
+					driverSubType = reader.GetEnum("DriverSubType",AlfaDbDriverSubType.Unspecified);
 				else if(reader.Name == "ConnectionString")
 					connectionString = reader.Value;
 				else if(reader.Name == "ConnectionStringEnc"){
 					try{
 						// If decryption fails, the error is only logged and connectionString keeps
 						// its previous value.
-						connectionString = TorlafenSymmetricCryptographyManager.DecryptDataFromString(reader.Value, "");
+						connectionString = AlfaSymmetricCryptographyManager.DecryptDataFromString(reader.Value, "");
 					} catch(Exception ex) {
 						LogHelper.WriteDebug(LogSubjects.Undefined,ex.Message,ex);
 					}
@@ -96,17 +96,17 @@ namespace TordaFen
 				}
 			}
 		}
-		public override void WriteXml(TorlafenXmlWriter writer)
+		public override void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XMLTAG);
 			
 			WriteXmlAttributes(writer);
 			writer.WriteAttributeString("Comments",comments);
-			writer.WriteAttributeString("Driver",(Enum.GetName(typeof(TorlafenDbDriverType),driverType)));
+			writer.WriteAttributeString("Driver",(Enum.GetName(typeof(AlfaDbDriverType),driverType)));
 			writer.WriteEnum("DriverSubType",driverSubType);
 			// Always saved in encrypted form, so a set read with a plain ConnectionString is saved
 			// encrypted.
-			writer.WriteAttributeString("ConnectionStringEnc",TorlafenSymmetricCryptographyManager.EncryptDataToString(connectionString, "", false));
+			writer.WriteAttributeString("ConnectionStringEnc",AlfaSymmetricCryptographyManager.EncryptDataToString(connectionString, "", false));
 			writer.WriteAttributeString("IsActive",XmlConvert.ToString(bActive));
 
 			// commands
@@ -124,27 +124,27 @@ namespace TordaFen
 		/// <summary>
 		/// Sequential upload of all data.
 		/// </summary>
-		public void UploadTables(TorlafenModelSource aMS)
+		public void UploadTables(AlfaModelSource aMS)
 		{
 			// With no connection string the whole set is skipped silently, including its setup and
 			// cleanup SQL.
 			if(string.IsNullOrEmpty(connectionString))
 				return;
 			
-			TorlafenDbDriverType importDriverType = driverType;
-			TorlafenDbDriverSubType ssubType = driverSubType;
+			AlfaDbDriverType importDriverType = driverType;
+			AlfaDbDriverSubType ssubType = driverSubType;
 			// For MSSql and Oracle the subtype is forced here, whatever was configured. Other
 			// drivers keep the configured subtype.
-			if(importDriverType == TorlafenDbDriverType.MSSql)
-				ssubType = TorlafenDbDriverSubType.MSSqlClient;
-			else if(importDriverType == TorlafenDbDriverType.Oracle)
-				ssubType = TorlafenDbDriverSubType.OracleDevArt;
+			if(importDriverType == AlfaDbDriverType.MSSql)
+				ssubType = AlfaDbDriverSubType.MSSqlClient;
+			else if(importDriverType == AlfaDbDriverType.Oracle)
+				ssubType = AlfaDbDriverSubType.OracleDevArt;
 			
 			string msg, drvName = importDriverType.ToString();
-			if(ssubType != TorlafenDbDriverSubType.Unspecified)
+			if(ssubType != AlfaDbDriverSubType.Unspecified)
 				drvName += " (" + ssubType.ToString() + ")";
 
-			TorlafenModelSource ms = scheme.Owner.Cntx.ModelSource;
+			AlfaModelSource ms = scheme.Owner.Cntx.ModelSource;
 			// Server variables are applied first, then scheme parameters are substituted into the
 			// result.
 			string cString = ms.ApplyServerVarsTo(connectionString, false);
@@ -155,8 +155,8 @@ namespace TordaFen
 
 			try
 			{
-				var app_id = ms.ServiceProvider.GetRequiredService<TordaFen.Infrastructure.IApplicationUniqueIDProvider>().ApplicationUniqueID;
-				importDB = TorlafenDatabase.CreateDatabaseObject(importDriverType, ssubType, DatabaseAccessMode.CachedOnly, ms.Alias.ServerOptions.ADIFExecutionTimeout, app_id);
+				var app_id = ms.ServiceProvider.GetRequiredService<AlfaCore.Infrastructure.IApplicationUniqueIDProvider>().ApplicationUniqueID;
+				importDB = AlfaDatabase.CreateDatabaseObject(importDriverType, ssubType, DatabaseAccessMode.CachedOnly, ms.Alias.ServerOptions.ADIFExecutionTimeout, app_id);
 
 				importDB.OpenConnection(cString);
 				msg = Tr.Translate("Connection to database has been established.");
@@ -268,8 +268,8 @@ namespace TordaFen
 
 			bool useBulk = scheme.DbBulkProccessing;
 			
-			TorlafenDbReader rd = null;
-			TorlafenDbWriter wrt = null;
+			AlfaDbReader rd = null;
+			AlfaDbWriter wrt = null;
 			
 			int uploaded = 0;
 			bool commitResult = false;
@@ -282,7 +282,7 @@ namespace TordaFen
 			try
 			{
 				// OPEN RECORDSET in SOURCEDB 
-				rd = (TorlafenDbReader)importDB.CreateReader();
+				rd = (AlfaDbReader)importDB.CreateReader();
 				rd.Execute(srcSql);
 				int tmpCounter = 0;
 
@@ -380,7 +380,7 @@ namespace TordaFen
 			
 		}
 
-		protected object GetFieldValue(TorlafenDbReader aReader, int iField, out bool isBlank)
+		protected object GetFieldValue(AlfaDbReader aReader, int iField, out bool isBlank)
 		{
 			isBlank = true;
 			System.Type type = aReader.GetFieldType(iField);

@@ -4,11 +4,11 @@ using System.Xml;
 using QuanoLix;
 using System.Globalization;
 
-namespace TordaFen {
+namespace AlfaCore {
 	/// <summary>
 	/// File entry.
 	/// </summary>
-	public abstract class ADIF_Entry: ADIF_BaseObject, ITorlafenXmlSerializable, ADIF_ICommandContainer, ADIF_IMethodContainer {
+	public abstract class ADIF_Entry: ADIF_BaseObject, IAlfaXmlSerializable, ADIF_ICommandContainer, ADIF_IMethodContainer {
 
 		#region defines
 		public abstract string XmlElementTag {
@@ -32,7 +32,7 @@ namespace TordaFen {
 		protected string xmlDef = "";
 		protected ADIF_Scheme scheme = null;
 		protected ADIF_SqlCommandArray commands = new ADIF_SqlCommandArray();
-		protected TorlafenMethodArray methods = new TorlafenMethodArray();
+		protected AlfaMethodArray methods = new AlfaMethodArray();
 		protected ADIF_AttributeArray attributes = new ADIF_AttributeArray();
 		/// <summary>
 		/// Unlike the other collections, relations is public and can be replaced from outside, so
@@ -91,7 +91,7 @@ namespace TordaFen {
 			get { return comments; }
 			set { comments = value; }
 		}
-		public TorlafenMethodArray Methods {
+		public AlfaMethodArray Methods {
 			get { return methods; }
 		}
 		public ADIF_AttributeArray Attributes {
@@ -145,7 +145,7 @@ namespace TordaFen {
 		public virtual void ReadXml(XmlReader reader) {
 		}
 
-		public virtual void WriteXml(TorlafenXmlWriter writer) {
+		public virtual void WriteXml(AlfaXmlWriter writer) {
 		}
 		#endregion
 

@@ -10,11 +10,11 @@ using FlexCel.Core;
 using FlexCel.XlsAdapter;
 using FlexCel.Render;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	public class ADIF_ExcelConnector : IAdifConnector
 	{
-		TorlafenModelSource ms=null;
+		AlfaModelSource ms=null;
 		ADIF_ExportEntry entry=null;
 		XlsFile xls=null;
 		ADIF_DataType[] typeArray;
@@ -28,7 +28,7 @@ namespace TordaFen
 		{
 		}
 
-		public ADIF_ExcelConnector(TorlafenModelSource aMS)
+		public ADIF_ExcelConnector(AlfaModelSource aMS)
 		{
 			ms=aMS;
 		}
@@ -42,7 +42,7 @@ namespace TordaFen
 		}
 
 		//Import11
-		public void CreateEntryAttributesFromFile(TorlafenFileStream aStream, ADIF_ImportEntry anEntry)
+		public void CreateEntryAttributesFromFile(AlfaFileStream aStream, ADIF_ImportEntry anEntry)
 		{
 			// Column captions are read from row ImportStartRow+1 (FlexCel rows are 1-based), and
 			// up to 255 columns are scanned. Empty caption cells are skipped, so attribute order
@@ -105,10 +105,10 @@ namespace TordaFen
 		/// optional digits, then the extension, compared case-insensitively. With "orders" and
 		/// ".csv", "orders.csv" and "orders12.csv" match, but "orders_old.csv" does not.
 		/// </summary>
-		TorlafenStrArray GetImportFiles(string anImportDir, string aName, string anExtension)
+		AlfaStrArray GetImportFiles(string anImportDir, string aName, string anExtension)
 		{
 			string [] files=Directory.GetFiles(anImportDir, "*", SearchOption.TopDirectoryOnly);
-			TorlafenStrArray list=new TorlafenStrArray();
+			AlfaStrArray list=new AlfaStrArray();
 
 			foreach (string fn in files)
 			{
@@ -133,14 +133,14 @@ namespace TordaFen
 		/// Opens the stream as the active sheet 1 and also stores the reader in the xls field,
 		/// which later reading methods use.
 		/// </summary>
-		public XlsFile CreateXlsReader(TorlafenFileStream aStream, ADIF_ImportEntry anEntry)
+		public XlsFile CreateXlsReader(AlfaFileStream aStream, ADIF_ImportEntry anEntry)
 		{
-			TorlafenFileType ft=aStream.FileType;
+			AlfaFileType ft=aStream.FileType;
 
 			switch (ft)
 			{
-				case TorlafenFileType.AFT_CSV:
-				case TorlafenFileType.AFT_TXT:
+				case AlfaFileType.AFT_CSV:
+				case AlfaFileType.AFT_TXT:
 					xls=new XlsFile(false);
 					// Every delimited column is imported as text so that values such as codes with
 					// leading zeros or date-like strings reach the import unchanged. Any type
@@ -167,15 +167,15 @@ namespace TordaFen
 					xls.Open(aStream.Stream, TFileFormats.Text, delimiter, 1, 1, cjs, anEntry.GetRealEncoding(), true);
 					xls.ActiveSheet=1;
 					break;
-				case TorlafenFileType.AFT_XLS:
-				case TorlafenFileType.AFT_XLSX:
-				case TorlafenFileType.AFT_XLSM:
+				case AlfaFileType.AFT_XLS:
+				case AlfaFileType.AFT_XLSX:
+				case AlfaFileType.AFT_XLSM:
 					xls=new XlsFile(false);
 					xls.Open(aStream.Stream);
 					xls.ActiveSheet=1;
 					break;
 				default:
-					throw new TordaFenException(String.Format(Tr.Translate("Unknown file type {0}."), aStream.GetExtension()));
+					throw new AlfaCoreException(String.Format(Tr.Translate("Unknown file type {0}."), aStream.GetExtension()));
 			}
 
 			return xls;
@@ -191,10 +191,10 @@ namespace TordaFen
 			FileInfo fi=new FileInfo(aFileName);
 
 			if (fi.Extension=="")
-				throw new TordaFenException(String.Format(Tr.Translate("Invalid file name: {0}"), aFileName));
+				throw new AlfaCoreException(String.Format(Tr.Translate("Invalid file name: {0}"), aFileName));
 
 			string fn=fi.Name.Replace(fi.Extension, "");
-			TorlafenStrArray files=GetImportFiles(anImportDir, fn, fi.Extension);
+			AlfaStrArray files=GetImportFiles(anImportDir, fn, fi.Extension);
 	
 			if (files.Count==0)
 				return files.Count;
@@ -205,7 +205,7 @@ namespace TordaFen
 			{
 				using (Stream stream=File.OpenRead(files[i]))
 				{
-					TorlafenFileStream aStream=new TorlafenFileStream(files[i],stream);
+					AlfaFileStream aStream=new AlfaFileStream(files[i],stream);
 					// The stream is closed when the using block ends. The reader remains usable
 					// because Open has already loaded the whole workbook.
 					xls=CreateXlsReader(aStream,anEntry);
@@ -258,7 +258,7 @@ namespace TordaFen
 
 									if (!string.IsNullOrEmpty(s))
 									{
-										TorlafenStrArray prm=new TorlafenStrArray(s, '=');
+										AlfaStrArray prm=new AlfaStrArray(s, '=');
 
 										if (prm.Count==2)
 											aParams[prm[0]]=prm[1];
@@ -285,13 +285,13 @@ namespace TordaFen
 		int UploadData(ADIF_ImportEntry anEntry, bool bFirstFile)
 		{
 			int cntRows=xls.RowCount;
-			TorlafenDbWriter dbWriter=null;
+			AlfaDbWriter dbWriter=null;
 			int TransactionCounter=0;
 			bool bulkProcess=anEntry.Scheme.DbBulkProccessing;
 			ms.DB.StartTransaction();
 			bool bCommit=false;
 			int importedRecords=0;
-			TorlafenHTMLTextSupport htmlTxtSupport=new TorlafenHTMLTextSupport();
+			AlfaHTMLTextSupport htmlTxtSupport=new AlfaHTMLTextSupport();
 
 			try
 			{
@@ -407,7 +407,7 @@ namespace TordaFen
 		/// because WriteDataField writes to that index. The original index is restored on every
 		/// exit path so that later rows still write the main column.
 		/// </summary>
-		void UpdateTextFields(ADIF_ImportEntry anEntry, ADIF_Attribute anAttr, TorlafenDbWriter dbWriter, object aVal, TorlafenHTMLTextSupport anHtmlTxtSupport)
+		void UpdateTextFields(ADIF_ImportEntry anEntry, ADIF_Attribute anAttr, AlfaDbWriter dbWriter, object aVal, AlfaHTMLTextSupport anHtmlTxtSupport)
 		{
 			if (anAttr.DataType != ADIF_DataType.Text || anAttr.InputTextFormat == TextFormat.None)
 				return;
@@ -575,7 +575,7 @@ namespace TordaFen
 		/// <summary>
 		/// Finds a global property by name, ignoring case. Returns null if there is no match.
 		/// </summary>
-		private TorlafenProperty GetClassProperty(TorlafenClass aClass, string aName)
+		private AlfaProperty GetClassProperty(AlfaClass aClass, string aName)
 		{
 			aName = aName.ToUpperInvariant();
 
@@ -589,7 +589,7 @@ namespace TordaFen
 		}
 
 		//Export210
-		public void CreateExportFile(ADIF_ExportEntry anEntry, TorlafenDataSet ds, string aFileName, NameValueCollection aParams, int iFileNum)
+		public void CreateExportFile(ADIF_ExportEntry anEntry, AlfaDataSet ds, string aFileName, NameValueCollection aParams, int iFileNum)
 		{
 			entry=anEntry;
 			fileName=aFileName;
@@ -606,7 +606,7 @@ namespace TordaFen
 
 			if (!string.IsNullOrEmpty(templName))
 			{
-				TorlafenDocMan dm = new TorlafenDocMan(ms);
+				AlfaDocMan dm = new AlfaDocMan(ms);
 				dm.DownloadDocument(templName, aFileName);
 				xls.Open(aFileName);
 			}
@@ -634,7 +634,7 @@ namespace TordaFen
 						// Attributes that share a range object write its list once. Later
 						// attributes reuse the same named range.
 						if (!done.ContainsKey(attr.RangeObject.Name) 
-							&& !TorlafenDataSet.IsNullOrEmpty(attr.RangeObject.DataSet))
+							&& !AlfaDataSet.IsNullOrEmpty(attr.RangeObject.DataSet))
 						{
 							done[attr.RangeObject.Name]=attr.RangeObject.Name;
 							iRow=CreateReferenceRange(attr, iRow);
@@ -677,7 +677,7 @@ namespace TordaFen
 				if (!string.IsNullOrEmpty(header))
 				{
 					header=CreateHeaderText(header, aParams);
-					TorlafenStrArray lines=new TorlafenStrArray();
+					AlfaStrArray lines=new AlfaStrArray();
 
 					lines.Set(header);
 
@@ -731,7 +731,7 @@ namespace TordaFen
 				xls.SetCellValue(iStartRow, iCol, text);
 
 				if (attribute != null && attribute.RangeObject != null
-					&& !TorlafenDataSet.IsNullOrEmpty(attribute.RangeObject.DataSet))
+					&& !AlfaDataSet.IsNullOrEmpty(attribute.RangeObject.DataSet))
 				{
 					int iMaxRec=anEntry.ExcelMaxRecords;
 					// The validation list covers the rows from the first data row up to row
@@ -806,7 +806,7 @@ namespace TordaFen
 		}
 
 		//Export212
-		public void WriteDataSet(TorlafenDataSet ds)
+		public void WriteDataSet(AlfaDataSet ds)
 		{
 			for (int r=0 ; r<ds.Count ; r++)
 			{
@@ -817,17 +817,17 @@ namespace TordaFen
 				{
 					var col = entry.ExportStartColumn + i + 1;
 					ADIF_DataType type = typeArray[i];
-					TorlafenValue dsVal = ds[r][i];
+					AlfaValue dsVal = ds[r][i];
 
 					if (!dsVal.Defined()) // ds[r][i] must be TorlafenValue or better string compare will be needed!
 						continue;
 
 					switch (dsVal.Type)
 					{
-						case TorlafenValueType.Integer:
+						case AlfaValueType.Integer:
 							if (type==ADIF_DataType.Boolean)
 							{
-								int val=((TorlafenIntValue)dsVal).Datum;
+								int val=((AlfaIntValue)dsVal).Datum;
 
 								if (val==0)
 									xls.SetCellValue(rowCur, col, entry.BooleanFalseValue);
@@ -835,13 +835,13 @@ namespace TordaFen
 									xls.SetCellValue(rowCur, col, entry.BooleanTrueValue);
 							}
 							else
-								xls.SetCellValue(rowCur, col, ((TorlafenIntValue)dsVal).Datum);
+								xls.SetCellValue(rowCur, col, ((AlfaIntValue)dsVal).Datum);
 
 							break;
-						case TorlafenValueType.Real:
+						case AlfaValueType.Real:
 							if (type==ADIF_DataType.Boolean)
 							{
-								double val=((TorlafenRealValue)dsVal).Datum;
+								double val=((AlfaRealValue)dsVal).Datum;
 
 								// Only positive reals count as true. Zero and negative values both
 								// export as the false value.
@@ -851,10 +851,10 @@ namespace TordaFen
 									xls.SetCellValue(rowCur, col, entry.BooleanFalseValue);
 							}
 							else
-								xls.SetCellValue(rowCur, col, ((TorlafenRealValue)dsVal).Datum);
+								xls.SetCellValue(rowCur, col, ((AlfaRealValue)dsVal).Datum);
 							break;
-						case TorlafenValueType.Bool:
-							bool bVal=((TorlafenBoolValue)dsVal).Datum;
+						case AlfaValueType.Bool:
+							bool bVal=((AlfaBoolValue)dsVal).Datum;
 
 							if (bVal==false)
 								xls.SetCellValue(rowCur, col, entry.BooleanFalseValue);
@@ -862,8 +862,8 @@ namespace TordaFen
 								xls.SetCellValue(rowCur, col, entry.BooleanTrueValue);
 
 							break;
-						case TorlafenValueType.CLOB:
-						case TorlafenValueType.String:
+						case AlfaValueType.CLOB:
+						case AlfaValueType.String:
 							string val=dsVal.ToString();
 
 							if (type==ADIF_DataType.Boolean)
@@ -897,9 +897,9 @@ namespace TordaFen
 								xls.SetCellFormat(rowCur, col, txtFormat);  // format for ODBC source otherwise some numeric may get converted to boolean instead of being text.
 							}
 							break;
-						case TorlafenValueType.Time:
-						case TorlafenValueType.DateTime:
-							DateTime dtm=((TorlafenDateTimeValue)dsVal).Datum;
+						case AlfaValueType.Time:
+						case AlfaValueType.DateTime:
+							DateTime dtm=((AlfaDateTimeValue)dsVal).Datum;
 							double tm=dtm.ToOADate();
 							xls.SetCellValue(rowCur, col, tm);
 							xls.SetCellFormat(rowCur, col, iDateFormat);
@@ -968,14 +968,14 @@ namespace TordaFen
 
 				if (!entry.Scheme.ParamBackwardCompatibilityMode)
 				{
-					TorlafenParameterDef pardef=entry.Scheme.Parameters[param];
+					AlfaParameterDef pardef=entry.Scheme.Parameters[param];
 
 					if (pardef==null) // Do not export undefined parameters
 						continue;
 
-					if (pardef.Type==TorlafenValueType.CLOB || pardef.Type==TorlafenValueType.String)
+					if (pardef.Type==AlfaValueType.CLOB || pardef.Type==AlfaValueType.String)
 					{
-						TorlafenStrArray lines=new TorlafenStrArray();
+						AlfaStrArray lines=new AlfaStrArray();
 						val=val.Replace("\\r\\n", "\r\n"); // the excel reader delivers \\r\\n
 						lines.SetFromText(val);
 						val="";
@@ -985,7 +985,7 @@ namespace TordaFen
 							if (i>0)
 								val+=",";
 
-							val+="'"+TorlafenSql.GetSqlString(lines[i])+"'";
+							val+="'"+AlfaSql.GetSqlString(lines[i])+"'";
 						}
 					}
 				}
@@ -1007,7 +1007,7 @@ namespace TordaFen
 		/// </summary>
 		int CreateReferenceRange(ADIF_Attribute anAttr, int aRow)
 		{
-			TorlafenDataSet ds=anAttr.RangeObject.DataSet;
+			AlfaDataSet ds=anAttr.RangeObject.DataSet;
 			TFlxFormat strFmt=xls.GetDefaultFormat;
 			strFmt.Format="@";
 			strFmt.WrapText=false;
@@ -1020,7 +1020,7 @@ namespace TordaFen
 			{
 				aRow++;
 
-				TorlafenRefImage refImage = ds.GetRefImage(i, " ");
+				AlfaRefImage refImage = ds.GetRefImage(i, " ");
 				strFmt.Format="@";
 				xls.SetCellValue(aRow, col, refImage.Image);
 			}
@@ -1074,7 +1074,7 @@ namespace TordaFen
 
 							if (!string.IsNullOrEmpty(s))
 							{
-								TorlafenStrArray prm=new TorlafenStrArray(s, '=');
+								AlfaStrArray prm=new AlfaStrArray(s, '=');
 
 								if (prm.Count==2)
 									aParams[prm[0]]=prm[1];

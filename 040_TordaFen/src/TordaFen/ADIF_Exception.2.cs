@@ -1,6 +1,6 @@
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class ADIF_Exception : Exception
     {

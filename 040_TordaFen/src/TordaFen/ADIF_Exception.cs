@@ -1,4 +1,4 @@
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   /// They add only a type; handlers tell failures apart by it.

@@ -4,7 +4,7 @@ using System.Data.Common;
 using System.Globalization;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// One export step of a scheme: the source table, the target format and its formatting options,
@@ -363,9 +363,9 @@ namespace TordaFen
                             command.ReadXml(reader);
                             this.AddCommand(command);
                         }
-                        if (reader.Name == "TorlafenMethod")
+                        if (reader.Name == "AlfaMethod")
                         {
-							TorlafenMethod mtd = new TorlafenMethod();
+							AlfaMethod mtd = new AlfaMethod();
 							mtd.ReadXml(reader);
 							Methods.Add(mtd);
                         }
@@ -384,7 +384,7 @@ namespace TordaFen
             }
         }
 
-        public override void WriteXml(TorlafenXmlWriter writer)
+        public override void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(this.GetTagName());
             this.WriteXmlAttributes(writer);
@@ -466,7 +466,7 @@ namespace TordaFen
         /// Problems are appended to anErrorArray rather than thrown. CSV and Excel entries need an
         /// export table, XML entries need a root tag, and other types are not checked.
         /// </summary>
-        public void Validate(TorlafenModelSource aMS, TorlafenStrArray anErrorArray)
+        public void Validate(AlfaModelSource aMS, AlfaStrArray anErrorArray)
         {
         	switch(exportType)
         	{
@@ -489,7 +489,7 @@ namespace TordaFen
 	/// <summary>
 	/// Typed collection of export entries with lookup by table or entry name.
 	/// </summary>
-	public class ADIF_ExportEntryArray : TorlafenObjectArray
+	public class ADIF_ExportEntryArray : AlfaObjectArray
 	{
 		/// <summary>
 		/// The initial capacity is 2.

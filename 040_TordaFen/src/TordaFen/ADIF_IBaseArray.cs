@@ -3,14 +3,14 @@ using System.CodeDom.Compiler;
 
 using QuanoLix;
 using QuanoLix.Constants;
-using TordaFen.Constants;
+using AlfaCore.Constants;
 using Newtonsoft.Json.Linq;
 
-namespace TordaFen
+namespace AlfaCore
 {
     // --- class -------------------------------------------------------------
 
-    public class ADIF_IBaseArray: TorlafenObjectArray
+    public class ADIF_IBaseArray: AlfaObjectArray
     {
         public ADIF_IBaseArray () : base (2)
         { }

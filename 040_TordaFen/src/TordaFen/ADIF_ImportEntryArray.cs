@@ -4,12 +4,12 @@ using System.Globalization;
 
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   /// Typed list of import entries; the lookups below scan it in order and return the first match.
   /// </summary>
-  public class ADIF_ImportEntryArray: QuanoLix.TorlafenObjectArray
+  public class ADIF_ImportEntryArray: QuanoLix.AlfaObjectArray
   {
     #region Construction
 

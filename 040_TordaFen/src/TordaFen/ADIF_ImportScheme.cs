@@ -7,7 +7,7 @@ using System.Reflection;
 
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
   //
   // Definition of an import scheme used to load data into Briritor
@@ -30,7 +30,7 @@ namespace TordaFen
     // If there are any items in this array then AUTORUN is set in L1tImport object
     // and bAutoRun is set to false. ADIF.ADCI module will use AUTORUN setting
     // after dependent Imports have been run.
-    protected TorlafenStrArray autoRunDependencies = new TorlafenStrArray ();
+    protected AlfaStrArray autoRunDependencies = new AlfaStrArray ();
 
     public string Xslt { get; set; } = "";
 
@@ -87,7 +87,7 @@ namespace TordaFen
       set { bAutoRun = value; }
     }
 
-    public TorlafenStrArray AutoRunDependencies
+    public AlfaStrArray AutoRunDependencies
     {
       get { return autoRunDependencies; }
       set { autoRunDependencies = value; }
@@ -118,7 +118,7 @@ namespace TordaFen
     /// Reads only the ADIF_ImportScheme element; DTDs are ignored and the reader is closed even
     /// when parsing throws.
     /// </summary>
-    public void ReadFromFile (TorlafenModelSource aMS, string aFileName)
+    public void ReadFromFile (AlfaModelSource aMS, string aFileName)
     {
       XmlTextReader reader = null;
       
@@ -362,7 +362,7 @@ namespace TordaFen
         return;
       }
 
-      Dictionary<string, TorlafenMethod> methodHash1 = new Dictionary<string, TorlafenMethod>();
+      Dictionary<string, AlfaMethod> methodHash1 = new Dictionary<string, AlfaMethod>();
 
       while (reader.Read())
       {
@@ -415,9 +415,9 @@ namespace TordaFen
                 workflows.Add (entry);
                 break;
               }
-              case "TorlafenMethod":
+              case "AlfaMethod":
               {
-                TorlafenMethod method = new TorlafenMethod ();
+                AlfaMethod method = new AlfaMethod ();
                 method.ReadXml (reader);
 
                 // Only the first method of each Type is kept; later duplicates are read to move
@@ -437,7 +437,7 @@ namespace TordaFen
               }
               case "Parameter":
               {
-                TorlafenParameterDef prm = new TorlafenParameterDef ();
+                AlfaParameterDef prm = new AlfaParameterDef ();
                 prm.ReadXml (reader);
                 // Parameters are unique by Name; the first definition wins and later ones with the
                 // same name are ignored.
@@ -465,7 +465,7 @@ namespace TordaFen
     //
     // Write whole scheme to XML file.
     //
-    public override void WriteXml(TorlafenXmlWriter writer)
+    public override void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement(XMLTAG);
       WriteXmlAttributes(writer);
@@ -535,13 +535,13 @@ namespace TordaFen
       for (int iE = 0; iE < workflows.Count; iE++)
         workflows[iE].WriteXml(writer);
       // Parameters are written last, after workflows; ReadXml accepts children in any order.
-      foreach (TorlafenParameterDef p in this.Parameters)
+      foreach (AlfaParameterDef p in this.Parameters)
         p.WriteXml(writer);
 
       writer.WriteEndElement();
     }
 
-    public override void PutIntoInstance (TorlafenInstance anInst)
+    public override void PutIntoInstance (AlfaInstance anInst)
     {
       base.PutIntoInstance (anInst);
 
@@ -553,17 +553,17 @@ namespace TordaFen
     // Called before execution to init scheme
     // Init scheme parameters, methods, etc.
     //
-    public override void Init (TorlafenModelSource aMS)
+    public override void Init (AlfaModelSource aMS)
     {
       // Order matters: code must be loaded before OnInit can run, and OnInit may change the scheme
       // before validation and entry initialisation.
       InitCodeExecution (aMS);
       InitSchemeByCode ();
 
-      TorlafenStrArray errorArray = ValidateScheme (aMS);
+      AlfaStrArray errorArray = ValidateScheme (aMS);
       // Any validation error stops initialisation, so no entry is initialised for an invalid
       // scheme.
-      if (errorArray.Count != 0) throw new TordaFenException (errorArray.ToText ());
+      if (errorArray.Count != 0) throw new AlfaCoreException (errorArray.ToText ());
 
       ADIF_ImportEntryArray allEntries = GetAllEntries ();
       for (int i=0;i<allEntries.Count; i++)
@@ -577,13 +577,13 @@ namespace TordaFen
     {
       // OnInit is optional; with no such method or no executable class nothing runs, but a
       // declared method missing from the class throws.
-      TorlafenMethod onInit = methods.FindByType ("OnInit");
+      AlfaMethod onInit = methods.FindByType ("OnInit");
       if (onInit == null) return;
       if (this.ExecutableClass == null) return;
 
       MethodInfo methodInfo = this.ExecutableClass.GetMethod (onInit.Name);
       if (methodInfo == null)
-        throw new TordaFenException (
+        throw new AlfaCoreException (
           string.Format (Tr.Translate ("The method {0} {1} {2} has not been found."), this.AssemblyName, this.AssemblyClass, onInit.Name));
 
       // The handler is called with the scheme itself as its only argument.
@@ -593,9 +593,9 @@ namespace TordaFen
     //
     // Run all necessary validations and generate error array
     //
-    public override TorlafenStrArray ValidateScheme (TorlafenModelSource aMS)
+    public override AlfaStrArray ValidateScheme (AlfaModelSource aMS)
     {
-      TorlafenStrArray errorArray = new TorlafenStrArray ();
+      AlfaStrArray errorArray = new AlfaStrArray ();
       // An argument table name that equals a model class technical name is rejected, since it
       // would collide with that class's table.
       if (this.ArgTableName != "" && aMS.FindClassByTechName (this.ArgTableName) != null)
@@ -611,7 +611,7 @@ namespace TordaFen
     // Validate entries
     // (Check for conflicting table names, run validate on each entry and save the results in error array))
     //
-    public void ValidateEntries (TorlafenModelSource aMS, ADIF_ImportEntryArray anArray, TorlafenStrArray anErrorArray)
+    public void ValidateEntries (AlfaModelSource aMS, ADIF_ImportEntryArray anArray, AlfaStrArray anErrorArray)
     {
       // Checks only entries that own their table and name one; e.g. two owning entries both using
       // TMP_A give one duplicate error naming the first entry, and the first stays registered.
@@ -628,7 +628,7 @@ namespace TordaFen
           else
             tableNames[entry.TempDBTable] = entry;
 
-          TorlafenClass im = (TorlafenClass) classTechNames[entry.TempDBTable];
+          AlfaClass im = (AlfaClass) classTechNames[entry.TempDBTable];
           if (im != null)
           {
             // An entry whose table name matches a model class table is switched off for runtime as
@@ -664,12 +664,12 @@ namespace TordaFen
     /// When two classes share a table name, the first class in model order is kept for error
     /// messages.
     /// </summary>
-    private Hashtable CreateClassTechNameHash (TorlafenModelSource aMS)
+    private Hashtable CreateClassTechNameHash (AlfaModelSource aMS)
     {
       Hashtable classTechNames = new Hashtable ();
       for (int i=0; i<aMS.Classes.Count; i++)
       {
-        TorlafenClass acls = aMS.Classes[i];
+        AlfaClass acls = aMS.Classes[i];
         if (acls.HasTable && !classTechNames.ContainsKey (acls.DBTableName))
           classTechNames[acls.DBTableName] = acls;
       }
@@ -700,7 +700,7 @@ namespace TordaFen
     /// The set is added to the scheme before it builds its entries, and an XSD source becomes the
     /// schema file instead of the import file.
     /// </summary>
-    public ADIF_XmlImportSet AddXmlSource (TorlafenFileStream aStream, Hashtable aTempTableNames)
+    public ADIF_XmlImportSet AddXmlSource (AlfaFileStream aStream, Hashtable aTempTableNames)
     {
       ADIF_XmlImportSet s = new ADIF_XmlImportSet (this);
       items.Add (s);
@@ -709,7 +709,7 @@ namespace TordaFen
       s.ImportFile = aStream.FileName;
       s.CreateImportScheme (aStream, aTempTableNames);
 
-      if (aStream.FileType == TorlafenFileType.Xsd)
+      if (aStream.FileType == AlfaFileType.Xsd)
       {
         s.ImportFile = "";
         s.XsdFile = aStream.FileName;
@@ -718,7 +718,7 @@ namespace TordaFen
       return s;
     }
 
-    public ADIF_XmlImportSet AddBPMNSource (TorlafenFileStream aStream, Hashtable aTempTableNames)
+    public ADIF_XmlImportSet AddBPMNSource (AlfaFileStream aStream, Hashtable aTempTableNames)
     {
       ADIF_XmlImportSet s = new ADIF_XmlImportSet (this);
       items.Add (s);
@@ -727,7 +727,7 @@ namespace TordaFen
       s.ImportFile = aStream.FileName;
       s.CreateImportScheme (aStream, aTempTableNames);
 
-      if (aStream.FileType == TorlafenFileType.Xsd)
+      if (aStream.FileType == AlfaFileType.Xsd)
       {
         s.ImportFile = "";
         s.XsdFile = aStream.FileName;
@@ -736,7 +736,7 @@ namespace TordaFen
       return s;
     }
 
-    public ADIF_XmlImportSet AddJsonSource (TorlafenFileStream aStream, Hashtable aTempTableNames)
+    public ADIF_XmlImportSet AddJsonSource (AlfaFileStream aStream, Hashtable aTempTableNames)
     {
       ADIF_JSONImportSet s = new ADIF_JSONImportSet(this);
       items.Add (s);
@@ -751,7 +751,7 @@ namespace TordaFen
     /// <summary>
     /// Builds a single file import set holding entries for all the given streams.
     /// </summary>
-    public void AddFileSourceFromDirectory (List<TorlafenFileStream> streams, Hashtable aTempTableNames)
+    public void AddFileSourceFromDirectory (List<AlfaFileStream> streams, Hashtable aTempTableNames)
     {
       ADIF_FileImportSet s = new ADIF_FileImportSet (this);
       items.Add (s);
@@ -764,7 +764,7 @@ namespace TordaFen
     /// The temp table name is built from the upper-cased file name without extension, made unique
     /// against the given names; the entry is returned but not added to the scheme.
     /// </summary>
-    public ADIF_ImportEntry CreateEntryFromFile (TorlafenFileStream aStream, Hashtable aTempTableNames)
+    public ADIF_ImportEntry CreateEntryFromFile (AlfaFileStream aStream, Hashtable aTempTableNames)
     {
       ADIF_ImportEntry entry = new ADIF_ImportEntry(this);
       entry.Name = "Import from " + aStream.FileName;
@@ -794,7 +794,7 @@ namespace TordaFen
       return entry;
     }
 
-    public ADIF_ImportEntry CreateCsvEntryFromFile (TorlafenFileStream aStream, CsvDelimiter delimiter, Hashtable aTempTableNames)
+    public ADIF_ImportEntry CreateCsvEntryFromFile (AlfaFileStream aStream, CsvDelimiter delimiter, Hashtable aTempTableNames)
     {
       ADIF_ImportEntry entry = new ADIF_ImportEntry(this);
       entry.Name = "Import from " + aStream.FileName;

@@ -4,7 +4,7 @@ using System.Text;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// JSON variant: the content is converted to XML first, and then the XML import logic is
@@ -21,7 +21,7 @@ namespace TordaFen
 		/// <summary>
 		/// No stylesheet is applied here, unlike XML. Disposing the reader also closes aStream.
 		/// </summary>
-		public override void CreateImportScheme(TorlafenFileStream aStream, System.Collections.Hashtable aTempTableNames)
+		public override void CreateImportScheme(AlfaFileStream aStream, System.Collections.Hashtable aTempTableNames)
 		{
 			using (var o = new StreamReader(aStream.Stream, Encoding.UTF8, false))
 			{

@@ -1,4 +1,4 @@
-using TorlafenLuceneService;
+using AlfaLuceneService;
 using System;
 using System.Collections.Specialized;
 using System.Collections.Generic;
@@ -11,21 +11,21 @@ using System.Threading;
 using QuanoLix;
 using MibeNor;
 
-using TorlafenApplicationServerInterface;
+using AlfaApplicationServerInterface;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
 using System.Diagnostics;
-using TordaFen.DatabaseTableUsageModel;
-using TordaFen.Infrastructure;
+using AlfaCore.DatabaseTableUsageModel;
+using AlfaCore.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// ADIF base process
 	/// </summary>
-	public abstract class ADIF_Process : TorlafenExecutable, IDisposable
+	public abstract class ADIF_Process : AlfaExecutable, IDisposable
 	{
         /// <summary>
         /// Values of the session STATUS column. EnterProcess writes STARTED, and ExitProcess
@@ -45,8 +45,8 @@ namespace TordaFen
             "logfile", "logverbose", "nologappend", "logpath", "logclear", "scheme", "schemefile", "heartbeat", "sendermail", "recipientmail",
             "waittime", "exportfile", "unzip", "importdir", "importfile" };
 
-        public const string SESSION_CLASS = "TORLAFEN_ADIF_SESSION";
-        public const string SESSION_DETAIL_CLASS = "TORLAFEN_ADIF_SESSION_DETAIL";
+        public const string SESSION_CLASS = "ALFA_ADIF_SESSION";
+        public const string SESSION_DETAIL_CLASS = "ALFA_ADIF_SESSION_DETAIL";
         public const string SESSION_CLASS_PROPNAME_USER = "USER";
         public const string SESSION_CLASS_PROPNAME_IDOC_FOLDER = "IDOC_FOLDER";
         public const string SESSION_CLASS_PROPNAME_IDOC_FILE = "IDOC_FILE";
@@ -65,10 +65,10 @@ namespace TordaFen
         public const string EXECUTEDBY_DATAANONYMIZATION = "Data Anonymization";
 
         protected RemoteProcedureCall rpc = null;
-        protected TorlafenDbDriverType dbDriver;
+        protected AlfaDbDriverType dbDriver;
 
         protected bool bDebugMode;
-        protected TorlafenDatabase db = null;
+        protected AlfaDatabase db = null;
         protected ADIF_LogWriter logWriter = null;
 
         protected ADIF_DebugInfo debugInfo = null;
@@ -88,7 +88,7 @@ namespace TordaFen
         protected bool bDeleteTempDir = true;
 
         protected ADIF_Arguments args = new ADIF_Arguments();
-        protected TorlafenReference sessionRef = TorlafenReference.Empty;
+        protected AlfaReference sessionRef = AlfaReference.Empty;
 
         protected string tempDir = "";
 
@@ -115,14 +115,14 @@ namespace TordaFen
         /// <summary>
         /// The base context must be set first, because the option below is read from Cntx.
         /// </summary>
-        public override void SetContext(ITorlafenContext aCntx)
+        public override void SetContext(IAlfaContext aCntx)
         {
             base.SetContext(aCntx);
 
             ValidateSqlInjection = Cntx.ModelSource.Alias.ServerOptions.ValidateADIFParametersForSQLInjection;
         }
 
-        public TorlafenReference SessionRef
+        public AlfaReference SessionRef
         {
             get
             {
@@ -191,7 +191,7 @@ namespace TordaFen
         }
 
         public ADIF_DebugInfo DebugInfo { get => debugInfo; }
-        public TorlafenDatabase Database { get => db; }
+        public AlfaDatabase Database { get => db; }
         public string TempDir { get => tempDir; set => tempDir = value; }
         public bool HasErrors { get => bHasErrors; }
 
@@ -329,7 +329,7 @@ namespace TordaFen
             {
                 DateTime ds = DateTime.Now;
 
-                TorlafenClass c = Cntx.FindClassByName(SESSION_CLASS);
+                AlfaClass c = Cntx.FindClassByName(SESSION_CLASS);
                 if (c != null)
                 {
                     // The session row is inserted in its own internal transaction. If any value or
@@ -341,10 +341,10 @@ namespace TordaFen
                     {
                         // A fresh instance id is reserved before the instance is built from it.
                         int aStartId = db.ReserveInstanceId(c.Id, 1);
-                        TorlafenInstance inst = c.CreateInstance(aStartId);
+                        AlfaInstance inst = c.CreateInstance(aStartId);
                         if (inst == null)
                         {
-                            throw new TorlafenSystemException(String.Format(Tr.Translate("Cannot create the instance '{0}'."), SESSION_CLASS));
+                            throw new AlfaSystemException(String.Format(Tr.Translate("Cannot create the instance '{0}'."), SESSION_CLASS));
                         }
 
                         // ExitProcess uses sessionRef to find and update this row. While it stays
@@ -358,7 +358,7 @@ namespace TordaFen
                         inst.PutValue("ARGUMENTS", args.GetUserArgsAsString(true));
                         inst.PutValue(SESSION_CLASS_PROPNAME_IDOC_FOLDER, args.IDocFolder);
                         inst.PutValue(SESSION_CLASS_PROPNAME_IDOC_FILE, args.IDocFile);
-                        if (!TorlafenReference.IsNullOrEmpty(args.EventCallbackID))
+                        if (!AlfaReference.IsNullOrEmpty(args.EventCallbackID))
                         {
                             inst.PutValue("EVENT", args.EventCallbackID);
                         }
@@ -366,12 +366,12 @@ namespace TordaFen
                         // The session user is the RPC start user if set, otherwise the current
                         // context user's reference, otherwise a lookup of the current user by
                         // name. Lookup errors are ignored, and the value may stay empty.
-                        TorlafenReference userRef = rpc.StartUser;
-                        if (TorlafenReference.IsNullOrEmpty(userRef))
+                        AlfaReference userRef = rpc.StartUser;
+                        if (AlfaReference.IsNullOrEmpty(userRef))
                         {
                             userRef = Cntx.GetCurrentUser().Reference;
                         }
-                        if (TorlafenReference.IsNullOrEmpty(userRef))
+                        if (AlfaReference.IsNullOrEmpty(userRef))
                         {
                             // try by full name
                             try
@@ -391,7 +391,7 @@ namespace TordaFen
 
                         inst.PutValue("EXECUTEDBY", rpc.ExecutedBy);
                         inst.PutValue("EXECUTING_SERVER", rpc.ExecutingServer);
-                        TorlafenInstArray insts = new TorlafenInstArray();
+                        AlfaInstArray insts = new AlfaInstArray();
                         insts.Add(inst);
                         db.InsertInstances(c, insts);
 
@@ -417,7 +417,7 @@ namespace TordaFen
         {
             try
             {
-                return rpc != null && rpc.Exception != null && !String.IsNullOrEmpty(rpc.ExecutingServer) && TorlafenServer.IsServerStopping();
+                return rpc != null && rpc.Exception != null && !String.IsNullOrEmpty(rpc.ExecutingServer) && AlfaServer.IsServerStopping();
             }
             catch (Exception e)
             {
@@ -433,7 +433,7 @@ namespace TordaFen
         /// log, and the writer is closed only after the log has been captured. Errors here are only
         /// logged, and the session row update below still runs.
         /// </summary>
-        protected void ExitProcess(string torlafenTR = "")
+        protected void ExitProcess(string alfaTR = "")
 		{
             string sLog = "";
             try
@@ -490,7 +490,7 @@ namespace TordaFen
 
             try
             {
-                string sDT = TorlafenSql.GetDateTimeSql(DateTime.Now, this.Cntx.ModelSource.DB.DriverType);
+                string sDT = AlfaSql.GetDateTimeSql(DateTime.Now, this.Cntx.ModelSource.DB.DriverType);
 
                 // Status precedence: terminated by server shutdown first, then failed, then
                 // warning (any warning in the log writer), otherwise success.
@@ -509,7 +509,7 @@ namespace TordaFen
                 }
 
                 bool bOk = false;
-                TorlafenClass sessionClass = Cntx.FindClassByName(SESSION_CLASS);
+                AlfaClass sessionClass = Cntx.FindClassByName(SESSION_CLASS);
                 if (sessionClass != null && !sessionRef.IsEmpty)
                 {
                     db.StartTransactionInternal();
@@ -525,8 +525,8 @@ namespace TordaFen
                             sb.AppendLine($"STATUS = '{sStatus}',");
                             // The log and transaction text are escaped with GetSqlString. The
                             // status is always one of the constants above.
-                            sb.AppendLine($"LOG = '{TorlafenSql.GetSqlString(sLog)}',");
-                            sb.AppendLine($"TORLAFEN_TR = '{TorlafenSql.GetSqlString(torlafenTR ?? "")}'");
+                            sb.AppendLine($"LOG = '{AlfaSql.GetSqlString(sLog)}',");
+                            sb.AppendLine($"ALFA_TR = '{AlfaSql.GetSqlString(alfaTR ?? "")}'");
                             // IDOC_FILE is set only for successful local runs with the default
                             // IDoc storage. It is also set only when the RPC return value is a
                             // path that does not end with the requested file name.
@@ -642,10 +642,10 @@ namespace TordaFen
         /// fills in defaults. It returns one message per problem, and an empty array means the
         /// arguments passed.
         /// </summary>
-        protected virtual TorlafenStrArray ValidateArgumentsAndGetDefaultValues(ADIF_Arguments args, ADIF_Scheme aScheme)
+        protected virtual AlfaStrArray ValidateArgumentsAndGetDefaultValues(ADIF_Arguments args, ADIF_Scheme aScheme)
         {
-            TorlafenStrArray msgs = new TorlafenStrArray();
-            TorlafenParameterDefArray aParams = aScheme.Parameters;
+            AlfaStrArray msgs = new AlfaStrArray();
+            AlfaParameterDefArray aParams = aScheme.Parameters;
 
             // First pass: every user argument is renamed to "@name". AllKeys returns a copy, so
             // adding and removing keys inside the loop does not disturb it.
@@ -655,7 +655,7 @@ namespace TordaFen
                 string aParamValue = args.UserArgs[aParamName];
 
                 // The report base selector is handled as the BASE parameter.
-                if (aParamName == TorlafenReport.BASEARTIFACTSELECTOR)
+                if (aParamName == AlfaReport.BASEARTIFACTSELECTOR)
                 {
                     aParamName = "BASE";
                 }
@@ -695,7 +695,7 @@ namespace TordaFen
             while (i1 < args.UserArgs.Count)
             {
                 string aParamName = args.UserArgs.GetKey(i1);
-                TorlafenParameterDef aParam = aParams.Find(p => {
+                AlfaParameterDef aParam = aParams.Find(p => {
                     return p.Name.Equals(aParamName, StringComparison.InvariantCultureIgnoreCase);
                 });
 
@@ -704,8 +704,8 @@ namespace TordaFen
                     string argValue = args.UserArgs[aParamName];
                     if (! String.IsNullOrWhiteSpace(argValue))
                     {
-                        TorlafenValue v = TorlafenValue.MakeValue(aParam.Type);
-                        if (aParam.Type == TorlafenValueType.Bool)
+                        AlfaValue v = AlfaValue.MakeValue(aParam.Type);
+                        if (aParam.Type == AlfaValueType.Bool)
                         {
                             // Maps 0 and 1 to false and true before parsing.
                             if (argValue == "0")
@@ -717,7 +717,7 @@ namespace TordaFen
                                 argValue = "true";
                             }
                         }
-                        else if (aParam.Type == TorlafenValueType.Text || aParam.Type == TorlafenValueType.HTMLText)
+                        else if (aParam.Type == AlfaValueType.Text || aParam.Type == AlfaValueType.HTMLText)
                         {
                             // Turns the literal two-character sequences \r\n typed as text into
                             // real line breaks.
@@ -738,7 +738,7 @@ namespace TordaFen
             // the default is written back as text.
             for (int i = 0; i < aParams.Count; i++)
             {
-                TorlafenParameterDef aParam = aParams[i];
+                AlfaParameterDef aParam = aParams[i];
                 string argValue = args.UserArgs[aParam.Name];
                 if (String.IsNullOrWhiteSpace(argValue) && aParam.DefaultValue.Defined())
                 {
@@ -764,10 +764,10 @@ namespace TordaFen
         {
             // This is the same collection as this.args.UserArgs, not a copy.
             NameValueCollection args = this.args.UserArgs;
-            TorlafenParameterDefArray aParams = BaseScheme.Parameters;
+            AlfaParameterDefArray aParams = BaseScheme.Parameters;
             for (int i = 0; i < aParams.Count; i++)
             {
-                TorlafenParameterDef aParam = aParams[i];
+                AlfaParameterDef aParam = aParams[i];
                 if (String.IsNullOrWhiteSpace(this.args.UserArgs[aParam.Name]))
                 {
                     this.args.UserArgs[aParam.Name] = "NULL";
@@ -795,7 +795,7 @@ namespace TordaFen
                 // whatever its type. The SQL text itself must supply any quotes.
                 if (BaseScheme.ParamBackwardCompatibilityMode)
                 {
-                    args2[aParamName] = TorlafenSql.GetSqlString(aParamValue);
+                    args2[aParamName] = AlfaSql.GetSqlString(aParamValue);
                 }
                 else
                 {
@@ -803,7 +803,7 @@ namespace TordaFen
                     // that match no scheme parameter are dropped.
                     if (aParamValue != "NULL")
                     {
-                        TorlafenParameterDef p = BaseScheme.Parameters[aParamName];
+                        AlfaParameterDef p = BaseScheme.Parameters[aParamName];
                         if (p == null)
                         {
                             continue;
@@ -812,19 +812,19 @@ namespace TordaFen
                         {
                             // Strings and dates become quoted, escaped literals. Numbers, booleans
                             // and other types are inserted as given.
-                            case TorlafenValueType.String:
-                            case TorlafenValueType.Date:
+                            case AlfaValueType.String:
+                            case AlfaValueType.Date:
                                 {
-                                    aParamValue = "'" + TorlafenSql.GetSqlString(aParamValue) + "'";
+                                    aParamValue = "'" + AlfaSql.GetSqlString(aParamValue) + "'";
                                     break;
                                 }
                             // Text becomes a comma-separated list of quoted literals, one per
                             // array entry, which fits an IN (...) list. For example, entries A and
                             // B give 'A','B'.
-                            case TorlafenValueType.Text:
-                            case TorlafenValueType.HTMLText:
+                            case AlfaValueType.Text:
+                            case AlfaValueType.HTMLText:
                                 {
-                                    TorlafenStrArray arr = new TorlafenStrArray();
+                                    AlfaStrArray arr = new AlfaStrArray();
                                     aParamValue = aParamValue.Replace("\\r\\n", "\r\n");
                                     arr.SetFromText(aParamValue);
                                     aParamValue = "";
@@ -834,7 +834,7 @@ namespace TordaFen
                                         {
                                             aParamValue += ",";
                                         }
-                                        aParamValue += "'" + TorlafenSql.GetSqlString(arr[j]) + "'";
+                                        aParamValue += "'" + AlfaSql.GetSqlString(arr[j]) + "'";
                                     }
                                     break;
                                 }
@@ -858,7 +858,7 @@ namespace TordaFen
             bool validateSqlInjection = ValidateSqlInjection && BaseScheme.ParamBackwardCompatibilityMode;
             var parameters = GetSqlParams();
             
-            return TorlafenSql.GetParametrizedSql(this.Cntx.ModelSource, aSql, new TorlafenRefArray() { TorlafenReference.Empty }, TorlafenReference.Empty, parameters, validateSqlInjection);
+            return AlfaSql.GetParametrizedSql(this.Cntx.ModelSource, aSql, new AlfaRefArray() { AlfaReference.Empty }, AlfaReference.Empty, parameters, validateSqlInjection);
         }
 
         /// <summary>
@@ -867,8 +867,8 @@ namespace TordaFen
         /// </summary>
         protected virtual string CreateTmpDir()
         {
-            string tmpGuid = TorlafenGuid.New() + "\\";
-            DirectoryInfo fInfo = new DirectoryInfo(TorlafenRunTimeEnv.TmpPhysicalPath + tmpGuid);
+            string tmpGuid = AlfaGuid.New() + "\\";
+            DirectoryInfo fInfo = new DirectoryInfo(AlfaRunTimeEnv.TmpPhysicalPath + tmpGuid);
             if (fInfo.Exists)
             {
                 FileInfo[] fInfos = fInfo.GetFiles();
@@ -878,7 +878,7 @@ namespace TordaFen
                 }
                 fInfo.Delete(true);
             }
-            fInfo = new DirectoryInfo(TorlafenRunTimeEnv.TmpPhysicalPath);
+            fInfo = new DirectoryInfo(AlfaRunTimeEnv.TmpPhysicalPath);
             fInfo = fInfo.CreateSubdirectory(tmpGuid);
 
             LogHelper.WriteDebug(LogSubjects.AdifProcess, "Full temporary folder path " + fInfo.FullName);
@@ -932,9 +932,9 @@ namespace TordaFen
                     {
                         logWriter.Write("DEBUG_INFO", anInfo);
                     }
-                    if (this.logWriter.IsVerboseMode && aRes != null && aRes is TorlafenDataSet)
+                    if (this.logWriter.IsVerboseMode && aRes != null && aRes is AlfaDataSet)
                     {
-                        logWriter.WriteDataSet((TorlafenDataSet)aRes);
+                        logWriter.WriteDataSet((AlfaDataSet)aRes);
                     }
                     if (this.logWriter.IsVerboseMode && aRes != null && aRes is string)
                     {
@@ -1014,7 +1014,7 @@ namespace TordaFen
                             // leaves debug mode and carries on.
                             if (this.bDebugException)
                             {
-                                throw new TordaFenException(Tr.Translate("Import has been terminated."));
+                                throw new AlfaCoreException(Tr.Translate("Import has been terminated."));
                             }
                             return;
                         case ADIF_DebugReturnCode.DetachDebugger:
@@ -1059,7 +1059,7 @@ namespace TordaFen
         /// An explicit IDoc folder must already exist. Without one, ADIF_SYS is used and created at
         /// the root when missing.
         /// </summary>
-        public TorlafenReference GetAdifIDocFolder()
+        public AlfaReference GetAdifIDocFolder()
         {
             DocNodeInfo folder = null;
 
@@ -1068,7 +1068,7 @@ namespace TordaFen
                 folder = this.Cntx.ModelSource.DocManager.FindFolderByPath(iDocFolder);
                 if (folder == null)
                 {
-                    throw new TordaFenException(String.Format(Tr.Translate("The document folder '{0}' does not exist."), iDocFolder));
+                    throw new AlfaCoreException(String.Format(Tr.Translate("The document folder '{0}' does not exist."), iDocFolder));
                 }
             }
             else
@@ -1079,7 +1079,7 @@ namespace TordaFen
                     folder = this.Cntx.ModelSource.DocManager.CreateFolder(null, FOLDER_NAME);
                     if (folder == null)
                     {
-                        throw new TordaFenException(String.Format(Tr.Translate("The document folder '{0}' does not exist."), FOLDER_NAME));
+                        throw new AlfaCoreException(String.Format(Tr.Translate("The document folder '{0}' does not exist."), FOLDER_NAME));
                     }
                 }
             }
@@ -1104,7 +1104,7 @@ namespace TordaFen
             {
                 this.Cntx.ModelSource.DocManager.DeleteDocument(doc);
             }
-            return this.Cntx.ModelSource.DocManager.UploadDocument(folder, aFullFileNameUpper, (TorlafenInstArray)null, default(DateTime?), (string)null, (TorlafenReference)null);
+            return this.Cntx.ModelSource.DocManager.UploadDocument(folder, aFullFileNameUpper, (AlfaInstArray)null, default(DateTime?), (string)null, (AlfaReference)null);
         }
 
         public void UploadZipFile(string aFullFileName, string aDocName)
@@ -1121,7 +1121,7 @@ namespace TordaFen
                 this.Cntx.ModelSource.DocManager.DeleteDocument(doc);
             }
 
-            this.Cntx.ModelSource.DocManager.UploadDocument(folder, aFullFileNameUpper, aDocName, default(DateTime?), (TorlafenReference)null);
+            this.Cntx.ModelSource.DocManager.UploadDocument(folder, aFullFileNameUpper, aDocName, default(DateTime?), (AlfaReference)null);
         }
 
         /// <summary>
@@ -1150,14 +1150,14 @@ namespace TordaFen
             DirectoryInfo dInfo = new DirectoryInfo(aDirName);
             if (!dInfo.Exists)
             {
-                throw new TordaFenException(String.Format(Tr.Translate("Directory '{0}' does not exist."), aDirName));
+                throw new AlfaCoreException(String.Format(Tr.Translate("Directory '{0}' does not exist."), aDirName));
             }
 
-            TorlafenStrArray files = new TorlafenStrArray();
+            AlfaStrArray files = new AlfaStrArray();
             FileInfo[] f = dInfo.GetFiles();
             if (f == null || f.Length == 0)
             {
-                throw new TordaFenException(String.Format(Tr.Translate("Directory '{0}' does not contain files."), aDirName));
+                throw new AlfaCoreException(String.Format(Tr.Translate("Directory '{0}' does not contain files."), aDirName));
             }
             for (int i = 0; i < f.Length; i++)
             {
@@ -1169,7 +1169,7 @@ namespace TordaFen
             ZipUtils.UpdateZipFileWithRelativePath(aFullZipFileName, files.GetAsArray(), dInfo.FullName, "", null);
         }
 
-        public int ReserveInstanceId(TorlafenClass aClass, int aCount)
+        public int ReserveInstanceId(AlfaClass aClass, int aCount)
 		{
             return this.Cntx.ModelSource.ReserveInstanceId(aClass.Id, aCount);
         }
@@ -1181,7 +1181,7 @@ namespace TordaFen
 		{
             for (int i = 0; i < anEntry.Methods.Count; i++)
 			{
-                TorlafenMethod aMeth = anEntry.Methods[i];
+                AlfaMethod aMeth = anEntry.Methods[i];
                 if (!aMeth.Type.Equals(anExecutaionType))
 				{
 					continue;
@@ -1196,7 +1196,7 @@ namespace TordaFen
         /// entry). Without an executable class nothing runs. Errors thrown inside arrive wrapped in
         /// TargetInvocationException, which GetException unwraps.
         /// </summary>
-        public virtual void ExecuteMethod(ADIF_Entry anEntry, TorlafenMethod aMethod)
+        public virtual void ExecuteMethod(ADIF_Entry anEntry, AlfaMethod aMethod)
 		{
             string sMsg = String.Format(Tr.Translate("Try to execute {0} : {1}"), aMethod.Name, aMethod.Type);
             DebugProcess(aMethod, sMsg, null, LogLevelDepth.Max);
@@ -1212,7 +1212,7 @@ namespace TordaFen
             MethodInfo mInfo = anEntry.Scheme.ExecutableClass.GetMethod(aMethod.Name);
             if (mInfo == null)
 			{
-                throw new TordaFenException(String.Format(Tr.Translate("The method {0} {1} {2} has not been found."),
+                throw new AlfaCoreException(String.Format(Tr.Translate("The method {0} {1} {2} has not been found."),
                     aScheme.AssemblyName, aScheme.AssemblyClass, aMethod.Name));
 			}
             Object[] aParams = new Object[2];
@@ -1230,7 +1230,7 @@ namespace TordaFen
         /// Runs only DML statements and stored procedures, and skips inactive commands. DDL
         /// commands go through ExecuteEntryDDLCommands.
         /// </summary>
-        public virtual void ExecuteCommands(ADIF_SqlCommandArray aCommands, TorlafenDatabase aDB)
+        public virtual void ExecuteCommands(ADIF_SqlCommandArray aCommands, AlfaDatabase aDB)
         {
             for (int i = 0; i < aCommands.Count; i++)
             {
@@ -1255,7 +1255,7 @@ namespace TordaFen
             ExecuteDDLCommand(aCmd, this.db);
         }
 
-        public virtual void ExecuteDDLCommand(ADIF_SqlCommand aCmd, TorlafenDatabase aDB)
+        public virtual void ExecuteDDLCommand(ADIF_SqlCommand aCmd, AlfaDatabase aDB)
         {
             if (!aCmd.IsActive) { return; }
 
@@ -1280,7 +1280,7 @@ namespace TordaFen
         /// substitution. A named parameter needs a value, or the command throws before running.
         /// Errors are logged and rethrown.
         /// </summary>
-        public virtual void ExecuteStoredProcedureCommand(ADIF_SqlCommand aCmd, TorlafenDatabase aDB)
+        public virtual void ExecuteStoredProcedureCommand(ADIF_SqlCommand aCmd, AlfaDatabase aDB)
         {
             if (!aCmd.IsActive) { return; }
 
@@ -1313,7 +1313,7 @@ namespace TordaFen
                     sMessage = String.Format(Tr.Translate("Execute Stored Procedure {0}. Parameter {1} has no value defined."), aCmd.Name, paramName);
                     DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
 
-                    throw new TordaFenException(sMessage);
+                    throw new AlfaCoreException(sMessage);
                 }
 
                 sMessage = String.Format(Tr.Translate("Execute Stored Procedure {0}: {1} {2} = {3}"), aCmd.Name, sqlStr, paramName, paramValue);
@@ -1337,7 +1337,7 @@ namespace TordaFen
             ExecuteEntryDDLCommands(anEntry, this.db);
         }
 
-        public virtual void ExecuteEntryDDLCommands(ADIF_Entry anEntry, TorlafenDatabase aDB)
+        public virtual void ExecuteEntryDDLCommands(ADIF_Entry anEntry, AlfaDatabase aDB)
         {
             for (int i = 0; i < anEntry.SqlCommands.Count; i++)
             {
@@ -1361,7 +1361,7 @@ namespace TordaFen
         /// <summary>
         /// Behaviour depends on the result type. Result types not listed below do nothing.
         /// </summary>
-        public virtual void ExecuteDMLCommand(ADIF_SqlCommand aCmd, TorlafenDatabase aDB)
+        public virtual void ExecuteDMLCommand(ADIF_SqlCommand aCmd, AlfaDatabase aDB)
         {
             if (!aCmd.IsActive) { return; }
 
@@ -1400,7 +1400,7 @@ namespace TordaFen
                         // Empty SQL skips the check entirely, so the check passes.
                         if (String.IsNullOrEmpty(sqlStr)) { return; }
 
-                        TorlafenDataSet aDS = GetDataSet(aCmd, sqlStr);
+                        AlfaDataSet aDS = GetDataSet(aCmd, sqlStr);
                         if (aDS != null)
                         {
                             bool bOk = aDS.Count > 0;
@@ -1439,7 +1439,7 @@ namespace TordaFen
                         DebugProcess(aCmd, sMessage, null, LogLevelDepth.Max);
 
                         if (String.IsNullOrEmpty(sqlStr)) { return; }
-                        TorlafenDataSet aDS = GetDataSet(aCmd, sqlStr);
+                        AlfaDataSet aDS = GetDataSet(aCmd, sqlStr);
                         if (aDS != null)
                         {
                             aDS.CreateDefaultInfo();
@@ -1485,7 +1485,7 @@ namespace TordaFen
                 if (anEntry.Class != null)
                 {
                     sb.AppendLine(",");
-                    sb.Append("    REFSTR " + db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 32, true));
+                    sb.Append("    REFSTR " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 32, true));
                 }
                 sb.AppendLine(")");
 
@@ -1517,8 +1517,8 @@ namespace TordaFen
 
             // The result starts with a comma because it follows the attribute's own column. For
             // example, DESC gives ", DESC_RT <text>, DESC_PT <text>".
-            result += $", {anAttribute.DBColumn}_RT {db.GetColumnTypeSqlName(TorlafenDbColumnType.Text, 0, true)} ";
-            result += $", {anAttribute.DBColumn}_PT {db.GetColumnTypeSqlName(TorlafenDbColumnType.Text, 0, true)}";
+            result += $", {anAttribute.DBColumn}_RT {db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true)} ";
+            result += $", {anAttribute.DBColumn}_PT {db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true)}";
 
             return result;
         }
@@ -1531,46 +1531,46 @@ namespace TordaFen
                 case ADIF_DataType.Reference:
                     {
                         // References are stored as 32-character strings, the same size as REFSTR.
-                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 32, true);
+                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 32, true);
                     }
 
                 case ADIF_DataType.Integer:
                     {
-                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Integer, 0, true);
+                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true);
                     }
 
                 case ADIF_DataType.Real:
                     {
-                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Double, 0, true);
+                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Double, 0, true);
                     }
 
                 case ADIF_DataType.String:
                     {
                         // The column is one longer than the attribute size, so Size 50 gives a
                         // Unicode string column of 51.
-                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.UnicodeString, nSize + 1, true);
+                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, nSize + 1, true);
                     }
 
                 case ADIF_DataType.Date:
                 case ADIF_DataType.DateTime:
                     {
-                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Date, 0, true);
+                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true);
                     }
 
                 case ADIF_DataType.Boolean:
                     {
-                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Bool, 0, true);
+                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, true);
                     }
 
                 case ADIF_DataType.Text:
                 case ADIF_DataType.StringArray:
                     {
-                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Text, 0, true);
+                        return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
                     }
             }
 
             // Types not listed fall back to a 4000-character Unicode string.
-            return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.UnicodeString, 4000, true);
+            return anAttr.DBColumn + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 4000, true);
         }
 
         /// <summary>
@@ -1608,7 +1608,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenDataSet GetDataSet(ADIF_SqlCommand aCmd, string aStr)
+        public AlfaDataSet GetDataSet(ADIF_SqlCommand aCmd, string aStr)
         {
             if (String.IsNullOrEmpty(aStr))
             {
@@ -1652,7 +1652,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenDataSet GetDataSet(ADIF_Entry anEntry, string aStr)
+        public AlfaDataSet GetDataSet(ADIF_Entry anEntry, string aStr)
         {
             if (String.IsNullOrEmpty(aStr))
             {
@@ -1670,10 +1670,10 @@ namespace TordaFen
             }
         }
 
-        public TorlafenDataSet GetDataSetByReport(TorlafenReport aReport, NameValueCollection valParams)
+        public AlfaDataSet GetDataSetByReport(AlfaReport aReport, NameValueCollection valParams)
         {
-            GeneralQueryExecutor executor = new GeneralQueryExecutor(this.Cntx.ModelSource, TorlafenDbRestrictedUserType.Report, aReport);
-            return executor.ExecuteQuery(aReport.Query, "", TorlafenReference.Empty, TorlafenReference.Empty, valParams, null);
+            GeneralQueryExecutor executor = new GeneralQueryExecutor(this.Cntx.ModelSource, AlfaDbRestrictedUserType.Report, aReport);
+            return executor.ExecuteQuery(aReport.Query, "", AlfaReference.Empty, AlfaReference.Empty, valParams, null);
         }
 
         public DataSetReader GetDataSetReader(ADIF_Entry anEntry, string aStr)
@@ -1705,7 +1705,7 @@ namespace TordaFen
         /// <summary>
         /// Empty SQL returns 0. Errors pass straight to the caller, with no logging here.
         /// </summary>
-        public int ExecuteSql(ADIF_Entry anEntry, string aStr, TorlafenDatabase aDB)
+        public int ExecuteSql(ADIF_Entry anEntry, string aStr, AlfaDatabase aDB)
         {
             if (String.IsNullOrEmpty(aStr))
             {
@@ -1724,7 +1724,7 @@ namespace TordaFen
         /// Empty SQL returns 0 without running. With IgnoreErrors set, a failure returns 0 without
         /// logging. Otherwise the failure is logged and rethrown.
         /// </summary>
-        public int ExecuteSql(ADIF_SqlCommand aCmd, string aStr, TorlafenDatabase aDB)
+        public int ExecuteSql(ADIF_SqlCommand aCmd, string aStr, AlfaDatabase aDB)
         {
             if (String.IsNullOrEmpty(aStr))
             {
@@ -1757,11 +1757,11 @@ namespace TordaFen
 
             if (String.IsNullOrEmpty(scheme.Name.Trim()))
             {
-                throw new TordaFenException(Tr.Translate("ADIF scheme has no name defined."));
+                throw new AlfaCoreException(Tr.Translate("ADIF scheme has no name defined."));
             }
 
-            TorlafenSql sql = new TorlafenSql("TORLAFEN_ADIF_SCHEME", "");
-            sql.Where = "NAME = '" + TorlafenSql.GetSqlString(scheme.Name) + "'";
+            AlfaSql sql = new AlfaSql("ALFA_ADIF_SCHEME", "");
+            sql.Where = "NAME = '" + AlfaSql.GetSqlString(scheme.Name) + "'";
             var ds = this.Cntx.GetDataSet(sql);
             if (ds.Count > 0)
             {
@@ -1777,8 +1777,8 @@ namespace TordaFen
         /// </summary>
         public void SaveImportScheme(ADIF_ImportScheme aScheme)
         {
-            TorlafenSql sql = new TorlafenSql("TORLAFEN_ADIF_SCHEME", "");
-            sql.Where = "NAME = '" + TorlafenSql.GetSqlString(aScheme.Name ?? "") + "'";
+            AlfaSql sql = new AlfaSql("ALFA_ADIF_SCHEME", "");
+            sql.Where = "NAME = '" + AlfaSql.GetSqlString(aScheme.Name ?? "") + "'";
             var ds = this.Cntx.GetDataSet(sql);
             if (ds.Count > 0)
             {
@@ -1794,11 +1794,11 @@ namespace TordaFen
 
             if (String.IsNullOrEmpty(scheme.Name.Trim()))
             {
-                throw new TordaFenException(Tr.Translate("ADIF scheme has no name defined."));
+                throw new AlfaCoreException(Tr.Translate("ADIF scheme has no name defined."));
             }
 
-            TorlafenSql sql = new TorlafenSql("TORLAFEN_ADIF_SCHEME", "");
-            sql.Where = "NAME = '" + TorlafenSql.GetSqlString(scheme.Name) + "'";
+            AlfaSql sql = new AlfaSql("ALFA_ADIF_SCHEME", "");
+            sql.Where = "NAME = '" + AlfaSql.GetSqlString(scheme.Name) + "'";
             var ds = this.Cntx.GetDataSet(sql);
             if (ds.Count > 0)
             {
@@ -1811,8 +1811,8 @@ namespace TordaFen
 
         public void SaveExportScheme(ADIF_ExportScheme aScheme)
         {
-            TorlafenSql sql = new TorlafenSql("TORLAFEN_ADIF_SCHEME", "");
-            sql.Where = "NAME = '" + TorlafenSql.GetSqlString(aScheme.Name ?? "") + "'";
+            AlfaSql sql = new AlfaSql("ALFA_ADIF_SCHEME", "");
+            sql.Where = "NAME = '" + AlfaSql.GetSqlString(aScheme.Name ?? "") + "'";
             var ds = this.Cntx.GetDataSet(sql);
             if (ds.Count > 0)
             {
@@ -1841,8 +1841,8 @@ namespace TordaFen
             try
             {
                 string sql = "CREATE TABLE " + aScheme.ArgTableName + "(\r\n" +
-                    "ARG_NAME " + db.GetColumnTypeSqlName(TorlafenDbColumnType.UnicodeString, 1024, true) + ", \r\n" +
-                    "ARG_VALUE " + db.GetColumnTypeSqlName(TorlafenDbColumnType.UnicodeString, 4000, true) + ")";
+                    "ARG_NAME " + db.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 1024, true) + ", \r\n" +
+                    "ARG_VALUE " + db.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 4000, true) + ")";
 
                 db.ExecuteSql(sql);
 
@@ -1868,7 +1868,7 @@ namespace TordaFen
                     }
                     // The N'' literals keep Unicode names and values intact.
                     string sql = String.Format("INSERT INTO {0} (ARG_NAME, ARG_VALUE) VALUES(N'{1}', N'{2}')",
-                        aScheme.ArgTableName, TorlafenSql.GetSqlString(argName), TorlafenSql.GetSqlString(argValue));
+                        aScheme.ArgTableName, AlfaSql.GetSqlString(argName), AlfaSql.GetSqlString(argValue));
 
                     db.ExecuteSql(sql);
                 }

@@ -3,12 +3,12 @@ using System.Xml;
 
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Class descs ADIF Range
 	/// </summary>
-	public class ADIF_Range: QuanoLix.ITorlafenXmlSerializable, ADIF_IBase
+	public class ADIF_Range: QuanoLix.IAlfaXmlSerializable, ADIF_IBase
 	{
     public const string XMLTAG = "Range";
 
@@ -17,7 +17,7 @@ namespace TordaFen
     /// </summary>
     protected string name = "";
     protected string sql = "";
-    protected TorlafenDataSet ds;
+    protected AlfaDataSet ds;
     protected int      startRow;
     protected int      endRow;
 
@@ -40,7 +40,7 @@ namespace TordaFen
       name = aName;
     }
 
-    public ADIF_Range(string aName, TorlafenDataSet aDataSet) : this(aName) 
+    public ADIF_Range(string aName, AlfaDataSet aDataSet) : this(aName) 
     {
       ds = aDataSet;
     }
@@ -72,7 +72,7 @@ namespace TordaFen
       }
     }
 
-    public TorlafenDataSet DataSet
+    public AlfaDataSet DataSet
     {
       get
       {
@@ -166,7 +166,7 @@ namespace TordaFen
       }
     }
 
-    private void WriteSqlText( TorlafenXmlWriter writer)
+    private void WriteSqlText( AlfaXmlWriter writer)
     {
       if (!string.IsNullOrEmpty(sql))
       {
@@ -176,7 +176,7 @@ namespace TordaFen
       }
     }
 
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       WriteXml( writer, XMLTAG);
     }
@@ -185,7 +185,7 @@ namespace TordaFen
     /// The tag may be overridden, and ReadXml does not check the tag name. SqlText is left out for
     /// null or empty SQL, which a fresh instance reads back as empty.
     /// </summary>
-    public void WriteXml(TorlafenXmlWriter writer, string anXmlTag)
+    public void WriteXml(AlfaXmlWriter writer, string anXmlTag)
     {
       writer.WriteStartElement( anXmlTag);
       writer.WriteAttributeString( "Name", name);

@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.Globalization;
 
-namespace TordaFen
+namespace AlfaCore
 {
-  public class ADIF_RangeArray: QuanoLix.TorlafenObjectArray
+  public class ADIF_RangeArray: QuanoLix.AlfaObjectArray
   {
     #region Construction
 

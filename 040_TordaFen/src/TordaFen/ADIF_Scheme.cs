@@ -7,7 +7,7 @@ using System.Reflection;
 using QuanoLix;
 using QuanoLix.Constants;
 
-namespace TordaFen
+namespace AlfaCore
 {
   // --- class -------------------------------------------------------------
 
@@ -26,12 +26,12 @@ namespace TordaFen
     protected string caption = "";
     protected string header = "";
     protected string footer = "";
-    protected TorlafenMethodArray methods = new TorlafenMethodArray ();
+    protected AlfaMethodArray methods = new AlfaMethodArray ();
     protected string waterSign = "";
     protected string fileName = "";
     protected ADIF_FilePostAction filePostAction = null;
     protected bool bDropLogTable = false;
-    internal TorlafenExecutable Executable = null;
+    internal AlfaExecutable Executable = null;
     internal Type ExecutableClass = null;
 
     public bool ParamBackwardCompatibilityMode { get; set; } = true;
@@ -58,7 +58,7 @@ namespace TordaFen
       set { assemblyClass = value; }
     }
 
-    public TorlafenMethodArray Methods
+    public AlfaMethodArray Methods
     {
       get { return methods; }
     }
@@ -176,7 +176,7 @@ namespace TordaFen
 
     protected void RescanAccessibility ()
     {
-      if (accessibility == TorlafenAccessibility.Readable)
+      if (accessibility == AlfaAccessibility.Readable)
         return;
       // entries of the scheme
       for (int i=0; i<Items.Count; i++)
@@ -216,7 +216,7 @@ namespace TordaFen
       }
     }
 
-    public void InitCodeExecution (TorlafenModelSource aMS)
+    public void InitCodeExecution (AlfaModelSource aMS)
     {
       ExecutableClass = null;
       // no assembly and no class
@@ -228,11 +228,11 @@ namespace TordaFen
 
       // assembly + class doesn't exist -> exception
       if (ExecutableClass == null)
-        throw new TordaFenException (string.Format (Tr.Translate ("Assembly/Class {0}/{1} has not been found."),
+        throw new AlfaCoreException (string.Format (Tr.Translate ("Assembly/Class {0}/{1} has not been found."),
                                                     AssemblyName, AssemblyClass));
 
       // initialize the executable assembly
-      Executable = (TorlafenExecutable) ExecutableClass.InvokeMember ("",
+      Executable = (AlfaExecutable) ExecutableClass.InvokeMember ("",
                                                  BindingFlags.CreateInstance | BindingFlags.Instance |
                                                  BindingFlags.Public | BindingFlags.NonPublic,
                                                  null, null, null);
@@ -242,7 +242,7 @@ namespace TordaFen
                                                  BindingFlags.Instance | BindingFlags.Public |
                                                  BindingFlags.NonPublic);
       if (method == null)
-        throw new TordaFenException (string.Format (Tr.Translate ("Cannot find the method 'SetContext' for {0}.{1}"),
+        throw new AlfaCoreException (string.Format (Tr.Translate ("Cannot find the method 'SetContext' for {0}.{1}"),
                                                    AssemblyName, AssemblyClass));
 
       object[] parameters = new object[1];
@@ -270,7 +270,7 @@ namespace TordaFen
       else if (aType.Equals ("ADIF_ExportScheme"))
         return new ADIF_ExportScheme ();
       else
-        throw new TordaFenException (string.Format (Tr.Translate ("Unknown ADIF scheme type: {0}."), aType));
+        throw new AlfaCoreException (string.Format (Tr.Translate ("Unknown ADIF scheme type: {0}."), aType));
     }
 
     public static string CreateTempTableName (string aFileName, Hashtable aNames)
@@ -316,10 +316,10 @@ namespace TordaFen
         return res;
 
       // decode test arguments
-      TorlafenStrArray pairs = new TorlafenStrArray (debugArguments, ',');
+      AlfaStrArray pairs = new AlfaStrArray (debugArguments, ',');
       for (int i=0; i<pairs.Count; i++)
       {
-        TorlafenStrArray pair = new TorlafenStrArray (pairs [i], '=');
+        AlfaStrArray pair = new AlfaStrArray (pairs [i], '=');
         if (pair.Count == 2)
         {
           string name = pair [0].Trim ();
@@ -332,9 +332,9 @@ namespace TordaFen
       return res;
     }
 
-    public abstract void Init (TorlafenModelSource aMS);
+    public abstract void Init (AlfaModelSource aMS);
 
-    public abstract TorlafenStrArray ValidateScheme (TorlafenModelSource aMS);
+    public abstract AlfaStrArray ValidateScheme (AlfaModelSource aMS);
   }
 
   // --- class -------------------------------------------------------------
@@ -365,9 +365,9 @@ namespace TordaFen
       return Find (adfS => adfS.Name.Equals (aName, StringComparison.InvariantCultureIgnoreCase));
     }
 
-    public TorlafenStrArray GetAllGroups ()
+    public AlfaStrArray GetAllGroups ()
     {
-      TorlafenStrArray res = new TorlafenStrArray ();
+      AlfaStrArray res = new AlfaStrArray ();
       for (int i=0; i<Count; i++)
         res.Adjoin (this [i].Group);
       res.Sort ();

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// Standard import management
 	public class ADIF_StandardImportManager
@@ -10,12 +10,12 @@ namespace TordaFen
 		protected string userName = "";
 		protected string tmpDir = "";
 		protected string fileName = "";
-		protected TorlafenModelSource ms;
+		protected AlfaModelSource ms;
 		/// <summary>
 		/// Compared against the upper-cased extension, so names like "data.xlsx" pass in any letter
 		/// case.
 		/// </summary>
-		private static TorlafenStrArray fileExts = new TorlafenStrArray(".XLSX .XLSM .ZIP", ' ');
+		private static AlfaStrArray fileExts = new AlfaStrArray(".XLSX .XLSM .ZIP", ' ');
 		protected ADIF_StandardImportJobArray importJobFiles = new ADIF_StandardImportJobArray();
 		public static string ImportJobTable = "SAAS_IMPORT_JOB";
 		public static string JOBSTATUS_PENDING = "PENDING";
@@ -24,7 +24,7 @@ namespace TordaFen
 		public static string JOBSTATUS_EXECUTION_FORCEFULLY_TERMINATED = "EXECUTION_FORCEFULLY_TERMINATED";
 		public static readonly object LockObject = new object();
 		/// Constructor from model source and user name
-		public ADIF_StandardImportManager(TorlafenModelSource aMS, string aUserName)
+		public ADIF_StandardImportManager(AlfaModelSource aMS, string aUserName)
 		{
 			ms = aMS;
 			userName = aUserName;
@@ -38,7 +38,7 @@ namespace TordaFen
 			// CreateImportJob.
 			if (!fileExts.Contains(ext))
 			{
-				throw new TorlafenException(Tr.Translate("Invalid import file type. Expected types are ZIP, XLSX or XLSM files."));
+				throw new AlfaException(Tr.Translate("Invalid import file type. Expected types are ZIP, XLSX or XLSM files."));
 			}
 			// The directory part of the given name is dropped, so the copy always lands inside the
 			// new temp directory.
@@ -81,7 +81,7 @@ namespace TordaFen
 					catch (Exception ex2)
 					{
 						LogHelper.WriteDebug(LogSubjects.ADIF, ex2.Message, ex2, false, nameof(PrepareImport), "C:\\a\\1\\s\\Core\\TordaFen\\ADIF\\ADIF_StandardImportServer.cs", 219);
-						throw new TordaFenException(Tr.Translate("ZIP file is corrupted"));
+						throw new AlfaCoreException(Tr.Translate("ZIP file is corrupted"));
 					}
 					finally
 					{
@@ -112,7 +112,7 @@ namespace TordaFen
 				// Reached for an archive with no top-level files.
 				if (importJobFiles.Count == 0)
 				{
-					throw new TorlafenException(Tr.Translate("No files found for import."));
+					throw new AlfaException(Tr.Translate("No files found for import."));
 				}
 				// When every file was rejected, nothing is registered and all error messages are
 				// thrown together, one per line.
@@ -127,11 +127,11 @@ namespace TordaFen
 						}
 						text += importJobFiles[i].ErrorMessage;
 					}
-					throw new TorlafenException(text);
+					throw new AlfaException(text);
 				}
 				// The result lists an accepted line per good file and the error message of each
 				// rejected one; only the good ones are registered.
-				TorlafenStrArray msgs = new TorlafenStrArray();
+				AlfaStrArray msgs = new AlfaStrArray();
 				for (int i = 0; i < importJobFiles.Count; i++)
 				{
 					fi = new FileInfo(importJobFiles[i].FileName);
@@ -205,7 +205,7 @@ namespace TordaFen
 			// overlap.
 			lock (LockObject)
 			{
-				TorlafenDbWriter writer = null;
+				AlfaDbWriter writer = null;
 				// All rows go in one transaction: either every accepted file is queued or none is.
 				ms.DB.StartTransactionInternal();
 				bool flag = false;
@@ -222,7 +222,7 @@ namespace TordaFen
 							// Fields are written by position, so they must follow the column order
 							// of the job table.
 							writer.AddRecord();
-							writer.PutStringField(0, "RPC_" + TorlafenGuid.New());
+							writer.PutStringField(0, "RPC_" + AlfaGuid.New());
 							writer.PutStringField(1, userName);
 							// Stored in UTC, like RUNTIME in CompleteJob.
 							writer.PutDateTimeField(2, DateTime.Now.ToUniversalTime());
@@ -230,7 +230,7 @@ namespace TordaFen
 							writer.PutStringField(4, impJob.Comment);
 							// The full watermark XML is stored with the row.
 							writer.PutStringField(5, impJob.WaterSign.Root.OuterXml);
-							using (TorlafenBuffer aBuffer = ReadFileContent(impJob))
+							using (AlfaBuffer aBuffer = ReadFileContent(impJob))
 							{
 								// The file content is kept in the row until CompleteJob clears it;
 								// DownloadImportFile reads it back from here.
@@ -254,7 +254,7 @@ namespace TordaFen
 				}
 			}
 		}
-		private TorlafenBuffer ReadFileContent(ADIF_StandardImportJob anImpFile)
+		private AlfaBuffer ReadFileContent(ADIF_StandardImportJob anImpFile)
 		{
 			FileInfo fi = new FileInfo(anImpFile.FileName);
 			FileStream fiStream = fi.OpenRead();
@@ -268,7 +268,7 @@ namespace TordaFen
 			{
 				fiStream.Close();
 			}
-			return new TorlafenBuffer(aContent)
+			return new AlfaBuffer(aContent)
 			{
 				Offset = 0
 			};
@@ -276,10 +276,10 @@ namespace TordaFen
 		/// Create temp dirctory
 		private string CreateTmpDir()
 		{
-			string text = TorlafenGuid.New() + "\\";
+			string text = AlfaGuid.New() + "\\";
 			// The path is joined by concatenation, so TmpPhysicalPath must end with a directory
 			// separator.
-			DirectoryInfo directoryInfo = new DirectoryInfo(TorlafenRunTimeEnv.TmpPhysicalPath + text);
+			DirectoryInfo directoryInfo = new DirectoryInfo(AlfaRunTimeEnv.TmpPhysicalPath + text);
 			if (directoryInfo.Exists)
 			{
 				FileInfo[] files = directoryInfo.GetFiles();
@@ -289,7 +289,7 @@ namespace TordaFen
 				}
 				directoryInfo.Delete(recursive: true);
 			}
-			directoryInfo = new DirectoryInfo(TorlafenRunTimeEnv.TmpPhysicalPath);
+			directoryInfo = new DirectoryInfo(AlfaRunTimeEnv.TmpPhysicalPath);
 			directoryInfo = directoryInfo.CreateSubdirectory(text);
 			return directoryInfo.FullName;
 		}
@@ -500,7 +500,7 @@ namespace TordaFen
 			}
 		}
 		/// Execute job
-		public void Execute(TorlafenModelSource aMS, string aTmpDir)
+		public void Execute(AlfaModelSource aMS, string aTmpDir)
 		{
 			// Failures are never thrown to the caller; each outcome is written to the job row
 			// through CompleteJob.
@@ -534,7 +534,7 @@ namespace TordaFen
 				// The temp directory belongs to the caller, so the import must leave it in place.
 				importProcess.ShouldDeleteTempDir = false;
 				ADIF_Arguments imp_args = new ADIF_Arguments();
-				imp_args.Guid = TorlafenGuid.New();
+				imp_args.Guid = AlfaGuid.New();
 				imp_args.Verbose = false;
 				imp_args.DeleteSchemeAfterUse = false;
 				imp_args.DeleteImportZip = false;
@@ -553,15 +553,15 @@ namespace TordaFen
 			}
 		}
 		/// Download import file to temp directory
-		private void DownloadImportFile(TorlafenModelSource aMS)
+		private void DownloadImportFile(AlfaModelSource aMS)
 		{
 			// Needs uid set; the row is found by A_UID.
-			string sql = $"SELECT FILECONTENT FROM {ADIF_StandardImportManager.ImportJobTable} WHERE A_UID = '{TorlafenSql.GetSqlString(uid)}'";
+			string sql = $"SELECT FILECONTENT FROM {ADIF_StandardImportManager.ImportJobTable} WHERE A_UID = '{AlfaSql.GetSqlString(uid)}'";
 			object binaryContent = aMS.DB.ExecuteScalar(sql);
 			// Also hit after CompleteJob has run, because it sets FILECONTENT to NULL.
 			if (binaryContent == null || binaryContent is DBNull)
 			{
-				throw new TordaFenException(Tr.Translate("Cannot find the document."));
+				throw new AlfaCoreException(Tr.Translate("Cannot find the document."));
 			}
 			byte[] blobContent = (byte[])binaryContent;
 			// An existing file of the same name in the temp directory is overwritten.
@@ -582,15 +582,15 @@ namespace TordaFen
 			}
 		}
 		/// Gets import scheme from database
-		private ADIF_ImportScheme GetScheme(TorlafenModelSource aMS)
+		private ADIF_ImportScheme GetScheme(AlfaModelSource aMS)
 		{
 			string impSchemeName = waterSign.Root.GetAttribute("ImportScheme");
 			if (string.IsNullOrEmpty(impSchemeName))
 			{
-				throw new TorlafenException(Tr.Translate("Undefined import scheme."));
+				throw new AlfaException(Tr.Translate("Undefined import scheme."));
 			}
-			string sql = $"SELECT {ADIF_SchemeManager.GetProps(aMS)} FROM TORLAFEN_ADIF_SCHEME WHERE NAME = '{TorlafenSql.GetSqlString(impSchemeName)}'";
-			TorlafenDataSet ds = aMS.GetDataSetSql(sql);
+			string sql = $"SELECT {ADIF_SchemeManager.GetProps(aMS)} FROM ALFA_ADIF_SCHEME WHERE NAME = '{AlfaSql.GetSqlString(impSchemeName)}'";
+			AlfaDataSet ds = aMS.GetDataSetSql(sql);
 			if (ds.Count > 0)
 			{
 				ADIF_ImportScheme impScheme = new ADIF_ImportScheme();
@@ -598,10 +598,10 @@ namespace TordaFen
 				impScheme.GetFromDataSet(ds, 0);
 				return impScheme;
 			}
-			throw new TorlafenException(string.Format(Tr.Translate("Cannot find import scheme {0}."), impSchemeName));
+			throw new AlfaException(string.Format(Tr.Translate("Cannot find import scheme {0}."), impSchemeName));
 		}
 		/// Complete a job and set results
-		private void CompleteJob(TorlafenModelSource aMS, RemoteProcedureCall aRPC)
+		private void CompleteJob(AlfaModelSource aMS, RemoteProcedureCall aRPC)
 		{
 			// Same lock as RegisterJobs. The JOBSTATUS != EXECUTION_FORCEFULLY_TERMINATED
 			// condition leaves rows of terminated jobs untouched.
@@ -618,11 +618,11 @@ namespace TordaFen
 					{
 						// Both branches set FILECONTENT to NULL, so a completed job cannot be
 						// downloaded again.
-						aSqlCmd = string.Format("UPDATE {0} SET JOBSTATUS = '{4}', MESSAGE = '{1}', RUNTIME = {2}, FILECONTENT = NULL  WHERE A_UID = '{3}' AND JOBSTATUS != '{5}'", ADIF_StandardImportManager.ImportJobTable, TorlafenSql.GetSqlString(aRPC.Error), TorlafenSql.GetDateTimeSql(DateTime.Now.ToUniversalTime(), driverType), TorlafenSql.GetSqlString(aRPC.Uid), ADIF_StandardImportManager.JOBSTATUS_ERROR, ADIF_StandardImportManager.JOBSTATUS_EXECUTION_FORCEFULLY_TERMINATED);
+						aSqlCmd = string.Format("UPDATE {0} SET JOBSTATUS = '{4}', MESSAGE = '{1}', RUNTIME = {2}, FILECONTENT = NULL  WHERE A_UID = '{3}' AND JOBSTATUS != '{5}'", ADIF_StandardImportManager.ImportJobTable, AlfaSql.GetSqlString(aRPC.Error), AlfaSql.GetDateTimeSql(DateTime.Now.ToUniversalTime(), driverType), AlfaSql.GetSqlString(aRPC.Uid), ADIF_StandardImportManager.JOBSTATUS_ERROR, ADIF_StandardImportManager.JOBSTATUS_EXECUTION_FORCEFULLY_TERMINATED);
 					}
 					else
 					{
-						aSqlCmd = string.Format("UPDATE {0} SET JOBSTATUS = '{3}', RUNTIME = {1}, FILECONTENT = NULL WHERE A_UID = '{2}' AND JOBSTATUS != '{4}'", ADIF_StandardImportManager.ImportJobTable, TorlafenSql.GetDateTimeSql(DateTime.Now.ToUniversalTime(), driverType), TorlafenSql.GetSqlString(aRPC.Uid), ADIF_StandardImportManager.JOBSTATUS_SUCCESS, ADIF_StandardImportManager.JOBSTATUS_EXECUTION_FORCEFULLY_TERMINATED);
+						aSqlCmd = string.Format("UPDATE {0} SET JOBSTATUS = '{3}', RUNTIME = {1}, FILECONTENT = NULL WHERE A_UID = '{2}' AND JOBSTATUS != '{4}'", ADIF_StandardImportManager.ImportJobTable, AlfaSql.GetDateTimeSql(DateTime.Now.ToUniversalTime(), driverType), AlfaSql.GetSqlString(aRPC.Uid), ADIF_StandardImportManager.JOBSTATUS_SUCCESS, ADIF_StandardImportManager.JOBSTATUS_EXECUTION_FORCEFULLY_TERMINATED);
 					}
 					aMS.DB.ExecuteSql(aSqlCmd);
 					flag = true;
@@ -635,7 +635,7 @@ namespace TordaFen
 		}
 	}
 	/// Standard import job array class
-	public class ADIF_StandardImportJobArray : TorlafenObjectArray
+	public class ADIF_StandardImportJobArray : AlfaObjectArray
 	{
 		/// Constructor
 		public ADIF_StandardImportJobArray()

@@ -3,12 +3,12 @@ using System.Data;
 using System.IO;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public class ADIF_StandardImportServer : TorlafenServer_ManagerBase
+    public class ADIF_StandardImportServer : AlfaServer_ManagerBase
     {
         private string tmpDir = string.Empty;
-        public ADIF_StandardImportServer(TorlafenServer aServer, TorlafenModelSource aMainMS) :
+        public ADIF_StandardImportServer(AlfaServer aServer, AlfaModelSource aMainMS) :
             base(aServer, aMainMS)
         { }
         protected override LogSubjects LogSubject { get { return LogSubjects.ADIF; } }
@@ -29,7 +29,7 @@ namespace TordaFen
                 // Errors are logged and swallowed so the background task keeps running; the
                 // database connection is then checked and reopened before the next cycle.
                 LogHelper.WriteError(LogSubjects.ADIF, "ADIF_ImportServer.RunThread " + ex.Message, ex, false);
-                _ms.DB.PingReopen("ADIF_ImportServer.IsDBConnectionValid", TorlafenServer.IsServerReady);
+                _ms.DB.PingReopen("ADIF_ImportServer.IsDBConnectionValid", AlfaServer.IsServerReady);
             }
         }
         protected override void AfterExecute()
@@ -37,17 +37,17 @@ namespace TordaFen
             //do nothing
         }
 
-        private ADIF_StandardImportJobArray SearchForImportJobs(TorlafenDatabase db)
+        private ADIF_StandardImportJobArray SearchForImportJobs(AlfaDatabase db)
         {
             ADIF_StandardImportJobArray jobs = new ADIF_StandardImportJobArray();
 
             string fromClause = string.Format(@"SELECT A_UID, USERNAME, UPLOADTIME, FILENAME, WATERSIGN
 FROM {0} WHERE JOBSTATUS = '{1}' ORDER BY UPLOADTIME", ADIF_StandardImportManager.ImportJobTable, ADIF_StandardImportManager.JOBSTATUS_PENDING);
 
-            TorlafenDataSet ds = db.GetDataSet(fromClause);
+            AlfaDataSet ds = db.GetDataSet(fromClause);
 
             // With no pending jobs, an empty array is returned and Execute skips the run.
-            if (TorlafenDataSet.IsNullOrEmpty(ds)) return jobs;
+            if (AlfaDataSet.IsNullOrEmpty(ds)) return jobs;
 
             for (int i = 0; i < ds.Count; i++)
             {
@@ -94,9 +94,9 @@ FROM {0} WHERE JOBSTATUS = '{1}' ORDER BY UPLOADTIME", ADIF_StandardImportManage
         private string CreateTmpDir()
         {
             //generate tmpDir
-            string tmpSubDir = TorlafenGuid.New() + @"\";
+            string tmpSubDir = AlfaGuid.New() + @"\";
 
-            DirectoryInfo di = new DirectoryInfo(TorlafenRunTimeEnv.TmpPhysicalPath + tmpSubDir);
+            DirectoryInfo di = new DirectoryInfo(AlfaRunTimeEnv.TmpPhysicalPath + tmpSubDir);
             // A fresh GUID folder normally does not exist; any leftover with that name is removed
             // so the job starts with an empty folder.
             if (di.Exists)
@@ -106,7 +106,7 @@ FROM {0} WHERE JOBSTATUS = '{1}' ORDER BY UPLOADTIME", ADIF_StandardImportManage
                 di.Delete(true);
             }
 
-            di = new DirectoryInfo(TorlafenRunTimeEnv.TmpPhysicalPath);
+            di = new DirectoryInfo(AlfaRunTimeEnv.TmpPhysicalPath);
             di = di.CreateSubdirectory(tmpSubDir);
 
             return di.FullName;

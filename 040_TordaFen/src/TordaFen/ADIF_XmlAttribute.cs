@@ -2,12 +2,12 @@ using System.Xml;
 
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Class descs ADIF Import XmlAttribute
 	/// </summary>
-	public class ADIF_XmlAttribute: QuanoLix.ITorlafenXmlSerializable
+	public class ADIF_XmlAttribute: QuanoLix.IAlfaXmlSerializable
 	{
 
     public const string XMLTAG = "XmlAttribute";
@@ -98,7 +98,7 @@ namespace TordaFen
       }
     }
 
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
       WriteXml(writer, XMLTAG);
     }
@@ -106,7 +106,7 @@ namespace TordaFen
     /// <summary>
     /// Both attributes are always written, empty or not, so every element carries Name and Value.
     /// </summary>
-    public void WriteXml(TorlafenXmlWriter writer, string anXmlTag)
+    public void WriteXml(AlfaXmlWriter writer, string anXmlTag)
     {
       writer.WriteStartElement(anXmlTag);
       writer.WriteAttributeString("Name", name);

@@ -1,6 +1,6 @@
-namespace TordaFen
+namespace AlfaCore
 {
-  public class ADIF_XmlAttributeArray: QuanoLix.TorlafenObjectArray
+  public class ADIF_XmlAttributeArray: QuanoLix.AlfaObjectArray
   {
     #region Construction
     public ADIF_XmlAttributeArray() : base(2)

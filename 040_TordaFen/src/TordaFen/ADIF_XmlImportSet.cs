@@ -11,7 +11,7 @@ using System.Xml;
 using System.Xml.Xsl;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Import set whose source is an XML or JSON file. Each table the file yields is matched by
@@ -24,7 +24,7 @@ namespace TordaFen
 
 		protected string importFile = "";
 		protected string xsdFile = "";
-		protected TorlafenMethodArray methods = new TorlafenMethodArray();
+		protected AlfaMethodArray methods = new AlfaMethodArray();
 
 		public ADIF_XmlImportSet(ADIF_ImportScheme aScheme):base(aScheme)
 		{
@@ -32,7 +32,7 @@ namespace TordaFen
 
 		public string ImportFile { get { return importFile; } set {importFile = value; } }
 		public string XsdFile { get { return xsdFile; } set { xsdFile = value; } }
-		public TorlafenMethodArray Methods { get {return methods; } }
+		public AlfaMethodArray Methods { get {return methods; } }
 
 		/// <summary>
 		/// Existing entries, commands and methods are cleared first, so reading replaces the set
@@ -104,11 +104,11 @@ namespace TordaFen
 							aCommand.ReadXml(reader);
 							AddCommand(aCommand);
 						}
-						if (reader.Name == "TorlafenMethod")
+						if (reader.Name == "AlfaMethod")
 						{
-							TorlafenMethod anTorlafenMethod = new TorlafenMethod();
-							anTorlafenMethod.ReadXml(reader);
-							methods.Add(anTorlafenMethod);
+							AlfaMethod anAlfaMethod = new AlfaMethod();
+							anAlfaMethod.ReadXml(reader);
+							methods.Add(anAlfaMethod);
 						}
 						break;
 					// The first end element reached at this level is this set's own closing tag,
@@ -119,7 +119,7 @@ namespace TordaFen
 			}
 		}
 
-		public override void WriteXml(TorlafenXmlWriter writer)
+		public override void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement(XMLTAG);
 			// Write the XML attributes.
@@ -152,16 +152,16 @@ namespace TordaFen
 		/// <summary>
 		/// Create the import scheme from the import file.
 		/// </summary>
-		public virtual void CreateImportScheme(TorlafenFileStream inStream, Hashtable aTempTableNames)
+		public virtual void CreateImportScheme(AlfaFileStream inStream, Hashtable aTempTableNames)
 		{
 			var ds = new DataSet();
 			switch (inStream.FileType)
 			{
-				case TorlafenFileType.Xsd:
+				case AlfaFileType.Xsd:
 					ds.ReadXmlSchema(inStream.Stream);
 					break;
-				case TorlafenFileType.Xml:
-				case TorlafenFileType.GZippedXml:
+				case AlfaFileType.Xml:
+				case AlfaFileType.GZippedXml:
 					var inputStream = inStream.Stream;
 					// The stylesheet runs before schema inference, so entries are built from the
 					// transformed shape. DoImport applies the same stylesheet so that the table
@@ -183,7 +183,7 @@ namespace TordaFen
 					}
 					break;
 				default:
-					throw new TordaFenException(string.Format(Tr.Translate("Unknown file extension: {0}"), inStream.GetExtension()));
+					throw new AlfaCoreException(string.Format(Tr.Translate("Unknown file extension: {0}"), inStream.GetExtension()));
 			}
 			for (int i = 0; i < ds.Tables.Count; i++)
 			{
@@ -225,7 +225,7 @@ namespace TordaFen
 			}
 		}
 
-		public virtual void UploadFile(TorlafenModelSource aMS, string anImportDir, NameValueCollection aParams)
+		public virtual void UploadFile(AlfaModelSource aMS, string anImportDir, NameValueCollection aParams)
 		{
 			// The code handler may create the import file, so it must run before the directory is
 			// searched.
@@ -254,12 +254,12 @@ namespace TordaFen
 		/// mapped to the correct column in the temp database table
 		/// via the DBColumn field of the entry's attribute.
 		/// </summary>
-		private void DoImport(TorlafenModelSource aMS, string aFileName, bool bLastFile)
+		private void DoImport(AlfaModelSource aMS, string aFileName, bool bLastFile)
 		{
 			FileInfo fileInfo = new FileInfo(aFileName);
 			if (!fileInfo.Exists)
 			{
-				scheme.Owner.LogWriter.Write(TorlafenLogEntryType.Import, Tr.Translate("File " + aFileName + " does not exists."));
+				scheme.Owner.LogWriter.Write(AlfaLogEntryType.Import, Tr.Translate("File " + aFileName + " does not exists."));
 				return;
 			}
 
@@ -301,7 +301,7 @@ namespace TordaFen
 							{
 								xmlDoc.Save (stream);
 								stream.Position = 0;
-								using (var aReader = new TorlafenXmlStreamReader (stream)) {
+								using (var aReader = new AlfaXmlStreamReader (stream)) {
 									var reader = XmlReader.Create (aReader, readerSettings);
 									ds.ReadXml (reader);
 									ImportDataSet (aMS, ds, bLastFile, "json");
@@ -322,7 +322,7 @@ namespace TordaFen
 							}
 							break;
 						default:
-							throw new TordaFenException(Tr.Translate("Unknown file format"));
+							throw new AlfaCoreException(Tr.Translate("Unknown file format"));
 					}
 					
 					using(var reader = XmlReader.Create(o, readerSettings))
@@ -338,7 +338,7 @@ namespace TordaFen
 		/// Source tables with no matching entry, an inactive entry, or no temp table are ignored.
 		/// Empty source tables are skipped as well.
 		/// </summary>
-		protected void ImportDataSet(TorlafenModelSource aMS, DataSet ds, bool bCreateTableIndices, string extension)
+		protected void ImportDataSet(AlfaModelSource aMS, DataSet ds, bool bCreateTableIndices, string extension)
 		{
 			for (int i = 0; i < ds.Tables.Count; i++)
 			{
@@ -380,7 +380,7 @@ namespace TordaFen
 			MethodInfo mInfo = Scheme.ExecutableClass.GetMethod(meth.Name);
 			if (mInfo == null)
 			{
-				throw new TordaFenException(string.Format(Tr.Translate("The method {0} {1} {2} has not been found."),
+				throw new AlfaCoreException(string.Format(Tr.Translate("The method {0} {1} {2} has not been found."),
 					Scheme.AssemblyName, Scheme.AssemblyClass, meth.Name));
 			}
 
@@ -407,7 +407,7 @@ namespace TordaFen
 					errorMsg += amp.InnerException.Message;
 				}
 				scheme.Owner.LogWriter.WriteError(errorMsg);
-				throw new TordaFenException(errorMsg);
+				throw new AlfaCoreException(errorMsg);
 			}
 			
 			if (scheme.Owner.DebugMode)
@@ -444,7 +444,7 @@ namespace TordaFen
 			
 		}
 
-		protected void UploadEntryData(TorlafenDatabase aDB, ADIF_ImportEntry anEntry, DataTable srcTable, bool bCreateTableIndices, string extension)
+		protected void UploadEntryData(AlfaDatabase aDB, ADIF_ImportEntry anEntry, DataTable srcTable, bool bCreateTableIndices, string extension)
 		{
 			string msg = "";
 			if (extension.ToLower() == "xml")
@@ -461,7 +461,7 @@ namespace TordaFen
 			}
 			scheme.Owner.DebugProcess(anEntry, msg, null, LogLevelDepth.Best);
 			anEntry.InitFromSource(srcTable);
-			TorlafenDbWriter anWriter = null;
+			AlfaDbWriter anWriter = null;
 			var readcnt = 0;
 			var recnt = 0;
 			var bUseBulk = scheme.DbBulkProccessing;

@@ -7,15 +7,15 @@ using System.Text;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	public class ARIS_Integrator
 	{
-		private TorlafenModelSource ms;
+		private AlfaModelSource ms;
 		private ArisAML aml = null;
 		private ArisImportContext impCntx = new ArisImportContext();
 		
-		public ARIS_Integrator(TorlafenModelSource aMS)
+		public ARIS_Integrator(AlfaModelSource aMS)
 		{
 			this.ms = aMS;
 		}
@@ -26,12 +26,12 @@ namespace TordaFen
 		/// </summary>
 		public void ClearModel()
 		{
-			TorlafenClass arisRoot = ms.FindClassByName("ARIS_CLASS");
+			AlfaClass arisRoot = ms.FindClassByName("ARIS_CLASS");
 			if (arisRoot != null)
 			{
 				for (int i = 0; i < arisRoot.Children.Count; i++)
 				{
-					TorlafenClass ch = arisRoot.Children[i];
+					AlfaClass ch = arisRoot.Children[i];
 					string sqlCmd = String.Format("DELETE FROM {0}", ch.TechName);
 					ms.ExecuteNativeSqlDirect(sqlCmd, true);
 				}
@@ -138,15 +138,15 @@ namespace TordaFen
 			// ClassHash is rebuilt from the parsed AML here, so ReadFromFile must have run first;
 			// CreateInstances and CreateDiagrams reuse this hash afterwards.
 			GetClasses();
-			TorlafenClass arisRoot = ms.FindClassByName("ARIS_CLASS");
+			AlfaClass arisRoot = ms.FindClassByName("ARIS_CLASS");
 			if (arisRoot == null)
-				throw new TordaFenException(Tr.Translate("Class 'ARIS_CLASS' has not been found"));
+				throw new AlfaCoreException(Tr.Translate("Class 'ARIS_CLASS' has not been found"));
 			bool needSave = false;
 			IDictionaryEnumerator en = impCntx.ClassHash.GetEnumerator();
 			while (en.MoveNext())
 			{
 				ArisClass ac = en.Value as ArisClass;
-				TorlafenClass cac = ms.FindClassByName(ac.Name);
+				AlfaClass cac = ms.FindClassByName(ac.Name);
 				if (cac == null)
 				{
 					// TechName equals the import type name, and ClearModel and CreateInstances
@@ -154,18 +154,18 @@ namespace TordaFen
 					cac = ms.ExpandManager.ClassModelManager.CreateChildClass(arisRoot.Name, ac.Name);
 					cac.TechName = ac.Name;
 					cac.CaptionRealValue = ArisHelper.GetTypeName(ac.Name);
-					cac.Accessibility = TorlafenAccessibility.Edit;
+					cac.Accessibility = AlfaAccessibility.Edit;
 					cac.Visibility = Visibility.All;
 					needSave = true;
 				}
 				
-				TorlafenProperty ap = cac.GetProperty("ARIS_ID");
+				AlfaProperty ap = cac.GetProperty("ARIS_ID");
 				if (ap == null)
 				{
 					ms.ExpandManager.ClassModelManager.CreateProperties(cac, "ARIS_ID");
 					ap = cac.GetProperty("ARIS_ID");
 					ap.TechName = "ARIS_ID";
-					ap.Type = TorlafenValueType.String;
+					ap.Type = AlfaValueType.String;
 					ap.Size = 64;
 					needSave = true;
 				}
@@ -175,7 +175,7 @@ namespace TordaFen
 					ms.ExpandManager.ClassModelManager.CreateProperties(cac, "ARIS_GUID");
 					ap = cac.GetProperty("ARIS_GUID");
 					ap.TechName = "ARIS_GUID";
-					ap.Type = TorlafenValueType.String;
+					ap.Type = AlfaValueType.String;
 					ap.Size = 64;
 					needSave = true;
 				}
@@ -186,7 +186,7 @@ namespace TordaFen
 					ap = cac.GetProperty("ARIS_GROUP");
 					ap.TechName = "ARIS_GROUP";
 					ap.Caption = "Group";
-					ap.Type = TorlafenValueType.Reference;
+					ap.Type = AlfaValueType.Reference;
 					ap.TypeInfo.Add("ARIS_GROUP");
 					needSave = true;
 				}
@@ -197,7 +197,7 @@ namespace TordaFen
 					ap = cac.GetProperty("ARIS_MODELS");
 					ap.TechName = "ARIS_MODELS";
 					ap.Caption = "Models";
-					ap.Type = TorlafenValueType.Text;
+					ap.Type = AlfaValueType.Text;
 					needSave = true;
 				}
 				
@@ -219,11 +219,11 @@ namespace TordaFen
 						// 255 gives a size of 256; larger values become Text.
 						if (aprop.Size < 1000)
 						{
-							ap.Type = TorlafenValueType.String;
+							ap.Type = AlfaValueType.String;
 							ap.Size = aprop.Size + 1;
 						}
 						else
-							ap.Type = TorlafenValueType.Text;
+							ap.Type = AlfaValueType.Text;
 						needSave = true;
 					}					
 				}
@@ -240,7 +240,7 @@ namespace TordaFen
 
 		public void CreateInstances()
 		{
-			TorlafenClass modelClass = null;
+			AlfaClass modelClass = null;
 			// Existing rows are loaded into InstHash keyed by ARIS_ID first, so objects already
 			// imported can be matched by their ID.
 			IDictionaryEnumerator en = impCntx.ClassHash.GetEnumerator();
@@ -251,7 +251,7 @@ namespace TordaFen
 				if (modelClass != null)
 				{
 					string sqlCmd = String.Format("SELECT ARIS_ID,REFSTR FROM {0}", modelClass.TechName);
-					TorlafenDataSet ds = ms.GetDataSetSql(sqlCmd);
+					AlfaDataSet ds = ms.GetDataSetSql(sqlCmd);
 					for (int i = 0; i < ds.Count; i++)
 						impCntx.InstHash[ds.GetString(i, "ARIS_ID")] = ds.GetReference(i, "REFSTR");
 				}
@@ -261,7 +261,7 @@ namespace TordaFen
 			if (modelClass != null)
 			{
 				string sqlCmd = String.Format("SELECT ARIS_ID,REFSTR FROM {0}", modelClass.TechName);
-				TorlafenDataSet ds = ms.GetDataSetSql(sqlCmd);
+				AlfaDataSet ds = ms.GetDataSetSql(sqlCmd);
 				for (int i = 0; i < ds.Count; i++)
 					impCntx.InstHash[ds.GetString(i, "ARIS_ID")] = ds.GetReference(i, "REFSTR");
 			}
@@ -270,7 +270,7 @@ namespace TordaFen
 			if (modelClass != null)
 			{
 				string sqlCmd = String.Format("SELECT ARIS_ID,REFSTR FROM {0}", modelClass.TechName);
-				TorlafenDataSet ds = ms.GetDataSetSql(sqlCmd);
+				AlfaDataSet ds = ms.GetDataSetSql(sqlCmd);
 				for (int i = 0; i < ds.Count; i++)
 					impCntx.InstHash[ds.GetString(i, "ARIS_ID")] = ds.GetReference(i, "REFSTR");
 			}
@@ -286,7 +286,7 @@ namespace TordaFen
 				for (int i = 0; i < aml.Groups.Count; i++)
 				{
 					ArisGroup ag = aml.Groups[i];
-					ag.CreateInstances(ms, TorlafenReference.Empty, impCntx);
+					ag.CreateInstances(ms, AlfaReference.Empty, impCntx);
 				}
 				for (int i = 0; i < aml.Groups.Count; i++)
 				{
@@ -310,7 +310,7 @@ namespace TordaFen
 				ag.GetAllModels(models);
 			}
 			
-			TorlafenClass cac = ms.FindClassByName("ARIS_Diagram");
+			AlfaClass cac = ms.FindClassByName("ARIS_Diagram");
 			// Nothing is created when the file holds no models or the ARIS_Diagram class is
 			// missing.
 			if (models.Count > 0 && cac != null)
@@ -320,7 +320,7 @@ namespace TordaFen
 				int instId = ms.ReserveInstanceId(cac, models.Count + 1);
 				for (int i = 0; i < models.Count; i++)
 				{
-					models[i].Reference = new TorlafenReference(cac.Id, instId++, 0);
+					models[i].Reference = new AlfaReference(cac.Id, instId++, 0);
 					// ModelHash is filled for every model before any group builds its diagrams, so
 					// a diagram can refer to a model that comes later.
 					impCntx.ModelHash[models[i].ArisId] = models[i].Reference;
@@ -462,7 +462,7 @@ namespace TordaFen
 		{
 			// Collects PlainText TextValue attributes and raw text nodes in order and joins them
 			// with single spaces.
-			TorlafenStrArray sb = new TorlafenStrArray();
+			AlfaStrArray sb = new AlfaStrArray();
 			while (rd.Read())
 			{
 				if (rd.NodeType == XmlNodeType.Element)
@@ -506,7 +506,7 @@ namespace TordaFen
 		protected string symbolNum = "";
 		protected string lastUpdate = "";
 		protected Hashtable attrs = new Hashtable();
-		protected TorlafenStrArray linkedModels = null;
+		protected AlfaStrArray linkedModels = null;
 		
 		protected List<ArisObjDef> objDefs = new List<ArisObjDef>();
 		protected List<ArisCxnDef> cxnDefs = new List<ArisCxnDef>();
@@ -573,7 +573,7 @@ namespace TordaFen
 			get { return cxnOccs; }
 		}
 		
-		public TorlafenStrArray LinkedModels
+		public AlfaStrArray LinkedModels
 		{
 			get { return linkedModels; }
 		}
@@ -627,7 +627,7 @@ namespace TordaFen
 					case "Model.Type": typeNum = rd.Value.Trim(); break;
 					// LinkedModels stays null unless this attribute is present, so callers must
 					// check it for null.
-					case "LinkedModels.IdRefs": linkedModels = new TorlafenStrArray(rd.Value.Trim(), ' '); break;
+					case "LinkedModels.IdRefs": linkedModels = new AlfaStrArray(rd.Value.Trim(), ' '); break;
 				}
 			}
 			rd.MoveToElement();

@@ -8,14 +8,14 @@ using System.Security.Cryptography;
 using System.Xml;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using TordaFen.Rest.v2;
+using AlfaCore.Rest.v2;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class AWSTranslator
     {
-        private TorlafenTranslationServiceInfo service;
+        private AlfaTranslationServiceInfo service;
 
         /// <summary>
         /// Translation runs only for an active, defined service whose type is AWS; otherwise
@@ -27,12 +27,12 @@ namespace TordaFen
         }
 
 
-        public AWSTranslator(TorlafenTranslationServiceInfo service)
+        public AWSTranslator(AlfaTranslationServiceInfo service)
         {
             this.service = service;
         }
 
-        public string Translate(string text, int fromCulture, int toCulture, TorlafenHttpProxy proxy = null, string textType = "plain")
+        public string Translate(string text, int fromCulture, int toCulture, AlfaHttpProxy proxy = null, string textType = "plain")
         {
             string output = "";
 
@@ -62,7 +62,7 @@ namespace TordaFen
                     else
                     {
                         requestSuccess = true;
-                        throw new TordaFenException(result.ToString());
+                        throw new AlfaCoreException(result.ToString());
                     }
                 }
                 catch (Exception e)
@@ -92,14 +92,14 @@ namespace TordaFen
                     {
                     }
 
-                    throw new TordaFenException(AutoTranslatorUtils.GetExceptionMessage(e, welcome));
+                    throw new AlfaCoreException(AutoTranslatorUtils.GetExceptionMessage(e, welcome));
                 }
             }
             return output;
         }
 
         // CallAWSTranslate
-        public string CallAWSTranslate(string text, int fromCulture, int toCulture, TorlafenHttpProxy proxy = null)
+        public string CallAWSTranslate(string text, int fromCulture, int toCulture, AlfaHttpProxy proxy = null)
         {
             string jsonResult = "";
 
@@ -159,7 +159,7 @@ namespace TordaFen
 
                 string exceptionMessage = AutoTranslatorUtils.GetExceptionMessage(e, error);
                 LogHelper.WriteDebug(LogSubjects.EXCEPTION, exceptionMessage, e);
-                throw new TordaFenException(exceptionMessage);
+                throw new AlfaCoreException(exceptionMessage);
             }
             catch (Exception e)
             {
@@ -167,12 +167,12 @@ namespace TordaFen
                 // type, is logged and rethrown as TordaFenException without a detail string.
                 string exceptionMessage = AutoTranslatorUtils.GetExceptionMessage(e);
                 LogHelper.WriteDebug(LogSubjects.EXCEPTION, exceptionMessage);
-                throw new TordaFenException(exceptionMessage);
+                throw new AlfaCoreException(exceptionMessage);
             }
             return jsonResult;
         }
 
-        private string TranslateTextWithoutSDK(string text, int fromCulture, int toCulture, TorlafenHttpProxy aProxy = null)
+        private string TranslateTextWithoutSDK(string text, int fromCulture, int toCulture, AlfaHttpProxy aProxy = null)
         {
             // Only the two-letter ISO language code is sent, so cultures of the same language,
             // such as en-US and en-GB, produce the same language code.
@@ -307,7 +307,7 @@ namespace TordaFen
             headers.Add("X-Amz-date", xAmzDate);
             headers.Add("X-Amz-Target", "AWSShineFrontendService_20170701.TranslateText");
 
-            var result = TorlafenTranslationServicesHttpClient.MakeRequest(aProxy, restParams, requestParameters,
+            var result = AlfaTranslationServicesHttpClient.MakeRequest(aProxy, restParams, requestParameters,
                                                     this.service.Timeout,
                                                     "", true, headers);
             return result;

@@ -1,23 +1,23 @@
 using System;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// ARISDgrmObj class
     /// </summary>
     public class ArisDgrmObj : IComparable<ArisDgrmObj>
     {
-        private TorlafenDiagramObject obj;
+        private AlfaDiagramObject obj;
         private int zOrder;
 
-        public ArisDgrmObj(TorlafenDiagramObject anObj, int anOrder)
+        public ArisDgrmObj(AlfaDiagramObject anObj, int anOrder)
         {
             obj = anObj;
             zOrder = anOrder;
         }
 
-        public TorlafenDiagramObject Object
+        public AlfaDiagramObject Object
         {
             get { return obj; }
         }

@@ -1,7 +1,7 @@
 using System.Collections;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// ARISHelper class

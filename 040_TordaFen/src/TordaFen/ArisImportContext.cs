@@ -1,6 +1,6 @@
 using System.Collections;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// ARISImportContext class

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using QuanoLix;
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Summary description for ARISModel.
@@ -31,7 +31,7 @@ namespace TordaFen
         private int backColor 	= 0xffffff;
         private int curveRadius = 20;
         private int arcRadius 	= 20;
-        private TorlafenReference reference = TorlafenReference.Empty;
+        private AlfaReference reference = AlfaReference.Empty;
         private string typeName = "";
 
         private List<ArisGfxObj> gfxNodes 	= new List<ArisGfxObj>();
@@ -73,7 +73,7 @@ namespace TordaFen
         /// <summary>
         /// Reference property
         /// </summary>
-        public TorlafenReference Reference
+        public AlfaReference Reference
         {
             get { return reference; }
             set { reference = value; }
@@ -269,23 +269,23 @@ namespace TordaFen
         /// <summary>
         /// CreateDiagramInstance method
         /// </summary>
-        public void CreateDiagramInstance(TorlafenModelSource aMS, ArisImportContext impCntx)
+        public void CreateDiagramInstance(AlfaModelSource aMS, ArisImportContext impCntx)
         {
             // A Hashtable lookup on a missing key yields null, which means this model has no
             // instance yet.
-            TorlafenReference instanceReference = impCntx.InstHash[arisId] as TorlafenReference;
+            AlfaReference instanceReference = impCntx.InstHash[arisId] as AlfaReference;
         
-            TorlafenClass arisDiagram = aMS.FindClassByName("ARIS_Diagram");
+            AlfaClass arisDiagram = aMS.FindClassByName("ARIS_Diagram");
             if (arisDiagram == null)
             {
                 // Without an ARIS_Diagram class in the model source, nothing is created.
                 return;
             }
         
-            TorlafenReference groupInstanceReference = TorlafenReference.Empty;
+            AlfaReference groupInstanceReference = AlfaReference.Empty;
             if (group != null)
             {
-                groupInstanceReference = impCntx.InstHash[group.ArisId] as TorlafenReference;
+                groupInstanceReference = impCntx.InstHash[group.ArisId] as AlfaReference;
             }
         
             string name = "";
@@ -311,13 +311,13 @@ namespace TordaFen
                 aMS.StartInMemoryTransaction(true);
                 try
                 {
-                    TorlafenInstance inst = aMS.CreateInstance(arisDiagram, reference.InstanceId);
+                    AlfaInstance inst = aMS.CreateInstance(arisDiagram, reference.InstanceId);
                     inst.PutValue("ARIS_ID", arisId);
                     inst.PutValue("ARIS_GUID", arisGuid);
                     inst.PutValue("ARIS_MODELTYPE", typeNum);
                     // The group is written only when the group's instance was found, so an
                     // ungrouped model leaves ARIS_GROUP unset.
-                    if (!TorlafenReference.IsNullOrEmpty(groupInstanceReference))
+                    if (!AlfaReference.IsNullOrEmpty(groupInstanceReference))
                     {
                         inst.PutValue("ARIS_GROUP", groupInstanceReference);
                     }
@@ -338,9 +338,9 @@ namespace TordaFen
         /// <summary>
         /// CreateDiagram method
         /// </summary>
-        public void CreateDiagram(TorlafenModelSource aMS, ArisImportContext impCntx)
+        public void CreateDiagram(AlfaModelSource aMS, ArisImportContext impCntx)
         {
-            TorlafenClass sysDgrmClass = aMS.FindClassByName("ARIS_Diagram");
+            AlfaClass sysDgrmClass = aMS.FindClassByName("ARIS_Diagram");
             if (sysDgrmClass == null)
             {
                 return;
@@ -353,16 +353,16 @@ namespace TordaFen
                 name = attr.Value;
             }
         
-            TorlafenDiagramManager dgrmMgr = aMS.DiagramManager;
+            AlfaDiagramManager dgrmMgr = aMS.DiagramManager;
         
-            TorlafenDiagram dgrm = new TorlafenDiagram(dgrmMgr, aMS);
+            AlfaDiagram dgrm = new AlfaDiagram(dgrmMgr, aMS);
             dgrm.Version = 400;
             dgrm.Name = name;
             dgrm.Reference = reference;
             dgrm.ClassName = sysDgrmClass.Name;
             dgrm.ModelSource = aMS;
-            dgrm.BaseReference = TorlafenReference.Empty;
-            dgrm.ContextReference = TorlafenReference.Empty;
+            dgrm.BaseReference = AlfaReference.Empty;
+            dgrm.ContextReference = AlfaReference.Empty;
         
             // Render the diagram to meet the nodes and links
             float W = (float) 0;
@@ -373,9 +373,9 @@ namespace TordaFen
             {
             	// The header is placed at the origin, 254 by 20. Tag2 0 gives it z-order 0 in
             	// ReorderElementsByZOrder.
-            	TorlafenDRect rect = new TorlafenDRect(0, 0, 254, 20);
+            	AlfaDRect rect = new AlfaDRect(0, 0, 254, 20);
             	string type = "ARIS_Items:ARIS_Header";
-                TorlafenDiagramUserItem node = dgrm.CreateNode(reference, type, rect, false);
+                AlfaDiagramUserItem node = dgrm.CreateNode(reference, type, rect, false);
                 node.Tag2 = 0;
                 W = 254;
                 H = 20;
@@ -405,12 +405,12 @@ namespace TordaFen
             for (int i = 0; i < nodes.Count; i++)
             {
                 ArisObjOcc node = nodes[i];
-                TorlafenReference objRef = impCntx.InstHash[node.ObjDefId] as TorlafenReference;
+                AlfaReference objRef = impCntx.InstHash[node.ObjDefId] as AlfaReference;
                 if (objRef == null)
                 {
                     // An occurrence whose definition has no instance is still drawn, bound to an
                     // empty reference.
-                    objRef = TorlafenReference.Empty;
+                    objRef = AlfaReference.Empty;
                 }
                 RenderNodeToDiagram(dgrm, objRef, node, nodesToDgrmNodes, impCntx);
                 float x = (float) (node.Position.X/12f);
@@ -432,7 +432,7 @@ namespace TordaFen
                 for (int j = 0; j < node.Outputs.Count; j++)
                 {
                     ArisCxnOcc link = node.Outputs[j];
-                    TorlafenReference linkInstance = impCntx.InstHash[link.CxnDef] as TorlafenReference;
+                    AlfaReference linkInstance = impCntx.InstHash[link.CxnDef] as AlfaReference;
                     RenderLinkToDiagram(dgrm, link, linkInstance, nodesToDgrmNodes);
                 }
             }
@@ -460,14 +460,14 @@ namespace TordaFen
         /// <summary>
         /// ReorderElementsByZOrder method
         /// </summary>
-        private void ReorderElementsByZOrder(TorlafenDiagram aDiagram)
+        private void ReorderElementsByZOrder(AlfaDiagram aDiagram)
         {
             List<ArisDgrmObj> sortedObjects = new List<ArisDgrmObj>();
             // The list is rebuilt in ascending Tag2 order, so list position follows z-order. Tag2
             // must hold a value castable to int.
             for (int i = 0; i < ((ArrayList) aDiagram.Objects).Count; i++)
             {
-                TorlafenDiagramObject obj = aDiagram.Objects[i];
+                AlfaDiagramObject obj = aDiagram.Objects[i];
                 ArisDgrmObj adObj = new ArisDgrmObj(obj, (int) obj.Tag2);
                 sortedObjects.Add(adObj);
             }
@@ -482,7 +482,7 @@ namespace TordaFen
         /// <summary>
         /// RenderGraphicObject method
         /// </summary>
-        private void RenderGraphicObject(TorlafenDiagram aDiagram, ArisGfxObj aNode)
+        private void RenderGraphicObject(AlfaDiagram aDiagram, ArisGfxObj aNode)
         {
             // Uses the same divide-by-12 scaling as object occurrences, so shapes and nodes line
             // up.
@@ -490,10 +490,10 @@ namespace TordaFen
             float y = (float) (aNode.Position.Y/12f);
             float W = (float) (aNode.Size.W/12f);
             float H = (float) (aNode.Size.H/12f);
-            TorlafenDRect rect = new TorlafenDRect(x, y, W, H);
+            AlfaDRect rect = new AlfaDRect(x, y, W, H);
         
             // Create the diagram object
-            TorlafenDiagramNode node = (TorlafenDiagramNode) aDiagram.CreateObject("Rectangle", rect);
+            AlfaDiagramNode node = (AlfaDiagramNode) aDiagram.CreateObject("Rectangle", rect);
             node.Anchor = AnchorStyles.None;
             node.Tag2 = aNode.ZOrder;
             node.Shadow = aNode.RoundedRect != null && aNode.RoundedRect.Shadow;
@@ -545,7 +545,7 @@ namespace TordaFen
         /// <summary>
         /// RenderNodeToDiagram method
         /// </summary>
-        private void RenderNodeToDiagram(TorlafenDiagram aDiagram, TorlafenReference aNodeRef,
+        private void RenderNodeToDiagram(AlfaDiagram aDiagram, AlfaReference aNodeRef,
             ArisObjOcc aNode, Hashtable aNodeHash, ArisImportContext impCntx)
         {
             // Falls back to the generic item script when the toolbox has no item for this symbol
@@ -560,10 +560,10 @@ namespace TordaFen
             float y = (float) (aNode.Position.Y/12f);
             float W = (float) (aNode.Size.W/12f);
             float H = (float) (aNode.Size.H/12f);
-            TorlafenDRect rect = new TorlafenDRect(x, y, W, H);
+            AlfaDRect rect = new AlfaDRect(x, y, W, H);
 
             // Create the diagram object
-            TorlafenDiagramUserItem node = aDiagram.CreateNode(aNodeRef, script, rect, false);
+            AlfaDiagramUserItem node = aDiagram.CreateNode(aNodeRef, script, rect, false);
         
             // Keyed by occurrence ID, which matches the FromNode and ToNode values that
             // RenderLinkToDiagram looks up.
@@ -573,19 +573,19 @@ namespace TordaFen
             ArisObjDef objDef = impCntx.ObjDefHash[aNode.ObjDefId] as ArisObjDef;
             if (objDef != null && objDef.LinkedModels != null)
             {
-                TorlafenStrArray linkedModels = new TorlafenStrArray(objDef.LinkedModels);
+                AlfaStrArray linkedModels = new AlfaStrArray(objDef.LinkedModels);
                 // This model is removed, so only links to other models count. Only the first
                 // remaining one is used.
                 linkedModels.Remove(arisId);
                 if (linkedModels.Count > 0)
                 {
-                    TorlafenReference linkedModelRef = impCntx.ModelHash[linkedModels[0]] as TorlafenReference;
-                    if (!TorlafenReference.IsNullOrEmpty(linkedModelRef))
+                    AlfaReference linkedModelRef = impCntx.ModelHash[linkedModels[0]] as AlfaReference;
+                    if (!AlfaReference.IsNullOrEmpty(linkedModelRef))
                     {
                         // A 4 by 4 marker sits 5 units left of the node. For example, a node at x
                         // 100 gets a marker spanning 95 to 99.
-                        rect = new TorlafenDRect(x-5, y, 4, 4);
-                        TorlafenDiagramUserItem navigation = aDiagram.CreateNode(aNodeRef, "ARIS_Items:ARIS_Navigation", rect, false);
+                        rect = new AlfaDRect(x-5, y, 4, 4);
+                        AlfaDiagramUserItem navigation = aDiagram.CreateNode(aNodeRef, "ARIS_Items:ARIS_Navigation", rect, false);
                         navigation.Tag2 = aNode.ZOrder;
                     }
                 }
@@ -595,11 +595,11 @@ namespace TordaFen
         /// <summary>
         /// RenderLinkToDiagram method
         /// </summary>
-        private void RenderLinkToDiagram(TorlafenDiagram aDiagram, ArisCxnOcc aLink,
-            TorlafenReference aLinkRef, Hashtable aNodeHash)
+        private void RenderLinkToDiagram(AlfaDiagram aDiagram, ArisCxnOcc aLink,
+            AlfaReference aLinkRef, Hashtable aNodeHash)
         {
-            TorlafenDiagramUserItem fromNode = aNodeHash[aLink.FromNode] as TorlafenDiagramUserItem;
-            TorlafenDiagramUserItem toNode = aNodeHash[aLink.ToNode] as TorlafenDiagramUserItem;
+            AlfaDiagramUserItem fromNode = aNodeHash[aLink.FromNode] as AlfaDiagramUserItem;
+            AlfaDiagramUserItem toNode = aNodeHash[aLink.ToNode] as AlfaDiagramUserItem;
 
             // A link is skipped unless both of its ends were rendered in this diagram.
             if (fromNode == null || toNode == null)
@@ -611,27 +611,27 @@ namespace TordaFen
         
             if (aLinkRef == null)
             {
-                aLinkRef = TorlafenReference.Empty;
+                aLinkRef = AlfaReference.Empty;
             }
-            TorlafenDiagramUserLink link = (TorlafenDiagramUserLink) aDiagram.CreateUserLink(
+            AlfaDiagramUserLink link = (AlfaDiagramUserLink) aDiagram.CreateUserLink(
                 fromNode, toNode, aLinkRef, script, -1);
             link.Generated = true;
             link.Tag2 = aLink.ZOrder;
             
             // Set points
-            ((TorlafenDiagramLine) link).Points.Clear();
+            ((AlfaDiagramLine) link).Points.Clear();
             for (int i = 0; i < aLink.Points.Count; i++)
             {
                 ArisPosition p = aLink.Points[i];
                 float x = p.X/12f;
                 float y = p.Y/12f;
-                ((TorlafenDiagramLine) link).Points.Add(new TorlafenDPoint(x, y));
+                ((AlfaDiagramLine) link).Points.Add(new AlfaDPoint(x, y));
             }
 
             // A hidden connection is still created, so it exists in the diagram but is not shown.
             if (!aLink.Visible)
             {
-                ((TorlafenDiagramObject) link).HiddenByUser = true;
+                ((AlfaDiagramObject) link).HiddenByUser = true;
             }
         }
     }

@@ -1,7 +1,7 @@
 using System;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// ARISProperty class
@@ -13,7 +13,7 @@ namespace TordaFen
         /// Defaults are a size of 128 and the String value type until set.
         /// </summary>
         private int size = 128;
-        private TorlafenValueType propType = TorlafenValueType.String;
+        private AlfaValueType propType = AlfaValueType.String;
 
         public ArisProperty(string aName)
         {
@@ -32,7 +32,7 @@ namespace TordaFen
             set { size = value; }
         }
 
-        public TorlafenValueType PropType
+        public AlfaValueType PropType
         {
             get { return propType; }
             set { propType = value; }

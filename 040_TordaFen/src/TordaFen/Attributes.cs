@@ -2,16 +2,16 @@ using System;
 using System.Linq;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Marks a class with a type string, an optional subtype and an advanced-mode flag; the flag
     /// can only be set through the two-argument bool constructor.
     /// </summary>
     [AttributeUsage(AttributeTargets.All)]
-    public class TorlafenClassAttribute : Attribute
+    public class AlfaClassAttribute : Attribute
     {
-        public const string DesignTemplate = "TorlafenDesignTemplate";
+        public const string DesignTemplate = "AlfaDesignTemplate";
 
         private string type = "";
         public string SubType { get; set; } = "";
@@ -19,16 +19,16 @@ namespace TordaFen
 
         private bool bAllowAdvancedMode;
 
-        public TorlafenClassAttribute(string aType)
+        public AlfaClassAttribute(string aType)
         {
             type = aType;
         }
-        public TorlafenClassAttribute(string aType, string aSubType)
+        public AlfaClassAttribute(string aType, string aSubType)
         {
             type = aType;
             SubType = aSubType;
         }
-        public TorlafenClassAttribute(string aType, bool bAllowAdvancedMode)
+        public AlfaClassAttribute(string aType, bool bAllowAdvancedMode)
         {
             type = aType;
             this.bAllowAdvancedMode = bAllowAdvancedMode;
@@ -55,11 +55,11 @@ namespace TordaFen
     /// Tags a method with the class type it belongs to and its method type.
     /// </summary>
     [AttributeUsage(AttributeTargets.All)]
-    public class TorlafenMethodAttribute : Attribute
+    public class AlfaMethodAttribute : Attribute
     {
         private string classType = "";
         private string type = "";
-        public TorlafenMethodAttribute(string aClassType, string aType)
+        public AlfaMethodAttribute(string aClassType, string aType)
         {
             classType = aClassType;
             type = aType;
@@ -86,22 +86,22 @@ namespace TordaFen
     /// controls to leave out.
     /// </summary>
     [AttributeUsage(AttributeTargets.All)]
-    public class TorlafenSourceCodeAttribute : Attribute
+    public class AlfaSourceCodeAttribute : Attribute
     {
         /// <summary>
         /// Built from the enum name, e.g. "TorlafenSourceCodeTranslationScan.Skip".
         /// </summary>
-        public static readonly string SKIPTRANSLATIONSCAN = "TorlafenSourceCodeTranslationScan." + TorlafenSourceCodeTranslationScan.Skip.ToString();
+        public static readonly string SKIPTRANSLATIONSCAN = "AlfaSourceCodeTranslationScan." + AlfaSourceCodeTranslationScan.Skip.ToString();
 
-        public TorlafenSourceCodeTranslationScan ScanMode;
+        public AlfaSourceCodeTranslationScan ScanMode;
         public string[] TranslationSkipControls = new string[0];
 
-        public TorlafenSourceCodeAttribute(TorlafenSourceCodeTranslationScan ScanMode)
+        public AlfaSourceCodeAttribute(AlfaSourceCodeTranslationScan ScanMode)
         {
             this.ScanMode = ScanMode;
         }
 
-        public TorlafenSourceCodeAttribute(TorlafenSourceCodeTranslationScan ScanMode, params string[] controls)
+        public AlfaSourceCodeAttribute(AlfaSourceCodeTranslationScan ScanMode, params string[] controls)
         {
             this.ScanMode = ScanMode;
             TranslationSkipControls = controls;

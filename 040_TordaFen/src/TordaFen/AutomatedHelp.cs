@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Dictionary of help entries keyed by object key. It also holds one pending entry for GetUrl
@@ -89,9 +89,9 @@ namespace TordaFen
         /// the link or object name is empty, the tracking class is not in the model, or the user
         /// reference is empty. Database errors are logged at debug level and not rethrown.
         /// </summary>
-        public static void RegisterUserAutomatedHelpTracking(TorlafenModelSource ms, string objectName, string aLink)
+        public static void RegisterUserAutomatedHelpTracking(AlfaModelSource ms, string objectName, string aLink)
         {
-            string sAutomatedHelpUserTracking = "TORLAFEN_AUTOMATED_HELP_TRACKING";
+            string sAutomatedHelpUserTracking = "ALFA_AUTOMATED_HELP_TRACKING";
             if (string.IsNullOrEmpty(aLink))
             {
                 return;
@@ -100,11 +100,11 @@ namespace TordaFen
             {
                 return;
             }
-            TorlafenClass aClass = ms.FindClassByName(sAutomatedHelpUserTracking);
+            AlfaClass aClass = ms.FindClassByName(sAutomatedHelpUserTracking);
             if (aClass != null)
             {
-                TorlafenReference aUserRef = ms.User.Reference;
-                if (!TorlafenReference.IsNullOrEmpty(aUserRef))
+                AlfaReference aUserRef = ms.User.Reference;
+                if (!AlfaReference.IsNullOrEmpty(aUserRef))
                 {
                     try
                     {
@@ -113,16 +113,16 @@ namespace TordaFen
                         int aInstanceId = ms.ReserveInstanceId(aClass.Id, 1);
                         string refStr = aClass.Id.ToString() + "-" + aInstanceId.ToString() + "-0";
 
-                        string aStr = $"INSERT INTO {sAutomatedHelpUserTracking} (A_USER,OBJECTNAME,LINK,TRACKING_DATE,REFSTR,MANDATEMASK,TORLAFEN_INSTID,INSTGUID)";
+                        string aStr = $"INSERT INTO {sAutomatedHelpUserTracking} (A_USER,OBJECTNAME,LINK,TRACKING_DATE,REFSTR,MANDATEMASK,ALFA_INSTID,INSTGUID)";
                         // Only the timestamp function differs: GETDATE() for MSSQL and SYSDATE for
                         // every other driver.
-                        if (ms.Alias.DatabaseDriver == TorlafenDatabaseDriver.MSSQL)
+                        if (ms.Alias.DatabaseDriver == AlfaDatabaseDriver.MSSQL)
                         {
-                            aStr += $" VALUES ({aUserRef.ToSqlString()},'" + EscapeSqlValue(objectName) + "','" + EscapeSqlValue(aLink) + "',GETDATE(),'" + refStr + "',1," + aInstanceId.ToString() + ",'" + (TorlafenGuid.New()) + "')";
+                            aStr += $" VALUES ({aUserRef.ToSqlString()},'" + EscapeSqlValue(objectName) + "','" + EscapeSqlValue(aLink) + "',GETDATE(),'" + refStr + "',1," + aInstanceId.ToString() + ",'" + (AlfaGuid.New()) + "')";
                         }
                         else
                         {
-                            aStr += $" VALUES ({aUserRef.ToSqlString()},'" + EscapeSqlValue(objectName) + "','" + EscapeSqlValue(aLink) + "',SYSDATE,'" + refStr + "',1," + aInstanceId.ToString() + ",'" + (TorlafenGuid.New()) + "')";
+                            aStr += $" VALUES ({aUserRef.ToSqlString()},'" + EscapeSqlValue(objectName) + "','" + EscapeSqlValue(aLink) + "',SYSDATE,'" + refStr + "',1," + aInstanceId.ToString() + ",'" + (AlfaGuid.New()) + "')";
                         }
                         ms.ExecuteNativeSqlDirect(aStr, true);
                     }
@@ -144,9 +144,9 @@ namespace TordaFen
         /// Writes a row into the same table that ShouldShowAutomatedHelpPopup reads. It has the
         /// same early returns and error logging as the tracking method.
         /// </summary>
-        public static void DisableAutomatedHelp(TorlafenModelSource ms, string objectName, string aLink)
+        public static void DisableAutomatedHelp(AlfaModelSource ms, string objectName, string aLink)
         {
-            string sAutomatedHelpUserTracking = "TORLAFEN_AUTOMATED_HELP_DISABLED";
+            string sAutomatedHelpUserTracking = "ALFA_AUTOMATED_HELP_DISABLED";
             if (string.IsNullOrEmpty(aLink))
             {
                 return;
@@ -157,11 +157,11 @@ namespace TordaFen
                 return;
             }
 
-            TorlafenClass aClass = ms.FindClassByName(sAutomatedHelpUserTracking);
+            AlfaClass aClass = ms.FindClassByName(sAutomatedHelpUserTracking);
             if (aClass != null)
             {
-                TorlafenReference aUserRef = ms.User.Reference;
-                if (!TorlafenReference.IsNullOrEmpty(aUserRef))
+                AlfaReference aUserRef = ms.User.Reference;
+                if (!AlfaReference.IsNullOrEmpty(aUserRef))
                 {
                     // Inserts only while the pop-up would still be shown, so a repeated call for
                     // an already disabled pair adds no further row. Nothing is written either when
@@ -173,14 +173,14 @@ namespace TordaFen
                             int aInstanceId = ms.ReserveInstanceId(aClass.Id, 1);
                         string refStr = aClass.Id.ToString() + "-" + aInstanceId.ToString() + "-0";
 
-                        string aStr = $"INSERT INTO {sAutomatedHelpUserTracking} (A_USER,OBJECTNAME,LINK,DISABLED_DATE,REFSTR,MANDATEMASK,TORLAFEN_INSTID,INSTGUID)";
-                        if (ms.Alias.DatabaseDriver == TorlafenDatabaseDriver.MSSQL)
+                        string aStr = $"INSERT INTO {sAutomatedHelpUserTracking} (A_USER,OBJECTNAME,LINK,DISABLED_DATE,REFSTR,MANDATEMASK,ALFA_INSTID,INSTGUID)";
+                        if (ms.Alias.DatabaseDriver == AlfaDatabaseDriver.MSSQL)
                         {
-                            aStr += $" VALUES ({aUserRef.ToSqlString()},'" + EscapeSqlValue(objectName) + "','" + EscapeSqlValue(aLink) + "',GETDATE(),'" + refStr + "',1," + aInstanceId.ToString() + ",'" + (TorlafenGuid.New()) + "')";
+                            aStr += $" VALUES ({aUserRef.ToSqlString()},'" + EscapeSqlValue(objectName) + "','" + EscapeSqlValue(aLink) + "',GETDATE(),'" + refStr + "',1," + aInstanceId.ToString() + ",'" + (AlfaGuid.New()) + "')";
                         }
                         else
                         {
-                            aStr += $" VALUES ({aUserRef.ToSqlString()},'" + EscapeSqlValue(objectName) + "','" + EscapeSqlValue(aLink) + "',SYSDATE,'" + refStr + "',1," + aInstanceId.ToString() + ",'" + (TorlafenGuid.New()) + "')";
+                            aStr += $" VALUES ({aUserRef.ToSqlString()},'" + EscapeSqlValue(objectName) + "','" + EscapeSqlValue(aLink) + "',SYSDATE,'" + refStr + "',1," + aInstanceId.ToString() + ",'" + (AlfaGuid.New()) + "')";
                         }
                         ms.ExecuteNativeSqlDirect(aStr, true);
                     }
@@ -199,7 +199,7 @@ namespace TordaFen
         /// name, the disabled class present, and no disabled row for the user, object and resolved
         /// link. Anything missing gives false.
         /// </summary>
-        public static bool ShouldShowAutomatedHelpPopup(TorlafenModelSource ms, string objectName, string aLink)
+        public static bool ShouldShowAutomatedHelpPopup(AlfaModelSource ms, string objectName, string aLink)
         {
             bool bShowHelpPopUp = false;
             if (ms.User == null)
@@ -207,7 +207,7 @@ namespace TordaFen
                 return bShowHelpPopUp;
             }
 
-            TorlafenReference aUserRef = ms.User.Reference;
+            AlfaReference aUserRef = ms.User.Reference;
             if (aUserRef == null)
             {
                 return bShowHelpPopUp;
@@ -219,14 +219,14 @@ namespace TordaFen
                 return bShowHelpPopUp;
             }
 
-            TorlafenUserProfile anTorlafenProfile = ms.User.CurrentProfile;
-            if (anTorlafenProfile == null || (anTorlafenProfile.AutomatedHelpEnabled == false))
+            AlfaUserProfile anAlfaProfile = ms.User.CurrentProfile;
+            if (anAlfaProfile == null || (anAlfaProfile.AutomatedHelpEnabled == false))
             {
                 return bShowHelpPopUp;
             }
 
 
-            string sAutomatedHelpDisabled = "TORLAFEN_AUTOMATED_HELP_DISABLED";
+            string sAutomatedHelpDisabled = "ALFA_AUTOMATED_HELP_DISABLED";
             if (string.IsNullOrEmpty(aLink))
             {
                 return bShowHelpPopUp;
@@ -248,9 +248,9 @@ namespace TordaFen
                     server = server.Substring(0, server.Length - 1);
                 }
 
-                string sMMgui = Enum.GetName(typeof(TorlafenGuiMode), ms.GuiMode);
+                string sMMgui = Enum.GetName(typeof(AlfaGuiMode), ms.GuiMode);
 
-                server = server + "/" + sMMgui + "/" + TorlafenHelpManager.GetHelpCultureId(ms);
+                server = server + "/" + sMMgui + "/" + AlfaHelpManager.GetHelpCultureId(ms);
 
                 string prefix = server + "/OpenHelp.html?Path=";
                 if (aLinkFile.StartsWith(prefix))
@@ -276,7 +276,7 @@ namespace TordaFen
             }
             // With no disabled class in the model or an empty user reference, the method returns
             // false.
-            if (ms.FindClassByName(sAutomatedHelpDisabled) != null && (!(TorlafenReference.IsNullOrEmpty(aUserRef))))
+            if (ms.FindClassByName(sAutomatedHelpDisabled) != null && (!(AlfaReference.IsNullOrEmpty(aUserRef))))
             {
                 string aSelect = $"SELECT 1 FROM {sAutomatedHelpDisabled} WHERE A_USER = '" + EscapeSqlValue(aUserRef.ToString()) + "'";
                 aSelect += " AND OBJECTNAME = '" + EscapeSqlValue(objectName) + "' AND LINK='" + EscapeSqlValue(aLinkFile) + "'";
@@ -295,7 +295,7 @@ namespace TordaFen
         /// URL (returned escaped), the FILE_AUTOMATEDHELP: prefix, then the help manager's OpenHelp
         /// link. Empty input or any exception returns "".
         /// </summary>
-        public static string GetAutomatedHelpFile(TorlafenModelSource aMS, string aHelpFile)
+        public static string GetAutomatedHelpFile(AlfaModelSource aMS, string aHelpFile)
         {
             try
             {
@@ -366,7 +366,7 @@ namespace TordaFen
 
                 // Passes an empty help file with the link as the index, so GetHelpFile uses the
                 // environment's help file.
-                return TorlafenHelpManager.GetHelpFile(aMS, "", aHelpFile);
+                return AlfaHelpManager.GetHelpFile(aMS, "", aHelpFile);
             }
             catch (Exception e)
             {
@@ -381,7 +381,7 @@ namespace TordaFen
         /// (rewritten if in OpenHelp form) replaces the entry's Url, becomes pending for GetUrl and
         /// goes into LastViewed.
         /// </summary>
-        public void SetHelpUrl(TorlafenModelSource ms, string aKey, string anUrl, AutomatedHelpOwner helpOwner)
+        public void SetHelpUrl(AlfaModelSource ms, string aKey, string anUrl, AutomatedHelpOwner helpOwner)
         {
             HelpEntry anEntry = null;
             if (this.ContainsKey(aKey))
@@ -408,9 +408,9 @@ namespace TordaFen
                             server = server.Substring(0, server.Length - 1);
                         }
 
-                        string sMMgui = Enum.GetName(typeof(TorlafenGuiMode), ms.GuiMode);
+                        string sMMgui = Enum.GetName(typeof(AlfaGuiMode), ms.GuiMode);
 
-                        server = server + "/" + sMMgui + "/" + TorlafenHelpManager.GetHelpCultureId(ms);
+                        server = server + "/" + sMMgui + "/" + AlfaHelpManager.GetHelpCultureId(ms);
 
                         string prefix = server + "/OpenHelp.html?Path=";
                         if (anUrl.StartsWith(prefix))

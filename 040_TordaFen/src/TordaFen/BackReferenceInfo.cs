@@ -4,14 +4,14 @@ using Newtonsoft.Json;
 using System;
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   /// Describes one back reference shown on a class: the owning class and property, a caption, an
   /// optional access right, a group, accessibility and visibility. All of these are stored as
   /// attributes of a single BackReferenceInfo element.
   /// </summary>
-  public class BackReferenceInfo : ITorlafenXmlSerializable, ITorlafenDesignLightInfo
+  public class BackReferenceInfo : IAlfaXmlSerializable, IAlfaDesignLightInfo
   {
     [JsonIgnore]
     public const string XMLTAG = "BackReferenceInfo";
@@ -21,8 +21,8 @@ namespace TordaFen
     public string PropName { get; set; } = "";
     public string Caption { get; set; } = "";
     public PropAccessRight? AccessRight { get; set; }
-    public QuanoLix.TorlafenStrArray Group { get; set; } = new QuanoLix.TorlafenStrArray();
-    public QuanoLix.TorlafenAccessibility Accessibility { get; set; }
+    public QuanoLix.AlfaStrArray Group { get; set; } = new QuanoLix.AlfaStrArray();
+    public QuanoLix.AlfaAccessibility Accessibility { get; set; }
     public Visibility Visibility { get; set; }
 
     public BackReferenceInfo() { }
@@ -57,7 +57,7 @@ namespace TordaFen
       this.Group = XmlSerializableUtils.GetStrArray(reader, "Group");
     }
 
-    virtual public void WriteXml(TorlafenXmlWriter xmlWriter)
+    virtual public void WriteXml(AlfaXmlWriter xmlWriter)
     {
       xmlWriter.WriteStartElement(XMLTAG);
       xmlWriter.WriteAttributeString("ClassName", ClassName);
@@ -97,10 +97,10 @@ namespace TordaFen
       }
     }
     [JsonIgnore]
-    public TorlafenStrArray Group_DesignTime { get => Group; set => Group = value; }
+    public AlfaStrArray Group_DesignTime { get => Group; set => Group = value; }
     #endregion
   }
-  public class BackReferenceInfoArray : System.Collections.Generic.List<BackReferenceInfo>, ITorlafenXmlSerializable
+  public class BackReferenceInfoArray : System.Collections.Generic.List<BackReferenceInfo>, IAlfaXmlSerializable
   {
     [JsonIgnore]
     public const string XMLTAG = "BackReferenceInfoArray";
@@ -131,7 +131,7 @@ namespace TordaFen
     /// <summary>
     /// Writes a wrapper element, and each item writes its own child element inside it.
     /// </summary>
-    virtual public void WriteXml(TorlafenXmlWriter xmlWriter)
+    virtual public void WriteXml(AlfaXmlWriter xmlWriter)
     {
       xmlWriter.WriteStartElement(XMLTAG);
       this.ForEach((info)=> info.WriteXml(xmlWriter) );

@@ -2,7 +2,7 @@ using System.IO;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Key properties of one class, read from the ClassName attribute and the comma-separated
@@ -14,11 +14,11 @@ namespace TordaFen
 
 		private string className = "";
 
-		private TorlafenStrArray keyProperties = new TorlafenStrArray();
+		private AlfaStrArray keyProperties = new AlfaStrArray();
 
 		public string ClassName => className;
 
-		public TorlafenStrArray KeyProperties => keyProperties;
+		public AlfaStrArray KeyProperties => keyProperties;
 
 		public bool Initialized => bInitialized;
 
@@ -82,7 +82,7 @@ namespace TordaFen
 				else if (reader.Name == "AnonymizationKeyProperties")
 				{
 					// "Code,Name" becomes two entries, "Code" and "Name".
-					keyProperties = new TorlafenStrArray(reader.Value, ',');
+					keyProperties = new AlfaStrArray(reader.Value, ',');
 				}
 			}
 			reader.MoveToElement();

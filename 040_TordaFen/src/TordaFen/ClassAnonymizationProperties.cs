@@ -2,7 +2,7 @@ using System.IO;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// One exclusion entry: Names lists classes (or "*" for all) and Properties lists the excluded
@@ -12,13 +12,13 @@ namespace TordaFen
 	{
 		private bool bInitialized;
 
-		private TorlafenStrArray excludedProperties = new TorlafenStrArray();
+		private AlfaStrArray excludedProperties = new AlfaStrArray();
 
-		private TorlafenStrArray classNames = new TorlafenStrArray();
+		private AlfaStrArray classNames = new AlfaStrArray();
 
-		public TorlafenStrArray ClassNames => classNames;
+		public AlfaStrArray ClassNames => classNames;
 
-		public TorlafenStrArray ExcludedProperties => excludedProperties;
+		public AlfaStrArray ExcludedProperties => excludedProperties;
 
 		public bool Initialized => bInitialized;
 
@@ -78,11 +78,11 @@ namespace TordaFen
 				if (reader.Name == "Names")
 				{
 					// "A,B" makes the entry apply to classes A and B and to their subclasses.
-					classNames = new TorlafenStrArray(reader.Value, ',');
+					classNames = new AlfaStrArray(reader.Value, ',');
 				}
 				else if (reader.Name == "Properties")
 				{
-					excludedProperties = new TorlafenStrArray(reader.Value, ',');
+					excludedProperties = new AlfaStrArray(reader.Value, ',');
 				}
 			}
 			reader.MoveToElement();

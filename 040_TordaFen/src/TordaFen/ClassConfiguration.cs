@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Summary description for ClassConfiguration.
@@ -12,7 +12,7 @@ namespace TordaFen
         /// <summary>
         /// Filled from the comma-separated ExcludedViews attribute.
         /// </summary>
-        protected QuanoLix.TorlafenStrArray  excludedViews 	= new QuanoLix.TorlafenStrArray();
+        protected QuanoLix.AlfaStrArray  excludedViews 	= new QuanoLix.AlfaStrArray();
 
     
         /// <summary>
@@ -43,7 +43,7 @@ namespace TordaFen
         /// <summary>
         /// ExcludedViews property
         /// </summary>
-        public QuanoLix.TorlafenStrArray  ExcludedViews
+        public QuanoLix.AlfaStrArray  ExcludedViews
         {
             get {return excludedViews;}
         }

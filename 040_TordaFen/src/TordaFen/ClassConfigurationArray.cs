@@ -1,11 +1,11 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Summary description for ClassConfigurationArray.
     /// </summary>
-    public class ClassConfigurationArray  : TorlafenObjectArray
+    public class ClassConfigurationArray  : AlfaObjectArray
     {
         /// <summary>
         /// Constructor

@@ -2,35 +2,35 @@ using System;
 using System.Collections;
 using System.Linq;
 using QuanoLix;
-using TordaFen.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	public class ClassConfigurationManager
 	{
-		public const string TorlafenClassName = "ClassConfiguration";
+		public const string AlfaClassName = "ClassConfiguration";
 		public const string XmlObject = "ClassConfigurationDef";
 
-		private readonly ITorlafenDataSetService _datasetService;
-		private readonly ITorlafenTransactionsService _transactionsService;
-		private readonly ITorlafenClassInstancesService _instancesService;
-		private readonly ITorlafenClassesService _classesService;
+		private readonly IAlfaDataSetService _datasetService;
+		private readonly IAlfaTransactionsService _transactionsService;
+		private readonly IAlfaClassInstancesService _instancesService;
+		private readonly IAlfaClassesService _classesService;
 		private readonly IViewDefinitionsProviderService _viewDefProviderService;
-		private readonly ITorlafenClassSettingsArrayService _classSettingsArrayService;
-		private readonly ITorlafenClassesEnumeratorService _classEnumeratorService;
+		private readonly IAlfaClassSettingsArrayService _classSettingsArrayService;
+		private readonly IAlfaClassesEnumeratorService _classEnumeratorService;
 		private readonly IClassTraitsService _classTraitsService;
 		private readonly IClassInstanceValuesService _instValuesService;
 
-		public ClassConfigurationManager(ITorlafenContext aCntx) :
+		public ClassConfigurationManager(IAlfaContext aCntx) :
 			this(aCntx.ModelSource, aCntx.ModelSource, aCntx.ModelSource, aCntx.ModelSource, aCntx.ModelSource.ViewManager, aCntx.ModelSource.ViewManager.ClassSettingsArray, aCntx.ModelSource.Classes, aCntx, aCntx)
 		{ }
 
 		protected ClassConfigurationArray classes = new ClassConfigurationArray();
 
-		public ClassConfigurationManager(ITorlafenDataSetService datasetService, ITorlafenTransactionsService torlafenTransactionsService, ITorlafenClassInstancesService instancesService, ITorlafenClassesService classesService, IViewDefinitionsProviderService viewDefProviderService, ITorlafenClassSettingsArrayService classSettingsArrayService, ITorlafenClassesEnumeratorService classEnumeratorService, IClassTraitsService classTraitsService, IClassInstanceValuesService instValuesService)
+		public ClassConfigurationManager(IAlfaDataSetService datasetService, IAlfaTransactionsService alfaTransactionsService, IAlfaClassInstancesService instancesService, IAlfaClassesService classesService, IViewDefinitionsProviderService viewDefProviderService, IAlfaClassSettingsArrayService classSettingsArrayService, IAlfaClassesEnumeratorService classEnumeratorService, IClassTraitsService classTraitsService, IClassInstanceValuesService instValuesService)
 		{
 			_datasetService = datasetService;
-			_transactionsService = torlafenTransactionsService;
+			_transactionsService = alfaTransactionsService;
 			_instancesService = instancesService;
 			_classesService = classesService;
 			_viewDefProviderService = viewDefProviderService;
@@ -48,19 +48,19 @@ namespace TordaFen
 		/// metamodel, are deleted; configured classes without a record get a new instance. Returns
 		/// the new instances and the settings of dropped configurations.
 		/// </summary>
-		public virtual Tuple<TorlafenInstArray, TorlafenClassSettingsArray> RescanClassConfigurations()
+		public virtual Tuple<AlfaInstArray, AlfaClassSettingsArray> RescanClassConfigurations()
 		{
 			ReadConfigurationXml();
-			TorlafenSql sql = new TorlafenSql(TorlafenClassName, "ClassName,Stereotype,ShowName", "ShowName");
+			AlfaSql sql = new AlfaSql(AlfaClassName, "ClassName,Stereotype,ShowName", "ShowName");
 			var ds = _datasetService.GetDataSet(sql);
-			TorlafenInstArray newInstances = new TorlafenInstArray();
-			TorlafenClassSettingsArray deletedSettings = new TorlafenClassSettingsArray();
+			AlfaInstArray newInstances = new AlfaInstArray();
+			AlfaClassSettingsArray deletedSettings = new AlfaClassSettingsArray();
 			var bCommit = false;
 			_transactionsService.StartInMemoryTransaction(true);
 			try
 			{
 				// Appends or changes
-				TorlafenStrArray configuredClasses = new TorlafenStrArray();
+				AlfaStrArray configuredClasses = new AlfaStrArray();
 
 				// Walks the rows backwards because rows are removed inside the loop; going forward
 				// would skip the row after each removal.
@@ -138,7 +138,7 @@ namespace TordaFen
 
 						// New instances are only created and returned, not saved here; the caller
 						// is expected to persist newInstances.
-						var inst = _instancesService.CreateInstance(_classesService.FindClassByName(TorlafenClassName));
+						var inst = _instancesService.CreateInstance(_classesService.FindClassByName(AlfaClassName));
 						inst.PutValue("ClassName", cc.Name);
 						inst.PutValue("Stereotype", cc.Stereotype);
 						inst.PutValue("ShowName", cls.Caption);
@@ -154,7 +154,7 @@ namespace TordaFen
 				_transactionsService.EndInMemoryTransaction(bCommit);
 			}
 
-			return Tuple.Create<TorlafenInstArray, TorlafenClassSettingsArray>(newInstances, deletedSettings);
+			return Tuple.Create<AlfaInstArray, AlfaClassSettingsArray>(newInstances, deletedSettings);
 		}
 
 		/// <summary>
@@ -179,7 +179,7 @@ namespace TordaFen
 			}
 
 			//Add the new classes to the end of the list
-			foreach (var cls in _classEnumeratorService.EnumerateClasses().Where(cls => cls.Accessibility == TorlafenAccessibility.Native).Where(cls => classes.FindByName(cls.Name) == null))
+			foreach (var cls in _classEnumeratorService.EnumerateClasses().Where(cls => cls.Accessibility == AlfaAccessibility.Native).Where(cls => classes.FindByName(cls.Name) == null))
 			{
 				var cc = new ClassConfiguration();
 				cc.Name = cls.Name;
@@ -283,7 +283,7 @@ namespace TordaFen
 							// Class to configure is reference by the current class
 							ClassConfiguration cc = new ClassConfiguration();
 							cc.ReadXml(reader);
-							TorlafenClass cls = _classesService.FindClassByName(cc.Name);
+							AlfaClass cls = _classesService.FindClassByName(cc.Name);
 							if (cls != null)
 							{
 								ClassConfiguration newCc = new ClassConfiguration();
@@ -310,7 +310,7 @@ namespace TordaFen
 		/// Returns the reference of the Torlafen object used to store class configuration properties.
 		/// </summary>
 		/// <param name="aClassName">The class name. For instance: 'IntegrationContract' or 'IntegrationContract:A'.</param>
-		public virtual TorlafenReference GetConfigurationObject(string aClassName)
+		public virtual AlfaReference GetConfigurationObject(string aClassName)
 		{
 			return GetConfigurationObject(aClassName, false);
 		}
@@ -320,11 +320,11 @@ namespace TordaFen
 		/// </summary>
 		/// <param name="aClassName">The class name. For instance: 'IntegrationContract' or 'IntegrationContract:A'.</param>
 		/// <param name="bBaseClassObject">If the class name = Class:Stereotype then setting this parameter = true forces this function to retrieve only Class</param>
-		public virtual TorlafenReference GetConfigurationObject(string aClassName, bool bBaseClassObject)
+		public virtual AlfaReference GetConfigurationObject(string aClassName, bool bBaseClassObject)
 		{
 			string stereotypeName = "";
-			string className = TorlafenClass.ParseClassName(aClassName, ref stereotypeName);
-			TorlafenSql sql = new TorlafenSql(TorlafenClassName, "");
+			string className = AlfaClass.ParseClassName(aClassName, ref stereotypeName);
+			AlfaSql sql = new AlfaSql(AlfaClassName, "");
 			// The non-short-circuit | is harmless here since both operands are plain values.
 			if (stereotypeName == "" | bBaseClassObject)
 			{
@@ -334,12 +334,12 @@ namespace TordaFen
 			{
 				sql.Where = "(AND ClassName = '" + className + "' Stereotype = '" + stereotypeName + "')";
 			}
-			TorlafenDataSet ds = _datasetService.GetDataSet(sql);
+			AlfaDataSet ds = _datasetService.GetDataSet(sql);
 			// Returns TorlafenReference.Empty when no record matches; if several match, only the
 			// first row is used.
-			if (TorlafenDataSet.IsNullOrEmpty(ds))
+			if (AlfaDataSet.IsNullOrEmpty(ds))
 			{
-				return TorlafenReference.Empty;
+				return AlfaReference.Empty;
 			}
 			else
 			{
@@ -352,7 +352,7 @@ namespace TordaFen
 		/// </summary>
 		/// <param name="anInst">An instance of the TorlafenClass being configured.</param>
 		/// <param name="propName">The class configuration property name.</param>
-		public virtual TorlafenRefArray GetConfRefArray(TorlafenInstance anInst, string propName)
+		public virtual AlfaRefArray GetConfRefArray(AlfaInstance anInst, string propName)
 		{
 			string className = anInst.ClassAndStereotypeName;
 			return GetConfRefArray(className, propName);
@@ -363,12 +363,12 @@ namespace TordaFen
 		/// </summary>
 		/// <param name="objRef">An instance reference of the TorlafenClass being configured.</param>
 		/// <param name="propName">The class configuration property name.</param>
-		public virtual TorlafenRefArray GetConfRefArray(TorlafenReference objRef, string propName)
+		public virtual AlfaRefArray GetConfRefArray(AlfaReference objRef, string propName)
 		{
-			TorlafenInstance inst = _instancesService.GetInstance(objRef);
+			AlfaInstance inst = _instancesService.GetInstance(objRef);
 			if (inst == null)
 			{
-				return new TorlafenRefArray();
+				return new AlfaRefArray();
 			}
 			else
 			{
@@ -381,11 +381,11 @@ namespace TordaFen
 		/// </summary>
 		/// <param name="aClassName">The class being configured. For instance: 'IntegrationContract' or 'IntegrationContract:A'.</param>
 		/// <param name="propName">The class configuration property name.</param>
-		public virtual TorlafenRefArray GetConfRefArray(string aClassName, string propName)
+		public virtual AlfaRefArray GetConfRefArray(string aClassName, string propName)
 		{
 			string stereotypeName = "";
-			string className = TorlafenClass.ParseClassName(aClassName, ref stereotypeName);
-			TorlafenRefArray arr = new TorlafenRefArray();
+			string className = AlfaClass.ParseClassName(aClassName, ref stereotypeName);
+			AlfaRefArray arr = new AlfaRefArray();
 			var confRef = GetConfigurationObject(aClassName);
 			if (!confRef.IsEmpty)
 			{
@@ -424,16 +424,16 @@ namespace TordaFen
 		/// each requested name to its stereotype list, or to the base class list when that is null
 		/// or empty; a name with neither maps to null.
 		/// </summary>
-		public virtual Hashtable GetConfRefArrayMultipleClasses(TorlafenStrArray aClassNames, TorlafenRefArray ccRefs, string propName)
+		public virtual Hashtable GetConfRefArrayMultipleClasses(AlfaStrArray aClassNames, AlfaRefArray ccRefs, string propName)
 		{
 			Hashtable result = new Hashtable();
-			var refs = new TorlafenStrArray();
+			var refs = new AlfaStrArray();
 			// refs will contain the class names without the stereotype names
 			for (var i = 0; i < aClassNames.Count; i++)
 			{
 				string className = aClassNames[i];
 				string stereotypeName = "";
-				string baseClassName = TorlafenClass.ParseClassName(className, ref stereotypeName);
+				string baseClassName = AlfaClass.ParseClassName(className, ref stereotypeName);
 				if (className != baseClassName)
 				{
 					//Use the class without a stereotype
@@ -442,10 +442,10 @@ namespace TordaFen
 				}
 			}
 			string strSql;
-			TorlafenDataSet ds;
+			AlfaDataSet ds;
 			Hashtable confValues;
-			TorlafenRefArray confRefValues;
-			TorlafenReference currentRef;
+			AlfaRefArray confRefValues;
+			AlfaReference currentRef;
 			
 			const string sqlFmt = @" SELECT T.REFSTR, T.CLASSNAME, T.STEREOTYPE, T.TOREF FROM ( 
 {0}
@@ -464,10 +464,10 @@ UNION
 
 			if (ccRefs == null || ccRefs.Count == 0) 
 			{
-				ccRefs = new TorlafenRefArray();
+				ccRefs = new AlfaRefArray();
 				// Same reason: an empty reference keeps the second IN list valid while matching no
 				// record.
-				ccRefs.Add(TorlafenReference.Empty);
+				ccRefs.Add(AlfaReference.Empty);
 			}
 
 			// Only propName is quote-escaped; the two IN lists come from ToString_NativeSql. The
@@ -479,24 +479,24 @@ UNION
 				);
 
 			ds = _datasetService.GetDataSetSql(strSql);
-			confRefValues = new TorlafenRefArray();
-			currentRef = TorlafenReference.Empty;
+			confRefValues = new AlfaRefArray();
+			currentRef = AlfaReference.Empty;
 			string keyClassname = "";
 			// Rows arrive sorted by REFSTR, so all targets of one record are consecutive. Each
 			// time REFSTR changes, the collected list is copied under the previous record's key
 			// and cleared.
 			for (var i = 0; i < ds.Count; i++)
 			{
-				QuanoLix.TorlafenReference rowRef = ds.GetReference(i, "REFSTR");
+				QuanoLix.AlfaReference rowRef = ds.GetReference(i, "REFSTR");
 				if (rowRef != currentRef && !string.IsNullOrEmpty(keyClassname))
 				{
-					TorlafenRefArray arrTemp = new TorlafenRefArray(confRefValues);
+					AlfaRefArray arrTemp = new AlfaRefArray(confRefValues);
 					confValues[keyClassname] = arrTemp;
 					confRefValues.Clear();
 				}
 
 				currentRef = rowRef;
-				QuanoLix.TorlafenReference toRef = ds.GetReference(i, "TOREF");
+				QuanoLix.AlfaReference toRef = ds.GetReference(i, "TOREF");
 				var className = ds.GetString(i, "CLASSNAME");
 				var stereoName = ds.GetString(i, "STEREOTYPE");
 				if (!string.IsNullOrEmpty(stereoName)) 
@@ -511,7 +511,7 @@ UNION
 			// never reaches.
 			if (confRefValues.Count > 0) 
 			{
-				var arrTemp = new TorlafenRefArray(confRefValues);
+				var arrTemp = new AlfaRefArray(confRefValues);
 				confValues[keyClassname] = arrTemp;
 			}
 
@@ -525,14 +525,14 @@ UNION
 					continue;
 				}
 				string stereotypeName = "";
-				string baseClassName = TorlafenClass.ParseClassName(className, ref stereotypeName);
+				string baseClassName = AlfaClass.ParseClassName(className, ref stereotypeName);
 				//Use the class with a stereotype
-				confRefValues = (TorlafenRefArray)confValues[className];
+				confRefValues = (AlfaRefArray)confValues[className];
 				if (confRefValues == null || confRefValues.Count == 0)
 				{
 					if (stereotypeName != "")
 					{
-						confRefValues = (TorlafenRefArray)confValues[baseClassName];
+						confRefValues = (AlfaRefArray)confValues[baseClassName];
 					}
 				}
 				result[className] = confRefValues;
@@ -546,11 +546,11 @@ UNION
 		/// aConfigRef the record the list came from; after a fallback that is the base class
 		/// record, or Empty if neither exists.
 		/// </summary>
-		public virtual TorlafenRefArray GetConfRefArray(string aClassName, string propName, ref TorlafenReference aConfigRef)
+		public virtual AlfaRefArray GetConfRefArray(string aClassName, string propName, ref AlfaReference aConfigRef)
 		{
 			string stereotypeName = "";
-			string className = TorlafenClass.ParseClassName(aClassName, ref stereotypeName);
-			TorlafenRefArray arr = new TorlafenRefArray();
+			string className = AlfaClass.ParseClassName(aClassName, ref stereotypeName);
+			AlfaRefArray arr = new AlfaRefArray();
 			aConfigRef = GetConfigurationObject(aClassName);
 			if (!aConfigRef.IsEmpty)
 			{
@@ -587,12 +587,12 @@ UNION
 		/// </summary>
 		/// <param name="anObjRef">Reference to an Torlafen Object.</param>
 		/// <param name="propName">The class configuration property name.</param>
-		public virtual TorlafenReference GetConfReference(TorlafenReference anObjRef, string propName)
+		public virtual AlfaReference GetConfReference(AlfaReference anObjRef, string propName)
 		{
-			TorlafenInstance inst = _instancesService.GetInstance(anObjRef);
+			AlfaInstance inst = _instancesService.GetInstance(anObjRef);
 			if (inst == null)
 			{
-				return TorlafenReference.Empty;
+				return AlfaReference.Empty;
 			}
 			else
 			{
@@ -605,7 +605,7 @@ UNION
 		/// </summary>
 		/// <param name="anInst">An instance of the TorlafenClass being configured.</param>
 		/// <param name="propName">The class configuration property name.</param>
-		public virtual TorlafenReference GetConfReference(TorlafenInstance anInst, string propName)
+		public virtual AlfaReference GetConfReference(AlfaInstance anInst, string propName)
 		{
 			string className = anInst.ClassAndStereotypeName;
 			return GetConfReference(className, propName);
@@ -616,7 +616,7 @@ UNION
 		/// </summary>
 		/// <param name="anInst">An instance of the TorlafenClass being configured.</param>
 		/// <param name="propName">The class configuration property name.</param>
-		public virtual bool GetConfBool(TorlafenInstance anInst, string propName)
+		public virtual bool GetConfBool(AlfaInstance anInst, string propName)
 		{
 			string className = anInst.ClassAndStereotypeName;
 			return GetConfBool(className, propName);
@@ -627,12 +627,12 @@ UNION
 		/// </summary>
 		/// <param name="aClassName">The class being configured. For instance: 'IntegrationContract' or 'IntegrationContract:A'.</param>
 		/// <param name="propName">The class configuration property name.</param>
-		public virtual TorlafenReference GetConfReference(string aClassName, string propName)
+		public virtual AlfaReference GetConfReference(string aClassName, string propName)
 		{
 			string stereotypeName = "";
-			string className = TorlafenClass.ParseClassName(aClassName, ref stereotypeName);
+			string className = AlfaClass.ParseClassName(aClassName, ref stereotypeName);
 			var confObjRef = GetConfigurationObject(aClassName);
-			TorlafenReference retRef = TorlafenReference.Empty;
+			AlfaReference retRef = AlfaReference.Empty;
 			if (!confObjRef.IsEmpty)
 			{
 				retRef = _instValuesService.GetRefValue(confObjRef, propName);
@@ -659,7 +659,7 @@ UNION
 		public virtual bool GetConfBool(string aClassName, string propName)
 		{
 			string stereotypeName = "";
-			string className = TorlafenClass.ParseClassName(aClassName, ref stereotypeName);
+			string className = AlfaClass.ParseClassName(aClassName, ref stereotypeName);
 			var confObjRef = GetConfigurationObject(aClassName);
 			bool confValue = false;
 			bool bHasProp = false;
@@ -694,15 +694,15 @@ UNION
 		}
 
 		// Gets RoleTypes from the classconfiguration created in version 5.1
-		protected virtual TorlafenRefArray GetRoleTypes51(TorlafenReference aConfObjRef)
+		protected virtual AlfaRefArray GetRoleTypes51(AlfaReference aConfObjRef)
 		{
-			TorlafenSql sql = new TorlafenSql("RoleType", "RoleType.Name", "RoleType.Name");
+			AlfaSql sql = new AlfaSql("RoleType", "RoleType.Name", "RoleType.Name");
 			sql.Join = " INNERJOIN RoleTypeConfig ON RoleTypeConfig.RoleType = RoleType.RefStr INNERJOIN ClassConfiguration ON RoleTypeConfig.ClassConfiguration = ClassConfiguration.RefStr";
 			sql.Where = " ClassConfiguration.RefStr = " + aConfObjRef.ToSqlString();
-			TorlafenDataSet ds = _datasetService.GetDataSet(sql);
-			if (TorlafenDataSet.IsNullOrEmpty(ds))
+			AlfaDataSet ds = _datasetService.GetDataSet(sql);
+			if (AlfaDataSet.IsNullOrEmpty(ds))
 			{
-				return new TorlafenRefArray();
+				return new AlfaRefArray();
 			}
 			return ds.GetRowsReferences();
 		}
@@ -712,15 +712,15 @@ UNION
 		/// stereotype caption for stereotype records, then sorts by it. Rows whose class or
 		/// stereotype is missing from the metamodel keep their stored ShowName.
 		/// </summary>
-		public static TorlafenDataSet GetClassConfigurationDataSet(ITorlafenDataSetService datasetService, ITorlafenClassesService classesService)
+		public static AlfaDataSet GetClassConfigurationDataSet(IAlfaDataSetService datasetService, IAlfaClassesService classesService)
 		{
-			TorlafenSql sql = new TorlafenSql(TorlafenClassName, "ShowName,ClassName,Stereotype", "ShowName,Stereotype");
-			TorlafenDataSet ds =  datasetService.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql(AlfaClassName, "ShowName,ClassName,Stereotype", "ShowName,Stereotype");
+			AlfaDataSet ds =  datasetService.GetDataSet(sql);
 			var showNamesIdx = ds.GetColIndex("ShowName");
 			for (var i = 0; i < ds.Count; i++)
 			{
 				string className = ds.GetString(i, "ClassName");
-				TorlafenClass cls = classesService.FindClassByName(className);
+				AlfaClass cls = classesService.FindClassByName(className);
 				if (cls == null)
 				{
 					continue;
@@ -730,27 +730,27 @@ UNION
 				var strStereotype = ds.GetString(i, "Stereotype");
 				if (strStereotype != "")
 				{
-					TorlafenStereotype st = cls.Stereotypes.Find(strStereotype);
+					AlfaStereotype st = cls.Stereotypes.Find(strStereotype);
 					if (st == null)
 					{
 						continue;
 					}
 					showName += " : " + Tr.TranslateMM(st.Caption);
 				}
-				TorlafenValue val = new TorlafenStrValue(showName);
+				AlfaValue val = new AlfaStrValue(showName);
 				ds[i][showNamesIdx].Set(val);
 			}
 			// The sort keys from the query are cleared first so that only the translated ShowName
 			// decides the order.
 			ds.SortColumns.Clear();
 			ds.SortByColumn("ShowName", false);
-			ds.Info = new TorlafenDataSetInfo();
+			ds.Info = new AlfaDataSetInfo();
 			ds.Info.CreateColInfo(Tr.Translate("Class Configuration"), showNamesIdx);
 
 			return ds;
 		}
 
-		public static TorlafenDataSet GetClassConfigurationDataSet(ITorlafenContext aCntx)
+		public static AlfaDataSet GetClassConfigurationDataSet(IAlfaContext aCntx)
 		{
 			return GetClassConfigurationDataSet(aCntx.ModelSource, aCntx.ModelSource);
 		}

@@ -1,6 +1,6 @@
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Definitions of the Torlafen Classes configuration properties.

@@ -1,4 +1,4 @@
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Summary description for ClassIntegrityNode.

@@ -6,14 +6,14 @@ using System.Collections.Generic;
 using System.Xml;
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   /// One button operation of a class. All its settings are stored as one JSON string in the
   /// "Content" attribute of a ClassOperation element. Every public property without JsonIgnore is
   /// therefore persisted.
   /// </summary>
-  public class ClassOperation : ITorlafenXmlSerializable, ITorlafenDesignLightInfo, IDefAttributes
+  public class ClassOperation : IAlfaXmlSerializable, IAlfaDesignLightInfo, IDefAttributes
   {
     public const string XMLTAG = "ClassOperation";
     public enum Types
@@ -21,10 +21,10 @@ namespace TordaFen
       Create
     }
 
-    string ITorlafenXmlSerializable.XmlElementTag => XMLTAG;
+    string IAlfaXmlSerializable.XmlElementTag => XMLTAG;
 
     [JsonIgnore]
-    public TorlafenReference Reference { get; set; } = TorlafenReference.Empty;
+    public AlfaReference Reference { get; set; } = AlfaReference.Empty;
     public string Name { get; set; } = "";
     [JsonIgnore]
     public bool Changed { get; set; }
@@ -84,7 +84,7 @@ namespace TordaFen
       }
     }
     public string ConfirmMessage { get; set; } = "";
-    public TorlafenAccessibility Accessibility { get; set; }
+    public AlfaAccessibility Accessibility { get; set; }
     public Visibility Visibility { get; set; }
     public ButtonLocation Location { get; set; }
 
@@ -138,7 +138,7 @@ namespace TordaFen
       }
       catch { }
     }
-    public void WriteXml(TorlafenXmlWriter xmlWriter)
+    public void WriteXml(AlfaXmlWriter xmlWriter)
     {
       xmlWriter.WriteStartElement(XMLTAG);
       // Members marked JsonIgnore are left out of the content, so Reference, Changed and CachedDef
@@ -154,7 +154,7 @@ namespace TordaFen
     /// </summary>
     static ClassOperation()
     {
-      TorlafenStrArray avaiableOperations = new TorlafenStrArray();
+      AlfaStrArray avaiableOperations = new AlfaStrArray();
       avaiableOperations.Add(ButtonOperation.Unknown.GetDescription());
       avaiableOperations.Add(ButtonOperation.ActivateRelationsEditor.GetDescription());
       avaiableOperations.Add(ButtonOperation.AddAlias.GetDescription());
@@ -191,8 +191,8 @@ namespace TordaFen
         if (x == null || y == null) return false;
 
         return
-          x.Accessibility == TorlafenAccessibility.TorlafenDesigner &&
-          y.Accessibility == TorlafenAccessibility.TorlafenDesigner &&
+          x.Accessibility == AlfaAccessibility.AlfaDesigner &&
+          y.Accessibility == AlfaAccessibility.AlfaDesigner &&
           AreEqual(x, y);
       }
 
@@ -243,7 +243,7 @@ namespace TordaFen
     /// <summary>
     /// Filled once by the static constructor.
     /// </summary>
-    public static TorlafenStrArray AvaiableOperations;
+    public static AlfaStrArray AvaiableOperations;
     #endregion
   }
 }

@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   /// Class Operation EndUp notification block.<br />
@@ -14,12 +14,12 @@ namespace TordaFen
     /// Passed when an operation ends. Class and Operation are fixed at construction, while Instance
     /// and Message stay settable.
     /// </summary>
-    public TorlafenClass Class { get; }
+    public AlfaClass Class { get; }
     public ClassOperation Operation { get; }
-    public TorlafenInstance Instance { get; set; }
+    public AlfaInstance Instance { get; set; }
     public string Message { get; set; }
 
-    public ClassOperationEndInfo(TorlafenClass aClass, ClassOperation anOper, TorlafenInstance anInstance)
+    public ClassOperationEndInfo(AlfaClass aClass, ClassOperation anOper, AlfaInstance anInstance)
     {
       Class = aClass;
       Operation = anOper;

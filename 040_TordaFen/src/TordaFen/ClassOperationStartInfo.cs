@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   /// Class Operation StartUp notification block.<br />
@@ -14,18 +14,18 @@ namespace TordaFen
     /// Passed when an operation starts. Class and Operation are fixed at construction, while the
     /// other members stay settable.
     /// </summary>
-    public TorlafenClass Class { get; }
+    public AlfaClass Class { get; }
     public ClassOperation Operation { get; }
 
-    public TorlafenReference Base { get; set; }
-    public TorlafenRefArray Sources { get; set; }
-    public TorlafenRefArray Selection { get; set; }
-    public TorlafenInstance Instance { get; set; }
+    public AlfaReference Base { get; set; }
+    public AlfaRefArray Sources { get; set; }
+    public AlfaRefArray Selection { get; set; }
+    public AlfaInstance Instance { get; set; }
 
     /// <summary>
     /// Leaves Base, Sources, Selection and Instance null.
     /// </summary>
-    public ClassOperationStartInfo(TorlafenClass anOperOwner, ClassOperation anOper)
+    public ClassOperationStartInfo(AlfaClass anOperOwner, ClassOperation anOper)
     {
       Class = anOperOwner;
       Operation = anOper;
@@ -33,7 +33,7 @@ namespace TordaFen
     /// <summary>
     /// Selection is not set by either constructor, so it stays null until it is assigned.
     /// </summary>
-    public ClassOperationStartInfo(TorlafenClass aClass, ClassOperation anOper, TorlafenReference aBase, TorlafenRefArray sources, TorlafenInstance operInst)
+    public ClassOperationStartInfo(AlfaClass aClass, ClassOperation anOper, AlfaReference aBase, AlfaRefArray sources, AlfaInstance operInst)
     {
       Class = aClass;
       Operation = anOper;

@@ -7,7 +7,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   /// The operations of one class, written and read as a single ClassOperations XML document.
@@ -32,7 +32,7 @@ namespace TordaFen
 
       using (MemoryStream srmToWrite = new MemoryStream())
       {
-        using (TorlafenXmlWriter xmlWriter = new TorlafenXmlWriter(srmToWrite, Encoding.UTF8))
+        using (AlfaXmlWriter xmlWriter = new AlfaXmlWriter(srmToWrite, Encoding.UTF8))
         {
           using (StreamReader srReader = new StreamReader(srmToWrite, Encoding.UTF8))
           {

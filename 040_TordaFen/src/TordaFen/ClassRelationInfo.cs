@@ -1,6 +1,6 @@
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   /// Maps one class property to a table field. The flag marks whether the property is a reference

@@ -1,12 +1,12 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   /// A typed view over TorlafenObjectArray. The indexer casts each element to ClassRelationInfo
   /// when reading it.
   /// </summary>
-  public class ClassRelationInfoArray : TorlafenObjectArray
+  public class ClassRelationInfoArray : AlfaObjectArray
   {
     /// <summary>
     /// Starts with a capacity of two.

@@ -1,12 +1,12 @@
 using QuanoLix;
 using QuanoLix.Utilities;
 
-namespace TordaFen
+namespace AlfaCore
 {
   public class ClassSettingManager
   {
-    private readonly TorlafenModelSource _ms;
-    public ClassSettingManager(TorlafenModelSource ms)
+    private readonly AlfaModelSource _ms;
+    public ClassSettingManager(AlfaModelSource ms)
     {
       _ms = ms;
     }
@@ -15,17 +15,17 @@ namespace TordaFen
     /// Creates, registers and saves a new settings record. An empty class name returns null without
     /// changing anything.
     /// </summary>
-    public TorlafenClassSettings Create(string aClassName, TorlafenAccessibility torlafenAccessibility = default(TorlafenAccessibility))
+    public AlfaClassSettings Create(string aClassName, AlfaAccessibility alfaAccessibility = default(AlfaAccessibility))
     {
       if (aClassName == "")
         return null;
-      TorlafenViewManager viewManger = _ms.ViewManager;
+      AlfaViewManager viewManger = _ms.ViewManager;
       string sterotype = "";
       // Splits the stereotype off the class name. When a stereotype is present, the unique name is
       // built from "Class_Stereotype".
-      aClassName = TorlafenClass.ParseClassName(aClassName, ref sterotype);
+      aClassName = AlfaClass.ParseClassName(aClassName, ref sterotype);
 
-      TorlafenClassSettings classSetting = new TorlafenClassSettings();
+      AlfaClassSettings classSetting = new AlfaClassSettings();
       classSetting.ClassName = aClassName;
       classSetting.Stereotype = sterotype;
       if (sterotype == "")
@@ -36,14 +36,14 @@ namespace TordaFen
       }
 
       // The first settings record for a class and stereotype pair becomes the default.
-      TorlafenClassSettings defSettings = viewManger.ClassSettingsArray.FindDefaultByClass(aClassName, sterotype);
+      AlfaClassSettings defSettings = viewManger.ClassSettingsArray.FindDefaultByClass(aClassName, sterotype);
       if (defSettings == null)
       {
         classSetting.IsDefault = true;
       }
 
-      classSetting.Guid = TorlafenGuid.New();
-      classSetting.Accessibility = torlafenAccessibility;
+      classSetting.Guid = AlfaGuid.New();
+      classSetting.Accessibility = alfaAccessibility;
       classSetting.Visibility = QuanoLix.Visibility.All;
 
       // The record is added, the array is sorted, and then it is saved, so the saved array is in
@@ -54,12 +54,12 @@ namespace TordaFen
 
       return classSetting;
     }
-    public void Delete(TorlafenClassSettings classSetting)
+    public void Delete(AlfaClassSettings classSetting)
     {
       // Null is ignored.
       if (classSetting == null)
         return;
-      TorlafenViewManager viewManger = _ms.ViewManager;
+      AlfaViewManager viewManger = _ms.ViewManager;
       // Removed from both the settings array and the view manager before the array is re-sorted
       // and saved.
       viewManger.ClassSettingsArray.RemoveObject(classSetting);

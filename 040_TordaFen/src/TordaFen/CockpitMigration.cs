@@ -6,7 +6,7 @@ using System.DirectoryServices.Protocols;
 using System.Drawing;
 using System.Text.Json;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 /// <summary>
 /// Turns each cockpit's list of entries into a generated view definition whose single table lays
@@ -14,8 +14,8 @@ namespace TordaFen;
 /// </summary>
 public class CockpitMigration
 {
-    private TorlafenModelSource ms;
-    public CockpitMigration(TorlafenModelSource aMS)
+    private AlfaModelSource ms;
+    public CockpitMigration(AlfaModelSource aMS)
     {
         ms = aMS;
     }
@@ -28,7 +28,7 @@ public class CockpitMigration
     {
         for (int vI = 0; vI < ms.ViewManager.ObjectViews.Count; vI++)
         {
-            TorlafenObjectViewDef ov = ms.ViewManager.ObjectViews[vI];
+            AlfaObjectViewDef ov = ms.ViewManager.ObjectViews[vI];
 
             if (ov.Cockpits.Count > 0)
             {
@@ -44,7 +44,7 @@ public class CockpitMigration
     /// Returns false without changing anything when the cockpit has no entries or already has a
     /// view definition, so running this a second time leaves converted cockpits as they are.
     /// </summary>
-    private bool MigrateCockpitTo70(TorlafenObjectViewDef anObjViewDef, TorlafenObjectCockpitDef aCockpitDef)
+    private bool MigrateCockpitTo70(AlfaObjectViewDef anObjViewDef, AlfaObjectCockpitDef aCockpitDef)
     {
         if (aCockpitDef.Entries.Count == 0)
         {
@@ -61,7 +61,7 @@ public class CockpitMigration
             aCockpitDef.Caption = "Cockpit";
         }
         SolutionOptions options = SolutionOptionsManager.GetOptions(ms.Context);
-        TorlafenViewDef vd = aCockpitDef.CreateDefaultViewDef(anObjViewDef.Accessibility, options.UseGUISchemeStyleForNewCockpits);
+        AlfaViewDef vd = aCockpitDef.CreateDefaultViewDef(anObjViewDef.Accessibility, options.UseGUISchemeStyleForNewCockpits);
         aCockpitDef.ViewDef = vd;
         vd.Name = aCockpitDef.Name;
         vd.Caption = aCockpitDef.Caption;
@@ -77,7 +77,7 @@ public class CockpitMigration
         // entry's ColSpan is below layout.Width, so every panel is placed as a full-width panel.
         try
         {
-            layout = TorlafenControlDef.ParseTableLayout(aCockpitDef.TableLayout);
+            layout = AlfaControlDef.ParseTableLayout(aCockpitDef.TableLayout);
         }
         catch (Exception ex)
         {
@@ -188,7 +188,7 @@ public class CockpitMigration
         colIndex = 0;
         for (int veI = 0; veI < aCockpitDef.Entries.Count; veI++)
         {
-            TorlafenObjectCockpitViewEntry vEntry = aCockpitDef.Entries[veI];
+            AlfaObjectCockpitViewEntry vEntry = aCockpitDef.Entries[veI];
             if (!vEntry.IsProfile)
             {
                 if (vEntry.IsGraphicView || vEntry.IsReport)
@@ -211,7 +211,7 @@ public class CockpitMigration
                     if (vEntry.IsReport)
                     {
                         src = "Report:" + vEntry.Name;
-                        TorlafenReport rep = null;
+                        AlfaReport rep = null;
                         try
                         {
                             rep = ms.ReportManager.Reports.Find(vEntry.Name, false);
@@ -228,7 +228,7 @@ public class CockpitMigration
                         var gvDef = ms.ViewManager.GetGraphicViewDef(vEntry.Name);
                         if (gvDef != null) caption = gvDef.Caption;
                     }
-                    TorlafenControlDef captionCtrl = new TorlafenControlDef();
+                    AlfaControlDef captionCtrl = new AlfaControlDef();
                     captionCtrl.Accessibility = vd.Accessibility;
                     tableCtrl.Controls.Add(captionCtrl);
                     captionCtrl.Name = "Ctrl" + ctrlNameCount++;
@@ -241,9 +241,9 @@ public class CockpitMigration
                     captionCtrl.Style.Font.Italic = true;
                     captionCtrl.Style.Font.HorAlign = HorAlignment.Center;
                     captionCtrl.Style.Font.VerAlign = VerAlignment.Center;
-                    captionCtrl.Style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
+                    captionCtrl.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
                     captionCtrl.Style.BorderTop.Border = 0;
-                    captionCtrl.Style.Padding = new TorlafenPadding(1, 0, 1, 1);
+                    captionCtrl.Style.Padding = new AlfaPadding(1, 0, 1, 1);
                     captionCtrl.Source = src;
                     captionCtrl.RowIndex = rowCount;
                     captionCtrl.ColIndex = colIndex;
@@ -275,7 +275,7 @@ public class CockpitMigration
 
                     rowCount++;
 
-                    TorlafenControlDef viewCtrl = new TorlafenControlDef();
+                    AlfaControlDef viewCtrl = new AlfaControlDef();
                     viewCtrl.Accessibility = vd.Accessibility;
                     tableCtrl.Controls.Add(viewCtrl);
                     viewCtrl.Name = "Ctrl" + ctrlNameCount++;
@@ -284,9 +284,9 @@ public class CockpitMigration
                     viewCtrl.Dock = "Fill";
                     viewCtrl.Height = 400;
                     viewCtrl.InlineNavigation = true;
-                    viewCtrl.Style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
+                    viewCtrl.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
                     viewCtrl.Style.BorderTop.Border = 1;
-                    viewCtrl.Style.Padding = new TorlafenPadding(1, 0, 1, 1);
+                    viewCtrl.Style.Padding = new AlfaPadding(1, 0, 1, 1);
                     viewCtrl.Source = src;
                     viewCtrl.ZoomFactor = vEntry.ZoomFactor;
                     viewCtrl.RowIndex = rowCount;
@@ -335,9 +335,9 @@ public class CockpitMigration
     /// Label cell for a profile group or property. Its top border is turned off because the cell
     /// above already draws that edge.
     /// </summary>
-    private TorlafenControlDef CreateCaptionControl(ProfileEntryDef aProfileEntry, string aCtrlName)
+    private AlfaControlDef CreateCaptionControl(ProfileEntryDef aProfileEntry, string aCtrlName)
     {
-        TorlafenControlDef ctrl = new TorlafenControlDef
+        AlfaControlDef ctrl = new AlfaControlDef
         {
             Name = aCtrlName,
             Type = "StaticText",
@@ -348,9 +348,9 @@ public class CockpitMigration
             ColSpan = 1,
             Style = { Font = { HorAlign = HorAlignment.Left, VerAlign = VerAlignment.Center } },
         };
-        ctrl.Style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
+        ctrl.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
         ctrl.Style.BorderTop.Border = 0;
-        ctrl.Style.Padding = new TorlafenPadding(10, 2, 4, 2);
+        ctrl.Style.Padding = new AlfaPadding(10, 2, 4, 2);
 
         return ctrl;
     }
@@ -358,9 +358,9 @@ public class CockpitMigration
     /// Value cell that takes over the property's binding settings: name, shown and sorted
     /// properties, format and SQL.
     /// </summary>
-    private TorlafenControlDef CreateValueControl(ProfilePropertyDef aPropDef, string aCtrlName)
+    private AlfaControlDef CreateValueControl(ProfilePropertyDef aPropDef, string aCtrlName)
     {
-        TorlafenControlDef ctrl = new TorlafenControlDef
+        AlfaControlDef ctrl = new AlfaControlDef
         {
             Name = aCtrlName,
             Type = "ValueControl",
@@ -371,9 +371,9 @@ public class CockpitMigration
             ColSpan = 1,
             Style = { Font = { HorAlign = HorAlignment.Left, VerAlign = VerAlignment.Center } },
         };
-        ctrl.Style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
+        ctrl.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
         ctrl.Style.BorderTop.Border = 0;
-        ctrl.Style.Padding = new TorlafenPadding(10, 2, 2, 2);
+        ctrl.Style.Padding = new AlfaPadding(10, 2, 2, 2);
 
         ctrl.ValueControlDef.PropName = aPropDef.PropName;
         ctrl.ValueControlDef.ShowProps = aPropDef.ShowProps;

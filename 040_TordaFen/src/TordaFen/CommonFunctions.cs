@@ -6,7 +6,7 @@ using System.Xml;
 
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	public class GPStyle : GPStyleBase
 	{
@@ -41,10 +41,10 @@ namespace TordaFen
 		protected string hoverOf = "";
 
 		// Dynamic application of style elements: only the rules listed here are written to CSS and XML.
-		private TorlafenStrArray usedRules = new TorlafenStrArray();
+		private AlfaStrArray usedRules = new AlfaStrArray();
 
 		// Rules that should always be generated in the CSS class, even if they are also set by an inline style.
-		private TorlafenStrArray rulesToForceInheritance = new TorlafenStrArray();
+		private AlfaStrArray rulesToForceInheritance = new AlfaStrArray();
 
 		// to store substyles
 		private List<GPSubstyle> substyles = new List<GPSubstyle>();
@@ -224,7 +224,7 @@ namespace TordaFen
 
         #region Rules
 
-		public bool IsPropertyUsed( string aPropName, TorlafenStrArray props )
+		public bool IsPropertyUsed( string aPropName, AlfaStrArray props )
 		{
 			bool bRet = ( props.IndexOf( aPropName ) >= 0 );
 
@@ -366,7 +366,7 @@ namespace TordaFen
 		/// cursor, font, then borders. With bRtl set, left and right padding swap sides and the
 		/// borders receive the flag.
 		/// </summary>
-		public virtual string GetCssContent( TorlafenStrArray usedProps, bool bRtl)
+		public virtual string GetCssContent( AlfaStrArray usedProps, bool bRtl)
 		{
 			string sReturn = "";
 
@@ -482,12 +482,12 @@ namespace TordaFen
 		#endregion
         #region Xml
 
-		protected override void WriteOpeningXmlTag( TorlafenXmlWriter xmlWriter )
+		protected override void WriteOpeningXmlTag( AlfaXmlWriter xmlWriter )
 		{
 			xmlWriter.WriteStartElement( name );
 		}
 
-		protected override void WriteStartElement( TorlafenXmlWriter xmlWriter )
+		protected override void WriteStartElement( AlfaXmlWriter xmlWriter )
 		{
 			// The base attributes are written first. After that, only rules in usedRules become
 			// attributes, mirroring the CSS output.
@@ -540,7 +540,7 @@ namespace TordaFen
         /// Font and borders are child elements rather than attributes. Only the used ones are
         /// written.
         /// </summary>
-        protected override void WriteXmlContent(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlContent(AlfaXmlWriter xmlWriter)
         {
 			if ( IsPropertyUsed( "Font" ) )
 			{

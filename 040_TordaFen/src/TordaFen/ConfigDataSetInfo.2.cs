@@ -6,7 +6,7 @@ using System.ComponentModel;
 using QuanoLix;
 using System.Runtime.CompilerServices;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	public class ConfigDataSetColInfo 
 	{
@@ -137,14 +137,14 @@ namespace TordaFen
 		/// Builds a matching display header for each child, recursing through the whole tree, with
 		/// the show name translated.
 		/// </summary>
-		public void InfoFromDataSet(TorlafenDataSetColInfo aColInfo, TorlafenDataSet ds)
+		public void InfoFromDataSet(AlfaDataSetColInfo aColInfo, AlfaDataSet ds)
 		{
 			for (int i = 0; i < columns.Count; i++)
 			{
 				ConfigDataSetColInfo cci = columns[i];
 				int columnIdx = ds.Columns.IndexOf(cci.ColName);
 				// translate header of TorlafenDataSetColInfo created in ConfigDataSetColInfo
-				TorlafenDataSetColInfo ci = aColInfo.CreateColInfo(Tr.TranslateMM(cci.ShowName), columnIdx, cci.Width, cci.ReadOnly);
+				AlfaDataSetColInfo ci = aColInfo.CreateColInfo(Tr.TranslateMM(cci.ShowName), columnIdx, cci.Width, cci.ReadOnly);
 				// Height has no CreateColInfo parameter, so it is copied separately.
 				ci.Height = cci.Height;
 				cci.InfoFromDataSet(ci, ds);
@@ -259,7 +259,7 @@ namespace TordaFen
 		/// Attributes equal to the field defaults are left out, and ReadXml then gets them back
 		/// from the initializers. Those defaults and these checks have to stay in sync.
 		/// </summary>
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement("DataSetColInfo");
 			if (this.colName != "")
@@ -284,7 +284,7 @@ namespace TordaFen
 		/// <summary>
 		/// Lists this header's name first, then its subtrees in order.
 		/// </summary>
-		public void GetShowNames(TorlafenStrArray names)
+		public void GetShowNames(AlfaStrArray names)
 		{
 			names.Adjoin(this.showName);
 			for (int i = 0; i < this.columns.Count; i++)
@@ -293,7 +293,7 @@ namespace TordaFen
 
 	}
 
-	public class ConfigDataSetColInfoArray : TorlafenObjectArray
+	public class ConfigDataSetColInfoArray : AlfaObjectArray
 	{
 		
 		public ConfigDataSetColInfoArray()
@@ -317,9 +317,9 @@ namespace TordaFen
 			}
 		}
 
-		public TorlafenStrArray GetAllColNames()
+		public AlfaStrArray GetAllColNames()
 		{
-			TorlafenStrArray cnames = new TorlafenStrArray();
+			AlfaStrArray cnames = new AlfaStrArray();
 			for (int i = 0; i < this.Count; i++)
 			{
 				cnames.Adjoin(this[i].ColName);

@@ -1,7 +1,7 @@
 using System;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// This class allows to specify how an TorlafenDataSet can be displayed.
@@ -117,9 +117,9 @@ namespace TordaFen
 		/// </summary>
 		/// <param name="ds">The TorlafenDataSet object.</param>
 		/// <returns>The created TorlafenDataSetInfo object.</returns>
-		public TorlafenDataSetInfo InfoFromDataSet(TorlafenDataSet ds)
+		public AlfaDataSetInfo InfoFromDataSet(AlfaDataSet ds)
 		{
-			TorlafenDataSetInfo aDataSetInfo = new TorlafenDataSetInfo();
+			AlfaDataSetInfo aDataSetInfo = new AlfaDataSetInfo();
 			// Caption and show names pass through Tr.TranslateMM here; the configured values
 			// themselves are left as they are.
 			aDataSetInfo.Caption = Tr.TranslateMM(caption);
@@ -133,7 +133,7 @@ namespace TordaFen
 				int iColIndex = -1;
 				if(cColInfo.ColName != "")
 					iColIndex = ds.Columns.IndexOf(cColInfo.ColName);
-				TorlafenDataSetColInfo colInfo = aDataSetInfo.CreateColInfo(Tr.TranslateMM(cColInfo.ShowName), iColIndex, cColInfo.Width, cColInfo.ReadOnly);
+				AlfaDataSetColInfo colInfo = aDataSetInfo.CreateColInfo(Tr.TranslateMM(cColInfo.ShowName), iColIndex, cColInfo.Width, cColInfo.ReadOnly);
 				colInfo.Height = cColInfo.Height;
 				cColInfo.InfoFromDataSet(colInfo, ds);
 			}
@@ -218,7 +218,7 @@ namespace TordaFen
 		/// Writes a data set config into an Xml stream.
 		/// </summary>
 		/// <param name="writer">The Xml stream.</param>
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			// Caption, Style, ShowRowNumbers and FixedColCount are written only when they differ
 			// from their defaults. ReadXml restores those defaults only on a fresh instance.
@@ -246,9 +246,9 @@ namespace TordaFen
 		/// from one language to another).
 		/// </summary>
 		/// <returns>The resulting array.</returns>
-		public TorlafenStrArray GetTranslatableStrings()
+		public AlfaStrArray GetTranslatableStrings()
 		{
-			TorlafenStrArray strArray = new TorlafenStrArray();
+			AlfaStrArray strArray = new AlfaStrArray();
 			// The caption is added only when set, ahead of every column's show names.
 			if(caption != "")
 				strArray.Adjoin(caption);
@@ -265,7 +265,7 @@ namespace TordaFen
 		/// </summary>
 		/// <param name="ds">The TorlafenDataSet object.</param>
 		/// <param name="dsInfo">The TorlafenDataSetInfo object.</param>
-		public void Build(TorlafenDataSet ds, TorlafenDataSetInfo dsInfo)
+		public void Build(AlfaDataSet ds, AlfaDataSetInfo dsInfo)
 		{
 			// Name, Style and Comment are not touched, and the new columns are appended after any
 			// existing ones.
@@ -274,7 +274,7 @@ namespace TordaFen
 			this.fixedColCount = dsInfo.FixedColCount;
 			for (int i = 0; i < dsInfo.Columns.Count; i++)
 			{
-				TorlafenDataSetColInfo dsColInfo = dsInfo.Columns[i];
+				AlfaDataSetColInfo dsColInfo = dsInfo.Columns[i];
 
 				String colName = "";
 				// A column not bound to the data set (index -1) gets an empty ColName.
@@ -290,11 +290,11 @@ namespace TordaFen
 		/// Recurses through child columns, mirroring the dsInfo tree under parentColInfo. Index -1
 		/// again gives an empty name.
 		/// </summary>
-		private void BuildColumn(TorlafenDataSet ds, TorlafenDataSetColInfo dsColInfo, ConfigDataSetColInfo parentColInfo)
+		private void BuildColumn(AlfaDataSet ds, AlfaDataSetColInfo dsColInfo, ConfigDataSetColInfo parentColInfo)
 		{
 			for (int i = 0; i < dsColInfo.Columns.Count; i++)
 			{
-				TorlafenDataSetColInfo childColInfo = dsColInfo.Columns[i];
+				AlfaDataSetColInfo childColInfo = dsColInfo.Columns[i];
 
 				String colName = "";
 				if(childColInfo.ColIndex != -1)

@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 /// <summary>
 /// Every URI resolution throws, so any external DTD or entity reference aborts loading the
@@ -10,6 +10,6 @@ public class CustomUrlResovler : XmlUrlResolver
 {
     public override Uri ResolveUri(Uri baseUri, string relativeUri)
     {
-        throw new TordaFenException(Tr.Translate("An external DTD is prohibited for security reasons in this XML document."));
+        throw new AlfaCoreException(Tr.Translate("An external DTD is prohibited for security reasons in this XML document."));
     }
 }

@@ -6,20 +6,20 @@ using System.Linq;
 using System.Text;
 
 using QuanoLix;
-using TorlafenTranslation;
+using AlfaTranslation;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public abstract class DBAuditManager
     {
-        protected TorlafenDatabase db;
+        protected AlfaDatabase db;
 
-        public DBAuditManager(TorlafenDatabase aDB)
+        public DBAuditManager(AlfaDatabase aDB)
         {
             db = aDB;
         }
 
-        public TorlafenDatabase DB
+        public AlfaDatabase DB
         {
             get { return this.db; }
         }
@@ -39,7 +39,7 @@ namespace TordaFen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
             try
             {
@@ -47,12 +47,12 @@ namespace TordaFen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
 
             for (int i = 0; i < db.ModelSource.Classes.Count; i++)
             {
-                TorlafenClass aClass = db.ModelSource.Classes[i];
+                AlfaClass aClass = db.ModelSource.Classes[i];
                 // Only classes with a table and audit enabled have the three per-class triggers,
                 // named C<id>_AUTR1 to C<id>_AUTR3.
                 if (aClass.HasTable && aClass.Audit)
@@ -63,7 +63,7 @@ namespace TordaFen
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                        LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                     }
                     try
                     {
@@ -71,7 +71,7 @@ namespace TordaFen
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                        LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                     }
                     try
                     {
@@ -79,7 +79,7 @@ namespace TordaFen
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                        LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                     }
                 }
             }
@@ -90,7 +90,7 @@ namespace TordaFen
         /// <summary>
         /// Deletes class audit triggers
         /// </summary>
-        public virtual void DeleteClassAuditTrigger(TorlafenClass aClass)
+        public virtual void DeleteClassAuditTrigger(AlfaClass aClass)
         {
             string aTable = aClass.DBTableName;
 
@@ -101,7 +101,7 @@ namespace TordaFen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
 
             aTrigger = "C" + aClass.Id.ToString() + "_AUTR2";
@@ -111,7 +111,7 @@ namespace TordaFen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
 
             aTrigger = "C" + aClass.Id.ToString() + "_AUTR3";
@@ -121,14 +121,14 @@ namespace TordaFen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
         }
 
         /// <summary>
         /// Udaljuje audit tabelu vezanu za datu klasu
         /// </summary>
-        public virtual void DeleteClassAuditTable(TorlafenClass aClass)
+        public virtual void DeleteClassAuditTable(AlfaClass aClass)
         {
             string aTable = aClass.AuditTableName;
             db.DeleteTableIfExists(aTable);
@@ -137,7 +137,7 @@ namespace TordaFen
         /// <summary>
         /// Creates class audit table
         /// </summary>
-        public virtual void CreateClassAuditTable(TorlafenClass aClass, string auditTableName, TorlafenIntArray aCultures, int adbVersion=99999999)
+        public virtual void CreateClassAuditTable(AlfaClass aClass, string auditTableName, AlfaIntArray aCultures, int adbVersion=99999999)
         {
             // Existing indexes are dropped as well as the table, so an index name left on the old
             // table cannot clash when indexes are created again.
@@ -145,18 +145,18 @@ namespace TordaFen
             DropAuditIndexes(aClass);
 
             string sql = "CREATE TABLE " + auditTableName + " (";
-            sql += "AUDIT_TIME1 " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Date, 0, true) + ",";
-            sql += "AUDIT_TIME2 " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Date, 0, true) + ",";
-            sql += "AUDIT_USER " + db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, true) + ",";
-            sql += "DELETE_USER " + db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, true) + ",";
-            sql += "AUDIT_TR " + db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 33, true) + ",";
-            sql += "REFSTR " + db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 20, true) + ",";
-            sql += "INSTGUID " + db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 33, true) + ",";
+            sql += "AUDIT_TIME1 " + db.GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true) + ",";
+            sql += "AUDIT_TIME2 " + db.GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true) + ",";
+            sql += "AUDIT_USER " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ",";
+            sql += "DELETE_USER " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ",";
+            sql += "AUDIT_TR " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true) + ",";
+            sql += "REFSTR " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 20, true) + ",";
+            sql += "INSTGUID " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true) + ",";
 
-            TorlafenPropertyArray props = aClass.GlobalProperties;
+            AlfaPropertyArray props = aClass.GlobalProperties;
             for (int i = 0; i < props.Count; i++)
             {
-                TorlafenProperty prop = props[i];
+                AlfaProperty prop = props[i];
                 if (prop.Auditable)
                 {
                     //NOTE: od 10.6.0.0 do 10.6.0.7 ovo je izbrisano a onda je opet vraaceno od 10.6.0.7 naovamo, to ne bi trebao da bude problem 
@@ -164,14 +164,14 @@ namespace TordaFen
                     //a to se do 10.6.0.7 nije desavalo u metodu GenerateDatabase, a za one verzije je tada poeo da se pravi 
                     //audit trigger, a do 10.6.0.7 trigger nije uzimao u obzir RECVISITS i zato je prirodniji zakljuak da se u 
                     //audit tabelu nije kreiralo to polje ili se kreiralo ali je za potrebe triggera zanemareno - 05.04.2016
-                    if (prop.Type == TorlafenValueType.RefStringList && ((adbVersion >= 10060000 && adbVersion < 10060007) || adbVersion < 10050003))
+                    if (prop.Type == AlfaValueType.RefStringList && ((adbVersion >= 10060000 && adbVersion < 10060007) || adbVersion < 10050003))
                         continue;
                     // Briefcase strings with reference support and shadow references get no audit
                     // column. RebuildClassAuditTable skips the same cases, so the two must stay in
                     // step.
-                    if (prop.Type == TorlafenValueType.BriefcasesString && prop.HasRefSupport)
+                    if (prop.Type == AlfaValueType.BriefcasesString && prop.HasRefSupport)
                         continue;
-                    if (prop.Type == TorlafenValueType.Referency && prop.IsShadow)
+                    if (prop.Type == AlfaValueType.Referency && prop.IsShadow)
                         continue;
 
                     int size = prop.Size;
@@ -180,77 +180,77 @@ namespace TordaFen
 
                     switch (prop.Type)
                     {
-                        case TorlafenValueType.Longint:
-                            sql += fieldName + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Integer, 0, true) + ",";
+                        case AlfaValueType.Longint:
+                            sql += fieldName + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true) + ",";
                             break;
 
-                        case TorlafenValueType.Decimal:
-                            sql += fieldName + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Double, 0, true) + ",";
+                        case AlfaValueType.Decimal:
+                            sql += fieldName + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Double, 0, true) + ",";
                             break;
 
-                        case TorlafenValueType.String:
+                        case AlfaValueType.String:
                             // The column is one unit wider than the property size, as with 513 for
                             // reference string lists.
-                            fieldTypeName = db.GetColumnTypeSqlName(TorlafenDbColumnType.UnicodeString, size + 1, true);
+                            fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, size + 1, true);
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
 
-                        case TorlafenValueType.Image:
-                            fieldTypeName = db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 33, true);
+                        case AlfaValueType.Image:
+                            fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true);
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
 
-                        case TorlafenValueType.Referency:
-                            sql += fieldName + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 20, true) + ",";
+                        case AlfaValueType.Referency:
+                            sql += fieldName + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 20, true) + ",";
                             break;
 
-                        case TorlafenValueType.Date:
-                        case TorlafenValueType.TimeSpan:
-                        case TorlafenValueType.DateTime:
-                            sql += fieldName + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Date, 0, true) + ",";
+                        case AlfaValueType.Date:
+                        case AlfaValueType.TimeSpan:
+                        case AlfaValueType.DateTime:
+                            sql += fieldName + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true) + ",";
                             break;
                         
-                        case TorlafenValueType.Bool:
-                            sql += fieldName + " " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Bool, 0, true) + ",";
+                        case AlfaValueType.Bool:
+                            sql += fieldName + " " + db.GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, true) + ",";
                             break;
 
-                        case TorlafenValueType.TextFormatted:
-                            fieldTypeName = db.GetColumnTypeSqlName(TorlafenDbColumnType.Text, 0, true);
+                        case AlfaValueType.TextFormatted:
+                            fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
 
-                        case TorlafenValueType.TextFormattedOriginal:
-                            fieldTypeName = db.GetColumnTypeSqlName(TorlafenDbColumnType.Text, 0, true);
+                        case AlfaValueType.TextFormattedOriginal:
+                            fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
 
-                        case TorlafenValueType.HtmlString:
-                            fieldTypeName = db.GetColumnTypeSqlName(TorlafenDbColumnType.Text, 0, true);
+                        case AlfaValueType.HtmlString:
+                            fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
 
-                        case TorlafenValueType.RefStringList:
-                            fieldTypeName = db.GetColumnTypeSqlName(TorlafenDbColumnType.UnicodeString, 513, true);
+                        case AlfaValueType.RefStringList:
+                            fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 513, true);
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
 
-                        case TorlafenValueType.BriefcasesString:
-                            fieldTypeName = db.GetColumnTypeSqlName(TorlafenDbColumnType.Text, 0, true);
+                        case AlfaValueType.BriefcasesString:
+                            fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
 
-                        case TorlafenValueType.ShortDate:
-                        case TorlafenValueType.Time:
-                        case TorlafenValueType.Shorttime:
-                        case TorlafenValueType.MonthYear:
-                        case TorlafenValueType.DayMonth:
-                        case TorlafenValueType.Enum:
-                            fieldTypeName = db.GetColumnTypeSqlName(TorlafenDbColumnType.Text, 0, true);
+                        case AlfaValueType.ShortDate:
+                        case AlfaValueType.Time:
+                        case AlfaValueType.Shorttime:
+                        case AlfaValueType.MonthYear:
+                        case AlfaValueType.DayMonth:
+                        case AlfaValueType.Enum:
+                            fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true);
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
 
                         default:
-                            fieldTypeName = db.GetColumnTypeSqlName(TorlafenDbColumnType.Blob, 0, true);
+                            fieldTypeName = db.GetColumnTypeSqlName(AlfaDbColumnType.Blob, 0, true);
                             sql += fieldName + " " + fieldTypeName + ",";
                             break;
                     }
@@ -282,14 +282,14 @@ namespace TordaFen
             }
             // MANDATEMASK and TORLAFEN_INSTID go last. The squeeze logic compares every column
             // after AUDIT_TR, REFSTR and INSTGUID, so these two take part in that comparison.
-            sql += "MANDATEMASK " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Integer, 0, true) + ",";
-            sql += "TORLAFEN_INSTID " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Integer, 0, true);
+            sql += "MANDATEMASK " + db.GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true) + ",";
+            sql += "ALFA_INSTID " + db.GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true);
             sql += ")";
 
             db.ExecuteSql(sql);
         }
 
-        public bool InitClassAuditTable(TorlafenClass aClass, TorlafenIntArray aCultures)
+        public bool InitClassAuditTable(AlfaClass aClass, AlfaIntArray aCultures)
         {
             // The table is created only when missing. The seeding below runs only while the table
             // is empty, so calling this twice does not duplicate rows.
@@ -302,10 +302,10 @@ namespace TordaFen
             //da li je vec inicijalizovana?
             DateTime oldest = DateTime.Now;
             string sql2 = String.Format("SELECT COUNT(REFSTR) A_COUNT FROM {0}", aClass.AuditTableName);
-            TorlafenDataSet ds = db.ModelSource.GetDataSetSql(sql2);
+            AlfaDataSet ds = db.ModelSource.GetDataSetSql(sql2);
             // An unreadable count is treated like an already-initialised table, and false is
             // returned.
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
                 return false;
             }
@@ -336,14 +336,14 @@ namespace TordaFen
                 // This column list must match the table built by CreateClassAuditTable. Unlike
                 // creation, it does not skip RefStringList, briefcase or shadow columns, so the
                 // insert fails if the class has any of those.
-                TorlafenStrArray ao3 = new TorlafenStrArray();
+                AlfaStrArray ao3 = new AlfaStrArray();
                 ao3.Add("REFSTR");
                 ao3.Add("INSTGUID");
 
-                TorlafenPropertyArray props = aClass.GlobalProperties;
+                AlfaPropertyArray props = aClass.GlobalProperties;
                 for (int i = 0; i < props.Count; i++)
                 {
-                    TorlafenProperty prop = props[i];
+                    AlfaProperty prop = props[i];
                     if (prop.Auditable)
                     {
                         string fName = aClass.DBFieldName(prop);
@@ -367,7 +367,7 @@ namespace TordaFen
                     }
                 }
                 ao3.Add("MANDATEMASK");
-                ao3.Add("TORLAFEN_INSTID");
+                ao3.Add("ALFA_INSTID");
 
                 StringBuilder sqlSB = new StringBuilder();
                 sqlSB.AppendLine("INSERT INTO " + dest);
@@ -380,7 +380,7 @@ namespace TordaFen
                 db.ExecuteSql(sql);
 
                 //4.Postavljamo da je svakon LastUpdateDate objekta na globalno LastUpdateDate Time
-                sql = "UPDATE " + sAuditTable + " SET AUDIT_TIME1 = " + TorlafenSql.GetDateTimeSql(oldest, db.DriverType) + ", AUDIT_USER = 'BRIRITOR'";
+                sql = "UPDATE " + sAuditTable + " SET AUDIT_TIME1 = " + AlfaSql.GetDateTimeSql(oldest, db.DriverType) + ", AUDIT_USER = 'BRIRITOR'";
                 db.ExecuteSql(sql);
 
                 bFlag = true;
@@ -398,10 +398,10 @@ namespace TordaFen
 
             //da li je vec inicijalizovana?
             string sql1 = "SELECT COUNT(FROMREF) A_COUNT FROM RELATIONS_AU";
-            TorlafenDataSet ds1 = this.DB.ModelSource.GetDataSetSql(sql1);
+            AlfaDataSet ds1 = this.DB.ModelSource.GetDataSetSql(sql1);
             // Relations are seeded independently of the class result. The return value reflects
             // only the class table.
-            if (!TorlafenDataSet.IsNullOrEmpty(ds1) && ds1.GetInt(0, "A_COUNT") == 0)
+            if (!AlfaDataSet.IsNullOrEmpty(ds1) && ds1.GetInt(0, "A_COUNT") == 0)
             {
                 this.DB.StartTransactionInternal();
                 bool ok = false;
@@ -410,7 +410,7 @@ namespace TordaFen
                     string sql = @"INSERT INTO RELATIONS_AU (FROMREF,PROPERTY,TOREF) (SELECT FROMREF,PROPERTY,TOREF FROM RELATIONS)";
                     this.DB.ExecuteSql(sql);
 
-                    this.DB.ExecuteSql("UPDATE RELATIONS_AU SET AUDIT_TIME1 = " + TorlafenSql.GetDateTimeSql(oldest, this.DB.DriverType) + ", AUDIT_USER = 'BRIRITOR'");
+                    this.DB.ExecuteSql("UPDATE RELATIONS_AU SET AUDIT_TIME1 = " + AlfaSql.GetDateTimeSql(oldest, this.DB.DriverType) + ", AUDIT_USER = 'BRIRITOR'");
                     ok = true;
                 }
                 finally
@@ -421,27 +421,27 @@ namespace TordaFen
             return bFlag;
         }
 
-        public void CreateAuditIndexes(TorlafenClass aClass)
+        public void CreateAuditIndexes(AlfaClass aClass)
         {
             CreateAuditSysIndexes(aClass);
             CreateAuditCustomIndexes(aClass);
         }
 
-        public void DropAuditIndexes(TorlafenClass aClass)
+        public void DropAuditIndexes(AlfaClass aClass)
         {
             DropAuditSysIndexes(aClass);
             DropAuditCustomIndexes(aClass);
         }
 
-        public void CreateAuditSysIndexes(TorlafenClass aClass)
+        public void CreateAuditSysIndexes(AlfaClass aClass)
         {
             DB.CreateAuditSysIndexes(aClass);
         }
 
-        public static TorlafenAuditKeyArray GetSystemIndexes(TorlafenClass aClass)
+        public static AlfaAuditKeyArray GetSystemIndexes(AlfaClass aClass)
         {
-            TorlafenAuditKeyArray keys = new TorlafenAuditKeyArray();
-            TorlafenAuditKey k0 = new TorlafenAuditKey();
+            AlfaAuditKeyArray keys = new AlfaAuditKeyArray();
+            AlfaAuditKey k0 = new AlfaAuditKey();
             k0.IsSystem = true;
             k0.Name = "AU_" + aClass.Id.ToString() + "_KEY";
             // These three system key definitions must stay identical to those in GetAllIndexes,
@@ -450,48 +450,48 @@ namespace TordaFen
             k0.TechName = k0.Name;
             keys.Add(k0);
 
-            TorlafenAuditKey k1 = new TorlafenAuditKey();
+            AlfaAuditKey k1 = new AlfaAuditKey();
             k1.IsSystem = true;
             k1.Name = "AU_" + aClass.Id.ToString() + "_KEY1";
             k1.Properties = "AUDIT_TIME2, REFSTR";
             k1.TechName = k1.Name;
             keys.Add(k1);
 
-            TorlafenAuditKey k3 = new TorlafenAuditKey();
+            AlfaAuditKey k3 = new AlfaAuditKey();
             k3.IsSystem = true;
             k3.Name = "AU_" + aClass.Id.ToString() + "_KEY2";
-            k3.Properties = "TORLAFEN_INSTID";
+            k3.Properties = "ALFA_INSTID";
             k3.TechName = k3.Name;
             keys.Add(k3);
 
             return keys;
         }
 
-        public static TorlafenAuditKeyArray GetAllIndexes(TorlafenClass aClass)
+        public static AlfaAuditKeyArray GetAllIndexes(AlfaClass aClass)
         {
-            TorlafenAuditKeyArray list = new TorlafenAuditKeyArray();
-            TorlafenAuditKey k0 = new TorlafenAuditKey();
+            AlfaAuditKeyArray list = new AlfaAuditKeyArray();
+            AlfaAuditKey k0 = new AlfaAuditKey();
             k0.IsSystem = true;
             k0.Name = "AU_" + aClass.Id.ToString() + "_KEY";
             k0.Properties = "AUDIT_TR,REFSTR";
             k0.TechName = k0.Name;
             list.Add(k0);
 
-            TorlafenAuditKey k1 = new TorlafenAuditKey();
+            AlfaAuditKey k1 = new AlfaAuditKey();
             k1.IsSystem = true;
             k1.Name = "AU_" + aClass.Id.ToString() + "_KEY1";
             k1.Properties = "AUDIT_TIME2, REFSTR";
             k1.TechName = k1.Name;
             list.Add(k1);
 
-            TorlafenAuditKey k3 = new TorlafenAuditKey();
+            AlfaAuditKey k3 = new AlfaAuditKey();
             k3.IsSystem = true;
             k3.Name = "AU_" + aClass.Id.ToString() + "_KEY2";
-            k3.Properties = "TORLAFEN_INSTID";
+            k3.Properties = "ALFA_INSTID";
             k3.TechName = k3.Name;
             list.Add(k3);
 
-            foreach (TorlafenAuditKey key in aClass.AuditKeys)
+            foreach (AlfaAuditKey key in aClass.AuditKeys)
             {
                 list.Add(key);
             }
@@ -502,10 +502,10 @@ namespace TordaFen
         /// <summary>
         /// Deletes system audit indexes
         /// </summary>
-        public virtual void DropAuditSysIndexes(TorlafenClass aClass)
+        public virtual void DropAuditSysIndexes(AlfaClass aClass)
         {
             //1.System indexi se brisu samo ako imaju specificno ime
-            if (this.db.DriverType == TorlafenDbDriverType.Oracle)
+            if (this.db.DriverType == AlfaDbDriverType.Oracle)
             {
                 // Oracle index names are global, so the existence check uses the name alone. The
                 // other branch checks the index within the audit table.
@@ -517,7 +517,7 @@ namespace TordaFen
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
                 drop_sql_i = string.Format(drop_sql, aClass.Id + "_KEY1");
                 try
@@ -526,7 +526,7 @@ namespace TordaFen
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
                 drop_sql_i = string.Format(drop_sql, aClass.Id + "_KEY2");
                 try
@@ -535,7 +535,7 @@ namespace TordaFen
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
             }
             else
@@ -548,7 +548,7 @@ namespace TordaFen
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
                 drop_sql_i = string.Format(drop_sql, aClass.AuditTableName, aClass.Id + "_KEY1");
                 try
@@ -557,7 +557,7 @@ namespace TordaFen
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
                 drop_sql_i = string.Format(drop_sql, aClass.AuditTableName, aClass.Id + "_KEY2");
                 try
@@ -566,7 +566,7 @@ namespace TordaFen
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
             }
         }
@@ -574,7 +574,7 @@ namespace TordaFen
         /// <summary>
         /// Creates class custom audit index
         /// </summary>
-        public void CreateAuditCustomIndexes(TorlafenClass aClass)
+        public void CreateAuditCustomIndexes(AlfaClass aClass)
         {
             for (int i = 0; i < aClass.AuditKeys.Count; i++)
             {
@@ -604,12 +604,12 @@ namespace TordaFen
         /// <summary>                                                               
         /// Deletes class custom audit indexes
         /// </summary>
-        public virtual void DropAuditCustomIndexes(TorlafenClass aClass)
+        public virtual void DropAuditCustomIndexes(AlfaClass aClass)
         {
-            TorlafenStrArray indexes = db.GetClassAuditIndexes(aClass.AuditTableName);
+            AlfaStrArray indexes = db.GetClassAuditIndexes(aClass.AuditTableName);
             for (int i = 0; i < indexes.Count; i++)
             {
-                if (db.DriverType == TorlafenDbDriverType.Oracle)
+                if (db.DriverType == AlfaDbDriverType.Oracle)
                 {
                     string drop_sql = "DROP INDEX " + indexes[i];
                     try
@@ -618,7 +618,7 @@ namespace TordaFen
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                        LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                     }
                 }
                 else
@@ -630,7 +630,7 @@ namespace TordaFen
                     }
                     catch (Exception e)
                     {
-                        LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                        LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                     }
                 }
             }
@@ -639,12 +639,12 @@ namespace TordaFen
         /// <summary>
         /// Provera validnosti kljuca
         /// </summary>
-        public bool IsValidKey(TorlafenClass aClass, TorlafenAuditKey aKey)
+        public bool IsValidKey(AlfaClass aClass, AlfaAuditKey aKey)
         {
 
             // Unknown field names are removed from the key, and the reduced list is written back
             // to aKey.Properties. A key is valid if at least one field remains.
-            TorlafenStrArray arFields = new TorlafenStrArray(aKey.Properties.Trim(), ',');
+            AlfaStrArray arFields = new AlfaStrArray(aKey.Properties.Trim(), ',');
             if (arFields.Count == 0)
             {
                 return false;
@@ -652,7 +652,7 @@ namespace TordaFen
             
             // INSTGUID, MANDATEMASK and TORLAFEN_INSTID are not in this list, so a key naming them
             // is stripped of those fields.
-            TorlafenStrArray sysprops = new TorlafenStrArray("REFSTR,AUDIT_TIME1,AUDIT_TIME2,AUDIT_USER,DELETE_USER,AUDIT_TR", ',');
+            AlfaStrArray sysprops = new AlfaStrArray("REFSTR,AUDIT_TIME1,AUDIT_TIME2,AUDIT_USER,DELETE_USER,AUDIT_TR", ',');
             //narednom petljom se provera da li je samo jedna prop nevalidna, ako je sve ostale su obrisane i za te prop mozda nece biti validni klucevi tj. bice nula
             for (int i = arFields.Count - 1; i >= 0; i--)
             {
@@ -675,7 +675,7 @@ namespace TordaFen
         /// <summary>
         /// Rekonstruise class audit shemu
         /// </summary>
-        public void RebuildClassAuditTable(TorlafenClass oldClass, TorlafenClass newClass, TorlafenIntArray oldCultures, TorlafenIntArray newCultures)
+        public void RebuildClassAuditTable(AlfaClass oldClass, AlfaClass newClass, AlfaIntArray oldCultures, AlfaIntArray newCultures)
         {
             DropAuditIndexes(oldClass);
 
@@ -695,9 +695,9 @@ namespace TordaFen
             CreateClassAuditTable(newClass, newSTable, newCultures);
 
             //3.Definisi sql parametre za prebacivanje podataka
-            TorlafenStrArray selColArr = new TorlafenStrArray("AUDIT_TIME1,AUDIT_TIME2,AUDIT_USER,DELETE_USER,AUDIT_TR,REFSTR,INSTGUID");
-            TorlafenStrArray inColArr = new TorlafenStrArray(selColArr);
-            TorlafenPropertyArray props = newClass.GlobalProperties;
+            AlfaStrArray selColArr = new AlfaStrArray("AUDIT_TIME1,AUDIT_TIME2,AUDIT_USER,DELETE_USER,AUDIT_TR,REFSTR,INSTGUID");
+            AlfaStrArray inColArr = new AlfaStrArray(selColArr);
+            AlfaPropertyArray props = newClass.GlobalProperties;
             for (int i = 0; i < props.Count; i++)
             {
                 var nProp = props[i];
@@ -726,11 +726,11 @@ namespace TordaFen
                     continue;
 
                 //17.10.2014 - shadow nikada nije ulazio u ovo (razmotriti da li generisati false a ne zadaj sepe, ali to je simatrika u svim metodima za SQZ)
-                if (oProp.Type == TorlafenValueType.Referency && oProp.IsShadow)
+                if (oProp.Type == AlfaValueType.Referency && oProp.IsShadow)
                     continue;
 
 
-                if (oProp.Type == TorlafenValueType.BriefcasesString && oProp.HasRefSupport)
+                if (oProp.Type == AlfaValueType.BriefcasesString && oProp.HasRefSupport)
                     continue;
 
 
@@ -743,7 +743,7 @@ namespace TordaFen
                     // in the old table. This column may be absent from tables made by some
                     // versions, as in CreateClassAuditTable, in which case NULL is selected
                     // instead.
-                    if (oProp.Type == TorlafenValueType.RefStringList)
+                    if (oProp.Type == AlfaValueType.RefStringList)
                     {
                         bool bIsValid = false;
                         try
@@ -768,7 +768,7 @@ namespace TordaFen
                     inColArr.Add(nFieldName);
 
                     //dodato 13.08.2018
-                    if (newClass.EnableInstanceTranslation && oldClass.EnableInstanceTranslation && nProp.IsTranslatable && oProp.DataTranslation != TorlafenTranslationType.NotTranslated)
+                    if (newClass.EnableInstanceTranslation && oldClass.EnableInstanceTranslation && nProp.IsTranslatable && oProp.DataTranslation != AlfaTranslationType.NotTranslated)
                     {
                         for (int j = 0; j < newCultures.Count; j++)
                         {
@@ -792,7 +792,7 @@ namespace TordaFen
                             bCultureId = db.ModelSource.MultiCultureManager.MMCultures[0].BaseCulture;
 
                         foreach (var culId in DBSchemeManager.GetRichTextCultureIds(newCultures, oldClass.EnableInstanceTranslation && newClass.EnableInstanceTranslation
-                                                                            && nProp.IsTranslatable && oProp.DataTranslation != TorlafenTranslationType.NotTranslated, bCultureId))
+                                                                            && nProp.IsTranslatable && oProp.DataTranslation != AlfaTranslationType.NotTranslated, bCultureId))
                         {
                             // The default rich-text column is always copied. Other cultures are
                             // copied only when present in both culture lists.
@@ -800,7 +800,7 @@ namespace TordaFen
                             {
                                 oFieldName = db.ConvertField(newClass, nProp, oldClass, oProp, culId, isRichText: true);
                                 selColArr.Add(oFieldName);
-                                inColArr.Add(nFieldName + TorlafenTranslationManager.GetDBColNameRTSufix(bCultureId, culId));
+                                inColArr.Add(nFieldName + AlfaTranslationManager.GetDBColNameRTSufix(bCultureId, culId));
                             }
                         }
                     }
@@ -809,8 +809,8 @@ namespace TordaFen
             }
             selColArr.Add("MANDATEMASK");
             inColArr.Add("MANDATEMASK");
-            selColArr.Add("TORLAFEN_INSTID");
-            inColArr.Add("TORLAFEN_INSTID");
+            selColArr.Add("ALFA_INSTID");
+            inColArr.Add("ALFA_INSTID");
 
             string sql;
 
@@ -836,14 +836,14 @@ namespace TordaFen
 
             db.DeleteTableIfExists(stable);
             string sql = "CREATE TABLE " + stable + " (";
-            sql += "AUDIT_TIME1 " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Date, 0, true) + ",";
-            sql += "AUDIT_TIME2 " + db.GetColumnTypeSqlName(TorlafenDbColumnType.Date, 0, true) + ",";
-            sql += "AUDIT_USER " + db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, true) + ",";
-            sql += "DELETE_USER " + db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, true) + ",";
+            sql += "AUDIT_TIME1 " + db.GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true) + ",";
+            sql += "AUDIT_TIME2 " + db.GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true) + ",";
+            sql += "AUDIT_USER " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ",";
+            sql += "DELETE_USER " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ",";
 
-            sql += "FROMREF " + db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 20, true) + ",";
-            sql += "PROPERTY " + db.GetColumnTypeSqlName(TorlafenDbColumnType.UnicodeString, 64, true) + ",";
-            sql += "TOREF " + db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 20, true);
+            sql += "FROMREF " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 20, true) + ",";
+            sql += "PROPERTY " + db.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 64, true) + ",";
+            sql += "TOREF " + db.GetColumnTypeSqlName(AlfaDbColumnType.String, 20, true);
 
             sql += ")";
 
@@ -881,7 +881,7 @@ namespace TordaFen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
             atrigger = "REL_AUT2";
             try
@@ -890,16 +890,16 @@ namespace TordaFen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
         }
 
         /// <summary>
         /// Kreira class audit triger za akcije nad objektima
         /// </summary>
-        public virtual void CreateClassAuditTrigger(TorlafenClass aClass, TorlafenIntArray aCultures)
+        public virtual void CreateClassAuditTrigger(AlfaClass aClass, AlfaIntArray aCultures)
         {
-            throw new TordaFenException(Tr.Translate("The CreateClassAuditTrigger method is not implemented for the current driver."));
+            throw new AlfaCoreException(Tr.Translate("The CreateClassAuditTrigger method is not implemented for the current driver."));
         }
 
         /// <summary>
@@ -907,13 +907,13 @@ namespace TordaFen
         /// </summary>
         public virtual void CreateRelationAuditTrigger()
         {
-            throw new TordaFenException(Tr.Translate("The CreateClassAuditTrigger method is not implemented for the current driver."));
+            throw new AlfaCoreException(Tr.Translate("The CreateClassAuditTrigger method is not implemented for the current driver."));
         }
 
         /// <summary>
         /// Brise audit informacije za relacije datog objekta
         /// </summary>
-        public void ClearClassRelationsAudit(TorlafenClass aClass)
+        public void ClearClassRelationsAudit(AlfaClass aClass)
         {
             string sql = @"DELETE FROM RELATIONS_AU " +
                  "WHERE (FROMREF LIKE '" + aClass.Id.ToString() + "-%' OR " +
@@ -923,12 +923,12 @@ namespace TordaFen
         /// <summary>
         /// Arhivira klasu
         /// </summary>
-        public void ArchiveAudit(TorlafenClass aClass, BinaryWriter aWriter, TorlafenAnonymizationManager anonymManager = null)
+        public void ArchiveAudit(AlfaClass aClass, BinaryWriter aWriter, AlfaAnonymizationManager anonymManager = null)
         {
             //upisi naziv tabele
             aWriter.Write(aClass.Name);
 
-            TorlafenDbReader dbReader = null;
+            AlfaDbReader dbReader = null;
             try
             {
                 // The table name is built from DBTableName with the AuditTableSuffix rather than
@@ -959,22 +959,22 @@ namespace TordaFen
                 long startPristinePos = aWriter.BaseStream.Position;
                 aWriter.Write(count);
 
-                TorlafenValArray oldValues = new TorlafenValArray();
-                TorlafenValArray oldValuesClone = new TorlafenValArray();
+                AlfaValArray oldValues = new AlfaValArray();
+                AlfaValArray oldValuesClone = new AlfaValArray();
 
                 while (dbReader.NextRecord())
                 {
-                    TorlafenStrArray colNames;
-                    TorlafenValArray values = ReadAuditRecord(dbReader, out colNames);
-                    TorlafenValArray cloneValues = null;
+                    AlfaStrArray colNames;
+                    AlfaValArray values = ReadAuditRecord(dbReader, out colNames);
+                    AlfaValArray cloneValues = null;
 
                     // e2 alone also triggers anonymization when a person is anonymized, even if
                     // the class itself is not marked for it.
                     if (e1 || e2)
                     {
-                        TorlafenValArray anonValues = new TorlafenValArray();
+                        AlfaValArray anonValues = new AlfaValArray();
                         anonValues.CopyFrom(values);
-                        var resultList = new System.Collections.Generic.List<TorlafenValArray>();
+                        var resultList = new System.Collections.Generic.List<AlfaValArray>();
                         resultList = anonymManager.AnonymizeValues(aClass, colNames, anonValues, oldValuesClone, oldValues);
 
                         if (resultList.Count > 0)
@@ -1016,16 +1016,16 @@ namespace TordaFen
         /// <summary>
         /// trenutno samo etalone
         /// </summary>
-        public void ArchiveRelationsAudit(BinaryWriter aWriter, TorlafenAnonymizationManager anonymManager = null)
+        public void ArchiveRelationsAudit(BinaryWriter aWriter, AlfaAnonymizationManager anonymManager = null)
         {
             // Whenever a manager is given, every relation row goes through anonymization, so e2
             // never changes the outcome.
             bool e1 = anonymManager != null;
             bool e2 = (anonymManager != null) && anonymManager.IsPersonAnonymized;
 
-            aWriter.Write("TORLAFEN_RELATIONS");
+            aWriter.Write("ALFA_RELATIONS");
 
-            TorlafenDbReader dbReader = null;
+            AlfaDbReader dbReader = null;
             try
             {
                 string atable = "RELATIONS_AU";
@@ -1039,14 +1039,14 @@ namespace TordaFen
 
                 while (dbReader.NextRecord())
                 {
-                    TorlafenStrArray colNames;
-                    TorlafenValArray values = ReadAuditRecord(dbReader, out colNames);
+                    AlfaStrArray colNames;
+                    AlfaValArray values = ReadAuditRecord(dbReader, out colNames);
 
                     if (e1 || e2)
                     {
-                        TorlafenValArray cloneValues = new TorlafenValArray();
+                        AlfaValArray cloneValues = new AlfaValArray();
                         cloneValues.CopyFrom(values);
-                        var resultList = new System.Collections.Generic.List<TorlafenValArray>();
+                        var resultList = new System.Collections.Generic.List<AlfaValArray>();
                         resultList = anonymManager.AnonymizeValues(null, colNames, cloneValues, null, null, atable);
 
                         if (resultList.Count > 0)
@@ -1072,16 +1072,16 @@ namespace TordaFen
         /// <summary>
         /// Cita audit informacije iz datog reader-a
         /// </summary>
-        public TorlafenValArray ReadAuditRecord(TorlafenDbReader dbReader, out TorlafenStrArray colNames)
+        public AlfaValArray ReadAuditRecord(AlfaDbReader dbReader, out AlfaStrArray colNames)
         {
-            colNames = new TorlafenStrArray();
+            colNames = new AlfaStrArray();
 
             //sacuvaj polja
             int count = dbReader.GetFieldsCount();
-            TorlafenValArray temp = new TorlafenValArray(count);
+            AlfaValArray temp = new AlfaValArray(count);
             bool isNull = true;
-            TorlafenReference xObjRef = TorlafenReference.Empty;
-            TorlafenReference xToRef = TorlafenReference.Empty;
+            AlfaReference xObjRef = AlfaReference.Empty;
+            AlfaReference xToRef = AlfaReference.Empty;
 
             for (int i = 0; i < count; i++)
             {
@@ -1096,7 +1096,7 @@ namespace TordaFen
                         case TypeCode.String:
                             string stemp = dbReader.GetStringField(i, out isNull);
 
-                            TorlafenStrValue value1 = new TorlafenStrValue();
+                            AlfaStrValue value1 = new AlfaStrValue();
                             if (!isNull)
                                 value1.Set(stemp);
 
@@ -1106,7 +1106,7 @@ namespace TordaFen
                         case TypeCode.Int32:
                             int itemp = dbReader.GetIntField(i, out isNull);
 
-                            TorlafenIntValue intValue = new TorlafenIntValue();
+                            AlfaIntValue intValue = new AlfaIntValue();
                             if (!isNull)
                                 intValue.Set(itemp);
 
@@ -1116,7 +1116,7 @@ namespace TordaFen
                         case TypeCode.Double:
                             double dtemp = dbReader.GetDoubleField(i, out isNull);
 
-                            TorlafenRealValue dValue = new TorlafenRealValue();
+                            AlfaRealValue dValue = new AlfaRealValue();
                             if (!isNull)
                                 dValue.Set(dtemp);
 
@@ -1126,7 +1126,7 @@ namespace TordaFen
                         case TypeCode.DateTime:
                             DateTime ttemp = dbReader.GetDateTimeField(i, out isNull);
 
-                            TorlafenDateTimeValue dtValue = new TorlafenDateTimeValue();
+                            AlfaDateTimeValue dtValue = new AlfaDateTimeValue();
                             if (!isNull)
                                 dtValue.Set(ttemp);
 
@@ -1136,7 +1136,7 @@ namespace TordaFen
                         case TypeCode.Boolean:
                             bool btemp = dbReader.GetBoolField(i, out isNull);
 
-                            TorlafenBoolValue bValue = new TorlafenBoolValue();
+                            AlfaBoolValue bValue = new AlfaBoolValue();
                             if (!isNull)
                                 bValue.Set(btemp);
 
@@ -1146,7 +1146,7 @@ namespace TordaFen
                         case TypeCode.Decimal:
                             double pos = dbReader.GetDoubleField(i, out isNull);
 
-                            TorlafenRealValue posValue = new TorlafenRealValue();
+                            AlfaRealValue posValue = new AlfaRealValue();
                             if (!isNull)
                                 posValue.Set(pos);
 
@@ -1159,11 +1159,11 @@ namespace TordaFen
                             // later values against colNames and the target columns.
                             if (fType == Type.GetType("System.Byte[]"))
                             {
-                                using (TorlafenBuffer mem = new TorlafenBuffer())
+                                using (AlfaBuffer mem = new AlfaBuffer())
                                 {
                                     dbReader.GetBlobField(i, mem, out isNull);
 
-                                    TorlafenBufferValue bufv3 = new TorlafenBufferValue();
+                                    AlfaBufferValue bufv3 = new AlfaBufferValue();
                                     if (!isNull)
                                     {
                                         // The buffer is rewound after filling, so the value reads
@@ -1193,13 +1193,13 @@ namespace TordaFen
         {
             string cName = aReader.ReadString();
             //ako je rec o relacijama
-            if (cName == "TORLAFEN_RELATIONS")
+            if (cName == "ALFA_RELATIONS")
             {
                 return RestoreRelationsAudit(aReader, bRestore, aHook, ref aTotalRecords);
             }
 
             //Vrati aClass, potrebno je zato sto se ne moze restaurirati cela tabela
-            TorlafenClass aClass = DB.ModelSource.FindClassByName(cName);
+            AlfaClass aClass = DB.ModelSource.FindClassByName(cName);
 
             int count = aReader.ReadInt32();
             // An empty block has only the name and a zero count, so nothing else is read from the
@@ -1218,8 +1218,8 @@ namespace TordaFen
                 return false;
             }
 
-            TorlafenValArray vals = null;
-            TorlafenDbWriter dbWriter = null;
+            AlfaValArray vals = null;
+            AlfaDbWriter dbWriter = null;
             // With bRestore false, the records are still read from the stream so the reader moves
             // on to the next class block, but nothing is written. The progress hook is called only
             // once, at the start.
@@ -1239,7 +1239,7 @@ namespace TordaFen
                 for (int o = 0; o < count; o++)
                 {
                     if (vals == null)
-                        vals = new TorlafenValArray();
+                        vals = new AlfaValArray();
                     else
                         vals.Clear();
 
@@ -1256,7 +1256,7 @@ namespace TordaFen
                             if (j >= vals.Count)
                                 break;
 
-                            TorlafenValue val = vals[j];
+                            AlfaValue val = vals[j];
                             if (!vals[j].Defined())
                             {
                                 dbWriter.PutEmptyField(j);
@@ -1277,43 +1277,43 @@ namespace TordaFen
                                     // depending on the column type the archive was read from. Both
                                     // are accepted, and a real is truncated toward zero when
                                     // stored in an int column.
-                                    if (val is TorlafenIntValue)
-                                        dbWriter.PutIntField(j, (val as TorlafenIntValue).Datum);
-                                    if (val is TorlafenRealValue)
-                                        dbWriter.PutIntField(j, (int)(val as TorlafenRealValue).Datum);
+                                    if (val is AlfaIntValue)
+                                        dbWriter.PutIntField(j, (val as AlfaIntValue).Datum);
+                                    if (val is AlfaRealValue)
+                                        dbWriter.PutIntField(j, (int)(val as AlfaRealValue).Datum);
                                     break;
 
                                 case TypeCode.Double:
-                                    if (val is TorlafenIntValue)
-                                        dbWriter.PutDoubleField(j, (val as TorlafenIntValue).Datum);
-                                    if (val is TorlafenRealValue)
-                                        dbWriter.PutDoubleField(j, (val as TorlafenRealValue).Datum);
+                                    if (val is AlfaIntValue)
+                                        dbWriter.PutDoubleField(j, (val as AlfaIntValue).Datum);
+                                    if (val is AlfaRealValue)
+                                        dbWriter.PutDoubleField(j, (val as AlfaRealValue).Datum);
                                     break;
 
                                 case TypeCode.DateTime:
-                                    dbWriter.PutDateTimeField(j, (val as TorlafenDateTimeValue).Datum);
+                                    dbWriter.PutDateTimeField(j, (val as AlfaDateTimeValue).Datum);
                                     break;
 
                                 case TypeCode.Boolean:
                                     bool bFlag = false;
                                     // Booleans may have been archived as numbers. Only exactly 1
                                     // maps to true, and any other number maps to false.
-                                    if (val is TorlafenIntValue && (val as TorlafenIntValue).Datum == 1)
+                                    if (val is AlfaIntValue && (val as AlfaIntValue).Datum == 1)
                                         bFlag = true;
-                                    if (val is TorlafenRealValue && (val as TorlafenRealValue).Datum == 1)
+                                    if (val is AlfaRealValue && (val as AlfaRealValue).Datum == 1)
                                         bFlag = true;
-                                    if (val is TorlafenBoolValue)
-                                        bFlag = (val as TorlafenBoolValue).Datum;
+                                    if (val is AlfaBoolValue)
+                                        bFlag = (val as AlfaBoolValue).Datum;
 
                                     dbWriter.PutBoolField(j, bFlag);
                                     break;
 
                                 case TypeCode.Decimal:
                                     double dValue = 0;
-                                    if (val is TorlafenIntValue)
-                                        dValue = (val as TorlafenIntValue).Datum;
-                                    if (val is TorlafenRealValue)
-                                        dValue = (val as TorlafenRealValue).Datum;
+                                    if (val is AlfaIntValue)
+                                        dValue = (val as AlfaIntValue).Datum;
+                                    if (val is AlfaRealValue)
+                                        dValue = (val as AlfaRealValue).Datum;
                                     dbWriter.PutDoubleField(j, dValue);
                                     break;
 
@@ -1393,8 +1393,8 @@ namespace TordaFen
                 return false;
             }
 
-            TorlafenDbWriter dbWriter = null;
-            TorlafenValArray vals = null;
+            AlfaDbWriter dbWriter = null;
+            AlfaValArray vals = null;
 
 
             if (bRestore)
@@ -1413,7 +1413,7 @@ namespace TordaFen
                 for (int o = 0; o < count; o++)
                 {
                     if (vals == null)
-                        vals = new TorlafenValArray();
+                        vals = new AlfaValArray();
                     else
                         vals.Clear();
 
@@ -1427,7 +1427,7 @@ namespace TordaFen
                             // Unlike the class restore, there is no length guard here. The
                             // archived relation row must have at least as many values as
                             // RELATIONS_AU has columns.
-                            TorlafenValue val = vals[j];
+                            AlfaValue val = vals[j];
                             if (!vals[j].Defined())
                             {
                                 dbWriter.PutEmptyField(j);
@@ -1444,20 +1444,20 @@ namespace TordaFen
                                     // The cast assumes each value keeps its archived kind. A real
                                     // value in an int column, for example, makes the cast null and
                                     // throws.
-                                    dbWriter.PutIntField(j, (val as TorlafenIntValue).Datum);
+                                    dbWriter.PutIntField(j, (val as AlfaIntValue).Datum);
                                     break;
 
                                 case TypeCode.Double:
                                 case TypeCode.Decimal:
-                                    dbWriter.PutDoubleField(j, (val as TorlafenRealValue).Datum);
+                                    dbWriter.PutDoubleField(j, (val as AlfaRealValue).Datum);
                                     break;
 
                                 case TypeCode.DateTime:
-                                    dbWriter.PutDateTimeField(j, (val as TorlafenDateTimeValue).Datum);
+                                    dbWriter.PutDateTimeField(j, (val as AlfaDateTimeValue).Datum);
                                     break;
 
                                 case TypeCode.Boolean:
-                                    dbWriter.PutBoolField(j, (val as TorlafenBoolValue).Datum);
+                                    dbWriter.PutBoolField(j, (val as AlfaBoolValue).Datum);
                                     break;
                             }
                         }
@@ -1500,20 +1500,20 @@ namespace TordaFen
             return true;
         }
 
-        public static TorlafenDataSet GetObjectsLastUpdateDataSet(TorlafenModelSource aMS, TorlafenClass aClass, string aShowProps, string aUserName, DateTime aDate)
+        public static AlfaDataSet GetObjectsLastUpdateDataSet(AlfaModelSource aMS, AlfaClass aClass, string aShowProps, string aUserName, DateTime aDate)
         {
             if (!aClass.Audit)
             {
-                throw new TordaFenException(String.Format(Tr.Translate("Class {0} does not have audit table."), aClass.Name));
+                throw new AlfaCoreException(String.Format(Tr.Translate("Class {0} does not have audit table."), aClass.Name));
             }
 
-            TorlafenStrArray props = new TorlafenStrArray(aShowProps, ',');
-            TorlafenStrArray colNames = new TorlafenStrArray();
+            AlfaStrArray props = new AlfaStrArray(aShowProps, ',');
+            AlfaStrArray colNames = new AlfaStrArray();
             for (int i = 0; i < props.Count; i++)
             {
                 // Names not found on the class are not checked for null here.
-                TorlafenProperty prop = aClass.GetProperty(props[i]);
-                if (prop.Auditable && prop.Type != TorlafenValueType.BriefcasesString)
+                AlfaProperty prop = aClass.GetProperty(props[i]);
+                if (prop.Auditable && prop.Type != AlfaValueType.BriefcasesString)
                 {
                     colNames.Add(aClass.DBFieldName(prop));
                 }
@@ -1522,14 +1522,14 @@ namespace TordaFen
             colNames.Insert(0, "REFSTR");
             colNames.Add("AUDIT_TIME1");
 
-            string sql = "SELECT " + colNames.ToCommaString() + " FROM " + aClass.AuditTableName + " WHERE (AUDIT_TIME1 >= " + TorlafenSql.GetDateSql(aDate, aMS.DatabaseDriver) + " AND AUDIT_USER = '" + aUserName?.Replace("'", "''") + "') ORDER BY AUDIT_TIME1";
-            TorlafenDataSet ds = aMS.GetDataSetSql(sql);
+            string sql = "SELECT " + colNames.ToCommaString() + " FROM " + aClass.AuditTableName + " WHERE (AUDIT_TIME1 >= " + AlfaSql.GetDateSql(aDate, aMS.DatabaseDriver) + " AND AUDIT_USER = '" + aUserName?.Replace("'", "''") + "') ORDER BY AUDIT_TIME1";
+            AlfaDataSet ds = aMS.GetDataSetSql(sql);
 
             for (int i = 0; i < ds.Count; i++)
             {
                 // The reference is attached to each row before REFSTR is dropped, so callers can
                 // still reach the object.
-                ds[i].Reference = new TorlafenReference(ds.GetString(i, "REFSTR"));
+                ds[i].Reference = new AlfaReference(ds.GetString(i, "REFSTR"));
             }
 
             ds.RemoveColumn("REFSTR");
@@ -1537,19 +1537,19 @@ namespace TordaFen
             return ds;
         }
 
-        public static TorlafenStrArray GetObjectExcludedPropsTechNames(TorlafenModelSource aMS, TorlafenReference anObjRef)
+        public static AlfaStrArray GetObjectExcludedPropsTechNames(AlfaModelSource aMS, AlfaReference anObjRef)
         {
-            TorlafenStrArray technames = new TorlafenStrArray();
+            AlfaStrArray technames = new AlfaStrArray();
 
             try
             {
-                TorlafenStrArray props = GetObjectExcludedProps(aMS, anObjRef);
+                AlfaStrArray props = GetObjectExcludedProps(aMS, anObjRef);
                 if (props.Count > 0)
                 {
-                    TorlafenClass c = aMS.FindClassById(anObjRef.ClassId);
+                    AlfaClass c = aMS.FindClassById(anObjRef.ClassId);
                     for (int j = 0; j < props.Count; j++)
                     {
-                        TorlafenProperty prop = c.GetProperty(props[j]);
+                        AlfaProperty prop = c.GetProperty(props[j]);
                         if (prop != null && (!String.IsNullOrEmpty(prop.TechName)))
                         {
                             technames.Add(prop.TechName);
@@ -1573,7 +1573,7 @@ namespace TordaFen
                                     if (!mmc.IsInstTrans && !mmc.IsDefault)
                                         continue;
 
-                                    var fieldColumnNameSuffix = TorlafenTranslationManager.GetDBColNameRTSufix(aMS.MultiCultureManager.DefaultCulture.BaseCulture, mmc.BaseCulture);
+                                    var fieldColumnNameSuffix = AlfaTranslationManager.GetDBColNameRTSufix(aMS.MultiCultureManager.DefaultCulture.BaseCulture, mmc.BaseCulture);
                                     technames.Add(prop.TechName + fieldColumnNameSuffix);
                                 }
                             }
@@ -1595,14 +1595,14 @@ namespace TordaFen
         /// - problem nastaje kada se ubacuju poruke u sekvence itd (zahteva se izuzimanje dela polja, a mozda uopste ne mora biti razlika 
         /// u podesavanju nur i audit)
         /// </summary>
-        public static TorlafenStrArray GetObjectExcludedProps(TorlafenModelSource aMS, TorlafenReference anObjRef)
+        public static AlfaStrArray GetObjectExcludedProps(AlfaModelSource aMS, AlfaReference anObjRef)
         {
-            TorlafenStrArray ar = null;
+            AlfaStrArray ar = null;
             try
             {
-                if (!TorlafenReference.IsNullOrEmpty(anObjRef))
+                if (!AlfaReference.IsNullOrEmpty(anObjRef))
                 {
-                    TorlafenClass c = aMS.FindClassById(anObjRef.ClassId);
+                    AlfaClass c = aMS.FindClassById(anObjRef.ClassId);
                     string obj_stereotype = "";
                     // Excluded properties come from class settings keyed by "Class:Stereotype"
                     // when the object has a stereotype, otherwise by the class name alone. An
@@ -1622,7 +1622,7 @@ namespace TordaFen
                     {
                         classKey = c.Name;
                     }
-                    TorlafenClassSettings cs = aMS.Solution.GetClassSettings(classKey, false);
+                    AlfaClassSettings cs = aMS.Solution.GetClassSettings(classKey, false);
                     if (cs != null)
                     {
                         ar = cs.GetExcludedProperties();
@@ -1635,14 +1635,14 @@ namespace TordaFen
             }
             if (ar == null)
             {
-                ar = new TorlafenStrArray();
+                ar = new AlfaStrArray();
             }
             return ar;
         }
 
-        public static TorlafenDataSet GetObjectAuditDataSet(TorlafenModelSource aMS, TorlafenReference anObjRef, int aMaxRecords)
+        public static AlfaDataSet GetObjectAuditDataSet(AlfaModelSource aMS, AlfaReference anObjRef, int aMaxRecords)
         {
-            TorlafenClass aClass = aMS.FindClassById(anObjRef.ClassId);
+            AlfaClass aClass = aMS.FindClassById(anObjRef.ClassId);
             if (aClass == null)
             {
                 return null;
@@ -1650,11 +1650,11 @@ namespace TordaFen
 
             if (!aClass.Audit)
             {
-                throw new TordaFenException(String.Format(Tr.Translate("Class {0} does not have audit table."), aClass.Name));
+                throw new AlfaCoreException(String.Format(Tr.Translate("Class {0} does not have audit table."), aClass.Name));
             }
 
             string sql = "SELECT * FROM " + aClass.AuditTableName + " WHERE REFSTR = '" + anObjRef + "' ORDER BY AUDIT_TIME1";
-            TorlafenDataSet ds = aMS.GetDataSetSql(sql, aMaxRecords);
+            AlfaDataSet ds = aMS.GetDataSetSql(sql, aMaxRecords);
 
             if (ds == null)
             {
@@ -1667,7 +1667,7 @@ namespace TordaFen
             ds.RemoveColumn("INSTGUID");
 
             //brise kolone koje nemaju smisla
-            TorlafenStrArray excludedProps = GetObjectExcludedPropsTechNames(aMS, anObjRef);
+            AlfaStrArray excludedProps = GetObjectExcludedPropsTechNames(aMS, anObjRef);
             for (int i = 0; i < excludedProps.Count; i++)
             {
                 int ix = ds.GetColIndex(excludedProps[i]);
@@ -1692,7 +1692,7 @@ namespace TordaFen
                     continue;
                 }
 
-                TorlafenProperty prop = aClass.GetPropertyByTechName(sprop);
+                AlfaProperty prop = aClass.GetPropertyByTechName(sprop);
                 if (prop != null)
                 {
                     ds.Columns[i] = prop.Name;
@@ -1700,14 +1700,14 @@ namespace TordaFen
             }
 
 
-            ds.InsertColumn(0, "AUDIT EVENT", TorlafenValueType.String);
+            ds.InsertColumn(0, "AUDIT EVENT", AlfaValueType.String);
             // The relation columns are inserted right after where DELETE_USER stood, and they use
             // the index taken before AUDIT EVENT was inserted at 0. AUDIT EVENT shifts every
             // column by one, so the three columns land one position earlier than delcol would
             // suggest.
-            ds.InsertColumn(delcol + 1, "REL FROM", TorlafenValueType.String);
-            ds.InsertColumn(delcol + 2, "RELATION", TorlafenValueType.String);
-            ds.InsertColumn(delcol + 3, "REL TO", TorlafenValueType.String);
+            ds.InsertColumn(delcol + 1, "REL FROM", AlfaValueType.String);
+            ds.InsertColumn(delcol + 2, "RELATION", AlfaValueType.String);
+            ds.InsertColumn(delcol + 3, "REL TO", AlfaValueType.String);
 
             //svim popunjava audit event i postavlja im tag Changed
             for (int i = 0; i < ds.Count; i++)
@@ -1737,7 +1737,7 @@ namespace TordaFen
 
             //linkuje ga sa relacijama, odnosi se na tekuci object
             sql = "SELECT * FROM RELATIONS_AU WHERE (FROMREF = '" + anObjRef + "' OR TOREF = '" + anObjRef + "') ORDER BY AUDIT_TIME1";
-            TorlafenDataSet ds1 = aMS.GetDataSetSql(sql, aMaxRecords);
+            AlfaDataSet ds1 = aMS.GetDataSetSql(sql, aMaxRecords);
 
             // Excluded properties are cached per source object, so each FROMREF is resolved once.
             // The exclusion is always taken from the source side, even when the current object is
@@ -1746,17 +1746,17 @@ namespace TordaFen
 
             for (int i = 0; i < ds1.Count; i++)
             {
-                TorlafenReference fromRef = ds1.GetReference(i, "FROMREF");
-                TorlafenReference toRef = ds1.GetReference(i, "TOREF");
+                AlfaReference fromRef = ds1.GetReference(i, "FROMREF");
+                AlfaReference toRef = ds1.GetReference(i, "TOREF");
                 string stringProp = ds1.GetString(i, "PROPERTY");
                 if (hEx.ContainsKey(fromRef))
                 {
-                    if (((TorlafenStrArray)hEx[fromRef]).Contains(stringProp))
+                    if (((AlfaStrArray)hEx[fromRef]).Contains(stringProp))
                         continue;
                 }
                 else
                 {
-                    TorlafenStrArray expProps = GetObjectExcludedProps(aMS, fromRef);
+                    AlfaStrArray expProps = GetObjectExcludedProps(aMS, fromRef);
                     hEx[fromRef] = expProps;
                     if (expProps.Contains(stringProp))
                         continue;
@@ -1809,7 +1809,7 @@ namespace TordaFen
 
 
             ds.RemoveColumn("AUDIT_TIME2");
-            ds.RemoveColumn("TORLAFEN_INSTID");
+            ds.RemoveColumn("ALFA_INSTID");
 
             ds.RenameColumn("AUDIT_TIME1", "AUDIT TIME");
             ds.RenameColumn("AUDIT_USER", "AUDIT USER");
@@ -1821,13 +1821,13 @@ namespace TordaFen
             return ds;
         }
 
-        public static TorlafenDataSet GetObjectsLastUpdate(TorlafenModelSource aMS, TorlafenRefArray refs)
+        public static AlfaDataSet GetObjectsLastUpdate(AlfaModelSource aMS, AlfaRefArray refs)
         {
             Hashtable l = new Hashtable();
-            TorlafenRefArray zrefs = new TorlafenRefArray(refs.Count);
+            AlfaRefArray zrefs = new AlfaRefArray(refs.Count);
             for (int i = 0; i < refs.Count; i++)
             {
-                TorlafenReference refa = refs[i];
+                AlfaReference refa = refs[i];
 
                 if (refa.IsEmpty)
                     continue;
@@ -1843,14 +1843,14 @@ namespace TordaFen
                 zrefs.Add(refa);
             }
 
-            TorlafenDataSet ds = new TorlafenDataSet();
+            AlfaDataSet ds = new AlfaDataSet();
             ds.ModelSource = aMS;
-            ds.AddColumn("LastUpdate", TorlafenValueType.DateTime);
+            ds.AddColumn("LastUpdate", AlfaValueType.DateTime);
 
             int previousClassId;
             while (zrefs.Count > 0)
             {
-                TorlafenRefArray zar = new TorlafenRefArray();
+                AlfaRefArray zar = new AlfaRefArray();
                 // References are taken one class at a time. A zero class id ends the loop, which
                 // leaves any remaining references unprocessed.
                 previousClassId = aMS.SortReferencesByClass(zrefs, zar);
@@ -1859,7 +1859,7 @@ namespace TordaFen
                     break;
                 }
 
-                TorlafenClass cc = aMS.FindClassById(zar[0].ClassId);
+                AlfaClass cc = aMS.FindClassById(zar[0].ClassId);
                 if (cc != null)
                 {
                     if (cc.Audit)
@@ -1868,7 +1868,7 @@ namespace TordaFen
                         string selWhere = "";
                         for (int i = 0; i < zar.Count; i++)
                         {
-                            TorlafenReference refa = zar[i];
+                            AlfaReference refa = zar[i];
                             if (i > 0)
                                 selWhere = selWhere + " OR ";
 
@@ -1878,8 +1878,8 @@ namespace TordaFen
                         // Only open rows, where AUDIT_TIME2 is null, give an object's current last
                         // update.
                         string sql = "SELECT REFSTR,AUDIT_TIME1 FROM " + cc.AuditTableName + " WHERE (" + selWhere + ") AND AUDIT_TIME2 IS NULL";
-                        TorlafenDataSet ds1 = aMS.GetDataSetSql(sql);
-                        if (!TorlafenDataSet.IsNullOrEmpty(ds1))
+                        AlfaDataSet ds1 = aMS.GetDataSetSql(sql);
+                        if (!AlfaDataSet.IsNullOrEmpty(ds1))
                         {
                             for (int i = 0; i < ds1.Count; i++)
                             {
@@ -1888,11 +1888,11 @@ namespace TordaFen
                                 if (dt == DateTime.MinValue)
                                     continue;
 
-                                TorlafenReference refa = new TorlafenReference(sref);
+                                AlfaReference refa = new AlfaReference(sref);
                                 //ako je u listi torlafen referenci koja je upisana u databrowser
                                 if (l[refa] != null)
                                 {
-                                    TorlafenDataSetRow row = null;
+                                    AlfaDataSetRow row = null;
                                     int nrow = (int)l[refa];
                                     if (nrow == -1)
                                     {
@@ -1920,7 +1920,7 @@ namespace TordaFen
                         selWhere = "";
                         for (int i = 0; i < zar.Count; i++)
                         {
-                            TorlafenReference refa = zar[i];
+                            AlfaReference refa = zar[i];
 
                             if (i > 0)
                                 selWhere = selWhere + " OR ";
@@ -1932,7 +1932,7 @@ namespace TordaFen
                         // deleted relation uses its deletion time, otherwise its creation time.
                         sql = "SELECT FROMREF,AUDIT_TIME1,AUDIT_TIME2 FROM RELATIONS_AU WHERE (" + selWhere + ") AND (AUDIT_TIME2 IS NULL OR DELETE_USER IS NOT NULL)";
                         ds1 = aMS.GetDataSetSql(sql);
-                        if (!TorlafenDataSet.IsNullOrEmpty(ds1))
+                        if (!AlfaDataSet.IsNullOrEmpty(ds1))
                         {
                             for (int i = 0; i < ds1.Count; i++)
                             {
@@ -1944,12 +1944,12 @@ namespace TordaFen
                                 if (dt2 == DateTime.MinValue)
                                     continue;
 
-                                TorlafenReference refa = new TorlafenReference(sref);
+                                AlfaReference refa = new AlfaReference(sref);
 
                                 // ako je u novoj listi alfaref-a
                                 if (l[refa] != null)
                                 {
-                                    TorlafenDataSetRow row = null;
+                                    AlfaDataSetRow row = null;
                                     int nrow = (int)l[refa];
                                     if (nrow == -1)
                                     {
@@ -1978,26 +1978,26 @@ namespace TordaFen
             return ds;
         }
 
-        public void SqueezeAuditTable(TorlafenClass aClass)
+        public void SqueezeAuditTable(AlfaClass aClass)
         {
             string sauTable = aClass.AuditTableName;
             try
             {
                 //pravi indeks za sazimanje audit-a
-                string create_sql = $"CREATE INDEX AU_{aClass.Id}_SQZ ON {sauTable} (TORLAFEN_INSTID, AUDIT_TR, AUDIT_TIME2, DELETE_USER)";
+                string create_sql = $"CREATE INDEX AU_{aClass.Id}_SQZ ON {sauTable} (ALFA_INSTID, AUDIT_TR, AUDIT_TIME2, DELETE_USER)";
                 db.ExecuteSql(create_sql);
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
             }
 
             try
             {
-                TorlafenDbReader dr1 = db.CreateReader();
+                AlfaDbReader dr1 = db.CreateReader();
 
                 //izvuci sve instid objekta koji su fizicki obrisani (AUDIT_TIME2 NOT NULL)
-                string sql = @"SELECT DISTINCT TORLAFEN_INSTID, REFSTR FROM {0} WHERE (AUDIT_TIME2 IS NOT NULL AND AUDIT_TR IS NOT NULL AND DELETE_USER IS NULL)";
+                string sql = @"SELECT DISTINCT ALFA_INSTID, REFSTR FROM {0} WHERE (AUDIT_TIME2 IS NOT NULL AND AUDIT_TR IS NOT NULL AND DELETE_USER IS NULL)";
                 sql = String.Format(sql, sauTable);
                 Hashtable hDel = new Hashtable();
                 try
@@ -2033,7 +2033,7 @@ namespace TordaFen
                     countDel++;
 
                     int instId = (int)eDel.Key;
-                    sql = @"SELECT * FROM {0} WHERE (TORLAFEN_INSTID = {1} AND AUDIT_TIME2 IS NOT NULL AND AUDIT_TR IS NOT NULL AND DELETE_USER IS NULL) ORDER BY AUDIT_TIME2";
+                    sql = @"SELECT * FROM {0} WHERE (ALFA_INSTID = {1} AND AUDIT_TIME2 IS NOT NULL AND AUDIT_TR IS NOT NULL AND DELETE_USER IS NULL) ORDER BY AUDIT_TIME2";
                     sql = String.Format(sql, sauTable, instId);
 
                     Hashtable hDel1 = new Hashtable();
@@ -2123,9 +2123,9 @@ namespace TordaFen
                                 // The last-update property and the last-update-user property are
                                 // blanked before comparing. Two rows that differ only in who saved
                                 // them, or when, therefore count as identical and can be squeezed.
-                                if (names[i].Equals(TorlafenInstance.LastUpdateProperty))
+                                if (names[i].Equals(AlfaInstance.LastUpdateProperty))
                                     value = null;
-                                if (names[i].Equals(TorlafenInstance.LastUpdateUserProperty))
+                                if (names[i].Equals(AlfaInstance.LastUpdateUserProperty))
                                     value = null;
 
                                 newVals[i] = value;
@@ -2209,7 +2209,7 @@ namespace TordaFen
                                 // AUDIT_TIME2 not null and DELETE_USER null. Because of this, the
                                 // current open row and any deletion record are never touched, even
                                 // if they share a transaction id.
-                                sql = String.Format("DELETE FROM {0} WHERE TORLAFEN_INSTID = {1} AND AUDIT_TR = '{2}' AND AUDIT_TIME2 IS NOT NULL AND DELETE_USER IS NULL", sauTable, instId, transaction);
+                                sql = String.Format("DELETE FROM {0} WHERE ALFA_INSTID = {1} AND AUDIT_TR = '{2}' AND AUDIT_TIME2 IS NOT NULL AND DELETE_USER IS NULL", sauTable, instId, transaction);
                                 db.ExecuteSql(sql);
                             }
 
@@ -2220,7 +2220,7 @@ namespace TordaFen
                                 {
                                     string transaction = (string)eDel2.Key;
                                     DateTime dtime = (DateTime)eDel2.Value;
-                                    sql = String.Format("UPDATE {0} SET AUDIT_TIME2 = {3} WHERE TORLAFEN_INSTID = {1} AND AUDIT_TR = '{2}' AND AUDIT_TIME2 IS NOT NULL AND DELETE_USER IS NULL", sauTable, instId, transaction, TorlafenSql.GetDateTimeSql(dtime, db.DriverType));
+                                    sql = String.Format("UPDATE {0} SET AUDIT_TIME2 = {3} WHERE ALFA_INSTID = {1} AND AUDIT_TR = '{2}' AND AUDIT_TIME2 IS NOT NULL AND DELETE_USER IS NULL", sauTable, instId, transaction, AlfaSql.GetDateTimeSql(dtime, db.DriverType));
                                     db.ExecuteSql(sql);
                                 }
                             }
@@ -2241,7 +2241,7 @@ namespace TordaFen
                 try
                 {
                     //brise indeks za sazimanje audit-a
-                    if (db.DriverType == TorlafenDbDriverType.Oracle)
+                    if (db.DriverType == AlfaDbDriverType.Oracle)
                     {
                         string drop_sql = $"DROP INDEX AU_{aClass.Id}_SQZ";
                         db.ExecuteSql(drop_sql);
@@ -2254,7 +2254,7 @@ namespace TordaFen
                 }
                 catch (Exception e)
                 {
-                    LogHelper.WriteDebug(LogSubjects.TorlafenDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
+                    LogHelper.WriteDebug(LogSubjects.AlfaDiag, e.Message, e, false, System.Reflection.MethodInfo.GetCurrentMethod().Name);
                 }
             }
         }

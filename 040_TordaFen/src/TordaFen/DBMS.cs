@@ -1,46 +1,46 @@
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Контейнер для создания инструкции перестройки объектов (в частности, группы свойств класса)
     /// </summary>
-    public class TorlafenClassRebuildItem
+    public class AlfaClassRebuildItem
     {
-        private TorlafenProperty oldProp;
-        private TorlafenProperty newProp;
-        private TorlafenClassRebuildOperation operation;
+        private AlfaProperty oldProp;
+        private AlfaProperty newProp;
+        private AlfaClassRebuildOperation operation;
 
         /// <summary>
         /// Создает элемент плана перестройки класса со старым свойством, новым свойством и операцией, которую нужно произвести
         /// </summary>
-		public TorlafenClassRebuildItem(TorlafenProperty anOldProp, TorlafenProperty aNewProp)
+		public AlfaClassRebuildItem(AlfaProperty anOldProp, AlfaProperty aNewProp)
         {
             // Operation keeps the enum's default value until it is set through the property.
             oldProp = anOldProp;
             newProp = aNewProp;
         }
 
-        public TorlafenClassRebuildItem(TorlafenProperty anOldProp, TorlafenProperty aNewProp, TorlafenClassRebuildOperation anOperation)
+        public AlfaClassRebuildItem(AlfaProperty anOldProp, AlfaProperty aNewProp, AlfaClassRebuildOperation anOperation)
         {
             oldProp = anOldProp;
             newProp = aNewProp;
             operation = anOperation;
         }
 
-		public TorlafenProperty OldProp
+		public AlfaProperty OldProp
 		{
 			get { return oldProp; }
             set { oldProp = value; }
         }
 
-		public TorlafenProperty NewProp
+		public AlfaProperty NewProp
 		{
 			get { return newProp; }
             set { newProp = value; }
         }
 
-		public  TorlafenClassRebuildOperation Operation
+		public  AlfaClassRebuildOperation Operation
 		{
 			get { return operation; }
             set { operation = value; }
@@ -54,17 +54,17 @@ namespace TordaFen
     /// класса копировать данные и в какой вставлять (возможно, полностью значения аттрибутов)
     /// будут не копироваться.
     /// </summary>
-    public class TorlafenClassRebuildPlan : QuanoLix.TorlafenObjectArray
+    public class AlfaClassRebuildPlan : QuanoLix.AlfaObjectArray
     {
-        private TorlafenClass oldClass;
-        private TorlafenClass newClass;
+        private AlfaClass oldClass;
+        private AlfaClass newClass;
         
         /// <summary>
         /// Конструктор инструкции перестройки
         /// </summary>
         /// <param name="anOldClass">Ссылка на класс до начала перестройки</param>
         /// <param name="aNewClass">Ссылка на класс, который будет создан в результате перестройки (вообще должен совпадать с аргументом для GetClass в конце перестройки)</param>
-		public TorlafenClassRebuildPlan(TorlafenClass anOldClass, TorlafenClass aNewClass)
+		public AlfaClassRebuildPlan(AlfaClass anOldClass, AlfaClass aNewClass)
         {
             oldClass = anOldClass;
             newClass = aNewClass;
@@ -73,7 +73,7 @@ namespace TordaFen
         /// <summary>
         /// Класс до перестройки
         /// </summary>
-		public TorlafenClass OldClass
+		public AlfaClass OldClass
         {
             get { return oldClass; }
         }
@@ -81,7 +81,7 @@ namespace TordaFen
         /// <summary>
         /// Новый (после перестройки) класс
         /// </summary>
-		public TorlafenClass NewClass
+		public AlfaClass NewClass
         {
             get { return newClass; }
         }
@@ -89,9 +89,9 @@ namespace TordaFen
         /// <summary>
         /// Шаг перестройки под номером index
         /// </summary>
-		public TorlafenClassRebuildItem this [int index]
+		public AlfaClassRebuildItem this [int index]
         {
-            get {return (TorlafenClassRebuildItem)(base [index]);}
+            get {return (AlfaClassRebuildItem)(base [index]);}
             set { base [index] = value;}
         }
 
@@ -109,10 +109,10 @@ namespace TordaFen
             for (int i = 0; i < oldClass.GlobalProperties.Count; i++)
             {
                 //  Ищем в новом классе аналог текущего свойства
-                TorlafenProperty oldClassProp = oldClass.GlobalProperties[i];
+                AlfaProperty oldClassProp = oldClass.GlobalProperties[i];
                 // Lookup goes by name first and then by Guid, so a property whose name changed is
                 // still matched to its counterpart.
-                TorlafenProperty newClassProp = newClass.GetProperty(oldClassProp.Name);
+                AlfaProperty newClassProp = newClass.GetProperty(oldClassProp.Name);
                 if (newClassProp == null)
                     newClassProp = newClass.GetPropertyByGuid(oldClassProp.Guid);
                 //  Если не нашли - уже чего-то не так
@@ -134,8 +134,8 @@ namespace TordaFen
             // trivial.
             for (int i = 0; i < Count; i++)
             {
-                if (this[i].Operation != TorlafenClassRebuildOperation.RenameAttribute && 
-                    this[i].Operation != TorlafenClassRebuildOperation.RenameRelation)
+                if (this[i].Operation != AlfaClassRebuildOperation.RenameAttribute && 
+                    this[i].Operation != AlfaClassRebuildOperation.RenameRelation)
                 {
                     renamed = false;
                     break;

@@ -4,7 +4,7 @@ using System.Linq;
 using QuanoLix;
 using System.Globalization;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Checks model classes and properties against the database by creating and dropping trial
@@ -12,7 +12,7 @@ namespace TordaFen
     /// </summary>
     public class DBSchemeManager
     {
-        private TorlafenModelSource ms;
+        private AlfaModelSource ms;
 
         public const string RichTextFieldSuffix = "RT";
         public const string PlainTextFieldSuffix = "PT";
@@ -23,9 +23,9 @@ namespace TordaFen
         /// or less, the invariant LCID and duplicates are dropped. For example, default -1 with
         /// {1033, 1049} and translatable gives 1033, 1049.
         /// </summary>
-        public static IEnumerable<int> GetRichTextCultureIds(TorlafenIntArray aSupportedCids, bool bIsTranslatable, int defaultMMCulture)
+        public static IEnumerable<int> GetRichTextCultureIds(AlfaIntArray aSupportedCids, bool bIsTranslatable, int defaultMMCulture)
         {
-            var colNames = new TorlafenIntArray();
+            var colNames = new AlfaIntArray();
             // A default of -1 or the invariant LCID falls back to 1033, so there is always at
             // least one rich-text column.
             if (defaultMMCulture == -1 || defaultMMCulture == CultureInfo.InvariantCulture.LCID)
@@ -38,14 +38,14 @@ namespace TordaFen
             return colNames.Cast<int>().Where(cid => cid > 0 && cid != CultureInfo.InvariantCulture.LCID).Distinct(); //multicultural postfieldnames
         }
 
-        public static IEnumerable<string> GetRichTextFieldNames(string aCultureNeutralFieldName, TorlafenIntArray aSupportedCids, bool bIsTranslatable, int defaultMMCulture)
+        public static IEnumerable<string> GetRichTextFieldNames(string aCultureNeutralFieldName, AlfaIntArray aSupportedCids, bool bIsTranslatable, int defaultMMCulture)
         {
             // The same fallback is repeated here because the default culture is passed on to the
             // suffix builder as well as to GetRichTextCultureIds.
             if (defaultMMCulture == -1 || defaultMMCulture == CultureInfo.InvariantCulture.LCID)
                 defaultMMCulture = 1033;
 
-            return GetRichTextCultureIds(aSupportedCids, bIsTranslatable, defaultMMCulture).Select(cid => aCultureNeutralFieldName + TorlafenTranslationManager.GetDBColNameRTSufix(defaultMMCulture, cid));
+            return GetRichTextCultureIds(aSupportedCids, bIsTranslatable, defaultMMCulture).Select(cid => aCultureNeutralFieldName + AlfaTranslationManager.GetDBColNameRTSufix(defaultMMCulture, cid));
         }
 
         public static string GetRichTextFieldDbSuffix(int aDataCulture)
@@ -56,26 +56,26 @@ namespace TordaFen
             return ((aDataCulture == CultureInfo.InvariantCulture.LCID ? 1033 : aDataCulture).ToString(CultureInfo.InvariantCulture) + RichTextFieldSuffix);
         }
 
-        public DBSchemeManager(TorlafenModelSource aMS)
+        public DBSchemeManager(AlfaModelSource aMS)
         {
             ms = aMS;
         }
 
         //Создает и заполняет dataset с информацией о классах схемы
         //В записях указываются проблемы с таблицами и полями если таковые есть
-        public TorlafenDataSet CheckClassModel()
+        public AlfaDataSet CheckClassModel()
         {
-            TorlafenDataSet ds;
-            ds = new TorlafenDataSet();
-            ds.AddColumn("Class", TorlafenValueType.atString, true);
-            ds.AddColumn("ClassTechName", TorlafenValueType.atString, false);
-            ds.AddColumn("Property", TorlafenValueType.atString, true);
-            ds.AddColumn("PropertyTechName", TorlafenValueType.atString, false);
-            ds.AddColumn("Language", TorlafenValueType.atInteger, false);
-            ds.AddColumn("Exception", TorlafenValueType.atBlob, false);
-            ds.AddColumn("Sql", TorlafenValueType.atBlob, false);
+            AlfaDataSet ds;
+            ds = new AlfaDataSet();
+            ds.AddColumn("Class", AlfaValueType.atString, true);
+            ds.AddColumn("ClassTechName", AlfaValueType.atString, false);
+            ds.AddColumn("Property", AlfaValueType.atString, true);
+            ds.AddColumn("PropertyTechName", AlfaValueType.atString, false);
+            ds.AddColumn("Language", AlfaValueType.atInteger, false);
+            ds.AddColumn("Exception", AlfaValueType.atBlob, false);
+            ds.AddColumn("Sql", AlfaValueType.atBlob, false);
 
-            TorlafenIntArray aCultureIds = ms.SourceManager.MultiCultureManager.DataCultures;
+            AlfaIntArray aCultureIds = ms.SourceManager.MultiCultureManager.DataCultures;
             // A -1 is put at position 0 to stand for the culture-neutral column. That column is
             // tried for every property, while real culture ids are tried only for translatable
             // ones. This changes the array that DataCultures returned.
@@ -102,11 +102,11 @@ namespace TordaFen
                     }
                     catch (Exception e)
                     {
-                        ds[ds.Count - 1].RowInfo = new TorlafenDataSetRowInfo(System.Drawing.Color.Black, System.Drawing.Color.Yellow);
+                        ds[ds.Count - 1].RowInfo = new AlfaDataSetRowInfo(System.Drawing.Color.Black, System.Drawing.Color.Yellow);
                         ds.PutValue(ds.Count - 1, "Exception", e.Message);
                         continue;
                     }
-                    TorlafenPropertyArray aProps = aClass.GlobalProperties;
+                    AlfaPropertyArray aProps = aClass.GlobalProperties;
                     for (int j = 0; j < aProps.Count; j++)
                     {
                         var aProp = aProps[j];
@@ -156,7 +156,7 @@ namespace TordaFen
             // Adds one row for a property and culture and runs the trial. The Language value is
             // written only on success and only for real cultures. On failure the row is
             // highlighted and the message is stored.
-            void AddRecordToDataSetAndExecuteTryMethod(TorlafenDataSet aDs, TorlafenClass aClass, TorlafenProperty aProp, int aCultureId, Action aTryMethod)
+            void AddRecordToDataSetAndExecuteTryMethod(AlfaDataSet aDs, AlfaClass aClass, AlfaProperty aProp, int aCultureId, Action aTryMethod)
             {
                 aDs.AddEmptyRow();
                 int row = aDs.Count - 1; 
@@ -172,14 +172,14 @@ namespace TordaFen
                 }
                 catch (Exception e)
                 {
-                    aDs[row].RowInfo = new TorlafenDataSetRowInfo(System.Drawing.Color.Black, System.Drawing.Color.Yellow);
+                    aDs[row].RowInfo = new AlfaDataSetRowInfo(System.Drawing.Color.Black, System.Drawing.Color.Yellow);
                     aDs.PutValue(row, "Exception", e.Message);
                     aDs.PutValue(row, "Sql", sql);
                 }
             }
         }
 
-        public void TryClass(TorlafenClass aClass, string aTableName)
+        public void TryClass(AlfaClass aClass, string aTableName)
         {
             ms.TryClassTable(aClass.Id, aTableName);
         }
@@ -192,7 +192,7 @@ namespace TordaFen
         public void TryDBClassTable(int aClassId, string aTableName, bool bIntegrated)
         {
             if (ms.DB == null)
-                throw new TordaFenException(Tr.Translate("No database to check class table name"));
+                throw new AlfaCoreException(Tr.Translate("No database to check class table name"));
 
             if (!bIntegrated)
                 ms.DB.StartTransactionInternal();
@@ -213,11 +213,11 @@ namespace TordaFen
                 // ExecuteSql is the result being looked for.
                 string sql = "CREATE TABLE " + aTableName + " (";
 
-                sql = sql + "REFSTR " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 16, true) + ",";
-                sql = sql + "INSTGUID " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 33, true) + ",";
-                sql = sql + "INTERNALREFS " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Blob, 0, true) + ",";
-                sql = sql + "LASTUPDATE " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Date, 0, true) + ",";
-                sql = sql + "MANDATEMASK " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Integer, 0, true) + ",";
+                sql = sql + "REFSTR " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 16, true) + ",";
+                sql = sql + "INSTGUID " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true) + ",";
+                sql = sql + "INTERNALREFS " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Blob, 0, true) + ",";
+                sql = sql + "LASTUPDATE " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true) + ",";
+                sql = sql + "MANDATEMASK " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true) + ",";
 
                 // The primary key name is built from the class id, so that trial tables of
                 // different classes never reuse a constraint name.
@@ -247,7 +247,7 @@ namespace TordaFen
             }
         }
 
-        private string GetTechName(TorlafenProperty aProp, int aCID)
+        private string GetTechName(AlfaProperty aProp, int aCID)
         {
             string sPropName;
             //имя поля
@@ -265,7 +265,7 @@ namespace TordaFen
 
         }
 
-        private static string GetRichTextPropTechName(TorlafenProperty aProp, int aCID, int defaultMMCulture)
+        private static string GetRichTextPropTechName(AlfaProperty aProp, int aCID, int defaultMMCulture)
         {
             //имя поля
             var aPropertyName = string.IsNullOrEmpty(aProp.TechName) ? aProp.Name : aProp.TechName;
@@ -276,12 +276,12 @@ namespace TordaFen
 
         public static string GetRichTextPropDBFieldName(string aPropTechName, int aCID, int defaultMMCulture)
         {
-            string sFieldNameSufix = TorlafenTranslationManager.GetDBColNameRTSufix(defaultMMCulture, aCID);
+            string sFieldNameSufix = AlfaTranslationManager.GetDBColNameRTSufix(defaultMMCulture, aCID);
 
             return aPropTechName + sFieldNameSufix;
         }
 
-        public void TryRichTextProperty(TorlafenProperty aProp, int aCID, ref string aSql)
+        public void TryRichTextProperty(AlfaProperty aProp, int aCID, ref string aSql)
         {
             var defaultCulture = ms.MultiCultureManager.DefaultCulture.BaseCulture;
             string sPropName = GetRichTextPropTechName(aProp, aCID, defaultCulture);
@@ -289,7 +289,7 @@ namespace TordaFen
             ms.TryPropertyField(sPropName, aProp.Type, aProp.Size, ref aSql);
         }
 
-        public void TryProperty(TorlafenProperty aProp, int aCID, ref string aSql)
+        public void TryProperty(AlfaProperty aProp, int aCID, ref string aSql)
         {
             //не персистентное свойство не нужно создавать в представлении
             //только реальные свойства должны создаваться в представлении
@@ -297,7 +297,7 @@ namespace TordaFen
                 return;
 
             //Это свойство этого не мне при создании таблиц и хранимых процедур, но мне придется пропустить создание в базе данных
-            if (aProp.Type == TorlafenValueType.atAny)
+            if (aProp.Type == AlfaValueType.atAny)
                 return;
 
             string sPropName = GetTechName(aProp, aCID);
@@ -305,7 +305,7 @@ namespace TordaFen
             ms.TryPropertyField(sPropName, aProp.Type, aProp.Size, ref aSql);
         }
 
-        public void TryDBProperty(TorlafenProperty aProp, int aCID, ref string aSql, bool bIntegrated)
+        public void TryDBProperty(AlfaProperty aProp, int aCID, ref string aSql, bool bIntegrated)
         {
             //не персистентное свойство не нужно создавать в представлении
             //только реальные свойства должны создаваться в представлении
@@ -313,7 +313,7 @@ namespace TordaFen
                 return;
 
             //Это свойство этого не мне при создании таблиц и хранимых процедур, но мне придется пропустить создание в базе данных
-            if (aProp.Type == TorlafenValueType.atAny)
+            if (aProp.Type == AlfaValueType.atAny)
                 return;
 
 
@@ -322,7 +322,7 @@ namespace TordaFen
             TryDBPropertyField(sPropName, aProp.Type, aProp.Size, ref aSql, bIntegrated);
         }
 
-        public void TryDBRichTextProperty(TorlafenProperty aProp, int aCID, ref string aSql, bool bIntegrated)
+        public void TryDBRichTextProperty(AlfaProperty aProp, int aCID, ref string aSql, bool bIntegrated)
         {
             //не персистентное свойство не нужно создавать в представлении
             //только реальные свойства должны создаваться в представлении
@@ -330,7 +330,7 @@ namespace TordaFen
                 return;
 
             //Это свойство этого не мне при создании таблиц и хранимых процедур, но мне придется пропустить создание в базе данных
-            if (aProp.Type == TorlafenValueType.atAny)
+            if (aProp.Type == AlfaValueType.atAny)
                 return;
 
 
@@ -340,14 +340,14 @@ namespace TordaFen
             TryDBPropertyField(sPropName, aProp.Type, aProp.Size, ref aSql, bIntegrated);
         }
 
-        public void TryDBPropertyField(string aFieldName, TorlafenValueType aPropType, int aPropSize, ref string aSql, bool bIntegrated)
+        public void TryDBPropertyField(string aFieldName, AlfaValueType aPropType, int aPropSize, ref string aSql, bool bIntegrated)
         {
             // atAny has no column mapping, so it is skipped before any database access.
-            if (aPropType == TorlafenValueType.atAny)
+            if (aPropType == AlfaValueType.atAny)
                 return;
 
             if (ms.DB == null)
-                throw new TordaFenException(Tr.Translate("No database to check property field name"));
+                throw new AlfaCoreException(Tr.Translate("No database to check property field name"));
 
             if (!bIntegrated)
                 ms.DB.StartTransactionInternal();
@@ -356,7 +356,7 @@ namespace TordaFen
                 string sName;
                 // Every field trial reuses one fixed table name. It is dropped both before and
                 // after use, so repeated trials do not collide.
-                sName = "TORLAFEN_TEST_1";
+                sName = "ALFA_TEST_1";
 
                 try
                 {
@@ -369,7 +369,7 @@ namespace TordaFen
 
                 string sql = "CREATE TABLE " + sName + " (";
 
-                sql = sql + "REFSTR " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 16, true) + ",";
+                sql = sql + "REFSTR " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 16, true) + ",";
 
                 //создание колонки
                 int iPropSize;
@@ -383,38 +383,38 @@ namespace TordaFen
 
                 switch (aPropType)
                 {
-                    case TorlafenValueType.atInteger:
-                        sType = ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Integer, 0, true);
+                    case AlfaValueType.atInteger:
+                        sType = ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Integer, 0, true);
                         sql = sql + sPropName + " " + sType;
                         break;
-                    case TorlafenValueType.atReal:
-                        sType = ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Double, 0, true);
+                    case AlfaValueType.atReal:
+                        sType = ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Double, 0, true);
                         sql = sql + sPropName + " " + sType;
                         break;
-                    case TorlafenValueType.atString:
+                    case AlfaValueType.atString:
                         // The string length is the property size plus one. For example, size 50
                         // creates a Unicode string column of 51.
-                        sSizeType = ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.UnicodeString, iPropSize + 1, true);
+                        sSizeType = ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, iPropSize + 1, true);
                         sql = sql + sPropName + " " + sSizeType;
                         break;
-                    case TorlafenValueType.atGUID:    //atGUID
-                        sSizeType = ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 33, true);
+                    case AlfaValueType.atGUID:    //atGUID
+                        sSizeType = ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true);
                         sql = sql + sPropName + " " + sSizeType;
                         break;
-                    case TorlafenValueType.atCLSID:    //atCLSID
-                        sql = sql + sPropName + " " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 32, true);
+                    case AlfaValueType.atCLSID:    //atCLSID
+                        sql = sql + sPropName + " " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 32, true);
                         break;
-                    case TorlafenValueType.atDateTime:    //atDateTime
-                    case TorlafenValueType.atDate:    //atDate
-                    case TorlafenValueType.atBoundDictContent: //atBoundDictContent
-                        sql = sql + sPropName + " " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Date, 0, true);
+                    case AlfaValueType.atDateTime:    //atDateTime
+                    case AlfaValueType.atDate:    //atDate
+                    case AlfaValueType.atBoundDictContent: //atBoundDictContent
+                        sql = sql + sPropName + " " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true);
                         break;
-                    case TorlafenValueType.atBoolean:    //atBoolean
-                        sql = sql + sPropName + " " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Bool, 0, true);
+                    case AlfaValueType.atBoolean:    //atBoolean
+                        sql = sql + sPropName + " " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Bool, 0, true);
                         break;
                     // Types that are not listed are stored as blobs.
                     default:
-                        sSizeType = ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Blob, 0, true);
+                        sSizeType = ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Blob, 0, true);
                         sql = sql + sPropName + " " + sSizeType;
                         break;
                 }

@@ -1,13 +1,13 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Icon description with public fields. Width and height default to 22.
     /// </summary>
     public class DSIconInfo
     {
-        public TorlafenIconType picType;
+        public AlfaIconType picType;
         public string picName = "";
         public string picPath = "";
         public string picPhysPath = string.Empty;

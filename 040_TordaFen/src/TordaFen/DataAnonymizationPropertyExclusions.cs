@@ -3,7 +3,7 @@ using System.IO;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	public class DataAnonymizationPropertyExclusions
 	{
@@ -16,10 +16,10 @@ namespace TordaFen
 		/// entries naming any of its ancestors. Repeats are kept: two matching parents add an
 		/// entry's properties twice.
 		/// </summary>
-		public static TorlafenStrArray GetExcludedPropertiesByClass(ITorlafenContext aCntx, string aClassName)
+		public static AlfaStrArray GetExcludedPropertiesByClass(IAlfaContext aCntx, string aClassName)
 		{
-			TorlafenStrArray aRes = new TorlafenStrArray();
-			TorlafenClass aClass = aCntx.ModelSource.FindClassByName(aClassName);
+			AlfaStrArray aRes = new AlfaStrArray();
+			AlfaClass aClass = aCntx.ModelSource.FindClassByName(aClassName);
 			if (aClass == null)
 			{
 				return aRes;
@@ -29,7 +29,7 @@ namespace TordaFen
 				// The shared static list is rebuilt on every call, inside the lock, because
 				// ReadXml fills it.
 				exProps = new ArrayList();
-				TorlafenXmlObject pDef = aCntx.ModelSource.ViewManager.GetXmlObjectDef("DataAnonymizationPropertyExclusions");
+				AlfaXmlObject pDef = aCntx.ModelSource.ViewManager.GetXmlObjectDef("DataAnonymizationPropertyExclusions");
 				if (pDef == null)
 				{
 					return aRes;
@@ -49,7 +49,7 @@ namespace TordaFen
 					{
 						// Ancestors are fetched again for each entry that does not name the class
 						// directly.
-						TorlafenClassArray aParents = new TorlafenClassArray();
+						AlfaClassArray aParents = new AlfaClassArray();
 						aClass.GetAllParents(aParents);
 						for (int j = 0; j < aParents.Count; j++)
 						{

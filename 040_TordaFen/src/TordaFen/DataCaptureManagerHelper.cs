@@ -1,17 +1,17 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	public static class DataCaptureManagerHelper
 	{
 		/// <summary>
 		/// Rereads the extension XML on every call before creating the handler.
 		/// </summary>
-		public static IDataCaptureManager CreateDataCaptureManager(TorlafenModelSource ms)
+		public static IDataCaptureManager CreateDataCaptureManager(AlfaModelSource ms)
 		{
-			TorlafenExtensionManager aem = new TorlafenExtensionManager(ms);
+			AlfaExtensionManager aem = new AlfaExtensionManager(ms);
 			aem.ReadXml();
-			return aem.CreateCodeHandler<IDataCaptureManager>(TorlafenExtensions.CORE, "SolutionManagerHandler", "DataCaptureManager");
+			return aem.CreateCodeHandler<IDataCaptureManager>(AlfaExtensions.CORE, "SolutionManagerHandler", "DataCaptureManager");
 		}
 	}
 }

@@ -2,7 +2,7 @@ using QuanoLix;
 using System;
 using System.Data;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Runs one query and reads its result row by row into a dataset. The dataset holds only the
@@ -12,23 +12,23 @@ namespace TordaFen
   {
 
     protected bool bNewConnection;
-    protected TorlafenDatabase db;
-    protected TorlafenDbReader dbReader;
+    protected AlfaDatabase db;
+    protected AlfaDbReader dbReader;
 
     protected int colCount;
     protected TypeCode[] colTypes;
-    protected TorlafenDataSet dataSet;
+    protected AlfaDataSet dataSet;
 
     /// <summary>
     /// With aNewConnection the reader opens its own connection to the same alias, and Close
     /// disposes it. Otherwise the caller's connection is used and left open.
     /// </summary>
-    public DataSetReader(TorlafenDatabase aDB, bool aNewConnection, string applicationUniqueID)
+    public DataSetReader(AlfaDatabase aDB, bool aNewConnection, string applicationUniqueID)
     {
       bNewConnection = aNewConnection;
       if (bNewConnection)
       {
-        db = TorlafenDatabase.CreateDatabaseObject(aDB.Alias, applicationUniqueID);
+        db = AlfaDatabase.CreateDatabaseObject(aDB.Alias, applicationUniqueID);
         db.OpenBriritorConnection(false);
       }
       else
@@ -38,7 +38,7 @@ namespace TordaFen
     }
 
 
-    public TorlafenDataSet DataSet => dataSet;
+    public AlfaDataSet DataSet => dataSet;
 
     public void Close()
     {
@@ -88,7 +88,7 @@ namespace TordaFen
     /// </summary>
     public void CreateDataSetFromReader()
     {
-      dataSet = new TorlafenDataSet();
+      dataSet = new AlfaDataSet();
 
       dataSet.Columns.CaseInsensitive = true;
       dataSet.SortColumns.CaseInsensitive = true;
@@ -97,7 +97,7 @@ namespace TordaFen
 
       if (colCount == 0)
       {
-        throw new TordaFenException(Tr.Translate("Query does not return any columns."));
+        throw new AlfaCoreException(Tr.Translate("Query does not return any columns."));
       }
 
       colTypes = new TypeCode[colCount];
@@ -111,39 +111,39 @@ namespace TordaFen
         switch (colTypes[i])
         {
           case TypeCode.String:
-            dataSet.AddUniqueColumn(aName, TorlafenValueType.String);
+            dataSet.AddUniqueColumn(aName, AlfaValueType.String);
             break;
           case TypeCode.Int16:
           case TypeCode.Int32:
-            dataSet.AddUniqueColumn(aName, TorlafenValueType.Integer);
+            dataSet.AddUniqueColumn(aName, AlfaValueType.Integer);
             break;
           case TypeCode.Single:
           case TypeCode.Double:
           case TypeCode.Decimal:
             // On Oracle, numbers with scale 0 become integer columns. Other drivers always produce
             // real columns.
-            if (db.DriverType == TorlafenDbDriverType.Oracle)
+            if (db.DriverType == AlfaDbDriverType.Oracle)
             {
               if(dbReader.GetFieldNumericScale(i) == 0)
-                  dataSet.AddUniqueColumn(aName, TorlafenValueType.Integer);
+                  dataSet.AddUniqueColumn(aName, AlfaValueType.Integer);
               else
-                  dataSet.AddUniqueColumn(aName, TorlafenValueType.Real);
+                  dataSet.AddUniqueColumn(aName, AlfaValueType.Real);
             }
             else 
-                  dataSet.AddUniqueColumn(aName, TorlafenValueType.Real);
+                  dataSet.AddUniqueColumn(aName, AlfaValueType.Real);
             break;
           case TypeCode.DateTime:
-            dataSet.AddUniqueColumn(aName, TorlafenValueType.DateTime);
+            dataSet.AddUniqueColumn(aName, AlfaValueType.DateTime);
             break;
           case TypeCode.Boolean:
-            dataSet.AddUniqueColumn(aName, TorlafenValueType.Bool);
+            dataSet.AddUniqueColumn(aName, AlfaValueType.Bool);
             break;
           // Types other than byte arrays, such as Int64, get no column here, so later column
           // indexes no longer line up with field indexes.
           default:
             if (aType == Type.GetType("System.Byte[]"))
             {
-              dataSet.AddUniqueColumn(aName, TorlafenValueType.Blob);
+              dataSet.AddUniqueColumn(aName, AlfaValueType.Blob);
             }
             break;
         }
@@ -152,11 +152,11 @@ namespace TordaFen
 
     #region GetNextRow
 
-    public TorlafenDataSetRow GetNextRow()
+    public AlfaDataSetRow GetNextRow()
     {
       if (dbReader == null)
       {
-        throw new TordaFenException(Tr.Translate("The dataset reader is not open. Call the Execute function to open the dataset reader."));
+        throw new AlfaCoreException(Tr.Translate("The dataset reader is not open. Call the Execute function to open the dataset reader."));
       }
 
       // Clears the previous row, so a returned row is only valid until the next call. Returns null
@@ -166,7 +166,7 @@ namespace TordaFen
       {
         return null;
       }
-      TorlafenDataSetRow aRow = dataSet.AddEmptyRow();
+      AlfaDataSetRow aRow = dataSet.AddEmptyRow();
 
       // Null fields are skipped and keep the empty row's default value.
       bool bIsnull = true;
@@ -236,7 +236,7 @@ namespace TordaFen
             {
               // Blob bytes are stored as a string. A read error is logged and leaves that field
               // empty.
-              using (TorlafenBuffer aBuffer = new TorlafenBuffer())
+              using (AlfaBuffer aBuffer = new AlfaBuffer())
               {
                 try
                 {

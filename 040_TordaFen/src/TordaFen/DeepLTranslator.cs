@@ -8,22 +8,22 @@ using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml;
-using TorlafenApplicationServiceInterface;
+using AlfaApplicationServiceInterface;
 using QuanoLix;
-using TordaFen.Cards;
-using TordaFen.Rest.v2;
+using AlfaCore.Cards;
+using AlfaCore.Rest.v2;
 using MibeNor;
 using Version = MibeNor.Version;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class DeepLTranslator
     {
-        private TorlafenTranslationServiceInfo service;
+        private AlfaTranslationServiceInfo service;
 
         bool KeysFound => (service != null && service.IsActive && service.ServiceDefined && service.Type == AutoTranslator.DeepL);
 
-        public DeepLTranslator(TorlafenTranslationServiceInfo service)
+        public DeepLTranslator(AlfaTranslationServiceInfo service)
         {
             this.service = service;
         }
@@ -32,7 +32,7 @@ namespace TordaFen
         /// inactive, undefined or not of the DeepL type. Plain text is sent as is; any other
         /// textType value turns on XML tag handling.
         /// </summary>
-        public string Translate(string text, int source, int target, TorlafenHttpProxy proxy = null, string textType = "plain")
+        public string Translate(string text, int source, int target, AlfaHttpProxy proxy = null, string textType = "plain")
         {
             if (!KeysFound)
             {
@@ -71,7 +71,7 @@ namespace TordaFen
             {
                 // The timeout is passed through in the service's own unit, and the response may be
                 // compressed, hence the unzip flag.
-                resJSON = TorlafenTranslationServicesHttpClient.MakeRequest(service.Proxy, reqInfo, string.Empty, service.Timeout, "", true);
+                resJSON = AlfaTranslationServicesHttpClient.MakeRequest(service.Proxy, reqInfo, string.Empty, service.Timeout, "", true);
                 try
                 {
                     JObject result = JObject.Parse(resJSON);
@@ -86,7 +86,7 @@ namespace TordaFen
                     }
                     else
                     {
-                        throw new TordaFenException(result.ToString());
+                        throw new AlfaCoreException(result.ToString());
                     }
                 }
                 catch (Exception exc)
@@ -110,7 +110,7 @@ namespace TordaFen
                     }
                     // This rethrow is a TordaFenException, so it is caught by the general handler
                     // below and wrapped once more.
-                    throw new TordaFenException(AutoTranslatorUtils.GetExceptionMessage(exc, msg));
+                    throw new AlfaCoreException(AutoTranslatorUtils.GetExceptionMessage(exc, msg));
                 }
             }
             catch (System.Net.WebException exc)
@@ -144,7 +144,7 @@ namespace TordaFen
                     {
                         statusMessage = status.ToString() + ": " + Tr.Translate("Quota exceeded. The character limit has been reached.");
                     }
-                    throw new TordaFenException(AutoTranslatorUtils.GetExceptionMessage(exc, statusMessage));
+                    throw new AlfaCoreException(AutoTranslatorUtils.GetExceptionMessage(exc, statusMessage));
                 }
                 try
                 {
@@ -164,7 +164,7 @@ namespace TordaFen
                     msg = res.error.code + ": " + res.error.message.Value;
                 }
                 catch (Exception) { }
-                throw new TordaFenException(AutoTranslatorUtils.GetExceptionMessage(exc, msg));
+                throw new AlfaCoreException(AutoTranslatorUtils.GetExceptionMessage(exc, msg));
             }
             catch (Exception exc)
             {
@@ -172,7 +172,7 @@ namespace TordaFen
                 // again.
                 var msg = AutoTranslatorUtils.GetExceptionMessage(exc, "");
                 LogHelper.WriteDebug(LogSubjects.MAIN_GENERAL_INFO, msg, exc);
-                throw new TordaFenException(msg);
+                throw new AlfaCoreException(msg);
             }
             return translation;
         }

@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 public static class DefAttributesExtensions
 {
@@ -18,7 +18,7 @@ public static class DefAttributesExtensions
     {
         // The cast throws InvalidCastException when obj does not also implement
         // ITorlafenXmlSerializable.
-        return XmlSerializableUtils.WriteXml((ITorlafenXmlSerializable)obj);
+        return XmlSerializableUtils.WriteXml((IAlfaXmlSerializable)obj);
     }
 
     public static string GetObjectTechName(this IDefAttributes anObj)

@@ -1,15 +1,15 @@
 using QuanoLix;
 using System;
 using System.Collections.Generic;
-using TordaFen.DataWorkbench;
-using TordaFen.Events;
-using TordaFen.Licensing;
-using TordaFen.ReferenceData;
-using TordaFen.ResourceBundles;
-using TordaFen.GlobalFilterParams;
-using TordaFen.UIThemes.Models;
+using AlfaCore.DataWorkbench;
+using AlfaCore.Events;
+using AlfaCore.Licensing;
+using AlfaCore.ReferenceData;
+using AlfaCore.ResourceBundles;
+using AlfaCore.GlobalFilterParams;
+using AlfaCore.UIThemes.Models;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 /// <summary>
 /// Catalogue of model definition kinds. Each object class maps to one kind, and each kind maps to a
@@ -138,49 +138,49 @@ public class DefTypes
     static DefTypes()
     {
         Add(AppBookMark, "AppBookMarks", typeof(AppBookMark));
-        Add(Application, "Applications", typeof(TorlafenAppDef));
-        Add(Explorer, "Explorers", typeof(TorlafenExplorerDef));
-        Add(Workspace, "Workspaces", typeof(TorlafenWorkSpaceDef));
+        Add(Application, "Applications", typeof(AlfaAppDef));
+        Add(Explorer, "Explorers", typeof(AlfaExplorerDef));
+        Add(Workspace, "Workspaces", typeof(AlfaWorkSpaceDef));
 
-        Add(Widget, "Widgets", typeof(QuanoLix.Widgets.TorlafenWidget));
+        Add(Widget, "Widgets", typeof(QuanoLix.Widgets.AlfaWidget));
 
-        Add(ClassSettings, ClassSettings, typeof(TorlafenClassSettings));
-        Add(Presentation, "Presentations", typeof(TorlafenPresentationDef));
-        Add(Monitor, "Monitors", typeof(TorlafenStateMonitorDef));
-        Add(Style, "Styles", typeof(TorlafenStyle));
+        Add(ClassSettings, ClassSettings, typeof(AlfaClassSettings));
+        Add(Presentation, "Presentations", typeof(AlfaPresentationDef));
+        Add(Monitor, "Monitors", typeof(AlfaStateMonitorDef));
+        Add(Style, "Styles", typeof(AlfaStyle));
 
-        Add(XmlObject, "XmlObjects", typeof(TorlafenXmlObject));
-        Add(BusinessFunction, "BusinessFunctions", typeof(TorlafenBFunction));
+        Add(XmlObject, "XmlObjects", typeof(AlfaXmlObject));
+        Add(BusinessFunction, "BusinessFunctions", typeof(AlfaBFunction));
 
-        Add(ObjectView, "ObjectViews", typeof(TorlafenObjectViewDef));
+        Add(ObjectView, "ObjectViews", typeof(AlfaObjectViewDef));
         // An empty folder registers the class map only. ObjectCockpit and Customization then have
         // no container, and GetContainerByDefType returns "" for them.
-        Add(ObjectCockpit, "", typeof(TorlafenObjectCockpitDef));
-        Add(TextTemplate, "TextTemplates", typeof(TorlafenTextTemplate));
-        Add(Icon, "Icons", typeof(TorlafenIcon));
-        Add(IconGroup, "IconGroups", typeof(TorlafenIconGroupDef));
-        Add(ApiCulture, "APICultures", typeof(TorlafenApiCulture));
+        Add(ObjectCockpit, "", typeof(AlfaObjectCockpitDef));
+        Add(TextTemplate, "TextTemplates", typeof(AlfaTextTemplate));
+        Add(Icon, "Icons", typeof(AlfaIcon));
+        Add(IconGroup, "IconGroups", typeof(AlfaIconGroupDef));
+        Add(ApiCulture, "APICultures", typeof(AlfaApiCulture));
 
-        Add(Wizard, "Wizards", typeof(TorlafenWizardDef));
-        Add(ViewScheme, "ViewSchemes", typeof(TorlafenViewScheme));
+        Add(Wizard, "Wizards", typeof(AlfaWizardDef));
+        Add(ViewScheme, "ViewSchemes", typeof(AlfaViewScheme));
 
-        Add(SolutionManager, "SolutionManagers", typeof(TorlafenSolutionManagerDef));
-        Add(Selector, "Selectors", typeof(TorlafenSelectorDef));
+        Add(SolutionManager, "SolutionManagers", typeof(AlfaSolutionManagerDef));
+        Add(Selector, "Selectors", typeof(AlfaSelectorDef));
 
-        Add(WorkflowTemplate, "WorkflowTemplates", typeof(TorlafenWorkflowTemplate));
+        Add(WorkflowTemplate, "WorkflowTemplates", typeof(AlfaWorkflowTemplate));
 
-        Add(ReportFolder, "ReportFolders", typeof(TorlafenReportFolder));
-        Add(Report, "Reports", typeof(TorlafenReport));
-        Add(Publication, "Publications", typeof(TorlafenPublicationDef));
+        Add(ReportFolder, "ReportFolders", typeof(AlfaReportFolder));
+        Add(Report, "Reports", typeof(AlfaReport));
+        Add(Publication, "Publications", typeof(AlfaPublicationDef));
 
-        Add(Class, "Classes", typeof(TorlafenClass));
-        Add(Enumeration, "Enumerations", typeof(TorlafenEnum));
-        Add(PropertyGroup, "PropertyGroups", typeof(TorlafenPropertyGroup));
+        Add(Class, "Classes", typeof(AlfaClass));
+        Add(Enumeration, "Enumerations", typeof(AlfaEnum));
+        Add(PropertyGroup, "PropertyGroups", typeof(AlfaPropertyGroup));
 
         Add(DataWorkbenchReportGroup, "DataWorkbenchReportGroups", typeof(DataWorkbenchReportGroupDef));
         Add(DecisionTree, "DecisionTrees", typeof(QuanoLix.DecisionTreeDef));
 
-        Add(UserProfile, "UserProfiles", typeof(TorlafenUserProfile));
+        Add(UserProfile, "UserProfiles", typeof(AlfaUserProfile));
 
         Add(VisualizationItem, "VisualizationItems", typeof(QuanoLix.VisualizationItem));
 
@@ -193,11 +193,11 @@ public class DefTypes
         Add(ReferenceDataObject, "ReferenceDataObjects", typeof(ReferenceDataObject));
 
 
-        Add(Customization, "", typeof(TorlafenViewSchemeItem));
-        Add(GuiScheme, "GUISchemes", typeof(TorlafenGuiScheme));
-        Add(Diagram, "DiagramItemTemplates", typeof(TorlafenDiagram));
-        Add(DiagramDefinition, "DiagramDefinitions", typeof(TorlafenDiagramDescription));
-        Add(DbView, "DbViews", typeof(TorlafenDbView));
+        Add(Customization, "", typeof(AlfaViewSchemeItem));
+        Add(GuiScheme, "GUISchemes", typeof(AlfaGuiScheme));
+        Add(Diagram, "DiagramItemTemplates", typeof(AlfaDiagram));
+        Add(DiagramDefinition, "DiagramDefinitions", typeof(AlfaDiagramDescription));
+        Add(DbView, "DbViews", typeof(AlfaDbView));
 
         Add(AEMF_EventTemplate, "EventTemplates", typeof(AEMF_EventTemplate));
         Add(AEMF_EventTemplate, "EventTemplates", typeof(AEMF_AdifExportEventTemplate));
@@ -207,10 +207,10 @@ public class DefTypes
         Add(AEMF_EventTemplate, "EventTemplates", typeof(AEMF_RESTCallEventTemplate));
         Add(AEMF_EventTemplate, "EventTemplates", typeof(AEMF_TaskEventTemplate));
         Add(AEMF_EventTemplate, "EventTemplates", typeof(AEMF_WorkflowEventTemplate));
-        Add(Condition, "Conditions", typeof(QuanoLix.TorlafenConditionDef));
-        Add(Action, "Actions", typeof(QuanoLix.TorlafenActionDef));
+        Add(Condition, "Conditions", typeof(QuanoLix.AlfaConditionDef));
+        Add(Action, "Actions", typeof(QuanoLix.AlfaActionDef));
 
-        Add(LicenseTemplate, "LicenseTemplates", typeof(TorlafenLicenseTemplate));
+        Add(LicenseTemplate, "LicenseTemplates", typeof(AlfaLicenseTemplate));
 
         // The kind name here has no constant. GetContainerByDefType("ResourceBundleSet") still
         // returns "ResourceBundles", and the reverse lookup returns this literal.
@@ -257,16 +257,16 @@ public class DefTypes
         if (obj is DefAttributesInfo)
             return ((DefAttributesInfo)obj).DefType;
 
-        if (obj is TorlafenViewDef)
-            switch (((TorlafenViewDef)obj).Type)
+        if (obj is AlfaViewDef)
+            switch (((AlfaViewDef)obj).Type)
             {
-                case TorlafenViewDef.Types.View:
+                case AlfaViewDef.Types.View:
                     return View;
-                case TorlafenViewDef.Types.Editor:
+                case AlfaViewDef.Types.Editor:
                     return EditView;
-                case TorlafenViewDef.Types.CustomEditor:
+                case AlfaViewDef.Types.CustomEditor:
                     return CustomEditor;
-                case TorlafenViewDef.Types.Widget:
+                case AlfaViewDef.Types.Widget:
                     return Widget;
                 default:
                     // Unknown view types give "" rather than falling through to the class map.
@@ -340,7 +340,7 @@ public class DefTypes
     /// The case labels here are folder names such as "Reports", not kind constants. Passing
     /// DefTypes.Report ("Report") therefore returns null. Any other value also returns null.
     /// </summary>
-    public static object GetManagerByDefType(TorlafenModelSource ms, string aDefType)
+    public static object GetManagerByDefType(AlfaModelSource ms, string aDefType)
     {
         switch (aDefType)
         {
@@ -356,17 +356,17 @@ public class DefTypes
 
     public static bool IsGraphicView(object obj)
     {
-        return obj is TorlafenViewDef && ((TorlafenViewDef)obj).Type == TorlafenViewDef.Types.View;
+        return obj is AlfaViewDef && ((AlfaViewDef)obj).Type == AlfaViewDef.Types.View;
     }
 
     public static bool IsEditor(object obj)
     {
-        return obj is TorlafenViewDef && ((TorlafenViewDef)obj).Type == TorlafenViewDef.Types.Editor;
+        return obj is AlfaViewDef && ((AlfaViewDef)obj).Type == AlfaViewDef.Types.Editor;
     }
 
     public static bool IsCustomEditor(object obj)
     {
-        return obj is TorlafenViewDef && ((TorlafenViewDef)obj).Type == TorlafenViewDef.Types.CustomEditor;
+        return obj is AlfaViewDef && ((AlfaViewDef)obj).Type == AlfaViewDef.Types.CustomEditor;
     }
 
     public static string GetDefType(IDefAttributes obj)

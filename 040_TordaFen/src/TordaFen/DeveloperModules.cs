@@ -1,4 +1,4 @@
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Режим разрабоки, используеться для разделения функций.

@@ -12,7 +12,7 @@ using Microsoft.Extensions.Options;
 using Microsoft.Extensions.DependencyInjection;
 using System.Xml.Serialization;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Stages stored documents into upload/download storage and returns the storage token.
@@ -21,7 +21,7 @@ namespace TordaFen
 	{
 		public const String DownloadDir = "Download";
 
-		public static TorlafenStrArray ExecutableFiles = new TorlafenStrArray(".com,.bat,.exe,.ad,.adprototype,.asp,.asax,.ascx,.ashx,.asmx,.aspx,.axd,.browser,.cd,.compiled," +
+		public static AlfaStrArray ExecutableFiles = new AlfaStrArray(".com,.bat,.exe,.ad,.adprototype,.asp,.asax,.ascx,.ashx,.asmx,.aspx,.axd,.browser,.cd,.compiled," +
 			".config,.cs,.csproj,.dd,.exclude,.java,.jsl,.ldb,.ldd,.lddprototype,.ldf,.licx,.master,.mdb,.mdf,.msgx,.refresh,.rem,.resources,.resx,.sd,.sdm,.sdmDocument,.sitemap," +
 			".skin,.soap,.svc,.vb,.vbproj,.vjsproj,.vsdisco,.webinfo,.cshtm,.cshtml,.vbhtm,.vbhtml", ",");
 
@@ -33,44 +33,44 @@ namespace TordaFen
 			return !String.IsNullOrEmpty(fileExt) && ExecutableFiles.Contains(fileExt.ToLower());
 		}
 
-		public static String DownloadIDocumentByReference(TorlafenModelSource aMS, TorlafenReference aDocRef, IDocOperation anOper,
+		public static String DownloadIDocumentByReference(AlfaModelSource aMS, AlfaReference aDocRef, IDocOperation anOper,
 													ref String anImage,
 													String moduleFileExt = null)
 		{
 			DocNodeInfo di = aMS.DocManager.FindDocumentByReference(aDocRef);
 			if (di == null)
 			{
-				throw new TorlafenSolutionException(Tr.Translate("Document does not exist."));
+				throw new AlfaSolutionException(Tr.Translate("Document does not exist."));
 			}
 
 			return DownloadIDocument(aMS, di, anOper, ref anImage, moduleFileExt);
 		}
 
-		public static String DownloadIDocumentByPath(TorlafenModelSource aMS, String aDocPath, IDocOperation anOper,
+		public static String DownloadIDocumentByPath(AlfaModelSource aMS, String aDocPath, IDocOperation anOper,
 													ref String anImage)
 		{
 			DocNodeInfo di = aMS.DocManager.FindDocumentByPath(aDocPath);
 			if (di == null)
 			{
-				throw new TorlafenSolutionException(Tr.Translate("Document does not exist."));
+				throw new AlfaSolutionException(Tr.Translate("Document does not exist."));
 			}
 
 			return DownloadIDocument(aMS, di, anOper, ref anImage);
 		}
 
-		private static String DownloadIDocument(TorlafenModelSource aMS, DocNodeInfo di, IDocOperation anOper,
+		private static String DownloadIDocument(AlfaModelSource aMS, DocNodeInfo di, IDocOperation anOper,
 													ref String anImage,
 													String moduleFileExt = null)
 		{
 			// The extension check runs before any storage is created.
-			TordaFen.FileExtensionLists errorMessage = GetFileExtensionList(aMS);
+			AlfaCore.FileExtensionLists errorMessage = GetFileExtensionList(aMS);
 			errorMessage.CheckFileExtention(di.Name, moduleFileExt);
 
 			// Only Open is refused for executable types; other operations still get them, but
 			// zipped.
 			if (anOper == IDocOperation.Open && IsExecutableFile(di.Name))
 			{
-				throw new TorlafenSolutionException(Tr.Translate("The file may not be opened."));
+				throw new AlfaSolutionException(Tr.Translate("The file may not be opened."));
 			}
 
 			IUploadDownloadFileStorageProvider storageProvider = aMS.ServiceProvider.GetRequiredService<IUploadDownloadFileStorageProvider>();
@@ -81,9 +81,9 @@ namespace TordaFen
 			// archive.
 			if (IsExecutableFile(di.Name))
 			{
-				String tmpPhysDir = TorlafenRunTimeEnv.TmpPhysicalPath;
+				String tmpPhysDir = AlfaRunTimeEnv.TmpPhysicalPath;
 
-				String tmpFileName = TorlafenGuid.New() + Path.GetExtension(di.Name);
+				String tmpFileName = AlfaGuid.New() + Path.GetExtension(di.Name);
 				String tmpPhysFilePath = Path.Combine(tmpPhysDir, tmpFileName);
 
 				aMS.DocManager.DownloadDocument(di, tmpPhysFilePath);
@@ -128,26 +128,26 @@ namespace TordaFen
 		/// A missing, blank or unparsable definition yields default lists. Parse errors are logged,
 		/// not thrown.
 		/// </summary>
-		public static TordaFen.FileExtensionLists GetFileExtensionList(TorlafenModelSource ms)
+		public static AlfaCore.FileExtensionLists GetFileExtensionList(AlfaModelSource ms)
 		{
-			String xDef = ((TorlafenObjectDef)ms.ViewManager.GetXmlObjectDef("FileExtensionLists"))?.XmlDef;
+			String xDef = ((AlfaObjectDef)ms.ViewManager.GetXmlObjectDef("FileExtensionLists"))?.XmlDef;
 			if (string.IsNullOrWhiteSpace(xDef))
 			{
-				return new TordaFen.FileExtensionLists();
+				return new AlfaCore.FileExtensionLists();
 			}
 
 			try
 			{
-				XmlSerializer x = new System.Xml.Serialization.XmlSerializer(typeof(TordaFen.FileExtensionLists));
+				XmlSerializer x = new System.Xml.Serialization.XmlSerializer(typeof(AlfaCore.FileExtensionLists));
 				using (System.IO.MemoryStream stream = new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(xDef)))
 				{
-					return (TordaFen.FileExtensionLists)x.Deserialize(stream);
+					return (AlfaCore.FileExtensionLists)x.Deserialize(stream);
 				}
 			}
 			catch (Exception ex)
 			{
 				LogHelper.WriteError(LogSubjects.Core, ex.Message, ex);
-				return new TordaFen.FileExtensionLists();
+				return new AlfaCore.FileExtensionLists();
 			}
 		}
 	}

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Display settings shared by row and cell styles: colours, alignment, value format and font
@@ -92,7 +92,7 @@ namespace TordaFen
         /// Write order is the wire format: foreground, background, alignment, explicit flag, font
         /// style, border. valueFormat is not stored.
         /// </summary>
-        protected void BasePutIntoBuffer(TorlafenBuffer aBuffer)
+        protected void BasePutIntoBuffer(AlfaBuffer aBuffer)
         {
             aBuffer.Put(fgColor);
             aBuffer.Put(bgColor);
@@ -102,7 +102,7 @@ namespace TordaFen
             aBuffer.Put(borderColor);
         }
 
-        protected void BaseGetFromBuffer(TorlafenBuffer aBuffer, byte streamVersion)
+        protected void BaseGetFromBuffer(AlfaBuffer aBuffer, byte streamVersion)
         {
             fgColor = aBuffer.GetColor();
             bgColor = aBuffer.GetColor();
@@ -195,12 +195,12 @@ namespace TordaFen
                 return s;
             }
 
-            public void PutIntoBuffer(TorlafenBuffer aBuffer)
+            public void PutIntoBuffer(AlfaBuffer aBuffer)
             {
                 aBuffer.Put(ToString());
             }
 
-            public void GetFromBuffer(TorlafenBuffer aBuffer)
+            public void GetFromBuffer(AlfaBuffer aBuffer)
             {
                 string s = aBuffer.GetString();
                 GetFromString(s);

@@ -3,24 +3,24 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Additions and lookups share one lock, so a lookup never sees a definition mid-insert.
     /// </summary>
     public class DynamicViewManager
     {
-        private TorlafenViewManagerDefs vmDefs;
-        private TorlafenNameObjectCollection allCont;
+        private AlfaViewManagerDefs vmDefs;
+        private AlfaNameObjectCollection allCont;
         private object accessLock = new object();
 
         public DynamicViewManager()
         {
-            vmDefs = new TorlafenViewManagerDefs();
+            vmDefs = new AlfaViewManagerDefs();
             allCont = vmDefs.GetAllContainers();
         }
 
-        public void AddObject(TorlafenObjectDef anObj)
+        public void AddObject(AlfaObjectDef anObj)
         {
             lock (accessLock)
             {
@@ -28,21 +28,21 @@ namespace TordaFen
             }
         }
 
-        public TorlafenObjectDef GetObject(String aName, String aContName)
+        public AlfaObjectDef GetObject(String aName, String aContName)
         {
             lock (accessLock)
             {
                 // Returns null when the container is absent or no name matches. Name comparison is
                 // exact and case-sensitive.
-                return ((System.Collections.IList)allCont[aContName])?.OfType<TorlafenObjectDef>()?.FirstOrDefault(obj => obj.Name.Equals(aName));
+                return ((System.Collections.IList)allCont[aContName])?.OfType<AlfaObjectDef>()?.FirstOrDefault(obj => obj.Name.Equals(aName));
             }
         }
 
-        public TorlafenObjectDef GetObject(TorlafenReference aRef, String aContName)
+        public AlfaObjectDef GetObject(AlfaReference aRef, String aContName)
         {
             lock (accessLock)
             {
-                return ((System.Collections.IList)allCont[aContName])?.OfType<TorlafenObjectDef>()?.FirstOrDefault(obj => obj.Reference.Equals(aRef));
+                return ((System.Collections.IList)allCont[aContName])?.OfType<AlfaObjectDef>()?.FirstOrDefault(obj => obj.Reference.Equals(aRef));
             }
         }
     }

@@ -1,10 +1,10 @@
 using QuanoLix;
-using TordaFen;
+using AlfaCore;
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	public class EMailManager_Server : TorlafenServer_ManagerBase
+	public class EMailManager_Server : AlfaServer_ManagerBase
 	{
 		#region Data Members
 
@@ -18,7 +18,7 @@ namespace TordaFen
 
 		#region Constructors
 
-		public EMailManager_Server(TorlafenServer aServer, TorlafenModelSource aMainMS)
+		public EMailManager_Server(AlfaServer aServer, AlfaModelSource aMainMS)
 			: base(aServer, aMainMS)
 		{
 
@@ -49,7 +49,7 @@ namespace TordaFen
 
 		protected override void BeforeExecute()
 		{
-			executingServer = _ms.Alias.GetTorlafenServerUniqueID();
+			executingServer = _ms.Alias.GetAlfaServerUniqueID();
 
 			// A fresh manager is created and initialised on every run, before the terminated-email
 			// check that uses it.
@@ -60,7 +60,7 @@ namespace TordaFen
 			{
 				// Work happens only when the server is ready. Failures are logged and swallowed so
 				// the run continues.
-				if (TorlafenServer.IsServerReady)
+				if (AlfaServer.IsServerReady)
 				{
 					LogHelper.WriteDebug(LogSubject, "EMailManager.CheckTerminatedEmails");
 					manager.CheckTerminatedEmails(_server.CurrentServerID, executingServer, true);
@@ -76,7 +76,7 @@ namespace TordaFen
 		{
 			try
 			{
-				if (TorlafenServer.IsServerReady)
+				if (AlfaServer.IsServerReady)
 				{
 					LogHelper.WriteDebug(LogSubject, "EMailManager.Execute");
 					manager.SendPendingEmails(_server.CurrentServerID, executingServer);

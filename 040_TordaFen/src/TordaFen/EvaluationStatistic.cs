@@ -3,7 +3,7 @@ using System.Collections;
 
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Accumulates time per evaluation phase in milliseconds, and keeps the slowest time seen for

@@ -2,7 +2,7 @@ using System;
 
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// An evaluation type loaded from one database row, together with the indicator types it holds.
@@ -33,7 +33,7 @@ namespace TordaFen
         /// Stays Empty until the reference constructor, the Reference setter or SetAttributes
         /// assigns it.
         /// </summary>
-        protected TorlafenReference reference = TorlafenReference.Empty;
+        protected AlfaReference reference = AlfaReference.Empty;
         protected string techName = "";
         protected IndicatorTypeArray indicatorTypes = new IndicatorTypeArray();
         protected bool bPrivate = false;
@@ -47,7 +47,7 @@ namespace TordaFen
         {
         }
 
-        public EvaluationType(TorlafenReference aRef) : base()
+        public EvaluationType(AlfaReference aRef) : base()
         {
             reference = aRef;
         }
@@ -61,7 +61,7 @@ namespace TordaFen
          }
 
         public bool Private { get { return bPrivate; } set { bPrivate = value; } }
-        public TorlafenReference Reference { get { return reference; } set { reference = value; } }
+        public AlfaReference Reference { get { return reference; } set { reference = value; } }
 
         /// <summary>
         /// Copies the columns of row iRow into this object. Name is read twice: once with the
@@ -69,7 +69,7 @@ namespace TordaFen
         /// Icons arrive as text and are parsed by SetIconsFromText. IndicatorTypes is not touched
         /// here.
         /// </summary>
-        public void SetAttributes(TorlafenDataSet ds, int iRow)
+        public void SetAttributes(AlfaDataSet ds, int iRow)
         {
             reference = ds[iRow].Reference;
 
@@ -95,15 +95,15 @@ namespace TordaFen
         /// Leaves the object unchanged when the reference has no class name or the select returns
         /// no rows. Only the first row is used.
         /// </summary>
-        public void ReadFromReference(ITorlafenContext aCntx, TorlafenReference aRef)
+        public void ReadFromReference(IAlfaContext aCntx, AlfaReference aRef)
         {
             string sCl = aCntx.GetClassName(aRef);
 
             if (sCl == "") return;
 
-            TorlafenSql sql = new TorlafenSelectSql(sCl, aRef, EvaluationType.SqlAttributes, "");
+            AlfaSql sql = new AlfaSelectSql(sCl, aRef, EvaluationType.SqlAttributes, "");
 
-            TorlafenDataSet ads = aCntx.GetDataSet(sql);
+            AlfaDataSet ads = aCntx.GetDataSet(sql);
 
             if (ads.Count == 0) return;
 
@@ -116,9 +116,9 @@ namespace TordaFen
         /// The result keeps the order of indicatorTypes, so position i here matches the index from
         /// GetIndicatorTypeIndex.
         /// </summary>
-        public TorlafenRefArray GetIndicatorTypeReferences() 
+        public AlfaRefArray GetIndicatorTypeReferences() 
         { 
-            TorlafenRefArray ar = new TorlafenRefArray();
+            AlfaRefArray ar = new AlfaRefArray();
             for (int i = 0; i < indicatorTypes.Count; i++)
                 ar.Add(indicatorTypes[i].Reference);
 
@@ -128,7 +128,7 @@ namespace TordaFen
         /// <summary>
         /// Returns the first index whose reference Equals aRef, or -1 when there is none.
         /// </summary>
-        public int GetIndicatorTypeIndex(TorlafenReference aRef) 
+        public int GetIndicatorTypeIndex(AlfaReference aRef) 
         {
             for (int i = 0; i < indicatorTypes.Count; i++)
                 if (indicatorTypes[i].Reference.Equals(aRef)) return i;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// An ArrayList with a typed indexer. Add still accepts any object, but reading a
@@ -56,7 +56,7 @@ namespace TordaFen
             return null;
         }
 
-        public EvaluationType Find(QuanoLix.TorlafenReference aRef)
+        public EvaluationType Find(QuanoLix.AlfaReference aRef)
         {
             for (int i = 0; i < Count; i++)
                 if (this[i].Reference.Equals(aRef)) return this[i];

@@ -1,24 +1,24 @@
-namespace TordaFen
+namespace AlfaCore
 {
-  public  class EvaluationTypeCodeHandler : QuanoLix.TorlafenCodeHandler
+  public  class EvaluationTypeCodeHandler : QuanoLix.AlfaCodeHandler
     {
         protected EvaluationType evType;
-        protected QuanoLix.TorlafenMethodArray methods = new QuanoLix.TorlafenMethodArray();
+        protected QuanoLix.AlfaMethodArray methods = new QuanoLix.AlfaMethodArray();
 
         public EvaluationTypeCodeHandler(EvaluationType anEvType) : base()
         {
             evType = anEvType;
         }
 
-        public QuanoLix.TorlafenMethodArray Methods { get { return methods; } }
+        public QuanoLix.AlfaMethodArray Methods { get { return methods; } }
 
         /// <summary>
         /// Returns a new array, so adding to or removing from the result leaves Methods unchanged,
         /// although the method objects are shared. If methods is null, the result is empty.
         /// </summary>
-        public override QuanoLix.TorlafenMethodArray GetExecutableMethods()
+        public override QuanoLix.AlfaMethodArray GetExecutableMethods()
         {
-            QuanoLix.TorlafenMethodArray methodsFinal = new QuanoLix.TorlafenMethodArray();
+            QuanoLix.AlfaMethodArray methodsFinal = new QuanoLix.AlfaMethodArray();
             if (methods != null)
                 for (int i = 0; i < methods.Count; i++)
                     methodsFinal.Add(methods[i]);

@@ -1,7 +1,7 @@
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Base for explorer definitions. The XML methods here do nothing and are meant to be
@@ -10,7 +10,7 @@ namespace TordaFen
     public class ExplorerBaseDef
     {
         protected bool bInitialized;
-        protected TorlafenStrArray baseClasses = new TorlafenStrArray();
+        protected AlfaStrArray baseClasses = new AlfaStrArray();
         protected string name = "";
         protected string trName = "";
 
@@ -31,7 +31,7 @@ namespace TordaFen
             get { return this.trName; }
             set { this.trName = value; }
         }
-        public TorlafenStrArray BaseClasses { 
+        public AlfaStrArray BaseClasses { 
             get { return baseClasses; }
             set { baseClasses = value; }
         }
@@ -46,7 +46,7 @@ namespace TordaFen
         public virtual void ReadXml(XmlTextReader reader)
         {
         }
-        public virtual void WriteXml(TorlafenXmlWriter xmlWriter)
+        public virtual void WriteXml(AlfaXmlWriter xmlWriter)
         {
         }
 

@@ -5,13 +5,13 @@ using System.IO;
 using MibeNor;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Explorer definition that belongs to a group of other explorers. This object can be either
 	/// a stand alone explorer or part of a group of explorers (<see cref="GroupExplorerDef"/>).
 	/// </summary>
-	public class ExplorerDef:ExplorerBaseDef, QuanoLix.ITorlafenXmlSerializable
+	public class ExplorerDef:ExplorerBaseDef, QuanoLix.IAlfaXmlSerializable
 	{
 		public const string XMLTAG = "ExplorerDef";
 
@@ -19,7 +19,7 @@ namespace TordaFen
 
 		private ArrayList entries = new ArrayList();
 		private ArrayList rootQueries = new ArrayList();
-		private TorlafenExplNodeDefArray nodes = new TorlafenExplNodeDefArray();
+		private AlfaExplNodeDefArray nodes = new AlfaExplNodeDefArray();
 
 		public ExplorerDef()
 		{
@@ -36,7 +36,7 @@ namespace TordaFen
 			get {return rootQueries;}
 		}
 
-		public TorlafenExplNodeDefArray Nodes
+		public AlfaExplNodeDefArray Nodes
 		{
 			get {return nodes;}
 		}
@@ -107,7 +107,7 @@ namespace TordaFen
 				reader.MoveToAttribute(i);
 				if (reader.Name == "BaseClasses")
 				{
-					this.baseClasses = new TorlafenStrArray(reader.Value, ',');
+					this.baseClasses = new AlfaStrArray(reader.Value, ',');
 				}
 				else if (reader.Name == "Name")
 				{
@@ -133,19 +133,19 @@ namespace TordaFen
 						// An end tag left unconsumed would end this loop early.
 						if (reader.Name == "ClassEntry")
 						{
-							TorlafenClassEntry tmpEntry = new TorlafenClassEntry();
+							AlfaClassEntry tmpEntry = new AlfaClassEntry();
 							tmpEntry.ReadXml(reader);
 							entries.Add(tmpEntry);
 						}
 						if (reader.Name == "Query")
 						{
-							TorlafenSearchEntry tmpEntry = new TorlafenSearchEntry();
+							AlfaSearchEntry tmpEntry = new AlfaSearchEntry();
 							tmpEntry.ReadXml(reader);
 							rootQueries.Add(tmpEntry);
 						}
-						if (reader.Name == "TorlafenExplorerNode")
+						if (reader.Name == "AlfaExplorerNode")
 						{
-							TorlafenExplNodeDef tmpEntry = new TorlafenExplNodeDef();
+							AlfaExplNodeDef tmpEntry = new AlfaExplNodeDef();
 							tmpEntry.ReadXml(reader);
 							nodes.Add(tmpEntry);
 						}
@@ -159,7 +159,7 @@ namespace TordaFen
 		/// <summary>
 		/// Serializes the explorer definition object to XML
 		/// </summary>
-		public override void WriteXml(TorlafenXmlWriter xmlWriter)
+		public override void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(ExplorerDef.XMLTAG);
 
@@ -168,12 +168,12 @@ namespace TordaFen
 
 			for (int i = 0; i < entries.Count; i++)
 			{
-				((TorlafenClassEntry)entries[i]).WriteXml(xmlWriter);
+				((AlfaClassEntry)entries[i]).WriteXml(xmlWriter);
 			}
 
 			for (int i = 0; i < rootQueries.Count; i++)
 			{
-				((TorlafenSearchEntry)rootQueries[i]).WriteXml(xmlWriter);
+				((AlfaSearchEntry)rootQueries[i]).WriteXml(xmlWriter);
 			}
 
 			for (int i = 0; i < nodes.Count; i++)
@@ -184,18 +184,18 @@ namespace TordaFen
 			xmlWriter.WriteEndElement();
 		}
 
-		public TorlafenClassEntry GetSearchEntry(string aClassName)
+		public AlfaClassEntry GetSearchEntry(string aClassName)
 		{
 			string paramName = "";
 			// Both the parsed class name and the parameter name must match, so a parameterised
 			// entry is not found by its bare class name. Returns null when none matches.
-			aClassName = TorlafenClass.ParseClassName(aClassName, ref paramName);
+			aClassName = AlfaClass.ParseClassName(aClassName, ref paramName);
 
 			for (int i = 0; i < entries.Count; i++)
 			{
-				TorlafenClassEntry tmpEntry = (TorlafenClassEntry)entries[i];
+				AlfaClassEntry tmpEntry = (AlfaClassEntry)entries[i];
 				string tmpParamName = "";
-				String tmpClassName = TorlafenClass.ParseClassName(tmpEntry.ClassName, ref tmpParamName);
+				String tmpClassName = AlfaClass.ParseClassName(tmpEntry.ClassName, ref tmpParamName);
 				if (tmpClassName == aClassName && tmpParamName == paramName)
 					return tmpEntry;
 			}
@@ -204,7 +204,7 @@ namespace TordaFen
 	}
 
 
-	public class ExplorerBaseDefArray: TorlafenObjectArray
+	public class ExplorerBaseDefArray: AlfaObjectArray
 	{
 		public const string XMLTAG = "Explorers";
 
@@ -318,7 +318,7 @@ namespace TordaFen
 		/// <summary>
 		/// Serializes the explorer definition object to XML
 		/// </summary>
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			// All definitions are wrapped in an Explorers element, the form ReadXml(string) looks
 			// for.

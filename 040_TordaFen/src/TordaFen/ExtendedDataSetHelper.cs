@@ -6,15 +6,15 @@ using System.Globalization;
 using System.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TordaFen.DataQualityRules;
-using TordaFen.DataWorkbench;
+using AlfaCore.DataQualityRules;
+using AlfaCore.DataWorkbench;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	// This is a utility class that should assist in reading roles, indicators, and referenced objects for the BE query language (SMN).
 	public class ExtendedDataSetHelper
 	{
-		private readonly TorlafenModelSource ms;
+		private readonly AlfaModelSource ms;
 
 		private readonly DataSetFillOptions fillOptions;
 
@@ -50,10 +50,10 @@ namespace TordaFen
 		private const string INDICATOR_CLASS_NAME = "Indicator";
 
 		private static readonly string[] RequiredRoleProperties = { "Role.Object", "Role.RoleType", "Role.Responsible" };
-		private IDictionary<TorlafenReference, ICollection<int>> RoleColumnsHash = new Dictionary<TorlafenReference, ICollection<int>>();
-		private IDictionary<TorlafenReference, ICollection<int>> IndicatorColumnsHash = new Dictionary<TorlafenReference, ICollection<int>>();
+		private IDictionary<AlfaReference, ICollection<int>> RoleColumnsHash = new Dictionary<AlfaReference, ICollection<int>>();
+		private IDictionary<AlfaReference, ICollection<int>> IndicatorColumnsHash = new Dictionary<AlfaReference, ICollection<int>>();
 		private IDictionary<int, int> BaseRefColIndicesHash = new Dictionary<int, int>();
-		private IDictionary<TorlafenReference, IndicatorVisualization> IndicatorVisualizationsHash = new Dictionary<TorlafenReference, IndicatorVisualization>();
+		private IDictionary<AlfaReference, IndicatorVisualization> IndicatorVisualizationsHash = new Dictionary<AlfaReference, IndicatorVisualization>();
 		//group columns to fill with the same show properties for roles
 		private IDictionary<string, ICollection<int>> PersonRoleShowPropsHash = new Dictionary<string, ICollection<int>>();
 		private IDictionary<string, ICollection<int>> OrgRoleShowPropsHash = new Dictionary<string, ICollection<int>>();
@@ -64,7 +64,7 @@ namespace TordaFen
 		private readonly bool bForWorkBench;
 		private readonly bool bForKanbanWorkBench;
 
-		private ExtendedDataSetHelper(TorlafenModelSource aMs, DataSetFillOptions anOptions, bool ForWorkBench = false, bool ForKanbanWorkBench = false)
+		private ExtendedDataSetHelper(AlfaModelSource aMs, DataSetFillOptions anOptions, bool ForWorkBench = false, bool ForKanbanWorkBench = false)
 		{
 			ms = aMs;
 			fillOptions = anOptions;
@@ -72,10 +72,10 @@ namespace TordaFen
 			bForKanbanWorkBench = ForKanbanWorkBench;
 		}
 
-		public static void FillExtendedDataSet(TorlafenModelSource aMs, TorlafenDataSet aDs, IList<TorlafenQueryProperty> aShowProps, bool bTextOnly)
+		public static void FillExtendedDataSet(AlfaModelSource aMs, AlfaDataSet aDs, IList<AlfaQueryProperty> aShowProps, bool bTextOnly)
 			=> FillExtendedDataSetWithOptions(aMs, aDs, aShowProps, bTextOnly, DataSetFillOptions.FillIndicators);
 
-		public static void FillExtendedDataSetWithOptions(TorlafenModelSource aMs, TorlafenDataSet aDs, IList<TorlafenQueryProperty> aShowProps, bool bTextOnly, DataSetFillOptions anOpt, bool bForWorkBench = false, bool bForKanbanWorkBench = false)
+		public static void FillExtendedDataSetWithOptions(AlfaModelSource aMs, AlfaDataSet aDs, IList<AlfaQueryProperty> aShowProps, bool bTextOnly, DataSetFillOptions anOpt, bool bForWorkBench = false, bool bForKanbanWorkBench = false)
 		{
 			var helper = new ExtendedDataSetHelper(aMs, anOpt, bForWorkBench, bForKanbanWorkBench);
 			// ToList makes a new list, but it holds the same property objects. References set
@@ -94,17 +94,17 @@ namespace TordaFen
 			}
 		}
 
-		private static string GetBaseRefColNameKey(TorlafenQueryProperty aQueryProp)
+		private static string GetBaseRefColNameKey(AlfaQueryProperty aQueryProp)
 			=> aQueryProp.GetClassName().Split('.').First().Trim();
 
-		private void HashBaseClassColumnIndex(TorlafenQueryProperty aShowProp, TorlafenStrArray aDsColumns, int aPropetyColumnIndex)
+		private void HashBaseClassColumnIndex(AlfaQueryProperty aShowProp, AlfaStrArray aDsColumns, int aPropetyColumnIndex)
 		{
 			int baseRefIndex = GetBaseRefColIndex(GetBaseRefColNameKey(aShowProp), aDsColumns);
 			if (baseRefIndex >= 0)
 				BaseRefColIndicesHash[aPropetyColumnIndex] = baseRefIndex;
 		}
 
-		private int GetBaseRefColIndex(string aClassName, TorlafenStrArray aColumnsList)
+		private int GetBaseRefColIndex(string aClassName, AlfaStrArray aColumnsList)
 		{
 			// The comparison ignores case, so "process" matches a column named "Process.RefStr".
 			var uppColName = aClassName.ToUpperInvariant() + ".REFSTR";
@@ -114,7 +114,7 @@ namespace TordaFen
 			return -1;
 		}
 		
-		private void HashRoleTypeShowProps(TorlafenQueryProperty aShowProp, int aPropColumnIndex)
+		private void HashRoleTypeShowProps(AlfaQueryProperty aShowProp, int aPropColumnIndex)
 		{
 			var personRoleConfiguration = ms.Solution.GetClassSettings(this.personClassName);
 			var personDefaultShowProps = !string.IsNullOrEmpty(personRoleConfiguration.ImageProperties)
@@ -148,7 +148,7 @@ namespace TordaFen
 			aPropIndexCollection.Add(aPropColumnIndex);
 		}
 
-		private void InitializeRoleTypeRefs(IList<TorlafenQueryProperty> aShowProps)
+		private void InitializeRoleTypeRefs(IList<AlfaQueryProperty> aShowProps)
 		{
 			bool hasRoleType = false;
 			for (int i = 0, len = aShowProps.Count; i < len; i++)
@@ -162,8 +162,8 @@ namespace TordaFen
 			}
 			if (!hasRoleType)
 				return;
-			var dict = new Dictionary<string, TorlafenReference>();
-			var sql = new TorlafenSql("RoleType", "Name");
+			var dict = new Dictionary<string, AlfaReference>();
+			var sql = new AlfaSql("RoleType", "Name");
 			var ds = ms.GetDataSet(sql);
 			for (int i = 0, len = ds.Count; i < len; i++)
 			{
@@ -179,7 +179,7 @@ namespace TordaFen
 			}
 		}
 
-		private void Initialize(TorlafenDataSet aDs, IList<TorlafenQueryProperty> aShowProps, bool bTextOnly)
+		private void Initialize(AlfaDataSet aDs, IList<AlfaQueryProperty> aShowProps, bool bTextOnly)
 		{
 			bool shouldFillRoles = ms.FindClassByName("Role") != null && ms.FindClassByName("RoleType") != null;
 			bool shouldFillIndicators = ms.FindClassByName(INDICATOR_CLASS_NAME) != null;
@@ -214,9 +214,9 @@ namespace TordaFen
 							// a string.
 							if (fillOptions.HasFlag(DataSetFillOptions.RefImagesAsValues))
 							{
-								aDs.ValueTypes[i] = TorlafenValueType.RefImage;
+								aDs.ValueTypes[i] = AlfaValueType.RefImage;
 								foreach (var aDsRow in aDs.Rows.Enumerate().Select(r => r.Values))
-									aDsRow[i] = new TorlafenRefImageValue();
+									aDsRow[i] = new AlfaRefImageValue();
 							}
 						}
 						break;
@@ -242,7 +242,7 @@ namespace TordaFen
 
 							if (!bTextOnly && aShowProp.ShowAsIcon)
 							{
-								dsCols[i].SubType = bForWorkBench ? TorlafenDataSetColSubType.QueryResultIcon : TorlafenDataSetColSubType.Icon;
+								dsCols[i].SubType = bForWorkBench ? AlfaDataSetColSubType.QueryResultIcon : AlfaDataSetColSubType.Icon;
 								// Icon columns need a taller row, and this applies to the whole
 								// dataset.
 								aDs.Info.RowHeight = 23;
@@ -263,7 +263,7 @@ namespace TordaFen
 			}
 		}
 
-		private void FillRoles(TorlafenDataSet aDs)
+		private void FillRoles(AlfaDataSet aDs)
 		{
 			if (!RoleColumnsHash.Any())
 				return;
@@ -273,7 +273,7 @@ namespace TordaFen
 
 			var whereClause = "(AND Role.Object IN (" + IN_EXPRESSION_VAR_NAME + ") Role.RoleType IN " + aRoleTypeRefsList + ")";
 
-			IDictionary<TorlafenReference, ICollection<int>> refsHash = this.FillReferencesHash(aDs, this.RoleColumnsHash);
+			IDictionary<AlfaReference, ICollection<int>> refsHash = this.FillReferencesHash(aDs, this.RoleColumnsHash);
 
 			void executeRolesFilling(string inExprPreparedValue)
 			{
@@ -281,7 +281,7 @@ namespace TordaFen
 				{
 					var (aShowPropNamesList, prefixedPropertyNames) = this.PrepareQualifiedShowProperties(aHashEntry.Key, this.personClassName);
 
-					TorlafenSql aSql = new TorlafenSql("Role", prefixedPropertyNames)
+					AlfaSql aSql = new AlfaSql("Role", prefixedPropertyNames)
 					{
 						Join = "INNERJOIN " + this.personClassName + " ON Role.Responsible = Person.REFSTR",
 						Where = whereClause,
@@ -295,7 +295,7 @@ namespace TordaFen
 				foreach (var aHashEntry in OrgRoleShowPropsHash)
 				{
 					var (aShowPropNamesList, prefixedPropertyNames) = this.PrepareQualifiedShowProperties(aHashEntry.Key, this.orgaUnitClassName);
-					TorlafenSql aSql = new TorlafenSql("Role", prefixedPropertyNames)
+					AlfaSql aSql = new AlfaSql("Role", prefixedPropertyNames)
 					{
 						Join = "INNERJOIN " + this.orgaUnitClassName + " ON Role.Responsible = OrgaUnit.REFSTR",
 						Where = whereClause,
@@ -328,10 +328,10 @@ namespace TordaFen
 			return (aShowPropNamesList, prefixedPropertyNames);
 		}
 		
-		private void FillRoleValues(TorlafenDataSet aDs, IDictionary<TorlafenReference, ICollection<int>> aRefsHash, TorlafenSql aSql, IEnumerable<string> aShowProps, ICollection<int> aFillColumns)
+		private void FillRoleValues(AlfaDataSet aDs, IDictionary<AlfaReference, ICollection<int>> aRefsHash, AlfaSql aSql, IEnumerable<string> aShowProps, ICollection<int> aFillColumns)
 		{
 			var DS = ms.GetDataSet(aSql);
-			if (TorlafenDataSet.IsNullOrEmpty(DS))
+			if (AlfaDataSet.IsNullOrEmpty(DS))
 				return;
 			var dsColumns = DS.Columns;
 			int roleObjColIndex = dsColumns.IndexOf(RoleObjectPropName);
@@ -348,9 +348,9 @@ namespace TordaFen
 						{
 							if (fillOptions.HasFlag(DataSetFillOptions.RefImageArrayAsValues))
 							{
-								List<TorlafenRefImage> roleRefImages = rolesByTypeGroup.Select(r => new TorlafenRefImage(r.GetReference(roleResponsibleColIndex), GetCombinedString(r.Values, showCols))).ToList() ?? new List<TorlafenRefImage>();
+								List<AlfaRefImage> roleRefImages = rolesByTypeGroup.Select(r => new AlfaRefImage(r.GetReference(roleResponsibleColIndex), GetCombinedString(r.Values, showCols))).ToList() ?? new List<AlfaRefImage>();
 
-								TorlafenRefImage roleRefImage = roleRefImages.FirstOrDefault();
+								AlfaRefImage roleRefImage = roleRefImages.FirstOrDefault();
 								foreach (int i in dsCols.Where(c => aFillColumns.Contains(c)))
 								{
 									// Row indices can repeat in dsRowIns. This list makes sure
@@ -366,7 +366,7 @@ namespace TordaFen
 											if (!touched.Contains(aDsRow))
 											{
 												touched.Add(aDsRow);
-												TorlafenDataSetCellInfo info = aDs.Rows[aDsRow].GetCellInfo(i);
+												AlfaDataSetCellInfo info = aDs.Rows[aDsRow].GetCellInfo(i);
 												if (info == null)
 												{
 													info = aDs.Rows[aDsRow].CreateCellInfo(i);
@@ -374,7 +374,7 @@ namespace TordaFen
 												// Images already stored by an earlier query or
 												// reference chunk are appended, so the cell keeps
 												// every responsible.
-												if (info.Tag is List<TorlafenRefImage> data)
+												if (info.Tag is List<AlfaRefImage> data)
 												{
 													for (int j = 0; j < data.Count; j++)
 													{
@@ -384,20 +384,20 @@ namespace TordaFen
 												// The cell value shows only the first responsible,
 												// while the full list is kept in the cell tag.
 												info.Tag = roleRefImages;
-												aDs.Rows[aDsRow].Values[i] = new TorlafenRefImageValue(roleRefImage);
+												aDs.Rows[aDsRow].Values[i] = new AlfaRefImageValue(roleRefImage);
 											}
 										}
 										else
 										{
-											aDs.Rows[aDsRow].Values[i] = new TorlafenRefImageValue(roleRefImage);
-											TorlafenDataSetCellInfo info = aDs.GetCellInfo(aDsRow, i);
+											aDs.Rows[aDsRow].Values[i] = new AlfaRefImageValue(roleRefImage);
+											AlfaDataSetCellInfo info = aDs.GetCellInfo(aDsRow, i);
 											if (info == null)
 											{
 												info = aDs.Rows[aDsRow].CreateCellInfo(i);
 											}
 											// A second fill of the same cell merges into the
 											// existing list and drops duplicate images.
-											if (info.Tag is List<TorlafenRefImage> data)
+											if (info.Tag is List<AlfaRefImage> data)
 											{
 												if (data != null && roleRefImages != null)
 												{
@@ -421,10 +421,10 @@ namespace TordaFen
 							{
 								// Only the first responsible of the group becomes the value. If
 								// the group yields nothing, an empty image is used.
-								var roleImages = rolesByTypeGroup.Select(r => new TorlafenRefImage(r.GetReference(roleResponsibleColIndex), GetCombinedString(r.Values, showCols))).FirstOrDefault() ?? new TorlafenRefImage();
+								var roleImages = rolesByTypeGroup.Select(r => new AlfaRefImage(r.GetReference(roleResponsibleColIndex), GetCombinedString(r.Values, showCols))).FirstOrDefault() ?? new AlfaRefImage();
 								foreach (int i in dsCols.Where(c => aFillColumns.Contains(c)))
 									foreach (var aDsRow in dsRowIns)
-										aDs.Rows[aDsRow].Values[i] = new TorlafenRefImageValue(roleImages);
+										aDs.Rows[aDsRow].Values[i] = new AlfaRefImageValue(roleImages);
 								continue;
 							}
 							{
@@ -438,12 +438,12 @@ namespace TordaFen
 						}
 		}
 
-		private static string GetCombinedString(TorlafenValArray aValues, IEnumerable<int> anIndices, string separator = " ")
+		private static string GetCombinedString(AlfaValArray aValues, IEnumerable<int> anIndices, string separator = " ")
 			=> string.Join(separator, anIndices.Select(index => aValues[index]).Where(v => v.Defined()).Select(v => v.ToTranslatedString()).DefaultIfEmpty(""));
 
-		private void FillIndicatorsValues(TorlafenDataSet datasetToFill, IDictionary<TorlafenReference, ICollection<int>> refsHash, TorlafenDataSet indicatorsDataSet)
+		private void FillIndicatorsValues(AlfaDataSet datasetToFill, IDictionary<AlfaReference, ICollection<int>> refsHash, AlfaDataSet indicatorsDataSet)
 		{
-			if (TorlafenDataSet.IsNullOrEmpty(indicatorsDataSet))
+			if (AlfaDataSet.IsNullOrEmpty(indicatorsDataSet))
 				return;
 			int aIndObjectColIndex = indicatorsDataSet.Columns.IndexOf("Object");
 			int aIndTypeColIndex = indicatorsDataSet.Columns.IndexOf("IndicatorType");
@@ -476,8 +476,8 @@ namespace TordaFen
 				var prefixIconString= new Func<string, string>(s => "Icon:" + s);
 				foreach (int i in dsCols)
 				{
-					var isIcon = (datasetToFill.Info.Columns[i].SubType == (bForWorkBench ? TorlafenDataSetColSubType.QueryResultIcon : TorlafenDataSetColSubType.Icon));
-					var isRealValue = (datasetToFill.ValueTypes[i] != TorlafenValueType.Real);
+					var isIcon = (datasetToFill.Info.Columns[i].SubType == (bForWorkBench ? AlfaDataSetColSubType.QueryResultIcon : AlfaDataSetColSubType.Icon));
+					var isRealValue = (datasetToFill.ValueTypes[i] != AlfaValueType.Real);
 					foreach (int dsRowInd in dsRowIns)
 					{
 						var aDsRow = datasetToFill.Rows[dsRowInd];
@@ -486,7 +486,7 @@ namespace TordaFen
 							var info = aDsRow.GetCellInfo(i);
 							if (info == null)
 							{
-								info = TorlafenDataSet.GetOrCreateCellInfo(aDsRow, datasetToFill.Info.GetColInfo(i));
+								info = AlfaDataSet.GetOrCreateCellInfo(aDsRow, datasetToFill.Info.GetColInfo(i));
 								aDsRow.Cells.Add(info);
 							}
 							info.Reference = aIndRow.Reference;
@@ -496,7 +496,7 @@ namespace TordaFen
 								// differs from its translation.
 								if ((aSemValue != null) && (aSemValue != aDefLocString))
 								{
-									TorlafenStrValue value = new TorlafenStrValue(aSemValue, aDefLocString);
+									AlfaStrValue value = new AlfaStrValue(aSemValue, aDefLocString);
 									aDsRow.Values[i].Set(value);
 								}
 								else
@@ -530,18 +530,18 @@ namespace TordaFen
 			}
 		}
 
-		private void FillIndicators(TorlafenDataSet aDs)
+		private void FillIndicators(AlfaDataSet aDs)
 		{
 			if (!IndicatorColumnsHash.Any())
 				return;
-			IDictionary<TorlafenReference, ICollection<int>> refsHash = this.FillReferencesHash(aDs, this.IndicatorColumnsHash);
+			IDictionary<AlfaReference, ICollection<int>> refsHash = this.FillReferencesHash(aDs, this.IndicatorColumnsHash);
 			var indTypeRefsList = string.Join(",", IndicatorVisualizationsHash.Keys.Select(k => k.ToSqlString()));
 			
-			TorlafenDataSet getIndicatorsDataSet(string inExprForIndicators, string className)
+			AlfaDataSet getIndicatorsDataSet(string inExprForIndicators, string className)
 			{
 				var whereClause = "(AND Object IN (" + IN_EXPRESSION_VAR_NAME + ") IndicatorType IN (" + indTypeRefsList + "))";
 
-				var sql = new TorlafenSql(className, "Object,IndicatorType,SemanticValue,Value")
+				var sql = new AlfaSql(className, "Object,IndicatorType,SemanticValue,Value")
 				{
 					Where = whereClause,
 					ShouldSplitInOperatorExpression = paramName => !IN_EXPRESSION_VAR_NAME.Equals(paramName, StringComparison.InvariantCulture)
@@ -556,7 +556,7 @@ namespace TordaFen
 			// QueryPropertyIndicatorClasses.
 			var classNamesToVisit = (bForWorkBench || bForKanbanWorkBench)
 				? new [] { ExtendedDataSetHelper.INDICATOR_CLASS_NAME }
-				: TorlafenQueryProperty.QueryPropertyIndicatorClasses.ToArray();
+				: AlfaQueryProperty.QueryPropertyIndicatorClasses.ToArray();
 
 			// Every indicator class is queried once per reference chunk, and each result set is
 			// written into the dataset in turn.
@@ -571,7 +571,7 @@ namespace TordaFen
 		}
 		
 		// Generic Attribute Visualization
-		private void ConvertGenericAttributeColumn(ref TorlafenDataSet ds, TorlafenDataWorkbencConfigProperty gaProp, Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> availableGenericAttributes)
+		private void ConvertGenericAttributeColumn(ref AlfaDataSet ds, AlfaDataWorkbencConfigProperty gaProp, Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> availableGenericAttributes)
 		{
 			if (ds == null || gaProp == null || availableGenericAttributes == null)
 				return;
@@ -613,32 +613,32 @@ namespace TordaFen
 							// Empty or unparsable text becomes false, so the column never holds
 							// undefined boolean values.
 							if (!string.IsNullOrEmpty(attValStr) && bool.TryParse(attValStr, out attValBool))
-								ds[i].Values[colIndex] = new TorlafenBoolValue(attValBool);
+								ds[i].Values[colIndex] = new AlfaBoolValue(attValBool);
 							else
-								ds[i].Values[colIndex] = new TorlafenBoolValue(false);
+								ds[i].Values[colIndex] = new AlfaBoolValue(false);
 						}
-						ds.ValueTypes[colIndex] = TorlafenValueType.Bool;
+						ds.ValueTypes[colIndex] = AlfaValueType.Bool;
 						break;
 					case AttributeType.Color:
 						//set cell info color
-						ds.GetColInfo(columnName).SubType = TorlafenDataSetColSubType.Color;
+						ds.GetColInfo(columnName).SubType = AlfaDataSetColSubType.Color;
 						for (int i = 0; i < ds.Count; i++)
 						{
-							TorlafenDataSetCellInfo info = ds.GetCellInfo(i, colIndex);
+							AlfaDataSetCellInfo info = ds.GetCellInfo(i, colIndex);
 							if (info == null)
 								info = ds.CreateCellInfo(i, colIndex, true);
-							info.SubType = TorlafenDataSetColSubType.Color;
+							info.SubType = AlfaDataSetColSubType.Color;
 						}
 						break;
 					case AttributeType.Icon:
 						//set cell info icon
-						ds.GetColInfo(columnName).SubType = TorlafenDataSetColSubType.Icon;
+						ds.GetColInfo(columnName).SubType = AlfaDataSetColSubType.Icon;
 						for (int i = 0; i < ds.Count; i++)
 						{
-							TorlafenDataSetCellInfo info = ds.GetCellInfo(i, colIndex);
+							AlfaDataSetCellInfo info = ds.GetCellInfo(i, colIndex);
 							if (info == null)
 								info = ds.CreateCellInfo(i, colIndex, true);
-							info.SubType = TorlafenDataSetColSubType.Icon;
+							info.SubType = AlfaDataSetColSubType.Icon;
 							var attValStr = ds.GetString(i, ds.Columns[colIndex]);
 							if (!string.IsNullOrEmpty(attValStr))
 								info.Data = "Icon:" + attValStr;
@@ -654,11 +654,11 @@ namespace TordaFen
 							// "2020-01-31" is read the same whatever the server locale. Text that
 							// does not parse leaves an undefined date.
 							if (!string.IsNullOrEmpty(attValStr) && DateTime.TryParse(attValStr, CultureInfo.InvariantCulture, DateTimeStyles.None, out attValDate))
-								ds[i].Values[colIndex] = new TorlafenDateTimeValue(attValDate, TorlafenValueType.Date);
+								ds[i].Values[colIndex] = new AlfaDateTimeValue(attValDate, AlfaValueType.Date);
 							else
-								ds[i].Values[colIndex] = new TorlafenDateTimeValue(TorlafenValueType.Date);
+								ds[i].Values[colIndex] = new AlfaDateTimeValue(AlfaValueType.Date);
 						}
-						ds.ValueTypes[colIndex] = TorlafenValueType.Date;
+						ds.ValueTypes[colIndex] = AlfaValueType.Date;
 						break;
 					case AttributeType.Integer:
 						//convert attribute values from string to int
@@ -669,11 +669,11 @@ namespace TordaFen
 							// Text such as "1,5" does not parse under the invariant culture and
 							// gives an undefined integer.
 							if (!string.IsNullOrEmpty(attValStr) && int.TryParse(attValStr, NumberStyles.Integer, CultureInfo.InvariantCulture, out attValInt))
-								ds[i].Values[colIndex] = new TorlafenIntValue(attValInt);
+								ds[i].Values[colIndex] = new AlfaIntValue(attValInt);
 							else
-								ds[i].Values[colIndex] = new TorlafenIntValue();
+								ds[i].Values[colIndex] = new AlfaIntValue();
 						}
-						ds.ValueTypes[colIndex] = TorlafenValueType.Int;
+						ds.ValueTypes[colIndex] = AlfaValueType.Int;
 						break;
 					case AttributeType.Real:
 						//convert attribute values from string to double
@@ -684,29 +684,29 @@ namespace TordaFen
 							// The invariant culture expects a dot as decimal separator, so "1.5"
 							// parses and "1,5" does not.
 							if (!string.IsNullOrEmpty(attValStr) && double.TryParse(attValStr, NumberStyles.Float, CultureInfo.InvariantCulture, out attValDouble))
-								ds[i].Values[colIndex] = new TorlafenRealValue(attValDouble);
+								ds[i].Values[colIndex] = new AlfaRealValue(attValDouble);
 							else
-								ds[i].Values[colIndex] = new TorlafenRealValue();
+								ds[i].Values[colIndex] = new AlfaRealValue();
 						}
-						ds.ValueTypes[colIndex] = TorlafenValueType.Real;
+						ds.ValueTypes[colIndex] = AlfaValueType.Real;
 						break;
 					case AttributeType.Url:
 						for (int i = 0; i < ds.Count; i++)
 						{
 							string attValStr = ds.GetString(i, ds.Columns[colIndex]);
 							if (!string.IsNullOrEmpty(attValStr))
-								ds[i].Values[colIndex] = new TorlafenUrlValue(attValStr);
+								ds[i].Values[colIndex] = new AlfaUrlValue(attValStr);
 							else
-								ds[i].Values[colIndex] = new TorlafenUrlValue();
+								ds[i].Values[colIndex] = new AlfaUrlValue();
 						}
-						ds.ValueTypes[colIndex] = TorlafenValueType.Url;
+						ds.ValueTypes[colIndex] = AlfaValueType.Url;
 						break;
 				}
 			}
 			
 		}
 
-		private void FillDataQualityFindings(TorlafenDataSet aDs)
+		private void FillDataQualityFindings(AlfaDataSet aDs)
 		{
 			// Any failure while reading findings is only logged and never reaches the caller.
 			try
@@ -714,15 +714,15 @@ namespace TordaFen
 				if(aDs == null || aDs.Count == 0)
 					return;
 
-				List<TorlafenReference> refList = aDs.GetRowsReferences().ToList();
+				List<AlfaReference> refList = aDs.GetRowsReferences().ToList();
 				Hashtable dataQualityFindings = ms.DataQualityManager.FillDataQualityFindings(refList, "");
 
 				for(int i = 0; i < aDs?.Count; i++)
 				{
-					TorlafenReference myRef = aDs[i].Reference;
+					AlfaReference myRef = aDs[i].Reference;
 					// Rows without findings still get a DataQuality object carrying the row's own
 					// score and severity.
-					TordaFen.DataQuality.DataQuality dataQuality = ((TordaFen.DataQuality.DataQuality)dataQualityFindings[myRef]) ?? new TordaFen.DataQuality.DataQuality();
+					AlfaCore.DataQuality.DataQuality dataQuality = ((AlfaCore.DataQuality.DataQuality)dataQualityFindings[myRef]) ?? new AlfaCore.DataQuality.DataQuality();
 
 					dataQuality.DataQualityScore = aDs[i].DataQualityScore;
 					dataQuality.DataQualityMaxSeverity = DataQualityRulesManager.GetSeverityEnum(aDs[i].DataQualityMaxSeverity);
@@ -736,7 +736,7 @@ namespace TordaFen
 			}
 		}
 
-		private void FillGenericAttributes(TorlafenDataSet aDs, List<TorlafenQueryProperty> aShowProps)
+		private void FillGenericAttributes(AlfaDataSet aDs, List<AlfaQueryProperty> aShowProps)
 		{
 			//Get list of generic attributes support columns, that should be removed at the end
 			List<string> supportGenericAttributesColumns = new List<string>();
@@ -744,7 +744,7 @@ namespace TordaFen
 			
 			for (int i = 0; i < aShowProps?.Count; i++)
 			{
-				if (aShowProps[i] is not TorlafenDataWorkbencConfigProperty aDataProp)
+				if (aShowProps[i] is not AlfaDataWorkbencConfigProperty aDataProp)
 					continue;
 
 				string columnName = aDataProp.ClassAlias + '.' + aDataProp.Name;
@@ -768,7 +768,7 @@ namespace TordaFen
 
 					for(int col = 0; col < aDs.Count; col++)
 					{
-						TorlafenDataSetCellInfo info = aDs.GetCellInfo(col, columnIndex);
+						AlfaDataSetCellInfo info = aDs.GetCellInfo(col, columnIndex);
 						if(info == null)
 							info = aDs.CreateCellInfo(col, columnIndex, true);
 
@@ -794,19 +794,19 @@ namespace TordaFen
 				aDs.RemoveColumn(supportGenericAttributesColumns[i]);
 		}
 
-		private IDictionary<TorlafenReference, ICollection<int>> FillReferencesHash(TorlafenDataSet aDs, IDictionary<TorlafenReference, ICollection<int>> aColumnsHash)
+		private IDictionary<AlfaReference, ICollection<int>> FillReferencesHash(AlfaDataSet aDs, IDictionary<AlfaReference, ICollection<int>> aColumnsHash)
 		{
-			var aRefsHash = new Dictionary<TorlafenReference, ICollection<int>>();
+			var aRefsHash = new Dictionary<AlfaReference, ICollection<int>>();
 			for (int i = 0; i < aDs.Count; ++i)
 			{
-				TorlafenDataSetRow aDsRow = aDs.Rows[i];
+				AlfaDataSetRow aDsRow = aDs.Rows[i];
 				foreach (var col in aColumnsHash.Values.SelectMany(v => v))
 				{
 					// A column with a hashed base reference column reads the object reference from
 					// that column. Otherwise it uses the row's own reference. A row is added once
 					// for every role or indicator column, so the same row index can appear more
 					// than once in a list.
-					TorlafenReference aRef = BaseRefColIndicesHash.TryGetValue(col, out var refColumnIndex) ? aDsRow.GetReference(refColumnIndex) : aDsRow.Reference;
+					AlfaReference aRef = BaseRefColIndicesHash.TryGetValue(col, out var refColumnIndex) ? aDsRow.GetReference(refColumnIndex) : aDsRow.Reference;
 					// Rows with no reference for this column take part in no role or indicator
 					// query.
 					if (aRef.IsEmpty)
@@ -822,7 +822,7 @@ namespace TordaFen
 			return aRefsHash;
 		}
 
-		public static string GetInExpressionAsSplitString(IEnumerable<TorlafenReference> refs)
+		public static string GetInExpressionAsSplitString(IEnumerable<AlfaReference> refs)
 		{
 			// joins seems to have better performance than sub selects as used by the DataTable variant
 			return "select [value] from STRING_SPLIT('" + string.Join(",", refs.Select(rf => rf.ToRefString())).Replace("'", "''") + "', ',')";

@@ -4,12 +4,12 @@ using QuanoLix;
 using System.Xml;
 using System.IO;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// classe que representa no output a resposta do usuario para o formulario de contato
     /// </summary>
-    public class FeedbackContactItem : FeedbackItemBase, ITorlafenXmlSerializable
+    public class FeedbackContactItem : FeedbackItemBase, IAlfaXmlSerializable
     {
         /// <summary>
         /// Creation time. ReadXml overwrites it when the stored value parses.
@@ -45,7 +45,7 @@ namespace TordaFen
         public enum PreferredContactType { email =1,phone = 2 };
         public PreferredContactType PreferredContact { get; set; } = PreferredContactType.email;
 
-        public TorlafenUser User;
+        public AlfaUser User;
         /// <summary>
         /// se o campo email foi preenchido na resposta
         /// </summary>
@@ -160,7 +160,7 @@ namespace TordaFen
             {
                 if (!string.IsNullOrEmpty(attrib))
                 {
-                    BaseObjectReference = new TorlafenReference(attrib);
+                    BaseObjectReference = new AlfaReference(attrib);
                 }
             }
             catch
@@ -204,7 +204,7 @@ namespace TordaFen
             string retstr = "";
             using (MemoryStream stream = new MemoryStream(1024))
             {
-                using (QuanoLix.TorlafenXmlWriter mWriter = new QuanoLix.TorlafenXmlWriter(stream, System.Text.Encoding.UTF8))
+                using (QuanoLix.AlfaXmlWriter mWriter = new QuanoLix.AlfaXmlWriter(stream, System.Text.Encoding.UTF8))
                 {
                     WriteXml(mWriter);
                     mWriter.Flush();
@@ -215,7 +215,7 @@ namespace TordaFen
             }
         }
 
-        public void WriteXml(QuanoLix.TorlafenXmlWriter xmlWriter)
+        public void WriteXml(QuanoLix.AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XmlTagName);
 
@@ -237,7 +237,7 @@ namespace TordaFen
             // the same way.
             xmlWriter.WriteAttributeString("FunctionName", functionName);
 
-            if (!TorlafenReference.IsNullOrEmpty(BaseObjectReference))
+            if (!AlfaReference.IsNullOrEmpty(BaseObjectReference))
             {
                 xmlWriter.WriteAttributeString("BaseObjectReference", BaseObjectReference.ToString());
             }

@@ -8,7 +8,7 @@ using System.IO;
 using Newtonsoft.Json;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     #region FeedbackConversation
     /// <summary>
@@ -23,7 +23,7 @@ namespace TordaFen
         /// they were added, and both XML and ToString follow that order.
         /// </summary>
         public const string XmlTagName = "FeedbackConversation";
-        public QuanoLix.TorlafenReference Reference { get; set; } = QuanoLix.TorlafenReference.Empty;
+        public QuanoLix.AlfaReference Reference { get; set; } = QuanoLix.AlfaReference.Empty;
         /// <summary>
         /// Dt de criação da conversa
         /// </summary>
@@ -287,7 +287,7 @@ namespace TordaFen
             string retstr = "";
             using (MemoryStream stream = new MemoryStream(1024))
             {
-                using (QuanoLix.TorlafenXmlWriter mWriter = new QuanoLix.TorlafenXmlWriter(stream, System.Text.Encoding.UTF8))
+                using (QuanoLix.AlfaXmlWriter mWriter = new QuanoLix.AlfaXmlWriter(stream, System.Text.Encoding.UTF8))
                 {
                     WriteXml(mWriter);
                     // The flush must come before the seek. Otherwise buffered output may not yet
@@ -300,7 +300,7 @@ namespace TordaFen
             }
         }
 
-        public void WriteXml(QuanoLix.TorlafenXmlWriter xmlWriter)
+        public void WriteXml(QuanoLix.AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XmlTagName);
        
@@ -335,7 +335,7 @@ namespace TordaFen
         /// </summary>
         public class DbScheme
         {
-            public const string DbConversationsClassName = "TORLAFEN_FEEDBACKBOT_CONVERSATION";
+            public const string DbConversationsClassName = "ALFA_FEEDBACKBOT_CONVERSATION";
 
             public const string TimestampProp = "TIMESTAMP";
             public const string LastUpdate = "LASTUPDATE";
@@ -351,7 +351,7 @@ namespace TordaFen
         /// </summary>
         public class DbSchemeFeedbackClass
         {
-            public const string DbFeedbackClassName = "TORLAFEN_FEEDBACK_INFO";
+            public const string DbFeedbackClassName = "ALFA_FEEDBACK_INFO";
 
             public const string Refstr = "REFSTR";
             public const string Date = "A_DATE";
@@ -364,7 +364,7 @@ namespace TordaFen
             public const string Comments = "COMMENTS";
             public const string Vote = "VOTE";
             public const string Version = "VERSION";
-            public const string TorlafenQuestionId = "ALFAQUESTIONID";
+            public const string AlfaQuestionId = "ALFAQUESTIONID";
             public const string Stars = "STARS";
             public const string CurrentView = "CURRENTVIEW";
             public const string FunctionName = "LASTFUNCTIONUSED";
@@ -380,10 +380,10 @@ namespace TordaFen
         /// <param name="ms"></param>
         /// <param name="conv"></param>
         /// <param name="anInst"></param>
-        public static void ReadFromInstance(TorlafenModelSource ms, FeedbackConversation conv, TorlafenInstance anInst)
+        public static void ReadFromInstance(AlfaModelSource ms, FeedbackConversation conv, AlfaInstance anInst)
         {
             //le a classe
-            TorlafenTextValue xmlDt = anInst.GetTextValue(DbScheme.XMLProp);
+            AlfaTextValue xmlDt = anInst.GetTextValue(DbScheme.XMLProp);
             // When no XML is stored, conv is left exactly as the caller passed it.
             if (xmlDt.Defined())
             {
@@ -397,7 +397,7 @@ namespace TordaFen
         /// <param name="ms"></param>
         /// <param name="conv"></param>
         /// <param name="anInst"></param>
-        public static void SaveToInstance(TorlafenModelSource ms, FeedbackConversation conv, TorlafenInstance anInst, bool fallbackTriggered, FeedbackItemBase feedback)
+        public static void SaveToInstance(AlfaModelSource ms, FeedbackConversation conv, AlfaInstance anInst, bool fallbackTriggered, FeedbackItemBase feedback)
         {
             // The feedback is appended before anything is stored, so the saved XML already
             // contains it. Calling this twice with the same item stores it twice.
@@ -444,7 +444,7 @@ namespace TordaFen
             }
             else
             {
-                TorlafenIntValue fallbackRes = anInst.GetIntValue(DbScheme.Fallback);
+                AlfaIntValue fallbackRes = anInst.GetIntValue(DbScheme.Fallback);
 
                 int fallbackCount = 0;
                 if (fallbackRes!= null && fallbackRes.Defined())

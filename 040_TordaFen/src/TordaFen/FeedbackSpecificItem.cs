@@ -4,12 +4,12 @@ using QuanoLix;
 using System.IO;
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// classe que representa a questão específica sobre a resposta do bot
     /// </summary>
-    public class FeedbackSpecificItem : FeedbackItemBase, ITorlafenXmlSerializable
+    public class FeedbackSpecificItem : FeedbackItemBase, IAlfaXmlSerializable
     {
         /// <summary>
         /// Creation time. ReadXml replaces it only when the stored value parses.
@@ -42,7 +42,7 @@ namespace TordaFen
         public int Stars { get; set; } = 0;
         public string Comments { get; set; }
 
-        public TorlafenUser User;
+        public AlfaUser User;
 
         /// <summary>
         /// username do usuario que está usando o sistema
@@ -141,7 +141,7 @@ namespace TordaFen
             {
                 if (!string.IsNullOrEmpty(attrib))
                 {
-                    BaseObjectReference = new TorlafenReference(attrib);
+                    BaseObjectReference = new AlfaReference(attrib);
                 }
             }
             catch
@@ -171,7 +171,7 @@ namespace TordaFen
             string retstr = "";
             using (MemoryStream stream = new MemoryStream(1024))
             {
-                using (QuanoLix.TorlafenXmlWriter mWriter = new QuanoLix.TorlafenXmlWriter(stream, System.Text.Encoding.UTF8))
+                using (QuanoLix.AlfaXmlWriter mWriter = new QuanoLix.AlfaXmlWriter(stream, System.Text.Encoding.UTF8))
                 {
                     WriteXml(mWriter);
                     mWriter.Flush();
@@ -182,7 +182,7 @@ namespace TordaFen
             }
         }
 
-        public void WriteXml(QuanoLix.TorlafenXmlWriter xmlWriter)
+        public void WriteXml(QuanoLix.AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XmlTagName);
 
@@ -199,7 +199,7 @@ namespace TordaFen
             xmlWriter.WriteAttributeString("Comments", Comments);
             xmlWriter.WriteAttributeString("FunctionName", functionName);
 
-            if (!TorlafenReference.IsNullOrEmpty(BaseObjectReference))
+            if (!AlfaReference.IsNullOrEmpty(BaseObjectReference))
             {
                 xmlWriter.WriteAttributeString("BaseObjectReference", BaseObjectReference.ToString());
             }

@@ -5,12 +5,12 @@ using Cursively;
 using System.IO;
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// classe de resposta aos bot buttons, que expressa que o guri optou por votar na resposta
     /// </summary>
-    public class FeedbackVoteFAQItem : FeedbackItemBase, ITorlafenXmlSerializable
+    public class FeedbackVoteFAQItem : FeedbackItemBase, IAlfaXmlSerializable
     {
         /// <summary>
         /// Set when the item is created and replaced by ReadXml only when the stored value parses.
@@ -29,14 +29,14 @@ namespace TordaFen
         /// <summary>
         /// o usuario que votou no objeto
         /// </summary>
-        private TorlafenUser aUser = null;
+        private AlfaUser aUser = null;
 
         /// <summary>
         /// indica se data da pessoa foi guardada na respoosta
         /// </summary>
         private bool bAddUserData = false;
 
-        public TorlafenUser User
+        public AlfaUser User
         {
             get { return aUser; }
             set { aUser = value; }
@@ -52,9 +52,9 @@ namespace TordaFen
         /// faq id sendo votado
         /// </summary>
         /// <returns></returns>
-        public QuanoLix.TorlafenStrArray TorlafenQuestionId(TorlafenModelSource ms, QuanoLix.TorlafenReference aRef)
+        public QuanoLix.AlfaStrArray AlfaQuestionId(AlfaModelSource ms, QuanoLix.AlfaReference aRef)
         {
-            QuanoLix.TorlafenStrArray res = new QuanoLix.TorlafenStrArray();
+            QuanoLix.AlfaStrArray res = new QuanoLix.AlfaStrArray();
 
             return res;
         }
@@ -64,9 +64,9 @@ namespace TordaFen
         /// </summary>
         /// <param name="aRef"></param>
         /// <returns></returns>
-        public QuanoLix.TorlafenStrArray QuestionVersion(TorlafenModelSource ms, QuanoLix.TorlafenReference aRef)
+        public QuanoLix.AlfaStrArray QuestionVersion(AlfaModelSource ms, QuanoLix.AlfaReference aRef)
         {
-            QuanoLix.TorlafenStrArray _res = new QuanoLix.TorlafenStrArray();
+            QuanoLix.AlfaStrArray _res = new QuanoLix.AlfaStrArray();
 
             return _res;
         }
@@ -74,7 +74,7 @@ namespace TordaFen
         /// <summary>
         /// as referencias de FAQ que o username votou durante a conversação
         /// </summary>
-        public TorlafenRefArray QuestionRefs { get; set; } = null;
+        public AlfaRefArray QuestionRefs { get; set; } = null;
 
         /// <summary>
         /// Read from and written to the "Skip" attribute as an XML boolean ("true" or "false").
@@ -85,7 +85,7 @@ namespace TordaFen
         /// <summary>
         /// indica se na questão de voto, votou na questão escolhida de acordo com a ordem que foi mostrada
         /// </summary>
-        public QuanoLix.TorlafenStrArray Votes { get; set; } = null;
+        public QuanoLix.AlfaStrArray Votes { get; set; } = null;
 
         /// <summary>
         /// dt de criação do item de voto
@@ -133,14 +133,14 @@ namespace TordaFen
 
             attrib = xmlReader.GetAttribute("Votes");
             // A space-separated list, using the same separator WriteXml uses.
-            Votes = new TorlafenStrArray(attrib, ' ');
+            Votes = new AlfaStrArray(attrib, ' ');
 
             attrib = xmlReader.GetAttribute("QuestionRefs");
             try
             {
                 // If the list cannot be built, QuestionRefs keeps its previous value, which is
                 // null on a new item.
-                QuestionRefs = new TorlafenRefArray( attrib, ' ');
+                QuestionRefs = new AlfaRefArray( attrib, ' ');
             }
             catch
             { }
@@ -175,7 +175,7 @@ namespace TordaFen
                 // An empty or missing reference leaves BaseObjectReference as it was.
                 if(!string.IsNullOrEmpty(attrib))
                 {
-                    BaseObjectReference = new TorlafenReference(attrib);
+                    BaseObjectReference = new AlfaReference(attrib);
                 }
             }
             catch
@@ -214,7 +214,7 @@ namespace TordaFen
             string retstr = "";
             using (MemoryStream stream = new MemoryStream(1024))
             {
-                using (QuanoLix.TorlafenXmlWriter mWriter = new QuanoLix.TorlafenXmlWriter(stream, System.Text.Encoding.UTF8))
+                using (QuanoLix.AlfaXmlWriter mWriter = new QuanoLix.AlfaXmlWriter(stream, System.Text.Encoding.UTF8))
                 {
                     WriteXml(mWriter);
                     mWriter.Flush();
@@ -225,7 +225,7 @@ namespace TordaFen
             }
         }
 
-        public void WriteXml(QuanoLix.TorlafenXmlWriter xmlWriter)
+        public void WriteXml(QuanoLix.AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XmlTagName);
 
@@ -239,7 +239,7 @@ namespace TordaFen
 
             // The attribute is left out when there is no reference; the read side then leaves the
             // property untouched.
-            if(!TorlafenReference.IsNullOrEmpty(BaseObjectReference))
+            if(!AlfaReference.IsNullOrEmpty(BaseObjectReference))
             {
                 xmlWriter.WriteAttributeString("BaseObjectReference", BaseObjectReference.ToString());
             }

@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	public class GPTopMenuItemArray : GPDesignerNodeArray
 	{
@@ -25,7 +25,7 @@ namespace TordaFen
 		/// <summary>
 		/// Items are written in array order, and that order is the menu order on reload.
 		/// </summary>
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			if (Count > 0)
 			{
@@ -88,7 +88,7 @@ namespace TordaFen
 		}
 
 
-		protected override void WriteXmlContent(TorlafenXmlWriter xmlWriter)
+		protected override void WriteXmlContent(AlfaXmlWriter xmlWriter)
 		{
 			items.WriteXml(xmlWriter);
 		}

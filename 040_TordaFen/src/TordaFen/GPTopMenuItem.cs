@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// A top menu entry. A top-level item belongs to a menu and has no parent. A sub-item has a
@@ -386,7 +386,7 @@ namespace TordaFen
 			link = appLink;
 		}
 
-		protected override void WriteXmlContent(TorlafenXmlWriter xmlWriter)
+		protected override void WriteXmlContent(AlfaXmlWriter xmlWriter)
 		{
 			// Children are written before the link element.
 			items.WriteXml(xmlWriter);
@@ -457,7 +457,7 @@ namespace TordaFen
 		{
 			// The two-level rule is enforced here. A sub-item cannot receive children.
 			if (!TopLevel)
-				throw new TorlafenSolutionException(Tr.Translate("You cannot add a sub-menu to another sub-menu."));
+				throw new AlfaSolutionException(Tr.Translate("You cannot add a sub-menu to another sub-menu."));
 
 			GPTopMenuItem item = new GPTopMenuItem(project, this);
 			item.text = aCaption;
@@ -542,7 +542,7 @@ namespace TordaFen
 		/// </summary>
 		public void RecreateId()
 		{
-			id = TorlafenGuid.New();
+			id = AlfaGuid.New();
 			for (int i=0; i<items.Count; i++)
 			{
 				items[i].RecreateId ();

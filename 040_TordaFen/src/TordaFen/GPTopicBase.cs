@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// This is the base class for all types of topics - normal topics, quick and condensed help, and topic groups.
@@ -142,7 +142,7 @@ namespace TordaFen
             return DisplayName;
         }
 
-        protected override void WriteStartElement(TorlafenXmlWriter xmlWriter)
+        protected override void WriteStartElement(AlfaXmlWriter xmlWriter)
         {
             base.WriteStartElement(xmlWriter);
             xmlWriter.WriteAttributeString("header", header);
@@ -176,7 +176,7 @@ namespace TordaFen
             }
         }
 
-        protected override void WriteXmlContent(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlContent(AlfaXmlWriter xmlWriter)
         {
             // Empty text writes no node at all.
             if (topicText != "")

@@ -3,12 +3,12 @@ using System.IO;
 using System.Xml;
 using System.Collections.Generic;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class GPTopicsContainer : GPDesignerNode
     {
-        private TorlafenNameObjectCollection idHash = new TorlafenNameObjectCollection();
-        private TorlafenNameObjectCollection nameHash = new TorlafenNameObjectCollection();
+        private AlfaNameObjectCollection idHash = new AlfaNameObjectCollection();
+        private AlfaNameObjectCollection nameHash = new AlfaNameObjectCollection();
         public GPTopicsContainer(GPProject aProject) : base(aProject)
         {
             project = aProject;
@@ -26,7 +26,7 @@ namespace TordaFen
         {
             get { return (GPTopic)idHash[index]; }
         }
-        protected override void WriteXmlContent(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlContent(AlfaXmlWriter xmlWriter)
         {
             // Unused topics are dropped first, so only topics still referenced are written.
             Rescan();

@@ -3,7 +3,7 @@ using System.Xml;
 using QuanoLix;
 using System.Globalization;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// The welcome panel of the start page: name, description, tooltip, logo, name picture and
@@ -213,7 +213,7 @@ namespace TordaFen
 		}
 
 
-		protected override void WriteStartElement(TorlafenXmlWriter xmlWriter)
+		protected override void WriteStartElement(AlfaXmlWriter xmlWriter)
 		{
 			base.WriteStartElement (xmlWriter);
 

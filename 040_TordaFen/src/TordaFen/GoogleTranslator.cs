@@ -8,13 +8,13 @@ using System.Xml.Linq;
 using System.IO;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using TordaFen.Configuration;
+using AlfaCore.Configuration;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class GoogleTranslator
     {
-        private TorlafenTranslationServiceInfo service;
+        private AlfaTranslationServiceInfo service;
         private bool bFree = false;
 
         /// <summary>
@@ -35,12 +35,12 @@ namespace TordaFen
             }
         }
 
-        public GoogleTranslator(TorlafenTranslationServiceInfo service)
+        public GoogleTranslator(AlfaTranslationServiceInfo service)
         {
             this.service = service;
         }
 
-        public GoogleTranslator(TorlafenTranslationServiceInfo service, bool bFree)
+        public GoogleTranslator(AlfaTranslationServiceInfo service, bool bFree)
         {
             this.service = service;
             this.bFree = bFree;
@@ -52,7 +52,7 @@ namespace TordaFen
             set { bFree = value; }
         }
 
-        public string Translate(string text, int source, int target, TorlafenHttpProxy proxy = null, String textType = "plain")
+        public string Translate(string text, int source, int target, AlfaHttpProxy proxy = null, String textType = "plain")
         {
             // Free mode returns before KeysFound is checked. FreeGoogleTranslate checks it itself,
             // with bFree making ServiceDefined optional.
@@ -71,7 +71,7 @@ namespace TordaFen
             System.Globalization.CultureInfo sourceCulture = System.Globalization.CultureInfo.GetCultureInfo(source);
             System.Globalization.CultureInfo targetCulture = System.Globalization.CultureInfo.GetCultureInfo(target);
 
-            TordaFen.Rest.v2.RestClientMethodInfo mi = new Rest.v2.RestClientMethodInfo();
+            AlfaCore.Rest.v2.RestClientMethodInfo mi = new Rest.v2.RestClientMethodInfo();
             mi.Accept = "application/json";
             mi.ContentType = "application/x-www-form-urlencoded";
             mi.MethodType = Rest.v2.RestMethodTypes.POST;
@@ -91,7 +91,7 @@ namespace TordaFen
             String googleResult = "";
             try
             {
-                GoogleJsonData result = JsonConvert.DeserializeObject<GoogleJsonData>(TorlafenTranslationServicesHttpClient.MakeRequest(service.Proxy, mi, "", service.Timeout,"", true));
+                GoogleJsonData result = JsonConvert.DeserializeObject<GoogleJsonData>(AlfaTranslationServicesHttpClient.MakeRequest(service.Proxy, mi, "", service.Timeout,"", true));
                 // Only the first translation is read. An empty list throws, and that error is
                 // logged and rethrown as TordaFenException.
                 googleResult = result.Data.Translations[0].TranslatedText;
@@ -115,19 +115,19 @@ namespace TordaFen
                 catch (Exception){ }
                 // The WebException is not logged here, unlike other failures, which go through the
                 // general handler below.
-                throw new TordaFenException(TordaFen.AutoTranslatorUtils.GetExceptionMessage(ew, errorMessage));
+                throw new AlfaCoreException(AlfaCore.AutoTranslatorUtils.GetExceptionMessage(ew, errorMessage));
             }
             catch (Exception e)
             {
-                String message = TordaFen.AutoTranslatorUtils.GetExceptionMessage(e, "");
+                String message = AlfaCore.AutoTranslatorUtils.GetExceptionMessage(e, "");
                 LogHelper.WriteDebug(LogSubjects.HAND, message, e);
-                throw new TordaFenException(message);
+                throw new AlfaCoreException(message);
             }
             return googleResult;
         }
 
 
-        private string FreeGoogleTranslate(string text, int source, int target, TorlafenHttpProxy proxy = null)
+        private string FreeGoogleTranslate(string text, int source, int target, AlfaHttpProxy proxy = null)
         {
 
             if (!KeysFound)
@@ -148,7 +148,7 @@ namespace TordaFen
                 // The reply is a nested array, and the first translated segment is taken from
                 // [0][0][0]. Longer text that comes back in several segments keeps only the first
                 // one.
-                var o = JArray.Parse(TorlafenTranslationServicesHttpClient.MakeGetRequest(url, proxy, service.Timeout, "application/json", "application/json; charset=UTF-8")).First.First.First;
+                var o = JArray.Parse(AlfaTranslationServicesHttpClient.MakeGetRequest(url, proxy, service.Timeout, "application/json", "application/json; charset=UTF-8")).First.First.First;
                 googleResult = o.ToString();
                 // Only the last quote, then the first, is removed. This strips the quotes the
                 // request put around q, e.g. "\"Hallo\"" becomes "Hallo". A quote inside the text
@@ -175,7 +175,7 @@ namespace TordaFen
                     errorMessage = objResult.error.code + ": " + objResult.error.message.Value;
                 }
                 catch (Exception) { }
-                throw new TordaFenException(errorMessage);
+                throw new AlfaCoreException(errorMessage);
             }
             catch (Exception e)
             {

@@ -2,7 +2,7 @@ using System.Xml;
 using System.IO;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Explorer definition read from a GroupExplorerDef element. Each attribute maps to the
@@ -134,7 +134,7 @@ namespace TordaFen
                 reader.MoveToAttribute(i);
                 if (reader.Name == "BaseClasses")
                 {
-                    this.baseClasses = new TorlafenStrArray(reader.Value, ',');
+                    this.baseClasses = new AlfaStrArray(reader.Value, ',');
                 }
                 else if (reader.Name == "Name")
                 {
@@ -244,7 +244,7 @@ namespace TordaFen
         /// Writes every attribute that ReadXml(XmlReader) recognises, under the same names. The
         /// translated name is not written, because reading Name recomputes it.
         /// </summary>
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement("ExplorerDef");
             xmlWriter.WriteAttributeString("Name", name);

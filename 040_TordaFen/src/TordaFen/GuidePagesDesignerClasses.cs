@@ -5,7 +5,7 @@ using System.Xml;
 using System.Collections.Specialized;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Base class for GPStartPage and GPStartView
@@ -460,7 +460,7 @@ namespace TordaFen
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(LogSubjects.TordaFen, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.AlfaCore, e.Message, e);
             }
 		}
 

@@ -1,4 +1,4 @@
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Controls the repository connection and exposes the current branch name.

@@ -7,7 +7,7 @@ using System.Xml;
 
 using QuanoLix;
 
-namespace TordaFen {
+namespace AlfaCore {
     /// <summary>
     /// One rule: checked queries, how values are combined per object and per indicator type, and
     /// the scale that maps raw values onto results.
@@ -26,7 +26,7 @@ namespace TordaFen {
         
         private bool bPropertyComputation = false;
         
-        public TorlafenReference Refstr { get; set; } = TorlafenReference.Empty;
+        public AlfaReference Refstr { get; set; } = AlfaReference.Empty;
         private string name = "";
         
         //For class computation: BaseClass is the name of the class (ObjetType.GetName())
@@ -40,12 +40,12 @@ namespace TordaFen {
         private string baseProp = "";
 
         private string queriesStr = "";
-        private TorlafenObjectArray queries = new TorlafenObjectArray();
-        private TorlafenStrArray parsedQueries = new TorlafenStrArray();
+        private AlfaObjectArray queries = new AlfaObjectArray();
+        private AlfaStrArray parsedQueries = new AlfaStrArray();
         
         private string indComputation = "Average";
         private string objComputation = "Average";
-        private TorlafenRefArray anIndTypeRefs = new TorlafenRefArray();
+        private AlfaRefArray anIndTypeRefs = new AlfaRefArray();
         IndicatorTypeArray indTypes = new IndicatorTypeArray();
         private ArrayList scaleValues = new ArrayList();
 
@@ -65,9 +65,9 @@ namespace TordaFen {
 
         public string BaseProperty { get { return baseProp; } set { baseProp = value; } }
 
-        public TorlafenObjectArray Queries { get { return queries; } set { queries = value; } }
+        public AlfaObjectArray Queries { get { return queries; } set { queries = value; } }
 
-        public TorlafenStrArray ParsedQueries { get { return parsedQueries; } set { parsedQueries = value; } }
+        public AlfaStrArray ParsedQueries { get { return parsedQueries; } set { parsedQueries = value; } }
 
         public string IndicatorsComputation {
             get { return indComputation; }
@@ -83,7 +83,7 @@ namespace TordaFen {
 
         public bool IsPropertyComputation { get { return bPropertyComputation; } set { bPropertyComputation = value; } }
 
-        public TorlafenRefArray IndicatorTypeRefs { get { return anIndTypeRefs; } }
+        public AlfaRefArray IndicatorTypeRefs { get { return anIndTypeRefs; } }
 
         public string Assembly { get { return assembly; } set { assembly = value; } }
 
@@ -91,7 +91,7 @@ namespace TordaFen {
 
         public string AssemblyMethod { get { return assemblyMethod; } set { assemblyMethod = value; } }
 
-        public void SetAttributes(ITorlafenContext aCntx, TorlafenDataSet ds, int iRow) {
+        public void SetAttributes(IAlfaContext aCntx, AlfaDataSet ds, int iRow) {
             Refstr = ds[iRow].Reference;
             name = ds.GetString(iRow, "Name");
             baseClass = ds.GetString(iRow, "BaseClass");
@@ -133,7 +133,7 @@ namespace TordaFen {
             scaleValues = GetScaleValuesFromText(scaling);
         }
 
-        public void ReadSearchQueriesFromXml(ITorlafenContext aCntx, string anXmlDef) {
+        public void ReadSearchQueriesFromXml(IAlfaContext aCntx, string anXmlDef) {
             ReadSearchQueriesFromXml(aCntx, anXmlDef, false);
         }
 
@@ -141,7 +141,7 @@ namespace TordaFen {
         /// Only elements named "Query" are read. A parse error is swallowed unless bThrowExeption
         /// is true, and queries read before the error stay added.
         /// </summary>
-        public void ReadSearchQueriesFromXml(ITorlafenContext aCntx, string anXmlDef, bool bThrowExeption) {
+        public void ReadSearchQueriesFromXml(IAlfaContext aCntx, string anXmlDef, bool bThrowExeption) {
             MemoryStream mem = null;
             Exception exc = null;
             try {
@@ -159,7 +159,7 @@ namespace TordaFen {
                     if (xr.NodeType == XmlNodeType.Element) {
                         //entry
                         if (xr.Name == "Query") {
-                            TorlafenSearchEntry se = new TorlafenSearchEntry();
+                            AlfaSearchEntry se = new AlfaSearchEntry();
                             se.ReadXml(xr);
                             // A query that fails the check is dropped; the rest of the XML is
                             // still read.
@@ -187,10 +187,10 @@ namespace TordaFen {
         /// (when a log writer exists) and rejects the query. Other text is accepted unchecked.
         /// Every accepted query is added to ParsedQueries.
         /// </summary>
-        public bool CheckQuery(ITorlafenContext aCntx, TorlafenSearchEntry anEntry) {
+        public bool CheckQuery(IAlfaContext aCntx, AlfaSearchEntry anEntry) {
             try {
-                if (TorlafenSqlParser.IsAQL(anEntry.Query)) {
-                    TorlafenSqlParser.GetParser(anEntry.Query, aCntx.ModelSource).CreateQuery(anEntry.Query);
+                if (AlfaSqlParser.IsAQL(anEntry.Query)) {
+                    AlfaSqlParser.GetParser(anEntry.Query, aCntx.ModelSource).CreateQuery(anEntry.Query);
                     parsedQueries.Add(anEntry.Query); //If it raises NO exception, the query is OK
                     return true;
 
@@ -208,8 +208,8 @@ namespace TordaFen {
 
 
         //For property computation
-        public void SetAttributes(ITorlafenContext aCntx, string aRuleName, string aBaseClass, string aBaseProperty,
-            string aScaling, bool bPropComputation, TorlafenReference aRuleRef) {
+        public void SetAttributes(IAlfaContext aCntx, string aRuleName, string aBaseClass, string aBaseProperty,
+            string aScaling, bool bPropComputation, AlfaReference aRuleRef) {
 
             // This overload leaves queries, computation methods and assembly fields as they are.
             Refstr = aRuleRef;
@@ -224,8 +224,8 @@ namespace TordaFen {
         /// Builds a new array from IndicatorTypes on each call; it does not fill the separate list
         /// behind IndicatorTypeRefs.
         /// </summary>
-        public TorlafenRefArray GetIndicatorTypeRefs() {
-            TorlafenRefArray refs = new TorlafenRefArray();
+        public AlfaRefArray GetIndicatorTypeRefs() {
+            AlfaRefArray refs = new AlfaRefArray();
             for (int i = 0; i < indTypes.Count; i++) {
                 refs.Add(indTypes[i].Reference);
             }
@@ -239,10 +239,10 @@ namespace TordaFen {
             // anything up to 10. Only a sign and decimal point are allowed, so "1e3" or "1,000"
             // leaves the default.
             ArrayList lst = new ArrayList();
-            TorlafenStrArray arr = new TorlafenStrArray();
+            AlfaStrArray arr = new AlfaStrArray();
             arr.Set(aDef);
             for (int i = 0; i < arr.Count; i++) {
-                TorlafenStrArray values = new TorlafenStrArray(arr[i], ':');
+                AlfaStrArray values = new AlfaStrArray(arr[i], ':');
                 if (values.Count == 3) {
                     IndicatorTypeScaleValue icon = new IndicatorTypeScaleValue();
                     double val;
@@ -290,15 +290,15 @@ namespace TordaFen {
         /// <summary>
         /// Unset result and open bounds are left as empty cells, so they read back as open.
         /// </summary>
-        public static TorlafenDataSet GetScalingDataSet(ITorlafenContext aCntx, string aValDef) {
+        public static AlfaDataSet GetScalingDataSet(IAlfaContext aCntx, string aValDef) {
             ArrayList scalings = IndicatorTypeComputationRule.GetScaleValuesFromText(aValDef);
-            TorlafenDataSet ds = aCntx.CreateDataSet("", "");
-            ds.AddColumn("Result", TorlafenValueType.Double, false);
-            ds.AddColumn("Min", TorlafenValueType.Double, false);
-            ds.AddColumn("Max", TorlafenValueType.Double, false);
+            AlfaDataSet ds = aCntx.CreateDataSet("", "");
+            ds.AddColumn("Result", AlfaValueType.Double, false);
+            ds.AddColumn("Min", AlfaValueType.Double, false);
+            ds.AddColumn("Max", AlfaValueType.Double, false);
             for (int i = 0; i < scalings.Count; i++) {
                 IndicatorTypeScaleValue icon = (IndicatorTypeScaleValue)scalings[i];
-                TorlafenDataSetRow row = ds.AddEmptyRow();
+                AlfaDataSetRow row = ds.AddEmptyRow();
                 if (icon.result != double.MinValue) {
                     ds.SetValue(row, "Result", icon.result);
                 }
@@ -314,7 +314,7 @@ namespace TordaFen {
             for (int i = 0; i < 20; i++) {
                 ds.AddEmptyRow();
             }
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.RowHeight = 23;
             ds.Info.ShowRowNumbers = false;
             ds.Info.CreateColInfo(Tr.Translate("Result"), ds.Columns.IndexOf("Result"), 40, false);
@@ -328,11 +328,11 @@ namespace TordaFen {
         /// cell, for Max as well, and an empty Min or Max becomes an empty part, which reads back
         /// as an open bound.
         /// </summary>
-        public static string GetScalingDataSetText(ITorlafenContext aCntx, TorlafenDataSet ds) {
+        public static string GetScalingDataSetText(IAlfaContext aCntx, AlfaDataSet ds) {
             if (ds == null || ds.Count == 0) {
                 return "";
             }
-            TorlafenStrArray arr = new TorlafenStrArray();
+            AlfaStrArray arr = new AlfaStrArray();
             for (int i = 0; i < ds.Count; i++) {
                 double res = ds.GetReal(i, "Result");
                 double minv = ds.GetReal(i, "Min");

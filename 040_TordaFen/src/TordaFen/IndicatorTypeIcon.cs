@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen {
+namespace AlfaCore {
     /// <summary>
     /// Bounds default open, so an unset limit does not restrict the range.
     /// </summary>

@@ -3,15 +3,15 @@ using System;
 using QuanoLix;
 using QuanoLix.Logger;
 
-using TordaFen;
+using AlfaCore;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Query column that shows an indicator. It keeps the indicator type key and its settings
     /// alongside the base column data.
     /// </summary>
-    public class IndicatorTypeQueryProperty : TorlafenQueryProperty
+    public class IndicatorTypeQueryProperty : AlfaQueryProperty
     {
         public IndicatorTypeQueryProperty(string associatedObjectClassName,
             string indicatorName, string indicatorTypeKey, IndicatorType indicatorTypeProperties) :

@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen {
+namespace AlfaCore {
     /// <summary>
     /// A result of double.MinValue means none was set.
     /// </summary>

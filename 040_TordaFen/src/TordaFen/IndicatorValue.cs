@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen {
+namespace AlfaCore {
     /// <summary>
     /// Reference is set only by the three-argument constructor and has no setter, so it keeps its
     /// default otherwise.
@@ -10,7 +10,7 @@ namespace TordaFen {
             semValue = aSemValue;
             value = aValue;
         }
-        public IndicatorValue(TorlafenReference instRef, string aSemValue, double aValue)
+        public IndicatorValue(AlfaReference instRef, string aSemValue, double aValue)
             : this(aSemValue, aValue) {
             this.Reference = instRef;
         }
@@ -29,6 +29,6 @@ namespace TordaFen {
         protected string icon = "";
         public string Icon { get { return icon; } set { icon = value; } }
 
-        public TorlafenReference Reference { get; }
+        public AlfaReference Reference { get; }
     }
 }

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Globalization;
 using System.Linq;
 
-namespace TordaFen {
+namespace AlfaCore {
     /// <summary>
     /// Defines how the indicator it is the visulization parttern: the icons and its ranges
     /// </summary>
@@ -14,7 +14,7 @@ namespace TordaFen {
         public const string IndicatorTypeClassName = "IndicatorType";
         public const string IndicatorTypeRangeClassName = "IndicatorTypeRange";
 
-        protected TorlafenReference indTypeRef = TorlafenReference.Empty;
+        protected AlfaReference indTypeRef = AlfaReference.Empty;
         
         protected string name = "";
         protected string trName = "";
@@ -26,7 +26,7 @@ namespace TordaFen {
 
         public ArrayList Icons { get { return icons; } }
 
-        public TorlafenReference IndTypeRef {
+        public AlfaReference IndTypeRef {
             get { return indTypeRef; }
             set { indTypeRef = value; }
         }
@@ -63,7 +63,7 @@ namespace TordaFen {
             if (string.IsNullOrEmpty(aDef)) {
                 return;
             }
-            TorlafenStrArray arr = new TorlafenStrArray();
+            AlfaStrArray arr = new AlfaStrArray();
             arr.Set(aDef);
             char[] charSeparators = new char[] { ':' };
             for (int i = 0; i < arr.Count; i++) {
@@ -91,21 +91,21 @@ namespace TordaFen {
         /// in the group's order; Min, Max and Caption come from the first configured icon with the
         /// same picture.
         /// </summary>
-        public TorlafenDataSet GetIconDataSet(TorlafenModelSource aMS, string anIconGroup) {
+        public AlfaDataSet GetIconDataSet(AlfaModelSource aMS, string anIconGroup) {
             if (anIconGroup == "") {
                 return null;
             }
-            TorlafenIconGroupDef ig = aMS.ViewManager.GetIconGroupDef(anIconGroup);
+            AlfaIconGroupDef ig = aMS.ViewManager.GetIconGroupDef(anIconGroup);
             if (ig == null) {
                 return null;
             }
-            TorlafenDataSet ds = new TorlafenDataSet();
+            AlfaDataSet ds = new AlfaDataSet();
             ds.ModelSource = aMS;
-            ds.AddColumn("Icon", TorlafenValueType.String, false);
-            ds.AddColumn("Min", TorlafenValueType.Double, false);
-            ds.AddColumn("Max", TorlafenValueType.Double, false);
-            ds.AddColumn("Caption", TorlafenValueType.String, false);
-            TorlafenIconManager im = aMS.IconManager;
+            ds.AddColumn("Icon", AlfaValueType.String, false);
+            ds.AddColumn("Min", AlfaValueType.Double, false);
+            ds.AddColumn("Max", AlfaValueType.Double, false);
+            ds.AddColumn("Caption", AlfaValueType.String, false);
+            AlfaIconManager im = aMS.IconManager;
 
             bool bAggregation = false;
             IndicatorType it = null;
@@ -122,10 +122,10 @@ namespace TordaFen {
             for (int i = 0; i < ig.Icons.Count; i++) {
                 ds.AddEmptyRow();
                 string pic = ig.Icons[i].Picture;
-                TorlafenIconType iconType = im.GetSvgOrDefaultIconType(pic);
-                ds.SetValue(ds.Count - 1, "Icon", TorlafenIconManager.GetIconTypePrefix(iconType) + pic);
+                AlfaIconType iconType = im.GetSvgOrDefaultIconType(pic);
+                ds.SetValue(ds.Count - 1, "Icon", AlfaIconManager.GetIconTypePrefix(iconType) + pic);
                 if (bAggregation) {
-                    TorlafenDataSetCellInfo ci = ds.CreateCellInfo(ds.Count - 1, iiCol, true);
+                    AlfaDataSetCellInfo ci = ds.CreateCellInfo(ds.Count - 1, iiCol, true);
                     ci.Tag = new IndicatorType(it.Name, it.EvaluationType);
                     ci.Data = pic;
                 }
@@ -143,10 +143,10 @@ namespace TordaFen {
                     }
                 }
             }
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.RowHeight = 23;
             ds.Info.ShowRowNumbers = false;
-            ds.Info.CreateColInfo(Tr.Translate("Icon"), ds.Columns.IndexOf("Icon"), 22, true).SubType = TorlafenDataSetColSubType.Icon;
+            ds.Info.CreateColInfo(Tr.Translate("Icon"), ds.Columns.IndexOf("Icon"), 22, true).SubType = AlfaDataSetColSubType.Icon;
             ds.Info.CreateColInfo(Tr.Translate("Min. Value"), ds.Columns.IndexOf("Min"), 15, false);
             ds.Info.CreateColInfo(Tr.Translate("Max. Value"), ds.Columns.IndexOf("Max"), 15, false);
             ds.Info.CreateColInfo(Tr.Translate("Caption"), ds.Columns.IndexOf("Caption"), 46, false);
@@ -160,13 +160,13 @@ namespace TordaFen {
         /// fails parsing in SetIconsFromText and so reads back as open. The icon type prefix is
         /// stripped.
         /// </summary>
-        public static string GetIconDataSetText(TorlafenDataSet ds) {
+        public static string GetIconDataSetText(AlfaDataSet ds) {
             if (ds == null || ds.Count == 0) {
                 return "";
             }
-            TorlafenStrArray arr = new TorlafenStrArray();
+            AlfaStrArray arr = new AlfaStrArray();
             for (int i = 0; i < ds.Count; i++) {
-                string pic = TorlafenIconManager.ParseIconFullName(ds.GetString(i, "Icon", false)).Item2 + ":";
+                string pic = AlfaIconManager.ParseIconFullName(ds.GetString(i, "Icon", false)).Item2 + ":";
                 double minv = ds.GetReal(i, "Min");
                 if (minv != double.MinValue) {
                     pic += minv.ToString(CultureInfo.InvariantCulture) + ":";

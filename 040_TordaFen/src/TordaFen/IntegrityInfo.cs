@@ -2,7 +2,7 @@ using QuanoLix;
 using System.IO;
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   /// An integrity rule over one or more properties of a class, optionally tied to a master class.
@@ -12,7 +12,7 @@ namespace TordaFen
     private bool asForignKey = false;
     private string masterClassName = "";
     private string className = "";
-    private TorlafenStrArray propNames = new TorlafenStrArray();
+    private AlfaStrArray propNames = new AlfaStrArray();
 
     public IntegrityInfo()
     { }
@@ -23,7 +23,7 @@ namespace TordaFen
       propNames.Add(aPropName);
     }
 
-    public IntegrityInfo(string aClassName, TorlafenStrArray aPropNames)
+    public IntegrityInfo(string aClassName, AlfaStrArray aPropNames)
     {
       className = aClassName;
       propNames.Set(aPropNames);
@@ -39,7 +39,7 @@ namespace TordaFen
       get { return className; }
       set { className = value; }
     }
-    public TorlafenStrArray PropNames
+    public AlfaStrArray PropNames
     {
       get { return propNames; }
     }
@@ -57,7 +57,7 @@ namespace TordaFen
     /// The field order must match GetFromBuffer and GetFromStream: master class, class, property
     /// names, then the flag.
     /// </summary>
-    public void PutIntoBuffer(TorlafenBuffer aBuffer)
+    public void PutIntoBuffer(AlfaBuffer aBuffer)
     {
       aBuffer.Put(masterClassName);
       aBuffer.Put(className);
@@ -71,11 +71,11 @@ namespace TordaFen
       propNames.PutIntoStream(aWriter);
       aWriter.Write(asForignKey);
     }
-    public void GetFromBuffer(TorlafenBuffer aBuffer)
+    public void GetFromBuffer(AlfaBuffer aBuffer)
     {
       // The master class name is read only when AdbVersion is 603 or later. Otherwise the data
       // starts with the class name, and MasterClassName keeps its previous value.
-      if (TorlafenRunTimeEnv.AdbVersion >= 603)
+      if (AlfaRunTimeEnv.AdbVersion >= 603)
         masterClassName = aBuffer.GetString();
       className = aBuffer.GetString();
       propNames.GetFromBuffer(aBuffer);
@@ -83,7 +83,7 @@ namespace TordaFen
     }
     public void GetFromStream(BinaryReader aReader)
     {
-      if (TorlafenRunTimeEnv.AdbVersion >= 603)
+      if (AlfaRunTimeEnv.AdbVersion >= 603)
         masterClassName = aReader.ReadString();
       className = aReader.ReadString();
       propNames.GetFromStream(aReader);
@@ -126,7 +126,7 @@ namespace TordaFen
       }
     }
 
-    virtual public void WriteXml(TorlafenXmlWriter xmlWriter)
+    virtual public void WriteXml(AlfaXmlWriter xmlWriter)
     {
       xmlWriter.WriteStartElement("IntegrityInfo");
       // Omitted when empty.

@@ -2,13 +2,13 @@ using System;
 using System.IO;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	#region IntegrityInfoArray
 	/// <summary>
 	/// This class stores a set of IntegrityInfo objects.
 	/// </summary>
-	public class IntegrityInfoArray : TorlafenObjectArray
+	public class IntegrityInfoArray : AlfaObjectArray
 	{
 		/// <summary>Default Constructor</summary>
 		public IntegrityInfoArray(): base(2)
@@ -61,7 +61,7 @@ namespace TordaFen
 
 		/// <summary>Puts the array into the TorlafenBuffer.</summary>
 		/// <param name="aBuffer">The TorlafenBuffer to be put</param>
-		public void PutIntoBuffer(TorlafenBuffer aBuffer)
+		public void PutIntoBuffer(AlfaBuffer aBuffer)
 		{
 			// Layout is the count followed by each element; GetFromBuffer reads it back in this
 			// order.
@@ -81,7 +81,7 @@ namespace TordaFen
 
 		/// <summary>Gets the IntegrityInfo array from the TorlafenBuffer.</summary>
 		/// <param name="aBuffer">The TorlafenBuffer with the data</param>
-		public void GetFromBuffer(TorlafenBuffer aBuffer)
+		public void GetFromBuffer(AlfaBuffer aBuffer)
 		{
 			this.Clear();
 			int size = aBuffer.GetInt();
@@ -126,7 +126,7 @@ namespace TordaFen
 			if(string.IsNullOrWhiteSpace(aStr)) // Explicit check for an empty string
 				return;
 
-			TorlafenStrArray strArray = new TorlafenStrArray();
+			AlfaStrArray strArray = new AlfaStrArray();
 			strArray.Set(aStr);
 
 			for(int i = 0; i < strArray.Count; i++)
@@ -134,7 +134,7 @@ namespace TordaFen
 				// The first space-separated token is the class name and the rest are property
 				// names. Entries with fewer than two tokens are skipped, and MasterClassName is
 				// left unset.
-				TorlafenStrArray parseStrArray = new TorlafenStrArray(strArray[i], ' ');
+				AlfaStrArray parseStrArray = new AlfaStrArray(strArray[i], ' ');
 				if(parseStrArray.Count >= 2)
 				{
 					string className = parseStrArray[0].Trim();

@@ -1,17 +1,17 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	public static class JobScheduleManager
 	{
 		/// <summary>
 		/// Rereads the extension XML on every call before creating the handler.
 		/// </summary>
-		public static IJobScheduleManager CreateJobScheduleManager(TorlafenModelSource ms)
+		public static IJobScheduleManager CreateJobScheduleManager(AlfaModelSource ms)
 		{
-			TorlafenExtensionManager aem = new TorlafenExtensionManager(ms);
+			AlfaExtensionManager aem = new AlfaExtensionManager(ms);
 			aem.ReadXml();
-			return aem.CreateCodeHandler<IJobScheduleManager>(TorlafenExtensions.CORE, "SolutionManagerHandler", "JobScheduleManager");
+			return aem.CreateCodeHandler<IJobScheduleManager>(AlfaExtensions.CORE, "SolutionManagerHandler", "JobScheduleManager");
 		}
 	}
 }

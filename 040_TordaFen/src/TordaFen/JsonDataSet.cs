@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using QuanoLix;
 
-namespace TordaFen {
+namespace AlfaCore {
     public class JsonDataSet {
 
         public List<string> Columns = new List<string>();
@@ -19,7 +19,7 @@ namespace TordaFen {
     /// </summary>
     public class JsonDataSetVaiue {
         public string Name = "";
-        public TorlafenValueType Type;
+        public AlfaValueType Type;
         public object Value = "";
     }
 }

@@ -1,10 +1,10 @@
 using System.Collections.Generic;
 
-using TordaFen;
+using AlfaCore;
 using QuanoLix;
 using Newtonsoft.Json;
 
-namespace TordaFen {
+namespace AlfaCore {
     /// <summary>
     /// ID is not serialized and alone drives ToString and GetHashCode; Equals stays reference
     /// equality. Changing ID while the object sits in a hashed collection breaks its lookup.

@@ -6,20 +6,20 @@ using System.Text;
 using System.DirectoryServices;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 
-	public class LDAPConnector_V2: TorlafenExtLDAPConnector.LDAPConnectionHandlerBase
+	public class LDAPConnector_V2: AlfaExtLDAPConnector.LDAPConnectionHandlerBase
 	{
 		public DirectoryEntry LdapEntry;
-		public LDAPConnector_V2(TorlafenExtLDAPConnector connector, TorlafenExternalSourceConnection connDef) 
+		public LDAPConnector_V2(AlfaExtLDAPConnector connector, AlfaExternalSourceConnection connDef) 
 			: base(connector, connDef)
 		{
 		}
 
-		public override TorlafenExtLDAPConnector.ProtocolVersions Version
+		public override AlfaExtLDAPConnector.ProtocolVersions Version
 		{
-			get { return TorlafenExtLDAPConnector.ProtocolVersions.V2; }
+			get { return AlfaExtLDAPConnector.ProtocolVersions.V2; }
 		}
 
 		public override string Path
@@ -81,13 +81,13 @@ namespace TordaFen
 			}
 		}
 
-		public override TorlafenDataSet GetDataSet(string aClassName, string aCondition)
+		public override AlfaDataSet GetDataSet(string aClassName, string aCondition)
 		{
-			TorlafenClass cls = _connector.ModelSource.FindClassByName(_connector.ClassMapping.TorlafenClass);
+			AlfaClass cls = _connector.ModelSource.FindClassByName(_connector.ClassMapping.AlfaClass);
 			if (cls == null)
 				return null;
 
-			TorlafenExternalSourceConnection conn = TorlafenExternalSourceManager.GetLastSucceedConnection(_connector.Source.SourceID);
+			AlfaExternalSourceConnection conn = AlfaExternalSourceManager.GetLastSucceedConnection(_connector.Source.SourceID);
 
 			if (conn == null)
 				return null;
@@ -103,7 +103,7 @@ namespace TordaFen
             else
                 mySearcher.SizeLimit = _connector.Source.RecordsDefaultMaxCount;
 
-			TorlafenStrArray sortAttrs = _connector.ClassMapping.GetSortAttributeNames();
+			AlfaStrArray sortAttrs = _connector.ClassMapping.GetSortAttributeNames();
 			// Only the first sort attribute is sent to the server. The full sort list is applied
 			// client-side in CreateDataSet.
 			if (conn.UseSortOptions && sortAttrs.Count > 0)
@@ -128,7 +128,7 @@ namespace TordaFen
 			if (results == null)
 				return null;
 
-			TorlafenDataSet ds = CreateDataSet(results, cls, false);
+			AlfaDataSet ds = CreateDataSet(results, cls, false);
 
 			// Results are only disposed here when DisposeAfterQuery is set.
 			if (_connector.DisposeAfterQuery)
@@ -136,13 +136,13 @@ namespace TordaFen
 			return ds;
 		}
 
-		public override TorlafenDataSet GetDataSetAll(string aClassName, string aCondition)
+		public override AlfaDataSet GetDataSetAll(string aClassName, string aCondition)
 		{
-			TorlafenClass cls = _connector.ModelSource.FindClassByName(_connector.ClassMapping.TorlafenClass);
+			AlfaClass cls = _connector.ModelSource.FindClassByName(_connector.ClassMapping.AlfaClass);
 			if (cls == null)
 				return null;
 
-			TorlafenExternalSourceConnection conn = TorlafenExternalSourceManager.GetLastSucceedConnection(_connector.Source.SourceID);
+			AlfaExternalSourceConnection conn = AlfaExternalSourceManager.GetLastSucceedConnection(_connector.Source.SourceID);
 
 			if (conn == null)
 				return null;
@@ -153,7 +153,7 @@ namespace TordaFen
 			DirectorySearcher mySearcher = new(LdapEntry, filter, attrs);
             mySearcher.PageSize = _connector.Source.RecordsDefaultMaxCount;
             
-			TorlafenDataSet ds = new TorlafenDataSet("TOTAL");
+			AlfaDataSet ds = new AlfaDataSet("TOTAL");
 			int number = 0;
             try
             {
@@ -192,11 +192,11 @@ namespace TordaFen
 		}
 
 
-		public override TorlafenDataSet GetDataSet(string aClassName, string userDN, string aCondition, TorlafenStrArray anAttrs)
+		public override AlfaDataSet GetDataSet(string aClassName, string userDN, string aCondition, AlfaStrArray anAttrs)
 		{
 			
 			// Retrieve the torlafen class
-			TorlafenClass cls = _connector.ModelSource.FindClassByName(aClassName);
+			AlfaClass cls = _connector.ModelSource.FindClassByName(aClassName);
 
 			// check if torlafen class exists, else report error
 			if (cls == null)
@@ -217,9 +217,9 @@ namespace TordaFen
 			return CreateDataSet(results, cls, true);
 		}
 
-		public override TorlafenDataSet GetDataSet(string aClassName, string aCondition, TorlafenStrArray anAttrs)
+		public override AlfaDataSet GetDataSet(string aClassName, string aCondition, AlfaStrArray anAttrs)
 		{
-			TorlafenClass cls = _connector.ModelSource.FindClassByName(aClassName);
+			AlfaClass cls = _connector.ModelSource.FindClassByName(aClassName);
 			if (cls == null)
 				_connector.ThrowNewSystemException(String.Format(Tr.Translate("Class {0} not found"), aClassName));
 
@@ -242,9 +242,9 @@ namespace TordaFen
 			return CreateDataSet(results, cls, false);
 		}
 
-		protected TorlafenDataSet CreateDataSet(SearchResultCollection aResults, TorlafenClass aClass, bool bOnlyKeys)
+		protected AlfaDataSet CreateDataSet(SearchResultCollection aResults, AlfaClass aClass, bool bOnlyKeys)
 		{
-			TorlafenDataSet result = new TorlafenDataSet();
+			AlfaDataSet result = new AlfaDataSet();
 
 			// parse and create columns
             Dictionary<string, string> attrDelimiters = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -253,16 +253,16 @@ namespace TordaFen
             for (int i = 0; i < _connector.ClassMapping.Attributes.Count; i++)
 				if (!bOnlyKeys || _connector.ClassMapping.Attributes[i].IsKey)
 				{
-					TorlafenValueType valType = TorlafenValueType.String;
+					AlfaValueType valType = AlfaValueType.String;
 
-					TorlafenExternalAttribute attr = _connector.ClassMapping.Attributes[i];
-					if (!String.IsNullOrWhiteSpace(attr.TorlafenProperty))
+					AlfaExternalAttribute attr = _connector.ClassMapping.Attributes[i];
+					if (!String.IsNullOrWhiteSpace(attr.AlfaProperty))
 					{
 						// use external attribute name for result columns
 						string columnName = _connector.ClassMapping.Attributes[i].ExternalName;
 
 						// get Torlafen type for this data column;
-						TorlafenProperty prop = aClass.GetProperty(attr.TorlafenProperty);
+						AlfaProperty prop = aClass.GetProperty(attr.AlfaProperty);
 						if (prop != null)
 							valType = prop.Type;
 						
@@ -285,7 +285,7 @@ namespace TordaFen
                 System.DirectoryServices.ResultPropertyCollection resProps = srchResult.Properties;
 				// A row is created lazily, on the first mapped attribute that yields a non-null
 				// value. Entries with no mapped attributes therefore add no row.
-				TorlafenDataSetRow resRow = null;
+				AlfaDataSetRow resRow = null;
                 foreach (string aProp in resProps.PropertyNames)
                 {                    
                     // Columns are named after the external attribute names. Lookup here relies on
@@ -294,7 +294,7 @@ namespace TordaFen
                     int colIndex = result.Columns.IndexOf(aProp);
                     if (colIndex != -1)
                     {
-                        TorlafenValueType colType = result.GetColumnType(colIndex);                        
+                        AlfaValueType colType = result.GetColumnType(colIndex);                        
                         string sDelimiter = attrDelimiters.ContainsKey(aProp) ? attrDelimiters[aProp] : string.Empty;
 
                         object attrValue = GetDirectoryAttributeValue(resProps[aProp], colType, sDelimiter);
@@ -320,12 +320,12 @@ namespace TordaFen
 			
 			// Set references to all rows (rows need to be references for detail recognition / searches)
 			for (int i = 0; i < result.Count; i++)
-				result[i].Reference = new TorlafenReference(aClass.Id, -(i + 1), 0);
+				result[i].Reference = new AlfaReference(aClass.Id, -(i + 1), 0);
 
 			if (result != null)
 			{
 
-				TorlafenStrArray sortAttrs = _connector.ClassMapping.GetSortAttributeNames();
+				AlfaStrArray sortAttrs = _connector.ClassMapping.GetSortAttributeNames();
 				if (sortAttrs.Count > 0)
 				{
 					result.SortColumns.Adjoin(sortAttrs);
@@ -335,7 +335,7 @@ namespace TordaFen
 			return result;
 		}
 
-		public override string GetDistinguishedName(string aSearchFilter, TorlafenStrArray anAttrs)
+		public override string GetDistinguishedName(string aSearchFilter, AlfaStrArray anAttrs)
 		{
 			string[] attrs = anAttrs?.GetAsArray();
 			DirectorySearcher mySearcher = new(LdapEntry, aSearchFilter, attrs, SearchScope.Subtree);
@@ -361,13 +361,13 @@ namespace TordaFen
 			string dn = "";
 
 			// The DN is taken from the entry's ADsPath by stripping the host and port.
-			if (!TorlafenExtLDAPConnector.ParseConnectionString(dirEntry.Path, ref host, ref port, out dn))
+			if (!AlfaExtLDAPConnector.ParseConnectionString(dirEntry.Path, ref host, ref port, out dn))
 				_connector.ThrowNewSystemException(Tr.Translate("Invalid connection string"));
 				   	
 			return dn;
 		}
 
-		public override void GetRelationsByQuery(TorlafenDataSet ds, string aSearchFilter, TorlafenStrArray relDNs)
+		public override void GetRelationsByQuery(AlfaDataSet ds, string aSearchFilter, AlfaStrArray relDNs)
 		{
 			DirectorySearcher mySearcher = new DirectorySearcher(LdapEntry, aSearchFilter, null, SearchScope.Subtree);
 			mySearcher.ClientTimeout = new TimeSpan(0, 10, 0);
@@ -386,7 +386,7 @@ namespace TordaFen
 			}
 		}
 
-		public override void GetRelationsByAttribute(TorlafenDataSet ds, string aSearchFilter, string extAttr, TorlafenStrArray relDNs)
+		public override void GetRelationsByAttribute(AlfaDataSet ds, string aSearchFilter, string extAttr, AlfaStrArray relDNs)
 		{
 			// This is a base-scope search rooted at the first row's Tag cast to DirectoryEntry. It
 			// reads the single attribute extAttr, whose value is treated as a DN.
@@ -396,13 +396,13 @@ namespace TordaFen
 			string dn;
 			foreach (SearchResult mySearch in mySearcher.FindAll())
 			{
-				dn = GetDirectoryAttributeValue(mySearch.Properties[extAttr], TorlafenValueType.String, string.Empty) as string;
+				dn = GetDirectoryAttributeValue(mySearch.Properties[extAttr], AlfaValueType.String, string.Empty) as string;
 				if (!String.IsNullOrWhiteSpace(dn))
 					relDNs.Add(dn);
 			}
 		}
 		
-		private object GetDirectoryAttributeValue(ResultPropertyValueCollection attrValues, TorlafenValueType aPropType, string sDelimiter)
+		private object GetDirectoryAttributeValue(ResultPropertyValueCollection attrValues, AlfaValueType aPropType, string sDelimiter)
         {
 
             // An absent or empty attribute gives "" rather than null. The caller then still adds a
@@ -426,8 +426,8 @@ namespace TordaFen
 				// values are ignored.
 				if (o.GetType() == typeof(byte[]))
                 {
-					if (aPropType == TorlafenValueType.Image)
-                        return  new TorlafenImage("", (byte[])o);
+					if (aPropType == AlfaValueType.Image)
+                        return  new AlfaImage("", (byte[])o);
 
                     string str = Encoding.UTF8.GetString((byte[])o);
 					str = str.Trim();
@@ -449,7 +449,7 @@ namespace TordaFen
 				// counts. Any text gathered before it is dropped.
 				if (o.GetType() == typeof(int))
                 {
-					if (aPropType == TorlafenValueType.Integer)
+					if (aPropType == AlfaValueType.Integer)
 						return (int)o;
 
 					return o.ToString();

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using QuanoLix;
 
-namespace TordaFen {
+namespace AlfaCore {
 
 	public class LocTr {
 
@@ -21,10 +21,10 @@ namespace TordaFen {
 		/// <summary>
 		/// Формирование словаря перевода для выгрузки
 		/// </summary>
-		private static void CreateTable(TorlafenVocabulary aVoc, Dictionary<string, string> srcTable) {
+		private static void CreateTable(AlfaVocabulary aVoc, Dictionary<string, string> srcTable) {
 			string source = aVoc.Culture.ToString() + "_" + aVoc.Source;
 			foreach ( var item in aVoc.Entries ) {
-				TorlafenVocEntry entry = item.Value;
+				AlfaVocEntry entry = item.Value;
 				if ( entry.IsTranslated ) {
 					string trans = Tr.PreprocessString(entry.GetTranslation());
 					if ( trans != "" ) {
@@ -40,7 +40,7 @@ namespace TordaFen {
 		/// </summary>
 		/// <param name="vocs"></param>
 		/// <param name="outputFile"></param>
-		public static void SaveIntoFile(TorlafenVocabularyArray vocs, string outputFile) {
+		public static void SaveIntoFile(AlfaVocabularyArray vocs, string outputFile) {
 			if ( File.Exists(outputFile) ) {
 				// Deleting first matters because OpenWrite does not truncate, and a shorter output
 				// would otherwise keep stale tail bytes.
@@ -52,7 +52,7 @@ namespace TordaFen {
 			}
 			using ( Stream fs = File.OpenWrite(outputFile) ) {
 				using ( BinaryWriter wr = new BinaryWriter(fs) ) {
-					using ( TorlafenBuffer b = new TorlafenBuffer() ) {
+					using ( AlfaBuffer b = new AlfaBuffer() ) {
 						int vCount = table.Count;
 						b.Put(vCount); //writing the total number of records
 						foreach ( KeyValuePair<string, string> item in table ) {
@@ -74,7 +74,7 @@ namespace TordaFen {
 			if ( File.Exists(srcFilename) == false ) { return; }
 			using ( Stream fs = File.OpenRead(srcFilename) ) {
 				using ( BinaryReader rd = new BinaryReader(fs) ) {
-					using ( TorlafenBuffer b = new TorlafenBuffer(rd.ReadBytes((int)fs.Length)) ) {
+					using ( AlfaBuffer b = new AlfaBuffer(rd.ReadBytes((int)fs.Length)) ) {
 						b.Position = 0;
 						// Only the first count block is read; the break ends the loop after it.
 						while ( b.Position < b.Length ) {

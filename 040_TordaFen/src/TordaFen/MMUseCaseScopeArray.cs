@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Коллекция контроллеров действий

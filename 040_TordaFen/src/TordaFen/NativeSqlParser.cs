@@ -8,26 +8,26 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using QuanoLix;
-using TordaFen.Extensions;
-using TordaFen.NativeSql.Parser;
-using TordaFen.NativeSql.Utils;
-using TordaFen.QuerySemanticAnalysis;
+using AlfaCore.Extensions;
+using AlfaCore.NativeSql.Parser;
+using AlfaCore.NativeSql.Utils;
+using AlfaCore.QuerySemanticAnalysis;
 using gudusoft.gsqlparser;
 using gudusoft.gsqlparser.nodes;
 using gudusoft.gsqlparser.stmt;
 using Microsoft.SqlServer.TransactSql.ScriptDom;
 using ObdaLix;
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class NativeSqlParser : IDisposable
     {
         /// <summary>
         /// To recognize that sql statement is stored procedure, those sql statements have to start with "TORLAFEN_STOREDPROCEDURE"
         /// </summary>
-        public const string StoredProcedure = "TORLAFEN_STOREDPROCEDURE";
-        public const string SelectStoredProcedure = "TORLAFEN_SELECTSTOREDPROCEDURE";
+        public const string StoredProcedure = "ALFA_STOREDPROCEDURE";
+        public const string SelectStoredProcedure = "ALFA_SELECTSTOREDPROCEDURE";
 
         private string sqlText;
         private TGSqlParser sqlParser;
@@ -45,7 +45,7 @@ namespace TordaFen
             set => sqlText = value;
         }
 
-        private TorlafenModelSource ms;
+        private AlfaModelSource ms;
         private readonly string leftParenthesis;
         private readonly string rightParenthesis;
 
@@ -72,7 +72,7 @@ namespace TordaFen
             }
         }
 
-        public NativeSqlParser(TorlafenModelSource aMs)
+        public NativeSqlParser(AlfaModelSource aMs)
         {
             ms = aMs;
 
@@ -92,7 +92,7 @@ namespace TordaFen
         internal EDbVendor GetDbVendor()
         {
             EDbVendor loDbVendor;
-            if (ms.Alias.DatabaseDriver == TorlafenDbDriverType.Oracle)
+            if (ms.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
             {
                 loDbVendor = EDbVendor.dbvoracle;
             }
@@ -142,10 +142,10 @@ namespace TordaFen
                     if (iResult == -1)
                     {
                         LogHelper.WriteDebug(LogSubjects.Query, Tr.Translate("SQL parser fatal error") + ": " + s);
-                        throw new TordaFenException(Tr.Translate("SQL parser fatal error") + ": " + s);
+                        throw new AlfaCoreException(Tr.Translate("SQL parser fatal error") + ": " + s);
                     }
                     LogHelper.WriteDebug(LogSubjects.Query, Tr.Translate("SQL parser Exception") + ": " + s);
-                    throw new TordaFenException(s);
+                    throw new AlfaCoreException(s);
                 }
 
                 if (bCheckOnlySelect)
@@ -157,7 +157,7 @@ namespace TordaFen
                             && query.sqlstatementtype != ESqlStatementType.sstselectsetoperator)
                         {
                             LogHelper.WriteDebug(LogSubjects.Query, Tr.Translate("SQL is not select statement") + SqlText);
-                            throw new TordaFenException(Tr.Translate("SQL is not select statement"));
+                            throw new AlfaCoreException(Tr.Translate("SQL is not select statement"));
                         }
                     }
                 }
@@ -221,13 +221,13 @@ namespace TordaFen
                 var posClose = sp.LastIndexOf(')');
                 if (posOpen == -1 || posClose == -1 || posOpen > posClose)
                 {
-                    throw new TordaFenException(string.Format(Tr.Translate("Invalid syntax for stored procedure {0}"), SqlText));
+                    throw new AlfaCoreException(string.Format(Tr.Translate("Invalid syntax for stored procedure {0}"), SqlText));
                 }
 
                 spName = sp.Substring(0, posOpen);
                 if (string.IsNullOrEmpty(spName))
                 {
-                    throw new TordaFenException(string.Format(Tr.Translate("Name of stored procedure is missing in {0}"), SqlText));
+                    throw new AlfaCoreException(string.Format(Tr.Translate("Name of stored procedure is missing in {0}"), SqlText));
                 }
             }
 
@@ -289,7 +289,7 @@ namespace TordaFen
                     }
                     else
                     {
-                        throw new TordaFenException(string.Format(Tr.Translate("Invalid stored procedure call: {0}"), anSql));
+                        throw new AlfaCoreException(string.Format(Tr.Translate("Invalid stored procedure call: {0}"), anSql));
                     }
                 }
             }
@@ -309,12 +309,12 @@ namespace TordaFen
                 var posClose = sql.LastIndexOf(')');
                 if (posOpen == -1 || posClose == -1 || posOpen > posClose)
                 {
-                    throw new TordaFenException(string.Format(Tr.Translate("Invalid syntax for stored procedure: {0}"), SqlText));
+                    throw new AlfaCoreException(string.Format(Tr.Translate("Invalid syntax for stored procedure: {0}"), SqlText));
                 }
                 spName = sql.Substring(0, posOpen).Trim();
                 if (string.IsNullOrEmpty(spName))
                 {
-                    throw new TordaFenException(string.Format(Tr.Translate("Name of stored procedure is missing in: {0}"), SqlText));
+                    throw new AlfaCoreException(string.Format(Tr.Translate("Name of stored procedure is missing in: {0}"), SqlText));
                 }
 
                 sql = sql.Substring(posOpen + 1, posClose - posOpen -1);
@@ -332,7 +332,7 @@ namespace TordaFen
 
             }
 
-            TorlafenStrArray sa = new TorlafenStrArray(sql, ',');
+            AlfaStrArray sa = new AlfaStrArray(sql, ',');
 
             for (int i=0; i<sa.Count; i++)
             {
@@ -750,10 +750,10 @@ namespace TordaFen
                 aFieldName = aFieldName.Substring(1, aFieldName.Length - 2);
             }
             NativeSqlParam param = new NativeSqlParam(opText, aTableName, aFieldName);
-            TorlafenClass classDefinition = GetClass(aTableName);
+            AlfaClass classDefinition = GetClass(aTableName);
             if (classDefinition != null)
             {
-                TorlafenProperty property = GetProperty(classDefinition, aFieldName);
+                AlfaProperty property = GetProperty(classDefinition, aFieldName);
                 param.ClassName = classDefinition.Name;
                 if (property != null)
                 {
@@ -777,12 +777,12 @@ namespace TordaFen
             }
         }
 
-        public TorlafenClass GetClass(string aTableName)
+        public AlfaClass GetClass(string aTableName)
         {
             return ms.FindClassByTechName(aTableName);
         }
 
-        private TorlafenProperty GetProperty(TorlafenClass aClass, string aFieldName)
+        private AlfaProperty GetProperty(AlfaClass aClass, string aFieldName)
         {
             // These are default fields that always exist, but are not part of the schema
             if (aFieldName.Equals("MANDATEMASK") || aFieldName.Equals("INSTGUID") || aFieldName.Equals("REFSTR"))
@@ -803,12 +803,12 @@ namespace TordaFen
         #endregion
 
         #region SetVars
-        public void SetVars(TorlafenNativeSql aQuery, NativeSqlParamArray aParamArray)
+        public void SetVars(AlfaNativeSql aQuery, NativeSqlParamArray aParamArray)
         {
-            SetVars(aQuery, aParamArray, TorlafenReference.Empty, TorlafenReference.Empty);
+            SetVars(aQuery, aParamArray, AlfaReference.Empty, AlfaReference.Empty);
         }
 
-        public void SetVars(TorlafenNativeSql aQuery, NativeSqlParamArray aParamArray, TorlafenReference aBaseRef, TorlafenReference aMasterRef)
+        public void SetVars(AlfaNativeSql aQuery, NativeSqlParamArray aParamArray, AlfaReference aBaseRef, AlfaReference aMasterRef)
         {
             aQuery.Statement = RemoveLeadingComments(aQuery.Statement);
             var dialectNormalizer = new SqlDialectNormalizer(GetDbVendor());
@@ -891,9 +891,9 @@ namespace TordaFen
                 string s = sqlParser.Errormessage;
                 if (iResult == -1)
                 {
-                    throw new TordaFenException(Tr.Translate("SQL parser fatal error") + ": " + s);
+                    throw new AlfaCoreException(Tr.Translate("SQL parser fatal error") + ": " + s);
                 }
-                throw new TordaFenException(s);
+                throw new AlfaCoreException(s);
             }
 
             TCustomSqlStatement stmt = (TCustomSqlStatement) sqlParser.sqlstatements[0];
@@ -962,7 +962,7 @@ namespace TordaFen
         /// Ninitialisiert Variablen enstprechend des Mandats und des Profils
         /// </summary>
         /// <param name="aVar"></param>
-        private void InitSystemVariable(NativeSqlParam aVar, TorlafenReference aBaseRef, TorlafenReference aMasterRef)
+        private void InitSystemVariable(NativeSqlParam aVar, AlfaReference aBaseRef, AlfaReference aMasterRef)
         {
             bool isSP = IsStoredProcedure(SqlText).Item1;
             switch (aVar.Name)
@@ -1012,18 +1012,18 @@ namespace TordaFen
                 case ":CURRENT_CULTURE":
                     aVar.Value = ms.DataCulture.ToString();
                     break;
-                case "@TORLAFEN_SERVER_URL":
-                case ":TORLAFEN_SERVER_URL":
+                case "@ALFA_SERVER_URL":
+                case ":ALFA_SERVER_URL":
                     aVar.Value = isSP ? ms.GetWebServer() : QuoteSqlLiteral(ms.GetWebServer());
                     break;
-                case "@TORLAFEN_REST_URL":
-                case ":TORLAFEN_REST_URL":
+                case "@ALFA_REST_URL":
+                case ":ALFA_REST_URL":
                     aVar.Value = isSP ? ms.GetRestServer() : QuoteSqlLiteral(ms.GetRestServer());
                     break;
                 case "@TODAY":
                 case ":TODAY":
                     aVar.Value =
-                        TorlafenSql.GetDateSql(DateTime.Today, ms.DatabaseDriver);
+                        AlfaSql.GetDateSql(DateTime.Today, ms.DatabaseDriver);
                     if (isSP)
                         aVar.Value = aVar.Value.Trim('\'');
                     break;
@@ -1054,7 +1054,7 @@ namespace TordaFen
         /// Ninitialisiert Variablen enstprechend des Mandats und des Profils
         /// </summary>
         /// <param name="aVar"></param>
-        private void InitSystemVariableFromValue(NativeSqlParam aVar, TorlafenReference aBaseRef, TorlafenReference aMasterRef)
+        private void InitSystemVariableFromValue(NativeSqlParam aVar, AlfaReference aBaseRef, AlfaReference aMasterRef)
         {
             bool isSP = IsStoredProcedure(SqlText).Item1;
             switch (aVar.Value)
@@ -1104,14 +1104,14 @@ namespace TordaFen
                 case ":CURRENT_CULTURE":
                     aVar.Value = ms.DataCulture.ToString();
                     break;
-                case "@TORLAFEN_SERVER_URL":
-                case ":TORLAFEN_SERVER_URL":
+                case "@ALFA_SERVER_URL":
+                case ":ALFA_SERVER_URL":
                     aVar.Value = isSP ? ms.Alias.ServerOptions.WebServer : QuoteSqlLiteral(ms.Alias.ServerOptions.WebServer);
                     break;
                 case "@TODAY":
                 case ":TODAY":
                     aVar.Value =
-                        TorlafenSql.GetDateSql(DateTime.Today, ms.DatabaseDriver);
+                        AlfaSql.GetDateSql(DateTime.Today, ms.DatabaseDriver);
                     if (isSP)
                         aVar.Value = aVar.Value.Trim('\'');
                     break;
@@ -1178,7 +1178,7 @@ namespace TordaFen
             return aSql.Trim(PrefixOrSuffixNoOpChars).Trim();
         }
 
-        public static bool IsSelectStatement(string aQueryText, TorlafenModelSource ms = null, List<string> invalidQueryParts = null)
+        public static bool IsSelectStatement(string aQueryText, AlfaModelSource ms = null, List<string> invalidQueryParts = null)
         {
             if (string.IsNullOrEmpty(aQueryText) ||
                 string.IsNullOrWhiteSpace(aQueryText) ||
@@ -1191,7 +1191,7 @@ namespace TordaFen
             {
                 return true;
             }
-            (var aQuerySubText, _) = TorlafenNativeSql.DeconstructStatementAndInstructions(aQueryText);
+            (var aQuerySubText, _) = AlfaNativeSql.DeconstructStatementAndInstructions(aQueryText);
             var transactSqlQueryText = RemoveLeadingComments(aQuerySubText);
 
             LogHelper.WriteDebug(LogSubjects.TsqlParser, "<============= NativeSqlParser.IsSelectStatement =============>");

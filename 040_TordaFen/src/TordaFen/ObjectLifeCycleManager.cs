@@ -8,70 +8,70 @@ using System.Linq;
 using System.Text;
 
 using QuanoLix;
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class ObjectLifeCycleManager
     {
         public static string XMLOBJECT = "ObjectLifeCycleManager";
         public static string SHIFTAMOUNT = "Shift Dates by Specified Amount of Time";
         public static string SHIFTDATE = "Shift Start Date to Specified Date";
-        private TorlafenModelSource ms;
+        private AlfaModelSource ms;
         private bool bInitialized = false;
         private ArrayList elements = new ArrayList();
-        protected TorlafenStrArray errorMessages = new TorlafenStrArray();
-        public ObjectLifeCycleManager(TorlafenModelSource aMS)
+        protected AlfaStrArray errorMessages = new AlfaStrArray();
+        public ObjectLifeCycleManager(AlfaModelSource aMS)
         {
             ms = aMS;
         }
 
-        public static ObjectLifeCycle GetClassLifeCycle(ITorlafenContext aCntx, String aClassName)
+        public static ObjectLifeCycle GetClassLifeCycle(IAlfaContext aCntx, String aClassName)
         {
             return aCntx.ModelSource.ObjectLifeCycleManager.GetClassLifeCycle(aClassName);
         }
 
-        public static ObjectPhaseArray GetObjectLifeCycle(ITorlafenContext aCntx, TorlafenReference aSemRef)
+        public static ObjectPhaseArray GetObjectLifeCycle(IAlfaContext aCntx, AlfaReference aSemRef)
         {
             return aCntx.ModelSource.ObjectLifeCycleManager.GetObjectLifeCycle(aSemRef);
         }
 
-        public static Hashtable GetObjectsLifeCycleAsHash(ITorlafenContext aCntx, TorlafenRefArray aSemRefs)
+        public static Hashtable GetObjectsLifeCycleAsHash(IAlfaContext aCntx, AlfaRefArray aSemRefs)
         {
             return aCntx.ModelSource.ObjectLifeCycleManager.GetObjectsLifeCycleAsHash(aSemRefs);
         }
 
-        public static ObjectPhaseArray GetStatuses(ITorlafenContext aCntx, TorlafenRefArray refs)
+        public static ObjectPhaseArray GetStatuses(IAlfaContext aCntx, AlfaRefArray refs)
         {
             return aCntx.ModelSource.ObjectLifeCycleManager.GetStatuses(refs);
         }
 
-        public static TorlafenRefArray CreateDefaultLifeCycle(ITorlafenContext aCntx, TorlafenReference aSemRef)
+        public static AlfaRefArray CreateDefaultLifeCycle(IAlfaContext aCntx, AlfaReference aSemRef)
         {
             return aCntx.ModelSource.ObjectLifeCycleManager.CreateDefaultLifeCycle(aSemRef);
         }
 
-        public static ObjectPhaseContainer GetPhaseContainer(ITorlafenContext aCntx, TorlafenReference aSemRef)
+        public static ObjectPhaseContainer GetPhaseContainer(IAlfaContext aCntx, AlfaReference aSemRef)
         {
             return aCntx.ModelSource.ObjectLifeCycleManager.GetPhaseContainer(aSemRef);
         }
 
-        public static void UpdateLifeCycle(ITorlafenContext aCntx, TorlafenReference aSemRef, ObjectPhaseContainer aContainer)
+        public static void UpdateLifeCycle(IAlfaContext aCntx, AlfaReference aSemRef, ObjectPhaseContainer aContainer)
         {
             aCntx.ModelSource.ObjectLifeCycleManager.UpdateLifeCycle(aSemRef, aContainer);
         }
 
-        public static String GetObjectStatus(ITorlafenContext aCntx, TorlafenReference aSemRef, DateTime aDate, ref bool bWarning)
+        public static String GetObjectStatus(IAlfaContext aCntx, AlfaReference aSemRef, DateTime aDate, ref bool bWarning)
         {
             return aCntx.ModelSource.ObjectLifeCycleManager.GetObjectStatus(aSemRef, aDate, ref bWarning);
         }
 
-        public static void CopyLifeCycle(ITorlafenContext aCntx, TorlafenReference fromRef, TorlafenReference toRef)
+        public static void CopyLifeCycle(IAlfaContext aCntx, AlfaReference fromRef, AlfaReference toRef)
         {
             aCntx.ModelSource.ObjectLifeCycleManager.CopyLifeCycle(fromRef, toRef);
         }
 
-        public TorlafenStrArray ErrorMessages
+        public AlfaStrArray ErrorMessages
         {
             get { return errorMessages; }
         }
@@ -93,13 +93,13 @@ namespace TordaFen
             bInitialized = false;
         }
 
-        public void Init(TorlafenModelSource aMs)
+        public void Init(AlfaModelSource aMs)
         {
             ms = aMs;
             Clear();
             try
             {
-                TorlafenXmlObject xobj = ms.ViewManager.GetXmlObjectDef(XMLOBJECT);
+                AlfaXmlObject xobj = ms.ViewManager.GetXmlObjectDef(XMLOBJECT);
                 // Without a stored definition, the manager stays uninitialized and has no
                 // elements.
                 if (xobj == null) return;
@@ -126,9 +126,9 @@ namespace TordaFen
             }
         }
 
-        private void ApplyTheme(TorlafenXmlObject aXmlObj)
+        private void ApplyTheme(AlfaXmlObject aXmlObj)
         {
-            TorlafenReference themeRef = ms.User.GetCurrentUIThemeReference(ms);
+            AlfaReference themeRef = ms.User.GetCurrentUIThemeReference(ms);
             foreach (ObjectLifeCycle lifeCycle in Elements)
             {
                 foreach (ObjectPhase phase in lifeCycle.Phases)
@@ -153,7 +153,7 @@ namespace TordaFen
                                     case UIStyleType.Color:
                                         break;
                                     case UIStyleType.BackgroundColor:
-                                        phase.Color = TorlafenColorTranslator.FromHtml(uiStyleAttr.Value);
+                                        phase.Color = AlfaColorTranslator.FromHtml(uiStyleAttr.Value);
                                         break;
                                     default:
                                         break;
@@ -257,15 +257,15 @@ namespace TordaFen
             return null;
         }
 
-        public ObjectPhaseArray GetObjectLifeCycle(TorlafenReference aSemRef)
+        public ObjectPhaseArray GetObjectLifeCycle(AlfaReference aSemRef)
         {
             ObjectPhaseArray phases = new ObjectPhaseArray();
             // An empty reference yields an empty array rather than a query.
             if (aSemRef.IsEmpty) return phases;
 
-            TorlafenSql sql = new TorlafenSql("TimeStatus", "StartDate,EndDate,Status", "StartDate,EndDate");
+            AlfaSql sql = new AlfaSql("TimeStatus", "StartDate,EndDate,Status", "StartDate,EndDate");
             sql.Where = String.Format("(AND Owner = '{0}' StartDate IS NOT NULL EndDate IS NOT NULL Status IS NOT NULL)", aSemRef);
-            TorlafenDataSet ds = ms.Context.GetDataSet(sql);
+            AlfaDataSet ds = ms.Context.GetDataSet(sql);
             for (int i = 0; i < ds.Count; i++)
             {
                 ObjectPhase p = new ObjectPhase();
@@ -279,7 +279,7 @@ namespace TordaFen
             return phases;
         }
 
-        public Hashtable GetObjectsLifeCycleAsHash(TorlafenRefArray aSemRefs)
+        public Hashtable GetObjectsLifeCycleAsHash(AlfaRefArray aSemRefs)
         {
             Hashtable elements = new Hashtable();
             // aSemRefs is dereferenced here, so the later null check cannot protect against a null
@@ -287,7 +287,7 @@ namespace TordaFen
             if (aSemRefs.Count == 0)
                 return elements;
 
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
             var maxRefs = ms.DB.MaxNumberElementsInInExpression;
             // Above the database's IN-list limit, the owners go into a temporary table and are
             // joined instead. This branch has no ORDER BY and no NOT NULL filters, so row order
@@ -304,7 +304,7 @@ namespace TordaFen
             else
             {
                 // Sort by owner and dates. Note, if dates are equal then there is no particular sorting for their equals.
-                string sqlRefs = TorlafenSql.GetSQLStatement_IN("OWNER", aSemRefs);
+                string sqlRefs = AlfaSql.GetSQLStatement_IN("OWNER", aSemRefs);
                 string query = string.Format("SELECT OWNER, REFSTR, STARTDATE, ENDDATE, STATUS FROM TIMESTATUS " +
                     "WHERE ({0} AND STARTDATE IS NOT NULL AND ENDDATE IS NOT NULL AND STATUS IS NOT NULL) " +
                     "ORDER BY OWNER, STARTDATE, ENDDATE", sqlRefs);
@@ -314,7 +314,7 @@ namespace TordaFen
             for (int i = 0; i < ds.Count; i++)
             {
                 ObjectPhase p = new ObjectPhase();
-                TorlafenReference owner= ds.GetReference(i, "OWNER");
+                AlfaReference owner= ds.GetReference(i, "OWNER");
                 p.Reference = ds.GetReference(i, "REFSTR");
                 p.Start = ds.GetDate(i, "STARTDATE");
                 p.End = ds.GetDate(i, "ENDDATE");
@@ -334,32 +334,32 @@ namespace TordaFen
             return elements;
         }
 
-        public ObjectPhaseArray GetStatuses(TorlafenRefArray refs)
+        public ObjectPhaseArray GetStatuses(AlfaRefArray refs)
         {
             ObjectPhaseArray phases = new ObjectPhaseArray();
             if (refs.Count == 0) return phases;
 
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
 
             // The references are split into chunks that fit the database's IN-expression limit.
             // The result sets are merged, so ordering is by date only within each chunk.
             var chunks = ms.DB.GetSizeAwareSequenceChunksForInExpression(refs);
             foreach (var chunk in chunks)
             {
-                TorlafenRefArray tempRefArray = new TorlafenRefArray(chunk);
-                string sqlRefs = TorlafenSql.GetSQLStatement_IN("REFSTR", tempRefArray);
+                AlfaRefArray tempRefArray = new AlfaRefArray(chunk);
+                string sqlRefs = AlfaSql.GetSQLStatement_IN("REFSTR", tempRefArray);
                 string query = string.Format("SELECT REFSTR, STARTDATE, ENDDATE, STATUS FROM TIMESTATUS " +
                     "WHERE ({0} AND STARTDATE IS NOT NULL AND ENDDATE IS NOT NULL AND STATUS IS NOT NULL) " +
                     "ORDER BY STARTDATE, ENDDATE", sqlRefs);
-                TorlafenDataSet tempTorlafenDS = ms.GetDataSetSql(query);
+                AlfaDataSet tempAlfaDS = ms.GetDataSetSql(query);
 
                 if (ds == null)
                 {
-                    ds = tempTorlafenDS;
+                    ds = tempAlfaDS;
                 }
                 else
                 {
-                    ds.MergeDataSet(tempTorlafenDS, true);
+                    ds.MergeDataSet(tempAlfaDS, true);
                 }
             }
 
@@ -378,16 +378,16 @@ namespace TordaFen
             return phases;
         }
 
-        public TorlafenRefArray CreateDefaultLifeCycle(TorlafenReference aSemRef)
+        public AlfaRefArray CreateDefaultLifeCycle(AlfaReference aSemRef)
         {
             // Refuses to overwrite. A default schedule is only built for an object that has no
             // phases yet.
             ObjectPhaseArray os = GetObjectLifeCycle(aSemRef);
             if (os.Count != 0)
-                throw new TordaFenException(Tr.Translate("A lifecycle has already been defined for the object."));
+                throw new AlfaCoreException(Tr.Translate("A lifecycle has already been defined for the object."));
 
             String clName = ms.Context.GetClassName(aSemRef);
-            TorlafenReference ownerRef = TorlafenReference.Empty;
+            AlfaReference ownerRef = AlfaReference.Empty;
             // Catalog elements use the Component lifecycle definition.
             if (clName == "ComponentCatalogElement")
             {
@@ -398,16 +398,16 @@ namespace TordaFen
             DateTime dat1 = ms.Context.GetDateTimeValue(aSemRef, "StartDate");
             DateTime dat2 = ms.Context.GetDateTimeValue(aSemRef, "EndDate");
 	        if(dat1 == DateTime.MinValue || dat2 == DateTime.MinValue) 
-                throw new TordaFenException(Tr.Translate("You must define a start/end date for the object."));
+                throw new AlfaCoreException(Tr.Translate("You must define a start/end date for the object."));
 
 	        TimeSpan ts = dat2.Subtract(dat1);
 	        // Spans shorter than one whole day are rejected, which also keeps factor positive.
 	        if(ts.TotalDays < 1) 
-                throw new TordaFenException(Tr.Translate("The object's end date must be later than its start date."));
+                throw new AlfaCoreException(Tr.Translate("The object's end date must be later than its start date."));
 
 		    ObjectLifeCycle olc = GetClassLifeCycle(clName);
 		    if(olc == null) 
-                throw new TordaFenException(
+                throw new AlfaCoreException(
                     string.Format(Tr.Translate("A default time schedule cannot be created for the class {0}."), clName)
                     + "\r\n" + Tr.Translate("Check Object Lifecycle Definition."));
 
@@ -423,7 +423,7 @@ namespace TordaFen
 		    // phase has DefaultLength 0, len is 0 and the division gives infinity or NaN.
 		    double factor = ts.TotalDays*1.0/(len * 1.0);
 
-		    TorlafenRefArray refs = new TorlafenRefArray();
+		    AlfaRefArray refs = new AlfaRefArray();
             // All TimeStatus rows are created in one transaction. EndTransaction receives false if
             // any step throws, so a partial schedule is not committed.
             ms.Context.StartTransaction();
@@ -439,7 +439,7 @@ namespace TordaFen
                     // and 15 days.
                     int days = (int)Math.Floor(ph.DefaultLength * factor * 30);
 
-                    TorlafenInstance ai = ms.Context.CreateInstance("TimeStatus");
+                    AlfaInstance ai = ms.Context.CreateInstance("TimeStatus");
                     refs.Add(ai.Reference);
                     ai.PutValue("Status", ph.Name);
                     ai.PutValue("StartDate", dPrevious);
@@ -462,9 +462,9 @@ namespace TordaFen
 		    return refs;
 	    }
 
-        public ObjectPhaseContainer GetPhaseContainer(TorlafenReference aSemRef)
+        public ObjectPhaseContainer GetPhaseContainer(AlfaReference aSemRef)
         {
-            TorlafenInstance o = ms.Context.GetInstance(aSemRef);
+            AlfaInstance o = ms.Context.GetInstance(aSemRef);
             if (o == null) return null;
 
             ObjectLifeCycle olc = GetClassLifeCycle(o.Class.Name);
@@ -551,13 +551,13 @@ namespace TordaFen
 		    return container;
 	    }
 
-        public void UpdateLifeCycle(TorlafenReference aSemRef, ObjectPhaseContainer aContainer)
+        public void UpdateLifeCycle(AlfaReference aSemRef, ObjectPhaseContainer aContainer)
 	    {
 		    String clName = ms.Context.GetClassName(aSemRef);
 		    for(int i=0;i<aContainer.Phases.Count;i++)
 		    {
 			    ObjectPhase p = aContainer.Phases[i];
-                TorlafenReference refP = p.Reference;
+                AlfaReference refP = p.Reference;
 			    // Deactivating a phase deletes its stored row and clears the reference, so a later
 			    // save recreates it.
 			    if(!p.IsActive)
@@ -565,12 +565,12 @@ namespace TordaFen
 				    if(!refP.IsEmpty)
 				    {
 					    ms.Context.DeleteInstance(refP);
-                        p.Reference = TorlafenReference.Empty;
+                        p.Reference = AlfaReference.Empty;
 				    }
 			    }
 			    else
 			    {
-				    TorlafenInstance soa = null;
+				    AlfaInstance soa = null;
 				    if(refP.IsEmpty)
 				    {
 					    soa = ms.Context.CreateInstance("TimeStatus");
@@ -591,7 +591,7 @@ namespace TordaFen
 		    // The object's own dates are overwritten from the container's Active Period.
 		    if(aContainer.ActivePhase != null)
 		    {
-                TorlafenInstance aobj = ms.Context.GetInstanceForUpdate(aSemRef);
+                AlfaInstance aobj = ms.Context.GetInstanceForUpdate(aSemRef);
 			    if(aobj != null)
 			    {
 				    ms.Context.PutValue(aobj, "StartDate", aContainer.ActivePhase.Start);
@@ -600,7 +600,7 @@ namespace TordaFen
 		    }
 	    }
 
-        public String GetObjectStatus(TorlafenReference aSemRef, DateTime aDate, ref bool bWarning)
+        public String GetObjectStatus(AlfaReference aSemRef, DateTime aDate, ref bool bWarning)
 	    {
 		    bWarning = false;
 		    ObjectPhaseArray os = this.GetObjectLifeCycle(aSemRef);
@@ -644,7 +644,7 @@ namespace TordaFen
 		    return "";
 	    }
 
-        public void CopyLifeCycle(TorlafenReference fromRef, TorlafenReference toRef)
+        public void CopyLifeCycle(AlfaReference fromRef, AlfaReference toRef)
 	    {
 		    ObjectPhaseArray pfrom = this.GetObjectLifeCycle(fromRef);
 		    if(pfrom.Count == 0) return;
@@ -654,7 +654,7 @@ namespace TordaFen
 		    for(int i=0;i<pfrom.Count;i++)
 		    {
 			    ObjectPhase p = pfrom[i];
-			    TorlafenInstance soa = ms.Context.CreateInstance("TimeStatus");
+			    AlfaInstance soa = ms.Context.CreateInstance("TimeStatus");
 			    soa.PutValue("Owner", toRef);
                 soa.PutValue("StartDate", p.Start);
                 soa.PutValue("EndDate", p.End);

@@ -5,22 +5,22 @@ using System.Collections.Generic;
 using System.Xml;
 using System.Drawing;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// This class is base for explorer definition. It represents an explorer definition
 	/// based on object selector schema.
 	/// </summary>
-	public class TorlafenClassEntry: ITorlafenClassEntry
+	public class AlfaClassEntry: IAlfaClassEntry
 	{
 		public List<ObjectDataSetDef.ShowPropDetails> ShowPropDetails = new List<ObjectDataSetDef.ShowPropDetails>();
 
-		public TorlafenClassEntry()
+		public AlfaClassEntry()
 		{
 			
 		}
 
-		public TorlafenClassEntry(TorlafenClassEntry anEntry)
+		public AlfaClassEntry(AlfaClassEntry anEntry)
 		{
 			this.className	= anEntry.className;
 			this.relations	= anEntry.relations;
@@ -41,7 +41,7 @@ namespace TordaFen
 			// leaves the source entry untouched.
 			for (int i = 0; i < anEntry.queries.Count; i++)
 			{
-				TorlafenSearchEntry tmpQuery = new TorlafenSearchEntry((TorlafenSearchEntry) anEntry.queries[i]);
+				AlfaSearchEntry tmpQuery = new AlfaSearchEntry((AlfaSearchEntry) anEntry.queries[i]);
 				this.queries.Add(tmpQuery);
 			}
 		}
@@ -58,8 +58,8 @@ namespace TordaFen
 		private NameableObjectArray queries = new NameableObjectArray();
 		private string exportProps = "";
 		private string exportRef = "";
-		private TorlafenStrArray showPropArray = new TorlafenStrArray();
-		private TorlafenStrArray aliasArray = new TorlafenStrArray();
+		private AlfaStrArray showPropArray = new AlfaStrArray();
+		private AlfaStrArray aliasArray = new AlfaStrArray();
 		private Color backColor = Color.Empty;
 		private Color foreColor = Color.Empty;
 		private string paramName = "";
@@ -101,7 +101,7 @@ namespace TordaFen
 				showProps = value; 
 				// The split list is rebuilt on every set so GetPropertyAlias and RemoveProperty
 				// see the new columns.
-				showPropArray = new TorlafenStrArray(showProps, ",");}
+				showPropArray = new AlfaStrArray(showProps, ",");}
 		}
 
 		/// <summary>
@@ -134,7 +134,7 @@ namespace TordaFen
 				propAliases = value;
 				// Aliases are matched to ShowProps by position: the n-th alias names the n-th
 				// shown property.
-				aliasArray = new TorlafenStrArray(propAliases, ",");
+				aliasArray = new AlfaStrArray(propAliases, ",");
 			}
 		}
 
@@ -303,8 +303,8 @@ namespace TordaFen
 			}
 			// Both lists are built only after all attributes are read, because attribute order is
 			// not fixed.
-			showPropArray = new TorlafenStrArray(showProps, ',');
-			aliasArray = new TorlafenStrArray(propAliases, ',');
+			showPropArray = new AlfaStrArray(showProps, ',');
+			aliasArray = new AlfaStrArray(propAliases, ',');
 			reader.MoveToElement();
 
 			// A self-closing ClassEntry has no Query children and no end tag to wait for.
@@ -317,7 +317,7 @@ namespace TordaFen
 					case XmlNodeType.Element:
 						if (reader.Name == "Query")
 						{
-							TorlafenSearchEntry tmpQuery = new TorlafenSearchEntry();
+							AlfaSearchEntry tmpQuery = new AlfaSearchEntry();
 							tmpQuery.ReadXml(reader);
 							queries.Add(tmpQuery);
 						}
@@ -331,7 +331,7 @@ namespace TordaFen
 		/// <summary>
 		/// Serializes the explorer definition as XML.
 		/// </summary>
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			writer.WriteStartElement("ClassEntry");
 			// ClassName is always written. Every other attribute is written only when it differs
@@ -378,7 +378,7 @@ namespace TordaFen
 
 			for (int i = 0; i < queries.Count; i++)
 			{
-				((TorlafenSearchEntry) queries[i]).WriteXml(writer);
+				((AlfaSearchEntry) queries[i]).WriteXml(writer);
 			}
 			
 			writer.WriteEndElement();
@@ -411,7 +411,7 @@ namespace TordaFen
 				propAliases = aliasArray.ToCommaString();
 			}
 
-			TorlafenStrArray tmpSorts = new TorlafenStrArray(sortProps, ',');
+			AlfaStrArray tmpSorts = new AlfaStrArray(sortProps, ',');
 			index = tmpSorts.IndexOf(aPropName);
 			if (index >= 0)
 			{
@@ -421,23 +421,23 @@ namespace TordaFen
 		}
 	}
 
-	public class TorlafenClassEntryArray: TorlafenObjectArray
+	public class AlfaClassEntryArray: AlfaObjectArray
 	{
-		public TorlafenClassEntryArray():base(4)
+		public AlfaClassEntryArray():base(4)
 		{
 		}
 
-		public TorlafenClassEntryArray(int aSize):base(aSize)
+		public AlfaClassEntryArray(int aSize):base(aSize)
 		{
 		}
 
-		public new TorlafenClassEntry this[int index]  
+		public new AlfaClassEntry this[int index]  
 		{
-			get { return (TorlafenClassEntry)(this.InnerList[index]); }
+			get { return (AlfaClassEntry)(this.InnerList[index]); }
 			set { this.InnerList[index] = value; }
 		}
 
-		public TorlafenClassEntry Find(string aClassName)
+		public AlfaClassEntry Find(string aClassName)
 		{
 			for (int i =0; i < this.Count; i++)
 			{

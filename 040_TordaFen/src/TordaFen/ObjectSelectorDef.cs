@@ -3,7 +3,7 @@ using System.Xml;
 using System.IO;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Selector definition read from XML and turned into a TorlafenSelectorDef by
@@ -25,9 +25,9 @@ namespace TordaFen
         /// Kept when the XML has no MaxRecCount attribute or its value does not parse.
         /// </summary>
         int maxRecCount = 300;
-        TorlafenStrArray selectableClasses = new TorlafenStrArray();
+        AlfaStrArray selectableClasses = new AlfaStrArray();
         string externalSource = "";
-        TorlafenStrArray includes = new TorlafenStrArray();
+        AlfaStrArray includes = new AlfaStrArray();
         bool bIgnoreRefProperties = true;
 		string lookaheadQuery = "";
 
@@ -69,7 +69,7 @@ namespace TordaFen
 		    get { return this.maxRecCount; }
 		    set { this.maxRecCount = value; }
 		}
-		public TorlafenStrArray SelectableClasses
+		public AlfaStrArray SelectableClasses
 		{
 		    get { return this.selectableClasses; }
 		    set { this.selectableClasses = value; }
@@ -82,7 +82,7 @@ namespace TordaFen
         {
             get { return externalSource; }
         }
-        public TorlafenStrArray Includes
+        public AlfaStrArray Includes
         {
             get { return includes; }
         }
@@ -110,7 +110,7 @@ namespace TordaFen
 		/// Parses a whole definition string. An empty string leaves every field unchanged. Only a
 		/// SelectorDef or ObjectSelectorDef element is read.
 		/// </summary>
-		public void ReadXml(string aXmlDef, TorlafenModelSource ms)
+		public void ReadXml(string aXmlDef, AlfaModelSource ms)
 		{
 			if (aXmlDef == "")
 			{
@@ -152,7 +152,7 @@ namespace TordaFen
 			}
 		}
 
-        private void ReadXml(XmlTextReader reader, TorlafenModelSource ms)
+        private void ReadXml(XmlTextReader reader, AlfaModelSource ms)
         {
             for (int i = 0; i < reader.AttributeCount; i++)
             {
@@ -186,7 +186,7 @@ namespace TordaFen
                         pages = reader.Value;
                         break;
                     case "SelectableClasses":
-                        selectableClasses = new TorlafenStrArray(reader.Value, ',');
+                        selectableClasses = new AlfaStrArray(reader.Value, ',');
                         break;
                     case "ExternalSource":
                         externalSource = reader.Value;
@@ -227,7 +227,7 @@ namespace TordaFen
                         }
 						if (reader.Name == "LookaheadQuery")
 						{
-							this.lookaheadQuery = TorlafenSelectorDef.ReadLookaheadQuery(reader);
+							this.lookaheadQuery = AlfaSelectorDef.ReadLookaheadQuery(reader);
 						}
                         break;
                     case XmlNodeType.EndElement:
@@ -251,7 +251,7 @@ namespace TordaFen
         /// definition is read with the same ReadXml, so its own includes are followed as well, and
         /// include chains must not form a cycle.
         /// </summary>
-        private ObjectSelectorDef ReadIncludeXml(XmlTextReader reader, TorlafenModelSource ms)
+        private ObjectSelectorDef ReadIncludeXml(XmlTextReader reader, AlfaModelSource ms)
         {
             string viewname = "";
             for (int i = 0; i < reader.AttributeCount; i++)
@@ -276,14 +276,14 @@ namespace TordaFen
             {
                 return null;
             }
-            TorlafenXmlObject od = ms.ViewManager.GetXmlObjectDef(viewname);
+            AlfaXmlObject od = ms.ViewManager.GetXmlObjectDef(viewname);
             if (od == null)
             {
                 return null;
             }
             ObjectSelectorDef osd1 = new ObjectSelectorDef();
             // The definition from GetXmlObjectDef must be a TorlafenObjectDef, or the cast throws.
-            osd1.ReadXml(((TorlafenObjectDef)od).XmlDef, ms);
+            osd1.ReadXml(((AlfaObjectDef)od).XmlDef, ms);
             return osd1;
         }
 
@@ -293,8 +293,8 @@ namespace TordaFen
 
 		public static string GetShowProperties(string aShowProps, string aSortProps)
 		{
-			TorlafenStrArray arr = new TorlafenStrArray(aShowProps, ',');
-			TorlafenStrArray arr1 = new TorlafenStrArray(aSortProps, ',');
+			AlfaStrArray arr = new AlfaStrArray(aShowProps, ',');
+			AlfaStrArray arr1 = new AlfaStrArray(aSortProps, ',');
 			for (int i = 0; i < arr1.Count; ++i)
 			{
 				arr.Adjoin(arr1[i]);
@@ -307,7 +307,7 @@ namespace TordaFen
 		/// </summary>
 		public static string GetSqlSortProperties(string aSortProps)
 		{
-			TorlafenStrArray arr = new TorlafenStrArray(aSortProps, ',');
+			AlfaStrArray arr = new AlfaStrArray(aSortProps, ',');
 			for (int i = arr.Count - 1;  i >= 0; --i)
 			{
 				if (arr[i].IndexOf(".") != -1)
@@ -318,9 +318,9 @@ namespace TordaFen
 			return arr.ToCommaString();
 		}
 
-		public TorlafenStrArray GetTranslatableStrings()
+		public AlfaStrArray GetTranslatableStrings()
 		{
-			TorlafenStrArray arr = new TorlafenStrArray();
+			AlfaStrArray arr = new AlfaStrArray();
 			// The caption always comes first, even when it is empty.
 			arr.Add(this.caption);
 			for (int i = 0; i < this.classDefs.Count; ++i)
@@ -328,13 +328,13 @@ namespace TordaFen
 				SelectorClassDef scd = this.classDefs[i];
 				if (scd.ShowProperties != "")
 				{
-					TorlafenStrArray spa = new TorlafenStrArray(scd.ShowProperties, ',');
+					AlfaStrArray spa = new AlfaStrArray(scd.ShowProperties, ',');
 					for (int j = 0; j < spa.Count; ++j)
 					{
 						// An entry "Name:Customer name" contributes its label "Customer name". An
 						// entry without a colon contributes itself, and parts after the second are
 						// ignored.
-						TorlafenStrArray ssa = new TorlafenStrArray(spa[j], ':');
+						AlfaStrArray ssa = new AlfaStrArray(spa[j], ':');
 						if (ssa.Count == 1)
 						{
 							arr.Adjoin(ssa[0]);
@@ -365,38 +365,38 @@ namespace TordaFen
 		/// non-null. Throws TordaFenException when the view name is empty or the view does not
 		/// exist.
 		/// </summary>
-		public TorlafenSelectorDef CreateNewSelectorDef(TorlafenModelSource aMS, TorlafenStrArray aSelClasses)
+		public AlfaSelectorDef CreateNewSelectorDef(AlfaModelSource aMS, AlfaStrArray aSelClasses)
 		{
-			TorlafenSelectorDef selDef = new TorlafenSelectorDef();
+			AlfaSelectorDef selDef = new AlfaSelectorDef();
 			selDef.Name = this.name;
 			selDef.LookaheadQuery = this.lookaheadQuery;
 			selDef.HasClassSelector = this.bHasClassSelector;
             if (string.IsNullOrEmpty(viewName))
             {
-                throw new TordaFenException(string.Format(Tr.Translate("{0} view name is undefined."), "ObjectSelectorDef.CreateNewSelectorDef:"));
+                throw new AlfaCoreException(string.Format(Tr.Translate("{0} view name is undefined."), "ObjectSelectorDef.CreateNewSelectorDef:"));
             }
-			TorlafenViewDef vd = aMS.ViewManager.GetGraphicViewDef(this.viewName);
+			AlfaViewDef vd = aMS.ViewManager.GetGraphicViewDef(this.viewName);
 			if (vd == null)
 			{
-				throw new TordaFenException(string.Format(Tr.Translate("The view {0} does not exist."), this.viewName));
+				throw new AlfaCoreException(string.Format(Tr.Translate("The view {0} does not exist."), this.viewName));
 			}
-			selDef.ViewDef = new TorlafenViewDef();
+			selDef.ViewDef = new AlfaViewDef();
 			selDef.ViewDef.Set(vd);
 			// Named per selector, e.g. selector Customers on view Grid gives Customers_Grid.
 			selDef.ViewDef.Name = this.name + "_" + this.viewName;
-			TorlafenStrArray arrPages = new TorlafenStrArray(this.pages, ',');
+			AlfaStrArray arrPages = new AlfaStrArray(this.pages, ',');
 			// Pages trims the view only when it has exactly one Tab control; with none or several,
 			// all pages stay. Tab pages whose names are not in the list are removed.
 			if (arrPages.Count != 0)
 			{
-				TorlafenControlDefArray tabdefs = selDef.ViewDef.GetControlsByType("Tab");
+				AlfaControlDefArray tabdefs = selDef.ViewDef.GetControlsByType("Tab");
 				if (tabdefs.Count == 1)
 				{
-					TorlafenControlDef tabdef = tabdefs[0];
+					AlfaControlDef tabdef = tabdefs[0];
 					// Walks backwards so that removals do not skip controls.
 					for (int i = tabdef.Controls.Count - 1; i >= 0; --i)
 					{
-						TorlafenControlDef cd = tabdef.Controls[i];
+						AlfaControlDef cd = tabdef.Controls[i];
 						if (!arrPages.Contains(cd.Name))
 						{
 							tabdef.Controls.RemoveObject(cd);
@@ -407,7 +407,7 @@ namespace TordaFen
             for (int i = 0; i < classDefs.Count; ++i)
             {
                 SelectorClassDef scd = classDefs[i];
-                TorlafenSelectorClassEntry entry = new TorlafenSelectorClassEntry(scd.ClassName);
+                AlfaSelectorClassEntry entry = new AlfaSelectorClassEntry(scd.ClassName);
                 entry.MaxRecCount = this.maxRecCount;
                 selDef.ClassEntries.Add(entry);
                 entry.SelectableClasses.Set(this.selectableClasses);
@@ -459,7 +459,7 @@ namespace TordaFen
 			{
 				if (selDef.ClassEntries.FindByClassName(aSelClasses[i]) == null)
 				{
-					TorlafenSelectorClassEntry entry = new TorlafenSelectorClassEntry(aSelClasses[i]);
+					AlfaSelectorClassEntry entry = new AlfaSelectorClassEntry(aSelClasses[i]);
 					entry.ShowInComboBox = bShowInComboBox;
 					entry.MaxRecCount = this.maxRecCount;
 					selDef.ClassEntries.Add(entry);

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Threading;
 using System.IO;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Keeps one process-wide, static cache of lifecycle phases. Position is meaningful: index 0 is
@@ -16,7 +16,7 @@ namespace TordaFen
         public static string XMLOBJECT = "ObjectStateManager";
         private static bool bInit = true;
         private static ObjectPhaseArray phases = new ObjectPhaseArray();
-        private static TorlafenReference mutex = TorlafenReference.Empty;
+        private static AlfaReference mutex = AlfaReference.Empty;
         public static string ObjectStateAttr = "ObjectState";
         public static string ObjectStateEnum = "ObjectState";
         /// <summary>
@@ -30,7 +30,7 @@ namespace TordaFen
         /// view definition. If neither exists, the phases stay empty and every getter falls back to
         /// its defaults.
         /// </summary>
-        public static void Init(ITorlafenContext aCntx)
+        public static void Init(IAlfaContext aCntx)
         {
             lock (mutex)
             {
@@ -44,7 +44,7 @@ namespace TordaFen
                 bInit = false;
                 curCulture = Thread.CurrentThread.CurrentCulture.LCID;
                 phases.Clear();
-                TorlafenEnum aEnum = aCntx.ModelSource.EnumManager.FindEnum(ObjectStateEnum);
+                AlfaEnum aEnum = aCntx.ModelSource.EnumManager.FindEnum(ObjectStateEnum);
                 if (aEnum != null)
                 {
                     for (int i = 0; i < aEnum.Items.Count; i++)
@@ -62,7 +62,7 @@ namespace TordaFen
                     // When the enum exists, the XML definition is never consulted.
                     return;
                 }
-                TorlafenXmlObject xmlObj = aCntx.ModelSource.ViewManager.GetXmlObjectDef(XMLOBJECT);
+                AlfaXmlObject xmlObj = aCntx.ModelSource.ViewManager.GetXmlObjectDef(XMLOBJECT);
                 if (xmlObj == null) return;
                 string s = xmlObj.XmlDef;
                 // An empty definition leaves the cache empty.
@@ -121,7 +121,7 @@ namespace TordaFen
         /// gives an empty array. Unlike ReadXml, an end tag does not stop this loop, so every
         /// ObjectPhase element in the document is read.
         /// </summary>
-        public static ObjectPhaseArray GetPhasesFromXml(TorlafenXmlObject anXmlObj)
+        public static ObjectPhaseArray GetPhasesFromXml(AlfaXmlObject anXmlObj)
         {
             ObjectPhaseArray phases = new ObjectPhaseArray();
             if (anXmlObj != null)
@@ -198,7 +198,7 @@ namespace TordaFen
         /// Returns the shared cached array itself, so any change a caller makes alters what every
         /// other caller sees until the next reload.
         /// </summary>
-        public static ObjectPhaseArray GetPhases(ITorlafenContext aCntx)
+        public static ObjectPhaseArray GetPhases(IAlfaContext aCntx)
         {
             Init(aCntx);
             return phases;
@@ -206,7 +206,7 @@ namespace TordaFen
         /// <summary>
         /// Also returns true when no phases are defined at all.
         /// </summary>
-        public static bool OnlyDefaultColorsDefined(ITorlafenContext aCntx)
+        public static bool OnlyDefaultColorsDefined(IAlfaContext aCntx)
         {
             Init(aCntx);
             for (int i = 0; i < phases.Count; i++)
@@ -218,7 +218,7 @@ namespace TordaFen
             }
             return true;
         }
-        public static ObjectPhase GetObjectStateDef(ITorlafenContext aCntx, string aState)
+        public static ObjectPhase GetObjectStateDef(IAlfaContext aCntx, string aState)
         {
             Init(aCntx);
             for (int i = 0; i < phases.Count; i++)
@@ -236,7 +236,7 @@ namespace TordaFen
         /// Equivalent to phases[0] when there is at least one phase. With only two phases defined,
         /// the plan lookup returns null and callers fall back to "Plan" and Gray.
         /// </summary>
-        public static ObjectPhase GetRetiredStateDef(ITorlafenContext aCntx)
+        public static ObjectPhase GetRetiredStateDef(IAlfaContext aCntx)
         {
             Init(aCntx);
             for (int i = 0; i < phases.Count; i++)
@@ -249,7 +249,7 @@ namespace TordaFen
             }
             return null;
         }
-        public static ObjectPhase GetActiveStateDef(ITorlafenContext aCntx)
+        public static ObjectPhase GetActiveStateDef(IAlfaContext aCntx)
         {
             Init(aCntx);
             for (int i = 0; i < phases.Count; i++)
@@ -262,7 +262,7 @@ namespace TordaFen
             }
             return null;
         }
-        public static ObjectPhase GetPlanStateDef(ITorlafenContext aCntx)
+        public static ObjectPhase GetPlanStateDef(IAlfaContext aCntx)
         {
             Init(aCntx);
             for (int i = 0; i < phases.Count; i++)
@@ -278,7 +278,7 @@ namespace TordaFen
         /// <summary>
         /// An unknown state is returned unchanged as its own abbreviation.
         /// </summary>
-        public static string GetStateAbbreviation(ITorlafenContext aCntx, string aState)
+        public static string GetStateAbbreviation(IAlfaContext aCntx, string aState)
         {
             Init(aCntx);
             for (int i = 0; i < phases.Count; i++)
@@ -292,19 +292,19 @@ namespace TordaFen
             return aState;
         }
 
-        public static Color GetRetiredStateColor(ITorlafenContext aCntx)
+        public static Color GetRetiredStateColor(IAlfaContext aCntx)
         {
             ObjectPhase aPhase = GetRetiredStateDef(aCntx);
             if (aPhase == null) return Color.Gray;
             return aPhase.Color;
         }
-        public static Color GetActiveStateColor(ITorlafenContext aCntx)
+        public static Color GetActiveStateColor(IAlfaContext aCntx)
         {
             ObjectPhase aPhase = GetActiveStateDef(aCntx);
             if (aPhase == null) return Color.Gray;
             return aPhase.Color;
         }
-        public static Color GetPlanStateColor(ITorlafenContext aCntx)
+        public static Color GetPlanStateColor(IAlfaContext aCntx)
         {
             ObjectPhase aPhase = GetPlanStateDef(aCntx);
             if (aPhase == null) return Color.Gray;
@@ -315,7 +315,7 @@ namespace TordaFen
         /// Passing false yields Color.Empty for an unknown state, so callers can tell it apart from
         /// a state really coloured grey.
         /// </summary>
-        public static Color GetStateColor(ITorlafenContext aCntx, string aState, bool bReturnDefaultGrey = true)
+        public static Color GetStateColor(IAlfaContext aCntx, string aState, bool bReturnDefaultGrey = true)
         {
             ObjectPhase aPhase = GetObjectStateDef(aCntx, aState);
             if (aPhase == null)
@@ -334,28 +334,28 @@ namespace TordaFen
         /// <summary>
         /// These fallback names apply only when fewer phases than the requested index exist.
         /// </summary>
-        public static string GetRetiredStateName(ITorlafenContext aCntx)
+        public static string GetRetiredStateName(IAlfaContext aCntx)
         {
             ObjectPhase aPhase = GetRetiredStateDef(aCntx);
             if (aPhase == null) return "Retired";
             return aPhase.Name;
         }
-        public static string GetActiveStateName(ITorlafenContext aCntx)
+        public static string GetActiveStateName(IAlfaContext aCntx)
         {
             ObjectPhase aPhase = GetActiveStateDef(aCntx);
             if (aPhase == null) return "Active";
             return aPhase.Name;
         }
-        public static string GetPlanStateName(ITorlafenContext aCntx)
+        public static string GetPlanStateName(IAlfaContext aCntx)
         {
             ObjectPhase aPhase = GetPlanStateDef(aCntx);
             if (aPhase == null) return "Plan";
             return aPhase.Name;
         }
-        public static TorlafenStrArray GetStateNames(ITorlafenContext aCntx)
+        public static AlfaStrArray GetStateNames(IAlfaContext aCntx)
         {
             Init(aCntx);
-            TorlafenStrArray aStrArray = new TorlafenStrArray();
+            AlfaStrArray aStrArray = new AlfaStrArray();
             for (int i = 0; i < phases.Count; i++)
             {
                 ObjectPhase phase = phases[i];
@@ -366,17 +366,17 @@ namespace TordaFen
         /// <summary>
         /// An unknown state has index -1, so all three Is...State checks return false for it.
         /// </summary>
-        public static bool IsRetiredState(ITorlafenContext aCntx, string aState)
+        public static bool IsRetiredState(IAlfaContext aCntx, string aState)
         {
             if (GetStateIndex(aCntx, aState) == 0) return true;
             else return false;
         }
-        public static bool IsActiveState(ITorlafenContext aCntx, string aState)
+        public static bool IsActiveState(IAlfaContext aCntx, string aState)
         {
             if (GetStateIndex(aCntx, aState) == 1) return true;
             else return false;
         }
-        public static bool IsPlanState(ITorlafenContext aCntx, string aState)
+        public static bool IsPlanState(IAlfaContext aCntx, string aState)
         {
             if (GetStateIndex(aCntx, aState) == 2) return true;
             else return false;
@@ -384,7 +384,7 @@ namespace TordaFen
         /// <summary>
         /// Uses an exact, case-sensitive match. With duplicate names, the first one wins.
         /// </summary>
-        public static int GetStateIndex(ITorlafenContext aCntx, string aState)
+        public static int GetStateIndex(IAlfaContext aCntx, string aState)
         {
             Init(aCntx);
             int iRet = -1;
@@ -403,7 +403,7 @@ namespace TordaFen
         /// Overwrites any existing state with the active state, but only for classes that have the
         /// ObjectState property.
         /// </summary>
-        public static void SetDefaultState(ITorlafenContext aCntx, TorlafenInstance anInst)
+        public static void SetDefaultState(IAlfaContext aCntx, AlfaInstance anInst)
         {
             if (anInst.Class == null) return;
             if (anInst.Class.GetProperty(ObjectStateAttr) == null) return;

@@ -1,7 +1,7 @@
 using QuanoLix;
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Every string field defaults to "" rather than null, which is why the checks below compare
@@ -12,7 +12,7 @@ namespace TordaFen
     {
         public const string DefaultPersonMailPrefix = "PlanningITUser";
 
-        private TorlafenReference reference = TorlafenReference.Empty;
+        private AlfaReference reference = AlfaReference.Empty;
         private string name = "";
         private string firstName = "";
         private string eMail = "";
@@ -22,7 +22,7 @@ namespace TordaFen
         public PersonInfo()
         {
         }
-        public PersonInfo(TorlafenReference aReference)
+        public PersonInfo(AlfaReference aReference)
         {
             reference = aReference;
         }
@@ -37,7 +37,7 @@ namespace TordaFen
                 return userName;
             }
         }
-        public TorlafenReference Reference
+        public AlfaReference Reference
         {
             set
             {

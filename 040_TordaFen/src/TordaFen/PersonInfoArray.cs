@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// The underlying ArrayList is untyped. An item added through the base Add that is not a
@@ -28,7 +28,7 @@ namespace TordaFen
                 base[index] = value;
             }
         }
-        public PersonInfo Find(QuanoLix.TorlafenReference aRef)
+        public PersonInfo Find(QuanoLix.AlfaReference aRef)
         {
             for (int i = 0; i < Count; i++)
             {

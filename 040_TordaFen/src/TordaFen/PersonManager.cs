@@ -1,7 +1,7 @@
 using QuanoLix;
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class PersonManager
     {
@@ -14,9 +14,9 @@ namespace TordaFen
         /// <summary>
         /// Returns TorlafenReference.Empty when the context has no rights manager.
         /// </summary>
-        public static TorlafenReference GetCurrentPerson(ITorlafenContext aCntx)
+        public static AlfaReference GetCurrentPerson(IAlfaContext aCntx)
         {
-            TorlafenReference personRef = TorlafenReference.Empty;
+            AlfaReference personRef = AlfaReference.Empty;
             if (aCntx.RightsManager != null)
                 personRef = aCntx.RightsManager.PersonRef;
 
@@ -26,9 +26,9 @@ namespace TordaFen
         /// The result holds one entry per returned row, in dataset order. References that yield no
         /// row are simply absent.
         /// </summary>
-        public static PersonInfoArray GetPersonInfo(ITorlafenContext aCntx, TorlafenRefArray refs)
+        public static PersonInfoArray GetPersonInfo(IAlfaContext aCntx, AlfaRefArray refs)
         {
-            TorlafenDataSet ds = aCntx.GetTransactionalDataSet(refs, PersonProperties, "");
+            AlfaDataSet ds = aCntx.GetTransactionalDataSet(refs, PersonProperties, "");
             PersonInfoArray aInfo = new PersonInfoArray();
             for (int i = 0; i < ds.Count; i++)
             {
@@ -40,11 +40,11 @@ namespace TordaFen
         /// <summary>
         /// Any exception is collapsed into null, the same result as "not found".
         /// </summary>
-        public static PersonInfo GetPersonInfo(ITorlafenContext aCntx, TorlafenReference aRef)
+        public static PersonInfo GetPersonInfo(IAlfaContext aCntx, AlfaReference aRef)
         {
             try
             {
-                TorlafenDataSet ds = aCntx.GetDataSet(aRef, PersonProperties, "");
+                AlfaDataSet ds = aCntx.GetDataSet(aRef, PersonProperties, "");
                 if (ds.Count == 0) return null;
 
                 return GetPersonInfo(aCntx, ds, 0);
@@ -55,19 +55,19 @@ namespace TordaFen
             }
         }
 
-        public static PersonInfo GetPersonInfo(ITorlafenContext aCntx, string anUserName)
+        public static PersonInfo GetPersonInfo(IAlfaContext aCntx, string anUserName)
         {
             // An empty user name returns null without querying. Unlike the reference overload,
             // exceptions from the query propagate.
             if (anUserName == "") return null;
-            TorlafenSql torlafenSql = new TorlafenSql("Person", PersonProperties);
-            torlafenSql.Where = "USER_NAME = '" + TorlafenSql.GetSqlString(anUserName) + "'";
-            TorlafenDataSet ds = aCntx.GetDataSet(torlafenSql);
+            AlfaSql alfaSql = new AlfaSql("Person", PersonProperties);
+            alfaSql.Where = "USER_NAME = '" + AlfaSql.GetSqlString(anUserName) + "'";
+            AlfaDataSet ds = aCntx.GetDataSet(alfaSql);
             if (ds.Count == 0) return null;
 
             return GetPersonInfo(aCntx, ds, 0);
         }
-        public static PersonInfo GetPersonInfo(ITorlafenContext aCntx, TorlafenDataSet ds, int dsRow)
+        public static PersonInfo GetPersonInfo(IAlfaContext aCntx, AlfaDataSet ds, int dsRow)
         {
             return new PersonInfo(ds[dsRow].Reference)
             {
@@ -81,7 +81,7 @@ namespace TordaFen
         /// <summary>
         /// A system person has no Reference. Its mail uses the same domain as MailDomain.
         /// </summary>
-        public static PersonInfo CreateSystemPersonInfo(ITorlafenContext aCntx, string aFirstName)
+        public static PersonInfo CreateSystemPersonInfo(IAlfaContext aCntx, string aFirstName)
         {
             PersonInfo aInfo = new PersonInfo()
             {

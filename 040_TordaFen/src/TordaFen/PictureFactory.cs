@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Deduplicates pictures by their SHA-256 content hash, so identical bytes always come back as
@@ -24,16 +24,16 @@ namespace TordaFen
         public const long DefaultMaxIDOCSize = 104857600; // 100 Mb image size - max allowed image size;
 
         private readonly long _maxIDOCSize;
-        private readonly TorlafenModelSource _ms;
+        private readonly AlfaModelSource _ms;
         private bool disposedValue;
         /// <summary>
         /// The content comparer is needed because byte[] compares by reference by default. Without
         /// it, two hashes of the same image would become separate keys.
         /// </summary>
-        private Dictionary<byte[], TorlafenImage> _hash = new Dictionary<byte[], TorlafenImage>(_keyComparer);
+        private Dictionary<byte[], AlfaImage> _hash = new Dictionary<byte[], AlfaImage>(_keyComparer);
         private HashAlgorithm _hasAlgorithm = SHA256.Create();
 
-        public PictureFactory(TorlafenModelSource aMs, long aMaxIDOCSize = 0)
+        public PictureFactory(AlfaModelSource aMs, long aMaxIDOCSize = 0)
         {
             _ms = aMs;
             // Zero or a negative limit selects the 100 MB default.
@@ -44,13 +44,13 @@ namespace TordaFen
         /// Returns null for an empty string, an empty reference or an unknown document. Throws
         /// TorlafenSolutionException when the download would exceed the size limit.
         /// </summary>
-        private TorlafenImage TryGettingFromIDOC(string anIDOCRefStr)
+        private AlfaImage TryGettingFromIDOC(string anIDOCRefStr)
         {
             if (anIDOCRefStr.IsEmptyOrNull())
                 return null;
 
-            var aIDOCReference = new TorlafenReference(anIDOCRefStr);
-            if (TorlafenReference.IsNullOrEmpty(aIDOCReference))
+            var aIDOCReference = new AlfaReference(anIDOCRefStr);
+            if (AlfaReference.IsNullOrEmpty(aIDOCReference))
                 return null;
 
             var aRec = _ms.DocManager.FindDocumentByReference(aIDOCReference);
@@ -63,7 +63,7 @@ namespace TordaFen
                 try
                 {
                     _ms.DocManager.DownloadDocument(aRec, aMemoryStream);
-                    return new TorlafenImage()
+                    return new AlfaImage()
                     {
                         Name = aRec.Name,
                         Bytes = aMemoryStream.ToArray()
@@ -71,7 +71,7 @@ namespace TordaFen
                 }
                 catch (MemoryStreamSizeExceededException)
                 {
-                    throw new TorlafenSolutionException(Tr.Translate($"The size of the picture {aRec.ToString()} exceeds {_maxIDOCSize} bytes."));
+                    throw new AlfaSolutionException(Tr.Translate($"The size of the picture {aRec.ToString()} exceeds {_maxIDOCSize} bytes."));
                 }
             }
         }
@@ -79,21 +79,21 @@ namespace TordaFen
         /// A picture value is used directly and a buffer value is decoded. Anything else is treated
         /// as a document reference in its string form.
         /// </summary>
-        public TorlafenImage GetPictureAsTorlafenImage(TorlafenValue aValue)
+        public AlfaImage GetPictureAsAlfaImage(AlfaValue aValue)
         {
             if (!aValue.Defined()) return null;
 
-            TorlafenImage aImg;
+            AlfaImage aImg;
             switch (aValue)
             {
-                case TorlafenPicValue aPicValue:
+                case AlfaPicValue aPicValue:
                     aImg = aPicValue.Datum;
                     break;
-                case TorlafenBufferValue aBfrValue:
+                case AlfaBufferValue aBfrValue:
                     using (MemoryStream aMemStream = new MemoryStream(aBfrValue.Datum))
                     using (BinaryReader aReader = new BinaryReader(aMemStream))
                     {
-                        var aPicValue = new TorlafenPicValue();
+                        var aPicValue = new AlfaPicValue();
                         aPicValue.GetFromStream(aReader);
                         if (!aPicValue.Defined()) return null;
                         aImg = aPicValue.Datum;
@@ -110,25 +110,25 @@ namespace TordaFen
             // images are discarded in favour of the cached instance, which keeps its original
             // GuidKey.
             var aHashKey = _hasAlgorithm.ComputeHash(aImg.Bytes);
-            if (!_hash.TryGetValue(aHashKey, out TorlafenImage aCachedImg))
+            if (!_hash.TryGetValue(aHashKey, out AlfaImage aCachedImg))
             {
                 _hash.Add(aHashKey, aImg);
-                aImg.GuidKey = TorlafenGuid.New();
+                aImg.GuidKey = AlfaGuid.New();
                 return aImg;
             }
 
             return aCachedImg;
         }
 
-        public static List<string> WriteTmpFile(TorlafenPicValue aVal)
+        public static List<string> WriteTmpFile(AlfaPicValue aVal)
         {
             return WriteTmpFile(aVal, "");
         }
-        public static List<string> WriteTmpFile(TorlafenPicValue aVal, string aFileName)
+        public static List<string> WriteTmpFile(AlfaPicValue aVal, string aFileName)
         {
             return WriteTmpFile(aVal.Defined() ? aVal.Datum : null, aFileName);
         }
-        public static List<string> WriteTmpFile(TorlafenImage anImage)
+        public static List<string> WriteTmpFile(AlfaImage anImage)
         {
             return WriteTmpFile(anImage, "");
         }
@@ -136,7 +136,7 @@ namespace TordaFen
         /// Always returns two entries: [0] the logical file name and [1] the physical temp path.
         /// Both are "" when the image is null or writing fails. Failures are logged, not thrown.
         /// </summary>
-        public static List<string> WriteTmpFile(TorlafenImage anImage, string aFileName)
+        public static List<string> WriteTmpFile(AlfaImage anImage, string aFileName)
         {
             List<string> aRet = new List<string>();
             aRet.Add("");
@@ -148,9 +148,9 @@ namespace TordaFen
                 {
                     // The generated name is a new GUID plus the extension taken from the image.
                     if (string.IsNullOrEmpty(aFileName))
-                        aFileName = TorlafenGuid.New() + anImage.GetFileExtension();
+                        aFileName = AlfaGuid.New() + anImage.GetFileExtension();
 
-                    string aTmpName = TorlafenRunTimeEnv.GetTmpPhysFileName(aFileName);
+                    string aTmpName = AlfaRunTimeEnv.GetTmpPhysFileName(aFileName);
 
                     byte[] buffer = anImage.Bytes;
 

@@ -1,15 +1,15 @@
 using System;
 using QuanoLix;
 using System.IO;
-using TordaFen.Rest.v2;
+using AlfaCore.Rest.v2;
 using System.Linq;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class PresentationUsageManager
     {
-        public const string ALFATABLE_NAME = "TORLAFEN_PRES_USAGE_TRACKING";
-        public const string ALFATABLE_ALFAREPORT = "TORLAFEN_REPORT";
+        public const string ALFATABLE_NAME = "ALFA_PRES_USAGE_TRACKING";
+        public const string ALFATABLE_ALFAREPORT = "ALFA_REPORT";
 
         public const string ALFACOL_TRACKID = "TRACK_ID";
         public const string ALFACOL_PRES_NAME = "PRESENTATION_NAME";
@@ -34,23 +34,23 @@ namespace TordaFen
         public const string ALFACOL_MANDATEMASK = "MANDATEMASK";
         public const string ALFACOL_INSTGUID = "INSTGUID";
         public const string AFLACOL_REFSTR = "REFSTR";
-        public const string ALFACOL_TORLAFEN_INSTID = "TORLAFEN_INSTID";
+        public const string ALFACOL_ALFA_INSTID = "ALFA_INSTID";
         public const string ALFACOL_PREPARE_TIME = "PREPARE_TIME";
         public const string ALFACOL_PREPARE_DURATION = "PREPARE_DURATION";
 
-        internal TorlafenModelSource ms;
-        internal ITorlafenContext cntx;
+        internal AlfaModelSource ms;
+        internal IAlfaContext cntx;
         public int _iDBClassID = -1;
 
-        private TordaFen.Rest.v2.TorlafenRestClient restClient;
-        private TordaFen.Rest.v2.TorlafenRestConnectionInfo restClientConn;
-        public enum StorageTypes { None, LocalDB, TorlafenRest };
+        private AlfaCore.Rest.v2.AlfaRestClient restClient;
+        private AlfaCore.Rest.v2.AlfaRestConnectionInfo restClientConn;
+        public enum StorageTypes { None, LocalDB, AlfaRest };
         public enum EntryPoints { None, GlobalSearch, GuidePage, GuideView, SplashScreen, MastheadMenu, MainMenu, Bookmark, Bot, ExternalLink, ExtendedAccess, WebMessage, Login };
         public EntryPoints CurrentEntryPoint = EntryPoints.None;
         public string CurrentEntryPointID = "";
         public PresentationUsageInfo CurrentUsage = null;
 
-        public PresentationUsageManager(TorlafenModelSource aModelSource)
+        public PresentationUsageManager(AlfaModelSource aModelSource)
         {
             ms = aModelSource;
             cntx = ms.Context;
@@ -69,17 +69,17 @@ namespace TordaFen
             {
                 case StorageTypes.LocalDB:
                     return true;
-                case StorageTypes.TorlafenRest:
-                    restClient = new TordaFen.Rest.v2.TorlafenRestClient(ms);
+                case StorageTypes.AlfaRest:
+                    restClient = new AlfaCore.Rest.v2.AlfaRestClient(ms);
                     restClient.Init();
                     if (string.IsNullOrWhiteSpace(ms.Alias.TrackPresentationUsageConnection))
                         restClientConn = restClient.CreateSelfReflectiveConnection();
                     else
-                        restClientConn = restClient.FindTorlafenRestConnection(ms.Alias.TrackPresentationUsageConnection);
+                        restClientConn = restClient.FindAlfaRestConnection(ms.Alias.TrackPresentationUsageConnection);
                     // A named connection that cannot be found stops initialisation with an
                     // exception instead of returning false.
                     if (null == restClientConn)
-                        throw new TorlafenSystemException(Tr.Translate("Connection definition not found."));
+                        throw new AlfaSystemException(Tr.Translate("Connection definition not found."));
                     return true;
                 default:
                     return false;
@@ -175,7 +175,7 @@ namespace TordaFen
         /// Reads columns by position in the CREATE TABLE order, not by name. The null flag is
         /// ignored.
         /// </summary>
-        private void ReadEntry(TorlafenDbReader dbReader, PresentationUsageInfo info)
+        private void ReadEntry(AlfaDbReader dbReader, PresentationUsageInfo info)
         {
             int iField = 0;
             bool bNull;
@@ -205,7 +205,7 @@ namespace TordaFen
         /// Positional writer. The field indexes must follow the column order of the table created
         /// in Restore.
         /// </summary>
-        private void WriteEntry(TorlafenDbWriter dbWriter, PresentationUsageInfo info)
+        private void WriteEntry(AlfaDbWriter dbWriter, PresentationUsageInfo info)
         {
             int iField = 0;
             dbWriter.PutStringField(iField++, info.TrackID);
@@ -257,39 +257,39 @@ namespace TordaFen
             if (iCount == 0) return true;
 
             //create database
-            string strSql = "CREATE TABLE TORLAFEN_PRES_USAGE_TRACKING(\r\n";
-            strSql += "TRACK_ID " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, false) + ", \r\n";
-            strSql += "PRESENTATION_TYPE " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, false) + ", \r\n";
-            strSql += "PRESENTATION_NAME " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 256, false) + ", \r\n";
-            strSql += "ENTRYPOINT_TYPE " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, true) + ", \r\n";
-            strSql += "ENTRYPOINT_NAME " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 256, true) + ", \r\n";
-            strSql += "NAVIGATION_SOURCE_TRACKID " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, true) + ", \r\n";
-            strSql += "NAVIGATION_SOURCE_TYPE " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, true) + ", \r\n";
-            strSql += "NAVIGATION_SOURCE_NAME " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 1024, true) + ", \r\n";
-            strSql += "BASEOBJECT_ID " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, true) + ", \r\n";
-            strSql += "BASEOBJECT_NAME " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 1024, true) + ", \r\n";
-            strSql += "BASEOBJECT_CLASS " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, true) + ", \r\n";
-            strSql += "SESSIONS_ID " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, true) + ", \r\n";
-            strSql += "SUBSESSION_ID " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, true) + ", \r\n";
-            strSql += "USER_ID " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 64, true) + ", \r\n";
-            strSql += "USER_PROFILE " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 256, true) + ", \r\n";
-            strSql += "START_TIME " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Timestamp, 0, true) + ", \r\n";
-            strSql += "END_TIME " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Timestamp, 0, true) + ", \r\n";
-            strSql += "CONTEXT_INFO " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Text, 0, true) + ", \r\n";
-            strSql += "DETAILS " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Text, 0, true) + ", \r\n";
-            strSql += "POLICY_ID " + ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.String, 256, true) + ", \r\n";
+            string strSql = "CREATE TABLE ALFA_PRES_USAGE_TRACKING(\r\n";
+            strSql += "TRACK_ID " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, false) + ", \r\n";
+            strSql += "PRESENTATION_TYPE " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, false) + ", \r\n";
+            strSql += "PRESENTATION_NAME " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 256, false) + ", \r\n";
+            strSql += "ENTRYPOINT_TYPE " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ", \r\n";
+            strSql += "ENTRYPOINT_NAME " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 256, true) + ", \r\n";
+            strSql += "NAVIGATION_SOURCE_TRACKID " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ", \r\n";
+            strSql += "NAVIGATION_SOURCE_TYPE " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ", \r\n";
+            strSql += "NAVIGATION_SOURCE_NAME " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 1024, true) + ", \r\n";
+            strSql += "BASEOBJECT_ID " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ", \r\n";
+            strSql += "BASEOBJECT_NAME " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 1024, true) + ", \r\n";
+            strSql += "BASEOBJECT_CLASS " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ", \r\n";
+            strSql += "SESSIONS_ID " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ", \r\n";
+            strSql += "SUBSESSION_ID " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ", \r\n";
+            strSql += "USER_ID " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 64, true) + ", \r\n";
+            strSql += "USER_PROFILE " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 256, true) + ", \r\n";
+            strSql += "START_TIME " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Timestamp, 0, true) + ", \r\n";
+            strSql += "END_TIME " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Timestamp, 0, true) + ", \r\n";
+            strSql += "CONTEXT_INFO " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true) + ", \r\n";
+            strSql += "DETAILS " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Text, 0, true) + ", \r\n";
+            strSql += "POLICY_ID " + ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.String, 256, true) + ", \r\n";
             // TRACK_ID is the primary key, so restoring two records with the same TrackID makes
             // the insert fail.
-            strSql += "CONSTRAINT TORLAFEN_PRES_USAGE_TRACKING_PK PRIMARY KEY(TRACK_ID)";
+            strSql += "CONSTRAINT ALFA_PRES_USAGE_TRACKING_PK PRIMARY KEY(TRACK_ID)";
             strSql += ")";
 
             ms.DB.ExecuteSql(strSql);
-            strSql = "CREATE INDEX TORLAFEN_PRES_USAGE_TRACKING_K1 ON TORLAFEN_PRES_USAGE_TRACKING (USER_ID,PRESENTATION_TYPE,PRESENTATION_NAME)";
+            strSql = "CREATE INDEX ALFA_PRES_USAGE_TRACKING_K1 ON ALFA_PRES_USAGE_TRACKING (USER_ID,PRESENTATION_TYPE,PRESENTATION_NAME)";
             ms.DB.ExecuteSql(strSql);
 
 
             string strHook = string.Format(Tr.Translate("Restore Presentation Usage Records ({0})"), iCount);
-            TorlafenDbWriter dbWriter = null;
+            AlfaDbWriter dbWriter = null;
             if (bRestore)
             {
                 dbWriter = ms.DB.CreateWriter(DbWriteOperation.InsertBatch);
@@ -310,7 +310,7 @@ namespace TordaFen
                 // is written.
                 if (adbVersion <= 10040004)
                 {
-                    TorlafenValArray recVal = new TorlafenValArray();
+                    AlfaValArray recVal = new AlfaValArray();
                     recVal.GetFromStream(aReader);
                 }
                 else
@@ -391,14 +391,14 @@ namespace TordaFen
         /// Builds the info in memory only; nothing is written until SaveInfoDatabase runs. The
         /// start time is taken from the database clock.
         /// </summary>
-        private PresentationUsageInfo Create(string presType, string presName, TorlafenReference baseObjID)
+        private PresentationUsageInfo Create(string presType, string presName, AlfaReference baseObjID)
         {
             string strBaseObjName = "";
             // A name is looked up only for a non-empty reference whose class exists in the model;
             // otherwise it stays empty.
             if (!baseObjID.IsEmpty && ms.FindClassById(baseObjID.ClassId) != null)
             {
-                TorlafenImageRef img = ms.GetRefImage(baseObjID);
+                AlfaImageRef img = ms.GetRefImage(baseObjID);
                 strBaseObjName = img.Image;
             }
 
@@ -444,7 +444,7 @@ namespace TordaFen
             if (_iDBClassID == -1) //skip silently if the table is not yet created on DB
                 return;
 
-            TorlafenNameObjectCollection dic = new TorlafenNameObjectCollection();
+            AlfaNameObjectCollection dic = new AlfaNameObjectCollection();
 
             if (string.IsNullOrWhiteSpace(info.TrackID)) //insert
             {
@@ -456,11 +456,11 @@ namespace TordaFen
 
                 // TrackID is assigned only here. The non-empty value afterwards is what sends
                 // later saves of the same info down the update branch.
-                info.TrackID = TorlafenGuid.New();
+                info.TrackID = AlfaGuid.New();
                 // Reference string in the form classId-instanceId-0. For example, class 42 with
                 // instance 7 gives "42-7-0".
                 info.refUsageInfo = $"{_iDBClassID}-{iNextId}-0";
-                info.Reference = new TorlafenReference(_iDBClassID, iNextId);
+                info.Reference = new AlfaReference(_iDBClassID, iNextId);
 
                 dic.Add(ALFACOL_TRACKID, info.TrackID);
                 dic.Add(ALFACOL_INSTGUID, info.TrackID);
@@ -473,7 +473,7 @@ namespace TordaFen
                 dic.Add(ALFACOL_SUBSESSION_ID, info.SubSessionID);
                 dic.Add(ALFACOL_USER_ID, GetUserId());
                 dic.Add(ALFACOL_USER_PROFILE, ms.User.CurrentProfile.Reference.ToString());
-                dic.Add(ALFACOL_TORLAFEN_INSTID, iNextId);
+                dic.Add(ALFACOL_ALFA_INSTID, iNextId);
 
                 // Optional columns are added only when set, so their columns stay NULL in the row
                 // rather than receiving empty strings.
@@ -500,8 +500,8 @@ namespace TordaFen
                 if (info.PrepareTime != new DateTime())
                     dic.Add(ALFACOL_PREPARE_TIME, info.PrepareTime);
 
-                TorlafenStrArray keys = new TorlafenStrArray(dic.Keys);
-                TorlafenStrArray keysValues = new TorlafenStrArray(keys);
+                AlfaStrArray keys = new AlfaStrArray(dic.Keys);
+                AlfaStrArray keysValues = new AlfaStrArray(keys);
                 keysValues.AddPrefix("@");
 
                 string strSql = $"INSERT INTO {ALFATABLE_NAME} ({keys.ToCommaString()}) VALUES({keysValues.ToCommaString()})";
@@ -544,7 +544,7 @@ namespace TordaFen
 
         public DateTime GetCurrentDBDateTime()
         {
-            return TorlafenSql.GetCurrentDbDateTime_AsDateTime(ms);
+            return AlfaSql.GetCurrentDbDateTime_AsDateTime(ms);
         }
 
 
@@ -581,7 +581,7 @@ namespace TordaFen
         {
             if (ms.Alias.TrackPresentationUsage == StorageTypes.None) return null;
 
-            PresentationUsageInfo info = Create("BusinessFunction", aName, TorlafenReference.Empty);
+            PresentationUsageInfo info = Create("BusinessFunction", aName, AlfaReference.Empty);
             // This has to run after Create: Create reads CurrentUsage for the navigation source,
             // and this call clears it.
             UnregisterCurrentObject(info.StartTime);
@@ -589,7 +589,7 @@ namespace TordaFen
             CurrentUsage = info;
             return info;
         }
-        public PresentationUsageInfo RegisterContentArea(TorlafenObjectViewDef aDef, TorlafenReference baseObjRef)
+        public PresentationUsageInfo RegisterContentArea(AlfaObjectViewDef aDef, AlfaReference baseObjRef)
         {
             if (ms.Alias.TrackPresentationUsage == StorageTypes.None) return null;
 
@@ -599,7 +599,7 @@ namespace TordaFen
             CurrentUsage = info;
             return info;
         }
-        public PresentationUsageInfo RegisterObjectCockpit(TorlafenObjectCockpitDef aDef, TorlafenReference baseObjRef)
+        public PresentationUsageInfo RegisterObjectCockpit(AlfaObjectCockpitDef aDef, AlfaReference baseObjRef)
         {
             if (ms.Alias.TrackPresentationUsage == StorageTypes.None) return null;
 
@@ -614,7 +614,7 @@ namespace TordaFen
         /// A report does not close the current usage. It is nested under it and later gets its end
         /// time from it; with no current usage it becomes the current one.
         /// </summary>
-        public PresentationUsageInfo RegisterReport(TorlafenReport aRep, TorlafenReference baseObjRef)
+        public PresentationUsageInfo RegisterReport(AlfaReport aRep, AlfaReference baseObjRef)
         {
             if (ms.Alias.TrackPresentationUsage == StorageTypes.None) return null;
 
@@ -628,7 +628,7 @@ namespace TordaFen
             return info;
         }
 
-        public PresentationUsageInfo RegisterView(TorlafenViewDef aDef, TorlafenReference baseObjRef, bool bWholeView = false)
+        public PresentationUsageInfo RegisterView(AlfaViewDef aDef, AlfaReference baseObjRef, bool bWholeView = false)
         {
             if (ms.Alias.TrackPresentationUsage == StorageTypes.None) return null;
 
@@ -652,7 +652,7 @@ namespace TordaFen
         /// as its parent. Only the wizard info is nested or made current, and only the wizard info
         /// is returned.
         /// </summary>
-        public PresentationUsageInfo RegisterWizard(TorlafenWizardDef aDef, TorlafenWizardStep aStep, TorlafenReference baseObjRef)
+        public PresentationUsageInfo RegisterWizard(AlfaWizardDef aDef, AlfaWizardStep aStep, AlfaReference baseObjRef)
         {
             if (ms.Alias.TrackPresentationUsage == StorageTypes.None) return null;
 
@@ -674,7 +674,7 @@ namespace TordaFen
         /// <summary>
         /// Nested under the current usage in the same way as a report.
         /// </summary>
-        public PresentationUsageInfo RegisterDataWorkbench(string aDefName, TorlafenReference baseObjRef)
+        public PresentationUsageInfo RegisterDataWorkbench(string aDefName, AlfaReference baseObjRef)
         {
             if (ms.Alias.TrackPresentationUsage == StorageTypes.None) return null;
 

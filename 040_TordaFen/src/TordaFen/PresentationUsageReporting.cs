@@ -3,22 +3,22 @@ using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class PresentationUsageReporting : PresentationUsageManager
     {
-        private TorlafenDbDriverType _anDBDrive;
+        private AlfaDbDriverType _anDBDrive;
         /// <summary>
         /// The driver is read once, at construction. Every query below uses Oracle syntax when it
         /// is Oracle and SQL Server syntax for any other driver.
         /// </summary>
-        public PresentationUsageReporting(TorlafenModelSource aModelSource) : base(aModelSource) => _anDBDrive = aModelSource.Alias.DatabaseDriver;
+        public PresentationUsageReporting(AlfaModelSource aModelSource) : base(aModelSource) => _anDBDrive = aModelSource.Alias.DatabaseDriver;
 
 
         /// <summary>
         /// Find list of objects visited by logged in user
         /// </summary>
-        public TorlafenDataSet GetRecentObjects(int iRowCount, string sCurrentUserID, int iPeriodDays)
+        public AlfaDataSet GetRecentObjects(int iRowCount, string sCurrentUserID, int iPeriodDays)
         {
             // Returns null, not an empty set, when no class qualifies. Callers must handle null.
             Dictionary<string, string> arrReqClassData = GetListoFClassNames();
@@ -32,11 +32,11 @@ namespace TordaFen
                 return null;
 
             // Null when ms is null or when the result is not a TorlafenDataSet.
-            return ms?.GetDataSetSql(sQuery) as TorlafenDataSet;
+            return ms?.GetDataSetSql(sQuery) as AlfaDataSet;
         }
 
 
-        public TorlafenDataSet GetRecentReports(int iRowCount, int iPeriodDays, string sCurrentUserID, TorlafenStrArray anColNames)
+        public AlfaDataSet GetRecentReports(int iRowCount, int iPeriodDays, string sCurrentUserID, AlfaStrArray anColNames)
         {
             // Quotes are doubled once here, because the ID goes into four single-quoted literals
             // in the query.
@@ -49,7 +49,7 @@ namespace TordaFen
             // by anColNames[1], the visit count, and then by anColNames[2], the last visit time.
             // Aliases are single-quoted literals and ORDER BY uses bracketed identifiers, so each
             // is escaped in its own way.
-            string sQuery = $"SELECT TOP({iRowCount}) (SELECT TOP(1) rep.REFSTR FROM TORLAFEN_REPORT rep WHERE rep.NAME = aputt.PRESENTATION_NAME) AS '{EscapeSqlLiteral(anColNames[0])}', aputt.PRESENTATION_NAME AS 'Report', " +
+            string sQuery = $"SELECT TOP({iRowCount}) (SELECT TOP(1) rep.REFSTR FROM ALFA_REPORT rep WHERE rep.NAME = aputt.PRESENTATION_NAME) AS '{EscapeSqlLiteral(anColNames[0])}', aputt.PRESENTATION_NAME AS 'Report', " +
                             $"(SELECT TOP(1) aputb.BASEOBJECT_ID FROM {ALFATABLE_NAME} aputb WHERE aputb.PRESENTATION_TYPE = 'Report' AND aputb.PRESENTATION_NAME = aputt.PRESENTATION_NAME " +
                             $"AND aputb.USER_ID = '{sCurrentUserID}' AND aputb.START_TIME > GETDATE() - {iPeriodDays} ORDER BY aputb.START_TIME DESC) AS '{EscapeSqlLiteral(anColNames[3])}', " +
                             $"MAX(aputt.START_TIME) AS '{EscapeSqlLiteral(anColNames[2])}', " +
@@ -63,9 +63,9 @@ namespace TordaFen
             // Oracle has no TOP, so row limits use OFFSET 0 ROWS FETCH NEXT n ROWS ONLY.
             // CURRENT_DATE - N subtracts days. Aliases are double-quoted identifiers, so embedded
             // double quotes are doubled.
-            if (_anDBDrive == TorlafenDbDriverType.Oracle)
+            if (_anDBDrive == AlfaDbDriverType.Oracle)
             {
-                sQuery = $"SELECT (SELECT rep.REFSTR FROM TORLAFEN_REPORT rep WHERE rep.NAME = aputt.PRESENTATION_NAME OFFSET 0 ROWS FETCH NEXT 1 ROWS ONLY) AS \"{EscapeSqlIdentifier(anColNames[0])}\", " +
+                sQuery = $"SELECT (SELECT rep.REFSTR FROM ALFA_REPORT rep WHERE rep.NAME = aputt.PRESENTATION_NAME OFFSET 0 ROWS FETCH NEXT 1 ROWS ONLY) AS \"{EscapeSqlIdentifier(anColNames[0])}\", " +
                          $" aputt.PRESENTATION_NAME AS \"Report\", " +
                          $"(SELECT aputb.BASEOBJECT_ID FROM {ALFATABLE_NAME} aputb WHERE aputb.PRESENTATION_TYPE = 'Report' AND aputb.PRESENTATION_NAME = aputt.PRESENTATION_NAME " +
                          $"AND aputb.USER_ID = '{sCurrentUserID}' AND aputb.START_TIME > CURRENT_DATE-{iPeriodDays} ORDER BY aputb.START_TIME DESC OFFSET 0 ROWS FETCH NEXT 1 ROWS ONLY) AS \"{EscapeSqlIdentifier(anColNames[3])}\", " +
@@ -79,11 +79,11 @@ namespace TordaFen
                           + $" GROUP BY aputt.PRESENTATION_NAME, aputt.BASEOBJECT_ID ORDER BY \"{EscapeSqlIdentifier(anColNames[1])}\" DESC,\"{EscapeSqlIdentifier(anColNames[2])}\" DESC " +
                          $"OFFSET 0 ROWS FETCH NEXT {iRowCount} ROWS ONLY";
             }
-            return ms?.GetDataSetSql(sQuery) as TorlafenDataSet;
+            return ms?.GetDataSetSql(sQuery) as AlfaDataSet;
         }
 
 
-        public TorlafenDataSet GetPopularReports(int iRowCount, TorlafenStrArray anColNames, int iPeriodDays, bool bUseUserID)
+        public AlfaDataSet GetPopularReports(int iRowCount, AlfaStrArray anColNames, int iPeriodDays, bool bUseUserID)
         {
             string currentUserId = GetUserId();
             // When bUseUserID is false the condition is empty, and the last visit time is taken
@@ -96,55 +96,55 @@ namespace TordaFen
             sQuery += $"anReport.DESCRIPTION AS '{EscapeSqlLiteral(anColNames[2])}', anReport.POPULARITY AS '{EscapeSqlLiteral(anColNames[3])}', ";
             // This gives the most recent base object opened with the report by any user in the
             // period, whatever bUseUserID is.
-            sQuery += "(SELECT TOP(1) aputb.BASEOBJECT_ID FROM TORLAFEN_PRES_USAGE_TRACKING aputb ";
+            sQuery += "(SELECT TOP(1) aputb.BASEOBJECT_ID FROM ALFA_PRES_USAGE_TRACKING aputb ";
             sQuery += $"WHERE aputb.PRESENTATION_TYPE = 'Report' AND aputb.START_TIME > Getdate() - {iPeriodDays} ";
             sQuery += "AND aputb.PRESENTATION_NAME = anReport.NAME ORDER BY aputb.START_TIME DESC) ";
             sQuery += "AS '" + EscapeSqlLiteral(anColNames[4]) + "', ";
             // This gives the last visit in the period, limited to the current user when requested,
             // and ignores visits reached from an ObjectCockpit.
-            sQuery += "(SELECT Max(aputt.START_TIME) FROM TORLAFEN_PRES_USAGE_TRACKING aputt ";
+            sQuery += "(SELECT Max(aputt.START_TIME) FROM ALFA_PRES_USAGE_TRACKING aputt ";
             sQuery += "WHERE anReport.NAME = aputt.PRESENTATION_NAME AND aputt.PRESENTATION_TYPE = 'Report' ";
             sQuery += condition + " ";
             sQuery += $"AND aputt.START_TIME > Getdate() - {iPeriodDays} ";
             sQuery += "AND NOT EXISTS ";
-            sQuery += "(SELECT * FROM TORLAFEN_PRES_USAGE_TRACKING aputp ";
+            sQuery += "(SELECT * FROM ALFA_PRES_USAGE_TRACKING aputp ";
             sQuery += "WHERE aputp.TRACK_ID = aputt.NAVIGATION_SOURCE_TRACKID ";
             sQuery += "AND aputp.PRESENTATION_TYPE = 'ObjectCockpit')) AS '" + EscapeSqlLiteral(anColNames[5]) + "' ";
 
             // Only reports with POPULARITY above zero that are visible, public and active are
             // listed.
-            sQuery += "from TORLAFEN_REPORT anReport where anReport.POPULARITY > 0 ";
+            sQuery += "from ALFA_REPORT anReport where anReport.POPULARITY > 0 ";
             sQuery += "AND anReport.VISIBILITY = 'Visible' AND anReport.ACCESSIBILITY = 'Public' AND anReport.ALFAUIBEHAVIOUR = 'Visible' AND anReport.STATE = 'Active' ";
             sQuery += "order by anReport.POPULARITY DESC";
 
-            if (_anDBDrive == TorlafenDbDriverType.Oracle)
+            if (_anDBDrive == AlfaDbDriverType.Oracle)
             {
                 sQuery = $"SELECT anReport.REFSTR AS \"{EscapeSqlIdentifier(anColNames[0])}\", NVL(anReport.CAPTION,anReport.NAME) AS \"{EscapeSqlIdentifier(anColNames[1])}\", ";
                 sQuery += $"anReport.DESCRIPTION AS \"{EscapeSqlIdentifier(anColNames[2])}\", anReport.POPULARITY AS \"{EscapeSqlIdentifier(anColNames[3])}\", ";
-                sQuery += "(SELECT aputb.BASEOBJECT_ID FROM TORLAFEN_PRES_USAGE_TRACKING aputb ";
+                sQuery += "(SELECT aputb.BASEOBJECT_ID FROM ALFA_PRES_USAGE_TRACKING aputb ";
                 sQuery += $"WHERE aputb.PRESENTATION_TYPE = 'Report' AND aputb.START_TIME > CURRENT_DATE - {iPeriodDays} ";
                 sQuery += "AND aputb.PRESENTATION_NAME = anReport.NAME ORDER BY aputb.START_TIME DESC OFFSET 0 ROWS FETCH NEXT 1 ROWS ONLY) ";
                 sQuery += "AS \"" + EscapeSqlIdentifier(anColNames[4]) + "\", ";
-                sQuery += "(SELECT Max(aputt.START_TIME) FROM TORLAFEN_PRES_USAGE_TRACKING aputt ";
+                sQuery += "(SELECT Max(aputt.START_TIME) FROM ALFA_PRES_USAGE_TRACKING aputt ";
                 sQuery += "WHERE anReport.NAME = aputt.PRESENTATION_NAME AND aputt.PRESENTATION_TYPE = 'Report' ";
                 sQuery += condition + " ";
                 sQuery += $"AND aputt.START_TIME > CURRENT_DATE - {iPeriodDays} ";
                 sQuery += "AND NOT EXISTS ";
-                sQuery += "(SELECT * FROM TORLAFEN_PRES_USAGE_TRACKING aputp ";
+                sQuery += "(SELECT * FROM ALFA_PRES_USAGE_TRACKING aputp ";
                 sQuery += "WHERE aputp.TRACK_ID = aputt.NAVIGATION_SOURCE_TRACKID ";
                 sQuery += "AND aputp.PRESENTATION_TYPE = 'ObjectCockpit')) AS \"" + EscapeSqlIdentifier(anColNames[5]) + "\" ";
 
-                sQuery += "from TORLAFEN_REPORT anReport where anReport.POPULARITY > 0 ";
+                sQuery += "from ALFA_REPORT anReport where anReport.POPULARITY > 0 ";
                 sQuery += "AND anReport.VISIBILITY = 'Visible' AND anReport.ACCESSIBILITY = 'Public' AND anReport.ALFAUIBEHAVIOUR = 'Visible' AND anReport.STATE = 'Active' ";
                 sQuery += $"order by anReport.POPULARITY DESC OFFSET 0 ROWS FETCH NEXT {iRowCount} ROWS ONLY";
             }
-            return ms?.GetDataSetSql(sQuery) as TorlafenDataSet;
+            return ms?.GetDataSetSql(sQuery) as AlfaDataSet;
         }
 
         /// <summary>
         /// Modified method to generate calculate Popular reports Popularity based on number of times report is visited.
         /// </summary>
-        public TorlafenDataSet GetPopularReports_old(int iRowCount, TorlafenStrArray anColNames, int iPeriodDays, bool bUseUserID)
+        public AlfaDataSet GetPopularReports_old(int iRowCount, AlfaStrArray anColNames, int iPeriodDays, bool bUseUserID)
         {
             string currentUserId = GetUserId();
             string condition = bUseUserID ? "AND aputt.USER_ID = '" + EscapeSqlLiteral(currentUserId) + "'" : string.Empty;
@@ -157,11 +157,11 @@ namespace TordaFen
                             $"aputt.PRESENTATION_NAME AND aputt.PRESENTATION_TYPE = 'Report' {condition} AND aputt.START_TIME > GETDATE() - {iPeriodDays} " +
                             $" AND NOT EXISTS(SELECT * FROM {ALFATABLE_NAME} aputp " +
                             $"WHERE aputp.TRACK_ID = aputt.NAVIGATION_SOURCE_TRACKID AND aputp.PRESENTATION_TYPE = 'ObjectCockpit')) AS '{EscapeSqlLiteral(anColNames[5])}' " +
-                            "FROM TORLAFEN_REPORT rep WHERE EXISTS(SELECT * " +
+                            "FROM ALFA_REPORT rep WHERE EXISTS(SELECT * " +
                             $"FROM {ALFATABLE_NAME} aput WHERE rep.NAME = aput.PRESENTATION_NAME AND aput.PRESENTATION_TYPE = 'Report' AND NOT EXISTS(SELECT * FROM {ALFATABLE_NAME} aputp " +
                             $"WHERE aputp.TRACK_ID = aput.NAVIGATION_SOURCE_TRACKID AND aputp.PRESENTATION_TYPE = 'ObjectCockpit')) AND rep.VISIBILITY = 'Visible' AND rep.ACCESSIBILITY = 'Public' AND rep.ALFAUIBEHAVIOUR = 'Visible' AND rep.STATE = 'Active' ORDER BY [VisitCount] DESC";
 
-            if (_anDBDrive == TorlafenDbDriverType.Oracle)
+            if (_anDBDrive == AlfaDbDriverType.Oracle)
             {
                 sQuery = $"SELECT rep.REFSTR AS \"{EscapeSqlIdentifier(anColNames[0])}\", NVL(rep.CAPTION,rep.NAME) AS \"{EscapeSqlIdentifier(anColNames[1])}\", rep.DESCRIPTION as \"{EscapeSqlIdentifier(anColNames[2])}\", " +
                          $"(SELECT COUNT(aputt.TRACK_ID) FROM {ALFATABLE_NAME} aputt WHERE rep.NAME = aputt.PRESENTATION_NAME AND aputt.PRESENTATION_TYPE = 'Report' AND NOT EXISTS(SELECT * FROM {ALFATABLE_NAME} aputp WHERE aputp.TRACK_ID = " +
@@ -170,13 +170,13 @@ namespace TordaFen
                          $"(SELECT MAX(aputt.START_TIME) FROM {ALFATABLE_NAME} aputt WHERE rep.NAME = " +
                          $"aputt.PRESENTATION_NAME AND aputt.PRESENTATION_TYPE = 'Report' {condition} AND aputt.START_TIME > CURRENT_DATE - {iPeriodDays} " +
                          $" AND NOT EXISTS(SELECT * FROM {ALFATABLE_NAME} aputp " +
-                         $"WHERE aputp.TRACK_ID = aputt.NAVIGATION_SOURCE_TRACKID AND aputp.PRESENTATION_TYPE = 'ObjectCockpit')) AS \"{EscapeSqlIdentifier(anColNames[5])}\" FROM TORLAFEN_REPORT rep WHERE EXISTS(SELECT * " +
+                         $"WHERE aputp.TRACK_ID = aputt.NAVIGATION_SOURCE_TRACKID AND aputp.PRESENTATION_TYPE = 'ObjectCockpit')) AS \"{EscapeSqlIdentifier(anColNames[5])}\" FROM ALFA_REPORT rep WHERE EXISTS(SELECT * " +
                          $"FROM {ALFATABLE_NAME} aput WHERE rep.NAME = aput.PRESENTATION_NAME AND aput.PRESENTATION_TYPE = 'Report' AND NOT EXISTS(SELECT * FROM {ALFATABLE_NAME} aputp " +
                                  $"WHERE aputp.TRACK_ID = aput.NAVIGATION_SOURCE_TRACKID AND aputp.PRESENTATION_TYPE = 'ObjectCockpit')) AND rep.VISIBILITY = 'Visible' AND rep.ACCESSIBILITY = 'Public' AND " +
                          $"rep.ALFAUIBEHAVIOUR = 'Visible' AND rep.STATE = 'Active' ORDER BY \"VisitCount\" DESC OFFSET 0 ROWS FETCH NEXT {iRowCount} ROWS ONLY";
             }
 
-            return ms?.GetDataSetSql(sQuery) as TorlafenDataSet;
+            return ms?.GetDataSetSql(sQuery) as AlfaDataSet;
         }
 
         /// <summary>
@@ -184,10 +184,10 @@ namespace TordaFen
         /// ignore list (case-insensitive). Otherwise it returns the input unchanged, including when
         /// the list is null or empty.
         /// </summary>
-        public TorlafenReference DeriveBaseReference(TorlafenReference anInputReference, List<string> lstIgnoreClass)
+        public AlfaReference DeriveBaseReference(AlfaReference anInputReference, List<string> lstIgnoreClass)
         {
-            TorlafenReference derivedRef = TorlafenReference.Empty;
-            if (TorlafenReference.IsNullOrEmpty(anInputReference))
+            AlfaReference derivedRef = AlfaReference.Empty;
+            if (AlfaReference.IsNullOrEmpty(anInputReference))
                 return derivedRef;
 
             if (lstIgnoreClass == null || lstIgnoreClass.Count == 0)
@@ -214,7 +214,7 @@ namespace TordaFen
 
             foreach (string itmIgnoreClass in lstIgnoreClasses)
             {
-                TorlafenStrArray arrSubClasses = ms.GetAllSubClassesNames(itmIgnoreClass);
+                AlfaStrArray arrSubClasses = ms.GetAllSubClassesNames(itmIgnoreClass);
                 if (arrSubClasses == null || arrSubClasses.Count <= 0)
                 {
                     lstAllIgnoreClasses.Add(itmIgnoreClass);
@@ -234,10 +234,10 @@ namespace TordaFen
         /// </summary>
         private Dictionary<string, string> GetListoFClassNames()
         {
-            TorlafenStrArray arrAllClassNames = ms?.GetAllClassNames(false, true, true, false);
+            AlfaStrArray arrAllClassNames = ms?.GetAllClassNames(false, true, true, false);
 
             //All subclasses of Artifact
-            TorlafenStrArray arrSubClassesOfArtifact = ms?.GetAllSubClassesNames("Artifact");
+            AlfaStrArray arrSubClassesOfArtifact = ms?.GetAllSubClassesNames("Artifact");
 
             if (arrAllClassNames == null)
                 return null;
@@ -269,26 +269,26 @@ namespace TordaFen
         {
             KeyValuePair<string, string> dtClassInfo;
             dtClassInfo = new KeyValuePair<string, string>();
-            TorlafenClassSettings classSetting = ms.Solution.GetClassSettings(sSrcClassNames, false);
+            AlfaClassSettings classSetting = ms.Solution.GetClassSettings(sSrcClassNames, false);
             if (classSetting == null || !classSetting.ConsiderInRecentObjects)
             {
                 return dtClassInfo;
             }
 
 
-            TorlafenClass FilteredClass = ms.FindClassByName(sSrcClassNames);
+            AlfaClass FilteredClass = ms.FindClassByName(sSrcClassNames);
 
             if (FilteredClass == null)
                 return dtClassInfo;
 
             string sBOClass = FilteredClass.DBTableName;
             List<string> arrSteroTypesList = FilteredClass.Stereotypes?.GetNames();
-            TorlafenStrArray anSteroUpdated = new TorlafenStrArray();
+            AlfaStrArray anSteroUpdated = new AlfaStrArray();
 
             // A stereotype is kept only when its own class settings flag it for recent objects.
             arrSteroTypesList?.ForEach(item =>
             {
-                TorlafenClassSettings classFilteredSettings = ms.Solution.GetClassSettings(sSrcClassNames, item);
+                AlfaClassSettings classFilteredSettings = ms.Solution.GetClassSettings(sSrcClassNames, item);
 
                 if (classFilteredSettings == null || !classFilteredSettings.ConsiderInRecentObjects)
                 {
@@ -340,7 +340,7 @@ namespace TordaFen
                     $"(SELECT * FROM {ALFATABLE_NAME} aput WHERE aput.BASEOBJECT_CLASS = '{iClassName.Key}' AND aput.BASEOBJECT_ID = obj.REFSTR " +
                     $"AND aput.USER_ID = '{sCurrentUserID}' AND aput.PRESENTATION_TYPE IN({sLstPresentationType}) AND aput.START_TIME > GETDATE() - {iPeriodDays}) {sFilteredCondition} ORDER BY [LastVisited] DESC";
 
-                if (_anDBDrive == TorlafenDbDriverType.Oracle)
+                if (_anDBDrive == AlfaDbDriverType.Oracle)
                 {
                     // Each Oracle branch is parenthesized so that its ORDER BY and FETCH apply to
                     // that branch alone.
@@ -357,7 +357,7 @@ namespace TordaFen
 
             string objectQuery = string.Join(" UNION ALL ", lstInnerClassQuery);
             string finalQuery = $"SELECT Top({iRowCount}) * FROM ({objectQuery}) x ORDER BY [LastVisited] DESC";
-            if (_anDBDrive == TorlafenDbDriverType.Oracle)
+            if (_anDBDrive == AlfaDbDriverType.Oracle)
             {
                 finalQuery = $"SELECT * FROM ({objectQuery}) x ORDER BY \"LastVisited\" DESC OFFSET 0 ROWS FETCH NEXT {iRowCount} ROWS ONLY";
             }

@@ -2,12 +2,12 @@ using System;
 using System.IO;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Reads the product comments file, which sits beside this assembly.
     /// </summary>
-    public class ProductCommentsCryptoText:TorlafenCryptoText
+    public class ProductCommentsCryptoText:AlfaCryptoText
     {
         public const string FileName = "ProductComments.actxt";
         public bool Exists()

@@ -3,7 +3,7 @@ using System.Xml;
 using System.Text;
 using System.IO;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// File layout: a PropValueExport root with Class and Property attributes, holding one Instance
@@ -14,27 +14,27 @@ namespace TordaFen
         public PropValueExport()
         {
         }
-        public void Export(string aFileName, TorlafenModelSource aMS, string aClassName, string aPropName)
+        public void Export(string aFileName, AlfaModelSource aMS, string aClassName, string aPropName)
         {
-            TorlafenSql aSql = new TorlafenSql(aClassName, aPropName);
-            TorlafenDataSet ds = aMS.GetDataSet(aSql);
-            TorlafenXmlWriter writer = null;
+            AlfaSql aSql = new AlfaSql(aClassName, aPropName);
+            AlfaDataSet ds = aMS.GetDataSet(aSql);
+            AlfaXmlWriter writer = null;
             try
             {
-                writer = new TorlafenXmlWriter(aFileName, Encoding.UTF8);
+                writer = new AlfaXmlWriter(aFileName, Encoding.UTF8);
                 writer.WriteStartDocument();
                 writer.WriteStartElement("PropValueExport");
                 writer.WriteAttributeString("Class", aClassName);
                 writer.WriteAttributeString("Property", aPropName);
                 for (int i = 0; i < ds.Count; i++)
                 {
-                    TorlafenValue aVal = ds.GetValue(i, aPropName);
+                    AlfaValue aVal = ds.GetValue(i, aPropName);
                     writer.WriteStartElement("Instance");
                     writer.WriteAttributeString("ID", ds[i].Reference.ToString());
                     // Multi-reference values are written comma-separated so that the import can
                     // split them on ','.
-                    if (aVal.Defined() && aVal.Type == TorlafenValueType.REFERENCE_C)
-                        writer.WriteAttributeString("Val", ((TorlafenRefCValue)aVal).Datum.ToCommaString());
+                    if (aVal.Defined() && aVal.Type == AlfaValueType.REFERENCE_C)
+                        writer.WriteAttributeString("Val", ((AlfaRefCValue)aVal).Datum.ToCommaString());
                     else
                         writer.WriteAttributeString("Val", aVal.ToString());
                     writer.WriteEndElement();
@@ -52,7 +52,7 @@ namespace TordaFen
         /// The whole import runs in one in-memory transaction. The finally block ends it with isOk,
         /// which becomes true only when the read loop reaches its end without throwing.
         /// </summary>
-        public void Import(string aFileName, TorlafenModelSource aMS)
+        public void Import(string aFileName, AlfaModelSource aMS)
         {
             XmlTextReader reader = null;
             aMS.StartInMemoryTransaction(true);
@@ -90,7 +90,7 @@ namespace TordaFen
         /// Expects the reader on the PropValueExport element. An unknown class or property throws,
         /// which aborts the whole import transaction.
         /// </summary>
-        public void ReadXml(XmlReader reader, TorlafenModelSource aMS)
+        public void ReadXml(XmlReader reader, AlfaModelSource aMS)
         {
             string aClassName = "";
             string aPropName = "";
@@ -108,12 +108,12 @@ namespace TordaFen
             }
             reader.MoveToElement();
             if (reader.IsEmptyElement) return;
-            TorlafenClass aCls = aMS.FindClassByName(aClassName);
+            AlfaClass aCls = aMS.FindClassByName(aClassName);
             if (aCls == null)
-                throw new TordaFenException(Tr.Translate("The class has not been found."));
+                throw new AlfaCoreException(Tr.Translate("The class has not been found."));
             int iProp = aCls.GetPropertyIndex(aPropName);
             if (iProp == -1)
-                throw new TordaFenException(Tr.Translate("Property has not been found."));
+                throw new AlfaCoreException(Tr.Translate("Property has not been found."));
 
             while (reader.Read())
             {
@@ -130,16 +130,16 @@ namespace TordaFen
                 }
             }
         }
-        public void ReadInstance(XmlReader reader, TorlafenModelSource aMS, int iProp)
+        public void ReadInstance(XmlReader reader, AlfaModelSource aMS, int iProp)
         {
-            TorlafenReference aRef = TorlafenReference.Empty;
+            AlfaReference aRef = AlfaReference.Empty;
             string strVal = "";
             for (int i = 0; i < reader.AttributeCount; i++)
             {
                 reader.MoveToAttribute(i);
                 if (reader.Name == "ID")
                 {
-                    aRef = new TorlafenReference(reader.Value);
+                    aRef = new AlfaReference(reader.Value);
                 }
                 else if (reader.Name == "Val")
                 {
@@ -150,8 +150,8 @@ namespace TordaFen
             if (reader.IsEmptyElement) return;
             // The class comes from the class id inside the reference, not from the root's Class
             // attribute.
-            TorlafenClass aCls = aMS.FindClassById(aRef.ClassId);
-            TorlafenInstRef aInstRef = new TorlafenInstRef(aRef);
+            AlfaClass aCls = aMS.FindClassById(aRef.ClassId);
+            AlfaInstRef aInstRef = new AlfaInstRef(aRef);
             try
             {
                 // A failed load is only logged and treated as "not present". A new instance with
@@ -168,7 +168,7 @@ namespace TordaFen
                 aMS.AddInstanceIntoMemory(aInstRef.Instance, false);
                 aMS.GetActiveTransaction().CreateInstance(aInstRef.Instance);
             }
-            TorlafenValue aVal = aInstRef.Instance.GetValue(iProp);
+            AlfaValue aVal = aInstRef.Instance.GetValue(iProp);
             // An empty Val clears the value instead of being parsed.
             if (strVal == "")
             {
@@ -180,16 +180,16 @@ namespace TordaFen
             {
                 // References are stored as relations through AddRelation under the property's
                 // name, not by setting the value.
-                case TorlafenValueType.REFERENCE:
+                case AlfaValueType.REFERENCE:
                     {
-                        TorlafenReference aNewRef = new TorlafenReference(strVal);
+                        AlfaReference aNewRef = new AlfaReference(strVal);
                         aMS.AddRelation(aRef, aCls.GlobalProperties[iProp].Name, aNewRef);
                         return;
                     }
-                case TorlafenValueType.REFERENCE_C:
+                case AlfaValueType.REFERENCE_C:
                     {
                         // Splits the comma list that Export wrote and adds one relation per entry.
-                        TorlafenRefArray aRefArray = new TorlafenRefArray(strVal, ',');
+                        AlfaRefArray aRefArray = new AlfaRefArray(strVal, ',');
                         for (int i = 0; i < aRefArray.Count; i++)
                             aMS.AddRelation(aRef, aCls.GlobalProperties[iProp].Name, aRefArray[i]);
                         return;

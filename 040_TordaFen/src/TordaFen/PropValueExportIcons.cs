@@ -7,7 +7,7 @@ using System.Xml;
 
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Export and import of property values per class, with pictures written as nested XML instead
@@ -15,17 +15,17 @@ namespace TordaFen
 	/// </summary>
 	public class PropValueExportIcons : PropValueExport
 	{
-		public void ExportAllPropertyValues(String aFileName, TorlafenModelSource aMS, TorlafenClass aClass, TorlafenStrArray iconsToExport)
+		public void ExportAllPropertyValues(String aFileName, AlfaModelSource aMS, AlfaClass aClass, AlfaStrArray iconsToExport)
 		{
 			String aProps = aClass.GetGlobalPropertiesNames().ToCommaString();
 
-			TorlafenSql aSQL = new TorlafenSql(aClass.Name, aProps);
-			TorlafenDataSet aSet = aMS.GetDataSet(aSQL);
-			TorlafenXmlWriter aWriter = null;
+			AlfaSql aSQL = new AlfaSql(aClass.Name, aProps);
+			AlfaDataSet aSet = aMS.GetDataSet(aSQL);
+			AlfaXmlWriter aWriter = null;
 
 			try
 			{
-				aWriter = new TorlafenXmlWriter(aFileName, Encoding.UTF8);
+				aWriter = new AlfaXmlWriter(aFileName, Encoding.UTF8);
 
 				aWriter.WriteStartDocument();
 				aWriter.WriteStartElement("PropValueExport");
@@ -46,18 +46,18 @@ namespace TordaFen
 					aWriter.WriteStartElement("Instance");
 					aWriter.WriteAttributeString("ID", aSet[i].Reference.ToString());
 
-					foreach (String aProp in new TorlafenStrArray(aProps, ","))
+					foreach (String aProp in new AlfaStrArray(aProps, ","))
 					{
 						aWriter.WriteStartElement("Property");
 						aWriter.WriteAttributeString("Name", aProp);
-						TorlafenValue aValue = aSet.GetValue(i, aProp);
-						if (aValue.Defined() && aValue.Type == TorlafenValueType.ArrayOfReference)
+						AlfaValue aValue = aSet.GetValue(i, aProp);
+						if (aValue.Defined() && aValue.Type == AlfaValueType.ArrayOfReference)
 						{
 							// Reference lists are written as one comma-separated string, which the
 							// import splits again on commas.
-							aWriter.WriteAttributeString("Val", ((TorlafenRefCValue)aValue).Datum.ToCommaString());
+							aWriter.WriteAttributeString("Val", ((AlfaRefCValue)aValue).Datum.ToCommaString());
 						}
-						else if (aValue.Defined() && aValue.Type == TorlafenValueType.Pic && aValue is TorlafenPicValue aPicValue)
+						else if (aValue.Defined() && aValue.Type == AlfaValueType.Pic && aValue is AlfaPicValue aPicValue)
 						{
 							//serialize the object as XML
 							aPicValue.WriteXml(aWriter);
@@ -82,7 +82,7 @@ namespace TordaFen
 			}
 		}
 
-		public void ImportAllPropertyValues(String aFileName, TorlafenModelSource aMS)
+		public void ImportAllPropertyValues(String aFileName, AlfaModelSource aMS)
 		{
 			XmlTextReader aReader = null;
 
@@ -120,7 +120,7 @@ namespace TordaFen
 		}
 
 
-		public void ReadXmlAll(XmlReader reader, TorlafenModelSource aMS)
+		public void ReadXmlAll(XmlReader reader, AlfaModelSource aMS)
 		{
 			String aClassName = "";
 
@@ -140,7 +140,7 @@ namespace TordaFen
 
 			var classByName = aMS.FindClassByName(aClassName);
 			if (classByName == null)
-				throw new TordaFenException(Tr.Translate("The class has not been found."));
+				throw new AlfaCoreException(Tr.Translate("The class has not been found."));
 
 			while (reader.Read())
 			{
@@ -158,11 +158,11 @@ namespace TordaFen
 			}
 		}
 
-		private (string aPropName, string aPropVal, TorlafenPicValue aPicVal) ReadProperty(XmlReader reader, TorlafenModelSource aMS)
+		private (string aPropName, string aPropVal, AlfaPicValue aPicVal) ReadProperty(XmlReader reader, AlfaModelSource aMS)
 		{
 			String aPropName = "";
 			String aPropVal = "";
-			TorlafenPicValue aPicVal = null;
+			AlfaPicValue aPicVal = null;
 
 			for (int i = 0; i < reader.AttributeCount; ++i)
 			{
@@ -188,9 +188,9 @@ namespace TordaFen
 				switch (reader.NodeType)
 				{
 					case XmlNodeType.Element:
-						if (reader.Name == "TorlafenValue")
+						if (reader.Name == "AlfaValue")
 						{
-							aPicVal = new TorlafenPicValue();
+							aPicVal = new AlfaPicValue();
 							aPicVal.ReadXmlDatum(reader);
 						}
 						break;
@@ -202,15 +202,15 @@ namespace TordaFen
 
 		}
 
-		private void ReadInstanceAllValues(XmlReader reader, TorlafenModelSource aMS)
+		private void ReadInstanceAllValues(XmlReader reader, AlfaModelSource aMS)
 		{
-			QuanoLix.TorlafenReference aRef = QuanoLix.TorlafenReference.Empty;
+			QuanoLix.AlfaReference aRef = QuanoLix.AlfaReference.Empty;
 			for (int i = 0; i < reader.AttributeCount; ++i)
 			{
 				reader.MoveToAttribute(i);
 				if (reader.Name == "ID")
 				{
-					aRef = new QuanoLix.TorlafenReference(reader.Value);
+					aRef = new QuanoLix.AlfaReference(reader.Value);
 				}
 			}
 
@@ -219,7 +219,7 @@ namespace TordaFen
 
 			List<String> aNames = new List<String>();
 			List<String> aValues = new List<String>();
-			List<TorlafenPicValue> aPicValues = new List<TorlafenPicValue>();
+			List<AlfaPicValue> aPicValues = new List<AlfaPicValue>();
 			Boolean keepReading = true;
 			// The & operator calls Read before testing keepReading, so the loop exits only after
 			// reading one node past this instance's end tag; the outer loop in ReadXmlAll
@@ -231,7 +231,7 @@ namespace TordaFen
 					case XmlNodeType.Element:
 						if (reader.Name == "Property")
 						{
-							(string propName, string propVal, TorlafenPicValue aPicVale) = ReadProperty(reader, aMS);
+							(string propName, string propVal, AlfaPicValue aPicVale) = ReadProperty(reader, aMS);
 							aNames.Add(propName);
 							aValues.Add(propVal);
 							aPicValues.Add(aPicVale);
@@ -242,8 +242,8 @@ namespace TordaFen
 						break;
 				}
 			}
-			TorlafenClass aClass = aMS.FindClassById(aRef.ClassId);
-			TorlafenInstRef aInstRef = new TorlafenInstRef(aRef);
+			AlfaClass aClass = aMS.FindClassById(aRef.ClassId);
+			AlfaInstRef aInstRef = new AlfaInstRef(aRef);
 
 			try
 			{
@@ -272,13 +272,13 @@ namespace TordaFen
 				int index = aClass.GetPropertyIndex(aNames[i]);
 				if (index == -1)
 				{
-					throw new TordaFenException(Tr.Translate("Property has not been found."));
+					throw new AlfaCoreException(Tr.Translate("Property has not been found."));
 				}
 
 				String aVal = aValues[i];
 				
-				TorlafenPicValue aPicValue = aPicValues[i];
-				TorlafenValue aValue = aInstRef.Instance.GetValue(index);
+				AlfaPicValue aPicValue = aPicValues[i];
+				AlfaValue aValue = aInstRef.Instance.GetValue(index);
 
 				// An empty Val with no picture clears the value; an empty string exported from a
 				// defined value cannot be told apart from an undefined one.
@@ -292,18 +292,18 @@ namespace TordaFen
 				// value, so existing relations are kept alongside the imported ones.
 				switch (aValue.Type)
 				{
-					case TorlafenValueType.Reference:
-						TorlafenReference aRef2 = new TorlafenReference(aVal);
+					case AlfaValueType.Reference:
+						AlfaReference aRef2 = new AlfaReference(aVal);
 						aMS.AddRelation(aRef, aClass.GlobalProperties[index].Name, aRef2);
 						break;
-					case TorlafenValueType.ArrayOfReference:
-						TorlafenRefArray aArray = new TorlafenRefArray(aVal, ',');
+					case AlfaValueType.ArrayOfReference:
+						AlfaRefArray aArray = new AlfaRefArray(aVal, ',');
 						for (int j = 0; j < aArray.Count; ++j)
 						{
 							aMS.AddRelation(aRef, aClass.GlobalProperties[index].Name, aArray[j]);
 						}
 						break;
-					case TorlafenValueType.Pic:
+					case AlfaValueType.Pic:
 						aValue.Set(aPicValue);
 						break;
 					default:

@@ -4,7 +4,7 @@ using System.Text;
 using System;
 using System.Text.RegularExpressions;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class PropertiesUtility
     {

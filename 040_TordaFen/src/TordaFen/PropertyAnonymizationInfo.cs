@@ -4,7 +4,7 @@ using System.IO;
 using System.Xml;
 using Newtonsoft.Json;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	using QuanoLix;
 
@@ -25,7 +25,7 @@ namespace TordaFen
 		#region Buffer
 		/// <summary>Puts the property information into a buffer.</summary>
 		/// <param name="aBuffer">The buffer to put the information.</param>
-		public void PutIntoBuffer(TorlafenBuffer aBuffer)
+		public void PutIntoBuffer(AlfaBuffer aBuffer)
 		{
 			aBuffer.Put(PropName);
 			// The type is stored as its ToString text and read back through ToAnonymizationType,
@@ -41,7 +41,7 @@ namespace TordaFen
 		}
 		/// <summary>Gets the property information from an buffer.</summary>
 		/// <param name="aBuffer">The buffer with the information.</param>
-		public void GetFromBuffer(TorlafenBuffer aBuffer)
+		public void GetFromBuffer(AlfaBuffer aBuffer)
 		{
 			// Fields are read in the same order PutIntoBuffer writes them.
 			PropName = aBuffer.GetString();
@@ -97,7 +97,7 @@ namespace TordaFen
 				}
 			}
 		}
-		public virtual void WriteXml(TorlafenXmlWriter xmlWriter)
+		public virtual void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement("PropertyAnonymization");
 
@@ -110,7 +110,7 @@ namespace TordaFen
 
 
 		#region Json
-		public void ReadJson(TorlafenJsonReader aReader)
+		public void ReadJson(AlfaJsonReader aReader)
 		{
 			// Consumes tokens up to the end of the object without setting any field.
 			while (aReader.Read() && !aReader.IsObjectEnd)
@@ -198,7 +198,7 @@ namespace TordaFen
 		#region Buffer
 		/// <summary>Gets the propery anonymization info array from an buffer.</summary>
 		/// <param name="aBuffer">The buffer with the information.</param>
-		public virtual void GetFromBuffer(TorlafenBuffer aBuffer)
+		public virtual void GetFromBuffer(AlfaBuffer aBuffer)
 		{
 			Clear();
 			int count = aBuffer.GetInt();
@@ -245,7 +245,7 @@ namespace TordaFen
 		}
 		/// <summary>Puts the propery anonymization info array into a buffer.</summary>
 		/// <param name="aBuffer">The buffer to put the information.</param>
-		public void PutIntoBuffer(TorlafenBuffer aBuffer)
+		public void PutIntoBuffer(AlfaBuffer aBuffer)
 		{
 			int count = this.Count;
 			aBuffer.Put(count);
@@ -287,10 +287,10 @@ namespace TordaFen
 
 		/// <summary>Updates the configuration information from an existing TorlafenPropertyArray.</summary>
 		/// <param name="props">The properties.</param>
-		public void UpdateArray(TorlafenPropertyArray props)
+		public void UpdateArray(AlfaPropertyArray props)
 		{
 			//removing props
-			TorlafenIntArray toRemove = new TorlafenIntArray();
+			AlfaIntArray toRemove = new AlfaIntArray();
 			int pos = 0;
 			// Indexes are collected first because removing during foreach would throw. They are
 			// removed from the highest down so the pending indexes stay valid.
@@ -311,7 +311,7 @@ namespace TordaFen
 			{
 				// Survivors keep their type. Properties not yet listed are appended in props order
 				// with the default type.
-				TorlafenProperty prop = props[i];
+				AlfaProperty prop = props[i];
 				PropertyAnonymizationInfo item = this.GetItem(prop.Name);
 				if (item == null)
 				{

@@ -4,7 +4,7 @@ using System.IO;
 using System.Xml;
 using Newtonsoft.Json;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	using QuanoLix;
 
@@ -28,7 +28,7 @@ namespace TordaFen
 		#region Buffer
 		/// <summary>Puts the property information into a buffer.</summary>
 		/// <param name="aBuffer">The buffer to put the information.</param>
-		public void PutIntoBuffer(TorlafenBuffer aBuffer)
+		public void PutIntoBuffer(AlfaBuffer aBuffer)
 		{
 			aBuffer.Put(PropName);
 			// The flag is stored as XmlConvert text, "true" or "false".
@@ -43,7 +43,7 @@ namespace TordaFen
 		}
 		/// <summary>Gets the property information from an buffer.</summary>
 		/// <param name="aBuffer">The buffer with the information.</param>
-		public void GetFromBuffer(TorlafenBuffer aBuffer)
+		public void GetFromBuffer(AlfaBuffer aBuffer)
 		{
 			PropName = aBuffer.GetString();
 			// Any exception while reading or converting the flag is swallowed, so AutoTranslate
@@ -112,7 +112,7 @@ namespace TordaFen
 				}
 			}
 		}
-		public virtual void WriteXml(TorlafenXmlWriter xmlWriter)
+		public virtual void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement("PropertyAutomatedTranslation");
 
@@ -124,7 +124,7 @@ namespace TordaFen
 		#endregion
 
 		#region Json
-		public void ReadJson(TorlafenJsonReader aReader)
+		public void ReadJson(AlfaJsonReader aReader)
 		{
 			// Consumes tokens up to the end of the object without setting any field.
 			while (aReader.Read() && !aReader.IsObjectEnd)
@@ -199,7 +199,7 @@ namespace TordaFen
 			}
 		}
 
-		public bool Contains(TorlafenProperty prop)
+		public bool Contains(AlfaProperty prop)
 		{
 			for (int i = 0; i < Count; i++)
 			{
@@ -233,7 +233,7 @@ namespace TordaFen
 		#region Buffer
 		/// <summary>Gets the property auto translation info array from an buffer.</summary>
 		/// <param name="aBuffer">The buffer with the information.</param>
-		public virtual void GetFromBuffer(TorlafenBuffer aBuffer)
+		public virtual void GetFromBuffer(AlfaBuffer aBuffer)
 		{
 			Clear();
 			int count = aBuffer.GetInt();
@@ -280,7 +280,7 @@ namespace TordaFen
 		}
 		/// <summary>Puts the property auto translation info array into a buffer.</summary>
 		/// <param name="aBuffer">The buffer to put the information.</param>
-		public void PutIntoBuffer(TorlafenBuffer aBuffer)
+		public void PutIntoBuffer(AlfaBuffer aBuffer)
 		{
 			int count = this.Count;
 			aBuffer.Put(count);
@@ -321,10 +321,10 @@ namespace TordaFen
 
 		/// <summary>Removes from the array the entries whose property is not present in the props.</summary>
 		/// <param name="props">The properties.</param>
-		public void RemoveNoAutoTrPropsFromArray(TorlafenPropertyArray props)
+		public void RemoveNoAutoTrPropsFromArray(AlfaPropertyArray props)
 		{
 			//removing props
-			TorlafenIntArray toRemove = new TorlafenIntArray();
+			AlfaIntArray toRemove = new AlfaIntArray();
 			// This is the same removal as the first half of UpdateArray, without adding missing
 			// properties. Indexes are collected first and removed from the highest down.
 			int pos = 0;
@@ -345,10 +345,10 @@ namespace TordaFen
 		/// <summary>Updates the configuration information from an existing TorlafenPropertyArray.</summary>
 		/// <param name="props">The properties.</param>
 		/// <param name="aClass">The properties class.</param>
-		public void UpdateArray(TorlafenPropertyArray props, TorlafenClass aClass)
+		public void UpdateArray(AlfaPropertyArray props, AlfaClass aClass)
 		{
 			//removing props
-			TorlafenIntArray toRemove = new TorlafenIntArray();
+			AlfaIntArray toRemove = new AlfaIntArray();
 			// Indexes are collected first because removing during foreach would throw. They are
 			// removed from the highest down so the pending indexes stay valid.
 			int pos = 0;
@@ -367,7 +367,7 @@ namespace TordaFen
 			//adding props
 			for (int i = 0; i < props.Count; i++)
 			{
-				TorlafenProperty prop = props[i];
+				AlfaProperty prop = props[i];
 				PropertyAutoTrInfo item = this.GetItem(prop.Name);
 				if (item == null)
 				{
@@ -376,7 +376,7 @@ namespace TordaFen
 					// New entries are enabled only when the class allows instance translation and
 					// the property allows manual and automated translation. Existing entries keep
 					// their flag.
-					item.AutoTranslate = aClass.EnableInstanceTranslation && prop.DataTranslation == TorlafenProperty.DataTranslatableOption.ManualAndAutomated;
+					item.AutoTranslate = aClass.EnableInstanceTranslation && prop.DataTranslation == AlfaProperty.DataTranslatableOption.ManualAndAutomated;
 					this.Add(item);
 				}
 			}

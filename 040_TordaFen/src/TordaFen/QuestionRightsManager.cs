@@ -5,7 +5,7 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Text;
 
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   /// Two-way index between objects and persons, kept in step: every pair is stored under the person
@@ -14,34 +14,34 @@ namespace TordaFen
   public class QuestionRightsHash
   {
 
-    public void Add(TorlafenReference anObj, TorlafenReference aPerson)
+    public void Add(AlfaReference anObj, AlfaReference aPerson)
     {
       // Pairs with an empty side are dropped silently, so neither index ever holds an empty key.
-      if (TorlafenReference.IsNullOrEmpty(anObj) || TorlafenReference.IsNullOrEmpty(aPerson))
+      if (AlfaReference.IsNullOrEmpty(anObj) || AlfaReference.IsNullOrEmpty(aPerson))
         return;
-      TorlafenRefArray persons = (TorlafenRefArray)this.personObjs[aPerson];
+      AlfaRefArray persons = (AlfaRefArray)this.personObjs[aPerson];
       if (persons == null)
       {
-        persons = new TorlafenRefArray();
+        persons = new AlfaRefArray();
         this.personObjs[aPerson] = persons;
       }
       persons.Adjoin(anObj);
-      TorlafenRefArray objs = (TorlafenRefArray)this.objPersons[anObj];
+      AlfaRefArray objs = (AlfaRefArray)this.objPersons[anObj];
       if (objs == null)
       {
-        objs = new TorlafenRefArray();
+        objs = new AlfaRefArray();
         this.objPersons[anObj] = objs;
       }
       objs.Adjoin(aPerson);
     }
 
-    public void Add(TorlafenReference anObj, TorlafenRefArray aPersons)
+    public void Add(AlfaReference anObj, AlfaRefArray aPersons)
     {
       for (int iPerson = 0; iPerson < aPersons.Count; iPerson++)
         this.Add(anObj, aPersons[iPerson]);
     }
 
-    public void Add(TorlafenRefArray objs, TorlafenReference aPerson)
+    public void Add(AlfaRefArray objs, AlfaReference aPerson)
     {
       for (int iObj = 0; iObj < objs.Count; iObj++)
         this.Add(objs[iObj], aPerson);
@@ -54,20 +54,20 @@ namespace TordaFen
     /// Returns the stored array itself, so changes by the caller alter the index; an unknown key
     /// gets a new empty array, never null.
     /// </summary>
-    public TorlafenRefArray GetPersons(TorlafenReference anObj)
+    public AlfaRefArray GetPersons(AlfaReference anObj)
     {
-      TorlafenRefArray ret = (TorlafenRefArray)this.objPersons[anObj];
+      AlfaRefArray ret = (AlfaRefArray)this.objPersons[anObj];
       if (ret != null)
         return ret;
-      return new TorlafenRefArray();
+      return new AlfaRefArray();
     }
 
-    public TorlafenRefArray GetObjects(TorlafenReference aPerson) 
+    public AlfaRefArray GetObjects(AlfaReference aPerson) 
     {
-      TorlafenRefArray ret = (TorlafenRefArray)this.personObjs[aPerson];
+      AlfaRefArray ret = (AlfaRefArray)this.personObjs[aPerson];
       if (ret != null)
         return ret;
-      return new TorlafenRefArray();
+      return new AlfaRefArray();
     }
 
   }
@@ -78,18 +78,18 @@ namespace TordaFen
   /// </summary>
   public class QuestionRightsManager
   {
-    ITorlafenContext Cntx;
-    TorlafenRefArray allUsersRefs;
+    IAlfaContext Cntx;
+    AlfaRefArray allUsersRefs;
     Questionary csInst;
     
 
-    public QuestionRightsManager(ITorlafenContext aCntx,Questionary csInst)
+    public QuestionRightsManager(IAlfaContext aCntx,Questionary csInst)
     {
       this.Cntx = aCntx;
       this.csInst = csInst;
     }
 
-    public TorlafenRefArray GetObjects(TorlafenReference aPolicy)
+    public AlfaRefArray GetObjects(AlfaReference aPolicy)
     {
       return this.ExecuteObjectQueriesArray(aPolicy);
     }
@@ -98,20 +98,20 @@ namespace TordaFen
     /// anObject is the policy reference and anObjectRef the single object it covers; no person
     /// filter is applied.
     /// </summary>
-    public TorlafenRefArray GetPersons(TorlafenReference anObject, TorlafenReference anObjectRef)
+    public AlfaRefArray GetPersons(AlfaReference anObject, AlfaReference anObjectRef)
     {
       QuestionPolicy asPolicy = new QuestionPolicy(Cntx.GetInstance(anObject));
 
-      TorlafenRefArray roleReferences = GetRightsArray(asPolicy, null, anObjectRef);
-      TorlafenClass personClass = Cntx.ModelSource.FindClassByName("Person");
+      AlfaRefArray roleReferences = GetRightsArray(asPolicy, null, anObjectRef);
+      AlfaClass personClass = Cntx.ModelSource.FindClassByName("Person");
       roleReferences.RemoveIfClass(personClass.Id, false);
       return roleReferences;
 
     }
     
-    public TorlafenRefArray GetRightsArray(QuestionPolicy aPolicy, TorlafenReference personRef, TorlafenReference objectRef)
+    public AlfaRefArray GetRightsArray(QuestionPolicy aPolicy, AlfaReference personRef, AlfaReference objectRef)
     {
-      TorlafenRefArray refs = new TorlafenRefArray();
+      AlfaRefArray refs = new AlfaRefArray();
 
       // Default path: when the policy neither checks the responsible user nor names role types or
       // rights queries, every active user gets rights. The list is loaded once per manager and the
@@ -128,10 +128,10 @@ namespace TordaFen
             //вопрос заключается только в том чтобы доступ получили все пользователи
             if (this.allUsersRefs == null)
             {
-              this.allUsersRefs = new TorlafenRefArray();
+              this.allUsersRefs = new AlfaRefArray();
               // Users with DELETIONREQUESTED set to a non-zero value are left out.
               string allUsersQuery = "SELECT REFSTR FROM PERSON WHERE A_TYPE IN (1,3) AND (DELETIONREQUESTED IS NULL OR DELETIONREQUESTED =0)";
-              TorlafenDataSet allUsersRefsDs = Cntx.ModelSource.GetDataSetSql(allUsersQuery);
+              AlfaDataSet allUsersRefsDs = Cntx.ModelSource.GetDataSetSql(allUsersQuery);
               for (int iRefRow = 0; iRefRow < allUsersRefsDs.Count; iRefRow++)
                 this.allUsersRefs.Add(allUsersRefsDs.GetReference(iRefRow, "REFSTR"));
             }
@@ -141,11 +141,11 @@ namespace TordaFen
       }
       
 
-      TorlafenStrArray sqlProperties = new TorlafenStrArray();
+      AlfaStrArray sqlProperties = new AlfaStrArray();
       string join = "";
       string where = "";
 
-      if (!TorlafenReference.IsNullOrEmpty(objectRef))
+      if (!AlfaReference.IsNullOrEmpty(objectRef))
         where = aPolicy.ClassName + ".RefStr = " + objectRef.ToSqlString();
 
       if (aPolicy.CheckResp)
@@ -163,32 +163,32 @@ namespace TordaFen
       // every object of the class is read.
       if (where != "")
         where = "(AND " + where + ")";
-      TorlafenSql sql = new TorlafenSql(aPolicy.ClassName, sqlProperties.ToCommaString());
+      AlfaSql sql = new AlfaSql(aPolicy.ClassName, sqlProperties.ToCommaString());
       sql.SetVersion5();
       sql.Join = join;
       sql.Where = where;
-      TorlafenDataSet ds = Cntx.GetDataSet(sql);
+      AlfaDataSet ds = Cntx.GetDataSet(sql);
 
       for (int iRow = 0; iRow < ds.Count; iRow++)
       {
-        TorlafenReference objRef = ds[iRow].Reference;
+        AlfaReference objRef = ds[iRow].Reference;
         if (aPolicy.CheckResp)
         {
-          TorlafenReference checkRef = ds.GetReference(iRow, aPolicy.ClassName + ".ResponsibleUser");
-          if (!TorlafenReference.IsNullOrEmpty(checkRef))
+          AlfaReference checkRef = ds.GetReference(iRow, aPolicy.ClassName + ".ResponsibleUser");
+          if (!AlfaReference.IsNullOrEmpty(checkRef))
           {
-            if (TorlafenReference.IsNullOrEmpty(personRef) || personRef.Equals(checkRef))
+            if (AlfaReference.IsNullOrEmpty(personRef) || personRef.Equals(checkRef))
               refs.Add(checkRef);
           }
         }
 
         if (aPolicy.RoleTypes != null && aPolicy.RoleTypes.Count > 0)
         {
-          TorlafenReference roleTypeRef = ds.GetReference(iRow, "Role.RoleType");
-          TorlafenReference roleRef = ds.GetReference(iRow, "Role.Responsible");
-          if (!TorlafenReference.IsNullOrEmpty(roleRef) && !TorlafenReference.IsNullOrEmpty(roleTypeRef) && aPolicy.RoleTypes.Contains(roleTypeRef))
+          AlfaReference roleTypeRef = ds.GetReference(iRow, "Role.RoleType");
+          AlfaReference roleRef = ds.GetReference(iRow, "Role.Responsible");
+          if (!AlfaReference.IsNullOrEmpty(roleRef) && !AlfaReference.IsNullOrEmpty(roleTypeRef) && aPolicy.RoleTypes.Contains(roleTypeRef))
           {
-            if (TorlafenReference.IsNullOrEmpty(personRef) || personRef.Equals(roleRef))
+            if (AlfaReference.IsNullOrEmpty(personRef) || personRef.Equals(roleRef))
               refs.Add(roleRef);
           }
         }
@@ -212,12 +212,12 @@ namespace TordaFen
             }
             if (rightsQuery != null)
             {
-              TorlafenRefArray queryPersons = rightsQuery.GetPersons(objRef);
+              AlfaRefArray queryPersons = rightsQuery.GetPersons(objRef);
               if (queryPersons != null)
               {
                 // When personRef is given, the query's whole person list for this object is added
                 // only if it contains personRef.
-                if (TorlafenReference.IsNullOrEmpty(personRef) || queryPersons.Contains(personRef))
+                if (AlfaReference.IsNullOrEmpty(personRef) || queryPersons.Contains(personRef))
                   refs.Add(queryPersons);
               }
             }
@@ -235,20 +235,20 @@ namespace TordaFen
     /// A null ObjectQueries means every row of the class table, or nothing when the class is
     /// unknown or has no table. An empty, non-null list instead yields no objects.
     /// </summary>
-    public TorlafenRefArray ExecuteObjectQueriesArray(TorlafenReference aPolicy)
+    public AlfaRefArray ExecuteObjectQueriesArray(AlfaReference aPolicy)
     {
 
-      TorlafenRefArray objs = new TorlafenRefArray();
+      AlfaRefArray objs = new AlfaRefArray();
 
       QuestionPolicy policy = new QuestionPolicy(Cntx.ModelSource.GetInstance(aPolicy));
-      TorlafenRefArray queryRefs = policy.ObjectQueries;
+      AlfaRefArray queryRefs = policy.ObjectQueries;
       if (queryRefs == null)
       {
-        TorlafenClass cls = Cntx.ModelSource.FindClassByName(policy.ClassName);
+        AlfaClass cls = Cntx.ModelSource.FindClassByName(policy.ClassName);
         if (cls != null && cls.HasTable)
         {
           string sql = "SELECT REFSTR FROM " + cls.DBTableName;
-          TorlafenDataSet ds = Cntx.ModelSource.GetDataSetSql(sql);
+          AlfaDataSet ds = Cntx.ModelSource.GetDataSetSql(sql);
           for (int iRefRow = 0; iRefRow < ds.Count; iRefRow++)
             objs.Add(ds.GetReference(iRefRow, "REFSTR"));
         }
@@ -256,21 +256,21 @@ namespace TordaFen
       }
       // Query references pass through RemoveIfClass with the TORLAFEN_REPORT class id; only Query
       // and NativeSql reports run, other report types add nothing.
-      int torlafen_report_class_id = Cntx.GetClassId("TORLAFEN_REPORT");
-      queryRefs.RemoveIfClass(torlafen_report_class_id, false);
+      int alfa_report_class_id = Cntx.GetClassId("ALFA_REPORT");
+      queryRefs.RemoveIfClass(alfa_report_class_id, false);
 
       for (int iQuery = 0; iQuery < queryRefs.Count; iQuery++)
       {
-        TorlafenReport qr = Cntx.ModelSource.ReportManager.GetReport(queryRefs[iQuery]);
+        AlfaReport qr = Cntx.ModelSource.ReportManager.GetReport(queryRefs[iQuery]);
         if (qr != null)
         {
-          if (qr.Type == TorlafenReport.Types.Query || qr.Type == TorlafenReport.Types.NativeSql)
+          if (qr.Type == AlfaReport.Types.Query || qr.Type == AlfaReport.Types.NativeSql)
           {
             GeneralQueryExecutor qe = new GeneralQueryExecutor(Cntx.ModelSource);
             NameValueCollection parms = new NameValueCollection();
             // Object queries run with the campaign reference as base and no parameters; results of
             // all queries are merged without duplicates.
-            TorlafenDataSet ds = qe.ExecuteQuery(qr.Query, "", csInst.Reference, TorlafenReference.Empty, parms);
+            AlfaDataSet ds = qe.ExecuteQuery(qr.Query, "", csInst.Reference, AlfaReference.Empty, parms);
             if (ds.Count > 0)
             {
               objs.Add(ds.GetRowsReferences());
@@ -287,19 +287,19 @@ namespace TordaFen
     /// Runs one rights query and maps its rows to object-person pairs; anObj takes precedence over
     /// aPerson as the filter.
     /// </summary>
-    public QuestionRightsHash ExecuteRightsQuery(TorlafenReference csInstRef,string aClassName,TorlafenReference aQueryRef, TorlafenReference anObj, TorlafenReference aPerson)
+    public QuestionRightsHash ExecuteRightsQuery(AlfaReference csInstRef,string aClassName,AlfaReference aQueryRef, AlfaReference anObj, AlfaReference aPerson)
     {
       QuestionRightsHash ret = new QuestionRightsHash();
 
-      TorlafenDataSet ds = null;
-      TorlafenReport queryRep = Cntx.ModelSource.ReportManager.GetReport(aQueryRef);
+      AlfaDataSet ds = null;
+      AlfaReport queryRep = Cntx.ModelSource.ReportManager.GetReport(aQueryRef);
       if (queryRep == null)
         return ret;
-      if (queryRep.Type == TorlafenReport.Types.Query)
+      if (queryRep.Type == AlfaReport.Types.Query)
       {
 
         // Show and sort properties are cleared so the query returns only references.
-        TorlafenSqlQuery query = queryRep.CreateQuery(Cntx.ModelSource);
+        AlfaSqlQuery query = queryRep.CreateQuery(Cntx.ModelSource);
         query.ShowProperties.Clear();
         query.SortProperties.Clear();
         string whereStr = "";
@@ -307,7 +307,7 @@ namespace TordaFen
         // The object filter applies only when the policy class is the query's search root, from
         // root or one of its subclasses; otherwise a given person becomes the filter, and with
         // neither the query runs unfiltered.
-        if (!TorlafenReference.IsNullOrEmpty(anObj))
+        if (!AlfaReference.IsNullOrEmpty(anObj))
         {
           if (query.SubClasses.Contains(aClassName)
            || (query.SearchRoot != null && query.SearchRoot.Class != null && query.SearchRoot.Class.Name == aClassName)
@@ -317,7 +317,7 @@ namespace TordaFen
             whereStr = aClassName + ".RefStr = " + anObj.ToSqlString();
           }
         }
-        if (whereStr == "" && !TorlafenReference.IsNullOrEmpty(aPerson))
+        if (whereStr == "" && !AlfaReference.IsNullOrEmpty(aPerson))
         {
           whereStr = "Person.RefStr = " + aPerson.ToSqlString();
         }
@@ -329,7 +329,7 @@ namespace TordaFen
         {
           string queryText = query.GetBriritorText();
           StreamReader reader = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(queryText)));
-          TorlafenStrArray queryLines = new TorlafenStrArray();
+          AlfaStrArray queryLines = new AlfaStrArray();
 
           int iwherestr = -1;
           int istorepstr = -1;
@@ -384,7 +384,7 @@ namespace TordaFen
           query = queryRep.CreateQuery(Cntx.ModelSource);
         }
 
-        TorlafenStrArray queryParNames = new TorlafenStrArray();
+        AlfaStrArray queryParNames = new AlfaStrArray();
         query.GetParameterNames(queryParNames);
 
         // Only :BASE, matched case-insensitively, is supported and is bound to the campaign
@@ -398,7 +398,7 @@ namespace TordaFen
             if (queryParNames[iParm].ToUpperInvariant() == ":BASE")
               qParms.Add(queryParNames[iParm], csInstRef.ToSqlString());
             else
-              throw new TorlafenSolutionException(string.Format(Tr.Translate("Invalid parameter used in the query '{0}'"), queryRep.Name));
+              throw new AlfaSolutionException(string.Format(Tr.Translate("Invalid parameter used in the query '{0}'"), queryRep.Name));
           }
           query.SetParameters(qParms, false);
         }
@@ -407,15 +407,15 @@ namespace TordaFen
         // With no object, the class RefStr column is shown so each row pairs a person with an
         // object; with an object, the row references alone are read as its persons.
         query.ClearShowProperties();
-        if (TorlafenReference.IsNullOrEmpty(anObj))
+        if (AlfaReference.IsNullOrEmpty(anObj))
         {
-          TorlafenQueryProperty prop1 = new TorlafenQueryProperty(aClassName, "RefStr");
+          AlfaQueryProperty prop1 = new AlfaQueryProperty(aClassName, "RefStr");
           query.ShowProperties.Add(prop1);
         }
         string briritorText = query.GetBriritorText();
         ds = Cntx.ModelSource.GetDataSet(briritorText);
       }
-      else if (queryRep.Type == TorlafenReport.Types.NativeSql)
+      else if (queryRep.Type == AlfaReport.Types.NativeSql)
       {
         GeneralQueryExecutor qe = new GeneralQueryExecutor(Cntx.ModelSource);
         NameValueCollection parms = new NameValueCollection();
@@ -423,20 +423,20 @@ namespace TordaFen
         // with the campaign reference as base.
         if (anObj != null && anObj.IsEmpty == false)
           parms.Add(":OBJECT", anObj.ToSqlString());
-        ds = qe.ExecuteQuery(queryRep.Query, "", csInstRef, TorlafenReference.Empty, parms);
+        ds = qe.ExecuteQuery(queryRep.Query, "", csInstRef, AlfaReference.Empty, parms);
 
 
       }
 
       
-      if (!TorlafenReference.IsNullOrEmpty(anObj))
+      if (!AlfaReference.IsNullOrEmpty(anObj))
       {
-        TorlafenRefArray persons = ds.GetRowsReferences();
+        AlfaRefArray persons = ds.GetRowsReferences();
         ret.Add(anObj, persons);
       }
-      else if (TorlafenReference.IsNullOrEmpty(aPerson))
+      else if (AlfaReference.IsNullOrEmpty(aPerson))
       {
-        TorlafenRefArray personsObj = new TorlafenRefArray(ds.GetColumnStrArray(aClassName + ".RefStr", false));
+        AlfaRefArray personsObj = new AlfaRefArray(ds.GetColumnStrArray(aClassName + ".RefStr", false));
         if (personsObj.Count > 0)
           ret.Add(personsObj, aPerson);
       }
@@ -446,9 +446,9 @@ namespace TordaFen
         // column the object; rows with an empty object are skipped.
         for (int iRow = 0; iRow < ds.Count; iRow++)
         {
-          TorlafenReference perRef = ds[iRow].Reference;
-          TorlafenReference objRef = new TorlafenReference(ds.GetString(iRow, aClassName + ".RefStr"));
-          if (!TorlafenReference.IsNullOrEmpty(objRef))
+          AlfaReference perRef = ds[iRow].Reference;
+          AlfaReference objRef = new AlfaReference(ds.GetString(iRow, aClassName + ".RefStr"));
+          if (!AlfaReference.IsNullOrEmpty(objRef))
             ret.Add(objRef, perRef);
         }
       }
@@ -460,7 +460,7 @@ namespace TordaFen
 
   }
 
-namespace TordaFen
+namespace AlfaCore
 {
   public class QuestionPolicy
   {
@@ -469,13 +469,13 @@ namespace TordaFen
     /// </summary>
     public const string Properties = "Class,Name,CheckResp,RoleTypes,ObjectQueries,RightsQueries";
 
-    public TorlafenReference Reference = TorlafenReference.Empty;
+    public AlfaReference Reference = AlfaReference.Empty;
     public string ClassName = "";
     public string Name = "";
     public bool CheckResp = false;
-    public TorlafenRefArray RoleTypes = new TorlafenRefArray();
-    public TorlafenRefArray RightsQueries = new TorlafenRefArray();
-    public TorlafenRefArray ObjectQueries = new TorlafenRefArray();
+    public AlfaRefArray RoleTypes = new AlfaRefArray();
+    public AlfaRefArray RightsQueries = new AlfaRefArray();
+    public AlfaRefArray ObjectQueries = new AlfaRefArray();
 
     public QuestionPolicy()
     {
@@ -485,18 +485,18 @@ namespace TordaFen
     /// The reference arrays are taken as stored and may be null; a null ObjectQueries means
     /// something different from an empty one.
     /// </summary>
-    public QuestionPolicy(TorlafenInstance anInst)
+    public QuestionPolicy(AlfaInstance anInst)
     {
       this.Reference = anInst.Reference;
       this.ClassName = anInst.GetStrValue("Class").Datum;
       this.Name = anInst.GetStrValue("Name").Datum;
       this.CheckResp = anInst.GetBoolValue("CheckResp").Datum;
-      this.RoleTypes = (TorlafenRefArray)anInst.GetValue("RoleTypes").Datum;
-      this.RightsQueries = (TorlafenRefArray)anInst.GetValue("RightsQueries").Datum;
-      this.ObjectQueries = (TorlafenRefArray)anInst.GetValue("ObjectQueries").Datum;
+      this.RoleTypes = (AlfaRefArray)anInst.GetValue("RoleTypes").Datum;
+      this.RightsQueries = (AlfaRefArray)anInst.GetValue("RightsQueries").Datum;
+      this.ObjectQueries = (AlfaRefArray)anInst.GetValue("ObjectQueries").Datum;
     }
 
-    public void SetAttributes(TorlafenReference aRef, TorlafenDataSet aDS, int iRow )
+    public void SetAttributes(AlfaReference aRef, AlfaDataSet aDS, int iRow )
     {
       this.Reference = aRef;
       this.ClassName = aDS.GetString(iRow, "Class");
@@ -519,32 +519,32 @@ namespace TordaFen
     /// </summary>
     public const string Properties = "TargetDate,Name,Policy,Questions,Description";
 
-    public TorlafenReference Reference = TorlafenReference.Empty;
+    public AlfaReference Reference = AlfaReference.Empty;
     public string Description = "";
     public string Name = "";
     public DateTime TargetDate = DateTime.MinValue;
-    public TorlafenRefArray Policies = new TorlafenRefArray();
-    public TorlafenRefArray Questions = new TorlafenRefArray();
+    public AlfaRefArray Policies = new AlfaRefArray();
+    public AlfaRefArray Questions = new AlfaRefArray();
     
 
-    public Questionary(TorlafenInstance anInst, TorlafenRefArray questions)
+    public Questionary(AlfaInstance anInst, AlfaRefArray questions)
     {
       this.Reference = anInst.Reference;
 
       // Description stays null, not empty, when the instance has none defined; Questions come from
       // the caller, not the instance.
       this.Description = null;
-      TorlafenStrValue strValue = anInst.GetStrValue("Description");
+      AlfaStrValue strValue = anInst.GetStrValue("Description");
       if (strValue != null && strValue.Defined())
         this.Description = strValue.Datum;
       strValue = anInst.GetStrValue("Name");
       this.Name = strValue.Datum;
       TargetDate = anInst.GetDateTimeValue("TargetDate").Datum;
-      this.Policies = (TorlafenRefArray)anInst.GetValue("Policy").Datum;
+      this.Policies = (AlfaRefArray)anInst.GetValue("Policy").Datum;
       this.Questions = questions;
     }
 
-    public void SetAttributes(TorlafenReference aRef, TorlafenDataSet aDS, int iRow)
+    public void SetAttributes(AlfaReference aRef, AlfaDataSet aDS, int iRow)
     {
       this.Reference = aRef;
       this.Description = aDS.GetString(iRow, "Description");
@@ -557,7 +557,7 @@ namespace TordaFen
 
   }
 
-  public class QuestionPolicies : TorlafenObjectArray
+  public class QuestionPolicies : AlfaObjectArray
   {
     public QuestionPolicy this[int index]
     {
@@ -566,7 +566,7 @@ namespace TordaFen
     }
 
     //поиск по ссылке
-    public QuestionPolicy this[TorlafenReference aRef]
+    public QuestionPolicy this[AlfaReference aRef]
     {
       get
       {
@@ -579,7 +579,7 @@ namespace TordaFen
     }
 
     //поиск по массиву ссылок
-    public QuestionPolicies this[TorlafenRefArray aRefs]
+    public QuestionPolicies this[AlfaRefArray aRefs]
     {
       get
       {
@@ -611,41 +611,41 @@ namespace TordaFen
       }
     }
 
-    public TorlafenStrArray Classes
+    public AlfaStrArray Classes
     {
       get
       {
-        TorlafenStrArray ret = new TorlafenStrArray();
+        AlfaStrArray ret = new AlfaStrArray();
         for(int i=0;i<this.Count;i++)
           ret.Adjoin(this[i].ClassName);
         return ret;
       }
     }
 
-    public TorlafenRefArray References
+    public AlfaRefArray References
     {
       get
       {
-        TorlafenRefArray ret = new TorlafenRefArray();
+        AlfaRefArray ret = new AlfaRefArray();
         for (int i = 0; i < this.Count; i++)
           ret.Add(this[i].Reference);
         return ret;
       }
     }
 
-    public TorlafenRefArray GetObjectQueries()
+    public AlfaRefArray GetObjectQueries()
     {
-      TorlafenRefArray ret = new TorlafenRefArray();
+      AlfaRefArray ret = new AlfaRefArray();
       for(int i=0;i<this.Count;i++)
         ret.Adjoin(this[i].ObjectQueries);
       return ret;
     }
 
-    public void Read(ITorlafenContext aCntx, TorlafenRefArray refs)
+    public void Read(IAlfaContext aCntx, AlfaRefArray refs)
     {
       // Clears the current contents before reading.
       this.Clear();
-      TorlafenDataSet ds = aCntx.GetDataSet(refs, QuestionPolicy.Properties, "Class");
+      AlfaDataSet ds = aCntx.GetDataSet(refs, QuestionPolicy.Properties, "Class");
       for (int i = 0; i < ds.Count; i++)
       {
         QuestionPolicy policy = new QuestionPolicy();

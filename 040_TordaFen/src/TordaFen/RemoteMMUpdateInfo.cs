@@ -1,6 +1,6 @@
 using System.Collections;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 /// <summary>
 /// Hashtables keyed and valued by the same name act as sets, so a name deleted by several updates

@@ -4,7 +4,7 @@ using System.Reflection;
 using System.Diagnostics;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Runs one remote procedure call by reflection, inline when the call is synchronous, otherwise
@@ -12,8 +12,8 @@ namespace TordaFen
     /// </summary>
     public class RemoteProcedureCallJob
     {
-        private TorlafenServer server;
-        private TorlafenModelSource ms;
+        private AlfaServer server;
+        private AlfaModelSource ms;
         private RemoteProcedureCall rpc;
         private Thread thread;
         private CancellationTokenSource? _cancellationTokenSource;
@@ -24,7 +24,7 @@ namespace TordaFen
         /// </summary>
         public bool FreeDatabase = true;
 
-        public RemoteProcedureCallJob(TorlafenServer aServer, TorlafenModelSource aMS, RemoteProcedureCall aRPC)
+        public RemoteProcedureCallJob(AlfaServer aServer, AlfaModelSource aMS, RemoteProcedureCall aRPC)
         {
             server = aServer;
             ms = aMS;
@@ -137,7 +137,7 @@ namespace TordaFen
         }
     }
 
-    public class RPCJobArray : TorlafenObjectArray
+    public class RPCJobArray : AlfaObjectArray
     {
         public RPCJobArray() : base(4) { }
         public RPCJobArray(int aSize) : base(aSize) { }

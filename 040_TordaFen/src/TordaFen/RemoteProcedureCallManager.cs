@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Keeps one row per remote job in TORLAFEN_RPC_MANAGER, purges old rows, and marks sessions
@@ -8,12 +8,12 @@ namespace TordaFen
 	/// </summary>
 	public class RemoteProcedureCallManager
     {
-        private readonly TorlafenDatabase _db;
-        public const string RpcManagerTable = "TORLAFEN_RPC_MANAGER";
-        public const string CLASS_NAME = "TORLAFEN_RPC";
+        private readonly AlfaDatabase _db;
+        public const string RpcManagerTable = "ALFA_RPC_MANAGER";
+        public const string CLASS_NAME = "ALFA_RPC";
         private readonly object lockObject = new();
 
-        public RemoteProcedureCallManager(TorlafenDatabase aDb)
+        public RemoteProcedureCallManager(AlfaDatabase aDb)
         {
             _db = aDb;
         }
@@ -33,12 +33,12 @@ namespace TordaFen
                     return;
                 }
 
-                string sqlCmd = "CREATE TABLE TORLAFEN_RPC_MANAGER(\r\n";
-                sqlCmd += " RPCUID " + _db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 33, true) + ", \r\n";
-                sqlCmd += " NAME " + _db.GetColumnTypeSqlName(TorlafenDbColumnType.String, 1024, true) + ", \r\n";
-                sqlCmd += " STARTTIME " + _db.GetColumnTypeSqlName(TorlafenDbColumnType.Date, 0, true) + ", \r\n";
-                sqlCmd += " ENDTIME " + _db.GetColumnTypeSqlName(TorlafenDbColumnType.Date, 0, true) + ", \r\n";
-                string constraint = " TORLAFEN_RPC_MANAGER_PK";
+                string sqlCmd = "CREATE TABLE ALFA_RPC_MANAGER(\r\n";
+                sqlCmd += " RPCUID " + _db.GetColumnTypeSqlName(AlfaDbColumnType.String, 33, true) + ", \r\n";
+                sqlCmd += " NAME " + _db.GetColumnTypeSqlName(AlfaDbColumnType.String, 1024, true) + ", \r\n";
+                sqlCmd += " STARTTIME " + _db.GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true) + ", \r\n";
+                sqlCmd += " ENDTIME " + _db.GetColumnTypeSqlName(AlfaDbColumnType.Date, 0, true) + ", \r\n";
+                string constraint = " ALFA_RPC_MANAGER_PK";
                 // RPCUID is the primary key, so registering the same guid twice fails the insert.
                 sqlCmd += " CONSTRAINT " + constraint + " PRIMARY KEY(RPCUID)";
                 sqlCmd += " )";
@@ -49,7 +49,7 @@ namespace TordaFen
                 }
                 catch (System.Exception e)
                 {
-                    throw new TordaFenException(Tr.Translate("Cannot create RPC Manager table. ") + e.Message);
+                    throw new AlfaCoreException(Tr.Translate("Cannot create RPC Manager table. ") + e.Message);
                 }
             }
         }
@@ -67,7 +67,7 @@ namespace TordaFen
                 // The cutoff is midnight at the start of yesterday. Run at 10:00 on day D, this
                 // removes jobs started at or before 00:00 of D-1, and a job started at 09:00 on
                 // D-1 stays.
-                string sqlCmd = $"DELETE FROM TORLAFEN_RPC_MANAGER WHERE STARTTIME <= {TorlafenSql.GetDateSql(System.DateTime.Today.AddDays(-1), _db.DriverType)}";
+                string sqlCmd = $"DELETE FROM ALFA_RPC_MANAGER WHERE STARTTIME <= {AlfaSql.GetDateSql(System.DateTime.Today.AddDays(-1), _db.DriverType)}";
                 // t records whether the delete succeeded and is passed on to end the transaction.
                 // A failure is only logged.
                 bool t = false;
@@ -96,10 +96,10 @@ namespace TordaFen
         {
             lock (lockObject)
             {
-                string sSQL = $"SELECT RPCUID FROM TORLAFEN_RPC_MANAGER WHERE STARTTIME <= {TorlafenSql.GetDateSql(System.DateTime.Today.AddDays(-1), _db.DriverType)}";
+                string sSQL = $"SELECT RPCUID FROM ALFA_RPC_MANAGER WHERE STARTTIME <= {AlfaSql.GetDateSql(System.DateTime.Today.AddDays(-1), _db.DriverType)}";
 
-                TorlafenDbReader dq = null;
-                TorlafenStrArray jobs = new();
+                AlfaDbReader dq = null;
+                AlfaStrArray jobs = new();
                 try
                 {
                     dq = _db.CreateReader();
@@ -141,7 +141,7 @@ namespace TordaFen
         {
             lock (lockObject)
             {
-                string sqlCmd = $"INSERT INTO {RpcManagerTable} (RPCUID, NAME, STARTTIME) VALUES( '{aJobGuid?.Replace("'", "''")}', '{aJobName?.Replace("'", "''")}', {TorlafenSql.GetDateTimeSql(System.DateTime.Now, _db.DriverType)} )";
+                string sqlCmd = $"INSERT INTO {RpcManagerTable} (RPCUID, NAME, STARTTIME) VALUES( '{aJobGuid?.Replace("'", "''")}', '{aJobName?.Replace("'", "''")}', {AlfaSql.GetDateTimeSql(System.DateTime.Now, _db.DriverType)} )";
 
                 bool t = false;
                 try
@@ -152,7 +152,7 @@ namespace TordaFen
                 }
                 catch (System.Exception e)
                 {
-                    throw new TordaFenException("Cannot register new remote job '" + aJobName + "' " + e.Message);
+                    throw new AlfaCoreException("Cannot register new remote job '" + aJobName + "' " + e.Message);
                 }
                 finally
                 {
@@ -168,7 +168,7 @@ namespace TordaFen
         {
             lock (lockObject)
             {
-                string sqlCmd = $"UPDATE {RpcManagerTable} SET ENDTIME = {TorlafenSql.GetDateTimeSql(System.DateTime.Now, _db.DriverType)} WHERE RPCUID = '{aJobGuid?.Replace("'", "''")}'";
+                string sqlCmd = $"UPDATE {RpcManagerTable} SET ENDTIME = {AlfaSql.GetDateTimeSql(System.DateTime.Now, _db.DriverType)} WHERE RPCUID = '{aJobGuid?.Replace("'", "''")}'";
 
                 bool t = false;
                 try
@@ -212,7 +212,7 @@ namespace TordaFen
                     
                     // "TMP_" plus the first 25 characters of a new guid gives a 29-character name
                     // that is unique to this call.
-                    string tmpTable = "TMP_" + TorlafenGuid.New()[..25];
+                    string tmpTable = "TMP_" + AlfaGuid.New()[..25];
                     
                     _db.DeleteTableIfExists(tmpTable);
 
@@ -224,13 +224,13 @@ namespace TordaFen
                     else
                         sSQL += $"CREATE TABLE {tmpTable} AS SELECT RPCUID ";
 
-                    sSQL += $" FROM {RpcManagerTable} R, TORLAFEN_ADIF_SESSION A WHERE A.EXECUTING_SERVER = '{executingServer}' AND R.RPCUID = A.SESSION_ID  ";
+                    sSQL += $" FROM {RpcManagerTable} R, ALFA_ADIF_SESSION A WHERE A.EXECUTING_SERVER = '{executingServer}' AND R.RPCUID = A.SESSION_ID  ";
 
                     if (!bOnStart)
                     {
                         // Consider cancellable RPC in case of service failure or debugging close
                         // Activities in progress are never recoverable -> we need to set the status of the session 
-                        sSQL += " AND ( R.ENDTIME IS NULL OR R.ENDTIME > " + TorlafenSql.GetDateTimeSql(stopServerTime, _db.DriverType) + " ) ";
+                        sSQL += " AND ( R.ENDTIME IS NULL OR R.ENDTIME > " + AlfaSql.GetDateTimeSql(stopServerTime, _db.DriverType) + " ) ";
                     }
                     else
                     {
@@ -247,16 +247,16 @@ namespace TordaFen
                     // LOB column. Either way the message goes on a new line, or becomes the whole
                     // log when LOG is null.
                     if (_db.Alias.DatabaseDriver == DatabaseDriver.SQLServer)
-                        sSQL2 = $" CASE WHEN LOG IS NULL THEN '{TorlafenSql.GetSqlString(message)}' ELSE CONCAT(LOG, '\r\n{TorlafenSql.GetSqlString(message)}') END ";
+                        sSQL2 = $" CASE WHEN LOG IS NULL THEN '{AlfaSql.GetSqlString(message)}' ELSE CONCAT(LOG, '\r\n{AlfaSql.GetSqlString(message)}') END ";
                     else
-                        sSQL2 = $" CASE WHEN LOG IS NULL THEN TO_NCLOB('{TorlafenSql.GetSqlString(message)}') ELSE LOG || TO_NCLOB('\r\n{TorlafenSql.GetSqlString(message)}') END ";
+                        sSQL2 = $" CASE WHEN LOG IS NULL THEN TO_NCLOB('{AlfaSql.GetSqlString(message)}') ELSE LOG || TO_NCLOB('\r\n{AlfaSql.GetSqlString(message)}') END ";
 
                     // Sessions already in SUCCESS keep their status and log.
-                    string sSQL3 = $"UPDATE TORLAFEN_ADIF_SESSION \r\n\t\t\t\t\t\t\t\t\t\t\t\t\tSET STATUS = 'EXECUTION_FORCEFULLY_TERMINATED', \r\n\t\t\t\t\t\t\t\t\t\t \t\t\t\tLOG = {sSQL2},\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tEND_TIME = {TorlafenSql.GetDateTimeSql(now, _db.DriverType)}\r\n\t\t\t\t\t\t\t\t\t\t\t\tWHERE STATUS != 'SUCCESS' AND EXECUTING_SERVER = '{executingServer}'\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tAND EXISTS (SELECT 1 \r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\tFROM {tmpTable} \r\n\t\t\t\t\t\t\t\t\t\t  \t\t\t\t\t\t\tWHERE RPCUID = TORLAFEN_ADIF_SESSION.SESSION_ID\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t)";
+                    string sSQL3 = $"UPDATE ALFA_ADIF_SESSION \r\n\t\t\t\t\t\t\t\t\t\t\t\t\tSET STATUS = 'EXECUTION_FORCEFULLY_TERMINATED', \r\n\t\t\t\t\t\t\t\t\t\t \t\t\t\tLOG = {sSQL2},\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tEND_TIME = {AlfaSql.GetDateTimeSql(now, _db.DriverType)}\r\n\t\t\t\t\t\t\t\t\t\t\t\tWHERE STATUS != 'SUCCESS' AND EXECUTING_SERVER = '{executingServer}'\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tAND EXISTS (SELECT 1 \r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\tFROM {tmpTable} \r\n\t\t\t\t\t\t\t\t\t\t  \t\t\t\t\t\t\tWHERE RPCUID = ALFA_ADIF_SESSION.SESSION_ID\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t)";
 
                     // Setting ENDTIME on the matched jobs keeps a later start-up check, which only
                     // looks at a null ENDTIME, from terminating them again.
-                    string sSQL4 = $"UPDATE {RpcManagerTable} \r\n\t\t\t\t\t\t\t\t\t\t\t\t\tSET ENDTIME = {TorlafenSql.GetDateTimeSql(now, _db.DriverType)}\r\n\t\t\t\t\t\t\t\t\t\t\t\t    WHERE EXISTS (SELECT 1 \r\n\t\t\t\t\t\t\t\t\t\t\t\t\t  \t          FROM {tmpTable} \r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t   WHERE RPCUID = {RpcManagerTable}.RPCUID\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t)";
+                    string sSQL4 = $"UPDATE {RpcManagerTable} \r\n\t\t\t\t\t\t\t\t\t\t\t\t\tSET ENDTIME = {AlfaSql.GetDateTimeSql(now, _db.DriverType)}\r\n\t\t\t\t\t\t\t\t\t\t\t\t    WHERE EXISTS (SELECT 1 \r\n\t\t\t\t\t\t\t\t\t\t\t\t\t  \t          FROM {tmpTable} \r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t   WHERE RPCUID = {RpcManagerTable}.RPCUID\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t)";
 
                     bool t = false;
 
@@ -298,7 +298,7 @@ namespace TordaFen
                     string message = Tr.Translate("The job has been terminated in the context of a server shutdown.");
                     DateTime now = DateTime.Now;
 
-                    string tmpTable = "TMP_" + TorlafenGuid.New()[..25];
+                    string tmpTable = "TMP_" + AlfaGuid.New()[..25];
 
                     _db.DeleteTableIfExists(tmpTable);
 
@@ -308,7 +308,7 @@ namespace TordaFen
                     else
                         sSQL += $"CREATE TABLE {tmpTable} AS SELECT SESSION_ID ";
 
-                    sSQL += $" FROM TORLAFEN_EVENT_BUS E, TORLAFEN_ADIF_SESSION S ";
+                    sSQL += $" FROM ALFA_EVENT_BUS E, ALFA_ADIF_SESSION S ";
                     sSQL += $" WHERE E.REFSTR = S.EVENT ";
                     sSQL += $"  AND S.EXECUTING_SERVER = '{executingServer}' ";
                     // Any session on this server with no END_TIME is picked, whatever bOnStart is.
@@ -316,11 +316,11 @@ namespace TordaFen
 
                     string sSQL2 = "";
                     if (_db.Alias.DatabaseDriver == DatabaseDriver.SQLServer)
-                        sSQL2 = $" CASE WHEN LOG IS NULL THEN '{TorlafenSql.GetSqlString(message)}' ELSE CONCAT(LOG, '\r\n{TorlafenSql.GetSqlString(message)}') END ";
+                        sSQL2 = $" CASE WHEN LOG IS NULL THEN '{AlfaSql.GetSqlString(message)}' ELSE CONCAT(LOG, '\r\n{AlfaSql.GetSqlString(message)}') END ";
                     else
-                        sSQL2 = $" CASE WHEN LOG IS NULL THEN TO_NCLOB('{TorlafenSql.GetSqlString(message)}') ELSE LOG || TO_NCLOB('\r\n{TorlafenSql.GetSqlString(message)}') END ";
+                        sSQL2 = $" CASE WHEN LOG IS NULL THEN TO_NCLOB('{AlfaSql.GetSqlString(message)}') ELSE LOG || TO_NCLOB('\r\n{AlfaSql.GetSqlString(message)}') END ";
 
-                    string sSQL3 = $"UPDATE TORLAFEN_ADIF_SESSION \r\n\t\t\t\t\t\t\t\t\t\t\t\t\tSET STATUS = 'EXECUTION_FORCEFULLY_TERMINATED', \r\n\t\t\t\t\t\t\t\t\t\t \t\t\t\tLOG = {sSQL2},\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tEND_TIME = {TorlafenSql.GetDateTimeSql(now, _db.DriverType)}\r\n\t\t\t\t\t\t\t\t\t\t\t\tWHERE STATUS != 'SUCCESS' AND EXECUTING_SERVER = '{executingServer}'\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tAND EXISTS (SELECT 1 \r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\tFROM {tmpTable} \r\n\t\t\t\t\t\t\t\t\t\t  \t\t\t\t\t\t\tWHERE SESSION_ID = TORLAFEN_ADIF_SESSION.SESSION_ID\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t)";
+                    string sSQL3 = $"UPDATE ALFA_ADIF_SESSION \r\n\t\t\t\t\t\t\t\t\t\t\t\t\tSET STATUS = 'EXECUTION_FORCEFULLY_TERMINATED', \r\n\t\t\t\t\t\t\t\t\t\t \t\t\t\tLOG = {sSQL2},\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tEND_TIME = {AlfaSql.GetDateTimeSql(now, _db.DriverType)}\r\n\t\t\t\t\t\t\t\t\t\t\t\tWHERE STATUS != 'SUCCESS' AND EXECUTING_SERVER = '{executingServer}'\r\n\t\t\t\t\t\t\t\t\t\t\t\t\tAND EXISTS (SELECT 1 \r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\tFROM {tmpTable} \r\n\t\t\t\t\t\t\t\t\t\t  \t\t\t\t\t\t\tWHERE SESSION_ID = ALFA_ADIF_SESSION.SESSION_ID\r\n\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t\t)";
 
                     bool t = false;
 

@@ -3,11 +3,11 @@ using System;
 using QuanoLix;
 using QuanoLix.Logger;
 
-using TordaFen.ClassModel;
+using AlfaCore.ClassModel;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public class RoleTypeQueryProperty : TorlafenQueryProperty
+    public class RoleTypeQueryProperty : AlfaQueryProperty
     {
         public RoleTypeQueryProperty(string queryClassName,
             string roleTypeName) :

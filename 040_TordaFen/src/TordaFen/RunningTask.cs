@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using System.Threading;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	public class GenericRunningTaskProxy : IRunningTaskProxy
 	{
@@ -39,9 +39,9 @@ namespace TordaFen
 
 	public class RunningTaskHelper
 	{
-		TorlafenDbRestrictedModelSource _ms;
+		AlfaDbRestrictedModelSource _ms;
 		private readonly object _msLock = new object();
-		public TorlafenDbRestrictedModelSource MS { 
+		public AlfaDbRestrictedModelSource MS { 
 			get => _ms;
 			set
 			{

@@ -4,7 +4,7 @@ using System.CodeDom.Compiler;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
   //////////////////////////////////////////////////////////////////////////////
   [Serializable()]
@@ -24,7 +24,7 @@ namespace TordaFen
     /// Builds a new config copied from the server profile, so later changes to the result do not
     /// touch the profile.
     /// </summary>
-    public static SMTPConfig CreateFromAlias(TorlafenMSAlias anAlias, bool bApplyServerVars = true)
+    public static SMTPConfig CreateFromAlias(AlfaMSAlias anAlias, bool bApplyServerVars = true)
     {
       SMTPConfig aSMTPConfig = new SMTPConfig();
       aSMTPConfig.Host = anAlias.ServerOptions.SMTPConfig.Host;
@@ -112,7 +112,7 @@ namespace TordaFen
             // Only non-empty passwords are decrypted, matching WriteXml, which writes the
             // attribute only when the password is non-empty.
             if (bEncrypted && String.IsNullOrEmpty(_password) == false)
-              _password = TorlafenSymmetricCryptographyManager.DecryptDataFromString(_password);
+              _password = AlfaSymmetricCryptographyManager.DecryptDataFromString(_password);
             break;
         }
       }
@@ -129,7 +129,7 @@ namespace TordaFen
         }
     }
 
-    public void WriteXml(TorlafenXmlWriter writer, bool bEncrypted)
+    public void WriteXml(AlfaXmlWriter writer, bool bEncrypted)
     {
       writer.WriteStartElement(XMLTAG);
       if (String.IsNullOrEmpty(_host) == false)
@@ -143,7 +143,7 @@ namespace TordaFen
       if (String.IsNullOrEmpty(_userName) == false)
         writer.WriteAttributeString("UserName", _userName);
       if (String.IsNullOrEmpty(_password) == false)
-        writer.WriteAttributeString("Password", bEncrypted ? TorlafenSymmetricCryptographyManager.EncryptDataToString(_password) : _password);
+        writer.WriteAttributeString("Password", bEncrypted ? AlfaSymmetricCryptographyManager.EncryptDataToString(_password) : _password);
       if (_bEnableSSL == true)
         writer.WriteAttributeString("EnableSSL", System.Xml.XmlConvert.ToString(_bEnableSSL));
 			// SslMode is always written, even when None, unlike the other attributes, which are

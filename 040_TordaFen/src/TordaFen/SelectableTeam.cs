@@ -1,6 +1,6 @@
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	public class SelectableTeam
 	{
@@ -13,7 +13,7 @@ namespace TordaFen
 			get { return id; }
 		}
 
-		public void WriteXml(QuanoLix.TorlafenXmlWriter xmlWriter)
+		public void WriteXml(QuanoLix.AlfaXmlWriter xmlWriter)
 		{
 
 		}

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Description of SelectorClassDef.
@@ -107,7 +107,7 @@ namespace TordaFen
                     // than becoming empty.
                     case "SearchProperties":
                     case "SearchProperty":
-                        TorlafenStrArray strarr = new TorlafenStrArray(reader.Value, ',');
+                        AlfaStrArray strarr = new AlfaStrArray(reader.Value, ',');
                         // Walks backwards so that RemoveAt does not shift entries that have not
                         // been checked yet.
                         for (int i = strarr.Count - 1; i >= 0; i--)
@@ -128,7 +128,7 @@ namespace TordaFen
                     case "SortProperties":
                         // Same dotted-entry filter as for search properties, e.g.
                         // "Name,Owner.Name,Date" keeps Name and Date.
-                        TorlafenStrArray sortarr = new TorlafenStrArray(reader.Value, ',');
+                        AlfaStrArray sortarr = new AlfaStrArray(reader.Value, ',');
                         for (int i = sortarr.Count - 1; i >= 0; i--)
                         {
                             if (sortarr[i].IndexOf(".") != -1)
@@ -225,9 +225,9 @@ namespace TordaFen
             return null;
         }
 
-		public TorlafenStrArray GetExplorerNames()
+		public AlfaStrArray GetExplorerNames()
 		{
-			TorlafenStrArray arr = new TorlafenStrArray();
+			AlfaStrArray arr = new AlfaStrArray();
 			for (int i = 0; i < this.explorerDefs.Count; ++i)
 			{
 				ExplorerBaseDef eb = (ExplorerBaseDef)this.explorerDefs[i];
@@ -236,9 +236,9 @@ namespace TordaFen
 			return arr;
 		}
 
-		public TorlafenStrArray GetExplorerTranslatedNames()
+		public AlfaStrArray GetExplorerTranslatedNames()
 		{
-			TorlafenStrArray arr = new TorlafenStrArray();
+			AlfaStrArray arr = new AlfaStrArray();
 			for (int i = 0; i < this.explorerDefs.Count; ++i)
 			{
 				ExplorerBaseDef eb = (ExplorerBaseDef)this.explorerDefs[i];
@@ -261,7 +261,7 @@ namespace TordaFen
 
 	}
 
-    public class SelectorClassDefArray : TorlafenObjectArray
+    public class SelectorClassDefArray : AlfaObjectArray
     {
         public SelectorClassDefArray() : base(4) { }
         public SelectorClassDefArray(int aSize) : base(aSize) { }

@@ -3,7 +3,7 @@ using QuanoLix;
 using System.IO;
 using HtmlAgilityPack;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Wraps an optional solution plugin reached through reflection; each call becomes a no-op when
@@ -11,11 +11,11 @@ namespace TordaFen
 	/// </summary>
 	public class SolutionHandler
 	{
-		private TorlafenModelSource ms;
+		private AlfaModelSource ms;
 		private Type asmClass;
 		private object executable = null;
 
-		public SolutionHandler(TorlafenModelSource aMS)
+		public SolutionHandler(AlfaModelSource aMS)
 		{
 			ms = aMS;
 
@@ -75,7 +75,7 @@ namespace TordaFen
 			}
 		}
 
-		public string CreatePersonalInfoHtmlFile(TorlafenReference aUserRef)
+		public string CreatePersonalInfoHtmlFile(AlfaReference aUserRef)
 		{
 			// return if there is no handler...
 			if (executable == null)
@@ -94,11 +94,11 @@ namespace TordaFen
 			if (string.IsNullOrEmpty(sPersonalInfoGuid))
 				return "";
 			string sFilePath = "";
-			if (TorlafenRunTimeEnv.TorlafenMode != TorlafenMode.WebService)
-				sFilePath = TorlafenRunTimeEnv.PhysicalSolutionGuideDir;
+			if (AlfaRunTimeEnv.AlfaMode != AlfaMode.WebService)
+				sFilePath = AlfaRunTimeEnv.PhysicalSolutionGuideDir;
 			else
 			{
-				sFilePath = TorlafenRunTimeEnv.TmpPhysicalPath;
+				sFilePath = AlfaRunTimeEnv.TmpPhysicalPath;
 				// only add structures in WS mode
 				// (on client side, the PhysicalSolutionGuideDir is already in the path)
 				sFilePath += @"SOLUTION_GUIDE\";
@@ -125,7 +125,7 @@ namespace TordaFen
 			return sFilePath;
 		}
 
-		public void InitPersonalInfo(GPPersonalInfoTopic aTopic, TorlafenReference aUserRef)
+		public void InitPersonalInfo(GPPersonalInfoTopic aTopic, AlfaReference aUserRef)
 		{
 			// return if there is no handler...
 			if (executable == null)
@@ -138,7 +138,7 @@ namespace TordaFen
 			mi.Invoke(executable, new object[] { aUserRef, aTopic });
 		}
 
-		public void GetPersonalInfoControls(Object aPresObject, TorlafenControlDefArray controls)
+		public void GetPersonalInfoControls(Object aPresObject, AlfaControlDefArray controls)
 		{
 			// return if there is no handler...
 			if (executable == null)

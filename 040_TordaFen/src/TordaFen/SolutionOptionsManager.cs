@@ -1,7 +1,7 @@
 using QuanoLix;
 
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// manages and loads the options of the selected solution options
@@ -15,9 +15,9 @@ namespace TordaFen
 		/// <summary>
 		/// Locks on a shared static reference so GetOptions and Reset cannot interleave.
 		/// </summary>
-		static TorlafenReference mutex = TorlafenReference.Empty;
+		static AlfaReference mutex = AlfaReference.Empty;
 
-		public static SolutionOptions GetOptions(ITorlafenContext aCntx)
+		public static SolutionOptions GetOptions(IAlfaContext aCntx)
 		{
 			lock (mutex)
 			{
@@ -46,7 +46,7 @@ namespace TordaFen
 			}
 		}
 
-		public static string GetUserItemSource(ITorlafenContext aCntx, string anOriginalSource)
+		public static string GetUserItemSource(IAlfaContext aCntx, string anOriginalSource)
 		{
 			SolutionOptions opt = GetOptions(aCntx);
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Metadata for one document-library entry. Nodes starts as an empty list, and both dates
@@ -269,7 +269,7 @@ namespace TordaFen
 					index = refPath.LastIndexOf(fileName);
 					if (index == -1)
 					{
-						throw new TordaFenException(string.Format(Tr.Translate("Malformed FileRef {0} on BaseUrl {1}."), FileRef, absUrl));
+						throw new AlfaCoreException(string.Format(Tr.Translate("Malformed FileRef {0} on BaseUrl {1}."), FileRef, absUrl));
 					}
 					refPath = refPath.Substring(0, index);
 				}

@@ -3,12 +3,12 @@ using System;
 using System.Globalization;
 using System.Collections;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Represents a survey. A survey is defined by an object class and a set of objects.
     /// </summary>
-    public class Survey : IComparable, ITorlafenDesignLightInfo
+    public class Survey : IComparable, IAlfaDesignLightInfo
     {
 
         /// <summary>
@@ -18,7 +18,7 @@ namespace TordaFen
         /// <summary>
         /// The object class base.
         /// </summary>
-        public TorlafenClass BaseClass;
+        public AlfaClass BaseClass;
         /// <summary>
         /// Technical name
         /// </summary>
@@ -26,46 +26,46 @@ namespace TordaFen
         /// <summary>
         /// The class hierarchy.
         ///</summary>
-        public TorlafenClassArray Classes = new TorlafenClassArray();
+        public AlfaClassArray Classes = new AlfaClassArray();
         /// <summary>
         /// The enumerators associated with the classes
         /// </summary>
-        public TorlafenEnumArray Enums = new TorlafenEnumArray();
+        public AlfaEnumArray Enums = new AlfaEnumArray();
         /// <summary>
         /// The edit views associated with the class hierarchy.
         /// </summary>
-        public TorlafenViewDefArray EditViews = new TorlafenViewDefArray();
+        public AlfaViewDefArray EditViews = new AlfaViewDefArray();
         /// <summary>
         /// The wizards associated with the class hierarchy.
         /// </summary>
-        public TorlafenWizardDefArray Wizards = new TorlafenWizardDefArray();
+        public AlfaWizardDefArray Wizards = new AlfaWizardDefArray();
         /// <summary>
         /// The class settings
         /// </summary>
-        public TorlafenClassSettingsArray ClassSettingsArray = new TorlafenClassSettingsArray();
+        public AlfaClassSettingsArray ClassSettingsArray = new AlfaClassSettingsArray();
         /// <summary>
         /// The workflow templates.
         /// </summary>
-        public TorlafenWorkflowTemplateArray WorkflowTemplates = new TorlafenWorkflowTemplateArray();
+        public AlfaWorkflowTemplateArray WorkflowTemplates = new AlfaWorkflowTemplateArray();
         /// <summary>
         /// The reports.
         /// </summary>
-        public TorlafenReportArray Reports = new TorlafenReportArray();
+        public AlfaReportArray Reports = new AlfaReportArray();
 
         /// <summary>
         /// Access rights for ObjectView
         /// </summary>
-        public TorlafenObjectViewDefArray ObjectViews = new TorlafenObjectViewDefArray();
+        public AlfaObjectViewDefArray ObjectViews = new AlfaObjectViewDefArray();
 
         /// <summary>
         /// Object conversions
         /// </summary>
-        public TorlafenPublicationDefArray Publications = new TorlafenPublicationDefArray();
+        public AlfaPublicationDefArray Publications = new AlfaPublicationDefArray();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Survey"/> class.
         /// </summary>
-        public Survey(TorlafenClass aClass)
+        public Survey(AlfaClass aClass)
         {
             // A non-empty SystemTag on the class becomes the tech name. Otherwise a new name is
             // generated and written back into the tag, so any later survey built from the same
@@ -100,7 +100,7 @@ namespace TordaFen
 
         private void SetNewTechName()
         {
-            TechName = Prefix + TorlafenGuid.New();
+            TechName = Prefix + AlfaGuid.New();
         }
 
         /// <summary>
@@ -119,13 +119,13 @@ namespace TordaFen
             }
         }
 
-        TorlafenAccessibility ITorlafenDesignLightInfo.Accessibility 
+        AlfaAccessibility IAlfaDesignLightInfo.Accessibility 
         {
-            get { return TorlafenAccessibility.Hidden; }
+            get { return AlfaAccessibility.Hidden; }
             set { }
         }
 
-        Visibility ITorlafenDesignLightInfo.Visibility 
+        Visibility IAlfaDesignLightInfo.Visibility 
         {
             get { return Visibility.NotTranslatable; }
             set { }
@@ -133,9 +133,9 @@ namespace TordaFen
         /// <summary>
         /// The keys are fixed container names. Classes and Enums are not part of this collection.
         /// </summary>
-        public TorlafenNameObjectCollection GetAllContainers()
+        public AlfaNameObjectCollection GetAllContainers()
         {
-            return new TorlafenNameObjectCollection()
+            return new AlfaNameObjectCollection()
             {
                 { "EditView", EditViews},
                 { "ClassSettings", ClassSettingsArray},
@@ -193,7 +193,7 @@ namespace TordaFen
     /// <summary>
     /// A strong typed array of Survey objects.
     /// </summary>
-    public class SurveyArray : TorlafenObjectArray
+    public class SurveyArray : AlfaObjectArray
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="SurveyArray"/> class.

@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 using QuanoLix;
 using System.Xml;
 
-namespace TordaFen 
+namespace AlfaCore 
 {
 	public class TeamsEndpointSettings
 	{

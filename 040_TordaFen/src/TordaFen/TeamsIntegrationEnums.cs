@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using QuanoLix;
 
-namespace TordaFen 
+namespace AlfaCore 
 {
 	/// <summary>
 	/// Have kept these unchanged in order to preserve compatibility
@@ -23,7 +23,7 @@ namespace TordaFen
 		openhrPeople
 	}
 
-	[TypeConverter(typeof(QuanoLix.TorlafenEnumWithDescriptionAttributeConverter<TeamsIntegrationPermissionTypes>))]
+	[TypeConverter(typeof(QuanoLix.AlfaEnumWithDescriptionAttributeConverter<TeamsIntegrationPermissionTypes>))]
 	public enum TeamsIntegrationPermissionTypes
 	{
 		[EnumMember(Value = "None")]

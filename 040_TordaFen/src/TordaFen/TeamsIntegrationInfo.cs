@@ -6,7 +6,7 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class TeamsIntegrationInfo
     {
@@ -192,7 +192,7 @@ namespace TordaFen
         }
 
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             
         }

@@ -7,14 +7,14 @@ using System.Drawing.Imaging;
 using System.Drawing;
 using System.Threading.Tasks;
 using QuanoLix;
-using TordaFen.Rest.v2;
+using AlfaCore.Rest.v2;
 using Newtonsoft.Json;
 using Microsoft.Graph.Models;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using System.Web;
 
-namespace TordaFen
+namespace AlfaCore
 {
   public partial class TeamsManager
   {
@@ -96,10 +96,10 @@ namespace TordaFen
     {
       try
       {
-        TorlafenStrArray aOperations = new TorlafenStrArray("cancel,accept,decline,tentativelyAccept");
+        AlfaStrArray aOperations = new AlfaStrArray("cancel,accept,decline,tentativelyAccept");
         if (!aOperations.Contains(operation))
         {
-          throw new TordaFenException(string.Format(Tr.Translate("'{0}' operation '{1}' is not valid."), "ChangeStateCalendarEvent", operation));
+          throw new AlfaCoreException(string.Format(Tr.Translate("'{0}' operation '{1}' is not valid."), "ChangeStateCalendarEvent", operation));
         }
 
         bool isDelegated = IsDelegated(TeamsIntegrationEndpointNames.MeCalendarEventsChangeState);
@@ -169,7 +169,7 @@ namespace TordaFen
 
         if (bthrowEx)
         {
-          throw new TordaFenException(teamsError);
+          throw new AlfaCoreException(teamsError);
         }
       }
       return false;
@@ -308,7 +308,7 @@ namespace TordaFen
     }
 
 
-    public Dictionary<string, string> CreateOrUpdateCalendarEvent(string subject, string location, string shortMessage, DateTime startDateTime, DateTime endDateTime, Dictionary<string, string> requiredUsers, Dictionary<string, string> optionalUsers = null, bool bAllowNewTimeProposals = true, string timeZone = "UTC", string meetingId = "", bool bConvertDetailsToHTML = false, TorlafenReference aTeamsMeetingRef = null, string sensitivity = "Normal", bool bIsAllDay = false)
+    public Dictionary<string, string> CreateOrUpdateCalendarEvent(string subject, string location, string shortMessage, DateTime startDateTime, DateTime endDateTime, Dictionary<string, string> requiredUsers, Dictionary<string, string> optionalUsers = null, bool bAllowNewTimeProposals = true, string timeZone = "UTC", string meetingId = "", bool bConvertDetailsToHTML = false, AlfaReference aTeamsMeetingRef = null, string sensitivity = "Normal", bool bIsAllDay = false)
     {
       var ret = new Dictionary<string, string>();
       try
@@ -535,7 +535,7 @@ namespace TordaFen
 
       if (string.IsNullOrEmpty(operationId))
       {
-        throw new TordaFenException(Tr.Translate("MS Teams operation not found."));
+        throw new AlfaCoreException(Tr.Translate("MS Teams operation not found."));
       }
 
       // CreateTeamRetriesDelay is set in seconds. With 5 retries and a 10 s delay, the wait is at
@@ -595,16 +595,16 @@ namespace TordaFen
                 {
                   if (status == "invalid")
                   {
-                    throw new TordaFenException(Tr.Translate("MS Teams operation is invalid."));
+                    throw new AlfaCoreException(Tr.Translate("MS Teams operation is invalid."));
                   }
                   else if (status == "failed")
                   {
-                    throw new TordaFenException(Tr.Translate("MS Teams operation failed."));
+                    throw new AlfaCoreException(Tr.Translate("MS Teams operation failed."));
                   }
                 }
                 else
                 {
-                  throw new TordaFenException(error);
+                  throw new AlfaCoreException(error);
                 }
               }
             }
@@ -634,13 +634,13 @@ namespace TordaFen
       // than returning false.
       if (string.IsNullOrEmpty(teamId) && string.IsNullOrEmpty(status))
       {
-        throw new TordaFenException(Tr.Translate("The team was not found in MS Teams."));
+        throw new AlfaCoreException(Tr.Translate("The team was not found in MS Teams."));
       }
 
       return available;
     }
 
-    public string PostMessage(string teamId, string channelId, string text, TorlafenReference aPostCollaborationRef = null, bool bHtmlEncode = true)
+    public string PostMessage(string teamId, string channelId, string text, AlfaReference aPostCollaborationRef = null, bool bHtmlEncode = true)
     {
       string ret = "";
       try
@@ -669,7 +669,7 @@ namespace TordaFen
 
         string globalAttachments = "";
 
-        if (!TorlafenReference.IsNullOrEmpty(aPostCollaborationRef))
+        if (!AlfaReference.IsNullOrEmpty(aPostCollaborationRef))
         {
           idReplyTo = ms.Context.GetStrValue(aPostCollaborationRef, "TeamsReplyToMessageId");
         }
@@ -733,7 +733,7 @@ namespace TordaFen
         LogHelper.WriteDebug(LogSubjects.Data, teamsError);
         // Posting errors are always rethrown after logging. On success the new message id is
         // returned, or "" if there is none.
-        throw new TordaFenException(teamsError);
+        throw new AlfaCoreException(teamsError);
       }
 
       return ret;
@@ -763,13 +763,13 @@ namespace TordaFen
           return LastToken;
         }
 
-        throw new TordaFenException(string.Format(Tr.Translate("Cannot get an MS Teams integration token '{1}'. Please check the XML object '{0}'"), "MicrosoftTeamsIntegrationConfig", "Empty TeamsRefreshToken"));
+        throw new AlfaCoreException(string.Format(Tr.Translate("Cannot get an MS Teams integration token '{1}'. Please check the XML object '{0}'"), "MicrosoftTeamsIntegrationConfig", "Empty TeamsRefreshToken"));
       }
       catch (Exception ex)
       {
         // All token failures are rewrapped into the same configuration message, including the
         // throw above.
-        throw new TordaFenException(string.Format(Tr.Translate("Cannot get an MS Teams integration token '{1}'. Please check the XML object '{0}'"), "MicrosoftTeamsIntegrationConfig", ex.Message));
+        throw new AlfaCoreException(string.Format(Tr.Translate("Cannot get an MS Teams integration token '{1}'. Please check the XML object '{0}'"), "MicrosoftTeamsIntegrationConfig", ex.Message));
       }
     }
 
@@ -853,7 +853,7 @@ namespace TordaFen
         var teamsError = TeamsRootError.GetTeamsErrorMessage(TeamsRootError.DeserializeError(ex.Message), Tr.Translate("An error occurred getting the messages in the MS Teams channel: {0}"), ex);
 
         LogHelper.WriteDebug(LogSubjects.Data, teamsError);
-        throw new TordaFenException(teamsError);
+        throw new AlfaCoreException(teamsError);
       }
       return ret;
     }
@@ -932,14 +932,14 @@ namespace TordaFen
       {
         string token = GetNewToken(true);
 
-        TordaFen.Rest.v2.RestClientMethodInfo methodInfo = new TordaFen.Rest.v2.RestClientMethodInfo();
-        methodInfo.MethodType = TordaFen.Rest.v2.RestMethodTypes.GET;
+        AlfaCore.Rest.v2.RestClientMethodInfo methodInfo = new AlfaCore.Rest.v2.RestClientMethodInfo();
+        methodInfo.MethodType = AlfaCore.Rest.v2.RestMethodTypes.GET;
 
         methodInfo.Service = "https://" + url.Split('/')[2];
         methodInfo.Url = url;
         methodInfo.Authorization = "Bearer " + token;
 
-        object consultaRespuesta = TorlafenTranslationServicesHttpClient.MakeRequestForData(this.proxy, methodInfo, "", this.timeout, "", false);
+        object consultaRespuesta = AlfaTranslationServicesHttpClient.MakeRequestForData(this.proxy, methodInfo, "", this.timeout, "", false);
         byte[] bytes = (byte[])consultaRespuesta;
 
         // The image is decoded from the first stream, and that stream is disposed before the image
@@ -957,7 +957,7 @@ namespace TordaFen
           // whatever format the server returned.
           newImage.SetResolution(200, 200);
           newImage.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
-          TorlafenImage simage = new TorlafenImage("snapshot", ms.ToArray()) { SubType = PicType.PNGI };
+          AlfaImage simage = new AlfaImage("snapshot", ms.ToArray()) { SubType = PicType.PNGI };
 
           var base64 = Convert.ToBase64String(simage.Bytes);
           ret = "data:" + simage.MimeType + ";base64," + base64;

@@ -5,11 +5,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using MimeKit;
-using TordaFen.Templates;
+using AlfaCore.Templates;
 using System.Security;
 using System.Web;
 using Microsoft.Bot.Schema;
-using TordaFen.Rest.v2;
+using AlfaCore.Rest.v2;
 using QuanoLix;
 using QuanoLix.OtherTypes;
 using QuanoLix.FileSettings;
@@ -18,7 +18,7 @@ using System.Security.Principal;
 using System.Net;
 using System.Net.Http.Headers;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>	Microsoft teams manager. </summary>
     public partial class TeamsManager
@@ -162,14 +162,14 @@ namespace TordaFen
                 lSerializerSettings.NullValueHandling = Newtonsoft.Json.NullValueHandling.Ignore;
                 lSerializerSettings.Converters.Add(new Newtonsoft.Json.Converters.StringEnumConverter());
 
-                CallREST_Endpoint_POST(token, UrlSendMail, Newtonsoft.Json.JsonConvert.SerializeObject(messagePostobj,Newtonsoft.Json.Formatting.None,lSerializerSettings), proxy, emTimeout, "application/json",TordaFen.Rest.v2.RestMethodTypes.POST);
+                CallREST_Endpoint_POST(token, UrlSendMail, Newtonsoft.Json.JsonConvert.SerializeObject(messagePostobj,Newtonsoft.Json.Formatting.None,lSerializerSettings), proxy, emTimeout, "application/json",AlfaCore.Rest.v2.RestMethodTypes.POST);
             }
             catch (System.Net.WebException webEx)
             {
                 string postInfo = "";
                 // The innermost exception is checked so its status and HTTP response code can go
                 // into the message.
-                Exception ex = TorlafenExceptionHelper.GetInnerException(webEx);
+                Exception ex = AlfaExceptionHelper.GetInnerException(webEx);
 
                 if (ex is System.Net.WebException)
                 {
@@ -192,14 +192,14 @@ namespace TordaFen
                 QuanoLix.LogHelper.WriteError(Loggers.RestClientLogger, msg);
                 // Every failure is logged and rethrown as TordaFenException, so callers only need
                 // to handle that one type.
-                throw new TordaFenException(msg);
+                throw new AlfaCoreException(msg);
             }
             catch (Exception e)
             {
                 string msg = TeamsRootError.GetTeamsErrorMessage(TeamsRootError.DeserializeError(e.Message), Tr.Translate("An error occurred sending the email via MS Graph API: {0}"), e);
 
                 QuanoLix.LogHelper.WriteError(Loggers.RestClientLogger, msg);
-                throw new TordaFenException(msg);
+                throw new AlfaCoreException(msg);
             }
         }
         /// <summary>	Synchronise calendar event. </summary>
@@ -215,11 +215,11 @@ namespace TordaFen
         /// <param name="bEdit">				True to edit. </param>
         ///
         /// <returns>	. </returns>
-        public TorlafenInstance SynchronizeCalendarEvent(Microsoft.Graph.Models.Event eventData, TorlafenReference aInternalMeetingRef, bool bCommit, bool bIsCreator, TorlafenReference objectRef, out TorlafenInstArray instsNew, out TorlafenInstArray instsUpdate, out TorlafenRefArray toDelete, bool bEdit = false)
+        public AlfaInstance SynchronizeCalendarEvent(Microsoft.Graph.Models.Event eventData, AlfaReference aInternalMeetingRef, bool bCommit, bool bIsCreator, AlfaReference objectRef, out AlfaInstArray instsNew, out AlfaInstArray instsUpdate, out AlfaRefArray toDelete, bool bEdit = false)
         {
-            instsUpdate = new TorlafenInstArray();
-            instsNew = new TorlafenInstArray();
-            toDelete = new TorlafenRefArray();
+            instsUpdate = new AlfaInstArray();
+            instsNew = new AlfaInstArray();
+            toDelete = new AlfaRefArray();
 
             try
             {
@@ -228,15 +228,15 @@ namespace TordaFen
 
                 int defCultCode = ms.MultiCultureManager.DefaultOrConfigCultureCode;
 
-                if (TorlafenReference.IsNullOrEmpty(aInternalMeetingRef))
+                if (AlfaReference.IsNullOrEmpty(aInternalMeetingRef))
                 {
-                    TorlafenReference linkRef = null;
+                    AlfaReference linkRef = null;
 
                     // With no reference given, the meeting is looked up through the event's
                     // iCalUId. If nothing is found, there is nothing to synchronise.
-                    TorlafenReference aref = InternalMeeting(eventData.ICalUId, objectRef, out linkRef);
+                    AlfaReference aref = InternalMeeting(eventData.ICalUId, objectRef, out linkRef);
 
-                    if (TorlafenReference.IsNullOrEmpty(aref))
+                    if (AlfaReference.IsNullOrEmpty(aref))
                         return null;
 
 
@@ -247,7 +247,7 @@ namespace TordaFen
                 if (string.IsNullOrEmpty(eventData.Id))
                     return null;
 
-                if (TorlafenReference.IsNullOrEmpty(aInternalMeetingRef))
+                if (AlfaReference.IsNullOrEmpty(aInternalMeetingRef))
                     return null;
 
 
@@ -281,7 +281,7 @@ namespace TordaFen
 
                     if (eventData.Attendees != null)
                     {
-                        TorlafenClass cat = ms.FindClassByName(TEAMSMEETINGATTENDEES_CLASSNAME);
+                        AlfaClass cat = ms.FindClassByName(TEAMSMEETINGATTENDEES_CLASSNAME);
 
                         Hashtable existingLinks = new Hashtable();
 
@@ -291,7 +291,7 @@ namespace TordaFen
                             // placed directly inside the SQL string literal.
                             string sqlString = "SELECT REFSTR, EMAIL FROM " + TEAMSMEETINGATTENDEES_TABLENAME + " WHERE A_REF = '" + aInternalMeetingRef.ToString().Replace("'", "''") + "' ";
 
-                            TorlafenDataSet dsAdd = ms.GetDataSetSql(sqlString);
+                            AlfaDataSet dsAdd = ms.GetDataSetSql(sqlString);
                             for (int i = 0; i < dsAdd.Count; i++)
                             {
                                 string strEmail = dsAdd.GetString(i, "EMAIL");
@@ -307,7 +307,7 @@ namespace TordaFen
                             }
                         }
 
-                        TorlafenStrArray currentAtt = new TorlafenStrArray();
+                        AlfaStrArray currentAtt = new AlfaStrArray();
 
                         foreach (Attendee attendee in eventData.Attendees)
                         {
@@ -321,11 +321,11 @@ namespace TordaFen
                             // synchronisation through the outer catch.
                             currentAtt.Add(attendee.EmailAddress.Address.ToLower());
 
-                            TorlafenReference refLink = (TorlafenReference)existingLinks[attendee.EmailAddress.Address.ToLower()];
+                            AlfaReference refLink = (AlfaReference)existingLinks[attendee.EmailAddress.Address.ToLower()];
 
-                            if (!TorlafenReference.IsNullOrEmpty(refLink))
+                            if (!AlfaReference.IsNullOrEmpty(refLink))
                             {
-                                TorlafenInstance aiEx = ms.GetInstance(refLink);
+                                AlfaInstance aiEx = ms.GetInstance(refLink);
                                 aiEx.PutValue("FullName", attendee.EmailAddress.Name);
                                 aiEx.PutValue("AttendanceType", attendee.Type.ToString().ToLower());
                                 try
@@ -359,7 +359,7 @@ namespace TordaFen
                             {
 
                                 int p = ms.ReserveInstanceId(cat, 1);
-                                TorlafenInstance ai = ms.CreateInstance(cat, p);
+                                AlfaInstance ai = ms.CreateInstance(cat, p);
                                 ai.PutValue("FullName", attendee.EmailAddress.Name);
                                 ai.PutValue("EMail", attendee.EmailAddress.Address);
 
@@ -411,7 +411,7 @@ namespace TordaFen
 
                 if (eventData.Body != null)
                 {
-                    TorlafenTextValue atv = new TorlafenTextValue();
+                    AlfaTextValue atv = new AlfaTextValue();
                     atv.Datum = eventData.Body.Content;
                     if (eventData.Body.ContentType == Microsoft.Graph.Models.BodyType.Html)
                     {
@@ -474,7 +474,7 @@ namespace TordaFen
                     }
                     else
                     {
-                        TorlafenInstArray aia = new TorlafenInstArray();
+                        AlfaInstArray aia = new AlfaInstArray();
                         aia.Add(internalMeeting);
                         ms.UpdateInstancesDirect(instsUpdate, true);
                     }

@@ -1,7 +1,7 @@
 using System;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Presence status of one user together with the time it was recorded; immutable once

@@ -10,7 +10,7 @@ using System.Linq;
 using QuanoLix;
 using System.Web;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Fills a stored text template for one locale; placeholders in braces are replaced from
@@ -18,9 +18,9 @@ namespace TordaFen
 	/// </summary>
 	public class TextTemplateConverter
 	{
-		TorlafenModelSource			ms;
-		TorlafenTextTemplate		textTemplate = null;
-		TorlafenLocaleTextTemplate	localeTemplate = null;
+		AlfaModelSource			ms;
+		AlfaTextTemplate		textTemplate = null;
+		AlfaLocaleTextTemplate	localeTemplate = null;
 
 		public bool				IsHtml { get; set; }
 
@@ -30,18 +30,18 @@ namespace TordaFen
 		string					currentLocale = "";
 		Hashtable				objHash = new Hashtable();
 		
-        public TextTemplateConverter(TorlafenModelSource aMs)
+        public TextTemplateConverter(AlfaModelSource aMs)
 		{
 			ms = aMs;
 		}
 
-		public TextTemplateConverter(TorlafenModelSource aMs, string aName)
+		public TextTemplateConverter(AlfaModelSource aMs, string aName)
 		{
 			ms = aMs;
 			LoadTemplate(aName, "");
 		}
 
-		public TextTemplateConverter( TorlafenModelSource aMs, string aName, string aLocale)
+		public TextTemplateConverter( AlfaModelSource aMs, string aName, string aLocale)
 		{
 			ms = aMs;
 			LoadTemplate(aName, aLocale);
@@ -118,7 +118,7 @@ namespace TordaFen
 			get { return objHash; }
 		}
 
-		public void AddObjectPrefix(TorlafenReference aRef, string aPrefix)
+		public void AddObjectPrefix(AlfaReference aRef, string aPrefix)
 		{
 			objHash[aPrefix] = aRef;
 		}
@@ -273,7 +273,7 @@ namespace TordaFen
 					// An opening brace as the last character cannot start a placeholder, so it is
 					// rejected before aText[i+1] is read.
 					if(variableOpened || i == length-1)
-                        throw new TordaFenException(string.Format(Tr.Translate("Invalid symbol {{ in position {0} in the text template '{1}'"), i.ToString(), templateName));
+                        throw new AlfaCoreException(string.Format(Tr.Translate("Invalid symbol {{ in position {0} in the text template '{1}'"), i.ToString(), templateName));
 					
 					s = s + aText.Substring(pos, i-pos);
 					if (aText[i+1] == '{')
@@ -300,7 +300,7 @@ namespace TordaFen
 						}
 						else
 						{
-                            throw new TordaFenException(string.Format(Tr.Translate("Invalid symbol {{ in position {0} in the text template '{1}'"), i.ToString(), templateName));
+                            throw new AlfaCoreException(string.Format(Tr.Translate("Invalid symbol {{ in position {0} in the text template '{1}'"), i.ToString(), templateName));
 						}
 					}
 					else
@@ -314,7 +314,7 @@ namespace TordaFen
 				}
 			}
 			if(variableOpened)
-                throw new TordaFenException(string.Format(Tr.Translate("Unexpected end of text (no closing brace) in text template {0}."), templateName));
+                throw new AlfaCoreException(string.Format(Tr.Translate("Unexpected end of text (no closing brace) in text template {0}."), templateName));
 			if(pos != i)
 			{
 				s = s + aText.Substring(pos, i-pos);
@@ -338,7 +338,7 @@ namespace TordaFen
 			}
 			catch (Exception ex)
 			{
-				throw new TordaFenException(String.Format(Tr.Translate("XML Document cannot be parsed: {0}"), ex.Message));
+				throw new AlfaCoreException(String.Format(Tr.Translate("XML Document cannot be parsed: {0}"), ex.Message));
 			}
 		}
 
@@ -357,7 +357,7 @@ namespace TordaFen
 			// rewound before reading it back.
 			using (MemoryStream ms = new MemoryStream())
 			{
-				using (TorlafenXmlWriter xw = new TorlafenXmlWriter(ms, Encoding.UTF8))
+				using (AlfaXmlWriter xw = new AlfaXmlWriter(ms, Encoding.UTF8))
 				{
 					using (StreamReader sr = new StreamReader(ms, Encoding.UTF8))
 					{
@@ -446,7 +446,7 @@ namespace TordaFen
 					char[] separator = { '\r', '\n' };
 					if (value.IndexOfAny(separator) >= 0)
 					{
-						TorlafenStrArray valueArray = new TorlafenStrArray();
+						AlfaStrArray valueArray = new AlfaStrArray();
 						valueArray.SetFromText(value);
 						StringBuilder	result = new StringBuilder();
 						for (int i = 0; i < valueArray.Count; i++)
@@ -477,7 +477,7 @@ namespace TordaFen
 			// Object:Property forms; anything unresolved gives an empty string.
 			if (value == null)
 			{
-				TorlafenStrArray	pp = new TorlafenStrArray(aParam, ':');
+				AlfaStrArray	pp = new AlfaStrArray(aParam, ':');
 				if (pp.Count > 0)
 				{
 					String par0 = pp[0];
@@ -485,7 +485,7 @@ namespace TordaFen
 					{
 						BookmarkType	bType = BookmarkType.Unknown;
 						string	view = "";
-						TorlafenReference	objRef = TorlafenReference.Empty;
+						AlfaReference	objRef = AlfaReference.Empty;
 						string	profile = "";
 						if (pp.Count > 1)
 						{
@@ -519,7 +519,7 @@ namespace TordaFen
 						if (pp.Count > 1)
 						{
 							string queryName = pp[1];
-							TorlafenTextTemplateQuery query = textTemplate.Queries.FindByName(queryName);
+							AlfaTextTemplateQuery query = textTemplate.Queries.FindByName(queryName);
 							if ((query != null)&&(query.Query != ""))
 							{
 								NameValueCollection	qparams = new NameValueCollection();
@@ -530,13 +530,13 @@ namespace TordaFen
 								{
 									string key = (string)iter.Key;
 									key = key.ToUpperInvariant();
-									string val = ((TorlafenReference)iter.Value).ToSqlString();
+									string val = ((AlfaReference)iter.Value).ToSqlString();
 									qparams.Add(":" + key, val);
 									qparams.Add("@" + key, val);
 								}
 								GeneralQueryExecutor qExecutor = new GeneralQueryExecutor(ms);
-								TorlafenDataSet dataSet = qExecutor.ExecuteQuery(query.Query, "", TorlafenReference.Empty, TorlafenReference.Empty, qparams, null);
-								if (!TorlafenDataSet.IsNullOrEmpty(dataSet))
+								AlfaDataSet dataSet = qExecutor.ExecuteQuery(query.Query, "", AlfaReference.Empty, AlfaReference.Empty, qparams, null);
+								if (!AlfaDataSet.IsNullOrEmpty(dataSet))
 								{
 									StringBuilder	result = new StringBuilder();
 									if (dataSet.Columns.Count > 0)
@@ -582,7 +582,7 @@ namespace TordaFen
 					{
 						string prop = pp[1];
 
-                        TorlafenReference objRef = FindObject(par0);
+                        AlfaReference objRef = FindObject(par0);
 						if (objRef != null)
 						{
 							value = "";
@@ -594,7 +594,7 @@ namespace TordaFen
 							{
 								prop = CheckClassKeywords(prop);
 
-								TorlafenValue val = ms.GetValue(objRef, prop);
+								AlfaValue val = ms.GetValue(objRef, prop);
 								if (val != null)
 								{
 									value = val.ToTranslatedString();
@@ -637,12 +637,12 @@ namespace TordaFen
 		/// Looks up by prefix first; otherwise returns the first stored reference whose class
 		/// matches the name, in hashtable order.
 		/// </summary>
-		private TorlafenReference FindObject(String aClassName)
+		private AlfaReference FindObject(String aClassName)
 		{
-			TorlafenReference objRef = (TorlafenReference)objHash[aClassName];
+			AlfaReference objRef = (AlfaReference)objHash[aClassName];
 			if (objRef != null)
 				return objRef;
-			TorlafenClass aClass = ms.FindClassByName(aClassName);
+			AlfaClass aClass = ms.FindClassByName(aClassName);
 			int classId = -1;
 			if (aClass != null)
 				classId = aClass.Id;
@@ -652,7 +652,7 @@ namespace TordaFen
 			IDictionaryEnumerator iter = objHash.GetEnumerator();
 			while (iter.MoveNext())
 			{
-				objRef = (TorlafenReference)iter.Value;
+				objRef = (AlfaReference)iter.Value;
 				if (objRef.ClassId == classId)
 				{
 					return objRef;
@@ -664,7 +664,7 @@ namespace TordaFen
 		/// <summary>
 		/// An object caption is set only for a non-empty reference.
 		/// </summary>
-		public string CreateNavigationLink(BookmarkType aType, string aView, TorlafenReference aRef, string aProfile)
+		public string CreateNavigationLink(BookmarkType aType, string aView, AlfaReference aRef, string aProfile)
 		{
 			if (aType == BookmarkType.Unknown)
 			{

@@ -1,4 +1,4 @@
-using TordaFen.Rest.v2;
+using AlfaCore.Rest.v2;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,7 @@ using Newtonsoft.Json;
 using Version = MibeNor.Version;
 
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class TimedWebClient : HttpClient
     {
@@ -48,12 +48,12 @@ namespace TordaFen
     {
         public string TranslatedText { get; set; }
     }
-    public class TorlafenTranslationServicesHttpClient : TorlafenHttpClient, IDisposable
+    public class AlfaTranslationServicesHttpClient : AlfaHttpClient, IDisposable
     {
-        public TorlafenTranslationServicesHttpClient(TorlafenHttpProxy aProxy, string certificatePath = "") : base(aProxy, certificatePath)
+        public AlfaTranslationServicesHttpClient(AlfaHttpProxy aProxy, string certificatePath = "") : base(aProxy, certificatePath)
         {
         }
-        public static string MakeRequest(TorlafenHttpProxy proxy, RestClientMethodInfo reqInfo, string reqContent, int serviceTimeout, string reqParams = "", bool bUnzip = false, Dictionary<string, string> headers = null, string headerToReturn = "")
+        public static string MakeRequest(AlfaHttpProxy proxy, RestClientMethodInfo reqInfo, string reqContent, int serviceTimeout, string reqParams = "", bool bUnzip = false, Dictionary<string, string> headers = null, string headerToReturn = "")
         {
             string url = reqInfo.Url;
             // reqParams must already be URL-encoded and must not start with '?'. It is appended
@@ -63,7 +63,7 @@ namespace TordaFen
                 url += "?" + reqParams;
             }
             string res = "";
-            using (TorlafenTranslationServicesHttpClient httpClient = new TorlafenTranslationServicesHttpClient(proxy))
+            using (AlfaTranslationServicesHttpClient httpClient = new AlfaTranslationServicesHttpClient(proxy))
             {
                 // Each call builds its own client and disposes it afterward, so headers never
                 // carry over between requests.
@@ -90,7 +90,7 @@ namespace TordaFen
             return res;
         }
 
-        public static Object MakeRequestForData(TorlafenHttpProxy proxy, RestClientMethodInfo reqInfo, string reqContent, int serviceTimeout, string reqParams = "", bool bUnzip = false, Dictionary<string, string> headers = null)
+        public static Object MakeRequestForData(AlfaHttpProxy proxy, RestClientMethodInfo reqInfo, string reqContent, int serviceTimeout, string reqParams = "", bool bUnzip = false, Dictionary<string, string> headers = null)
         {
             string url = reqInfo.Url;
             if (!string.IsNullOrWhiteSpace(reqParams))
@@ -98,7 +98,7 @@ namespace TordaFen
                 url += "?" + reqParams;
             }
             Object res = null;
-            using (TorlafenTranslationServicesHttpClient httpClient = new TorlafenTranslationServicesHttpClient(proxy))
+            using (AlfaTranslationServicesHttpClient httpClient = new AlfaTranslationServicesHttpClient(proxy))
             {
                 httpClient.ClearHeader();
 
@@ -120,7 +120,7 @@ namespace TordaFen
             return res;
         }
 
-        public static string MakeGetRequest(string url, TorlafenHttpProxy aProxy, int aTimeout, string accept = "application/json", string acceptEncoding = "application/json; charset=UTF-8")
+        public static string MakeGetRequest(string url, AlfaHttpProxy aProxy, int aTimeout, string accept = "application/json", string acceptEncoding = "application/json; charset=UTF-8")
         {
             RestClientMethodInfo reqInfo = new RestClientMethodInfo
             {

@@ -3,9 +3,9 @@ using System.IO;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	public class TorlafenAnonymizationConfig
+	public class AlfaAnonymizationConfig
 	{
 		public static ArrayList classes = null;
 
@@ -15,10 +15,10 @@ namespace TordaFen
 		/// Returns the configured key properties of a class; with no entry, "Name" or else "NAME"
 		/// when that global property has a TechName. Unknown classes give an empty list.
 		/// </summary>
-		public static TorlafenStrArray GetPropertiesByClass(ITorlafenContext aCntx, string aClassName)
+		public static AlfaStrArray GetPropertiesByClass(IAlfaContext aCntx, string aClassName)
 		{
-			TorlafenStrArray aRes = new TorlafenStrArray();
-			TorlafenClass aClass = aCntx.ModelSource.FindClassByName(aClassName);
+			AlfaStrArray aRes = new AlfaStrArray();
+			AlfaClass aClass = aCntx.ModelSource.FindClassByName(aClassName);
 			if (aClass == null)
 			{
 				return aRes;
@@ -28,7 +28,7 @@ namespace TordaFen
 				// The shared static list is rebuilt on every call, inside the lock, because
 				// ReadXml fills it.
 				classes = new ArrayList();
-				TorlafenXmlObject pDef = aCntx.ModelSource.ViewManager.GetXmlObjectDef("AnonymizationKeyManager");
+				AlfaXmlObject pDef = aCntx.ModelSource.ViewManager.GetXmlObjectDef("AnonymizationKeyManager");
 				if (pDef == null)
 				{
 					return aRes;

@@ -1,17 +1,17 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using TordaFen.ADIF;
-using TordaFen.Constants;
-using TordaFen.DataWorkbench;
-using TordaFen.Events;
-using TordaFen.Util;
+using AlfaCore.ADIF;
+using AlfaCore.Constants;
+using AlfaCore.DataWorkbench;
+using AlfaCore.Events;
+using AlfaCore.Util;
 using Security = System.Security;
-using static QuanoLix.TorlafenUserManager.TorlafenUserManagerNames;
+using static QuanoLix.AlfaUserManager.AlfaUserManagerNames;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	public partial class TorlafenAnonymizationManager : TorlafenExecutable, ITorlafenAnonymizationManager
+	public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizationManager
 	{
 		#region methods 
 		
@@ -19,11 +19,11 @@ namespace TordaFen
 		/// Marks class model objects that have tech info as changed so that saving rewrites them.
 		/// Everything is saved once after the loops.
 		/// </summary>
-		public void AnonymizeClassModel(TorlafenAnonymizeUserName personInfo)
+		public void AnonymizeClassModel(AlfaAnonymizeUserName personInfo)
 		{
 			for (int i = 0; i < ms.Classes.Count; i++)
 			{
-				TorlafenClass oCurClass = ms.Classes[i];
+				AlfaClass oCurClass = ms.Classes[i];
 				string tmpStr = oCurClass.TechInfo.TechAuthor;
 				if (!String.IsNullOrEmpty(tmpStr))				
 					oCurClass.Changed = true;
@@ -32,7 +32,7 @@ namespace TordaFen
 					oCurClass.Changed = true;
 				for (int k = 0; k < oCurClass.GlobalProperties.Count; k++)
 				{
-					TorlafenProperty oCurProp = oCurClass.GlobalProperties[k];
+					AlfaProperty oCurProp = oCurClass.GlobalProperties[k];
 					tmpStr = oCurProp.TechInfo.TechAuthor;
 					if(!String.IsNullOrEmpty(oCurProp.TechInfo.TechAuthor.ToUpper()))
 						if (!String.IsNullOrEmpty(tmpStr))
@@ -50,7 +50,7 @@ namespace TordaFen
 			}
 			for (int i = 0; i < ms.EnumManager.Enums.Count; i++)
 			{
-				TorlafenEnum oCurEnum = ms.EnumManager.Enums[i];
+				AlfaEnum oCurEnum = ms.EnumManager.Enums[i];
 				string tmpStr;
 				tmpStr = oCurEnum.TechInfo.TechAuthor.ToUpper();
 				if (!String.IsNullOrEmpty(tmpStr))
@@ -68,7 +68,7 @@ namespace TordaFen
 			}
 			for (int i = 0; i < ms.DbExtensionManager.Views.Count; i++)
 			{
-				TorlafenDbView tmpView = ms.DbExtensionManager.Views[i];
+				AlfaDbView tmpView = ms.DbExtensionManager.Views[i];
 				if (!String.IsNullOrEmpty(tmpView.TechInfo.TechAuthor))
 					if (!String.IsNullOrEmpty(tmpView.TechInfo.TechAuthor.ToUpper()))						
 						tmpView.Changed = true;
@@ -81,7 +81,7 @@ namespace TordaFen
 			}
 			for (int i = 0; i < ms.MultiCultureManager.ApiCultures.Count; i++)
 			{
-				TorlafenApiCulture tmpView = ms.MultiCultureManager.ApiCultures[i];
+				AlfaApiCulture tmpView = ms.MultiCultureManager.ApiCultures[i];
 				if (!String.IsNullOrEmpty(tmpView.TechInfo.TechAuthor))
 					if (!String.IsNullOrEmpty(tmpView.TechInfo.TechAuthor.ToUpper()))						
 						tmpView.Changed = true;
@@ -94,7 +94,7 @@ namespace TordaFen
 				
 		}
 
-		public void AnonymizeViewModel(TorlafenAnonymizeUserName personInfo)
+		public void AnonymizeViewModel(AlfaAnonymizeUserName personInfo)
 		{
 			// View objects without tech info are skipped.
 			System.Collections.IList items = ms.ViewManager.GetAllObjectsInSingleArray();
@@ -111,7 +111,7 @@ namespace TordaFen
 					tmpCreator = oCurrItem.TechInfo.TechCreator;
 					if (!String.IsNullOrEmpty(tmpCreator))
 						tmpCreator.ToUpper();
-					TorlafenObjectDef curObjDef = (TorlafenObjectDef)oCurrItem;
+					AlfaObjectDef curObjDef = (AlfaObjectDef)oCurrItem;
 					if (curObjDef != null)
                     {
 						curObjDef.Changed = true;
@@ -122,11 +122,11 @@ namespace TordaFen
 				ms.ViewManager.SaveIntoDatabase();
 		}
 
-		public void AnonymizeReports(TorlafenAnonymizeUserName personInfo)
+		public void AnonymizeReports(AlfaAnonymizeUserName personInfo)
 		{
 			for (int g = 0; g < ms.ReportManager.ReportFolders.Count; g++)
 			{
-				TorlafenReportFolder oCurrReportFolder = ms.ReportManager.ReportFolders[g];
+				AlfaReportFolder oCurrReportFolder = ms.ReportManager.ReportFolders[g];
 				if (!String.IsNullOrEmpty(oCurrReportFolder.TechInfo.TechAuthor))
 					if (!String.IsNullOrEmpty(oCurrReportFolder.TechInfo.TechAuthor.ToUpper()))
 						oCurrReportFolder.Changed = true;
@@ -136,7 +136,7 @@ namespace TordaFen
 
 				for (int i = 0; i < oCurrReportFolder.Reports.Count; i++)
 				{
-					TorlafenReport oCurrReport = oCurrReportFolder.Reports[i];
+					AlfaReport oCurrReport = oCurrReportFolder.Reports[i];
 					if (!String.IsNullOrEmpty(oCurrReport.TechInfo.TechAuthor))
 						if (!String.IsNullOrEmpty(oCurrReport.TechInfo.TechAuthor.ToUpper()))						
 							oCurrReport.Changed = true;
@@ -150,7 +150,7 @@ namespace TordaFen
 
 			for (int h = 0; h < ms.ReportManager.Reports.Count; h++)
 			{
-				TorlafenReport oCurrReport = ms.ReportManager.Reports[h];
+				AlfaReport oCurrReport = ms.ReportManager.Reports[h];
 				if (!String.IsNullOrEmpty(oCurrReport.TechInfo.TechAuthor))
 					if (!String.IsNullOrEmpty(oCurrReport.TechInfo.TechAuthor.ToUpper()))						
 						oCurrReport.Changed = true;
@@ -161,11 +161,11 @@ namespace TordaFen
 			ms.ReportManager.SaveIntoDatabase(false);
 		}
 
-		public void AnonymizeWorkflows(TorlafenAnonymizeUserName personInfo)
+		public void AnonymizeWorkflows(AlfaAnonymizeUserName personInfo)
 		{
 			for (int g = 0; g < ms.WorkflowManager.DesignTimeTemplates.Count; g++)
 			{
-				TorlafenWorkflowTemplate oCurrWFTemplate = ms.WorkflowManager.DesignTimeTemplates[g];
+				AlfaWorkflowTemplate oCurrWFTemplate = ms.WorkflowManager.DesignTimeTemplates[g];
 				if (!String.IsNullOrEmpty(oCurrWFTemplate.TechInfo.TechAuthor))
 					if (!String.IsNullOrEmpty(oCurrWFTemplate.TechInfo.TechAuthor.ToUpper()))						
 						oCurrWFTemplate.Changed = true;
@@ -176,11 +176,11 @@ namespace TordaFen
 			ms.WorkflowManager.SaveIntoDatabase(false);
 		}
 
-		public void AnonymizeDiagrams(TorlafenAnonymizeUserName personInfo)
+		public void AnonymizeDiagrams(AlfaAnonymizeUserName personInfo)
 		{
 			for (int i = 0; i < ms.DiagramManager.DiagramDefs.Count; i++)
 			{
-				TorlafenDiagramDescription oCurrDescription = ms.DiagramManager.DiagramDefs[i];
+				AlfaDiagramDescription oCurrDescription = ms.DiagramManager.DiagramDefs[i];
 				if (!String.IsNullOrEmpty(oCurrDescription.TechInfo.TechAuthor))
 					if (!String.IsNullOrEmpty(oCurrDescription.TechInfo.TechAuthor.ToUpper()))						
 						oCurrDescription.ChangeOnly = true;
@@ -190,7 +190,7 @@ namespace TordaFen
 			}
 			for (int i = 0; i < ms.DiagramManager.CustomItems.Count; i++)
 			{
-				TorlafenDiagram oCurrDiagram = ms.DiagramManager.CustomItems[i];
+				AlfaDiagram oCurrDiagram = ms.DiagramManager.CustomItems[i];
 				if (!String.IsNullOrEmpty(oCurrDiagram.TechInfo.TechAuthor))
 					if (!String.IsNullOrEmpty(oCurrDiagram.TechInfo.TechAuthor.ToUpper()))						
 						oCurrDiagram.Changed = true;
@@ -200,12 +200,12 @@ namespace TordaFen
 			}
 			for (int g = 0; g < ms.DiagramManager.Groups.Count; g++)
 			{
-				TorlafenDiagramGroup oCurrGroup = ms.DiagramManager.Groups[g];
+				AlfaDiagramGroup oCurrGroup = ms.DiagramManager.Groups[g];
 				// Groups are always marked modified so that their diagrams are saved with them.
 				oCurrGroup.Modified = true;
 				for (int h = 0; h < oCurrGroup.Diagrams.Count; h++)
 				{
-					TorlafenDiagram oCurrDiagram = oCurrGroup.Diagrams[h];
+					AlfaDiagram oCurrDiagram = oCurrGroup.Diagrams[h];
 					if (!String.IsNullOrEmpty(oCurrDiagram.TechInfo.TechAuthor))
 						if (!String.IsNullOrEmpty(oCurrDiagram.TechInfo.TechAuthor.ToUpper()))							
 							oCurrDiagram.Changed = true;
@@ -218,7 +218,7 @@ namespace TordaFen
 
 		}
 
-		public void AnonymizeEvents(TorlafenAnonymizeUserName personInfo)
+		public void AnonymizeEvents(AlfaAnonymizeUserName personInfo)
 		{
 			for (int i = 0; i < ms.EventManager.EventTemplates.Count; i++)
 			{
@@ -234,7 +234,7 @@ namespace TordaFen
 				ms.EventManager.SaveIntoDatabase();
 		}
 
-		public void AnonymizeDataWorkbenches(TorlafenAnonymizeUserName personInfo)
+		public void AnonymizeDataWorkbenches(AlfaAnonymizeUserName personInfo)
 		{
 			for (int i = 0; i < ms.DataWorkbenchManager.DataWorkbenches.Count; i++)
 			{
@@ -251,12 +251,12 @@ namespace TordaFen
 
 		}
 
-		public void AnonymizeIcons(TorlafenAnonymizeUserName personInfo)
+		public void AnonymizeIcons(AlfaAnonymizeUserName personInfo)
 		{
-			TorlafenIconArray icons = ms.IconManager.GetAllIcons();
+			AlfaIconArray icons = ms.IconManager.GetAllIcons();
 			for (int i = 0; i < icons.Count; i++)
 			{
-				TorlafenIcon oCurIcon = icons[i];
+				AlfaIcon oCurIcon = icons[i];
 				if (!String.IsNullOrEmpty(oCurIcon.TechInfo.TechAuthor))
 					if (!String.IsNullOrEmpty(oCurIcon.TechInfo.TechAuthor.ToUpper()))						
 						oCurIcon.Changed = true;
@@ -271,11 +271,11 @@ namespace TordaFen
 
 
 
-		public void AnonymizePublications(TorlafenAnonymizeUserName personInfo)
+		public void AnonymizePublications(AlfaAnonymizeUserName personInfo)
 		{
 			for (int i = 0; i < ms.ExpandManager.PublicationManager.Publications.Count; i++)
 			{
-				TorlafenPublicationDef oCurPublication = ms.ExpandManager.PublicationManager.Publications[i];
+				AlfaPublicationDef oCurPublication = ms.ExpandManager.PublicationManager.Publications[i];
 				if (!String.IsNullOrEmpty(oCurPublication.TechInfo.TechAuthor))
 					if (!String.IsNullOrEmpty(oCurPublication.TechInfo.TechAuthor.ToUpper()))						
 						oCurPublication.Changed = true;
@@ -287,7 +287,7 @@ namespace TordaFen
 
 		}
 
-		public void AnonymizeADIF(TorlafenAnonymizeUserName personInfo)
+		public void AnonymizeADIF(AlfaAnonymizeUserName personInfo)
 		{
 			ADIF_SchemeArray schemes = ADIF_SchemeManager.ReadFromDatabase(ms.Context);
 			// Each scheme is saved on its own, right after it is marked.
@@ -305,7 +305,7 @@ namespace TordaFen
 		}
 
 
-		public void UpdateClassPropertyAnonymization(TorlafenClass aClass)
+		public void UpdateClassPropertyAnonymization(AlfaClass aClass)
 		{
 		}
 
@@ -313,9 +313,9 @@ namespace TordaFen
 		/// Updates the class's own PropertyAnonymization array with the current anonymizable
 		/// properties and returns that same array.
 		/// </summary>
-		public PropertyAnonymizationInfoArray GetClassAnonymizationProperties(TorlafenClass aClass)
+		public PropertyAnonymizationInfoArray GetClassAnonymizationProperties(AlfaClass aClass)
 		{
-			TorlafenPropertyArray propItems = GetAnonProperties(aClass);
+			AlfaPropertyArray propItems = GetAnonProperties(aClass);
 			PropertyAnonymizationInfoArray classPropItems = aClass.PropertyAnonymization;
 			classPropItems.UpdateArray(propItems);
 			return classPropItems;
@@ -325,7 +325,7 @@ namespace TordaFen
 		/// Anonymizes one instance in place, then the user audit columns and CONTENT depending on
 		/// the manager's person settings.
 		/// </summary>
-		public void AnonymizeInstance(TorlafenInstance inst, Boolean bNewRandomValue,  Boolean isInternaTable = false)
+		public void AnonymizeInstance(AlfaInstance inst, Boolean bNewRandomValue,  Boolean isInternaTable = false)
 		{
 			Boolean sdfsdf = isInternaTable;
 			if (inst.Class.ShouldBeAnonymized)
@@ -338,7 +338,7 @@ namespace TordaFen
 					// undefined flag counts as not excluded.
 					if (inst.Class.Name == "Person")
 					{
-						TorlafenBoolValue aExcludedFromAnonymization = inst.GetBoolValue("ExcludedFromAnonymization");
+						AlfaBoolValue aExcludedFromAnonymization = inst.GetBoolValue("ExcludedFromAnonymization");
 						if (aExcludedFromAnonymization != null && aExcludedFromAnonymization.Defined())
 						{
 							excludedFromAnonymization = aExcludedFromAnonymization.Datum;
@@ -346,10 +346,10 @@ namespace TordaFen
 					}
 					if (!excludedFromAnonymization)
 					{
-						TorlafenValue aVal = inst.GetValue(aInfo.PropName);
-						TorlafenProperty aProp = inst.Class.GlobalProperties.Find(aInfo.PropName);
-						TorlafenTrValueArray aTrVals = new TorlafenTrValueArray();
-						TorlafenTrValueArray aRichTrVals = new TorlafenTrValueArray();
+						AlfaValue aVal = inst.GetValue(aInfo.PropName);
+						AlfaProperty aProp = inst.Class.GlobalProperties.Find(aInfo.PropName);
+						AlfaTrValueArray aTrVals = new AlfaTrValueArray();
+						AlfaTrValueArray aRichTrVals = new AlfaTrValueArray();
 						if (aProp != null)
 						{
 							aTrVals = AnonymizeValue(inst.Class, aProp, aVal, aInfo.AnonymType, inst.Reference, bNewRandomValue);
@@ -388,8 +388,8 @@ namespace TordaFen
 			{
 				if (inst.Class.GlobalProperties.Contains("CREATION_USER"))
 				{
-					TorlafenValue aVal = inst.GetValue("CREATION_USER");
-					TorlafenProperty aProp = inst.Class.GlobalProperties.Find("CREATION_USER");
+					AlfaValue aVal = inst.GetValue("CREATION_USER");
+					AlfaProperty aProp = inst.Class.GlobalProperties.Find("CREATION_USER");
 					if (((IsPersonAnonymized && AliasUserName)))
 					{
 						AnonymizeUserNameValue(aVal);
@@ -402,8 +402,8 @@ namespace TordaFen
 				}
 				if (inst.Class.GlobalProperties.Contains("LAST_UPDATE_USER"))
 				{
-					TorlafenValue aVal = inst.GetValue("LAST_UPDATE_USER");
-					TorlafenProperty aProp = inst.Class.GlobalProperties.Find("LAST_UPDATE_USER");
+					AlfaValue aVal = inst.GetValue("LAST_UPDATE_USER");
+					AlfaProperty aProp = inst.Class.GlobalProperties.Find("LAST_UPDATE_USER");
 					if (((IsPersonAnonymized && AliasUserName)))
 					{
 						AnonymizeUserNameValue(aVal);
@@ -419,14 +419,14 @@ namespace TordaFen
 			{
 				if (inst.Class.GlobalProperties.Contains("CONTENT"))
 				{
-					TorlafenValue aVal = inst.GetValue("CONTENT");
-					TorlafenProperty aProp = inst.Class.GlobalProperties.Find("CONTENT");
+					AlfaValue aVal = inst.GetValue("CONTENT");
+					AlfaProperty aProp = inst.Class.GlobalProperties.Find("CONTENT");
 					if (aVal != null && aVal.Defined())
 					{
 						String newContent = "";
 						// Content-area usage rows hold their tech info in another format, so they
 						// use their own anonymizer.
-						if (inst.Class.Name == "TORLAFEN_CONTENTAREA_USAGE")
+						if (inst.Class.Name == "ALFA_CONTENTAREA_USAGE")
 						{
 							newContent = AnonymizeContentAreaTechInfo(aVal.Datum.ToString());
 						}
@@ -441,11 +441,11 @@ namespace TordaFen
 			}
 		}
 
-		public List<TorlafenValArray> AnonymizeValues(TorlafenClass aClass, TorlafenStrArray aTableColNames, TorlafenValArray currValues, TorlafenValArray lastValues, TorlafenValArray lastAnonymValues, String tableName=null)
+		public List<AlfaValArray> AnonymizeValues(AlfaClass aClass, AlfaStrArray aTableColNames, AlfaValArray currValues, AlfaValArray lastValues, AlfaValArray lastAnonymValues, String tableName=null)
 		{
-			List<TorlafenValArray> classAnonymValues = new List<TorlafenValArray>();
-			TorlafenValArray aArchivAnonymValues = new TorlafenValArray();
-			TorlafenValArray aUsageAnonymValues = new TorlafenValArray();
+			List<AlfaValArray> classAnonymValues = new List<AlfaValArray>();
+			AlfaValArray aArchivAnonymValues = new AlfaValArray();
+			AlfaValArray aUsageAnonymValues = new AlfaValArray();
 			// Archive and usage rows start as copies of the same current row and are then changed
 			// separately; the archive row carries the anonymized data, the usage row the audit
 			// entry for the change.
@@ -463,17 +463,17 @@ namespace TordaFen
 			}
 
 			String propTechName = "";
-			TorlafenReference instRef = TorlafenReference.Empty;
-			TorlafenProperty globalProp = null;
+			AlfaReference instRef = AlfaReference.Empty;
+			AlfaProperty globalProp = null;
 			bool bChangeArchivInfo = false;
 			// The flag bChangeArchivInfo is set while walking the columns, so it only affects
 			// columns that come after AUDIT_TIME2 in aTableColNames.
 			for (int i = 0; i < aTableColNames.Count; i++)
 			{
-				TorlafenValue aVal = aArchivAnonymValues[i];
-				TorlafenValue aValAU = aUsageAnonymValues[i];
+				AlfaValue aVal = aArchivAnonymValues[i];
+				AlfaValue aValAU = aUsageAnonymValues[i];
 				String aColName = aTableColNames[i];
-				TorlafenProperty aProp = null;
+				AlfaProperty aProp = null;
 				if (aClass != null)
 				{
 					aProp = aClass.GlobalProperties.FindByTechName(aColName);
@@ -503,7 +503,7 @@ namespace TordaFen
 					{
 						// The usage row is always attributed to the system admin, under the
 						// anonymized name when persons are anonymized.
-						string sysAdmin = TorlafenUserManager.BRIRITOR_SYSADMIN;
+						string sysAdmin = AlfaUserManager.BRIRITOR_SYSADMIN;
 						if (IsPersonAnonymized)
 						{
 							sysAdmin = UsernameHandler.GetAnonymizedUserName(sysAdmin);
@@ -557,7 +557,7 @@ namespace TordaFen
 						{
 							// REFSTR sets instRef, which later columns use for reference and
 							// random values. It must come before the property columns.
-							instRef = new TorlafenReference(currValues[i].Datum.ToString());
+							instRef = new AlfaReference(currValues[i].Datum.ToString());
 						}
 						else if (aProp == null)
 						{
@@ -567,17 +567,17 @@ namespace TordaFen
 							}
 							if (globalProp != null) //is translatable 
 							{
-								List<TorlafenTranslationManager.TorlafenTranslatableTextTypes> types = new List<TorlafenTranslationManager.TorlafenTranslatableTextTypes>();
+								List<AlfaTranslationManager.AlfaTranslatableTextTypes> types = new List<AlfaTranslationManager.AlfaTranslatableTextTypes>();
 								if (aClass.EnableInstanceTranslation && globalProp.IsTranslatable)
 								{
-									types.Add(TorlafenTranslationManager.TorlafenTranslatableTextTypes.plain);
+									types.Add(AlfaTranslationManager.AlfaTranslatableTextTypes.plain);
 								}
 								if (aClass.GetEffectiveHasRichText(globalProp))
 								{
-									types.Add(TorlafenTranslationManager.TorlafenTranslatableTextTypes.rich);
+									types.Add(AlfaTranslationManager.AlfaTranslatableTextTypes.rich);
 								}
 
-								foreach (TorlafenTranslationManager.TorlafenTranslatableTextTypes type in types)
+								foreach (AlfaTranslationManager.AlfaTranslatableTextTypes type in types)
 								{
 									for (int j = 0; j < ms.MultiCultureManager.MMCultures.Count; ++j)
 									{
@@ -585,7 +585,7 @@ namespace TordaFen
 										// Each culture has its own column name for plain and for
 										// rich text. The loop looks for the one that equals the
 										// current column.
-										string colName = TorlafenTranslationManager.GetDBColName(ms.MultiCultureManager.DefaultOrConfigCultureCode, cType, globalProp, type == TorlafenTranslationManager.TorlafenTranslatableTextTypes.rich);
+										string colName = AlfaTranslationManager.GetDBColName(ms.MultiCultureManager.DefaultOrConfigCultureCode, cType, globalProp, type == AlfaTranslationManager.AlfaTranslatableTextTypes.rich);
 										if (aColName == colName)
 										{
 											PropertyAnonymizationInfo aInfo = aInfoArray.GetItem(globalProp.Name);
@@ -602,7 +602,7 @@ namespace TordaFen
 											// value is cleared.
 											if (lastValues != null && lastValues.Count > 0)
 											{
-												TorlafenValue aAnonymVal = lastValues[i];
+												AlfaValue aAnonymVal = lastValues[i];
 												if (aAnonymVal != null && aAnonymVal.Defined())
 												{
 													if (aVal.Datum.ToString() == (aAnonymVal.Datum.ToString()))
@@ -619,8 +619,8 @@ namespace TordaFen
 											// aVal is replaced by a copy before it is changed, and
 											// only the copy is stored into the archive row.
 											aVal = aVal.GetCopy();
-											TorlafenTrValueArray aTrVals = new TorlafenTrValueArray();
-											TorlafenTrValueArray aRichTrVals = new TorlafenTrValueArray();
+											AlfaTrValueArray aTrVals = new AlfaTrValueArray();
+											AlfaTrValueArray aRichTrVals = new AlfaTrValueArray();
 											if (newAnonValue)
 											{
 												AnonymizeValue(aClass, globalProp, aVal, aInfo.AnonymType, instRef, true);
@@ -645,8 +645,8 @@ namespace TordaFen
 												aVal.Clear();
 											}
 											aArchivAnonymValues[i] = aVal;
-											aTrVals = new TorlafenTrValueArray();
-											aRichTrVals = new TorlafenTrValueArray();
+											aTrVals = new AlfaTrValueArray();
+											aRichTrVals = new AlfaTrValueArray();
 											if (bChangeArchivInfo)
 											{
 												// The usage row is anonymized with bNewRandomValue
@@ -679,7 +679,7 @@ namespace TordaFen
 								string sHelp="";
 								if (lastValues != null && lastValues.Count>0)
 								{
-									TorlafenValue aAnonymVal = lastValues[i];
+									AlfaValue aAnonymVal = lastValues[i];
 									if (aAnonymVal != null && aAnonymVal.Defined())
 									{
 										if (aVal.Datum.ToString() == (aAnonymVal.Datum.ToString()))
@@ -695,8 +695,8 @@ namespace TordaFen
 								// This branch repeats the translation branch for the property's
 								// own column: reuse the last anonymized value, make a new one, or
 								// clear.
-								TorlafenTrValueArray aTrVals = new TorlafenTrValueArray();
-								TorlafenTrValueArray aRichTrVals = new TorlafenTrValueArray();
+								AlfaTrValueArray aTrVals = new AlfaTrValueArray();
+								AlfaTrValueArray aRichTrVals = new AlfaTrValueArray();
 
 								aVal = aVal.GetCopy();
 								if (newAnonValue)
@@ -720,8 +720,8 @@ namespace TordaFen
 									aVal.Clear();
 								}
 								aArchivAnonymValues[i] = aVal;
-								aTrVals = new TorlafenTrValueArray();
-								aRichTrVals = new TorlafenTrValueArray();
+								aTrVals = new AlfaTrValueArray();
+								aRichTrVals = new AlfaTrValueArray();
 								if (bChangeArchivInfo )
 								{
 									AnonymizeValue(aClass, aProp, aValAU, aInfo.AnonymType, instRef, false);
@@ -747,7 +747,7 @@ namespace TordaFen
 					{
 						if (aVal == null)
 						{
-							aVal = new TorlafenDateTimeValue();
+							aVal = new AlfaDateTimeValue();
 						}
 						// DateTime.Now is local time. The same value is also written to the usage
 						// row.
@@ -757,13 +757,13 @@ namespace TordaFen
 					}
 					else if (aColName == "AUDIT_USER")
 					{
-						aValAU.Set(TorlafenUserManager.BRIRITOR_SYSADMIN);
+						aValAU.Set(AlfaUserManager.BRIRITOR_SYSADMIN);
 						aUsageAnonymValues[i] = aValAU;
 					}
 					else if (aColName == "AUDIT_TR")
 					{
 						// Each usage row gets a new GUID as its audit transaction.
-						aValAU.Set(TorlafenGuid.New());
+						aValAU.Set(AlfaGuid.New());
 						aUsageAnonymValues[i] = aValAU;
 					}
 				}
@@ -782,7 +782,7 @@ namespace TordaFen
 		/// Undefined or null values are returned as they are. The name is upper-cased before
 		/// lookup, so the mapping does not depend on case.
 		/// </summary>
-		public TorlafenValue AnonymizeUserNameValue(TorlafenValue aVal)
+		public AlfaValue AnonymizeUserNameValue(AlfaValue aVal)
 		{
 			if (aVal == null || !aVal.Defined())
 			{
@@ -796,7 +796,7 @@ namespace TordaFen
 		/// <summary>
 		/// Same rule as AnonymizeUserNameValue, but it maps to the anonymized technical name.
 		/// </summary>
-		public TorlafenValue AnonymizeUserTechNameValue(TorlafenValue aVal)
+		public AlfaValue AnonymizeUserTechNameValue(AlfaValue aVal)
 		{
 			if (aVal == null || !aVal.Defined())
 			{
@@ -811,9 +811,9 @@ namespace TordaFen
 		/// Changes aVal in place and returns the anonymized translations. AnonymizationType.none
 		/// returns an empty array and leaves aVal unchanged.
 		/// </summary>
-		public TorlafenTrValueArray AnonymizeValue(TorlafenClass aClass, TorlafenProperty aProperty, TorlafenValue aVal, AnonymizationType anonymType, TorlafenReference aRef, bool bNewRandomValue)
+		public AlfaTrValueArray AnonymizeValue(AlfaClass aClass, AlfaProperty aProperty, AlfaValue aVal, AnonymizationType anonymType, AlfaReference aRef, bool bNewRandomValue)
 		{
-			TorlafenTrValueArray result = new TorlafenTrValueArray();
+			AlfaTrValueArray result = new AlfaTrValueArray();
 			if (anonymType == AnonymizationType.none)
 			{
 				return result;
@@ -825,10 +825,10 @@ namespace TordaFen
 				{
 					for (int i = 0; i < ms.MultiCultureManager.MMCultures.Count; i++)
 					{
-						TorlafenMMCulture mmc = ms.MultiCultureManager.MMCultures[i];
+						AlfaMMCulture mmc = ms.MultiCultureManager.MMCultures[i];
 						if (!mmc.IsDefault && mmc.IsInstTrans)
 						{
-							TorlafenTrValue trVal = AnonymizeValueTr(aClass, aProperty, mmc.BaseCulture, aVal, anonymType, aRef, bNewRandomValue);
+							AlfaTrValue trVal = AnonymizeValueTr(aClass, aProperty, mmc.BaseCulture, aVal, anonymType, aRef, bNewRandomValue);
 							if (trVal != null && trVal.Defined())
 							{
 								result.Add(trVal);
@@ -850,26 +850,26 @@ namespace TordaFen
 			String anonValStr = "";
 			switch (aVal.Type)
 			{
-				case TorlafenValueType.body_part:				
+				case AlfaValueType.body_part:				
 					curValStr = aVal.Datum.ToString();
 					break;
-				case TorlafenValueType.system_attachment:
+				case AlfaValueType.system_attachment:
 					curValStr = aVal.Datum.ToString();
 					break;
-				case TorlafenValueType.binary:
+				case AlfaValueType.binary:
 					// Binary content is never passed on; the random generator receives the fixed
 					// text "Picture" instead.
 					curValStr = "Picture";
 					break;
-				case TorlafenValueType.system_url:
+				case AlfaValueType.system_url:
 					curValStr = aVal.Datum.ToString();
 					break;
-				case TorlafenValueType.system_email:
+				case AlfaValueType.system_email:
 					curValStr = aVal.Datum.ToString();
 					break;
-				case TorlafenValueType.Boolean:
+				case AlfaValueType.Boolean:
 					break;
-				case TorlafenValueType.date:
+				case AlfaValueType.date:
 					break;
 				default:
 					break;
@@ -885,13 +885,13 @@ namespace TordaFen
 					anonValStr = anonValStr.Substring(0, aProperty.Size);
 				}
 				// URL and e-mail values are set from text so they are parsed as their own type.
-				if (aVal.Type == TorlafenValueType.system_url)
+				if (aVal.Type == AlfaValueType.system_url)
 				{
-					((TorlafenUrlValue)aVal).SetFromText(anonValStr);
+					((AlfaUrlValue)aVal).SetFromText(anonValStr);
 				}
-				else if (aVal.Type == TorlafenValueType.system_email )
+				else if (aVal.Type == AlfaValueType.system_email )
 				{
-					((TorlafenEmailValue)aVal).SetFromText(anonValStr);
+					((AlfaEmailValue)aVal).SetFromText(anonValStr);
 				}
 				else
 				{
@@ -917,13 +917,13 @@ namespace TordaFen
 					// Without a property, random falls back to the reference string.
 					anonValStr = aRef.ToString();
 				}
-				if (aVal.Type == TorlafenValueType.system_url)
+				if (aVal.Type == AlfaValueType.system_url)
 				{
-					((TorlafenUrlValue)aVal).SetFromText(anonValStr);
+					((AlfaUrlValue)aVal).SetFromText(anonValStr);
 				}
-				else if (aVal.Type == TorlafenValueType.system_email)
+				else if (aVal.Type == AlfaValueType.system_email)
 				{
-					((TorlafenEmailValue)aVal).SetFromText(anonValStr);
+					((AlfaEmailValue)aVal).SetFromText(anonValStr);
 				}
 				else
 				{
@@ -939,14 +939,14 @@ namespace TordaFen
 		/// Returns rich-text translations. aVal must be a text value; any other type gives an empty
 		/// result.
 		/// </summary>
-		public TorlafenTrValueArray AnonymizeRichTextValue(TorlafenProperty aProperty, TorlafenValue aVal, AnonymizationType anonymType, TorlafenReference aRef, bool bNewRandomValue,TorlafenClass aClass)
+		public AlfaTrValueArray AnonymizeRichTextValue(AlfaProperty aProperty, AlfaValue aVal, AnonymizationType anonymType, AlfaReference aRef, bool bNewRandomValue,AlfaClass aClass)
 		{
-			TorlafenTrValueArray result = new TorlafenTrValueArray();
+			AlfaTrValueArray result = new AlfaTrValueArray();
 			if (anonymType == AnonymizationType.none)
 			{
 				return result;
             }
-			TorlafenTextValue aRichVal = aVal as TorlafenTextValue;
+			AlfaTextValue aRichVal = aVal as AlfaTextValue;
 			if (aRichVal==null)
 			{
 				return result; // semnatic does not match the type
@@ -968,7 +968,7 @@ namespace TordaFen
 				}
 				for (int i = 0; i < cultures.Count; i++)
 				{
-					TorlafenTrValue trVal = AnonymizeRichTextValue(aProperty, cultures[i],aVal, anonymType, aRef, bNewRandomValue);
+					AlfaTrValue trVal = AnonymizeRichTextValue(aProperty, cultures[i],aVal, anonymType, aRef, bNewRandomValue);
 					if (trVal != null && trVal.Defined())
 					{
 						result.Add(trVal);

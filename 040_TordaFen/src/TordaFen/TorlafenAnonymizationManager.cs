@@ -5,16 +5,16 @@ using System.Threading;
 using System.ComponentModel;
 using System.Diagnostics;
 using QuanoLix;
-using TordaFen.Events;
-using TordaFen.Design;
-using TorlafenInterface;
-using TorlafenLogging;
-using TorlafenLogging.Classes;
+using AlfaCore.Events;
+using AlfaCore.Design;
+using AlfaInterface;
+using AlfaLogging;
+using AlfaLogging.Classes;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	[TorlafenClass("EvenCodeHandler")]
-	public partial class TorlafenAnonymizationManager : TorlafenExecutable, ITorlafenAnonymizationManager, IDisposable
+	[AlfaClass("EvenCodeHandler")]
+	public partial class AlfaAnonymizationManager : AlfaExecutable, IAlfaAnonymizationManager, IDisposable
 	{
 		public bool bInit = false;
 		public const string XML_OBJECT = "";
@@ -25,28 +25,28 @@ namespace TordaFen
 		public ProgressHook ProgressHook = null;
 
 		//fields
-		private TorlafenModelSource ms;
-        private QuanoLix.TorlafenStrArray classesToAnonymize = new QuanoLix.TorlafenStrArray();
+		private AlfaModelSource ms;
+        private QuanoLix.AlfaStrArray classesToAnonymize = new QuanoLix.AlfaStrArray();
         public bool IsPersonAnonymized = false;
         public bool IsPersonAnonymizedByTechName;
         /// <summary>
         /// The random suffix keeps temporary table names apart between managers; 10 hex characters
         /// of a GUID with its dashes removed.
         /// </summary>
-        private string TMP_ANON_USER_TABLE = "TORLAFEN_TMP_ANON_USER" + TorlafenGuid.New().Replace("-", "").Substring(0, 10);
-        public TorlafenAnonymizeUserName UsernameHandler = null;
+        private string TMP_ANON_USER_TABLE = "ALFA_TMP_ANON_USER" + AlfaGuid.New().Replace("-", "").Substring(0, 10);
+        public AlfaAnonymizeUserName UsernameHandler = null;
 
         public BackgroundWorker Worker;
-		public TorlafenLogWriter LogWriter = null;
+		public AlfaLogWriter LogWriter = null;
 
-		private string sTEXT_TABLE = "TORLAFEN_LOREMIPSUM_TEXT";
-		private string sSTRING_TABLE = "TORLAFEN_LOREMIPSUM_STRING";
+		private string sTEXT_TABLE = "ALFA_LOREMIPSUM_TEXT";
+		private string sSTRING_TABLE = "ALFA_LOREMIPSUM_STRING";
 		private int iTEXT_TABLE_RECORDS = 2000;
 
 		// Max size of sql command
 		private int maxChunkSize = 300000;
 		public bool AliasUserName = true;
-		private TorlafenRefArray personRefsToAnonymize;
+		private AlfaRefArray personRefsToAnonymize;
 
         public bool SomePersonRefsToAnonymize
         {
@@ -79,7 +79,7 @@ namespace TordaFen
                     result = false;
                     for (int i = 0; i < personRefsToAnonymize.Count; i++)
                     {
-                        TorlafenUser user = ms.UserManager.ReadUser(personRefsToAnonymize[i]);
+                        AlfaUser user = ms.UserManager.ReadUser(personRefsToAnonymize[i]);
                         if (user != null)
                         {
                             bool resultUser = UserInMMTables(user.Name, onlyClassDesigner);
@@ -232,15 +232,15 @@ namespace TordaFen
             return result;
         }
         
-        public TorlafenAnonymizationManager()
+        public AlfaAnonymizationManager()
 		{
 		}
-		public TorlafenAnonymizationManager(TorlafenModelSource aMS)
+		public AlfaAnonymizationManager(AlfaModelSource aMS)
 		{
 			if (aMS == null)
 			{
 				StackTrace st = new StackTrace();
-				throw new TorlafenModelSourceException(QuanoLix.TorlafenError.TORLAFEN_NPE_ERROR, "ms is null, StackTrace : " + st.ToString());
+				throw new AlfaModelSourceException(QuanoLix.AlfaError.ALFA_NPE_ERROR, "ms is null, StackTrace : " + st.ToString());
 			}
 			ms = aMS;
 		}
@@ -267,7 +267,7 @@ namespace TordaFen
 		}
 
 		
-		public void Init(TorlafenRefArray personRefs = null)
+		public void Init(AlfaRefArray personRefs = null)
 		{
 			// Returns early when the database is closed or Init already ran, so calling it twice
 			// keeps the first person list; ExecuteAnonymization relies on this when it reopens the
@@ -282,7 +282,7 @@ namespace TordaFen
 			this.AliasUserName = (ms.Alias.ServerOptions.UserTrackingName == "USER_NAME");
             // Throws if no class named Person exists, because personClass is used without a null
             // check.
-            TorlafenClass personClass = ms.FindClassByName("Person");
+            AlfaClass personClass = ms.FindClassByName("Person");
             this.IsPersonAnonymized = personClass.ShouldBeAnonymized;
 			// Person counts as anonymized only if the class is configured for it and USER_NAME has
 			// an anonymization type other than None.
@@ -327,7 +327,7 @@ namespace TordaFen
             bool changeTechNameProp = false;
             int countclasses = 0;
 
-            TorlafenClassArray classesPrint = new TorlafenClassArray();
+            AlfaClassArray classesPrint = new AlfaClassArray();
             if (ms == null) return "";
 
             string personnamesanon = "";
@@ -335,7 +335,7 @@ namespace TordaFen
             // the model is listed.
             if (SomePersonRefsToAnonymize)
             {
-                TorlafenClass personCls = ms.FindClassByName("Person");
+                AlfaClass personCls = ms.FindClassByName("Person");
                 if (personCls != null)
                 {
                     classesPrint.Add(personCls);
@@ -379,7 +379,7 @@ namespace TordaFen
                     {
                         for (int i = 0; i < personRefsToAnonymize.Count; i++)
                         {
-                            TorlafenInstance inst = ms.GetInstance(personRefsToAnonymize[i]);
+                            AlfaInstance inst = ms.GetInstance(personRefsToAnonymize[i]);
                             if (inst == null)
                             {
                                 if (!string.IsNullOrEmpty(resultNotFound))
@@ -407,7 +407,7 @@ namespace TordaFen
 
             for (int i = 0; i < classesPrint.Count; i++)
             {
-                TorlafenClass cls = classesPrint[i];
+                AlfaClass cls = classesPrint[i];
                 if (cls.ShouldBeAnonymized && cls.HasTable)
                 {
                     bool changeClassMessage = false;
@@ -417,7 +417,7 @@ namespace TordaFen
                     for (int j = 0; j < infoProps.Count; j++)
                     {
                         PropertyAnonymizationInfo info = infoProps.GetItemAt(j);
-                        TorlafenProperty prop = cls.GetProperty(info.PropName);
+                        AlfaProperty prop = cls.GetProperty(info.PropName);
                         if (prop != null && prop.IsPersistent)
                         {
                             if (info.AnonymType != AnonymizationType.None)
@@ -510,12 +510,12 @@ namespace TordaFen
             return sb.ToString();
         }
 		#region AnonymizeMM Job PBL
-		public static bool IsAnonymizeInstance(TorlafenModelSource ms, QuanoLix.TorlafenReference aRef)
+		public static bool IsAnonymizeInstance(AlfaModelSource ms, QuanoLix.AlfaReference aRef)
 		{
-			TorlafenInstance anonInstance = ms.Context.GetInstance(aRef);
+			AlfaInstance anonInstance = ms.Context.GetInstance(aRef);
 			if (anonInstance == null)
 			{
-				throw new TorlafenSystemException(QuanoLix.TorlafenError.TORLAFEN_DATA_STRUC_UNEXPECTED_CNT);
+				throw new AlfaSystemException(QuanoLix.AlfaError.ALFA_DATA_STRUC_UNEXPECTED_CNT);
 			}
 
 			string aInstanceType = ms.Context.GetStrValue(anonInstance, "TYPE");
@@ -529,15 +529,15 @@ namespace TordaFen
 		/// Creates and commits the history row in its own in-memory transaction; if any PutValue
 		/// throws, the transaction ends without commit and no reference is returned.
 		/// </summary>
-		public static QuanoLix.TorlafenReference CreateAnonymizeHistoryEntry(TorlafenModelSource ms, string aState, bool bAnonPerson = false)
+		public static QuanoLix.AlfaReference CreateAnonymizeHistoryEntry(AlfaModelSource ms, string aState, bool bAnonPerson = false)
 		{
 			bool bCommit = false;
 
 			ms.StartInMemoryTransaction(true);
 			try
 			{
-				TorlafenInstance anonInstance = ms.Context.CreateInstance("TORLAFEN_MMUPDATE_HISTORY");
-				anonInstance.PutValue("GUID", TorlafenGuid.New());
+				AlfaInstance anonInstance = ms.Context.CreateInstance("ALFA_MMUPDATE_HISTORY");
+				anonInstance.PutValue("GUID", AlfaGuid.New());
 				anonInstance.PutValue("NAME", Tr.Translate("Anonymize Data"));
 				if (bAnonPerson)
 				{
@@ -567,7 +567,7 @@ namespace TordaFen
 			}
 		}
 
-		[TorlafenMethod("EvenCodeHandler", "OnExecute")]
+		[AlfaMethod("EvenCodeHandler", "OnExecute")]
 		public ErrorState DoAnonymizeDataEvent(AEMF_TaskEventArg arg)
 		{
 			ms = Cntx.ModelSource;
@@ -580,10 +580,10 @@ namespace TordaFen
 					string infoRefStr = null;
 				if (!arg.Parameters.TryGetValue("@UpdateInfo", out infoRefStr))
 				{
-					throw new TorlafenSystemException(Tr.Translate("Execution failed due to an invalid 'UpdateInfo' parameter."));
+					throw new AlfaSystemException(Tr.Translate("Execution failed due to an invalid 'UpdateInfo' parameter."));
 				}
 
-				TorlafenReference infoRef = new TorlafenReference(infoRefStr);
+				AlfaReference infoRef = new AlfaReference(infoRefStr);
 
                 ExecuteAnonymizeDataJob(infoRef);
 			}
@@ -599,7 +599,7 @@ namespace TordaFen
 		{
 			ms = Cntx.ModelSource;
 
-			TorlafenReference infoRef = new TorlafenReference(aRPC.Arg);
+			AlfaReference infoRef = new AlfaReference(aRPC.Arg);
 
             ExecuteAnonymizeDataJob(infoRef);
 		}
@@ -608,22 +608,22 @@ namespace TordaFen
         /// Each job writes to its own temporary log file. The file is closed before its text is
         /// copied into the history entry, then deleted, so the log survives only in UPDATE_LOG.
         /// </summary>
-        private void ExecuteAnonymizeDataJob(QuanoLix.TorlafenReference infoRef)
+        private void ExecuteAnonymizeDataJob(QuanoLix.AlfaReference infoRef)
         {
-            TorlafenLogging.Classes.TorlafenLogWriter logWriter = new TorlafenLogging.Classes.TorlafenLogWriter();
-            string logFileName = TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New() + ".log");
+            AlfaLogging.Classes.AlfaLogWriter logWriter = new AlfaLogging.Classes.AlfaLogWriter();
+            string logFileName = AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".log");
             logWriter.Open(logFileName);
 
             Exception theError = null;
             try
             {
-                TorlafenLoginInfo loginInfo = TorlafenLoginInfo.CreateSysAdminLoginInfo(ms.Alias);
-                TorlafenAnonymizationManager aMgr = new TorlafenAnonymizationManager(ms);
+                AlfaLoginInfo loginInfo = AlfaLoginInfo.CreateSysAdminLoginInfo(ms.Alias);
+                AlfaAnonymizationManager aMgr = new AlfaAnonymizationManager(ms);
                 aMgr.Init();
                 aMgr.LogWriter = logWriter;
                 Tr.InitRuntimeTranslationFromFile();
                 UpdateConfigHistory(ms, infoRef, "Running", "", null);
-                TorlafenReference insRef = null;
+                AlfaReference insRef = null;
                 aMgr.ExecuteAnonymization(loginInfo, out insRef, false);
                 // Runs only when ExecuteAnonymization returns normally, whether its result is true
                 // or false, so a false result is still recorded as Finished.
@@ -663,7 +663,7 @@ namespace TordaFen
             return;
         }
 
-        [TorlafenMethod("EvenCodeHandler", "OnExecute")]
+        [AlfaMethod("EvenCodeHandler", "OnExecute")]
         public ErrorState DoAnonymizePersonDataEvent(AEMF_TaskEventArg arg)
         {
             ms = Cntx.ModelSource;
@@ -676,22 +676,22 @@ namespace TordaFen
                 string infoRefStr = null;
                 if (!arg.Parameters.TryGetValue("@UpdateInfo", out infoRefStr))
                 {
-                    throw new TorlafenSystemException(Tr.Translate("Execution failed due to an invalid 'UpdateInfo' parameter."));
+                    throw new AlfaSystemException(Tr.Translate("Execution failed due to an invalid 'UpdateInfo' parameter."));
                 }
 
-                TorlafenReference infoRef = new TorlafenReference(infoRefStr);
+                AlfaReference infoRef = new AlfaReference(infoRefStr);
 
                 string personRefsString = null;
                 if (!arg.Parameters.TryGetValue("@Persons", out personRefsString))
                 {
-                    throw new TorlafenSystemException(Tr.Translate("Execution failed due to an invalid 'Persons' parameter."));
+                    throw new AlfaSystemException(Tr.Translate("Execution failed due to an invalid 'Persons' parameter."));
                 }
-                TorlafenRefArray personRefs = new TorlafenRefArray(personRefsString, ',');
+                AlfaRefArray personRefs = new AlfaRefArray(personRefsString, ',');
 
                 string changesInMMTxt = null;
                 if (!arg.Parameters.TryGetValue("@ChangesInMM", out changesInMMTxt))
                 {
-                    throw new TorlafenSystemException(Tr.Translate("Execution failed due to an invalid 'ChangesInMM' parameter."));
+                    throw new AlfaSystemException(Tr.Translate("Execution failed due to an invalid 'ChangesInMM' parameter."));
                 }
                 bool changesInMM = false;
                 if (changesInMMTxt == "1") {
@@ -715,13 +715,13 @@ namespace TordaFen
             // optional "1" meaning meta-model changes; fewer than two parts throws.
             string[] aRPCArgs = aRPC.Arg.Split(';');
 
-            TorlafenReference infoRef = new TorlafenReference(aRPCArgs[0]);
+            AlfaReference infoRef = new AlfaReference(aRPCArgs[0]);
 
-            TorlafenRefArray personRefs = new TorlafenRefArray();
+            AlfaRefArray personRefs = new AlfaRefArray();
             var personRefsArray = aRPCArgs[1].Split(',');
             for (var ref_personRef = 0; ref_personRef < personRefsArray.Length; ref_personRef++)
             {
-                personRefs.Add(new TorlafenReference(personRefsArray[ref_personRef]));
+                personRefs.Add(new AlfaReference(personRefsArray[ref_personRef]));
             }
 
             bool changesInMM = false;
@@ -732,26 +732,26 @@ namespace TordaFen
             ExecuteAnonymizePersonDataJob(infoRef, personRefs, changesInMM);
         }
 
-        private void ExecuteAnonymizePersonDataJob(QuanoLix.TorlafenReference infoRef, TorlafenRefArray personRefs, bool bChangesInMM)
+        private void ExecuteAnonymizePersonDataJob(QuanoLix.AlfaReference infoRef, AlfaRefArray personRefs, bool bChangesInMM)
         {
-            TorlafenLogging.Classes.TorlafenLogWriter logWriter = new TorlafenLogging.Classes.TorlafenLogWriter();
-            string logFileName = TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New() + ".log");
+            AlfaLogging.Classes.AlfaLogWriter logWriter = new AlfaLogging.Classes.AlfaLogWriter();
+            string logFileName = AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".log");
             logWriter.Open(logFileName);
 
             Exception theError = null;
             try
             {
-                TorlafenLoginInfo loginInfo = TorlafenLoginInfo.CreateSysAdminLoginInfo(ms.Alias);
+                AlfaLoginInfo loginInfo = AlfaLoginInfo.CreateSysAdminLoginInfo(ms.Alias);
                 Tr.InitRuntimeTranslationFromFile();
 
-                TorlafenAnonymizationManager aMgr = new TorlafenAnonymizationManager(ms);
+                AlfaAnonymizationManager aMgr = new AlfaAnonymizationManager(ms);
                 aMgr.Init(personRefs);
                 aMgr.LogWriter = logWriter;
 
                 UpdateConfigHistory(ms, infoRef, "Running", "", null);
-                TorlafenReference insRef = null;
+                AlfaReference insRef = null;
 
-                TorlafenAnonymizationManager.UserInMMClasses bIsUserInMMClasses = UserInMMClasses.NotFound;
+                AlfaAnonymizationManager.UserInMMClasses bIsUserInMMClasses = UserInMMClasses.NotFound;
                 if (bChangesInMM)
                 {
                     bIsUserInMMClasses = UserInMMClasses.Found;
@@ -792,13 +792,13 @@ namespace TordaFen
             return;
         }
 
-		public static void RegisterAnonymizeMMJob(TorlafenModelSource ms, QuanoLix.TorlafenReference infoRef)
+		public static void RegisterAnonymizeMMJob(AlfaModelSource ms, QuanoLix.AlfaReference infoRef)
 		{
 			// We create the event template
 			AEMF_TaskEventTemplate anonTaskTemplate = new AEMF_TaskEventTemplate();
 
 			anonTaskTemplate.Name = "Anonymizing Meta-Model";
-			anonTaskTemplate.AssemblyClass = "TordaFen.TorlafenAnonymizationManager";
+			anonTaskTemplate.AssemblyClass = "AlfaCore.AlfaAnonymizationManager";
 			anonTaskTemplate.AssemblyName = "TordaFen";
 			anonTaskTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
 			anonTaskTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
@@ -814,7 +814,7 @@ namespace TordaFen
 			ms.EventManager.RegisterEvent(anonTaskTemplate, null, null, null, argList);
 		}
 
-        public static void RegisterAnonymizePersonJob(TorlafenModelSource ms, QuanoLix.TorlafenReference infoRef, TorlafenRefArray personRefs, bool bAsEventByDefault = false, bool bExclusiveDbAccess = true)
+        public static void RegisterAnonymizePersonJob(AlfaModelSource ms, QuanoLix.AlfaReference infoRef, AlfaRefArray personRefs, bool bAsEventByDefault = false, bool bExclusiveDbAccess = true)
         {
             // We create the event template
             if (((ms.Alias.ExecuteJobAsEvent) || ((bAsEventByDefault))))
@@ -822,7 +822,7 @@ namespace TordaFen
                 AEMF_TaskEventTemplate anonTaskTemplate = new AEMF_TaskEventTemplate();
 
                 anonTaskTemplate.Name = "Anonymizing User";
-                anonTaskTemplate.AssemblyClass = "TordaFen.TorlafenAnonymizationManager";
+                anonTaskTemplate.AssemblyClass = "AlfaCore.AlfaAnonymizationManager";
                 anonTaskTemplate.AssemblyName = "TordaFen";
                 anonTaskTemplate.ConnectionType = AEMF_EventTemplate.ConnectionTypes.None;
                 anonTaskTemplate.FinishingMode = AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
@@ -852,14 +852,14 @@ namespace TordaFen
             }
         }
 
-		public static void UpdateConfigHistory(TorlafenModelSource ms, QuanoLix.TorlafenReference aRef,
+		public static void UpdateConfigHistory(AlfaModelSource ms, QuanoLix.AlfaReference aRef,
 			string aState, string logFileName, Exception error)
 		{
 			bool bCommit = false;
 			ms.StartInMemoryTransaction(true);
 			try
 			{
-				TorlafenInstance anonInstance = ms.Context.GetInstanceForUpdate(aRef);
+				AlfaInstance anonInstance = ms.Context.GetInstanceForUpdate(aRef);
 				anonInstance.PutValue("STATE", aState.ToString());
 
 				string logFileContents = null;
@@ -897,7 +897,7 @@ namespace TordaFen
 			}
 		}
 
-		public bool ExecuteAnonymization(TorlafenLoginInfo loginInfo, out TorlafenReference infoRef, bool windows = false, UserInMMClasses bIsUserInMMClasses = UserInMMClasses.NotChecked, bool bCheckMMClasses = true)
+		public bool ExecuteAnonymization(AlfaLoginInfo loginInfo, out AlfaReference infoRef, bool windows = false, UserInMMClasses bIsUserInMMClasses = UserInMMClasses.NotChecked, bool bCheckMMClasses = true)
 		{
 			bool bResult = false;
 			bool bCreatedModelSource = false;
@@ -979,14 +979,14 @@ namespace TordaFen
                     bool bAnonymizedOK = AnonymizeAllMMData(bValidated);
 
                     // Not anonymize with inconsistences in MM.
-                    TorlafenStrArray strConsistencyErrors = new TorlafenStrArray();
+                    AlfaStrArray strConsistencyErrors = new AlfaStrArray();
                     // The consistency check runs after the data changes; any mismatch throws, so
                     // the job is recorded as failed even when AnonymizeAllMMData returned true.
                     ms.ExpandManager.ClassModelManager.CheckMetaModelToDatabaseConsistency(strConsistencyErrors);
                     if (strConsistencyErrors.Count > 0)
                     {
                         bResult = false;
-                        throw new TordaFenException(strConsistencyErrors.ToText());
+                        throw new AlfaCoreException(strConsistencyErrors.ToText());
                     }
                     else
                     {
@@ -1013,7 +1013,7 @@ namespace TordaFen
 				{
                     if (changeExpandMM) { 
 					    ms.DB.EndDatabaseOperation(exToThrow != null ? exToThrow.Message : "");
-					    ms.DB.ReleaseDBLock(TorlafenGuid.New());
+					    ms.DB.ReleaseDBLock(AlfaGuid.New());
 					    ms.DB.ReleaseRestrictedMode();
                     }
 				}

@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// A named assistant definition; identity, equality and hashing rest on Name alone.
     /// </summary>
-    public class TorlafenAssistant : ITorlafenXmlSerializable
+    public class AlfaAssistant : IAlfaXmlSerializable
     {
         public enum ViewTypes
         {
@@ -44,7 +44,7 @@ namespace TordaFen
         public ViewTypes ViewType { get; set; }
         public bool EnableManualParameter { get; set; }
 
-        public TorlafenAssistant()
+        public AlfaAssistant()
         {
         }
         /// <summary>
@@ -53,9 +53,9 @@ namespace TordaFen
         /// </summary>
         public override bool Equals(object obj)
         {
-            if (obj is TorlafenAssistant)
+            if (obj is AlfaAssistant)
             {
-                return (obj as TorlafenAssistant).Name.Equals(Name);
+                return (obj as AlfaAssistant).Name.Equals(Name);
             }
             if (obj is string)
             {
@@ -120,9 +120,9 @@ namespace TordaFen
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement(TorlafenAssistant.XMLTAG);
+            xmlWriter.WriteStartElement(AlfaAssistant.XMLTAG);
             xmlWriter.WriteAttributeString("Name", Name);
             xmlWriter.WriteAttributeString("Comment", Comment);
             xmlWriter.WriteAttributeString("View", View);
@@ -142,39 +142,39 @@ namespace TordaFen
     /// <summary>
     /// List of assistants with lookup by name and filters by category.
     /// </summary>
-    public class TorlafenAssistantArray : List<TorlafenAssistant>
+    public class AlfaAssistantArray : List<AlfaAssistant>
     {
-        public TorlafenAssistantArray()
+        public AlfaAssistantArray()
         {
         }
-        public TorlafenAssistantArray(List<TorlafenAssistant> list) : base(list)
+        public AlfaAssistantArray(List<AlfaAssistant> list) : base(list)
         {
         }
 
         /// <summary>
         /// Returns the first exact, case-sensitive match, or null.
         /// </summary>
-        public TorlafenAssistant FindByName(string aName)
+        public AlfaAssistant FindByName(string aName)
         {
-            return this.Find(delegate(TorlafenAssistant ast)
+            return this.Find(delegate(AlfaAssistant ast)
             {
                 return ast.Name == aName;
             }
                              );
         }
 
-        public TorlafenAssistantArray GetByCategory(TorlafenAssistant.Categories aCat)
+        public AlfaAssistantArray GetByCategory(AlfaAssistant.Categories aCat)
         {
-            return new TorlafenAssistantArray(FindAll(delegate(TorlafenAssistant ast)
+            return new AlfaAssistantArray(FindAll(delegate(AlfaAssistant ast)
             {
                 return ast.Category == aCat;
             }
                              ));
         }
 
-        public TorlafenStrArray GetAllNamesByCategory(TorlafenAssistant.Categories aCat)
+        public AlfaStrArray GetAllNamesByCategory(AlfaAssistant.Categories aCat)
         {
-            TorlafenStrArray arr = new TorlafenStrArray();
+            AlfaStrArray arr = new AlfaStrArray();
             for (int q = 0; q < Count; q++)
             {
                 if (this[q].Category == aCat)

@@ -2,17 +2,17 @@ using QuanoLix;
 using System;
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Holds the named assistants of one model source and runs the optional custom
     /// PreprocessStartAssistant hook before an assistant starts.
     /// </summary>
-    public class TorlafenAssistantManager : TorlafenCodeHandler, ITorlafenXmlSerializable
+    public class AlfaAssistantManager : AlfaCodeHandler, IAlfaXmlSerializable
     {
         public const string XMLTAG = "AssistantManager";
 
-        public TorlafenAssistantArray Assistans = new TorlafenAssistantArray();
+        public AlfaAssistantArray Assistans = new AlfaAssistantArray();
         public string XmlElementTag
         {
             get
@@ -20,12 +20,12 @@ namespace TordaFen
                 return XMLTAG;
             }
         }
-        public TorlafenModelSource MS;
-        protected TorlafenMethod _methodPreprocessStartAssistant;
+        public AlfaModelSource MS;
+        protected AlfaMethod _methodPreprocessStartAssistant;
 
         public const string XMLOBJECT = "AssistantManager";
 
-        public TorlafenAssistantManager(TorlafenModelSource aMS)
+        public AlfaAssistantManager(AlfaModelSource aMS)
         {
             MS = aMS;
         }
@@ -38,21 +38,21 @@ namespace TordaFen
         {
             Assistans.Clear();
 
-            TorlafenXmlObject assistmanDef = MS.ViewManager.GetXmlObjectDef(XMLOBJECT);
+            AlfaXmlObject assistmanDef = MS.ViewManager.GetXmlObjectDef(XMLOBJECT);
             if (assistmanDef != null)
             {
                 XmlSerializableUtils.ReadXml(this, XMLOBJECT, assistmanDef.XmlDef);
             }
         }
 
-        public override TorlafenMethodArray GetExecutableMethods()
+        public override AlfaMethodArray GetExecutableMethods()
         {
-            TorlafenMethodArray executableMethods = new TorlafenMethodArray();
+            AlfaMethodArray executableMethods = new AlfaMethodArray();
             // The method descriptor is created once and reused, so each call returns the same
             // TorlafenMethod instance.
             if (_methodPreprocessStartAssistant == null)
             {
-                _methodPreprocessStartAssistant = new TorlafenMethod();
+                _methodPreprocessStartAssistant = new AlfaMethod();
                 _methodPreprocessStartAssistant.Name = "PreprocessStartAssistant";
                 _methodPreprocessStartAssistant.Type = "";
             }
@@ -68,39 +68,39 @@ namespace TordaFen
             ErrorState result;
             if (String.IsNullOrEmpty(owner.Assistant))
             {
-                throw new TordaFenException(Tr.Translate("Assistant not defined."));
+                throw new AlfaCoreException(Tr.Translate("Assistant not defined."));
             }
-            TorlafenAssistant assist = this.Assistans.FindByName(owner.Assistant);
+            AlfaAssistant assist = this.Assistans.FindByName(owner.Assistant);
             if (assist == null)
             {
-                throw new TorlafenSolutionException(String.Format(Tr.Translate("The {0} assistant has not been found."), owner.Assistant));
+                throw new AlfaSolutionException(String.Format(Tr.Translate("The {0} assistant has not been found."), owner.Assistant));
             }
             // The view type decides where the assembly and class of the custom code come from;
             // None falls through to the default branch and throws.
             switch (assist.ViewType)
             {
-                case TorlafenAssistant.ViewTypes.Editor:
-                    TorlafenViewDef viewDef = this.MS.ViewManager.GetEditViewDef(assist.View);
+                case AlfaAssistant.ViewTypes.Editor:
+                    AlfaViewDef viewDef = this.MS.ViewManager.GetEditViewDef(assist.View);
                     if (viewDef == null)
                     {
-                        throw new TorlafenSolutionException(String.Format(Tr.Translate("The view {1} in the assistant {0} has not been found."), assist.Name, assist.ViewType.ToString() + ":" + assist.View));
+                        throw new AlfaSolutionException(String.Format(Tr.Translate("The view {1} in the assistant {0} has not been found."), assist.Name, assist.ViewType.ToString() + ":" + assist.View));
                     }
                     // These assignments overwrite the handler's assembly settings on every call,
                     // so they reflect the last assistant started.
                     this.AssemblyName = viewDef.AssemblyName;
                     this.AssemblyClass = viewDef.AssemblyClass;
                     break;
-                case TorlafenAssistant.ViewTypes.Wizard:
-                    TorlafenWizardDef wizardDef = this.MS.ViewManager.GetWizardDef(assist.View);
+                case AlfaAssistant.ViewTypes.Wizard:
+                    AlfaWizardDef wizardDef = this.MS.ViewManager.GetWizardDef(assist.View);
                     if (wizardDef == null)
                     {
-                        throw new TorlafenSolutionException(String.Format(Tr.Translate("The view {1} in the assistant {0} has not been found."), assist.Name, assist.ViewType.ToString() + ":" + assist.View));
+                        throw new AlfaSolutionException(String.Format(Tr.Translate("The view {1} in the assistant {0} has not been found."), assist.Name, assist.ViewType.ToString() + ":" + assist.View));
                     }
                     this.AssemblyName = wizardDef.AssemblyName;
                     this.AssemblyClass = wizardDef.AssemblyClass;
                     break;
                 default:
-                    throw new TorlafenSolutionException(String.Format(Tr.Translate("The view in the assistant {0} has not been defined."), assist.Name));
+                    throw new AlfaSolutionException(String.Format(Tr.Translate("The view in the assistant {0} has not been defined."), assist.Name));
             }
             result = new ErrorState();
             // A view without custom code is not an error: an empty ErrorState lets the start go
@@ -148,9 +148,9 @@ namespace TordaFen
                 switch (xmlReader.NodeType)
                 {
                     case XmlNodeType.Element:
-                        if (xmlReader.Name == TorlafenAssistant.XMLTAG)
+                        if (xmlReader.Name == AlfaAssistant.XMLTAG)
                         {
-                            TorlafenAssistant assist = new TorlafenAssistant();
+                            AlfaAssistant assist = new AlfaAssistant();
                             assist.ReadXml(xmlReader);
                             Assistans.Add(assist);
                         }
@@ -164,9 +164,9 @@ namespace TordaFen
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement(TorlafenAssistantManager.XMLTAG);
+            xmlWriter.WriteStartElement(AlfaAssistantManager.XMLTAG);
             for (int i = 0; i < Assistans.Count; i++)
             {
                 Assistans[i].WriteXml(xmlWriter);
@@ -188,7 +188,7 @@ namespace TordaFen
                 return true;
             }
 
-            TorlafenAssistant assist = Assistans.FindByName(anAssistantName);
+            AlfaAssistant assist = Assistans.FindByName(anAssistantName);
             return assist == null || assist.EnableManualParameter;
         }
 
@@ -204,7 +204,7 @@ namespace TordaFen
                 return result;
             }
 
-            TorlafenAssistant assist = Assistans.FindByName(anAssistantName);
+            AlfaAssistant assist = Assistans.FindByName(anAssistantName);
             if (assist == null)
             {
                 return result;

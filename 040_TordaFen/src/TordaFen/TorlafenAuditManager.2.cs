@@ -6,15 +6,15 @@ using QuanoLix;
 using System.Net.Mail;
 
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Summary description for TorlafenAuditSearch.
 	/// </summary>
-	public class TorlafenAuditSearch
+	public class AlfaAuditSearch
 	{
 
-		private	TorlafenModelSource	ms;
+		private	AlfaModelSource	ms;
 		private	string	className="";
 		private	string	image="";
 		private	string	userName="";
@@ -23,14 +23,14 @@ namespace TordaFen
 
 		private	int	maxSearchCount=1000;
 
-		public TorlafenAuditSearch(TorlafenModelSource aMS)
+		public AlfaAuditSearch(AlfaModelSource aMS)
 		{
 			ms=aMS;
 			if ( ms.AuditManager!=null )
 				maxSearchCount =ms.AuditManager.MaxSearhCount;
 		}
 
-		public TorlafenModelSource ModelSource
+		public AlfaModelSource ModelSource
 		{
 			get	{ return ms; }
 			set	{ ms=value; }
@@ -77,50 +77,50 @@ namespace TordaFen
 		/// current objects ("DB") and deleted or renamed ones ("AUDIT"). The same reference may
 		/// appear in both sources.
 		/// </summary>
-		public TorlafenDataSet DoSearch()
+		public AlfaDataSet DoSearch()
 		{
 			//in case of empty audit job, there is no tables to search from.
 			//To avoid runtime error, an investigation of the tables is performed.
 
-			TorlafenStrArray names	=	ms.AuditManager.GetAuditTableNames();
+			AlfaStrArray names	=	ms.AuditManager.GetAuditTableNames();
 			// This check runs before the input checks, so an empty audit trail is reported even
 			// when the pattern or class name is also missing.
 			if ( names.Count==0 )
 			{
-				throw new TordaFenException( Tr.Translate("The audit trail is empty.") );
+				throw new AlfaCoreException( Tr.Translate("The audit trail is empty.") );
 			}
 
 			if (image=="")
 			{
-				throw new TordaFenException( Tr.Translate("The search pattern must be defined.") );
+				throw new AlfaCoreException( Tr.Translate("The search pattern must be defined.") );
 			}
 
 			if (className=="")
 			{
-				throw new TordaFenException( Tr.Translate("You have to define the class name.") );
+				throw new AlfaCoreException( Tr.Translate("You have to define the class name.") );
 			}
 
 			ClassAudit auditClass = ms.AuditManager.GetClassDef( className );
 			if ( auditClass==null )
 			{
-				throw new TordaFenException( string.Format( Tr.Translate("Cannot find the audit definition for the class {0}"), className ) );
+				throw new AlfaCoreException( string.Format( Tr.Translate("Cannot find the audit definition for the class {0}"), className ) );
 			}
 			if ( auditClass.ImageProperties.Count==0 )
 			{
-				throw new TordaFenException( string.Format( Tr.Translate("The class Audit Definition {0} has no image properties."), className ) );
+				throw new AlfaCoreException( string.Format( Tr.Translate("The class Audit Definition {0} has no image properties."), className ) );
 			}
 
-			TorlafenClass asmClass = ms.AuditManager.ModelSource.FindClassByName( className );
+			AlfaClass asmClass = ms.AuditManager.ModelSource.FindClassByName( className );
 			if ( asmClass==null )
 			{
-				throw new TordaFenException( string.Format( Tr.Translate("The class {0} does not exist."), className ) );
+				throw new AlfaCoreException( string.Format( Tr.Translate("The class {0} does not exist."), className ) );
 			}
 
-			TorlafenDataSet resDs = CreateObjectDataSet();
+			AlfaDataSet resDs = CreateObjectDataSet();
 			string imageProp = auditClass.ImageProperties.ToCommaString();
 			// The image properties serve as both the selected columns and the sort order. Their
 			// comma string is reused below to rebuild the displayed image.
-			TorlafenSql sql = new TorlafenSql( className, imageProp, imageProp );
+			AlfaSql sql = new AlfaSql( className, imageProp, imageProp );
 			// The live-database part is capped at 100 rows, apart from the maxSearchCount used for
 			// each audit table.
 			sql.MaxRecCount = 100;
@@ -130,7 +130,7 @@ namespace TordaFen
 				// The conditions are appended with no separator. With two properties "A" and "B",
 				// Where becomes "A like 'x' B like 'x' ", and only the "(OR ...)" wrapper below
 				// turns the list into a disjunction.
-				sql.Where += (string)auditClass.ImageProperties[i] + " like '" + TorlafenSql.GetSqlString(image) + "' ";
+				sql.Where += (string)auditClass.ImageProperties[i] + " like '" + AlfaSql.GetSqlString(image) + "' ";
 			}
 
 			// A single condition is left unwrapped.
@@ -139,7 +139,7 @@ namespace TordaFen
 				sql.Where = "(OR " + sql.Where + ")";
 			}
 
-			TorlafenDataSet ds = ms.AuditManager.ModelSource.GetDataSet( sql );
+			AlfaDataSet ds = ms.AuditManager.ModelSource.GetDataSet( sql );
 			for( int i=0; i<ds.Count; i++ )
 			{
 				resDs.AddEmptyRow( ds[i].Reference );
@@ -160,39 +160,39 @@ namespace TordaFen
 			return resDs;
 		}
 
-		private TorlafenDataSet CreateObjectDataSet()
+		private AlfaDataSet CreateObjectDataSet()
 		{
-			TorlafenDataSet ds = new TorlafenDataSet();
+			AlfaDataSet ds = new AlfaDataSet();
 			ds.ModelSource = this.ModelSource;
-			ds.AddColumn( "Class", TorlafenValueType.String, false );
-			ds.AddColumn( "Image", TorlafenValueType.String, true );
-			ds.AddColumn( "ID", TorlafenValueType.String, false );
-			ds.AddColumn( "Source", TorlafenValueType.String, false );
+			ds.AddColumn( "Class", AlfaValueType.String, false );
+			ds.AddColumn( "Image", AlfaValueType.String, true );
+			ds.AddColumn( "ID", AlfaValueType.String, false );
+			ds.AddColumn( "Source", AlfaValueType.String, false );
 
 			return ds;
 		}
 
-		private TorlafenDataSet DoSearch( string aTableName, TorlafenClass aClass )
+		private AlfaDataSet DoSearch( string aTableName, AlfaClass aClass )
 		{
 			string sql = "SELECT * FROM " + aTableName + " WHERE ";
 			// Matches audit instance strings that start with the class id followed by two more
 			// dash-separated parts. Only rows of exactly this class match, not rows of its
 			// subclasses.
-			sql +=	"TORLAFEN_INST LIKE '" + aClass.Id.ToString() + "-%-%' AND ";
-			sql += "TORLAFEN_IMAGE LIKE '" + TorlafenSql.GetSqlString(image) + "'";
+			sql +=	"ALFA_INST LIKE '" + aClass.Id.ToString() + "-%-%' AND ";
+			sql += "ALFA_IMAGE LIKE '" + AlfaSql.GetSqlString(image) + "'";
 
 
-			TorlafenDataSet resDs = this.CreateObjectDataSet();
+			AlfaDataSet resDs = this.CreateObjectDataSet();
 			// The row cap comes from the audit manager, read in the constructor, with a default of
 			// 1000.
-			TorlafenDataSet ds = ms.GetDataSetSql( sql, maxSearchCount );
+			AlfaDataSet ds = ms.GetDataSetSql( sql, maxSearchCount );
 			for( int i=0; i<ds.Count; i++ )
 			{
-				TorlafenReference aRef = new TorlafenReference( ds.GetString( i, "TORLAFEN_INST" ) );
+				AlfaReference aRef = new AlfaReference( ds.GetString( i, "ALFA_INST" ) );
 
 				resDs.AddEmptyRow( aRef );
 				resDs.SetValue( resDs.Count-1, "Class", className );
-				resDs.SetValue( resDs.Count-1, "Image", ds.GetString( i, "TORLAFEN_IMAGE" ) );
+				resDs.SetValue( resDs.Count-1, "Image", ds.GetString( i, "ALFA_IMAGE" ) );
 				resDs.SetValue( resDs.Count-1, "ID", aRef.ToString() );
 				resDs.SetValue( resDs.Count-1, "Source", "AUDIT" );
 			}
@@ -205,20 +205,20 @@ namespace TordaFen
 		/// context references, across all audit tables. It then attaches the display layout for the
 		/// history grid.
 		/// </summary>
-		public TorlafenDataSet GetObjectHistory( TorlafenReference aRef )
+		public AlfaDataSet GetObjectHistory( AlfaReference aRef )
 		{
-			TorlafenStrArray names	=	ms.AuditManager.GetAuditTableNames();
+			AlfaStrArray names	=	ms.AuditManager.GetAuditTableNames();
 			if ( names.Count==0 )
 			{
-				throw new TordaFenException( Tr.Translate("Audit trail is empty") );
+				throw new AlfaCoreException( Tr.Translate("Audit trail is empty") );
 			}
 
-			TorlafenDataSet resDs = null;
+			AlfaDataSet resDs = null;
 			// The first table's result becomes the accumulator, and later tables are appended to
 			// it. Rows are ordered by date only within each table, not across tables.
 			for( int k=0; k<names.Count; k++ )
 			{
-				TorlafenDataSet ds = GetObjectHistory( (string)names[k], aRef );
+				AlfaDataSet ds = GetObjectHistory( (string)names[k], aRef );
 				if ( resDs==null )
 				{
 					resDs	=	ds;
@@ -231,8 +231,8 @@ namespace TordaFen
 
 			// Column infos are looked up by name. This relies on every per-table result having the
 			// column set built in the private overload.
-			resDs.Info							=	new TorlafenDataSetInfo();
-			resDs.Info.Layout					=	TorlafenDataSetLayout.Resizable;
+			resDs.Info							=	new AlfaDataSetInfo();
+			resDs.Info.Layout					=	AlfaDataSetLayout.Resizable;
 			resDs.Info.RowHeight				=	44;
 			resDs.Info.ShowRowNumbers			=	false;
 			resDs.Info.CreateColInfo( "Class", resDs.Columns.IndexOf( "Class" ) , 10 );
@@ -247,53 +247,53 @@ namespace TordaFen
 			return resDs;
 		}
 
-		private TorlafenDataSet GetObjectHistory( string aTableName, TorlafenReference aRef )
+		private AlfaDataSet GetObjectHistory( string aTableName, AlfaReference aRef )
 		{
 			string sql = "SELECT * FROM " + aTableName + " WHERE (";
 			// The same reference is tested against the subject column and all four context
 			// columns. A row is therefore returned whether the object was changed itself or was
 			// only affected by the change.
-			sql += "TORLAFEN_INST = '" + aRef.ToString() + "' OR ";
-			sql += "TORLAFEN_CNTX1 = '" + aRef.ToString() + "' OR ";
-			sql += "TORLAFEN_CNTX2 = '" + aRef.ToString() + "' OR ";
-			sql += "TORLAFEN_CNTX3 = '" + aRef.ToString() + "' OR ";
-			sql += "TORLAFEN_CNTX4 = '" + aRef.ToString() + "')";
+			sql += "ALFA_INST = '" + aRef.ToString() + "' OR ";
+			sql += "ALFA_CNTX1 = '" + aRef.ToString() + "' OR ";
+			sql += "ALFA_CNTX2 = '" + aRef.ToString() + "' OR ";
+			sql += "ALFA_CNTX3 = '" + aRef.ToString() + "' OR ";
+			sql += "ALFA_CNTX4 = '" + aRef.ToString() + "')";
 			// The closing parenthesis has no following space, so this clause is glued directly to
 			// ")".
-			sql += "ORDER BY TORLAFEN_DATE";
+			sql += "ORDER BY ALFA_DATE";
 
-			TorlafenDataSet tempDs	=	ms.GetDataSetSql( sql );
-			TorlafenDataSet retDs	=	new TorlafenDataSet();
+			AlfaDataSet tempDs	=	ms.GetDataSetSql( sql );
+			AlfaDataSet retDs	=	new AlfaDataSet();
 			retDs.ModelSource = ms;
-			retDs.AddColumn( "Class", TorlafenValueType.String, false );
-			retDs.AddColumn( "ID", TorlafenValueType.String, false );
-			retDs.AddColumn( "Image", TorlafenValueType.String, true );
-			retDs.AddColumn( "Operation", TorlafenValueType.String, false );
-			retDs.AddColumn( "Context", TorlafenValueType.Text, false );
-			retDs.AddColumn( "User", TorlafenValueType.String, false );
-			retDs.AddColumn( "Date", TorlafenValueType.String, false );
-			retDs.AddColumn( "Comments", TorlafenValueType.Text, false );
+			retDs.AddColumn( "Class", AlfaValueType.String, false );
+			retDs.AddColumn( "ID", AlfaValueType.String, false );
+			retDs.AddColumn( "Image", AlfaValueType.String, true );
+			retDs.AddColumn( "Operation", AlfaValueType.String, false );
+			retDs.AddColumn( "Context", AlfaValueType.Text, false );
+			retDs.AddColumn( "User", AlfaValueType.String, false );
+			retDs.AddColumn( "Date", AlfaValueType.String, false );
+			retDs.AddColumn( "Comments", AlfaValueType.Text, false );
 
 			for( int i=0; i<tempDs.Count; i++ )
 			{
 				retDs.AddEmptyRow();
-				TorlafenReference recRef = new TorlafenReference( tempDs.GetString( i, "TORLAFEN_INST" ) );
-				TorlafenClass recordClass = ms.FindClassById( recRef.ClassId ); 
+				AlfaReference recRef = new AlfaReference( tempDs.GetString( i, "ALFA_INST" ) );
+				AlfaClass recordClass = ms.FindClassById( recRef.ClassId ); 
 				// The class cell stays empty when the class id no longer resolves, for example
 				// after the class has been removed from the model.
 				if ( recordClass != null )
 					retDs.SetValue( retDs.Count-1, "Class", recordClass.Name );
-				string recordClassProps = tempDs.GetString( i, "TORLAFEN_IMAGE" );
+				string recordClassProps = tempDs.GetString( i, "ALFA_IMAGE" );
 				retDs.SetValue( retDs.Count-1, "Image", recordClassProps );
 				retDs.SetValue( retDs.Count-1, "ID", recRef.ToString() );
 
-				AuditOperation auditOpeCode= 	(AuditOperation)tempDs.GetInt( i, "TORLAFEN_OPERATION" );
+				AuditOperation auditOpeCode= 	(AuditOperation)tempDs.GetInt( i, "ALFA_OPERATION" );
 				retDs.SetValue( retDs.Count-1, "Operation", System.Enum.GetName(typeof(AuditOperation),auditOpeCode) );
 
-				string rec= tempDs.GetString( i, "TORLAFEN_USER" );
+				string rec= tempDs.GetString( i, "ALFA_USER" );
 				retDs.SetValue( retDs.Count-1, "User", rec );
 
-				DateTime recDate = tempDs.GetDate( i, "TORLAFEN_DATE" );
+				DateTime recDate = tempDs.GetDate( i, "ALFA_DATE" );
 				retDs.SetValue( retDs.Count-1, "Date", recDate );
 
 
@@ -307,10 +307,10 @@ namespace TordaFen
 				// "<host image> is added to <class>.<prop>".
 				if ( auditOpeCode==AuditOperation.CreateRelation || auditOpeCode==AuditOperation.DeleteRelation )
 				{
-					string	propName	=	tempDs.GetString( i, "TORLAFEN_BODY" );
-					TorlafenReference aRefTo		=	recRef;
-					TorlafenReference	hostRef	=	new TorlafenReference( tempDs.GetString( i, "TORLAFEN_CNTX1" ) );
-					TorlafenClass	aClassTo	=	ms.FindClassById( aRefTo.ClassId);
+					string	propName	=	tempDs.GetString( i, "ALFA_BODY" );
+					AlfaReference aRefTo		=	recRef;
+					AlfaReference	hostRef	=	new AlfaReference( tempDs.GetString( i, "ALFA_CNTX1" ) );
+					AlfaClass	aClassTo	=	ms.FindClassById( aRefTo.ClassId);
 
 					string	className	=	"<unknown>";
 					if ( aClassTo!=null )
@@ -336,12 +336,12 @@ namespace TordaFen
 					// relation rows only.
 					retDs.SetValue( retDs.Count-1, "Image", GetObjectImage(aRefTo) ); 
 
-					contextInfo	=		tempDs.GetString( i, "TORLAFEN_COMMENTS" );
+					contextInfo	=		tempDs.GetString( i, "ALFA_COMMENTS" );
 					retDs.SetValue( retDs.Count-1, "Comments", contextInfo );
 				}
 				else
 				{
-					TorlafenRefArray refs		=	GetContextRefs( tempDs, i );
+					AlfaRefArray refs		=	GetContextRefs( tempDs, i );
 					string contextInfo="";
 					for ( int j=0 ; j<refs.Count ; j++ )
 					{
@@ -356,9 +356,9 @@ namespace TordaFen
 
 					// For other operations, the comments column shows the body and the comments
 					// joined by a line break, even when either is empty.
-					contextInfo	=		tempDs.GetString( i, "TORLAFEN_BODY" );
+					contextInfo	=		tempDs.GetString( i, "ALFA_BODY" );
 					contextInfo	+=		"\r\n";
-					contextInfo	+=		tempDs.GetString( i, "TORLAFEN_COMMENTS" );
+					contextInfo	+=		tempDs.GetString( i, "ALFA_COMMENTS" );
 					retDs.SetValue( retDs.Count-1, "Comments", contextInfo );
 				}
 			}
@@ -370,25 +370,25 @@ namespace TordaFen
 		/// Collects the non-empty context references in column order from 1 to 4, and drops
 		/// repeats. A row that names the same object twice therefore lists it once.
 		/// </summary>
-		private TorlafenRefArray GetContextRefs( TorlafenDataSet ds, int index )
+		private AlfaRefArray GetContextRefs( AlfaDataSet ds, int index )
 		{
-			TorlafenRefArray refs = new TorlafenRefArray();
-			TorlafenReference aRef = new TorlafenReference( ds.GetString( index, "TORLAFEN_CNTX1" ) );
+			AlfaRefArray refs = new AlfaRefArray();
+			AlfaReference aRef = new AlfaReference( ds.GetString( index, "ALFA_CNTX1" ) );
 			if ( !aRef.IsEmpty )
 			{
 				refs.Add( aRef );
 			}
-			aRef = new TorlafenReference( ds.GetString( index, "TORLAFEN_CNTX2" ) );
+			aRef = new AlfaReference( ds.GetString( index, "ALFA_CNTX2" ) );
 			if ( !aRef.IsEmpty )
 			{
 				refs.Add( aRef );
 			}
-			aRef = new TorlafenReference( ds.GetString( index, "TORLAFEN_CNTX3" ) );
+			aRef = new AlfaReference( ds.GetString( index, "ALFA_CNTX3" ) );
 			if ( !aRef.IsEmpty )
 			{
 				refs.Add( aRef );
 			}
-			aRef = new TorlafenReference( ds.GetString( index, "TORLAFEN_CNTX4" ) );
+			aRef = new AlfaReference( ds.GetString( index, "ALFA_CNTX4" ) );
 			if ( !aRef.IsEmpty )
 			{
 				refs.Add( aRef );
@@ -404,11 +404,11 @@ namespace TordaFen
 		/// image properties first, then the most recent non-null image in the audit tables, and
 		/// finally the raw reference string.
 		/// </summary>
-		private string	GetObjectImage( TorlafenReference aRef )
+		private string	GetObjectImage( AlfaReference aRef )
 		{
 			try
 			{
-				TorlafenClass aClass = ms.FindClassById( aRef.ClassId );
+				AlfaClass aClass = ms.FindClassById( aRef.ClassId );
 				if ( aClass==null )
 				{
 					return aRef.ToString();
@@ -422,8 +422,8 @@ namespace TordaFen
 					return aClass.Name + ": " + aRef.ToString();
 				}
 				string imageProp = cd.ImageProperties.ToCommaString();
-				TorlafenSelectSql sql = new TorlafenSelectSql( aClass.Name, aRef, imageProp );
-				TorlafenDataSet ds = ms.GetDataSet( sql );
+				AlfaSelectSql sql = new AlfaSelectSql( aClass.Name, aRef, imageProp );
+				AlfaDataSet ds = ms.GetDataSet( sql );
 				if ( ds.Count!=0 )
 				{
 					return aClass.Name + ": " + ds.GetRefImage( 0, " " ).Image;
@@ -437,25 +437,25 @@ namespace TordaFen
 			}
 
 			// This is also reached when the live lookup finds no row, as for a deleted object.
-			TorlafenStrArray names	=	ms.AuditManager.GetAuditTableNames();
+			AlfaStrArray names	=	ms.AuditManager.GetAuditTableNames();
 			for( int k=0; k<names.Count; k++ )
 			{
-				string sql = "SELECT TORLAFEN_INST,TORLAFEN_IMAGE FROM " + (string)names[k] + " WHERE (";
-				sql += "TORLAFEN_INST = '" + aRef.ToString() + "' AND TORLAFEN_IMAGE IS NOT NULL) ";
-				sql += "ORDER BY TORLAFEN_DATE";
+				string sql = "SELECT ALFA_INST,ALFA_IMAGE FROM " + (string)names[k] + " WHERE (";
+				sql += "ALFA_INST = '" + aRef.ToString() + "' AND ALFA_IMAGE IS NOT NULL) ";
+				sql += "ORDER BY ALFA_DATE";
 
-				TorlafenDataSet tempDs	=	ms.GetDataSetSql( sql );
+				AlfaDataSet tempDs	=	ms.GetDataSetSql( sql );
 
 				if ( tempDs.Count>0 )
 				{
-					TorlafenClass recordClass = ms.FindClassById( aRef.ClassId); 
+					AlfaClass recordClass = ms.FindClassById( aRef.ClassId); 
 					// If the class cannot be resolved, this table is skipped, and in the end the
 					// raw reference is returned.
 					if ( recordClass != null )
 					{
 						// Rows are ordered by date, so the last row gives the newest recorded
 						// image.
-						return recordClass.Name + ": " + tempDs.GetString( tempDs.Count-1, "TORLAFEN_IMAGE" );
+						return recordClass.Name + ": " + tempDs.GetString( tempDs.Count-1, "ALFA_IMAGE" );
 					}
 				}
 			}
@@ -466,16 +466,16 @@ namespace TordaFen
 		/// <summary>
 		/// Serialize this object into the buffer.
 		/// </summary>
-		public void PutIntoBuffer( TorlafenBuffer aBuffer )
+		public void PutIntoBuffer( AlfaBuffer aBuffer )
 		{
 			// Field order here must match GetFromBuffer exactly. The user name is written but
 			// never used by the search.
 			aBuffer.Put( className );
 			aBuffer.Put( image );
 			aBuffer.Put( userName );
-			TorlafenDateTimeValue aDate	=	new TorlafenDateTimeValue( startDate );
+			AlfaDateTimeValue aDate	=	new AlfaDateTimeValue( startDate );
 			aDate.PutIntoBuffer( aBuffer );
-			aDate	=	new TorlafenDateTimeValue( endDate );
+			aDate	=	new AlfaDateTimeValue( endDate );
 			aDate.PutIntoBuffer( aBuffer );
 		}
 
@@ -483,12 +483,12 @@ namespace TordaFen
 		/// Deserialize this object from the buffer.
 		/// </summary>
 		/// <param name="aBuffer">Buffer.</param>
-		internal void GetFromBuffer( TorlafenBuffer aBuffer )
+		internal void GetFromBuffer( AlfaBuffer aBuffer )
 		{
 			className	=	aBuffer.GetString();
 			image		=	aBuffer.GetString();
 			userName	=	aBuffer.GetString();
-			TorlafenDateTimeValue aDate	=	new TorlafenDateTimeValue();
+			AlfaDateTimeValue aDate	=	new AlfaDateTimeValue();
 			aDate.GetFromBuffer( aBuffer );
 			// An undefined date leaves the field at its existing value, initially
 			// DateTime.MinValue.
@@ -507,18 +507,18 @@ namespace TordaFen
 	/// </summary>
 	public class EvleVia
 	{
-		private	TorlafenModelSource	ms;
-		private	TorlafenClass	jobClass;
+		private	AlfaModelSource	ms;
+		private	AlfaClass	jobClass;
 
 		private bool bWaitForEmailsSent = true;
 
-		public EvleVia( TorlafenModelSource aMS, TorlafenClass aJobClass )
+		public EvleVia( AlfaModelSource aMS, AlfaClass aJobClass )
 		{
 			ms	=	aMS;
 			jobClass	=	aJobClass;
 		}
 
-		public TorlafenClass JobClass
+		public AlfaClass JobClass
 		{
 			get { return jobClass; }
 			set	{ jobClass=value; }
@@ -545,7 +545,7 @@ namespace TordaFen
 		/// SetContext is looked up by reflection, including non-public members. If the executable
 		/// has no such method, it receives no context and no error is raised.
 		/// </summary>
-		protected void	SetExecutableContext( TorlafenExecutable executable, object aCntx)
+		protected void	SetExecutableContext( AlfaExecutable executable, object aCntx)
 		{
 			MethodInfo method		=	executable.GetType().GetMethod( "SetContext", BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic );
 			if ( method!=null )
@@ -580,7 +580,7 @@ namespace TordaFen
 		public int Run(	string[] optionalArgs )
 		{
 			
-			ITorlafenLogWriter	log	=	ms.Context.LogWriter;
+			IAlfaLogWriter	log	=	ms.Context.LogWriter;
 			bool	bCreatedLogWriter	=	false;
 
 			if ( jobClass==null )
@@ -595,8 +595,8 @@ namespace TordaFen
 			{
 				if ( log==null )
 				{
-					log			=	new TorlafenLogWriter();
-					((TorlafenLogWriter)log).Open( jobClass.Name, true ); 
+					log			=	new AlfaLogWriter();
+					((AlfaLogWriter)log).Open( jobClass.Name, true ); 
 					bCreatedLogWriter	=	true;
 				}
 				log.WriteInfo( Tr.Translate("Start execution...")  );
@@ -617,7 +617,7 @@ namespace TordaFen
 					return 1;
 				}
 
-				TorlafenExecutable executable	   = (TorlafenExecutable)CreateExecutable( asmClass, null );
+				AlfaExecutable executable	   = (AlfaExecutable)CreateExecutable( asmClass, null );
 				if ( executable==null )
 				{
 					log.WriteInfo( Tr.Translate("create instance of class/type ") + asmTypeName + Tr.Translate(" in ") + asmName + Tr.Translate(" fails.") );
@@ -634,7 +634,7 @@ namespace TordaFen
 				// Otherwise, Start runs once for each active job instance of the class.
 				if ( jobClass.GetProperty( "ClassJob" ) != null )
 				{
-					mi_args[0]			=	TorlafenReference.Empty;
+					mi_args[0]			=	AlfaReference.Empty;
 					mi_args[1]			=	optionalArgs;
 					mi.Invoke( executable, mi_args);
 	
@@ -644,11 +644,11 @@ namespace TordaFen
 				}
 				else
 				{
-					TorlafenSql sql			=	new TorlafenSql( jobClass.Name, "ExecutionMode" );
+					AlfaSql sql			=	new AlfaSql( jobClass.Name, "ExecutionMode" );
 					sql.Where			=	"Status like 'Active'";
-					TorlafenDataSet job		=	ms.GetDataSet( sql );
+					AlfaDataSet job		=	ms.GetDataSet( sql );
 
-					TorlafenRefArray	deleteJobs	=	new TorlafenRefArray();
+					AlfaRefArray	deleteJobs	=	new AlfaRefArray();
 					if ( job != null )
 					{
 						for( int j = 0; j < job.Count; j++ )
@@ -666,7 +666,7 @@ namespace TordaFen
 								{
 									ms.StartInMemoryTransaction(true);
 									deleteJobs.Add( job[j].Reference );
-									ms.GetInstanceForUpdate( new TorlafenInstRef(job[j].Reference) );
+									ms.GetInstanceForUpdate( new AlfaInstRef(job[j].Reference) );
 									ms.PutValue( job[j].Reference, "Status", "Inactive" );
 									bTran	=	true;
 								}
@@ -700,21 +700,21 @@ namespace TordaFen
 			}
 			finally
 			{
-				TorlafenLogWriter	torlafenLog			=	log as TorlafenLogWriter;
-				if ( torlafenLog!=null && torlafenLog.IsOpen )
+				AlfaLogWriter	alfaLog			=	log as AlfaLogWriter;
+				if ( alfaLog!=null && alfaLog.IsOpen )
 				{
 					if ( bExecuted )
 					{
-						torlafenLog.WriteInfo( Tr.Translate("End Execution") );
+						alfaLog.WriteInfo( Tr.Translate("End Execution") );
 					}
 					else
 					{
-						torlafenLog.WriteInfo( Tr.Translate("Execution aborted") );
+						alfaLog.WriteInfo( Tr.Translate("Execution aborted") );
 					}
 					// The log writer is closed only when this method opened it. A writer taken
 					// from the context is left open.
 					if ( bCreatedLogWriter )
-						torlafenLog.Close();
+						alfaLog.Close();
 				}
 			}
 

@@ -2,39 +2,39 @@ using System;
 using QuanoLix;
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// One recorded change, made either to an instance or to a relation.
     /// </summary>
     public class AuditObject
     {
-        private TorlafenInstance instance;
-        private TorlafenRelation relation;
+        private AlfaInstance instance;
+        private AlfaRelation relation;
         private AuditOperation operation;
         private string userName = "";
         private string image = "";
-        private TorlafenStrArray context = new TorlafenStrArray();
+        private AlfaStrArray context = new AlfaStrArray();
         private string body = "";
         private string comments = "";
 
-        public AuditObject(TorlafenInstance anInst, string aUserName, AuditOperation anOper)
+        public AuditObject(AlfaInstance anInst, string aUserName, AuditOperation anOper)
         {
             instance = anInst;
             userName = aUserName;
             operation = anOper;
         }
 
-        public AuditObject(TorlafenRelation aRel, string aUserName, AuditOperation anOper)
+        public AuditObject(AlfaRelation aRel, string aUserName, AuditOperation anOper)
         {
             // The relation is copied, so later changes to the caller's relation do not alter the
             // record.
-            relation = new TorlafenRelation(aRel);
+            relation = new AlfaRelation(aRel);
             userName = aUserName;
             operation = anOper;
         }
 
-        public TorlafenInstance Instance
+        public AlfaInstance Instance
         {
             get
             {
@@ -46,7 +46,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenRelation Relation
+        public AlfaRelation Relation
         {
             get
             {
@@ -114,7 +114,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenStrArray Context
+        public AlfaStrArray Context
         {
             get
             {
@@ -129,10 +129,10 @@ namespace TordaFen
     public class ClassAudit
     {
         private string name = "";
-        private TorlafenStrArray imageProps = new TorlafenStrArray();
+        private AlfaStrArray imageProps = new AlfaStrArray();
         private AuditOperation operations = AuditOperation.All;
-        private TorlafenStrArray context = new TorlafenStrArray();
-        private TorlafenStrArray audtitProps = new TorlafenStrArray();
+        private AlfaStrArray context = new AlfaStrArray();
+        private AlfaStrArray audtitProps = new AlfaStrArray();
         private bool bAudit = true;
 
         public ClassAudit()
@@ -151,7 +151,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenStrArray ImageProperties
+        public AlfaStrArray ImageProperties
         {
             get
             {
@@ -159,7 +159,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenStrArray AuditProperties
+        public AlfaStrArray AuditProperties
         {
             get
             {
@@ -167,7 +167,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenStrArray Context
+        public AlfaStrArray Context
         {
             get
             {
@@ -214,13 +214,13 @@ namespace TordaFen
                         break;
                     case "ImageProperties":
                         // A comma-separated list, e.g. "Code,Name", gives two property names.
-                        imageProps = new TorlafenStrArray(reader.Value, ',');
+                        imageProps = new AlfaStrArray(reader.Value, ',');
                         break;
                     case "AuditProperties":
-                        audtitProps = new TorlafenStrArray(reader.Value, ',');
+                        audtitProps = new AlfaStrArray(reader.Value, ',');
                         break;
                     case "Operations":
-                        TorlafenStrArray strs = new TorlafenStrArray(reader.Value, ',');
+                        AlfaStrArray strs = new AlfaStrArray(reader.Value, ',');
                         // Starts from None so that only the listed operations stay set; a parse
                         // failure is logged and leaves whatever was combined so far.
                         operations = AuditOperation.None;
@@ -240,7 +240,7 @@ namespace TordaFen
                         }
                         break;
                     case "Context":
-                        context = new TorlafenStrArray(reader.Value, ',');
+                        context = new AlfaStrArray(reader.Value, ',');
                         break;
                     case "Audit":
                         // Only "true", in any case, turns auditing on; any other value turns it

@@ -1,4 +1,4 @@
-namespace TordaFen {
+namespace AlfaCore {
 	using System;
 	using System.Xml;
 	using QuanoLix;
@@ -6,13 +6,13 @@ namespace TordaFen {
 	/// <summary>
 	/// Holds a collection of binary-data strings; undefined is stored as null.
 	/// </summary>
-	public class TorlafenBindataCValue : TorlafenValue {
-        public TorlafenBindataCValue() : base(TorlafenValueType.BindataCVal) {}
-		public TorlafenBindataCValue(TorlafenStrArray aVal) : base(TorlafenValueType.BindataCVal) {
-			datum = new TorlafenStrArray(aVal);
+	public class AlfaBindataCValue : AlfaValue {
+        public AlfaBindataCValue() : base(AlfaValueType.BindataCVal) {}
+		public AlfaBindataCValue(AlfaStrArray aVal) : base(AlfaValueType.BindataCVal) {
+			datum = new AlfaStrArray(aVal);
 		}
-		public TorlafenStrArray Datum => (TorlafenStrArray)datum;
-		public override TorlafenValue Set(TorlafenValue aVal) {
+		public AlfaStrArray Datum => (AlfaStrArray)datum;
+		public override AlfaValue Set(AlfaValue aVal) {
 			var oldValue = GetCopy();
 			try {
 				if(!aVal.Defined()) {
@@ -20,60 +20,60 @@ namespace TordaFen {
 					return this;
 				}
 				switch(aVal.Type) {
-					case TorlafenValueType.BindataCVal:
+					case AlfaValueType.BindataCVal:
 					// Both collection kinds are copied through their string-array datum; any other
 					// type leaves the value unchanged.
-					case TorlafenValueType.CCollectionVal: {
+					case AlfaValueType.CCollectionVal: {
 						// The existing array is reused when present and filled by Set.
-						datum ??= new TorlafenStrArray();
-						((TorlafenStrArray)datum).Set((TorlafenStrArray)aVal.Datum);
+						datum ??= new AlfaStrArray();
+						((AlfaStrArray)datum).Set((AlfaStrArray)aVal.Datum);
 						break;
 					}
 				}
 				return this;
 			} finally {CheckValueChanged(oldValue);}
 		}
-		public override TorlafenValue Set(object aVal) {
+		public override AlfaValue Set(object aVal) {
 			var oldValue = GetCopy();
 			try {
 				if(aVal == null) {
 					datum = null;
 					return this;
 				}
-				if(aVal is TorlafenValue value) return Set(value);
-				if(aVal is TorlafenStrArray array) datum = new TorlafenStrArray(array);
+				if(aVal is AlfaValue value) return Set(value);
+				if(aVal is AlfaStrArray array) datum = new AlfaStrArray(array);
 				return this;
 			} finally {CheckValueChanged(oldValue);}
 		}
 		public override int Size() {
-			return !Defined() ? 0 : ((TorlafenStrArray)datum).Count;
+			return !Defined() ? 0 : ((AlfaStrArray)datum).Count;
 		}
-		public override TorlafenValue GetCopy() {
-			return !Defined() ? new TorlafenBindataCValue() : new TorlafenBindataCValue((TorlafenStrArray)datum);
+		public override AlfaValue GetCopy() {
+			return !Defined() ? new AlfaBindataCValue() : new AlfaBindataCValue((AlfaStrArray)datum);
 		}
-		public override void GetFromBuffer(TorlafenBuffer aBuffer) {
+		public override void GetFromBuffer(AlfaBuffer aBuffer) {
 			// One flag byte, then the string array only when the flag is nonzero; PutIntoBuffer
 			// writes the same layout.
 			if(aBuffer.GetByte() != 0) {
-				if(!Defined()) datum = new TorlafenStrArray();
-				((TorlafenStrArray)datum).GetFromBuffer(aBuffer);
+				if(!Defined()) datum = new AlfaStrArray();
+				((AlfaStrArray)datum).GetFromBuffer(aBuffer);
 			} else {
 				datum = null;
 			}
 		}
 		public override void GetFromStream(System.IO.BinaryReader aReader) {
 			if(aReader.ReadByte() != 0) {
-				if(!Defined()) datum = new TorlafenStrArray();
-				((TorlafenStrArray)datum).GetFromStream(aReader);
+				if(!Defined()) datum = new AlfaStrArray();
+				((AlfaStrArray)datum).GetFromStream(aReader);
 			} else {
 				datum = null;
 			}
 		}
-		public override void PutIntoBuffer(TorlafenBuffer aBuffer) {	
+		public override void PutIntoBuffer(AlfaBuffer aBuffer) {	
 			if(Defined()) {
 				byte b = 1;
 				aBuffer.Put(b);
-				((TorlafenStrArray)datum).PutIntoBuffer(aBuffer);
+				((AlfaStrArray)datum).PutIntoBuffer(aBuffer);
 			} else {
 				byte b = 0;
 				aBuffer.Put(b);
@@ -83,15 +83,15 @@ namespace TordaFen {
 			if(Defined()) {
 				byte b = 1;
 				aWriter.Write(b);
-				((TorlafenStrArray)datum).PutIntoStream(aWriter);
+				((AlfaStrArray)datum).PutIntoStream(aWriter);
 			} else {
 				byte b = 0;
 				aWriter.Write(b);
 			}
 		}
-        public override void WriteXmlDatum(TorlafenXmlWriter xmlWriter) {
+        public override void WriteXmlDatum(AlfaXmlWriter xmlWriter) {
 			if(!Defined()) return;
-			TorlafenStrArray array = Datum;
+			AlfaStrArray array = Datum;
 			string str = "";
 			for(int i = 0; i < array.Count; i++) {
 				// Items are joined with single spaces, which ReadXmlDatum splits on, so an item
@@ -107,7 +107,7 @@ namespace TordaFen {
 				// Three attribute names are accepted on read; only "Datum" is written.
 				if(xmlReader.Name == "GuidArrayValue" ||
 						xmlReader.Name == "Datum" || xmlReader.Name == "Value") {
-					TorlafenStrArray a = new TorlafenStrArray(xmlReader.Value, ' ');
+					AlfaStrArray a = new AlfaStrArray(xmlReader.Value, ' ');
 					datum = a;
 				}
             }
@@ -115,7 +115,7 @@ namespace TordaFen {
         public override int GetMemorySize() {
 			int memory = 16; // for class
            	if(Defined()) {
-                TorlafenStrArray array = (TorlafenStrArray)datum;
+                AlfaStrArray array = (AlfaStrArray)datum;
                 memory += array.Count * 4; // for char[] reference for every string
                 // Two bytes per character, so strings of length 3 and 5 add 4*2 + 16 = 24 to the
                 // base 16.

@@ -1,19 +1,19 @@
 using System;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Stores binary documents as numbered chunks keyed by (BINDATAGUID, POS). Rows stay
     /// uncommitted until CommitBindata marks them.
     /// </summary>
-    public class TorlafenBindataManager :  IDisposable
+    public class AlfaBindataManager :  IDisposable
     {
-        public const string TABLE_NAME="TORLAFEN_BINDATA";
-        protected TorlafenDatabase db;
-        protected TorlafenDbWriter dbWriter;
+        public const string TABLE_NAME="ALFA_BINDATA";
+        protected AlfaDatabase db;
+        protected AlfaDbWriter dbWriter;
 
-        public TorlafenBindataManager(TorlafenDatabase aDb)
+        public AlfaBindataManager(AlfaDatabase aDb)
         {
             db=aDb;
         }
@@ -25,17 +25,17 @@ namespace TordaFen
             return (aValue ?? string.Empty).Replace("'", "''");
         }
 
-        public static TorlafenDbTable CreateDbTable() 
+        public static AlfaDbTable CreateDbTable() 
         {
-            TorlafenDbTable dbTable = new TorlafenDbTable(TABLE_NAME);
-            dbTable.AddColumn(new TorlafenDbColumn("BINDATAGUID", TorlafenDbColumnType.String, 33, false));
-            dbTable.AddColumn(new TorlafenDbColumn("POS", TorlafenDbColumnType.Integer, 0, false));
+            AlfaDbTable dbTable = new AlfaDbTable(TABLE_NAME);
+            dbTable.AddColumn(new AlfaDbColumn("BINDATAGUID", AlfaDbColumnType.String, 33, false));
+            dbTable.AddColumn(new AlfaDbColumn("POS", AlfaDbColumnType.Integer, 0, false));
             // COMMITED is nullable here, while the migration table declares it as an Integer.
             // Writers store 1 or true for committed rows.
-            dbTable.AddColumn(new TorlafenDbColumn("COMMITED", TorlafenDbColumnType.Bool, 0, true));
-            dbTable.AddColumn(new TorlafenDbColumn("BINDATA", TorlafenDbColumnType.Blob));
+            dbTable.AddColumn(new AlfaDbColumn("COMMITED", AlfaDbColumnType.Bool, 0, true));
+            dbTable.AddColumn(new AlfaDbColumn("BINDATA", AlfaDbColumnType.Blob));
 
-            TorlafenDbIndex dbIndex=new TorlafenDbIndex("ID_BINDATATBL", TorlafenDbIndexType.Primary, false, false);
+            AlfaDbIndex dbIndex=new AlfaDbIndex("ID_BINDATATBL", AlfaDbIndexType.Primary, false, false);
             dbIndex.AddColumn("BINDATAGUID", 1);
             dbIndex.AddColumn("POS", 2);
             dbTable.AddIndex(dbIndex);
@@ -50,17 +50,17 @@ namespace TordaFen
             string sql;
 
             sql= "CREATE TABLE TMP_BINDATA (";
-            sql=sql+"BINDATAGUID "+db.GetColumnTypeSqlName(TorlafenDbColumnType.String,33, false )+",";
-            sql=sql+"POS "+db.GetColumnTypeSqlName(TorlafenDbColumnType.Integer,0, false )+",";
-            sql=sql+"COMMITED "+db.GetColumnTypeSqlName(TorlafenDbColumnType.Integer,0, true )+",";
-            sql=sql+"BINDATA "+db.GetColumnTypeSqlName(TorlafenDbColumnType.Blob,0, true )+")";
+            sql=sql+"BINDATAGUID "+db.GetColumnTypeSqlName(AlfaDbColumnType.String,33, false )+",";
+            sql=sql+"POS "+db.GetColumnTypeSqlName(AlfaDbColumnType.Integer,0, false )+",";
+            sql=sql+"COMMITED "+db.GetColumnTypeSqlName(AlfaDbColumnType.Integer,0, true )+",";
+            sql=sql+"BINDATA "+db.GetColumnTypeSqlName(AlfaDbColumnType.Blob,0, true )+")";
 
             db.ExecuteSql(sql);
             
-            string sNewAlias=TorlafenGuid.New();
+            string sNewAlias=AlfaGuid.New();
             // A second connection under a new alias lets the reader on db and the writer on adb
             // work at the same time, each in its own transaction.
-            TorlafenDatabase adb=TorlafenDatabase.CreateDatabaseObject(db.Alias, sNewAlias);
+            AlfaDatabase adb=AlfaDatabase.CreateDatabaseObject(db.Alias, sNewAlias);
             try
             {
                 adb.IsDatabaseCompatibilityCheckRequired=false;
@@ -68,10 +68,10 @@ namespace TordaFen
                 bool bCommit=false;
                 adb.StartTransactionInternal();
 
-                TorlafenDbReader dbr=null;
-                TorlafenDbWriter dbw=null;
+                AlfaDbReader dbr=null;
+                AlfaDbWriter dbw=null;
 
-                sql="SELECT BINDATAGUID,BINDATA FROM TORLAFEN_BINDATA";
+                sql="SELECT BINDATAGUID,BINDATA FROM ALFA_BINDATA";
 
                 try
                 {
@@ -96,7 +96,7 @@ namespace TordaFen
                         // no chunks, so its guid disappears.
                         if(!isNull)
                         {
-                            TorlafenBuffer bf=new TorlafenBuffer();
+                            AlfaBuffer bf=new AlfaBuffer();
                             int nSize=dbr.GetBlobField(1, bf, out isNull);
 
                             if(!isNull)
@@ -148,10 +148,10 @@ namespace TordaFen
                             // The delete, the rename and the primary key are done in one
                             // transaction. The key is added after the rename because TMP_BINDATA
                             // was created without it.
-                            db.DeleteTable(TorlafenBindataManager.TABLE_NAME);
-                            db.RenameTable("TMP_BINDATA", TorlafenBindataManager.TABLE_NAME);
+                            db.DeleteTable(AlfaBindataManager.TABLE_NAME);
+                            db.RenameTable("TMP_BINDATA", AlfaBindataManager.TABLE_NAME);
 
-                            sql="ALTER TABLE TORLAFEN_BINDATA ADD CONSTRAINT ID_BINDATATBL PRIMARY KEY (BINDATAGUID,POS)";
+                            sql="ALTER TABLE ALFA_BINDATA ADD CONSTRAINT ID_BINDATATBL PRIMARY KEY (BINDATAGUID,POS)";
                             db.ExecuteSql(sql);
 
                             bCommit=true;
@@ -175,13 +175,13 @@ namespace TordaFen
         public void InitForWrite()
         {
             dbWriter = db.CreateWriter(DbWriteOperation.Insert);
-            dbWriter.PrimaryKeyColumnNames=new TorlafenStrArray("BINDATAGUID,POS");
+            dbWriter.PrimaryKeyColumnNames=new AlfaStrArray("BINDATAGUID,POS");
             dbWriter.Open(TABLE_NAME);
             dbWriter.Init();
 
         }
 
-        public void DeleteBindatas(TorlafenStrArray aBindataGuids) 
+        public void DeleteBindatas(AlfaStrArray aBindataGuids) 
         {
             // The pattern used below is this: open a transaction only when none is active, and end
             // only one we opened. Inside an outer transaction, the outer owner decides commit or
@@ -225,7 +225,7 @@ namespace TordaFen
             {
                 string sql;
 
-                sql="DELETE FROM TORLAFEN_BINDATA WHERE BINDATAGUID = '"+EscapeSqlLiteral(aBindataGuid)+"'";
+                sql="DELETE FROM ALFA_BINDATA WHERE BINDATAGUID = '"+EscapeSqlLiteral(aBindataGuid)+"'";
                 db.ExecuteSql(sql);
 
 
@@ -243,7 +243,7 @@ namespace TordaFen
         }
 
 
-        public void ChangeBindataGuids(TorlafenStrArray oldGuids, TorlafenStrArray newGuids) 
+        public void ChangeBindataGuids(AlfaStrArray oldGuids, AlfaStrArray newGuids) 
         {
             bool bWeStartedTransaction=false;
             if (db.Transaction==null)
@@ -284,7 +284,7 @@ namespace TordaFen
             try
             {
                 string sql;
-                sql="UPDATE TORLAFEN_BINDATA SET BINDATAGUID = '"+EscapeSqlLiteral(newGuid)+"' WHERE BINDATAGUID = '"+EscapeSqlLiteral(oldGuid)+"'";
+                sql="UPDATE ALFA_BINDATA SET BINDATAGUID = '"+EscapeSqlLiteral(newGuid)+"' WHERE BINDATAGUID = '"+EscapeSqlLiteral(oldGuid)+"'";
 
                 db.ExecuteSql(sql);
 
@@ -300,7 +300,7 @@ namespace TordaFen
 
         }
 
-        public void CommitBindatas(TorlafenStrArray guids) 
+        public void CommitBindatas(AlfaStrArray guids) 
         {
             bool bWeStartedTransaction=false;
             if (db.Transaction==null)
@@ -341,7 +341,7 @@ namespace TordaFen
             try
             {
                 string sql;
-                sql="UPDATE TORLAFEN_BINDATA SET COMMITED = 1 WHERE BINDATAGUID = '"+EscapeSqlLiteral(aGuid)+"'";
+                sql="UPDATE ALFA_BINDATA SET COMMITED = 1 WHERE BINDATAGUID = '"+EscapeSqlLiteral(aGuid)+"'";
 
                 db.ExecuteSql(sql);
 
@@ -359,7 +359,7 @@ namespace TordaFen
         /// Returns how many of the guids have at least one chunk. Duplicates are counted each time
         /// they appear.
         /// </summary>
-        public int CheckBindatas(TorlafenStrArray bindataGuids) 
+        public int CheckBindatas(AlfaStrArray bindataGuids) 
         {
             int nCount=0;
 
@@ -377,9 +377,9 @@ namespace TordaFen
             bool result=false;
             string sql;
 
-            sql="SELECT * FROM TORLAFEN_BINDATA WHERE BINDATAGUID = '"+EscapeSqlLiteral(bindataGuid)+"'";
+            sql="SELECT * FROM ALFA_BINDATA WHERE BINDATAGUID = '"+EscapeSqlLiteral(bindataGuid)+"'";
 
-            TorlafenDbReader dbr=null;
+            AlfaDbReader dbr=null;
             try
             {
                 dbr=db.CreateReader();
@@ -415,7 +415,7 @@ namespace TordaFen
 
                 // Removes every chunk never committed, for all guids. Errors are rethrown after
                 // printing, unlike the delete methods above.
-                sql="DELETE FROM TORLAFEN_BINDATA WHERE COMMITED = 0";
+                sql="DELETE FROM ALFA_BINDATA WHERE COMMITED = 0";
                 db.ExecuteSql(sql);
 
                 bCommit=true;
@@ -439,7 +439,7 @@ namespace TordaFen
         public int GetBindataPortionCount(string aGuid)
         {
             string sql;
-            sql="SELECT COUNT(BINDATAGUID) FROM TORLAFEN_BINDATA WHERE BINDATAGUID = '"+EscapeSqlLiteral(aGuid)+"'";
+            sql="SELECT COUNT(BINDATAGUID) FROM ALFA_BINDATA WHERE BINDATAGUID = '"+EscapeSqlLiteral(aGuid)+"'";
 
             object obj=db.ExecuteScalar(sql);
             if(obj!=null && !(obj is DBNull))
@@ -454,10 +454,10 @@ namespace TordaFen
         /// </summary>
         public byte[] ReadBindataPortion(string aGuid, int aPortion)
         {
-            TorlafenDbReader dbReader=db.CreateReader();
+            AlfaDbReader dbReader=db.CreateReader();
             try
             {
-                string sql=string.Format("SELECT BINDATA FROM TORLAFEN_BINDATA WHERE BINDATAGUID = '{0}' AND POS = {1}",
+                string sql=string.Format("SELECT BINDATA FROM ALFA_BINDATA WHERE BINDATAGUID = '{0}' AND POS = {1}",
                                 EscapeSqlLiteral(aGuid),
                                 aPortion);
                 
@@ -479,7 +479,7 @@ namespace TordaFen
         public void WriteBindataPortion(string aGuid, byte[] bytes, int aPortion, bool bCommited) 
         {
             if(dbWriter==null)
-                throw new TordaFenException(string.Format(Tr.Translate("{0} is not initialized."), "TorlafenBindataManager: DB _writer"));
+                throw new AlfaCoreException(string.Format(Tr.Translate("{0} is not initialized."), "AlfaBindataManager: DB _writer"));
 
             dbWriter.AddRecord();
             dbWriter.PutStringField(0,aGuid);

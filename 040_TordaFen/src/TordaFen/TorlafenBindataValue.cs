@@ -1,19 +1,19 @@
 using System.IO;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Holds text-encoded binary data as a string; an unset value has no datum, and every Set path
     /// reports a change by comparing against a copy taken first.
     /// </summary>
-    public class TorlafenBindataValue : TorlafenValue
+    public class AlfaBindataValue : AlfaValue
     {
-        public TorlafenBindataValue() : base(TorlafenValueType.TorlafenBindataValue)
+        public AlfaBindataValue() : base(AlfaValueType.AlfaBindataValue)
         {
         }
 
-        public TorlafenBindataValue(string aBindata) : base(TorlafenValueType.TorlafenBindataValue)
+        public AlfaBindataValue(string aBindata) : base(AlfaValueType.AlfaBindataValue)
         {
             this.datum = aBindata;
         }
@@ -30,16 +30,16 @@ namespace TordaFen
             }
         }
 
-        public override TorlafenValue GetCopy()
+        public override AlfaValue GetCopy()
         {
             if (this.Defined())
             {
-                return new TorlafenBindataValue((string)this.datum);
+                return new AlfaBindataValue((string)this.datum);
             }
-            return new TorlafenBindataValue();
+            return new AlfaBindataValue();
         }
 
-        public override void GetFromBuffer(TorlafenBuffer aBuffer)
+        public override void GetFromBuffer(AlfaBuffer aBuffer)
         {
             this.Clear();
             // Wire format is a one-byte flag, then the string only when the flag is 1; any other
@@ -59,7 +59,7 @@ namespace TordaFen
             }
         }
 
-        public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public override void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             // The flag written here must match the read side: 1 means a string follows, 0 means
             // nothing follows.
@@ -81,11 +81,11 @@ namespace TordaFen
             }
         }
 
-        public override TorlafenValue Set(TorlafenValue aVal)
+        public override AlfaValue Set(AlfaValue aVal)
         {
             // The copy is taken before any change so CheckValueChanged can compare old and new
             // content.
-            TorlafenValue torlafenValue = this.GetCopy();
+            AlfaValue alfaValue = this.GetCopy();
             if (aVal == null || !aVal.Defined())
             {
                 this.Clear();
@@ -95,13 +95,13 @@ namespace TordaFen
                 // Any defined value is accepted and stored as its text form, whatever its type.
                 this.datum = aVal.Datum.ToString();
             }
-            CheckValueChanged(torlafenValue);
+            CheckValueChanged(alfaValue);
             return this;
         }
 
-        public override TorlafenValue Set(object aVal)
+        public override AlfaValue Set(object aVal)
         {
-             TorlafenValue copy = GetCopy();
+             AlfaValue copy = GetCopy();
             try
             {
                 if (aVal == null)
@@ -111,11 +111,11 @@ namespace TordaFen
                 }
                 else
                 {
-                    if (aVal is TorlafenValue)
+                    if (aVal is AlfaValue)
                     {
                         // This inner Set reports its own change, and the finally block then checks
                         // again against the same earlier copy.
-                        return Set((TorlafenValue)aVal);
+                        return Set((AlfaValue)aVal);
                     }
                     this.datum = aVal.ToString();
                     return this;
@@ -128,9 +128,9 @@ namespace TordaFen
 
         }
 
-        public override TorlafenValue Set(string aVal)
+        public override AlfaValue Set(string aVal)
         {
-            TorlafenValue torlafenValue = this.GetCopy();
+            AlfaValue alfaValue = this.GetCopy();
             this.Clear();
             // An empty string clears the value instead of storing "", so "" and null both end up
             // undefined.
@@ -138,17 +138,17 @@ namespace TordaFen
             {
                 this.datum = aVal;
             }
-            this.CheckValueChanged(torlafenValue);
+            this.CheckValueChanged(alfaValue);
             return this;
         }
 
         public string CreateGuid()
         {
-            this.datum = TorlafenGuid.New();
+            this.datum = AlfaGuid.New();
             return (string)this.datum;
         }
 
-        public override void WriteXmlDatum(TorlafenXmlWriter xmlWriter)
+        public override void WriteXmlDatum(AlfaXmlWriter xmlWriter)
         {
             if (!this.Defined())
             {

@@ -2,20 +2,20 @@ using System;
 using System.IO;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Shared state for chunked transfer: a buffer, an identifier for the transfer and the largest
 	/// chunk size allowed per send.
 	/// </summary>
-	public abstract class TorlafenBufferObject
+	public abstract class AlfaBufferObject
 	{
 		protected int maxBuffSize = 0;
-		protected TorlafenBuffer buffer = null;
+		protected AlfaBuffer buffer = null;
 		protected DateTime creationTime = DateTime.Now;
 		protected string guid = "";
 
-		public TorlafenBufferObject(int aMaxBuffSize)
+		public AlfaBufferObject(int aMaxBuffSize)
 		{
 			maxBuffSize = aMaxBuffSize;
 		}
@@ -31,7 +31,7 @@ namespace TordaFen
 		{
 			get { return buffer.Size; }
 		}
-		public TorlafenBuffer Buffer
+		public AlfaBuffer Buffer
 		{
 			get { return buffer; }
 			set { buffer = value; }

@@ -1,17 +1,17 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	public class TorlafenBufferReciever : TorlafenBufferObject
+	public class AlfaBufferReciever : AlfaBufferObject
 	{
 		int totalSize = 0;
 
-		public TorlafenBufferReciever(string aGuid, int aTotalSize, int aMaxBufferSize) : base(aMaxBufferSize)
+		public AlfaBufferReciever(string aGuid, int aTotalSize, int aMaxBufferSize) : base(aMaxBufferSize)
 		{
 			guid = aGuid;
 			totalSize = aTotalSize;
 			// Buffer is presized to the announced total so chunks are appended in arrival order.
-			buffer = new TorlafenBuffer(aTotalSize);
+			buffer = new AlfaBuffer(aTotalSize);
 		}
 
 		public void SetNextChunk(byte[] bytes)

@@ -2,26 +2,26 @@ using System;
 using System.IO;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	public class TorlafenBufferSender : TorlafenBufferObject
+	public class AlfaBufferSender : AlfaBufferObject
 	{
-		public TorlafenBufferSender(TorlafenBuffer aBuffer, int aMaxBufferSize) : base(aMaxBufferSize)
+		public AlfaBufferSender(AlfaBuffer aBuffer, int aMaxBufferSize) : base(aMaxBufferSize)
 		{
-			guid = TorlafenGuid.New();
+			guid = AlfaGuid.New();
 			buffer = aBuffer;
 		}
-		public TorlafenBufferSender(byte[] bytes, int aMaxBufferSize) : base (aMaxBufferSize)
+		public AlfaBufferSender(byte[] bytes, int aMaxBufferSize) : base (aMaxBufferSize)
 		{
-			guid = TorlafenGuid.New();
-			buffer = new TorlafenBuffer(bytes);
+			guid = AlfaGuid.New();
+			buffer = new AlfaBuffer(bytes);
 			// Rewinds to the start so GetNextChunk reads from the first byte.
 			buffer.Reset();
 		}
-		public TorlafenBufferSender(Stream aStream, int aMaxBufferSize) : base(aMaxBufferSize)
+		public AlfaBufferSender(Stream aStream, int aMaxBufferSize) : base(aMaxBufferSize)
 		{
-			guid = TorlafenGuid.New();
-			buffer = new TorlafenBuffer(aStream);
+			guid = AlfaGuid.New();
+			buffer = new AlfaBuffer(aStream);
 			buffer.Reset();
 		}
 

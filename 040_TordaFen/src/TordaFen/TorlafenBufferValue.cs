@@ -3,15 +3,15 @@ using System;
 using System.IO;
 using System.Xml;
 
-namespace TordaFen {
-	public class TorlafenBufferValue : TorlafenValue {
-        public TorlafenBufferValue() : base(TorlafenValueType.BufferVal) {}
-		public TorlafenBufferValue(TorlafenBuffer aBuffer) : base(TorlafenValueType.BufferVal) {
+namespace AlfaCore {
+	public class AlfaBufferValue : AlfaValue {
+        public AlfaBufferValue() : base(AlfaValueType.BufferVal) {}
+		public AlfaBufferValue(AlfaBuffer aBuffer) : base(AlfaValueType.BufferVal) {
 			// Reads Size bytes from the buffer's current position; the result is whatever GetBytes
 			// returns for that count.
 			datum = aBuffer.GetBytes(aBuffer.Size);
 		}
-        public TorlafenBufferValue(byte[] mem) : base(TorlafenValueType.BufferVal) {
+        public AlfaBufferValue(byte[] mem) : base(AlfaValueType.BufferVal) {
             byte[] d = new byte[mem.Length];
             Array.Copy(mem, d, mem.Length);
             datum = d;
@@ -24,15 +24,15 @@ namespace TordaFen {
 			get { return (byte[])datum; }
 			set { datum = value; }
 		}
-		public override TorlafenValue Set(TorlafenValue aVal) {
+		public override AlfaValue Set(AlfaValue aVal) {
 			var oldValue = GetCopy();
 			try {
 				if(!aVal.Defined()) {
 					datum = null;
 					return this;
 				}
-				if(aVal.Type == TorlafenValueType.BufferVal) {
-					byte[] mem = ((TorlafenBufferValue)aVal).Datum;
+				if(aVal.Type == AlfaValueType.BufferVal) {
+					byte[] mem = ((AlfaBufferValue)aVal).Datum;
 					// A copy is made so the source value's array is not shared.
 					datum = new byte[mem.Length];
 					Array.Copy(mem, (byte[])datum, mem.Length);
@@ -40,38 +40,38 @@ namespace TordaFen {
 				return this;
 			} finally {CheckValueChanged(oldValue);}
 		}
-		public override TorlafenValue Set(object aVal) {
+		public override AlfaValue Set(object aVal) {
 			var oldValue = GetCopy();
 			try {
 				if(aVal == null) {
 					datum = null;
 					return this;
 				}
-				if(aVal is TorlafenValue value) return Set(value);
+				if(aVal is AlfaValue value) return Set(value);
 				if(aVal is byte[] array) return Set(array);
-				if(aVal is TorlafenBuffer buffer) datum = buffer.GetBytes(buffer.Size);
+				if(aVal is AlfaBuffer buffer) datum = buffer.GetBytes(buffer.Size);
 				return this;
 			} finally {CheckValueChanged(oldValue);}
 		}
-        public TorlafenValue Set(Stream aStream) {
+        public AlfaValue Set(Stream aStream) {
 			var oldValue = GetCopy();
 			try {
-				using TorlafenBuffer b = new TorlafenBuffer(aStream);
+				using AlfaBuffer b = new AlfaBuffer(aStream);
 				datum = b.GetBytes(b.Size);
 				return this;
 			} finally {CheckValueChanged(oldValue);}
         }
-        public TorlafenValue Set(TorlafenBuffer aBuffer) {
+        public AlfaValue Set(AlfaBuffer aBuffer) {
 			var oldValue = GetCopy();
 			int size = aBuffer.Size;
 			datum = aBuffer.GetBytes(size);
 			CheckValueChanged(oldValue);
             return this;
 		}
-        public override TorlafenValue Set(string aStr) {
+        public override AlfaValue Set(string aStr) {
 			var oldValue = GetCopy();
 			try {
-				using TorlafenBuffer b = new TorlafenBuffer();
+				using AlfaBuffer b = new AlfaBuffer();
 				b.Put(aStr);
 				// Reset is needed before reading back, otherwise GetBytes would start after the
 				// string just written.
@@ -83,7 +83,7 @@ namespace TordaFen {
         public override int Size() {
 			return !Defined() ? 0 : Convert.ToInt32(((byte[])datum).Length);
 		}
-        public TorlafenValue Set(byte[] mem) {
+        public AlfaValue Set(byte[] mem) {
 			var oldValue = GetCopy();
             // Clear runs after the snapshot, so the change check still sees the old bytes.
             Clear();
@@ -95,14 +95,14 @@ namespace TordaFen {
 		public override string ToString() {
             if(Defined()) {
                 byte[] c = (byte[])datum;
-				return "TorlafenBuffer: size = " + c.Length;
+				return "AlfaBuffer: size = " + c.Length;
             }
 			return "";
 		}
-		public override TorlafenValue GetCopy() {
-			return !Defined() ? new TorlafenBufferValue() : new TorlafenBufferValue((byte[])datum);
+		public override AlfaValue GetCopy() {
+			return !Defined() ? new AlfaBufferValue() : new AlfaBufferValue((byte[])datum);
 		}
-		public override void PutIntoBuffer(TorlafenBuffer aBuffer) {	
+		public override void PutIntoBuffer(AlfaBuffer aBuffer) {	
 			if(Defined()) {
 				byte b = 1;
 				aBuffer.Put(b);
@@ -116,7 +116,7 @@ namespace TordaFen {
 				aBuffer.Put(b);
  			}
 		}
-		public override void GetFromBuffer(TorlafenBuffer aBuffer) {
+		public override void GetFromBuffer(AlfaBuffer aBuffer) {
 			if(aBuffer.GetByte() != 0) {
 				int size = aBuffer.GetInt();
 				datum = aBuffer.GetBytes(size);
@@ -145,16 +145,16 @@ namespace TordaFen {
 				datum = null;
  			}
 		}
-		public override void WriteXmlDatum(TorlafenXmlWriter xmlWriter) {
+		public override void WriteXmlDatum(AlfaXmlWriter xmlWriter) {
 			if(!Defined()) return;
 			byte[] arr = (byte[])datum;
-			xmlWriter.WriteAttributeString("Datum", TorlafenValueConverter.ByteArrayToStr(arr));
+			xmlWriter.WriteAttributeString("Datum", AlfaValueConverter.ByteArrayToStr(arr));
 		}
 		public override void ReadXmlDatum(XmlReader xmlReader) {
             for(int i = 0; i < xmlReader.AttributeCount; i++) {
                 xmlReader.MoveToAttribute(i);
 				if(xmlReader.Name == "ByteArrayValue" || xmlReader.Name == "Datum" || xmlReader.Name == "Value") 
-					datum = TorlafenValueConverter.StrToByteArray(xmlReader.Value);
+					datum = AlfaValueConverter.StrToByteArray(xmlReader.Value);
             }
         }
         public override int GetMemorySize() {

@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-namespace TordaFen
+namespace AlfaCore
 {
-    public class TorlafenClassHash
+    public class AlfaClassHash
     {
-        private Dictionary<int, TorlafenClass> _clsById = new Dictionary<int, TorlafenClass>();
-        private Dictionary<string, TorlafenClass> _clsByGuid = new Dictionary<string, TorlafenClass>();
-        private Dictionary<string, TorlafenClass> _clsByName = new Dictionary<string, TorlafenClass>();
-        private Dictionary<string, TorlafenClass> _clsByTechName = new Dictionary<string, TorlafenClass>();
+        private Dictionary<int, AlfaClass> _clsById = new Dictionary<int, AlfaClass>();
+        private Dictionary<string, AlfaClass> _clsByGuid = new Dictionary<string, AlfaClass>();
+        private Dictionary<string, AlfaClass> _clsByName = new Dictionary<string, AlfaClass>();
+        private Dictionary<string, AlfaClass> _clsByTechName = new Dictionary<string, AlfaClass>();
 
         public void Clear()
         {
@@ -18,7 +18,7 @@ namespace TordaFen
             _clsByTechName.Clear();
         }
 
-        public void Add(TorlafenClass aClass)
+        public void Add(AlfaClass aClass)
         {
             // Later adds with the same id, GUID or name replace the earlier class without an
             // error.
@@ -37,34 +37,34 @@ namespace TordaFen
             // rejected. Id, GUID and name entries are already overwritten at this point, even when
             // this throws.
             if (_clsByTechName.ContainsKey(techName))
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("The technical name specified for the class {0} is already used by another class."), aClass.Name));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("The technical name specified for the class {0} is already used by another class."), aClass.Name));
 
             _clsByTechName[techName] = aClass;
         }
-        public TorlafenClass FindById(int id)
+        public AlfaClass FindById(int id)
         {
-            if (_clsById.TryGetValue(id, out TorlafenClass aClass))
+            if (_clsById.TryGetValue(id, out AlfaClass aClass))
                 return aClass;
             // Returns null rather than throwing when no class has this id.
             return null;
         }
-        public TorlafenClass FindByGuid(string guid)
+        public AlfaClass FindByGuid(string guid)
         {
-            if (_clsByGuid.TryGetValue(guid, out TorlafenClass aClass))
+            if (_clsByGuid.TryGetValue(guid, out AlfaClass aClass))
                 return aClass;
             return null;
         }
-        public TorlafenClass FindByName(string name)
+        public AlfaClass FindByName(string name)
         {
             // The argument is upper-cased the same way as the stored keys, so a null name throws
             // here.
-            if (_clsByName.TryGetValue(name.ToUpperInvariant(), out TorlafenClass aClass))
+            if (_clsByName.TryGetValue(name.ToUpperInvariant(), out AlfaClass aClass))
                 return aClass;
             return null;
         }
-        public TorlafenClass FindByTechName(string techName)
+        public AlfaClass FindByTechName(string techName)
         {
-            if (_clsByTechName.TryGetValue(techName.ToUpperInvariant(), out TorlafenClass aClass))
+            if (_clsByTechName.TryGetValue(techName.ToUpperInvariant(), out AlfaClass aClass))
                 return aClass;
             return null;
         }
@@ -84,7 +84,7 @@ namespace TordaFen
         {
             return _clsByTechName.ContainsKey(aTechName.ToUpperInvariant());
         }
-        public void Remove(TorlafenClass aClass)
+        public void Remove(AlfaClass aClass)
         {
             if (_clsById.ContainsKey(aClass.Id))
                 _clsById.Remove(aClass.Id);
@@ -95,11 +95,11 @@ namespace TordaFen
             if (_clsByTechName.ContainsKey(aClass.TechName.ToUpperInvariant()))
                 _clsByTechName.Remove(aClass.TechName.ToUpperInvariant());
         }
-        public TorlafenIntArray GetUsedClassId()
+        public AlfaIntArray GetUsedClassId()
         {
             // The ids are copied into a new array, so later registry changes do not alter the
             // returned set.
-            TorlafenIntArray ids = new TorlafenIntArray(_clsById.Keys);
+            AlfaIntArray ids = new AlfaIntArray(_clsById.Keys);
             return ids;
         }
     }

@@ -3,7 +3,7 @@ using System.Collections;
 using QuanoLix;
 using System.Drawing;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	#region LaneInfo
 	/// <summary>
@@ -210,17 +210,17 @@ namespace TordaFen
 	/// <summary>
 	/// Summary description for ClassNavigator.
 	/// </summary>
-	public class TorlafenClassNavigator
+	public class AlfaClassNavigator
 	{
 		private	LaneInfo	leftLane	=	new LaneInfo();
 		private	LaneInfo	centralLane	=	new LaneInfo();
 		private	LaneInfo	rightLane	=	new LaneInfo();
 
-		TorlafenModelSource ms;
+		AlfaModelSource ms;
 		bool		bTableView;
 
 		#region Init
-		public TorlafenClassNavigator(TorlafenModelSource ms, bool bTableView)
+		public AlfaClassNavigator(AlfaModelSource ms, bool bTableView)
 		{
 			this.ms = ms;
 			this.bTableView = bTableView;
@@ -231,29 +231,29 @@ namespace TordaFen
 		/// subclasses, with one relation entry per property. Static and non-persistent reference
 		/// properties are skipped.
 		/// </summary>
-		public LaneInfo CreateRightLane( TorlafenClass aClass ) 
+		public LaneInfo CreateRightLane( AlfaClass aClass ) 
 		{
 			rightLane.Clear();
 
-			TorlafenPropertyArray pList	=	aClass.GlobalProperties;
+			AlfaPropertyArray pList	=	aClass.GlobalProperties;
 			for( int i=0; i<pList.Count; i++ )
 			{
-				TorlafenProperty prop	= pList[i];
+				AlfaProperty prop	= pList[i];
 				if ( !prop.IsStatic && prop.IsPersistent && prop.IsReference() )
 				{
 					for( int j=0; j<prop.TypeInfo.Count; j++ )
 					{
 						string className = prop.TypeInfo[j];
-						TorlafenClass refClass = ms.FindClassByName( className );
+						AlfaClass refClass = ms.FindClassByName( className );
 						if ( refClass == null )
 							continue;
-						TorlafenClassArray sc = new TorlafenClassArray();
+						AlfaClassArray sc = new AlfaClassArray();
 						// The referenced class is expected to be included in GetAllChildren. Only
 						// classes with their own table are shown.
 						refClass.GetAllChildren(sc);
 						for( int k=0; k<sc.Count; k++ )
 						{
-							TorlafenClass subClass = sc[k];
+							AlfaClass subClass = sc[k];
 							if ( subClass.HasTable )
 							{
 								ItemInfo	anInfo	=	rightLane.FindByClassName( subClass.Name );
@@ -277,7 +277,7 @@ namespace TordaFen
 			return rightLane;
 		}
 
-		public LaneInfo CreateCentralLane(TorlafenClass aClass) 
+		public LaneInfo CreateCentralLane(AlfaClass aClass) 
 		{
 			centralLane.Clear();
 			ItemInfo anInfo =	CreateClassItem( aClass );
@@ -290,7 +290,7 @@ namespace TordaFen
 		/// model's full relation hash. An entry whose class or property no longer resolves is
 		/// skipped.
 		/// </summary>
-		public LaneInfo CreateLeftLane( TorlafenClass aClass ) 
+		public LaneInfo CreateLeftLane( AlfaClass aClass ) 
 		{
 			leftLane.Clear();
 
@@ -302,7 +302,7 @@ namespace TordaFen
 			{
 				ClassRelationInfo relInfo;
 				relInfo = relInfos[k];
-				TorlafenClass referenced;
+				AlfaClass referenced;
 				referenced	= ms.FindClassByName( relInfo.ClassName );
 				if ( referenced==null )
 					continue;
@@ -312,7 +312,7 @@ namespace TordaFen
 					anInfo		=	CreateClassItem( referenced );
 					leftLane.Add( anInfo );
 				}
-				TorlafenProperty	refProp	=	referenced.GetProperty( relInfo.PropName );
+				AlfaProperty	refProp	=	referenced.GetProperty( relInfo.PropName );
 				if ( refProp!=null )
 				{
 					RelInfo aRelInfo	=	anInfo.Relations.FindByPropName( refProp.Name );
@@ -327,7 +327,7 @@ namespace TordaFen
 			return leftLane;
 		}
 
-		private ItemInfo	CreateClassItem( TorlafenClass aClass )
+		private ItemInfo	CreateClassItem( AlfaClass aClass )
 		{
 			// ClassName stays the lookup key even in table view, where the displayed Name becomes
 			// the database table name.
@@ -341,22 +341,22 @@ namespace TordaFen
 			return anInfo;
 		}
 
-		private RelInfo	CreateRelItem( TorlafenClass aClass, TorlafenProperty aProp )
+		private RelInfo	CreateRelItem( AlfaClass aClass, AlfaProperty aProp )
 		{
 			RelInfo	anInfo	=	new RelInfo( (string)aProp.Name ); 
 			if (bTableView)
 			{
 				// In table view the relation shows the database field name, but PropName, used for
 				// deduplication, keeps the property name.
-				anInfo.Name	=	aClass.DBFieldName( (TorlafenProperty)aProp );
+				anInfo.Name	=	aClass.DBFieldName( (AlfaProperty)aProp );
 			}
 			anInfo.Hint	=	CreatePropertyHint( aClass, aProp );
 			SetDefaultValues( anInfo );
-			anInfo.IsRefArray	=	aProp.Type == TorlafenValueType.RefArray;
+			anInfo.IsRefArray	=	aProp.Type == AlfaValueType.RefArray;
 			return anInfo;
 		}
 
-		private string CreateClassHint( TorlafenClass aClass )
+		private string CreateClassHint( AlfaClass aClass )
 		{
 			string anInfo	=	"";
 			anInfo	+=	Tr.TranslateMM( aClass.Caption );
@@ -370,7 +370,7 @@ namespace TordaFen
 			}
 			return anInfo;
 		}
-		private string CreatePropertyHint( TorlafenClass aClass, TorlafenProperty aProp )
+		private string CreatePropertyHint( AlfaClass aClass, AlfaProperty aProp )
 		{
 			string anInfo	=	"";
 			anInfo	+=	ms.Context.GetPropertyCaption( aClass, aProp, true );

@@ -5,16 +5,16 @@ using System.Xml;
 using System.Xml.Serialization;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Stores per-user view and context settings through ViewConfigurationTable, with a hash in
     /// front so repeated reads and unchanged writes skip the database.
     /// </summary>
-    public class TorlafenContextInstancesManager 
-        : TorlafenConfigurationManager
+    public class AlfaContextInstancesManager 
+        : AlfaConfigurationManager
     {
-        private const string DbTableName = "TORLAFEN_CONTEXTUSERSETTINGS";
+        private const string DbTableName = "ALFA_CONTEXTUSERSETTINGS";
         private const string UserCol = "USER_REF";
         private const string NameCol = "VIEW_NAME";
         private const string TypeCol = "VIEW_TYPT";
@@ -27,7 +27,7 @@ namespace TordaFen
         ContentAreaRepository.ViewConfigurationTable ct;
         System.Collections.Hashtable cntxHash = new System.Collections.Hashtable();
 
-        public TorlafenContextInstancesManager(TorlafenModelSource aMS)
+        public AlfaContextInstancesManager(AlfaModelSource aMS)
             : base(aMS)
         {
             // The inherited table name is set before the table wrapper is built, so archive
@@ -35,7 +35,7 @@ namespace TordaFen
             dbTableName = DbTableName;
             ct = new ContentAreaRepository.ViewConfigurationTable(ms);
         }
-        public override TorlafenDbTable GetTorlafenDbTable()
+        public override AlfaDbTable GetAlfaDbTable()
         {
             // Returns null because this manager keeps no table definition of its own for the base
             // class to build.
@@ -44,7 +44,7 @@ namespace TordaFen
         public override void Recreate()
         {
         }
-        public override void Remove(TorlafenReference anUser)
+        public override void Remove(AlfaReference anUser)
         {
             ct.RemoveUserEntries(anUser);
         }
@@ -92,7 +92,7 @@ namespace TordaFen
         /// non-empty result.
         /// </summary>
         public virtual string ReadFromDb(
-            TorlafenReference anUser, string aCntxClassName, ContentAreaRepository.ViewConfigurationTable.EntryType eType, string configName = "")
+            AlfaReference anUser, string aCntxClassName, ContentAreaRepository.ViewConfigurationTable.EntryType eType, string configName = "")
         {
             string aKey = MakeHashKey(anUser.ToString(), aCntxClassName, eType, configName);
             string lXml = (string)cntxHash[aKey];
@@ -123,7 +123,7 @@ namespace TordaFen
             cntxHash.Clear();
             return ct.Rescan();
         }
-        public void ClearSettingsForReports(TorlafenRefArray refs)
+        public void ClearSettingsForReports(AlfaRefArray refs)
         {
             ct.ClearEntriesForReports(refs);
         }
@@ -133,15 +133,15 @@ namespace TordaFen
         /// </summary>
         void CreateDbTable()
         {
-            TorlafenDbTable lDbTable = new TorlafenDbTable(dbTableName);
-            lDbTable.AddColumn(new TorlafenDbColumn("CNTXCLASS", TorlafenDbColumnType.String, 128, false));
-            lDbTable.AddColumn(new TorlafenDbColumn("USERNAME", TorlafenDbColumnType.String, 128, true));
-            lDbTable.AddColumn(new TorlafenDbColumn("PROPVALS", TorlafenDbColumnType.Text, 0, true));
+            AlfaDbTable lDbTable = new AlfaDbTable(dbTableName);
+            lDbTable.AddColumn(new AlfaDbColumn("CNTXCLASS", AlfaDbColumnType.String, 128, false));
+            lDbTable.AddColumn(new AlfaDbColumn("USERNAME", AlfaDbColumnType.String, 128, true));
+            lDbTable.AddColumn(new AlfaDbColumn("PROPVALS", AlfaDbColumnType.Text, 0, true));
 
-            TorlafenDbIndex lDefIndex = new TorlafenDbIndex("ID_CNTXUSRSET",
-                                                     TorlafenDbIndexType.Primary, false, false);
-            lDefIndex.AddColumn("CNTXCLASS", TorlafenDbSortOrder.Asc);
-            lDefIndex.AddColumn("USERNAME", TorlafenDbSortOrder.Desc);
+            AlfaDbIndex lDefIndex = new AlfaDbIndex("ID_CNTXUSRSET",
+                                                     AlfaDbIndexType.Primary, false, false);
+            lDefIndex.AddColumn("CNTXCLASS", AlfaDbSortOrder.Asc);
+            lDefIndex.AddColumn("USERNAME", AlfaDbSortOrder.Desc);
             lDbTable.AddIndex(lDefIndex);
 
             ms.DB.CreateTable(lDbTable);
@@ -161,7 +161,7 @@ namespace TordaFen
             CreateDbTable();
             ms.DB.StartTransactionInternal();
             bool lCommit = false;
-            TorlafenDbWriter lDbWriter = null;
+            AlfaDbWriter lDbWriter = null;
             try
             {
                 lDbWriter = ms.DB.CreateWriter(DbWriteOperation.Insert);
@@ -196,7 +196,7 @@ namespace TordaFen
     
         public override void PutIntoStream(BinaryWriter aWriter)
         {
-            TorlafenDbReader lDbReader = null;
+            AlfaDbReader lDbReader = null;
             try
             {
                 // Reserves a placeholder count, then seeks back and writes the final count over
@@ -237,12 +237,12 @@ namespace TordaFen
         /// <summary>
         /// Serializes only the properties marked persistent in user context, as UTF-8 XML.
         /// </summary>
-        string GetInstanceXml(TorlafenInstance aCntxInst)
+        string GetInstanceXml(AlfaInstance aCntxInst)
         {
             string lResult = "";
             using (MemoryStream lStream = new MemoryStream())
             {
-                TorlafenXmlWriter lWriter = new TorlafenXmlWriter(lStream, System.Text.Encoding.UTF8);
+                AlfaXmlWriter lWriter = new AlfaXmlWriter(lStream, System.Text.Encoding.UTF8);
                 try
                 {
                     WriteInstance(lWriter, aCntxInst);
@@ -264,12 +264,12 @@ namespace TordaFen
         /// Writes every property value under the name in aPropNames at the same index. aPropNames
         /// needs at least as many entries as there are values.
         /// </summary>
-        public static string GetInstanceXml(TorlafenInstance aCntxInst, TorlafenStrArray aPropNames)
+        public static string GetInstanceXml(AlfaInstance aCntxInst, AlfaStrArray aPropNames)
         {
             string lResult = "";
             using (MemoryStream lStream = new MemoryStream())
             {
-                TorlafenXmlWriter lWriter = new TorlafenXmlWriter(lStream, System.Text.Encoding.UTF8);
+                AlfaXmlWriter lWriter = new AlfaXmlWriter(lStream, System.Text.Encoding.UTF8);
                 try
                 {
                     WriteInstance(lWriter, aCntxInst, aPropNames);
@@ -285,18 +285,18 @@ namespace TordaFen
             return lResult;
         }
 
-        static void WriteInstance(TorlafenXmlWriter xmlWriter, TorlafenInstance aCntxInst)
+        static void WriteInstance(AlfaXmlWriter xmlWriter, AlfaInstance aCntxInst)
         {
             xmlWriter.WriteStartElement("UsrCntxRelPropsDef");
-            TorlafenValArray lValues = aCntxInst.Properties;
+            AlfaValArray lValues = aCntxInst.Properties;
             if (lValues != null)
             {
                 for (int ii = 0; ii < lValues.Count; ++ii)
                 {
                     // Property definitions are matched to values by index, so GlobalProperties
                     // must line up with Properties.
-                    TorlafenProperty def = aCntxInst.Class.GlobalProperties[ii];
-                    TorlafenValue lValue = lValues[ii];
+                    AlfaProperty def = aCntxInst.Class.GlobalProperties[ii];
+                    AlfaValue lValue = lValues[ii];
                     if (!def.IsPersistentInUsrCntx)
                         continue;
                     aCntxInst.WritePropertyValue(xmlWriter, def.Name, lValue);
@@ -305,15 +305,15 @@ namespace TordaFen
             xmlWriter.WriteEndElement();
         }
 
-        static void WriteInstance(TorlafenXmlWriter xmlWriter, TorlafenInstance aCntxInst, TorlafenStrArray aPropNames)
+        static void WriteInstance(AlfaXmlWriter xmlWriter, AlfaInstance aCntxInst, AlfaStrArray aPropNames)
         {
             xmlWriter.WriteStartElement("UsrCntxRelPropsDef");
-            TorlafenValArray lValues = aCntxInst.Properties;
+            AlfaValArray lValues = aCntxInst.Properties;
             if (lValues != null)
             {
                 for (int ii = 0; ii < lValues.Count; ++ii)
                 {
-                    TorlafenValue lValue = lValues[ii];
+                    AlfaValue lValue = lValues[ii];
                     aCntxInst.WritePropertyValue(xmlWriter, aPropNames[ii], lValue);
                 }
             }
@@ -322,7 +322,7 @@ namespace TordaFen
         /// <summary>
         /// An empty string leaves the instance unchanged.
         /// </summary>
-        void ReadInstance(TorlafenInstance aCntxInst, string aPropValsXml)
+        void ReadInstance(AlfaInstance aCntxInst, string aPropValsXml)
         {
             if (aPropValsXml == "")
                 return;
@@ -343,14 +343,14 @@ namespace TordaFen
             }
         }
 
-        void ReadPropertyValuesXml(XmlReader xmlReader, TorlafenInstance aCntxInst)
+        void ReadPropertyValuesXml(XmlReader xmlReader, AlfaInstance aCntxInst)
         {
             while (xmlReader.Read())
             {
                 switch (xmlReader.NodeType)
                 {
                     case XmlNodeType.Element:
-                        if (xmlReader.Name == "TorlafenPropertyValue")
+                        if (xmlReader.Name == "AlfaPropertyValue")
                         {
                             aCntxInst.ReadPropertyValueXml(xmlReader);
                         }
@@ -363,7 +363,7 @@ namespace TordaFen
             }
         }
 
-        public void SaveSettings(TorlafenInstance aCntxInst)
+        public void SaveSettings(AlfaInstance aCntxInst)
         {
             // Saving is skipped when the model source does not persist user context. Failures are
             // logged and not rethrown.
@@ -373,7 +373,7 @@ namespace TordaFen
             {
                 if (aCntxInst == null)
                     return;
-                TorlafenClass lCntxClass = aCntxInst.Class;
+                AlfaClass lCntxClass = aCntxInst.Class;
                 if (lCntxClass == null)
                     return;
                 string aPropsXml = GetInstanceXml(aCntxInst);
@@ -387,9 +387,9 @@ namespace TordaFen
             }
         }
 
-        public void SaveSettings(TorlafenInstance aCntxInst, string aClassName, 
+        public void SaveSettings(AlfaInstance aCntxInst, string aClassName, 
             ContentAreaRepository.ViewConfigurationTable.EntryType eType, 
-            TorlafenStrArray aPropNames, string configName = "")
+            AlfaStrArray aPropNames, string configName = "")
         {
             if (!ms.IsPersistentUsrCntx())
                 return;
@@ -409,7 +409,7 @@ namespace TordaFen
         /// <summary>
         /// Loads settings for the current user.
         /// </summary>
-        public void GetSettings(TorlafenInstance aCntxInst)
+        public void GetSettings(AlfaInstance aCntxInst)
         {
             GetSettings(aCntxInst, ms.User.Reference);
         }
@@ -417,7 +417,7 @@ namespace TordaFen
         /// <summary>
         /// Unlike SaveSettings, errors here are rethrown to the caller.
         /// </summary>
-        public void GetSettings(TorlafenInstance aCntxInst, TorlafenReference anUser)
+        public void GetSettings(AlfaInstance aCntxInst, AlfaReference anUser)
         {
             if (!ms.IsPersistentUsrCntx())
                 return;
@@ -425,7 +425,7 @@ namespace TordaFen
             {
                 if (aCntxInst == null)
                     return;
-                TorlafenClass lCntxClass = aCntxInst.Class;
+                AlfaClass lCntxClass = aCntxInst.Class;
                 if (lCntxClass == null)
                     return;
                 string lPropVals = ReadFromDb(anUser, lCntxClass.Name, 
@@ -444,7 +444,7 @@ namespace TordaFen
         /// </summary>
         public BookmarkContext GetViewContextForBookmark(string aClassName)
         {
-            TorlafenReference lUser = ms.User.Reference;
+            AlfaReference lUser = ms.User.Reference;
             string lKey = aClassName + "_" + lUser.ToString();
             string lXml = (string)cntxHash[lKey];
             if (!string.IsNullOrEmpty(lXml))
@@ -457,12 +457,12 @@ namespace TordaFen
         /// Prefers the bookmark's stored context for this class and user. Without one it returns
         /// the bookmark's shared value hash. Without a bookmark it returns an empty table.
         /// </summary>
-        public virtual TorlafenHashTable ReadBookmarkContext(string aClassName)
+        public virtual AlfaHashTable ReadBookmarkContext(string aClassName)
         {
-            TorlafenHashTable lHash = new TorlafenHashTable();
+            AlfaHashTable lHash = new AlfaHashTable();
             try
             {
-                TorlafenReference lUser = ms.User.Reference;
+                AlfaReference lUser = ms.User.Reference;
                 string lKey = aClassName + "_" + lUser.ToString();
                 string aXml = null;
                 if (ms.Solution.CurrentBookMark != null)
@@ -484,13 +484,13 @@ namespace TordaFen
             return lHash;
         }
 
-        public TorlafenHashTable ReadViewContext(
+        public AlfaHashTable ReadViewContext(
             string aClassName, ContentAreaRepository.ViewConfigurationTable.EntryType eType, string configName = "")
         {
-            TorlafenHashTable lHash = new TorlafenHashTable();
+            AlfaHashTable lHash = new AlfaHashTable();
             try
             {
-                TorlafenReference lUser = ms.User.Reference;
+                AlfaReference lUser = ms.User.Reference;
                 string aXml = ReadFromDb(lUser, aClassName, eType, configName);
                 if (!string.IsNullOrEmpty(aXml))
                     ReadContextXml(aXml, lHash);
@@ -556,7 +556,7 @@ namespace TordaFen
                 switch (reader.NodeType)
                 {
                     case XmlNodeType.Element:
-                        if (reader.Name == "TorlafenPropertyValue")
+                        if (reader.Name == "AlfaPropertyValue")
                         {
                             ReadContextPropValueXml(reader, aHash);
                         }
@@ -570,7 +570,7 @@ namespace TordaFen
         void ReadContextPropValueXml(XmlTextReader reader, Hashtable aHash)
         {
             string lName = "";
-            TorlafenValueType lType = TorlafenValueType.Unknown;
+            AlfaValueType lType = AlfaValueType.Unknown;
             for (int ii = 0; ii < reader.AttributeCount; ++ii)
             {
                 reader.MoveToAttribute(ii);
@@ -582,7 +582,7 @@ namespace TordaFen
                     case "Type":
                         try
                         {
-                            lType = (TorlafenValueType)Enum.Parse(typeof(TorlafenValueType), reader.Value, true);
+                            lType = (AlfaValueType)Enum.Parse(typeof(AlfaValueType), reader.Value, true);
                         }
                         catch (Exception lEx)
                         {
@@ -593,9 +593,9 @@ namespace TordaFen
             }
             // The first value for a name wins. Entries with no name or an unparsable type are
             // skipped.
-            if (lName != "" && lType != TorlafenValueType.Unknown && !aHash.ContainsKey(lName))
+            if (lName != "" && lType != AlfaValueType.Unknown && !aHash.ContainsKey(lName))
             {
-                TorlafenValue lValue = TorlafenValue.MakeValue(lType);
+                AlfaValue lValue = AlfaValue.MakeValue(lType);
                 lValue.ReadXmlDatum(reader);
                 aHash.Add(lName, lValue);
             }
@@ -616,14 +616,14 @@ namespace TordaFen
         /// <summary>
         /// Errors are logged and nothing is written.
         /// </summary>
-        public void WriteViewContext(TorlafenHashTable aHash, 
+        public void WriteViewContext(AlfaHashTable aHash, 
             string aClassName, 
             ContentAreaRepository.ViewConfigurationTable.EntryType eType, 
             string configName = "")
         {
             try
             {
-                TorlafenReference lUser = ms.User.Reference;
+                AlfaReference lUser = ms.User.Reference;
                 string aXml = WriteContextXml(aHash);
                 WriteToDB(ms.User.Reference.ToString(), aClassName, eType, aXml, configName);
             }
@@ -636,13 +636,13 @@ namespace TordaFen
         /// <summary>
         /// Returns an empty string on failure, and WriteToDB stores that empty string.
         /// </summary>
-        protected string WriteContextXml(TorlafenHashTable aHash)
+        protected string WriteContextXml(AlfaHashTable aHash)
         {
             StringWriter lStream = new StringWriter();
-            TorlafenXmlWriter lWriter = null;
+            AlfaXmlWriter lWriter = null;
             try
             {
-                lWriter = new TorlafenXmlWriter(lStream);
+                lWriter = new AlfaXmlWriter(lStream);
                 WriteContextXml(lWriter, aHash);
                 lWriter.Flush();
             }
@@ -653,14 +653,14 @@ namespace TordaFen
             }
             return lStream.ToString();
         }
-        protected void WriteContextXml(TorlafenXmlWriter writer, TorlafenHashTable aHash)
+        protected void WriteContextXml(AlfaXmlWriter writer, AlfaHashTable aHash)
         {
             writer.WriteStartElement("UsrCntxRelPropsDef");
             // The element order follows the hash's key order, which is not fixed.
             foreach (string lPropName in aHash.Keys)
             {
-                TorlafenValue lValue = (TorlafenValue)aHash[lPropName];
-                writer.WriteStartElement("TorlafenPropertyValue");
+                AlfaValue lValue = (AlfaValue)aHash[lPropName];
+                writer.WriteStartElement("AlfaPropertyValue");
                 writer.WriteAttributeString("Name", lPropName);
                 writer.WriteAttributeString("Type", lValue.TypeToString());
                 lValue.WriteXmlDatum(writer);

@@ -3,13 +3,13 @@ using System.IO;
 using System.Security.Cryptography;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Encrypts and decrypts text as AES in UTF-16 lines. The default key and vector are all-zero
     /// buffers.
     /// </summary>
-    public class TorlafenCryptoText
+    public class AlfaCryptoText
     {   //   32 bytes  = 256 bits, placeholder key
         private readonly byte[] _defKey = new byte[32];
 
@@ -37,7 +37,7 @@ namespace TordaFen
 
                 // The text is split into lines by TorlafenStrArray and written back with WriteLine
                 // line endings.
-                var lArray = new TorlafenStrArray();
+                var lArray = new AlfaStrArray();
 
                 lArray.SetFromText(aData);
 
@@ -88,7 +88,7 @@ namespace TordaFen
         {
             try
             {
-                var lArray = new TorlafenStrArray();
+                var lArray = new AlfaStrArray();
                 using (var lAesProvider = Aes.Create())
                 {
                     using (var lCryptoStream = new CryptoStream(aStream,

@@ -1,13 +1,13 @@
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// One custom relation definition, filled from the attributes and child elements of one XML
 	/// element by ReadXml.
 	/// </summary>
-	public class TorlafenCustomRelation  
+	public class AlfaCustomRelation  
 	{
 //-------------------------- Class attributes --------------------------------
 		private	  string name="";
@@ -20,10 +20,10 @@ namespace TordaFen
 		private   string hint="";
 		private	  bool bEditable;
 		private   string typeInfo="";
-		private	  TorlafenStrArray profiles= new TorlafenStrArray();
-		private   TorlafenSearchEntry query;
+		private	  AlfaStrArray profiles= new AlfaStrArray();
+		private   AlfaSearchEntry query;
 //--------------------------- Class methods --------------------------------
-		public TorlafenCustomRelation()
+		public AlfaCustomRelation()
 		{
 		}
 		public string Name
@@ -51,7 +51,7 @@ namespace TordaFen
 			get { return typeInfo;}
 			set { typeInfo = value;}
 		}
-		public TorlafenSearchEntry Query
+		public AlfaSearchEntry Query
 		{
 			get { return query;}
 			set { query = value;}
@@ -81,7 +81,7 @@ namespace TordaFen
 			get { return bEditable;}
 			set { bEditable = value;}
 		}
-		public TorlafenStrArray Profiles
+		public AlfaStrArray Profiles
 		{
 			get { return profiles;}
 		}
@@ -132,7 +132,7 @@ namespace TordaFen
 				case "Profiles":
 					// Profiles are given as one comma-separated attribute, for example "a,b" gives
 					// two entries.
-					profiles = new TorlafenStrArray(reader.Value, ',');
+					profiles = new AlfaStrArray(reader.Value, ',');
 					break;
 				}
 			}
@@ -149,7 +149,7 @@ namespace TordaFen
 				case XmlNodeType.Element:
 					if(reader.Name == "Query")
 					{
-						TorlafenSearchEntry pQuery = new TorlafenSearchEntry();
+						AlfaSearchEntry pQuery = new AlfaSearchEntry();
 						pQuery.ReadXml(reader);
 						// If the element holds more than one Query, the last one is kept.
 						query = pQuery;

@@ -1,24 +1,24 @@
 using System.Collections;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// List of relations with typed access. The default capacity is 4.
 	/// </summary>
-	public class TorlafenCustomRelationArray :  TorlafenObjectArray
+	public class AlfaCustomRelationArray :  AlfaObjectArray
 	{
-		public TorlafenCustomRelationArray() : base(4)
+		public AlfaCustomRelationArray() : base(4)
 		{
 		}
-		public TorlafenCustomRelationArray(int aSize) : base(aSize)
+		public AlfaCustomRelationArray(int aSize) : base(aSize)
 		{
 		}
-		public TorlafenCustomRelation  this[int index]
+		public AlfaCustomRelation  this[int index]
 		{
 			get
 			{
-				return (TorlafenCustomRelation)((ArrayList)this)[index];
+				return (AlfaCustomRelation)((ArrayList)this)[index];
 			}	
 			set 
 			{
@@ -30,7 +30,7 @@ namespace TordaFen
 		/// </summary>
 		/// <param name="aName">name of the TorlafenCustomRelation</param>
 		/// <returns>TorlafenCustomRelation identified by its name.</returns>
-		public TorlafenCustomRelation FindByName(string aName)
+		public AlfaCustomRelation FindByName(string aName)
 		{
 			for(int i=0; i<this.Count; i++)
 			{

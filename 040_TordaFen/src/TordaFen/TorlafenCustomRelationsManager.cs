@@ -4,13 +4,13 @@ using System.IO;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Caches custom relations and class entries from the "CustomRelationsManager" XML definition.
     /// The cache is built once per process and shared across model sources.
     /// </summary>
-    public class TorlafenCustomRelationsManager
+    public class AlfaCustomRelationsManager
     {
         //class name -> TorlafenCustomRelationArray
         static Hashtable relations = new Hashtable();
@@ -22,7 +22,7 @@ namespace TordaFen
         static bool bInitialized = false;
         private static readonly object LockObject = new object();
 
-        private static void Init(TorlafenModelSource aMS)
+        private static void Init(AlfaModelSource aMS)
         {
             // The lock is re-entrant, so Init called from GetClassRelations does not deadlock.
             lock (LockObject)
@@ -35,9 +35,9 @@ namespace TordaFen
             }
         }
 
-        private static void Read(TorlafenModelSource aMS)
+        private static void Read(AlfaModelSource aMS)
         {
-            TorlafenXmlObject lXO = aMS.ViewManager.GetXmlObjectDef("CustomRelationsManager");
+            AlfaXmlObject lXO = aMS.ViewManager.GetXmlObjectDef("CustomRelationsManager");
             // A missing definition still marks the cache as initialized, so it is never read
             // again.
             if (lXO == null)
@@ -62,17 +62,17 @@ namespace TordaFen
                         case XmlNodeType.Element:
                             if (lReader.Name == "CustomRelation")
                             {
-                                TorlafenCustomRelation lRel = new TorlafenCustomRelation();
+                                AlfaCustomRelation lRel = new AlfaCustomRelation();
                                 lRel.ReadXml(lReader);
                                 // Relations for classes the model does not know are dropped. The
                                 // break exits the switch, so the ClassEntry check is skipped too.
                                 if (aMS.FindClassByName(lRel.ClassName) == null)
                                     break;
-                                TorlafenCustomRelationArray lRelArr = 
-                                    (TorlafenCustomRelationArray)relations[lRel.ClassName];
+                                AlfaCustomRelationArray lRelArr = 
+                                    (AlfaCustomRelationArray)relations[lRel.ClassName];
                                 if (lRelArr == null)
                                 {
-                                    lRelArr = new TorlafenCustomRelationArray();
+                                    lRelArr = new AlfaCustomRelationArray();
                                     relations.Add(lRel.ClassName, lRelArr);
                                 }
                                 // Duplicate relation names for a class keep the first one read.
@@ -81,7 +81,7 @@ namespace TordaFen
                             }
                             if (lReader.Name == "ClassEntry")
                             {
-                                TorlafenClassEntry lClassEntry = new TorlafenClassEntry();
+                                AlfaClassEntry lClassEntry = new AlfaClassEntry();
                                 lClassEntry.ReadXml(lReader);
                                 // Duplicate class entries keep the first one read.
                                 if (!classEntries.ContainsKey(lClassEntry.ClassName))
@@ -106,21 +106,21 @@ namespace TordaFen
             }
         }
 
-        public static TorlafenCustomRelationArray GetClassRelations(TorlafenModelSource aMS, string aClassName)
+        public static AlfaCustomRelationArray GetClassRelations(AlfaModelSource aMS, string aClassName)
         {
             lock (LockObject)
             {
                 Init(aMS);
-                return (TorlafenCustomRelationArray)relations[aClassName];
+                return (AlfaCustomRelationArray)relations[aClassName];
             }
         }
         /// <summary>
         /// Does not call Init, so it returns null until GetClassRelations has loaded the data.
         /// </summary>
-        public static TorlafenClassEntry GetClassEntry(string aClassName)
+        public static AlfaClassEntry GetClassEntry(string aClassName)
         {
             lock (LockObject)
-                return (TorlafenClassEntry)classEntries[aClassName];
+                return (AlfaClassEntry)classEntries[aClassName];
         }
 
         /// <summary>
@@ -128,19 +128,19 @@ namespace TordaFen
         /// resolved. Only forward Property relations with no query build a data set from
         /// references.
         /// </summary>
-        public static TorlafenDataSet GetCustomRelationDataSet(TorlafenModelSource ms, TorlafenReference aBaseRef, TorlafenCustomRelation aRel)
+        public static AlfaDataSet GetCustomRelationDataSet(AlfaModelSource ms, AlfaReference aBaseRef, AlfaCustomRelation aRel)
         {
-            TorlafenClass lBaseClass = ms.FindClassById(aBaseRef.ClassId);
+            AlfaClass lBaseClass = ms.FindClassById(aBaseRef.ClassId);
             if (lBaseClass == null)
                 return null;
-            TorlafenClass lRelClass = null;
+            AlfaClass lRelClass = null;
             // A forward property must be a public reference property. Its first type-info entry
             // names the target class.
             if (aRel.Property != "")
             {
-                TorlafenProperty lProp = lBaseClass.GetProperty(aRel.Property);
+                AlfaProperty lProp = lBaseClass.GetProperty(aRel.Property);
                 if (lProp == null || !lProp.IsPublic || 
-                    lProp.Type != TorlafenValueType.Reference || lProp.TypeInfo.Count == 0)
+                    lProp.Type != AlfaValueType.Reference || lProp.TypeInfo.Count == 0)
                     return null;
                 lRelClass = ms.FindClassByName(lProp.TypeInfo[0]);
                 if (lRelClass == null)
@@ -159,23 +159,23 @@ namespace TordaFen
             // plain SQL are sent to different data set calls.
             if (aRel.Query != null)
             {
-                string lQuery = TorlafenSql.GetParametrizedSql(ms, aRel.Query.Query, 
-                    aBaseRef, TorlafenReference.Empty, null);
-                if (TorlafenSqlParser.IsAQL(lQuery))
+                string lQuery = AlfaSql.GetParametrizedSql(ms, aRel.Query.Query, 
+                    aBaseRef, AlfaReference.Empty, null);
+                if (AlfaSqlParser.IsAQL(lQuery))
                     return ms.GetDataSet(lQuery);
                 else
                     return ms.GetDataSetSql(lQuery);
             }
             else if (aRel.Property != "")
             {
-                TorlafenRefCValue lValue = ms.GetRefCValue(aBaseRef, aRel.Property);
+                AlfaRefCValue lValue = ms.GetRefCValue(aBaseRef, aRel.Property);
                 if (lValue == null)
                     return null;
-                TorlafenRefArray lArr = lValue.GetReferences();
+                AlfaRefArray lArr = lValue.GetReferences();
                 // An empty reference list returns null, not an empty data set.
                 if (lArr.Count == 0)
                     return null;
-                TorlafenClassEntry lEntry = TorlafenCustomRelationsManager.GetClassEntry(lRelClass.Name);
+                AlfaClassEntry lEntry = AlfaCustomRelationsManager.GetClassEntry(lRelClass.Name);
                 string lShowProps = aRel.ShowProps;
                 // Show and sort props from the class entry replace the relation's own settings.
                 if (lEntry != null)
@@ -183,8 +183,8 @@ namespace TordaFen
                 string lSortProps = aRel.SortProps;
                 if (lEntry != null)
                     lSortProps = lEntry.SortProps;
-                TorlafenDataSet lResult = ms.GetDataSet(lArr, lShowProps, lSortProps);
-                lResult.Info = new TorlafenDataSetInfo();
+                AlfaDataSet lResult = ms.GetDataSet(lArr, lShowProps, lSortProps);
+                lResult.Info = new AlfaDataSetInfo();
                 lResult.Info.ShowRowNumbers = false;
                 for (int ii = 0; ii < lResult.Columns.Count; ++ii)
                 {
@@ -196,7 +196,7 @@ namespace TordaFen
                             lColName = lAlias;
                     }
                     // The width is looked up by the raw column name, not by its alias.
-                    int lColWidth = TorlafenDataSet.GetDataSetColDefaultWidth(lRelClass, lResult.Columns[ii]);
+                    int lColWidth = AlfaDataSet.GetDataSetColDefaultWidth(lRelClass, lResult.Columns[ii]);
                     lResult.Info.CreateColInfo(lColName, ii, lColWidth);
                 }
                 return lResult;

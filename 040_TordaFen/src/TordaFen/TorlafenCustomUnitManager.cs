@@ -4,20 +4,20 @@ using System.IO;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Holds named units as string pairs and replaces "{prefix+key}" placeholders in text with
 	/// them.
 	/// </summary>
-	public class TorlafenCustomUnitManager
+	public class AlfaCustomUnitManager
 	{
 		public const string DefaultPatternPrefix= "CustomUnit.";
 		private Hashtable units = new Hashtable();
-		private TorlafenModelSource ms;
-		protected TorlafenStrArray errorMessages= new TorlafenStrArray();
+		private AlfaModelSource ms;
+		protected AlfaStrArray errorMessages= new AlfaStrArray();
 
-		public TorlafenCustomUnitManager()
+		public AlfaCustomUnitManager()
 		{
 			CreateDefaultUnits();	
 		}
@@ -25,7 +25,7 @@ namespace TordaFen
 		{
 			get { return units;}
 		}
-		public TorlafenStrArray ErrorMessages
+		public AlfaStrArray ErrorMessages
 		{
 			get { return errorMessages;}
 		}
@@ -40,13 +40,13 @@ namespace TordaFen
 		///  Initialize the TorlafenUnitsManager. It loads the definition if any		
 		/// </summary>
 		/// <param name="aMS">TorlafenModelSource</param>
-		public void Init(TorlafenModelSource aMS)
+		public void Init(AlfaModelSource aMS)
 		{
 			ms = aMS;
 			errorMessages.Clear();
 			units.Clear();
 			CreateDefaultUnits();
-			TorlafenXmlObject	unitsDef = ms.ViewManager.GetXmlObjectDef("CustomUnitDef");
+			AlfaXmlObject	unitsDef = ms.ViewManager.GetXmlObjectDef("CustomUnitDef");
 			if(unitsDef == null) return;
 			try
 			{

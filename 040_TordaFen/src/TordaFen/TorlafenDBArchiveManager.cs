@@ -6,26 +6,26 @@ using System.Linq;
 using System.Reflection;
 
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Writes the whole database into one backup stream. Every section is written in a fixed order,
     /// and each optional section is preceded by an Int32 flag or count. The reader must consume the
     /// sections in exactly this order.
     /// </summary>
-    public class TorlafenDBArchiveManager : ArchiveRestore.ManagerBase
+    public class AlfaDBArchiveManager : ArchiveRestore.ManagerBase
     {
-        protected TorlafenAnonymizationManager anonymManager;
+        protected AlfaAnonymizationManager anonymManager;
 
         protected bool bUserSettings = true;
         protected bool bInternalDocs = true;
         protected bool bVocs = true;
 
-        public TorlafenDBArchiveManager(TorlafenModelSource aMS)
+        public AlfaDBArchiveManager(AlfaModelSource aMS)
             : base(aMS)
         { }
 
-        public TorlafenDBArchiveManager(TorlafenDatabase aDB)
+        public AlfaDBArchiveManager(AlfaDatabase aDB)
             : base(aDB)
         { }
 
@@ -66,7 +66,7 @@ namespace TordaFen
             bool bSevenZip = false;
             if ((fileName.EndsWith(".adbz")))
             {
-                tmpFileName = Path.Combine(TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New() + ".tmp"));
+                tmpFileName = Path.Combine(AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".tmp"));
                 try
                 {
                     // File.Move below throws if the destination already exists, so the old backup
@@ -83,7 +83,7 @@ namespace TordaFen
             }
             else if(fileName.EndsWith(".adb7"))
             {
-                tmpFileName = Path.Combine(TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New() + ".tmp"));
+                tmpFileName = Path.Combine(AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".tmp"));
                 try
                 {
                     if (File.Exists(aFileName))
@@ -103,7 +103,7 @@ namespace TordaFen
             int sqlStandardRes = ms.SetDataCulture(-1);
             FileStream fs = null;
             BinaryWriter writer = null;
-            TorlafenDatabase auxDB = null;
+            AlfaDatabase auxDB = null;
 
             // Audit tables are squeezed before anything is written. If that fails, no file is
             // created.
@@ -111,12 +111,12 @@ namespace TordaFen
                 if (!SqueezeAuditTables())
                     return false;
 
-            TorlafenStrArray anonymizeClasses = new TorlafenStrArray();
+            AlfaStrArray anonymizeClasses = new AlfaStrArray();
             if (bAnonymize)
             {
                 // anonymManager stays null when bAnonymize is false, so the null-conditional call
                 // in the instance loop does nothing in that case.
-                anonymManager = new TorlafenAnonymizationManager(ms);
+                anonymManager = new AlfaAnonymizationManager(ms);
                 anonymManager.Init(null);
                 anonymizeClasses = anonymManager.InternalUserTablesToAnonymize();
                 if (!ReportProgress(0, Tr.Translate("Archive Anonymized Database in File") + " " + fileName))
@@ -133,7 +133,7 @@ namespace TordaFen
                 string s = Tr.Translate("Write Database System Information...");
                 if (!ReportProgress(30, s))
                     return false;
-                writer.Write(TorlafenRunTimeEnv.AdbVersion.ToString());
+                writer.Write(AlfaRunTimeEnv.AdbVersion.ToString());
 
                 string exeFileVersion = Assembly.GetExecutingAssembly().GetName().Version?.ToString();
                 writer.Write(exeFileVersion);
@@ -143,7 +143,7 @@ namespace TordaFen
                 DatabaseCaseSensitive dbCaseSensitive = db.GetDatabaseCollation().Item2;
                 // Core product archives always record case-insensitive collation, whatever the
                 // database reports.
-                if (ms.TorlafenProduct == Torlafen.TorlafenProductKind.Core)
+                if (ms.AlfaProduct == Alfa.AlfaProductKind.Core)
                     dbCaseSensitive = DatabaseCaseSensitive.Insensitive;
 
                 writer.Write(dbCaseSensitive.ToString());
@@ -152,7 +152,7 @@ namespace TordaFen
                 if (!ReportProgress(60, s))
                     return false;
 
-                writer.Write(TorlafenRunTimeEnv.Version);
+                writer.Write(AlfaRunTimeEnv.Version);
 
                 s = Tr.Translate("Write Classes...");
                 if (!ReportProgress(100, s))
@@ -165,18 +165,18 @@ namespace TordaFen
                 int instancesCount = 0;
                 writer.Write(instancesCount);
 
-                TorlafenDbReader reader = null;
+                AlfaDbReader reader = null;
 
                 s = Tr.Translate("Write Instances") + "...";
                 if (!ReportProgress(0, s))
                     return false;
                 for (int i = 0; i < ms.Classes.Count; i++)
                 {
-                    TorlafenClass cls = ms.Classes[i];
+                    AlfaClass cls = ms.Classes[i];
                     // The presentation usage tracking table is skipped unless the alias option
                     // includes it. The class count must therefore be counted, not taken from
                     // ms.Classes.Count.
-                    if (cls.HasTable && (ms.Alias.ArchiveRestorePresentationUsage || !cls.DBTableName.Equals("TORLAFEN_PRES_USAGE_TRACKING")))
+                    if (cls.HasTable && (ms.Alias.ArchiveRestorePresentationUsage || !cls.DBTableName.Equals("ALFA_PRES_USAGE_TRACKING")))
                     {
                         cls.HasRefSupport();
                         bool bClassToBeAnonymized = anonymizeClasses.Contains(cls.TechName);
@@ -198,12 +198,12 @@ namespace TordaFen
                         writer.Write(instancesOfClassCount);
                         try
                         {
-                            TorlafenDbClassCursor cur = new TorlafenDbClassCursor(ms.DB, cls);
+                            AlfaDbClassCursor cur = new AlfaDbClassCursor(ms.DB, cls);
 
                             reader = cur.OpenReader();
                             reader.Init();
 
-                            TorlafenInstance obj;
+                            AlfaInstance obj;
                             // When the database or the class is not audited, anonymizing must not
                             // produce audit updates.
                             bool bSkipAuditUpdate = !bAudit || !cls.Audit;
@@ -248,10 +248,10 @@ namespace TordaFen
                 // counted and written.
                 long relationClassCountPosition = fs.Position;
                 writer.Write(relationsClassCount);
-                TorlafenRelationManager manager = new TorlafenRelationManager(ms);
+                AlfaRelationManager manager = new AlfaRelationManager(ms);
                 for (int i = 0; i < ms.Classes.Count; i++)
                 {
-                    TorlafenRelationArray rels = manager.ReadClassRelations(ms.Classes[i].Id);
+                    AlfaRelationArray rels = manager.ReadClassRelations(ms.Classes[i].Id);
                     if (rels.Count == 0)
                         continue;
 
@@ -273,7 +273,7 @@ namespace TordaFen
 
                 // When the table exists, a document count is always written, even 0 if internal
                 // documents are off. The reader can then rely on the field being present.
-                if (db.IsTableInDatabase("TORLAFEN_BINDATA"))
+                if (db.IsTableInDatabase("ALFA_BINDATA"))
                 {
                     // The archive contains a number of records which tell how
                     // many documents were saved.
@@ -285,7 +285,7 @@ namespace TordaFen
                     {
                         // Documents are stored in several rows per BINDATAGUID. The count is of
                         // distinct GUIDs, which matches the number of records written below.
-                        string CountsBinDataSQL = "SELECT COUNT(DISTINCT BINDATAGUID) FROM TORLAFEN_BINDATA WHERE COMMITED = 1";
+                        string CountsBinDataSQL = "SELECT COUNT(DISTINCT BINDATAGUID) FROM ALFA_BINDATA WHERE COMMITED = 1";
                         object nValue = db.ExecuteScalar(CountsBinDataSQL);
                         if (nValue != null && nValue != DBNull.Value)
                         {
@@ -300,9 +300,9 @@ namespace TordaFen
                         if (!ReportProgress(0, s))
                             return false;
                         // we assume that documents are ordered per id+pos for correct joining..
-                        string contBinDataSQL = "SELECT BINDATAGUID,POS,BINDATA FROM TORLAFEN_BINDATA WHERE COMMITED = 1 " +
+                        string contBinDataSQL = "SELECT BINDATAGUID,POS,BINDATA FROM ALFA_BINDATA WHERE COMMITED = 1 " +
                                                                 "ORDER BY BINDATAGUID,POS";
-                        TorlafenDbReader dbReader = db.CreateReader();
+                        AlfaDbReader dbReader = db.CreateReader();
 
                         try
                         {
@@ -404,7 +404,7 @@ namespace TordaFen
                 if (bZip)
                 {
                     ReportProgress(1, Tr.Translate("Compress file"));
-                    string tmpFileName2 = Path.Combine(TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New() + ".tmp"));
+                    string tmpFileName2 = Path.Combine(AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".tmp"));
                     // Compression goes to a second temp file and is only moved onto aFileName once
                     // it is complete.
                     CreateArchive ar = new CreateArchive(tmpFileName, tmpFileName2, "");
@@ -431,7 +431,7 @@ namespace TordaFen
                 else if(bSevenZip)
                 {
                     ReportProgress(1, Tr.Translate("Compress file"));
-                    string archive7zTmpFile = Path.Combine(TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New() + ".tmp"));
+                    string archive7zTmpFile = Path.Combine(AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".tmp"));
                     CreateSevenZipArchive ar7z = new CreateSevenZipArchive(tmpFileName, archive7zTmpFile, "");
                     ar7z.ProgressChanged += new CreateArchiveProgress(ArchiveToZip_ProgressChanged);
                     ar7z.Run();
@@ -487,12 +487,12 @@ namespace TordaFen
 
             if (!ReportProgress(33, Tr.Translate("Save Context Settings: Recent objects")))
                 return false;
-            TorlafenRecentObjectsManager rom = new TorlafenRecentObjectsManager(ms);
+            AlfaRecentObjectsManager rom = new AlfaRecentObjectsManager(ms);
             rom.PutIntoStream(aWriter);
             
             if (!ReportProgress(66, Tr.Translate("Save Context Settings: Object user settings")))
                 return false;
-            TorlafenPOConfigurationManager pom = new TorlafenPOConfigurationManager(ms);
+            AlfaPOConfigurationManager pom = new AlfaPOConfigurationManager(ms);
             pom.PutIntoStream(aWriter);
 
             if (!ReportProgress(100, Tr.Translate("Save context settings and context instance settings")))
@@ -506,7 +506,7 @@ namespace TordaFen
             int i = 0;
             // The old audit tables are only archived for AdbVersion below 600. From 600 on, the
             // section is written as absent and ArchiveNewAudit carries the audit data.
-            if ((!bAudit) || (TorlafenRunTimeEnv.AdbVersion >= 600))
+            if ((!bAudit) || (AlfaRunTimeEnv.AdbVersion >= 600))
             {
                 aWriter.Write(i);
                 return true;
@@ -519,7 +519,7 @@ namespace TordaFen
             if (!ReportProgress(0, s))
                 return false;
 
-            TorlafenAuditManager manager = new TorlafenAuditManager(ms);
+            AlfaAuditManager manager = new AlfaAuditManager(ms);
             manager.ArchiveAuditTables(aWriter);
 
             if (!ReportProgress(100, s))
@@ -542,11 +542,11 @@ namespace TordaFen
             i = 1;
             aWriter.Write(i);
 
-            TorlafenTranslationManager manager = new TorlafenTranslationManager(ms);
+            AlfaTranslationManager manager = new AlfaTranslationManager(ms);
             return manager.ArchiveVocabularyTables(aWriter, progressHook, false);
         }
 
-        private bool ArchiveNewAudit(BinaryWriter aWriter, TorlafenAnonymizationManager anonymManager = null)
+        private bool ArchiveNewAudit(BinaryWriter aWriter, AlfaAnonymizationManager anonymManager = null)
         {
             // A 0 count means no audit section. Otherwise the count is the class count plus one.
             if (!bAudit)
@@ -559,7 +559,7 @@ namespace TordaFen
             if (!ReportProgress(0, s))
                 return false;
 
-            TorlafenClassArray needAuditEntries = GetClassesWithAudit();
+            AlfaClassArray needAuditEntries = GetClassesWithAudit();
             var classCount = needAuditEntries.Count;
             // The extra 1 accounts for the relations audit block written after the per-class
             // blocks. With 4 audited classes the count is 5.

@@ -1,22 +1,22 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// A directed, named edge from one node to another. ToId is the serialized form of To.
 	/// </summary>
-	public class TorlafenDataNetLink
+	public class AlfaDataNetLink
 	{
 		internal string propName="";
-		internal TorlafenDataNetNode from;
-		internal TorlafenDataNetNode to;
+		internal AlfaDataNetNode from;
+		internal AlfaDataNetNode to;
 		internal object tag;
 		internal int toId;
 
-		public TorlafenDataNetLink()
+		public AlfaDataNetLink()
 		{
 		}
-		public TorlafenDataNetLink(string aPropName)
+		public AlfaDataNetLink(string aPropName)
 		{
 			propName = aPropName;
 		}
@@ -25,12 +25,12 @@ namespace TordaFen
 			get { return tag;}
 			set { tag = value;}
 		}
-		public TorlafenDataNetNode From
+		public AlfaDataNetNode From
 		{
 			get { return from;}
 			set { from = value;}
 		}
-		public TorlafenDataNetNode To
+		public AlfaDataNetNode To
 		{
 			get { return to;}
 			set { to = value;}
@@ -50,7 +50,7 @@ namespace TordaFen
 		/// Refreshes toId from To first, so To must be set. The write order must match
 		/// GetFromBuffer.
 		/// </summary>
-		internal void PutIntoBuffer(TorlafenBuffer aBuffer)
+		internal void PutIntoBuffer(AlfaBuffer aBuffer)
 		{
 			toId = to.id;
 			aBuffer.Put(toId);
@@ -59,7 +59,7 @@ namespace TordaFen
 		/// <summary>
 		/// Only the target id is restored here. From and To are left to the caller.
 		/// </summary>
-		internal void GetFromBuffer(TorlafenBuffer aBuffer)
+		internal void GetFromBuffer(AlfaBuffer aBuffer)
 		{
 			toId = aBuffer.GetInt();
 			propName = aBuffer.GetString();

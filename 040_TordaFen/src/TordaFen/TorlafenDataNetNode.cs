@@ -1,31 +1,31 @@
 using System;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// A record in the data net: its values, plus links to and from other records.
 	/// </summary>
-	public class TorlafenDataNetNode : TorlafenDataValueGetter
+	public class AlfaDataNetNode : AlfaDataValueGetter
 	{	
 		internal string className="";
-		internal TorlafenReference reference = new TorlafenReference();
-		internal TorlafenDataNet net;
-		internal TorlafenDataNetLinkArray inputs;
-		internal TorlafenDataNetLinkArray outputs;
+		internal AlfaReference reference = new AlfaReference();
+		internal AlfaDataNet net;
+		internal AlfaDataNetLinkArray inputs;
+		internal AlfaDataNetLinkArray outputs;
 		internal object tag;
 		internal int id;
 		internal AccessRights rights = AccessRights.None;
 
 	
-		public TorlafenDataNetNode()
+		public AlfaDataNetNode()
 		{	
 		}
-		public TorlafenDataNetNode(TorlafenReference aRef)
+		public AlfaDataNetNode(AlfaReference aRef)
 		{	
 			reference = aRef;
 		}
-		public TorlafenDataNetNode(TorlafenReference aRef, TorlafenValArray aVals)
+		public AlfaDataNetNode(AlfaReference aRef, AlfaValArray aVals)
 		{	
 			reference = aRef;
 			this.values = aVals;
@@ -40,7 +40,7 @@ namespace TordaFen
 			get { return id;}
 			set { id = value;}
 		}
-		public TorlafenReference Reference
+		public AlfaReference Reference
 		{
 			get { return reference;}
 		}
@@ -48,14 +48,14 @@ namespace TordaFen
 		{
 			get { return className;}
 		}
-		public TorlafenDataNetLinkArray Inputs
+		public AlfaDataNetLinkArray Inputs
 		{
 			get 
 			{
 				return inputs;
 			}
 		}
-		public TorlafenDataNetLinkArray Outputs
+		public AlfaDataNetLinkArray Outputs
 		{
 			get 
 			{
@@ -70,30 +70,30 @@ namespace TordaFen
 		/// Each target appears once, even when several links point to it. The lookup is by
 		/// reference, which Equals accepts.
 		/// </summary>
-		public TorlafenDataNetNodeArray OutputNodes
+		public AlfaDataNetNodeArray OutputNodes
 		{
 			get
 			{
-				TorlafenDataNetNodeArray toNodes= new TorlafenDataNetNodeArray();
+				AlfaDataNetNodeArray toNodes= new AlfaDataNetNodeArray();
 				if(outputs == null) return toNodes;				
 				for(int i=0; i<outputs.Count; i++)
 				{
-					TorlafenDataNetLink link = outputs[i];
+					AlfaDataNetLink link = outputs[i];
 					if(toNodes.IndexOf(link.to.reference) == -1)
 						toNodes.Add(link.To);
 				}
 				return toNodes;
 			}
 		}
-		public TorlafenDataNetNodeArray InputsNodes
+		public AlfaDataNetNodeArray InputsNodes
 		{
 			get
 			{
-				TorlafenDataNetNodeArray fromNodes= new TorlafenDataNetNodeArray();
+				AlfaDataNetNodeArray fromNodes= new AlfaDataNetNodeArray();
 				if(inputs == null) return fromNodes;
 				for(int i=0; i<inputs.Count; i++)
 				{
-					TorlafenDataNetLink link = inputs[i];
+					AlfaDataNetLink link = inputs[i];
 					if(fromNodes.IndexOf(link.from.reference) == -1)
 						fromNodes.Add(link.From);
 				}
@@ -107,8 +107,8 @@ namespace TordaFen
 		public override bool  Equals(object anObj)
 		{
 			if(anObj == this) return true;
-			if(anObj is TorlafenReference)
-				return Reference.Equals((TorlafenReference)anObj);
+			if(anObj is AlfaReference)
+				return Reference.Equals((AlfaReference)anObj);
 			return false;
 		}
 		public override int GetHashCode()
@@ -120,18 +120,18 @@ namespace TordaFen
 		/// Out-of-range indexes throw. An undefined value is returned as null, not as the value
 		/// object.
 		/// </summary>
-		public TorlafenValue this[int index]
+		public AlfaValue this[int index]
 		{
 			get
 			{
 				if(values == null || index < 0 || index >= values.Count)
-					throw new IndexOutOfRangeException(Tr.Translate("The index is out of range in TorlafenDataNet."));
+					throw new IndexOutOfRangeException(Tr.Translate("The index is out of range in AlfaDataNet."));
 				if(!values[index].Defined())
 					return null;
 				return values[index];
 			}
 		}
-		public TorlafenValue this[string aName]
+		public AlfaValue this[string aName]
 		{
 			get
 			{
@@ -143,39 +143,39 @@ namespace TordaFen
 		/// <summary>
 		/// The new node gets a fresh inputs list that holds only this link.
 		/// </summary>
-		public TorlafenDataNetNode CreateOutputNode(TorlafenReference aRef, string aPropName)
+		public AlfaDataNetNode CreateOutputNode(AlfaReference aRef, string aPropName)
 		{
-			TorlafenDataNetLink link= new TorlafenDataNetLink(aPropName);
+			AlfaDataNetLink link= new AlfaDataNetLink(aPropName);
 			if(outputs == null)
-				outputs = new TorlafenDataNetLinkArray();
+				outputs = new AlfaDataNetLinkArray();
 			outputs.Add(link);
-			TorlafenDataNetNode toNode = new TorlafenDataNetNode(aRef);
+			AlfaDataNetNode toNode = new AlfaDataNetNode(aRef);
 			link.From = this;
 			link.To = toNode;
-			toNode.inputs = new TorlafenDataNetLinkArray();
+			toNode.inputs = new AlfaDataNetLinkArray();
 			toNode.inputs.Add(link);
 			return toNode;
 		}
 		/// <summary>
 		/// Adds the link on both sides, so that outputs and inputs stay mirrored.
 		/// </summary>
-		public void CreateOutputLink(TorlafenDataNetNode toNode, string aPropName)
+		public void CreateOutputLink(AlfaDataNetNode toNode, string aPropName)
 		{
-			TorlafenDataNetLink link= new TorlafenDataNetLink(aPropName);
+			AlfaDataNetLink link= new AlfaDataNetLink(aPropName);
 			if(outputs == null)
-				outputs = new TorlafenDataNetLinkArray();
+				outputs = new AlfaDataNetLinkArray();
 			outputs.Add(link);
 			link.From = this;
 			link.To = toNode;
 			if(toNode.inputs == null)
-				toNode.inputs = new TorlafenDataNetLinkArray();
+				toNode.inputs = new AlfaDataNetLinkArray();
 			toNode.inputs.Add(link);
 		}
 		/// <summary>
 		/// Field order must match GetFromBuffer exactly. Rights are written as one byte, so their
 		/// values must fit a byte.
 		/// </summary>
-		internal void PutIntoBuffer(TorlafenBuffer aBuffer)
+		internal void PutIntoBuffer(AlfaBuffer aBuffer)
 		{
 			aBuffer.Put(className);	
 			aBuffer.Put(id);
@@ -195,7 +195,7 @@ namespace TordaFen
 		/// Only the forward side is rebuilt. Links get From and ToId, but To and the target nodes'
 		/// inputs stay unset.
 		/// </summary>
-		internal void GetFromBuffer(TorlafenBuffer aBuffer)
+		internal void GetFromBuffer(AlfaBuffer aBuffer)
 		{
 			className = aBuffer.GetString();
 			id = aBuffer.GetInt();
@@ -204,10 +204,10 @@ namespace TordaFen
 			values.GetFromBuffer(aBuffer);
 			int linkCount = aBuffer.GetInt();
 			if(linkCount > 0)
-				outputs = new TorlafenDataNetLinkArray(linkCount);
+				outputs = new AlfaDataNetLinkArray(linkCount);
 			for(int i=0; i<linkCount; i++)
 			{
-				TorlafenDataNetLink link = new TorlafenDataNetLink();
+				AlfaDataNetLink link = new AlfaDataNetLink();
 				link.GetFromBuffer(aBuffer);
 				link.from = this; 
 				outputs.Add(link);
@@ -237,7 +237,7 @@ namespace TordaFen
 		/// Undefined values are shown as "?" so that positions stay visible. For example, indexes
 		/// 0,1,2 over "A", undefined, 3 give "A, ?, 3".
 		/// </summary>
-		internal string Image(TorlafenIntArray indexes)
+		internal string Image(AlfaIntArray indexes)
 		{
 			string strImg="";
 			for(int i=0; i<indexes.Count; i++)
@@ -251,7 +251,7 @@ namespace TordaFen
 			}
 			return strImg;
 		}
-		internal string Image(TorlafenIntArray indexes, string aSep)
+		internal string Image(AlfaIntArray indexes, string aSep)
 		{
 			string strImg="";
 			for(int i=0; i<indexes.Count; i++)
@@ -290,7 +290,7 @@ namespace TordaFen
 		/// </summary>
 		public void  CheckLoops()
 		{
-			TorlafenDataNetNodeArray tmp= new TorlafenDataNetNodeArray();
+			AlfaDataNetNodeArray tmp= new AlfaDataNetNodeArray();
 			tmp.Add(this);
 			this.GetAllOutputNodes(tmp, "", true);
 		}
@@ -300,7 +300,7 @@ namespace TordaFen
 		/// <param name="aPropName">property name</param>
 		public void CheckLoops(string aPropName)
 		{
-			TorlafenDataNetNodeArray tmp= new TorlafenDataNetNodeArray();
+			AlfaDataNetNodeArray tmp= new AlfaDataNetNodeArray();
 			tmp.Add(this);
 			this.GetAllOutputNodes(tmp, aPropName, true);
 		}
@@ -308,9 +308,9 @@ namespace TordaFen
 		/// Check for loops and get an TorlafenDataNetNodeArray with all nodes reached by the outputs links.
 		/// </summary>
 		/// <param name="bCheckLoops">True if loops have to be checked.</param>
-		public TorlafenDataNetNodeArray GetAllOutputNodes(bool bCheckLoops)
+		public AlfaDataNetNodeArray GetAllOutputNodes(bool bCheckLoops)
 		{
-			TorlafenDataNetNodeArray tmp= new TorlafenDataNetNodeArray();
+			AlfaDataNetNodeArray tmp= new AlfaDataNetNodeArray();
 			this.GetAllOutputNodes(tmp, "", bCheckLoops);
 			return tmp;
 		}
@@ -319,9 +319,9 @@ namespace TordaFen
 		/// </summary>
 		/// <param name="aPropName">link property name</param>
 		/// <param name="bCheckLoops">True if loops have to be checked.</param>
-		public TorlafenDataNetNodeArray GetAllOutputNodes(string aPropName, bool bCheckLoops)
+		public AlfaDataNetNodeArray GetAllOutputNodes(string aPropName, bool bCheckLoops)
 		{
-			TorlafenDataNetNodeArray tmp= new TorlafenDataNetNodeArray();
+			AlfaDataNetNodeArray tmp= new AlfaDataNetNodeArray();
 			this.GetAllOutputNodes(tmp, aPropName, bCheckLoops);
 			return tmp;
 		}
@@ -331,20 +331,20 @@ namespace TordaFen
 		/// <param name="tmp">Conains the nodes analized.</param>
 		/// <param name="aPropName">Link property name.</param>
 		/// <param name="bCheckLoops">True if loops have to be checked.</param>
-		private void GetAllOutputNodes(TorlafenDataNetNodeArray tmp, string aPropName, bool bCheckLoops)
+		private void GetAllOutputNodes(AlfaDataNetNodeArray tmp, string aPropName, bool bCheckLoops)
 		{
 			if(outputs == null) return;
 			for(int i=0; i<outputs.Count; i++)
 			{
-				TorlafenDataNetLink link = outputs[i];
+				AlfaDataNetLink link = outputs[i];
 				if(aPropName != "" && link.PropName != aPropName)
 					continue;				
-				TorlafenDataNetNode toNode = link.To;
+				AlfaDataNetNode toNode = link.To;
 				int index = tmp.IndexOfObject(toNode);
 				if(index != -1)
 				{
 					if(bCheckLoops)
-						throw new TordaFenException(Tr.Translate("Loop has been detected in the data network."));
+						throw new AlfaCoreException(Tr.Translate("Loop has been detected in the data network."));
 					continue;
 				}
 				else
@@ -358,25 +358,25 @@ namespace TordaFen
 		/// Exact name match only. Unlike GetAllOutputNodes, an empty name here matches only links
 		/// with an empty name.
 		/// </summary>
-		public TorlafenDataNetNodeArray GetOutputNodes(string aPropName)
+		public AlfaDataNetNodeArray GetOutputNodes(string aPropName)
 		{
-			TorlafenDataNetNodeArray nodes= new TorlafenDataNetNodeArray();
+			AlfaDataNetNodeArray nodes= new AlfaDataNetNodeArray();
 			if(outputs == null) return nodes;
 			for(int i=0; i<outputs.Count; i++)
 			{
-				TorlafenDataNetLink link = outputs[i];
+				AlfaDataNetLink link = outputs[i];
 				if(link.propName == aPropName)
 					nodes.Add(link.to);
 			}
 			return nodes;
 		}
-		public TorlafenDataNetNodeArray GetInputNodes(string aPropName)
+		public AlfaDataNetNodeArray GetInputNodes(string aPropName)
 		{
-			TorlafenDataNetNodeArray nodes= new TorlafenDataNetNodeArray();
+			AlfaDataNetNodeArray nodes= new AlfaDataNetNodeArray();
 			if(inputs == null) return nodes;
 			for(int i=0; i<inputs.Count; i++)
 			{
-				TorlafenDataNetLink link = inputs[i];
+				AlfaDataNetLink link = inputs[i];
 				if(link.propName == aPropName)
 					nodes.Add(link.from);
 			}
@@ -403,12 +403,12 @@ namespace TordaFen
 		/// <summary>
 		/// Removes the link from the target's inputs as well, so both sides stay consistent.
 		/// </summary>
-		public void RemoveOutput(TorlafenDataNetLink aLink)
+		public void RemoveOutput(AlfaDataNetLink aLink)
 		{
 			if(outputs == null) return;
 			for(int i=0; i<outputs.Count; i++)
 			{
-				TorlafenDataNetLink link= outputs[i];
+				AlfaDataNetLink link= outputs[i];
 				if(link == aLink)
 				{
 					link.to.inputs.RemoveObject(link);
@@ -417,12 +417,12 @@ namespace TordaFen
 				}
 			}
 		}
-		public void RemoveInput(TorlafenDataNetLink aLink)
+		public void RemoveInput(AlfaDataNetLink aLink)
 		{
 			if(inputs == null) return;
 			for(int i=0; i<inputs.Count; i++)
 			{
-				TorlafenDataNetLink link= inputs[i];
+				AlfaDataNetLink link= inputs[i];
 				if(link == aLink)
 				{
 					link.from.outputs.RemoveObject(link);
@@ -437,7 +437,7 @@ namespace TordaFen
 			// Iterates backwards because each removal shifts the later indexes.
 			for(int i=outputs.Count-1; i>=0; i--)
 			{
-				TorlafenDataNetLink link= outputs[i];
+				AlfaDataNetLink link= outputs[i];
 				if(link.PropName == aPropName)
 				{
 					link.to.inputs.RemoveObject(link);
@@ -450,7 +450,7 @@ namespace TordaFen
 			if(inputs == null) return;
 			for(int i=inputs.Count-1; i>=0; i--)
 			{
-				TorlafenDataNetLink link= inputs[i];
+				AlfaDataNetLink link= inputs[i];
 				if(link.PropName == aPropName)
 				{
 					link.from.outputs.RemoveObject(link);
@@ -462,26 +462,26 @@ namespace TordaFen
 		/// Expands the net from the instance along each child property. Only new nodes are expanded
 		/// further, so the recursion stops at nodes it has already seen.
 		/// </summary>
-		public void  Execute(TorlafenDataNet aNet, TorlafenInstance anInst, TorlafenStrArray aChildProps)
+		public void  Execute(AlfaDataNet aNet, AlfaInstance anInst, AlfaStrArray aChildProps)
 		{
 			if(aChildProps.Count == 0) return;
-			TorlafenReference aRef = anInst.Reference;
-			TorlafenModelSource ms= aNet.ModelSource;
+			AlfaReference aRef = anInst.Reference;
+			AlfaModelSource ms= aNet.ModelSource;
 			for(int i=0; i<aChildProps.Count; i++)
 			{
-				TorlafenValue aVal = ms.GetPathValue(anInst, aChildProps[i]);                
+				AlfaValue aVal = ms.GetPathValue(anInst, aChildProps[i]);                
                 if (aVal != null && aVal.Defined())
                 {
-                    TorlafenInstRefArray refs = aVal.GetIReferences();
+                    AlfaInstRefArray refs = aVal.GetIReferences();
                     ms.GetInstances(refs);
 
                     for (int j = 0; j < refs.Count; j++)
                     {
-                        TorlafenInstance anInst2 = refs[j].Instance;
+                        AlfaInstance anInst2 = refs[j].Instance;
                         if (anInst2 == null) continue;
                         // The node already exists, so it only gets a link. It is not expanded
                         // again.
-                        TorlafenDataNetNode node = net.nodes.FindNode(refs[j]);
+                        AlfaDataNetNode node = net.nodes.FindNode(refs[j]);
                         if (node != null)
                         { 
 						    CreateOutputLink(node, aChildProps[i]);
@@ -491,9 +491,9 @@ namespace TordaFen
 				        node.className = anInst2.Class.Name;
 					    node.net = aNet;
 					    aNet.Nodes.Add(node);
-					    TorlafenDataNodeEntry entry = net.GetNodeEntry(anInst2.Class.Name);
+					    AlfaDataNodeEntry entry = net.GetNodeEntry(anInst2.Class.Name);
 					    if(entry == null) continue;					
-					    TorlafenStrArray props= entry.showProps;
+					    AlfaStrArray props= entry.showProps;
 					    // Values are added in showProps order, so node columns line up with the
 					    // entry's columns.
 					    for(int k=0; k<props.Count; k++)
@@ -502,11 +502,11 @@ namespace TordaFen
 						    // property path.
 						    if(props[k] == "<ClassName>")
 						    {
-							    node.Values.Add(new TorlafenStrValue(anInst2.Class.Name));
+							    node.Values.Add(new AlfaStrValue(anInst2.Class.Name));
 						    }
 						    else if(props[k] == "<ClassCaption>")
 						    {
-							    node.Values.Add(new TorlafenStrValue(anInst2.Class.Caption));
+							    node.Values.Add(new AlfaStrValue(anInst2.Class.Caption));
 						    }
 						    else
 						    {
@@ -514,7 +514,7 @@ namespace TordaFen
 							    if(aVal != null)
 								    node.Values.Add(aVal.GetCopy());
 							    else
-								    node.Values.Add(new TorlafenStrValue());
+								    node.Values.Add(new AlfaStrValue());
 						    }
 					    }
 					    node.Execute(aNet, anInst2, entry.childProps);

@@ -2,22 +2,22 @@ using System;
 using System.Collections;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Orders nodes either by class id alone or by the values at the given indexes, in the order
 	/// given.
 	/// </summary>
-	public class TorlafenDataNetNodeComparer: IComparer
+	public class AlfaDataNetNodeComparer: IComparer
 	{
-		private TorlafenIntArray sortIndexes;
+		private AlfaIntArray sortIndexes;
 		private bool bClassSort;
 		
-		public TorlafenDataNetNodeComparer(TorlafenIntArray aSortIndexes)
+		public AlfaDataNetNodeComparer(AlfaIntArray aSortIndexes)
 		{
 			sortIndexes = aSortIndexes;
 		}
-		public TorlafenDataNetNodeComparer(bool aClassSort)
+		public AlfaDataNetNodeComparer(bool aClassSort)
 		{
 			bClassSort = true;
 		}		
@@ -25,8 +25,8 @@ namespace TordaFen
 		{
 			// A null node sorts before any node.
 			if(obj1 == obj2) return 0;
-			TorlafenDataNetNode node1 = (TorlafenDataNetNode)obj1;
-			TorlafenDataNetNode node2 = (TorlafenDataNetNode)obj2;
+			AlfaDataNetNode node1 = (AlfaDataNetNode)obj1;
+			AlfaDataNetNode node2 = (AlfaDataNetNode)obj2;
 			if(node1 == null) return -1;
 			if(node2 == null) return 1;
 			if(bClassSort)
@@ -36,8 +36,8 @@ namespace TordaFen
 			int cResult=0;
 			for(int i=0; i<sortIndexes.Count; i++)
 			{	
-				TorlafenValue val1 = node1.Values[sortIndexes[i]];
-				TorlafenValue val2 = node2.Values[sortIndexes[i]];
+				AlfaValue val1 = node1.Values[sortIndexes[i]];
+				AlfaValue val2 = node2.Values[sortIndexes[i]];
                 // An undefined value on the left sorts first. Otherwise an undefined value on the
                 // right sorts last. Values of different types are ordered by their type enum.
                 if (val1 == null || !val1.Defined())
@@ -48,20 +48,20 @@ namespace TordaFen
                     return val1.Type.CompareTo(val2.Type);
                 else
                 {
-                    TorlafenValueType aType = val1.Type;
+                    AlfaValueType aType = val1.Type;
                     switch (aType)
                     {
-                        case TorlafenValueType.String:
-                            cResult = ((TorlafenStrValue)val1).Datum.CompareTo(((TorlafenStrValue)val2).Datum);
+                        case AlfaValueType.String:
+                            cResult = ((AlfaStrValue)val1).Datum.CompareTo(((AlfaStrValue)val2).Datum);
                             break;
-                        case TorlafenValueType.Integer:
-                            cResult = ((TorlafenIntValue)val1).Datum.CompareTo(((TorlafenIntValue)val2).Datum);
+                        case AlfaValueType.Integer:
+                            cResult = ((AlfaIntValue)val1).Datum.CompareTo(((AlfaIntValue)val2).Datum);
                             break;
-                        case TorlafenValueType.Real:
-                            cResult = ((TorlafenRealValue)val1).Datum.CompareTo(((TorlafenRealValue)val2).Datum);
+                        case AlfaValueType.Real:
+                            cResult = ((AlfaRealValue)val1).Datum.CompareTo(((AlfaRealValue)val2).Datum);
                             break;
-                        case TorlafenValueType.Date:
-                            cResult = ((TorlafenDateTimeValue)val1).Datum.CompareTo(((TorlafenDateTimeValue)val2).Datum);
+                        case AlfaValueType.Date:
+                            cResult = ((AlfaDateTimeValue)val1).Datum.CompareTo(((AlfaDateTimeValue)val2).Datum);
                             break;
                         // Types other than the four listed always compare as greater, even when
                         // equal.

@@ -4,10 +4,10 @@ using System.Linq;
 using System.Drawing;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
   //************************************************************************
-  public partial class TorlafenDataSet : IDisposable
+  public partial class AlfaDataSet : IDisposable
   {
     //***************************************************************************************************
     #region Values of the data set
@@ -16,41 +16,41 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
-      TorlafenDataSetRow row = rows[iRow];
+      AlfaDataSetRow row = rows[iRow];
       row[iCol].Set(aVal);
     }
     //***************************************************************************************************
-    public void SetValue(TorlafenDataSetRow aRow, string aColName, object aVal)
+    public void SetValue(AlfaDataSetRow aRow, string aColName, object aVal)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       aRow[iCol].Set(aVal);
       return;
     }
     //***************************************************************************************************
-    public TorlafenValue GetValueByRowRef(TorlafenReference aRef, string aColName)
+    public AlfaValue GetValueByRowRef(AlfaReference aRef, string aColName)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       int iRow = rows.IndexOf(aRef);
-      if (iRow == -1) { return new TorlafenStrValue(); }
+      if (iRow == -1) { return new AlfaStrValue(); }
       return rows[iRow].Values[iCol];
     }
     //***************************************************************************************************
-    public TorlafenValue GetValue(int aRow, string aColName)
+    public AlfaValue GetValue(int aRow, string aColName)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].Values[iCol];
     }
@@ -64,7 +64,7 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetString(iCol, bTranslated);
     }
@@ -74,22 +74,22 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetEnum<TEnum>(iCol, defaultVal);
     }
     //***************************************************************************************************
     public string GetCombinedString(int aRow, string aColNames, string aSep, bool bTranslated = true)
     {
-      TorlafenValue val;
-      TorlafenStrArray arr = new TorlafenStrArray(aColNames, ',');
-      TorlafenValArray valArr = new TorlafenValArray();
+      AlfaValue val;
+      AlfaStrArray arr = new AlfaStrArray(aColNames, ',');
+      AlfaValArray valArr = new AlfaValArray();
       for (int iCol = 0; iCol < arr.Count; iCol++)
       {
         int i = columns.IndexOf(arr[iCol]);
         if (i == -1)
         {
-          throw new TordaFenException(Tr.Translate("Column does not exist in the dataset") + " " + arr[iCol]);
+          throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset") + " " + arr[iCol]);
         }
         val = rows[aRow].Values[i];
         valArr.Add(val);
@@ -97,10 +97,10 @@ namespace TordaFen
       return GetCombinedString(valArr, aSep, bTranslated);
     }
     /************************************************************************************/
-    public string GetCombinedString(TorlafenValArray values, string aSep, bool bTranslated = true)
+    public string GetCombinedString(AlfaValArray values, string aSep, bool bTranslated = true)
     {
       if (values.Count == 0) { return ""; }
-      TorlafenValue val = values[0];
+      AlfaValue val = values[0];
       string result;
       if (!val.IsContainer())
       {
@@ -147,23 +147,23 @@ namespace TordaFen
     //***************************************************************************************************
     public string GetCombinedString(string aColNames, string aSep)
     {
-      TorlafenValue val;
-      TorlafenStrArray arr = new TorlafenStrArray(aColNames, ',');
-      TorlafenIntArray colIndices = new TorlafenIntArray(arr.Count);
+      AlfaValue val;
+      AlfaStrArray arr = new AlfaStrArray(aColNames, ',');
+      AlfaIntArray colIndices = new AlfaIntArray(arr.Count);
       for (int iCol = 0; iCol < arr.Count; iCol++)
       {
         int i = columns.IndexOf(arr[iCol]);
         if (i == -1)
         {
-          throw new TordaFenException(Tr.Translate("Column does not exist in the dataset") + " " + arr[iCol]);
+          throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset") + " " + arr[iCol]);
         }
         colIndices.Add(i);
       }
       String result = "";
-      TorlafenValArray valArr = new TorlafenValArray();
+      AlfaValArray valArr = new AlfaValArray();
       for (int i = 0; i < rows.Count; i++)
       {
-        TorlafenDataSetRow row = rows[i];
+        AlfaDataSetRow row = rows[i];
         valArr.Clear();
         for (int iCol = 0; iCol < colIndices.Count; iCol++)
         {
@@ -185,7 +185,7 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetBool(iCol);
     }
@@ -195,7 +195,7 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetNullableBool(iCol);
     }
@@ -205,7 +205,7 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetInt(iCol);
     }
@@ -215,7 +215,7 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetReal(iCol);      
     }
@@ -225,78 +225,78 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetDate(iCol);
      }
     //***************************************************************************************************
-    public TorlafenReference GetReference(int aRow, string aColName)
+    public AlfaReference GetReference(int aRow, string aColName)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetReference(iCol);
     }
     //***************************************************************************************************
-    public TorlafenRefArray GetRefArray(int aRow, string aColName)
+    public AlfaRefArray GetRefArray(int aRow, string aColName)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetRefArray(iCol);
     }
     //***************************************************************************************************
-    public TorlafenStrArray GetStrArray(int aRow, string aColName)
+    public AlfaStrArray GetStrArray(int aRow, string aColName)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetStrArray(iCol);
     }
 
     //***************************************************************************************************
-    public TorlafenIntArray GetIntArray(int aRow, string aColName)
+    public AlfaIntArray GetIntArray(int aRow, string aColName)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetIntArray(iCol);
     }
     //***************************************************************************************************
-    public TorlafenRealArray GetRealArray(int aRow, string aColName)
+    public AlfaRealArray GetRealArray(int aRow, string aColName)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetRealArray(iCol);
     }
     //***************************************************************************************************
-    public TorlafenRefImage GetRefImageValue(int aRow, string aColName)
+    public AlfaRefImage GetRefImageValue(int aRow, string aColName)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       return rows[aRow].GetRefImageValue(iCol);
     }
     //***************************************************************************************************
-    public void PutValue(int aRow, string aColName, TorlafenValue aValue)
+    public void PutValue(int aRow, string aColName, AlfaValue aValue)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       rows[aRow][iCol].Set(aValue);
     }
@@ -306,7 +306,7 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       rows[aRow][iCol].Set(aValue);
     }
@@ -316,7 +316,7 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       rows[aRow][iCol].Set(aValue);
     }
@@ -326,7 +326,7 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       rows[aRow][iCol].Set(aValue);
     }
@@ -336,7 +336,7 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       rows[aRow][iCol].Set(aValue);
     }
@@ -346,44 +346,44 @@ namespace TordaFen
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       rows[aRow][iCol].Set(aValue);
     }
     //***************************************************************************************************
-    public void PutValue(int aRow, string aColName, TorlafenReference aValue)
+    public void PutValue(int aRow, string aColName, AlfaReference aValue)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       rows[aRow][iCol].Set(aValue);
     }
     //***************************************************************************************************
-    public void PutValue(int aRow, string aColName, TorlafenRefArray aValue)
+    public void PutValue(int aRow, string aColName, AlfaRefArray aValue)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       rows[aRow][iCol].Set(aValue);
     }
     //***************************************************************************************************
-    public void PutValue(int aRow, string aColName, TorlafenRefImage aValue)
+    public void PutValue(int aRow, string aColName, AlfaRefImage aValue)
     {
       int iCol = columns.IndexOf(aColName);
       if (iCol == -1)
       {
-        throw new TordaFenException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
+        throw new AlfaCoreException(Tr.Translate("Column does not exist in the dataset:") + " " + aColName);
       }
       rows[aRow][iCol].Set(aValue);
     }
 
     #endregion
     //***************************************************************************************************
-    public string AddUniqueColumn(string aColName, TorlafenValueType aValueType, bool bAsSort)
+    public string AddUniqueColumn(string aColName, AlfaValueType aValueType, bool bAsSort)
     {
       if (columns.IndexOf(aColName) == -1)
       {
@@ -399,27 +399,27 @@ namespace TordaFen
           return aColName;
         }
       }
-      throw new TordaFenException(string.Format(Tr.Translate("Data set column name duplication {0}."), aColName));
+      throw new AlfaCoreException(string.Format(Tr.Translate("Data set column name duplication {0}."), aColName));
     }
 
     /*************************************************************************************************/
-    public void PutValueWithValidation(TorlafenValue aVal, string aStrVal)
+    public void PutValueWithValidation(AlfaValue aVal, string aStrVal)
     {
       switch (aVal.Type)
       {
-        case TorlafenValueType.avtBool:
+        case AlfaValueType.avtBool:
           if (aStrVal.Trim() != "") { bool.Parse(aStrVal); }
           aVal.Set(aStrVal);
           break;
-        case TorlafenValueType.avtReal:
+        case AlfaValueType.avtReal:
           if (aStrVal.Trim() != "") { double.Parse(aStrVal); }
           aVal.Set(aStrVal);
           break;
-        case TorlafenValueType.avtInt:
+        case AlfaValueType.avtInt:
           if (aStrVal.Trim() != "") { int.Parse(aStrVal); }
           aVal.Set(aStrVal);
           break;
-        case TorlafenValueType.avtDate:
+        case AlfaValueType.avtDate:
           if (aStrVal.Trim() != "") { DateTime.Parse(aStrVal); }
           aVal.Set(aStrVal);
           break;
@@ -429,7 +429,7 @@ namespace TordaFen
       }
     }
     //***************************************************************************************************
-    public void AddColumn(string aColName, TorlafenValueType aValueType, bool bAsSort)
+    public void AddColumn(string aColName, AlfaValueType aValueType, bool bAsSort)
     {
       columns.Add(aColName);
       if (bAsSort) { sortCols.Add(aColName); }
@@ -439,41 +439,41 @@ namespace TordaFen
         {
           if (rows[iRow].Rows == null || rows[iRow].Rows.Count == 0)
           {
-            rows[iRow].Values.Add(TorlafenValue.MakeValue(aValueType));
+            rows[iRow].Values.Add(AlfaValue.MakeValue(aValueType));
           }
           else
           {
-            TorlafenDataSetRowArray allRows = new TorlafenDataSetRowArray();
+            AlfaDataSetRowArray allRows = new AlfaDataSetRowArray();
             rows[iRow].GetAllChildRows(allRows);
             for (int iChildRow = 0; iChildRow < allRows.Count; iChildRow++)
             {
-              allRows[iChildRow].Values.Add(TorlafenValue.MakeValue(aValueType));
+              allRows[iChildRow].Values.Add(AlfaValue.MakeValue(aValueType));
             }
           }
         }
       }
       if (valueTypes != null)
       {
-        TorlafenValueType[] newVTs = new TorlafenValueType[columns.Count];
+        AlfaValueType[] newVTs = new AlfaValueType[columns.Count];
         for (int i = 0; i < valueTypes.Length; i++) { newVTs[i] = valueTypes[i]; }
         newVTs[newVTs.Length - 1] = aValueType;
         valueTypes = newVTs;
       }
       else
       {
-        valueTypes = new TorlafenValueType[columns.Count];
+        valueTypes = new AlfaValueType[columns.Count];
         valueTypes[valueTypes.Length - 1] = aValueType;
       }
     }
     //***************************************************************************************************
-    public void InsertColumn(int index, string aColName, TorlafenValueType aValueType, bool bAsSort)
+    public void InsertColumn(int index, string aColName, AlfaValueType aValueType, bool bAsSort)
     {
       if (dsInfo != null)
       {
-        TorlafenDataSetColInfoArray endCols = dsInfo.GetEndColumns();
+        AlfaDataSetColInfoArray endCols = dsInfo.GetEndColumns();
         for (int i = 0; i < endCols.Count; i++)
         {
-          TorlafenDataSetColInfo dscInfo = endCols[i];
+          AlfaDataSetColInfo dscInfo = endCols[i];
           if (dscInfo.ColIndex >= index)
           {
             dscInfo.ColIndex++;
@@ -486,12 +486,12 @@ namespace TordaFen
       {
         if (rows[iRow].Level == 0)
         {
-          TorlafenDataSetRowArray allRows = new TorlafenDataSetRowArray();
+          AlfaDataSetRowArray allRows = new AlfaDataSetRowArray();
           rows[iRow].GetAllChildRows(allRows);
           for (int iChildRow = 0; iChildRow < allRows.Count; iChildRow++)
           {
-            TorlafenDataSetRow curRow = allRows[iChildRow];
-            curRow.Values.Insert(index, TorlafenValue.MakeValue(aValueType));
+            AlfaDataSetRow curRow = allRows[iChildRow];
+            curRow.Values.Insert(index, AlfaValue.MakeValue(aValueType));
             for (int iCol = 0; iCol < curRow.Values.Count; iCol++)
             {
               if (curRow.Cells[iCol]?.Col >= index)
@@ -504,7 +504,7 @@ namespace TordaFen
       }
       if (valueTypes != null)
       {
-        TorlafenValueType[] newVTs = new TorlafenValueType[columns.Count];
+        AlfaValueType[] newVTs = new AlfaValueType[columns.Count];
         for (int i = 0; i < index; i++) { newVTs[i] = valueTypes[i]; }
         newVTs[index] = aValueType;
         for (int i = index; i < valueTypes.Length; i++) { newVTs[i + 1] = valueTypes[i]; }
@@ -512,14 +512,14 @@ namespace TordaFen
       }
       else
       {
-        valueTypes = new TorlafenValueType[columns.Count];
+        valueTypes = new AlfaValueType[columns.Count];
         valueTypes[index] = aValueType;
       }
     }
     //***************************************************************************************************
     public void RemoveColumns(string aColNames)
     {
-      TorlafenStrArray arr = new TorlafenStrArray(aColNames, ',');
+      AlfaStrArray arr = new AlfaStrArray(aColNames, ',');
       for (int i = 0; i < arr.Count; i++)
       {
         RemoveColumn(arr[i]);
@@ -542,7 +542,7 @@ namespace TordaFen
       Hashtable oldInfoCols = new Hashtable();
       if (dsInfo != null)
       {
-        TorlafenDataSetColInfoArray endCols = dsInfo.GetEndColumns();
+        AlfaDataSetColInfoArray endCols = dsInfo.GetEndColumns();
         for (int i = 0; i < endCols.Count; i++)
         {
           string currCol = columns[endCols[i].ColIndex];
@@ -562,13 +562,13 @@ namespace TordaFen
       {
         if (rows[i].Level == 0)
         {
-          TorlafenDataSetRowArray allRows = new TorlafenDataSetRowArray();
+          AlfaDataSetRowArray allRows = new AlfaDataSetRowArray();
           rows[i].GetAllChildRows(allRows);
-          foreach (TorlafenDataSetRow curRow in allRows)
+          foreach (AlfaDataSetRow curRow in allRows)
           {
             curRow.Values.RemoveAt(iCol);
             curRow.Cells.Remove(iCol);
-            foreach(TorlafenDataSetCellInfo curCell in curRow.Cells)
+            foreach(AlfaDataSetCellInfo curCell in curRow.Cells)
             {
               if (curCell.Col > iCol) { curCell.Col -= 1; }
             }
@@ -582,11 +582,11 @@ namespace TordaFen
         while (enumerator.MoveNext())
         {
           string oldColumnName = (string)enumerator.Key;
-          ((TorlafenDataSetColInfo)enumerator.Value).ColIndex = columns.IndexOf(oldColumnName);
+          ((AlfaDataSetColInfo)enumerator.Value).ColIndex = columns.IndexOf(oldColumnName);
         }
         for (int i = dsInfo.Columns.Count - 1; i >= 0; i--)
         {
-          TorlafenDataSetColInfo curInfo = dsInfo.Columns[i];
+          AlfaDataSetColInfo curInfo = dsInfo.Columns[i];
           curInfo.RemoveEmptyColumns();
           if (curInfo.Columns.Count == 0 && curInfo.ColIndex == -1)
           {
@@ -602,7 +602,7 @@ namespace TordaFen
         }
         else
         {
-          TorlafenValueType[] newVTs = new TorlafenValueType[columns.Count];
+          AlfaValueType[] newVTs = new AlfaValueType[columns.Count];
           int counter = 0;
           for (int i = 0; i < valueTypes.Length; i++)
           {
@@ -618,7 +618,7 @@ namespace TordaFen
     //***************************************************************************************************
     public void RemoveSortColumns(string aColNames)
     {
-      TorlafenStrArray arr = new TorlafenStrArray(aColNames, ',');
+      AlfaStrArray arr = new AlfaStrArray(aColNames, ',');
       for (int i = 0; i < arr.Count; i++)
       {
         sortCols.Remove(arr[i]);
@@ -631,12 +631,12 @@ namespace TordaFen
       int oldIndex = columns.IndexOf(oldName);
       if (oldIndex == -1)
       {
-        throw new TordaFenException(string.Format(Tr.Translate("Rename Column: The dataset does not contain the column {0}."), oldName));
+        throw new AlfaCoreException(string.Format(Tr.Translate("Rename Column: The dataset does not contain the column {0}."), oldName));
       }
       int newIndex = columns.IndexOf(newName);
       if (newIndex != -1)
       {
-        throw new TordaFenException(string.Format(Tr.Translate("Rename Column: The dataset already contains the column {0}."), newName));
+        throw new AlfaCoreException(string.Format(Tr.Translate("Rename Column: The dataset already contains the column {0}."), newName));
       }
       columns[oldIndex] = newName;
       oldIndex = sortCols.IndexOf(oldName);
@@ -665,17 +665,17 @@ namespace TordaFen
       int groupColIndex = columns.IndexOf(aGroupColumn);
       if (groupColIndex == -1)
       {
-        throw new TordaFenException(string.Format(Tr.Translate("Invalid column name {0}."), aGroupColumn));
+        throw new AlfaCoreException(string.Format(Tr.Translate("Invalid column name {0}."), aGroupColumn));
       }
       int subGroupColIndex = columns.IndexOf(aSubGroupColumn);
       if (subGroupColIndex == -1)
       {
-        throw new TordaFenException(string.Format(Tr.Translate("Invalid sub-group column name {0}."), aSubGroupColumn));
+        throw new AlfaCoreException(string.Format(Tr.Translate("Invalid sub-group column name {0}."), aSubGroupColumn));
       }
-      TorlafenStrArray groupNameParts = new TorlafenStrArray(aGroupColumn, '.');
+      AlfaStrArray groupNameParts = new AlfaStrArray(aGroupColumn, '.');
       if (groupNameParts.Count != 2)
       {
-        throw new TordaFenException(string.Format(Tr.Translate("Invalid group column name {0}. Must be 'ClassName.PropName'"), aGroupColumn));
+        throw new AlfaCoreException(string.Format(Tr.Translate("Invalid group column name {0}. Must be 'ClassName.PropName'"), aGroupColumn));
       }
       string groupClass = groupNameParts[0] + ".";
       var columnIndices = SelectIndicesGroupAndChildColumns(groupClass);
@@ -684,21 +684,21 @@ namespace TordaFen
       int refColIndex = columns.IndexOf(aRefCol);
       ExpandAllRows();
       int maxLevel = 0;
-      TorlafenDataSetRow curMainRow = null;
-      TorlafenReference curGroupCell = TorlafenReference.Empty;
+      AlfaDataSetRow curMainRow = null;
+      AlfaReference curGroupCell = AlfaReference.Empty;
       for (int i = 0; i < rows.Count; i++)
       {
         if (rows[i].Level >= aLevel)
         {
-          TorlafenReference groupCell = rows[i].GetReference(groupColIndex);
-          TorlafenReference subCell = rows[i].GetReference(subGroupColIndex);
+          AlfaReference groupCell = rows[i].GetReference(groupColIndex);
+          AlfaReference subCell = rows[i].GetReference(subGroupColIndex);
           if (curMainRow == null || !groupCell.Equals(curGroupCell))
           {
             curMainRow = rows[i];
             curGroupCell = groupCell;
             if (!subCell.IsEmpty)
             {
-              TorlafenDataSetRow subRow = curMainRow.CreateCopy(false);
+              AlfaDataSetRow subRow = curMainRow.CreateCopy(false);
               subRow.Reference = groupCell;
               curMainRow.AddRow(subRow);
               maxLevel = Math.Max(aLevel, subRow.Level);
@@ -730,7 +730,7 @@ namespace TordaFen
             curGroupCell = groupCell;
             if (!subCell.IsEmpty)
             {
-              TorlafenDataSetRow subRow = curMainRow.CreateCopy(false);
+              AlfaDataSetRow subRow = curMainRow.CreateCopy(false);
               subRow.Reference = subCell;
               curMainRow.AddRow(subRow);
               maxLevel = Math.Max(aLevel, subRow.Level);
@@ -770,18 +770,18 @@ namespace TordaFen
       int groupColIndex = columns.IndexOf(aGroupColumn);
       if (groupColIndex == -1)
       {
-        throw new TordaFenException(string.Format(Tr.Translate("Invalid group column name {0}."), aGroupColumn));
+        throw new AlfaCoreException(string.Format(Tr.Translate("Invalid group column name {0}."), aGroupColumn));
       }
       int childRefColIndex = columns.IndexOf(aChildRefCol);
       if (childRefColIndex == -1)
       {
-        throw new TordaFenException(string.Format(Tr.Translate("Invalid reference column name {0}."), aChildRefCol));
+        throw new AlfaCoreException(string.Format(Tr.Translate("Invalid reference column name {0}."), aChildRefCol));
       }
       string groupClass = aGroupClass + ".";
       CollapseAllRows();
       int curMainRowIndex = -1;
       string strGroupCell = "";
-      TorlafenDataSetRowArray resultRows = new TorlafenDataSetRowArray(1000);
+      AlfaDataSetRowArray resultRows = new AlfaDataSetRowArray(1000);
       var columnIndices = SelectIndicesGroupAndChildColumns(groupClass);
       var groupColumns = columnIndices.Item1;
       var childColumns = columnIndices.Item2;
@@ -796,16 +796,16 @@ namespace TordaFen
           }
           else
           {
-            TorlafenReference childRef = rows[i].GetReference(childRefColIndex);
+            AlfaReference childRef = rows[i].GetReference(childRefColIndex);
             if (!strGroupCell.Equals(groupCell))
             {
               strGroupCell = groupCell;
               curMainRowIndex = i;
-              TorlafenDataSetRow curMainRow = rows[i];
+              AlfaDataSetRow curMainRow = rows[i];
               resultRows.Add(curMainRow);
               if (!childRef.IsEmpty)
               {
-                TorlafenDataSetRow subRow = curMainRow.CreateCopy(false);
+                AlfaDataSetRow subRow = curMainRow.CreateCopy(false);
                 curMainRow.IsExpanded = false;
                 subRow.Reference = childRef;
                 curMainRow.AddRow(subRow, false);
@@ -822,8 +822,8 @@ namespace TordaFen
             else if (!childRef.IsEmpty)
             if(curMainRowIndex != -1)
             {
-              TorlafenDataSetRow curMainRow = rows[curMainRowIndex];
-              TorlafenDataSetRow curRow = rows[i];
+              AlfaDataSetRow curMainRow = rows[curMainRowIndex];
+              AlfaDataSetRow curRow = rows[i];
               curMainRow.AddRow(curRow, false);
               curRow.Reference = childRef;
               foreach (int iCol in groupColumns)
@@ -856,11 +856,11 @@ namespace TordaFen
       int iGroupCol = columns.IndexOf(aColName);
       if (iGroupCol == -1)
       {
-        throw new TordaFenException(string.Format(Tr.Translate("Invalid column name {0}."), aColName));
+        throw new AlfaCoreException(string.Format(Tr.Translate("Invalid column name {0}."), aColName));
       }
       for (int i = 0; i < rows.Count; i++)
       {
-        TorlafenReference cellRef = rows[i].GetReference(iGroupCol);
+        AlfaReference cellRef = rows[i].GetReference(iGroupCol);
         if (!cellRef.IsEmpty)
         {
           rows[i].Reference = cellRef;
@@ -883,7 +883,7 @@ namespace TordaFen
         }
         return;
       }
-      TorlafenDataSetRowArray allRows = new TorlafenDataSetRowArray();
+      AlfaDataSetRowArray allRows = new AlfaDataSetRowArray();
       for (int iRow = 0; iRow < rows.Count; iRow++)
       {
         if (rows[iRow].Level == 0)
@@ -892,7 +892,7 @@ namespace TordaFen
           rows[iRow].GetAllChildRows(allRows);
           for (int iChildRow = 0; iChildRow < allRows.Count; iChildRow++)
           {
-            TorlafenReference refVal = null;
+            AlfaReference refVal = null;
             if (iRef == -1)
             {
               refVal = allRows[iChildRow].Reference; 
@@ -902,12 +902,12 @@ namespace TordaFen
               refVal = allRows[iChildRow].GetReference(iRef);
             }
             string textVal = allRows[iChildRow].GetString(iTarget, true);
-            TorlafenRefImage ri = new TorlafenRefImage(refVal, textVal);
-            allRows[iChildRow].Values[iTarget] = new TorlafenRefImageValue(ri);
+            AlfaRefImage ri = new AlfaRefImage(refVal, textVal);
+            allRows[iChildRow].Values[iTarget] = new AlfaRefImageValue(ri);
           }
         }
       }
-      valueTypes[iTarget] = TorlafenValueType.avtRefImage;
+      valueTypes[iTarget] = AlfaValueType.avtRefImage;
       if (iRef != -1)
       {
         this.RemoveColumn(aRefCol);
@@ -916,14 +916,14 @@ namespace TordaFen
     }
 
     //***************************************************************************************************
-    public void ReplaceValue(string aColNames, TorlafenStrArray aValues, TorlafenStrArray aNewValues)
+    public void ReplaceValue(string aColNames, AlfaStrArray aValues, AlfaStrArray aNewValues)
     {
-      TorlafenStrArray aColumns = new TorlafenStrArray(aColNames, ',');
+      AlfaStrArray aColumns = new AlfaStrArray(aColNames, ',');
       for (int iName = 0; iName < aColumns.Count; iName++)
       {
         if (GetColIndex(aColumns[iName]) == -1)
         {
-          throw new TordaFenException(string.Format(Tr.Translate("Replace Values: Invalid column name {0}."), aColumns[iName]));
+          throw new AlfaCoreException(string.Format(Tr.Translate("Replace Values: Invalid column name {0}."), aColumns[iName]));
         }
       }
       for (int iName = 0; iName < aColumns.Count; iName++)
@@ -944,12 +944,12 @@ namespace TordaFen
       int iCol = GetColIndex(aTargetColumn);
       if (iCol == -1)
       {
-        throw new TordaFenException(string.Format(Tr.Translate("Replace Undefined Values: Invalid column name {0}."), aTargetColumn));
+        throw new AlfaCoreException(string.Format(Tr.Translate("Replace Undefined Values: Invalid column name {0}."), aTargetColumn));
       }
       int iRepCol = GetColIndex(aReplaceColumn);
       if (iRepCol == -1)
       {
-        throw new TordaFenException(string.Format(Tr.Translate("Replace Undefined Values: Invalid column name {0}."), aReplaceColumn));
+        throw new AlfaCoreException(string.Format(Tr.Translate("Replace Undefined Values: Invalid column name {0}."), aReplaceColumn));
       }
       for (int i = 0; i < rows.Count; i++)
       {
@@ -960,14 +960,14 @@ namespace TordaFen
       }
     }
     //***************************************************************************************************
-    public void ReplaceServerVariable(TorlafenModelSource aMS, string aColNames, string aServerVariable)
+    public void ReplaceServerVariable(AlfaModelSource aMS, string aColNames, string aServerVariable)
     {
-      TorlafenStrArray aColumns = new TorlafenStrArray(aColNames, ',');
+      AlfaStrArray aColumns = new AlfaStrArray(aColNames, ',');
       for (int iName = 0; iName < aColumns.Count; iName++)
       {
         if (GetColIndex(aColumns[iName]) == -1)
         {
-          throw new TordaFenException(string.Format(Tr.Translate("Replace Server Variable: Invalid column name {0}."), aColumns[iName]));
+          throw new AlfaCoreException(string.Format(Tr.Translate("Replace Server Variable: Invalid column name {0}."), aColumns[iName]));
         }
       }
       for (int iName = 0; iName < aColumns.Count; iName++)

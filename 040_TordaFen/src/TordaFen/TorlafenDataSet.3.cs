@@ -6,7 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Xml.Serialization;
 using QuanoLix;
-using TorlafenSql = QuanoLix.TorlafenSql;
+using AlfaSql = QuanoLix.AlfaSql;
 #if SQLDASSEMBLY
 using Microsoft.SqlServer.Server;
 #else
@@ -16,17 +16,17 @@ using FlexCel.Report;
 #pragma warning disable 162
 using QuanoLix.Utilities;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// TorlafenDataSet class holds tabular data including a transformation grammar.
     /// </summary>
-    public partial class TorlafenDataSet : IDisposable
+    public partial class AlfaDataSet : IDisposable
     {
-        public Dictionary<TorlafenReference, (string, string)> GetObjectIconData()
+        public Dictionary<AlfaReference, (string, string)> GetObjectIconData()
         {
-            var result = new Dictionary<TorlafenReference, (string, string)>();
-            void putEmpties(IEnumerable<TorlafenReference> refs)
+            var result = new Dictionary<AlfaReference, (string, string)>();
+            void putEmpties(IEnumerable<AlfaReference> refs)
             {
                 foreach (var r in refs)
                     result.TryAdd(r, (null, null));
@@ -34,7 +34,7 @@ namespace TordaFen
 
             var references = TraverseAllRows()
                 .Select(row => row.Reference)
-                .Where(rowRef => !TorlafenReference.IsNullOrEmpty(rowRef))
+                .Where(rowRef => !AlfaReference.IsNullOrEmpty(rowRef))
                 .ToList();
 
             //query the icon from the database
@@ -44,15 +44,15 @@ namespace TordaFen
                 .GroupBy(rowRef => rowRef.ClassId))
             {
                 int classId = c.Key;
-                TorlafenClass classInfo = ms.FindClassById(classId);
+                AlfaClass classInfo = ms.FindClassById(classId);
                 if (classInfo == null || !classInfo.HasTable)
                 {
                     putEmpties(c);
                     continue;
                 }
 
-                TorlafenProperty iconProperty = classInfo.GetProperty("Icon");
-                TorlafenProperty stereotypeProperty = classInfo.GetProperty("Stereotype");
+                AlfaProperty iconProperty = classInfo.GetProperty("Icon");
+                AlfaProperty stereotypeProperty = classInfo.GetProperty("Stereotype");
 
                 string iconColName = iconProperty != null
                     ? classInfo.DBFieldName(iconProperty)
@@ -87,12 +87,12 @@ namespace TordaFen
                     sqlCmd.Append(inExpr).Append(")");
 
                     var iconsDs = ms.GetDataSetSql(sqlCmd.ToString());
-                    var getIcon = new Func<TorlafenDataSetRow, string>(row =>
+                    var getIcon = new Func<AlfaDataSetRow, string>(row =>
                         bHasIconProperty ? row.GetString(1, false) : null);
                     int stereotypeColIndex = bHasIconProperty ? 2 : 1;
-                    var getStereotype = new Func<TorlafenDataSetRow, string>(row =>
+                    var getStereotype = new Func<AlfaDataSetRow, string>(row =>
                         bHasStereotypePropery ? row.GetString(stereotypeColIndex, false) : null);
-                    foreach (TorlafenDataSetRow rw in iconsDs.Rows)
+                    foreach (AlfaDataSetRow rw in iconsDs.Rows)
                         result.TryAdd(rw.GetReference(0), (getIcon(rw), getStereotype(rw)));
 
                     sqlCmd.Length = baseLength;
@@ -102,7 +102,7 @@ namespace TordaFen
             return result;
         }
 
-        public void SetObjectIcon(TorlafenDsFilter aFilter)
+        public void SetObjectIcon(AlfaDsFilter aFilter)
         {
             var iconData = GetObjectIconData();
 
@@ -118,7 +118,7 @@ namespace TordaFen
         {
             if (dsInfo == null) return;
 
-            TorlafenDataSetColInfoArray allColInfo = dsInfo.GetAllColumns();
+            AlfaDataSetColInfoArray allColInfo = dsInfo.GetAllColumns();
             for (int i = 0; i < allColInfo.Count; i++)
                 allColInfo[i].ShowName = Tr.TranslateMM(allColInfo[i].ShowName);
         }
@@ -126,10 +126,10 @@ namespace TordaFen
         public void ExecuteInstructions(string anInstructions)
         {
             rowFilters.Clear();
-            var instructions = new List<TorlafenDataSetInstruction>(TorlafenSql.GetInstructions(anInstructions)
+            var instructions = new List<AlfaDataSetInstruction>(AlfaSql.GetInstructions(anInstructions)
                 .Select(f => f.Trim() )
-                .Where( f => !StringExtensions.IsEmptyOrNull(f) && !TorlafenSql.IsInstructionComment(f) )
-                .Select(f => new TorlafenDataSetInstruction(f)));
+                .Where( f => !StringExtensions.IsEmptyOrNull(f) && !AlfaSql.IsInstructionComment(f) )
+                .Select(f => new AlfaDataSetInstruction(f)));
 
             var setCatIndex = instructions.FindIndex(instr => String.Equals(instr.Function, SetRowCategoriesInstructionName, StringComparison.InvariantCultureIgnoreCase));
             var dynWebLinkIndex =instructions.FindIndex(instr => String.Equals(instr.Function, SetDynamicWebLinkInstructionName, StringComparison.InvariantCultureIgnoreCase));
@@ -154,7 +154,7 @@ namespace TordaFen
             PostProcessInstructions(instructions);
         }
 
-        private void PostProcessInstructions(ICollection<TorlafenDataSetInstruction> anInstructions)
+        private void PostProcessInstructions(ICollection<AlfaDataSetInstruction> anInstructions)
         {
             if (anInstructions.Any(instr => String.Equals(instr.Function, SetDynamicWebLinkInstructionName, StringComparison.InvariantCultureIgnoreCase)))
             {
@@ -168,7 +168,7 @@ namespace TordaFen
             }
         }
 
-        private void ExecuteInstruction(TorlafenDataSetInstruction anInstr)
+        private void ExecuteInstruction(AlfaDataSetInstruction anInstr)
         {
             if (String.Equals(anInstr.Function, "ADDCOLUMNS", StringComparison.InvariantCultureIgnoreCase))
                 ExecuteAddColumnsInstruction(anInstr);
@@ -294,13 +294,13 @@ namespace TordaFen
             else if (anInstr.Function.Equals("ProcessIntegerEnums", StringComparison.InvariantCultureIgnoreCase))
                 ProcessIntegerEnums(anInstr);
             else
-                throw new TordaFenException(Tr.Translate("Invalid data set instruction.") + "\r\n" + anInstr.OriginalExpression);
+                throw new AlfaCoreException(Tr.Translate("Invalid data set instruction.") + "\r\n" + anInstr.OriginalExpression);
         }
 
         public string DecodeColumnNames(string aStr)
         {
-            TorlafenStrArray sa = new TorlafenStrArray(aStr, ",");
-            TorlafenStrArray temp = new TorlafenStrArray();
+            AlfaStrArray sa = new AlfaStrArray(aStr, ",");
+            AlfaStrArray temp = new AlfaStrArray();
             string errmsg = Tr.Translate("Invalid column name:");
             for (int i = 0; i < sa.Count; i++)
             {
@@ -309,7 +309,7 @@ namespace TordaFen
                     string s = sa[i].Substring(1);
 
                     if (s == "")
-                        throw new TordaFenException(errmsg + " " + sa[i]);
+                        throw new AlfaCoreException(errmsg + " " + sa[i]);
 
                     int k = s.IndexOf(':');
 
@@ -320,7 +320,7 @@ namespace TordaFen
                         int index, index2;
 
                         if (!int.TryParse(s1, out index) || index < 0 || index >= columns.Count)
-                            throw new TordaFenException(errmsg + " " + sa[i]);
+                            throw new AlfaCoreException(errmsg + " " + sa[i]);
 
                         if (s2 == "end")
                         {
@@ -330,7 +330,7 @@ namespace TordaFen
                         else
                         {
                             if (!int.TryParse(s2, out index2) || index2 <= index || index2 >= columns.Count)
-                                throw new TordaFenException(errmsg + " " + sa[i]);
+                                throw new AlfaCoreException(errmsg + " " + sa[i]);
 
                             for (int j = index; j <= index2; j++)
                                 temp.Add(columns[j]);
@@ -340,7 +340,7 @@ namespace TordaFen
                     {
                         int index;
                         if (!int.TryParse(s, out index) || index < 0 || index >= columns.Count)
-                            throw new TordaFenException(errmsg + " " + sa[i]);
+                            throw new AlfaCoreException(errmsg + " " + sa[i]);
 
                         temp.Add(columns[index]);
                     }
@@ -352,39 +352,39 @@ namespace TordaFen
             return temp.ToCommaString();
         }
 
-        protected void ExecuteLinkInstruction(TorlafenDataSetInstruction anInstr)
+        protected void ExecuteLinkInstruction(AlfaDataSetInstruction anInstr)
         {
             if (anInstr.Args.Count < 3)
-                throw new TordaFenException(String.Format(Tr.Translate("Invalid number of arguments in instruction {0}"), anInstr.Expression));
+                throw new AlfaCoreException(String.Format(Tr.Translate("Invalid number of arguments in instruction {0}"), anInstr.Expression));
 
             string columnNames = DecodeColumnNames(anInstr.Args[0]);
-            TorlafenStrArray sa = new TorlafenStrArray(columnNames, ',');
+            AlfaStrArray sa = new AlfaStrArray(columnNames, ',');
 
             for (int i = 0; i < sa.Count; i++)
             {
                 columnNames = sa[i];
 
                 if (GetColIndex(columnNames) == -1)
-                    throw new TordaFenException(String.Format(Tr.Translate("Invalid column name in: {0}"), anInstr.Expression));
-                TorlafenDataSetColInfo ci = GetColInfo(columnNames);
+                    throw new AlfaCoreException(String.Format(Tr.Translate("Invalid column name in: {0}"), anInstr.Expression));
+                AlfaDataSetColInfo ci = GetColInfo(columnNames);
                 if (ci == null || ci.Columns.Count > 0)
-                    throw new TordaFenException(String.Format(Tr.Translate("Cannot create link assignment for column {0} in {1}.") + "\r\n" +
+                    throw new AlfaCoreException(String.Format(Tr.Translate("Cannot create link assignment for column {0} in {1}.") + "\r\n" +
                         Tr.Translate("Column information does not exist or has children."), columnNames, anInstr.Expression));
 
                 string sLink = anInstr.Args[1];
-                TorlafenViewType linkType = TorlafenObjectDef.ParseViewLink(ref sLink);
+                AlfaViewType linkType = AlfaObjectDef.ParseViewLink(ref sLink);
 
                 switch (linkType)
                 {
-                    case TorlafenViewType.PrevDiagram:
-                    case TorlafenViewType.NextDiagram:
-                    case TorlafenViewType.RefTargets:
-                    case TorlafenViewType.RefSources:
+                    case AlfaViewType.PrevDiagram:
+                    case AlfaViewType.NextDiagram:
+                    case AlfaViewType.RefTargets:
+                    case AlfaViewType.RefSources:
                         string s = DecodeColumnNames(anInstr.Args[2]);
                         if (GetColIndex(s) == -1 && !String.Equals(s, "ROW", StringComparison.InvariantCultureIgnoreCase))
-                            throw new TordaFenException(String.Format(Tr.Translate("Invalid column name for the reference in: {0}"), anInstr.Expression));
+                            throw new AlfaCoreException(String.Format(Tr.Translate("Invalid column name for the reference in: {0}"), anInstr.Expression));
 
-                        TorlafenDsFilter filter = new TorlafenDsFilter("LINKASSIGNMENT");
+                        AlfaDsFilter filter = new AlfaDsFilter("LINKASSIGNMENT");
                         filter.Arg = anInstr.Args[1];
                         filter.LinkType = linkType;
                         filter.ColumnName = columnNames;
@@ -396,32 +396,32 @@ namespace TordaFen
                         ApplyFilter(ci, filter);
                         break;
                     default:
-                        throw new TordaFenException(String.Format(Tr.Translate("Invalid navigation link type in: {0}."), anInstr.Expression));
+                        throw new AlfaCoreException(String.Format(Tr.Translate("Invalid navigation link type in: {0}."), anInstr.Expression));
                 }
             }
         }
 
-        protected void ExecuteEditLinkInstruction(TorlafenDataSetInstruction anInstr)
+        protected void ExecuteEditLinkInstruction(AlfaDataSetInstruction anInstr)
         {
             if (anInstr.Args.Count < 2)
-                throw new TordaFenException(String.Format(Tr.Translate("Invalid number of arguments in instruction {0}"), anInstr.Expression));
+                throw new AlfaCoreException(String.Format(Tr.Translate("Invalid number of arguments in instruction {0}"), anInstr.Expression));
 
             string columnNames = DecodeColumnNames(anInstr.Args[0]);
-            TorlafenStrArray sa = new TorlafenStrArray(columnNames, ',');
+            AlfaStrArray sa = new AlfaStrArray(columnNames, ',');
 
             for (int i = 0; i < sa.Count; i++)
             {
                 columnNames = sa[i];
 
                 if (GetColIndex(columnNames) == -1)
-                    throw new TordaFenException(String.Format(Tr.Translate("Invalid column name in: {0}"), anInstr.Expression));
-                TorlafenDataSetColInfo ci = GetColInfo(columnNames);
+                    throw new AlfaCoreException(String.Format(Tr.Translate("Invalid column name in: {0}"), anInstr.Expression));
+                AlfaDataSetColInfo ci = GetColInfo(columnNames);
                 if (ci == null || ci.Columns.Count > 0)
-                    throw new TordaFenException(String.Format(Tr.Translate("Cannot create edit link assignment for column {0} in {1}.") + "\r\n" + 
+                    throw new AlfaCoreException(String.Format(Tr.Translate("Cannot create edit link assignment for column {0} in {1}.") + "\r\n" + 
                         Tr.Translate("Column information does not exist or has children."), columnNames, anInstr.Expression));
 
                 string sLink = anInstr.Args[1];
-                TorlafenViewType linkType = TorlafenObjectDef.ParseViewLink(ref sLink);
+                AlfaViewType linkType = AlfaObjectDef.ParseViewLink(ref sLink);
                 string text = "";
                 string args = "";
 
@@ -429,9 +429,9 @@ namespace TordaFen
                 (text, args) = GetEditLinkOptionalParams(anInstr.Args);
 
 
-                if (linkType == TorlafenViewType.EditProperties || linkType == TorlafenViewType.PropertiesUserDisplay)
+                if (linkType == AlfaViewType.EditProperties || linkType == AlfaViewType.PropertiesUserDisplay)
                 {
-                    TorlafenDsFilter filter = new TorlafenDsFilter("LINKASSIGNMENT_EDIT");
+                    AlfaDsFilter filter = new AlfaDsFilter("LINKASSIGNMENT_EDIT");
                     filter.Arg = sLink;
                     filter.LinkType = linkType;
                     filter.ColumnName = columnNames;
@@ -441,7 +441,7 @@ namespace TordaFen
                     ApplyFilter(ci, filter);
                 }
                 else
-                    throw new TordaFenException(String.Format(Tr.Translate("Invalid edit link type in: {0}."), anInstr.Expression));
+                    throw new AlfaCoreException(String.Format(Tr.Translate("Invalid edit link type in: {0}."), anInstr.Expression));
             }
         }
     }

@@ -9,12 +9,12 @@ using System.Drawing;
 using System.Data;
 using System.Text;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Class TorlafenDataSet
     /// </summary>
-    public partial class TorlafenDataSet : IDisposable
+    public partial class AlfaDataSet : IDisposable
     {
         #region public 
 
@@ -24,13 +24,13 @@ namespace TordaFen
 		/// use-base-object flag. Findings and object class/stereotype names are fetched in bulk
 		/// before the per-row pass, so each row is resolved from in-memory lookups.
 		/// </summary>
-		protected void ExecuteNavigateToResolutionInstruction(TorlafenDataSetInstruction anInstr)
+		protected void ExecuteNavigateToResolutionInstruction(AlfaDataSetInstruction anInstr)
 		{
 			DateTime startTime = DateTime.Now;
 
 			if (anInstr.Args.Count < 2)
 			{
-				throw new TordaFenException(String.Format(Tr.Translate("Invalid number of arguments in instruction {0}"), anInstr.Expression));
+				throw new AlfaCoreException(String.Format(Tr.Translate("Invalid number of arguments in instruction {0}"), anInstr.Expression));
 			}
 
 			for (int i = 0; i < anInstr.Args.Count; i++)
@@ -44,22 +44,22 @@ namespace TordaFen
 					continue;
 
 				if (GetColIndex(arg) == -1)
-					throw new TorlafenSolutionException(String.Format(Tr.Translate("Invalid column name: {0}"), anInstr.Expression));
+					throw new AlfaSolutionException(String.Format(Tr.Translate("Invalid column name: {0}"), anInstr.Expression));
 
 			}
-			TorlafenDataSetColInfo colInfo = GetColInfo(anInstr.Args[0]);
+			AlfaDataSetColInfo colInfo = GetColInfo(anInstr.Args[0]);
 			// The target column must be a leaf; a column with child columns cannot carry a
 			// navigation filter.
 			if (colInfo == null || colInfo.Columns.Count > 0)
-				throw new TorlafenSolutionException(String.Format(Tr.Translate("Cannot create navigate to resolution for column {0} in {1}.") + "\r\n" + Tr.Translate("Column information does not exist or has children."), anInstr.Args[0], anInstr.Expression));
+				throw new AlfaSolutionException(String.Format(Tr.Translate("Cannot create navigate to resolution for column {0} in {1}.") + "\r\n" + Tr.Translate("Column information does not exist or has children."), anInstr.Args[0], anInstr.Expression));
 
 			// Collects every finding reference from all rows first so the findings can be loaded
 			// with as few queries as possible.
-			TorlafenRefArray allFindingRefs = new();
+			AlfaRefArray allFindingRefs = new();
 			for (int i = 0; i < rows.Count; i++)
 				GetFindingRefsForAllRows(i, colInfo, anInstr, ref allFindingRefs);
 
-            TorlafenDataSet? dsFindingsData = null;
+            AlfaDataSet? dsFindingsData = null;
             // Above this many references the findings are read by joining against a table-valued
             // parameter instead of chunked IN lists; at or below it, or when that call yields
             // null, the IN-list path below is used.
@@ -99,7 +99,7 @@ namespace TordaFen
             // as the fallback.
             if (dsFindingsData == null)
             {
-                TorlafenSql sql = new TorlafenSql("ObjectDataQualityFinding", "ObjectDataQualityFinding.Object,DataQualityRule.TargetProperties,DataQualityRule.TargetClasses,DataQualityRule.ResolutionView,ObjectDataQualityFinding.RefStr,ObjectDataQualityFinding.DataQualityRule");
+                AlfaSql sql = new AlfaSql("ObjectDataQualityFinding", "ObjectDataQualityFinding.Object,DataQualityRule.TargetProperties,DataQualityRule.TargetClasses,DataQualityRule.ResolutionView,ObjectDataQualityFinding.RefStr,ObjectDataQualityFinding.DataQualityRule");
                 sql.Join = " INNERJOIN DataQualityRule ON DataQualityRule.RefStr = ObjectDataQualityFinding.DataQualityRule ";
                 // With no references an IN ('') query still runs, so dsFindingsData ends up as an
                 // empty result with the expected columns rather than null.
@@ -119,8 +119,8 @@ namespace TordaFen
                     // data set.
                     foreach (var chunk in ms.DB.GetSizeAwareSequenceChunksForInExpression(allFindingRefs))
                     {
-                        TorlafenRefArray chunkArray = new TorlafenRefArray(chunk);
-                        TorlafenSqlQuery query = TorlafenSqlParser.GetParser(queryStr, ms).CreateQuery(queryStr);
+                        AlfaRefArray chunkArray = new AlfaRefArray(chunk);
+                        AlfaSqlQuery query = AlfaSqlParser.GetParser(queryStr, ms).CreateQuery(queryStr);
                         // Sorting is switched off because rows are later found through
                         // findingRefIndexes, not by position order.
                         query.SortByDefault = false;
@@ -129,7 +129,7 @@ namespace TordaFen
                         ExtendedDataSetHelper.SetNonConvertableInExpressionParameter(nvpars, strFindingRefs);
                         query.ShouldSplitInOperatorExpression = ExtendedDataSetHelper.ShouldConvertInExpression;
                         query.SetParameters(nvpars, false);
-                        TorlafenDataSet tmp = ms.GetDataSet(query);
+                        AlfaDataSet tmp = ms.GetDataSet(query);
                         if (dsFindingsData == null)
                             dsFindingsData = tmp;
                         else
@@ -139,7 +139,7 @@ namespace TordaFen
             }
             // Maps each finding reference to its row in dsFindingsData; if a reference appears
             // more than once, the last row wins.
-            Dictionary<TorlafenReference, int> findingRefIndexes = new Dictionary<TorlafenReference, int>();
+            Dictionary<AlfaReference, int> findingRefIndexes = new Dictionary<AlfaReference, int>();
 
             var objectRefColIdx = dsFindingsData.GetColumnRefArray("ObjectDataQualityFinding.Object");
             // The object references are round-tripped through a comma string so duplicates can be
@@ -147,7 +147,7 @@ namespace TordaFen
             var distinctObjectRefArray = objectRefColIdx.ToCommaString().Split(new char[] { ',' }).ToList();
 
             distinctObjectRefArray = distinctObjectRefArray.Distinct().ToList();
-            objectRefColIdx = new TorlafenRefArray(
+            objectRefColIdx = new AlfaRefArray(
                 string.Join(
                     ",",
                     distinctObjectRefArray.Select(
@@ -156,20 +156,20 @@ namespace TordaFen
                 ),
                 ','
             );
-            var objectClassIds = new Dictionary<TorlafenClass, bool>();
+            var objectClassIds = new Dictionary<AlfaClass, bool>();
             for (int i = 0; i < dsFindingsData.Count; i++)
             {
-                TorlafenReference findingRef = dsFindingsData.GetReference(i, "ObjectDataQualityFinding.RefStr");
+                AlfaReference findingRef = dsFindingsData.GetReference(i, "ObjectDataQualityFinding.RefStr");
                 findingRefIndexes[findingRef] = i;
-                TorlafenReference objectRef = dsFindingsData.GetReference(i, "ObjectDataQualityFinding.Object");
+                AlfaReference objectRef = dsFindingsData.GetReference(i, "ObjectDataQualityFinding.Object");
                 string resolutionView = dsFindingsData.GetString(i, "DataQualityRule.ResolutionView");
 
                 // Classes are collected only for findings whose rule has no resolution view,
                 // because only those need class and stereotype names to choose a view from the
                 // class settings.
-                if (!TorlafenReference.IsNullOrEmpty(objectRef) && string.IsNullOrEmpty(resolutionView))
+                if (!AlfaReference.IsNullOrEmpty(objectRef) && string.IsNullOrEmpty(resolutionView))
                 {
-                    TorlafenClass objectClass = ms.FindClassById(objectRef.ClassId);
+                    AlfaClass objectClass = ms.FindClassById(objectRef.ClassId);
                     // An object whose class id is not known to the model is skipped and gets no
                     // class/stereotype entry here.
                     if (objectClass == null)
@@ -184,8 +184,8 @@ namespace TordaFen
                 }
             }
 
-            var objectClassAndStereotype = new Dictionary<TorlafenReference, string>();
-            TorlafenDataSet? dsObjectClassAndStereotype = null;
+            var objectClassAndStereotype = new Dictionary<AlfaReference, string>();
+            AlfaDataSet? dsObjectClassAndStereotype = null;
 
             if (objectRefColIdx != null && objectRefColIdx.Count > 0)
             {
@@ -263,7 +263,7 @@ namespace TordaFen
             {
                 for (int i = 0; i < dsObjectClassAndStereotype.Count; i++)
                 {
-                    TorlafenReference objectRef = dsObjectClassAndStereotype.GetReference(i, "REFSTR");
+                    AlfaReference objectRef = dsObjectClassAndStereotype.GetReference(i, "REFSTR");
                     string className = dsObjectClassAndStereotype.GetString(i, "CLASSNAME");
                     string stereotype = dsObjectClassAndStereotype.GetString(i, "STEREOTYPE");
                     string names = className;
@@ -293,45 +293,45 @@ namespace TordaFen
 		/// ExecuteEnumerationChartColorInstruction
 		/// </summary>
 		/// <param name="anInstr"></param>
-		protected void ExecuteEnumerationChartColorInstruction(TorlafenDataSetInstruction anInstr)
+		protected void ExecuteEnumerationChartColorInstruction(AlfaDataSetInstruction anInstr)
 		{
 			// Expects exactly two arguments: the column name and the enumeration name.
 			if (anInstr.Args.Count != 2)
-				throw new TordaFenException(String.Format(Tr.Translate("Invalid number of arguments in instruction {0}"), anInstr.Expression));
+				throw new AlfaCoreException(String.Format(Tr.Translate("Invalid number of arguments in instruction {0}"), anInstr.Expression));
 
 			if (GetColIndex(anInstr.Args[0]) == -1)
-				throw new TorlafenSolutionException(String.Format(Tr.Translate("Invalid column name: {0}"), anInstr.Args[0]));
+				throw new AlfaSolutionException(String.Format(Tr.Translate("Invalid column name: {0}"), anInstr.Args[0]));
 
 			string enumName = anInstr.Args[1];
 
-			TorlafenEnum anEnum = ms.EnumManager.FindEnum(enumName);
+			AlfaEnum anEnum = ms.EnumManager.FindEnum(enumName);
 
 			if (anEnum == null)
-				throw new TorlafenSolutionException(String.Format(Tr.Translate("Invalid enumeration name: {0}"), anInstr.Args[1]));
+				throw new AlfaSolutionException(String.Format(Tr.Translate("Invalid enumeration name: {0}"), anInstr.Args[1]));
 
 
 
-			TorlafenDataSetColInfo colInfo = GetColInfo(anInstr.Args[0]);
+			AlfaDataSetColInfo colInfo = GetColInfo(anInstr.Args[0]);
 			// Colours only apply to leaf columns; a missing or compound column is rejected.
 			if (colInfo == null || colInfo.Columns.Count > 0)
-				throw new TorlafenSolutionException(String.Format(Tr.Translate("Cannot show enumerarion for column {0} in {1}.") + "\r\n" + Tr.Translate("Column information does not exist or has children."), anInstr.Args[0], anInstr.Expression));
+				throw new AlfaSolutionException(String.Format(Tr.Translate("Cannot show enumerarion for column {0} in {1}.") + "\r\n" + Tr.Translate("Column information does not exist or has children."), anInstr.Args[0], anInstr.Expression));
 
 			for (int i = 0; i < rows.Count; i++)
 				ExecuteEnumerationChartColorInstructionForRow(i, colInfo, anInstr.Args[0], anEnum);
 		}
 
 
-		protected void ExecuteEnumerationChartColorInstructionForRow(int iRow, TorlafenDataSetColInfo aColInfo, string colName, TorlafenEnum enumObject)
+		protected void ExecuteEnumerationChartColorInstructionForRow(int iRow, AlfaDataSetColInfo aColInfo, string colName, AlfaEnum enumObject)
 		{
 			// Rows with an undefined value, a non-string value or a value not among the
 			// enumeration's native values are left unchanged.
-			TorlafenValue value = GetValue(iRow, colName);
+			AlfaValue value = GetValue(iRow, colName);
 			if (value == null || !value.Defined())
 			{
 				return;
 			}
 
-			if (!(value is TorlafenStrValue))
+			if (!(value is AlfaStrValue))
 			{
 				return;
 			}
@@ -341,7 +341,7 @@ namespace TordaFen
 				return;
 			}
 
-			TorlafenEnumItem enumItem = enumObject.Items.FindByNative(((TorlafenStrValue)value).Datum);
+			AlfaEnumItem enumItem = enumObject.Items.FindByNative(((AlfaStrValue)value).Datum);
 			if (enumItem == null)
 			{
 				return;
@@ -355,23 +355,23 @@ namespace TordaFen
 		/// <summary>
 		/// Executes the show enumeration instruction
 		/// </summary>
-		protected void ExecuteShowEnumerationInstruction(TorlafenDataSetInstruction anInstr)
+		protected void ExecuteShowEnumerationInstruction(AlfaDataSetInstruction anInstr)
 		{
 			// Expects four arguments: column, enumeration, apply-colour flag and apply-icon flag;
 			// a flag that cannot be parsed counts as false.
 			if (anInstr.Args.Count != 4)
-				throw new TordaFenException(String.Format(Tr.Translate("Invalid number of arguments in instruction {0}"), anInstr.Expression));
+				throw new AlfaCoreException(String.Format(Tr.Translate("Invalid number of arguments in instruction {0}"), anInstr.Expression));
 
 			if (GetColIndex(anInstr.Args[0]) == -1)
-				throw new TorlafenSolutionException(String.Format(Tr.Translate("Invalid column name: {0}"), anInstr.Args[0]));
+				throw new AlfaSolutionException(String.Format(Tr.Translate("Invalid column name: {0}"), anInstr.Args[0]));
 
 
 			string enumName = anInstr.Args[1];
 
-			TorlafenEnum anEnum = ms.EnumManager.FindEnum(enumName);
+			AlfaEnum anEnum = ms.EnumManager.FindEnum(enumName);
 
 			if (anEnum == null)
-				throw new TorlafenSolutionException(String.Format(Tr.Translate("Invalid enumeration name: {0}"), anInstr.Args[1]));
+				throw new AlfaSolutionException(String.Format(Tr.Translate("Invalid enumeration name: {0}"), anInstr.Args[1]));
 
 
 			bool bApplyColor = false;
@@ -386,32 +386,32 @@ namespace TordaFen
 
 			if (dsInfo != null)
 			{
-				TorlafenDataSetColInfo colInfo = GetColInfo(anInstr.Args[0]);
+				AlfaDataSetColInfo colInfo = GetColInfo(anInstr.Args[0]);
 				// Unlike the chart colour instruction, a missing column info is accepted here and
 				// only a column with children is rejected.
 				if (null != colInfo && colInfo.Columns.Count > 0)
-					throw new TorlafenSolutionException(String.Format(Tr.Translate("Cannot show enumerarion for column {0} in {1}.") + "\r\n" + Tr.Translate("Column information does not exist or has children."), anInstr.Args[0], anInstr.Expression));
+					throw new AlfaSolutionException(String.Format(Tr.Translate("Cannot show enumerarion for column {0} in {1}.") + "\r\n" + Tr.Translate("Column information does not exist or has children."), anInstr.Args[0], anInstr.Expression));
 			}
 
 			for (int i = 0; i < rows.Count; i++)
 				ExecuteShowEnumerationInstructionForRow(i, anInstr.Args[0], anEnum, bApplyColor, bApplyIcon);
 		}
 
-		protected void ExecuteShowEnumerationInstructionForRow(int iRow, string colName, TorlafenEnum enumObject, bool bApplyIcon, bool bApplyColor)
+		protected void ExecuteShowEnumerationInstructionForRow(int iRow, string colName, AlfaEnum enumObject, bool bApplyIcon, bool bApplyColor)
 		{
-			TorlafenValue value = GetValue(iRow, colName);
+			AlfaValue value = GetValue(iRow, colName);
 			if (value == null || !value.Defined())
 				return;
 
 
-			if (!(value is TorlafenStrValue))
+			if (!(value is AlfaStrValue))
 				return;
 
 			if (enumObject == null || enumObject.Items == null)
 				return;
 
 
-			TorlafenEnumItem enumItem = enumObject.Items.FindByNative(((TorlafenStrValue)value).Datum);
+			AlfaEnumItem enumItem = enumObject.Items.FindByNative(((AlfaStrValue)value).Datum);
 
 			if (enumItem == null)
 			{
@@ -440,9 +440,9 @@ namespace TordaFen
         /// Adds the finding reference from the row's arg 1 column to allFindingRefs and returns the
         /// same array; a value that cannot be read is treated as absent.
         /// </summary>
-        protected TorlafenRefArray GetFindingRefsForAllRows(int iRow, TorlafenDataSetColInfo aColInfo, TorlafenDataSetInstruction anInstr, ref TorlafenRefArray allFindingRefs)
+        protected AlfaRefArray GetFindingRefsForAllRows(int iRow, AlfaDataSetColInfo aColInfo, AlfaDataSetInstruction anInstr, ref AlfaRefArray allFindingRefs)
         {
-            TorlafenReference findingRef = TorlafenReference.Empty;
+            AlfaReference findingRef = AlfaReference.Empty;
 
             if (anInstr.Args.Count < 2)
                 return allFindingRefs;
@@ -450,7 +450,7 @@ namespace TordaFen
             string s = anInstr.Args[1];
             if (!string.IsNullOrEmpty(s))
             {
-                TorlafenValue value = null;
+                AlfaValue value = null;
                 try
                 {
                     value = GetValue(iRow, s);
@@ -468,14 +468,14 @@ namespace TordaFen
                         {
                             try
                             {
-                                findingRef = new TorlafenReference(findingRefStr);
+                                findingRef = new AlfaReference(findingRefStr);
                                 allFindingRefs.Add(findingRef);
                             }
                             catch (Exception)
                             {
                                 // A value present but not parseable as a reference aborts the
                                 // whole instruction rather than skipping the row.
-                                throw new TorlafenSolutionException(String.Format(Tr.Translate("Invalid reference in: {0}."), anInstr.Expression));
+                                throw new AlfaSolutionException(String.Format(Tr.Translate("Invalid reference in: {0}."), anInstr.Expression));
                             }
                         }
                     }
@@ -484,9 +484,9 @@ namespace TordaFen
             return allFindingRefs;
         }
 
-        protected void ExecuteNavigateToResolutionInstructionForRow(int iRow, TorlafenDataSetColInfo aColInfo, TorlafenDataSetInstruction anInstr, TorlafenDataSet dsFindingsData, Dictionary<TorlafenReference, int> findingRefIndexes, Dictionary<string, FindResolutionViewData> tmpData, Dictionary<TorlafenReference, string> objectClassAndStereotype)
+        protected void ExecuteNavigateToResolutionInstructionForRow(int iRow, AlfaDataSetColInfo aColInfo, AlfaDataSetInstruction anInstr, AlfaDataSet dsFindingsData, Dictionary<AlfaReference, int> findingRefIndexes, Dictionary<string, FindResolutionViewData> tmpData, Dictionary<AlfaReference, string> objectClassAndStereotype)
         {
-            TorlafenReference findingRef = TorlafenReference.Empty;
+            AlfaReference findingRef = AlfaReference.Empty;
             string legendText = "";
             bool bUseBaseObject = true;
 
@@ -497,7 +497,7 @@ namespace TordaFen
                 string s = anInstr.Args[i];
                 if (!string.IsNullOrEmpty(s))
                 {
-                    TorlafenValue value = null;
+                    AlfaValue value = null;
                     try
                     {
                         value = GetValue(iRow, s);
@@ -517,11 +517,11 @@ namespace TordaFen
                                 {
                                     try
                                     {
-                                        findingRef = new TorlafenReference(valueStr);
+                                        findingRef = new AlfaReference(valueStr);
                                     }
                                     catch (Exception)
                                     {
-                                        throw new TorlafenSolutionException(String.Format(Tr.Translate("Invalid reference in: {0}."), anInstr.Expression));
+                                        throw new AlfaSolutionException(String.Format(Tr.Translate("Invalid reference in: {0}."), anInstr.Expression));
                                     }
                                 }
                                 else if (i == 2)
@@ -546,7 +546,7 @@ namespace TordaFen
                 }
             }
 
-            if (TorlafenReference.IsNullOrEmpty(findingRef))
+            if (AlfaReference.IsNullOrEmpty(findingRef))
             {
                 return;
             }
@@ -554,33 +554,33 @@ namespace TordaFen
 
             string resolutionView = "";
             string resolutionViewName = "";
-            TorlafenViewType resolutionViewType = 0;
-            TorlafenStrArray targetProperties = new TorlafenStrArray();
-            TorlafenStrArray targetClasses = new TorlafenStrArray();
+            AlfaViewType resolutionViewType = 0;
+            AlfaStrArray targetProperties = new AlfaStrArray();
+            AlfaStrArray targetClasses = new AlfaStrArray();
 
             // Findings not returned by the bulk load leave the row without a link.
             if (findingRefIndexes == null || !findingRefIndexes.TryGetValue(findingRef, out int index))
             {
                 return;
             }
-            TorlafenDataSetRow? anSourceRow = dsFindingsData[index];
+            AlfaDataSetRow? anSourceRow = dsFindingsData[index];
 
             if (anSourceRow != null)
             {
 
                 resolutionView = anSourceRow.GetString(dsFindingsData.GetColIndex("DataQualityRule.ResolutionView"), true);
-                TorlafenReference objectRef = anSourceRow.GetReference(dsFindingsData.GetColIndex("ObjectDataQualityFinding.Object"));
+                AlfaReference objectRef = anSourceRow.GetReference(dsFindingsData.GetColIndex("ObjectDataQualityFinding.Object"));
 
                 if (!string.IsNullOrEmpty(resolutionView))
                 {
                     resolutionViewName = resolutionView;
-                    resolutionViewType = TorlafenObjectDef.ParseViewLink(ref resolutionViewName);
+                    resolutionViewType = AlfaObjectDef.ParseViewLink(ref resolutionViewName);
 
                     // A rule with a parseable resolution view takes precedence; otherwise the view
                     // is derived from the target object's class settings below.
                     if (resolutionViewType != 0 && !string.IsNullOrEmpty(resolutionViewName))
                     {
-                        TorlafenDsFilter filter = new TorlafenDsFilter("NAVIGATETORESOLUTION");
+                        AlfaDsFilter filter = new AlfaDsFilter("NAVIGATETORESOLUTION");
 
                         filter.Arg = resolutionView;
                         filter.LinkType = resolutionViewType;
@@ -605,7 +605,7 @@ namespace TordaFen
 
                 targetProperties = anSourceRow.GetStrArray(dsFindingsData.GetColIndex("DataQualityRule.TargetProperties"));
                 targetClasses = anSourceRow.GetStrArray(dsFindingsData.GetColIndex("DataQualityRule.TargetClasses"));
-                TorlafenReference dqRuleRef = anSourceRow.GetReference(dsFindingsData.GetColIndex("ObjectDataQualityFinding.DataQualityRule"));
+                AlfaReference dqRuleRef = anSourceRow.GetReference(dsFindingsData.GetColIndex("ObjectDataQualityFinding.DataQualityRule"));
                 string tmpDataStr = "";
                 bool bDataAvailable = false;
                 // The cache key combines the object's class id and the rule; for example class 42
@@ -613,7 +613,7 @@ namespace TordaFen
                 string tmpKey = objectRef.ClassId.ToString() + "__" + dqRuleRef.ToString() + "__";
 
                 string classAndStereotype = "";
-                if (!TorlafenReference.IsNullOrEmpty(objectRef))
+                if (!AlfaReference.IsNullOrEmpty(objectRef))
                 {
                     // The class settings name is added to the key only when the object was missing
                     // from the bulk lookup, so those objects are cached under a key that also
@@ -653,7 +653,7 @@ namespace TordaFen
                 }
                 if (bDataAvailable)
                 {
-                    TorlafenDsFilter filter = new TorlafenDsFilter("NAVIGATETORESOLUTION");
+                    AlfaDsFilter filter = new AlfaDsFilter("NAVIGATETORESOLUTION");
 
                     filter.Arg = resolutionViewName;
                     filter.LinkType = resolutionViewType;
@@ -675,7 +675,7 @@ namespace TordaFen
 		/// of that view, filterData names the entry and the qualified properties. Any exception
 		/// counts as not found.
 		/// </summary>
-		public bool FindResolutionView(TorlafenReference anObject, TorlafenStrArray targetProperties, TorlafenStrArray targetClasses, bool bFromADIF, out TorlafenViewType aViewType, out string aViewName, out string filterData, string classAndStereotype = "")
+		public bool FindResolutionView(AlfaReference anObject, AlfaStrArray targetProperties, AlfaStrArray targetClasses, bool bFromADIF, out AlfaViewType aViewType, out string aViewName, out string filterData, string classAndStereotype = "")
 		{
 			aViewType = 0;
 			aViewName = "";
@@ -683,7 +683,7 @@ namespace TordaFen
 			try 
             {
 				
-				if (TorlafenReference.IsNullOrEmpty(anObject))
+				if (AlfaReference.IsNullOrEmpty(anObject))
 				{
 					return false;
 				}
@@ -697,7 +697,7 @@ namespace TordaFen
                     classAndStereotypeName = ms.GetClassAndStereotypeName(anObject);
                 }
 
-                TorlafenClassSettings classSettings = ms.Solution.GetClassSettings(classAndStereotypeName, false);
+                AlfaClassSettings classSettings = ms.Solution.GetClassSettings(classAndStereotypeName, false);
 
                 // Find the object's class and get it's settings
                 if (classSettings != null)
@@ -713,10 +713,10 @@ namespace TordaFen
 					{
 						// A navigation view is always opened as a table view, so the check below
 						// is always true on this branch.
-						aViewType = TorlafenViewType.TableView;
+						aViewType = AlfaViewType.TableView;
 						aViewName = anView;
-						string tmp = TorlafenObjectDef.CreateViewLink(aViewType, aViewName);
-						if (aViewType == TorlafenViewType.TableView || aViewType == TorlafenViewType.NestedTableView)
+						string tmp = AlfaObjectDef.CreateViewLink(aViewType, aViewName);
+						if (aViewType == AlfaViewType.TableView || aViewType == AlfaViewType.NestedTableView)
 						{
 							if (targetProperties?.Count > 0)
 							{								
@@ -728,9 +728,9 @@ namespace TordaFen
 									{
 										foreach (var aTableEntry in aObjEntry.SubEntries)
 										{
-											if (aTableEntry.Type == TorlafenViewEntry.Types.Table)
+											if (aTableEntry.Type == AlfaViewEntry.Types.Table)
 											{
-												var names = new TorlafenStrArray();
+												var names = new AlfaStrArray();
 												foreach (string targetProperty in targetProperties)
 												{
 													if (aTableEntry.AddedGrpProperties.Contains(targetProperty))
@@ -774,9 +774,9 @@ namespace TordaFen
 					else
 					if (!string.IsNullOrEmpty(classSettings.GraphicView))
 					{
-						aViewType = TorlafenViewType.GraphicView;
+						aViewType = AlfaViewType.GraphicView;
 						aViewName = classSettings.GraphicView;
-						string tmp = TorlafenObjectDef.CreateViewLink(aViewType, aViewName);
+						string tmp = AlfaObjectDef.CreateViewLink(aViewType, aViewName);
 						return true;
 					}
 					else
@@ -796,25 +796,25 @@ namespace TordaFen
 		/// column that holds the link target. Arg 2 is filter data rather than a column, so it is
 		/// not checked as one.
 		/// </summary>
-		protected void ExecuteDynamicLinkInstruction(TorlafenDataSetInstruction anInstr)
+		protected void ExecuteDynamicLinkInstruction(AlfaDataSetInstruction anInstr)
 		{
 			if (anInstr.Args.Count < 2)
 			{
-				throw new TordaFenException(String.Format(Tr.Translate("Invalid number of arguments in instruction {0}"), anInstr.Expression));
+				throw new AlfaCoreException(String.Format(Tr.Translate("Invalid number of arguments in instruction {0}"), anInstr.Expression));
 			}
 
 			string colNames = DecodeColumnNames(anInstr.Args[0]);
 
-			TorlafenStrArray names = new TorlafenStrArray(colNames, ',');
+			AlfaStrArray names = new AlfaStrArray(colNames, ',');
 			 
 			for (int i = 1; i < anInstr.Args.Count; i++)
 			{
                 string arg = anInstr.Args[i];
 				if (arg != "" && i != 2)
 				{
-					TorlafenDataSetColInfo colInfo = GetColInfo(arg);
+					AlfaDataSetColInfo colInfo = GetColInfo(arg);
 					if (colInfo == null || colInfo.Columns.Count > 0)
-                        throw new TorlafenSolutionException(String.Format(Tr.Translate("Column {0} in {1} either does not exist or has children."), arg, anInstr.Expression));
+                        throw new AlfaSolutionException(String.Format(Tr.Translate("Column {0} in {1} either does not exist or has children."), arg, anInstr.Expression));
 				}
 			}
 
@@ -824,12 +824,12 @@ namespace TordaFen
                 colNames = names[j];
 
                 if (GetColIndex(colNames) == -1)
-                    throw new TorlafenSolutionException(String.Format(Tr.Translate("Invalid link column name in: {0}"), anInstr.Expression));
+                    throw new AlfaSolutionException(String.Format(Tr.Translate("Invalid link column name in: {0}"), anInstr.Expression));
 
 
-                TorlafenDataSetColInfo colInfo = GetColInfo(colNames);
+                AlfaDataSetColInfo colInfo = GetColInfo(colNames);
                 if (colInfo == null || colInfo.Columns.Count > 0)
-                    throw new TorlafenSolutionException(String.Format(Tr.Translate("Cannot create dynamic link assignment for column {0} in {1}.") + "\r\n" + Tr.Translate("Column information does not exist or has children."), colNames, anInstr.Expression));
+                    throw new AlfaSolutionException(String.Format(Tr.Translate("Cannot create dynamic link assignment for column {0} in {1}.") + "\r\n" + Tr.Translate("Column information does not exist or has children."), colNames, anInstr.Expression));
 
                 for (int i = 0; i < rows.Count; i++)
                         ExecuteDynamicEditLinkInstructionForRow(i, colInfo, anInstr);
@@ -845,15 +845,15 @@ namespace TordaFen
 		/// <summary>
 		/// Executes the dynamic edit link instruction for a specific row
 		/// </summary>
-		protected void ExecuteDynamicEditLinkInstructionForRow(int iRow, TorlafenDataSetColInfo aColInfo, TorlafenDataSetInstruction anInstr)
+		protected void ExecuteDynamicEditLinkInstructionForRow(int iRow, AlfaDataSetColInfo aColInfo, AlfaDataSetInstruction anInstr)
 		{
-			TorlafenStrArray tmpArray = new TorlafenStrArray();
+			AlfaStrArray tmpArray = new AlfaStrArray();
 
 			tmpArray.Add(aColInfo.ShowName);
 
 			string linkValue = "";
 			string actualLinkValue = "";
-			TorlafenViewType linkType = 0;
+			AlfaViewType linkType = 0;
 			
 			for (int i = 1; i < anInstr.Args.Count; i++)
 			{
@@ -861,12 +861,12 @@ namespace TordaFen
 				string valueStr = "";
 				if (arg != "")
 				{
-					TorlafenValue value = null;
+					AlfaValue value = null;
 					// For view types that take literal filter data, arg 2 is used as given instead
 					// of being read as a column value.
-					if (i == 2 && (linkType == TorlafenViewType.DynamicView || linkType == TorlafenViewType.GraphicView || linkType == TorlafenViewType.TableView))
+					if (i == 2 && (linkType == AlfaViewType.DynamicView || linkType == AlfaViewType.GraphicView || linkType == AlfaViewType.TableView))
 					{
-						value = new TorlafenStrValue(arg);
+						value = new AlfaStrValue(arg);
 					}
 					else
 					{
@@ -891,7 +891,7 @@ namespace TordaFen
 							{
 								linkValue = tmpValue;
 								actualLinkValue = linkValue;
-								linkType = TorlafenObjectDef.ParseViewLink(ref actualLinkValue);
+								linkType = AlfaObjectDef.ParseViewLink(ref actualLinkValue);
 							}
 						}
 					}
@@ -899,7 +899,7 @@ namespace TordaFen
 					// If the link value does not parse to a view type, the loop stops, and nothing
 					// is applied because linkType then falls to the default case only when
 					// linkValue is set.
-					if (i == 1 && linkType == TorlafenViewType.None)
+					if (i == 1 && linkType == AlfaViewType.None)
 						break;
 
 				}
@@ -911,10 +911,10 @@ namespace TordaFen
 			{
 				switch (linkType)
 				{
-					case TorlafenViewType.GridView:
-					case TorlafenViewType.QBE:
+					case AlfaViewType.GridView:
+					case AlfaViewType.QBE:
 						(string legendText, string filterData) = GetEditLinkOptionalParams(tmpArray);
-						TorlafenDsFilter filter = new TorlafenDsFilter("LINKASSIGNMENT_EDIT");
+						AlfaDsFilter filter = new AlfaDsFilter("LINKASSIGNMENT_EDIT");
 
 						filter.Arg = actualLinkValue;
 						filter.LinkType = linkType;
@@ -924,10 +924,10 @@ namespace TordaFen
 
 						this[iRow].ApplyEditLinkFilter(filter, aColInfo.ColIndex);
 						break;
-					case TorlafenViewType.GraphicView:
-					case TorlafenViewType.TableView:
-					case TorlafenViewType.DynamicView:
-						TorlafenDsFilter dynamicLinkFilter = new TorlafenDsFilter("LINKASSIGNMENT");
+					case AlfaViewType.GraphicView:
+					case AlfaViewType.TableView:
+					case AlfaViewType.DynamicView:
+						AlfaDsFilter dynamicLinkFilter = new AlfaDsFilter("LINKASSIGNMENT");
 
 						dynamicLinkFilter.Arg = linkValue;
 						dynamicLinkFilter.LinkType = linkType;
@@ -951,15 +951,15 @@ namespace TordaFen
 						this[iRow].ApplyEditLinkFilter(dynamicLinkFilter, aColInfo.ColIndex);
 						break;
 					default:
-						throw new TorlafenSolutionException(String.Format(Tr.Translate("Invalid or missing dynamic link target view type in: {0}."), anInstr.Expression));
+						throw new AlfaSolutionException(String.Format(Tr.Translate("Invalid or missing dynamic link target view type in: {0}."), anInstr.Expression));
 				}
 			}
 		}
 
-		private static (string actualLinkValue, TorlafenViewType linkType) ParseViewName(string aFullViewName)
+		private static (string actualLinkValue, AlfaViewType linkType) ParseViewName(string aFullViewName)
 		{
 			var actualLinkValue = aFullViewName;
-			var linkType = TorlafenObjectDef.ParseViewLink(ref actualLinkValue);
+			var linkType = AlfaObjectDef.ParseViewLink(ref actualLinkValue);
 			return (actualLinkValue, linkType);
 		}
 

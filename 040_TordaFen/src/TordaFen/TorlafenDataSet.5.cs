@@ -10,22 +10,22 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Security.Cryptography;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public partial class TorlafenDataSet : IDisposable
+    public partial class AlfaDataSet : IDisposable
     {
-        public partial class TorlafenDataSetBufferSerializer : IDisposable
+        public partial class AlfaDataSetBufferSerializer : IDisposable
         {
             /// <summary>
             /// Static entry point that creates a serializer, writes the data set into the buffer
             /// and returns the serializer, so the caller owns it and must dispose it to release its
             /// rows buffer.
             /// </summary>
-            public static TorlafenDataSetBufferSerializer Serialize(TorlafenDataSet ds, TorlafenBuffer aBuffer, bool bEnableRowsSegment = false, int? aRowsSegmentSize = null)
+            public static AlfaDataSetBufferSerializer Serialize(AlfaDataSet ds, AlfaBuffer aBuffer, bool bEnableRowsSegment = false, int? aRowsSegmentSize = null)
             {
                 // The single segment size is passed as both constructor arguments; without a size,
                 // the constructor defaults apply.
-                var s = aRowsSegmentSize != null ? new TorlafenDataSetBufferSerializer(aRowsSegmentSize.Value, aRowsSegmentSize.Value) : new TorlafenDataSetBufferSerializer();
+                var s = aRowsSegmentSize != null ? new AlfaDataSetBufferSerializer(aRowsSegmentSize.Value, aRowsSegmentSize.Value) : new AlfaDataSetBufferSerializer();
                 s.SerializeImpl(ds, aBuffer, bEnableRowsSegment);
                 return s;
             }
@@ -35,7 +35,7 @@ namespace TordaFen
             /// byte must fall in 2..10. Any other value throws, so an older or foreign stream is
             /// rejected before any field is read.
             /// </summary>
-            static byte ReadSerializedStreamVersion(TorlafenBuffer aBuffer)
+            static byte ReadSerializedStreamVersion(AlfaBuffer aBuffer)
             {
                 // The int and the version byte are consumed even when the check fails, so the
                 // buffer position is not restored on error.
@@ -47,7 +47,7 @@ namespace TordaFen
                         return formatVersion;
                     }
                 }
-                throw new TorlafenSerializationException(Tr.Translate("The serialized data set is not compatible with the current version of the application."));
+                throw new AlfaSerializationException(Tr.Translate("The serialized data set is not compatible with the current version of the application."));
             }
 
             /// <summary>
@@ -73,19 +73,19 @@ namespace TordaFen
             /// <param name="aRecordsCount">The number of rows to deserialize. If <see langword="null"/>, deserialize all rows from <paramref name="aFirstRecordOffset"/> to the end of the buffer.</param>
             /// <param name="aRowsBufferProvider">A factory method for the buffer to use to store the deserialized rows in memory. If omitted, using an in-memory buffer.</param>
             /// <returns>The total number of rows in the serialized dataset, read from the buffer.</returns>
-            public static int Deserialize(TorlafenDataSet ds, TorlafenBuffer aBuffer, int? aFirstRecordOffset = null, int? aRecordsCount = null, Func<long, int, byte[]> aRowsBufferProvider = null)
+            public static int Deserialize(AlfaDataSet ds, AlfaBuffer aBuffer, int? aFirstRecordOffset = null, int? aRecordsCount = null, Func<long, int, byte[]> aRowsBufferProvider = null)
             {
                 // A fresh serializer is used for each call. It is not returned, so nothing here
                 // disposes it.
-                var s = new TorlafenDataSetBufferSerializer();
+                var s = new AlfaDataSetBufferSerializer();
                 return s.DeserializeImpl(ds, aBuffer, aFirstRecordOffset, aRecordsCount, aRowsBufferProvider);
             }
 
-            public static TorlafenSerializedDataSet GetSerializedDataSet(TorlafenDataSet aDs)
+            public static AlfaSerializedDataSet GetSerializedDataSet(AlfaDataSet aDs)
             {
                 // The serialized data set is itself the target buffer, which is why it is passed
                 // to Serialize as a TorlafenBuffer.
-                TorlafenSerializedDataSet aSds = new TorlafenSerializedDataSet(aDs);
+                AlfaSerializedDataSet aSds = new AlfaSerializedDataSet(aDs);
                 Serialize(aDs, aSds);
                 return aSds;
             }
@@ -102,7 +102,7 @@ namespace TordaFen
             /// <param name="aRecordsCount">See <see cref="Deserialize(TorlafenDataSet, TorlafenBuffer, int?, int?, Func{long, int, byte[]})"/></param>
             /// <param name="aRowsBufferProvider">A factory method for the buffer to use to store the deserialized rows in memory. If omitted, using an in-memory buffer.</param>
             /// <returns>The total number of rows in the serialized dataset.</returns>
-            public static int DeserializeDataSet(TorlafenSerializedDataSet aSerializedDataSet, TorlafenDataSet aTargetDataSet, int? aFirstRecordOffset = null, int? aRecordsCount = null, Func<long, int, byte[]> aRowsBufferProvider = null)
+            public static int DeserializeDataSet(AlfaSerializedDataSet aSerializedDataSet, AlfaDataSet aTargetDataSet, int? aFirstRecordOffset = null, int? aRecordsCount = null, Func<long, int, byte[]> aRowsBufferProvider = null)
             {
                 // The target is attached to the serialized wrapper before the rows are read, so
                 // the wrapper refers to the data set being filled.
@@ -146,7 +146,7 @@ namespace TordaFen
         /// </summary>
         protected class FindResolutionViewData
         {
-            public TorlafenViewType ViewType;
+            public AlfaViewType ViewType;
             public string ViewName;
             public string FilterData;
         }
@@ -154,7 +154,7 @@ namespace TordaFen
         /// <summary>
         /// Enumerates all references in the dataset including both direct and indirect references to all nested levels.
         /// </summary>
-        public IEnumerable<TorlafenReference> AllReferences
+        public IEnumerable<AlfaReference> AllReferences
         {
             // Depth-first, pre-order walk over the row tree. It uses an explicit stack of
             // enumerators rather than recursion, so deep nesting cannot overflow the call stack. A
@@ -167,7 +167,7 @@ namespace TordaFen
                     yield break;
                 }
 
-                var rowIterators = new Stack<IEnumerator<TorlafenDataSetRow>>();
+                var rowIterators = new Stack<IEnumerator<AlfaDataSetRow>>();
                 rowIterators.Push(rows.GetEnumerator());
 
                 while (rowIterators.TryPeek(out var currentRowIterator))
@@ -180,15 +180,15 @@ namespace TordaFen
                         continue;
                     }
 
-                    TorlafenDataSetRow row = currentRowIterator.Current;
+                    AlfaDataSetRow row = currentRowIterator.Current;
                     var reference = row.Reference;
                     // The row may not have a reference but still contain child references further down the hierarchy.
-                    if (!TorlafenReference.IsNullOrEmpty(reference))
+                    if (!AlfaReference.IsNullOrEmpty(reference))
                     {
                         yield return reference;
                     }
 
-                    TorlafenDataSetRowArray childRows = row.Rows;
+                    AlfaDataSetRowArray childRows = row.Rows;
                     // Null or empty child collections are skipped, so no enumerator is pushed that
                     // would immediately be popped again.
                     if (childRows?.Count > 0)

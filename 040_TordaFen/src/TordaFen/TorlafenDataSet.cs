@@ -13,30 +13,30 @@ using FlexCel.XlsAdapter;
 using QuanoLix;
 using Timeout = System.Threading.Timeout;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public partial class TorlafenDataSet : IDisposable
+    public partial class AlfaDataSet : IDisposable
     {
         #region Initialization
-        public TorlafenDataSet()
+        public AlfaDataSet()
         {
         }
 
-        public TorlafenDataSet( String aColNames ) : this()
+        public AlfaDataSet( String aColNames ) : this()
         {
-            columns = new TorlafenStrArray( aColNames, ',' );
+            columns = new AlfaStrArray( aColNames, ',' );
         }
-        public TorlafenDataSet( TorlafenStrArray aColNames ) : this()
+        public AlfaDataSet( AlfaStrArray aColNames ) : this()
         {
             columns.Set( aColNames );
         }
 
-        public TorlafenDataSet( String aColNames, String aSortNames ) : this( aColNames )
+        public AlfaDataSet( String aColNames, String aSortNames ) : this( aColNames )
         {
-            sortCols = new TorlafenStrArray( aSortNames, ',' );
+            sortCols = new AlfaStrArray( aSortNames, ',' );
         }
 
-        public TorlafenDataSet( TorlafenStrArray aColNames, TorlafenStrArray aSortNames ) : this( aColNames )
+        public AlfaDataSet( AlfaStrArray aColNames, AlfaStrArray aSortNames ) : this( aColNames )
         {
             sortCols.Set( aSortNames );
         }
@@ -85,7 +85,7 @@ namespace TordaFen
         #endregion
 
         #region Row filters properties and methods
-        public TorlafenFilterArray RowFilters => rowFilters;
+        public AlfaFilterArray RowFilters => rowFilters;
         #endregion
 
         #region Static methods and properties
@@ -101,7 +101,7 @@ namespace TordaFen
         /// <summary>
         /// A data set with no rows counts as empty, just like null.
         /// </summary>
-        public static bool IsNullOrEmpty( [NotNullWhen(false)] TorlafenDataSet? ds )
+        public static bool IsNullOrEmpty( [NotNullWhen(false)] AlfaDataSet? ds )
         {
             if ( ( ds == null ) || ( ds.Count == 0 ) )
                 return true;
@@ -114,7 +114,7 @@ namespace TordaFen
         // creates a new array of rows with the specified size
         public void CreateRows( int aSize )
         {
-            rows = new TorlafenDataSetRowArray( aSize );
+            rows = new AlfaDataSetRowArray( aSize );
         }
 
         // Name of the row dataset
@@ -151,7 +151,7 @@ namespace TordaFen
         {
             int depth = 0;
 
-            foreach ( TorlafenDataSetRow row in this.rows ) {
+            foreach ( AlfaDataSetRow row in this.rows ) {
                 depth = Math.Max( depth, row.GetDepth() );
             }
 
@@ -234,8 +234,8 @@ namespace TordaFen
             this.calculatedTotalRowsNumber = totalRowsCount;
         }
 
-        TorlafenDataSetInfo dsInfo;
-        public TorlafenDataSetInfo Info
+        AlfaDataSetInfo dsInfo;
+        public AlfaDataSetInfo Info
         {
             get
             {
@@ -296,8 +296,8 @@ namespace TordaFen
             }
         }
 
-        internal TorlafenModelSource ms = null;
-        public TorlafenModelSource ModelSource
+        internal AlfaModelSource ms = null;
+        public AlfaModelSource ModelSource
         {
             get
             {
@@ -309,8 +309,8 @@ namespace TordaFen
             }
         }
 
-        TorlafenRefArray baseReferences = new TorlafenRefArray();
-        public TorlafenRefArray BaseReferences
+        AlfaRefArray baseReferences = new AlfaRefArray();
+        public AlfaRefArray BaseReferences
         {
             get
             {
@@ -432,11 +432,11 @@ namespace TordaFen
             }
         }
 
-        public TorlafenRefArray Selection
+        public AlfaRefArray Selection
         {
             get
             {
-                TorlafenRefArray sel = new TorlafenRefArray();
+                AlfaRefArray sel = new AlfaRefArray();
                 for ( int i = 0; i < rows.Count; i++ ) {
                     if ( rows[i].IsSelected )
                         sel.Add( rows[i].Reference );
@@ -461,11 +461,11 @@ namespace TordaFen
         /// The setter only adds to the current selection and skips indexes out of range. Use
         /// ResetSelection to replace the selection instead.
         /// </summary>
-        public TorlafenIntArray SelectedIndexes
+        public AlfaIntArray SelectedIndexes
         {
             get
             {
-                TorlafenIntArray sel = new TorlafenIntArray();
+                AlfaIntArray sel = new AlfaIntArray();
                 for ( int i = 0; i < rows.Count; i++ ) {
                     if ( rows[i].IsSelected )
                         sel.Add( i );
@@ -482,14 +482,14 @@ namespace TordaFen
             }
         }
 
-        public TorlafenDataSetRow? GetFirstSelectedRow()
+        public AlfaDataSetRow? GetFirstSelectedRow()
         {
             if ( this.SelectedIndexes.Count == 0 )
                 return null;
             return this[this.SelectedIndexes[0]];
         }
 
-        public TorlafenDataSetRow? GetFirstChangedRow()
+        public AlfaDataSetRow? GetFirstChangedRow()
         {
             for ( int i=0; i<this.Rows.Count; i++ ) {
                 if ( this.Rows[i].Changed ) {
@@ -518,7 +518,7 @@ namespace TordaFen
             try {
                 (int rowIndex, int colIndex) = this.GetFirstSelectedCell();
                 if ( rowIndex >= -1 && colIndex>-1 ) {
-                    TorlafenDataSetColInfo? colInfo = this.GetColInfo( this.columns[colIndex] );
+                    AlfaDataSetColInfo? colInfo = this.GetColInfo( this.columns[colIndex] );
                     if ( ( colInfo != null ) && ( Count>rowIndex ) ) {
                         return ( rowRuntimeId: this.Rows[rowIndex].RowID, colRuntimeId: colInfo.RunTimeId );
                     }
@@ -547,26 +547,26 @@ namespace TordaFen
         /// <summary>
         /// Throws when currentRowIndex is still -1 or otherwise outside the rows.
         /// </summary>
-        public TorlafenDataSetRow CurrentRow => this[currentRowIndex];
+        public AlfaDataSetRow CurrentRow => this[currentRowIndex];
         #endregion
 
         #region Private Data Members
-        TorlafenStrArray columns = new TorlafenStrArray();
-        TorlafenStrArray sortCols = new TorlafenStrArray();
-        TorlafenDataSetRowArray rows = new TorlafenDataSetRowArray();
-        TorlafenDataSetRowArray headerRows = new TorlafenDataSetRowArray();
-        TorlafenValueType[]     valueTypes;
-        TorlafenFilterArray     rowFilters = new TorlafenFilterArray();
+        AlfaStrArray columns = new AlfaStrArray();
+        AlfaStrArray sortCols = new AlfaStrArray();
+        AlfaDataSetRowArray rows = new AlfaDataSetRowArray();
+        AlfaDataSetRowArray headerRows = new AlfaDataSetRowArray();
+        AlfaValueType[]     valueTypes;
+        AlfaFilterArray     rowFilters = new AlfaFilterArray();
         Hashtable           disposableFonts;
         Hashtable           internalHash;
         String              instructions = "";
-        TorlafenStrArray        formattedColumns = new TorlafenStrArray();
+        AlfaStrArray        formattedColumns = new AlfaStrArray();
         #endregion
 
         #region Internals
-        public TorlafenValueType[] ValueTypes { get { return valueTypes; } set { valueTypes = value; } }
+        public AlfaValueType[] ValueTypes { get { return valueTypes; } set { valueTypes = value; } }
 
-        public TorlafenValueType GetColumnType( int iCol )
+        public AlfaValueType GetColumnType( int iCol )
         {
             return valueTypes[iCol];
         }
@@ -584,9 +584,9 @@ namespace TordaFen
             }
         }
 
-        public TorlafenStrArray Columns => columns;
+        public AlfaStrArray Columns => columns;
 
-        public TorlafenStrArray SortColumns => sortCols;
+        public AlfaStrArray SortColumns => sortCols;
 
 
         /// <summary>
@@ -594,18 +594,18 @@ namespace TordaFen
         /// instances in one GetInstances call. It does nothing without a ModelSource. The array is
         /// presized only when the count is known without enumerating the source.
         /// </summary>
-        public void PreloadInstances( IEnumerable<TorlafenDataSetRow> source )
+        public void PreloadInstances( IEnumerable<AlfaDataSetRow> source )
         {
             if ( this.ModelSource == null ) 
                 return;
 
-            TorlafenInstRefArray refs;
+            AlfaInstRefArray refs;
             if ( source.TryGetNonEnumeratedCount( out int count ) )
-                refs = new TorlafenInstRefArray( count );
+                refs = new AlfaInstRefArray( count );
             else
-                refs = new TorlafenInstRefArray();
+                refs = new AlfaInstRefArray();
 
-            foreach ( var instRef in source.Select( row => row.Reference ).Where( rf => !TorlafenReference.IsNullOrEmpty( rf ) ).Distinct().Select( rf => new TorlafenInstRef( rf ) ) )
+            foreach ( var instRef in source.Select( row => row.Reference ).Where( rf => !AlfaReference.IsNullOrEmpty( rf ) ).Distinct().Select( rf => new AlfaInstRef( rf ) ) )
                 refs.Add( instRef );
 
             this.ModelSource.GetInstances( refs );
@@ -620,9 +620,9 @@ namespace TordaFen
             if ( ModelSource == null )
                 return;
 
-            var refs = new TorlafenInstRefArray( this.Count );
+            var refs = new AlfaInstRefArray( this.Count );
 
-            foreach ( var instRef in this.TraverseAllRows().Where( r => !TorlafenReference.IsNullOrEmpty( r.Reference ) ).Select( r => r.Reference ).Distinct().Select( rf => new TorlafenInstRef( rf ) ) )
+            foreach ( var instRef in this.TraverseAllRows().Where( r => !AlfaReference.IsNullOrEmpty( r.Reference ) ).Select( r => r.Reference ).Distinct().Select( rf => new AlfaInstRef( rf ) ) )
                 refs.Add( instRef );
 
             this.ModelSource.GetInstances( refs );
@@ -664,7 +664,7 @@ namespace TordaFen
         #endregion
 
         #region GetRowReferences
-        public IEnumerable<TorlafenReference> GetRowReferences()
+        public IEnumerable<AlfaReference> GetRowReferences()
         {
             for ( int i = 0; i < rows.Count; ++i ) {
                 yield return rows[i].Reference;
@@ -677,7 +677,7 @@ namespace TordaFen
         /// Both SetCol...SubType methods ignore unknown column names. When valueTypes is null, they
         /// do not record the type.
         /// </summary>
-        public void SetDWBColSubType( String aColName, TorlafenValueType aSubType )
+        public void SetDWBColSubType( String aColName, AlfaValueType aSubType )
         {
             int iCol = GetColIndex( aColName );
             if ( iCol == -1 )
@@ -687,7 +687,7 @@ namespace TordaFen
                 valueTypes[iCol] = aSubType;
         }
 
-        public void SetColDateSubType( String aColName, TorlafenValueType aSubType )
+        public void SetColDateSubType( String aColName, AlfaValueType aSubType )
         {
             int iCol = GetColIndex( aColName );
             if ( iCol == -1 )
@@ -712,13 +712,13 @@ namespace TordaFen
                 return;
 
             if ( valueTypes != null ) {
-                valueTypes[iCol] = TorlafenValueType.RefImageArray;
+                valueTypes[iCol] = AlfaValueType.RefImageArray;
 
                 // Only root rows get the new empty value.
                 if ( bInitializeValue ) {
                     for ( int i = 0; i < rows.Count; i++ ) {
                         if ( rows[i].Level == 0 ) {
-                            rows[i].Values[iCol] = new TorlafenRefImageArrayValue();
+                            rows[i].Values[iCol] = new AlfaRefImageArrayValue();
                         }
                     }
                 }
@@ -732,10 +732,10 @@ namespace TordaFen
             if ( dsInfo == null )
                 return;
 
-            TorlafenStrArray colNames = new TorlafenStrArray( aColNames, ',' );
-            TorlafenDataSetColInfoArray endCols = dsInfo.GetEndColumns();
+            AlfaStrArray colNames = new AlfaStrArray( aColNames, ',' );
+            AlfaDataSetColInfoArray endCols = dsInfo.GetEndColumns();
             for ( int i = 0; i < endCols.Count; i++ ) {
-                TorlafenDataSetColInfo endCol = endCols[i];
+                AlfaDataSetColInfo endCol = endCols[i];
                 if ( colNames.Contains( columns[endCol.ColIndex] ) )
                     endCol.IsTreeColumn = true;
                 else
@@ -745,10 +745,10 @@ namespace TordaFen
         #endregion
 
         #region GetNameValueCollectionFromRow
-        public TorlafenNameValueCollection GetNameValueCollectionFromRow( int iRow )
+        public AlfaNameValueCollection GetNameValueCollectionFromRow( int iRow )
         {
-            TorlafenNameValueCollection nvCol = new TorlafenNameValueCollection( columns.Count );
-            TorlafenDataSetRow row = rows[iRow];
+            AlfaNameValueCollection nvCol = new AlfaNameValueCollection( columns.Count );
+            AlfaDataSetRow row = rows[iRow];
             for ( int i=0; i < columns.Count; i++ )
                 nvCol[columns[i]] = row[i].ToString();
 
@@ -761,19 +761,19 @@ namespace TordaFen
         /// The copy has the same columns, sort columns and model source, and its own array of value
         /// types, but no rows. The column info is copied only on request.
         /// </summary>
-        public TorlafenDataSet CreateEmptyCopy( bool bCopyInfo )
+        public AlfaDataSet CreateEmptyCopy( bool bCopyInfo )
         {
-            TorlafenDataSet copyDs = new TorlafenDataSet();
+            AlfaDataSet copyDs = new AlfaDataSet();
             copyDs.ms = ms;
             copyDs.columns.Set( columns );
             copyDs.sortCols.Set( sortCols );
             if ( bCopyInfo && dsInfo != null ) {
-                copyDs.dsInfo = new TorlafenDataSetInfo();
+                copyDs.dsInfo = new AlfaDataSetInfo();
                 copyDs.dsInfo.Copy( dsInfo );
             }
             copyDs.valueTypes = null;
             if ( valueTypes != null ) {
-                copyDs.valueTypes = new TorlafenValueType[valueTypes.Length];
+                copyDs.valueTypes = new AlfaValueType[valueTypes.Length];
                 for ( int i = 0; i < valueTypes.Length; i++ )
                     copyDs.valueTypes[i] = valueTypes[i];
             }
@@ -801,11 +801,11 @@ namespace TordaFen
             return columns.IndexOf( aColName );
         }
 
-        public TorlafenIntArray GetColIndexes( String aCols )
+        public AlfaIntArray GetColIndexes( String aCols )
         {
-            var sortCols = new TorlafenStrArray( aCols, ',' );
+            var sortCols = new AlfaStrArray( aCols, ',' );
 
-            TorlafenIntArray sortInds = new TorlafenIntArray();
+            AlfaIntArray sortInds = new AlfaIntArray();
             for ( int i=0; i<sortCols.Count; i++) {
                 int colIndex = this.columns.IndexOf( sortCols[i] );
                 if ( colIndex >= 0 )
@@ -821,11 +821,11 @@ namespace TordaFen
         /// </summary>
         public void ExpandRow( int index )
         {
-            TorlafenDataSetRow row = rows[index];
+            AlfaDataSetRow row = rows[index];
             if ( row.IsExpanded )
                 return;
             row.Expand();
-            TorlafenDataSetRowArray expandRows = new TorlafenDataSetRowArray();
+            AlfaDataSetRowArray expandRows = new AlfaDataSetRowArray();
             row.GetVisibleRows( expandRows );
             for ( int i = 0; i < expandRows.Count; i++ ) {
                 // When the expanded row is the last one, Insert at index + i + 1 would run past
@@ -846,7 +846,7 @@ namespace TordaFen
         /// </summary>
         public void ExpandAllRows()
         {
-            TorlafenDataSetRowArray expandRows = new TorlafenDataSetRowArray();
+            AlfaDataSetRowArray expandRows = new AlfaDataSetRowArray();
             for ( int i = 0; i < rows.Count; i++ ) {
                 if ( rows[i].Level == 0 )
                     rows[i].GetAllChildRows( expandRows );
@@ -862,15 +862,15 @@ namespace TordaFen
         /// so each parent is already in the flat list when its index is looked up. Nothing happens
         /// if the reference is itself a root row or is not found.
         /// </summary>
-        public void ExpandRowToReference( TorlafenReference aRef )
+        public void ExpandRowToReference( AlfaReference aRef )
         {
             for ( int i = 0; i < rows.Count; i++ ) {
                 if ( rows[i].Level == 0 ) {
                     if ( rows[i].Reference.Equals( aRef ) )
                         return;
-                    TorlafenDataSetRow aRow = rows[i].GetRowByRef( aRef );
+                    AlfaDataSetRow aRow = rows[i].GetRowByRef( aRef );
                     if ( aRow != null ) {
-                        TorlafenDataSetRowArray arrowArray = new TorlafenDataSetRowArray();
+                        AlfaDataSetRowArray arrowArray = new AlfaDataSetRowArray();
                         while ( aRow.Parent != null ) {
                             arrowArray.Add( aRow.Parent );
                             aRow = aRow.Parent;
@@ -893,7 +893,7 @@ namespace TordaFen
         /// </summary>
         public void CollapseRow( int index )
         {
-            TorlafenDataSetRow row = rows[index];
+            AlfaDataSetRow row = rows[index];
             if ( !row.HasChildren || !row.IsExpanded )
                 return;
             
@@ -923,9 +923,9 @@ namespace TordaFen
         /// keeps a stack of enumerators instead of recursing, and each row is yielded before its
         /// children.
         /// </summary>
-        public IEnumerable<TorlafenDataSetRow> EnumerateRowsDeep()
+        public IEnumerable<AlfaDataSetRow> EnumerateRowsDeep()
         {
-            Stack<IEnumerator<TorlafenDataSetRow>> _rowsStack = new Stack<IEnumerator<TorlafenDataSetRow>>();
+            Stack<IEnumerator<AlfaDataSetRow>> _rowsStack = new Stack<IEnumerator<AlfaDataSetRow>>();
             _rowsStack.Push( rows.Enumerate().GetEnumerator() );
 
             while ( _rowsStack.Any() ) {
@@ -946,11 +946,11 @@ namespace TordaFen
         #endregion
 
         #region CreatePropertyTree & CreateValueTypes
-        DataSetPropNode CreatePropertyTree( TorlafenClass aClass )
+        DataSetPropNode CreatePropertyTree( AlfaClass aClass )
         {
             DataSetPropNode root = new DataSetPropNode( aClass );
             for ( int i = 0; i < columns.Count; i++ ) {
-                TorlafenStrArray props = new TorlafenStrArray( columns[i], '.' );
+                AlfaStrArray props = new AlfaStrArray( columns[i], '.' );
                 root.CreateChildNodes( ms, props, 0, i );
             }
             return root;
@@ -965,7 +965,7 @@ namespace TordaFen
             if ( rows.Count == 0 || columns.Count == 0 )
                 return;
 
-            valueTypes = new TorlafenValueType[columns.Count];
+            valueTypes = new AlfaValueType[columns.Count];
             for ( int i = 0; i < columns.Count; i++ ) {
                 valueTypes[i] = rows[0][i].Type;
             }
@@ -976,24 +976,24 @@ namespace TordaFen
         /// property by property, and at each step the property may come from any of the classes
         /// allowed so far. Special angle-bracket columns get fixed types.
         /// </summary>
-        internal void GetValueTypes( TorlafenClass aRootClass )
+        internal void GetValueTypes( AlfaClass aRootClass )
         {
-            valueTypes = new TorlafenValueType[columns.Count];
-            TorlafenStrArray props = new TorlafenStrArray();
+            valueTypes = new AlfaValueType[columns.Count];
+            AlfaStrArray props = new AlfaStrArray();
             for ( int i = 0; i < columns.Count; i++ ) {
                 if ( columns[i] == "<ClassName>" )
-                    valueTypes[i] = TorlafenValueType.String;
+                    valueTypes[i] = AlfaValueType.String;
                 else if ( columns[i] == "<ClassCaption>" )
-                    valueTypes[i] = TorlafenValueType.String;
+                    valueTypes[i] = AlfaValueType.String;
                 else if ( columns[i] == "<MANDATEMASK>" )
-                    valueTypes[i] = TorlafenValueType.Integer;
+                    valueTypes[i] = AlfaValueType.Integer;
                 else {
                     props.Set( columns[i], '.' );
-                    TorlafenClassArray classes = new TorlafenClassArray();
+                    AlfaClassArray classes = new AlfaClassArray();
                     classes.Add( aRootClass );
                     bool bRefArr = false;
                     for ( int j = 0; j < props.Count; j++ ) {
-                        TorlafenProperty? itsProp = null;
+                        AlfaProperty? itsProp = null;
                         for ( int k = 0; k < classes.Count; k++ ) {
                             itsProp = classes[k].GetProperty( props[j] );
                             if ( itsProp != null )
@@ -1003,7 +1003,7 @@ namespace TordaFen
                         // Throws if a path segment is found on none of the candidate classes,
                         // naming both the column and the segment.
                         if ( itsProp == null ) {
-                            throw new TordaFenException( Tr.Translate( "Invalid property name" ) + " " + columns[i] + ":" + props[j] );
+                            throw new AlfaCoreException( Tr.Translate( "Invalid property name" ) + " " + columns[i] + ":" + props[j] );
                         }
 
                         if ( j == props.Count - 1 ) {
@@ -1011,7 +1011,7 @@ namespace TordaFen
                             // final property's type becomes the matching array type, because one
                             // row then holds many values.
                             if ( bRefArr ) {
-                                valueTypes[i] = TorlafenValue.GetArrayValueType( itsProp.Type );
+                                valueTypes[i] = AlfaValue.GetArrayValueType( itsProp.Type );
                             } else {
                                 valueTypes[i] = itsProp.Type;
                             }
@@ -1021,15 +1021,15 @@ namespace TordaFen
                             // TypeInfo. Without TypeInfo the next segment would have no class to
                             // search, so this throws instead.
                             if ( itsProp.TypeInfo.Count == 0 ) {
-                                throw new TordaFenException( Tr.Translate( "The TypeInfo attribute of the property of type 'Reference' has not been defined in the dataset" ) + " " + columns[i] + ":" + props[j] );
+                                throw new AlfaCoreException( Tr.Translate( "The TypeInfo attribute of the property of type 'Reference' has not been defined in the dataset" ) + " " + columns[i] + ":" + props[j] );
                             }
                             classes.Clear();
                             for ( int k = 0; k < itsProp.TypeInfo.Count; k++ ) {
-                                TorlafenClass? aClass = ms.FindClassByName( itsProp.TypeInfo[k] );
+                                AlfaClass? aClass = ms.FindClassByName( itsProp.TypeInfo[k] );
                                 if ( aClass != null )
                                     classes.Add( aClass );
                             }
-                            if ( itsProp.Type == TorlafenValueType.ReferenceArray ) {
+                            if ( itsProp.Type == AlfaValueType.ReferenceArray ) {
                                 bRefArr = true;
                             }
                         }
@@ -1057,10 +1057,10 @@ namespace TordaFen
                 return;
 
             for ( int i = 0; i < Count; i++ ) {
-                TorlafenValue aValue = rows[i][iBaseCol];
+                AlfaValue aValue = rows[i][iBaseCol];
                 String trValue = rows[i].GetString( iTrCol, true );
                 if ( !String.IsNullOrEmpty( trValue ) ) {
-                    ( (TorlafenStrValue)aValue ).TranslatedDatum = trValue;
+                    ( (AlfaStrValue)aValue ).TranslatedDatum = trValue;
                 }
             }
             RemoveColumn( aTrCol );
@@ -1073,10 +1073,10 @@ namespace TordaFen
         /// value types come from a fresh empty copy, so they are not shared with the source. Sort
         /// ranges are rebuilt as new objects. Rows already held by this set are not cleared first.
         /// </summary>
-        public void CopyFrom( TorlafenDataSet aDataSet )
+        public void CopyFrom( AlfaDataSet aDataSet )
         {
             ms = aDataSet.ms;
-            TorlafenDataSet aDs = aDataSet.CreateEmptyCopy( true );
+            AlfaDataSet aDs = aDataSet.CreateEmptyCopy( true );
             dsInfo = aDs.Info;
             valueTypes = aDs.valueTypes;
             name = aDataSet.name;
@@ -1107,13 +1107,13 @@ namespace TordaFen
             internalHash = null;
             Rows.Capacity = aDataSet.Count;
             for ( int i = 0; i < aDataSet.Count; i++ ) {
-                TorlafenDataSetRow aRow = aDataSet[i];
+                AlfaDataSetRow aRow = aDataSet[i];
                 // In a tree, the flat list also holds the children of expanded rows. Only roots
                 // are copied, and expansion is replayed with ExpandRow so each child appears once,
                 // following its copied parent. The flag is reset first because ExpandRow returns
                 // early on a row already marked as expanded.
                 if ( !bTree || aRow.Level == 0 ) {
-                    TorlafenDataSetRow newRow = aRow.CreateCopy( true );
+                    AlfaDataSetRow newRow = aRow.CreateCopy( true );
                     rows.Add( newRow );
                     if ( newRow.IsExpanded ) {
                         newRow.IsExpanded = false;
@@ -1126,10 +1126,10 @@ namespace TordaFen
         #endregion
 
         #region Select, ClearSelect, SelectAll, Selected, SelectedIndex methods region
-        public void ResetSelection( TorlafenIntArray indexes )
+        public void ResetSelection( AlfaIntArray indexes )
         {
             for ( int j = 0; j < rows.Count; j++ ) {
-                TorlafenDataSetRow row = rows[j];
+                AlfaDataSetRow row = rows[j];
                 if ( indexes.IndexOf( j ) != -1 ) {
                     row.IsSelected = true;
                 } else {
@@ -1162,10 +1162,10 @@ namespace TordaFen
 
         // aRef - reference to object, for which to mark selection,
         // bSelect - if true, aRef will be selected
-        public int Select( TorlafenReference aRef, bool bSelect )
+        public int Select( AlfaReference aRef, bool bSelect )
         {
             for ( int i = 0; i < rows.Count; i++ ) {
-                TorlafenDataSetRow aRow = rows[i];
+                AlfaDataSetRow aRow = rows[i];
                 if ( aRow.Reference.Equals( aRef ) ) {
                     aRow.IsSelected = bSelect;
                     return i;
@@ -1174,10 +1174,10 @@ namespace TordaFen
             return -1;
         }
 
-        public void Select( TorlafenRefArray refs, bool bSelect )
+        public void Select( AlfaRefArray refs, bool bSelect )
         {
             for ( int i = 0; i < rows.Count; i++ ) {
-                TorlafenDataSetRow aRow = rows[i];
+                AlfaDataSetRow aRow = rows[i];
                 if ( refs.Contains( aRow.Reference ) )
                     aRow.IsSelected = bSelect;
             }
@@ -1186,14 +1186,14 @@ namespace TordaFen
         /// <summary>
         /// Matches against the first column only, and only where that value is a defined string.
         /// </summary>
-        public void Select( TorlafenStrArray aStrArray, bool bSelect )
+        public void Select( AlfaStrArray aStrArray, bool bSelect )
         {
             for ( int i = 0; i < rows.Count; i++ ) {
-                TorlafenDataSetRow aRow = rows[i];
+                AlfaDataSetRow aRow = rows[i];
                 if ( aRow.Values.Count >= 1 ) {
-                    TorlafenValue aValue = aRow.Values[0];
-                    if ( ( aValue.Type == TorlafenValueType.String ) && ( aValue.Defined() ) ) {
-                        if ( aStrArray.Contains( ( (TorlafenStrValue)aValue ).Datum ) ) {
+                    AlfaValue aValue = aRow.Values[0];
+                    if ( ( aValue.Type == AlfaValueType.String ) && ( aValue.Defined() ) ) {
+                        if ( aStrArray.Contains( ( (AlfaStrValue)aValue ).Datum ) ) {
                             aRow.IsSelected = bSelect;
                         }
                     }
@@ -1204,11 +1204,11 @@ namespace TordaFen
         public void Select( String aStr, bool bSelect )
         {
             for ( int i = 0; i < rows.Count; i++ ) {
-                TorlafenDataSetRow aRow = rows[i];
+                AlfaDataSetRow aRow = rows[i];
                 if ( aRow.Values.Count >= 1 ) {
-                    TorlafenValue aValue = aRow.Values[0];
-                    if ( ( aValue.Type == TorlafenValueType.String ) && ( aValue.Defined() ) ) {
-                        if ( ( (TorlafenStrValue)aValue ).Datum.Equals( aStr ) ) {
+                    AlfaValue aValue = aRow.Values[0];
+                    if ( ( aValue.Type == AlfaValueType.String ) && ( aValue.Defined() ) ) {
+                        if ( ( (AlfaStrValue)aValue ).Datum.Equals( aStr ) ) {
                             aRow.IsSelected = bSelect;
                         }
                     }

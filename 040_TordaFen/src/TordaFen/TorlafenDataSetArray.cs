@@ -1,26 +1,26 @@
 using System.Collections.Generic;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// A list of data sets that can be written to and read from a buffer as a count followed by
     /// each data set in order.
     /// </summary>
-    public class TorlafenDataSetArray : List<TorlafenDataSet>
+    public class AlfaDataSetArray : List<AlfaDataSet>
     {
-        public TorlafenDataSetArray() : base() { }
-        public TorlafenDataSetArray(int aSize) : base(aSize) { }
+        public AlfaDataSetArray() : base() { }
+        public AlfaDataSetArray(int aSize) : base(aSize) { }
 
         /// <summary>
         /// Hides List.Add to return the index of the new item, which is always the last position.
         /// </summary>
-        public int Add(TorlafenDataSet aDataSet)
+        public int Add(AlfaDataSet aDataSet)
         {
             base.Add(aDataSet);
             return Count - 1;
         }
 
-        public void PutIntoBuffer(QuanoLix.TorlafenBuffer aBuffer)
+        public void PutIntoBuffer(QuanoLix.AlfaBuffer aBuffer)
         {
             int iCount = Count;
             aBuffer.Put(iCount);
@@ -35,7 +35,7 @@ namespace TordaFen
         /// that many data sets are read in sequence, so the stream must hold the same
         /// count-prefixed layout that PutIntoBuffer writes.
         /// </summary>
-        public virtual void GetFromBuffer(QuanoLix.TorlafenBuffer aBuffer)
+        public virtual void GetFromBuffer(QuanoLix.AlfaBuffer aBuffer)
         {
             Clear();
 
@@ -43,7 +43,7 @@ namespace TordaFen
             Capacity = iCount;
             for (int i = 0; i < iCount; i++)
             {
-                TorlafenDataSet newChild = new TorlafenDataSet();
+                AlfaDataSet newChild = new AlfaDataSet();
                 newChild.GetFromBuffer(aBuffer);
                 Add(newChild);
             }

@@ -1,28 +1,28 @@
 using QuanoLix;
-using TordaFen.ClassModel;
+using AlfaCore.ClassModel;
 using System;
 using System.Drawing;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Per-cell display and editing settings for one column of a row. The defaults are read-only,
     /// value shown, and a 1x1 span. A height or width of -1 means no restriction.
     /// </summary>
-    public class TorlafenDataSetCellInfo : DsInfoBase
+    public class AlfaDataSetCellInfo : DsInfoBase
     {
         string id = "";
         int iCol;
         int tabIndex;
         bool bReadOnly = true;
         bool bShowValue = true;
-        TorlafenDataSet range;
+        AlfaDataSet range;
         Font font;
         object tag;
-        TorlafenDataSetColSubType subType;
+        AlfaDataSetColSubType subType;
         int colSpan = 1,
             rowSpan = 1;
         bool bDisposeFont = false;
@@ -33,10 +33,10 @@ namespace TordaFen
             bEditRowExclusive = false;
         string hint = "";
         public bool RichTextSupport { get; set; } = false;
-        TorlafenDataSetCellHintType hintType;
+        AlfaDataSetCellHintType hintType;
         bool bCreatedByGui;
         string data = "";
-        TorlafenStrArray iconNames = new TorlafenStrArray();
+        AlfaStrArray iconNames = new AlfaStrArray();
         string additionalPicture = "";
         string additionalPictureAltText = "";
         string placeholder = "";
@@ -46,24 +46,24 @@ namespace TordaFen
         string dynamicSelectorDef = "";
         int heightRestriction = -1;
 
-        QuanoLix.TorlafenReference reference;
-        TorlafenRefArray references;
+        QuanoLix.AlfaReference reference;
+        AlfaRefArray references;
 
-        TorlafenDsFilter linkFilter;
-        TorlafenDsFilter iconFilter;
-        TorlafenDsFilter colorFilter;
-        TorlafenDsFilter makeRefValueFilter;
+        AlfaDsFilter linkFilter;
+        AlfaDsFilter iconFilter;
+        AlfaDsFilter colorFilter;
+        AlfaDsFilter makeRefValueFilter;
 
         public int WidthRestriction { get; set; } = -1;
         public ValueChangeAction ValueChangeBehaviour { get; set; }
-        public TorlafenStrArray SelectorSingleSelectionClassNames { get; set; } = new TorlafenStrArray();
+        public AlfaStrArray SelectorSingleSelectionClassNames { get; set; } = new AlfaStrArray();
         public bool SelectorDisableDeletion { get; set; }
         [Obsolete("TriggerPropertyValueChangedEvent property is obsolete. Use ValueChangeBehaviour = ValueChangeAction.TriggerVlaueChanged instead")]
         public bool TriggerPropertyValueChangedEvent { get { return ValueChangeBehaviour == ValueChangeAction.TriggerValueChanged; } set { ValueChangeBehaviour = ValueChangeAction.TriggerValueChanged; } }
         public bool IsInherited { get; set; }
         public bool FailedToApplyChanges { get; set; }
 
-        public TorlafenDataSetCellInfo()
+        public AlfaDataSetCellInfo()
         {
 
         }
@@ -83,7 +83,7 @@ namespace TordaFen
         /// reference and SelectorSingleSelectionClassNames are shared with the source, so changing
         /// them affects both instances.
         /// </summary>
-        public TorlafenDataSetCellInfo(TorlafenDataSetCellInfo anInfo)
+        public AlfaDataSetCellInfo(AlfaDataSetCellInfo anInfo)
         {
             Set(anInfo);
             id = anInfo.id;
@@ -134,7 +134,7 @@ namespace TordaFen
 
             if (anInfo.references != null)
             {
-                this.references = new TorlafenRefArray(anInfo.references);
+                this.references = new AlfaRefArray(anInfo.references);
             }
             valueFormat = anInfo.valueFormat;
             linkFilter = anInfo.linkFilter;
@@ -146,11 +146,11 @@ namespace TordaFen
             FailedToApplyChanges = anInfo.FailedToApplyChanges;
         }
 
-        public TorlafenDataSetCellInfo(int aCol)
+        public AlfaDataSetCellInfo(int aCol)
         {
             iCol = aCol;
         }
-        public TorlafenDataSetCellInfo(int aCol, bool aReadOnly)
+        public AlfaDataSetCellInfo(int aCol, bool aReadOnly)
         {
             iCol = aCol;
             bReadOnly = aReadOnly;
@@ -159,24 +159,24 @@ namespace TordaFen
         /// A cell with a range of choices is created editable, unlike the other constructors, which
         /// keep the read-only default.
         /// </summary>
-        public TorlafenDataSetCellInfo(int aCol, TorlafenDataSet aRange)
+        public AlfaDataSetCellInfo(int aCol, AlfaDataSet aRange)
         {
             iCol = aCol;
             bReadOnly = false;
             range = aRange;
         }
-        public TorlafenDataSetCellInfo(int aCol, Color aFgColor)
+        public AlfaDataSetCellInfo(int aCol, Color aFgColor)
         {
             iCol = aCol;
             fgColor = aFgColor;
         }
-        public TorlafenDataSetCellInfo(int aCol, Color aFgColor, Color aBgColor)
+        public AlfaDataSetCellInfo(int aCol, Color aFgColor, Color aBgColor)
         {
             iCol = aCol;
             fgColor = aFgColor;
             bgColor = aBgColor;
         }
-        public TorlafenDataSetCellInfo(int aCol, Color aFgColor, Color aBgColor, Font aFont)
+        public AlfaDataSetCellInfo(int aCol, Color aFgColor, Color aBgColor, Font aFont)
         {
             iCol = aCol;
             fgColor = aFgColor;
@@ -199,7 +199,7 @@ namespace TordaFen
         public bool DisposeFont
         { get { return bDisposeFont; } set { bDisposeFont = value; } }
 
-        public TorlafenDataSetColSubType SubType
+        public AlfaDataSetColSubType SubType
         { get { return subType; } set { subType = value; } }
 
         public object Tag { get { return tag; } set { tag = value; } }
@@ -215,7 +215,7 @@ namespace TordaFen
 
         public Font Font { get { return font; } set { font = value; } }
 
-        public TorlafenDataSet Range { get { return range; } set { range = value; } }
+        public AlfaDataSet Range { get { return range; } set { range = value; } }
 
         public bool ReadOnly { get { return bReadOnly; } set { bReadOnly = value; } }
 
@@ -227,7 +227,7 @@ namespace TordaFen
         /// cell's own Reference is used when allowed, and otherwise Empty is returned. A null or
         /// negative index skips the tag lookup entirely.
         /// </summary>
-        public QuanoLix.TorlafenReference GetReferenceFromTagArray(int? refIndex, bool bGetFromCellByDefault = true)
+        public QuanoLix.AlfaReference GetReferenceFromTagArray(int? refIndex, bool bGetFromCellByDefault = true)
         {
             try
             {
@@ -235,19 +235,19 @@ namespace TordaFen
 
                 if (index >= 0)
                 {
-                    if (Tag is TorlafenRefImageArray tagArray && tagArray.Count > 0)
+                    if (Tag is AlfaRefImageArray tagArray && tagArray.Count > 0)
                     {
                         // An index beyond the array throws here. The exception is logged at debug
                         // level and the code falls through to the cell-level fallback instead of
                         // propagating.
                         var reference = tagArray.GetReferences()[index];
-                        if (!QuanoLix.TorlafenReference.IsNullOrEmpty(reference))
+                        if (!QuanoLix.AlfaReference.IsNullOrEmpty(reference))
                         {
                             return reference;
                         }
                     }
 
-                    if (index == 0 && Tag is TorlafenRefImage image && !QuanoLix.TorlafenReference.IsNullOrEmpty(image.Reference))
+                    if (index == 0 && Tag is AlfaRefImage image && !QuanoLix.AlfaReference.IsNullOrEmpty(image.Reference))
                     {
                         return image.Reference;
                     }
@@ -263,18 +263,18 @@ namespace TordaFen
                 return Reference;
             }
 
-            return QuanoLix.TorlafenReference.Empty;
+            return QuanoLix.AlfaReference.Empty;
         }
 
-        public QuanoLix.TorlafenReference Reference { get { return reference; } set { reference = value; } }
-        public TorlafenRefArray References { get { return references; } set { references = value; } }
+        public QuanoLix.AlfaReference Reference { get { return reference; } set { reference = value; } }
+        public AlfaRefArray References { get { return references; } set { references = value; } }
         public bool CanCopy { get { return bCanCopy; } set { bCanCopy = value; } }
         public bool CanPaste { get { return bCanPaste; } set { bCanPaste = value; } }
         public bool DrawAsHeader { get { return bDrawAsHeader; } set { bDrawAsHeader = value; } }
         public bool EditColExclusive { get { return bEditColExclusive; } set { bEditColExclusive = value; } }
         public bool EditRowExclusive { get { return bEditRowExclusive; } set { bEditRowExclusive = value; } }
         public string Hint { get { return hint; } set { hint = value; } }
-        public TorlafenDataSetCellHintType HintType { get { return hintType; } set { hintType = value; } }
+        public AlfaDataSetCellHintType HintType { get { return hintType; } set { hintType = value; } }
         public bool CreatedByGui { get { return bCreatedByGui; } set { bCreatedByGui = value; } }
 
         /// <summary>
@@ -285,13 +285,13 @@ namespace TordaFen
         /// Can be changed to "Ok", "Clear" or no buttons as "" with <see cref="ObdaLixCalendar.CalendarActionButtons"/>.
         /// </summary>
         public string Data { get { return data; } set { data = value; } }
-        public TorlafenStrArray IconNames { get { return iconNames; } set { iconNames = value; } }
+        public AlfaStrArray IconNames { get { return iconNames; } set { iconNames = value; } }
         public string AdditionalPicture { get { return additionalPicture; } set { additionalPicture = value; } }
         public string AdditionalPictureAltText { get { return additionalPictureAltText; } set { additionalPictureAltText = value; } }
-        public TorlafenDsFilter LinkFilter { get { return linkFilter; } set { linkFilter = value; } }
-        public TorlafenDsFilter IconFilter { get { return iconFilter; } set { iconFilter = value; } }
-        public TorlafenDsFilter ColorFilter { get { return colorFilter; } set { colorFilter = value; } }
-        public TorlafenDsFilter MakeRefValueFilter { get { return makeRefValueFilter; } set { makeRefValueFilter = value; } }
+        public AlfaDsFilter LinkFilter { get { return linkFilter; } set { linkFilter = value; } }
+        public AlfaDsFilter IconFilter { get { return iconFilter; } set { iconFilter = value; } }
+        public AlfaDsFilter ColorFilter { get { return colorFilter; } set { colorFilter = value; } }
+        public AlfaDsFilter MakeRefValueFilter { get { return makeRefValueFilter; } set { makeRefValueFilter = value; } }
         public int HeightRestriction { get { return heightRestriction; } set { heightRestriction = value; } }
 
         public QuanoLix.InplaceEditChoicePresentationStyle? ChoicePresentationStyle { get; set; }
@@ -309,11 +309,11 @@ namespace TordaFen
         // **********************************************
         // Binár stream PutIntoBuffer/GetFromBuffer: 28.12.10
         // **********************************************
-        internal void PutIntoBuffer(TorlafenBuffer aBuffer)
+        internal void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             // Each optional object is written as a presence flag followed by its data.
             // GetFromBuffer must read the same flags in the same order.
-            void putFilter(TorlafenDsFilter aFilter)
+            void putFilter(AlfaDsFilter aFilter)
             {
                 if (aFilter != null)
                 {
@@ -439,13 +439,13 @@ namespace TordaFen
         /// </summary>
         /// <param name="aBuffer">The buffer.</param>
         /// <param name="streamVersion">Version is used for choosing buffer get actions.</param>
-        internal void GetFromBuffer(TorlafenBuffer aBuffer, byte streamVersion)
+        internal void GetFromBuffer(AlfaBuffer aBuffer, byte streamVersion)
         {
-            TorlafenDsFilter getFilter()
+            AlfaDsFilter getFilter()
             {
                 if (aBuffer.GetBoolean())
                 {
-                    var filter = new TorlafenDsFilter();
+                    var filter = new AlfaDsFilter();
                     filter.GetFromBuffer(aBuffer);
                     return filter;
                 }
@@ -465,7 +465,7 @@ namespace TordaFen
             {
                 // The range data set is created from the buffer first and then filled from it.
                 // Both calls consume stream data in that order.
-                range = TorlafenSerializedDataSet.CreateDataSet(aBuffer);
+                range = AlfaSerializedDataSet.CreateDataSet(aBuffer);
                 range.GetFromBuffer(aBuffer);
             }
             else
@@ -476,7 +476,7 @@ namespace TordaFen
             // A missing font becomes null, not a default font.
             font = aBuffer.GetBoolean() ? aBuffer.GetFont() : null;
 
-            subType = (TorlafenDataSetColSubType)aBuffer.GetInt();
+            subType = (AlfaDataSetColSubType)aBuffer.GetInt();
             colSpan = aBuffer.GetInt();
             rowSpan = aBuffer.GetInt();
             bDisposeFont = aBuffer.GetBoolean();
@@ -486,7 +486,7 @@ namespace TordaFen
             bEditColExclusive = aBuffer.GetBoolean();
             bEditRowExclusive = aBuffer.GetBoolean();
             hint = aBuffer.GetString();
-            hintType = (TorlafenDataSetCellHintType)aBuffer.GetInt();
+            hintType = (AlfaDataSetCellHintType)aBuffer.GetInt();
             bCreatedByGui = aBuffer.GetBoolean();
             data = aBuffer.GetString();
 
@@ -496,7 +496,7 @@ namespace TordaFen
 
             if (aBuffer.GetBoolean())
             {
-                reference = new QuanoLix.TorlafenReference();
+                reference = new QuanoLix.AlfaReference();
                 reference.GetFromBuffer(aBuffer);
             }
             else
@@ -506,7 +506,7 @@ namespace TordaFen
 
             if (aBuffer.GetBoolean())
             {
-                references = new TorlafenRefArray();
+                references = new AlfaRefArray();
                 references.GetFromBuffer(aBuffer);
             }
             else
@@ -531,7 +531,7 @@ namespace TordaFen
 
             WidthRestriction = aBuffer.GetInt();
             dynamicSelectorDef = aBuffer.GetString();
-            iconNames = new TorlafenStrArray(aBuffer.GetString(), ",");
+            iconNames = new AlfaStrArray(aBuffer.GetString(), ",");
             RichTextSupport = aBuffer.GetBoolean();
             // Versions 7 and 8 stored only the query string, with no presence flag, and the result
             // is always treated as instance-independent.
@@ -558,7 +558,7 @@ namespace TordaFen
             // values.
             if (streamVersion >= 8)
             {
-                SelectorSingleSelectionClassNames = new TorlafenStrArray(aBuffer.GetString(), ",");
+                SelectorSingleSelectionClassNames = new AlfaStrArray(aBuffer.GetString(), ",");
                 SelectorDisableDeletion = aBuffer.GetBoolean();
             }
         }

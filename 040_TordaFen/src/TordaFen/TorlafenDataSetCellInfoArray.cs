@@ -1,24 +1,24 @@
 using System.Collections.Generic;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Cell infos are keyed by column index, so each column holds at most one cell. Enumeration
     /// follows the dictionary's value order, not column order.
     /// </summary>
-    public class TorlafenDataSetCellInfoArray : IEnumerable<TorlafenDataSetCellInfo>
+    public class AlfaDataSetCellInfoArray : IEnumerable<AlfaDataSetCellInfo>
     {
 
-        Dictionary<int, TorlafenDataSetCellInfo> _cells = new Dictionary<int, TorlafenDataSetCellInfo>();
+        Dictionary<int, AlfaDataSetCellInfo> _cells = new Dictionary<int, AlfaDataSetCellInfo>();
 
-        public TorlafenDataSetCellInfoArray()
+        public AlfaDataSetCellInfoArray()
         {
 
         }
 
-        public TorlafenDataSetCellInfoArray(int aSize)
+        public AlfaDataSetCellInfoArray(int aSize)
         {
-            _cells = new Dictionary<int, TorlafenDataSetCellInfo>(aSize);
+            _cells = new Dictionary<int, AlfaDataSetCellInfo>(aSize);
         }
 
         public void Clear()
@@ -32,11 +32,11 @@ namespace TordaFen
         /// A missing column returns null rather than throwing. Setting a value replaces any cell
         /// already stored under that key.
         /// </summary>
-        public TorlafenDataSetCellInfo this[int colIndex]
+        public AlfaDataSetCellInfo this[int colIndex]
         {
             get
             {
-                if (_cells.TryGetValue(colIndex, out TorlafenDataSetCellInfo cellInfo))
+                if (_cells.TryGetValue(colIndex, out AlfaDataSetCellInfo cellInfo))
                 {
                     return cellInfo;
                 }
@@ -54,14 +54,14 @@ namespace TordaFen
         /// Count - 1 is not that cell's key, and when a cell is replaced it is not a new position
         /// either.
         /// </summary>
-        public int Add(TorlafenDataSetCellInfo aCellInfo)
+        public int Add(AlfaDataSetCellInfo aCellInfo)
         {
             _cells[aCellInfo.Col] = aCellInfo;
             return _cells.Count - 1;
         }
 
 
-        public IEnumerator<TorlafenDataSetCellInfo> GetEnumerator()
+        public IEnumerator<AlfaDataSetCellInfo> GetEnumerator()
         {
             return _cells.Values.GetEnumerator();
         }
@@ -82,7 +82,7 @@ namespace TordaFen
             }
         }
 
-        public void Remove(TorlafenDataSetCellInfo aCellInfo)
+        public void Remove(AlfaDataSetCellInfo aCellInfo)
         {
             if (_cells.ContainsKey(aCellInfo.Col))
             {
@@ -95,7 +95,7 @@ namespace TordaFen
         /// </summary>
         public void AdaptKeysAfterRemoveColumn()
         {
-            TorlafenDataSetCellInfoArray newCells = new TorlafenDataSetCellInfoArray();
+            AlfaDataSetCellInfoArray newCells = new AlfaDataSetCellInfoArray();
             var enumerator = GetEnumerator();
             while (enumerator.MoveNext())
             {
@@ -110,9 +110,9 @@ namespace TordaFen
         /// Because the copy goes through Add, each cell is keyed by its Col rather than by its old
         /// key.
         /// </summary>
-        public TorlafenDataSetCellInfoArray CreateCopy()
+        public AlfaDataSetCellInfoArray CreateCopy()
         {
-            TorlafenDataSetCellInfoArray copyArray = new TorlafenDataSetCellInfoArray(this.Count);
+            AlfaDataSetCellInfoArray copyArray = new AlfaDataSetCellInfoArray(this.Count);
             foreach (var cell in _cells.Values)
             {
                 copyArray.Add(cell);

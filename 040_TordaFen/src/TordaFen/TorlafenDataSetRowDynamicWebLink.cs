@@ -1,15 +1,15 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// One dynamic web link button attached to a grid row, carrying the link definition, the
     /// referenced object and the captions shown for it.
     /// </summary>
-    public class TorlafenDataSetRowDynamicWebLink
+    public class AlfaDataSetRowDynamicWebLink
     {
         public WebLinkDef LinkDef { get; set; }
-        public TorlafenReference ObjRef { get; set; }
+        public AlfaReference ObjRef { get; set; }
         public string ButtonCaption { get; set; }
         public string OperationCaption { get; set; }
         public string WebViewName { get; set; }
@@ -18,10 +18,10 @@ namespace TordaFen
         /// Null members are written as defaults or empty strings, so the field sequence in the
         /// buffer is always complete and GetFromBuffer can read it back in the same order.
         /// </summary>
-        internal void PutIntoBuffer(TorlafenBuffer aBuffer)
+        internal void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             (LinkDef ?? new WebLinkDef()).PutIntoBuffer(aBuffer);
-            (ObjRef ?? new TorlafenReference()).PutIntoBuffer(aBuffer);
+            (ObjRef ?? new AlfaReference()).PutIntoBuffer(aBuffer);
             aBuffer.Put(ButtonCaption??string.Empty);
             aBuffer.Put(OperationCaption ?? string.Empty);
             aBuffer.Put(WebViewName ?? string.Empty);
@@ -30,11 +30,11 @@ namespace TordaFen
         /// Reads fields in exactly the order PutIntoBuffer wrote them; reordering either method
         /// breaks round-tripping.
         /// </summary>
-        internal void GetFromBuffer(TorlafenBuffer aBuffer)
+        internal void GetFromBuffer(AlfaBuffer aBuffer)
         {
             LinkDef = new WebLinkDef();
             LinkDef.GetFromBuffer(aBuffer);
-            ObjRef = new TorlafenReference();
+            ObjRef = new AlfaReference();
             ObjRef.GetFromBuffer(aBuffer);
             ButtonCaption = aBuffer.GetString();
             OperationCaption = aBuffer.GetString();

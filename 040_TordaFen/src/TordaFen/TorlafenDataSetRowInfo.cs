@@ -1,20 +1,20 @@
 using System.Drawing;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Row-level display style: the shared colour, alignment and font-style settings plus an
     /// optional font.
     /// </summary>
-    public class TorlafenDataSetRowInfo : DsInfoBase
+    public class AlfaDataSetRowInfo : DsInfoBase
     {
         private Font font;
 
         /// <summary>
         /// Rows default to black text, while the base class leaves the foreground transparent.
         /// </summary>
-        public TorlafenDataSetRowInfo()
+        public AlfaDataSetRowInfo()
         {
             fgColor = Color.Black;
         }
@@ -23,28 +23,28 @@ namespace TordaFen
         /// Copies base settings via Set, then the font, which Set does not cover. The font
         /// reference is shared, not cloned.
         /// </summary>
-        public TorlafenDataSetRowInfo(TorlafenDataSetRowInfo anInfo) : this()
+        public AlfaDataSetRowInfo(AlfaDataSetRowInfo anInfo) : this()
         {
             Set(anInfo);
             font = anInfo.font;
         }
 
-        public TorlafenDataSetRowInfo(Color aFgColor) : this()
+        public AlfaDataSetRowInfo(Color aFgColor) : this()
         {
             fgColor = aFgColor;
         }
 
-        public TorlafenDataSetRowInfo(Color aFgColor, Color aBgColor) : this(aFgColor)
+        public AlfaDataSetRowInfo(Color aFgColor, Color aBgColor) : this(aFgColor)
         {
             bgColor = aBgColor;
         }
 
-        public TorlafenDataSetRowInfo(Color aFgColor, Color aBgColor, Font aFont) : this(aFgColor, aBgColor)
+        public AlfaDataSetRowInfo(Color aFgColor, Color aBgColor, Font aFont) : this(aFgColor, aBgColor)
         {
             font = aFont;
         }
 
-        public TorlafenDataSetRowInfo(Font aFont) : this()
+        public AlfaDataSetRowInfo(Font aFont) : this()
         {
             font = aFont;
         }
@@ -65,7 +65,7 @@ namespace TordaFen
         /// A boolean flag precedes the font so that a null font round-trips as null; GetFromBuffer
         /// reads the flag before deciding whether to read a font.
         /// </summary>
-        internal void PutIntoBuffer(TorlafenBuffer aBuffer)
+        internal void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             BasePutIntoBuffer(aBuffer);
             if (font != null)
@@ -83,7 +83,7 @@ namespace TordaFen
         /// The stream version is passed on only to the base part; the font section has the same
         /// layout in every version.
         /// </summary>
-        internal void GetFromBuffer(TorlafenBuffer aBuffer, byte streamVersion)
+        internal void GetFromBuffer(AlfaBuffer aBuffer, byte streamVersion)
         {
             BaseGetFromBuffer(aBuffer, streamVersion);
             font = aBuffer.GetBoolean() ? aBuffer.GetFont() : null;

@@ -1,21 +1,21 @@
 using System.Drawing;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Saved state of a grid view: visible columns, sort, selection, tree layout, focus, scroll and
     /// zoom.
     /// </summary>
-    public class TorlafenDataSetSettings
+    public class AlfaDataSetSettings
     {
         private string name = "";
-        private TorlafenStrArray columns = new TorlafenStrArray();
-        private TorlafenStrArray sortColumns = new TorlafenStrArray();
+        private AlfaStrArray columns = new AlfaStrArray();
+        private AlfaStrArray sortColumns = new AlfaStrArray();
         private string sortColumn = "";
-        private TorlafenRefArray selection = new TorlafenRefArray();
-        private TorlafenIntArray selIndexes = new TorlafenIntArray();
-        private TorlafenDataSetTreeInfoArray treeInfo = new TorlafenDataSetTreeInfoArray();
+        private AlfaRefArray selection = new AlfaRefArray();
+        private AlfaIntArray selIndexes = new AlfaIntArray();
+        private AlfaDataSetTreeInfoArray treeInfo = new AlfaDataSetTreeInfoArray();
         private SqlSortOrder sortOrder;
         private int count = 0;
         /// <summary>
@@ -29,7 +29,7 @@ namespace TordaFen
         private float zoomFactor = 1f;
         private string xml = "";
 
-        public TorlafenDataSetSettings()
+        public AlfaDataSetSettings()
         {
         }
 
@@ -43,9 +43,9 @@ namespace TordaFen
         /// The collection properties expose the live arrays without setters, so callers change
         /// their contents rather than replace them, and they are never null after construction.
         /// </summary>
-        public TorlafenStrArray Columns => columns;
+        public AlfaStrArray Columns => columns;
 
-        public TorlafenStrArray SortColumns => sortColumns;
+        public AlfaStrArray SortColumns => sortColumns;
 
         public string SortColumn
         {
@@ -53,11 +53,11 @@ namespace TordaFen
             set => sortColumn = value;
         }
 
-        public TorlafenRefArray Selection => selection;
+        public AlfaRefArray Selection => selection;
 
-        public TorlafenIntArray SelIndexes => selIndexes;
+        public AlfaIntArray SelIndexes => selIndexes;
 
-        public TorlafenDataSetTreeInfoArray TreeInfo => treeInfo;
+        public AlfaDataSetTreeInfoArray TreeInfo => treeInfo;
 
         public int Count
         {

@@ -1,12 +1,12 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// One node of a tree view in a grid, identified either by row number or by object reference
     /// depending on InfoType, with its nesting level.
     /// </summary>
-    public class TorlafenDataSetTreeInfo
+    public class AlfaDataSetTreeInfo
     {
         /// <summary>
         /// Defaults to RowNumber, but each constructor overrides it with the given type.
@@ -14,14 +14,14 @@ namespace TordaFen
         private DSTreeInfoType infoType = DSTreeInfoType.RowNumber;
         private int iRow;
         private int level;
-        private TorlafenReference reference = TorlafenReference.Empty;
+        private AlfaReference reference = AlfaReference.Empty;
         private string image = "";
         /// <summary>
         /// -1 means no row ID has been assigned.
         /// </summary>
         private int rowID = -1;
 
-        public TorlafenDataSetTreeInfo(DSTreeInfoType anInfoType)
+        public AlfaDataSetTreeInfo(DSTreeInfoType anInfoType)
         {
             infoType = anInfoType;
         }
@@ -29,7 +29,7 @@ namespace TordaFen
         /// <summary>
         /// Row-based node; Reference stays Empty.
         /// </summary>
-        public TorlafenDataSetTreeInfo(DSTreeInfoType anInfoType, int aRow, int aLevel)
+        public AlfaDataSetTreeInfo(DSTreeInfoType anInfoType, int aRow, int aLevel)
         {
             infoType = anInfoType;
             iRow = aRow;
@@ -39,7 +39,7 @@ namespace TordaFen
         /// <summary>
         /// Reference-based node; Row stays 0 and Image stays empty.
         /// </summary>
-        public TorlafenDataSetTreeInfo(DSTreeInfoType anInfoType, TorlafenReference aRef, int aLevel)
+        public AlfaDataSetTreeInfo(DSTreeInfoType anInfoType, AlfaReference aRef, int aLevel)
         {
             infoType = anInfoType;
             reference = aRef;
@@ -49,7 +49,7 @@ namespace TordaFen
         /// <summary>
         /// Reference-based node that also carries the image name taken from aRefImage.
         /// </summary>
-        public TorlafenDataSetTreeInfo(DSTreeInfoType anInfoType, TorlafenRefImage aRefImage, int aLevel)
+        public AlfaDataSetTreeInfo(DSTreeInfoType anInfoType, AlfaRefImage aRefImage, int aLevel)
         {
             infoType = anInfoType;
             reference = aRefImage.Reference;
@@ -81,7 +81,7 @@ namespace TordaFen
             set => level = value;
         }
 
-        public TorlafenReference Reference
+        public AlfaReference Reference
         {
             get => reference;
             set => reference = value;

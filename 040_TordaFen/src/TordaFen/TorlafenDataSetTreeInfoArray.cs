@@ -1,20 +1,20 @@
 using System.Collections.Generic;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Typed list of tree nodes, kept as its own class so it can be named in settings.
     /// </summary>
-    public class TorlafenDataSetTreeInfoArray : List<TorlafenDataSetTreeInfo>
+    public class AlfaDataSetTreeInfoArray : List<AlfaDataSetTreeInfo>
     {
-        public TorlafenDataSetTreeInfoArray() : base()
+        public AlfaDataSetTreeInfoArray() : base()
         {
         }
 
         /// <summary>
         /// aSize is only the initial capacity; the list starts empty.
         /// </summary>
-        public TorlafenDataSetTreeInfoArray(int aSize) : base(aSize)
+        public AlfaDataSetTreeInfoArray(int aSize) : base(aSize)
         {
         }
     }

@@ -1,20 +1,20 @@
 using System;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Base for records that hold a value list. Lookups by name need a subclass that overrides
 	/// GetValueIndex.
 	/// </summary>
-	public abstract class TorlafenDataValueGetter : IComparable
+	public abstract class AlfaDataValueGetter : IComparable
 	{
-		internal TorlafenValArray values= new TorlafenValArray();
+		internal AlfaValArray values= new AlfaValArray();
 
-		public TorlafenDataValueGetter()
+		public AlfaDataValueGetter()
 		{
 		}
-		public TorlafenValArray Values
+		public AlfaValArray Values
 		{
             get { return values;  }
             set { values = value; }
@@ -23,7 +23,7 @@ namespace TordaFen
 		{
 			return -1;
 		}
-		public TorlafenValue GetValue(string aName)
+		public AlfaValue GetValue(string aName)
 		{
 			int index= this.GetValueIndex(aName);
 			return this.GetValue(index);
@@ -35,15 +35,15 @@ namespace TordaFen
 		/// </summary>
 		public int CompareTo(object anObj)
 		{
-			if(!(anObj is TorlafenDataValueGetter))
-				throw new ArgumentException(Tr.Translate("Invalid object type for the comparison of two TorlafenDataValueGetter objects") + " : " + anObj.GetType().Name);
-            TorlafenDataValueGetter dvg = (TorlafenDataValueGetter)anObj;
+			if(!(anObj is AlfaDataValueGetter))
+				throw new ArgumentException(Tr.Translate("Invalid object type for the comparison of two AlfaDataValueGetter objects") + " : " + anObj.GetType().Name);
+            AlfaDataValueGetter dvg = (AlfaDataValueGetter)anObj;
             if (dvg == this) return 0;
             int count= Math.Min(values.Count, dvg.values.Count);
 			for(int i=0; i<count; i++)
 			{
-				TorlafenValue val1 = values[i];
-				TorlafenValue val2 = dvg.values[i];
+				AlfaValue val1 = values[i];
+				AlfaValue val2 = dvg.values[i];
 				if(val1 == null || !val1.Defined())
 					return -1;
 				if(val2 == null || !val2.Defined())
@@ -58,7 +58,7 @@ namespace TordaFen
 				return 1;
 			return 0;
 		}
-        public TorlafenValue GetValue(int index)
+        public AlfaValue GetValue(int index)
         {
             return values[index];
         }
@@ -72,7 +72,7 @@ namespace TordaFen
         /// </summary>
         public string GetString(int index, bool bGetTranslated)
         {
-            TorlafenValue val = values[index];
+            AlfaValue val = values[index];
             if (bGetTranslated && val.TranslationDefined())
                 return val.ToTranslatedString();
             else
@@ -98,9 +98,9 @@ namespace TordaFen
         /// </summary>
         public bool GetBool(int index)
         {
-            if (!values[index].Defined() || values[index].Type != TorlafenValueType.Boolean)
+            if (!values[index].Defined() || values[index].Type != AlfaValueType.Boolean)
                 return false;
-            return ((TorlafenBoolValue)values[index]).Datum;
+            return ((AlfaBoolValue)values[index]).Datum;
         }
         public int GetInt(string aName)
 		{
@@ -110,9 +110,9 @@ namespace TordaFen
         public int GetInt(int index)
         {
             // int.MinValue marks an undefined value or one of another type.
-            if (!values[index].Defined() || values[index].Type != TorlafenValueType.Integer)
+            if (!values[index].Defined() || values[index].Type != AlfaValueType.Integer)
                 return int.MinValue;
-            return ((TorlafenIntValue)values[index]).Datum;
+            return ((AlfaIntValue)values[index]).Datum;
         }
         public double GetReal(string aName)
 		{
@@ -122,9 +122,9 @@ namespace TordaFen
         public double GetReal(int index)
         {
             // double.MinValue marks an undefined value or one of another type.
-            if (!values[index].Defined() || values[index].Type != TorlafenValueType.Real)
+            if (!values[index].Defined() || values[index].Type != AlfaValueType.Real)
                 return double.MinValue;
-            return ((TorlafenRealValue)values[index]).Datum;
+            return ((AlfaRealValue)values[index]).Datum;
         }
         public DateTime GetDate(string aName)
 		{
@@ -135,78 +135,78 @@ namespace TordaFen
         {
             // Accepts all three date types. Anything else returns DateTime.MinValue.
             if (!values[index].Defined() ||
-                (values[index].Type != TorlafenValueType.Date && values[index].Type != TorlafenValueType.DateOfBirth && values[index].Type != TorlafenValueType.DateTimeInfo))
+                (values[index].Type != AlfaValueType.Date && values[index].Type != AlfaValueType.DateOfBirth && values[index].Type != AlfaValueType.DateTimeInfo))
                 return DateTime.MinValue;
-            return ((TorlafenDateTimeValue)values[index]).Datum;
+            return ((AlfaDateTimeValue)values[index]).Datum;
         }
-        public TorlafenReference GetReference(string aName)
+        public AlfaReference GetReference(string aName)
 		{
 			int index= this.GetValueIndex(aName);
 			return GetReference(index);
 		}
-        public TorlafenReference GetReference(int index)
+        public AlfaReference GetReference(int index)
         {
             // An undefined value or one of another type gives a new empty reference, not null.
-            if (!values[index].Defined() || values[index].Type != TorlafenValueType.Reference)
-                return new TorlafenReference();
-            return ((TorlafenRefValue)values[index]).Datum;
+            if (!values[index].Defined() || values[index].Type != AlfaValueType.Reference)
+                return new AlfaReference();
+            return ((AlfaRefValue)values[index]).Datum;
         }
-        public TorlafenRefArray GetRefArray(string aName)
+        public AlfaRefArray GetRefArray(string aName)
 		{
 			int index= this.GetValueIndex(aName);
 			return GetRefArray(index);
 		}
-        public TorlafenRefArray GetRefArray(int index)
+        public AlfaRefArray GetRefArray(int index)
         {
             // Array getters return a new empty array, not null, when the type does not match.
-            if (!values[index].Defined() || values[index].Type != TorlafenValueType.ReferenceArray)
-                return new TorlafenRefArray();
-            return ((TorlafenRefCValue)values[index]).Datum;
+            if (!values[index].Defined() || values[index].Type != AlfaValueType.ReferenceArray)
+                return new AlfaRefArray();
+            return ((AlfaRefCValue)values[index]).Datum;
         }
-        public TorlafenStrArray GetStrArray(string aName)
+        public AlfaStrArray GetStrArray(string aName)
 		{
 			int index= this.GetValueIndex(aName);
 			return GetStrArray(index);
 		}
-        public TorlafenStrArray GetStrArray(int index)
+        public AlfaStrArray GetStrArray(int index)
         {
-            if (!values[index].Defined() || values[index].Type != TorlafenValueType.StringArray)
-                return new TorlafenStrArray();
-            return ((TorlafenStrCValue)values[index]).Datum;
+            if (!values[index].Defined() || values[index].Type != AlfaValueType.StringArray)
+                return new AlfaStrArray();
+            return ((AlfaStrCValue)values[index]).Datum;
         }
-        public TorlafenIntArray GetIntArray(string aName)
+        public AlfaIntArray GetIntArray(string aName)
 		{
 			int index= this.GetValueIndex(aName);
 			return GetIntArray(index);
 		}
-        public TorlafenIntArray GetIntArray(int index)
+        public AlfaIntArray GetIntArray(int index)
         {
-            if (!values[index].Defined() || values[index].Type != TorlafenValueType.IntegerArray)
-                return new TorlafenIntArray();
-            return ((TorlafenIntCValue)values[index]).Datum;
+            if (!values[index].Defined() || values[index].Type != AlfaValueType.IntegerArray)
+                return new AlfaIntArray();
+            return ((AlfaIntCValue)values[index]).Datum;
         }
-        public TorlafenRealArray GetRealArray(string aName)
+        public AlfaRealArray GetRealArray(string aName)
 		{
 			int index= this.GetValueIndex(aName);
 			return GetRealArray(index);
 		}
-        public TorlafenRealArray GetRealArray(int index)
+        public AlfaRealArray GetRealArray(int index)
         {
-            if (!values[index].Defined() || values[index].Type != TorlafenValueType.RealArray)
-                return new TorlafenRealArray();
-            return ((TorlafenRealCValue)values[index]).Datum;
+            if (!values[index].Defined() || values[index].Type != AlfaValueType.RealArray)
+                return new AlfaRealArray();
+            return ((AlfaRealCValue)values[index]).Datum;
         }
-        public TorlafenDTArray GetDTArray(string aName)
+        public AlfaDTArray GetDTArray(string aName)
 		{
 			int index= this.GetValueIndex(aName);
 			return GetDTArray(index);
 		}
-        public TorlafenDTArray GetDTArray(int index)
+        public AlfaDTArray GetDTArray(int index)
         {
             // Only DateOfBirthArray is accepted here.
-            if (!values[index].Defined() || values[index].Type != TorlafenValueType.DateOfBirthArray)
-                return new TorlafenDTArray();
-            return ((TorlafenDateTimeCValue)values[index]).Datum;
+            if (!values[index].Defined() || values[index].Type != AlfaValueType.DateOfBirthArray)
+                return new AlfaDTArray();
+            return ((AlfaDateTimeCValue)values[index]).Datum;
         }
     }
 }

@@ -2,24 +2,24 @@ using System.Xml;
 using QuanoLix;
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// A query property that can refer to a generic attribute by name. The TmpGA prefix is the
     /// class alias for such attributes.
     /// </summary>
-    public class TorlafenDataWorkbencConfigProperty : TorlafenQueryProperty
+    public class AlfaDataWorkbencConfigProperty : AlfaQueryProperty
     {
         public string GenericAttributeName { get; set; } = "";
 
         public const string QueryPropertyGenericAttribute = "GenericAttribute";
         public const string GenericAttributeClassAliasPrefix = "TmpGA";
 
-        public TorlafenDataWorkbencConfigProperty() { }
+        public AlfaDataWorkbencConfigProperty() { }
 
-        public TorlafenDataWorkbencConfigProperty(TorlafenQueryProperty aShowProp) : base(aShowProp) { }
+        public AlfaDataWorkbencConfigProperty(AlfaQueryProperty aShowProp) : base(aShowProp) { }
 
-        public TorlafenDataWorkbencConfigProperty(TorlafenQueryProperty aShowProp, string aGenericAttributeName) : base(aShowProp)
+        public AlfaDataWorkbencConfigProperty(AlfaQueryProperty aShowProp, string aGenericAttributeName) : base(aShowProp)
         {
             GenericAttributeName = aGenericAttributeName;
         }
@@ -27,17 +27,17 @@ namespace TordaFen
     }//class
 
 
-    public class TorlafenSubSelectQueryProperty
+    public class AlfaSubSelectQueryProperty
     {
         public static string TagName = "SubSelectQueryProperty";
         public string QueryText { get; set; } = "";
-        public TorlafenValueType ColType { get; set; }
+        public AlfaValueType ColType { get; set; }
         public bool IsVisible { get; set; }
         public bool IsHierarchicalSubLevelsCol { get; set; }
 
-        public TorlafenSubSelectQueryProperty() { }
+        public AlfaSubSelectQueryProperty() { }
 
-        public TorlafenSubSelectQueryProperty(TorlafenSubSelectQueryProperty aProp)
+        public AlfaSubSelectQueryProperty(AlfaSubSelectQueryProperty aProp)
         {
             ColType = aProp.ColType;
             QueryText = aProp.QueryText;
@@ -58,7 +58,7 @@ namespace TordaFen
                 {
                   case "QueryText": QueryText = reader.Value; break;
                   case "ColType":
-                    TorlafenValueType aValueType;
+                    AlfaValueType aValueType;
                     if (!Enum.TryParse(reader.Value, out aValueType)) continue;
                     ColType = aValueType;
                     break;
@@ -75,7 +75,7 @@ namespace TordaFen
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(TagName);
             writer.WriteAttributeString("QueryText", QueryText);

@@ -10,7 +10,7 @@ using QuanoLix.Utilities;
 using QuanoLix.Utilities.GuidUtils;
 using QuanoLix.Utilities.StringUtils;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Forwards the database's cancel-current-operation event to one command for as long as this
@@ -18,10 +18,10 @@ namespace TordaFen
     /// </summary>
     public sealed class DbCommandCancellationSource : IDisposable
     {
-        private readonly TorlafenDatabase _db;
+        private readonly AlfaDatabase _db;
         private readonly IDbCommand _cmd;
 
-        public DbCommandCancellationSource(IDbCommand aCommand, TorlafenDatabase aDatabase)
+        public DbCommandCancellationSource(IDbCommand aCommand, AlfaDatabase aDatabase)
         {
             _cmd = aCommand;
             _db = aDatabase;

@@ -2,24 +2,24 @@ using System;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Column definition that round-trips through a "Column" XML element and maps to a SQL type
 	/// name through the database object.
 	/// </summary>
-	public class TorlafenDbColumn : ITorlafenXmlSerializable
+	public class AlfaDbColumn : IAlfaXmlSerializable
 	{
-		public TorlafenDbColumn()
+		public AlfaDbColumn()
 		{
 		}
 
-        public TorlafenDbColumn(string aName, TorlafenDbColumnType aType, int aSize) :
+        public AlfaDbColumn(string aName, AlfaDbColumnType aType, int aSize) :
             this(aName, aType, aSize, true)
         {
         }
 
-        public TorlafenDbColumn(string aName, TorlafenDbColumnType aType, int aSize, bool bAllowNulls) 
+        public AlfaDbColumn(string aName, AlfaDbColumnType aType, int aSize, bool bAllowNulls) 
         {
             clnName = aName;
             clnType = aType;
@@ -30,7 +30,7 @@ namespace TordaFen
         /// <summary>
         /// Leaves Size at -1 and AllowNulls at true.
         /// </summary>
-        public TorlafenDbColumn(string aName, TorlafenDbColumnType aType)
+        public AlfaDbColumn(string aName, AlfaDbColumnType aType)
         {
             clnName = aName;
             clnType = aType;
@@ -48,7 +48,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenDbColumnType DbType
+        public AlfaDbColumnType DbType
         {
             get
             {
@@ -84,7 +84,7 @@ namespace TordaFen
             }
         }
 
-        public string GetColumnTypeSqlString(TorlafenDatabase aDb)
+        public string GetColumnTypeSqlString(AlfaDatabase aDb)
         {
             return aDb.GetColumnTypeSqlName(this);
         }
@@ -93,12 +93,12 @@ namespace TordaFen
         /// The name must match an enum member exactly, case included; an unknown name throws from
         /// Enum.Parse.
         /// </summary>
-        public static TorlafenDbColumnType GetDbType(string aTypeName)
+        public static AlfaDbColumnType GetDbType(string aTypeName)
         {
-            return (TorlafenDbColumnType)Enum.Parse(Type.GetType("TordaFen.TorlafenDbColumnType"), aTypeName);
+            return (AlfaDbColumnType)Enum.Parse(Type.GetType("AlfaCore.AlfaDbColumnType"), aTypeName);
         }
 
-        public static string GetColumnTypeName(TorlafenDbColumnType aType)
+        public static string GetColumnTypeName(AlfaDbColumnType aType)
         {
             return aType.ToString();
         }
@@ -138,14 +138,14 @@ namespace TordaFen
             }
         }
 
-        public virtual void WriteXml(TorlafenXmlWriter writer)
+        public virtual void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement("Column");
             WriteAttrXml(writer);
             writer.WriteEndElement();
         }
 
-        public virtual void WriteAttrXml(TorlafenXmlWriter writer)
+        public virtual void WriteAttrXml(AlfaXmlWriter writer)
         {
             writer.WriteAttributeString("Name", clnName);
             writer.WriteAttributeString("Type", GetColumnTypeName(clnType));
@@ -158,7 +158,7 @@ namespace TordaFen
 
         // Members
         private string clnName;
-        private TorlafenDbColumnType clnType;
+        private AlfaDbColumnType clnType;
         /// <summary>
         /// -1 means no size was given; WriteAttrXml only writes Size when it is above zero, so an
         /// unsized column reloads as -1.

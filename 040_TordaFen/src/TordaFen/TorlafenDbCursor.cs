@@ -4,19 +4,19 @@ using System.Data;
 using System.Text;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Holds one table or query result in memory as a DataTable. Rows added through AddRecord stay
     /// in newRows and are not in the table until ApplyChanges; positions count table rows first,
     /// then newRows, so for 5 loaded rows and 2 new ones index 6 is newRows[1].
     /// </summary>
-    public abstract class TorlafenDbCursor : ITorlafenDbCursor, IDisposable
+    public abstract class AlfaDbCursor : IAlfaDbCursor, IDisposable
     {
         /// <summary>
 		/// Creates and initializes TorlafenDbCursor instance
 		/// </summary>
-		protected TorlafenDbCursor(TorlafenDatabase aDb)
+		protected AlfaDbCursor(AlfaDatabase aDb)
 		{
             db =aDb;
             conn = db.Connection;
@@ -170,7 +170,7 @@ namespace TordaFen
             IDataReader schemaReader = db.ExecuteReader(command, CommandBehavior.KeyInfo);
             try
             {
-                schemaTbl = new TorlafenTableSchema(schemaReader.GetSchemaTable());
+                schemaTbl = new AlfaTableSchema(schemaReader.GetSchemaTable());
                 // The reader is closed before FillSchema and Fill, as they run the same command on
                 // the same connection and most providers allow only one open reader per
                 // connection. Calling Close again in finally does nothing more.
@@ -221,7 +221,7 @@ namespace TordaFen
             IDataReader schemaReader = db.ExecuteReader(command, CommandBehavior.KeyInfo);
             try
             {
-                schemaTbl = new TorlafenTableSchema(schemaReader.GetSchemaTable());
+                schemaTbl = new AlfaTableSchema(schemaReader.GetSchemaTable());
                 schemaReader.Close();
 
                 da.SelectCommand = command;
@@ -489,7 +489,7 @@ namespace TordaFen
             catch (Exception e) 
             {
                 // Only the message is passed on; the inner exception and stack are lost.
-                throw new TordaFenException(e.Message);
+                throw new AlfaCoreException(e.Message);
             }
         }
 
@@ -516,7 +516,7 @@ namespace TordaFen
         
             DataColumn[] key = table.PrimaryKey;
             if (key.Length == 0)
-                throw new TordaFenException(Tr.Translate("Cannot update records in the MS SQL Server database table if no primary key is defined."));
+                throw new AlfaCoreException(Tr.Translate("Cannot update records in the MS SQL Server database table if no primary key is defined."));
 
             IDbCommand command = db.CreateCommandObject("");
             string sql = "UPDATE " + tableName + " SET ";
@@ -619,7 +619,7 @@ namespace TordaFen
         {
             DataColumn[] key = table.PrimaryKey;
             if (key.Length == 0)
-                throw new TordaFenException(Tr.Translate("Cannot update/delete records in the MS SQL Server database table if no primary key is defined."));
+                throw new AlfaCoreException(Tr.Translate("Cannot update/delete records in the MS SQL Server database table if no primary key is defined."));
             IDbCommand command = db.CreateCommandObject("");
             string sql = "DELETE FROM " + tableName + " WHERE ";
             for (int i = 0; i < key.Length; i++)
@@ -850,7 +850,7 @@ namespace TordaFen
             {
                 throw e;
             }
-            throw new TordaFenException(errReadMessage);
+            throw new AlfaCoreException(errReadMessage);
         }
 
         /// <summary>
@@ -938,7 +938,7 @@ namespace TordaFen
         /// <param name="rslt">The buffer to transfer the value into</param>
         /// <param name="isBlank">True if the value is blank</param>
         /// <returns>The size of the blob field in bytes</returns>
-        public int GetBlobField(int iField, TorlafenBuffer rslt, out bool isBlank)
+        public int GetBlobField(int iField, AlfaBuffer rslt, out bool isBlank)
         {
             try
             {
@@ -1000,7 +1000,7 @@ namespace TordaFen
         /// <param name="offset">The offset in the blob field part</param>
         /// <param name="size">The size of the part to be read</param>
         /// <returns>The readed size of the blob field in bytes</returns>
-        public int ReadBlob(int iField, TorlafenBuffer aBuffer, int offset, int size)
+        public int ReadBlob(int iField, AlfaBuffer aBuffer, int offset, int size)
         {
             try
             {
@@ -1064,7 +1064,7 @@ namespace TordaFen
             {
                 throw e;
             }
-            throw new TordaFenException(errWriteMessage);
+            throw new AlfaCoreException(errWriteMessage);
         }
 
         /// <summary>
@@ -1082,7 +1082,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="iField">The index of the field to insert the value</param>
         /// <param name="val">Value to insert in the field</param>
-        public virtual void PutReferenceField(int iField, TorlafenReference val)
+        public virtual void PutReferenceField(int iField, AlfaReference val)
         {
             string s = val.ToString();
             PutFieldValue(iField, s, Type.GetType("System.String"));
@@ -1175,7 +1175,7 @@ namespace TordaFen
                 throw e;
             }
 
-            throw new TordaFenException(errWriteMessage);
+            throw new AlfaCoreException(errWriteMessage);
         }
 
         /// <summary>
@@ -1188,7 +1188,7 @@ namespace TordaFen
             // The array must be exactly the column size, so shorter data has to be padded.
             if (GetFieldSize(iField) != val.Length)
             {
-                throw new TordaFenException(Tr.Translate("The number of bytes must be equal to the column size in the database."));
+                throw new AlfaCoreException(Tr.Translate("The number of bytes must be equal to the column size in the database."));
             }
             PutFieldValue(iField, val, Type.GetType("System.Byte[]"));
         }
@@ -1211,7 +1211,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="iField">The index of the field to insert the value</param>
         /// <param name="val">Value to insert in the field</param>
-        public virtual void PutBlobFieldAsReference(int iField, TorlafenBuffer val)
+        public virtual void PutBlobFieldAsReference(int iField, AlfaBuffer val)
         {
             try
             {
@@ -1228,7 +1228,7 @@ namespace TordaFen
             {
                 throw e;
             }
-            throw new TordaFenException(errWriteMessage);
+            throw new AlfaCoreException(errWriteMessage);
         }
 
         /// <summary>
@@ -1236,7 +1236,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="iField">The index of the field to insert the value</param>
         /// <param name="val">Value to insert in the field</param>
-        public virtual void PutBlobField(int iField, TorlafenBuffer val)
+        public virtual void PutBlobField(int iField, AlfaBuffer val)
         {
             try
             {
@@ -1255,7 +1255,7 @@ namespace TordaFen
             {
                 throw e;
             }
-            throw new TordaFenException(errWriteMessage);
+            throw new AlfaCoreException(errWriteMessage);
         }
 		
         /// <summary>
@@ -1264,7 +1264,7 @@ namespace TordaFen
         /// <param name="iField">The index of the field to insert the value</param>
         /// <param name="val">Value to insert in the field</param>
 		/// <param name="aSize">size of the value in the buffer to be read (or -1)</param>
-        public virtual void PutBlobField(int iField, TorlafenBuffer val, int aSize)
+        public virtual void PutBlobField(int iField, AlfaBuffer val, int aSize)
         {
             try
             {
@@ -1279,7 +1279,7 @@ namespace TordaFen
             {
                 throw e;
             }
-            throw new TordaFenException(errWriteMessage);
+            throw new AlfaCoreException(errWriteMessage);
         }
 		#region --- Disposable part ---
 
@@ -1311,15 +1311,15 @@ namespace TordaFen
 		#endregion
 
         // members
-        protected TorlafenTableSchema schemaTbl;
-        protected TorlafenDatabase db;
+        protected AlfaTableSchema schemaTbl;
+        protected AlfaDatabase db;
         protected IDbConnection conn;
         /// <summary>
         /// Created by the database object in the constructor; its commands are set again on each
         /// Open, Execute and ApplyChanges.
         /// </summary>
         protected IDbDataAdapter da = null;
-        protected DataSet dSet = new DataSet("TorlafenSqlDataSet");
+        protected DataSet dSet = new DataSet("AlfaSqlDataSet");
         protected DataTable table;  
         protected DataRow curRow;  
         /// <summary>

@@ -3,12 +3,12 @@ using System.Resources;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Contains specification for database index.
 	/// </summary>
-	public class TorlafenDbIndex : ITorlafenXmlSerializable
+	public class AlfaDbIndex : IAlfaXmlSerializable
 	{
 		/// <summary>
 		/// Gets or sets the table name to which index is referenced.
@@ -28,7 +28,7 @@ namespace TordaFen
 		/// <summary>
 		/// Gets the names of columns from foreign table which form foreign key.
 		/// </summary>
-        public TorlafenStrArray ReferencedColumnNames
+        public AlfaStrArray ReferencedColumnNames
 		{
 			get
 			{
@@ -60,11 +60,11 @@ namespace TordaFen
 			{
 				// Prim and Unique are two views of indexType. Their setters ignore the value, so
 				// setting either to false still sets that type.
-				return (indexType == TorlafenDbIndexType.Primary);
+				return (indexType == AlfaDbIndexType.Primary);
 			}
 			set
 			{
-				indexType = TorlafenDbIndexType.Primary;
+				indexType = AlfaDbIndexType.Primary;
 			}
 		}
   
@@ -75,11 +75,11 @@ namespace TordaFen
 		{
 			get
 			{
-				return (indexType == TorlafenDbIndexType.Unique);
+				return (indexType == AlfaDbIndexType.Unique);
 			}
 			set
 			{
-				indexType = TorlafenDbIndexType.Unique;
+				indexType = AlfaDbIndexType.Unique;
 			}
 		}
     
@@ -101,7 +101,7 @@ namespace TordaFen
 		/// <summary>
 		/// Gets or sets the type of index.
 		/// </summary>
-		public TorlafenDbIndexType IndexType
+		public AlfaDbIndexType IndexType
 		{
 			get
 			{
@@ -131,7 +131,7 @@ namespace TordaFen
 		/// <summary>
 		/// Gets the names of columns in the index.
 		/// </summary>
-		public TorlafenStrArray ColumnNames
+		public AlfaStrArray ColumnNames
 		{
 			get
 			{
@@ -142,7 +142,7 @@ namespace TordaFen
 		/// <summary>
 		/// Gets the numbers of columns in the index.
 		/// </summary>
-		public TorlafenIntArray ColumnNums
+		public AlfaIntArray ColumnNums
 		{
 			get
 			{
@@ -171,18 +171,18 @@ namespace TordaFen
 		/// TableName is not written to or read from XML.
 		/// </summary>
 		protected string tableName = "";
-		protected TorlafenDbIndexType indexType;
+		protected AlfaDbIndexType indexType;
 		protected bool bDesc;
 		protected bool bCaseIns;
-        protected TorlafenStrArray columnNames = new TorlafenStrArray();
-        protected TorlafenIntArray columnNums = new TorlafenIntArray();
+        protected AlfaStrArray columnNames = new AlfaStrArray();
+        protected AlfaIntArray columnNums = new AlfaIntArray();
 		protected string referencedTable = "";
-        protected TorlafenStrArray referencedColumnNames = new TorlafenStrArray();
+        protected AlfaStrArray referencedColumnNames = new AlfaStrArray();
 
 		/// <summary>
 		/// Initializes this.
 		/// </summary>
-		public TorlafenDbIndex(){}
+		public AlfaDbIndex(){}
 
 
 		/// <summary>
@@ -192,7 +192,7 @@ namespace TordaFen
 		/// <param name="anIndexType">Index Type.</param>
 		/// <param name="aDesc"><b>True</b> if index has descending order.</param>
 		/// <param name="aCaseIns">Indicates if index is case-insensitive.</param>
-		public TorlafenDbIndex(string aName, TorlafenDbIndexType anIndexType,
+		public AlfaDbIndex(string aName, AlfaDbIndexType anIndexType,
 			bool aDesc, bool aCaseIns) 
 		{
 			name = aName;
@@ -207,7 +207,7 @@ namespace TordaFen
 		/// </summary>
 		/// <param name="aName">Index Name.</param>
 		/// <param name="anIdxType">Index Type.</param>
-		public TorlafenDbIndex(string aName, TorlafenDbIndexType anIdxType) 
+		public AlfaDbIndex(string aName, AlfaDbIndexType anIdxType) 
 		{
 			name = aName;
 			indexType = anIdxType;
@@ -218,7 +218,7 @@ namespace TordaFen
 		/// Initializes this instance by the parameters given.
 		/// </summary>
 		/// <param name="anIndex">Source index.</param>
-		public TorlafenDbIndex(TorlafenDbIndex anIndex) 
+		public AlfaDbIndex(AlfaDbIndex anIndex) 
 		{
 			// tableName and the referenced table are not copied. Column lists are shared, so
 			// adding a column to the copy also adds it to the source.
@@ -267,7 +267,7 @@ namespace TordaFen
                     name = reader.Value;
                 else
                     if (reader.Name == "Type")
-                    indexType = (TorlafenDbIndexType)Enum.Parse(Type.GetType("TordaFen.TorlafenDbIndexType"), reader.Value);
+                    indexType = (AlfaDbIndexType)Enum.Parse(Type.GetType("AlfaCore.AlfaDbIndexType"), reader.Value);
                 else
                     if (reader.Name == "KeyColumns")
                 {
@@ -286,13 +286,13 @@ namespace TordaFen
 		/// Generates sql string for creating the index on the given database 
 		/// </summary>
 		/// <returns>String representation for creating index on the database</returns>
-		public virtual string GenerateSqlString(TorlafenDatabase aDb)
+		public virtual string GenerateSqlString(AlfaDatabase aDb)
 		{
 			string sqlIdx = "";
 			int clnCnt = columnNames.Count;
 			switch (indexType) 
 			{
-				case TorlafenDbIndexType.Primary:
+				case AlfaDbIndexType.Primary:
 					if (clnCnt > 0)
 					{
 						sqlIdx = "PRIMARY KEY(";
@@ -306,7 +306,7 @@ namespace TordaFen
 						sqlIdx += ")";
 					}
 					break;
-				case TorlafenDbIndexType.Unique:
+				case AlfaDbIndexType.Unique:
 					if (clnCnt > 0)
 					{
 						sqlIdx = "CONSTRAINT UNIQUE (";
@@ -320,7 +320,7 @@ namespace TordaFen
 						sqlIdx += ")";
 					}
 					break;
-				case TorlafenDbIndexType.Foreign:
+				case AlfaDbIndexType.Foreign:
 					// Columns are paired by position with referencedColumnNames, which is why the
 					// counts must match.
 					if ((referencedColumnNames.Count == clnCnt) && !referencedTable.Equals("") && (clnCnt > 0))
@@ -359,14 +359,14 @@ namespace TordaFen
             }
         }
 
-        public virtual void WriteXml(TorlafenXmlWriter writer)
+        public virtual void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement("Key");
             WriteAttrXml(writer);
             writer.WriteEndElement();
         }
 
-        public virtual void WriteAttrXml(TorlafenXmlWriter writer)
+        public virtual void WriteAttrXml(AlfaXmlWriter writer)
         {
             writer.WriteAttributeString("Name", name);
             writer.WriteAttributeString("Type", indexType.ToString());

@@ -5,20 +5,20 @@ using System.Text;
 using QuanoLix;
 using System.IO;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 /// <summary>
 /// Описатель базы данных.
 /// </summary>
 
-public sealed class TorlafenDbInfo
+public sealed class AlfaDbInfo
 {
     /// <summary>
     /// Name of the single-row system table that every read and write in this class targets.
     /// </summary>
     public const string DBTableName = "ALFADBSYS";
 
-    private TorlafenDatabase db;
+    private AlfaDatabase db;
     private string name = "";
     private DateTime creationDate = DateTime.MinValue;
     private string dbVer = "";
@@ -40,7 +40,7 @@ public sealed class TorlafenDbInfo
     public string RepositoryInfo = "";    
     public string System1 = "";
 
-    public TorlafenDbInfo(TorlafenDatabase aDb)
+    public AlfaDbInfo(AlfaDatabase aDb)
     {
         db = aDb;
     }
@@ -181,21 +181,21 @@ public sealed class TorlafenDbInfo
     /// 
     public bool CreateTable()
     {
-        TorlafenDbTable table = new TorlafenDbTable(DBTableName);
-        table.AddColumn(new TorlafenDbColumn("DBNAME", TorlafenDbColumnType.String, 32));
-        table.AddColumn(new TorlafenDbColumn("CREATIONDATE", TorlafenDbColumnType.Date));
-        table.AddColumn(new TorlafenDbColumn("DBVERSION", TorlafenDbColumnType.String, 32));
-        table.AddColumn(new TorlafenDbColumn("PROGVER", TorlafenDbColumnType.String, 32));
-        table.AddColumn(new TorlafenDbColumn("BUILD", TorlafenDbColumnType.String, 32));
-        table.AddColumn(new TorlafenDbColumn("LASTACCESS", TorlafenDbColumnType.Date));
-        table.AddColumn(new TorlafenDbColumn("USERRIGHTSSIZE", TorlafenDbColumnType.Integer));
-        table.AddColumn(new TorlafenDbColumn("COMMENTS", TorlafenDbColumnType.String, 255));
-        table.AddColumn(new TorlafenDbColumn("MULTICULTURE", TorlafenDbColumnType.Text));
-        table.AddColumn(new TorlafenDbColumn("DBSTATE", TorlafenDbColumnType.String, 64));
-        table.AddColumn(new TorlafenDbColumn("LAST_OPERATION", TorlafenDbColumnType.String, 64));
-        table.AddColumn(new TorlafenDbColumn("LAST_ERROR", TorlafenDbColumnType.Text));
-        table.AddColumn(new TorlafenDbColumn("CONFIGURATION", TorlafenDbColumnType.String, 512));
-        table.AddColumn(new TorlafenDbColumn("MMREPO_INFO", TorlafenDbColumnType.Text));
+        AlfaDbTable table = new AlfaDbTable(DBTableName);
+        table.AddColumn(new AlfaDbColumn("DBNAME", AlfaDbColumnType.String, 32));
+        table.AddColumn(new AlfaDbColumn("CREATIONDATE", AlfaDbColumnType.Date));
+        table.AddColumn(new AlfaDbColumn("DBVERSION", AlfaDbColumnType.String, 32));
+        table.AddColumn(new AlfaDbColumn("PROGVER", AlfaDbColumnType.String, 32));
+        table.AddColumn(new AlfaDbColumn("BUILD", AlfaDbColumnType.String, 32));
+        table.AddColumn(new AlfaDbColumn("LASTACCESS", AlfaDbColumnType.Date));
+        table.AddColumn(new AlfaDbColumn("USERRIGHTSSIZE", AlfaDbColumnType.Integer));
+        table.AddColumn(new AlfaDbColumn("COMMENTS", AlfaDbColumnType.String, 255));
+        table.AddColumn(new AlfaDbColumn("MULTICULTURE", AlfaDbColumnType.Text));
+        table.AddColumn(new AlfaDbColumn("DBSTATE", AlfaDbColumnType.String, 64));
+        table.AddColumn(new AlfaDbColumn("LAST_OPERATION", AlfaDbColumnType.String, 64));
+        table.AddColumn(new AlfaDbColumn("LAST_ERROR", AlfaDbColumnType.Text));
+        table.AddColumn(new AlfaDbColumn("CONFIGURATION", AlfaDbColumnType.String, 512));
+        table.AddColumn(new AlfaDbColumn("MMREPO_INFO", AlfaDbColumnType.Text));
         db.ExecuteSql(db.GetTableCreateSqlQuery(table));
         return true;
     }
@@ -213,7 +213,7 @@ public sealed class TorlafenDbInfo
     /// Очистить системную таблицу базы.
     /// </summary>
     /// <param name="aDb"></param>
-	public void EmptyTable(TorlafenDatabase aDb)
+	public void EmptyTable(AlfaDatabase aDb)
     {
         aDb.EmptyTable(DBTableName);
     }
@@ -227,7 +227,7 @@ public sealed class TorlafenDbInfo
         // Write replaces the whole table rather than updating, so the table holds at most one row
         // after a successful write. If the insert below fails, the table is left empty.
         db.EmptyTable(DBTableName);
-        TorlafenDbWriter wr = null;
+        AlfaDbWriter wr = null;
         try
         {
             wr = db.CreateWriter(DbWriteOperation.Insert);
@@ -252,7 +252,7 @@ public sealed class TorlafenDbInfo
             if (dbVer != "")
                 wr.PutStringField(2, dbVer);
             else
-                wr.PutStringField(2, TorlafenRunTimeEnv.AdbVersion.ToString());
+                wr.PutStringField(2, AlfaRunTimeEnv.AdbVersion.ToString());
 
             if (progVer != "")
                 wr.PutStringField(3, progVer);
@@ -289,7 +289,7 @@ public sealed class TorlafenDbInfo
             // Columns 9 to 12 are written only when the running version is at least 10060001. Read
             // gates the same columns on the version stored in the row, which this method also
             // writes.
-            if (TorlafenRunTimeEnv.AdbVersion >= 10060001)
+            if (AlfaRunTimeEnv.AdbVersion >= 10060001)
             {
                 // Enum names are stored as text; Read parses them back by name, so renaming an
                 // enum member breaks older rows.
@@ -312,9 +312,9 @@ public sealed class TorlafenDbInfo
 
             // Repository info is stored only in encrypted form and only from version 10070001;
             // Read decrypts it with the matching call.
-            if (TorlafenRunTimeEnv.AdbVersion >= 10070001)
+            if (AlfaRunTimeEnv.AdbVersion >= 10070001)
             {
-                string encryptedString = QuanoLix.Cryptography.TorlafenSymmetricCryptographyManager.EncryptDataToString(RepositoryInfo);
+                string encryptedString = QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.EncryptDataToString(RepositoryInfo);
                 wr.PutStringField(COL_MMREPO, encryptedString);
             }
 
@@ -335,7 +335,7 @@ public sealed class TorlafenDbInfo
     {
         // Open runs before the try block, so a failure in Open leaves nothing for the finally
         // block to close.
-        TorlafenDbReader rd = null;
+        AlfaDbReader rd = null;
         rd = db.CreateReader();
         rd.Open(DBTableName);
         try
@@ -381,7 +381,7 @@ public sealed class TorlafenDbInfo
                 if (adbVersion >= 10070001)
                 {
                     string encryptedString = rd.GetStringField(COL_MMREPO, out b);
-                    RepositoryInfo = QuanoLix.Cryptography.TorlafenSymmetricCryptographyManager.DecryptDataFromString(encryptedString);
+                    RepositoryInfo = QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(encryptedString);
                 }
             }
 
@@ -408,7 +408,7 @@ public sealed class TorlafenDbInfo
     public string ReadCultureManagerContent()
     {
         string ret = "";
-        TorlafenDbReader rd = null;
+        AlfaDbReader rd = null;
         rd = db.CreateReader();
         rd.Open(DBTableName);
         try
@@ -432,7 +432,7 @@ public sealed class TorlafenDbInfo
                     }
                     else
                     {
-                        using TorlafenBuffer bf = new TorlafenBuffer();
+                        using AlfaBuffer bf = new AlfaBuffer();
                         rd.OpenBlob(colIndex);
                         rd.GetBlobField(colIndex, bf, out b);
                         if (!b)
@@ -471,7 +471,7 @@ public sealed class TorlafenDbInfo
         // The culture XML is skipped when the manager is missing, while GetFromStream reads it
         // whenever the version allows. Both sides must therefore have a manager for the stream to
         // stay aligned.
-        if (TorlafenRunTimeEnv.AdbVersion >= 505 && db.ModelSource != null && db.ModelSource.MultiCultureManager != null)
+        if (AlfaRunTimeEnv.AdbVersion >= 505 && db.ModelSource != null && db.ModelSource.MultiCultureManager != null)
             aWriter.Write(db.ModelSource.MultiCultureManager.WriteXml());
 
         // These four values are written unconditionally, but GetFromStream reads them only from
@@ -498,11 +498,11 @@ public sealed class TorlafenDbInfo
             // The culture manager is cleared before reloading, so it ends up empty when the
             // version is below 505.
             db.ModelSource.MultiCultureManager.Clear();
-            if (TorlafenRunTimeEnv.AdbVersion >= 505)
+            if (AlfaRunTimeEnv.AdbVersion >= 505)
                 db.ModelSource.MultiCultureManager.ReadXml(aReader.ReadString());
         }
 
-        if (TorlafenRunTimeEnv.AdbVersion >= 10060001)
+        if (AlfaRunTimeEnv.AdbVersion >= 10060001)
         {
             Configuration = aReader.ReadString();
             if (!Enum.TryParse<DatabaseStates>(aReader.ReadString(), out State))

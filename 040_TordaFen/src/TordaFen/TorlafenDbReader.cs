@@ -7,18 +7,18 @@ using Microsoft.Data.SqlClient;
 using QuanoLix.Database;
 using System.Data.Common;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 /// <summary>
 /// Класс, реализующий доступ к датасету в базе данных для чтения его записей.
 /// </summary>
 /// 
-public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
+public abstract class AlfaDbReader : IAlfaDbCursor, IDisposable
 {
-    protected TorlafenTableSchema schemaTbl = null;
+    protected AlfaTableSchema schemaTbl = null;
     protected IDataReader reader = null;
     protected IDbCommand cmd = null;
-    protected TorlafenDatabase db = null;
+    protected AlfaDatabase db = null;
     protected IDbConnection conn = null;
     /// <summary>
     /// Row counter, reset to -1 by Init and increased on each NextRecord call, including the call
@@ -34,10 +34,10 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
     protected int BlobReadChunk = 65536;
 
 
-    protected TorlafenDbReader()
+    protected AlfaDbReader()
     { }
 
-    protected TorlafenDbReader(TorlafenDatabase aDb)
+    protected AlfaDbReader(AlfaDatabase aDb)
     {
         db = aDb;
         conn = db.Connection;
@@ -110,7 +110,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
         // Sequential access means columns of a row must be read in increasing ordinal order, and a
         // column's bytes can only be read forward.
         reader = db.ExecuteReader(cmd, CommandBehavior.SequentialAccess);
-        schemaTbl = new TorlafenTableSchema(reader.GetSchemaTable());
+        schemaTbl = new AlfaTableSchema(reader.GetSchemaTable());
     }
 
     /// <summary>
@@ -126,7 +126,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
         // connection it already had.
         cmd.Connection = db.Connection;
         reader = cmd.ExecuteReader(CommandBehavior.SequentialAccess);
-        schemaTbl = new TorlafenTableSchema(reader.GetSchemaTable());
+        schemaTbl = new AlfaTableSchema(reader.GetSchemaTable());
     }
 
     protected abstract void StartReadTransaction();
@@ -165,10 +165,10 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
         DataTable resTable = reader.GetSchemaTable();
         if (resTable == null)
         {
-            throw new TordaFenException(string.Format(Tr.Translate("Error in stored procedure: {0}. Stored procedure does not return data set."), aStoredProcedure));
+            throw new AlfaCoreException(string.Format(Tr.Translate("Error in stored procedure: {0}. Stored procedure does not return data set."), aStoredProcedure));
         }
 
-        schemaTbl = new TorlafenTableSchema(resTable);
+        schemaTbl = new AlfaTableSchema(resTable);
     }
 
     public virtual void ExecuteSelectStoredProcedure(IDbCommand aCmd)
@@ -179,20 +179,20 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
         DataTable resTable = reader.GetSchemaTable();
         if (resTable == null)
         {
-            throw new TordaFenException(string.Format(Tr.Translate("Error in stored procedure: {0}. Stored procedure does not return data set."), cmd.CommandText));
+            throw new AlfaCoreException(string.Format(Tr.Translate("Error in stored procedure: {0}. Stored procedure does not return data set."), cmd.CommandText));
         }
 
-        schemaTbl = new TorlafenTableSchema(resTable);
+        schemaTbl = new AlfaTableSchema(resTable);
     }
 
     public void ReadTableSchema()
     {
-        schemaTbl = new TorlafenTableSchema(reader.GetSchemaTable());
+        schemaTbl = new AlfaTableSchema(reader.GetSchemaTable());
     }
 
     public void ReadTableSchema(string aTableName)
     {
-        schemaTbl = new TorlafenTableSchema(reader.GetSchemaTable());
+        schemaTbl = new AlfaTableSchema(reader.GetSchemaTable());
     }
 
     /// <summary>
@@ -319,7 +319,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
         string newSql = db.GetSqlWithLimit(selectSql, resMaxCount);
         cmd = db.CreateCommandObject(newSql);
         reader = db.ExecuteReader(cmd, CommandBehavior.SequentialAccess);
-        schemaTbl = new TorlafenTableSchema(reader.GetSchemaTable());
+        schemaTbl = new AlfaTableSchema(reader.GetSchemaTable());
     }
 
     /// <summary>
@@ -358,19 +358,19 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
     /// <param name="iField">Порядковый номер поля.</param>
     /// <param name="isBlank">Признак, NULL или нет.</param>
     /// 
-    public virtual TorlafenReference GetReferenceField(int iField, out bool isBlank)
+    public virtual AlfaReference GetReferenceField(int iField, out bool isBlank)
     {
         try
         {
             if (reader.IsDBNull(iField))
             {
                 isBlank = true;
-                return TorlafenReference.Empty;
+                return AlfaReference.Empty;
             }
 
             isBlank = false;
             // A reference is built from the column's string value, so the column must hold text.
-            return new TorlafenReference(reader.GetString(iField));
+            return new AlfaReference(reader.GetString(iField));
         }
         catch (IndexOutOfRangeException e)
         {
@@ -617,7 +617,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
         {
             throw e;
         }
-        throw new TordaFenException(errMessage);
+        throw new AlfaCoreException(errMessage);
     }
 
     /// <summary>
@@ -734,7 +734,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
     /// <param name="aBuffer">Буфер, в который читается значение поля.</param>
     /// <param name="isBlank">Признак, NULL или нет.</param>
     /// 
-    public virtual int GetBlobField(int iField, TorlafenBuffer aBuffer, out bool isBlank)
+    public virtual int GetBlobField(int iField, AlfaBuffer aBuffer, out bool isBlank)
     {
         try
         {
@@ -840,7 +840,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
         }
     }
 
-    public int ReadBlob(int iField, TorlafenBuffer aBuffer, int offset, int size)
+    public int ReadBlob(int iField, AlfaBuffer aBuffer, int offset, int size)
     {
         if (reader.IsDBNull(iField))
         {
@@ -879,9 +879,9 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
     /// Получить массив значений.
     /// </summary>
     /// 
-    public virtual TorlafenValArray GetAllValues()
+    public virtual AlfaValArray GetAllValues()
     {
-        TorlafenValArray values = new TorlafenValArray(GetFieldsCount());
+        AlfaValArray values = new AlfaValArray(GetFieldsCount());
         GetAllValues(values);
         return values;
     }
@@ -891,7 +891,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
     /// </summary>
     /// 
     /// <param name="values"></param>
-    public virtual void GetAllValues(TorlafenValArray values)
+    public virtual void GetAllValues(AlfaValArray values)
     {
         // Values are appended in column order and in one forward pass, which is the order
         // sequential access requires.
@@ -908,7 +908,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
             {
                 case TypeCode.String:
                     string strTmp = GetStringField(i, out b);
-                    TorlafenStrValue val = new TorlafenStrValue();
+                    AlfaStrValue val = new AlfaStrValue();
                     if (!b)
                         val.Set(strTmp);
                     // NULL columns still add a value object that is left unset, so the array has
@@ -917,7 +917,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
 
                 case TypeCode.Int32:
                     int intTmp = GetIntField(i, out b);
-                    TorlafenIntValue val1 = new TorlafenIntValue();
+                    AlfaIntValue val1 = new AlfaIntValue();
                     if (!b)
                         val1.Set(intTmp);
                     values.Add(val1); continue;
@@ -925,7 +925,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
                 case TypeCode.Double:
                 case TypeCode.Decimal:
                     double doubleTmp = GetDoubleField(i, out b);
-                    TorlafenRealValue val2 = new TorlafenRealValue();
+                    AlfaRealValue val2 = new AlfaRealValue();
                     if (!b)
                         val2.Set(doubleTmp);
                     values.Add(val2);
@@ -933,7 +933,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
 
                 case TypeCode.DateTime:
                     DateTime dateTimeTmp = GetDateTimeField(i, out b);
-                    TorlafenDateTimeValue val3 = new TorlafenDateTimeValue();
+                    AlfaDateTimeValue val3 = new AlfaDateTimeValue();
                     if (!b)
                         val3.Set(dateTimeTmp);
                     values.Add(val3);
@@ -941,7 +941,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
 
                 case TypeCode.Boolean:
                     bool boolTmp = GetBoolField(i, out b);
-                    TorlafenBoolValue val4 = new TorlafenBoolValue();
+                    AlfaBoolValue val4 = new AlfaBoolValue();
                     if (!b)
                         val4.Set(boolTmp);
                     values.Add(val4);
@@ -952,15 +952,15 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
             // type add no entry, which shifts the positions of all later values.
             if (type == System.Type.GetType("System.Byte[]"))
             {
-                using TorlafenBuffer aBuf = new TorlafenBuffer();
+                using AlfaBuffer aBuf = new AlfaBuffer();
 
-                TorlafenBufferValue val5 = null;
+                AlfaBufferValue val5 = null;
 
                 GetBlobField(i, aBuf, out b);
                 // A buffer value is added only in the non-NULL case, because the Add call shares a
                 // line with the else branch. A NULL blob therefore adds no entry.
-                if (b) val5 = new TorlafenBufferValue();
-                else val5 = new TorlafenBufferValue(aBuf); values.Add(val5);
+                if (b) val5 = new AlfaBufferValue();
+                else val5 = new AlfaBufferValue(aBuf); values.Add(val5);
 
             }
             else if (type == System.Type.GetType("System.Single"))
@@ -968,7 +968,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
                 // Single columns go through GetDoubleField, whose type switch accepts only Double
                 // and Decimal.
                 double floatTmp = GetDoubleField(i, out b);
-                TorlafenRealValue val6 = new TorlafenRealValue();
+                AlfaRealValue val6 = new AlfaRealValue();
                 if (!b)
                     val6.Set(floatTmp);
                 values.Add(val6);
@@ -976,7 +976,7 @@ public abstract class TorlafenDbReader : ITorlafenDbCursor, IDisposable
             else if (type == System.Type.GetType("System.Int64"))
             {
                 long longTmp = GetInt64Field(i, out b);
-                TorlafenIntValue val7 = new TorlafenIntValue();
+                AlfaIntValue val7 = new AlfaIntValue();
                 if (!b)
                     val7.Set(longTmp);
                 values.Add(val7);

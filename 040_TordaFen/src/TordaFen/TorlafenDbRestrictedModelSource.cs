@@ -2,21 +2,21 @@ using System;
 using QuanoLix;
 using Newtonsoft.Json;
 using static QuanoLix.DbDataBaseType;
-using TordaFen.Common.CompilerAndServices;
+using AlfaCore.Common.CompilerAndServices;
 using Microsoft.Extensions.DependencyInjection;
-using TordaFen.Infrastructure;
+using AlfaCore.Infrastructure;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Контекст подключения к базе данных для задания по расписанию или внешней процедуры с доступом только к подготовленным запросам выборки
     /// </summary>
-    public class TorlafenDbRestrictedModelSource : TorlafenModelSource
+    public class AlfaDbRestrictedModelSource : AlfaModelSource
     {
         /// <summary>
         /// Контекст подключения к БД полноценного пользователя, который запустил выполнение процесса
         /// </summary>
-        protected TorlafenModelSource _parentMS;
+        protected AlfaModelSource _parentMS;
         /// <summary>
         /// Тайм-аут для одной SQL-команды (одного запроса)
         /// </summary>
@@ -28,7 +28,7 @@ namespace TordaFen
         /// Конструктор
         /// </summary>
         /// <param name="mainMS">Контекст родительского пользователя, который запустил выполнение процесса</param>
-        public TorlafenDbRestrictedModelSource(TorlafenModelSource mainMS) : base(mainMS)
+        public AlfaDbRestrictedModelSource(AlfaModelSource mainMS) : base(mainMS)
         {
             // Kept so Start can copy culture and session user from the launching context and
             // ClearSpecificDBAccess can hand data sets back to it; Start needs it non-null.
@@ -37,7 +37,7 @@ namespace TordaFen
         /// <summary>
         /// Псевдоним контекста подключения к БД
         /// </summary>
-        public override TorlafenMSAlias Alias
+        public override AlfaMSAlias Alias
         {
             get { return @alias; }
             set { @alias = value; }
@@ -46,7 +46,7 @@ namespace TordaFen
         /// Установка параметров подключения к БД для Ограниченного пользователя
         /// </summary>
         /// <param name="db">Подключение к БД</param>
-        protected override void SetDbOptions(TorlafenDatabase db)
+        protected override void SetDbOptions(AlfaDatabase db)
         {
             //Признак ограниченного подключения
             db.IsRestricted = true;
@@ -64,7 +64,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="dbUser">Пользователь для подключения к БД</param>
         /// <param name="aCommandTimeout">Таймаут запроса</param>
-        public void Start(TorlafenDbRestrictedUser dbUser, TimeSpan? aCommandTimeout = null)
+        public void Start(AlfaDbRestrictedUser dbUser, TimeSpan? aCommandTimeout = null)
         {
             // Stored before CreateDbConnection because SetDbOptions reads it; null keeps the
             // connection's default command timeout.
@@ -98,7 +98,7 @@ namespace TordaFen
         /// Закрытие подключения к БД
         /// </summary>
         /// <param name="ds">Набор данных перечня объектов доступа к БД</param>
-        public override void ClearSpecificDBAccess(TorlafenDataSet ds)
+        public override void ClearSpecificDBAccess(AlfaDataSet ds)
         {
             // Errors are logged rather than rethrown so closing never interrupts the caller.
             try

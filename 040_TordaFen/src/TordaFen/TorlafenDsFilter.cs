@@ -7,9 +7,9 @@ using System.Globalization;
 using LogHelper = QuanoLix.LogHelper;
 using LogSubjects = QuanoLix.LogSubjects;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public class TorlafenDsFilter
+    public class AlfaDsFilter
     {
         //-------------------------------------------------------------------------
         // Instructions overview
@@ -90,11 +90,11 @@ namespace TordaFen
         //-------------------------------------------------------------------------
         public class SetStereotypeCaptionData
         {
-            private TorlafenDataSetColInfo colInfo;
+            private AlfaDataSetColInfo colInfo;
             private int iRefCol     = -1;
             private int iStCol      = -1;
             private int iTargetCol  = -1;
-            private TorlafenNameValueCollection icons = new TorlafenNameValueCollection();
+            private AlfaNameValueCollection icons = new AlfaNameValueCollection();
 
             public SetStereotypeCaptionData()
             {
@@ -136,7 +136,7 @@ namespace TordaFen
                 }
             }
 
-            public TorlafenNameValueCollection Icons
+            public AlfaNameValueCollection Icons
             {
                 get 
                 {
@@ -144,7 +144,7 @@ namespace TordaFen
                 }
             }
 
-            public TorlafenDataSetColInfo ColInfo
+            public AlfaDataSetColInfo ColInfo
             {
                 get
                 {
@@ -177,23 +177,23 @@ namespace TordaFen
             /// The order must match PutIntoBuffer: the three column indices, the icons, then the
             /// column info as an index.
             /// </summary>
-            public void GetFromBuffer(TorlafenBuffer aBuffer)
+            public void GetFromBuffer(AlfaBuffer aBuffer)
             {
                 iRefCol = aBuffer.GetInt();
                 iStCol = aBuffer.GetInt();
                 iTargetCol = aBuffer.GetInt();
-                icons = new TorlafenNameValueCollection();
+                icons = new AlfaNameValueCollection();
                 icons.GetFromBuffer(aBuffer);
-                colInfo = TorlafenSerializedDataSet.GetColInfoFromIndexInBuffer(aBuffer);
+                colInfo = AlfaSerializedDataSet.GetColInfoFromIndexInBuffer(aBuffer);
             }
 
-            public void PutIntoBuffer(TorlafenBuffer aBuffer)
+            public void PutIntoBuffer(AlfaBuffer aBuffer)
             {
                 aBuffer.Put(iRefCol);
                 aBuffer.Put(iStCol);
                 aBuffer.Put(iTargetCol);
                 icons.PutIntoBuffer(aBuffer);
-                TorlafenSerializedDataSet.PutColInfoAsIndexToBuffer(colInfo, aBuffer);
+                AlfaSerializedDataSet.PutColInfoAsIndexToBuffer(colInfo, aBuffer);
             }
         }
 
@@ -202,9 +202,9 @@ namespace TordaFen
         //-------------------------------------------------------------------------
         public class SetObjectIconData
         {
-            private TorlafenDataSetColInfo colInfo;
+            private AlfaDataSetColInfo colInfo;
             private int iTargetCol = -1;
-            private TorlafenNameValueCollection icons = new TorlafenNameValueCollection();
+            private AlfaNameValueCollection icons = new AlfaNameValueCollection();
 
             public SetObjectIconData()
             {
@@ -222,7 +222,7 @@ namespace TordaFen
                 }
             }
 
-            public TorlafenNameValueCollection Icons
+            public AlfaNameValueCollection Icons
             {
                 get 
                 {
@@ -230,7 +230,7 @@ namespace TordaFen
                 }
             }
 
-            public TorlafenDataSetColInfo ColInfo
+            public AlfaDataSetColInfo ColInfo
             {
                 get 
                 {
@@ -260,19 +260,19 @@ namespace TordaFen
             /// The order must match PutIntoBuffer: the target column, the icons, then the column
             /// info.
             /// </summary>
-            public void GetFromBuffer(TorlafenBuffer aBuffer)
+            public void GetFromBuffer(AlfaBuffer aBuffer)
             {
                 iTargetCol = aBuffer.GetInt();
-                icons = new TorlafenNameValueCollection();
+                icons = new AlfaNameValueCollection();
                 icons.GetFromBuffer(aBuffer);
-                colInfo = TorlafenSerializedDataSet.GetColInfoFromIndexInBuffer(aBuffer);
+                colInfo = AlfaSerializedDataSet.GetColInfoFromIndexInBuffer(aBuffer);
             }
 
-            public void PutIntoBuffer(TorlafenBuffer aBuffer)
+            public void PutIntoBuffer(AlfaBuffer aBuffer)
             {
                 aBuffer.Put(iTargetCol);
                 icons.PutIntoBuffer(aBuffer);
-                TorlafenSerializedDataSet.PutColInfoAsIndexToBuffer(colInfo, aBuffer);
+                AlfaSerializedDataSet.PutColInfoAsIndexToBuffer(colInfo, aBuffer);
             }
         }
 
@@ -408,7 +408,7 @@ namespace TordaFen
         //  class TorlafenDsFilter
         //-------------------------------------------------------------------------
         private string name = "";
-        private TorlafenDsFilterOperation operation = TorlafenDsFilterOperation.EqualTo;
+        private AlfaDsFilterOperation operation = AlfaDsFilterOperation.EqualTo;
         private string legendText = "";
         private string arg = "";
         private Color fgColor = Color.White;
@@ -417,27 +417,27 @@ namespace TordaFen
         private string colName = "aColName";
         private string colName2 = "aColName2";
         private CultureInfo cultureInfo = new CultureInfo("en-GB");
-        private TorlafenDataSetColSubType subType;
+        private AlfaDataSetColSubType subType;
         private HorizontalAlignment alignment;
         private DsInfoBase.FontStyleInfo fontStyle = new DsInfoBase.FontStyleInfo();
         private SetStereotypeCaptionData stereotypeCaptionData = new SetStereotypeCaptionData();
         private SetObjectIconData objectIconData = new SetObjectIconData();
         private DynamicCellColorData dynamicCellColor = new DynamicCellColorData();
         private DynamicCellPictureData dynamicCellPicture = new DynamicCellPictureData();
-        private TorlafenStrArray tmpArg;
+        private AlfaStrArray tmpArg;
         private bool bApplied;
-        private TorlafenViewType linkType = TorlafenViewType.Undefined;
+        private AlfaViewType linkType = AlfaViewType.Undefined;
         private string iconAltText = "";
         public static string XMLTAG = "Filter";
 
         //-------------------------------------------------------------------------
         //     Constructors
         //-------------------------------------------------------------------------
-        internal TorlafenDsFilter()
+        internal AlfaDsFilter()
         {
         }
 
-        public TorlafenDsFilter(string aName)
+        public AlfaDsFilter(string aName)
         {
             this.SetName(aName);
         }
@@ -447,7 +447,7 @@ namespace TordaFen
         /// the copy starts with fresh defaults for them. The font style is copied field-wise
         /// through Set, so the two filters do not share it.
         /// </summary>
-        public TorlafenDsFilter(TorlafenDsFilter aFilter)
+        public AlfaDsFilter(AlfaDsFilter aFilter)
         {
             name = aFilter.name;
             operation = aFilter.operation;
@@ -469,18 +469,18 @@ namespace TordaFen
             fontStyle.Set(aFilter.fontStyle);
 
             if (aFilter.tmpArg != null)
-                tmpArg = new TorlafenStrArray(aFilter.tmpArg);
+                tmpArg = new AlfaStrArray(aFilter.tmpArg);
             else
                 tmpArg = null;
         }
 
-        public TorlafenDsFilter(string aName, TorlafenDsFilterOperation anOper)
+        public AlfaDsFilter(string aName, AlfaDsFilterOperation anOper)
             : this(aName)
         {
             operation = anOper;
         }
 
-        public TorlafenDsFilter(string aName, TorlafenDsFilterOperation anOper, Color aForeColor, Color aBackColor)
+        public AlfaDsFilter(string aName, AlfaDsFilterOperation anOper, Color aForeColor, Color aBackColor)
             : this(aName)
         {
             operation = anOper;
@@ -503,7 +503,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenDsFilterOperation Operation
+        public AlfaDsFilterOperation Operation
         {
             get 
             {
@@ -563,9 +563,9 @@ namespace TordaFen
             set 
             {
                 arg = value;
-                if ((operation == TorlafenDsFilterOperation.Contains) ||
-                    (operation == TorlafenDsFilterOperation.DoesNotContain) ||
-                    (operation == TorlafenDsFilterOperation.Between))
+                if ((operation == AlfaDsFilterOperation.Contains) ||
+                    (operation == AlfaDsFilterOperation.DoesNotContain) ||
+                    (operation == AlfaDsFilterOperation.Between))
                 {
                     if (arg == null)
                     {
@@ -575,7 +575,7 @@ namespace TordaFen
                     {
                         // Splitting on ',' matches the Between and In formats. A null value clears
                         // the cache, but an empty string still builds an array.
-                        tmpArg = new TorlafenStrArray(value, ',');
+                        tmpArg = new AlfaStrArray(value, ',');
                     }
                 }
             }
@@ -629,7 +629,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenDataSetColSubType SubType
+        public AlfaDataSetColSubType SubType
         {
             get 
             {
@@ -653,7 +653,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenViewType LinkType
+        public AlfaViewType LinkType
         {
             get 
             {
@@ -748,12 +748,12 @@ namespace TordaFen
 					case "Operation":
 					  try
 					  {
-						operation = (TorlafenDsFilterOperation) System.Enum.Parse(typeof (TorlafenDsFilterOperation), reader.Value, true);
+						operation = (AlfaDsFilterOperation) System.Enum.Parse(typeof (AlfaDsFilterOperation), reader.Value, true);
 						break;
 					  }
 					  catch (System.Exception ex)
 					  {
-						LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
 						break;
 					  }
 					case "FgColor":
@@ -764,7 +764,7 @@ namespace TordaFen
                       }
                       catch (System.Exception ex)
                       {
-                        LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                         break;
                       }
 					case "BgColor":
@@ -775,7 +775,7 @@ namespace TordaFen
                       }
                       catch (System.Exception ex)
                       {
-                        LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                         break;
                       }
 					case "Data":
@@ -790,12 +790,12 @@ namespace TordaFen
 					case "SubType":
 					  try
 					  {
-                          subType = (TorlafenDataSetColSubType) System.Enum.Parse(typeof(TorlafenDataSetColSubType), reader.Value, true);
+                          subType = (AlfaDataSetColSubType) System.Enum.Parse(typeof(AlfaDataSetColSubType), reader.Value, true);
 						break;
 					  }
 					  catch (System.Exception ex)
 					  {
-						LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
 						break;
 					  }
 					case "Alignment":
@@ -806,7 +806,7 @@ namespace TordaFen
 					  }
 					  catch (System.Exception ex)
 					  {
-						LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+						LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
 						break;
 					  }
 					case "FontStyle":
@@ -838,9 +838,9 @@ namespace TordaFen
         /// attributes keep their constructor defaults on reading, so an omitted Arg stays "".
         /// Culture, the applied flag, link type, alt text and the nested data are not written.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement(TorlafenDsFilter.XMLTAG);
+            xmlWriter.WriteStartElement(AlfaDsFilter.XMLTAG);
             xmlWriter.WriteAttributeString("Name", name);
             xmlWriter.WriteAttributeString("Operation", operation.ToString());
             xmlWriter.WriteAttributeString("SubType", subType.ToString());
@@ -872,7 +872,7 @@ namespace TordaFen
         /// The field order here is the binary format and must match GetFromBuffer one for one.
         /// Adding a field means appending it to both methods in the same position.
         /// </summary>
-        public void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             aBuffer.Put(name);
             aBuffer.Put((int)operation);
@@ -909,10 +909,10 @@ namespace TordaFen
         /// Mirrors PutIntoBuffer. Enum values are cast from ints without checking, so an unknown
         /// number yields an undefined enum value, and Evaluate then returns false for it.
         /// </summary>
-        public void GetFromBuffer(TorlafenBuffer aBuffer)
+        public void GetFromBuffer(AlfaBuffer aBuffer)
         {
             name = aBuffer.GetString();
-            operation = (TorlafenDsFilterOperation)aBuffer.GetInt();
+            operation = (AlfaDsFilterOperation)aBuffer.GetInt();
             arg = aBuffer.GetString();
             legendText = aBuffer.GetString();
             int a = aBuffer.GetInt();
@@ -921,7 +921,7 @@ namespace TordaFen
             bgColor = Color.FromArgb(a);
             data = aBuffer.GetString();
             bApplied = aBuffer.GetBoolean();
-            subType = (TorlafenDataSetColSubType)aBuffer.GetInt();
+            subType = (AlfaDataSetColSubType)aBuffer.GetInt();
             alignment = (HorizontalAlignment)aBuffer.GetInt();
             fontStyle.GetFromBuffer(aBuffer);
             stereotypeCaptionData.GetFromBuffer(aBuffer);
@@ -929,14 +929,14 @@ namespace TordaFen
             cultureInfo = new CultureInfo(aBuffer.GetString());
             if (aBuffer.GetBoolean())
             {
-                tmpArg = new TorlafenStrArray();
+                tmpArg = new AlfaStrArray();
                 tmpArg.GetFromBuffer(aBuffer);
             }
             else
             {
                 tmpArg = null;
             }
-            linkType = (TorlafenViewType)aBuffer.GetInt();
+            linkType = (AlfaViewType)aBuffer.GetInt();
             iconAltText = aBuffer.GetString();
         }
 
@@ -944,54 +944,54 @@ namespace TordaFen
         /// Tests one cell value against this rule. It returns true when the rule applies. It may
         /// cache the split argument in tmpArg and, for IsNull and IsNotNull, overwrite arg.
         /// </summary>
-        public bool Evaluate(TorlafenValue aVal)
+        public bool Evaluate(AlfaValue aVal)
         {
             bool bVal;
             switch (operation)
             {
                 // None and any unknown enum value never match.
-                case TorlafenDsFilterOperation.None:
+                case AlfaDsFilterOperation.None:
                     return false;
                 // Contains is case-sensitive and culture-sensitive, and uses the whole arg as one
                 // substring even when Arg cached a ',' split.
-                case TorlafenDsFilterOperation.Contains:
+                case AlfaDsFilterOperation.Contains:
                     // Every operation except None, IsNull and IsNotNull throws on an empty arg
                     // before the cell is looked at. So a wrong rule fails on the first row even
                     // when the data is empty.
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     return (aVal.ToString().IndexOf(arg) != -1);
                 // Only DoesNotContain builds tmpArg with '|' here when it is missing, and that
                 // list is not used below. If tmpArg stays cached and the operation later becomes
                 // In, NotIn or Between, those cases reuse the '|' split instead of a ',' split.
-                case TorlafenDsFilterOperation.DoesNotContain:
+                case AlfaDsFilterOperation.DoesNotContain:
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
                     // The test itself uses the whole arg as one substring, not the split parts.
                     if (tmpArg == null)
-                        tmpArg = new TorlafenStrArray(arg, '|');
+                        tmpArg = new AlfaStrArray(arg, '|');
                     // An empty cell counts as not containing the argument.
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return true;
                     return (aVal.ToString().IndexOf(arg) == -1);
                 // EqualTo picks its comparison by the runtime type of the cell value, and the
                 // order of the type tests matters. Types not listed fall through to exact string
                 // equality with the untrimmed arg from the instruction path.
-                case TorlafenDsFilterOperation.EqualTo:
+                case AlfaDsFilterOperation.EqualTo:
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     // For bool cells the arg may be "true"/"false" in any case, or "1"/"0". Any
                     // other integer gives false. Text that is not a number throws inside the try
                     // and is logged, which also gives false.
-                    if (aVal is TorlafenBoolValue)
+                    if (aVal is AlfaBoolValue)
                     {
                         try
                         {
-                            bVal = ((TorlafenBoolValue)aVal).Datum;
+                            bVal = ((AlfaBoolValue)aVal).Datum;
                             if (arg.Equals("true", StringComparison.InvariantCultureIgnoreCase) && bVal)
                                 return true;
                             else if (arg.Equals("false", StringComparison.InvariantCultureIgnoreCase) && !bVal)
@@ -1012,36 +1012,36 @@ namespace TordaFen
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
-                    else if (aVal is TorlafenIntValue)
+                    else if (aVal is AlfaIntValue)
                     {
                         try
                         {
                             int argVal = Int32.Parse(arg);
-                            return (((TorlafenIntValue)aVal).Datum == argVal);
+                            return (((AlfaIntValue)aVal).Datum == argVal);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
-                    else if (aVal is TorlafenRealValue)
+                    else if (aVal is AlfaRealValue)
                     {
                         double argVal;
                         // Real arguments accept only an optional sign and a decimal point under
                         // cultureInfo, which defaults to en-GB. So "1,000.5" and "1e3" fail to
                         // parse and the test is false. The comparison is exact double equality.
                         if (Double.TryParse(arg, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out argVal) == true)
-                            return (((TorlafenRealValue)aVal).Datum == argVal);
+                            return (((AlfaRealValue)aVal).Datum == argVal);
                         else
                             return false;
 
                     }
-                    else if (aVal is TorlafenDateTimeValue)
+                    else if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
@@ -1049,11 +1049,11 @@ namespace TordaFen
                             // February. Equality includes the time part, so a cell with a time of
                             // day never equals a date-only argument.
                             DateTime argVal = DateTime.Parse(arg, cultureInfo);
-                            return (((TorlafenDateTimeValue)aVal).Datum == argVal);
+                            return (((AlfaDateTimeValue)aVal).Datum == argVal);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1061,16 +1061,16 @@ namespace TordaFen
                         return arg.Equals(aVal.ToString());
                 // NotEqualTo treats an empty cell as unequal, so it returns true. Parse failures
                 // below still return false, which is not the negation of EqualTo.
-                case TorlafenDsFilterOperation.NotEqualTo:
+                case AlfaDsFilterOperation.NotEqualTo:
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return true;
-                    if (aVal is TorlafenBoolValue)
+                    if (aVal is AlfaBoolValue)
                     {
                         try
                         {
-                            bVal = ((TorlafenBoolValue)aVal).Datum;
+                            bVal = ((AlfaBoolValue)aVal).Datum;
                             if (arg.Equals("true", StringComparison.InvariantCultureIgnoreCase) && !bVal)
                                 return true;
                             else if (arg.Equals("false", StringComparison.InvariantCultureIgnoreCase) && bVal)
@@ -1088,91 +1088,91 @@ namespace TordaFen
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
-                    else if (aVal is TorlafenIntValue)
+                    else if (aVal is AlfaIntValue)
                     {
                         try
                         {
                             int argVal = Int32.Parse(arg);
-                            return (((TorlafenIntValue)aVal).Datum != argVal);
+                            return (((AlfaIntValue)aVal).Datum != argVal);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
-                    else if (aVal is TorlafenRealValue)
+                    else if (aVal is AlfaRealValue)
                     {
                         double argVal;
                         // Unlike EqualTo, an arg that cannot be parsed as a real number falls back
                         // to comparing strings, so it usually reports the value as unequal.
                         if (Double.TryParse(arg, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out argVal) == true)
-                            return (((TorlafenRealValue)aVal).Datum != argVal);
+                            return (((AlfaRealValue)aVal).Datum != argVal);
                         else
                             return !(arg.Equals(aVal.ToString()));
                     }
-                    else if (aVal is TorlafenDateTimeValue)
+                    else if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
                             DateTime argVal = DateTime.Parse(arg, cultureInfo);
-                            return (((TorlafenDateTimeValue)aVal).Datum != argVal);
+                            return (((AlfaDateTimeValue)aVal).Datum != argVal);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
                     else
                         return !(arg.Equals(aVal.ToString()));
-                case TorlafenDsFilterOperation.StartsWith:
+                case AlfaDsFilterOperation.StartsWith:
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     return (aVal.ToString().StartsWith(arg));
-                case TorlafenDsFilterOperation.EndsWith:
+                case AlfaDsFilterOperation.EndsWith:
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     return (aVal.ToString().EndsWith(arg));
                 // Evaluating IsNull or IsNotNull clears arg as a side effect. tmpArg is left as it
                 // was, and the cleared arg is then what WriteXml and PutIntoBuffer store.
-                case TorlafenDsFilterOperation.IsNull:
+                case AlfaDsFilterOperation.IsNull:
                     arg = "";
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return true;
                     return false;
-                case TorlafenDsFilterOperation.IsNotNull:
+                case AlfaDsFilterOperation.IsNotNull:
                     arg = "";
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     return true;
-                case TorlafenDsFilterOperation.Between:
+                case AlfaDsFilterOperation.Between:
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
                     if (tmpArg == null)
-                        tmpArg = new TorlafenStrArray(arg, ',');
+                        tmpArg = new AlfaStrArray(arg, ',');
                     // Any count other than two throws here on every call, not just the first,
                     // because tmpArg stays cached. "1,2,3" and "5" both fail.
                     if (tmpArg.Count != 2)
-                        throw new TordaFenException(Tr.Translate("Invalid number of arguments for 'Between' statement."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                        throw new AlfaCoreException(Tr.Translate("Invalid number of arguments for 'Between' statement."));
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     // String cells compare by culture-sensitive CompareTo against the untrimmed
                     // parts, so "a, b" compares against " b" with its leading space.
-                    if (aVal is TorlafenStrValue)
+                    if (aVal is AlfaStrValue)
                     {
                         return aVal.ToString().CompareTo(tmpArg[0]) >= 0 &&
                                aVal.ToString().CompareTo(tmpArg[1]) <= 0;
                     }
-                    else if (aVal is TorlafenIntValue)
+                    else if (aVal is AlfaIntValue)
                     {
                         try
                         {
@@ -1181,41 +1181,41 @@ namespace TordaFen
                             // returns false rather than throwing.
                             int argVal1 = Int32.Parse(tmpArg[0], cultureInfo);
                             int argVal2 = Int32.Parse(tmpArg[1], cultureInfo);
-                            int val = ((TorlafenIntValue)aVal).Datum;
+                            int val = ((AlfaIntValue)aVal).Datum;
                             return ((val >= argVal1) && (val <= argVal2));
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
-                    else if (aVal is TorlafenRealValue)
+                    else if (aVal is AlfaRealValue)
                     {
                         double argVal1;
                         double argVal2;
                         if ((Double.TryParse(tmpArg[0], NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out argVal1) == true) &&
                             (Double.TryParse(tmpArg[1], NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out argVal2) == true))
                         {
-                            double val = ((TorlafenRealValue)aVal).Datum;
+                            double val = ((AlfaRealValue)aVal).Datum;
                             return ((val >= argVal1) && (val <= argVal2));
                         }
                         else
                             return false;
 
                     }
-                    else if (aVal is TorlafenDateTimeValue)
+                    else if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
                             DateTime argVal1 = DateTime.Parse(tmpArg[0], cultureInfo);
                             DateTime argVal2 = DateTime.Parse(tmpArg[1], cultureInfo);
-                            DateTime val = ((TorlafenDateTimeValue)aVal).Datum;
+                            DateTime val = ((AlfaDateTimeValue)aVal).Datum;
                             return ((val >= argVal1) && (val <= argVal2));
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1224,38 +1224,38 @@ namespace TordaFen
                 // The ordering comparisons share one pattern. Strings use culture-sensitive
                 // CompareTo, and int, real and date values are parsed from arg. Bool and other
                 // types always give false, as does any argument that cannot be parsed.
-                case TorlafenDsFilterOperation.GreaterThan:
+                case AlfaDsFilterOperation.GreaterThan:
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
-                    if (aVal is TorlafenStrValue)
+                    if (aVal is AlfaStrValue)
                     {
                         return aVal.ToString().CompareTo(arg) > 0;
                     }
-                    else if (aVal is TorlafenIntValue)
+                    else if (aVal is AlfaIntValue)
                     {
                         try
                         {
                             // Int32.Parse here uses the current culture, not cultureInfo.
                             int argVal = Int32.Parse(arg);
-                            return (((TorlafenIntValue)aVal).Datum > argVal);
+                            return (((AlfaIntValue)aVal).Datum > argVal);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
-                    else if (aVal is TorlafenRealValue)
+                    else if (aVal is AlfaRealValue)
                     {
                         double argVal;
                         if (Double.TryParse(arg, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out argVal) == true)
-                            return (((TorlafenRealValue)aVal).Datum > argVal);
+                            return (((AlfaRealValue)aVal).Datum > argVal);
                         else
                             return false;
                     }
-                    else if (aVal is TorlafenDateTimeValue)
+                    else if (aVal is AlfaDateTimeValue)
                     {
                         // Operands come from arg split on ',' into tmpArg when the operation is
                         // already Between as Arg is set, or on the first evaluation. With exactly
@@ -1264,147 +1264,147 @@ namespace TordaFen
                         try
                         {
                             DateTime argVal = DateTime.Parse(arg, cultureInfo);
-                            return (((TorlafenDateTimeValue)aVal).Datum > argVal);
+                            return (((AlfaDateTimeValue)aVal).Datum > argVal);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
                     else
                         return false;
-                case TorlafenDsFilterOperation.GreaterThanOrEqualTo:
+                case AlfaDsFilterOperation.GreaterThanOrEqualTo:
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
-                    if (aVal is TorlafenStrValue)
+                    if (aVal is AlfaStrValue)
                     {
                         return aVal.ToString().CompareTo(arg) >=0;
                     }
-                    else if (aVal is TorlafenIntValue)
+                    else if (aVal is AlfaIntValue)
                     {
                         try
                         {
                             int argVal = Int32.Parse(arg);
-                            return (((TorlafenIntValue)aVal).Datum >= argVal);
+                            return (((AlfaIntValue)aVal).Datum >= argVal);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
-                    else if (aVal is TorlafenRealValue)
+                    else if (aVal is AlfaRealValue)
                     {
                         double argVal;
                         if (Double.TryParse(arg, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out argVal) == true)
-                            return (((TorlafenRealValue)aVal).Datum >= argVal);
+                            return (((AlfaRealValue)aVal).Datum >= argVal);
                         else
                             return false;
                     }
-                    else if (aVal is TorlafenDateTimeValue)
+                    else if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
                             DateTime argVal = DateTime.Parse(arg, cultureInfo);
-                            return (((TorlafenDateTimeValue)aVal).Datum >= argVal);
+                            return (((AlfaDateTimeValue)aVal).Datum >= argVal);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
                     else
                         return false;
-                case TorlafenDsFilterOperation.LessThan:
+                case AlfaDsFilterOperation.LessThan:
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
-                    if (aVal is TorlafenStrValue)
+                    if (aVal is AlfaStrValue)
                     {
                         return aVal.ToString().CompareTo(arg) < 0;
                     }
-                    else if (aVal is TorlafenIntValue)
+                    else if (aVal is AlfaIntValue)
                     {
                         try
                         {
                             int argVal = Int32.Parse(arg);
-                            return (((TorlafenIntValue)aVal).Datum < argVal);
+                            return (((AlfaIntValue)aVal).Datum < argVal);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
-                    else if (aVal is TorlafenRealValue)
+                    else if (aVal is AlfaRealValue)
                     {
                         double argVal;
                         if (Double.TryParse(arg, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out argVal) == true)
-                            return (((TorlafenRealValue)aVal).Datum < argVal);
+                            return (((AlfaRealValue)aVal).Datum < argVal);
                         else
                             return false;
                     }
-                    else if (aVal is TorlafenDateTimeValue)
+                    else if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
                             DateTime argVal = DateTime.Parse(arg, cultureInfo);
-                            return (((TorlafenDateTimeValue)aVal).Datum < argVal);
+                            return (((AlfaDateTimeValue)aVal).Datum < argVal);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
                     else
                         return false;
-                case TorlafenDsFilterOperation.LessThanOrEqualTo:
+                case AlfaDsFilterOperation.LessThanOrEqualTo:
                     
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
-                    if (aVal is TorlafenStrValue)
+                    if (aVal is AlfaStrValue)
                     {
                         return aVal.ToString().CompareTo(arg) <= 0;
                     }
-                    else if (aVal is TorlafenIntValue)
+                    else if (aVal is AlfaIntValue)
                     {
                         try
                         {
                             int argVal = Int32.Parse(arg);
-                            return (((TorlafenIntValue)aVal).Datum <= argVal);
+                            return (((AlfaIntValue)aVal).Datum <= argVal);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
-                    else if (aVal is TorlafenRealValue)
+                    else if (aVal is AlfaRealValue)
                     {
                         double argVal;
                         if (Double.TryParse(arg, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out argVal) == true)
-                            return (((TorlafenRealValue)aVal).Datum <= argVal);
+                            return (((AlfaRealValue)aVal).Datum <= argVal);
                         else
                             return false;
                     }
-                    else if (aVal is TorlafenDateTimeValue)
+                    else if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
                             DateTime argVal = DateTime.Parse(arg, cultureInfo);
-                            return (((TorlafenDateTimeValue)aVal).Datum <= argVal);
+                            return (((AlfaDateTimeValue)aVal).Datum <= argVal);
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1415,19 +1415,19 @@ namespace TordaFen
                 // while the operation was Contains or DoesNotContain, tmpArg was also split on ','
                 // there. If GetFromBuffer restored a non-null tmpArg, that list is used as it
                 // stands.
-                case TorlafenDsFilterOperation.In:
+                case AlfaDsFilterOperation.In:
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
                     if (tmpArg == null)
-                        tmpArg = new TorlafenStrArray(arg, ',');
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                        tmpArg = new AlfaStrArray(arg, ',');
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return false;
                     // For real cells each listed part that parses under cultureInfo counts, and
                     // parts that fail to parse are skipped. For example "1.5,x,2" matches 1.5 and
                     // 2 under en-GB.
-                    if (aVal is TorlafenRealValue)
+                    if (aVal is AlfaRealValue)
                     {
-                        double val = ((TorlafenRealValue)aVal).Datum;
+                        double val = ((AlfaRealValue)aVal).Datum;
 
                         for (int i = 0; i < tmpArg.Count; i++)
                         {
@@ -1440,7 +1440,7 @@ namespace TordaFen
                         }
                         return false;
                     }
-                    else if (aVal is TorlafenDateTimeValue)
+                    else if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
@@ -1448,18 +1448,18 @@ namespace TordaFen
                             // the whole test returns false. The match itself is a string lookup of
                             // the cell's date formatted with cultureInfo, so a listed part must be
                             // written exactly in that culture's default date-time format.
-                            TorlafenDTArray argVals = new TorlafenDTArray();
+                            AlfaDTArray argVals = new AlfaDTArray();
                             for (int i = 0; i < tmpArg.Count; i++)
                             {
                                 argVals.Add(DateTime.Parse(tmpArg[i], cultureInfo));
                             }
                             // Any other cell type matches on exact, case-sensitive text of its
                             // ToString against the untrimmed parts.
-                            return tmpArg.Contains(((TorlafenDateTimeValue)aVal).Datum.ToString(cultureInfo));
+                            return tmpArg.Contains(((AlfaDateTimeValue)aVal).Datum.ToString(cultureInfo));
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1468,16 +1468,16 @@ namespace TordaFen
 
                 // An empty or null cell counts as not in the set, so it returns true. A date part
                 // that fails to parse makes this return false, the same result as a match.
-                case TorlafenDsFilterOperation.NotIn:
+                case AlfaDsFilterOperation.NotIn:
                     if (String.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
                     if (tmpArg == null)
-                        tmpArg = new TorlafenStrArray(arg, ',');
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                        tmpArg = new AlfaStrArray(arg, ',');
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return true;
-                    if (aVal is TorlafenRealValue)
+                    if (aVal is AlfaRealValue)
                     {
-                        double val = ((TorlafenRealValue)aVal).Datum;
+                        double val = ((AlfaRealValue)aVal).Datum;
                         for (int i = 0; i < tmpArg.Count; i++)
                         {
                             double argVal;
@@ -1489,20 +1489,20 @@ namespace TordaFen
                         }
                         return true;
                     }
-                    else if (aVal is TorlafenDateTimeValue)
+                    else if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
-                            TorlafenDTArray argVals = new TorlafenDTArray();
+                            AlfaDTArray argVals = new AlfaDTArray();
                             for (int i = 0; i < tmpArg.Count; i++)
                             {
                                 argVals.Add(DateTime.Parse(tmpArg[i], cultureInfo));
                             }
-                            return !(tmpArg.Contains(((TorlafenDateTimeValue)aVal).Datum.ToString(cultureInfo)));
+                            return !(tmpArg.Contains(((AlfaDateTimeValue)aVal).Datum.ToString(cultureInfo)));
                         }
                         catch (Exception ex)
                         {
-                            LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
+                            LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
                             return false;
                         }
                     }
@@ -1517,8 +1517,8 @@ namespace TordaFen
         {
             get
             {
-                if ((operation == TorlafenDsFilterOperation.IsNotNull) ||
-                    (operation == TorlafenDsFilterOperation.IsNull))
+                if ((operation == AlfaDsFilterOperation.IsNotNull) ||
+                    (operation == AlfaDsFilterOperation.IsNull))
                     return false;
                 return true;
             }
@@ -1580,41 +1580,41 @@ namespace TordaFen
             return aStr;
         }
 
-        public static string GetOperationCaption(TorlafenDsFilterOperation anOper)
+        public static string GetOperationCaption(AlfaDsFilterOperation anOper)
         {
             switch (anOper)
             {
-                case TorlafenDsFilterOperation.None:
+                case AlfaDsFilterOperation.None:
                     return Tr.Translate("Operation is not defined");
-                case TorlafenDsFilterOperation.Contains:
+                case AlfaDsFilterOperation.Contains:
                     return Tr.Translate("Contains");
-                case TorlafenDsFilterOperation.DoesNotContain:
+                case AlfaDsFilterOperation.DoesNotContain:
                     return Tr.Translate("Does Not Contain");
-                case TorlafenDsFilterOperation.StartsWith:
+                case AlfaDsFilterOperation.StartsWith:
                     return Tr.Translate("Starts With");
-                case TorlafenDsFilterOperation.EndsWith:
+                case AlfaDsFilterOperation.EndsWith:
                     return Tr.Translate("Ends With");
-                case TorlafenDsFilterOperation.EqualTo:
+                case AlfaDsFilterOperation.EqualTo:
                     return Tr.Translate("Equal To");
-                case TorlafenDsFilterOperation.NotEqualTo:
+                case AlfaDsFilterOperation.NotEqualTo:
                     return Tr.Translate("Not Equal To");
-                case TorlafenDsFilterOperation.GreaterThan:
+                case AlfaDsFilterOperation.GreaterThan:
                     return Tr.Translate("Greater Than");
-                case TorlafenDsFilterOperation.GreaterThanOrEqualTo:
+                case AlfaDsFilterOperation.GreaterThanOrEqualTo:
                     return Tr.Translate("Greater Than or Equal To");
-                case TorlafenDsFilterOperation.LessThan:
+                case AlfaDsFilterOperation.LessThan:
                     return Tr.Translate("Less Than");
-                case TorlafenDsFilterOperation.LessThanOrEqualTo:
+                case AlfaDsFilterOperation.LessThanOrEqualTo:
                     return Tr.Translate("Less Than or Equal To");
-                case TorlafenDsFilterOperation.Between:
+                case AlfaDsFilterOperation.Between:
                     return Tr.Translate("Between");
-                case TorlafenDsFilterOperation.IsNull:
+                case AlfaDsFilterOperation.IsNull:
                     return Tr.Translate("Is Not Defined");
-                case TorlafenDsFilterOperation.IsNotNull:
+                case AlfaDsFilterOperation.IsNotNull:
                     return Tr.Translate("Is Defined");
-                case TorlafenDsFilterOperation.In:
+                case AlfaDsFilterOperation.In:
                     return Tr.Translate("Is In Set");
-                case TorlafenDsFilterOperation.NotIn:
+                case AlfaDsFilterOperation.NotIn:
                     return Tr.Translate("Is Not In Set");
                 default:
                     return anOper.ToString();
@@ -1625,149 +1625,149 @@ namespace TordaFen
         /// Validates an argument before it is stored. Operations not listed, such as IsNull and
         /// None, accept anything.
         /// </summary>
-        public static void CheckArgument(TorlafenDsFilterOperation anOper, string anArg)
+        public static void CheckArgument(AlfaDsFilterOperation anOper, string anArg)
         {
             switch (anOper)
             {
-                case TorlafenDsFilterOperation.Contains:
+                case AlfaDsFilterOperation.Contains:
                     if (String.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'Contains' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'Contains' requires 1 argument."));
                     break;
-                case TorlafenDsFilterOperation.DoesNotContain:
+                case AlfaDsFilterOperation.DoesNotContain:
                     if (String.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'DoesNotContains' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'DoesNotContains' requires 1 argument."));
                     break;
-                case TorlafenDsFilterOperation.StartsWith:
+                case AlfaDsFilterOperation.StartsWith:
                     if (String.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'StartsWith' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'StartsWith' requires 1 argument."));
                     break;
-                case TorlafenDsFilterOperation.EndsWith:
+                case AlfaDsFilterOperation.EndsWith:
                     if (String.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'EndsWith' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'EndsWith' requires 1 argument."));
                     break;
-                case TorlafenDsFilterOperation.EqualTo:
+                case AlfaDsFilterOperation.EqualTo:
                     if (String.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'EqualTo' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'EqualTo' requires 1 argument."));
                     break;
-                case TorlafenDsFilterOperation.NotEqualTo:
+                case AlfaDsFilterOperation.NotEqualTo:
                     if (String.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'NotEqual' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'NotEqual' requires 1 argument."));
                     break;
-                case TorlafenDsFilterOperation.GreaterThan:
+                case AlfaDsFilterOperation.GreaterThan:
                     if (String.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'GreaterThan' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'GreaterThan' requires 1 argument."));
                     break;
-                case TorlafenDsFilterOperation.GreaterThanOrEqualTo:
+                case AlfaDsFilterOperation.GreaterThanOrEqualTo:
                     if (String.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'GreaterThanOrEqualTo' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'GreaterThanOrEqualTo' requires 1 argument."));
                     break;
-                case TorlafenDsFilterOperation.LessThan:
+                case AlfaDsFilterOperation.LessThan:
                     if (String.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'LessThan' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'LessThan' requires 1 argument."));
                     break;
-                case TorlafenDsFilterOperation.LessThanOrEqualTo:
+                case AlfaDsFilterOperation.LessThanOrEqualTo:
                     if (String.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'LesThanOrEqualTo' requires 1 argument'."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'LesThanOrEqualTo' requires 1 argument'."));
                     break;
-                case TorlafenDsFilterOperation.Between:
+                case AlfaDsFilterOperation.Between:
                     // The split parts are checked after trimming, but Evaluate parses the
                     // untrimmed parts.
-                    TorlafenStrArray walk = new TorlafenStrArray(anArg, ',');
+                    AlfaStrArray walk = new AlfaStrArray(anArg, ',');
                     if (walk.Count != 2)
-                        throw new TordaFenException(Tr.Translate("Operation 'Between' requires 2 arguments delimited by ','."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'Between' requires 2 arguments delimited by ','."));
                     if (String.IsNullOrEmpty(walk[0].Trim())
                         || String.IsNullOrEmpty(walk[1].Trim()))
-                        throw new TordaFenException(Tr.Translate("Operation 'Between' requires 2 arguments."));                    
+                        throw new AlfaCoreException(Tr.Translate("Operation 'Between' requires 2 arguments."));                    
                         
                     break;
-                case TorlafenDsFilterOperation.In:
+                case AlfaDsFilterOperation.In:
                     // The messages mention '|', but the split uses ','.
-                    TorlafenStrArray inWalk = new TorlafenStrArray(anArg, ',');
+                    AlfaStrArray inWalk = new AlfaStrArray(anArg, ',');
                     if (inWalk.Count == 0)
-                        throw new TordaFenException(Tr.Translate("Operation 'In' requires 1 or more arguments (delimited by '|')."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'In' requires 1 or more arguments (delimited by '|')."));
                     break;
-                case TorlafenDsFilterOperation.NotIn:
-                    TorlafenStrArray notInWalk = new TorlafenStrArray(anArg, ',');
+                case AlfaDsFilterOperation.NotIn:
+                    AlfaStrArray notInWalk = new AlfaStrArray(anArg, ',');
                     if (notInWalk.Count == 0)
-                        throw new TordaFenException(Tr.Translate("Operation 'NotIn' requires 1 or more arguments (delimited by '|')."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'NotIn' requires 1 or more arguments (delimited by '|')."));
                     break;
                 default:
                     return;
             }
         }
 
-        public static string GetOperationHelp(TorlafenDsFilterOperation anOper)
+        public static string GetOperationHelp(AlfaDsFilterOperation anOper)
         {
             switch (anOper)
             {
-                case TorlafenDsFilterOperation.Contains:
+                case AlfaDsFilterOperation.Contains:
                     return Tr.Translate("Data set cell value has the argument as part of the string. Applicable for data type 'String' only.");
-                case TorlafenDsFilterOperation.DoesNotContain:
+                case AlfaDsFilterOperation.DoesNotContain:
                     return Tr.Translate("Data set cell value has the argument as part of the string. Applicable for data type 'String' only.");
-                case TorlafenDsFilterOperation.StartsWith:
+                case AlfaDsFilterOperation.StartsWith:
                     return Tr.Translate("Data set cell value starts with the argument. Applicable for data type 'String' only.");
-                case TorlafenDsFilterOperation.EndsWith:
+                case AlfaDsFilterOperation.EndsWith:
                     return Tr.Translate("Data set cell value ends with the argument. Applicable for data type 'String' only.");
-                case TorlafenDsFilterOperation.EqualTo:
+                case AlfaDsFilterOperation.EqualTo:
                     return Tr.Translate("Data set cell value is equal to the argument. Applicable for all data types.");
-                case TorlafenDsFilterOperation.NotEqualTo:
+                case AlfaDsFilterOperation.NotEqualTo:
                     return Tr.Translate("Data set cell value is not equal to 'arg'. Applicable for all data types.");
-                case TorlafenDsFilterOperation.GreaterThan:
+                case AlfaDsFilterOperation.GreaterThan:
                     return Tr.Translate("Data set cell value is greater than the argument. Applicable for data types 'Real', 'Integer', or 'Date'.");
-                case TorlafenDsFilterOperation.GreaterThanOrEqualTo:
+                case AlfaDsFilterOperation.GreaterThanOrEqualTo:
                     return Tr.Translate("Data set cell value is greater than or equal to the argument. Applicable for data types 'Real', 'Integer', or 'Date'.");
-                case TorlafenDsFilterOperation.LessThan:
+                case AlfaDsFilterOperation.LessThan:
                     return Tr.Translate("Data set cell value is less than the argument. Applicable for data types 'Real', 'Integer', or 'Date'.");
-                case TorlafenDsFilterOperation.LessThanOrEqualTo:
+                case AlfaDsFilterOperation.LessThanOrEqualTo:
                     return Tr.Translate("Data set cell value is less than or equal to the argument. Applicable for data types 'Real', 'Integer', or 'Date'.");
-                case TorlafenDsFilterOperation.Between:
+                case AlfaDsFilterOperation.Between:
                     return Tr.Translate("The argument must contain two comma-separated values. Data set cell value is greater than or equal to the first comma-separated value and less than or equal to the second comma-separated value. Applicable for data types 'Real', 'Integer', or 'Date'.");
-                case TorlafenDsFilterOperation.IsNull:
+                case AlfaDsFilterOperation.IsNull:
                     return Tr.Translate("Data set cell value starts with the argument. Applicable for data type 'String' only.");
-                case TorlafenDsFilterOperation.IsNotNull:
+                case AlfaDsFilterOperation.IsNotNull:
                     return Tr.Translate("Data set cell value is defined. Applicable for all data types.");
-                case TorlafenDsFilterOperation.In:
+                case AlfaDsFilterOperation.In:
                     return Tr.Translate("Data set cell value is equal to one of the values specified as a comma-separated list in the argument. Applicable for all data types.");
-                case TorlafenDsFilterOperation.NotIn:
+                case AlfaDsFilterOperation.NotIn:
                     return Tr.Translate("Data set cell value is not equal to one of the values specified as comma-separated list in the argument. Applicable for all column types.");
                 default:
                     return anOper.ToString();
             }
         }
 
-        public static string GetOperationDefaultArgument(TorlafenDsFilterOperation anOper)
+        public static string GetOperationDefaultArgument(AlfaDsFilterOperation anOper)
         {
             switch (anOper)
             {
-                case TorlafenDsFilterOperation.Contains:
+                case AlfaDsFilterOperation.Contains:
                     return Tr.Translate("argument");
-                case TorlafenDsFilterOperation.DoesNotContain:
+                case AlfaDsFilterOperation.DoesNotContain:
                     return Tr.Translate("argument");
-                case TorlafenDsFilterOperation.StartsWith:
+                case AlfaDsFilterOperation.StartsWith:
                     return Tr.Translate("argument");
-                case TorlafenDsFilterOperation.EndsWith:
+                case AlfaDsFilterOperation.EndsWith:
                     return Tr.Translate("argument");
-                case TorlafenDsFilterOperation.EqualTo:
+                case AlfaDsFilterOperation.EqualTo:
                     return Tr.Translate("argument");
-                case TorlafenDsFilterOperation.NotEqualTo:
+                case AlfaDsFilterOperation.NotEqualTo:
                     return Tr.Translate("argument");
-                case TorlafenDsFilterOperation.GreaterThan:
+                case AlfaDsFilterOperation.GreaterThan:
                     return Tr.Translate("argument");
-                case TorlafenDsFilterOperation.GreaterThanOrEqualTo:
+                case AlfaDsFilterOperation.GreaterThanOrEqualTo:
                     return Tr.Translate("argument");
-                case TorlafenDsFilterOperation.LessThan:
+                case AlfaDsFilterOperation.LessThan:
                     return Tr.Translate("argument");
-                case TorlafenDsFilterOperation.LessThanOrEqualTo:
+                case AlfaDsFilterOperation.LessThanOrEqualTo:
                     return Tr.Translate("argument");
-                case TorlafenDsFilterOperation.Between:
+                case AlfaDsFilterOperation.Between:
                     return Tr.Translate("argument 1, argument 2");
-                case TorlafenDsFilterOperation.IsNull:
+                case AlfaDsFilterOperation.IsNull:
                     return Tr.Translate("empty");
-                case TorlafenDsFilterOperation.IsNotNull:
+                case AlfaDsFilterOperation.IsNotNull:
                     return Tr.Translate("empty");
-                case TorlafenDsFilterOperation.In:
+                case AlfaDsFilterOperation.In:
                     return Tr.Translate("argument 1, argument 2, argument 3...");
-                case TorlafenDsFilterOperation.NotIn:
+                case AlfaDsFilterOperation.NotIn:
                     return Tr.Translate("argument 1, argument 2, argument 3...");
                 default:
                     return anOper.ToString();
@@ -1779,22 +1779,22 @@ namespace TordaFen
         /// Returns null for None so that the caller can skip the rule. Any other problem throws
         /// with the whole expression.
         /// </summary>
-        public static TorlafenDsFilter CreateColorFilter(TorlafenDataSetInstruction anInstr)
+        public static AlfaDsFilter CreateColorFilter(AlfaDataSetInstruction anInstr)
         {
             if (anInstr.Args.Count != 4)
-                throw new TordaFenException(string.Format(Tr.Translate("Invalid number of arguments in instruction {0}."), anInstr.Expression));
-            TorlafenDsFilter filter = new TorlafenDsFilter("COLORASSIGNMENT");
+                throw new AlfaCoreException(string.Format(Tr.Translate("Invalid number of arguments in instruction {0}."), anInstr.Expression));
+            AlfaDsFilter filter = new AlfaDsFilter("COLORASSIGNMENT");
             try
             {
-                filter.Operation = (TorlafenDsFilterOperation)Enum.Parse(
-                    typeof(TorlafenDsFilterOperation), anInstr.Args[0], true);
+                filter.Operation = (AlfaDsFilterOperation)Enum.Parse(
+                    typeof(AlfaDsFilterOperation), anInstr.Args[0], true);
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
-                throw new TordaFenException(string.Format(Tr.Translate("Invalid filter operation {0} in {1}."), anInstr.Args[0], anInstr.Expression));
+                LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                throw new AlfaCoreException(string.Format(Tr.Translate("Invalid filter operation {0} in {1}."), anInstr.Args[0], anInstr.Expression));
             }
-            if (filter.Operation == TorlafenDsFilterOperation.None)
+            if (filter.Operation == AlfaDsFilterOperation.None)
                 return null;
 
             // Set after the operation so the Arg setter caches the split for the right operation.
@@ -1805,8 +1805,8 @@ namespace TordaFen
             }
             catch(System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
-                throw new TordaFenException(string.Format(Tr.Translate("Invalid color {0} in {1}."), anInstr.Args[2], anInstr.Expression));
+                LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                throw new AlfaCoreException(string.Format(Tr.Translate("Invalid color {0} in {1}."), anInstr.Args[2], anInstr.Expression));
             }
     
             try
@@ -1815,8 +1815,8 @@ namespace TordaFen
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
-                throw new TordaFenException(string.Format(Tr.Translate("Invalid color {0} in {1}."), anInstr.Args[3], anInstr.Expression));
+                LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                throw new AlfaCoreException(string.Format(Tr.Translate("Invalid color {0} in {1}."), anInstr.Args[3], anInstr.Expression));
             }
             return filter;
         }
@@ -1826,21 +1826,21 @@ namespace TordaFen
         /// prefix unless it already has "Icon:", "IconLarge:" or "IconFree:" in any case. For
         /// example "Warn" becomes "Icon:Warn".
         /// </summary>
-        public static TorlafenDsFilter CreatePictureFilter(TorlafenDataSetInstruction anInstr)
+        public static AlfaDsFilter CreatePictureFilter(AlfaDataSetInstruction anInstr)
         {
             if (anInstr.Args.Count != 3)
-                throw new TordaFenException(string.Format(Tr.Translate("Invalid number of arguments in instruction {0}."), anInstr.Expression));
-            TorlafenDsFilter filter = new TorlafenDsFilter("PICTUREASSIGNMENT");
+                throw new AlfaCoreException(string.Format(Tr.Translate("Invalid number of arguments in instruction {0}."), anInstr.Expression));
+            AlfaDsFilter filter = new AlfaDsFilter("PICTUREASSIGNMENT");
             try
             {
-                filter.Operation = (TorlafenDsFilterOperation)Enum.Parse(typeof(TorlafenDsFilterOperation), anInstr.Args[0], true);
+                filter.Operation = (AlfaDsFilterOperation)Enum.Parse(typeof(AlfaDsFilterOperation), anInstr.Args[0], true);
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TorlafenApp, ex.Message, ex);
-                throw new TordaFenException(string.Format(Tr.Translate("Invalid filter operation {0} in {1}."), anInstr.Args[0], anInstr.Expression));
+                LogHelper.WriteDebug(LogSubjects.AlfaApp, ex.Message, ex);
+                throw new AlfaCoreException(string.Format(Tr.Translate("Invalid filter operation {0} in {1}."), anInstr.Args[0], anInstr.Expression));
             }
-            if (filter.Operation == TorlafenDsFilterOperation.None)
+            if (filter.Operation == AlfaDsFilterOperation.None)
                 return null;
             filter.Arg = anInstr.Args[1];
             filter.Data = anInstr.Args[2];
@@ -1866,7 +1866,7 @@ namespace TordaFen
          return aText.Replace("_dblqt_", "\"").Replace("_smcln_", ";");
       }
 
-      public static string GetLegendTextForDatasetColorAssignmentFilter(TorlafenDataSetInstruction anInstr)
+      public static string GetLegendTextForDatasetColorAssignmentFilter(AlfaDataSetInstruction anInstr)
       {
          string aTextVal = "";
 
@@ -1876,7 +1876,7 @@ namespace TordaFen
          return aTextVal;
       }
 
-      public static string GetLegendTextForDatasetRowColorAssignmentFilter(TorlafenDataSetInstruction anInstr)
+      public static string GetLegendTextForDatasetRowColorAssignmentFilter(AlfaDataSetInstruction anInstr)
       {
          string aTextVal = "";
 
@@ -1886,7 +1886,7 @@ namespace TordaFen
          return aTextVal;
       }
 
-      public static string GetLegendTextForDatasetPictureAssignmentFilter(TorlafenDataSetInstruction anInstr)
+      public static string GetLegendTextForDatasetPictureAssignmentFilter(AlfaDataSetInstruction anInstr)
       {
          string aTextVal = "";
 
@@ -1896,7 +1896,7 @@ namespace TordaFen
          return aTextVal;
       }
 
-      public static string GetAltTextForDatasetPictureAssignmentFilter(TorlafenDataSetInstruction anInstr)
+      public static string GetAltTextForDatasetPictureAssignmentFilter(AlfaDataSetInstruction anInstr)
       {
          string aTextVal = "";
 
@@ -1906,7 +1906,7 @@ namespace TordaFen
          return aTextVal;
       }
 
-      public static HorizontalAlignment GetAlignmentForDatasetPictureAssignmentFilter(TorlafenDataSetInstruction anInstr)
+      public static HorizontalAlignment GetAlignmentForDatasetPictureAssignmentFilter(AlfaDataSetInstruction anInstr)
       {
           HorizontalAlignment aVal = HorizontalAlignment.Left;
 
@@ -1917,7 +1917,7 @@ namespace TordaFen
          return aVal;
       }
 
-      public static string GetLegendTextForDatasetFontStyleAssignmentFilter(TorlafenDataSetInstruction anInstr)
+      public static string GetLegendTextForDatasetFontStyleAssignmentFilter(AlfaDataSetInstruction anInstr)
       {
          string aTextVal = "";
 
@@ -1927,7 +1927,7 @@ namespace TordaFen
          return aTextVal;
       }
 
-      public static string GetLegendTextForDatasetLinkAssignmentFilter(TorlafenDataSetInstruction anInstr)
+      public static string GetLegendTextForDatasetLinkAssignmentFilter(AlfaDataSetInstruction anInstr)
       {
          string aTextVal = "";
 
@@ -1937,7 +1937,7 @@ namespace TordaFen
          return aTextVal;
       }
 
-      public static string GetLegendTextForDatasetFontStyleColorAssignmentFilter(TorlafenDataSetInstruction anInstr)
+      public static string GetLegendTextForDatasetFontStyleColorAssignmentFilter(AlfaDataSetInstruction anInstr)
       {
          string aTextVal = "";
 

@@ -3,18 +3,18 @@ using QuanoLix;
 using System.Xml;
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Holds an e-mail address as plain text; no format check is made when setting it.
     /// </summary>
-    public class TorlafenEmailValue : TorlafenValue
+    public class AlfaEmailValue : AlfaValue
     {
-        public TorlafenEmailValue() : base(TorlafenValueType.TorlafenEmailValue)
+        public AlfaEmailValue() : base(AlfaValueType.AlfaEmailValue)
         {
         }
 
-        public TorlafenEmailValue(string aMail) : base(TorlafenValueType.TorlafenEmailValue)
+        public AlfaEmailValue(string aMail) : base(AlfaValueType.AlfaEmailValue)
         {
             this.datum = aMail;
         }
@@ -31,19 +31,19 @@ namespace TordaFen
             }
         }
 
-        public override TorlafenValue GetCopy()
+        public override AlfaValue GetCopy()
         {
             if (!this.Defined())
             {
-                return new TorlafenEmailValue();
+                return new AlfaEmailValue();
             }
-            TorlafenEmailValue torlafenEmailValue = new TorlafenEmailValue();
+            AlfaEmailValue alfaEmailValue = new AlfaEmailValue();
             // The copy is filled through Set, which also runs change checking on the new copy.
-            torlafenEmailValue.Set(this);
-            return torlafenEmailValue;
+            alfaEmailValue.Set(this);
+            return alfaEmailValue;
         }
 
-        public override void GetFromBuffer(TorlafenBuffer aBuffer)
+        public override void GetFromBuffer(AlfaBuffer aBuffer)
         {
             this.Clear();
             // Any nonzero flag means a string follows, while other types in this set of files
@@ -72,7 +72,7 @@ namespace TordaFen
             this.datum = null;
         }
 
-        public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public override void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             if (this.Defined())
             {
@@ -98,10 +98,10 @@ namespace TordaFen
             aWriter.Write(b2);
         }
 
-        public override TorlafenValue Set(TorlafenValue aVal)
+        public override AlfaValue Set(AlfaValue aVal)
         {
-            TorlafenValue copy = this.GetCopy();
-            TorlafenValue result;
+            AlfaValue copy = this.GetCopy();
+            AlfaValue result;
             try
             {
                 this.Clear();
@@ -111,18 +111,18 @@ namespace TordaFen
                 }
                 else
                 {
-                    TorlafenValueType type = aVal.Type;
+                    AlfaValueType type = aVal.Type;
                     // Only e-mail and string values are taken; any other type leaves the value
                     // cleared.
-                    if (type != TorlafenValueType.TorlafenEmailValue)
+                    if (type != AlfaValueType.AlfaEmailValue)
                     {
-                        if (type != TorlafenValueType.TorlafenStrValue)
+                        if (type != AlfaValueType.AlfaStrValue)
                         {
                             result = this;
                         }
                         else
                         {
-                            result = this.SetFromText(((TorlafenStrValue)aVal).Datum);
+                            result = this.SetFromText(((AlfaStrValue)aVal).Datum);
                         }
                     }
                     else
@@ -138,10 +138,10 @@ namespace TordaFen
             return result;
         }
 
-        public override TorlafenValue Set(object aVal)
+        public override AlfaValue Set(object aVal)
         {
-            TorlafenValue copy = this.GetCopy();
-            TorlafenValue result;
+            AlfaValue copy = this.GetCopy();
+            AlfaValue result;
             try
             {
                 if (aVal == null)
@@ -157,9 +157,9 @@ namespace TordaFen
                     }
                     else
                     {
-                        if (aVal is TorlafenValue)
+                        if (aVal is AlfaValue)
                         {
-                            result = this.Set((TorlafenValue)aVal);
+                            result = this.Set((AlfaValue)aVal);
                         }
                         else
                         {
@@ -175,13 +175,13 @@ namespace TordaFen
             return result;
         }
 
-        public override TorlafenValue Set(string aVal)
+        public override AlfaValue Set(string aVal)
         {
-            TorlafenValue torlafenValue = this.GetCopy();
+            AlfaValue alfaValue = this.GetCopy();
             this.Clear();
             // Stored as given, so an empty string is kept rather than cleared.
             this.datum = aVal;
-            this.CheckValueChanged(torlafenValue);
+            this.CheckValueChanged(alfaValue);
             return this;
         }
 
@@ -194,7 +194,7 @@ namespace TordaFen
             return this.Datum.ToString();
         }
 
-        public override void WriteXmlDatum(TorlafenXmlWriter xmlWriter)
+        public override void WriteXmlDatum(AlfaXmlWriter xmlWriter)
         {
             if (!this.Defined())
             {
@@ -237,7 +237,7 @@ namespace TordaFen
             return this.Datum;
         }
 
-        public TorlafenValue SetFromText(string aVal)
+        public AlfaValue SetFromText(string aVal)
         {
             this.Clear();
             this.datum = aVal;

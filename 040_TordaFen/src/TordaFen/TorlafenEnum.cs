@@ -8,16 +8,16 @@ using System.IO;
 using System.Text;
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 	{
-	public class TorlafenEnum : IComparable, ITorlafenXmlSerializable, IIxviDexInfo, ITorlafenDesignLightInfo, ITorlafenHelpProvider, IDefAttributes, ITorlafenJsonSerializable
+	public class AlfaEnum : IComparable, IAlfaXmlSerializable, IIxviDexInfo, IAlfaDesignLightInfo, IAlfaHelpProvider, IDefAttributes, IAlfaJsonSerializable
 		{
-		public const string XMLTAG="TorlafenEnum";
+		public const string XMLTAG="AlfaEnum";
 		[JsonIgnore]
 		public string XmlElementTag {get{return XMLTAG;}}
 		
 		protected string name = "";
-		protected TorlafenAccessibility accessibility;
+		protected AlfaAccessibility accessibility;
 		protected Visibility visibility;
 		EnumerationValuePropertyType Enumerationvaluepropertytype;
 		protected string caption = "";
@@ -25,7 +25,7 @@ namespace TordaFen
 		protected string comment = "";
 		protected string hint = "";
 		string helpFile = "";
-		protected TorlafenEnumItemArray items = new TorlafenEnumItemArray();
+		protected AlfaEnumItemArray items = new AlfaEnumItemArray();
 		protected IxviDexInfo techInfo = new IxviDexInfo(true,true);
 		protected bool bChanged = false;
 		protected bool bEnabledForGenericAttribute = false;
@@ -33,16 +33,16 @@ namespace TordaFen
 		protected bool bExtractForTranslation = true;
 
 
-		public TorlafenEnum ()
+		public AlfaEnum ()
 			{
 			}
 		
-		public TorlafenEnum (string aName)
+		public AlfaEnum (string aName)
 			{
 			name = aName;
 			}
 		
-		public TorlafenEnum (TorlafenEnum aSrcEnum)
+		public AlfaEnum (AlfaEnum aSrcEnum)
 			{
 			Set(aSrcEnum);
 			}
@@ -67,9 +67,9 @@ namespace TordaFen
 			}
 		
 		[JsonIgnore]
-		public TorlafenReference Reference
+		public AlfaReference Reference
 			{
-			get { return TorlafenReference.Empty; }
+			get { return AlfaReference.Empty; }
 			set {}
 			}
 		
@@ -94,7 +94,7 @@ namespace TordaFen
 			// A string compares equal to an enum of that name, which lets lists be searched by
 			// name; the reverse comparison from string to enum is false.
 			if (obj is string) return name.Equals((string)obj);
-			TorlafenEnum enu = obj as TorlafenEnum;
+			AlfaEnum enu = obj as AlfaEnum;
 			if (enu != null && name.Equals(enu.name))
 				return true;
 			return false;
@@ -105,11 +105,11 @@ namespace TordaFen
 			if (obj is string) return name.CompareTo((string)obj);
 			// Throws InvalidCastException for objects that are neither a string nor a
 			// TorlafenEnum.
-			TorlafenEnum enu = (TorlafenEnum)obj;
+			AlfaEnum enu = (AlfaEnum)obj;
 			return this.name.CompareTo(enu.Name);
 			}
 		
-		public QuanoLix.TorlafenAccessibility Accessibility
+		public QuanoLix.AlfaAccessibility Accessibility
 			{
 			get {return accessibility;}
 			set {accessibility = value;}
@@ -118,19 +118,19 @@ namespace TordaFen
 		[JsonIgnore]
 		public bool IsPublic 
 			{
-			get {return accessibility == QuanoLix.TorlafenAccessibility.Public;}
+			get {return accessibility == QuanoLix.AlfaAccessibility.Public;}
 			}
 		
 		[JsonIgnore]
 		public bool IsProtected 
 			{
-			get {return accessibility == QuanoLix.TorlafenAccessibility.Protected;}
+			get {return accessibility == QuanoLix.AlfaAccessibility.Protected;}
 			}
 		
 		[JsonIgnore]
 		public bool IsPrivate 
 			{
-			get {return accessibility == QuanoLix.TorlafenAccessibility.Private;}
+			get {return accessibility == QuanoLix.AlfaAccessibility.Private;}
 			}
 		
 		public Visibility Visibility
@@ -192,7 +192,7 @@ namespace TordaFen
 			}
 
 		
-		public TorlafenEnumItemArray Items
+		public AlfaEnumItemArray Items
 			{
 			get {return items;}
 			set {items = value;}
@@ -205,14 +205,14 @@ namespace TordaFen
 			}
 		
 		[JsonIgnore]
-		public TorlafenStrArray Content
+		public AlfaStrArray Content
 			{
 			get
 				{
-				TorlafenStrArray arr = new TorlafenStrArray();
+				AlfaStrArray arr = new AlfaStrArray();
 				for (int i=0; i<items.Count; i++)
 					{
-					TorlafenEnumItem enuItem = items[i];
+					AlfaEnumItem enuItem = items[i];
 					arr.Add(enuItem.TranslatedValue);
 					}
 				return arr;
@@ -248,7 +248,7 @@ namespace TordaFen
 			{
 			get 
 				{
-				TorlafenStrArray strItems = new TorlafenStrArray();
+				AlfaStrArray strItems = new AlfaStrArray();
 				for (int i=0; i<items.Count; i++)
 					strItems.Add(items[i].NativeValue);
 				return strItems.ToText();
@@ -257,13 +257,13 @@ namespace TordaFen
 			// comments, colours or captions of the old items are lost.
 			set
 				{
-				TorlafenStrArray strItems = new TorlafenStrArray();
+				AlfaStrArray strItems = new AlfaStrArray();
 				strItems.SetFromText(value);
 				items.Clear();
 
 				for (int i=0; i<strItems.Count; i++)
 					{
-					TorlafenEnumItem enuItem = new TorlafenEnumItem();
+					AlfaEnumItem enuItem = new AlfaEnumItem();
 					enuItem.NativeValue = strItems[i].TrimEnd();
 					items.Add(enuItem);
 					}
@@ -275,10 +275,10 @@ namespace TordaFen
 		/// ReadXml knows is taken over; a field not written by WriteXml or not read by ReadXml is
 		/// not copied. Items are new objects, not shared with the source.
 		/// </summary>
-		public void Set (TorlafenEnum srcEnum)
+		public void Set (AlfaEnum srcEnum)
 			{
 			MemoryStream aMemoryStream = new MemoryStream();
-			TorlafenXmlWriter xmlWriter = new TorlafenXmlWriter(aMemoryStream,Encoding.UTF8);
+			AlfaXmlWriter xmlWriter = new AlfaXmlWriter(aMemoryStream,Encoding.UTF8);
 			xmlWriter.WriteStartDocument();
 			srcEnum.WriteXml(xmlWriter);
 			xmlWriter.WriteEndDocument();
@@ -308,7 +308,7 @@ namespace TordaFen
 			string aNativeValue
 			)
 			{
-			TorlafenEnumItem item = new TorlafenEnumItem();
+			AlfaEnumItem item = new AlfaEnumItem();
 			item.NativeValue = aNativeValue;
 			items.Add(item);
 			}
@@ -373,9 +373,9 @@ namespace TordaFen
 				switch (reader.NodeType) 
 					{
 					case XmlNodeType.Element:
-						if (reader.Name == "TorlafenEnumItem")
+						if (reader.Name == "AlfaEnumItem")
 							{
-							TorlafenEnumItem item = new TorlafenEnumItem();
+							AlfaEnumItem item = new AlfaEnumItem();
 							item.ReadXml(reader);
 							items.Add(item);
 							}
@@ -389,7 +389,7 @@ namespace TordaFen
 				}
 			}
 		
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 			{
 			xmlWriter.WriteStartElement(XMLTAG);
 
@@ -426,9 +426,9 @@ namespace TordaFen
 			xmlWriter.WriteEndElement();
 			}
 
-		public void WriteInfoXml(TorlafenXmlWriter xmlWriter)
+		public void WriteInfoXml(AlfaXmlWriter xmlWriter)
 			{
-			xmlWriter.WriteStartElement("TorlafenEnumInfo");
+			xmlWriter.WriteStartElement("AlfaEnumInfo");
 
 			// atribute(s)
 			xmlWriter.WriteAttributeString("Name",name);
@@ -447,17 +447,17 @@ namespace TordaFen
 		/// Stores the name under "NAME" and the full XML under "CONTENT", wrapped in a
 		/// "TorlafenEnums" root element.
 		/// </summary>
-		public void PutIntoInstance(TorlafenInstance anInst)
+		public void PutIntoInstance(AlfaInstance anInst)
 			{
 			anInst.PutValue("NAME", name);
 
-			TorlafenXmlWriter xmlWriter = null;
+			AlfaXmlWriter xmlWriter = null;
 			StreamReader reader = null;
 			try
 				{
 				MemoryStream aMemoryStream = new MemoryStream();
-				xmlWriter = new TorlafenXmlWriter(aMemoryStream,Encoding.UTF8);
-				xmlWriter.WriteStartElement("TorlafenEnums");
+				xmlWriter = new AlfaXmlWriter(aMemoryStream,Encoding.UTF8);
+				xmlWriter.WriteStartElement("AlfaEnums");
 				WriteXml(xmlWriter);
 				xmlWriter.WriteEndElement();
 				xmlWriter.Flush();
@@ -475,7 +475,7 @@ namespace TordaFen
 				}
 			}
 
-		public void WriteJson (TorlafenJsonWriter aWriter)
+		public void WriteJson (AlfaJsonWriter aWriter)
 			{
             aWriter.WriteStartObject();
             aWriter.WriteProperty(nameof(Name), name);
@@ -498,15 +498,15 @@ namespace TordaFen
             aWriter.WriteEndObject();
 			}
 
-		public void ReadJson (TorlafenJsonReader aReader)
+		public void ReadJson (AlfaJsonReader aReader)
 			{
             throw new NotSupportedException();
 			}
         }
 
-	public class TorlafenEnumItem : ITorlafenXmlSerializable, ITorlafenJsonSerializable, IComparable
+	public class AlfaEnumItem : IAlfaXmlSerializable, IAlfaJsonSerializable, IComparable
 		{
-		public const string XMLTAG="TorlafenEnumItem";
+		public const string XMLTAG="AlfaEnumItem";
 		[JsonIgnore]
 		public string XmlElementTag {get{return XMLTAG;}}
 		
@@ -522,7 +522,7 @@ namespace TordaFen
         private string stylegroup = string.Empty;
         private string style = string.Empty;
 
-        public TorlafenEnumItem ()
+        public AlfaEnumItem ()
 			{
 			}
 
@@ -614,8 +614,8 @@ namespace TordaFen
 			{
 			if (obj is string)
 				return nativeValue.Equals(obj);
-			if (obj is TorlafenEnumItem)
-				return nativeValue.Equals(((TorlafenEnumItem)obj).nativeValue);
+			if (obj is AlfaEnumItem)
+				return nativeValue.Equals(((AlfaEnumItem)obj).nativeValue);
 			return base.Equals(obj);
 			}
 
@@ -701,7 +701,7 @@ namespace TordaFen
 				}
 			}
 		
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 			{
 			xmlWriter.WriteStartElement(XMLTAG);
 
@@ -730,14 +730,14 @@ namespace TordaFen
 			aWriter.Write (hint);
 			// Icon and background colour come as a pair from 11010001 on, chart colour from
 			// 11010003 and caption from 11040001.
-			if (TorlafenRunTimeEnv.AdbVersion >= 11010001)
+			if (AlfaRunTimeEnv.AdbVersion >= 11010001)
 				{
 				aWriter.Write (icon);
 				aWriter.Write(ColorTranslator.ToHtml(backgroundColor));
 				}
-			if (TorlafenRunTimeEnv.AdbVersion >= 11010003)
+			if (AlfaRunTimeEnv.AdbVersion >= 11010003)
 				aWriter.Write(ColorTranslator.ToHtml(chartColor));
-            if (TorlafenRunTimeEnv.AdbVersion >= 11040001)
+            if (AlfaRunTimeEnv.AdbVersion >= 11040001)
                 aWriter.Write(caption);
             }
 
@@ -746,7 +746,7 @@ namespace TordaFen
 			nativeValue = aReader.ReadString();
 			comment = aReader.ReadString ();
 			hint = aReader.ReadString ();
-			if (TorlafenRunTimeEnv.AdbVersion >= 11010001)
+			if (AlfaRunTimeEnv.AdbVersion >= 11010001)
 				{
 				icon = aReader.ReadString();
 				// The colour string is read before parsing, so a parse failure still leaves the
@@ -761,7 +761,7 @@ namespace TordaFen
 					}
 				}
 
-			if (TorlafenRunTimeEnv.AdbVersion >= 11010003)
+			if (AlfaRunTimeEnv.AdbVersion >= 11010003)
 				{
 				try
 					{
@@ -772,11 +772,11 @@ namespace TordaFen
 					LogHelper.WriteDebug(LogSubjects.General, e.Message, e);
 					}
 				}
-            if (TorlafenRunTimeEnv.AdbVersion >= 11040001)
+            if (AlfaRunTimeEnv.AdbVersion >= 11040001)
                 caption = aReader.ReadString();
             }
 
-		public void WriteJson (TorlafenJsonWriter aWriter)
+		public void WriteJson (AlfaJsonWriter aWriter)
 			{
 			aWriter.WriteStartObject();
 
@@ -792,48 +792,48 @@ namespace TordaFen
             aWriter.WriteEndObject();
 			}
 
-		public void ReadJson (TorlafenJsonReader aReader)
+		public void ReadJson (AlfaJsonReader aReader)
 			{
 			throw new NotSupportedException();
 			}
 
 		public int CompareTo(object obj)
 			{
-			return this.nativeValue.CompareTo(((TorlafenEnumItem)obj).nativeValue);
+			return this.nativeValue.CompareTo(((AlfaEnumItem)obj).nativeValue);
 			}
 		}
 
-	public class TorlafenEnumArray : System.Collections.Generic.List<TorlafenEnum>
+	public class AlfaEnumArray : System.Collections.Generic.List<AlfaEnum>
 		{
 		/// <summary>
 		/// Starts with capacity 2 because most enum arrays are small.
 		/// </summary>
-		public TorlafenEnumArray() : base(2)
+		public AlfaEnumArray() : base(2)
 			{
 			}
 
-		public TorlafenEnumArray(int aSize) : base(aSize)
+		public AlfaEnumArray(int aSize) : base(aSize)
 			{
 			}
 
 		/// <summary>
 		/// Shares the enum objects with the source array; SetAsCopy creates independent copies.
 		/// </summary>
-		public void Set(TorlafenEnumArray anArray)
+		public void Set(AlfaEnumArray anArray)
 			{
 			this.Clear();
 			for (int i=0; i<anArray.Count; i++)
 				Add(anArray[i]);
 			}
 
-		public void SetAsCopy(TorlafenEnumArray anArray)
+		public void SetAsCopy(AlfaEnumArray anArray)
 			{
 			this.Clear();
 			for (int i=0; i<anArray.Count; i++)
-				Add(new TorlafenEnum(anArray[i]));
+				Add(new AlfaEnum(anArray[i]));
 			}
 
-		public TorlafenEnum Find(string aName)
+		public AlfaEnum Find(string aName)
 			{
 			// Throws if an entry has a null name; a null aName never matches.
 			return base.Find(enu => enu.Name.Equals(aName));
@@ -845,9 +845,9 @@ namespace TordaFen
 			}
 		}
 
-	public class TorlafenEnumItemArray : ArrayList, ITorlafenArray
+	public class AlfaEnumItemArray : ArrayList, IAlfaArray
 		{
-		public TorlafenEnumItemArray()
+		public AlfaEnumItemArray()
 			: base()
 			{
 			}
@@ -855,15 +855,15 @@ namespace TordaFen
 		/// <summary>
 		/// The copy shares item objects with the source.
 		/// </summary>
-		public TorlafenEnumItemArray(TorlafenEnumItemArray anArray)
+		public AlfaEnumItemArray(AlfaEnumItemArray anArray)
 			: base()
 			{
 			this.Set(anArray);
 			}
 
-		public ITorlafenArray Copy()
+		public IAlfaArray Copy()
 			{
-			TorlafenEnumItemArray newArray = new TorlafenEnumItemArray();
+			AlfaEnumItemArray newArray = new AlfaEnumItemArray();
 			newArray.Set(this);
 			return newArray;
 			}
@@ -901,10 +901,10 @@ namespace TordaFen
 		/// Appends without clearing first; a call on a non-empty array adds the items after the
 		/// existing ones.
 		/// </summary>
-		public void Set(ITorlafenArray anArray)
+		public void Set(IAlfaArray anArray)
 			{
 			// Throws InvalidCastException for any other ITorlafenArray implementation.
-			TorlafenEnumItemArray anEnuItemArr = (TorlafenEnumItemArray)anArray;
+			AlfaEnumItemArray anEnuItemArr = (AlfaEnumItemArray)anArray;
 			for (int i=0; i<anEnuItemArr.Count; i++)
 				this.Add(anEnuItemArr[i]);
 			}
@@ -949,9 +949,9 @@ namespace TordaFen
 			return res;
 			}
 
-		public new TorlafenEnumItem this[int index]
+		public new AlfaEnumItem this[int index]
 			{
-			get {return(TorlafenEnumItem)base[index];}
+			get {return(AlfaEnumItem)base[index];}
 			set {base[index] = value;}
 			}
 
@@ -964,11 +964,11 @@ namespace TordaFen
 			int cnt = aReader.ReadInt32();
 			for (int i=0; i<cnt; i++)
 				{
-				TorlafenEnumItem enumItem = new TorlafenEnumItem();
+				AlfaEnumItem enumItem = new AlfaEnumItem();
 				// The item is added before it is read, so if reading throws, a partly read item
 				// stays in the array.
 				Add(enumItem);
-				if (TorlafenRunTimeEnv.AdbVersion >= 700)
+				if (AlfaRunTimeEnv.AdbVersion >= 700)
 					{
 					enumItem.GetFromStream(aReader);
 					}
@@ -982,18 +982,18 @@ namespace TordaFen
 			aWriter.Write(this.Count);
 			for (int i=0; i<this.Count; i++)
 				{
-				if (TorlafenRunTimeEnv.AdbVersion >= 700)
+				if (AlfaRunTimeEnv.AdbVersion >= 700)
 					this[i].PutIntoStream(aWriter);
 				else
 					aWriter.Write(this[i].NativeValue);
 				}
 			}
 
-		public TorlafenEnumItem FindByNative(string native)
+		public AlfaEnumItem FindByNative(string native)
 			{
 			for (int i=0; i<Count; i++)
 				{
-				TorlafenEnumItem item = this[i];
+				AlfaEnumItem item = this[i];
 				if (item.NativeValue == native)
 					return item;
 				}
@@ -1003,11 +1003,11 @@ namespace TordaFen
 		/// <summary>
 		/// TranslatedValue equals the native value, so this behaves like FindByNative.
 		/// </summary>
-		public TorlafenEnumItem FindByTranslation(string translation)
+		public AlfaEnumItem FindByTranslation(string translation)
 			{
 			for (int i=0; i<Count; i++)
 				{
-				TorlafenEnumItem item = this[i];
+				AlfaEnumItem item = this[i];
 				if (item.TranslatedValue == translation)
 					return item;
 				}
@@ -1021,7 +1021,7 @@ namespace TordaFen
 			{
 			for (int i=0; i<Count; i++)
 				{
-				TorlafenEnumItem item = this[i];
+				AlfaEnumItem item = this[i];
 				if (item.Caption.IsEmptyOrNull())
 					return false;
 				}

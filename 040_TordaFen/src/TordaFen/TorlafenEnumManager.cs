@@ -10,32 +10,32 @@ using System.Linq;
 using Newtonsoft.Json;
 
 using QuanoLix;
-using TordaFen.UIThemes.Models;
-using TorlafenApplicationServerInterface;
+using AlfaCore.UIThemes.Models;
+using AlfaApplicationServerInterface;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	public class TorlafenEnumManager
+	public class AlfaEnumManager
 	{
-		public const string ENUM_CLASS = "TORLAFEN_ENUM";
+		public const string ENUM_CLASS = "ALFA_ENUM";
 		public const string PROP_NAME  = "NAME";
 		public const string PROP_CONTENT = "CONTENT";
 		
-		private TorlafenModelSource ms;
-		private TorlafenEnumArray   enums = new TorlafenEnumArray();
+		private AlfaModelSource ms;
+		private AlfaEnumArray   enums = new AlfaEnumArray();
 
-		public TorlafenEnumManager(TorlafenModelSource aMS)
+		public AlfaEnumManager(AlfaModelSource aMS)
 		{
 			ms = aMS;
 		}
 
-		public void Initialize(TorlafenModelSource curms)
+		public void Initialize(AlfaModelSource curms)
 		{
 			ms = curms;
 		}
 
 		[JsonIgnore]
-		public TorlafenModelSource ModelSource
+		public AlfaModelSource ModelSource
 		{
 			get { return ms; }
 		}
@@ -43,18 +43,18 @@ namespace TordaFen
 		#region Properties
 		
 		
-		public TorlafenEnumArray Enums
+		public AlfaEnumArray Enums
 		{
 			get { return enums; }
 		}
 
 
 		[JsonIgnore]
-		public TorlafenStrArray EnumNames
+		public AlfaStrArray EnumNames
 		{
 			get
 			{
-				TorlafenStrArray lsNames = new TorlafenStrArray();
+				AlfaStrArray lsNames = new AlfaStrArray();
 				
 				for (int i = 0; i < enums.Count; i++)
 				{
@@ -67,16 +67,16 @@ namespace TordaFen
 
 		#endregion
 
-		public TorlafenEnum FindEnum(string anEnumName)
+		public AlfaEnum FindEnum(string anEnumName)
 		{
 			return enums.Find(anEnumName);
 		}
 
-		public TorlafenEnum FindEnumByGuid(string aGuid)
+		public AlfaEnum FindEnumByGuid(string aGuid)
 		{
 			for (int i = 0; i < enums.Count; i++)
 			{
-				TorlafenEnum anEnum = enums[i];
+				AlfaEnum anEnum = enums[i];
 
 				if (anEnum.Guid.Equals(aGuid))
 				{
@@ -104,19 +104,19 @@ namespace TordaFen
 			return lsName;
 		}
 
-		public void AddEnum(TorlafenEnum anEnum)
+		public void AddEnum(AlfaEnum anEnum)
 		{
 			if (enums.Contains(anEnum.Name))
 			{
 				// Names must be unique; the lookup key everywhere is the name, not the Guid.
-				throw new TordaFenException(string.Format(Tr.Translate("The enum name {0} is already used."), anEnum.Name));
+				throw new AlfaCoreException(string.Format(Tr.Translate("The enum name {0} is already used."), anEnum.Name));
 			}
 
 			// A missing Guid is generated here, so FindEnumByGuid can find every enum added
 			// through this method.
 			if (anEnum.Guid == null || anEnum.Guid == "")
 			{
-				anEnum.Guid = TorlafenGuid.New();
+				anEnum.Guid = AlfaGuid.New();
 			}
 
 			enums.Add(anEnum);
@@ -124,11 +124,11 @@ namespace TordaFen
 
 		public void DeleteEnum(string aName)
 		{
-			TorlafenEnum anEnum = enums.Find(aName);
+			AlfaEnum anEnum = enums.Find(aName);
 
 			if (anEnum == null)
 			{
-				throw new TordaFenException(string.Format(Tr.Translate("Enumeration '{0}' not found"), aName));
+				throw new AlfaCoreException(string.Format(Tr.Translate("Enumeration '{0}' not found"), aName));
 			}
 
 			enums.Remove(anEnum);
@@ -143,49 +143,49 @@ namespace TordaFen
 		/// Checks that the storage class exists with NAME as text and CONTENT as text value, and
 		/// returns that class; throws TordaFenException otherwise.
 		/// </summary>
-		public TorlafenClass CheckModel()
+		public AlfaClass CheckModel()
 		{
-			TorlafenClass anEnumClass;
+			AlfaClass anEnumClass;
 
 			anEnumClass = ms.FindClassByName(ENUM_CLASS);
 
 			if (anEnumClass == null)
 			{
-				throw new TordaFenException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Class '{0}' has not been found."),
+				throw new AlfaCoreException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Class '{0}' has not been found."),
 														   ENUM_CLASS));
 			}
 
-			TorlafenProperty activeProp, nameProp;
+			AlfaProperty activeProp, nameProp;
 
 			nameProp   = anEnumClass.GetProperty(PROP_NAME);
 			activeProp = anEnumClass.GetProperty(PROP_CONTENT);
 
 			if (nameProp == null)
 			{
-				throw new TordaFenException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Property '{0}' has not been found."), PROP_NAME));
+				throw new AlfaCoreException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Property '{0}' has not been found."), PROP_NAME));
 			}
 
-  		  	if (nameProp.Type != TorlafenValueType.TextType)
+  		  	if (nameProp.Type != AlfaValueType.TextType)
 			{
-				throw new TordaFenException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Invalid Property '{0}' type."), PROP_NAME));
+				throw new AlfaCoreException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Invalid Property '{0}' type."), PROP_NAME));
 			}
 		
 
 
 			if (activeProp == null)
 			{
-				throw new TordaFenException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Property '{0}' has not been found."), PROP_CONTENT));
+				throw new AlfaCoreException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Property '{0}' has not been found."), PROP_CONTENT));
 			}
 
-  			if (activeProp.Type != TorlafenValueType.TextValueType)
+  			if (activeProp.Type != AlfaValueType.TextValueType)
 			{
-				throw new TordaFenException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Invalid Property '{0}' type."), PROP_CONTENT));
+				throw new AlfaCoreException(string.Format(Tr.Translate("Cannot initialize EnumManager because: Invalid Property '{0}' type."), PROP_CONTENT));
 			}
 
 			return anEnumClass;
 		}
 
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			for (int i = 0; i < enums.Count; i++)
 			{
@@ -198,9 +198,9 @@ namespace TordaFen
 			while(reader.Read())
 			{
 				if ((reader.NodeType == XmlNodeType.Element) &&
-					(reader.Name == "TorlafenEnum"))
+					(reader.Name == "AlfaEnum"))
 				{
-					TorlafenEnum curEnum = new TorlafenEnum();
+					AlfaEnum curEnum = new AlfaEnum();
 					curEnum.ReadXml(reader);
 					enums.Add(curEnum);
 				}
@@ -212,7 +212,7 @@ namespace TordaFen
 		/// Appends one line per difference to diffText without changing the set; removals are
 		/// listed only when bSubstitue is true.
 		/// </summary>
-		public void CompareContent(TorlafenEnumArray srcEnums, 
+		public void CompareContent(AlfaEnumArray srcEnums, 
 								   ref string diffText,
 								   bool bSubstitue)
 		{
@@ -235,15 +235,15 @@ namespace TordaFen
 		}
 
 
-		public bool MergeContent(TorlafenEnumArray srcEnums,
+		public bool MergeContent(AlfaEnumArray srcEnums,
 							   	 bool bSubstitute)
 		{
 			bool bChanged = false;
  	
 			for (int i = 0; i < srcEnums.Count; i++)
 			{
-				TorlafenEnum srcEnum = srcEnums[i];
-				TorlafenEnum dstEnum = this.enums.Find(srcEnum.Name);
+				AlfaEnum srcEnum = srcEnums[i];
+				AlfaEnum dstEnum = this.enums.Find(srcEnum.Name);
 
 				if (dstEnum != null)
 				{
@@ -270,9 +270,9 @@ namespace TordaFen
 				// Walks backwards so RemoveAt(i) does not shift the entries still to be visited.
 				for (int i = enums.Count - 1; i >= 0; i--)
 				{
-					TorlafenEnum dstEnum = enums[i];
+					AlfaEnum dstEnum = enums[i];
 
-					TorlafenEnum srcEnum = srcEnums.Find(dstEnum.Name);
+					AlfaEnum srcEnum = srcEnums.Find(dstEnum.Name);
 
 					if (srcEnum == null)
 					{
@@ -300,9 +300,9 @@ namespace TordaFen
 				return;
 			}
 
-			TorlafenClass lrClass = this.CheckModel();
+			AlfaClass lrClass = this.CheckModel();
 
-			TorlafenInstArray lrInstances = new TorlafenInstArray(100);
+			AlfaInstArray lrInstances = new AlfaInstArray(100);
 
 			// Reload fills lrInstances with every stored instance of the enum class; the capacity
 			// of 100 is only an initial size, not a limit.
@@ -311,9 +311,9 @@ namespace TordaFen
 
 			for (int i = 0; i < lrInstances.Count; i++)
 			{
-				TorlafenInstance lrInstance  = lrInstances[i];
+				AlfaInstance lrInstance  = lrInstances[i];
 
-				TorlafenTextValue lrContent = lrInstance.GetTextValue(PROP_CONTENT);
+				AlfaTextValue lrContent = lrInstance.GetTextValue(PROP_CONTENT);
 
 				if (lrContent != null && lrContent.Defined())
 				{
@@ -357,7 +357,7 @@ namespace TordaFen
 
 		public void SaveIntoDatabase()
 		{
-			TorlafenClass lrClass = this.CheckModel();
+			AlfaClass lrClass = this.CheckModel();
 						
 			// The whole instance table is emptied before rewriting, so every enum is stored again,
 			// not only those marked Changed.
@@ -373,7 +373,7 @@ namespace TordaFen
 
 				for (int i = 0; i < enums.Count; i++) 
 				{
-		   			TorlafenInstance lrInstance;
+		   			AlfaInstance lrInstance;
    		   
 					lrInstance = ms.CreateInstance(lrClass) ;
 
@@ -398,28 +398,28 @@ namespace TordaFen
 			}
 		}
 
-		public Color GetCharColor(TorlafenEnumItem anForEnumItem)
+		public Color GetCharColor(AlfaEnumItem anForEnumItem)
 		{
 			return GetColorFromEnumItem(anForEnumItem, anForEnumItem.ChartColor, UIStyleType.ChartColor);
 		}
 
-		public Color GetBackgroundColor(TorlafenEnumItem anForEnumItem)
+		public Color GetBackgroundColor(AlfaEnumItem anForEnumItem)
 		{
 			return GetColorFromEnumItem(anForEnumItem, anForEnumItem.BackgroundColor, UIStyleType.BackgroundColor);
 		}
 
-		public Color GetBorderColor(TorlafenEnumItem anForEnumItem)
+		public Color GetBorderColor(AlfaEnumItem anForEnumItem)
 		{
 			// Border and foreground have no per-item fallback, so Color.Empty is returned when the
 			// theme gives none.
 			return GetColorFromEnumItem(anForEnumItem, Color.Empty, UIStyleType.BorderColor);
 		}
-		public Color GetForegroundColor(TorlafenEnumItem anForEnumItem)
+		public Color GetForegroundColor(AlfaEnumItem anForEnumItem)
 		{
 			return GetColorFromEnumItem(anForEnumItem, Color.Empty, UIStyleType.Color);
 		}
 
-		private Color GetColorFromEnumItem(TorlafenEnumItem anForEnumItem, Color anDefaultColor, UIStyleType anStyleType)
+		private Color GetColorFromEnumItem(AlfaEnumItem anForEnumItem, Color anDefaultColor, UIStyleType anStyleType)
 		{
 			// Without both a style group and a style, the theme is not consulted and the item's
 			// own default is used.
@@ -435,7 +435,7 @@ namespace TordaFen
 					// The first attribute matching the requested style type wins; later duplicates
 					// are ignored.
 					if (lrStyleAttr.StyleType == anStyleType)
-						return TorlafenColorTranslator.FromHtml(lrStyleAttr.Value);
+						return AlfaColorTranslator.FromHtml(lrStyleAttr.Value);
 				}
 
 				return anDefaultColor;

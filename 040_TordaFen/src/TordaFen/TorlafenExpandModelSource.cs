@@ -1,17 +1,17 @@
-using TordaFen.ModelSource;
+using AlfaCore.ModelSource;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Контекст подключения к базе данных в процессе подготовки файла миграции
     /// </summary>
-    public class TorlafenExpandModelSource : TorlafenModelSource
+    public class AlfaExpandModelSource : AlfaModelSource
     {
         /// <summary>
         /// Uses the base parameterless constructor, so it has no parent context or restricted
         /// credentials.
         /// </summary>
-        public TorlafenExpandModelSource() : base()
+        public AlfaExpandModelSource() : base()
         {
         }
     }

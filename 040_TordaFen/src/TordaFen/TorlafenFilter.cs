@@ -6,16 +6,16 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Web;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// A single cell rule that holds an operation, its argument text and how a matching cell is
     /// displayed (colours, icon data, font style, legend).
     /// </summary>
-    public class TorlafenFilter
+    public class AlfaFilter
     {
         private string name = "";
-        private TorlafenFilterOperation operation = TorlafenFilterOperation.EqualTo;
+        private AlfaFilterOperation operation = AlfaFilterOperation.EqualTo;
         private string legendText = "";
         private string arg = "";
         private System.Drawing.Color fgColor = System.Drawing.Color.White;
@@ -28,7 +28,7 @@ namespace TordaFen
         /// and the copy constructor replace it.
         /// </summary>
         private System.Globalization.CultureInfo cultureInfo = new System.Globalization.CultureInfo("en-GB");
-        private TorlafenDataSetColSubType subType = TorlafenDataSetColSubType.None; // Used for HTML icon replacement
+        private AlfaDataSetColSubType subType = AlfaDataSetColSubType.None; // Used for HTML icon replacement
         private HorizontalAlignment alignment = HorizontalAlignment.Left;
         private DsInfoBase.FontStyleInfo fontStyle = new DsInfoBase.FontStyleInfo();
         private SetStereotypeCaptionData stereotypeCaptionData = new SetStereotypeCaptionData();
@@ -40,19 +40,19 @@ namespace TordaFen
         /// Used internally to store arguments.
         /// Each time the 'arg' property is set, tmpArg is set to null;
         /// </summary>
-        private TorlafenStrArray tmpArg = null;
+        private AlfaStrArray tmpArg = null;
 
         private bool bApplied = false; // Used by ExpCollection::CheckFilterRules
 
-        private TorlafenViewType linkType = TorlafenViewType.None; //  Used in 'LinkAssignment', 'LinkAssignment_Edit', 'NavigateToResolution'.
+        private AlfaViewType linkType = AlfaViewType.None; //  Used in 'LinkAssignment', 'LinkAssignment_Edit', 'NavigateToResolution'.
         private string iconAltText = "";
 
         /// <summary>
         /// This class is not designed for general instantiation. Only const - don't use.
         /// </summary>
-        internal TorlafenFilter() { }
+        internal AlfaFilter() { }
 
-        public TorlafenFilter(string aName)
+        public AlfaFilter(string aName)
         {
             SetName(aName);
         }
@@ -62,7 +62,7 @@ namespace TordaFen
         /// copy does not affect the source. The stereotype, object icon and dynamic cell data are
         /// not copied, so the copy keeps its own new default instances.
         /// </summary>
-        public TorlafenFilter(TorlafenFilter aFilter)
+        public AlfaFilter(AlfaFilter aFilter)
         {
             name = aFilter.name;
             operation = aFilter.operation;
@@ -82,18 +82,18 @@ namespace TordaFen
             iconAltText = aFilter.iconAltText;
             fontStyle.Set(aFilter.fontStyle);
             if (aFilter.tmpArg != null)
-                tmpArg = new TorlafenStrArray(aFilter.tmpArg);
+                tmpArg = new AlfaStrArray(aFilter.tmpArg);
             else
                 tmpArg = null;
         }
 
-        public TorlafenFilter(string aName, TorlafenFilterOperation anOper)
+        public AlfaFilter(string aName, AlfaFilterOperation anOper)
             : this(aName)
         {
             operation = anOper;
         }
 
-        public TorlafenFilter(string aName, TorlafenFilterOperation anOper,
+        public AlfaFilter(string aName, AlfaFilterOperation anOper,
             System.Drawing.Color aForeColor, System.Drawing.Color aBackColor)
             : this(aName)
         {
@@ -110,7 +110,7 @@ namespace TordaFen
             set { SetName(value); }
         }
 
-        public TorlafenFilterOperation Operation
+        public AlfaFilterOperation Operation
         {
             get { return operation; }
             set { operation = value; }
@@ -144,14 +144,14 @@ namespace TordaFen
                 // other operations, tmpArg keeps whatever it held before, and Evaluate builds it
                 // only when it is null.
                 arg = value;
-                if (operation == TorlafenFilterOperation.Contains
-                    || operation == TorlafenFilterOperation.DoesNotContain
-                    || operation == TorlafenFilterOperation.Between)
+                if (operation == AlfaFilterOperation.Contains
+                    || operation == AlfaFilterOperation.DoesNotContain
+                    || operation == AlfaFilterOperation.Between)
                 {
                     if (arg == null)
                         tmpArg = null;
                     else
-                        tmpArg = new TorlafenStrArray(value, ',');
+                        tmpArg = new AlfaStrArray(value, ',');
                 }
             }
         }
@@ -180,7 +180,7 @@ namespace TordaFen
             set { bApplied = value; }
         }
 
-        public TorlafenDataSetColSubType SubType
+        public AlfaDataSetColSubType SubType
         {
             get { return subType; }
             set { subType = value; }
@@ -192,7 +192,7 @@ namespace TordaFen
             set { alignment = value; }
         }
 
-        public TorlafenViewType LinkType
+        public AlfaViewType LinkType
         {
             get { return linkType; }
             set { linkType = value; }
@@ -266,7 +266,7 @@ namespace TordaFen
                         // Alignment attributes below.
                         try
                         {
-                            operation = (TorlafenFilterOperation)Enum.Parse(typeof(TorlafenFilterOperation), reader.Value, true);
+                            operation = (AlfaFilterOperation)Enum.Parse(typeof(AlfaFilterOperation), reader.Value, true);
                         }
                         catch (Exception e)
                         {
@@ -307,7 +307,7 @@ namespace TordaFen
                     case "SubType":
                         try
                         {
-                            subType = (TorlafenDataSetColSubType)Enum.Parse(typeof(TorlafenDataSetColSubType), reader.Value, true);
+                            subType = (AlfaDataSetColSubType)Enum.Parse(typeof(AlfaDataSetColSubType), reader.Value, true);
                         }
                         catch (Exception e)
                         {
@@ -357,7 +357,7 @@ namespace TordaFen
         /// foreground, Red background, empty strings). LinkType, IconAltText and the column names
         /// are not written.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
 
@@ -388,7 +388,7 @@ namespace TordaFen
         /// is read from the wrong position. The column names, Data of the dynamic cell objects and
         /// the dynamic cell settings are not part of this form.
         /// </summary>
-        public void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             aBuffer.Put(name);
             aBuffer.Put((int)operation);
@@ -421,10 +421,10 @@ namespace TordaFen
             aBuffer.Put(iconAltText);
         }
 
-        public void GetFromBuffer(TorlafenBuffer aBuffer)
+        public void GetFromBuffer(AlfaBuffer aBuffer)
         {
             name = aBuffer.GetString();
-            operation = (TorlafenFilterOperation)aBuffer.GetInt();
+            operation = (AlfaFilterOperation)aBuffer.GetInt();
             arg = aBuffer.GetString();
             legendText = aBuffer.GetString();
             // The colours travel as ARGB integers, so a named colour comes back as a plain ARGB
@@ -436,7 +436,7 @@ namespace TordaFen
             bgColor = System.Drawing.Color.FromArgb(i);
             data = aBuffer.GetString();
             bApplied = aBuffer.GetBoolean();
-            subType = (TorlafenDataSetColSubType)aBuffer.GetInt();
+            subType = (AlfaDataSetColSubType)aBuffer.GetInt();
             alignment = (HorizontalAlignment)aBuffer.GetInt();
             fontStyle.GetFromBuffer(aBuffer);
             stereotypeCaptionData.GetFromBuffer(aBuffer);
@@ -448,12 +448,12 @@ namespace TordaFen
             // split arg again.
             if (aBuffer.GetBoolean())
             {
-                tmpArg = new TorlafenStrArray();
+                tmpArg = new AlfaStrArray();
                 tmpArg.GetFromBuffer(aBuffer);
             }
             else tmpArg = null;
 
-            linkType = (TorlafenViewType)aBuffer.GetInt();
+            linkType = (AlfaViewType)aBuffer.GetInt();
             iconAltText = aBuffer.GetString();
         }
 
@@ -462,32 +462,32 @@ namespace TordaFen
         /// </summary>
         /// <param name="aVal"></param>
         /// <returns></returns>
-        public bool Evaluate(TorlafenValue aVal)
+        public bool Evaluate(AlfaValue aVal)
         {
             switch (operation)
             {
-                case TorlafenFilterOperation.None:
+                case AlfaFilterOperation.None:
                     return false;
 
-                case TorlafenFilterOperation.Contains:
+                case AlfaFilterOperation.Contains:
                     if (string.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return false;
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return false;
                     // The whole argument is used as one substring, commas included.
                     // string.IndexOf(string) compares using the current thread culture, not the
                     // cultureInfo field.
                     return (aVal.ToString().IndexOf(arg) == -1 ? false : true);
 
-                case TorlafenFilterOperation.DoesNotContain:
+                case AlfaFilterOperation.DoesNotContain:
                     //
                     // Make '|' delimited the standard for strings in Where clauses
                     //
                     if (string.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
                     if (tmpArg == null)
-                        tmpArg = new TorlafenStrArray(arg, '|');
+                        tmpArg = new AlfaStrArray(arg, '|');
                     // An empty cell counts as not containing the argument, so it matches.
-                    if (TorlafenValue.IsNullOrEmpty(aVal))
+                    if (AlfaValue.IsNullOrEmpty(aVal))
                         return true;
                     {
                         // Used by External Systems to hide all reference strings which do not have Number\Version
@@ -496,22 +496,22 @@ namespace TordaFen
                         return false;
                     }
 
-                case TorlafenFilterOperation.EqualTo:
+                case AlfaFilterOperation.EqualTo:
                     if (string.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
                     
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) 
+                    if (AlfaValue.IsNullOrEmpty(aVal)) 
                         return false;
 
                     // A boolean cell matches "true" or "false" in any case, or the integers 1 and
                     // 0. Any other text reaches Int32.Parse and throws, which is logged and gives
                     // false. For example, "true" against a false cell also ends in the parse, the
                     // catch and false.
-                    if (aVal is TorlafenBoolValue)
+                    if (aVal is AlfaBoolValue)
                     {
                         try
                         {
-                            bool b = ((TorlafenBoolValue)aVal).Datum;
+                            bool b = ((AlfaBoolValue)aVal).Datum;
                             if (arg.Equals("true", StringComparison.InvariantCultureIgnoreCase) & b) return true;
                             if (arg.Equals("false", StringComparison.InvariantCultureIgnoreCase) && !b) return true;
                             int i = Int32.Parse(arg);
@@ -523,21 +523,21 @@ namespace TordaFen
                         return false;
                     }
                     
-                    if (aVal is TorlafenIntValue)
+                    if (aVal is AlfaIntValue)
                     {
                         try
                         {
                             // Int32.Parse uses the current culture with integer style, so "5.0" or
                             // "1,000" throws and the cell does not match.
                             int i = Int32.Parse(arg);
-                            int j = ((TorlafenIntValue)aVal).Datum;
+                            int j = ((AlfaIntValue)aVal).Datum;
                             return (j == i);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
                         return false;
                     }
 
-                    if (aVal is TorlafenRealValue)
+                    if (aVal is AlfaRealValue)
                     {
                         // Only a leading sign and a decimal point are allowed, and parsing uses
                         // cultureInfo (en-GB unless restored from a buffer). "1.5" parses, but
@@ -546,14 +546,14 @@ namespace TordaFen
                         if (Double.TryParse(arg, 
                             NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out double d))
                         {
-                            double d1 = ((TorlafenRealValue)aVal).Datum;
+                            double d1 = ((AlfaRealValue)aVal).Datum;
                             return (d1 == d);
                         }
                                                 
                         return false;
                     }
 
-                    if (aVal is TorlafenDateTimeValue)
+                    if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
@@ -561,7 +561,7 @@ namespace TordaFen
                             // before the month. The comparison is exact to the tick, so a time
                             // part in the cell makes it unequal to a date-only argument.
                             DateTime dtArg = DateTime.Parse(arg, cultureInfo);
-                            DateTime dtVal = ((TorlafenDateTimeValue)aVal).Datum;
+                            DateTime dtVal = ((AlfaDateTimeValue)aVal).Datum;
                             return (dtVal == dtArg);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
@@ -572,19 +572,19 @@ namespace TordaFen
                     // equality.
                     return arg.Equals(aVal.ToString());
 
-                case TorlafenFilterOperation.NotEqualTo:
-                    if (string.IsNullOrEmpty(arg)) throw new TordaFenException(Tr.Translate("Undefined argument."));
+                case AlfaFilterOperation.NotEqualTo:
+                    if (string.IsNullOrEmpty(arg)) throw new AlfaCoreException(Tr.Translate("Undefined argument."));
                     
                     // An empty cell always counts as not equal. Parse failures for bool, int and
                     // date return false, so an unparseable argument matches no non-empty cell of
                     // those types.
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return true;
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return true;
 
-                    if (aVal is TorlafenBoolValue)
+                    if (aVal is AlfaBoolValue)
                     {
                         try
                         {
-                            bool b = ((TorlafenBoolValue)aVal).Datum;
+                            bool b = ((AlfaBoolValue)aVal).Datum;
                             if (arg.Equals("true", StringComparison.InvariantCultureIgnoreCase) && !b) return true;
                             if (arg.Equals("false", StringComparison.InvariantCultureIgnoreCase) & b) return true;
                             int i = Int32.Parse(arg);
@@ -596,36 +596,36 @@ namespace TordaFen
                         return false;
                     }
 
-                    if (aVal is TorlafenIntValue)
+                    if (aVal is AlfaIntValue)
                     {
                         try
                         {
                             int i = Int32.Parse(arg);
-                            int j = ((TorlafenIntValue)aVal).Datum;
+                            int j = ((AlfaIntValue)aVal).Datum;
                             return (j != i);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
                         return false;
                     }
 
-                    if (aVal is TorlafenRealValue)
+                    if (aVal is AlfaRealValue)
                     {
                         // When the argument does not parse as a number, a Real cell skips the date
                         // branch and ends in the text comparison at the end of this case.
                         if (Double.TryParse(arg, 
                             NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out double d))
                         {
-                            double d1 = ((TorlafenRealValue)aVal).Datum;
+                            double d1 = ((AlfaRealValue)aVal).Datum;
                             return (d1 != d);
                         }
                     }
 
-                    if (aVal is TorlafenDateTimeValue)
+                    if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
                             DateTime dtArg = DateTime.Parse(arg, cultureInfo);
-                            DateTime dtVal = ((TorlafenDateTimeValue)aVal).Datum;
+                            DateTime dtVal = ((AlfaDateTimeValue)aVal).Datum;
                             return (dtVal != dtArg);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
@@ -634,56 +634,56 @@ namespace TordaFen
 
                     return (!arg.Equals(aVal.ToString()));
 
-                case TorlafenFilterOperation.StartsWith:
+                case AlfaFilterOperation.StartsWith:
                     if (string.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return false;
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return false;
                     // StartsWith and EndsWith with a string argument compare using the current
                     // thread culture.
                     return aVal.ToString().StartsWith(arg);
 
-                case TorlafenFilterOperation.EndsWith:
+                case AlfaFilterOperation.EndsWith:
                     if (string.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return false;
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return false;
                     return (aVal.ToString().EndsWith(arg));
 
-                case TorlafenFilterOperation.IsNull:
+                case AlfaFilterOperation.IsNull:
                     // IsNull and IsNotNull clear arg on every evaluation. This side effect is
                     // visible through Arg and is what gets serialized afterwards.
                     arg = "";
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return true;
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return true;
                     return false;
 
-                case TorlafenFilterOperation.IsNotNull:
+                case AlfaFilterOperation.IsNotNull:
                     arg = "";
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return false;
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return false;
                     return true;
 
-                case TorlafenFilterOperation.Between:
+                case AlfaFilterOperation.Between:
                     //
                     // Syntax: UpdateDateMinutes, Between, "01-01-06 00:00:00, 31-12-06 23:59:59"
                     //
                     if (string.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
                     // The set operation is evaluated relatively frequently.
                     // Therefore precalculate as much as possible now.
                     if(tmpArg == null)
-                        tmpArg = new TorlafenStrArray(arg, ',');
+                        tmpArg = new AlfaStrArray(arg, ',');
                     // For example, "10,20" gives two bounds, while "10,20,30" throws here on every
                     // evaluation.
                     if (tmpArg.Count != 2)
-                        throw new TordaFenException(Tr.Translate("Invalid number of arguments for 'Between' statement."));
+                        throw new AlfaCoreException(Tr.Translate("Invalid number of arguments for 'Between' statement."));
 
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return false;
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return false;
 
                     // Both bounds are inclusive. Strings use culture-sensitive CompareTo, so "10"
                     // sorts before "9" and an argument of "1,5" does not include a cell value of
                     // "10".
-                    if (aVal is TorlafenStrValue)
+                    if (aVal is AlfaStrValue)
                         return (aVal.ToString().CompareTo(tmpArg[0]) >= 0) && (aVal.ToString().CompareTo(tmpArg[1]) <= 0);
 
-                    if (aVal is TorlafenIntValue)
+                    if (aVal is AlfaIntValue)
                     {
                         try
                         {
@@ -691,14 +691,14 @@ namespace TordaFen
                             // fails to parse is logged and gives false.
                             int iMin = Int32.Parse(tmpArg[0], cultureInfo);
                             int iMax = Int32.Parse(tmpArg[1], cultureInfo);
-                            int i = ((TorlafenIntValue)aVal).Datum;
+                            int i = ((AlfaIntValue)aVal).Datum;
                             return ((i >= iMin) && (i <= iMax));
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
                         return false;
                     }
 
-                    if (aVal is TorlafenRealValue)
+                    if (aVal is AlfaRealValue)
                     {
                         // Both bounds must parse for a Real cell to match. If either fails,
                         // control falls through to the remaining checks, which end in false.
@@ -707,18 +707,18 @@ namespace TordaFen
                             && Double.TryParse(tmpArg[1], 
                                 NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out double dMax))
                         {
-                            double d = ((TorlafenRealValue)aVal).Datum;
+                            double d = ((AlfaRealValue)aVal).Datum;
                             return (d >= dMin) && (d <= dMax);
                         }
                     }
 
-                    if (aVal is TorlafenDateTimeValue)
+                    if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
                             DateTime dtMin = DateTime.Parse(tmpArg[0], cultureInfo);
                             DateTime dtMax = DateTime.Parse(tmpArg[1], cultureInfo);
-                            DateTime dt = ((TorlafenDateTimeValue)aVal).Datum;
+                            DateTime dt = ((AlfaDateTimeValue)aVal).Datum;
                             return (dt >= dtMin) && (dt <= dtMax);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
@@ -727,42 +727,42 @@ namespace TordaFen
 
                     return false;
 
-                case TorlafenFilterOperation.GreaterThan:
-                    if (string.IsNullOrEmpty(arg)) throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return false;
+                case AlfaFilterOperation.GreaterThan:
+                    if (string.IsNullOrEmpty(arg)) throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return false;
 
-                    if (aVal is TorlafenStrValue) return (aVal.ToString().CompareTo(arg) > 0);
+                    if (aVal is AlfaStrValue) return (aVal.ToString().CompareTo(arg) > 0);
 
-                    if (aVal is TorlafenIntValue)
+                    if (aVal is AlfaIntValue)
                     {
                         try
                         {
                             int iMin = Int32.Parse(arg);
-                            int i = ((TorlafenIntValue)aVal).Datum;
+                            int i = ((AlfaIntValue)aVal).Datum;
                             return (i > iMin);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
                         return false;
                     }
 
-                    if (aVal is TorlafenRealValue)
+                    if (aVal is AlfaRealValue)
                     {
                         if (Double.TryParse(arg, 
                             NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out double dMin))
                         {
 
-                            double d = ((TorlafenRealValue)aVal).Datum;
+                            double d = ((AlfaRealValue)aVal).Datum;
                             return (d > dMin);
                         }
                         return false;
                     }
 
-                    if (aVal is TorlafenDateTimeValue)
+                    if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
                             DateTime dtMin = DateTime.Parse(arg, cultureInfo);
-                            DateTime dt = ((TorlafenDateTimeValue)aVal).Datum;
+                            DateTime dt = ((AlfaDateTimeValue)aVal).Datum;
                             return (dt > dtMin);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
@@ -771,21 +771,21 @@ namespace TordaFen
 
                     return false;
 
-                case TorlafenFilterOperation.GreaterThanOrEqualTo:
+                case AlfaFilterOperation.GreaterThanOrEqualTo:
                     if (string.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return false;
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return false;
 
                     // Strings compare with the current culture, so "10" is less than "9". Use
                     // numeric columns for numeric ordering.
-                    if (aVal is TorlafenStrValue) return (aVal.ToString().CompareTo(arg) >= 0);
+                    if (aVal is AlfaStrValue) return (aVal.ToString().CompareTo(arg) >= 0);
 
-                    if (aVal is TorlafenIntValue)
+                    if (aVal is AlfaIntValue)
                     {
                         try
                         {
                             int iMin = Int32.Parse(arg);
-                            int i = ((TorlafenIntValue)aVal).Datum;
+                            int i = ((AlfaIntValue)aVal).Datum;
                             return (i >= iMin);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
@@ -794,22 +794,22 @@ namespace TordaFen
 
                     // A Real cell whose argument does not parse falls through past the date branch
                     // to the final false.
-                    if (aVal is TorlafenRealValue)
+                    if (aVal is AlfaRealValue)
                     {
                         if (Double.TryParse(arg, 
                                 NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out double dMin))
                         {
-                            double d = ((TorlafenRealValue)aVal).Datum;
+                            double d = ((AlfaRealValue)aVal).Datum;
                             return (d >= dMin);
                         }
                     }
 
-                    if (aVal is TorlafenDateTimeValue)
+                    if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
                             DateTime dtMin = DateTime.Parse(arg, cultureInfo);
-                            DateTime dt = ((TorlafenDateTimeValue)aVal).Datum;
+                            DateTime dt = ((AlfaDateTimeValue)aVal).Datum;
                             return (dt >= dtMin);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
@@ -818,42 +818,42 @@ namespace TordaFen
 
                     return false;
 
-                case TorlafenFilterOperation.LessThan:
+                case AlfaFilterOperation.LessThan:
                     if (string.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return false;
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return false;
 
-                    if (aVal is TorlafenStrValue) return (aVal.ToString().CompareTo(arg) < 0);
+                    if (aVal is AlfaStrValue) return (aVal.ToString().CompareTo(arg) < 0);
 
-                    if (aVal is TorlafenIntValue)
+                    if (aVal is AlfaIntValue)
                     {
                         try
                         {
                             int iMax = Int32.Parse(arg);
-                            int i = ((TorlafenIntValue)aVal).Datum;
+                            int i = ((AlfaIntValue)aVal).Datum;
                             return (i < iMax);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
                         return false;
                     }
 
-                    if (aVal is TorlafenRealValue)
+                    if (aVal is AlfaRealValue)
                     {
                         if (Double.TryParse(arg, 
                                 NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out double dMin))
                         {
-                            double d = ((TorlafenRealValue)aVal).Datum;
+                            double d = ((AlfaRealValue)aVal).Datum;
                             return (d < dMin);
                         }
                         return false;
                     }
 
-                    if (aVal is TorlafenDateTimeValue)
+                    if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
                             DateTime dtMax = DateTime.Parse(arg, cultureInfo);
-                            DateTime dt = ((TorlafenDateTimeValue)aVal).Datum;
+                            DateTime dt = ((AlfaDateTimeValue)aVal).Datum;
                             return (dt < dtMax);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
@@ -862,41 +862,41 @@ namespace TordaFen
 
                     return false;
 
-                case TorlafenFilterOperation.LessThanOrEqualTo:
-                    if (string.IsNullOrEmpty(arg)) throw new TordaFenException(Tr.Translate("Undefined argument."));
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return false;
+                case AlfaFilterOperation.LessThanOrEqualTo:
+                    if (string.IsNullOrEmpty(arg)) throw new AlfaCoreException(Tr.Translate("Undefined argument."));
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return false;
 
-                    if (aVal is TorlafenStrValue) return (aVal.ToString().CompareTo(arg) <= 0);
+                    if (aVal is AlfaStrValue) return (aVal.ToString().CompareTo(arg) <= 0);
 
-                    if (aVal is TorlafenIntValue)
+                    if (aVal is AlfaIntValue)
                     {
                         try
                         {
                             int iMax = Int32.Parse(arg);
-                            int i = ((TorlafenIntValue)aVal).Datum;
+                            int i = ((AlfaIntValue)aVal).Datum;
                             return (i <= iMax);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
                         return false;
                     }
 
-                    if (aVal is TorlafenRealValue)
+                    if (aVal is AlfaRealValue)
                     {
                         if (Double.TryParse(arg, 
                             NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, cultureInfo, out double dMax))
                         {
-                            double d = ((TorlafenRealValue)aVal).Datum;
+                            double d = ((AlfaRealValue)aVal).Datum;
                             return (d <= dMax);
                         }
                         return false;
                     }
 
-                    if (aVal is TorlafenDateTimeValue)
+                    if (aVal is AlfaDateTimeValue)
                     {
                         try
                         {
                             DateTime dtMax = DateTime.Parse(arg, cultureInfo);
-                            DateTime dt = ((TorlafenDateTimeValue)aVal).Datum;
+                            DateTime dt = ((AlfaDateTimeValue)aVal).Datum;
                             return (dt <= dtMax);
                         }
                         catch (Exception e) { LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e); }
@@ -905,21 +905,21 @@ namespace TordaFen
 
                     return false;
 
-                case TorlafenFilterOperation.In:
+                case AlfaFilterOperation.In:
                     if (string.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
                     // tmpArg is built once and reused. It is cleared by ReadXml, restored by
                     // GetFromBuffer and replaced by the Arg setter only for Contains,
                     // DoesNotContain and Between.
                     if (tmpArg == null)
-                        tmpArg = new TorlafenStrArray(arg, ',');
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return false;
+                        tmpArg = new AlfaStrArray(arg, ',');
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return false;
 
                     // Set items that do not parse as numbers are skipped rather than failing the
                     // whole test. For example, "1.5,abc" still matches a cell value of 1.5.
-                    if (aVal is TorlafenRealValue)
+                    if (aVal is AlfaRealValue)
                     {
-                        double dd = ((TorlafenRealValue)aVal).Datum;
+                        double dd = ((AlfaRealValue)aVal).Datum;
                         for (int i = 0; i < tmpArg.Count; i++)
                         {
                             if (Double.TryParse(tmpArg[i], 
@@ -933,11 +933,11 @@ namespace TordaFen
 
                     // A single item that fails to parse as a date throws, which is logged, and the
                     // whole test gives false.
-                    if (aVal is TorlafenDateTimeValue dt)
+                    if (aVal is AlfaDateTimeValue dt)
                     {
                         try
                         {
-                            TorlafenDTArray dtPlus = new TorlafenDTArray();
+                            AlfaDTArray dtPlus = new AlfaDTArray();
                             for (int i = 0; i < tmpArg.Count; i++)
                                 dtPlus.Add(DateTime.Parse(tmpArg[i], cultureInfo));
 
@@ -951,17 +951,17 @@ namespace TordaFen
                     // TorlafenStrArray.Contains matches them.
                     return tmpArg.Contains(aVal.ToString());
 
-                case TorlafenFilterOperation.NotIn:
+                case AlfaFilterOperation.NotIn:
                     if (string.IsNullOrEmpty(arg))
-                        throw new TordaFenException(Tr.Translate("Undefined argument."));
+                        throw new AlfaCoreException(Tr.Translate("Undefined argument."));
                     if (tmpArg == null)
-                        tmpArg = new TorlafenStrArray(arg, ',');
+                        tmpArg = new AlfaStrArray(arg, ',');
                     // An empty cell is never in the set, so it matches NotIn.
-                    if (TorlafenValue.IsNullOrEmpty(aVal)) return true;
+                    if (AlfaValue.IsNullOrEmpty(aVal)) return true;
 
-                    if (aVal is TorlafenRealValue)
+                    if (aVal is AlfaRealValue)
                     {
-                        double dd = ((TorlafenRealValue)aVal).Datum;
+                        double dd = ((AlfaRealValue)aVal).Datum;
                         for (int i = 0; i < tmpArg.Count; i++)
                         {
                             if (Double.TryParse(tmpArg[i], 
@@ -975,11 +975,11 @@ namespace TordaFen
 
                     // As with In, one unparseable date makes the result false, so the cell is
                     // treated as in the set.
-                    if (aVal is TorlafenDateTimeValue dtValue)
+                    if (aVal is AlfaDateTimeValue dtValue)
                     {
                         try
                         {
-                            TorlafenDTArray dtPlus = new TorlafenDTArray();
+                            AlfaDTArray dtPlus = new AlfaDTArray();
                             for (int i = 0; i < tmpArg.Count; i++)
                                 dtPlus.Add(DateTime.Parse(tmpArg[i], cultureInfo));
 
@@ -1004,7 +1004,7 @@ namespace TordaFen
         {
             get
             {
-                if (operation == TorlafenFilterOperation.IsNotNull || operation == TorlafenFilterOperation.IsNull)
+                if (operation == AlfaFilterOperation.IsNotNull || operation == AlfaFilterOperation.IsNull)
                     return false;
                 return true;
             }
@@ -1094,111 +1094,111 @@ namespace TordaFen
         }
 
         #region Used by FilterManager
-        public static string GetOperationCaption(TorlafenFilterOperation anOper)
+        public static string GetOperationCaption(AlfaFilterOperation anOper)
         {
             switch (anOper)
             {
-                case TorlafenFilterOperation.None: return Tr.Translate("Operation is not defined");
-                case TorlafenFilterOperation.Contains: return Tr.Translate("Contains");
-                case TorlafenFilterOperation.DoesNotContain: return Tr.Translate("Does Not Contain");
-                case TorlafenFilterOperation.StartsWith: return Tr.Translate("Starts With");
-                case TorlafenFilterOperation.EndsWith: return Tr.Translate("Ends With");
-                case TorlafenFilterOperation.EqualTo: return Tr.Translate("Equal To");
-                case TorlafenFilterOperation.NotEqualTo: return Tr.Translate("Not Equal To");
-                case TorlafenFilterOperation.GreaterThan: return Tr.Translate("Greater Than");
-                case TorlafenFilterOperation.GreaterThanOrEqualTo: return Tr.Translate("Greater Than or Equal To");
-                case TorlafenFilterOperation.LessThan: return Tr.Translate("Less Than");
-                case TorlafenFilterOperation.LessThanOrEqualTo: return Tr.Translate("Less Than or Equal To");
-                case TorlafenFilterOperation.Between: return Tr.Translate("Between");
-                case TorlafenFilterOperation.IsNull: return Tr.Translate("Is Not Defined");
-                case TorlafenFilterOperation.IsNotNull: return Tr.Translate("Is Defined");
-                case TorlafenFilterOperation.In: return Tr.Translate("Is In Set");
-                case TorlafenFilterOperation.NotIn: return Tr.Translate("Is Not In Set");
+                case AlfaFilterOperation.None: return Tr.Translate("Operation is not defined");
+                case AlfaFilterOperation.Contains: return Tr.Translate("Contains");
+                case AlfaFilterOperation.DoesNotContain: return Tr.Translate("Does Not Contain");
+                case AlfaFilterOperation.StartsWith: return Tr.Translate("Starts With");
+                case AlfaFilterOperation.EndsWith: return Tr.Translate("Ends With");
+                case AlfaFilterOperation.EqualTo: return Tr.Translate("Equal To");
+                case AlfaFilterOperation.NotEqualTo: return Tr.Translate("Not Equal To");
+                case AlfaFilterOperation.GreaterThan: return Tr.Translate("Greater Than");
+                case AlfaFilterOperation.GreaterThanOrEqualTo: return Tr.Translate("Greater Than or Equal To");
+                case AlfaFilterOperation.LessThan: return Tr.Translate("Less Than");
+                case AlfaFilterOperation.LessThanOrEqualTo: return Tr.Translate("Less Than or Equal To");
+                case AlfaFilterOperation.Between: return Tr.Translate("Between");
+                case AlfaFilterOperation.IsNull: return Tr.Translate("Is Not Defined");
+                case AlfaFilterOperation.IsNotNull: return Tr.Translate("Is Defined");
+                case AlfaFilterOperation.In: return Tr.Translate("Is In Set");
+                case AlfaFilterOperation.NotIn: return Tr.Translate("Is Not In Set");
                 default: return anOper.ToString();
             }
         }
 
-        public static void CheckArgument(TorlafenFilterOperation anOper, string anArg)
+        public static void CheckArgument(AlfaFilterOperation anOper, string anArg)
         {
             switch (anOper)
             {
-                case TorlafenFilterOperation.Contains:
+                case AlfaFilterOperation.Contains:
                     if (string.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'Contains' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'Contains' requires 1 argument."));
                     break;
 
-                case TorlafenFilterOperation.DoesNotContain:
+                case AlfaFilterOperation.DoesNotContain:
                     if (string.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'DoesNotContains' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'DoesNotContains' requires 1 argument."));
                     break;
 
-                case TorlafenFilterOperation.StartsWith:
+                case AlfaFilterOperation.StartsWith:
                     if (string.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'StartsWith' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'StartsWith' requires 1 argument."));
                     break;
 
-                case TorlafenFilterOperation.EndsWith:
+                case AlfaFilterOperation.EndsWith:
                     if (string.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'EndsWith' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'EndsWith' requires 1 argument."));
                     break;
 
-                case TorlafenFilterOperation.EqualTo:
+                case AlfaFilterOperation.EqualTo:
                     if (string.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'EqualTo' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'EqualTo' requires 1 argument."));
                     break;
 
-                case TorlafenFilterOperation.NotEqualTo:
+                case AlfaFilterOperation.NotEqualTo:
                     if (string.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'NotEqual' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'NotEqual' requires 1 argument."));
                     break;
 
-                case TorlafenFilterOperation.GreaterThan:
+                case AlfaFilterOperation.GreaterThan:
                     if (string.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'GreaterThan' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'GreaterThan' requires 1 argument."));
                     break;
 
-                case TorlafenFilterOperation.GreaterThanOrEqualTo:
+                case AlfaFilterOperation.GreaterThanOrEqualTo:
                     if (string.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'GreaterThanOrEqualTo' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'GreaterThanOrEqualTo' requires 1 argument."));
                     break;
 
-                case TorlafenFilterOperation.LessThan:
+                case AlfaFilterOperation.LessThan:
                     if (string.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'LessThan' requires 1 argument."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'LessThan' requires 1 argument."));
                     break;
 
-                case TorlafenFilterOperation.LessThanOrEqualTo:
+                case AlfaFilterOperation.LessThanOrEqualTo:
                     if (string.IsNullOrEmpty(anArg))
-                        throw new TordaFenException(Tr.Translate("Operation 'LesThanOrEqualTo' requires 1 argument'."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'LesThanOrEqualTo' requires 1 argument'."));
                     break;
 
-                case TorlafenFilterOperation.Between:
+                case AlfaFilterOperation.Between:
                     // Between splits on ',' and needs exactly two non-blank parts. "1,2,3" fails
                     // the count and "1, " fails the blank check.
-                    TorlafenStrArray arr = new TorlafenStrArray(anArg, ',');
+                    AlfaStrArray arr = new AlfaStrArray(anArg, ',');
                     if (arr.Count != 2)
-                        throw new TordaFenException(Tr.Translate("Operation 'Between' requires 2 arguments delimited by ','."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'Between' requires 2 arguments delimited by ','."));
                     if (string.IsNullOrEmpty(arr[0].Trim()) || string.IsNullOrEmpty(arr[1].Trim()))
-                        throw new TordaFenException(Tr.Translate("Operation 'Between' requires 2 arguments."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'Between' requires 2 arguments."));
                     break;
 
-                case TorlafenFilterOperation.IsNull:
+                case AlfaFilterOperation.IsNull:
                     break;
 
-                case TorlafenFilterOperation.IsNotNull:
+                case AlfaFilterOperation.IsNotNull:
                     break;
 
-                case TorlafenFilterOperation.In:
+                case AlfaFilterOperation.In:
                     // In and NotIn split on ',' and need at least one item.
-                    TorlafenStrArray arr1 = new TorlafenStrArray(anArg, ',');
+                    AlfaStrArray arr1 = new AlfaStrArray(anArg, ',');
                     if (arr1.Count == 0)
-                        throw new TordaFenException(Tr.Translate("Operation 'In' requires 1 or more arguments (delimited by '|')."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'In' requires 1 or more arguments (delimited by '|')."));
                     break;
 
-                case TorlafenFilterOperation.NotIn:
-                    TorlafenStrArray arr2 = new TorlafenStrArray(anArg, ',');
+                case AlfaFilterOperation.NotIn:
+                    AlfaStrArray arr2 = new AlfaStrArray(anArg, ',');
                     if (arr2.Count == 0)
-                        throw new TordaFenException(Tr.Translate("Operation 'NotIn' requires 1 or more arguments (delimited by '|')."));
+                        throw new AlfaCoreException(Tr.Translate("Operation 'NotIn' requires 1 or more arguments (delimited by '|')."));
                     break;
 
                 default:
@@ -1206,53 +1206,53 @@ namespace TordaFen
             }
         }
 
-        public static string GetOperationHelp(TorlafenFilterOperation anOper)
+        public static string GetOperationHelp(AlfaFilterOperation anOper)
         {
             switch (anOper)
             {
-                case TorlafenFilterOperation.Contains:
+                case AlfaFilterOperation.Contains:
                     return Tr.Translate("Data set cell value has the argument as part of the string. Applicable for data type 'String' only.");
 
-                case TorlafenFilterOperation.DoesNotContain:
+                case AlfaFilterOperation.DoesNotContain:
                     return Tr.Translate("Data set cell value has the argument as part of the string. Applicable for data type 'String' only.");
 
-                case TorlafenFilterOperation.StartsWith:
+                case AlfaFilterOperation.StartsWith:
                     return Tr.Translate("Data set cell value starts with the argument. Applicable for data type 'String' only.");
 
-                case TorlafenFilterOperation.EndsWith:
+                case AlfaFilterOperation.EndsWith:
                     return Tr.Translate("Data set cell value ends with the argument. Applicable for data type 'String' only.");
 
-                case TorlafenFilterOperation.EqualTo:
+                case AlfaFilterOperation.EqualTo:
                     return Tr.Translate("Data set cell value is equal to the argument. Applicable for all data types.");
 
-                case TorlafenFilterOperation.NotEqualTo:
+                case AlfaFilterOperation.NotEqualTo:
                     return Tr.Translate("Data set cell value is not equal to 'arg'. Applicable for all data types.");
 
-                case TorlafenFilterOperation.GreaterThan:
+                case AlfaFilterOperation.GreaterThan:
                     return Tr.Translate("Data set cell value is greater than the argument. Applicable for data types 'Real', 'Integer', or 'Date'.");
 
-                case TorlafenFilterOperation.GreaterThanOrEqualTo:
+                case AlfaFilterOperation.GreaterThanOrEqualTo:
                     return Tr.Translate("Data set cell value is greater than or equal to the argument. Applicable for data types 'Real', 'Integer', or 'Date'.");
 
-                case TorlafenFilterOperation.LessThan:
+                case AlfaFilterOperation.LessThan:
                     return Tr.Translate("Data set cell value is less than the argument. Applicable for data types 'Real', 'Integer', or 'Date'.");
 
-                case TorlafenFilterOperation.LessThanOrEqualTo:
+                case AlfaFilterOperation.LessThanOrEqualTo:
                     return Tr.Translate("Data set cell value is less than or equal to the argument. Applicable for data types 'Real', 'Integer', or 'Date'.");
 
-                case TorlafenFilterOperation.Between:
+                case AlfaFilterOperation.Between:
                     return Tr.Translate("The argument must contain two comma-separated values. Data set cell value is greater than or equal to the first comma-separated value and less than or equal to the second comma-separated value. Applicable for data types 'Real', 'Integer', or 'Date'.");
 
-                case TorlafenFilterOperation.IsNull:
+                case AlfaFilterOperation.IsNull:
                     return Tr.Translate("Data set cell value starts with the argument. Applicable for data type 'String' only.");
 
-                case TorlafenFilterOperation.IsNotNull:
+                case AlfaFilterOperation.IsNotNull:
                     return Tr.Translate("Data set cell value is defined. Applicable for all data types.");
 
-                case TorlafenFilterOperation.In:
+                case AlfaFilterOperation.In:
                     return Tr.Translate("Data set cell value is equal to one of the values specified as a comma-separated list in the argument. Applicable for all data types.");
 
-                case TorlafenFilterOperation.NotIn:
+                case AlfaFilterOperation.NotIn:
                     return Tr.Translate("Data set cell value is not equal to one of the values specified as comma-separated list in the argument. Applicable for all column types.");
 
                 default:
@@ -1260,53 +1260,53 @@ namespace TordaFen
             }
         }
 
-        public static string GetOperationDefaultArgument(TorlafenFilterOperation anOper)
+        public static string GetOperationDefaultArgument(AlfaFilterOperation anOper)
         {
             switch (anOper)
             {
-                case TorlafenFilterOperation.Contains:
+                case AlfaFilterOperation.Contains:
                     return Tr.Translate("argument");
 
-                case TorlafenFilterOperation.DoesNotContain:
+                case AlfaFilterOperation.DoesNotContain:
                     return Tr.Translate("argument");
 
-                case TorlafenFilterOperation.StartsWith:
+                case AlfaFilterOperation.StartsWith:
                     return Tr.Translate("argument");
 
-                case TorlafenFilterOperation.EndsWith:
+                case AlfaFilterOperation.EndsWith:
                     return Tr.Translate("argument");
 
-                case TorlafenFilterOperation.EqualTo:
+                case AlfaFilterOperation.EqualTo:
                     return Tr.Translate("argument");
 
-                case TorlafenFilterOperation.NotEqualTo:
+                case AlfaFilterOperation.NotEqualTo:
                     return Tr.Translate("argument");
 
-                case TorlafenFilterOperation.GreaterThan:
+                case AlfaFilterOperation.GreaterThan:
                     return Tr.Translate("argument");
 
-                case TorlafenFilterOperation.GreaterThanOrEqualTo:
+                case AlfaFilterOperation.GreaterThanOrEqualTo:
                     return Tr.Translate("argument");
 
-                case TorlafenFilterOperation.LessThan:
+                case AlfaFilterOperation.LessThan:
                     return Tr.Translate("argument");
 
-                case TorlafenFilterOperation.LessThanOrEqualTo:
+                case AlfaFilterOperation.LessThanOrEqualTo:
                     return Tr.Translate("argument");
 
-                case TorlafenFilterOperation.Between:
+                case AlfaFilterOperation.Between:
                     return Tr.Translate("argument 1, argument 2");
 
-                case TorlafenFilterOperation.IsNull:
+                case AlfaFilterOperation.IsNull:
                     return Tr.Translate("empty");
 
-                case TorlafenFilterOperation.IsNotNull:
+                case AlfaFilterOperation.IsNotNull:
                     return Tr.Translate("empty");
 
-                case TorlafenFilterOperation.In:
+                case AlfaFilterOperation.In:
                     return Tr.Translate("argument 1, argument 2, argument 3...");
 
-                case TorlafenFilterOperation.NotIn:
+                case AlfaFilterOperation.NotIn:
                     return Tr.Translate("argument 1, argument 2, argument 3...");
 
                 default:
@@ -1320,23 +1320,23 @@ namespace TordaFen
         /// Between argument is split by the setter. A None operation gives null instead of a
         /// filter.
         /// </summary>
-        public static TorlafenFilter CreateColorFilter(TorlafenDataSetInstruction anInstr)
+        public static AlfaFilter CreateColorFilter(AlfaDataSetInstruction anInstr)
         {
             if (anInstr.Args.Count != 4)
-                throw new TordaFenException(string.Format(Tr.Translate("Invalid number of arguments in instruction {0}."), anInstr.Expression));
-            TorlafenFilter af = new TorlafenFilter("COLORASSIGNMENT");
+                throw new AlfaCoreException(string.Format(Tr.Translate("Invalid number of arguments in instruction {0}."), anInstr.Expression));
+            AlfaFilter af = new AlfaFilter("COLORASSIGNMENT");
 
             try
             {
-                af.Operation = (TorlafenFilterOperation)Enum.Parse(typeof(TorlafenFilterOperation), anInstr.Args[0], true);
+                af.Operation = (AlfaFilterOperation)Enum.Parse(typeof(AlfaFilterOperation), anInstr.Args[0], true);
             }
             catch (Exception e)
             {
                 LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
-                throw new TordaFenException(string.Format(Tr.Translate("Invalid filter operation {0} in {1}."), anInstr.Args[0], anInstr.Expression));
+                throw new AlfaCoreException(string.Format(Tr.Translate("Invalid filter operation {0} in {1}."), anInstr.Args[0], anInstr.Expression));
             }
 
-            if (af.Operation == TorlafenFilterOperation.None) return null;
+            if (af.Operation == AlfaFilterOperation.None) return null;
 
             af.Arg = anInstr.Args[1];
 
@@ -1349,7 +1349,7 @@ namespace TordaFen
             catch (Exception e)
             {
                 LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
-                throw new TordaFenException(string.Format(Tr.Translate("Invalid color {0} in {1}."), anInstr.Args[2], anInstr.Expression));
+                throw new AlfaCoreException(string.Format(Tr.Translate("Invalid color {0} in {1}."), anInstr.Args[2], anInstr.Expression));
             }
 
             try
@@ -1359,7 +1359,7 @@ namespace TordaFen
             catch (Exception e)
             {
                 LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
-                throw new TordaFenException(string.Format(Tr.Translate("Invalid color {0} in {1}."), anInstr.Args[3], anInstr.Expression));
+                throw new AlfaCoreException(string.Format(Tr.Translate("Invalid color {0} in {1}."), anInstr.Args[3], anInstr.Expression));
             }
 
             return af;
@@ -1369,23 +1369,23 @@ namespace TordaFen
         /// Builds a PICTUREASSIGNMENT filter from exactly three arguments: operation, argument and
         /// picture data. A None operation gives null.
         /// </summary>
-        public static TorlafenFilter CreatePictureFilter(TorlafenDataSetInstruction anInstr)
+        public static AlfaFilter CreatePictureFilter(AlfaDataSetInstruction anInstr)
         {
             if (anInstr.Args.Count != 3)
-                throw new TordaFenException(string.Format(Tr.Translate("Invalid number of arguments in instruction {0}."), anInstr.Expression));
-            TorlafenFilter af = new TorlafenFilter("PICTUREASSIGNMENT");
+                throw new AlfaCoreException(string.Format(Tr.Translate("Invalid number of arguments in instruction {0}."), anInstr.Expression));
+            AlfaFilter af = new AlfaFilter("PICTUREASSIGNMENT");
 
             try
             {
-                af.Operation = (TorlafenFilterOperation)Enum.Parse(typeof(TorlafenFilterOperation), anInstr.Args[0], true);
+                af.Operation = (AlfaFilterOperation)Enum.Parse(typeof(AlfaFilterOperation), anInstr.Args[0], true);
             }
             catch (Exception e)
             {
                 LogHelper.WriteDebug(LogSubjects.Exception, e.Message, e);
-                throw new TordaFenException(string.Format(Tr.Translate("Invalid filter operation {0} in {1}."), anInstr.Args[0], anInstr.Expression));
+                throw new AlfaCoreException(string.Format(Tr.Translate("Invalid filter operation {0} in {1}."), anInstr.Args[0], anInstr.Expression));
             }
 
-            if (af.Operation == TorlafenFilterOperation.None) return null;
+            if (af.Operation == AlfaFilterOperation.None) return null;
 
             af.Arg = anInstr.Args[1];
             af.Data = anInstr.Args[2];
@@ -1428,7 +1428,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="anInstr"></param>
         /// <returns></returns>
-        public static string GetLegendTextForDatasetColorAssignmentFilter(TorlafenDataSetInstruction anInstr)
+        public static string GetLegendTextForDatasetColorAssignmentFilter(AlfaDataSetInstruction anInstr)
         {
             string res = "";
             // Index 5 is the legend in the COLORASSIGNMENT layout that GetInstructionText writes
@@ -1446,7 +1446,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="anInstr"></param>
         /// <returns></returns>
-        public static string GetLegendTextForDatasetRowColorAssignmentFilter(TorlafenDataSetInstruction anInstr)
+        public static string GetLegendTextForDatasetRowColorAssignmentFilter(AlfaDataSetInstruction anInstr)
         {
             string res = "";
             if (anInstr.Args.Count > 5)
@@ -1461,7 +1461,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="anInstr"></param>
         /// <returns></returns>
-        public static string GetLegendTextForDatasetPictureAssignmentFilter(TorlafenDataSetInstruction anInstr)
+        public static string GetLegendTextForDatasetPictureAssignmentFilter(AlfaDataSetInstruction anInstr)
         {
             string res = "";
             if (anInstr.Args.Count > 5)
@@ -1476,7 +1476,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="anInstr"></param>
         /// <returns></returns>
-        public static string GetAltTextForDatasetPictureAssignmentFilter(TorlafenDataSetInstruction anInstr)
+        public static string GetAltTextForDatasetPictureAssignmentFilter(AlfaDataSetInstruction anInstr)
         {
             string res = "";
             // Index 6 is the alt text in the PICTUREASSIGNMENT layout. A missing argument gives an
@@ -1488,7 +1488,7 @@ namespace TordaFen
             return res;
         }
         
-        public static HorizontalAlignment GetAlignmentForDatasetPictureAssignmentFilter(TorlafenDataSetInstruction anInstr)
+        public static HorizontalAlignment GetAlignmentForDatasetPictureAssignmentFilter(AlfaDataSetInstruction anInstr)
         {
             HorizontalAlignment res = HorizontalAlignment.Center;
             if (anInstr.Args.Count > 7)
@@ -1505,7 +1505,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="anInstr"></param>
         /// <returns></returns>
-        public static string GetLegendTextForDatasetFontStyleAssignmentFilter(TorlafenDataSetInstruction anInstr)
+        public static string GetLegendTextForDatasetFontStyleAssignmentFilter(AlfaDataSetInstruction anInstr)
         {
             string res = "";
             // Index 4 is the legend in the FONTSTYLEASSIGNMENT layout (column, operation,
@@ -1522,7 +1522,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="anInstr"></param>
         /// <returns></returns>
-        public static string GetLegendTextForDatasetLinkAssignmentFilter(TorlafenDataSetInstruction anInstr)
+        public static string GetLegendTextForDatasetLinkAssignmentFilter(AlfaDataSetInstruction anInstr)
         {
             string res = "";
             if (anInstr.Args.Count > 4)
@@ -1537,7 +1537,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="anInstr"></param>
         /// <returns></returns>
-        public static string GetLegendTextForDatasetFontStyleColorAssignmentFilter(TorlafenDataSetInstruction anInstr)
+        public static string GetLegendTextForDatasetFontStyleColorAssignmentFilter(AlfaDataSetInstruction anInstr)
         {
             string res = "";
             // Index 6 is the legend in the FONTSTYLECOLORASSIGNMENT layout (column, operation,
@@ -1636,8 +1636,8 @@ namespace TordaFen
             private int iRefCol = -1;
             private int iStCol = -1;
             private int iTargetCol = -1;
-            private TorlafenNameValueCollection icons = new TorlafenNameValueCollection();
-            private TorlafenDataSetColInfo colInfo = null; // Used by Repository Design Document
+            private AlfaNameValueCollection icons = new AlfaNameValueCollection();
+            private AlfaDataSetColInfo colInfo = null; // Used by Repository Design Document
 
             public SetStereotypeCaptionData()
             {
@@ -1661,12 +1661,12 @@ namespace TordaFen
                 set { iTargetCol = value; }
             }
 
-            public TorlafenNameValueCollection Icons
+            public AlfaNameValueCollection Icons
             {
                 get { return icons; }
             }
 
-            public TorlafenDataSetColInfo ColInfo
+            public AlfaDataSetColInfo ColInfo
             {
                 get { return colInfo; }
                 set { colInfo = value; }
@@ -1702,23 +1702,23 @@ namespace TordaFen
             /// Reads in the order PutIntoBuffer writes. The icon collection is replaced rather than
             /// merged into.
             /// </summary>
-            public void GetFromBuffer(TorlafenBuffer aBuffer)
+            public void GetFromBuffer(AlfaBuffer aBuffer)
             {
                 iRefCol = aBuffer.GetInt();
                 iStCol = aBuffer.GetInt();
                 iTargetCol = aBuffer.GetInt();
-                icons = new TorlafenNameValueCollection();
+                icons = new AlfaNameValueCollection();
                 icons.GetFromBuffer(aBuffer);
-                colInfo = TorlafenSerializedDataSet.GetColInfoFromIndexInBuffer(aBuffer);
+                colInfo = AlfaSerializedDataSet.GetColInfoFromIndexInBuffer(aBuffer);
             }
 
-            public void PutIntoBuffer(TorlafenBuffer aBuffer)
+            public void PutIntoBuffer(AlfaBuffer aBuffer)
             {
                 aBuffer.Put(iRefCol);
                 aBuffer.Put(iStCol);
                 aBuffer.Put(iTargetCol);
                 icons.PutIntoBuffer(aBuffer);
-                TorlafenSerializedDataSet.PutColInfoAsIndexToBuffer(colInfo, aBuffer);
+                AlfaSerializedDataSet.PutColInfoAsIndexToBuffer(colInfo, aBuffer);
             }
         }
 
@@ -1728,8 +1728,8 @@ namespace TordaFen
         public class SetObjectIconData
         {
             private int iTargetCol = -1;
-            private TorlafenNameValueCollection icons = new TorlafenNameValueCollection();
-            private TorlafenDataSetColInfo colInfo = null; // Used by Repository Design Document
+            private AlfaNameValueCollection icons = new AlfaNameValueCollection();
+            private AlfaDataSetColInfo colInfo = null; // Used by Repository Design Document
 
             public SetObjectIconData()
             {
@@ -1741,12 +1741,12 @@ namespace TordaFen
                 set { iTargetCol = value; }
             }
 
-            public TorlafenNameValueCollection Icons
+            public AlfaNameValueCollection Icons
             {
                 get { return icons; }
             }
 
-            public TorlafenDataSetColInfo ColInfo
+            public AlfaDataSetColInfo ColInfo
             {
                 get { return colInfo; }
                 set { colInfo = value; }
@@ -1772,19 +1772,19 @@ namespace TordaFen
             /// <summary>
             /// Reads in the order PutIntoBuffer writes: target column, icons, then column info.
             /// </summary>
-            public void GetFromBuffer(TorlafenBuffer aBuffer)
+            public void GetFromBuffer(AlfaBuffer aBuffer)
             {
                 iTargetCol = aBuffer.GetInt();
-                icons = new TorlafenNameValueCollection();
+                icons = new AlfaNameValueCollection();
                 icons.GetFromBuffer(aBuffer);
-                colInfo = TorlafenSerializedDataSet.GetColInfoFromIndexInBuffer(aBuffer);
+                colInfo = AlfaSerializedDataSet.GetColInfoFromIndexInBuffer(aBuffer);
             }
 
-            public void PutIntoBuffer(TorlafenBuffer aBuffer)
+            public void PutIntoBuffer(AlfaBuffer aBuffer)
             {
                 aBuffer.Put(iTargetCol);
                 icons.PutIntoBuffer(aBuffer);
-                TorlafenSerializedDataSet.PutColInfoAsIndexToBuffer(colInfo, aBuffer);
+                AlfaSerializedDataSet.PutColInfoAsIndexToBuffer(colInfo, aBuffer);
             }
         }
 

@@ -3,25 +3,25 @@ using System.Xml;
 using QuanoLix;
 using System.Collections.Generic;
 using System.Linq;
-using TordaFen.GlobalFilterParams;
+using AlfaCore.GlobalFilterParams;
 using System.Data;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Keeps an in-memory list of global filter parameters backed by CLASS_NAME rows, each holding
 	/// a NAME and an XML PARAMDEFINITION.
 	/// </summary>
-	public class TorlafenGlobalFilterParamDefManager : ITorlafenXmlSerializable
+	public class AlfaGlobalFilterParamDefManager : IAlfaXmlSerializable
 	{
 		#region Classes
-		public const string CLASS_NAME = "TORLAFEN_GLOBALFILTERPARAM_DEF";
+		public const string CLASS_NAME = "ALFA_GLOBALFILTERPARAM_DEF";
 		#endregion // Classes
 
 		#region Private Fields
 
 		// Model source
-		private TorlafenModelSource _MS;
+		private AlfaModelSource _MS;
 		private List<GlobalFilterParameter> _lstGlobalFilterParams = new List<GlobalFilterParameter>();
 		public const string col_NAME = "NAME";
 		public const string col_PARAMDEFINITION = "PARAMDEFINITION";
@@ -44,7 +44,7 @@ namespace TordaFen
 
         #region Constructors
 
-        public TorlafenGlobalFilterParamDefManager(TorlafenModelSource ms)
+        public AlfaGlobalFilterParamDefManager(AlfaModelSource ms)
         {
             _MS = ms;
         }
@@ -66,7 +66,7 @@ namespace TordaFen
 			}
 		}
 
-        public TorlafenRefArray RemovedObjects = new TorlafenRefArray();
+        public AlfaRefArray RemovedObjects = new AlfaRefArray();
 
         /// <summary>
         /// Reloading after the save rebuilds the list from the database, so references held to old
@@ -94,9 +94,9 @@ namespace TordaFen
             return _lstGlobalFilterParams.Find(item => string.Equals(item.Name, sGlobalFilterName) || string.Equals(item.parameterName, sGlobalFilterName));
         }
 
-        public GlobalFilterParameter GetGlobalFilterParameterInfo(TorlafenReference anInputRef)
+        public GlobalFilterParameter GetGlobalFilterParameterInfo(AlfaReference anInputRef)
         {
-            if (TorlafenReference.IsNullOrEmpty(anInputRef))
+            if (AlfaReference.IsNullOrEmpty(anInputRef))
             {
                 return null;
             }
@@ -130,7 +130,7 @@ namespace TordaFen
 			if (! obj.Reference.IsEmpty)
 			{
                 RemovedObjects.Adjoin(obj.Reference);
-                TorlafenMMChangesTracker.LogObjectDeleted(obj);
+                AlfaMMChangesTracker.LogObjectDeleted(obj);
 			}
 		}
 
@@ -146,8 +146,8 @@ namespace TordaFen
             {
                 return;
             }
-            TorlafenSql anSql = new TorlafenSql(CLASS_NAME, "NAME,PARAMDEFINITION", col_NAME);
-            TorlafenDataSet ds = _MS.GetDataSet(anSql);
+            AlfaSql anSql = new AlfaSql(CLASS_NAME, "NAME,PARAMDEFINITION", col_NAME);
+            AlfaDataSet ds = _MS.GetDataSet(anSql);
             for (int i = 0; i < ds.Count; i++)
             {
                 GlobalFilterParameter anGlobParam = ReadObject(ds, i);
@@ -174,7 +174,7 @@ namespace TordaFen
 				// Delete removed objects
 				for (int i = 0; i < RemovedObjects.Count; i++)
 				{
-					TorlafenReference refObj = RemovedObjects[i];
+					AlfaReference refObj = RemovedObjects[i];
 					_MS.DeleteInstance(refObj);
 					completedOk = true;
 				}
@@ -208,7 +208,7 @@ namespace TordaFen
             bool completedOk = false;
             try
             {
-                TorlafenInstance anInstance = null;
+                AlfaInstance anInstance = null;
                 // A new instance's reference is written back into obj, so later saves update the
                 // same row rather than creating another.
                 if (obj.Reference.IsEmpty)
@@ -231,11 +231,11 @@ namespace TordaFen
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             try
             {
-                writer.WriteStartElement("TorlafenGlobalFilterParamDefManager");
+                writer.WriteStartElement("AlfaGlobalFilterParamDefManager");
                 string sData = XmlSerializableUtils.SerializeToXml(_lstGlobalFilterParams, System.Text.Encoding.UTF8);
                 XmlSerializableUtils.WriteString(writer, "GlobalFilterParameters", sData, false);
                 writer.WriteEndElement();
@@ -273,7 +273,7 @@ namespace TordaFen
                 {
                     if (gfp.Reference != null && !gfp.Reference.IsEmpty)
                         return;
-                    gfp.Reference = TorlafenReference.Empty;
+                    gfp.Reference = AlfaReference.Empty;
                     gfp.Changed = true;
                 });
             }
@@ -334,7 +334,7 @@ namespace TordaFen
         /// copied over its match or added. Otherwise only Standard source items are added, and an
         /// existing target is overwritten only when both sides are Standard.
         /// </summary>
-        public void MergeContent(TorlafenGlobalFilterParamDefManager srcManager, bool bReplace, bool bStandard)
+        public void MergeContent(AlfaGlobalFilterParamDefManager srcManager, bool bReplace, bool bStandard)
         {
             List<GlobalFilterParameter> anSrcList = srcManager._lstGlobalFilterParams;
 
@@ -343,7 +343,7 @@ namespace TordaFen
                 GlobalFilterParameter aTrgtObj = _lstGlobalFilterParams.Find(item => string.Equals(item.Name, srcObj.Name, StringComparison.OrdinalIgnoreCase));
                 if (aTrgtObj == null)
                 {
-                    if (bStandard || srcObj.Accessibility == TorlafenAccessibility.Standard)
+                    if (bStandard || srcObj.Accessibility == AlfaAccessibility.Standard)
                     {
                         aTrgtObj = new GlobalFilterParameter();
                         XmlSerializableUtils.Copy(srcObj, srcObj.XmlElementTag, aTrgtObj);
@@ -361,10 +361,10 @@ namespace TordaFen
                     }
                     switch (aTrgtObj.Accessibility)
                     {
-                        case TorlafenAccessibility.HiddenFromGUI:
+                        case AlfaAccessibility.HiddenFromGUI:
                             break;
-                        case TorlafenAccessibility.Standard:
-                            if (srcObj.Accessibility == TorlafenAccessibility.Standard)
+                        case AlfaAccessibility.Standard:
+                            if (srcObj.Accessibility == AlfaAccessibility.Standard)
                             {
                                 XmlSerializableUtils.Copy(srcObj, srcObj.XmlElementTag, aTrgtObj);
                                 aTrgtObj.Changed = true;
@@ -386,7 +386,7 @@ namespace TordaFen
                 GlobalFilterParameter aTempl = _lstGlobalFilterParams[i];
                 if (anSrcList.Find(item => string.Equals(item.Name, aTempl.Name, StringComparison.OrdinalIgnoreCase)) != null)
                     continue;
-                if (bStandard && aTempl.Accessibility != TorlafenAccessibility.Standard || !bStandard && aTempl.Accessibility == TorlafenAccessibility.Standard)
+                if (bStandard && aTempl.Accessibility != AlfaAccessibility.Standard || !bStandard && aTempl.Accessibility == AlfaAccessibility.Standard)
                 {
                     _lstGlobalFilterParams.RemoveAt(i);
                     RemoveObject(aTempl);
@@ -397,7 +397,7 @@ namespace TordaFen
 		#endregion // Public Mehods
 
 		#region private helpers
-        private GlobalFilterParameter ReadObject(TorlafenDataSet ds, int iRow)
+        private GlobalFilterParameter ReadObject(AlfaDataSet ds, int iRow)
         {
             string sName = ds.GetString(iRow, col_NAME);
             GlobalFilterParameter anGlobParam = new GlobalFilterParameter
@@ -422,14 +422,14 @@ namespace TordaFen
         //This method reads any missing global parameters from the user global data which are not registered as global parameters.
         private void ConstructGlobalParamsFromUserGlobalData()
         {
-            TorlafenClass anUserGlobalDataClass = _MS.FindClassByName("UserGlobalData");
+            AlfaClass anUserGlobalDataClass = _MS.FindClassByName("UserGlobalData");
             if (anUserGlobalDataClass == null)
                 return;
             GlobalFilterParameters anInstGlobalFilter = new GlobalFilterParameters();
             bool bGlobalParamsFound = false;
-            foreach (TorlafenProperty aProp in anUserGlobalDataClass.Properties)
+            foreach (AlfaProperty aProp in anUserGlobalDataClass.Properties)
             {
-                if (aProp.Accessibility == TorlafenAccessibility.GlobalFilterParameter)
+                if (aProp.Accessibility == AlfaAccessibility.GlobalFilterParameter)
                 {
                     GlobalFilterParameter anNewGlobalParam = new GlobalFilterParameter
                     {

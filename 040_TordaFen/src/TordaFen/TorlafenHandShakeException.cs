@@ -1,18 +1,18 @@
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Raised when the transfer handshake fails; the type can be serialized.
 	/// </summary>
 	[Serializable()]
-	public class TorlafenHandShakeException : Exception
+	public class AlfaHandShakeException : Exception
 	{
-		public TorlafenHandShakeException() : base()
+		public AlfaHandShakeException() : base()
 		{
 		}
 
-		public TorlafenHandShakeException(string aMsg) : base(aMsg)
+		public AlfaHandShakeException(string aMsg) : base(aMsg)
 		{
 		}
 	}

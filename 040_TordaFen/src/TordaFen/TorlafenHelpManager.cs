@@ -9,20 +9,20 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using static TordaFen.TorlafenHelpManager;
+using static AlfaCore.AlfaHelpManager;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Builds help URLs through static methods. Instances build and search a full-text index of
     /// local HTML help files, with one index folder per language.
     /// </summary>
-    public class TorlafenHelpManager
+    public class AlfaHelpManager
     {
 
         public static readonly string CUSTOM_HELP_PREFIX = "CUSTOM_HELP:";
-        private TorlafenModelSource ms;
-        private TorlafenHTMLTextSupport _anHtmlTxtSupport;
+        private AlfaModelSource ms;
+        private AlfaHTMLTextSupport _anHtmlTxtSupport;
         public static readonly string htmlTag_Title = "//title";
         public static readonly string htmlTag_PageSection = "//article";
         /// <summary>
@@ -37,20 +37,20 @@ namespace TordaFen
         private string indexDir = "";
         private string sHlpindexSrcDir = string.Empty;
 
-        private TorlafenHelpIndexEntryArray indexEntries = new TorlafenHelpIndexEntryArray();
+        private AlfaHelpIndexEntryArray indexEntries = new AlfaHelpIndexEntryArray();
 
 
-        private int language = TorlafenMMCulture.LCID_EN_US;
+        private int language = AlfaMMCulture.LCID_EN_US;
 
         /// <summary>
         /// Only .htm and .html files are indexed. They are matched against FileInfo.Extension,
         /// which includes the dot.
         /// </summary>
-        private TorlafenStrArray defFilesExtensions = new TorlafenStrArray(".htm,.html",',');
+        private AlfaStrArray defFilesExtensions = new AlfaStrArray(".htm,.html",',');
 
         private string lastQuery = "";
 
-        private TorlafenStrArray tmpFiles = new TorlafenStrArray();
+        private AlfaStrArray tmpFiles = new AlfaStrArray();
 
         public enum SystemDialogHelp
         {
@@ -59,7 +59,7 @@ namespace TordaFen
             AQLEditor
         }
 
-        public TorlafenHelpManager(TorlafenModelSource aMS)
+        public AlfaHelpManager(AlfaModelSource aMS)
         {
             ms = aMS;
             InitIndexDir();
@@ -133,7 +133,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenStrArray TmpFile
+        public AlfaStrArray TmpFile
         {
             get { return tmpFiles; }
         }
@@ -153,7 +153,7 @@ namespace TordaFen
         /// The prefix is removed only when text follows it, so a bare prefix goes through Trim and
         /// substitution unchanged.
         /// </summary>
-        public static string CreateUrlFromAutomatedHelpLink(TorlafenModelSource aMS, string aHelpFile)
+        public static string CreateUrlFromAutomatedHelpLink(AlfaModelSource aMS, string aHelpFile)
         {
             if (aHelpFile.StartsWith(AutomatedHelp.AUTOMATED_HELP_PREFIX) && (aHelpFile.Length > AutomatedHelp.AUTOMATED_HELP_PREFIX.Length))
             {
@@ -164,7 +164,7 @@ namespace TordaFen
             return aHelpFile;
         }
 
-        public static string CreateUrlFromCustomHelpLink(TorlafenModelSource aMS, string aHelpFile)
+        public static string CreateUrlFromCustomHelpLink(AlfaModelSource aMS, string aHelpFile)
         {
             if (aHelpFile.StartsWith(CUSTOM_HELP_PREFIX) && (aHelpFile.Length > CUSTOM_HELP_PREFIX.Length))
             {
@@ -179,7 +179,7 @@ namespace TordaFen
         /// An absolute URL is returned escaped and without server variable substitution. Only other
         /// text is substituted.
         /// </summary>
-        public static string CreateUrlFromUserCustomHelpLink(TorlafenModelSource aMS, string aHelpFile)
+        public static string CreateUrlFromUserCustomHelpLink(AlfaModelSource aMS, string aHelpFile)
         {
             aHelpFile = aHelpFile.Trim();
             string aUrl = Uri.EscapeUriString(aHelpFile);
@@ -206,7 +206,7 @@ namespace TordaFen
             {
                 di.Create();
             }
-            TorlafenSearchEngine engine = new TorlafenSearchEngine(ms);
+            AlfaSearchEngine engine = new AlfaSearchEngine(ms);
             engine.IndexDir = aFullIndexDir;
             engine.CreateIndex(indexEntries, true);
             engine.PerformIndexing();
@@ -229,7 +229,7 @@ namespace TordaFen
 
             }
 
-            var service = new TorlafenWebPageCrawler();
+            var service = new AlfaWebPageCrawler();
 
             var pages = await service.Run(helpServerName, maxLevel: 5);
 
@@ -249,11 +249,11 @@ namespace TordaFen
         /// </summary>
         private void RegisterIndexEntriesFromFiles(string aDirName, bool bIncludeSubFolders)
         {
-            _anHtmlTxtSupport = new TorlafenHTMLTextSupport();
+            _anHtmlTxtSupport = new AlfaHTMLTextSupport();
             RegisterIndexEntriesFromFiles(aDirName, aDirName, bIncludeSubFolders, defFilesExtensions);
         }
 
-        private void RegisterIndexEntriesFromFiles(string aCurrentDirName, string aRootDir, bool bIncludeSubFolders, TorlafenStrArray aFileExtensions)
+        private void RegisterIndexEntriesFromFiles(string aCurrentDirName, string aRootDir, bool bIncludeSubFolders, AlfaStrArray aFileExtensions)
         {
             DirectoryInfo currentDir = new DirectoryInfo(aCurrentDirName);
             if (currentDir == null)
@@ -279,7 +279,7 @@ namespace TordaFen
                     {
                         FileInfo fi = filesInfos[i];
 
-                        TorlafenHelpIndexEntry indexEntryFromFile = null;
+                        AlfaHelpIndexEntry indexEntryFromFile = null;
                         if (aFileExtensions.Contains(fi.Extension))
                         {
                             indexEntryFromFile = RegisterIndexEntryFromFile(fi, aRootDir);
@@ -315,7 +315,7 @@ namespace TordaFen
         /// The title comes from &lt;title&gt; and the text from &lt;article&gt;. An &lt;h1&gt;
         /// exactly equal to the title is removed from the stored HTML.
         /// </summary>
-        private TorlafenHelpIndexEntry RegisterIndexEntryFromFile(FileInfo aFileInfo, string aRootDir)
+        private AlfaHelpIndexEntry RegisterIndexEntryFromFile(FileInfo aFileInfo, string aRootDir)
         {
             string aUnAlteredHTML;
             string helpIndexEntryTitle = "";
@@ -340,7 +340,7 @@ namespace TordaFen
                 });
             }
 
-            TorlafenHelpIndexEntry helpIndexEntry = new TorlafenHelpIndexEntry();
+            AlfaHelpIndexEntry helpIndexEntry = new AlfaHelpIndexEntry();
             helpIndexEntry.Title = helpIndexEntryTitle;
             helpIndexEntry.Content = helpIndexEntryContent;
             helpIndexEntry.HtmlContent = aUnAlteredHTML;
@@ -396,7 +396,7 @@ namespace TordaFen
         {
             if (indexDir == "")
             {
-                throw new TordaFenException(Tr.Translate("Help Search Index Directory is not specified"));
+                throw new AlfaCoreException(Tr.Translate("Help Search Index Directory is not specified"));
             }
 
             return indexDir + dirHelpSearchIndex + language.ToString() + "\\";
@@ -406,7 +406,7 @@ namespace TordaFen
         /// LastQuery keeps the raw text even when the method throws. Only leading wildcards are
         /// removed, so "*abc?" searches "abc?". A query made only of spaces and wildcards throws.
         /// </summary>
-        public TorlafenSearchResult Search(string aQueryText)
+        public AlfaSearchResult Search(string aQueryText)
         {
             lastQuery = aQueryText;
 
@@ -421,7 +421,7 @@ namespace TordaFen
 
             if (aQueryText == "")
             {
-                throw new TordaFenException(String.Format(Tr.Translate("Invalid search string {0}"), anInputQueryText));
+                throw new AlfaCoreException(String.Format(Tr.Translate("Invalid search string {0}"), anInputQueryText));
             }
 
             string aIndexDir = GetSearchIndexDir();
@@ -431,16 +431,16 @@ namespace TordaFen
             {
                 QuanoLix.LogHelper.WriteError(LogSubjects.Help,
                     string.Format(Tr.Translate("The Help Search Index Directory has not been found in the directory path: {0}."), di.FullName), null);
-                throw new TordaFenException(Tr.Translate("The search index for the online help has not been found. Please contact your system administrator."));
+                throw new AlfaCoreException(Tr.Translate("The search index for the online help has not been found. Please contact your system administrator."));
             }
 
-            TorlafenSearchEngine engine = new TorlafenSearchEngine(ms);
+            AlfaSearchEngine engine = new AlfaSearchEngine(ms);
             engine.IndexDir = aIndexDir;
 
             return engine.Search("HelpIndex", 0, aQueryText, -1);
         }
 
-        public string GetSearchResultString(TorlafenSearchResult aRes)
+        public string GetSearchResultString(AlfaSearchResult aRes)
         {
             return String.Format(Tr.Translate("{0} help topics have been found."), aRes.DataSet.Count);
         }
@@ -456,9 +456,9 @@ namespace TordaFen
         /// Uses the culture's HelpCulture when the culture is known. Otherwise it uses the
         /// MMCulture value formatted as an invariant number.
         /// </summary>
-        public static string GetHelpCultureId(TorlafenModelSource aMS)
+        public static string GetHelpCultureId(AlfaModelSource aMS)
         {
-            TorlafenMMCulture mMCulture = aMS.MultiCultureManager.GetCulture(aMS.MMCulture);
+            AlfaMMCulture mMCulture = aMS.MultiCultureManager.GetCulture(aMS.MMCulture);
 
             if (mMCulture != null)
             {
@@ -484,7 +484,7 @@ namespace TordaFen
 
         }
 
-        public static string GetHelpFile(TorlafenModelSource aMS, string aHelpFile, string aHelpIndex)
+        public static string GetHelpFile(AlfaModelSource aMS, string aHelpFile, string aHelpIndex)
         {
             try
             {
@@ -532,7 +532,7 @@ namespace TordaFen
                     server = server.Substring(0, server.Length - 1);
                 }
 
-                string sMMgui = Enum.GetName(typeof(TorlafenGuiMode), aMS.GuiMode);
+                string sMMgui = Enum.GetName(typeof(AlfaGuiMode), aMS.GuiMode);
 
                 server = server + "/" + sMMgui + "/" + GetHelpCultureId(aMS);
 
@@ -555,7 +555,7 @@ namespace TordaFen
         /// With the flag set, the culture segment is left out. A non-empty result always ends with
         /// "/".
         /// </summary>
-        public static String GetHelpPath(TorlafenModelSource aMS, bool bClassDocumentationExpandWeb = false)
+        public static String GetHelpPath(AlfaModelSource aMS, bool bClassDocumentationExpandWeb = false)
         {
             string server = aMS.GetHelpServer().Trim();
 
@@ -569,7 +569,7 @@ namespace TordaFen
                 server = server.Substring(0, server.Length - 1);
             }
 
-            string sMMgui = Enum.GetName(typeof(TorlafenGuiMode), aMS.GuiMode);
+            string sMMgui = Enum.GetName(typeof(AlfaGuiMode), aMS.GuiMode);
             
             if (bClassDocumentationExpandWeb)
             {
@@ -586,13 +586,13 @@ namespace TordaFen
         /// <summary>
         /// An enum value not listed leaves htmlFile empty, and GetHelpFile then returns "".
         /// </summary>
-        public static string GetSystemDialogHelpFile(TorlafenModelSource ms, SystemDialogHelp dlg)
+        public static string GetSystemDialogHelpFile(AlfaModelSource ms, SystemDialogHelp dlg)
         {
             string htmlFile = "";
             switch (dlg)
             {
                 case SystemDialogHelp.UserSettings:
-                    htmlFile = "TORLAFEN_USER_SETTINGS_Editor.html";
+                    htmlFile = "ALFA_USER_SETTINGS_Editor.html";
                     break;
                 case SystemDialogHelp.WorkflowComplete:
                     htmlFile = "SystemDlgWorkflowComplete.html";
@@ -606,14 +606,14 @@ namespace TordaFen
         }
     }
 
-    public class TorlafenHelpIndexEntry
+    public class AlfaHelpIndexEntry
     {
         private string title = "";
         private string fileName = "";
         private string content = "";
         private string htmlContent = string.Empty;
 
-        public TorlafenHelpIndexEntry()
+        public AlfaHelpIndexEntry()
         {
         }
 
@@ -671,19 +671,19 @@ namespace TordaFen
         }
     }
 
-    public class TorlafenHelpIndexEntryArray : TorlafenObjectArray
+    public class AlfaHelpIndexEntryArray : AlfaObjectArray
     {
-        public TorlafenHelpIndexEntryArray() : base()
+        public AlfaHelpIndexEntryArray() : base()
         {
         }
 
-        public TorlafenHelpIndexEntryArray(int aSize) : base(aSize)
+        public AlfaHelpIndexEntryArray(int aSize) : base(aSize)
         {
         }
 
-        public TorlafenHelpIndexEntry this[int index]
+        public AlfaHelpIndexEntry this[int index]
         {
-            get { return (TorlafenHelpIndexEntry)base[index]; }
+            get { return (AlfaHelpIndexEntry)base[index]; }
             set { base[index] = value; }
         }
     }

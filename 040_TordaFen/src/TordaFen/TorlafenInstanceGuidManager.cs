@@ -2,19 +2,19 @@ using System;
 using System.Collections;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Two-way cache between instance identifiers and references; entries are never removed, so
 	/// rows changed later are not picked up.
 	/// </summary>
-	public class TorlafenInstanceGuidManager
+	public class AlfaInstanceGuidManager
 	{
 		Hashtable guidRefMap = new Hashtable();
 		Hashtable refGuidMap = new Hashtable();
-		TorlafenModelSource ms;
+		AlfaModelSource ms;
 
-		public TorlafenInstanceGuidManager(TorlafenModelSource aMS)
+		public AlfaInstanceGuidManager(AlfaModelSource aMS)
 		{
 			ms = aMS;
 		}
@@ -27,24 +27,24 @@ namespace TordaFen
 			return aValue == null ? null : aValue.Replace("'", "''");
 		}
 
-		public TorlafenReference GetReferenceByGuid(TorlafenClass aClass, string aGuid)
+		public AlfaReference GetReferenceByGuid(AlfaClass aClass, string aGuid)
 		{
-			TorlafenReference resref = (TorlafenReference) guidRefMap[ aGuid ];
+			AlfaReference resref = (AlfaReference) guidRefMap[ aGuid ];
 
 			if (resref == null)
 			{
 				string _sql = string.Format( "SELECT REFSTR FROM {0} WHERE INSTGUID = '{1}'", aClass.DBTableName, EscapeSqlLiteral(aGuid));
-				TorlafenDataSet ds = ms.GetDataSetSql( _sql );
+				AlfaDataSet ds = ms.GetDataSetSql( _sql );
 
-				if (TorlafenDataSet.IsNullOrEmpty(ds))
+				if (AlfaDataSet.IsNullOrEmpty(ds))
 				{
 					// A miss is cached as Empty too, so the table is not queried again for this
 					// identifier.
-					resref = TorlafenReference.Empty;
+					resref = AlfaReference.Empty;
 				}
 				else
 				{
-					resref = new TorlafenReference( ds.GetString(0, "REFSTR") );
+					resref = new AlfaReference( ds.GetString(0, "REFSTR") );
 				}
 
 				guidRefMap[ aGuid ] = resref;
@@ -58,24 +58,24 @@ namespace TordaFen
 		/// <summary>
 		/// Without a class, every table-backed class is queried in order and the first match wins.
 		/// </summary>
-		public TorlafenReference GetReferenceByGuid(string aGuid)
+		public AlfaReference GetReferenceByGuid(string aGuid)
 		{
-			TorlafenReference resref = (TorlafenReference) guidRefMap[ aGuid ];
+			AlfaReference resref = (AlfaReference) guidRefMap[ aGuid ];
 
 			if (resref == null)
 			{
 				for (int i=0; i<ms.Classes.Count; i++)
 				{
-					TorlafenClass _aClass = ms.Classes[i];
+					AlfaClass _aClass = ms.Classes[i];
 
 					if (_aClass.HasTable)
 					{
 						string _sql = string.Format( "SELECT REFSTR FROM {0} WHERE INSTGUID = '{1}'", _aClass.DBTableName, EscapeSqlLiteral(aGuid));
-						TorlafenDataSet ds = ms.GetDataSetSql( _sql );
+						AlfaDataSet ds = ms.GetDataSetSql( _sql );
 
-						if (!TorlafenDataSet.IsNullOrEmpty(ds))
+						if (!AlfaDataSet.IsNullOrEmpty(ds))
 						{
-							resref = new TorlafenReference( ds.GetString(0, "REFSTR") );
+							resref = new AlfaReference( ds.GetString(0, "REFSTR") );
 							guidRefMap[ aGuid ] = resref;
 
 							return resref;
@@ -83,7 +83,7 @@ namespace TordaFen
 					}
 				}
 
-				resref = TorlafenReference.Empty;
+				resref = AlfaReference.Empty;
 				guidRefMap[ aGuid ] = resref;
 
 				return resref;
@@ -92,13 +92,13 @@ namespace TordaFen
 			return resref;
 		}
 
-		public string GetGuidByReference(TorlafenReference aRef)
+		public string GetGuidByReference(AlfaReference aRef)
 		{
 			string resguid = (string) refGuidMap[ aRef ];
 
 			if (resguid == null)
 			{
-				TorlafenClass aClass = ms.FindClassById( aRef.ClassId );
+				AlfaClass aClass = ms.FindClassById( aRef.ClassId );
 
 				if ((aClass == null) || (aClass.HasTable == false))
 				{
@@ -108,9 +108,9 @@ namespace TordaFen
 				}
 
 				string _sql = string.Format( "SELECT INSTGUID FROM {0} WHERE REFSTR = '{1}'", aClass.DBTableName, EscapeSqlLiteral(aRef.ToString()));
-				TorlafenDataSet ds = ms.GetDataSetSql( _sql );
+				AlfaDataSet ds = ms.GetDataSetSql( _sql );
 
-				if (TorlafenDataSet.IsNullOrEmpty(ds))
+				if (AlfaDataSet.IsNullOrEmpty(ds))
 				{
 					resguid = "";
 				}

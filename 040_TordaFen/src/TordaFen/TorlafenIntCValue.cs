@@ -4,27 +4,27 @@ using System.IO;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Holds an integer array; an empty array counts as undefined, like null.
     /// </summary>
-    public class TorlafenIntCValue : TorlafenValue
+    public class AlfaIntCValue : AlfaValue
     {
-        public TorlafenIntCValue() : base(TorlafenValueType.TorlafenIntCValue)
+        public AlfaIntCValue() : base(AlfaValueType.AlfaIntCValue)
         {
         }
 
-        public TorlafenIntCValue(TorlafenIntArray aVal) : base(TorlafenValueType.TorlafenIntCValue)
+        public AlfaIntCValue(AlfaIntArray aVal) : base(AlfaValueType.AlfaIntCValue)
         {
-            this.datum = new TorlafenIntArray(aVal);
+            this.datum = new AlfaIntArray(aVal);
         }
 
-        public TorlafenIntArray Datum
+        public AlfaIntArray Datum
         {
             get
             {
-                return (TorlafenIntArray)this.datum;
+                return (AlfaIntArray)this.datum;
             }
         }
 
@@ -34,20 +34,20 @@ namespace TordaFen
             {
                 return 0;
             }
-            return ((TorlafenIntArray)this.datum).Count;
+            return ((AlfaIntArray)this.datum).Count;
         }
 
         public override bool Defined()
         {
             // Because of this rule, an array with no elements is never written out or copied as a
             // value.
-            return this.datum != null && ((TorlafenIntArray)this.datum).Count != 0;
+            return this.datum != null && ((AlfaIntArray)this.datum).Count != 0;
         }
 
-        public override TorlafenValue Set(TorlafenValue aVal)
+        public override AlfaValue Set(AlfaValue aVal)
         {
-            TorlafenValue copy = this.GetCopy();
-            TorlafenValue result;
+            AlfaValue copy = this.GetCopy();
+            AlfaValue result;
             try
             {
                 if (aVal == null || !aVal.Defined())
@@ -60,19 +60,19 @@ namespace TordaFen
                 // paths this one does not clear first.
                 switch (aVal.Type)
                 {
-                    case TorlafenValueType.TorlafenIntCValue:
-                        this.datum = new TorlafenIntArray(((TorlafenIntCValue)aVal).Datum);
+                    case AlfaValueType.AlfaIntCValue:
+                        this.datum = new AlfaIntArray(((AlfaIntCValue)aVal).Datum);
                         break;
-                    case TorlafenValueType.TorlafenIntValue:
-                        this.datum = new TorlafenIntArray();
-                        ((TorlafenIntArray)this.datum).Add((double)((TorlafenIntValue)aVal).Datum);
+                    case AlfaValueType.AlfaIntValue:
+                        this.datum = new AlfaIntArray();
+                        ((AlfaIntArray)this.datum).Add((double)((AlfaIntValue)aVal).Datum);
                         break;
-                    case TorlafenValueType.TorlafenRealValue:
-                        this.datum = new TorlafenIntArray();
-                        ((TorlafenIntArray)this.datum).Add(((TorlafenRealValue)aVal).Datum);
+                    case AlfaValueType.AlfaRealValue:
+                        this.datum = new AlfaIntArray();
+                        ((AlfaIntArray)this.datum).Add(((AlfaRealValue)aVal).Datum);
                         break;
-                    case TorlafenValueType.TorlafenRealCValue:
-                        this.datum = new TorlafenIntArray(((TorlafenRealCValue)aVal).Datum);
+                    case AlfaValueType.AlfaRealCValue:
+                        this.datum = new AlfaIntArray(((AlfaRealCValue)aVal).Datum);
                         break;
                 }
                 result = this;
@@ -84,10 +84,10 @@ namespace TordaFen
             return result;
         }
 
-        public override TorlafenValue Set(object aVal)
+        public override AlfaValue Set(object aVal)
         {
-            TorlafenValue copy = this.GetCopy();
-            TorlafenValue result;
+            AlfaValue copy = this.GetCopy();
+            AlfaValue result;
             try
             {
                 if (aVal == null)
@@ -96,19 +96,19 @@ namespace TordaFen
                     result = this;
                     return result;
                 }
-                if (aVal is TorlafenValue)
+                if (aVal is AlfaValue)
                 {
-                    result = this.Set((TorlafenValue)aVal);
+                    result = this.Set((AlfaValue)aVal);
                     return result;
                 }
                 // Objects other than values and arrays leave the datum unchanged.
-                if (aVal is TorlafenIntArray)
+                if (aVal is AlfaIntArray)
                 {
-                    this.datum = new TorlafenIntArray((TorlafenIntArray)aVal);
+                    this.datum = new AlfaIntArray((AlfaIntArray)aVal);
                 }
-                if (aVal is TorlafenRealArray)
+                if (aVal is AlfaRealArray)
                 {
-                    this.datum = new TorlafenIntArray((TorlafenRealArray)aVal);
+                    this.datum = new AlfaIntArray((AlfaRealArray)aVal);
                 }
                 result = this;
             }
@@ -119,51 +119,51 @@ namespace TordaFen
             return result;
         }
 
-        public override TorlafenValue Set(TorlafenIntArray aVal)
+        public override AlfaValue Set(AlfaIntArray aVal)
         {
-            TorlafenValue copy = this.GetCopy();
-            this.datum = new TorlafenIntArray(aVal);
+            AlfaValue copy = this.GetCopy();
+            this.datum = new AlfaIntArray(aVal);
             this.CheckValueChanged(copy);
             return this;
         }
 
-        public override TorlafenValue Set(TorlafenRealArray aVal)
+        public override AlfaValue Set(AlfaRealArray aVal)
         {
-            TorlafenValue copy = this.GetCopy();
-            this.datum = new TorlafenIntArray(aVal);
+            AlfaValue copy = this.GetCopy();
+            this.datum = new AlfaIntArray(aVal);
             this.CheckValueChanged(copy);
             return this;
         }
 
-        public override TorlafenValue Set(string aVal)
+        public override AlfaValue Set(string aVal)
         {
-            TorlafenValue copy = this.GetCopy();
-            this.datum = new TorlafenIntArray(aVal);
+            AlfaValue copy = this.GetCopy();
+            this.datum = new AlfaIntArray(aVal);
             this.CheckValueChanged(copy);
             return this;
         }
 
-        public override TorlafenValue GetCopy()
+        public override AlfaValue GetCopy()
         {
             if (!this.Defined())
             {
-                return new TorlafenIntCValue();
+                return new AlfaIntCValue();
             }
-            return new TorlafenIntCValue((TorlafenIntArray)this.datum);
+            return new AlfaIntCValue((AlfaIntArray)this.datum);
         }
 
         /// <summary>
         /// An existing array is refilled in place, so a copy taken earlier keeps its own array.
         /// </summary>
-        public override void GetFromBuffer(TorlafenBuffer aBuffer)
+        public override void GetFromBuffer(AlfaBuffer aBuffer)
         {
             if (aBuffer.GetByte() != 0)
             {
                 if (!this.Defined())
                 {
-                    this.datum = new TorlafenIntArray();
+                    this.datum = new AlfaIntArray();
                 }
-                ((TorlafenIntArray)this.datum).GetFromBuffer(aBuffer);
+                ((AlfaIntArray)this.datum).GetFromBuffer(aBuffer);
                 return;
             }
             this.Clear();
@@ -175,21 +175,21 @@ namespace TordaFen
             {
                 if (!this.Defined())
                 {
-                    this.datum = new TorlafenIntArray();
+                    this.datum = new AlfaIntArray();
                 }
-                ((TorlafenIntArray)this.datum).GetFromStream(aReader);
+                ((AlfaIntArray)this.datum).GetFromStream(aReader);
                 return;
             }
             this.Clear();
         }
 
-        public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public override void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             if (this.Defined())
             {
                 byte b = 1;
                 aBuffer.Put(b);
-                ((TorlafenIntArray)this.datum).PutIntoBuffer(aBuffer);
+                ((AlfaIntArray)this.datum).PutIntoBuffer(aBuffer);
                 return;
             }
             byte b2 = 0;
@@ -202,20 +202,20 @@ namespace TordaFen
             {
                 byte b = 1;
                 aWriter.Write(b);
-                ((TorlafenIntArray)this.datum).PutIntoStream(aWriter);
+                ((AlfaIntArray)this.datum).PutIntoStream(aWriter);
                 return;
             }
             byte b2 = 0;
             aWriter.Write(b2);
         }
 
-        public override void WriteXmlDatum(TorlafenXmlWriter xmlWriter)
+        public override void WriteXmlDatum(AlfaXmlWriter xmlWriter)
         {
             if (!this.Defined())
             {
                 return;
             }
-            TorlafenIntArray datum = this.Datum;
+            AlfaIntArray datum = this.Datum;
             string text = "";
             for (int i = 0; i < datum.Count; i++)
             {
@@ -243,12 +243,12 @@ namespace TordaFen
 					{
 						' '
 					});
-                    TorlafenIntArray torlafenIntArray = new TorlafenIntArray(array.Length);
+                    AlfaIntArray alfaIntArray = new AlfaIntArray(array.Length);
                     for (int j = 0; j < array.Length; j++)
                     {
-                        torlafenIntArray.Add((double)XmlConvert.ToInt32(array[j]));
+                        alfaIntArray.Add((double)XmlConvert.ToInt32(array[j]));
                     }
-                    this.datum = torlafenIntArray;
+                    this.datum = alfaIntArray;
                 }
             }
         }
@@ -259,7 +259,7 @@ namespace TordaFen
             if (this.Defined())
             {
                 // Four bytes per element: 3 elements give 16 + 12 = 28.
-                num += ((TorlafenIntArray)this.datum).Count * 4;
+                num += ((AlfaIntArray)this.datum).Count * 4;
             }
             return num;
         }
@@ -273,7 +273,7 @@ namespace TordaFen
             // Culture 1033 fixes number formatting so database text reads back the same on any
             // machine.
             CultureInfo formatProvider = new CultureInfo(1033);
-            TorlafenIntArray datum = this.Datum;
+            AlfaIntArray datum = this.Datum;
             string text = "";
             for (int i = 0; i < datum.Count; i++)
             {
@@ -295,32 +295,32 @@ namespace TordaFen
             {
                 return;
             }
-            TorlafenStrArray torlafenStrArray = new TorlafenStrArray(aStr, ' ');
-            if (torlafenStrArray.Count == 0)
+            AlfaStrArray alfaStrArray = new AlfaStrArray(aStr, ' ');
+            if (alfaStrArray.Count == 0)
             {
                 return;
             }
-            TorlafenIntArray torlafenIntArray = new TorlafenIntArray();
+            AlfaIntArray alfaIntArray = new AlfaIntArray();
             CultureInfo formatProvider = new CultureInfo(1033);
-            for (int i = 0; i < torlafenStrArray.Count; i++)
+            for (int i = 0; i < alfaStrArray.Count; i++)
             {
                 try
                 {
                     // Parts that cannot be read as integers are logged and skipped, so "1 x 3"
                     // becomes [1, 3].
-                    int num = int.Parse(torlafenStrArray[i], formatProvider);
-                    torlafenIntArray.Add((double)num);
+                    int num = int.Parse(alfaStrArray[i], formatProvider);
+                    alfaIntArray.Add((double)num);
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteDebug(LogSubjects.Torlafen, ex.Message, ex);
+                    LogHelper.WriteDebug(LogSubjects.Alfa, ex.Message, ex);
                 }
             }
             // If no part could be read, the value stays undefined rather than holding an empty
             // array.
-            if (torlafenIntArray.Count > 0)
+            if (alfaIntArray.Count > 0)
             {
-                this.datum = torlafenIntArray;
+                this.datum = alfaIntArray;
             }
         }
     }

@@ -1,16 +1,16 @@
 using System;
 using System.Threading;
-using TordaFen;
+using AlfaCore;
 using QuanoLix;
 using System.Globalization;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Locale ids live in static fields, so every instance shares and overwrites the same client,
 	/// server and metamodel values; only the translation language list is per instance.
 	/// </summary>
-	public class TorlafenLocale
+	public class AlfaLocale
 	{
 		private static int clientLocaleId = 0x0409;
 		private static int serverLocaleId = 0x0409;
@@ -141,7 +141,7 @@ namespace TordaFen
 		/// Appends to the caller's array without clearing it, so the returned count includes any
 		/// ids already present.
 		/// </summary>
-		public static int GetAvailableLanguages( TorlafenIntArray langs)
+		public static int GetAvailableLanguages( AlfaIntArray langs)
 		{
 			CultureInfo[] cInf = CultureInfo.GetCultures( CultureTypes.InstalledWin32Cultures );
 			for ( int i = 0; i < cInf.Length; i++ )
@@ -176,9 +176,9 @@ namespace TordaFen
 			return "";
 		}
 		
-		private TorlafenIntArray translationLangs = null;
+		private AlfaIntArray translationLangs = null;
 
-		public TorlafenIntArray TranslationLanguages
+		public AlfaIntArray TranslationLanguages
 		{
 			get {return translationLangs;}
 		}
@@ -190,7 +190,7 @@ namespace TordaFen
 		public void  AddTranslationLanguage(int anId)
 		{
 			if (translationLangs == null)
-				translationLangs = new TorlafenIntArray();
+				translationLangs = new AlfaIntArray();
 			translationLangs.Adjoin(anId);
 		}
 	}

@@ -1,13 +1,13 @@
 using System;
 using System.Security.Claims;
-using TorlafenModelResource;
+using AlfaModelResource;
 using QuanoLix;
-using TordaFen.Contexts;
+using AlfaCore.Contexts;
 using Newtonsoft.Json;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public class TorlafenLoginInfo
+    public class AlfaLoginInfo
     {
         /// <summary>
         /// A default-constructed instance starts with this user name, not an empty one.
@@ -22,10 +22,10 @@ namespace TordaFen
         /// Fields marked JsonIgnore are left out of SerializeToString output.
         /// </summary>
         [JsonIgnore]
-        TorlafenMSAlias alias = new TorlafenMSAlias();
+        AlfaMSAlias alias = new AlfaMSAlias();
         [JsonIgnore]
-        private TorlafenModelSource ms;
-        TorlafenStrArray profiles = new TorlafenStrArray();
+        private AlfaModelSource ms;
+        AlfaStrArray profiles = new AlfaStrArray();
         string profile = "";
         private bool bVisitor;
         [JsonIgnore]
@@ -47,7 +47,7 @@ namespace TordaFen
         public bool UpdateUserLoginDetail { get; set; } = true;
         private bool bUpdateLicenceTables = true;
 
-        public TorlafenLoginInfo()
+        public AlfaLoginInfo()
         {
         }
         /// <summary>
@@ -55,7 +55,7 @@ namespace TordaFen
         /// IsExpand, Tag, ms, UpdateUserLoginDetail or bUpdateLicenceTables; those take their
         /// defaults in the copy and so in serialized output.
         /// </summary>
-        public TorlafenLoginInfo(TorlafenLoginInfo anInfo) : this()
+        public AlfaLoginInfo(AlfaLoginInfo anInfo) : this()
         {
             username = anInfo.username;
             password = anInfo.password;
@@ -81,14 +81,14 @@ namespace TordaFen
             }
             UniqueBrowserID = anInfo.UniqueBrowserID;
         }
-        public TorlafenLoginInfo(TorlafenMSAlias anAlias, String anUsername, String aPassword
+        public AlfaLoginInfo(AlfaMSAlias anAlias, String anUsername, String aPassword
             ) : this()
         {
             alias = anAlias;
             username = anUsername.ToUpperInvariant();
             password = aPassword;
         }
-        public TorlafenLoginInfo(String anUsername, String aPassword
+        public AlfaLoginInfo(String anUsername, String aPassword
             ) : this()
         {
             username = anUsername.ToUpperInvariant();
@@ -97,7 +97,7 @@ namespace TordaFen
         /// <summary>
         /// aGuid is not stored; AuthGuid stays empty unless set through the property.
         /// </summary>
-        public TorlafenLoginInfo(String anUsername, String aPassword, String aGuid
+        public AlfaLoginInfo(String anUsername, String aPassword, String aGuid
             ) : this()
         {
             username = anUsername.ToUpperInvariant();
@@ -106,7 +106,7 @@ namespace TordaFen
         /// <summary>
         /// With bCheckPass false the password is left empty and IsCheckPassword reports false.
         /// </summary>
-        public TorlafenLoginInfo(String anUsername, bool bCheckPass, bool bDesingTst
+        public AlfaLoginInfo(String anUsername, bool bCheckPass, bool bDesingTst
        ) : this()
         {
             username = anUsername.ToUpperInvariant();
@@ -116,13 +116,13 @@ namespace TordaFen
         /// <summary>
         /// This is the only way to set bSysAdmin, since IsSysAdmin has no setter.
         /// </summary>
-        public static TorlafenLoginInfo CreateSysAdminLoginInfo(TorlafenMSAlias anAlias)
+        public static AlfaLoginInfo CreateSysAdminLoginInfo(AlfaMSAlias anAlias)
         {
-            return new TorlafenLoginInfo()
+            return new AlfaLoginInfo()
             {
                 alias = anAlias,
                 bSysAdmin = true,
-                username = TorlafenUserManager.BRIRITOR_SYSADMIN
+                username = AlfaUserManager.BRIRITOR_SYSADMIN
             };
         }
         public String AuthGuid
@@ -169,7 +169,7 @@ namespace TordaFen
         }
 
         [JsonIgnore]
-        public TorlafenMSAlias Alias
+        public AlfaMSAlias Alias
         {
             get { return alias; }
             set { alias = value; }
@@ -204,13 +204,13 @@ namespace TordaFen
         }
 
         [JsonIgnore]
-        public TorlafenModelSource ModelSource
+        public AlfaModelSource ModelSource
         {
             get { return ms; }
             set { ms = value; }
         }
 
-        public TorlafenStrArray Profiles
+        public AlfaStrArray Profiles
         {
             get { return profiles; }
             set { profiles = value; }
@@ -249,7 +249,7 @@ namespace TordaFen
         {
             // The copy keeps the caller's password intact; only the copy is masked, so serializing
             // never alters this instance.
-            TorlafenLoginInfo logToSerialize = new TorlafenLoginInfo(this);
+            AlfaLoginInfo logToSerialize = new AlfaLoginInfo(this);
 
             if (bObfuscatePwd)
             {

@@ -4,7 +4,7 @@ using QuanoLix;
 
 
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Passwords are held as raw bytes.
@@ -13,18 +13,18 @@ namespace TordaFen
     /// <summary>
     /// Use this class instead of TorlafenLoginInfo
     /// </summary>
-    public class TorlafenLoginInfoCommon
+    public class AlfaLoginInfoCommon
     {
         private string username = "BRIRITOR";
         private byte[] password = null;
         private bool bCheckPwd = true;
         private bool bVisitor = false;
 
-        public TorlafenProducts TorlafenProduct;
+        public AlfaProducts AlfaProduct;
 
         private string authGuid = "";
 
-        public TorlafenLoginInfoCommon()
+        public AlfaLoginInfoCommon()
         {
 
         }
@@ -33,7 +33,7 @@ namespace TordaFen
         /// Copies everything except Password and TorlafenProduct, which keep their defaults.
         /// Username is assigned to the field directly, so it is not upper-cased.
         /// </summary>
-        public TorlafenLoginInfoCommon(TorlafenLoginInfo anInfo)
+        public AlfaLoginInfoCommon(AlfaLoginInfo anInfo)
         {
 
             username = anInfo.Username;

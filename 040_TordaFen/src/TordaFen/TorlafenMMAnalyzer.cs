@@ -6,38 +6,38 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using System.Collections;
 using MibeNor;
-using TordaFen.Events;
-using TordaFen.DataWorkbench;
+using AlfaCore.Events;
+using AlfaCore.DataWorkbench;
 using System.Linq;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	[Serializable]
-	public class TorlafenMMAnalyzer
+	public class AlfaMMAnalyzer
 	{
 		public const string DEL = " - ";
 		public const string NEXT = " => ";
 
-		TorlafenModelSource ms;
-		TorlafenViewManager vm;
-		TorlafenMMError root;
-		TorlafenClass selectedClass;
+		AlfaModelSource ms;
+		AlfaViewManager vm;
+		AlfaMMError root;
+		AlfaClass selectedClass;
 		string selectedStereotype = "";
 		string selectedFullClassName = ""; // in case we need the stereotype
 		// field used to optimize the access to the correct usage structure
 		Hashtable usageObjs;
-		TorlafenDataSet usageDS;
+		AlfaDataSet usageDS;
 
-		public TorlafenMMAnalyzer(TorlafenModelSource aModelSource)
+		public AlfaMMAnalyzer(AlfaModelSource aModelSource)
 		{
 			ms = aModelSource;
 			vm = ms.ViewManager;
-			root = new TorlafenMMError();
+			root = new AlfaMMError();
 			aModelSource.ReportManager.ReadFromDatabaseForRuntime();
 		}
 
 		// A dataset containing the results of the scan of the specific class properties/object usage
-		public TorlafenDataSet UsageDataSet
+		public AlfaDataSet UsageDataSet
 		{
 			get
 			{
@@ -49,7 +49,7 @@ namespace TordaFen
 			}
 		}
 
-		public TorlafenMMError Root
+		public AlfaMMError Root
 		{
 			get
 			{
@@ -75,18 +75,18 @@ namespace TordaFen
 		/// </summary>
 		public int ClassesCheck()
 		{
-			TorlafenMMError classesNode = new TorlafenMMError();
+			AlfaMMError classesNode = new AlfaMMError();
 			classesNode.Message = "Class Model Warnings & Errors";
-			classesNode.Category = TorlafenMMErrorCategory.GroupCaption;
+			classesNode.Category = AlfaMMErrorCategory.GroupCaption;
 
 			for (int i = 0; i < ms.Classes.Count; i++)
 			{
-				TorlafenClass cl = ms.Classes[i];
+				AlfaClass cl = ms.Classes[i];
 
 				// Classes named with the Cntx prefix are generated and are not checked.
 				if (cl.Name.StartsWith("Cntx")) // do not scan generated classes
 					continue;
-				TorlafenMMError classNode = CheckClassPoperties(cl);
+				AlfaMMError classNode = CheckClassPoperties(cl);
 				if (classNode != null)
 					classesNode.AddChild(classNode);
 			}
@@ -105,14 +105,14 @@ namespace TordaFen
 		/// <summary>
 		/// Performs class properties integrity check
 		/// </summary>
-		protected TorlafenMMError CheckClassPoperties(TorlafenClass aClass)
+		protected AlfaMMError CheckClassPoperties(AlfaClass aClass)
 		{
-			TorlafenMMError classNode = new TorlafenMMError();
+			AlfaMMError classNode = new AlfaMMError();
 			classNode.Message = aClass.Name;
-			classNode.Category = TorlafenMMErrorCategory.ClassCaption;
+			classNode.Category = AlfaMMErrorCategory.ClassCaption;
 			for (int i = 0; i < aClass.Properties.Count; i++)
 			{
-				TorlafenProperty prop = aClass.Properties[i];
+				AlfaProperty prop = aClass.Properties[i];
 		    	// Only reference properties are validated. Each one must have TypeInfo naming
 		    	// existing classes, and an optional back reference must exist on every target
 		    	// class.
@@ -120,9 +120,9 @@ namespace TordaFen
 				{
 					if (prop.TypeInfo.Count == 0)
 					{
-						TorlafenMMError propNode = new TorlafenMMError(
-							TorlafenMMErrorCategory.ClassProperty, TorlafenMMErrorType.ClassNotFound,
-							TorlafenMMErrorMsgType.Warning);
+						AlfaMMError propNode = new AlfaMMError(
+							AlfaMMErrorCategory.ClassProperty, AlfaMMErrorType.ClassNotFound,
+							AlfaMMErrorMsgType.Warning);
 						propNode.Message = String.Format(Tr.Translate("The Type Info attribute is not defined for the property {0}."), prop.Name);
 						propNode.Source = aClass.Name + "." + prop.Name;
 						propNode.Attr = "TypeInfo";
@@ -132,9 +132,9 @@ namespace TordaFen
 					{
 						if (ms.FindClassByName(prop.TypeInfo[k]) == null)
 						{
-							TorlafenMMError propNode = new TorlafenMMError(
-								TorlafenMMErrorCategory.ClassProperty, TorlafenMMErrorType.ClassNotFound,
-								TorlafenMMErrorMsgType.Warning);
+							AlfaMMError propNode = new AlfaMMError(
+								AlfaMMErrorCategory.ClassProperty, AlfaMMErrorType.ClassNotFound,
+								AlfaMMErrorMsgType.Warning);
 							propNode.Message = String.Format(Tr.Translate("The TypeInfo attribute specified for the property {0} references the class {1} which does not exist."), prop.Name, prop.TypeInfo[k]);
 							propNode.Source = aClass.Name + "," + prop.Name;
 							propNode.Attr = "TypeInfo";
@@ -147,9 +147,9 @@ namespace TordaFen
 					{
 						if (prop.TypeInfo.Count == 0)
 						{
-							TorlafenMMError propNode = new TorlafenMMError(
-								TorlafenMMErrorCategory.ClassProperty, TorlafenMMErrorType.ClassNotFound,
-								TorlafenMMErrorMsgType.Warning);
+							AlfaMMError propNode = new AlfaMMError(
+								AlfaMMErrorCategory.ClassProperty, AlfaMMErrorType.ClassNotFound,
+								AlfaMMErrorMsgType.Warning);
 							propNode.Message = String.Format(
 								Tr.Translate("Property {0}: validation of back reference {1} is not possible because the Type Info attribute is undefined."), prop.Name, prop.BackReference);
 							propNode.Source = aClass.Name + "," + prop.Name;
@@ -157,11 +157,11 @@ namespace TordaFen
 							classNode.AddChild(propNode);
 						}
 
-						TorlafenStrArray classesWithoutBackReference = new TorlafenStrArray();
+						AlfaStrArray classesWithoutBackReference = new AlfaStrArray();
 
 						for (int k = 0; k < prop.TypeInfo.Count; k++)
 						{
-							TorlafenClass cl = ms.FindClassByName(prop.TypeInfo[k]);
+							AlfaClass cl = ms.FindClassByName(prop.TypeInfo[k]);
 							// Target classes missing from the model were already reported above
 							// and are skipped here.
 							if (cl == null)
@@ -174,9 +174,9 @@ namespace TordaFen
 						// problems are only warnings.
 						if (classesWithoutBackReference.Count > 0)
 						{
-							TorlafenMMError propNode = new TorlafenMMError(
-								TorlafenMMErrorCategory.ClassProperty, TorlafenMMErrorType.PropertyNotFound,
-								TorlafenMMErrorMsgType.Error);
+							AlfaMMError propNode = new AlfaMMError(
+								AlfaMMErrorCategory.ClassProperty, AlfaMMErrorType.PropertyNotFound,
+								AlfaMMErrorMsgType.Error);
 							propNode.Message = String.Format(
 								Tr.Translate("Property {0}, back reference property {1}. Classes {2} do not have property {1}."),
 								prop.Name, prop.BackReference, classesWithoutBackReference.ToCommaString());
@@ -210,7 +210,7 @@ namespace TordaFen
 			if (selectedClass==null || String.IsNullOrWhiteSpace(objFullClassName))
 				return true;
 			string stereotype="";
-			string objClassName = TorlafenClass.ParseClassName(objFullClassName, ref stereotype);
+			string objClassName = AlfaClass.ParseClassName(objFullClassName, ref stereotype);
 			// it's a different class
 			if (!objClassName.Equals(selectedClass.Name))
 				return false;
@@ -226,7 +226,7 @@ namespace TordaFen
 
 
 		// Metaobjects that represent simple values (integers etc.) are not supported
-		public TorlafenDataSet GetObjectUsage(IDefAttributes obj)
+		public AlfaDataSet GetObjectUsage(IDefAttributes obj)
 		{
 			List<IDefAttributes> objs = new List<IDefAttributes>();
 			objs.Add(obj);
@@ -234,7 +234,7 @@ namespace TordaFen
 		}
 
 		// this method scans a class property for usage across model objects having the property in scope
-		public TorlafenDataSet GetPropertyUsage(string aClassName, TorlafenProperty aProperty)
+		public AlfaDataSet GetPropertyUsage(string aClassName, AlfaProperty aProperty)
 		{
 			// we need to call it to set the attributes needed by CheckObjectUsage
 			InitializeUsageDS(String.Empty);
@@ -244,17 +244,17 @@ namespace TordaFen
 			// add the property as usage target 
 			AddUsageObject(propName, "Class Property");
 
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
 			// editors
-			foreach (TorlafenViewDef itmCustomEditor in vm.CustomEditors.Cast<TorlafenViewDef>().Where(vd => aClassName == vd.ClassName))
+			foreach (AlfaViewDef itmCustomEditor in vm.CustomEditors.Cast<AlfaViewDef>().Where(vd => aClassName == vd.ClassName))
 			{
 				foreach (string itmControlName in itmCustomEditor.TraverseControlDefs().Where(ctrl => propName == ctrl.PropertyName).Select(ctrl => ctrl.Name))
 					CheckObjectUsage("Class Property", propName, itmCustomEditor, itmControlName);
 			}
 
 			// OVs
-			foreach (TorlafenObjectViewDef itmOV in vm.ObjectViews.Cast<TorlafenObjectViewDef>().Where(ovd => aClassName == ovd.ClassName))
+			foreach (AlfaObjectViewDef itmOV in vm.ObjectViews.Cast<AlfaObjectViewDef>().Where(ovd => aClassName == ovd.ClassName))
 			{
 				// Object views without a profile definition cannot show properties and are
 				// skipped.
@@ -285,17 +285,17 @@ namespace TordaFen
 			}
 
 			// Reports
-			foreach (TorlafenReport report in ms.ReportManager.Reports)
+			foreach (AlfaReport report in ms.ReportManager.Reports)
 			{
-				TorlafenReportClassPropertiesUsageInfo info = report.ClassPropertiesUsageInfo;
+				AlfaReportClassPropertiesUsageInfo info = report.ClassPropertiesUsageInfo;
 				if (info.HasContent() && info.IsPropertyUsed(aClassName, propName))
 					CheckObjectUsage("Class Property", propName, report, string.Empty);
 			}
 
 			//Db Views
-			foreach (TorlafenDbView dbView in ms.DbExtensionManager.Views)
+			foreach (AlfaDbView dbView in ms.DbExtensionManager.Views)
 			{
-				TorlafenReportClassPropertiesUsageInfo info = dbView.ClassPropertiesUsageInfo;
+				AlfaReportClassPropertiesUsageInfo info = dbView.ClassPropertiesUsageInfo;
 				if (info.HasContent() && info.IsPropertyUsed(aClassName, propName))
 					CheckObjectUsage("Class Property", propName, dbView, string.Empty);
 			}
@@ -321,15 +321,15 @@ namespace TordaFen
 				// ParseClassName splits off the stereotype into selectedStereotype;
 				// selectedFullClassName keeps the unsplit form for the view-scheme lookups in
 				// GetObjectsUsageInSolution.
-				aClassName = TorlafenClass.ParseClassName(aClassName, ref selectedStereotype);
+				aClassName = AlfaClass.ParseClassName(aClassName, ref selectedStereotype);
 				selectedClass = ms.FindClassByName(aClassName);
 			}
 
-			usageDS = new TorlafenDataSet();
+			usageDS = new AlfaDataSet();
 			// Path is always column 0. Object columns are appended after it in AddUsageObject, so
 			// their index is Columns.Count - 1 at the time they are added.
-			usageDS.AddColumn("Path", TorlafenValueType.String, true);
-			usageDS.Info = new TorlafenDataSetInfo();
+			usageDS.AddColumn("Path", AlfaValueType.String, true);
+			usageDS.Info = new AlfaDataSetInfo();
 			usageDS.Info.CreateColInfo(Tr.Translate("Using Path"), usageDS.GetColIndex("Path")).BgColor = System.Drawing.Color.Gainsboro;
 			usageDS.Info.GetColInfo(usageDS.GetColIndex("Path")).Alignment = HorizontalAlignment.Left;
 			usageDS.Info.FixedColCount = 0;
@@ -350,12 +350,12 @@ namespace TordaFen
 			string anObjRef = anObjType + DEL + anObjName;
 			usageObjs.Add(anObjRef, anObjName);
 
-			usageDS.AddColumn(anObjRef, TorlafenValueType.String, true);
+			usageDS.AddColumn(anObjRef, AlfaValueType.String, true);
 			int checkColIndex = usageDS.Columns.Count - 1;
-			TorlafenDataSetColInfo colInfo = usageDS.Info.CreateColInfo(anObjRef, checkColIndex);
+			AlfaDataSetColInfo colInfo = usageDS.Info.CreateColInfo(anObjRef, checkColIndex);
 
 			// need to change the column header for object view - first letter cannot start with "O"; rescan assuem Ov -> ov 
-			if (anObjType == TorlafenDefType.ObjectView.ToString())
+			if (anObjType == AlfaDefType.ObjectView.ToString())
 			{
 				anObjRef = "ContentArea" + DEL + anObjName;
 				colInfo.ShowName = anObjRef;
@@ -368,7 +368,7 @@ namespace TordaFen
 		/// groups, user profile data and finally per-view-scheme class settings when a class is
 		/// selected.
 		/// </summary>
-		public TorlafenDataSet GetObjectsUsage(string aClassName, List<IDefAttributes> objects)
+		public AlfaDataSet GetObjectsUsage(string aClassName, List<IDefAttributes> objects)
 		{
 			InitializeUsageDS(aClassName);
 
@@ -386,7 +386,7 @@ namespace TordaFen
 			}
 
 			// Now scan the metamodel obejcts for use of those objects
-			TorlafenMetaModel metamodel = new TorlafenMetaModel(ms);
+			AlfaMetaModel metamodel = new AlfaMetaModel(ms);
 			List<IDefAttributes> metamodelItems = metamodel.GetAllObjectsInSingleArray();
 			for (int i = 0; i < metamodelItems.Count; i++)
 			{
@@ -418,97 +418,97 @@ namespace TordaFen
 						}
 						case "BusinessFunction":
 						{
-							TorlafenBFunction bFun = (TorlafenBFunction)metamodelItem;
+							AlfaBFunction bFun = (AlfaBFunction)metamodelItem;
 							GetUsageByBusinessFunction(bFun);
 							break;
 						}
 						case "Class":
 						{
-							TorlafenClass classDef = (TorlafenClass)metamodelItem;
+							AlfaClass classDef = (AlfaClass)metamodelItem;
 							GetUsageByClassGenericOperation(classDef);
 							break;
 						}
 						case "ClassSettings":
 						{
-							TorlafenClassSettings cs = (TorlafenClassSettings)metamodelItem;
+							AlfaClassSettings cs = (AlfaClassSettings)metamodelItem;
 							GetUsageByClassSettings(cs);
 							break;
 						}
 						case "CustomEditor":
 						{
-							TorlafenViewDef aDef = (TorlafenViewDef)metamodelItem;
+							AlfaViewDef aDef = (AlfaViewDef)metamodelItem;
 							GetUsageByCustomEditor(aDef);
 							break;
 						}
 						case "InstanceEditor":
 						{
-							TorlafenViewDef aDef = (TorlafenViewDef)metamodelItem;
+							AlfaViewDef aDef = (AlfaViewDef)metamodelItem;
 							GetUsageByEditor(aDef);
 							break;
 						}
 						case "ObjectView":
 						{
-							TorlafenObjectViewDef aDef = (TorlafenObjectViewDef)metamodelItem;
+							AlfaObjectViewDef aDef = (AlfaObjectViewDef)metamodelItem;
 							GetUsageByObjectView(aDef);
 							break;
 						}
 						case "PresentationObject":
 						{
-							TorlafenPresentationDef aDef = (TorlafenPresentationDef)metamodelItem;
+							AlfaPresentationDef aDef = (AlfaPresentationDef)metamodelItem;
 							GetUsageByPresentationObject(aDef, null, "");
 							break;
 						}
 						case "Publication":
 						{
-							TorlafenPublicationDef aDef = (TorlafenPublicationDef)metamodelItem;
+							AlfaPublicationDef aDef = (AlfaPublicationDef)metamodelItem;
 							GetUsageByPublication(aDef);
 							break;
 						}
 						case "Report":
 						{
-							TorlafenReport aDef = (TorlafenReport)metamodelItem;
+							AlfaReport aDef = (AlfaReport)metamodelItem;
 							GetUsageByReport(aDef);
 							break;
 						}
 						case "Selector":
 						{
-							TorlafenSelectorDef aDef = (TorlafenSelectorDef)metamodelItem;
+							AlfaSelectorDef aDef = (AlfaSelectorDef)metamodelItem;
 							GetUsageBySelector(aDef);
 							break;
 						}
 						case "View":
 						{
-							TorlafenViewDef aDef = (TorlafenViewDef)metamodelItem;
+							AlfaViewDef aDef = (AlfaViewDef)metamodelItem;
 							GetUsageByView(aDef, metamodelItem, "");
 							break;
 						}
 						case "ViewScheme":
 						{
-							TorlafenViewScheme aDef = (TorlafenViewScheme)metamodelItem;
+							AlfaViewScheme aDef = (AlfaViewScheme)metamodelItem;
 							GetUsageByViewScheme(aDef, "");
 							break;
 						}
 						case "Workspace":
 						{
-							TorlafenWorkSpaceDef aDef = (TorlafenWorkSpaceDef)metamodelItem;
+							AlfaWorkSpaceDef aDef = (AlfaWorkSpaceDef)metamodelItem;
 							GetUsageByWorkspace(aDef, "");
 							break;
 						}
 						case "Wizard":
 						{
-							TorlafenWizardDef aDef = (TorlafenWizardDef)metamodelItem;
+							AlfaWizardDef aDef = (AlfaWizardDef)metamodelItem;
 							GetUsageByWizard(aDef);
 							break;
 						}
 						case "WorkflowTemplate":
 						{
-							TorlafenWorkflowTemplate aDef = (TorlafenWorkflowTemplate)metamodelItem;
+							AlfaWorkflowTemplate aDef = (AlfaWorkflowTemplate)metamodelItem;
 							GetUsageByWorkflow(aDef);
 							break;
 						}
 						case "DiagramDefinition":
 						{
-							TorlafenDiagramDescription aDef = (TorlafenDiagramDescription)metamodelItem;
+							AlfaDiagramDescription aDef = (AlfaDiagramDescription)metamodelItem;
 							GetUsageByDiagramDefinition(aDef, null, "");
 							break;
 						}
@@ -527,15 +527,15 @@ namespace TordaFen
 
 						// Unlike the other cases this casts with "as", so a mismatched object
 						// arrives as null inside GetUsageByCondition.
-						case TorlafenDefType.Condition:
-							GetUsageByCondition(metamodelItem as TorlafenConditionDef);
+						case AlfaDefType.Condition:
+							GetUsageByCondition(metamodelItem as AlfaConditionDef);
 							break;
 
 					}
 				}
 				catch (Exception ex)
 				{
-					LogHelper.WriteError(LogSubjects.TorlafenModelSource, nameof(GetObjectsUsage), ex);
+					LogHelper.WriteError(LogSubjects.AlfaModelSource, nameof(GetObjectsUsage), ex);
 				}
 			}
 			// These sources are not part of the metamodel item list and are scanned separately
@@ -559,30 +559,30 @@ namespace TordaFen
 				// Just a paint to get it visible
 				if (anObjDefType == "PropertyGroup")
 				{
-					TorlafenClassArray classes = ms.Classes;
+					AlfaClassArray classes = ms.Classes;
 					for (int k=0; k<classes.Count; k++)
 					{
-						TorlafenClass cl = classes[k];
+						AlfaClass cl = classes[k];
 						for (int j=0; j<cl.GlobalProperties.Count; j++)
 						{
-							TorlafenProperty prop = cl.GlobalProperties[j];
+							AlfaProperty prop = cl.GlobalProperties[j];
 							if (prop.Group != null && prop.Group.Any() && prop.Group.Contains(anObj.Name))
 							{
 								string aTmpPath = "Class" + DEL + cl.Name + NEXT + "Property" + DEL + prop.Name;
 								CheckObjectUsage("PropertyGroup", anObj.Name, prop, aTmpPath, "Group", cl);
 							}
 						}
-						TorlafenPropertyLocalSettingsArray pls = cl.PropertyLocalSettings;
+						AlfaPropertyLocalSettingsArray pls = cl.PropertyLocalSettings;
 						for (int j=0; j<pls.Count; j++)
 						{
-							TorlafenPropertyLocalSettings propLs = pls[j];
+							AlfaPropertyLocalSettings propLs = pls[j];
 							if (propLs.Group != null && propLs.Group.Any() && propLs.Group.Contains(anObj.Name))
 							{
 								string aTmpPath = "Class" + DEL + cl.Name + NEXT + "Property Local Settings" + DEL + propLs.Name;
 								// A local setting is reported only when the class also has a
 								// global property of that name. The local settings object is
 								// passed as parent so delete can edit its Group list.
-								TorlafenProperty prop = cl.GlobalProperties.Find(propLs.Name);
+								AlfaProperty prop = cl.GlobalProperties.Find(propLs.Name);
 								if (prop != null)
 									CheckObjectUsage("PropertyGroup", anObj.Name, prop, aTmpPath, "Group", cl, propLs);
 							}
@@ -595,9 +595,9 @@ namespace TordaFen
 			// User Profiles
 			ArrayList uProfiles = ms.UserManager.Profiles;
 			// We need to check Person and UserGroup class instancelists to see which users are using profile
-			TorlafenClass cPerson = ms.FindClassByName("Person");
-			TorlafenClass cUserGroup = ms.FindClassByName("UserGroup");
-			TorlafenClass cUserProfile = ms.FindClassByName(TorlafenUserProfile.TorlafenClass);
+			AlfaClass cPerson = ms.FindClassByName("Person");
+			AlfaClass cUserGroup = ms.FindClassByName("UserGroup");
+			AlfaClass cUserProfile = ms.FindClassByName(AlfaUserProfile.AlfaClass);
 
 			if (cPerson != null && cUserGroup != null && cUserProfile != null)
 			{
@@ -615,9 +615,9 @@ namespace TordaFen
 					{
 						// Each row owned by a Person, UserProfile or UserGroup counts once toward
 						// the matching total. Owners of other classes are ignored.
-						TorlafenSql sql = new TorlafenSql("TORLAFEN_REPORTUSAGE", "OWNER,TYPE");
-						sql.Where = "(AND REPORT CONTAINS " + anObj.Reference.ToSqlString() + " TYPE LIKE '" + TorlafenReportUsage.Types.Included + "')";
-						TorlafenDataSet ds = ms.GetDataSet(sql);
+						AlfaSql sql = new AlfaSql("ALFA_REPORTUSAGE", "OWNER,TYPE");
+						sql.Where = "(AND REPORT CONTAINS " + anObj.Reference.ToSqlString() + " TYPE LIKE '" + AlfaReportUsage.Types.Included + "')";
+						AlfaDataSet ds = ms.GetDataSet(sql);
 
 						int its = 0;
 						int up = 0;
@@ -625,7 +625,7 @@ namespace TordaFen
 
 						for (int k = 0; k < ds.Count; k++)
 						{
-							TorlafenReference classRef = ds.GetReference(k, "OWNER");
+							AlfaReference classRef = ds.GetReference(k, "OWNER");
 							if (classRef.ClassId == cPerson.Id)
 							{
 								its++;
@@ -644,8 +644,8 @@ namespace TordaFen
 						}
 
 						// Application Bookmarks
-						string sql1 = " SELECT COUNT(1) TOTAL FROM TORLAFEN_SHORTCUT WHERE A_TYPE = 'Bookmark' AND CONTENT LIKE '%ReportReference=\"" + anObj.Reference.ToString().Replace("'", "''") + "\"%'";
-						TorlafenDataSet ds1 = ms.GetDataSetSql(sql1);
+						string sql1 = " SELECT COUNT(1) TOTAL FROM ALFA_SHORTCUT WHERE A_TYPE = 'Bookmark' AND CONTENT LIKE '%ReportReference=\"" + anObj.Reference.ToString().Replace("'", "''") + "\"%'";
+						AlfaDataSet ds1 = ms.GetDataSetSql(sql1);
 						int tbm = 0;
 						if (ds1 != null)
 							tbm = ds1.GetInt(0, "TOTAL");
@@ -659,7 +659,7 @@ namespace TordaFen
 
 					if (anObjDefType == "ViewScheme")
 					{
-						foreach (TorlafenUserProfile up in uProfiles)
+						foreach (AlfaUserProfile up in uProfiles)
 						{
 							string aPath = "UserProfile - " + up.Name;
 							CheckObjectUsage("ViewScheme", up.ViewScheme, up, aPath,"ViewScheme");
@@ -667,7 +667,7 @@ namespace TordaFen
 					}
 					if (anObjDefType == "DataWorkbench")
 					{
-						foreach (TorlafenUserProfile anUProfile in uProfiles)
+						foreach (AlfaUserProfile anUProfile in uProfiles)
 						{
 							string aPath = "Profile" + DEL + anUProfile.Name;
 							for (int i1 = 0; i1 < anUProfile.MenuItems.Count; i1++)
@@ -702,7 +702,7 @@ namespace TordaFen
 
 					if (anObjDefType == "ObjectView")
 					{
-						foreach (TorlafenUserProfile anUProfile in uProfiles)
+						foreach (AlfaUserProfile anUProfile in uProfiles)
 						{
 							string aPath = "Profile" + DEL + anUProfile.Name;
 							for (int i1 = 0; i1 < anUProfile.MenuItems.Count; i1++)
@@ -727,7 +727,7 @@ namespace TordaFen
 
 					if (anObjDefType == "GuiScheme")
 					{
-						foreach (TorlafenUserProfile up in uProfiles)
+						foreach (AlfaUserProfile up in uProfiles)
 						{
 							string aPath = "UserProfile" + DEL + up.Name;
 							CheckObjectUsage("GuiScheme", up.GuiSchemeName, up, aPath,"GuiScheme");
@@ -736,7 +736,7 @@ namespace TordaFen
 
 					if (anObjDefType == "BusinessFunction")
 					{
-						foreach (TorlafenUserProfile anUProfile in uProfiles)
+						foreach (AlfaUserProfile anUProfile in uProfiles)
 						{
 							string aPath = "Profile" + DEL + anUProfile.Name;
 							for (int i1 = 0; i1 < anUProfile.MenuItems.Count; i1++)
@@ -772,7 +772,7 @@ namespace TordaFen
 
 					if (anObjDefType == "Condition")
 					{
-						foreach (TorlafenUserProfile anUProfile in uProfiles)
+						foreach (AlfaUserProfile anUProfile in uProfiles)
 						{
 							foreach (ProfileMenuItem anItem in anUProfile.MenuItems)
 							{
@@ -802,9 +802,9 @@ namespace TordaFen
 
 					if (anObjDefType == "UserProfile") // Check down to user
 					{
-						TorlafenSql sql = new TorlafenSql("Person", "", "");
+						AlfaSql sql = new AlfaSql("Person", "", "");
 						sql.Where = "PROFILES CONTAINS " + anObj.Reference.ToSqlString();
-						TorlafenDataSet ds = ms.GetDataSet(sql);
+						AlfaDataSet ds = ms.GetDataSet(sql);
 						// Person rows whose PROFILES contain the profile reference are counted.
 						// The result is a single descriptive row, not one row per user.
 						string desc = String.Format(Tr.Translate("Attached to {0} user(s)."), ds.Count);
@@ -813,7 +813,7 @@ namespace TordaFen
 
 					if (anObjDefType == "WorkflowTemplate")
 					{
-						foreach (TorlafenUserProfile up in uProfiles)
+						foreach (AlfaUserProfile up in uProfiles)
 						{
 							string aPath = "UserProfile" + DEL + up.Name;
 							CheckObjectUsage("WorkflowTemplate", up.Workflow, up, aPath,"Worfklow");
@@ -837,7 +837,7 @@ namespace TordaFen
 		/// Walks a profile's menu tree depth first, recording object view targets and visibility
 		/// conditions. A null or empty list ends the recursion.
 		/// </summary>
-		private void ReadUsageFromAllMenuItems(ProfileMenuItemArray profMenuItems, string sPath, TorlafenUserProfile aProfile)
+		private void ReadUsageFromAllMenuItems(ProfileMenuItemArray profMenuItems, string sPath, AlfaUserProfile aProfile)
         {
 			if (profMenuItems == null || !profMenuItems.Any())
 				return;
@@ -868,7 +868,7 @@ namespace TordaFen
 			string usingObjType = DefTypes.GetDefType(usingObj);
 			string aUsingObjName = usingObjType + DEL + usingObj.Name;
 			if (member != "")
-				aUsingObjName += NEXT + (member == TorlafenDefType.ObjectView.ToString() ? TorlafenDefType.ContentArea : member);
+				aUsingObjName += NEXT + (member == AlfaDefType.ObjectView.ToString() ? AlfaDefType.ContentArea : member);
 
 			return CheckObjectUsage(usedObjType, usedObjName, usingObj, aUsingObjName, member, null);
 		}
@@ -882,7 +882,7 @@ namespace TordaFen
 			string usingObjType = DefTypes.GetDefType(usingObj);
 			string aUsingObjName = usingObjType + DEL + usingObj.Name;
 			if (member != "")
-				aUsingObjName += NEXT + (member == TorlafenDefType.ObjectView.ToString() ? TorlafenDefType.ContentArea : member);
+				aUsingObjName += NEXT + (member == AlfaDefType.ObjectView.ToString() ? AlfaDefType.ContentArea : member);
 
 			return CheckObjectUsage(usedObjType, usedObjName, usingObj, aUsingObjName, member, mainObject, parentObject);
 		}
@@ -915,18 +915,18 @@ namespace TordaFen
 			if (colIndex == -1)
                 return false;
 
-			TorlafenMMObjectUsageInfo onfo = new TorlafenMMObjectUsageInfo(usedObjType, usedObjName, usingObj, usingPath, usingMember, mainObject);
+			AlfaMMObjectUsageInfo onfo = new AlfaMMObjectUsageInfo(usedObjType, usedObjName, usingObj, usingPath, usingMember, mainObject);
 			onfo.ParentObject = parentObject;
 			// Rows are found by tag equality on the usage info, so the same using member hitting
 			// several selected objects shares one row and gets one "x" per column instead of
 			// duplicate rows.
-			TorlafenDataSetRow row = usageDS.FindByTag(onfo);
+			AlfaDataSetRow row = usageDS.FindByTag(onfo);
 			if (row == null)
 			{
 				// A new row's Path cell is filled and styled only here; later hits on the same row
 				// just add their "x".
 				row = usageDS.AddEmptyRow();
-				row.RowInfo = new TorlafenDataSetRowInfo();
+				row.RowInfo = new AlfaDataSetRowInfo();
 				row.Tag = onfo;
 				row.Values[usageDS.GetColIndex("Path")].Set(usingPath);
 				row.CreateCellInfo(usageDS.GetColIndex("Path")).BgColor = System.Drawing.Color.Gainsboro;
@@ -934,7 +934,7 @@ namespace TordaFen
 			}
 
 			row.Values[colIndex].Set("x");
-			TorlafenDataSetCellInfo cellInfo = row.CreateCellInfo(colIndex);
+			AlfaDataSetCellInfo cellInfo = row.CreateCellInfo(colIndex);
 			// The cell tag carries the usage info that rename and delete later use to reach the
 			// using object and member.
 			cellInfo.Tag = onfo;
@@ -961,8 +961,8 @@ namespace TordaFen
             if (colIndex == -1)
                 return;
 
-			TorlafenDataSetRow row = usageDS.AddEmptyRow();
-			row.RowInfo = new TorlafenDataSetRowInfo();
+			AlfaDataSetRow row = usageDS.AddEmptyRow();
+			row.RowInfo = new AlfaDataSetRowInfo();
 			row.Tag = "";
 			row.Values[usageDS.GetColIndex("Path")].Set(usingPath);
 
@@ -970,7 +970,7 @@ namespace TordaFen
 			row.GetCellInfo(usageDS.GetColIndex("Path")).Alignment = HorizontalAlignment.Left;
 			row.Values[colIndex].Set(usingComment);
 
-			TorlafenDataSetCellInfo cellInfo = row.CreateCellInfo(colIndex); // just to be safe
+			AlfaDataSetCellInfo cellInfo = row.CreateCellInfo(colIndex); // just to be safe
 			cellInfo.Alignment = HorizontalAlignment.Center;
 
 		}
@@ -978,7 +978,7 @@ namespace TordaFen
 
 
 		// Returns a list of objects using the Businessfunction
-		private void GetUsageByBusinessFunction(TorlafenBFunction bFun)
+		private void GetUsageByBusinessFunction(AlfaBFunction bFun)
 		{
 			for (int k = 0; k < bFun.Items.Count; k++)
 			{
@@ -1004,12 +1004,12 @@ namespace TordaFen
 				ExplorerDef explorer = new ExplorerDef();
 				try
 				{
-					if (explorer.ReadXml(TorlafenDefType.ExplorerDef, bFun.XmlDef))
+					if (explorer.ReadXml(AlfaDefType.ExplorerDef, bFun.XmlDef))
 						GetUsageByExplorer(explorer, bFun, aPrefix);
 				}
 				catch (Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.TorlafenModelSource, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.AlfaModelSource, e.Message, e);
 				}
 			}
 
@@ -1022,9 +1022,9 @@ namespace TordaFen
 		{
 			for (int i = 0; i < anExpl.Nodes.Count; i++)
 			{
-				TorlafenExplNodeDef aNode = anExpl.Nodes[i];
+				AlfaExplNodeDef aNode = anExpl.Nodes[i];
 				string aPath = aPrefix + NEXT + "Explorer Node" + DEL + aNode.ClassName;
-				TorlafenStrArray nodeType = new TorlafenStrArray(aNode.NodeView, ":");
+				AlfaStrArray nodeType = new AlfaStrArray(aNode.NodeView, ":");
 				// Only NodeView values with exactly two parts, "Type:Name", are treated as report
 				// references. The second part is the report name.
 				if (nodeType.Count == 2)
@@ -1035,7 +1035,7 @@ namespace TordaFen
 		/// <summary>
 		/// Returns a list of objects using class settings
 		/// </summary>
-		private void GetUsageByClassSettings(TorlafenClassSettings cs)
+		private void GetUsageByClassSettings(AlfaClassSettings cs)
 		{
 			// Class settings for other classes are skipped when a class filter is active.
 			if (!IsMatchedByClassName(cs.ClassNameAndStereotype))
@@ -1046,7 +1046,7 @@ namespace TordaFen
 			CheckObjectUsage(DefTypeString.ObjectView, cs.ObjectView, cs, "ObjectView");
 			CheckObjectUsage("Wizard", cs.Wizard, cs, "Wizard");
 			CheckObjectUsage("Selector", cs.Selector, cs, "Selector");
-			foreach (TorlafenClassPropSettings ps in cs.Properties)
+			foreach (AlfaClassPropSettings ps in cs.Properties)
 			{
 				string tmpPath = "ClassSettings" + DEL + cs.Name + NEXT + "Property" + DEL + ps.PropName;
 				for (int k = 0; k < ps.Group.Count; k++)
@@ -1077,7 +1077,7 @@ namespace TordaFen
 			{
 				CheckObjectUsage("Report", itmStrReport, cs, "SupplementaryReports");
 			}
-			foreach (TorlafenClassExtReportSettings itmExReport in cs.ExtensionReports)
+			foreach (AlfaClassExtReportSettings itmExReport in cs.ExtensionReports)
 			{
 				string tmpPath = $"ClassSettings{DEL}{cs.Name}{NEXT}ExtensionReport{DEL}{itmExReport.ReportName}";
 				// The extension report object is passed as parent so the owning class settings can
@@ -1089,7 +1089,7 @@ namespace TordaFen
 		}
 
 		// Returns a list of objects using object view
-		private bool GetUsageByObjectView(TorlafenObjectViewDef ovDef)
+		private bool GetUsageByObjectView(AlfaObjectViewDef ovDef)
 		{
 			if (!IsMatchedByClassName(ovDef.ClassName))
 				return false;
@@ -1099,7 +1099,7 @@ namespace TordaFen
 
 			for (int i = 0; i < ovDef.Entries.Count; i++)
 			{
-				TorlafenViewEntry entry = ovDef.Entries[i];
+				AlfaViewEntry entry = ovDef.Entries[i];
 
 				string tmpPath = aPrefix + NEXT + "Entry" + DEL + entry.Name;
 
@@ -1114,24 +1114,24 @@ namespace TordaFen
 						CheckObjectUsage("Condition", item.Name, entry, tmpPath, "VisibilityConditions", ovDef); 
 					}
 				});
-				if (entry.Type == TorlafenViewEntry.Types.ObjectGroup)
+				if (entry.Type == AlfaViewEntry.Types.ObjectGroup)
 				{
 					for (int k = 0; k < entry.SubEntries.Count; k++)
 					{
-						TorlafenViewEntry sub = entry.SubEntries[k];
-						if (sub.Type == TorlafenViewEntry.Types.Property)
+						AlfaViewEntry sub = entry.SubEntries[k];
+						if (sub.Type == AlfaViewEntry.Types.Property)
 						{
 							string tmpPath2 = tmpPath + NEXT + "SubEntry" + DEL + sub.Name;
 							// A property sub-entry records its parent group entry, so delete can
 							// remove the sub-entry from that parent's SubEntries.
 							CheckObjectUsage(DefTypeString.PropertyGroup, sub.Name, sub, tmpPath2, "Name", ovDef, entry);
 						}
-						if (sub.Type == TorlafenViewEntry.Types.DataWorkbench)
+						if (sub.Type == AlfaViewEntry.Types.DataWorkbench)
 						{
 							string tmpPath2 = tmpPath + NEXT + "SubEntry" + DEL + sub.Name;
 							CheckObjectUsage(DefTypeString.DataWorkbench, sub.Name, sub, tmpPath2, "Name", ovDef);
 						}
-						if (sub.Type == TorlafenViewEntry.Types.CategorizedVisualItem)
+						if (sub.Type == AlfaViewEntry.Types.CategorizedVisualItem)
 						{
 							string tmpPath2 = tmpPath + NEXT + "SubEntry" + DEL + sub.Name;
 							CheckObjectUsage("CategorizedVisualItem", sub.Name, sub, tmpPath2, "Name", ovDef);
@@ -1146,12 +1146,12 @@ namespace TordaFen
 						});
 					}
 				}
-				if (entry.Type == TorlafenViewEntry.Types.Workspace)
+				if (entry.Type == AlfaViewEntry.Types.Workspace)
 				{
 					CheckObjectUsage("Workspace", entry.Name, entry, tmpPath, "Name", ovDef);
 					// Workspace entries also scan the referenced workspace, prefixed by this
 					// content area path.
-					TorlafenWorkSpaceDef w = vm.WorkSpaces.FindByName(entry.Name);
+					AlfaWorkSpaceDef w = vm.WorkSpaces.FindByName(entry.Name);
 					if (w != null)
 					{
 						GetUsageByWorkspace(w, aPrefix);
@@ -1161,7 +1161,7 @@ namespace TordaFen
 
 			for (int j = 0; j < ovDef.Cockpits.Count; j++)
 			{
-				TorlafenObjectCockpitDef oc = ovDef.Cockpits[j];
+				AlfaObjectCockpitDef oc = ovDef.Cockpits[j];
 
 				string ocPath = aPrefix + NEXT + "Cockpit" + DEL + oc.Name + NEXT + "VisibilityConditions";
 				oc.VisibilityConditions.ForEach(item => 
@@ -1174,14 +1174,14 @@ namespace TordaFen
 
 				if (oc.ViewDef != null)
 				{
-					TorlafenControlDefArray controls = oc.ViewDef.GetAllControls();
+					AlfaControlDefArray controls = oc.ViewDef.GetAllControls();
 
 					for (int k = 0; k < controls.Count; k++)
 					{
-						TorlafenControlDef aControl = controls[k];
+						AlfaControlDef aControl = controls[k];
 						string tmpPath = aPrefix + NEXT + "Cockpit" + DEL + oc.Name + NEXT + "Control" + DEL + aControl.Name;
 						// check if control is a pres object defined on the fly. If so it have the format Pres:DefType:Name
-                        TorlafenStrArray anArr = new TorlafenStrArray(aControl.Source, ':');
+                        AlfaStrArray anArr = new AlfaStrArray(aControl.Source, ':');
                         // A two-part "Type:Name" source is an inline presentation. Its name may be
                         // a report, workbench or view. Any other form names a presentation object
                         // directly.
@@ -1209,24 +1209,24 @@ namespace TordaFen
 					for (int k = 0; k < oc.ViewDef.SecondaryViews.Count; k++)
 					{
 						string tmpPath = aPrefix + NEXT + "Cockpit" + DEL + oc.Name + NEXT + "SecondaryView" + DEL + oc.ViewDef.SecondaryViews[k].Name;
-						if (oc.ViewDef.SecondaryViews[k].ViewType == TorlafenViewType.Report)
+						if (oc.ViewDef.SecondaryViews[k].ViewType == AlfaViewType.Report)
 							CheckObjectUsage("Report", oc.ViewDef.SecondaryViews[k].ViewName, oc.ViewDef.SecondaryViews[k], tmpPath, nameof(SecondaryViewDef.ViewName), ovDef);
-						if (oc.ViewDef.SecondaryViews[k].ViewType == TorlafenViewType.View)
+						if (oc.ViewDef.SecondaryViews[k].ViewType == AlfaViewType.View)
 							CheckObjectUsage("View", oc.ViewDef.SecondaryViews[k].ViewName, oc.ViewDef.SecondaryViews[k], tmpPath, nameof(SecondaryViewDef.ViewName), ovDef);
 					}
 
 				}
 			}
-			TorlafenButtonArray buttons = ovDef.GetAllButtons();
+			AlfaButtonArray buttons = ovDef.GetAllButtons();
 			for (int k = 0; k < buttons.Count; k++)
 			{
-				TorlafenButton button = buttons[k];
+				AlfaButton button = buttons[k];
 				CheckObjectUsage("Selector", button.ObjectSelector, button, aPrefix + NEXT + "Button" + DEL + button.Name, "ObjectSelector", ovDef);
 				if (!String.IsNullOrWhiteSpace(button.Parameters))
 				{
 					// The first colon-separated part of the button parameters is taken as a
 					// workflow template name.
-					TorlafenStrArray btParams = new TorlafenStrArray(button.Parameters, ':');
+					AlfaStrArray btParams = new AlfaStrArray(button.Parameters, ':');
 					if (btParams.Count > 0)
 						CheckObjectUsage("WorkflowTemplate", btParams[0], button, aPrefix + NEXT + "Button" + DEL + button.Name, "Parameters", ovDef);
 				}
@@ -1235,7 +1235,7 @@ namespace TordaFen
 				{
 					// The View string is probed both as "Type:Name" and as a bare name, since
 					// buttons store either form.
-					TorlafenStrArray viewDef = new TorlafenStrArray(button.View, ':');
+					AlfaStrArray viewDef = new AlfaStrArray(button.View, ':');
 					if (viewDef.Count == 2)
 					{
 						CheckObjectUsage(DefTypeString.Report, viewDef[1], button, aPrefix + NEXT + "Button" + DEL + button.Name, "View", ovDef);
@@ -1251,7 +1251,7 @@ namespace TordaFen
 
 				if (button.Operation == ButtonOperation.DataWorkbench)
 				{
-					TorlafenStrArray viewDef = new TorlafenStrArray(button.DataWorkbenchName, ':');
+					AlfaStrArray viewDef = new AlfaStrArray(button.DataWorkbenchName, ':');
 					if (viewDef.Count == 2)
 					{
 						CheckObjectUsage(DefTypeString.DataWorkbench, viewDef[1], button, aPrefix + NEXT + "Button" + DEL + button.Name, nameof(button.View), ovDef);
@@ -1267,7 +1267,7 @@ namespace TordaFen
 		}
 
 		// Gets usage for an individual workspace
-		private void GetUsageByWorkspace(TorlafenWorkSpaceDef wsDef, string prefix)
+		private void GetUsageByWorkspace(AlfaWorkSpaceDef wsDef, string prefix)
 		{
 
 			string aPrefix = "Workspace" + DEL + wsDef.Name;
@@ -1276,7 +1276,7 @@ namespace TordaFen
 
 			for (int i = 0; i < wsDef.Entries.Count; i++)
 			{
-				TorlafenViewEntry subEntry = wsDef.Entries[i];
+				AlfaViewEntry subEntry = wsDef.Entries[i];
 
 				string tmpPath = aPrefix + NEXT + "Sub Entry" + DEL + subEntry.Name;
 
@@ -1295,7 +1295,7 @@ namespace TordaFen
 		}
 
 		// returns a list of objects using wizard
-		private void GetUsageByWizard(TorlafenWizardDef wizardDef)
+		private void GetUsageByWizard(AlfaWizardDef wizardDef)
 		{
 			if (!IsMatchedByClassName(wizardDef.ClassName))
 				return;
@@ -1306,30 +1306,30 @@ namespace TordaFen
 			foreach (SecondaryViewDef itmSecView in wizardDef.SecondaryViews)
 			{
 				string tmpPath = aPrefix + NEXT + "SecondaryView" + DEL + itmSecView.Name;
-				if (itmSecView.ViewType == TorlafenViewType.Report)
+				if (itmSecView.ViewType == AlfaViewType.Report)
 					CheckObjectUsage("Report", itmSecView.ViewName, itmSecView, tmpPath, nameof(itmSecView.ViewName), wizardDef);
-				if (itmSecView.ViewType == TorlafenViewType.View)
+				if (itmSecView.ViewType == AlfaViewType.View)
 					CheckObjectUsage("View", itmSecView.ViewName, itmSecView, tmpPath, nameof(itmSecView.ViewName), wizardDef);
 			}
 
 			// Each step type reads its View field as a different definition type, so the field is
 			// matched according to StepType.
-			foreach (TorlafenWizardStep itmStep in wizardDef.GetAllSteps())
+			foreach (AlfaWizardStep itmStep in wizardDef.GetAllSteps())
 			{
 				string tmpStepPath = aPrefix + NEXT + "Step" + DEL + itmStep.Name;
 				switch (itmStep.StepType)
 				{
-					case TorlafenWizardStepType.Editor:
+					case AlfaWizardStepType.Editor:
 						CheckObjectUsage(DefTypeString.InstanceEditor, itmStep.View, itmStep, tmpStepPath, "View", wizardDef);
 						CheckObjectUsage(DefTypeString.CustomEditor, itmStep.CustomEditor, itmStep, tmpStepPath, nameof(itmStep.CustomEditor), wizardDef);
 						break;
-					case TorlafenWizardStepType.Report:
+					case AlfaWizardStepType.Report:
 						CheckObjectUsage(DefTypeString.Report, itmStep.View, itmStep, tmpStepPath, "View", wizardDef);
 						break;
-					case TorlafenWizardStepType.View:
+					case AlfaWizardStepType.View:
 						CheckObjectUsage(DefTypeString.View, itmStep.View, itmStep, tmpStepPath, "View", wizardDef);
 						break;
-					case TorlafenWizardStepType.DataWorkbench:
+					case AlfaWizardStepType.DataWorkbench:
 						CheckObjectUsage(DefTypeString.DataWorkbench, itmStep.View, itmStep, tmpStepPath, "View", wizardDef);
 						break;
 				}
@@ -1339,7 +1339,7 @@ namespace TordaFen
 					GetUsageByViewScheme(itmStep.ViewScheme, tmpStepPath);
 				}
 
-				foreach (TorlafenWizardAction itmWAction in itmStep.PreActions )
+				foreach (AlfaWizardAction itmWAction in itmStep.PreActions )
 				{
 					if (itmWAction.ActionType == WizardActionType.TriggerEvent)
 					{
@@ -1347,14 +1347,14 @@ namespace TordaFen
 					}
 					
 				}
-				foreach (TorlafenWizardAction itmWAction in itmStep.PostActions)
+				foreach (AlfaWizardAction itmWAction in itmStep.PostActions)
 				{
 					if (itmWAction.ActionType == WizardActionType.TriggerEvent)
 					{
 						CheckObjectUsage("EventTemplate", itmWAction.Parameters, itmWAction, tmpStepPath, "Parameters", wizardDef);
 					}
 				}
-				foreach (TorlafenWizardAction itmWAction in itmStep.CancelActions )
+				foreach (AlfaWizardAction itmWAction in itmStep.CancelActions )
 				{
 					if (itmWAction.ActionType == WizardActionType.TriggerEvent)
 					{
@@ -1364,9 +1364,9 @@ namespace TordaFen
 
 				foreach (SecondaryViewDef itmSecView in itmStep.SecondaryViews)
 				{
-					if (itmSecView.ViewType == TorlafenViewType.Report)
+					if (itmSecView.ViewType == AlfaViewType.Report)
 						CheckObjectUsage("Report", itmSecView.ViewName, itmSecView, tmpStepPath, nameof(itmSecView.ViewName), wizardDef);
-					if (itmSecView.ViewType == TorlafenViewType.View)
+					if (itmSecView.ViewType == AlfaViewType.View)
 						CheckObjectUsage("View", itmSecView.ViewName, itmSecView, tmpStepPath, nameof(itmSecView.ViewName), wizardDef);
 				}
 			}
@@ -1391,14 +1391,14 @@ namespace TordaFen
 
 		// Gets usage for conditions
 
-		private void GetUsageByCondition(TorlafenConditionDef aDef)
+		private void GetUsageByCondition(AlfaConditionDef aDef)
 		{
 
 			CheckObjectUsage(DefTypeString.Report, aDef.Report, aDef, nameof(aDef.Report));
 		}
 
 		// Gets usage for reports
-		private void GetUsageByReport(TorlafenReport aReport)
+		private void GetUsageByReport(AlfaReport aReport)
 		{
 			if (!IsMatchedByClassName(aReport.ApplyToClass))
 				return;
@@ -1409,13 +1409,13 @@ namespace TordaFen
 			for (int i = 0; i < aReport.SecondaryViews.Count; i++)
 			{
 				string tmpPath = "Report" + DEL + aReport.Name + NEXT + "SecondaryView" + DEL + aReport.SecondaryViews[i].Name;
-				if (aReport.SecondaryViews[i].ViewType == TorlafenViewType.Report)
+				if (aReport.SecondaryViews[i].ViewType == AlfaViewType.Report)
 					CheckObjectUsage("Report", aReport.SecondaryViews[i].ViewName, aReport.SecondaryViews[i], tmpPath, nameof(SecondaryViewDef.ViewName), aReport);
-				if (aReport.SecondaryViews[i].ViewType == TorlafenViewType.View)
+				if (aReport.SecondaryViews[i].ViewType == AlfaViewType.View)
 					CheckObjectUsage("View", aReport.SecondaryViews[i].ViewName, aReport.SecondaryViews[i], tmpPath, nameof(SecondaryViewDef.ViewName), aReport);
 			}
 			CheckObjectUsage(DefTypeString.ObjectView, aReport.ObjectView, aReport, DefDescrString.ObjectView);
-			CheckObjectUsage(TorlafenDefType.DataWorkbenchReportGroup, aReport.DataWorkbenchGroup, aReport, nameof(aReport.DataWorkbenchGroup));
+			CheckObjectUsage(AlfaDefType.DataWorkbenchReportGroup, aReport.DataWorkbenchGroup, aReport, nameof(aReport.DataWorkbenchGroup));
 			// Report kinds are mutually exclusive here: widget, editable class view, capture, then
 			// custom. Only the first matching kind adds its extra references.
 			if (aReport.ViewDef != null)
@@ -1433,7 +1433,7 @@ namespace TordaFen
 				else if (aReport.IsEditableClassViewReport)
 				{
 					foreach (var itmUsed in ms.ReportManager.GetReportsUseByEditableClassViewReport(aReport))
-						CheckObjectUsage(itmUsed.Type, itmUsed.Name, aReport, nameof(TorlafenViewDef.CustomEnumProvider));
+						CheckObjectUsage(itmUsed.Type, itmUsed.Name, aReport, nameof(AlfaViewDef.CustomEnumProvider));
 				}
 				// For Capture reports wee need usage from editable full view report.
 				else if (aReport.IsCaptureReport)
@@ -1442,7 +1442,7 @@ namespace TordaFen
 						CheckObjectUsage(itmUsed.Type, itmUsed.Name, aReport, "EditableClassViewReport");
 				}
 				// For custom reports we need Metamodel objects from provider.
-				else if (aReport.Type == TorlafenReport.Types.Custom)
+				else if (aReport.Type == AlfaReport.Types.Custom)
 				{
 					// Custom report handlers can be created and asked for their used objects.
 					// Failures are logged and the rest of the scan continues.
@@ -1462,29 +1462,29 @@ namespace TordaFen
 					}
 					catch (Exception ex)
 					{
-						LogHelper.WriteError(LogSubjects.TorlafenModelSource, nameof(GetObjectUsage), ex);
+						LogHelper.WriteError(LogSubjects.AlfaModelSource, nameof(GetObjectUsage), ex);
 					}
 				}
 			}
 
 		}
 		// Gets usage for Publication documents
-		private void GetUsageByPublication(TorlafenPublicationDef aDef)
+		private void GetUsageByPublication(AlfaPublicationDef aDef)
 		{
-			foreach (TorlafenPublicationEntry entry in aDef.GetAllNodes())
+			foreach (AlfaPublicationEntry entry in aDef.GetAllNodes())
 			{
 				if (entry.Mappings != null)
 				{
-					foreach (TorlafenMappingInfo mapping in entry.Mappings)
+					foreach (AlfaMappingInfo mapping in entry.Mappings)
 					{
-						if (mapping.SourceType == TorlafenMappingInfo.MappingSourceType.CustomReport)
-							CheckObjectUsage("Report", mapping.SourceValue, aDef, nameof(TorlafenMappingInfo.SourceValue));
+						if (mapping.SourceType == AlfaMappingInfo.MappingSourceType.CustomReport)
+							CheckObjectUsage("Report", mapping.SourceValue, aDef, nameof(AlfaMappingInfo.SourceValue));
 					}
 				}
 			}
 		}
 
-		private void GetUsageByEditor(TorlafenViewDef aDef)
+		private void GetUsageByEditor(AlfaViewDef aDef)
 		{
 			if (!IsMatchedByClassName(aDef.ClassName))
 				return;
@@ -1492,7 +1492,7 @@ namespace TordaFen
 			GetUsageByView(aDef, aDef, DefTypeString.InstanceEditor + DEL + aDef.Name);
 		}
 
-		private void GetUsageByCustomEditor(TorlafenViewDef aDef)
+		private void GetUsageByCustomEditor(AlfaViewDef aDef)
 		{
 			if (!IsMatchedByClassName(aDef.ClassName))
 				return;
@@ -1504,18 +1504,18 @@ namespace TordaFen
 		/// Scans every control of a view. Buttons with XML, presentation controls and other
 		/// controls each carry different references. The return value is never set to true.
 		/// </summary>
-		private bool GetUsageByView(TorlafenViewDef aDef, IDefAttributes mainObject, string aPrefix)
+		private bool GetUsageByView(AlfaViewDef aDef, IDefAttributes mainObject, string aPrefix)
 		{
 			bool thisClassMatch = false;
 			// Metamodel objects
 			string aPath = aDef.Type.ToString() + DEL + aDef.Name;
 			if (aPrefix != "")
 				aPath = aPrefix + NEXT + aPath;
-			foreach (TorlafenControlDef aControl in aDef.GetAllControls())
+			foreach (AlfaControlDef aControl in aDef.GetAllControls())
 			{
 				string tmpPath = aPath + NEXT + "Control" + DEL + aControl.Name;
 				// first special case - datagrid buttons
-				if (aControl.Type == TorlafenControlDefTypes.Button && !String.IsNullOrWhiteSpace(aControl.XmlDef))
+				if (aControl.Type == AlfaControlDefTypes.Button && !String.IsNullOrWhiteSpace(aControl.XmlDef))
 				{
 					try
 					{
@@ -1527,10 +1527,10 @@ namespace TordaFen
 					{
 					}
 				}
-				else if (aControl.Type == TorlafenControlDefTypes.Presentation)
+				else if (aControl.Type == AlfaControlDefTypes.Presentation)
 				{
 					// check if control is a pres object defined on the fly. If so it have the format Pres:DefType:Name
-                    TorlafenStrArray anArr = new TorlafenStrArray(aControl.Source, ':');
+                    AlfaStrArray anArr = new AlfaStrArray(aControl.Source, ':');
                     if (anArr.Count == 2)
                     {
                         CheckObjectUsage(DefTypeString.Report, anArr[1], aControl, tmpPath, nameof(aControl.Source), mainObject);
@@ -1542,7 +1542,7 @@ namespace TordaFen
                         CheckObjectUsage(DefTypeString.PresentationObject, aControl.Source, aControl, tmpPath, nameof(aControl.Source), mainObject);
 						// Presentation objects are looked up in the view first, then globally, so
 						// nested presentations defined elsewhere are still scanned.
-						TorlafenPresentationDef presObj = aDef.PresentationObjects.FindByName(aControl.Source);
+						AlfaPresentationDef presObj = aDef.PresentationObjects.FindByName(aControl.Source);
 						// specifically added in case of nested presnetation objects that are not defined in the view
 						if (presObj == null)
 							presObj = vm.GetPresentationDef(aControl.Source);
@@ -1576,7 +1576,7 @@ namespace TordaFen
 			return thisClassMatch;
 		}
 
-		private void GetUsageBySelector(TorlafenSelectorDef aDef)
+		private void GetUsageBySelector(AlfaSelectorDef aDef)
 		{
 			// The selector's simple view is scanned without the class filter. Class entries below
 			// are filtered per class.
@@ -1588,7 +1588,7 @@ namespace TordaFen
 
 			for (int i = 0; i < aDef.ClassEntries.Count; i++)
 			{
-				TorlafenSelectorClassEntry entry = aDef.ClassEntries[i];
+				AlfaSelectorClassEntry entry = aDef.ClassEntries[i];
 				if (IsMatchedByClassName(entry.ClassName) && entry.ViewDef != null)
 				{
 					CheckObjectUsage("View", entry.ViewDef.Name, entry.ViewDef, "", "Name", aDef);
@@ -1597,12 +1597,12 @@ namespace TordaFen
 			}
 		}
 
-		private void GetUsageByWorkflow(TorlafenWorkflowTemplate aTempl)
+		private void GetUsageByWorkflow(AlfaWorkflowTemplate aTempl)
 		{
 			// Workflows are filtered by their start base class.
 			if (!IsMatchedByClassName(aTempl.StartBaseClass))
 				return;
-			TorlafenWorkflowNotification ntf = aTempl.Notification;
+			AlfaWorkflowNotification ntf = aTempl.Notification;
 			string aPrefix = "Workflow" + DEL + aTempl.Name;
 			CheckObjectUsage(DefTypeString.TextTemplate, ntf.EMailTemplateByChangeOwner, ntf, aPrefix, "EMailTemplateByChangeOwner", aTempl);
 			CheckObjectUsage(DefTypeString.TextTemplate, ntf.EMailTemplateByDelegate, ntf, aPrefix, "EMailTemplateByDelegate", aTempl);
@@ -1627,7 +1627,7 @@ namespace TordaFen
 				CheckObjectUsage(DefTypeString.UserProfile, aTempl.Profiles[i], aTempl, "Profiles");
 			}
 
-			foreach (TorlafenWorkflowStepTemplate itmStepTempl in aTempl.StepTemplates)
+			foreach (AlfaWorkflowStepTemplate itmStepTempl in aTempl.StepTemplates)
 			{
 				ntf = itmStepTempl.Notification;
 				string tmpPath = aPrefix + NEXT + "Step" + DEL + itmStepTempl.Name;
@@ -1644,24 +1644,24 @@ namespace TordaFen
 				CheckObjectUsage(DefTypeString.TextTemplate, ntf.EMailTemplateByResume, ntf, tmpPath, "EMailTemplateByResume", aTempl);
 				CheckObjectUsage(DefTypeString.TextTemplate, ntf.EMailTemplateByWithdraw, ntf, tmpPath, "EMailTemplateByWithdraw", aTempl);
 
-				if (itmStepTempl.Type == TorlafenWorkflowStepTemplate.Types.Editor)
+				if (itmStepTempl.Type == AlfaWorkflowStepTemplate.Types.Editor)
 				{
 					CheckObjectUsage("InstanceEditor", itmStepTempl.View, itmStepTempl, tmpPath, "View", aTempl);
 					CheckObjectUsage("CustomEditor", itmStepTempl.CustomEditor, itmStepTempl, tmpPath, "CustomEditor", aTempl);
 				}
-				else if (itmStepTempl.Type == TorlafenWorkflowStepTemplate.Types.GraphicView)
+				else if (itmStepTempl.Type == AlfaWorkflowStepTemplate.Types.GraphicView)
 				{
 					CheckObjectUsage("View", itmStepTempl.View, itmStepTempl, tmpPath, "View", aTempl);
 				}
-				else if (itmStepTempl.Type == TorlafenWorkflowStepTemplate.Types.Navigate)
+				else if (itmStepTempl.Type == AlfaWorkflowStepTemplate.Types.Navigate)
 				{
 					CheckObjectUsage("ObjectView", itmStepTempl.View, itmStepTempl, tmpPath, "View", aTempl);
 				}
-				else if (itmStepTempl.Type == TorlafenWorkflowStepTemplate.Types.Wizard)
+				else if (itmStepTempl.Type == AlfaWorkflowStepTemplate.Types.Wizard)
 				{
 					CheckObjectUsage("Wizard", itmStepTempl.View, itmStepTempl, tmpPath, "View", aTempl);
 				}
-				else if (itmStepTempl.Type == TorlafenWorkflowStepTemplate.Types.Report)
+				else if (itmStepTempl.Type == AlfaWorkflowStepTemplate.Types.Report)
 				{
 					CheckObjectUsage("Report", itmStepTempl.View, itmStepTempl, tmpPath, "View", aTempl);
 				}
@@ -1669,18 +1669,18 @@ namespace TordaFen
 				if (!String.IsNullOrWhiteSpace(itmStepTempl.Visualization.StepTemplate))
 					CheckObjectUsage("VisualizationItem", itmStepTempl.Visualization.StepTemplate, itmStepTempl.Visualization, tmpPath, "StepTemplate", aTempl);
 
-				foreach (TorlafenWorkflowStepAction itmStepAction in itmStepTempl.Actions)
+				foreach (AlfaWorkflowStepAction itmStepAction in itmStepTempl.Actions)
 				{
 					string actPath = tmpPath + NEXT + "Action" + DEL + itmStepAction.Name;
-					if (itmStepAction.Type == TorlafenWorkflowStepAction.Types.Notification)
+					if (itmStepAction.Type == AlfaWorkflowStepAction.Types.Notification)
 					{
 						CheckObjectUsage(DefTypeString.TextTemplate, itmStepAction.TextTemplate, itmStepAction, actPath, "TextTemplate", aTempl);
 					}
-					else if (itmStepAction.Type == TorlafenWorkflowStepAction.Types.TriggerWorkflow)
+					else if (itmStepAction.Type == AlfaWorkflowStepAction.Types.TriggerWorkflow)
 					{
 						CheckObjectUsage("WorkflowTemplate", itmStepAction.WorkflowTemplate, itmStepAction, actPath, "WorkflowTemplate", aTempl);
 					}
-					else if (itmStepAction.Type == TorlafenWorkflowStepAction.Types.TriggerEvent)
+					else if (itmStepAction.Type == AlfaWorkflowStepAction.Types.TriggerEvent)
 					{
 						CheckObjectUsage("EventTemplate", itmStepAction.EventTemplate, itmStepAction, actPath, "EventTemplate", aTempl);
 					}
@@ -1691,17 +1691,17 @@ namespace TordaFen
 		/// Builds an explorer definition for a custom-explorer function. Any other function type
 		/// throws.
 		/// </summary>
-		private object GetCustomFunctionObjectDef(TorlafenBFunction aFun)
+		private object GetCustomFunctionObjectDef(AlfaBFunction aFun)
 		{
 			if (aFun.FunctionType == BusinessFunctionType.CustomExplorer)
 			{
-				TorlafenExplorerDef explDef = new TorlafenExplorerDef();
-				explDef.ContextClass = TorlafenClasses.CntxExplorerRoot;
-				explDef.Guid = TorlafenGuid.New();
+				AlfaExplorerDef explDef = new AlfaExplorerDef();
+				explDef.ContextClass = AlfaClasses.CntxExplorerRoot;
+				explDef.Guid = AlfaGuid.New();
 				explDef.RunTimeId = "CustomExplorer_" + aFun.RunTimeId;
 				// A fresh report manager is loaded in full, so its assembly and explorer class can
 				// be copied onto the definition.
-				TorlafenReportManager reportManager = new TorlafenReportManager(ms);
+				AlfaReportManager reportManager = new AlfaReportManager(ms);
 				reportManager.ReadFromDatabaseForRuntime(); // we need to get everything in order to find methods on them
 				// read the XML definition directly here - this is not good in performance but for now does the trick
 				try
@@ -1712,7 +1712,7 @@ namespace TordaFen
 				}
 				catch (Exception e)
 				{
-					LogHelper.WriteDebug(LogSubjects.TorlafenModelSource, e.Message, e);
+					LogHelper.WriteDebug(LogSubjects.AlfaModelSource, e.Message, e);
 				}
 
 				explDef.AssemblyName = reportManager.Assembly;
@@ -1723,20 +1723,20 @@ namespace TordaFen
 				explDef.HelpIndex = aFun.HelpIndex;
 				explDef.Caption = Tr.TranslateMM(aFun.Caption);
 				explDef.ExplorerType = ExplorerType.Windows; // custom explorers have an windows appearance now
-				TorlafenMethod explMethod = new TorlafenMethod(TorlafenMethodNames.GetExplorerNodes, TorlafenMethodNames.OnGetSubNodes);
+				AlfaMethod explMethod = new AlfaMethod(AlfaMethodNames.GetExplorerNodes, AlfaMethodNames.OnGetSubNodes);
 				explDef.Methods.Add(explMethod);
 				return explDef;
 			}
 
-			throw new TordaFenException(Tr.Translate("Invalid custom function type"));
+			throw new AlfaCoreException(Tr.Translate("Invalid custom function type"));
 		}
 		/// <summary>
 		/// Falls back to a guide page start view when no graphic view of that name exists.
 		/// Exceptions are swallowed and give null.
 		/// </summary>
-		private TorlafenViewDef GetGraphicViewDefForNavigation(string aViewName)
+		private AlfaViewDef GetGraphicViewDefForNavigation(string aViewName)
 		{
-			TorlafenViewDef graphicViewDef = null;
+			AlfaViewDef graphicViewDef = null;
 			try
 			{
 				graphicViewDef = ms.ViewManager.GetGraphicViewDef(aViewName);
@@ -1794,7 +1794,7 @@ namespace TordaFen
 
 				if (bm.ViewScheme != "")
 				{
-					TorlafenViewScheme aVS = ms.ViewManager.GetViewScheme(bm.ViewScheme);
+					AlfaViewScheme aVS = ms.ViewManager.GetViewScheme(bm.ViewScheme);
 					if (aVS != null)
 					{
 						string bookmarkPath = aPrefix + NEXT + "BusinessFunction" + DEL + aVS.Name;
@@ -1808,7 +1808,7 @@ namespace TordaFen
 
 				if (!String.IsNullOrEmpty(bm.ReportReference))
 				{
-					TorlafenReport report = ms.ReportManager.GetReport(bm.ReportReference);
+					AlfaReport report = ms.ReportManager.GetReport(bm.ReportReference);
 					if (report != null)
 					{
 
@@ -1823,7 +1823,7 @@ namespace TordaFen
 
 				if (bm.Function != "")
 				{
-					TorlafenBFunction aBFun = ms.ViewManager.GetBusinessFunctionDef(bm.Function);
+					AlfaBFunction aBFun = ms.ViewManager.GetBusinessFunctionDef(bm.Function);
 					if (aBFun != null)
 					{
 						string bookmarkPath = aPrefix + NEXT + "BusinessFunction" + DEL + aBFun.Name;
@@ -1837,7 +1837,7 @@ namespace TordaFen
 
 				if (bm.Explorer != "")
 				{
-					TorlafenExplorerDef anExpl = ms.ViewManager.GetExplorerDef(bm.Explorer);
+					AlfaExplorerDef anExpl = ms.ViewManager.GetExplorerDef(bm.Explorer);
 					if (anExpl != null)
 					{
 						string explBookmarkPath = aPrefix + NEXT + "Explorer" + DEL + anExpl.Name;
@@ -1855,7 +1855,7 @@ namespace TordaFen
 					// object view with an optional cockpit.
 					if (bm.BookmarkType == BookmarkType.GraphicView)
 					{
-						TorlafenViewDef graphicView = GetGraphicViewDefForNavigation(bm.View);
+						AlfaViewDef graphicView = GetGraphicViewDefForNavigation(bm.View);
 
 						if (graphicView != null)
 						{
@@ -1865,7 +1865,7 @@ namespace TordaFen
 					}
 					else
 					{
-						TorlafenObjectViewDef anObjView = ms.ViewManager.GetObjectViewDef(bm.View);
+						AlfaObjectViewDef anObjView = ms.ViewManager.GetObjectViewDef(bm.View);
 						if (anObjView != null)
 						{
 							string objViewBookmarkPath = aPrefix + NEXT + "ContentArea" + DEL + anObjView.Name;
@@ -1873,7 +1873,7 @@ namespace TordaFen
 
 							if (!string.IsNullOrEmpty(bm.Cockpit))
 							{
-								TorlafenObjectCockpitDef cockpit = anObjView.Cockpits.FindByName(bm.Cockpit);
+								AlfaObjectCockpitDef cockpit = anObjView.Cockpits.FindByName(bm.Cockpit);
 								if (cockpit != null)
 								{
 									objViewBookmarkPath = aPrefix + NEXT + "ObjectCockpit" + DEL + anObjView.Name;
@@ -1934,10 +1934,10 @@ namespace TordaFen
 			}
         }
 
-        TorlafenStrArray GetGPPageProfiles(GPStartPage aPage)
+        AlfaStrArray GetGPPageProfiles(GPStartPage aPage)
 		{
-			TorlafenStrArray ret = new TorlafenStrArray();
-			foreach (TorlafenUserProfile prf in ms.UserManager.Profiles)
+			AlfaStrArray ret = new AlfaStrArray();
+			foreach (AlfaUserProfile prf in ms.UserManager.Profiles)
 			{
 				if (prf.GuidePage == aPage.Name)
 					ret.Add(prf.Name);
@@ -1945,11 +1945,11 @@ namespace TordaFen
 			return ret;
 		}
 
-		TorlafenStrArray GetGPViewProfiles(GPStartView aView)
+		AlfaStrArray GetGPViewProfiles(GPStartView aView)
 		{
 
-			TorlafenStrArray ret = new TorlafenStrArray();
-			foreach (TorlafenUserProfile prf in ms.UserManager.Profiles)
+			AlfaStrArray ret = new AlfaStrArray();
+			foreach (AlfaUserProfile prf in ms.UserManager.Profiles)
 			{
 				if (prf.IsGuideViewAllowed(aView.Name))
 					ret.Add(prf.Name);
@@ -1961,7 +1961,7 @@ namespace TordaFen
 		/// pages. Adjoin keeps both lists free of duplicates. The tree is walked breadth first with
 		/// navItems as a queue.
 		/// </summary>
-		void GetGPTopicPages(GPProject gpProject, GPTopicBase aTopic, TorlafenStrArray usingPages, TorlafenStrArray usingProfiles)
+		void GetGPTopicPages(GPProject gpProject, GPTopicBase aTopic, AlfaStrArray usingPages, AlfaStrArray usingProfiles)
 		{
 			for (int i = 0;i < gpProject.StartPages.Count;i++)
 			{
@@ -2010,8 +2010,8 @@ namespace TordaFen
 				{
 					GPPersonalInfoLink link = gpProject.PersonalInfoTopic.Links[j];
 					string aPath = $"GPProject{DEL}{gpProject.Name} {NEXT} PersonalInfoLink {link.DisplayName} => ";
-					CheckObjectUsage(TorlafenDefType.BusinessFunction, link.BusinessFunction, link, aPath + "Link in Personal Info Topic" + DEL + link.DisplayName + NEXT + link.Text, "BusinessFunction");
-					CheckObjectUsage(TorlafenDefType.Report, link.Report, link, aPath + "Link in Personal Info Topic" + DEL + link.DisplayName + NEXT + link.Text, "Report");
+					CheckObjectUsage(AlfaDefType.BusinessFunction, link.BusinessFunction, link, aPath + "Link in Personal Info Topic" + DEL + link.DisplayName + NEXT + link.Text, "BusinessFunction");
+					CheckObjectUsage(AlfaDefType.Report, link.Report, link, aPath + "Link in Personal Info Topic" + DEL + link.DisplayName + NEXT + link.Text, "Report");
 				}
 			}
 
@@ -2022,15 +2022,15 @@ namespace TordaFen
 			for (int j = 0; j < gpProject.AllTopics.Count; j++)
 			{
 				GPTopic topic = gpProject.AllTopics[j];
-				TorlafenStrArray tPages = new TorlafenStrArray();
-				TorlafenStrArray tProfiles = new TorlafenStrArray();
+				AlfaStrArray tPages = new AlfaStrArray();
+				AlfaStrArray tProfiles = new AlfaStrArray();
 				GetGPTopicPages(gpProject, topic, tPages, tProfiles);
 				string aPath = $"GPPages {DEL} {tPages.ToCommaString()} {NEXT} Profiles {DEL} {tProfiles.ToCommaString()}";
 
 				if (topic.InclObjType == GuidePageIncludeObjType.Report && !String.IsNullOrEmpty(topic.Report))
 				{
 					// should be embeded - but for some reason in some reports it is not
-					CheckObjectUsage(TorlafenDefType.Report, topic.Report, topic, "Topic" + DEL + topic.Name + " => " + "Embedded Object", "Report");
+					CheckObjectUsage(AlfaDefType.Report, topic.Report, topic, "Topic" + DEL + topic.Name + " => " + "Embedded Object", "Report");
 				}
 
 				for (int k = 0; k < topic.Links.Count; k++)
@@ -2040,8 +2040,8 @@ namespace TordaFen
 					if (link is GPAppLink)
 					{
 						GPAppLink appLink = (GPAppLink)link;
-						CheckObjectUsage(TorlafenDefType.BusinessFunction, appLink.BusinessFunction, appLink, aPath + NEXT + "Application Link in Topic" + DEL + topic.Name + NEXT + appLink.DisplayName + NEXT + appLink.Text, "BusinessFunction");
-						CheckObjectUsage(TorlafenDefType.Report, appLink.Report, appLink, aPath + NEXT + "Application Link in Topic" + DEL + topic.Name + NEXT + appLink.DisplayName + NEXT + appLink.Text, "Report");
+						CheckObjectUsage(AlfaDefType.BusinessFunction, appLink.BusinessFunction, appLink, aPath + NEXT + "Application Link in Topic" + DEL + topic.Name + NEXT + appLink.DisplayName + NEXT + appLink.Text, "BusinessFunction");
+						CheckObjectUsage(AlfaDefType.Report, appLink.Report, appLink, aPath + NEXT + "Application Link in Topic" + DEL + topic.Name + NEXT + appLink.DisplayName + NEXT + appLink.Text, "Report");
 					}
 				}
 			}
@@ -2070,8 +2070,8 @@ namespace TordaFen
 					if (node is GPNavigatorAppLink)
 					{
 						GPAppLink appLink = (GPAppLink)node;
-						CheckObjectUsage(TorlafenDefType.BusinessFunction, appLink.BusinessFunction, appLink, "Navigator Item" + DEL + ((GPLink)node).Text + NEXT + appLink.DisplayName + NEXT + appLink.Text, "BusinessFunction");
-						CheckObjectUsage(TorlafenDefType.Report, appLink.Report, appLink, "Navigator Item" + DEL + ((GPLink)node).Text + NEXT + appLink.DisplayName + NEXT + appLink.Text, "Report");
+						CheckObjectUsage(AlfaDefType.BusinessFunction, appLink.BusinessFunction, appLink, "Navigator Item" + DEL + ((GPLink)node).Text + NEXT + appLink.DisplayName + NEXT + appLink.Text, "BusinessFunction");
+						CheckObjectUsage(AlfaDefType.Report, appLink.Report, appLink, "Navigator Item" + DEL + ((GPLink)node).Text + NEXT + appLink.DisplayName + NEXT + appLink.Text, "Report");
 					}
 					else if (node is GPNavigatorItem)
 					{
@@ -2118,8 +2118,8 @@ namespace TordaFen
 					string parentStr = "";
 					if (nav.Parent != null)
 						parentStr = " " + nav.Parent.Text + "  => ";
-					CheckObjectUsage(TorlafenDefType.BusinessFunction, appLink.BusinessFunction, appLink, prefix + parentStr + "Top Menu Item" + DEL + appLink.DisplayName + NEXT + nav.Text, "BusinessFunction");
-					CheckObjectUsage(TorlafenDefType.Report, appLink.Report, appLink, prefix + parentStr + "Top Menu Item" + DEL + appLink.DisplayName + NEXT + nav.Text, "Report");
+					CheckObjectUsage(AlfaDefType.BusinessFunction, appLink.BusinessFunction, appLink, prefix + parentStr + "Top Menu Item" + DEL + appLink.DisplayName + NEXT + nav.Text, "BusinessFunction");
+					CheckObjectUsage(AlfaDefType.Report, appLink.Report, appLink, prefix + parentStr + "Top Menu Item" + DEL + appLink.DisplayName + NEXT + nav.Text, "Report");
 				}
 				for (int msi = 0; msi < nav.Items.Count; msi++)
 				{
@@ -2143,7 +2143,7 @@ namespace TordaFen
 
 			for (int i = 0; i < vm.ViewSchemes.Count; i++)
 			{
-				TorlafenViewScheme vScheme = vm.ViewSchemes[i];
+				AlfaViewScheme vScheme = vm.ViewSchemes[i];
 				ms.Solution.SetCurrentViewScheme(vScheme.Name);
 				string vSchemeUsagePath = "View Scheme" + DEL + vScheme.Name;
 				string vsSelObj = ms.Solution.GetClassContentArea(selectedFullClassName);
@@ -2152,7 +2152,7 @@ namespace TordaFen
 				vsSelObj = ms.Solution.GetClassSelector(selectedFullClassName);
 				if (vsSelObj != "")
 					CheckObjectUsage(DefTypeString.Selector, vsSelObj, null, vSchemeUsagePath, "");
-				TorlafenClassSettings cs = ms.Solution.GetClassSettings(selectedFullClassName, false);
+				AlfaClassSettings cs = ms.Solution.GetClassSettings(selectedFullClassName, false);
 				if (cs != null)
 					CheckObjectUsage(DefTypeString.ClassSettings, cs.Name, null, vSchemeUsagePath, "");
 				vsSelObj = ms.Solution.GetClassWizard(selectedFullClassName);
@@ -2167,17 +2167,17 @@ namespace TordaFen
 		/// Customization item names are "name:class" or "name:class:stereotype". The class part is
 		/// rebuilt for the filter and the first part is the customized object's name.
 		/// </summary>
-		void GetUsageByViewScheme(TorlafenViewScheme vs, string aPrefix)
+		void GetUsageByViewScheme(AlfaViewScheme vs, string aPrefix)
 		{
 			string tmpPath = "";
 			if (aPrefix != "")
 				tmpPath = aPrefix + NEXT;
 			tmpPath += "View Scheme " + DEL + vs.Name;
 			// check classes settings
-			TorlafenClassCstmArray classes = vs.Classes.GetAsArray();
+			AlfaClassCstmArray classes = vs.Classes.GetAsArray();
 			for (int i = 0; i < classes.Count; i++)
 			{
-				TorlafenClassCstm aClass = classes[i];
+				AlfaClassCstm aClass = classes[i];
 				if (IsMatchedByClassName(aClass.Name))
 				{
 					string cPath = tmpPath + NEXT + "ViewScheme " + DEL + vs.Name + " (Class " + DEL + aClass.Name + ") ";
@@ -2185,11 +2185,11 @@ namespace TordaFen
 				}
 			}
 
-			TorlafenViewSchemeItemArray custom = vs.Items.GetAsArray();
+			AlfaViewSchemeItemArray custom = vs.Items.GetAsArray();
 			for (int i = 0; i < custom.Count; i++)
 			{
-				TorlafenViewSchemeItem itm = custom[i];
-				TorlafenStrArray itmArr = new TorlafenStrArray(itm.Name, ':');
+				AlfaViewSchemeItem itm = custom[i];
+				AlfaStrArray itmArr = new AlfaStrArray(itm.Name, ':');
 				if (itmArr.Count == 0)
 					continue;
 				string customType = "";
@@ -2202,46 +2202,46 @@ namespace TordaFen
 				{
 					string cPath = tmpPath + NEXT + "Customization" + DEL + itm.Name;
 
-					if (itm is TorlafenViewCstm)
+					if (itm is AlfaViewCstm)
 					{
-						TorlafenViewCstm cstm = (TorlafenViewCstm)itm;
-						if (cstm.Type == TorlafenViewDef.Types.Generic)
+						AlfaViewCstm cstm = (AlfaViewCstm)itm;
+						if (cstm.Type == AlfaViewDef.Types.Generic)
 							CheckObjectUsage(DefTypeString.View, itmArr[0], itm, cPath, "Name", vs);
-						else if (cstm.Type == TorlafenViewDef.Types.Editor)
-							CheckObjectUsage(DefTypeString.InstanceEditor, itmArr[0].Replace("_" + TorlafenDocumentType.Customized.ToString(), ""), itm, cPath, "Name", vs);
-						else if (cstm.Type == TorlafenViewDef.Types.CustomEditor)
-							CheckObjectUsage(DefTypeString.InstanceEditor, itmArr[0].Replace("_" + TorlafenDocumentType.Customized.ToString(), ""), itm, cPath, "Name", vs);
+						else if (cstm.Type == AlfaViewDef.Types.Editor)
+							CheckObjectUsage(DefTypeString.InstanceEditor, itmArr[0].Replace("_" + AlfaDocumentType.Customized.ToString(), ""), itm, cPath, "Name", vs);
+						else if (cstm.Type == AlfaViewDef.Types.CustomEditor)
+							CheckObjectUsage(DefTypeString.InstanceEditor, itmArr[0].Replace("_" + AlfaDocumentType.Customized.ToString(), ""), itm, cPath, "Name", vs);
 						for (int k = 0; k < cstm.Selectors.Count; k++)
 						{
-							TorlafenSelectorUsageCstm sel = cstm.Selectors[k];
+							AlfaSelectorUsageCstm sel = cstm.Selectors[k];
 							CheckObjectUsage(DefTypeString.Selector, sel.CustomSelector, sel, cPath, nameof(sel.CustomSelector), vs);
 							CheckObjectUsage(DefTypeString.Selector, sel.CustomInplaceSelector, sel, cPath, nameof(sel.CustomInplaceSelector), vs);
 						}
 					}
-					else if (itm is TorlafenObjectViewCstm)
+					else if (itm is AlfaObjectViewCstm)
 					{
-						TorlafenObjectViewCstm cstm = (TorlafenObjectViewCstm)itm;
+						AlfaObjectViewCstm cstm = (AlfaObjectViewCstm)itm;
 						CheckObjectUsage(DefTypeString.ObjectView, itmArr[0], itm, cPath, "Name", vs);
 						CheckObjectUsage("ObjectCockpit", cstm.DefaultCockpit, cstm, cPath + NEXT + "Default Cockpit", nameof(cstm.DefaultCockpit), vs);
 						CheckObjectUsage("ObjectCockpit", cstm.ExcludedCockpits.ToCommaString(), cstm, cPath + NEXT + "Excluded Cockpits", nameof(cstm.ExcludedCockpits), vs);
 					}
-					else if (itm is TorlafenPresObjectCstm)
+					else if (itm is AlfaPresObjectCstm)
 					{
 						CheckObjectUsage(DefTypeString.PresentationObject, itmArr[0], itm, cPath, "Name", vs);
-						TorlafenPresObjectCstm presCstm = itm as TorlafenPresObjectCstm;
+						AlfaPresObjectCstm presCstm = itm as AlfaPresObjectCstm;
 						for (int k = 0; k < presCstm.Selectors.Count; k++)
 						{
-							TorlafenSelectorUsageCstm sel = presCstm.Selectors[k];
+							AlfaSelectorUsageCstm sel = presCstm.Selectors[k];
 							CheckObjectUsage(DefTypeString.Selector, sel.CustomSelector, sel, cPath, nameof(sel.CustomSelector), vs);
 							CheckObjectUsage(DefTypeString.Selector, sel.CustomInplaceSelector, sel, cPath, nameof(sel.CustomInplaceSelector), vs);
 						}
 					}
-					else if (itm is TorlafenReportCstm)
+					else if (itm is AlfaReportCstm)
 					{
-						TorlafenReportCstm rCstm = (TorlafenReportCstm)itm;
+						AlfaReportCstm rCstm = (AlfaReportCstm)itm;
 						for (int k = 0; k < rCstm.Presentations.Count; k++)
 						{
-							TorlafenStrArray presArr = new TorlafenStrArray(rCstm.Presentations[k].Name, ':');
+							AlfaStrArray presArr = new AlfaStrArray(rCstm.Presentations[k].Name, ':');
 							string presType = "";
 							if (presArr.Count == 2)
 								presType = presArr[1];
@@ -2256,7 +2256,7 @@ namespace TordaFen
 							}
 						}
 					}
-					else if (itm is TorlafenWorkspaceCstm)
+					else if (itm is AlfaWorkspaceCstm)
 					{
 						CheckObjectUsage(DefTypeString.Workspace, itmArr[0], itm, cPath, "Name", vs);
 					}
@@ -2267,25 +2267,25 @@ namespace TordaFen
 		}
 
 		// Gets the usage for presentation objects
-		private void GetUsageByPresentationObject(TorlafenPresentationDef aDef, IDefAttributes mainObject, string aPrefix)
+		private void GetUsageByPresentationObject(AlfaPresentationDef aDef, IDefAttributes mainObject, string aPrefix)
 		{
 
 			// first we check the buttons
 			string aPath = "Presentation" + DEL + aDef.Name;
 			if (aPrefix != "")
 				aPath = aPrefix + NEXT + aPath;
-			foreach (TorlafenButton btn in aDef.GetAllButtons())
+			foreach (AlfaButton btn in aDef.GetAllButtons())
 			{
 				if (IsMatchedByClassName(btn.ClassName))
 				{
 					string tmpBtnPath = aPath + NEXT + "Button" + DEL + btn.Name;
 					if (!String.IsNullOrWhiteSpace(btn.Parameters))
 					{
-						TorlafenStrArray btParams = new TorlafenStrArray(btn.Parameters, ':');
+						AlfaStrArray btParams = new AlfaStrArray(btn.Parameters, ':');
 						if (btParams.Count > 0)
 							CheckObjectUsage("WorkflowTemplate", btParams[0], btn, tmpBtnPath, "View", mainObject);
 					}
-					TorlafenStrArray rpt = new TorlafenStrArray(btn.View, ':');
+					AlfaStrArray rpt = new AlfaStrArray(btn.View, ':');
 					if (rpt.Count == 2)
 					{
 						CheckObjectUsage(DefTypeString.Report, rpt[1], btn, tmpBtnPath, nameof(btn.View), mainObject);
@@ -2316,16 +2316,16 @@ namespace TordaFen
 					}
 				}
 			}
-			foreach (TorlafenPresentationItemDef itm in aDef.Items)
+			foreach (AlfaPresentationItemDef itm in aDef.Items)
 			{
-				TorlafenStrArray itmStr = new TorlafenStrArray(itm.EditView, ":");
+				AlfaStrArray itmStr = new AlfaStrArray(itm.EditView, ":");
 				string itmPath = aPath + NEXT + "Item" + itm.ClassName;
 				if (itmStr.Count == 2)
 					CheckObjectUsage(DefTypeString.Wizard, itmStr[1], itm, itmPath, nameof(itm.EditView), mainObject);
 				else
 					CheckObjectUsage(DefTypeString.InstanceEditor, itm.EditView, itm, itmPath, nameof(itm.EditView), mainObject);
 
-				itmStr = new TorlafenStrArray(itm.NavigatorView, ':');
+				itmStr = new AlfaStrArray(itm.NavigatorView, ':');
 				if (itmStr.Count == 2)
 				{
 					CheckObjectUsage(DefTypeString.View, itmStr[1], itm, itmPath, nameof(itm.NavigatorView), mainObject);
@@ -2357,7 +2357,7 @@ namespace TordaFen
 			}
 		}
 		// Gets the usage for diagram definitions
-		private void GetUsageByDiagramDefinition(TorlafenDiagramDescription aDef, IDefAttributes mainObject, string aPrefix)
+		private void GetUsageByDiagramDefinition(AlfaDiagramDescription aDef, IDefAttributes mainObject, string aPrefix)
 		{
 
 			string aPath = "DiagramDefinition" + DEL + aDef.Name;
@@ -2365,7 +2365,7 @@ namespace TordaFen
 				aPath = aPrefix + NEXT + aPath;
 
 			// Nodes
-			foreach (TorlafenNodeDescription node in aDef.Nodes)
+			foreach (AlfaNodeDescription node in aDef.Nodes)
 			{
 				if (node.Source != null)
 				{
@@ -2375,7 +2375,7 @@ namespace TordaFen
 			}
 
 			// Connections
-			foreach (TorlafenConnectionDescription conn in aDef.Connections)
+			foreach (AlfaConnectionDescription conn in aDef.Connections)
 			{
 				if (conn.Source != null)
 				{
@@ -2385,7 +2385,7 @@ namespace TordaFen
 			}
 
 			// Custom buttons
-			foreach (TorlafenButtonDescription btn in aDef.CustomButtons)
+			foreach (AlfaButtonDescription btn in aDef.CustomButtons)
 			{
 				string btnPath = aPath + NEXT + "ToolboxItem " + btn.ShowName;
 				if (!String.IsNullOrEmpty(btn.ShapeTemplate))
@@ -2399,7 +2399,7 @@ namespace TordaFen
 			}
 
 			// Queries
-			foreach (TorlafenDiagramQueryDescription conn in aDef.Queries)
+			foreach (AlfaDiagramQueryDescription conn in aDef.Queries)
 			{
 				string tmpPath = aPath + NEXT + "DefaultObjectQuery " + conn.ShowName;
 				if (!String.IsNullOrEmpty(conn.Name))
@@ -2410,7 +2410,7 @@ namespace TordaFen
 
 		}
 
-		private void GetUsageByClassGenericOperation(TorlafenClass def)
+		private void GetUsageByClassGenericOperation(AlfaClass def)
 		{
 			if (def == null || def.Operations == null || !def.Operations.Any())
 				return;
@@ -2447,7 +2447,7 @@ namespace TordaFen
 		/// Flattens the error tree into a two-column tree dataset. The tree level is set one past
 		/// the depth so every level is shown.
 		/// </summary>
-		public TorlafenDataSet CreateReportAsDataSet()
+		public AlfaDataSet CreateReportAsDataSet()
 		{
 			// note: using a user defined class could have been better - 
 			// but I just did not want to have to invent a new dataset structure
@@ -2457,12 +2457,12 @@ namespace TordaFen
 			//     Attributes
 			//		 GROUP 
 			//       PROPERTIES
-			TorlafenDataSet ret = new TorlafenDataSet();
+			AlfaDataSet ret = new AlfaDataSet();
 			ret.ModelSource = ms;
-			ret.AddColumn("MESSAGE", TorlafenValueType.String, false);
-			ret.AddColumn("TYPE", TorlafenValueType.String, false);
+			ret.AddColumn("MESSAGE", AlfaValueType.String, false);
+			ret.AddColumn("TYPE", AlfaValueType.String, false);
 
-			ret.Info = new TorlafenDataSetInfo();
+			ret.Info = new AlfaDataSetInfo();
 			ret.Info.CreateColInfo(Tr.Translate("Message"), 0);
 			ret.Info.CreateColInfo(Tr.Translate("Type"), 1);
 			ret.Info.ShowRowNumbers = true;
@@ -2474,7 +2474,7 @@ namespace TordaFen
 
 		// Tries to rename all references to object that are the same with the
 		// provided name (from where to) to (where to)
-		public bool RenameObjectReference(TorlafenMMObjectUsageInfo anInfo, string oldName, string newName)
+		public bool RenameObjectReference(AlfaMMObjectUsageInfo anInfo, string oldName, string newName)
 		{
 			if (anInfo.UsingObject == null)
 				return false;
@@ -2497,7 +2497,7 @@ namespace TordaFen
 			// some strings are not just names. Like Plugin:PlugOV:xComponent
 			if (value is string)
 			{
-				TorlafenStrArray strArr = new TorlafenStrArray((string)value, ':');
+				AlfaStrArray strArr = new AlfaStrArray((string)value, ':');
 				// Two-part values keep their type prefix. For example "Report:Old" renamed to
 				// "New" becomes "Report:New".
 				if (strArr.Count == 2) // FullType:Name
@@ -2508,24 +2508,24 @@ namespace TordaFen
 
 				// special situation , explorer usage inside of business function : 
 				// replace also in xmlDef
-				if (anInfo.MainObject is TorlafenBFunction && anInfo.UsingObject is TorlafenExplNodeDef)
+				if (anInfo.MainObject is AlfaBFunction && anInfo.UsingObject is AlfaExplNodeDef)
 				{
-					TorlafenObjectDef mainObj = (TorlafenObjectDef)(TorlafenBFunction)anInfo.MainObject;
+					AlfaObjectDef mainObj = (AlfaObjectDef)(AlfaBFunction)anInfo.MainObject;
 					string explRef = strArr[0] + ":" + oldName;
 					mainObj.XmlDef = mainObj.XmlDef.Replace(explRef, newName);
 				}
 			}
 			// In case of a string array we need to remove the old one and add the new on
-			else if (value is TorlafenStrArray)
+			else if (value is AlfaStrArray)
 			{
 				// The list is modified in place, then written back so setters with side effects
 				// run.
-				TorlafenStrArray strArr = (TorlafenStrArray)value;
+				AlfaStrArray strArr = (AlfaStrArray)value;
 				strArr.Remove(oldName);
 				strArr.Add(newName);
 				smi.Invoke(anInfo.UsingObject, new object[] { strArr });
 			}
-			else if (value is TorlafenExecObjectUsage itmUsage)
+			else if (value is AlfaExecObjectUsage itmUsage)
 			{
 				itmUsage.Name = newName;
 			}
@@ -2539,7 +2539,7 @@ namespace TordaFen
 				}
 				else
 				{
-					LogHelper.WriteError(LogSubjects.TorlafenModelSource, "GPDesignerNode object with null project reference");
+					LogHelper.WriteError(LogSubjects.AlfaModelSource, "GPDesignerNode object with null project reference");
 				}
 			}
 			// The main object is the one persisted. Only when there is none is the using object
@@ -2550,8 +2550,8 @@ namespace TordaFen
 				((IDefAttributes)anInfo.UsingObject).Changed = true;
 
 			// if we rename a class that is in view scheme - force the solution to rescan - this is specific for view schemes
-			if (anInfo.MainObject is TorlafenViewScheme)
-				((TorlafenViewScheme)anInfo.MainObject).RescanItems();
+			if (anInfo.MainObject is AlfaViewScheme)
+				((AlfaViewScheme)anInfo.MainObject).RescanItems();
 
 			#region Deactivate and activate the used workflow template if it is active so that it gets refreshed when changed
 			// An active template is set back to Plan and reactivated so the running copy picks up
@@ -2559,22 +2559,22 @@ namespace TordaFen
 			try
 			{
 				// The change usage is at the workflow template level
-				if (anInfo.MainObject is TorlafenWorkflowTemplate)
+				if (anInfo.MainObject is AlfaWorkflowTemplate)
 				{
-					TorlafenWorkflowTemplate template = (TorlafenWorkflowTemplate)anInfo.MainObject;
+					AlfaWorkflowTemplate template = (AlfaWorkflowTemplate)anInfo.MainObject;
 					if (template.IsActive)
 					{
-						template.State = TorlafenWorkflowTemplate.States.Plan;
-						TorlafenWorkflowManager.ActivateTemplate(ms, template.Reference, false);
+						template.State = AlfaWorkflowTemplate.States.Plan;
+						AlfaWorkflowManager.ActivateTemplate(ms, template.Reference, false);
 					}
 				}
 				// the change usage is at the work item level
-				if (anInfo.UsingObject is TorlafenWorkflowTemplate)
+				if (anInfo.UsingObject is AlfaWorkflowTemplate)
 				{
-					TorlafenWorkflowTemplate workitem = (TorlafenWorkflowTemplate)anInfo.UsingObject;
+					AlfaWorkflowTemplate workitem = (AlfaWorkflowTemplate)anInfo.UsingObject;
 					if (workitem.IsActive)
 					{
-						workitem.State = TorlafenWorkflowTemplate.States.Plan;
+						workitem.State = AlfaWorkflowTemplate.States.Plan;
 						ms.WorkflowManager.ActivateTemplate(workitem, false);
 					}
 				}
@@ -2582,14 +2582,14 @@ namespace TordaFen
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.TorlafenModelSource, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.AlfaModelSource, e.Message, e);
 			}
 			#endregion
 
 			return true;
 		}
 		// Tries to delete all references to an objects that are the same with the provided name
-		public bool DeleteObjectReference(TorlafenMMObjectUsageInfo anInfo, string aName)
+		public bool DeleteObjectReference(AlfaMMObjectUsageInfo anInfo, string aName)
 		{
 			if (anInfo.UsingObject == null)
 				return false;
@@ -2610,25 +2610,25 @@ namespace TordaFen
 			// in case value is a string - simple replace of the attribute value
 			if (value is string)
 			{
-				TorlafenStrArray strArr = new TorlafenStrArray((string)value, ':');
+				AlfaStrArray strArr = new AlfaStrArray((string)value, ':');
 				// String references are cleared to an empty string, not removed.
 				smi.Invoke(anInfo.UsingObject, new object[] { "" });
 
 				// special situation , explorer usage inside of business function : 
 				// replace also in xmlDef
-				if (anInfo.MainObject is TorlafenBFunction && anInfo.UsingObject is TorlafenExplNodeDef)
+				if (anInfo.MainObject is AlfaBFunction && anInfo.UsingObject is AlfaExplNodeDef)
 				{
-					TorlafenObjectDef mainObj = (TorlafenObjectDef)(TorlafenBFunction)anInfo.MainObject;
+					AlfaObjectDef mainObj = (AlfaObjectDef)(AlfaBFunction)anInfo.MainObject;
 					string explRef = strArr[0] + ":" + aName;
 					mainObj.XmlDef = mainObj.XmlDef.Replace(explRef, explRef);
 				}
-				else if (anInfo.MainObject is TorlafenObjectViewDef objViewDef)
+				else if (anInfo.MainObject is AlfaObjectViewDef objViewDef)
 				{
 					// A property sub-entry of an object view is also removed from its parent group
 					// entry.
-					if (anInfo.UsingObject is TorlafenViewEntry viewEntry && viewEntry.Type == TorlafenViewEntry.Types.Property)
+					if (anInfo.UsingObject is AlfaViewEntry viewEntry && viewEntry.Type == AlfaViewEntry.Types.Property)
                     {
-						if (anInfo.ParentObject is TorlafenViewEntry parent)
+						if (anInfo.ParentObject is AlfaViewEntry parent)
 						{
 							parent.SubEntries.Remove(viewEntry);
 							objViewDef.Changed = true;
@@ -2637,11 +2637,11 @@ namespace TordaFen
 				}
 			}
 			// In case of a string array we need to remove the 
-			else if (value is TorlafenStrArray)
+			else if (value is AlfaStrArray)
 			{
 				// Property groups on local settings are edited through the settings object found
 				// in ParentObject, and reassigned so its setter runs.
-				if (anInfo.ObjectType == TorlafenDefType.PropertyGroup && anInfo.ParentObject is TorlafenPropertyLocalSettings pls)
+				if (anInfo.ObjectType == AlfaDefType.PropertyGroup && anInfo.ParentObject is AlfaPropertyLocalSettings pls)
 				{
 					var lstGrp = pls.Group;
 					lstGrp.Remove(aName);
@@ -2649,18 +2649,18 @@ namespace TordaFen
 				}
 				else
 				{
-					TorlafenStrArray strArr = (TorlafenStrArray)value;
+					AlfaStrArray strArr = (AlfaStrArray)value;
 					strArr.Remove(aName);
-					if (anInfo.ObjectType == TorlafenDefType.DataWorkbench)
+					if (anInfo.ObjectType == AlfaDefType.DataWorkbench)
 					{
 						// Workbench names may be stored with a "DataWorkbench:" prefix, so that
 						// form is removed too.
-						strArr.Remove(TorlafenEntryType.DataWorkbench.ToString() + ":" + aName);
+						strArr.Remove(AlfaEntryType.DataWorkbench.ToString() + ":" + aName);
 					}
 					smi.Invoke(anInfo.UsingObject, new object[] { strArr });
 				}
 			}
-			else if (value is TorlafenExecObjectUsage itmUsage)
+			else if (value is AlfaExecObjectUsage itmUsage)
 			{
 				itmUsage.Name = String.Empty;
 			}
@@ -2674,7 +2674,7 @@ namespace TordaFen
 				}
 				else
 				{
-					LogHelper.WriteError(LogSubjects.TorlafenModelSource, "GPDesignerNode object with null project reference");
+					LogHelper.WriteError(LogSubjects.AlfaModelSource, "GPDesignerNode object with null project reference");
 				}
 			}
 			if (anInfo.MainObject != null)
@@ -2683,29 +2683,29 @@ namespace TordaFen
 				((IDefAttributes)anInfo.UsingObject).Changed = true;
 
 			// if we rename a class that is in view scheme - force the solution to rescan - this is specific for view schemes
-			if (anInfo.MainObject is TorlafenViewScheme)
-				((TorlafenViewScheme)anInfo.MainObject).RescanItems();
+			if (anInfo.MainObject is AlfaViewScheme)
+				((AlfaViewScheme)anInfo.MainObject).RescanItems();
 
 			#region Deactivate and activate the used workflow template if it is active so that it gets refreshed when changed
 			try
 			{
 				// The change usage is at the workflow template level
-				if (anInfo.MainObject is TorlafenWorkflowTemplate)
+				if (anInfo.MainObject is AlfaWorkflowTemplate)
 				{
-					TorlafenWorkflowTemplate template = (TorlafenWorkflowTemplate)anInfo.MainObject;
+					AlfaWorkflowTemplate template = (AlfaWorkflowTemplate)anInfo.MainObject;
 					if (template.IsActive)
 					{
-						template.State = TorlafenWorkflowTemplate.States.Plan;
-						TorlafenWorkflowManager.ActivateTemplate(ms, template.Reference, false);
+						template.State = AlfaWorkflowTemplate.States.Plan;
+						AlfaWorkflowManager.ActivateTemplate(ms, template.Reference, false);
 					}
 				}
 				// the change usage is at the work item level
-				if (anInfo.UsingObject is TorlafenWorkflowTemplate)
+				if (anInfo.UsingObject is AlfaWorkflowTemplate)
 				{
-					TorlafenWorkflowTemplate workitem = (TorlafenWorkflowTemplate)anInfo.UsingObject;
+					AlfaWorkflowTemplate workitem = (AlfaWorkflowTemplate)anInfo.UsingObject;
 					if (workitem.IsActive)
 					{
-						workitem.State = TorlafenWorkflowTemplate.States.Plan;
+						workitem.State = AlfaWorkflowTemplate.States.Plan;
 						ms.WorkflowManager.ActivateTemplate(workitem, false);
 					}
 				}
@@ -2713,7 +2713,7 @@ namespace TordaFen
 			}
 			catch (Exception e)
 			{
-				LogHelper.WriteDebug(LogSubjects.TorlafenModelSource, e.Message, e);
+				LogHelper.WriteDebug(LogSubjects.AlfaModelSource, e.Message, e);
 			}
 			#endregion
 

@@ -3,50 +3,50 @@ using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public class TorlafenMMInfoGenerator
+    public class AlfaMMInfoGenerator
     {
-        private TorlafenModelSource ms;
+        private AlfaModelSource ms;
 
-        private Dictionary<string, TorlafenReference> RefByClass = new Dictionary<string, TorlafenReference>();
-        private Dictionary<string, TorlafenReference> RefByStereotype = new Dictionary<string, TorlafenReference>();
-        private Dictionary<string, TorlafenReference> RefByCapability = new Dictionary<string, TorlafenReference>();
-        private Dictionary<string, TorlafenReference> RefByIntegrity = new Dictionary<string, TorlafenReference>();
-        private Dictionary<string, TorlafenReference> RefByProperty = new Dictionary<string, TorlafenReference>();
-        private Dictionary<string, TorlafenReference> RefByRelation = new Dictionary<string, TorlafenReference>();
-        private Dictionary<string, TorlafenReference> RefByEnum = new Dictionary<string, TorlafenReference>();
-        private Dictionary<string, TorlafenReference> RefByCulture = new Dictionary<string, TorlafenReference>();
-        private Dictionary<string, TorlafenReference> RefByClassKey = new Dictionary<string, TorlafenReference>();
-        private Dictionary<string, TorlafenReference> RefByAuditKey = new Dictionary<string, TorlafenReference>();
-        private Dictionary<string, TorlafenReference> RefByGenOps = new Dictionary<string, TorlafenReference>();
-        private Dictionary<string, TorlafenReference> RefByCSProps = new Dictionary<string, TorlafenReference>();
-        private Dictionary<string, TorlafenReference> RefByCSGenOps = new Dictionary<string, TorlafenReference>();
+        private Dictionary<string, AlfaReference> RefByClass = new Dictionary<string, AlfaReference>();
+        private Dictionary<string, AlfaReference> RefByStereotype = new Dictionary<string, AlfaReference>();
+        private Dictionary<string, AlfaReference> RefByCapability = new Dictionary<string, AlfaReference>();
+        private Dictionary<string, AlfaReference> RefByIntegrity = new Dictionary<string, AlfaReference>();
+        private Dictionary<string, AlfaReference> RefByProperty = new Dictionary<string, AlfaReference>();
+        private Dictionary<string, AlfaReference> RefByRelation = new Dictionary<string, AlfaReference>();
+        private Dictionary<string, AlfaReference> RefByEnum = new Dictionary<string, AlfaReference>();
+        private Dictionary<string, AlfaReference> RefByCulture = new Dictionary<string, AlfaReference>();
+        private Dictionary<string, AlfaReference> RefByClassKey = new Dictionary<string, AlfaReference>();
+        private Dictionary<string, AlfaReference> RefByAuditKey = new Dictionary<string, AlfaReference>();
+        private Dictionary<string, AlfaReference> RefByGenOps = new Dictionary<string, AlfaReference>();
+        private Dictionary<string, AlfaReference> RefByCSProps = new Dictionary<string, AlfaReference>();
+        private Dictionary<string, AlfaReference> RefByCSGenOps = new Dictionary<string, AlfaReference>();
 
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByClass = new Dictionary<TorlafenReference, TorlafenInstance>();
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByStereotype = new Dictionary<TorlafenReference, TorlafenInstance>();
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByCapability = new Dictionary<TorlafenReference, TorlafenInstance>();
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByIntegrity = new Dictionary<TorlafenReference, TorlafenInstance>();
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByProperty = new Dictionary<TorlafenReference, TorlafenInstance>();
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByRelation = new Dictionary<TorlafenReference, TorlafenInstance>();
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByEnum = new Dictionary<TorlafenReference, TorlafenInstance>();
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByCulture = new Dictionary<TorlafenReference, TorlafenInstance>();
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByClassKey = new Dictionary<TorlafenReference, TorlafenInstance>();
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByAuditKey = new Dictionary<TorlafenReference, TorlafenInstance>();
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByGenOps = new Dictionary<TorlafenReference, TorlafenInstance>();
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByCSProps = new Dictionary<TorlafenReference, TorlafenInstance>();
-        private Dictionary<TorlafenReference, TorlafenInstance> InstByCSGenOps = new Dictionary<TorlafenReference, TorlafenInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByClass = new Dictionary<AlfaReference, AlfaInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByStereotype = new Dictionary<AlfaReference, AlfaInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByCapability = new Dictionary<AlfaReference, AlfaInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByIntegrity = new Dictionary<AlfaReference, AlfaInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByProperty = new Dictionary<AlfaReference, AlfaInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByRelation = new Dictionary<AlfaReference, AlfaInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByEnum = new Dictionary<AlfaReference, AlfaInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByCulture = new Dictionary<AlfaReference, AlfaInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByClassKey = new Dictionary<AlfaReference, AlfaInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByAuditKey = new Dictionary<AlfaReference, AlfaInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByGenOps = new Dictionary<AlfaReference, AlfaInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByCSProps = new Dictionary<AlfaReference, AlfaInstance>();
+        private Dictionary<AlfaReference, AlfaInstance> InstByCSGenOps = new Dictionary<AlfaReference, AlfaInstance>();
 
-        private TorlafenInstArray Updated = new TorlafenInstArray();
-        private TorlafenInstArray UpdateInDB = new TorlafenInstArray();
-        private TorlafenInstArray Created = new TorlafenInstArray();
+        private AlfaInstArray Updated = new AlfaInstArray();
+        private AlfaInstArray UpdateInDB = new AlfaInstArray();
+        private AlfaInstArray Created = new AlfaInstArray();
 
-        public TorlafenMMInfoGenerator(TorlafenModelSource ms)
+        public AlfaMMInfoGenerator(AlfaModelSource ms)
         {
             this.ms = ms;
         }
 
-        private bool CheckInstance(TorlafenReference aRef)
+        private bool CheckInstance(AlfaReference aRef)
         {
             // Caller takes a snapshot only when this is true: the row was already seen this run
             // and is not yet queued for update. Without the UpdateInDB check, a row touched twice
@@ -54,7 +54,7 @@ namespace TordaFen
             return Updated.Contains(aRef) && !UpdateInDB.Contains(aRef);
         }
 
-        private void CheckInstanceChanges(TorlafenInstance oldInstance, TorlafenInstance newInstance)
+        private void CheckInstanceChanges(AlfaInstance oldInstance, AlfaInstance newInstance)
         {
             // New rows are inserted as a whole later, so comparing their fields here would add
             // them to the update list as well.
@@ -65,12 +65,12 @@ namespace TordaFen
             for (int i = 0; i < newInstance.Class.Properties.Count; i++)
                 try
                 {
-                    TorlafenValue oldValue = oldInstance.GetValue(newInstance.Class.Properties[i].Name);
-                    TorlafenValue newValue = newInstance.GetValue(newInstance.Class.Properties[i].Name);
+                    AlfaValue oldValue = oldInstance.GetValue(newInstance.Class.Properties[i].Name);
+                    AlfaValue newValue = newInstance.GetValue(newInstance.Class.Properties[i].Name);
 
                     // Trailing blanks are trimmed on the new value before comparing. For example,
                     // "Name  " stored against "Name" compares equal and does not cause an update.
-                    if ((newValue is TorlafenStrValue) || (newValue is TorlafenTextValue))
+                    if ((newValue is AlfaStrValue) || (newValue is AlfaTextValue))
                     {
                         if (newValue.Defined())
                         {
@@ -104,21 +104,21 @@ namespace TordaFen
             if (ms.DB == null)
                 return;
 
-            LogHelper.WriteDebug(LogSubjects.DB, "TorlafenMMInfoGenerator.UpdateInDatabase START");
+            LogHelper.WriteDebug(LogSubjects.DB, "AlfaMMInfoGenerator.UpdateInDatabase START");
 
-            TorlafenClass clsClassInfo = ms.FindClassByName("TORLAFEN_MM_CLASS_INFO");
-            TorlafenClass clsStereotypeInfo = ms.FindClassByName("TORLAFEN_MM_STEREOTYPE_INFO");
-            TorlafenClass clsPropInfo = ms.FindClassByName("TORLAFEN_MM_PROP_INFO");
-            TorlafenClass clsEnumInfo = ms.FindClassByName("TORLAFEN_MM_ENUM_INFO");
-            TorlafenClass clsRelInfo = ms.FindClassByName("TORLAFEN_MM_RELATION_INFO");
-            TorlafenClass clsCapInfo = ms.FindClassByName("TORLAFEN_MM_CAPABILITY");
-            TorlafenClass clsIntegr = ms.FindClassByName("TORLAFEN_MM_INTEGRITY_INFO");
-            TorlafenClass clsCulture = ms.FindClassByName("TORLAFEN_MM_CULTURE_INFO");
-            TorlafenClass clsClassKey = ms.FindClassByName("TORLAFEN_MM_CLASSKEY_INFO");
-            TorlafenClass clsAuditKey = ms.FindClassByName("TORLAFEN_MM_AUDITKEY_INFO");
-            TorlafenClass clsGenOps = ms.FindClassByName("TORLAFEN_MM_GENOPS_INFO");
-            TorlafenClass clsCSGenOps = ms.FindClassByName("TORLAFEN_CS_CLASSSETTINGS_GENOPS");
-            TorlafenClass clsCSProps = ms.FindClassByName("TORLAFEN_CS_CLASSSETTINGS_PROP");
+            AlfaClass clsClassInfo = ms.FindClassByName("ALFA_MM_CLASS_INFO");
+            AlfaClass clsStereotypeInfo = ms.FindClassByName("ALFA_MM_STEREOTYPE_INFO");
+            AlfaClass clsPropInfo = ms.FindClassByName("ALFA_MM_PROP_INFO");
+            AlfaClass clsEnumInfo = ms.FindClassByName("ALFA_MM_ENUM_INFO");
+            AlfaClass clsRelInfo = ms.FindClassByName("ALFA_MM_RELATION_INFO");
+            AlfaClass clsCapInfo = ms.FindClassByName("ALFA_MM_CAPABILITY");
+            AlfaClass clsIntegr = ms.FindClassByName("ALFA_MM_INTEGRITY_INFO");
+            AlfaClass clsCulture = ms.FindClassByName("ALFA_MM_CULTURE_INFO");
+            AlfaClass clsClassKey = ms.FindClassByName("ALFA_MM_CLASSKEY_INFO");
+            AlfaClass clsAuditKey = ms.FindClassByName("ALFA_MM_AUDITKEY_INFO");
+            AlfaClass clsGenOps = ms.FindClassByName("ALFA_MM_GENOPS_INFO");
+            AlfaClass clsCSGenOps = ms.FindClassByName("ALFA_CS_CLASSSETTINGS_GENOPS");
+            AlfaClass clsCSProps = ms.FindClassByName("ALFA_CS_CLASSSETTINGS_PROP");
 
             if ((clsClassInfo == null) || (clsStereotypeInfo == null) || (clsPropInfo == null) ||
                 (clsEnumInfo == null) || (clsRelInfo == null) || (clsCapInfo == null) || 
@@ -127,7 +127,7 @@ namespace TordaFen
                 (clsCSGenOps == null))
                 return;
 
-            TorlafenClassArray classes = new TorlafenClassArray()
+            AlfaClassArray classes = new AlfaClassArray()
                 {clsClassInfo, clsStereotypeInfo, clsPropInfo, clsEnumInfo, clsRelInfo, clsCapInfo,
                     clsIntegr, clsCulture, clsClassKey, clsAuditKey, clsGenOps, clsCSGenOps, clsCSProps};
 
@@ -148,7 +148,7 @@ namespace TordaFen
             ReadFromDB(clsCSGenOps.Name, "CS_NAME,NAME", RefByCSGenOps, InstByCSGenOps);
             ReadFromDB(clsCSProps.Name, "CS_NAME,NAME", RefByCSProps, InstByCSProps);
 
-            TorlafenClassArray pubClasses = new TorlafenClassArray();
+            AlfaClassArray pubClasses = new AlfaClassArray();
 
             // Only public classes are mirrored. Capability, property, key and other child rows of
             // non-public classes are never touched, so they are removed as obsolete.
@@ -167,10 +167,10 @@ namespace TordaFen
 
             try
             {
-                TorlafenClass lClass;
-                TorlafenInstance instClass;
+                AlfaClass lClass;
+                AlfaInstance instClass;
                 bool userChanges;
-                TorlafenInstance localInstance;
+                AlfaInstance localInstance;
 
                 // Class rows are filled in a first full pass so that RefByClass holds a reference
                 // for every public class, including newly created ones. The CLASS_REF lookups in
@@ -186,7 +186,7 @@ namespace TordaFen
                     // to detect a change.
                     if (CheckInstance(instClass.Reference))
                     {
-                        localInstance = new TorlafenInstance(instClass);
+                        localInstance = new AlfaInstance(instClass);
                         userChanges = true;
                     }
 
@@ -213,7 +213,7 @@ namespace TordaFen
                     ms.Context.PutValue(instClass, "ENABLEAUTOMATEDDATATRANSLATION", lClass.IsInstanceAutoTranslatable);
                     ms.Context.PutValue(instClass, "ALFABOTANALYSISMODE", lClass.AnalysisIntentMode.ToString());
 
-                    TorlafenClassSettings classSettings = ms.ViewManager.GetDefaultClassSettings(lClass.Name);
+                    AlfaClassSettings classSettings = ms.ViewManager.GetDefaultClassSettings(lClass.Name);
 
                     // The icon is written only when a default class setting with a picture exists.
                     // It is never cleared otherwise.
@@ -232,14 +232,14 @@ namespace TordaFen
                     {
                         for (int j = 0; j < lClass.Capabilities.Count; j++)
                         {
-                            TorlafenInstance instCap = GetInstance(RefByCapability, InstByCapability, clsCapInfo, 
+                            AlfaInstance instCap = GetInstance(RefByCapability, InstByCapability, clsCapInfo, 
                                 lClass.Name + "," + lClass.Capabilities[j]);
 
                             bool changes = false;
-                            TorlafenInstance loc = null;
+                            AlfaInstance loc = null;
                             if (CheckInstance(instCap.Reference))
                             {
-                                loc = new TorlafenInstance(instCap);
+                                loc = new AlfaInstance(instCap);
                                 changes = true;
                             }
 
@@ -247,7 +247,7 @@ namespace TordaFen
                             ms.Context.PutValue(instCap, "CLASS_NAME", lClass.Name);
                             ms.Context.PutValue(instCap, "CLASS_CAPTION", lClass.Caption);
 
-                            TorlafenReference aRef;
+                            AlfaReference aRef;
                             if (RefByClass.TryGetValue(lClass.Name, out aRef))
                                 ms.Context.PutValue(instCap, "CLASS_REF", aRef);
 
@@ -260,16 +260,16 @@ namespace TordaFen
                     {
                         for (int j = 0; j < lClass.Stereotypes.Count; j++)
                         {
-                            TorlafenStereotype aStereotype = lClass.Stereotypes[j];
+                            AlfaStereotype aStereotype = lClass.Stereotypes[j];
 
-                            TorlafenInstance instStereotype = GetInstance(RefByStereotype, InstByStereotype, clsStereotypeInfo,
+                            AlfaInstance instStereotype = GetInstance(RefByStereotype, InstByStereotype, clsStereotypeInfo,
                                 lClass.Name + "," + aStereotype.Name);
 
                             bool changes = false;
-                            TorlafenInstance loc = null;
+                            AlfaInstance loc = null;
                             if (CheckInstance(instStereotype.Reference))
                             {
-                                loc = new TorlafenInstance(instStereotype);
+                                loc = new AlfaInstance(instStereotype);
                                 changes = true;
                             }
 
@@ -285,12 +285,12 @@ namespace TordaFen
 
                             // Stereotype view settings are looked up under "Class:Stereotype", not
                             // under the comma key used for the table row.
-                            TorlafenClassSettings classSettings = ms.ViewManager.GetDefaultClassSettings(lClass.Name + ":" + aStereotype.Name);
+                            AlfaClassSettings classSettings = ms.ViewManager.GetDefaultClassSettings(lClass.Name + ":" + aStereotype.Name);
 
                             if ((classSettings != null) && (!String.IsNullOrWhiteSpace(classSettings.Picture)))
                                 ms.Context.PutValue(instStereotype, "Icon", classSettings.Picture);
 
-                            TorlafenReference aRef;
+                            AlfaReference aRef;
                             if (RefByClass.TryGetValue(lClass.Name, out aRef))
                                 ms.Context.PutValue(instStereotype, "CLASS_REF", aRef);
 
@@ -301,26 +301,26 @@ namespace TordaFen
 
                     // GlobalProperties is used here, so properties a class gets from elsewhere
                     // also get a row under this class's name.
-                    TorlafenPropertyArray currProps = lClass.GlobalProperties;                    
+                    AlfaPropertyArray currProps = lClass.GlobalProperties;                    
                     for (int j = 0; j < currProps.Count; j++)
                     {
-                        TorlafenProperty aProp = currProps[j];
+                        AlfaProperty aProp = currProps[j];
 
-                        TorlafenInstance instProp = GetInstance(RefByProperty, InstByProperty, clsPropInfo,
+                        AlfaInstance instProp = GetInstance(RefByProperty, InstByProperty, clsPropInfo,
                             lClass.Name + "," + aProp.Name);
 
                         bool changes = false;
-                        TorlafenInstance loc = null;
+                        AlfaInstance loc = null;
                         if (CheckInstance(instProp.Reference))
                         {
-                            loc = new TorlafenInstance(instProp);
+                            loc = new AlfaInstance(instProp);
                             changes = true;
                         }
 
                         ms.Context.PutValue(instProp, "CLASS_NAME", lClass.Name);
                         ms.Context.PutValue(instProp, "CLASS_CAPTION", lClass.Caption);
 
-                        TorlafenReference aRef;
+                        AlfaReference aRef;
                         if (RefByClass.TryGetValue(lClass.Name, out aRef))
                             ms.Context.PutValue(instProp, "CLASS_REF", aRef);
 
@@ -329,7 +329,7 @@ namespace TordaFen
                         ms.Context.PutValue(instProp, "CAPTION", lClass.GetPropertyCaption(aProp, false));
                         ms.Context.PutValue(instProp, "COMMENTS", aProp.Comment);
                         ms.Context.PutValue(instProp, "HINT", aProp.Hint);
-                        ms.Context.PutValue(instProp, "PROP_TYPE", TorlafenValue.GetTypePrintName(aProp.Type));
+                        ms.Context.PutValue(instProp, "PROP_TYPE", AlfaValue.GetTypePrintName(aProp.Type));
                         ms.Context.PutValue(instProp, "PROP_TYPE_INFO", aProp.TypeInfo.ToString(","));
                         ms.Context.PutValue(instProp, "PROP_SIZE", aProp.Size);
                         ms.Context.PutValue(instProp, "PROP_ENUM", aProp.EnumInfo);
@@ -337,7 +337,7 @@ namespace TordaFen
 
                         // An empty default leaves DEF_VALUE as it was. BACK_REFERENCE below is
                         // cleared instead, so removing a back reference is always written.
-                        if (!TorlafenValue.IsNullOrEmpty(aProp.DefaultValue))
+                        if (!AlfaValue.IsNullOrEmpty(aProp.DefaultValue))
                             ms.Context.PutValue(instProp, "DEF_VALUE", aProp.DefaultValue.ToString());
                         
                         ms.Context.PutValue(instProp, "ENABLEDATATRANSLATION", aProp.DataTranslation.ToString());
@@ -355,7 +355,7 @@ namespace TordaFen
                    
                         if (lClass.PropertyLocalSettings != null)
                         {
-                            TorlafenPropertyLocalSettings pls =
+                            AlfaPropertyLocalSettings pls =
                                 lClass.PropertyLocalSettings.Find(i => i.Name == aProp.Name);
                             if (pls != null)
                             {
@@ -385,18 +385,18 @@ namespace TordaFen
                         {
                             for (int ri = 0; ri < aProp.TypeInfo.Count; ri++)
                             {
-                                TorlafenClass aRefClass = ms.FindClassByName(aProp.TypeInfo[ri]);
+                                AlfaClass aRefClass = ms.FindClassByName(aProp.TypeInfo[ri]);
                                 if (aRefClass == null)
                                     continue;
 
-                                TorlafenInstance instRel = GetInstance(RefByRelation, InstByRelation, clsRelInfo,
+                                AlfaInstance instRel = GetInstance(RefByRelation, InstByRelation, clsRelInfo,
                                     lClass.Name + "," + aRefClass.Name + "," + aProp.Name);
 
                                 changes = false;
                                 loc = null;
                                 if (CheckInstance(instRel.Reference))
                                 {
-                                    loc = new TorlafenInstance(instRel);
+                                    loc = new AlfaInstance(instRel);
                                     changes = true;
                                 }
 
@@ -423,16 +423,16 @@ namespace TordaFen
                                 // a Ref. For example, a Ref whose back reference is ArrRef gives
                                 // "1/N", and a Ref with Ref back gives "1/1".
                                 string source_cardinality = "N";
-                                string target_cardinality = aProp.Type == TorlafenValueType.Ref ? "1" : "N";
+                                string target_cardinality = aProp.Type == AlfaValueType.Ref ? "1" : "N";
 
                                 if (!String.IsNullOrEmpty(aProp.BackReference))
                                 {
-                                    TorlafenProperty p = aRefClass.GetProperty(aProp.BackReference);
+                                    AlfaProperty p = aRefClass.GetProperty(aProp.BackReference);
                                     if (p != null)
                                     {
-                                        if (p.Type == TorlafenValueType.Ref)
+                                        if (p.Type == AlfaValueType.Ref)
                                             source_cardinality = "1";
-                                        if (p.Type == TorlafenValueType.ArrRef)
+                                        if (p.Type == AlfaValueType.ArrRef)
                                             source_cardinality = "N";
                                     }
                                 }
@@ -452,20 +452,20 @@ namespace TordaFen
                         {
                             ClassOperation gens = a[j];
 
-                            TorlafenInstance instGen = GetInstance(RefByGenOps, InstByGenOps, clsGenOps,
+                            AlfaInstance instGen = GetInstance(RefByGenOps, InstByGenOps, clsGenOps,
                                 lClass.Name + "," + gens.Name);
 
                             bool changes = false;
-                            TorlafenInstance loc = null;
+                            AlfaInstance loc = null;
                             if (CheckInstance(instGen.Reference))
                             {
-                                loc = new TorlafenInstance(instGen);
+                                loc = new AlfaInstance(instGen);
                                 changes = true;
                             }
 
                             ms.Context.PutValue(instGen, "CLASS_NAME", lClass.Name);
 
-                            TorlafenReference aRef;
+                            AlfaReference aRef;
                             if (RefByClass.TryGetValue(lClass.Name, out aRef))
                                 ms.Context.PutValue(instGen, "CLASS_REF", aRef);
 
@@ -498,9 +498,9 @@ namespace TordaFen
                             IntegrityInfo info = lClass.IntegrityInfo[j];
 
                             // An empty master name means the class that declares the rule.
-                            TorlafenClass masterClass = String.IsNullOrWhiteSpace(info.MasterClassName) ? lClass :
+                            AlfaClass masterClass = String.IsNullOrWhiteSpace(info.MasterClassName) ? lClass :
                                 ms.Context.FindClassByName(info.MasterClassName);
-                            TorlafenClass destinationClass = ms.Context.FindClassByName(info.ClassName);
+                            AlfaClass destinationClass = ms.Context.FindClassByName(info.ClassName);
 
                             if ((masterClass == null) || (destinationClass == null) || 
                                 (destinationClass.Visibility == Visibility.Private))
@@ -514,7 +514,7 @@ namespace TordaFen
                             // A master with no table of its own spreads the rule to all its
                             // children, one row per child. Children that are private or have no
                             // table are then skipped in the inner loop.
-                            TorlafenClassArray masterClasses = new TorlafenClassArray();
+                            AlfaClassArray masterClasses = new AlfaClassArray();
                             if (masterClass.HasTable)
                                 masterClasses.Add(masterClass);
                             else
@@ -522,7 +522,7 @@ namespace TordaFen
 
                             for (int n = 0; n < info.PropNames.Count; n++)
                             {
-                                TorlafenProperty aProp = destinationClass.GetProperty(info.PropNames[n]);
+                                AlfaProperty aProp = destinationClass.GetProperty(info.PropNames[n]);
                                 if (aProp == null)
                                     continue;
 
@@ -535,19 +535,19 @@ namespace TordaFen
                                     // CLASS_NAME, PROPERTY_NAME used when reading.
                                     string key = mClass.Name + "," + destinationClass.Name + "," + aProp.Name;
 
-                                    TorlafenInstance instIntegr = GetInstance(RefByIntegrity, InstByIntegrity, clsIntegr, key);
+                                    AlfaInstance instIntegr = GetInstance(RefByIntegrity, InstByIntegrity, clsIntegr, key);
 
                                     bool changes = false;
-                                    TorlafenInstance loc = null;
+                                    AlfaInstance loc = null;
                                     if (CheckInstance(instIntegr.Reference))
                                     {
-                                        loc = new TorlafenInstance(instIntegr);
+                                        loc = new AlfaInstance(instIntegr);
                                         changes = true;
                                     }
 
                                     ms.Context.PutValue(instIntegr, "MASTER_CLASS_NAME", mClass.Name);
 
-                                    TorlafenReference aRef;
+                                    AlfaReference aRef;
                                     if (RefByClass.TryGetValue(mClass.Name, out aRef))
                                         ms.Context.PutValue(instIntegr, "MASTER_CLASS_REF", aRef);
 
@@ -567,23 +567,23 @@ namespace TordaFen
 
                     for (int j = 0; j < pubClasses[i].Keys.Count; j++)
                     {
-                        TorlafenClassKey aKey = pubClasses[i].Keys[j];
+                        AlfaClassKey aKey = pubClasses[i].Keys[j];
 
-                        TorlafenInstance instKey = GetInstance(RefByClassKey, InstByClassKey, clsClassKey,
+                        AlfaInstance instKey = GetInstance(RefByClassKey, InstByClassKey, clsClassKey,
                             lClass.Name + "," + aKey.Name);
 
                         bool changes = false;
-                        TorlafenInstance loc = null;
+                        AlfaInstance loc = null;
                         if (CheckInstance(instKey.Reference))
                         {
-                            loc = new TorlafenInstance(instKey);
+                            loc = new AlfaInstance(instKey);
                             changes = true;
                         }
 
                         ms.Context.PutValue(instKey, "NAME", aKey.Name);
                         ms.Context.PutValue(instKey, "CLASS_NAME", lClass.Name);
 
-                        TorlafenReference aRef;
+                        AlfaReference aRef;
                         if (RefByClass.TryGetValue(lClass.Name, out aRef))
                             ms.Context.PutValue(instKey, "CLASS_REF", aRef);
 
@@ -596,7 +596,7 @@ namespace TordaFen
 
                         if (!String.IsNullOrEmpty(aKey.Properties))
                         {
-                            TorlafenStrArray arr = new TorlafenStrArray(aKey.Properties, ",");
+                            AlfaStrArray arr = new AlfaStrArray(aKey.Properties, ",");
                             // This is set on the instance directly rather than through ms.Context,
                             // unlike the other fields. An empty Properties string leaves the old
                             // list in place.
@@ -618,21 +618,21 @@ namespace TordaFen
                 {
                     foreach (var propertySettings in classSettings.Properties)
                     {
-                        TorlafenInstance instCSProp = GetInstance(RefByCSProps, InstByCSProps, clsCSProps,
+                        AlfaInstance instCSProp = GetInstance(RefByCSProps, InstByCSProps, clsCSProps,
                             classSettings.Name + "," + propertySettings.PropName);
 
                         bool changes = false;
-                        TorlafenInstance loc = null;
+                        AlfaInstance loc = null;
                         if (CheckInstance(instCSProp.Reference))
                         {
-                            loc = new TorlafenInstance(instCSProp);
+                            loc = new AlfaInstance(instCSProp);
                             changes = true;
                         }
 
                         ms.Context.PutValue(instCSProp, "CS_NAME", classSettings.Name);
                         ms.Context.PutValue(instCSProp, "CLASS_NAME_AND_STEREOTYPE", classSettings.ClassNameAndStereotype);
 
-                        TorlafenReference aRef;
+                        AlfaReference aRef;
                         if (RefByClass.TryGetValue(classSettings.ClassName, out aRef))
                             ms.Context.PutValue(instCSProp, "CLASS_REF", aRef);
 
@@ -663,21 +663,21 @@ namespace TordaFen
 
                     foreach (var genOpSettings in classSettings.Operations)
                     {
-                        TorlafenInstance instCSGen = GetInstance(RefByCSGenOps, InstByCSGenOps, clsCSGenOps,
+                        AlfaInstance instCSGen = GetInstance(RefByCSGenOps, InstByCSGenOps, clsCSGenOps,
                             classSettings.Name + "," + genOpSettings.OperName);
 
                         bool changes = false;
-                        TorlafenInstance loc = null;
+                        AlfaInstance loc = null;
                         if (CheckInstance(instCSGen.Reference))
                         {
-                            loc = new TorlafenInstance(instCSGen);
+                            loc = new AlfaInstance(instCSGen);
                             changes = true;
                         }
 
                         ms.Context.PutValue(instCSGen, "CS_NAME", classSettings.Name);
                         ms.Context.PutValue(instCSGen, "CLASS_NAME_AND_STEREOTYPE", classSettings.ClassNameAndStereotype);
 
-                        TorlafenReference aRef;
+                        AlfaReference aRef;
                         if (RefByClass.TryGetValue(classSettings.ClassName, out aRef))
                             ms.Context.PutValue(instCSGen, "CLASS_REF", aRef);
 
@@ -705,7 +705,7 @@ namespace TordaFen
 
                 for (int i = 0; i < ms.EnumManager.Enums.Count; i++)
                 {
-                    TorlafenEnum aEnum = ms.EnumManager.Enums[i];
+                    AlfaEnum aEnum = ms.EnumManager.Enums[i];
 
                     for (int j = 0; j < aEnum.Items.Count; j++)
                     {
@@ -714,14 +714,14 @@ namespace TordaFen
                         if (String.IsNullOrWhiteSpace(aEnum.Items[j].NativeValue))
                             continue;
 
-                        TorlafenInstance instEnum = GetInstance(RefByEnum, InstByEnum, clsEnumInfo,
+                        AlfaInstance instEnum = GetInstance(RefByEnum, InstByEnum, clsEnumInfo,
                             aEnum.Name + "," + aEnum.Items[j].NativeValue);
 
                         bool changes = false;
-                        TorlafenInstance loc = null;
+                        AlfaInstance loc = null;
                         if (CheckInstance(instEnum.Reference))
                         {
-                            loc = new TorlafenInstance(instEnum);
+                            loc = new AlfaInstance(instEnum);
                             changes = true;
                         }
 
@@ -743,18 +743,18 @@ namespace TordaFen
 
                 for (int i = 0; i < ms.MultiCultureManager.MMCultures.Count; i++)
                 {
-                    TorlafenMMCulture lCulture = ms.MultiCultureManager.MMCultures[i];
+                    AlfaMMCulture lCulture = ms.MultiCultureManager.MMCultures[i];
 
                     // The culture key is name plus base culture, matching the NAME,CODE columns
                     // used when reading.
-                    TorlafenInstance instCulture = GetInstance(RefByCulture, InstByCulture, clsCulture,
+                    AlfaInstance instCulture = GetInstance(RefByCulture, InstByCulture, clsCulture,
                         lCulture.Name + "," + lCulture.BaseCulture);
 
                     bool changes = false;
-                    TorlafenInstance loc = null;
+                    AlfaInstance loc = null;
                     if (CheckInstance(instCulture.Reference))
                     {
-                        loc = new TorlafenInstance(instCulture);
+                        loc = new AlfaInstance(instCulture);
                         changes = true;
                     }
 
@@ -771,15 +771,15 @@ namespace TordaFen
                 // One timestamp is shared by all rows inserted and updated in this run.
                 DateTime dt = DateTime.Now;
 
-                LogHelper.WriteDebug(LogSubjects.DB, "Store Created TORLAFEN_MM_* instances: " + Created.Count);
+                LogHelper.WriteDebug(LogSubjects.DB, "Store Created ALFA_MM_* instances: " + Created.Count);
 
-                TorlafenInstArray stor = new TorlafenInstArray();
+                AlfaInstArray stor = new AlfaInstArray();
                 int k = 0;
                 // Rows are written in batches of 500. For example, 1203 new rows give three
                 // inserts of 500, 500 and 203.
                 while (k < Created.Count)
                 {
-                    TorlafenInstance lInst = Created[k++];
+                    AlfaInstance lInst = Created[k++];
                     lInst.PutValue("CREATION_DATE", dt);
                     lInst.PutValue("LAST_UPDATE", dt);
                     stor.Add(lInst);
@@ -798,11 +798,11 @@ namespace TordaFen
 
                 k = 0;
 
-                LogHelper.WriteDebug(LogSubjects.DB, "Store Updated TORLAFEN_MM_* instances: " + UpdateInDB.Count);
+                LogHelper.WriteDebug(LogSubjects.DB, "Store Updated ALFA_MM_* instances: " + UpdateInDB.Count);
 
                 while (k < UpdateInDB.Count)
                 {
-                    TorlafenInstance lInst = UpdateInDB[k++];
+                    AlfaInstance lInst = UpdateInDB[k++];
                     lInst.PutValue("LAST_UPDATE", dt);
 
                     stor.Add(lInst);
@@ -816,7 +816,7 @@ namespace TordaFen
                 if (stor.Count > 0)
                     ms.UpdateInstancesDirect(stor, false);
 
-                LogHelper.WriteDebug(LogSubjects.DB, "Check TORLAFEN_MM_* instances to delete");
+                LogHelper.WriteDebug(LogSubjects.DB, "Check ALFA_MM_* instances to delete");
 
                 // Runs after all the fill passes. Any row read from the database that GetInstance
                 // did not return this run is treated as obsolete. Moving these calls earlier would
@@ -842,12 +842,12 @@ namespace TordaFen
                 ms.EndInMemoryTransaction(completed, false);
             }
 
-            LogHelper.WriteDebug(LogSubjects.DB, "Recreate TORLAFEN_MM_* class Keys");
+            LogHelper.WriteDebug(LogSubjects.DB, "Recreate ALFA_MM_* class Keys");
 
             // Keys are dropped and recreated outside the transaction and after it ends. This also
             // happens when the transaction did not commit, but not when an exception propagated
             // out of it.
-            foreach (TorlafenClass aClass in classes)
+            foreach (AlfaClass aClass in classes)
             {
                 ms.DB.DropClassKeys(aClass);
                 ms.DB.CreateClassKeys(aClass, false);
@@ -855,7 +855,7 @@ namespace TordaFen
 
             ms.DB.WriteClasses(classes);
 
-            LogHelper.WriteDebug(LogSubjects.DB, "TorlafenMMInfoGenerator.UpdateInDatabase END");
+            LogHelper.WriteDebug(LogSubjects.DB, "AlfaMMInfoGenerator.UpdateInDatabase END");
         }
 
         /// <summary>
@@ -864,11 +864,11 @@ namespace TordaFen
         /// wins, and later duplicates are only kept in insts and are deleted by CheckToBeDeleted if
         /// no key maps to them.
         /// </summary>
-        private void ReadFromDB(string aClassName, string keyProps, Dictionary<string, TorlafenReference> refs, Dictionary<TorlafenReference, TorlafenInstance> insts)
+        private void ReadFromDB(string aClassName, string keyProps, Dictionary<string, AlfaReference> refs, Dictionary<AlfaReference, AlfaInstance> insts)
         {
-            TorlafenSql sql = new TorlafenSql(aClassName, keyProps, keyProps);
+            AlfaSql sql = new AlfaSql(aClassName, keyProps, keyProps);
 
-            TorlafenDataSet data = ms.GetDataSet(sql);
+            AlfaDataSet data = ms.GetDataSet(sql);
 
             for (int i = 0; i < data.Count; i++)
             {
@@ -877,11 +877,11 @@ namespace TordaFen
                     refs.Add(key, data[i].Reference);
             }
 
-            TorlafenInstRefArray instances = new TorlafenInstRefArray(data.GetRowsReferences());
+            AlfaInstRefArray instances = new AlfaInstRefArray(data.GetRowsReferences());
             ms.ReadInstancesFromDatabaseDirect(instances);
             for (int i = 0; i < instances.Count; i++)
             {
-                TorlafenInstance instance = instances[i].Instance;
+                AlfaInstance instance = instances[i].Instance;
                 if (instance != null)
                     if (!insts.ContainsKey(instances[i]))
                         insts.Add(instance.Reference, instance);
@@ -895,12 +895,12 @@ namespace TordaFen
         /// insts yields a new instance, and the new reference replaces the old one only through
         /// refs.Add. If aKey is already present, Add throws.
         /// </summary>
-        private TorlafenInstance GetInstance(Dictionary<string, TorlafenReference> refs, Dictionary<TorlafenReference, TorlafenInstance> 
-            insts, TorlafenClass aClass, string aKey)
+        private AlfaInstance GetInstance(Dictionary<string, AlfaReference> refs, Dictionary<AlfaReference, AlfaInstance> 
+            insts, AlfaClass aClass, string aKey)
         {
-            TorlafenInstance result = null;
+            AlfaInstance result = null;
 
-            TorlafenReference aRef;
+            AlfaReference aRef;
             if (refs.TryGetValue(aKey, out aRef))
                 insts.TryGetValue(aRef, out result);
 
@@ -924,15 +924,15 @@ namespace TordaFen
         /// Deletes every reference in the map that this run neither created nor touched. Both maps
         /// grow during the run, so this must come after all the fill passes.
         /// </summary>
-        private void CheckToBeDeleted(Dictionary<string, TorlafenReference> refs)
+        private void CheckToBeDeleted(Dictionary<string, AlfaReference> refs)
         {
             String[] keys = refs.Keys.ToArray();
 
-            TorlafenRefArray toSkip = new TorlafenRefArray();
+            AlfaRefArray toSkip = new AlfaRefArray();
 
             for (int i = 0; i < keys.Length; i++)
             {
-                TorlafenReference aRef = refs[keys[i]];
+                AlfaReference aRef = refs[keys[i]];
                 if (!Created.Contains(aRef) && (!Updated.Contains(aRef)))
                     toSkip.Add(aRef);
             }
@@ -945,7 +945,7 @@ namespace TordaFen
         /// Covers both the declared audit keys and the system indexes. A failure is logged so the
         /// sync can go on with the other classes.
         /// </summary>
-        private void ScanAuditKeyInfo(TorlafenClass aClass, TorlafenClass clsAuditKey)
+        private void ScanAuditKeyInfo(AlfaClass aClass, AlfaClass clsAuditKey)
         {
             try
             {
@@ -958,25 +958,25 @@ namespace TordaFen
             }
         }
 
-        private void ScanAuditKeys(TorlafenAuditKeyArray auditKeys, TorlafenClass aClass, TorlafenClass clsAuditKey)
+        private void ScanAuditKeys(AlfaAuditKeyArray auditKeys, AlfaClass aClass, AlfaClass clsAuditKey)
         {
-            foreach (TorlafenAuditKey auditKey in auditKeys)
+            foreach (AlfaAuditKey auditKey in auditKeys)
             {
-                TorlafenInstance instAuditKey = GetInstance(RefByAuditKey, InstByAuditKey, clsAuditKey,
+                AlfaInstance instAuditKey = GetInstance(RefByAuditKey, InstByAuditKey, clsAuditKey,
                                         aClass.Name + "," + auditKey.Name);
 
                 bool changes = false;
-                TorlafenInstance loc = null;
+                AlfaInstance loc = null;
                 if (CheckInstance(instAuditKey.Reference))
                 {
-                    loc = new TorlafenInstance(instAuditKey);
+                    loc = new AlfaInstance(instAuditKey);
                     changes = true;
                 }
 
                 ms.Context.PutValue(instAuditKey, "NAME", auditKey.Name);
                 ms.Context.PutValue(instAuditKey, "CLASS_NAME", aClass.Name);
 
-                TorlafenReference aRef;
+                AlfaReference aRef;
                 if (RefByClass.TryGetValue(aClass.Name, out aRef))
                     ms.Context.PutValue(instAuditKey, "CLASS_REF", aRef);
 
@@ -986,7 +986,7 @@ namespace TordaFen
                 ms.Context.PutValue(instAuditKey, "TECH_NAME", auditKey.TechName);
                 if (!String.IsNullOrEmpty(auditKey.Properties))
                 {
-                    TorlafenStrArray arr = new TorlafenStrArray(auditKey.Properties, ",");
+                    AlfaStrArray arr = new AlfaStrArray(auditKey.Properties, ",");
                     instAuditKey.PutValue("INDEX_COLUMNS", arr);
                 }
 

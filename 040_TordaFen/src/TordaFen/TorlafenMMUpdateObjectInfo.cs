@@ -6,11 +6,11 @@ using QuanoLix;
 using MibeNor;
 using Novell.Directory.Ldap;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public class TorlafenMMUpdateObjectInfo:ITorlafenXmlSerializable
+    public class AlfaMMUpdateObjectInfo:IAlfaXmlSerializable
     {
-        public const string XMLTAG = "TorlafenMMUpdateObjectInfo";
+        public const string XMLTAG = "AlfaMMUpdateObjectInfo";
 
         public string Type = "";
         public string Name = "";
@@ -41,7 +41,7 @@ namespace TordaFen
                     Mode = Modes.None;
                 }
         }
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             // All three attributes are always written, even when empty. Mode is written by name so
             // ReadXml can parse it back.
@@ -52,29 +52,29 @@ namespace TordaFen
             xmlWriter.WriteEndElement();
         }
     }
-    public class TorlafenMMError
+    public class AlfaMMError
     {
         private int level = 0;  //Set By the Framework
-        private TorlafenMMErrorCategory category;
-        private TorlafenMMErrorType type;
-        private TorlafenMMErrorMsgType msgType;
+        private AlfaMMErrorCategory category;
+        private AlfaMMErrorType type;
+        private AlfaMMErrorMsgType msgType;
         private ArrayList children;
         private string message = "";
         private string source = "";
         private string attr = "";
 
-        public TorlafenMMError() { }
+        public AlfaMMError() { }
 
-        public TorlafenMMError(string aMsg)
+        public AlfaMMError(string aMsg)
         {
             message = aMsg;
         }
-        public TorlafenMMError(TorlafenMMErrorCategory aCat, TorlafenMMErrorType aType)
+        public AlfaMMError(AlfaMMErrorCategory aCat, AlfaMMErrorType aType)
         {
             category = aCat;
             type = aType;
         }
-        public TorlafenMMError(TorlafenMMErrorCategory aCat, TorlafenMMErrorType aType, TorlafenMMErrorMsgType aMsgType)
+        public AlfaMMError(AlfaMMErrorCategory aCat, AlfaMMErrorType aType, AlfaMMErrorMsgType aMsgType)
         {
             category = aCat;
             type = aType;
@@ -88,7 +88,7 @@ namespace TordaFen
         /// <summary>
         /// Represents the error category.
         /// </summary>
-        public TorlafenMMErrorCategory Category
+        public AlfaMMErrorCategory Category
         {
             get { return category; }
             set { category = value; }
@@ -97,7 +97,7 @@ namespace TordaFen
         /// Represents the error type
         /// (Mandatory/string NotString/length/....)
         /// </summary>
-        public TorlafenMMErrorType Type
+        public AlfaMMErrorType Type
         {
             get { return type; }
             set { type = value; }
@@ -105,7 +105,7 @@ namespace TordaFen
         /// <summary>
         /// Represents the error message type: Error/Warning or Info
         /// </summary>
-        public TorlafenMMErrorMsgType MessageType
+        public AlfaMMErrorMsgType MessageType
         {
             get { return msgType; }
             set { msgType = value; }
@@ -137,14 +137,14 @@ namespace TordaFen
         /// Throws when no child has been added yet, because the list is created lazily. Check
         /// ChildrenCount first.
         /// </summary>
-        public TorlafenMMError GetChild(int index)
+        public AlfaMMError GetChild(int index)
         {
-            return (TorlafenMMError)children[index];
+            return (AlfaMMError)children[index];
         }
         /// <summary>
         /// The same instance added twice is listed and counted twice.
         /// </summary>
-        public void AddChild(TorlafenMMError aChild)
+        public void AddChild(AlfaMMError aChild)
         {
             if (children == null) children = new ArrayList();
             children.Add(aChild);
@@ -175,12 +175,12 @@ namespace TordaFen
         public int GetErrorsCount()
         {
             int count = 0;
-            if (type != TorlafenMMErrorType.None) //error will be counted
+            if (type != AlfaMMErrorType.None) //error will be counted
                 count++;
             if (children == null) return count;
             for (int i = 0; i < children.Count; i++)
             {
-                TorlafenMMError mmError = this.GetChild(i);
+                AlfaMMError mmError = this.GetChild(i);
                 count += mmError.GetErrorsCount();
             }
             return count;
@@ -191,32 +191,32 @@ namespace TordaFen
         /// </summary>
         public void WriteToDataSet(object anObj)
         {
-            TorlafenDataSetRow newRow = null;
-            if (anObj is TorlafenDataSet)
-                newRow = ((TorlafenDataSet)anObj).AddEmptyRow();
-            else if (anObj is TorlafenDataSetRow)
-                newRow = ((TorlafenDataSetRow)anObj).CreateSubRow();
+            AlfaDataSetRow newRow = null;
+            if (anObj is AlfaDataSet)
+                newRow = ((AlfaDataSet)anObj).AddEmptyRow();
+            else if (anObj is AlfaDataSetRow)
+                newRow = ((AlfaDataSetRow)anObj).CreateSubRow();
             if (newRow == null) return;
             // Any message type other than Error or Warning is captioned as Info and keeps the
             // default colours.
             string msgCaption = Tr.Translate("Info"); ;
-            if (msgType == TorlafenMMErrorMsgType.Error)
+            if (msgType == AlfaMMErrorMsgType.Error)
                 msgCaption = Tr.Translate("Error");
-            else if (msgType == TorlafenMMErrorMsgType.Warning)
+            else if (msgType == AlfaMMErrorMsgType.Warning)
                 msgCaption = Tr.Translate("Warning");
             newRow[0].Set(message);
             newRow[1].Set(msgCaption);
-            if (msgType == TorlafenMMErrorMsgType.Error)
+            if (msgType == AlfaMMErrorMsgType.Error)
                 newRow.CreateCellInfo(1, Color.White, Color.Red);
-            else if (msgType == TorlafenMMErrorMsgType.Warning)
+            else if (msgType == AlfaMMErrorMsgType.Warning)
                 newRow.CreateCellInfo(1, Color.Black, Color.Yellow);
             // These categories are headings and are shown in bold.
-            if(category == TorlafenMMErrorCategory.ClassCaption||
-               category == TorlafenMMErrorCategory.Digram||
-               category == TorlafenMMErrorCategory.Explorer||
-               category == TorlafenMMErrorCategory.GroupCaption||
-               category == TorlafenMMErrorCategory.View)
-                newRow.RowInfo = new TorlafenDataSetRowInfo(new System.Drawing.Font("Arial", 8, System.Drawing.FontStyle.Bold));
+            if(category == AlfaMMErrorCategory.ClassCaption||
+               category == AlfaMMErrorCategory.Digram||
+               category == AlfaMMErrorCategory.Explorer||
+               category == AlfaMMErrorCategory.GroupCaption||
+               category == AlfaMMErrorCategory.View)
+                newRow.RowInfo = new AlfaDataSetRowInfo(new System.Drawing.Font("Arial", 8, System.Drawing.FontStyle.Bold));
             //Write Child Errors
             if (children != null && children.Count > 0)
             {
@@ -225,7 +225,7 @@ namespace TordaFen
                 newRow[1].Set("");
                 for (int i = 0; i < children.Count; i++)
                 {
-                    TorlafenMMError mmError = (TorlafenMMError)children[i];
+                    AlfaMMError mmError = (AlfaMMError)children[i];
                     mmError.WriteToDataSet(newRow);
                 }
             };

@@ -1,14 +1,14 @@
 using QuanoLix;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 /// <summary>
 /// Entries are keyed by type and name joined with a backslash, so a name is unique only within its
 /// type.
 /// </summary>
-public class TorlafenMMUpdateObjectInfoArray
+public class AlfaMMUpdateObjectInfoArray
 {
-    private Dictionary<string, TorlafenMMUpdateObjectInfo> _array = new Dictionary<string, TorlafenMMUpdateObjectInfo>();
+    private Dictionary<string, AlfaMMUpdateObjectInfo> _array = new Dictionary<string, AlfaMMUpdateObjectInfo>();
 
     public void Clear()
     {
@@ -17,17 +17,17 @@ public class TorlafenMMUpdateObjectInfoArray
 
     public int Count => _array.Count;
 
-    public IEnumerable<TorlafenMMUpdateObjectInfo> GetInfos()
+    public IEnumerable<AlfaMMUpdateObjectInfo> GetInfos()
     {
-        foreach (TorlafenMMUpdateObjectInfo info in _array.Values)
+        foreach (AlfaMMUpdateObjectInfo info in _array.Values)
         {
             yield return info;
         }
     }
 
-    public IEnumerable<TorlafenMMUpdateObjectInfo> GetInfos(string aType)
+    public IEnumerable<AlfaMMUpdateObjectInfo> GetInfos(string aType)
     {
-        foreach (TorlafenMMUpdateObjectInfo info in _array.Values)
+        foreach (AlfaMMUpdateObjectInfo info in _array.Values)
         {
             if (info.Type == aType)
             {
@@ -40,14 +40,14 @@ public class TorlafenMMUpdateObjectInfoArray
     /// Adding a second entry with the same type and name throws, since Dictionary.Add rejects
     /// duplicate keys.
     /// </summary>
-    public void Add(TorlafenMMUpdateObjectInfo anInfo)
+    public void Add(AlfaMMUpdateObjectInfo anInfo)
     {
         _array.Add(anInfo.Type + "\\" + anInfo.Name, anInfo);
     }
     /// <summary>
     /// Removing an entry that is absent does nothing.
     /// </summary>
-    public void Remove(TorlafenMMUpdateObjectInfo anInfo)
+    public void Remove(AlfaMMUpdateObjectInfo anInfo)
     {
         if (_array.ContainsKey(anInfo.Type + "\\" + anInfo.Name))
         {
@@ -58,10 +58,10 @@ public class TorlafenMMUpdateObjectInfoArray
     /// Unlike the lazy GetInfos overload, this returns a snapshot list, so the caller may change
     /// the collection while using it.
     /// </summary>
-    public List<TorlafenMMUpdateObjectInfo> Find(string aType)
+    public List<AlfaMMUpdateObjectInfo> Find(string aType)
     {
-        List<TorlafenMMUpdateObjectInfo> found = new List<TorlafenMMUpdateObjectInfo>();
-        foreach (TorlafenMMUpdateObjectInfo info in _array.Values)
+        List<AlfaMMUpdateObjectInfo> found = new List<AlfaMMUpdateObjectInfo>();
+        foreach (AlfaMMUpdateObjectInfo info in _array.Values)
         {
             if (info.Type == aType)
                 found.Add(info);
@@ -69,9 +69,9 @@ public class TorlafenMMUpdateObjectInfoArray
         return found;
     }
 
-    public TorlafenMMUpdateObjectInfo GetObjectInfo(string aType, string aName)
+    public AlfaMMUpdateObjectInfo GetObjectInfo(string aType, string aName)
     {
-        if (_array.TryGetValue(aType + "\\" + aName, out TorlafenMMUpdateObjectInfo info))
+        if (_array.TryGetValue(aType + "\\" + aName, out AlfaMMUpdateObjectInfo info))
             return info;
         return null;
     }
@@ -79,10 +79,10 @@ public class TorlafenMMUpdateObjectInfoArray
     /// <summary>
     /// An unknown type and name yields NotSpecified rather than null or an exception.
     /// </summary>
-    public TorlafenMMUpdateObjectInfo.Modes GetObjectMode(string aType, string aName)
+    public AlfaMMUpdateObjectInfo.Modes GetObjectMode(string aType, string aName)
     {
-        if (_array.TryGetValue(aType + "\\" + aName, out TorlafenMMUpdateObjectInfo info))
+        if (_array.TryGetValue(aType + "\\" + aName, out AlfaMMUpdateObjectInfo info))
             return info.Mode;
-        return TorlafenMMUpdateObjectInfo.Modes.NotSpecified;
+        return AlfaMMUpdateObjectInfo.Modes.NotSpecified;
     }
 }

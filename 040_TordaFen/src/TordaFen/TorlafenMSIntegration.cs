@@ -2,21 +2,21 @@ using System;
 using QuanoLix;
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Loads all HTTP Proxy settigns from an alias object
     /// </summary>
-    public static class TorlafenMSGraphHttpProxy
+    public static class AlfaMSGraphHttpProxy
     {
         /// <summary>
         /// Copies the Graph proxy settings from the alias server options. With bApplyServerVars,
         /// each non-empty value is passed through the alias server variables, and empty values stay
         /// empty. Bypassonlocal is always copied unchanged.
         /// </summary>
-        public static TorlafenHttpProxy CreateFromAlias(TorlafenMSAlias anAlias, Boolean bApplyServerVars = true)
+        public static AlfaHttpProxy CreateFromAlias(AlfaMSAlias anAlias, Boolean bApplyServerVars = true)
         {
-            var retVal = new TorlafenHttpProxy();
+            var retVal = new AlfaHttpProxy();
 
             var source = anAlias.ServerOptions.MSGraphProxy;
 
@@ -56,7 +56,7 @@ namespace TordaFen
         /// <summary>
         /// Checks if a proxy is not empty (undefined)
         /// </summary>
-        public static Boolean IsProxyDefined(TorlafenHttpProxy aProxy)
+        public static Boolean IsProxyDefined(AlfaHttpProxy aProxy)
         {
             // A proxy counts as defined only if a user or a URL is set. A domain or password on
             // its own does not count.
@@ -69,15 +69,15 @@ namespace TordaFen
         /// <summary>
         /// Loads HTTP configuration. If encrypted, the configuration is decrypted
         /// </summary>
-        public static TorlafenHttpProxy ReadXml(XmlReader aReader, Boolean bEncrypted)
+        public static AlfaHttpProxy ReadXml(XmlReader aReader, Boolean bEncrypted)
         {
-            var proxy = new TorlafenHttpProxy();
+            var proxy = new AlfaHttpProxy();
             proxy.ReadXml(aReader);
             // Only a non-empty password is decrypted. The bEncrypted flag must match the one used
             // by WriteXml, or the password is read in the wrong form.
             if (bEncrypted && !String.IsNullOrEmpty(proxy.Psw))
             {
-                proxy.Psw = QuanoLix.Cryptography.TorlafenSymmetricCryptographyManager.DecryptDataFromString(proxy.Psw, "");
+                proxy.Psw = QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(proxy.Psw, "");
             }
             return proxy;
         }
@@ -85,7 +85,7 @@ namespace TordaFen
         /// <summary>
         /// Write HTTP proxy configuration into XML. Encrypt it if necessary.
         /// </summary>
-        public static void WriteXml(TorlafenXmlWriter writer, TorlafenHttpProxy aProxy, Boolean bEncrypted)
+        public static void WriteXml(AlfaXmlWriter writer, AlfaHttpProxy aProxy, Boolean bEncrypted)
         {
             // Empty values produce no attribute. Bypassonlocal is always written, as an XML
             // boolean.
@@ -102,7 +102,7 @@ namespace TordaFen
 
             if (!String.IsNullOrEmpty(aProxy.Psw))
             {
-                writer.WriteAttributeString("psw", bEncrypted ? QuanoLix.Cryptography.TorlafenSymmetricCryptographyManager.EncryptDataToString(aProxy.Psw) : aProxy.Psw);
+                writer.WriteAttributeString("psw", bEncrypted ? QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.EncryptDataToString(aProxy.Psw) : aProxy.Psw);
             }
 
             if (!String.IsNullOrEmpty(aProxy.Domain))
@@ -156,7 +156,7 @@ namespace TordaFen
         /// Follows the same rule as the proxy: server variables are applied only to non-empty
         /// TenantID, ClientID and ClientSecret values.
         /// </summary>
-        public static AzureAppConfig CreateFromAlias(TorlafenMSAlias anAlias, Boolean bApplyServerVars = true)
+        public static AzureAppConfig CreateFromAlias(AlfaMSAlias anAlias, Boolean bApplyServerVars = true)
         {
             var retVal = new AzureAppConfig()
             {
@@ -212,7 +212,7 @@ namespace TordaFen
                     // non-empty.
                     if (bEncrypted && !String.IsNullOrEmpty(_clientSecret))
                     {
-                        _clientSecret = QuanoLix.Cryptography.TorlafenSymmetricCryptographyManager.DecryptDataFromString(_clientSecret);
+                        _clientSecret = QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.DecryptDataFromString(_clientSecret);
                     }
                 }
             }
@@ -231,7 +231,7 @@ namespace TordaFen
         /// Empty values are omitted, so ReadXml leaves those fields as they were. Only the secret
         /// is encrypted.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter writer, Boolean bEncrypted)
+        public void WriteXml(AlfaXmlWriter writer, Boolean bEncrypted)
         {
             writer.WriteStartElement(XMLTAG);
             if (!string.IsNullOrEmpty(_clientID))
@@ -240,7 +240,7 @@ namespace TordaFen
             }
             if (!string.IsNullOrEmpty(_clientSecret))
             {
-                writer.WriteAttributeString("ClientSecret", bEncrypted ? QuanoLix.Cryptography.TorlafenSymmetricCryptographyManager.EncryptDataToString(_clientSecret) : _clientSecret);
+                writer.WriteAttributeString("ClientSecret", bEncrypted ? QuanoLix.Cryptography.AlfaSymmetricCryptographyManager.EncryptDataToString(_clientSecret) : _clientSecret);
             }
             if (!string.IsNullOrEmpty(_tenantID))
             {

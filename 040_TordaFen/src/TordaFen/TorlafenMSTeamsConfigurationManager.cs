@@ -1,22 +1,22 @@
 using System;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Keeps one process-wide shared configuration, guarded by a single lock.
     /// </summary>
-    public class TorlafenMSTeamsConfigurationManager
+    public class AlfaMSTeamsConfigurationManager
     {
-        private static TorlafenReference mutex = TorlafenReference.Empty;
-        private static TorlafenMSTeamsSharedConfiguration TeamsConfiguration = null;
+        private static AlfaReference mutex = AlfaReference.Empty;
+        private static AlfaMSTeamsSharedConfiguration TeamsConfiguration = null;
         private static bool bInitialized = false;
 
         /// <summary>
         /// The first call builds the configuration from the given model source. Later calls return
         /// that same instance, whatever source they pass, until Reset.
         /// </summary>
-        public static TorlafenMSTeamsSharedConfiguration GetMSTeamsConfig(TorlafenModelSource ms)
+        public static AlfaMSTeamsSharedConfiguration GetMSTeamsConfig(AlfaModelSource ms)
         {
             lock (mutex)
             {
@@ -25,7 +25,7 @@ namespace TordaFen
                     return TeamsConfiguration;
                 }
                 bInitialized = true;
-                TeamsConfiguration = new TorlafenMSTeamsSharedConfiguration(ms);
+                TeamsConfiguration = new AlfaMSTeamsSharedConfiguration(ms);
                 return TeamsConfiguration;
             }
         }
@@ -63,7 +63,7 @@ namespace TordaFen
                 }
                 catch (Exception e)
                 {
-                    throw new TordaFenException(String.Format(Tr.Translate("Cannot get an MS Teams integration token '{1}'. Please check the XML object '{0}'"), "MicrosoftTeamsIntegrationConfig", e.Message));
+                    throw new AlfaCoreException(String.Format(Tr.Translate("Cannot get an MS Teams integration token '{1}'. Please check the XML object '{0}'"), "MicrosoftTeamsIntegrationConfig", e.Message));
                 }
             }
         }

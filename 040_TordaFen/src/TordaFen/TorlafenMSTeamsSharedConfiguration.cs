@@ -2,13 +2,13 @@ using QuanoLix;
 using System;
 using System.Collections.Generic;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Holds the Teams and Graph settings read from a model source, the flags for which integration
     /// features are active, and the last application token.
     /// </summary>
-    public class TorlafenMSTeamsSharedConfiguration
+    public class AlfaMSTeamsSharedConfiguration
     {
         private TeamsIntegrationConfig teamsconfig;
         private TeamsIntegrationInternalConfig teamsinternalconfig;
@@ -49,7 +49,7 @@ namespace TordaFen
         /// <summary>
         /// Builds one active entry from the alias app registration, with server variables applied.
         /// </summary>
-        public TeamsIntegrationInfo CreateActiveConfigFromAlias(TorlafenMSAlias alias)
+        public TeamsIntegrationInfo CreateActiveConfigFromAlias(AlfaMSAlias alias)
         {
             AzureAppConfig aac = AzureAppConfig.CreateFromAlias(alias);
 
@@ -63,7 +63,7 @@ namespace TordaFen
 
         private int defaultMaxTokenDays = 90;
 
-        public TorlafenMSTeamsSharedConfiguration(TorlafenModelSource ms)
+        public AlfaMSTeamsSharedConfiguration(AlfaModelSource ms)
         {
             Reset();
 
@@ -95,7 +95,7 @@ namespace TordaFen
                     {
                         teamsconfig = new TeamsIntegrationConfig();
                         teamsconfig.IsActive = true;
-                        teamsconfig.Proxy = TorlafenMSGraphHttpProxy.CreateFromAlias(ms.Alias);
+                        teamsconfig.Proxy = AlfaMSGraphHttpProxy.CreateFromAlias(ms.Alias);
                     }
 
                     TeamsIntegrationInfo sharedConfig = CreateActiveConfigFromAlias(ms.Alias);
@@ -116,9 +116,9 @@ namespace TordaFen
             }
         }
 
-        public TorlafenStrArray GetDelegatedScopes()
+        public AlfaStrArray GetDelegatedScopes()
         {
-            TorlafenStrArray retVal = new TorlafenStrArray();
+            AlfaStrArray retVal = new AlfaStrArray();
             // Scopes come only from Teams features, so the Graph-only mail fallback always returns
             // an empty list.
             if (teamsEnabled)
@@ -201,7 +201,7 @@ namespace TordaFen
             try
             {
                 //check if a configuration is active
-                if (activeConfig == null) { throw new TordaFenException( Tr.Translate("MS Teams configuration not found.")); }
+                if (activeConfig == null) { throw new AlfaCoreException( Tr.Translate("MS Teams configuration not found.")); }
 
                 //get configs
                 var tenantID = activeConfig.TenantID;

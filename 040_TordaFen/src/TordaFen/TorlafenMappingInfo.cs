@@ -9,13 +9,13 @@ using System.Globalization;
 
 #endregion
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Rule that ties a template placeholder or slide shape to a data source. Mappings form a tree
     /// through Parent and Nodes, and children inherit the parent's slide name.
     /// </summary>
-    public class TorlafenMappingInfo : ITorlafenXmlSerializable, IComparable
+    public class AlfaMappingInfo : IAlfaXmlSerializable, IComparable
     {
         #region Constants
 
@@ -75,8 +75,8 @@ namespace TordaFen
         private string strFormat = string.Empty;
         //Name of the defined query
         private string query = string.Empty;
-        private TorlafenMappingInfoArray nodes;
-        private TorlafenMappingInfo parent;
+        private AlfaMappingInfoArray nodes;
+        private AlfaMappingInfo parent;
         private bool bNewLineForRowValues;
         private bool bFitToPlaceholder;
 
@@ -104,11 +104,11 @@ namespace TordaFen
         #endregion
 
         #region Constructors
-        public TorlafenMappingInfo(string aName)
+        public AlfaMappingInfo(string aName)
         {
             name = aName;
         }
-        public TorlafenMappingInfo(TorlafenMappingInfo anInfo)
+        public AlfaMappingInfo(AlfaMappingInfo anInfo)
         {
             Set(anInfo);
         }
@@ -160,7 +160,7 @@ namespace TordaFen
         /// <summary>
         /// Gets or sets the mapping parent.
         /// </summary>
-        public TorlafenMappingInfo Parent
+        public AlfaMappingInfo Parent
         {
             get { return this.parent; }
             set { this.parent = value; }
@@ -169,13 +169,13 @@ namespace TordaFen
         /// <summary>
         /// Gets the mapping children.
         /// </summary>
-        public TorlafenMappingInfoArray Nodes
+        public AlfaMappingInfoArray Nodes
         {
             get
             {
                 // Created lazily with this mapping's parentGuid. Every child added through it is
                 // stamped with that value.
-                if (this.nodes == null) this.nodes = new TorlafenMappingInfoArray(this.parentGuid);
+                if (this.nodes == null) this.nodes = new AlfaMappingInfoArray(this.parentGuid);
                 return this.nodes;
             }
         }
@@ -295,7 +295,7 @@ namespace TordaFen
         /// Adds a child mapping to this one.
         /// </summary>
         /// <param name="anInfo">The information of the child mapping</param>
-        public void AddMapInfo(TorlafenMappingInfo anInfo)
+        public void AddMapInfo(AlfaMappingInfo anInfo)
         {
             // The parent is set before the child is added, so SlideName resolves through the
             // parent as soon as the child is in the tree.
@@ -306,7 +306,7 @@ namespace TordaFen
         /// Sets the mapping values from an existing structure.
         /// </summary>
         /// <param name="anInfo">The TorlafenMappingInfo structure containing the mapping properties.</param>
-        public void Set(TorlafenMappingInfo anInfo)
+        public void Set(AlfaMappingInfo anInfo)
         {
             this.name = anInfo.name;
             this.parentGuid = anInfo.parentGuid;
@@ -327,9 +327,9 @@ namespace TordaFen
             this.textMargin = anInfo.textMargin;
             // Children are appended to the existing Nodes, so calling Set on a mapping that
             // already has children keeps the old ones too.
-            foreach(TorlafenMappingInfo info in anInfo.Nodes)
+            foreach(AlfaMappingInfo info in anInfo.Nodes)
             {
-                TorlafenMappingInfo newInfo = new TorlafenMappingInfo(info);
+                AlfaMappingInfo newInfo = new AlfaMappingInfo(info);
                 this.AddMapInfo(newInfo);
             }
         }
@@ -474,7 +474,7 @@ namespace TordaFen
                                 // tag.
                                 if (xmlReader.Name.ToUpperInvariant() == XMLTAG.ToUpperInvariant())
                                 {
-                                    TorlafenMappingInfo newMappingInfo = new TorlafenMappingInfo(string.Empty);
+                                    AlfaMappingInfo newMappingInfo = new AlfaMappingInfo(string.Empty);
                                     newMappingInfo.ReadXml(xmlReader);
                                     this.AddMapInfo(newMappingInfo);
                                 }
@@ -491,7 +491,7 @@ namespace TordaFen
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             xmlWriter.WriteAttributeString("Name", this.name);
@@ -521,7 +521,7 @@ namespace TordaFen
 
             if (this.Nodes.Count > 0)
             {
-                foreach (TorlafenMappingInfo info in this.Nodes)
+                foreach (AlfaMappingInfo info in this.Nodes)
                 {
                     info.WriteXml(xmlWriter);
                 }
@@ -550,7 +550,7 @@ namespace TordaFen
         /// </summary>
         public int CompareTo(object obj)
         {
-            TorlafenMappingInfo objAsMapInfo = (TorlafenMappingInfo)obj;
+            AlfaMappingInfo objAsMapInfo = (AlfaMappingInfo)obj;
             string mapInfoName = objAsMapInfo.Name;
 
             return this.name.CompareTo(mapInfoName);
@@ -560,12 +560,12 @@ namespace TordaFen
         /// Creates a new mapping and adds it to the child nodes collection.
         /// </summary>
         /// <returns>Newly created mapping info.</returns>
-        public TorlafenMappingInfo CreateNewMapping()
+        public AlfaMappingInfo CreateNewMapping()
         {
             // Same lazy creation as Nodes, so the uniqueness check runs over the real child
             // collection.
-            if (this.nodes == null) this.nodes = new TorlafenMappingInfoArray(this.parentGuid);
-            TorlafenMappingInfo newMapping = new TorlafenMappingInfo(this.nodes.GetUniqueMappingName("MapObject"));
+            if (this.nodes == null) this.nodes = new AlfaMappingInfoArray(this.parentGuid);
+            AlfaMappingInfo newMapping = new AlfaMappingInfo(this.nodes.GetUniqueMappingName("MapObject"));
             this.AddMapInfo(newMapping);
 
             return newMapping;
@@ -573,7 +573,7 @@ namespace TordaFen
         #endregion
     }
 
-    public class TorlafenMappingInfoArray : TorlafenObjectArray
+    public class AlfaMappingInfoArray : AlfaObjectArray
     {
 
         #region Constants
@@ -586,7 +586,7 @@ namespace TordaFen
         #endregion
 
         #region Constructors
-        public TorlafenMappingInfoArray(string aParentGuid)
+        public AlfaMappingInfoArray(string aParentGuid)
             : base()
         {
             this.parentGuid = aParentGuid;
@@ -603,7 +603,7 @@ namespace TordaFen
         /// </summary>
         public override int Add(object aMappingInfo)
         {
-            TorlafenMappingInfo mapInfo = (TorlafenMappingInfo)aMappingInfo;
+            AlfaMappingInfo mapInfo = (AlfaMappingInfo)aMappingInfo;
             mapInfo.ParentGuid = this.parentGuid;
             return base.Add(mapInfo);
         }
@@ -611,7 +611,7 @@ namespace TordaFen
         // Override the AddRange method to down-cast to a TorlafenMappingInfoArray...
         public override void AddRange(ICollection aMappingInfoArray)
         {
-            TorlafenMappingInfoArray mappInfoArray = (TorlafenMappingInfoArray)aMappingInfoArray;
+            AlfaMappingInfoArray mappInfoArray = (AlfaMappingInfoArray)aMappingInfoArray;
 
             for (int i = 0; i < mappInfoArray.Count; i++)
             {
@@ -619,11 +619,11 @@ namespace TordaFen
             }
         }
 
-        public TorlafenMappingInfo this[int index]
+        public AlfaMappingInfo this[int index]
         {
             get
             {
-                return (TorlafenMappingInfo)base[index];
+                return (AlfaMappingInfo)base[index];
             }
             set
             {
@@ -644,9 +644,9 @@ namespace TordaFen
         /// </summary>
         /// <param name="aName">Mapping name.</param>
         /// <returns>The required mapping.</returns>
-        public TorlafenMappingInfo GetByName(string aName)
+        public AlfaMappingInfo GetByName(string aName)
         {
-            TorlafenMappingInfo mappingInfo = null;
+            AlfaMappingInfo mappingInfo = null;
             for (int i = 0; i < this.Count; i++)
             {
                 // Exact, case-sensitive name match. Returns the first hit or null.
@@ -665,7 +665,7 @@ namespace TordaFen
         {
             Dictionary<string, string> existingNames = new Dictionary<string, string>();
             string oldName;
-            foreach (TorlafenMappingInfo mapInfo in this)
+            foreach (AlfaMappingInfo mapInfo in this)
             {
                 // The duplicate check stops Add from throwing when two children already share a
                 // name.

@@ -1,12 +1,12 @@
 using QuanoLix;
 using System.Xml;
 
-namespace TordaFen;
+namespace AlfaCore;
 
-public class TorlafenMetaModelAssemblyInfo
-    : IDefAttributes, ITorlafenXmlSerializable
+public class AlfaMetaModelAssemblyInfo
+    : IDefAttributes, IAlfaXmlSerializable
 {
-    public const string XMLTAG = "TorlafenMetaModelAssemblyInfo";
+    public const string XMLTAG = "AlfaMetaModelAssemblyInfo";
     
     public System.IO.FileInfo File;
     public byte[] Bytes;
@@ -17,15 +17,15 @@ public class TorlafenMetaModelAssemblyInfo
     {
         if(obj is string)
             return name.Equals(obj);
-        if(obj is TorlafenMetaModelAssemblyInfo ali)
+        if(obj is AlfaMetaModelAssemblyInfo ali)
             return name.Equals(ali.name);
         return base.Equals(obj);
     }
     public override string ToString() { return name.ToString(); }
     public override int GetHashCode() { return name.GetHashCode(); }
-    public void WriteXml(TorlafenXmlWriter writer)
+    public void WriteXml(AlfaXmlWriter writer)
     {
-        writer.WriteStartElement(TorlafenMetaModelAssemblyInfo.XMLTAG);
+        writer.WriteStartElement(AlfaMetaModelAssemblyInfo.XMLTAG);
 
         writer.WriteAttributeString("Name", name);
         writer.WriteAttributeString("UseForUpdate", 
@@ -64,7 +64,7 @@ public class TorlafenMetaModelAssemblyInfo
     }
 
     public bool     Changed { get { return false; } set { } }
-    public TorlafenReference    Reference { get { return TorlafenReference.Empty; } set { } }
+    public AlfaReference    Reference { get { return AlfaReference.Empty; } set { } }
     public bool CachedDef { get { return false; } set { } }
 
     public DateTime LastModified = DateTime.MinValue;
@@ -72,14 +72,14 @@ public class TorlafenMetaModelAssemblyInfo
     public bool Upload = true;
 }
 
-public class TorlafenMetaModelAssemblyInfoArray : TorlafenObjectArray
+public class AlfaMetaModelAssemblyInfoArray : AlfaObjectArray
 {
-    public new TorlafenMetaModelAssemblyInfo this[int index]
+    public new AlfaMetaModelAssemblyInfo this[int index]
     {
-        get{ return (TorlafenMetaModelAssemblyInfo)base[index];}
+        get{ return (AlfaMetaModelAssemblyInfo)base[index];}
         set{ base[index] = value;}
     }
-    public TorlafenMetaModelAssemblyInfo this[string aName]
+    public AlfaMetaModelAssemblyInfo this[string aName]
     {
         get
         {

@@ -1,17 +1,17 @@
-using TordaFen;
+using AlfaCore;
 using System.Xml;
 using Newtonsoft.Json;
 using QuanoLix;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 /// <summary>
 /// Describes what an export or import covers: a Type scope, Content flags, and an optional tag
 /// filter. Only these three are written to XML. FileMode and Tags are not written to XML.
 /// </summary>
-public class TorlafenMetaModelInfo : ITorlafenXmlSerializable
+public class AlfaMetaModelInfo : IAlfaXmlSerializable
 {
-    public const string XMLTAG = "TorlafenMetaModelInfo";
+    public const string XMLTAG = "AlfaMetaModelInfo";
 
     /// <summary>
     /// The attributes must be read before the reader moves on. Type defaults to StandardAndConfig
@@ -40,7 +40,7 @@ public class TorlafenMetaModelInfo : ITorlafenXmlSerializable
         }
     }
 
-    public void WriteXml(TorlafenXmlWriter xmlWriter)
+    public void WriteXml(AlfaXmlWriter xmlWriter)
     {
         xmlWriter.WriteStartElement(XMLTAG);
         XmlSerializableUtils.WriteEnum(xmlWriter, "Type", Type);
@@ -128,12 +128,12 @@ public class TorlafenMetaModelInfo : ITorlafenXmlSerializable
     [JsonIgnore]
     public FileModes FileMode;
 
-    public TorlafenMetaModelInfo()
+    public AlfaMetaModelInfo()
     {
 
     }
 
-    public TorlafenMetaModelInfo(Types aType)
+    public AlfaMetaModelInfo(Types aType)
     {
         Type = aType;
     }
@@ -144,9 +144,9 @@ public class TorlafenMetaModelInfo : ITorlafenXmlSerializable
     /// The getter returns a fresh empty array when Filter is null, so changes to that array are
     /// lost. The setter creates a filter if needed and copies the values into the existing Tags.
     /// </summary>
-    public TorlafenStrArray Tags
+    public AlfaStrArray Tags
     {
-        get => Filter != null ? Filter.Tags : new TorlafenStrArray();
+        get => Filter != null ? Filter.Tags : new AlfaStrArray();
         set
         {
             // The default Filter is the shared Empty instance. Calling Set on its Tags would

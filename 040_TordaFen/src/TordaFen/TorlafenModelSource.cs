@@ -2,32 +2,32 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TordaFen.Automation;
-using TordaFen.Automation.Condition;
-using TordaFen.ModelSource;
-using TordaFen.ModelSource.ModelBase;
-using TordaFen.ModelSource.ModelSourceServices;
-using TorlafenDatabaseInterface;
+using AlfaCore.Automation;
+using AlfaCore.Automation.Condition;
+using AlfaCore.ModelSource;
+using AlfaCore.ModelSource.ModelBase;
+using AlfaCore.ModelSource.ModelSourceServices;
+using AlfaDatabaseInterface;
 using MibeNor;
 using System.Data;
 using System.Linq;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Model source object.
     /// </summary>
-    public partial class TorlafenModelSource : ITorlafenClassesService, ITorlafenClassInstancesService, ITorlafenTransactionsService, ITorlafenDataSetService, ITorlafenCultureService, ITorlafenConditionExecutionService
+    public partial class AlfaModelSource : IAlfaClassesService, IAlfaClassInstancesService, IAlfaTransactionsService, IAlfaDataSetService, IAlfaCultureService, IAlfaConditionExecutionService
     {
         /// <summary>
         /// Создаёт набор данных из итератора, <c>ADODataSetReader</c> используется для получения 
         /// данных из базы и заполнения набора данных.
         /// </summary>
         /// <param name="aReader"></param>
-        public TorlafenDataSet CreateDataSetFromReader(TorlafenDbReader aReader)
+        public AlfaDataSet CreateDataSetFromReader(AlfaDbReader aReader)
         {
             // Создать и инициализировать набор данных.
-            TorlafenDataSet ds = new TorlafenDataSet();
+            AlfaDataSet ds = new AlfaDataSet();
             ds.ModelSource = this;
 
             // Столбцы набора данных нечувствительны к регистру
@@ -49,18 +49,18 @@ namespace TordaFen
                 switch (System.Type.GetTypeCode(fieldType))
                 {
                     case TypeCode.String:
-                        ds.AddUniqueColumn(fieldName, TorlafenValueType.String, false);
+                        ds.AddUniqueColumn(fieldName, AlfaValueType.String, false);
                         break;
                     case TypeCode.Int16:
                     case TypeCode.Int32:
-                        ds.AddUniqueColumn(fieldName, TorlafenValueType.Integer, false);
+                        ds.AddUniqueColumn(fieldName, AlfaValueType.Integer, false);
                         break;
                     case TypeCode.Single:
                     case TypeCode.Double:
                     case TypeCode.Decimal:
                         // .Net всегда указывает Number, для Oracle тип указывается неверно, проверка Scale
                         // для получения корректного типа
-                        if (this.DB.DriverType == TorlafenDbDriverType.Oracle)
+                        if (this.DB.DriverType == AlfaDbDriverType.Oracle)
                         {
                             // A scale of 0 means a whole number, so the column is stored as
                             // Integer; any other scale gives Double. Drivers other than Oracle
@@ -68,21 +68,21 @@ namespace TordaFen
                             var scale = aReader.GetFieldNumericScale(i);
                             if (scale == 0)
                             {
-                                ds.AddUniqueColumn(fieldName, TorlafenValueType.Integer, false);
+                                ds.AddUniqueColumn(fieldName, AlfaValueType.Integer, false);
                                 break;
                             }
 
-                            ds.AddUniqueColumn(fieldName, TorlafenValueType.Double, false);
+                            ds.AddUniqueColumn(fieldName, AlfaValueType.Double, false);
                             break;
                         }
 
-                        ds.AddUniqueColumn(fieldName, TorlafenValueType.Double, false);
+                        ds.AddUniqueColumn(fieldName, AlfaValueType.Double, false);
                         break;
                     case TypeCode.DateTime:
-                        ds.AddUniqueColumn(fieldName, TorlafenValueType.DateTime, false);
+                        ds.AddUniqueColumn(fieldName, AlfaValueType.DateTime, false);
                         break;
                     case TypeCode.Boolean:
-                        ds.AddUniqueColumn(fieldName, TorlafenValueType.Boolean, false);
+                        ds.AddUniqueColumn(fieldName, AlfaValueType.Boolean, false);
                         break;
                     default:
                         // Other unmapped types get no column at all. Their field indexes still
@@ -90,7 +90,7 @@ namespace TordaFen
                         // skipped.
                         if (fieldType == System.Type.GetType("System.Byte[]"))
                         {
-                            ds.AddUniqueColumn(fieldName, TorlafenValueType.Blob, false);
+                            ds.AddUniqueColumn(fieldName, AlfaValueType.Blob, false);
                         }
 
                         break;
@@ -122,7 +122,7 @@ namespace TordaFen
 
                 // Each row is added before its fields are read, so a row that stops early at the
                 // inner IsClosed check stays in the set with the rest of its cells empty.
-                TorlafenDataSetRow row = ds.AddEmptyRow();
+                AlfaDataSetRow row = ds.AddEmptyRow();
                 for (int i = 0; i < fieldsCount; i++)
                 {
                     if (aReader.IsClosed) // если выборка не обрезана сложными запросами
@@ -194,7 +194,7 @@ namespace TordaFen
                         default:
                             if (fieldType == System.Type.GetType("System.Byte[]"))
                             {
-                                using (TorlafenBuffer buffer = new TorlafenBuffer())
+                                using (AlfaBuffer buffer = new AlfaBuffer())
                                 {
                                     // A failed blob read is logged and the cell is left unset, so
                                     // one bad blob does not abort the whole read.
@@ -225,7 +225,7 @@ namespace TordaFen
                 // data set is returned.
                 if (maxDataSetMemorySize != -1 && dsSize / 1048576 > maxDataSetMemorySize)
                 {
-                    throw new TorlafenSolutionException(Tr.Translate("The data set is too large. Refine your search."));
+                    throw new AlfaSolutionException(Tr.Translate("The data set is too large. Refine your search."));
                 }
             }
             return ds;
@@ -238,7 +238,7 @@ namespace TordaFen
         /// <param name="showProps">Показываемые свойства объекта</param>
         /// <param name="sortProps">Свойства объекта по которым производится сортировка</param>
         /// <returns>Набор данных</returns>
-        public TorlafenDataSet GetDataSet(TorlafenInstance anInst, string showProps, string sortProps)
+        public AlfaDataSet GetDataSet(AlfaInstance anInst, string showProps, string sortProps)
         {
             // An empty showProps falls back to the Name property.
             if (showProps == "")
@@ -246,7 +246,7 @@ namespace TordaFen
                 showProps = "Name";
             }
 
-            TorlafenDataSet ds = new TorlafenDataSet(showProps, sortProps) { ModelSource = this };
+            AlfaDataSet ds = new AlfaDataSet(showProps, sortProps) { ModelSource = this };
             ds.AddRow(anInst);
             ds.Sort();
             return ds;
@@ -259,14 +259,14 @@ namespace TordaFen
         /// <param name="showProps">Показываемые свойства объекта</param>
         /// <param name="sortProps">Свойства объекта по которым производится сортировка</param>
         /// <returns>Набор данных</returns>
-        public TorlafenDataSet GetDataSet(TorlafenInstArray anInstArray, string showProps, string sortProps)
+        public AlfaDataSet GetDataSet(AlfaInstArray anInstArray, string showProps, string sortProps)
         {
             if (showProps == "")
             {
                 showProps = "Name";
             }
 
-            TorlafenDataSet ds = new TorlafenDataSet(showProps, sortProps);
+            AlfaDataSet ds = new AlfaDataSet(showProps, sortProps);
             ds.ModelSource = this;
             for (int i = 0; i < anInstArray.Count; i++)
             {
@@ -278,7 +278,7 @@ namespace TordaFen
         }
 
         // Отредактировать набор данных
-        public void FillDataSet(TorlafenDataSet ds, TorlafenRefArray refs)
+        public void FillDataSet(AlfaDataSet ds, AlfaRefArray refs)
         {
             // With no references the data set is left as it is, and no rows are added.
             if (refs.Count == 0)
@@ -286,13 +286,13 @@ namespace TordaFen
                 return;
             }
 
-            TorlafenInstRefArray iRefs = new TorlafenInstRefArray(refs);
+            AlfaInstRefArray iRefs = new AlfaInstRefArray(refs);
             GetInstances(iRefs);
             int i;
             int j;
             for (i = 0; i < iRefs.Count; i++)
             {
-                TorlafenInstance inst = iRefs[i].Instance;
+                AlfaInstance inst = iRefs[i].Instance;
                 // References that do not resolve to an instance are skipped, so the data set can
                 // end up with fewer rows than references.
                 if (inst != null)
@@ -312,18 +312,18 @@ namespace TordaFen
                         }
                         else if (ds.Columns[j] == "<ClassStereotypeCaption>")
                         {
-                            TorlafenValue v = ds[ds.Count - 1][j];
+                            AlfaValue v = ds[ds.Count - 1][j];
                             v.Set(inst.Class.Caption);
 
                             // Кэпшн из <Стереотипа>.
                             if (inst.Class.HasStereotypes)
                             {
-                                TorlafenValue stereotypeValue = inst.GetValue("Stereotype");
+                                AlfaValue stereotypeValue = inst.GetValue("Stereotype");
                                 // Only a defined string stereotype changes the caption; in every
                                 // other case the class caption stays.
-                                if (stereotypeValue != null && stereotypeValue.Defined() && stereotypeValue is TorlafenStrValue)
+                                if (stereotypeValue != null && stereotypeValue.Defined() && stereotypeValue is AlfaStrValue)
                                 {
-                                    var stereotypeName = ((TorlafenStrValue)stereotypeValue).Datum;
+                                    var stereotypeName = ((AlfaStrValue)stereotypeValue).Datum;
                                     var stereotypeCaption = inst.Class.Caption;
                                     var stereotype = inst.Class.Stereotypes.Find(stereotypeName);
                                     if (stereotype != null && !stereotype.Caption.IsEmptyOrNull())
@@ -337,7 +337,7 @@ namespace TordaFen
                         }
                         else
                         {
-                            TorlafenValue v = inst.GetValue(ds.Columns[j]);
+                            AlfaValue v = inst.GetValue(ds.Columns[j]);
                             if (v != null && v.Defined())
                             {
                                 ds[ds.Count - 1][j].Set(v);
@@ -349,26 +349,26 @@ namespace TordaFen
         }
 
         // Получить набор данных по массиву ссылок на объекты
-        public TorlafenDataSet GetDataSet(TorlafenRefArray refs, string showProps, string sortProps)
+        public AlfaDataSet GetDataSet(AlfaRefArray refs, string showProps, string sortProps)
         {
             if (showProps == "")
             {
                 showProps = "Name";
             }
 
-            TorlafenDataSet ds = new TorlafenDataSet(showProps, sortProps);
+            AlfaDataSet ds = new AlfaDataSet(showProps, sortProps);
             ds.ModelSource = this;
             if (refs.Count == 0)
             {
                 return ds;
             }
 
-            TorlafenInstRefArray iRefs = new TorlafenInstRefArray(refs);
+            AlfaInstRefArray iRefs = new AlfaInstRefArray(refs);
             GetInstances(iRefs);
             int i;
             for (i = 0; i < iRefs.Count; i++)
             {
-                TorlafenInstance inst = iRefs[i].Instance;
+                AlfaInstance inst = iRefs[i].Instance;
                 if (inst != null)
                 {
                     ds.AddRow(inst);
@@ -391,26 +391,26 @@ namespace TordaFen
         /// Строка может быть разбита на подстроки с помощью TorlafenStrArray.Parse(string, string)
         /// </remarks>
         ///</param>
-        public TorlafenDataSet GetTransactionalDataSet(TorlafenRefArray refs, string showProps, string sortProps)
+        public AlfaDataSet GetTransactionalDataSet(AlfaRefArray refs, string showProps, string sortProps)
         {
             if (showProps == "")
             {
                 showProps = "Name";
             }
 
-            TorlafenDataSet ds = new TorlafenDataSet(showProps, sortProps);
+            AlfaDataSet ds = new AlfaDataSet(showProps, sortProps);
             ds.ModelSource = this;
             if (refs.Count == 0)
             {
                 return ds;
             }
 
-            TorlafenInstRefArray iRefs = new TorlafenInstRefArray(refs);
+            AlfaInstRefArray iRefs = new AlfaInstRefArray(refs);
             GetInstances(iRefs);
             int i;
             for (i = 0; i < iRefs.Count; i++)
             {
-                TorlafenInstance inst = iRefs[i].Instance;
+                AlfaInstance inst = iRefs[i].Instance;
                 if (inst != null)
                 {
                     ds.AddRow(inst);
@@ -433,7 +433,7 @@ namespace TordaFen
         /// массива строк в сценариях, которые работают с набором данных.
         /// Строка может быть разбита на подстроки с помощью TorlafenStrArray.Parse(string, string)
         /// </remarks>
-        public TorlafenDataSet GetDataSetForUpdate(TorlafenRefArray refs, string showProps, string sortProps)
+        public AlfaDataSet GetDataSetForUpdate(AlfaRefArray refs, string showProps, string sortProps)
         {
             // The data culture is set to -1 only for this read and is restored in finally, even
             // when the read throws.
@@ -448,9 +448,9 @@ namespace TordaFen
             }
         }
 
-        public TorlafenDataSet GetDataSet(TorlafenRefArray refs, string showProps)
+        public AlfaDataSet GetDataSet(AlfaRefArray refs, string showProps)
         {
-            TorlafenDataSet ds = new TorlafenDataSet(showProps, "");
+            AlfaDataSet ds = new AlfaDataSet(showProps, "");
             ds.ModelSource = this;
             if (refs.Count == 0)
             {
@@ -464,12 +464,12 @@ namespace TordaFen
                 showProps = "Name";
             }
 
-            TorlafenInstRefArray iRefs = new TorlafenInstRefArray(refs);
+            AlfaInstRefArray iRefs = new AlfaInstRefArray(refs);
             GetInstances(iRefs);
             int i;
             for (i = 0; i < iRefs.Count; i++)
             {
-                TorlafenInstance inst = iRefs[i].Instance;
+                AlfaInstance inst = iRefs[i].Instance;
                 if (inst != null)
                 {
                     // This overload copies each instance's Mandates to its row and never sorts,
@@ -485,7 +485,7 @@ namespace TordaFen
         /// Перепрочитать набор данных (как после def).
         ///</summary>
         ///<param name="ds">Набор данных</param>
-        public TorlafenDataSet GetDataSet(TorlafenDataSet ds)
+        public AlfaDataSet GetDataSet(AlfaDataSet ds)
         {
             // Rows are re-added from the base references. Whether old rows are cleared first
             // depends on AddRow.
@@ -494,12 +494,12 @@ namespace TordaFen
                 return ds;
             }
 
-            TorlafenInstRefArray iRefs = new TorlafenInstRefArray(ds.BaseReferences);
+            AlfaInstRefArray iRefs = new AlfaInstRefArray(ds.BaseReferences);
             GetInstances(iRefs);
             int i;
             for (i = 0; i < iRefs.Count; i++)
             {
-                TorlafenInstance inst = iRefs[i].Instance;
+                AlfaInstance inst = iRefs[i].Instance;
                 if (inst != null)
                 {
                     ds.AddRow(inst);
@@ -510,13 +510,13 @@ namespace TordaFen
             return ds;
         }
 
-        public virtual TorlafenDataSetArray GetDataSets(TorlafenDataSetArray anArray)
+        public virtual AlfaDataSetArray GetDataSets(AlfaDataSetArray anArray)
         {
-            TorlafenDataSetArray dsArray = new TorlafenDataSetArray(anArray.Count);
+            AlfaDataSetArray dsArray = new AlfaDataSetArray(anArray.Count);
 
             for (int i = 0; i < anArray.Count; i++)
             {
-                TorlafenDataSet ds = anArray[i];
+                AlfaDataSet ds = anArray[i];
                 // Each data set is refreshed in place, so the returned array holds the same
                 // objects as the input.
                 GetDataSet(ds);
@@ -530,10 +530,10 @@ namespace TordaFen
         /// Выполнить объект <c>TorlafenSql</c>.
         ///</summary>
         ///<param name="anSqlObj">Объект <c>TorlafenSql</c></param>
-        public TorlafenDataSetBuffer GetDataSetEx(TorlafenSql anSqlObj)
+        public AlfaDataSetBuffer GetDataSetEx(AlfaSql anSqlObj)
         {
-            TorlafenSqlParser parser = TorlafenSqlParser.GetParser(anSqlObj.GetQuery(), this);
-            TorlafenSqlQuery query = parser.CreateQuery(anSqlObj.GetQuery());
+            AlfaSqlParser parser = AlfaSqlParser.GetParser(anSqlObj.GetQuery(), this);
+            AlfaSqlQuery query = parser.CreateQuery(anSqlObj.GetQuery());
             query.ExecuteInstructions = anSqlObj.ExecuteInstructions;
             query.MaxRecCount = anSqlObj.MaxRecCount;
             query.Mandates = anSqlObj.Mandates;
@@ -549,56 +549,56 @@ namespace TordaFen
 
             query.SearchRoot.SetMatchCase(anSqlObj.MatchCase);
             query.SortOrder = anSqlObj.SortOrder;
-            if (anSqlObj is TorlafenSelectSql)
+            if (anSqlObj is AlfaSelectSql)
             {
-                query.WhereRefs.Set(((TorlafenSelectSql)anSqlObj).WhereRefs);
+                query.WhereRefs.Set(((AlfaSelectSql)anSqlObj).WhereRefs);
             }
 
             return GetDataSetEx(query);
         }
 
-        private TorlafenDataSetBuffer GetDataSetEx(TorlafenSqlQuery aQuery)
+        private AlfaDataSetBuffer GetDataSetEx(AlfaSqlQuery aQuery)
         {
             // Сгенерировать SQL-запрос.
             string sql = aQuery.GetSqlText();
 
             // Создать набор данных.
-            TorlafenDataSetBuffer ds = new TorlafenDataSetBuffer();
+            AlfaDataSetBuffer ds = new AlfaDataSetBuffer();
             for (int i = 0; i < aQuery.ShowProperties.Count; i++)
             {
-                TorlafenQueryProperty qp = aQuery.ShowProperties[i];
+                AlfaQueryProperty qp = aQuery.ShowProperties[i];
                 if (!qp.IsProperty)
                 {
                     // This throws before any SQL runs, because the buffer layout can only describe
                     // plain properties.
-                    throw new TordaFenException(Tr.Translate("The GetDataSetEx statement cannot be " +
+                    throw new AlfaCoreException(Tr.Translate("The GetDataSetEx statement cannot be " +
                         "called for queries with extended Show properties."));
                 }
 
-                TorlafenClass aClass = FindClassByName(qp.ClassName);
+                AlfaClass aClass = FindClassByName(qp.ClassName);
                 string colName = qp.Name;
                 // Extended queries prefix column names with the class name, so the same property
                 // name from two classes does not clash.
-                if (aQuery is TorlafenSqlQuery_Ext)
+                if (aQuery is AlfaSqlQuery_Ext)
                 {
                     colName = qp.GetClassName() + "." + qp.Name;
                 }
 
-                TorlafenValueType propType = TorlafenValueType.Unknown;
-                TorlafenProperty p = aClass.GetProperty(qp.Name);
+                AlfaValueType propType = AlfaValueType.Unknown;
+                AlfaProperty p = aClass.GetProperty(qp.Name);
                 propType = p.Type;
                 // COUNT always yields an Integer, and AVG over a numeric property yields a Double.
                 // Every other function keeps the property's own type.
                 if (qp.Function == "COUNT")
                 {
-                    propType = TorlafenValueType.Integer;
+                    propType = AlfaValueType.Integer;
                 }
 
                 if (qp.Function == "AVG")
                 {
                     if (p.IsNumeric())
                     {
-                        propType = TorlafenValueType.Double;
+                        propType = AlfaValueType.Double;
                     }
                 }
 
@@ -607,9 +607,9 @@ namespace TordaFen
 
             for (int i = 0; i < aQuery.SortProperties.Count; i++)
             {
-                TorlafenQueryProperty qp = aQuery.SortProperties[i];
+                AlfaQueryProperty qp = aQuery.SortProperties[i];
                 string colName = qp.Name;
-                if (aQuery is TorlafenSqlQuery_Ext)
+                if (aQuery is AlfaSqlQuery_Ext)
                 {
                     colName = qp.GetClassName() + "." + qp.Name;
                 }
@@ -626,7 +626,7 @@ namespace TordaFen
             // Автоматическое создание информации о колонках.
             if (aQuery.AutoDSInfo && ds.Columns.Count > 0)
             {
-                ds.Info = new TorlafenDataSetInfo();
+                ds.Info = new AlfaDataSetInfo();
 
                 if (ds.Columns.Count > 0)
                 {
@@ -636,7 +636,7 @@ namespace TordaFen
 
                     for (int i = 0; i < aQuery.ShowProperties.Count; i++)
                     {
-                        TorlafenQueryProperty p = aQuery.ShowProperties[i];
+                        AlfaQueryProperty p = aQuery.ShowProperties[i];
                         string showName = p.GetDefaultShowName(this, false);
 
                         // Если существует, включаем класс свойства
@@ -655,7 +655,7 @@ namespace TordaFen
 
             // Выполнить запрос в БД.
             int rc = 0;
-            TorlafenDbReader dbReader = null;
+            AlfaDbReader dbReader = null;
             try
             {
                 dbReader = DB.CreateReader();
@@ -693,52 +693,52 @@ namespace TordaFen
                     int colInd = pos;
                     for (int i = 0; i < aQuery.ShowProperties.Count; i++)
                     {
-                        TorlafenQueryProperty qp = aQuery.ShowProperties[i];
-                        TorlafenClass aClass = FindClassByName(qp.ClassName);
-                        TorlafenProperty p = aClass.GetProperty(qp.Name);
+                        AlfaQueryProperty qp = aQuery.ShowProperties[i];
+                        AlfaClass aClass = FindClassByName(qp.ClassName);
+                        AlfaProperty p = aClass.GetProperty(qp.Name);
                         switch (p.Type)
                         {
-                            case TorlafenValueType.Reference:
+                            case AlfaValueType.Reference:
                                 string refStr = dbReader.GetStringField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
-                                    ds.WriteRowValue(TorlafenValueType.String, "");
+                                    ds.WriteRowValue(AlfaValueType.String, "");
                                 }
                                 else
                                 {
-                                    ds.WriteRowValue(TorlafenValueType.String, refStr);
+                                    ds.WriteRowValue(AlfaValueType.String, refStr);
                                 }
 
                                 continue;
-                            case TorlafenValueType.Boolean:
+                            case AlfaValueType.Boolean:
                                 bool boolVal = dbReader.GetBoolField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
                                     // The type is written as Unknown when the value is null, so
                                     // readers can tell a null from false.
-                                    ds.WriteRowValue(TorlafenValueType.Unknown, boolVal);
+                                    ds.WriteRowValue(AlfaValueType.Unknown, boolVal);
                                 }
                                 else
                                 {
-                                    ds.WriteRowValue(TorlafenValueType.Boolean, boolVal);
+                                    ds.WriteRowValue(AlfaValueType.Boolean, boolVal);
                                 }
 
                                 continue;
-                            case TorlafenValueType.SingleRelation:
+                            case AlfaValueType.SingleRelation:
                                 string relationStr = dbReader.GetStringField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
-                                    ds.WriteRowValue(TorlafenValueType.SingleRelation, "");
+                                    ds.WriteRowValue(AlfaValueType.SingleRelation, "");
                                 }
                                 else
                                 {
-                                    ds.WriteRowValue(TorlafenValueType.SingleRelation, relationStr);
+                                    ds.WriteRowValue(AlfaValueType.SingleRelation, relationStr);
                                 }
 
                                 continue;
-                            case TorlafenValueType.DateTime:
-                            case TorlafenValueType.Date:
-                            case TorlafenValueType.Time:
+                            case AlfaValueType.DateTime:
+                            case AlfaValueType.Date:
+                            case AlfaValueType.Time:
                                 DateTime dtVal = dbReader.GetDateTimeField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
@@ -750,7 +750,7 @@ namespace TordaFen
                                 }
 
                                 continue;
-                            case TorlafenValueType.Double:
+                            case AlfaValueType.Double:
                                 double dblVal = dbReader.GetDoubleField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
@@ -764,7 +764,7 @@ namespace TordaFen
                                 }
 
                                 continue;
-                            case TorlafenValueType.Integer:
+                            case AlfaValueType.Integer:
                                 int intVal = dbReader.GetIntField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
@@ -776,8 +776,8 @@ namespace TordaFen
                                 }
 
                                 continue;
-                            case TorlafenValueType.LongTorlafenText:
-                            case TorlafenValueType.ImagePath:
+                            case AlfaValueType.LongAlfaText:
+                            case AlfaValueType.ImagePath:
                                 string pathVal = dbReader.GetStringField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
@@ -789,7 +789,7 @@ namespace TordaFen
                                 }
 
                                 continue;
-                            case TorlafenValueType.Binary:
+                            case AlfaValueType.Binary:
                                 string strVal = dbReader.GetStringField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
@@ -803,26 +803,26 @@ namespace TordaFen
                                 continue;
                             // These types have a column in the query but no value in the row, so
                             // only the field index moves on.
-                            case TorlafenValueType.Unknown:
-                            case TorlafenValueType.MultiPath:
-                            case TorlafenValueType.Procedure:
+                            case AlfaValueType.Unknown:
+                            case AlfaValueType.MultiPath:
+                            case AlfaValueType.Procedure:
                                 colInd++;
                                 continue;
-                            case TorlafenValueType.String:
-                            case TorlafenValueType.Link:
+                            case AlfaValueType.String:
+                            case AlfaValueType.Link:
                                 string str = dbReader.GetStringField(colInd++, out recordIsEmpty);
                                 if (recordIsEmpty)
                                 {
-                                    ds.WriteRowValue(TorlafenValueType.String, "");
+                                    ds.WriteRowValue(AlfaValueType.String, "");
                                 }
                                 else
                                 {
-                                    ds.WriteRowValue(TorlafenValueType.String, str);
+                                    ds.WriteRowValue(AlfaValueType.String, str);
                                 }
 
                                 continue;
-                            case TorlafenValueType.Blob:
-                                using (TorlafenBuffer buffer = new TorlafenBuffer())
+                            case AlfaValueType.Blob:
+                                using (AlfaBuffer buffer = new AlfaBuffer())
                                 {
                                     // Each blob is opened and freed for its own field. The index
                                     // moves on only after FreeBlob, so both calls refer to the
@@ -896,7 +896,7 @@ namespace TordaFen
 
                     if (maxDataSetMemorySize != -1 && ds.Size / 1048576 > maxDataSetMemorySize)
                     {
-                        throw new TorlafenSolutionException(Tr.Translate("The data set is too large. Refine your search."));
+                        throw new AlfaSolutionException(Tr.Translate("The data set is too large. Refine your search."));
                     }
                 }
             }
@@ -926,14 +926,14 @@ namespace TordaFen
         /// массива строк в сценариях, которые работают с набором данных.
         /// Строка может быть разбита на подстроки с помощью TorlafenStrArray.Parse(string, string)</para>
         /// </remarks></param>
-        public TorlafenDataSet GetDataSetEx(TorlafenRefArray refs, string showProps, string sortProps)
+        public AlfaDataSet GetDataSetEx(AlfaRefArray refs, string showProps, string sortProps)
         {
             if (showProps == "")
             {
                 showProps = "Name";
             }
 
-            TorlafenDataSet ds = new TorlafenDataSet(showProps, sortProps);
+            AlfaDataSet ds = new AlfaDataSet(showProps, sortProps);
             ds.ModelSource = this;
             if (refs.Count == 0)
             {
@@ -943,21 +943,21 @@ namespace TordaFen
             // ds starts as null so the first per-class result can be used as the base set. Every
             // later class's rows are appended to it.
             ds = null;
-            TorlafenRefArray classRefs = new TorlafenRefArray(refs);
-            TorlafenRefArray iRefs = new TorlafenRefArray();
+            AlfaRefArray classRefs = new AlfaRefArray(refs);
+            AlfaRefArray iRefs = new AlfaRefArray();
             while (classRefs.Count > 0)
             {
                 // Each pass takes the references of one class out of classRefs into iRefs, and the
                 // loop ends once classRefs is empty. A class id of 0 or an unknown class is
                 // skipped.
-                int classId = TorlafenRefArray.SortReferencesByClass(classRefs, iRefs);
+                int classId = AlfaRefArray.SortReferencesByClass(classRefs, iRefs);
                 if (classId != 0)
                 {
-                    TorlafenClass aClass = FindClassById(classId);
+                    AlfaClass aClass = FindClassById(classId);
                     if (aClass != null)
                     {
-                        TorlafenSelectSql sql = new TorlafenSelectSql(aClass.Name, iRefs, showProps, sortProps);
-                        TorlafenDataSet dsClass = GetDataSet(sql);
+                        AlfaSelectSql sql = new AlfaSelectSql(aClass.Name, iRefs, showProps, sortProps);
+                        AlfaDataSet dsClass = GetDataSet(sql);
                         if (dsClass != null)
                         {
                             if (ds == null)
@@ -984,21 +984,21 @@ namespace TordaFen
             {
                 // When no class produced a result, an empty data set is returned with the
                 // requested columns.
-                ds = new TorlafenDataSet(showProps, sortProps);
+                ds = new AlfaDataSet(showProps, sortProps);
                 ds.ModelSource = this;
             }
 
             return ds;
         }
 
-        public TorlafenDataTree GetDataTree(TorlafenRefArray refs, TorlafenDataTree aDataTree)
+        public AlfaDataTree GetDataTree(AlfaRefArray refs, AlfaDataTree aDataTree)
         {
             aDataTree.ms = this;
             aDataTree.Execute(this, refs);
             return aDataTree;
         }
 
-        public TorlafenDataNet GetDataNet(TorlafenRefArray refs, TorlafenDataNet aDataNet)
+        public AlfaDataNet GetDataNet(AlfaRefArray refs, AlfaDataNet aDataNet)
         {
             aDataNet.ms = this;
             aDataNet.Execute(this, refs);
@@ -1044,7 +1044,7 @@ namespace TordaFen
             return result;
         }
 
-        public void ExecuteNativeSqlDirect(TorlafenStrArray anSqlArray, bool bOpenTransaction)
+        public void ExecuteNativeSqlDirect(AlfaStrArray anSqlArray, bool bOpenTransaction)
         {
             if (DB.Transaction != null)
             {
@@ -1077,7 +1077,7 @@ namespace TordaFen
             }
         }
 
-        public static void ExecuteNativeSqlDirect(TorlafenDatabase aDB, TorlafenStrArray anSqlArray, bool bOpenTransaction)
+        public static void ExecuteNativeSqlDirect(AlfaDatabase aDB, AlfaStrArray anSqlArray, bool bOpenTransaction)
         {
             if (aDB.Transaction != null)
             {
@@ -1114,9 +1114,9 @@ namespace TordaFen
         /// Получить массив отношений по передаваемому условию
         /// </summary>
         /// <param name="aNativeSql">Условие</param>
-        public TorlafenRelationArray GetRelationsBySql(string aNativeSql)
+        public AlfaRelationArray GetRelationsBySql(string aNativeSql)
         {
-            TorlafenRelationManager relManager = new TorlafenRelationManager(this);
+            AlfaRelationManager relManager = new AlfaRelationManager(this);
             return relManager.GetRelationsBySql(aNativeSql);
         }
 
@@ -1124,27 +1124,27 @@ namespace TordaFen
         /// Проверяет наличие отношений у объекта
         /// </summary>
         /// <param name="aRef">Ссылка на объект</param>
-        public bool RelationsFromExist(TorlafenReference aRef)
+        public bool RelationsFromExist(AlfaReference aRef)
         {
-            return new TorlafenRelationManager(this).RelationsFromExist(aRef);
+            return new AlfaRelationManager(this).RelationsFromExist(aRef);
         }
 
         /// <summary>
         /// Проверяет наличие отношений к объекту
         /// </summary>
         /// <param name="aRef">Ссылка на объект</param>
-        public bool RelationsToExist(TorlafenReference aRef)
+        public bool RelationsToExist(AlfaReference aRef)
         {
-            return new TorlafenRelationManager(this).RelationsToExist(aRef);
+            return new AlfaRelationManager(this).RelationsToExist(aRef);
         }
 
         public int GetRecordsCount(int aClassId)
         {
-            TorlafenDbReader dbReader = null;
+            AlfaDbReader dbReader = null;
             int count = 0;
             try
             {
-                TorlafenClass aClass = FindClassById(aClassId);
+                AlfaClass aClass = FindClassById(aClassId);
                 string strQuery = "SELECT COUNT(REFSTR) FROM " + aClass.DBTableName;
                 dbReader = DB.CreateReader();
                 dbReader.Execute(strQuery);
@@ -1167,12 +1167,12 @@ namespace TordaFen
         /// </summary>
         /// <param name="instances">Объекты.</param>
         /// <returns>True - если успешно.</returns>
-        public bool InsertClassInstanceRights(TorlafenInstArray instances)
+        public bool InsertClassInstanceRights(AlfaInstArray instances)
         {
             return false;
         }
 
-        public TorlafenMemTransaction GetActiveTransaction()
+        public AlfaMemTransaction GetActiveTransaction()
         {
             // With no root transaction there is no active level, so InTransaction reports false.
             if (memTransaction == null)
@@ -1197,7 +1197,7 @@ namespace TordaFen
         /// Gets or sets the mem transaction.
         /// </summary>
         /// <value>The mem transaction.</value>
-        public TorlafenMemTransaction MemTransaction { get => memTransaction; set => memTransaction = value; }
+        public AlfaMemTransaction MemTransaction { get => memTransaction; set => memTransaction = value; }
 
         public bool InTransaction()
         {
@@ -1228,7 +1228,7 @@ namespace TordaFen
             // The return value is ignored because the shown overload always returns true; success
             // is judged by whether an active level exists afterwards.
             StartInMemoryTransaction(true, false);
-            TorlafenMemTransaction transaction = GetActiveTransaction();
+            AlfaMemTransaction transaction = GetActiveTransaction();
             if (transaction != null)
             {
                 transaction.IsDocTransaction = true;
@@ -1240,19 +1240,19 @@ namespace TordaFen
 
         public bool StartInMemoryTransaction(bool bPersistent, bool bWorldOnly)
         {
-            TorlafenMemTransaction aTrans = GetActiveTransaction();
+            AlfaMemTransaction aTrans = GetActiveTransaction();
             if (aTrans != null)
             {
                 // When a level is already active, the new level links itself under it through its
                 // constructor, and the result is discarded here. bWorldOnly is applied only when a
                 // new root is created, so a nested start ignores it.
-                new TorlafenMemTransaction(aTrans, bPersistent);
+                new AlfaMemTransaction(aTrans, bPersistent);
                 return true;
             }
 
             // This is the root level, and the model source holds it. GetActiveTransaction walks
             // the chain from here to find the innermost level.
-            memTransaction = new TorlafenMemTransaction(this, bPersistent);
+            memTransaction = new AlfaMemTransaction(this, bPersistent);
             memTransaction.IsWorldOnly = bWorldOnly;
             return true;
         }
@@ -1263,7 +1263,7 @@ namespace TordaFen
         /// <param name="bCommit">Сохранять транзакцию или нет</param>
         /// <param name="bUpdateOnlyChangedProperties">Вызывать обновление только измененных свойств или всего объекта</param>
         /// <returns>Результат сохранения транзакции</returns>
-        public TorlafenTransactionResult EndInMemoryTransaction(bool bCommit, bool bUpdateOnlyChangedProperties = false)
+        public AlfaTransactionResult EndInMemoryTransaction(bool bCommit, bool bUpdateOnlyChangedProperties = false)
         {
             if (bCommit)
             {
@@ -1272,30 +1272,30 @@ namespace TordaFen
 
             // Rollback is applied to the innermost active level only, and a null level is
             // accepted. The result always reports Executed = false.
-            TorlafenMemTransaction transaction = GetActiveTransaction();
+            AlfaMemTransaction transaction = GetActiveTransaction();
             RollbackInMemoryTransaction(transaction);
-            return new TorlafenTransactionResult() { Executed = false };
+            return new AlfaTransactionResult() { Executed = false };
         }
 
         /// <summary>
         /// Передать данные транзакции в пользуемую модель
         /// </summary>
         /// <returns>Успешность соханения данных</returns>
-        public TorlafenTransactionResult CommitInMemoryTransaction(bool bUpdateOnlyChangedProperties = false)
+        public AlfaTransactionResult CommitInMemoryTransaction(bool bUpdateOnlyChangedProperties = false)
         {
-            TorlafenMemTransaction aTrans = GetActiveTransaction();
+            AlfaMemTransaction aTrans = GetActiveTransaction();
             if (aTrans == null)
             {
-                throw new TordaFenException(Tr.Translate("Attempt to perform a non-existent transaction."));
+                throw new AlfaCoreException(Tr.Translate("Attempt to perform a non-existent transaction."));
             }
 
             try
             {
-                TorlafenMemTransaction transaction = aTrans.Previous;
+                AlfaMemTransaction transaction = aTrans.Previous;
                 // Previous is read before Commit so the level can still be unlinked from its
                 // parent once the commit returns. On success the root is cleared or the parent's
                 // Next is set to null, so the parent becomes the active level again.
-                TorlafenTransactionResult result = aTrans.Commit(bUpdateOnlyChangedProperties);
+                AlfaTransactionResult result = aTrans.Commit(bUpdateOnlyChangedProperties);
                 if (transaction == null)
                 {
                     memTransaction = null;
@@ -1326,7 +1326,7 @@ namespace TordaFen
         /// Откатить изменения из транзакции
         /// </summary>
         /// <param name="aTrans">Транзакция</param>
-        public void RollbackInMemoryTransaction(TorlafenMemTransaction aTrans)
+        public void RollbackInMemoryTransaction(AlfaMemTransaction aTrans)
         {
             if (aTrans == null)
             {
@@ -1363,9 +1363,9 @@ namespace TordaFen
         /// Проверяет существование объекта в транзакции и возвращает значение в случае нахождения.
         /// </summary>
         /// <param name="iRefs">Объекты.</param>
-        public void GetTransactionInstances(TorlafenInstRefArray iRefs)
+        public void GetTransactionInstances(AlfaInstRefArray iRefs)
         {
-            TorlafenMemTransaction transaction = GetActiveTransaction();
+            AlfaMemTransaction transaction = GetActiveTransaction();
             if (transaction == null)
             {
                 return;
@@ -1374,7 +1374,7 @@ namespace TordaFen
             transaction.GetTransactionInstances(iRefs);
         }
 
-        public bool ExecuteTransactionInMemory(TorlafenTransaction aTrans)
+        public bool ExecuteTransactionInMemory(AlfaTransaction aTrans)
         {
             // Пустая транзакция.
             if (aTrans.IsEmpty())
@@ -1384,7 +1384,7 @@ namespace TordaFen
 
             // Несохраненные объекты.
             int i;
-            TorlafenInstance inst;
+            AlfaInstance inst;
             // Inserts and updates are applied first, relation deletes before relation inserts, and
             // instance deletes last, so relation changes still find the instances in memory.
             for (i = 0; i < aTrans.InstancesToInsert.Count; i++)
@@ -1403,23 +1403,23 @@ namespace TordaFen
             // Удаляемые отношения.
             for (i = 0; i < aTrans.RelationsToDelete.Count; i++)
             {
-                TorlafenRelation rel = aTrans.RelationsToDelete[i];
-                TorlafenInstance inst0 = FindInstanceInMemory(rel.FromRef);
+                AlfaRelation rel = aTrans.RelationsToDelete[i];
+                AlfaInstance inst0 = FindInstanceInMemory(rel.FromRef);
                 if (inst0 != null)
                 {
-                    TorlafenValue v = inst0.Properties[rel.PropId];
+                    AlfaValue v = inst0.Properties[rel.PropId];
                     if (v.Defined())
                     {
                         // Here a single relation is cleared whatever its current target is;
                         // RemoveRelationsFromMemory clears it only when the target matches.
-                        if (v.Type == TorlafenValueType.SingleRelation)
+                        if (v.Type == AlfaValueType.SingleRelation)
                         {
                             v.Clear();
                         }
 
-                        if (v.Type == TorlafenValueType.MultiRelation)
+                        if (v.Type == AlfaValueType.MultiRelation)
                         {
-                            ((TorlafenRefCValue)v).Datum.Remove(rel.ToRef);
+                            ((AlfaRefCValue)v).Datum.Remove(rel.ToRef);
                         }
                     }
                 }
@@ -1428,19 +1428,19 @@ namespace TordaFen
             // Добавляемые отношения.
             for (i = 0; i < aTrans.RelationsToInsert.Count; i++)
             {
-                TorlafenRelation rel = aTrans.RelationsToInsert[i];
-                TorlafenInstance inst0 = FindInstanceInMemory(rel.FromRef);
+                AlfaRelation rel = aTrans.RelationsToInsert[i];
+                AlfaInstance inst0 = FindInstanceInMemory(rel.FromRef);
                 if (inst0 != null)
                 {
-                    TorlafenValue v = inst0.Properties[rel.PropId];
-                    if (v.Type == TorlafenValueType.SingleRelation)
+                    AlfaValue v = inst0.Properties[rel.PropId];
+                    if (v.Type == AlfaValueType.SingleRelation)
                     {
-                        ((TorlafenRefValue)v).Set(rel.ToRef);
+                        ((AlfaRefValue)v).Set(rel.ToRef);
                     }
 
-                    if (v.Type == TorlafenValueType.MultiRelation)
+                    if (v.Type == AlfaValueType.MultiRelation)
                     {
-                        ((TorlafenRefCValue)v).Adjoin(rel.ToRef);
+                        ((AlfaRefCValue)v).Adjoin(rel.ToRef);
                     }
                 }
             }
@@ -1454,27 +1454,27 @@ namespace TordaFen
             return true;
         }
 
-        public void RemoveRelationsFromMemory(TorlafenRelationArray rels)
+        public void RemoveRelationsFromMemory(AlfaRelationArray rels)
         {
             for (int i = 0; i < rels.Count; i++)
             {
-                TorlafenRelation rel = rels[i];
-                TorlafenInstance inst0 = FindInstanceInMemory(rel.FromRef);
+                AlfaRelation rel = rels[i];
+                AlfaInstance inst0 = FindInstanceInMemory(rel.FromRef);
                 if (inst0 != null)
                 {
-                    TorlafenValue v = inst0.Properties[rel.PropId];
+                    AlfaValue v = inst0.Properties[rel.PropId];
                     if (v.Defined())
                     {
                         // A single relation is cleared only when it still points at ToRef, so a
                         // target set in the meantime survives.
-                        if (v.Type == TorlafenValueType.SingleRelation && ((TorlafenRefValue)v).Datum.Equals(rel.ToRef))
+                        if (v.Type == AlfaValueType.SingleRelation && ((AlfaRefValue)v).Datum.Equals(rel.ToRef))
                         {
                             v.Clear();
                         }
 
-                        if (v.Type == TorlafenValueType.MultiRelation)
+                        if (v.Type == AlfaValueType.MultiRelation)
                         {
-                            ((TorlafenRefCValue)v).Datum.Remove(rel.ToRef);
+                            ((AlfaRefCValue)v).Datum.Remove(rel.ToRef);
                         }
                     }
                 }

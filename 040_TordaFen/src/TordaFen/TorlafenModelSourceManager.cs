@@ -1,63 +1,63 @@
 using QuanoLix;
-using TordaFen.Licensing.V3;
-using TordaFen.Providers.Bridge;
-using TordaFen.UIThemes;
+using AlfaCore.Licensing.V3;
+using AlfaCore.Providers.Bridge;
+using AlfaCore.UIThemes;
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.Common;
-namespace TordaFen {
-	public class TorlafenModelSourceManager {
+namespace AlfaCore {
+	public class AlfaModelSourceManager {
 		#region Private members
-		internal TorlafenModelSource ms;
-		internal TorlafenViewManager viewManager;
+		internal AlfaModelSource ms;
+		internal AlfaViewManager viewManager;
 		internal DataWorkbench.DataWorkbenchManager dwbManager;
-		internal TorlafenEnumManager enumManager;
-		internal TorlafenUserManager userManager;
-		internal TorlafenIconManager iconManager;
-		internal TorlafenDiagramManager diagramManager;
-		internal TorlafenMultiCultureManager cultureManager;
-		internal TorlafenMandateManager mandateManager;
+		internal AlfaEnumManager enumManager;
+		internal AlfaUserManager userManager;
+		internal AlfaIconManager iconManager;
+		internal AlfaDiagramManager diagramManager;
+		internal AlfaMultiCultureManager cultureManager;
+		internal AlfaMandateManager mandateManager;
 		internal GuidePagesManager gpManager;
-		internal TorlafenDbExtManager dbExtManager;
-		internal TorlafenLicenseTemplateManager anLicTemplateManager;
-		internal TorlafenMultiConfigManager multiConfigManager;
-		internal TorlafenClassModelManager classModelManager;
+		internal AlfaDbExtManager dbExtManager;
+		internal AlfaLicenseTemplateManager anLicTemplateManager;
+		internal AlfaMultiConfigManager multiConfigManager;
+		internal AlfaClassModelManager classModelManager;
 		
 		internal DefMultipleConfigManager defMultipleConfigManager;
 
-		internal TorlafenEnvOptions envOptions = new TorlafenEnvOptions();
+		internal AlfaEnvOptions envOptions = new AlfaEnvOptions();
 
-		internal ITorlafenMMStorageManagerBridge mmStorageManager;
-		internal ClassModelDefs.TorlafenClassHash classHash = new ClassModelDefs.TorlafenClassHash();
+		internal IAlfaMMStorageManagerBridge mmStorageManager;
+		internal ClassModelDefs.AlfaClassHash classHash = new ClassModelDefs.AlfaClassHash();
 
 		internal UIThemes.UIThemeManager themeManager;
 
-		internal TorlafenClassArray classes = new TorlafenClassArray(512);
-		internal TorlafenClassArray rootClasses = new TorlafenClassArray();
+		internal AlfaClassArray classes = new AlfaClassArray(512);
+		internal AlfaClassArray rootClasses = new AlfaClassArray();
 		internal Hashtable fullRelationHash = new Hashtable();
-		protected TorlafenStrArray errorMessages = new TorlafenStrArray();
+		protected AlfaStrArray errorMessages = new AlfaStrArray();
 		#endregion
 
 		#region TorlafenModelSourceManager constructor
-		internal TorlafenModelSourceManager(TorlafenModelSource aModelSource) {
+		internal AlfaModelSourceManager(AlfaModelSource aModelSource) {
 			ms = aModelSource;
-			TorlafenRunTimeEnv.InitAssemblyManager();
-			viewManager = new TorlafenViewManager(ms);
+			AlfaRunTimeEnv.InitAssemblyManager();
+			viewManager = new AlfaViewManager(ms);
 			dwbManager = new DataWorkbench.DataWorkbenchManager(ms);
-			enumManager = new TorlafenEnumManager(ms);
-			classModelManager = new TorlafenClassModelManager(ms);
-			userManager = new TorlafenUserManager(ms);
-			iconManager = new TorlafenIconManager(ms);
-			diagramManager = new TorlafenDiagramManager(ms);
-			cultureManager = new TorlafenMultiCultureManager(ms);
-			mandateManager = new TorlafenMandateManager(ms);
+			enumManager = new AlfaEnumManager(ms);
+			classModelManager = new AlfaClassModelManager(ms);
+			userManager = new AlfaUserManager(ms);
+			iconManager = new AlfaIconManager(ms);
+			diagramManager = new AlfaDiagramManager(ms);
+			cultureManager = new AlfaMultiCultureManager(ms);
+			mandateManager = new AlfaMandateManager(ms);
 			gpManager = new GuidePagesManager(ms);
-			dbExtManager = new TorlafenDbExtManager(ms);
-			anLicTemplateManager = new TorlafenLicenseTemplateManager(ms);
-			multiConfigManager = new TorlafenMultiConfigManager(ms);
-			themeManager = new TordaFen.UIThemes.UIThemeManager();
+			dbExtManager = new AlfaDbExtManager(ms);
+			anLicTemplateManager = new AlfaLicenseTemplateManager(ms);
+			multiConfigManager = new AlfaMultiConfigManager(ms);
+			themeManager = new AlfaCore.UIThemes.UIThemeManager();
 			this.defMultipleConfigManager = new DefMultipleConfigManager(ms);
 
 		}
@@ -67,11 +67,11 @@ namespace TordaFen {
 			get { return this.fullRelationHash; }
 		}
 
-		public TorlafenClassArray Classes {
+		public AlfaClassArray Classes {
 			get { return this.classes; }
 		}
 
-		public TorlafenClassArray RootClasses {
+		public AlfaClassArray RootClasses {
 			get { return this.rootClasses; }
 		}
 		#endregion
@@ -111,7 +111,7 @@ namespace TordaFen {
 			// to continue. Most failures go into errorMessages for GetErrors; class-model and enum
 			// failures are written only to the debug log.
 			try {       // CultureManager must be created before "ReadClassModel"
-				cultureManager = new TorlafenMultiCultureManager(ms);
+				cultureManager = new AlfaMultiCultureManager(ms);
 
 				cultureManager.ReadFromDatabase();
 			} catch (Exception e) {
@@ -125,7 +125,7 @@ namespace TordaFen {
 			this.ReadClassModel();
 
 			try {
-				classModelManager = new TorlafenClassModelManager(ms);
+				classModelManager = new AlfaClassModelManager(ms);
 				this.classModelManager.ReadFromDatabase();
 			} catch(Exception ex) {
 				LogHelper.WriteDebug(LogSubjects.None, ex.Message, ex);
@@ -140,7 +140,7 @@ namespace TordaFen {
 			}
 
 			try {
-				viewManager = new TorlafenViewManager(ms);
+				viewManager = new AlfaViewManager(ms);
 				viewManager.ReadFromDatabase();
 				viewManager.CreateAllPresentations();
 			} catch(Exception e) {
@@ -157,7 +157,7 @@ namespace TordaFen {
 				errorMessages.Add(s);
 			}
 			try {
-				iconManager = new TorlafenIconManager(ms);
+				iconManager = new AlfaIconManager(ms);
 				if(!ms.UseResourceService) {
 					iconManager.ReadFromDatabase();
 				}
@@ -167,7 +167,7 @@ namespace TordaFen {
 				errorMessages.Add(s);
 			}
 			try {
-				userManager = new TorlafenUserManager(ms);
+				userManager = new AlfaUserManager(ms);
 				userManager.ReadFromDatabase();
 			} catch(Exception e) {
 				String s = "user manager initialization error: ";
@@ -175,7 +175,7 @@ namespace TordaFen {
 				errorMessages.Add(s);
 			}
 			try {
-				mandateManager = new TorlafenMandateManager(ms);
+				mandateManager = new AlfaMandateManager(ms);
 				mandateManager.Init();
 			} catch(Exception e) {
 				String s = "mandate manager initialization error: ";
@@ -183,7 +183,7 @@ namespace TordaFen {
 				errorMessages.Add(s);
 			}
 			try {
-				diagramManager = new TorlafenDiagramManager(ms);
+				diagramManager = new AlfaDiagramManager(ms);
 				diagramManager.ReadFromDatabase();
 			} catch(Exception e) {
 				String s = "diagram manager initialization error: ";
@@ -191,7 +191,7 @@ namespace TordaFen {
 				errorMessages.Add(s);
 			}
 			try {
-				dbExtManager = new TorlafenDbExtManager(ms);
+				dbExtManager = new AlfaDbExtManager(ms);
 				dbExtManager.ReadFromDatabase();
 			} catch(Exception e) {
 				String s = "database extension manager initialization error: ";
@@ -202,21 +202,21 @@ namespace TordaFen {
 				
 				// License templates are read only for the Developer product; for other products
 				// anLicTemplateManager stays as the constructor made it.
-				if (ms.TorlafenProduct == TorlafenProducts.Developer) {
+				if (ms.AlfaProduct == AlfaProducts.Developer) {
 					var started = DateTime.Now;
-					this.anLicTemplateManager = new TorlafenLicenseTemplateManager(ms);
-					this.anLicTemplateManager.ReadFromDatabase(TorlafenReference.Empty);
+					this.anLicTemplateManager = new AlfaLicenseTemplateManager(ms);
+					this.anLicTemplateManager.ReadFromDatabase(AlfaReference.Empty);
 					LogHelper.WriteInfo(LogSubjects.ReadMetamodel, $"Reading license template items compelted in {DateTime.Now.Subtract(started).TotalSeconds}");
 
 				}
 			} catch (Exception e) {
-				String s = "TorlafenLicenseTemplateManager initialization error: ";
+				String s = "AlfaLicenseTemplateManager initialization error: ";
 				s += e.Message;
 				errorMessages.Add(s);
 				LogHelper.WriteError(LogSubjects.ReadMetamodel, s);
 			}
 			try {
-				multiConfigManager = new TorlafenMultiConfigManager(ms);
+				multiConfigManager = new AlfaMultiConfigManager(ms);
 				multiConfigManager.ReadFromDatabase();
 			} catch(Exception e) {
 				String s = "Multiple Configuration Manager initialization error: ";
@@ -224,7 +224,7 @@ namespace TordaFen {
 				errorMessages.Add(s);
 			}
 			try {
-				themeManager = new TordaFen.UIThemes.UIThemeManager();
+				themeManager = new AlfaCore.UIThemes.UIThemeManager();
 				themeManager.Initialize(ms);
 			} catch(Exception e) {
 				String s = "ThemeManager initialization error: ";
@@ -233,9 +233,9 @@ namespace TordaFen {
 			}
 			try {
 				// The default multi-config data is loaded only for these three products.
-				if (ms.TorlafenProduct == TorlafenProducts.ExpandWindows ||
-				ms.TorlafenProduct == TorlafenProducts.Developer ||
-				ms.TorlafenProduct == TorlafenProducts.Admin) 
+				if (ms.AlfaProduct == AlfaProducts.ExpandWindows ||
+				ms.AlfaProduct == AlfaProducts.Developer ||
+				ms.AlfaProduct == AlfaProducts.Admin) 
 				{
 					this.defMultipleConfigManager = new DefMultipleConfigManager(ms);
 					this.defMultipleConfigManager.ReadFromDatabase();
@@ -302,7 +302,7 @@ namespace TordaFen {
 				errorMessages.Add(s);
 			}
 			try {
-				userManager = new TorlafenUserManager(ms);
+				userManager = new AlfaUserManager(ms);
 				userManager.ReadFromDatabase();
 			} catch (Exception e) {
 				String s = "user manager initialization error: ";
@@ -310,7 +310,7 @@ namespace TordaFen {
 				errorMessages.Add(s);
 			}
 			try {
-				mandateManager = new TorlafenMandateManager(ms);
+				mandateManager = new AlfaMandateManager(ms);
 				mandateManager.Init();
 			} catch (Exception e) {
 				String s = "mandate manager initialization error: ";
@@ -332,21 +332,21 @@ namespace TordaFen {
 				errorMessages.Add(s);
 			}
 			try {
-				if (ms.TorlafenProduct == TorlafenProducts.Developer) {
+				if (ms.AlfaProduct == AlfaProducts.Developer) {
 					var started = DateTime.Now;
-					this.anLicTemplateManager = new TorlafenLicenseTemplateManager(ms);
-					this.anLicTemplateManager.ReadFromDatabase(TorlafenReference.Empty);
+					this.anLicTemplateManager = new AlfaLicenseTemplateManager(ms);
+					this.anLicTemplateManager.ReadFromDatabase(AlfaReference.Empty);
 					LogHelper.WriteInfo(LogSubjects.ReadMetamodel, $"Reading license template items compelted in {DateTime.Now.Subtract(started).TotalSeconds}");
 
 				}
 			} catch (Exception e) {
-				String s = "TorlafenLicenseTemplateManager initialization error: ";
+				String s = "AlfaLicenseTemplateManager initialization error: ";
 				s += e.Message;
 				errorMessages.Add(s);
 				LogHelper.WriteError(LogSubjects.ReadMetamodel, s);
 			}
 			try {
-				multiConfigManager = new TorlafenMultiConfigManager(ms);
+				multiConfigManager = new AlfaMultiConfigManager(ms);
 				multiConfigManager.ReadFromDatabase();
 			} catch (Exception e) {
 				String s = "Multiple Configuration Manager initialization error: ";
@@ -358,8 +358,8 @@ namespace TordaFen {
 		/// Returns a copy, so callers cannot change the stored list and ClearErrors does not empty
 		/// an array already returned.
 		/// </summary>
-		public TorlafenStrArray GetErrors() {
-			TorlafenStrArray a = new TorlafenStrArray();
+		public AlfaStrArray GetErrors() {
+			AlfaStrArray a = new AlfaStrArray();
 			a.Adjoin(this.errorMessages);
 			return a;
 		}
@@ -376,7 +376,7 @@ namespace TordaFen {
 			// the method still returns true.
 			ms.RescanClasses();
 			try {
-				enumManager = new TorlafenEnumManager(ms);
+				enumManager = new AlfaEnumManager(ms);
 				enumManager.ReadFromDatabase();
 			} catch (Exception ex) {
 				LogHelper.WriteDebug(LogSubjects.None, ex.Message, ex);
@@ -386,7 +386,7 @@ namespace TordaFen {
 
 		public void InitClassCodeExecutor() {
 			for(int i = 0; i < this.Classes.Count; i++) {
-				TorlafenClass aClass = this.Classes[i];
+				AlfaClass aClass = this.Classes[i];
 				try {
 					aClass.InitCodeExecutor(ms.AssemblyManager);
 				} catch(Exception ex) {
@@ -398,7 +398,7 @@ namespace TordaFen {
 		public void CreateClassesHash() {
 			// The old hash is cleared before a new one replaces it.
 			this.DeleteClassesHash();
-			this.classHash = new ClassModelDefs.TorlafenClassHash();
+			this.classHash = new ClassModelDefs.AlfaClassHash();
 		}
 
 		public void RebuildClassesHash() {
@@ -412,11 +412,11 @@ namespace TordaFen {
 			this.classHash.Clear();
 		}
 
-		public void AddClassInHash(TorlafenClass aClass) {
+		public void AddClassInHash(AlfaClass aClass) {
 			this.classHash.Add(aClass);
 		}
 
-		internal void RemoveClassFromHash(TorlafenClass aClass) {
+		internal void RemoveClassFromHash(AlfaClass aClass) {
 			this.classHash.Remove(aClass);
 		}
 		internal void RescanClasses() {
@@ -425,13 +425,13 @@ namespace TordaFen {
 			classes.SortByName();
 			this.RebuildClassesHash();
 			for(int a = 0; a < classes.Count; a++) {
-				TorlafenClass aClass = classes[a];
+				AlfaClass aClass = classes[a];
 				if(aClass.ParentNames != "") {
 					// Parent names are split on commas and spaces, so "A, B" gives two names;
 					// parent names that match no class are skipped.
-					TorlafenStrArray pNames = new TorlafenStrArray(aClass.ParentNames, new Char[] { ',', ' ' });
+					AlfaStrArray pNames = new AlfaStrArray(aClass.ParentNames, new Char[] { ',', ' ' });
 					for(int i = 0; i < pNames.Count; i++) {
-						TorlafenClass parent = classHash.FindByName(pNames[i]);
+						AlfaClass parent = classHash.FindByName(pNames[i]);
 						if(parent != null) {
 							aClass.AddParent(parent);
 						}
@@ -442,13 +442,13 @@ namespace TordaFen {
 			// names all fail to resolve has no parents and is listed as a root.
 			rootClasses.Clear();
 			for(int a = 0; a < classes.Count; a++) {
-				TorlafenClass aClass = classes[a];
+				AlfaClass aClass = classes[a];
 				aClass.RescanProperties(true);
 				if(!aClass.HasParents()) {
 					rootClasses.Add(aClass);
 				}
 				try {
-					aClass.InitCodeExecutor(TorlafenRunTimeEnv.AssemblyManager);
+					aClass.InitCodeExecutor(AlfaRunTimeEnv.AssemblyManager);
 				} catch(Exception) {
 				}
 			}
@@ -465,7 +465,7 @@ namespace TordaFen {
 			// repeated rescans do not stack copies. Walking backwards keeps indexes valid while
 			// removing.
 			for(int c = 0; c < this.classes.Count; c++) {
-				TorlafenClass aClass = this.classes[c];
+				AlfaClass aClass = this.classes[c];
 				for(int i = aClass.IntegrityInfo.Count - 1; i >= 0; i--) {
 					IntegrityInfo info = aClass.IntegrityInfo[i];
 					if((!String.IsNullOrEmpty(info.MasterClassName)) && (info.MasterClassName.Equals(aClass.Name))) {
@@ -477,11 +477,11 @@ namespace TordaFen {
 			// Pass two copies each entry that names another class as master into that master's
 			// list. An entry whose master name is not found is skipped.
 			for (int c = 0; c < this.classes.Count; c++) {
-				TorlafenClass aClass = this.classes[c];
+				AlfaClass aClass = this.classes[c];
 				for (int i = 0; i < aClass.IntegrityInfo.Count; i++) {
 					IntegrityInfo info = aClass.IntegrityInfo[i];
 					if ((!String.IsNullOrEmpty(info.MasterClassName)) && (!aClass.Name.Equals(info.MasterClassName))) {
-						TorlafenClass masterClass = this.classHash.FindByName(info.MasterClassName);
+						AlfaClass masterClass = this.classHash.FindByName(info.MasterClassName);
 						if (masterClass != null) {
 							IntegrityInfo ii = new IntegrityInfo(info.ClassName, info.PropNames);
 							ii.MasterClassName = info.MasterClassName;
@@ -492,28 +492,28 @@ namespace TordaFen {
 			}
 
 			for(int i = 0; i < classes.Count; i++) {
-				TorlafenClass aClass = classes[i];
+				AlfaClass aClass = classes[i];
 				if(aClass.HasTable) {
 					for(int k = 0; k < aClass.GlobalProperties.Count; k++) {
-						TorlafenProperty prop = aClass.GlobalProperties[k];
+						AlfaProperty prop = aClass.GlobalProperties[k];
 						// Only persistent, non-static reference properties that are marked
 						// integrity and name a back reference produce integrity info.
 						if((!prop.IsStatic) && prop.IsPersistent && prop.IsReference() && prop.IsIntegrity &&
 							(prop.TypeInfo.Count != 0) && (prop.BackReference != "")) {
 							for(int j = 0; j < prop.TypeInfo.Count; j++) {
-								TorlafenClass typeClass = classHash.FindByName((String)prop.TypeInfo[j]);
+								AlfaClass typeClass = classHash.FindByName((String)prop.TypeInfo[j]);
 								if(typeClass != null) {
-									TorlafenClassArray childArray = new TorlafenClassArray();
+									AlfaClassArray childArray = new AlfaClassArray();
 									// Every child of each target type is checked, so a reference
 									// to a base class links to back references declared in any
 									// subclass that has a table.
 									typeClass.GetAllChildren(childArray);
 									for(int t = 0; t < childArray.Count; t++) {
-										TorlafenClass child = childArray[t];
+										AlfaClass child = childArray[t];
 										if(child.HasTable) {
-											TorlafenProperty backRef = child.GetProperty(prop.BackReference);
+											AlfaProperty backRef = child.GetProperty(prop.BackReference);
 											if(backRef != null && !backRef.IsStatic) {
-												if(backRef.IsPersistent && backRef.Type == TorlafenValueType.TorlafenReference) {
+												if(backRef.IsPersistent && backRef.Type == AlfaValueType.AlfaReference) {
 													IntegrityInfo info = new IntegrityInfo(child.Name, backRef.Name);
 													aClass.IntegrityInfo.Adjoin(info);
 													// Once a matching back reference is found the
@@ -536,33 +536,33 @@ namespace TordaFen {
 			// Keyed by the name of the referenced (child) class; each value lists the properties
 			// in other classes that point at it.
 			Hashtable childHash = new Hashtable();
-			TorlafenClassArray childArray = new TorlafenClassArray(100);
+			AlfaClassArray childArray = new AlfaClassArray(100);
 			for(int c = 0; c < classes.Count; c++) {
-				TorlafenClass aClass = classes[c];
+				AlfaClass aClass = classes[c];
 				if(aClass.HasTable) {
 					for(int a = 0; a < aClass.GlobalProperties.Count; a++) {
-						TorlafenProperty prop = aClass.GlobalProperties[a];
+						AlfaProperty prop = aClass.GlobalProperties[a];
 						if((!prop.IsStatic) && prop.IsPersistent && (prop.TypeInfo.Count != 0)) {
 							// A single reference counts only when it is not a shadow, and a
 							// reference array only when it has no ref support.
 							// RebuildFullRelationHash uses neither filter.
 							if(
-								((prop.Type == TorlafenValueType.TorlafenReference) && !prop.IsShadow)
+								((prop.Type == AlfaValueType.AlfaReference) && !prop.IsShadow)
 								||
-								((prop.Type == TorlafenValueType.TorlafenReferenceArray) && !prop.HasRefSupport)) {
+								((prop.Type == AlfaValueType.AlfaReferenceArray) && !prop.HasRefSupport)) {
 
 								for(int j = 0; j < prop.TypeInfo.Count; j++) {
-									TorlafenClass typeClass = classHash.FindByName((String)prop.TypeInfo[j]);
+									AlfaClass typeClass = classHash.FindByName((String)prop.TypeInfo[j]);
 									if(typeClass != null) {
 										// The scratch array is reused for every target type, so it
 										// is cleared before each GetAllChildren call fills it.
 										childArray.Clear();
 										typeClass.GetAllChildren(childArray);
 										for(int k = 0; k < childArray.Count; k++) {
-											TorlafenClass child = childArray[k];
+											AlfaClass child = childArray[k];
 											if(child.HasTable) {
 												ClassRelationInfo relInfo = new ClassRelationInfo(aClass.Name, aClass.DBTableName, prop.Name, aClass.DBFieldName(prop));
-												relInfo.IsRefArray = (prop.Type == TorlafenValueType.TorlafenReferenceArray);
+												relInfo.IsRefArray = (prop.Type == AlfaValueType.AlfaReferenceArray);
 												ClassRelationInfoArray rels = (ClassRelationInfoArray)childHash[child.Name];
 												if(rels == null) {
 													rels = new ClassRelationInfoArray();
@@ -581,7 +581,7 @@ namespace TordaFen {
 				}
 			}
 			for(int c = 0; c < classes.Count; c++) {
-				TorlafenClass aClass = classes[c];
+				AlfaClass aClass = classes[c];
 				// Relations are cleared for every class, tables or not, so a class that lost its
 				// table keeps no stale entries.
 				aClass.RelationsInfo.Clear();
@@ -606,28 +606,28 @@ namespace TordaFen {
 			// reference array, including shadows and those with ref support, and does not filter
 			// against integrity info.
 			fullRelationHash.Clear();
-			TorlafenClassArray childArray = new TorlafenClassArray(100);
+			AlfaClassArray childArray = new AlfaClassArray(100);
 			for(int c = 0; c < classes.Count; c++) {
-				TorlafenClass aClass = classes[c];
+				AlfaClass aClass = classes[c];
 				if(aClass.HasTable) {
 					for(int a = 0; a < aClass.GlobalProperties.Count; a++) {
-						TorlafenProperty prop = aClass.GlobalProperties[a];
+						AlfaProperty prop = aClass.GlobalProperties[a];
 						if((!prop.IsStatic) && prop.IsPersistent && (prop.TypeInfo.Count != 0)) {
 							if(
-								((prop.Type == TorlafenValueType.TorlafenReference))
+								((prop.Type == AlfaValueType.AlfaReference))
 								||
-								((prop.Type == TorlafenValueType.TorlafenReferenceArray))
+								((prop.Type == AlfaValueType.AlfaReferenceArray))
 							) {
 								for(int j = 0; j < prop.TypeInfo.Count; j++) {
-									TorlafenClass typeClass = classHash.FindByName((String)prop.TypeInfo[j]);
+									AlfaClass typeClass = classHash.FindByName((String)prop.TypeInfo[j]);
 									if(typeClass != null) {
 										childArray.Clear();
 										typeClass.GetAllChildren(childArray);
 										for(int k = 0; k < childArray.Count; k++) {
-											TorlafenClass child = childArray[k];
+											AlfaClass child = childArray[k];
 											if(child.HasTable) {
 												ClassRelationInfo relInfo = new ClassRelationInfo(aClass.Name, aClass.DBTableName, prop.Name, aClass.DBFieldName(prop));
-												relInfo.IsRefArray = (prop.Type == TorlafenValueType.TorlafenReferenceArray);
+												relInfo.IsRefArray = (prop.Type == AlfaValueType.AlfaReferenceArray);
 												ClassRelationInfoArray rels = (ClassRelationInfoArray)fullRelationHash[child.Name];
 												if(rels == null) {
 													rels = new ClassRelationInfoArray();
@@ -647,16 +647,16 @@ namespace TordaFen {
 			}
 		}
 
-		public TorlafenObjectArray GetChangedObjectsByFilter(IxviDexInfoFilter aFilter) {
-			TorlafenObjectArray result = new TorlafenObjectArray();
+		public AlfaObjectArray GetChangedObjectsByFilter(IxviDexInfoFilter aFilter) {
+			AlfaObjectArray result = new AlfaObjectArray();
 			for(int i = 0; i < this.Classes.Count; i++) {
-				TorlafenClass aClass = this.Classes[i];
+				AlfaClass aClass = this.Classes[i];
 				if(aFilter.Check(aClass.TechInfo, aClass.Name)) {
 					result.Add(aClass);
 				}
 			}
 			for(int i = 0; i < this.enumManager.Enums.Count; i++) {
-				TorlafenEnum aEnum = this.enumManager.Enums[i];
+				AlfaEnum aEnum = this.enumManager.Enums[i];
 				if(aFilter.Check(aEnum.TechInfo, aEnum.Name)) {
 					result.Add(aEnum);
 				}
@@ -668,9 +668,9 @@ namespace TordaFen {
 			viewManager.RenameClass(anOldName, aNewName);
 		}
 		#endregion
-		internal ClassModelDefs.TorlafenClassHash ClassHash { get { return this.classHash; } }
+		internal ClassModelDefs.AlfaClassHash ClassHash { get { return this.classHash; } }
 
-		public TorlafenMultiCultureManager MultiCultureManager { get { return this.cultureManager; } }
+		public AlfaMultiCultureManager MultiCultureManager { get { return this.cultureManager; } }
 
 		public void ReplaceThemeManager(UIThemes.UIThemeManager newThemeManager) {
 			this.themeManager = newThemeManager;
@@ -678,21 +678,21 @@ namespace TordaFen {
 		public DefMultipleConfigManager MultipleConfigManager { get { return this.defMultipleConfigManager; } }
 	}
 
-	public class TorlafenRemoteModelSource : TorlafenModelSource {
+	public class AlfaRemoteModelSource : AlfaModelSource {
         #region TorlafenRemoteModelSource class implementation
-        protected TorlafenServerBridge serverBridge;
-        public void CheckRemoteConnection(TorlafenLoginInfo anInfo, bool bReadMetaModel) {
+        protected AlfaServerBridge serverBridge;
+        public void CheckRemoteConnection(AlfaLoginInfo anInfo, bool bReadMetaModel) {
             // Sets up mutexes and a server bridge only long enough to read the server options into
             // the alias, then disconnects and clears again. The model source is left without a
             // connection.
             anInfo.ModelSource = this;
             loginInfo = anInfo;
             alias = anInfo.Alias;
-            TorlafenRunTimeEnv.Alias = alias;
+            AlfaRunTimeEnv.Alias = alias;
             Clear();
             instanceMutex = new System.Threading.Mutex(false);
             lockMutex = new System.Threading.Mutex(false);
-            serverBridge = new TorlafenServerBridge(this);
+            serverBridge = new AlfaServerBridge(this);
             serverBridge.Connect(anInfo.Alias, bReadMetaModel);
             alias.ServerOptions = GetServerOptions();
             serverBridge.Disconnect();
@@ -709,7 +709,7 @@ namespace TordaFen {
         }
 
 
-        public override TorlafenServerOptions GetServerOptions() {
+        public override AlfaServerOptions GetServerOptions() {
             // Needs a live serverBridge; after Clear it is null, so this works only while
             // connected.
             return serverBridge.GetServerOptions();

@@ -1,9 +1,9 @@
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Тип сервера
     /// </summary>
-    public enum TorlafenMsAliasTypes
+    public enum AlfaMsAliasTypes
     {
         /// <summary>
         /// Сервер приложений

@@ -11,14 +11,14 @@ using System.Globalization;
 using System.Text;
 using System.Xml.Linq;
 
-namespace TordaFen
+namespace AlfaCore
 {
   /// <summary>
   /// Holds the cultures of one model source: the model cultures (keyed by LCID) and the API
   /// cultures (keyed by name). Reads and writes them as one "TorlafenMultiCultureSettings" XML
   /// element.
   /// </summary>
-  public class TorlafenMultiCultureManager
+  public class AlfaMultiCultureManager
   {
         /// <summary>
         /// LCID of the configuration culture. It is always kept: CheckCreateNativeCulture recreates
@@ -31,7 +31,7 @@ namespace TordaFen
         /// </summary>
         public const int AllCultures = -1;
 
-        private TorlafenModelSource ms;
+        private AlfaModelSource ms;
 
         public static int Invariant
         {
@@ -41,10 +41,10 @@ namespace TordaFen
             }
         }
 
-        private TorlafenMMCultureArray cultures = new TorlafenMMCultureArray();
-        private TorlafenApiCultureArray apiCultures = new TorlafenApiCultureArray();
+        private AlfaMMCultureArray cultures = new AlfaMMCultureArray();
+        private AlfaApiCultureArray apiCultures = new AlfaApiCultureArray();
 
-        public TorlafenMultiCultureManager(TorlafenModelSource ms)
+        public AlfaMultiCultureManager(AlfaModelSource ms)
         {
             this.ms = ms;
         }
@@ -67,7 +67,7 @@ namespace TordaFen
             var defaultCulture = cultures.Find(DEFAULT_CONFIG_CULTURE);
             if (defaultCulture == null)
             {
-                defaultCulture = new TorlafenMMCulture(DEFAULT_CONFIG_CULTURE);
+                defaultCulture = new AlfaMMCulture(DEFAULT_CONFIG_CULTURE);
                 cultures.Add(defaultCulture);
                 if (bActivateSupport)
                 {
@@ -95,17 +95,17 @@ namespace TordaFen
             {
                 if ((bIsTrCulture && aCulture == DEFAULT_CONFIG_CULTURE) || (!bIsTrCulture && aCulture != DEFAULT_CONFIG_CULTURE))
                 {
-                    if (anObject is TorlafenReportBase)
+                    if (anObject is AlfaReportBase)
                     {
-                        return (((TorlafenReportBase)anObject).Accessibility != TorlafenAccessibility.Locked || ((TorlafenReportBase)anObject).Visibility == Visibility.Advanced);
+                        return (((AlfaReportBase)anObject).Accessibility != AlfaAccessibility.Locked || ((AlfaReportBase)anObject).Visibility == Visibility.Advanced);
                     }
-                    else if (anObject is TorlafenPublicationDef)
+                    else if (anObject is AlfaPublicationDef)
                     {
-                        return (((TorlafenPublicationDef)anObject).Accessibility != TorlafenAccessibility.Locked || ((TorlafenPublicationDef)anObject).Visibility == Visibility.Advanced);
+                        return (((AlfaPublicationDef)anObject).Accessibility != AlfaAccessibility.Locked || ((AlfaPublicationDef)anObject).Visibility == Visibility.Advanced);
                     }
-                    else if (anObject is TorlafenWorkflowTemplate)
+                    else if (anObject is AlfaWorkflowTemplate)
                     {
-                        return (((TorlafenWorkflowTemplate)anObject).Accessibility != TorlafenAccessibility.Locked || ((TorlafenWorkflowTemplate)anObject).Visibility == Visibility.Advanced);
+                        return (((AlfaWorkflowTemplate)anObject).Accessibility != AlfaAccessibility.Locked || ((AlfaWorkflowTemplate)anObject).Visibility == Visibility.Advanced);
                     }
                 }
             }
@@ -125,7 +125,7 @@ namespace TordaFen
         /// <summary>
         /// Clears first, so the result holds only the source's cultures and none of this manager's.
         /// </summary>
-        public void Set(TorlafenMultiCultureManager aSourceMan)
+        public void Set(AlfaMultiCultureManager aSourceMan)
         {
             Clear();
             cultures.Set(aSourceMan.cultures);
@@ -137,7 +137,7 @@ namespace TordaFen
         /// Returns a user-facing log, which is empty unless the primary culture changed. Exceptions
         /// are logged and not rethrown, so a merge can stop part way.
         /// </summary>
-        public String Merge(TorlafenMultiCultureManager aSourceMan)
+        public String Merge(AlfaMultiCultureManager aSourceMan)
         {
             StringBuilder sbLog = new StringBuilder();
             try
@@ -152,8 +152,8 @@ namespace TordaFen
 
                 for (int i = 0; i < aSourceMan.MMCultures.Count; i++)
                 {
-                    TorlafenMMCulture src = aSourceMan.MMCultures[i];
-                    TorlafenMMCulture dest = GetCulture(src.BaseCulture);
+                    AlfaMMCulture src = aSourceMan.MMCultures[i];
+                    AlfaMMCulture dest = GetCulture(src.BaseCulture);
                     if (src.IsDefault)
                     {
                         if (iTrCulture != src.BaseCulture)
@@ -175,7 +175,7 @@ namespace TordaFen
                     {
                         cultures.Remove(dest);
                     }
-                    dest = new TorlafenMMCulture(src);
+                    dest = new AlfaMMCulture(src);
                     cultures.Add(dest);
                 }
                 // Runs after the copies so that the config culture survives even if the source
@@ -188,7 +188,7 @@ namespace TordaFen
                     // Both the old default and the incoming one may carry IsDefault. Clearing the
                     // old one leaves the source default as the only one. If the old default is the
                     // config and UI culture, it stays a data culture.
-                    TorlafenMMCulture dest = cultures.Find(iTrCulture);
+                    AlfaMMCulture dest = cultures.Find(iTrCulture);
                     if (dest != null)
                     {
                         dest.IsDefault = false;
@@ -202,13 +202,13 @@ namespace TordaFen
 
                 for (int i = 0; i < aSourceMan.ApiCultures.Count; i++)
                 {
-                    TorlafenApiCulture src = aSourceMan.ApiCultures[i];
-                    TorlafenApiCulture dest = GetApiCulture(src.Name);
+                    AlfaApiCulture src = aSourceMan.ApiCultures[i];
+                    AlfaApiCulture dest = GetApiCulture(src.Name);
                     if (dest != null)
                     {
                         apiCultures.Remove(dest);
                     }
-                    dest = new TorlafenApiCulture(src);
+                    dest = new AlfaApiCulture(src);
                     apiCultures.Add(dest);
                 }
             }
@@ -222,27 +222,27 @@ namespace TordaFen
         /// <summary>
         /// Use scenario: aSourceMan is from remote server, and user wants to change translation of Api culture
         /// </summary>
-        public void MergeAPICultures(TorlafenMultiCultureManager aSourceMan)
+        public void MergeAPICultures(AlfaMultiCultureManager aSourceMan)
         {
             for (int i = 0; i < aSourceMan.ApiCultures.Count; i++)
             {
-                TorlafenApiCulture src = aSourceMan.ApiCultures[i];
-                TorlafenApiCulture dest = GetApiCulture(src.Name);
+                AlfaApiCulture src = aSourceMan.ApiCultures[i];
+                AlfaApiCulture dest = GetApiCulture(src.Name);
                 if (dest != null)
                 {
                     apiCultures.Remove(dest);
                 }
-                dest = new TorlafenApiCulture(src);
+                dest = new AlfaApiCulture(src);
                 apiCultures.Add(dest);
             }
         }
 
         [JsonIgnoreAttribute]
-        public TorlafenIntArray DataCultures
+        public AlfaIntArray DataCultures
         {
             get 
             {
-                TorlafenIntArray ret = new TorlafenIntArray();
+                AlfaIntArray ret = new AlfaIntArray();
                 for (int i = 0; i < cultures.Count; i++)
                 {
                     if (cultures[i].IsInstTrans)
@@ -257,7 +257,7 @@ namespace TordaFen
         /// <summary>
         /// Returns the live collection. Changes made through it change this manager.
         /// </summary>
-        public TorlafenMMCultureArray MMCultures
+        public AlfaMMCultureArray MMCultures
         {
             get
             {
@@ -265,7 +265,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenApiCultureArray ApiCultures
+        public AlfaApiCultureArray ApiCultures
         {
             get
             {
@@ -273,18 +273,18 @@ namespace TordaFen
             }
         }
 
-        public TorlafenApiCulture GetApiCulture(string aName)
+        public AlfaApiCulture GetApiCulture(string aName)
         {
             return apiCultures.Find(aName);
         }
 
 
         [JsonIgnoreAttribute]
-        public TorlafenIntArray CultureLCIDs
+        public AlfaIntArray CultureLCIDs
         {
             get
             {
-                TorlafenIntArray ret = new TorlafenIntArray();
+                AlfaIntArray ret = new AlfaIntArray();
                 for (int i = 0; i < cultures.Count; i++)
                 {
                     ret.Add(cultures[i].BaseCulture);
@@ -295,11 +295,11 @@ namespace TordaFen
         }
 
         [JsonIgnoreAttribute]
-        public TorlafenStrArray ApiCultureNames
+        public AlfaStrArray ApiCultureNames
         {
             get
             {
-                TorlafenStrArray ret = new TorlafenStrArray();
+                AlfaStrArray ret = new AlfaStrArray();
                 for (int i = 0; i < apiCultures.Count; i++)
                 {
                     ret.Add(apiCultures[i].Name);
@@ -310,12 +310,12 @@ namespace TordaFen
         }
 
         [JsonIgnoreAttribute]
-        public TorlafenStrArray ApiTimeFormats
+        public AlfaStrArray ApiTimeFormats
         {
             get
             {
-                TorlafenStrArray ret = new TorlafenStrArray();
-                TorlafenApiCulture cul = new TorlafenApiCulture();
+                AlfaStrArray ret = new AlfaStrArray();
+                AlfaApiCulture cul = new AlfaApiCulture();
                 for (int i = 0; i < apiCultures.Count; i++)
                 {
                     ret.Add(apiCultures[i].Name);
@@ -326,11 +326,11 @@ namespace TordaFen
         }
 
         [JsonIgnoreAttribute]
-        public TorlafenStrArray ApiDateFormats
+        public AlfaStrArray ApiDateFormats
         {
             get
             {
-                TorlafenStrArray ret = new TorlafenStrArray();
+                AlfaStrArray ret = new AlfaStrArray();
                 for (int i = 0; i < apiCultures.Count; i++)
                 {
                     ret.Add(apiCultures[i].Name);
@@ -345,9 +345,9 @@ namespace TordaFen
         /// returns their native names. The loop counts down so that removing an item does not skip
         /// the next one.
         /// </summary>
-        public TorlafenStrArray DeleteMMCultures()
+        public AlfaStrArray DeleteMMCultures()
         {
-            TorlafenStrArray ret = new TorlafenStrArray();
+            AlfaStrArray ret = new AlfaStrArray();
             try
             {
                 for (int i = MMCultures.Count - 1; i >= 0; i--)
@@ -387,12 +387,12 @@ namespace TordaFen
         //write
         public string WriteXml()
         {
-            TorlafenXmlWriter aWriter = null;
+            AlfaXmlWriter aWriter = null;
             StreamReader aReader = null;
             try
             {
                 MemoryStream aMS = new MemoryStream();
-                aWriter = new TorlafenXmlWriter(aMS, Encoding.UTF8);
+                aWriter = new AlfaXmlWriter(aMS, Encoding.UTF8);
                 WriteXml(aWriter);
                 aWriter.Flush();
                 // Rewinds the stream so the reader starts at the beginning of what the writer
@@ -418,9 +418,9 @@ namespace TordaFen
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
-            writer.WriteStartElement("TorlafenMultiCultureSettings");
+            writer.WriteStartElement("AlfaMultiCultureSettings");
 
             for (int i = 0; i < cultures.Count; i++)
             {
@@ -439,10 +439,10 @@ namespace TordaFen
         /// </summary>
         public void WriteXml(string aFileName)
         {
-            TorlafenXmlWriter writer = null;
+            AlfaXmlWriter writer = null;
             try
             {
-                writer = new TorlafenXmlWriter(aFileName, Encoding.UTF8);
+                writer = new AlfaXmlWriter(aFileName, Encoding.UTF8);
                 writer.WriteStartDocument();
                 writer.WriteBriritorComment();
 
@@ -467,9 +467,9 @@ namespace TordaFen
         /// Uses the same root element name as WriteXml but writes only the API cultures. ReadXml
         /// loads such a file with no model cultures.
         /// </summary>
-        public void WriteXmlAPICultures(TorlafenXmlWriter writer)
+        public void WriteXmlAPICultures(AlfaXmlWriter writer)
         {
-            writer.WriteStartElement("TorlafenMultiCultureSettings");
+            writer.WriteStartElement("AlfaMultiCultureSettings");
 
 
             for (int i = 0; i < apiCultures.Count; i++)
@@ -482,10 +482,10 @@ namespace TordaFen
 
         public void WriteXmlAPICultures(string aFileName)
         {
-            TorlafenXmlWriter writer = null;
+            AlfaXmlWriter writer = null;
             try
             {
-                writer = new TorlafenXmlWriter(aFileName, Encoding.UTF8);
+                writer = new AlfaXmlWriter(aFileName, Encoding.UTF8);
                 writer.WriteStartDocument();
                 writer.WriteBriritorComment();
 
@@ -527,7 +527,7 @@ namespace TordaFen
                 while (aReader.Read())
                 {
                     if (aReader.NodeType == XmlNodeType.Element
-                        && aReader.Name == "TorlafenMultiCultureSettings")
+                        && aReader.Name == "AlfaMultiCultureSettings")
 
                     {
                         ReadXml(aReader);
@@ -557,7 +557,7 @@ namespace TordaFen
         /// </summary>
         public void ReadXml(XmlReader reader)
         {
-            TorlafenIntArray saSupportedCultures = null;
+            AlfaIntArray saSupportedCultures = null;
             CultureInfo culDefaultCultureAlias = null;
 
             Clear();
@@ -574,7 +574,7 @@ namespace TordaFen
                 {
                     // The count only sets the capacity. SupportedCulture elements fill in LCIDs by
                     // their Index.
-                    saSupportedCultures = new TorlafenIntArray(XmlConvert.ToInt32(reader.Value));
+                    saSupportedCultures = new AlfaIntArray(XmlConvert.ToInt32(reader.Value));
                 }
             }
 
@@ -590,7 +590,7 @@ namespace TordaFen
             while (reader.Read())
             {
                 if (reader.NodeType == XmlNodeType.EndElement
-                    && reader.Name == "TorlafenMultiCultureSettings")
+                    && reader.Name == "AlfaMultiCultureSettings")
                 {
                     break;
                 }
@@ -626,8 +626,8 @@ namespace TordaFen
                             }
                             break;
 
-                        case "TorlafenMMCulture":
-                            TorlafenMMCulture aMMCulture = new TorlafenMMCulture();
+                        case "AlfaMMCulture":
+                            AlfaMMCulture aMMCulture = new AlfaMMCulture();
                             aMMCulture.ReadXml(reader);
                             try
                             {
@@ -646,8 +646,8 @@ namespace TordaFen
                             }
                             break;
 
-                        case "TorlafenApiCulture":
-                            TorlafenApiCulture aApiCulture = new TorlafenApiCulture();
+                        case "AlfaApiCulture":
+                            AlfaApiCulture aApiCulture = new AlfaApiCulture();
                             aApiCulture.ReadXml(reader);
                             apiCultures.Add(aApiCulture);
                             break;
@@ -666,7 +666,7 @@ namespace TordaFen
             {
                 for (int i = 0; i < saSupportedCultures.Count; i++)
                 {
-                    TorlafenMMCulture aMMCulture = GetCulture(saSupportedCultures[i]);
+                    AlfaMMCulture aMMCulture = GetCulture(saSupportedCultures[i]);
                     if (aMMCulture != null)
                     {
                         aMMCulture.IsInstTrans = true;
@@ -676,7 +676,7 @@ namespace TordaFen
                     }
                     else
                     {
-                        aMMCulture = new TorlafenMMCulture(saSupportedCultures[i]);
+                        aMMCulture = new AlfaMMCulture(saSupportedCultures[i]);
                         aMMCulture.IsInstTrans = true;
                         cultures.Add(aMMCulture);
                     }
@@ -689,10 +689,10 @@ namespace TordaFen
                 // DefaultCulture may return the invariant culture when none is flagged. A
                 // differing alias is added as a new default, and the existing default keeps its
                 // flag.
-                TorlafenMMCulture aDefCulture = DefaultCulture;
+                AlfaMMCulture aDefCulture = DefaultCulture;
                 if (aDefCulture.BaseCulture != culDefaultCultureAlias.LCID)
                 {
-                    aDefCulture = new TorlafenMMCulture(culDefaultCultureAlias.LCID);
+                    aDefCulture = new AlfaMMCulture(culDefaultCultureAlias.LCID);
                     aDefCulture.IsDefault = true;
                     cultures.Add(aDefCulture);
                 }
@@ -704,19 +704,19 @@ namespace TordaFen
             return CultureInfo.GetCultures(CultureTypes.SpecificCultures);     
         }
 
-        public static TorlafenStrArray GetAllCulturesForSelect()
+        public static AlfaStrArray GetAllCulturesForSelect()
         {
-            return GetAllCulturesForSelect(new TorlafenIntArray());
+            return GetAllCulturesForSelect(new AlfaIntArray());
         }
 
         /// <summary>
         /// Display names of all specific cultures, minus the excluded LCIDs, sorted by display
         /// name.
         /// </summary>
-        public static TorlafenStrArray GetAllCulturesForSelect(TorlafenIntArray exclCultures)
+        public static AlfaStrArray GetAllCulturesForSelect(AlfaIntArray exclCultures)
         {
             CultureInfo[] aCultures = GetAllCultures();
-            TorlafenStrArray ret = new TorlafenStrArray();
+            AlfaStrArray ret = new AlfaStrArray();
             for (int i = 0; i < aCultures.Length; i++)
             {
                 CultureInfo ci = aCultures[i];
@@ -740,7 +740,7 @@ namespace TordaFen
         {
             get
             {
-                TorlafenMMCulture defaultCulture = DefaultCulture;
+                AlfaMMCulture defaultCulture = DefaultCulture;
                 // The invariant culture is reported as the config culture, e.g. 127 becomes 1033.
                 if (defaultCulture.BaseCulture == CultureInfo.InvariantCulture.LCID)
                     return DEFAULT_CONFIG_CULTURE;
@@ -754,7 +754,7 @@ namespace TordaFen
         /// new invariant culture that is not added.
         /// </summary>
         [JsonIgnoreAttribute]
-        public TorlafenMMCulture DefaultCulture
+        public AlfaMMCulture DefaultCulture
         {
             get
             {
@@ -766,22 +766,22 @@ namespace TordaFen
                     }
                 }
 
-                TorlafenMMCulture ret = cultures.Find(CultureInfo.InvariantCulture.LCID);
+                AlfaMMCulture ret = cultures.Find(CultureInfo.InvariantCulture.LCID);
                 if (ret == null)
                 {
-                    ret = new TorlafenMMCulture(CultureInfo.InvariantCulture.LCID);
+                    ret = new AlfaMMCulture(CultureInfo.InvariantCulture.LCID);
                 }
                 return ret;
             }
         }
 
-        public TorlafenMMCulture GetCulture(string aName)
+        public AlfaMMCulture GetCulture(string aName)
         {
             CultureInfo ci = new CultureInfo(aName);
             return cultures.Find(ci.LCID);
         }
 
-        public TorlafenMMCulture GetCulture(int culInfoID)
+        public AlfaMMCulture GetCulture(int culInfoID)
         {
             return cultures.Find(culInfoID);
         }
@@ -795,14 +795,14 @@ namespace TordaFen
             {
                 return true;
             }
-            if (!(obj is TorlafenMultiCultureManager))
+            if (!(obj is AlfaMultiCultureManager))
             {
                 return false;
             }
-            TorlafenMultiCultureManager aTorlafenMultiCultureManager = (TorlafenMultiCultureManager)obj;
+            AlfaMultiCultureManager aAlfaMultiCultureManager = (AlfaMultiCultureManager)obj;
 
             // TorlafenMMCultureArray
-            if (!cultures.Equals(aTorlafenMultiCultureManager.cultures))
+            if (!cultures.Equals(aAlfaMultiCultureManager.cultures))
             {
                 return false;
             }

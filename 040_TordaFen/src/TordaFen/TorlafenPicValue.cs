@@ -2,29 +2,29 @@ using System.IO;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Holds a picture with its name, size, type and bytes; a defined picture is always its own
     /// TorlafenImage instance, except one passed directly as an object.
     /// </summary>
-    public class TorlafenPicValue : TorlafenValue
+    public class AlfaPicValue : AlfaValue
     {
-        public TorlafenPicValue() : base(TorlafenValueType.TorlafenPicValue)
+        public AlfaPicValue() : base(AlfaValueType.AlfaPicValue)
         {
         }
 
-        public TorlafenPicValue(TorlafenImage anImage) : this()
+        public AlfaPicValue(AlfaImage anImage) : this()
         {
             // The image is copied, so the caller's image can change without affecting this value.
-            this.datum = new TorlafenImage(anImage);
+            this.datum = new AlfaImage(anImage);
         }
 
-        public TorlafenImage Datum
+        public AlfaImage Datum
         {
             get
             {
-                return (TorlafenImage)this.datum;
+                return (AlfaImage)this.datum;
             }
             set
             {
@@ -32,60 +32,60 @@ namespace TordaFen
             }
         }
 
-        public override TorlafenValue GetCopy()
+        public override AlfaValue GetCopy()
         {
             if (!this.Defined())
             {
-                return new TorlafenPicValue();
+                return new AlfaPicValue();
             }
-            return new TorlafenPicValue((TorlafenImage)this.datum);
+            return new AlfaPicValue((AlfaImage)this.datum);
         }
 
-        public override TorlafenValue Set(TorlafenValue aValue)
+        public override AlfaValue Set(AlfaValue aValue)
         {
-            TorlafenValue copy = this.GetCopy();
+            AlfaValue copy = this.GetCopy();
             this.Clear();
             // Only another picture value is accepted; anything else leaves the value cleared.
-            if (aValue == null || !aValue.Defined() || aValue.Type != TorlafenValueType.TorlafenPicValue)
+            if (aValue == null || !aValue.Defined() || aValue.Type != AlfaValueType.AlfaPicValue)
             {
                 this.CheckValueChanged(copy);
                 return this;
             }
-            this.datum = new TorlafenImage(((TorlafenPicValue)aValue).Datum);
+            this.datum = new AlfaImage(((AlfaPicValue)aValue).Datum);
             this.CheckValueChanged(copy);
             return this;
         }
 
-        public override TorlafenValue Set(object aValue)
+        public override AlfaValue Set(object aValue)
         {
-            TorlafenValue copy = this.GetCopy();
+            AlfaValue copy = this.GetCopy();
             this.Clear();
-            if (aValue is TorlafenImage)
+            if (aValue is AlfaImage)
             {
                 // This image is stored without a copy, so later changes to the caller's image show
                 // up here.
-                this.datum = (TorlafenImage)aValue;
+                this.datum = (AlfaImage)aValue;
             }
             else
             {
-                if (aValue is TorlafenPicValue)
+                if (aValue is AlfaPicValue)
                 {
-                    this.Set((TorlafenValue)aValue);
+                    this.Set((AlfaValue)aValue);
                 }
             }
             this.CheckValueChanged(copy);
             return this;
         }
 
-        public override void GetFromBuffer(TorlafenBuffer aBuffer)
+        public override void GetFromBuffer(AlfaBuffer aBuffer)
         {
             this.Clear();
             if (aBuffer.GetByte() == 0)
             {
                 return;
             }
-            this.datum = new TorlafenImage();
-            ((TorlafenImage)this.datum).GetFromBuffer(aBuffer);
+            this.datum = new AlfaImage();
+            ((AlfaImage)this.datum).GetFromBuffer(aBuffer);
         }
 
         public override void GetFromStream(BinaryReader aReader)
@@ -95,11 +95,11 @@ namespace TordaFen
             {
                 return;
             }
-            this.datum = new TorlafenImage();
-            ((TorlafenImage)this.datum).GetFromStream(aReader);
+            this.datum = new AlfaImage();
+            ((AlfaImage)this.datum).GetFromStream(aReader);
         }
 
-        public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public override void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             byte b = (byte)(this.Defined() ? 1 : 0);
             aBuffer.Put(b);
@@ -107,7 +107,7 @@ namespace TordaFen
             {
                 return;
             }
-            ((TorlafenImage)this.datum).PutIntoBuffer(aBuffer);
+            ((AlfaImage)this.datum).PutIntoBuffer(aBuffer);
         }
 
         public override void PutIntoStream(BinaryWriter aWriter)
@@ -118,34 +118,34 @@ namespace TordaFen
             {
                 return;
             }
-            ((TorlafenImage)this.datum).PutIntoStream(aWriter);
+            ((AlfaImage)this.datum).PutIntoStream(aWriter);
         }
 
-        public override void WriteXmlDatum(TorlafenXmlWriter xmlWriter)
+        public override void WriteXmlDatum(AlfaXmlWriter xmlWriter)
         {
             if (!this.Defined())
             {
                 return;
             }
-            TorlafenImage datum = this.Datum;
+            AlfaImage datum = this.Datum;
             xmlWriter.WriteAttributeString("PictureName", datum.Name);
             xmlWriter.WriteAttributeString("PictureWidth", XmlConvert.ToString(datum.Width));
             xmlWriter.WriteAttributeString("PictureHeight", XmlConvert.ToString(datum.Height));
             xmlWriter.WriteAttributeString("PictureType", datum.SubType.ToString());
             // The bytes are written as text through TorlafenValueConverter; ReadXmlDatum reverses
             // this with StrToByteArray.
-            xmlWriter.WriteAttributeString("Datum", TorlafenValueConverter.ByteArrayToStr(datum.Bytes));
+            xmlWriter.WriteAttributeString("Datum", AlfaValueConverter.ByteArrayToStr(datum.Bytes));
         }
 
         public override void ReadXmlDatum(XmlReader xmlReader)
         {
-            TorlafenImage torlafenImage = new TorlafenImage();
+            AlfaImage alfaImage = new AlfaImage();
             for (int i = 0; i < xmlReader.AttributeCount ; i++)
             {
                 xmlReader.MoveToAttribute(i);
                 if (xmlReader.Name == "PictureName")
                 {
-                    torlafenImage.Name = xmlReader.Value;
+                    alfaImage.Name = xmlReader.Value;
                 }
                 else
                 {
@@ -153,19 +153,19 @@ namespace TordaFen
                     {
                         // XmlConvert.ToInt32 throws on text that is not an integer, which stops
                         // the read before the datum is replaced.
-                        torlafenImage.Width = XmlConvert.ToInt32(xmlReader.Value);
+                        alfaImage.Width = XmlConvert.ToInt32(xmlReader.Value);
                     }
                     else
                     {
                         if (xmlReader.Name == "PictureHeight")
                         {
-                            torlafenImage.Height = XmlConvert.ToInt32(xmlReader.Value);
+                            alfaImage.Height = XmlConvert.ToInt32(xmlReader.Value);
                         }
                         else
                         {
                             if (xmlReader.Name == "PictureType")
                             {
-                                torlafenImage.SubType = TorlafenImage.ParsePicType(xmlReader.Value);
+                                alfaImage.SubType = AlfaImage.ParsePicType(xmlReader.Value);
                             }
                             else
                             {
@@ -173,7 +173,7 @@ namespace TordaFen
                                 // data.
                                 if (xmlReader.Name == "PictureData" || xmlReader.Name == "Datum" || xmlReader.Name == "Value")
                                 {
-                                    torlafenImage.Bytes = TorlafenValueConverter.StrToByteArray(xmlReader.Value);
+                                    alfaImage.Bytes = AlfaValueConverter.StrToByteArray(xmlReader.Value);
                                 }
                             }
                         }
@@ -181,7 +181,7 @@ namespace TordaFen
                 }
             }
             // The picture is assigned only after all attributes have been read.
-            this.Datum = torlafenImage;
+            this.Datum = alfaImage;
         }
 
         public override int GetMemorySize()
@@ -190,7 +190,7 @@ namespace TordaFen
             if (this.Defined())
             {
                 // Example: 1000 bytes with the name "logo" give 16 + 1000 + 4 * 2 + 12 = 1036.
-                num += ((TorlafenImage)this.datum).Bytes.Length + ((TorlafenImage)this.datum).Name.Length * 2 + 12;
+                num += ((AlfaImage)this.datum).Bytes.Length + ((AlfaImage)this.datum).Name.Length * 2 + 12;
             }
             return num;
         }

@@ -2,18 +2,18 @@ using System;
 using System.Xml;
 using System.IO;
 
-using TordaFen.Design;
+using AlfaCore.Design;
 using QuanoLix;
 using QuanoLix.Utilities;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Holds the platform UI and designer-module switches. Each field keeps its default until Init
 	/// finds a matching attribute in the stored "PlatformConfiguration" definition, so an absent
 	/// attribute leaves the default in force.
 	/// </summary>
-	public class TorlafenPlatformConfiguration
+	public class AlfaPlatformConfiguration
     {
         /// <summary>
         /// Off by default, unlike most switches here; only an explicit "true" attribute turns it
@@ -43,7 +43,7 @@ namespace TordaFen
         /// </summary>
         private bool bExpand_ImpExp = false;
 
-        public TorlafenPlatformConfiguration()
+        public AlfaPlatformConfiguration()
 		{
         }
 
@@ -266,12 +266,12 @@ namespace TordaFen
         /// level and swallowed, so a malformed definition can leave some switches read and others
         /// at their defaults.
         /// </summary>
-        public void Init(TorlafenModelSource aMS)
+        public void Init(AlfaModelSource aMS)
         {
             MemoryStream mstream = null;
             try
             {
-                TorlafenXmlObject xobj = aMS.ViewManager.GetXmlObjectDef("PlatformConfiguration");
+                AlfaXmlObject xobj = aMS.ViewManager.GetXmlObjectDef("PlatformConfiguration");
                 if (xobj == null)
                 {
                     return;
@@ -302,7 +302,7 @@ namespace TordaFen
                             {
                                 // Every element with this name is handed to ReadXml, so if it
                                 // appears twice, later attribute values overwrite earlier ones.
-                                if (reader.Name == "TorlafenPlatformConfiguration")
+                                if (reader.Name == "AlfaPlatformConfiguration")
                                 {
                                     ReadXml(reader);
                                 }

@@ -2,27 +2,27 @@ using System;
 using System.Collections;
 using System.Globalization;
 
-namespace TordaFen{
+namespace AlfaCore{
 	/// <summary>
 	/// Keeps an editable in-memory copy of profiles and mandates and writes it back to the
 	/// database. Removals are queued by reference and applied only when the matching Save method
 	/// runs.
 	/// </summary>
-	public class TorlafenProfileMandateManager
+	public class AlfaProfileMandateManager
 	{
 
-		TorlafenModelSource ms = null;           
-		TorlafenUserProfileArray profiles= new TorlafenUserProfileArray();
-		TorlafenRefArray removedProfiles = new TorlafenRefArray();
-		TorlafenMandateArray mandates = new TorlafenMandateArray();
-		TorlafenRefArray removedMandates = new TorlafenRefArray();
+		AlfaModelSource ms = null;           
+		AlfaUserProfileArray profiles= new AlfaUserProfileArray();
+		AlfaRefArray removedProfiles = new AlfaRefArray();
+		AlfaMandateArray mandates = new AlfaMandateArray();
+		AlfaRefArray removedMandates = new AlfaRefArray();
         
-		public TorlafenProfileMandateManager(TorlafenModelSource aModelSource)
+		public AlfaProfileMandateManager(AlfaModelSource aModelSource)
 		{
 			ms = aModelSource;
 		}
 		
-        public TorlafenUserProfileArray Profiles
+        public AlfaUserProfileArray Profiles
 		{
 			get
 			{
@@ -30,7 +30,7 @@ namespace TordaFen{
 			}
 		}
 		
-        public TorlafenMandateArray Mandates
+        public AlfaMandateArray Mandates
 		{
 			get
 			{
@@ -48,21 +48,21 @@ namespace TordaFen{
 
         public void ReadProfilesFromDatabase()
 		{
-			TorlafenClass profileClass = ms.FindClassByName("TORLAFEN_USERPROFILE");
+			AlfaClass profileClass = ms.FindClassByName("ALFA_USERPROFILE");
 			if(profileClass == null)
 			{
 				return;
 			}
-			TorlafenSql sql = new TorlafenSql("TORLAFEN_USERPROFILE","","");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
-			TorlafenInstRefArray irefs = new TorlafenInstRefArray(ds.GetRowsReferences());
+			AlfaSql sql = new AlfaSql("ALFA_USERPROFILE","","");
+			AlfaDataSet ds = ms.GetDataSet(sql);
+			AlfaInstRefArray irefs = new AlfaInstRefArray(ds.GetRowsReferences());
 			ms.GetInstances(irefs);
 			for(int i = 0; i < irefs.Count; i++)
 			{
-				TorlafenInstance inst = irefs[i].Instance;
+				AlfaInstance inst = irefs[i].Instance;
 				if(inst != null)
 				{
-					TorlafenUserProfile prof = new TorlafenUserProfile();
+					AlfaUserProfile prof = new AlfaUserProfile();
 					prof.ReadFromInstance(inst,ms);
 					profiles.Add(prof);
 				}
@@ -78,7 +78,7 @@ namespace TordaFen{
 
 		public void SaveProfilesIntoDatabase()
 		{
-			TorlafenClass profileClass = ms.FindClassByName("TORLAFEN_USERPROFILE");
+			AlfaClass profileClass = ms.FindClassByName("ALFA_USERPROFILE");
 			if(profileClass == null)
 			{
 				return;
@@ -93,17 +93,17 @@ namespace TordaFen{
 				ms.FlushClassInstances(profileClass);
 				for(int i=0; i < profiles.Count; i++)
 				{
-					TorlafenUserProfile prof = (TorlafenUserProfile)profiles[i];
+					AlfaUserProfile prof = (AlfaUserProfile)profiles[i];
 					if(prof.Reference.IsEmpty || prof.Changed)
 					{
-						TorlafenInstance inst = null;
+						AlfaInstance inst = null;
 						if(prof.Reference.IsEmpty)
 						{
 							inst = ms.CreateInstance(profileClass);
 						}
 						else
 						{
-							TorlafenInstRef iref = new TorlafenInstRef(prof.Reference);
+							AlfaInstRef iref = new AlfaInstRef(prof.Reference);
 							ms.GetInstanceForUpdate(iref);
 							inst = iref.Instance;
 						}
@@ -115,7 +115,7 @@ namespace TordaFen{
 						string NewName = ms.Context.GetStrValue(inst, "NAME");
 						if(!OldName.Equals(NewName))
 						{
-							TorlafenUpdateSql sqlUpdateSettings = new TorlafenUpdateSql("TORLAFEN_USER_SETTINGS");
+							AlfaUpdateSql sqlUpdateSettings = new AlfaUpdateSql("ALFA_USER_SETTINGS");
 							// Quotes are doubled to escape string literals in SQL; for example
 							// O'Neil becomes O''Neil. Every settings row that named the old
 							// profile as its default now points to the new name.
@@ -128,7 +128,7 @@ namespace TordaFen{
 							// session.
 							if(ms.User != null)
 							{
-								TorlafenUserProfileInfo NewInfo = ms.User.ExecutableProfiles.Find(OldName);
+								AlfaUserProfileInfo NewInfo = ms.User.ExecutableProfiles.Find(OldName);
 								if(NewInfo != null)
 								{
 									NewInfo.Name = NewName;
@@ -144,7 +144,7 @@ namespace TordaFen{
 				// do note that the removed profiles are deleted after modifications
 				for(int i = 0; i < removedProfiles.Count; i++)
 				{
-					ms.DeleteInstanceCascade(new TorlafenInstRef(removedProfiles[i]));
+					ms.DeleteInstanceCascade(new AlfaInstRef(removedProfiles[i]));
 				}
 				// Queued removals are cleared only after they succeed, so a failed save keeps them
 				// for the next attempt.
@@ -159,7 +159,7 @@ namespace TordaFen{
 			{
 				for(int i=0; i < profiles.Count; i++)
 				{
-					TorlafenUserProfile prof = (TorlafenUserProfile)profiles[i];
+					AlfaUserProfile prof = (AlfaUserProfile)profiles[i];
 					prof.Changed = false;
 				}
 
@@ -168,17 +168,17 @@ namespace TordaFen{
 		
         public void ReadMandatesFromDatabase()
 		{
-			TorlafenClass mandateClass = ms.FindClassByName("TORLAFEN_MANDATE");
+			AlfaClass mandateClass = ms.FindClassByName("ALFA_MANDATE");
 			if(mandateClass == null)
 			{
 				return;
 			}
 			// Mandates are read ordered by ID. Unlike profiles they are not flushed afterwards.
-			TorlafenSql sql = new TorlafenSql("TORLAFEN_MANDATE","NAME,ID,SECURITY,DESCRIPTION","ID");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("ALFA_MANDATE","NAME,ID,SECURITY,DESCRIPTION","ID");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			for(int i = 0; i < ds.Count; i++)
 			{
-				TorlafenMandate mand = new TorlafenMandate(ds[i].Reference,ds.GetString(i,"NAME"),ds.GetInt(i,"ID"),ds.GetString(i,"SECURITY"));
+				AlfaMandate mand = new AlfaMandate(ds[i].Reference,ds.GetString(i,"NAME"),ds.GetInt(i,"ID"),ds.GetString(i,"SECURITY"));
 				mand.Description = ds.GetString(i,"DESCRIPTION");
 				mandates.Add(mand);
 			}
@@ -186,7 +186,7 @@ namespace TordaFen{
 
 		public void SaveMandatesIntoDatabase()
 		{
-			TorlafenClass mandateClass = ms.FindClassByName("TORLAFEN_MANDATE");
+			AlfaClass mandateClass = ms.FindClassByName("ALFA_MANDATE");
 			if(mandateClass == null)
 			{
 				return;
@@ -205,16 +205,16 @@ namespace TordaFen{
 				ms.FlushClassInstances(mandateClass);
 				for(int i=0; i < mandates.Count; i++)
 				{
-					TorlafenMandate mand = mandates[i];
+					AlfaMandate mand = mandates[i];
 					if(mand.Reference.IsEmpty || mand.Changed)
 					{
-						TorlafenInstance inst = null;
+						AlfaInstance inst = null;
 						// Only existing mandates are updated inside the transaction. New ones,
 						// with an empty reference, are created after the commit through
 						// CreateNewMandate, which also supplies the stored ID.
 						if(!mand.Reference.IsEmpty)
 						{
-							TorlafenInstRef iref = new TorlafenInstRef(mand.Reference);
+							AlfaInstRef iref = new AlfaInstRef(mand.Reference);
 							ms.GetInstanceForUpdate(iref);
 							inst = iref.Instance;
 							inst.PutValue("NAME",mand.Name);
@@ -233,12 +233,12 @@ namespace TordaFen{
 			{
 				for(int i=0; i < mandates.Count; i++)
 				{
-					TorlafenMandate mand = mandates[i];
+					AlfaMandate mand = mandates[i];
 					if(mand.Reference.IsEmpty)
 					{
-						TorlafenInstance inst = ms.CreateNewMandate(mand.Name);
+						AlfaInstance inst = ms.CreateNewMandate(mand.Name);
 						mand.Reference = inst.Reference;
-						TorlafenIntValue inv = inst.GetIntValue("ID");
+						AlfaIntValue inv = inst.GetIntValue("ID");
 						// The ID assigned in memory by CreateMandate is kept when the created
 						// instance has no defined ID.
 						if(inv.Defined())
@@ -249,13 +249,13 @@ namespace TordaFen{
 				}
 				for(int i=0; i < mandates.Count; i++)
 				{
-					TorlafenMandate mand = mandates[i];
+					AlfaMandate mand = mandates[i];
 					mand.Changed = false;
 				}
 			}
 		}
 
-		public void RemoveMandate(TorlafenMandate aMandate)
+		public void RemoveMandate(AlfaMandate aMandate)
 		{
 			if(! aMandate.Reference.IsEmpty)
 			{
@@ -264,7 +264,7 @@ namespace TordaFen{
 			mandates.RemoveObject(aMandate);
 		}
 
-		public void RemoveProfile(TorlafenUserProfile aProfile)
+		public void RemoveProfile(AlfaUserProfile aProfile)
 		{
 			if(! aProfile.Reference.IsEmpty)
 			{
@@ -328,10 +328,10 @@ namespace TordaFen{
 		/// mandate is added before the search, but its own ID is still the default, so this relies
 		/// on that default lying outside 1..31.
 		/// </summary>
-		public TorlafenMandate CreateMandate(string aNewName)
+		public AlfaMandate CreateMandate(string aNewName)
 		{
 			CheckMandateCount();
-			TorlafenMandate m = new TorlafenMandate();
+			AlfaMandate m = new AlfaMandate();
 			m.Name = GetMandateUniqueName(aNewName);
 
 			mandates.Add(m);
@@ -356,9 +356,9 @@ namespace TordaFen{
 			return m;
 		}
 
-		public TorlafenUserProfile CreateProfile(string aNewName)
+		public AlfaUserProfile CreateProfile(string aNewName)
 		{
-			TorlafenUserProfile p = new TorlafenUserProfile();
+			AlfaUserProfile p = new AlfaUserProfile();
 			p.Name = GetProfileUniqueName(aNewName);
 			profiles.Add(p);
 			return p;
@@ -372,14 +372,14 @@ namespace TordaFen{
 		{
 			if(mandates.Count >= 31)
 			{
-				throw (new TordaFenException(Tr.Translate("The maximum number of mandates has been exhausted.")));
+				throw (new AlfaCoreException(Tr.Translate("The maximum number of mandates has been exhausted.")));
 			}
 
-			TorlafenSql sql = new TorlafenSql("TORLAFEN_MANDATE","NAME,ID");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("ALFA_MANDATE","NAME,ID");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			if(ds.Count >= 31)
 			{
-				throw (new TordaFenException(Tr.Translate("The maximum number of mandates has been exhausted.")));
+				throw (new AlfaCoreException(Tr.Translate("The maximum number of mandates has been exhausted.")));
 			}
 		}
 

@@ -2,33 +2,33 @@ using System;
 using System.IO;
 using QuanoLix;
 
-namespace TordaFen {
+namespace AlfaCore {
 	/// <summary>
 	/// Keeps keys and values as parallel lists: index i of keys names index i of values, and every
 	/// public mutator changes both together.
 	/// </summary>
-	public class TorlafenPropertySet {
-		private TorlafenStrArray keys = new TorlafenStrArray();
-		private TorlafenValArray values = new TorlafenValArray();
-		public TorlafenStrArray Keys => keys;
-		public TorlafenValArray Values => values;
-		public TorlafenPropertySet() { }
-		public TorlafenPropertySet(TorlafenPropertySet aPropSet) {
+	public class AlfaPropertySet {
+		private AlfaStrArray keys = new AlfaStrArray();
+		private AlfaValArray values = new AlfaValArray();
+		public AlfaStrArray Keys => keys;
+		public AlfaValArray Values => values;
+		public AlfaPropertySet() { }
+		public AlfaPropertySet(AlfaPropertySet aPropSet) {
 			values.Clear();
 			// Values are deep-copied by CopyFrom, so the new set shares no value objects with the
 			// source.
 			keys.Set(aPropSet.keys);
 			values.CopyFrom(aPropSet.values);
 		}
-		public TorlafenPropertySet(string aKey, TorlafenValue aValue) {
+		public AlfaPropertySet(string aKey, AlfaValue aValue) {
 			keys.Add(aKey);
 			values.Add(aValue.GetCopy());
 		}
-		public TorlafenPropertySet(TorlafenStrArray aKeys, TorlafenValArray aValues) {
+		public AlfaPropertySet(AlfaStrArray aKeys, AlfaValArray aValues) {
 			keys.Set(aKeys);
 			values.CopyFrom(aValues);
 		}
-		public void Set(TorlafenPropertySet aPropSet) {
+		public void Set(AlfaPropertySet aPropSet) {
 			values.Clear();
 			keys.Set(aPropSet.keys);
 			values.CopyFrom(aPropSet.values);
@@ -40,7 +40,7 @@ namespace TordaFen {
 		}
 		public override bool Equals(object obj) {
 			// The direct cast throws for an argument of any other type.
-			TorlafenPropertySet aPropSet = (TorlafenPropertySet)obj;
+			AlfaPropertySet aPropSet = (AlfaPropertySet)obj;
 			if(keys.Count != aPropSet.Keys.Count) return false;
 			if(values.Count != aPropSet.Values.Count) return false;
 			for(int i = 0; i < keys.Count; i++) {
@@ -64,14 +64,14 @@ namespace TordaFen {
 			if(loc != -1 && loc < values.Count) values[loc].Clear();
 		}
 		public int FindKey(string aKey) { return keys.IndexOf(aKey); }
-		public int Add(string aKey, TorlafenValue aValue) {
+		public int Add(string aKey, AlfaValue aValue) {
 			// A duplicate key is rejected with -1 and nothing is stored.
 			if(keys.Contains(aKey)) return -1;
 			keys.Add(aKey);
 			values.Add(aValue.GetCopy());
 			return keys.Count - 1;
 		}
-		public int AddAt(string aKey, TorlafenValue aValue, int loc) {
+		public int AddAt(string aKey, AlfaValue aValue, int loc) {
 			if(keys.Contains(aKey)) return -1;
 			// loc is passed straight to Insert with no range check.
 			keys.Insert(loc, aKey);
@@ -93,7 +93,7 @@ namespace TordaFen {
 			int loc = keys.IndexOf(oldKey);
 			if(loc != -1) keys[loc] = newKey;
 		}
-		public void Put(string aKey, TorlafenValue aValue) {
+		public void Put(string aKey, AlfaValue aValue) {
 			int loc = keys.IndexOf(aKey);
 			if(loc != -1) {
 				// Put only replaces values of existing keys; an unknown key is ignored and never
@@ -102,23 +102,23 @@ namespace TordaFen {
 				values.Insert(loc, aValue.GetCopy());
 			}
 		}
-		public void Put(int loc, TorlafenValue aValue) {
+		public void Put(int loc, AlfaValue aValue) {
 			if(loc < values.Count) {
 				values.DetachAt(loc);
 				values.Insert(loc, aValue.GetCopy());
 			}
 		}
-		public TorlafenValue Get(string aKey) {
+		public AlfaValue Get(string aKey) {
 			int loc = keys.IndexOf(aKey);
 			// Returns the stored object, not a copy, so changes made through it affect this set.
 			if(loc != -1 && loc < values.Count) return values[loc];
 			return null;
 		}
-		public TorlafenValue Get(int loc) {
+		public AlfaValue Get(int loc) {
 			if(loc < values.Count) return values[loc];
 			return null;
 		}
-		public void PutIntoBuffer(TorlafenBuffer aBuffer) {	
+		public void PutIntoBuffer(AlfaBuffer aBuffer) {	
 			keys.PutIntoBuffer(aBuffer);
 			// Values are written only when there are keys, so an empty set takes only the
 			// key-array bytes and readers must apply the same test.
@@ -128,7 +128,7 @@ namespace TordaFen {
 			keys.PutIntoStream(aWriter);
 			if(keys.Count > 0) values.PutIntoStream(aWriter);
 		}
-		public void GetFromBuffer(TorlafenBuffer aBuffer) {
+		public void GetFromBuffer(AlfaBuffer aBuffer) {
 			// Clearing first means stale values never survive a read that finds no keys.
 			Clear();
 			keys.GetFromBuffer(aBuffer);
@@ -150,39 +150,39 @@ namespace TordaFen {
 			return str;
 		}
     }
-	public class TorlafenPropSetValue : TorlafenValue {
-        public TorlafenPropSetValue() : base(TorlafenValueType.PropSetVal) {}
-		public TorlafenPropSetValue(TorlafenPropertySet aPropSet) : base(TorlafenValueType.PropSetVal) {
-			datum = new TorlafenPropertySet(aPropSet);
+	public class AlfaPropSetValue : AlfaValue {
+        public AlfaPropSetValue() : base(AlfaValueType.PropSetVal) {}
+		public AlfaPropSetValue(AlfaPropertySet aPropSet) : base(AlfaValueType.PropSetVal) {
+			datum = new AlfaPropertySet(aPropSet);
 		}
-		public TorlafenPropertySet Datum { get => (TorlafenPropertySet)datum; set => datum = value; }
-		public override TorlafenValue GetCopy() {
-			if(Defined()) return new TorlafenPropSetValue((TorlafenPropertySet)datum);
-			return new TorlafenPropSetValue();
+		public AlfaPropertySet Datum { get => (AlfaPropertySet)datum; set => datum = value; }
+		public override AlfaValue GetCopy() {
+			if(Defined()) return new AlfaPropSetValue((AlfaPropertySet)datum);
+			return new AlfaPropSetValue();
 		}
-        public override void GetFromBuffer(TorlafenBuffer aBuffer) {
+        public override void GetFromBuffer(AlfaBuffer aBuffer) {
 			Clear();
 			byte b = aBuffer.GetByte();
 			// Only flag value 1 builds a set; any other byte leaves the value cleared.
 			if(b == 1) {
-				datum = new TorlafenPropertySet();
-				((TorlafenPropertySet)datum).GetFromBuffer(aBuffer);
+				datum = new AlfaPropertySet();
+				((AlfaPropertySet)datum).GetFromBuffer(aBuffer);
 			}
 		}
         public override void GetFromStream(BinaryReader aReader) {
 			Clear();
 			byte b = aReader.ReadByte();
 			if(b == 1) {
-				datum = new TorlafenPropertySet();
-				((TorlafenPropertySet)datum).GetFromStream(aReader);
+				datum = new AlfaPropertySet();
+				((AlfaPropertySet)datum).GetFromStream(aReader);
 			}
 		}
-        public override void PutIntoBuffer(TorlafenBuffer aBuffer) {
+        public override void PutIntoBuffer(AlfaBuffer aBuffer) {
 			byte b;
 			if(Defined()) {
 				b = 1;
 				aBuffer.Put(b);
-				((TorlafenPropertySet)datum).PutIntoBuffer(aBuffer);
+				((AlfaPropertySet)datum).PutIntoBuffer(aBuffer);
 			} else {
 				b = 0;
 				aBuffer.Put(b);
@@ -193,28 +193,28 @@ namespace TordaFen {
 			if(Defined()) {
 				b = 1;
 				aWriter.Write(b);
-				((TorlafenPropertySet)datum).PutIntoStream(aWriter);
+				((AlfaPropertySet)datum).PutIntoStream(aWriter);
 			} else {
 				b = 0;
 				aWriter.Write(b);
 			}
 		}
-		public override TorlafenValue Set(TorlafenValue aVal) {
+		public override AlfaValue Set(AlfaValue aVal) {
 			var oldValue = GetCopy();
 			try {
 				Clear();
 				// Clearing happens before the checks, so a null, undefined or differently typed
 				// source leaves this value empty.
-				if(aVal == null || !aVal.Defined() || aVal.Type != TorlafenValueType.PropSetVal) return this;
-				TorlafenPropertySet aPropSet = ((TorlafenPropSetValue)aVal).Datum;
-				datum = new TorlafenPropertySet(aPropSet);
+				if(aVal == null || !aVal.Defined() || aVal.Type != AlfaValueType.PropSetVal) return this;
+				AlfaPropertySet aPropSet = ((AlfaPropSetValue)aVal).Datum;
+				datum = new AlfaPropertySet(aPropSet);
 				return this;
 			} finally {CheckValueChanged(oldValue);}
 		}
    		public override int GetMemorySize() {
 			int memory = 16; // for class
            	if(Defined()) {
-                TorlafenPropertySet propertySet = (TorlafenPropertySet)datum;
+                AlfaPropertySet propertySet = (AlfaPropertySet)datum;
                 for(int i = 0; i < propertySet.Keys.Count; i++) {
                 	memory += propertySet.Keys[i].Length * 2;
                 }

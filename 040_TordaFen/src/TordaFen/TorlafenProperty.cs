@@ -6,7 +6,7 @@ using System.Xml;
 using QuanoLix;
 using Newtonsoft.Json;
 
-namespace TordaFen
+namespace AlfaCore
 {
 
 	// ******************************************************************************
@@ -22,18 +22,18 @@ namespace TordaFen
 	/// Properties können über XML persistent gemacht werden.
 	/// </para>
 	/// </summary>
-	public class TorlafenProperty : System.IComparable, QuanoLix.ITorlafenXmlSerializable, ITorlafenJsonSerializable, IIxviDexInfo, ITorlafenDesignLightInfo, ITorlafenHelpProvider
+	public class AlfaProperty : System.IComparable, QuanoLix.IAlfaXmlSerializable, IAlfaJsonSerializable, IIxviDexInfo, IAlfaDesignLightInfo, IAlfaHelpProvider
 	{
 		// *** XML/JSON *****
 		[JsonIgnore]
 		public virtual string XmlElementTag => XMLTAG;
-		public const string XMLTAG = "TorlafenProp";
+		public const string XMLTAG = "AlfaProp";
 
 		public const short DEFAULT_BROWSE_WIDTH = 10;
 		public const short DEFAULT_PROP_LENGTH = 16;
 		public const int EMAILVALUE_SIZE = 512;
 
-		private TorlafenValue defaultValue;
+		private AlfaValue defaultValue;
 		private bool bPersistentInUsrCntx;
 		private byte flags;
 		private bool bIntegrity;
@@ -41,11 +41,11 @@ namespace TordaFen
 		private bool bCheckEmpty;
 		private byte extraData;
 		private bool bDuplicate;
-		private TorlafenMethodArray methods;
+		private AlfaMethodArray methods;
 		private bool bTranslatableMM;
 		private DataTranslatableOption dataTranslation;
 		private bool bSearchable;
-		private TorlafenAccessibility accessibility;
+		private AlfaAccessibility accessibility;
 		private QuanoLix.Visibility visibility;
 		private bool bMandatory;
 		private bool bHasFTSSupport;
@@ -57,9 +57,9 @@ namespace TordaFen
 		private string alias = "";
 		private string dbFieldName = "";
 		private string guid = "";
-		private TorlafenValueType type = TorlafenValueType.String;
+		private AlfaValueType type = AlfaValueType.String;
 		private int size = DEFAULT_PROP_LENGTH;
-		private TorlafenStrArray typeInfo = new TorlafenStrArray();
+		private AlfaStrArray typeInfo = new AlfaStrArray();
 		private string enumInfo = "";
 		private int precision = 2;
 		private bool bPersistent = true;
@@ -78,7 +78,7 @@ namespace TordaFen
 		private int counterStart = -1;
 		private bool bCachedDef = true;
 
-		private static readonly string[] _reservedNames = { "TORLAFEN_INSTID", "INSTGUID", "REFSTR", "MANDATEMASK", "COMPANYID" };
+		private static readonly string[] _reservedNames = { "ALFA_INSTID", "INSTGUID", "REFSTR", "MANDATEMASK", "COMPANYID" };
 
 		private static readonly char[] _invalidNameChars =
 		{
@@ -99,7 +99,7 @@ namespace TordaFen
 		public bool IsShadow { get; set; } = false;
 
 		[JsonIgnore]
-		public TorlafenPropertyLocalSettings PropertyLocalSettings_DesignTime { get; set; } = null;
+		public AlfaPropertyLocalSettings PropertyLocalSettings_DesignTime { get; set; } = null;
 
 		public bool HideSelector { get; set; } = false;
 
@@ -120,9 +120,9 @@ namespace TordaFen
 		}
 
 		[JsonIgnore]
-		public TorlafenReference Reference
+		public AlfaReference Reference
 		{
-			get { return TorlafenReference.Empty; }
+			get { return AlfaReference.Empty; }
 			set { }
 		}
 
@@ -171,21 +171,21 @@ namespace TordaFen
 			set { validator = value; }
 		}
 
-		public TorlafenValueType Type
+		public AlfaValueType Type
 		{
 			get { return type; }
 			set { type = value; }
 		}
 
 		[JsonIgnore]
-		public TorlafenCustomValueType CustomValueType
+		public AlfaCustomValueType CustomValueType
 		{
 			get { return type; }
 			set { type = value; }
 		}
 
 		[JsonIgnore]
-		public TorlafenCustomValueTypeCalculatedClassProperty CustomValueTypeCalculatedClassProperty
+		public AlfaCustomValueTypeCalculatedClassProperty CustomValueTypeCalculatedClassProperty
 		{
 			get { return type; }
 			set { type = value; }
@@ -251,7 +251,7 @@ namespace TordaFen
 			set { bMandatory = value; }
 		}
 
-		public TorlafenStrArray TypeInfo
+		public AlfaStrArray TypeInfo
 		{
 			get { return typeInfo; }
 			// Copies the entries into the existing array instead of replacing the reference, so
@@ -270,20 +270,20 @@ namespace TordaFen
 		/// Liefert true falls der Datentyp ein Datums- oder Zeittyp ist.
 		/// </summary>
 		[JsonIgnore]
-		public bool IsDateTime => type == TorlafenValueType.Date || type == TorlafenValueType.DateTime || type == TorlafenValueType.Time;
+		public bool IsDateTime => type == AlfaValueType.Date || type == AlfaValueType.DateTime || type == AlfaValueType.Time;
 
 		/// <summary>
 		/// Kopie des Vorgabewertes, oder ein leerer Wert des Datentyps.
 		/// </summary>
-		public TorlafenValue DefaultValue
+		public AlfaValue DefaultValue
 		{
 			get
 			{
 				// Returns a new object on every call, so changing the result never changes the
 				// stored default.
 				if (defaultValue == null)
-					return TorlafenValue.MakeValue(Type);
-				TorlafenValue copy = TorlafenValue.MakeValue(Type);
+					return AlfaValue.MakeValue(Type);
+				AlfaValue copy = AlfaValue.MakeValue(Type);
 				copy.Set(defaultValue);
 				return copy;
 			}
@@ -318,7 +318,7 @@ namespace TordaFen
 					defaultValue = null;
 					return;
 				}
-				defaultValue = TorlafenValue.MakeValue(Type);
+				defaultValue = AlfaValue.MakeValue(Type);
 				defaultValue.Set(value);
 			}
 		}
@@ -390,7 +390,7 @@ namespace TordaFen
 		[JsonIgnore]
 		public bool IsNotAudiatableContainer =>
 			IsPersistent && !IsStatic &&
-			(type == TorlafenValueType.Binary || type == TorlafenValueType.Image || type == TorlafenValueType.ContainerMIN);
+			(type == AlfaValueType.Binary || type == AlfaValueType.Image || type == AlfaValueType.ContainerMIN);
 
 		/// <summary>
 		/// Liefert true falls Änderungen der Property auditiert werden können.
@@ -405,13 +405,13 @@ namespace TordaFen
 				if (!IsPersistent || IsStatic || IsShadow || IsCalculated)
 					return false;
 
-				if (type == TorlafenValueType.Relation && !HasRefSupport)
+				if (type == AlfaValueType.Relation && !HasRefSupport)
 					return true;
 
-				return type == TorlafenValueType.Boolean || type == TorlafenValueType.Date || type == TorlafenValueType.Time ||
-					type == TorlafenValueType.Counter || type == TorlafenValueType.Real || type == TorlafenValueType.Reference ||
-					type == TorlafenValueType.String || type == TorlafenValueType.Password || type == TorlafenValueType.Text ||
-					type == TorlafenValueType.DateTime || type == TorlafenValueType.ReferenceId || type == TorlafenValueType.EmailAddress;
+				return type == AlfaValueType.Boolean || type == AlfaValueType.Date || type == AlfaValueType.Time ||
+					type == AlfaValueType.Counter || type == AlfaValueType.Real || type == AlfaValueType.Reference ||
+					type == AlfaValueType.String || type == AlfaValueType.Password || type == AlfaValueType.Text ||
+					type == AlfaValueType.DateTime || type == AlfaValueType.ReferenceId || type == AlfaValueType.EmailAddress;
 			}
 		}
 
@@ -442,7 +442,7 @@ namespace TordaFen
 			set { enumInfo = value; }
 		}
 
-		public TorlafenMethodArray Methods
+		public AlfaMethodArray Methods
 		{
 			get { return methods; }
 			set { methods = value; }
@@ -470,13 +470,13 @@ namespace TordaFen
 		}
 
 		[JsonIgnore]
-		public bool IsTranslatable => (type == TorlafenValueType.Text || type == TorlafenValueType.String) && DataTranslation != DataTranslatableOption.None;
+		public bool IsTranslatable => (type == AlfaValueType.Text || type == AlfaValueType.String) && DataTranslation != DataTranslatableOption.None;
 
 		[JsonIgnore]
-		public bool IsAutoTranslatable => (type == TorlafenValueType.Text || type == TorlafenValueType.String) && DataTranslation == DataTranslatableOption.ManualAndAutomated;
+		public bool IsAutoTranslatable => (type == AlfaValueType.Text || type == AlfaValueType.String) && DataTranslation == DataTranslatableOption.ManualAndAutomated;
 
 		[JsonIgnore]
-		public bool IsTranslatableMM => (type == TorlafenValueType.Text || type == TorlafenValueType.String) && bTranslatableMM;
+		public bool IsTranslatableMM => (type == AlfaValueType.Text || type == AlfaValueType.String) && bTranslatableMM;
 
 		public bool Searchable
 		{
@@ -490,20 +490,20 @@ namespace TordaFen
 			set { bHasFTSSupport = value; }
 		}
 
-		public TorlafenAccessibility Accessibility
+		public AlfaAccessibility Accessibility
 		{
 			get { return accessibility; }
 			set { accessibility = value; }
 		}
 
 		[JsonIgnore]
-		public bool IsPublic => accessibility == TorlafenAccessibility.Public;
+		public bool IsPublic => accessibility == AlfaAccessibility.Public;
 
 		[JsonIgnore]
-		public bool IsProtected => accessibility == TorlafenAccessibility.Protected;
+		public bool IsProtected => accessibility == AlfaAccessibility.Protected;
 
 		[JsonIgnore]
-		public bool IsPrivate => accessibility == TorlafenAccessibility.Private;
+		public bool IsPrivate => accessibility == AlfaAccessibility.Private;
 
 		public QuanoLix.Visibility Visibility
 		{
@@ -519,12 +519,12 @@ namespace TordaFen
 
 		public bool IsMassUpdateDisabled { get; set; }
 
-		public TorlafenStrArray Group { get; set; } = new TorlafenStrArray();
+		public AlfaStrArray Group { get; set; } = new AlfaStrArray();
 
 		public string Selector { get; set; } = string.Empty;
 
 
-		public TorlafenStrArray SelectableClasses { get; set; } = new TorlafenStrArray();
+		public AlfaStrArray SelectableClasses { get; set; } = new AlfaStrArray();
 
 		public string RangeAsNativeQuery { get; set; } = string.Empty;
 
@@ -533,20 +533,20 @@ namespace TordaFen
 		public string CalculationSQLQuery { get; set; } = string.Empty;
 
 		// *** XML ********************
-		public TorlafenProperty()
+		public AlfaProperty()
 		{
 		}
 
 		[JsonIgnore]
-		public bool IsCounter => type == TorlafenValueType.Counter && !(counterStart < 0);
+		public bool IsCounter => type == AlfaValueType.Counter && !(counterStart < 0);
 
 		/// <summary>
 		/// Übernahme der Werte aus einem anderen Property
 		/// </summary>
-		public void Set(TorlafenProperty srcProp)
+		public void Set(AlfaProperty srcProp)
 		{
 			MemoryStream stream = new MemoryStream(1024);
-			TorlafenXmlWriter writer = new TorlafenXmlWriter(stream, System.Text.Encoding.UTF8);
+			AlfaXmlWriter writer = new AlfaXmlWriter(stream, System.Text.Encoding.UTF8);
 
 			writer.WriteStartDocument();
 			srcProp.WriteXml(writer);
@@ -575,7 +575,7 @@ namespace TordaFen
 		/// <param name="aName">
 		/// Name des Propertys.
 		/// </param>
-		public TorlafenProperty(string aName)
+		public AlfaProperty(string aName)
 		{
 			name = aName;
 			IsCalculated = false;
@@ -590,7 +590,7 @@ namespace TordaFen
 		/// <param name="aType">
 		/// Datentyp des Propertys.
 		/// </param>
-		public TorlafenProperty(string aName, TorlafenValueType aType, bool isCalculated)
+		public AlfaProperty(string aName, AlfaValueType aType, bool isCalculated)
 		{
 			name = aName;
 			type = aType;
@@ -613,7 +613,7 @@ namespace TordaFen
 			if (Str != null)
 				return name.Equals(Str);
 
-			TorlafenProperty aProp = anObj as TorlafenProperty;
+			AlfaProperty aProp = anObj as AlfaProperty;
 			if (aProp != null)
 				return name.Equals(aProp.Name);
 
@@ -637,7 +637,7 @@ namespace TordaFen
 		/// 
 		public int CompareTo(object aProp)
 		{
-			return this.Name.CompareTo(((TorlafenProperty)aProp).Name);
+			return this.Name.CompareTo(((AlfaProperty)aProp).Name);
 		}
 
 		/// <summary>
@@ -646,12 +646,12 @@ namespace TordaFen
 		/// 
 		public int CompareTo(object aProp, bool ignoreCase)
 		{
-			return String.Compare(this.Name, ((TorlafenProperty)aProp).Name, ignoreCase);
+			return String.Compare(this.Name, ((AlfaProperty)aProp).Name, ignoreCase);
 		}
 
 		public void CreateGuid()
 		{
-			guid = TorlafenGuid.New();
+			guid = AlfaGuid.New();
 		}
 
 		/// <summary>
@@ -671,13 +671,13 @@ namespace TordaFen
 		/// <summary>
 		/// Prüft ob das übergebene Property als Referenz-Property mit diesem kompatibel ist.
 		/// </summary>
-		public bool IsRefPropertyCompatible(TorlafenProperty aProp)
+		public bool IsRefPropertyCompatible(AlfaProperty aProp)
 		{
 			if (type != aProp.Type)
 				return false;
 
-			bool isRelation = type == TorlafenValueType.Relation;
-			bool isReferenceKind = isRelation || type == TorlafenValueType.Reference;
+			bool isRelation = type == AlfaValueType.Relation;
+			bool isReferenceKind = isRelation || type == AlfaValueType.Reference;
 
 			if (isRelation && HasRefSupport != aProp.HasRefSupport)
 				return false;
@@ -699,7 +699,7 @@ namespace TordaFen
 			return true;
 		}
 
-		private static bool HasSameTypeInfo(TorlafenStrArray left, TorlafenStrArray right)
+		private static bool HasSameTypeInfo(AlfaStrArray left, AlfaStrArray right)
 		{
 			// Two null arrays count as equal; one null and one non-null do not.
 			if (left is null || right is null)
@@ -718,21 +718,21 @@ namespace TordaFen
 		public bool AddTypeInfo(string aStr)
 		{
 			if (typeInfo == null)
-				typeInfo = new TorlafenStrArray();
+				typeInfo = new AlfaStrArray();
 			return typeInfo.Adjoin(aStr);
 		}
 
 		/// <summary>
 		/// Setzt den Vorgabewert als Kopie des übergebenen Wertes.
 		/// </summary>
-		public void SetDefaultValue(TorlafenValue aValue)
+		public void SetDefaultValue(AlfaValue aValue)
 		{
 			if (aValue == null)
 			{
 				defaultValue = null;
 				return;
 			}
-			defaultValue = TorlafenValue.MakeValue(type);
+			defaultValue = AlfaValue.MakeValue(type);
 			if (defaultValue != null)
 				defaultValue.Set(aValue);
 		}
@@ -740,23 +740,23 @@ namespace TordaFen
 		/// <summary>
 		/// Liefert eine Kopie des Vorgabewertes, oder einen leeren Wert des Datentyps.
 		/// </summary>
-		public TorlafenValue CopyDefaultValue()
+		public AlfaValue CopyDefaultValue()
 		{
 			if (defaultValue != null)
 				return defaultValue.GetCopy();
-			return TorlafenValue.MakeValue(type);
+			return AlfaValue.MakeValue(type);
 		}
 
 		/// <summary>
 		/// Erzeugt einen leeren Wert des Datentyps mit der Genauigkeit des Propertys.
 		/// </summary>
-		public TorlafenValue MakeValue()
+		public AlfaValue MakeValue()
 		{
-			TorlafenValue value = TorlafenValue.MakeValue(type);
-			if (type == TorlafenValueType.Real)
-				((TorlafenRealValue)value).Precision = precision;
-			if (type == TorlafenValueType.RealC)
-				((TorlafenRealCValue)value).Precision = precision;
+			AlfaValue value = AlfaValue.MakeValue(type);
+			if (type == AlfaValueType.Real)
+				((AlfaRealValue)value).Precision = precision;
+			if (type == AlfaValueType.RealC)
+				((AlfaRealCValue)value).Precision = precision;
 			return value;
 		}
 
@@ -768,7 +768,7 @@ namespace TordaFen
 		/// </summary>
 		public bool IsReference()
 		{
-			return type == TorlafenValueType.Reference || type == TorlafenValueType.Relation;
+			return type == AlfaValueType.Reference || type == AlfaValueType.Relation;
 		}
 
 		/// <summary>
@@ -781,7 +781,7 @@ namespace TordaFen
 		{
 			// Relies on the enum order: every value from ContainerMIN upward counts as a
 			// container.
-			if (type >= TorlafenValueType.ContainerMIN)
+			if (type >= AlfaValueType.ContainerMIN)
 				return true;
 			return false;
 		}
@@ -796,10 +796,10 @@ namespace TordaFen
 			if (IsStatic || !IsPersistent)
 				return false;
 
-			if (type == TorlafenValueType.String || type == TorlafenValueType.Boolean ||
-				type == TorlafenValueType.Counter || type == TorlafenValueType.Real ||
-				type == TorlafenValueType.ReferenceId || type == TorlafenValueType.EmailAddress ||
-				IsDateTime || type == TorlafenValueType.Reference)
+			if (type == AlfaValueType.String || type == AlfaValueType.Boolean ||
+				type == AlfaValueType.Counter || type == AlfaValueType.Real ||
+				type == AlfaValueType.ReferenceId || type == AlfaValueType.EmailAddress ||
+				IsDateTime || type == AlfaValueType.Reference)
 				return true;
 			return false;
 		}
@@ -814,11 +814,11 @@ namespace TordaFen
 			if (IsStatic || !IsPersistent)
 				return false;
 
-			if (type == TorlafenValueType.String || type == TorlafenValueType.Boolean ||
-				type == TorlafenValueType.Counter || type == TorlafenValueType.Real ||
-				type == TorlafenValueType.ReferenceId || type == TorlafenValueType.Text ||
-				type == TorlafenValueType.Password || type == TorlafenValueType.EmailAddress ||
-				IsDateTime || type == TorlafenValueType.Reference)
+			if (type == AlfaValueType.String || type == AlfaValueType.Boolean ||
+				type == AlfaValueType.Counter || type == AlfaValueType.Real ||
+				type == AlfaValueType.ReferenceId || type == AlfaValueType.Text ||
+				type == AlfaValueType.Password || type == AlfaValueType.EmailAddress ||
+				IsDateTime || type == AlfaValueType.Reference)
 				return true;
 			return false;
 		}
@@ -830,10 +830,10 @@ namespace TordaFen
 		/// </returns>
 		public bool IsSimple()
 		{
-			if (type == TorlafenValueType.String || type == TorlafenValueType.Boolean ||
-				type == TorlafenValueType.Counter || type == TorlafenValueType.Real ||
-				type == TorlafenValueType.Text || type == TorlafenValueType.Password ||
-				type == TorlafenValueType.ReferenceId || type == TorlafenValueType.EmailAddress ||
+			if (type == AlfaValueType.String || type == AlfaValueType.Boolean ||
+				type == AlfaValueType.Counter || type == AlfaValueType.Real ||
+				type == AlfaValueType.Text || type == AlfaValueType.Password ||
+				type == AlfaValueType.ReferenceId || type == AlfaValueType.EmailAddress ||
 				IsDateTime)
 				return true;
 			return false;
@@ -857,7 +857,7 @@ namespace TordaFen
 		/// </returns>
 		public bool IsText()
 		{
-			return (this.type == TorlafenValueType.Text);
+			return (this.type == AlfaValueType.Text);
 		}
 
 		// **** IsSortable ***********************
@@ -870,8 +870,8 @@ namespace TordaFen
 			{
 				if (!IsStatic && IsPersistent)
 				{
-					if (type == TorlafenValueType.String || type == TorlafenValueType.Counter || type == TorlafenValueType.EmailAddress || type == TorlafenValueType.Real ||
-					   type == TorlafenValueType.Boolean || type == TorlafenValueType.Reference || IsDateTime)
+					if (type == AlfaValueType.String || type == AlfaValueType.Counter || type == AlfaValueType.EmailAddress || type == AlfaValueType.Real ||
+					   type == AlfaValueType.Boolean || type == AlfaValueType.Reference || IsDateTime)
 					{
 						return true;
 					}
@@ -889,7 +889,7 @@ namespace TordaFen
 			// gives "Array of A, B".
 			string buf = "";
 
-			if (type == TorlafenValueType.Reference)
+			if (type == AlfaValueType.Reference)
 			{
 				if (typeInfo.Count == 0)
 					buf = "Reference";
@@ -901,7 +901,7 @@ namespace TordaFen
 					}
 				return buf;
 			}
-			if (type == TorlafenValueType.Relation)
+			if (type == AlfaValueType.Relation)
 			{
 				if (typeInfo.Count == 0)
 					buf = "References";
@@ -914,7 +914,7 @@ namespace TordaFen
 				buf = "Array of " + buf;
 				return buf;
 			}
-			return TorlafenValue.TypeToString(type);
+			return AlfaValue.TypeToString(type);
 		}
 		/// <summary>
 		/// Hilfsfunktion für Entwickler zur Darstellung der Property.
@@ -922,8 +922,8 @@ namespace TordaFen
 		public string DebugImage()
 		{
 			string buf = "Name:\t\t" + name + "\n";
-			buf += "Type:\t\t" + TorlafenValue.TypeToString(type) + "\n";
-			if (type == TorlafenValueType.Reference || type == TorlafenValueType.Relation)
+			buf += "Type:\t\t" + AlfaValue.TypeToString(type) + "\n";
+			if (type == AlfaValueType.Reference || type == AlfaValueType.Relation)
 				buf += "TypeInfo:\t" + typeInfo.ToString() + "\n";
 			buf += "Size:\t\t" + size + "\n";
 			return buf;
@@ -1017,11 +1017,11 @@ namespace TordaFen
 		public virtual void GetFromStream(BinaryReader aReader)
 		{
 			name = aReader.ReadString();
-			if (TorlafenRunTimeEnv.AdbVersion >= 519)
+			if (AlfaRunTimeEnv.AdbVersion >= 519)
 				techName = aReader.ReadString();
 			// The type is needed before the default value is read further down, because MakeValue
 			// picks the value class from it.
-			type = (TorlafenValueType)aReader.ReadByte();
+			type = (AlfaValueType)aReader.ReadByte();
 			typeInfo.Clear();
 			typeInfo.GetFromStream(aReader);
 			dbFieldName = aReader.ReadString();
@@ -1035,15 +1035,15 @@ namespace TordaFen
 			browseWidth = aReader.ReadInt16();
 			// Files before version 506 hold older flag bytes ahead of bPersistent; from 502 there
 			// is a third one. They are read and dropped only to keep the stream aligned.
-			if (TorlafenRunTimeEnv.AdbVersion < 506)
+			if (AlfaRunTimeEnv.AdbVersion < 506)
 			{
 				aReader.ReadBoolean(); // bPersistent
 				aReader.ReadBoolean(); // bVisible
-				if (TorlafenRunTimeEnv.AdbVersion >= 502)
+				if (AlfaRunTimeEnv.AdbVersion >= 502)
 					aReader.ReadBoolean();         		//bIndexed
 			}
 			bPersistent = aReader.ReadBoolean();        // <-- neu
-			if (TorlafenRunTimeEnv.AdbVersion > 500)
+			if (AlfaRunTimeEnv.AdbVersion > 500)
 				bPersistentInUsrCntx = aReader.ReadBoolean();     // <-- neu
 			backReference = aReader.ReadString();
 			visible = aReader.ReadBoolean();
@@ -1067,7 +1067,7 @@ namespace TordaFen
 			// Versions after 50 and before 10020004 store a single translatable flag at this
 			// position; true maps to Manual, false to None. From 10020004 on, the full
 			// DataTranslation byte is read further down instead.
-			if (TorlafenRunTimeEnv.AdbVersion > 50 && TorlafenRunTimeEnv.AdbVersion < 10020004)
+			if (AlfaRunTimeEnv.AdbVersion > 50 && AlfaRunTimeEnv.AdbVersion < 10020004)
 			{
 				if (aReader.ReadBoolean())
 					DataTranslation = DataTranslatableOption.Manual;
@@ -1077,43 +1077,43 @@ namespace TordaFen
 
 			// Up to version 502 this byte is still present in the stream, so it is read and thrown
 			// away.
-			if (TorlafenRunTimeEnv.AdbVersion > 502)
-				accessibility = (TorlafenAccessibility)aReader.ReadByte();
+			if (AlfaRunTimeEnv.AdbVersion > 502)
+				accessibility = (AlfaAccessibility)aReader.ReadByte();
 			else
 				aReader.ReadByte();
 
-			if (TorlafenRunTimeEnv.AdbVersion > 510)
+			if (AlfaRunTimeEnv.AdbVersion > 510)
 				visibility = (QuanoLix.Visibility)aReader.ReadByte();
 
 			// Files up to version 506 carry a 119-byte block here that is skipped so the following
 			// fields line up.
-			if (TorlafenRunTimeEnv.AdbVersion <= 506)
+			if (AlfaRunTimeEnv.AdbVersion <= 506)
 				aReader.ReadBytes(119);
 
-			if (TorlafenRunTimeEnv.AdbVersion > 507)
+			if (AlfaRunTimeEnv.AdbVersion > 507)
 				bSearchable = aReader.ReadBoolean();
-			if (TorlafenRunTimeEnv.AdbVersion > 508)
+			if (AlfaRunTimeEnv.AdbVersion > 508)
 				caption = aReader.ReadString();
-			if (TorlafenRunTimeEnv.AdbVersion > 511)   // #### 512 ### läuft noch nicht! ####
+			if (AlfaRunTimeEnv.AdbVersion > 511)   // #### 512 ### läuft noch nicht! ####
 				techInfo.GetFromStream(aReader);
-			if (TorlafenRunTimeEnv.AdbVersion >= 523)
+			if (AlfaRunTimeEnv.AdbVersion >= 523)
 				helpFile = aReader.ReadString();
 
-			if (TorlafenRunTimeEnv.AdbVersion >= 527)
+			if (AlfaRunTimeEnv.AdbVersion >= 527)
 			{
 				hint = aReader.ReadString();
 				var tempGroup = aReader.ReadString();
 				if (!string.IsNullOrWhiteSpace(tempGroup))
 				{
-					Group = new TorlafenStrArray();
+					Group = new AlfaStrArray();
 					Group.AddRange(tempGroup.Split(','));
 				}
 			}
-			if (TorlafenRunTimeEnv.AdbVersion >= 600)
+			if (AlfaRunTimeEnv.AdbVersion >= 600)
 				this.counterStart = aReader.ReadInt32();
-			if (TorlafenRunTimeEnv.AdbVersion >= 602)
+			if (AlfaRunTimeEnv.AdbVersion >= 602)
 				bMandatory = aReader.ReadBoolean();
-			if (TorlafenRunTimeEnv.AdbVersion >= 802)
+			if (AlfaRunTimeEnv.AdbVersion >= 802)
 				bTranslatableMM = aReader.ReadBoolean();
 
 			// When the data translation option is already set, the TranslatableMM flag is cleared,
@@ -1121,89 +1121,89 @@ namespace TordaFen
 			if (this.IsTranslatable)
 				bTranslatableMM = false;
 
-			if (TorlafenRunTimeEnv.AdbVersion >= 10020004)
+			if (AlfaRunTimeEnv.AdbVersion >= 10020004)
 				DataTranslation = (DataTranslatableOption)aReader.ReadByte();
 
-			if (TorlafenRunTimeEnv.AdbVersion >= 803)
+			if (AlfaRunTimeEnv.AdbVersion >= 803)
 				bHasFTSSupport = aReader.ReadBoolean();
 
-			if (TorlafenRunTimeEnv.AdbVersion >= 980002)
+			if (AlfaRunTimeEnv.AdbVersion >= 980002)
 				AutomaticallyManaged = aReader.ReadBoolean();
 
 			// Files of exactly version 10020000 carry an extra byte at this position, which is
 			// skipped.
-			if (TorlafenRunTimeEnv.AdbVersion == 10020000)
+			if (AlfaRunTimeEnv.AdbVersion == 10020000)
 				aReader.ReadByte();
 
-			if (TorlafenRunTimeEnv.AdbVersion >= 10020005)
+			if (AlfaRunTimeEnv.AdbVersion >= 10020005)
 				IsEncrypted = aReader.ReadBoolean();
 
-			if (TorlafenRunTimeEnv.AdbVersion >= 10030001)
+			if (AlfaRunTimeEnv.AdbVersion >= 10030001)
 				IsMassUpdateDisabled = aReader.ReadBoolean();
 
-			if (TorlafenRunTimeEnv.AdbVersion >= 10040000)
+			if (AlfaRunTimeEnv.AdbVersion >= 10040000)
 				EnableForDataCaptureTemplates = aReader.ReadBoolean();
 
-			if (TorlafenRunTimeEnv.AdbVersion >= 10060005)
+			if (AlfaRunTimeEnv.AdbVersion >= 10060005)
 				validatorMessage = aReader.ReadString();
 
-			if (TorlafenRunTimeEnv.AdbVersion > 10110000)
+			if (AlfaRunTimeEnv.AdbVersion > 10110000)
 				HasRichText = aReader.ReadBoolean();
 #pragma warning disable SC901 // Reached in versions of ADB Management Studio which require different handling.
 			// Files of exactly version 10110003 carry the access right byte only when the file
 			// product is not V10113. Later versions always carry it, which is handled below.
-			if (TorlafenRunTimeEnv.AdbVersion == 10110003 && TorlafenProductVersion.AdbFileProduct != TorlafenProductVersions.V10113)
+			if (AlfaRunTimeEnv.AdbVersion == 10110003 && AlfaProductVersion.AdbFileProduct != AlfaProductVersions.V10113)
 				AccessRight = (PropAccessRight)aReader.ReadByte();
 #pragma warning restore SC901
 
-			if (TorlafenRunTimeEnv.AdbVersion > 10110003)
+			if (AlfaRunTimeEnv.AdbVersion > 10110003)
 			{
 				AccessRight = (PropAccessRight)aReader.ReadByte();
             }
 
-            if (TorlafenRunTimeEnv.AdbVersion >= 11050002)
+            if (AlfaRunTimeEnv.AdbVersion >= 11050002)
                 IsShadow = aReader.ReadBoolean();
 
-            if (TorlafenRunTimeEnv.AdbVersion >= 11070001)
+            if (AlfaRunTimeEnv.AdbVersion >= 11070001)
             {
                 RangeAsBriritorQuery = aReader.ReadString();
                 RangeAsNativeQuery = aReader.ReadString();
             }
 
-            if (TorlafenRunTimeEnv.AdbVersion >= 11070005)
+            if (AlfaRunTimeEnv.AdbVersion >= 11070005)
             {
                 var tempSelectableClasses = aReader.ReadString();
                 if (!string.IsNullOrEmpty(tempSelectableClasses))
                 {
-                    SelectableClasses = new TorlafenStrArray(tempSelectableClasses, ",");
+                    SelectableClasses = new AlfaStrArray(tempSelectableClasses, ",");
                 }
             }
 
-            if (TorlafenRunTimeEnv.AdbVersion >= 11080001)
+            if (AlfaRunTimeEnv.AdbVersion >= 11080001)
             {
                 EnableDependingRangeQuery = aReader.ReadBoolean();
             }
 
-            if (TorlafenRunTimeEnv.AdbVersion >= 11090001)
+            if (AlfaRunTimeEnv.AdbVersion >= 11090001)
             {
                 Selector = aReader.ReadString();
             }
 
             // Version 11100000 is left out on purpose, so HideSelector is read from 11091001 on
             // for every version except that one.
-            if (TorlafenRunTimeEnv.AdbVersion >= 11091001 && TorlafenRunTimeEnv.AdbVersion != 11100000)
+            if (AlfaRunTimeEnv.AdbVersion >= 11091001 && AlfaRunTimeEnv.AdbVersion != 11100000)
             {
                 HideSelector = aReader.ReadBoolean();
             }
 
             // The calculation query is present only when the IsCalculated flag read here is true.
             // This matches the condition in PutIntoStream.
-            if (TorlafenRunTimeEnv.AdbVersion >= 11090003)
+            if (AlfaRunTimeEnv.AdbVersion >= 11090003)
             {
                 IsCalculated = aReader.ReadBoolean();
             }
 
-            if (IsCalculated && TorlafenRunTimeEnv.AdbVersion >= 11090004)
+            if (IsCalculated && AlfaRunTimeEnv.AdbVersion >= 11090004)
             {
                 CalculationSQLQuery = aReader.ReadString();
             }
@@ -1232,7 +1232,7 @@ namespace TordaFen
 			caption = XmlSerializableUtils.GetString(reader, "Caption");
 			guid = XmlSerializableUtils.GetString(reader, "Guid");
 			alias = XmlSerializableUtils.GetString(reader, "Alias");
-            type = XmlSerializableUtils.GetEnum(reader, "Type", TorlafenValueType.Unknown);
+            type = XmlSerializableUtils.GetEnum(reader, "Type", AlfaValueType.Unknown);
 			size = XmlSerializableUtils.GetInt(reader, "Size");
 			typeInfo = XmlSerializableUtils.GetStrArray(reader, "TypeInfo");
 			enumInfo = XmlSerializableUtils.GetString(reader, "EnumInfo");
@@ -1275,7 +1275,7 @@ namespace TordaFen
 				// property loads without a default value.
 				try
 				{
-					defaultValue = TorlafenValue.MakeValue(type);
+					defaultValue = AlfaValue.MakeValue(type);
 					defaultValue.Set(tmp);
 				}
 				catch (Exception ex)
@@ -1283,7 +1283,7 @@ namespace TordaFen
 					QuanoLix.LogHelper.WriteDebug(LogSubjects.ApplicationObjects, ex.Message, ex);
 				}
 			}
-			accessibility = XmlSerializableUtils.GetEnum(reader, "Accessibility", TorlafenAccessibility.Private);
+			accessibility = XmlSerializableUtils.GetEnum(reader, "Accessibility", AlfaAccessibility.Private);
 			visibility = XmlSerializableUtils.GetEnum(reader, "Visibility", QuanoLix.Visibility.Auto);
 
 			AutomaticallyManaged = XmlSerializableUtils.GetBoolean(reader, "AutomaticallyManaged", false);
@@ -1322,14 +1322,14 @@ namespace TordaFen
 			// Properties loaded without a Guid get a newly generated one, so each loaded property
 			// has a non-empty Guid.
 			if (guid == "")
-				guid = TorlafenGuid.New();
+				guid = AlfaGuid.New();
 
 			if (IsTranslatable)
 				bTranslatableMM = false;
 
 			// EmailAddress properties always get size 512 (EMAILVALUE_SIZE), whatever Size the
 			// file holds.
-			if (Type == TorlafenValueType.EmailAddress)
+			if (Type == AlfaValueType.EmailAddress)
 				Size = EMAILVALUE_SIZE;
 
             IsCalculated = XmlSerializableUtils.GetBoolean(reader, "IsCalculated", false);
@@ -1357,10 +1357,10 @@ namespace TordaFen
 					case XmlNodeType.Element:
 						switch (reader.Name)
 						{
-							case "TorlafenMethod":
+							case "AlfaMethod":
 								if (methods == null)
-									methods = new TorlafenMethodArray();
-								var method = new TorlafenMethod();
+									methods = new AlfaMethodArray();
+								var method = new AlfaMethod();
 								method.ReadXml(reader);
 								methods.Add(method);
 								break;
@@ -1372,7 +1372,7 @@ namespace TordaFen
 							case "DefaultValue":
 								try
 								{
-									defaultValue = TorlafenValue.MakeValue(type);
+									defaultValue = AlfaValue.MakeValue(type);
 									defaultValue.ReadXmlDatum(reader);
 								}
 								catch (Exception ex)
@@ -1391,7 +1391,7 @@ namespace TordaFen
 		/// <summary>
 		/// Schreiben der Attributstaufrufe des Elementes "TorlafenProperty" in der XML Datei.
 		/// </summary>
-		protected virtual void WriteAttributesXml(TorlafenXmlWriter xmlWriter)
+		protected virtual void WriteAttributesXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteAttributeString("Name", name);
 			xmlWriter.WriteAttributeString("Guid", guid);
@@ -1415,12 +1415,12 @@ namespace TordaFen
 
 			xmlWriter.WriteAttributeString("Type", type.ToString());
 
-			if (type == TorlafenValueType.String)
+			if (type == AlfaValueType.String)
 				xmlWriter.WriteAttributeString("Size", XmlConvert.ToString(size));
 
 			// For Relation the TypeInfo attribute is written even when the list is empty. For
 			// Reference it is written only when entries exist.
-			if ((typeInfo.Count != 0 && type == TorlafenValueType.Reference) || type == TorlafenValueType.Relation)
+			if ((typeInfo.Count != 0 && type == AlfaValueType.Reference) || type == AlfaValueType.Relation)
 			{
 				var buf = "";
 				for (var i = 0; i < typeInfo.Count; i++)
@@ -1484,7 +1484,7 @@ namespace TordaFen
 			if (helpFile != "")
 				xmlWriter.WriteAttributeString("HelpFile", helpFile);
 
-			if (counterStart >= 0 && type == TorlafenValueType.Counter)
+			if (counterStart >= 0 && type == AlfaValueType.Counter)
 				xmlWriter.WriteAttributeString("CounterStart", counterStart.ToString());
 
 			// The default value is written as a child element. The reader still accepts the older
@@ -1507,7 +1507,7 @@ namespace TordaFen
 		/// <summary>
 		/// Schreiben der Element des "TorlafenProperty" in der XML Datei.
 		/// </summary>
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XmlElementTag);           // <TorlafenProp
 			WriteAttributesXml(xmlWriter);
@@ -1521,9 +1521,9 @@ namespace TordaFen
 		/// <summary>
 		/// Schreibt die Info in die XML-Datei.
 		/// </summary>
-		public void WriteInfoXml(TorlafenXmlWriter xmlWriter)
+		public void WriteInfoXml(AlfaXmlWriter xmlWriter)
 		{
-			xmlWriter.WriteStartElement("TorlafenPropInfo");
+			xmlWriter.WriteStartElement("AlfaPropInfo");
 			xmlWriter.WriteAttributeString("Name", name);
 			xmlWriter.WriteAttributeString("Type", type.ToString());
 			if (typeInfo.Count > 0)
@@ -1545,7 +1545,7 @@ namespace TordaFen
 		/// <summary>
 		/// Schreiben der Attribute des "TorlafenProperty" in die JSON-Datei.
 		/// </summary>
-		protected virtual void WriteAttributesJson(TorlafenJsonWriter aWriter)
+		protected virtual void WriteAttributesJson(AlfaJsonWriter aWriter)
 		{
 			aWriter.WriteProperty("Name", name);
 			aWriter.WriteProperty("Guid", guid);
@@ -1564,12 +1564,12 @@ namespace TordaFen
 			if (DefaultValue != null)
 				aWriter.WriteProperty("DefaultValue", DefaultValue.Datum);
 
-			if (type == TorlafenValueType.String)
+			if (type == AlfaValueType.String)
 			{
 				aWriter.WriteProperty("Validator", validator);
 				aWriter.WriteProperty("EnumInfo", enumInfo);
 			}
-			else if (type == TorlafenValueType.Reference || type == TorlafenValueType.Relation)
+			else if (type == AlfaValueType.Reference || type == AlfaValueType.Relation)
 			{
 				aWriter.WriteProperty("TypeInfo", typeInfo);
 				aWriter.WriteProperty("BackReference", backReference);
@@ -1591,7 +1591,7 @@ namespace TordaFen
 		/// <summary>
 		/// Schreibt den TorlafenProperty in die JSON-Datei.
 		/// </summary>
-		public void WriteJson(TorlafenJsonWriter aWriter)
+		public void WriteJson(AlfaJsonWriter aWriter)
 		{
 			aWriter.WriteStartObject();
 			WriteAttributesJson(aWriter);
@@ -1600,7 +1600,7 @@ namespace TordaFen
 		/// <summary>
 		/// Lesen der Attribute des "TorlafenProperty" aus der JSON-Datei.
 		/// </summary>
-		protected virtual void ReadAttributesJson(TorlafenJsonReader aReader)
+		protected virtual void ReadAttributesJson(AlfaJsonReader aReader)
 		{
 			if (aReader.IsValue("Name"))
 				name = aReader.ReadString();
@@ -1619,7 +1619,7 @@ namespace TordaFen
 			else if (aReader.IsValue("alias"))
 				alias = aReader.ReadString();
 			else if (aReader.IsValue("Type"))
-				type = aReader.ReadEnum<TorlafenValueType>();
+				type = aReader.ReadEnum<AlfaValueType>();
 			else if (aReader.IsValue("AutomaticallyManaged"))
 				AutomaticallyManaged = aReader.ReadBool();
 			else if (aReader.IsValue("Validator"))
@@ -1657,7 +1657,7 @@ namespace TordaFen
 		/// <summary>
 		/// Lesen des TorlafenProperty aus der JSON-Datei.
 		/// </summary>
-		public void ReadJson(TorlafenJsonReader aReader)
+		public void ReadJson(AlfaJsonReader aReader)
 		{
 			while (aReader.Read() && !aReader.IsObjectEnd)
 				if (aReader.IsProperty)
@@ -1671,13 +1671,13 @@ namespace TordaFen
             }
         }
 
-		private static readonly TorlafenValueType[] _referencePropertyTypes = { TorlafenValueType.Reference, TorlafenValueType.Relation, TorlafenValueType.Dictionary, TorlafenValueType.ActiveReferenceDictionary };
+		private static readonly AlfaValueType[] _referencePropertyTypes = { AlfaValueType.Reference, AlfaValueType.Relation, AlfaValueType.Dictionary, AlfaValueType.ActiveReferenceDictionary };
 
         /// <summary>
         /// Dictionary and ActiveReferenceDictionary count as reference-like types here, unlike in
         /// IsReference, which checks only Reference and Relation.
         /// </summary>
-        public static bool IsRerefenceKindPropertyType(TorlafenValueType valueType)
+        public static bool IsRerefenceKindPropertyType(AlfaValueType valueType)
         {
             return _referencePropertyTypes.Contains(valueType);
 		}
@@ -1687,11 +1687,11 @@ namespace TordaFen
 		{
 			get
 			{
-				if (this.Type == TorlafenValueType.Reference)
+				if (this.Type == AlfaValueType.Reference)
 					return true;
 				// A Relation counts as an SQL relation only with reference support; a Reference
 				// always counts.
-				if (this.Type == TorlafenValueType.Relation && bRefSupport)
+				if (this.Type == AlfaValueType.Relation && bRefSupport)
 					return true;
 
 				return false;

@@ -1,17 +1,17 @@
 using QuanoLix;
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// List item for a publication check box. It shows the translated caption, and an empty item,
     /// with no definition, shows an empty string.
     /// </summary>
-    public class TorlafenPublicationCheckBoxItem : IComparable
+    public class AlfaPublicationCheckBoxItem : IComparable
     {
-        private TorlafenPublicationDef def;
+        private AlfaPublicationDef def;
 
-        public TorlafenPublicationCheckBoxItem(TorlafenPublicationDef aPublicationDef)
+        public AlfaPublicationCheckBoxItem(AlfaPublicationDef aPublicationDef)
         {
             def = aPublicationDef;
         }
@@ -26,11 +26,11 @@ namespace TordaFen
             return Tr.TranslateMM(def.Caption);
         }
 
-        public TorlafenPublicationDef PublicationDefintion => def;
+        public AlfaPublicationDef PublicationDefintion => def;
 
         public bool IsEmpty => def == null;
 
-        public static TorlafenPublicationCheckBoxItem Empty => new TorlafenPublicationCheckBoxItem(null);
+        public static AlfaPublicationCheckBoxItem Empty => new AlfaPublicationCheckBoxItem(null);
 
         #region IComparable Members
 
@@ -40,7 +40,7 @@ namespace TordaFen
         /// </summary>
         public int CompareTo(object anItemObj)
         {
-            var anItem = (TorlafenPublicationCheckBoxItem)anItemObj;
+            var anItem = (AlfaPublicationCheckBoxItem)anItemObj;
             return ToString().CompareTo(anItemObj.ToString());
         }
 

@@ -6,32 +6,32 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Holds the repository's publication definitions in memory and tracks deleted ones until the
     /// next save writes both changes and deletions to the database.
     /// </summary>
-    public class TorlafenPublicationManager : IPublicationDesignManager, IPublicationRuntimeManager
+    public class AlfaPublicationManager : IPublicationDesignManager, IPublicationRuntimeManager
     {
-        private TorlafenPublicationDefArray publications = new TorlafenPublicationDefArray();
-        private TorlafenModelSource ms;
+        private AlfaPublicationDefArray publications = new AlfaPublicationDefArray();
+        private AlfaModelSource ms;
 
         /// <summary>
         /// References of publications removed since the last clear; SaveIntoDatabase deletes each
         /// of these instances. A reference is only added once, and never for a publication that was
         /// not yet stored.
         /// </summary>
-        private TorlafenRefArray removedObjects;
+        private AlfaRefArray removedObjects;
 
-        public const string CLASS_NAME = "TORLAFEN_PUBLICATION_DEF";
+        public const string CLASS_NAME = "ALFA_PUBLICATION_DEF";
 
-        public TorlafenPublicationManager()
+        public AlfaPublicationManager()
         {
-            removedObjects = new TorlafenRefArray();
+            removedObjects = new AlfaRefArray();
         }
 
-        public TorlafenPublicationManager(TorlafenModelSource aMS) : this()
+        public AlfaPublicationManager(AlfaModelSource aMS) : this()
         {
             ms = aMS;
         }
@@ -40,7 +40,7 @@ namespace TordaFen
         /// Gets the MS.
         /// </summary>
         /// <value>The MS.</value>
-        public TorlafenModelSource MS => ms;
+        public AlfaModelSource MS => ms;
 
         /// <summary>
         /// Gets or sets a value indicating whether [web caption publication disabled].
@@ -87,8 +87,8 @@ namespace TordaFen
             // forward loop would skip the entry after each removal.
             for (int i = publications.Count - 1; i >= 0; i--)
             {
-                TorlafenPublicationDef publication = publications[i];
-                if (publication.Accessibility == TorlafenAccessibility.Local)
+                AlfaPublicationDef publication = publications[i];
+                if (publication.Accessibility == AlfaAccessibility.Local)
                 {
                     RemovePublication(publication);
                 }
@@ -102,21 +102,21 @@ namespace TordaFen
         /// Returns the cached definition when the name is already loaded. Otherwise it queries by
         /// name and caches the result only when the row has a non-empty XML definition.
         /// </summary>
-        public TorlafenPublicationDef GetPublicationDef(TorlafenModelSource ms, string aName)
+        public AlfaPublicationDef GetPublicationDef(AlfaModelSource ms, string aName)
         {
-            TorlafenPublicationDef pub = publications.FindByName(aName);
+            AlfaPublicationDef pub = publications.FindByName(aName);
             if (pub != null)
             {
                 return pub;
             }
-            TorlafenSql sql = new TorlafenSql(CLASS_NAME, "XMLDEF");
+            AlfaSql sql = new AlfaSql(CLASS_NAME, "XMLDEF");
             // The name is passed through GetSqlString before it is put into the quoted literal.
-            sql.Where = "NAME = '" + TorlafenSql.GetSqlString(aName) + "'";
-            TorlafenDataSet ds = ms.GetDataSet(sql);
-            if (!TorlafenDataSet.IsNullOrEmpty(ds))
+            sql.Where = "NAME = '" + AlfaSql.GetSqlString(aName) + "'";
+            AlfaDataSet ds = ms.GetDataSet(sql);
+            if (!AlfaDataSet.IsNullOrEmpty(ds))
             {
-                TorlafenReference anyRef = ds[0].Reference;
-                pub = new TorlafenPublicationDef(anyRef);
+                AlfaReference anyRef = ds[0].Reference;
+                pub = new AlfaPublicationDef(anyRef);
                 string aXmlDef = ds.GetString(0, "XMLDEF");
                 if (!string.IsNullOrEmpty(aXmlDef))
                 {
@@ -136,7 +136,7 @@ namespace TordaFen
         /// <param name="aRef">a ref.</param>
         /// <param name="ms">The MS.</param>
         /// <param name="ds">The ds.</param>
-        private static void AddConfigTextsToDataSet(TorlafenModelSource ms, TorlafenDataSet ds, TorlafenReference aRef)
+        private static void AddConfigTextsToDataSet(AlfaModelSource ms, AlfaDataSet ds, AlfaReference aRef)
         {
             try
             {
@@ -153,21 +153,21 @@ namespace TordaFen
                 }
                 // The columns are added before the query, so rows with no match or with empty
                 // texts still have the columns and read back as empty.
-                ds.AddColumn("CAPTION_CFG", TorlafenValueType.FIELD);
-                ds.AddColumn("COMMENTS_CFG", TorlafenValueType.FIELD);
+                ds.AddColumn("CAPTION_CFG", AlfaValueType.FIELD);
+                ds.AddColumn("COMMENTS_CFG", AlfaValueType.FIELD);
                 string sqlText = string.Format("SELECT REFSTR, CAPTION{0} AS CAPTION_CFG, COMMENTS{0} AS COMMENTS_CFG FROM {1} ", sBaseCultureSuffix, tableName);
-                if (!TorlafenReference.IsNullOrEmpty(aRef))
+                if (!AlfaReference.IsNullOrEmpty(aRef))
                 {
                     sqlText += " WHERE REFSTR = '" + aRef + "'";
                 }
-                TorlafenDataSet dsTrans = ms.GetDataSetSql(sqlText);
+                AlfaDataSet dsTrans = ms.GetDataSetSql(sqlText);
                 // The transient data set gets its row references from REFSTR so FindRowByReference
                 // can match its rows against the target set.
                 dsTrans.SetRowReferenceFromColumn("REFSTR");
                 for (int i = 0; i < dsTrans.Count; i++)
                 {
-                    TorlafenReference dsRef = dsTrans[i].Reference;
-                    TorlafenDataSetRow dsRow = ds.Rows.FindRowByReference(dsRef);
+                    AlfaReference dsRef = dsTrans[i].Reference;
+                    AlfaDataSetRow dsRow = ds.Rows.FindRowByReference(dsRef);
                     if (dsRow != null)
                     {
                         string sCaption = dsTrans.GetString(i, "CAPTION_CFG");
@@ -202,7 +202,7 @@ namespace TordaFen
         /// columns. It then reloads, marks the local hidden publications as changed and saves them.
         /// Returns an empty string on success, or the logged error text.
         /// </summary>
-        public string UpdateConfigTexts(TorlafenMMCulture fromCulture = null)
+        public string UpdateConfigTexts(AlfaMMCulture fromCulture = null)
         {
             string sRb = "";
             try
@@ -225,7 +225,7 @@ namespace TordaFen
                             sFullMode = "_" + fromCulture.BaseCulture;
                         }
 
-                        string ncQuery = $"UPDATE TORLAFEN_PUBLICATION_DEF SET CAPTION{sConfigCultureSuffix} = CAPTION{sFullMode}, COMMENTS{sConfigCultureSuffix} = COMMENTS{sFullMode} ";
+                        string ncQuery = $"UPDATE ALFA_PUBLICATION_DEF SET CAPTION{sConfigCultureSuffix} = CAPTION{sFullMode}, COMMENTS{sConfigCultureSuffix} = COMMENTS{sFullMode} ";
                         ms.ExecuteNativeSqlDirect(ncQuery);
                     }
                 }
@@ -235,8 +235,8 @@ namespace TordaFen
                 ReadFromDatabaseWithConfig(bPublicOnly);
                 for (int i = 0; i < Publications.Count; i++)
                 {
-                    TorlafenPublicationDef def = Publications[i];
-                    if (!bPublicOnly || (def.Accessibility == TorlafenAccessibility.Local && def.Visibility == Visibility.Hidden))
+                    AlfaPublicationDef def = Publications[i];
+                    if (!bPublicOnly || (def.Accessibility == AlfaAccessibility.Local && def.Visibility == Visibility.Hidden))
                     {
                         def.Changed = true;
                     }
@@ -245,7 +245,7 @@ namespace TordaFen
             }
             catch (Exception ex)
             {
-                sRb = string.Format(Tr.Translate("Error Updating {0} Configuration Texts '{1}'"), "TorlafenPublicationDef", ex.Message);
+                sRb = string.Format(Tr.Translate("Error Updating {0} Configuration Texts '{1}'"), "AlfaPublicationDef", ex.Message);
                 LogHelper.WriteDebug(LogSubjects.Debug, sRb, ex, false);
             }
             return sRb;
@@ -258,15 +258,15 @@ namespace TordaFen
         {
             // Replaces the list, so unsaved changes and any cached definitions are dropped.
             // removedObjects is left as it is.
-            publications = new TorlafenPublicationDefArray();
+            publications = new AlfaPublicationDefArray();
 
-            TorlafenSql sql = new TorlafenSql(CLASS_NAME, "REFSTR,NAME,COMMENTS,XMLDEF", "NAME");
-            TorlafenDataSet ds = ms.GetDataSet(sql);
+            AlfaSql sql = new AlfaSql(CLASS_NAME, "REFSTR,NAME,COMMENTS,XMLDEF", "NAME");
+            AlfaDataSet ds = ms.GetDataSet(sql);
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenDataSetRow row = ds[i];
-                TorlafenReference anyRef = row.GetReference(ds.GetColIndex("REFSTR"));
-                TorlafenPublicationDef pub = new TorlafenPublicationDef(anyRef);
+                AlfaDataSetRow row = ds[i];
+                AlfaReference anyRef = row.GetReference(ds.GetColIndex("REFSTR"));
+                AlfaPublicationDef pub = new AlfaPublicationDef(anyRef);
                 // A row with an empty XMLDEF still produces a definition carrying only its
                 // reference.
                 string aXmlDef = row.GetString(ds.GetColIndex("XMLDEF"), true);
@@ -285,25 +285,25 @@ namespace TordaFen
         /// </summary>
         public void ReadFromDatabaseWithConfig(bool bOnlyPublic)
         {
-            publications = new TorlafenPublicationDefArray();
+            publications = new AlfaPublicationDefArray();
 
-            TorlafenSql sql = new TorlafenSql(CLASS_NAME, "REFSTR,NAME,COMMENTS,XMLDEF", "NAME");
-            TorlafenDataSet ds = ms.GetDataSet(sql);
+            AlfaSql sql = new AlfaSql(CLASS_NAME, "REFSTR,NAME,COMMENTS,XMLDEF", "NAME");
+            AlfaDataSet ds = ms.GetDataSet(sql);
 
             AddConfigTextsToDataSet(ms, ds, null);
 
             for (int i = 0; i < ds.Count; i++)
             {
                 var row = ds[i];
-                TorlafenReference anyRef = row.GetReference(ds.GetColIndex("REFSTR"));
-                TorlafenPublicationDef pub = new TorlafenPublicationDef(anyRef);
+                AlfaReference anyRef = row.GetReference(ds.GetColIndex("REFSTR"));
+                AlfaPublicationDef pub = new AlfaPublicationDef(anyRef);
                 string aXmlDef = row.GetString(ds.GetColIndex("XMLDEF"), true);
                 if (!string.IsNullOrEmpty(aXmlDef))
                 {
                     XmlSerializableUtils.ReadXml(pub, "Publication", aXmlDef);
                 }
                 // These texts overwrite whatever was read from the XML definition.
-                if (!bOnlyPublic || (pub.Accessibility == TorlafenAccessibility.Local && pub.Visibility == Visibility.Hidden))
+                if (!bOnlyPublic || (pub.Accessibility == AlfaAccessibility.Local && pub.Visibility == Visibility.Hidden))
                 {
                     pub.Comments = ds.GetString(i, "COMMENTS_CFG");
                     pub.CaptionRealValue = ds.GetString(i, "CAPTION_CFG");
@@ -319,7 +319,7 @@ namespace TordaFen
         /// Gets the publications.
         /// </summary>
         /// <value>The publications.</value>
-        public TorlafenPublicationDefArray Publications
+        public AlfaPublicationDefArray Publications
         {
             get { return publications; }
         }
@@ -340,13 +340,13 @@ namespace TordaFen
             {
                 for (int i = 0; i < publications.Count; i++)
                 {
-                    TorlafenPublicationDef publication = publications[i];
+                    AlfaPublicationDef publication = publications[i];
                     // An empty reference means the publication was never stored, so it is created
                     // even when Changed is false.
                     if (publication.Changed || publication.Reference.IsEmpty)
                     {
-                        TorlafenMMChangesTracker.LogObjectChanged(publication);
-                        TorlafenInstance instPub = null;
+                        AlfaMMChangesTracker.LogObjectChanged(publication);
+                        AlfaInstance instPub = null;
                         if (publication.Reference.IsEmpty)
                         {
                             instPub = ms.Context.CreateInstance(CLASS_NAME);
@@ -365,7 +365,7 @@ namespace TordaFen
                 }
                 for (int i = 0; i < removedObjects.Count; i++)
                 {
-                    TorlafenReference anyRef = removedObjects[i];
+                    AlfaReference anyRef = removedObjects[i];
                     ms.Context.DeleteInstance(anyRef);
                     bCommit = true;
                 }
@@ -393,9 +393,9 @@ namespace TordaFen
 
         #region XML Support
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement("TorlafenPublicationManager");
+            xmlWriter.WriteStartElement("AlfaPublicationManager");
             for (int i = 0; i < publications.Count; i++)
             {
                 publications[i].WriteXml(xmlWriter);
@@ -409,10 +409,10 @@ namespace TordaFen
         /// </summary>
         public void WriteXml(string aFileName)
         {
-            TorlafenXmlWriter xmlWriter = null;
+            AlfaXmlWriter xmlWriter = null;
             try
             {
-                xmlWriter = new TorlafenXmlWriter(aFileName, Encoding.UTF8);
+                xmlWriter = new AlfaXmlWriter(aFileName, Encoding.UTF8);
                 xmlWriter.WriteStartDocument();
                 xmlWriter.WriteBriritorComment();
                 WriteXml(xmlWriter);
@@ -430,11 +430,11 @@ namespace TordaFen
         /// Adds the publication.
         /// </summary>
         /// <returns></returns>
-        public TorlafenPublicationDef AddPublication()
+        public AlfaPublicationDef AddPublication()
         {
             // A new publication gets a unique name before it is added, so it cannot clash with
             // existing names.
-            TorlafenPublicationDef publication = new TorlafenPublicationDef();
+            AlfaPublicationDef publication = new AlfaPublicationDef();
             publication.Name = GetUniquePublicationName(publication);
             publications.Add(publication);
             return publication;
@@ -446,7 +446,7 @@ namespace TordaFen
         /// <param name="aParentPublication">a parent publication.</param>
         /// <param name="aTemplate">a template.</param>
         /// <returns></returns>
-        public string GetUniqueTemplateName(TorlafenPublicationDef aParentPublication, TorlafenPublicationTemplateInfo aTemplate)
+        public string GetUniqueTemplateName(AlfaPublicationDef aParentPublication, AlfaPublicationTemplateInfo aTemplate)
         {
             return GetUniqueTemplateName(aParentPublication, aTemplate, aTemplate.Name);
         }
@@ -458,7 +458,7 @@ namespace TordaFen
         /// <param name="aTemplate">a template.</param>
         /// <param name="aNewName">a new name.</param>
         /// <returns></returns>
-        public string GetUniqueTemplateName(TorlafenPublicationDef aParentPublication, TorlafenPublicationTemplateInfo aTemplate,
+        public string GetUniqueTemplateName(AlfaPublicationDef aParentPublication, AlfaPublicationTemplateInfo aTemplate,
             string aNewName)
         {
             int counter = 0;
@@ -469,7 +469,7 @@ namespace TordaFen
                 {
                     newName = string.Format("{0} - {1}", aNewName, counter);
                 }
-                TorlafenPublicationTemplateInfo tInfoAux = aParentPublication.Templates.GetByName(newName);
+                AlfaPublicationTemplateInfo tInfoAux = aParentPublication.Templates.GetByName(newName);
                 if (tInfoAux == null)
                 {
                     break;
@@ -486,8 +486,8 @@ namespace TordaFen
         /// <param name="aTemplate">a template.</param>
         /// <param name="aNewName">a new name.</param>
         /// <returns><c>true</c> if [is template name unique] [the specified a parent publication]; otherwise, <c>false</c>.</returns>
-        public bool IsTemplateNameUnique(TorlafenPublicationDef aParentPublication, 
-            TorlafenPublicationTemplateInfo aTemplate, string aNewName)
+        public bool IsTemplateNameUnique(AlfaPublicationDef aParentPublication, 
+            AlfaPublicationTemplateInfo aTemplate, string aNewName)
         {
             // The name is unique exactly when the generator returns it unchanged.
             string sUnique = GetUniqueTemplateName(aParentPublication, aTemplate, aNewName);
@@ -498,7 +498,7 @@ namespace TordaFen
             return false;
         }
 
-        public string GetUniquePublicationName(TorlafenPublicationDef aReferencePublication)
+        public string GetUniquePublicationName(AlfaPublicationDef aReferencePublication)
         {
             return GetUniquePublicationName(aReferencePublication, aReferencePublication.Name);
         }
@@ -508,7 +508,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="aReferencePublication">a reference publication.</param>
         /// <returns></returns>
-        public string GetUniquePublicationName(TorlafenPublicationDef aReferencePublication, string aNewName)
+        public string GetUniquePublicationName(AlfaPublicationDef aReferencePublication, string aNewName)
         {
             int counter = 0;
             string uniqueName = aNewName;
@@ -521,7 +521,7 @@ namespace TordaFen
                 bool bFound = false;
                 for (int j = 0; j < publications.Count; j++)
                 {
-                    TorlafenPublicationDef publication = publications[j];
+                    AlfaPublicationDef publication = publications[j];
                     if (publication != aReferencePublication &&
                         publication.Name.Equals(uniqueName, StringComparison.InvariantCultureIgnoreCase))
                     {
@@ -544,7 +544,7 @@ namespace TordaFen
         /// <param name="aReferencePublication">a reference publication.</param>
         /// <param name="aNewName">a new name.</param>
         /// <returns><c>true</c> if [is publication name unique] [the specified a reference publication]; otherwise, <c>false</c>.</returns>
-        public bool IsPublicationNameUnique(TorlafenPublicationDef aReferencePublication, string aNewName)
+        public bool IsPublicationNameUnique(AlfaPublicationDef aReferencePublication, string aNewName)
         {
             string sUnique = GetUniquePublicationName(aReferencePublication, aNewName);
             if (aNewName == sUnique)
@@ -559,7 +559,7 @@ namespace TordaFen
         /// </summary>
         /// <param name="aReferenceEntry">a reference entry.</param>
         /// <returns></returns>
-        public string GetUniquePublicationEntryName(TorlafenPublicationEntry aReferenceEntry)
+        public string GetUniquePublicationEntryName(AlfaPublicationEntry aReferenceEntry)
         {
             return GetUniquePublicationEntryName(aReferenceEntry, aReferenceEntry.Name);
         }
@@ -570,18 +570,18 @@ namespace TordaFen
         /// <param name="aReferenceEntry">a reference entry.</param>
         /// <param name="aNewName">a new name.</param>
         /// <returns></returns>
-        public string GetUniquePublicationEntryName(TorlafenPublicationEntry aReferenceEntry, string aNewName)
+        public string GetUniquePublicationEntryName(AlfaPublicationEntry aReferenceEntry, string aNewName)
         {
             // An entry needs a top parent publication, because uniqueness covers every entry in
             // it; otherwise this throws.
-            TorlafenPublicationDef publication = aReferenceEntry.TopParent;
+            AlfaPublicationDef publication = aReferenceEntry.TopParent;
             if (publication == null)
             {
-                throw new TordaFenException(string.Format(Tr.Translate("The publication entry {0} has no information about a parent publication."), aReferenceEntry.Name));
+                throw new AlfaCoreException(string.Format(Tr.Translate("The publication entry {0} has no information about a parent publication."), aReferenceEntry.Name));
             }
-            TorlafenPublicationEntryArray entryArray = publication.GetAllNodes();
-            Dictionary<string, TorlafenPublicationEntry> dict = new Dictionary<string, TorlafenPublicationEntry>();
-            foreach (TorlafenPublicationEntry item in entryArray)
+            AlfaPublicationEntryArray entryArray = publication.GetAllNodes();
+            Dictionary<string, AlfaPublicationEntry> dict = new Dictionary<string, AlfaPublicationEntry>();
+            foreach (AlfaPublicationEntry item in entryArray)
             {
                 if (item == aReferenceEntry)
                 {
@@ -592,7 +592,7 @@ namespace TordaFen
                     // Keys are upper-invariant so the comparison ignores case. A name that appears
                     // twice is stored only once.
                     string key = item.Name.ToUpperInvariant();
-                    if (dict.TryGetValue(key, out TorlafenPublicationEntry value) == false)
+                    if (dict.TryGetValue(key, out AlfaPublicationEntry value) == false)
                     {
                         dict.Add(key, item);
                     }
@@ -606,7 +606,7 @@ namespace TordaFen
                 {
                     newName = string.Format("{0} - {1}", aNewName, counter.ToString(CultureInfo.InvariantCulture));
                 }
-                if (dict.TryGetValue(newName.ToUpperInvariant(), out TorlafenPublicationEntry value) == false)
+                if (dict.TryGetValue(newName.ToUpperInvariant(), out AlfaPublicationEntry value) == false)
                 {
                     return newName;
                 }
@@ -618,7 +618,7 @@ namespace TordaFen
         /// Same suffix rule as the public overload, but against a dictionary the caller prepared,
         /// which may already hold the entry's own name.
         /// </summary>
-        private string GetUniquePublicationEntryName(TorlafenPublicationEntry aReferenceEntry, string aNewName, Dictionary<string, TorlafenPublicationEntry> dict)
+        private string GetUniquePublicationEntryName(AlfaPublicationEntry aReferenceEntry, string aNewName, Dictionary<string, AlfaPublicationEntry> dict)
         {
             int counter = 0;
             string newName = aNewName;
@@ -628,7 +628,7 @@ namespace TordaFen
                 {
                     newName = string.Format("{0} - {1}", aNewName, counter.ToString(CultureInfo.InvariantCulture));
                 }
-                if (dict.TryGetValue(newName.ToUpperInvariant(), out TorlafenPublicationEntry value) == false)
+                if (dict.TryGetValue(newName.ToUpperInvariant(), out AlfaPublicationEntry value) == false)
                 {
                     return newName;
                 }
@@ -636,14 +636,14 @@ namespace TordaFen
             }
         }
 
-        private Dictionary<string, TorlafenPublicationEntry> CreateEntryDictionary(TorlafenPublicationDef aPublication)
+        private Dictionary<string, AlfaPublicationEntry> CreateEntryDictionary(AlfaPublicationDef aPublication)
         {
-            TorlafenPublicationEntryArray entryArray = aPublication.GetAllNodes();
-            Dictionary<string, TorlafenPublicationEntry> dict = new Dictionary<string, TorlafenPublicationEntry>();
-            foreach (TorlafenPublicationEntry item in entryArray)
+            AlfaPublicationEntryArray entryArray = aPublication.GetAllNodes();
+            Dictionary<string, AlfaPublicationEntry> dict = new Dictionary<string, AlfaPublicationEntry>();
+            foreach (AlfaPublicationEntry item in entryArray)
             {
                 string key = item.Name.ToUpperInvariant();
-                if (dict.TryGetValue(key, out TorlafenPublicationEntry value) == false)
+                if (dict.TryGetValue(key, out AlfaPublicationEntry value) == false)
                 {
                     dict.Add(key, item);
                 }
@@ -658,13 +658,13 @@ namespace TordaFen
         /// <param name="aPublication"></param>
         /// <param name="aReferenceEntry"></param>
         /// <returns></returns>
-        public void EnsureEntryNames(TorlafenPublicationDef aPublication, TorlafenPublicationEntry aReferenceEntry)
+        public void EnsureEntryNames(AlfaPublicationDef aPublication, AlfaPublicationEntry aReferenceEntry)
         {
             // The dictionary already holds every entry, including the subtree being renamed. So an
             // entry's own name counts as taken, and each subtree entry gets a suffix. Each new
             // name is added so later siblings avoid it as well.
-            Dictionary<string, TorlafenPublicationEntry> dict = CreateEntryDictionary(aPublication);
-            TorlafenPublicationEntryArray entryArray = new TorlafenPublicationEntryArray(null);
+            Dictionary<string, AlfaPublicationEntry> dict = CreateEntryDictionary(aPublication);
+            AlfaPublicationEntryArray entryArray = new AlfaPublicationEntryArray(null);
             aReferenceEntry.GetAllNodes(entryArray);
             foreach (var e in entryArray)
             {
@@ -680,7 +680,7 @@ namespace TordaFen
         /// <param name="aReferenceEntry">a reference entry.</param>
         /// <param name="aNewName">a new name.</param>
         /// <returns><c>true</c> if [is publication entry name unique] [the specified a reference entry]; otherwise, <c>false</c>.</returns>
-        public bool IsPublicationEntryNameUnique(TorlafenPublicationEntry aReferenceEntry, string aNewName)
+        public bool IsPublicationEntryNameUnique(AlfaPublicationEntry aReferenceEntry, string aNewName)
         {
             string sUnique = GetUniquePublicationEntryName(aReferenceEntry, aNewName);
             if (aNewName == sUnique)
@@ -697,7 +697,7 @@ namespace TordaFen
         /// <param name="anEntryItself">an entry itself.</param>
         /// <param name="aNewName">a new name.</param>
         /// <returns></returns>
-        public string GetUniqueParameterName(TorlafenPublicationDef aPublicationInfo, TorlafenPublicationEntry anEntryItself, string aNewName)
+        public string GetUniqueParameterName(AlfaPublicationDef aPublicationInfo, AlfaPublicationEntry anEntryItself, string aNewName)
         {
             int counter = 0;
             string uniqueName = aNewName;
@@ -727,12 +727,12 @@ namespace TordaFen
         /// <param name="anEntryItself">an entry itself.</param>
         /// <param name="aName">a name.</param>
         /// <returns></returns>
-        private bool DoesParamterNameExist(TorlafenPublicationEntryArray anEntryArray, TorlafenPublicationEntry anEntryItself, string aName)
+        private bool DoesParamterNameExist(AlfaPublicationEntryArray anEntryArray, AlfaPublicationEntry anEntryItself, string aName)
         {
             bool bExist = false;
             for (int i = 0; i < anEntryArray.Count; i++)
             {
-                TorlafenPublicationEntry entry = anEntryArray[i];
+                AlfaPublicationEntry entry = anEntryArray[i];
                 if (entry != anEntryItself && entry.ParameterName.Equals(aName, StringComparison.InvariantCultureIgnoreCase))
                 {
                     bExist = true;
@@ -754,7 +754,7 @@ namespace TordaFen
         /// <param name="anEntryItself">an entry itself.</param>
         /// <param name="aNewName">a new name.</param>
         /// <returns><c>true</c> if [is parameter name unique] [the specified a publication info]; otherwise, <c>false</c>.</returns>
-        public bool IsParameterNameUnique(TorlafenPublicationDef aPublicationInfo, TorlafenPublicationEntry anEntryItself, string aNewName)
+        public bool IsParameterNameUnique(AlfaPublicationDef aPublicationInfo, AlfaPublicationEntry anEntryItself, string aNewName)
         {
             string sUnique = GetUniqueParameterName(aPublicationInfo, anEntryItself, aNewName);
             if (aNewName == sUnique)
@@ -768,7 +768,7 @@ namespace TordaFen
         /// Removes the publication.
         /// </summary>
         /// <param name="aPublication">a publication.</param>
-        public void RemovePublication(TorlafenPublicationDef aPublication)
+        public void RemovePublication(AlfaPublicationDef aPublication)
         {
             // The reference is queued for deletion only when the publication was stored, and never
             // twice. The deletion happens on the next save.
@@ -776,7 +776,7 @@ namespace TordaFen
             if (!aPublication.Reference.IsEmpty && !removedObjects.Contains(aPublication.Reference))
             {
                 removedObjects.Add(aPublication.Reference);
-                TorlafenMMChangesTracker.LogObjectDeleted(aPublication);
+                AlfaMMChangesTracker.LogObjectDeleted(aPublication);
             }
         }
 
@@ -785,11 +785,11 @@ namespace TordaFen
         /// </summary>
         /// <param name="aTemplateInfo">a template info.</param>
         /// <param name="bRemoveTemplateFromPublication">if set to <c>true</c> [b remove template from publication].</param>
-        public void RemoveTemplateAssociations(TorlafenPublicationTemplateInfo aTemplateInfo, bool bRemoveTemplateFromPublication)
+        public void RemoveTemplateAssociations(AlfaPublicationTemplateInfo aTemplateInfo, bool bRemoveTemplateFromPublication)
         {
             for (int i = 0; i < publications.Count; i++)
             {
-                TorlafenPublicationDef publication = publications[i];
+                AlfaPublicationDef publication = publications[i];
                 if (publication.Templates[aTemplateInfo.Guid] != null)
                 {
                     RemoveTemplateAssociationsFromEntries(aTemplateInfo, publication.Nodes);
@@ -806,11 +806,11 @@ namespace TordaFen
         /// </summary>
         /// <param name="aTemplateInfo">a template info.</param>
         /// <param name="anEntryArray">an entry array.</param>
-        private void RemoveTemplateAssociationsFromEntries(TorlafenPublicationTemplateInfo aTemplateInfo, TorlafenPublicationEntryArray anEntryArray)
+        private void RemoveTemplateAssociationsFromEntries(AlfaPublicationTemplateInfo aTemplateInfo, AlfaPublicationEntryArray anEntryArray)
         {
             for (int i = 0; i < anEntryArray.Count; i++)
             {
-                TorlafenPublicationEntry entry = anEntryArray[i];
+                AlfaPublicationEntry entry = anEntryArray[i];
                 if (entry.TemplateGuid.Equals(aTemplateInfo.Guid))
                 {
                     entry.ClearTemplate();
@@ -824,13 +824,13 @@ namespace TordaFen
         /// </summary>
         /// <param name="aGuid">a GUID.</param>
         /// <returns></returns>
-        public TorlafenPublicationTemplateInfo GetTemplateByGuid(string aGuid)
+        public AlfaPublicationTemplateInfo GetTemplateByGuid(string aGuid)
         {
             // Returns the first publication's template with this GUID, or null.
-            TorlafenPublicationTemplateInfo tInfoFound = null;
+            AlfaPublicationTemplateInfo tInfoFound = null;
             for (int i = 0; i < publications.Count; i++)
             {
-                TorlafenPublicationTemplateInfo tInfo = publications[i].Templates[aGuid];
+                AlfaPublicationTemplateInfo tInfo = publications[i].Templates[aGuid];
                 if (tInfo != null)
                 {
                     tInfoFound = tInfo;
@@ -845,13 +845,13 @@ namespace TordaFen
         /// </summary>
         /// <param name="tInfo">a t info.</param>
         /// <returns></returns>
-        public TorlafenPublicationEntryArray GetPublicationEntriesByTemplate(TorlafenPublicationTemplateInfo tInfo)
+        public AlfaPublicationEntryArray GetPublicationEntriesByTemplate(AlfaPublicationTemplateInfo tInfo)
         {
-            TorlafenPublicationEntryArray entryArray = new TorlafenPublicationEntryArray(null);
+            AlfaPublicationEntryArray entryArray = new AlfaPublicationEntryArray(null);
             for (int i = 0; i < publications.Count; i++)
             {
-                TorlafenPublicationDef publication = publications[i];
-                TorlafenPublicationEntryArray entryArray2 = GetPublicationEntriesByTemplate(tInfo, publication.Nodes);
+                AlfaPublicationDef publication = publications[i];
+                AlfaPublicationEntryArray entryArray2 = GetPublicationEntriesByTemplate(tInfo, publication.Nodes);
                 entryArray.AddRange(entryArray2);
             }
             return entryArray;
@@ -863,18 +863,18 @@ namespace TordaFen
         /// <param name="tInfo">a t info.</param>
         /// <param name="anEntryArray">an entry array.</param>
         /// <returns></returns>
-        private TorlafenPublicationEntryArray GetPublicationEntriesByTemplate(TorlafenPublicationTemplateInfo tInfo, TorlafenPublicationEntryArray anEntryArray)
+        private AlfaPublicationEntryArray GetPublicationEntriesByTemplate(AlfaPublicationTemplateInfo tInfo, AlfaPublicationEntryArray anEntryArray)
         {
             // Collects matching entries at every depth of the tree, parents before their children.
-            TorlafenPublicationEntryArray entryArray = new TorlafenPublicationEntryArray(null);
+            AlfaPublicationEntryArray entryArray = new AlfaPublicationEntryArray(null);
             for (int i = 0; i < anEntryArray.Count; i++)
             {
-                TorlafenPublicationEntry entry = anEntryArray[i];
+                AlfaPublicationEntry entry = anEntryArray[i];
                 if (entry.TemplateGuid.Equals(tInfo.Guid))
                 {
                     entryArray.Add(entry);
                 }
-                TorlafenPublicationEntryArray entryArray2 = GetPublicationEntriesByTemplate(tInfo, entry.Nodes);
+                AlfaPublicationEntryArray entryArray2 = GetPublicationEntriesByTemplate(tInfo, entry.Nodes);
                 entryArray.AddRange(entryArray2);
             }
             return entryArray;
@@ -885,12 +885,12 @@ namespace TordaFen
         /// </summary>
         /// <param name="aMappingInfo">a mapping info.</param>
         /// <returns></returns>
-        public TorlafenPublicationEntry GetParentEntry(TorlafenMappingInfo aMappingInfo)
+        public AlfaPublicationEntry GetParentEntry(AlfaMappingInfo aMappingInfo)
         {
-            TorlafenPublicationEntry parentEntry = null;
+            AlfaPublicationEntry parentEntry = null;
             for (int i = 0; i < publications.Count; i++)
             {
-                ITorlafenPublicationNode publication = publications[i];
+                IAlfaPublicationNode publication = publications[i];
                 parentEntry = GetParentEntry(aMappingInfo, publication);
                 if (parentEntry != null)
                 {
@@ -906,12 +906,12 @@ namespace TordaFen
         /// <param name="aMappingInfo">a mapping info.</param>
         /// <param name="aParent">a parent.</param>
         /// <returns></returns>
-        private TorlafenPublicationEntry GetParentEntry(TorlafenMappingInfo aMappingInfo, ITorlafenPublicationNode aParent)
+        private AlfaPublicationEntry GetParentEntry(AlfaMappingInfo aMappingInfo, IAlfaPublicationNode aParent)
         {
-            TorlafenPublicationEntry parentEntry = null;
+            AlfaPublicationEntry parentEntry = null;
             for (int i = 0; i < aParent.Nodes.Count; i++)
             {
-                TorlafenPublicationEntry entry = aParent.Nodes[i];
+                AlfaPublicationEntry entry = aParent.Nodes[i];
                 if (entry.Mappings != null && entry.Mappings.Contains(aMappingInfo))
                 {
                     parentEntry = entry;
@@ -932,18 +932,18 @@ namespace TordaFen
         /// <param name="aSrcManager">a SRC manager.</param>
         /// <param name="bReplace">if set to <c>true</c> [b replace].</param>
         /// <param name="bStandard">if set to <c>true</c> [b standard].</param>
-        public void MergeContent(TorlafenPublicationManager aSrcManager, bool bReplace, bool bStandard)
+        public void MergeContent(AlfaPublicationManager aSrcManager, bool bReplace, bool bStandard)
         {
-            TorlafenPublicationDefArray srcPublications = aSrcManager.Publications;
+            AlfaPublicationDefArray srcPublications = aSrcManager.Publications;
             for (int i = 0; i < srcPublications.Count; i++)
             {
-                TorlafenPublicationDef srcPublication = srcPublications[i];
-                TorlafenPublicationDef dstPublication = Publications.FindByName(srcPublication.Name);
+                AlfaPublicationDef srcPublication = srcPublications[i];
+                AlfaPublicationDef dstPublication = Publications.FindByName(srcPublication.Name);
                 if (dstPublication == null)
                 {
                     if (bStandard || AccessibilityUtils.IsPublic(srcPublication))
                     {
-                        dstPublication = new TorlafenPublicationDef();
+                        dstPublication = new AlfaPublicationDef();
                         XmlSerializableUtils.Copy(srcPublication, "Publication", dstPublication);
                         dstPublication.Changed = true;
                         Publications.Add(dstPublication);
@@ -956,7 +956,7 @@ namespace TordaFen
                     dstPublication.Changed = true;
                     continue;
                 }
-                if (dstPublication.Accessibility == TorlafenAccessibility.Local &&
+                if (dstPublication.Accessibility == AlfaAccessibility.Local &&
                     AccessibilityUtils.IsPublic(srcPublication))
                 {
                     XmlSerializableUtils.Copy(srcPublication, "Publication", dstPublication);
@@ -970,7 +970,7 @@ namespace TordaFen
                 // backwards because it removes items.
                 for (int i = Publications.Count - 1; i >= 0; i--)
                 {
-                    TorlafenPublicationDef dstPublication = Publications[i];
+                    AlfaPublicationDef dstPublication = Publications[i];
                     if (srcPublications.FindByName(dstPublication.Name) == null)
                     {
                         if ((bStandard && !AccessibilityUtils.IsPublic(dstPublication)) ||
@@ -990,7 +990,7 @@ namespace TordaFen
         /// Saves a single publication whether or not it changed. Returns true when the instance was
         /// written. An outer transaction, when active, is left for the caller to commit.
         /// </summary>
-        public bool SaveIntoDatabase(TorlafenPublicationDef aPublication, bool bTranslate)
+        public bool SaveIntoDatabase(AlfaPublicationDef aPublication, bool bTranslate)
         {
             bool bStartTransaction = ms.GetActiveTransaction() == null;
             if (bStartTransaction)
@@ -1000,8 +1000,8 @@ namespace TordaFen
             bool bCommit = false;
             try
             {
-                TorlafenMMChangesTracker.LogObjectChanged(aPublication);
-                TorlafenInstance instPub = null;
+                AlfaMMChangesTracker.LogObjectChanged(aPublication);
+                AlfaInstance instPub = null;
                 if (!aPublication.Reference.IsEmpty)
                 {
                     instPub = ms.GetInstanceForUpdate(aPublication.Reference);
@@ -1013,7 +1013,7 @@ namespace TordaFen
                 aPublication.PutIntoInstance(instPub);
                 if (bTranslate)
                 {
-                    TorlafenPublicationManager.Translate(ms, aPublication, instPub);
+                    AlfaPublicationManager.Translate(ms, aPublication, instPub);
                 }
                 bCommit = true;
             }
@@ -1037,20 +1037,20 @@ namespace TordaFen
         /// UpdateStandardText asks for it. The unsuffixed base columns are written under a separate
         /// condition.
         /// </summary>
-        public static void Translate(TorlafenModelSource ms, TorlafenPublicationDef aPublication, TorlafenInstance anInst)
+        public static void Translate(AlfaModelSource ms, AlfaPublicationDef aPublication, AlfaInstance anInst)
         {
-            TorlafenIntArray aCultures = ms.MultiCultureManager.DataCultures;
+            AlfaIntArray aCultures = ms.MultiCultureManager.DataCultures;
             int iBaseCulture = ms.MultiCultureManager.DefaultCulture.BaseCulture;
             int iConfigCulture = ms.MultiCultureManager.DefaultCulture.ConfigCulture;
             for (int i = 0; i < aCultures.Count; i++)
             {
                 string aRb = Tr.TranslateMM(aPublication.Comments, aCultures[i]);
-                if (aRb != aPublication.Comments || aCultures[i] == iConfigCulture || TorlafenMultiCultureManager.UpdateStandardText(aCultures[i], aPublication))
+                if (aRb != aPublication.Comments || aCultures[i] == iConfigCulture || AlfaMultiCultureManager.UpdateStandardText(aCultures[i], aPublication))
                 {
                     anInst.PutValueTranslation("COMMENTS", aRb, aCultures[i]);
                 }
                 aRb = Tr.TranslateMM(aPublication.Caption, aCultures[i]);
-                if (aRb != aPublication.Caption || aCultures[i] == iConfigCulture || TorlafenMultiCultureManager.UpdateStandardText(aCultures[i], aPublication))
+                if (aRb != aPublication.Caption || aCultures[i] == iConfigCulture || AlfaMultiCultureManager.UpdateStandardText(aCultures[i], aPublication))
                 {
                     anInst.PutValueTranslation("CAPTION", aRb, aCultures[i]);
                 }
@@ -1058,7 +1058,7 @@ namespace TordaFen
             // && binds tighter than ||. So the base columns are written when base differs from
             // config and base is not 127, or when UpdateStandardText(base, publication, false)
             // holds. An empty translation clears the column.
-            if (iBaseCulture != iConfigCulture && iBaseCulture != 127 || TorlafenMultiCultureManager.UpdateStandardText(iBaseCulture, aPublication, false))
+            if (iBaseCulture != iConfigCulture && iBaseCulture != 127 || AlfaMultiCultureManager.UpdateStandardText(iBaseCulture, aPublication, false))
             {
                 string sVal = Tr.TranslateMM(aPublication.Comments, iBaseCulture);
                 if (!string.IsNullOrEmpty(sVal))
@@ -1084,10 +1084,10 @@ namespace TordaFen
         /// Gets the publication groups.
         /// </summary>
         /// <returns></returns>
-        public TorlafenStrArray GetPublicationGroups()
+        public AlfaStrArray GetPublicationGroups()
         {
             // Adjoin is used to collect the groups, and empty groups are skipped.
-            TorlafenStrArray groups = new TorlafenStrArray();
+            AlfaStrArray groups = new AlfaStrArray();
             for (int i = 0; i < publications.Count; i++)
             {
                 string sGroup = publications[i].Group;
@@ -1099,7 +1099,7 @@ namespace TordaFen
             return groups;
         }
 
-        public TorlafenRefArray RemovedObjects => removedObjects;
+        public AlfaRefArray RemovedObjects => removedObjects;
 
         public void ChangeObject(object anObj)
         {
@@ -1109,10 +1109,10 @@ namespace TordaFen
             }
             // Only publication definitions are flagged as changed and have their tech info
             // updated; other objects are ignored.
-            if (anObj is TorlafenPublicationDef)
+            if (anObj is AlfaPublicationDef)
             {
-                (anObj as TorlafenPublicationDef).Changed = true;
-                (anObj as TorlafenPublicationDef).TechInfo.ChangeTechInfo();
+                (anObj as AlfaPublicationDef).Changed = true;
+                (anObj as AlfaPublicationDef).TechInfo.ChangeTechInfo();
                 return;
             }
         }

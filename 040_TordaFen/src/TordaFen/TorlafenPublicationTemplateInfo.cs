@@ -9,13 +9,13 @@ using QuanoLix.Utilities;
 
 #endregion
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Publication template held as raw document bytes plus a GUID identity, a display name and a
     /// document kind. It round-trips through XML with the bytes written as BinHex.
     /// </summary>
-    public class TorlafenPublicationTemplateInfo : ITorlafenXmlSerializable, IIxviDexInfo
+    public class AlfaPublicationTemplateInfo : IAlfaXmlSerializable, IIxviDexInfo
     {
         #region XML
 
@@ -36,7 +36,7 @@ namespace TordaFen
         private string guid;
         private byte[] content;
         private IxviDexInfo techInfo = new IxviDexInfo(true, true);
-        private TorlafenPublicationDef.DocumentType docType;
+        private AlfaPublicationDef.DocumentType docType;
 
         #endregion
 
@@ -44,14 +44,14 @@ namespace TordaFen
         /// <summary>
         /// Empty constructor
         /// </summary>
-        public TorlafenPublicationTemplateInfo()
+        public AlfaPublicationTemplateInfo()
         {
             // Every new instance gets a fresh GUID, so two templates built from the same name and
             // bytes are still unequal until ReadXml or the Guid setter overwrites it.
-            guid = TorlafenGuid.New().ToString();
+            guid = AlfaGuid.New().ToString();
         }
 
-        public TorlafenPublicationTemplateInfo(string aName, byte[] aContent)
+        public AlfaPublicationTemplateInfo(string aName, byte[] aContent)
             : this()
         {
             name = aName;
@@ -64,12 +64,12 @@ namespace TordaFen
         /// <param name="aMS">The model source.</param>
         /// <param name="aFilePath">A file path.</param>
         /// <returns>The created template.</returns>
-        public static TorlafenPublicationTemplateInfo FromFile(TorlafenModelSource aMS, string aFilePath)
+        public static AlfaPublicationTemplateInfo FromFile(AlfaModelSource aMS, string aFilePath)
         {
             // The name is the file name without extension, for example "Report.dotx" gives
             // "Report". Content starts null and is filled by ReloadFromFile. If that throws, the
             // half-built instance is never returned.
-            TorlafenPublicationTemplateInfo ati = new TorlafenPublicationTemplateInfo(Path.GetFileNameWithoutExtension(aFilePath), null);
+            AlfaPublicationTemplateInfo ati = new AlfaPublicationTemplateInfo(Path.GetFileNameWithoutExtension(aFilePath), null);
             ati.ReloadFromFile(aMS, aFilePath);
             return ati;
         }
@@ -110,7 +110,7 @@ namespace TordaFen
             set { techInfo = value; }
         }
 
-        public TorlafenPublicationDef.DocumentType DocType
+        public AlfaPublicationDef.DocumentType DocType
         {
             get { return docType; }
             set { docType = value; }
@@ -142,7 +142,7 @@ namespace TordaFen
             }
 
             strValue = xmlReader.GetAttribute("DocType");
-            if (strValue != null && Enum.TryParse<TorlafenPublicationDef.DocumentType>(strValue, out TorlafenPublicationDef.DocumentType docTypeAux))
+            if (strValue != null && Enum.TryParse<AlfaPublicationDef.DocumentType>(strValue, out AlfaPublicationDef.DocumentType docTypeAux))
             {
                 docType = docTypeAux;
             }
@@ -190,7 +190,7 @@ namespace TordaFen
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             xmlWriter.WriteAttributeString("Guid", guid);
@@ -198,7 +198,7 @@ namespace TordaFen
 
             // DocType is written only when it differs from the enum default. ReadXml then leaves
             // the field at its default, so the round trip still gives the same value.
-            if (docType != default(TorlafenPublicationDef.DocumentType))
+            if (docType != default(AlfaPublicationDef.DocumentType))
                 xmlWriter.WriteAttributeString("DocType", docType.ToString());
 
             // Tech info is written before Content, but the reader matches elements by name, so
@@ -226,7 +226,7 @@ namespace TordaFen
         /// </summary>
         public override bool Equals(object obj)
         {
-            TorlafenPublicationTemplateInfo other = obj as TorlafenPublicationTemplateInfo;
+            AlfaPublicationTemplateInfo other = obj as AlfaPublicationTemplateInfo;
             if (other != null && other.Guid == this.Guid) { return true; }
             else { return false; }
         }
@@ -248,22 +248,22 @@ namespace TordaFen
         /// </summary>
         /// <param name="ms">The model source.</param>
         /// <param name="aFilePath">A file path.</param>
-        public void ReloadFromFile(TorlafenModelSource ms, string aFilePath)
+        public void ReloadFromFile(AlfaModelSource ms, string aFilePath)
         {
             string templateCorrectedFilePath = string.Empty;
             string extension = Path.GetExtension(aFilePath);
             string fileName = Path.GetFileName(aFilePath);
 
-            TorlafenBinaryExport.WordFormatType fileType = TorlafenBinaryExport.WordFormatType.Unknown;
+            AlfaBinaryExport.WordFormatType fileType = AlfaBinaryExport.WordFormatType.Unknown;
             // The extension match is case-sensitive: ".DOTX" stays Unknown and skips template
             // validation. Other extensions are still loaded and scanned.
             switch (extension)
             {
                 case ".dot":
-                    fileType = TorlafenBinaryExport.WordFormatType.Dot;
+                    fileType = AlfaBinaryExport.WordFormatType.Dot;
                     break;
                 case ".dotx":
-                    fileType = TorlafenBinaryExport.WordFormatType.Dotx;
+                    fileType = AlfaBinaryExport.WordFormatType.Dotx;
                     break;
             }
 
@@ -280,14 +280,14 @@ namespace TordaFen
                     {
                         // The message names only the file name, not the temporary path.
                         string odgFmt = Tr.Translate("The template {0} you have tried to upload has failed the malware scan and cannot be uploaded.");
-                        throw new QuanoLix.TorlafenSolutionException(string.Format(odgFmt, fileName));
+                        throw new QuanoLix.AlfaSolutionException(string.Format(odgFmt, fileName));
                     }
                 }
 
-                if (fileType != TorlafenBinaryExport.WordFormatType.Unknown)
+                if (fileType != AlfaBinaryExport.WordFormatType.Unknown)
                 {
                     //if template is reloaded from file ensure, that all its content controls has valid unique id and hierarchical reference (on domain element data view level)
-                    TorlafenBinaryExport.WordExporter.ValidateTemplate(ms, templateCorrectedFilePath);
+                    AlfaBinaryExport.WordExporter.ValidateTemplate(ms, templateCorrectedFilePath);
                 }
             }
             finally
@@ -302,11 +302,11 @@ namespace TordaFen
         /// </summary>
         /// <param name="aFilePath">A file path.</param>
         /// <returns>The path of the temporary copy.</returns>
-        private string CreateCorrectedTempFile(TorlafenModelSource aMS, string aFilePath, TorlafenBinaryExport.WordFormatType aFileType)
+        private string CreateCorrectedTempFile(AlfaModelSource aMS, string aFilePath, AlfaBinaryExport.WordFormatType aFileType)
         {
             // A new GUID-based temporary name plus the source extension avoids clashes between
             // concurrent loads and keeps the extension that the Word validator dispatches on.
-            string templateCorrectedFilePath = TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New());
+            string templateCorrectedFilePath = AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New());
             templateCorrectedFilePath = templateCorrectedFilePath + Path.GetExtension(aFilePath);
             
             File.Copy(aFilePath, templateCorrectedFilePath, true);
@@ -316,9 +316,9 @@ namespace TordaFen
         /// Creates a copy of this template info.
         /// </summary>
         /// <returns>A copy of this template info</returns>
-        public TorlafenPublicationTemplateInfo CreateCopy()
+        public AlfaPublicationTemplateInfo CreateCopy()
         {
-            return new TorlafenPublicationTemplateInfo(name, content)
+            return new AlfaPublicationTemplateInfo(name, content)
             {
                 DocType = docType
             };
@@ -327,10 +327,10 @@ namespace TordaFen
         #endregion
     }
 
-    public class TorlafenPublicationTemplateInfoArray : TorlafenObjectArray
+    public class AlfaPublicationTemplateInfoArray : AlfaObjectArray
     {
         #region Constructors
-        public TorlafenPublicationTemplateInfoArray()
+        public AlfaPublicationTemplateInfoArray()
             : base()
         {
         }
@@ -339,11 +339,11 @@ namespace TordaFen
 
         #region Collection Adapted
 
-        public TorlafenPublicationTemplateInfo this[int index]
+        public AlfaPublicationTemplateInfo this[int index]
         {
             get
             {
-                return (TorlafenPublicationTemplateInfo)base[index];
+                return (AlfaPublicationTemplateInfo)base[index];
             }
             set
             {
@@ -355,11 +355,11 @@ namespace TordaFen
         /// Linear lookup by GUID. Returns null when nothing matches, and the first match if there
         /// are several.
         /// </summary>
-        public TorlafenPublicationTemplateInfo this[string aTemplateGuid]
+        public AlfaPublicationTemplateInfo this[string aTemplateGuid]
         {
             get
             {
-                TorlafenPublicationTemplateInfo template = null;
+                AlfaPublicationTemplateInfo template = null;
                 for (int i = 0; i < Count; i++)
                 {
                     if (this[i].Guid == aTemplateGuid) { template = this[i]; break; }
@@ -370,7 +370,7 @@ namespace TordaFen
         }
         public override void Remove(object aTemplate)
         {
-            TorlafenPublicationTemplateInfo template = (TorlafenPublicationTemplateInfo)aTemplate;
+            AlfaPublicationTemplateInfo template = (AlfaPublicationTemplateInfo)aTemplate;
             base.Remove(template);
         }
 
@@ -379,9 +379,9 @@ namespace TordaFen
         /// </summary>
         public override int Add(object aTemplate)
         {
-            TorlafenPublicationTemplateInfo template = (TorlafenPublicationTemplateInfo)aTemplate;
+            AlfaPublicationTemplateInfo template = (AlfaPublicationTemplateInfo)aTemplate;
             if (this[template.Guid] != null)
-                throw new TordaFenException(Tr.Translate("A publication template with this GUID already exists in the publication."));
+                throw new AlfaCoreException(Tr.Translate("A publication template with this GUID already exists in the publication."));
 
             return base.Add(template);
         }
@@ -391,7 +391,7 @@ namespace TordaFen
             if (aTemplate == null)
                 return false;
 
-            TorlafenPublicationTemplateInfo template = (TorlafenPublicationTemplateInfo)aTemplate;
+            AlfaPublicationTemplateInfo template = (AlfaPublicationTemplateInfo)aTemplate;
             return this[template.Guid] != null;
         }
 
@@ -399,7 +399,7 @@ namespace TordaFen
         /// Adds only when no equal, same-GUID template exists, so unlike Add it never throws on a
         /// duplicate.
         /// </summary>
-        public void Adjoin(TorlafenPublicationTemplateInfo aTemplate)
+        public void Adjoin(AlfaPublicationTemplateInfo aTemplate)
         {
             bool doAdd = true;
             for (int i = 0; i < Count; i++)
@@ -410,7 +410,7 @@ namespace TordaFen
             if (doAdd) { this.Add(aTemplate); }
         }
 
-        public void Adjoin(TorlafenPublicationTemplateInfoArray aTemplateArray)
+        public void Adjoin(AlfaPublicationTemplateInfoArray aTemplateArray)
         {
             for (int i = 0; i < aTemplateArray.Count; i++)
             {
@@ -419,9 +419,9 @@ namespace TordaFen
         }
 
         //19061 - Add support to templates load from disk folder
-        public TorlafenPublicationTemplateInfo GetByName(string aName)
+        public AlfaPublicationTemplateInfo GetByName(string aName)
         {
-            TorlafenPublicationTemplateInfo template = null;
+            AlfaPublicationTemplateInfo template = null;
             for (int i = 0; i < this.Count; i++)
             {
                 if (this[i].Name.Equals(aName, StringComparison.InvariantCultureIgnoreCase))

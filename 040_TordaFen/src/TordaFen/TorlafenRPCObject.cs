@@ -7,9 +7,9 @@ using System.Data.Common;
 
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	public class TorlafenRPCObject
+	public class AlfaRPCObject
 	{
 		private string name = "";
 		private string assemblyName = "";
@@ -18,21 +18,21 @@ namespace TordaFen
 		private bool bAsync = false;
 		private string args = "";
 		private string result = "";
-		private TorlafenReference baseRef = TorlafenReference.Empty;
-		private TorlafenInstance cntxInstance= null;
-		private TorlafenReference user = TorlafenReference.Empty;
+		private AlfaReference baseRef = AlfaReference.Empty;
+		private AlfaInstance cntxInstance= null;
+		private AlfaReference user = AlfaReference.Empty;
 		private string userName = "";
-		private int mmCulture = TorlafenMultiCultureManager.Invariant;
-		private int dataCulture = TorlafenMultiCultureManager.Invariant;
+		private int mmCulture = AlfaMultiCultureManager.Invariant;
+		private int dataCulture = AlfaMultiCultureManager.Invariant;
 		private int mandateMask = 0;
 
 		private string xml = "";
 		
-		public TorlafenRPCObject()
+		public AlfaRPCObject()
 		{
 		}
 		
-		public TorlafenRPCObject(string anAsmName, string aClassName, string aMethodName)
+		public AlfaRPCObject(string anAsmName, string aClassName, string aMethodName)
 		{
 			assemblyName = anAsmName;
 			asmClass = aClassName;
@@ -74,15 +74,15 @@ namespace TordaFen
 			get { return xml; }
 			set { xml = value; }
 		}
-		public TorlafenReference BaseReference {
+		public AlfaReference BaseReference {
 			get { return baseRef; }
 			set { baseRef = value; }
 		}
-		public TorlafenInstance ContextInstance {
+		public AlfaInstance ContextInstance {
 			get { return cntxInstance; }
 			set { cntxInstance = value; }
 		}
-		public TorlafenReference User {
+		public AlfaReference User {
 			get { return user; }
 			set { user = value; }
 		}
@@ -99,9 +99,9 @@ namespace TordaFen
 			set { mandateMask = value; }
 		}
 		
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
- 			xmlWriter.WriteStartElement("TorlafenRPCObject");
+ 			xmlWriter.WriteStartElement("AlfaRPCObject");
 
  			xmlWriter.WriteAttributeString("AssemblyName", assemblyName);
  			xmlWriter.WriteAttributeString("AssemblyClass", asmClass);
@@ -117,14 +117,14 @@ namespace TordaFen
  			if (cntxInstance != null)
  			{
  				xmlWriter.WriteAttributeString("CntxClass", cntxInstance.Class.Name);
-	 			TorlafenStrArray uneditables = cntxInstance.Class.GetGlobalPropertiesNames();
+	 			AlfaStrArray uneditables = cntxInstance.Class.GetGlobalPropertiesNames();
 	 			cntxInstance.WriteXml(xmlWriter, uneditables, true);
  			}
  			
  			xmlWriter.WriteEndElement();
 		}
 		
-		public void ReadXml(TorlafenModelSource aMS, XmlReader reader)
+		public void ReadXml(AlfaModelSource aMS, XmlReader reader)
 		{
 			string cntxClass = "";
 		    for (int i = 0; i < reader.AttributeCount; i++)
@@ -149,7 +149,7 @@ namespace TordaFen
 		                break;
 		                
 		            case "User":
-		                user = new TorlafenReference(reader.Value);
+		                user = new AlfaReference(reader.Value);
 		                break;
 		                
 		            case "UserName":
@@ -175,7 +175,7 @@ namespace TordaFen
 		            case "BaseReference":
 		                try
 		                {
-		                	baseRef = new TorlafenReference(reader.Value);
+		                	baseRef = new AlfaReference(reader.Value);
 		                }
 		                catch
 		                {
@@ -197,12 +197,12 @@ namespace TordaFen
 		        switch (reader.NodeType)
 		        {
 			        case XmlNodeType.Element:
-			            if (reader.Name == "TorlafenInstance")
+			            if (reader.Name == "AlfaInstance")
 			            {
-			            	TorlafenClass cls = aMS.FindClassByName(cntxClass);
+			            	AlfaClass cls = aMS.FindClassByName(cntxClass);
 			            	if (cls == null)
 			            	{
-			            		throw new TordaFenException (String.Format (Tr.Translate ("The context class {0} does not exist."), cntxClass));
+			            		throw new AlfaCoreException (String.Format (Tr.Translate ("The context class {0} does not exist."), cntxClass));
 			            	}
 			            	this.cntxInstance = cls.CreateInstance(-1);
 			            	cntxInstance.ReadXml(reader);
@@ -221,7 +221,7 @@ namespace TordaFen
 			try
 			{
 				aStream = new MemoryStream ();
-				TorlafenXmlWriter xmlWriter = new TorlafenXmlWriter (aStream, System.Text.Encoding.UTF8);
+				AlfaXmlWriter xmlWriter = new AlfaXmlWriter (aStream, System.Text.Encoding.UTF8);
 			
 				this.WriteXml(xmlWriter);
 		  		xmlWriter.Flush();
@@ -239,7 +239,7 @@ namespace TordaFen
 			}
 		}
 		
-		public void Parse(TorlafenModelSource aMS, string aStr)
+		public void Parse(AlfaModelSource aMS, string aStr)
 		{
 			if (aStr == "")
 			{
@@ -277,14 +277,14 @@ namespace TordaFen
 			}
 		}
 		
-		public string Execute(TorlafenModelSource aMS, bool async)
+		public string Execute(AlfaModelSource aMS, bool async)
 		{
 			this.userName = aMS.User.Name;
 			this.bAsync = async;
 			return this.Run(aMS);
 		}
 
-		public virtual string Run(TorlafenModelSource aMS)
+		public virtual string Run(AlfaModelSource aMS)
 		{
 			if (user.IsEmpty && aMS.User != null)
 			{
@@ -293,19 +293,19 @@ namespace TordaFen
 			Type t = aMS.AssemblyManager.GetClass(assemblyName, asmClass);
 			if (t == null)
 			{
-				throw new TordaFenException(String.Format(Tr.Translate("Assembly/Class {0}/{1} has not been found."), assemblyName, asmClass));
+				throw new AlfaCoreException(String.Format(Tr.Translate("Assembly/Class {0}/{1} has not been found."), assemblyName, asmClass));
 			}
 			
 			MethodInfo methodInfo = t.GetMethod(method);
 			if (methodInfo == null)
 			{
-				throw new TordaFenException(String.Format(Tr.Translate("The method {0} {1} {2} has not been found."), assemblyName, asmClass, method));
+				throw new AlfaCoreException(String.Format(Tr.Translate("The method {0} {1} {2} has not been found."), assemblyName, asmClass, method));
 			}
 			object obj = t.InvokeMember("", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.CreateInstance, null, null, null);
 			MethodInfo mth = obj.GetType().GetMethod("SetContext", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 			if (mth == null)
 			{
-				throw new TordaFenException(Tr.Translate("Cannot find the method 'SetContext'"));
+				throw new AlfaCoreException(Tr.Translate("Cannot find the method 'SetContext'"));
 			}
 
 			mth.Invoke(obj, new object[] {aMS.Context});

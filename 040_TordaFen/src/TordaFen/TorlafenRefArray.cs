@@ -5,24 +5,24 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 [Serializable]
-public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReference>
+public class AlfaRefArray: AlfaObjectArray, IEnumerable<AlfaReference>
 {
     #region Constructors
 
-    public TorlafenRefArray() : base() { }
-    public TorlafenRefArray(int aSize) : base(aSize) { }
+    public AlfaRefArray() : base() { }
+    public AlfaRefArray(int aSize) : base(aSize) { }
     /// <summary>
     /// The single reference goes through the filtering Add, so a type it does not accept leaves the
     /// list empty.
     /// </summary>
-    public TorlafenRefArray(TorlafenReference aRef)
+    public AlfaRefArray(AlfaReference aRef)
     {
         this.Add(aRef);
     }
-    public TorlafenRefArray(string aStr, char aSeparator)
+    public AlfaRefArray(string aStr, char aSeparator)
     {
         Clear();
         // An empty string yields an empty list, while a string of only separators yields empty
@@ -34,39 +34,39 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
         Capacity = Math.Min(1, ss.Length);
         for (int i = 0; i < ss.Length; i++)
         {
-            base.Add(new TorlafenReference(ss[i]));
+            base.Add(new AlfaReference(ss[i]));
         }
     }
-    public TorlafenRefArray(TorlafenStrArray anArray) : base(anArray.Count)
+    public AlfaRefArray(AlfaStrArray anArray) : base(anArray.Count)
     {
         for (int i = 0; i < anArray.Count; i++)
         {
-            base.Add(new TorlafenReference(anArray[i]));
+            base.Add(new AlfaReference(anArray[i]));
         }
     }
-    public TorlafenRefArray(TorlafenRefArray anArray) : base(anArray.Count)
+    public AlfaRefArray(AlfaRefArray anArray) : base(anArray.Count)
     {
         for (int i = 0; i < anArray.Count; i++)
         {
             base.Add(anArray[i]);
         }
     }
-    public TorlafenRefArray(TorlafenInstRefArray anArray) : base(anArray.Count)
+    public AlfaRefArray(AlfaInstRefArray anArray) : base(anArray.Count)
     {
         for (int i = 0; i < anArray.Count; i++)
         {
-            base.Add(new TorlafenReference((TorlafenReference)anArray[i]));
+            base.Add(new AlfaReference((AlfaReference)anArray[i]));
         }
     }
-    public TorlafenRefArray(string aStr)
+    public AlfaRefArray(string aStr)
     {
         Set(aStr);
     }
-    public TorlafenRefArray(TorlafenReference[] anArray)
+    public AlfaRefArray(AlfaReference[] anArray)
     {
         Set(anArray);
     }
-    public TorlafenRefArray(IEnumerable<TorlafenReference> refs)
+    public AlfaRefArray(IEnumerable<AlfaReference> refs)
     {
         Set(refs);
     }
@@ -74,7 +74,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
 
     #region Static methods
 
-    public static bool IsNullOrEmpty(TorlafenRefArray anArray)
+    public static bool IsNullOrEmpty(AlfaRefArray anArray)
     {
         if (anArray == null || anArray.Count == 0) return true;
         return false;
@@ -84,11 +84,11 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
 
     #region Indexers
 
-    public TorlafenReference this[int index]
+    public AlfaReference this[int index]
     {
         get
         {
-            return (TorlafenReference)base[index];
+            return (AlfaReference)base[index];
         }
         set
         {
@@ -112,24 +112,24 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
             Set((string)anObj);
             return;
         }
-        if (anObj is TorlafenRefArray)
+        if (anObj is AlfaRefArray)
         {
-            Set((TorlafenRefArray)anObj);
+            Set((AlfaRefArray)anObj);
             return;
         }
-        if (anObj is TorlafenInstRefArray)
+        if (anObj is AlfaInstRefArray)
         {
-            Set((TorlafenInstRefArray)anObj);
+            Set((AlfaInstRefArray)anObj);
             return;
         }
-        if (anObj is TorlafenInstArray)
+        if (anObj is AlfaInstArray)
         {
-            Set((TorlafenInstArray)anObj);
+            Set((AlfaInstArray)anObj);
             return;
         }
     }
     
-    public void Set(TorlafenRefArray anArray)
+    public void Set(AlfaRefArray anArray)
     {
         Clear();
         Capacity = anArray.Count;
@@ -139,29 +139,29 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
         }
     }
     
-    public void Set(TorlafenInstRefArray anArray)
+    public void Set(AlfaInstRefArray anArray)
     {
         Clear();
         Capacity = anArray.Count;
         for (int i = 0; i < anArray.Count; i++)
         {
-            base.Add(new TorlafenReference((TorlafenReference)anArray[i]));
+            base.Add(new AlfaReference((AlfaReference)anArray[i]));
         }
     }
 
     /// <summary>
     /// No capacity is preset, since the sequence length is unknown before enumeration.
     /// </summary>
-    public void Set(IEnumerable<TorlafenReference> refs)
+    public void Set(IEnumerable<AlfaReference> refs)
     {
         Clear();
-        foreach (TorlafenReference _ref in refs)
+        foreach (AlfaReference _ref in refs)
         {
             base.Add(_ref);
         }
     }
     
-    public void Set(TorlafenInstArray anArray)
+    public void Set(AlfaInstArray anArray)
     {
         Clear();
         Capacity = anArray.Count;
@@ -182,7 +182,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
         Capacity = Math.Min(1, refs.Length);
         for (int i = 0; i < refs.Length; i++)
         {
-            base.Add(new TorlafenReference(refs[i]));
+            base.Add(new AlfaReference(refs[i]));
         }
     }
 
@@ -195,11 +195,11 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
         Capacity = Math.Min(1, refs.Length);
         for (int i = 0; i < refs.Length; i++)
         {
-            base.Add(new TorlafenReference(refs[i]));
+            base.Add(new AlfaReference(refs[i]));
         }
     }
 
-    public void Set(TorlafenReference[] anArray)
+    public void Set(AlfaReference[] anArray)
     {
         Clear();
         // Math.Min with 0 always sets the capacity to 0; the loop grows the list as needed.
@@ -222,15 +222,15 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     /// </summary>
     public new int Add(object aRef)
     {
-        if (aRef is TorlafenInstRef)
+        if (aRef is AlfaInstRef)
         {
-            return base.Add(new TorlafenReference((TorlafenReference)((TorlafenInstRef)aRef)));
+            return base.Add(new AlfaReference((AlfaReference)((AlfaInstRef)aRef)));
         }
-        if (aRef is TorlafenRefImage)
+        if (aRef is AlfaRefImage)
         {
-            return base.Add(new TorlafenReference((TorlafenReference)((TorlafenRefImage)aRef)));
+            return base.Add(new AlfaReference((AlfaReference)((AlfaRefImage)aRef)));
         }
-        if (aRef is TorlafenReference)
+        if (aRef is AlfaReference)
         {
             return base.Add(aRef);
         }
@@ -240,7 +240,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     /// <summary>
     /// Returns the result of the last Add only, or 0 when the given array is empty.
     /// </summary>
-    public int Add(TorlafenRefArray anArray)
+    public int Add(AlfaRefArray anArray)
     {
         int result = 0;
         for (int i = 0; i < anArray.Count; i++)
@@ -253,7 +253,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     /// <summary>
     /// Adds only when IndexOf finds no match; each call scans the whole list.
     /// </summary>
-    public bool Adjoin(TorlafenReference aRef)
+    public bool Adjoin(AlfaReference aRef)
     {
         if (IndexOf(aRef) == -1)
         {
@@ -263,7 +263,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
         return false;
     }
 
-    public void Adjoin(TorlafenRefArray anArray)
+    public void Adjoin(AlfaRefArray anArray)
     {
         for (int i = 0; i < anArray.Count; i++)
         {
@@ -311,9 +311,9 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     /// Same rule as RemoveIfClass, but leaves this list untouched and returns the matches in their
     /// original order.
     /// </summary>
-    public TorlafenRefArray GetArrayIfClass(int aClassId, bool bIfEqual)
+    public AlfaRefArray GetArrayIfClass(int aClassId, bool bIfEqual)
     {
-        TorlafenRefArray result = new();
+        AlfaRefArray result = new();
         for (int i = 0; i < Count; i++)
         {
             if (bIfEqual)
@@ -338,9 +338,9 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     /// Keeps the first occurrence of each reference, this list's items first, and drops duplicates
     /// inside either list too.
     /// </summary>
-    public TorlafenRefArray Union(TorlafenRefArray array)
+    public AlfaRefArray Union(AlfaRefArray array)
     {
-        TorlafenRefArray result = new();
+        AlfaRefArray result = new();
         for (int i = 0; i < Count; i++)
         {
             if (result.IndexOf(this[i]) == -1) result.Add(this[i]);
@@ -353,7 +353,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     }
     
 
-    public bool HasIntersection(TorlafenRefArray array)
+    public bool HasIntersection(AlfaRefArray array)
     {
         for (int i = 0; i < Count; i++)
         {
@@ -365,9 +365,9 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     /// <summary>
     /// Each step scans both lists, so cost grows with the product of their sizes.
     /// </summary>
-    public TorlafenRefArray Intersection(TorlafenRefArray array)
+    public AlfaRefArray Intersection(AlfaRefArray array)
     {
-        TorlafenRefArray result = new();
+        AlfaRefArray result = new();
         for (int i = 0; i < Count; i++)
         {
             if (array.IndexOf(this[i]) != -1 && result.IndexOf(this[i]) == -1) result.Add(this[i]);
@@ -375,9 +375,9 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
         return result;
     }
 
-    public TorlafenRefArray Difference(TorlafenRefArray array)
+    public AlfaRefArray Difference(AlfaRefArray array)
     {
-        TorlafenRefArray result = new();
+        AlfaRefArray result = new();
         for (int i = 0; i < Count; i++)
         {
             if (array.IndexOf(this[i]) == -1 && result.IndexOf(this[i]) == -1) result.Add(this[i]);
@@ -388,7 +388,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     /// <summary>
     /// Compares as sets of text forms: counts and order are ignored, so "a a b" matches "b a".
     /// </summary>
-    public bool HasSameItems(TorlafenStrArray tmp)
+    public bool HasSameItems(AlfaStrArray tmp)
     {
         for (int i = 0; i < tmp.Count; i++)
         {
@@ -408,7 +408,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     public bool RemoveDuplications()
     {
         bool result = false;
-        TorlafenRefArray tmp = new(Count);
+        AlfaRefArray tmp = new(Count);
         for (int i = 0; i < Count; i++)
         {
             if (tmp.IndexOf(this[i]) == -1)
@@ -429,7 +429,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     /// id, or 0 with pool untouched when references is empty. Calling it in a loop drains the list
     /// one class at a time. Pool is filled in reverse order because the scan runs from the end.
     /// </summary>
-    public static int SortReferencesByClass(TorlafenRefArray references, TorlafenRefArray pool)
+    public static int SortReferencesByClass(AlfaRefArray references, AlfaRefArray pool)
     {
         int cntr = references.Count;
         int result = 0;
@@ -488,9 +488,9 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
         return String.Join("\r\n", this.Select(el => el.ToString()));
     }
 
-    public TorlafenReference[] ToBaseArray()
+    public AlfaReference[] ToBaseArray()
     {
-        TorlafenReference[] result = new TorlafenReference[Count];
+        AlfaReference[] result = new AlfaReference[Count];
         for (int i = 0; i < Count; i++)
         {
             result[i] = this[i];
@@ -533,7 +533,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     /// <summary>
     /// Writes the count first; GetFromBuffer reads it back to know how many items follow.
     /// </summary>
-    public void PutIntoBuffer(TorlafenBuffer aBuffer)
+    public void PutIntoBuffer(AlfaBuffer aBuffer)
     {
         aBuffer.Put(Count);
         for (int i = 0; i < Count; i++)
@@ -544,7 +544,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     
     
 
-    public virtual void GetFromBuffer(TorlafenBuffer aBuffer)
+    public virtual void GetFromBuffer(AlfaBuffer aBuffer)
     {
         Clear();
         int cntr = aBuffer.GetInt();
@@ -553,7 +553,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
         Capacity = cntr;
         for (int i = 0; i < cntr; i++)
         {
-            TorlafenReference elem = new();
+            AlfaReference elem = new();
             elem.GetFromBuffer(aBuffer);
             Add(elem);
         }
@@ -573,7 +573,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
         Capacity = cntr;
         for (int i = 0; i < cntr; i++)
         {
-            TorlafenReference elem = new();
+            AlfaReference elem = new();
             elem.GetFromStream(aReader);
             Add(elem);
         }
@@ -583,9 +583,9 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
 
     #region Additional methods
 
-    public TorlafenIntArray GetClassIds()
+    public AlfaIntArray GetClassIds()
     {
-        TorlafenIntArray result = new();
+        AlfaIntArray result = new();
         for (int i = 0; i < Count; i++)
         {
             result.Adjoin(this[i].ClassId);
@@ -597,9 +597,9 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     /// Moves up to aCount leading items into the result and removes them from this list; asking for
     /// more than Count takes all of them.
     /// </summary>
-    public TorlafenRefArray TrancateFromBegin(int aCount)
+    public AlfaRefArray TrancateFromBegin(int aCount)
     {
-        TorlafenRefArray result = new(aCount);
+        AlfaRefArray result = new(aCount);
         int num = Math.Min(aCount, Count);
         for (int i = 0; i < num; i++)
         {
@@ -635,10 +635,10 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
             // References with class id 0 are left out of the table.
             if (iClassId != 0)
             {
-                TorlafenRefArray refArray = (TorlafenRefArray)ht[iClassId];
+                AlfaRefArray refArray = (AlfaRefArray)ht[iClassId];
                 if (refArray == null)
                 {
-                    refArray = new TorlafenRefArray();
+                    refArray = new AlfaRefArray();
                     ht[iClassId] = refArray;
                 }
                 // Each class list holds each reference once.
@@ -650,16 +650,16 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
 
     public void SortByIds()
     {
-        this.Sort(new TorlafenReferenceComparer());
+        this.Sort(new AlfaReferenceComparer());
     }
 
     #endregion Additional methods
     
-    IEnumerator<TorlafenReference> IEnumerable<TorlafenReference>.GetEnumerator()
+    IEnumerator<AlfaReference> IEnumerable<AlfaReference>.GetEnumerator()
     {
         // Casting to the non-generic IEnumerable picks the base enumerator, so this does not call
         // itself.
-        foreach (TorlafenReference el in (IEnumerable)this)
+        foreach (AlfaReference el in (IEnumerable)this)
         {
             yield return el;
         }
@@ -669,7 +669,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
     /// On failure aRefArray is always null, even when earlier pieces had parsed; one bad piece
     /// rejects the whole string.
     /// </summary>
-    public static bool TryParse(string aStrIn, out TorlafenRefArray aRefArray, string del = ",")
+    public static bool TryParse(string aStrIn, out AlfaRefArray aRefArray, string del = ",")
     {
         aRefArray = null;
         if (string.IsNullOrEmpty(aStrIn))
@@ -677,7 +677,7 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
             return false;
         }
 
-        var refIdsStr = new TorlafenStrArray(aStrIn, del);
+        var refIdsStr = new AlfaStrArray(aStrIn, del);
         if (refIdsStr.Count == 0)
         {
             return false;
@@ -685,12 +685,12 @@ public class TorlafenRefArray: TorlafenObjectArray, IEnumerable<TorlafenReferenc
         
         for (int i = 0; i < refIdsStr.Count; i++)
         {
-            if(!TorlafenReference.TryParse(refIdsStr[i], out var aRef))
+            if(!AlfaReference.TryParse(refIdsStr[i], out var aRef))
             {
                 return false;
             }
 
-            aRefArray ??= new TorlafenRefArray();
+            aRefArray ??= new AlfaRefArray();
             aRefArray.Add(aRef);
         }
 

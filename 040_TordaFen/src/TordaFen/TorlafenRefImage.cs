@@ -2,22 +2,22 @@ using System;
 using System.Collections;
 using QuanoLix;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 /// <summary>
 /// A reference carrying display text; the text is also what ToString returns.
 /// </summary>
-public class TorlafenRefImage: TorlafenReference
+public class AlfaRefImage: AlfaReference
 {
     protected string image = "";
         
     #region Constructors
 
-    public TorlafenRefImage() : base() { }
-    public TorlafenRefImage(int aClassId, int anInstId, int aCompId) : 
+    public AlfaRefImage() : base() { }
+    public AlfaRefImage(int aClassId, int anInstId, int aCompId) : 
         base(aClassId, anInstId, aCompId)
     { }
-    public TorlafenRefImage(int aClassId, int anInstId, int aCompId, string aStr):
+    public AlfaRefImage(int aClassId, int anInstId, int aCompId, string aStr):
         base(aClassId, anInstId, aCompId)
     { 
         image = aStr;
@@ -26,11 +26,11 @@ public class TorlafenRefImage: TorlafenReference
     /// <summary>
     /// Only the text is set; the ids keep the base constructor's defaults.
     /// </summary>
-    public TorlafenRefImage(string aStr)
+    public AlfaRefImage(string aStr)
     {
         image = aStr;
     }
-    public TorlafenRefImage(TorlafenRefImage aRefImage): base(aRefImage)
+    public AlfaRefImage(AlfaRefImage aRefImage): base(aRefImage)
     {
         image = aRefImage.image;
     }
@@ -38,23 +38,23 @@ public class TorlafenRefImage: TorlafenReference
     /// <summary>
     /// The image stays empty when built from a plain reference.
     /// </summary>
-    public TorlafenRefImage(TorlafenReference aRef): base(aRef) { }
+    public AlfaRefImage(AlfaReference aRef): base(aRef) { }
 
-    public TorlafenRefImage(TorlafenReference aRef, string anImage): base(aRef)
+    public AlfaRefImage(AlfaReference aRef, string anImage): base(aRef)
     {
         image = anImage;
     }
 
-    public TorlafenRefImage(TorlafenInstance anInst): base(anInst.Reference) { }
+    public AlfaRefImage(AlfaInstance anInst): base(anInst.Reference) { }
 
-    public TorlafenRefImage(TorlafenInstance anInst, string anImage) : base(anInst.Reference)
+    public AlfaRefImage(AlfaInstance anInst, string anImage) : base(anInst.Reference)
     {
         image = anImage;
     }
 
-    public TorlafenRefImage(TorlafenInstRef iRef) : base((TorlafenReference)iRef) { }
+    public AlfaRefImage(AlfaInstRef iRef) : base((AlfaReference)iRef) { }
 
-    public TorlafenRefImage(TorlafenInstRef iRef, string anImage) : base((TorlafenReference)iRef)
+    public AlfaRefImage(AlfaInstRef iRef, string anImage) : base((AlfaReference)iRef)
     {
         image = anImage;
     }
@@ -71,9 +71,9 @@ public class TorlafenRefImage: TorlafenReference
     /// <summary>
     /// Returns a new plain reference, so changing it leaves this object as it was.
     /// </summary>
-    public TorlafenReference Reference
+    public AlfaReference Reference
     {
-        get { return new TorlafenReference(classId, instanceId, companyId); }
+        get { return new AlfaReference(classId, instanceId, companyId); }
     }
     #endregion //Properties
 
@@ -82,13 +82,13 @@ public class TorlafenRefImage: TorlafenReference
     /// The text is written after the base fields, and GetFromBuffer must read it in that same
     /// order.
     /// </summary>
-    public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+    public override void PutIntoBuffer(AlfaBuffer aBuffer)
     {
         base.PutIntoBuffer(aBuffer);
         aBuffer.Put(image);
     }
 
-    public override void GetFromBuffer(TorlafenBuffer aBuffer)
+    public override void GetFromBuffer(AlfaBuffer aBuffer)
     {
         base.GetFromBuffer(aBuffer);
         image = aBuffer.GetString();
@@ -109,7 +109,7 @@ public class TorlafenRefImage: TorlafenReference
 /// Adds class name, stereotype and icon, which are filled only by the constructors taking an
 /// instance; these fields are not serialized by the shown buffer methods.
 /// </summary>
-public class TorlafenRefImageEx : TorlafenRefImage
+public class AlfaRefImageEx : AlfaRefImage
 {
     protected string className = "";
     protected string stereotype = "";
@@ -117,22 +117,22 @@ public class TorlafenRefImageEx : TorlafenRefImage
         
     #region Constructors
 
-    public TorlafenRefImageEx() : base() { }
-    public TorlafenRefImageEx(int aClassId, int anInstId, int aCompId) : 
+    public AlfaRefImageEx() : base() { }
+    public AlfaRefImageEx(int aClassId, int anInstId, int aCompId) : 
         base(aClassId, anInstId, aCompId)
     { }
-    public TorlafenRefImageEx(int aClassId, int anInstId, int aCompId, string aStr):
+    public AlfaRefImageEx(int aClassId, int anInstId, int aCompId, string aStr):
         base(aClassId, anInstId, aCompId, aStr)
     { }
 
-    public TorlafenRefImageEx(string aStr) : base(aStr) { }
-    public TorlafenRefImageEx(TorlafenRefImage aRefImage): base(aRefImage) { }
+    public AlfaRefImageEx(string aStr) : base(aStr) { }
+    public AlfaRefImageEx(AlfaRefImage aRefImage): base(aRefImage) { }
 
-    public TorlafenRefImageEx(TorlafenReference aRef): base(aRef) { }
+    public AlfaRefImageEx(AlfaReference aRef): base(aRef) { }
 
-    public TorlafenRefImageEx(TorlafenReference aRef, string anImage): base(aRef, anImage) { }
+    public AlfaRefImageEx(AlfaReference aRef, string anImage): base(aRef, anImage) { }
 
-    public TorlafenRefImageEx(TorlafenInstance anInst): base(anInst)
+    public AlfaRefImageEx(AlfaInstance anInst): base(anInst)
     {
         if (anInst.Class != null)
         {
@@ -141,8 +141,8 @@ public class TorlafenRefImageEx : TorlafenRefImage
             // null or empty; otherwise it stays "".
             if (anInst.Class.HasProperty("Stereotype"))
             {
-                TorlafenStrValue strVal = anInst.GetStrValue("Stereotype");
-                if (!TorlafenValue.IsNullOrEmpty(strVal))
+                AlfaStrValue strVal = anInst.GetStrValue("Stereotype");
+                if (!AlfaValue.IsNullOrEmpty(strVal))
                 {
                     stereotype = strVal.Datum;
                 }
@@ -150,15 +150,15 @@ public class TorlafenRefImageEx : TorlafenRefImage
         }
     }
 
-    public TorlafenRefImageEx(TorlafenInstance anInst, string anImage) : base(anInst, anImage)
+    public AlfaRefImageEx(AlfaInstance anInst, string anImage) : base(anInst, anImage)
     {
         if (anInst.Class != null)
         {
             className = anInst.Class.Name;
             if (anInst.Class.HasProperty("Stereotype"))
             {
-                TorlafenStrValue strVal = anInst.GetStrValue("Stereotype");
-                if (!TorlafenValue.IsNullOrEmpty(strVal))
+                AlfaStrValue strVal = anInst.GetStrValue("Stereotype");
+                if (!AlfaValue.IsNullOrEmpty(strVal))
                 {
                     stereotype = strVal.Datum;
                 }
@@ -166,7 +166,7 @@ public class TorlafenRefImageEx : TorlafenRefImage
         }
     }
 
-    public TorlafenRefImageEx(TorlafenInstRef iRef) : base(iRef) 
+    public AlfaRefImageEx(AlfaInstRef iRef) : base(iRef) 
     {
         // A reference without a loaded instance leaves class name and stereotype empty.
         if (iRef.Instance != null)
@@ -176,8 +176,8 @@ public class TorlafenRefImageEx : TorlafenRefImage
                 className = iRef.Instance.Class.Name;
                 if (iRef.Instance.Class.HasProperty("Stereotype"))
                 {
-                    TorlafenStrValue strVal = iRef.Instance.GetStrValue("Stereotype");
-                    if (!TorlafenValue.IsNullOrEmpty(strVal))
+                    AlfaStrValue strVal = iRef.Instance.GetStrValue("Stereotype");
+                    if (!AlfaValue.IsNullOrEmpty(strVal))
                     {
                         stereotype = strVal.Datum;
                     }
@@ -186,7 +186,7 @@ public class TorlafenRefImageEx : TorlafenRefImage
         }
     }
 
-    public TorlafenRefImageEx(TorlafenInstRef iRef, string anImage) : base(iRef, anImage)
+    public AlfaRefImageEx(AlfaInstRef iRef, string anImage) : base(iRef, anImage)
     {
         if (iRef.Instance != null)
         {
@@ -195,8 +195,8 @@ public class TorlafenRefImageEx : TorlafenRefImage
                 className = iRef.Instance.Class.Name;
                 if (iRef.Instance.Class.HasProperty("Stereotype"))
                 {
-                    TorlafenStrValue strVal = iRef.Instance.GetStrValue("Stereotype");
-                    if (!TorlafenValue.IsNullOrEmpty(strVal))
+                    AlfaStrValue strVal = iRef.Instance.GetStrValue("Stereotype");
+                    if (!AlfaValue.IsNullOrEmpty(strVal))
                     {
                         stereotype = strVal.Datum;
                     }
@@ -232,25 +232,25 @@ public class TorlafenRefImageEx : TorlafenRefImage
 /// <summary>
 /// Orders by display text; throws if either item is not a TorlafenRefImage.
 /// </summary>
-public class TorlafenRefImageComparer : IComparer
+public class AlfaRefImageComparer : IComparer
 {
     public int Compare(object obj1, object obj2)
     {
-        TorlafenRefImage lhs = (TorlafenRefImage)obj1;
-        TorlafenRefImage rhs = (TorlafenRefImage)obj2;
+        AlfaRefImage lhs = (AlfaRefImage)obj1;
+        AlfaRefImage rhs = (AlfaRefImage)obj2;
         // A null Image on the left side throws.
         return lhs.Image.CompareTo(rhs.Image);
     }
 }
 
-public class TorlafenReferenceComparer : IComparer
+public class AlfaReferenceComparer : IComparer
 {
     public int Compare(object obj1, object obj2)
     {
         // With "as", an item that is not a TorlafenReference becomes null, and a null left side
         // throws.
-        TorlafenReference lhs = obj1 as TorlafenReference;
-        TorlafenReference rhs = obj2 as TorlafenReference;
+        AlfaReference lhs = obj1 as AlfaReference;
+        AlfaReference rhs = obj2 as AlfaReference;
         return lhs.CompareTo(rhs);
     }
 }

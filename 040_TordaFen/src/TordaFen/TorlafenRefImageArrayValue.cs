@@ -5,47 +5,47 @@ using System.Xml;
 using QuanoLix;
 
 
-namespace TordaFen
+namespace AlfaCore
 { 
   /// <summary>
   /// Value holding a list of image references. An empty list is never kept by the Set overloads:
   /// they store null instead, so Defined() means "at least one element".
   /// </summary>
-  public class TorlafenRefImageArrayValue: TorlafenValue
+  public class AlfaRefImageArrayValue: AlfaValue
   {
     //==========================================================================
-    public TorlafenRefImageArrayValue() : base(TorlafenValueType.RefImageArray)
+    public AlfaRefImageArrayValue() : base(AlfaValueType.RefImageArray)
     {
     }
     //==========================================================================
-    public TorlafenRefImageArrayValue(TorlafenRefImageArray aVal) : base(TorlafenValueType.RefImageArray)
+    public AlfaRefImageArrayValue(AlfaRefImageArray aVal) : base(AlfaValueType.RefImageArray)
     {
       // Copies the given array, so later changes to the caller's array do not reach this value.
-      datum = new TorlafenRefImageArray(aVal);
+      datum = new AlfaRefImageArray(aVal);
     }
     //==========================================================================
-    public TorlafenRefImageArray Datum
+    public AlfaRefImageArray Datum
     {
       get
       {
-        return ((TorlafenRefImageArray)datum);
+        return ((AlfaRefImageArray)datum);
       }
     }
     //==========================================================================
     public override bool Defined()
     {
-      if ((datum != null)&&(((TorlafenRefImageArray)datum).Count > 0))
+      if ((datum != null)&&(((AlfaRefImageArray)datum).Count > 0))
       {
         return true;
       }
       return false;
     }
     //==========================================================================
-    public override TorlafenValue Set(TorlafenValue aVal)
+    public override AlfaValue Set(AlfaValue aVal)
     {
       // Snapshot taken before any change so CheckValueChanged in finally can compare old and new,
       // even on an early return.
-      TorlafenValue copy = GetCopy();
+      AlfaValue copy = GetCopy();
       try
       {
         // An undefined source clears this value whatever its type.
@@ -56,27 +56,27 @@ namespace TordaFen
         }
         // A single image reference is wrapped into a new one-element array; its reference part is
         // copied into a fresh TorlafenRefImage.
-        if (aVal.Type == TorlafenValueType.RefImage)
+        if (aVal.Type == AlfaValueType.RefImage)
         {
-          TorlafenRefImage srcRef = ((TorlafenRefImageValue)aVal).Datum;
-          TorlafenRefImage newRef = new TorlafenRefImage();
-          newRef.Set((TorlafenReference)srcRef);
-          TorlafenRefImageArray newArray = new TorlafenRefImageArray();
+          AlfaRefImage srcRef = ((AlfaRefImageValue)aVal).Datum;
+          AlfaRefImage newRef = new AlfaRefImage();
+          newRef.Set((AlfaReference)srcRef);
+          AlfaRefImageArray newArray = new AlfaRefImageArray();
           newArray.Add(newRef);
           datum = newArray;
         }
         else
-          if (aVal.Type == TorlafenValueType.RefImageArray)
+          if (aVal.Type == AlfaValueType.RefImageArray)
           {
 
             // Source of any type other than RefImage or RefImageArray leaves datum unchanged.
-            TorlafenRefImageArray srcArray = ((TorlafenRefImageArrayValue)aVal).Datum;
+            AlfaRefImageArray srcArray = ((AlfaRefImageArrayValue)aVal).Datum;
             if (srcArray.Count == 0)
             {
               datum = null;
               return this;
             }
-            datum = new TorlafenRefImageArray(srcArray);
+            datum = new AlfaRefImageArray(srcArray);
           }
         return this;
       }
@@ -87,10 +87,10 @@ namespace TordaFen
     }
 
     //==========================================================================
-    public override TorlafenValue Set(object aVal)
+    public override AlfaValue Set(object aVal)
     {
       // Snapshot for change detection in finally, which also runs after the delegated Set call.
-      TorlafenValue copy = GetCopy();
+      AlfaValue copy = GetCopy();
       try
       {
         if (aVal == null)
@@ -98,19 +98,19 @@ namespace TordaFen
           datum = null;
           return this;
         }
-        if (aVal is TorlafenValue)
+        if (aVal is AlfaValue)
         {
-          return Set((TorlafenValue)aVal);
+          return Set((AlfaValue)aVal);
         }
         // Objects of any other type are ignored and datum stays as it was.
-        if (aVal is TorlafenRefImageArray)
+        if (aVal is AlfaRefImageArray)
         {
-          if (((TorlafenRefImageArray)aVal).Count == 0)
+          if (((AlfaRefImageArray)aVal).Count == 0)
           {
             datum = null;
             return this;
           }
-          datum = new TorlafenRefImageArray((TorlafenRefImageArray)aVal);
+          datum = new AlfaRefImageArray((AlfaRefImageArray)aVal);
         }
         return this;
       }
@@ -120,40 +120,40 @@ namespace TordaFen
       }
     }
     //==========================================================================
-    public override TorlafenValue Set(TorlafenRefImage aVal)
+    public override AlfaValue Set(AlfaRefImage aVal)
     {
-      TorlafenValue copy = GetCopy();
-      datum = new TorlafenRefImageArray();
-      ((TorlafenRefImageArray)datum).Add(aVal);
+      AlfaValue copy = GetCopy();
+      datum = new AlfaRefImageArray();
+      ((AlfaRefImageArray)datum).Add(aVal);
       CheckValueChanged(copy);
       return this;
     }
 
     //==========================================================================
-    public override TorlafenValue Set(TorlafenRefImageArray aVal)
+    public override AlfaValue Set(AlfaRefImageArray aVal)
     {
       // Snapshot for change detection. The empty-array branch returns before CheckValueChanged, so
       // clearing through this overload does not go through the change check.
-      TorlafenValue copy = GetCopy();
+      AlfaValue copy = GetCopy();
       if (aVal.Count == 0)
       {
         datum = null;
         return this;
       }
-      datum = new TorlafenRefImageArray(aVal);
+      datum = new AlfaRefImageArray(aVal);
       CheckValueChanged(copy);
       return this;
     }
     //==========================================================================
-    public override TorlafenValue Set(string aVal)
+    public override AlfaValue Set(string aVal)
     {
       // A string is parsed as a single reference. If parsing throws, the exception is swallowed;
       // the finally still runs CheckValueChanged and the method returns this.
-      TorlafenValue copy = GetCopy();
+      AlfaValue copy = GetCopy();
       try
       {
-        TorlafenRefImageArray newArray = new TorlafenRefImageArray();
-        TorlafenReference newRef = new TorlafenReference(aVal);
+        AlfaRefImageArray newArray = new AlfaRefImageArray();
+        AlfaReference newRef = new AlfaReference(aVal);
         newArray.Add(newRef);
         datum = newArray;
         return this;
@@ -175,20 +175,20 @@ namespace TordaFen
         return 0;
       }
       // Size is the element count, e.g. three image references give 3.
-      return ((TorlafenRefImageArray)datum).Count;
+      return ((AlfaRefImageArray)datum).Count;
     }
     //==========================================================================
-    public override TorlafenValue GetCopy()
+    public override AlfaValue GetCopy()
     {
       if (Defined() == false)
       {
-        return new TorlafenRefImageArrayValue();
+        return new AlfaRefImageArrayValue();
       }
       // The constructor copies the array, so the copy shares no list with this value.
-      return new TorlafenRefImageArrayValue(((TorlafenRefImageArray)datum));
+      return new AlfaRefImageArrayValue(((AlfaRefImageArray)datum));
     }
     //==========================================================================
-    public override void GetFromBuffer(TorlafenBuffer aBuffer)
+    public override void GetFromBuffer(AlfaBuffer aBuffer)
     {
       // Layout is a one-byte defined flag followed, when non-zero, by the array data; it must
       // match PutIntoBuffer.
@@ -199,9 +199,9 @@ namespace TordaFen
         // old elements are replaced.
         if (Defined() == false)
         {
-          datum = new TorlafenRefImageArray();
+          datum = new AlfaRefImageArray();
         }
-        ((TorlafenRefImageArray)datum).GetFromBuffer(aBuffer);
+        ((AlfaRefImageArray)datum).GetFromBuffer(aBuffer);
       }
       else
       {
@@ -218,9 +218,9 @@ namespace TordaFen
       {
         if (Defined() == false)
         {
-          datum = new TorlafenRefImageArray();
+          datum = new AlfaRefImageArray();
         }
-        ((TorlafenRefImageArray)datum).GetFromStream(aReader);
+        ((AlfaRefImageArray)datum).GetFromStream(aReader);
       }
       else
       {
@@ -229,7 +229,7 @@ namespace TordaFen
     }
     //==========================================================================
 
-    public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+    public override void PutIntoBuffer(AlfaBuffer aBuffer)
     {
 
       // Flag 1 plus array data when defined, otherwise a single 0 byte; an empty array is written
@@ -237,7 +237,7 @@ namespace TordaFen
       if (Defined())
       {
         aBuffer.Put((byte)1);
-        ((TorlafenRefImageArray)datum).PutIntoBuffer(aBuffer);
+        ((AlfaRefImageArray)datum).PutIntoBuffer(aBuffer);
       }
       else
       {
@@ -251,7 +251,7 @@ namespace TordaFen
       if (Defined())
       {
         aWriter.Write((byte)1);
-        ((TorlafenRefImageArray)datum).PutIntoStream(aWriter);
+        ((AlfaRefImageArray)datum).PutIntoStream(aWriter);
       }
       else
       {
@@ -259,15 +259,15 @@ namespace TordaFen
       }
     }
     //==========================================================================
-    public override TorlafenRefArray GetReferences()
+    public override AlfaRefArray GetReferences()
     {
-      TorlafenRefArray refs = new TorlafenRefArray();
+      AlfaRefArray refs = new AlfaRefArray();
       if (!Defined())
       {
         return refs;
       }
 
-      TorlafenRefImageArray array = ((TorlafenRefImageArray)datum);
+      AlfaRefImageArray array = ((AlfaRefImageArray)datum);
       for (int i = 0; i < array.Count; i++)
       {
         // Only the reference part of each element is collected; image names are dropped.
@@ -277,9 +277,9 @@ namespace TordaFen
     }
 
     //==========================================================================
-    public override TorlafenInstRefArray GetIReferences()
+    public override AlfaInstRefArray GetIReferences()
     {
-      TorlafenInstRefArray refs = new TorlafenInstRefArray();
+      AlfaInstRefArray refs = new AlfaInstRefArray();
       if (!Defined())
       {
         return refs;
@@ -288,30 +288,30 @@ namespace TordaFen
       return refs;
     }
     //==========================================================================
-    public void Add(TorlafenRefImage aRef)
+    public void Add(AlfaRefImage aRef)
     {
       // Add and Adjoin create the array on demand, but do not call CheckValueChanged.
       if (datum == null)
       {
-        datum = new TorlafenRefImageArray();
+        datum = new AlfaRefImageArray();
       }
       Datum.Add(aRef);
     }
     //==========================================================================
-    public void Adjoin(TorlafenRefImage aRef)
+    public void Adjoin(AlfaRefImage aRef)
     {
       if (datum == null)
       {
-        datum = new TorlafenRefImageArray();
+        datum = new AlfaRefImageArray();
       }
       Datum.Adjoin(aRef);
     }
     //==========================================================================
-    public override void WriteXmlDatum(TorlafenXmlWriter xmlWriter)
+    public override void WriteXmlDatum(AlfaXmlWriter xmlWriter)
     {
       if (Defined())
       {
-        TorlafenRefImageArray refs = Datum;
+        AlfaRefImageArray refs = Datum;
         // Format is "ref<sep1>image" per element, joined by "<sep2>", e.g. two elements give
         // "r1<sep1>i1<sep2>r2<sep1>i2". ReadXmlDatum splits on the same markers.
         string stringValue = "";
@@ -335,17 +335,17 @@ namespace TordaFen
         xmlReader.MoveToAttribute(i);
         if ((xmlReader.Name == "Datum")||(xmlReader.Name == "Value"))
         {
-          TorlafenStrArray refs = new TorlafenStrArray(xmlReader.Value, "<sep2>");
-          TorlafenRefImageArray refArray = new TorlafenRefImageArray();
+          AlfaStrArray refs = new AlfaStrArray(xmlReader.Value, "<sep2>");
+          AlfaRefImageArray refArray = new AlfaRefImageArray();
           for (int j = 0; j < refs.Count; j++)
           {
-            TorlafenStrArray refStrs = new TorlafenStrArray(refs[j], "<sep1>");
-            TorlafenRefImage refImage = new TorlafenRefImage();
+            AlfaStrArray refStrs = new AlfaStrArray(refs[j], "<sep1>");
+            AlfaRefImage refImage = new AlfaRefImage();
             try
             {
               // A reference string that fails to parse leaves the default reference but the
               // element is still added.
-              refImage.Reference.Set(new TorlafenReference(refStrs[0]));
+              refImage.Reference.Set(new AlfaReference(refStrs[0]));
             }
             catch (Exception)
             {
@@ -368,19 +368,19 @@ namespace TordaFen
       int dataSize = 16;
       if (Defined())
       {
-        TorlafenRefImageArray array = (TorlafenRefImageArray)datum;
+        AlfaRefImageArray array = (AlfaRefImageArray)datum;
         dataSize += array.Count * 4;
         dataSize += array.Count * (8+4);
       }
       return dataSize;
     }
     //==========================================================================
-    public override TorlafenStrArray ToStringArray()
+    public override AlfaStrArray ToStringArray()
     {
       if (Datum == null)
         return base.ToStringArray();
-      TorlafenStrArray strArray = new TorlafenStrArray();
-      foreach(TorlafenRefImage el in Datum)
+      AlfaStrArray strArray = new AlfaStrArray();
+      foreach(AlfaRefImage el in Datum)
       {
         strArray.Add(el.ToString());
       }

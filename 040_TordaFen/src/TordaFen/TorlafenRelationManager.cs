@@ -4,24 +4,24 @@ using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// The manager of relationships storage.
     /// </summary>
-    public class TorlafenRelationManager
+    public class AlfaRelationManager
     {
-        protected TorlafenDatabase db;
-        protected TorlafenModelSource ms;
+        protected AlfaDatabase db;
+        protected AlfaModelSource ms;
         public const string TABLE_NAME = "RELATIONS";
 
-        public TorlafenRelationManager(TorlafenModelSource aMs)
+        public AlfaRelationManager(AlfaModelSource aMs)
         {
             ms = aMs;
             db = ms.DB;
         }
 
-        public TorlafenRelationManager(TorlafenModelSource aMs, TorlafenDatabase aDb)
+        public AlfaRelationManager(AlfaModelSource aMs, AlfaDatabase aDb)
         {
             ms = aMs;
             db = aDb;
@@ -37,13 +37,13 @@ namespace TordaFen
         {
             DeleteTable();
 
-            TorlafenDbTable tblDef = new TorlafenDbTable(TABLE_NAME);
-            tblDef.AddColumn(new TorlafenDbColumn("FROMREF", TorlafenDbColumnType.String, 20, true));
-            tblDef.AddColumn(new TorlafenDbColumn("PROPERTY", TorlafenDbColumnType.UnicodeString, 64, true));
-            tblDef.AddColumn(new TorlafenDbColumn("TOREF", TorlafenDbColumnType.String, 20, true));
-            tblDef.AddColumn(new TorlafenDbColumn("INTEGRITYP", TorlafenDbColumnType.Integer, 0, true));
+            AlfaDbTable tblDef = new AlfaDbTable(TABLE_NAME);
+            tblDef.AddColumn(new AlfaDbColumn("FROMREF", AlfaDbColumnType.String, 20, true));
+            tblDef.AddColumn(new AlfaDbColumn("PROPERTY", AlfaDbColumnType.UnicodeString, 64, true));
+            tblDef.AddColumn(new AlfaDbColumn("TOREF", AlfaDbColumnType.String, 20, true));
+            tblDef.AddColumn(new AlfaDbColumn("INTEGRITYP", AlfaDbColumnType.Integer, 0, true));
 
-            TorlafenDbIndex index = new TorlafenDbIndex("REL_KEY", TorlafenDbIndexType.Primary, false, false);
+            AlfaDbIndex index = new AlfaDbIndex("REL_KEY", AlfaDbIndexType.Primary, false, false);
             index.AddColumn("FROMREF", 1);
             index.AddColumn("TOREF", 3);
             index.AddColumn("PROPERTY", 2);
@@ -90,14 +90,14 @@ namespace TordaFen
         /// On MSSQL each insert first checks that both objects still exist. Other drivers insert
         /// without that check. Returns the number of relations that changed at least one row.
         /// </summary>
-        public virtual int InsertRelationsWithCheck(TorlafenClass aClass, TorlafenRelationArray relations)
+        public virtual int InsertRelationsWithCheck(AlfaClass aClass, AlfaRelationArray relations)
         {
             int res = 0;
             for (int i = 0; i < relations.Count; i++)
             {
-                TorlafenRelation aRel = relations[i];
+                AlfaRelation aRel = relations[i];
 
-                if (this.db.DriverType == TorlafenDbDriverType.MSSQL)
+                if (this.db.DriverType == AlfaDbDriverType.MSSQL)
                 {
                     if (InsertRelationWithCheck(aClass, aRel))
                         res++;
@@ -111,12 +111,12 @@ namespace TordaFen
             return res;
         }
 
-        public virtual int InsertRelations(TorlafenClass aClass, TorlafenRelationArray relations)
+        public virtual int InsertRelations(AlfaClass aClass, AlfaRelationArray relations)
         {
             int res = 0;
             for (int i = 0; i < relations.Count; i++)
             {
-                TorlafenRelation aRel = relations[i];
+                AlfaRelation aRel = relations[i];
 
                 if (InsertRelationInternal(aClass, aRel))
                     res++;
@@ -124,16 +124,16 @@ namespace TordaFen
             return res;
         }
 
-        public virtual int InsertRelations(TorlafenRelationArray relations)
+        public virtual int InsertRelations(AlfaRelationArray relations)
         {
             int effectedRows = 0;
             for (int i = 0; i < relations.Count; i++)
             {
-                TorlafenRelation aRel = relations[i];
+                AlfaRelation aRel = relations[i];
                 string sql = this.GetInsertRelationSql(aRel);
                 if (!string.IsNullOrEmpty(sql))
                 {
-                    if (db.DriverType == TorlafenDbDriverType.Oracle)
+                    if (db.DriverType == AlfaDbDriverType.Oracle)
                     {
                         try
                         {
@@ -166,20 +166,20 @@ namespace TordaFen
         /// becomes an UPDATE. Any other property becomes a row in RELATIONS. An empty string means
         /// there is nothing to store.
         /// </summary>
-        private string GetInsertRelationSql(TorlafenRelation aRel)
+        private string GetInsertRelationSql(AlfaRelation aRel)
         {
-            TorlafenClass aClass = ms.FindClassById(aRel.FromRef.ClassId);
+            AlfaClass aClass = ms.FindClassById(aRel.FromRef.ClassId);
             if (aClass == null)
                 return "";
 
             string sql = "";
             // PropId indexes GlobalProperties directly, so it must be in range for the source
             // class.
-            TorlafenProperty aProp = aClass.GlobalProperties[aRel.PropId];
+            AlfaProperty aProp = aClass.GlobalProperties[aRel.PropId];
             if (!aProp.IsPersistent)
                 return "";
 
-            if (aProp.Type == TorlafenValueType.REFERENCE)
+            if (aProp.Type == AlfaValueType.REFERENCE)
             {
                 sql = "UPDATE " + aClass.DBTableName + " SET " + aClass.DBFieldName(aProp) +
                     " = " + "'" + aRel.ToRef.ToString() + "'" +
@@ -207,18 +207,18 @@ namespace TordaFen
         /// Only persistent, non-static reference properties are written. Anything else yields an
         /// empty string and is skipped by the caller.
         /// </summary>
-        private string GetInsertRelationSql(TorlafenSlimRelation aRel)
+        private string GetInsertRelationSql(AlfaSlimRelation aRel)
         {
-            TorlafenClass aClass = ms.FindClassById(aRel.FromRef.ClassId);
+            AlfaClass aClass = ms.FindClassById(aRel.FromRef.ClassId);
             if (aClass == null)
                 return "";
 
-            TorlafenProperty aProp = aClass.GetProperty(aRel.Property);
+            AlfaProperty aProp = aClass.GetProperty(aRel.Property);
             if (aProp.IsStatic || !aProp.IsPersistent || !aProp.IsReference())
                 return "";
 
             string sql = "";
-            if (aProp.Type == TorlafenValueType.REF_ARRAY)
+            if (aProp.Type == AlfaValueType.REF_ARRAY)
             {
                 int integrityp = 0;
                 if (aProp.IsIntegrity)
@@ -243,17 +243,17 @@ namespace TordaFen
         /// Returns true if at least one row changed. Failed statements are logged and skipped, not
         /// rethrown.
         /// </summary>
-        public virtual bool InsertRelations(TorlafenSlimRelationArray relations)
+        public virtual bool InsertRelations(AlfaSlimRelationArray relations)
         {
             int effectedRows = 0;
             for (int i = 0; i < relations.Count; i++)
             {
-                TorlafenSlimRelation aRel = relations[i];
+                AlfaSlimRelation aRel = relations[i];
                 string sql = GetInsertRelationSql(aRel);
                 if (!string.IsNullOrEmpty(sql))
                 {
 
-                    if (db.DriverType == TorlafenDbDriverType.Oracle)
+                    if (db.DriverType == AlfaDbDriverType.Oracle)
                     {
                         try
                         {
@@ -285,14 +285,14 @@ namespace TordaFen
             return false;
         }
 
-        private string GetInsertRelationInternalSql(TorlafenClass aClass, TorlafenRelation aRel)
+        private string GetInsertRelationInternalSql(AlfaClass aClass, AlfaRelation aRel)
         {
-            TorlafenProperty aProp = aClass.GlobalProperties[aRel.PropId];
+            AlfaProperty aProp = aClass.GlobalProperties[aRel.PropId];
             if (!aProp.IsPersistent)
                 return "";
 
             string sql = "";
-            if (aProp.Type == TorlafenValueType.REFERENCE)
+            if (aProp.Type == AlfaValueType.REFERENCE)
             {
                 sql = "UPDATE " + aClass.DBTableName + " SET " + aClass.DBFieldName(aProp) +
                     " = " + "'" + aRel.ToRef.ToString() + "'" +
@@ -316,10 +316,10 @@ namespace TordaFen
         /// drivers take a newline-joined script. With 120 relations this makes batches of 50, 50
         /// and 20.
         /// </summary>
-        public int InsertRelationsInternal(TorlafenClass aClass, TorlafenRelationArray aRels)
+        public int InsertRelationsInternal(AlfaClass aClass, AlfaRelationArray aRels)
         {
             int effectedRows = 0;
-            TorlafenStrArray sqls = new TorlafenStrArray(100);
+            AlfaStrArray sqls = new AlfaStrArray(100);
 
             for (int i = 0; i < aRels.Count; i++)
             {
@@ -334,7 +334,7 @@ namespace TordaFen
                 {
                     // A failed batch is logged and skipped. Its rows are not retried, and they are
                     // not counted in the result.
-                    if (db.DriverType == TorlafenDbDriverType.Oracle)
+                    if (db.DriverType == AlfaDbDriverType.Oracle)
                     {
                         try
                         {
@@ -364,7 +364,7 @@ namespace TordaFen
             // Sends the remainder smaller than 50 that the loop left behind.
             if (sqls.Count > 0)
             {
-                if (db.DriverType == TorlafenDbDriverType.Oracle)
+                if (db.DriverType == AlfaDbDriverType.Oracle)
                 {
                     try
                     {
@@ -393,7 +393,7 @@ namespace TordaFen
 
         }
 
-        public virtual bool InsertRelationInternal(TorlafenClass aClass, TorlafenRelation aRel)
+        public virtual bool InsertRelationInternal(AlfaClass aClass, AlfaRelation aRel)
         {
             string sql = GetInsertRelationInternalSql(aClass, aRel);
             try
@@ -411,21 +411,21 @@ namespace TordaFen
         /// Builds an MSSQL IF EXISTS script, so nothing is written when a referenced object row is
         /// missing. In that case ExecuteSql reports no changed rows and the method returns false.
         /// </summary>
-        public virtual bool InsertRelationWithCheck(TorlafenClass aClass, TorlafenRelation aRel)
+        public virtual bool InsertRelationWithCheck(AlfaClass aClass, AlfaRelation aRel)
         {
-            TorlafenProperty aProp = aClass.GlobalProperties[aRel.PropId];
+            AlfaProperty aProp = aClass.GlobalProperties[aRel.PropId];
             if (!aProp.IsPersistent)
                 return false;
 
-            TorlafenClass toClass = ms.FindClassById(aRel.ToRef.ClassId);
+            AlfaClass toClass = ms.FindClassById(aRel.ToRef.ClassId);
             if (toClass == null)
                 return false;
 
             string sql = "";
-            if (aProp.Type == TorlafenValueType.REFERENCE)
+            if (aProp.Type == AlfaValueType.REFERENCE)
             {
-                sql = "IF EXISTS (SELECT TORLAFEN_INSTID FROM {0} WHERE TORLAFEN_INSTID = {1})\r\n" +
-                    "UPDATE {2} SET {3} = '{4}' WHERE TORLAFEN_INSTID = {5}";
+                sql = "IF EXISTS (SELECT ALFA_INSTID FROM {0} WHERE ALFA_INSTID = {1})\r\n" +
+                    "UPDATE {2} SET {3} = '{4}' WHERE ALFA_INSTID = {5}";
                 sql = string.Format(sql, toClass.DBTableName, aRel.ToRef.InstanceId, aClass.DBTableName, aClass.DBFieldName(aProp), aRel.ToRef, aRel.FromRef.InstanceId);
             }
             else
@@ -434,12 +434,12 @@ namespace TordaFen
                 if (aProp.IsIntegrity)
                     integrityp = 1;
 
-                sql = "IF EXISTS (SELECT TORLAFEN_INSTID FROM {0} WHERE TORLAFEN_INSTID = {1})\r\n" +
-                    "IF EXISTS (SELECT TORLAFEN_INSTID FROM {2} WHERE TORLAFEN_INSTID = {3})\r\n" +
+                sql = "IF EXISTS (SELECT ALFA_INSTID FROM {0} WHERE ALFA_INSTID = {1})\r\n" +
+                    "IF EXISTS (SELECT ALFA_INSTID FROM {2} WHERE ALFA_INSTID = {3})\r\n" +
                     "INSERT INTO {4} (FROMREF,PROPERTY,TOREF,INTEGRITYP) VALUES( '{5}'," +
                     "N'{6}','{7}',{8} )";
                 sql = string.Format(sql, aClass.DBTableName, aRel.FromRef.InstanceId, toClass.DBTableName, aRel.ToRef.InstanceId,
-                    TorlafenRelationManager.TABLE_NAME, aRel.FromRef, aProp.Name, aRel.ToRef, integrityp);
+                    AlfaRelationManager.TABLE_NAME, aRel.FromRef, aProp.Name, aRel.ToRef, integrityp);
             }
 
             try
@@ -459,7 +459,7 @@ namespace TordaFen
         /// Deleting first makes the given array the complete set of outgoing links for the object.
         /// Any link not in it is gone afterwards.
         /// </summary>
-        public virtual int UpdateRelationsComplete(TorlafenReference aRef, TorlafenRelationArray relations)
+        public virtual int UpdateRelationsComplete(AlfaReference aRef, AlfaRelationArray relations)
         {
             DeleteInstanceRelations(aRef);
             return InsertRelations(relations);
@@ -472,12 +472,12 @@ namespace TordaFen
         /// A single reference is read from the class table column and gives at most one relation.
         /// Other properties are read from RELATIONS.
         /// </summary>
-        public virtual TorlafenRelationArray ReadInstanceRelations(TorlafenClass aClass, TorlafenReference aRef, int aPropId)
+        public virtual AlfaRelationArray ReadInstanceRelations(AlfaClass aClass, AlfaReference aRef, int aPropId)
         {
-            TorlafenProperty aProp = aClass.GlobalProperties[aPropId];
-            if (aProp.Type == TorlafenValueType.REFERENCE)
+            AlfaProperty aProp = aClass.GlobalProperties[aPropId];
+            if (aProp.Type == AlfaValueType.REFERENCE)
             {
-                TorlafenRelationArray result = new TorlafenRelationArray();
+                AlfaRelationArray result = new AlfaRelationArray();
 
                 string embededSql = "SELECT " + aClass.DBFieldName(aProp) +
                     " FROM " + aClass.DBTableName +
@@ -491,7 +491,7 @@ namespace TordaFen
                     string resStr = reader.GetStringField(0, out isNull);
                     if (!isNull)
                     {
-                        TorlafenRelation rel = new TorlafenRelation(aRef, aPropId, new TorlafenReference(resStr));
+                        AlfaRelation rel = new AlfaRelation(aRef, aPropId, new AlfaReference(resStr));
                         result.Add(rel);
                     }
                 }
@@ -505,7 +505,7 @@ namespace TordaFen
             return ReadRelations(sql);
         }
 
-        public virtual TorlafenRelationArray ReadInstanceRelations(TorlafenReference aRef)
+        public virtual AlfaRelationArray ReadInstanceRelations(AlfaReference aRef)
         {
             string sql = "SELECT * FROM RELATIONS WHERE FROMREF = '" + aRef + "' ORDER BY PROPERTY";
             return ReadRelations(sql);
@@ -517,10 +517,10 @@ namespace TordaFen
         /// at these instances. Pass three fills reference-array shadows from single-reference
         /// columns in the back classes.
         /// </summary>
-        public virtual void ReadInstanceRelations(TorlafenInstRefArray iRefs, TorlafenClass aClass)
+        public virtual void ReadInstanceRelations(AlfaInstRefArray iRefs, AlfaClass aClass)
         {
             // Remove repeated
-            var instHash = iRefs.Cast<TorlafenInstRef>().Select(iRef => iRef.Instance).Where(inst => inst != null)
+            var instHash = iRefs.Cast<AlfaInstRef>().Select(iRef => iRef.Instance).Where(inst => inst != null)
                                   .GroupBy(ai => ai.Reference).ToDictionary(g => g.Key, g => g.ToList());
 
             // An empty key set would produce an empty IN list, so the method returns before any
@@ -549,9 +549,9 @@ namespace TordaFen
 
                         // Only values already present as reference arrays are extended. A property
                         // with no value on the instance, or of another type, is skipped silently.
-                        foreach (var val in instHash[fromRef].Select(inst => inst.GetValue(propName)).Where(val => val != null && val.Type == TorlafenValueType.REF_ARRAY))
+                        foreach (var val in instHash[fromRef].Select(inst => inst.GetValue(propName)).Where(val => val != null && val.Type == AlfaValueType.REF_ARRAY))
                         {
-                            ((TorlafenRefCValue)val).Add(toRef);
+                            ((AlfaRefCValue)val).Add(toRef);
                         }
                     }
                 }
@@ -570,16 +570,16 @@ namespace TordaFen
                 return;
 
             //We need ShadowPropList as well!
-            TorlafenStrArray arraytoRefProps = new TorlafenStrArray();
+            AlfaStrArray arraytoRefProps = new AlfaStrArray();
             for(int i=0; i<shadowProps.Count();i++)
             {
-                TorlafenProperty aProp = shadowProps[i];
+                AlfaProperty aProp = shadowProps[i];
 
                 if (aProp == null)
                     continue;
 
-                TorlafenProperty shadow = ms.ClassModelManager.GetBackProperty(aProp); 
-                if (shadow != null && shadow.Type == TorlafenValueType.REF_ARRAY && aProp.Type == TorlafenValueType.REFERENCE)
+                AlfaProperty shadow = ms.ClassModelManager.GetBackProperty(aProp); 
+                if (shadow != null && shadow.Type == AlfaValueType.REF_ARRAY && aProp.Type == AlfaValueType.REFERENCE)
                 {
                     foreach (var inst in instHash.Values)
                     {
@@ -591,7 +591,7 @@ namespace TordaFen
                                 // grouped instances may belong to subclasses with a different
                                 // property layout.
                                 var idx = inst[j].Class.GlobalProperties.FindIndex(p => p.Name == aProp.Name);
-                                inst[j].Properties[idx] = new TorlafenRefCValue();
+                                inst[j].Properties[idx] = new AlfaRefCValue();
                             }
                         }
                     }
@@ -599,7 +599,7 @@ namespace TordaFen
 
                 // Names collected here drive the third pass, which reads back references stored as
                 // table columns instead of RELATIONS rows.
-                if (shadow != null && aProp.Type == TorlafenValueType.REF_ARRAY)
+                if (shadow != null && aProp.Type == AlfaValueType.REF_ARRAY)
                 {
                     arraytoRefProps.Add(aProp.Name);
                 }
@@ -627,9 +627,9 @@ namespace TordaFen
                         if (prop == null)
                             continue;
 
-                        foreach (var val in instHash[toRef].Select(inst => inst.GetValue(prop.Name)).Where(val => val != null && val.Type == TorlafenValueType.REF_ARRAY))
+                        foreach (var val in instHash[toRef].Select(inst => inst.GetValue(prop.Name)).Where(val => val != null && val.Type == AlfaValueType.REF_ARRAY))
                         {
-                            ((TorlafenRefCValue)val).Add(fromRef);
+                            ((AlfaRefCValue)val).Add(fromRef);
                         }
                     }
                 }
@@ -650,30 +650,30 @@ namespace TordaFen
         /// class holding that back property is queried, and the referring objects are appended to
         /// the shadow on the matching loaded instances.
         /// </summary>
-        private void CheckRefArrayToRefShadowProps(TorlafenProperty[] shadowProps, ref Dictionary<TorlafenReference, List<TorlafenInstance>> instHash, TorlafenStrArray arraytoRefProps)
+        private void CheckRefArrayToRefShadowProps(AlfaProperty[] shadowProps, ref Dictionary<AlfaReference, List<AlfaInstance>> instHash, AlfaStrArray arraytoRefProps)
         {
             for (int i = 0; i < shadowProps.Count(); i++)
             {
-                TorlafenProperty prop = shadowProps[i];
+                AlfaProperty prop = shadowProps[i];
 
                 if (prop == null)
                     continue;
 
-                if (prop.Type == TorlafenValueType.REF_ARRAY && arraytoRefProps.Contains(prop.Name))
+                if (prop.Type == AlfaValueType.REF_ARRAY && arraytoRefProps.Contains(prop.Name))
                 {
                     foreach (string cr in this.db.GetSizeAwareInExpressions(instHash.Keys))
                     {
                         string sql = "";
-                        TorlafenClassArray aClasses = ms.ClassModelManager.GetBackPropertyClasses(prop);
+                        AlfaClassArray aClasses = ms.ClassModelManager.GetBackPropertyClasses(prop);
                         // A null class list gives a false comparison, so the loop does not run.
                         for (int k = 0; k < aClasses?.Count; k++)
                         {
-                            TorlafenClass aClass = aClasses[k];
+                            AlfaClass aClass = aClasses[k];
                             if (aClass == null)
                                 continue;
 
-                            TorlafenProperty aProp = aClass.GlobalProperties.Find(prop.BackReference);
-                            if (aProp != null && aProp.Type == TorlafenValueType.REFERENCE)
+                            AlfaProperty aProp = aClass.GlobalProperties.Find(prop.BackReference);
+                            if (aProp != null && aProp.Type == AlfaValueType.REFERENCE)
                             {
 
                                 // The column holds the target's reference string, so the loaded
@@ -700,13 +700,13 @@ namespace TordaFen
                                                 continue;
 
                                             var propA = aInst.Class.GlobalProperties.Find(prop.Name);
-                                            if (prop != null && prop.Type == TorlafenValueType.REF_ARRAY)
+                                            if (prop != null && prop.Type == AlfaValueType.REF_ARRAY)
                                             {
                                                 // If the instance has no array value yet, a new one
                                                 // is created and stored back with PutValue.
-                                                TorlafenRefCValue refVal = aInst.GetRefCValue(prop.Name);
+                                                AlfaRefCValue refVal = aInst.GetRefCValue(prop.Name);
                                                 if (refVal == null)
-                                                    refVal = new TorlafenRefCValue();
+                                                    refVal = new AlfaRefCValue();
                                                 refVal.Add(fromRef);
                                                 aInst.PutValue(prop.Name, refVal);
                                             }
@@ -729,10 +729,10 @@ namespace TordaFen
         /// Column order 0 to 3 must match the table layout: FROMREF, PROPERTY, TOREF, INTEGRITYP. A
         /// property name unknown to the class leaves PropId at the index lookup result.
         /// </summary>
-        public virtual TorlafenRelationArray ReadInstanceRelations(TorlafenInstance anInst)
+        public virtual AlfaRelationArray ReadInstanceRelations(AlfaInstance anInst)
         {
             string sql = "SELECT * FROM RELATIONS WHERE FROMREF = '" + anInst.Reference + "' ORDER BY PROPERTY";
-            TorlafenRelationArray relations = new TorlafenRelationArray();
+            AlfaRelationArray relations = new AlfaRelationArray();
             using (var reader = db.CreateReader())
             {
             reader.Execute(sql);
@@ -747,9 +747,9 @@ namespace TordaFen
                 toRef = reader.GetStringField(2, out isNull);
                 int integrityType = reader.GetIntField(3, out isNull);
 
-                TorlafenRelation rel = new TorlafenRelation(new TorlafenReference(fromRef));
-                rel.ToRef = new TorlafenReference(toRef);
-                TorlafenClass aClass = anInst.Class;
+                AlfaRelation rel = new AlfaRelation(new AlfaReference(fromRef));
+                rel.ToRef = new AlfaReference(toRef);
+                AlfaClass aClass = anInst.Class;
                 rel.PropId = aClass.GetPropertyIndex(propName);
 
                 if (integrityType == 0)
@@ -769,19 +769,19 @@ namespace TordaFen
         /// comma-separated property name. A reference with an unknown class keeps an empty row. An
         /// unknown property name throws.
         /// </summary>
-        public virtual TorlafenDataSet GetRelationsDataSet(TorlafenRefArray refs, string props)
+        public virtual AlfaDataSet GetRelationsDataSet(AlfaRefArray refs, string props)
         {
-            TorlafenStrArray lstProps = new TorlafenStrArray(props, ',');
-            TorlafenDataSet res = new TorlafenDataSet();
+            AlfaStrArray lstProps = new AlfaStrArray(props, ',');
+            AlfaDataSet res = new AlfaDataSet();
             res.ModelSource = ms;
             for (int i = 0; i < lstProps.Count; i++) //добавляем колонки
-                res.AddColumn(lstProps[i], TorlafenValueType.REF_ARRAY, false);
+                res.AddColumn(lstProps[i], AlfaValueType.REF_ARRAY, false);
 
             for (int i = 0; i < refs.Count; i++)
             {
-                TorlafenReference aRef = refs[i];
+                AlfaReference aRef = refs[i];
                 res.AddEmptyRow(aRef);
-                TorlafenClass iClass = ms.FindClassById(aRef.ClassId);
+                AlfaClass iClass = ms.FindClassById(aRef.ClassId);
                 if (iClass == null)
                     continue;
 
@@ -789,13 +789,13 @@ namespace TordaFen
                 {
                     int propId = iClass.GetPropertyIndex(lstProps[j]);
                     if (propId == -1)
-                        throw new TordaFenException(String.Format(Tr.Translate("The property does not exist {0} {1}."), iClass.Name, lstProps[j]));
+                        throw new AlfaCoreException(String.Format(Tr.Translate("The property does not exist {0} {1}."), iClass.Name, lstProps[j]));
 
                     //если это свойство - ссылка, то сами свойства мы не читаем из базы
                     //(ReadPrimaryProperties отрабатывает только с простыми значениями)
-                    TorlafenRelationArray relations = null;
-                    TorlafenProperty prop = iClass.GlobalProperties[propId];
-                    if (prop.Type == TorlafenValueType.REFERENCE)
+                    AlfaRelationArray relations = null;
+                    AlfaProperty prop = iClass.GlobalProperties[propId];
+                    if (prop.Type == AlfaValueType.REFERENCE)
                     {
                         relations = ReadEmbededRelation(iClass, aRef, propId);
                     }
@@ -808,7 +808,7 @@ namespace TordaFen
 
                     if (relations.Count > 0)
                     {
-                        TorlafenRefArray pVal = relations.ToReferences();
+                        AlfaRefArray pVal = relations.ToReferences();
                         // res.Count - 1 is the row just added for this reference.
                         res.SetValue(res.Count - 1, lstProps[j], pVal);
                     }
@@ -818,15 +818,15 @@ namespace TordaFen
             return res;
         }
 
-        public virtual TorlafenRelationArray ReadEmbededRelation(TorlafenClass aClass, TorlafenReference aRef, int aPropIndex)
+        public virtual AlfaRelationArray ReadEmbededRelation(AlfaClass aClass, AlfaReference aRef, int aPropIndex)
         {
-            TorlafenProperty aProp = aClass.GlobalProperties[aPropIndex];
+            AlfaProperty aProp = aClass.GlobalProperties[aPropIndex];
 
             string sql = "SELECT " + aClass.DBFieldName(aProp) +
                 " FROM " + aClass.DBTableName +
                 " WHERE REFSTR = '" + aRef + "'";
 
-            TorlafenRelationArray result = new TorlafenRelationArray();
+            AlfaRelationArray result = new AlfaRelationArray();
             using (var reader = db.CreateReader())
             {
                 reader.Execute(sql);
@@ -837,8 +837,8 @@ namespace TordaFen
                     string resStr = reader.GetStringField(0, out isNull);
                     if (!isNull)
                     {
-                        TorlafenRelation rel = new TorlafenRelation(aRef);
-                        rel.ToRef = new TorlafenReference(resStr);
+                        AlfaRelation rel = new AlfaRelation(aRef);
+                        rel.ToRef = new AlfaReference(resStr);
                         rel.PropId = aPropIndex;
                         result.Add(rel);
                     }
@@ -847,20 +847,20 @@ namespace TordaFen
             return result;
         }
 
-        public virtual TorlafenRelationArray ReadInstanceIntegrityRelations(TorlafenReference aRef)
+        public virtual AlfaRelationArray ReadInstanceIntegrityRelations(AlfaReference aRef)
         {
             string sql = "SELECT * FROM RELATIONS WHERE FROMREF = '" + aRef + "' AND INTEGRITYP = 1";
             return ReadRelations(sql);
         }
 
-        public virtual TorlafenRelationArray ReadToInstanceRelations(TorlafenReference aRef)
+        public virtual AlfaRelationArray ReadToInstanceRelations(AlfaReference aRef)
         {
-            TorlafenRelationArray relationArray = new TorlafenRelationArray();
+            AlfaRelationArray relationArray = new AlfaRelationArray();
             string sql = "SELECT * FROM RELATIONS WHERE TOREF = '" + aRef + "'";
             return ReadRelations(sql);
         }
 
-        public virtual bool RelationsFromExist(TorlafenReference aRef)
+        public virtual bool RelationsFromExist(AlfaReference aRef)
         {
             string sql = "SELECT COUNT(FROMREF) FROM RELATIONS WHERE FROMREF = '" + aRef + "'";
 
@@ -880,7 +880,7 @@ namespace TordaFen
 
             return false;
         }
-        public virtual bool RelationsToExist(TorlafenReference aRef)
+        public virtual bool RelationsToExist(AlfaReference aRef)
         {
             string sql = "SELECT COUNT(TOREF) FROM RELATIONS WHERE TOREF = '" + aRef + "'";
 
@@ -905,7 +905,7 @@ namespace TordaFen
 
         #region Delete methods
 
-        public virtual bool DeleteInstanceRelations(TorlafenReference aRef)
+        public virtual bool DeleteInstanceRelations(AlfaReference aRef)
         {
             try
             {
@@ -920,7 +920,7 @@ namespace TordaFen
 
             return true;
         }
-        public virtual bool DeleteToInstanceRelations(TorlafenReference aRef)
+        public virtual bool DeleteToInstanceRelations(AlfaReference aRef)
         {
             try
             {
@@ -936,13 +936,13 @@ namespace TordaFen
             return true;
         }
 
-        public virtual int DeleteRelations(TorlafenRelationArray relations)
+        public virtual int DeleteRelations(AlfaRelationArray relations)
         {
             int res = 0;
             for (int i = 0; i < relations.Count; i++)
             {
-                TorlafenRelation aRel = relations[i];
-                TorlafenClass aClass = ms.FindClassById(aRel.FromRef.ClassId);
+                AlfaRelation aRel = relations[i];
+                AlfaClass aClass = ms.FindClassById(aRel.FromRef.ClassId);
                 if (aClass == null)
                     continue;
 
@@ -952,13 +952,13 @@ namespace TordaFen
             return res;
         }
 
-        public virtual int DeleteRelations(TorlafenSlimRelationArray relations)
+        public virtual int DeleteRelations(AlfaSlimRelationArray relations)
         {
             int res = 0;
             for (int i = 0; i < relations.Count; i++)
             {
-                TorlafenSlimRelation aRel = relations[i];
-                TorlafenClass aClass = ms.FindClassById(aRel.FromRef.ClassId);
+                AlfaSlimRelation aRel = relations[i];
+                AlfaClass aClass = ms.FindClassById(aRel.FromRef.ClassId);
                 if (aClass == null)
                     continue;
 
@@ -967,7 +967,7 @@ namespace TordaFen
                 if (propId == -1)
                     continue;
 
-                TorlafenRelation relation = new TorlafenRelation(aRel.FromRef, aRel.ToRef, propId);
+                AlfaRelation relation = new AlfaRelation(aRel.FromRef, aRel.ToRef, propId);
 
                 if (DeleteRelationInternal(aClass, relation))
                     res++;
@@ -975,12 +975,12 @@ namespace TordaFen
             return res;
         }
 
-        public virtual int DeleteRelations(TorlafenClass aClass, TorlafenRelationArray relations)
+        public virtual int DeleteRelations(AlfaClass aClass, AlfaRelationArray relations)
         {
             int res = 0;
             for (int i = 0; i < relations.Count; i++)
             {
-                TorlafenRelation aRel = relations[i];
+                AlfaRelation aRel = relations[i];
                 if (DeleteRelationInternal(aClass, aRel))
                     res++;
             }
@@ -993,18 +993,18 @@ namespace TordaFen
         /// reference, the matching entry on the target object is removed as well. Returns true if
         /// either statement changed a row.
         /// </summary>
-        protected virtual bool DeleteRelationInternal(TorlafenClass fromClass, TorlafenRelation aRel)
+        protected virtual bool DeleteRelationInternal(AlfaClass fromClass, AlfaRelation aRel)
         {
-            TorlafenProperty aProp = fromClass.GlobalProperties[aRel.PropId];
+            AlfaProperty aProp = fromClass.GlobalProperties[aRel.PropId];
             int affectedRows = 0;
             string sql = "";
-            if (aProp.Type == TorlafenValueType.REFERENCE)
+            if (aProp.Type == AlfaValueType.REFERENCE)
             {
                 sql = "UPDATE " + fromClass.DBTableName + " SET " + fromClass.DBFieldName(aProp) +
                     " = NULL WHERE REFSTR = " + "'" + aRel.FromRef + "'";
             }
 
-            if (aProp.Type == TorlafenValueType.REF_ARRAY)
+            if (aProp.Type == AlfaValueType.REF_ARRAY)
             {
                 sql = "DELETE FROM RELATIONS WHERE FROMREF = " + "'" + aRel.FromRef + "'" +
                     " AND PROPERTY = N'" + aProp.Name + "'";
@@ -1022,7 +1022,7 @@ namespace TordaFen
             // found, only the forward change counts toward the result.
             if (aProp.BackReference != "" && aRel.ToRef != null)
             {
-                TorlafenClass toClass = ms.FindClassById(aRel.ToRef.ClassId);
+                AlfaClass toClass = ms.FindClassById(aRel.ToRef.ClassId);
                 if (toClass == null)
                     return affectedRows > 0;
 
@@ -1031,13 +1031,13 @@ namespace TordaFen
                     return affectedRows > 0;
 
                 sql = "";
-                if (aProp.Type == TorlafenValueType.REFERENCE)
+                if (aProp.Type == AlfaValueType.REFERENCE)
                 {
                     sql = "UPDATE " + toClass.DBTableName + " SET " + toClass.DBFieldName(aProp) +
                         " = NULL WHERE REFSTR = " + "'" + aRel.ToRef + "'";
                 }
 
-                if (aProp.Type == TorlafenValueType.REF_ARRAY)
+                if (aProp.Type == AlfaValueType.REF_ARRAY)
                 {
                     // The mirror row runs from the target back to the source, so FROMREF and TOREF
                     // are swapped relative to the forward row.
@@ -1054,9 +1054,9 @@ namespace TordaFen
         }
         #endregion
 
-        public void DeleteRelationsBulk(TorlafenReference fromRef, TorlafenRelationArray toRemoveBulk)
+        public void DeleteRelationsBulk(AlfaReference fromRef, AlfaRelationArray toRemoveBulk)
         {
-            TorlafenClass aClass = ms.FindClassById(fromRef.ClassId);
+            AlfaClass aClass = ms.FindClassById(fromRef.ClassId);
             if (aClass == null)
                 return;
 
@@ -1076,9 +1076,9 @@ namespace TordaFen
             db.ExecuteSql(sql);
         }
 
-        public void InsertRelationsBulk(TorlafenReference fromRef, TorlafenRelationArray toAddBulk)
+        public void InsertRelationsBulk(AlfaReference fromRef, AlfaRelationArray toAddBulk)
         {
-            TorlafenClass aClass = ms.FindClassById(fromRef.ClassId);
+            AlfaClass aClass = ms.FindClassById(fromRef.ClassId);
             if (aClass == null)
                 return;
 
@@ -1105,7 +1105,7 @@ namespace TordaFen
         /// References are stored as strings starting with the class id and a dash, so a LIKE prefix
         /// selects one class. For class 12 the pattern is '12-%'.
         /// </summary>
-        public virtual TorlafenRelationArray ReadClassRelations(int classId)
+        public virtual AlfaRelationArray ReadClassRelations(int classId)
         {
             string sql = "SELECT * FROM RELATIONS WHERE FROMREF like '" + classId + "-%' " +
                 "ORDER BY FROMREF,PROPERTY";
@@ -1113,9 +1113,9 @@ namespace TordaFen
 
         }
 
-        public virtual TorlafenRelationArray ReadClassPropRelations(int aClassId, int aPropIndex)
+        public virtual AlfaRelationArray ReadClassPropRelations(int aClassId, int aPropIndex)
         {
-            TorlafenProperty aProp = ms.FindClassById(aClassId).GlobalProperties[aPropIndex];
+            AlfaProperty aProp = ms.FindClassById(aClassId).GlobalProperties[aPropIndex];
 
             string sql = "SELECT * FROM RELATIONS WHERE FROMREF like '" + aClassId + "-%' " +
                 "AND PROPERTY = '" + aProp.Name + "' " +
@@ -1124,7 +1124,7 @@ namespace TordaFen
             return ReadRelations(sql);
         }
 
-        public virtual TorlafenRelationArray ReadClassPropRelations(TorlafenClass aClass, TorlafenPropertyArray props)
+        public virtual AlfaRelationArray ReadClassPropRelations(AlfaClass aClass, AlfaPropertyArray props)
         {
             string sFilter = "";
             for (int i = 0; i < props.Count; i++)
@@ -1134,7 +1134,7 @@ namespace TordaFen
                 sFilter += " PROPERTY = '" + props[i].Name + "'";
             }
             if (sFilter == "")
-                return new TorlafenRelationArray();
+                return new AlfaRelationArray();
             sFilter = " AND ( " + sFilter + " ) ";
             string sql = "SELECT * FROM RELATIONS WHERE FROMREF like '" + aClass.Id + "-%' " +
                 sFilter +
@@ -1147,7 +1147,7 @@ namespace TordaFen
         {
             string sql = "DELETE FROM RELATIONS WHERE FROMREF like '" + classId + "-%'";
             db.ExecuteSql(sql);
-            TorlafenClass aClass = ms.FindClassById(classId);
+            AlfaClass aClass = ms.FindClassById(classId);
             if (aClass == null)
                 return;
         }
@@ -1160,7 +1160,7 @@ namespace TordaFen
 
         public virtual void DeleteToClassRefs(int aClassID)
         {
-            TorlafenClass aClass = ms.FindClassById(aClassID);
+            AlfaClass aClass = ms.FindClassById(aClassID);
             if (aClass == null)
                 return;
 
@@ -1171,22 +1171,22 @@ namespace TordaFen
         /// Clears single-reference columns in other classes that point at objects of this class.
         /// These links are columns, not RELATIONS rows.
         /// </summary>
-        public virtual void DeleteToClassRefs(TorlafenClass aClass)
+        public virtual void DeleteToClassRefs(AlfaClass aClass)
         {
             for (int i = 0; i < aClass.RelationsInfo.Count; i++)
             {
                 ClassRelationInfo rel = aClass.RelationsInfo[i];
 
-                TorlafenClass rClass = db.ModelSource.FindClassByName(rel.ClassName);
+                AlfaClass rClass = db.ModelSource.FindClassByName(rel.ClassName);
                 if (rClass == null || !rClass.HasTable)
                     continue;
 
-                TorlafenProperty rProp = rClass.GetProperty(rel.PropName);
+                AlfaProperty rProp = rClass.GetProperty(rel.PropName);
                 if (rProp == null)
                     continue;
                 if (rProp.IsStatic || !rProp.IsPersistent)
                     continue;
-                if (rProp.Type != TorlafenValueType.REFERENCE)
+                if (rProp.Type != AlfaValueType.REFERENCE)
                     continue;
 
                 string dbField = rClass.DBFieldName(rProp);
@@ -1198,18 +1198,18 @@ namespace TordaFen
         }
 
         protected virtual void DeleteEmptyTypeRefs(Hashtable emptyTypeInfoRefDefMap,
-            TorlafenClass aClass)
+            AlfaClass aClass)
         {
             IDictionaryEnumerator Enu = emptyTypeInfoRefDefMap.GetEnumerator();
             while (Enu.MoveNext())
             {
                 string className = (string)Enu.Key;
-                TorlafenClass cClass = ms.FindClassByName(className);
+                AlfaClass cClass = ms.FindClassByName(className);
                 if (cClass == null)
                     continue;
                 if (cClass.Equals(aClass))
                     continue;
-                TorlafenIntArray propList = (TorlafenIntArray)Enu.Value;
+                AlfaIntArray propList = (AlfaIntArray)Enu.Value;
 
                 for (int i = 0; i < propList.Count; i++)
                 {
@@ -1218,7 +1218,7 @@ namespace TordaFen
                     // Property indexes outside the class's current property list are skipped.
                     if (propCounter >= cClass.GlobalProperties.Count)
                         continue;
-                    TorlafenProperty aProp = cClass.GlobalProperties[propCounter];
+                    AlfaProperty aProp = cClass.GlobalProperties[propCounter];
 
                     string dbField = cClass.DBFieldName(aProp.Name);
                     sql += dbField + " = NULL ";
@@ -1231,7 +1231,7 @@ namespace TordaFen
             }
         }
 
-        protected virtual void DeleteToChildClassRefs(Hashtable refDefMap, TorlafenClass childClass, TorlafenClass parentClass)
+        protected virtual void DeleteToChildClassRefs(Hashtable refDefMap, AlfaClass childClass, AlfaClass parentClass)
         {
             if (refDefMap.Contains(parentClass.Name))
             {
@@ -1243,16 +1243,16 @@ namespace TordaFen
 
                     string className = (string)Enu.Key;
 
-                    TorlafenClass rfClass = ms.FindClassByName(className);
+                    AlfaClass rfClass = ms.FindClassByName(className);
                     if (rfClass == null)
                         continue;
 
-                    TorlafenIntArray propList = (TorlafenIntArray)Enu.Value;
+                    AlfaIntArray propList = (AlfaIntArray)Enu.Value;
 
                     for (int i = 0; i < propList.Count; i++)
                     {
                         string sql = " UPDATE " + rfClass.DBTableName + " SET ";
-                        TorlafenProperty aProp = rfClass.GlobalProperties[propList[i]];
+                        AlfaProperty aProp = rfClass.GlobalProperties[propList[i]];
                         {
                             string dbField = rfClass.DBFieldName(aProp.Name);
                             sql += dbField + " = NULL ";
@@ -1271,17 +1271,17 @@ namespace TordaFen
         /// Sets Flag to 1 on each relation that exists in RELATIONS and to 0 otherwise. Returns how
         /// many exist.
         /// </summary>
-        public virtual int CheckRelations(TorlafenRelationArray aRels)
+        public virtual int CheckRelations(AlfaRelationArray aRels)
         {
             int p = 0;
             for (int i = 0; i < aRels.Count; i++)
             {
-                TorlafenRelation aRel = aRels[i];
+                AlfaRelation aRel = aRels[i];
 
                 //инициализируем флаг результата
                 aRel.Flag = 0;
 
-                TorlafenProperty aProp = ms.FindClassById(aRel.FromRef.ClassId).GlobalProperties[aRel.PropId];
+                AlfaProperty aProp = ms.FindClassById(aRel.FromRef.ClassId).GlobalProperties[aRel.PropId];
                 string sql = "SELECT * FROM RELATIONS " +
                     "WHERE FROMREF = '" + aRels[i].FromRef + "' " +
                     "AND PROPERTY = '" + aProp.Name + "' " +
@@ -1301,14 +1301,14 @@ namespace TordaFen
 
         #endregion
 
-        public TorlafenRelationArray GetRelationsBySql(string aNativeSql)
+        public AlfaRelationArray GetRelationsBySql(string aNativeSql)
         {
             return ReadRelations(aNativeSql);
         }
 
-        public int DeleteRelationFromTable(TorlafenRelation aRel)
+        public int DeleteRelationFromTable(AlfaRelation aRel)
         {
-            TorlafenProperty aProp = ms.FindClassById(aRel.FromRef.ClassId).GlobalProperties[aRel.PropId];
+            AlfaProperty aProp = ms.FindClassById(aRel.FromRef.ClassId).GlobalProperties[aRel.PropId];
             string sql = "DELETE FROM RELATIONS " +
                          "WHERE FROMREF = '" + aRel.FromRef + "' " +
                          "AND PROPERTY = N'" + aProp.Name + "' " +
@@ -1329,7 +1329,7 @@ namespace TordaFen
             Hashtable classGUIDsMap = new Hashtable();
             for (int i = 0; i < ms.Classes.Count; i++)
             {
-                TorlafenClass aClass = ms.Classes[i];
+                AlfaClass aClass = ms.Classes[i];
                 Hashtable guidsM = new Hashtable();
                 if (aClass.HasTable)
                     db.CreateReferenceGuidMap(aClass, guidsM);
@@ -1340,15 +1340,15 @@ namespace TordaFen
             int res = 0;
             for (int i = 0; i < ms.Classes.Count; i++)
             {
-                TorlafenClass aClass = ms.Classes[i];
+                AlfaClass aClass = ms.Classes[i];
                 Hashtable thisGuidsMap = (Hashtable)(classGUIDsMap[aClass.Id]);
-                TorlafenPropertyArray aProps = aClass.GlobalProperties;
+                AlfaPropertyArray aProps = aClass.GlobalProperties;
 
-                TorlafenRelationArray fromRelations = ReadClassRelations(aClass.Id);
+                AlfaRelationArray fromRelations = ReadClassRelations(aClass.Id);
 
                 for (int j = 0; j < fromRelations.Count; j++)
                 {
-                    TorlafenRelation rel = fromRelations[j];
+                    AlfaRelation rel = fromRelations[j];
 
                     // неправильный PropId
                     if (rel.PropId < 0 || rel.PropId >= aProps.Count)
@@ -1358,7 +1358,7 @@ namespace TordaFen
                     }
 
                     // Свойство не является массивом ссылок, удаляем его из таблицы relations
-                    if (aProps[rel.PropId].Type != TorlafenValueType.REF_ARRAY)
+                    if (aProps[rel.PropId].Type != AlfaValueType.REF_ARRAY)
                     {
                         res += DeleteRelationFromTable(rel);
                         continue;
@@ -1404,9 +1404,9 @@ namespace TordaFen
         /// Rows whose source class or property is no longer in the model are dropped from the
         /// result. Expects the columns in table order.
         /// </summary>
-        protected virtual TorlafenRelationArray ReadRelations(string sql)
+        protected virtual AlfaRelationArray ReadRelations(string sql)
         {
-            TorlafenRelationArray relations = new TorlafenRelationArray();
+            AlfaRelationArray relations = new AlfaRelationArray();
             using (var reader = db.CreateReader())
             {
                 reader.Execute(sql);
@@ -1423,9 +1423,9 @@ namespace TordaFen
                     // Any nonzero value counts as an integrity link.
                     int integrityType = reader.GetIntField(3, out isNull);
 
-                    TorlafenRelation rel = new TorlafenRelation(new TorlafenReference(fromGuid));
-                    rel.ToRef = new TorlafenReference(toGuid);
-                    TorlafenClass aClass = ms.FindClassById(rel.FromRef.ClassId);
+                    AlfaRelation rel = new AlfaRelation(new AlfaReference(fromGuid));
+                    rel.ToRef = new AlfaReference(toGuid);
+                    AlfaClass aClass = ms.FindClassById(rel.FromRef.ClassId);
                     if (aClass == null)
                         continue;
 

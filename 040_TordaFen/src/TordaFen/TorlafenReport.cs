@@ -13,16 +13,16 @@ using QuanoLix;
 using QuanoLix.Utilities;
 using System.Reflection;
 using System.IO;
-using TordaFen.Widget;
-using TordaFen.Reports;
+using AlfaCore.Widget;
+using AlfaCore.Reports;
 using System.Collections.Generic;
-using TordaFen.DatabaseTableUsageModel;
+using AlfaCore.DatabaseTableUsageModel;
 
 #endregion
 
-namespace TordaFen
+namespace AlfaCore
 {
-  public class TorlafenReport : TorlafenReportBase, IAssistantOwner, ITorlafenDbRestrictedObject
+  public class AlfaReport : AlfaReportBase, IAssistantOwner, IAlfaDbRestrictedObject
   {
     private const string ExecuteOfflinePropName = "EXECUTEOFFLINE";
     private const string OfflineResultRetentionTimePropName = "OFFL_RESULT_RETENTION_TIME";
@@ -96,10 +96,10 @@ namespace TordaFen
     protected States state;
     protected bool bCheckRights = false;
     protected string applyToClass = "";
-    protected TorlafenStrArray baseClasses = new TorlafenStrArray();
+    protected AlfaStrArray baseClasses = new AlfaStrArray();
     protected string query = "";
     protected String url = "";
-    protected TorlafenViewDef viewDef;
+    protected AlfaViewDef viewDef;
     protected string view = "";
     protected string category = "";
     protected ObjectViewMode objectViewMode = ObjectViewMode.Normal_ObjectViwer;
@@ -116,7 +116,7 @@ namespace TordaFen
     protected bool bInplaceNavigation = false;
     protected string biTool = "";
     protected string template = "";
-    protected TorlafenStrArray publications = new TorlafenStrArray();
+    protected AlfaStrArray publications = new AlfaStrArray();
     protected bool bExpressView = true;
     protected bool bExecuteOnEnter = true;
     protected FunctionUsageType uaType = FunctionUsageType.NoUsage;
@@ -159,14 +159,14 @@ namespace TordaFen
 
     // save the state of the _currentDef after customization
     // was performed
-    private TorlafenViewDef _savedViewDef;
+    private AlfaViewDef _savedViewDef;
     private States _savedState = States.Undefined;
 
     public string DbRestrictedUser { get; set; } = "";
 
     public bool IsRestrictedToAdminProfiles { get; set; }
 
-    public bool ApplicableForTorlafenBot { get; set; } = true;
+    public bool ApplicableForAlfaBot { get; set; } = true;
 
     /// <summary>
     /// Widget and editable class view reports are Custom reports recognised only by template name.
@@ -197,25 +197,25 @@ namespace TordaFen
     private List<SecondaryViewDef> secondaryViews = new List<SecondaryViewDef>();
     public string BusinessComment { get; set; } = "";
 
-    public TorlafenDataCaptureInfo DataCaptureInfo { get; set; } = new TorlafenDataCaptureInfo();
+    public AlfaDataCaptureInfo DataCaptureInfo { get; set; } = new AlfaDataCaptureInfo();
 
-    public TorlafenReportClassPropertiesUsageInfo ClassPropertiesUsageInfo { get; set; } = new TorlafenReportClassPropertiesUsageInfo();
+    public AlfaReportClassPropertiesUsageInfo ClassPropertiesUsageInfo { get; set; } = new AlfaReportClassPropertiesUsageInfo();
 
     public string DataWorkbenchGroup { get; set; } = "";
 
     public bool IsQuery500()
     {
-      return TorlafenSqlParser.IsAQL_500(query);
+      return AlfaSqlParser.IsAQL_500(query);
     }
     public bool IsAQLQuery()
     {
       // QuickSearch reports are AQL or native depending on their query text, so exactly one of
       // these two checks is true for them.
-      return (type == Types.Query || (type == Types.QuickSearch && TorlafenSqlParser.IsAQL(query)));
+      return (type == Types.Query || (type == Types.QuickSearch && AlfaSqlParser.IsAQL(query)));
     }
     public bool IsNativeQuery()
     {
-      return (type == Types.NativeSql || (type == Types.QuickSearch && !(TorlafenSqlParser.IsAQL(query))));
+      return (type == Types.NativeSql || (type == Types.QuickSearch && !(AlfaSqlParser.IsAQL(query))));
     }
 
     public bool ExecuteOffline { get; set; }
@@ -265,19 +265,19 @@ namespace TordaFen
 
     protected ReportChartViewsSupport chartVewsSupport;
 
-    public TorlafenReport()
+    public AlfaReport()
       : base()
     { }
 
-    public TorlafenReport(String aName)
+    public AlfaReport(String aName)
       : base(aName)
     { }
 
-    public TorlafenReport(TorlafenReference aRef)
+    public AlfaReport(AlfaReference aRef)
       : base(aRef)
     { }
 
-    public static string GetClassProperties(TorlafenModelSource ms)
+    public static string GetClassProperties(AlfaModelSource ms)
     {
       String classProps = "" +
             "CAPTION" + "," +
@@ -305,7 +305,7 @@ namespace TordaFen
       // Returns an empty list when the report class is missing from the model. Otherwise the
       // optional columns the class actually has are appended, e.g.
       // "...,CANCREATEEXPRESSVIEW,EXECUTEONENTER".
-      TorlafenClass c = ms.FindClassByName(CLASS_REPORT);
+      AlfaClass c = ms.FindClassByName(CLASS_REPORT);
       if (c == null) return "";
 
       var propList = string.Join(string.Empty,
@@ -313,7 +313,7 @@ namespace TordaFen
       return classProps + propList;
     }
 
-    public TorlafenViewDef ViewDef
+    public AlfaViewDef ViewDef
     {
       get { return viewDef; }
       set { viewDef = value; }
@@ -386,7 +386,7 @@ namespace TordaFen
     {
       get
       {
-        if ((Type == Types.NativeSql || Type == Types.NativeSql) && !TorlafenHelpManager.IsCustomHelpLink(helpIndex))
+        if ((Type == Types.NativeSql || Type == Types.NativeSql) && !AlfaHelpManager.IsCustomHelpLink(helpIndex))
         {
           // With the automatic help index, Optional and Always analysis modes use the pivot help
           // page unless a custom help link is set.
@@ -416,7 +416,7 @@ namespace TordaFen
       set { applyToClass = value; }
     }
 
-    public TorlafenStrArray BaseClasses
+    public AlfaStrArray BaseClasses
     {
       get { return baseClasses; }
       set { baseClasses = value; }
@@ -453,7 +453,7 @@ namespace TordaFen
       set { template = value; }
     }
 
-    public TorlafenStrArray PublicationDefs
+    public AlfaStrArray PublicationDefs
     {
       get { return publications; }
       set { publications = value; }
@@ -471,9 +471,9 @@ namespace TordaFen
       set { bExecuteOnEnter = value; }
     }
 
-    public List<TorlafenReportParamInfo> GetQueryParamerterInfos(TorlafenModelSource ms)
+    public List<AlfaReportParamInfo> GetQueryParamerterInfos(AlfaModelSource ms)
     {
-      var result = new List<TorlafenReportParamInfo>();
+      var result = new List<AlfaReportParamInfo>();
       // Native SQL yields one entry per parameter occurrence whose property resolves. The AQL
       // branch deduplicates by name and drops parameters without a property.
       string q = query.Trim();
@@ -482,7 +482,7 @@ namespace TordaFen
       if (type == Types.NativeSql)
       {
         NativeSqlParamArray sql = new NativeSqlParamArray();
-        TorlafenNativeSql native = new TorlafenNativeSql();
+        AlfaNativeSql native = new AlfaNativeSql();
         native.SetText(q);
         q = native.Statement;
         NativeSqlParser parser = new NativeSqlParser(ms);
@@ -491,21 +491,21 @@ namespace TordaFen
         for (int i = 0; i < sql.Count; i++)
         {
           NativeSqlParam param = sql[i];
-          TorlafenProperty prop = ms.FindPropertyByName(param.ClassName, param.PropertyName);
+          AlfaProperty prop = ms.FindPropertyByName(param.ClassName, param.PropertyName);
           if (prop != null)
           {
-            var item = new TorlafenReportParamInfo(param.Name, prop.Type);
+            var item = new AlfaReportParamInfo(param.Name, prop.Type);
             result.Add(item);
           }
         }
       }
       else
       {
-        TorlafenQueryParamArray parts = CreateQuery(ms).GetParameters();
-        TorlafenStrArray processedProps = new TorlafenStrArray();
+        AlfaQueryParamArray parts = CreateQuery(ms).GetParameters();
+        AlfaStrArray processedProps = new AlfaStrArray();
         for (int i = 0; i < parts.Count; i++)
         {
-          TorlafenQueryParam param = parts[i];
+          AlfaQueryParam param = parts[i];
           for (int n = 0; n < param.Parameters.Count; n++)
           {
             if (!processedProps.Contains(param.Parameters[n]))
@@ -513,7 +513,7 @@ namespace TordaFen
               processedProps.Add(param.Parameters[n]);
               if (param.Property != null)
               {
-                var item = new TorlafenReportParamInfo(param.Parameters[n], param.Property.Type);
+                var item = new AlfaReportParamInfo(param.Parameters[n], param.Property.Type);
                 result.Add(item);
               }
             }
@@ -523,16 +523,16 @@ namespace TordaFen
       return result;
     }
 
-    public TorlafenStrArray GetQueryParamerterNames(TorlafenModelSource ms)
+    public AlfaStrArray GetQueryParamerterNames(AlfaModelSource ms)
     {
-      TorlafenStrArray names = new TorlafenStrArray();
+      AlfaStrArray names = new AlfaStrArray();
       string q = query.Trim();
       if (string.IsNullOrWhiteSpace(q)) return names;
 
       if (type == Types.NativeSql)
       {
         NativeSqlParamArray sql = new NativeSqlParamArray();
-        TorlafenNativeSql native = new TorlafenNativeSql();
+        AlfaNativeSql native = new AlfaNativeSql();
         native.SetText(q);
         q = native.Statement;
         NativeSqlParser parser = new NativeSqlParser(ms);
@@ -579,7 +579,7 @@ namespace TordaFen
     private static AsyncLocal<DatabaseTablesUsage> _tablesUsageDataCollector;
     public bool IsAnaysisVewModeByDefault()
     {
-      return ((Type == TorlafenReport.Types.NativeSql || Type == TorlafenReport.Types.Query) && AnalysisMode == TorlafenReport.AnalysisModes.Always);
+      return ((Type == AlfaReport.Types.NativeSql || Type == AlfaReport.Types.Query) && AnalysisMode == AlfaReport.AnalysisModes.Always);
     }
 
     public static void StartCollectingTableUsage(DatabaseTablesUsage anAccumulator)
@@ -594,7 +594,7 @@ namespace TordaFen
       _tablesUsageDataCollector = null;
     }
 
-    public override void PutIntoInstance(TorlafenInstance anInst)
+    public override void PutIntoInstance(AlfaInstance anInst)
     {
       base.PutIntoInstance(anInst);
 
@@ -656,7 +656,7 @@ namespace TordaFen
 
       anInst.PutValue("BASEREFQUERY", baseRefQuery);
       anInst.PutValue("APPLICABLE_API", ApplicableForApi);
-      anInst.PutValue("APPLICABLE_ALFABOT", ApplicableForTorlafenBot);
+      anInst.PutValue("APPLICABLE_ALFABOT", ApplicableForAlfaBot);
       anInst.PutValue("ANALYSISMODE", AnalysisMode.ToString());
       anInst.PutValue("CHARTVIEWMODE", ChartViewMode);
       anInst.PutValue("CUSTOMCHARTVIEWBASECLASS", CustomChartViewBaseClass);
@@ -669,11 +669,11 @@ namespace TordaFen
 
     const int DefaultEstimatedExecutionTime = 0;
 
-    public override void GetFromDataSet(TorlafenDataSet ds, int index)
+    public override void GetFromDataSet(AlfaDataSet ds, int index)
     {
       base.GetFromDataSet(ds, index);
 
-      baseClasses = new TorlafenStrArray();
+      baseClasses = new AlfaStrArray();
 
       // A TYPE that cannot be parsed is logged and becomes Unknown, while STATE below has no such
       // fallback.
@@ -737,27 +737,27 @@ namespace TordaFen
       // current values.
       if (ds.Columns.Contains(ExecuteOfflinePropName))
       {
-        TorlafenValue val = ds.GetValue(index, ExecuteOfflinePropName);
+        AlfaValue val = ds.GetValue(index, ExecuteOfflinePropName);
         if (val.Defined())
         {
           // Undefined values keep the current value instead of resetting it.
-          ExecuteOffline = (val as TorlafenBoolValue).Datum;
+          ExecuteOffline = (val as AlfaBoolValue).Datum;
         }
       }
       if (ds.Columns.Contains(EstimatedExecutionTimePropName))
       {
-        TorlafenValue val = ds.GetValue(index, EstimatedExecutionTimePropName);
+        AlfaValue val = ds.GetValue(index, EstimatedExecutionTimePropName);
         if (val.Defined())
         {
-          EstimatedExecutionTime = (val as TorlafenIntValue).Datum;
+          EstimatedExecutionTime = (val as AlfaIntValue).Datum;
         }
       }
       if (ds.Columns.Contains(OfflineResultRetentionTimePropName))
       {
-        TorlafenValue val = ds.GetValue(index, OfflineResultRetentionTimePropName);
+        AlfaValue val = ds.GetValue(index, OfflineResultRetentionTimePropName);
         if (val.Defined())
         {
-          OfflineResultRetentionTime = (val as TorlafenIntValue).Datum;
+          OfflineResultRetentionTime = (val as AlfaIntValue).Datum;
         }
       }
       if (ds.Columns.Contains(OfflineCompletionMessagePropName))
@@ -766,7 +766,7 @@ namespace TordaFen
       }
       if (ds.Columns.Contains(ClassPropertiesUsageInfoPropName))
       {
-        var usageInfo = TorlafenReportClassPropertiesUsageInfo.FromSerializedForm(
+        var usageInfo = AlfaReportClassPropertiesUsageInfo.FromSerializedForm(
           ds.GetString(index, ClassPropertiesUsageInfoPropName, false));
         ClassPropertiesUsageInfo = usageInfo;
       }
@@ -787,11 +787,11 @@ namespace TordaFen
       if (ds.Columns.Contains("VIEW"))
       {
         view = ds.GetString(index, "VIEW");
-        viewDef = new TorlafenViewDef();
+        viewDef = new AlfaViewDef();
         // The VIEW column holds view XML. On success view becomes the view name, and on failure,
         // or for types without a persistent view, viewDef is dropped while view keeps the raw
         // text.
-        if (XmlSerializableUtils.ReadXml(viewDef, "TorlafenView", view) && HasPersistentView)
+        if (XmlSerializableUtils.ReadXml(viewDef, "AlfaView", view) && HasPersistentView)
           view = viewDef.Name;
         else
           viewDef = null;
@@ -809,9 +809,9 @@ namespace TordaFen
         // An empty APPLICABLE_ALFABOT value means true.
         var value = ds.GetNullableBool(index, "APPLICABLE_ALFABOT");
         if (value.HasValue)
-          this.ApplicableForTorlafenBot = value.Value;
+          this.ApplicableForAlfaBot = value.Value;
         else
-          this.ApplicableForTorlafenBot = true;
+          this.ApplicableForAlfaBot = true;
       }
       if (ds.Columns.Contains("BUSINESS_COMMENT"))
       {
@@ -852,7 +852,7 @@ namespace TordaFen
       // from the previous one for attributes that are absent.
       viewDef = null;
       applyToClass = "";
-      baseClasses = new TorlafenStrArray();
+      baseClasses = new AlfaStrArray();
       bExpressView = true;
       bExecuteOnEnter = true;
       ExecuteOffline = false;
@@ -1006,7 +1006,7 @@ namespace TordaFen
       str = reader.GetAttribute("Publications");
       // A missing Publications attribute clears the list instead of keeping earlier entries.
       if (str != null)
-        publications = new TorlafenStrArray(str, ',');
+        publications = new AlfaStrArray(str, ',');
       else
         publications.Clear();
       str = reader.GetAttribute("ApplicableForApi");
@@ -1015,7 +1015,7 @@ namespace TordaFen
         this.ApplicableForApi = XmlConvert.ToBoolean(str);
       }
 
-      this.ApplicableForTorlafenBot = XmlSerializableUtils.GetBoolean(reader, "ApplicableForTorlafenBot", true);
+      this.ApplicableForAlfaBot = XmlSerializableUtils.GetBoolean(reader, "ApplicableForAlfaBot", true);
 
       this.BusinessComment = XmlSerializableUtils.GetString(reader, "BusinessComment");
 
@@ -1071,13 +1071,13 @@ namespace TordaFen
           switch (reader.NodeType)
           {
             case XmlNodeType.Element:
-              if (reader.Name == "TorlafenView")
+              if (reader.Name == "AlfaView")
               {
                 // A view element is kept only for report types with a persistent view. For other
                 // types it is skipped.
                 if (HasPersistentView)
                 {
-                  TorlafenViewDef newView = new TorlafenViewDef();
+                  AlfaViewDef newView = new AlfaViewDef();
                   newView.ReadXml(reader);
                   viewDef = newView;
                   viewDef.OwnerTag = this;
@@ -1096,16 +1096,16 @@ namespace TordaFen
               }
               else if (reader.Name == "DataCaptureInfo")
               {
-                DataCaptureInfo = new TorlafenDataCaptureInfo();
+                DataCaptureInfo = new AlfaDataCaptureInfo();
                 DataCaptureInfo.ReadXml(reader);
               }
               else if (reader.Name == "IxviDexInfo")
               {
                 techInfo.ReadXml(reader);
               }
-              else if (reader.Name.Equals("TorlafenReportClassPropertiesUsageInfo"))
+              else if (reader.Name.Equals("AlfaReportClassPropertiesUsageInfo"))
               {
-                var usageInfo = new TorlafenReportClassPropertiesUsageInfo();
+                var usageInfo = new AlfaReportClassPropertiesUsageInfo();
                 usageInfo.ReadXml(reader);
                 this.ClassPropertiesUsageInfo = usageInfo;
               }
@@ -1121,17 +1121,17 @@ namespace TordaFen
     /// Assigns button with Submit attribute, e.g. of type SubmitButton, as default button
     /// </summary>
     /// <param name="aViewDef"></param>
-    public void SetSubmitButtonAsDefault(TorlafenViewDef aViewDef)
+    public void SetSubmitButtonAsDefault(AlfaViewDef aViewDef)
     {
       // Only a control named "SubmitButton" that is a submitting button is made the default.
-      TorlafenControlDef submt = aViewDef.FindControl("SubmitButton");
-      if (submt != null && submt.Type.Equals(TorlafenControlDef.BUTTON) && submt.Submit)
+      AlfaControlDef submt = aViewDef.FindControl("SubmitButton");
+      if (submt != null && submt.Type.Equals(AlfaControlDef.BUTTON) && submt.Submit)
       {
         submt.DefaultButton = true;
       }
     }
 
-    public override void WriteXml(TorlafenXmlWriter writer)
+    public override void WriteXml(AlfaXmlWriter writer)
     {
       writer.WriteStartElement(XMLTAG_REPORT);
       base.WriteXmlAttributes(writer);
@@ -1154,7 +1154,7 @@ namespace TordaFen
       writer.WriteAttributeString("UAType", uaType.ToString());
       writer.WriteAttributeString("Parameters", parameters);
       writer.WriteAttributeString("ApplicableForApi", XmlConvert.ToString(ApplicableForApi));
-      XmlSerializableUtils.WriteBoolean(writer, "ApplicableForTorlafenBot", ApplicableForTorlafenBot);
+      XmlSerializableUtils.WriteBoolean(writer, "ApplicableForAlfaBot", ApplicableForAlfaBot);
       writer.WriteAttributeString("ChartViewMode", chartViewMode.ToString());
       writer.WriteAttributeString("CustomChartViewBaseClass", customChartViewBaseClass);
       writer.WriteAttributeString("Assistant", Assistant);
@@ -1216,19 +1216,19 @@ namespace TordaFen
       writer.WriteEndElement();
     }
 
-    public TorlafenSqlQuery CreateQuery(TorlafenModelSource ms)
+    public AlfaSqlQuery CreateQuery(AlfaModelSource ms)
     {
-      string parametrized = TorlafenSql.GetParametrizedSql(ms, query, TorlafenReference.Empty, TorlafenReference.Empty, null);
+      string parametrized = AlfaSql.GetParametrizedSql(ms, query, AlfaReference.Empty, AlfaReference.Empty, null);
 
-      TorlafenSqlParser parser = TorlafenSqlParser.GetParser(parametrized, ms);
-      TorlafenSqlQuery result = parser.CreateQuery(parametrized);
+      AlfaSqlParser parser = AlfaSqlParser.GetParser(parametrized, ms);
+      AlfaSqlQuery result = parser.CreateQuery(parametrized);
       // A query that does not parse or has no search root throws instead of returning null.
       if (result == null || result.SearchRoot == null)
       {
-        throw new TordaFenException(Tr.Translate("Error while initializing the job's query."));
+        throw new AlfaCoreException(Tr.Translate("Error while initializing the job's query."));
       }
 
-      TorlafenClass cls = null;
+      AlfaClass cls = null;
       if (result.IsStandardQuery)
         cls = ms.FindClassByName(result.SearchRoot.Name);
       else
@@ -1238,7 +1238,7 @@ namespace TordaFen
       }
       if (cls == null)
       {
-        throw new TordaFenException(Tr.Translate("Class") + ": \"" + result.SearchRoot.Name + "\" " +
+        throw new AlfaCoreException(Tr.Translate("Class") + ": \"" + result.SearchRoot.Name + "\" " +
                                     Tr.Translate("not found."));
       }
       result.PrepareSearchRoot(cls);
@@ -1250,9 +1250,9 @@ namespace TordaFen
     /// </summary>
     /// <param name="ms"></param>
     /// <returns></returns>
-    public TorlafenViewDef CreateSqlReportView(TorlafenModelSource ms)
+    public AlfaViewDef CreateSqlReportView(AlfaModelSource ms)
     {
-      TorlafenReportManager mngr = new TorlafenReportManager(ms);
+      AlfaReportManager mngr = new AlfaReportManager(ms);
       mngr.ReadFromDatabaseForRuntime();
 
       // NativeSql and QuickSearch have dedicated builders. The others are parsed to choose between
@@ -1266,7 +1266,7 @@ namespace TordaFen
         return CreateQuickSearchReportView(mngr);
       }
 
-      TorlafenSqlQuery q = CreateQuery(ms);
+      AlfaSqlQuery q = CreateQuery(ms);
 
       if (q.IsStandardQuery)
         return CreateSqlReportView_40(mngr, q);
@@ -1281,7 +1281,7 @@ namespace TordaFen
     /// <param name="mngr"></param>
     /// <param name="aQuery"></param>
     /// <returns></returns>
-    private TorlafenViewDef CreateNativeSqlReportView(TorlafenReportManager mngr, string aQuery)
+    private AlfaViewDef CreateNativeSqlReportView(AlfaReportManager mngr, string aQuery)
     {
       NativeSqlParamArray pars = new NativeSqlParamArray();
       aQuery = aQuery.Trim();
@@ -1309,36 +1309,36 @@ namespace TordaFen
 
         // The text goes through TorlafenNativeSql first so that only its Statement part reaches
         // the parser.
-        TorlafenNativeSql nativeSql = new TorlafenNativeSql();
+        AlfaNativeSql nativeSql = new AlfaNativeSql();
         nativeSql.SetText(aQuery);
         aQuery = nativeSql.Statement;
         parser.Parse(aQuery, false);
         pars = parser.GetParams();
       }
-      TorlafenViewDef view = new TorlafenViewDef();
+      AlfaViewDef view = new AlfaViewDef();
       view.OwnerTag = this;
       view.Name = "Report_" + InstanceId;
       view.Caption = "";
-      view.Accessibility = TorlafenAccessibility.ReadOnly;
+      view.Accessibility = AlfaAccessibility.ReadOnly;
       view.SaveContext = true;
-      view.Type = TorlafenViewDef.Types.Full_View; //0
-      view.DesignType = TorlafenViewDef.DesignTypes.Logical_view; //1
+      view.Type = AlfaViewDef.Types.Full_View; //0
+      view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
       view.AssemblyName = mngr.Assembly;
       view.AssemblyClass = mngr.SqlReportAssemblyClass;
 
-      TorlafenMethod meth = new TorlafenMethod("OnEnterView", "OnEnterView");
+      AlfaMethod meth = new AlfaMethod("OnEnterView", "OnEnterView");
       view.Methods.Add(meth);
-      meth = new TorlafenMethod("OnInitComplete", "OnInitComplete");
+      meth = new AlfaMethod("OnInitComplete", "OnInitComplete");
       view.Methods.Add(meth);
-      TorlafenControlDef ctrl = null;
+      AlfaControlDef ctrl = null;
       if (pars.Count > 0)
       {
-        TorlafenControlDef panel = new TorlafenControlDef();
-        panel.Style.Padding = new TorlafenPadding(1);
+        AlfaControlDef panel = new AlfaControlDef();
+        panel.Style.Padding = new AlfaPadding(1);
         panel.Name = "ParametersPanel";
         panel.Collapsable = true;
-        panel.Type = TorlafenControlDef.PANEL;
-        panel.Dock = TorlafenControlDef.TOP;
+        panel.Type = AlfaControlDef.PANEL;
+        panel.Dock = AlfaControlDef.TOP;
         panel.Height = 40;
         panel.TabIndex = 0;
         view.Controls.Add(panel);
@@ -1346,7 +1346,7 @@ namespace TordaFen
         int contWidth = 200;
         int contHeight = 18;
         int currHeight = contHeight;
-        TorlafenStrArray processedPars = new TorlafenStrArray();
+        AlfaStrArray processedPars = new AlfaStrArray();
         for (int i = 0; i < pars.Count; i++)
         {
           NativeSqlParam prm = pars[i];
@@ -1358,14 +1358,14 @@ namespace TordaFen
             // first occurrence decides its class and property.
             if (!processedPars.Contains(prm.Name))
             {
-              TorlafenClass cls = mngr.MS.FindClassByName(prm.ClassName);
-              TorlafenProperty prop = null;
+              AlfaClass cls = mngr.MS.FindClassByName(prm.ClassName);
+              AlfaProperty prop = null;
               if (cls != null)
                 prop = cls.GetProperty(prm.PropertyName);
               processedPars.Add(prm.Name);
-              ctrl = new TorlafenControlDef();
+              ctrl = new AlfaControlDef();
               panel.Controls.Add(ctrl);
-              ctrl.Accessibility = TorlafenAccessibility.ReadOnly;
+              ctrl.Accessibility = AlfaAccessibility.ReadOnly;
               ctrl.Name = prm.Name;
               ctrl.Height = 20;
               ctrl.Width = contWidth;
@@ -1390,22 +1390,22 @@ namespace TordaFen
               // the control falls back to a plain edit captioned with the raw parameter name.
               if (prop == null)
               {
-                ctrl.Type = TorlafenControlDef.EDIT;
+                ctrl.Type = AlfaControlDef.EDIT;
                 ctrl.Caption = prm.Name;
               }
               else
               {
                 ctrl.ValueType = prop.Type;
-                ctrl.Parameters = cls.Name + "|" + prop.Name + "|" + TorlafenSql.OPERATOR;
+                ctrl.Parameters = cls.Name + "|" + prop.Name + "|" + AlfaSql.OPERATOR;
                 ctrl.Caption = cls.GetPropertyCaption(prop, true);
-                TorlafenReportControl rc = mngr.GetReportControl(cls.Name, prop.Name);
+                AlfaReportControl rc = mngr.GetReportControl(cls.Name, prop.Name);
                 if (rc != null)
                 {
                   // A report control registered for this class and property adds its data method.
                   // The MANDATEMASK, stereotype and enum branches below clear and replace it.
                   if (rc.MethodName != "")
                   {
-                    meth = new TorlafenMethod(rc.MethodName, "OnGetControlData");
+                    meth = new AlfaMethod(rc.MethodName, "OnGetControlData");
                     ctrl.Methods.Add(meth);
                   }
                 }
@@ -1414,52 +1414,52 @@ namespace TordaFen
                 {
                   isStereotype = true;
                 }
-                TorlafenValueType type = prop.Type;
+                AlfaValueType type = prop.Type;
                 switch (type)
                 {
-                  case TorlafenValueType.IntVal:
-                  case TorlafenValueType.ReaVal:
-                  case TorlafenValueType.DateTimeVal:
-                    ctrl.Type = TorlafenControlDef.EDIT;
+                  case AlfaValueType.IntVal:
+                  case AlfaValueType.ReaVal:
+                  case AlfaValueType.DateTimeVal:
+                    ctrl.Type = AlfaControlDef.EDIT;
                     break;
-                  case TorlafenValueType.StringEnum:
-                    ctrl.Type = TorlafenControlDef.COMBOBOX;
+                  case AlfaValueType.StringEnum:
+                    ctrl.Type = AlfaControlDef.COMBOBOX;
                     ctrl.SubType = "StringEnum";
-                    ctrl.ValueType = TorlafenValueType.StringVal;
+                    ctrl.ValueType = AlfaValueType.StringVal;
                     ctrl.Range = ",true,false";
                     break;
-                  case TorlafenValueType.RefStr_:
-                  case TorlafenValueType.MandateArray_:
-                  case TorlafenValueType.StringVal:
-                  case TorlafenValueType.StringArray:
-                  case TorlafenValueType.IntegerRef:
+                  case AlfaValueType.RefStr_:
+                  case AlfaValueType.MandateArray_:
+                  case AlfaValueType.StringVal:
+                  case AlfaValueType.StringArray:
+                  case AlfaValueType.IntegerRef:
                     if (prop.Name.ToUpperInvariant() == "REFSTR")
                     {
-                      ctrl.ValueType = TorlafenValueType.IDRef;
+                      ctrl.ValueType = AlfaValueType.IDRef;
                       ctrl.MultiSelect = false;
-                      ctrl.Type = TorlafenControlDef.COMBOBOX;
+                      ctrl.Type = AlfaControlDef.COMBOBOX;
                     }
                     else if (prop.Name.ToUpperInvariant() == "MANDATEMASK")
                     {
-                      ctrl.ValueType = TorlafenValueType.References;
+                      ctrl.ValueType = AlfaValueType.References;
                       ctrl.MultiSelect = true;
-                      ctrl.Type = TorlafenControlDef.CHECKEDCOMBOBOX;
-                      ctrl.ValueType = TorlafenValueType.References;
+                      ctrl.Type = AlfaControlDef.CHECKEDCOMBOBOX;
+                      ctrl.ValueType = AlfaValueType.References;
                       ctrl.Methods.Clear();
-                      meth = new TorlafenMethod("GetMandatesDataSet", "OnGetControlData");
+                      meth = new AlfaMethod("GetMandatesDataSet", "OnGetControlData");
                       ctrl.Methods.Add(meth);
                     }
                     else if ((rc != null && rc.MethodName != "") || prop.EnumInfo != "" || isStereotype)
                     {
                       // The second assignment wins, so this branch always ends as a single-select
                       // combo box.
-                      ctrl.Type = TorlafenControlDef.EDIT;
-                      ctrl.Type = TorlafenControlDef.COMBOBOX;
+                      ctrl.Type = AlfaControlDef.EDIT;
+                      ctrl.Type = AlfaControlDef.COMBOBOX;
                       ctrl.MultiSelect = false;
                       if (isStereotype)
                       {
                         ctrl.Methods.Clear();
-                        meth = new TorlafenMethod("GetStereotypeDataSet", "OnGetControlData");
+                        meth = new AlfaMethod("GetStereotypeDataSet", "OnGetControlData");
                         ctrl.Methods.Add(meth);
                       }
                       // This runs after the stereotype check, so when both apply the enum data
@@ -1467,21 +1467,21 @@ namespace TordaFen
                       if (prop.EnumInfo != "")
                       {
                         ctrl.Methods.Clear(); //here we replace old get enum method statement
-                        meth = new TorlafenMethod("GetEnumDataSet", "OnGetControlData");
+                        meth = new AlfaMethod("GetEnumDataSet", "OnGetControlData");
                         ctrl.Methods.Add(meth);
                       }
                     }
                     else
                     {
-                      ctrl.Type = TorlafenControlDef.EDIT;
+                      ctrl.Type = AlfaControlDef.EDIT;
                     }
                     break;
-                  case TorlafenValueType.IDRef:
-                  case TorlafenValueType.References:
+                  case AlfaValueType.IDRef:
+                  case AlfaValueType.References:
                     ctrl.MultiSelect = true;
-                    ctrl.Type = TorlafenControlDef.COMBOBOX;
+                    ctrl.Type = AlfaControlDef.COMBOBOX;
                     ctrl.SubType = "SqlEnum";
-                    ctrl.ValueType = TorlafenValueType.IDRef;
+                    ctrl.ValueType = AlfaValueType.IDRef;
                     break;
                   default:
                     break;
@@ -1491,9 +1491,9 @@ namespace TordaFen
             }
           }
         }
-        ctrl = new TorlafenControlDef();
+        ctrl = new AlfaControlDef();
         ctrl.Name = "SubmitButton";
-        ctrl.Type = TorlafenControlDef.BUTTON;
+        ctrl.Type = AlfaControlDef.BUTTON;
         ctrl.DefaultButton = true;
         ctrl.Height = 20;
         ctrl.Width = 100;
@@ -1521,7 +1521,7 @@ namespace TordaFen
         }
         ctrl.Top = currHeight;
         ctrl.TabIndex = processedPars.Count;
-        meth = new TorlafenMethod("OnClickSubmit", "OnButtonClick");
+        meth = new AlfaMethod("OnClickSubmit", "OnButtonClick");
         ctrl.Methods.Add(meth);
         panel.Controls.Add(ctrl);
         // The panel is 30 px taller than the top of the last row. Example: three parameters give
@@ -1532,37 +1532,37 @@ namespace TordaFen
       // The presentation object name is derived from the report name. The result control's Source
       // must match adef.Name for the data to bind.
       string po = "PO_" + name;
-      ctrl = new TorlafenControlDef();
-      ctrl.Name = TorlafenControlDef.DataSetName;
-      ctrl.Type = TorlafenControlDef.PRESENTATION;
+      ctrl = new AlfaControlDef();
+      ctrl.Name = AlfaControlDef.DataSetName;
+      ctrl.Type = AlfaControlDef.PRESENTATION;
       if (this.template == DataTableReportTemplateName)
       {
-        ctrl.SubType = TorlafenControlDef.DataTable;
+        ctrl.SubType = AlfaControlDef.DataTable;
       }
       else
       {
-        ctrl.SubType = TorlafenControlDef.DataSet;
+        ctrl.SubType = AlfaControlDef.DataSet;
       }
-      ctrl.Dock = TorlafenControlDef.FILL;
-      ctrl.Style.Padding = new TorlafenPadding(1);
+      ctrl.Dock = AlfaControlDef.FILL;
+      ctrl.Style.Padding = new AlfaPadding(1);
       ctrl.RefreshOnSubmit = true;
       ctrl.TabIndex = 1;
       ctrl.Source = po;
-      meth = new TorlafenMethod("OnGetSqlDataSet", "OnGetPresentationData");
+      meth = new AlfaMethod("OnGetSqlDataSet", "OnGetPresentationData");
       ctrl.Methods.Add(meth);
-      meth = new TorlafenMethod("OnBeforeNavigate", "OnBeforeNavigate");
+      meth = new AlfaMethod("OnBeforeNavigate", "OnBeforeNavigate");
       ctrl.Methods.Add(meth);
-      meth = new TorlafenMethod("OnExecuteAction", "OnExecuteAction");
+      meth = new AlfaMethod("OnExecuteAction", "OnExecuteAction");
       ctrl.Methods.Add(meth);
       view.Controls.Add(ctrl);
-      TorlafenPresentationDef adef = new TorlafenPresentationDef();
+      AlfaPresentationDef adef = new AlfaPresentationDef();
       view.PresentationObjects.Add(adef);
       adef.Name = po;
       adef.HasExportButton = true;
       adef.HasActionButton = false;
       adef.HasNavigateButton = true;
-      adef.DoubleClickAction = V11TorlafenButton.ActionName.Navigate.ToString();
-      adef.ClickNavigationAction = V11TorlafenButton.ActionName.Navigate.ToString();
+      adef.DoubleClickAction = V11AlfaButton.ActionName.Navigate.ToString();
+      adef.ClickNavigationAction = V11AlfaButton.ActionName.Navigate.ToString();
       adef.HasCaptionBar = true;
       CreateAddToClipboardButton(adef);
 
@@ -1583,14 +1583,14 @@ namespace TordaFen
 
     }
 
-    void CreateDevExpressButtonWhenEnabled(TorlafenPresentationDef aPO)
+    void CreateDevExpressButtonWhenEnabled(AlfaPresentationDef aPO)
     {
       // No pivot button is added for data-table templates or for analysis modes Never and
       // Obsolete. Optional and Always both get it.
-      if (this.template == DataTableReportTemplateName || AnalysisMode == TorlafenReport.AnalysisModes.Never || AnalysisMode == TorlafenReport.AnalysisModes.Obsolete)
+      if (this.template == DataTableReportTemplateName || AnalysisMode == AlfaReport.AnalysisModes.Never || AnalysisMode == AlfaReport.AnalysisModes.Obsolete)
         return;
 
-      TorlafenButton button = new TorlafenButton()
+      AlfaButton button = new AlfaButton()
       {
         Creator = DefCreators.USER,
         Name = "ShowDevExpPivotTable",
@@ -1599,24 +1599,24 @@ namespace TordaFen
         Hint = "Creates/Opens Pivot Grid for result data set...",
         View = "GraphicView:PivotTable",
         Operation = ButtonOperation.OpenView,
-        Type = TorlafenButtonType.ViewTool,
+        Type = AlfaButtonType.ViewTool,
         ApplyTo = "BaseInstance",
         DisableInShowMode = false,
         Transaction = false
       };
       aPO.Buttons.Add(button);
     }
-    private void CreateAddToClipboardButton(TorlafenPresentationDef aPO)
+    private void CreateAddToClipboardButton(AlfaPresentationDef aPO)
     {
       // Only Query and NativeSql reports get the clipboard button. QuickSearch views call this
       // method but never receive it.
       if (type == Types.NativeSql || type == Types.Query)
       {
-        TorlafenButton button = new TorlafenButton();
+        AlfaButton button = new AlfaButton();
         button.Name = "_torlafenReportToolsClipboard";
         button.Caption = Tr.Translate("Add to Clipboard");
         button.Hint = Tr.Translate("Add the selected object(s) to the virtual clipboard to use them later when creating relationships via a selector.");
-        button.Type = TorlafenButtonType.ReportTool;
+        button.Type = AlfaButtonType.ReportTool;
         button.DisableInShowMode = false;
         button.Operation = ButtonOperation.ClipboardAdd;
         button.ApplyTo = "Selection";
@@ -1631,32 +1631,32 @@ namespace TordaFen
     /// <param name="mngr"></param>
     /// <param name="q"></param>
     /// <returns></returns>
-    private TorlafenViewDef CreateSqlReportView_50(TorlafenReportManager mngr, TorlafenSqlQuery q)
+    private AlfaViewDef CreateSqlReportView_50(AlfaReportManager mngr, AlfaSqlQuery q)
     {
-      TorlafenQueryParamArray pars = q.GetParameters();
-      TorlafenViewDef view = new TorlafenViewDef();
+      AlfaQueryParamArray pars = q.GetParameters();
+      AlfaViewDef view = new AlfaViewDef();
       view.OwnerTag = this;
       view.Name = "Report_" + InstanceId;
       view.Caption = "";
-      view.Accessibility = TorlafenAccessibility.ReadOnly;
+      view.Accessibility = AlfaAccessibility.ReadOnly;
       view.SaveContext = true;
-      view.Type = TorlafenViewDef.Types.Full_View; //0
-      view.DesignType = TorlafenViewDef.DesignTypes.Logical_view; //1
+      view.Type = AlfaViewDef.Types.Full_View; //0
+      view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
       view.AssemblyName = mngr.Assembly;
       view.AssemblyClass = mngr.SqlReportAssemblyClass;
 
-      TorlafenMethod meth = new TorlafenMethod("OnEnterView", "OnEnterView");
+      AlfaMethod meth = new AlfaMethod("OnEnterView", "OnEnterView");
       view.Methods.Add(meth);
-      meth = new TorlafenMethod("OnInitComplete", "OnInitComplete");
+      meth = new AlfaMethod("OnInitComplete", "OnInitComplete");
       view.Methods.Add(meth);
-      TorlafenControlDef ctrl = null;
+      AlfaControlDef ctrl = null;
       if (pars.Count > 0)
       {
-        TorlafenControlDef panel = new TorlafenControlDef();
+        AlfaControlDef panel = new AlfaControlDef();
         panel.Name = "ParametersPanel";
         panel.Collapsable = true;
-        panel.Type = TorlafenControlDef.PANEL;
-        panel.Dock = TorlafenControlDef.TOP;
+        panel.Type = AlfaControlDef.PANEL;
+        panel.Dock = AlfaControlDef.TOP;
         panel.Height = 40;
         panel.TabIndex = 0;
         view.Controls.Add(panel);
@@ -1664,15 +1664,15 @@ namespace TordaFen
         int contWidth = 200;
         int contHeight = 18;
         int currHeight = contHeight;
-        TorlafenStrArray processedPars = new TorlafenStrArray();
+        AlfaStrArray processedPars = new AlfaStrArray();
         for (int i = 0; i < pars.Count; i++)
         {
-          TorlafenQueryParam prm = pars[i];
+          AlfaQueryParam prm = pars[i];
           // A single query condition can carry several parameter names. Each name is handled on
           // its own and deduplicated across all conditions.
           for (int n = 0; n < prm.Parameters.Count; n++)
           {
-            if (!TorlafenSql.IsSystemParameter(prm.Parameters[n]))
+            if (!AlfaSql.IsSystemParameter(prm.Parameters[n]))
             {
               if (!processedPars.Contains(prm.Parameters[n]))
               {
@@ -1683,8 +1683,8 @@ namespace TordaFen
                   if (prm.Property != null)
                   {
                     processedPars.Add(prm.Parameters[n]);
-                    ctrl = new TorlafenControlDef();
-                    ctrl.Accessibility = TorlafenAccessibility.ReadOnly;
+                    ctrl = new AlfaControlDef();
+                    ctrl.Accessibility = AlfaAccessibility.ReadOnly;
                     panel.Controls.Add(ctrl);
                     ctrl.Name = prm.Parameters[n];
                     ctrl.ValueType = prm.Property.Type;
@@ -1707,12 +1707,12 @@ namespace TordaFen
                     {
                       ctrl.Left = contPos;
                     }
-                    TorlafenReportControl rc = mngr.GetReportControl(prm.Class.Name, prm.Property.Name);
+                    AlfaReportControl rc = mngr.GetReportControl(prm.Class.Name, prm.Property.Name);
                     if (rc != null)
                     {
                       if (rc.MethodName != "")
                       {
-                        meth = new TorlafenMethod(rc.MethodName, "OnGetControlData");
+                        meth = new AlfaMethod(rc.MethodName, "OnGetControlData");
                         ctrl.Methods.Add(meth);
                       }
                     }
@@ -1721,8 +1721,8 @@ namespace TordaFen
                     {
                       // The class name may carry a ":stereotype" suffix. Only the part before the
                       // colon is looked up to decide whether the class has stereotypes.
-                      TorlafenStrArray sa = new TorlafenStrArray(prm.Class.Name, ":");
-                      TorlafenClass se = mngr.MS.FindClassByName(sa[0]);
+                      AlfaStrArray sa = new AlfaStrArray(prm.Class.Name, ":");
+                      AlfaClass se = mngr.MS.FindClassByName(sa[0]);
                       if (se != null)
                       {
                         if (se.HasStereotypes)
@@ -1733,53 +1733,53 @@ namespace TordaFen
                     }
 
                     string op = prm.Operation.ToUpperInvariant();
-                    TorlafenValueType type = prm.Property.Type;
+                    AlfaValueType type = prm.Property.Type;
                     switch (type)
                     {
-                      case TorlafenValueType.IntVal:
-                      case TorlafenValueType.ReaVal:
-                      case TorlafenValueType.DateTimeVal:
-                        ctrl.Type = TorlafenControlDef.EDIT;
+                      case AlfaValueType.IntVal:
+                      case AlfaValueType.ReaVal:
+                      case AlfaValueType.DateTimeVal:
+                        ctrl.Type = AlfaControlDef.EDIT;
                         break;
-                      case TorlafenValueType.StringEnum:
-                        ctrl.Type = TorlafenControlDef.COMBOBOX;
-                        ctrl.SubType = TorlafenControlDef.SubTypes.StringEnum.ToString();
-                        ctrl.ValueType = TorlafenValueType.StringVal;
+                      case AlfaValueType.StringEnum:
+                        ctrl.Type = AlfaControlDef.COMBOBOX;
+                        ctrl.SubType = AlfaControlDef.SubTypes.StringEnum.ToString();
+                        ctrl.ValueType = AlfaValueType.StringVal;
                         ctrl.Range = ",true,false";
                         break;
-                      case TorlafenValueType.RefStr_:
-                      case TorlafenValueType.MandateArray_:
-                      case TorlafenValueType.StringVal:
-                      case TorlafenValueType.StringArray:
-                      case TorlafenValueType.IntegerRef:
+                      case AlfaValueType.RefStr_:
+                      case AlfaValueType.MandateArray_:
+                      case AlfaValueType.StringVal:
+                      case AlfaValueType.StringArray:
+                      case AlfaValueType.IntegerRef:
                         if (prm.Property.Name.ToUpperInvariant() == "REFSTR")
                         {
                           // Multi-value operators (CONTAINSOR, IN, NOT IN) get a multi-select
                           // checked combo box of references. Any other operator gets a
                           // single-reference search edit.
-                          if (op.Equals("CONTAINSOR") || op.Equals(TorlafenSql.IN) || op.Equals(TorlafenSql.NOT_IN))
+                          if (op.Equals("CONTAINSOR") || op.Equals(AlfaSql.IN) || op.Equals(AlfaSql.NOT_IN))
                           {
-                            ctrl.ValueType = TorlafenValueType.References;
+                            ctrl.ValueType = AlfaValueType.References;
                             ctrl.MultiSelect = true;
 
-                            ctrl.Type = TorlafenControlDef.CHECKEDCOMBOBOX;
+                            ctrl.Type = AlfaControlDef.CHECKEDCOMBOBOX;
                             ctrl.SubType = "SqlEnum";
                           }
                           else
                           {
-                            ctrl.ValueType = TorlafenValueType.IDRef;
+                            ctrl.ValueType = AlfaValueType.IDRef;
                             ctrl.MultiSelect = false;
-                            ctrl.Type = TorlafenControlDef.EDITSEARCH;
+                            ctrl.Type = AlfaControlDef.EDITSEARCH;
                           }
                         }
                         else if (prm.Property.Name.ToUpperInvariant() == "MANDATEMASK")
                         {
-                          ctrl.ValueType = TorlafenValueType.References;
+                          ctrl.ValueType = AlfaValueType.References;
                           ctrl.MultiSelect = true;
-                          ctrl.Type = TorlafenControlDef.CHECKEDCOMBOBOX;
-                          ctrl.ValueType = TorlafenValueType.References;
+                          ctrl.Type = AlfaControlDef.CHECKEDCOMBOBOX;
+                          ctrl.ValueType = AlfaValueType.References;
                           ctrl.Methods.Clear();
-                          meth = new TorlafenMethod("GetMandatesDataSet", "OnGetControlData");
+                          meth = new AlfaMethod("GetMandatesDataSet", "OnGetControlData");
                           ctrl.Methods.Add(meth);
                         }
                         else if ((rc != null && rc.MethodName != "") || prm.Property.EnumInfo != "" || isStereotype)
@@ -1787,78 +1787,78 @@ namespace TordaFen
                           switch (op)
                           {
                             case "=":
-                            case TorlafenSql.CONTAINS:
-                            case TorlafenSql.CONTAINS_OR:
+                            case AlfaSql.CONTAINS:
+                            case AlfaSql.CONTAINS_OR:
                               // "=" and CONTAINS pick one value, while CONTAINS_OR allows several,
                               // so they share a case but differ in control type.
-                              if (op == TorlafenSql.CONTAINS || op == "=")
+                              if (op == AlfaSql.CONTAINS || op == "=")
                               {
-                                ctrl.Type = TorlafenControlDef.COMBOBOX;
+                                ctrl.Type = AlfaControlDef.COMBOBOX;
                                 ctrl.MultiSelect = false;
                               }
                               else
                               {
-                                ctrl.Type = TorlafenControlDef.CHECKEDCOMBOBOX;
+                                ctrl.Type = AlfaControlDef.CHECKEDCOMBOBOX;
                                 ctrl.MultiSelect = true;
                               }
                               if (prm.Property.EnumInfo != "")
                               {
                                 ctrl.Methods.Clear(); //here we replace old get enum method statement
-                                meth = new TorlafenMethod("GetEnumDataSet", "OnGetControlData");
+                                meth = new AlfaMethod("GetEnumDataSet", "OnGetControlData");
                                 ctrl.Methods.Add(meth);
                               }
                               if (isStereotype)
                               {
                                 ctrl.Methods.Clear();
-                                meth = new TorlafenMethod("GetStereotypeDataSet", "OnGetControlData");
+                                meth = new AlfaMethod("GetStereotypeDataSet", "OnGetControlData");
                                 ctrl.Methods.Add(meth);
                               }
                               break;
-                            case TorlafenSql.IN:
-                            case TorlafenSql.NOT_IN:
-                              ctrl.Type = TorlafenControlDef.CHECKEDCOMBOBOX;
+                            case AlfaSql.IN:
+                            case AlfaSql.NOT_IN:
+                              ctrl.Type = AlfaControlDef.CHECKEDCOMBOBOX;
                               ctrl.MultiSelect = true;
                               if (prm.Property.EnumInfo != "")
                               {
                                 ctrl.Methods.Clear(); //here we replace old get enum method statement
-                                meth = new TorlafenMethod("GetEnumDataSet", "OnGetControlData");
+                                meth = new AlfaMethod("GetEnumDataSet", "OnGetControlData");
                                 ctrl.Methods.Add(meth);
                               }
                               if (isStereotype)
                               {
                                 ctrl.Methods.Clear();
-                                meth = new TorlafenMethod("GetStereotypeDataSet", "OnGetControlData");
+                                meth = new AlfaMethod("GetStereotypeDataSet", "OnGetControlData");
                                 ctrl.Methods.Add(meth);
                               }
                               break;
                             default:
-                              ctrl.Type = TorlafenControlDef.EDIT;
+                              ctrl.Type = AlfaControlDef.EDIT;
                               break;
                           }
                         }
                         else
                         {
-                          ctrl.Type = TorlafenControlDef.EDIT;
+                          ctrl.Type = AlfaControlDef.EDIT;
                         }
                         break;
-                      case TorlafenValueType.IDRef:
-                      case TorlafenValueType.References:
+                      case AlfaValueType.IDRef:
+                      case AlfaValueType.References:
                         // For reference properties the operator alone chooses between multi-select
                         // and single search. Enum and report-control data methods are not
                         // consulted.
-                        if (op == TorlafenSql.CONTAINS_OR || op == TorlafenSql.IN ||
-                            op == TorlafenSql.NOT_IN)
+                        if (op == AlfaSql.CONTAINS_OR || op == AlfaSql.IN ||
+                            op == AlfaSql.NOT_IN)
                         {
                           ctrl.MultiSelect = true;
-                          ctrl.Type = TorlafenControlDef.CHECKEDCOMBOBOX;
+                          ctrl.Type = AlfaControlDef.CHECKEDCOMBOBOX;
                           ctrl.SubType = "SqlEnum";
-                          ctrl.ValueType = TorlafenValueType.References;
+                          ctrl.ValueType = AlfaValueType.References;
                         }
                         else
                         {
                           ctrl.MultiSelect = false;
-                          ctrl.Type = TorlafenControlDef.EDITSEARCH;
-                          ctrl.ValueType = TorlafenValueType.IDRef;
+                          ctrl.Type = AlfaControlDef.EDITSEARCH;
+                          ctrl.ValueType = AlfaValueType.IDRef;
                         }
                         break;
                       default:
@@ -1871,9 +1871,9 @@ namespace TordaFen
             }
           }
         }
-        ctrl = new TorlafenControlDef();
+        ctrl = new AlfaControlDef();
         ctrl.Name = "SubmitButton";
-        ctrl.Type = TorlafenControlDef.BUTTON;
+        ctrl.Type = AlfaControlDef.BUTTON;
         ctrl.DefaultButton = true;
         ctrl.Height = 20;
         ctrl.Width = 100;
@@ -1896,44 +1896,44 @@ namespace TordaFen
         }
         ctrl.Top = currHeight;
         ctrl.TabIndex = processedPars.Count;
-        meth = new TorlafenMethod("OnClickSubmit", "OnButtonClick");
+        meth = new AlfaMethod("OnClickSubmit", "OnButtonClick");
         ctrl.Methods.Add(meth);
         panel.Controls.Add(ctrl);
         panel.Height = currHeight + 30;
       }
 
       string po = "PO_" + name;
-      ctrl = new TorlafenControlDef();
-      ctrl.Name = TorlafenControlDef.DataSetName;
-      ctrl.Type = TorlafenControlDef.PRESENTATION;
+      ctrl = new AlfaControlDef();
+      ctrl.Name = AlfaControlDef.DataSetName;
+      ctrl.Type = AlfaControlDef.PRESENTATION;
       if (this.template == DataTableReportTemplateName)
       {
-        ctrl.SubType = TorlafenControlDef.DataTable;
+        ctrl.SubType = AlfaControlDef.DataTable;
       }
       else
       {
-        ctrl.SubType = TorlafenControlDef.DataSet;
+        ctrl.SubType = AlfaControlDef.DataSet;
       }
-      ctrl.Dock = TorlafenControlDef.FILL;
-      ctrl.Style.Padding = new TorlafenPadding(1);
+      ctrl.Dock = AlfaControlDef.FILL;
+      ctrl.Style.Padding = new AlfaPadding(1);
       ctrl.RefreshOnSubmit = true;
       ctrl.TabIndex = 1;
       ctrl.Source = po;
-      meth = new TorlafenMethod("OnGetSqlDataSet", "OnGetPresentationData");
+      meth = new AlfaMethod("OnGetSqlDataSet", "OnGetPresentationData");
       ctrl.Methods.Add(meth);
-      meth = new TorlafenMethod("OnBeforeNavigate", "OnBeforeNavigate");
+      meth = new AlfaMethod("OnBeforeNavigate", "OnBeforeNavigate");
       ctrl.Methods.Add(meth);
-      meth = new TorlafenMethod("OnExecuteAction", "OnExecuteAction");
+      meth = new AlfaMethod("OnExecuteAction", "OnExecuteAction");
       ctrl.Methods.Add(meth);
       view.Controls.Add(ctrl);
-      TorlafenPresentationDef adef = new TorlafenPresentationDef();
+      AlfaPresentationDef adef = new AlfaPresentationDef();
       view.PresentationObjects.Add(adef);
       adef.Name = po;
       adef.HasExportButton = true;
       adef.HasActionButton = false;
       adef.HasNavigateButton = true;
-      adef.DoubleClickAction = V11TorlafenButton.ActionName.Navigate.ToString();
-      adef.ClickNavigationAction = V11TorlafenButton.ActionName.Navigate.ToString();
+      adef.DoubleClickAction = V11AlfaButton.ActionName.Navigate.ToString();
+      adef.ClickNavigationAction = V11AlfaButton.ActionName.Navigate.ToString();
       adef.HasCaptionBar = true;
       CreateDevExpressButtonWhenEnabled(adef);
       CreateAddToClipboardButton(adef);
@@ -1947,27 +1947,27 @@ namespace TordaFen
       return view;
     }
 
-    private TorlafenViewDef CreateQuickSearchReportView(TorlafenReportManager mngr)
+    private AlfaViewDef CreateQuickSearchReportView(AlfaReportManager mngr)
     {
-      TorlafenViewDef view = new TorlafenViewDef();
+      AlfaViewDef view = new AlfaViewDef();
       view.OwnerTag = this;
       view.Name = "Report_" + InstanceId;
       view.Caption = "";
-      view.Accessibility = TorlafenAccessibility.ReadOnly;
+      view.Accessibility = AlfaAccessibility.ReadOnly;
       view.SaveContext = true;
-      view.Type = TorlafenViewDef.Types.Full_View; //0
-      view.DesignType = TorlafenViewDef.DesignTypes.Logical_view; //1
+      view.Type = AlfaViewDef.Types.Full_View; //0
+      view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
       view.AssemblyName = mngr.Assembly;
       view.AssemblyClass = mngr.SqlReportAssemblyClass;
-      TorlafenMethod meth = new TorlafenMethod("OnEnterView", "OnEnterView");
+      AlfaMethod meth = new AlfaMethod("OnEnterView", "OnEnterView");
       view.Methods.Add(meth);
-      meth = new TorlafenMethod("OnInitComplete", "OnInitComplete");
+      meth = new AlfaMethod("OnInitComplete", "OnInitComplete");
       view.Methods.Add(meth);
 
-      TorlafenControlDef panel = new TorlafenControlDef();
+      AlfaControlDef panel = new AlfaControlDef();
       panel.Name = "ParametersPanel";
-      panel.Type = TorlafenControlDef.PANEL;
-      panel.Dock = TorlafenControlDef.TOP;
+      panel.Type = AlfaControlDef.PANEL;
+      panel.Dock = AlfaControlDef.TOP;
       panel.Height = 40;
       panel.TabIndex = 0;
       panel.Collapsable = false;
@@ -1977,22 +1977,22 @@ namespace TordaFen
       int contPos = 0;
       int contWidth = 300;
       int contHeight = 4;
-      TorlafenControlDef ctrl = new TorlafenControlDef();
-      ctrl.Accessibility = TorlafenAccessibility.ReadOnly;
+      AlfaControlDef ctrl = new AlfaControlDef();
+      ctrl.Accessibility = AlfaAccessibility.ReadOnly;
       panel.Controls.Add(ctrl);
       // The control name carries the AQL parameter prefix. For native SQL quick searches it is
       // replaced by the native prefix, and the name has to match the placeholder the query
       // expects.
-      ctrl.Name = TorlafenSqlQuery.PrefixIAQLParam + TorlafenSql.SEARCH_PATTERN_WORD;
-      if (!TorlafenSqlParser.IsAQL(query))
-        ctrl.Name = TorlafenSql.SEARCH_PATTERN_CHAR + TorlafenSql.SEARCH_PATTERN_WORD;
-      ctrl.Type = TorlafenControlDef.EDIT;
-      ctrl.SubType = TorlafenControlDef.SubTypes.InputSearch.ToString();
+      ctrl.Name = AlfaSqlQuery.PrefixIAQLParam + AlfaSql.SEARCH_PATTERN_WORD;
+      if (!AlfaSqlParser.IsAQL(query))
+        ctrl.Name = AlfaSql.SEARCH_PATTERN_CHAR + AlfaSql.SEARCH_PATTERN_WORD;
+      ctrl.Type = AlfaControlDef.EDIT;
+      ctrl.SubType = AlfaControlDef.SubTypes.InputSearch.ToString();
       ctrl.Submit = true;
       // The search pattern and the result text are kept out of bookmarks, so a reopened bookmark
       // starts with an empty search.
       ctrl.SaveInBookmark = false;
-      ctrl.ValueType = TorlafenValueType.StringVal;
+      ctrl.ValueType = AlfaValueType.StringVal;
       ctrl.Height = 20;
       ctrl.Width = contWidth;
       ctrl.Caption = "Enter search pattern...";
@@ -2000,11 +2000,11 @@ namespace TordaFen
       ctrl.Left = contPos;
       ctrl.Top = contHeight;
       contPos += contWidth + 10;
-      ctrl = new TorlafenControlDef();
+      ctrl = new AlfaControlDef();
       panel.Controls.Add(ctrl);
-      ctrl.Accessibility = TorlafenAccessibility.ReadOnly;
+      ctrl.Accessibility = AlfaAccessibility.ReadOnly;
       ctrl.Name = "RESULT";
-      ctrl.Type = TorlafenControlDef.STATIC_TEXT;
+      ctrl.Type = AlfaControlDef.STATIC_TEXT;
       ctrl.AutoSize = true;
       ctrl.RefreshOnSubmit = true;
       ctrl.SaveInBookmark = false;
@@ -2017,41 +2017,41 @@ namespace TordaFen
       ctrl.Top = contHeight;
       // The submit handler is attached to the RESULT label, not to the search edit. The edit
       // submits through its own Submit flag.
-      meth = new TorlafenMethod("OnClickSubmit", "OnButtonClick");
+      meth = new AlfaMethod("OnClickSubmit", "OnButtonClick");
       ctrl.Methods.Add(meth);
 
       string po = "PO_" + name;
-      ctrl = new TorlafenControlDef();
-      ctrl.Name = TorlafenControlDef.DataSetName;
-      ctrl.Type = TorlafenControlDef.PRESENTATION;
+      ctrl = new AlfaControlDef();
+      ctrl.Name = AlfaControlDef.DataSetName;
+      ctrl.Type = AlfaControlDef.PRESENTATION;
       if (this.template == DataTableReportTemplateName)
       {
-        ctrl.SubType = TorlafenControlDef.DataTable;
+        ctrl.SubType = AlfaControlDef.DataTable;
       }
       else
       {
-        ctrl.SubType = TorlafenControlDef.DataSet;
+        ctrl.SubType = AlfaControlDef.DataSet;
       }
-      ctrl.Dock = TorlafenControlDef.FILL;
-      ctrl.Style.Padding = new TorlafenPadding(1);
+      ctrl.Dock = AlfaControlDef.FILL;
+      ctrl.Style.Padding = new AlfaPadding(1);
       ctrl.RefreshOnSubmit = true;
       ctrl.TabIndex = 1;
       ctrl.Source = po;
-      meth = new TorlafenMethod("OnGetSqlDataSet", "OnGetPresentationData");
+      meth = new AlfaMethod("OnGetSqlDataSet", "OnGetPresentationData");
       ctrl.Methods.Add(meth);
-      meth = new TorlafenMethod("OnBeforeNavigate", "OnBeforeNavigate");
+      meth = new AlfaMethod("OnBeforeNavigate", "OnBeforeNavigate");
       ctrl.Methods.Add(meth);
-      meth = new TorlafenMethod("OnExecuteAction", "OnExecuteAction");
+      meth = new AlfaMethod("OnExecuteAction", "OnExecuteAction");
       ctrl.Methods.Add(meth);
       view.Controls.Add(ctrl);
-      TorlafenPresentationDef adef = new TorlafenPresentationDef();
+      AlfaPresentationDef adef = new AlfaPresentationDef();
       view.PresentationObjects.Add(adef);
       adef.Name = po;
       adef.HasExportButton = true;
       adef.HasActionButton = false;
       adef.HasNavigateButton = true;
-      adef.DoubleClickAction = V11TorlafenButton.ActionName.Navigate.ToString();
-      adef.ClickNavigationAction = V11TorlafenButton.ActionName.Navigate.ToString();
+      adef.DoubleClickAction = V11AlfaButton.ActionName.Navigate.ToString();
+      adef.ClickNavigationAction = V11AlfaButton.ActionName.Navigate.ToString();
       adef.HasCaptionBar = true;
       CreateDevExpressButtonWhenEnabled(adef);
       CreateAddToClipboardButton(adef);
@@ -2075,7 +2075,7 @@ namespace TordaFen
     /// </summary>
     /// <param name="aViewDef"></param>
     /// <param name="aMasterCtrl"></param>
-    public void InsertPublicationControl(TorlafenViewDef aViewDef, TorlafenControlDef aMasterCtrl)
+    public void InsertPublicationControl(AlfaViewDef aViewDef, AlfaControlDef aMasterCtrl)
     {
       InsertPublicationControl(aViewDef.Controls, aMasterCtrl);
     }
@@ -2088,24 +2088,24 @@ namespace TordaFen
     /// <param name="controls"></param>
     /// <param name="aMasterCtrl"></param>
     /// <returns>Publication control to be inserted</returns>
-    private TorlafenControlDef InsertPublicationControl(TorlafenControlDefArray controls, TorlafenControlDef aMasterCtrl)
+    private AlfaControlDef InsertPublicationControl(AlfaControlDefArray controls, AlfaControlDef aMasterCtrl)
     {
       string masterCtrlName = "";
       if (aMasterCtrl != null)
         masterCtrlName = aMasterCtrl.Name;
 
-      TorlafenControlDef pubCtrl = new TorlafenControlDef();
+      AlfaControlDef pubCtrl = new AlfaControlDef();
       pubCtrl.Name = "Publication";
-      pubCtrl.Type = TorlafenControlDef.PRESENTATION;
-      pubCtrl.SubType = TorlafenControlDef.PUBLICATION;
+      pubCtrl.Type = AlfaControlDef.PRESENTATION;
+      pubCtrl.SubType = AlfaControlDef.PUBLICATION;
       pubCtrl.MasterNames.Add(masterCtrlName);
-      pubCtrl.Dock = TorlafenControlDef.BOTTOM;
+      pubCtrl.Dock = AlfaControlDef.BOTTOM;
       if (aMasterCtrl == null)
       {
-        pubCtrl.Dock = TorlafenControlDef.FILL;
+        pubCtrl.Dock = AlfaControlDef.FILL;
       }
       pubCtrl.Height = 220;
-      pubCtrl.Style.Padding = new TorlafenPadding(1);
+      pubCtrl.Style.Padding = new AlfaPadding(1);
       pubCtrl.RefreshOnSubmit = true;
       pubCtrl.TabIndex = 2;
 
@@ -2131,37 +2131,37 @@ namespace TordaFen
       return pubCtrl;
     }
 
-    public void AddPublicationcontrol(TorlafenViewDef aViewDef, String aMaster, String aPage,
+    public void AddPublicationcontrol(AlfaViewDef aViewDef, String aMaster, String aPage,
                                        String aDock)
     {
-      TorlafenControlDefArray allCtrls = aViewDef.GetAllControls();
+      AlfaControlDefArray allCtrls = aViewDef.GetAllControls();
       Hashtable names = new Hashtable();
-      TorlafenControlDef masterCtrl = null;
-      TorlafenControlDef pageCtrl = null;
+      AlfaControlDef masterCtrl = null;
+      AlfaControlDef pageCtrl = null;
       for (int i = 0; i < allCtrls.Count; i++)
       {
-        TorlafenControlDef ctrl = allCtrls[i];
+        AlfaControlDef ctrl = allCtrls[i];
         names[ctrl.Name] = ctrl;
         if (aPage != "")
         {
-          if (ctrl.Name == aPage && ctrl.Type.Equals(TorlafenControlDef.PAGE))
+          if (ctrl.Name == aPage && ctrl.Type.Equals(AlfaControlDef.PAGE))
           {
             pageCtrl = ctrl;
           }
         }
         if (aMaster != "")
         {
-          if (ctrl.Name == aMaster && ctrl.Type.Equals(TorlafenControlDef.PRESENTATION))
+          if (ctrl.Name == aMaster && ctrl.Type.Equals(AlfaControlDef.PRESENTATION))
           {
             masterCtrl = ctrl;
           }
         }
       }
 
-      TorlafenControlDefArray controls = aViewDef.Controls;
+      AlfaControlDefArray controls = aViewDef.Controls;
       if (pageCtrl != null)
         controls = pageCtrl.Controls;
-      TorlafenControlDef pubCtrl = InsertPublicationControl(controls, masterCtrl);
+      AlfaControlDef pubCtrl = InsertPublicationControl(controls, masterCtrl);
       // The caller's dock replaces the BOTTOM or FILL that InsertPublicationControl chose.
       pubCtrl.Dock = aDock;
 
@@ -2188,7 +2188,7 @@ namespace TordaFen
       }
     }
 
-    public bool CreateObjectSelectorPanel(TorlafenModelSource ms, TorlafenViewDef aView)
+    public bool CreateObjectSelectorPanel(AlfaModelSource ms, AlfaViewDef aView)
     {
       // Returns false and leaves the view untouched when there is no class to select from, or the
       // class is unknown.
@@ -2197,31 +2197,31 @@ namespace TordaFen
 
       // ApplyToClass may be "Class" or "Class:Stereotype". The stereotype part only changes the
       // selector caption.
-      TorlafenStrArray sa = new TorlafenStrArray(applyToClass, ':');
-      TorlafenClass c = ms.FindClassByName(sa[0]);
+      AlfaStrArray sa = new AlfaStrArray(applyToClass, ':');
+      AlfaClass c = ms.FindClassByName(sa[0]);
       if (c == null) return false;
 
-      TorlafenStereotype s = null;
+      AlfaStereotype s = null;
       if (sa.Count > 1)
       {
         s = c.Stereotypes.Find(sa[1]);
       }
 
-      TorlafenControlDef panel = new TorlafenControlDef();
-      panel.Name = TorlafenReport.DynamicObjectSelectorPanelName;
-      panel.Type = TorlafenControlDef.PANEL;
-      panel.Dock = TorlafenControlDef.TOP;
+      AlfaControlDef panel = new AlfaControlDef();
+      panel.Name = AlfaReport.DynamicObjectSelectorPanelName;
+      panel.Type = AlfaControlDef.PANEL;
+      panel.Dock = AlfaControlDef.TOP;
       panel.Height = 46;
       panel.TabIndex = 0;
 
-      TorlafenControlDef sel = new TorlafenControlDef();
-      sel.Accessibility = TorlafenAccessibility.ReadOnly;
+      AlfaControlDef sel = new AlfaControlDef();
+      sel.Accessibility = AlfaAccessibility.ReadOnly;
       panel.Controls.Add(sel);
 
       sel.Name = BASEARTIFACTSELECTOR;
-      sel.ValueType = TorlafenValueType.IDRef;
+      sel.ValueType = AlfaValueType.IDRef;
       sel.MultiSelect = false;
-      sel.Type = TorlafenControlDef.EDITSEARCH;
+      sel.Type = AlfaControlDef.EDITSEARCH;
       sel.Top = 20;
       sel.Height = 20;
       sel.Width = 350;
@@ -2236,7 +2236,7 @@ namespace TordaFen
         sel.Caption = Tr.TranslateMM(c.Caption);
       sel.TabIndex = 0;
       sel.Submit = true;
-      TorlafenMethod meth = new TorlafenMethod("OnClickSubmit", "OnButtonClick");
+      AlfaMethod meth = new AlfaMethod("OnClickSubmit", "OnButtonClick");
       sel.Methods.Add(meth);
 
       sel.ObjectSelector = ms.Solution.GetClassSelector(applyToClass);
@@ -2244,7 +2244,7 @@ namespace TordaFen
       // The existing controls are copied and sorted, the view is emptied, and the selector panel
       // goes in first. The old controls are then re-added with tab indexes 1, 2, … so the panel
       // keeps index 0.
-      TorlafenControlDefArray old = new TorlafenControlDefArray(aView.Controls.Count);
+      AlfaControlDefArray old = new AlfaControlDefArray(aView.Controls.Count);
       old.Set(aView.Controls);
       old.Sort();
       aView.Controls.Clear();
@@ -2264,29 +2264,29 @@ namespace TordaFen
     /// <param name="mngr"></param>
     /// <param name="q"></param>
     /// <returns></returns>
-    private TorlafenViewDef CreateSqlReportView_40(TorlafenReportManager mngr, TorlafenSqlQuery q)
+    private AlfaViewDef CreateSqlReportView_40(AlfaReportManager mngr, AlfaSqlQuery q)
     {
-      TorlafenViewDef view = new TorlafenViewDef();
+      AlfaViewDef view = new AlfaViewDef();
       view.OwnerTag = this;
       view.Name = "Report_" + InstanceId;
       view.Caption = "";
-      view.Accessibility = TorlafenAccessibility.ReadOnly;
+      view.Accessibility = AlfaAccessibility.ReadOnly;
       view.SaveContext = true;
-      view.Type = TorlafenViewDef.Types.Full_View; //0
-      view.DesignType = TorlafenViewDef.DesignTypes.Logical_view; //1
+      view.Type = AlfaViewDef.Types.Full_View; //0
+      view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
       view.AssemblyName = mngr.Assembly;
       view.AssemblyClass = mngr.SqlReportAssemblyClass;
-      TorlafenMethod meth = new TorlafenMethod("OnEnterView", "OnEnterView");
+      AlfaMethod meth = new AlfaMethod("OnEnterView", "OnEnterView");
       view.Methods.Add(meth);
-      meth = new TorlafenMethod("OnInitComplete", "OnInitComplete");
+      meth = new AlfaMethod("OnInitComplete", "OnInitComplete");
       view.Methods.Add(meth);
 
-      TorlafenControlDef ctrl = null;
-      TorlafenControlDef panel = new TorlafenControlDef();
+      AlfaControlDef ctrl = null;
+      AlfaControlDef panel = new AlfaControlDef();
       panel.Name = "ParametersPanel";
       panel.Collapsable = true;
-      panel.Type = TorlafenControlDef.PANEL;
-      panel.Dock = TorlafenControlDef.TOP;
+      panel.Type = AlfaControlDef.PANEL;
+      panel.Dock = AlfaControlDef.TOP;
       panel.Height = 107;
       panel.TabIndex = 0;
       view.Controls.Add(panel);
@@ -2303,12 +2303,12 @@ namespace TordaFen
           contPos = 0;
           contHeight += 36;
         }
-        ctrl = new TorlafenControlDef();
-        ctrl.Accessibility = TorlafenAccessibility.ReadOnly;
+        ctrl = new AlfaControlDef();
+        ctrl.Accessibility = AlfaAccessibility.ReadOnly;
         panel.Controls.Add(ctrl);
-        ctrl.Type = TorlafenControlDef.EDIT;
+        ctrl.Type = AlfaControlDef.EDIT;
         ctrl.Name = "edt" + (i + 1);
-        ctrl.ValueType = TorlafenValueType.StringVal;
+        ctrl.ValueType = AlfaValueType.StringVal;
         ctrl.Height = 20;
         ctrl.Width = contWidth;
         ctrl.TabIndex = i;
@@ -2316,9 +2316,9 @@ namespace TordaFen
         ctrl.Left = contPos;
         contPos += 4 + contWidth;
       }
-      ctrl = new TorlafenControlDef();
+      ctrl = new AlfaControlDef();
       ctrl.Name = "IgnoreCase";
-      ctrl.Type = TorlafenControlDef.CHECKBOX;
+      ctrl.Type = AlfaControlDef.CHECKBOX;
       ctrl.Top = 80;
       ctrl.Left = 0;
       ctrl.Height = 24;
@@ -2326,9 +2326,9 @@ namespace TordaFen
       ctrl.Caption = Tr.Translate("Ignore Case");
       ctrl.TabIndex = 6;
       panel.Controls.Add(ctrl);
-      ctrl = new TorlafenControlDef();
+      ctrl = new AlfaControlDef();
       ctrl.Name = "SubmitButton";
-      ctrl.Type = TorlafenControlDef.BUTTON;
+      ctrl.Type = AlfaControlDef.BUTTON;
       ctrl.DefaultButton = true;
       ctrl.Height = 20;
       ctrl.Width = 100;
@@ -2338,42 +2338,42 @@ namespace TordaFen
       // The fixed left of 552 puts the button just right of the third column: 3 × 184 = 552.
       ctrl.Left = 552;
       ctrl.TabIndex = 7;
-      meth = new TorlafenMethod("OnClickSubmit", "OnButtonClick");
+      meth = new AlfaMethod("OnClickSubmit", "OnButtonClick");
       ctrl.Methods.Add(meth);
       panel.Controls.Add(ctrl);
 
       string po = "PO_" + name;
-      ctrl = new TorlafenControlDef();
-      ctrl.Name = TorlafenControlDef.DataSetName;
-      ctrl.Type = TorlafenControlDef.PRESENTATION;
+      ctrl = new AlfaControlDef();
+      ctrl.Name = AlfaControlDef.DataSetName;
+      ctrl.Type = AlfaControlDef.PRESENTATION;
       if (this.template == DataTableReportTemplateName)
       {
-        ctrl.SubType = TorlafenControlDef.DataTable;
+        ctrl.SubType = AlfaControlDef.DataTable;
       }
       else
       {
-        ctrl.SubType = TorlafenControlDef.DataSet;
+        ctrl.SubType = AlfaControlDef.DataSet;
       }
-      ctrl.Dock = TorlafenControlDef.FILL;
-      ctrl.Style.Padding = new TorlafenPadding(1);
+      ctrl.Dock = AlfaControlDef.FILL;
+      ctrl.Style.Padding = new AlfaPadding(1);
       ctrl.RefreshOnSubmit = true;
       ctrl.TabIndex = 1;
       ctrl.Source = po;
-      meth = new TorlafenMethod("OnGetSqlDataSet", "OnGetPresentationData");
+      meth = new AlfaMethod("OnGetSqlDataSet", "OnGetPresentationData");
       ctrl.Methods.Add(meth);
-      meth = new TorlafenMethod("OnBeforeNavigate", "OnBeforeNavigate");
+      meth = new AlfaMethod("OnBeforeNavigate", "OnBeforeNavigate");
       ctrl.Methods.Add(meth);
-      meth = new TorlafenMethod("OnExecuteAction", "OnExecuteAction");
+      meth = new AlfaMethod("OnExecuteAction", "OnExecuteAction");
       ctrl.Methods.Add(meth);
       view.Controls.Add(ctrl);
-      TorlafenPresentationDef adef = new TorlafenPresentationDef();
+      AlfaPresentationDef adef = new AlfaPresentationDef();
       view.PresentationObjects.Add(adef);
       adef.Name = po;
       adef.HasExportButton = true;
       adef.HasActionButton = false;
       adef.HasNavigateButton = true;
-      adef.DoubleClickAction = V11TorlafenButton.ActionName.Navigate.ToString();
-      adef.ClickNavigationAction = V11TorlafenButton.ActionName.Navigate.ToString();
+      adef.DoubleClickAction = V11AlfaButton.ActionName.Navigate.ToString();
+      adef.ClickNavigationAction = V11AlfaButton.ActionName.Navigate.ToString();
       //Added analysis button at separate method, so it can be used from elsewhere
       CreateDevExpressButtonWhenEnabled(adef);
       CreateAddToClipboardButton(adef);
@@ -2403,12 +2403,12 @@ namespace TordaFen
     /// </summary>
     /// <param name="ms"></param>
     /// <returns></returns>
-    public TorlafenViewDef CreateCustomReportView(TorlafenModelSource ms)
+    public AlfaViewDef CreateCustomReportView(AlfaModelSource ms)
     {
-      TorlafenReportManager mngr = new TorlafenReportManager(ms);
+      AlfaReportManager mngr = new AlfaReportManager(ms);
       mngr.ReadFromDatabaseForRuntime();
 
-      TorlafenViewDef view = new TorlafenViewDef();
+      AlfaViewDef view = new AlfaViewDef();
       view.CanCreateBookmark = true;
       view.OwnerTag = this; // report;
       // An unnamed report is named "Report", and an empty reference gives the suffix "View". A
@@ -2424,22 +2424,22 @@ namespace TordaFen
 
       view.Name = viewName;
       view.SaveContext = true;
-      view.Type = TorlafenViewDef.Types.Full_View; //0
-      view.DesignType = TorlafenViewDef.DesignTypes.Logical_view;
-      view.Accessibility = TorlafenAccessibility.None;
+      view.Type = AlfaViewDef.Types.Full_View; //0
+      view.DesignType = AlfaViewDef.DesignTypes.Logical_view;
+      view.Accessibility = AlfaAccessibility.None;
 
-      TorlafenControlDef panel = new TorlafenControlDef();
+      AlfaControlDef panel = new AlfaControlDef();
       panel.Name = "ParametersPanel";
       panel.Collapsable = true;
-      panel.Type = TorlafenControlDef.PANEL;
-      panel.Dock = TorlafenControlDef.TOP;
+      panel.Type = AlfaControlDef.PANEL;
+      panel.Dock = AlfaControlDef.TOP;
       panel.Height = 40;
       panel.TabIndex = 0;
       view.Controls.Add(panel);
 
-      TorlafenControlDef pc = new TorlafenControlDef();
+      AlfaControlDef pc = new AlfaControlDef();
       pc.Name = "SubmitButton";
-      pc.Type = TorlafenControlDef.BUTTON;
+      pc.Type = AlfaControlDef.BUTTON;
       pc.DefaultButton = true;
       pc.Height = 20;
       pc.Width = 100;
@@ -2450,19 +2450,19 @@ namespace TordaFen
       pc.TabIndex = 0;
       panel.Controls.Add(pc);
 
-      pc = new TorlafenControlDef();
-      pc.Name = TorlafenControlDef.DataSetName;
-      pc.Type = TorlafenControlDef.PRESENTATION;
+      pc = new AlfaControlDef();
+      pc.Name = AlfaControlDef.DataSetName;
+      pc.Type = AlfaControlDef.PRESENTATION;
       if (this.template == DataTableReportTemplateName)
       {
-        pc.SubType = TorlafenControlDef.DataTable;
+        pc.SubType = AlfaControlDef.DataTable;
       }
       else
       {
-        pc.SubType = TorlafenControlDef.DataSet;
+        pc.SubType = AlfaControlDef.DataSet;
       }
-      pc.Dock = TorlafenControlDef.FILL;
-      pc.Style.Padding = new TorlafenPadding(1);
+      pc.Dock = AlfaControlDef.FILL;
+      pc.Style.Padding = new AlfaPadding(1);
       pc.RefreshOnSubmit = true;
       pc.TabIndex = 1;
       view.Controls.Add(pc);
@@ -2480,55 +2480,55 @@ namespace TordaFen
     /// The designer options decide between one page and a two-page tab (options and results), the
     /// result presentation kind, and whether a complex filter data set is added.
     /// </summary>
-    public TorlafenViewDef CreateCustomReportView(TorlafenModelSource ms, TorlafenReportDesignerOptions desOptions)
+    public AlfaViewDef CreateCustomReportView(AlfaModelSource ms, AlfaReportDesignerOptions desOptions)
     {
-      TorlafenViewDef view = new TorlafenViewDef();
+      AlfaViewDef view = new AlfaViewDef();
       view.CanCreateBookmark = true;
       view.OwnerTag = this; //report;
       view.Name = "Report_" + InstanceId;
       view.Caption = "";
       view.SaveContext = true;
-      view.Type = TorlafenViewDef.Types.Full_View; //0
-      view.DesignType = TorlafenViewDef.DesignTypes.Logical_view; //1
-      view.Accessibility = TorlafenAccessibility.None;
+      view.Type = AlfaViewDef.Types.Full_View; //0
+      view.DesignType = AlfaViewDef.DesignTypes.Logical_view; //1
+      view.Accessibility = AlfaAccessibility.None;
 
-      TorlafenControlDef tabCtrl = null;
-      TorlafenControlDef optionsPage = null;
-      if (desOptions.PageLayout == TorlafenReportDesignerOptions.PageLayoutType.Double)
+      AlfaControlDef tabCtrl = null;
+      AlfaControlDef optionsPage = null;
+      if (desOptions.PageLayout == AlfaReportDesignerOptions.PageLayoutType.Double)
       {
-        TorlafenControlDef c = new TorlafenControlDef();
+        AlfaControlDef c = new AlfaControlDef();
         c.Name = "Tab1";
-        c.Type = TorlafenControlDef.TAB;
+        c.Type = AlfaControlDef.TAB;
         view.Controls.Add(c);
 
-        optionsPage = new TorlafenControlDef();
+        optionsPage = new AlfaControlDef();
         optionsPage.Name = "OptionsPage";
-        optionsPage.Type = TorlafenControlDef.PAGE;
+        optionsPage.Type = AlfaControlDef.PAGE;
         optionsPage.Caption = "Options";
         c.Controls.Add(optionsPage);
 
-        tabCtrl = new TorlafenControlDef();
+        tabCtrl = new AlfaControlDef();
         tabCtrl.Name = "ResultPage";
-        tabCtrl.Type = TorlafenControlDef.PAGE;
-        tabCtrl.Caption = desOptions.ReportType == TorlafenReportDesignerOptions.Type.Report ? "Report" : "Documents";
+        tabCtrl.Type = AlfaControlDef.PAGE;
+        tabCtrl.Caption = desOptions.ReportType == AlfaReportDesignerOptions.Type.Report ? "Report" : "Documents";
         c.Controls.Add(tabCtrl);
 
-        TorlafenControlDef panel = new TorlafenControlDef();
+        AlfaControlDef panel = new AlfaControlDef();
         panel.Name = "ButtonPanel";
         panel.SummaryRelevant = true;
-        panel.Type = TorlafenControlDef.PANEL;
-        panel.Dock = TorlafenControlDef.TOP;
+        panel.Type = AlfaControlDef.PANEL;
+        panel.Dock = AlfaControlDef.TOP;
         panel.Height = 40;
         panel.TabIndex = 0;
         tabCtrl.Controls.Add(panel);
 
-        TorlafenControlDef pc = new TorlafenControlDef();
+        AlfaControlDef pc = new AlfaControlDef();
         pc.Name = "GenerateButton";
-        pc.Type = TorlafenControlDef.BUTTON;
+        pc.Type = AlfaControlDef.BUTTON;
         pc.DefaultButton = true;
         pc.Height = 20;
         pc.Width = 100;
-        pc.Caption = desOptions.ReportType == TorlafenReportDesignerOptions.Type.Report ? "Generate" : "Publish";
+        pc.Caption = desOptions.ReportType == AlfaReportDesignerOptions.Type.Report ? "Generate" : "Publish";
         pc.Submit = true;
         pc.Left = 10;
         pc.Top = 10;
@@ -2536,31 +2536,31 @@ namespace TordaFen
         panel.Controls.Add(pc);
       }
 
-      TorlafenControlDef ctrl = new TorlafenControlDef();
+      AlfaControlDef ctrl = new AlfaControlDef();
       ctrl.Name = "ResultPO";
-      ctrl.Type = TorlafenControlDef.PRESENTATION;
-      string type = TorlafenControlDef.DataSet;
-      if (desOptions.ReportType == TorlafenReportDesignerOptions.Type.Report)
+      ctrl.Type = AlfaControlDef.PRESENTATION;
+      string type = AlfaControlDef.DataSet;
+      if (desOptions.ReportType == AlfaReportDesignerOptions.Type.Report)
       {
         switch (desOptions.ResultPresentationType)
         {
-          case TorlafenReportDesignerOptions.ResultPOType.BusinessGraphic:
+          case AlfaReportDesignerOptions.ResultPOType.BusinessGraphic:
             type = "BusinessGraphics";
             break;
-          case TorlafenReportDesignerOptions.ResultPOType.Diagram:
+          case AlfaReportDesignerOptions.ResultPOType.Diagram:
             type = "Diagram";
             break;
-          case TorlafenReportDesignerOptions.ResultPOType.Gantt:
+          case AlfaReportDesignerOptions.ResultPOType.Gantt:
             type = "GanttDiagram";
             break;
-          case TorlafenReportDesignerOptions.ResultPOType.Matrix:
+          case AlfaReportDesignerOptions.ResultPOType.Matrix:
             type = "AffinityMatrix";
             break;
         }
       }
       ctrl.SubType = type;
-      ctrl.Dock = TorlafenControlDef.FILL;
-      ctrl.Style.Padding = new TorlafenPadding(1);
+      ctrl.Dock = AlfaControlDef.FILL;
+      ctrl.Style.Padding = new AlfaPadding(1);
       ctrl.RefreshOnSubmit = true;
       ctrl.TabIndex = 1;
       // With a single-page layout and no combined-mode branch below, the result control is created
@@ -2568,26 +2568,26 @@ namespace TordaFen
       if (tabCtrl != null)
         tabCtrl.Controls.Add(ctrl);
 
-      TorlafenPresentationDef resultPO = new TorlafenPresentationDef();
+      AlfaPresentationDef resultPO = new AlfaPresentationDef();
       resultPO.Name = "PO_Result";
       view.PresentationObjects.Add(resultPO);
       ctrl.Source = resultPO.Name;
 
       // Combined mode puts filter controls and results on the same page, in a collapsable top
       // panel, so the filters take half the design height.
-      bool combinedMode = desOptions.Filter == TorlafenReportDesignerOptions.FilterType.Complex ||
-                           desOptions.PageLayout == TorlafenReportDesignerOptions.PageLayoutType.Single;
-      TorlafenControlDef filterPanel = null;
-      TorlafenControlDefArray filterPanelCtrls = null;
+      bool combinedMode = desOptions.Filter == AlfaReportDesignerOptions.FilterType.Complex ||
+                           desOptions.PageLayout == AlfaReportDesignerOptions.PageLayoutType.Single;
+      AlfaControlDef filterPanel = null;
+      AlfaControlDefArray filterPanelCtrls = null;
       if (combinedMode)
       {
-        filterPanel = new TorlafenControlDef();
-        filterPanel.Type = TorlafenControlDef.PANEL;
-        filterPanel.Dock = TorlafenControlDef.TOP;
+        filterPanel = new AlfaControlDef();
+        filterPanel.Type = AlfaControlDef.PANEL;
+        filterPanel.Dock = AlfaControlDef.TOP;
         filterPanel.Name = "CtrlPanel";
         filterPanel.Collapsable = true;
         filterPanel.SummaryRelevant = true;
-        filterPanel.Height = TorlafenViewDef.DefaultDesignViewSize.Height / 2;
+        filterPanel.Height = AlfaViewDef.DefaultDesignViewSize.Height / 2;
         if (optionsPage != null)
           filterPanelCtrls = optionsPage.Controls;
         else
@@ -2599,7 +2599,7 @@ namespace TordaFen
       {
         for (int i = 0; i < desOptions.ControlGroupsNames.Count; i++)
         {
-          TorlafenControlDef group = CreateReportControlGroup(desOptions, i);
+          AlfaControlDef group = CreateReportControlGroup(desOptions, i);
           if (filterPanel != null)
             filterPanel.Controls.Add(group);
           else if (optionsPage != null)
@@ -2611,54 +2611,54 @@ namespace TordaFen
       else
       {
         if (filterPanel != null)
-          AddReportFilterViewControls(filterPanel.Controls, 0, new Size(TorlafenViewDef.DefaultDesignViewSize.Width, filterPanel.Height));
+          AddReportFilterViewControls(filterPanel.Controls, 0, new Size(AlfaViewDef.DefaultDesignViewSize.Width, filterPanel.Height));
         else if (optionsPage != null)
-          AddReportFilterViewControls(optionsPage.Controls, 0, TorlafenViewDef.DefaultDesignViewSize);
+          AddReportFilterViewControls(optionsPage.Controls, 0, AlfaViewDef.DefaultDesignViewSize);
         else
-          AddReportFilterViewControls(view.Controls, 0, TorlafenViewDef.DefaultDesignViewSize);
+          AddReportFilterViewControls(view.Controls, 0, AlfaViewDef.DefaultDesignViewSize);
       }
 
       if (filterPanel != null)
       {
-        TorlafenControlDef fc = new TorlafenControlDef();
-        fc.Type = TorlafenControlDef.PANEL;
-        fc.Dock = TorlafenControlDef.FILL;
+        AlfaControlDef fc = new AlfaControlDef();
+        fc.Type = AlfaControlDef.PANEL;
+        fc.Dock = AlfaControlDef.FILL;
         filterPanelCtrls.Add(fc);
 
-        if (desOptions.ReportType == TorlafenReportDesignerOptions.Type.Publication)
+        if (desOptions.ReportType == AlfaReportDesignerOptions.Type.Publication)
         {
           // Without tab pages the result control has no home yet, so publication reports put it
           // into the fill panel here.
           bool placeResultDsHere = tabCtrl == null;
           if (placeResultDsHere)
             fc.Controls.Add(ctrl);
-          if (desOptions.Filter == TorlafenReportDesignerOptions.FilterType.Complex)
+          if (desOptions.Filter == AlfaReportDesignerOptions.FilterType.Complex)
           {
             if (placeResultDsHere)
             {
               // With a complex filter the result moves to the bottom under a "Publications:"
               // label, and the filter data set fills the rest.
-              ctrl.Dock = TorlafenControlDef.BOTTOM;
-              TorlafenControlDef c = new TorlafenControlDef();
+              ctrl.Dock = AlfaControlDef.BOTTOM;
+              AlfaControlDef c = new AlfaControlDef();
               fc.Controls.Add(c);
-              c.Type = TorlafenControlDef.PANEL;
+              c.Type = AlfaControlDef.PANEL;
               c.Name = "LablelPanel";
-              c.Dock = TorlafenControlDef.BOTTOM;
+              c.Dock = AlfaControlDef.BOTTOM;
               c.Height = 20;
-              TorlafenControlDef cl = new TorlafenControlDef();
+              AlfaControlDef cl = new AlfaControlDef();
               c.Controls.Add(cl);
-              cl.Type = TorlafenControlDef.STATIC_TEXT;
+              cl.Type = AlfaControlDef.STATIC_TEXT;
               cl.Caption = "Publications:";
               cl.Left = 10;
               cl.Top = 5;
             }
-            TorlafenControlDef dsCtrl = AddComplexFilterDataset(ms, fc, view);
+            AlfaControlDef dsCtrl = AddComplexFilterDataset(ms, fc, view);
             // When results live on their own page, the filter data set takes the whole fill panel.
             if (!placeResultDsHere)
-              dsCtrl.Dock = TorlafenControlDef.FILL;
+              dsCtrl.Dock = AlfaControlDef.FILL;
           }
         }
-        else if (desOptions.Filter == TorlafenReportDesignerOptions.FilterType.Complex)
+        else if (desOptions.Filter == AlfaReportDesignerOptions.FilterType.Complex)
         {
           AddComplexFilterDataset(ms, fc, view);
         }
@@ -2672,7 +2672,7 @@ namespace TordaFen
       return view;
     }
 
-    private TorlafenControlDef CreateReportControlGroup(TorlafenReportDesignerOptions desOptions, int num)
+    private AlfaControlDef CreateReportControlGroup(AlfaReportDesignerOptions desOptions, int num)
     {
       string text = desOptions.ControlGroupsNames[num];
       int mergin = 10; //Pixel()
@@ -2682,15 +2682,15 @@ namespace TordaFen
       int rigth = 10; //Pixel()
       // The view width, less the 10 px right margin, is split evenly among the groups. Example:
       // width 810 with 4 groups gives groups 200 wide, each with a 190 px pane.
-      int wGroup = (TorlafenViewDef.DefaultDesignViewSize.Width - rigth) / desOptions.ControlGroupsNames.Count;
+      int wGroup = (AlfaViewDef.DefaultDesignViewSize.Width - rigth) / desOptions.ControlGroupsNames.Count;
       int wPane = wGroup - rigth;
       // Groups take half the design height when the filter panel shares the page with the results
       // (complex filter or single page), and the full height otherwise.
-      int hGroup = desOptions.Filter == TorlafenReportDesignerOptions.FilterType.Complex ||
-                   desOptions.PageLayout == TorlafenReportDesignerOptions.PageLayoutType.Single ? TorlafenViewDef.DefaultDesignViewSize.Height / 2 : TorlafenViewDef.DefaultDesignViewSize.Height;
+      int hGroup = desOptions.Filter == AlfaReportDesignerOptions.FilterType.Complex ||
+                   desOptions.PageLayout == AlfaReportDesignerOptions.PageLayoutType.Single ? AlfaViewDef.DefaultDesignViewSize.Height / 2 : AlfaViewDef.DefaultDesignViewSize.Height;
 
-      TorlafenControlDef ctrl = new TorlafenControlDef();
-      ctrl.Type = TorlafenControlDef.GROUPBOX;
+      AlfaControlDef ctrl = new AlfaControlDef();
+      ctrl.Type = AlfaControlDef.GROUPBOX;
       ctrl.Name = "CtrlGroup_" + num;
       ctrl.Top = mergin;
       // Groups are laid out left to right: group n starts at n × group width + 10.
@@ -2703,7 +2703,7 @@ namespace TordaFen
 
       return ctrl;
     }
-    private void AddReportFilterViewControls(TorlafenControlDefArray controls, int num, Size paneSize)
+    private void AddReportFilterViewControls(AlfaControlDefArray controls, int num, Size paneSize)
     {
       int left = 10; //Pixel()
       int top = 30;  //Pixel()
@@ -2712,8 +2712,8 @@ namespace TordaFen
       int hOffset = 40;
       int hOffsetLarge = 70;
 
-      TorlafenControlDef ctrl = new TorlafenControlDef();
-      ctrl.Type = TorlafenControlDef.EDIT;
+      AlfaControlDef ctrl = new AlfaControlDef();
+      ctrl.Type = AlfaControlDef.EDIT;
       ctrl.Caption = "Edit Field";
       ctrl.Name = ctrl.Type + num;
       ctrl.Left = left;
@@ -2728,8 +2728,8 @@ namespace TordaFen
       // therefore show just the first few control kinds.
       if (top + hOffset <= paneSize.Height)
       {
-        ctrl = new TorlafenControlDef();
-        ctrl.Type = TorlafenControlDef.EDITSEARCH;
+        ctrl = new AlfaControlDef();
+        ctrl.Type = AlfaControlDef.EDITSEARCH;
         ctrl.Caption = "Edit Search Field";
         ctrl.Name = ctrl.Type + num;
         ctrl.Left = left;
@@ -2742,8 +2742,8 @@ namespace TordaFen
 
       if (top + hOffset <= paneSize.Height)
       {
-        ctrl = new TorlafenControlDef();
-        ctrl.Type = TorlafenControlDef.COMBOBOX;
+        ctrl = new AlfaControlDef();
+        ctrl.Type = AlfaControlDef.COMBOBOX;
         ctrl.Caption = "ComboBox";
         ctrl.Name = ctrl.Type + num;
         ctrl.Left = left;
@@ -2757,8 +2757,8 @@ namespace TordaFen
 
       if (top + hOffset <= paneSize.Height)
       {
-        ctrl = new TorlafenControlDef();
-        ctrl.Type = TorlafenControlDef.CHECKBOX;
+        ctrl = new AlfaControlDef();
+        ctrl.Type = AlfaControlDef.CHECKBOX;
         ctrl.Caption = "CheckBox";
         ctrl.Name = ctrl.Type + num;
         ctrl.Left = left;
@@ -2771,8 +2771,8 @@ namespace TordaFen
 
       if (top + hOffset <= paneSize.Height)
       {
-        ctrl = new TorlafenControlDef();
-        ctrl.Type = TorlafenControlDef.CHECKEDCOMBOBOX;
+        ctrl = new AlfaControlDef();
+        ctrl.Type = AlfaControlDef.CHECKEDCOMBOBOX;
         ctrl.Caption = "Checked ComboBox";
         ctrl.Name = ctrl.Type + num;
         ctrl.Left = left;
@@ -2787,8 +2787,8 @@ namespace TordaFen
       // to advance.
       if (top + hOffsetLarge <= paneSize.Height)
       {
-        ctrl = new TorlafenControlDef();
-        ctrl.Type = TorlafenControlDef.CHECKEDLISTBOX;
+        ctrl = new AlfaControlDef();
+        ctrl.Type = AlfaControlDef.CHECKEDLISTBOX;
         ctrl.Caption = "Checked ListBox";
         ctrl.Name = ctrl.Type + num;
         ctrl.Left = left;
@@ -2801,8 +2801,8 @@ namespace TordaFen
 
       if (top + hOffsetLarge <= paneSize.Height)
       {
-        ctrl = new TorlafenControlDef();
-        ctrl.Type = TorlafenControlDef.MEMO;
+        ctrl = new AlfaControlDef();
+        ctrl.Type = AlfaControlDef.MEMO;
         ctrl.Caption = "Memo";
         ctrl.Name = ctrl.Type + num;
         ctrl.Left = left;
@@ -2814,17 +2814,17 @@ namespace TordaFen
       }
 
     }
-    private TorlafenControlDef AddComplexFilterDataset(TorlafenModelSource ms, TorlafenControlDef bottomPanel, TorlafenViewDef aViewDef)
+    private AlfaControlDef AddComplexFilterDataset(AlfaModelSource ms, AlfaControlDef bottomPanel, AlfaViewDef aViewDef)
     {
-      TorlafenControlDef filterPO = new TorlafenControlDef();
+      AlfaControlDef filterPO = new AlfaControlDef();
       filterPO.Name = "FilterPO";
-      filterPO.Type = TorlafenControlDef.PRESENTATION;
-      filterPO.SubType = TorlafenControlDef.DataSet;
-      filterPO.Dock = TorlafenControlDef.FILL;
-      filterPO.Style.Padding = new TorlafenPadding(1);
+      filterPO.Type = AlfaControlDef.PRESENTATION;
+      filterPO.SubType = AlfaControlDef.DataSet;
+      filterPO.Dock = AlfaControlDef.FILL;
+      filterPO.Style.Padding = new AlfaPadding(1);
       bottomPanel.Controls.Add(filterPO);
 
-      TorlafenPresentationDef aPresentationDef = new TorlafenPresentationDef();
+      AlfaPresentationDef aPresentationDef = new AlfaPresentationDef();
       aPresentationDef.Name = "PO_Filter";
       aViewDef.PresentationObjects.Add(aPresentationDef);
       filterPO.Source = aPresentationDef.Name;
@@ -2838,21 +2838,21 @@ namespace TordaFen
     /// <param name="aReport">report to create a view for</param>
     /// <param name="aViewName">name of the report</param>
     /// <returns>view definition</returns>
-    public static TorlafenViewDef GetReportErrorView(TorlafenReport aReport, string aViewName, bool restrictedToAdmin = false)
+    public static AlfaViewDef GetReportErrorView(AlfaReport aReport, string aViewName, bool restrictedToAdmin = false)
     {
-      TorlafenViewDef viewDef = new TorlafenViewDef();
-      viewDef.Type = TorlafenViewDef.Types.Full_View;
-      viewDef.SetRunTimeId(TorlafenViewManager.GetNextRuntimeID());
+      AlfaViewDef viewDef = new AlfaViewDef();
+      viewDef.Type = AlfaViewDef.Types.Full_View;
+      viewDef.SetRunTimeId(AlfaViewManager.GetNextRuntimeID());
       viewDef.Name = "ErrorView";
       viewDef.IsCustomizable = false;
       viewDef.IsConfigurable = false;
 
-      TorlafenControlDef html = new TorlafenControlDef()
+      AlfaControlDef html = new AlfaControlDef()
             {
-              Name = TorlafenGuid.New(),
-              Type = TorlafenControlDef.HTML,
-              SubType = TorlafenControlDef.EmbeddedHtml,
-              Dock = TorlafenControlDef.FILL,
+              Name = AlfaGuid.New(),
+              Type = AlfaControlDef.HTML,
+              SubType = AlfaControlDef.EmbeddedHtml,
+              Dock = AlfaControlDef.FILL,
               TabIndex = 0
             };
       viewDef.Controls.Add(html);
@@ -2866,7 +2866,7 @@ namespace TordaFen
     /// <param name="aReport">report to create HTML for</param>
     /// <param name="aViewName">name of the view this report would be displayed in</param>
     /// <returns>string containing HTML</returns>
-    public static string GetReportErrorHtml(TorlafenReport aReport, string aViewName, bool restrictedToAdmin = false)
+    public static string GetReportErrorHtml(AlfaReport aReport, string aViewName, bool restrictedToAdmin = false)
     {
       string caption = aViewName;
       string v = GetReportErrorText(aReport, restrictedToAdmin);
@@ -2890,7 +2890,7 @@ namespace TordaFen
           icon = "warning32.png";
           csscaption = "report_warning";
         }
-        if (aReport.State == TorlafenReport.States.Retired)
+        if (aReport.State == AlfaReport.States.Retired)
         {
           icon = "error32.png";
           csscaption = "report_error";
@@ -2908,7 +2908,7 @@ namespace TordaFen
       return ComposeErrorHtml(icon, caption, csscaption, v);
     }
 
-    public static string GetReportErrorText(TorlafenReport aReport, bool restrictedToAdmin = false)
+    public static string GetReportErrorText(AlfaReport aReport, bool restrictedToAdmin = false)
     {
       // The reasons are appended one after another, so a report can show several of them together.
       string v = Tr.Translate("The report cannot be displayed.") + " ";
@@ -2918,7 +2918,7 @@ namespace TordaFen
       {
         if (aReport.State == States.Plan)
           v += Tr.Translate("It is under construction.");
-        if (aReport.State == TorlafenReport.States.Retired)
+        if (aReport.State == AlfaReport.States.Retired)
           v += Tr.Translate("It has been retired.");
         if (restrictedToAdmin)
           v += Tr.Translate("It is restricted to admin user profiles.");
@@ -2936,7 +2936,7 @@ namespace TordaFen
       try
       {
         StreamWriter writer = new StreamWriter(str, Encoding.UTF8);
-        string src = TorlafenRunTimeEnv.GetSystemIconFullPath(anIconName);
+        string src = AlfaRunTimeEnv.GetSystemIconFullPath(anIconName);
         string img = "<img src=\"" + src + "\"/>";
         writer.WriteLine("<html>");
         writer.WriteLine("<body>");
@@ -2971,7 +2971,7 @@ namespace TordaFen
     /// </summary>
     /// <param name="ms"></param>
     /// <returns></returns>
-    public TorlafenViewDef CreateTmpView(TorlafenModelSource ms)
+    public AlfaViewDef CreateTmpView(AlfaModelSource ms)
     {
       // Table usage is recorded only while a collector is active; see StartCollectingTableUsage.
       if (_tablesUsageDataCollector != null)
@@ -2979,7 +2979,7 @@ namespace TordaFen
         DatabaseTablesUsage.FillDatabaseTablesUsage(ClassPropertiesUsageInfo, ms, _tablesUsageDataCollector.Value);
       }
 
-      TorlafenReportManager mngr = new TorlafenReportManager(ms);
+      AlfaReportManager mngr = new AlfaReportManager(ms);
       mngr.ReadFromDatabaseForRuntime();
 
       // The runtime id is "RP" plus the instance id, so every view built from one report instance
@@ -2987,14 +2987,14 @@ namespace TordaFen
       string cName = "RP" + this.reference.InstanceId;
       string reportViewName = GetReportViewName(this.name);
 
-      TorlafenViewDef viewDef = null;
-      TorlafenViewDef view = null;
-      TorlafenViewDef av = null;
+      AlfaViewDef viewDef = null;
+      AlfaViewDef view = null;
+      AlfaViewDef av = null;
 
       switch (this.Type)
       {
-        case TorlafenReport.Types.Query:
-        case TorlafenReport.Types.NativeSql:
+        case AlfaReport.Types.Query:
+        case AlfaReport.Types.NativeSql:
           // Query and NativeSql reports in analysis mode Always open straight into a copy of the
           // pivot table view. The report's own view only lends its help index.
           if (IsAnaysisVewModeByDefault())
@@ -3002,15 +3002,15 @@ namespace TordaFen
             var pivotDef = mngr.MS.ViewManager.GetGraphicViewDef("PivotTable");
             if (pivotDef == null)
             {
-              throw new TorlafenException(Tr.Translate("Cannot find Pivot Table view definition."));
+              throw new AlfaException(Tr.Translate("Cannot find Pivot Table view definition."));
             }
-            TorlafenViewDef dexView = new TorlafenViewDef();
+            AlfaViewDef dexView = new AlfaViewDef();
             dexView.RunTime = true;
             dexView.CheckRights = false;
-            dexView.Type = TorlafenViewDef.Types.Full_View;
+            dexView.Type = AlfaViewDef.Types.Full_View;
             dexView.Set(pivotDef);
             dexView.Name = reportViewName;
-            dexView.DesignType = TorlafenViewDef.DesignTypes.Logical_view_with_overlay;
+            dexView.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
             dexView.Caption = Tr.TranslateMM(this.Caption);
             dexView.Comment = Tr.TranslateMM(this.Description);
             dexView.OwnerTag = this;
@@ -3032,12 +3032,12 @@ namespace TordaFen
               view = this.ViewDef;
               view.RunTime = true;
             }
-            av = new TorlafenViewDef();
+            av = new AlfaViewDef();
             av.CheckRights = false;
-            av.Type = TorlafenViewDef.Types.Full_View;
+            av.Type = AlfaViewDef.Types.Full_View;
             av.Set(view);
             av.Name = reportViewName;
-            av.DesignType = TorlafenViewDef.DesignTypes.Logical_view_with_overlay;
+            av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
             av.Caption = Tr.TranslateMM(this.Caption);
             av.Comment = Tr.TranslateMM(this.Description);
             av.OwnerTag = this;
@@ -3059,7 +3059,7 @@ namespace TordaFen
             viewDef = av;
           }
           break;
-        case TorlafenReport.Types.QuickSearch:
+        case AlfaReport.Types.QuickSearch:
           view = ViewDef;
           if (view == null)
           {
@@ -3067,23 +3067,23 @@ namespace TordaFen
             view = this.ViewDef;
             view.RunTime = true;
           }
-          av = new TorlafenViewDef();
+          av = new AlfaViewDef();
           av.CheckRights = false;
-          av.Type = TorlafenViewDef.Types.Full_View;
+          av.Type = AlfaViewDef.Types.Full_View;
           av.Set(view);
           av.Name = reportViewName;
-          av.DesignType = TorlafenViewDef.DesignTypes.Logical_view_with_overlay;
+          av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
           av.Caption = Tr.TranslateMM(this.Caption);
           av.Comment = Tr.TranslateMM(this.Description);
           av.OwnerTag = this;
           av.RunTimeId = cName;
           viewDef = av;
           break;
-        case TorlafenReport.Types.Custom:
+        case AlfaReport.Types.Custom:
           view = ViewDef;
           if (view == null)
           {
-            throw new TordaFenException(Tr.Translate("The selected configured report is incorrectly defined. It must have a report view associated with it."));
+            throw new AlfaCoreException(Tr.Translate("The selected configured report is incorrectly defined. It must have a report view associated with it."));
           }
           else
           {
@@ -3094,13 +3094,13 @@ namespace TordaFen
             markup[ReportViewNamePrefix + name] = 1;
             view.CheckRecursion(markup);
 
-            av = new TorlafenViewDef();
+            av = new AlfaViewDef();
             av.CheckRights = false;
-            av.Type = TorlafenViewDef.Types.Full_View;
+            av.Type = AlfaViewDef.Types.Full_View;
             av.Set(view);
             av.CanCreateBookmark = true;
             av.Name = reportViewName;
-            av.DesignType = TorlafenViewDef.DesignTypes.Logical_view_with_overlay;
+            av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
             av.Caption = Tr.TranslateMM(this.Caption);
             av.Comment = Tr.TranslateMM(this.Description);
             av.OwnerTag = this;
@@ -3108,71 +3108,71 @@ namespace TordaFen
             // Widget reports fill their view from the widget definition after the copy is made.
             if (IsWidgetReport)
             {
-              TorlafenWidgetManager.SetWidgetViewDefinition(this, av, ms);
+              AlfaWidgetManager.SetWidgetViewDefinition(this, av, ms);
             }
             viewDef = av;
           }
           break;
-        case TorlafenReport.Types.ObjectView:
+        case AlfaReport.Types.ObjectView:
           // Object-view reports without a class yield no view at all.
           if (applyToClass == "")
           {
             return null;
           }
 
-          av = new TorlafenViewDef();
+          av = new AlfaViewDef();
           av.RunTime = true;
           av.CheckRights = false;
           av.OwnerTag = this;
-          av.Type = TorlafenViewDef.Types.Full_View;
+          av.Type = AlfaViewDef.Types.Full_View;
           av.Parameters = "Class:" + applyToClass;
           av.CanCreateBookmark = false;
           av.Name = reportViewName;
-          av.DesignType = TorlafenViewDef.DesignTypes.Logical_view_with_overlay;
+          av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
           av.ShowHeader = false;
           av.Caption = Tr.TranslateMM(this.Caption);
           av.Comment = Tr.TranslateMM(this.Description);
           av.RunTimeId = cName;
 
-          TorlafenControlDef ac = new TorlafenControlDef();
+          AlfaControlDef ac = new AlfaControlDef();
           ac.Name = "Tmp_Selector_Control";
-          ac.Type = TorlafenControlDef.PRESENTATION;
+          ac.Type = AlfaControlDef.PRESENTATION;
           ac.SubType = "SelectorBasedObjectView";
-          ac.Source = TorlafenControlDef.GenericObjectViewer;
-          ac.Dock = TorlafenControlDef.FILL;
-          ac.Style.Padding = new TorlafenPadding(1);
+          ac.Source = AlfaControlDef.GenericObjectViewer;
+          ac.Dock = AlfaControlDef.FILL;
+          ac.Style.Padding = new AlfaPadding(1);
           av.Controls.Add(ac);
           this.viewDef = av;
           // Object-view and extern reports return here and skip the shared tail, so they get no
           // help index, object selector or custom assembly.
           return av;
-        case TorlafenReport.Types.Extern:
+        case AlfaReport.Types.Extern:
 
-          av = new TorlafenViewDef();
+          av = new AlfaViewDef();
           av.RunTime = true;
           av.CheckRights = false;
           av.OwnerTag = this;
-          av.Type = TorlafenViewDef.Types.Full_View;
+          av.Type = AlfaViewDef.Types.Full_View;
           av.CanCreateBookmark = false;
           av.Name = reportViewName;
-          av.DesignType = TorlafenViewDef.DesignTypes.Logical_view_with_overlay;
+          av.DesignType = AlfaViewDef.DesignTypes.Logical_view_with_overlay;
           av.ShowHeader = false;
           av.Caption = Tr.TranslateMM(this.Caption);
           av.Comment = Tr.TranslateMM(this.Description);
           av.RunTimeId = cName;
 
-          TorlafenControlDef ec = new TorlafenControlDef();
+          AlfaControlDef ec = new AlfaControlDef();
           ec.Name = "ExternalUrl";
-          ec.Type = TorlafenControlDef.PRESENTATION;
-          ec.SubType = TorlafenControlDef.ExternalHtml;
+          ec.Type = AlfaControlDef.PRESENTATION;
+          ec.SubType = AlfaControlDef.ExternalHtml;
           string url = this.url;
           url = ms.ApplyServerVarsTo(url, false);
           if (!url.StartsWith("http://"))
           {
             url = "http://" + url;
           }
-          ec.Source = TorlafenControlDef.UrlPrefix + url;
-          ec.Dock = TorlafenControlDef.FILL;
+          ec.Source = AlfaControlDef.UrlPrefix + url;
+          ec.Dock = AlfaControlDef.FILL;
           av.Controls.Add(ec);
           this.viewDef = av;
           return av;
@@ -3183,7 +3183,7 @@ namespace TordaFen
         return null;
       }
 
-      TorlafenControlDef panel = viewDef.FindControl("ParametersPanel");
+      AlfaControlDef panel = viewDef.FindControl("ParametersPanel");
       if (panel != null)
       {
         // A parameters panel with a clear button is always made collapsable.
@@ -3200,7 +3200,7 @@ namespace TordaFen
         // view, and the existing controls are renumbered after it.
         CreateObjectSelectorPanel(ms, viewDef);
       }
-      if ((this.type == TorlafenReport.Types.Custom) && !string.IsNullOrEmpty(this.template))
+      if ((this.type == AlfaReport.Types.Custom) && !string.IsNullOrEmpty(this.template))
       {
         // A custom report with a template but no assembly on its view gets the manager's custom
         // report handler and an OnEnterView hook.
@@ -3208,7 +3208,7 @@ namespace TordaFen
         {
           viewDef.AssemblyName = mngr.Assembly;
           viewDef.AssemblyClass = mngr.CustomReportAssemblyClass;
-          TorlafenMethod meth = new TorlafenMethod("OnEnterView", "OnEnterView");
+          AlfaMethod meth = new AlfaMethod("OnEnterView", "OnEnterView");
           viewDef.Methods.Add(meth);
         }
       }
@@ -3271,7 +3271,7 @@ namespace TordaFen
     /// scans constituent parts of the report for query objects
     /// </summary>
     /// <returns></returns>
-    public QueryInfoObject ScanForQueries(TorlafenModelSource aMs)
+    public QueryInfoObject ScanForQueries(AlfaModelSource aMs)
     {
       QueryInfoObject result = null;
       switch (this.Type)
@@ -3287,7 +3287,7 @@ namespace TordaFen
             // query text.
             result.ErrCode = QueryInfo.ErrorCodes.Error;
             result.OwnerType = QueryInfo.OwnerTypes.Report;
-            if (!TorlafenSqlParser.IsAQL(query))
+            if (!AlfaSqlParser.IsAQL(query))
               result.Type = QueryInfo.QueryType.NativeSql;
           }
           break;
@@ -3372,21 +3372,21 @@ namespace TordaFen
       return result;
     }
 
-    private void ScanTemplateForQueries(QueryInfoObject anObject, TorlafenModelSource ms)
+    private void ScanTemplateForQueries(QueryInfoObject anObject, AlfaModelSource ms)
     {
       var t = this.Template.Trim();
       if (string.IsNullOrEmpty(t))
       {
         return;
       }
-      TorlafenReportTemplate template = ms.ExpandManager.ReportManager.Templates.FindByName(t);
+      AlfaReportTemplate template = ms.ExpandManager.ReportManager.Templates.FindByName(t);
       if (template == null || string.IsNullOrEmpty(template.CreateViewMethod))
       {
         return;
       }
       // CreateViewMethod is expected as "assembly.namespace.class": the first part names the
       // assembly and the next two form the type name.
-      TorlafenStrArray classModule = new TorlafenStrArray(template.CreateViewMethod, '.');
+      AlfaStrArray classModule = new AlfaStrArray(template.CreateViewMethod, '.');
       Assembly assembly = ms.AssemblyManager.GetAssembly(classModule[0]);
       if (assembly == null) return;
 
@@ -3401,9 +3401,9 @@ namespace TordaFen
               BindingFlags.Public | BindingFlags.NonPublic,
               null, null, null) as IQueryOwner;
       if (reportHandler == null) return;
-      if (reportHandler is TorlafenExecutable)
+      if (reportHandler is AlfaExecutable)
       {
-        ((TorlafenExecutable)reportHandler).SetContext(ms.Context);
+        ((AlfaExecutable)reportHandler).SetContext(ms.Context);
       }
       try
       {
@@ -3429,10 +3429,10 @@ namespace TordaFen
 
       for (int i = 0; i < viewDef.PresentationObjects.Count; i++)
       {
-        TorlafenButtonArray abs = viewDef.PresentationObjects[i].GetAllButtons();
+        AlfaButtonArray abs = viewDef.PresentationObjects[i].GetAllButtons();
         for (int n = 0; n < abs.Count; n++)
         {
-          TorlafenButton b = abs[n];
+          AlfaButton b = abs[n];
           // Only user-added buttons count. A single modifying operation is enough to classify the
           // report as SingleSource.
           if (b.Creator != DefCreators.SYSTEM)
@@ -3463,7 +3463,7 @@ namespace TordaFen
       return FunctionUsageType.NoUsage;
     }
 
-    public void RenameClass(TorlafenModelSource targetMS, String anOldName, string aNewName)
+    public void RenameClass(AlfaModelSource targetMS, String anOldName, string aNewName)
     {
       if (ApplyToClass == anOldName)
       {
@@ -3483,7 +3483,7 @@ namespace TordaFen
       if (Type == Types.Query && Query != "")
       {
         string tmpQ = Query;
-        Query = TorlafenSqlQuery.RenameClass(targetMS, tmpQ, anOldName, aNewName);
+        Query = AlfaSqlQuery.RenameClass(targetMS, tmpQ, anOldName, aNewName);
         if (Query != tmpQ)
           Changed = true;
       }
@@ -3514,7 +3514,7 @@ namespace TordaFen
       }
     }
 
-    public object CreateReportHandler(TorlafenModelSource ms)
+    public object CreateReportHandler(AlfaModelSource ms)
     {
       IReportRuntimeManager mngr = ms.ReportManager;
       String dllName = "";
@@ -3557,9 +3557,9 @@ namespace TordaFen
           BindingFlags.CreateInstance | BindingFlags.Instance |
           BindingFlags.Public | BindingFlags.NonPublic,
           null, null, null);
-      if (handler != null && handler is TorlafenExecutable)
+      if (handler != null && handler is AlfaExecutable)
       {
-        ((TorlafenExecutable)handler).SetContext(ms.Context);
+        ((AlfaExecutable)handler).SetContext(ms.Context);
       }
 
       return handler;
@@ -3574,25 +3574,25 @@ namespace TordaFen
     /// <param name="ms">Current Model Source instance</param>
     /// <param name="aViewDef">View Definition for report</param>
     /// <returns></returns>
-    public static (bool, string, string) CheckReportNavigations(TorlafenModelSource ms, TorlafenViewDef aViewDef)
+    public static (bool, string, string) CheckReportNavigations(AlfaModelSource ms, AlfaViewDef aViewDef)
     {
       bool fullyAvailable = false;
       string className = "";
       string viewDescriptor = "";
-      TorlafenReport report = aViewDef.OwnerTag as TorlafenReport;
+      AlfaReport report = aViewDef.OwnerTag as AlfaReport;
       if (report != null)
       {
         // AQL queries are parsed to check their instructions and find the search root class.
         // Native SQL only reads its instruction text, so it has no root class to fall back on.
-        if (TorlafenSqlParser.IsAQL(report.Query))
+        if (AlfaSqlParser.IsAQL(report.Query))
         {
-          TorlafenSqlQuery q = report.CreateQuery(ms);
+          AlfaSqlQuery q = report.CreateQuery(ms);
           if (q.SearchRoot != null && q.SearchRoot.Class != null && aViewDef.PresentationObjects.Count > 0)
           {
             fullyAvailable = CheckQueryInstructionsForReportNavigations(q.Instructions);
             if (fullyAvailable)
             {
-              var reportView = new TorlafenStrArray(report.CustomChartViewBaseClass, ':');
+              var reportView = new AlfaStrArray(report.CustomChartViewBaseClass, ':');
               className = reportView.Count > 0 ? reportView[0] : "";
               viewDescriptor = reportView.Count > 1 ? reportView[1] : "";
               // Without a configured base class, the query's root class is used.
@@ -3605,12 +3605,12 @@ namespace TordaFen
         }
         else if (report.Type == Types.NativeSql)
         {
-          TorlafenNativeSql nativeSql = new TorlafenNativeSql();
+          AlfaNativeSql nativeSql = new AlfaNativeSql();
           nativeSql.SetText(report.query);
           fullyAvailable = CheckQueryInstructionsForReportNavigations(nativeSql.Instructions);
           if (fullyAvailable)
           {
-            var reportView = new TorlafenStrArray(report.CustomChartViewBaseClass, ':');
+            var reportView = new AlfaStrArray(report.CustomChartViewBaseClass, ':');
             className = reportView.Count > 0 ? reportView[0] : "";
             viewDescriptor = reportView.Count > 1 ? reportView[1] : "";
           }
@@ -3627,22 +3627,22 @@ namespace TordaFen
       //check appliance of GROUP BY ignoring it's case
       if (instrs.HasContent())
       {
-        var flags = TorlafenSql.GetInstructions(instrs).Select(f => f.Trim()).ToArray();
+        var flags = AlfaSql.GetInstructions(instrs).Select(f => f.Trim()).ToArray();
         available = flags.All(f => !f.StartsWith("GROUPBY", StringComparison.InvariantCultureIgnoreCase));
       }
       return available;
     }
 
-    private static void CreateViewSupplmentaryTabs(TorlafenModelSource ms, string aClassName, TorlafenViewDef aViewDef)
+    private static void CreateViewSupplmentaryTabs(AlfaModelSource ms, string aClassName, AlfaViewDef aViewDef)
     {
-      List<TorlafenReport> reports = new List<TorlafenReport>();
-      TorlafenStrArray reportNames = ms.Solution.GetClassChartViewSupplementaryReports(aClassName);
+      List<AlfaReport> reports = new List<AlfaReport>();
+      AlfaStrArray reportNames = ms.Solution.GetClassChartViewSupplementaryReports(aClassName);
       for (int i = 0; i < reportNames.Count; i++)
       {
         var rname = reportNames[i];
-        TorlafenReport pageReport = ms.ReportManager.GetReport(rname);
+        AlfaReport pageReport = ms.ReportManager.GetReport(rname);
         //add filtering to only report that are in active stage.
-        if (pageReport.State != TorlafenReport.States.Active)
+        if (pageReport.State != AlfaReport.States.Active)
         {
           continue;
         }
@@ -3656,7 +3656,7 @@ namespace TordaFen
           var parentContainer = aViewDef.FindParentControl(firstChild);
           // Tabs are added only when the first presentation control fills its container. Otherwise
           // the view is left unchanged.
-          if (firstChild.Dock == TorlafenControlDef.FILL)
+          if (firstChild.Dock == AlfaControlDef.FILL)
           {
             var controls = parentContainer != null ? parentContainer.Controls : aViewDef.Controls;
             //insert panel instead of 'firstChild'
@@ -3665,25 +3665,25 @@ namespace TordaFen
             // strip.
             controls.Remove(firstChild);
 
-            TorlafenControlDef pc = new TorlafenControlDef();
-            pc.Type = TorlafenControlDef.PANEL;
-            pc.Dock = TorlafenControlDef.FILL;
+            AlfaControlDef pc = new AlfaControlDef();
+            pc.Type = AlfaControlDef.PANEL;
+            pc.Dock = AlfaControlDef.FILL;
             controls.Add(pc);
 
             //now add simple tab and the first child and other views as well
-            TorlafenControlDef sub_tab = new TorlafenControlDef();
-            sub_tab.Type = TorlafenControlDef.SIMPLETAB;
+            AlfaControlDef sub_tab = new AlfaControlDef();
+            sub_tab.Type = AlfaControlDef.SIMPLETAB;
             sub_tab.Height = 46;
             sub_tab.Submit = true;
             sub_tab.RefreshOnSubmit = true;
-            sub_tab.Dock = TorlafenControlDef.TOP;
+            sub_tab.Dock = AlfaControlDef.TOP;
             sub_tab.Name = ReportChartViewsSupport.GetSimpleTabControlName(aViewDef);
             pc.Controls.Add(sub_tab);
 
             pc.Controls.Add(firstChild);
 
             SimpleTabItemArray items = new SimpleTabItemArray(reports.Count);
-            TorlafenReport mainReport = aViewDef.OwnerTag as TorlafenReport;
+            AlfaReport mainReport = aViewDef.OwnerTag as AlfaReport;
             mainReport.chartVewsSupport =
                     new ReportChartViewsSupport(ms, aViewDef.Name);
 
@@ -3697,12 +3697,12 @@ namespace TordaFen
               var rep = reports[i];
               items.AddItem(rep.Caption, rep.Name);
 
-              TorlafenControlDef view = new TorlafenControlDef();
+              AlfaControlDef view = new AlfaControlDef();
               view.Name = "sup_" + firstChild.Name;
               view.RefreshOnSubmit = true;
-              view.Dock = TorlafenControlDef.FILL;
-              view.Type = TorlafenControlDef.PRESENTATION;
-              view.SubType = TorlafenControlDef.View;
+              view.Dock = AlfaControlDef.FILL;
+              view.Type = AlfaControlDef.PRESENTATION;
+              view.SubType = AlfaControlDef.View;
               // Each tab shows the runtime view of the other report, named "Report:" plus its
               // name.
               view.Source = ReportViewNamePrefix + rep.Name;
@@ -3718,7 +3718,7 @@ namespace TordaFen
             items.SelectedIndex = mainReport.chartVewsSupport.SelIndex;
             sub_tab.XmlDef = items.GetXMLString();
 
-            TorlafenMethod meth = new TorlafenMethod("OnClickSubmit", "OnButtonClick");
+            AlfaMethod meth = new AlfaMethod("OnClickSubmit", "OnButtonClick");
             sub_tab.Methods.Add(meth);
           }
         }

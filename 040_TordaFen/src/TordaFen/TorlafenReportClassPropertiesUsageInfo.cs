@@ -7,26 +7,26 @@ using QuanoLix;
 using System.Collections;
 using QuanoLix.Exceptions;
 using QuanoLix.Utilities;
-using TordaFen.QuerySemanticAnalysis;
+using AlfaCore.QuerySemanticAnalysis;
 using Newtonsoft.Json;
 using System.Diagnostics.CodeAnalysis;
 using System.Xml.Serialization;
 
-namespace TordaFen {
-	public class TorlafenReportClassPropertiesUsageInfo : ITorlafenXmlSerializable {
+namespace AlfaCore {
+	public class AlfaReportClassPropertiesUsageInfo : IAlfaXmlSerializable {
 
     private const string ClassElementName = "ClassInfo";
     private const string ClassNameAtributeName = "Name";
     private const string ClassPropertiesDelimiter = "\n";
     private const string PropertyPartDelimiter = "\t";
-    public const string XMLTAG = "TorlafenReportClassPropertiesUsageInfo";
+    public const string XMLTAG = "AlfaReportClassPropertiesUsageInfo";
     [JsonProperty]
     private const string XmlSerializationVersion = "2";
 
 		/// <summary>
 		/// Each access returns a new filter instance.
 		/// </summary>
-		public static TorlafenPropPickerFilter PropertiesFilter { get { return new PropertiesForUsageInfoFilter(); } }
+		public static AlfaPropPickerFilter PropertiesFilter { get { return new PropertiesForUsageInfoFilter(); } }
 
 		#region Internal types
     
@@ -34,7 +34,7 @@ namespace TordaFen {
     /// <summary>
     /// One property's usage within a class. Equality and hash use the property name, ignoring case.
     /// </summary>
-    public class ReportPropertyUsageInfo: ITorlafenXmlSerializable {
+    public class ReportPropertyUsageInfo: IAlfaXmlSerializable {
 	    internal const string ReportPropertyUsageInfo_XMLTAG = "ReportPropertyUsageInfo";
       /// <summary>
       /// NativeOnly by default, so manual and native entries stay removable; AqlOrNative makes the
@@ -147,7 +147,7 @@ namespace TordaFen {
 				}
 			}
 
-	    public virtual void WriteXml(TorlafenXmlWriter xmlWriter) {
+	    public virtual void WriteXml(AlfaXmlWriter xmlWriter) {
 		    xmlWriter.WriteStartElement(ReportPropertyUsageInfo_XMLTAG);
 		    xmlWriter.WriteAttributeString("PropertyName", this.PropertyName);
 		    xmlWriter.WriteAttributeString(nameof(_usage), _usage.ToString());
@@ -169,7 +169,7 @@ namespace TordaFen {
     }
    
 
-    public class ReportClassUsageInfo: ITorlafenXmlSerializable {
+    public class ReportClassUsageInfo: IAlfaXmlSerializable {
       internal const string ReportClassUsageInfo_XMLTAG = "ReportClassUsageInfo";
       public string ClassName {get;set;}
       public IDictionary<string, ReportPropertyUsageInfo> PropertiesInfo {get;internal set;} = new Dictionary<string, ReportPropertyUsageInfo>(StringComparer.OrdinalIgnoreCase);
@@ -239,7 +239,7 @@ namespace TordaFen {
 		    }
     	}
 
-	    public void WriteXml(TorlafenXmlWriter xmlWriter) {
+	    public void WriteXml(AlfaXmlWriter xmlWriter) {
 		    xmlWriter.WriteStartElement(ReportClassUsageInfo_XMLTAG);
 		    xmlWriter.WriteAttributeString("ClassName", ClassName);
 		    foreach (var p in PropertiesInfo.Values) {
@@ -251,7 +251,7 @@ namespace TordaFen {
 	    #endregion
     }
 
-    public class ColumnAliasClassPropertyUsageInfo: ITorlafenXmlSerializable {
+    public class ColumnAliasClassPropertyUsageInfo: IAlfaXmlSerializable {
       public string ClassName {get;internal set;}
       public string PropertyName {get;internal set;}
       public bool IsManual {get;internal set;}
@@ -297,7 +297,7 @@ namespace TordaFen {
 				}
 			}
 
-			public void WriteXml(TorlafenXmlWriter xmlWriter) {
+			public void WriteXml(AlfaXmlWriter xmlWriter) {
 				xmlWriter.WriteStartElement(this.XmlElementTag);
 				xmlWriter.WriteAttributeString("ClassName", this.ClassName);
 				xmlWriter.WriteAttributeString("PropertyName", this.PropertyName);
@@ -310,7 +310,7 @@ namespace TordaFen {
 			#endregion
     }
 
-    public class ColumnAliasPropertiesUsageInfo: ITorlafenXmlSerializable {
+    public class ColumnAliasPropertiesUsageInfo: IAlfaXmlSerializable {
       public string ColumnAlias {get;set;}
       private List<ColumnAliasClassPropertyUsageInfo> _containedProperties = new List<ColumnAliasClassPropertyUsageInfo>();
       /// <summary>
@@ -402,7 +402,7 @@ namespace TordaFen {
 		    }
 	    }
 
-	    public void WriteXml(TorlafenXmlWriter xmlWriter) {
+	    public void WriteXml(AlfaXmlWriter xmlWriter) {
 		    xmlWriter.WriteStartElement(this.XmlElementTag);
 		    xmlWriter.WriteAttributeString("ColumnAlias", this.ColumnAlias);
 		    if (this.IsManual) {
@@ -475,13 +475,13 @@ namespace TordaFen {
     }
 
     public class QueryPropertiesUsageCollector {
-      private readonly TorlafenModelSource _ms;
+      private readonly AlfaModelSource _ms;
       private readonly UsageAccumulator _aqlUsage;
       private readonly UsageAccumulator _nativeUsage;
       private readonly string _baseClassName;
       private readonly List<ColumnAliasFoundActionArgs> _propsInAliaces;
 
-      public QueryPropertiesUsageCollector(TorlafenModelSource aMs, string aBaseClassName) {
+      public QueryPropertiesUsageCollector(AlfaModelSource aMs, string aBaseClassName) {
         this._ms = aMs;
         this._baseClassName = aBaseClassName;
         this._aqlUsage = new UsageAccumulator();
@@ -490,7 +490,7 @@ namespace TordaFen {
       }
 
       public void AddFromAql(string aQueryText) {
-        var parser = TorlafenSqlParser.GetParser(aQueryText, _ms);
+        var parser = AlfaSqlParser.GetParser(aQueryText, _ms);
         var query = parser.CreateQuery(aQueryText);
         var root = query.SearchRoot;
         if(root == null) {
@@ -515,8 +515,8 @@ namespace TordaFen {
         });
       }
 
-      public void AddFromDbViewAql(string aQueryText, TorlafenDbView aDbView) {
-        TorlafenSqlQuery query = TorlafenSqlParser.GetParser(aQueryText, _ms).CreateQuery(aQueryText);
+      public void AddFromDbViewAql(string aQueryText, AlfaDbView aDbView) {
+        AlfaSqlQuery query = AlfaSqlParser.GetParser(aQueryText, _ms).CreateQuery(aQueryText);
         query.ForDbView = true;
         if(query.SearchRoot == null) {
           return;
@@ -534,7 +534,7 @@ namespace TordaFen {
 
       public void AddFromNativeSql(string aQueryText, bool bScanForAliaces) {
         // Only the statement part is parsed; instructions attached to the native text are dropped.
-        var aSql = new TorlafenNativeSql(TorlafenNativeSql.DeconstructStatementAndInstructions(aQueryText).Statement);
+        var aSql = new AlfaNativeSql(AlfaNativeSql.DeconstructStatementAndInstructions(aQueryText).Statement);
         var parser = new NativeSqlParser(_ms);
         parser.Parse(aSql.Statement, bParseAsNativeSqlWithAliases: false);
 
@@ -550,7 +550,7 @@ namespace TordaFen {
       }
 
       //fill a TorlafenReportClassPropertiesUsageInfo from the accumulators and the found column aliases
-      public void FillAccumulatedUsageData(TorlafenReportClassPropertiesUsageInfo aUsageInfo) {
+      public void FillAccumulatedUsageData(AlfaReportClassPropertiesUsageInfo aUsageInfo) {
         //merge nativeaccumulator into the aql accumulator
         foreach(var kvp in this._nativeUsage.AccumulatedData) {
           // Native usages go through the same merge as AQL ones, so a property found in both kinds
@@ -585,7 +585,7 @@ namespace TordaFen {
       /// Snapshot of the manual entries. It must be taken before Clear, which empties both
       /// collections read here. The alias list holds references to the alias objects themselves.
       /// </summary>
-      internal ManualUsagePropertiesKeeper(TorlafenReportClassPropertiesUsageInfo usageInfo) {
+      internal ManualUsagePropertiesKeeper(AlfaReportClassPropertiesUsageInfo usageInfo) {
         this._manuallyCreatedProperties = usageInfo.UsageData.Values.Select(c => new {
           ClassName = c.ClassName,
           PropertiesInfo = c.PropertiesInfo.Values.Where(v => v.IsManual).ToArray()
@@ -599,7 +599,7 @@ namespace TordaFen {
       /// Such a property keeps its scanned state and loses its IsManual flag. Returns true when any
       /// manual entry existed.
       /// </summary>
-      internal bool RestoreManualUsageProperties(TorlafenReportClassPropertiesUsageInfo usageInfo, TorlafenModelSource aMs) {
+      internal bool RestoreManualUsageProperties(AlfaReportClassPropertiesUsageInfo usageInfo, AlfaModelSource aMs) {
         foreach(var cls in this._manuallyCreatedProperties) {
           var qClass = aMs.FindClassByName(cls.Key);
           foreach(var prop in cls.Value.Select(e => e.PropertyName)) {
@@ -621,36 +621,36 @@ namespace TordaFen {
     /// <summary>
     /// Lets the picker show classes and all properties, but select only properties.
     /// </summary>
-    private class PropertiesForUsageInfoFilter : TorlafenPropPickerFilter {
-      public override bool CanShow(TorlafenModelSource aMS, TorlafenQueryProperty qp) {
+    private class PropertiesForUsageInfoFilter : AlfaPropPickerFilter {
+      public override bool CanShow(AlfaModelSource aMS, AlfaQueryProperty qp) {
         return true;
       }
 
-      public override bool CanShow(TorlafenClass aClass) {
+      public override bool CanShow(AlfaClass aClass) {
         return true;
       }
 
-      public override bool CanSelect(TorlafenModelSource aMS, TorlafenQueryProperty qp) {
+      public override bool CanSelect(AlfaModelSource aMS, AlfaQueryProperty qp) {
         return true;
       }
 
-      public override bool CanSelect(TorlafenClass aClass) {
+      public override bool CanSelect(AlfaClass aClass) {
         return false;
       }
 
       public override bool CanProvideProperetiesList => true;
 
-      public override SortedList<string, TorlafenQueryProperty> GetEligibleClassProperties(TorlafenModelSource aMS, TorlafenClass aClass, string aClassAlias) {
+      public override SortedList<string, AlfaQueryProperty> GetEligibleClassProperties(AlfaModelSource aMS, AlfaClass aClass, string aClassAlias) {
         var className = aClass.Name;
         // MANDATEMASK is joined before the eligibility filter, so it appears only if persistent
         // and public or protected. REFSTR is appended after the filter and is always listed.
-        var properties = aClass.GlobalProperties.Cast<TorlafenProperty>()
-          .Concat(aClass.HasMandates ? aClass.GetProperty("MANDATEMASK").ToEnumerable() : Enumerable.Empty<TorlafenProperty>())
+        var properties = aClass.GlobalProperties.Cast<AlfaProperty>()
+          .Concat(aClass.HasMandates ? aClass.GetProperty("MANDATEMASK").ToEnumerable() : Enumerable.Empty<AlfaProperty>())
           .Where(IsEligibleProperty)
           .Append(aClass.GetProperty("REFSTR"));
-        var retval = new SortedList<string, TorlafenQueryProperty>();
+        var retval = new SortedList<string, AlfaQueryProperty>();
         foreach(var p in properties) {
-          retval.Add(p.Name, new TorlafenQueryProperty(className, p.Name));
+          retval.Add(p.Name, new AlfaQueryProperty(className, p.Name));
         }
         return retval;
       }
@@ -684,7 +684,7 @@ namespace TordaFen {
 				return newUsage;
 			}
 			if(existingUsage.SpecialPropertyType != newUsage.SpecialPropertyType) {
-				throw new TorlafenSolutionException(Tr.Translate("The semantic report analyzer has detected a conflict in the use of the property:") + existingUsage.PropertyName + "[" + existingUsage.SpecialPropertyType + ", " + newUsage.SpecialPropertyType + "]");
+				throw new AlfaSolutionException(Tr.Translate("The semantic report analyzer has detected a conflict in the use of the property:") + existingUsage.PropertyName + "[" + existingUsage.SpecialPropertyType + ", " + newUsage.SpecialPropertyType + "]");
 			}
 			// When both sides are in the same mode the result is a union without duplicates, e.g.
 			// include {A,B} with include {B,C} gives include {A,B,C}.
@@ -713,7 +713,7 @@ namespace TordaFen {
 		}
 
     //Update all
-    public static void Update(TorlafenReport aReport, TorlafenModelSource aMs) {
+    public static void Update(AlfaReport aReport, AlfaModelSource aMs) {
       // Any failure is wrapped in TorlafenSemanticAnalysisException, including a special-type
       // conflict from ConcatUsageInfo.
       try {
@@ -721,14 +721,14 @@ namespace TordaFen {
         UpdateImpl(aReport.ClassPropertiesUsageInfo, queryInfo, aReport.ApplyToClass, aMs);
       }
       catch(Exception e) {
-        throw new TorlafenSemanticAnalysisException(e);
+        throw new AlfaSemanticAnalysisException(e);
       }
     }
     /// <summary>
     /// A native SQL view is scanned for column aliases and marks native usage. An AQL view never
     /// marks native usage, even with manual entries restored.
     /// </summary>
-    public static void Update(TorlafenDbView aView, TorlafenModelSource aMs) {
+    public static void Update(AlfaDbView aView, AlfaModelSource aMs) {
       try {
         var usageInfo = aView.ClassPropertiesUsageInfo;
         //remember manually created properies
@@ -736,7 +736,7 @@ namespace TordaFen {
         //clear ClassPropertiesUsageInfo
         usageInfo.Clear();
         //do the scan
-        if(aView.Type == TorlafenDbView.TorlafenDbViewType.NativeSql) {
+        if(aView.Type == AlfaDbView.AlfaDbViewType.NativeSql) {
           var queryText = aView.Query;
           if(queryText.IsEmptyOrNull()) {
             return;
@@ -761,7 +761,7 @@ namespace TordaFen {
         manualUsageKeeper.RestoreManualUsageProperties(usageInfo, aMs);
       }
       catch(Exception e) {
-        throw new TorlafenSemanticAnalysisException(e);
+        throw new AlfaSemanticAnalysisException(e);
       }
     }
 
@@ -769,7 +769,7 @@ namespace TordaFen {
     /// Rebuilds from the report's queries in this order: snapshot manual entries, clear, scan,
     /// merge, restore manual entries.
     /// </summary>
-    private static void UpdateImpl(TorlafenReportClassPropertiesUsageInfo usageInfo, QueryInfoObject qinfo, string baseClassName, TorlafenModelSource aMs) {
+    private static void UpdateImpl(AlfaReportClassPropertiesUsageInfo usageInfo, QueryInfoObject qinfo, string baseClassName, AlfaModelSource aMs) {
       //remember manually created properies
       var manualUsageKeeper = new ManualUsagePropertiesKeeper(usageInfo);
       //clear ClassPropertiesUsageInfo
@@ -824,7 +824,7 @@ namespace TordaFen {
       var hasNativeQueries = false;
       foreach(string str in queriesList) {
         // Each text is classified on its own; an AQL text never sets hasNativeQueries.
-        if(TorlafenSqlParser.IsAQL(str)) {
+        if(AlfaSqlParser.IsAQL(str)) {
           nativeSqlParser.AddFromAql(str);
           continue;
         }
@@ -843,14 +843,14 @@ namespace TordaFen {
       usageInfo.HasUsageInNativeQueries = hasNativeQueries;
     }
 
-    public void VisitClassUsageInfo(TorlafenModelSource aMs, Action<string,ReportClassUsageInfo> anActionOnClassUsageInfo) {
+    public void VisitClassUsageInfo(AlfaModelSource aMs, Action<string,ReportClassUsageInfo> anActionOnClassUsageInfo) {
       // Classes are visited sorted by name.
       foreach(var item in this.UsageData.Values.Select(classUsageInfo => new {className = classUsageInfo.ClassName, classUsageInfo}).Select(c => new { c, qClass = aMs.FindClassByName(c.className) }).Select(c => new { caption = c.c.className, c.c.classUsageInfo }).OrderBy(c => c.caption)) {
         anActionOnClassUsageInfo(item.caption, item.classUsageInfo);
       }
     }
 
-    public static void VisitPropertiesUsageInfo(TorlafenModelSource aMs, ReportClassUsageInfo classUsageInfo, Action<string, ReportPropertyUsageInfo> anActionOnPropUsageInfo) {
+    public static void VisitPropertiesUsageInfo(AlfaModelSource aMs, ReportClassUsageInfo classUsageInfo, Action<string, ReportPropertyUsageInfo> anActionOnPropUsageInfo) {
       foreach(var item in classUsageInfo.PropertiesInfo.Values.Select(propUsageInfo => new { propName = propUsageInfo.PropertyName, propUsageInfo}).Select(a => new { a, qProperty = aMs.FindPropertyByName(classUsageInfo.ClassName, a.propName)}).Select(c => new { caption = c.a.propName, c.a.propUsageInfo }).OrderBy(c => c.caption)) {
         anActionOnPropUsageInfo(item.caption, item.propUsageInfo);
       }
@@ -862,7 +862,7 @@ namespace TordaFen {
     /// Other special types return the stored values, with except lists prefixed by the translated
     /// "not", e.g. except {"X"} gives "not X".
     /// </summary>
-    public static IEnumerable<string> GetUsedPropertyValues(TorlafenModelSource aMs, ReportPropertyUsageInfo propUsageInfo, ReportClassUsageInfo classUsageInfo) {
+    public static IEnumerable<string> GetUsedPropertyValues(AlfaModelSource aMs, ReportPropertyUsageInfo propUsageInfo, ReportClassUsageInfo classUsageInfo) {
       if(propUsageInfo.SpecialPropertyType == SpecialUsagePropertyType.None) {
         return Enumerable.Empty<string>();
       }
@@ -872,7 +872,7 @@ namespace TordaFen {
         if(propClass == null) {
           return Enumerable.Empty<string>();
         }
-        var stereoNames = propClass.Stereotypes.Cast<TorlafenStereotype>().Select(st => st.Name);
+        var stereoNames = propClass.Stereotypes.Cast<AlfaStereotype>().Select(st => st.Name);
         if(propUsageInfo.UsedAsExceptOf) {
           return stereoNames.Except(propUsageInfo.UsedPropertyValues);
         }
@@ -893,7 +893,7 @@ namespace TordaFen {
         if(enumDef == null) {
           return Enumerable.Empty<string>();
         }
-        var enumNativeNames = enumDef.Items.Cast<TorlafenEnumItem>().Select(e => e.NativeValue);
+        var enumNativeNames = enumDef.Items.Cast<AlfaEnumItem>().Select(e => e.NativeValue);
         if(propUsageInfo.UsedAsExceptOf) {
           return enumNativeNames.Except(propUsageInfo.UsedPropertyValues);
         }
@@ -926,7 +926,7 @@ namespace TordaFen {
     /// Adds a manual NativeOnly entry, which stays removable. An existing entry, manual or scanned,
     /// is left unchanged and false is returned.
     /// </summary>
-    public bool AddProperty(TorlafenClass aClass, string aPropertyName) {
+    public bool AddProperty(AlfaClass aClass, string aPropertyName) {
       Func<ReportPropertyUsageInfo> create = () => new ReportPropertyUsageInfo() { PropertyName = aPropertyName, _usage = UsedInQueryOfType.NativeOnly, IsManual = true };
       var clsName = aClass.Name;
       ReportClassUsageInfo clsUsage;
@@ -1001,19 +1001,19 @@ namespace TordaFen {
     /// <summary>
     /// Null or empty text gives an empty instance.
     /// </summary>
-    public static TorlafenReportClassPropertiesUsageInfo FromSerializedForm(string aSerializedForm) {
-      var retval = new TorlafenReportClassPropertiesUsageInfo();
+    public static AlfaReportClassPropertiesUsageInfo FromSerializedForm(string aSerializedForm) {
+      var retval = new AlfaReportClassPropertiesUsageInfo();
       if(aSerializedForm.HasContent()) {
         XmlSerializableUtils.ReadXml(retval, aSerializedForm);
       }
       return retval;
     }
 
-    public static SortedList GetAvailableClassesListWithCaptions(TorlafenModelSource ms) {
-      return (SortedList)GetAvailableClassesListWithCaptions(ms.Classes.Cast<TorlafenClass>());
+    public static SortedList GetAvailableClassesListWithCaptions(AlfaModelSource ms) {
+      return (SortedList)GetAvailableClassesListWithCaptions(ms.Classes.Cast<AlfaClass>());
     }
 
-    public static SortedList GetAvailableClassesListWithCaptions(IEnumerable<TorlafenClass> aClasses) {
+    public static SortedList GetAvailableClassesListWithCaptions(IEnumerable<AlfaClass> aClasses) {
       var retval = new SortedList();
       foreach(var c in GetAvailableClassesListWithCaptionsEx(aClasses)) {
         retval.Add(c.Key, c.Value);
@@ -1021,17 +1021,17 @@ namespace TordaFen {
       return retval;
     }
 
-    private static bool IsEligibleProperty(TorlafenProperty p) {
+    private static bool IsEligibleProperty(AlfaProperty p) {
       return p.IsPersistent && (p.IsPublic || p.IsProtected);
     }
     /// <summary>
     /// A class qualifies when it has a table and at least one persistent public or protected
     /// property.
     /// </summary>
-    public static SortedList<string, TorlafenClass> GetAvailableClassesListWithCaptionsEx(IEnumerable<TorlafenClass> aClasses) {
-      var retval = new SortedList<string, TorlafenClass>();
+    public static SortedList<string, AlfaClass> GetAvailableClassesListWithCaptionsEx(IEnumerable<AlfaClass> aClasses) {
+      var retval = new SortedList<string, AlfaClass>();
       //persistentni || tahle verze byla jen pro report, ale ted je to genericke pro report i dbview
-      var eligibleClasses = aClasses.Where(c => c.HasTable && c.GlobalProperties.Cast<TorlafenProperty>().Any(IsEligibleProperty));
+      var eligibleClasses = aClasses.Where(c => c.HasTable && c.GlobalProperties.Cast<AlfaProperty>().Any(IsEligibleProperty));
 
       // Captions equal class names; grouping keeps one class per name so SortedList.Add never
       // meets a duplicate key.
@@ -1047,7 +1047,7 @@ namespace TordaFen {
     [JsonIgnore]
     public string XmlElementTag => XMLTAG;
 
-    public void WriteXml(TorlafenXmlWriter xmlWriter) {
+    public void WriteXml(AlfaXmlWriter xmlWriter) {
       xmlWriter.WriteStartElement(XMLTAG);
       xmlWriter.WriteAttributeString(nameof(HasUsageInNativeQueries), XmlConvert.ToString(this.HasUsageInNativeQueries));
       // The version only needs to be present; the reader does not compare its value.

@@ -4,11 +4,11 @@ using System.Collections;
 using QuanoLix;
 using System.Linq;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	public class TorlafenRightsManagerDef : TorlafenObjectDef
+	public class AlfaRightsManagerDef : AlfaObjectDef
 	{
-		public const string XMLTAG = "TorlafenRightsManager";
+		public const string XMLTAG = "AlfaRightsManager";
 		public override string XmlElementTag {
 			get { return XMLTAG; }
 		}
@@ -16,20 +16,20 @@ namespace TordaFen
 		private string assemblyName = "";
 		private string assemblyClass = "";
 		
-		private TorlafenRightsRuleArray rules = new TorlafenRightsRuleArray();
+		private AlfaRightsRuleArray rules = new AlfaRightsRuleArray();
 		private Hashtable defaultRights = new Hashtable();
 
-		private TorlafenMethodArray methods = new TorlafenMethodArray();
+		private AlfaMethodArray methods = new AlfaMethodArray();
 		private bool bPropagation = true;
 		private bool bInheritance = true;
 		private bool bLDAP = false;
 		private bool bMandateMode = false;
 		
 		private int updatePeriod = 300;
-		private TorlafenStrArray masterUsers = new TorlafenStrArray();
-		private TorlafenStrArray masterUserGroups = new TorlafenStrArray();
+		private AlfaStrArray masterUsers = new AlfaStrArray();
+		private AlfaStrArray masterUserGroups = new AlfaStrArray();
 		
-		public TorlafenRightsManagerDef ()
+		public AlfaRightsManagerDef ()
 		{
 		}
 		
@@ -63,11 +63,11 @@ namespace TordaFen
 			set { bMandateMode = value; }
 		}
 
-		public TorlafenMethodArray Methods {
+		public AlfaMethodArray Methods {
 			get { return methods; }
 			set { methods = value; }
 		}
-		public TorlafenRightsRuleArray Rules {
+		public AlfaRightsRuleArray Rules {
 			get { return rules; }
 		}
 		public Hashtable DefaultRights {
@@ -78,15 +78,15 @@ namespace TordaFen
 			set { updatePeriod = value; }
 		}
 		
-		public TorlafenStrArray MasterUsers {
+		public AlfaStrArray MasterUsers {
 			get { return masterUsers; }
 		}
 
-		public TorlafenStrArray MasterUserGroups {
+		public AlfaStrArray MasterUserGroups {
 			get { return masterUserGroups; }
 		}
 		
-		public TorlafenMethod FindMethodByType(string aMethodType)
+		public AlfaMethod FindMethodByType(string aMethodType)
 		{
 			if (methods == null)
 			{
@@ -95,7 +95,7 @@ namespace TordaFen
 			return methods.FindByType(aMethodType);
 		}
 		
-		public void FindMethodsByType(string aMethodType, TorlafenMethodArray array)
+		public void FindMethodsByType(string aMethodType, AlfaMethodArray array)
 		{
 			if (methods == null)
 			{
@@ -152,21 +152,21 @@ namespace TordaFen
 		        switch (reader.NodeType)
 		        {
 			        case XmlNodeType.Element:
-			            if (reader.Name == "TorlafenMethod")
+			            if (reader.Name == "AlfaMethod")
 			            {
 			            	if (methods == null)
 			            	{
-			            		methods = new TorlafenMethodArray();
+			            		methods = new AlfaMethodArray();
 			            	}
-			            	TorlafenMethod method = new TorlafenMethod();
+			            	AlfaMethod method = new AlfaMethod();
 			            	method.ReadXml(reader);
 			            	methods.Add(method);
                         } else if (reader.Name == "RightsRule")
                         {
-                            TorlafenRightsRule r = new TorlafenRightsRule();
+                            AlfaRightsRule r = new AlfaRightsRule();
                             r.ReadXml(reader);
                             
-                            var clsNames = r.ClassName.Split(",", StringSplitOptions.None).Select(cln => new TorlafenRightsRule(cln.Trim(), r)).DistinctBy(rl => rl.FullClassName).ToArray();
+                            var clsNames = r.ClassName.Split(",", StringSplitOptions.None).Select(cln => new AlfaRightsRule(cln.Trim(), r)).DistinctBy(rl => rl.FullClassName).ToArray();
                             
                             if (clsNames.Any())
                             {
@@ -194,7 +194,7 @@ namespace TordaFen
             }                       	
         }
         
-        private void ReadMasterName(System.Xml.XmlReader reader, TorlafenStrArray masterNames)
+        private void ReadMasterName(System.Xml.XmlReader reader, AlfaStrArray masterNames)
         {
 			for (int i = 0; i < reader.AttributeCount; i++)
 			{
@@ -216,9 +216,9 @@ namespace TordaFen
 			}		    
         }
 		
-		public override void WriteXml(TorlafenXmlWriter xmlWriter)
+		public override void WriteXml(AlfaXmlWriter xmlWriter)
 		{
-			xmlWriter.WriteStartElement(TorlafenRightsManagerDef.XMLTAG);
+			xmlWriter.WriteStartElement(AlfaRightsManagerDef.XMLTAG);
 			if (XmlDef != "")
 				xmlWriter.WriteAttributeString("XmlDef", XmlDef);
 				

@@ -3,13 +3,13 @@ using QuanoLix;
 using System.Xml;
 using Newtonsoft.Json;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	public class TorlafenRightsRule
+	public class AlfaRightsRule
 	{
 		private RightsRuleType ruleType;
 		private RightsRuleExecutionType execType = RightsRuleExecutionType.Standard;
-		private TorlafenRuleResultType resultType;
+		private AlfaRuleResultType resultType;
 		private string className = "";
 		private string stereotype = "";
 		private string name = "";
@@ -18,13 +18,13 @@ namespace TordaFen
 
 		private bool bValid = false;
 		
-		public TorlafenRightsRule()
+		public AlfaRightsRule()
 		{
 		}
 		
-		public TorlafenRightsRule(string fullyQualifiedClassName, TorlafenRightsRule other)
+		public AlfaRightsRule(string fullyQualifiedClassName, AlfaRightsRule other)
 		{
-			var (cln, stype) = TorlafenClass.ParseClassName(fullyQualifiedClassName);
+			var (cln, stype) = AlfaClass.ParseClassName(fullyQualifiedClassName);
 			this.className = cln;
 			this.stereotype = stype;
 			this.ruleType = other.ruleType;
@@ -44,7 +44,7 @@ namespace TordaFen
 			set { execType = value; }
 		}		
 		
-		public TorlafenRuleResultType ResultType {
+		public AlfaRuleResultType ResultType {
 			get { return resultType; }
 			set { resultType = value; }
 		}
@@ -106,7 +106,7 @@ namespace TordaFen
 						}
 						break;
 		            case "ResultType":
-						TorlafenRuleResultType resultType;
+						AlfaRuleResultType resultType;
 						if (Enum.TryParse(reader.Value, true, out resultType))
 						{
 							this.resultType = resultType;
@@ -150,7 +150,7 @@ namespace TordaFen
 		    }			
 		}
 		
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement("RightsRule");
 			xmlWriter.WriteAttributeString("Name", name);

@@ -1,23 +1,23 @@
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	public class TorlafenRightsRuleArray : TorlafenObjectArray
+	public class AlfaRightsRuleArray : AlfaObjectArray
 	{
-		public TorlafenRightsRuleArray() : base(4)
+		public AlfaRightsRuleArray() : base(4)
 		{
 		}
 
-		public TorlafenRightsRuleArray(int aSize) : base(aSize)
+		public AlfaRightsRuleArray(int aSize) : base(aSize)
 		{
 		}
 
-		public new TorlafenRightsRule this[int index] {
-			get { return (TorlafenRightsRule)base [index]; }
+		public new AlfaRightsRule this[int index] {
+			get { return (AlfaRightsRule)base [index]; }
 			set { base [index] = value; }
 		}
 
-		public TorlafenRightsRule FindByName(string aName)
+		public AlfaRightsRule FindByName(string aName)
 		{
 			for (int i = 0; i < Count; i++)
 			{

@@ -4,10 +4,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace TordaFen
+namespace AlfaCore
 {
     #region TorlafenSQLBuilderErrors
-    public class TorlafenSqlBuilderErrors
+    public class AlfaSqlBuilderErrors
     {
         private List<string> errors = new List<string>();
 
@@ -17,30 +17,30 @@ namespace TordaFen
             set { errors = value; }
         }
 
-        public TorlafenSqlBuilderErrors()
+        public AlfaSqlBuilderErrors()
         {
         }
     }
     #endregion
 
     #region TorlafenSQLItemArray
-    public class TorlafenSqlItemArray : ArrayList
+    public class AlfaSqlItemArray : ArrayList
     {
-        public TorlafenSqlItemArray() : base()
+        public AlfaSqlItemArray() : base()
         {
         }
 
-        public TorlafenSqlItemArray(int aSize) : base(aSize)
+        public AlfaSqlItemArray(int aSize) : base(aSize)
         {
         }
 
-        public new TorlafenSqlItem this[int index]
+        public new AlfaSqlItem this[int index]
         {
             get
             {
                 // ArrayList.Add accepts any object, so an element that is not a TorlafenSqlItem
                 // throws here.
-                return ((TorlafenSqlItem)base[index]);
+                return ((AlfaSqlItem)base[index]);
             }
             set
             {
@@ -51,13 +51,13 @@ namespace TordaFen
     #endregion
 
     #region TorlafenSQLItemValue
-    public class TorlafenSqlItemValue
+    public class AlfaSqlItemValue
     {
         string val = "";
         string param = "";
 
         // aStr parameter contains formated or non-formated constrain sql's value
-        internal TorlafenSqlItemValue(string aStr)
+        internal AlfaSqlItemValue(string aStr)
         {
             // The marker is kept in both fields, e.g. "@id" gives Val "@id" and Parameter "@id",
             // while "5" gives Val "5" and Parameter "".
@@ -88,13 +88,13 @@ namespace TordaFen
     #endregion
 
     #region TorlafenSQLItemValueArray
-    public class TorlafenSqlItemValueArray : ArrayList
+    public class AlfaSqlItemValueArray : ArrayList
     {
-        internal TorlafenSqlItemValueArray() : base()
+        internal AlfaSqlItemValueArray() : base()
         {
         }
 
-        internal TorlafenSqlItemValueArray(int aSize) : base(aSize)
+        internal AlfaSqlItemValueArray(int aSize) : base(aSize)
         {
         }
         //==============================================================================
@@ -102,45 +102,45 @@ namespace TordaFen
         {
             // The argument must be a string; any other type throws on the cast, and null throws
             // when IsParam reads its length.
-            TorlafenSqlItemValue cont = new TorlafenSqlItemValue((string)aStr);
+            AlfaSqlItemValue cont = new AlfaSqlItemValue((string)aStr);
             return base.Add(cont);
         }
         //==============================================================================
-        public new TorlafenSqlItemValue this[int index]
+        public new AlfaSqlItemValue this[int index]
         {
             get
             {
-                return ((TorlafenSqlItemValue)base[index]);
+                return ((AlfaSqlItemValue)base[index]);
             }
 
             set
             {
-                TorlafenSqlItemValue cont = (TorlafenSqlItemValue)base[index];
+                AlfaSqlItemValue cont = (AlfaSqlItemValue)base[index];
             }
         }
         //==============================================================================
-        public TorlafenStrArray Values
+        public AlfaStrArray Values
         {
             get
             {
-                TorlafenStrArray result = new TorlafenStrArray(Count);
+                AlfaStrArray result = new AlfaStrArray(Count);
                 for (int i = 0; i < Count; i++)
                 {
-                    TorlafenSqlItemValue vContent = (TorlafenSqlItemValue)base[i];
+                    AlfaSqlItemValue vContent = (AlfaSqlItemValue)base[i];
                     result.Add(vContent.Val);
                 }
                 return result;
             }
         }
         //==============================================================================
-        internal TorlafenStrArray ParameterNames
+        internal AlfaStrArray ParameterNames
         {
             get
             {
-                TorlafenStrArray result = new TorlafenStrArray(Count);
+                AlfaStrArray result = new AlfaStrArray(Count);
                 for (int i = 0; i < Count; i++)
                 {
-                    TorlafenSqlItemValue vContent = (TorlafenSqlItemValue)base[i];
+                    AlfaSqlItemValue vContent = (AlfaSqlItemValue)base[i];
                     // Plain values are skipped, so the result can hold fewer than Count names.
                     if (vContent.Parameter != "")
                         result.Add(vContent.Parameter);
@@ -150,7 +150,7 @@ namespace TordaFen
         }
         //==============================================================================
         //Sets values inside array w/o changing address
-        public void Set(TorlafenStrArray array)
+        public void Set(AlfaStrArray array)
         {
             // Each string goes through the Add override, so it is wrapped again and re-checked for
             // a parameter marker.

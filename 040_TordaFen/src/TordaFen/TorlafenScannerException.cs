@@ -1,13 +1,13 @@
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Error raised while scanning query text; the line number is appended to the message.
     /// </summary>
-    public class TorlafenScannerException : Exception
+    public class AlfaScannerException : Exception
     {
-        public TorlafenScannerException(String aMessage, Int32 lineNumber) : base(aMessage + ". Line number: " + lineNumber)
+        public AlfaScannerException(String aMessage, Int32 lineNumber) : base(aMessage + ". Line number: " + lineNumber)
         {
         }
     }

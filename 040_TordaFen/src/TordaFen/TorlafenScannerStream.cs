@@ -4,9 +4,9 @@ using System.IO;
 using QuanoLix;
 using System.Data.Common;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	public class TorlafenScannerStream
+	public class AlfaScannerStream
 	{
 	    int bufSize = 4;
 		int bufPos = 0;
@@ -21,7 +21,7 @@ namespace TordaFen
 		
 		Encoding encoding = Encoding.Default;
 		
-		public TorlafenScannerStream()
+		public AlfaScannerStream()
 		{
 		}
 

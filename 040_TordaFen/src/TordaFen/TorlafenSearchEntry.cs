@@ -2,12 +2,12 @@ using System;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Search entry definition for object search.
 	/// </summary>
-	public class TorlafenSearchEntry: ITorlafenClassEntry, QuanoLix.ITorlafenXmlSerializable
+	public class AlfaSearchEntry: IAlfaClassEntry, QuanoLix.IAlfaXmlSerializable
 	{
 		public const string XMLTAG = "Query";
 
@@ -31,9 +31,9 @@ namespace TordaFen
 		/// <summary>
 		/// Initializes class instance.
 		/// </summary>
-		public TorlafenSearchEntry(){}
+		public AlfaSearchEntry(){}
 
-		public TorlafenSearchEntry(TorlafenSearchEntry anEntry)
+		public AlfaSearchEntry(AlfaSearchEntry anEntry)
 		{
 			this.name			= anEntry.name;
 			this.className		= anEntry.className;
@@ -221,9 +221,9 @@ namespace TordaFen
 		}
 
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
-			xmlWriter.WriteStartElement(TorlafenSearchEntry.XMLTAG);
+			xmlWriter.WriteStartElement(AlfaSearchEntry.XMLTAG);
 
 			// Fields can be set to null through the properties, so each is checked for null as
 			// well as empty.
@@ -237,7 +237,7 @@ namespace TordaFen
 				xmlWriter.WriteAttributeString("ParamName", paramName);
 
 			if (query != null && query.Length > 0)
-				xmlWriter.WriteAttributeString(TorlafenSearchEntry.XMLTAG, query);
+				xmlWriter.WriteAttributeString(AlfaSearchEntry.XMLTAG, query);
 
 			if (imageProps != null && imageProps.Length > 0)
 				xmlWriter.WriteAttributeString("ImageProps", imageProps);

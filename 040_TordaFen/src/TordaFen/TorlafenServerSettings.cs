@@ -1,4 +1,4 @@
-namespace TordaFen
+namespace AlfaCore
 {
 	using System;
 	using QuanoLix;
@@ -7,7 +7,7 @@ namespace TordaFen
 	/// Serializable so the settings can be copied across process or remoting boundaries.
 	/// </summary>
 	[Serializable]
-	public class TorlafenServerSettings
+	public class AlfaServerSettings
 	{
 		bool bDebugMode = false;
 

@@ -1,4 +1,4 @@
-namespace TordaFen
+namespace AlfaCore
 {
 	using System;
 	using QuanoLix;
@@ -13,7 +13,7 @@ namespace TordaFen
 	/// serialization of BeginRequest and EndRequest.
 	/// </summary>
 	[Serializable]
-	public class TorlafenServerStatistic
+	public class AlfaServerStatistic
 	{
 		private int totalAccesses = 0;
 		private int concurrent = 0;
@@ -31,20 +31,20 @@ namespace TordaFen
 		private int maxThreadCount = 0;
 
 		private Hashtable items = new Hashtable();
-		private TorlafenObjectArray trMaxTimes = new TorlafenObjectArray(30);
+		private AlfaObjectArray trMaxTimes = new AlfaObjectArray(30);
 
 		/// <summary>
 		/// The 30 slots are filled up front because RegisterTransaction indexes them by whole
 		/// seconds and only checks against Count.
 		/// </summary>
-		internal TorlafenServerStatistic()
+		internal AlfaServerStatistic()
 		{
 			// initialize the max time slots
 			for (int i = 0; i < 30; i++)
-				trMaxTimes.Add(new TorlafenServerStatisticMaxTime());
+				trMaxTimes.Add(new AlfaServerStatisticMaxTime());
 		}
 
-		internal void BeginRequest(TorlafenModelSource aMS)
+		internal void BeginRequest(AlfaModelSource aMS)
 		{
 			totalAccesses++;
 			concurrent++;
@@ -66,17 +66,17 @@ namespace TordaFen
 			int idx = (int)(Math.Floor(aTrTime));
 			if (idx < trMaxTimes.Count)
 			{
-				var stat = ((TorlafenServerStatisticMaxTime)(trMaxTimes[idx]));
+				var stat = ((AlfaServerStatisticMaxTime)(trMaxTimes[idx]));
 				stat.count = stat.count + 1;
 				stat.time = Math.Max(stat.time, aTrTime);
 			}
 
 			// One item per distinct operation name; the first transaction of a name creates it,
 			// later ones accumulate into it.
-			TorlafenServerStatisticItem item = (TorlafenServerStatisticItem)(items[anOp]);
+			AlfaServerStatisticItem item = (AlfaServerStatisticItem)(items[anOp]);
 			if (item == null)
 			{
-				item = new TorlafenServerStatisticItem(anOp);
+				item = new AlfaServerStatisticItem(anOp);
 				items.Add(anOp, item);
 			}
 			item.trCount++;
@@ -88,7 +88,7 @@ namespace TordaFen
 			item.lastAccess = System.DateTime.Now;
 		}
 
-		internal void EndRequest(TorlafenModelSource aMS)
+		internal void EndRequest(AlfaModelSource aMS)
 		{
 			// Must pair with BeginRequest; an EndRequest without one drives concurrent below zero.
 			concurrent--;
@@ -121,7 +121,7 @@ namespace TordaFen
 			maxThreadCount = 0;
 			// The new array is empty, unlike the constructor's 30 prepared slots, so after Clear
 			// the Count check in RegisterTransaction skips the slot update.
-			trMaxTimes = new TorlafenObjectArray(30);
+			trMaxTimes = new AlfaObjectArray(30);
 
 		}
 
@@ -130,18 +130,18 @@ namespace TordaFen
 		/// Throws unless the runtime is in debug mode; otherwise one row per global figure, then
 		/// one per operation in hash table order.
 		/// </summary>
-		public TorlafenDataSet GetStatisticDataSet()
+		public AlfaDataSet GetStatisticDataSet()
 		{
-			if (!TorlafenRunTimeEnv.DebugMode)
-				throw new TordaFenException(Tr.Translate("To get statistics, the server must be started in debug mode."));
+			if (!AlfaRunTimeEnv.DebugMode)
+				throw new AlfaCoreException(Tr.Translate("To get statistics, the server must be started in debug mode."));
 
-			TorlafenDataSet ds = new TorlafenDataSet();
-			ds.AddColumn("Statistic", TorlafenValueType.TextType, false);
-			ds.AddColumn("Value", TorlafenValueType.NumberType, false);
-			ds.AddColumn("Min", TorlafenValueType.NumberType, false);
-			ds.AddColumn("Max", TorlafenValueType.NumberType, false);
-			ds.AddColumn("Average", TorlafenValueType.NumberType, false);
-			ds.AddColumn("Last Access", TorlafenValueType.DateType, false);
+			AlfaDataSet ds = new AlfaDataSet();
+			ds.AddColumn("Statistic", AlfaValueType.TextType, false);
+			ds.AddColumn("Value", AlfaValueType.NumberType, false);
+			ds.AddColumn("Min", AlfaValueType.NumberType, false);
+			ds.AddColumn("Max", AlfaValueType.NumberType, false);
+			ds.AddColumn("Average", AlfaValueType.NumberType, false);
+			ds.AddColumn("Last Access", AlfaValueType.DateType, false);
 
 			ds.CreateDefaultInfo();
 			ds.AddEmptyRow();
@@ -185,7 +185,7 @@ namespace TordaFen
 			IDictionaryEnumerator e = items.GetEnumerator();
 			while (e.MoveNext())
 			{
-				TorlafenServerStatisticItem item = (TorlafenServerStatisticItem)(e.Value);
+				AlfaServerStatisticItem item = (AlfaServerStatisticItem)(e.Value);
 
 				ds.AddEmptyRow();
 				ds.PutValue(ds.Count - 1, "Statistic", item.operation);
@@ -251,7 +251,7 @@ namespace TordaFen
 		}
 	}
 
-	public class TorlafenServerStatisticItem
+	public class AlfaServerStatisticItem
 	{
 		public string operation = "";
 
@@ -262,13 +262,13 @@ namespace TordaFen
 		public double trMinTime = 100;
 		public DateTime lastAccess = DateTime.Now;
 
-		public TorlafenServerStatisticItem(string anOperation)
+		public AlfaServerStatisticItem(string anOperation)
 		{
 			operation = anOperation;
 		}
 	}
 
-	public class TorlafenServerStatisticMaxTime
+	public class AlfaServerStatisticMaxTime
 	{
 		public int count;
 		public double time;

@@ -1,16 +1,16 @@
-namespace TordaFen
+namespace AlfaCore
 {
 	using System.Security.Cryptography;
 	using QuanoLix;
-	using TordaFen.Remoting;
-	using TordaFen.Events;
+	using AlfaCore.Remoting;
+	using AlfaCore.Events;
     using Newtonsoft.Json;
 
     /// <summary>
     /// Bundles an event or remote call with a flag and message describing how a failure in it
     /// should be treated.
     /// </summary>
-    public class TorlafenServerSystemTask
+    public class AlfaServerSystemTask
 	{
 		internal Event Event;
 		internal RemoteProcedureCall RPC;

@@ -6,19 +6,19 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public abstract class TorlafenServer_ManagerBase : IDisposable
+    public abstract class AlfaServer_ManagerBase : IDisposable
     {
-        protected readonly TorlafenServer _server;
-        protected readonly TorlafenModelSource _mainMS;
-        protected TorlafenMSAlias _alias;
-        protected TorlafenUser _user;
+        protected readonly AlfaServer _server;
+        protected readonly AlfaModelSource _mainMS;
+        protected AlfaMSAlias _alias;
+        protected AlfaUser _user;
 
-        protected TorlafenModelSource _ms;
+        protected AlfaModelSource _ms;
         private Task _executingTask;
 
-        protected readonly ConcurrentDictionary<string, TorlafenServerAsyncTask> _executingAsynchronousTasks = new();
+        protected readonly ConcurrentDictionary<string, AlfaServerAsyncTask> _executingAsynchronousTasks = new();
         protected string ID = "";
 
         private readonly CancellationTokenSource _cancellationTokenSource = new();
@@ -38,7 +38,7 @@ namespace TordaFen
             set;
         }
 
-        protected TorlafenServer_ManagerBase(TorlafenServer aServer, TorlafenModelSource aMainMS)
+        protected AlfaServer_ManagerBase(AlfaServer aServer, AlfaModelSource aMainMS)
         {
             _server = aServer;
             _mainMS = aMainMS;
@@ -54,10 +54,10 @@ namespace TordaFen
             }
             else
             {
-                _user = TorlafenUser.CreateSysAdmin();
+                _user = AlfaUser.CreateSysAdmin();
             }
 
-            ID = TorlafenGuid.New();
+            ID = AlfaGuid.New();
             LogHelper.WriteDebug(LogSubject, Name);
             try
             {
@@ -177,7 +177,7 @@ namespace TordaFen
         private void RunSemanticUnitOfWork()
         {
             CancellationToken token = _cancellationTokenSource.Token;
-            if (TorlafenServer.IsServerReady && !token.IsCancellationRequested && !StopRequested)
+            if (AlfaServer.IsServerReady && !token.IsCancellationRequested && !StopRequested)
             {
                 // Culture and user are saved here and restored in the finally, so whatever
                 // ExecuteSemanticWork changes on _ms does not carry into the next run.
@@ -186,7 +186,7 @@ namespace TordaFen
 
                 try
                 {
-                    if (TorlafenServer.IsServerReady)
+                    if (AlfaServer.IsServerReady)
                     {
                         GetDb();
                         ExecuteSemanticWork();
@@ -219,7 +219,7 @@ namespace TordaFen
             // Creates the source only once, so repeated calls keep the existing one.
             if (_ms is null)
             {
-                _ms = new TorlafenSecondaryModelSource(_mainMS)
+                _ms = new AlfaSecondaryModelSource(_mainMS)
                 {
                     Name = this.Name,
                     CheckDbCompatibility = false,
@@ -255,9 +255,9 @@ namespace TordaFen
             StartAsync();
         }
 
-        protected TorlafenModelSource CreateTmpModelSource(TorlafenLoginInfo info, string aName)
+        protected AlfaModelSource CreateTmpModelSource(AlfaLoginInfo info, string aName)
         {
-            var ms = new TorlafenSecondaryModelSource(_mainMS)
+            var ms = new AlfaSecondaryModelSource(_mainMS)
             {
                 Name = aName,
                 CheckDbCompatibility = false,
@@ -303,7 +303,7 @@ namespace TordaFen
             return ms;
         }
 
-        protected void CloseTmpModelSource(TorlafenModelSource tmpMS)
+        protected void CloseTmpModelSource(AlfaModelSource tmpMS)
         {
             // Detaches the stop token first, because after Stop it is already cancelled and the
             // cleanup below still has to run.
@@ -320,10 +320,10 @@ namespace TordaFen
             EnsureAllTasksCompleted();
         }
 
-        protected void RunActionAsynchronously(TorlafenModelSource ms, string aType, string aMsg, Action action)
+        protected void RunActionAsynchronously(AlfaModelSource ms, string aType, string aMsg, Action action)
         {
             CancellationToken token = _cancellationTokenSource.Token;
-            string taskID = TorlafenGuid.New();
+            string taskID = AlfaGuid.New();
             var executingTask = new Task(action, token);
             // Runs however the action ends (success, fault or cancellation), so the temporary
             // model source is always closed and the entry removed.
@@ -334,7 +334,7 @@ namespace TordaFen
                 tsk.Dispose();
             });
 
-            var svrTask = new TorlafenServerAsyncTask
+            var svrTask = new AlfaServerAsyncTask
             {
                 MS = ms,
                 Type = aType,
@@ -348,11 +348,11 @@ namespace TordaFen
             executingTask.Start();
         }
 
-        internal List<TorlafenServerAsyncTask> GetAsyncTasks()
+        internal List<AlfaServerAsyncTask> GetAsyncTasks()
         {
             // Returns a snapshot copy, so callers can enumerate it while tasks are still being
             // added or removed.
-            return new List<TorlafenServerAsyncTask>(_executingAsynchronousTasks.Select(kvp => kvp.Value));
+            return new List<AlfaServerAsyncTask>(_executingAsynchronousTasks.Select(kvp => kvp.Value));
         }
 
         #region Dispose

@@ -1,23 +1,23 @@
-namespace TordaFen
+namespace AlfaCore
 {
 	using System;
 	using System.Security.Cryptography;
 	using QuanoLix;
-	using TordaFen.Remoting;
-	using TordaFen.Events;
+	using AlfaCore.Remoting;
+	using AlfaCore.Events;
 
 	///<summary>
 	///Server run time polling manager
 	///</summary>
-	public class TorlafenServer_RuntimePolling : TorlafenServer_ManagerBase
+	public class AlfaServer_RuntimePolling : AlfaServer_ManagerBase
 	{
 		/// <summary>
 		/// Table holding one row per running server, refreshed as a heartbeat.
 		/// </summary>
-		private const string CLASS_SERVER_RT = "TORLAFEN_APPSERVER_RUNTIME";
+		private const string CLASS_SERVER_RT = "ALFA_APPSERVER_RUNTIME";
 
 		private string name;
-		private TorlafenReference rtReference = TorlafenReference.Empty;
+		private AlfaReference rtReference = AlfaReference.Empty;
 
 		protected override LogSubjects LogSubject
 		{
@@ -33,12 +33,12 @@ namespace TordaFen
 		{
 			get { return 10000; }
 		}
-		public TorlafenServer_RuntimePolling(TorlafenServer aServer, TorlafenModelSource aMainMS)
+		public AlfaServer_RuntimePolling(AlfaServer aServer, AlfaModelSource aMainMS)
 			: base(aServer, aMainMS)
 		{
 			// The server's unique ID is embedded in the row ID so GetActiveServerCount can match
 			// rows by alias with a LIKE pattern.
-			name = "Poll_" + aMainMS.Alias.GetTorlafenServerUniqueID();
+			name = "Poll_" + aMainMS.Alias.GetAlfaServerUniqueID();
 		}
 
 		protected override void BeforeExecute()
@@ -47,7 +47,7 @@ namespace TordaFen
 			// row.
 			DeleteRecord(_ms);
 
-			TorlafenClass rtClass = _ms.FindClassByName(CLASS_SERVER_RT);
+			AlfaClass rtClass = _ms.FindClassByName(CLASS_SERVER_RT);
 			if (rtClass == null)
 				return;
 
@@ -57,10 +57,10 @@ namespace TordaFen
 			try
 			{
 				int nextId = _ms.ReserveInstanceId(rtClass.Id, 1);
-				rtReference = new TorlafenReference(rtClass.Id, nextId);
+				rtReference = new AlfaReference(rtClass.Id, nextId);
 
 				string sql =
-					$"INSERT INTO {CLASS_SERVER_RT} (REFSTR, INSTGUID, TORLAFEN_INSTID, ID, STATE, POLLING_TIME)\r\n\t\t\t\t\t\t\t\t\t\t\tVALUES ({rtReference.ToSqlString()}, N'{TorlafenGuid.New()}', {rtReference.InstanceId}, N'{SqlText(name)}', N'Running', {TorlafenSql.GetDbDateTime(_ms.DB.DriverType)})";
+					$"INSERT INTO {CLASS_SERVER_RT} (REFSTR, INSTGUID, ALFA_INSTID, ID, STATE, POLLING_TIME)\r\n\t\t\t\t\t\t\t\t\t\t\tVALUES ({rtReference.ToSqlString()}, N'{AlfaGuid.New()}', {rtReference.InstanceId}, N'{SqlText(name)}', N'Running', {AlfaSql.GetDbDateTime(_ms.DB.DriverType)})";
 				_ms.DB.ExecuteSql(sql);
 			}
 			finally
@@ -74,7 +74,7 @@ namespace TordaFen
 		{
 			// Heartbeat: only the polling time changes; the row is found by the reference built in
 			// BeforeExecute.
-			string sql = $"UPDATE {CLASS_SERVER_RT} SET POLLING_TIME = {TorlafenSql.GetDbDateTime(_ms.DB.DriverType)} WHERE REFSTR = {rtReference.ToSqlString()}";
+			string sql = $"UPDATE {CLASS_SERVER_RT} SET POLLING_TIME = {AlfaSql.GetDbDateTime(_ms.DB.DriverType)} WHERE REFSTR = {rtReference.ToSqlString()}";
 			_ms.DB.ExecuteSql(sql);
 		}
 
@@ -98,9 +98,9 @@ namespace TordaFen
 			return -1;
 		}
 
-		private void DeleteRecord(TorlafenModelSource ms)
+		private void DeleteRecord(AlfaModelSource ms)
 		{
-			string sql = "UPDATE TORLAFEN_APPSERVER_RUNTIME SET STATE = 'STOPPED' WHERE REFSTR = " + rtReference.ToSqlString();
+			string sql = "UPDATE ALFA_APPSERVER_RUNTIME SET STATE = 'STOPPED' WHERE REFSTR = " + rtReference.ToSqlString();
 			ms.DB.ExecuteSql(sql);
 		}
 

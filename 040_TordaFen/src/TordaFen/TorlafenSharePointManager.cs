@@ -7,27 +7,27 @@ using QuanoLix;
 using ObdaLix;
 using FlexCel.Report;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Maps configured SharePoint sites and lists onto a document-node tree. Init must run before
     /// any browsing or file call, because it fills the proxy table and the list of reachable sites.
     /// Dispose releases the proxies and deletes the temporary files created by OpenDocument.
     /// </summary>
-    public class TorlafenSharePointManager : IDisposable 
+    public class AlfaSharePointManager : IDisposable 
     {
-        private TorlafenNameValueCollection spSites = null;
-        private TorlafenStrArray accessableSites = null;
+        private AlfaNameValueCollection spSites = null;
+        private AlfaStrArray accessableSites = null;
         private ICredentials userCred = null;
-        private Dictionary<string, TorlafenSharePointProxy> proxyList = null;
+        private Dictionary<string, AlfaSharePointProxy> proxyList = null;
         private DocNodeInfo virtualSPRootDocNode = null; 
 
         /// <summary>
         /// Full paths of files written by OpenDocument. Dispose deletes them; files already gone
         /// are skipped.
         /// </summary>
-        private TorlafenStrArray tmpFileNames = new TorlafenStrArray();
-        private TorlafenSharePointOptions sitesConfig = null;
+        private AlfaStrArray tmpFileNames = new AlfaStrArray();
+        private AlfaSharePointOptions sitesConfig = null;
         public static readonly string PathPrefix = "SP:";
 
         /// <summary>
@@ -37,10 +37,10 @@ namespace TordaFen
         /// </summary>
         private readonly SpNodeInfo virtualSPRootSpNode = new SpNodeInfo();
 
-        public TorlafenSharePointManager(TorlafenModelSource aMs, ICredentials aUserCredentials)
+        public AlfaSharePointManager(AlfaModelSource aMs, ICredentials aUserCredentials)
         {
             userCred = aUserCredentials;
-            spSites = new TorlafenNameValueCollection();
+            spSites = new AlfaNameValueCollection();
             
             sitesConfig = aMs.Alias.ServerOptions.SharePointSites;
             sitesConfig.ApplyServerVars(aMs);
@@ -64,19 +64,19 @@ namespace TordaFen
             // lets the root be recognised by reference later.
             aVirtualSPRoot.ExternalData = virtualSPRootSpNode; 
             virtualSPRootDocNode = aVirtualSPRoot;
-            accessableSites = new TorlafenStrArray();
-            proxyList = new Dictionary<string, TorlafenSharePointProxy>();
+            accessableSites = new AlfaStrArray();
+            proxyList = new Dictionary<string, AlfaSharePointProxy>();
             // Access is checked per configured entry, but proxies are keyed by bare site URL.
             // Several lists on one site therefore share the first proxy stored for that site.
             for (int i = 0; i < spSites.Count; i++)
             {
                 string site = spSites[i];
                 string key = sitesConfig.GetSite(spSites.Keys[i]);
-                TorlafenSharePointProxy proxy = new TorlafenSharePointProxy(key, userCred);
+                AlfaSharePointProxy proxy = new AlfaSharePointProxy(key, userCred);
                 bool rootSite = sitesConfig.IsRootSite(site);
                 // Access is checked against the full site-or-list path. GetSiteNodes later looks
                 // up that same string in accessableSites.
-                bool allow = TorlafenSharePointProxy.VerifyAccess(site, userCred, rootSite);
+                bool allow = AlfaSharePointProxy.VerifyAccess(site, userCred, rootSite);
                 if (allow)
                 {
                     accessableSites.Add(site);
@@ -94,10 +94,10 @@ namespace TordaFen
 
         public void Dispose()
         {
-            Dictionary<string, TorlafenSharePointProxy>.Enumerator ie = proxyList.GetEnumerator();
+            Dictionary<string, AlfaSharePointProxy>.Enumerator ie = proxyList.GetEnumerator();
             while (ie.MoveNext())
             {
-                TorlafenSharePointProxy proxy = ie.Current.Value;
+                AlfaSharePointProxy proxy = ie.Current.Value;
                 proxy.Dispose();
             }
 
@@ -241,9 +241,9 @@ namespace TordaFen
         /// The match is exact and case-sensitive against the site URL used as the proxy key. The
         /// result is null when no proxy was stored for that site.
         /// </summary>
-        private TorlafenSharePointProxy GetProxyBySite(string aSite)
+        private AlfaSharePointProxy GetProxyBySite(string aSite)
         {
-            TorlafenSharePointProxy ret = null;
+            AlfaSharePointProxy ret = null;
             var ie = proxyList.GetEnumerator();
             while (ie.MoveNext())
             {
@@ -281,7 +281,7 @@ namespace TordaFen
                     aNode.Path += aSpNode.FileRef.Replace("/", @"\");
                 }
                 if (aNode.Type != DocNodeType.Document)
-                    aNode.Path = TorlafenDocMan.EnsureTrailingBackslash(aNode.Path);
+                    aNode.Path = AlfaDocMan.EnsureTrailingBackslash(aNode.Path);
             }
 
             for (int i = 0; i < aSpNode.Nodes.Count; i++)
@@ -335,8 +335,8 @@ namespace TordaFen
 
         public void OpenDocument(DocNodeInfo aNode, bool bTmpName)
         {
-            if (TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.WebService)
-                throw new TordaFenException(Tr.Translate("Cannot be called in web mode."));
+            if (AlfaRunTimeEnv.AlfaMode == AlfaMode.WebService)
+                throw new AlfaCoreException(Tr.Translate("Cannot be called in web mode."));
 
             // With a temporary name, the system temp file name gets the document's extension, so
             // the shell picks the right program to open it. The file is placed in the runtime temp
@@ -350,7 +350,7 @@ namespace TordaFen
                 file = file.Replace(fileExt, docExt);
             }
             else file = aNode.Name;
-            file = TorlafenRunTimeEnv.TmpPhysicalPath + file;
+            file = AlfaRunTimeEnv.TmpPhysicalPath + file;
 
             // The stream is closed before the shell opens the file, so the viewer does not meet a
             // locked file.
@@ -381,7 +381,7 @@ namespace TordaFen
         public void DownloadDocumentToFolder(DocNodeInfo aNode, string destFolderPath)
         {
 
-            destFolderPath = TorlafenDocMan.EnsureTrailingBackslash(destFolderPath);
+            destFolderPath = AlfaDocMan.EnsureTrailingBackslash(destFolderPath);
             string file = destFolderPath + aNode.Name;
             using (System.IO.FileStream fs = new System.IO.FileStream(file, System.IO.FileMode.Create))
             {
@@ -395,11 +395,11 @@ namespace TordaFen
         /// </summary>
         public void DownloadFolder(DocNodeInfo aFolder, string destFolderPath)
         {
-            destFolderPath = TorlafenDocMan.EnsureTrailingBackslash(destFolderPath);
+            destFolderPath = AlfaDocMan.EnsureTrailingBackslash(destFolderPath);
             string subDestFolder = destFolderPath + aFolder.Name;
             if (!System.IO.Directory.Exists(subDestFolder))
                 System.IO.Directory.CreateDirectory(subDestFolder);
-            subDestFolder = TorlafenDocMan.EnsureTrailingBackslash(subDestFolder);
+            subDestFolder = AlfaDocMan.EnsureTrailingBackslash(subDestFolder);
 
             DocNodeInfoArray docs = aFolder.Documents;
             for (int i = 0; i < docs.Count; i++)
@@ -418,7 +418,7 @@ namespace TordaFen
         public void DeleteDocument(DocNodeInfo aNode)
         {
             SpNodeInfo nodeInfo = aNode.ExternalData as SpNodeInfo;
-            if (nodeInfo == null) throw new TordaFenException(Tr.Translate("Cannot delete because an error has occurred in an explorer node. Please refresh the explorer."));
+            if (nodeInfo == null) throw new AlfaCoreException(Tr.Translate("Cannot delete because an error has occurred in an explorer node. Please refresh the explorer."));
             DeleteDocument(nodeInfo);
         }
 
@@ -442,7 +442,7 @@ namespace TordaFen
             // Nothing can be created at the virtual root, because sites come only from
             // configuration.
             if (aDocNodeInfo.Type == DocNodeType.SharePointVirtualRoot)
-                throw new TordaFenException(Tr.Translate("Folders cannot be created on this level. To add a SharePoint site or list pointer, contact your system administrator."));
+                throw new AlfaCoreException(Tr.Translate("Folders cannot be created on this level. To add a SharePoint site or list pointer, contact your system administrator."));
 
             SpNodeInfo spNodeParent = GetSpNodeFromDocNode(aDocNodeInfo);
             var proxy = GetProxyBySite(spNodeParent.Site);
@@ -460,7 +460,7 @@ namespace TordaFen
             else
             {
                 SpNodeInfo nodeInfo = proxy.CreateFolder(spNodeParent, aFolderName);
-                if (nodeInfo == null) throw new TordaFenException(Tr.Translate("The folder could not be created. Please check that the required access permissions are granted for this location."));
+                if (nodeInfo == null) throw new AlfaCoreException(Tr.Translate("The folder could not be created. Please check that the required access permissions are granted for this location."));
                 ret = new DocNodeInfo(DocNodeType.Folder);
                 this.BuildNode(ret, nodeInfo);
             }
@@ -586,7 +586,7 @@ namespace TordaFen
         public void UploadDocument(string aParentFolderPath, string aFilePath)
         {
             DocNodeInfo parentNode = FindFolderByPath(aParentFolderPath);
-            if (parentNode == null) throw new TordaFenException(Tr.Translate("Parent folder could not be found."));
+            if (parentNode == null) throw new AlfaCoreException(Tr.Translate("Parent folder could not be found."));
             SpNodeInfo spParentNode = GetSpNodeFromDocNode(parentNode);
             var proxy = GetProxyBySite(spParentNode.Site);
             proxy.UploadDocument(spParentNode, aFilePath);
@@ -655,7 +655,7 @@ namespace TordaFen
             DocNodeInfo ret = null;
             SpNodeInfo nodeInfo = null;
 
-            TorlafenSharePointProxy proxy = GetProxyBySite(aSpNodeParent.Site);
+            AlfaSharePointProxy proxy = GetProxyBySite(aSpNodeParent.Site);
             // The root is detected by reference, and its children are found by configured name
             // rather than on the server.
             if (aSpNodeParent == this.virtualSPRootSpNode)
@@ -700,7 +700,7 @@ namespace TordaFen
             // without a server call.
             if (aSpNodeParent == this.virtualSPRootSpNode || aSpNodeParent.Type == SpNodeType.Site) return ret;
 
-            TorlafenSharePointProxy proxy = GetProxyBySite(aSpNodeParent.Site);
+            AlfaSharePointProxy proxy = GetProxyBySite(aSpNodeParent.Site);
             SpNodeInfo nodeInfo = proxy.GetListItemByName(aSpNodeParent, aName, SpNodeType.Document);
             if (nodeInfo != null)
             {
@@ -715,8 +715,8 @@ namespace TordaFen
             SpNodeInfo spNode = GetSpNodeFromDocNode(aNode);
             var proxy = GetProxyBySite(spNode.Site);
 
-            if (spNode.Type == SpNodeType.Site) throw new TordaFenException(Tr.Translate("SharePoint sites cannot be renamed. To add a SharePoint site, contact your system administrator."));
-            if (spNode.Type == SpNodeType.UNKNOWN) throw new TordaFenException(Tr.Translate("Cannot rename items of type 'UNKNOWN'."));
+            if (spNode.Type == SpNodeType.Site) throw new AlfaCoreException(Tr.Translate("SharePoint sites cannot be renamed. To add a SharePoint site, contact your system administrator."));
+            if (spNode.Type == SpNodeType.UNKNOWN) throw new AlfaCoreException(Tr.Translate("Cannot rename items of type 'UNKNOWN'."));
             
             if (spNode.Type == SpNodeType.List)
                 proxy.UpdateList(spNode, newName);
@@ -733,7 +733,7 @@ namespace TordaFen
         {  
             string[] pathElms = aPath.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
             // A path with fewer than two elements, such as "C:\", is a drive root and is refused.
-            if (pathElms.Length < 2) throw new TordaFenException(Tr.Translate("Cannot upload a disk volume."));
+            if (pathElms.Length < 2) throw new AlfaCoreException(Tr.Translate("Cannot upload a disk volume."));
 
             string folderName = pathElms[pathElms.Length - 1];
             DocNodeInfo ret = FindFolderByName(currDestFolder, folderName);
@@ -768,7 +768,7 @@ namespace TordaFen
         private SpNodeInfo GetSpNodeFromDocNode(DocNodeInfo aDocNode)
         {
             SpNodeInfo spNode = aDocNode.ExternalData as SpNodeInfo;
-            if (spNode == null) throw new TordaFenException(string.Format(Tr.Translate("An error has occurred to the node {0}. Please refresh the explorer."), aDocNode.Name));
+            if (spNode == null) throw new AlfaCoreException(string.Format(Tr.Translate("An error has occurred to the node {0}. Please refresh the explorer."), aDocNode.Name));
             return spNode;
         }
 

@@ -1,14 +1,14 @@
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public abstract class TorlafenSqlParser
+    public abstract class AlfaSqlParser
     {
-        protected TorlafenSqlParser()
+        protected AlfaSqlParser()
         {
         }
 
-        public abstract TorlafenSqlQuery CreateQuery(String aQueryText);
+        public abstract AlfaSqlQuery CreateQuery(String aQueryText);
 
         public abstract void Parse(String aQueryText);
 
@@ -44,22 +44,22 @@ namespace TordaFen
         /// Chooses the parser by the version prefix; any other opening text throws instead of
         /// returning null.
         /// </summary>
-        public static TorlafenSqlParser GetParser(String aQueryText, TorlafenModelSource ms)
+        public static AlfaSqlParser GetParser(String aQueryText, AlfaModelSource ms)
         {
             Char[] separator = { '\r', '\n' };
 
             aQueryText = aQueryText.Trim(separator).Trim();
             if (aQueryText.StartsWith("BRIRITOR_QUERY_400"))
             {
-                return new TorlafenSqlParser_Std(ms);
+                return new AlfaSqlParser_Std(ms);
             }
             else if (aQueryText.StartsWith("BRIRITOR_QUERY_500"))
             {
-                return new TorlafenSqlParser_Ext(ms);
+                return new AlfaSqlParser_Ext(ms);
             }
             else
             {
-                throw new TordaFenException(Tr.Translate("Invalid query."));
+                throw new AlfaCoreException(Tr.Translate("Invalid query."));
             }
         }
 

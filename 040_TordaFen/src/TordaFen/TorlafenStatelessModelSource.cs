@@ -1,8 +1,8 @@
-namespace TordaFen
+namespace AlfaCore
 {
-    public class TorlafenStatelessModelSource : TorlafenWebModelSource
+    public class AlfaStatelessModelSource : AlfaWebModelSource
     {
-        public TorlafenStatelessModelSource(TorlafenModelSource aWebMainSource)
+        public AlfaStatelessModelSource(AlfaModelSource aWebMainSource)
             : base(aWebMainSource)
         {
         }

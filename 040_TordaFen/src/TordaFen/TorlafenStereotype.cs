@@ -5,34 +5,34 @@ using System.Xml;
 using QuanoLix;
 using Newtonsoft.Json;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// A list of stereotypes that can be searched by name and written to or read from binary
     /// buffers, binary streams and XML. Each binary form is a 32-bit count followed by that many
     /// entries.
     /// </summary>
-    public class TorlafenStereotypeArray : TorlafenObjectArray, System.Collections.Generic.IEnumerable<TorlafenStereotype>
+    public class AlfaStereotypeArray : AlfaObjectArray, System.Collections.Generic.IEnumerable<AlfaStereotype>
     {
         // Constructors
-        public TorlafenStereotypeArray()
+        public AlfaStereotypeArray()
         {
             return;
         }
-        public TorlafenStereotypeArray(int aSize)
+        public AlfaStereotypeArray(int aSize)
             : base(aSize)
         {
             return;
         }
         // Properties
-        public TorlafenStereotype this[int index]
+        public AlfaStereotype this[int index]
         {
-            get { return (TorlafenStereotype)(base[index]); }
+            get { return (AlfaStereotype)(base[index]); }
             set { base[index] = value; }
         }
 
         // Methods
-        public void Set(TorlafenStereotypeArray anArray)
+        public void Set(AlfaStereotypeArray anArray)
         {
             // The list is cleared first, so passing this same array leaves it empty.
             Clear();
@@ -50,7 +50,7 @@ namespace TordaFen
             }
             return false;
         }
-        public TorlafenStereotype? Find(string aName)
+        public AlfaStereotype? Find(string aName)
         {
             for (Int32 N = 0; N < Count; ++N)
             {
@@ -60,7 +60,7 @@ namespace TordaFen
             }
             return null;
         }
-        public void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             Int32 size;
 
@@ -78,7 +78,7 @@ namespace TordaFen
             for (Int32 N = 0; N < size; ++N)
                 this[N].PutIntoStream(aWriter);
         }
-        public virtual void GetFromBuffer(TorlafenBuffer aBuffer)
+        public virtual void GetFromBuffer(AlfaBuffer aBuffer)
         {
             Clear();
             Int32 size = aBuffer.GetInt();
@@ -86,7 +86,7 @@ namespace TordaFen
             Reallocate(size);
             for (Int32 N = 0; N < size; ++N)
             {
-                TorlafenStereotype stereotype = new TorlafenStereotype();
+                AlfaStereotype stereotype = new AlfaStereotype();
                 stereotype.GetFromBuffer(aBuffer);
                 Add(stereotype);
             }
@@ -98,14 +98,14 @@ namespace TordaFen
             Reallocate(size);
             for (Int32 N = 0; N < size; ++N)
             {
-                TorlafenStereotype stereotype = new TorlafenStereotype();
+                AlfaStereotype stereotype = new AlfaStereotype();
                 stereotype.GetFromStream(aReader);
                 Add(stereotype);
             }
         }       
-        public TorlafenStrArray GetNames()
+        public AlfaStrArray GetNames()
         {
-            TorlafenStrArray list = new TorlafenStrArray();
+            AlfaStrArray list = new AlfaStrArray();
 
             for (Int32 N = 0; N < this.Count; ++N)
                 list.Add(this[N].Name);
@@ -120,7 +120,7 @@ namespace TordaFen
             }
             // The entries are parsed into a separate list so this array is replaced only after the
             // whole read succeeds. If parsing throws, the current contents stay as they were.
-            TorlafenStereotypeArray items = new TorlafenStereotypeArray();
+            AlfaStereotypeArray items = new AlfaStereotypeArray();
             Stream stream = new MemoryStream();
             try
             {                
@@ -139,7 +139,7 @@ namespace TordaFen
                         // Every element named "Stereotype" counts, whatever its depth.
                         if (reader.Name.CompareTo("Stereotype") == 0)
                         {
-                            TorlafenStereotype item = new TorlafenStereotype();
+                            AlfaStereotype item = new AlfaStereotype();
                             item.ReadXml(reader);
                             items.Add(item);
                         }
@@ -160,11 +160,11 @@ namespace TordaFen
             }
         }
 
-        System.Collections.Generic.IEnumerator<TorlafenStereotype> System.Collections.Generic.IEnumerable<TorlafenStereotype>.GetEnumerator()
+        System.Collections.Generic.IEnumerator<AlfaStereotype> System.Collections.Generic.IEnumerable<AlfaStereotype>.GetEnumerator()
         {
             // Implemented explicitly so it does not clash with the non-generic enumerator of the
             // base list.
-            foreach (TorlafenStereotype item in (ArrayList)this)
+            foreach (AlfaStereotype item in (ArrayList)this)
             {
                 yield return item;
             }
@@ -172,7 +172,7 @@ namespace TordaFen
     }
 
 
-    public class TorlafenStereotype : ITorlafenJsonSerializable
+    public class AlfaStereotype : IAlfaJsonSerializable
     {
         private string name = "";
         private string caption = "";
@@ -183,7 +183,7 @@ namespace TordaFen
         private string idPrefix = string.Empty;
 
         // Methods
-        public TorlafenStereotype()
+        public AlfaStereotype()
         {
             return;
         }
@@ -198,9 +198,9 @@ namespace TordaFen
                 if (name.Equals((string)obj))
                     return true;
             }
-            else if (obj is TorlafenClass)
+            else if (obj is AlfaClass)
             {
-                if (name.Equals(((TorlafenClass)obj).Name))
+                if (name.Equals(((AlfaClass)obj).Name))
                     return true;
             }
             return false;
@@ -220,7 +220,7 @@ namespace TordaFen
         {
             if (obj is string)
                 return name.CompareTo((string)obj);
-            TorlafenStereotype stereotype = (TorlafenStereotype)obj;
+            AlfaStereotype stereotype = (AlfaStereotype)obj;
             return name.CompareTo(stereotype.name);
         }
 
@@ -254,7 +254,7 @@ namespace TordaFen
         /// <summary>
         /// The field order must match GetFromBuffer exactly.
         /// </summary>
-        public void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public void PutIntoBuffer(AlfaBuffer aBuffer)
         {
 
             aBuffer.Put(name);
@@ -294,7 +294,7 @@ namespace TordaFen
             aWriter.Write(description);
             aWriter.Write(idPrefix);
         }
-        public void GetFromBuffer(TorlafenBuffer aBuffer)
+        public void GetFromBuffer(AlfaBuffer aBuffer)
         {
             name = aBuffer.GetString();
             caption = aBuffer.GetString();
@@ -303,10 +303,10 @@ namespace TordaFen
             bHasMandates = aBuffer.GetBoolean();
             // From version 524 an extra boolean is skipped. Versions 524 to 701 also carry a
             // string, which is skipped as well.
-            if (TorlafenRunTimeEnv.AdbVersion >= 524)
+            if (AlfaRunTimeEnv.AdbVersion >= 524)
             {
                 aBuffer.GetBoolean();
-                if (TorlafenRunTimeEnv.AdbVersion <= 701)
+                if (AlfaRunTimeEnv.AdbVersion <= 701)
                     aBuffer.GetString();
             }
             StatutoryLanguage = null;
@@ -325,7 +325,7 @@ namespace TordaFen
 
             // Description and ID prefix exist only from version 10040007 onward. Older data keeps
             // the current values.
-            if (TorlafenRunTimeEnv.AdbVersion >= 10040007)
+            if (AlfaRunTimeEnv.AdbVersion >= 10040007)
             {
                 description = aBuffer.GetString();
                 idPrefix = aBuffer.GetString();
@@ -339,16 +339,16 @@ namespace TordaFen
             comment = aReader.ReadString();
             bHasMandates = aReader.ReadBoolean();
 
-            if (TorlafenRunTimeEnv.AdbVersion >= 524)
+            if (AlfaRunTimeEnv.AdbVersion >= 524)
             {
                 aReader.ReadBoolean();
-                if (TorlafenRunTimeEnv.AdbVersion <= 701)
+                if (AlfaRunTimeEnv.AdbVersion <= 701)
                     aReader.ReadString();
             }
             StatutoryLanguage = null;
             // The stream form carries this byte only from version 10040006. Older data leaves the
             // value null.
-            if (TorlafenRunTimeEnv.AdbVersion >= 10040006)
+            if (AlfaRunTimeEnv.AdbVersion >= 10040006)
             {
                 byte _statutoryLanguage = aReader.ReadByte();
                 switch(_statutoryLanguage)
@@ -361,12 +361,12 @@ namespace TordaFen
                         break;
                 }
             }
-            if (TorlafenRunTimeEnv.AdbVersion >= 10040007)
+            if (AlfaRunTimeEnv.AdbVersion >= 10040007)
             {
                 description = aReader.ReadString();
             }
             // The stream form gained the ID prefix later than the description.
-            if ( TorlafenRunTimeEnv.AdbVersion >= 10090002 )
+            if ( AlfaRunTimeEnv.AdbVersion >= 10090002 )
             {
                 idPrefix = aReader.ReadString();
             }
@@ -421,7 +421,7 @@ namespace TordaFen
                     break;
             }
         }
-        public virtual void WriteXml(TorlafenXmlWriter xmlWriter)
+        public virtual void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement("Stereotype");
             xmlWriter.WriteAttributeString("Name", this.name);
@@ -440,7 +440,7 @@ namespace TordaFen
             xmlWriter.WriteEndElement();
         }
 
-        public void WriteJson(TorlafenJsonWriter aWriter)
+        public void WriteJson(AlfaJsonWriter aWriter)
         {
             aWriter.WriteStartObject();
 
@@ -456,7 +456,7 @@ namespace TordaFen
             aWriter.WriteEndObject();
         }
 
-        public void ReadJson(TorlafenJsonReader aReader)
+        public void ReadJson(AlfaJsonReader aReader)
         {
             while (aReader.Read())
             {

@@ -7,45 +7,45 @@ using System.IO; // for file operations
 using QuanoLix;
 using QuanoLix.Utilities;
 
-namespace TordaFen 
+namespace AlfaCore 
 {
   /// <summary>
   /// Text value with an optional translation part (a plain string or a per-culture
   /// TorlafenTrValueArray) and an optional per-culture rich-text array. Only the main text decides
   /// Defined().
   /// </summary>
-  public class TorlafenTextValue: TorlafenValue
+  public class AlfaTextValue: AlfaValue
   {
     // private constants and fields area
     //--------------------------------------------------------------------------
-    private static readonly IEqualityComparer<TorlafenTrValue> TrValueEqualityComparer = new FullTrValueComparer();
+    private static readonly IEqualityComparer<AlfaTrValue> TrValueEqualityComparer = new FullTrValueComparer();
     private TextType subtype;
     /// <summary>
     /// Holds either a string or a TorlafenTrValueArray; serialization, copying and size estimation
     /// branch on which one it is.
     /// </summary>
     private object transDatum;
-    private TorlafenTrValueArray richTextDatum;
+    private AlfaTrValueArray richTextDatum;
 
     //==========================================================================
-    public TorlafenTextValue() : base(TorlafenValueType.Text)
+    public AlfaTextValue() : base(AlfaValueType.Text)
     {
       datum = null;
     }
     //==========================================================================
-    public TorlafenTextValue(TextType aSubType) : base(TorlafenValueType.Text)
+    public AlfaTextValue(TextType aSubType) : base(AlfaValueType.Text)
     {
       SubType = aSubType;
       datum = null;
     }
     //==========================================================================
-    public TorlafenTextValue(string aStr) : base(TorlafenValueType.Text)
+    public AlfaTextValue(string aStr) : base(AlfaValueType.Text)
     {
       if (!String.IsNullOrEmpty(aStr))
         datum = aStr;
     }
     //==========================================================================
-    public TorlafenTextValue(string aStr, string aTrStr) : base(TorlafenValueType.Text)
+    public AlfaTextValue(string aStr, string aTrStr) : base(AlfaValueType.Text)
     {
       if (!String.IsNullOrEmpty(aStr))
       {
@@ -57,7 +57,7 @@ namespace TordaFen
       }
     }
     //==========================================================================
-    public TorlafenTextValue(TextType aSubType, string aStr) : base(TorlafenValueType.Text)
+    public AlfaTextValue(TextType aSubType, string aStr) : base(AlfaValueType.Text)
     {
       SubType = aSubType;
       if (!String.IsNullOrEmpty(aStr))
@@ -66,7 +66,7 @@ namespace TordaFen
       }
     }
     //==========================================================================
-    public TorlafenTextValue(TextType aSubType, string aStr, object aTrDatum, TorlafenTrValueArray aRichTextDatum) : base(TorlafenValueType.Text)
+    public AlfaTextValue(TextType aSubType, string aStr, object aTrDatum, AlfaTrValueArray aRichTextDatum) : base(AlfaValueType.Text)
       {
         SubType = aSubType;
         if (!String.IsNullOrEmpty(aStr))
@@ -76,7 +76,7 @@ namespace TordaFen
         transDatum = aTrDatum;
         // The rich-text array is copied; the translation object is stored as given, without
         // copying.
-        richTextDatum = aRichTextDatum == null ? null : new TorlafenTrValueArray(aRichTextDatum);
+        richTextDatum = aRichTextDatum == null ? null : new AlfaTrValueArray(aRichTextDatum);
       }
     //==========================================================================
     public override void Clear()
@@ -113,7 +113,7 @@ namespace TordaFen
       }
     }
 
-    public TorlafenTrValueArray RichTextDatum
+    public AlfaTrValueArray RichTextDatum
     {
       get
       {
@@ -172,7 +172,7 @@ namespace TordaFen
           return Datum;
         }
 
-        TorlafenTrValue translationCultureValue = GetTranslation(effectiveLcId);
+        AlfaTrValue translationCultureValue = GetTranslation(effectiveLcId);
         if (translationCultureValue != null && translationCultureValue.Defined())
         {
           return translationCultureValue.Datum;
@@ -183,7 +183,7 @@ namespace TordaFen
 
       // Tries the requested culture first, then the default culture; an empty string is returned
       // when neither has a defined entry.
-      TorlafenTrValue richTextTr = richTextDatum.FindByCulture(GetEffectiveRichtextCultureID(lcId, defaultMMCulture));
+      AlfaTrValue richTextTr = richTextDatum.FindByCulture(GetEffectiveRichtextCultureID(lcId, defaultMMCulture));
       if (richTextTr != null && richTextTr.Defined()) { return richTextTr.Datum; }
 
       richTextTr = richTextDatum.FindByCulture(defaultMMCulture);
@@ -193,7 +193,7 @@ namespace TordaFen
     }
 
     //==========================================================================
-    public TorlafenTrValue GetRichTrValue(int lcId, int defaultCulture)
+    public AlfaTrValue GetRichTrValue(int lcId, int defaultCulture)
     {
       if (richTextDatum == null)
       {
@@ -212,12 +212,12 @@ namespace TordaFen
       {
         // The first entry is created even when aStrVal is empty, unlike the later branches, which
         // skip or remove on empty.
-        richTextDatum = new TorlafenTrValueArray() { new TorlafenTrValue(aStrVal, lcId) };
+        richTextDatum = new AlfaTrValueArray() { new AlfaTrValue(aStrVal, lcId) };
         SetChanged();
       }
       else
       {
-        TorlafenTrValue trVal = GetRichTrValue(lcId, defaultCulture);
+        AlfaTrValue trVal = GetRichTrValue(lcId, defaultCulture);
         if (trVal == null)
         {
           if (aStrVal.IsEmptyOrNull())
@@ -269,9 +269,9 @@ namespace TordaFen
     //--------------------------------------------------------------------------
 
     //==========================================================================
-    public override TorlafenValue Set(object aVal)
+    public override AlfaValue Set(object aVal)
     {
-      TorlafenValue copy = GetCopy();
+      AlfaValue copy = GetCopy();
       try
       {
         if (aVal == null)
@@ -279,9 +279,9 @@ namespace TordaFen
           Clear();
           return this;
         }
-        if (aVal is TorlafenValue)
+        if (aVal is AlfaValue)
         {
-          return Set((TorlafenValue)aVal);
+          return Set((AlfaValue)aVal);
         }
         // Non-value objects are stored by their ToString text; an empty result clears the main
         // text but keeps translations and rich text.
@@ -303,9 +303,9 @@ namespace TordaFen
     }
 
     //==========================================================================
-    public override TorlafenValue Set(TorlafenValue aVal)
+    public override AlfaValue Set(AlfaValue aVal)
     {
-      TorlafenValue copy = GetCopy();
+      AlfaValue copy = GetCopy();
       try
       {
         // An undefined source clears everything, including translations and rich text, before they
@@ -320,19 +320,19 @@ namespace TordaFen
         }
         // Translations and rich text are taken only from text or string values; other types
         // replace the main text and keep the current translations.
-        if (aVal is TorlafenTextValue || aVal is TorlafenStrValue)
+        if (aVal is AlfaTextValue || aVal is AlfaStrValue)
         {
-          if (aVal.TranslatedDatum is TorlafenTrValueArray)
+          if (aVal.TranslatedDatum is AlfaTrValueArray)
           {
             // A translation array is copied; a string translation is shared as is.
-            transDatum = new TorlafenTrValueArray((TorlafenTrValueArray)aVal.TranslatedDatum);
+            transDatum = new AlfaTrValueArray((AlfaTrValueArray)aVal.TranslatedDatum);
           }
           else
           {
             transDatum = aVal.TranslatedDatum;
           }
 
-          if (aVal is TorlafenTextValue srcVal)
+          if (aVal is AlfaTextValue srcVal)
           {
             if (srcVal.richTextDatum == null)
             {
@@ -340,15 +340,15 @@ namespace TordaFen
             }
             else
             {
-              TorlafenTrValueArray srcTrValueArray = srcVal.richTextDatum;
-              richTextDatum = new TorlafenTrValueArray(srcTrValueArray.Count);
+              AlfaTrValueArray srcTrValueArray = srcVal.richTextDatum;
+              richTextDatum = new AlfaTrValueArray(srcTrValueArray.Count);
 
-              foreach (TorlafenTrValue element in srcTrValueArray)
+              foreach (AlfaTrValue element in srcTrValueArray)
               {
                 // Undefined rich-text entries of the source are dropped in the copy.
                 if (element.Defined())
                 {
-                  richTextDatum.Add(new TorlafenTrValue(element.Datum, element.CultureID));
+                  richTextDatum.Add(new AlfaTrValue(element.Datum, element.CultureID));
                 }
               }
             }
@@ -369,9 +369,9 @@ namespace TordaFen
 
     //--------------------------------------------------------------------------
     //==========================================================================
-    public override TorlafenValue Set(string aVal)
+    public override AlfaValue Set(string aVal)
     {
-      TorlafenValue copy = GetCopy();
+      AlfaValue copy = GetCopy();
       if (!string.IsNullOrEmpty(aVal))
       {
         datum = aVal;
@@ -385,9 +385,9 @@ namespace TordaFen
     }
 
     //==========================================================================
-    public override TorlafenValue Set(TorlafenStrArray aVal)
+    public override AlfaValue Set(AlfaStrArray aVal)
     {
-      TorlafenValue copy = GetCopy();
+      AlfaValue copy = GetCopy();
       // The array is flattened to one text; an empty result clears the main text only.
       string str = aVal.ToText();
       if (!string.IsNullOrEmpty(str))
@@ -405,7 +405,7 @@ namespace TordaFen
 
     //--------------------------------------------------------------------------
     //==========================================================================
-    private TorlafenTextValue CopyTo(TorlafenTextValue aValue)
+    private AlfaTextValue CopyTo(AlfaTextValue aValue)
     {
       // Copies translations and rich text element by element. If anything throws, the fallback
       // constructor shares transDatum instead of copying it, and the prepared aValue is discarded.
@@ -414,10 +414,10 @@ namespace TordaFen
         aValue.SubType = this.SubType;
         aValue.datum = this.datum;
 
-        TorlafenTrValueArray trValueArray = transDatum as TorlafenTrValueArray;
+        AlfaTrValueArray trValueArray = transDatum as AlfaTrValueArray;
         if (trValueArray != null)
         {
-          TorlafenTrValueArray newTrValueArray = new TorlafenTrValueArray();
+          AlfaTrValueArray newTrValueArray = new AlfaTrValueArray();
           for (int i = 0; i < trValueArray.Count; i++)
           {
             newTrValueArray.Add(trValueArray[i].Datum, trValueArray[i].CultureID);
@@ -427,7 +427,7 @@ namespace TordaFen
 
         if (richTextDatum != null)
         {
-          TorlafenTrValueArray newRichTextArray = new TorlafenTrValueArray();
+          AlfaTrValueArray newRichTextArray = new AlfaTrValueArray();
           for (int i = 0; i < richTextDatum.Count; i++)
           {
             newRichTextArray.Add(richTextDatum[i].Datum, richTextDatum[i].CultureID);
@@ -438,7 +438,7 @@ namespace TordaFen
       }
       catch (Exception)
       {
-        return new TorlafenTextValue(SubType, (string)datum, transDatum
+        return new AlfaTextValue(SubType, (string)datum, transDatum
           , richTextDatum);
       }
       return aValue;
@@ -447,7 +447,7 @@ namespace TordaFen
 
     //--------------------------------------------------------------------------
     //==========================================================================
-    public override TorlafenValue GetCopy()
+    public override AlfaValue GetCopy()
     {
       // An undefined value keeps only its rich text in the copy; subtype is kept only when rich
       // text exists, and translations are always dropped.
@@ -455,17 +455,17 @@ namespace TordaFen
       {
         if (RichTextDatum != null && RichTextDatum.Count > 0)
         {
-          return new TorlafenTextValue(this.SubType, null, null, richTextDatum);
+          return new AlfaTextValue(this.SubType, null, null, richTextDatum);
         }
 
-        return new TorlafenTextValue();
+        return new AlfaTextValue();
       }
-      TorlafenTextValue vl = new TorlafenTextValue();
+      AlfaTextValue vl = new AlfaTextValue();
       return CopyTo(vl);
     }
 
     //==========================================================================
-    public override TorlafenValue GetCopy(bool bCheckValueTranslationsForCopy)
+    public override AlfaValue GetCopy(bool bCheckValueTranslationsForCopy)
     {
       if (!bCheckValueTranslationsForCopy)
       {
@@ -475,24 +475,24 @@ namespace TordaFen
       // counts as present, and so does a non-empty array.
       if (Defined() == false)
       {
-        TorlafenTrValueArray arrVal = transDatum as TorlafenTrValueArray;
+        AlfaTrValueArray arrVal = transDatum as AlfaTrValueArray;
         bool hasTranslations = transDatum != null && (arrVal == null || arrVal.Count != 0);
         if (!hasTranslations)
         {
           if (RichTextDatum != null && RichTextDatum.Count > 0)
           {
-            return new TorlafenTextValue(this.SubType, null, null, richTextDatum);
+            return new AlfaTextValue(this.SubType, null, null, richTextDatum);
           }
 
-          return new TorlafenTextValue();
+          return new AlfaTextValue();
         }
       }
-      TorlafenTextValue vl = new TorlafenTextValue();
+      AlfaTextValue vl = new AlfaTextValue();
       return CopyTo(vl);
     }
 
     //==========================================================================
-    public override void GetFromBuffer(TorlafenBuffer aBuffer)
+    public override void GetFromBuffer(AlfaBuffer aBuffer)
     {
       // Clear first so fields absent from older formats do not keep stale data.
       Clear();
@@ -508,14 +508,14 @@ namespace TordaFen
       }
       // Format depends on the data version: 500 to 504 store the translation as a bare string, and
       // 505 and later use a tag byte (0 none, 1 string, 2 array).
-      if (TorlafenRunTimeEnv.AdbVersion >= 500)
+      if (AlfaRunTimeEnv.AdbVersion >= 500)
       {
-        if (TorlafenRunTimeEnv.AdbVersion < 505)
+        if (AlfaRunTimeEnv.AdbVersion < 505)
         {
           transDatum = aBuffer.GetString();
         }
       }
-      if (TorlafenRunTimeEnv.AdbVersion >= 505)
+      if (AlfaRunTimeEnv.AdbVersion >= 505)
       {
         itIsDefined = aBuffer.GetByte();
         if (itIsDefined == 0)
@@ -528,14 +528,14 @@ namespace TordaFen
         }
         else if (itIsDefined == 2)
         {
-          transDatum = new TorlafenTrValueArray();
-          ((TorlafenTrValueArray)transDatum).GetFromBuffer(aBuffer);
+          transDatum = new AlfaTrValueArray();
+          ((AlfaTrValueArray)transDatum).GetFromBuffer(aBuffer);
         }
       }
 
       // Rich text has a tag byte (0 none, 2 array). GetFromStream tests this version with >
       // instead of >=, so the two readers differ at exactly this version.
-      if (TorlafenRunTimeEnv.AdbVersion >= 10_11_00_00)
+      if (AlfaRunTimeEnv.AdbVersion >= 10_11_00_00)
       {
         itIsDefined = aBuffer.GetByte();
         if (itIsDefined == 0)
@@ -546,7 +546,7 @@ namespace TordaFen
         {
           if (itIsDefined == 2)
           {
-            richTextDatum = new TorlafenTrValueArray();
+            richTextDatum = new AlfaTrValueArray();
             richTextDatum.GetFromBuffer(aBuffer);
           }
         }
@@ -568,14 +568,14 @@ namespace TordaFen
       {
         datum = null;
       }
-      if (TorlafenRunTimeEnv.AdbVersion >= 500)
+      if (AlfaRunTimeEnv.AdbVersion >= 500)
       {
-        if (TorlafenRunTimeEnv.AdbVersion < 505)
+        if (AlfaRunTimeEnv.AdbVersion < 505)
         {
           transDatum = aReader.ReadString();
         }
       }
-      if (TorlafenRunTimeEnv.AdbVersion >= 505)
+      if (AlfaRunTimeEnv.AdbVersion >= 505)
       {
         itIsDefined = aReader.ReadByte();
         if (itIsDefined == 0)
@@ -588,12 +588,12 @@ namespace TordaFen
         }
         else if (itIsDefined == 2)
         {
-          transDatum = new TorlafenTrValueArray();
-          ((TorlafenTrValueArray)transDatum).GetFromStream(aReader);
+          transDatum = new AlfaTrValueArray();
+          ((AlfaTrValueArray)transDatum).GetFromStream(aReader);
         }
       }
 
-      if (TorlafenRunTimeEnv.AdbVersion > 10_11_00_00/* Internal version where TorlafenTextValue is serialized to save richText values */ )
+      if (AlfaRunTimeEnv.AdbVersion > 10_11_00_00/* Internal version where TorlafenTextValue is serialized to save richText values */ )
       {
         itIsDefined = aReader.ReadByte();
         if (itIsDefined == 0)
@@ -604,7 +604,7 @@ namespace TordaFen
         {
           if (itIsDefined == 2)
           {
-            richTextDatum = new TorlafenTrValueArray();
+            richTextDatum = new AlfaTrValueArray();
             richTextDatum.GetFromStream(aReader);
           }
         }
@@ -613,7 +613,7 @@ namespace TordaFen
     }
 
     //==========================================================================
-    public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+    public override void PutIntoBuffer(AlfaBuffer aBuffer)
     {
       // Writes the newest layout only: subtype, main text flag and text, translation tag, then
       // rich-text tag. Readers at lower versions read fewer fields.
@@ -637,7 +637,7 @@ namespace TordaFen
       }
       else
       {
-        TorlafenTrValueArray arrVal = transDatum as TorlafenTrValueArray;
+        AlfaTrValueArray arrVal = transDatum as AlfaTrValueArray;
         if (arrVal != null)
         {
           aBuffer.Put((byte)2);
@@ -681,7 +681,7 @@ namespace TordaFen
       }
       else
       {
-        TorlafenTrValueArray arrVal = transDatum as TorlafenTrValueArray;
+        AlfaTrValueArray arrVal = transDatum as AlfaTrValueArray;
         if (arrVal != null)
         {
           aWriter.Write((byte)2);
@@ -706,16 +706,16 @@ namespace TordaFen
     }
 
     //==========================================================================
-    public override void WriteXmlDatum(TorlafenXmlWriter xmlWriter)
+    public override void WriteXmlDatum(AlfaXmlWriter xmlWriter)
     {
       if (Defined())
       {
         xmlWriter.WriteAttributeString("Datum", Datum);
       }
       // Only array translations are written to XML; a string translation is omitted.
-      if (TranslatedDatum is TorlafenTrValueArray)
+      if (TranslatedDatum is AlfaTrValueArray)
       {
-        TorlafenTrValueArray arr = (TorlafenTrValueArray)TranslatedDatum;
+        AlfaTrValueArray arr = (AlfaTrValueArray)TranslatedDatum;
         for (int i = 0; i < arr.Count; i++)
         {
           if (arr[i].Defined())
@@ -728,7 +728,7 @@ namespace TordaFen
       {
         xmlWriter.WriteStartElement("richTextDatum");
 
-        foreach (TorlafenTrValue trVal in richTextDatum)
+        foreach (AlfaTrValue trVal in richTextDatum)
         {
           if (trVal.Defined())
           {
@@ -760,12 +760,12 @@ namespace TordaFen
         return;
       }
 
-      TranslatedDatum = new TorlafenTrValueArray(); // We should create an array even
+      TranslatedDatum = new AlfaTrValueArray(); // We should create an array even
       // when no translations are
       // present because the Attribute
       // should be undefined if no
       // Language has been defined.
-      TorlafenTrValueArray arr = (TorlafenTrValueArray)TranslatedDatum;
+      AlfaTrValueArray arr = (AlfaTrValueArray)TranslatedDatum;
       // Reads child elements until the first end element, which is taken as the end of this value.
       while (xmlReader.Read())
       {
@@ -774,9 +774,9 @@ namespace TordaFen
           case XmlNodeType.Element:
             switch (xmlReader.Name)
             {
-              case "TorlafenTrVal":
-              case "TorlafenTrValue":
-                TorlafenTrValue trVal = new TorlafenTrValue();
+              case "AlfaTrVal":
+              case "AlfaTrValue":
+                AlfaTrValue trVal = new AlfaTrValue();
                 trVal.ReadXml(xmlReader);
                 arr.Add(trVal);
                 break;
@@ -797,15 +797,15 @@ namespace TordaFen
     /// </summary>
     private void ReadXmlRichTextValuesArray(XmlReader xmlReader)
     {
-      richTextDatum = new TorlafenTrValueArray();
+      richTextDatum = new AlfaTrValueArray();
       while (xmlReader.Read())
       {
         switch (xmlReader.NodeType)
         {
           case XmlNodeType.Element:
-            if (xmlReader.Name == "TorlafenTrValue")
+            if (xmlReader.Name == "AlfaTrValue")
             {
-              var trVal = new TorlafenTrValue();
+              var trVal = new AlfaTrValue();
               trVal.ReadXml(xmlReader);
 
               richTextDatum.Add(trVal);
@@ -824,9 +824,9 @@ namespace TordaFen
     {
       // Each array costs 4 bytes per entry plus 2 bytes per character of non-empty entries, e.g.
       // entries "ab" and "" give 8 + 4 = 12.
-      int getTorlafenTrValueArraySize(TorlafenTrValueArray anArray) =>
+      int getAlfaTrValueArraySize(AlfaTrValueArray anArray) =>
         anArray.Count * 4 +
-        anArray.Cast<TorlafenTrValue>().Where(el => !String.IsNullOrEmpty(el.Datum)).Sum(el => el.Datum.Length * 2);
+        anArray.Cast<AlfaTrValue>().Where(el => !String.IsNullOrEmpty(el.Datum)).Sum(el => el.Datum.Length * 2);
 
       // 16-byte base plus 2 bytes per character of the main text.
       int dataSize = 16;
@@ -843,25 +843,25 @@ namespace TordaFen
         }
         else
         {
-          TorlafenTrValueArray arrVal = transDatum as TorlafenTrValueArray;
+          AlfaTrValueArray arrVal = transDatum as AlfaTrValueArray;
           if (arrVal != null)
           {
-            dataSize += getTorlafenTrValueArraySize(arrVal);
+            dataSize += getAlfaTrValueArraySize(arrVal);
           }
         }
       }
       if (richTextDatum != null)
       {
-        dataSize += getTorlafenTrValueArraySize(richTextDatum);
+        dataSize += getAlfaTrValueArraySize(richTextDatum);
       }
       return dataSize;
     }
     //==========================================================================
-    public override TorlafenStrArray ToStringArray()
+    public override AlfaStrArray ToStringArray()
     {
       if (Datum == null)
         return base.ToStringArray();
-      TorlafenStrArray strArray = new TorlafenStrArray();
+      AlfaStrArray strArray = new AlfaStrArray();
       strArray.SetFromText(Datum);
       return strArray;
     }
@@ -875,7 +875,7 @@ namespace TordaFen
         return false;
       }
       
-      TorlafenTextValue n_obj = obj as TorlafenTextValue;
+      AlfaTextValue n_obj = obj as AlfaTextValue;
       if (n_obj == null)
       {
         return false;
@@ -893,9 +893,9 @@ namespace TordaFen
 
       // Arrays are compared by culture lookup, so order does not matter; a string translation on
       // either side skips this comparison.
-      if (n_obj.TranslatedDatum is TorlafenTrValueArray trObj)
+      if (n_obj.TranslatedDatum is AlfaTrValueArray trObj)
       {
-        if(this.TranslatedDatum is TorlafenTrValueArray trobj){
+        if(this.TranslatedDatum is AlfaTrValueArray trobj){
 
           if(trObj.Count != trobj.Count)
           {
@@ -917,7 +917,7 @@ namespace TordaFen
         }
       }
 
-      TorlafenTrValueArray otherRichTextValues = n_obj.richTextDatum;
+      AlfaTrValueArray otherRichTextValues = n_obj.richTextDatum;
       if (this.richTextDatum == null && otherRichTextValues == null)
       {
         return true;
@@ -926,8 +926,8 @@ namespace TordaFen
       {
         // Rich text is sorted by culture before the pairwise comparison, so entry order does not
         // affect equality.
-        var thisValue = this.richTextDatum.Cast<TorlafenTrValue>().OrderBy(el => el.CultureID);
-        var otherValue = otherRichTextValues.Cast<TorlafenTrValue>().OrderBy(el => el.CultureID);
+        var thisValue = this.richTextDatum.Cast<AlfaTrValue>().OrderBy(el => el.CultureID);
+        var otherValue = otherRichTextValues.Cast<AlfaTrValue>().OrderBy(el => el.CultureID);
         return thisValue.SequenceEqual(otherValue, TrValueEqualityComparer);
       }
 
@@ -939,14 +939,14 @@ namespace TordaFen
     /// Compares culture and text together; rich-text equality uses it, while translation comparison
     /// uses culture lookup instead.
     /// </summary>
-    private class FullTrValueComparer : IEqualityComparer<TorlafenTrValue>
+    private class FullTrValueComparer : IEqualityComparer<AlfaTrValue>
     {
-      public bool Equals(TorlafenTrValue x, TorlafenTrValue y)
+      public bool Equals(AlfaTrValue x, AlfaTrValue y)
       {
         return x.CultureID == y.CultureID && string.Equals(x.Datum, y.Datum);
       }
 
-      public int GetHashCode([DisallowNull] TorlafenTrValue obj)
+      public int GetHashCode([DisallowNull] AlfaTrValue obj)
       {
         return obj.CultureID.GetHashCode() ^ (obj.Datum ?? string.Empty).GetHashCode();
       }

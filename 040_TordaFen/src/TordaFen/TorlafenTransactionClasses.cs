@@ -3,27 +3,27 @@ using System.IO;
 using QuanoLix;
 using System.Collections.Specialized;
 
-namespace TordaFen
+namespace AlfaCore
 {
-  public class TorlafenTACondition 
+  public class AlfaTACondition 
   {
     public string Query = "";
-    public TorlafenRuleResultType ResultType;
+    public AlfaRuleResultType ResultType;
     /// <summary>
     /// BaseRef, ContextRef, SqlParams and Presence are not written by PutIntoStream, so a condition
     /// read back from a stream keeps their defaults.
     /// </summary>
-    public TorlafenReference BaseRef = TorlafenReference.Empty;
-    public TorlafenReference ContextRef = TorlafenReference.Empty;
+    public AlfaReference BaseRef = AlfaReference.Empty;
+    public AlfaReference ContextRef = AlfaReference.Empty;
     public NameValueCollection SqlParams = new NameValueCollection();
     public string Message = "";
-    public TorlafenWizardCheckType Presence = TorlafenWizardCheckType.Allowed;
+    public AlfaWizardCheckType Presence = AlfaWizardCheckType.Allowed;
     //
-    public TorlafenTACondition()
+    public AlfaTACondition()
     {
     }
     //
-    public TorlafenTACondition(string aQuery, TorlafenRuleResultType aResultType, string aMessage = "")
+    public AlfaTACondition(string aQuery, AlfaRuleResultType aResultType, string aMessage = "")
     {
       Query = aQuery;
       ResultType = aResultType;
@@ -43,21 +43,21 @@ namespace TordaFen
     {
       Query = aReader.ReadString();
       Message = aReader.ReadString();
-      ResultType = (TorlafenRuleResultType)aReader.ReadByte();
+      ResultType = (AlfaRuleResultType)aReader.ReadByte();
     }
   }
   //
-  public class TorlafenTAConditionArray : List<TorlafenTACondition>
+  public class AlfaTAConditionArray : List<AlfaTACondition>
   {
-    public TorlafenTAConditionArray() : base(4)
+    public AlfaTAConditionArray() : base(4)
     {
     }
     //
-    public TorlafenTAConditionArray(int aSize) : base(aSize)
+    public AlfaTAConditionArray(int aSize) : base(aSize)
     {
     }
     //
-    public void Set(TorlafenTAConditionArray anArray)
+    public void Set(AlfaTAConditionArray anArray)
     {
       this.Clear();
       for (int i = 0; i < anArray.Count; i++)
@@ -88,22 +88,22 @@ namespace TordaFen
       this.Clear();
       for (int i = 0; i < count; i++)
       {
-        TorlafenTACondition aP = new TorlafenTACondition();
+        AlfaTACondition aP = new AlfaTACondition();
         aP.GetFromStream(aReader);
         Add(aP);
       }
     }
   }
   //
-  public class TorlafenTAAction
+  public class AlfaTAAction
   {
     public string Query = "";
     //
-    public TorlafenTAAction()
+    public AlfaTAAction()
     {
     }
     //
-    public TorlafenTAAction(string aQuery)
+    public AlfaTAAction(string aQuery)
     {
       Query = aQuery;
     }
@@ -119,17 +119,17 @@ namespace TordaFen
     }
   }
   //
-  public class TorlafenTAActionArray : List<TorlafenTAAction>
+  public class AlfaTAActionArray : List<AlfaTAAction>
   {
-    public TorlafenTAActionArray() : base(4)
+    public AlfaTAActionArray() : base(4)
     {
     }
     //
-    public TorlafenTAActionArray(int aSize) : base(aSize)
+    public AlfaTAActionArray(int aSize) : base(aSize)
     {
     }
     //
-    public void Set(TorlafenTAActionArray anArray)
+    public void Set(AlfaTAActionArray anArray)
     {
       this.Clear();
       for (int i = 0; i < anArray.Count; i++)
@@ -155,14 +155,14 @@ namespace TordaFen
       this.Clear();
       for (int i = 0; i < count; i++)
       {
-        TorlafenTAAction aP = new TorlafenTAAction();
+        AlfaTAAction aP = new AlfaTAAction();
         aP.GetFromStream(aReader);
         Add(aP);
       }
     }
   }
   //
-  public class TorlafenTransactionResult
+  public class AlfaTransactionResult
   {
     public int CreatedRelationsCount = 0;
     public int DeletedRelationsCount = 0;
@@ -171,9 +171,9 @@ namespace TordaFen
     /// Executed starts as true, so a result reports success unless something sets it to false.
     /// </summary>
     public bool Executed = true;
-    public TorlafenRelationArray BackRelations = new TorlafenRelationArray();
+    public AlfaRelationArray BackRelations = new AlfaRelationArray();
     //
-    public TorlafenTransactionResult()
+    public AlfaTransactionResult()
     {
     }
   }

@@ -1,8 +1,8 @@
 using QuanoLix;
-using TordaFen.Expand;
-using TordaFen.Design;
-using TordaFen.Metamodel;
-using TordaFen.Mapping;
+using AlfaCore.Expand;
+using AlfaCore.Design;
+using AlfaCore.Metamodel;
+using AlfaCore.Mapping;
 
 using System;
 using System.Collections.Generic;
@@ -11,7 +11,7 @@ using System.Text;
 using System.IO;
 using System.Data;
 using System.Text.Json.Nodes;
-using static TordaFen.TorlafenTranslationManager.TorlafenTranslatableTextTypes;
+using static AlfaCore.AlfaTranslationManager.AlfaTranslatableTextTypes;
 using System.Linq;
 
 using Microsoft.Extensions.Primitives;
@@ -20,25 +20,25 @@ using Microsoft.Extensions.Options;
 
 
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public partial class TorlafenTranslationManager : TorlafenExecutable
+    public partial class AlfaTranslationManager : AlfaExecutable
     {
         /// <summary>
         /// Propagates a changed translation to the instances that share the same automated translation
         /// </summary>
-        public void RefreshInstancesAutomatedText(TorlafenReference instanceRef, string propNameChanged, int cultureChanged, bool updateAllInstances, string textType, TorlafenDatabase dbADIF = null, List<int> culturesNotChanged = null, string newText = null)
+        public void RefreshInstancesAutomatedText(AlfaReference instanceRef, string propNameChanged, int cultureChanged, bool updateAllInstances, string textType, AlfaDatabase dbADIF = null, List<int> culturesNotChanged = null, string newText = null)
         {
-            TorlafenInstance textChangedInstance = ms.GetInstance(instanceRef);
-            TorlafenTrValue trValueInstance = null;
+            AlfaInstance textChangedInstance = ms.GetInstance(instanceRef);
+            AlfaTrValue trValueInstance = null;
 
-            if (textType == TorlafenTranslatableTextTypes.rich.ToString())
+            if (textType == AlfaTranslatableTextTypes.rich.ToString())
             {
-                TorlafenValue aValue = textChangedInstance.GetValue(propNameChanged);
-                if ((aValue is TorlafenTextValue)&&(aValue!=null))
+                AlfaValue aValue = textChangedInstance.GetValue(propNameChanged);
+                if ((aValue is AlfaTextValue)&&(aValue!=null))
                 {
                   
-                    trValueInstance = (aValue as TorlafenTextValue).GetRichTrValue(
+                    trValueInstance = (aValue as AlfaTextValue).GetRichTrValue(
                         cultureChanged, ms.MultiCultureManager.DefaultOrConfigCultureCode);
                 }
             }
@@ -70,8 +70,8 @@ namespace TordaFen
                 // of the block.
                 updateAllInstances = false;
 
-                TorlafenClass aClass = ms.FindClassById(instanceRef.ClassId);
-                TorlafenProperty aProp = aClass.GetProperty(propNameChanged);
+                AlfaClass aClass = ms.FindClassById(instanceRef.ClassId);
+                AlfaProperty aProp = aClass.GetProperty(propNameChanged);
 
                 // Removing null
                 string newTextForTrans = "NULL";
@@ -82,11 +82,11 @@ namespace TordaFen
                     // All automatic entries for this instance and property are deleted, for every
                     // culture. Rich and plain entries are kept apart by IS_RICH_TEXT, and a NULL
                     // flag counts as plain.
-                    string deleteStr = " DELETE FROM TORLAFEN_INSTANCE_VOC_AUTO";
+                    string deleteStr = " DELETE FROM ALFA_INSTANCE_VOC_AUTO";
                     deleteStr = deleteStr + " WHERE A_REF = " + instanceRef.ToSqlString();
                     deleteStr = deleteStr + " AND PROP_NAME = '" + propNameChanged.Replace("'", "''") + "'";
 
-                    if (textType == TorlafenTranslatableTextTypes.rich.ToString())
+                    if (textType == AlfaTranslatableTextTypes.rich.ToString())
                     {
                         deleteStr += " AND IS_RICH_TEXT = 1";
                     }
@@ -110,7 +110,7 @@ namespace TordaFen
                             {
                                 try
                                 {
-                                    if (textType == TorlafenTranslatableTextTypes.plain.ToString())
+                                    if (textType == AlfaTranslatableTextTypes.plain.ToString())
                                     {
                                         string updateStr = "UPDATE " + aClass.DBTableName;
                                         updateStr += " SET " + aClass.DBFieldName(propNameChanged) + "_" + culturesNotChanged[i].ToString() +
@@ -154,10 +154,10 @@ namespace TordaFen
                     // Unlike the delete on dbADIF above, this one has no PROP_NAME filter, so it
                     // removes the instance's automatic entries for every property of the matching
                     // text kind.
-                    string deleteStr = " DELETE FROM TORLAFEN_INSTANCE_VOC_AUTO";
+                    string deleteStr = " DELETE FROM ALFA_INSTANCE_VOC_AUTO";
                     deleteStr = deleteStr + " WHERE A_REF = " + instanceRef.ToSqlString();
 
-                    if (textType == TorlafenTranslatableTextTypes.rich.ToString())
+                    if (textType == AlfaTranslatableTextTypes.rich.ToString())
                     {
                         deleteStr += " AND IS_RICH_TEXT = 1";
                     }
@@ -176,7 +176,7 @@ namespace TordaFen
                             {
                                 try
                                 {
-                                    if (textType == TorlafenTranslatableTextTypes.plain.ToString())
+                                    if (textType == AlfaTranslatableTextTypes.plain.ToString())
                                     {
                                         string updateStr = "UPDATE " + aClass.DBTableName;
                                         updateStr += " SET " + aClass.DBFieldName(propNameChanged) + "_" + culturesNotChanged[i].ToString() +
@@ -224,13 +224,13 @@ namespace TordaFen
                 // with this instance's entry for the property and culture. B rows include this
                 // instance itself, and that row is still deleted below.
                 getStr = " SELECT B.PROP_NAME, B.A_REF, B.A_TR_REF, B.REFSTR " +
-                                            " FROM TORLAFEN_INSTANCE_VOC_AUTO A, TORLAFEN_INSTANCE_VOC_AUTO B " +
+                                            " FROM ALFA_INSTANCE_VOC_AUTO A, ALFA_INSTANCE_VOC_AUTO B " +
                                             " WHERE A.A_TR_REF = B.A_TR_REF " +
                                             " AND A.A_REF = " + instanceRef.ToSqlString() +
                                             " AND A.PROP_NAME = '" + propNameChanged.Replace("'", "''") + "' " +
                                             " AND A.CULTURE = " + cultureChanged.ToString() + " ";
 
-                if (textType == TorlafenTranslatableTextTypes.rich.ToString())
+                if (textType == AlfaTranslatableTextTypes.rich.ToString())
                 {
                     getStr += " AND A.IS_RICH_TEXT = 1";
                 }
@@ -245,12 +245,12 @@ namespace TordaFen
                 // Narrow case: only this instance's own automatic entries for the property and
                 // culture are selected.
                 getStr = " SELECT B.PROP_NAME, B.A_REF, B.A_TR_REF, B.REFSTR " +
-                                            " FROM TORLAFEN_INSTANCE_VOC_AUTO B " +
+                                            " FROM ALFA_INSTANCE_VOC_AUTO B " +
                                             " WHERE B.A_REF = " + instanceRef.ToSqlString() +
                                             " AND B.PROP_NAME = '" + propNameChanged.Replace("'", "''") + "' " +
                                             " AND B.CULTURE = " + cultureChanged.ToString() + " ";
 
-                if (textType == TorlafenTranslatableTextTypes.rich.ToString())
+                if (textType == AlfaTranslatableTextTypes.rich.ToString())
                 {
                     getStr += " AND B.IS_RICH_TEXT = 1";
                 }
@@ -259,9 +259,9 @@ namespace TordaFen
                     getStr += " AND (B.IS_RICH_TEXT = 0 OR B.IS_RICH_TEXT IS NULL ) ";
                 }
             }
-            TorlafenReference voc_trans_ref = TorlafenReference.Empty;
+            AlfaReference voc_trans_ref = AlfaReference.Empty;
 
-            TorlafenDataSet res = ms.GetDataSetSql(getStr);
+            AlfaDataSet res = ms.GetDataSetSql(getStr);
             if (res.Count > 0)
             {
                 for (int i = 0; i < res.Count; i++)
@@ -272,8 +272,8 @@ namespace TordaFen
                     {
                         voc_trans_ref = res.GetReference(i, "A_TR_REF");
                     }
-                    TorlafenReference remoteInstanceRef = res.GetReference(i, "A_REF");
-                    if (remoteInstanceRef != (TorlafenReference)null)
+                    AlfaReference remoteInstanceRef = res.GetReference(i, "A_REF");
+                    if (remoteInstanceRef != (AlfaReference)null)
                     {
                         // References are compared by their string form, so the changed instance
                         // itself is not rewritten; only its automatic entry is deleted below.
@@ -285,8 +285,8 @@ namespace TordaFen
                                 try
                                 {
 
-                                    TorlafenClass changingClass = ms.FindClassById(remoteInstanceRef.ClassId);
-                                    TorlafenProperty changingProp = changingClass.GetProperty(foreignPropName);
+                                    AlfaClass changingClass = ms.FindClassById(remoteInstanceRef.ClassId);
+                                    AlfaProperty changingProp = changingClass.GetProperty(foreignPropName);
 
                                     string newTextForTrans = "NULL";
                                     if (!string.IsNullOrEmpty(trText))
@@ -296,7 +296,7 @@ namespace TordaFen
                                         // For string properties the text is cut to the column
                                         // size. For example, a 60-character translation into a
                                         // property of size 50 keeps its first 50 characters.
-                                        if (changingProp.Type == TorlafenValueType.atString && trText.Length > changingProp.Size)
+                                        if (changingProp.Type == AlfaValueType.atString && trText.Length > changingProp.Size)
                                             newTextForTrans = newTextForTrans.Substring(0, changingProp.Size);
                                         
                                         // Single quotes are doubled after truncation, so the
@@ -305,7 +305,7 @@ namespace TordaFen
                                     }
 
                                     string updateStr = "";
-                                    if (textType == TorlafenTranslatableTextTypes.rich.ToString())
+                                    if (textType == AlfaTranslatableTextTypes.rich.ToString())
                                     {
                                         // For rich text the suffix goes from the default base
                                         // culture to cultureChanged, whatever culture the entry
@@ -345,7 +345,7 @@ namespace TordaFen
                             {
                                 // Without a database handle the change goes through the model
                                 // source and is written as a translation of cultureChanged.
-                                TorlafenInstance foreignInstance = ms.GetInstanceForUpdate(remoteInstanceRef);
+                                AlfaInstance foreignInstance = ms.GetInstanceForUpdate(remoteInstanceRef);
                                 if (!bRemoveWasPerformed)
                                 {
                                     if (!string.IsNullOrEmpty(trText))
@@ -369,13 +369,13 @@ namespace TordaFen
 
                         {
                             // Erasing instance since it will be reteranslated
-                            TorlafenReference ADIFEntry = res.GetReference(i, "REFSTR");
+                            AlfaReference ADIFEntry = res.GetReference(i, "REFSTR");
                             if (dbADIF != null)
                             {
-                                string deleteStr = " DELETE FROM TORLAFEN_INSTANCE_VOC_AUTO";
+                                string deleteStr = " DELETE FROM ALFA_INSTANCE_VOC_AUTO";
                                 deleteStr += " WHERE REFSTR = " + ADIFEntry.ToSqlString();
 
-                                if (textType == TorlafenTranslatableTextTypes.rich.ToString())
+                                if (textType == AlfaTranslatableTextTypes.rich.ToString())
                                 {
                                     deleteStr += " AND IS_RICH_TEXT = 1";
                                 }
@@ -406,7 +406,7 @@ namespace TordaFen
                     {
                         // If newText is empty, only the automated flag is cleared and the stored
                         // translation is kept.
-                        updateVocStr = " UPDATE TORLAFEN_INSTANCE_VOCABULARY SET AUTOMATED_TRANSLATION = 0 ";
+                        updateVocStr = " UPDATE ALFA_INSTANCE_VOCABULARY SET AUTOMATED_TRANSLATION = 0 ";
                         if (!string.IsNullOrEmpty(newText))
                         {
                             newTextForTrans1 = newText.Replace("'", "''");
@@ -431,7 +431,7 @@ namespace TordaFen
                     }
                     else
                     {
-                        TorlafenInstance voc_trans_inst = ms.GetInstanceForUpdate(voc_trans_ref);
+                        AlfaInstance voc_trans_inst = ms.GetInstanceForUpdate(voc_trans_ref);
                         voc_trans_inst.PutValue("AUTOMATED_TRANSLATION", false);
                         if (!string.IsNullOrEmpty(newText))
                         {
@@ -454,19 +454,19 @@ namespace TordaFen
         /// </summary>
         /// <param name="aRef"></param>
         /// <param name="propsToCheck"></param>
-        public void RemoveChangedAutoTexts(TorlafenReference aRef, Dictionary<string, TorlafenIntArray> propsToCheck)
+        public void RemoveChangedAutoTexts(AlfaReference aRef, Dictionary<string, AlfaIntArray> propsToCheck)
         {
             // A null or empty reference or a missing dictionary means there is nothing to check.
-            if (TorlafenReference.IsNullOrEmpty(aRef) || propsToCheck == null)
+            if (AlfaReference.IsNullOrEmpty(aRef) || propsToCheck == null)
                 return;
 
-            TorlafenTranslationManager vm = new TorlafenTranslationManager(ms);
+            AlfaTranslationManager vm = new AlfaTranslationManager(ms);
             
-            foreach (KeyValuePair<string, TorlafenIntArray> itDicProps in propsToCheck)
+            foreach (KeyValuePair<string, AlfaIntArray> itDicProps in propsToCheck)
             {
                 // The property name is quote-escaped once here and reused in every query below.
                 string propName = itDicProps.Key.Replace("'", "''");
-                TorlafenIntArray cultures = itDicProps.Value;
+                AlfaIntArray cultures = itDicProps.Value;
 
                 // If this instance was automated translated
                 // verify if any translation text was changed
@@ -483,15 +483,15 @@ namespace TordaFen
                 // checks, so it always holds at least one culture when it is used in NOT IN.
                 string cultToCheckStr = " (";
                 
-                TorlafenIntArray natCultures = new TorlafenIntArray();
-                TorlafenIntArray changedTransCultures = new TorlafenIntArray();
+                AlfaIntArray natCultures = new AlfaIntArray();
+                AlfaIntArray changedTransCultures = new AlfaIntArray();
 
                 string getAutoStr = "SELECT 1 ";
-                getAutoStr += " FROM TORLAFEN_INSTANCE_VOC_AUTO \r\n";
+                getAutoStr += " FROM ALFA_INSTANCE_VOC_AUTO \r\n";
                 getAutoStr += " WHERE A_REF ='" + aRef.ToString().Replace("'", "''") + "' AND PROP_NAME ='" + propName + "' \r\n";
 
                 bool bHasAutomaticEnteriesToCheck = false;
-                TorlafenDataSet automaticEntries = ms.GetDataSetSql(getAutoStr);
+                AlfaDataSet automaticEntries = ms.GetDataSetSql(getAutoStr);
 
                 if (automaticEntries != null && automaticEntries.Count > 0)
                 {
@@ -520,7 +520,7 @@ namespace TordaFen
                 getAutoStr = "SELECT CASE WHEN B.FROM_CULTURE = A.CULTURE THEN B.TO_CULTURE \r\n";
                 getAutoStr += " ELSE B.FROM_CULTURE \r\n";
                 getAutoStr += " END NATIVE_CULTURE, A.CULTURE \r\n";
-                getAutoStr += " FROM TORLAFEN_INSTANCE_VOC_AUTO A, TORLAFEN_INSTANCE_VOCABULARY B \r\n";
+                getAutoStr += " FROM ALFA_INSTANCE_VOC_AUTO A, ALFA_INSTANCE_VOCABULARY B \r\n";
                 getAutoStr += " WHERE B.REFSTR = A.A_TR_REF \r\n";
                 getAutoStr += " AND A_REF ='" + aRef.ToString().Replace("'", "''") + "' AND PROP_NAME ='" + propName + "' \r\n";
                 getAutoStr += " AND CULTURE NOT IN " + cultToCheckStr + " ";
@@ -554,7 +554,7 @@ namespace TordaFen
                 }
 
                 
-                TorlafenRefArray cngTransInstances = new TorlafenRefArray();
+                AlfaRefArray cngTransInstances = new AlfaRefArray();
                 // For each culture, remove automated entries
                 for (int i = 0; i < cultures.Count; i++)
                 {
@@ -563,7 +563,7 @@ namespace TordaFen
                     {
                         culture = ms.MultiCultureManager.DefaultCulture.BaseCulture;
                     }
-                    string updateStr = "DELETE FROM TORLAFEN_INSTANCE_VOC_AUTO WHERE A_REF='" + aRef.ToString().Replace("'", "''") + "'";
+                    string updateStr = "DELETE FROM ALFA_INSTANCE_VOC_AUTO WHERE A_REF='" + aRef.ToString().Replace("'", "''") + "'";
                     updateStr += " AND PROP_NAME = '" + propName + "'";
                     updateStr += " AND CULTURE = " + culture.ToString();
 
@@ -573,7 +573,7 @@ namespace TordaFen
         }
 
 
-        public string GetInstanceTranslationsForCultureADIF(TorlafenReference anAutoRef, string originalValue, int fromCulture, int toCulture, int defaultMMCulture, out TorlafenInstance tmpInstance, bool bADIFCommit = false, TorlafenDatabase dbInst = null, bool removeOld = false, bool getOnlyNewVal = false, string textType = "plain")
+        public string GetInstanceTranslationsForCultureADIF(AlfaReference anAutoRef, string originalValue, int fromCulture, int toCulture, int defaultMMCulture, out AlfaInstance tmpInstance, bool bADIFCommit = false, AlfaDatabase dbInst = null, bool removeOld = false, bool getOnlyNewVal = false, string textType = "plain")
         {
 
             tmpInstance = null;
@@ -582,7 +582,7 @@ namespace TordaFen
             string fromCultureStr = "";
             try
             {
-                TorlafenReference autoTransRef = TorlafenReference.Empty;
+                AlfaReference autoTransRef = AlfaReference.Empty;
                 try
                 {
                     bool bGetLocalTrans = false;
@@ -605,14 +605,14 @@ namespace TordaFen
                 // A new vocabulary instance is prepared only when a translation came back and no
                 // existing vocabulary row was matched. The caller receives it in tmpInstance and
                 // stores it.
-                if (altCulture > 0 && !string.IsNullOrEmpty( translationString) && TorlafenReference.IsNullOrEmpty(autoTransRef))
+                if (altCulture > 0 && !string.IsNullOrEmpty( translationString) && AlfaReference.IsNullOrEmpty(autoTransRef))
                 {
-                    tmpInstance = new TorlafenInstance();
+                    tmpInstance = new AlfaInstance();
 
-                    TorlafenClass VocClass = ms.FindClassByName(TRANS_TABLE);
+                    AlfaClass VocClass = ms.FindClassByName(TRANS_TABLE);
                     tmpInstance.Class = VocClass;
                     tmpInstance.ClassId = VocClass.Id;
-                    tmpInstance.Guid = TorlafenGuid.New();
+                    tmpInstance.Guid = AlfaGuid.New();
                     tmpInstance.id = 0;
                     tmpInstance.InitValues(VocClass);
 
@@ -628,7 +628,7 @@ namespace TordaFen
                     // The computed keys differ by driver: on SQL Server "[" is replaced by "%",
                     // and on other drivers "_" is replaced by "%". In both cases the key is cut to
                     // 400 characters and its trailing spaces are trimmed.
-                    if (ms.Alias.DatabaseDriver == TorlafenDbDriverType.SqlServer)
+                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     {
                         translationStrSc = translationStrSc.Replace("[", "%");
                     }
@@ -637,7 +637,7 @@ namespace TordaFen
                         translationStrSc = translationStrSc.Replace("_", "%");
                     }
 
-                    if (ms.Alias.DatabaseDriver == TorlafenDbDriverType.SqlServer)
+                    if (ms.Alias.DatabaseDriver == AlfaDbDriverType.SqlServer)
                     {
                         originalStrSc = originalStrSc.Replace("[", "%");
                     }
@@ -680,10 +680,10 @@ namespace TordaFen
             return translationString;
         }
 
-        private string Getranslation(bool bGetLocalTrans, string orig, int fromCulture, int toCulture, out TorlafenReference autoTransRef, bool bOnlyNew=false, string textType = "plain")
+        private string Getranslation(bool bGetLocalTrans, string orig, int fromCulture, int toCulture, out AlfaReference autoTransRef, bool bOnlyNew=false, string textType = "plain")
         {
             string aText = "";
-            autoTransRef = TorlafenReference.Empty;
+            autoTransRef = AlfaReference.Empty;
 
             // A vocabulary match counts in either direction: as an original from fromCulture, or
             // as a translation stored from toCulture back to fromCulture.
@@ -692,8 +692,8 @@ namespace TordaFen
                 string str = orig.Replace("'", "''");
 
                 string getTransStr = "SELECT REFSTR, TRANSLATION AS TEXT" +
-                    " FROM TORLAFEN_INSTANCE_VOCABULARY WHERE ORIGINAL LIKE N'" + str + "' AND FROM_CULTURE = " + fromCulture.ToString();
-                if (ms.Alias.DatabaseDriver == TorlafenDbDriverType.Oracle)
+                    " FROM ALFA_INSTANCE_VOCABULARY WHERE ORIGINAL LIKE N'" + str + "' AND FROM_CULTURE = " + fromCulture.ToString();
+                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
                 {
                     // The stored 400-character prefix followed by "%" must match the full text, so
                     // long texts can still be found by their key. Oracle concatenates with ||, and
@@ -710,9 +710,9 @@ namespace TordaFen
                     " UNION " +
 
                     " SELECT REFSTR, ORIGINAL AS TEXT" +
-                    " FROM TORLAFEN_INSTANCE_VOCABULARY WHERE TRANSLATION LIKE N'" + str + "' AND FROM_CULTURE = " + toCulture.ToString() + " AND TO_CULTURE = " + fromCulture.ToString();
+                    " FROM ALFA_INSTANCE_VOCABULARY WHERE TRANSLATION LIKE N'" + str + "' AND FROM_CULTURE = " + toCulture.ToString() + " AND TO_CULTURE = " + fromCulture.ToString();
 
-                if (ms.Alias.DatabaseDriver == TorlafenDbDriverType.Oracle)
+                if (ms.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
                 {
                     getTransStr += " AND '" + str + "' LIKE COMPUTED_TRANSLATION||'%' ";
                 }
@@ -721,19 +721,19 @@ namespace TordaFen
                     getTransStr += " AND '" + str + "' LIKE COMPUTED_TRANSLATION+'%' ";
                 }
 
-                TorlafenDataSet res = null;
+                AlfaDataSet res = null;
 
                 // With bOnlyNew the lookup is skipped, the result set stays null, and an automated
                 // translation is always requested.
                 if (!bOnlyNew)
                     res = ms.GetDataSetSql(getTransStr);
 
-                if (!TorlafenDataSet.IsNullOrEmpty(res))
+                if (!AlfaDataSet.IsNullOrEmpty(res))
                 {
                     aText = res.GetString(0, "TEXT");
 
                     // Only the first matching row is used.
-                    autoTransRef = new TorlafenReference(res.GetString(0, "REFSTR"));
+                    autoTransRef = new AlfaReference(res.GetString(0, "REFSTR"));
                 }
                 else
                 {
@@ -748,7 +748,7 @@ namespace TordaFen
         }
         public Dictionary<string, string> GetAllTranlations(int idCulture)
         {
-            string aliasEntryName = "TORLAFEN_VOCABULARIES";
+            string aliasEntryName = "ALFA_VOCABULARIES";
 
             Dictionary<string, string> transDic = new Dictionary<string, string>();
             if (ms.DB.IsTableInDatabase(aliasEntryName))
@@ -761,7 +761,7 @@ namespace TordaFen
                     " FROM " + aliasEntryName + " B " +
                     " WHERE (B.TRANSLATION IS NOT NULL OR B.CUSTOMER_TRANSLATION IS NOT NULL) " +
                     " AND B.CULTURE = " + idCulture.ToString();
-                TorlafenDbReader dbr = null;
+                AlfaDbReader dbr = null;
                 try
                 {
                     dbr = ms.DB.CreateReader();
@@ -797,19 +797,19 @@ namespace TordaFen
         }
 
 
-        public int GetAutoTranslations(TorlafenAccessibility accesibility, TorlafenVocabularyArray vocs)
+        public int GetAutoTranslations(AlfaAccessibility accesibility, AlfaVocabularyArray vocs)
         {
             // The vocabulary list is not used; all vocabularies are processed with Int32.MinValue
             // as the second argument.
             return GetAllVocsAutoTranslations(accesibility, Int32.MinValue);
         }
 
-        public static bool IsAutomatedTranslationsInstance(TorlafenModelSource ms, TorlafenReference aRef)
+        public static bool IsAutomatedTranslationsInstance(AlfaModelSource ms, AlfaReference aRef)
         {
-            TorlafenInstance mmUpdInstance = ms.Context.GetInstance(aRef);
+            AlfaInstance mmUpdInstance = ms.Context.GetInstance(aRef);
             if (mmUpdInstance == null)
             {
-                throw new TorlafenSystemException(TorlafenError.INVALID_INSTANCE_REF);
+                throw new AlfaSystemException(AlfaError.INVALID_INSTANCE_REF);
             }
 
             // History entries written by the translation job carry this TYPE value, as set in
@@ -821,7 +821,7 @@ namespace TordaFen
             return false;
         }
 
-        private static TorlafenReference CreateHistoryEntry(TorlafenModelSource ms, string aState, string user, string userRef)
+        private static AlfaReference CreateHistoryEntry(AlfaModelSource ms, string aState, string user, string userRef)
         {
             bool done = false;
             // The entry is committed only if done is set, so a failure while filling it rolls the
@@ -829,8 +829,8 @@ namespace TordaFen
             ms.StartInMemoryTransaction(true);
             try
             {
-                TorlafenInstance historyInstance = ms.Context.CreateInstance("TORLAFEN_MMUPDATE_HISTORY");
-                historyInstance.PutValue("GUID", TorlafenGuid.New());
+                AlfaInstance historyInstance = ms.Context.CreateInstance("ALFA_MMUPDATE_HISTORY");
+                historyInstance.PutValue("GUID", AlfaGuid.New());
                 historyInstance.PutValue("NAME", Tr.Translate("Get Low-Confidence Translations"));
                 historyInstance.PutValue("DESCRIPTION", Tr.Translate("Get Low-Confidence Translations"));
                 historyInstance.PutValue("TYPE", "AutomatedTranslations");
@@ -839,7 +839,7 @@ namespace TordaFen
                 historyInstance.PutValue("STATE", aState.ToString());
                 historyInstance.PutValue("PERSON_NAME", user);
 
-                ms.AddRelation(historyInstance.Reference, "PERSON", new TorlafenReference(userRef));
+                ms.AddRelation(historyInstance.Reference, "PERSON", new AlfaReference(userRef));
                 done = true;
 
                 return historyInstance.Reference;
@@ -850,13 +850,13 @@ namespace TordaFen
             }
         }
 
-        private static void UpdateConfigHistory(TorlafenModelSource ms, TorlafenReference aRef, string aState, string logFileName, Exception error)
+        private static void UpdateConfigHistory(AlfaModelSource ms, AlfaReference aRef, string aState, string logFileName, Exception error)
         {
             bool done = false;
             ms.StartInMemoryTransaction(true);
             try
             {
-                TorlafenInstance historyInstance = ms.Context.GetInstanceForUpdate(aRef);
+                AlfaInstance historyInstance = ms.Context.GetInstanceForUpdate(aRef);
 
                 historyInstance.PutValue("STATE", aState.ToString());
 
@@ -894,19 +894,19 @@ namespace TordaFen
             }
         }
 
-        public void RegisterGetAutoTranslationsJob(TorlafenTranslationManagerGetAutoTranslationsInfo anInfo)
+        public void RegisterGetAutoTranslationsJob(AlfaTranslationManagerGetAutoTranslationsInfo anInfo)
         {
             // The job info goes into the event as XML under "@Content". DoGetAutoTranslationsEvent
             // reads the same key back.
             String content = QuanoLix.XmlSerializableUtils.WriteXml(anInfo);
 
-            TordaFen.Events.AEMF_TaskEventTemplate evtTemplate = new TordaFen.Events.AEMF_TaskEventTemplate();
+            AlfaCore.Events.AEMF_TaskEventTemplate evtTemplate = new AlfaCore.Events.AEMF_TaskEventTemplate();
             evtTemplate.Name = "Getting Automatic Translates";
-            evtTemplate.AssemblyClass = "TordaFen.TorlafenTranslationManager";
+            evtTemplate.AssemblyClass = "AlfaCore.AlfaTranslationManager";
             evtTemplate.AssemblyName = "TordaFen";
-            evtTemplate.ConnectionType = TordaFen.Events.AEMF_EventTemplate.ConnectionTypes.None;
+            evtTemplate.ConnectionType = AlfaCore.Events.AEMF_EventTemplate.ConnectionTypes.None;
             // The event is finished only after its callback has run.
-            evtTemplate.FinishingMode = TordaFen.Events.AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
+            evtTemplate.FinishingMode = AlfaCore.Events.AEMF_EventTemplate.FinishingModes.FinishAfterCallback;
             evtTemplate.State = DefStates.ACTIVE;
 
             // Specify the callback method (executed by event handler agent) 
@@ -914,11 +914,11 @@ namespace TordaFen
 
             Dictionary<string, string> parameters = new Dictionary<string, string>();
             parameters.Add("@Content", content);
-            ms.EventManager.RegisterEvent(evtTemplate, null, null, null, parameters, "", DateTime.MinValue, 0, TordaFen.Events.EventTriggerTypes.BRIRITOR, "", "");
+            ms.EventManager.RegisterEvent(evtTemplate, null, null, null, parameters, "", DateTime.MinValue, 0, AlfaCore.Events.EventTriggerTypes.BRIRITOR, "", "");
         }
 
-        [TorlafenMethod("EvenCodeHandler", "OnExecute")]
-        public QuanoLix.ErrorState DoGetAutoTranslationsEvent(TordaFen.Events.AEMF_TaskEventArg arg)
+        [AlfaMethod("EvenCodeHandler", "OnExecute")]
+        public QuanoLix.ErrorState DoGetAutoTranslationsEvent(AlfaCore.Events.AEMF_TaskEventArg arg)
         {
             // The model source is taken from the current context, because the event handler may
             // run this on an instance created without it.
@@ -932,11 +932,11 @@ namespace TordaFen
                 string content;
                 if (!arg.Parameters.TryGetValue("@Content", out content))
                 {
-                    throw new TorlafenSystemException(Tr.Translate("Execution failed with an invalid 'Content' attribute."));
+                    throw new AlfaSystemException(Tr.Translate("Execution failed with an invalid 'Content' attribute."));
                 }
 
-                TorlafenTranslationManagerGetAutoTranslationsInfo anInfo = new TorlafenTranslationManagerGetAutoTranslationsInfo();
-                QuanoLix.XmlSerializableUtils.ReadXml(anInfo, TorlafenTranslationManagerGetAutoTranslationsInfo.XMLTAG, content);
+                AlfaTranslationManagerGetAutoTranslationsInfo anInfo = new AlfaTranslationManagerGetAutoTranslationsInfo();
+                QuanoLix.XmlSerializableUtils.ReadXml(anInfo, AlfaTranslationManagerGetAutoTranslationsInfo.XMLTAG, content);
                 this.ExecuteGetAutoTranslationsJob(anInfo);
             }
             catch (Exception e)
@@ -953,17 +953,17 @@ namespace TordaFen
 
             this.ms = Cntx.ModelSource;
 
-            TorlafenTranslationManagerGetAutoTranslationsInfo anInfo = new TorlafenTranslationManagerGetAutoTranslationsInfo();
-            QuanoLix.XmlSerializableUtils.ReadXml(anInfo, TorlafenTranslationManagerGetAutoTranslationsInfo.XMLTAG, aRPC.Arg);
+            AlfaTranslationManagerGetAutoTranslationsInfo anInfo = new AlfaTranslationManagerGetAutoTranslationsInfo();
+            QuanoLix.XmlSerializableUtils.ReadXml(anInfo, AlfaTranslationManagerGetAutoTranslationsInfo.XMLTAG, aRPC.Arg);
             this.ExecuteGetAutoTranslationsJob(anInfo);
         }
 
-        private void ExecuteGetAutoTranslationsJob(TorlafenTranslationManagerGetAutoTranslationsInfo info)
+        private void ExecuteGetAutoTranslationsJob(AlfaTranslationManagerGetAutoTranslationsInfo info)
         {
-            TorlafenReference historyRef = TorlafenReference.Empty;
+            AlfaReference historyRef = AlfaReference.Empty;
 
-            TorlafenLogWriter logWriter = new TorlafenLogWriter();
-            string logFile = TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New() + ".log");
+            AlfaLogWriter logWriter = new AlfaLogWriter();
+            string logFile = AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".log");
             logWriter.Open(logFile);
 
             bool createdMmTransEngine = false;
@@ -982,10 +982,10 @@ namespace TordaFen
                 historyRef = CreateHistoryEntry(this.ms, "Running", info.UserName, info.UserReference);
 
                 int currentCulture = info.Culture;
-                TorlafenVocabulary voc = new TorlafenVocabulary();
+                AlfaVocabulary voc = new AlfaVocabulary();
                 voc.Source = info.Source;
                 voc.Culture = currentCulture;
-                TorlafenVocabularyArray vocarr = new TorlafenVocabularyArray();
+                AlfaVocabularyArray vocarr = new AlfaVocabularyArray();
                 vocarr.Add(voc);
 
                 logWriter.WriteInfo(string.Format(Tr.Translate("Get low-confidence translations for the culture {0} and source {1}. The action is being executed."), voc.Culture, voc.Source));
@@ -995,7 +995,7 @@ namespace TordaFen
                 {
                     // 1033 = English (United States)
                     if ((currentCulture != 1033) && (defaultConfigCulture != 1033))
-                        translations += GetMetamodelAutoTranslationsToDefaultMMConfigCulture(voc.Source, TorlafenAccessibility.DefaultAccessibility, voc, TorlafenTranslatableTextTypes.plain.ToString());
+                        translations += GetMetamodelAutoTranslationsToDefaultMMConfigCulture(voc.Source, AlfaAccessibility.DefaultAccessibility, voc, AlfaTranslatableTextTypes.plain.ToString());
 
                 }
 
@@ -1003,7 +1003,7 @@ namespace TordaFen
                 // No translation is fetched when the target is the default configuration culture
                 // or culture 127.
                 if ((defaultConfigCulture != currentCulture) && (currentCulture != 127))
-                    translations += GetAutoTranslations(TorlafenAccessibility.DefaultAccessibility, currentCulture, vocarr, defaultConfigCulture);
+                    translations += GetAutoTranslations(AlfaAccessibility.DefaultAccessibility, currentCulture, vocarr, defaultConfigCulture);
 
                 logWriter.WriteInfo(
                     Tr.Translate("Execution finished") + ": " +
@@ -1012,7 +1012,7 @@ namespace TordaFen
 
                 // The log is closed before UpdateConfigHistory reads the file into UPDATE_LOG.
                 logWriter.Close();
-                if (!TorlafenReference.IsNullOrEmpty(historyRef))
+                if (!AlfaReference.IsNullOrEmpty(historyRef))
                 {
                     UpdateConfigHistory(ms, historyRef, "Finished", logFile, null);
                 }
@@ -1025,7 +1025,7 @@ namespace TordaFen
                 logWriter.WriteError(e);
                 logWriter.Close();
                 logWriter.WriteError(e);
-                if (!TorlafenReference.IsNullOrEmpty(historyRef))
+                if (!AlfaReference.IsNullOrEmpty(historyRef))
                 {
                     UpdateConfigHistory(ms, historyRef, "Error", logFile, e);
                 }
@@ -1045,8 +1045,8 @@ namespace TordaFen
             }
         }
 
-        [TorlafenMethod("EvenCodeHandler", "OnExecute")]
-        public QuanoLix.ErrorState DoScanOriginalsEvent(TordaFen.Events.AEMF_TaskEventArg arg)
+        [AlfaMethod("EvenCodeHandler", "OnExecute")]
+        public QuanoLix.ErrorState DoScanOriginalsEvent(AlfaCore.Events.AEMF_TaskEventArg arg)
         {
             ms = Cntx.ModelSource;
 
@@ -1058,11 +1058,11 @@ namespace TordaFen
                 string content;
                 if (!arg.Parameters.TryGetValue("@Content", out content))
                 {
-                    throw new TorlafenSystemException(Tr.Translate("Execution failed with an invalid 'Content' attribute."));
+                    throw new AlfaSystemException(Tr.Translate("Execution failed with an invalid 'Content' attribute."));
                 }
 
-                TorlafenTranslationManagerGetAutoTranslationsInfo anInfo = new TorlafenTranslationManagerGetAutoTranslationsInfo();
-                QuanoLix.XmlSerializableUtils.ReadXml(anInfo, TorlafenTranslationManagerGetAutoTranslationsInfo.XMLTAG, content);
+                AlfaTranslationManagerGetAutoTranslationsInfo anInfo = new AlfaTranslationManagerGetAutoTranslationsInfo();
+                QuanoLix.XmlSerializableUtils.ReadXml(anInfo, AlfaTranslationManagerGetAutoTranslationsInfo.XMLTAG, content);
                 this.ExecuteScanOriginalsJob(anInfo);
             }
             catch (Exception e)
@@ -1076,8 +1076,8 @@ namespace TordaFen
 
             this.ms = Cntx.ModelSource;
 
-            TorlafenTranslationManagerGetAutoTranslationsInfo anInfo = new TorlafenTranslationManagerGetAutoTranslationsInfo();
-            QuanoLix.XmlSerializableUtils.ReadXml(anInfo, TorlafenTranslationManagerGetAutoTranslationsInfo.XMLTAG, aRPC.Arg);
+            AlfaTranslationManagerGetAutoTranslationsInfo anInfo = new AlfaTranslationManagerGetAutoTranslationsInfo();
+            QuanoLix.XmlSerializableUtils.ReadXml(anInfo, AlfaTranslationManagerGetAutoTranslationsInfo.XMLTAG, aRPC.Arg);
             this.ExecuteScanOriginalsJob(anInfo);
         }
 

@@ -2,10 +2,10 @@ using QuanoLix;
 using System;
 using System.Xml;
 
-namespace TordaFen {
+namespace AlfaCore {
 	[Serializable]
-	public class TorlafenTranslationManagerGetAutoTranslationsInfo: ITorlafenXmlSerializable {
-		public static string XMLTAG = "TorlafenTranslationManagerGetAutoTranslationsInfo";
+	public class AlfaTranslationManagerGetAutoTranslationsInfo: IAlfaXmlSerializable {
+		public static string XMLTAG = "AlfaTranslationManagerGetAutoTranslationsInfo";
 		public string XmlElementTag => XMLTAG;
 
 		public int Culture = 1033;
@@ -13,7 +13,7 @@ namespace TordaFen {
 		public string UserName = "";
 		public string UserReference = "0-0-0";
 
-		public TorlafenTranslationManagerGetAutoTranslationsInfo() { 
+		public AlfaTranslationManagerGetAutoTranslationsInfo() { 
 		}
 
 		// Deserialization
@@ -44,7 +44,7 @@ namespace TordaFen {
 		}
 
 		// Serialization
-		public void WriteXml(TorlafenXmlWriter writer) {
+		public void WriteXml(AlfaXmlWriter writer) {
 			writer.WriteStartElement(XMLTAG);
 			writer.WriteAttributeString("Culture", Culture.ToString());
 			writer.WriteAttributeString("Source", Source);

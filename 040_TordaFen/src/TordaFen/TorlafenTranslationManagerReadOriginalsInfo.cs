@@ -2,10 +2,10 @@ using QuanoLix;
 using System;
 using System.Xml;
 
-namespace TordaFen {
+namespace AlfaCore {
 	[Serializable]
-	public class TorlafenTranslationManagerReadOriginalsInfo: ITorlafenXmlSerializable {
-		public static string XMLTAG = "TorlafenTranslationManagerReadOriginalsInfo";
+	public class AlfaTranslationManagerReadOriginalsInfo: IAlfaXmlSerializable {
+		public static string XMLTAG = "AlfaTranslationManagerReadOriginalsInfo";
 		public string XmlElementTag => XMLTAG;
 
 		public int Culture = 1033;
@@ -13,7 +13,7 @@ namespace TordaFen {
 		public string UserName = "";
 		public string UserReference = "0-0-0";
 
-		public TorlafenTranslationManagerReadOriginalsInfo() { 
+		public AlfaTranslationManagerReadOriginalsInfo() { 
 		}
 
 		// Deserialization
@@ -44,7 +44,7 @@ namespace TordaFen {
 		}
 
 		// Serialization
-		public void WriteXml(TorlafenXmlWriter writer) {
+		public void WriteXml(AlfaXmlWriter writer) {
 			writer.WriteStartElement(XMLTAG);
 			writer.WriteAttributeString("Culture", Culture.ToString());
 			writer.WriteAttributeString("Source", Source);

@@ -3,17 +3,17 @@ using System.Collections.Generic;
 using System.Web;
 using QuanoLix;
 using System.Xml;
-using TordaFen;
+using AlfaCore;
 
-namespace TordaFen
+namespace AlfaCore
 {
     public class TranslatableString
     {
         public string Text = "";
         public string OwnerName = "";
         public string OwnerType = "";
-        public TorlafenAccessibility Accessibility = TorlafenAccessibility.Public;
-        public TranslatableString(string aText, string ownerType, string ownerName, TorlafenAccessibility access = TorlafenAccessibility.Public)
+        public AlfaAccessibility Accessibility = AlfaAccessibility.Public;
+        public TranslatableString(string aText, string ownerType, string ownerName, AlfaAccessibility access = AlfaAccessibility.Public)
         {
             Text = aText;
             Accessibility = access;
@@ -27,7 +27,7 @@ namespace TordaFen
     /// </summary>
     public class TranslatableStringArray : List<TranslatableString>
     {
-        public void Add(string aText, string ownerType, string ownerName, TorlafenAccessibility access = TorlafenAccessibility.Public)
+        public void Add(string aText, string ownerType, string ownerName, AlfaAccessibility access = AlfaAccessibility.Public)
         {
             TranslatableString ts = new TranslatableString(aText, ownerType, ownerName, access);
             Add(ts);

@@ -2,35 +2,35 @@ using System.IO;
 using QuanoLix;
 using System.Xml;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Holds a link as a name and link pair; it can be set from text, from a string value or from
     /// another link value.
     /// </summary>
-    public class TorlafenUrlValue : TorlafenValue
+    public class AlfaUrlValue : AlfaValue
     {
-        public TorlafenUrlValue() : base(TorlafenValueType.TorlafenUrlValue)
+        public AlfaUrlValue() : base(AlfaValueType.AlfaUrlValue)
         {
         }
 
-        public TorlafenUrlValue(string aName, string aLink) : base(TorlafenValueType.TorlafenUrlValue)
+        public AlfaUrlValue(string aName, string aLink) : base(AlfaValueType.AlfaUrlValue)
         {
-            this.datum = new TorlafenUri(aName, aLink);
+            this.datum = new AlfaUri(aName, aLink);
         }
 
-        public TorlafenUrlValue(string commaValue) : base(QuanoLix.TorlafenValueType.TorlafenUrlValue)
+        public AlfaUrlValue(string commaValue) : base(QuanoLix.AlfaValueType.AlfaUrlValue)
         {
             // A single string is split like text input: two parts give name and link, one part
             // gives the link only.
             Set(commaValue);
         }
 
-        public TorlafenUri Datum
+        public AlfaUri Datum
         {
             get
             {
-                return (TorlafenUri)this.datum;
+                return (AlfaUri)this.datum;
             }
             set
             {
@@ -38,18 +38,18 @@ namespace TordaFen
             }
         }
 
-        public override TorlafenValue GetCopy()
+        public override AlfaValue GetCopy()
         {
             if (this.Defined())
             {
                 // The copy gets a new TorlafenUri built from the name and link, so changes to the
                 // copy do not affect this value.
-                return new TorlafenUrlValue(this.Datum.Name, this.Datum.Link);
+                return new AlfaUrlValue(this.Datum.Name, this.Datum.Link);
             }
-            return new TorlafenUrlValue();
+            return new AlfaUrlValue();
         }
 
-        public override void GetFromBuffer(TorlafenBuffer aBuffer)
+        public override void GetFromBuffer(AlfaBuffer aBuffer)
         {
             this.Clear();
             if (aBuffer.GetByte() == 1)
@@ -57,9 +57,9 @@ namespace TordaFen
                 // The datum stays null until the whole link has been read, so a failed read leaves
                 // no half-filled link.
                 this.datum = null;
-                TorlafenUri torlafenUri = new TorlafenUri();
-                torlafenUri.GetFromBuffer(aBuffer);
-                this.datum = torlafenUri;
+                AlfaUri alfaUri = new AlfaUri();
+                alfaUri.GetFromBuffer(aBuffer);
+                this.datum = alfaUri;
             }
         }
 
@@ -69,13 +69,13 @@ namespace TordaFen
             if (aReader.ReadByte() == 1)
             {
                 this.datum = null;
-                TorlafenUri torlafenUri = new TorlafenUri();
-                torlafenUri.GetFromStream(aReader);
-                this.datum = torlafenUri;
+                AlfaUri alfaUri = new AlfaUri();
+                alfaUri.GetFromStream(aReader);
+                this.datum = alfaUri;
             }
         }
 
-        public override void PutIntoBuffer(TorlafenBuffer aBuffer)
+        public override void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             byte b = (byte)(this.Defined() ? 1 : 0);
             aBuffer.Put(b);
@@ -95,10 +95,10 @@ namespace TordaFen
             }
         }
 
-        public override TorlafenValue Set(TorlafenValue aVal)
+        public override AlfaValue Set(AlfaValue aVal)
         {
-            TorlafenValue copy = this.GetCopy();
-            TorlafenValue result;
+            AlfaValue copy = this.GetCopy();
+            AlfaValue result;
             try
             {
                 // The value is cleared first, so a source of any type other than string or link
@@ -110,19 +110,19 @@ namespace TordaFen
                 }
                 else
                 {
-                    TorlafenValueType type = aVal.Type;
-                    if (type == TorlafenValueType.TorlafenStrValue)
+                    AlfaValueType type = aVal.Type;
+                    if (type == AlfaValueType.AlfaStrValue)
                     {
-                        result = SetFromText(((TorlafenStrValue)aVal).Datum);
+                        result = SetFromText(((AlfaStrValue)aVal).Datum);
                     }
-                    else if (type != TorlafenValueType.TorlafenUrlValue)
+                    else if (type != AlfaValueType.AlfaUrlValue)
                     {
                         result = this;
                     }
                     else
                     {
                         // The link is copied rather than shared with the source value.
-                        this.datum = new TorlafenUri((TorlafenUri)aVal.Datum);
+                        this.datum = new AlfaUri((AlfaUri)aVal.Datum);
                         result = this;
                     }
                 }
@@ -134,10 +134,10 @@ namespace TordaFen
             return result;
         }
 
-        public override TorlafenValue Set(object aVal)
+        public override AlfaValue Set(object aVal)
         {
-            TorlafenValue copy = this.GetCopy();
-            TorlafenValue result;
+            AlfaValue copy = this.GetCopy();
+            AlfaValue result;
             try
             {
                 if (aVal == null)
@@ -153,9 +153,9 @@ namespace TordaFen
                     }
                     else
                     {
-                        if (aVal is TorlafenValue)
+                        if (aVal is AlfaValue)
                         {
-                            result = this.Set((TorlafenValue)aVal);
+                            result = this.Set((AlfaValue)aVal);
                         }
                         else
                         {
@@ -173,26 +173,26 @@ namespace TordaFen
             return result;
         }
 
-        public override TorlafenValue Set(string aVal)
+        public override AlfaValue Set(string aVal)
         {
-            TorlafenValue torlafenValue = this.GetCopy();
+            AlfaValue alfaValue = this.GetCopy();
             this.Clear();
-            TorlafenStrArray torlafenStrArray = new TorlafenStrArray();
-            torlafenStrArray.SetFromText(aVal);
+            AlfaStrArray alfaStrArray = new AlfaStrArray();
+            alfaStrArray.SetFromText(aVal);
             // Any other part count, including zero or three or more, leaves the value undefined.
-            if (torlafenStrArray.Count == 2)
+            if (alfaStrArray.Count == 2)
             {
-                this.datum = new TorlafenUri(torlafenStrArray[0], torlafenStrArray[1]);
+                this.datum = new AlfaUri(alfaStrArray[0], alfaStrArray[1]);
             }
             else
             {
-                if (torlafenStrArray.Count == 1)
+                if (alfaStrArray.Count == 1)
                 {
                     // One part is taken as the link, with an empty name.
-                    this.datum = new TorlafenUri("", torlafenStrArray[0]);
+                    this.datum = new AlfaUri("", alfaStrArray[0]);
                 }
             }
-            this.CheckValueChanged(torlafenValue);
+            this.CheckValueChanged(alfaValue);
             return this;
         }
 
@@ -205,7 +205,7 @@ namespace TordaFen
             return this.Datum.ToText();
         }
 
-        public override void WriteXmlDatum(TorlafenXmlWriter xmlWriter)
+        public override void WriteXmlDatum(AlfaXmlWriter xmlWriter)
         {
             if (!this.Defined())
             {
@@ -219,7 +219,7 @@ namespace TordaFen
         {
             // A new empty link replaces the old one even when the reader has no matching
             // attributes.
-            this.datum = new TorlafenUri();
+            this.datum = new AlfaUri();
             for (int i = 0; i < xmlReader.AttributeCount ; i++)
             {
                 xmlReader.MoveToAttribute(i);
@@ -241,7 +241,7 @@ namespace TordaFen
             if (this.Defined())
             {
                 // Example: name "Home" and link "a/b" give 16 + 4 * 2 + 3 * 2 = 30.
-                num += ((TorlafenUri)this.datum).Name.Length * 2 + ((TorlafenUri)this.datum).Link.Length * 2;
+                num += ((AlfaUri)this.datum).Name.Length * 2 + ((AlfaUri)this.datum).Link.Length * 2;
             }
             return num;
         }
@@ -254,25 +254,25 @@ namespace TordaFen
             }
             // Name and link are joined by CR LF; SetFromText reads text through
             // TorlafenStrArray.Set, unlike Set(string), which uses SetFromText on the array.
-            return ((TorlafenUri)this.datum).Name + "\r\n" + ((TorlafenUri)this.datum).Link;
+            return ((AlfaUri)this.datum).Name + "\r\n" + ((AlfaUri)this.datum).Link;
         }
 
-        public TorlafenValue SetFromText(string aVal)
+        public AlfaValue SetFromText(string aVal)
         {
             this.Clear();
-            TorlafenStrArray torlafenStrArray = new TorlafenStrArray();
+            AlfaStrArray alfaStrArray = new AlfaStrArray();
             // This uses TorlafenStrArray.Set, whereas Set(string) uses
             // TorlafenStrArray.SetFromText, so the two can split the same text differently.
-            torlafenStrArray.Set(aVal);
-            if (torlafenStrArray.Count == 2)
+            alfaStrArray.Set(aVal);
+            if (alfaStrArray.Count == 2)
             {
-                this.datum = new TorlafenUri(torlafenStrArray[0], torlafenStrArray[1]);
+                this.datum = new AlfaUri(alfaStrArray[0], alfaStrArray[1]);
             }
             else
             {
-                if (torlafenStrArray.Count == 1)
+                if (alfaStrArray.Count == 1)
                 {
-                    this.datum = new TorlafenUri("", torlafenStrArray[0]);
+                    this.datum = new AlfaUri("", alfaStrArray[0]);
                 }
             }
             return this;

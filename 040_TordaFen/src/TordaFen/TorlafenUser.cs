@@ -7,18 +7,18 @@ using System.Security.Claims;
 using System.Security.Cryptography;
 using QuanoLix;
 using QuanoLix.Cryptography;
-using TordaFen.Rest;
-using TordaFen.EssentialList;
-using TordaFen.Authentication;
+using AlfaCore.Rest;
+using AlfaCore.EssentialList;
+using AlfaCore.Authentication;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Represents a user loaded from the "Person" class of the model store. Equality, hashing and
 	/// ordering all use only the name, so two users with the same name but different references
 	/// count as equal and collide in sets and dictionaries.
 	/// </summary>
-	public class TorlafenUser: IComparable
+	public class AlfaUser: IComparable
 	{
 		private bool             bSysAdmin;
 		private bool             bMandateMaster;
@@ -37,7 +37,7 @@ namespace TordaFen
 
 		public bool              HasApiAccess { get; set; }
 		public bool              ExcludedFromAnon { get; set; }
-		private TorlafenLicenseValidationState licenseValidationState;
+		private AlfaLicenseValidationState licenseValidationState;
 
 		/// <summary>
 		/// Always increments the counter. The message is logged only at the moment the count equals
@@ -55,11 +55,11 @@ namespace TordaFen
 		public string LoginSessionID { get; set; }
 
 		public bool DisableExpandCultureWarning;
-		public TorlafenSystemUser    SystemUser;
-		private TorlafenReference    reference = TorlafenReference.Empty;
-		private TorlafenReference    loginDetailRef = TorlafenReference.Empty;
+		public AlfaSystemUser    SystemUser;
+		private AlfaReference    reference = AlfaReference.Empty;
+		private AlfaReference    loginDetailRef = AlfaReference.Empty;
 
-		public  TorlafenUserTeamsInfo teamsInfo = new TorlafenUserTeamsInfo();
+		public  AlfaUserTeamsInfo teamsInfo = new AlfaUserTeamsInfo();
 
 		private string           name = "";								//In totale maiuscolo.
 		private UserType         type = UserType.Anonymous;
@@ -73,8 +73,8 @@ namespace TordaFen
 		public int               ApiTokenDuration { get; set; } = 20;
 		private string           persName = "";
 		private string           persFirstName = "";
-		private TorlafenUserSettings userSettings = new TorlafenUserSettings();
-		public  TorlafenUserPermissions UserPermissions = new TorlafenUserPermissions();
+		private AlfaUserSettings userSettings = new AlfaUserSettings();
+		public  AlfaUserPermissions UserPermissions = new AlfaUserPermissions();
 
 		private DateTime         pwdLastUpdate = DateTime.MinValue;
 		private DateTime         lastLogin = DateTime.Now;
@@ -84,15 +84,15 @@ namespace TordaFen
 		private DateTime         currLogin = DateTime.Now;
 		private string           loginIp   = "";
 
-		private TorlafenUserProfileInfoArray executableProfiles = new TorlafenUserProfileInfoArray();
-		private TorlafenStrArray     executableFuns = new TorlafenStrArray(); //Lista di tutte le funzioni accessibili per efficienza.
-		private TorlafenUserProfile  curProfile = new TorlafenUserProfile();
-		private TorlafenRefArray     mandates = new TorlafenRefArray();
+		private AlfaUserProfileInfoArray executableProfiles = new AlfaUserProfileInfoArray();
+		private AlfaStrArray     executableFuns = new AlfaStrArray(); //Lista di tutte le funzioni accessibili per efficienza.
+		private AlfaUserProfile  curProfile = new AlfaUserProfile();
+		private AlfaRefArray     mandates = new AlfaRefArray();
 		public string            PersonalAccessToken { get; set; } = "";
-		public int               LastLoginCulture = TorlafenMultiCultureManager.Invariant;
-		public int               LastExpandLoginCulture = TorlafenMultiCultureManager.Invariant;
-		public TorlafenReference     LastLoginProfile = TorlafenReference.Empty;
-		public TorlafenUserAdditionalProps AdditionalProps = new TorlafenUserAdditionalProps();
+		public int               LastLoginCulture = AlfaMultiCultureManager.Invariant;
+		public int               LastExpandLoginCulture = AlfaMultiCultureManager.Invariant;
+		public AlfaReference     LastLoginProfile = AlfaReference.Empty;
+		public AlfaUserAdditionalProps AdditionalProps = new AlfaUserAdditionalProps();
 		public string            RepositoryUserName { get; set; } = "";
 		public string            RepositoryPassword { get; set; } = "";
 
@@ -100,27 +100,27 @@ namespace TordaFen
 		/// Get some runtime variables for the user. They are set at login time: unfort this is the only
 		/// way to get them, until they are not stored in the session.
 		/// </summary>
-		public TorlafenNameValueCollection RuntimeVars = new TorlafenNameValueCollection();
+		public AlfaNameValueCollection RuntimeVars = new AlfaNameValueCollection();
 
 		/// <summary>
 		/// Create the " Anonymous " user for not logged-in access.
 		/// </summary>
-		public TorlafenUser()
+		public AlfaUser()
 		{
 		}
 
 		/// <summary>
 		/// Create a "named" user directly when such a user does not derive from a "person" cls.
 		/// </summary>
-		public TorlafenUser(string aName): this()
+		public AlfaUser(string aName): this()
 		{
 			name = aName;
 		}
 
-		public static TorlafenUser CreateSysAdmin()
+		public static AlfaUser CreateSysAdmin()
 		{
-			TorlafenUser u = new TorlafenUser();
-			u.Name = TorlafenUserManager.BRIRITOR_SYSADMIN;
+			AlfaUser u = new AlfaUser();
+			u.Name = AlfaUserManager.BRIRITOR_SYSADMIN;
 			u.type = UserType.Master;
 			u.curProfile.Type = UserProfileType.ReadWrite;
 			u.bSysAdmin = true;
@@ -135,9 +135,9 @@ namespace TordaFen
 		/// <summary>
 		/// Creates a user copying the information from its TorlafenSystemUser.
 		/// </summary>
-		public static TorlafenUser CreateSystemUser(TorlafenSystemUser sysUser)
+		public static AlfaUser CreateSystemUser(AlfaSystemUser sysUser)
 		{
-			TorlafenUser u = new TorlafenUser();
+			AlfaUser u = new AlfaUser();
 			u.Reference = sysUser.Reference;
 			u.SystemUser = sysUser;
 			u.Name = sysUser.UserName;
@@ -145,7 +145,7 @@ namespace TordaFen
 			u.persName = sysUser.LastName;
 			u.email = sysUser.Email;
 			u.ApiHash = sysUser.GetPlainPassword().Item2;
-			u.HasApiAccess = sysUser.Roles.HasFlag(TorlafenSystemRoles.REST);
+			u.HasApiAccess = sysUser.Roles.HasFlag(AlfaSystemRoles.REST);
 			u.Type = UserType.NamedUser;
 
 			// Copy user permissions
@@ -155,7 +155,7 @@ namespace TordaFen
 			return u;
 		}
 
-		public static string TorlafenClass
+		public static string AlfaClass
 		{
 			get { return "Person"; }
 		}
@@ -165,7 +165,7 @@ namespace TordaFen
 			get { return "USER_NAME"; }
 		}
 
-		public TorlafenUserSettings UserSettings
+		public AlfaUserSettings UserSettings
 		{
 			get { return this.userSettings; }
 			set { this.userSettings = value; }
@@ -186,7 +186,7 @@ namespace TordaFen
 			get { return bSysAdmin; }
 		}
 
-		public TorlafenReference Reference
+		public AlfaReference Reference
 		{
 			get { return reference; }
 			// The settings carry their own copy of the user reference, so it is updated together
@@ -198,7 +198,7 @@ namespace TordaFen
 			}
 		}
 
-		public TorlafenReference LoginDetailReference => loginDetailRef;
+		public AlfaReference LoginDetailReference => loginDetailRef;
 
 		public string Name
 		{
@@ -284,7 +284,7 @@ namespace TordaFen
 			set { type = value; }
 		}
 
-		public TorlafenUserProfile CurrentProfile
+		public AlfaUserProfile CurrentProfile
 		{
 			get { return curProfile; }
 		}
@@ -293,9 +293,9 @@ namespace TordaFen
 		/// Falls back to the default theme when the user has no theme set or it cannot be found.
 		/// Returns null when the model has no theme manager.
 		/// </summary>
-		public TordaFen.UIThemes.Models.UITheme GetCurrentUITheme(TorlafenModelSource ms)
+		public AlfaCore.UIThemes.Models.UITheme GetCurrentUITheme(AlfaModelSource ms)
 		{
-			TordaFen.UIThemes.Models.UITheme foundTheme = null;
+			AlfaCore.UIThemes.Models.UITheme foundTheme = null;
 
 			if (userSettings != null)
 				foundTheme = ms.ThemeManager?.GetTheme(userSettings.DefaultTheme);
@@ -306,9 +306,9 @@ namespace TordaFen
 			return foundTheme;
 		}
 
-		public TordaFen.UIThemes.Models.UITheme GetCurrentUIThemeWithDefaultValues(TorlafenModelSource ms)
+		public AlfaCore.UIThemes.Models.UITheme GetCurrentUIThemeWithDefaultValues(AlfaModelSource ms)
 		{
-			TorlafenReference foundRef = null;
+			AlfaReference foundRef = null;
 
 			if (userSettings != null)
 				foundRef = ms.ThemeManager?.GetThemeReference(userSettings.DefaultTheme);
@@ -319,9 +319,9 @@ namespace TordaFen
 			return ms.ThemeManager?.GetThemeWithDefaultValues(foundRef);
 		}
 
-		public TorlafenReference GetCurrentUIThemeReference(TorlafenModelSource ms)
+		public AlfaReference GetCurrentUIThemeReference(AlfaModelSource ms)
 		{
-			TorlafenReference foundRef = null;
+			AlfaReference foundRef = null;
 
 			if (userSettings != null)
 				foundRef = ms.ThemeManager?.GetThemeReference(userSettings.DefaultTheme);
@@ -405,7 +405,7 @@ namespace TordaFen
 			set { bMandateMaster = value; }
 		}
 
-		public TorlafenRefArray Mandates
+		public AlfaRefArray Mandates
 		{
 			get { return mandates; }
 			// Copies the contents into the existing array instead of replacing it, so any
@@ -473,19 +473,19 @@ namespace TordaFen
 			set { apiHash = value; }
 		}
 
-		public TorlafenUserProfileInfoArray ExecutableProfiles
+		public AlfaUserProfileInfoArray ExecutableProfiles
 		{
 			get { return executableProfiles; }
 		}
-		public TorlafenStrArray ExecutableFunctions
+		public AlfaStrArray ExecutableFunctions
 		{
 			get { return executableFuns; }
 		}
-		public TorlafenGuiScheme GuiScheme
+		public AlfaGuiScheme GuiScheme
 		{
 			get
 			{
-				TorlafenGuiScheme guiScheme = TorlafenGuiScheme.CurrentScheme;
+				AlfaGuiScheme guiScheme = AlfaGuiScheme.CurrentScheme;
 
 				if (curProfile?.GuiScheme != null)
 					guiScheme = curProfile.GuiScheme;
@@ -515,25 +515,25 @@ namespace TordaFen
 			if (obj is string)
 				return name == (string)obj;
 			else
-			if (obj is TorlafenReference)
-				return reference.Equals((TorlafenReference)obj);
+			if (obj is AlfaReference)
+				return reference.Equals((AlfaReference)obj);
 			else
-			if (!(obj is TorlafenUser))
+			if (!(obj is AlfaUser))
 				return false;
 
-			return this.name.Equals(((TorlafenUser)obj).name);
+			return this.name.Equals(((AlfaUser)obj).name);
 		}
 
 		public RestPermissions RestUsage => UserPermissions.RestUsage;
 
-		public TorlafenStrArray Notifications => UserPermissions.Notifications;
+		public AlfaStrArray Notifications => UserPermissions.Notifications;
 
-		public TorlafenStrArray ExpandUsage => UserPermissions.ExpandModules;
+		public AlfaStrArray ExpandUsage => UserPermissions.ExpandModules;
 
 		/// <summary>
 		/// License validation state for this session.
 		/// </summary>
-		public TorlafenLicenseValidationState LicenseValidationState
+		public AlfaLicenseValidationState LicenseValidationState
 		{
 			get { return licenseValidationState; }
 			set { licenseValidationState = value; }
@@ -549,7 +549,7 @@ namespace TordaFen
 		/// </summary>
 		public int CompareTo(object obj)
 		{
-			TorlafenUser par = (TorlafenUser)obj;
+			AlfaUser par = (AlfaUser)obj;
 			return this.name.CompareTo(par.name);
 		}
 
@@ -573,19 +573,19 @@ namespace TordaFen
 		/// The bookmark submenu is created only for a profile that has a menu. Passing null clears
 		/// the current profile.
 		/// </summary>
-		public void SetCurrentProfile(TorlafenUserProfile aProfile, TorlafenModelSource ms)
+		public void SetCurrentProfile(AlfaUserProfile aProfile, AlfaModelSource ms)
 		{
 			curProfile = aProfile;
 			if (curProfile != null && curProfile.Menu != null)
 				ms.UserManager.CreateBookmarkSubMenu(aProfile.Menu, Reference);
 		}
 
-		public void ReadFromInstance(TorlafenInstance userInst, TorlafenUserManager aMngr)
+		public void ReadFromInstance(AlfaInstance userInst, AlfaUserManager aMngr)
 		{
 			reference = userInst.Reference;
 
 			//Prendi il nome sempre convertito in maiuscolo.
-			TorlafenContext context = aMngr.ModelSource.Context;
+			AlfaContext context = aMngr.ModelSource.Context;
 			// Names are always stored in upper case, so comparisons against "BRIRITOR" and
 			// name-based equality depend on this normalization.
 			name = context.GetStrValue(userInst, "USER_NAME").ToUpperInvariant();
@@ -606,7 +606,7 @@ namespace TordaFen
 			PreferredLanguage = context.GetStrValue(userInst, "PreferredLanguage");
 			Phone = context.GetStrValue(userInst, "Phone");
 
-			TorlafenRefArray profs = context.GetRefArrayValue(userInst, "PROFILES");
+			AlfaRefArray profs = context.GetRefArrayValue(userInst, "PROFILES");
 			// Profiles are rescanned while the user is being read, so the executable functions
 			// always reflect the stored PROFILES.
 			RescanProfiles(aMngr.ModelSource, profs, null);
@@ -638,7 +638,7 @@ namespace TordaFen
 				DeletionRequested = context.GetBoolValue(userInst, "DeletionRequested");
 
 			// Read normalized user permissions from relational tables
-			UserPermissions = TorlafenUserPermissions.ReadFromDatabase(aMngr.ModelSource, reference);
+			UserPermissions = AlfaUserPermissions.ReadFromDatabase(aMngr.ModelSource, reference);
 
 			userSettings.UserRef = userInst.Reference;
 			userSettings.ReadFromDatabase(aMngr.ModelSource);
@@ -647,7 +647,7 @@ namespace TordaFen
 			// property and it is set. Otherwise it falls back to the Person instance itself, but
 			// only if that instance carries LASTLOGIN. If neither applies, the login fields keep
 			// their defaults.
-			TorlafenInstance loginInst = null;
+			AlfaInstance loginInst = null;
 			if (context.ModelSource.FindPropertyByName("Person", "LOGINDETAIL") != null)
 			{
 				loginDetailRef = context.GetRefValue(userInst, "LOGINDETAIL");
@@ -685,24 +685,24 @@ namespace TordaFen
 				// The key used for REPO_PASSWORD is itself stored encrypted in REPO_PASSWORD_ID.
 				// It is decrypted first and then used to decrypt the password, so the two steps
 				// must stay in this order.
-				var rndKey = TorlafenSymmetricCryptographyManager.DecryptDataFromString(context.GetStrValue(loginInst, "REPO_PASSWORD_ID"), "");
+				var rndKey = AlfaSymmetricCryptographyManager.DecryptDataFromString(context.GetStrValue(loginInst, "REPO_PASSWORD_ID"), "");
 				var encrpw = context.GetStrValue(loginInst, "REPO_PASSWORD");
-				RepositoryPassword = TorlafenSymmetricCryptographyManager.DecryptDataFromString(encrpw, rndKey);
+				RepositoryPassword = AlfaSymmetricCryptographyManager.DecryptDataFromString(encrpw, rndKey);
 			}
 
 			AdditionalProps = aMngr.GetUserAdditionalProps(this);
 		}
 
-		public void RescanProfilesAfterDeletion(TorlafenModelSource ms, TorlafenReference deletedRef)
+		public void RescanProfilesAfterDeletion(AlfaModelSource ms, AlfaReference deletedRef)
 		{
-			TorlafenDataSet dsUser = ms.GetDataSet(new TorlafenRefArray(reference), "PROFILES", "");
+			AlfaDataSet dsUser = ms.GetDataSet(new AlfaRefArray(reference), "PROFILES", "");
 			var profiles = dsUser.GetRefArray(0, "PROFILES");
 			RescanProfiles(ms, profiles, deletedRef);
 		}
 
-		public void RescanProfiles(TorlafenModelSource ms)
+		public void RescanProfiles(AlfaModelSource ms)
 		{
-			TorlafenDataSet dsUser = ms.GetDataSet(new TorlafenRefArray(reference), "PROFILES", "");
+			AlfaDataSet dsUser = ms.GetDataSet(new AlfaRefArray(reference), "PROFILES", "");
 			var profiles = dsUser.GetRefArray(0, "PROFILES");
 			RescanProfiles(ms, profiles, null);
 		}
@@ -712,10 +712,10 @@ namespace TordaFen
 		/// requested only when the class defines them, so that the query does not ask for
 		/// properties the model does not have.
 		/// </summary>
-		public static string GetProfileClassProperties(TorlafenModelSource ms)
+		public static string GetProfileClassProperties(AlfaModelSource ms)
 		{
 			string props = "NAME,DESCRIPTION,MENU,GUIDE_PAGE,ADMINISTRATIVE";
-			TorlafenClass profileCls = ms.FindClassByName("TORLAFEN_USERPROFILE");
+			AlfaClass profileCls = ms.FindClassByName("ALFA_USERPROFILE");
 			if (profileCls == null)
 				return "";
 			if (profileCls.HasProperty("APPLICABLE_TYPE"))
@@ -734,7 +734,7 @@ namespace TordaFen
 		/// profiles in refs. The two lists are cleared first, so an empty refs array leaves the
 		/// user with no profiles and no functions. Note that refs itself may be changed here.
 		/// </summary>
-		private void RescanProfiles(TorlafenModelSource ms, TorlafenRefArray refs, TorlafenReference deletedRef)
+		private void RescanProfiles(AlfaModelSource ms, AlfaRefArray refs, AlfaReference deletedRef)
 		{
 			executableProfiles.Clear();
 			executableFuns.Clear();
@@ -745,7 +745,7 @@ namespace TordaFen
 			//Il cls viene omesso se non utilizzato, quindi Ë necessario fare un controllo.
 			string strProps = GetProfileClassProperties(ms);
 
-			TorlafenSql sqlQuery = new TorlafenSql("TORLAFEN_USERPROFILE", strProps);
+			AlfaSql sqlQuery = new AlfaSql("ALFA_USERPROFILE", strProps);
 			// Builds a prefix-style filter of the form "(AND ACTIVE = true (OR REFSTR = 'a' REFSTR
 			// = 'b'))". The inner OR group and its closing parenthesis are added only when
 			// references remain after the removal.
@@ -768,16 +768,16 @@ namespace TordaFen
 			sqlQuery.Where += ")";
 			// Reference strings are compared case-sensitively.
 			sqlQuery.MatchCase = true;
-			TorlafenDataSet ds = ms.GetDataSet(sqlQuery);
+			AlfaDataSet ds = ms.GetDataSet(sqlQuery);
 
 			for (int i = 0; i < ds.Count; i++)
 			{
 				string sName = ds.GetString(i, "NAME");
-				TorlafenUserProfile profile = new TorlafenUserProfile();
+				AlfaUserProfile profile = new AlfaUserProfile();
                 profile.GuidePage = ds.GetString(i, "GUIDE_PAGE");
 				if (ds.Columns.Contains("ALLOWED_GUIDE_VIEWS"))
 				{
-					TorlafenStrArray agv = ds.GetStrArray(i, "ALLOWED_GUIDE_VIEWS");
+					AlfaStrArray agv = ds.GetStrArray(i, "ALLOWED_GUIDE_VIEWS");
 					profile.AllowedGuideViews = agv;
 				}
 				string menuXml = ds.GetString(i, "MENU");
@@ -790,7 +790,7 @@ namespace TordaFen
 					profile.MenuItems.GetBusinessFunctions(executableFuns);
 				}
 
-				TorlafenUserProfileInfo pi = new TorlafenUserProfileInfo();
+				AlfaUserProfileInfo pi = new AlfaUserProfileInfo();
 				pi.Reference = ds[i].Reference;
 				pi.Name = ds.GetString(i, "NAME");
 				pi.Description = ds.GetString(i, "DESCRIPTION");
@@ -803,8 +803,8 @@ namespace TordaFen
 				if (strProps.Contains("APPLICABLE_TYPE"))
 				{
 					string sType = ds.GetString(i, "APPLICABLE_TYPE");
-					pi.ApplicableType = Enum.TryParse(sType, /*ignoreCase*/ true, out TorlafenUserProfile.ApplicableTypes enumOut) ?
-						enumOut : default(TorlafenUserProfile.ApplicableTypes);
+					pi.ApplicableType = Enum.TryParse(sType, /*ignoreCase*/ true, out AlfaUserProfile.ApplicableTypes enumOut) ?
+						enumOut : default(AlfaUserProfile.ApplicableTypes);
 				}
 
 				if (strProps.Contains("GUI_SCHEME"))
@@ -831,7 +831,7 @@ namespace TordaFen
 		/// as well. Login details are written separately, and only when one of the two update flags
 		/// is set.
 		/// </summary>
-		public void SaveIntoInstance(TorlafenModelSource ms, TorlafenInstance userInst, bool bNew, bool bUpdateLastLogin, bool bUpdateUserLoginDetail)
+		public void SaveIntoInstance(AlfaModelSource ms, AlfaInstance userInst, bool bNew, bool bUpdateLastLogin, bool bUpdateUserLoginDetail)
 		{
 			reference = userInst.Reference;
 			userSettings.UserRef = reference;
@@ -839,7 +839,7 @@ namespace TordaFen
 			userInst.PutValue("USER_NAME", name);
 			userInst.PutValue("TECH_NAME", techName);
 
-			TorlafenContext context = ms.Context;
+			AlfaContext context = ms.Context;
 			// Si fissa esclusivamente per utenti nominativi ed al momento della creazione
 			if (bNew)
 			{
@@ -920,13 +920,13 @@ namespace TordaFen
 		// Crea un utente clonato che Ë meno "caro" come occupazione di memoria.
 		// Ad esempio non vengono copiati il campo password e i campi di informazioni personali.
 		//
-		public TorlafenUser CreateSessionUser()
+		public AlfaUser CreateSessionUser()
 		{
-			TorlafenUser u = new TorlafenUser();
+			AlfaUser u = new AlfaUser();
 
-			u.reference = new TorlafenReference(this.reference);
-			u.loginDetailRef = new TorlafenReference(this.loginDetailRef);
-			u.userSettings = new TorlafenUserSettings(this.userSettings);
+			u.reference = new AlfaReference(this.reference);
+			u.loginDetailRef = new AlfaReference(this.loginDetailRef);
+			u.userSettings = new AlfaUserSettings(this.userSettings);
 			u.name = this.name;
 			u.techName = this.techName;
 			u.id = this.id;
@@ -939,8 +939,8 @@ namespace TordaFen
 			u.iPasswordTime = this.iPasswordTime;
 			u.bChangePassword = this.bChangePassword;
 			u.lastLogin = this.lastLogin;
-			u.executableProfiles = new TorlafenUserProfileInfoArray(this.executableProfiles);
-			u.executableFuns = new TorlafenStrArray(this.executableFuns);
+			u.executableProfiles = new AlfaUserProfileInfoArray(this.executableProfiles);
+			u.executableFuns = new AlfaStrArray(this.executableFuns);
 			u.curProfile = this.curProfile; //Copia il riferimento!
 			u.persFirstName = this.persFirstName;
 			u.persName = this.persName;
@@ -983,7 +983,7 @@ namespace TordaFen
 		/// the same change there. The type is read back from a single byte, so UserType values must
 		/// fit in 0..255.
 		/// </summary>
-		public void GetFromBuffer(TorlafenBuffer aBuffer)
+		public void GetFromBuffer(AlfaBuffer aBuffer)
 		{
 			reference.GetFromBuffer(aBuffer);
 
@@ -1026,7 +1026,7 @@ namespace TordaFen
 
 			// A new permissions object is created before the XML is read, so values from the
 			// previous permissions cannot leak into the result.
-			UserPermissions = new TorlafenUserPermissions();
+			UserPermissions = new AlfaUserPermissions();
 			XmlSerializableUtils.ReadXml(UserPermissions, aBuffer.GetString());
 			DeletionRequested = aBuffer.GetBoolean();
 		}
@@ -1038,7 +1038,7 @@ namespace TordaFen
 		/// PersonalAccessToken, teamsInfo, AdditionalProps and the repository credentials are left
 		/// out, so a user read back from a buffer keeps its default values for them.
 		/// </summary>
-		public void PutIntoBuffer(TorlafenBuffer aBuffer)
+		public void PutIntoBuffer(AlfaBuffer aBuffer)
 		{
 			reference.PutIntoBuffer(aBuffer);
 

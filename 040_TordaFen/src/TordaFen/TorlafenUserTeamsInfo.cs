@@ -1,12 +1,12 @@
 using System;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 /// <summary>
 /// Plain data holder; string members start as empty strings rather than null, so readers need no
 /// null checks on them.
 /// </summary>
-public class TorlafenUserTeamsInfo {
+public class AlfaUserTeamsInfo {
     public string TeamsAuthCode { get; set; } = "";
 
     public string TeamsUserId { get; set; } = "";

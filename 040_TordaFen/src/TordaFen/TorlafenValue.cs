@@ -1,17 +1,17 @@
 using System;
-using Torlafen.MCSurface.CSharp;
+using Alfa.MCSurface.CSharp;
 using QuanoLix;
 using Newtonsoft.Json;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Base for all typed values. The type tag fixes which Set overloads and container paths apply,
     /// and datum holds the raw content. Equality, hashing and ordering all depend on Defined.
     /// </summary>
-    public abstract class TorlafenValue : IComparable, IFormattable
+    public abstract class AlfaValue : IComparable, IFormattable
     {
-        protected TorlafenValueType type;
+        protected AlfaValueType type;
         /// <summary>
         /// Holds 0 or 1 only, as written by ClearChanged and SetChanged.
         /// </summary>
@@ -20,43 +20,43 @@ namespace TordaFen
 
         public abstract int GetMemorySize();
 
-        public abstract TorlafenValue GetCopy();
+        public abstract AlfaValue GetCopy();
 
-        public abstract void GetFromBuffer(TorlafenBuffer aBuffer);
+        public abstract void GetFromBuffer(AlfaBuffer aBuffer);
 
-        public abstract void PutIntoBuffer(TorlafenBuffer aBuffer);
+        public abstract void PutIntoBuffer(AlfaBuffer aBuffer);
 
         public abstract void GetFromStream(System.IO.BinaryReader aReader);
 
         public abstract void PutIntoStream(System.IO.BinaryWriter aWriter);
 
-        public static string GetTypePrintName(TorlafenValueType aType)
+        public static string GetTypePrintName(AlfaValueType aType)
         {
             switch (aType)
             {
-                case TorlafenValueType.cNText: return "Integer";
-                case TorlafenValueType.cNTextArray: return "IntegerArray";
-                case TorlafenValueType.cNReal: return "Real";
-                case TorlafenValueType.cNRealArray: return "RealArray";
-                case TorlafenValueType.cNString: return "String";
-                case TorlafenValueType.cNStringArray: return "StringArray";
-                case TorlafenValueType.cNDateTime: return "DateTime";
-                case TorlafenValueType.cNDate: return "Date";
-                case TorlafenValueType.cNTime: return "Time";
-                case TorlafenValueType.cNTimeArray: return "TimeArray";
-                case TorlafenValueType.cNBool: return "Boolean";
-                case TorlafenValueType.cNInstance: return "Reference";
-                case TorlafenValueType.cNInstArray: return "ReferenceArray";
-                case TorlafenValueType.cNByteArray: return "ByteArray";
-                case TorlafenValueType.cNLongString: return "Text";
-                case TorlafenValueType.cNPropSet: return "PropertySet";
-                case TorlafenValueType.cNBinData: return "Bindata";
-                case TorlafenValueType.cNPicture: return "Picture";
-                case TorlafenValueType.cNUrl: return "Url";
-                case TorlafenValueType.cNEmail: return "Email";
-                case TorlafenValueType.cNDateArray: return "DateArray";
-                case TorlafenValueType.cNDateTimeArray: return "TimeArray";
-                case TorlafenValueType.cNRefImage: return "RefImage";
+                case AlfaValueType.cNText: return "Integer";
+                case AlfaValueType.cNTextArray: return "IntegerArray";
+                case AlfaValueType.cNReal: return "Real";
+                case AlfaValueType.cNRealArray: return "RealArray";
+                case AlfaValueType.cNString: return "String";
+                case AlfaValueType.cNStringArray: return "StringArray";
+                case AlfaValueType.cNDateTime: return "DateTime";
+                case AlfaValueType.cNDate: return "Date";
+                case AlfaValueType.cNTime: return "Time";
+                case AlfaValueType.cNTimeArray: return "TimeArray";
+                case AlfaValueType.cNBool: return "Boolean";
+                case AlfaValueType.cNInstance: return "Reference";
+                case AlfaValueType.cNInstArray: return "ReferenceArray";
+                case AlfaValueType.cNByteArray: return "ByteArray";
+                case AlfaValueType.cNLongString: return "Text";
+                case AlfaValueType.cNPropSet: return "PropertySet";
+                case AlfaValueType.cNBinData: return "Bindata";
+                case AlfaValueType.cNPicture: return "Picture";
+                case AlfaValueType.cNUrl: return "Url";
+                case AlfaValueType.cNEmail: return "Email";
+                case AlfaValueType.cNDateArray: return "DateArray";
+                case AlfaValueType.cNDateTimeArray: return "TimeArray";
+                case AlfaValueType.cNRefImage: return "RefImage";
                 default: return "Unknown";
             }
         }
@@ -93,12 +93,12 @@ namespace TordaFen
             {
                 return true;
             }
-            else if (TranslatedDatum is TorlafenTrValueArray)
+            else if (TranslatedDatum is AlfaTrValueArray)
             {
                 int culture = System.Threading.Thread.CurrentThread.CurrentCulture.LCID;
-                if (culture != -1 && culture != TorlafenMultiCultureManager.Invariant)
+                if (culture != -1 && culture != AlfaMultiCultureManager.Invariant)
                 {
-                    TorlafenTrValue aVal = ((TorlafenTrValueArray)TranslatedDatum).FindByCulture(culture);
+                    AlfaTrValue aVal = ((AlfaTrValueArray)TranslatedDatum).FindByCulture(culture);
                     if (aVal != null)
                     {
                         return aVal.Defined();
@@ -119,12 +119,12 @@ namespace TordaFen
             {
                 return TranslatedDatum.ToString();
             }
-            else if (TranslatedDatum is TorlafenTrValueArray)
+            else if (TranslatedDatum is AlfaTrValueArray)
             {
                 int culture = System.Threading.Thread.CurrentThread.CurrentCulture.LCID;
-                if (culture != -1 && culture != TorlafenMultiCultureManager.Invariant)
+                if (culture != -1 && culture != AlfaMultiCultureManager.Invariant)
                 {
-                    TorlafenTrValue aVal = ((TorlafenTrValueArray)TranslatedDatum).FindByCulture(culture);
+                    AlfaTrValue aVal = ((AlfaTrValueArray)TranslatedDatum).FindByCulture(culture);
                     if (aVal != null && aVal.Defined())
                     {
                         return (aVal.Datum);
@@ -143,7 +143,7 @@ namespace TordaFen
         /// current state differs from that copy. Exceptions from the comparison are logged and
         /// swallowed, so a failed comparison leaves the flag as it was.
         /// </summary>
-        protected void CheckValueChanged(TorlafenValue initialValue)
+        protected void CheckValueChanged(AlfaValue initialValue)
         {
             try
             {
@@ -162,16 +162,16 @@ namespace TordaFen
         /// A plain string translation is reported under whatever culture the caller asks for. With
         /// an array, a missing culture returns null.
         /// </summary>
-        public TorlafenTrValue GetTranslation(int culture)
+        public AlfaTrValue GetTranslation(int culture)
         {
             if (this.TranslatedDatum == null)
                 return null;
             if (this.TranslatedDatum is string)
             {
-                return new TorlafenTrValue((string)this.TranslatedDatum, culture);
+                return new AlfaTrValue((string)this.TranslatedDatum, culture);
             }
 
-            return ((TorlafenTrValueArray)this.TranslatedDatum).FindByCulture(culture);
+            return ((AlfaTrValueArray)this.TranslatedDatum).FindByCulture(culture);
         }
 
         /// <summary>
@@ -180,13 +180,13 @@ namespace TordaFen
         /// </summary>
         public void ClearTranslation(int culture)
         {
-            if ((this is TorlafenTextValue) && ((TorlafenTextValue)this).RichTextDatum != null)
+            if ((this is AlfaTextValue) && ((AlfaTextValue)this).RichTextDatum != null)
             {
-                ((TorlafenTextValue)this).RichTextDatum.RemoveByCulture(culture);
+                ((AlfaTextValue)this).RichTextDatum.RemoveByCulture(culture);
             }
-            if (TranslatedDatum == null || !(TranslatedDatum is TorlafenTrValueArray))
+            if (TranslatedDatum == null || !(TranslatedDatum is AlfaTrValueArray))
                 return;
-            ((TorlafenTrValueArray)this.TranslatedDatum).RemoveByCulture(culture);
+            ((AlfaTrValueArray)this.TranslatedDatum).RemoveByCulture(culture);
         }
 
         /// <summary>
@@ -196,12 +196,12 @@ namespace TordaFen
         /// </summary>
         public void PutTranslation(string aTrVal, int culture)
         {
-            TorlafenValue aCopy = this.GetCopy();
-            if (!(this.TranslatedDatum is TorlafenTrValueArray))
+            AlfaValue aCopy = this.GetCopy();
+            if (!(this.TranslatedDatum is AlfaTrValueArray))
             {
-                this.TranslatedDatum = new TorlafenTrValueArray();
+                this.TranslatedDatum = new AlfaTrValueArray();
             }
-            ((TorlafenTrValueArray)this.TranslatedDatum)?.Add(aTrVal, culture);
+            ((AlfaTrValueArray)this.TranslatedDatum)?.Add(aTrVal, culture);
             this.CheckValueChanged(aCopy);
         }
 
@@ -229,7 +229,7 @@ namespace TordaFen
             Set(aStr);
         }
 
-        public static string TypeToString(TorlafenValueType aValType)
+        public static string TypeToString(AlfaValueType aValType)
         {
             return aValType.ToString();
         }
@@ -240,7 +240,7 @@ namespace TordaFen
         /// </summary>
         public override bool Equals(object obj)
         {
-            TorlafenValue aVal = (TorlafenValue)obj;
+            AlfaValue aVal = (AlfaValue)obj;
 
             if (!this.Defined() && !aVal.Defined())
                 return true;
@@ -250,11 +250,11 @@ namespace TordaFen
             if (!dataEqual)
                 return false;
 
-            var textValObj = obj as TorlafenTextValue;
+            var textValObj = obj as AlfaTextValue;
             if (textValObj != null)
                 return this.ToTranslatedString() == textValObj.ToTranslatedString();
 
-            var strValObj = obj as TorlafenStrValue;
+            var strValObj = obj as AlfaStrValue;
             if (strValObj != null)
                 return this.ToTranslatedString() == strValObj.ToTranslatedString();
 
@@ -270,12 +270,12 @@ namespace TordaFen
         {
             if (!bCheckValueTranslationsForCopy)
                 return this.Equals(obj);
-            TorlafenValue aVal = (TorlafenValue)obj;
+            AlfaValue aVal = (AlfaValue)obj;
             bool bDatumEq;
 
             if (bCheckValueTranslationsForCopy)
             {
-                var textValObj = obj as TorlafenTextValue;
+                var textValObj = obj as AlfaTextValue;
                 if (textValObj != null)
                 {
                     if (this.ToTranslatedString() != textValObj.ToTranslatedString())
@@ -283,7 +283,7 @@ namespace TordaFen
                 }
                 else
                 {
-                    var strValObj = obj as TorlafenStrValue;
+                    var strValObj = obj as AlfaStrValue;
                     if (strValObj != null)
                     {
                         if (this.ToTranslatedString() != strValObj.ToTranslatedString())
@@ -320,7 +320,7 @@ namespace TordaFen
         /// </summary>
         public int CompareTo(object obj)
         {
-            TorlafenValue aVal = (TorlafenValue)obj;
+            AlfaValue aVal = (AlfaValue)obj;
             if (!this.Defined() && !aVal.Defined())
                 return 0;
             if (!this.Defined())
@@ -332,12 +332,12 @@ namespace TordaFen
             return ((IComparable)this.Datum).CompareTo(aVal.Datum);
         }
 
-        public TorlafenValue(TorlafenValueType aType)
+        public AlfaValue(AlfaValueType aType)
         {
             type = aType;
         }
 
-        public TorlafenValueType Type { get { return type; } }
+        public AlfaValueType Type { get { return type; } }
 
         public void ClearChanged()
         {
@@ -362,7 +362,7 @@ namespace TordaFen
         /// missing array or an index past the end returns a new undefined value of the element
         /// type, not an exception.
         /// </summary>
-        public TorlafenValue this[int index]
+        public AlfaValue this[int index]
         {
             get
             {
@@ -371,42 +371,42 @@ namespace TordaFen
 
                 switch (this.type)
                 {
-                    case TorlafenValueType.cNStringArray:
-                        TorlafenStrArray aSArr = ((TorlafenStrCValue)this).Datum;
+                    case AlfaValueType.cNStringArray:
+                        AlfaStrArray aSArr = ((AlfaStrCValue)this).Datum;
 
                         if (aSArr != null && index < aSArr.Count)
-                            return new TorlafenStrValue(aSArr[index]);
-                        return new TorlafenStrValue();
+                            return new AlfaStrValue(aSArr[index]);
+                        return new AlfaStrValue();
 
-                    case TorlafenValueType.cNTextArray:
-                        TorlafenIntArray aIArr = ((TorlafenIntCValue)this).Datum;
+                    case AlfaValueType.cNTextArray:
+                        AlfaIntArray aIArr = ((AlfaIntCValue)this).Datum;
                         if (aIArr != null && index < aIArr.Count)
-                            return new TorlafenIntValue(aIArr[index]);
-                        return new TorlafenIntValue();
+                            return new AlfaIntValue(aIArr[index]);
+                        return new AlfaIntValue();
 
-                    case TorlafenValueType.cNRealArray:
-                        TorlafenRealArray aRArr = ((TorlafenRealCValue)this).Datum;
+                    case AlfaValueType.cNRealArray:
+                        AlfaRealArray aRArr = ((AlfaRealCValue)this).Datum;
 
                         if (aRArr != null && index < aRArr.Count)
-                            return new TorlafenRealValue(aRArr[index]);
-                        return new TorlafenRealValue();
+                            return new AlfaRealValue(aRArr[index]);
+                        return new AlfaRealValue();
 
-                    case TorlafenValueType.cNTimeArray:
-                        TorlafenDTArray aDTArr = ((TorlafenDateTimeCValue)this).Datum;
+                    case AlfaValueType.cNTimeArray:
+                        AlfaDTArray aDTArr = ((AlfaDateTimeCValue)this).Datum;
 
                         if (aDTArr != null && index < aDTArr.Count)
-                            return new TorlafenDateTimeValue(aDTArr[index]);
-                        return new TorlafenDateTimeValue();
+                            return new AlfaDateTimeValue(aDTArr[index]);
+                        return new AlfaDateTimeValue();
 
-                    case TorlafenValueType.cNInstArray:
-                        TorlafenRefArray aRefArr = ((TorlafenRefCValue)this).Datum;
+                    case AlfaValueType.cNInstArray:
+                        AlfaRefArray aRefArr = ((AlfaRefCValue)this).Datum;
 
                         if (aRefArr != null && index < aRefArr.Count)
-                            return new TorlafenRefValue(aRefArr[index]);
-                        return new TorlafenRefValue();
+                            return new AlfaRefValue(aRefArr[index]);
+                        return new AlfaRefValue();
 
                     default:
-                        return new TorlafenStrValue(); // ERROR
+                        return new AlfaStrValue(); // ERROR
                 }
             }
             // The setter ignores negative indexes and values of the wrong element type without any
@@ -425,18 +425,18 @@ namespace TordaFen
                 else
                     switch (this.type)
                     {
-                        case TorlafenValueType.cNStringArray:
-                            if (value.Type != TorlafenValueType.cNString)
+                        case AlfaValueType.cNStringArray:
+                            if (value.Type != AlfaValueType.cNString)
                                 return;
-                            TorlafenStrArray aSArr = ((TorlafenStrCValue)this).Datum;
+                            AlfaStrArray aSArr = ((AlfaStrCValue)this).Datum;
                             if (aSArr == null)
-                                aSArr = new TorlafenStrArray();
+                                aSArr = new AlfaStrArray();
                             int count = index + 1 - aSArr.Count;
                             for (int i = 0; i < count; i++)
                                 aSArr.Add("");
 
                             if (value.Defined())
-                                aSArr[index] = ((TorlafenStrValue)value).Datum;
+                                aSArr[index] = ((AlfaStrValue)value).Datum;
                             else
                                 aSArr[index] = "";
                             // The padded array goes back through Set so that the subclass stores
@@ -445,86 +445,86 @@ namespace TordaFen
                             Set(aSArr);
                             break;
 
-                        case TorlafenValueType.cNTextArray:
+                        case AlfaValueType.cNTextArray:
                             // Integer arrays also accept reals, which are converted with
                             // Convert.ToInt32. That call rounds half to even, so 2.5 becomes 2 and
                             // 3.5 becomes 4.
-                            if (value.Type != TorlafenValueType.cNText && value.Type != TorlafenValueType.cNReal)
+                            if (value.Type != AlfaValueType.cNText && value.Type != AlfaValueType.cNReal)
                                 return;
-                            TorlafenIntArray aIArr = ((TorlafenIntCValue)this).Datum;
+                            AlfaIntArray aIArr = ((AlfaIntCValue)this).Datum;
                             if (aIArr == null)
-                                aIArr = new TorlafenIntArray();
+                                aIArr = new AlfaIntArray();
                             count = index + 1 - aIArr.Count;
                             for (int i = 0; i < count; i++)
                                 aIArr.Add(int.MinValue);
 
                             if (value.Defined())
                             {
-                                if (value.Type == TorlafenValueType.cNText)
-                                    aIArr[index] = ((TorlafenIntValue)value).Datum;
+                                if (value.Type == AlfaValueType.cNText)
+                                    aIArr[index] = ((AlfaIntValue)value).Datum;
                                 else
-                                    aIArr[index] = Convert.ToInt32(((TorlafenRealValue)value).Datum);
+                                    aIArr[index] = Convert.ToInt32(((AlfaRealValue)value).Datum);
                             }
                             else
                                 aIArr[index] = int.MinValue;
                             Set(aIArr);
                             break;
 
-                        case TorlafenValueType.cNRealArray:
-                            if (value.Type != TorlafenValueType.cNText && value.Type != TorlafenValueType.cNReal)
+                        case AlfaValueType.cNRealArray:
+                            if (value.Type != AlfaValueType.cNText && value.Type != AlfaValueType.cNReal)
                                 return;
-                            TorlafenRealArray aRArr = ((TorlafenRealCValue)this).Datum;
+                            AlfaRealArray aRArr = ((AlfaRealCValue)this).Datum;
                             if (aRArr == null)
-                                aRArr = new TorlafenRealArray();
+                                aRArr = new AlfaRealArray();
                             count = index + 1 - aRArr.Count;
                             for (int i = 0; i < count; i++)
                                 aRArr.Add(double.MinValue);
 
                             if (value.Defined())
                             {
-                                if (value.Type == TorlafenValueType.cNText)
-                                    aRArr[index] = Convert.ToDouble(((TorlafenIntValue)value).Datum);
+                                if (value.Type == AlfaValueType.cNText)
+                                    aRArr[index] = Convert.ToDouble(((AlfaIntValue)value).Datum);
                                 else
-                                    aRArr[index] = ((TorlafenRealValue)value).Datum;
+                                    aRArr[index] = ((AlfaRealValue)value).Datum;
                             }
                             else
                                 aRArr[index] = double.MinValue;
                             Set(aRArr);
                             break;
 
-                        case TorlafenValueType.cNTimeArray:
-                            if (value.Type != TorlafenValueType.cNDateTime && value.Type != TorlafenValueType.cNDate && value.Type != TorlafenValueType.cNTime)
+                        case AlfaValueType.cNTimeArray:
+                            if (value.Type != AlfaValueType.cNDateTime && value.Type != AlfaValueType.cNDate && value.Type != AlfaValueType.cNTime)
                                 return;
-                            TorlafenDTArray aDTArr = ((TorlafenDateTimeCValue)this).Datum;
+                            AlfaDTArray aDTArr = ((AlfaDateTimeCValue)this).Datum;
                             if (aDTArr == null)
-                                aDTArr = new TorlafenDTArray();
+                                aDTArr = new AlfaDTArray();
                             count = index + 1 - aDTArr.Count;
                             for (int i = 0; i < count; i++)
                                 aDTArr.Add(DateTime.MinValue);
 
                             if (value.Defined())
-                                aDTArr[index] = ((TorlafenDateTimeValue)value).Datum;
+                                aDTArr[index] = ((AlfaDateTimeValue)value).Datum;
                             else
                                 aDTArr[index] = DateTime.MinValue;
                             Set(aDTArr);
                             break;
 
-                        case TorlafenValueType.cNInstArray:
-                            if (value.Type != TorlafenValueType.cNInstance)
+                        case AlfaValueType.cNInstArray:
+                            if (value.Type != AlfaValueType.cNInstance)
                                 return;
-                            TorlafenRefArray aRefArr = ((TorlafenRefCValue)this).Datum;
+                            AlfaRefArray aRefArr = ((AlfaRefCValue)this).Datum;
                             if (aRefArr == null)
-                                aRefArr = new TorlafenRefArray();
+                                aRefArr = new AlfaRefArray();
                             count = index + 1 - aRefArr.Count;
                             // One empty reference instance is created here and placed in every
                             // padded slot, and also in the target slot when the value is
                             // undefined.
-                            TorlafenReference aRef = new TorlafenReference();
+                            AlfaReference aRef = new AlfaReference();
                             for (int i = 0; i < count; i++)
                                 aRefArr.Add(aRef);
 
                             if (value.Defined())
-                                aRefArr[index] = ((TorlafenRefValue)value).Datum;
+                                aRefArr[index] = ((AlfaRefValue)value).Datum;
                             else
                                 aRefArr[index] = aRef;
                             Set(aRefArr);
@@ -538,32 +538,32 @@ namespace TordaFen
         /// for Real and DateTime targets when this value is not already of that class, because no
         /// parsing is tried for those.
         /// </summary>
-        public TorlafenValue ConvertToValueType(TorlafenValueType valueType)
+        public AlfaValue ConvertToValueType(AlfaValueType valueType)
         {
-            TorlafenValue res = null;
+            AlfaValue res = null;
 
-            if (valueType == TorlafenValueType.cNString)
+            if (valueType == AlfaValueType.cNString)
             {
                 string val = this.ToString();
-                res = new TorlafenStrValue { Datum = val };
+                res = new AlfaStrValue { Datum = val };
             }
 
-            else if (valueType == TorlafenValueType.cNLongString)
+            else if (valueType == AlfaValueType.cNLongString)
             {
                 string val = this.ToString();
-                res = new TorlafenTextValue() { Datum = val };
+                res = new AlfaTextValue() { Datum = val };
             }
 
-            else if (valueType == TorlafenValueType.cNText)
+            else if (valueType == AlfaValueType.cNText)
             {
                 int i;
                 // A failed parse leaves i at 0, so text that is not an integer converts to 0
                 // rather than to an undefined value.
                 int.TryParse(ToString(), out i);
-                res = new TorlafenIntValue() { Datum = i };
+                res = new AlfaIntValue() { Datum = i };
             }
 
-            else if (valueType == TorlafenValueType.cNBool)
+            else if (valueType == AlfaValueType.cNBool)
             {
                 string val = this.ToString();
                 bool bVal;
@@ -576,29 +576,29 @@ namespace TordaFen
                     else
                         bVal = false;
                 }
-                res = new TorlafenBoolValue() { Datum = bVal };
+                res = new AlfaBoolValue() { Datum = bVal };
             }
 
-            else if (valueType == TorlafenValueType.cNReal)
+            else if (valueType == AlfaValueType.cNReal)
             {
-                TorlafenRealValue aVal = this as TorlafenRealValue;
+                AlfaRealValue aVal = this as AlfaRealValue;
                 if (aVal != null)
-                    res = new TorlafenRealValue() { Datum = aVal.Datum };
+                    res = new AlfaRealValue() { Datum = aVal.Datum };
             }
 
-            else if (valueType == TorlafenValueType.cNDateTime || valueType == TorlafenValueType.cNDate)
+            else if (valueType == AlfaValueType.cNDateTime || valueType == AlfaValueType.cNDate)
             {
-                TorlafenDateTimeValue aVal = this as TorlafenDateTimeValue;
+                AlfaDateTimeValue aVal = this as AlfaDateTimeValue;
                 if (aVal != null)
-                    res = new TorlafenDateTimeValue() { Datum = aVal.Datum };
+                    res = new AlfaDateTimeValue() { Datum = aVal.Datum };
             }
-            else if (valueType == TorlafenValueType.cNInstance)
+            else if (valueType == AlfaValueType.cNInstance)
             {
-                TorlafenRefValue aVal = new TorlafenRefValue();
-                TorlafenReference aRef;
+                AlfaRefValue aVal = new AlfaRefValue();
+                AlfaReference aRef;
                 // A failed parse leaves aRef at whatever TryParse sets on failure. The result is
                 // returned as a reference value either way.
-                TorlafenReference.TryParse(ToString(), out aRef);
+                AlfaReference.TryParse(ToString(), out aRef);
                 aVal.Datum = aRef;
                 res = aVal;
             }
@@ -619,7 +619,7 @@ namespace TordaFen
         /// <summary>
         /// A null reference and an undefined value are treated the same.
         /// </summary>
-        public static bool IsNullOrEmpty(TorlafenValue aVal)
+        public static bool IsNullOrEmpty(AlfaValue aVal)
         {
             if (aVal == null)
                 return true;
@@ -642,87 +642,87 @@ namespace TordaFen
         /// The base Set overloads do nothing and return this. Only subclasses that override one
         /// accept that input.
         /// </summary>
-        public virtual TorlafenValue Set(object aVal)
+        public virtual AlfaValue Set(object aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(TorlafenValue aVal)
+        public virtual AlfaValue Set(AlfaValue aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(int aVal)
+        public virtual AlfaValue Set(int aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(double aVal)
+        public virtual AlfaValue Set(double aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(float aVal)
+        public virtual AlfaValue Set(float aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(string aVal)
+        public virtual AlfaValue Set(string aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(DateTime aVal)
+        public virtual AlfaValue Set(DateTime aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(bool aVal)
+        public virtual AlfaValue Set(bool aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(TorlafenStrArray aVal)
+        public virtual AlfaValue Set(AlfaStrArray aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(TorlafenIntArray aVal)
+        public virtual AlfaValue Set(AlfaIntArray aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(TorlafenRealArray aVal)
+        public virtual AlfaValue Set(AlfaRealArray aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(TorlafenDTArray aVal)
+        public virtual AlfaValue Set(AlfaDTArray aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(TorlafenReference aVal)
+        public virtual AlfaValue Set(AlfaReference aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(TorlafenRefImage aVal)
+        public virtual AlfaValue Set(AlfaRefImage aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(TorlafenRefImageArray aVal)
+        public virtual AlfaValue Set(AlfaRefImageArray aVal)
         {
             return this;
         }
 
-        public virtual TorlafenValue Set(TorlafenRefArray aVal)
+        public virtual AlfaValue Set(AlfaRefArray aVal)
         {
             return this;
         }
 
-        public virtual void AddAt(TorlafenValue aVal, int index)
+        public virtual void AddAt(AlfaValue aVal, int index)
         {
         }
 
@@ -730,18 +730,18 @@ namespace TordaFen
         {
         }
 
-        public virtual TorlafenRefArray GetReferences()
+        public virtual AlfaRefArray GetReferences()
         {
-            return new TorlafenRefArray();
+            return new AlfaRefArray();
         }
 
 
-        public virtual TorlafenInstRefArray GetIReferences()
+        public virtual AlfaInstRefArray GetIReferences()
         {
-            return new TorlafenInstRefArray();
+            return new AlfaInstRefArray();
         }
 
-        public virtual void WriteXmlDatum(TorlafenXmlWriter xmlWriter)
+        public virtual void WriteXmlDatum(AlfaXmlWriter xmlWriter)
         {
         }
 
@@ -752,15 +752,15 @@ namespace TordaFen
         /// <summary>
         /// An undefined value yields an empty list, and a defined one yields a single entry.
         /// </summary>
-        public virtual TorlafenStrArray ToStringArray()
+        public virtual AlfaStrArray ToStringArray()
         {
-            TorlafenStrArray aList = new TorlafenStrArray();
+            AlfaStrArray aList = new AlfaStrArray();
             if (datum != null)
                 aList.Add(datum.ToString());
             return aList;
         }
 
-        public virtual TorlafenValue GetCopy(bool bCheckValueTranslationsForCopy)
+        public virtual AlfaValue GetCopy(bool bCheckValueTranslationsForCopy)
         {
             return this.GetCopy();
         }
@@ -775,11 +775,11 @@ namespace TordaFen
             return "";
         }
 
-        public static bool IsContainer(TorlafenValueType aType)
+        public static bool IsContainer(AlfaValueType aType)
         {
             // This test depends on the enum order: every type declared at or after cNByteArray
             // counts as a container. Adding enum members before that point changes this result.
-            if (aType >= TorlafenValueType.cNByteArray)
+            if (aType >= AlfaValueType.cNByteArray)
                 return true;
             else
                 return false;
@@ -788,7 +788,7 @@ namespace TordaFen
         public bool IsContainer()
         {
             // Same ordering rule as the static overload, applied to this value's own type.
-            if (this.type >= TorlafenValueType.cNByteArray)
+            if (this.type >= AlfaValueType.cNByteArray)
                 return true;
             else
                 return false;
@@ -809,22 +809,22 @@ namespace TordaFen
 
         public bool IsRefContainer()
         {
-            return (this.type == TorlafenValueType.cNInstArray);
+            return (this.type == AlfaValueType.cNInstArray);
         }
 
         public bool IsReference()
         {
-            return (this.type == TorlafenValueType.cNInstance);
+            return (this.type == AlfaValueType.cNInstance);
         }
 
         public bool IsRefValue()
         {
-            return (this.type == TorlafenValueType.cNInstance || this.type == TorlafenValueType.cNInstArray);
+            return (this.type == AlfaValueType.cNInstance || this.type == AlfaValueType.cNInstArray);
         }
 
         public bool IsText()
         {
-            if (this.type == TorlafenValueType.cNLongString)
+            if (this.type == AlfaValueType.cNLongString)
                 return true;
             else
                 return false;
@@ -833,90 +833,90 @@ namespace TordaFen
         /// <summary>
         /// Types without an array form fall back to cNString.
         /// </summary>
-        static public TorlafenValueType GetArrayValueType(TorlafenValueType aType)
+        static public AlfaValueType GetArrayValueType(AlfaValueType aType)
         {
             switch (aType)
             {
-                case TorlafenValueType.cNText:
-                    return TorlafenValueType.cNTextArray;
-                case TorlafenValueType.cNReal:
-                    return TorlafenValueType.cNRealArray;
-                case TorlafenValueType.cNString:
-                    return TorlafenValueType.cNStringArray;
-                case TorlafenValueType.cNDate:
-                    return TorlafenValueType.cNDateArray;
-                case TorlafenValueType.cNDateTime:
-                    return TorlafenValueType.cNTimeArray;
-                case TorlafenValueType.cNTime:
-                    return TorlafenValueType.cNDateTimeArray;
-                case TorlafenValueType.cNInstance:
-                    return TorlafenValueType.cNInstArray;
+                case AlfaValueType.cNText:
+                    return AlfaValueType.cNTextArray;
+                case AlfaValueType.cNReal:
+                    return AlfaValueType.cNRealArray;
+                case AlfaValueType.cNString:
+                    return AlfaValueType.cNStringArray;
+                case AlfaValueType.cNDate:
+                    return AlfaValueType.cNDateArray;
+                case AlfaValueType.cNDateTime:
+                    return AlfaValueType.cNTimeArray;
+                case AlfaValueType.cNTime:
+                    return AlfaValueType.cNDateTimeArray;
+                case AlfaValueType.cNInstance:
+                    return AlfaValueType.cNInstArray;
             }
-            return TorlafenValueType.cNString;
+            return AlfaValueType.cNString;
         }
 
         /// <summary>
         /// Unknown types fall back to an empty string value, so a caller never receives null here.
         /// </summary>
-        public static TorlafenValue MakeValue(TorlafenValueType aType)
+        public static AlfaValue MakeValue(AlfaValueType aType)
         {
             switch (aType)
             {
-                case TorlafenValueType.cNText: return new TorlafenIntValue();
-                case TorlafenValueType.cNTextArray: return new TorlafenIntCValue();
-                case TorlafenValueType.cNReal: return new TorlafenRealValue();
-                case TorlafenValueType.cNRealArray: return new TorlafenRealCValue();
-                case TorlafenValueType.cNString: return new TorlafenStrValue();
-                case TorlafenValueType.cNStringArray: return new TorlafenStrCValue();
-                case TorlafenValueType.cNDateTime: return new TorlafenDateTimeValue();
-                case TorlafenValueType.cNDate: return new TorlafenDateTimeValue(TorlafenValueType.cNDate);
-                case TorlafenValueType.cNTime: return new TorlafenDateTimeValue(TorlafenValueType.cNTime);
-                case TorlafenValueType.cNTimeArray: return new TorlafenDateTimeCValue();
-                case TorlafenValueType.cNBool: return new TorlafenBoolValue();
-                case TorlafenValueType.cNInstance: return new TorlafenRefValue();
-                case TorlafenValueType.cNInstArray: return new TorlafenRefCValue();
-                case TorlafenValueType.cNByteArray: return new TorlafenBufferValue();
-                case TorlafenValueType.cNLongString: return new TorlafenTextValue();
-                case TorlafenValueType.cNPropSet: return new TorlafenPropSetValue();
-                case TorlafenValueType.cNBinData: return new TorlafenBindataValue();
-                case TorlafenValueType.cNPicture: return new TorlafenPicValue();
-                case TorlafenValueType.cNUrl: return new TorlafenUrlValue();
-                case TorlafenValueType.cNEmail: return new TorlafenEmailValue();
-                case TorlafenValueType.cNDateArray: return new TorlafenDateTimeCValue(TorlafenValueType.cNDateArray);
-                case TorlafenValueType.cNDateTimeArray: return new TorlafenDateTimeCValue(TorlafenValueType.cNDateTimeArray);
-                case TorlafenValueType.cNRefImage: return new TorlafenRefImageValue();
-                case TorlafenValueType.cNRefImageArray: return new TorlafenRefImageArrayValue();
-                default: return new TorlafenStrValue();
+                case AlfaValueType.cNText: return new AlfaIntValue();
+                case AlfaValueType.cNTextArray: return new AlfaIntCValue();
+                case AlfaValueType.cNReal: return new AlfaRealValue();
+                case AlfaValueType.cNRealArray: return new AlfaRealCValue();
+                case AlfaValueType.cNString: return new AlfaStrValue();
+                case AlfaValueType.cNStringArray: return new AlfaStrCValue();
+                case AlfaValueType.cNDateTime: return new AlfaDateTimeValue();
+                case AlfaValueType.cNDate: return new AlfaDateTimeValue(AlfaValueType.cNDate);
+                case AlfaValueType.cNTime: return new AlfaDateTimeValue(AlfaValueType.cNTime);
+                case AlfaValueType.cNTimeArray: return new AlfaDateTimeCValue();
+                case AlfaValueType.cNBool: return new AlfaBoolValue();
+                case AlfaValueType.cNInstance: return new AlfaRefValue();
+                case AlfaValueType.cNInstArray: return new AlfaRefCValue();
+                case AlfaValueType.cNByteArray: return new AlfaBufferValue();
+                case AlfaValueType.cNLongString: return new AlfaTextValue();
+                case AlfaValueType.cNPropSet: return new AlfaPropSetValue();
+                case AlfaValueType.cNBinData: return new AlfaBindataValue();
+                case AlfaValueType.cNPicture: return new AlfaPicValue();
+                case AlfaValueType.cNUrl: return new AlfaUrlValue();
+                case AlfaValueType.cNEmail: return new AlfaEmailValue();
+                case AlfaValueType.cNDateArray: return new AlfaDateTimeCValue(AlfaValueType.cNDateArray);
+                case AlfaValueType.cNDateTimeArray: return new AlfaDateTimeCValue(AlfaValueType.cNDateTimeArray);
+                case AlfaValueType.cNRefImage: return new AlfaRefImageValue();
+                case AlfaValueType.cNRefImageArray: return new AlfaRefImageArrayValue();
+                default: return new AlfaStrValue();
             }
         }
 
         /// <summary>
         /// Returns null for any other runtime type, including bool, float, long and null itself.
         /// </summary>
-        public static TorlafenValue MakeValue(object anObj)
+        public static AlfaValue MakeValue(object anObj)
         {
             if (anObj is string)
-                return new TorlafenStrValue((string)anObj);
-            if (anObj is TorlafenStrArray)
-                return new TorlafenStrCValue((TorlafenStrArray)anObj);
+                return new AlfaStrValue((string)anObj);
+            if (anObj is AlfaStrArray)
+                return new AlfaStrCValue((AlfaStrArray)anObj);
             if (anObj is Int32)
-                return new TorlafenIntValue((Int32)anObj);
-            if (anObj is TorlafenIntArray)
-                return new TorlafenIntCValue((TorlafenIntArray)anObj);
+                return new AlfaIntValue((Int32)anObj);
+            if (anObj is AlfaIntArray)
+                return new AlfaIntCValue((AlfaIntArray)anObj);
             if (anObj is double)
-                return new TorlafenRealValue((double)anObj);
-            if (anObj is TorlafenRealArray)
-                return new TorlafenRealCValue((TorlafenRealArray)anObj);
+                return new AlfaRealValue((double)anObj);
+            if (anObj is AlfaRealArray)
+                return new AlfaRealCValue((AlfaRealArray)anObj);
             if (anObj is DateTime)
-                return new TorlafenDateTimeValue((DateTime)anObj);
-            if (anObj is TorlafenDTArray)
-                return new TorlafenDateTimeCValue((TorlafenDTArray)anObj);
-            if (anObj is TorlafenReference)
-                return new TorlafenRefValue((TorlafenReference)anObj);
-            if (anObj is TorlafenRefArray)
-                return new TorlafenRefCValue((TorlafenRefArray)anObj);
-            if (anObj is TorlafenRefImage)
-                return new TorlafenRefImageValue((TorlafenRefImage)anObj);
+                return new AlfaDateTimeValue((DateTime)anObj);
+            if (anObj is AlfaDTArray)
+                return new AlfaDateTimeCValue((AlfaDTArray)anObj);
+            if (anObj is AlfaReference)
+                return new AlfaRefValue((AlfaReference)anObj);
+            if (anObj is AlfaRefArray)
+                return new AlfaRefCValue((AlfaRefArray)anObj);
+            if (anObj is AlfaRefImage)
+                return new AlfaRefImageValue((AlfaRefImage)anObj);
             return null;
         }
 
@@ -924,16 +924,16 @@ namespace TordaFen
         /// Only the first attribute named Type is used, and its name is parsed case-insensitively.
         /// Enum.Parse throws for a name that is not in the enum.
         /// </summary>
-        public static TorlafenValue MakeValue(System.Xml.XmlReader reader)
+        public static AlfaValue MakeValue(System.Xml.XmlReader reader)
         {
-            TorlafenValue aVal = null;
+            AlfaValue aVal = null;
 
             for (int i = 0; i < reader.AttributeCount; i++)
             {
                 reader.MoveToAttribute(i);
                 if (reader.Name == "Type")
                 {
-                    aVal = TorlafenValue.MakeValue((TorlafenValueType)Enum.Parse(typeof(TorlafenValueType), reader.Value, true));
+                    aVal = AlfaValue.MakeValue((AlfaValueType)Enum.Parse(typeof(AlfaValueType), reader.Value, true));
                     break;
                 }
             }
@@ -943,7 +943,7 @@ namespace TordaFen
             if (aVal != null)
                 aVal.ReadXmlDatum(reader);
             else // invalid data must be cleared
-                aVal = new TorlafenStrValue();
+                aVal = new AlfaStrValue();
 
             return aVal;
         }
@@ -952,9 +952,9 @@ namespace TordaFen
         /// MakeValue(XmlReader) relies on this layout: the Type attribute holds the enum name and
         /// is written before the datum.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement("TorlafenValue");
+            xmlWriter.WriteStartElement("AlfaValue");
             xmlWriter.WriteAttributeString("Type", type.ToString());
             this.WriteXmlDatum(xmlWriter);
             xmlWriter.WriteEndElement();
@@ -964,33 +964,33 @@ namespace TordaFen
         /// These sentinels are the undefined markers used by array slots and storage, and they
         /// match the padding written by the indexer setter.
         /// </summary>
-        public static object GetUndefinedValue(TorlafenValueType aType)
+        public static object GetUndefinedValue(AlfaValueType aType)
         {
             switch (aType)
             {
-                case TorlafenValueType.cNText: return int.MinValue;
-                case TorlafenValueType.cNTextArray: return int.MinValue;
-                case TorlafenValueType.cNReal: return double.MinValue;
-                case TorlafenValueType.cNRealArray: return double.MinValue;
-                case TorlafenValueType.cNString: return "";
-                case TorlafenValueType.cNStringArray: return "";
-                case TorlafenValueType.cNDateTime: return DateTime.MinValue;
-                case TorlafenValueType.cNDate: return DateTime.MinValue;
-                case TorlafenValueType.cNTime: return DateTime.MinValue;
-                case TorlafenValueType.cNTimeArray: return DateTime.MinValue;
-                case TorlafenValueType.cNDateArray: return DateTime.MinValue;
-                case TorlafenValueType.cNDateTimeArray: return DateTime.MinValue;
-                case TorlafenValueType.cNBool: return false;
-                case TorlafenValueType.cNInstance: return TorlafenReference.Empty;
-                case TorlafenValueType.cNRefImage: return new TorlafenRefImage();
-                case TorlafenValueType.cNInstArray: return TorlafenReference.Empty;
-                case TorlafenValueType.cNByteArray: return new byte[1];
-                case TorlafenValueType.cNLongString: return "";
-                case TorlafenValueType.cNPropSet: return "";
-                case TorlafenValueType.cNBinData: return "";
-                case TorlafenValueType.cNPicture: return "";
-                case TorlafenValueType.cNUrl: return "";
-                case TorlafenValueType.cNEmail: return "";
+                case AlfaValueType.cNText: return int.MinValue;
+                case AlfaValueType.cNTextArray: return int.MinValue;
+                case AlfaValueType.cNReal: return double.MinValue;
+                case AlfaValueType.cNRealArray: return double.MinValue;
+                case AlfaValueType.cNString: return "";
+                case AlfaValueType.cNStringArray: return "";
+                case AlfaValueType.cNDateTime: return DateTime.MinValue;
+                case AlfaValueType.cNDate: return DateTime.MinValue;
+                case AlfaValueType.cNTime: return DateTime.MinValue;
+                case AlfaValueType.cNTimeArray: return DateTime.MinValue;
+                case AlfaValueType.cNDateArray: return DateTime.MinValue;
+                case AlfaValueType.cNDateTimeArray: return DateTime.MinValue;
+                case AlfaValueType.cNBool: return false;
+                case AlfaValueType.cNInstance: return AlfaReference.Empty;
+                case AlfaValueType.cNRefImage: return new AlfaRefImage();
+                case AlfaValueType.cNInstArray: return AlfaReference.Empty;
+                case AlfaValueType.cNByteArray: return new byte[1];
+                case AlfaValueType.cNLongString: return "";
+                case AlfaValueType.cNPropSet: return "";
+                case AlfaValueType.cNBinData: return "";
+                case AlfaValueType.cNPicture: return "";
+                case AlfaValueType.cNUrl: return "";
+                case AlfaValueType.cNEmail: return "";
 
                 default: return ""; //ERROR !
             }
@@ -1000,17 +1000,17 @@ namespace TordaFen
         /// All three date kinds map to cNTimeArray, so a container made through this method does
         /// not keep the Date or Time distinction. Types without a container map to themselves.
         /// </summary>
-        public static TorlafenValueType GetContainerType(TorlafenValueType aType)
+        public static AlfaValueType GetContainerType(AlfaValueType aType)
         {
             switch (aType)
             {
-                case TorlafenValueType.cNText:      return TorlafenValueType.cNTextArray;
-                case TorlafenValueType.cNReal:      return TorlafenValueType.cNRealArray;
-                case TorlafenValueType.cNString:    return TorlafenValueType.cNStringArray;
-                case TorlafenValueType.cNDateTime:  return TorlafenValueType.cNTimeArray;
-                case TorlafenValueType.cNDate:      return TorlafenValueType.cNTimeArray;
-                case TorlafenValueType.cNTime:      return TorlafenValueType.cNTimeArray;
-                case TorlafenValueType.cNInstance:  return TorlafenValueType.cNInstArray;
+                case AlfaValueType.cNText:      return AlfaValueType.cNTextArray;
+                case AlfaValueType.cNReal:      return AlfaValueType.cNRealArray;
+                case AlfaValueType.cNString:    return AlfaValueType.cNStringArray;
+                case AlfaValueType.cNDateTime:  return AlfaValueType.cNTimeArray;
+                case AlfaValueType.cNDate:      return AlfaValueType.cNTimeArray;
+                case AlfaValueType.cNTime:      return AlfaValueType.cNTimeArray;
+                case AlfaValueType.cNInstance:  return AlfaValueType.cNInstArray;
             }
             return aType;
         }
@@ -1020,11 +1020,11 @@ namespace TordaFen
         /// lookup. Text values and string arrays are translated entry by entry and joined with
         /// CRLF.
         /// </summary>
-        public static string TranslateMM(TorlafenValue aVal)
+        public static string TranslateMM(AlfaValue aVal)
         {
-            if (aVal is TorlafenStrValue)
+            if (aVal is AlfaStrValue)
             {
-                string val = ((TorlafenStrValue)aVal).Datum.Trim();
+                string val = ((AlfaStrValue)aVal).Datum.Trim();
                 if (val.Length == 0)
                 {
                     return "";
@@ -1034,14 +1034,14 @@ namespace TordaFen
                     return Tr.TranslateMM(val);
                 }
             }
-            else if (aVal is TorlafenTextValue)
+            else if (aVal is AlfaTextValue)
             {
-                string val = ((TorlafenTextValue)aVal).Datum;
-                TorlafenStrArray sArr = new TorlafenStrArray();
+                string val = ((AlfaTextValue)aVal).Datum;
+                AlfaStrArray sArr = new AlfaStrArray();
                 // Set is relied on to split the text into separate entries so that each one is
                 // translated on its own.
                 sArr.Set(val);
-                TorlafenStrArray dArray = new TorlafenStrArray();
+                AlfaStrArray dArray = new AlfaStrArray();
 
                 for (int i = 0; i < sArr.Count; i++)
                 {
@@ -1049,10 +1049,10 @@ namespace TordaFen
                 }
                 return dArray.ToString("\r\n");
             }
-            else if (aVal is TorlafenStrCValue)
+            else if (aVal is AlfaStrCValue)
             {
-                TorlafenStrArray sArr = ((TorlafenStrCValue)aVal).Datum;
-                TorlafenStrArray dArray = new TorlafenStrArray();
+                AlfaStrArray sArr = ((AlfaStrCValue)aVal).Datum;
+                AlfaStrArray dArray = new AlfaStrArray();
 
                 for (int i = 0; i < sArr.Count; i++)
                 {

@@ -4,85 +4,85 @@ using System.Collections.Generic;
 using QuanoLix;
 using QuanoLix.Widgets;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public class TorlafenViewManagerDefs
+    public class AlfaViewManagerDefs
     {
-        protected TorlafenAppDefArray applications;
-        protected TorlafenExplorerDefArray explorers;
-        protected TorlafenWorkSpaceDefArray workSpaces;
-        protected TorlafenViewDefArray views;
-        protected TorlafenViewDefArray editViews;
-        protected TorlafenViewDefArray customEditors;
-        protected TorlafenClassSettingsArray classSetArray;
-        protected TorlafenPresentationDefArray presentations;
-        protected TorlafenStateMonitorDefArray monitors;
-        protected TorlafenStyleObjectArray styles;
-        protected TorlafenXmlObjectArray xmlObjects;
-        protected TorlafenBFunctionArray businessFunctions;
-        protected TorlafenObjectViewDefArray objectViews;
-        protected TorlafenTextTemplateArray textTemplates;
-        protected TorlafenWizardDefArray wizards;
-        protected TorlafenStrArray readErrors;
-        protected TorlafenIconGroupDefArray iconGroups;
-        protected TorlafenViewSchemeArray viewSchemes;
-        protected TorlafenSolutionManagerDefArray solManagers;
-        protected TorlafenSelectorDefArray selectors;
+        protected AlfaAppDefArray applications;
+        protected AlfaExplorerDefArray explorers;
+        protected AlfaWorkSpaceDefArray workSpaces;
+        protected AlfaViewDefArray views;
+        protected AlfaViewDefArray editViews;
+        protected AlfaViewDefArray customEditors;
+        protected AlfaClassSettingsArray classSetArray;
+        protected AlfaPresentationDefArray presentations;
+        protected AlfaStateMonitorDefArray monitors;
+        protected AlfaStyleObjectArray styles;
+        protected AlfaXmlObjectArray xmlObjects;
+        protected AlfaBFunctionArray businessFunctions;
+        protected AlfaObjectViewDefArray objectViews;
+        protected AlfaTextTemplateArray textTemplates;
+        protected AlfaWizardDefArray wizards;
+        protected AlfaStrArray readErrors;
+        protected AlfaIconGroupDefArray iconGroups;
+        protected AlfaViewSchemeArray viewSchemes;
+        protected AlfaSolutionManagerDefArray solManagers;
+        protected AlfaSelectorDefArray selectors;
         protected DecisionTreeDefArray decisionTrees;
         protected VisualizationItemArray visualizationItems;
-        protected TorlafenGuiSchemeArray guiSchemes;
-        protected TorlafenConditionDefArray conditions;
-        protected TorlafenActionDefArray actions;
-        protected TorlafenWidgetArray widgets;
+        protected AlfaGuiSchemeArray guiSchemes;
+        protected AlfaConditionDefArray conditions;
+        protected AlfaActionDefArray actions;
+        protected AlfaWidgetArray widgets;
         protected GuidedDataViewDefArray guidedDataViews;
         protected CategorizedVisualItemArray categorizedVisualItems;
         
-        protected TorlafenRefArray removedObjects;
-        protected TorlafenRefArray createdObjects;
+        protected AlfaRefArray removedObjects;
+        protected AlfaRefArray createdObjects;
 
         /// <summary>
         /// Public and filled only by CreateAllPresentations. It stays empty until that method runs
         /// and is not updated by AddDefObject.
         /// </summary>
-        public Dictionary<string, TorlafenPresentationDef> AllPresentations = new Dictionary<string, TorlafenPresentationDef>();
+        public Dictionary<string, AlfaPresentationDef> AllPresentations = new Dictionary<string, AlfaPresentationDef>();
 
         /// <summary>
         /// Every container starts empty and non-null, so AddDefObject and CreateAllPresentations
         /// never meet a null container.
         /// </summary>
-        public TorlafenViewManagerDefs()
+        public AlfaViewManagerDefs()
         {
-            applications = new TorlafenAppDefArray();
-            explorers = new TorlafenExplorerDefArray();
-            workSpaces = new TorlafenWorkSpaceDefArray();
-            views = new TorlafenViewDefArray();
-            editViews = new TorlafenViewDefArray();
-            customEditors = new TorlafenViewDefArray();
-            classSetArray = new TorlafenClassSettingsArray();
-            presentations = new TorlafenPresentationDefArray();
-            monitors = new TorlafenStateMonitorDefArray();
-            styles = new TorlafenStyleObjectArray();
-            xmlObjects = new TorlafenXmlObjectArray();
-            businessFunctions = new TorlafenBFunctionArray();
-            objectViews = new TorlafenObjectViewDefArray();
-            textTemplates = new TorlafenTextTemplateArray();
-            wizards = new TorlafenWizardDefArray();
-            readErrors = new TorlafenStrArray();
-            iconGroups = new TorlafenIconGroupDefArray();
-            viewSchemes = new TorlafenViewSchemeArray();
-            solManagers = new TorlafenSolutionManagerDefArray();
-            selectors = new TorlafenSelectorDefArray();
+            applications = new AlfaAppDefArray();
+            explorers = new AlfaExplorerDefArray();
+            workSpaces = new AlfaWorkSpaceDefArray();
+            views = new AlfaViewDefArray();
+            editViews = new AlfaViewDefArray();
+            customEditors = new AlfaViewDefArray();
+            classSetArray = new AlfaClassSettingsArray();
+            presentations = new AlfaPresentationDefArray();
+            monitors = new AlfaStateMonitorDefArray();
+            styles = new AlfaStyleObjectArray();
+            xmlObjects = new AlfaXmlObjectArray();
+            businessFunctions = new AlfaBFunctionArray();
+            objectViews = new AlfaObjectViewDefArray();
+            textTemplates = new AlfaTextTemplateArray();
+            wizards = new AlfaWizardDefArray();
+            readErrors = new AlfaStrArray();
+            iconGroups = new AlfaIconGroupDefArray();
+            viewSchemes = new AlfaViewSchemeArray();
+            solManagers = new AlfaSolutionManagerDefArray();
+            selectors = new AlfaSelectorDefArray();
             decisionTrees = new DecisionTreeDefArray();
             visualizationItems = new VisualizationItemArray();
-            guiSchemes = new TorlafenGuiSchemeArray();
-            conditions = new TorlafenConditionDefArray();
-            actions = new TorlafenActionDefArray();
-            widgets = new TorlafenWidgetArray();
+            guiSchemes = new AlfaGuiSchemeArray();
+            conditions = new AlfaConditionDefArray();
+            actions = new AlfaActionDefArray();
+            widgets = new AlfaWidgetArray();
             guidedDataViews = new GuidedDataViewDefArray();
             categorizedVisualItems = new CategorizedVisualItemArray();
 
-            removedObjects = new TorlafenRefArray();
-            createdObjects = new TorlafenRefArray();
+            removedObjects = new AlfaRefArray();
+            createdObjects = new AlfaRefArray();
         }
 
         /// <summary>
@@ -90,9 +90,9 @@ namespace TordaFen
         /// this object, not copies. The keys are the public kind names; note that edit views are
         /// listed under the singular "EditView".
         /// </summary>
-        public TorlafenNameObjectCollection GetAllContainers()
+        public AlfaNameObjectCollection GetAllContainers()
         {
-            TorlafenNameObjectCollection containers = new TorlafenNameObjectCollection();
+            AlfaNameObjectCollection containers = new AlfaNameObjectCollection();
 
             containers["Applications"] = applications;
             containers["Explorers"] = explorers;
@@ -128,74 +128,74 @@ namespace TordaFen
         /// Files a definition into the container for its kind. Returns false when no kind matches,
         /// which includes a null argument, because 'is' is false for null.
         /// </summary>
-        public bool AddDefObject(TorlafenObjectDef anObj)
+        public bool AddDefObject(AlfaObjectDef anObj)
         {
             // The checks run in order and the first match wins. A type deriving from two listed
             // kinds lands in the earlier one, so reordering moves such objects.
-            if (anObj is TorlafenViewDef)
+            if (anObj is AlfaViewDef)
             {
-                TorlafenViewDef view = (TorlafenViewDef)anObj;
+                AlfaViewDef view = (AlfaViewDef)anObj;
                 // A view whose Type is not one of these three cases is stored nowhere, yet the
                 // method still returns true.
                 switch (view.Type)
                 {
-                    case TorlafenViewDef.Types.View:
+                    case AlfaViewDef.Types.View:
                         views.Add(view);
                         break;
-                    case TorlafenViewDef.Types.EditView:
+                    case AlfaViewDef.Types.EditView:
                         editViews.Add(view);
                         break;
-                    case TorlafenViewDef.Types.CustomEditor:
+                    case AlfaViewDef.Types.CustomEditor:
                         customEditors.Add(view);
                         break;
                 }
             }
-            else if (anObj is TorlafenAppDef)
-            { applications.Add(anObj as TorlafenAppDef); }
-            else if (anObj is TorlafenClassSettings)
-            { classSetArray.Add(anObj as TorlafenClassSettings); }
-            else if (anObj is TorlafenBFunction)
-            { businessFunctions.Add(anObj as TorlafenBFunction); }
-            else if (anObj is TorlafenObjectViewDef)
-            { objectViews.Add(anObj as TorlafenObjectViewDef); }
+            else if (anObj is AlfaAppDef)
+            { applications.Add(anObj as AlfaAppDef); }
+            else if (anObj is AlfaClassSettings)
+            { classSetArray.Add(anObj as AlfaClassSettings); }
+            else if (anObj is AlfaBFunction)
+            { businessFunctions.Add(anObj as AlfaBFunction); }
+            else if (anObj is AlfaObjectViewDef)
+            { objectViews.Add(anObj as AlfaObjectViewDef); }
             else if (anObj is GuidedDataViewDef)
             { guidedDataViews.Add(anObj as GuidedDataViewDef); }
-            else if (anObj is TorlafenPresentationDef)
-            { presentations.Add(anObj as TorlafenPresentationDef); }
-            else if (anObj is TorlafenViewScheme)
-            { viewSchemes.Add(anObj as TorlafenViewScheme); }
-            else if (anObj is TorlafenExplorerDef)
-            { explorers.Add(anObj as TorlafenExplorerDef); }
-            else if (anObj is TorlafenIconGroupDef)
-            { iconGroups.Add(anObj as TorlafenIconGroupDef); }
-            else if (anObj is TorlafenStateMonitorDef)
-            { monitors.Add(anObj as TorlafenStateMonitorDef); }
-            else if (anObj is TorlafenSolutionManagerDef)
-            { solManagers.Add(anObj as TorlafenSolutionManagerDef); }
-            else if (anObj is TorlafenStyleObject)
+            else if (anObj is AlfaPresentationDef)
+            { presentations.Add(anObj as AlfaPresentationDef); }
+            else if (anObj is AlfaViewScheme)
+            { viewSchemes.Add(anObj as AlfaViewScheme); }
+            else if (anObj is AlfaExplorerDef)
+            { explorers.Add(anObj as AlfaExplorerDef); }
+            else if (anObj is AlfaIconGroupDef)
+            { iconGroups.Add(anObj as AlfaIconGroupDef); }
+            else if (anObj is AlfaStateMonitorDef)
+            { monitors.Add(anObj as AlfaStateMonitorDef); }
+            else if (anObj is AlfaSolutionManagerDef)
+            { solManagers.Add(anObj as AlfaSolutionManagerDef); }
+            else if (anObj is AlfaStyleObject)
             { styles.Add(anObj); }
-            else if (anObj is TorlafenTextTemplate)
-            { textTemplates.Add(anObj as TorlafenTextTemplate); }
-            else if (anObj is TorlafenWizardDef)
-            { wizards.Add(anObj as TorlafenWizardDef); }
-            else if (anObj is TorlafenWorkSpaceDef)
-            { workSpaces.Add(anObj as TorlafenWorkSpaceDef); }
-            else if (anObj is TorlafenXmlObject)
-            { xmlObjects.Add(anObj as TorlafenXmlObject); }
-            else if (anObj is TorlafenSelectorDef)
-            { selectors.Add(anObj as TorlafenSelectorDef); }
+            else if (anObj is AlfaTextTemplate)
+            { textTemplates.Add(anObj as AlfaTextTemplate); }
+            else if (anObj is AlfaWizardDef)
+            { wizards.Add(anObj as AlfaWizardDef); }
+            else if (anObj is AlfaWorkSpaceDef)
+            { workSpaces.Add(anObj as AlfaWorkSpaceDef); }
+            else if (anObj is AlfaXmlObject)
+            { xmlObjects.Add(anObj as AlfaXmlObject); }
+            else if (anObj is AlfaSelectorDef)
+            { selectors.Add(anObj as AlfaSelectorDef); }
             else if (anObj is DecisionTreeDef)
             { decisionTrees.Add(anObj as DecisionTreeDef); }
             else if (anObj is VisualizationItem)
             { visualizationItems.Add(anObj as VisualizationItem); }
-            else if (anObj is TorlafenGuiScheme)
-            { guiSchemes.Add(anObj as TorlafenGuiScheme); }
-            else if (anObj is TorlafenConditionDef)
-            { conditions.Add(anObj as TorlafenConditionDef); }
-            else if (anObj is TorlafenActionDef)
-            { actions.Add(anObj as TorlafenActionDef); }
-            else if (anObj is TorlafenWidget)
-            { widgets.Add(anObj as TorlafenWidget); }
+            else if (anObj is AlfaGuiScheme)
+            { guiSchemes.Add(anObj as AlfaGuiScheme); }
+            else if (anObj is AlfaConditionDef)
+            { conditions.Add(anObj as AlfaConditionDef); }
+            else if (anObj is AlfaActionDef)
+            { actions.Add(anObj as AlfaActionDef); }
+            else if (anObj is AlfaWidget)
+            { widgets.Add(anObj as AlfaWidget); }
             else if (anObj is CategorizedVisualItem)
             { categorizedVisualItems.Add(anObj as CategorizedVisualItem); }
             else
@@ -213,18 +213,18 @@ namespace TordaFen
         public void CreateAllPresentations()
         {
             AllPresentations.Clear();
-            foreach (TorlafenPresentationDef presDef in presentations)
+            foreach (AlfaPresentationDef presDef in presentations)
             {
                 // Dictionary.Add throws ArgumentException if two top-level presentations share a
                 // name; only the nested loops below check for duplicates first.
                 AllPresentations.Add(presDef.Name, presDef);
             }
 
-            foreach (TorlafenViewDef viewDef in views)
+            foreach (AlfaViewDef viewDef in views)
             {
                 // Presentations nested in plain views never get a qualified key. If the name is
                 // already taken, the nested one is left out of the lookup.
-                foreach (TorlafenPresentationDef presDef in viewDef.PresentationObjects)
+                foreach (AlfaPresentationDef presDef in viewDef.PresentationObjects)
                 {
                     if (!AllPresentations.ContainsKey(presDef.Name))
                     {
@@ -233,9 +233,9 @@ namespace TordaFen
                 }
             }
 
-            foreach (TorlafenViewDef viewDef in editViews)
+            foreach (AlfaViewDef viewDef in editViews)
             {
-                foreach (TorlafenPresentationDef presDef in viewDef.PresentationObjects)
+                foreach (AlfaPresentationDef presDef in viewDef.PresentationObjects)
                 {
                     if (!AllPresentations.ContainsKey(presDef.Name))
                     {
@@ -255,9 +255,9 @@ namespace TordaFen
                 }
             }
 
-            foreach (TorlafenViewDef viewDef in customEditors)
+            foreach (AlfaViewDef viewDef in customEditors)
             {
-                foreach (TorlafenPresentationDef presDef in viewDef.PresentationObjects)
+                foreach (AlfaPresentationDef presDef in viewDef.PresentationObjects)
                 {
                     if (!AllPresentations.ContainsKey(presDef.Name))
                     {
@@ -277,14 +277,14 @@ namespace TordaFen
                 }
             }
 
-            foreach (TorlafenSelectorDef sel in selectors)
+            foreach (AlfaSelectorDef sel in selectors)
             {
-                foreach (TorlafenSelectorClassEntry classEntry in sel.ClassEntries)
+                foreach (AlfaSelectorClassEntry classEntry in sel.ClassEntries)
                 {
                     // Selector entries without a view definition have no presentations to collect.
                     if (classEntry.ViewDef == null)
                         continue;
-                    foreach (TorlafenPresentationDef presDef in classEntry.ViewDef.PresentationObjects)
+                    foreach (AlfaPresentationDef presDef in classEntry.ViewDef.PresentationObjects)
                     {
                         if (!AllPresentations.ContainsKey(presDef.Name))
                         {
@@ -310,9 +310,9 @@ namespace TordaFen
         /// Returns null when the name is not in the lookup, including before CreateAllPresentations
         /// has run. A null name makes TryGetValue throw ArgumentNullException.
         /// </summary>
-        public TorlafenPresentationDef GetPresentationDefFromAll(String aName)
+        public AlfaPresentationDef GetPresentationDefFromAll(String aName)
         {
-            TorlafenPresentationDef ret;
+            AlfaPresentationDef ret;
             if (AllPresentations.TryGetValue(aName, out ret))
             {
                 return ret;

@@ -1,6 +1,6 @@
 using System;
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// The Uri is parsed once in the constructor, so a url that is not absolute throws

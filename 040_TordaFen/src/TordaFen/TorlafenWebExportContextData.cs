@@ -7,11 +7,11 @@ using MibeNor;
 using System.Net.Http;
 using System.Text;
 using ObveVo;
-using TorlafenApplicationServerInterface;
+using AlfaApplicationServerInterface;
 
-namespace TordaFen;
+namespace AlfaCore;
 
-public class TorlafenWebExportContextData : IInternalBrowserUrlResolverSource
+public class AlfaWebExportContextData : IInternalBrowserUrlResolverSource
 {
     /// <summary>
     /// Status code and self-contained markup handed back for an internal export request.
@@ -28,18 +28,18 @@ public class TorlafenWebExportContextData : IInternalBrowserUrlResolverSource
     /// </summary>
     public static string CreateUniqueKey()
     {
-        return $"TorlafenWebExportContextData:{TorlafenGuid.New()}";
+        return $"AlfaWebExportContextData:{AlfaGuid.New()}";
     }
 
     public Object ObjectToExport { get; set; }
 
-    public TorlafenModelSource ModelSource { get; set; }
+    public AlfaModelSource ModelSource { get; set; }
 
     public IInternalBrowserUrlResolver InternalBrowserUrlResolver { get; set; }
 
     public Exception ServerException { get; set; }
 
-    public string RequestValidationToken { get; } = TorlafenGuid.New();
+    public string RequestValidationToken { get; } = AlfaGuid.New();
 
     public DateTime CreationDateTimeUTC { get; } = DateTime.UtcNow;
 
@@ -60,9 +60,9 @@ public class TorlafenWebExportContextData : IInternalBrowserUrlResolverSource
         }
     }
 }
-public class TorlafenSnapshotRequestContextData : TorlafenWebExportContextData
+public class AlfaSnapshotRequestContextData : AlfaWebExportContextData
 {
-    public TorlafenLoginInfo LoginInfo { get; set; }
+    public AlfaLoginInfo LoginInfo { get; set; }
     public string SnapshotUrl { get; set; }
     public Size SnapshotSize { get; set; }
 
@@ -72,7 +72,7 @@ public class TorlafenSnapshotRequestContextData : TorlafenWebExportContextData
     /// </summary>
     public byte[] SerializeSnapshotRequest()
     {
-        using (var buffer = new TorlafenBuffer())
+        using (var buffer = new AlfaBuffer())
         {
             buffer.Put(SnapshotUrl);
             buffer.Put(DataCulture);
@@ -86,13 +86,13 @@ public class TorlafenSnapshotRequestContextData : TorlafenWebExportContextData
         }
     }
 
-    public static TorlafenSnapshotRequestContextData RestoreSerializedSnapshotRequest(byte[] aSerializedState)
+    public static AlfaSnapshotRequestContextData RestoreSerializedSnapshotRequest(byte[] aSerializedState)
     {
         // Reads fields in the same order they were written; the Size arguments are read left to
         // right, width first.
-        using (var buffer = new TorlafenBuffer(aSerializedState))
+        using (var buffer = new AlfaBuffer(aSerializedState))
         {
-            var result = new TorlafenSnapshotRequestContextData
+            var result = new AlfaSnapshotRequestContextData
             {
                 SnapshotUrl = buffer.GetString(),
                 DataCulture = buffer.GetInt(),
@@ -102,7 +102,7 @@ public class TorlafenSnapshotRequestContextData : TorlafenWebExportContextData
             // Only the username and the visitor flag travel in the bytes. The other login settings
             // are fixed here for a sub-session that does not check the password and does not
             // update login details or licence tables.
-            var loginInfo = new TorlafenLoginInfo();
+            var loginInfo = new AlfaLoginInfo();
             loginInfo.IsCheckPassword = false;
             loginInfo.CheckProfiles = true;
             loginInfo.UpdateUserLoginDetail = false;

@@ -5,14 +5,14 @@ using System.Collections.Generic;
 using QuanoLix;
 using QuanoLix.ApplicationLog;
 using QuanoLix.BusinessModel;
-using TorlafenServerBusinessLogic.Common;
+using AlfaServerBusinessLogic.Common;
 using QuanoLix.Utilities;
 using QuanoLix.Utilities.GuidUtils;
 using QuanoLix.Utilities.StringUtils;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public static class TorlafenWidgetManager
+    public static class AlfaWidgetManager
     {
         public const string WidgetReportDefinitionTagName = "WidgetReportDef";
         public const string WidgetReportDefinitionSourceWidgetNameAttr = "SourceWidgetName";
@@ -22,15 +22,15 @@ namespace TordaFen
         public const string WidgetReportRootControlSubtype = "Widget";
 
         #region Root Definition Helpers
-        public static TorlafenControlDef GetRootControlDef(TorlafenViewDef viewDef)
+        public static AlfaControlDef GetRootControlDef(AlfaViewDef viewDef)
         {
-            return viewDef?.Controls.Cast<TorlafenControlDef>().FirstOrDefault(
+            return viewDef?.Controls.Cast<AlfaControlDef>().FirstOrDefault(
                 ctrl => WidgetReportRootControlType.Equals(ctrl.Type) && WidgetReportRootControlSubtype.Equals(ctrl.SubType));
         }
 
-        public static TorlafenControlDef AddPresentationObjectDef(TorlafenViewDef aViewDef)
+        public static AlfaControlDef AddPresentationObjectDef(AlfaViewDef aViewDef)
         {
-            var control = new TorlafenControlDef
+            var control = new AlfaControlDef
             {
                 Name = "WidgetPresentationControl",
                 Type = WidgetReportRootControlType,
@@ -39,10 +39,10 @@ namespace TordaFen
                 RefreshOnSubmit = true,
                 Source = "PO1"
             };
-            control.Methods.Add(new TorlafenMethod("OnGetControlData", "OnGetControlData"));
+            control.Methods.Add(new AlfaMethod("OnGetControlData", "OnGetControlData"));
             aViewDef.Controls.Add(control);
 
-            var po = new TorlafenPresentationDef
+            var po = new AlfaPresentationDef
             {
                 Name = "PO1",
                 HasActionButton = false,
@@ -64,10 +64,10 @@ namespace TordaFen
         /// <summary>Upgrades a legacy widget XML def to the latest format.</summary>
         /// <param name="aViewDef">View definition to upgrade the contained widget def.</param>
         /// <returns><c>true</c> if the legacy def was successfully upgraded, <c>false</c> otherwise.</returns>
-        public static bool UpgradeLegacyWidgetDef(TorlafenViewDef aViewDef)
+        public static bool UpgradeLegacyWidgetDef(AlfaViewDef aViewDef)
         {
             var rootControl = GetRootControlDef(aViewDef);
-            var legacyControl = aViewDef.Controls.Cast<TorlafenControlDef>().FirstOrDefault(c =>
+            var legacyControl = aViewDef.Controls.Cast<AlfaControlDef>().FirstOrDefault(c =>
                 c.Type == "Panel" && c.Name == "WidgetControl");
             // Returns false only when the root presentation control already exists and no legacy
             // "Panel" named "WidgetControl" is left; every other case rewrites the view.
@@ -87,7 +87,7 @@ namespace TordaFen
             return true;
         }
 
-        public static string GetSourceWidgetName(TorlafenReport aReport) => aReport.Url;
+        public static string GetSourceWidgetName(AlfaReport aReport) => aReport.Url;
         #endregion
         #region Content Transformations
         private static readonly string[] WidgetReportControlledViewItemTypes =
@@ -96,7 +96,7 @@ namespace TordaFen
             "WidgetText", "WidgetPicture"
         };
 
-        public static void SetWidgetViewDefinition(TorlafenReport aReport, TorlafenViewDef aViewDef, TorlafenModelSource aModelSource)
+        public static void SetWidgetViewDefinition(AlfaReport aReport, AlfaViewDef aViewDef, AlfaModelSource aModelSource)
         {
             UpgradeLegacyWidgetDef(aViewDef);
             var rootControl = GetRootControlDef(aViewDef);
@@ -111,7 +111,7 @@ namespace TordaFen
             {
                 widgetName = rootControl.XmlDef.FindAttributeValue(WidgetReportDefinitionTagName, WidgetReportDefinitionSourceWidgetNameAttr);
                 if (widgetName.IsEmptyOrNull()) return;
-                throw new TorlafenException(Tr.Translate("Please re-save the report definition via the report assistant."));
+                throw new AlfaException(Tr.Translate("Please re-save the report definition via the report assistant."));
             }
 
             var widgetDef = aModelSource.ViewManager.GetWidgetDef(widgetName);
@@ -125,7 +125,7 @@ namespace TordaFen
             // panel sized to the widget; a lone Panel is copied directly under the root.
             if (widgetDef.Controls.Count > 1 || widgetDef.Controls.Count == 1 && widgetDef.Controls[0].Type != "Panel")
             {
-                var panel = new TorlafenControlDef
+                var panel = new AlfaControlDef
                 {
                     Type = "Panel",
                     Width = widgetDef.Width,
@@ -136,31 +136,31 @@ namespace TordaFen
                 rootControl = panel;
             }
 
-            foreach (TorlafenControlDef widgetControl in widgetDef.Controls)
+            foreach (AlfaControlDef widgetControl in widgetDef.Controls)
             {
                 // Each control is copied into a new definition so the settings applied below do
                 // not alter the stored widget definition.
-                var ctrlDef = new TorlafenControlDef();
+                var ctrlDef = new AlfaControlDef();
                 ctrlDef.Set(widgetControl);
                 rootControl.Controls.Add(ctrlDef);
             }
 
             // Only presentation, text and picture controls are given the data method and style
             // override; other control types keep their copied settings.
-            TorlafenControlDef.ApplyRecursive(
+            AlfaControlDef.ApplyRecursive(
                 rootControl,
                 ctrlDef => WidgetReportControlledViewItemTypes.Contains(ctrlDef.Type),
                 ctrlDef => ApplyWidgetControlSettings(ctrlDef, rootControlName));
         }
 
         // Returns true if changes were applied.
-        public static bool ReplaceWidgetRefsInWidgetReports(TorlafenModelSource ms)
+        public static bool ReplaceWidgetRefsInWidgetReports(AlfaModelSource ms)
         {
             // Caches widget names by reference so that many reports pointing at one widget cost
             // one lookup; references that fail to resolve are not cached and are looked up again.
-            var nameCache = new Dictionary<TorlafenReference, string>();
+            var nameCache = new Dictionary<AlfaReference, string>();
             var result = false;
-            foreach (TorlafenReport report in ms.ReportManager.Reports.Cast<TorlafenReport>().Where(
+            foreach (AlfaReport report in ms.ReportManager.Reports.Cast<AlfaReport>().Where(
                 r => r.IsWidgetReport && r.ViewDef != null && r.Url.IsEmptyOrNull()))
             {
                 var rootControl = GetRootControlDef(report.ViewDef);
@@ -173,7 +173,7 @@ namespace TordaFen
                     var sourceWidgetRef = rootControl.XmlDef.FindAttributeValue(WidgetReportDefinitionTagName, WidgetReportDefinitionSourceWidgetRefAttr);
                     if (!sourceWidgetRef.IsEmptyOrNull())
                     {
-                        var srcRef = new TorlafenReference(sourceWidgetRef);
+                        var srcRef = new AlfaReference(sourceWidgetRef);
                         if (!srcRef.IsEmpty)
                         {
                             if (!nameCache.TryGetValue(srcRef, out var name))
@@ -216,11 +216,11 @@ namespace TordaFen
             return result;
         }
 
-        public static void UpdateDependentReports(TorlafenModelSource ms, string widgetOldName, string widgetNewName)
+        public static void UpdateDependentReports(AlfaModelSource ms, string widgetOldName, string widgetNewName)
         {
             // Matching is exact and case-sensitive; reports whose Url differs only in case keep
             // the old name.
-            foreach (TorlafenReport report in ms.ReportManager.Reports.Cast<TorlafenReport>().Where(
+            foreach (AlfaReport report in ms.ReportManager.Reports.Cast<AlfaReport>().Where(
                 r => r.IsWidgetReport && string.Equals(r.Url, widgetOldName)))
             {
                 report.Url = widgetNewName;
@@ -228,9 +228,9 @@ namespace TordaFen
             }
         }
 
-        private static void ApplyWidgetControlSettings(TorlafenControlDef ctrlDef, string rootControlName)
+        private static void ApplyWidgetControlSettings(AlfaControlDef ctrlDef, string rootControlName)
         {
-            ctrlDef.Methods = new TorlafenMethodArray { new TorlafenMethod("OnGetControlData", "OnGetControlData") };
+            ctrlDef.Methods = new AlfaMethodArray { new AlfaMethod("OnGetControlData", "OnGetControlData") };
             ctrlDef.OverrideStyle = true;
         }
         #endregion

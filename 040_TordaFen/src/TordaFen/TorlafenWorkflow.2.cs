@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using TordaFen.ProfileSelectors;
-using TordaFen.UserNotifications;
+using AlfaCore.ProfileSelectors;
+using AlfaCore.UserNotifications;
 
-namespace TordaFen
+namespace AlfaCore
 {
-	public partial class TorlafenWorkflow
+	public partial class AlfaWorkflow
 	{
 		//---------
 		//--Обработка шагов
@@ -15,7 +15,7 @@ namespace TordaFen
 		//В случае обнаружения ошибок на предусловиях, сервер ставит шагу состояние ошибку и уходит в end.
 		//В случае если шаг системный, то сразу же вызывается ExitStep.
 		//Если исполнение возвращается из ExitStep_Continue, то мы тоже уходим в end.
-		private ErrorState EnterStep(TorlafenWorkflowStep aStep)
+		private ErrorState EnterStep(AlfaWorkflowStep aStep)
 		{
 			QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "EnterStep: " + aStep.Name);
 
@@ -30,7 +30,7 @@ namespace TordaFen
 			bool bMarkTransactionAsCompleted = false;
 			try
 			{
-				TorlafenInstance stepInstance = null;
+				AlfaInstance stepInstance = null;
 
 				//If there is an instance of this current workflow step that can be reused,
 				//we will retrieve it and update some fields of this instance.
@@ -47,7 +47,7 @@ namespace TordaFen
 						stepInstance.ClearValue("End");
 
 						//Clear the current instance data to have a clean step
-						TorlafenRefArray existingRelatedObjects = Cntx.GetRefArrayValue(aStep.Reference, "SignOnUsers");
+						AlfaRefArray existingRelatedObjects = Cntx.GetRefArrayValue(aStep.Reference, "SignOnUsers");
 						if (existingRelatedObjects.Count > 0)
 							this.Cntx.RemoveRelations(aStep.Reference, "SignOnUsers", existingRelatedObjects);
 
@@ -94,7 +94,7 @@ namespace TordaFen
 				return result;
 			}
 
-			result = ExecuteActions(aStep, TorlafenWorkflowEvent.Types.StepEntered, aStep.arg);
+			result = ExecuteActions(aStep, AlfaWorkflowEvent.Types.StepEntered, aStep.arg);
 			if (result.IsError)
 			{
 				SetError(result, aStep);
@@ -104,7 +104,7 @@ namespace TordaFen
 			// An action can leave the step in Entering, for example while a sub-workflow runs; the
 			// rest of the entry is then finished later by EnterStep_Continue when that
 			// sub-workflow completes.
-			if (aStep.State == TorlafenWorkflowStep.States.Entering)
+			if (aStep.State == AlfaWorkflowStep.States.Entering)
 				return ErrorState.Empty;
 
 			// A start step is entered with bEnterNextSteps false, so even a System start step
@@ -113,12 +113,12 @@ namespace TordaFen
 			return EnterStep_Continue(aStep, allowEnterNextSteps);
 		}
 
-		private ErrorState EnterStep_Continue(TorlafenWorkflowStep aStep, bool bEnterNextSteps)
+		private ErrorState EnterStep_Continue(AlfaWorkflowStep aStep, bool bEnterNextSteps)
 		{
 			ErrorState result = new ErrorState();
 
-			TorlafenRefArray responsibleUserRefs = new TorlafenRefArray();
-			TorlafenRefArray responsibleUserGroupRefs = new TorlafenRefArray();
+			AlfaRefArray responsibleUserRefs = new AlfaRefArray();
+			AlfaRefArray responsibleUserGroupRefs = new AlfaRefArray();
 
 			string eMailTemplateName = aStep.Template.EMailTemplateByEnterStep;
 			if (aStep.enterFromRefuse
@@ -136,7 +136,7 @@ namespace TordaFen
 			try
 			{
 
-				TorlafenInstance stepInstance = Cntx.GetInstanceForUpdate(aStep.Reference);
+				AlfaInstance stepInstance = Cntx.GetInstanceForUpdate(aStep.Reference);
 
 				// START: BUG 11.1 - RescanStepResponsibility avoided when entering the step first time
 				if (aStep.gotoFromStep.IsEmpty)
@@ -146,9 +146,9 @@ namespace TordaFen
 				else
 				{
 
-					var addedUsers = new TorlafenRefArray();
-					var deniedUsers = new TorlafenRefArray();
-					var removedUsers = new TorlafenRefArray();
+					var addedUsers = new AlfaRefArray();
+					var deniedUsers = new AlfaRefArray();
+					var removedUsers = new AlfaRefArray();
 
 					RescanStepResponsibility(aStep, responsibleUserRefs, removedUsers, addedUsers, WorkflowRescanModes.ReapplyStepDelegation);
 				}
@@ -158,13 +158,13 @@ namespace TordaFen
 				DateTime dt = DateTime.Now;
 				Cntx.PutValue(aStep.Reference, "Start", dt);
 
-				AddEventEntry(aStep.Reference, TorlafenReference.Empty, TorlafenWorkflowEvent.Types.StepEntered, dt, "",
+				AddEventEntry(aStep.Reference, AlfaReference.Empty, AlfaWorkflowEvent.Types.StepEntered, dt, "",
 					responsibleUserRefs);
 
 				if (!IsCompleted)
 				{
-					Cntx.PutValue(aStep.Reference, "State", TorlafenWorkflowStep.States.Pending.ToString());
-					aStep.State = TorlafenWorkflowStep.States.Pending;
+					Cntx.PutValue(aStep.Reference, "State", AlfaWorkflowStep.States.Pending.ToString());
+					aStep.State = AlfaWorkflowStep.States.Pending;
 
 					if (aStep.Template.Duration > 0)
 					{
@@ -188,7 +188,7 @@ namespace TordaFen
 							// Groups are stored only for per-group confirmation, because
 							// ConfirmStep compares SignOnUserGroups with SignOffUserGroups only in
 							// that mode.
-							if ((aStep.Template.ConfirmationType == TorlafenWorkflowStepTemplate.ConfirmTypes.SingleUserOfEachUserGroup)
+							if ((aStep.Template.ConfirmationType == AlfaWorkflowStepTemplate.ConfirmTypes.SingleUserOfEachUserGroup)
 									&& (responsibleUserGroupRefs.Count > 0))
 							{
 								Cntx.AddRelations(aStep.Reference, "SignOnUserGroups", responsibleUserGroupRefs);
@@ -224,7 +224,7 @@ namespace TordaFen
 
 			// A System step has nobody to confirm it, so it exits as soon as its postconditions
 			// pass.
-			if ((IsCompleted == false) && bEnterNextSteps && (aStep.Template.Type == TorlafenWorkflowStepTemplate.Types.System))
+			if ((IsCompleted == false) && bEnterNextSteps && (aStep.Template.Type == AlfaWorkflowStepTemplate.Types.System))
 			{
 				result = CheckPostconditions(aStep);
 
@@ -236,7 +236,7 @@ namespace TordaFen
 		}
 
 		// the workflow object must belong to the current user
-		public static void LockWorkflow(TorlafenModelSource ms, TorlafenReference userRef, TorlafenReference wfRef, States allowedWorkflowState)
+		public static void LockWorkflow(AlfaModelSource ms, AlfaReference userRef, AlfaReference wfRef, States allowedWorkflowState)
 		{
 			QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "LockWorkflow: " + wfRef);
 
@@ -253,7 +253,7 @@ namespace TordaFen
 					// Lock names use the prefix TorlafenWorkflow_ followed by the reference; if
 					// the lock cannot be taken, the workflow is reported as locked by another
 					// user.
-					ms.SetTrLock(lockName: "TorlafenWorkflow_" + wfRef);
+					ms.SetTrLock(lockName: "AlfaWorkflow_" + wfRef);
 				}
 				catch (Exception e)
 				{
@@ -262,10 +262,10 @@ namespace TordaFen
 				}
 
 				// check if the workflow can be locked
-				TorlafenSql sql = new TorlafenSql("Workflow", "State");
+				AlfaSql sql = new AlfaSql("Workflow", "State");
 				sql.Where = "(AND RefStr CONTAINS " + wfRef.ToSqlString() + " Locker IS NULL)";
 
-				TorlafenDataSet ads = ms.GetDataSet(sql);
+				AlfaDataSet ads = ms.GetDataSet(sql);
 				// An empty result means either that the workflow does not exist or that it already
 				// has a Locker; both are reported as locked.
 				if (ads.Count == 0)
@@ -283,7 +283,7 @@ namespace TordaFen
 					throw new WorkflowException(msg);
 				}
 
-				sql = new TorlafenSql("WorkflowStep", "");
+				sql = new AlfaSql("WorkflowStep", "");
 				sql.Where = "(AND Workflow CONTAINS " + wfRef.ToSqlString() + " Locker IS NOT NULL )";
 
 				ads = ms.GetDataSet(sql);
@@ -298,7 +298,7 @@ namespace TordaFen
 				}
 
 				// lock the workflow instance
-				TorlafenUpdateSql ali = new TorlafenUpdateSql("Workflow");
+				AlfaUpdateSql ali = new AlfaUpdateSql("Workflow");
 				ali.Where = "REFSTR CONTAINS " + wfRef.ToSqlString();
 				ali.Update = "Locker = " + userRef.ToSqlString();
 				ms.ExecuteCommandSql(ali);
@@ -316,7 +316,7 @@ namespace TordaFen
 		/// Errors are logged and swallowed, so unlocking never throws, and a failed update only
 		/// rolls back the local transaction.
 		/// </summary>
-		public static void UnlockWorkflow(TorlafenModelSource ms, TorlafenReference wfRef)
+		public static void UnlockWorkflow(AlfaModelSource ms, AlfaReference wfRef)
 		{
 			QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "UnlockWorkflow: " + wfRef);
 
@@ -327,7 +327,7 @@ namespace TordaFen
 			bool bMarkTransactionAsComplete = false;
 			try
 			{
-				TorlafenUpdateSql ali = new TorlafenUpdateSql("Workflow");
+				AlfaUpdateSql ali = new AlfaUpdateSql("Workflow");
 				ali.Where = "REFSTR CONTAINS " + wfRef.ToSqlString();
 				ali.Update = "Locker = NULL";
 				ms.ExecuteCommandSql(ali);
@@ -348,7 +348,7 @@ namespace TordaFen
 		/// Taking the step lock again by the user who already holds it succeeds, because only a
 		/// Locker belonging to a different user is rejected.
 		/// </summary>
-		public static void LockStep(TorlafenModelSource ms, TorlafenReference userRef, TorlafenReference stepRef, bool bCheckState)
+		public static void LockStep(AlfaModelSource ms, AlfaReference userRef, AlfaReference stepRef, bool bCheckState)
 		{
 			QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "LockStep: " + stepRef);
 
@@ -363,23 +363,23 @@ namespace TordaFen
 				// lock the workflows table until the end of the current transaction
 				try
 				{
-					ms.SetTrLock(lockName: "TorlafenWorkflow_" + stepRef);
+					ms.SetTrLock(lockName: "AlfaWorkflow_" + stepRef);
 				}
 				catch (Exception e)
 				{
 					QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, e.Message, e);
-					throw new TorlafenSolutionException(Tr.Translate("The workflow step is locked by another user."));
+					throw new AlfaSolutionException(Tr.Translate("The workflow step is locked by another user."));
 				}
 
 				// check if the workflow can be locked
-				TorlafenSql sql = new TorlafenSql("WorkflowStep", "Workflow.Locker,WorkflowStep.Locker,WorkflowStep.State,Workflow.State");
+				AlfaSql sql = new AlfaSql("WorkflowStep", "Workflow.Locker,WorkflowStep.Locker,WorkflowStep.State,Workflow.State");
 				sql.Join = "INNERJOIN Workflow ON WorkflowStep.Workflow = Workflow.RefStr";
 				sql.Where = "WorkflowStep.RefStr = " + stepRef.ToSqlString();
 
-				TorlafenDataSet ads = ms.GetDataSet(sql);
+				AlfaDataSet ads = ms.GetDataSet(sql);
 				if (ads.Count == 0)
 				{
-					throw new TorlafenSolutionException(Tr.Translate("The workflow step was not found."));
+					throw new AlfaSolutionException(Tr.Translate("The workflow step was not found."));
 				}
 
 				// With bCheckState set, the step can be locked only while the workflow is Running
@@ -389,33 +389,33 @@ namespace TordaFen
 					States workflowState = (States)Enum.Parse(typeof(States), ads.GetString(0, "Workflow.State", false));
 					if (workflowState != States.Running)
 					{
-						throw new TorlafenSolutionException(String.Format(Tr.Translate("The workflow step cannot be locked because the workflow does not have the state {0}."), workflowState.ToString()));
+						throw new AlfaSolutionException(String.Format(Tr.Translate("The workflow step cannot be locked because the workflow does not have the state {0}."), workflowState.ToString()));
 					}
 
-					TorlafenWorkflowStep.States stepState = (TorlafenWorkflowStep.States)Enum.Parse(typeof(TorlafenWorkflowStep.States), ads.GetString(0, "WorkflowStep.State", false));
-					if (stepState != TorlafenWorkflowStep.States.Pending)
+					AlfaWorkflowStep.States stepState = (AlfaWorkflowStep.States)Enum.Parse(typeof(AlfaWorkflowStep.States), ads.GetString(0, "WorkflowStep.State", false));
+					if (stepState != AlfaWorkflowStep.States.Pending)
 					{
-						throw new TorlafenSolutionException(String.Format(Tr.Translate("The workflow step cannot be locked because it does not have the state {0}."), TorlafenWorkflowStep.States.Pending.ToString()));
+						throw new AlfaSolutionException(String.Format(Tr.Translate("The workflow step cannot be locked because it does not have the state {0}."), AlfaWorkflowStep.States.Pending.ToString()));
 					}
 				}
 
 				// check locker for the workflow instance
-				TorlafenReference lockerRef = ads.GetReference(0, "Workflow.Locker");
+				AlfaReference lockerRef = ads.GetReference(0, "Workflow.Locker");
 				// A workflow lock held by this same user does not block locking the step.
 				if (!lockerRef.IsEmpty && (lockerRef.Equals(userRef) == false))
 				{
-					throw new TorlafenSolutionException(Tr.Translate("The workflow is already locked by another user."));
+					throw new AlfaSolutionException(Tr.Translate("The workflow is already locked by another user."));
 				}
 
 				// check locker for the current step
 				lockerRef = ads.GetReference(0, "WorkflowStep.Locker");
 				if (!lockerRef.IsEmpty && (lockerRef.Equals(userRef) == false))
 				{
-					throw new TorlafenSolutionException(MSG_LOCKED);
+					throw new AlfaSolutionException(MSG_LOCKED);
 				}
 
 				// lock the workflow step instance
-				TorlafenUpdateSql ali = new TorlafenUpdateSql("WorkflowStep");
+				AlfaUpdateSql ali = new AlfaUpdateSql("WorkflowStep");
 				ali.Where = "REFSTR CONTAINS " + stepRef.ToSqlString();
 				ali.Update = "Locker = " + userRef.ToSqlString();
 				ms.ExecuteCommandSql(ali);
@@ -429,7 +429,7 @@ namespace TordaFen
 			}
 		}
 
-		public static void UnlockStep(TorlafenModelSource ms, TorlafenReference stepRef)
+		public static void UnlockStep(AlfaModelSource ms, AlfaReference stepRef)
 		{
 			QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "UnlockWorkflow: " + stepRef);
 
@@ -440,7 +440,7 @@ namespace TordaFen
 			bool bMarkTransactionAsComplete = false;
 			try
 			{
-				TorlafenUpdateSql ali = new TorlafenUpdateSql("WorkflowStep");
+				AlfaUpdateSql ali = new AlfaUpdateSql("WorkflowStep");
 				ali.Where = "REFSTR CONTAINS " + stepRef.ToSqlString();
 				ali.Update = "Locker = NULL";
 				ms.ExecuteCommandSql(ali);
@@ -462,19 +462,19 @@ namespace TordaFen
 		/// found, the finally block releases the lock again, so the caller holds the lock only when
 		/// a step is returned.
 		/// </summary>
-		public static TorlafenWorkflowStep LockStepAndRead(TorlafenModelSource ms, TorlafenReference wfRef, TorlafenReference wfStepRef, bool bCheckState)
+		public static AlfaWorkflowStep LockStepAndRead(AlfaModelSource ms, AlfaReference wfRef, AlfaReference wfStepRef, bool bCheckState)
 		{
 			LockStep(ms, ms.User.Reference, wfStepRef, bCheckState);
 
 			bool bLockCompleted = false;
 			try
 			{
-				TorlafenWorkflow workflowAsLockOwner = TorlafenWorkflow.ReadWorkflow(ms.Context, wfRef);
-				TorlafenWorkflowStep currentStepAsLockOwner = workflowAsLockOwner.ReadStep(wfStepRef);
+				AlfaWorkflow workflowAsLockOwner = AlfaWorkflow.ReadWorkflow(ms.Context, wfRef);
+				AlfaWorkflowStep currentStepAsLockOwner = workflowAsLockOwner.ReadStep(wfStepRef);
 
 				if (currentStepAsLockOwner == null)
 				{
-					throw new TorlafenSolutionException(MSG_LOCKED);
+					throw new AlfaSolutionException(MSG_LOCKED);
 				}
 
 				bLockCompleted = true;
@@ -491,26 +491,26 @@ namespace TordaFen
 		/// Throws unless the step is locked by the current user; an empty Locker counts as a
 		/// released lock.
 		/// </summary>
-		public static void CheckStepLock(TorlafenModelSource ms, TorlafenReference stepRef)
+		public static void CheckStepLock(AlfaModelSource ms, AlfaReference stepRef)
 		{
 			var userRef = ms.User.Reference;
 			var lockUserRef = ms.Context.GetRefValue(stepRef, "Locker");
 
 			if ((lockUserRef.IsEmpty) || (lockUserRef.Equals(userRef) == false))
 			{
-				throw new TorlafenSolutionException(Tr.Translate("The operation cannot be applied to the workflow because the lock has been released for the workflow."));
+				throw new AlfaSolutionException(Tr.Translate("The operation cannot be applied to the workflow because the lock has been released for the workflow."));
 			}
 		}
 
 		// Worked on step or on subworkflow
-		public void BeginStepPerforming(TorlafenWorkflowStep aStep, TorlafenReference userRef)
+		public void BeginStepPerforming(AlfaWorkflowStep aStep, AlfaReference userRef)
 		{
 			// Opens access to the step's artifact while the step is being worked on;
 			// EndStepPerforming clears the whole allowed-objects list, not just this entry.
 			this.Cntx.RightsManager.AllowedObjects.Add(aStep.Artifact);
 		}
 
-		public void EndStepPerforming(TorlafenWorkflowStep aStep, TorlafenReference userRef, bool bDlgRes)
+		public void EndStepPerforming(AlfaWorkflowStep aStep, AlfaReference userRef, bool bDlgRes)
 		{
 			this.Cntx.RightsManager.AllowedObjects.Clear();
 
@@ -521,7 +521,7 @@ namespace TordaFen
 			bool bMarkTransactionAsCompleted = false;
 			try
 			{
-				this.AddEventEntry(aStep.Reference, userRef, TorlafenWorkflowEvent.Types.StepPerformed, DateTime.Now, "");
+				this.AddEventEntry(aStep.Reference, userRef, AlfaWorkflowEvent.Types.StepPerformed, DateTime.Now, "");
 
 				bMarkTransactionAsCompleted = true;
 			}
@@ -535,13 +535,13 @@ namespace TordaFen
 		/// A refusal always needs a comment; a confirmation needs one only when the template
 		/// requires it.
 		/// </summary>
-		public QuanoLix.ErrorState CanCompleteStep(TorlafenWorkflowStep aStep, TorlafenWorkflowEvent anEvent)
+		public QuanoLix.ErrorState CanCompleteStep(AlfaWorkflowStep aStep, AlfaWorkflowEvent anEvent)
 		{
 			var res = new QuanoLix.ErrorState();
 
 			switch (anEvent.Type)
 			{
-				case TorlafenWorkflowEvent.Types.StepConfirmed:
+				case AlfaWorkflowEvent.Types.StepConfirmed:
 					{
 						if (aStep.Template.CompletionCommentRequired
 							&& string.IsNullOrWhiteSpace(anEvent.Message))
@@ -551,7 +551,7 @@ namespace TordaFen
 					}
 					break;
 
-				case TorlafenWorkflowEvent.Types.StepRefused:
+				case AlfaWorkflowEvent.Types.StepRefused:
 					{
 						if (string.IsNullOrWhiteSpace(anEvent.Message))
 						{
@@ -564,7 +564,7 @@ namespace TordaFen
 			return res;
 		}
 
-		public QuanoLix.ErrorState ConfirmStep(TorlafenWorkflowStep aStep, TorlafenReference userRef, string confirmMsg)
+		public QuanoLix.ErrorState ConfirmStep(AlfaWorkflowStep aStep, AlfaReference userRef, string confirmMsg)
 		{
 			bool confirmed = false;
 			bool commit = false;
@@ -572,23 +572,23 @@ namespace TordaFen
 			ms.StartInMemoryTransaction();
 			try
 			{
-				this.AddEventEntry(aStep.Reference, userRef, TorlafenWorkflowEvent.Types.StepConfirmed, DateTime.Now, confirmMsg);
+				this.AddEventEntry(aStep.Reference, userRef, AlfaWorkflowEvent.Types.StepConfirmed, DateTime.Now, confirmMsg);
 
 				Cntx.GetInstanceForUpdate(aStep.Reference);
 
-				TorlafenRefArray signOnUserRefs = aStep.SignOnUsers;
-				TorlafenRefArray signOffUserRefs = aStep.SignOffUsers;
-				TorlafenRefArray signOnUserGroupRefs = aStep.SignOnUserGroups;
-				TorlafenRefArray signOffUserGroupRefs = aStep.SignOffUserGroups;
+				AlfaRefArray signOnUserRefs = aStep.SignOnUsers;
+				AlfaRefArray signOffUserRefs = aStep.SignOffUsers;
+				AlfaRefArray signOnUserGroupRefs = aStep.SignOnUserGroups;
+				AlfaRefArray signOffUserGroupRefs = aStep.SignOffUserGroups;
 
 				// Proxy persons count as confirming too, but only those who are assigned to the
 				// step and have not signed off yet.
-				TorlafenRefArray proxyUserRefs = this.Cntx.ModelSource.RightsManager.Proxies.Get(TorlafenPersonProxy.Categories.Workflows, name, true).GetAllPersons();
+				AlfaRefArray proxyUserRefs = this.Cntx.ModelSource.RightsManager.Proxies.Get(AlfaPersonProxy.Categories.Workflows, name, true).GetAllPersons();
 
 				// verify each proxy user only required ones will remain in the list            
 				for (int z = proxyUserRefs.Count - 1; z >= 0; z--)
 				{
-					TorlafenReference proxyUserRef = proxyUserRefs[z];
+					AlfaReference proxyUserRef = proxyUserRefs[z];
 					if ((signOnUserRefs.Contains(proxyUserRef) == false) || (signOffUserRefs.Contains(proxyUserRef) == true))
 					{
 						proxyUserRefs.RemoveAt(z);
@@ -599,27 +599,27 @@ namespace TordaFen
 				if (proxyUserRefs.Count > 0)
 				{
 					string confirmProxyMsg = Tr.Translate("Confirmation as Proxy User");
-					AddEventEntry(aStep.Reference, userRef, TorlafenWorkflowEvent.Types.StepConfirmedAsProxy, DateTime.Now, confirmProxyMsg, proxyUserRefs);
+					AddEventEntry(aStep.Reference, userRef, AlfaWorkflowEvent.Types.StepConfirmedAsProxy, DateTime.Now, confirmProxyMsg, proxyUserRefs);
 				}
 
 
 				// Collect all users that confirm. Start from one user, and add users to the confirmed list
-				TorlafenRefArray allConfirmingUserRefs = new TorlafenRefArray(proxyUserRefs);
+				AlfaRefArray allConfirmingUserRefs = new AlfaRefArray(proxyUserRefs);
 				allConfirmingUserRefs.Add(userRef);
 
 				// when single user of each user group is required, we have to expand the group set with all the direct users of the group as well.                 
-				TorlafenRefArray userGroupRefsToConfirm = new TorlafenRefArray();
+				AlfaRefArray userGroupRefsToConfirm = new AlfaRefArray();
 				// In per-group mode, one confirming member signs for the whole group: every direct
 				// member of the groups covered by the confirmers is added to the confirmers.
-				if (aStep.Template.ConfirmationType == TorlafenWorkflowStepTemplate.ConfirmTypes.SingleUserOfEachUserGroup)
+				if (aStep.Template.ConfirmationType == AlfaWorkflowStepTemplate.ConfirmTypes.SingleUserOfEachUserGroup)
 				{
-					TorlafenSelectSql sql = new TorlafenSelectSql("Person", allConfirmingUserRefs, "UserGroups");
+					AlfaSelectSql sql = new AlfaSelectSql("Person", allConfirmingUserRefs, "UserGroups");
 					userGroupRefsToConfirm = Cntx.GetDataSet(sql).GetColumnRefArray("UserGroups");
 					userGroupRefsToConfirm.RemoveDuplications();
 					userGroupRefsToConfirm = userGroupRefsToConfirm.Intersection(signOnUserGroupRefs);
 
-					sql = new TorlafenSelectSql("UserGroup", userGroupRefsToConfirm, "Persons");
-					TorlafenRefArray persons = Cntx.GetDataSet(sql).GetColumnRefArray("Persons");
+					sql = new AlfaSelectSql("UserGroup", userGroupRefsToConfirm, "Persons");
+					AlfaRefArray persons = Cntx.GetDataSet(sql).GetColumnRefArray("Persons");
 
 					allConfirmingUserRefs.AddRange(persons);
 
@@ -629,7 +629,7 @@ namespace TordaFen
 
 					if (persons.Count > 0)
 					{
-						sql = new TorlafenSelectSql("UserGroup", persons, "Persons");
+						sql = new AlfaSelectSql("UserGroup", persons, "Persons");
 						persons = Cntx.GetDataSet(sql).GetColumnRefArray("Persons");
 						allConfirmingUserRefs = allConfirmingUserRefs.Difference(persons);
 					}
@@ -641,7 +641,7 @@ namespace TordaFen
 				// adds no duplicate relation.
 				for (int i = 0; i < allConfirmingUserRefs.Count; i++)
 				{
-					TorlafenReference userRefToConfirm = allConfirmingUserRefs[i];
+					AlfaReference userRefToConfirm = allConfirmingUserRefs[i];
 					if (   signOnUserRefs.Contains(userRefToConfirm) 
 								 && !signOffUserRefs.Contains(userRefToConfirm))
 					{
@@ -654,7 +654,7 @@ namespace TordaFen
 
 				for (int i = 0; i < userGroupRefsToConfirm.Count; i++)
 				{
-					TorlafenReference refToConfirm = userGroupRefsToConfirm[i];
+					AlfaReference refToConfirm = userGroupRefsToConfirm[i];
 					if (     signOnUserGroupRefs.Contains(refToConfirm) 
 						   && !signOffUserGroupRefs.Contains(refToConfirm))
 					{
@@ -665,20 +665,20 @@ namespace TordaFen
 
 				switch (aStep.Template.ConfirmationType)
 				{
-					case TorlafenWorkflowStepTemplate.ConfirmTypes.AllUsers:
+					case AlfaWorkflowStepTemplate.ConfirmTypes.AllUsers:
 					{
 						confirmed = signOnUserRefs.Difference(signOffUserRefs).Count == 0;
 					}
 					break;
 
-					case TorlafenWorkflowStepTemplate.ConfirmTypes.SingleUser:
+					case AlfaWorkflowStepTemplate.ConfirmTypes.SingleUser:
 					{
 						// In SingleUser mode, one confirmation is enough to complete the step.
 						confirmed = true;
 					}
 					break;
 
-					case TorlafenWorkflowStepTemplate.ConfirmTypes.SingleUserOfEachUserGroup:
+					case AlfaWorkflowStepTemplate.ConfirmTypes.SingleUserOfEachUserGroup:
 					{
 						bool confimedOfUserGroups = signOnUserGroupRefs.Difference(signOffUserGroupRefs).Count == 0;
 						bool confirmedOfUsers = signOnUserRefs.Difference(signOffUserRefs).Count == 0;
@@ -701,21 +701,21 @@ namespace TordaFen
 				return new ErrorState();
 		}
 
-		private static void TriggerParentStepOnSubWorkflowComplete(TorlafenModelSource ms, TorlafenReference subWF, States subWFState, TorlafenReference parentStepRef)
+		private static void TriggerParentStepOnSubWorkflowComplete(AlfaModelSource ms, AlfaReference subWF, States subWFState, AlfaReference parentStepRef)
 		{
 			var parentWorkflowRef = ms.Context.GetRefValue(parentStepRef, "Workflow");
-			TorlafenWorkflow parentWorkflow = ReadWorkflow(ms.Context, parentWorkflowRef);
-			TorlafenWorkflowStep parentStep = parentWorkflow.ReadStep(parentStepRef);
+			AlfaWorkflow parentWorkflow = ReadWorkflow(ms.Context, parentWorkflowRef);
+			AlfaWorkflowStep parentStep = parentWorkflow.ReadStep(parentStepRef);
 
 			if (parentStep == null)
 				return; // parent step has been already terminated
 
-			if (parentStep.Template.SubworkflowSynchType == TorlafenWorkflowStepTemplate.SubworkflowSynchTypes.WaitForUserConfirmation)
+			if (parentStep.Template.SubworkflowSynchType == AlfaWorkflowStepTemplate.SubworkflowSynchTypes.WaitForUserConfirmation)
 				return;
 
 			// Only a parent step that is waiting in one of the transitional states can be
 			// continued; in any other state, a notification from a sub-workflow is ignored.
-			if ((parentStep.State != TorlafenWorkflowStep.States.Entering) && (parentStep.State != TorlafenWorkflowStep.States.Exiting) && (parentStep.State != TorlafenWorkflowStep.States.Refusing) && (parentStep.State != TorlafenWorkflowStep.States.Expiring))
+			if ((parentStep.State != AlfaWorkflowStep.States.Entering) && (parentStep.State != AlfaWorkflowStep.States.Exiting) && (parentStep.State != AlfaWorkflowStep.States.Refusing) && (parentStep.State != AlfaWorkflowStep.States.Expiring))
 			{
 				// parent step is not active
 				return;
@@ -726,11 +726,11 @@ namespace TordaFen
 
 			bool isSubworkflowFinished = false;
 			bool stopOtherSubworkflows = false;
-			TorlafenRefArray sws = new TorlafenRefArray();
+			AlfaRefArray sws = new AlfaRefArray();
 
-			var sql = new TorlafenSql("Workflow", "State");
+			var sql = new AlfaSql("Workflow", "State");
 			sql.Where = "ParentStep CONTAINS " + parentStepRef.ToSqlString();
-			TorlafenDataSet ads = ms.GetDataSet(sql);
+			AlfaDataSet ads = ms.GetDataSet(sql);
 
 			int stopped = 0, finished = 0, withdrawn = 0;
 			for (int i = 0; i < ads.Count; i++)
@@ -748,12 +748,12 @@ namespace TordaFen
 
 			// Example: with StopAll, three sub-workflows and one of them stopped, the parent is
 			// continued and the other two are stopped as well.
-			if ((subWFState == States.Stopped) && (swStopType == TorlafenWorkflowStepTemplate.SubworkflowStopTypes.StopAll))
+			if ((subWFState == States.Stopped) && (swStopType == AlfaWorkflowStepTemplate.SubworkflowStopTypes.StopAll))
 			{
 				isSubworkflowFinished = true;
 				stopOtherSubworkflows = true;
 			}
-			else if ((subWFState == States.Finished) && (swSynchType == TorlafenWorkflowStepTemplate.SubworkflowSynchTypes.WaitForFirstFinished))
+			else if ((subWFState == States.Finished) && (swSynchType == AlfaWorkflowStepTemplate.SubworkflowSynchTypes.WaitForFirstFinished))
 			{
 				isSubworkflowFinished = true;
 			}
@@ -767,30 +767,30 @@ namespace TordaFen
 			{
 				switch (parentStep.State)
 				{
-					case TorlafenWorkflowStep.States.Entering:
+					case AlfaWorkflowStep.States.Entering:
 						{
 							parentWorkflow.EnterStep_Continue(parentStep, true);
 						}
 						break;
 
-					case TorlafenWorkflowStep.States.Exiting:
+					case AlfaWorkflowStep.States.Exiting:
 						{
-							TorlafenWorkflowStateContext sCtx = new TorlafenWorkflowStateContext();
+							AlfaWorkflowStateContext sCtx = new AlfaWorkflowStateContext();
 							sCtx.ReadFromDatabase(ms, parentStepRef);
 
 							parentWorkflow.ExitStep_Continue(parentStep, sCtx.Message, sCtx.EnterNextSteps);
 						}
 						break;
 
-					case TorlafenWorkflowStep.States.Refusing:
+					case AlfaWorkflowStep.States.Refusing:
 						{
-							TorlafenWorkflowStateContext sCtx = new TorlafenWorkflowStateContext();
+							AlfaWorkflowStateContext sCtx = new AlfaWorkflowStateContext();
 							sCtx.ReadFromDatabase(ms, parentStepRef);
 							parentWorkflow.RefuseStep_Continue(parentStep, sCtx.User, sCtx.Message);
 						}
 						break;
 
-					case TorlafenWorkflowStep.States.Expiring:
+					case AlfaWorkflowStep.States.Expiring:
 						{
 							parentWorkflow.ExpireStep_Continue(parentStep);
 						}
@@ -816,21 +816,21 @@ namespace TordaFen
 		/// The parent is triggered after the transaction commits, so it reads this workflow's
 		/// Stopped state from the database.
 		/// </summary>
-		private void StopWorkflow(TorlafenWorkflowStep aStep)
+		private void StopWorkflow(AlfaWorkflowStep aStep)
 		{
 			bool bMarkTransactionAsCompleted = false;
 			Cntx.StartTransaction();
 			try
 			{
-				TorlafenWorkflowStepArray allCurrentSteps = ReadCurrentSteps(byPassDelegationScan:true);
+				AlfaWorkflowStepArray allCurrentSteps = ReadCurrentSteps(byPassDelegationScan:true);
 				for (int i = 0; i < allCurrentSteps.Count; i++)
 				{
-					allCurrentSteps[i].UpdateState(TorlafenWorkflowStep.States.Stopped);
+					allCurrentSteps[i].UpdateState(AlfaWorkflowStep.States.Stopped);
 				}
 
 				if (aStep != null)
 				{
-					aStep.UpdateState(TorlafenWorkflowStep.States.Stopped);
+					aStep.UpdateState(AlfaWorkflowStep.States.Stopped);
 				}
 
 				this.UpdateState(States.Stopped);
@@ -850,11 +850,11 @@ namespace TordaFen
 			}
 		}
 
-		public QuanoLix.ErrorState ExitStep(TorlafenWorkflowStep aStep, string aMsg, bool bEnterNextSteps)
+		public QuanoLix.ErrorState ExitStep(AlfaWorkflowStep aStep, string aMsg, bool bEnterNextSteps)
 		{
 			QuanoLix.LogHelper.WriteDebug(LogSubjects.WORKFLOW, "ExitStep: " + aStep.Name);
 
-			ErrorState result = ExecuteActions(aStep, TorlafenWorkflowEvent.Types.StepExited, null);
+			ErrorState result = ExecuteActions(aStep, AlfaWorkflowEvent.Types.StepExited, null);
 			if (result.IsError)
 			{
 				SetError(result, aStep);
@@ -864,10 +864,10 @@ namespace TordaFen
 			// The actions have left the step in Exiting, so the exit is paused. The message and
 			// the next-step flag are stored so that TriggerParentStepOnSubWorkflowComplete can
 			// later call ExitStep_Continue with the same values.
-			if (aStep.State == TorlafenWorkflowStep.States.Exiting)
+			if (aStep.State == AlfaWorkflowStep.States.Exiting)
 			{
 				// the step is waiting, store the exit context for a later continuation
-				TorlafenWorkflowStateContext sCtx = new TorlafenWorkflowStateContext();
+				AlfaWorkflowStateContext sCtx = new AlfaWorkflowStateContext();
 				sCtx.Message = aMsg;
 				sCtx.EnterNextSteps = bEnterNextSteps;
 				sCtx.SaveIntoDatabase(ms, aStep.Reference);

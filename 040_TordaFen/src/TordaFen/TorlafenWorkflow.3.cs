@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-namespace TordaFen
+namespace AlfaCore
 {
     // Disable comments warning (CS1591) for the class TorlafenWorkflow.
     #pragma warning disable CS1591
     // ReSharper disable once InconsistentNaming
-    public partial class TorlafenWorkflow
+    public partial class AlfaWorkflow
     {
 
         /// <summary>
@@ -14,8 +14,8 @@ namespace TordaFen
         /// lists and the same list of recipients without an address. Returns an empty array when
         /// e-mail notification is off for the template or no template name is given.
         /// </summary>
-        public EMailInfoArray CreateNotifications( TorlafenWorkflowStep aStep, TorlafenReference anActor, TorlafenRefArray toUsers,
-            TorlafenRefArray ccUsers, TorlafenRefArray bccUsers, String aMsg, string eMailTempName, TorlafenStrArray toEmail, TorlafenStrArray ccEmail, TorlafenStrArray bccEmail)
+        public EMailInfoArray CreateNotifications( AlfaWorkflowStep aStep, AlfaReference anActor, AlfaRefArray toUsers,
+            AlfaRefArray ccUsers, AlfaRefArray bccUsers, String aMsg, string eMailTempName, AlfaStrArray toEmail, AlfaStrArray ccEmail, AlfaStrArray bccEmail)
         {
             // The 1000 is passed as the array's constructor argument; the result is returned even
             // when nothing is added, so callers never get null.
@@ -86,7 +86,7 @@ namespace TordaFen
 
             // The sender shown in the templates is the actor, falling back to the workflow owner
             // when no actor is given.
-            TorlafenReference cannonSender = TorlafenReference.Empty;
+            AlfaReference cannonSender = AlfaReference.Empty;
 
             if (anActor.IsEmpty)
             {
@@ -98,7 +98,7 @@ namespace TordaFen
             
             // Candidate senders in order of preference: actor, owner, initiator, template owner.
             // Duplicates and empty references are dropped before GetSenderEMail picks from them.
-            TorlafenRefArray postySenders = new TorlafenRefArray();
+            AlfaRefArray postySenders = new AlfaRefArray();
             postySenders.Add(anActor);
             postySenders.Add(owner);
             postySenders.Add(initiator);
@@ -151,12 +151,12 @@ namespace TordaFen
             // These two lists are kept index-aligned: each reference added to noEmailUsers gets a
             // matching entry in noEmailUsernames, "" where no user name is known. Every add below
             // pushes to both.
-            TorlafenRefArray noEmailUsers = new TorlafenRefArray();
-            TorlafenStrArray noEmailUsernames = new TorlafenStrArray();
+            AlfaRefArray noEmailUsers = new AlfaRefArray();
+            AlfaStrArray noEmailUsernames = new AlfaStrArray();
 
-            TorlafenClass personClass = ms.FindClassByName("Person");
+            AlfaClass personClass = ms.FindClassByName("Person");
 
-            TorlafenStrArray ccEMails = new TorlafenStrArray();
+            AlfaStrArray ccEMails = new AlfaStrArray();
 
             if (ccUsers != null)
             {
@@ -190,7 +190,7 @@ namespace TordaFen
                     }
                     if (personClass.Id != ccUsers[i].ClassId)
                     {
-                        TorlafenStrArray tmpCcEmails = GetEmailsFromRef(ccUsers[i], false);
+                        AlfaStrArray tmpCcEmails = GetEmailsFromRef(ccUsers[i], false);
                         
                         // A non-person reference that yields no address at all is recorded once as
                         // lacking an address.
@@ -220,7 +220,7 @@ namespace TordaFen
                 {
                     // Blank literal cc addresses have no owner, so they are all represented by one
                     // shared placeholder reference, added at most once.
-                    TorlafenReference notemailpersonref = new TorlafenReference(-9999, -1, 0);
+                    AlfaReference notemailpersonref = new AlfaReference(-9999, -1, 0);
                     if (!String.IsNullOrWhiteSpace(ccEmail[i]))
                     {
                         ccEMails.Add(ccEmail[i]);
@@ -231,7 +231,7 @@ namespace TordaFen
                 }
             }
 
-            TorlafenStrArray bccEMails = new TorlafenStrArray();
+            AlfaStrArray bccEMails = new AlfaStrArray();
 
             // Same resolution as for cc, feeding the bcc list and the shared no-address lists.
             if (bccUsers != null)
@@ -261,7 +261,7 @@ namespace TordaFen
                     }
                     if (personClass.Id != bccUsers[i].ClassId)
                     {
-                        TorlafenStrArray tmpBccEmails = GetEmailsFromRef(bccUsers[i], false);
+                        AlfaStrArray tmpBccEmails = GetEmailsFromRef(bccUsers[i], false);
 
                         if (tmpBccEmails.Count == 0)
                         {
@@ -291,7 +291,7 @@ namespace TordaFen
                 {
                     // Same shared placeholder as for blank cc addresses; it is added only once
                     // across cc and bcc.
-                    TorlafenReference notemailpersonref = new TorlafenReference(-9999, -1, 0);
+                    AlfaReference notemailpersonref = new AlfaReference(-9999, -1, 0);
                     if (!String.IsNullOrWhiteSpace(bccEmail[i]))
                     {
                         bccEMails.Add(bccEmail[i]);
@@ -388,11 +388,11 @@ namespace TordaFen
             // addresses, one message per address.
             for (int i = 0; i < toUsers.Count; i++)
             {
-                TorlafenReference personref = toUsers[i];
+                AlfaReference personref = toUsers[i];
                 if (personref.ClassId != personClass.Id)
                 {
 
-                    TorlafenStrArray emails = GetEmailsFromRef(personref,false);
+                    AlfaStrArray emails = GetEmailsFromRef(personref,false);
 
                     // A reference with no address still produces one message with an empty "to",
                     // so the recipient is not lost to downstream handling.
@@ -441,14 +441,14 @@ namespace TordaFen
                         emailInfo.ToUser = "";
                         // Only non-person references reach this point, so this Person check cannot
                         // match here and ToUser stays "".
-                        if (!TorlafenReference.IsNullOrEmpty(personref))
+                        if (!AlfaReference.IsNullOrEmpty(personref))
                         {
                             if (personref.ClassId == personClass.Id)
                             {
-                                TorlafenInstance personInst = ms.GetInstance(personref);
+                                AlfaInstance personInst = ms.GetInstance(personref);
                                 if (personInst != null)
                                 {
-                                    TorlafenStrValue personName = personInst.GetStrValue("USER_NAME");
+                                    AlfaStrValue personName = personInst.GetStrValue("USER_NAME");
                                     if (personName != null && personName.Defined())
                                     {
                                         emailInfo.ToUser = personName.Datum;
@@ -485,7 +485,7 @@ namespace TordaFen
             for (int i = 0; i < toEmail.Count; i++) { 
                 // Literal addresses get a placeholder reference whose second part is the address's
                 // index in toEmail, so messages to different addresses stay distinguishable.
-                TorlafenReference personref = new TorlafenReference(-9999, i, 0);
+                AlfaReference personref = new AlfaReference(-9999, i, 0);
                 TextTemplateConverter converter = new TextTemplateConverter(Cntx.ModelSource, eMailTempName);
                 converter.AddObjectPrefix(reference, "Workflow");
                 converter.AddObjectPrefix(cannonSender, "Sender");
@@ -522,14 +522,14 @@ namespace TordaFen
                 emailInfo.BccEMails.Set(bccEMails);
                 emailInfo.ToRefstr = personref;
                 emailInfo.ToUser = "";
-                if (!TorlafenReference.IsNullOrEmpty(personref))
+                if (!AlfaReference.IsNullOrEmpty(personref))
                 {
                     if (personref.ClassId == personClass.Id)
                     {
-                        TorlafenInstance personInst = ms.GetInstance(personref);
+                        AlfaInstance personInst = ms.GetInstance(personref);
                         if (personInst != null)
                         {
-                            TorlafenStrValue personName = personInst.GetStrValue("USER_NAME");
+                            AlfaStrValue personName = personInst.GetStrValue("USER_NAME");
                             if (personName != null && personName.Defined())
                             {
                                 emailInfo.ToUser = personName.Datum;
@@ -563,15 +563,15 @@ namespace TordaFen
         /// Looks up the step's name and applies the matching step template's visualization. Returns
         /// null when the step row or a template of that name is missing.
         /// </summary>
-        public WorkflowVisualizationInfo GetStepVisualization(TorlafenReference aStep)
+        public WorkflowVisualizationInfo GetStepVisualization(AlfaReference aStep)
         {
             
-            TorlafenSelectSql aSql = new TorlafenSelectSql("WorkflowStep", aStep, "Name");
-            TorlafenDataSet rs = ms.GetDataSet(aSql);
+            AlfaSelectSql aSql = new AlfaSelectSql("WorkflowStep", aStep, "Name");
+            AlfaDataSet rs = ms.GetDataSet(aSql);
             if (rs.Count > 0)
             {
                 String stepName = rs.GetString(0, "Name");
-                TorlafenWorkflowStepTemplate stepTemplate = Template.StepTemplates.FindByName(stepName);
+                AlfaWorkflowStepTemplate stepTemplate = Template.StepTemplates.FindByName(stepName);
                 if (stepTemplate != null)
                 {
                     return this.GetStepVisualization(stepTemplate);
@@ -585,7 +585,7 @@ namespace TordaFen
         /// Starts from a copy of the workflow-wide visualization. The step's template and content
         /// area replace it only when non-blank, and each button is merged through Override.
         /// </summary>
-        public WorkflowVisualizationInfo GetStepVisualization(TorlafenWorkflowStepTemplate aStepTempl)
+        public WorkflowVisualizationInfo GetStepVisualization(AlfaWorkflowStepTemplate aStepTempl)
         {
             WorkflowVisualizationInfo visual = new WorkflowVisualizationInfo(Template.Visualization);
 
@@ -613,7 +613,7 @@ namespace TordaFen
         /// is active, and ends only that one, committing only if it reached the end without
         /// throwing.
         /// </summary>
-        public TorlafenReference AddEventEntry(TorlafenWorkflowEvent anEvent)
+        public AlfaReference AddEventEntry(AlfaWorkflowEvent anEvent)
         {
             #pragma warning restore CS1591
 
@@ -629,7 +629,7 @@ namespace TordaFen
             try
             {
 
-                TorlafenInstance instRuntimeEvent = null;
+                AlfaInstance instRuntimeEvent = null;
                 // An empty reference creates a new event row; otherwise the existing row is loaded
                 // for update.
                 if (anEvent.Reference.IsEmpty)
@@ -638,7 +638,7 @@ namespace TordaFen
 
                     if (instRuntimeEvent == null)
                     {
-                        throw new TorlafenSolutionException(
+                        throw new AlfaSolutionException(
                             String.Format(Tr.Translate("Cannot create the {0} instance."), "WorkflowEventTable"));
                     }
                 }
@@ -647,7 +647,7 @@ namespace TordaFen
                     instRuntimeEvent = Cntx.GetInstanceForUpdate(anEvent.Reference);
                 }
 
-                TorlafenReference eventRef = instRuntimeEvent.Reference;
+                AlfaReference eventRef = instRuntimeEvent.Reference;
 
                 Cntx.AddRelation(eventRef, "Workflow", reference);
 
@@ -668,7 +668,7 @@ namespace TordaFen
                 // All people involved are collected for one query: actor, affected actors, and
                 // affected objects that are persons. This lets each name be looked up from a
                 // single data set.
-                TorlafenRefArray actors = new TorlafenRefArray();
+                AlfaRefArray actors = new AlfaRefArray();
                 if (!anEvent.Actor.IsEmpty)
                 {
                     actors.Add(anEvent.Actor);
@@ -692,13 +692,13 @@ namespace TordaFen
                 // When nobody is involved, none of the actor fields or relations are written.
                 if (actors.Count > 0)
                 {
-                    TorlafenSelectSql aPersonSql1 = new TorlafenSelectSql("Person", actors, "Name,FirstName," + userTrackingAttr);
-                    TorlafenDataSet dsPerson1 = Cntx.GetDataSet(aPersonSql1);
+                    AlfaSelectSql aPersonSql1 = new AlfaSelectSql("Person", actors, "Name,FirstName," + userTrackingAttr);
+                    AlfaDataSet dsPerson1 = Cntx.GetDataSet(aPersonSql1);
 
 
                     // An actor that is empty or not found in the data set leaves ActorInfo as "".
                     // The Actor relation is still added with whatever reference was passed.
-                    TorlafenDataSetRow row = dsPerson1.Rows.FindRowByReference(anEvent.Actor);
+                    AlfaDataSetRow row = dsPerson1.Rows.FindRowByReference(anEvent.Actor);
                     String actorInfo = "";
                     if (row != null)
                     {
@@ -788,49 +788,49 @@ namespace TordaFen
 
         }
 
-        public TorlafenReference AddEventEntry(TorlafenWorkflowEvent.Types aType, DateTime aTimeStamp, String aMessage)
+        public AlfaReference AddEventEntry(AlfaWorkflowEvent.Types aType, DateTime aTimeStamp, String aMessage)
         {
-            return this.AddEventEntry(TorlafenReference.Empty, TorlafenReference.Empty, aType, aTimeStamp, aMessage, new TorlafenRefArray());
+            return this.AddEventEntry(AlfaReference.Empty, AlfaReference.Empty, aType, aTimeStamp, aMessage, new AlfaRefArray());
         }
 
-        public TorlafenReference AddEventEntry(TorlafenReference anActor, TorlafenWorkflowEvent.Types aType, DateTime aTimeStamp, String aMessage)
+        public AlfaReference AddEventEntry(AlfaReference anActor, AlfaWorkflowEvent.Types aType, DateTime aTimeStamp, String aMessage)
         {
-            return this.AddEventEntry(TorlafenReference.Empty, anActor, aType, aTimeStamp, aMessage, new TorlafenRefArray());
+            return this.AddEventEntry(AlfaReference.Empty, anActor, aType, aTimeStamp, aMessage, new AlfaRefArray());
         }
 
-        public TorlafenReference AddEventEntry(TorlafenReference aStep, TorlafenWorkflowEvent.Types aType, String aMessage)
+        public AlfaReference AddEventEntry(AlfaReference aStep, AlfaWorkflowEvent.Types aType, String aMessage)
         {
             // This overload stamps the event with local time now.
-            return this.AddEventEntry(aStep, TorlafenReference.Empty, aType, DateTime.Now, aMessage, new TorlafenRefArray());
+            return this.AddEventEntry(aStep, AlfaReference.Empty, aType, DateTime.Now, aMessage, new AlfaRefArray());
         }
 
-        public TorlafenReference AddEventEntry(TorlafenReference aStep, TorlafenReference anActor, TorlafenWorkflowEvent.Types aType, DateTime aTimeStamp, String aMessage)
+        public AlfaReference AddEventEntry(AlfaReference aStep, AlfaReference anActor, AlfaWorkflowEvent.Types aType, DateTime aTimeStamp, String aMessage)
         {
-            return this.AddEventEntry(aStep, anActor, aType, aTimeStamp, aMessage, new TorlafenRefArray());
+            return this.AddEventEntry(aStep, anActor, aType, aTimeStamp, aMessage, new AlfaRefArray());
         }
 
-        public TorlafenReference AddEventEntry(TorlafenReference aStep,
-            TorlafenReference anActor,
-            TorlafenWorkflowEvent.Types aType,
+        public AlfaReference AddEventEntry(AlfaReference aStep,
+            AlfaReference anActor,
+            AlfaWorkflowEvent.Types aType,
             DateTime aTimeStamp,
             String aMessage,
-            TorlafenRefArray affectedActors
+            AlfaRefArray affectedActors
             )
         {
-            return this.AddEventEntry(aStep, anActor, aType, aTimeStamp, aMessage, affectedActors, new TorlafenRefArray());
+            return this.AddEventEntry(aStep, anActor, aType, aTimeStamp, aMessage, affectedActors, new AlfaRefArray());
         }
 
-        public TorlafenReference AddEventEntry(TorlafenReference aStep,
-            TorlafenReference anActor,
-            TorlafenWorkflowEvent.Types aType,
+        public AlfaReference AddEventEntry(AlfaReference aStep,
+            AlfaReference anActor,
+            AlfaWorkflowEvent.Types aType,
             DateTime aTimeStamp,
             String aMessage,
-            TorlafenRefArray affectedActors,
-            TorlafenRefArray affectedObjects
+            AlfaRefArray affectedActors,
+            AlfaRefArray affectedObjects
             )
         {
 
-            TorlafenWorkflowEvent workflowEvent = new TorlafenWorkflowEvent();
+            AlfaWorkflowEvent workflowEvent = new AlfaWorkflowEvent();
             workflowEvent.Step = aStep;
             workflowEvent.Actor = anActor;
             workflowEvent.Type = aType;
@@ -847,7 +847,7 @@ namespace TordaFen
         /// Fills the given arrays with the step's responsible people and groups, appending to what
         /// they already hold. Both are deduplicated at the end, except on the early return.
         /// </summary>
-        public void GetResponsibleUsers(TorlafenWorkflowStep aStep, TorlafenRefArray respUsers, TorlafenRefArray respUserGroups)
+        public void GetResponsibleUsers(AlfaWorkflowStep aStep, AlfaRefArray respUsers, AlfaRefArray respUserGroups)
         {
 
             //Auto start step
@@ -860,11 +860,11 @@ namespace TordaFen
             }
 
             //Responsible by role
-            TorlafenStrArray roleTypes = aStep.Template.RoleTypes;
+            AlfaStrArray roleTypes = aStep.Template.RoleTypes;
 
             if (roleTypes.Count > 0)
             {
-                TorlafenSql aSql = new TorlafenSql("Role", "Role.Responsible");
+                AlfaSql aSql = new AlfaSql("Role", "Role.Responsible");
                 aSql.Join = "InnerJoin RoleType ON Role.RoleType = RoleType.RefStr";
 
                 for (int i = 0; i < roleTypes.Count; i++)
@@ -885,15 +885,15 @@ namespace TordaFen
                 }
                     
 
-                TorlafenRefArray emplsFromRoles = Cntx.GetDataSet(aSql).GetColumnRefArray("Role.Responsible");
+                AlfaRefArray emplsFromRoles = Cntx.GetDataSet(aSql).GetColumnRefArray("Role.Responsible");
                 respUsers.AddRange(emplsFromRoles);
             }
 
             //Responsible Groups
-            TorlafenStrArray groups = aStep.Template.UserGroups;
+            AlfaStrArray groups = aStep.Template.UserGroups;
             if (groups.Count > 0)
             {
-                TorlafenSql aSql = new TorlafenSql("UserGroup", "UserGroup.Persons", "");
+                AlfaSql aSql = new AlfaSql("UserGroup", "UserGroup.Persons", "");
                 aSql.Join = "InnerJoin Person ON UserGroup.Persons = Person.RefStr";
 
                 for (int i = 0; i < groups.Count; i++)
@@ -908,13 +908,13 @@ namespace TordaFen
                     aSql.Where = " (OR " + aSql.Where + ")";
                 }
 
-                TorlafenDataSet  ds = Cntx.GetDataSet(aSql);
+                AlfaDataSet  ds = Cntx.GetDataSet(aSql);
 
                 // The matched group rows become responsible groups, and their persons become
                 // responsible users.
                 respUserGroups.AddRange(ds.GetRowsReferences());
 
-                TorlafenRefArray emplsFromgroups = ds.GetColumnRefArray("UserGroup.Persons");
+                AlfaRefArray emplsFromgroups = ds.GetColumnRefArray("UserGroup.Persons");
                 respUsers.AddRange(emplsFromgroups);
 
             }
@@ -922,7 +922,7 @@ namespace TordaFen
             //Responsible by PersonSql
             if (aStep.Template.PersonSql != "")
             {
-                TorlafenDataSet dsRespUsers = this.ExecuteQuery(aStep.Template.PersonSql, aStep.Artifact, aStep);
+                AlfaDataSet dsRespUsers = this.ExecuteQuery(aStep.Template.PersonSql, aStep.Artifact, aStep);
 
                 if (dsRespUsers.Count > 0)
                 {
@@ -942,8 +942,8 @@ namespace TordaFen
                         if (respUserGroups.Count > 0)
                         {
 
-                            TorlafenSelectSql aSql = new TorlafenSelectSql("UserGroup", respUserGroups, "Persons");
-                            TorlafenRefArray emplsFromgroups = Cntx.GetDataSet(aSql).GetColumnRefArray("Persons");
+                            AlfaSelectSql aSql = new AlfaSelectSql("UserGroup", respUserGroups, "Persons");
+                            AlfaRefArray emplsFromgroups = Cntx.GetDataSet(aSql).GetColumnRefArray("Persons");
                             respUsers.AddRange(emplsFromgroups);
 
                         }
@@ -957,7 +957,7 @@ namespace TordaFen
             {
                 // Adds the artifact's ResponsibleUser when the template asks for it and the value
                 // is set.
-                TorlafenReference resUser = Cntx.GetRefValue(aStep.Artifact, "ResponsibleUser");
+                AlfaReference resUser = Cntx.GetRefValue(aStep.Artifact, "ResponsibleUser");
                 if (!resUser.IsEmpty)
                 {
                     respUsers.Add(resUser);

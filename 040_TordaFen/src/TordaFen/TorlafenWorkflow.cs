@@ -8,9 +8,9 @@ using System.Xml.Serialization;
 
 using QuanoLix;
 
-namespace TordaFen
+namespace AlfaCore
 {
-    public partial class TorlafenWorkflow
+    public partial class AlfaWorkflow
     {
         /* 
          * Workflow class
@@ -22,14 +22,14 @@ namespace TordaFen
          *   CreateForExistingObject - creates a new workflow on an existing asset. The runtime template is passed.
          *   ReadWorkflow   - static method which reads a workflow row
          */
-        public const string LOCKSTRING = "TorlafenWorkflow";
+        public const string LOCKSTRING = "AlfaWorkflow";
 
-        public TorlafenWorkflow(TorlafenModelSource aModelSource)
+        public AlfaWorkflow(AlfaModelSource aModelSource)
         {
             ms = aModelSource;
         }
 
-        public TorlafenWorkflow(ITorlafenContext aCntx)
+        public AlfaWorkflow(IAlfaContext aCntx)
             : this(aCntx.ModelSource)
         {
         }
@@ -42,9 +42,9 @@ namespace TordaFen
 
         public event WorkflowDebugHandler Debugger;
 
-        protected TorlafenWorkflowTemplate _wft;
+        protected AlfaWorkflowTemplate _wft;
 
-        protected TorlafenWorkflow.States state;
+        protected AlfaWorkflow.States state;
 
         public States State
         {
@@ -73,20 +73,20 @@ namespace TordaFen
         #endregion
 
         #region Design Time 
-        protected TorlafenWorkflowCodeHandler _codeHandler;
+        protected AlfaWorkflowCodeHandler _codeHandler;
 
-        protected TorlafenModelSource ms;
+        protected AlfaModelSource ms;
 
         /// <summary>
         /// The code handler is created and initialized on first use and then reused for this run.
         /// </summary>
-        public TorlafenWorkflowCodeHandler CodeHandler
+        public AlfaWorkflowCodeHandler CodeHandler
         {
             get
             {
                 if (_codeHandler == null)
                 {
-                    _codeHandler = new TorlafenWorkflowCodeHandler(this);
+                    _codeHandler = new AlfaWorkflowCodeHandler(this);
                     _codeHandler.Init();
                 }
 
@@ -97,14 +97,14 @@ namespace TordaFen
         protected string name = "";
         protected string caption = "";
         protected bool bAutoStart;
-        protected QuanoLix.TorlafenReference reference = QuanoLix.TorlafenReference.Empty;
-        protected QuanoLix.TorlafenReference parent = QuanoLix.TorlafenReference.Empty;
-        protected QuanoLix.TorlafenReference artifact = QuanoLix.TorlafenReference.Empty;
-        protected QuanoLix.TorlafenReference sourceArtifact = QuanoLix.TorlafenReference.Empty;
-        protected QuanoLix.TorlafenReference owner = QuanoLix.TorlafenReference.Empty;
-        protected QuanoLix.TorlafenReference initiator = QuanoLix.TorlafenReference.Empty;
+        protected QuanoLix.AlfaReference reference = QuanoLix.AlfaReference.Empty;
+        protected QuanoLix.AlfaReference parent = QuanoLix.AlfaReference.Empty;
+        protected QuanoLix.AlfaReference artifact = QuanoLix.AlfaReference.Empty;
+        protected QuanoLix.AlfaReference sourceArtifact = QuanoLix.AlfaReference.Empty;
+        protected QuanoLix.AlfaReference owner = QuanoLix.AlfaReference.Empty;
+        protected QuanoLix.AlfaReference initiator = QuanoLix.AlfaReference.Empty;
         protected string category = "";
-        protected QuanoLix.TorlafenReference runtimeTempl = QuanoLix.TorlafenReference.Empty;
+        protected QuanoLix.AlfaReference runtimeTempl = QuanoLix.AlfaReference.Empty;
 
         protected WorkflowGraph graph;
 
@@ -144,10 +144,10 @@ namespace TordaFen
         {
             string sInfo = "Workflow '" + caption + " " + reference.InstanceId.ToString() + "'";
             string stereo = "";
-            string sClass = TorlafenClass.ParseClassName(Template.StartBaseClass, ref stereo);
+            string sClass = AlfaClass.ParseClassName(Template.StartBaseClass, ref stereo);
 
-            TorlafenSelectSql sql = new TorlafenSelectSql(sClass, artifact, "Name,ID");
-            TorlafenDataSet ds = Cntx.GetDataSet(sql);
+            AlfaSelectSql sql = new AlfaSelectSql(sClass, artifact, "Name,ID");
+            AlfaDataSet ds = Cntx.GetDataSet(sql);
             if (ds.Count == 1)
                 sInfo += " Artifact '" + ds.GetRefImage(0, " ") + "'";
 
@@ -156,7 +156,7 @@ namespace TordaFen
 
         }
 
-        public QuanoLix.TorlafenReference GetRuntimeTemplateRef()
+        public QuanoLix.AlfaReference GetRuntimeTemplateRef()
         {
             return runtimeTempl;
         }
@@ -165,14 +165,14 @@ namespace TordaFen
         /// The runtime template is read on first access and cached; Create sets it directly so no
         /// read is needed there.
         /// </summary>
-        public TorlafenWorkflowTemplate Template
+        public AlfaWorkflowTemplate Template
         {
             get
             {
                 if (_wft != null)
                     return _wft;
 
-                _wft = TorlafenWorkflowManager.ReadRunTimeTemplate(ms, runtimeTempl);
+                _wft = AlfaWorkflowManager.ReadRunTimeTemplate(ms, runtimeTempl);
 
                 return _wft;
             }
@@ -182,7 +182,7 @@ namespace TordaFen
             }
         }
 
-        public ITorlafenContext Cntx
+        public IAlfaContext Cntx
         {
             get
             {
@@ -190,7 +190,7 @@ namespace TordaFen
             }
         }
 
-        public TorlafenModelSource MS
+        public AlfaModelSource MS
         {
             get
             {
@@ -200,7 +200,7 @@ namespace TordaFen
 
 
 
-        public QuanoLix.TorlafenReference Reference
+        public QuanoLix.AlfaReference Reference
         {
             get
             {
@@ -212,7 +212,7 @@ namespace TordaFen
             }
         }
 
-        public QuanoLix.TorlafenReference Artifact
+        public QuanoLix.AlfaReference Artifact
         {
             get
             {
@@ -225,7 +225,7 @@ namespace TordaFen
         }
 
 
-        public QuanoLix.TorlafenReference SourceArtifact
+        public QuanoLix.AlfaReference SourceArtifact
         {
             get
             {
@@ -236,7 +236,7 @@ namespace TordaFen
                 sourceArtifact = value;
             }
         }
-        public QuanoLix.TorlafenReference Owner
+        public QuanoLix.AlfaReference Owner
         {
             get
             {
@@ -248,7 +248,7 @@ namespace TordaFen
             }
         }
 
-        public QuanoLix.TorlafenReference Initiator
+        public QuanoLix.AlfaReference Initiator
         {
             get
             {
@@ -270,36 +270,36 @@ namespace TordaFen
 
         #endregion
 
-        public TorlafenWorkflowStep CreateForNewObject(TorlafenWorkflowTemplate designtimeWFT,
-                                            QuanoLix.TorlafenReference aSource,
-                                            QuanoLix.TorlafenReference objRef,
-                                            QuanoLix.TorlafenReference userRef,
-                                            QuanoLix.TorlafenReference aParentStep,
+        public AlfaWorkflowStep CreateForNewObject(AlfaWorkflowTemplate designtimeWFT,
+                                            QuanoLix.AlfaReference aSource,
+                                            QuanoLix.AlfaReference objRef,
+                                            QuanoLix.AlfaReference userRef,
+                                            QuanoLix.AlfaReference aParentStep,
                                             bool bAutoStart)
         {
             QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, "CreateForNewObject:" + designtimeWFT.Name);
 
-            TorlafenWorkflowTemplate runtimeWFT = TorlafenWorkflowManager.ReadCurrentRunTimeTemplate(ms, designtimeWFT.Reference);
+            AlfaWorkflowTemplate runtimeWFT = AlfaWorkflowManager.ReadCurrentRunTimeTemplate(ms, designtimeWFT.Reference);
             if (runtimeWFT == null)
             {
                 string sErr = string.Format(Tr.Translate("Runtime workflow template {0} not found"), designtimeWFT.Name);
                 QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, sErr);
-                throw new TorlafenSolutionException(sErr);
+                throw new AlfaSolutionException(sErr);
             }
 
-            TorlafenWorkflowManager.ValidateTemplate(ms, runtimeWFT);
+            AlfaWorkflowManager.ValidateTemplate(ms, runtimeWFT);
 
-            if (runtimeWFT.ObjectPermission == TorlafenWorkflowTemplate.Permissions.AuthorizedUsersOnly)
+            if (runtimeWFT.ObjectPermission == AlfaWorkflowTemplate.Permissions.AuthorizedUsersOnly)
             {
                 if (!ms.RightsManager.HasEditRights(aSource))
                 {
                     string sErr = Tr.Translate("An error has occurred during the initialization of the new workflow. You do not have the relevant access permissions for the object that you are attempting to start the workflow for.");
                     QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, sErr);
-                    throw new TorlafenSolutionException(sErr);
+                    throw new AlfaSolutionException(sErr);
                 }
             }
 
-            TorlafenWorkflowStep wfStep = null;
+            AlfaWorkflowStep wfStep = null;
             // A transaction is opened here only when the caller has none; the matching finally
             // closes only what this method opened, so an outer caller's transaction stays under
             // the caller's control.
@@ -316,8 +316,8 @@ namespace TordaFen
                 if (objRef.IsEmpty)
                 {
                     string stereo = "";
-                    string sClass = TorlafenClass.ParseClassName(runtimeWFT.StartBaseClass, ref stereo);
-                    TorlafenInstance inst1 = ms.Context.CreateInstance(sClass);
+                    string sClass = AlfaClass.ParseClassName(runtimeWFT.StartBaseClass, ref stereo);
+                    AlfaInstance inst1 = ms.Context.CreateInstance(sClass);
                     if (inst1 != null && stereo != "")
                         ms.Context.PutValue(inst1, "Stereotype", stereo);
 
@@ -329,17 +329,17 @@ namespace TordaFen
                 this.bAutoStart = bAutoStart;
                 Create(runtimeWFT, designtimeWFT.Reference, objRef, aSource, userRef, aParentStep);
 
-                TorlafenWorkflowStepTemplate startWFST = runtimeWFT.StepTemplates.FindByName(runtimeWFT.StartStepForNewObject);
+                AlfaWorkflowStepTemplate startWFST = runtimeWFT.StepTemplates.FindByName(runtimeWFT.StartStepForNewObject);
                 if (startWFST == null)
                 {
                     string sErr = Tr.Translate(string.Format("Workflow start step {0} not found.", runtimeWFT.StartStepForNewObject));
                     QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, sErr);
-                    throw new TorlafenSolutionException(sErr);
+                    throw new AlfaSolutionException(sErr);
                 }
-                wfStep = new TorlafenWorkflowStep(this, startWFST);
+                wfStep = new AlfaWorkflowStep(this, startWFST);
                 wfStep.NewArtifact = true;
                 wfStep.StartStep = true;
-                wfStep.State = TorlafenWorkflowStep.States.None;
+                wfStep.State = AlfaWorkflowStep.States.None;
 
 
                 // The source record is handed to the step as its argument so that resolving the
@@ -348,11 +348,11 @@ namespace TordaFen
 
                 QuanoLix.ErrorState eResolve = GetStepObject(wfStep);
                 if (eResolve.IsError)
-                    throw new TorlafenSolutionException(eResolve.Message);
+                    throw new AlfaSolutionException(eResolve.Message);
 
                 QuanoLix.ErrorState e1 = CheckPreconditions(wfStep);
                 if (e1.IsError)
-                    throw new TorlafenSolutionException(e1.Message);
+                    throw new AlfaSolutionException(e1.Message);
 
                 bOK = true;
             }
@@ -405,34 +405,34 @@ namespace TordaFen
             return wfStep;
         }
 
-        public TorlafenWorkflowStep CreateForExistingObject(TorlafenWorkflowTemplate designtimeWFT,
-                                            QuanoLix.TorlafenReference objRef,
-                                            QuanoLix.TorlafenReference userRef,
-                                            QuanoLix.TorlafenReference aParentStep,
+        public AlfaWorkflowStep CreateForExistingObject(AlfaWorkflowTemplate designtimeWFT,
+                                            QuanoLix.AlfaReference objRef,
+                                            QuanoLix.AlfaReference userRef,
+                                            QuanoLix.AlfaReference aParentStep,
                                             bool bAutoStart)
         {
             QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, "CreateForExistingObject:" + designtimeWFT.Name);
-            TorlafenWorkflowTemplate runtimeWFT = TorlafenWorkflowManager.ReadCurrentRunTimeTemplate(ms, designtimeWFT.Reference);
+            AlfaWorkflowTemplate runtimeWFT = AlfaWorkflowManager.ReadCurrentRunTimeTemplate(ms, designtimeWFT.Reference);
             if (runtimeWFT == null)
             {
                 string sErr = string.Format(Tr.Translate("Runtime workflow template {0} not found"), designtimeWFT.Name);
                 QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, sErr);
-                throw new TorlafenSolutionException(sErr);
+                throw new AlfaSolutionException(sErr);
             }
 
-            TorlafenWorkflowManager.ValidateTemplate(ms, runtimeWFT);
+            AlfaWorkflowManager.ValidateTemplate(ms, runtimeWFT);
 
             // With multiple instances disallowed, any run of the same design-time template on the
             // same record that is neither Finished nor Withdrawn blocks a new start; a Stopped run
             // does not block.
             if (!runtimeWFT.AllowMultipleInstances)
             {
-                TorlafenSql sql = new TorlafenSql("Workflow", "", "");
+                AlfaSql sql = new AlfaSql("Workflow", "", "");
                 sql.Where = "(AND Template CONTAINS " + designtimeWFT.Reference.ToSqlString() +
                                     " Artifact CONTAINS " + objRef.ToSqlString() +
-                                    " State NOT LIKE '" + TorlafenWorkflow.States.Finished.ToString() +
-                                    "' State NOT LIKE '" + TorlafenWorkflow.States.Withdrawn.ToString() + "')";
-                TorlafenDataSet ds = ms.GetDataSet(sql);
+                                    " State NOT LIKE '" + AlfaWorkflow.States.Finished.ToString() +
+                                    "' State NOT LIKE '" + AlfaWorkflow.States.Withdrawn.ToString() + "')";
+                AlfaDataSet ds = ms.GetDataSet(sql);
 
                 if (ds.Count > 0)
                 {
@@ -442,17 +442,17 @@ namespace TordaFen
                 }
             }
 
-            if (runtimeWFT.ObjectPermission == TorlafenWorkflowTemplate.Permissions.AuthorizedUsersOnly)
+            if (runtimeWFT.ObjectPermission == AlfaWorkflowTemplate.Permissions.AuthorizedUsersOnly)
             {
                 if (!ms.RightsManager.HasEditRights(objRef))
                 {
                     string sErr = Tr.Translate("An error has occurred during the initialization of the new workflow. You do not have the relevant access permissions for the object that you are attempting to start the workflow for.");
                     QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, sErr);
-                    throw new TorlafenSolutionException(sErr);
+                    throw new AlfaSolutionException(sErr);
                 }
             }
 
-            TorlafenWorkflowStep wfStep = null;
+            AlfaWorkflowStep wfStep = null;
             bool ctxWasEmpty = (ms.GetActiveTransaction() == null);
 
             if (ctxWasEmpty)
@@ -465,20 +465,20 @@ namespace TordaFen
                 this.bAutoStart = bAutoStart;
                 // No source record exists on this path, so an empty source is passed and no
                 // SourceArtifact relation is written.
-                Create(runtimeWFT, designtimeWFT.Reference, objRef, QuanoLix.TorlafenReference.Empty, userRef, aParentStep);
+                Create(runtimeWFT, designtimeWFT.Reference, objRef, QuanoLix.AlfaReference.Empty, userRef, aParentStep);
 
-                TorlafenWorkflowStepTemplate startWFST = runtimeWFT.StepTemplates.FindByName(runtimeWFT.StartStepForExistingObject);
+                AlfaWorkflowStepTemplate startWFST = runtimeWFT.StepTemplates.FindByName(runtimeWFT.StartStepForExistingObject);
                 if (startWFST == null)
                 {
                     string sErr = Tr.Translate(string.Format("Workflow start step {0} not found.", runtimeWFT.StartStepForExistingObject));
                     QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, sErr);
-                    throw new TorlafenSolutionException(sErr);
+                    throw new AlfaSolutionException(sErr);
                 }
 
-                wfStep = new TorlafenWorkflowStep(this, startWFST);
+                wfStep = new AlfaWorkflowStep(this, startWFST);
                 wfStep.NewArtifact = false;
                 wfStep.StartStep = true;
-                wfStep.State = TorlafenWorkflowStep.States.Pending;
+                wfStep.State = AlfaWorkflowStep.States.Pending;
 
                 // Unlike the new-record path, a failure to resolve the step object is reported
                 // only after preconditions pass, so a precondition error wins when both fail.
@@ -488,12 +488,12 @@ namespace TordaFen
                 if (e1.IsError)
                 {
                     QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, e1.Message);
-                    throw new TorlafenSolutionException(e1.Message);
+                    throw new AlfaSolutionException(e1.Message);
                 }
                 if (eResolve.IsError)
                 {
                     QuanoLix.LogHelper.WriteError(LogSubjects.Workflow, eResolve.Message);
-                    throw new TorlafenSolutionException(eResolve.Message);
+                    throw new AlfaSolutionException(eResolve.Message);
                 }
                 bOK = true;
             }
@@ -542,7 +542,7 @@ namespace TordaFen
             return wfStep;
         }
 
-        private void Create(TorlafenWorkflowTemplate runtimeWFT, QuanoLix.TorlafenReference designtimeWFT, QuanoLix.TorlafenReference objRef, QuanoLix.TorlafenReference srcObj, QuanoLix.TorlafenReference userRef, QuanoLix.TorlafenReference aParentStep, WorkflowArguments args = null)
+        private void Create(AlfaWorkflowTemplate runtimeWFT, QuanoLix.AlfaReference designtimeWFT, QuanoLix.AlfaReference objRef, QuanoLix.AlfaReference srcObj, QuanoLix.AlfaReference userRef, QuanoLix.AlfaReference aParentStep, WorkflowArguments args = null)
         {
             bool ctxWasEmpty = (ms.GetActiveTransaction() == null);
             if (ctxWasEmpty)
@@ -558,11 +558,11 @@ namespace TordaFen
                 {
                     // valid base class for objects, check.
                     string stereo = "";
-                    string sClass = TorlafenClass.ParseClassName(runtimeWFT.StartBaseClass, ref stereo);
+                    string sClass = AlfaClass.ParseClassName(runtimeWFT.StartBaseClass, ref stereo);
                     if (ms.Context.HasProperty(sClass, "Stereotype"))
                     {
-                        TorlafenSelectSql ssqlObjStereo = new TorlafenSelectSql(sClass, objRef, "Stereotype");
-                        TorlafenDataSet dsObjStereo = ms.GetDataSet(ssqlObjStereo);
+                        AlfaSelectSql ssqlObjStereo = new AlfaSelectSql(sClass, objRef, "Stereotype");
+                        AlfaDataSet dsObjStereo = ms.GetDataSet(ssqlObjStereo);
                         if (dsObjStereo.Count > 0)
                         {
                             string stereo2 = dsObjStereo.GetString(0, "Stereotype", false);
@@ -571,38 +571,38 @@ namespace TordaFen
                         }
                     }
                 }
-                TorlafenInstance instWF = ms.Context.CreateInstance("Workflow");
+                AlfaInstance instWF = ms.Context.CreateInstance("Workflow");
                 if (instWF == null)
                 {
-                    throw new QuanoLix.TorlafenSolutionException(string.Format(Tr.Translate("Cannot create the workflow {0}."), runtimeWFT.Name));
+                    throw new QuanoLix.AlfaSolutionException(string.Format(Tr.Translate("Cannot create the workflow {0}."), runtimeWFT.Name));
                 }
 
-                QuanoLix.TorlafenReference wfRef = instWF.Reference;
+                QuanoLix.AlfaReference wfRef = instWF.Reference;
 
                 instWF.PutValue("Name", runtimeWFT.Name);
 
                 // Each text is stored in the primary culture, and when the template value was a
                 // translation, the original text is also kept under culture 1033.
                 bool bHasTranlation = false;
-                TorlafenStrValue strVal = new TorlafenStrValue(GetPrimaryCultureValue(runtimeWFT.Caption, ref bHasTranlation));
+                AlfaStrValue strVal = new AlfaStrValue(GetPrimaryCultureValue(runtimeWFT.Caption, ref bHasTranlation));
                 if (bHasTranlation)
                     strVal.PutTranslation(runtimeWFT.Caption, 1033);
                 instWF.PutValue("Caption", strVal);
 
                 bHasTranlation = false;
-                strVal = new TorlafenStrValue(GetPrimaryCultureValue(runtimeWFT.Comment, ref bHasTranlation));
+                strVal = new AlfaStrValue(GetPrimaryCultureValue(runtimeWFT.Comment, ref bHasTranlation));
                 if (bHasTranlation)
                     strVal.PutTranslation(runtimeWFT.Comment, 1033);
                 instWF.PutValue("Comment", strVal);
 
                 bHasTranlation = false;
-                strVal = new TorlafenStrValue(GetPrimaryCultureValue(runtimeWFT.TechComment, ref bHasTranlation));
+                strVal = new AlfaStrValue(GetPrimaryCultureValue(runtimeWFT.TechComment, ref bHasTranlation));
                 if (bHasTranlation)
                     strVal.PutTranslation(runtimeWFT.TechComment, 1033);
                 instWF.PutValue("TechComment", strVal);
 
                 instWF.PutValue("StartBaseClass", runtimeWFT.StartBaseClass);
-                instWF.PutValue("State", TorlafenWorkflow.States.Running.ToString());
+                instWF.PutValue("State", AlfaWorkflow.States.Running.ToString());
                 instWF.PutValue("Category", runtimeWFT.Category);
                 instWF.PutValue("Start", DateTime.Now);
                 instWF.PutValue("AutoStart", this.bAutoStart);
@@ -642,7 +642,7 @@ namespace TordaFen
 
                 // The start event is written last, so it exists only if every earlier step in this
                 // transaction succeeded.
-                AddEventEntry(initiator, TorlafenWorkflowEvent.Types.WorkflowStarted, DateTime.Now, "");
+                AddEventEntry(initiator, AlfaWorkflowEvent.Types.WorkflowStarted, DateTime.Now, "");
                 bOK = true;
             }
             finally
@@ -652,47 +652,47 @@ namespace TordaFen
             }
         }
 
-        public static TorlafenWorkflow ReadWorkflow(ITorlafenContext aCntx, QuanoLix.TorlafenReference aRef)
+        public static AlfaWorkflow ReadWorkflow(IAlfaContext aCntx, QuanoLix.AlfaReference aRef)
         {
-            TorlafenWorkflow wf = new TorlafenWorkflow(aCntx);
+            AlfaWorkflow wf = new AlfaWorkflow(aCntx);
             // Columns AutoStart and SourceArtifact are read only when the Workflow class defines
             // them, so older schemas still load.
             string sWFAttr = GetAttributes(aCntx.ModelSource);
-            TorlafenSql sql = new TorlafenSql("Workflow", sWFAttr, "");
+            AlfaSql sql = new AlfaSql("Workflow", sWFAttr, "");
             sql.Where = "REFSTR = " + aRef.ToSqlString();
-            TorlafenDataSet ds = aCntx.GetDataSet(sql);
+            AlfaDataSet ds = aCntx.GetDataSet(sql);
             // A missing row is an error here, unlike ReadStep, which returns null.
             if (ds.Count == 0)
-                throw new TorlafenSolutionException(Tr.Translate("Workflow not found"));
+                throw new AlfaSolutionException(Tr.Translate("Workflow not found"));
 
             wf.SetAttributes(ds, 0);
             return wf;
         }
 
-        public static Dictionary<QuanoLix.TorlafenReference, TorlafenWorkflow> ReadWorkflows(ITorlafenContext aCntx, TorlafenRefArray aRefs)
+        public static Dictionary<QuanoLix.AlfaReference, AlfaWorkflow> ReadWorkflows(IAlfaContext aCntx, AlfaRefArray aRefs)
         {
-            Dictionary<QuanoLix.TorlafenReference, TorlafenWorkflow> workflows = new Dictionary<QuanoLix.TorlafenReference, TorlafenWorkflow>();
+            Dictionary<QuanoLix.AlfaReference, AlfaWorkflow> workflows = new Dictionary<QuanoLix.AlfaReference, AlfaWorkflow>();
             if (aRefs == null || aRefs.Count == 0)
                 return workflows;
 
             string sWFAttr = GetAttributes(aCntx.ModelSource);
-            TorlafenSql sql = new TorlafenSql("Workflow", sWFAttr, "");
+            AlfaSql sql = new AlfaSql("Workflow", sWFAttr, "");
             // The reference list is passed as a parameter that the query may split into several IN
             // expressions, which keeps long lists within database limits.
             sql.Where = "REFSTR IN (" + ExtendedDataSetHelper.NonConvertableInExpressionVariableName + ")";
             string sQuery = sql.GetQuery();
 
-            TorlafenSqlQuery query = TorlafenSqlParser.GetParser(sQuery, aCntx.ModelSource).CreateQuery(sQuery);
+            AlfaSqlQuery query = AlfaSqlParser.GetParser(sQuery, aCntx.ModelSource).CreateQuery(sQuery);
             string sInExpression = ExtendedDataSetHelper.GetInExpressionAsSplitString(aRefs);
             NameValueCollection parameters = new NameValueCollection();
             ExtendedDataSetHelper.SetNonConvertableInExpressionParameter(parameters, sInExpression);
             query.ShouldSplitInOperatorExpression = ExtendedDataSetHelper.ShouldConvertInExpression;
             query.SetParameters(parameters, false);
 
-            TorlafenDataSet ds = aCntx.ModelSource.GetDataSet(query);
+            AlfaDataSet ds = aCntx.ModelSource.GetDataSet(query);
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenWorkflow wf = new TorlafenWorkflow(aCntx);
+                AlfaWorkflow wf = new AlfaWorkflow(aCntx);
                 wf.SetAttributes(ds, i);
                 // Keyed by reference, so duplicate input references yield one entry.
                 workflows[wf.Reference] = wf;
@@ -700,17 +700,17 @@ namespace TordaFen
             return workflows;
         }
 
-        public static Dictionary<QuanoLix.TorlafenReference, TorlafenWorkflowTemplate> ReadWorkflowTemplates(ITorlafenContext aCntx, TorlafenRefArray aRefs)
+        public static Dictionary<QuanoLix.AlfaReference, AlfaWorkflowTemplate> ReadWorkflowTemplates(IAlfaContext aCntx, AlfaRefArray aRefs)
         {
-            Dictionary<QuanoLix.TorlafenReference, TorlafenWorkflowTemplate> templates = new Dictionary<QuanoLix.TorlafenReference, TorlafenWorkflowTemplate>();
+            Dictionary<QuanoLix.AlfaReference, AlfaWorkflowTemplate> templates = new Dictionary<QuanoLix.AlfaReference, AlfaWorkflowTemplate>();
             if (aRefs == null || aRefs.Count == 0)
                 return templates;
 
-            string sSql = "SELECT T.REFSTR, T.XMLDEF \"TORLAFEN_WF_RUNTIMETEMPLATE.XmlDef\", T.TEMPLATE \"TORLAFEN_WF_RUNTIMETEMPLATE.Template\", W.OWNER \"WorkflowTemplate.Owner\" \r\n" +
-                          "FROM TORLAFEN_WF_RUNTIMETEMPLATE T, WORKFLOWTEMPLATE W \r\n" +
+            string sSql = "SELECT T.REFSTR, T.XMLDEF \"ALFA_WF_RUNTIMETEMPLATE.XmlDef\", T.TEMPLATE \"ALFA_WF_RUNTIMETEMPLATE.Template\", W.OWNER \"WorkflowTemplate.Owner\" \r\n" +
+                          "FROM ALFA_WF_RUNTIMETEMPLATE T, WORKFLOWTEMPLATE W \r\n" +
                           "WHERE T.TEMPLATE = W.REFSTR \r\n" +
                           " AND T.REFSTR IN (" + aRefs.ToSqlInClauseString() + ") ";
-            TorlafenDataSet ds = aCntx.ModelSource.GetDataSetSql(sSql);
+            AlfaDataSet ds = aCntx.ModelSource.GetDataSetSql(sSql);
             if (ds.Count == 0)
                 return templates;
 
@@ -719,14 +719,14 @@ namespace TordaFen
             ds.SetRowReferenceFromColumn("REFSTR");
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenWorkflowTemplate wft = new TorlafenWorkflowTemplate();
+                AlfaWorkflowTemplate wft = new AlfaWorkflowTemplate();
                 wft.Reference = ds[i].Reference;
-                string sXmlDef = ds.GetString(i, "TORLAFEN_WF_RUNTIMETEMPLATE.XmlDef");
+                string sXmlDef = ds.GetString(i, "ALFA_WF_RUNTIMETEMPLATE.XmlDef");
                 // A template whose XML cannot be read is still returned, with only its reference
                 // and owner set; the error is logged at debug level.
                 try
                 {
-                    QuanoLix.XmlSerializableUtils.ReadXml(wft, "TorlafenWorkflowTemplate", sXmlDef);
+                    QuanoLix.XmlSerializableUtils.ReadXml(wft, "AlfaWorkflowTemplate", sXmlDef);
                 }
                 catch (Exception ex)
                 {
@@ -738,23 +738,23 @@ namespace TordaFen
             return templates;
         }
 
-        public TorlafenWorkflowStep FindStepByName(string aName)
+        public AlfaWorkflowStep FindStepByName(string aName)
         {
-            TorlafenSql sqlFind = new TorlafenSql("WorkflowStep", "", "");
+            AlfaSql sqlFind = new AlfaSql("WorkflowStep", "", "");
             // Matching is by name only, across all workflow steps, not just this run's; the first
             // row found is returned.
-            sqlFind.Where = "Name like '" + TorlafenSql.GetSqlString(aName) + "'";
-            TorlafenDataSet ds = this.Cntx.GetDataSet(sqlFind);
+            sqlFind.Where = "Name like '" + AlfaSql.GetSqlString(aName) + "'";
+            AlfaDataSet ds = this.Cntx.GetDataSet(sqlFind);
             if (ds.Count == 0)
                 return null;
 
             return ReadStep(ds[0].Reference);
         }
 
-        public TorlafenWorkflowStepArray ReadCurrentSteps(bool bOnlyPending)
+        public AlfaWorkflowStepArray ReadCurrentSteps(bool bOnlyPending)
         {
-            TorlafenWorkflowStepArray wSteps = new TorlafenWorkflowStepArray();
-            TorlafenSql sql = new TorlafenSql("WorkflowStep",
+            AlfaWorkflowStepArray wSteps = new AlfaWorkflowStepArray();
+            AlfaSql sql = new AlfaSql("WorkflowStep",
                                         "NewArtifact,StartStep,Artifact,PreviousStep," +
                                           "Name,State,LastError,SignOnUsers,SignOffUsers,Caption," +
                                           "DueDate,ReminderFrequence,SignOnUserGroups,SignOffUserGroups");
@@ -762,23 +762,23 @@ namespace TordaFen
             // Without bOnlyPending, every step state listed below counts as current, in addition
             // to Pending.
             sql.Where = "(AND Workflow CONTAINS " + reference.ToSqlString() +
-            " (OR State = '" + TorlafenWorkflowStep.States.Pending.ToString() + "'";
+            " (OR State = '" + AlfaWorkflowStep.States.Pending.ToString() + "'";
 
             if (!bOnlyPending)
             {
-                sql.Where += " State = '" + TorlafenWorkflowStep.States.Error.ToString() + "'" +
-                " State = '" + TorlafenWorkflowStep.States.Entering.ToString() + "'" +
-                " State = '" + TorlafenWorkflowStep.States.Exiting.ToString() + "'" +
-                " State = '" + TorlafenWorkflowStep.States.Expiring.ToString() + "'" +
-                " State = '" + TorlafenWorkflowStep.States.Refusing.ToString() + "'" +
-                " State = '" + TorlafenWorkflowStep.States.Suspended.ToString() + "'" +
-                " State = '" + TorlafenWorkflowStep.States.Withdrawn.ToString() + "'";
+                sql.Where += " State = '" + AlfaWorkflowStep.States.Error.ToString() + "'" +
+                " State = '" + AlfaWorkflowStep.States.Entering.ToString() + "'" +
+                " State = '" + AlfaWorkflowStep.States.Exiting.ToString() + "'" +
+                " State = '" + AlfaWorkflowStep.States.Expiring.ToString() + "'" +
+                " State = '" + AlfaWorkflowStep.States.Refusing.ToString() + "'" +
+                " State = '" + AlfaWorkflowStep.States.Suspended.ToString() + "'" +
+                " State = '" + AlfaWorkflowStep.States.Withdrawn.ToString() + "'";
             }
             sql.Where += "))";
-            TorlafenDataSet ds = Cntx.GetDataSet(sql);
+            AlfaDataSet ds = Cntx.GetDataSet(sql);
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenWorkflowStep step = new TorlafenWorkflowStep(this);
+                AlfaWorkflowStep step = new AlfaWorkflowStep(this);
                 step.SetAttributes(ds, i);
                 wSteps.Add(step);
             }
@@ -791,36 +791,36 @@ namespace TordaFen
         /// <param name="wfsRef">Workflow Step Reference</param>
         /// <returns>Step type and GDB or GDV</returns>
         /// <exception cref="QuanoLix.TorlafenSolutionException"></exception>
-        public static (QuanoLix.TorlafenReference workflowRef, TorlafenWorkflowStepTemplate.Types type, string aGDBorGDV) ReadStepInfo(TorlafenModelSource ms, QuanoLix.TorlafenReference wfsRef)
+        public static (QuanoLix.AlfaReference workflowRef, AlfaWorkflowStepTemplate.Types type, string aGDBorGDV) ReadStepInfo(AlfaModelSource ms, QuanoLix.AlfaReference wfsRef)
         {
-            TorlafenWorkflowStepTemplate.Types stepType = TorlafenWorkflowStepTemplate.Types.Unknown;
-            QuanoLix.TorlafenReference workflowRef = QuanoLix.TorlafenReference.Empty;
+            AlfaWorkflowStepTemplate.Types stepType = AlfaWorkflowStepTemplate.Types.Unknown;
+            QuanoLix.AlfaReference workflowRef = QuanoLix.AlfaReference.Empty;
             string GDBorGDV = "";
 
-            TorlafenSql sql = new TorlafenSelectSql("WorkflowStep", wfsRef, "Type,Workflow");
-            TorlafenDataSet ds = ms.GetDataSet(sql);
+            AlfaSql sql = new AlfaSelectSql("WorkflowStep", wfsRef, "Type,Workflow");
+            AlfaDataSet ds = ms.GetDataSet(sql);
             // When no step row is found, the result is Unknown type, an empty workflow reference
             // and an empty string.
-            if (TorlafenDataSet.IsNullOrEmpty(ds) == false)
+            if (AlfaDataSet.IsNullOrEmpty(ds) == false)
             {
-                TorlafenWorkflowStepTemplate.Types type2;
+                AlfaWorkflowStepTemplate.Types type2;
                 string type = ds[0].GetString(0, false);
-                if (Enum.TryParse<TorlafenWorkflowStepTemplate.Types>(type, out type2))
+                if (Enum.TryParse<AlfaWorkflowStepTemplate.Types>(type, out type2))
                 {
                     stepType = type2;
                 }
 
                 workflowRef = ds[0].GetReference(1);
-                TorlafenWorkflow wf = TorlafenWorkflow.ReadWorkflow(ms.Context, workflowRef);
-                TorlafenWorkflowStep wfs = wf.ReadStep(wfsRef);
+                AlfaWorkflow wf = AlfaWorkflow.ReadWorkflow(ms.Context, workflowRef);
+                AlfaWorkflowStep wfs = wf.ReadStep(wfsRef);
                 // A step that exists but cannot be read back is reported with the locked message.
                 if (wfs == null)
                 {
-                    throw new TorlafenSolutionException(TorlafenWorkflow.MSG_LOCKED);
+                    throw new AlfaSolutionException(AlfaWorkflow.MSG_LOCKED);
                 }
                 // Guided data view steps report their view; all other types report their target
                 // view.
-                if (wfs.Template.Type == TorlafenWorkflowStepTemplate.Types.GuidedDataView)
+                if (wfs.Template.Type == AlfaWorkflowStepTemplate.Types.GuidedDataView)
                     GDBorGDV = wfs.Template.View;
                 else
                     GDBorGDV = wfs.Template.TargetGDV;
@@ -828,49 +828,49 @@ namespace TordaFen
 
             return (workflowRef, stepType, GDBorGDV);
         }
-        public static TorlafenRefArray ReadCurrentSteps(TorlafenModelSource ms, QuanoLix.TorlafenReference wfRef, bool bOnlyPending)
+        public static AlfaRefArray ReadCurrentSteps(AlfaModelSource ms, QuanoLix.AlfaReference wfRef, bool bOnlyPending)
         {
-            TorlafenSql sql = new TorlafenSql("WorkflowStep", "");
+            AlfaSql sql = new AlfaSql("WorkflowStep", "");
 
             sql.Where =
                "(AND Workflow CONTAINS " + wfRef.ToSqlString() +
-               " (OR State = '" + TorlafenWorkflowStep.States.Pending.ToString() + "'";
+               " (OR State = '" + AlfaWorkflowStep.States.Pending.ToString() + "'";
 
             if (!bOnlyPending)
             {
-                sql.Where += " State = '" + TorlafenWorkflowStep.States.Error.ToString() + "'" +
-                " State = '" + TorlafenWorkflowStep.States.Entering.ToString() + "'" +
-                " State = '" + TorlafenWorkflowStep.States.Exiting.ToString() + "'" +
-                " State = '" + TorlafenWorkflowStep.States.Expiring.ToString() + "'" +
-                " State = '" + TorlafenWorkflowStep.States.Refusing.ToString() + "'" +
-                " State = '" + TorlafenWorkflowStep.States.Suspended.ToString() + "'" +
-                " State = '" + TorlafenWorkflowStep.States.Withdrawn.ToString() + "'";
+                sql.Where += " State = '" + AlfaWorkflowStep.States.Error.ToString() + "'" +
+                " State = '" + AlfaWorkflowStep.States.Entering.ToString() + "'" +
+                " State = '" + AlfaWorkflowStep.States.Exiting.ToString() + "'" +
+                " State = '" + AlfaWorkflowStep.States.Expiring.ToString() + "'" +
+                " State = '" + AlfaWorkflowStep.States.Refusing.ToString() + "'" +
+                " State = '" + AlfaWorkflowStep.States.Suspended.ToString() + "'" +
+                " State = '" + AlfaWorkflowStep.States.Withdrawn.ToString() + "'";
             }
             sql.Where += "))";
 
-            TorlafenDataSet ds = ms.GetDataSet(sql);
-            TorlafenRefArray result = ds.GetRowsReferences();
+            AlfaDataSet ds = ms.GetDataSet(sql);
+            AlfaRefArray result = ds.GetRowsReferences();
             return result;
         }
 
-        public TorlafenWorkflowStep ReadStep(QuanoLix.TorlafenReference stepRef)
+        public AlfaWorkflowStep ReadStep(QuanoLix.AlfaReference stepRef)
         {
-            TorlafenSelectSql sql = new TorlafenSelectSql("WorkflowStep", stepRef,
+            AlfaSelectSql sql = new AlfaSelectSql("WorkflowStep", stepRef,
                                     "NewArtifact,StartStep,Artifact,PreviousStep," +
                                     "Name,State,LastError,SignOnUsers,SignOffUsers,Caption," +
                                     "DueDate,ReminderFrequence,SignOnUserGroups,SignOffUserGroups");
 
-            TorlafenDataSet ds = Cntx.GetDataSet(sql);
+            AlfaDataSet ds = Cntx.GetDataSet(sql);
             if (ds.Count == 0)
             {
                 return null;
             }
-            TorlafenWorkflowStep step = new TorlafenWorkflowStep(this);
+            AlfaWorkflowStep step = new AlfaWorkflowStep(this);
             step.SetAttributes(ds, 0);
             return step;
         }
 
-        public static string GetAttributes(TorlafenModelSource ms)
+        public static string GetAttributes(AlfaModelSource ms)
         {
             string sWFAttr = "Name,Artifact,Initiator,Owner,State,Caption,Category,RuntimeTemplate,Template";
             if (ms.Context.HasProperty("Workflow", "AutoStart"))
@@ -882,7 +882,7 @@ namespace TordaFen
             return sWFAttr;
         }
 
-        public void SetAttributes(TorlafenDataSet ds, int iRow)
+        public void SetAttributes(AlfaDataSet ds, int iRow)
         {
             reference = ds[iRow].Reference;
 
@@ -898,7 +898,7 @@ namespace TordaFen
                 QuanoLix.LogHelper.WriteDebug(LogSubjects.Workflow, ex.Message, ex);
             }
 
-            TorlafenValue av = ds.GetValue(iRow, "Caption");
+            AlfaValue av = ds.GetValue(iRow, "Caption");
             if (av != null)
             {
                 caption = av.ToTranslatedString();
@@ -927,9 +927,9 @@ namespace TordaFen
         /// The database row is updated before the in-memory state, so a failed update leaves the
         /// object unchanged.
         /// </summary>
-        public void UpdateState(TorlafenWorkflow.States trgState)
+        public void UpdateState(AlfaWorkflow.States trgState)
         {
-            TorlafenUpdateSql sql = new TorlafenUpdateSql("Workflow");
+            AlfaUpdateSql sql = new AlfaUpdateSql("Workflow");
             sql.Where = "REFSTR CONTAINS " + reference.ToSqlString();
             sql.Update = "State = '" + trgState.ToString() + "'";
             ms.ExecuteCommandSql(sql);
@@ -950,13 +950,13 @@ namespace TordaFen
                 arg1.EMails = emails;
                 Debugger(arg1);
             }
-            else if (TorlafenWorkflowManager.CollectEMails)
+            else if (AlfaWorkflowManager.CollectEMails)
             {
-                TorlafenWorkflowManager.CollectedEMails.AddRange(emails);
+                AlfaWorkflowManager.CollectedEMails.AddRange(emails);
             }
             else
             {
-                TorlafenWorkflowManager.SendEMails(ms, emails);
+                AlfaWorkflowManager.SendEMails(ms, emails);
             }
         }
 
@@ -964,35 +964,35 @@ namespace TordaFen
         /// A translation is stored only for cultures where it differs from the template text, so
         /// untranslated cultures fall back to the base value.
         /// </summary>
-        public void Translate(TorlafenInstance wfInst)
+        public void Translate(AlfaInstance wfInst)
         {
-            QuanoLix.TorlafenIntArray cultMan = ms.MultiCultureManager.DataCultures;
+            QuanoLix.AlfaIntArray cultMan = ms.MultiCultureManager.DataCultures;
             string titl = "";
 
             // Only Caption and Comment get per-culture translations; TechComment does not.
             for (int i = 0; i < cultMan.Count; i++)
             {
-                titl = TorlafenWorkflowManager.Translate(ms, this.Template.Caption, cultMan[i]);
+                titl = AlfaWorkflowManager.Translate(ms, this.Template.Caption, cultMan[i]);
                 if (titl != this.Template.Caption)
                     wfInst.PutValueTranslation("Caption", titl, cultMan[i]);
-                titl = TorlafenWorkflowManager.Translate(ms, this.Template.Comment, cultMan[i]);
+                titl = AlfaWorkflowManager.Translate(ms, this.Template.Comment, cultMan[i]);
                 if (titl != this.Template.Comment)
                     wfInst.PutValueTranslation("Comment", titl, cultMan[i]);
             }
         }
 
-        public bool HasStepEvents(QuanoLix.TorlafenReference stepRef, TorlafenWorkflowEvent.Types aType)
+        public bool HasStepEvents(QuanoLix.AlfaReference stepRef, AlfaWorkflowEvent.Types aType)
         {
-            TorlafenSql sql = new TorlafenSql("WorkflowStep", "", "");
+            AlfaSql sql = new AlfaSql("WorkflowStep", "", "");
             sql.Where = "(AND Step = " + stepRef.ToSqlString() +
                 " Message IS NOT NULL ";
 
             // Unknown means any event type; only events with a message are counted.
-            if (aType != TorlafenWorkflowEvent.Types.Unknown)
+            if (aType != AlfaWorkflowEvent.Types.Unknown)
                 sql.Where += " Type = '" + aType.ToString() + "'";
             sql.Where += ")";
 
-            TorlafenDataSet ds = Cntx.GetDataSet(sql);
+            AlfaDataSet ds = Cntx.GetDataSet(sql);
 
             return ds.Count > 0;
         }

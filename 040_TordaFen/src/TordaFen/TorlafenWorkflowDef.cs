@@ -3,24 +3,24 @@ using System.Collections;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen;
+namespace AlfaCore;
 
 [Serializable]
-public class TorlafenWorkflowStepTemplateArray : TorlafenObjectArray
+public class AlfaWorkflowStepTemplateArray : AlfaObjectArray
 {
-	public TorlafenWorkflowStepTemplateArray() : base(4)
+	public AlfaWorkflowStepTemplateArray() : base(4)
 	{
 	}
 
-	public TorlafenWorkflowStepTemplateArray(int aSize) : base(aSize)
+	public AlfaWorkflowStepTemplateArray(int aSize) : base(aSize)
 	{
 	}
 
-	public new TorlafenWorkflowStepTemplate this[int index]
+	public new AlfaWorkflowStepTemplate this[int index]
 	{
 		get
 		{
-			return (TorlafenWorkflowStepTemplate)base[index];
+			return (AlfaWorkflowStepTemplate)base[index];
 		}
 		set
 		{
@@ -28,20 +28,20 @@ public class TorlafenWorkflowStepTemplateArray : TorlafenObjectArray
 		}
 	}
 
-	public TorlafenStrArray GetNames()
+	public AlfaStrArray GetNames()
 	{
-		TorlafenStrArray torlafenStrArray = new TorlafenStrArray();
+		AlfaStrArray alfaStrArray = new AlfaStrArray();
 		for (int i = 0; i < Count; i++)
 		{
-			torlafenStrArray.Add(this[i].Name);
+			alfaStrArray.Add(this[i].Name);
 		}
-		return torlafenStrArray;
+		return alfaStrArray;
 	}
 
 	/// <summary>
 	/// Returns the first step whose name matches exactly and case-sensitively, or null.
 	/// </summary>
-	public TorlafenWorkflowStepTemplate FindByName(string aName)
+	public AlfaWorkflowStepTemplate FindByName(string aName)
 	{
 		for (int i = 0; i < Count; i++)
 		{
@@ -57,36 +57,36 @@ public class TorlafenWorkflowStepTemplateArray : TorlafenObjectArray
 	/// Names with no matching step are skipped, and the order follows NextStepNames. The result can
 	/// be shorter than the name list.
 	/// </summary>
-	public TorlafenWorkflowStepTemplateArray GetNextSteps(TorlafenWorkflowStepTemplate aStep)
+	public AlfaWorkflowStepTemplateArray GetNextSteps(AlfaWorkflowStepTemplate aStep)
 	{
-		TorlafenWorkflowStepTemplateArray torlafenWorkflowStepTemplateArray = new TorlafenWorkflowStepTemplateArray();
+		AlfaWorkflowStepTemplateArray alfaWorkflowStepTemplateArray = new AlfaWorkflowStepTemplateArray();
 		for (int i = 0; i < aStep.NextStepNames.Count; i++)
 		{
-			TorlafenWorkflowStepTemplate torlafenWorkflowStepTemplate = FindByName(aStep.NextStepNames[i]);
-			if (torlafenWorkflowStepTemplate != null)
+			AlfaWorkflowStepTemplate alfaWorkflowStepTemplate = FindByName(aStep.NextStepNames[i]);
+			if (alfaWorkflowStepTemplate != null)
 			{
-				torlafenWorkflowStepTemplateArray.Add(torlafenWorkflowStepTemplate);
+				alfaWorkflowStepTemplateArray.Add(alfaWorkflowStepTemplate);
 			}
 		}
-		return torlafenWorkflowStepTemplateArray;
+		return alfaWorkflowStepTemplateArray;
 	}
 
 	/// <summary>
 	/// Scans every step for one that lists aName as a next step. An empty result means no step
 	/// leads here.
 	/// </summary>
-	public TorlafenWorkflowStepTemplateArray GetPreviousSteps(string aName)
+	public AlfaWorkflowStepTemplateArray GetPreviousSteps(string aName)
 	{
-		TorlafenWorkflowStepTemplateArray torlafenWorkflowStepTemplateArray = new TorlafenWorkflowStepTemplateArray();
+		AlfaWorkflowStepTemplateArray alfaWorkflowStepTemplateArray = new AlfaWorkflowStepTemplateArray();
 		for (int i = 0; i < Count; i++)
 		{
-			TorlafenWorkflowStepTemplate torlafenWorkflowStepTemplate = this[i];
-			if (torlafenWorkflowStepTemplate.NextStepNames.Contains(aName))
+			AlfaWorkflowStepTemplate alfaWorkflowStepTemplate = this[i];
+			if (alfaWorkflowStepTemplate.NextStepNames.Contains(aName))
 			{
-				torlafenWorkflowStepTemplateArray.Add(torlafenWorkflowStepTemplate);
+				alfaWorkflowStepTemplateArray.Add(alfaWorkflowStepTemplate);
 			}
 		}
-		return torlafenWorkflowStepTemplateArray;
+		return alfaWorkflowStepTemplateArray;
 	}
 
 	/// <summary>
@@ -124,7 +124,7 @@ public class TorlafenWorkflowStepTemplateArray : TorlafenObjectArray
 }
 
 [Serializable]
-public class TorlafenWorkflowCheck : ITorlafenXmlSerializable
+public class AlfaWorkflowCheck : IAlfaXmlSerializable
 {
 	public enum Types
 	{
@@ -138,7 +138,7 @@ public class TorlafenWorkflowCheck : ITorlafenXmlSerializable
 		Negative
 	}
 
-	public const string XMLTAG = "TorlafenWorkflowCheck";
+	public const string XMLTAG = "AlfaWorkflowCheck";
 
 	protected Types type;
 
@@ -152,21 +152,21 @@ public class TorlafenWorkflowCheck : ITorlafenXmlSerializable
 
 	protected string sql = "";
 
-	protected TorlafenMethodArray methods = new TorlafenMethodArray();
+	protected AlfaMethodArray methods = new AlfaMethodArray();
 
-	public string XmlElementTag => "TorlafenWorkflowCheck";
+	public string XmlElementTag => "AlfaWorkflowCheck";
 
-	public TorlafenWorkflowCheck()
+	public AlfaWorkflowCheck()
 	{
 	}
 
-	public TorlafenWorkflowCheck(TorlafenWorkflowCheck anObj)
+	public AlfaWorkflowCheck(AlfaWorkflowCheck anObj)
 	{
 		message = anObj.message;
 		sql = anObj.sql;
 	}
 
-	public TorlafenWorkflowCheck(Types aType)
+	public AlfaWorkflowCheck(Types aType)
 	{
 		type = aType;
 	}
@@ -195,7 +195,7 @@ public class TorlafenWorkflowCheck : ITorlafenXmlSerializable
 		}
 	}
 
-	public TorlafenMethodArray Methods
+	public AlfaMethodArray Methods
 	{
 		get
 		{
@@ -313,9 +313,9 @@ public class TorlafenWorkflowCheck : ITorlafenXmlSerializable
 		}
 		while (reader.Read())
 		{
-			if (reader.NodeType == XmlNodeType.Element && reader.Name == "TorlafenMethod")
+			if (reader.NodeType == XmlNodeType.Element && reader.Name == "AlfaMethod")
 			{
-				TorlafenMethod aValue = new TorlafenMethod();
+				AlfaMethod aValue = new AlfaMethod();
 				aValue.ReadXml(reader);
 				methods.Add(aValue);
 				break;
@@ -327,9 +327,9 @@ public class TorlafenWorkflowCheck : ITorlafenXmlSerializable
 		}
 	}
 
-	public void WriteXml(TorlafenXmlWriter writer)
+	public void WriteXml(AlfaXmlWriter writer)
 	{
-		writer.WriteStartElement("TorlafenWorkflowCheck");
+		writer.WriteStartElement("AlfaWorkflowCheck");
 		writer.WriteAttributeString("Name", name);
 		writer.WriteAttributeString("Comment", comment);
 		writer.WriteAttributeString("Type", type.ToString());
@@ -343,7 +343,7 @@ public class TorlafenWorkflowCheck : ITorlafenXmlSerializable
 		writer.WriteEndElement();
 	}
 
-	public void Validate(string stepName, TorlafenStrArray errors)
+	public void Validate(string stepName, AlfaStrArray errors)
 	{
 		// Only an empty query is reported. Name, message and methods are not checked.
 		if (sql == "")
@@ -385,23 +385,23 @@ public class TorlafenWorkflowCheck : ITorlafenXmlSerializable
 }
 
 [Serializable]
-public class TorlafenWorkflowCheckArray : TorlafenObjectArray
+public class AlfaWorkflowCheckArray : AlfaObjectArray
 {
-	public TorlafenWorkflowCheckArray()
+	public AlfaWorkflowCheckArray()
 		: base(4)
 	{
 	}
 
-	public TorlafenWorkflowCheckArray(int aSize)
+	public AlfaWorkflowCheckArray(int aSize)
 		: base(aSize)
 	{
 	}
 
-	public new TorlafenWorkflowCheck this[int index]
+	public new AlfaWorkflowCheck this[int index]
 	{
 		get
 		{
-			return (TorlafenWorkflowCheck)base[index];
+			return (AlfaWorkflowCheck)base[index];
 		}
 		set
 		{
@@ -409,20 +409,20 @@ public class TorlafenWorkflowCheckArray : TorlafenObjectArray
 		}
 	}
 
-	public TorlafenWorkflowCheckArray FindByType(TorlafenWorkflowCheck.Types aType)
+	public AlfaWorkflowCheckArray FindByType(AlfaWorkflowCheck.Types aType)
 	{
-		TorlafenWorkflowCheckArray torlafenWorkflowCheckArray = new TorlafenWorkflowCheckArray();
+		AlfaWorkflowCheckArray alfaWorkflowCheckArray = new AlfaWorkflowCheckArray();
 		for (int i = 0; i < Count; i++)
 		{
 			if (this[i].Type == aType)
 			{
-				torlafenWorkflowCheckArray.Add(this[i]);
+				alfaWorkflowCheckArray.Add(this[i]);
 			}
 		}
-		return torlafenWorkflowCheckArray;
+		return alfaWorkflowCheckArray;
 	}
 
-	public void RemoveByType(TorlafenWorkflowCheck.Types aType)
+	public void RemoveByType(AlfaWorkflowCheck.Types aType)
 	{
 		// Walks backwards so RemoveAt does not shift items not yet visited.
 		for (int num = Count - 1; num >= 0; num--)
@@ -436,7 +436,7 @@ public class TorlafenWorkflowCheckArray : TorlafenObjectArray
 }
 
 [Serializable]
-public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
+public class AlfaWorkflowStepAction : IAlfaXmlSerializable
 {
 	public enum Types
 	{
@@ -453,11 +453,11 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 		AutoClosureSubworkflowSteps
 	}
 
-	public const string XMLTAG = "TorlafenWorkflowStepAction";
+	public const string XMLTAG = "AlfaWorkflowStepAction";
 
 	protected Types type;
 
-	protected TorlafenWorkflowEvent.Types eventType;
+	protected AlfaWorkflowEvent.Types eventType;
 
 	protected string name = "";
 
@@ -467,9 +467,9 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 
 	protected string parameters = "";
 
-	protected TorlafenMethodArray methods = new TorlafenMethodArray();
+	protected AlfaMethodArray methods = new AlfaMethodArray();
 
-	public string XmlElementTag => "TorlafenWorkflowStepAction";
+	public string XmlElementTag => "AlfaWorkflowStepAction";
 
 	public string CcSql { get; set; } = "";
 
@@ -477,16 +477,16 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 	public string BccSql { get; set; } = "";
 
 
-	public TorlafenWorkflowStepAction()
+	public AlfaWorkflowStepAction()
 	{
 	}
 
-	public TorlafenWorkflowStepAction(TorlafenWorkflowStepAction anObj)
+	public AlfaWorkflowStepAction(AlfaWorkflowStepAction anObj)
 	{
 		XmlSerializableUtils.Copy(anObj, XMLTAG, this);
 	}
 
-	public TorlafenWorkflowStepAction(TorlafenWorkflowEvent.Types anEvent, Types aType)
+	public AlfaWorkflowStepAction(AlfaWorkflowEvent.Types anEvent, Types aType)
 	{
 		eventType = anEvent;
 		type = aType;
@@ -516,7 +516,7 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 		}
 	}
 
-	public TorlafenWorkflowEvent.Types EventType
+	public AlfaWorkflowEvent.Types EventType
 	{
 		get
 		{
@@ -552,7 +552,7 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 		}
 	}
 
-	public TorlafenMethodArray Methods
+	public AlfaMethodArray Methods
 	{
 		get
 		{
@@ -633,7 +633,7 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 	{
 		// Type, event and parameters are reset before reading. Name and sql keep their current
 		// values when their attributes are absent.
-		eventType = TorlafenWorkflowEvent.Types.StepExited;
+		eventType = AlfaWorkflowEvent.Types.StepExited;
 		type = Types.None;
 		parameters = "";
 		string attribute = reader.GetAttribute("Name");
@@ -651,11 +651,11 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 		{
 			if (attribute == "PRE")
 			{
-				eventType = TorlafenWorkflowEvent.Types.StepEntered;
+				eventType = AlfaWorkflowEvent.Types.StepEntered;
 			}
 			else if (attribute == "POST")
 			{
-				eventType = TorlafenWorkflowEvent.Types.StepExited;
+				eventType = AlfaWorkflowEvent.Types.StepExited;
 			}
 		}
 		// EventType is read after ActionPoint and overrides it when both are present. With neither
@@ -663,7 +663,7 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 		attribute = reader.GetAttribute("EventType");
 		if (attribute != null)
 		{
-			eventType = (TorlafenWorkflowEvent.Types)Enum.Parse(typeof(TorlafenWorkflowEvent.Types), attribute);
+			eventType = (AlfaWorkflowEvent.Types)Enum.Parse(typeof(AlfaWorkflowEvent.Types), attribute);
 		}
 		attribute = reader.GetAttribute("Sql");
 		if (attribute != null)
@@ -750,12 +750,12 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 					// gives Set(BASE.B, BASE.A); and Move appends Clear(BASE.A);. The Relation
 					// prefixes only the target. With any other count, parameters stays at the ""
 					// set above, yet the type still becomes Script.
-					TorlafenStrArray torlafenStrArray = new TorlafenStrArray(text, ',');
-					if (torlafenStrArray.Count == 2)
+					AlfaStrArray alfaStrArray = new AlfaStrArray(text, ',');
+					if (alfaStrArray.Count == 2)
 					{
-						string text8 = "BASE." + torlafenStrArray[0];
+						string text8 = "BASE." + alfaStrArray[0];
 						text6 = "";
-						text6 = ((!(text3 != "")) ? ("BASE." + torlafenStrArray[1]) : ("BASE." + text3 + "." + torlafenStrArray[1]));
+						text6 = ((!(text3 != "")) ? ("BASE." + alfaStrArray[1]) : ("BASE." + text3 + "." + alfaStrArray[1]));
 						parameters = "Set(" + text6 + ", " + text8 + ");";
 						if (attribute == "Move")
 						{
@@ -788,9 +788,9 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 		}
 		while (reader.Read())
 		{
-			if (reader.NodeType == XmlNodeType.Element && reader.Name == "TorlafenMethod")
+			if (reader.NodeType == XmlNodeType.Element && reader.Name == "AlfaMethod")
 			{
-				TorlafenMethod aValue = new TorlafenMethod();
+				AlfaMethod aValue = new AlfaMethod();
 				aValue.ReadXml(reader);
 				methods.Add(aValue);
 				break;
@@ -802,9 +802,9 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 		}
 	}
 
-	public void WriteXml(TorlafenXmlWriter writer)
+	public void WriteXml(AlfaXmlWriter writer)
 	{
-		writer.WriteStartElement("TorlafenWorkflowStepAction");
+		writer.WriteStartElement("AlfaWorkflowStepAction");
 		writer.WriteAttributeString("Name", name);
 		writer.WriteAttributeString("Type", type.ToString());
 		writer.WriteAttributeString("EventType", eventType.ToString());
@@ -820,7 +820,7 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 		writer.WriteEndElement();
 	}
 
-	public void Validate(TorlafenModelSource ms, string stepName, TorlafenStrArray errors, TorlafenWorkflowStepTemplate aStep)
+	public void Validate(AlfaModelSource ms, string stepName, AlfaStrArray errors, AlfaWorkflowStepTemplate aStep)
 	{
 		// Only workflow triggers are checked. Every other action type passes.
 		if (type != Types.TriggerWorkflow)
@@ -842,7 +842,7 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 			errors.Add($"{string.Format(Tr.Translate("The action {1} for the start workflow step {0} cannot be set to wait for triggered workflows."), aStep.Name, name)}");
 			return;
 		}
-		TorlafenWorkflowTemplate workflowTemplate = ms.WorkflowManager.GetWorkflowTemplate(parameters);
+		AlfaWorkflowTemplate workflowTemplate = ms.WorkflowManager.GetWorkflowTemplate(parameters);
 		if (workflowTemplate == null)
 		{
 			errors.Add($"{string.Format(Tr.Translate("The workflow template {0} that is to be triggered by the workflow step action {1} defined for the workflow step {2} cannot be found."), parameters, name, aStep.Name)}");
@@ -875,23 +875,23 @@ public class TorlafenWorkflowStepAction : ITorlafenXmlSerializable
 }
 
 [Serializable]
-public class TorlafenWorkflowStepActionArray : TorlafenObjectArray
+public class AlfaWorkflowStepActionArray : AlfaObjectArray
 {
-	public TorlafenWorkflowStepActionArray()
+	public AlfaWorkflowStepActionArray()
 		: base(4)
 	{
 	}
 
-	public TorlafenWorkflowStepActionArray(int aSize)
+	public AlfaWorkflowStepActionArray(int aSize)
 		: base(aSize)
 	{
 	}
 
-	public new TorlafenWorkflowStepAction this[int index]
+	public new AlfaWorkflowStepAction this[int index]
 	{
 		get
 		{
-			return (TorlafenWorkflowStepAction)base[index];
+			return (AlfaWorkflowStepAction)base[index];
 		}
 		set
 		{
@@ -899,35 +899,35 @@ public class TorlafenWorkflowStepActionArray : TorlafenObjectArray
 		}
 	}
 
-	public TorlafenWorkflowStepActionArray FindByEvent(TorlafenWorkflowEvent.Types anEventType)
+	public AlfaWorkflowStepActionArray FindByEvent(AlfaWorkflowEvent.Types anEventType)
 	{
-		TorlafenWorkflowStepActionArray torlafenWorkflowStepActionArray = new TorlafenWorkflowStepActionArray();
+		AlfaWorkflowStepActionArray alfaWorkflowStepActionArray = new AlfaWorkflowStepActionArray();
 		for (int i = 0; i < Count; i++)
 		{
-			TorlafenWorkflowStepAction torlafenWorkflowStepAction = this[i];
-			if (torlafenWorkflowStepAction.EventType == anEventType)
+			AlfaWorkflowStepAction alfaWorkflowStepAction = this[i];
+			if (alfaWorkflowStepAction.EventType == anEventType)
 			{
-				torlafenWorkflowStepActionArray.Add(torlafenWorkflowStepAction);
+				alfaWorkflowStepActionArray.Add(alfaWorkflowStepAction);
 			}
 		}
-		return torlafenWorkflowStepActionArray;
+		return alfaWorkflowStepActionArray;
 	}
 
-	public TorlafenWorkflowStepActionArray FindByType(TorlafenWorkflowStepAction.Types aType)
+	public AlfaWorkflowStepActionArray FindByType(AlfaWorkflowStepAction.Types aType)
 	{
-		TorlafenWorkflowStepActionArray torlafenWorkflowStepActionArray = new TorlafenWorkflowStepActionArray();
+		AlfaWorkflowStepActionArray alfaWorkflowStepActionArray = new AlfaWorkflowStepActionArray();
 		for (int i = 0; i < Count; i++)
 		{
-			TorlafenWorkflowStepAction torlafenWorkflowStepAction = this[i];
-			if (torlafenWorkflowStepAction.Type == aType)
+			AlfaWorkflowStepAction alfaWorkflowStepAction = this[i];
+			if (alfaWorkflowStepAction.Type == aType)
 			{
-				torlafenWorkflowStepActionArray.Add(torlafenWorkflowStepAction);
+				alfaWorkflowStepActionArray.Add(alfaWorkflowStepAction);
 			}
 		}
-		return torlafenWorkflowStepActionArray;
+		return alfaWorkflowStepActionArray;
 	}
 
-	public void RemoveByEvent(TorlafenWorkflowEvent.Types anEventType)
+	public void RemoveByEvent(AlfaWorkflowEvent.Types anEventType)
 	{
 		// Walks backwards so RemoveAt does not shift items not yet visited.
 		for (int num = Count - 1; num >= 0; num--)
@@ -941,9 +941,9 @@ public class TorlafenWorkflowStepActionArray : TorlafenObjectArray
 }
 
 [Serializable]
-public class TorlafenWorkflowTemplateUpdateInfo : ITorlafenXmlSerializable
+public class AlfaWorkflowTemplateUpdateInfo : IAlfaXmlSerializable
 {
-	public static string XMLTAG = "TorlafenWorkflowTemplateUpdateInfo";
+	public static string XMLTAG = "AlfaWorkflowTemplateUpdateInfo";
 
 	public string SourceTemplate = "";
 
@@ -1006,7 +1006,7 @@ public class TorlafenWorkflowTemplateUpdateInfo : ITorlafenXmlSerializable
 		}
 	}
 
-	public void WriteXml(TorlafenXmlWriter writer)
+	public void WriteXml(AlfaXmlWriter writer)
 	{
 		writer.WriteStartElement(XMLTAG);
 		writer.WriteAttributeString("SourceTemplate", SourceTemplate);
@@ -1030,7 +1030,7 @@ public class TorlafenWorkflowTemplateUpdateInfo : ITorlafenXmlSerializable
 }
 
 [Serializable]
-public class WorkflowButtonInfo : ITorlafenXmlSerializable
+public class WorkflowButtonInfo : IAlfaXmlSerializable
 {
 	public enum Visibilities
 	{
@@ -1208,7 +1208,7 @@ public class WorkflowButtonInfo : ITorlafenXmlSerializable
 		}
 	}
 
-	public void WriteXml(TorlafenXmlWriter xmlWriter)
+	public void WriteXml(AlfaXmlWriter xmlWriter)
 	{
 		xmlWriter.WriteStartElement("WorkflowButtonInfo");
 		xmlWriter.WriteAttributeString("Operation", oper.ToString());

@@ -6,13 +6,13 @@ using System.Xml;
 // Definition of a workflow notification
 ////////////////////
 
-namespace TordaFen
+namespace AlfaCore
 {
     /// <summary>
     /// Marked Serializable; the XML form is produced separately by WriteXml and ReadXml.
     /// </summary>
     [Serializable()]
-    public class TorlafenWorkflowNotification : ITorlafenXmlSerializable
+    public class AlfaWorkflowNotification : IAlfaXmlSerializable
     {
         #region XML Serializing
 
@@ -20,7 +20,7 @@ namespace TordaFen
         /// This element name is used both by WriteXml and by the copy in SetFromWorkflow, so both
         /// must use the same tag.
         /// </summary>
-        public const string XMLTAG = "TorlafenWorkflowNotification";
+        public const string XMLTAG = "AlfaWorkflowNotification";
 
         public String XmlElementTag
         {
@@ -47,7 +47,7 @@ namespace TordaFen
         protected string eMailTempl_ReminderAlert = "";
         protected string eMailTempl_EnterStepFromRefuse = "";
 
-        public TorlafenWorkflowNotification()
+        public AlfaWorkflowNotification()
         {
 
         }
@@ -173,7 +173,7 @@ namespace TordaFen
         /// Writes every template as an attribute of one element, empty values included. ReadXml
         /// then finds all twelve attributes when it loads what this method wrote.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(XMLTAG);
 
@@ -259,7 +259,7 @@ namespace TordaFen
         /// this workflow's values. The two reminder templates keep this workflow's values only when
         /// they are non-empty; an empty one takes the source's value.
         /// </summary>
-        public void SetFromWorkflow(TorlafenWorkflowNotification srcNotification)
+        public void SetFromWorkflow(AlfaWorkflowNotification srcNotification)
         {
             // Saved before the copy because XmlSerializableUtils.Copy overwrites every field that
             // the XML round trip carries, including these four.

@@ -6,7 +6,7 @@ using System.IO;
 using System.Threading;
 using QuanoLix;
 
-namespace TordaFen {
+namespace AlfaCore {
 	/// <summary>
 	/// Static cache of translations keyed by LCID, then by "source_original". Writers take
 	/// _lockObject, but HasTranslation and the lookup path read _tableArray without it.
@@ -18,7 +18,7 @@ namespace TordaFen {
 		/// PreprocessString. Lookups must build the key the same way or they miss.
 		/// </summary>
 		private static Dictionary<int, Dictionary<string, string>> _tableArray = new Dictionary<int, Dictionary<string, string>>();
-		private static TorlafenDesignTemplateOriginals _tableRuntimeArray = new TorlafenDesignTemplateOriginals();
+		private static AlfaDesignTemplateOriginals _tableRuntimeArray = new AlfaDesignTemplateOriginals();
 		public static readonly object _lockObject = new object();
 
 		public static List<CultureInfo> GetAllCultures() {
@@ -52,13 +52,13 @@ namespace TordaFen {
 			}
 		}
 
-		public static void InitRuntimeTranslation(TorlafenModelSource ms) {
+		public static void InitRuntimeTranslation(AlfaModelSource ms) {
 			InitRuntimeTranslation(ms, -1);
 		}
 
-		public static void InitDesignTemplatesRuntimeTranslation(TorlafenModelSource ms) {
+		public static void InitDesignTemplatesRuntimeTranslation(AlfaModelSource ms) {
 			lock ( _lockObject ) {
-				TorlafenDBTranslationManager tm = new TorlafenDBTranslationManager(ms);
+				AlfaDBTranslationManager tm = new AlfaDBTranslationManager(ms);
 				_tableRuntimeArray = tm.ReadDesignTemplateOriginals();
 			}
 		}
@@ -68,17 +68,17 @@ namespace TordaFen {
 		/// </summary>
 		/// <param name="ms"></param>
 		/// <param name="iCulture">-1 - все культуры, иначе указанная культура</param> 
-		public static void InitRuntimeTranslation(TorlafenModelSource ms, int iCulture) {
+		public static void InitRuntimeTranslation(AlfaModelSource ms, int iCulture) {
 			lock ( _lockObject ) {
 				if ( iCulture == -1 ) {
 					_tableArray.Clear();
 				} else {
 					_tableArray.Remove(iCulture);
 				}
-				TorlafenDBTranslationManager tm = new TorlafenDBTranslationManager(ms);
+				AlfaDBTranslationManager tm = new AlfaDBTranslationManager(ms);
 				// Design template originals are reloaded only for these three products. For others
 				// the previous _tableRuntimeArray is kept.
-				if ( ms.TorlafenProduct == TorlafenProducts.Developer || ms.TorlafenProduct == TorlafenProducts.ExpandWeb || ms.TorlafenProduct == TorlafenProducts.ExpandWindows ) {
+				if ( ms.AlfaProduct == AlfaProducts.Developer || ms.AlfaProduct == AlfaProducts.ExpandWeb || ms.AlfaProduct == AlfaProducts.ExpandWindows ) {
 					_tableRuntimeArray = tm.ReadDesignTemplateOriginals();
 				}
 				List<CultureInfo> cult = new List<CultureInfo>(tm.GetAllCultures());
@@ -111,7 +111,7 @@ namespace TordaFen {
 						// Export keys look like "culture_source_original". An entry whose key
 						// splits into anything other than three parts, such as an original
 						// containing "_", is skipped without any log.
-						TorlafenStrArray strArr = new TorlafenStrArray(sAux, "_");
+						AlfaStrArray strArr = new AlfaStrArray(sAux, "_");
 						if ( strArr.Count == 3 ) {
 							try {
 								int ci = int.Parse(strArr[0]);
@@ -166,10 +166,10 @@ namespace TordaFen {
 		/// <param name="ms"></param>
 		/// <param name="iCulture"></param>
 		/// <returns></returns>
-		public static byte[] CreateRuntimeTranslation(TorlafenModelSource ms, int iCulture) {
+		public static byte[] CreateRuntimeTranslation(AlfaModelSource ms, int iCulture) {
 			Dictionary<string, string> table = GetVocabularyTable(iCulture, false);
 			if ( table == null ) { return null; }
-			using ( TorlafenBuffer b = new TorlafenBuffer() ) {
+			using ( AlfaBuffer b = new AlfaBuffer() ) {
 				b.Put(iCulture); //пишем Culture
 				b.Put(table.Count); //пишем количество записей
 				foreach ( KeyValuePair<string, string> tr in table ) {
@@ -193,7 +193,7 @@ namespace TordaFen {
 		/// </summary>
 		/// <param name="ms"></param>
 		/// <param name="iCulture"></param>
-		public static void AdjoinRuntimeTranslation(TorlafenModelSource ms, int iCulture) {
+		public static void AdjoinRuntimeTranslation(AlfaModelSource ms, int iCulture) {
 			if (ms.MultiCultureManager.MMCultures.Find(iCulture) == null) {
 				return;
 			}
@@ -231,19 +231,19 @@ namespace TordaFen {
 		/// Добавление или обновление по оригиналу и переводу
 		/// </summary>
 		/// <param name="aComp"></param>
-		public static void AddToRuntime(TorlafenVocCompilation aComp) {
-			TorlafenVocabularyArray avrs = aComp.GetAllVocabularies();
+		public static void AddToRuntime(AlfaVocCompilation aComp) {
+			AlfaVocabularyArray avrs = aComp.GetAllVocabularies();
 			for ( int i = 0; i < avrs.Count; i++ ) {
 				AddToRuntime(avrs[i]);
 			}
 		}
 
-		public static void AddToRuntime(TorlafenVocabulary aVoc) {
+		public static void AddToRuntime(AlfaVocabulary aVoc) {
 			lock ( _lockObject ) {
 				Dictionary<string, string> table = GetVocabularyTable(aVoc.Culture, true);
 				string source = aVoc.Source;
-				foreach ( KeyValuePair<string, TorlafenVocEntry> item in aVoc.Entries ) {
-					TorlafenVocEntry entry = item.Value;
+				foreach ( KeyValuePair<string, AlfaVocEntry> item in aVoc.Entries ) {
+					AlfaVocEntry entry = item.Value;
 					if ( entry.IsTranslated ) {
 						string trans = PreprocessString(entry.GetTranslation());
 						// Empty translations are not stored, so lookups fall back to the original.
@@ -316,7 +316,7 @@ namespace TordaFen {
 		/// </summary>
 		/// <param name="entry"></param>
 		/// <returns></returns>
-		public static bool RescanString(TorlafenVocEntry entry) {
+		public static bool RescanString(AlfaVocEntry entry) {
 			return RescanString(ref entry.orig) | RescanString(ref entry.trans) | RescanString(ref entry.custom);
 		}
 
@@ -360,10 +360,10 @@ namespace TordaFen {
 		/// <param name="bIsAuto">Приходит из онлайн переводчика или вручную впечатано</param>
 		/// <param name="aDB">База в которой создается или обновляется  перевод, если null то обновляется  в базе мета-модели. 
 		/// (при загрузке интерфейса нельзя работать с базой метамодели, иначе OutOfMemoryExecution</param>		
-		public static TorlafenInstance CreateOrUpdateMMTranslation(TorlafenModelSource ms, string anOriginal, string aTranslation, int iCulture, 
-			string aSource, TorlafenAccessibility accessibility, int oriCulture, bool bIsCustomer = true, bool bIsAuto = false, TorlafenDatabase aDB = null)
+		public static AlfaInstance CreateOrUpdateMMTranslation(AlfaModelSource ms, string anOriginal, string aTranslation, int iCulture, 
+			string aSource, AlfaAccessibility accessibility, int oriCulture, bool bIsCustomer = true, bool bIsAuto = false, AlfaDatabase aDB = null)
 		{
-			TorlafenInstance inst = null;
+			AlfaInstance inst = null;
 			try {
 				if ( string.IsNullOrEmpty(anOriginal) || string.IsNullOrEmpty(aTranslation) ) {
 					return inst;
@@ -385,7 +385,7 @@ namespace TordaFen {
 				// Normalisation happens before hashing so the same text with \n or \r\n yields one
 				// hash.
 				RescanString(ref anOriginal);
-				string sha1 = TorlafenDBTranslationManager.Sha1Hash(aSource + "_" + anOriginal);
+				string sha1 = AlfaDBTranslationManager.Sha1Hash(aSource + "_" + anOriginal);
 				string key = aSource + "_" + PreprocessString(anOriginal);
 				lock ( _lockObject ) {
 					// An existing cache key triggers an UPDATE. An absent one builds a new
@@ -398,9 +398,9 @@ namespace TordaFen {
 							}
 							string sSql = "";
 							if ( bIsCustomer ) {
-								sSql = $"UPDATE TORLAFEN_VOCABULARIES SET CUSTOMER_TRANSLATION = {TorlafenSql.GetSqlString(aTranslation)}, AUTOMATED_TRANSLATION = {isAutoTranslation} WHERE HASHED_ID = '{sha1}' AND CULTURE = {iCulture} AND ORIG_CULTURE = {oriCulture} ";
+								sSql = $"UPDATE ALFA_VOCABULARIES SET CUSTOMER_TRANSLATION = {AlfaSql.GetSqlString(aTranslation)}, AUTOMATED_TRANSLATION = {isAutoTranslation} WHERE HASHED_ID = '{sha1}' AND CULTURE = {iCulture} AND ORIG_CULTURE = {oriCulture} ";
 							} else {
-								sSql = $"UPDATE TORLAFEN_VOCABULARIES SET TRANSLATION = {TorlafenSql.GetSqlString(aTranslation)}, AUTOMATED_TRANSLATION = {isAutoTranslation} WHERE HASHED_ID = '{sha1}' AND CULTURE = {iCulture} AND ORIG_CULTURE = {oriCulture} ";
+								sSql = $"UPDATE ALFA_VOCABULARIES SET TRANSLATION = {AlfaSql.GetSqlString(aTranslation)}, AUTOMATED_TRANSLATION = {isAutoTranslation} WHERE HASHED_ID = '{sha1}' AND CULTURE = {iCulture} AND ORIG_CULTURE = {oriCulture} ";
 							}
 							if ( aDB != null ) {
 								aDB.ExecuteSql(sSql);
@@ -412,14 +412,14 @@ namespace TordaFen {
 					} else {
 						//Create translation
 						try {
-							TorlafenClass cl = ms.FindClassByName("TORLAFEN_VOCABULARIES");
+							AlfaClass cl = ms.FindClassByName("ALFA_VOCABULARIES");
 							if (aDB != null) {
 								// With an external database the instance is built by hand with id
 								// 0, rather than through the meta-model source.
-								inst = new TorlafenInstance{
+								inst = new AlfaInstance{
 									Class = cl,
 									ClassId = cl.Id,
-									Guid = TorlafenGuid.New(),
+									Guid = AlfaGuid.New(),
 									id = 0
 								};
 								inst.InitValues(cl);
@@ -527,7 +527,7 @@ namespace TordaFen {
 			bool res = false;
 			original = "";
 			if ( _tableRuntimeArray != null ) {
-				TorlafenDesignTemplateOriginal orig = _tableRuntimeArray.Entries.Find(v => v.Identifier == path);
+				AlfaDesignTemplateOriginal orig = _tableRuntimeArray.Entries.Find(v => v.Identifier == path);
 				if ( orig != null && !string.IsNullOrWhiteSpace(orig.Original) ) {
 					original = orig.Original;
 					res = true;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace TordaFen
+namespace AlfaCore
 {
 	/// <summary>
 	/// Pairs a file name with its physical path on disk; both default to empty strings.

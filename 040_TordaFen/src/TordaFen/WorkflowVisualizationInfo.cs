@@ -6,10 +6,10 @@ using QuanoLix;
 
 
 
-namespace TordaFen
+namespace AlfaCore
 {
 	[Serializable]
-	public class WorkflowVisualizationInfo : ITorlafenXmlSerializable
+	public class WorkflowVisualizationInfo : IAlfaXmlSerializable
 	{
 		public const string XMLTAG = "VisualizationInfo";
 		public string XmlElementTag { get { return XMLTAG; } }
@@ -222,7 +222,7 @@ namespace TordaFen
 		/// <summary>
 		/// Запись Xml содержимого объекта вместе с корневым тегом объекта
 		/// </summary>
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 			// Whitespace-only values are skipped here, so after a write and read "  " comes back

@@ -35,7 +35,7 @@ using QuanoLix.Account;
 
 namespace AlfaDesign
 {
-    public class PresentationModelTreeManager : DesignTreeManager
+    public partial class PresentationModelTreeManager : DesignTreeManager
     {
         /// <summary>
         /// Builds the context menu for one tree node. The sections below are independent checks

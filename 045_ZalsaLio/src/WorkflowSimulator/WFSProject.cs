@@ -4,7 +4,7 @@ using System.Xml;
 
 namespace WorkflowSimulator
 {
-	public class WFSProject : ITorlafenXmlSerializable
+	public class WFSProject : IAlfaXmlSerializable
 	{
 		#region ITorlafenXmlSerializable Members
 
@@ -14,8 +14,8 @@ namespace WorkflowSimulator
 		/// Initiator and artifact start as TorlafenReference.Empty rather than null, so a new
 		/// project always has both references set.
 		/// </summary>
-		TorlafenReference initiator = TorlafenReference.Empty;
-		TorlafenReference artifact = TorlafenReference.Empty;
+		AlfaReference initiator = AlfaReference.Empty;
+		AlfaReference artifact = AlfaReference.Empty;
 		/// <summary>
 		/// Both dates take local time when the object is built; the two separate Now calls may
 		/// differ by a few ticks. No setter here refreshes LastUpdate.
@@ -66,7 +66,7 @@ namespace WorkflowSimulator
 			}
 		}
 
-		public TorlafenReference Initiator
+		public AlfaReference Initiator
 		{
 			get
 			{
@@ -78,7 +78,7 @@ namespace WorkflowSimulator
 			}
 		}
 
-		public TorlafenReference Artifact
+		public AlfaReference Artifact
 		{
 			get
 			{
@@ -118,7 +118,7 @@ namespace WorkflowSimulator
 		{
 		}
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 		}
 	}

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Xml;
 using QuanoLix;
 using QuanoLix.Cryptography;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 
 namespace ZalsaLio
@@ -27,7 +27,7 @@ namespace ZalsaLio
         {
           if (reader.Name == "ImportEntry")
           {
-            if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the entry definition?"))
+            if (!AlfaGui.ShowWarningYesNo("Would you like to replace the entry definition?"))
               return;
 
             ADIF_ImportEntry newEntry = new ADIF_ImportEntry(scheme);
@@ -36,7 +36,7 @@ namespace ZalsaLio
             // clipboard said.
             if (ms.ExpandManager.IsExpand)
             {
-              newEntry.Accessibility = TorlafenAccessibility.DesignAdminUser_Changeable;
+              newEntry.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
               newEntry.Visibility    = Visibility.Visible;
             }
             // The replacement takes the old entry's name, so references by name still resolve.
@@ -125,7 +125,7 @@ namespace ZalsaLio
           }
         }
       }
-      TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+      AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
     }
 
     /// <summary>
@@ -152,7 +152,7 @@ namespace ZalsaLio
           ADIF_Entry entry = GetCurrentEntry(aNode);
           if ((sqlCommand.SqlCommands.Count > 0) && (!PasteSubCommandsAllowed(entry)))
           {
-            TorlafenGui.ShowWarning(Tr.Translate("SQL sub-commands are not allowed in the selected entry."));
+            AlfaGui.ShowWarning(Tr.Translate("SQL sub-commands are not allowed in the selected entry."));
             return;
           }
           container.AddCommand(sqlCommand);
@@ -168,7 +168,7 @@ namespace ZalsaLio
           return;
         }
       }
-      TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+      AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
     }
 
     /// <summary>
@@ -287,7 +287,7 @@ namespace ZalsaLio
           }
         }
       }
-      TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+      AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
     }
 
     private void PasteInAttribute(XmlReader reader, TreeNode aNode)
@@ -299,7 +299,7 @@ namespace ZalsaLio
       {
         if ((reader.NodeType == XmlNodeType.Element) && (reader.Name == "Attribute"))
         {
-          if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the attribute definition?"))
+          if (!AlfaGui.ShowWarningYesNo("Would you like to replace the attribute definition?"))
             return;
 
           ADIF_Attribute newAttribute = new ADIF_Attribute();
@@ -320,7 +320,7 @@ namespace ZalsaLio
           return;
         }
       }
-      TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+      AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
     }
 
     private void PasteInRelation(XmlReader reader, TreeNode aNode)
@@ -332,7 +332,7 @@ namespace ZalsaLio
       {
         if ((reader.NodeType == XmlNodeType.Element) && (reader.Name == "Relation"))
         {
-          if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the relation definition?"))
+          if (!AlfaGui.ShowWarningYesNo("Would you like to replace the relation definition?"))
             return;
 
           ADIF_Relation newRelation = new ADIF_Relation();
@@ -350,7 +350,7 @@ namespace ZalsaLio
           return;
         }
       }
-      TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+      AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
     }
 
     private void PasteInIndex(XmlReader reader, TreeNode aNode)
@@ -362,7 +362,7 @@ namespace ZalsaLio
       {
         if ((reader.NodeType == XmlNodeType.Element) && (reader.Name == "Index"))
         {
-          if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the index definition?"))
+          if (!AlfaGui.ShowWarningYesNo("Would you like to replace the index definition?"))
             return;
 
           ADIF_Index newIndex = new ADIF_Index();
@@ -378,7 +378,7 @@ namespace ZalsaLio
           return;
         }
       }
-      TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+      AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
     }
 
     private void PasteInSqlCommand(XmlReader reader, TreeNode aNode)
@@ -390,7 +390,7 @@ namespace ZalsaLio
       {
         if ((reader.NodeType == XmlNodeType.Element) && (reader.Name == "SqlCommand"))
         {
-          if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the SQL command definition?"))
+          if (!AlfaGui.ShowWarningYesNo("Would you like to replace the SQL command definition?"))
             return;
 
           ADIF_SqlCommand newSqlCommand = new ADIF_SqlCommand();
@@ -405,7 +405,7 @@ namespace ZalsaLio
           // is touched, so a refusal leaves the scheme unchanged.
           if ((newSqlCommand.SqlCommands.Count > 0) && (!PasteSubCommandsAllowed(entry)))
           {
-            TorlafenGui.ShowWarning(Tr.Translate("SQL sub-commands are not allowed in the selected entry."));
+            AlfaGui.ShowWarning(Tr.Translate("SQL sub-commands are not allowed in the selected entry."));
             return;
           }
 
@@ -420,7 +420,7 @@ namespace ZalsaLio
             if (command_index < 0)
             {
               // unable to identify the sql command to replace
-              TorlafenGui.ShowWarning(Tr.Translate("The SQL command to replace was not found."));
+              AlfaGui.ShowWarning(Tr.Translate("The SQL command to replace was not found."));
               return;
             }
 
@@ -441,7 +441,7 @@ namespace ZalsaLio
             if (command_index < 0)
             {
               // unable to identify the sql command to replace
-              TorlafenGui.ShowWarning(Tr.Translate("The SQL command to replace was not found."));
+              AlfaGui.ShowWarning(Tr.Translate("The SQL command to replace was not found."));
               return;
             }
 
@@ -477,7 +477,7 @@ namespace ZalsaLio
           return;
         }
       }
-      TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+      AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
     }
 
     private void PasteInWorkflowEntry(XmlReader reader, TreeNode aNode)
@@ -489,7 +489,7 @@ namespace ZalsaLio
       {
         if ((reader.NodeType == XmlNodeType.Element) && (reader.Name == "Workflow"))
         {
-          if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the workflow entry definition?"))
+          if (!AlfaGui.ShowWarningYesNo("Would you like to replace the workflow entry definition?"))
             return;
 
           // The workflow entry is read into the existing object rather than replaced, so its name
@@ -498,7 +498,7 @@ namespace ZalsaLio
           entry.ReadXml(reader);
           if (ms.ExpandManager.IsExpand)
           {
-            entry.Accessibility = TorlafenAccessibility.DesignAdminUser_Changeable;
+            entry.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
             entry.Visibility    = Visibility.Visible;
           }
           entry.Name = name;
@@ -510,7 +510,7 @@ namespace ZalsaLio
           return;
         }
       }
-      TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+      AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
     }
 
     private void PasteInEventEntry(XmlReader reader, TreeNode aNode)
@@ -522,7 +522,7 @@ namespace ZalsaLio
       {
         if ((reader.NodeType == XmlNodeType.Element) && (reader.Name == "Event"))
         {
-          if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the event entry definition?"))
+          if (!AlfaGui.ShowWarningYesNo("Would you like to replace the event entry definition?"))
             return;
 
           // As with workflow entries, the event entry object is reused in place and only its name
@@ -531,7 +531,7 @@ namespace ZalsaLio
           entry.ReadXml(reader);
           if (ms.ExpandManager.IsExpand)
           {
-            entry.Accessibility = TorlafenAccessibility.DesignAdminUser_Changeable;
+            entry.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
             entry.Visibility    = Visibility.Visible;
           }
           entry.Name = name;
@@ -543,7 +543,7 @@ namespace ZalsaLio
           return;
         }
       }
-      TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+      AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
     }
 
     /// <summary>
@@ -560,7 +560,7 @@ namespace ZalsaLio
         {
           if (reader.Name == "ADIF_ExportScheme")
           {
-            if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the scheme definition?"))
+            if (!AlfaGui.ShowWarningYesNo("Would you like to replace the scheme definition?"))
               return;
 
             ADIF_ExportScheme newExportScheme = new ADIF_ExportScheme();
@@ -571,7 +571,7 @@ namespace ZalsaLio
             newExportScheme.Reference = scheme.Reference;
             if (ms.ExpandManager.IsExpand)
             {
-              newExportScheme.Accessibility = TorlafenAccessibility.DesignAdminUser_Changeable;
+              newExportScheme.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
               newExportScheme.Visibility    = Visibility.Visible;
               // Sets also pass the changed accessibility down to their children; export entries
               // below only set their own.
@@ -597,7 +597,7 @@ namespace ZalsaLio
             exportSet.ReadXml(reader);
             if (ms.ExpandManager.IsExpand)
             {
-              exportSet.Accessibility = TorlafenAccessibility.DesignAdminUser_Changeable;
+              exportSet.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
               exportSet.Visibility    = Visibility.Visible;
               exportSet.PropagateAccessibility();
             }
@@ -616,7 +616,7 @@ namespace ZalsaLio
             exportSet.ReadXml(reader);
             if (ms.ExpandManager.IsExpand)
             {
-              exportSet.Accessibility = TorlafenAccessibility.DesignAdminUser_Changeable;
+              exportSet.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
               exportSet.Visibility    = Visibility.Visible;
               exportSet.PropagateAccessibility();
             }
@@ -635,7 +635,7 @@ namespace ZalsaLio
             exportSet.ReadXml(reader);
             if (ms.ExpandManager.IsExpand)
             {
-              exportSet.Accessibility = TorlafenAccessibility.DesignAdminUser_Changeable;
+              exportSet.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
               exportSet.Visibility    = Visibility.Visible;
               exportSet.PropagateAccessibility();
             }
@@ -654,7 +654,7 @@ namespace ZalsaLio
             exportEntry.ReadXml(reader);
             if (ms.ExpandManager.IsExpand)
             {
-              exportEntry.Accessibility = TorlafenAccessibility.DesignAdminUser_Changeable;
+              exportEntry.Accessibility = AlfaAccessibility.DesignAdminUser_Changeable;
               exportEntry.Visibility    = Visibility.Visible;
             }
             exportEntry.Name = scheme.Items.GetUniqueName(exportEntry.Name);
@@ -668,7 +668,7 @@ namespace ZalsaLio
           }
         }
       }
-      TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+      AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
     }
   }
 }

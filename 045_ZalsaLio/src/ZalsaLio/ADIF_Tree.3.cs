@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Xml;
 
 using ADIFFlow;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Pdm;
 using Microsoft.Data.SqlClient;
 
@@ -12,7 +12,7 @@ using PrideRen;
 using PrideRen.Dialogs;
 using BellaTra;
 using QuanoLix;
-using ms = TorlafenCore.ModelSource;
+using ms = AlfaCore.ModelSource;
 using ADIF_ComTools.Properties;
 using System.Collections.Generic;
 
@@ -37,7 +37,7 @@ namespace ZalsaLio
 					if (reader.Name == "XMLExportSet")
 					{
 						if (
-							!TorlafenGui.ShowWarningYesNo("Would you like to replace the set definition?")
+							!AlfaGui.ShowWarningYesNo("Would you like to replace the set definition?")
 						)
 						{
 							return;
@@ -50,7 +50,7 @@ namespace ZalsaLio
 						// visible. Sets also propagate this to their children.
 						if (ms.ExpandManager.IsExpand)
 						{
-							aNewSource.Accessibility = TorlafenAccessibility.C;
+							aNewSource.Accessibility = AlfaAccessibility.C;
 							aNewSource.Visibility = Visibility.Visible;
 							aNewSource.PropagateAccessibility();
 						}
@@ -75,7 +75,7 @@ namespace ZalsaLio
 					else if (reader.Name == "DBExportSet")
 					{
 						if (
-							!TorlafenGui.ShowWarningYesNo("Would you like to replace the set definition?")
+							!AlfaGui.ShowWarningYesNo("Would you like to replace the set definition?")
 						)
 						{
 							return;
@@ -86,7 +86,7 @@ namespace ZalsaLio
 
 						if (ms.ExpandManager.IsExpand)
 						{
-							aNewSource.Accessibility = TorlafenAccessibility.C;
+							aNewSource.Accessibility = AlfaAccessibility.C;
 							aNewSource.Visibility = Visibility.Visible;
 							aNewSource.PropagateAccessibility();
 						}
@@ -107,7 +107,7 @@ namespace ZalsaLio
 					else if (reader.Name == "FileExportSet")
 					{
 						if (
-							!TorlafenGui.ShowWarningYesNo("Would you like to replace the set definition?")
+							!AlfaGui.ShowWarningYesNo("Would you like to replace the set definition?")
 						)
 						{
 							return;
@@ -118,7 +118,7 @@ namespace ZalsaLio
 
 						if (ms.ExpandManager.IsExpand)
 						{
-							aNewSource.Accessibility = TorlafenAccessibility.C;
+							aNewSource.Accessibility = AlfaAccessibility.C;
 							aNewSource.Visibility = Visibility.Visible;
 							aNewSource.PropagateAccessibility();
 						}
@@ -142,7 +142,7 @@ namespace ZalsaLio
 						aNewEntry.ReadXml(reader);
 						if (ms.ExpandManager.IsExpand)
 						{
-							aNewEntry.Accessibility = TorlafenAccessibility.C;
+							aNewEntry.Accessibility = AlfaAccessibility.C;
 							aNewEntry.Visibility = Visibility.Visible;
 						}
 						// A pasted entry is added, not swapped in, so its name is made unique
@@ -181,7 +181,7 @@ namespace ZalsaLio
 				}
 			}
 
-			TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+			AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
 		}
 
 		void PasteInExportEntry(XmlReader reader, TreeNode aNode)
@@ -195,7 +195,7 @@ namespace ZalsaLio
 					if (reader.Name == "ExportEntry")
 					{
 						if (
-							!TorlafenGui.ShowWarningYesNo("Would you like to replace the entry definition?")
+							!AlfaGui.ShowWarningYesNo("Would you like to replace the entry definition?")
 						)
 						{
 							return;
@@ -205,7 +205,7 @@ namespace ZalsaLio
 						aNewEntry.ReadXml(reader);
 						if (ms.ExpandManager.IsExpand)
 						{
-							aNewEntry.Accessibility = TorlafenAccessibility.C;
+							aNewEntry.Accessibility = AlfaAccessibility.C;
 							aNewEntry.Visibility = Visibility.Visible;
 						}
 						aNewEntry.Name = entry.Name;
@@ -257,7 +257,7 @@ namespace ZalsaLio
 				}
 			}
 
-			TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+			AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
 		}
 
 
@@ -265,7 +265,7 @@ namespace ZalsaLio
 		//===========================================================================
 		#region Delete
 		//===========================================================================
-		void CmDelete(TorlafenUniEntry anEntry)
+		void CmDelete(AlfaUniEntry anEntry)
 		{
 
 			TreeNode aNode = SelectedNode;
@@ -278,7 +278,7 @@ namespace ZalsaLio
 			// skip the Save at the end, since there is no longer a scheme to save.
 			if (aNode.Tag is ADIF_ImportScheme)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF scheme?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF scheme?")))
 					return;
 				ADIF_ImportScheme aScheme = (ADIF_ImportScheme)aNode.Tag;
 				ADIF_SchemeManager.DeleteScheme(ModelSource, aScheme.Reference);
@@ -288,7 +288,7 @@ namespace ZalsaLio
 			}
 			if (aNode.Tag is ADIF_ExportScheme)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF scheme?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF scheme?")))
 					return;
 				ADIF_ExportScheme aScheme = (ADIF_ExportScheme)aNode.Tag;
 				ADIF_SchemeManager.DeleteScheme(ModelSource, aScheme.Reference);
@@ -300,7 +300,7 @@ namespace ZalsaLio
 			// type would have each matching removal applied.
 			if (aNode.Tag is ADIF_ImportSet)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF import set?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF import set?")))
 					return;
 				ADIF_ImportSet aSource = (ADIF_ImportSet)aNode.Tag;
 				if (importScheme == null)
@@ -309,7 +309,7 @@ namespace ZalsaLio
 			}
 			if (aNode.Tag is ADIF_ImportEntry)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF entry?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF entry?")))
 					return;
 				ADIF_ImportEntry aEntry = (ADIF_ImportEntry)aNode.Tag;
 				// An entry can sit directly under the scheme as well as inside a set, so it is
@@ -325,7 +325,7 @@ namespace ZalsaLio
 			}
 			if (aNode.Tag is ADIF_WorkflowEntry)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF workflow entry?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF workflow entry?")))
 					return;
 				ADIF_WorkflowEntry aEntry = (ADIF_WorkflowEntry)aNode.Tag;
 				if (importScheme == null)
@@ -335,7 +335,7 @@ namespace ZalsaLio
 			if (aNode.Tag is ADIF_EventEntry)
 			{
 				ADIF_ImportEntry aImportEntry = GetCurrentImportEntry(aNode.Parent);
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected event entry?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected event entry?")))
 					return;
 				ADIF_EventEntry aEntry = (ADIF_EventEntry)aNode.Tag;
 				if (importScheme == null)
@@ -344,7 +344,7 @@ namespace ZalsaLio
 			}
 			if (aNode.Tag is ADIF_Attribute)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the attribute?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the attribute?")))
 					return;
 				ADIF_Entry aEntry = GetCurrentEntry(aNode);
 				ADIF_Attribute aAttribute = (ADIF_Attribute)aNode.Tag;
@@ -352,7 +352,7 @@ namespace ZalsaLio
 			}
 			if (aNode.Tag is ADIF_XmlAttribute)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the XML attribute?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the XML attribute?")))
 					return;
 				// An XML attribute node is assumed to sit directly under its attribute node, so
 				// Parent.Tag is cast without a check.
@@ -362,7 +362,7 @@ namespace ZalsaLio
 			}
 			if (aNode.Tag is ADIF_Relation)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the relation?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the relation?")))
 					return;
 				ADIF_ImportEntry aEntry = GetCurrentImportEntry(aNode);
 				ADIF_Relation aRelation = (ADIF_Relation)aNode.Tag;
@@ -370,7 +370,7 @@ namespace ZalsaLio
 			}
 			if (aNode.Tag is ADIF_Index)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the index?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the index?")))
 					return;
 				ADIF_ImportEntry aEntry = GetCurrentImportEntry(aNode);
 				ADIF_Index aIndex = (ADIF_Index)aNode.Tag;
@@ -378,7 +378,7 @@ namespace ZalsaLio
 			}
 			if (aNode.Tag is ADIF_Indicator)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the indicator?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the indicator?")))
 					return;
 				ADIF_ImportEntry aEntry = GetCurrentImportEntry(aNode);
 				ADIF_Indicator aIndicator = (ADIF_Indicator)aNode.Tag;
@@ -386,7 +386,7 @@ namespace ZalsaLio
 			}
 			if (aNode.Tag is ADIF_Role)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the role?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the role?")))
 					return;
 				ADIF_ImportEntry aEntry = GetCurrentImportEntry(aNode);
 				ADIF_Role aRole = (ADIF_Role)aNode.Tag;
@@ -394,7 +394,7 @@ namespace ZalsaLio
 			}
 			if (aNode.Tag is ADIF_SqlCommand)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the SQL command?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the SQL command?")))
 					return;
 				// An SQL command can be nested under another SQL command. In that case it is
 				// removed from the parent command's list and not from the enclosing container.
@@ -410,7 +410,7 @@ namespace ZalsaLio
 			}
 			if (aNode.Tag is ADIF_ExportSet)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF export set?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF export set?")))
 					return;
 				ADIF_ExportSet aSource = (ADIF_ExportSet)aNode.Tag;
 				if (exportScheme == null)
@@ -419,7 +419,7 @@ namespace ZalsaLio
 			}
 			if (aNode.Tag is ADIF_ExportEntry)
 			{
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF entry?")))
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected ADIF entry?")))
 					return;
 				ADIF_ExportEntry aEntry = (ADIF_ExportEntry)aNode.Tag;
 				if (aNode.Parent.Tag is ADIF_ExportSet)
@@ -433,7 +433,7 @@ namespace ZalsaLio
 			}
 			// For a parameter, the enclosing import scheme takes priority, and the export scheme
 			// is used only when no import scheme is an ancestor.
-			if  (aNode.Tag is TorlafenParameterDef aParam)
+			if  (aNode.Tag is AlfaParameterDef aParam)
 				if (importScheme != null)
 					importScheme.Parameters.Remove(aParam);
 				else if (exportScheme != null)
@@ -449,14 +449,14 @@ namespace ZalsaLio
 			DeleteOneNode(aNode);
 		}
 
-		void CeDelete(TorlafenUniEntry entry)
+		void CeDelete(AlfaUniEntry entry)
 		{
 			TreeNode aNode = SelectedNode;
 			// Deletion is offered only for nodes whose Tag can be serialized, and never for the
 			// table-usage nodes, which are shown in the tree but are not part of a scheme.
-			if (aNode == null || aNode.Tag == null || !(aNode.Tag is QuanoLix.ITorlafenXmlSerializable)
-				|| aNode.Tag is TorlafenCore.DatabaseTableUsageModel.DatabaseTablesUsage
-				|| aNode.Tag is TorlafenCore.DatabaseTableUsageModel.DatabaseTableUsageEntry)
+			if (aNode == null || aNode.Tag == null || !(aNode.Tag is QuanoLix.IAlfaXmlSerializable)
+				|| aNode.Tag is AlfaCore.DatabaseTableUsageModel.DatabaseTablesUsage
+				|| aNode.Tag is AlfaCore.DatabaseTableUsageModel.DatabaseTableUsageEntry)
 			{
 				entry.Enabled = false;
 				return;
@@ -472,26 +472,26 @@ namespace ZalsaLio
 				ADIF_BaseObject o = SelectedNode.Tag as ADIF_BaseObject;
 				if (o != null)
 				{
-					isEnabled = o.Accessibility == TorlafenAccessibility.C;
+					isEnabled = o.Accessibility == AlfaAccessibility.C;
 				}
 				else
 				{
 					o = GetCurrentEntry(SelectedNode);
 					if(o != null)
-						isEnabled = o.Accessibility == TorlafenAccessibility.C;
+						isEnabled = o.Accessibility == AlfaAccessibility.C;
 					else
 					{ 
 						//Вроде нету, так схема.
 						var s = GetScheme(aNode);
 						if (s != null) 
 						{ 
-							isEnabled = s.Accessibility == TorlafenAccessibility.C;
+							isEnabled = s.Accessibility == AlfaAccessibility.C;
 						}
 						if(isEnabled)
 						{
 							// Parameters, and the parameters node, stay deletable only while the
 							// scheme has no Assistant set.
-							if (aNode.Tag is TorlafenParameterDef || aNode.Tag == _paramsNode)
+							if (aNode.Tag is AlfaParameterDef || aNode.Tag == _paramsNode)
 							{
 								//Проверка для параметров, что схема имеет Assistant
 								isEnabled = string.IsNullOrWhiteSpace(s.Assistant);
@@ -651,7 +651,7 @@ namespace ZalsaLio
 		#endregion
 
 		#region Create
-		protected void CmCreateImportScheme(TorlafenUniEntry anEntry)
+		protected void CmCreateImportScheme(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -684,11 +684,11 @@ namespace ZalsaLio
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 			}
 		}
 
-		protected void CmCreateExportScheme(TorlafenUniEntry anEntry)
+		protected void CmCreateExportScheme(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -714,7 +714,7 @@ namespace ZalsaLio
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 			}
 		}
 		#endregion

@@ -5,7 +5,7 @@ using System.IO;
 using System.Windows.Forms;
 using QuanoLix;
 using QuanoLix.Cryptography;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using System.Xml.Schema;
 using FlexCel.Report;
@@ -23,7 +23,7 @@ namespace ZalsaLio
 		//**********************************************
 		//                 Edit Scheme
 		//**********************************************
-		protected void CmCreateImportEntryFromFile(TorlafenUniEntry aMenuEntry)
+		protected void CmCreateImportEntryFromFile(AlfaUniEntry aMenuEntry)
 		{
 			try
 			{
@@ -39,8 +39,8 @@ namespace ZalsaLio
 				ADIF_ImportEntry importEntry;
 				using (Stream strm = System.IO.File.OpenRead(fileName))
 				{
-					TorlafenFileStream torlafenStr = new TorlafenFileStream(fileName, strm);
-					importEntry = impScheme.CreateEntryFromFile(torlafenStr, tempTablesHash);
+					AlfaFileStream alfaStr = new AlfaFileStream(fileName, strm);
+					importEntry = impScheme.CreateEntryFromFile(alfaStr, tempTablesHash);
 				}
 				// When a set node is selected the entry joins that set, otherwise the top level of
 				// the scheme. Its name is made unique only within the collection it joins.
@@ -62,7 +62,7 @@ namespace ZalsaLio
 				// tree without being open to every user.
 				if (ms.ExpandManager.IsExpand) 
 				{
-					importEntry.Accessibility = TorlafenAccessibility.Admin;
+					importEntry.Accessibility = AlfaAccessibility.Admin;
 					importEntry.Visibility = QuanoLix.Visibility.Visible;
 				}
 				// The scheme is saved before the tree changes, so a save failure is reported and
@@ -81,10 +81,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateCsvImportEntryFromFile(TorlafenUniEntry aMenuEntry)
+		protected void CmCreateCsvImportEntryFromFile(AlfaUniEntry aMenuEntry)
 		{
 			try
 			{
@@ -102,8 +102,8 @@ namespace ZalsaLio
 				ADIF_ImportEntry importEntry;
 				using (Stream strm = System.IO.File.OpenRead(csvSourceFile))
 				{
-					TorlafenFileStream torlafenStr = new TorlafenFileStream(csvSourceFile,strm);
-					importEntry = impScheme.CreateCsvEntryFromFile(torlafenStr,separator, tempTablesHash);
+					AlfaFileStream alfaStr = new AlfaFileStream(csvSourceFile,strm);
+					importEntry = impScheme.CreateCsvEntryFromFile(alfaStr,separator, tempTablesHash);
 				}
 				if(SelectedNode.Tag is ADIF_ImportSet)
 				{
@@ -119,7 +119,7 @@ namespace ZalsaLio
 				}
 				if (ms.ExpandManager.IsExpand) 
 				{
-					importEntry.Accessibility = TorlafenAccessibility.Admin;
+					importEntry.Accessibility = AlfaAccessibility.Admin;
 					importEntry.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -132,10 +132,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateXMLImportSetFromFile(TorlafenUniEntry anEntry)
+		protected void CmCreateXMLImportSetFromFile(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -163,8 +163,8 @@ namespace ZalsaLio
 					Hashtable tempTablesHash = impScheme.GetTempTablesHash();
 					using (Stream strm = System.IO.File.OpenRead(fileName))
 					{
-						TorlafenFileStream torlafenStr = new TorlafenFileStream(fileName, strm);
-						tempScheme.AddXmlSource(torlafenStr, tempTablesHash);
+						AlfaFileStream alfaStr = new AlfaFileStream(fileName, strm);
+						tempScheme.AddXmlSource(alfaStr, tempTablesHash);
 					}
 				}
 				finally
@@ -184,7 +184,7 @@ namespace ZalsaLio
 				ADIF_ImportSet impXmlSet = (ADIF_ImportSet) tempScheme.Items[0]; 
 				if (ms.ExpandManager.IsExpand) 
 				{
-					impXmlSet.Accessibility = TorlafenAccessibility.Admin;
+					impXmlSet.Accessibility = AlfaAccessibility.Admin;
 					impXmlSet.Visibility = QuanoLix.Visibility.Visible;
 					// The set's admin access is pushed down to the entries it already holds from
 					// the file.
@@ -204,10 +204,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateBPMNImportSetFromFile(TorlafenUniEntry anEntry)
+		protected void CmCreateBPMNImportSetFromFile(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -228,8 +228,8 @@ namespace ZalsaLio
 					Hashtable tempTablesHash = impScheme.GetTempTablesHash();
 					using (Stream strm = System.IO.File.OpenRead(fileName))
 					{
-						TorlafenFileStream torlafenStr = new TorlafenFileStream(fileName, strm);
-						tempScheme.AddBPMNSource(torlafenStr, tempTablesHash);
+						AlfaFileStream alfaStr = new AlfaFileStream(fileName, strm);
+						tempScheme.AddBPMNSource(alfaStr, tempTablesHash);
 					}
 				}
 				finally
@@ -244,7 +244,7 @@ namespace ZalsaLio
 				ADIF_ImportSet impXmlSet = (ADIF_ImportSet) tempScheme.Items[0]; 
 				if (ms.ExpandManager.IsExpand) 
 				{
-					impXmlSet.Accessibility = TorlafenAccessibility.Admin;
+					impXmlSet.Accessibility = AlfaAccessibility.Admin;
 					impXmlSet.Visibility = QuanoLix.Visibility.Visible;
 					impXmlSet.PropagateAccessibility();
 				}
@@ -260,10 +260,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateJSONImportSetFromFile(TorlafenUniEntry anEntry)
+		protected void CmCreateJSONImportSetFromFile(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -285,8 +285,8 @@ namespace ZalsaLio
 					Hashtable tempTablesHash = impScheme.GetTempTablesHash();
 					using (Stream strm = System.IO.File.OpenRead(fileName))
 					{
-						TorlafenFileStream torlafenStr = new TorlafenFileStream(fileName, strm);
-						tempScheme.AddJsonSource(torlafenStr, tempTablesHash);
+						AlfaFileStream alfaStr = new AlfaFileStream(fileName, strm);
+						tempScheme.AddJsonSource(alfaStr, tempTablesHash);
 					}					
 				}
 				finally
@@ -301,7 +301,7 @@ namespace ZalsaLio
 				ADIF_ImportSet impJsonSet = (ADIF_ImportSet) tempScheme.Items[0]; 
 				if (ms.ExpandManager.IsExpand) 
 				{
-					impJsonSet.Accessibility = TorlafenAccessibility.Admin;
+					impJsonSet.Accessibility = AlfaAccessibility.Admin;
 					impJsonSet.Visibility = QuanoLix.Visibility.Visible;
 					impJsonSet.PropagateAccessibility();
 				}
@@ -317,10 +317,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateXMLImportSet(TorlafenUniEntry anEntry)
+		protected void CmCreateXMLImportSet(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -334,7 +334,7 @@ namespace ZalsaLio
 				impScheme.Items.Add(virIXML);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					virIXML.Accessibility = TorlafenAccessibility.Admin;
+					virIXML.Accessibility = AlfaAccessibility.Admin;
 					virIXML.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -347,10 +347,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateJSONImportSet(TorlafenUniEntry anEntry)
+		protected void CmCreateJSONImportSet(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -365,7 +365,7 @@ namespace ZalsaLio
 				impScheme.Items.Add(virIXML);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					virIXML.Accessibility = TorlafenAccessibility.Admin;
+					virIXML.Accessibility = AlfaAccessibility.Admin;
 					virIXML.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -378,10 +378,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateDBImportSet(TorlafenUniEntry anEntry)
+		protected void CmCreateDBImportSet(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -395,7 +395,7 @@ namespace ZalsaLio
 				impScheme.Items.Add(virIDB);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					virIDB.Accessibility = TorlafenAccessibility.Admin;
+					virIDB.Accessibility = AlfaAccessibility.Admin;
 					virIDB.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -408,10 +408,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateLDAPImportSet(TorlafenUniEntry anEntry)
+		protected void CmCreateLDAPImportSet(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -425,7 +425,7 @@ namespace ZalsaLio
 				impScheme.Items.Add(virIAD);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					virIAD.Accessibility = TorlafenAccessibility.Admin;
+					virIAD.Accessibility = AlfaAccessibility.Admin;
 					virIAD.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -438,10 +438,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateFileImportSetFromDirectory(TorlafenUniEntry anEntry)
+		protected void CmCreateFileImportSetFromDirectory(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -457,18 +457,18 @@ namespace ZalsaLio
 				this.Capture = true;
 				Cursor = Cursors.WaitCursor;
 				ADIF_ImportScheme tempScheme = new ADIF_ImportScheme();
-				List<TorlafenFileStream> astreams= null;
+				List<AlfaFileStream> astreams= null;
 				try
 				{
 					Hashtable tempTablesHash = impScheme.GetTempTablesHash();
-					astreams = TorlafenFileStream.OpenFromDir(path);
+					astreams = AlfaFileStream.OpenFromDir(path);
 					tempScheme.AddFileSourceFromDirectory(astreams, tempTablesHash);
 				}
 				finally
 				{
 					// The streams are opened together and must be closed even when parsing throws;
 					// astreams stays null if OpenFromDir itself failed.
-					if(astreams!=null)TorlafenFileStream.Close(astreams);
+					if(astreams!=null)AlfaFileStream.Close(astreams);
 					this.Cursor = Cursors.Default;
 					this.Capture = false;
 				}
@@ -480,7 +480,7 @@ namespace ZalsaLio
 				ADIF_ImportSet impFlatSet = (ADIF_ImportSet) tempScheme.Items[0]; 
 				if (ms.ExpandManager.IsExpand) 
 				{
-					impFlatSet.Accessibility = TorlafenAccessibility.Admin;
+					impFlatSet.Accessibility = AlfaAccessibility.Admin;
 					impFlatSet.Visibility = QuanoLix.Visibility.Visible;
 					impFlatSet.PropagateAccessibility();
 				}
@@ -498,10 +498,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateFileImportSet(TorlafenUniEntry anEntry)
+		protected void CmCreateFileImportSet(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -515,7 +515,7 @@ namespace ZalsaLio
 				impScheme.Items.Add(virIF);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					virIF.Accessibility = TorlafenAccessibility.Admin;
+					virIF.Accessibility = AlfaAccessibility.Admin;
 					virIF.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -528,10 +528,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateImportEntry(TorlafenUniEntry anEntry)
+		protected void CmCreateImportEntry(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -543,7 +543,7 @@ namespace ZalsaLio
 				ADIF_ImportEntry importEntry = new ADIF_ImportEntry(impScheme);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					importEntry.Accessibility = TorlafenAccessibility.Admin;
+					importEntry.Accessibility = AlfaAccessibility.Admin;
 					importEntry.Visibility = QuanoLix.Visibility.Visible;
 				}
 				if(SelectedNode.Tag is ADIF_ImportSet)
@@ -570,10 +570,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateHierarchicalJsonImportEntry(TorlafenUniEntry entry)
+		protected void CmCreateHierarchicalJsonImportEntry(AlfaUniEntry entry)
 		{
 			try
 			{
@@ -587,7 +587,7 @@ namespace ZalsaLio
 				ADIF_ImportEntry importEntry = impScheme.CreateHierarchicalJsonEntry();
 				if (ms.ExpandManager.IsExpand) 
 				{
-					importEntry.Accessibility = TorlafenAccessibility.Admin;
+					importEntry.Accessibility = AlfaAccessibility.Admin;
 					importEntry.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -600,10 +600,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateEventEntry(TorlafenUniEntry anEntry)
+		protected void CmCreateEventEntry(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -624,7 +624,7 @@ namespace ZalsaLio
 				eventEntry.Name = ((ADIF_ImportEntry)entry).Events.GetUniqueName("Event");
 				if (ms.ExpandManager.IsExpand) 
 				{
-					eventEntry.Accessibility = TorlafenAccessibility.Admin;
+					eventEntry.Accessibility = AlfaAccessibility.Admin;
 					eventEntry.Visibility = QuanoLix.Visibility.Visible;
 				}
 				((ADIF_ImportEntry)entry).Events.Add(eventEntry);
@@ -638,11 +638,11 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 
 		}
-		protected void CmCreateWorkflowEntry(TorlafenUniEntry aMenuItem)
+		protected void CmCreateWorkflowEntry(AlfaUniEntry aMenuItem)
 		{
 			try
 			{
@@ -656,7 +656,7 @@ namespace ZalsaLio
 				((ArrayList)impScheme.Workflows).Add(workflow);
 				if (ms.ExpandManager.IsExpand) 
 				{
-					workflow.Accessibility = TorlafenAccessibility.Admin;
+					workflow.Accessibility = AlfaAccessibility.Admin;
 					workflow.Visibility = QuanoLix.Visibility.Visible;
 				}
 				Save(impScheme);
@@ -669,7 +669,7 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
 
@@ -678,7 +678,7 @@ namespace ZalsaLio
 		//**********************************************
 		//           Edit Scheme Params
 		//**********************************************
-		protected void CmCreateAttribute(TorlafenUniEntry anEntry)
+		protected void CmCreateAttribute(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -714,10 +714,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateXmlAttribute(TorlafenUniEntry anEntry)
+		protected void CmCreateXmlAttribute(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -750,10 +750,10 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
-		protected void CmCreateRelation(TorlafenUniEntry anEntry)
+		protected void CmCreateRelation(AlfaUniEntry anEntry)
 		{
 			try
 			{
@@ -780,7 +780,7 @@ namespace ZalsaLio
 			}
 			catch(Exception exc)
 			{
-				TorlafenGui.ShowError(exc.Message);
+				AlfaGui.ShowError(exc.Message);
 			}
 		}
 	}

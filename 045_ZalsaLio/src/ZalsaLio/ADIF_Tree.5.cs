@@ -10,10 +10,10 @@ using System.Reflection;
 
 using BellaTra;
 using BellaTra.Properties;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
-using TorlafenCore.Rest.v2;
+using AlfaCore.Rest.v2;
 
 using FlexCel.Core;
 using FlexCel.XlsAdapter;
@@ -40,7 +40,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
                 return;
             }
 
@@ -80,7 +80,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenTextDlg res = new TorlafenTextDlg();
+                AlfaTextDlg res = new AlfaTextDlg();
                 res.Text = Tr.Translate(@"Cannot start debugger. Scheme contains invalid elements.");
                 res.Width = 1000;
                 res.Height = 800;
@@ -95,12 +95,12 @@ namespace ZalsaLio
             df.Dispose();
         }
 
-        private void CmStartImportDebugger(TorlafenUniEntry anEntry)
+        private void CmStartImportDebugger(AlfaUniEntry anEntry)
         {
             StartDebugger();
         }
 
-        private void CmStartExportDebugger(TorlafenUniEntry anEntry)
+        private void CmStartExportDebugger(AlfaUniEntry anEntry)
         {
             StartDebugger();
         }
@@ -122,7 +122,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
                 return;
             }
 
@@ -155,7 +155,7 @@ namespace ZalsaLio
             {
                 this.Cursor = Cursors.Default;
 
-                TorlafenTextDlg res = new TorlafenTextDlg();
+                AlfaTextDlg res = new AlfaTextDlg();
                 res.Text = Tr.Translate(@"Cannot run debugger. Scheme contains invalid elements.");
                 res.Width = 1000;
                 res.Height = 800;
@@ -198,7 +198,7 @@ namespace ZalsaLio
 
             this.Cursor = Cursors.Default;
 
-            TorlafenTextDlg dlg = new TorlafenTextDlg();
+            AlfaTextDlg dlg = new AlfaTextDlg();
             dlg.Text = Tr.Translate(@"Execute the results. ");
             // The state text is appended only when the run reported one, which means a failed run
             // shows the plain title.
@@ -211,12 +211,12 @@ namespace ZalsaLio
             dlg.Dispose();
         }
 
-        private void CmRunExportDebugger(TorlafenUniEntry anEntry)
+        private void CmRunExportDebugger(AlfaUniEntry anEntry)
         {
             RunDebugger();
         }
 
-        private void CmRunImportDebugger(TorlafenUniEntry anEntry)
+        private void CmRunImportDebugger(AlfaUniEntry anEntry)
         {
             RunDebugger();
         }
@@ -229,7 +229,7 @@ namespace ZalsaLio
         /// there. The template is built for the class of the scheme's first entry, so the scheme
         /// needs at least one entry.
         /// </summary>
-        private void CmGenerateGenericExport(TorlafenUniEntry anEntry)
+        private void CmGenerateGenericExport(AlfaUniEntry anEntry)
         {
             try
             {
@@ -261,7 +261,7 @@ namespace ZalsaLio
             catch (Exception ex)
             {
                 this.Cursor = Cursors.Default;
-                TorlafenTextDlg res = new TorlafenTextDlg();
+                AlfaTextDlg res = new AlfaTextDlg();
                 res.Text = Tr.Translate(@"Cannot start debugger. Scheme contains invalid elements.");
                 res.Width = 1000;
                 res.Height = 800;
@@ -271,7 +271,7 @@ namespace ZalsaLio
             }
         }
 
-        private void CmStartGenericImportDebugger(TorlafenUniEntry anEntry)
+        private void CmStartGenericImportDebugger(AlfaUniEntry anEntry)
         {
             try
             {
@@ -299,7 +299,7 @@ namespace ZalsaLio
                 }
                 catch(Exception ex)
                 {
-                    TorlafenTextDlg res = new TorlafenTextDlg();
+                    AlfaTextDlg res = new AlfaTextDlg();
                     res.Text = Tr.Translate(@"Cannot start debugger. Scheme contains invalid elements.");
                     res.Width = 1000;
                     res.Height = 800;
@@ -315,7 +315,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
@@ -324,7 +324,7 @@ namespace ZalsaLio
         /// request names the export scheme es, and the file goes to the REST service.
         /// TorlafenReference.Empty is passed as the connection target.
         /// </summary>
-        private void CmStartGenericImportViaRest(TorlafenUniEntry anEntry)
+        private void CmStartGenericImportViaRest(AlfaUniEntry anEntry)
         {
             try
             {
@@ -354,7 +354,7 @@ namespace ZalsaLio
                     return;
 
                 string fileName = fileDlg.FileName;
-                TorlafenRestClient restClient = new TorlafenRestClient(ms);
+                AlfaRestClient restClient = new AlfaRestClient(ms);
                 restClient.Init();
                 RestAdifImportRequest restRequest = new RestAdifImportRequest();
                 restRequest.Scheme = es.Name;
@@ -362,7 +362,7 @@ namespace ZalsaLio
                 restRequest.UploadFiles.Add(fileName);
                 restRequest.SetCurrentUserData(ms);
 
-                restClient.CallAdifImport(TorlafenReference.Empty, restRequest, true);
+                restClient.CallAdifImport(AlfaReference.Empty, restRequest, true);
             }
             catch (Exception ex)
             {
@@ -378,11 +378,11 @@ namespace ZalsaLio
                 else
                     messageStr = ex.Message;
 
-                TorlafenGui.ShowError(messageStr);
+                AlfaGui.ShowError(messageStr);
             }
         }
 
-        private void CmStartImportViaRest(TorlafenUniEntry anEntry)
+        private void CmStartImportViaRest(AlfaUniEntry anEntry)
         {
             
             try
@@ -405,23 +405,23 @@ namespace ZalsaLio
 
                 string fileName = fileDlg.FileName;
 
-                TorlafenRestClient restClient = new TorlafenRestClient(ms);
+                AlfaRestClient restClient = new AlfaRestClient(ms);
                 restClient.Init();
 
                 // The user chooses a target connection. "Local Database" is put first in the list
                 // and maps to a self-reflective connection, while any other name is looked up on
                 // the REST client.
-                TorlafenSql torlafenConnections = new TorlafenSql("Briritor_DBConnection", "Name", "Name");
-                ms.GetDataSet(torlafenConnections);
+                AlfaSql alfaConnections = new AlfaSql("Briritor_DBConnection", "Name", "Name");
+                ms.GetDataSet(alfaConnections);
 
-                TorlafenStrArray connecitonList = restClient.GetConnectionNames();
+                AlfaStrArray connecitonList = restClient.GetConnectionNames();
                 connecitonList.Insert(0, "Local Database");
 
-                string selectedObject = TorlafenGui.SelectObject(connecitonList) as string;
-                TorlafenRestConnectionInfo selectedConnection = null;
+                string selectedObject = AlfaGui.SelectObject(connecitonList) as string;
+                AlfaRestConnectionInfo selectedConnection = null;
                 if (selectedObject != "Local Database")
                 {
-                    selectedConnection = restClient.FindConnectionByName(selectedObject) as TorlafenRestConnectionInfo;
+                    selectedConnection = restClient.FindConnectionByName(selectedObject) as AlfaRestConnectionInfo;
                     // A null here means no known connection matched the selection, including a
                     // canceled selection, and the import is silently dropped.
                     if (selectedConnection == null)
@@ -457,11 +457,11 @@ namespace ZalsaLio
                 else
                     messageStr = ex.Message;
 
-                TorlafenGui.ShowError(messageStr);
+                AlfaGui.ShowError(messageStr);
             }
         }
 
-        private void CmStartExportViaRest(TorlafenUniEntry anEntry)
+        private void CmStartExportViaRest(AlfaUniEntry anEntry)
         {
             try
             {
@@ -471,7 +471,7 @@ namespace ZalsaLio
 
                 ADIF_ExportScheme scheme = (ADIF_ExportScheme)this.SelectedNode.Tag;
 
-                TorlafenRestClient restClient = new TorlafenRestClient(ms);
+                AlfaRestClient restClient = new AlfaRestClient(ms);
                 restClient.Init();
 
                 RestAdifExportRequest restRequest = new RestAdifExportRequest();
@@ -479,14 +479,14 @@ namespace ZalsaLio
                 restRequest.Verbose = true;
                 restRequest.SetCurrentUserData(ms);
 
-                RestAdifExportResponse exportResponse = restClient.CallAdifExport(TorlafenReference.Empty, restRequest, true);
+                RestAdifExportResponse exportResponse = restClient.CallAdifExport(AlfaReference.Empty, restRequest, true);
 
                 // The returned archive is written to a temporary file named after the scheme,
                 // overwriting any earlier one with that name. When ResultData is null, nothing is
                 // written.
                 if(exportResponse.ResultData != null)
                 {
-                    using (FileStream fs = File.Create(TorlafenRunTimeEnv.GetTmpPhysFileName(scheme.Name + ".zip")))
+                    using (FileStream fs = File.Create(AlfaRunTimeEnv.GetTmpPhysFileName(scheme.Name + ".zip")))
                     {
                         fs.Write(exportResponse.ResultData, 0, exportResponse.ResultData.Length);
                     }
@@ -504,7 +504,7 @@ namespace ZalsaLio
                 else
                     messageStr = ex.Message;
 
-                TorlafenGui.ShowError(messageStr);
+                AlfaGui.ShowError(messageStr);
             }
         }
         #endregion
@@ -613,12 +613,12 @@ namespace ZalsaLio
                 string warning = Tr.Translate(@"Are you sure that you want to replace the ADIF schemes?");
                 if (!bReplace)
                     warning = Tr.Translate(@"Are you sure that you want to merge the ADIF schemes?");
-                if (!TorlafenGui.ShowWarningYesNo(warning))
+                if (!AlfaGui.ShowWarningYesNo(warning))
                     return;
                 int successCount = 0;
                 for (int i = 0; i < fileDlg.FileNames.Length; i++)
                 {
-                    TorlafenMetaModel mm = new TorlafenMetaModel();
+                    AlfaMetaModel mm = new AlfaMetaModel();
                     mm.ReadXml(fileDlg.FileNames[i]);
                     if (mm.ADIFSchemes != null && mm.ADIFSchemes.Count > 0)
                     {
@@ -645,7 +645,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
         }
 
@@ -676,7 +676,7 @@ namespace ZalsaLio
             // In expand mode a new scheme is created writable and visible.
             if (ms.ExpandManager.IsExpand)
             {
-                scheme.Accessibility = TorlafenAccessibility.Write;
+                scheme.Accessibility = AlfaAccessibility.Write;
                 scheme.Visibility = Visibility.Visible;
             }
 
@@ -695,7 +695,7 @@ namespace ZalsaLio
 
             if (ms.ExpandManager.IsExpand)
             {
-                scheme.Accessibility = TorlafenAccessibility.Write;
+                scheme.Accessibility = AlfaAccessibility.Write;
                 scheme.Visibility = Visibility.Visible;
             }
 
@@ -710,9 +710,9 @@ namespace ZalsaLio
             // TorlafenClass and then cached. An empty string counts as not yet loaded.
             if (importSchemeXSD == "")
             {
-                TorlafenClass cls = new TorlafenClass();
-                importSchemeXSD = TorlafenEmbeddedResources.GetEmbeddedResourceAsText(
-                    cls.GetType().Assembly, "TorlafenCore.CommonResources.xsd.ADIF_ImportScheme.xsd");
+                AlfaClass cls = new AlfaClass();
+                importSchemeXSD = AlfaEmbeddedResources.GetEmbeddedResourceAsText(
+                    cls.GetType().Assembly, "AlfaCore.CommonResources.xsd.ADIF_ImportScheme.xsd");
             }
             return importSchemeXSD;
         }
@@ -721,9 +721,9 @@ namespace ZalsaLio
         {
             if (exportSchemeXSD == "")
             {
-                TorlafenClass cls = new TorlafenClass();
-                exportSchemeXSD = TorlafenEmbeddedResources.GetEmbeddedResourceAsText(
-                    cls.GetType().Assembly, "TorlafenCore.CommonResources.xsd.ADIF_ExportScheme.xsd");
+                AlfaClass cls = new AlfaClass();
+                exportSchemeXSD = AlfaEmbeddedResources.GetEmbeddedResourceAsText(
+                    cls.GetType().Assembly, "AlfaCore.CommonResources.xsd.ADIF_ExportScheme.xsd");
             }
             return exportSchemeXSD;
         }
@@ -732,14 +732,14 @@ namespace ZalsaLio
 
         #region Meta model viewer
 
-        private void CmNavigateToClass(TorlafenUniEntry aMenuItem)
+        private void CmNavigateToClass(AlfaUniEntry aMenuItem)
         {
             if (SelectedNode == null)
                 return;
             if (SelectedNode.Tag is ADIF_ImportEntry)
             {
                 ADIF_ImportEntry entry = (ADIF_ImportEntry)SelectedNode.Tag;
-                TorlafenClass cls = ModelSource.FindClassByName(entry.ClassName);
+                AlfaClass cls = ModelSource.FindClassByName(entry.ClassName);
                 FindClassNode(this.mmRoot, cls);
             }
         }
@@ -748,9 +748,9 @@ namespace ZalsaLio
         /// This is a depth-first search from aNode for the node tagged with aClass. It selects the
         /// first match and stops. A null aClass never matches.
         /// </summary>
-        private bool FindClassNode(TreeNode aNode, TorlafenClass aClass)
+        private bool FindClassNode(TreeNode aNode, AlfaClass aClass)
         {
-            TorlafenClass entryCls = aNode.Tag as TorlafenClass;
+            AlfaClass entryCls = aNode.Tag as AlfaClass;
             if (entryCls != null && entryCls == aClass)
             {
                 aNode.EnsureVisible();
@@ -766,18 +766,18 @@ namespace ZalsaLio
             return false;
         }
 
-        private void CmShowClassNavigator(TorlafenUniEntry aMenuItem)
+        private void CmShowClassNavigator(AlfaUniEntry aMenuItem)
         {
             if (SelectedNode == null)
                 return;
-            if (SelectedNode.Tag is TorlafenClass)
+            if (SelectedNode.Tag is AlfaClass)
             {
-                OpenClassNavigator((TorlafenClass)SelectedNode.Tag);
+                OpenClassNavigator((AlfaClass)SelectedNode.Tag);
             }
             else if (SelectedNode.Tag is ADIF_ImportEntry)
             {
                 ADIF_ImportEntry entry = (ADIF_ImportEntry)SelectedNode.Tag;
-                TorlafenClass cls = ModelSource.FindClassByName(entry.ClassName);
+                AlfaClass cls = ModelSource.FindClassByName(entry.ClassName);
                 if (cls != null)
                 {
                     OpenClassNavigator(cls);
@@ -785,7 +785,7 @@ namespace ZalsaLio
             }
         }
 
-        public void OpenClassNavigator(TorlafenClass aClass)
+        public void OpenClassNavigator(AlfaClass aClass)
         {
             // If a viewer for the class is already open, it is brought to the front instead of
             // opening a second one.
@@ -794,7 +794,7 @@ namespace ZalsaLio
                 Control ctrl = (Control)designManager.Documents[i];
                 if (ctrl is ClassViewerControl)
                 {
-                    TorlafenClass cls = ctrl.Tag as TorlafenClass;
+                    AlfaClass cls = ctrl.Tag as AlfaClass;
                     if (cls != null && cls == aClass)
                     {
                         designManager.SelectDocument(ctrl);
@@ -826,7 +826,7 @@ namespace ZalsaLio
 
         void OnClassNavigate(object sender, ClassViewerEventArgs e)
         {
-            TorlafenClass cls = this.ModelSource.FindClassByName(e.NavigationClass);
+            AlfaClass cls = this.ModelSource.FindClassByName(e.NavigationClass);
             if (cls != null)
             {
                 OpenClassNavigator(cls);
@@ -836,13 +836,13 @@ namespace ZalsaLio
 
         #region Class documents
 
-        private void CmShowClassDocumentation(TorlafenUniEntry aMenuItem)
+        private void CmShowClassDocumentation(AlfaUniEntry aMenuItem)
         {
             if (SelectedNode == null)
                 return;
-            if (SelectedNode.Tag is TorlafenClass)
+            if (SelectedNode.Tag is AlfaClass)
             {
-                string url = ClassHtmlDocumentWindow.GetUrlFromClassName(((TorlafenClass)SelectedNode.Tag).Name);
+                string url = ClassHtmlDocumentWindow.GetUrlFromClassName(((AlfaClass)SelectedNode.Tag).Name);
                 OpenClassDocWindow(url);
             }
             else if (SelectedNode.Tag is ADIF_ImportEntry)
@@ -876,7 +876,7 @@ namespace ZalsaLio
             {
                 string className = ClassHtmlDocumentWindow.GetClassNameFromUrl(anUrl);
                 ClassHtmlDocumentWindow wnd = new ClassHtmlDocumentWindow();
-                wnd.BaseObject = new DesignObjectInfo(className, typeof(TorlafenClass));
+                wnd.BaseObject = new DesignObjectInfo(className, typeof(AlfaClass));
                 wnd.Url = anUrl;
 
                 designManager.AddDocument(wnd);

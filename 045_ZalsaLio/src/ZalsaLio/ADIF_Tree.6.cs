@@ -2,24 +2,24 @@ using System;
 using System.Windows.Forms;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design;
+using AlfaCore;
+using AlfaCore.Design;
 using BellaTra;
 using ZalsaLioExpl;
 using ZendeLin;
-using TorlafenWin;
-using TorlafenCore.UIThemes;
+using AlfaWin;
+using AlfaCore.UIThemes;
 using ZendeLin.UIThemes;
-using TorlafenCore.ADIFThemesModel;
-using TorlafenCore.AFS;
+using AlfaCore.ADIFThemesModel;
+using AlfaCore.AFS;
 using ZendeLin.Application_Services;
-using TorlafenCore.ADIF_DataInterface;
-using TorlafenCore.ADIF_DebugInterface;
-using TorlafenCore.ADIF_DebugInterface_Structures;
-using TorlafenCore.DatabaseTableUsageModel;
-using TorlafenCore.IntegratedBusinessProcess;
-using TorlafenCore.Application_Memory;
-using TorlafenCore.Localization;
+using AlfaCore.ADIF_DataInterface;
+using AlfaCore.ADIF_DebugInterface;
+using AlfaCore.ADIF_DebugInterface_Structures;
+using AlfaCore.DatabaseTableUsageModel;
+using AlfaCore.IntegratedBusinessProcess;
+using AlfaCore.Application_Memory;
+using AlfaCore.Localization;
 
 namespace ZalsaLio
 {
@@ -49,7 +49,7 @@ namespace ZalsaLio
       }
     }
 
-    private void CmGenerateUserHash(TorlafenUniEntry aMenuItem)
+    private void CmGenerateUserHash(AlfaUniEntry aMenuItem)
     {
       GenerateUserHashForm generateUserHashForm = new GenerateUserHashForm(ModelSource);
       generateUserHashForm.ShowDialog();
@@ -57,7 +57,7 @@ namespace ZalsaLio
       generateUserHashForm.Dispose();
     }
 
-    private void CmAddTableUsageManually(TorlafenUniEntry aMenuItem)
+    private void CmAddTableUsageManually(AlfaUniEntry aMenuItem)
     {
       if (SelectedNode == null)
         return;
@@ -85,7 +85,7 @@ namespace ZalsaLio
 
       EndUpdate();
     }
-    private void CmDeleteTableUsage(TorlafenUniEntry aMenuItem)
+    private void CmDeleteTableUsage(AlfaUniEntry aMenuItem)
     {
       DatabaseTableUsageEntry tableUsage = SelectedNode.Tag as DatabaseTableUsageEntry;
 
@@ -129,7 +129,7 @@ namespace ZalsaLio
 
   public class ADIF_DesignTreeManager : DesignTreeManager, IDisposable
   {
-    public ADIF_DesignTreeManager(TorlafenModelSource aMS, ZalsaLioExplorer aTree) : base (aMS, aTree)
+    public ADIF_DesignTreeManager(AlfaModelSource aMS, ZalsaLioExplorer aTree) : base (aMS, aTree)
     {
     }
 
@@ -157,7 +157,7 @@ namespace ZalsaLio
       }
       catch (Exception exep)
       {
-        TorlafenGui.ShowError(tree, exep);
+        AlfaGui.ShowError(tree, exep);
       }
     }
 

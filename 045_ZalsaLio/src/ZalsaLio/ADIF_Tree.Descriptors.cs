@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using ZendeLin;
 using ZalsaLio;
@@ -110,7 +110,7 @@ namespace ZalsaLio
 			propGrid.SelectedObject = null;
 			ADIF_Scheme currScheme = this.GetScheme(aNode);
 
-			TorlafenObjDescriptor objDescr = null;
+			AlfaObjDescriptor objDescr = null;
 			// The first matching check wins, and "is" also matches derived types. A check for a
 			// base type placed above a check for one of its subtypes would hide the subtype's
 			// editor.
@@ -119,74 +119,74 @@ namespace ZalsaLio
 				ADIF_ImportScheme  obj = (ADIF_ImportScheme)aNode.Tag;
 				// Scheme editors get the whole scheme list and the assistant manager. Set editors
 				// further down get only the current scheme.
-				objDescr = new ADIF_ImportSchemeDescriptor(propGrid as ITorlafenPropertyGrid, obj, this.schemes, ms.ExpandManager.AssistantManager);
+				objDescr = new ADIF_ImportSchemeDescriptor(propGrid as IAlfaPropertyGrid, obj, this.schemes, ms.ExpandManager.AssistantManager);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_XmlImportSet )
 			{
 				ADIF_XmlImportSet  obj = (ADIF_XmlImportSet)aNode.Tag;
-				objDescr = new ADIF_XMLImportSetDescriptor(propGrid as ITorlafenPropertyGrid, obj, currScheme);
+				objDescr = new ADIF_XMLImportSetDescriptor(propGrid as IAlfaPropertyGrid, obj, currScheme);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_DatabaseImportSet )
 			{
 				ADIF_DatabaseImportSet  obj = (ADIF_DatabaseImportSet)aNode.Tag;
-				objDescr = new ADIF_DBImportSetDescriptor(propGrid as ITorlafenPropertyGrid, obj, currScheme);
+				objDescr = new ADIF_DBImportSetDescriptor(propGrid as IAlfaPropertyGrid, obj, currScheme);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_ADImportSet )
 			{
 				ADIF_ADImportSet  obj = (ADIF_ADImportSet)aNode.Tag;
-				objDescr = new ADIF_ADImportSetDescriptor(propGrid as ITorlafenPropertyGrid, obj, currScheme);
+				objDescr = new ADIF_ADImportSetDescriptor(propGrid as IAlfaPropertyGrid, obj, currScheme);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_FileImportSet)
 			{
 				ADIF_FileImportSet  obj = (ADIF_FileImportSet)aNode.Tag;
-				objDescr = new ADIF_FileImportSetDescriptor(propGrid as ITorlafenPropertyGrid, obj, currScheme);
+				objDescr = new ADIF_FileImportSetDescriptor(propGrid as IAlfaPropertyGrid, obj, currScheme);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 
 			if( aNode.Tag is ADIF_ImportEntry)
 			{
 				ADIF_ImportEntry  obj = (ADIF_ImportEntry)aNode.Tag;
-				objDescr = new ADIF_ImportEntryDescriptor(propGrid as ITorlafenPropertyGrid, obj);
+				objDescr = new ADIF_ImportEntryDescriptor(propGrid as IAlfaPropertyGrid, obj);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_WorkflowEntry)
 			{
 				ADIF_WorkflowEntry  obj = (ADIF_WorkflowEntry)aNode.Tag;
-				objDescr = new ADIF_WorkflowEntryDescriptor(propGrid as ITorlafenPropertyGrid, obj);
+				objDescr = new ADIF_WorkflowEntryDescriptor(propGrid as IAlfaPropertyGrid, obj);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_EventEntry)
 			{
 				ADIF_EventEntry  obj = (ADIF_EventEntry)aNode.Tag;
-				objDescr = new ADIF_EventEntryDescriptor(propGrid as ITorlafenPropertyGrid, obj);
+				objDescr = new ADIF_EventEntryDescriptor(propGrid as IAlfaPropertyGrid, obj);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_Attribute)
@@ -196,13 +196,13 @@ namespace ZalsaLio
 				// Any entry that is not an import entry gets the export editor, including a null
 				// result from GetCurrentEntry.
 				if ( entry is ADIF_ImportEntry)
-					objDescr = new ADIF_AttributeDescriptor(propGrid as ITorlafenPropertyGrid, attribute, entry);
+					objDescr = new ADIF_AttributeDescriptor(propGrid as IAlfaPropertyGrid, attribute, entry);
 				else
-					objDescr = new ADIF_ExportAttributeDescriptor(propGrid as ITorlafenPropertyGrid, attribute, entry);
+					objDescr = new ADIF_ExportAttributeDescriptor(propGrid as IAlfaPropertyGrid, attribute, entry);
 				propGrid.SelectedObject = objDescr;
 				// Attribute-level editors listen only for member changes. Method change events
 				// from them are not forwarded to OnNodeChanged.
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_XmlAttribute)
@@ -213,165 +213,165 @@ namespace ZalsaLio
 				// throw, and a root node makes aNode.Parent null.
 				ADIF_Attribute attribute = (ADIF_Attribute)aNode.Parent.Tag;
 				ADIF_XmlAttribute xmlAttribute = (ADIF_XmlAttribute)aNode.Tag;
-				objDescr = new ADIF_XmlAttributeDescriptor(propGrid as ITorlafenPropertyGrid, xmlAttribute, attribute, entry);
+				objDescr = new ADIF_XmlAttributeDescriptor(propGrid as IAlfaPropertyGrid, xmlAttribute, attribute, entry);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_SqlCommand)
 			{
 				ADIF_ICommandContainer commandContainer = this.GetCurrentCommandContainer(aNode);
 				ADIF_SqlCommand  command = (ADIF_SqlCommand)aNode.Tag;
-				objDescr = new ADIF_SqlCommandDescriptor(propGrid as ITorlafenPropertyGrid, command, commandContainer as IZalsaLioLightInfo);
+				objDescr = new ADIF_SqlCommandDescriptor(propGrid as IAlfaPropertyGrid, command, commandContainer as IZalsaLioLightInfo);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_Relation)
 			{
 				ADIF_ImportEntry entry = this.GetCurrentImportEntry(aNode);
 				ADIF_Relation  relation = (ADIF_Relation)aNode.Tag;
-				objDescr = new ADIF_RelationDescriptor(propGrid as ITorlafenPropertyGrid, relation, entry);
+				objDescr = new ADIF_RelationDescriptor(propGrid as IAlfaPropertyGrid, relation, entry);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_Index)
 			{
 				ADIF_ImportEntry entry = this.GetCurrentImportEntry(aNode);
 				ADIF_Index  index = (ADIF_Index)aNode.Tag;
-				objDescr = new ADIF_IndexDescriptor(propGrid as ITorlafenPropertyGrid, index, entry);
+				objDescr = new ADIF_IndexDescriptor(propGrid as IAlfaPropertyGrid, index, entry);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_Indicator)
 			{
 				ADIF_ImportEntry entry = this.GetCurrentImportEntry(aNode);
 				ADIF_Indicator  idicatr = (ADIF_Indicator)aNode.Tag;
-				objDescr = new ADIF_IndicatorDescriptor(propGrid as ITorlafenPropertyGrid, idicatr, entry);
+				objDescr = new ADIF_IndicatorDescriptor(propGrid as IAlfaPropertyGrid, idicatr, entry);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_Role)
 			{
 				ADIF_ImportEntry entry = this.GetCurrentImportEntry(aNode);
 				ADIF_Role  role = (ADIF_Role)aNode.Tag;
-				objDescr = new ADIF_RoleDescriptor(propGrid as ITorlafenPropertyGrid, role, entry);
+				objDescr = new ADIF_RoleDescriptor(propGrid as IAlfaPropertyGrid, role, entry);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_CommandGroup)
 			{
 				ADIF_ICommandContainer commandContainer = this.GetCurrentCommandContainer(aNode);
 				ADIF_CommandGroup  command = (ADIF_CommandGroup)aNode.Tag;
-				objDescr = new ADIF_CommandGroupDescriptor(propGrid as ITorlafenPropertyGrid, command, commandContainer as IZalsaLioLightInfo);
+				objDescr = new ADIF_CommandGroupDescriptor(propGrid as IAlfaPropertyGrid, command, commandContainer as IZalsaLioLightInfo);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_AttributeArray)
 			{
 				ADIF_Entry entry = this.GetCurrentEntry(aNode);
 				ADIF_AttributeArray  obj = (ADIF_AttributeArray)aNode.Tag;
-				objDescr = new ADIF_AttributeArrayDescriptor(propGrid as ITorlafenPropertyGrid, obj, entry);
+				objDescr = new ADIF_AttributeArrayDescriptor(propGrid as IAlfaPropertyGrid, obj, entry);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 
 			if( aNode.Tag is ADIF_ExportScheme )
 			{
 				ADIF_ExportScheme  obj = (ADIF_ExportScheme)aNode.Tag;
-				objDescr = new ADIF_ExportSchemeDescriptor(propGrid as ITorlafenPropertyGrid, obj, this.schemes, ms.ExpandManager.AssistantManager);
+				objDescr = new ADIF_ExportSchemeDescriptor(propGrid as IAlfaPropertyGrid, obj, this.schemes, ms.ExpandManager.AssistantManager);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_XmlExportSet )
 			{
 				ADIF_XmlExportSet  obj = (ADIF_XmlExportSet)aNode.Tag;
-				objDescr = new ADIF_XMLExportSetDescriptor(propGrid as ITorlafenPropertyGrid, obj, currScheme);
+				objDescr = new ADIF_XMLExportSetDescriptor(propGrid as IAlfaPropertyGrid, obj, currScheme);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_DatabaseExportSet )
 			{
 				ADIF_DatabaseExportSet  obj = (ADIF_DatabaseExportSet)aNode.Tag;
-				objDescr = new ADIF_DBExportSetDescriptor(propGrid as ITorlafenPropertyGrid, obj);
+				objDescr = new ADIF_DBExportSetDescriptor(propGrid as IAlfaPropertyGrid, obj);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_FileExportSet)
 			{
 				ADIF_FileExportSet  obj = (ADIF_FileExportSet)aNode.Tag;
-				objDescr = new ADIF_FileExportSetDescriptor(propGrid as ITorlafenPropertyGrid, obj);
+				objDescr = new ADIF_FileExportSetDescriptor(propGrid as IAlfaPropertyGrid, obj);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 			if( aNode.Tag is ADIF_ExportEntry)
 			{
 				ADIF_ExportEntry  obj = (ADIF_ExportEntry)aNode.Tag;
-				objDescr = new ADIF_ExportEntryDescriptor(propGrid as ITorlafenPropertyGrid, obj);
+				objDescr = new ADIF_ExportEntryDescriptor(propGrid as IAlfaPropertyGrid, obj);
 				propGrid.SelectedObject = objDescr;
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				return;
 			}
 
 
 			// No change handlers are attached for classes, so edits made through this editor do
 			// not reach OnNodeChanged.
-			if( aNode.Tag is TorlafenClass )
+			if( aNode.Tag is AlfaClass )
 			{
-				TorlafenClass  obj = (TorlafenClass)aNode.Tag;
-				objDescr = new ADIF_ClassDescriptor(propGrid as ITorlafenPropertyGrid, obj);
+				AlfaClass  obj = (AlfaClass)aNode.Tag;
+				objDescr = new ADIF_ClassDescriptor(propGrid as IAlfaPropertyGrid, obj);
 				propGrid.SelectedObject = objDescr;
 				return;
 			}
 			// For these Torlafen types, handlers are attached before the object goes into the
 			// grid, which is the reverse of the ADIF branches above.
-			if( aNode.Tag is TorlafenProperty )
+			if( aNode.Tag is AlfaProperty )
 			{
-				TorlafenProperty  obj = (TorlafenProperty)aNode.Tag;
-				objDescr = new ADIF_PropertyDescriptor(propGrid as ITorlafenPropertyGrid, obj);
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				AlfaProperty  obj = (AlfaProperty)aNode.Tag;
+				objDescr = new ADIF_PropertyDescriptor(propGrid as IAlfaPropertyGrid, obj);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				propGrid.SelectedObject = objDescr;
 				return;
 			}
-			if( aNode.Tag is TorlafenClassKey )
+			if( aNode.Tag is AlfaClassKey )
 			{
-				TorlafenClassKey  obj = (TorlafenClassKey)aNode.Tag;
-				objDescr = new ADIF_ClassKeyDescriptor(propGrid as ITorlafenPropertyGrid, obj);
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				AlfaClassKey  obj = (AlfaClassKey)aNode.Tag;
+				objDescr = new ADIF_ClassKeyDescriptor(propGrid as IAlfaPropertyGrid, obj);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				propGrid.SelectedObject = objDescr;
 				return;
 			}
-			if( aNode.Tag is TorlafenEnum )
+			if( aNode.Tag is AlfaEnum )
 			{
-				TorlafenEnum  obj = (TorlafenEnum)aNode.Tag;
-				objDescr = new ADIF_EnumDescriptor(propGrid as ITorlafenPropertyGrid, obj);
-				objDescr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				objDescr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				AlfaEnum  obj = (AlfaEnum)aNode.Tag;
+				objDescr = new ADIF_EnumDescriptor(propGrid as IAlfaPropertyGrid, obj);
+				objDescr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				objDescr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 				propGrid.SelectedObject = objDescr;
 				return;
 			}
-			if (aNode.Tag is TorlafenParameterDef oParameter)
+			if (aNode.Tag is AlfaParameterDef oParameter)
 			{
 				// currScheme must not be null here. If GetScheme found no scheme for the node,
 				// reading Parameters throws.
-				objDescr = new TorlafenParameterDefDescriptor(propGrid as ITorlafenPropertyGrid, oParameter, currScheme.Parameters, false, false);
+				objDescr = new AlfaParameterDefDescriptor(propGrid as IAlfaPropertyGrid, oParameter, currScheme.Parameters, false, false);
 				objDescr.OnMemberChangeEvent += OnNodeChanged;
 				objDescr.OnMethodChangeEvent += OnNodeChanged;
 				propGrid.SelectedObject = objDescr;
@@ -394,8 +394,8 @@ namespace ZalsaLio
 				{
 					// External dependencies are reported only in expand mode and only for schemes
 					// whose accessibility is not vendor.
-					var hasExternalDependencies = isFromExpand && (scheme.Accessibility != TorlafenAccessibility.eVendor);
-					objDescr = new TableUsageDesignDescriptor(propGrid as ITorlafenPropertyGrid, usageEntry, tablesUsage,
+					var hasExternalDependencies = isFromExpand && (scheme.Accessibility != AlfaAccessibility.eVendor);
+					objDescr = new TableUsageDesignDescriptor(propGrid as IAlfaPropertyGrid, usageEntry, tablesUsage,
 						hasExternalDependencies, isFromExpand, lookupAssistantEnabled: true);
 					objDescr.OnMemberChangeEvent += OnNodeChanged;
 					objDescr.OnMethodChangeEvent += OnNodeChanged;

@@ -2,9 +2,9 @@ using System;
 using System.Windows.Forms;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
-using TorlafenWin;
+using AlfaWin;
 using ZendeLin;
 
 namespace ZalsaLio

@@ -2,18 +2,18 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using QuanoLix;
-using TorlafenCore.ADIF;
-using TorlafenCore.DatabaseTableUsageModel;
-using TorlafenCore;
+using AlfaCore.ADIF;
+using AlfaCore.DatabaseTableUsageModel;
+using AlfaCore;
 using PrideRen;
 using System.Linq;
-using TorlafenWin;
+using AlfaWin;
 
 namespace ZalsaLio
 {
     public partial class ADIF_Tree: ZalsaLioExplorer
     {
-        public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+        public void OnNodeChanged(object sender, AlfaDEventArgs e)
         {
             TreeNode node = SelectedNode;
             if (node == null) return;
@@ -282,14 +282,14 @@ namespace ZalsaLio
                     EndUpdate();
                 }
             }
-            if (obj is TorlafenParameterDef)
+            if (obj is AlfaParameterDef)
             {
                 scheme = GetCurrentScheme(SelectedNode);
                 schemeChanged = true;
                 if (e.Property.Name == "Name")
                 {
                     BeginUpdate();
-                    SetNodeImage(SelectedNode, (TorlafenParameterDef)obj);
+                    SetNodeImage(SelectedNode, (AlfaParameterDef)obj);
                     EndUpdate();
                 }
             }

@@ -4,10 +4,10 @@ using System.Linq;
 using System.Windows.Forms;
 using QuanoLix;
 using QuanoLix.Cryptography;
-using TorlafenCore;
-using TorlafenCore.DatabaseTableUsageModel;
+using AlfaCore;
+using AlfaCore.DatabaseTableUsageModel;
 using BellaTra;
-using TorlafenWin;
+using AlfaWin;
 using FlexCel.XlsAdapter;
 
 namespace ZalsaLio
@@ -47,9 +47,9 @@ namespace ZalsaLio
 				return;
 			// A new menu is created on each click, so no entries carry over from the previous
 			// node.
-			currentContextMenu = new TorlafenContextMenu();
+			currentContextMenu = new AlfaContextMenu();
 
-			TorlafenUniEntry ue = null;
+			AlfaUniEntry ue = null;
 			// If the repository menu takes the node, this method shows nothing itself. The new
 			// menu stays in currentContextMenu without being shown here.
 			if (dtm.AddRepositoryMenu(currentContextMenu, node))
@@ -63,7 +63,7 @@ namespace ZalsaLio
 
 				// Assistant entries show up for developers, or for any user when the scheme's
 				// accessibility is Product.
-				if (ms.ExpandManager.IsDeveloper || currentScheme.Accessibility == TorlafenAccessibility.Product)
+				if (ms.ExpandManager.IsDeveloper || currentScheme.Accessibility == AlfaAccessibility.Product)
 				{
 					ADIF_Scheme scheme = node.Tag as ADIF_Scheme;
 					if (!string.IsNullOrWhiteSpace(scheme.Assistant))
@@ -102,7 +102,7 @@ namespace ZalsaLio
 					{
 						// This check uses IsExpand, not IsDeveloper. Outside expand mode it always
 						// passes. In expand mode the scheme must have Product accessibility.
-						if (!ms.ExpandManager.IsExpand || adifScheme.Accessibility == TorlafenAccessibility.Product)
+						if (!ms.ExpandManager.IsExpand || adifScheme.Accessibility == AlfaAccessibility.Product)
 						{
 							currentContextMenu.Add(Tr.Translate("Add Table Usage..."), CmAddTableUsageManually);
 							currentContextMenu.AddSeparator();
@@ -118,11 +118,11 @@ namespace ZalsaLio
 				// handler instead of CmDelete.
 				if (node.Parent?.Parent?.Tag is ADIF_Scheme adifScheme)
 				{
-					if (!ms.ExpandManager.IsExpand || adifScheme.Accessibility == TorlafenAccessibility.Product)
+					if (!ms.ExpandManager.IsExpand || adifScheme.Accessibility == AlfaAccessibility.Product)
 					{
 						if (databaseTableUsageEntry.IsManualEntry)
 						{
-							ue = TorlafenMenuManager.CreateDeleteEntry();
+							ue = AlfaMenuManager.CreateDeleteEntry();
 							ue.Handler += CmDeleteTableUsage;
 							currentContextMenu.AddEntry(ue);
 							currentContextMenu.AddSeparator();
@@ -140,13 +140,13 @@ namespace ZalsaLio
 			// gets Auto-Run Sequence and the merge and replace entries.
 			if (node == adifRoot || GROUP.Equals(node.Tag))
 			{
-				ue = new TorlafenUniEntry("createImportScheme", Tr.Translate("Create Import Scheme..."), null, false);
+				ue = new AlfaUniEntry("createImportScheme", Tr.Translate("Create Import Scheme..."), null, false);
 				ue.Handler += CmCreateImportScheme;
 				currentContextMenu.Entries.Add(ue);
-				ue = new TorlafenUniEntry("createExportScheme", Tr.Translate("Create Export Scheme..."), null, false);
+				ue = new AlfaUniEntry("createExportScheme", Tr.Translate("Create Export Scheme..."), null, false);
 				ue.Handler += CmCreateExportScheme;
 				currentContextMenu.Entries.Add(ue);
-				currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+				currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 				if (node == adifRoot)
 				{
 					currentContextMenu.Add(Tr.Translate("Merge from Files..."), CmMergeFromFile);
@@ -160,88 +160,88 @@ namespace ZalsaLio
 			{
 				if (node.Tag is ADIF_ImportScheme)
 				{
-					ue = new TorlafenUniEntry("createXmlImportSet", Tr.Translate("Create XML Import Set"), null, false);
+					ue = new AlfaUniEntry("createXmlImportSet", Tr.Translate("Create XML Import Set"), null, false);
 					ue.Handler += CmCreateXMLImportSet;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createJSONImportSet", Tr.Translate("Create JSON Import Set"), null, false);
+					ue = new AlfaUniEntry("createJSONImportSet", Tr.Translate("Create JSON Import Set"), null, false);
 					ue.Handler += CmCreateJSONImportSet;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createDBImportSet", Tr.Translate("Create Database Import Set"), null, false);
+					ue = new AlfaUniEntry("createDBImportSet", Tr.Translate("Create Database Import Set"), null, false);
 					ue.Handler += CmCreateDBImportSet;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createADImportSet", Tr.Translate("Create LDAP Import Set"), null, false);
+					ue = new AlfaUniEntry("createADImportSet", Tr.Translate("Create LDAP Import Set"), null, false);
 					ue.Handler += CmCreateLDAPImportSet;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createFileImportSet", Tr.Translate("Create File Import Set"), null, false);
+					ue = new AlfaUniEntry("createFileImportSet", Tr.Translate("Create File Import Set"), null, false);
 					ue.Handler += CmCreateFileImportSet;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createImportEntry", Tr.Translate("Create Entry"), null, false);
+					ue = new AlfaUniEntry("createImportEntry", Tr.Translate("Create Entry"), null, false);
 					ue.Handler += CmCreateImportEntry;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
 					currentContextMenu.Add(Tr.Translate("Create Entry for Hierarchical JSON"), CmCreateHierarchicalJsonImportEntry, CeMenuEnabler);
 
-					ue = new TorlafenUniEntry("createWorkflowEntry", Tr.Translate("Create Workflow Entry"), null, false);
+					ue = new AlfaUniEntry("createWorkflowEntry", Tr.Translate("Create Workflow Entry"), null, false);
 					ue.Handler += CmCreateWorkflowEntry;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 
-					ue = new TorlafenUniEntry("createXmlImportSetFromFile", Tr.Translate("Create XML Set from File..."), null, false);
+					ue = new AlfaUniEntry("createXmlImportSetFromFile", Tr.Translate("Create XML Set from File..."), null, false);
 					ue.Handler += CmCreateXMLImportSetFromFile;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createJSONImportSetFromFile", Tr.Translate("Create JSON Set from File..."), null, false);
+					ue = new AlfaUniEntry("createJSONImportSetFromFile", Tr.Translate("Create JSON Set from File..."), null, false);
 					ue.Handler += CmCreateJSONImportSetFromFile;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createBPMNImportSetFromFile", Tr.Translate("Create BPMN Set from File..."), null, false);
+					ue = new AlfaUniEntry("createBPMNImportSetFromFile", Tr.Translate("Create BPMN Set from File..."), null, false);
 					ue.Handler += CmCreateBPMNImportSetFromFile;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createFileImportSetFromFile", Tr.Translate("Create File Set from Directory..."), null,
+					ue = new AlfaUniEntry("createFileImportSetFromFile", Tr.Translate("Create File Set from Directory..."), null,
 						false);
 					ue.Handler += CmCreateFileImportSetFromDirectory;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createImportEntryFromFile", Tr.Translate("Create Entry from File..."), null, false);
+					ue = new AlfaUniEntry("createImportEntryFromFile", Tr.Translate("Create Entry from File..."), null, false);
 					ue.Handler += CmCreateImportEntryFromFile;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createCsvImportSetFromFile", Tr.Translate("Create CSV Entry from File..."), null, false);
+					ue = new AlfaUniEntry("createCsvImportSetFromFile", Tr.Translate("Create CSV Entry from File..."), null, false);
 					ue.Handler += CmCreateCsvImportEntryFromFile;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 
-					ue = new TorlafenUniEntry("validateScheme", Tr.Translate("Validate Scheme..."), null, false);
+					ue = new AlfaUniEntry("validateScheme", Tr.Translate("Validate Scheme..."), null, false);
 					ue.Handler += CmValidateScheme;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("openXMLEditor", Tr.Translate("Open XML Editor..."), null, false);
+					ue = new AlfaUniEntry("openXMLEditor", Tr.Translate("Open XML Editor..."), null, false);
 					ue.Handler += CmOpenXmlEditor;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
 					// The debugger entry has no enabler, so it never goes through CeMenuEnabler.
-					ue = new TorlafenUniEntry("startImportDebugger", Tr.Translate("Start Debugger"), null, false);
+					ue = new AlfaUniEntry("startImportDebugger", Tr.Translate("Start Debugger"), null, false);
 					ue.Handler += CmStartImportDebugger;
 					currentContextMenu.Entries.Add(ue);
 
@@ -250,25 +250,25 @@ namespace ZalsaLio
 						currentContextMenu.Add(Tr.Translate("Start Import via REST"), CmStartImportViaRest, CeMenuEnabler);
 					}
 
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());					
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());					
 
-					ue = new TorlafenUniEntry("saveMenu", Tr.Translate("Save As..."), null, false);
+					ue = new AlfaUniEntry("saveMenu", Tr.Translate("Save As..."), null, false);
 					ue.Handler += CmSaveAs;
 					currentContextMenu.AddEntry(ue);
 				}
 				else if (node.Tag is ADIF_ImportSet)
 				{
-					ue = new TorlafenUniEntry("createImportEntry", Tr.Translate("Create Entry"), null, false);
+					ue = new AlfaUniEntry("createImportEntry", Tr.Translate("Create Entry"), null, false);
 					ue.Handler += CmCreateImportEntry;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 
-					ue = new TorlafenUniEntry("createImportEntryFromFile", Tr.Translate("Create Entry from File..."), null, false);
+					ue = new AlfaUniEntry("createImportEntryFromFile", Tr.Translate("Create Entry from File..."), null, false);
 					ue.Handler += CmCreateImportEntryFromFile;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 				}
 				else if (node.Tag == _paramsNode)
 				{
@@ -283,21 +283,21 @@ namespace ZalsaLio
 				else if (node.Tag is ADIF_ImportEntry)
 				{
 					ADIF_ImportEntry entry = (ADIF_ImportEntry)node.Tag;
-					ue = new TorlafenUniEntry("createAttribute", Tr.Translate("Create Attribute"), null, false);
+					ue = new AlfaUniEntry("createAttribute", Tr.Translate("Create Attribute"), null, false);
 					ue.Handler += CmCreateAttribute;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					ue = new TorlafenUniEntry("createIndex", Tr.Translate("Create Index"), null, false);
+					ue = new AlfaUniEntry("createIndex", Tr.Translate("Create Index"), null, false);
 					ue.Handler += CmCreateIndex;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					ue = new TorlafenUniEntry("createRelation", Tr.Translate("Create Relation"), null, false);
+					ue = new AlfaUniEntry("createRelation", Tr.Translate("Create Relation"), null, false);
 					ue.Handler += CmCreateRelation;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 					if (ms.ExpandManager.IsDeveloper)
 					{
-						ue = new TorlafenUniEntry("createIndicator", Tr.Translate("Create Indicator"), null, false);
+						ue = new AlfaUniEntry("createIndicator", Tr.Translate("Create Indicator"), null, false);
 						ue.Handler += CmCreateIndicator;
 						ue.Enabler += CeMenuEnabler;
 						currentContextMenu.Entries.Add(ue);
@@ -306,46 +306,46 @@ namespace ZalsaLio
 					// offer Create Indicator and Create Role without that check.
 					if (ms.ExpandManager.IsDeveloper)
 					{
-						ue = new TorlafenUniEntry("createRole", Tr.Translate("Create Role"), null, false);
+						ue = new AlfaUniEntry("createRole", Tr.Translate("Create Role"), null, false);
 						ue.Handler += CmCreateRole;
 						ue.Enabler += CeMenuEnabler;
 						currentContextMenu.Entries.Add(ue);
 					}
-					ue = new TorlafenUniEntry("createEventEntry", Tr.Translate("Create Event Entry"), null, false);
+					ue = new AlfaUniEntry("createEventEntry", Tr.Translate("Create Event Entry"), null, false);
 					ue.Handler += CmCreateEventEntry;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 					// Class navigation entries appear only when the entry names a class.
 					if (!string.IsNullOrEmpty(entry.ClassName))
 					{
-						ue = new TorlafenUniEntry("showClassDocument", Tr.Translate("Show Class Documentation"), null, false);
+						ue = new AlfaUniEntry("showClassDocument", Tr.Translate("Show Class Documentation"), null, false);
 						ue.Handler += CmShowClassDocumentation;
 						currentContextMenu.Entries.Add(ue);
-						ue = new TorlafenUniEntry("showClassNavigator", Tr.Translate("Show Class Navigator"), null, false);
+						ue = new AlfaUniEntry("showClassNavigator", Tr.Translate("Show Class Navigator"), null, false);
 						ue.Handler += CmShowClassNavigator;
 						currentContextMenu.Entries.Add(ue);
-						ue = new TorlafenUniEntry("navigateToClass", Tr.Translate("Navigate to Class"), null, false);
+						ue = new AlfaUniEntry("navigateToClass", Tr.Translate("Navigate to Class"), null, false);
 						ue.Handler += CmNavigateToClass;
 						currentContextMenu.Entries.Add(ue);
-						currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+						currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 					}
 				}
 				else if (node.Tag is ADIF_AttributeArray)
 				{
-					ue = new TorlafenUniEntry("createAttribute", Tr.Translate("Create Attribute"), null, false);
+					ue = new AlfaUniEntry("createAttribute", Tr.Translate("Create Attribute"), null, false);
 					ue.Handler += CmCreateAttribute;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 				}
 				else if (node.Tag is ADIF_EventEntryArray)
 				{
-					ue = new TorlafenUniEntry("createEventEntry", Tr.Translate("Create Event"), null, false);
+					ue = new AlfaUniEntry("createEventEntry", Tr.Translate("Create Event"), null, false);
 					ue.Handler += CmCreateEventEntry;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 				}
 				else if (node.Tag is ADIF_Attribute)
 				{
@@ -355,52 +355,52 @@ namespace ZalsaLio
 					ADIF_Entry entry = GetCurrentEntry(node);
 					if (entry is ADIF_ExportEntry exportEntry && exportEntry.ExportType == ADIF_ExportType.ExportXml)
 					{
-						ue = new TorlafenUniEntry("createXmlAttribute", Tr.Translate("Create XML Attribute"), null, false);
+						ue = new AlfaUniEntry("createXmlAttribute", Tr.Translate("Create XML Attribute"), null, false);
 						ue.Handler += CmCreateXmlAttribute;
 						ue.Enabler += CeMenuEnabler;
 						currentContextMenu.Entries.Add(ue);
-						currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+						currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 					}
 				}
 				else if (node.Tag is ADIF_RelationArray)
 				{
-					ue = new TorlafenUniEntry("createRelation", Tr.Translate("Create Relation"), null, false);
+					ue = new AlfaUniEntry("createRelation", Tr.Translate("Create Relation"), null, false);
 					ue.Handler += CmCreateRelation;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 				}
 				else if (node.Tag is ADIF_IndexArray)
 				{
-					ue = new TorlafenUniEntry("createIndex", Tr.Translate("Create Index"), null, false);
+					ue = new AlfaUniEntry("createIndex", Tr.Translate("Create Index"), null, false);
 					ue.Handler += CmCreateIndex;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 				}
 				else if (node.Tag is ADIF_IndicatorArray)
 				{
-					ue = new TorlafenUniEntry("createIndicator", Tr.Translate("Create Indicator"), null, false);
+					ue = new AlfaUniEntry("createIndicator", Tr.Translate("Create Indicator"), null, false);
 					ue.Handler += CmCreateIndicator;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 				}
 				else if (node.Tag is ADIF_RoleArray)
 				{
-					ue = new TorlafenUniEntry("createRole", Tr.Translate("Create Role"), null, false);
+					ue = new AlfaUniEntry("createRole", Tr.Translate("Create Role"), null, false);
 					ue.Handler += CmCreateRole;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 				}
 				else if (node.Tag is ADIF_CommandGroup)
 				{
-					ue = new TorlafenUniEntry("createCommand", Tr.Translate("Create SQL Command"), null, false);
+					ue = new AlfaUniEntry("createCommand", Tr.Translate("Create SQL Command"), null, false);
 					ue.Handler += CmCreateSqlCommand;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 				}
 				else if (node.Tag is ADIF_SqlCommand)
 				{
@@ -408,49 +408,49 @@ namespace ZalsaLio
 					// node gets just the common entries.
 					if (((ADIF_SqlCommand)node.Tag).CanHaveSubCommands)
 					{
-						ue = new TorlafenUniEntry("createSubCommand", Tr.Translate("Create SQL Sub-Command"), null, false);
+						ue = new AlfaUniEntry("createSubCommand", Tr.Translate("Create SQL Sub-Command"), null, false);
 						ue.Handler += CmCreateSqlSubCommand;
 						ue.Enabler += CeMenuEnabler;
 						currentContextMenu.Entries.Add(ue);
-						currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+						currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 					}
 				}
 				else if (node.Tag is ADIF_ExportScheme)
 				{
 
-					ue = new TorlafenUniEntry("createDBExportSetSet", Tr.Translate("Create Database Export Set"), null, false);
+					ue = new AlfaUniEntry("createDBExportSetSet", Tr.Translate("Create Database Export Set"), null, false);
 					ue.Handler += CmCreateDBExportSet;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createExportEntry", Tr.Translate("Create Entry"), null, false);
+					ue = new AlfaUniEntry("createExportEntry", Tr.Translate("Create Entry"), null, false);
 					ue.Handler += CmCreateExportEntry;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createClassExcelExportEntry", Tr.Translate("Create Export Set for Classes (Excel, CSV)"), null,
+					ue = new AlfaUniEntry("createClassExcelExportEntry", Tr.Translate("Create Export Set for Classes (Excel, CSV)"), null,
 						false);
 					ue.Handler += CmCreateClassExcelExportEntry;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("createClassXmlExportEntry", Tr.Translate("Create XML Entry for Classes"), null, false);
+					ue = new AlfaUniEntry("createClassXmlExportEntry", Tr.Translate("Create XML Entry for Classes"), null, false);
 					ue.Handler += CmCreateClassXmlExportEntry;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 
-					ue = new TorlafenUniEntry("validateScheme", Tr.Translate("Validate Scheme..."), null, false);
+					ue = new AlfaUniEntry("validateScheme", Tr.Translate("Validate Scheme..."), null, false);
 					ue.Handler += CmValidateScheme;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("openXMLEditor", Tr.Translate("Open XML Editor..."), null, false);
+					ue = new AlfaUniEntry("openXMLEditor", Tr.Translate("Open XML Editor..."), null, false);
 					ue.Handler += CmOpenXmlEditor;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
 
-					ue = new TorlafenUniEntry("startExportDebugger", Tr.Translate("Start Debugger"), null, false);
+					ue = new AlfaUniEntry("startExportDebugger", Tr.Translate("Start Debugger"), null, false);
 					ue.Handler += CmStartExportDebugger;
 					currentContextMenu.Entries.Add(ue);
 
@@ -474,26 +474,26 @@ namespace ZalsaLio
 						currentContextMenu.Add(Tr.Translate("Start Export via REST"), CmStartExportViaRest, CeMenuEnabler);
 					}
 
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());					
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());					
 
-					ue = new TorlafenUniEntry("saveMenu", Tr.Translate("Save As..."), null, false);
+					ue = new AlfaUniEntry("saveMenu", Tr.Translate("Save As..."), null, false);
 					ue.Handler += CmSaveAs;
 					currentContextMenu.AddEntry(ue);
 				}
 				else if (node.Tag is ADIF_DatabaseExportSet)
 				{
-					ue = new TorlafenUniEntry("createExportEntry", Tr.Translate("Create Entry"), null, false);
+					ue = new AlfaUniEntry("createExportEntry", Tr.Translate("Create Entry"), null, false);
 					ue.Handler += CmCreateExportEntry;
 					ue.Enabler += CeMenuEnabler;
 					currentContextMenu.Entries.Add(ue);
-					currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+					currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
 				}
-				else if (node.Tag is TorlafenClass)
+				else if (node.Tag is AlfaClass)
 				{
-					ue = new TorlafenUniEntry("showClassDoc", Tr.Translate("Show Class Documentation"), null, false);
+					ue = new AlfaUniEntry("showClassDoc", Tr.Translate("Show Class Documentation"), null, false);
 					ue.Handler += CmShowClassDocumentation;
 					currentContextMenu.Entries.Add(ue);
-					ue = new TorlafenUniEntry("showClassNavigator", Tr.Translate("Show Class Navigator"), null, false);
+					ue = new AlfaUniEntry("showClassNavigator", Tr.Translate("Show Class Navigator"), null, false);
 					ue.Handler += CmShowClassNavigator;
 					currentContextMenu.Entries.Add(ue);
 					AddNavigationMenu(currentContextMenu);
@@ -503,23 +503,23 @@ namespace ZalsaLio
 			}
 			// Cut, copy, paste and delete are left out for class-model nodes and table usage
 			// nodes. Manual usage entries got their own delete above.
-			if (!(node.Tag is TorlafenEnum || node.Tag is TorlafenClass || node.Tag is TorlafenClassKey ||
-				node.Tag is TorlafenProperty || node.Tag is DatabaseTablesUsage ||
+			if (!(node.Tag is AlfaEnum || node.Tag is AlfaClass || node.Tag is AlfaClassKey ||
+				node.Tag is AlfaProperty || node.Tag is DatabaseTablesUsage ||
 				node.Tag is DatabaseTableUsageEntry))
 			{
-				ue = TorlafenMenuManager.CreateCutEntry();
+				ue = AlfaMenuManager.CreateCutEntry();
 				ue.Handler += CmCut;
 				ue.Enabler += CeCut;
 				currentContextMenu.AddEntry(ue);
-				ue = TorlafenMenuManager.CreateCopyEntry();
+				ue = AlfaMenuManager.CreateCopyEntry();
 				ue.Handler += CmCopy;
 				ue.Enabler += CeCopy;
 				currentContextMenu.AddEntry(ue);
-				ue = TorlafenMenuManager.CreatePasteEntry();
+				ue = AlfaMenuManager.CreatePasteEntry();
 				ue.Handler += CmPaste;
 				ue.Enabler += CePaste;
 				currentContextMenu.AddEntry(ue);
-				ue = TorlafenMenuManager.CreateDeleteEntry();
+				ue = AlfaMenuManager.CreateDeleteEntry();
 				ue.Handler += CmDelete;
 				ue.Enabler += CeDelete;
 				currentContextMenu.AddEntry(ue);

@@ -97,14 +97,14 @@ public class AEMF_DesignTree: ZalsaLioExplorer
 		// Only the right button opens a menu, and only after the manager has seen the click.
 		if (e.Button != MouseButtons.Right) return;
 		// Get list of context menu items
-		currentContextMenu = new TorlafenContextMenu();
+		currentContextMenu = new AlfaContextMenu();
 		dtm.FillContextMenu(currentContextMenu, tn);
 		// Display context menu
 		currentContextMenu.Show(this, new Point(e.X, e.Y));
 	}
 
 	/// <summary>Reread from database</summary>
-	protected override void CmRereadFromDb(TorlafenUniEntry anEntry)
+	protected override void CmRereadFromDb(AlfaUniEntry anEntry)
 	{
 		// Resources and global filters are reread before the rescan so the rebuilt tree uses the
 		// fresh data.

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using BellaTra;
 using ZendeLin;
@@ -13,19 +13,19 @@ namespace ZalsaLio
     /// Drop-down property editor that shows one checkbox per flag value and rebuilds the value on
     /// each tick.
     /// </summary>
-    public class ByteEnumEditor : UserControl, TorlafenIDEditor
+    public class ByteEnumEditor : UserControl, AlfaIDEditor
     {
         #region Variables
         private System.Windows.Forms.CheckedListBox listBox;
         private System.Windows.Forms.Design.IWindowsFormsEditorService edSvc;
-        private TorlafenModelSource ms;
-        private TorlafenObjDescriptor descriptor;
-        private TorlafenObjPropDescriptor property;
+        private AlfaModelSource ms;
+        private AlfaObjDescriptor descriptor;
+        private AlfaObjPropDescriptor property;
         private object editValue;
         #endregion
 
         #region Constructor
-        public ByteEnumEditor(TorlafenModelSource aMS)
+        public ByteEnumEditor(AlfaModelSource aMS)
         {
             ms = aMS;
             InitializeComponent();
@@ -33,7 +33,7 @@ namespace ZalsaLio
         #endregion
 
         #region Properties
-        public TorlafenModelSource ModelSource { get { return ms; }}
+        public AlfaModelSource ModelSource { get { return ms; }}
         #endregion
 
         #region Aux methods
@@ -110,31 +110,31 @@ namespace ZalsaLio
             {
                 // A failed parse keeps the previous editValue, so the editor returns the last
                 // value that parsed.
-                LogHelper.WriteDebug(LogSubjects.TorlafenConfigurationParsing, e.Message, e);
+                LogHelper.WriteDebug(LogSubjects.AlfaConfigurationParsing, e.Message, e);
             }
         }
         #endregion
 
         #region TorlafenIDEditor Members
 
-        IWindowsFormsEditorService TorlafenIDEditor.Service
+        IWindowsFormsEditorService AlfaIDEditor.Service
         {
             get { return edSvc; }
             set { edSvc = value; }
         }
 
-        TorlafenObjDescriptor TorlafenIDEditor.Descriptor
+        AlfaObjDescriptor AlfaIDEditor.Descriptor
         {
             get { return descriptor; }
             set { descriptor = value; }
         }
 
-        TorlafenObjPropDescriptor TorlafenIDEditor.Property
+        AlfaObjPropDescriptor AlfaIDEditor.Property
         {
             get { return property; }
             set { property = value; }
         }
-        object TorlafenIDEditor.EditValue
+        object AlfaIDEditor.EditValue
         {
             get { return editValue; }
             set
@@ -219,7 +219,7 @@ namespace ZalsaLio
 				listBox.ItemCheck += OnItemCheck;
             }
         }
-        bool TorlafenIDEditor.ReadOnly
+        bool AlfaIDEditor.ReadOnly
         {
             get { return false; }
             set {}

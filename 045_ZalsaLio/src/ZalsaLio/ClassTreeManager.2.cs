@@ -6,25 +6,25 @@ using System.Linq;
 using System.Windows.Forms;
 using System.IO;
 using System.Text.RegularExpressions;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using ZalsaLio;
 using PrideRen;
 using BellaTra;
-using TorlafenWin;
+using AlfaWin;
 
 #endregion
 namespace ZalsaLio
 {
 	public partial class ClassTreeManager : DesignTreeManager
 	{
-		public override void FillObjectContextMenu(TorlafenContextMenu cMenu, TreeNode aNode)
+		public override void FillObjectContextMenu(AlfaContextMenu cMenu, TreeNode aNode)
 		{
-			if (aNode.Tag is TorlafenProperty)
+			if (aNode.Tag is AlfaProperty)
 			{
 				// Only properties whose grandparent node is a class get the usage entry; the
 				// null-conditional chain skips nodes with no parent or grandparent.
-				if (aNode.Parent?.Parent?.Tag is TorlafenClass)
+				if (aNode.Parent?.Parent?.Tag is AlfaClass)
 				{
 					cMenu.Add(Tr.Translate("Show usage..."), CmShowPropertyUsage);
 					cMenu.AddSeparator();
@@ -65,9 +65,9 @@ namespace ZalsaLio
 				cMenu.AddSeparator();
 				cMenu.Add(Tr.Translate("Sort Properties by Name"), CmSortPropertiesByName, CeSortPropertiesByName);
 			}
-			else if (aNode.Tag is TorlafenClass)
+			else if (aNode.Tag is AlfaClass)
 			{
-				TorlafenClass aClass = (TorlafenClass)aNode.Tag;
+				AlfaClass aClass = (AlfaClass)aNode.Tag;
 				if (IsDesignMode == true)
 				{
 					cMenu.Add(Tr.Translate("Add New Sub-Class"), CmCreateChildClass);
@@ -100,7 +100,7 @@ namespace ZalsaLio
 
 				if (HasDatabase == true)
 				{
-					TorlafenUniEntry dbEntry = new TorlafenUniEntry("Database", Tr.Translate("Database"), null, false);
+					AlfaUniEntry dbEntry = new AlfaUniEntry("Database", Tr.Translate("Database"), null, false);
 					cMenu.AddEntry(dbEntry);
 					dbEntry.Add(Tr.Translate("Empty Instance Table"), CmEmptyInstanceTable, CeEmptyInstanceTable);
 					dbEntry.Add(Tr.Translate("Change Class Technical Name"), CmChangeClassTechName, CeChangeClassTechName);
@@ -114,7 +114,7 @@ namespace ZalsaLio
 					if (IsDesignMode == true)
 					{
 						cMenu.AddSeparator();
-						TorlafenUniEntry mmEntry = new TorlafenUniEntry("MetaModelAnalysis", Tr.Translate("Meta-Model Analysis"), null, false);
+						AlfaUniEntry mmEntry = new AlfaUniEntry("MetaModelAnalysis", Tr.Translate("Meta-Model Analysis"), null, false);
 						cMenu.AddEntry(mmEntry);
 						mmEntry.Add(Tr.Translate("Get Relations Report"), CmGetClassRelationsReport, null);
 						mmEntry.Add(Tr.Translate("Get Integrity Report"), CmGetClassIntegrityReport, null);
@@ -137,7 +137,7 @@ namespace ZalsaLio
 			}
 			else if (PROPERTIES.Equals(aNode.Tag))
 			{
-				TorlafenClass aClass = GetPropertyClass(aNode);
+				AlfaClass aClass = GetPropertyClass(aNode);
 				// Outside design mode, properties can be added only to non-private classes.
 				if (IsDesignMode == true || aClass.IsPrivate == false)
 				{
@@ -152,7 +152,7 @@ namespace ZalsaLio
 			}
 			else if (CALCULATED_PROPERTIES.Equals(aNode.Tag))
 			{
-				TorlafenClass aClass = GetPropertyClass(aNode);
+				AlfaClass aClass = GetPropertyClass(aNode);
 				if (IsDesignMode == true || aClass.IsPrivate == false)
 				{
 					cMenu.Add(Tr.Translate("Add New Calculated Property"), CmCreateCalculatedProperty);
@@ -162,13 +162,13 @@ namespace ZalsaLio
 					cMenu.Add(Tr.Translate("Copy property names to clipboard"), CmCopyPropsIntoClipboard);
 				}
 			}
-			else if (aNode.Tag is TorlafenProperty property)
+			else if (aNode.Tag is AlfaProperty property)
 			{
 				if (property.IsCalculated == false)
 				{
 					if (HasDatabase == true)
 					{
-						TorlafenUniEntry dbEntry = new TorlafenUniEntry("Database", Tr.Translate("Database"), null, false);
+						AlfaUniEntry dbEntry = new AlfaUniEntry("Database", Tr.Translate("Database"), null, false);
 						cMenu.AddEntry(dbEntry);
 						dbEntry.Add(Tr.Translate("Change Property Technical Name"), CmChangePropertyTechName, CeChangePropertyTechName);
 						cMenu.AddSeparator();
@@ -184,7 +184,7 @@ namespace ZalsaLio
 			{
 				// The key group node's parent tag is cast to TorlafenClass directly, so a
 				// non-class parent throws here.
-				if (IsDesignMode == true || ((TorlafenClass)(aNode.Parent.Tag)).IsPrivate == false)
+				if (IsDesignMode == true || ((AlfaClass)(aNode.Parent.Tag)).IsPrivate == false)
 				{
 					cMenu.Add(Tr.Translate("Add New Class Key"), CmCreateClassKey);
 					cMenu.AddSeparator();
@@ -200,11 +200,11 @@ namespace ZalsaLio
 			else if (GENERIC_OPERATIONS.Equals(aNode.Tag))
 			{
 				cMenu.Add(Tr.Translate("Add New Operation"), CmCreateOperation);
-				TorlafenUniEntry addDfltOp = new TorlafenUniEntry("AddDefaultOperations", Tr.Translate("Add Default Operations"), null, false);
+				AlfaUniEntry addDfltOp = new AlfaUniEntry("AddDefaultOperations", Tr.Translate("Add Default Operations"), null, false);
 				addDfltOp.Handler += CmCreateDefaultOperations;
 				// The parent of the operations group node is assumed to carry a TorlafenClass; any
 				// other tag makes aClass null and the next line throws.
-				TorlafenClass aClass = aNode.Parent.Tag as TorlafenClass;
+				AlfaClass aClass = aNode.Parent.Tag as AlfaClass;
 				// The default-operations entry is still added but disabled once any Create, Copy
 				// or Delete operation exists, so a single one of them is enough to block it.
 				bool bAllOperationsExists = aClass.Operations.Any(op => op.Type == ButtonOperation.Create || op.Type == ButtonOperation.Copy || op.Type == ButtonOperation.Delete);
@@ -220,9 +220,9 @@ namespace ZalsaLio
 				cMenu.Add(Tr.Translate("Add New String Enum"), CmCreateStringEnum);
 				cMenu.Add(Tr.Translate("Add New Integer Enum"), CmCreateIntegerEnum);
 			}
-			else if (aNode.Tag is TorlafenEnum)
+			else if (aNode.Tag is AlfaEnum)
 			{
-				if (IsDesignMode == true || ((TorlafenEnum)(aNode.Tag)).IsPrivate == false)
+				if (IsDesignMode == true || ((AlfaEnum)(aNode.Tag)).IsPrivate == false)
 				{
 					cMenu.Add(Tr.Translate("Add New Enumeration Items..."), CmCreateNewEnumItems);
 				}
@@ -236,9 +236,9 @@ namespace ZalsaLio
 			{
 				cMenu.Add(Tr.Translate("Add New API Culture"), CmCreateApiCulture);
 			}
-			else if (aNode.Tag is TorlafenMMCulture)
+			else if (aNode.Tag is AlfaMMCulture)
 			{
-				TorlafenMMCulture aCulture = (TorlafenMMCulture)aNode.Tag;
+				AlfaMMCulture aCulture = (AlfaMMCulture)aNode.Tag;
 				// Activation is offered only for non-default cultures that do not yet support data
 				// translation.
 				if (aCulture.IsInstTrans == false)
@@ -297,12 +297,12 @@ namespace ZalsaLio
 				cMenu.Add(Tr.Translate("Add New Property Group"), CmCreateNewPropGroup);
 			}
 
-			if (aNode.Tag is TorlafenPropertyGroup)
+			if (aNode.Tag is AlfaPropertyGroup)
 			{
 				cMenu.AddSeparator();
 				cMenu.Add(Tr.Translate("Show Usage..."), this.CmShowPropGroupUsage);
 			}
-			if (this.IsDesignMode && aNode.Tag is TorlafenClass)
+			if (this.IsDesignMode && aNode.Tag is AlfaClass)
 			{
 				cMenu.AddSeparator();
 				cMenu.Add(Tr.Translate("Save Sub-Model As..."), this.CmSaveClassSubmodel);
@@ -310,12 +310,12 @@ namespace ZalsaLio
 			// These checks use SelectedNode rather than aNode, so they follow the tree's current
 			// selection and run after the node-type chain above, adding report-usage entries to
 			// whatever was built for aNode.
-			if (SelectedNode.Tag is TorlafenReportClassPropertiesUsageInfo aClassUsageInfo && aClassUsageInfo.HasUsageInNativeQueries)
+			if (SelectedNode.Tag is AlfaReportClassPropertiesUsageInfo aClassUsageInfo && aClassUsageInfo.HasUsageInNativeQueries)
 			{
 				cMenu.Add(Tr.Translate("Add Properties..."), this.CmSemAnAddProperties);
 				cMenu.AddSeparator();
 			}
-			else if (SelectedNode.Tag is TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo aReportClassUsage && ((TorlafenReportClassPropertiesUsageInfo)SelectedNode.Parent.Tag).HasUsageInNativeQueries)
+			else if (SelectedNode.Tag is AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo aReportClassUsage && ((AlfaReportClassPropertiesUsageInfo)SelectedNode.Parent.Tag).HasUsageInNativeQueries)
 			{
 				cMenu.Add(Tr.Translate("Add Properties..."), this.CmSemAnAddSingleClassProperties);
 				if (aReportClassUsage.PropertiesInfo.Values.All(p => !p.IsReadOnly))
@@ -324,45 +324,45 @@ namespace ZalsaLio
 				}
 				cMenu.AddSeparator();
 			}
-			else if (SelectedNode.Tag is TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo aReportPropertyUsage && !aReportPropertyUsage.IsReadOnly)
+			else if (SelectedNode.Tag is AlfaReportClassPropertiesUsageInfo.ReportPropertyUsageInfo aReportPropertyUsage && !aReportPropertyUsage.IsReadOnly)
 			{
 				cMenu.Add(Tr.Translate("Remove Property"), this.CmSemAnRemoveProperty);
 				cMenu.AddSeparator();
 			}
-			else if (SelectedNode.Tag is TorlafenReportClassPropertiesUsageInfo.ColumnAliasPropertiesUsageCollection)
+			else if (SelectedNode.Tag is AlfaReportClassPropertiesUsageInfo.ColumnAliasPropertiesUsageCollection)
 			{
 				cMenu.Add(Tr.Translate("Add Alias"), this.CmSemAnAddColumnAlias);
 				cMenu.AddSeparator();
 			}
-			else if (SelectedNode.Tag is TorlafenReportClassPropertiesUsageInfo.ColumnAliasPropertiesUsageInfo { IsManual: true })
+			else if (SelectedNode.Tag is AlfaReportClassPropertiesUsageInfo.ColumnAliasPropertiesUsageInfo { IsManual: true })
 			{
 				cMenu.Add(Tr.Translate("Remove Alias"), this.CmSemAnRemoveColumnAlias);
 				cMenu.Add(Tr.Translate("Add Property"), this.CmSemAnAddColumnAliasProperty);
 				cMenu.AddSeparator();
 			}
-			else if (SelectedNode.Tag is TorlafenReportClassPropertiesUsageInfo.ColumnAliasClassPropertyUsageInfo { IsManual: true })
+			else if (SelectedNode.Tag is AlfaReportClassPropertiesUsageInfo.ColumnAliasClassPropertyUsageInfo { IsManual: true })
 			{
 				cMenu.Add(Tr.Translate("Remove Property"), this.CmSemAnRemoveColumnAliasProperty);
 				cMenu.AddSeparator();
 			}
 		}
 
-		private void CmRescanClassConfigurations(TorlafenUniEntry entry)
+		private void CmRescanClassConfigurations(AlfaUniEntry entry)
 		{
 			try
 			{
 				this.Cursor = Cursors.WaitCursor;
-				var new_classes = new TorlafenInstArray();
-				var deleted_classes = new TorlafenClassSettingsArray();
+				var new_classes = new AlfaInstArray();
+				var deleted_classes = new AlfaClassSettingsArray();
 				var especialClassesManager = new ClassSettingManager(ms);
 				(new_classes, deleted_classes) = new ClassConfigurationManager(ms.Context).RescanClassConfigurations();
-				foreach (TorlafenInstance ins in new_classes)
+				foreach (AlfaInstance ins in new_classes)
 				{
 					string name = ins.GetStrValue("ClassName").Datum;
 					string type = ins.GetStrValue("Stereotype").Datum;
 					// Each new setting is keyed as "ClassName:Stereotype", e.g. "Order:Document",
 					// and is created public.
-					especialClassesManager.Create(name + ":" + type, TorlafenAccessibility.Public);
+					especialClassesManager.Create(name + ":" + type, AlfaAccessibility.Public);
 				}
 				foreach (var especialClass in deleted_classes)
 				{
@@ -371,22 +371,22 @@ namespace ZalsaLio
 				// The cursor is reset only on success; when an exception is caught, the wait
 				// cursor remains while the warning shows.
 				this.Cursor = Cursors.Default;
-				TorlafenGui.ShowInfo(Tr.Translate("Class Configuration rescanned successfully."));
+				AlfaGui.ShowInfo(Tr.Translate("Class Configuration rescanned successfully."));
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowWarning(ex.Message);
+				AlfaGui.ShowWarning(ex.Message);
 			}
 		}
 
 		public override bool CanCreateCutEntry(TreeNode aNode)
 		{
-			return IsDesignMode == true && !(aNode.Tag is TorlafenClassKey);
+			return IsDesignMode == true && !(aNode.Tag is AlfaClassKey);
 		}
 
 		public override bool CanCreateCopyEntry(TreeNode aNode)
 		{
-			return IsDesignMode == true && !(aNode.Tag is TorlafenClassKey);
+			return IsDesignMode == true && !(aNode.Tag is AlfaClassKey);
 		}
 
 		public override bool CanCreateDeleteEntry(TreeNode aNode)
@@ -398,79 +398,79 @@ namespace ZalsaLio
 
 		public override bool CanCreatePasteEntry(TreeNode aNode)
 		{
-			return IsDesignMode == true && !(aNode.Tag is TorlafenClassKey);
+			return IsDesignMode == true && !(aNode.Tag is AlfaClassKey);
 		}
 
-		internal void CeDelete(TorlafenUniEntry entry)
+		internal void CeDelete(AlfaUniEntry entry)
 		{
 			TreeNode node = SelectedNode;
 			// System audit keys can never be deleted, whatever the mode.
-			if (node.Tag is TorlafenAuditKey auditkey && auditkey.IsSystem == true)
+			if (node.Tag is AlfaAuditKey auditkey && auditkey.IsSystem == true)
 			{
 				entry.Enabled = false;
 				return;
 			}
 			if (IsDesignMode == true)
 			{
-				entry.Enabled = node.Tag is IZalsaLioLightInfo || PROPERTIES.Equals(node.Tag) || KEYGROUP.Equals(node.Tag) || node.Tag is TorlafenApiCulture || node.Tag is TorlafenMMCulture || node.Tag is TorlafenEnumItem;
+				entry.Enabled = node.Tag is IZalsaLioLightInfo || PROPERTIES.Equals(node.Tag) || KEYGROUP.Equals(node.Tag) || node.Tag is AlfaApiCulture || node.Tag is AlfaMMCulture || node.Tag is AlfaEnumItem;
 			}
 			else if (IsDesignLightMode == true)
 			{
 				if (node.Tag is IZalsaLioLightInfo)
 				{
-					entry.Enabled = ((IZalsaLioLightInfo)node.Tag).Accessibility == TorlafenAccessibility.Private;
+					entry.Enabled = ((IZalsaLioLightInfo)node.Tag).Accessibility == AlfaAccessibility.Private;
 				}
 				else if (PROPERTIES.Equals(node.Tag))
 				{
-					TorlafenClass aClass = (TorlafenClass)(node.Parent.Tag);
+					AlfaClass aClass = (AlfaClass)(node.Parent.Tag);
 					entry.Enabled = aClass.IsPrivate == false;
 				}
 				else if (KEYGROUP.Equals(node.Tag))
 				{
-					TorlafenClass aClass = (TorlafenClass)(node.Parent.Tag);
+					AlfaClass aClass = (AlfaClass)(node.Parent.Tag);
 					entry.Enabled = aClass.IsPublic == true;
 				}
-				else if (node.Tag is TorlafenMMCulture)
+				else if (node.Tag is AlfaMMCulture)
 				{
-					TorlafenMMCulture aCulture = (TorlafenMMCulture)node.Tag;
+					AlfaMMCulture aCulture = (AlfaMMCulture)node.Tag;
 					int configCult = ms.MultiCultureManager.DefaultCulture.ConfigCulture;
 					// A culture is deletable in light mode only if it is not the default, its base
 					// culture is not LCID 1033, and it is not the current configuration culture.
 					entry.Enabled = (!aCulture.IsDefault && aCulture.BaseCulture != 1033 && aCulture.BaseCulture != configCult);
 				}
-				else if (node.Tag is TorlafenApiCulture)
+				else if (node.Tag is AlfaApiCulture)
 				{
 					entry.Enabled = true;
 				}
-				else if (node.Tag is TorlafenEnumItem)
+				else if (node.Tag is AlfaEnumItem)
 				{
-					TorlafenEnum aParentEnum = (TorlafenEnum)node.Parent.Tag;
-					entry.Enabled = aParentEnum.Accessibility != TorlafenAccessibility.Public;
+					AlfaEnum aParentEnum = (AlfaEnum)node.Parent.Tag;
+					entry.Enabled = aParentEnum.Accessibility != AlfaAccessibility.Public;
 				}
 			}
 		}
 
-		internal void CeCut(TorlafenUniEntry entry)
+		internal void CeCut(AlfaUniEntry entry)
 		{
 			TreeNode node = SelectedNode;
 			// Cultures, API cultures, database views and system audit keys are excluded from cut
 			// before any mode check.
-			if (node.Tag is TorlafenMMCulture)
+			if (node.Tag is AlfaMMCulture)
 			{
 				entry.Enabled = false;
 				return;
 			}
-			if (node.Tag is TorlafenApiCulture)
+			if (node.Tag is AlfaApiCulture)
 			{
 				entry.Enabled = false;
 				return;
 			}
-			if (node == dbViewRoot || node.Tag is TorlafenDbView)
+			if (node == dbViewRoot || node.Tag is AlfaDbView)
 			{
 				entry.Enabled = false;
 				return;
 			}
-			if (node.Tag is TorlafenAuditKey auditKey && auditKey.IsSystem == true)
+			if (node.Tag is AlfaAuditKey auditKey && auditKey.IsSystem == true)
 			{
 				entry.Enabled = false;
 				return;
@@ -481,29 +481,29 @@ namespace ZalsaLio
 			}
 			else if (IsDesignLightMode == true && node.Tag is IZalsaLioLightInfo)
 			{
-				entry.Enabled = ((IZalsaLioLightInfo)node.Tag).Accessibility == TorlafenAccessibility.Private;
+				entry.Enabled = ((IZalsaLioLightInfo)node.Tag).Accessibility == AlfaAccessibility.Private;
 			}
 		}
 
-		internal void CeCopy(TorlafenUniEntry entry)
+		internal void CeCopy(AlfaUniEntry entry)
 		{
 			TreeNode node = SelectedNode;
-			if (node.Tag is TorlafenMMCulture)
+			if (node.Tag is AlfaMMCulture)
 			{
 				entry.Enabled = false;
 				return;
 			}
-			if (node.Tag is TorlafenApiCulture)
+			if (node.Tag is AlfaApiCulture)
 			{
 				entry.Enabled = false;
 				return;
 			}
-			if (node == dbViewRoot || node.Tag is TorlafenDbView)
+			if (node == dbViewRoot || node.Tag is AlfaDbView)
 			{
 				entry.Enabled = false;
 				return;
 			}
-			if (node.Tag is TorlafenAuditKey auditKey && auditKey.IsSystem == true)
+			if (node.Tag is AlfaAuditKey auditKey && auditKey.IsSystem == true)
 			{
 				entry.Enabled = false;
 				return;
@@ -512,7 +512,7 @@ namespace ZalsaLio
 			{
 				// Design-mode copy accepts any XML-serializable tag, a wider set than cut, which
 				// requires IZalsaLioLightInfo.
-				entry.Enabled = node.Tag is ITorlafenXmlSerializable || PROPERTIES.Equals(node.Tag) || KEYGROUP.Equals(node.Tag);
+				entry.Enabled = node.Tag is IAlfaXmlSerializable || PROPERTIES.Equals(node.Tag) || KEYGROUP.Equals(node.Tag);
 			}
 			else if (node.Tag is IZalsaLioLightInfo)
 			{
@@ -520,7 +520,7 @@ namespace ZalsaLio
 			}
 		}
 
-		internal void CePaste(TorlafenUniEntry entry)
+		internal void CePaste(AlfaUniEntry entry)
 		{
 			// Paste starts disabled, so every early return or unmatched branch leaves it off.
 			entry.Enabled = false;
@@ -529,7 +529,7 @@ namespace ZalsaLio
 			{
 				return;
 			}
-			if (node.Tag is TorlafenAuditKey aKey && aKey.IsSystem == true)
+			if (node.Tag is AlfaAuditKey aKey && aKey.IsSystem == true)
 			{
 				entry.Enabled = false;
 				return;
@@ -541,15 +541,15 @@ namespace ZalsaLio
 				if (Clipboard.GetDataObject().GetDataPresent(DataFormats.Text) == true)
 				{
 					entry.Enabled = true;
-					if (node == mmCulRoot || node.Tag is TorlafenMMCulture)
+					if (node == mmCulRoot || node.Tag is AlfaMMCulture)
 					{
 						entry.Enabled = false;
 					}
-					else if (node == dbViewRoot || node.Tag is TorlafenDbView)
+					else if (node == dbViewRoot || node.Tag is AlfaDbView)
 					{
 						entry.Enabled = false;
 					}
-					else if (node == apiCulRoot || node.Tag is TorlafenApiCulture)
+					else if (node == apiCulRoot || node.Tag is AlfaApiCulture)
 					{
 						entry.Enabled = false;
 					}
@@ -558,11 +558,11 @@ namespace ZalsaLio
 						if (node.Tag is IZalsaLioLightInfo)
 						{
 							// In light mode only non-public items accept a paste.
-							entry.Enabled = ((IZalsaLioLightInfo)node.Tag).Accessibility != TorlafenAccessibility.Public;
+							entry.Enabled = ((IZalsaLioLightInfo)node.Tag).Accessibility != AlfaAccessibility.Public;
 						}
 						else if (PROPERTIES.Equals(node.Tag) || KEYGROUP.Equals(node.Tag))
 						{
-							TorlafenClass aClass = (TorlafenClass)(node.Parent.Tag);
+							AlfaClass aClass = (AlfaClass)(node.Parent.Tag);
 							entry.Enabled = aClass.IsPrivate == false;
 						}
 						else
@@ -575,7 +575,7 @@ namespace ZalsaLio
 			catch (Exception e)
 			{
 				LogHelper.WriteDebug(LogSubjects.Capture, e.Message, e);
-				TorlafenGui.ShowWarning(Tr.Translate("The object cannot be pasted."));
+				AlfaGui.ShowWarning(Tr.Translate("The object cannot be pasted."));
 			}
 		}
 	}

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Xml;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using BellaTra;
 
@@ -24,15 +24,15 @@ public partial class ClassTreeManager : DesignTreeManager {
 	/// a key node sits two levels under its class node. Any exception is shown as a warning and is
 	/// not rethrown.
 	/// </summary>
-	internal void CmDelete(TorlafenUniEntry entry) {
+	internal void CmDelete(AlfaUniEntry entry) {
 		if (SelectedNode == null || SelectedNode.Tag == null) {
 			return;
 		}
 		try {
 			TreeNode pNode = SelectedNode;
-			if (pNode.Tag is TorlafenClass) {
-				TorlafenClass pClass = (TorlafenClass)pNode.Tag;
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate(string.Format(Tr.Translate("Are you sure that you want to irrevocably delete the class {0}?"), pClass.Name)))) {
+			if (pNode.Tag is AlfaClass) {
+				AlfaClass pClass = (AlfaClass)pNode.Tag;
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate(string.Format(Tr.Translate("Are you sure that you want to irrevocably delete the class {0}?"), pClass.Name)))) {
 					return;
 				}
 				MMManager.DeleteClass(pClass.Name);
@@ -51,20 +51,20 @@ public partial class ClassTreeManager : DesignTreeManager {
 				// a forward loop may skip the document that follows a removed one.
 				for (int i = 0; i < designManager.Documents.Count; i++) {
 					Control con = designManager.Documents[i];
-					if (con is TorlafenViewDesigner && con.Tag is TorlafenViewDef && ((TorlafenViewDef)con.Tag).ClassName.Equals(pClass.Name)) {
+					if (con is AlfaViewDesigner && con.Tag is AlfaViewDef && ((AlfaViewDef)con.Tag).ClassName.Equals(pClass.Name)) {
 						designManager.RemoveDocument(con);
 					}
 				}
 
-			} else if (pNode.Tag is TorlafenAuditKey) {
-				TorlafenAuditKey pKey = (TorlafenAuditKey)pNode.Tag;
+			} else if (pNode.Tag is AlfaAuditKey) {
+				AlfaAuditKey pKey = (AlfaAuditKey)pNode.Tag;
 				// System audit keys cannot be deleted, and the command returns without asking.
 				if (pKey.IsSystem) {
 					return;
 				}
 				// The class sits two levels up, with the key group node in between.
-				TorlafenClass pClass = (TorlafenClass)pNode.Parent.Parent.Tag;
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate(string.Format(Tr.Translate("Are you sure that you want to irrevocably delete the class key {0}?"), pKey.Name)))) {
+				AlfaClass pClass = (AlfaClass)pNode.Parent.Parent.Tag;
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate(string.Format(Tr.Translate("Are you sure that you want to irrevocably delete the class key {0}?"), pKey.Name)))) {
 					return;
 				}
 				MMManager.DeleteAuditKey(pClass, pKey);
@@ -76,10 +76,10 @@ public partial class ClassTreeManager : DesignTreeManager {
 				EndUpdate();
 				SelectedNode.EnsureVisible();
 
-			} else if (pNode.Tag is TorlafenClassKey) {
-				TorlafenClassKey pKey = (TorlafenClassKey)pNode.Tag;
-				TorlafenClass pClass = (TorlafenClass)pNode.Parent.Parent.Tag;
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate(string.Format(Tr.Translate("Are you sure that you want to irrevocably delete the class key {0}?"), pKey.Name)))) {
+			} else if (pNode.Tag is AlfaClassKey) {
+				AlfaClassKey pKey = (AlfaClassKey)pNode.Tag;
+				AlfaClass pClass = (AlfaClass)pNode.Parent.Parent.Tag;
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate(string.Format(Tr.Translate("Are you sure that you want to irrevocably delete the class key {0}?"), pKey.Name)))) {
 					return;
 				}
 				MMManager.DeleteClassKey(pClass, pKey);
@@ -91,11 +91,11 @@ public partial class ClassTreeManager : DesignTreeManager {
 				EndUpdate();
 				SelectedNode.EnsureVisible();
 
-			} else if (pNode.Tag is TorlafenProperty) {
+			} else if (pNode.Tag is AlfaProperty) {
 				TreeNode classNode = GetClassNode(pNode);
-				TorlafenClass pClass = GetPropertyClass(pNode);
-				TorlafenProperty pProp = (TorlafenProperty)pNode.Tag;
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate(string.Format(Tr.Translate("Are you sure that you want to irrevocably delete the property {0}?"), pProp.Name)))) {
+				AlfaClass pClass = GetPropertyClass(pNode);
+				AlfaProperty pProp = (AlfaProperty)pNode.Tag;
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate(string.Format(Tr.Translate("Are you sure that you want to irrevocably delete the property {0}?"), pProp.Name)))) {
 					return;
 				}
 				// The return value of GetPropertyIndex is discarded.
@@ -121,8 +121,8 @@ public partial class ClassTreeManager : DesignTreeManager {
 
 			} else if (PROPERTIES.Equals(pNode.Tag)) {
 				TreeNode classNode = SelectedNode.Parent;
-				TorlafenClass pClass = (TorlafenClass)SelectedNode.Parent.Tag;
-				if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to delete all properties from '{0}'?"), pClass.Name))) {
+				AlfaClass pClass = (AlfaClass)SelectedNode.Parent.Tag;
+				if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to delete all properties from '{0}'?"), pClass.Name))) {
 					return;
 				}
 				// Builds a comma-separated list of names, for example "A,B,C", for a single delete
@@ -148,14 +148,14 @@ public partial class ClassTreeManager : DesignTreeManager {
 
 			} else if (KEYGROUP.Equals(pNode.Tag)) {
 				TreeNode classNode = SelectedNode.Parent;
-				TorlafenClass pClass = (TorlafenClass)SelectedNode.Parent.Tag;
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete all class keys?"))) {
+				AlfaClass pClass = (AlfaClass)SelectedNode.Parent.Tag;
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete all class keys?"))) {
 					return;
 				}
 				// Keys are deleted while this loop indexes forward over pClass.Keys. If
 				// DeleteClassKey removes from this collection, every other key is skipped.
 				for (int i = 0; i < pClass.Keys.Count; i++) {
-					TorlafenClassKey pKey = pClass.Keys[i];
+					AlfaClassKey pKey = pClass.Keys[i];
 					if (IsDesignLightMode && !pKey.IsPublic) {
 						continue;
 					}
@@ -173,8 +173,8 @@ public partial class ClassTreeManager : DesignTreeManager {
 
 			} else if (pNode.Tag is ClassOperation) {
 				ClassOperation pOp = (ClassOperation)pNode.Tag;
-				TorlafenClass pClass = (TorlafenClass)pNode.Parent.Parent.Tag;
-				if (!TorlafenGui.ShowWarningYesNo(Tr.Translate(string.Format(Tr.Translate("Are you sure that you want to irrevocably delete the operation {0}?"), pOp.Name)))) {
+				AlfaClass pClass = (AlfaClass)pNode.Parent.Parent.Tag;
+				if (!AlfaGui.ShowWarningYesNo(Tr.Translate(string.Format(Tr.Translate("Are you sure that you want to irrevocably delete the operation {0}?"), pOp.Name)))) {
 					return;
 				}
 				// Operations are removed from the class directly and the class is then flagged
@@ -188,9 +188,9 @@ public partial class ClassTreeManager : DesignTreeManager {
 				EndUpdate();
 				SelectedNode.EnsureVisible();
 
-			} else if (pNode.Tag is TorlafenEnum) {
-				TorlafenEnum pEnum = (TorlafenEnum)SelectedNode.Tag;
-				if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to irrevocably delete the enum '{0}'?"), pEnum.Name))) {
+			} else if (pNode.Tag is AlfaEnum) {
+				AlfaEnum pEnum = (AlfaEnum)SelectedNode.Tag;
+				if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to irrevocably delete the enum '{0}'?"), pEnum.Name))) {
 					return;
 				}
 				MMManager.DeleteEnum(pEnum.Name);
@@ -201,10 +201,10 @@ public partial class ClassTreeManager : DesignTreeManager {
 				EndUpdate();
 				SelectedNode.EnsureVisible();
 
-			} else if (pNode.Tag is TorlafenEnumItem) {
-				TorlafenEnumItem pItem = (TorlafenEnumItem)SelectedNode.Tag;
-				TorlafenEnum pEnum = (TorlafenEnum)SelectedNode.Parent.Tag;
-				if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to delete the enumeration item {0} from the enum {1}?"), pItem.NativeValue, pEnum.Name))) {
+			} else if (pNode.Tag is AlfaEnumItem) {
+				AlfaEnumItem pItem = (AlfaEnumItem)SelectedNode.Tag;
+				AlfaEnum pEnum = (AlfaEnum)SelectedNode.Parent.Tag;
+				if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to delete the enumeration item {0} from the enum {1}?"), pItem.NativeValue, pEnum.Name))) {
 					return;
 				}
 				pEnum.Items.RemoveItem(pItem);
@@ -218,15 +218,15 @@ public partial class ClassTreeManager : DesignTreeManager {
 				EndUpdate();
 				SelectedNode.EnsureVisible();
 
-			} else if (pNode.Tag is TorlafenMMCulture) {
-				TorlafenMMCulture pCul = (TorlafenMMCulture)SelectedNode.Tag;
+			} else if (pNode.Tag is AlfaMMCulture) {
+				AlfaMMCulture pCul = (AlfaMMCulture)SelectedNode.Tag;
 				string sMessage = string.Format(Tr.Translate("Are you sure that you want to delete the culture settings for '{0}'?"), pCul.DisplayName);
 				// A culture with data translation gets an extra line warning that all data
 				// translations will be removed.
 				if (pCul.IsInstTrans) {
 					sMessage = Tr.Translate("All data translations will be removed.") + "\r\n" + sMessage;
 				}
-				if (!TorlafenGui.ShowWarningYesNo(sMessage)) {
+				if (!AlfaGui.ShowWarningYesNo(sMessage)) {
 					return;
 				}
 				MS.SourceManager.MultiCultureManager.MMCultures.Remove(pCul);
@@ -240,9 +240,9 @@ public partial class ClassTreeManager : DesignTreeManager {
 				SelectedNode = mmCulRoot;
 				SelectedNode.EnsureVisible();
 
-			} else if (pNode.Tag is TorlafenApiCulture) {
-				TorlafenApiCulture pCul = (TorlafenApiCulture)SelectedNode.Tag;
-				if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to delete the API culture settings for '{0}'?"), pCul.Name))) {
+			} else if (pNode.Tag is AlfaApiCulture) {
+				AlfaApiCulture pCul = (AlfaApiCulture)SelectedNode.Tag;
+				if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to delete the API culture settings for '{0}'?"), pCul.Name))) {
 					return;
 				}
 				MS.SourceManager.MultiCultureManager.ApiCultures.Remove(pCul);
@@ -254,9 +254,9 @@ public partial class ClassTreeManager : DesignTreeManager {
 				SelectedNode = apiCulRoot;
 				SelectedNode.EnsureVisible();
 
-			} else if (pNode.Tag is TorlafenDbView) {
-				TorlafenDbView pView = (TorlafenDbView)SelectedNode.Tag;
-				if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to delete the database view '{0}'?"), pView.Name))) {
+			} else if (pNode.Tag is AlfaDbView) {
+				AlfaDbView pView = (AlfaDbView)SelectedNode.Tag;
+				if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to delete the database view '{0}'?"), pView.Name))) {
 					return;
 				}
 				// The view is removed from the view list and also unregistered as an object, so it
@@ -276,18 +276,18 @@ public partial class ClassTreeManager : DesignTreeManager {
 				DeletePropertyGroup(pNode, SelectedNode);
 			}
 		} catch (Exception ex) {
-			TorlafenGui.ShowWarning(ex.Message);
+			AlfaGui.ShowWarning(ex.Message);
 		}
 	}
 
-	internal void CmCut(TorlafenUniEntry entry) {
+	internal void CmCut(AlfaUniEntry entry) {
 		TreeNode pNode = SelectedNode;
 		if (pNode == null || pNode.Tag == null) {
 			return;
 		}
 		// Only serializable tags or the property group node go on to copy and delete. The check
 		// compares the node text with PROPERTIES, while CmCopy and CmDelete compare the tag.
-		if ((!(pNode.Tag is ITorlafenXmlSerializable)) && (pNode.Text != PROPERTIES)) {
+		if ((!(pNode.Tag is IAlfaXmlSerializable)) && (pNode.Text != PROPERTIES)) {
 			return;
 		}
 		// The copy must come first, because CmDelete removes the model object and the node that
@@ -302,20 +302,20 @@ public partial class ClassTreeManager : DesignTreeManager {
 	/// the clipboard as a string. For a class node, the user picks in a dialog which classes to
 	/// include. Cancelling that dialog returns before the clipboard is touched.
 	/// </summary>
-	internal void CmCopy(TorlafenUniEntry entry) {
+	internal void CmCopy(AlfaUniEntry entry) {
 		TreeNode pNode = SelectedNode;
 		if (pNode == null || pNode.Tag == null) {
 			return;
 		}
 		Stream pStream = new MemoryStream(1024);
-		TorlafenXmlWriter pWriter = new(pStream, Encoding.UTF8);
+		AlfaXmlWriter pWriter = new(pStream, Encoding.UTF8);
 		pWriter.WriteStartDocument();
-		pWriter.WriteStartElement("TorlafenModelSource");
+		pWriter.WriteStartElement("AlfaModelSource");
 
 		if (PROPERTIES.Equals(pNode.Tag)) {
-			TorlafenClass pClass = (TorlafenClass)pNode.Parent.Tag;
+			AlfaClass pClass = (AlfaClass)pNode.Parent.Tag;
 			for (int i = 0; i < pClass.Properties.Count; i++) {
-				TorlafenProperty pProp = pClass.Properties[i];
+				AlfaProperty pProp = pClass.Properties[i];
 				// Outside design mode, only visible properties are copied, so hidden ones are
 				// never exposed through the clipboard.
 				if (IsDesignMode || pProp.Visibility == Visibility.Visible) {
@@ -323,26 +323,26 @@ public partial class ClassTreeManager : DesignTreeManager {
 				}
 			}
 		} else if (KEYGROUP.Equals(pNode.Tag)) {
-			TorlafenClass pClass = (TorlafenClass)pNode.Parent.Tag;
+			AlfaClass pClass = (AlfaClass)pNode.Parent.Tag;
 			for (int i = 0; i < pClass.Keys.Count; i++) {
-				TorlafenClassKey pKey = pClass.Keys[i];
+				AlfaClassKey pKey = pClass.Keys[i];
 				if (IsDesignMode || pKey.Visibility == Visibility.Visible) {
 					pKey.WriteXml(pWriter);
 				}
 			}
-		} else if (pNode.Tag is TorlafenClass) {
-			ClassesSelectDlg pDlg = new(MS, (TorlafenClass)pNode.Tag);
+		} else if (pNode.Tag is AlfaClass) {
+			ClassesSelectDlg pDlg = new(MS, (AlfaClass)pNode.Tag);
 			DialogResult res = pDlg.ShowDialog(tree);
 			pDlg.Dispose();
 			if (res != DialogResult.OK) {
 				return;
 			}
-			TorlafenClassArray pClasses = pDlg.Selection;
+			AlfaClassArray pClasses = pDlg.Selection;
 			for (int i = 0; i < pClasses.Count; i++) {
 				pClasses[i].WriteXml(pWriter);
 			}
-		} else if (pNode.Tag is ITorlafenXmlSerializable) {
-			((ITorlafenXmlSerializable)pNode.Tag).WriteXml(pWriter);
+		} else if (pNode.Tag is IAlfaXmlSerializable) {
+			((IAlfaXmlSerializable)pNode.Tag).WriteXml(pWriter);
 		}
 
 		pWriter.WriteEndElement();
@@ -359,7 +359,7 @@ public partial class ClassTreeManager : DesignTreeManager {
 		Clipboard.SetDataObject(sContent, true);
 	}
 
-	internal void CmPaste(TorlafenUniEntry entry) {
+	internal void CmPaste(AlfaUniEntry entry) {
 		TreeNode pNode = SelectedNode;
 		if (pNode == null || pNode.Tag == null) {
 			return;
@@ -387,7 +387,7 @@ public partial class ClassTreeManager : DesignTreeManager {
 			pReader.XmlResolver = null;
 			PasteFromXml(pNode, pReader);
 		} catch (Exception ex) {
-			TorlafenGui.ShowWarning(ex.Message);
+			AlfaGui.ShowWarning(ex.Message);
 		} finally {
 			if (pReader != null) {
 				pReader.Close();
@@ -400,13 +400,13 @@ public partial class ClassTreeManager : DesignTreeManager {
 	/// list that fits the target node. Unknown elements are skipped.
 	/// </summary>
 	private void PasteFromXml(TreeNode aNode, XmlTextReader reader) {
-		TorlafenClassArray classes = new TorlafenClassArray();
-		TorlafenPropertyArray props = new TorlafenPropertyArray();
-		TorlafenClassKeyArray keys = new TorlafenClassKeyArray();
-		TorlafenAuditKeyArray auKeys = new TorlafenAuditKeyArray();
-		TorlafenEnumArray enums = new TorlafenEnumArray();
-		TorlafenMMCultureArray cultures = new TorlafenMMCultureArray();
-		TorlafenPropertyGroupArray propGroups = new TorlafenPropertyGroupArray();
+		AlfaClassArray classes = new AlfaClassArray();
+		AlfaPropertyArray props = new AlfaPropertyArray();
+		AlfaClassKeyArray keys = new AlfaClassKeyArray();
+		AlfaAuditKeyArray auKeys = new AlfaAuditKeyArray();
+		AlfaEnumArray enums = new AlfaEnumArray();
+		AlfaMMCultureArray cultures = new AlfaMMCultureArray();
+		AlfaPropertyGroupArray propGroups = new AlfaPropertyGroupArray();
 
 		// Culture elements are parsed into a list, but that list is never pasted. A paste that
 		// contains only cultures ends with the "nothing found" warning.
@@ -415,44 +415,44 @@ public partial class ClassTreeManager : DesignTreeManager {
 				continue;
 			}
 			switch (reader.Name) {
-				case "TorlafenClass": {
-						TorlafenClass pClass = new TorlafenClass();
+				case "AlfaClass": {
+						AlfaClass pClass = new AlfaClass();
 						pClass.ReadXml(reader);
 						classes.Add(pClass);
 						break;
 					}
-				case "TorlafenProp": {
-						TorlafenProperty pProp = new TorlafenProperty();
+				case "AlfaProp": {
+						AlfaProperty pProp = new AlfaProperty();
 						pProp.ReadXml(reader);
 						props.Add(pProp);
 						break;
 					}
-				case "TorlafenClassKey": {
-						TorlafenClassKey pKey = new TorlafenClassKey();
+				case "AlfaClassKey": {
+						AlfaClassKey pKey = new AlfaClassKey();
 						pKey.ReadXml(reader);
 						keys.Add(pKey);
 						break;
 					}
 				case "AuditKey": {
-						TorlafenAuditKey pKey = new TorlafenAuditKey();
+						AlfaAuditKey pKey = new AlfaAuditKey();
 						pKey.ReadXml(reader);
 						auKeys.Add(pKey);
 						break;
 					}
-				case "TorlafenEnum": {
-						TorlafenEnum pEnum = new TorlafenEnum();
+				case "AlfaEnum": {
+						AlfaEnum pEnum = new AlfaEnum();
 						pEnum.ReadXml(reader);
 						enums.Add(pEnum);
 						break;
 					}
-				case "TorlafenMMCulture": {
-						TorlafenMMCulture pCulture = new TorlafenMMCulture();
+				case "AlfaMMCulture": {
+						AlfaMMCulture pCulture = new AlfaMMCulture();
 						pCulture.ReadXml(reader);
 						cultures.Add(pCulture);
 						break;
 					}
-				case "TorlafenPropertyGroup": {
-						TorlafenPropertyGroup pGroup = new TorlafenPropertyGroup();
+				case "AlfaPropertyGroup": {
+						AlfaPropertyGroup pGroup = new AlfaPropertyGroup();
 						pGroup.ReadXml(reader);
 						propGroups.Add(pGroup);
 						break;
@@ -467,38 +467,38 @@ public partial class ClassTreeManager : DesignTreeManager {
 		// Classes are pasted only onto a class node. They are wrapped in a temporary model source
 		// so they can be merged as a sub-model.
 		if (classes.Count > 0) {
-			TorlafenModelSource tmpMS = new TorlafenModelSource(true);
+			AlfaModelSource tmpMS = new AlfaModelSource(true);
 			tmpMS.Classes.AddRange(classes);
-			if (aNode.Tag is TorlafenClass) {
+			if (aNode.Tag is AlfaClass) {
 				bSomeThingDone = PasteInClass(aNode, tmpMS);
 			}
 		}
 		if (props.Count > 0) {
-			if (aNode.Tag is TorlafenClass) {
+			if (aNode.Tag is AlfaClass) {
 				bSomeThingDone = PastePropertiesInClass(aNode, props);
 			} else if (PROPERTIES.Equals(aNode.Tag)) {
 				bSomeThingDone = PastePropertiesInClass(aNode.Parent, props);
-			} else if (aNode.Tag is TorlafenProperty) {
+			} else if (aNode.Tag is AlfaProperty) {
 				// A property node sits two levels under its class node, with the property group
 				// node in between.
 				bSomeThingDone = PastePropertiesInClass(aNode.Parent.Parent, props);
 			}
 		}
 		if (keys.Count > 0) {
-			if (aNode.Tag is TorlafenClass) {
+			if (aNode.Tag is AlfaClass) {
 				bSomeThingDone = PasteClassKeysInClass(aNode, keys);
 			} else if (KEYGROUP.Equals(aNode.Tag)) {
 				bSomeThingDone = PasteClassKeysInClass(aNode.Parent, keys);
-			} else if (aNode.Tag is TorlafenClassKey) {
+			} else if (aNode.Tag is AlfaClassKey) {
 				bSomeThingDone = PasteClassKeysInClass(aNode.Parent.Parent, keys);
 			}
 		}
 		if (auKeys.Count > 0) {
-			if (aNode.Tag is TorlafenClass) {
+			if (aNode.Tag is AlfaClass) {
 				bSomeThingDone = PasteAuditKeysInClass(aNode, auKeys);
 			} else if (KEYGROUP.Equals(aNode.Tag)) {
 				bSomeThingDone = PasteAuditKeysInClass(aNode.Parent, auKeys);
-			} else if (aNode.Tag is TorlafenClassKey) {
+			} else if (aNode.Tag is AlfaClassKey) {
 				bSomeThingDone = PasteAuditKeysInClass(aNode.Parent.Parent, auKeys);
 			}
 		}
@@ -510,7 +510,7 @@ public partial class ClassTreeManager : DesignTreeManager {
 		}
 
 		if (!bSomeThingDone) {
-			TorlafenGui.ShowWarning("No Content found to paste");
+			AlfaGui.ShowWarning("No Content found to paste");
 			return;
 		}
 	}
@@ -519,8 +519,8 @@ public partial class ClassTreeManager : DesignTreeManager {
 	/// In design mode, the classes are added as a sub-model under the target class and the tree is
 	/// rebuilt. Otherwise they are merged into the configuration, and the tree is not rebuilt here.
 	/// </summary>
-	private bool PasteInClass(TreeNode aNode, TorlafenModelSource tmpMS) {
-		TorlafenClass pClass = (TorlafenClass)aNode.Tag;
+	private bool PasteInClass(TreeNode aNode, AlfaModelSource tmpMS) {
+		AlfaClass pClass = (AlfaClass)aNode.Tag;
 
 		if (IsDesignMode) {
 			MMManager.AddSubModel(tmpMS, pClass);
@@ -530,7 +530,7 @@ public partial class ClassTreeManager : DesignTreeManager {
 			EndUpdate();
 
 		} else {
-			TorlafenMMDesignManager dMgr = new(MS);
+			AlfaMMDesignManager dMgr = new(MS);
 			dMgr.MergeConfigClasses(tmpMS, null, true);
 		}
 		ms.ExpandManager.Changed = true;
@@ -540,11 +540,11 @@ public partial class ClassTreeManager : DesignTreeManager {
 	/// <summary>
 	/// Returns false when the user declines, which leaves the model unchanged.
 	/// </summary>
-	private bool PastePropertiesInClass(TreeNode aNode, TorlafenPropertyArray props) {
-		if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to update the object class properties?"))) {
+	private bool PastePropertiesInClass(TreeNode aNode, AlfaPropertyArray props) {
+		if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to update the object class properties?"))) {
 			return false;
 		}
-		TorlafenClass pClass = (TorlafenClass)aNode.Tag;
+		AlfaClass pClass = (AlfaClass)aNode.Tag;
 
 		if (IsDesignMode) {
 			MMManager.AddOverrideClassProperties(pClass, props);
@@ -554,22 +554,22 @@ public partial class ClassTreeManager : DesignTreeManager {
 			EndUpdate();
 
 		} else {
-			TorlafenMMDesignManager dMgr = new(MS);
+			AlfaMMDesignManager dMgr = new(MS);
 			dMgr.MergeConfigProperties(pClass, props, null, true);
 		}
 		ms.ExpandManager.Changed = true;
 		return true;
 	}
 
-	private bool PasteClassKeysInClass(TreeNode aNode, TorlafenClassKeyArray keys) {
-		if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to update the class keys?"))) {
+	private bool PasteClassKeysInClass(TreeNode aNode, AlfaClassKeyArray keys) {
+		if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to update the class keys?"))) {
 			return false;
 		}
-		TorlafenClass pClass = (TorlafenClass)aNode.Tag;
+		AlfaClass pClass = (AlfaClass)aNode.Tag;
 		if (IsDesignMode) {
 			MMManager.AddOverrideClassKeys(pClass, keys);
 		} else {
-			TorlafenMMDesignManager dMgr = new(MS);
+			AlfaMMDesignManager dMgr = new(MS);
 			dMgr.MergeConfigClassKeys(pClass, keys);
 		}
 		ms.ExpandManager.Changed = true;
@@ -583,15 +583,15 @@ public partial class ClassTreeManager : DesignTreeManager {
 	/// Design mode passes the audit keys to the same AddOverrideClassKeys call used for class keys.
 	/// The non-design path uses a dedicated audit-key merge.
 	/// </summary>
-	private bool PasteAuditKeysInClass(TreeNode aNode, TorlafenAuditKeyArray keys) {
-		if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to update the audit keys?"))) {
+	private bool PasteAuditKeysInClass(TreeNode aNode, AlfaAuditKeyArray keys) {
+		if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to update the audit keys?"))) {
 			return false;
 		}
-		TorlafenClass pClass = (TorlafenClass)aNode.Tag;
+		AlfaClass pClass = (AlfaClass)aNode.Tag;
 		if (IsDesignMode) {
 			MMManager.AddOverrideClassKeys(pClass, keys);
 		} else {
-			TorlafenMMDesignManager dMgr = new(MS);
+			AlfaMMDesignManager dMgr = new(MS);
 			dMgr.MergeConfigAuditKeys(pClass, keys);
 		}
 		ms.ExpandManager.Changed = true;
@@ -606,12 +606,12 @@ public partial class ClassTreeManager : DesignTreeManager {
 	/// the enum root, all enums are merged. In any other case nothing happens and the method
 	/// returns false.
 	/// </summary>
-	private bool PasteInEnums(TreeNode aNode, TorlafenEnumArray enums) {
-		if (aNode.Tag is TorlafenEnum && enums.Count == 1) {
-			if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to replace the content of the enum?"))) {
+	private bool PasteInEnums(TreeNode aNode, AlfaEnumArray enums) {
+		if (aNode.Tag is AlfaEnum && enums.Count == 1) {
+			if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to replace the content of the enum?"))) {
 				return false;
 			}
-			TorlafenEnum pEnum = (TorlafenEnum)aNode.Tag;
+			AlfaEnum pEnum = (AlfaEnum)aNode.Tag;
 			// Set copies everything from the pasted enum, including its name. The target keeps its
 			// own name so references to it stay valid.
 			string sName = pEnum.Name;
@@ -626,13 +626,13 @@ public partial class ClassTreeManager : DesignTreeManager {
 			EndUpdate();
 			return true;
 		} else if ((aNode == enumRoot) && enums.Count > 0) {
-			if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to update the enums?"))) {
+			if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to update the enums?"))) {
 				return false;
 			}
 			if (IsDesignMode) {
 				MS.EnumManager.MergeContent(enums, false);
 			} else {
-				TorlafenMMDesignManager dMgr = new(MS);
+				AlfaMMDesignManager dMgr = new(MS);
 				dMgr.MergeConfigEnums(enums);
 			}
 			BeginUpdate();
@@ -646,11 +646,11 @@ public partial class ClassTreeManager : DesignTreeManager {
 		return false;
 	}
 
-	private void CmCreateRootClass(TorlafenUniEntry entry) {
+	private void CmCreateRootClass(AlfaUniEntry entry) {
 		try {
 			// The dialog edits a throwaway class that has a unique name and a free id. Only its
 			// name and tech name are copied onto the class that is actually created.
-			TorlafenClass nClass = new(MMManager.GetClassUniqueName("NewClass"), (short)MMManager.GetFreeClassId());
+			AlfaClass nClass = new(MMManager.GetClassUniqueName("NewClass"), (short)MMManager.GetFreeClassId());
 			ClassCreateDialog pDlg = new(MMManager, nClass, designManager);
 			DialogResult res = pDlg.ShowDialog();
 			pDlg.Dispose();
@@ -658,7 +658,7 @@ public partial class ClassTreeManager : DesignTreeManager {
 				return;
 			}
 
-			TorlafenClass pClass;
+			AlfaClass pClass;
 			// Developers, and models with no SEMANTICCLASS, get a true root class. Otherwise the
 			// new class is created as a child of SEMANTICCLASS.
 			if ((ms.ExpandManager.IsDeveloper) || (!ms.Classes.Contains("SEMANTICCLASS"))) {
@@ -669,7 +669,7 @@ public partial class ClassTreeManager : DesignTreeManager {
 			pClass.TechName = nClass.TechName;
 			pClass.TechInfo.ChangeTechInfoAsCreated(false);
 			if (IsDesignLightMode) {
-				pClass.Accessibility = TorlafenAccessibility.System;
+				pClass.Accessibility = AlfaAccessibility.System;
 				pClass.Visibility = Visibility.Visible;
 			}
 
@@ -683,17 +683,17 @@ public partial class ClassTreeManager : DesignTreeManager {
 		}
 	}
 
-	private void CmTurnAuditOn(TorlafenUniEntry entry) {
+	private void CmTurnAuditOn(AlfaUniEntry entry) {
 		try {
-			TorlafenClassDesigner.ChangeClassAudit(ms, ms.Classes, true);
+			AlfaClassDesigner.ChangeClassAudit(ms, ms.Classes, true);
 		} catch (Exception ex) {
 			MessageBox.Show(ex.Message);
 		}
 	}
 
-	private void CmTurnAuditOff(TorlafenUniEntry entry) {
+	private void CmTurnAuditOff(AlfaUniEntry entry) {
 		try {
-			TorlafenClassDesigner.ChangeClassAudit(ms, ms.Classes, false);
+			AlfaClassDesigner.ChangeClassAudit(ms, ms.Classes, false);
 		} catch (Exception ex) {
 			MessageBox.Show(ex.Message);
 		}
@@ -703,44 +703,44 @@ public partial class ClassTreeManager : DesignTreeManager {
 	/// Changes auditing for all descendants of the selected class. GetAllChildren fills the passed
 	/// array.
 	/// </summary>
-	private void CmTurnAuditOffSubClasses(TorlafenUniEntry entry) {
+	private void CmTurnAuditOffSubClasses(AlfaUniEntry entry) {
 		try {
-			TorlafenClass pClass = (TorlafenClass)SelectedNode.Tag;
-			TorlafenClassArray pCla = new TorlafenClassArray();
+			AlfaClass pClass = (AlfaClass)SelectedNode.Tag;
+			AlfaClassArray pCla = new AlfaClassArray();
 			pClass.GetAllChildren(pCla);
-			TorlafenClassDesigner.ChangeClassAudit(ms, pCla, false);
+			AlfaClassDesigner.ChangeClassAudit(ms, pCla, false);
 		} catch (Exception ex) {
-			TorlafenGui.ShowWarning(ex.Message);
+			AlfaGui.ShowWarning(ex.Message);
 		}
 	}
 
-	private void CmTurnAuditOnSubClasses(TorlafenUniEntry entry) {
+	private void CmTurnAuditOnSubClasses(AlfaUniEntry entry) {
 		try {
-			TorlafenClass pClass = (TorlafenClass)SelectedNode.Tag;
-			TorlafenClassArray pCla = new TorlafenClassArray();
+			AlfaClass pClass = (AlfaClass)SelectedNode.Tag;
+			AlfaClassArray pCla = new AlfaClassArray();
 			pClass.GetAllChildren(pCla);
-			TorlafenClassDesigner.ChangeClassAudit(ms, pCla, true);
+			AlfaClassDesigner.ChangeClassAudit(ms, pCla, true);
 		} catch (Exception ex) {
-			TorlafenGui.ShowWarning(ex.Message);
+			AlfaGui.ShowWarning(ex.Message);
 		}
 	}
 
-	private void CmDataTranslationOn(TorlafenUniEntry entry) {
+	private void CmDataTranslationOn(AlfaUniEntry entry) {
 		try {
 			// Reports how many classes actually changed.
-			int count = TorlafenClassDesigner.ChangeClassDataTranslation(ms, ms.Classes, true, false);
+			int count = AlfaClassDesigner.ChangeClassDataTranslation(ms, ms.Classes, true, false);
 			MessageBox.Show(string.Format(Tr.Translate("{0} Classes have been changed"), count));
 		} catch (Exception ex) {
-			TorlafenGui.ShowWarning(ex.Message);
+			AlfaGui.ShowWarning(ex.Message);
 		}
 	}
 
-	private void CmDataTranslationOff(TorlafenUniEntry entry) {
+	private void CmDataTranslationOff(AlfaUniEntry entry) {
 		try {
-			int count = TorlafenClassDesigner.ChangeClassDataTranslation(ms, ms.Classes, false, false);
+			int count = AlfaClassDesigner.ChangeClassDataTranslation(ms, ms.Classes, false, false);
 			MessageBox.Show(string.Format(Tr.Translate("{0} Classes have been changed"), count));
 		} catch (Exception ex) {
-			TorlafenGui.ShowWarning(ex.Message);
+			AlfaGui.ShowWarning(ex.Message);
 		}
 	}
 

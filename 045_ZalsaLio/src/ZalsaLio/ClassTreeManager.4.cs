@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZalsaLio.MMUpdate;
 using ZendeLin;
 using PrideRen;
 using BellaTra;
-using TorlafenWin;
+using AlfaWin;
 
 namespace ZalsaLio;
 
@@ -18,7 +18,7 @@ public partial class ClassTreeManager : DesignTreeManager
 	/// Removes every non-private audit key under the selected node, then rebuilds the class subtree
 	/// once, only if something was removed.
 	/// </summary>
-	private void CmDeleteAuditKeys(TorlafenUniEntry entry)
+	private void CmDeleteAuditKeys(AlfaUniEntry entry)
 	{
 		try
 		{
@@ -29,15 +29,15 @@ public partial class ClassTreeManager : DesignTreeManager
 			{
 				treeNode = treeNode.Parent;
 			}
-			TorlafenClass torlafenClass = (TorlafenClass)treeNode.Tag;
+			AlfaClass alfaClass = (AlfaClass)treeNode.Tag;
 			int removedCount = 0;
 			for (int i = 0; i < base.SelectedNode.Nodes.Count; i++)
 			{
-				TorlafenAuditKey torlafenAuditKey = base.SelectedNode.Nodes[i].Tag as TorlafenAuditKey;
-				if (torlafenAuditKey != null && !torlafenAuditKey.IsPrivate)
+				AlfaAuditKey alfaAuditKey = base.SelectedNode.Nodes[i].Tag as AlfaAuditKey;
+				if (alfaAuditKey != null && !alfaAuditKey.IsPrivate)
 				{
 					removedCount++;
-					MMManager.DeleteAuditKey(torlafenClass, torlafenAuditKey);
+					MMManager.DeleteAuditKey(alfaClass, alfaAuditKey);
 				}
 			}
 			if (removedCount > 0)
@@ -47,19 +47,19 @@ public partial class ClassTreeManager : DesignTreeManager
 				// The class node's children are discarded and rebuilt from the model, so the tree
 				// shows exactly the keys that remain.
 				treeNode.Nodes.Clear();
-				RebuildClassNodes(classRoot, torlafenClass);
+				RebuildClassNodes(classRoot, alfaClass);
 				EndUpdate();
 			}
 			// The count is reported even when it is zero, so the user always gets feedback.
-			TorlafenGui.ShowInfo(string.Format(Tr.Translate("{0} audit keys have been removed."), removedCount));
+			AlfaGui.ShowInfo(string.Format(Tr.Translate("{0} audit keys have been removed."), removedCount));
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowError(ex.Message);
+			AlfaGui.ShowError(ex.Message);
 		}
 	}
 
-	private void CmCreateAuditKey(TorlafenUniEntry entry)
+	private void CmCreateAuditKey(AlfaUniEntry entry)
 	{
 		try
 		{
@@ -69,101 +69,101 @@ public partial class ClassTreeManager : DesignTreeManager
 			{
 				treeNode = treeNode.Parent;
 			}
-			TorlafenClass torlafenClass = (TorlafenClass)treeNode.Tag;
-			TorlafenAuditKey torlafenAuditKey = MMManager.CreateAuditKey(torlafenClass);
+			AlfaClass alfaClass = (AlfaClass)treeNode.Tag;
+			AlfaAuditKey alfaAuditKey = MMManager.CreateAuditKey(alfaClass);
 			// In design light mode, new items are made public and visible.
 			if (IsDesignLightMode)
 			{
-				torlafenAuditKey.Accessibility = TorlafenAccessibility.Public;
-				torlafenAuditKey.Visibility = Visibility.Visible;
+				alfaAuditKey.Accessibility = AlfaAccessibility.Public;
+				alfaAuditKey.Visibility = Visibility.Visible;
 			}
 			ms.ExpandManager.Changed = true;
 			BeginUpdate();
 			treeNode.Nodes.Clear();
-			RebuildClassNodes(classRoot, torlafenClass);
+			RebuildClassNodes(classRoot, alfaClass);
 			EndUpdate();
 			// The tree was rebuilt, so the new key is located again by class and key name rather
 			// than by a node reference.
-			SelectAuditKey(treeNode, torlafenClass.Name, torlafenAuditKey.Name);
+			SelectAuditKey(treeNode, alfaClass.Name, alfaAuditKey.Name);
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowError(ex.Message);
+			AlfaGui.ShowError(ex.Message);
 		}
 	}
 
-	private void CmCopyPropsIntoClipboard(TorlafenUniEntry entry)
+	private void CmCopyPropsIntoClipboard(AlfaUniEntry entry)
 	{
 		try
 		{
 			TreeNode classNode = GetClassNode(base.SelectedNode);
 			// The names are joined with commas, and the second argument keeps the clipboard data
 			// available after the application exits.
-			Clipboard.SetDataObject(((TorlafenClass)classNode.Tag).GetGlobalPropertiesNames().ToCommaString(), true);
+			Clipboard.SetDataObject(((AlfaClass)classNode.Tag).GetGlobalPropertiesNames().ToCommaString(), true);
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowWarning(ex.Message);
+			AlfaGui.ShowWarning(ex.Message);
 		}
 	}
 
-	private void CmCreateProperty(TorlafenUniEntry entry)
+	private void CmCreateProperty(AlfaUniEntry entry)
 	{
 		CreatePropertyImpl(entry, isCalculated: false);
 	}
 
-	private void CmCreateCalculatedProperty(TorlafenUniEntry entry)
+	private void CmCreateCalculatedProperty(AlfaUniEntry entry)
 	{
 		CreatePropertyImpl(entry, isCalculated: true);
 	}
 
-	private void CreatePropertyImpl(TorlafenUniEntry entry, bool isCalculated)
+	private void CreatePropertyImpl(AlfaUniEntry entry, bool isCalculated)
 	{
 		try
 		{
 			TreeNode classNode = GetClassNode(base.SelectedNode);
-			TorlafenClass torlafenClass = (TorlafenClass)classNode.Tag;
-			using PropertyCreateDialog propertyCreateDialog = new PropertyCreateDialog(MMManager, torlafenClass, designManager, isCalculated);
+			AlfaClass alfaClass = (AlfaClass)classNode.Tag;
+			using PropertyCreateDialog propertyCreateDialog = new PropertyCreateDialog(MMManager, alfaClass, designManager, isCalculated);
 			// If the dialog is cancelled, nothing is changed in the model or the tree.
 			if (propertyCreateDialog.ShowDialog() != DialogResult.OK)
 			{
 				return;
 			}
-			TorlafenProperty property = propertyCreateDialog.Property;
+			AlfaProperty property = propertyCreateDialog.Property;
 			property.TechInfo.ChangeTechInfoAsCreated(false);
 			if (property != null)
 			{
 				if (IsDesignLightMode)
 				{
-					property.Accessibility = TorlafenAccessibility.Public;
+					property.Accessibility = AlfaAccessibility.Public;
 					property.Visibility = Visibility.Visible;
 				}
 				ms.ExpandManager.Changed = true;
 				BeginUpdate();
 				classNode.Nodes.Clear();
-				RebuildClassNodes(classRoot, torlafenClass);
+				RebuildClassNodes(classRoot, alfaClass);
 				EndUpdate();
 				// The new property is selected by name after the rebuild, in the calculated or
 				// regular branch to match isCalculated.
-				SelectProperty(classNode, torlafenClass.Name, property.Name, isCalculated);
+				SelectProperty(classNode, alfaClass.Name, property.Name, isCalculated);
 			}
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowWarning(ex.Message);
+			AlfaGui.ShowWarning(ex.Message);
 		}
 	}
 
-	private void CmChangePropertyTechName(TorlafenUniEntry entry)
+	private void CmChangePropertyTechName(AlfaUniEntry entry)
 	{
-		TorlafenClass torlafenClass = (TorlafenClass)base.SelectedNode.Parent.Parent.Tag;
-		TorlafenProperty torlafenProperty = (TorlafenProperty)base.SelectedNode.Tag;
-		TorlafenInputDlg inputDlg = new TorlafenInputDlg();
-		inputDlg.Label = TorlafenCore.Tr.Translate("Property Technical Name");
-		inputDlg.InputText = torlafenProperty.TechName;
+		AlfaClass alfaClass = (AlfaClass)base.SelectedNode.Parent.Parent.Tag;
+		AlfaProperty alfaProperty = (AlfaProperty)base.SelectedNode.Tag;
+		AlfaInputDlg inputDlg = new AlfaInputDlg();
+		inputDlg.Label = AlfaCore.Tr.Translate("Property Technical Name");
+		inputDlg.InputText = alfaProperty.TechName;
 		// The allowed length is 25 characters when instance translation is on for the class and
 		// the property is translatable, and 30 otherwise.
-		if (torlafenClass.EnableInstanceTranslation && torlafenProperty.IsTranslatable)
+		if (alfaClass.EnableInstanceTranslation && alfaProperty.IsTranslatable)
 		{
 			inputDlg.MaxLength = 25;
 		}
@@ -180,38 +180,38 @@ public partial class ClassTreeManager : DesignTreeManager
 		// Input is trimmed and upper-cased before comparing, so an edit that only changes case or
 		// spacing counts as no change.
 		string techName = inputDlg.InputText.Trim().ToUpperInvariant();
-		if (!(techName == torlafenProperty.TechName))
+		if (!(techName == alfaProperty.TechName))
 		{
 			try
 			{
-				MMManager.ChangePropertyTechName(torlafenClass, torlafenProperty, techName);
+				MMManager.ChangePropertyTechName(alfaClass, alfaProperty, techName);
 				SetPropertyGridObject(base.SelectedNode);
 				tree.Focus();
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 			}
 		}
 	}
 
-	private void CmFindReferencedClass(TorlafenUniEntry mi)
+	private void CmFindReferencedClass(AlfaUniEntry mi)
 	{
 		try
 		{
-			TorlafenProperty torlafenProperty = (TorlafenProperty)base.SelectedNode.Tag;
+			AlfaProperty alfaProperty = (AlfaProperty)base.SelectedNode.Tag;
 			string className = "";
 			// With a single referenced type, the tree jumps straight to it. With several, the user
 			// picks from a sorted list, and cancelling or picking nothing does nothing.
-			if (torlafenProperty.TypeInfo.Count == 1)
+			if (alfaProperty.TypeInfo.Count == 1)
 			{
-				className = torlafenProperty.TypeInfo[0];
+				className = alfaProperty.TypeInfo[0];
 			}
 			else
 			{
-				TorlafenStrArray typeNames = new TorlafenStrArray(torlafenProperty.TypeInfo);
+				AlfaStrArray typeNames = new AlfaStrArray(alfaProperty.TypeInfo);
 				typeNames.Sort();
-				TorlafenObjectSelectDlg selectDlg = new TorlafenObjectSelectDlg();
+				AlfaObjectSelectDlg selectDlg = new AlfaObjectSelectDlg();
 				selectDlg.Items = typeNames;
 				selectDlg.MultiSelect = false;
 				selectDlg.ShowDialog(tree);
@@ -226,53 +226,53 @@ public partial class ClassTreeManager : DesignTreeManager
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowError(ex.Message);
+			AlfaGui.ShowError(ex.Message);
 		}
 	}
 
-	private void CmCreateEnum(TorlafenUniEntry entry, EnumerationValuePropertyType type)
+	private void CmCreateEnum(AlfaUniEntry entry, EnumerationValuePropertyType type)
 	{
 		try
 		{
 			// The name is made unique from the "NewEnum" base through the manager.
-			TorlafenEnum torlafenEnum = new TorlafenEnum(MMManager.GetEnumUniqueName("NewEnum"));
-			torlafenEnum.EnumerationValuePropertyType = type;
-			torlafenEnum.Changed = true;
-			torlafenEnum.TechInfo.ChangeTechInfoAsCreated(false);
-			MMManager.AddEnum(torlafenEnum);
+			AlfaEnum alfaEnum = new AlfaEnum(MMManager.GetEnumUniqueName("NewEnum"));
+			alfaEnum.EnumerationValuePropertyType = type;
+			alfaEnum.Changed = true;
+			alfaEnum.TechInfo.ChangeTechInfoAsCreated(false);
+			MMManager.AddEnum(alfaEnum);
 			MMManager.Changed = true;
 			if (IsDesignLightMode)
 			{
-				torlafenEnum.Accessibility = TorlafenAccessibility.Public;
-				torlafenEnum.Visibility = Visibility.Visible;
+				alfaEnum.Accessibility = AlfaAccessibility.Public;
+				alfaEnum.Visibility = Visibility.Visible;
 			}
 			BeginUpdate();
-			CreateEnumNode(enumRoot, torlafenEnum, torlafenEnum);
+			CreateEnumNode(enumRoot, alfaEnum, alfaEnum);
 			EndUpdate();
 			ms.ExpandManager.Changed = true;
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowWarning(ex.Message);
+			AlfaGui.ShowWarning(ex.Message);
 		}
 	}
 
-	private void CmCreateNewEnumItems(TorlafenUniEntry entry)
+	private void CmCreateNewEnumItems(AlfaUniEntry entry)
 	{
 		try
 		{
-			TorlafenEnum torlafenEnum = (TorlafenEnum)base.SelectedNode.Tag;
-			TorlafenStrArray newValues = new TorlafenStrArray();
-			if (torlafenEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.IntegerValue)
+			AlfaEnum alfaEnum = (AlfaEnum)base.SelectedNode.Tag;
+			AlfaStrArray newValues = new AlfaStrArray();
+			if (alfaEnum.EnumerationValuePropertyType == EnumerationValuePropertyType.IntegerValue)
 			{
 				// Integer enums get one new value automatically. The search starts at the item
 				// count and skips values already used. For example, items "0","2" start the search
 				// at 2, which is taken, so "3" is added. An empty enum gets "0".
 				int nextValue = 0;
-				if (torlafenEnum.Items != null && torlafenEnum.Items.Count > 0)
+				if (alfaEnum.Items != null && alfaEnum.Items.Count > 0)
 				{
-					nextValue = torlafenEnum.Items.Count;
-					while (torlafenEnum.Items.FindByNative(Convert.ToString(nextValue)) != null)
+					nextValue = alfaEnum.Items.Count;
+					while (alfaEnum.Items.FindByNative(Convert.ToString(nextValue)) != null)
 					{
 						nextValue++;
 					}
@@ -284,7 +284,7 @@ public partial class ClassTreeManager : DesignTreeManager
 				string text = "";
 				// String enums take free text from the user. A cancelled or blank entry returns
 				// before any change.
-				if (!TorlafenGui.ShowText(TorlafenCore.Tr.Translate("Enter new enum items"), ref text, true))
+				if (!AlfaGui.ShowText(AlfaCore.Tr.Translate("Enter new enum items"), ref text, true))
 				{
 					return;
 				}
@@ -301,41 +301,41 @@ public partial class ClassTreeManager : DesignTreeManager
 			{
 				// Values that already exist as native values are skipped, and the change flags
 				// below are set only if at least one item was added.
-				if (torlafenEnum.Items.FindByNative(newValues[i]) == null)
+				if (alfaEnum.Items.FindByNative(newValues[i]) == null)
 				{
 					added = true;
-					TorlafenEnumItem torlafenEnumItem = new TorlafenEnumItem();
-					torlafenEnumItem.NativeValue = newValues[i];
-					torlafenEnum.Items.Add(torlafenEnumItem);
-					CreateEnumItemNode(base.SelectedNode, torlafenEnumItem, torlafenEnumItem, torlafenEnum.EnumerationValuePropertyType);
+					AlfaEnumItem alfaEnumItem = new AlfaEnumItem();
+					alfaEnumItem.NativeValue = newValues[i];
+					alfaEnum.Items.Add(alfaEnumItem);
+					CreateEnumItemNode(base.SelectedNode, alfaEnumItem, alfaEnumItem, alfaEnum.EnumerationValuePropertyType);
 				}
 			}
 			EndUpdate();
 			if (added)
 			{
-				torlafenEnum.TechInfo.ChangeTechInfo();
-				torlafenEnum.Changed = true;
+				alfaEnum.TechInfo.ChangeTechInfo();
+				alfaEnum.Changed = true;
 				MMManager.EnumChanged = true;
 				ms.ExpandManager.Changed = true;
 			}
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowWarning(ex.Message);
+			AlfaGui.ShowWarning(ex.Message);
 		}
 	}
 
-	private void CmCreateStringEnum(TorlafenUniEntry entry)
+	private void CmCreateStringEnum(AlfaUniEntry entry)
 	{
 		CmCreateEnum(entry, EnumerationValuePropertyType.StringValue);
 	}
 
-	private void CmCreateIntegerEnum(TorlafenUniEntry entry)
+	private void CmCreateIntegerEnum(AlfaUniEntry entry)
 	{
 		CmCreateEnum(entry, EnumerationValuePropertyType.IntegerValue);
 	}
 
-	private void CmCreateApiCulture(TorlafenUniEntry entry)
+	private void CmCreateApiCulture(AlfaUniEntry entry)
 	{
 		try
 		{
@@ -363,87 +363,87 @@ public partial class ClassTreeManager : DesignTreeManager
 					}
 				}
 			}
-			TorlafenApiCulture torlafenApiCulture = new TorlafenApiCulture("ApiCulture_" + index);
-			torlafenApiCulture.TechInfo.ChangeTechInfoAsCreated(false);
-			MS.MultiCultureManager.ApiCultures.Add(torlafenApiCulture);
+			AlfaApiCulture alfaApiCulture = new AlfaApiCulture("ApiCulture_" + index);
+			alfaApiCulture.TechInfo.ChangeTechInfoAsCreated(false);
+			MS.MultiCultureManager.ApiCultures.Add(alfaApiCulture);
 			BeginUpdate();
-			CreateApiCultureNode(apiCulRoot, torlafenApiCulture, torlafenApiCulture);
+			CreateApiCultureNode(apiCulRoot, alfaApiCulture, alfaApiCulture);
 			EndUpdate();
 			MMManager.Changed = true;
 			ms.ExpandManager.Changed = true;
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowInfo(ex.Message);
+			AlfaGui.ShowInfo(ex.Message);
 		}
 	}
 
-	private void CmCreateMMCulture(TorlafenUniEntry entry)
+	private void CmCreateMMCulture(AlfaUniEntry entry)
 	{
 		try
 		{
-			TorlafenMMCulture torlafenMMCulture = new TorlafenMMCulture();
-			MS.MultiCultureManager.MMCultures.Add(torlafenMMCulture);
+			AlfaMMCulture alfaMMCulture = new AlfaMMCulture();
+			MS.MultiCultureManager.MMCultures.Add(alfaMMCulture);
 			BeginUpdate();
-			CreateMMCultureNode(mmCulRoot, torlafenMMCulture, torlafenMMCulture);
+			CreateMMCultureNode(mmCulRoot, alfaMMCulture, alfaMMCulture);
 			EndUpdate();
 			MMManager.Changed = true;
 			ms.ExpandManager.Changed = true;
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowInfo(ex.Message);
+			AlfaGui.ShowInfo(ex.Message);
 		}
 	}
 
-	private void CmActivateInstanceTranslation(TorlafenUniEntry entry)
+	private void CmActivateInstanceTranslation(AlfaUniEntry entry)
 	{
 		try
 		{
 			// Class columns are checked before the flag is set, so an exception from the check
 			// leaves translation off.
 			MMManager.CheckAllClassColumns(ms, true);
-			(base.SelectedNode.Tag as TorlafenMMCulture).IsInstTrans = true;
+			(base.SelectedNode.Tag as AlfaMMCulture).IsInstTrans = true;
 			SetPropertyGridObject(base.SelectedNode);
 			MMManager.Changed = true;
 			ms.ExpandManager.Changed = true;
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowInfo(ex.Message);
+			AlfaGui.ShowInfo(ex.Message);
 		}
 	}
 
-	private void CmUseAsConfigurationCulture(TorlafenUniEntry entry)
+	private void CmUseAsConfigurationCulture(AlfaUniEntry entry)
 	{
 		try
 		{
-			TorlafenMMCulture torlafenMMCulture = base.SelectedNode.Tag as TorlafenMMCulture;
-			ms.MultiCultureManager.DefaultCulture.ConfigCulture = torlafenMMCulture.BaseCulture;
+			AlfaMMCulture alfaMMCulture = base.SelectedNode.Tag as AlfaMMCulture;
+			ms.MultiCultureManager.DefaultCulture.ConfigCulture = alfaMMCulture.BaseCulture;
 			SetPropertyGridObject(base.SelectedNode);
 			MMManager.Changed = true;
 			ms.ExpandManager.Changed = true;
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowInfo(ex.Message);
+			AlfaGui.ShowInfo(ex.Message);
 		}
 	}
 
-	private void CmUseDefaultConfigurationCulture(TorlafenUniEntry entry)
+	private void CmUseDefaultConfigurationCulture(AlfaUniEntry entry)
 	{
 		try
 		{
-			TorlafenMMCulture torlafenMMCulture = base.SelectedNode.Tag as TorlafenMMCulture;
+			AlfaMMCulture alfaMMCulture = base.SelectedNode.Tag as AlfaMMCulture;
 			// The configuration culture is reset to a fixed value. If that value differs from the
 			// base culture, the culture with that value gets instance translation turned on.
-			torlafenMMCulture.ConfigCulture = 1033;
-			if (torlafenMMCulture.BaseCulture != torlafenMMCulture.ConfigCulture)
+			alfaMMCulture.ConfigCulture = 1033;
+			if (alfaMMCulture.BaseCulture != alfaMMCulture.ConfigCulture)
 			{
-				TorlafenMMCulture torlafenMMCulture2 = ms.MultiCultureManager.MMCultures.Find(torlafenMMCulture.ConfigCulture);
-				if (torlafenMMCulture2 != null)
+				AlfaMMCulture alfaMMCulture2 = ms.MultiCultureManager.MMCultures.Find(alfaMMCulture.ConfigCulture);
+				if (alfaMMCulture2 != null)
 				{
-					torlafenMMCulture2.IsInstTrans = true;
+					alfaMMCulture2.IsInstTrans = true;
 				}
 			}
 			SetPropertyGridObject(base.SelectedNode);
@@ -452,19 +452,19 @@ public partial class ClassTreeManager : DesignTreeManager
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowInfo(ex.Message);
+			AlfaGui.ShowInfo(ex.Message);
 		}
 	}
 
-	private void CmDeactivateInstanceTranslation(TorlafenUniEntry entry)
+	private void CmDeactivateInstanceTranslation(AlfaUniEntry entry)
 	{
 		try
 		{
-			TorlafenMMCulture torlafenMMCulture = base.SelectedNode.Tag as TorlafenMMCulture;
+			AlfaMMCulture alfaMMCulture = base.SelectedNode.Tag as AlfaMMCulture;
 			// Translation is turned off only after the user confirms the warning.
-			if (TorlafenGui.ShowWarningYesNo(TorlafenCore.Tr.Translate("Are you sure that you want to deactivate the support for data translation? All translated values will be removed.")))
+			if (AlfaGui.ShowWarningYesNo(AlfaCore.Tr.Translate("Are you sure that you want to deactivate the support for data translation? All translated values will be removed.")))
 			{
-				torlafenMMCulture.IsInstTrans = false;
+				alfaMMCulture.IsInstTrans = false;
 				MMManager.Changed = true;
 				ms.ExpandManager.Changed = true;
 				SetPropertyGridObject(base.SelectedNode);
@@ -472,60 +472,60 @@ public partial class ClassTreeManager : DesignTreeManager
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowInfo(ex.Message);
+			AlfaGui.ShowInfo(ex.Message);
 		}
 	}
 
-	private void CmSetCurrentCulture(TorlafenUniEntry entry)
+	private void CmSetCurrentCulture(AlfaUniEntry entry)
 	{
 		try
 		{
-			TorlafenMMCulture torlafenMMCulture = (TorlafenMMCulture)base.SelectedNode.Tag;
+			AlfaMMCulture alfaMMCulture = (AlfaMMCulture)base.SelectedNode.Tag;
 			// Both the model culture and the data culture are switched before the explorers are
 			// rescanned, so they show the new culture.
-			MS.SetMMCulture(torlafenMMCulture.BaseCulture);
-			MS.SetDataCulture(torlafenMMCulture.BaseCulture);
+			MS.SetMMCulture(alfaMMCulture.BaseCulture);
+			MS.SetDataCulture(alfaMMCulture.BaseCulture);
 			designManager.RescanDesignExplorers();
 			base.SelectedNode.EnsureVisible();
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowInfo(ex.Message);
+			AlfaGui.ShowInfo(ex.Message);
 		}
 	}
 
-	private void CmCreateDBView(TorlafenUniEntry entry)
+	private void CmCreateDBView(AlfaUniEntry entry)
 	{
 		try
 		{
 			TreeNode treeNode = base.SelectedNode;
-			TorlafenDbView torlafenDbView = new TorlafenDbView();
-			torlafenDbView.Name = dbExtManager.Views.GetUniqueName("View");
-			torlafenDbView.TechInfo.ChangeTechInfoAsCreated(false);
+			AlfaDbView alfaDbView = new AlfaDbView();
+			alfaDbView.Name = dbExtManager.Views.GetUniqueName("View");
+			alfaDbView.TechInfo.ChangeTechInfoAsCreated(false);
 			// A view created on a group node takes the group's text as its group.
 			if (treeNode.Tag.Equals(DBVIEW_GROUP))
 			{
-				torlafenDbView.Group = treeNode.Text;
+				alfaDbView.Group = treeNode.Text;
 			}
 			if (IsDesignLightMode)
 			{
-				torlafenDbView.Accessibility = TorlafenAccessibility.Public;
-				torlafenDbView.Visibility = Visibility.Visible;
+				alfaDbView.Accessibility = AlfaAccessibility.Public;
+				alfaDbView.Visibility = Visibility.Visible;
 			}
-			dbExtManager.Views.Add(torlafenDbView);
+			dbExtManager.Views.Add(alfaDbView);
 			MMManager.Changed = true;
 			ms.ExpandManager.Changed = true;
 			BeginUpdate();
-			CreateDBViewNode(treeNode, torlafenDbView, torlafenDbView);
+			CreateDBViewNode(treeNode, alfaDbView, alfaDbView);
 			EndUpdate();
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowError(ex.Message);
+			AlfaGui.ShowError(ex.Message);
 		}
 	}
 
-	private void CmRecreateDbViews(TorlafenUniEntry entry)
+	private void CmRecreateDbViews(AlfaUniEntry entry)
 	{
 		try
 		{
@@ -533,11 +533,11 @@ public partial class ClassTreeManager : DesignTreeManager
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowError(ex.Message);
+			AlfaGui.ShowError(ex.Message);
 		}
 	}
 
-	private void CmMergeFromFile(TorlafenUniEntry entry)
+	private void CmMergeFromFile(AlfaUniEntry entry)
 	{
 		try
 		{
@@ -553,9 +553,9 @@ public partial class ClassTreeManager : DesignTreeManager
 			}
 			// The file is read into a separate model source before the confirmation. A file that
 			// fails to parse therefore aborts before the current model is touched.
-			TorlafenModelSource torlafenModelSource = new TorlafenModelSource(generateName: true);
-			new TorlafenMetaModel(torlafenModelSource).ReadXml(openFileDialog.FileName);
-			if (!TorlafenGui.ShowWarningYesNo(TorlafenCore.Tr.Translate("Are you sure that you want to merge the classes?")))
+			AlfaModelSource alfaModelSource = new AlfaModelSource(generateName: true);
+			new AlfaMetaModel(alfaModelSource).ReadXml(openFileDialog.FileName);
+			if (!AlfaGui.ShowWarningYesNo(AlfaCore.Tr.Translate("Are you sure that you want to merge the classes?")))
 			{
 				return;
 			}
@@ -563,22 +563,22 @@ public partial class ClassTreeManager : DesignTreeManager
 			// control data fully cleared.
 			if (IsDesignMode)
 			{
-				MMManager.MergeMetaModel(torlafenModelSource);
+				MMManager.MergeMetaModel(alfaModelSource);
 			}
 			else
 			{
-				new TorlafenMMDesignManager(MS).MergeConfigClassModel(torlafenModelSource, fullClearControlData: true, null, false);
+				new AlfaMMDesignManager(MS).MergeConfigClassModel(alfaModelSource, fullClearControlData: true, null, false);
 			}
 			RescanTree(null);
 			ms.ExpandManager.Changed = true;
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowWarning(ex.Message);
+			AlfaGui.ShowWarning(ex.Message);
 		}
 	}
 
-	private void CmReadFromFile(TorlafenUniEntry entry)
+	private void CmReadFromFile(AlfaUniEntry entry)
 	{
 		try
 		{
@@ -592,38 +592,38 @@ public partial class ClassTreeManager : DesignTreeManager
 			{
 				return;
 			}
-			TorlafenModelSource torlafenModelSource = new TorlafenModelSource(generateName: true);
-			new TorlafenMetaModel(torlafenModelSource).ReadXml(openFileDialog.FileName);
-			if (!TorlafenGui.ShowWarningYesNo(TorlafenCore.Tr.Translate("Are you sure that you want to substitute the classes?")))
+			AlfaModelSource alfaModelSource = new AlfaModelSource(generateName: true);
+			new AlfaMetaModel(alfaModelSource).ReadXml(openFileDialog.FileName);
+			if (!AlfaGui.ShowWarningYesNo(AlfaCore.Tr.Translate("Are you sure that you want to substitute the classes?")))
 			{
 				return;
 			}
 			if (IsDesignMode)
 			{
-				MMManager.SubstituteMetaModel(torlafenModelSource, fullClearControlData: true);
+				MMManager.SubstituteMetaModel(alfaModelSource, fullClearControlData: true);
 			}
 			else
 			{
 				// Outside design mode, replacement removes the existing configuration first and
 				// then merges the file's model.
-				TorlafenMMDesignManager mmDesignManager = new TorlafenMMDesignManager(MS);
-				MMManager.RemoveConfiguration(torlafenModelSource);
-				mmDesignManager.MergeConfigClassModel(torlafenModelSource, fullClearControlData: true, null, false);
+				AlfaMMDesignManager mmDesignManager = new AlfaMMDesignManager(MS);
+				MMManager.RemoveConfiguration(alfaModelSource);
+				mmDesignManager.MergeConfigClassModel(alfaModelSource, fullClearControlData: true, null, false);
 			}
 			RescanTree(null);
 			ms.ExpandManager.Changed = true;
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowWarning(ex.Message);
+			AlfaGui.ShowWarning(ex.Message);
 		}
 	}
 
-	private void CmSaveChangesByDate(TorlafenUniEntry entry)
+	private void CmSaveChangesByDate(AlfaUniEntry entry)
 	{
 		DateTime today = DateTime.Today;
 		string text = today.ToShortDateString();
-		if (!TorlafenGui.ShowText(TorlafenCore.Tr.Translate("Enter Date"), ref text, true))
+		if (!AlfaGui.ShowText(AlfaCore.Tr.Translate("Enter Date"), ref text, true))
 		{
 			return;
 		}
@@ -635,19 +635,19 @@ public partial class ClassTreeManager : DesignTreeManager
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowError(ex.Message);
+			AlfaGui.ShowError(ex.Message);
 			return;
 		}
-		TorlafenMetaModelInfo torlafenMetaModelInfo = new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.ClassModel);
-		torlafenMetaModelInfo.Filter = new IxviDexInfoFilter();
-		torlafenMetaModelInfo.Filter.UpdatedAfter = today;
-		torlafenMetaModelInfo.ContainsClassModel = true;
-		TorlafenMetaModel metaModel = TorlafenMMDesignManager.GetFilteredMetaModel(MS, torlafenMetaModelInfo, true);
+		AlfaMetaModelInfo alfaMetaModelInfo = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.ClassModel);
+		alfaMetaModelInfo.Filter = new IxviDexInfoFilter();
+		alfaMetaModelInfo.Filter.UpdatedAfter = today;
+		alfaMetaModelInfo.ContainsClassModel = true;
+		AlfaMetaModel metaModel = AlfaMMDesignManager.GetFilteredMetaModel(MS, alfaMetaModelInfo, true);
 		// No file is offered when the filtered model has neither classes nor enums updated after
 		// the date.
 		if (metaModel.ModelSource.Classes.Count == 0 && metaModel.ModelSource.EnumManager.Enums.Count == 0)
 		{
-			TorlafenGui.ShowInfo(TorlafenCore.Tr.Translate("No changes have been found."));
+			AlfaGui.ShowInfo(AlfaCore.Tr.Translate("No changes have been found."));
 			return;
 		}
 		// The date goes into the suggested file name with two-digit day and month. For example,
@@ -665,30 +665,30 @@ public partial class ClassTreeManager : DesignTreeManager
 		}
 		try
 		{
-			metaModel.WriteXml(saveFileDialog.FileName, torlafenMetaModelInfo);
+			metaModel.WriteXml(saveFileDialog.FileName, alfaMetaModelInfo);
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowError(ex.Message);
+			AlfaGui.ShowError(ex.Message);
 		}
 	}
 
-	private void CmShowPropertyUsage(TorlafenUniEntry entry)
+	private void CmShowPropertyUsage(AlfaUniEntry entry)
 	{
-		TorlafenProperty torlafenProperty = (TorlafenProperty)base.SelectedNode.Tag;
-		TorlafenClass torlafenClass = (TorlafenClass)base.SelectedNode.Parent.Parent.Tag;
+		AlfaProperty alfaProperty = (AlfaProperty)base.SelectedNode.Tag;
+		AlfaClass alfaClass = (AlfaClass)base.SelectedNode.Parent.Parent.Tag;
 		try
 		{
-			using ClassPropertyUsageDlg classPropertyUsageDlg = new ClassPropertyUsageDlg(ms, torlafenClass.Name, torlafenProperty);
+			using ClassPropertyUsageDlg classPropertyUsageDlg = new ClassPropertyUsageDlg(ms, alfaClass.Name, alfaProperty);
 			classPropertyUsageDlg.ShowDialog();
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowError(ex.Message);
+			AlfaGui.ShowError(ex.Message);
 		}
 	}
 
-	private void CmShowPropGroupUsage(TorlafenUniEntry entry)
+	private void CmShowPropGroupUsage(AlfaUniEntry entry)
 	{
 		try
 		{
@@ -696,7 +696,7 @@ public partial class ClassTreeManager : DesignTreeManager
 			{
 				return;
 			}
-			if (base.SelectedNode.Tag is TorlafenPropertyGroup propertyGroup)
+			if (base.SelectedNode.Tag is AlfaPropertyGroup propertyGroup)
 			{
 				List<IDefAttributes> usageObjects = new List<IDefAttributes>();
 				usageObjects.Add((IDefAttributes)propertyGroup);
@@ -710,41 +710,41 @@ public partial class ClassTreeManager : DesignTreeManager
 		}
 	}
 
-	private void CmCheckSolution(TorlafenUniEntry entry)
+	private void CmCheckSolution(AlfaUniEntry entry)
 	{
-		TorlafenMMAnalyzer torlafenMMAnalyzer = new TorlafenMMAnalyzer(ms);
-		torlafenMMAnalyzer.FullCheck();
-		TorlafenAnalyzerViewer analyzerViewer = new TorlafenAnalyzerViewer();
+		AlfaMMAnalyzer alfaMMAnalyzer = new AlfaMMAnalyzer(ms);
+		alfaMMAnalyzer.FullCheck();
+		AlfaAnalyzerViewer analyzerViewer = new AlfaAnalyzerViewer();
 		analyzerViewer.AnalyzerEvent += OnShowAnalyzerError;
 		analyzerViewer.Show();
-		analyzerViewer.RootError = torlafenMMAnalyzer.Root;
+		analyzerViewer.RootError = alfaMMAnalyzer.Root;
 	}
 
-	private void CmCheckTableIndices(TorlafenUniEntry entry)
+	private void CmCheckTableIndices(AlfaUniEntry entry)
 	{
 		try
 		{
-			TorlafenDataSet dataSet = new TorlafenDataSet();
-			dataSet.AddColumn("Class", TorlafenValueType.String, false);
-			dataSet.AddColumn("IntegrityClass", TorlafenValueType.String, false);
-			dataSet.AddColumn("IntegrityProps", TorlafenValueType.String, false);
-			dataSet.Info = new TorlafenDataSetInfo();
+			AlfaDataSet dataSet = new AlfaDataSet();
+			dataSet.AddColumn("Class", AlfaValueType.String, false);
+			dataSet.AddColumn("IntegrityClass", AlfaValueType.String, false);
+			dataSet.AddColumn("IntegrityProps", AlfaValueType.String, false);
+			dataSet.Info = new AlfaDataSetInfo();
 			dataSet.Info.CreateColInfo("Class", dataSet.GetColIndex("Class"));
 			dataSet.Info.CreateColInfo("Integrity Class", dataSet.GetColIndex("IntegrityClass"));
 			dataSet.Info.CreateColInfo("Integrity Properties", dataSet.GetColIndex("IntegrityProps"));
 			// For each integrity reference of each class, a report row is added when no key of the
 			// class has exactly the same property list.
-			foreach (TorlafenClass current in MS.Classes)
+			foreach (AlfaClass current in MS.Classes)
 			{
 				foreach (IntegrityInfo integrityInfo in current.GetFullIntegrityInfo())
 				{
-					TorlafenStrArray propNames = new TorlafenStrArray(integrityInfo.PropNames);
+					AlfaStrArray propNames = new AlfaStrArray(integrityInfo.PropNames);
 					bool keyFound = false;
-					foreach (TorlafenClassKey torlafenClassKey in current.Keys)
+					foreach (AlfaClassKey alfaClassKey in current.Keys)
 					{
 						// Key properties are stored as a dot-separated path and split on '.'
 						// before being compared to the integrity property names.
-						if (new TorlafenStrArray(torlafenClassKey.Properties, '.').Equals(propNames))
+						if (new AlfaStrArray(alfaClassKey.Properties, '.').Equals(propNames))
 						{
 							keyFound = true;
 							break;
@@ -752,17 +752,17 @@ public partial class ClassTreeManager : DesignTreeManager
 					}
 					if (!keyFound)
 					{
-						TorlafenDataSetRow torlafenDataSetRow = dataSet.AddEmptyRow();
-						torlafenDataSetRow.Values[dataSet.GetColIndex("Class")].Set(current.Name);
-						torlafenDataSetRow.Values[dataSet.GetColIndex("IntegrityClass")].Set(integrityInfo.ClassName);
-						torlafenDataSetRow.Values[dataSet.GetColIndex("IntegrityProps")].Set(integrityInfo.PropNames.ToCommaString());
+						AlfaDataSetRow alfaDataSetRow = dataSet.AddEmptyRow();
+						alfaDataSetRow.Values[dataSet.GetColIndex("Class")].Set(current.Name);
+						alfaDataSetRow.Values[dataSet.GetColIndex("IntegrityClass")].Set(integrityInfo.ClassName);
+						alfaDataSetRow.Values[dataSet.GetColIndex("IntegrityProps")].Set(integrityInfo.PropNames.ToCommaString());
 					}
 				}
 			}
 			// When every integrity reference has a matching key, no save dialog is shown.
 			if (dataSet.Count == 0)
 			{
-				TorlafenGui.ShowInfo("No missing indices found");
+				AlfaGui.ShowInfo("No missing indices found");
 				return;
 			}
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
@@ -774,35 +774,35 @@ public partial class ClassTreeManager : DesignTreeManager
 			saveFileDialog.Dispose();
 			if (dialogResult == DialogResult.OK)
 			{
-				new TorlafenDataSetExcelWriter(MS, new PORenderSettings
+				new AlfaDataSetExcelWriter(MS, new PORenderSettings
 				{
-					ExportType = TorlafenExportType.Excel
+					ExportType = AlfaExportType.Excel
 				}).WriteXls(saveFileDialog.FileName, dataSet);
-				TorlafenGui.ShowInfo("Missing Indices have been found base on Integrity Information. Report has been generated.");
+				AlfaGui.ShowInfo("Missing Indices have been found base on Integrity Information. Report has been generated.");
 			}
 		}
 		catch (Exception ex)
 		{
-			TorlafenGui.ShowError(ex.Message);
+			AlfaGui.ShowError(ex.Message);
 		}
 	}
 
-	private void OnShowAnalyzerError(object sender, TorlafenAnalyzerEventArgs e)
+	private void OnShowAnalyzerError(object sender, AlfaAnalyzerEventArgs e)
 	{
 		// Only class and property errors can be navigated to. In the error source, part 0 is the
 		// class name and part 1 is the property name.
-		if (e.Error.Category != TorlafenMMErrorCategory.Class && e.Error.Category != TorlafenMMErrorCategory.Property)
+		if (e.Error.Category != AlfaMMErrorCategory.Class && e.Error.Category != AlfaMMErrorCategory.Property)
 		{
 			return;
 		}
-		TorlafenStrArray sourcePath = new TorlafenStrArray();
+		AlfaStrArray sourcePath = new AlfaStrArray();
 		sourcePath.Set(e.Error.Source, '.');
 		switch (e.Error.Type)
 		{
 		default:
 			return;
-		case TorlafenMMErrorType.InvalidAttribute:
-		case TorlafenMMErrorType.MissingAttribute:
+		case AlfaMMErrorType.InvalidAttribute:
+		case AlfaMMErrorType.MissingAttribute:
 		{
 			// Attribute errors open the class, then its member tab, and select the named attribute
 			// if it is found.
@@ -811,21 +811,21 @@ public partial class ClassTreeManager : DesignTreeManager
 				return;
 			}
 			propGrid.SelectMemberTab();
-			TorlafenMemberDescriptor memberDescriptor = propGrid.FindMember(e.Error.Attr);
+			AlfaMemberDescriptor memberDescriptor = propGrid.FindMember(e.Error.Attr);
 			if (memberDescriptor != null)
 			{
 				propGrid.SelectItem(memberDescriptor);
 			}
 			break;
 		}
-		case TorlafenMMErrorType.InvalidMethod:
+		case AlfaMMErrorType.InvalidMethod:
 		{
 			TreeNode node;
-			if (e.Error.Category == TorlafenMMErrorCategory.Class)
+			if (e.Error.Category == AlfaMMErrorCategory.Class)
 			{
 				node = SelectClass(Nodes[0], sourcePath[0]);
 			}
-			else if (e.Error.Category == TorlafenMMErrorCategory.Property)
+			else if (e.Error.Category == AlfaMMErrorCategory.Property)
 			{
 				node = SelectProperty(Nodes[0], sourcePath[0], sourcePath[1], isCalculated: false);
 			}
@@ -838,19 +838,19 @@ public partial class ClassTreeManager : DesignTreeManager
 				return;
 			}
 			propGrid.SelectMethodTab();
-			TorlafenMethodDescriptor methodDescriptor = propGrid.FindMethod(e.Error.Attr);
+			AlfaMethodDescriptor methodDescriptor = propGrid.FindMethod(e.Error.Attr);
 			if (methodDescriptor != null)
 			{
 				propGrid.SelectItem(methodDescriptor);
 			}
 			break;
 		}
-		case TorlafenMMErrorType.InvalidPropertyAttribute:
-		case TorlafenMMErrorType.MissingPropertyAttribute:
+		case AlfaMMErrorType.InvalidPropertyAttribute:
+		case AlfaMMErrorType.MissingPropertyAttribute:
 		{
 			// Property attribute errors are followed only when they belong to the property
 			// category.
-			if (e.Error.Category != TorlafenMMErrorCategory.Property)
+			if (e.Error.Category != AlfaMMErrorCategory.Property)
 			{
 				break;
 			}
@@ -858,7 +858,7 @@ public partial class ClassTreeManager : DesignTreeManager
 			if (node != null)
 			{
 				propGrid.SelectMemberTab();
-				TorlafenMemberDescriptor memberDescriptor2 = propGrid.FindMember(e.Error.Attr);
+				AlfaMemberDescriptor memberDescriptor2 = propGrid.FindMember(e.Error.Attr);
 				if (memberDescriptor2 != null)
 				{
 					propGrid.SelectItem(memberDescriptor2);

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ClassModelDefs;
+using AlfaCore;
+using AlfaCore.ClassModelDefs;
 using PrideRen;
 using BellaTra;
 using System;
@@ -13,7 +13,7 @@ using System.Windows.Forms;
 
 namespace ZalsaLio
 {
-    public class ClassTreeManager : DesignTreeManager
+    public partial class ClassTreeManager : DesignTreeManager
     {
         private bool bEnableGenerateCustomEditor = true;
 
@@ -35,10 +35,10 @@ namespace ZalsaLio
         private bool bClassTechNameIntegrated;
         private bool bSortPropertiesByName;
 
-        public TorlafenDbExtManager dbExtManager;
+        public AlfaDbExtManager dbExtManager;
 
 
-        public ClassTreeManager(TorlafenModelSource aMS, ZalsaLioExplorer aTree)
+        public ClassTreeManager(AlfaModelSource aMS, ZalsaLioExplorer aTree)
             : base(aMS, aTree)
         {
             dbExtManager = aMS.DbExtensionManager;
@@ -74,7 +74,7 @@ namespace ZalsaLio
 
         public override void SaveMetaModel()
         {
-            TorlafenClassModelDesignManager metaMan = MMManager;
+            AlfaClassModelDesignManager metaMan = MMManager;
 
             // Nothing is written when the model is unchanged, and the database extension save is
             // skipped too.
@@ -83,12 +83,12 @@ namespace ZalsaLio
                 // The check comes before the save so that an invalid model is rejected before
                 // anything is written.
                 metaMan.CheckBeforeSave();
-                TorlafenStrArray log = metaMan.SaveIntoDatabase();
+                AlfaStrArray log = metaMan.SaveIntoDatabase();
                 // An empty log means the save produced no messages, so no dialog is shown.
                 if (log.Count > 0)
                 {
                     String txt = log.ToText();
-                    TorlafenGui.ShowText(Tr.Translate("Saving Meta-Model"), ref txt, false);
+                    AlfaGui.ShowText(Tr.Translate("Saving Meta-Model"), ref txt, false);
                 }
                 // Only the root manager saves the database extensions, so the views are written
                 // once even when several tree managers share them.
@@ -103,7 +103,7 @@ namespace ZalsaLio
         public override void RescanTree(Object aSelObj)
         {
             // This local hides the inherited ms field for the rest of the method.
-            TorlafenModelSource ms = TorlafenRunTimeEnv.ModelSource;
+            AlfaModelSource ms = AlfaRunTimeEnv.ModelSource;
 
             Cursor = Cursors.WaitCursor;
             try
@@ -195,7 +195,7 @@ namespace ZalsaLio
                 ms.RootClasses.SortByName();
                 for (int i = 0; i < ms.RootClasses.Count; i++)
                 {
-                    TorlafenClass aClass = ms.RootClasses[i];
+                    AlfaClass aClass = ms.RootClasses[i];
                     CreateClassNode(classRoot, aClass, aSelObj);
                 }
             }
@@ -206,7 +206,7 @@ namespace ZalsaLio
                 ms.Classes.SortByName();
                 for (int i = 0; i < ms.Classes.Count; i++)
                 {
-                    TorlafenClass aClass = ms.Classes[i];
+                    AlfaClass aClass = ms.Classes[i];
                     if (aClass.Visibility == Visibility.cPublic)
                     {
                         CreateClassNode(classRoot, aClass, aSelObj);
@@ -216,14 +216,14 @@ namespace ZalsaLio
             }
         }
 
-        public TreeNode CreateClassNode(TreeNode aParent, TorlafenClass aClass, Object aSelObj)
+        public TreeNode CreateClassNode(TreeNode aParent, AlfaClass aClass, Object aSelObj)
         {
             TreeNode node = aParent.Nodes.Add(aClass.Name);
             node.Tag = aClass;
             SetNodeImage(node);
             BuildClassNode(node, aSelObj);
             // The object is selected only when it is this exact class instance.
-            if ((aSelObj is TorlafenClass) && ((TorlafenClass)aSelObj == aClass))
+            if ((aSelObj is AlfaClass) && ((AlfaClass)aSelObj == aClass))
             {
                 SelectedNode = node;
             }
@@ -232,9 +232,9 @@ namespace ZalsaLio
 
         internal override void SetNodeImage(TreeNode aNode)
         {
-            if (aNode.Tag is TorlafenClass)
+            if (aNode.Tag is AlfaClass)
             {
-                TorlafenClass aClass = (TorlafenClass)aNode.Tag;
+                AlfaClass aClass = (AlfaClass)aNode.Tag;
                 if (IsDesignMode)
                 {
                     if (!aClass.HasTable)
@@ -250,13 +250,13 @@ namespace ZalsaLio
                 {
                     switch (aClass.Accessibility)
                     {
-                        case TorlafenAccessibility.cPrivate:
+                        case AlfaAccessibility.cPrivate:
                             aNode.ImageKey = "ClassPrivate";
                             break;
-                        case TorlafenAccessibility.cProtected:
+                        case AlfaAccessibility.cProtected:
                             aNode.ImageKey = "ClassProtected";
                             break;
-                        case TorlafenAccessibility.cPublic:
+                        case AlfaAccessibility.cPublic:
                             aNode.ImageKey = "ClassPublic";
                             break;
                     }
@@ -265,27 +265,27 @@ namespace ZalsaLio
                 // does not swap its icon.
                 aNode.SelectedImageKey = aNode.ImageKey;
             }
-            else if (aNode.Tag is TorlafenAuditKey)
+            else if (aNode.Tag is AlfaAuditKey)
             {
                 // The image key is built from the accessibility enum name, so the image list needs
                 // one entry per value, for example "AuditKey" followed by the name of cPublic.
-                aNode.ImageKey = "AuditKey" + ((TorlafenClassKey)aNode.Tag).Accessibility.ToString();
+                aNode.ImageKey = "AuditKey" + ((AlfaClassKey)aNode.Tag).Accessibility.ToString();
                 aNode.SelectedImageKey = aNode.ImageKey;
             }
-            else if (aNode.Tag is TorlafenClassKey)
+            else if (aNode.Tag is AlfaClassKey)
             {
-                aNode.ImageKey = "ClassKey" + ((TorlafenClassKey)aNode.Tag).Accessibility.ToString();
+                aNode.ImageKey = "ClassKey" + ((AlfaClassKey)aNode.Tag).Accessibility.ToString();
                 aNode.SelectedImageKey = aNode.ImageKey;
             }
-            else if (aNode.Tag is TorlafenProperty)
+            else if (aNode.Tag is AlfaProperty)
             {
                 if (IsDesignMode)
                 {
                     // In design mode a property counts as own only when the nearest class node
                     // above it declares it by name; one found through the class but not declared
                     // there gets the inherited icon.
-                    TorlafenClass aClass = GetPropertyClass(aNode);
-                    if (aClass != null && aClass.Properties.Contains(((TorlafenProperty)aNode.Tag).Name))
+                    AlfaClass aClass = GetPropertyClass(aNode);
+                    if (aClass != null && aClass.Properties.Contains(((AlfaProperty)aNode.Tag).Name))
                     {
                         aNode.ImageKey = "OwnProperty";
                     }
@@ -296,50 +296,50 @@ namespace ZalsaLio
                 }
                 else
                 {
-                    switch (((TorlafenProperty)aNode.Tag).Accessibility)
+                    switch (((AlfaProperty)aNode.Tag).Accessibility)
                     {
-                        case TorlafenAccessibility.cPrivate:
+                        case AlfaAccessibility.cPrivate:
                             aNode.ImageKey = "PropertyPrivate";
                             break;
-                        case TorlafenAccessibility.cProtected:
+                        case AlfaAccessibility.cProtected:
                             aNode.ImageKey = "PropertyProtected";
                             break;
-                        case TorlafenAccessibility.cPublic:
+                        case AlfaAccessibility.cPublic:
                             aNode.ImageKey = "PropertyPublic";
                             break;
                     }
                 }
                 aNode.SelectedImageKey = aNode.ImageKey;
             }
-            else if (aNode.Tag is TorlafenEnum)
+            else if (aNode.Tag is AlfaEnum)
             {
-                switch (((TorlafenEnum)aNode.Tag).Accessibility)
+                switch (((AlfaEnum)aNode.Tag).Accessibility)
                 {
-                    case TorlafenAccessibility.cPrivate:
+                    case AlfaAccessibility.cPrivate:
                         aNode.ImageKey = "EnumPrivate";
                         break;
-                    case TorlafenAccessibility.cProtected:
+                    case AlfaAccessibility.cProtected:
                         aNode.ImageKey = "EnumProtected";
                         break;
-                    case TorlafenAccessibility.cPublic:
+                    case AlfaAccessibility.cPublic:
                         aNode.ImageKey = "EnumPublic";
                         break;
                 }
                 aNode.SelectedImageKey = aNode.ImageKey;
             }
-            else if (aNode.Tag is TorlafenMMCulture)
+            else if (aNode.Tag is AlfaMMCulture)
             {
                 aNode.ImageKey = "MMCulture";
                 aNode.SelectedImageKey = "MMCulture";
             }
-            else if (aNode.Tag is TorlafenApiCulture)
+            else if (aNode.Tag is AlfaApiCulture)
             {
                 aNode.ImageKey = "APICulture";
                 aNode.SelectedImageKey = "APICulture";
             }
-            else if (aNode.Tag is TorlafenDbView)
+            else if (aNode.Tag is AlfaDbView)
             {
-                aNode.ImageKey = "DatabaseView" + ((TorlafenDbView)aNode.Tag).Accessibility.ToString();
+                aNode.ImageKey = "DatabaseView" + ((AlfaDbView)aNode.Tag).Accessibility.ToString();
                 aNode.SelectedImageKey = aNode.ImageKey;
             }
             // Runs for every node, whatever its tag, after the type-specific icon has been set.
@@ -347,13 +347,13 @@ namespace ZalsaLio
         }
 
 
-        private TorlafenClass GetPropertyClass(TreeNode aNode)
+        private AlfaClass GetPropertyClass(TreeNode aNode)
         {
             while (aNode != null)
             {
-                if (aNode.Tag is TorlafenClass)
+                if (aNode.Tag is AlfaClass)
                 {
-                    return (TorlafenClass)aNode.Tag;
+                    return (AlfaClass)aNode.Tag;
                 }
                 aNode = aNode.Parent;
             }
@@ -364,7 +364,7 @@ namespace ZalsaLio
         {
             while (aNode != null)
             {
-                if (aNode.Tag is TorlafenClass)
+                if (aNode.Tag is AlfaClass)
                 {
                     return aNode;
                 }
@@ -390,7 +390,7 @@ namespace ZalsaLio
             // Clearing first makes it safe to call this again on an existing class node without
             // duplicating children.
             aClassNode.Nodes.Clear();
-            TorlafenClass aClass = (TorlafenClass)aClassNode.Tag;
+            AlfaClass aClass = (AlfaClass)aClassNode.Tag;
 
             TreeNode propsNode = aClassNode.Nodes.Add(Tr.Translate("Properties"));
             propsNode.Tag = PROPERTIES;
@@ -407,7 +407,7 @@ namespace ZalsaLio
 
             for (Int32 i = 0; i < aClass.Keys.Count; i++)
             {
-                TorlafenClassKey key = aClass.Keys[i];
+                AlfaClassKey key = aClass.Keys[i];
                 // Outside design mode only public keys are shown.
                 if (IsDesignMode || key.Visibility == Visibility.cPublic)
                 {
@@ -418,15 +418,15 @@ namespace ZalsaLio
             // one audit key group.
             if (aClass.Audit)
             {
-                TorlafenAuditKeyArray systems = DBAuditManager.GetSystemIndexes(aClass);
+                AlfaAuditKeyArray systems = DBAuditManager.GetSystemIndexes(aClass);
                 for (Int32 i = 0; i < systems.Count; i++)
                 {
-                    TorlafenAuditKey key = systems[i];
+                    AlfaAuditKey key = systems[i];
                     CreateAuditKeyNode(aClassNode, key);
                 }
                 for (Int32 i = 0; i < aClass.AuditKeys.Count; i++)
                 {
-                    TorlafenAuditKey key = aClass.AuditKeys[i];
+                    AlfaAuditKey key = aClass.AuditKeys[i];
                     CreateAuditKeyNode(aClassNode, key);
                 }
             }
@@ -449,18 +449,18 @@ namespace ZalsaLio
                 aClass.Children.SortByName();
                 for (Int32 i = 0; i < aClass.Children.Count; i++)
                 {
-                    TorlafenClass aChild = aClass.Children[i];
+                    AlfaClass aChild = aClass.Children[i];
                     CreateClassNode(aClassNode, aChild, aSelObj);
                 }
             }
         }
 
-        private void RebuildClassPropertiesNodes(TreeNode aPropsNode, TorlafenClass aClass, IEnumerable<TorlafenProperty> collectionSource)
+        private void RebuildClassPropertiesNodes(TreeNode aPropsNode, AlfaClass aClass, IEnumerable<AlfaProperty> collectionSource)
         {
             aPropsNode.Nodes.Clear();
 
             // Filtering is lazy; the visibility test runs as the nodes are created.
-            IEnumerable<TorlafenProperty> propCol = collectionSource.Where(prop => IsDesignMode || prop.Visibility == Visibility.cPublic);
+            IEnumerable<AlfaProperty> propCol = collectionSource.Where(prop => IsDesignMode || prop.Visibility == Visibility.cPublic);
             // This flag is never set in this class, so properties keep their source order unless
             // something else sets it.
             if (bSortPropertiesByName)
@@ -468,20 +468,20 @@ namespace ZalsaLio
                 propCol = propCol.OrderBy(prop => prop.Name);
             }
 
-            foreach (TorlafenProperty prop in propCol)
+            foreach (AlfaProperty prop in propCol)
             {
                 CreatePropertyNode(aPropsNode, aClass, prop);
             }
         }
 
-        private void DeleteClassNodes(TreeNode aParentNode, TorlafenClass aClass)
+        private void DeleteClassNodes(TreeNode aParentNode, AlfaClass aClass)
         {
             // Removing a child shifts the following nodes down by one, so the node after a removed
             // one is not examined in this pass.
             for (Int32 i = 0; i < aParentNode.Nodes.Count; i++)
             {
                 TreeNode child = aParentNode.Nodes[i];
-                if (child.Tag != null && child.Tag is TorlafenClass && (TorlafenClass)child.Tag == aClass)
+                if (child.Tag != null && child.Tag is AlfaClass && (AlfaClass)child.Tag == aClass)
                 {
                     child.Remove();
                 }
@@ -492,7 +492,7 @@ namespace ZalsaLio
             }
         }
 
-        private TreeNode CreatePropertyNode(TreeNode aParentNode, TorlafenClass aClass, TorlafenProperty aProp)
+        private TreeNode CreatePropertyNode(TreeNode aParentNode, AlfaClass aClass, AlfaProperty aProp)
         {
             TreeNode node = aParentNode.Nodes.Add(aProp.Name);
             node.Tag = aProp;
@@ -506,9 +506,9 @@ namespace ZalsaLio
             return node;
         }
 
-        private TreeNode CreateKeyNode(TreeNode classNode, TorlafenClassKey aKey)
+        private TreeNode CreateKeyNode(TreeNode classNode, AlfaClassKey aKey)
         {
-            TorlafenClass aClass = (TorlafenClass)classNode.Tag;
+            AlfaClass aClass = (AlfaClass)classNode.Tag;
             // The key group node is created the first time a key is added to a class node and
             // reused for the rest.
             TreeNode keyGr = GetKeyGroupNode(classNode);
@@ -525,9 +525,9 @@ namespace ZalsaLio
             return node;
         }
 
-        private TreeNode CreateAuditKeyNode(TreeNode classNode, TorlafenAuditKey aKey)
+        private TreeNode CreateAuditKeyNode(TreeNode classNode, AlfaAuditKey aKey)
         {
-            TorlafenClass aClass = (TorlafenClass)classNode.Tag;
+            AlfaClass aClass = (AlfaClass)classNode.Tag;
             TreeNode auditGr = GetAuditKeyGroupNode(classNode);
             if (auditGr == null)
             {
@@ -536,14 +536,14 @@ namespace ZalsaLio
                 auditGr.ImageKey = "Folder_Closed";
                 auditGr.SelectedImageKey = "Folder_Closed";
             }
-            TreeNode node = auditGr.Nodes.Add(((TorlafenClassKey)aKey).Name);
+            TreeNode node = auditGr.Nodes.Add(((AlfaClassKey)aKey).Name);
             node.Tag = aKey;
             SetNodeImage(node);
             return node;
         }
 
 
-        private void RebuildClassOperationNodes(TreeNode aOperNode, TorlafenClass aClass, Boolean bGeneric)
+        private void RebuildClassOperationNodes(TreeNode aOperNode, AlfaClass aClass, Boolean bGeneric)
         {
             aOperNode.Nodes.Clear();
             for (Int32 i = 0; i < aClass.Operations.Count; i++)
@@ -574,7 +574,7 @@ namespace ZalsaLio
             return node;
         }
 
-        private void CmCreateOperation(TorlafenUniEntry entry)
+        private void CmCreateOperation(AlfaUniEntry entry)
         {
             try
             {
@@ -582,7 +582,7 @@ namespace ZalsaLio
                 // The selected node must be an operation group directly under a class node; if it
                 // is not, aClass is null and the access below throws, which the catch turns into
                 // an error message.
-                TorlafenClass aClass = opNode.Parent.Tag as TorlafenClass;
+                AlfaClass aClass = opNode.Parent.Tag as AlfaClass;
 
                 ClassOperation op = new ClassOperation();
                 op.Generic = true;
@@ -593,7 +593,7 @@ namespace ZalsaLio
                 op.Name = aClass.GetGenericOperationUniqueName("New Operation");
                 // Design light mode shows only non-private operations, so a new operation is made
                 // public there; otherwise it starts private.
-                op.Accessibility = IsDesignLightMode ? TorlafenAccessibility.cPublic : TorlafenAccessibility.cPrivate;
+                op.Accessibility = IsDesignLightMode ? AlfaAccessibility.cPublic : AlfaAccessibility.cPrivate;
 
                 aClass.Operations.Add(op);
                 // Flags the model as changed so the operation is kept on the next save.
@@ -605,16 +605,16 @@ namespace ZalsaLio
             }
             catch (Exception e)
             {
-                TorlafenGui.ShowError(e.Message);
+                AlfaGui.ShowError(e.Message);
             }
         }
 
-        private void CmCreateDefaultOperations(TorlafenUniEntry entry)
+        private void CmCreateDefaultOperations(AlfaUniEntry entry)
         {
             try
             {
                 TreeNode opNode = SelectedNode;
-                TorlafenClass aClass = opNode.Parent.Tag as TorlafenClass;
+                AlfaClass aClass = opNode.Parent.Tag as AlfaClass;
 
                 // The operation count is taken before the service runs, so the loop below touches
                 // only the operations the service appends.
@@ -632,7 +632,7 @@ namespace ZalsaLio
                 for (Int32 i = nCnt; i < aClass.Operations.Count; i++)
                 {
                     ClassOperation oper = aClass.Operations[i];
-                    oper.Accessibility = IsDesignLightMode ? TorlafenAccessibility.cPublic : TorlafenAccessibility.cPrivate;
+                    oper.Accessibility = IsDesignLightMode ? AlfaAccessibility.cPublic : AlfaAccessibility.cPrivate;
                     CreateOperationNode(opNode, oper);
                     // Each new operation marks the class as changed for the class model design
                     // manager.
@@ -642,13 +642,13 @@ namespace ZalsaLio
             }
             catch (Exception e)
             {
-                TorlafenGui.ShowError(e.Message);
+                AlfaGui.ShowError(e.Message);
             }
         }
 
         private void CreateEnumTree(object aSelObj)
         {
-            TorlafenModelSource aMS = MS;
+            AlfaModelSource aMS = MS;
             if (enumRoot == null)
             {
                 enumRoot = root.Nodes.Add(Tr.Translate("Enumerations"));
@@ -660,12 +660,12 @@ namespace ZalsaLio
             {
                 enumRoot.Nodes.Clear();
             }
-            TorlafenEnumManager pListMan = aMS.EnumManager;
+            AlfaEnumManager pListMan = aMS.EnumManager;
             // Enums are sorted in place before listing.
             pListMan.Enums.Sort();
             for (Int32 i = 0; i < pListMan.Enums.Count; i++)
             {
-                TorlafenEnum anEnum = pListMan.Enums[i];
+                AlfaEnum anEnum = pListMan.Enums[i];
                 if (IsDesignMode || anEnum.Visibility == Visibility.cPublic)
                 {
                     CreateEnumNode(enumRoot, anEnum, aSelObj);
@@ -673,7 +673,7 @@ namespace ZalsaLio
             }
         }
 
-        public TreeNode CreateEnumNode(TreeNode aParent, TorlafenEnum anEnum, Object aSelObj)
+        public TreeNode CreateEnumNode(TreeNode aParent, AlfaEnum anEnum, Object aSelObj)
         {
             TreeNode node = aParent.Nodes.Add(anEnum.Name);
             node.Tag = anEnum;
@@ -689,7 +689,7 @@ namespace ZalsaLio
             return node;
         }
 
-        private void CreateEnumItemNode(TreeNode aParentNode, TorlafenEnumItem anItem, Object aSelObj, EnumerationValuePropertyType enumerationValuePropertyType)
+        private void CreateEnumItemNode(TreeNode aParentNode, AlfaEnumItem anItem, Object aSelObj, EnumerationValuePropertyType enumerationValuePropertyType)
         {
             TreeNode node = aParentNode.Nodes.Add(anItem.NativeValue);
             // The caption is appended only for the display-with-whitespace value type and a
@@ -707,7 +707,7 @@ namespace ZalsaLio
 
         public void RescanEnumNode(TreeNode aNode)
         {
-            TorlafenEnum anEnum = (TorlafenEnum)aNode.Tag;
+            AlfaEnum anEnum = (AlfaEnum)aNode.Tag;
             aNode.Text = anEnum.Name;
             // The expanded state is remembered so rebuilding the items does not collapse or open
             // the node for the user.
@@ -728,11 +728,11 @@ namespace ZalsaLio
         }
         private void CreatePropGroupTree(object aSelObj)
         {
-            TorlafenModelSource aMS = MS;
+            AlfaModelSource aMS = MS;
             if (propGrRoot == null)
             {
                 propGrRoot = root.Nodes.Add(Tr.Translate("Property Groups"));
-                propGrRoot.Tag = "TorlafenPropertyGroup";
+                propGrRoot.Tag = "AlfaPropertyGroup";
                 propGrRoot.ImageKey = "";
                 propGrRoot.SelectedImageKey = "";
             }
@@ -742,7 +742,7 @@ namespace ZalsaLio
             }
 
             aMS.ClassModelManager.PropertyGroups.Sort();
-            foreach (TorlafenPropertyGroup propGroup in aMS.ClassModelManager.PropertyGroups)
+            foreach (AlfaPropertyGroup propGroup in aMS.ClassModelManager.PropertyGroups)
             {
                 if (IsDesignMode || propGroup.Visibility == Visibility.cPublic)
                 {
@@ -751,7 +751,7 @@ namespace ZalsaLio
             }
         }
 
-        private TreeNode CreatePropGroupNode(TreeNode aParent, TorlafenPropertyGroup aGroup, Object aSelObj)
+        private TreeNode CreatePropGroupNode(TreeNode aParent, AlfaPropertyGroup aGroup, Object aSelObj)
         {
             TreeNode node = aParent.Nodes.Add(aGroup.Name);
             node.Tag = aGroup;
@@ -777,11 +777,11 @@ namespace ZalsaLio
                 mmCulRoot.Nodes.Clear();
             }
 
-            TorlafenMultiCultureManager mcMan = ms.SourceManager.MultiCultureManager;
+            AlfaMultiCultureManager mcMan = ms.SourceManager.MultiCultureManager;
 
             for (Int32 i = 0; i < mcMan.MMCultures.Count; i++)
             {
-                TorlafenMMCulture mmCul = mcMan.MMCultures[i];
+                AlfaMMCulture mmCul = mcMan.MMCultures[i];
                 CreateMMCultureNode(mmCulRoot, mmCul, aSelObj);
             }
             if (apiCulRoot == null)
@@ -798,12 +798,12 @@ namespace ZalsaLio
 
             for (Int32 i = 0; i < mcMan.ApiCultures.Count; i++)
             {
-                TorlafenApiCulture mmCul = mcMan.ApiCultures[i];
+                AlfaApiCulture mmCul = mcMan.ApiCultures[i];
                 CreateApiCultureNode(apiCulRoot, mmCul, aSelObj);
             }
         }
 
-        private TreeNode CreateApiCultureNode(TreeNode aParent, TorlafenApiCulture mmCul, Object aSelObj)
+        private TreeNode CreateApiCultureNode(TreeNode aParent, AlfaApiCulture mmCul, Object aSelObj)
         {
             TreeNode node = aParent.Nodes.Add(mmCul.Name);
             node.Tag = mmCul;
@@ -815,7 +815,7 @@ namespace ZalsaLio
             return node;
         }
 
-        private TreeNode CreateMMCultureNode(TreeNode aParent, TorlafenMMCulture mmCul, Object aSelObj)
+        private TreeNode CreateMMCultureNode(TreeNode aParent, AlfaMMCulture mmCul, Object aSelObj)
         {
             TreeNode node = aParent.Nodes.Add(mmCul.DisplayName);
             node.Tag = mmCul;
@@ -834,7 +834,7 @@ namespace ZalsaLio
                 {
                     node.Text += "All]";
                 }
-                else if (MS.DataCulture == TorlafenMultiCultureManager.Invariant)
+                else if (MS.DataCulture == AlfaMultiCultureManager.Invariant)
                 {
                     node.Text += "None]";
                 }
@@ -865,7 +865,7 @@ namespace ZalsaLio
             }
             for (Int32 i = 0; i < this.dbExtManager.Views.Count; i++)
             {
-                TorlafenDbView dbView = this.dbExtManager.Views[i];
+                AlfaDbView dbView = this.dbExtManager.Views[i];
                 if (IsDesignMode || dbView.Visibility == Visibility.cPublic)
                 {
                     CreateDBViewNode(this.dbViewRoot, dbView, aSelObj);
@@ -873,7 +873,7 @@ namespace ZalsaLio
             }
         }
 
-        private TreeNode CreateDBViewNode(TreeNode aParent, TorlafenDbView dbView, Object aSelObj)
+        private TreeNode CreateDBViewNode(TreeNode aParent, AlfaDbView dbView, Object aSelObj)
         {
             TreeNode node = aParent.Nodes.Add(dbView.Name);
             node.Tag = dbView;

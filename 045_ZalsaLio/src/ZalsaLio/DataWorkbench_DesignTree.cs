@@ -2,7 +2,7 @@ using ZendeLin;
 using PrideRen;
 using QuanoLix;
 using BellaTra;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using System;
 using System.Drawing;
@@ -39,7 +39,7 @@ namespace ZalsaLio
             // Set after InitializeComponent, which loads the image stream and its key names into
             // fullImageList.
             ImageList = fullImageList;
-            dtm = new DataWorkbench_DesignTreeManager(TorlafenRunTimeEnv.ModelSource, this);
+            dtm = new DataWorkbench_DesignTreeManager(AlfaRunTimeEnv.ModelSource, this);
             AllowRereadFromDb = true;
         }
         protected override void OnGotFocus(EventArgs e)
@@ -80,12 +80,12 @@ namespace ZalsaLio
             // before its context menu opens.
             SelectedNode = aNode;
 
-            currentContextMenu = new TorlafenContextMenu();
+            currentContextMenu = new AlfaContextMenu();
             dtm.FillContextMenu(currentContextMenu, aNode);
             currentContextMenu.Show(this, new Point(e.X, e.Y));
         }
 
-        protected override void CmRereadFromDb(TorlafenUniEntry anEntry)
+        protected override void CmRereadFromDb(AlfaUniEntry anEntry)
         {
             // The model must be reread before the rescan, or the tree is rebuilt from the old
             // data.

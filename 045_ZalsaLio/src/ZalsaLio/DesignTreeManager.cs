@@ -11,12 +11,12 @@ using ADIF_Debugger;
 using QuanoLix;
 using QuanoLix.Utilities;
 using QuanoLix.Cryptography;
-using TorlafenCore;
-using TorlafenCore.Design;
-using TorlafenCore.Licensing;
+using AlfaCore;
+using AlfaCore.Design;
+using AlfaCore.Licensing;
 using BellaTra;
 using BellaTra.Producer;
-using TorlafenCore.ClassModelDefs;
+using AlfaCore.ClassModelDefs;
 using PrideRen;
 using ZendeLin.Designer.Helpers;
 using ZendeLin.MMRepository;
@@ -31,15 +31,15 @@ namespace ZalsaLio
         // attributes...
         protected ZalsaLioManager designManager;
         protected ZalsaLioExplorer tree;
-        protected TorlafenModelSource ms;
-        protected TorlafenStrArray errors = new TorlafenStrArray();
-        protected ITorlafenPropertyGrid propGrid;
+        protected AlfaModelSource ms;
+        protected AlfaStrArray errors = new AlfaStrArray();
+        protected IAlfaPropertyGrid propGrid;
         protected object storedSelObj;
         protected bool bRootManager = true;
 
         private RepositoryManager _repoManager = null;
 
-        public DesignTreeManager(TorlafenModelSource aMS, ZalsaLioExplorer aTree)
+        public DesignTreeManager(AlfaModelSource aMS, ZalsaLioExplorer aTree)
         {
             this.ms = aMS;
             tree = aTree;
@@ -51,7 +51,7 @@ namespace ZalsaLio
             }
         }
 
-		public TorlafenClassModelDesignManager MMManager { get { return ms.ExpandManager.ClassModelManager; } }
+		public AlfaClassModelDesignManager MMManager { get { return ms.ExpandManager.ClassModelManager; } }
         public RepositoryManager RepoManager
         {
 			get
@@ -60,7 +60,7 @@ namespace ZalsaLio
 				return _repoManager;
 			}
 		}
-        public TorlafenModelSource MS { get { return ms; } }
+        public AlfaModelSource MS { get { return ms; } }
 		public bool IsDesignMode { get { return ms.ExpandManager.Mode == DeveloperMode.Design; } }
         public bool IsDesignLightMode { get { return ms.ExpandManager.Mode == DeveloperMode.DesignLight; } }
         public bool IsRootManager { get { return bRootManager; } set { bRootManager = value; } }
@@ -81,7 +81,7 @@ namespace ZalsaLio
 
 		public virtual void Dispose() { }
 
-		public TorlafenStrArray Errors { get { return errors; } }
+		public AlfaStrArray Errors { get { return errors; } }
 		public bool IsClassViewChanged() { return MMManager != null && MMManager.IsClassViewChanged(); }
         public virtual void SaveMetaModel() { }
         public virtual void SetMetaModelChanged() { }
@@ -93,21 +93,21 @@ namespace ZalsaLio
         public virtual bool OnDragDrop(TreeNode destNode, object sender, DragEventArgs e) { return false; }
 
 		public virtual bool IsManagerObject(TreeNode aNode) { return false; }
-        public virtual void FillContextMenu(TorlafenContextMenu cMenu, TreeNode aNode) { }
-        public virtual void FillObjectContextMenu(TorlafenContextMenu cMenu, TreeNode aNode) { }
+        public virtual void FillContextMenu(AlfaContextMenu cMenu, TreeNode aNode) { }
+        public virtual void FillObjectContextMenu(AlfaContextMenu cMenu, TreeNode aNode) { }
 		public virtual bool CanCreateCutEntry(TreeNode aNode) { return true; }
         public virtual bool CanCreateCopyEntry(TreeNode aNode) { return true; }
         public virtual bool CanCreateDeleteEntry(TreeNode aNode) { return true; }
         public virtual bool CanCreatePasteEntry(TreeNode aNode) { return true; }
-        public virtual void AddNavigationMenu(TorlafenContextMenu aMenu) { tree.AddNavigationMenu(aMenu); }
+        public virtual void AddNavigationMenu(AlfaContextMenu aMenu) { tree.AddNavigationMenu(aMenu); }
 
         /// <summary>
         /// Builds the index path from the root down to the selected node. Example: the second child
         /// of the third root node gives [2, 1]. Returns an empty array when nothing is selected.
         /// </summary>
-        public TorlafenIntArray GetSelectionPath()
+        public AlfaIntArray GetSelectionPath()
         {
-            TorlafenIntArray anArray = new TorlafenIntArray();
+            AlfaIntArray anArray = new AlfaIntArray();
             if (SelectedNode == null) return anArray;
 
             TreeNode aNode = SelectedNode;
@@ -172,7 +172,7 @@ namespace ZalsaLio
         /// the selection as soon as an index is out of range, for example after the tree was
         /// rebuilt with fewer nodes. An empty path selects null.
         /// </summary>
-        public void ExpandSelectionPath(TorlafenIntArray anArray)
+        public void ExpandSelectionPath(AlfaIntArray anArray)
         {
             TreeNode curNode = null;
             for (int index = 0; index < anArray.Count; index++)
@@ -203,7 +203,7 @@ namespace ZalsaLio
 
         internal virtual void SetNodeImage(TreeNode aNode) { }
 
-        public virtual void AddNodeInfoMenu(TreeNode aNode, TorlafenContextMenu aMenu)
+        public virtual void AddNodeInfoMenu(TreeNode aNode, AlfaContextMenu aMenu)
         {
             if (aNode.Tag != null && !(aNode.Tag is string))
             {
@@ -253,14 +253,14 @@ namespace ZalsaLio
         }
 
         // commands...
-        protected virtual void CeGetNodeHelpImage(TorlafenUniEntry entry)
+        protected virtual void CeGetNodeHelpImage(AlfaUniEntry entry)
         {
             entry.Enabled = SelectedNode.Tag != null && !(SelectedNode.Tag is string) && !(SelectedNode.Tag is string);
         }
 
-        protected void CmGetNodeHelpImage(TorlafenUniEntry entry)
+        protected void CmGetNodeHelpImage(AlfaUniEntry entry)
         {
-            TorlafenGui.ShowInfo(tree.GetNodeHelpImage(SelectedNode));
+            AlfaGui.ShowInfo(tree.GetNodeHelpImage(SelectedNode));
         }
 
         public virtual void SetChanges(object anObj) { ms.ExpandManager.SetChanges(anObj); }
@@ -286,7 +286,7 @@ namespace ZalsaLio
 		/// a mismatch searches the children at the same level, so path elements need not be direct
 		/// parent and child. Returns the first match found depth-first, or null.
 		/// </summary>
-		protected TreeNode SearchTree(TorlafenStrArray nodePath, int aPathLevel, TreeNode aCurrentNode)
+		protected TreeNode SearchTree(AlfaStrArray nodePath, int aPathLevel, TreeNode aCurrentNode)
 		{
 			// Guards against a level past the end of the path. An empty path always yields null.
 			if (nodePath.Count <= aPathLevel)
@@ -323,13 +323,13 @@ namespace ZalsaLio
 			return null;
 		}
 
-        public void CreateAssistantMenu(BellaTra.TorlafenContextMenu cMenu, TreeNode aNode)
+        public void CreateAssistantMenu(BellaTra.AlfaContextMenu cMenu, TreeNode aNode)
         {
 			IZalsaLioLightInfo callerAnn = aNode.Tag as IZalsaLioLightInfo;
             if (callerAnn == null)
                 return;
 
-            if (ms.ExpandManager.IsExpand && callerAnn.Accessibility == TorlafenAccessibility.Private)
+            if (ms.ExpandManager.IsExpand && callerAnn.Accessibility == AlfaAccessibility.Private)
 				return;
 
             IAssistantOwner caller = aNode.Tag as IAssistantOwner;
@@ -409,7 +409,7 @@ namespace ZalsaLio
             }
         }
 
-        protected void CreateMultipleConfigMenu(TorlafenContextMenu cMenu, TreeNode aNode)
+        protected void CreateMultipleConfigMenu(AlfaContextMenu cMenu, TreeNode aNode)
         {
 			if (ms.LicenseManager == null || ms.LicenseManager.CurrentLicense == null)
 				return;
@@ -431,13 +431,13 @@ namespace ZalsaLio
         /// Tags are then replaced with the stored set and configuration, because the tree may hold
         /// unsaved placeholders.
         /// </summary>
-        protected void CmSaveDefToWorkspaceConfig(TorlafenUniEntry entry)
+        protected void CmSaveDefToWorkspaceConfig(AlfaUniEntry entry)
         {
             TreeNode node = this.GetDefConfigParentNode(SelectedNode);
             IDefMultipleConfigurable def = node.Tag as IDefMultipleConfigurable;
             DefConfig cfg = SelectedNode.Tag as DefConfig;
 
-            ms.SourceManager.MultipleConfigManager.UpdateConfig(def, cfg.ID, (TorlafenReference)null);
+            ms.SourceManager.MultipleConfigManager.UpdateConfig(def, cfg.ID, (AlfaReference)null);
             this.SetChanges(def);
 
             this.BeginUpdate();
@@ -455,7 +455,7 @@ namespace ZalsaLio
 			this.tree.ShowMessage(Tr.Translate("Workspace-based configuration was updated."));
         }
 
-        protected void CmSaveWorkspaceConfigToDef(TorlafenUniEntry entry)
+        protected void CmSaveWorkspaceConfigToDef(AlfaUniEntry entry)
         {
             TreeNode defNode = this.GetDefConfigParentNode(SelectedNode);
             IDefMultipleConfigurable def = defNode.Tag as IDefMultipleConfigurable;
@@ -566,7 +566,7 @@ namespace ZalsaLio
             return false;
         }
 
-        public bool NavigateTreeNode(TorlafenStrArray nodePath)
+        public bool NavigateTreeNode(AlfaStrArray nodePath)
         {
             if (Nodes.Count == 0)
                 return false;
@@ -654,8 +654,8 @@ namespace ZalsaLio
                 this.designManager.SaveChanges();
                 ms.ExpandManager.Changed = false;
                 SolutionOptionsManager.Reset();
-                TorlafenMSTeamsConfigurationManager.Reset();
-                TorlafenTranslationServicesManager.InitTranslationServicesConfig(ms);
+                AlfaMSTeamsConfigurationManager.Reset();
+                AlfaTranslationServicesManager.InitTranslationServicesConfig(ms);
             }
             return true;
         }
@@ -678,7 +678,7 @@ namespace ZalsaLio
         /// Returns true when the caller should treat the definition as locked: it still needs a
         /// check-out, or it is otherwise not editable.
         /// </summary>
-        public virtual bool AddRepositoryMenu(TorlafenContextMenu cMenu, TreeNode aNode)
+        public virtual bool AddRepositoryMenu(AlfaContextMenu cMenu, TreeNode aNode)
         {
             if (this.RepoManager == null || !this.RepoManager.IsConnected)
 				return false;
@@ -723,12 +723,12 @@ namespace ZalsaLio
 				// The cursor is restored here because the error may come while a wait cursor is
 				// shown.
 				Cursor = Cursors.Default;
-				TorlafenGui.ShowError(tree, ex);
+				AlfaGui.ShowError(tree, ex);
 				return true;
 			}
 		}
 
-		private void CmRepositoryCheckOutForEdit(TorlafenUniEntry entry)
+		private void CmRepositoryCheckOutForEdit(AlfaUniEntry entry)
 		{
 			try
 			{
@@ -745,11 +745,11 @@ namespace ZalsaLio
 			catch (Exception ex)
 			{
 				Cursor = Cursors.Default;
-				TorlafenGui.ShowError(tree, ex);
+				AlfaGui.ShowError(tree, ex);
 			}
 		}
 
-		private void CmRepositoryUndo(TorlafenUniEntry entry)
+		private void CmRepositoryUndo(AlfaUniEntry entry)
 		{
 			try
 			{
@@ -766,7 +766,7 @@ namespace ZalsaLio
 			catch (Exception ex)
 			{
 				Cursor = Cursors.Default;
-				TorlafenGui.ShowError(tree, ex);
+				AlfaGui.ShowError(tree, ex);
 			}
 		}
 

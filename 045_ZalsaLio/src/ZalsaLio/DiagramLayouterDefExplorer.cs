@@ -12,7 +12,7 @@ using System.ComponentModel;
 using PropGRIDDESCRUI = ZendeLin.PropGridDescriptors.UIThemes;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using BellaTra; 
 using PrideRen;
@@ -26,21 +26,21 @@ namespace ZalsaLio
     /// </summary>
     public class DiagramLayouterDefExplorer : Form
     {
-        private TorlafenStrArray errors = new TorlafenStrArray();
-        private TorlafenModelSource ms;
+        private AlfaStrArray errors = new AlfaStrArray();
+        private AlfaModelSource ms;
         private System.Windows.Forms.TreeNode root;
         private DiagramLayouterManager manager;
         string initialDef = "";
-        TorlafenContextMenu currentContextMenu;
+        AlfaContextMenu currentContextMenu;
 
         private System.ComponentModel.IContainer components;
         private System.Windows.Forms.SplitContainer splitContainer1;
         private System.Windows.Forms.TreeView treeView;
         private System.Windows.Forms.ImageList imageList;
-        private TorlafenPropertyGrid propGrid;
+        private AlfaPropertyGrid propGrid;
         private System.Windows.Forms.Panel btnPanel;
-        private TorlafenButtonControl btnCancel;
-        private TorlafenButtonControl btnOk;
+        private AlfaButtonControl btnCancel;
+        private AlfaButtonControl btnOk;
         private System.Windows.Forms.Panel rightPanel;
         private System.Windows.Forms.Panel objectCaptionPanel;
         private System.Windows.Forms.Label captionLabel;
@@ -63,7 +63,7 @@ namespace ZalsaLio
         /// This constructor must be used. The parameterless one leaves ms and manager null, and
         /// OnLoad would then fail.
         /// </summary>
-        public DiagramLayouterDefExplorer (TorlafenModelSource aMS): this()
+        public DiagramLayouterDefExplorer (AlfaModelSource aMS): this()
         {
             this.ms = aMS;
             this.manager = new DiagramLayouterManager(ms);
@@ -292,7 +292,7 @@ namespace ZalsaLio
             propGrid.SelectedObject = null;
             this.captionLabel.Text = aNode.Text;
 
-            TorlafenObjDescriptor aDesc = null;
+            AlfaObjDescriptor aDesc = null;
             // Only design definitions get a descriptor. The root node shows its caption over an
             // empty grid.
             if (aNode.Tag is ObdaLixDescrDesign)
@@ -303,14 +303,14 @@ namespace ZalsaLio
                 propGrid.ExpandAllGridItems();
                 // Each selection creates a new descriptor and subscribes OnNodeChanged to that
                 // descriptor.
-                aDesc.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(this.OnNodeChanged);
+                aDesc.OnMemberChangeEvent += new AlfaObjDescrEventHandler(this.OnNodeChanged);
             }
         }
 
         /// <summary>
         /// Properties have been changed, update the description
         /// </summary>
-        public void OnNodeChanged(object sender, PrideRen.TorlafenDEventArgs e)
+        public void OnNodeChanged(object sender, PrideRen.AlfaDEventArgs e)
         {
             // Find the updated item in the tree and update the name
             TreeNode aNode = this.SelectedNode;
@@ -344,35 +344,35 @@ namespace ZalsaLio
                 return;
             this.SelectedNode = tn;
 
-            currentContextMenu = new TorlafenContextMenu();
-            TorlafenUniEntry entry = null;
+            currentContextMenu = new AlfaContextMenu();
+            AlfaUniEntry entry = null;
             // The root offers Add, Copy and Paste. Definition nodes offer Cut, Copy, Paste and
             // Delete.
             if (tn.Tag is DiagramLayouterManager)
             {
-                entry = new TorlafenUniEntry("addNewLane", "Add New Layouter Definition", null, false);
+                entry = new AlfaUniEntry("addNewLane", "Add New Layouter Definition", null, false);
                 entry.Handler += CmAddNewLayoutDef;
                 currentContextMenu.AddEntry(entry);
-                currentContextMenu.Entries.Add(TorlafenMenuManager.CreateSeparatorEntry());
+                currentContextMenu.Entries.Add(AlfaMenuManager.CreateSeparatorEntry());
             }
             if (!(tn.Tag is DiagramLayouterManager))
             {
-                entry = TorlafenMenuManager.CreateCutEntry();
+                entry = AlfaMenuManager.CreateCutEntry();
                 entry.Handler += CmCut;
                 entry.Enabler += CeCut;
                 currentContextMenu.AddEntry(entry);
             }
-            entry = TorlafenMenuManager.CreateCopyEntry();
+            entry = AlfaMenuManager.CreateCopyEntry();
             entry.Handler += CmCopy;
             entry.Enabler += CeCopy;
             currentContextMenu.AddEntry(entry);
-            entry = TorlafenMenuManager.CreatePasteEntry();
+            entry = AlfaMenuManager.CreatePasteEntry();
             entry.Handler += CmPaste;
             entry.Enabler += CePaste;
             currentContextMenu.AddEntry(entry);
             if (!(tn.Tag is DiagramLayouterManager))
             {
-                entry = TorlafenMenuManager.CreateDeleteEntry();
+                entry = AlfaMenuManager.CreateDeleteEntry();
                 entry.Handler += CmDelete;
                 entry.Enabler += CeDelete;
                 currentContextMenu.AddEntry(entry);
@@ -386,14 +386,14 @@ namespace ZalsaLio
         }
 
         #region Context menu items
-        private void CmCut(TorlafenUniEntry anEntry)
+        private void CmCut(AlfaUniEntry anEntry)
         {
             // Copy runs first, so the clipboard is filled even if the delete confirmation is
             // declined.
             this.CmCopy(anEntry);
             this.CmDelete(anEntry);
         }
-        private void CeCut(TorlafenUniEntry entry)
+        private void CeCut(AlfaUniEntry entry)
         {
             // Cut, Delete and Copy share one rule: enabled when the Tag is
             // ITorlafenXmlSerializable.
@@ -403,10 +403,10 @@ namespace ZalsaLio
         /// Writes the selected object inside a DefFragment root element and places the text on the
         /// clipboard. A Tag that is not ITorlafenXmlSerializable gives an empty DefFragment.
         /// </summary>
-        private void CmCopy(TorlafenUniEntry anEntry)
+        private void CmCopy(AlfaUniEntry anEntry)
         {
             string output = "";
-            TorlafenXmlWriter writer = null;
+            AlfaXmlWriter writer = null;
             StreamReader reader = null;
             try
             {
@@ -414,11 +414,11 @@ namespace ZalsaLio
                 if (selNode == null)
                     return;
                 MemoryStream aMemStream = new MemoryStream();
-                writer = new TorlafenXmlWriter(aMemStream, Encoding.UTF8);
+                writer = new AlfaXmlWriter(aMemStream, Encoding.UTF8);
                 writer.WriteStartDocument();
                 writer.WriteStartElement("DefFragment");
-                if (selNode.Tag is ITorlafenXmlSerializable)
-                    ((ITorlafenXmlSerializable)selNode.Tag).WriteXml(writer);
+                if (selNode.Tag is IAlfaXmlSerializable)
+                    ((IAlfaXmlSerializable)selNode.Tag).WriteXml(writer);
                 writer.WriteEndElement();
                 writer.WriteEndDocument();
                 writer.Flush();
@@ -430,7 +430,7 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowWarning(exc.Message);
+                AlfaGui.ShowWarning(exc.Message);
             }
             finally
             {
@@ -449,15 +449,15 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowWarning(exc.Message);
+                AlfaGui.ShowWarning(exc.Message);
             }
         }
-        private void CeCopy(TorlafenUniEntry entry)
+        private void CeCopy(AlfaUniEntry entry)
         {
             bool enabled = false;
             TreeNode selNode = this.SelectedNode;
             if (selNode != null && selNode.Tag != null
-                && selNode.Tag is ITorlafenXmlSerializable)
+                && selNode.Tag is IAlfaXmlSerializable)
                 enabled = true;
 
             entry.Enabled = enabled;
@@ -466,7 +466,7 @@ namespace ZalsaLio
         /// Any text on the clipboard enables Paste. Whether it holds a definition is checked only
         /// when pasting. Clipboard errors are logged and leave Paste disabled.
         /// </summary>
-        private void CePaste(TorlafenUniEntry entry)
+        private void CePaste(AlfaUniEntry entry)
         {
             bool enabled = false;
             if (this.SelectedNode != null)
@@ -483,7 +483,7 @@ namespace ZalsaLio
             }
             entry.Enabled = enabled;
         }
-        private void CmPaste(TorlafenUniEntry anEntry)
+        private void CmPaste(AlfaUniEntry anEntry)
         {
             XmlTextReader reader = null;
             try
@@ -517,7 +517,7 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowWarning(exc.Message);
+                AlfaGui.ShowWarning(exc.Message);
             }
             finally
             {
@@ -568,7 +568,7 @@ namespace ZalsaLio
             }
             // Reached only when the text holds neither element, including text that is not
             // definition XML at all.
-            TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+            AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
         }
 
         private void PasteInLayoutDef(XmlReader reader, TreeNode aNode)
@@ -584,7 +584,7 @@ namespace ZalsaLio
                 {
                     // The user is asked before anything is read, so a declined replace leaves the
                     // list and the tree untouched.
-                    if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the diagram layout definition?"))
+                    if (!AlfaGui.ShowWarningYesNo("Would you like to replace the diagram layout definition?"))
                         return;
                     ObdaLixDescrDesign newDef = new ObdaLixDescrDesign();
                     newDef.ReadXml(reader);
@@ -604,10 +604,10 @@ namespace ZalsaLio
                     return;
                 }
             }
-            TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
+            AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a valid definition."));
         }
 
-        private void CmDelete(TorlafenUniEntry anEntry)
+        private void CmDelete(AlfaUniEntry anEntry)
         {
             TreeNode aNode = this.SelectedNode;
             if (aNode == null)
@@ -616,14 +616,14 @@ namespace ZalsaLio
             // Delete on the root.
             if (aNode.Tag is ObdaLixDescrDesign)
             {
-                if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to delete the Layout Def?")))
+                if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to delete the Layout Def?")))
                     return;
                 ObdaLixDescrDesign layoutDef = (ObdaLixDescrDesign) aNode.Tag;
                 manager.LayoutDefs.RemoveObject(layoutDef);
             }
             DeleteOneNode(aNode);
         }
-        private void CeDelete(TorlafenUniEntry entry)
+        private void CeDelete(AlfaUniEntry entry)
         {
             CeCopy(entry);
         }
@@ -645,7 +645,7 @@ namespace ZalsaLio
             this.EndUpdate();
         }
 
-        protected void CmAddNewLayoutDef(TorlafenUniEntry anEntry)
+        protected void CmAddNewLayoutDef(AlfaUniEntry anEntry)
         {
             try
             {
@@ -667,7 +667,7 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
         }
         #endregion
@@ -691,12 +691,12 @@ namespace ZalsaLio
             this.treeView = new System.Windows.Forms.TreeView();
             this.imageList = new System.Windows.Forms.ImageList(this.components);
             this.rightPanel = new System.Windows.Forms.Panel();
-            this.propGrid = new BellaTra.TorlafenPropertyGrid();
+            this.propGrid = new BellaTra.AlfaPropertyGrid();
             this.objectCaptionPanel = new System.Windows.Forms.Panel();
             this.captionLabel = new System.Windows.Forms.Label();
             this.btnPanel = new System.Windows.Forms.Panel();
-            this.btnCancel = new BellaTra.TorlafenButtonControl();
-            this.btnOk = new BellaTra.TorlafenButtonControl();
+            this.btnCancel = new BellaTra.AlfaButtonControl();
+            this.btnOk = new BellaTra.AlfaButtonControl();
             ((System.ComponentModel.ISupportInitialize)(this.splitContainer1)).BeginInit();
             this.splitContainer1.Panel1.SuspendLayout();
             this.splitContainer1.Panel2.SuspendLayout();
@@ -816,7 +816,7 @@ namespace ZalsaLio
             this.btnCancel.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnCancel.TabIndex = 10;
             this.btnCancel.Text = "Cancel";
-            this.btnCancel.Type = default(BellaTra.TorlafenButtonControlType);
+            this.btnCancel.Type = default(BellaTra.AlfaButtonControlType);
             this.btnCancel.UserData = null;
             this.btnCancel.UseVisualStyleBackColor = false;
             // 
@@ -841,7 +841,7 @@ namespace ZalsaLio
             this.btnOk.StringAlignment = System.Drawing.StringAlignment.Center;
             this.btnOk.TabIndex = 9;
             this.btnOk.Text = "OK";
-            this.btnOk.Type = default(BellaTra.TorlafenButtonControlType);
+            this.btnOk.Type = default(BellaTra.AlfaButtonControlType);
             this.btnOk.UserData = null;
             this.btnOk.UseVisualStyleBackColor = false;
             // 

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using BellaTra;
 using PrideRen.UIThemes;
@@ -11,22 +11,22 @@ namespace ZalsaLio
 	/// </summary>
 	public class ExternalSourceDesinger : System.Windows.Forms.UserControl, IDesignWindow
 	{
-		protected TorlafenModelSource ms;
+		protected AlfaModelSource ms;
 		protected ZalsaLioManager designManager;
 
-		protected TorlafenExternalSource extSrc;
+		protected AlfaExternalSource extSrc;
 		protected DesignObjectInfo baseObject;
 
 		private System.ComponentModel.IContainer components;
 		private ExternalSource.ExternalSourceControl extSrcControl;
 
-		public ExternalSourceDesinger(ZalsaLioManager aDesignManager, TorlafenExternalSource anExtSrc)
+		public ExternalSourceDesinger(ZalsaLioManager aDesignManager, AlfaExternalSource anExtSrc)
 		{
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
 
 			// The model source comes from the runtime environment, not from the caller.
-			this.ms = TorlafenRunTimeEnv.ModelSource;
+			this.ms = AlfaRunTimeEnv.ModelSource;
 
 			designManager = aDesignManager;
 			extSrc = anExtSrc;

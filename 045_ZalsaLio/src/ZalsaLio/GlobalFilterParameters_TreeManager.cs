@@ -6,8 +6,8 @@ using System.IO;
 using System.Xml;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.GlobalFilterParams;
+using AlfaCore;
+using AlfaCore.GlobalFilterParams;
 using ZendeLin;
 using PrideRen;
 using BellaTra;
@@ -30,8 +30,8 @@ namespace ZalsaLio
     private TreeNode _GlobalFilterParamsRoot = null;
     private TreeNode _SelectedNode = null;
 
-    private TorlafenModelSource _aMS = null;
-    public static TorlafenStrValue GlobalFilter_NodeName = new TorlafenStrValue(
+    private AlfaModelSource _aMS = null;
+    public static AlfaStrValue GlobalFilter_NodeName = new AlfaStrValue(
       "GlobalFilter", Tr.Translate("Global Filter Parameters"));
     #endregion Variables, Properties
 
@@ -39,7 +39,7 @@ namespace ZalsaLio
 
     private string _newGlobalFilterParam = "GlobalFilterParameter";
 
-    public GlobalFilterParameters_TreeManager(TorlafenModelSource aMS, ZalsaLioExplorer aTree)
+    public GlobalFilterParameters_TreeManager(AlfaModelSource aMS, ZalsaLioExplorer aTree)
       : base(aMS, aTree)
     {
       _Nodes = this.Nodes;
@@ -90,7 +90,7 @@ namespace ZalsaLio
 
     public override void SetPropertyGridObject(TreeNode aNode)
     {
-      TorlafenObjDescriptor descriptor = null;
+      AlfaObjDescriptor descriptor = null;
       // This touches propGrid before the null check below, so a null grid throws here rather than
       // returning.
       propGrid.SelectedObject = null;
@@ -148,7 +148,7 @@ namespace ZalsaLio
       }
       return false;
     }
-    public bool FillContextMenu(TorlafenContextMenu cMenu, TreeNode aNode)
+    public bool FillContextMenu(AlfaContextMenu cMenu, TreeNode aNode)
     {
       bool editMenus = false;
       _SelectedNode = aNode;
@@ -182,7 +182,7 @@ namespace ZalsaLio
 
     #region Private Methods
 
-    void CmNewFilterParameter(TorlafenUniEntry anEntry)
+    void CmNewFilterParameter(AlfaUniEntry anEntry)
     {
 
       // GetUniqueName keeps the new name from clashing with an existing parameter, and the same
@@ -206,7 +206,7 @@ namespace ZalsaLio
 
       if (_aMS.ExpandManager.IsExpand)
       {
-        newGlobalFilter.Accessibility = TorlafenAccessibility.Expand;
+        newGlobalFilter.Accessibility = AlfaAccessibility.Expand;
       }
 
       // The parameter is added to the manager and saved straight away, so a new entry is persisted
@@ -218,7 +218,7 @@ namespace ZalsaLio
       this.SelectedNode = node;
     }
 
-    private void AddEditContextMenus(TorlafenContextMenu cMenu, TreeNode aNode)
+    private void AddEditContextMenus(AlfaContextMenu cMenu, TreeNode aNode)
     {
       if (CanCreateCutEntry(aNode))
       {
@@ -251,7 +251,7 @@ namespace ZalsaLio
       _GlobalFilterParamsRoot.Nodes.Add(subGlobalFilterParamsNode);
     }
 
-    private void OnNodeChanged(object sender, TorlafenDEventArgs e)
+    private void OnNodeChanged(object sender, AlfaDEventArgs e)
     {
       // The change is applied to the selected node's Tag, so this assumes the grid still shows
       // that node.
@@ -311,7 +311,7 @@ namespace ZalsaLio
       CreateGlobalFilterParamsTreeNodes(_GlobalFilterParamsRoot, itmGlobalFilterParam);
     }
 
-    internal void CmCut(TorlafenUniEntry anEntry)
+    internal void CmCut(AlfaUniEntry anEntry)
     {
       // Cut is a copy to the clipboard followed by a delete, so if the copy fails the item is
       // still deleted.
@@ -319,7 +319,7 @@ namespace ZalsaLio
       CmDelete(anEntry);
     }
 
-    internal void CmDelete(TorlafenUniEntry anEntry)
+    internal void CmDelete(AlfaUniEntry anEntry)
     {
       GlobalFilterParameter newGlobalFilterParam = _SelectedNode.Tag as GlobalFilterParameter;
       // Removal from the manager happens before the node goes, and selection moves to the parent
@@ -334,7 +334,7 @@ namespace ZalsaLio
       this.EndUpdate();
     }
 
-    internal void CmCopy(TorlafenUniEntry anEntry)
+    internal void CmCopy(AlfaUniEntry anEntry)
     {
       TreeNode selNode = SelectedNode;
       if (selNode == null)
@@ -349,7 +349,7 @@ namespace ZalsaLio
         // stream placed there cannot be read back. The true argument keeps the data after the
         // application exits.
         MemoryStream m = new MemoryStream(1024);
-        TorlafenXmlWriter g = new TorlafenXmlWriter(m, System.Text.Encoding.UTF8);
+        AlfaXmlWriter g = new AlfaXmlWriter(m, System.Text.Encoding.UTF8);
         g.WriteStartDocument();
         globalFilterParam.WriteXml(g);
         g.WriteEndDocument();
@@ -364,7 +364,7 @@ namespace ZalsaLio
       }
     }
 
-    internal void CmPaste(TorlafenUniEntry anEntry)
+    internal void CmPaste(AlfaUniEntry anEntry)
     {
       string sErrorEmptyClip = Tr.Translate("No objects found");
       XmlTextReader g;
@@ -395,7 +395,7 @@ namespace ZalsaLio
 
         if (globalFilterParam == null)
         {
-          throw new TorlafenSolutionException(sErrorEmptyClip);
+          throw new AlfaSolutionException(sErrorEmptyClip);
         }
 
         // Pasting on the root adds a copy under a unique name. Pasting on a parameter makes the

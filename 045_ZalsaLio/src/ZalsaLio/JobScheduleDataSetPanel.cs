@@ -3,7 +3,7 @@ using System.Data;
 using System.Windows.Forms;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 
 namespace ZalsaLio
@@ -11,12 +11,12 @@ namespace ZalsaLio
     /// <summary>
     /// Admin panel listing scheduled jobs, with an action to export the selected job's log.
     /// </summary>
-    public class JobScheduleDataSetPanel : TorlafenDataSetPanel
+    public class JobScheduleDataSetPanel : AlfaDataSetPanel
     {
         Form mainForm;
 
         IJobScheduleManager manager;
-        public JobScheduleDataSetPanel(TorlafenModelSource ms, Form mainForm)
+        public JobScheduleDataSetPanel(AlfaModelSource ms, Form mainForm)
           : base(true, true)
         {
             this.ms = ms;
@@ -38,13 +38,13 @@ namespace ZalsaLio
             }
             catch (System.Exception e)
             {
-                TorlafenGui.ShowError(this, e);
+                AlfaGui.ShowError(this, e);
             }
         }
 
         protected override void AddActionBarButtons()
         {
-            TorlafenButton btn = AddButton(ButtonOperation.Export, Tr.Translate("Export Log"), false, false);
+            AlfaButton btn = AddButton(ButtonOperation.Export, Tr.Translate("Export Log"), false, false);
             btn.Click += OnExportLog;
         }
 
@@ -57,7 +57,7 @@ namespace ZalsaLio
                 string log = manager.GetAdminJobScheduleLog(DataSet.GetFirstSelectedRow());
                 if (string.IsNullOrWhiteSpace(log))
                 {
-                    throw new TorlafenSystemException(Tr.Translate("Log is empty."));
+                    throw new AlfaSystemException(Tr.Translate("Log is empty."));
                 }
 
                 SaveFileDialog sf = new SaveFileDialog();
@@ -76,11 +76,11 @@ namespace ZalsaLio
                 // asked about that.
                 System.IO.File.WriteAllText(sf.FileName, log);
 
-                TorlafenGui.ShowInfo(Tr.Translate("Log has been saved."));
+                AlfaGui.ShowInfo(Tr.Translate("Log has been saved."));
             }
             catch (System.Exception exc)
             {
-                TorlafenGui.ShowError(this, exc);
+                AlfaGui.ShowError(this, exc);
             }
         }
     }

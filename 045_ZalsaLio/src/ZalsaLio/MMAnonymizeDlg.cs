@@ -5,8 +5,8 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using QuanoLix;
 using BellaTra;
-using TorlafenCore;
-using TorlafenWin;
+using AlfaCore;
+using AlfaWin;
 
 namespace ZalsaLio
 {
@@ -27,8 +27,8 @@ namespace ZalsaLio
         /// </summary>
         ProgressStatus status;
         BackgroundWorker worker;
-        TorlafenLogWriter logWriter;
-        TorlafenLoginInfo loginInfo;
+        AlfaLogWriter logWriter;
+        AlfaLoginInfo loginInfo;
         bool bAborted = false;
         public bool Aborted
         {
@@ -67,17 +67,17 @@ namespace ZalsaLio
         private Button btnSelectLogFile;
         private TextBox txtBoxLogFile;
         private Button btnShowDetails;
-        TorlafenModelSource ms;
+        AlfaModelSource ms;
         private Label label3;
-        TorlafenAnonymizationManager anonMgr;
+        AlfaAnonymizationManager anonMgr;
         private System.ComponentModel.Container components = null;
         
-        public MMAnonymizeDlg(TorlafenModelSource aMS, TorlafenLoginInfo aLoginInfo)
+        public MMAnonymizeDlg(AlfaModelSource aMS, AlfaLoginInfo aLoginInfo)
 		{
 			InitializeComponent();
             this.loginInfo = aLoginInfo;
             this.ms = aMS;
-            anonMgr = new TorlafenAnonymizationManager(this.ms);
+            anonMgr = new AlfaAnonymizationManager(this.ms);
             anonMgr.Init(null);
             // Without an ExpandManager no summary is built, so the details button is disabled and
             // summary stays empty.
@@ -85,13 +85,13 @@ namespace ZalsaLio
             { 
                 this.btnShowDetails.Enabled = false;
             }
-            this.dbImage.Image = TorlafenImageUtils.CreateTransparentBitmap(this.dbImage.Image);
+            this.dbImage.Image = AlfaImageUtils.CreateTransparentBitmap(this.dbImage.Image);
             FormsTr.TranslateControl(this);
             if(ms.ExpandManager!=null)
                 summary = anonMgr.GetAnonymizeMMSummary();
             
             // A new GUID gives each dialog its own temporary log file name.
-            this.txtBoxLogFile.Text = TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New()+".log");
+            this.txtBoxLogFile.Text = AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New()+".log");
             // Disabled, so the path changes only through the "..." button.
             this.txtBoxLogFile.Enabled = false;
 		}
@@ -320,7 +320,7 @@ namespace ZalsaLio
             catch (System.Exception ex)
             {
                 Cursor.Current = Cursors.Default;
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
         #endregion
@@ -345,7 +345,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
                 if (worker != null)
                 {
                     worker.Dispose();
@@ -397,7 +397,7 @@ namespace ZalsaLio
             // Cleared because the dialog can be run again after a failure, once the buttons are
             // restored.
             error = null;
-            TorlafenReference logRef = null;
+            AlfaReference logRef = null;
             string logFile = this.txtBoxLogFile.Text;
 			try
 			{
@@ -405,7 +405,7 @@ namespace ZalsaLio
                 // An empty path means no log writer is opened.
                 if (logFile != "")
                 {
-                    logWriter = new TorlafenLogWriter();
+                    logWriter = new AlfaLogWriter();
                     logWriter.Open(logFile);
                 }
                 Cursor.Current = Cursors.WaitCursor;
@@ -435,9 +435,9 @@ namespace ZalsaLio
                 if (logRef != null)
                 {
                     if (error != null)
-                        TorlafenAnonymizationManager.UpdateConfigHistory(this.ms, logRef, "Error", logFile, error);
+                        AlfaAnonymizationManager.UpdateConfigHistory(this.ms, logRef, "Error", logFile, error);
                     else 
-                        TorlafenAnonymizationManager.UpdateConfigHistory(this.ms, logRef, "Finished", logFile, null);
+                        AlfaAnonymizationManager.UpdateConfigHistory(this.ms, logRef, "Finished", logFile, null);
                 }
             }
 		}
@@ -473,27 +473,27 @@ namespace ZalsaLio
             this.btnCancel.Visible = true;
             this.btnAbort.Visible = false;
 
-            TorlafenCore.Tr.InitRuntimeTranslationFromFile();
+            AlfaCore.Tr.InitRuntimeTranslationFromFile();
             // Abort is checked before error, so the abort warning and DialogResult.Abort take
             // precedence even when an exception was also caught.
             if (bAborted)
             {
-                TorlafenGui.ShowWarning(Tr.Translate("Data anonymization process has stopped.") + "\r\n" + Tr.Translate("The content of the database is corrupt or inconsistent."));
+                AlfaGui.ShowWarning(Tr.Translate("Data anonymization process has stopped.") + "\r\n" + Tr.Translate("The content of the database is corrupt or inconsistent."));
                 this.DialogResult = DialogResult.Abort;
             }
             
             else if (error != null)
             {
-                TorlafenGui.ShowError(this, error);
+                AlfaGui.ShowError(this, error);
                 this.DialogResult = DialogResult.No;
             }
            
             else
             {
                 if (lbSuccess)
-                    TorlafenGui.ShowInfo(Tr.Translate("Data has been anonymized. Please check the log file for details about issues that may need to be addressed in the solution configuration."));
+                    AlfaGui.ShowInfo(Tr.Translate("Data has been anonymized. Please check the log file for details about issues that may need to be addressed in the solution configuration."));
                 else
-                    TorlafenGui.ShowInfo(Tr.Translate("Data has been successfully anonymized."));
+                    AlfaGui.ShowInfo(Tr.Translate("Data has been successfully anonymized."));
 
                 this.DialogResult = DialogResult.OK;
             }
@@ -501,7 +501,7 @@ namespace ZalsaLio
         #endregion
         private void OnShowDetails(object sender, EventArgs e)
         {
-            TorlafenGui.ShowText(this, Tr.Translate("Content Summary"), ref summary, false);
+            AlfaGui.ShowText(this, Tr.Translate("Content Summary"), ref summary, false);
         }
 
         private void btnCancel_Click(object sender, EventArgs e)

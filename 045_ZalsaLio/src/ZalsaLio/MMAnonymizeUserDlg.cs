@@ -5,10 +5,10 @@ using System.Windows.Forms;
 using System.Globalization;
 using System.Threading;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using BellaTra;
-using TorlafenWin;
+using AlfaWin;
 
 namespace ZalsaLio
 {
@@ -18,22 +18,22 @@ namespace ZalsaLio
 	public class MMAnonymizeUserDlg : Form
 	{
         #region Members
-        protected   TorlafenUserDataSetPanel    desPanel;
+        protected   AlfaUserDataSetPanel    desPanel;
         
         ProgressStatus status;
         BackgroundWorker worker;
 
-        TorlafenLogWriter           logWriter;
-        private TorlafenLoginInfo loginInfo;
+        AlfaLogWriter           logWriter;
+        private AlfaLoginInfo loginInfo;
         bool            bAborted;                       // User aborted transaction
         Exception       error;
         bool            bSuccess = true;
 
         bool bCanceled = true;
         bool            bRestartMS;
-        TorlafenModelSource ms;
-        TorlafenAnonymizationManager anonMgr;
-        private TorlafenRefArray personRefs = new TorlafenRefArray();
+        AlfaModelSource ms;
+        AlfaAnonymizationManager anonMgr;
+        private AlfaRefArray personRefs = new AlfaRefArray();
 
         private System.Windows.Forms.Panel panelResult;
         private System.Windows.Forms.Label label3;
@@ -57,7 +57,7 @@ namespace ZalsaLio
         #endregion Properties
         
 		#region Constructor and Dispose
-		public MMAnonymizeUserDlg(TorlafenModelSource aMS, TorlafenLoginInfo aLoginInfo)
+		public MMAnonymizeUserDlg(AlfaModelSource aMS, AlfaLoginInfo aLoginInfo)
 		{
 			//
 			// Required for Windows Form Designer support
@@ -70,10 +70,10 @@ namespace ZalsaLio
             FormsTr.TranslateControl(this);
 
             // Set default log file name
-            txtBoxLogFile.Text = TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New() + ".log");
+            txtBoxLogFile.Text = AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".log");
             txtBoxLogFile.Enabled = false;
 
-            desPanel = new TorlafenUserDataSetPanel(TorlafenRunTimeEnv.ModelSource, TorlafenRunTimeEnv.ModelSource.Alias, null, 300, false, this);
+            desPanel = new AlfaUserDataSetPanel(AlfaRunTimeEnv.ModelSource, AlfaRunTimeEnv.ModelSource.Alias, null, 300, false, this);
             desPanel.Dock = DockStyle.Fill;
 
             SuspendLayout();
@@ -294,7 +294,7 @@ namespace ZalsaLio
             catch (Exception exception)
             {
                 Cursor.Current = Cursors.Default;
-                TorlafenGui.ShowError(this, exception);
+                AlfaGui.ShowError(this, exception);
             }
         }
         
@@ -316,7 +316,7 @@ namespace ZalsaLio
             }
             catch (Exception e)
             {
-                TorlafenGui.ShowError(e.Message);
+                AlfaGui.ShowError(e.Message);
                 if (worker != null)
                 {
                     worker.Dispose();
@@ -365,7 +365,7 @@ namespace ZalsaLio
         {
             error = null;
             string logfile = txtBoxLogFile.Text;
-            TorlafenReference confHistoryRef = null;
+            AlfaReference confHistoryRef = null;
 
             try
             {
@@ -384,13 +384,13 @@ namespace ZalsaLio
                 // An empty path runs without a log file.
                 if (logfile != "")
                 {
-                    logWriter = new TorlafenLogWriter();
+                    logWriter = new AlfaLogWriter();
                     logWriter.Open(logfile);
                 }
 
                 Cursor.Current = Cursors.WaitCursor;
 
-                anonMgr = new TorlafenAnonymizationManager(ms);
+                anonMgr = new AlfaAnonymizationManager(ms);
                 anonMgr.Init(personRefs);
                 // True means meta-model objects will also change. The prompt then warns of a
                 // disconnection, all instance data is selected, and the connection must be
@@ -409,7 +409,7 @@ namespace ZalsaLio
 
                 // Declining leaves bAborted false and error null, so with bCanceled true
                 // RunWorkerCompleted shows no message.
-                if (!TorlafenGui.ShowInfoYesNo(warningMsg, Tr.Translate("User Data Anonymization")))
+                if (!AlfaGui.ShowInfoYesNo(warningMsg, Tr.Translate("User Data Anonymization")))
                 {
                     bSuccess = false;
                     bCanceled = true;
@@ -424,11 +424,11 @@ namespace ZalsaLio
                 anonMgr.LogWriter = logWriter;
                 anonMgr.Worker = worker;
 
-                TorlafenAnonymizationManager.UserInMMClasses selector =
-                                TorlafenAnonymizationManager.UserInMMClasses.ConfigurationDataOnly;
+                AlfaAnonymizationManager.UserInMMClasses selector =
+                                AlfaAnonymizationManager.UserInMMClasses.ConfigurationDataOnly;
                 if (bChangeExpand)
                 {
-                    selector = TorlafenAnonymizationManager.UserInMMClasses.AllInstancesData;
+                    selector = AlfaAnonymizationManager.UserInMMClasses.AllInstancesData;
                 }
                
                 bSuccess = anonMgr.ExecuteAnonymization(loginInfo, out confHistoryRef, true, selector, false);
@@ -463,12 +463,12 @@ namespace ZalsaLio
                 {
                     if (error != null)
                     {
-                        TorlafenAnonymizationManager.UpdateConfigHistory(ms, confHistoryRef, 
+                        AlfaAnonymizationManager.UpdateConfigHistory(ms, confHistoryRef, 
                                                             "Error", logfile, error);
                     }
                     else
                     {
-                        TorlafenAnonymizationManager.UpdateConfigHistory(ms, confHistoryRef, 
+                        AlfaAnonymizationManager.UpdateConfigHistory(ms, confHistoryRef, 
                                                             "Finished", logfile, null);
                     }
                 }
@@ -531,7 +531,7 @@ namespace ZalsaLio
             // error, OK after success. Otherwise the dialog stays open for another run.
             if (bAborted)
             {
-                TorlafenGui.ShowWarning(Tr.Translate("User data anonymization process has stopped.") + "\r\n"
+                AlfaGui.ShowWarning(Tr.Translate("User data anonymization process has stopped.") + "\r\n"
                     + Tr.Translate("The content of the database is corrupt or inconsistent."));
                 if (bRestartMS)
                 {
@@ -540,7 +540,7 @@ namespace ZalsaLio
             }
             else if (error != null)
             {
-                TorlafenGui.ShowError(this, error);
+                AlfaGui.ShowError(this, error);
                 if (bRestartMS)
                 {
                     DialogResult = DialogResult.No;
@@ -550,11 +550,11 @@ namespace ZalsaLio
             {
                 if (bWarning)
                 {
-                    TorlafenGui.ShowInfo(Tr.Translate("User data has been anonymized. Please check the log file for details about issues that may need to be addressed in the solution configuration."));
+                    AlfaGui.ShowInfo(Tr.Translate("User data has been anonymized. Please check the log file for details about issues that may need to be addressed in the solution configuration."));
                 }
                 else
                 {
-                    TorlafenGui.ShowInfo(Tr.Translate("User data has been successfully anonymized."));
+                    AlfaGui.ShowInfo(Tr.Translate("User data has been successfully anonymized."));
                 }
 
                 if (bRestartMS)
@@ -571,15 +571,15 @@ namespace ZalsaLio
 
             if (personRefs == null || personRefs.Count == 0)
             {
-                TorlafenGui.ShowError(Tr.Translate("Select the users to anonymize"));
+                AlfaGui.ShowError(Tr.Translate("Select the users to anonymize"));
                 return;
             }
 
-            TorlafenClass personPclass = ms.FindClassByName("Person");
+            AlfaClass personPclass = ms.FindClassByName("Person");
 
             if (!personPclass.ShouldBeAnonymized)
             {
-                TorlafenGui.ShowError(Tr.Translate("Person class is not configured to anonymize data"));
+                AlfaGui.ShowError(Tr.Translate("Person class is not configured to anonymize data"));
                 return;
             }
 
@@ -589,10 +589,10 @@ namespace ZalsaLio
             // passed to the worker.
             for (int i = 0; i < personRefs.Count; i++)
             {
-                TorlafenInstance pInst = ms.GetInstance(personRefs[i]);
+                AlfaInstance pInst = ms.GetInstance(personRefs[i]);
                 bool excluded = false;
 
-                TorlafenValue val = pInst.GetValue("ExcludedFromAnonymization");
+                AlfaValue val = pInst.GetValue("ExcludedFromAnonymization");
                 if (val != null && val.Defined())
                 {
                     // A value that is not a boolean leaves excluded false, so that user counts as
@@ -610,7 +610,7 @@ namespace ZalsaLio
             //check that at least one person should be anonymized
             if (!oneAnonymized)
             {
-                TorlafenGui.ShowError(Tr.Translate("Users are configured to be excluded from anonymization"));
+                AlfaGui.ShowError(Tr.Translate("Users are configured to be excluded from anonymization"));
                 return;
             }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Globalization;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZalsaLio
@@ -13,15 +13,15 @@ namespace ZalsaLio
     /// </summary>
     public class MMDocManager
     {
-        const string ALFACLASS = "TORLAFEN_MMDOC";
+        const string ALFACLASS = "ALFA_MMDOC";
         
         // the first key is the culture
         private Hashtable _docsByCulture = new Hashtable();
         
-        private TorlafenModelSource ms;
+        private AlfaModelSource ms;
         //---------------------------------------------------------------------
 
-        public MMDocManager(TorlafenModelSource aModuleSource)
+        public MMDocManager(AlfaModelSource aModuleSource)
         {
             ms = aModuleSource;
         }
@@ -34,7 +34,7 @@ namespace ZalsaLio
         //---------------------------------------------------------------------
 
         // the key is composed by Type:Name, where Type is the name of the documented element kind
-        private string CreateKey(TorlafenMMDoc.Types aType, string aName)
+        private string CreateKey(AlfaMMDoc.Types aType, string aName)
         {
             return aType.ToString() + ":" + aName;
         }
@@ -46,7 +46,7 @@ namespace ZalsaLio
         }
         //---------------------------------------------------------------------
 
-        private string GetFromKey(string aKey, ref TorlafenMMDoc.Types aType)
+        private string GetFromKey(string aKey, ref AlfaMMDoc.Types aType)
         {
             // Only the first colon splits the key, so a name that itself contains colons comes
             // back whole.
@@ -58,7 +58,7 @@ namespace ZalsaLio
             }
             string sType = aKey.Substring(0, colonPos);
             // Enum.Parse throws if the prefix is not a Types member name.
-            aType = (TorlafenMMDoc.Types)Enum.Parse(typeof(TorlafenMMDoc.Types), sType);
+            aType = (AlfaMMDoc.Types)Enum.Parse(typeof(AlfaMMDoc.Types), sType);
             return aKey.Substring(colonPos + 1);
         }
         //---------------------------------------------------------------------
@@ -68,8 +68,8 @@ namespace ZalsaLio
             // Loading replaces everything held in memory; rows with empty content are skipped, so
             // they never reach the tables.
             Clear();
-            TorlafenSql sql = new TorlafenSql(ALFACLASS, "TYPE,NAME,CONTENT,CULTURE");
-            TorlafenDataSet ds = ms.GetDataSet(sql);
+            AlfaSql sql = new AlfaSql(ALFACLASS, "TYPE,NAME,CONTENT,CULTURE");
+            AlfaDataSet ds = ms.GetDataSet(sql);
             for (int ixRow = 0; ixRow < ds.Count; ixRow++)
             {
                 string content = ds.GetString(ixRow, "CONTENT");
@@ -97,10 +97,10 @@ namespace ZalsaLio
 
         public void SaveIntoDatabase()
         {
-            TorlafenClass cls = ms.FindClassByName(ALFACLASS);
+            AlfaClass cls = ms.FindClassByName(ALFACLASS);
             if (cls == null)
             {
-                throw new Exception(Tr.Translate("The class TORLAFEN_MMDOC has not been found"));
+                throw new Exception(Tr.Translate("The class ALFA_MMDOC has not been found"));
             }
             // The table is emptied before the transaction starts, so the deletion is not rolled
             // back if writing the new instances fails.
@@ -122,11 +122,11 @@ namespace ZalsaLio
                     {
                         string content = (string)enumDoc.Value;
                         string key = (string)enumDoc.Key;
-                        TorlafenMMDoc.Types type = TorlafenMMDoc.Types.UNDEFINED;
+                        AlfaMMDoc.Types type = AlfaMMDoc.Types.UNDEFINED;
                         // Type starts as UNDEFINED and stays so for a key with no colon.
                         string name = GetFromKey(key, ref type);
                         // Create a new object
-                        TorlafenInstance ins = ms.Context.CreateInstance(ALFACLASS);
+                        AlfaInstance ins = ms.Context.CreateInstance(ALFACLASS);
                         ms.Context.PutValue(ins, "NAME", name);
                         ms.Context.PutValue(ins, "TYPE", type.ToString());
                         ms.Context.PutValue(ins, "CONTENT", content);
@@ -142,7 +142,7 @@ namespace ZalsaLio
         }
         //---------------------------------------------------------------------
         
-        public void AddDoc(TorlafenMMDoc.Types aType, string aClassName, int iCulture, string aContent)
+        public void AddDoc(AlfaMMDoc.Types aType, string aClassName, int iCulture, string aContent)
         {
             // The culture table is created on first use; adding the same type, name and culture
             // twice throws.
@@ -158,11 +158,11 @@ namespace ZalsaLio
 
         public string GetClassDoc(string aClassName, int iCulture)
         {
-            return GetDoc(TorlafenMMDoc.Types.CLASS, aClassName, iCulture);
+            return GetDoc(AlfaMMDoc.Types.CLASS, aClassName, iCulture);
         }
         //---------------------------------------------------------------------
 
-        public string GetDoc(TorlafenMMDoc.Types aType, string aName, int iCulture)
+        public string GetDoc(AlfaMMDoc.Types aType, string aName, int iCulture)
         {
             string doc = "";
             string key = aType.ToString() + ":" + aName; 
@@ -205,11 +205,11 @@ namespace ZalsaLio
         public void ExportToExcel(string aFileName)
         {
             PORenderSettings settings = new PORenderSettings();
-            settings.ExportType = TorlafenExportType.XLS;
-            TorlafenDataSetExcelWriter w = new TorlafenDataSetExcelWriter(ms, settings);
+            settings.ExportType = AlfaExportType.XLS;
+            AlfaDataSetExcelWriter w = new AlfaDataSetExcelWriter(ms, settings);
             // The document is written on sheet 1 only, named "Classes".
             w.StartDocument(1);
-            TorlafenDataSet ds = ExportClassesToExcel();
+            AlfaDataSet ds = ExportClassesToExcel();
             w.Xls.ActiveSheet = 1;
             w.Xls.SheetName = "Classes";
             w.WriteTable(ds);
@@ -218,39 +218,39 @@ namespace ZalsaLio
         }
         //---------------------------------------------------------------------
 
-        private TorlafenDataSet ExportClassesToExcel()
+        private AlfaDataSet ExportClassesToExcel()
         {
-            TorlafenDataSet ds = new TorlafenDataSet();
-            ds.Info = new TorlafenDataSetInfo();
-            ds.AddColumn("NAME", TorlafenValueType.STRING, false); 
+            AlfaDataSet ds = new AlfaDataSet();
+            ds.Info = new AlfaDataSetInfo();
+            ds.AddColumn("NAME", AlfaValueType.STRING, false); 
             ds.Info.CreateColInfo("Name", ds.GetColIndex("NAME"));
 
             // Cultures that hold texts are merged with the model's configured cultures, so a
             // configured culture gets a column even with no texts.
-            TorlafenIntArray cultures = new TorlafenIntArray(_docsByCulture.Keys);
+            AlfaIntArray cultures = new AlfaIntArray(_docsByCulture.Keys);
             cultures.Adjoin(ms.MultiCultureManager.CultureLCIDs);
 
             for (int ixCult = 0; ixCult < cultures.Count; ixCult++)
             {
                 // new CultureInfo throws for an LCID that is not a valid culture.
                 CultureInfo culture = new CultureInfo(cultures[ixCult]);
-                ds.AddColumn(culture.Name, TorlafenValueType.STRING, false);
+                ds.AddColumn(culture.Name, AlfaValueType.STRING, false);
                 ds.Info.CreateColInfo(culture.Name, ds.GetColIndex(culture.Name));
             }
 
-            TorlafenStrArray classNames = ms.GetAllClassNames(false);
+            AlfaStrArray classNames = ms.GetAllClassNames(false);
             classNames.Sort();
             for (int ixClass = 0; ixClass < classNames.Count; ixClass++)
             {
                 string className = classNames[ixClass];
-                TorlafenDataSetRow row = ds.AddRow(className);
+                AlfaDataSetRow row = ds.AddRow(className);
                 for (int ixCult = 0; ixCult < cultures.Count; ixCult++)
                 {
                     Hashtable docs = (Hashtable)_docsByCulture[cultures[ixCult]];
                     if (docs != null)
                     {
                         // Only CLASS texts are exported; other types are left out of the sheet.
-                        string key = TorlafenMMDoc.Types.CLASS.ToString() + ":" + className;
+                        string key = AlfaMMDoc.Types.CLASS.ToString() + ":" + className;
                         string doc = (string)docs[key];
                         if (!String.IsNullOrEmpty(doc))
                         {
@@ -269,10 +269,10 @@ namespace ZalsaLio
             // Importing discards all texts in memory, including non-class ones, which the sheet
             // never holds.
             Clear();
-            TorlafenDataSetExcelReader reader = new TorlafenDataSetExcelReader(ms, aFileName); 
+            AlfaDataSetExcelReader reader = new AlfaDataSetExcelReader(ms, aFileName); 
             // The first sheet row holds the headers: "Name" then culture names.
             reader.ColHeaderRow = 1 ;
-            TorlafenDataSet ds = reader.ReadXls();
+            AlfaDataSet ds = reader.ReadXls();
             for (int row = 0; row < ds.Count; row++)
             {
                 string cls = ds.GetString(row, "Name");
@@ -283,7 +283,7 @@ namespace ZalsaLio
                     CultureInfo culture = new CultureInfo(ds.Columns[ixCulture]);
                     string doc = ds.GetString(row, culture.Name);
                     if(!string.IsNullOrEmpty(doc))
-                    { AddDoc(TorlafenMMDoc.Types.CLASS, cls, culture.LCID, doc); }
+                    { AddDoc(AlfaMMDoc.Types.CLASS, cls, culture.LCID, doc); }
                 }
             }
         }

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using BellaTra;
 
@@ -52,15 +52,15 @@ namespace ZalsaLio
                 case Order.Any:
                     return foundNode;
                 case Order.Class:
-                    if(foundNode.Tag is TorlafenClass)
+                    if(foundNode.Tag is AlfaClass)
                     { return foundNode; }
                     break;
                 case Order.Property:
-                    if (foundNode.Tag is TorlafenProperty)
+                    if (foundNode.Tag is AlfaProperty)
                     { return foundNode; }
                     break;
                 case Order.Enum:
-                    if (foundNode.Tag is TorlafenEnum)
+                    if (foundNode.Tag is AlfaEnum)
                     { return foundNode; }
                     break;
             }

@@ -5,7 +5,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using BellaTra;
 using ZendeLin;
@@ -25,8 +25,8 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 			private System.Windows.Forms.Button btnCancel;
 			private System.Windows.Forms.Button btnAbort;
 			private System.Windows.Forms.ProgressBar progressBar;
-			private TorlafenMMUpdateTracer tracer;
-			private TorlafenLoginInfo loginInfo;
+			private AlfaMMUpdateTracer tracer;
+			private AlfaLoginInfo loginInfo;
 			private bool bAborted = false;
 			private System.Exception error;
 			private Label messageLb;
@@ -41,8 +41,8 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 			private Button btnShowDetails;
 			private RadioButton radioButtonReplaceConfig;
 			private RadioButton radioButtonMergeConfig;
-			private TorlafenCore.TorlafenModelSource ms;
-			private ZendeLin.TorlafenMMUpdateInfo updateInfo;
+			private AlfaCore.AlfaModelSource ms;
+			private ZendeLin.AlfaMMUpdateInfo updateInfo;
 			private CheckBox cbxExecuteConfigurationMigrationScripts;
 			private CheckBox cbxIgnoreConfigCulure;
 			private Label labTime;
@@ -51,23 +51,23 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 			private string summary = "";
 			private System.ComponentModel.Container components = null;
 
-			public MMUpdateDlg(TorlafenCore.TorlafenModelSource aMS, TorlafenCore.TorlafenLoginInfo aLoginInfo)
+			public MMUpdateDlg(AlfaCore.AlfaModelSource aMS, AlfaCore.AlfaLoginInfo aLoginInfo)
 			{
 				InitializeComponent();
                 loginInfo = aLoginInfo;
                 ms = aMS;
-				dbImage.Image = TorlafenImageUtils.CreateTransparentBitmap(dbImage.Image);
+				dbImage.Image = AlfaImageUtils.CreateTransparentBitmap(dbImage.Image);
 				FormsTr.TranslateControl(this);
 			}
 						
-			public MMUpdateDlg(TorlafenCore.TorlafenModelSource aMS, ZendeLin.TorlafenMMUpdateInfo anUpdateInfo, string aName, string aDescr, TorlafenCore.TorlafenLoginInfo aLoginInfo = null, string aLogFileName = "")
+			public MMUpdateDlg(AlfaCore.AlfaModelSource aMS, ZendeLin.AlfaMMUpdateInfo anUpdateInfo, string aName, string aDescr, AlfaCore.AlfaLoginInfo aLoginInfo = null, string aLogFileName = "")
 			{
 				InitializeComponent();
 				
 				ms = aMS;
 				updateInfo = anUpdateInfo;
 				loginInfo = aLoginInfo;
-				dbImage.Image = TorlafenImageUtils.CreateTransparentBitmap(dbImage.Image);
+				dbImage.Image = AlfaImageUtils.CreateTransparentBitmap(dbImage.Image);
 				FormsTr.TranslateControl(this);
 				// The package is given up front, so the file chooser is disabled and the config
 				// radio buttons only mirror RemoveConfig.
@@ -81,7 +81,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 				summary = updateInfo.GetMMSummary();
 				// The log goes to a new temporary file named by a fresh GUID, and the box is
 				// disabled so this path stays as set.
-				txtBoxLogFile.Text = TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New() + ".log");
+				txtBoxLogFile.Text = AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".log");
 				txtBoxLogFile.Enabled = false;
 			}
 						
@@ -351,7 +351,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 					// blocking the dialog.
 					if (loginInfo != null && ms != null)
                     {
-						cbxExecuteConfigurationMigrationScripts.Visible = TorlafenMMUpdateManager.MigrationTo11Needed(loginInfo, TorlafenProductVersions.av11);
+						cbxExecuteConfigurationMigrationScripts.Visible = AlfaMMUpdateManager.MigrationTo11Needed(loginInfo, AlfaProductVersions.av11);
                     }
                 }
                 catch (Exception ex)
@@ -384,7 +384,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 				catch(System.Exception exc)
 				{				
 					this.Cursor = Cursors.Default;
-					TorlafenGui.ShowError(this, exc);
+					AlfaGui.ShowError(this, exc);
 				}
 
 			}
@@ -399,7 +399,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 				updateFileTextBox.Text = aFileName;
 				// This local hides the field, so the field stays null in file-chooser mode and
 				// UpdateMM reads the file again from updateFileTextBox.
-				TorlafenMMUpdateInfo updateInfo = TorlafenMMUpdateManager.ReadUpdateFile(aFileName);
+				AlfaMMUpdateInfo updateInfo = AlfaMMUpdateManager.ReadUpdateFile(aFileName);
 				if (updateInfo != null)
 				{
 					nameTextBox.Text = updateInfo.Name;
@@ -409,8 +409,8 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 					// otherwise is the package's own product version checked.
 					if (!cbxExecuteConfigurationMigrationScripts.Visible)
                     {
-                        TorlafenProductVersions updVersion = TorlafenProductVersion.GetProductVersion(updateInfo.MetaModel.ModelSource.EnvOptions.ProductVersion);
-                        cbxExecuteConfigurationMigrationScripts.Visible = TorlafenMMUpdateManager.MigrationTo11Needed(loginInfo, updVersion);
+                        AlfaProductVersions updVersion = AlfaProductVersion.GetProductVersion(updateInfo.MetaModel.ModelSource.EnvOptions.ProductVersion);
+                        cbxExecuteConfigurationMigrationScripts.Visible = AlfaMMUpdateManager.MigrationTo11Needed(loginInfo, updVersion);
                     }	
 				}
 					
@@ -427,7 +427,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
                 radioButtonReplaceConfig.Checked = updateInfo.RemoveConfig;				
 				// The package was read only to fill the preview; its temporary files go now and
 				// the update unpacks it again.
-				TorlafenMMUpdateManager.DeleteTempFiles(updateInfo.TempDir);
+				AlfaMMUpdateManager.DeleteTempFiles(updateInfo.TempDir);
                 this.Cursor = Cursors.Default;
 			}
 			
@@ -450,7 +450,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 				catch(System.Exception exc)
 				{				
 					System.Windows.Forms.Cursor.Current = Cursors.Default;
-					TorlafenGui.ShowError(this, exc);
+					AlfaGui.ShowError(this, exc);
 				}
 			}
 			
@@ -481,7 +481,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 				}
 				catch(Exception exc)
 				{
-					TorlafenGui.ShowError(exc.Message);
+					AlfaGui.ShowError(exc.Message);
 					// The worker may not have started; it is dropped so a later Start builds a
 					// fresh one.
 					if (tracer != null && tracer.Worker != null)
@@ -499,7 +499,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 
 			private void OnAbort(object sender, System.EventArgs e)
 			{
-				if (TorlafenGui.ShowWarningYesNo(Tr.Translate("Cancelling the update meta model interaction will render the database useless for further operation with Briritor. You will have to restore a database archive before you can proceed using this database with the Briritor application. Do you want to proceed?")))
+				if (AlfaGui.ShowWarningYesNo(Tr.Translate("Cancelling the update meta model interaction will render the database useless for further operation with Briritor. You will have to restore a database archive before you can proceed using this database with the Briritor application. Do you want to proceed?")))
 				{
 					bAborted = true;
 					// With no worker running there is nothing to cancel, so the dialog closes at
@@ -517,7 +517,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 	
 	    private void  InitializeBackgoundWorker()
 		{
-			tracer = new TorlafenMMUpdateTracer(ms);
+			tracer = new AlfaMMUpdateTracer(ms);
 			tracer.Worker                                              = new BackgroundWorker();
 			tracer.Worker.WorkerReportsProgress      = true;
 			tracer.Worker.WorkerSupportsCancellation = true;
@@ -533,13 +533,13 @@ public class MMUpdateDlg : System.Windows.Forms.Form
         {			
             error = null;   
             string logfile = txtBoxLogFile.Text;
-            TorlafenMMUpdateInfo anUpdateInfo = null; 
+            AlfaMMUpdateInfo anUpdateInfo = null; 
             try
             {                
                 if (logfile != "")
                 {
-                    tracer.LogWriter = new TorlafenLogWriter();
-                    ((TorlafenLogWriter) tracer.LogWriter).Open(logfile);
+                    tracer.LogWriter = new AlfaLogWriter();
+                    ((AlfaLogWriter) tracer.LogWriter).Open(logfile);
                 }
                 System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;                       
                 if (updateInfo != null)
@@ -548,32 +548,32 @@ public class MMUpdateDlg : System.Windows.Forms.Form
                 }
                 else
                 {
-                    anUpdateInfo = TorlafenMMUpdateManager.ReadUpdateFile(updateFileTextBox.Text);
+                    anUpdateInfo = AlfaMMUpdateManager.ReadUpdateFile(updateFileTextBox.Text);
                 }
                 anUpdateInfo.IgnoreCaseSensitivity = false;
                 anUpdateInfo.IgnoreConfigCulure = cbxIgnoreConfigCulure.Checked;
 				// Defaults to None; the choice is recorded only when the checkbox is shown, that
 				// is when MigrationTo11Needed returned true.
-				anUpdateInfo.Migration10To11Selection = TorlafenMMUpdateInfo.Torlafen10To11MigrationValues.None;
+				anUpdateInfo.Migration10To11Selection = AlfaMMUpdateInfo.Alfa10To11MigrationValues.None;
 				if (cbxExecuteConfigurationMigrationScripts.Visible)
                 {
 					if (cbxExecuteConfigurationMigrationScripts.Checked)
 					{
-						anUpdateInfo.Migration10To11Selection = TorlafenMMUpdateInfo.Torlafen10To11MigrationValues.MigratonRequested;
+						anUpdateInfo.Migration10To11Selection = AlfaMMUpdateInfo.Alfa10To11MigrationValues.MigratonRequested;
 					}
 					else
                     {
-						anUpdateInfo.Migration10To11Selection = TorlafenMMUpdateInfo.Torlafen10To11MigrationValues.NoMigratonRequested;
+						anUpdateInfo.Migration10To11Selection = AlfaMMUpdateInfo.Alfa10To11MigrationValues.NoMigratonRequested;
 					}
                 }
                 // Temporary files are removed whether or not ExecuteUpdate throws.
                 try
                 {                    
-                    TorlafenMMUpdateManager.ExecuteUpdate(ms, anUpdateInfo, tracer, loginInfo);
+                    AlfaMMUpdateManager.ExecuteUpdate(ms, anUpdateInfo, tracer, loginInfo);
                 }
                 finally
                 {
-                    TorlafenMMUpdateManager.DeleteTempFiles(anUpdateInfo.TempDir);
+                    AlfaMMUpdateManager.DeleteTempFiles(anUpdateInfo.TempDir);
                 } 
 
                 System.Windows.Forms.Cursor.Current = Cursors.Default;
@@ -596,9 +596,9 @@ public class MMUpdateDlg : System.Windows.Forms.Form
             finally
             {
                 // The log is closed on every path, including a failed Open.
-                if (tracer.LogWriter != null && ((TorlafenLogWriter) tracer.LogWriter).IsOpen)
+                if (tracer.LogWriter != null && ((AlfaLogWriter) tracer.LogWriter).IsOpen)
                 {
-                    ((TorlafenLogWriter) tracer.LogWriter).Close();
+                    ((AlfaLogWriter) tracer.LogWriter).Close();
                 }
                 if (anUpdateInfo != null)
                 {
@@ -657,20 +657,20 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 			// DialogResult.Abort. A failure gives No and success gives OK.
 			if (bAborted)
 			{
-				TorlafenGui.ShowWarning(Tr.Translate("The meta-model update process has stopped.") + "\r\n" + Tr.Translate("The content of the database is corrupt or inconsistent."));
+				AlfaGui.ShowWarning(Tr.Translate("The meta-model update process has stopped.") + "\r\n" + Tr.Translate("The content of the database is corrupt or inconsistent."));
 				DialogResult = System.Windows.Forms.DialogResult.Abort;
 				return;
 			}
 			
 			if (error != null)
 			{
-				if (error is TorlafenModelSourceException)
+				if (error is AlfaModelSourceException)
 				{
-					TorlafenGui.ShowError(error.Message);						
+					AlfaGui.ShowError(error.Message);						
 				}
 				else
 				{
-					TorlafenGui.ShowError(this, error);
+					AlfaGui.ShowError(this, error);
 				}
 				DialogResult = System.Windows.Forms.DialogResult.No;
 				return;
@@ -680,10 +680,10 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 			// to the log.
 			if (hasConfigurationErrors)
 			{
-				TorlafenGui.ShowInfo(Tr.Translate("The meta-model has been updated. Please check the log file for details about issues that may need to be addressed in the solution configuration."));
+				AlfaGui.ShowInfo(Tr.Translate("The meta-model has been updated. Please check the log file for details about issues that may need to be addressed in the solution configuration."));
 			}
 			else
-				TorlafenGui.ShowInfo(Tr.Translate("The meta-model has been successfully updated."));
+				AlfaGui.ShowInfo(Tr.Translate("The meta-model has been successfully updated."));
 				
 			DialogResult = System.Windows.Forms.DialogResult.OK;
 		        } // RunWorkerCompleted
@@ -692,7 +692,7 @@ public class MMUpdateDlg : System.Windows.Forms.Form
 		
 		private void OnShowDetails(object sender, System.EventArgs e)
 		{			
-			TorlafenGui.ShowText(this, Tr.Translate("Content Summary"), ref summary, false);						
+			AlfaGui.ShowText(this, Tr.Translate("Content Summary"), ref summary, false);						
 		}
 
 		private void OnTimerTick(System.Object sender, System.EventArgs args)

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 
 using QuanoLix;
 using BellaTra;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using PrideRen;
 
@@ -24,7 +24,7 @@ namespace ZalsaLio
         /// Taken from the design manager once in the constructor; the constructor checks it for
         /// null before reading user settings.
         /// </summary>
-        protected TorlafenModelSource ms = null;
+        protected AlfaModelSource ms = null;
 
         /// <summary>
 		/// The design manager
@@ -37,7 +37,7 @@ namespace ZalsaLio
 
         #region Private Members
 
-        private TorlafenGrid grid;
+        private AlfaGrid grid;
         private bool bIncludeFilterSummary = false;
 
         #endregion
@@ -76,7 +76,7 @@ namespace ZalsaLio
 			}
 			else if (this.ms != null)
 			{
-                iIncludeFilterSummary = TorlafenUserSettings.GetDefaultUserSettings(this.ms).IncludeFilterSummary;
+                iIncludeFilterSummary = AlfaUserSettings.GetDefaultUserSettings(this.ms).IncludeFilterSummary;
 			}
 			if (iIncludeFilterSummary == IncludeFilterSummary.None)
 			{
@@ -91,7 +91,7 @@ namespace ZalsaLio
 
 			// The grid is created after InitializeComponent, because gridPanel exists only from
 			// then on.
-			grid = new TorlafenGrid();
+			grid = new AlfaGrid();
             grid.Dock = DockStyle.Fill;
             this.gridPanel.Controls.Add(grid);
             
@@ -116,7 +116,7 @@ namespace ZalsaLio
         public void Activate()
         {
             // Forces a layout pass when the window becomes active so the grid fills the panel.
-            TorlafenResizeableForm.ForceResize(this);
+            AlfaResizeableForm.ForceResize(this);
         }
 
         public void Deactivate()
@@ -158,15 +158,15 @@ namespace ZalsaLio
 
             try
             {
-                TorlafenSql sql = new TorlafenSql("TORLAFEN_MMUPDATE_HISTORY", "NAME,DESCRIPTION,UPDATE_DATETIME,PERSON_NAME,PRODUCT_VERSION,STATE", "UPDATE_DATETIME");
-                TorlafenDataSet ds = designManager.ModelSource.GetDataSet(sql);
+                AlfaSql sql = new AlfaSql("ALFA_MMUPDATE_HISTORY", "NAME,DESCRIPTION,UPDATE_DATETIME,PERSON_NAME,PRODUCT_VERSION,STATE", "UPDATE_DATETIME");
+                AlfaDataSet ds = designManager.ModelSource.GetDataSet(sql);
 
                 // Column info is rebuilt on every rescan, so the headers follow the current
                 // translation.
-                ds.Info = new TorlafenDataSetInfo();
+                ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("NAME"));
                 ds.Info.CreateColInfo(Tr.Translate("Description"), ds.GetColIndex("DESCRIPTION"));
-                TorlafenDataSetColInfo dc = ds.Info.CreateColInfo(Tr.Translate("Update Time"), ds.GetColIndex("UPDATE_DATETIME"));
+                AlfaDataSetColInfo dc = ds.Info.CreateColInfo(Tr.Translate("Update Time"), ds.GetColIndex("UPDATE_DATETIME"));
 
                 // Apply date format in grid display
                 string strFormat = designManager.ModelSource.CurrentCulture.DateTimeFormat.ShortDatePattern + " " + designManager.ModelSource.CurrentCulture.DateTimeFormat.LongTimePattern;
@@ -178,7 +178,7 @@ namespace ZalsaLio
 
                 this.grid.SetDataSet(ds);
 
-                TorlafenResizeableForm.ForceResize(this);
+                AlfaResizeableForm.ForceResize(this);
             }
             finally
             {
@@ -204,29 +204,29 @@ namespace ZalsaLio
 
                 // Automated-translation and anonymization entries have no configuration to
                 // restore, so they are refused before the confirmation prompt.
-                if (TorlafenTranslationManager.IsAutomatedTranslationsInstance(ms, grid.DataSet.Selection[0]) || 
-                    TorlafenAnonymizationManager.IsAnonymizeInstance(ms, grid.DataSet.Selection[0]))
+                if (AlfaTranslationManager.IsAutomatedTranslationsInstance(ms, grid.DataSet.Selection[0]) || 
+                    AlfaAnonymizationManager.IsAnonymizeInstance(ms, grid.DataSet.Selection[0]))
                 {
-                    TorlafenGui.ShowInfo(Tr.Translate("No data to restore."));
+                    AlfaGui.ShowInfo(Tr.Translate("No data to restore."));
                     return;
                 }
 
-                bool bExecute = TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to reestablish configuration?"));
+                bool bExecute = AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to reestablish configuration?"));
                 if (!bExecute)
                     return;
 
                 // Create restore history entry
-                TorlafenReference newObj = TorlafenMMUpdateManager.CreateRestoreConfigHistoryEntry(ms, grid.DataSet.Selection[0], TorlafenMMUpdateHistoryInfo.State.Initialized);
+                AlfaReference newObj = AlfaMMUpdateManager.CreateRestoreConfigHistoryEntry(ms, grid.DataSet.Selection[0], AlfaMMUpdateHistoryInfo.State.Initialized);
 
                 string strRestoreLogfile = "";
                 Exception? exRestore = null;
 
                 try
                 {
-                    TorlafenMMUpdateHistoryInfo mmInfo = new TorlafenMMUpdateHistoryInfo();
+                    AlfaMMUpdateHistoryInfo mmInfo = new AlfaMMUpdateHistoryInfo();
                     mmInfo.ReadFromDatabase(ms, newObj, false, true);
 
-                    TorlafenMMUpdateInfo updateInfo = TorlafenMMUpdateManager.ReadUpdateFile(mmInfo.UpdateFile);
+                    AlfaMMUpdateInfo updateInfo = AlfaMMUpdateManager.ReadUpdateFile(mmInfo.UpdateFile);
 
                     MMUpdateDlg dlg = new MMUpdateDlg(ms, updateInfo, mmInfo.Name, mmInfo.Description, null, "");
                     dlg.ShowDialog(this);
@@ -260,11 +260,11 @@ namespace ZalsaLio
                         // Record configuration restore state in database
                         if (exRestore != null)
                         {
-                            TorlafenMMUpdateManager.UpdateConfigHistory(ms, newObj, TorlafenMMUpdateHistoryInfo.State.Failed, strRestoreLogfile, exRestore);
+                            AlfaMMUpdateManager.UpdateConfigHistory(ms, newObj, AlfaMMUpdateHistoryInfo.State.Failed, strRestoreLogfile, exRestore);
                         }
                         else
                         {
-                            TorlafenMMUpdateManager.UpdateConfigHistory(ms, newObj, TorlafenMMUpdateHistoryInfo.State.Succeeded, strRestoreLogfile, null);
+                            AlfaMMUpdateManager.UpdateConfigHistory(ms, newObj, AlfaMMUpdateHistoryInfo.State.Succeeded, strRestoreLogfile, null);
                         }
                     }
                     catch (Exception ex)
@@ -282,7 +282,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
@@ -303,7 +303,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
@@ -357,14 +357,14 @@ namespace ZalsaLio
 
                     if (strObjectName.Contains("HTML"))
                     {
-                        TorlafenDataSetHtmlWriter writer = new TorlafenDataSetHtmlWriter(ms, settings);
-                        settings.ExportType = TorlafenExportType.Export;
+                        AlfaDataSetHtmlWriter writer = new AlfaDataSetHtmlWriter(ms, settings);
+                        settings.ExportType = AlfaExportType.Export;
                         writer.WriteHtml(saveFileName, this.grid.DataSet);
                     }
                     else
                     {
-                        TorlafenDataSetExcelWriter writer = new TorlafenDataSetExcelWriter(ms, settings);
-                        settings.ExportType = TorlafenExportType.Export;
+                        AlfaDataSetExcelWriter writer = new AlfaDataSetExcelWriter(ms, settings);
+                        settings.ExportType = AlfaExportType.Export;
                         writer.WriteXls(saveFileName, this.grid.DataSet);
                     }
                 }
@@ -373,14 +373,14 @@ namespace ZalsaLio
                     // The cursor is reset before the error dialog so it does not show a wait
                     // cursor.
                     Cursor.Current = Cursors.Default;
-                    TorlafenGui.ShowError(this, ex);
+                    AlfaGui.ShowError(this, ex);
                 }
 
                 Cursor.Current = Cursors.Default;
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
@@ -394,19 +394,19 @@ namespace ZalsaLio
                 if ((this.grid.DataSet == null) || (this.grid.DataSet.Selection.Count == 0))
                     return;
 
-                TorlafenReference selObj = this.grid.DataSet.Selection[0];
+                AlfaReference selObj = this.grid.DataSet.Selection[0];
 
                 // Anonymization and automated-translation entries have no summary, so they get a
                 // notice instead.
-                if (TorlafenAnonymizationManager.IsAnonymizeInstance(ms, selObj) || TorlafenTranslationManager.IsAutomatedTranslationsInstance(ms, selObj))
+                if (AlfaAnonymizationManager.IsAnonymizeInstance(ms, selObj) || AlfaTranslationManager.IsAutomatedTranslationsInstance(ms, selObj))
                 {
-                    TorlafenGui.ShowInfo(Tr.Translate("No summary to show"));
+                    AlfaGui.ShowInfo(Tr.Translate("No summary to show"));
                     return;
                 }
 
-                TorlafenMMUpdateHistoryInfo mmInfo = new TorlafenMMUpdateHistoryInfo();
+                AlfaMMUpdateHistoryInfo mmInfo = new AlfaMMUpdateHistoryInfo();
                 mmInfo.ReadFromDatabase(ms, selObj, false, true);
-                TorlafenMMUpdateInfo updateInfo = TorlafenMMUpdateManager.ReadUpdateFile(mmInfo.UpdateFile);
+                AlfaMMUpdateInfo updateInfo = AlfaMMUpdateManager.ReadUpdateFile(mmInfo.UpdateFile);
 
                 // Get summary from update file
                 string summary = updateInfo.GetMMSummary();
@@ -417,11 +417,11 @@ namespace ZalsaLio
                     File.Delete(mmInfo.UpdateFile);
                 }
 
-                TorlafenGui.ShowText(mmInfo.Name, ref summary, false);
+                AlfaGui.ShowText(mmInfo.Name, ref summary, false);
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
@@ -435,18 +435,18 @@ namespace ZalsaLio
                 if ((this.grid.DataSet == null) || (this.grid.DataSet.Selection.Count == 0))
                     return;
 
-                TorlafenReference selObj = this.grid.DataSet.Selection[0];
-                TorlafenMMUpdateHistoryInfo mmInfo = new TorlafenMMUpdateHistoryInfo();
+                AlfaReference selObj = this.grid.DataSet.Selection[0];
+                AlfaMMUpdateHistoryInfo mmInfo = new AlfaMMUpdateHistoryInfo();
                 mmInfo.ReadFromDatabase(ms, selObj, false, false);
 
                 // The log is read from the history record itself, so no update file is involved.
                 string updateLog = mmInfo.UpdateLog;
 
-                TorlafenGui.ShowText(mmInfo.Name, ref updateLog, false);
+                AlfaGui.ShowText(mmInfo.Name, ref updateLog, false);
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
@@ -468,14 +468,14 @@ namespace ZalsaLio
                 dlgSave.ShowDialog(this);
                 dlgSave.Dispose();
 
-                TorlafenReference selObj = this.grid.DataSet.Selection[0];
-                TorlafenMMUpdateHistoryInfo mmInfo = new TorlafenMMUpdateHistoryInfo();
+                AlfaReference selObj = this.grid.DataSet.Selection[0];
+                AlfaMMUpdateHistoryInfo mmInfo = new AlfaMMUpdateHistoryInfo();
                 mmInfo.ReadFromDatabase(ms, selObj, false, false);
-                TorlafenMMUpdateManager.ReadUpdateFile(mmInfo.UpdateFile);
+                AlfaMMUpdateManager.ReadUpdateFile(mmInfo.UpdateFile);
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
@@ -562,7 +562,7 @@ namespace ZalsaLio
             this.btnShowSummary.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.btnShowSummary.Name = "btnShowSummary";
             this.btnShowSummary.Size = new System.Drawing.Size(185, 36);
-            this.btnShowSummary.Text = global::TorlafenCore.Tr.Translate("Show Summary");
+            this.btnShowSummary.Text = global::AlfaCore.Tr.Translate("Show Summary");
             this.btnShowSummary.Click += new System.EventHandler(this.OnShowSummary);
             // 
             // btnShowLog
@@ -572,7 +572,7 @@ namespace ZalsaLio
             this.btnShowLog.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.btnShowLog.Name = "btnShowLog";
             this.btnShowLog.Size = new System.Drawing.Size(207, 36);
-            this.btnShowLog.Text = global::TorlafenCore.Tr.Translate("Show Update Log");
+            this.btnShowLog.Text = global::AlfaCore.Tr.Translate("Show Update Log");
             this.btnShowLog.Click += new System.EventHandler(this.OnShowLog);
             // 
             // toolStripSeparator1
@@ -586,8 +586,8 @@ namespace ZalsaLio
             this.miResetConfig.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.miResetConfig.Name = "miResetConfig";
             this.miResetConfig.Size = new System.Drawing.Size(252, 36);
-            this.miResetConfig.Text = global::TorlafenCore.Tr.Translate("Restore Configuration");
-            this.miResetConfig.ToolTipText = global::TorlafenCore.Tr.Translate("Reestablish a previous configuration.");
+            this.miResetConfig.Text = global::AlfaCore.Tr.Translate("Restore Configuration");
+            this.miResetConfig.ToolTipText = global::AlfaCore.Tr.Translate("Reestablish a previous configuration.");
             this.miResetConfig.Click += new System.EventHandler(this.OnRestoreConfig);
             // 
             // toolStripSeparator2
@@ -606,36 +606,36 @@ namespace ZalsaLio
             this.btnExport.ImageTransparentColor = System.Drawing.Color.Magenta;
             this.btnExport.Name = "btnExport";
             this.btnExport.Size = new System.Drawing.Size(104, 36);
-            this.btnExport.Text = global::TorlafenCore.Tr.Translate("Export");
-            this.btnExport.ToolTipText = global::TorlafenCore.Tr.Translate("Export results to file");
+            this.btnExport.Text = global::AlfaCore.Tr.Translate("Export");
+            this.btnExport.ToolTipText = global::AlfaCore.Tr.Translate("Export results to file");
             // 
             // includeFilterSummary
             // 
             this.includeFilterSummary.CheckOnClick = true;
             this.includeFilterSummary.Name = "includeFilterSummary";
             this.includeFilterSummary.Size = new System.Drawing.Size(360, 38);
-            this.includeFilterSummary.Text = global::TorlafenCore.Tr.Translate("Include Filter Summary");
+            this.includeFilterSummary.Text = global::AlfaCore.Tr.Translate("Include Filter Summary");
             this.includeFilterSummary.Click += new System.EventHandler(this.OnIncludeFilterSummary);
             // 
             // exportHTML
             // 
             this.exportHTML.Name = "exportHTML";
             this.exportHTML.Size = new System.Drawing.Size(360, 38);
-            this.exportHTML.Text = global::TorlafenCore.Tr.Translate("HTML file");
+            this.exportHTML.Text = global::AlfaCore.Tr.Translate("HTML file");
             this.exportHTML.Click += new System.EventHandler(this.OnExport);
             // 
             // exportXLS
             // 
             this.exportXLS.Name = "exportXLS";
             this.exportXLS.Size = new System.Drawing.Size(360, 38);
-            this.exportXLS.Text = global::TorlafenCore.Tr.Translate("MS Excel File (xls)");
+            this.exportXLS.Text = global::AlfaCore.Tr.Translate("MS Excel File (xls)");
             this.exportXLS.Click += new System.EventHandler(this.OnExport);
             // 
             // exportXLSX
             // 
             this.exportXLSX.Name = "exportXLSX";
             this.exportXLSX.Size = new System.Drawing.Size(360, 38);
-            this.exportXLSX.Text = global::TorlafenCore.Tr.Translate("MS Excel File (xlsx)");
+            this.exportXLSX.Text = global::AlfaCore.Tr.Translate("MS Excel File (xlsx)");
             this.exportXLSX.Click += new System.EventHandler(this.OnExport);
             // 
             // toolStripSeparator3

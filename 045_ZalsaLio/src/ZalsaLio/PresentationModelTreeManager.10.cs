@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Xml;
 using QuanoLix;
 using QuanoLix.Widgets;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 
 namespace ZalsaLio;
@@ -15,10 +15,10 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 #region Methods
 
   /// <summary>Copy the source view from the view node to the clipboard.</summary>
-  void CmCopyGraphicView(TorlafenUniEntry aMenuEntry)
+  void CmCopyGraphicView(AlfaUniEntry aMenuEntry)
   {
     TreeNode node = SelectedNode;
-    TorlafenViewDef viewDef = GetGraphicView(node);
+    AlfaViewDef viewDef = GetGraphicView(node);
     if (viewDef == null)
       return;
     // Passing true keeps the XML on the clipboard after the application exits.
@@ -26,24 +26,24 @@ public partial class PresentationModelTreeManager : DesignTreeManager
   }
 
   /// <summary>Copy the workspace from the workspace node to the clipboard.</summary>
-  void CmCopyWorkspace(TorlafenUniEntry aMenuEntry)
+  void CmCopyWorkspace(AlfaUniEntry aMenuEntry)
   {
     TreeNode node = SelectedNode;
-    TorlafenWorkSpaceDef workSpaceDef = GetWorkspace(node);
+    AlfaWorkSpaceDef workSpaceDef = GetWorkspace(node);
     Clipboard.SetDataObject(XmlSerializableUtils.WriteXml(workSpaceDef), true);
   }
 
   /// <summary>Copy the contents of the attribute tree into the clipboard.</summary>
-  void CmCopyProfile(TorlafenUniEntry aMenuEntry)
+  void CmCopyProfile(AlfaUniEntry aMenuEntry)
   {
-    TorlafenViewEntry entry = (TorlafenViewEntry)SelectedNode.Tag;
+    AlfaViewEntry entry = (AlfaViewEntry)SelectedNode.Tag;
     // A view entry with no profile copies nothing and leaves the clipboard unchanged.
     if (entry.Profile != null)
       Clipboard.SetDataObject(XmlSerializableUtils.WriteXml(entry.Profile), true);
   }
 
   // Paste the clipboard 
-  internal void CmPaste(TorlafenUniEntry anEntry)
+  internal void CmPaste(AlfaUniEntry anEntry)
   {
     TreeNode node = SelectedNode;
     if (node == null)
@@ -77,17 +77,17 @@ public partial class PresentationModelTreeManager : DesignTreeManager
       // The order of these tests matters. View, workspace and content-repository nodes can carry a
       // TorlafenViewEntry tag, so they must be matched before the general TorlafenViewEntry test
       // further down.
-      if (node.Tag is TorlafenViewDef || IsViewEntryGraphicView(node))
+      if (node.Tag is AlfaViewDef || IsViewEntryGraphicView(node))
       {
         PasteInView(xmlReader, node);
         return;
       }
-      if (node.Tag is TorlafenVisibilityRule)
+      if (node.Tag is AlfaVisibilityRule)
       {
         PasteInVisibilityRules(xmlReader, node);
         return;
       }
-      if (node.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(node))
+      if (node.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(node))
       {
         PasteInWorkSpace(xmlReader, node);
         return;
@@ -99,7 +99,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         PasteInContentRepoViewEntry(xmlReader, node);
         return;
       }
-      if (node.Tag is TorlafenViewEntry)
+      if (node.Tag is AlfaViewEntry)
       {
         PasteInViewEntry(xmlReader, node);
         return;
@@ -116,23 +116,23 @@ public partial class PresentationModelTreeManager : DesignTreeManager
       }
       // The next three branches do not return, so the remaining tests below still run against the
       // same node.
-      if (node.Tag is TorlafenExplNodeDef)
+      if (node.Tag is AlfaExplNodeDef)
         PasteInExplorerNode(xmlReader, node);
-      if (node.Tag is TorlafenExplorerDef)
+      if (node.Tag is AlfaExplorerDef)
         PasteInExplorer(xmlReader, node);
-      if (node.Tag is TorlafenAppDef)
+      if (node.Tag is AlfaAppDef)
         PasteInApplication(xmlReader, node);
-      if (node.Tag is TorlafenPresentationDef)
+      if (node.Tag is AlfaPresentationDef)
       {
         PasteInPresentationObject(xmlReader, node);
         return;
       }
-      if (node.Tag is TorlafenButton)
+      if (node.Tag is AlfaButton)
       {
         PasteInPresentationButton(xmlReader, node);
         return;
       }
-      if (node.Tag is TorlafenXmlObject)
+      if (node.Tag is AlfaXmlObject)
       {
         PasteInXmlObject(xmlReader, node);
         return;
@@ -145,28 +145,28 @@ public partial class PresentationModelTreeManager : DesignTreeManager
       if (node == viewSchemeRoot)
         PasteInViewSchemeRoot(xmlReader, node);
 
-      if (node.Tag is TorlafenStateMonitorDef)
+      if (node.Tag is AlfaStateMonitorDef)
         PasteInStateMonitor(xmlReader, node);
 
-      if (node.Tag is TorlafenStateMonitorItemDef)
+      if (node.Tag is AlfaStateMonitorItemDef)
         PasteInStateMonitorItem(xmlReader, node);
 
-      if (node.Tag is TorlafenClassSettings)
+      if (node.Tag is AlfaClassSettings)
         PasteInClassSettings(xmlReader, node);
 
-      if (node.Tag is TorlafenViewScheme)
+      if (node.Tag is AlfaViewScheme)
         PasteInViewScheme(xmlReader, node);
 
       if (node == styleRoot)
         PasteInStyleObject(xmlReader, node);
 
-      if (node.Tag is TorlafenGuiScheme)
+      if (node.Tag is AlfaGuiScheme)
         PasteInStyleObject(xmlReader, node);
 
-      if (node.Tag is TorlafenObjectViewDef)
+      if (node.Tag is AlfaObjectViewDef)
         PasteInObjectView(xmlReader, node);
 
-      if (node.Tag is TorlafenObjectCockpitDef)
+      if (node.Tag is AlfaObjectCockpitDef)
       {
         PasteInObjectCockpit(xmlReader, node);
         return;
@@ -178,7 +178,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         return;
       }
 
-      if (node.Tag is TorlafenConditionDef)
+      if (node.Tag is AlfaConditionDef)
       {
         PasteInCondition(xmlReader, node);
         return;
@@ -190,7 +190,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         return;
       }
 
-      if (node.Tag is TorlafenActionDef)
+      if (node.Tag is AlfaActionDef)
       {
         PasteInAction(xmlReader, node);
         return;
@@ -277,47 +277,47 @@ public partial class PresentationModelTreeManager : DesignTreeManager
       if (node.Tag is CategorizedVisualItem)
         PasteInCategorizedVisualItem(xmlReader, node);
 
-      if (node.Tag is TorlafenTextTemplate)
+      if (node.Tag is AlfaTextTemplate)
         PasteInTextTemplate(xmlReader, node);
 
-      if (node.Tag is TorlafenLocaleTextTemplate)
+      if (node.Tag is AlfaLocaleTextTemplate)
         PasteInLocaleTextTemplate(xmlReader, node);
 
-      if (node.Tag is TorlafenTextTemplateQuery)
+      if (node.Tag is AlfaTextTemplateQuery)
         PasteInTextTemplateQuery(xmlReader, node);
 
-      if (node.Tag is TorlafenIconGroupDef)
+      if (node.Tag is AlfaIconGroupDef)
         PasteInIconGroupDef(xmlReader, node);
 
       if (node == wizardRoot)
         PasteInWizardRoot(xmlReader, node);
-      if (node.Tag is TorlafenWizardDef)
+      if (node.Tag is AlfaWizardDef)
         PasteInWizardDef(xmlReader, node);
-      if (node.Tag is TorlafenWizardStep)
+      if (node.Tag is AlfaWizardStep)
         PasteInWizardStepDef(xmlReader, node);
-      if (node.Tag is TorlafenWizardCheck)
+      if (node.Tag is AlfaWizardCheck)
         PasteInWizardCheck(xmlReader, node);
-      if (node.Tag is TorlafenWizardCondition)
+      if (node.Tag is AlfaWizardCondition)
         PasteInWizardCondition(xmlReader, node);
-      if (node.Tag is TorlafenWizardAction)
+      if (node.Tag is AlfaWizardAction)
         PasteInWizardAction(xmlReader, node);
-      if (node.Tag is TorlafenWizardActionArray)
+      if (node.Tag is AlfaWizardActionArray)
         PasteInWizardStepActions(xmlReader, node);
-      if (node.Tag is TorlafenWizardCheckArray)
+      if (node.Tag is AlfaWizardCheckArray)
         PasteInWizardStepPostConditions(xmlReader, node);
-      if (node.Tag is TorlafenWizardConditionArray)
+      if (node.Tag is AlfaWizardConditionArray)
         PasteInWizardStepPreConditions(xmlReader, node);
 
       if (node == selectorRoot)
         PasteInSelectorRoot(xmlReader, node);
-      if (node.Tag is TorlafenSelectorDef)
+      if (node.Tag is AlfaSelectorDef)
         PasteInSelectorDef(xmlReader, node);
-      if (node.Tag is TorlafenSelectorClassEntry)
+      if (node.Tag is AlfaSelectorClassEntry)
         PasteInSelectorClassEntry(xmlReader, node);
 
       if (node.Tag is VisualizationItem)
         PasteInVisualizationItem(xmlReader, node);
-      if (node.Tag is TorlafenWidget)
+      if (node.Tag is AlfaWidget)
         PasteInWidget(xmlReader, node);
 
       if (IsContentRepositoryEntryArray(node))
@@ -339,7 +339,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         PasteInClassPropSettingsRoot(xmlReader, node, false);
       else if (CLASS_SETTINGS_CALCULATED_PROPERTIES_TAG == node.Tag)
         PasteInClassPropSettingsRoot(xmlReader, node, true);
-      else if (node.Tag is TorlafenClassPropGroupsArray)
+      else if (node.Tag is AlfaClassPropGroupsArray)
         PasteInClassPropGroupsRoot(xmlReader, node);
       else if (node.Tag is ClassContentAreaSettingsArrays)
         PasteInClassContentAreaSettingsArrayRoot(xmlReader, node);
@@ -351,7 +351,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         PasteIsClassEditorSettingRoot(xmlReader, node);
       else if (node.Tag is ClassCustomEditorSettingsArray)
         PasteInClassCustomEditorSettingRoot(xmlReader, node);
-      else if (node.Tag is TorlafenClassExtReportSettingsArray)
+      else if (node.Tag is AlfaClassExtReportSettingsArray)
         PasteInClassExtReportSettingRoot(xmlReader, node);
     }
     catch (Exception error)
@@ -359,7 +359,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
       // Any exception raised while parsing or pasting ends up here and is shown to the user. This
       // includes the exceptions thrown by PasteContentRepoViewEntry. Model changes made before the
       // exception are not undone.
-      TorlafenGui.ShowError(error.Message);
+      AlfaGui.ShowError(error.Message);
     }
     finally
     {
@@ -374,15 +374,15 @@ public partial class PresentationModelTreeManager : DesignTreeManager
   /// Returns false, after showing the offending names, when any control name in the view is used
   /// more than once. Paste operations abort on false.
   /// </summary>
-  bool CheckViewDuplicatedNames(TorlafenViewDef aViewDef)
+  bool CheckViewDuplicatedNames(AlfaViewDef aViewDef)
   {
     string controlNames = aViewDef.FindDuplicatedNames();
     // An empty result means no duplicates were found. Otherwise the result is a comma-separated
     // list, for example "btnOk,txtName", which is split for display.
     if (controlNames == "")
       return true;
-    TorlafenStrArray names = new TorlafenStrArray(controlNames, ',');
-    TorlafenGui.ShowError(Tr.Translate("View contains duplicated interface control names. Action cannot be executed.") + "\r\n" + names.ToText());
+    AlfaStrArray names = new AlfaStrArray(controlNames, ',');
+    AlfaGui.ShowError(Tr.Translate("View contains duplicated interface control names. Action cannot be executed.") + "\r\n" + names.ToText());
     return false;
   }
 
@@ -392,8 +392,8 @@ public partial class PresentationModelTreeManager : DesignTreeManager
     // The ok flag is set only when at least one element was applied; otherwise the error at the
     // end is shown.
     bool ok = false;
-    TorlafenViewManager vm = VM;
-    TorlafenViewDef oldView = GetGraphicView(aNode);
+    AlfaViewManager vm = VM;
+    AlfaViewDef oldView = GetGraphicView(aNode);
     if (oldView == null)
       return;
     string name = oldView.Name;
@@ -405,22 +405,22 @@ public partial class PresentationModelTreeManager : DesignTreeManager
     {
       if (xmlReader.NodeType == XmlNodeType.Element)
       {
-        if (xmlReader.Name == "TorlafenViewEntry")
+        if (xmlReader.Name == "AlfaViewEntry")
         {
           // This is a view entry reference to a xmlView file. Stop reading here
-          TorlafenViewEntry entry = new TorlafenViewEntry();
+          AlfaViewEntry entry = new AlfaViewEntry();
           entry.ReadXml(xmlReader);
           PasteViewEntry(entry, aNode);
           return;
         }
 
         // This is an editable view definition
-        if (xmlReader.Name == "TorlafenView")
+        if (xmlReader.Name == "AlfaView")
         {
           // Declining the replacement leaves the model untouched and stops the whole paste.
-          if (TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the view definition?")) == false)
+          if (AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the view definition?")) == false)
             return;
-          TorlafenViewDef aView = new TorlafenViewDef();
+          AlfaViewDef aView = new AlfaViewDef();
           aView.ReadXml(xmlReader);
           if (this.CheckViewDuplicatedNames(aView) == false)
             return;
@@ -438,10 +438,10 @@ public partial class PresentationModelTreeManager : DesignTreeManager
           switch (aView.Type)
           {
             // The type checked here is the one just copied from the old view.
-            case TorlafenViewDef.Types.Editor:
-              if (oldView.Type != TorlafenViewDef.Types.Editor)
+            case AlfaViewDef.Types.Editor:
+              if (oldView.Type != AlfaViewDef.Types.Editor)
               {
-                TorlafenGui.ShowError(Tr.Translate("Cannot paste into instance editor"));
+                AlfaGui.ShowError(Tr.Translate("Cannot paste into instance editor"));
                 return;
               }
               // The new view is inserted at the old index so the list order, and the tree built
@@ -452,10 +452,10 @@ public partial class PresentationModelTreeManager : DesignTreeManager
               aNode.Tag = aView;
               break;
 
-            case TorlafenViewDef.Types.CustomEditor:
-              if (oldView.Type != TorlafenViewDef.Types.CustomEditor)
+            case AlfaViewDef.Types.CustomEditor:
+              if (oldView.Type != AlfaViewDef.Types.CustomEditor)
               {
-                TorlafenGui.ShowError(Tr.Translate("Cannot paste into custom editor"));
+                AlfaGui.ShowError(Tr.Translate("Cannot paste into custom editor"));
                 return;
               }
               int ide = vm.CustomEditors.IndexOf(oldView);
@@ -467,9 +467,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             default:
               // A view under a selector class entry is owned by that entry rather than by
               // vm.Views. Its OwnerTag is set from the grandparent node.
-              if (aNode.Parent.Tag is TorlafenSelectorClassEntry)
+              if (aNode.Parent.Tag is AlfaSelectorClassEntry)
               {
-                ((TorlafenSelectorClassEntry)aNode.Parent.Tag).ViewDef = aView;
+                ((AlfaSelectorClassEntry)aNode.Parent.Tag).ViewDef = aView;
                 aView.OwnerTag = aNode.Parent.Parent.Tag;
                 aNode.Tag = aView;
               }
@@ -498,7 +498,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         // This is a view visibility rule
         if (xmlReader.Name == "VisibilityRule")
         {
-          TorlafenVisibilityRule rule = new TorlafenVisibilityRule();
+          AlfaVisibilityRule rule = new AlfaVisibilityRule();
           rule.ReadXml(xmlReader);
           // The rule is appended to the existing view rather than replacing anything. The new tree
           // node takes the rule's name and is selected.
@@ -514,9 +514,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager
           SelectedNode = node;
         }
 
-        if (xmlReader.Name == "TorlafenPresentationObject")
+        if (xmlReader.Name == "AlfaPresentationObject")
         {
-          TorlafenPresentationDef presentationObject = new TorlafenPresentationDef();
+          AlfaPresentationDef presentationObject = new AlfaPresentationDef();
           presentationObject.ReadXml(xmlReader);
           // The pasted presentation object is always renamed to a name unique within this view,
           // derived from the "PO" prefix, so it cannot clash with existing objects.
@@ -530,7 +530,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
     }
 
     if (!ok)
-      TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a view definition."));
+      AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a view definition."));
   }
 
   /// <summary>
@@ -539,14 +539,14 @@ public partial class PresentationModelTreeManager : DesignTreeManager
   /// </summary>
   void PasteInVisibilityRules(XmlReader xmlReader, TreeNode aNode)
   {
-    TorlafenVisibilityRule oldRule = (TorlafenVisibilityRule)aNode.Tag;
+    AlfaVisibilityRule oldRule = (AlfaVisibilityRule)aNode.Tag;
     string oldName = oldRule.Name;
-    TorlafenViewDef aView = (TorlafenViewDef)aNode.Parent.Tag;
+    AlfaViewDef aView = (AlfaViewDef)aNode.Parent.Tag;
     while (xmlReader.Read() == true)
     {
       if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "VisibilityRule")
       {
-        TorlafenVisibilityRule rule = new TorlafenVisibilityRule();
+        AlfaVisibilityRule rule = new AlfaVisibilityRule();
         rule.ReadXml(xmlReader);
         XmlSerializableUtils.Copy(rule, "VisibilityRule", oldRule);
         // The name is restored after the copy, so the node text and any lookups by name still
@@ -561,9 +561,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager
   // Paste in a work space
   void PasteInWorkSpace(XmlReader xmlReader, TreeNode aNode)
   {
-    TorlafenWorkSpaceDef oldWSD = GetWorkspace(aNode);
+    AlfaWorkSpaceDef oldWSD = GetWorkspace(aNode);
     TreeNode wsroot = aNode.Parent;
-    TorlafenViewManager vm = VM;
+    AlfaViewManager vm = VM;
     string name = oldWSD.Name;
     string guid = oldWSD.Guid;
 
@@ -571,22 +571,22 @@ public partial class PresentationModelTreeManager : DesignTreeManager
     {
       if (xmlReader.NodeType == XmlNodeType.Element)
       {
-        if (xmlReader.Name == "TorlafenViewEntry")
+        if (xmlReader.Name == "AlfaViewEntry")
         {
           // This is a view entry reference to a xmlView file. Stop reading here
-          TorlafenViewEntry entry = new TorlafenViewEntry();
+          AlfaViewEntry entry = new AlfaViewEntry();
           entry.ReadXml(xmlReader);
           PasteViewEntry(entry, aNode);
           return;
         }
 
         // This is an editable workspace definition
-        if (xmlReader.Name == "TorlafenWorkSpace")
+        if (xmlReader.Name == "AlfaWorkSpace")
         {
           // Declining leaves the workspace unchanged and ends the paste.
-          if (TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the workspace definition?")) == false)
+          if (AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the workspace definition?")) == false)
             return;
-          TorlafenWorkSpaceDef aView = new TorlafenWorkSpaceDef();
+          AlfaWorkSpaceDef aView = new AlfaWorkSpaceDef();
           aView.ReadXml(xmlReader);
           // As with views, identity fields come from the old workspace so references by name or
           // guid keep working.
@@ -613,28 +613,28 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         }
 
         // This is an editable view definition
-        if (xmlReader.Name == "TorlafenView")
+        if (xmlReader.Name == "AlfaView")
         {
-          TorlafenViewDef aView = new TorlafenViewDef();
+          AlfaViewDef aView = new AlfaViewDef();
           aView.ReadXml(xmlReader);
           if (this.CheckViewDuplicatedNames(aView) == false)
             return;
           // Only graphic views can be added to a workspace. Other types are rejected after the
           // duplicate-name check.
-          if (aView.Type != TorlafenViewDef.Types.Graphic)
+          if (aView.Type != AlfaViewDef.Types.Graphic)
           {
-            TorlafenGui.ShowError(string.Format(Tr.Translate("Cannot paste a view of type '{0}'"), aView.Type));
+            AlfaGui.ShowError(string.Format(Tr.Translate("Cannot paste a view of type '{0}'"), aView.Type));
             return;
           }
           // The pasted view gets a unique name and a fresh guid. Because of this, pasting the same
           // view twice creates two independent views instead of colliding with the original.
           aView.Name = vm.GetViewUniqueName(aView.Name);
-          aView.Guid = TorlafenGuid.New();
+          aView.Guid = AlfaGuid.New();
           vm.Views.Add(aView);
           // The view list is kept sorted after the addition. The workspace entry refers to the
           // view by its new name.
           vm.Views.Sort();
-          TorlafenViewEntry entry = oldWSD.Entries.AddGraphicView(aView.Name);
+          AlfaViewEntry entry = oldWSD.Entries.AddGraphicView(aView.Name);
           BeginUpdate();
           CreateViewEntryNode(aNode, entry, entry);
           EndUpdate();
@@ -645,14 +645,14 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         }
       }
     }
-    TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a workspace/view definition."));
+    AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a workspace/view definition."));
   }
 
   // Paste in a view entry
   void PasteInViewEntry(XmlReader xmlReader, TreeNode aNode)
   {
-    TorlafenViewManager vm = VM;
-    TorlafenViewEntry oldNode = (TorlafenViewEntry)aNode.Tag;
+    AlfaViewManager vm = VM;
+    AlfaViewEntry oldNode = (AlfaViewEntry)aNode.Tag;
 
     // If no recognised element is found, this method shows no message.
     while (xmlReader.Read())
@@ -660,10 +660,10 @@ public partial class PresentationModelTreeManager : DesignTreeManager
       // This is an editable view definition
       if (xmlReader.NodeType == XmlNodeType.Element)
       {
-        if (xmlReader.Name == "TorlafenViewEntry")
+        if (xmlReader.Name == "AlfaViewEntry")
         {
           // This is a view entry reference to a xmlView file. 
-          TorlafenViewEntry entry = new TorlafenViewEntry();
+          AlfaViewEntry entry = new AlfaViewEntry();
           entry.ReadXml(xmlReader);
           PasteViewEntry(entry, aNode);
           return;
@@ -677,7 +677,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
           profile.ReadXml(xmlReader);
           // A pasted profile root is wrapped in a new Profile-type entry called "Attribute
           // Section" and pasted like any other view entry.
-          TorlafenViewEntry entry = new TorlafenViewEntry("Attribute Section", TorlafenViewEntry.Types.Profile);
+          AlfaViewEntry entry = new AlfaViewEntry("Attribute Section", AlfaViewEntry.Types.Profile);
           entry.Profile = profile;
           PasteViewEntry(entry, aNode);
           return;
@@ -687,15 +687,15 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         {
           // Profile groups and properties can only be added to Profile-type entries that already
           // have a profile. Both checks report an error and stop.
-          if (oldNode.Type != TorlafenViewEntry.Types.Profile)
+          if (oldNode.Type != AlfaViewEntry.Types.Profile)
           {
-            TorlafenGui.ShowError(string.Format(Tr.Translate(TorlafenError.OperationNotAllowedForEntryType), Tr.TranslateMM(oldNode.Type.GetDescription())) + " " + Tr.Translate(TorlafenError.OnlyAllowedForProfileEntries));
+            AlfaGui.ShowError(string.Format(Tr.Translate(AlfaError.OperationNotAllowedForEntryType), Tr.TranslateMM(oldNode.Type.GetDescription())) + " " + Tr.Translate(AlfaError.OnlyAllowedForProfileEntries));
             return;
           }
 
           if (oldNode.Profile == null)
           {
-            TorlafenGui.ShowError(Tr.Translate("The user profile has not been defined."));
+            AlfaGui.ShowError(Tr.Translate("The user profile has not been defined."));
             return;
           }
 
@@ -713,15 +713,15 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
         if (xmlReader.Name == "ProfilePropDef")
         {
-          if (oldNode.Type != TorlafenViewEntry.Types.Profile)
+          if (oldNode.Type != AlfaViewEntry.Types.Profile)
           {
-            TorlafenGui.ShowError(string.Format(Tr.Translate(TorlafenError.OperationNotAllowedForEntryType), Tr.TranslateMM(oldNode.Type.GetDescription())) + " " + Tr.Translate(TorlafenError.OnlyAllowedForProfileEntries));
+            AlfaGui.ShowError(string.Format(Tr.Translate(AlfaError.OperationNotAllowedForEntryType), Tr.TranslateMM(oldNode.Type.GetDescription())) + " " + Tr.Translate(AlfaError.OnlyAllowedForProfileEntries));
             return;
           }
 
           if (oldNode.Profile == null)
           {
-            TorlafenGui.ShowError(Tr.Translate("The user profile has not been defined."));
+            AlfaGui.ShowError(Tr.Translate("The user profile has not been defined."));
             return;
           }
 
@@ -740,15 +740,15 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
   void PasteInContentRepoViewEntry(XmlReader xmlReader, TreeNode aNode)
   {
-    TorlafenViewManager vm = VM;
-    TorlafenViewEntry oldNode = (TorlafenViewEntry)aNode.Tag;
+    AlfaViewManager vm = VM;
+    AlfaViewEntry oldNode = (AlfaViewEntry)aNode.Tag;
 
     while (xmlReader.Read())
     {
       // This is an editable view definition
-      if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenViewEntry")
+      if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaViewEntry")
       {
-        TorlafenViewEntry entry = new TorlafenViewEntry();
+        AlfaViewEntry entry = new AlfaViewEntry();
         entry.ReadXml(xmlReader);
         PasteContentRepoViewEntry(entry, aNode);
         return;
@@ -760,11 +760,11 @@ public partial class PresentationModelTreeManager : DesignTreeManager
   /// Replaces a system content-repository item in its class settings with the pasted entry. The
   /// replacement keeps the old item's position.
   /// </summary>
-  void PasteContentRepoViewEntry(TorlafenViewEntry srcEntry, TreeNode aNode)
+  void PasteContentRepoViewEntry(AlfaViewEntry srcEntry, TreeNode aNode)
   {
-    TorlafenViewEntry destEntry = null;
+    AlfaViewEntry destEntry = null;
     if (this.IsContentRepositoryEntry(aNode))
-      destEntry = (TorlafenViewEntry)aNode.Tag;
+      destEntry = (AlfaViewEntry)aNode.Tag;
     TreeNode parentNode = aNode.Parent;
     if (destEntry != null)
     {
@@ -772,18 +772,18 @@ public partial class PresentationModelTreeManager : DesignTreeManager
       // mismatch throws, and the caller reports the error.
       if (destEntry.Type == srcEntry.Type)
       {
-        if (!TorlafenGui.ShowWarningYesNo(Tr.Translate(TorlafenInfo.ReplaceItem.GetDescription())))
+        if (!AlfaGui.ShowWarningYesNo(Tr.Translate(AlfaInfo.ReplaceItem.GetDescription())))
           return;
         // Replacement only happens when the grandparent node holds class settings. Otherwise,
         // confirming the prompt has no effect.
-        if (parentNode.Parent != null && parentNode.Parent.Tag is TorlafenClassSettings)
+        if (parentNode.Parent != null && parentNode.Parent.Tag is AlfaClassSettings)
         {
-          TorlafenClassSettings classSettings = (TorlafenClassSettings)parentNode.Parent.Tag;
+          AlfaClassSettings classSettings = (AlfaClassSettings)parentNode.Parent.Tag;
           // If the pasted entry already exists in the repository, the replacement is refused with
           // an exception, so the item is not listed twice.
           int destIndex = classSettings.SystemContentRepoItems.IndexOf(srcEntry);
           if (destIndex != -1)
-            throw new Exception(Tr.Translate(TorlafenError.ItemExistsInRepo.GetDescription()));
+            throw new Exception(Tr.Translate(AlfaError.ItemExistsInRepo.GetDescription()));
           destIndex = classSettings.SystemContentRepoItems.IndexOf(destEntry);
           if (destIndex != -1)
           {
@@ -799,10 +799,10 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         }
       }
       else
-        throw new Exception(string.Format(Tr.Translate(TorlafenError.ReplaceOnlyAllowedOnItemsOfSameType.GetDescription()), srcEntry.Type, destEntry.Type));
+        throw new Exception(string.Format(Tr.Translate(AlfaError.ReplaceOnlyAllowedOnItemsOfSameType.GetDescription()), srcEntry.Type, destEntry.Type));
     }
     else
-      TorlafenGui.ShowError(Tr.Translate(TorlafenError.ReplaceOnlyAllowedInRepositoryItems.GetDescription()));
+      AlfaGui.ShowError(Tr.Translate(AlfaError.ReplaceOnlyAllowedInRepositoryItems.GetDescription()));
   }
 #endregion
 

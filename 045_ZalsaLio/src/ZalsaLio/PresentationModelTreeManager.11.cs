@@ -1,7 +1,7 @@
 namespace ZalsaLio
 {
     using QuanoLix;
-    using TorlafenCore;
+    using AlfaCore;
     using BellaTra;
     using System;
     using System.Windows.Forms;
@@ -13,9 +13,9 @@ namespace ZalsaLio
         //METHODS
         private void PasteInApplication(XmlReader xmlReader, TreeNode aNode)
         {
-            TorlafenAppDef destAppDef = (TorlafenAppDef)aNode.Tag;
+            AlfaAppDef destAppDef = (AlfaAppDef)aNode.Tag;
 
-            TorlafenViewManager viewManager = VM;
+            AlfaViewManager viewManager = VM;
             string destName = destAppDef.Name;
             string destGuid = destAppDef.Guid;
 
@@ -27,12 +27,12 @@ namespace ZalsaLio
                 {
                     // Pasting an application onto an application asks before replacing it.
                     // Declining leaves the model untouched.
-                    if (xmlReader.Name == "TorlafenApplication")
+                    if (xmlReader.Name == "AlfaApplication")
                     {
-                        if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the functionality definition?")))
+                        if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the functionality definition?")))
                             return;
 
-                        TorlafenAppDef sourceAppDef = new TorlafenAppDef();
+                        AlfaAppDef sourceAppDef = new AlfaAppDef();
                         sourceAppDef.ReadXml(xmlReader);
                         // The pasted application takes over the destination's name, GUID and
                         // reference, so anything that refers to the old definition now resolves to
@@ -69,16 +69,16 @@ namespace ZalsaLio
                         return;
                     }
 
-                    if (xmlReader.Name == "TorlafenExplorer")
+                    if (xmlReader.Name == "AlfaExplorer")
                     {
-                        TorlafenExplorerDef def = new TorlafenExplorerDef();
+                        AlfaExplorerDef def = new AlfaExplorerDef();
                         def.ReadXml(xmlReader);
                         // The name is made unique before it is added to the application's explorer
                         // list. The list holds names, so a duplicate would be ambiguous.
                         def.Name = viewManager.GetExplorerUniqueName(def.Name);
                         // A fresh GUID keeps the pasted copy distinct from its source, which may
                         // still exist in this model.
-                        def.Guid = TorlafenGuid.New();
+                        def.Guid = AlfaGuid.New();
                         viewManager.Explorers.Add(def);
                         viewManager.Explorers.Sort();
                         destAppDef.Explorers.Add(def.Name);
@@ -96,18 +96,18 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain an application node definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain an application node definition."));
         }
 
         private void PasteInApplicationRoot(XmlReader xmlReader, TreeNode aNode)
         {
-            TorlafenViewManager viewManager = VM;
+            AlfaViewManager viewManager = VM;
 
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenApplication")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaApplication")
                 {
-                    TorlafenAppDef sourceAppDef = new TorlafenAppDef();
+                    AlfaAppDef sourceAppDef = new AlfaAppDef();
                     sourceAppDef.ReadXml(xmlReader);
                     // A pasted root-level application counts as newly created, not as a modified
                     // copy of its source.
@@ -115,7 +115,7 @@ namespace ZalsaLio
                     // Name and GUID are both renewed, so pasting the same clipboard twice gives
                     // two independent applications.
                     sourceAppDef.Name = viewManager.GetApplicationUniqueName(sourceAppDef.Name);
-                    sourceAppDef.Guid = TorlafenGuid.New();
+                    sourceAppDef.Guid = AlfaGuid.New();
                     viewManager.Applications.Add(sourceAppDef);
                     viewManager.Applications.Sort();
 
@@ -125,24 +125,24 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain the functionality definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain the functionality definition."));
         }
 
         private void PasteInPresentationRoot(XmlReader xmlReader, TreeNode aNode, string aGroup)
         {
-            TorlafenViewManager viewManager = VM;
+            AlfaViewManager viewManager = VM;
 
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenMatrix" || xmlReader.Name == "TorlafenPresentationObject")
+                    if (xmlReader.Name == "AlfaMatrix" || xmlReader.Name == "AlfaPresentationObject")
                     {
-                        TorlafenPresentationDef sourcePresentation = new TorlafenPresentationDef();
+                        AlfaPresentationDef sourcePresentation = new AlfaPresentationDef();
                         sourcePresentation.ReadXml(xmlReader);
 
                         sourcePresentation.Name = viewManager.GetPresentationUniqueName(sourcePresentation.Name);
-                        sourcePresentation.Guid = TorlafenGuid.New();
+                        sourcePresentation.Guid = AlfaGuid.New();
                         sourcePresentation.TechInfo.ChangeTechInfoAsCreated(false);
                         // The pasted object goes into the group of the root node it was pasted on,
                         // not the group stored in the XML.
@@ -157,18 +157,18 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a presentation object definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a presentation object definition."));
         }
 
         private void PasteInXmlObjectRoot(XmlReader xmlReader, TreeNode aNode, string aGroup)
         {
-            TorlafenViewManager viewManager = VM;
+            AlfaViewManager viewManager = VM;
 
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenXmlObject")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaXmlObject")
                 {
-                    TorlafenXmlObject sourceXmlObject = new TorlafenXmlObject();
+                    AlfaXmlObject sourceXmlObject = new AlfaXmlObject();
                     sourceXmlObject.ReadXml(xmlReader);
 
                     sourceXmlObject.Name = viewManager.GetXmlObjectUniqueName(sourceXmlObject.Name);
@@ -181,7 +181,7 @@ namespace ZalsaLio
                     // Normal visibility, whatever the clipboard held.
                     if (IsDesignLightMode)
                     {
-                        sourceXmlObject.Accessibility = TorlafenAccessibility.ChangingAndQuery;
+                        sourceXmlObject.Accessibility = AlfaAccessibility.ChangingAndQuery;
                         sourceXmlObject.Visibility = Visibility.Normal;
                     }
                     SetChanges(sourceXmlObject);
@@ -190,31 +190,31 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain an XML object definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain an XML object definition."));
         }
 
         private void PasteInStateMonitorRoot(XmlReader xmlReader, TreeNode aNode, string aGroup)
         {
-            TorlafenViewManager viewManager = VM;
+            AlfaViewManager viewManager = VM;
 
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenStateMonitor")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaStateMonitor")
                 {
-                    TorlafenStateMonitorDef sourceMonitorDef = new TorlafenStateMonitorDef();
+                    AlfaStateMonitorDef sourceMonitorDef = new AlfaStateMonitorDef();
                     sourceMonitorDef.ReadXml(xmlReader);
                     sourceMonitorDef.TechInfo.ChangeTechInfoAsCreated(false);
 
                     // Monitors are matched by class name. A clash is reported and aborts the
                     // paste; unlike other roots, no unique name is generated.
-                    TorlafenStateMonitorDef existingMonitorDef = viewManager.Monitors.FindByName(sourceMonitorDef.ClassName);
+                    AlfaStateMonitorDef existingMonitorDef = viewManager.Monitors.FindByName(sourceMonitorDef.ClassName);
                     if (existingMonitorDef != null)
                     {
-                        TorlafenGui.ShowError(string.Format(Tr.Translate("Monitor definition with class name {0} already exists."), existingMonitorDef.ClassName));
+                        AlfaGui.ShowError(string.Format(Tr.Translate("Monitor definition with class name {0} already exists."), existingMonitorDef.ClassName));
                         return;
                     }
 
-                    sourceMonitorDef.Guid = TorlafenGuid.New();
+                    sourceMonitorDef.Guid = AlfaGuid.New();
                     viewManager.Monitors.Add(sourceMonitorDef);
                     viewManager.Monitors.Sort();
 
@@ -224,20 +224,20 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a monitor definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a monitor definition."));
         }
 
         private void PasteInEditViewRoot(XmlReader xmlReader, TreeNode aNode)
         {
-            TorlafenViewManager viewManager = VM;
+            AlfaViewManager viewManager = VM;
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenView")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaView")
                 {
-                    TorlafenViewDef sourceDef = new TorlafenViewDef();
+                    AlfaViewDef sourceDef = new AlfaViewDef();
                     // Type is set before ReadXml, so a type stored in the XML can still override
                     // Edit. The custom editor paste instead forces its type after reading.
-                    sourceDef.Type = TorlafenViewDef.Types.Edit;
+                    sourceDef.Type = AlfaViewDef.Types.Edit;
                     sourceDef.ReadXml(xmlReader);
                     // The duplicate-name check runs before anything is added to the model, so a
                     // failed check leaves the model unchanged.
@@ -246,7 +246,7 @@ namespace ZalsaLio
 
                     sourceDef.Name = viewManager.GetEditViewUniqueName(sourceDef.Name);
                     sourceDef.TechInfo.ChangeTechInfoAsCreated(false);
-                    sourceDef.Guid = TorlafenGuid.New();
+                    sourceDef.Guid = AlfaGuid.New();
 
                     viewManager.EditViews.Add(sourceDef);
                     viewManager.EditViews.Sort();
@@ -257,33 +257,33 @@ namespace ZalsaLio
                     return;
                 }
             }
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a view definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a view definition."));
         }
 
         private void PasteInCustomEditorRoot(XmlReader xmlReader, TreeNode aNode)
         {
-            TorlafenViewManager viewManager = VM;
+            AlfaViewManager viewManager = VM;
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenView")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaView")
                 {
-                    TorlafenViewDef sourceDef = new TorlafenViewDef();
+                    AlfaViewDef sourceDef = new AlfaViewDef();
                     sourceDef.ReadXml(xmlReader);
                     if (!CheckViewDuplicatedNames(sourceDef))
                         return;
 
                     // Set after ReadXml so that a view copied from any kind of view becomes a
                     // custom editor.
-                    sourceDef.Type = TorlafenViewDef.Types.Custom;
+                    sourceDef.Type = AlfaViewDef.Types.Custom;
 
                     // A custom editor with the same name is overwritten in place after
                     // confirmation. It keeps the existing GUID and reference, so references to it
                     // stay valid.
-                    TorlafenViewDef existing = viewManager.CustomEditors.FindByName(sourceDef.Name);
+                    AlfaViewDef existing = viewManager.CustomEditors.FindByName(sourceDef.Name);
                     if (existing != null)
                     {
                         string question = string.Format(Tr.Translate("Are you sure that you want to overwrite the custom editor '{0}'?"), sourceDef.Name);
-                        if (TorlafenGui.ShowText(Tr.Translate("Custom Editor Overriding"), ref question, false) == false)
+                        if (AlfaGui.ShowText(Tr.Translate("Custom Editor Overriding"), ref question, false) == false)
                             return;
 
                         sourceDef.Guid = existing.Guid;
@@ -299,14 +299,14 @@ namespace ZalsaLio
                     else
                     {
                         // Only a new editor gets a fresh GUID and a re-sort of the list.
-                        sourceDef.Guid = TorlafenGuid.New();
+                        sourceDef.Guid = AlfaGuid.New();
                         viewManager.CustomEditors.Add(sourceDef);
                         viewManager.CustomEditors.Sort();
                     }
 
                     if (IsDesignLightMode)
                     {
-                        sourceDef.Accessibility = TorlafenAccessibility.ChangingAndQuery;
+                        sourceDef.Accessibility = AlfaAccessibility.ChangingAndQuery;
                         sourceDef.Visibility = Visibility.Normal;
                     }
                     SetChanges(sourceDef);
@@ -316,14 +316,14 @@ namespace ZalsaLio
                     return;
                 }
             }
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a view definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a view definition."));
         }
 
         private void PasteInPresentationObject(XmlReader xmlReader, TreeNode aNode)
         {
-            TorlafenPresentationDef destPresentationDef = (TorlafenPresentationDef)aNode.Tag;
+            AlfaPresentationDef destPresentationDef = (AlfaPresentationDef)aNode.Tag;
 
-            TorlafenViewManager viewManager = VM;
+            AlfaViewManager viewManager = VM;
             // A non-null view node means this presentation object lives inside a view. Its changes
             // are then recorded on the view definition, not on the object itself.
             TreeNode viewNode = GetViewNode(aNode);
@@ -335,9 +335,9 @@ namespace ZalsaLio
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenPresentationObject")
+                    if (xmlReader.Name == "AlfaPresentationObject")
                     {
-                        if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the presentation object definition?"))
+                        if (!AlfaGui.ShowWarningYesNo("Would you like to replace the presentation object definition?"))
                             return;
 
                         if (viewNode != null)
@@ -361,7 +361,7 @@ namespace ZalsaLio
                             // A standalone object is replaced by a new instance in the global
                             // presentation list, using the same identity-preserving swap as
                             // applications.
-                            TorlafenPresentationDef sourcePresentationDef = new TorlafenPresentationDef();
+                            AlfaPresentationDef sourcePresentationDef = new AlfaPresentationDef();
                             sourcePresentationDef.ReadXml(xmlReader);
 
                             sourcePresentationDef.Name = destName;
@@ -386,7 +386,7 @@ namespace ZalsaLio
                     // buttons with no renaming.
                     if (xmlReader.Name == "Button")
                     {
-                        TorlafenButton sourceButton = new TorlafenButton();
+                        AlfaButton sourceButton = new AlfaButton();
                         sourceButton.ReadXml(xmlReader);
 
                         destPresentationDef.Buttons.Add(sourceButton);
@@ -406,12 +406,12 @@ namespace ZalsaLio
 
                     if (xmlReader.Name == "Item")
                     {
-                        TorlafenPresentationItemDef sourceItemDef = new TorlafenPresentationItemDef();
+                        AlfaPresentationItemDef sourceItemDef = new AlfaPresentationItemDef();
                         sourceItemDef.ReadXml(xmlReader);
 
                         // Items are matched by ClassName. A match is replaced at its position;
                         // otherwise the item is appended.
-                        TorlafenPresentationItemDef existingItemDef = destPresentationDef.Items.FindByName(sourceItemDef.ClassName);
+                        AlfaPresentationItemDef existingItemDef = destPresentationDef.Items.FindByName(sourceItemDef.ClassName);
                         if (existingItemDef != null)
                         {
                             int itemPos = destPresentationDef.Items.IndexOfObject(existingItemDef);
@@ -424,7 +424,7 @@ namespace ZalsaLio
 
                         if (viewNode != null)
                         {
-                            TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+                            AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
                             SetChanges(viewDef);
                         }
                         else
@@ -438,12 +438,12 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a presentation object definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a presentation object definition."));
         }
 
         private void PasteInPresentationButton(XmlReader xmlReader, TreeNode aNode)
         {
-            TorlafenButton buttonDef = (TorlafenButton)aNode.Tag;
+            AlfaButton buttonDef = (AlfaButton)aNode.Tag;
             // Only top-level buttons accept a pasted child. A button that already has a parent
             // would give a third level, so the paste is silently ignored.
             if (buttonDef.Parent != null)
@@ -453,7 +453,7 @@ namespace ZalsaLio
             {
                 if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "Button")
                 {
-                    TorlafenButton sourceButton = new TorlafenButton();
+                    AlfaButton sourceButton = new AlfaButton();
                     sourceButton.ReadXml(xmlReader);
 
                     // A source button with menu items of its own would also create a third level
@@ -471,12 +471,12 @@ namespace ZalsaLio
                     TreeNode presentationObjectNode = GetPresentationObjectNode(aNode);
                     if (presentationObjectNode != null)
                     {
-                        TorlafenPresentationDef presentationDef = (TorlafenPresentationDef)presentationObjectNode.Tag;
+                        AlfaPresentationDef presentationDef = (AlfaPresentationDef)presentationObjectNode.Tag;
 
                         TreeNode viewNode = GetViewNode(aNode);
                         if (viewNode != null)
                         {
-                            TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+                            AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
                             SetChanges(viewDef);
                         }
                         else
@@ -492,7 +492,7 @@ namespace ZalsaLio
                         TreeNode contentAreaNode = GetContentAreaNode(aNode);
                         if (contentAreaNode != null)
                         {
-                            TorlafenObjectViewDef contentAreaDef = (TorlafenObjectViewDef)contentAreaNode.Tag;
+                            AlfaObjectViewDef contentAreaDef = (AlfaObjectViewDef)contentAreaNode.Tag;
                             SetChanges(contentAreaDef);
                             RescanContentAreaNode(contentAreaNode, sourceButton);
                             return;
@@ -504,12 +504,12 @@ namespace ZalsaLio
 
         private void PasteInTextTemplateRoot(XmlReader xmlReader, TreeNode aNode, string aGroup)
         {
-            TorlafenViewManager viewManager = VM;
+            AlfaViewManager viewManager = VM;
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenTextTemplate")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaTextTemplate")
                 {
-                    TorlafenTextTemplate sourceTextTemplate = new TorlafenTextTemplate();
+                    AlfaTextTemplate sourceTextTemplate = new AlfaTextTemplate();
                     sourceTextTemplate.ReadXml(xmlReader);
 
                     // The pasted template takes a unique name and the group of the root it was
@@ -519,7 +519,7 @@ namespace ZalsaLio
                     sourceTextTemplate.TechInfo.ChangeTechInfoAsCreated(false);
                     if (IsDesignLightMode)
                     {
-                        sourceTextTemplate.Accessibility = TorlafenAccessibility.ChangingAndQuery;
+                        sourceTextTemplate.Accessibility = AlfaAccessibility.ChangingAndQuery;
                         sourceTextTemplate.Visibility = Visibility.Normal;
                     }
 
@@ -531,13 +531,13 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain a text template definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain a text template definition."));
         }
 
         private void PasteInTextTemplate(XmlReader xmlReader, TreeNode aNode)
         {
-            TorlafenViewManager viewManager = VM;
-            TorlafenTextTemplate destTemplate = (TorlafenTextTemplate)aNode.Tag;
+            AlfaViewManager viewManager = VM;
+            AlfaTextTemplate destTemplate = (AlfaTextTemplate)aNode.Tag;
             string destName = destTemplate.Name;
             string destGroup = destTemplate.Group;
 
@@ -545,12 +545,12 @@ namespace ZalsaLio
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenTextTemplate")
+                    if (xmlReader.Name == "AlfaTextTemplate")
                     {
-                        if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the text template definition?"))
+                        if (!AlfaGui.ShowWarningYesNo("Would you like to replace the text template definition?"))
                             return;
 
-                        TorlafenTextTemplate sourceTemplate = new TorlafenTextTemplate();
+                        AlfaTextTemplate sourceTemplate = new AlfaTextTemplate();
                         sourceTemplate.ReadXml(xmlReader);
                         // Name and group come from the destination; the content, including the
                         // HTML flag, comes from the clipboard.
@@ -559,7 +559,7 @@ namespace ZalsaLio
 
                         if (IsDesignLightMode)
                         {
-                            sourceTemplate.Accessibility = TorlafenAccessibility.ChangingAndQuery;
+                            sourceTemplate.Accessibility = AlfaAccessibility.ChangingAndQuery;
                             sourceTemplate.Visibility = Visibility.Normal;
                         }
 
@@ -579,9 +579,9 @@ namespace ZalsaLio
                         return;
                     }
 
-                    if (xmlReader.Name == "TorlafenLocaleTextTemplate")
+                    if (xmlReader.Name == "AlfaLocaleTextTemplate")
                     {
-                        TorlafenLocaleTextTemplate sourceLocaleTemplate = new TorlafenLocaleTextTemplate();
+                        AlfaLocaleTextTemplate sourceLocaleTemplate = new AlfaLocaleTextTemplate();
                         sourceLocaleTemplate.ReadXml(xmlReader);
 
                         // Locale texts are appended with no duplicate check, so pasting a locale
@@ -596,7 +596,7 @@ namespace ZalsaLio
                     {
                         // The query is built with the destination template's HTML flag, not the
                         // source's, so it matches the template it now belongs to.
-                        TorlafenTextTemplateQuery newQuery = new TorlafenTextTemplateQuery(destTemplate.IsHtml);
+                        AlfaTextTemplateQuery newQuery = new AlfaTextTemplateQuery(destTemplate.IsHtml);
                         newQuery.ReadXml(xmlReader);
                         // Query names must be unique within a template. A clash gets a generated
                         // name rather than replacing the existing query.
@@ -610,24 +610,24 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain a text template definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain a text template definition."));
         }
 
         private void PasteInLocaleTextTemplate(XmlReader xmlReader, TreeNode aNode)
         {
-            TorlafenLocaleTextTemplate destLocaleTemplate = (TorlafenLocaleTextTemplate)aNode.Tag;
+            AlfaLocaleTextTemplate destLocaleTemplate = (AlfaLocaleTextTemplate)aNode.Tag;
             // The parent node's Tag is taken to be the owning template. Locale text nodes sit
             // directly under their template node.
-            TorlafenTextTemplate templateDef = (TorlafenTextTemplate)aNode.Parent.Tag;
+            AlfaTextTemplate templateDef = (AlfaTextTemplate)aNode.Parent.Tag;
 
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenLocaleTextTemplate")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaLocaleTextTemplate")
                 {
-                    if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the locale text template definition?"))
+                    if (!AlfaGui.ShowWarningYesNo("Would you like to replace the locale text template definition?"))
                         return;
 
-                    TorlafenLocaleTextTemplate sourceTemplate = new TorlafenLocaleTextTemplate();
+                    AlfaLocaleTextTemplate sourceTemplate = new AlfaLocaleTextTemplate();
                     sourceTemplate.ReadXml(xmlReader);
 
                     int pos = templateDef.LocaleTexts.IndexOfObject(destLocaleTemplate);
@@ -643,22 +643,22 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain a locale text template definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain a locale text template definition."));
         }
 
         private void PasteInTextTemplateQuery(XmlReader xmlReader, TreeNode aNode)
         {
-            TorlafenTextTemplateQuery destTextTemplateQuery = (TorlafenTextTemplateQuery)aNode.Tag;
-            TorlafenTextTemplate templateDef = (TorlafenTextTemplate)aNode.Parent.Tag;
+            AlfaTextTemplateQuery destTextTemplateQuery = (AlfaTextTemplateQuery)aNode.Tag;
+            AlfaTextTemplate templateDef = (AlfaTextTemplate)aNode.Parent.Tag;
 
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "Query")
                 {
-                    if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the text template query definition?"))
+                    if (!AlfaGui.ShowWarningYesNo("Would you like to replace the text template query definition?"))
                         return;
 
-                    TorlafenTextTemplateQuery sourceTextTemplateQuery = new TorlafenTextTemplateQuery(templateDef.IsHtml);
+                    AlfaTextTemplateQuery sourceTextTemplateQuery = new AlfaTextTemplateQuery(templateDef.IsHtml);
                     sourceTextTemplateQuery.ReadXml(xmlReader);
                     // The replaced query keeps its old name, so anything that looks it up by name
                     // keeps working.
@@ -675,25 +675,25 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain a locale text template definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain a locale text template definition."));
         }
 
         private void PasteInXmlObject(XmlReader xmlReader, TreeNode aNode)
         {
-            TorlafenXmlObject destXmlObject = (TorlafenXmlObject)aNode.Tag;
+            AlfaXmlObject destXmlObject = (AlfaXmlObject)aNode.Tag;
 
-            TorlafenViewManager viewManager = VM;
+            AlfaViewManager viewManager = VM;
 
             string destName = destXmlObject.Name;
 
             while (xmlReader.Read())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenXmlObject")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaXmlObject")
                 {
-                    if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the XML object definition?")))
+                    if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the XML object definition?")))
                         return;
 
-                    TorlafenXmlObject sourceXmlObject = new TorlafenXmlObject();
+                    AlfaXmlObject sourceXmlObject = new AlfaXmlObject();
                     sourceXmlObject.ReadXml(xmlReader);
                     // Only name, reference and TechInfo are carried over. XML objects keep no GUID
                     // here, and the group comes from the pasted XML.
@@ -713,14 +713,14 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain an XML object definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain an XML object definition."));
         }
 
         private void PasteInStateMonitor(XmlReader xmlReader, TreeNode aNode)
         {
-            TorlafenStateMonitorDef destDef = (TorlafenStateMonitorDef)aNode.Tag;
+            AlfaStateMonitorDef destDef = (AlfaStateMonitorDef)aNode.Tag;
 
-            TorlafenViewManager viewManager = VM;
+            AlfaViewManager viewManager = VM;
             string destClassName = destDef.ClassName;
             string destGuid = destDef.Guid;
 
@@ -728,12 +728,12 @@ namespace ZalsaLio
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenStateMonitor")
+                    if (xmlReader.Name == "AlfaStateMonitor")
                     {
-                        if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the monitor definition?"))
+                        if (!AlfaGui.ShowWarningYesNo("Would you like to replace the monitor definition?"))
                             return;
 
-                        TorlafenStateMonitorDef sourceDef = new TorlafenStateMonitorDef();
+                        AlfaStateMonitorDef sourceDef = new AlfaStateMonitorDef();
                         sourceDef.ReadXml(xmlReader);
                         // Monitors are identified by class name, so the destination's class name
                         // and GUID are restored after reading.
@@ -755,7 +755,7 @@ namespace ZalsaLio
 
                     if (xmlReader.Name == "MonitorItem")
                     {
-                        TorlafenStateMonitorItemDef sourceDef = new TorlafenStateMonitorItemDef();
+                        AlfaStateMonitorItemDef sourceDef = new AlfaStateMonitorItemDef();
                         sourceDef.ReadXml(xmlReader);
 
                         // The name always gets a suffix, even when the plain name is free. For
@@ -783,7 +783,7 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a monitor definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a monitor definition."));
         }
     }
 }

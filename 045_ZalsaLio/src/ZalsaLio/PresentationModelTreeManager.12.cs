@@ -1,8 +1,8 @@
 using QuanoLix;
 using QuanoLix.VisualItems;
 using QuanoLix.Widgets;
-using TorlafenCore;
-using TorlafenCore.PropGridDescriptors;
+using AlfaCore;
+using AlfaCore.PropGridDescriptors;
 using ZalsaLio.PropGridCustomClasses;
 using ZendeLin.PropGridDescriptors;
 using ZalsaLioUser.CSharpScripts;
@@ -10,9 +10,9 @@ using PrideRen;
 using BellaTra;
 using BellaTra.IO;
 using BellaTra.Windows.Forms;
-using TorlafenWin;
-using TorlafenWin.Infragistics;
-using TorlafenWin.VisualItems;
+using AlfaWin;
+using AlfaWin.Infragistics;
+using AlfaWin.VisualItems;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -23,9 +23,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager
     private void PasteInStateMonitorItem(XmlReader xmlReader, TreeNode aNode)
     {
         // The node's tag must be a monitor item and its parent's tag the owning monitor.
-        TorlafenStateMonitorItemDef monitoritemdef = (TorlafenStateMonitorItemDef)aNode.Tag;
+        AlfaStateMonitorItemDef monitoritemdef = (AlfaStateMonitorItemDef)aNode.Tag;
         TreeNode parent = aNode.Parent;
-        TorlafenStateMonitorDef monitordef = (TorlafenStateMonitorDef)parent.Tag;
+        AlfaStateMonitorDef monitordef = (AlfaStateMonitorDef)parent.Tag;
 
         // The reader is scanned forward to the first MonitorItem element. Any other content before
         // it is skipped.
@@ -35,10 +35,10 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             {
                 if (xmlReader.Name == "MonitorItem")
                 {
-                    if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the monitor item definition?"))
+                    if (!AlfaGui.ShowWarningYesNo("Would you like to replace the monitor item definition?"))
                         return;
 
-                    TorlafenStateMonitorItemDef newitemdef = new TorlafenStateMonitorItemDef();
+                    AlfaStateMonitorItemDef newitemdef = new AlfaStateMonitorItemDef();
                     newitemdef.ReadXml(xmlReader);
 
                     // The node's tag must still be an item of the parent monitor's Items. The new
@@ -57,20 +57,20 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a monitor item definition."));
+        AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a monitor item definition."));
     }
 
     private void PasteInClassSettingsRoot(XmlReader xmlReader, TreeNode aNode)
     {
-        TorlafenViewManager viewmanager = VM;
+        AlfaViewManager viewmanager = VM;
 
         while (xmlReader.Read())
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenClassSettings")
+                if (xmlReader.Name == "AlfaClassSettings")
                 {
-                    TorlafenClassSettings classsettings = new TorlafenClassSettings();
+                    AlfaClassSettings classsettings = new AlfaClassSettings();
                     classsettings.ReadXml(xmlReader);
                     // A pasted definition counts as newly created, not as a copy of the source's
                     // history.
@@ -89,7 +89,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                     // In design light mode, pasted definitions are read-only and visible.
                     if (IsDesignLightMode)
                     {
-                        classsettings.Accessibility = TorlafenAccessibility.ReadOnly;
+                        classsettings.Accessibility = AlfaAccessibility.ReadOnly;
                         classsettings.Visibility = Visibility.Visible;
                     }
 
@@ -101,19 +101,19 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain an object view definition."));
+        AlfaGui.ShowError(Tr.Translate("Clipboard does not contain an object view definition."));
     }
 
     private void PasteInClassSettings(XmlReader xmlReader, TreeNode aNode)
     {
-        TorlafenClassSettings curClassSettings = (TorlafenClassSettings)aNode.Tag;
+        AlfaClassSettings curClassSettings = (AlfaClassSettings)aNode.Tag;
 
         // These values identify and govern the existing settings. They are saved before ReadXml
         // and restored afterwards, so a replace keeps the node's identity and only takes the body
         // from the clipboard.
         string name = curClassSettings.Name;
         bool isdefault = curClassSettings.IsDefault;
-        TorlafenAccessibility accessibility = curClassSettings.Accessibility;
+        AlfaAccessibility accessibility = curClassSettings.Accessibility;
         Visibility visibility = curClassSettings.Visibility;
         IxviDexInfo tinfo = curClassSettings.TechInfo;
         string shownclassname = curClassSettings.ClassName;
@@ -122,9 +122,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenClassSettings")
+                if (xmlReader.Name == "AlfaClassSettings")
                 {
-                    if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the class settings definition?"))
+                    if (!AlfaGui.ShowWarningYesNo("Would you like to replace the class settings definition?"))
                         return;
 
                     // The pasted XML is only accepted when the class name shown on this node
@@ -132,7 +132,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                     // and nothing changes.
                     if (shownclassname != PreviousCopiedClassName)
                     {
-                        TorlafenGui.ShowInfo(Tr.Translate(TorlafenInfo.TorlafenCanNotDisplayTheDefinitionWhenYouPasteItInAClassSettingsDefinitionWithAnotherClassName.GetDescription()));
+                        AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.AlfaCanNotDisplayTheDefinitionWhenYouPasteItInAClassSettingsDefinitionWithAnotherClassName.GetDescription()));
                         return;
                     }
 
@@ -152,20 +152,20 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a class settings definition."));
+        AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a class settings definition."));
     }
 
     private void PasteInViewSchemeRoot(XmlReader xmlReader, TreeNode aNode)
     {
-        TorlafenViewManager viewmanager = VM;
+        AlfaViewManager viewmanager = VM;
 
         while (xmlReader.Read())
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenViewScheme")
+                if (xmlReader.Name == "AlfaViewScheme")
                 {
-                    TorlafenViewScheme viewscheme = new TorlafenViewScheme();
+                    AlfaViewScheme viewscheme = new AlfaViewScheme();
                     viewscheme.ReadXml(xmlReader);
                     // The name is made unique against the existing view schemes before the scheme
                     // is added and sorted.
@@ -176,7 +176,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                     if (IsDesignLightMode)
                     {
-                        viewscheme.Accessibility = TorlafenAccessibility.ReadOnly;
+                        viewscheme.Accessibility = AlfaAccessibility.ReadOnly;
                         viewscheme.Visibility = Visibility.Visible;
                     }
 
@@ -188,12 +188,12 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain an object view definition."));
+        AlfaGui.ShowError(Tr.Translate("Clipboard does not contain an object view definition."));
     }
 
     private void PasteInViewScheme(XmlReader xmlReader, TreeNode aNode)
     {
-        TorlafenViewScheme curViewScheme = (TorlafenViewScheme)aNode.Tag;
+        AlfaViewScheme curViewScheme = (AlfaViewScheme)aNode.Tag;
         string name = curViewScheme.Name;
 
         // The tech info is captured before ReadXml, so the values parsed from the clipboard do not
@@ -204,9 +204,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenViewScheme")
+                if (xmlReader.Name == "AlfaViewScheme")
                 {
-                    if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the view scheme definition?"))
+                    if (!AlfaGui.ShowWarningYesNo("Would you like to replace the view scheme definition?"))
                         return;
 
                     curViewScheme.ReadXml(xmlReader);
@@ -218,7 +218,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                     if (IsDesignLightMode)
                     {
-                        curViewScheme.Accessibility = TorlafenAccessibility.ReadOnly;
+                        curViewScheme.Accessibility = AlfaAccessibility.ReadOnly;
                         curViewScheme.Visibility = Visibility.Visible;
                     }
 
@@ -230,14 +230,14 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a view scheme definition."));
+        AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a view scheme definition."));
     }
 
     private void PasteInStyleObject(XmlReader xmlReader, TreeNode aNode)
     {
         _ = VM;
 
-        TorlafenGuiScheme? scheme = null;
+        AlfaGuiScheme? scheme = null;
 
         // True when pasting on the GUI scheme folder. A fresh scheme with a generated name is then
         // the target, and its name, default flag and tech info are what get restored after
@@ -246,11 +246,11 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
         if (foldervalue)
         {
-            scheme = new TorlafenGuiScheme(TorlafenGuiScheme.GetNewName());
+            scheme = new AlfaGuiScheme(AlfaGuiScheme.GetNewName());
         }
         else
         {
-            scheme = (TorlafenGuiScheme)aNode.Tag;
+            scheme = (AlfaGuiScheme)aNode.Tag;
         }
 
         string name = scheme.Name;
@@ -266,12 +266,12 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenGuiScheme")
+                if (xmlReader.Name == "AlfaGuiScheme")
                 {
                     // Pasting onto the GUI scheme folder creates a new scheme, so there is nothing
                     // to overwrite and no confirmation is asked. On an existing scheme the user
                     // must confirm first.
-                    if (aNode == styleRoot || TorlafenGui.ShowWarningYesNo("Would you like to replace the GUI scheme definition?"))
+                    if (aNode == styleRoot || AlfaGui.ShowWarningYesNo("Would you like to replace the GUI scheme definition?"))
                     {
                         scheme.ReadXml(xmlReader);
 
@@ -284,7 +284,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                         {
                             if (IsDesignLightMode)
                             {
-                                scheme.Accessibility = TorlafenAccessibility.ReadOnly;
+                                scheme.Accessibility = AlfaAccessibility.ReadOnly;
                                 scheme.Visibility = Visibility.Visible;
                             }
                         }
@@ -325,20 +325,20 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         }
 
         if (!read)
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain a GUI scheme definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain a GUI scheme definition."));
     }
 
     private void PasteInObjectViewRoot(XmlReader xmlReader, TreeNode aNode, string aGroup)
     {
-        TorlafenViewManager viewmanager = VM;
+        AlfaViewManager viewmanager = VM;
 
         while (xmlReader.Read())
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenObjectView")
+                if (xmlReader.Name == "AlfaObjectView")
                 {
-                    TorlafenObjectViewDef objectview = new TorlafenObjectViewDef();
+                    AlfaObjectViewDef objectview = new AlfaObjectViewDef();
                     objectview.ReadXml(xmlReader);
                     objectview.Name = viewmanager.GetObjectViewUniqueName(objectview.Name);
                     // The pasted view takes the group of the folder it was pasted into, not the
@@ -356,20 +356,20 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain an object view definition."));
+        AlfaGui.ShowError(Tr.Translate("Clipboard does not contain an object view definition."));
     }
 
     private void PasteInWidgetsRoot(XmlReader xmlReader, TreeNode aNode)
     {
-        TorlafenViewManager viewmanager = VM;
+        AlfaViewManager viewmanager = VM;
 
         while (xmlReader.Read())
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenWidget")
+                if (xmlReader.Name == "AlfaWidget")
                 {
-                    TorlafenWidget widget = new TorlafenWidget();
+                    AlfaWidget widget = new AlfaWidget();
                     widget.ReadXml(xmlReader);
                     widget.Name = viewmanager.GetWidgetUniqueName(widget.Name);
                     widget.TechInfo.ChangeTechInfoAsCreated();
@@ -384,22 +384,22 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowWarning(Tr.Translate("Clipboard does not contain a widget definition."));
+        AlfaGui.ShowWarning(Tr.Translate("Clipboard does not contain a widget definition."));
     }
 
     private void PasteInWidget(XmlReader xmlReader, TreeNode aNode)
     {
         _ = VM;
 
-        TorlafenWidget widget = (TorlafenWidget)aNode.Tag;
+        AlfaWidget widget = (AlfaWidget)aNode.Tag;
 
         while (xmlReader.Read())
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenWidget")
+                if (xmlReader.Name == "AlfaWidget")
                 {
-                    if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the widget definition?"))
+                    if (!AlfaGui.ShowWarningYesNo("Would you like to replace the widget definition?"))
                         return;
 
                     // The name and tech info are kept from the widget being replaced, and the tech
@@ -414,7 +414,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                     if (IsDesignLightMode)
                     {
-                        widget.Accessibility = TorlafenAccessibility.ReadOnly;
+                        widget.Accessibility = AlfaAccessibility.ReadOnly;
                         widget.Visibility = Visibility.Visible;
                     }
 
@@ -426,14 +426,14 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowWarning(Tr.Translate("The clipboard does not contain a widget definition."));
+        AlfaGui.ShowWarning(Tr.Translate("The clipboard does not contain a widget definition."));
     }
 
     private void PasteInCondition(XmlReader xmlReader, TreeNode aNode)
     {
         _ = VM;
 
-        TorlafenConditionDef condition = (TorlafenConditionDef)aNode.Tag;
+        AlfaConditionDef condition = (AlfaConditionDef)aNode.Tag;
         _ = aNode.Parent;
 
         string name = condition.Name;
@@ -447,7 +447,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                 {
                     // The same confirmation text is used for conditions, actions, guided views and
                     // categorized visual items.
-                    if (!TorlafenGui.ShowWarningYesNo(Tr.Translate(TorlafenInfo.ThisWillReplaceTheConditionInformationUsedOrAttached.GetDescription())))
+                    if (!AlfaGui.ShowWarningYesNo(Tr.Translate(AlfaInfo.ThisWillReplaceTheConditionInformationUsedOrAttached.GetDescription())))
                         return;
 
                     condition.ReadXml(xmlReader);
@@ -457,7 +457,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                     if (IsDesignLightMode)
                     {
-                        condition.Accessibility = TorlafenAccessibility.ReadOnly;
+                        condition.Accessibility = AlfaAccessibility.ReadOnly;
                         condition.Visibility = Visibility.Visible;
                     }
 
@@ -469,7 +469,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError("The clipboard does not contain a condition definition.");
+        AlfaGui.ShowError("The clipboard does not contain a condition definition.");
     }
 
     /// <summary>
@@ -479,20 +479,20 @@ public partial class PresentationModelTreeManager : DesignTreeManager
     private void PasteInConditionsRoot(XmlReader xmlReader)
     {
         bool containsconnasdition = false;
-        TorlafenViewManager viewmanager = VM;
+        AlfaViewManager viewmanager = VM;
 
         while (xmlReader.Read())
         {
             if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "Condition")
             {
-                var condition = new TorlafenConditionDef();
+                var condition = new AlfaConditionDef();
                 condition.ReadXml(xmlReader);
                 condition.Name = viewmanager.Conditions.GetUniqueName(condition.Name);
                 condition.TechInfo.ChangeTechInfoAsCreated();
 
                 if (IsDesignLightMode)
                 {
-                    condition.Accessibility = TorlafenAccessibility.ReadOnly;
+                    condition.Accessibility = AlfaAccessibility.ReadOnly;
                     condition.Visibility = Visibility.Visible;
                 }
 
@@ -511,7 +511,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         }
         else
         {
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain a condition definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain a condition definition."));
         }
     }
 
@@ -519,7 +519,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
     {
         // The node's tag is expected to be a TorlafenActionDef. Its name and tech info are read
         // straight away.
-        TorlafenActionDef? action = aNode.Tag as TorlafenActionDef;
+        AlfaActionDef? action = aNode.Tag as AlfaActionDef;
         TreeNode _ = aNode.Parent;
 
         string name = action.Name;
@@ -529,9 +529,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenActionDef")
+                if (xmlReader.Name == "AlfaActionDef")
                 {
-                    if (!TorlafenGui.ShowWarningYesNo(Tr.Translate(TorlafenInfo.ThisWillReplaceTheConditionInformationUsedOrAttached.GetDescription())))
+                    if (!AlfaGui.ShowWarningYesNo(Tr.Translate(AlfaInfo.ThisWillReplaceTheConditionInformationUsedOrAttached.GetDescription())))
                         return;
 
                     action.ReadXml(xmlReader);
@@ -541,7 +541,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                     if (IsDesignLightMode)
                     {
-                        action.Accessibility = TorlafenAccessibility.ReadOnly;
+                        action.Accessibility = AlfaAccessibility.ReadOnly;
                         action.Visibility = Visibility.Visible;
                     }
 
@@ -553,7 +553,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError("The clipboard does not contain any action definitions.");
+        AlfaGui.ShowError("The clipboard does not contain any action definitions.");
     }
 
     /// <summary>
@@ -568,16 +568,16 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         {
             if (xmlReader.NodeType == XmlNodeType.Element)
             {
-                if (xmlReader.Name == "TorlafenActionDef")
+                if (xmlReader.Name == "AlfaActionDef")
                 {
-                    var action = new TorlafenActionDef();
+                    var action = new AlfaActionDef();
                     action.ReadXml(xmlReader);
                     action.Name = VM.Actions.GetUniqueName(action.Name);
                     action.TechInfo.ChangeTechInfoAsCreated();
 
                     if (IsDesignLightMode)
                     {
-                        action.Accessibility = TorlafenAccessibility.ReadOnly;
+                        action.Accessibility = AlfaAccessibility.ReadOnly;
                         action.Visibility = Visibility.Visible;
                     }
 
@@ -594,13 +594,13 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         }
         else
         {
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain any action definitions."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain any action definitions."));
         }
     }
 
     private void PasteInGuidedDataViewRoot(XmlReader xmlReader, TreeNode aNode, string aGroup)
     {
-        TorlafenViewManager viewmanager = VM;
+        AlfaViewManager viewmanager = VM;
 
         while (xmlReader.Read())
         {
@@ -626,7 +626,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain an object view definition."));
+        AlfaGui.ShowError(Tr.Translate("Clipboard does not contain an object view definition."));
     }
 
     private void PasteInGuidedDataView(XmlReader xmlReader, TreeNode aNode)
@@ -642,7 +642,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             {
                 if (xmlReader.Name == "GuidedDataView")
                 {
-                    if (!TorlafenGui.ShowWarningYesNo(Tr.Translate(TorlafenInfo.ThisWillReplaceTheConditionInformationUsedOrAttached.GetDescription())))
+                    if (!AlfaGui.ShowWarningYesNo(Tr.Translate(AlfaInfo.ThisWillReplaceTheConditionInformationUsedOrAttached.GetDescription())))
                         return;
 
                     curView.ReadXml(xmlReader);
@@ -652,7 +652,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                     if (IsDesignLightMode)
                     {
-                        curView.Accessibility = TorlafenAccessibility.ReadOnly;
+                        curView.Accessibility = AlfaAccessibility.ReadOnly;
                         curView.Visibility = Visibility.Visible;
                     }
 
@@ -667,9 +667,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                     EndUpdate();
                     return;
                 }
-                else if (xmlReader.Name == "TorlafenViewEntry")
+                else if (xmlReader.Name == "AlfaViewEntry")
                 {
-                    TorlafenViewEntry entry = new TorlafenViewEntry();
+                    AlfaViewEntry entry = new AlfaViewEntry();
                     entry.ReadXml(xmlReader);
                     PasteViewEntry(entry, aNode);
                     return;
@@ -677,12 +677,12 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError("The clipboard does not contain Object View definition.");
+        AlfaGui.ShowError("The clipboard does not contain Object View definition.");
     }
 
     private void PasteInCategorizedVisualItemRoot(XmlReader xmlReader, TreeNode aNode)
     {
-        TorlafenViewManager viewmanager = VM;
+        AlfaViewManager viewmanager = VM;
 
         while (xmlReader.Read())
         {
@@ -707,7 +707,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain an object view definition."));
+        AlfaGui.ShowError(Tr.Translate("Clipboard does not contain an object view definition."));
     }
 
     private void PasteInCategorizedVisualItem(XmlReader xmlReader, TreeNode aNode)
@@ -723,7 +723,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             {
                 if (xmlReader.Name == "CategorizedVisualItem")
                 {
-                    if (!TorlafenGui.ShowWarningYesNo(Tr.Translate(TorlafenInfo.ThisWillReplaceTheConditionInformationUsedOrAttached.GetDescription())))
+                    if (!AlfaGui.ShowWarningYesNo(Tr.Translate(AlfaInfo.ThisWillReplaceTheConditionInformationUsedOrAttached.GetDescription())))
                         return;
 
                     curView.ReadXml(xmlReader);
@@ -733,7 +733,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                     if (IsDesignLightMode)
                     {
-                        curView.Accessibility = TorlafenAccessibility.ReadOnly;
+                        curView.Accessibility = AlfaAccessibility.ReadOnly;
                         curView.Visibility = Visibility.Visible;
                     }
 
@@ -746,9 +746,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                     EndUpdate();
                     return;
                 }
-                else if (xmlReader.Name == "TorlafenViewEntry")
+                else if (xmlReader.Name == "AlfaViewEntry")
                 {
-                    TorlafenViewEntry entry = new TorlafenViewEntry();
+                    AlfaViewEntry entry = new AlfaViewEntry();
                     entry.ReadXml(xmlReader);
                     PasteViewEntry(entry, aNode);
                     return;
@@ -756,12 +756,12 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError("The clipboard does not contain Object View definition.");
+        AlfaGui.ShowError("The clipboard does not contain Object View definition.");
     }
 
     private void PasteInObjectView(XmlReader xmlReader, TreeNode aNode)
     {
-        TorlafenObjectViewDef curView = (TorlafenObjectViewDef)aNode.Tag;
+        AlfaObjectViewDef curView = (AlfaObjectViewDef)aNode.Tag;
         TreeNode _ = aNode.Parent;
         string name = curView.Name;
         IxviDexInfo tinfo = new IxviDexInfo(curView.TechInfo);
@@ -772,7 +772,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             {
                 // This replaces the object view without a confirmation, unlike the other replace
                 // paths.
-                if (xmlReader.Name == "TorlafenObjectView")
+                if (xmlReader.Name == "AlfaObjectView")
                 {
                     curView.ReadXml(xmlReader);
                     curView.Name = name;
@@ -781,7 +781,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                     if (IsDesignLightMode)
                     {
-                        curView.Accessibility = TorlafenAccessibility.ReadOnly;
+                        curView.Accessibility = AlfaAccessibility.ReadOnly;
                         curView.Visibility = Visibility.Visible;
                     }
 
@@ -792,9 +792,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                     RescanContentAreaNode(aNode, curView);
                     return;
                 }
-                else if (xmlReader.Name == "TorlafenWorkSpace")
+                else if (xmlReader.Name == "AlfaWorkSpace")
                 {
-                    TorlafenWorkSpaceDef work = new TorlafenWorkSpaceDef();
+                    AlfaWorkSpaceDef work = new AlfaWorkSpaceDef();
                     work.ReadXml(xmlReader);
                     // The workspace gets a unique name before the entry is built, so the entry
                     // refers to the name the workspace is actually registered under.
@@ -805,8 +805,8 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                     // Pasting a workspace on an object view does two things: it registers the
                     // workspace globally and adds an entry of type WorkSpace to this view.
-                    TorlafenViewEntry entry = new TorlafenViewEntry();
-                    entry.Type = TorlafenViewEntry.Types.WorkSpace;
+                    AlfaViewEntry entry = new AlfaViewEntry();
+                    entry.Type = AlfaViewEntry.Types.WorkSpace;
                     entry.Name = work.Name;
                     curView.Entries.Add(entry);
 
@@ -815,23 +815,23 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                     RescanContentAreaNode(aNode, curView);
                     return;
                 }
-                else if (xmlReader.Name == "TorlafenViewEntry")
+                else if (xmlReader.Name == "AlfaViewEntry")
                 {
-                    TorlafenViewEntry entry = new TorlafenViewEntry();
+                    AlfaViewEntry entry = new AlfaViewEntry();
                     entry.ReadXml(xmlReader);
                     PasteViewEntry(entry, aNode);
                     return;
                 }
-                else if (xmlReader.Name == "TorlafenObjectCockpit")
+                else if (xmlReader.Name == "AlfaObjectCockpit")
                 {
-                    TorlafenObjectCockpitDef obj = new TorlafenObjectCockpitDef();
+                    AlfaObjectCockpitDef obj = new AlfaObjectCockpitDef();
                     obj.ReadXml(xmlReader);
 
                     // A cockpit is only accepted when its class matches the object view's class.
                     // On a mismatch nothing is added.
                     if (curView.ClassName != obj.ClassName)
                     {
-                        TorlafenGui.ShowError(Tr.Translate("The cockpit and the object view are defined for different classes."));
+                        AlfaGui.ShowError(Tr.Translate("The cockpit and the object view are defined for different classes."));
                         return;
                     }
                     else
@@ -849,7 +849,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                 {
                     // A pasted button is appended to the view's buttons as read from the XML, with
                     // no renaming.
-                    TorlafenButton b = new TorlafenButton();
+                    AlfaButton b = new AlfaButton();
                     b.ReadXml(xmlReader);
                     curView.Buttons.Add(b);
                     SetChanges(curView);
@@ -859,6 +859,6 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError("The clipboard does not contain Object View definition.");
+        AlfaGui.ShowError("The clipboard does not contain Object View definition.");
     }
 }

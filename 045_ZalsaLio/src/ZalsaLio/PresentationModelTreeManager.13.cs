@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Xml;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using BellaTra;
 
@@ -16,9 +16,9 @@ namespace ZalsaLio {
         /// shows an error.
         /// </summary>
         private void PasteInObjectCockpit(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenViewManager avm = this.VM;
-            TorlafenObjectCockpitDef cockpit = (TorlafenObjectCockpitDef)aNode.Tag;
-            TorlafenObjectViewDef objView = (TorlafenObjectViewDef)aNode.Parent.Tag;
+            AlfaViewManager avm = this.VM;
+            AlfaObjectCockpitDef cockpit = (AlfaObjectCockpitDef)aNode.Tag;
+            AlfaObjectViewDef objView = (AlfaObjectViewDef)aNode.Parent.Tag;
             string cockpitName = cockpit.Name;
             // The tech info is copied here, before ReadXml runs, so it can be put back once the
             // pasted XML has overwritten the cockpit.
@@ -26,8 +26,8 @@ namespace ZalsaLio {
 
             while (xmlReader.Read()) {
                 if (xmlReader.NodeType == XmlNodeType.Element) {
-                    if (xmlReader.Name == "TorlafenObjectCockpit") {
-                        if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the cockpit definition?")) return;
+                    if (xmlReader.Name == "AlfaObjectCockpit") {
+                        if (!AlfaGui.ShowWarningYesNo("Would you like to replace the cockpit definition?")) return;
 
                         // ReadXml overwrites the cockpit in place, which keeps the node Tag and
                         // the parent's reference to the same object. The name and tech info are
@@ -42,7 +42,7 @@ namespace ZalsaLio {
                     } else if (xmlReader.Name == "SecondaryViewDef") {
                         // The graphic view is resolved from SelectedNode, not from aNode, so the
                         // secondary view is added to the view that owns the current selection.
-                        QuanoLix.TorlafenViewDef graphicView = GetGraphicView(this.SelectedNode);
+                        QuanoLix.AlfaViewDef graphicView = GetGraphicView(this.SelectedNode);
                         SecondaryViewDef secView = new SecondaryViewDef(graphicView);
                         secView.ReadXml(xmlReader);
                         // The name is made unique within the graphic view, so pasting the same
@@ -54,12 +54,12 @@ namespace ZalsaLio {
                         this.SetChanges(cockpit);
                         this.SetChanges(graphicView);
                         // The node is rescanned only when aNode still holds a cockpit.
-                        if (aNode.Tag is TorlafenObjectCockpitDef) {
+                        if (aNode.Tag is AlfaObjectCockpitDef) {
                             this.RescanObjectCockpitNode(this.SelectedNode, secView);
                         }
                         return;
-                    } else if (xmlReader.Name == "TorlafenViewEntry") {
-                        TorlafenViewEntry aw = new TorlafenViewEntry();
+                    } else if (xmlReader.Name == "AlfaViewEntry") {
+                        AlfaViewEntry aw = new AlfaViewEntry();
                         aw.ReadXml(xmlReader);
                         PasteViewEntry(aw, aNode);
                         return;
@@ -67,7 +67,7 @@ namespace ZalsaLio {
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain an object cockpit definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain an object cockpit definition."));
         }
 
         /// <summary>
@@ -76,22 +76,22 @@ namespace ZalsaLio {
         /// Any other parent type falls through to the error message.
         /// </summary>
         private void PasteInSecondaryView(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenViewManager avm = this.VM;
+            AlfaViewManager avm = this.VM;
             SecondaryViewDef secView = (SecondaryViewDef)aNode.Tag;
             TreeNode parent = aNode.Parent;
 
-            if (parent.Tag is TorlafenObjectCockpitDef) {
-                TorlafenObjectCockpitDef cockpit = (TorlafenObjectCockpitDef)parent.Tag;
+            if (parent.Tag is AlfaObjectCockpitDef) {
+                AlfaObjectCockpitDef cockpit = (AlfaObjectCockpitDef)parent.Tag;
                 // For a cockpit, the object view is the grandparent node. Both the cockpit and the
                 // object view are marked as changed.
                 parent = parent.Parent;
 
-                TorlafenObjectViewDef objView = (TorlafenObjectViewDef)parent.Tag;
+                AlfaObjectViewDef objView = (AlfaObjectViewDef)parent.Tag;
                 string secViewName = secView.Name;
 
                 while (xmlReader.Read()) {
                     if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "SecondaryViewDef") {
-                        if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the secondary view definition?")) return;
+                        if (!AlfaGui.ShowWarningYesNo("Would you like to replace the secondary view definition?")) return;
 
                         // The secondary view is overwritten in place and then gets back its
                         // original name. The tree is not rescanned in any branch.
@@ -102,18 +102,18 @@ namespace ZalsaLio {
                         return;
                     }
                 }
-            } else if (parent.Tag is TorlafenWizardStep) {
-                TorlafenWizardStep wizardStep = (TorlafenWizardStep)parent.Tag;
+            } else if (parent.Tag is AlfaWizardStep) {
+                AlfaWizardStep wizardStep = (AlfaWizardStep)parent.Tag;
                 // For a wizard step, the wizard definition is the grandparent node. Both the step
                 // and the wizard are marked as changed.
                 parent = parent.Parent;
 
-                TorlafenWizardDef wizardDef = (TorlafenWizardDef)parent.Tag;
+                AlfaWizardDef wizardDef = (AlfaWizardDef)parent.Tag;
                 string secViewName = secView.Name;
 
                 while (xmlReader.Read()) {
                     if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "SecondaryViewDef") {
-                        if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the secondary view definition?")) return;
+                        if (!AlfaGui.ShowWarningYesNo("Would you like to replace the secondary view definition?")) return;
                         secView.ReadXml(xmlReader);
                         secView.Name = secViewName;
                         this.SetChanges(wizardStep);
@@ -121,13 +121,13 @@ namespace ZalsaLio {
                         return;
                     }
                 }
-            } else if (parent.Tag is TorlafenWizardDef) {
-                TorlafenWizardDef wizardDef = (TorlafenWizardDef)parent.Tag;
+            } else if (parent.Tag is AlfaWizardDef) {
+                AlfaWizardDef wizardDef = (AlfaWizardDef)parent.Tag;
                 string secViewName = secView.Name;
 
                 while (xmlReader.Read()) {
                     if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "SecondaryViewDef") {
-                        if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the secondary view definition?")) return;
+                        if (!AlfaGui.ShowWarningYesNo("Would you like to replace the secondary view definition?")) return;
 
                         secView.ReadXml(xmlReader);
                         secView.Name = secViewName;
@@ -137,7 +137,7 @@ namespace ZalsaLio {
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain an secondary view definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain an secondary view definition."));
         }
 
         /// <summary>
@@ -145,20 +145,20 @@ namespace ZalsaLio {
         /// position, and a single icon is appended to the group.
         /// </summary>
         private void PasteInIconGroupDef(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenViewManager avm = this.VM;
-            TorlafenIconGroupDef iconGroup = (TorlafenIconGroupDef)aNode.Tag;
+            AlfaViewManager avm = this.VM;
+            AlfaIconGroupDef iconGroup = (AlfaIconGroupDef)aNode.Tag;
             TreeNode parent = aNode.Parent;
             string iconGroupName = iconGroup.Name;
 
             while (xmlReader.Read()) {
                 if (xmlReader.NodeType == XmlNodeType.Element) {
-                    if (xmlReader.Name == "TorlafenIconGroupDef") {
-                        if (!TorlafenGui.ShowWarningYesNo("Would you like to replace the icon group definition?")) return;
+                    if (xmlReader.Name == "AlfaIconGroupDef") {
+                        if (!AlfaGui.ShowWarningYesNo("Would you like to replace the icon group definition?")) return;
 
                         // Unlike the cockpit paste, this builds a new object and swaps it into the
                         // list, so the node Tag must be repointed as well. Otherwise the node
                         // would still point at the removed group.
-                        TorlafenIconGroupDef newIconGroup = new TorlafenIconGroupDef();
+                        AlfaIconGroupDef newIconGroup = new AlfaIconGroupDef();
                         newIconGroup.ReadXml(xmlReader);
                         newIconGroup.Name = iconGroupName;
                         newIconGroup.Reference = iconGroup.Reference;
@@ -179,7 +179,7 @@ namespace ZalsaLio {
                         // visible. The same rule is applied in every paste that creates or
                         // replaces a definition.
                         if (this.IsDesignLightMode) {
-                            newIconGroup.Accessibility = TorlafenAccessibility.READ;
+                            newIconGroup.Accessibility = AlfaAccessibility.READ;
                             newIconGroup.Visibility = Visibility.VISIBLE;
                         }
 
@@ -188,12 +188,12 @@ namespace ZalsaLio {
                         this.RescanIconGroups(this.Nodes[0]);
                         this.SetChanges(newIconGroup);
                         return;
-                    } else if (xmlReader.Name == "TorlafenIconDef") {
-                        TorlafenIconDef icon = new TorlafenIconDef();
+                    } else if (xmlReader.Name == "AlfaIconDef") {
+                        AlfaIconDef icon = new AlfaIconDef();
                         icon.ReadXml(xmlReader);
                         iconGroup.Icons.Add(icon);
                         if (this.IsDesignLightMode) {
-                            icon.Accessibility = TorlafenAccessibility.READ;
+                            icon.Accessibility = AlfaAccessibility.READ;
                             icon.Visibility = Visibility.VISIBLE;
                         }
                         this.SetChanges(iconGroup);
@@ -203,7 +203,7 @@ namespace ZalsaLio {
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a relevant definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a relevant definition."));
         }
 
         /// <summary>
@@ -211,19 +211,19 @@ namespace ZalsaLio {
         /// so it cannot clash with the wizard it was copied from.
         /// </summary>
         private void PasteInWizardRoot(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenViewManager avm = this.VM;
+            AlfaViewManager avm = this.VM;
 
             while (xmlReader.Read()) {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizard") {
-                    TorlafenWizardDef view = new TorlafenWizardDef();
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizard") {
+                    AlfaWizardDef view = new AlfaWizardDef();
                     view.ReadXml(xmlReader);
                     view.Name = avm.GetWizardUniqueName(view.Name);
                     view.TechInfo.ChangeTechInfoAsCreated(false);
                     if (this.IsDesignLightMode) {
-                        view.Accessibility = TorlafenAccessibility.READ;
+                        view.Accessibility = AlfaAccessibility.READ;
                         view.Visibility = Visibility.VISIBLE;
                     }
-                    view.Guid = TorlafenGuid.New();
+                    view.Guid = AlfaGuid.New();
                     avm.Wizards.Add(view);
                     // The list is sorted after the add, so the new wizard's position follows the
                     // sort order, not the order of insertion.
@@ -235,7 +235,7 @@ namespace ZalsaLio {
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain a wizard definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain a wizard definition."));
         }
 
         /// <summary>
@@ -243,8 +243,8 @@ namespace ZalsaLio {
         /// confirmation. A step or a secondary view is added to the wizard.
         /// </summary>
         private void PasteInWizardDef(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenViewManager avm = this.VM;
-            TorlafenWizardDef wizardDef = (TorlafenWizardDef)aNode.Tag;
+            AlfaViewManager avm = this.VM;
+            AlfaWizardDef wizardDef = (AlfaWizardDef)aNode.Tag;
             TreeNode grNode = aNode.Parent;
             string objName = wizardDef.Name;
             // The tech info is copied before ReadXml overwrites the wizard, so it can be restored
@@ -253,13 +253,13 @@ namespace ZalsaLio {
 
             while (xmlReader.Read()) {
                 if (xmlReader.NodeType == XmlNodeType.Element) {
-                    if (xmlReader.Name == "TorlafenWizard") {
+                    if (xmlReader.Name == "AlfaWizard") {
                         wizardDef.ReadXml(xmlReader);
                         wizardDef.Name = objName;
                         wizardDef.TechInfo = techInfo;
                         wizardDef.TechInfo.ChangeTechInfo();
                         if (this.IsDesignLightMode) {
-                            wizardDef.Accessibility = TorlafenAccessibility.READ;
+                            wizardDef.Accessibility = AlfaAccessibility.READ;
                             wizardDef.Visibility = Visibility.VISIBLE;
                         }
                         this.SetChanges(wizardDef);
@@ -271,8 +271,8 @@ namespace ZalsaLio {
                             this.RescanWizardNode(aNode);
                         }
                         return;
-                    } else if (xmlReader.Name == "TorlafenWizardStep") {
-                        TorlafenWizardStep wizardStep = new TorlafenWizardStep();
+                    } else if (xmlReader.Name == "AlfaWizardStep") {
+                        AlfaWizardStep wizardStep = new AlfaWizardStep();
                         wizardStep.ReadXml(xmlReader);
                         // Every pasted step gets a newly generated unique name. The name from the
                         // clipboard is ignored.
@@ -293,7 +293,7 @@ namespace ZalsaLio {
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain a wizard/wizard step definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain a wizard/wizard step definition."));
         }
 
         /// <summary>
@@ -302,14 +302,14 @@ namespace ZalsaLio {
         /// step.
         /// </summary>
         private void PasteInWizardStepDef(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenViewManager avm = this.VM;
-            TorlafenWizardStep wizardStep = (TorlafenWizardStep)aNode.Tag;
+            AlfaViewManager avm = this.VM;
+            AlfaWizardStep wizardStep = (AlfaWizardStep)aNode.Tag;
             TreeNode wizardNode = GetWizardNode(aNode);
-            TorlafenWizardDef wizardDef = (TorlafenWizardDef)wizardNode.Tag;
+            AlfaWizardDef wizardDef = (AlfaWizardDef)wizardNode.Tag;
 
             while (xmlReader.Read()) {
                 if (xmlReader.NodeType == XmlNodeType.Element) {
-                    if (xmlReader.Name == "TorlafenWizardStep") {
+                    if (xmlReader.Name == "AlfaWizardStep") {
                         // The step name is saved before ReadXml and restored afterwards, so the
                         // pasted content keeps the name of the step it replaces.
                         string stepName = wizardStep.Name;
@@ -319,8 +319,8 @@ namespace ZalsaLio {
                         this.SetChanges(wizardDef);
                         this.RescanWizardNode(wizardNode);
                         return;
-                    } else if (xmlReader.Name == "TorlafenWizardCondition") {
-                        TorlafenWizardCondition cond = new TorlafenWizardCondition();
+                    } else if (xmlReader.Name == "AlfaWizardCondition") {
+                        AlfaWizardCondition cond = new AlfaWizardCondition();
                         cond.ReadXml(xmlReader);
                         wizardStep.PreConditions.Add(cond);
                         this.SetChanges(wizardDef);
@@ -346,7 +346,7 @@ namespace ZalsaLio {
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain a wizard view definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain a wizard view definition."));
         }
 
         /// <summary>
@@ -354,13 +354,13 @@ namespace ZalsaLio {
         /// are not tracked on their own.
         /// </summary>
         private void PasteInWizardCheck(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenViewManager avm = this.VM;
-            TorlafenWizardCheck check = (TorlafenWizardCheck)aNode.Tag;
+            AlfaViewManager avm = this.VM;
+            AlfaWizardCheck check = (AlfaWizardCheck)aNode.Tag;
             TreeNode wizardNode = GetWizardNode(aNode);
-            TorlafenWizardDef wizardDef = (TorlafenWizardDef)wizardNode.Tag;
+            AlfaWizardDef wizardDef = (AlfaWizardDef)wizardNode.Tag;
 
             while (xmlReader.Read()) {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardCheck") {
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardCheck") {
                     check.ReadXml(xmlReader);
 
                     this.SetChanges(wizardDef);
@@ -369,16 +369,16 @@ namespace ZalsaLio {
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain a wizard check definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain a wizard check definition."));
         }
 
         private void PasteInWizardCondition(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenViewManager avm = this.VM;
-            TorlafenWizardCondition cond = (TorlafenWizardCondition)aNode.Tag;
-            TorlafenWizardDef wizardDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
+            AlfaViewManager avm = this.VM;
+            AlfaWizardCondition cond = (AlfaWizardCondition)aNode.Tag;
+            AlfaWizardDef wizardDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
 
             while (xmlReader.Read()) {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardCondition") {
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardCondition") {
                     cond.ReadXml(xmlReader);
 
                     this.SetChanges(wizardDef);
@@ -388,7 +388,7 @@ namespace ZalsaLio {
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain a wizard condition definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain a wizard condition definition."));
         }
 
         /// <summary>
@@ -396,13 +396,13 @@ namespace ZalsaLio {
         /// under the same event list it was pasted into.
         /// </summary>
         private void PasteInWizardAction(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenWizardAction action = (TorlafenWizardAction)aNode.Tag;
+            AlfaWizardAction action = (AlfaWizardAction)aNode.Tag;
             var eventType = action.EventType;
             var objName = action.Name;
-            TorlafenWizardDef wizardDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
+            AlfaWizardDef wizardDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
 
             while (xmlReader.Read()) {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardAction") {
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardAction") {
                     action.ReadXml(xmlReader);
 
                     action.EventType = eventType;
@@ -424,7 +424,7 @@ namespace ZalsaLio {
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("The clipboard does not contain a wizard action definition."));
+            AlfaGui.ShowError(Tr.Translate("The clipboard does not contain a wizard action definition."));
         }
 
         /// <summary>
@@ -433,13 +433,13 @@ namespace ZalsaLio {
         /// added.
         /// </summary>
         private void PasteInWizardStepActions(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenWizardDef wizardDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-            TorlafenWizardStep wizardStep = (TorlafenWizardStep)aNode.Parent.Tag;
-            TorlafenWizardActionArray actions = (TorlafenWizardActionArray)aNode.Tag;
+            AlfaWizardDef wizardDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+            AlfaWizardStep wizardStep = (AlfaWizardStep)aNode.Parent.Tag;
+            AlfaWizardActionArray actions = (AlfaWizardActionArray)aNode.Tag;
 
             while (xmlReader.Read()) {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardAction") {
-                    TorlafenWizardAction action = new TorlafenWizardAction();
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardAction") {
+                    AlfaWizardAction action = new AlfaWizardAction();
                     action.ReadXml(xmlReader);
 
                     if (action.EventType == actions.EventType) {
@@ -456,13 +456,13 @@ namespace ZalsaLio {
         /// is shown when nothing is added.
         /// </summary>
         private void PasteInWizardStepPreConditions(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenWizardDef wizardDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-            TorlafenWizardStep wizardStep = (TorlafenWizardStep)aNode.Parent.Tag;
-            TorlafenWizardConditionArray conditions = (TorlafenWizardConditionArray)aNode.Tag;
+            AlfaWizardDef wizardDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+            AlfaWizardStep wizardStep = (AlfaWizardStep)aNode.Parent.Tag;
+            AlfaWizardConditionArray conditions = (AlfaWizardConditionArray)aNode.Tag;
 
             while (xmlReader.Read()) {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardCondition") {
-                    TorlafenWizardCondition cond = new TorlafenWizardCondition();
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardCondition") {
+                    AlfaWizardCondition cond = new AlfaWizardCondition();
                     cond.ReadXml(xmlReader);
 
                     conditions.Add(cond);
@@ -477,13 +477,13 @@ namespace ZalsaLio {
         /// is shown when nothing is added.
         /// </summary>
         private void PasteInWizardStepPostConditions(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenWizardDef wizardDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-            TorlafenWizardStep wizardStep = (TorlafenWizardStep)aNode.Parent.Tag;
-            TorlafenWizardCheckArray checks = (TorlafenWizardCheckArray)aNode.Tag;
+            AlfaWizardDef wizardDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+            AlfaWizardStep wizardStep = (AlfaWizardStep)aNode.Parent.Tag;
+            AlfaWizardCheckArray checks = (AlfaWizardCheckArray)aNode.Tag;
 
             while (xmlReader.Read()) {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardCheck") {
-                    TorlafenWizardCheck check = new TorlafenWizardCheck();
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardCheck") {
+                    AlfaWizardCheck check = new AlfaWizardCheck();
                     check.ReadXml(xmlReader);
 
                     wizardStep.CheckEntries.Add(check);
@@ -498,20 +498,20 @@ namespace ZalsaLio {
         /// the rename, so it runs with the new name.
         /// </summary>
         private void PasteInSelectorRoot(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenViewManager avm = this.VM;
+            AlfaViewManager avm = this.VM;
 
             while (xmlReader.Read()) {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenSelectorDef") {
-                    TorlafenSelectorDef selector = new TorlafenSelectorDef();
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaSelectorDef") {
+                    AlfaSelectorDef selector = new AlfaSelectorDef();
                     selector.ReadXml(xmlReader);
                     selector.Name = avm.GetSelectorUniqueName(selector.Name);
-                    selector.Guid = TorlafenGuid.New();
+                    selector.Guid = AlfaGuid.New();
                     selector.TechInfo.ChangeTechInfoAsCreated(false);
                     selector.RenameView();
                     avm.Selectors.Add(selector);
                     avm.Selectors.Sort();
                     if (this.IsDesignLightMode) {
-                        selector.Accessibility = TorlafenAccessibility.READ;
+                        selector.Accessibility = AlfaAccessibility.READ;
                         selector.Visibility = Visibility.VISIBLE;
                     }
                     this.SetChanges(selector);
@@ -520,7 +520,7 @@ namespace ZalsaLio {
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain an object view definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain an object view definition."));
         }
 
         /// <summary>
@@ -529,14 +529,14 @@ namespace ZalsaLio {
         /// entry already exists.
         /// </summary>
         private void PasteInSelectorDef(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenSelectorDef selector = (TorlafenSelectorDef)aNode.Tag;
+            AlfaSelectorDef selector = (AlfaSelectorDef)aNode.Tag;
             string selectorName = selector.Name;
             IxviDexInfo techInfo = new IxviDexInfo(selector.TechInfo);
 
             while (xmlReader.Read()) {
                 if (xmlReader.NodeType == XmlNodeType.Element) {
-                    if (xmlReader.Name == "TorlafenSelectorDef") {
-                        if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the selector definition?"))) return;
+                    if (xmlReader.Name == "AlfaSelectorDef") {
+                        if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the selector definition?"))) return;
 
                         selector.ReadXml(xmlReader);
                         selector.Name = selectorName;
@@ -546,19 +546,19 @@ namespace ZalsaLio {
                         // runs with that name instead of the one read from the clipboard.
                         selector.RenameView();
                         if (this.IsDesignLightMode) {
-                            selector.Accessibility = TorlafenAccessibility.READ;
+                            selector.Accessibility = AlfaAccessibility.READ;
                             selector.Visibility = Visibility.VISIBLE;
                         }
                         this.SetChanges(selector);
                         this.CreateSelectorsTree(selector);
                         return;
-                    } else if (xmlReader.Name == "TorlafenSelectorClassEntry") {
-                        TorlafenSelectorClassEntry entry = new TorlafenSelectorClassEntry();
+                    } else if (xmlReader.Name == "AlfaSelectorClassEntry") {
+                        AlfaSelectorClassEntry entry = new AlfaSelectorClassEntry();
                         entry.ReadXml(xmlReader);
                         // The duplicate check uses Contains on the collection, so what counts as a
                         // duplicate depends on how entries are compared there.
                         if (selector.ClassEntries.Contains(entry)) {
-                            TorlafenGui.ShowError(string.Format(Tr.Translate("Selector already contains entry for class {0}"), entry.ClassName));
+                            AlfaGui.ShowError(string.Format(Tr.Translate("Selector already contains entry for class {0}"), entry.ClassName));
                             return;
                         }
                         selector.RenameView(entry);
@@ -572,7 +572,7 @@ namespace ZalsaLio {
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a selector definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a selector definition."));
         }
 
         /// <summary>
@@ -580,20 +580,20 @@ namespace ZalsaLio {
         /// replaced, but it may not match another entry of the same selector.
         /// </summary>
         private void PasteInSelectorClassEntry(XmlReader xmlReader, TreeNode aNode) {
-            TorlafenSelectorDef selector = (TorlafenSelectorDef)aNode.Parent.Tag;
-            TorlafenSelectorClassEntry clsEntry = (TorlafenSelectorClassEntry)aNode.Tag;
+            AlfaSelectorDef selector = (AlfaSelectorDef)aNode.Parent.Tag;
+            AlfaSelectorClassEntry clsEntry = (AlfaSelectorClassEntry)aNode.Tag;
             string selectorName = selector.Name;
 
             while (xmlReader.Read()) {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenSelectorClassEntry") {
-                    TorlafenSelectorClassEntry entry = new TorlafenSelectorClassEntry();
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaSelectorClassEntry") {
+                    AlfaSelectorClassEntry entry = new AlfaSelectorClassEntry();
                     entry.ReadXml(xmlReader);
-                    TorlafenSelectorClassEntry entryExists = selector.ClassEntries.FindByClassName(entry.ClassName);
+                    AlfaSelectorClassEntry entryExists = selector.ClassEntries.FindByClassName(entry.ClassName);
                     if (entryExists != null && entryExists != clsEntry) {
-                        TorlafenGui.ShowError(string.Format(Tr.Translate("Selector already contains entry for class {0}"), entry.ClassName));
+                        AlfaGui.ShowError(string.Format(Tr.Translate("Selector already contains entry for class {0}"), entry.ClassName));
                         return;
                     }
-                    if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the class entry definition?"))) return;
+                    if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the class entry definition?"))) return;
 
                     // Remove followed by Add places the replacement at the end of ClassEntries,
                     // not at the old position.
@@ -612,7 +612,7 @@ namespace ZalsaLio {
                 }
             }
 
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a class entry."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a class entry."));
         }
 
         /// <summary>
@@ -623,7 +623,7 @@ namespace ZalsaLio {
         private void PasteInClassOperSettings(XmlReader xmlReader, TreeNode aNode) {
             TreeNode aggrNode = aNode.Parent.Parent;
             TreeNode grNode = aNode.Parent;
-            TorlafenClassSettings aggr = aggrNode.Tag as TorlafenClassSettings;
+            AlfaClassSettings aggr = aggrNode.Tag as AlfaClassSettings;
             ClassOperSettings operSet = new ClassOperSettings();
             ClassOperSettings trgSet = aNode.Tag as ClassOperSettings;
             bool isPasted = false;
@@ -634,7 +634,7 @@ namespace ZalsaLio {
                     // Settings copied from another class are rejected outright. ClassName is
                     // cleared before CopyTo so the stored operation has no class name of its own.
                     if (operSet.ClassName != aggr.ClassName) {
-                        TorlafenGui.ShowInfo(Tr.Translate(TorlafenInfo.CantPasteToDifferentClass.GetDescription()));
+                        AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.CantPasteToDifferentClass.GetDescription()));
                         return;
                     }
                     operSet.ClassName = null;
@@ -655,7 +655,7 @@ namespace ZalsaLio {
                 aggr.Operations.DoForEach(s => CreateClassOperSettingsNode(grNode, s, trgSet));
                 this.EndUpdate();
             } else {
-                TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a class operation settings."));
+                AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a class operation settings."));
             }
         }
 
@@ -667,7 +667,7 @@ namespace ZalsaLio {
         private void PasteInClassOperSettingsRoot(XmlReader xmlReader, TreeNode aNode) {
             TreeNode aggrNode = aNode.Parent;
             TreeNode grNode = aNode;
-            TorlafenClassSettings aggr = aggrNode.Tag as TorlafenClassSettings;
+            AlfaClassSettings aggr = aggrNode.Tag as AlfaClassSettings;
             bool isPasted = false;
 
             while (xmlReader.Read()) {
@@ -675,7 +675,7 @@ namespace ZalsaLio {
                     ClassOperSettings operSet = new ClassOperSettings();
                     operSet.ReadXml(xmlReader);
                     if (operSet.ClassName != aggr.ClassName) {
-                        TorlafenGui.ShowInfo(Tr.Translate(TorlafenInfo.CantPasteToDifferentClass.GetDescription()));
+                        AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.CantPasteToDifferentClass.GetDescription()));
                         return;
                     }
                     operSet.ClassName = null;
@@ -697,7 +697,7 @@ namespace ZalsaLio {
                 this.EndUpdate();
                 this.SelectedNode = grNode;
             } else {
-                TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a class operation settings."));
+                AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a class operation settings."));
             }
         }
     }

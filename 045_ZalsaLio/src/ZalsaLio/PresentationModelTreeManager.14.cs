@@ -4,7 +4,7 @@ using System.Windows.Forms;
 using System.Xml;
 using QuanoLix;
 using QuanoLix.Widgets;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using ZendeLin;
 
@@ -34,7 +34,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                 if (IsDesignLightMode)
                 {
-                    vizItem.Accessibility = TorlafenAccessibility.PROTECTED;
+                    vizItem.Accessibility = AlfaAccessibility.PROTECTED;
                     vizItem.Visibility = Visibility.PUBLIC;
                 }
 
@@ -49,34 +49,34 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         }
 
         // Reached only when the reader runs out without finding a VisualizationItem element.
-        TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a visualization item definition."));
+        AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a visualization item definition."));
     }
 
     private void PasteInSystemRepoClassSettingsNode(XmlReader xmlReader, TreeNode aNode)
     {
         // Expects the grouping node to sit directly under a node whose tag is the class settings.
-        var currentClassSettings = aNode.Parent.Tag as TorlafenClassSettings;
+        var currentClassSettings = aNode.Parent.Tag as AlfaClassSettings;
 
         var changes = false;
 
         var grNode = aNode;
         while (xmlReader.Read())
         {
-            if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenViewEntry")
+            if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaViewEntry")
             {
-                var definition = new TorlafenViewEntry();
+                var definition = new AlfaViewEntry();
                 definition.ReadXml(xmlReader);
 
                 // check if it belongs by the class
                 if (definition.ClassName != currentClassSettings.ClassName)
                 {
-                    TorlafenGui.ShowInfo(Tr.Translate(TorlafenInfo.ZalsaLioTree_WarningInfoheritanceClass.GetDescription()));
+                    AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.ZalsaLioTree_WarningInfoheritanceClass.GetDescription()));
                     return;
                 }
 
-                if (definition.Type == TorlafenViewEntry.Types.CDFUSER)
+                if (definition.Type == AlfaViewEntry.Types.CDFUSER)
                 {
-                    TorlafenGui.ShowInfo(Tr.Translate(TorlafenInfo.ZalsaLioTree_WarningInfoheritanceCDF.GetDescription()));
+                    AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.ZalsaLioTree_WarningInfoheritanceCDF.GetDescription()));
                     return;
                 }
 
@@ -86,7 +86,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
                 var classDef = currentClassSettings.SystemContentRepoItems.Find(c => c.Name == definition.Name);
                 if (classDef == null)
                 {
-                    classDef = new TorlafenViewEntry();
+                    classDef = new AlfaViewEntry();
                     currentClassSettings.SystemContentRepoItems.Add(classDef);
                 }
 
@@ -111,7 +111,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         }
         else
         {
-            TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a content repository entry definition."));
+            AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a content repository entry definition."));
         }
     }
 
@@ -129,7 +129,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         {
             if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "VisualizationItem")
             {
-                if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the visualization item definition?")))
+                if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to replace the visualization item definition?")))
                     return;
 
                 vizItem.ReadXml(xmlReader);
@@ -139,7 +139,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
                 if (IsDesignLightMode)
                 {
-                    vizItem.Accessibility = TorlafenAccessibility.PROTECTED;
+                    vizItem.Accessibility = AlfaAccessibility.PROTECTED;
                     vizItem.Visibility = Visibility.PUBLIC;
                 }
 
@@ -149,10 +149,10 @@ public partial class PresentationModelTreeManager : DesignTreeManager
             }
         }
 
-        TorlafenGui.ShowError(Tr.Translate("Clipboard does not contain a visualization item definition."));
+        AlfaGui.ShowError(Tr.Translate("Clipboard does not contain a visualization item definition."));
     }
 
-    private void CmDeleteWorkSpace(TorlafenUniEntry anEntry)
+    private void CmDeleteWorkSpace(AlfaUniEntry anEntry)
     {
         if (SelectedNode == null)
             return;
@@ -173,7 +173,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
         SetChanges(null);
 
-        var viewEntry = new TorlafenViewEntry(aws.Name, TorlafenViewEntry.Types.WORKSPACE);
+        var viewEntry = new AlfaViewEntry(aws.Name, AlfaViewEntry.Types.WORKSPACE);
         viewManager.DeleteObjectByViewEntry(viewEntry);
 
         BeginUpdate();
@@ -188,7 +188,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
     }
 
 
-    private void CmDeleteGraphicView(TorlafenUniEntry anEntry)
+    private void CmDeleteGraphicView(AlfaUniEntry anEntry)
     {
         if (SelectedNode == null)
             return;
@@ -201,7 +201,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
         SetChanges(null);
 
-        var viewEntry = new TorlafenViewEntry(result.Name, TorlafenViewEntry.Types.VIEW);
+        var viewEntry = new AlfaViewEntry(result.Name, AlfaViewEntry.Types.VIEW);
         viewManager.DeleteObjectByViewEntry(viewEntry);
 
         BeginUpdate();
@@ -212,13 +212,13 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         EndUpdate();
     }
 
-    private void CmDeleteWidget(TorlafenUniEntry anEntry)
+    private void CmDeleteWidget(AlfaUniEntry anEntry)
     {
         if (SelectedNode == null)
             return;
 
         var viewManager = VM;
-        var widget = SelectedNode.Tag as TorlafenWidget;
+        var widget = SelectedNode.Tag as AlfaWidget;
 
         viewManager.Widgets.Remove(widget);
         viewManager.RemoveObject(widget);
@@ -228,7 +228,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         CmRemoveGraphicView(anEntry);
     }
 
-    private void RemoveNodes(TreeNode aNode, TorlafenViewEntry anEntry)
+    private void RemoveNodes(TreeNode aNode, AlfaViewEntry anEntry)
     {
         // Stops here when a root field is unset, which lets callers pass any root without checking
         // it first.
@@ -238,20 +238,20 @@ public partial class PresentationModelTreeManager : DesignTreeManager
         // A node whose tag matches the entry is removed with its whole subtree. Otherwise the
         // children are searched, walking backwards so that removing one does not shift the indexes
         // still to be visited.
-        if (aNode.Tag is TorlafenViewEntry && aNode.Tag.Equals(anEntry))
+        if (aNode.Tag is AlfaViewEntry && aNode.Tag.Equals(anEntry))
             aNode.Remove();
         else 
             for (int i = aNode.Nodes.Count - 1; i >= 0; i--) 
                 RemoveNodes(aNode.Nodes[i], anEntry);
     }
 
-    private void CmDeleteEditorView(TorlafenUniEntry anEntry)
+    private void CmDeleteEditorView(AlfaUniEntry anEntry)
     {
         if (SelectedNode == null)
             return;
 
         var viewManager = VM;
-        var result = (TorlafenViewDef)SelectedNode.Tag;
+        var result = (AlfaViewDef)SelectedNode.Tag;
 
         if (viewManager.CustomEditors.Contains(result))
         {

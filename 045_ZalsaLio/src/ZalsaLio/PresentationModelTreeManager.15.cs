@@ -6,11 +6,11 @@ using System.Threading;
 using System.Linq;
 using System.Xml.Serialization;
 using BellaTra;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 using ZendeLin;
 using QuanoLix;
-using TorlafenWin;
+using AlfaWin;
 using System.Runtime.InteropServices;
 using System.Runtime.CompilerServices;
 
@@ -18,14 +18,14 @@ namespace ZalsaLio
 {
 	public partial class PresentationModelTreeManager : DesignTreeManager
 	{
-		internal void CmDelete(TorlafenUniEntry anEntry)
+		internal void CmDelete(AlfaUniEntry anEntry)
 		{
 			TreeNode treeNode = base.SelectedNode;
 			if (treeNode == null)
 			{
 				return;
 			}
-			TorlafenViewManager vM = base.VM;
+			AlfaViewManager vM = base.VM;
 			// Stays true until the usage warning below has been confirmed. Branches that test it
 			// then skip their own prompt, so the user is asked only once. Branches that do not
 			// test it still show their own prompt.
@@ -35,7 +35,7 @@ namespace ZalsaLio
 				// The usage analysis walks the whole model and can take noticeable time, so a wait
 				// cursor is shown until the message has been chosen.
 				Cursor = Cursors.WaitCursor;
-				TorlafenDataSet objectUsage = new TorlafenMMAnalyzer(ms).GetObjectUsage(treeNode.Tag as IDefAttributes);
+				AlfaDataSet objectUsage = new AlfaMMAnalyzer(ms).GetObjectUsage(treeNode.Tag as IDefAttributes);
 				string aMessage = "";
 				// A null or empty usage set picks the softer message, but deletion is still
 				// offered in both cases.
@@ -48,7 +48,7 @@ namespace ZalsaLio
 					aMessage = Tr.Translate("This object might be referenced in other configuration objects. Do you want to proceed?");
 				}
 				Cursor = Cursors.Default;
-				if (!TorlafenGui.ShowWarningYesNo(aMessage))
+				if (!AlfaGui.ShowWarningYesNo(aMessage))
 				{
 					return;
 				}
@@ -57,9 +57,9 @@ namespace ZalsaLio
 			}
 			// Each branch below handles one Tag type and returns, so the order of the checks
 			// decides which handler wins when a Tag matches several types.
-			if (treeNode.Tag is TorlafenAppDef)
+			if (treeNode.Tag is AlfaAppDef)
 			{
-				TorlafenAppDef anAppDef = treeNode.Tag as TorlafenAppDef;
+				AlfaAppDef anAppDef = treeNode.Tag as AlfaAppDef;
 				// The application is detached from the view manager's list before the node goes.
 				// RemoveObject on the view manager comes last, after SetChanges has recorded the
 				// owner.
@@ -69,14 +69,14 @@ namespace ZalsaLio
 				vM.RemoveObject(anAppDef);
 				return;
 			}
-			if (treeNode.Tag is TorlafenExplorerDef)
+			if (treeNode.Tag is AlfaExplorerDef)
 			{
 				// The parent is kept before the node is removed because it becomes the new
 				// selection afterwards.
 				TreeNode treeNode2 = treeNode.Parent;
-				TorlafenExplorerDef torlafenExplorerDef = (TorlafenExplorerDef)treeNode.Tag;
-				string aMessage2 = string.Format(Tr.Translate("The explorer '{0}' will be irrevocably deleted."), torlafenExplorerDef.Name);
-				TorlafenStrArray explorerReferences = vM.GetExplorerReferences(torlafenExplorerDef.Name);
+				AlfaExplorerDef alfaExplorerDef = (AlfaExplorerDef)treeNode.Tag;
+				string aMessage2 = string.Format(Tr.Translate("The explorer '{0}' will be irrevocably deleted."), alfaExplorerDef.Name);
+				AlfaStrArray explorerReferences = vM.GetExplorerReferences(alfaExplorerDef.Name);
 				// The list of applications is added only when there is more than one reference.
 				// With a single entry (for example, only the owning application) the plain message
 				// is shown.
@@ -88,17 +88,17 @@ namespace ZalsaLio
 						aMessage2 = aMessage2 + "    " + explorerReferences[i] + "\r\n";
 					}
 				}
-				if (!TorlafenGui.ShowWarningYesNo(aMessage2))
+				if (!AlfaGui.ShowWarningYesNo(aMessage2))
 				{
 					return;
 				}
-				vM.Explorers.RemoveObject(torlafenExplorerDef);
+				vM.Explorers.RemoveObject(alfaExplorerDef);
 				// Other applications can list this explorer by name, so its name is removed from
 				// every application's explorer list. Each application is marked as changed even if
 				// it never listed the explorer.
 				for (int j = 0; j < vM.Applications.Count; j++)
 				{
-					vM.Applications[j].Explorers.Remove(torlafenExplorerDef.Name);
+					vM.Applications[j].Explorers.Remove(alfaExplorerDef.Name);
 					SetChanges(vM.Applications[j]);
 				}
 				// BeginUpdate/EndUpdate suppress repainting while the node is removed and the
@@ -111,42 +111,42 @@ namespace ZalsaLio
 				base.SelectedNode = treeNode2;
 				treeNode2.EnsureVisible();
 				EndUpdate();
-				vM.RemoveObject(torlafenExplorerDef);
+				vM.RemoveObject(alfaExplorerDef);
 				return;
 			}
-			if (treeNode.Tag is TorlafenExplNodeDef)
+			if (treeNode.Tag is AlfaExplNodeDef)
 			{
 				// The owning explorer is taken from the parent node's Tag, so an explorer node is
 				// expected to sit directly under its explorer.
 				TreeNode parent = base.SelectedNode.Parent;
-				TorlafenExplNodeDef torlafenExplNodeDef = (TorlafenExplNodeDef)base.SelectedNode.Tag;
-				TorlafenExplorerDef torlafenExplorerDef2 = (TorlafenExplorerDef)parent.Tag;
-				if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The explorer node '{0}' will be irrevocably deleted. Are you sure that you want to delete the explorer node?"), torlafenExplNodeDef.ClassName)))
+				AlfaExplNodeDef alfaExplNodeDef = (AlfaExplNodeDef)base.SelectedNode.Tag;
+				AlfaExplorerDef alfaExplorerDef2 = (AlfaExplorerDef)parent.Tag;
+				if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The explorer node '{0}' will be irrevocably deleted. Are you sure that you want to delete the explorer node?"), alfaExplNodeDef.ClassName)))
 				{
 					return;
 				}
-				torlafenExplorerDef2.Nodes.RemoveObject(torlafenExplNodeDef);
+				alfaExplorerDef2.Nodes.RemoveObject(alfaExplNodeDef);
 				// Clears the back reference after removal so the node no longer points at the
 				// explorer it was taken from.
-				torlafenExplNodeDef.Explorer = null;
+				alfaExplNodeDef.Explorer = null;
 				BeginUpdate();
 				// The tree is rebuilt from the model rather than having the single node removed,
 				// so every place that shows this explorer is refreshed.
-				RescanExplorers(base.Nodes[0], torlafenExplorerDef2);
+				RescanExplorers(base.Nodes[0], alfaExplorerDef2);
 				base.SelectedNode = parent;
 				parent.EnsureVisible();
 				EndUpdate();
-				SetChanges(torlafenExplorerDef2);
+				SetChanges(alfaExplorerDef2);
 				return;
 			}
-			if (treeNode.Tag is TorlafenObjectCockpitViewEntry)
+			if (treeNode.Tag is AlfaObjectCockpitViewEntry)
 			{
-				TorlafenObjectCockpitViewEntry torlafenObjectCockpitViewEntry = (TorlafenObjectCockpitViewEntry)treeNode.Tag;
-				if (TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to remove the view {0} from the cockpit?"), torlafenObjectCockpitViewEntry.Name)))
+				AlfaObjectCockpitViewEntry alfaObjectCockpitViewEntry = (AlfaObjectCockpitViewEntry)treeNode.Tag;
+				if (AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to remove the view {0} from the cockpit?"), alfaObjectCockpitViewEntry.Name)))
 				{
 					TreeNode parent2 = base.SelectedNode.Parent;
-					((TorlafenObjectCockpitDef)parent2.Tag).Entries.RemoveObject(torlafenObjectCockpitViewEntry);
-					TorlafenObjectViewDef anObjectView = (TorlafenObjectViewDef)parent2.Parent.Tag;
+					((AlfaObjectCockpitDef)parent2.Tag).Entries.RemoveObject(alfaObjectCockpitViewEntry);
+					AlfaObjectViewDef anObjectView = (AlfaObjectViewDef)parent2.Parent.Tag;
 					SetChanges(anObjectView);
 					BeginUpdate();
 					treeNode.Remove();
@@ -161,13 +161,13 @@ namespace ZalsaLio
 				// The workspace branch runs only in design mode. A view entry that stands for a
 				// workspace is deleted here only when the command entry is named
 				// "DeleteWorkspace".
-				if (IsDesignMode && (treeNode.Tag is TorlafenWorkSpaceDef || (IsViewEntryWorkspace(treeNode) && anEntry.Name == "DeleteWorkspace")))
+				if (IsDesignMode && (treeNode.Tag is AlfaWorkSpaceDef || (IsViewEntryWorkspace(treeNode) && anEntry.Name == "DeleteWorkspace")))
 				{
-					TorlafenWorkSpaceDef workspace = GetWorkspace(treeNode);
+					AlfaWorkSpaceDef workspace = GetWorkspace(treeNode);
 					if (flag)
 					{
 						string aMessage3 = string.Format(Tr.Translate("The workspace '{0}' will be irrevocably deleted. Are you sure that you want to delete the workspace?"), workspace.Name);
-						TorlafenStrArray workSpaceReferences = vM.GetWorkSpaceReferences(workspace.Name);
+						AlfaStrArray workSpaceReferences = vM.GetWorkSpaceReferences(workspace.Name);
 						// As with explorers, references are listed only when there is more than
 						// one of them.
 						if (workSpaceReferences.Count > 1)
@@ -178,7 +178,7 @@ namespace ZalsaLio
 								aMessage3 = aMessage3 + "    " + workSpaceReferences[k] + "\r\n";
 							}
 						}
-						if (!TorlafenGui.ShowWarningYesNo(aMessage3))
+						if (!AlfaGui.ShowWarningYesNo(aMessage3))
 						{
 							return;
 						}
@@ -190,13 +190,13 @@ namespace ZalsaLio
 				}
 				// A view entry standing for a graphic view takes this path only for the
 				// "DeleteView" command.
-				if (treeNode.Tag is TorlafenViewDef || (IsViewEntryGraphicView(treeNode) && anEntry.Name == "DeleteView"))
+				if (treeNode.Tag is AlfaViewDef || (IsViewEntryGraphicView(treeNode) && anEntry.Name == "DeleteView"))
 				{
-					TorlafenViewDef graphicView = GetGraphicView(treeNode);
+					AlfaViewDef graphicView = GetGraphicView(treeNode);
 					if (flag)
 					{
 						string aMessage4 = string.Format(Tr.Translate("The view '{0}' will be irrevocably deleted."), graphicView.Name);
-						TorlafenStrArray viewReferences = vM.GetViewReferences(graphicView.Name);
+						AlfaStrArray viewReferences = vM.GetViewReferences(graphicView.Name);
 						if (viewReferences.Count > 1)
 						{
 							aMessage4 = aMessage4 + "\r\n\r\n" + Tr.Translate("The selected view is used in the following configuration objects:") + "\r\n";
@@ -205,12 +205,12 @@ namespace ZalsaLio
 								aMessage4 = aMessage4 + "    " + viewReferences[l] + "\r\n";
 							}
 						}
-						if (!TorlafenGui.ShowWarningYesNo(aMessage4))
+						if (!AlfaGui.ShowWarningYesNo(aMessage4))
 						{
 							return;
 						}
 					}
-					TorlafenViewDef.Types type = graphicView.Type;
+					AlfaViewDef.Types type = graphicView.Type;
 					// Type 0 is deleted as a graphic view. For values 1 and 2 the unsigned check
 					// below is true because type - 1 is 0 or 1. Any other type value deletes
 					// nothing, yet still returns.
@@ -231,9 +231,9 @@ namespace ZalsaLio
 				// the general view entry branch below catches them.
 				if (IsContentRepositoryEntry(treeNode))
 				{
-					TorlafenViewEntry torlafenViewEntry = (TorlafenViewEntry)treeNode.Tag;
+					AlfaViewEntry alfaViewEntry = (AlfaViewEntry)treeNode.Tag;
 					TreeNode parent3 = treeNode.Parent;
-					if (flag && !TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to remove the {0} {1}?"), torlafenViewEntry.Type, torlafenViewEntry.Name)))
+					if (flag && !AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to remove the {0} {1}?"), alfaViewEntry.Type, alfaViewEntry.Name)))
 					{
 						return;
 					}
@@ -244,11 +244,11 @@ namespace ZalsaLio
 					base.SelectedNode.EnsureVisible();
 					return;
 				}
-				if (treeNode.Tag is TorlafenViewEntry)
+				if (treeNode.Tag is AlfaViewEntry)
 				{
-					TorlafenViewEntry torlafenViewEntry2 = (TorlafenViewEntry)treeNode.Tag;
+					AlfaViewEntry alfaViewEntry2 = (AlfaViewEntry)treeNode.Tag;
 					TreeNode parent4 = treeNode.Parent;
-					if (flag && !TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to remove the {0} {1}?"), torlafenViewEntry2.Type, torlafenViewEntry2.Name)))
+					if (flag && !AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to remove the {0} {1}?"), alfaViewEntry2.Type, alfaViewEntry2.Name)))
 					{
 						return;
 					}
@@ -257,36 +257,36 @@ namespace ZalsaLio
 					base.SelectedNode.EnsureVisible();
 					return;
 				}
-				if (treeNode.Tag is TorlafenVisibilityRule)
+				if (treeNode.Tag is AlfaVisibilityRule)
 				{
 					// The visibility rule's owning view is taken from the parent node's Tag.
 					TreeNode parent5 = base.SelectedNode.Parent;
-					TorlafenVisibilityRule anObject = (TorlafenVisibilityRule)treeNode.Tag;
-					TorlafenViewDef torlafenViewDef = (TorlafenViewDef)parent5.Tag;
-					torlafenViewDef.ControlVisibilityRules.RemoveObject(anObject);
+					AlfaVisibilityRule anObject = (AlfaVisibilityRule)treeNode.Tag;
+					AlfaViewDef alfaViewDef = (AlfaViewDef)parent5.Tag;
+					alfaViewDef.ControlVisibilityRules.RemoveObject(anObject);
 					BeginUpdate();
 					parent5.Nodes.Remove(treeNode);
 					EndUpdate();
-					SetChanges(torlafenViewDef);
+					SetChanges(alfaViewDef);
 					base.SelectedNode = parent5;
 					return;
 				}
-				if (treeNode.Tag is TorlafenClassSettings)
+				if (treeNode.Tag is AlfaClassSettings)
 				{
 					TreeNode parent6 = base.SelectedNode.Parent;
-					TorlafenClassSettings torlafenClassSettings = (TorlafenClassSettings)base.SelectedNode.Tag;
+					AlfaClassSettings alfaClassSettings = (AlfaClassSettings)base.SelectedNode.Tag;
 					// When the default settings for a class are deleted, the first other settings
 					// with the same ClassName and Stereotype become the default. If none exists,
 					// no default remains for that pair.
-					if (torlafenClassSettings.IsDefault)
+					if (alfaClassSettings.IsDefault)
 					{
 						for (int m = 0; m < vM.ClassSettingsArray.Count; m++)
 						{
-							TorlafenClassSettings torlafenClassSettings2 = vM.ClassSettingsArray[m];
-							if (torlafenClassSettings2 != torlafenClassSettings && torlafenClassSettings2.ClassName == torlafenClassSettings.ClassName && torlafenClassSettings2.Stereotype == torlafenClassSettings.Stereotype)
+							AlfaClassSettings alfaClassSettings2 = vM.ClassSettingsArray[m];
+							if (alfaClassSettings2 != alfaClassSettings && alfaClassSettings2.ClassName == alfaClassSettings.ClassName && alfaClassSettings2.Stereotype == alfaClassSettings.Stereotype)
 							{
-								torlafenClassSettings2.IsDefault = true;
-								vM.ChangeObject(torlafenClassSettings2);
+								alfaClassSettings2.IsDefault = true;
+								vM.ChangeObject(alfaClassSettings2);
 								// Without a class settings subtree, or a node for the new default,
 								// only the model is updated. The loop still stops after the first
 								// match.
@@ -294,19 +294,19 @@ namespace ZalsaLio
 								{
 									break;
 								}
-								TreeNode treeNode3 = FindNode(classSettingsRoot, torlafenClassSettings2);
+								TreeNode treeNode3 = FindNode(classSettingsRoot, alfaClassSettings2);
 								if (treeNode3 == null)
 								{
 									break;
 								}
 								// The " *" suffix marks the default entry in the tree text.
-								treeNode3.Text = torlafenClassSettings2.Name + " *";
+								treeNode3.Text = alfaClassSettings2.Name + " *";
 								break;
 							}
 						}
 					}
-					vM.ClassSettingsArray.RemoveObject(torlafenClassSettings);
-					vM.RemoveObject(torlafenClassSettings);
+					vM.ClassSettingsArray.RemoveObject(alfaClassSettings);
+					vM.RemoveObject(alfaClassSettings);
 					BeginUpdate();
 					parent6.Nodes.Remove(treeNode);
 					EndUpdate();
@@ -323,15 +323,15 @@ namespace ZalsaLio
 					}
 					return;
 				}
-				TorlafenClassPropSettings torlafenClassPropSettings;
-				if ((torlafenClassPropSettings = treeNode.Tag as TorlafenClassPropSettings) != null)
+				AlfaClassPropSettings alfaClassPropSettings;
+				if ((alfaClassPropSettings = treeNode.Tag as AlfaClassPropSettings) != null)
 				{
 					// In the class settings branches, the owning class settings are found by
 					// walking up from the node and are marked as changed before the child is
 					// detached.
-					TorlafenClassSettings classSettings = GetClassSettings(treeNode);
+					AlfaClassSettings classSettings = GetClassSettings(treeNode);
 					SetChanges(classSettings);
-					classSettings.Properties.Remove(torlafenClassPropSettings);
+					classSettings.Properties.Remove(alfaClassPropSettings);
 					BeginUpdate();
 					// Selection moves to the parent before Remove so that Windows Forms does not
 					// move the selection to a sibling on its own.
@@ -340,12 +340,12 @@ namespace ZalsaLio
 					EndUpdate();
 					return;
 				}
-				TorlafenClassPropGroups torlafenClassPropGroups;
-				if ((torlafenClassPropGroups = treeNode.Tag as TorlafenClassPropGroups) != null)
+				AlfaClassPropGroups alfaClassPropGroups;
+				if ((alfaClassPropGroups = treeNode.Tag as AlfaClassPropGroups) != null)
 				{
-					TorlafenClassSettings classSettings2 = GetClassSettings(treeNode);
+					AlfaClassSettings classSettings2 = GetClassSettings(treeNode);
 					SetChanges(classSettings2);
-					classSettings2.PropertyGroups.Remove(torlafenClassPropGroups);
+					classSettings2.PropertyGroups.Remove(alfaClassPropGroups);
 					BeginUpdate();
 					base.SelectedNode = treeNode.Parent;
 					treeNode.Remove();
@@ -355,7 +355,7 @@ namespace ZalsaLio
 				ClassOperSettings classOperSettings;
 				if ((classOperSettings = (treeNode.Tag as ClassOperSettings)) != null)
 				{
-					TorlafenClassSettings classSettings3 = GetClassSettings(treeNode);
+					AlfaClassSettings classSettings3 = GetClassSettings(treeNode);
 					SetChanges(classSettings3);
 					classSettings3.Operations.Remove(classOperSettings);
 					BeginUpdate();
@@ -367,12 +367,12 @@ namespace ZalsaLio
 				ClassPOSettings classPOSettings;
 				if ((classPOSettings = (treeNode.Tag as ClassPOSettings)) != null)
 				{
-					TorlafenClassSettings classSettings4 = GetClassSettings(treeNode);
+					AlfaClassSettings classSettings4 = GetClassSettings(treeNode);
 					SetChanges(classSettings4);
 					// Presentation object settings can belong directly to class settings
 					// (grandparent node) or to a view setting (parent node). The owner list is
 					// chosen by position in the tree.
-					if (treeNode.Parent.Parent.Tag is TorlafenClassSettings)
+					if (treeNode.Parent.Parent.Tag is AlfaClassSettings)
 					{
 						classSettings4.POSettings.Remove(classPOSettings);
 					}
@@ -393,7 +393,7 @@ namespace ZalsaLio
 				ClassButtonSettings classButtonSettings;
 				if ((classButtonSettings = (treeNode.Tag as ClassButtonSettings)) != null)
 				{
-					TorlafenClassSettings classSettings5 = GetClassSettings(treeNode);
+					AlfaClassSettings classSettings5 = GetClassSettings(treeNode);
 					SetChanges(classSettings5);
 					// A button setting is removed from both possible owners, a presentation object
 					// setting and a content area. Each call is made only when that owner is found.
@@ -416,7 +416,7 @@ namespace ZalsaLio
 				ClassViewSettings classViewSettings2;
 				if ((classViewSettings2 = (treeNode.Tag as ClassViewSettings)) != null)
 				{
-					TorlafenClassSettings classSettings6 = GetClassSettings(treeNode);
+					AlfaClassSettings classSettings6 = GetClassSettings(treeNode);
 					SetChanges(classSettings6);
 					ClassCustomEditorSettings customEditorSettings;
 					// The derived settings types are tested from most to least specific, so each
@@ -454,16 +454,16 @@ namespace ZalsaLio
 				ClassViewControlSettings classViewControlSettings;
 				if ((classViewControlSettings = (treeNode.Tag as ClassViewControlSettings)) != null)
 				{
-					(TorlafenViewDef, ClassViewSettings) viewSettings = GetViewSettings(base.SelectedNode.Parent);
-					TorlafenViewDef torlafenViewDef2 = viewSettings.Item1;
+					(AlfaViewDef, ClassViewSettings) viewSettings = GetViewSettings(base.SelectedNode.Parent);
+					AlfaViewDef alfaViewDef2 = viewSettings.Item1;
 					ClassViewSettings item = viewSettings.Item2;
 					// If the enclosing view or view setting cannot be resolved, nothing is changed
 					// and the node stays.
-					if (torlafenViewDef2 == null || item == null)
+					if (alfaViewDef2 == null || item == null)
 					{
 						return;
 					}
-					TorlafenClassSettings classSettings7 = GetClassSettings(treeNode);
+					AlfaClassSettings classSettings7 = GetClassSettings(treeNode);
 					SetChanges(classSettings7);
 					item.Controls.Remove(classViewControlSettings);
 					BeginUpdate();
@@ -475,7 +475,7 @@ namespace ZalsaLio
 				ClassContentAreaSettings classContentAreaSettings2;
 				if ((classContentAreaSettings2 = (treeNode.Tag as ClassContentAreaSettings)) != null)
 				{
-					TorlafenClassSettings classSettings8 = GetClassSettings(treeNode);
+					AlfaClassSettings classSettings8 = GetClassSettings(treeNode);
 					SetChanges(classSettings8);
 					classSettings8.ContentAreas.Remove(classContentAreaSettings2);
 					BeginUpdate();
@@ -487,7 +487,7 @@ namespace ZalsaLio
 				ClassContentPageSettings classContentPageSettings;
 				if ((classContentPageSettings = (treeNode.Tag as ClassContentPageSettings)) != null)
 				{
-					TorlafenClassSettings classSettings9 = GetClassSettings(treeNode);
+					AlfaClassSettings classSettings9 = GetClassSettings(treeNode);
 					SetChanges(classSettings9);
 					// Pages live in the enclosing content area, which is looked up from the tree
 					// rather than from the direct parent.
@@ -501,7 +501,7 @@ namespace ZalsaLio
 				ClassObjectViewWorkspaceSettings classObjectViewWorkspaceSettings;
 				if ((classObjectViewWorkspaceSettings = (treeNode.Tag as ClassObjectViewWorkspaceSettings)) != null)
 				{
-					TorlafenClassSettings classSettings10 = GetClassSettings(treeNode);
+					AlfaClassSettings classSettings10 = GetClassSettings(treeNode);
 					SetChanges(classSettings10);
 					GetClassContentAreaSettings(treeNode).Workspaces.Remove(classObjectViewWorkspaceSettings);
 					BeginUpdate();
@@ -513,7 +513,7 @@ namespace ZalsaLio
 				ClassContentItemSettings classContentItemSettings;
 				if ((classContentItemSettings = (treeNode.Tag as ClassContentItemSettings)) != null)
 				{
-					TorlafenClassSettings classSettings11 = GetClassSettings(treeNode);
+					AlfaClassSettings classSettings11 = GetClassSettings(treeNode);
 					SetChanges(classSettings11);
 					GetClassContentPageSettings(treeNode).Items.Remove(classContentItemSettings);
 					BeginUpdate();
@@ -526,59 +526,59 @@ namespace ZalsaLio
 				// check is reached only when that earlier test returns false for the same node.
 				if (IsContentRepositoryEntry(treeNode))
 				{
-					TorlafenViewEntry vRI = treeNode.Tag as TorlafenViewEntry;
+					AlfaViewEntry vRI = treeNode.Tag as AlfaViewEntry;
 					// Class level repository items and extension reports sit under a group node,
 					// so their class settings are the grandparent.
-					TorlafenClassSettings torlafenClassSettings3 = (TorlafenClassSettings)treeNode.Parent.Parent.Tag;
-					torlafenClassSettings3.SystemContentRepoItems.Remove(vRI);
-					SetChanges(torlafenClassSettings3);
+					AlfaClassSettings alfaClassSettings3 = (AlfaClassSettings)treeNode.Parent.Parent.Tag;
+					alfaClassSettings3.SystemContentRepoItems.Remove(vRI);
+					SetChanges(alfaClassSettings3);
 					BeginUpdate();
 					base.SelectedNode = treeNode.Parent;
 					treeNode.Remove();
 					EndUpdate();
 					return;
 				}
-				TorlafenClassExtReportSettings torlafenClassExtReportSettings;
-				if ((torlafenClassExtReportSettings = (treeNode.Tag as TorlafenClassExtReportSettings)) != null)
+				AlfaClassExtReportSettings alfaClassExtReportSettings;
+				if ((alfaClassExtReportSettings = (treeNode.Tag as AlfaClassExtReportSettings)) != null)
 				{
-					TorlafenClassSettings torlafenClassSettings4 = (TorlafenClassSettings)treeNode.Parent.Parent.Tag;
-					torlafenClassSettings4.ExtensionReports.Remove(torlafenClassExtReportSettings);
-					SetChanges(torlafenClassSettings4);
+					AlfaClassSettings alfaClassSettings4 = (AlfaClassSettings)treeNode.Parent.Parent.Tag;
+					alfaClassSettings4.ExtensionReports.Remove(alfaClassExtReportSettings);
+					SetChanges(alfaClassSettings4);
 					BeginUpdate();
 					base.SelectedNode = treeNode.Parent;
 					treeNode.Remove();
 					EndUpdate();
 					return;
 				}
-				if (treeNode.Tag is TorlafenViewScheme)
+				if (treeNode.Tag is AlfaViewScheme)
 				{
 					TreeNode parent7 = base.SelectedNode.Parent;
-					TorlafenViewScheme torlafenViewScheme = (TorlafenViewScheme)base.SelectedNode.Tag;
-					vM.ViewSchemes.RemoveObject(torlafenViewScheme);
-					vM.RemoveObject(torlafenViewScheme);
+					AlfaViewScheme alfaViewScheme = (AlfaViewScheme)base.SelectedNode.Tag;
+					vM.ViewSchemes.RemoveObject(alfaViewScheme);
+					vM.RemoveObject(alfaViewScheme);
 					BeginUpdate();
 					parent7.Nodes.Remove(treeNode);
 					EndUpdate();
 					SetChanges();
 					return;
 				}
-				if (treeNode.Tag is TorlafenPresentationDef)
+				if (treeNode.Tag is AlfaPresentationDef)
 				{
 					TreeNode parent8 = base.SelectedNode.Parent;
-					TorlafenPresentationDef torlafenPresentationDef = (TorlafenPresentationDef)base.SelectedNode.Tag;
-					string aMessage5 = string.Format(Tr.Translate("The presentation object '{0}' will be irrevocably deleted. Are you sure that you want to delete the presentation object?"), torlafenPresentationDef.Name);
+					AlfaPresentationDef alfaPresentationDef = (AlfaPresentationDef)base.SelectedNode.Tag;
+					string aMessage5 = string.Format(Tr.Translate("The presentation object '{0}' will be irrevocably deleted. Are you sure that you want to delete the presentation object?"), alfaPresentationDef.Name);
 					// A presentation object shown inside a view belongs to that view and is
 					// removed only from it. A top-level one is removed from the whole model and
 					// lists the views that use it.
 					TreeNode viewNode = GetViewNode(treeNode);
 					if (viewNode != null)
 					{
-						if (flag && !TorlafenGui.ShowWarningYesNo(aMessage5))
+						if (flag && !AlfaGui.ShowWarningYesNo(aMessage5))
 						{
 							return;
 						}
-						TorlafenViewDef viewDefFromNode = GetViewDefFromNode(viewNode);
-						viewDefFromNode.PresentationObjects.RemoveObject(torlafenPresentationDef);
+						AlfaViewDef viewDefFromNode = GetViewDefFromNode(viewNode);
+						viewDefFromNode.PresentationObjects.RemoveObject(alfaPresentationDef);
 						SetChanges(viewDefFromNode);
 						// The view node is rebuilt from the model instead of removing the single
 						// child.
@@ -586,7 +586,7 @@ namespace ZalsaLio
 					}
 					else
 					{
-						TorlafenStrArray presentationReferences = vM.GetPresentationReferences(torlafenPresentationDef.Name);
+						AlfaStrArray presentationReferences = vM.GetPresentationReferences(alfaPresentationDef.Name);
 						// References are listed only when there is more than one.
 						if (presentationReferences.Count > 1)
 						{
@@ -596,12 +596,12 @@ namespace ZalsaLio
 								aMessage5 = aMessage5 + "    " + presentationReferences[num] + "\r\n";
 							}
 						}
-						if (flag && !TorlafenGui.ShowWarningYesNo(aMessage5))
+						if (flag && !AlfaGui.ShowWarningYesNo(aMessage5))
 						{
 							return;
 						}
-						vM.Presentations.RemoveObject(torlafenPresentationDef);
-						vM.RemoveObject(torlafenPresentationDef);
+						vM.Presentations.RemoveObject(alfaPresentationDef);
+						vM.RemoveObject(alfaPresentationDef);
 						BeginUpdate();
 						parent8.Nodes.Remove(treeNode);
 						EndUpdate();
@@ -609,10 +609,10 @@ namespace ZalsaLio
 					}
 					return;
 				}
-				if (treeNode.Tag is TorlafenButton)
+				if (treeNode.Tag is AlfaButton)
 				{
-					TorlafenButton torlafenButton = (TorlafenButton)base.SelectedNode.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The button '{0}' will be irrevocably deleted. Are you sure that you want to delete the button?"), torlafenButton.Name)))
+					AlfaButton alfaButton = (AlfaButton)base.SelectedNode.Tag;
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The button '{0}' will be irrevocably deleted. Are you sure that you want to delete the button?"), alfaButton.Name)))
 					{
 						return;
 					}
@@ -623,28 +623,28 @@ namespace ZalsaLio
 					TreeNode presentationObjectNode = GetPresentationObjectNode(treeNode);
 					if (presentationObjectNode != null)
 					{
-						TorlafenPresentationDef torlafenPresentationDef2 = (TorlafenPresentationDef)presentationObjectNode.Tag;
+						AlfaPresentationDef alfaPresentationDef2 = (AlfaPresentationDef)presentationObjectNode.Tag;
 						// A button directly under the presentation object is top level. Otherwise
 						// it is a menu item of the parent button.
-						if (treeNode.Parent.Tag is TorlafenPresentationDef)
+						if (treeNode.Parent.Tag is AlfaPresentationDef)
 						{
-							torlafenPresentationDef2.Buttons.RemoveObject(torlafenButton);
+							alfaPresentationDef2.Buttons.RemoveObject(alfaButton);
 						}
 						else
 						{
-							((TorlafenButton)treeNode.Parent.Tag).MenuItems.RemoveObject(torlafenButton);
+							((AlfaButton)treeNode.Parent.Tag).MenuItems.RemoveObject(alfaButton);
 						}
 						// A presentation object inside a view is saved with that view, so the view
 						// is marked as changed rather than the presentation object.
 						TreeNode viewNode2 = GetViewNode(presentationObjectNode);
 						if (viewNode2 != null)
 						{
-							TorlafenViewDef anObject = GetViewDefFromNode(viewNode2);
+							AlfaViewDef anObject = GetViewDefFromNode(viewNode2);
 							SetChanges(anObject);
 						}
 						else
 						{
-							SetChanges(torlafenPresentationDef2);
+							SetChanges(alfaPresentationDef2);
 						}
 						BeginUpdate();
 						treeNode.Parent.Nodes.Remove(treeNode);
@@ -655,65 +655,65 @@ namespace ZalsaLio
 					{
 						TreeNode treeNode4 = base.SelectedNode.Parent;
 						base.SelectedNode = treeNode4;
-						TorlafenViewEntry torlafenViewEntry3 = (TorlafenViewEntry)treeNode.Parent.Tag;
-						TorlafenReference reference = ((TorlafenObjectViewDef)treeNode4.Tag).Reference;
+						AlfaViewEntry alfaViewEntry3 = (AlfaViewEntry)treeNode.Parent.Tag;
+						AlfaReference reference = ((AlfaObjectViewDef)treeNode4.Tag).Reference;
 						// The view manager is told about the removal using the object view's
 						// reference before the entry's own button list is changed.
-						vM.DeleteButtonByViewSubEntry(reference, torlafenViewEntry3, torlafenButton);
+						vM.DeleteButtonByViewSubEntry(reference, alfaViewEntry3, alfaButton);
 						BeginUpdate();
-						torlafenViewEntry3.Buttons.RemoveObject(torlafenButton);
+						alfaViewEntry3.Buttons.RemoveObject(alfaButton);
 						EndUpdate();
-						SetChanges(torlafenViewEntry3);
-						RescanContentAreaNode(treeNode4, torlafenViewEntry3);
+						SetChanges(alfaViewEntry3);
+						RescanContentAreaNode(treeNode4, alfaViewEntry3);
 						treeNode4.EnsureVisible();
 						return;
 					}
 					presentationObjectNode = GetContentAreaNode(treeNode);
 					if (presentationObjectNode != null)
 					{
-						TorlafenObjectViewDef torlafenObjectViewDef = (TorlafenObjectViewDef)presentationObjectNode.Tag;
+						AlfaObjectViewDef alfaObjectViewDef = (AlfaObjectViewDef)presentationObjectNode.Tag;
 						if (treeNode.Parent == presentationObjectNode)
 						{
-							torlafenObjectViewDef.Buttons.RemoveObject(torlafenButton);
+							alfaObjectViewDef.Buttons.RemoveObject(alfaButton);
 						}
 						else
 						{
 							// Anything other than a button or the content area itself as parent
 							// leaves the model untouched.
-							if (!(treeNode.Parent.Tag is TorlafenButton))
+							if (!(treeNode.Parent.Tag is AlfaButton))
 							{
 								return;
 							}
-							((treeNode.Parent.Tag as TorlafenButton)?.MenuItems).RemoveObject(torlafenButton);
+							((treeNode.Parent.Tag as AlfaButton)?.MenuItems).RemoveObject(alfaButton);
 						}
-						SetChanges(torlafenObjectViewDef);
+						SetChanges(alfaObjectViewDef);
 						BeginUpdate();
 						treeNode.Parent.Nodes.Remove(treeNode);
 						EndUpdate();
 					}
 					return;
 				}
-				if (treeNode.Tag is TorlafenPresentationItemDef)
+				if (treeNode.Tag is AlfaPresentationItemDef)
 				{
 					TreeNode parent9 = base.SelectedNode.Parent;
-					TorlafenPresentationDef torlafenPresentationDef3 = (TorlafenPresentationDef)parent9.Tag;
-					TorlafenPresentationItemDef itemDef = (TorlafenPresentationItemDef)base.SelectedNode.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The item '{0}' will be irrevocably deleted. Are you sure that you want to delete the item?"), itemDef.ClassName)))
+					AlfaPresentationDef alfaPresentationDef3 = (AlfaPresentationDef)parent9.Tag;
+					AlfaPresentationItemDef itemDef = (AlfaPresentationItemDef)base.SelectedNode.Tag;
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The item '{0}' will be irrevocably deleted. Are you sure that you want to delete the item?"), itemDef.ClassName)))
 					{
 						return;
 					}
-					torlafenPresentationDef3.Items.RemoveObject(itemDef);
+					alfaPresentationDef3.Items.RemoveObject(itemDef);
 					// Changes go to the enclosing view when there is one, otherwise to the
 					// presentation object itself.
 					TreeNode viewNode3 = GetViewNode(parent9);
 					if (viewNode3 != null)
 					{
-						TorlafenViewDef viewDefFromNode2 = GetViewDefFromNode(viewNode3);
+						AlfaViewDef viewDefFromNode2 = GetViewDefFromNode(viewNode3);
 						SetChanges(viewDefFromNode2);
 					}
 					else
 					{
-						SetChanges(torlafenPresentationDef3);
+						SetChanges(alfaPresentationDef3);
 					}
 					base.SelectedNode = treeNode.Parent;
 					BeginUpdate();
@@ -721,25 +721,25 @@ namespace ZalsaLio
 					EndUpdate();
 					return;
 				}
-				if (treeNode.Tag is TorlafenStateMonitorDef)
+				if (treeNode.Tag is AlfaStateMonitorDef)
 				{
 					TreeNode parent10 = base.SelectedNode.Parent;
-					TorlafenStateMonitorDef torlafenStateMonitorDef = (TorlafenStateMonitorDef)base.SelectedNode.Tag;
+					AlfaStateMonitorDef alfaStateMonitorDef = (AlfaStateMonitorDef)base.SelectedNode.Tag;
 					string text = "";
 					// Deletion is refused while any item of another monitor names this monitor as
 					// its ContextMonitor. Each such item adds a "monitor : item" line to the
 					// error.
 					for (int num2 = 0; num2 < vM.Monitors.Count; num2++)
 					{
-						TorlafenStateMonitorDef torlafenStateMonitorDef2 = vM.Monitors[num2];
-						if (torlafenStateMonitorDef2 != torlafenStateMonitorDef)
+						AlfaStateMonitorDef alfaStateMonitorDef2 = vM.Monitors[num2];
+						if (alfaStateMonitorDef2 != alfaStateMonitorDef)
 						{
-							for (int num3 = 0; num3 < torlafenStateMonitorDef2.Items.Count; num3++)
+							for (int num3 = 0; num3 < alfaStateMonitorDef2.Items.Count; num3++)
 							{
-								TorlafenStateMonitorItemDef torlafenStateMonitorItemDef = torlafenStateMonitorDef2.Items[num3];
-								if (torlafenStateMonitorItemDef.ContextMonitor == torlafenStateMonitorDef.Name)
+								AlfaStateMonitorItemDef alfaStateMonitorItemDef = alfaStateMonitorDef2.Items[num3];
+								if (alfaStateMonitorItemDef.ContextMonitor == alfaStateMonitorDef.Name)
 								{
-									text = text + torlafenStateMonitorDef2.Name + " : " + torlafenStateMonitorItemDef.Name + "\r\n";
+									text = text + alfaStateMonitorDef2.Name + " : " + alfaStateMonitorItemDef.Name + "\r\n";
 								}
 							}
 						}
@@ -748,16 +748,16 @@ namespace ZalsaLio
 					// asked for.
 					if (text != "")
 					{
-						TorlafenGui.ShowError(string.Format(Tr.Translate("Cannot delete Monitor '{0}'"), torlafenStateMonitorDef.Name) + "\r\n" + Tr.Translate("The monitor is used by another monitors.) + \r\n") + text);
+						AlfaGui.ShowError(string.Format(Tr.Translate("Cannot delete Monitor '{0}'"), alfaStateMonitorDef.Name) + "\r\n" + Tr.Translate("The monitor is used by another monitors.) + \r\n") + text);
 					}
 					else
 					{
-						if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The monitor '{0}' will be irrevocably deleted. Are you sure that you want to delete the monitor?"), torlafenStateMonitorDef.Name)))
+						if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The monitor '{0}' will be irrevocably deleted. Are you sure that you want to delete the monitor?"), alfaStateMonitorDef.Name)))
 						{
 							return;
 						}
-						vM.Monitors.RemoveObject(torlafenStateMonitorDef);
-						vM.RemoveObject(torlafenStateMonitorDef);
+						vM.Monitors.RemoveObject(alfaStateMonitorDef);
+						vM.RemoveObject(alfaStateMonitorDef);
 						BeginUpdate();
 						parent10.Nodes.Remove(treeNode);
 						EndUpdate();
@@ -765,61 +765,61 @@ namespace ZalsaLio
 					}
 					return;
 				}
-				if (treeNode.Tag is TorlafenStateMonitorItemDef)
+				if (treeNode.Tag is AlfaStateMonitorItemDef)
 				{
 					TreeNode parent11 = base.SelectedNode.Parent;
-					TorlafenStateMonitorDef torlafenStateMonitorDef3 = (TorlafenStateMonitorDef)parent11.Tag;
-					TorlafenStateMonitorItemDef torlafenStateMonitorItemDef2 = (TorlafenStateMonitorItemDef)base.SelectedNode.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The monitor item '{0}' will be irrevocably deleted. Are you sure that you want to delete the monitor item?"), torlafenStateMonitorItemDef2.Name)))
+					AlfaStateMonitorDef alfaStateMonitorDef3 = (AlfaStateMonitorDef)parent11.Tag;
+					AlfaStateMonitorItemDef alfaStateMonitorItemDef2 = (AlfaStateMonitorItemDef)base.SelectedNode.Tag;
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The monitor item '{0}' will be irrevocably deleted. Are you sure that you want to delete the monitor item?"), alfaStateMonitorItemDef2.Name)))
 					{
 						return;
 					}
-					torlafenStateMonitorDef3.Items.Remove(torlafenStateMonitorItemDef2);
+					alfaStateMonitorDef3.Items.Remove(alfaStateMonitorItemDef2);
 					BeginUpdate();
 					parent11.Nodes.Remove(treeNode);
 					EndUpdate();
-					SetChanges(torlafenStateMonitorDef3);
+					SetChanges(alfaStateMonitorDef3);
 					return;
 				}
-				if (treeNode.Tag is TorlafenXmlObject)
+				if (treeNode.Tag is AlfaXmlObject)
 				{
 					TreeNode parent12 = base.SelectedNode.Parent;
-					TorlafenXmlObject torlafenXmlObject = (TorlafenXmlObject)base.SelectedNode.Tag;
-					vM.XmlObjects.RemoveObject(torlafenXmlObject);
-					vM.RemoveObject(torlafenXmlObject);
+					AlfaXmlObject alfaXmlObject = (AlfaXmlObject)base.SelectedNode.Tag;
+					vM.XmlObjects.RemoveObject(alfaXmlObject);
+					vM.RemoveObject(alfaXmlObject);
 					BeginUpdate();
 					parent12.Nodes.Remove(treeNode);
 					EndUpdate();
 					SetChanges();
 					return;
 				}
-				TorlafenWidget torlafenWidget;
-				if ((torlafenWidget = (treeNode.Tag as TorlafenWidget)) != null)
+				AlfaWidget alfaWidget;
+				if ((alfaWidget = (treeNode.Tag as AlfaWidget)) != null)
 				{
 					TreeNode parent13 = base.SelectedNode.Parent;
-					vM.Widgets.RemoveObject(torlafenWidget);
-					vM.RemoveObject(torlafenWidget);
+					vM.Widgets.RemoveObject(alfaWidget);
+					vM.RemoveObject(alfaWidget);
 					BeginUpdate();
 					parent13.Nodes.Remove(treeNode);
 					EndUpdate();
 					SetChanges();
 					return;
 				}
-				if (treeNode.Tag is TorlafenObjectViewDef)
+				if (treeNode.Tag is AlfaObjectViewDef)
 				{
 					TreeNode parent14 = base.SelectedNode.Parent;
-					TorlafenObjectViewDef torlafenObjectViewDef2 = (TorlafenObjectViewDef)base.SelectedNode.Tag;
+					AlfaObjectViewDef alfaObjectViewDef2 = (AlfaObjectViewDef)base.SelectedNode.Tag;
 					// Deleting a public object view also removes every public workspace named by
 					// its workspace entries. Non-public or unknown workspaces are kept.
-					if (torlafenObjectViewDef2.IsPublic)
+					if (alfaObjectViewDef2.IsPublic)
 					{
-						for (int num4 = 0; num4 < torlafenObjectViewDef2.Entries.Count; num4++)
+						for (int num4 = 0; num4 < alfaObjectViewDef2.Entries.Count; num4++)
 						{
-							if (!torlafenObjectViewDef2.Entries[num4].IsWorkspace)
+							if (!alfaObjectViewDef2.Entries[num4].IsWorkspace)
 							{
 								continue;
 							}
-							TorlafenWorkSpaceDef workSpaceDef = vM.GetWorkSpaceDef(torlafenObjectViewDef2.Entries[num4].Name);
+							AlfaWorkSpaceDef workSpaceDef = vM.GetWorkSpaceDef(alfaObjectViewDef2.Entries[num4].Name);
 							if (workSpaceDef != null && workSpaceDef.IsPublic)
 							{
 								vM.ObjectViews.RemoveObject(workSpaceDef);
@@ -827,8 +827,8 @@ namespace ZalsaLio
 							}
 						}
 					}
-					vM.ObjectViews.RemoveObject(torlafenObjectViewDef2);
-					vM.RemoveObject(torlafenObjectViewDef2);
+					vM.ObjectViews.RemoveObject(alfaObjectViewDef2);
+					vM.RemoveObject(alfaObjectViewDef2);
 					BeginUpdate();
 					parent14.Nodes.Remove(treeNode);
 					EndUpdate();
@@ -859,10 +859,10 @@ namespace ZalsaLio
 					SetChanges();
 					return;
 				}
-				if (treeNode.Tag is TorlafenTextTemplate)
+				if (treeNode.Tag is AlfaTextTemplate)
 				{
 					TreeNode parent17 = base.SelectedNode.Parent;
-					TorlafenTextTemplate anObject4 = (TorlafenTextTemplate)base.SelectedNode.Tag;
+					AlfaTextTemplate anObject4 = (AlfaTextTemplate)base.SelectedNode.Tag;
 					vM.TextTemplates.RemoveObject(anObject4);
 					vM.RemoveObject(anObject4);
 					BeginUpdate();
@@ -871,76 +871,76 @@ namespace ZalsaLio
 					SetChanges();
 					return;
 				}
-				if (treeNode.Tag is TorlafenLocaleTextTemplate)
+				if (treeNode.Tag is AlfaLocaleTextTemplate)
 				{
 					TreeNode parent18 = base.SelectedNode.Parent;
-					TorlafenTextTemplate torlafenTextTemplate = (TorlafenTextTemplate)parent18.Tag;
-					TorlafenLocaleTextTemplate obj = (TorlafenLocaleTextTemplate)base.SelectedNode.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The locale text template '{0}' will be irrevocably deleted. Are you sure that you want to delete the locale text template?"), obj.DisplayName)))
+					AlfaTextTemplate alfaTextTemplate = (AlfaTextTemplate)parent18.Tag;
+					AlfaLocaleTextTemplate obj = (AlfaLocaleTextTemplate)base.SelectedNode.Tag;
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The locale text template '{0}' will be irrevocably deleted. Are you sure that you want to delete the locale text template?"), obj.DisplayName)))
 					{
 						return;
 					}
-					torlafenTextTemplate.LocaleTexts.RemoveObject(obj);
+					alfaTextTemplate.LocaleTexts.RemoveObject(obj);
 					BeginUpdate();
 					parent18.Nodes.Remove(treeNode);
 					EndUpdate();
-					SetChanges(torlafenTextTemplate);
+					SetChanges(alfaTextTemplate);
 					return;
 				}
-				if (treeNode.Tag is TorlafenTextTemplateQuery)
+				if (treeNode.Tag is AlfaTextTemplateQuery)
 				{
 					TreeNode parent19 = base.SelectedNode.Parent;
-					TorlafenTextTemplate torlafenTextTemplate2 = (TorlafenTextTemplate)parent19.Tag;
-					TorlafenTextTemplateQuery obj2 = (TorlafenTextTemplateQuery)base.SelectedNode.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The query for the text '{0}' will be irrevocably deleted. Are you sure that you want to delete the query?"), obj2.Name)))
+					AlfaTextTemplate alfaTextTemplate2 = (AlfaTextTemplate)parent19.Tag;
+					AlfaTextTemplateQuery obj2 = (AlfaTextTemplateQuery)base.SelectedNode.Tag;
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The query for the text '{0}' will be irrevocably deleted. Are you sure that you want to delete the query?"), obj2.Name)))
 					{
 						return;
 					}
-					torlafenTextTemplate2.Queries.RemoveObject(obj2);
+					alfaTextTemplate2.Queries.RemoveObject(obj2);
 					BeginUpdate();
 					parent19.Nodes.Remove(treeNode);
 					EndUpdate();
-					SetChanges(torlafenTextTemplate2);
+					SetChanges(alfaTextTemplate2);
 					return;
 				}
-				if (treeNode.Tag is TorlafenIconGroupDef)
+				if (treeNode.Tag is AlfaIconGroupDef)
 				{
 					TreeNode parent20 = base.SelectedNode.Parent;
-					TorlafenIconGroupDef torlafenIconGroupDef = (TorlafenIconGroupDef)base.SelectedNode.Tag;
-					if (flag && !TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The icon group '{0}' will be irrevocably deleted. Are you sure that you want to delete the icon group?"), torlafenIconGroupDef.Name)))
+					AlfaIconGroupDef alfaIconGroupDef = (AlfaIconGroupDef)base.SelectedNode.Tag;
+					if (flag && !AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The icon group '{0}' will be irrevocably deleted. Are you sure that you want to delete the icon group?"), alfaIconGroupDef.Name)))
 					{
 						return;
 					}
-					vM.IconGroups.RemoveObject(torlafenIconGroupDef);
-					vM.RemoveObject(torlafenIconGroupDef);
+					vM.IconGroups.RemoveObject(alfaIconGroupDef);
+					vM.RemoveObject(alfaIconGroupDef);
 					BeginUpdate();
 					parent20.Nodes.Remove(treeNode);
 					EndUpdate();
 					SetChanges();
 					return;
 				}
-				if (treeNode.Tag is TorlafenIconDef)
+				if (treeNode.Tag is AlfaIconDef)
 				{
 					TreeNode parent21 = base.SelectedNode.Parent;
-					TorlafenIconGroupDef torlafenIconGroupDef2 = (TorlafenIconGroupDef)parent21.Tag;
-					TorlafenIconDef torlafenIconDef = (TorlafenIconDef)base.SelectedNode.Tag;
-					if (flag && !TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The icon definition '{0}' will be irrevocably deleted. Are you sure that you want to delete the icon definition?"), torlafenIconDef.Name)))
+					AlfaIconGroupDef alfaIconGroupDef2 = (AlfaIconGroupDef)parent21.Tag;
+					AlfaIconDef alfaIconDef = (AlfaIconDef)base.SelectedNode.Tag;
+					if (flag && !AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The icon definition '{0}' will be irrevocably deleted. Are you sure that you want to delete the icon definition?"), alfaIconDef.Name)))
 					{
 						return;
 					}
-					torlafenIconGroupDef2.Icons.RemoveObject(torlafenIconDef);
+					alfaIconGroupDef2.Icons.RemoveObject(alfaIconDef);
 					BeginUpdate();
 					parent21.Nodes.Remove(treeNode);
 					EndUpdate();
-					SetChanges(torlafenIconGroupDef2);
+					SetChanges(alfaIconGroupDef2);
 					return;
 				}
-				if (treeNode.Tag is TorlafenWizardDef)
+				if (treeNode.Tag is AlfaWizardDef)
 				{
 					TreeNode parent22 = base.SelectedNode.Parent;
-					TorlafenWizardDef torlafenWizardDef = (TorlafenWizardDef)base.SelectedNode.Tag;
-					vM.Wizards.RemoveObject(torlafenWizardDef);
-					vM.RemoveObject(torlafenWizardDef);
+					AlfaWizardDef alfaWizardDef = (AlfaWizardDef)base.SelectedNode.Tag;
+					vM.Wizards.RemoveObject(alfaWizardDef);
+					vM.RemoveObject(alfaWizardDef);
 					BeginUpdate();
 					treeNode.Remove();
 					// When the last wizard is removed from a grouping node, that node is removed
@@ -959,68 +959,68 @@ namespace ZalsaLio
 					SetChanges();
 					return;
 				}
-				if (treeNode.Tag is TorlafenWizardStep)
+				if (treeNode.Tag is AlfaWizardStep)
 				{
-					TorlafenWizardStep torlafenWizardStep = (TorlafenWizardStep)base.SelectedNode.Tag;
-					TorlafenWizardDef torlafenWizardDef2 = (TorlafenWizardDef)GetWizardNode(base.SelectedNode).Tag;
+					AlfaWizardStep alfaWizardStep = (AlfaWizardStep)base.SelectedNode.Tag;
+					AlfaWizardDef alfaWizardDef2 = (AlfaWizardDef)GetWizardNode(base.SelectedNode).Tag;
 					TreeNode parent23 = base.SelectedNode.Parent;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The wizard step view definition '{0}' will be irrevocably deleted. Are you sure that you want to delete the wizard step view definition?"), torlafenWizardStep.Name)))
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The wizard step view definition '{0}' will be irrevocably deleted. Are you sure that you want to delete the wizard step view definition?"), alfaWizardStep.Name)))
 					{
 						return;
 					}
 					// A step is owned either by the wizard itself or by a parent step, depending
 					// on the parent node's Tag.
-					if (parent23.Tag is TorlafenWizardDef)
+					if (parent23.Tag is AlfaWizardDef)
 					{
-						torlafenWizardDef2.RemoveStep(torlafenWizardStep);
+						alfaWizardDef2.RemoveStep(alfaWizardStep);
 					}
-					else if (parent23.Tag is TorlafenWizardStep)
+					else if (parent23.Tag is AlfaWizardStep)
 					{
-						((TorlafenWizardStep)parent23.Tag).RemoveStep(torlafenWizardStep);
+						((AlfaWizardStep)parent23.Tag).RemoveStep(alfaWizardStep);
 					}
 					BeginUpdate();
 					treeNode.Remove();
 					EndUpdate();
 					base.SelectedNode = parent23;
 					base.SelectedNode.EnsureVisible();
-					SetChanges(torlafenWizardDef2);
+					SetChanges(alfaWizardDef2);
 					return;
 				}
-				if (treeNode.Tag is TorlafenWizardCheck)
+				if (treeNode.Tag is AlfaWizardCheck)
 				{
-					TorlafenWizardCheck torlafenWizardCheck = (TorlafenWizardCheck)base.SelectedNode.Tag;
+					AlfaWizardCheck alfaWizardCheck = (AlfaWizardCheck)base.SelectedNode.Tag;
 					TreeNode parent24 = treeNode.Parent;
 					TreeNode wizardNode = GetWizardNode(base.SelectedNode);
-					TorlafenWizardStep torlafenWizardStep2 = (TorlafenWizardStep)parent24.Parent.Tag;
-					TorlafenWizardDef torlafenWizardDef3 = (TorlafenWizardDef)wizardNode.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The wizard step check definition '{0}' will be irrevocably deleted. Are you sure that you want to delete the wizard step check?"), torlafenWizardCheck)))
+					AlfaWizardStep alfaWizardStep2 = (AlfaWizardStep)parent24.Parent.Tag;
+					AlfaWizardDef alfaWizardDef3 = (AlfaWizardDef)wizardNode.Tag;
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The wizard step check definition '{0}' will be irrevocably deleted. Are you sure that you want to delete the wizard step check?"), alfaWizardCheck)))
 					{
 						return;
 					}
 					// The check's owning step is two levels up, because checks sit under a group
 					// node below the step.
-					torlafenWizardStep2.CheckEntries.Remove(torlafenWizardCheck);
+					alfaWizardStep2.CheckEntries.Remove(alfaWizardCheck);
 					BeginUpdate();
 					treeNode.Remove();
 					EndUpdate();
 					base.SelectedNode = parent24;
 					base.SelectedNode.EnsureVisible();
-					SetChanges(torlafenWizardDef3);
+					SetChanges(alfaWizardDef3);
 					return;
 				}
-				if (treeNode.Tag is TorlafenWizardCondition)
+				if (treeNode.Tag is AlfaWizardCondition)
 				{
-					TorlafenWizardCondition torlafenWizardCondition = (TorlafenWizardCondition)base.SelectedNode.Tag;
+					AlfaWizardCondition alfaWizardCondition = (AlfaWizardCondition)base.SelectedNode.Tag;
 					TreeNode parent25 = treeNode.Parent;
 					TreeNode wizardNode2 = GetWizardNode(base.SelectedNode);
-					TorlafenWizardStep torlafenWizardStep3 = (TorlafenWizardStep)parent25.Parent.Tag;
-					TorlafenWizardDef torlafenWizardDef4 = (TorlafenWizardDef)wizardNode2.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The wizard step condition '{0}' will be irrevocably deleted. Are you sure that you want to delete the wizard step condition?"), torlafenWizardCondition)))
+					AlfaWizardStep alfaWizardStep3 = (AlfaWizardStep)parent25.Parent.Tag;
+					AlfaWizardDef alfaWizardDef4 = (AlfaWizardDef)wizardNode2.Tag;
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The wizard step condition '{0}' will be irrevocably deleted. Are you sure that you want to delete the wizard step condition?"), alfaWizardCondition)))
 					{
 						return;
 					}
-					torlafenWizardStep3.PreConditions.Remove(torlafenWizardCondition);
-					SetChanges(torlafenWizardDef4);
+					alfaWizardStep3.PreConditions.Remove(alfaWizardCondition);
+					SetChanges(alfaWizardDef4);
 					BeginUpdate();
 					treeNode.Remove();
 					EndUpdate();
@@ -1028,24 +1028,24 @@ namespace ZalsaLio
 					base.SelectedNode.EnsureVisible();
 					return;
 				}
-				if (treeNode.Tag is TorlafenWizardAction)
+				if (treeNode.Tag is AlfaWizardAction)
 				{
-					TorlafenWizardAction torlafenWizardAction = (TorlafenWizardAction)base.SelectedNode.Tag;
+					AlfaWizardAction alfaWizardAction = (AlfaWizardAction)base.SelectedNode.Tag;
 					TreeNode parent26 = treeNode.Parent;
 					TreeNode wizardNode3 = GetWizardNode(base.SelectedNode);
-					TorlafenWizardStep torlafenWizardStep4 = (TorlafenWizardStep)parent26.Parent.Tag;
-					TorlafenWizardDef torlafenWizardDef5 = (TorlafenWizardDef)wizardNode3.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The wizard step action '{0}' will be irrevocably deleted. Are you sure that you want to delete the wizard step action?"), torlafenWizardAction.Name)))
+					AlfaWizardStep alfaWizardStep4 = (AlfaWizardStep)parent26.Parent.Tag;
+					AlfaWizardDef alfaWizardDef5 = (AlfaWizardDef)wizardNode3.Tag;
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The wizard step action '{0}' will be irrevocably deleted. Are you sure that you want to delete the wizard step action?"), alfaWizardAction.Name)))
 					{
 						return;
 					}
 					// An action is removed from all three action lists, because the tree node does
 					// not say which list holds it. Lists that do not contain it are left as they
 					// were.
-					torlafenWizardStep4.PreActions.Remove(torlafenWizardAction);
-					torlafenWizardStep4.PostActions.Remove(torlafenWizardAction);
-					torlafenWizardStep4.CancelActions.Remove(torlafenWizardAction);
-					SetChanges(torlafenWizardDef5);
+					alfaWizardStep4.PreActions.Remove(alfaWizardAction);
+					alfaWizardStep4.PostActions.Remove(alfaWizardAction);
+					alfaWizardStep4.CancelActions.Remove(alfaWizardAction);
+					SetChanges(alfaWizardDef5);
 					BeginUpdate();
 					treeNode.Remove();
 					EndUpdate();
@@ -1053,11 +1053,11 @@ namespace ZalsaLio
 					base.SelectedNode.EnsureVisible();
 					return;
 				}
-				if (treeNode.Tag is TorlafenSolutionManagerDef)
+				if (treeNode.Tag is AlfaSolutionManagerDef)
 				{
-					TorlafenSolutionManagerDef torlafenSolutionManagerDef = (TorlafenSolutionManagerDef)treeNode.Tag;
-					vM.SolutionManagers.Remove(torlafenSolutionManagerDef);
-					vM.RemoveObject(torlafenSolutionManagerDef);
+					AlfaSolutionManagerDef alfaSolutionManagerDef = (AlfaSolutionManagerDef)treeNode.Tag;
+					vM.SolutionManagers.Remove(alfaSolutionManagerDef);
+					vM.RemoveObject(alfaSolutionManagerDef);
 					BeginUpdate();
 					base.SelectedNode = treeNode.Parent;
 					treeNode.Remove();
@@ -1065,16 +1065,16 @@ namespace ZalsaLio
 					SetChanges();
 					return;
 				}
-				if (treeNode.Tag is TorlafenObjectCockpitDef)
+				if (treeNode.Tag is AlfaObjectCockpitDef)
 				{
-					TorlafenObjectCockpitDef torlafenObjectCockpitDef = (TorlafenObjectCockpitDef)treeNode.Tag;
+					AlfaObjectCockpitDef alfaObjectCockpitDef = (AlfaObjectCockpitDef)treeNode.Tag;
 					TreeNode parent27 = treeNode.Parent;
-					TorlafenObjectViewDef torlafenObjectViewDef3 = (TorlafenObjectViewDef)parent27.Tag;
-					torlafenObjectViewDef3.Cockpits.RemoveObject(torlafenObjectCockpitDef);
-					SetChanges(torlafenObjectViewDef3);
+					AlfaObjectViewDef alfaObjectViewDef3 = (AlfaObjectViewDef)parent27.Tag;
+					alfaObjectViewDef3.Cockpits.RemoveObject(alfaObjectCockpitDef);
+					SetChanges(alfaObjectViewDef3);
 					// The cockpit's view definition, if any, is reported as deleted to the design
 					// manager so that an open designer for it can react.
-					TorlafenViewDef viewDef = torlafenObjectCockpitDef.ViewDef;
+					AlfaViewDef viewDef = alfaObjectCockpitDef.ViewDef;
 					if (viewDef != null)
 					{
 						designManager.ObjectDeleted(viewDef);
@@ -1089,10 +1089,10 @@ namespace ZalsaLio
 				if (treeNode.Tag is ProfileGroupDef)
 				{
 					ProfileGroupDef itemDef2 = (ProfileGroupDef)treeNode.Tag;
-					TorlafenObjectViewDef torlafenObjectViewDef4 = (TorlafenObjectViewDef)GetContentAreaNode(treeNode).Tag;
+					AlfaObjectViewDef alfaObjectViewDef4 = (AlfaObjectViewDef)GetContentAreaNode(treeNode).Tag;
 					TreeNode parent28 = treeNode.Parent;
-					((TorlafenViewEntry)parent28.Tag).Profile.Entries.Remove(itemDef2);
-					SetChanges(torlafenObjectViewDef4);
+					((AlfaViewEntry)parent28.Tag).Profile.Entries.Remove(itemDef2);
+					SetChanges(alfaObjectViewDef4);
 					BeginUpdate();
 					treeNode.Remove();
 					EndUpdate();
@@ -1103,19 +1103,19 @@ namespace ZalsaLio
 				if (treeNode.Tag is ProfilePropertyDef)
 				{
 					ProfilePropertyDef itemDef3 = (ProfilePropertyDef)treeNode.Tag;
-					TorlafenObjectViewDef torlafenObjectViewDef5 = (TorlafenObjectViewDef)GetContentAreaNode(treeNode).Tag;
+					AlfaObjectViewDef alfaObjectViewDef5 = (AlfaObjectViewDef)GetContentAreaNode(treeNode).Tag;
 					TreeNode parent29 = treeNode.Parent;
 					// A profile property belongs either to a view entry profile or to a group,
 					// depending on its parent node.
-					if (parent29.Tag is TorlafenViewEntry)
+					if (parent29.Tag is AlfaViewEntry)
 					{
-						((TorlafenViewEntry)parent29.Tag).Profile.Entries.Remove(itemDef3);
+						((AlfaViewEntry)parent29.Tag).Profile.Entries.Remove(itemDef3);
 					}
 					else if (parent29.Tag is ProfileGroupDef)
 					{
 						((ProfileGroupDef)parent29.Tag).Entries.Remove(itemDef3);
 					}
-					SetChanges(torlafenObjectViewDef5);
+					SetChanges(alfaObjectViewDef5);
 					BeginUpdate();
 					treeNode.Remove();
 					EndUpdate();
@@ -1123,25 +1123,25 @@ namespace ZalsaLio
 					base.SelectedNode.EnsureVisible();
 					return;
 				}
-				if (treeNode.Tag is TorlafenSelectorDef)
+				if (treeNode.Tag is AlfaSelectorDef)
 				{
-					_ = (TorlafenSelectorDef)treeNode.Tag;
+					_ = (AlfaSelectorDef)treeNode.Tag;
 					TreeNode parent30 = treeNode.Parent;
 					CmDeleteSelectorDef(treeNode);
 					base.SelectedNode = parent30;
 					base.SelectedNode.EnsureVisible();
 					return;
 				}
-				if (treeNode.Tag is TorlafenSelectorClassEntry)
+				if (treeNode.Tag is AlfaSelectorClassEntry)
 				{
-					TorlafenSelectorClassEntry anObject5 = (TorlafenSelectorClassEntry)treeNode.Tag;
-					TorlafenSelectorDef torlafenSelectorDef = (TorlafenSelectorDef)treeNode.Parent.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to remove the {0} ?"), anObject5.ClassName)))
+					AlfaSelectorClassEntry anObject5 = (AlfaSelectorClassEntry)treeNode.Tag;
+					AlfaSelectorDef alfaSelectorDef = (AlfaSelectorDef)treeNode.Parent.Tag;
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("Are you sure that you want to remove the {0} ?"), anObject5.ClassName)))
 					{
 						return;
 					}
-					torlafenSelectorDef.ClassEntries.Remove(anObject5);
-					SetChanges(torlafenSelectorDef);
+					alfaSelectorDef.ClassEntries.Remove(anObject5);
+					SetChanges(alfaSelectorDef);
 					TreeNode parent31 = treeNode.Parent;
 					BeginUpdate();
 					treeNode.Remove();
@@ -1153,7 +1153,7 @@ namespace ZalsaLio
 				if (treeNode.Tag is DecisionTreeDef)
 				{
 					DecisionTreeDef anObject6 = (DecisionTreeDef)treeNode.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The decision tree {0} will be irrevocably deleted. Are you sure that you want to delete the decision tree?"), anObject6.Name)))
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The decision tree {0} will be irrevocably deleted. Are you sure that you want to delete the decision tree?"), anObject6.Name)))
 					{
 						return;
 					}
@@ -1168,7 +1168,7 @@ namespace ZalsaLio
 				{
 					DecisionTreeDef currentDecisionTree = GetCurrentDecisionTree(treeNode);
 					DecisionTreeNodeDef decisionTreeNodeDef = (DecisionTreeNodeDef)treeNode.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The decision tree node {0} will be irrevocably deleted. Are you sure that you want to delete the decision tree node?"), decisionTreeNodeDef)))
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The decision tree node {0} will be irrevocably deleted. Are you sure that you want to delete the decision tree node?"), decisionTreeNodeDef)))
 					{
 						return;
 					}
@@ -1195,7 +1195,7 @@ namespace ZalsaLio
 				{
 					DecisionTreeDef currentDecisionTree2 = GetCurrentDecisionTree(treeNode);
 					DecisionTreeBranchDef decisionTreeBranchDef = (DecisionTreeBranchDef)treeNode.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The decision tree branch {0} will be irrevocably deleted. Are you sure that you want to delete the decision tree branch?"), decisionTreeBranchDef)))
+					if (!AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The decision tree branch {0} will be irrevocably deleted. Are you sure that you want to delete the decision tree branch?"), decisionTreeBranchDef)))
 					{
 						return;
 					}
@@ -1215,7 +1215,7 @@ namespace ZalsaLio
 				{
 					TreeNode parent34 = base.SelectedNode.Parent;
 					VisualizationItem visualizationItem = (VisualizationItem)base.SelectedNode.Tag;
-					if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to delete the visualization item?")))
+					if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to delete the visualization item?")))
 					{
 						return;
 					}
@@ -1228,16 +1228,16 @@ namespace ZalsaLio
 				}
 				else
 				{
-					if (treeNode.Tag is TorlafenGuiScheme)
+					if (treeNode.Tag is AlfaGuiScheme)
 					{
 						TreeNode parent35 = base.SelectedNode.Parent;
-						TorlafenGuiScheme torlafenGuiScheme = (TorlafenGuiScheme)treeNode.Tag;
+						AlfaGuiScheme alfaGuiScheme = (AlfaGuiScheme)treeNode.Tag;
 						// The default GUI scheme is never deleted; the command silently does
 						// nothing for it.
-						if (!torlafenGuiScheme.Default)
+						if (!alfaGuiScheme.Default)
 						{
-							vM.GuiSchemes.RemoveObject(torlafenGuiScheme);
-							vM.RemoveObject(torlafenGuiScheme);
+							vM.GuiSchemes.RemoveObject(alfaGuiScheme);
+							vM.RemoveObject(alfaGuiScheme);
 							BeginUpdate();
 							parent35.Nodes.Remove(treeNode);
 							EndUpdate();
@@ -1249,28 +1249,28 @@ namespace ZalsaLio
 						SecondaryViewDef secondaryViewDef = treeNode.Tag as SecondaryViewDef;
 						// A secondary view is owned by a view, a wizard, or a wizard step, tried
 						// in that order through PrimaryDef.
-						TorlafenViewDef torlafenViewDef3 = secondaryViewDef.PrimaryDef as TorlafenViewDef;
+						AlfaViewDef alfaViewDef3 = secondaryViewDef.PrimaryDef as AlfaViewDef;
 						TreeNode parent36;
-						TorlafenObjectViewDef parentObjectView;
-						if (torlafenViewDef3 != null)
+						AlfaObjectViewDef parentObjectView;
+						if (alfaViewDef3 != null)
 						{
-							torlafenViewDef3.SecondaryViews.Remove(secondaryViewDef);
-							SetChanges(torlafenViewDef3);
+							alfaViewDef3.SecondaryViews.Remove(secondaryViewDef);
+							SetChanges(alfaViewDef3);
 						}
 						else
 						{
-							TorlafenWizardDef torlafenWizardDef6 = secondaryViewDef.PrimaryDef as TorlafenWizardDef;
-							if (torlafenWizardDef6 != null)
+							AlfaWizardDef alfaWizardDef6 = secondaryViewDef.PrimaryDef as AlfaWizardDef;
+							if (alfaWizardDef6 != null)
 							{
-								torlafenWizardDef6.SecondaryViews.Remove(secondaryViewDef);
-								SetChanges(torlafenWizardDef6);
+								alfaWizardDef6.SecondaryViews.Remove(secondaryViewDef);
+								SetChanges(alfaWizardDef6);
 							}
 							else
 							{
-								TorlafenWizardStep torlafenWizardStep5;
-								torlafenWizardStep5 = secondaryViewDef.PrimaryDef as TorlafenWizardStep;
-								torlafenWizardStep5.SecondaryViews.Remove(secondaryViewDef);
-								SetChanges(torlafenWizardStep5);
+								AlfaWizardStep alfaWizardStep5;
+								alfaWizardStep5 = secondaryViewDef.PrimaryDef as AlfaWizardStep;
+								alfaWizardStep5.SecondaryViews.Remove(secondaryViewDef);
+								SetChanges(alfaWizardStep5);
 							}
 						}
 						parent36 = treeNode.Parent;
@@ -1290,26 +1290,26 @@ namespace ZalsaLio
 						TreeNode wizardNode4 = GetWizardNode(parent36);
 						if (wizardNode4 != null)
 						{
-							TorlafenWizardDef torlafenWizardDef7 = wizardNode4.Tag as TorlafenWizardDef;
-							if (torlafenWizardDef7 != null)
+							AlfaWizardDef alfaWizardDef7 = wizardNode4.Tag as AlfaWizardDef;
+							if (alfaWizardDef7 != null)
 							{
-								SetChanges(torlafenWizardDef7);
+								SetChanges(alfaWizardDef7);
 							}
 						}
 					}
-					else if (treeNode.Tag is TorlafenConditionDef)
+					else if (treeNode.Tag is AlfaConditionDef)
 					{
 						TreeNode parent37 = base.SelectedNode.Parent;
-						TorlafenConditionDef torlafenConditionDef = base.SelectedNode.Tag as TorlafenConditionDef;
-						if (flag && !TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to delete the condition?")))
+						AlfaConditionDef alfaConditionDef = base.SelectedNode.Tag as AlfaConditionDef;
+						if (flag && !AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to delete the condition?")))
 						{
 							return;
 						}
 						// Conditions and actions are first removed from the tree object and then
 						// from the view manager's list and registry.
-						tree.DeleteObject(torlafenConditionDef);
-						vM.Conditions.Remove(torlafenConditionDef);
-						vM.RemoveObject(torlafenConditionDef);
+						tree.DeleteObject(alfaConditionDef);
+						vM.Conditions.Remove(alfaConditionDef);
+						vM.RemoveObject(alfaConditionDef);
 						BeginUpdate();
 						parent37.Nodes.Remove(treeNode);
 						EndUpdate();
@@ -1317,17 +1317,17 @@ namespace ZalsaLio
 					}
 					else
 					{
-						TorlafenActionDef torlafenActionDef;
-						if ((torlafenActionDef = (treeNode.Tag as TorlafenActionDef)) != null)
+						AlfaActionDef alfaActionDef;
+						if ((alfaActionDef = (treeNode.Tag as AlfaActionDef)) != null)
 						{
 							TreeNode parent38 = base.SelectedNode.Parent;
-							if (flag && !TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to delete the action?")))
+							if (flag && !AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to delete the action?")))
 							{
 								return;
 							}
-							tree.DeleteObject(torlafenActionDef);
-							vM.Actions.Remove(torlafenActionDef);
-							vM.RemoveObject(torlafenActionDef);
+							tree.DeleteObject(alfaActionDef);
+							vM.Actions.Remove(alfaActionDef);
+							vM.RemoveObject(alfaActionDef);
 							BeginUpdate();
 							parent38.Nodes.Remove(treeNode);
 							EndUpdate();
@@ -1338,9 +1338,9 @@ namespace ZalsaLio
 						ClassContentAreaSettings classContentAreaSettings3;
 						if ((classContentAreaSettings3 = (treeNode.Tag as ClassContentAreaSettings)) != null)
 						{
-							TorlafenClassSettings torlafenClassSettings5 = treeNode.Parent.Parent.Tag as TorlafenClassSettings;
-							torlafenClassSettings5.ContentAreas.Remove(classContentAreaSettings3);
-							SetChanges(torlafenClassSettings5);
+							AlfaClassSettings alfaClassSettings5 = treeNode.Parent.Parent.Tag as AlfaClassSettings;
+							alfaClassSettings5.ContentAreas.Remove(classContentAreaSettings3);
+							SetChanges(alfaClassSettings5);
 							BeginUpdate();
 							base.SelectedNode = treeNode.Parent;
 							treeNode.Remove();

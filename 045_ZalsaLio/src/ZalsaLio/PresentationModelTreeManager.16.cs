@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.Windows.Forms;
 using BellaTra;
-using TorlafenCore.DataWorkbench;
+using AlfaCore.DataWorkbench;
 using System.Text.RegularExpressions;
 
 namespace ZalsaLio
@@ -13,7 +13,7 @@ namespace ZalsaLio
     {
         #region Presentation Model management
 
-        private void CmAddGraphicViewToGDV(TorlafenUniEntry anEntry)
+        private void CmAddGraphicViewToGDV(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
                 return;
@@ -21,8 +21,8 @@ namespace ZalsaLio
             // The node's Tag must be a GuidedDataViewDef. This command is only valid on a guided
             // data view node, and the cast throws on any other tag.
             GuidedDataViewDef gdv = (GuidedDataViewDef)SelectedNode.Tag;
-            TorlafenViewManager viewManager = VM;
-            TorlafenViewDefArray views = new TorlafenViewDefArray();
+            AlfaViewManager viewManager = VM;
+            AlfaViewDefArray views = new AlfaViewDefArray();
 
             // Copy the manager's views into a local array so that filtering and sorting never
             // reorder or shrink viewManager.Views itself.
@@ -35,8 +35,8 @@ namespace ZalsaLio
                         views.RemoveAt(i);
             views.Sort();
 
-            TorlafenObjSelectComboDlg viewDlg = new TorlafenObjSelectComboDlg();
-            viewDlg.Text = Tr.Translate(TorlafenUIControlTexts.SELECT_VIEW_CAPTION);
+            AlfaObjSelectComboDlg viewDlg = new AlfaObjSelectComboDlg();
+            viewDlg.Text = Tr.Translate(AlfaUIControlTexts.SELECT_VIEW_CAPTION);
             viewDlg.Items = views;
             viewDlg.SelectionMode = SelectionMode.MultiExtended;
             DialogResult result = viewDlg.ShowDialog();
@@ -46,11 +46,11 @@ namespace ZalsaLio
             if (result != DialogResult.OK || viewDlg.SelectionCount == 0)
                 return;
 
-            TorlafenViewEntryArray entries = new TorlafenViewEntryArray();
+            AlfaViewEntryArray entries = new AlfaViewEntryArray();
 
             for (int i = 0; i < viewDlg.Selection.Count; i++)
             {
-                TorlafenViewDef view = (TorlafenViewDef)viewDlg.Selection[i];
+                AlfaViewDef view = (AlfaViewDef)viewDlg.Selection[i];
                 entries.AddGraphicView(view.Name);
             }
 
@@ -82,7 +82,7 @@ namespace ZalsaLio
             SelectedNode.EnsureVisible();
         }
 
-        private void CmAddDataWorkbenchToGDV(TorlafenUniEntry anEntry)
+        private void CmAddDataWorkbenchToGDV(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
                 return;
@@ -92,11 +92,11 @@ namespace ZalsaLio
 
             // All data workbenches are offered here, including ones the guided data view already
             // contains. No existing-entry filter is applied.
-            TorlafenCore.DataWorkbench.DataWorkbenchDefArray dws = new TorlafenCore.DataWorkbench.DataWorkbenchDefArray();
+            AlfaCore.DataWorkbench.DataWorkbenchDefArray dws = new AlfaCore.DataWorkbench.DataWorkbenchDefArray();
             dws.AddRange(ms.DataWorkbenchManager.DataWorkbenches);
             dws.Sort();
 
-            TorlafenObjSelectComboDlg dwDlg = new TorlafenObjSelectComboDlg();
+            AlfaObjSelectComboDlg dwDlg = new AlfaObjSelectComboDlg();
             dwDlg.Text = Tr.Translate("Select Data Workbench");
             dwDlg.Items = dws;
             dwDlg.SelectionMode = SelectionMode.MultiExtended;
@@ -105,11 +105,11 @@ namespace ZalsaLio
             if (result != DialogResult.OK || dwDlg.SelectionCount == 0)
                 return;
 
-            TorlafenViewEntryArray entries = new TorlafenViewEntryArray();
+            AlfaViewEntryArray entries = new AlfaViewEntryArray();
 
             for (int i = 0; i < dwDlg.Selection.Count; i++)
             {
-                TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = dwDlg.Selection[i] as TorlafenCore.DataWorkbench.DataWorkbenchDef;
+                AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = dwDlg.Selection[i] as AlfaCore.DataWorkbench.DataWorkbenchDef;
                 entries.AddDataWorkbench(dwDef.Name);
             }
 
@@ -134,17 +134,17 @@ namespace ZalsaLio
             SelectedNode.EnsureVisible();
         }
 
-        public TorlafenViewDef CreateEditView(string aClassName, string aGroup)
+        public AlfaViewDef CreateEditView(string aClassName, string aGroup)
         {
-            TorlafenViewManager viewManager = VM;
-            TorlafenViewDef view = new TorlafenViewDef();
-            view.Type = TorlafenViewDef.Types.EditView;
+            AlfaViewManager viewManager = VM;
+            AlfaViewDef view = new AlfaViewDef();
+            view.Type = AlfaViewDef.Types.EditView;
             view.ClassName = aClassName;
             // The name is derived from the class, for example "Order" gives "OrderDialog". The
             // manager may change it if that name is already taken.
             view.Name = viewManager.GetEditViewUniqueName(aClassName + "Dialog");
             view.Group = aGroup;
-            view.Guid = TorlafenGuid.New();
+            view.Guid = AlfaGuid.New();
             // Marks the technical info as freshly created before the view joins the manager's
             // list.
             view.TechInfo.ChangeTechInfoAsCreated(false);
@@ -154,29 +154,29 @@ namespace ZalsaLio
             return view;
         }
 
-        public TorlafenWizardDef CreateWizard(string aClassName, string aGroup)
+        public AlfaWizardDef CreateWizard(string aClassName, string aGroup)
         {
-            TorlafenViewManager viewManager = VM;
-            TorlafenClass torlafenClass = MS.FindClassByName(aClassName);
+            AlfaViewManager viewManager = VM;
+            AlfaClass alfaClass = MS.FindClassByName(aClassName);
             // The wizard's name and owner depend on the class, so an unknown class name is
             // reported as an exception instead of creating an orphan wizard.
-            if (torlafenClass == null)
+            if (alfaClass == null)
                 throw new Exception(String.Format(Tr.Translate("The class {0} has not been found."), aClassName));
 
-            TorlafenWizardDef wizard = new TorlafenWizardDef();
-            wizard.Guid = TorlafenGuid.New();
+            AlfaWizardDef wizard = new AlfaWizardDef();
+            wizard.Guid = AlfaGuid.New();
             wizard.Group = aGroup;
             wizard.ClassName = aClassName;
             // A class with prefix "ORD" yields "ORD_Wizard". Without a prefix the base name is
             // just "Wizard". Either way the manager makes it unique.
-            if (torlafenClass.IDPrefix != "")
-                wizard.Name = viewManager.GetWizardUniqueName(torlafenClass.IDPrefix + "_Wizard");
+            if (alfaClass.IDPrefix != "")
+                wizard.Name = viewManager.GetWizardUniqueName(alfaClass.IDPrefix + "_Wizard");
             else
                 wizard.Name = viewManager.GetWizardUniqueName("Wizard");
             // In design light mode new wizards are technical and visible.
             if (IsDesignLightMode)
             {
-                wizard.Accessibility = TorlafenAccessibility.Technical;
+                wizard.Accessibility = AlfaAccessibility.Technical;
                 wizard.Visibility = Visibility.Visible;
             }
             viewManager.Wizards.Add(wizard);
@@ -184,7 +184,7 @@ namespace ZalsaLio
             return wizard;
         }
 
-        internal TorlafenClassSettings CreateClassSettings(string aClassName)
+        internal AlfaClassSettings CreateClassSettings(string aClassName)
         {
             // An empty class name creates nothing, and callers receive null.
             if (aClassName == "")
@@ -193,9 +193,9 @@ namespace ZalsaLio
             String stereotype = "";
             // ParseClassName strips an optional stereotype out of the given name and returns it
             // through the ref parameter. From here on aClassName holds only the class part.
-            aClassName = TorlafenClass.ParseClassName(aClassName, ref stereotype);
+            aClassName = AlfaClass.ParseClassName(aClassName, ref stereotype);
                         
-            TorlafenClassSettings clsSet = new TorlafenClassSettings();
+            AlfaClassSettings clsSet = new AlfaClassSettings();
             clsSet.ClassName = aClassName;
             clsSet.Stereotype = stereotype;
             // Settings with a stereotype are named "Class_Stereotype", so settings for the same
@@ -213,10 +213,10 @@ namespace ZalsaLio
             // default. Later ones stay non-default.
             if (VM.ClassSettingsArray.FindDefaultByClass(aClassName, stereotype) == null)
                 clsSet.IsDefault = true;
-            clsSet.Guid = TorlafenGuid.New();
+            clsSet.Guid = AlfaGuid.New();
             if (IsDesignLightMode)
             {
-                clsSet.Accessibility = TorlafenAccessibility.Technical;
+                clsSet.Accessibility = AlfaAccessibility.Technical;
                 clsSet.Visibility = Visibility.Visible;
             }
 
@@ -228,11 +228,11 @@ namespace ZalsaLio
             return clsSet;
         }
 
-        public TorlafenObjectViewDef CreateObjectView(String aClassName, string aGroup)
+        public AlfaObjectViewDef CreateObjectView(String aClassName, string aGroup)
         {
-            TorlafenViewManager viewManager = VM;
-            TorlafenObjectViewDef objectView = new TorlafenObjectViewDef();
-            TorlafenClass cls = MS.FindClassByName(aClassName);
+            AlfaViewManager viewManager = VM;
+            AlfaObjectViewDef objectView = new AlfaObjectViewDef();
+            AlfaClass cls = MS.FindClassByName(aClassName);
             if (cls != null)
             {
                 objectView.ClassName = aClassName;
@@ -249,7 +249,7 @@ namespace ZalsaLio
             objectView.TechInfo.ChangeTechInfoAsCreated(false);
             if (IsDesignLightMode)
             {
-                objectView.Accessibility = TorlafenAccessibility.Technical;
+                objectView.Accessibility = AlfaAccessibility.Technical;
                 objectView.Visibility = Visibility.Visible;
             }
             viewManager.ObjectViews.Add(objectView);
@@ -259,7 +259,7 @@ namespace ZalsaLio
         #endregion
 
         #region Systém Content Reposittory for class settings node
-        private void CmAddSystemRepoDataWorkbench(TorlafenUniEntry anEntry)
+        private void CmAddSystemRepoDataWorkbench(AlfaUniEntry anEntry)
         {
             try
             {
@@ -268,22 +268,22 @@ namespace ZalsaLio
 
                 // The selected node is the repository folder under a class settings node, so the
                 // settings come from the parent's Tag. Any other parent ends the command silently.
-                TorlafenClassSettings CLSet = SelectedNode.Parent.Tag as TorlafenClassSettings;
+                AlfaClassSettings CLSet = SelectedNode.Parent.Tag as AlfaClassSettings;
                 if (CLSet == null)
                     return;
 
-                TorlafenCore.DataWorkbench.DataWorkbenchDefArray dws = new TorlafenCore.DataWorkbench.DataWorkbenchDefArray();
+                AlfaCore.DataWorkbench.DataWorkbenchDefArray dws = new AlfaCore.DataWorkbench.DataWorkbenchDefArray();
                 dws.AddRange(ms.DataWorkbenchManager.DataWorkbenches);
                 dws.Sort();
                 // Workbenches already present in the repository as data workbench entries are
                 // removed from the offer, so they cannot be picked twice.
                 for (int i = dws.Count - 1; i >= 0; i--)
-                    if (CLSet.SystemContentRepoItems.Find(e => e.Name == dws[i].Name && e.Type == TorlafenViewEntry.Types.DataWorkbench) != null)
+                    if (CLSet.SystemContentRepoItems.Find(e => e.Name == dws[i].Name && e.Type == AlfaViewEntry.Types.DataWorkbench) != null)
                     {
                         dws.RemoveAt(i);
                     }
 
-                TorlafenObjSelectComboDlg dwDlg = new TorlafenObjSelectComboDlg();
+                AlfaObjSelectComboDlg dwDlg = new AlfaObjSelectComboDlg();
                 dwDlg.Text = Tr.Translate("Select Data Workbench");
                 dwDlg.Items = dws;
                 dwDlg.SelectionMode = SelectionMode.MultiExtended;
@@ -292,21 +292,21 @@ namespace ZalsaLio
                 if (result != DialogResult.OK || dwDlg.SelectionCount == 0)
                     return;
 
-                TorlafenViewEntryArray entries = new TorlafenViewEntryArray();
+                AlfaViewEntryArray entries = new AlfaViewEntryArray();
 
                 for (int i = 0; i < dwDlg.Selection.Count; i++)
                 {
-                    TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = dwDlg.Selection[i] as TorlafenCore.DataWorkbench.DataWorkbenchDef;
+                    AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = dwDlg.Selection[i] as AlfaCore.DataWorkbench.DataWorkbenchDef;
                     entries.AddDataWorkbench(dwDef.Name);
                 }
 
                 if (entries.Count == 0 || CLSet == null)
                     return;
 
-                TorlafenViewEntryArray addedItems = new TorlafenViewEntryArray();
+                AlfaViewEntryArray addedItems = new AlfaViewEntryArray();
                 for (int i = 0; i < entries.Count; i++)
                 {
-                    TorlafenViewEntry entry = entries[i];
+                    AlfaViewEntry entry = entries[i];
                     entry.Accessibility = CLSet.Accessibility;
                     entry.IsSystemRepoItem = true;
                     // A second guard skips entries the repository already contains. Only entries
@@ -325,7 +325,7 @@ namespace ZalsaLio
 
                 TreeNode s = SelectedNode;
                 BeginUpdate();  
-                foreach (TorlafenViewEntry item in addedItems)                    
+                foreach (AlfaViewEntry item in addedItems)                    
                     SelectedNode = CreateClassSystemContentRepoItemsNode(s, item, item);
                 EndUpdate();
             }
@@ -333,11 +333,11 @@ namespace ZalsaLio
             {
                 // Any failure in this command is shown to the user over the tree instead of
                 // propagating out of the menu handler.
-                TorlafenGui.ShowError(tree, ex);
+                AlfaGui.ShowError(tree, ex);
             }
         }
 
-        private void CmAddSystemContentRepoPropertyGroup(TorlafenUniEntry aMenuEntry)
+        private void CmAddSystemContentRepoPropertyGroup(AlfaUniEntry aMenuEntry)
         {
             try
             {
@@ -345,9 +345,9 @@ namespace ZalsaLio
                     return;
 
                 TreeNode s = SelectedNode;
-                QuanoLix.TorlafenClassSettings clsSet = s.Parent.Tag as QuanoLix.TorlafenClassSettings;
+                QuanoLix.AlfaClassSettings clsSet = s.Parent.Tag as QuanoLix.AlfaClassSettings;
                 
-                TorlafenClass torlafenClass = ms.FindClassByName(clsSet.ClassName);
+                AlfaClass alfaClass = ms.FindClassByName(clsSet.ClassName);
                 // The selector receives the current repository items so it can account for groups
                 // already present.
                 PropGridGroupSelector grpSelDlg = new PropGridGroupSelector(MS, clsSet.SystemContentRepoItems);                
@@ -356,29 +356,29 @@ namespace ZalsaLio
                 if (result != DialogResult.OK)
                     return;
 
-                TorlafenCore.TorlafenPropertyGroupArray newProps = grpSelDlg.SelectedGrps;
-                TorlafenViewEntryArray pgs = new TorlafenViewEntryArray();
+                AlfaCore.AlfaPropertyGroupArray newProps = grpSelDlg.SelectedGrps;
+                AlfaViewEntryArray pgs = new AlfaViewEntryArray();
                 newProps.ForEach(selPropGroup =>
                 {
                     if (selPropGroup == null)
                         return;
 
                     // Add props from settings 
-                    TorlafenStrArray props = MS.Solution.GetPropertiesByGroupFromClassSettings(torlafenClass.Name, selPropGroup.Name);
+                    AlfaStrArray props = MS.Solution.GetPropertiesByGroupFromClassSettings(alfaClass.Name, selPropGroup.Name);
 
                     // Add refered props
-                    TorlafenStrArray referedProps = torlafenClass != null ? torlafenClass.GetPropertiesByGroup(selPropGroup.Name) : new TorlafenStrArray();
+                    AlfaStrArray referedProps = alfaClass != null ? alfaClass.GetPropertiesByGroup(selPropGroup.Name) : new AlfaStrArray();
                                         
                     // The union can repeat names, so duplicates are removed before the list is
                     // attached.
                     referedProps.AddRange(props);
                     referedProps.RemoveDuplications();
-                    TorlafenViewEntry pgEntry = new TorlafenViewEntry(selPropGroup.Name, TorlafenViewEntry.Types.PropertyGroup);
+                    AlfaViewEntry pgEntry = new AlfaViewEntry(selPropGroup.Name, AlfaViewEntry.Types.PropertyGroup);
                     pgEntry.AddedGrpProperties = referedProps;
 
                     pgEntry.IsSystemRepoItem = true;
                     if (IsDesignLightMode)
-                        pgEntry.Accessibility = TorlafenAccessibility.Technical;
+                        pgEntry.Accessibility = AlfaAccessibility.Technical;
                     // The final accessibility always comes from the class settings.
                     pgEntry.Accessibility = clsSet.Accessibility;
 
@@ -396,7 +396,7 @@ namespace ZalsaLio
                 BeginUpdate();
                 // The tree is not changed before this point, so this is the same folder node as s.
                 TreeNode sa = SelectedNode;
-                foreach (TorlafenViewEntry item in pgs)
+                foreach (AlfaViewEntry item in pgs)
                     CreateClassSystemContentRepoItemsNode(sa, item, item);
                 EndUpdate();
 
@@ -407,11 +407,11 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(tree, ex);
+                AlfaGui.ShowError(tree, ex);
             }
         }
 
-        private void CmAddSystemContentRepoGraphicView(TorlafenUniEntry aMenuEntry)
+        private void CmAddSystemContentRepoGraphicView(AlfaUniEntry aMenuEntry)
         {
             try
             {
@@ -420,9 +420,9 @@ namespace ZalsaLio
 
                 TreeNode s = SelectedNode;
                 
-                TorlafenViewManager viewManager = VM;
-                TorlafenViewDefArray views = new TorlafenViewDefArray();
-                QuanoLix.TorlafenClassSettings clsSet = s.Parent.Tag as QuanoLix.TorlafenClassSettings;
+                AlfaViewManager viewManager = VM;
+                AlfaViewDefArray views = new AlfaViewDefArray();
+                QuanoLix.AlfaClassSettings clsSet = s.Parent.Tag as QuanoLix.AlfaClassSettings;
 
                 views.AddRange(viewManager.Views);
                 // The locked-view filter and the skip of graphic views already in the repository
@@ -432,14 +432,14 @@ namespace ZalsaLio
                     for (int i = views.Count - 1; i >= 0; i--)
                         if (views[i].Visibility == Visibility.Lock)
                             views.RemoveAt(i);
-                        else if (clsSet.SystemContentRepoItems.Find(e => e.Name == views[i].Name && e.Type == TorlafenViewEntry.Types.GraphicView) != null)
+                        else if (clsSet.SystemContentRepoItems.Find(e => e.Name == views[i].Name && e.Type == AlfaViewEntry.Types.GraphicView) != null)
                         {
                             views.RemoveAt(i);
                         }
                 views.Sort();
 
-                TorlafenObjSelectComboDlg viewDlg = new TorlafenObjSelectComboDlg();
-                viewDlg.Text = Tr.Translate(TorlafenUIControlTexts.SELECT_VIEW_CAPTION);
+                AlfaObjSelectComboDlg viewDlg = new AlfaObjSelectComboDlg();
+                viewDlg.Text = Tr.Translate(AlfaUIControlTexts.SELECT_VIEW_CAPTION);
                 viewDlg.Items = views;
                 viewDlg.SelectionMode = SelectionMode.MultiExtended;
                 DialogResult result = viewDlg.ShowDialog();
@@ -447,18 +447,18 @@ namespace ZalsaLio
                 if (result != DialogResult.OK || viewDlg.SelectionCount == 0)
                     return;
 
-                TorlafenViewEntryArray entries = new TorlafenViewEntryArray();
+                AlfaViewEntryArray entries = new AlfaViewEntryArray();
 
                 for (int i = 0; i < viewDlg.Selection.Count; i++)
                 {
-                    TorlafenViewDef view = viewDlg.Selection[i] as TorlafenViewDef;
+                    AlfaViewDef view = viewDlg.Selection[i] as AlfaViewDef;
                     // Selections that are not view definitions are ignored.
                     if (view != null)
                     {
-                        TorlafenViewEntry entry = new TorlafenViewEntry(view.Name, TorlafenViewEntry.Types.GraphicView);
+                        AlfaViewEntry entry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.GraphicView);
                         entry.IsSystemRepoItem = true;
                         if (IsDesignLightMode)
-                            entry.Accessibility = TorlafenAccessibility.Technical;
+                            entry.Accessibility = AlfaAccessibility.Technical;
                         // Accessibility is finally taken from the class settings, whatever the
                         // mode.
                         entry.Accessibility = clsSet.Accessibility;
@@ -476,7 +476,7 @@ namespace ZalsaLio
 
                 BeginUpdate();
                 TreeNode sa = SelectedNode;
-                foreach (TorlafenViewEntry item in entries)
+                foreach (AlfaViewEntry item in entries)
                     CreateClassSystemContentRepoItemsNode(sa, item, item);
                 EndUpdate();
 
@@ -486,11 +486,11 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(tree, ex);
+                AlfaGui.ShowError(tree, ex);
             }
         }
 
-        private void CmAddSystemContentRepoCategorizedVisualItem(TorlafenUniEntry aMenuEntry)
+        private void CmAddSystemContentRepoCategorizedVisualItem(AlfaUniEntry aMenuEntry)
         {
             try
             {
@@ -499,9 +499,9 @@ namespace ZalsaLio
 
                 TreeNode s = SelectedNode;
 
-                TorlafenViewManager viewManager = VM;
+                AlfaViewManager viewManager = VM;
                 QuanoLix.CategorizedVisualItemArray visualItems = new QuanoLix.CategorizedVisualItemArray();
-                QuanoLix.TorlafenClassSettings clsSet = s.Parent.Tag as QuanoLix.TorlafenClassSettings;
+                QuanoLix.AlfaClassSettings clsSet = s.Parent.Tag as QuanoLix.AlfaClassSettings;
 
                 visualItems.AddRange(viewManager.CategorizedVisualItems);
                 // Here locked items are always filtered out, in every mode, as are visual items
@@ -512,15 +512,15 @@ namespace ZalsaLio
                         visualItems.RemoveAt(i);
                         continue;
                     }
-                    else if (clsSet.SystemContentRepoItems.Find(e => e.Name == visualItems[i].Name && e.Type == TorlafenViewEntry.Types.CategorizedVisualItem) != null)
+                    else if (clsSet.SystemContentRepoItems.Find(e => e.Name == visualItems[i].Name && e.Type == AlfaViewEntry.Types.CategorizedVisualItem) != null)
                     {
                         visualItems.RemoveAt(i);
                         continue;
                     }
                 visualItems.Sort();
 
-                TorlafenObjSelectComboDlg viewDlg = new TorlafenObjSelectComboDlg();
-                viewDlg.Text = Tr.Translate(TorlafenUIControlTexts.SELECT_VISUAL_ITEM_CAPTION);
+                AlfaObjSelectComboDlg viewDlg = new AlfaObjSelectComboDlg();
+                viewDlg.Text = Tr.Translate(AlfaUIControlTexts.SELECT_VISUAL_ITEM_CAPTION);
                 viewDlg.Items = visualItems;
                 viewDlg.SelectionMode = SelectionMode.MultiExtended;
                 DialogResult result = viewDlg.ShowDialog();
@@ -528,17 +528,17 @@ namespace ZalsaLio
                 if (result != DialogResult.OK || viewDlg.SelectionCount == 0)
                     return;
 
-                TorlafenViewEntryArray entries = new TorlafenViewEntryArray();
+                AlfaViewEntryArray entries = new AlfaViewEntryArray();
 
                 for (int i = 0; i < viewDlg.Selection.Count; i++)
                 {
                     QuanoLix.CategorizedVisualItem view = viewDlg.Selection[i] as QuanoLix.CategorizedVisualItem;
                     if (view != null)
                     {
-                        TorlafenViewEntry entry = new TorlafenViewEntry(view.Name, TorlafenViewEntry.Types.CategorizedVisualItem);
+                        AlfaViewEntry entry = new AlfaViewEntry(view.Name, AlfaViewEntry.Types.CategorizedVisualItem);
                         entry.IsSystemRepoItem = true;
                         if (IsDesignLightMode)
-                            entry.Accessibility = TorlafenAccessibility.Technical;
+                            entry.Accessibility = AlfaAccessibility.Technical;
                         entry.Accessibility = clsSet.Accessibility;
 
                         // Only new entries are added to both the repository and the list used to
@@ -556,7 +556,7 @@ namespace ZalsaLio
 
                 BeginUpdate();
                 TreeNode sa = SelectedNode;
-                foreach (TorlafenViewEntry item in entries)
+                foreach (AlfaViewEntry item in entries)
                     CreateClassSystemContentRepoItemsNode(sa, item, item);
                 EndUpdate();
 
@@ -566,43 +566,43 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(tree, ex);
+                AlfaGui.ShowError(tree, ex);
             }
         }
 
-        private void CmAddSystemContentRepoReport(TorlafenUniEntry aMenuEntry)
+        private void CmAddSystemContentRepoReport(AlfaUniEntry aMenuEntry)
         {
             try
             {
                 if (SelectedNode == null)
                     return;
 
-                QuanoLix.TorlafenClassSettings CLSet = SelectedNode.Parent.Tag as QuanoLix.TorlafenClassSettings;
+                QuanoLix.AlfaClassSettings CLSet = SelectedNode.Parent.Tag as QuanoLix.AlfaClassSettings;
                 if (CLSet == null)
                     return;
 
                 // The dialog is scoped to the class and gets the existing repository items.
                 SelectReportDlg reportDlg = new SelectReportDlg(MS, CLSet.ClassName, CLSet.SystemContentRepoItems);
                 // Only these report types are offered for selection.
-                reportDlg.ReportTypes.Add(TorlafenReport.Types.ReportDefinition.ToString());
-                reportDlg.ReportTypes.Add(TorlafenReport.Types.InstanceReport.ToString());
-                reportDlg.ReportTypes.Add(TorlafenReport.Types.FormletteReport.ToString());
-                reportDlg.ReportTypes.Add(TorlafenReport.Types.TemplateReport.ToString());
-                reportDlg.ReportTypes.Add(TorlafenReport.Types.RTF.ToString());
+                reportDlg.ReportTypes.Add(AlfaReport.Types.ReportDefinition.ToString());
+                reportDlg.ReportTypes.Add(AlfaReport.Types.InstanceReport.ToString());
+                reportDlg.ReportTypes.Add(AlfaReport.Types.FormletteReport.ToString());
+                reportDlg.ReportTypes.Add(AlfaReport.Types.TemplateReport.ToString());
+                reportDlg.ReportTypes.Add(AlfaReport.Types.RTF.ToString());
                 DialogResult result = reportDlg.ShowDialog(tree);
                 reportDlg.Dispose();
                 if (result != DialogResult.OK)
                     return;
 
-                TorlafenViewEntryArray entries = new TorlafenViewEntryArray();
+                AlfaViewEntryArray entries = new AlfaViewEntryArray();
 
                 for (int i = 0; i < reportDlg.Selection.Count; i++)
                 {
                     // Each report entry is named after the selected item's Image value.
-                    TorlafenViewEntry entry = new TorlafenViewEntry(reportDlg.Selection[i].Image, TorlafenViewEntry.Types.Report);
+                    AlfaViewEntry entry = new AlfaViewEntry(reportDlg.Selection[i].Image, AlfaViewEntry.Types.Report);
                     entry.IsSystemRepoItem = true;
                     if (IsDesignLightMode)
-                        entry.Accessibility = TorlafenAccessibility.Technical;
+                        entry.Accessibility = AlfaAccessibility.Technical;
                     entry.Accessibility = CLSet.Accessibility;
 
                     // Reports already in the repository are neither added again nor given a second
@@ -619,7 +619,7 @@ namespace ZalsaLio
 
                 TreeNode s = SelectedNode;
                 BeginUpdate();
-                foreach (TorlafenViewEntry item in entries)
+                foreach (AlfaViewEntry item in entries)
                 {
                     CreateClassSystemContentRepoItemsNode(s, item, item);
                 }
@@ -627,7 +627,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(tree, ex);
+                AlfaGui.ShowError(tree, ex);
             }
         }
         #endregion

@@ -7,24 +7,24 @@ using System.Linq;
 using System.Windows.Forms;
 using QuanoLix;
 using BellaTra;
-using TorlafenCore;
-using TorlafenCore.UICommands;
-using TorlafenCore.Win;
-using TorlafenWin;
+using AlfaCore;
+using AlfaCore.UICommands;
+using AlfaCore.Win;
+using AlfaWin;
 using PrideRen;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.ContentAreaRepository;
+using AlfaCore.DataWorkbench;
+using AlfaCore.ContentAreaRepository;
 
 using ZendeLin;
 using ADIF_Debugger;
-using TorlafenCore.Win.UCView;
-using TorlafenWin.Win.Core;
+using AlfaCore.Win.UCView;
+using AlfaWin.Win.Core;
 
 namespace ZalsaLio
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {
-        private void CmAddReport(TorlafenUniEntry aMenuEntry)
+        private void CmAddReport(AlfaUniEntry aMenuEntry)
         {
             try
             {
@@ -34,21 +34,21 @@ namespace ZalsaLio
                 TreeNode caNode = GetContentAreaNode(tn);
                 if (caNode == null) return;
 
-                TorlafenObjectViewDef caView = (TorlafenObjectViewDef)caNode.Tag;
-                TorlafenViewEntryArray currentEntries = new TorlafenViewEntryArray();
-                TorlafenViewEntry entry = tn.Tag as TorlafenViewEntry;
+                AlfaObjectViewDef caView = (AlfaObjectViewDef)caNode.Tag;
+                AlfaViewEntryArray currentEntries = new AlfaViewEntryArray();
+                AlfaViewEntry entry = tn.Tag as AlfaViewEntry;
                 // The existing entries are passed to the dialog only when a tab node is selected.
                 // For any other node the dialog gets an empty list.
-                if (entry != null && entry.Type == TorlafenViewEntry.Types.ViewEntryRegister)
+                if (entry != null && entry.Type == AlfaViewEntry.Types.ViewEntryRegister)
                     currentEntries = entry.SubEntries;
 
 
                 SelectReportDlg dlg = new SelectReportDlg(MS, caView.ClassName, currentEntries);
-                dlg.ReportTypes.Add(TorlafenReport.Types.TableReport.ToString());
-                dlg.ReportTypes.Add(TorlafenReport.Types.Diagram.ToString());
-                dlg.ReportTypes.Add(TorlafenReport.Types.ChartReport.ToString());
-                dlg.ReportTypes.Add(TorlafenReport.Types.RichTextReport.ToString());
-                dlg.ReportTypes.Add(TorlafenReport.Types.BlindCockpit.ToString());
+                dlg.ReportTypes.Add(AlfaReport.Types.TableReport.ToString());
+                dlg.ReportTypes.Add(AlfaReport.Types.Diagram.ToString());
+                dlg.ReportTypes.Add(AlfaReport.Types.ChartReport.ToString());
+                dlg.ReportTypes.Add(AlfaReport.Types.RichTextReport.ToString());
+                dlg.ReportTypes.Add(AlfaReport.Types.BlindCockpit.ToString());
 
 
                 DialogResult result = dlg.ShowDialog(tree);
@@ -62,19 +62,19 @@ namespace ZalsaLio
                 // n tree updates.
                 for (int i = 0; i < dlg.Selection.Count; i++)
                 {
-                    TorlafenViewEntry rvdEntry = new TorlafenViewEntry(dlg.Selection[i].Image, TorlafenViewEntry.Types.Report);
+                    AlfaViewEntry rvdEntry = new AlfaViewEntry(dlg.Selection[i].Image, AlfaViewEntry.Types.Report);
                     // In design light mode the new report defaults to GlobalOperation. The
                     // content-area branch below overwrites this with the content area's own
                     // accessibility.
                     if(IsDesignLightMode)
                     {
-                        rvdEntry.Accessibility = TorlafenAccessibility.GlobalOperation;
+                        rvdEntry.Accessibility = AlfaAccessibility.GlobalOperation;
                     }                        
                     // The branches are checked in this order. If the node matches none of them,
                     // the report is created but not attached anywhere.
-                    if (tn.Tag is TorlafenObjectViewDef) //adding report(rvd) to contentArea
+                    if (tn.Tag is AlfaObjectViewDef) //adding report(rvd) to contentArea
                     {
-                        TorlafenObjectViewDef caDef = tn.Tag as TorlafenObjectViewDef;
+                        AlfaObjectViewDef caDef = tn.Tag as AlfaObjectViewDef;
                         rvdEntry.Accessibility = caDef.Accessibility;
                         caDef.Entries.Add(rvdEntry);
                         SetChanges(caDef);
@@ -82,9 +82,9 @@ namespace ZalsaLio
                         RescanContentAreaNode(tn, rvdEntry);
                         EndUpdate();
                     }
-                    else if (tn.Tag is TorlafenObjectCockpitDef) //adding report(rvd) to blindCockpit
+                    else if (tn.Tag is AlfaObjectCockpitDef) //adding report(rvd) to blindCockpit
                     {
-                        TorlafenObjectCockpitDef cockpitDef = tn.Tag as TorlafenObjectCockpitDef;
+                        AlfaObjectCockpitDef cockpitDef = tn.Tag as AlfaObjectCockpitDef;
                         cockpitDef.Entries.Add(rvdEntry);
                         // Changes to a cockpit are recorded on its enclosing content area, not on
                         // the cockpit definition.
@@ -97,16 +97,16 @@ namespace ZalsaLio
                     }
                     else if (IsViewEntryWorkspace(tn)) //adding report(rvd) to workspace
                     {
-                        TorlafenWorkSpaceDef wsDef = GetWorkspace(tn);
+                        AlfaWorkSpaceDef wsDef = GetWorkspace(tn);
                         wsDef.Entries.Add(rvdEntry);
                         SetChanges(wsDef);
                         BeginUpdate();
                         RescanWorkSpaceNode(tn, rvdEntry);
                         EndUpdate();
                     }
-                    else if (tn.Tag is TorlafenViewEntry entry1 && entry1.IsPage) //page
+                    else if (tn.Tag is AlfaViewEntry entry1 && entry1.IsPage) //page
                     {
-                        TorlafenObjectViewDef contentArea = GetContentArea(tn);                        
+                        AlfaObjectViewDef contentArea = GetContentArea(tn);                        
                         entry1.SubEntries.Add(rvdEntry);
                         // Runs after the entry is in SubEntries so the layout is adapted to the
                         // page as it now stands.
@@ -124,20 +124,20 @@ namespace ZalsaLio
             {
                 // Any failure while adding reports is shown to the user instead of propagating.
                 // The other add methods have no such handler.
-                TorlafenGui.ShowError(tree, ex);
+                AlfaGui.ShowError(tree, ex);
             }
         }
 
-        private void CmAddBusinessFunctionItem(TorlafenUniEntry anEntry)
+        private void CmAddBusinessFunctionItem(AlfaUniEntry anEntry)
         {
             if(SelectedNode == null)
             {
                 return;
             }
             TreeNode tn = SelectedNode;
-            TorlafenViewManager avm = VM;
-            TorlafenBFunctionArray funcs = new TorlafenBFunctionArray();
-            TorlafenObjectViewDef caDef = GetContentArea(tn);
+            AlfaViewManager avm = VM;
+            AlfaBFunctionArray funcs = new AlfaBFunctionArray();
+            AlfaObjectViewDef caDef = GetContentArea(tn);
             funcs.AddRange(avm.BusinessFunctions);
             if(IsDesignLightMode)
             {
@@ -152,15 +152,15 @@ namespace ZalsaLio
                       // already the next item, or out of range when the last item was removed.
                       continue;
                     }
-                    TorlafenViewEntry entry1 = SelectedNode.Tag as TorlafenViewEntry;
-                    if(entry1 != null && entry1.Type == TorlafenViewEntry.Types.ViewEntryRegister)
+                    AlfaViewEntry entry1 = SelectedNode.Tag as AlfaViewEntry;
+                    if(entry1 != null && entry1.Type == AlfaViewEntry.Types.ViewEntryRegister)
                     {
                         // Hides a business function only when the selected node is a tab
                         // (ViewEntryRegister) that already holds a plain entry of that name, one
                         // with no ConfigName. Configured entries of the same name don't block it.
                         // In design light mode, Day-visibility functions are always hidden, and
                         // outside that mode nothing is filtered.
-                        if(entry1.SubEntries.Find((TorlafenViewEntry s) =>  s.Name == funcs[i].Name && s.Type == TorlafenViewEntry.Types.TorlafenEntryBf && string.IsNullOrEmpty(s.ConfigName)) != null)
+                        if(entry1.SubEntries.Find((AlfaViewEntry s) =>  s.Name == funcs[i].Name && s.Type == AlfaViewEntry.Types.AlfaEntryBf && string.IsNullOrEmpty(s.ConfigName)) != null)
                         {
                             funcs.RemoveAt(i);
                             continue;
@@ -172,8 +172,8 @@ namespace ZalsaLio
             
             funcs.Sort();
 
-            TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
-            dlg.Text = Tr.Translate(TorlafenUIControlTexts.SelectBusinessFunction);
+            AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
+            dlg.Text = Tr.Translate(AlfaUIControlTexts.SelectBusinessFunction);
             dlg.Items = funcs;
             dlg.SelectionMode = SelectionMode.MultiExtended;
             DialogResult result = dlg.ShowDialog();
@@ -184,10 +184,10 @@ namespace ZalsaLio
                 return;
             }
 
-            TorlafenViewEntryArray entries = new TorlafenViewEntryArray();
+            AlfaViewEntryArray entries = new AlfaViewEntryArray();
             for (int i = 0; i < dlg.Selection.Count; i++)
             {
-                TorlafenBFunction bf = (TorlafenBFunction)dlg.Selection[i];
+                AlfaBFunction bf = (AlfaBFunction)dlg.Selection[i];
                 entries.AddBusinessFunction(bf.Name);
             }
 
@@ -196,9 +196,9 @@ namespace ZalsaLio
 
             // The workspace test comes first, so a workspace entry is treated as a workspace even
             // if it also matches a later branch.
-            if (tn.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(tn))
+            if (tn.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(tn))
             {
-                TorlafenWorkSpaceDef wDef = GetWorkspace(tn);
+                AlfaWorkSpaceDef wDef = GetWorkspace(tn);
                 for (int i = 0; i < entries.Count; i++)
                 {
                     // New entries take the accessibility of their container before they are joined
@@ -213,7 +213,7 @@ namespace ZalsaLio
                 RescanWorkSpaceNode(tn, entries[0]);
                 EndUpdate();
             }
-            else if (SelectedNode.Tag is TorlafenObjectViewDef)
+            else if (SelectedNode.Tag is AlfaObjectViewDef)
             {
                 for (int i = 0; i < entries.Count; i++)
                 {
@@ -225,7 +225,7 @@ namespace ZalsaLio
                 RescanContentAreaNode(tn, entries[0]);
                 EndUpdate();
             }
-            else if (SelectedNode.Tag is TorlafenObjectCockpitDef)
+            else if (SelectedNode.Tag is AlfaObjectCockpitDef)
             {
                 for (int i = 0; i < entries.Count; i++)
                 {
@@ -233,15 +233,15 @@ namespace ZalsaLio
                     // cockpit.
                     entries[i].Accessibility = caDef.Accessibility;
                 }
-                ((TorlafenObjectCockpitDef)tn.Tag).Entries.Adjoin(entries);
+                ((AlfaObjectCockpitDef)tn.Tag).Entries.Adjoin(entries);
                 // Assumes a cockpit node's parent node carries its content area; the cast throws
                 // if it does not.
-                SetChanges((TorlafenObjectViewDef)tn.Parent.Tag);
+                SetChanges((AlfaObjectViewDef)tn.Parent.Tag);
                 BeginUpdate();
                 RescanObjectCockpitNode(tn, entries[0]);
                 EndUpdate();
             }
-            else if (SelectedNode.Tag is TorlafenViewEntry entry && entry.IsPage)
+            else if (SelectedNode.Tag is AlfaViewEntry entry && entry.IsPage)
             {
                 // Pages get one tree node per new entry instead of a rescan. The menu entry is
                 // passed as the third argument.
@@ -261,16 +261,16 @@ namespace ZalsaLio
             
         }
       
-        private void  CmAddGraphicView(TorlafenUniEntry anEntry)
+        private void  CmAddGraphicView(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
                 return;
             }
             TreeNode tn = SelectedNode;
-            TorlafenViewManager avm = VM;
-            TorlafenViewDefArray views = new TorlafenViewDefArray();
-            TorlafenObjectViewDef caDef = GetContentArea(tn);
+            AlfaViewManager avm = VM;
+            AlfaViewDefArray views = new AlfaViewDefArray();
+            AlfaObjectViewDef caDef = GetContentArea(tn);
             
             views.AddRange(avm.Views);
             if(IsDesignLightMode)
@@ -285,12 +285,12 @@ namespace ZalsaLio
                         continue;
                     }
 
-                    TorlafenViewEntry entry1 = SelectedNode.Tag as TorlafenViewEntry;
-                    if(entry1 != null && entry1.Type == TorlafenViewEntry.Types.ViewEntryRegister)
+                    AlfaViewEntry entry1 = SelectedNode.Tag as AlfaViewEntry;
+                    if(entry1 != null && entry1.Type == AlfaViewEntry.Types.ViewEntryRegister)
                     {
                         // Same duplicate rule as for business functions, applied to graphic views.
                         // It only runs in design light mode.
-                        if(entry1.SubEntries.Find((TorlafenViewEntry e) => e.Name == views[i].Name && string.IsNullOrEmpty(e.ConfigName) && e.Type == TorlafenViewEntry.Types.ViewEntryGraphic) != null)
+                        if(entry1.SubEntries.Find((AlfaViewEntry e) => e.Name == views[i].Name && string.IsNullOrEmpty(e.ConfigName) && e.Type == AlfaViewEntry.Types.ViewEntryGraphic) != null)
                         {
                             views.RemoveAt(i);
                         }
@@ -300,8 +300,8 @@ namespace ZalsaLio
 
             views.Sort();
 
-            TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
-            dlg.Text = Tr.Translate(TorlafenUIControlTexts.SelectGraphicView);
+            AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
+            dlg.Text = Tr.Translate(AlfaUIControlTexts.SelectGraphicView);
             dlg.Items = views;
             dlg.SelectionMode = SelectionMode.MultiExtended;
             DialogResult result = dlg.ShowDialog();
@@ -311,19 +311,19 @@ namespace ZalsaLio
                 return;
             }
             
-            TorlafenViewEntryArray entries = new TorlafenViewEntryArray();
+            AlfaViewEntryArray entries = new AlfaViewEntryArray();
             for (int i = 0; i < dlg.Selection.Count; i++)
             {
-                TorlafenViewDef view = (TorlafenViewDef)dlg.Selection[i];
+                AlfaViewDef view = (AlfaViewDef)dlg.Selection[i];
                 entries.AddGraphicView(view.Name);
             }
 
             if (entries.Count == 0) return;
 
             // The workspace check comes first, matching the business-function handler.
-            if (tn.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(tn))
+            if (tn.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(tn))
             {
-                TorlafenWorkSpaceDef wDef = GetWorkspace(tn);
+                AlfaWorkSpaceDef wDef = GetWorkspace(tn);
                 for (int i = 0; i < entries.Count; i++)
                 {
                     entries[i].Accessibility = wDef.Accessibility;
@@ -334,7 +334,7 @@ namespace ZalsaLio
                 RescanWorkSpaceNode(tn, entries[0]);
                 EndUpdate();
             }
-            else if (SelectedNode.Tag is TorlafenObjectViewDef)
+            else if (SelectedNode.Tag is AlfaObjectViewDef)
             {
                 for (int i = 0; i < entries.Count; i++)
                 {
@@ -346,20 +346,20 @@ namespace ZalsaLio
                 RescanContentAreaNode(tn, entries[0]);
                 EndUpdate();
             }
-            else if (SelectedNode.Tag is TorlafenObjectCockpitDef)
+            else if (SelectedNode.Tag is AlfaObjectCockpitDef)
             {
                 for (int i = 0; i < entries.Count; i++)
                 {
                     entries[i].Accessibility = caDef.Accessibility;
                 }
-                ((TorlafenObjectCockpitDef)tn.Tag).Entries.Adjoin(entries);
+                ((AlfaObjectCockpitDef)tn.Tag).Entries.Adjoin(entries);
                 // Cockpit changes are recorded on the parent content area.
-                SetChanges((TorlafenObjectViewDef)tn.Parent.Tag);
+                SetChanges((AlfaObjectViewDef)tn.Parent.Tag);
                 BeginUpdate();
                 RescanObjectCockpitNode(tn, entries[0]);
                 EndUpdate();
             }
-            else if (SelectedNode.Tag is TorlafenViewEntry e1 && e1.IsPage)
+            else if (SelectedNode.Tag is AlfaViewEntry e1 && e1.IsPage)
             {
                 // Pages are updated node by node instead of rescanned.
                 e1.SubEntries.Adjoin(entries);
@@ -374,7 +374,7 @@ namespace ZalsaLio
             SelectedNode = tn;
             SelectedNode.EnsureVisible();
         }
-        private void CmAddDataWorkbench(TorlafenUniEntry anEntry)
+        private void CmAddDataWorkbench(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
@@ -389,16 +389,16 @@ namespace ZalsaLio
             // order.
             objs.Sort();
             
-            TorlafenViewEntry e = SelectedNode.Tag as TorlafenViewEntry;
+            AlfaViewEntry e = SelectedNode.Tag as AlfaViewEntry;
 
-            if (e != null && e.Type == TorlafenViewEntry.Types.ViewEntryRegister)
+            if (e != null && e.Type == AlfaViewEntry.Types.ViewEntryRegister)
             {
                 // Unlike business functions and graphic views, data workbenches are filtered for
                 // duplicates on a tab whether or not design light mode is on. There is no
                 // Day-visibility filter here.
                 for (int i = objs.Count - 1; i >= 0; i--)
                 { 
-                    if (e.SubEntries.Find((TorlafenViewEntry s) => s.Name == objs[i].Name && s.Type == TorlafenViewEntry.Types.DataWorkbench && string.IsNullOrEmpty(s.ConfigName)) != null)
+                    if (e.SubEntries.Find((AlfaViewEntry s) => s.Name == objs[i].Name && s.Type == AlfaViewEntry.Types.DataWorkbench && string.IsNullOrEmpty(s.ConfigName)) != null)
                     {
                         objs.RemoveAt(i);
                     }
@@ -406,7 +406,7 @@ namespace ZalsaLio
             }
 
 
-            TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+            AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
             dlg.Text = Tr.Translate("Select Data Workbench");
             dlg.Items = objs;
             dlg.SelectionMode = SelectionMode.MultiExtended;
@@ -417,7 +417,7 @@ namespace ZalsaLio
                 return;
             }
 
-            TorlafenViewEntryArray entries = new TorlafenViewEntryArray();
+            AlfaViewEntryArray entries = new AlfaViewEntryArray();
             for (int i = 0; i < dlg.Selection.Count; i++)
             {
                 DataWorkbenchDef obj = dlg.Selection[i] as DataWorkbenchDef;
@@ -427,10 +427,10 @@ namespace ZalsaLio
             if (entries.Count == 0) return;
             // The content area is resolved only after a selection exists. It is used only in the
             // page branch.
-            TorlafenObjectViewDef caDef = GetContentArea(tn);
-            if (tn.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(tn))
+            AlfaObjectViewDef caDef = GetContentArea(tn);
+            if (tn.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(tn))
             {
-                TorlafenWorkSpaceDef wDef = GetWorkspace(tn);
+                AlfaWorkSpaceDef wDef = GetWorkspace(tn);
                 for (int i = 0; i < entries.Count; i++)
                 {
                     entries[i].Accessibility = wDef.Accessibility;
@@ -441,10 +441,10 @@ namespace ZalsaLio
                 RescanWorkSpaceNode(tn, entries[0]);
                 EndUpdate();
             }           
-            else if (tn.Tag is TorlafenViewEntry entry && entry.IsPage)
+            else if (tn.Tag is AlfaViewEntry entry && entry.IsPage)
             {
                 BeginUpdate();
-                foreach (TorlafenViewEntry item in entries)
+                foreach (AlfaViewEntry item in entries)
                 {
                     entry.SubEntries.Add(item);
                     // Each entry is placed in the page's layout right after it is added, so later
@@ -464,30 +464,30 @@ namespace ZalsaLio
             SelectedNode.EnsureVisible();
         }
     
-        private void CmAddContentAreaItem(TorlafenUniEntry anEntry)
+        private void CmAddContentAreaItem(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
                 return;
             }
             TreeNode tn = SelectedNode;
-            TorlafenObjectViewDefArray objs = new TorlafenObjectViewDefArray();
+            AlfaObjectViewDefArray objs = new AlfaObjectViewDefArray();
             // Offers only content areas whose ClassName is empty; class-bound object views are
             // left out.
-            objs.AddRange(ms.ViewManager.ObjectViews.Where<TorlafenObjectViewDef>(o => string.IsNullOrEmpty(o.ClassName)).ToList());
+            objs.AddRange(ms.ViewManager.ObjectViews.Where<AlfaObjectViewDef>(o => string.IsNullOrEmpty(o.ClassName)).ToList());
 
             objs.Sort();
 
-            TorlafenViewEntry e = SelectedNode.Tag as TorlafenViewEntry;
+            AlfaViewEntry e = SelectedNode.Tag as AlfaViewEntry;
 
 
-            if (e != null && e.Type == TorlafenViewEntry.Types.ViewEntryRegister)
+            if (e != null && e.Type == AlfaViewEntry.Types.ViewEntryRegister)
             {
                 // Hides content areas already placed on this tab as plain ObjectView entries,
                 // meaning entries without a ConfigName.
                 for (int i = objs.Count - 1; i >= 0; i--)
                 {
-                    if (e.SubEntries.Find((TorlafenViewEntry s) => s.Name == objs[i].Name && s.Type == TorlafenViewEntry.Types.ObjectView && string.IsNullOrEmpty(s.ConfigName)) != null)
+                    if (e.SubEntries.Find((AlfaViewEntry s) => s.Name == objs[i].Name && s.Type == AlfaViewEntry.Types.ObjectView && string.IsNullOrEmpty(s.ConfigName)) != null)
                     {
                         objs.RemoveAt(i);
                     }
@@ -495,7 +495,7 @@ namespace ZalsaLio
             }
 
 
-            TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+            AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
             dlg.Text = Tr.Translate("Select Content Area");
             dlg.Items = objs;
             dlg.SelectionMode = SelectionMode.MultiExtended;
@@ -506,21 +506,21 @@ namespace ZalsaLio
                 return;
             }
    
-            TorlafenViewEntryArray entries = new TorlafenViewEntryArray();
+            AlfaViewEntryArray entries = new AlfaViewEntryArray();
             for (int i = 0; i < dlg.Selection.Count; i++)
             {
-                TorlafenObjectViewDef obj = dlg.Selection[i] as TorlafenObjectViewDef;
+                AlfaObjectViewDef obj = dlg.Selection[i] as AlfaObjectViewDef;
                 entries.AddObjectView(obj.Name);
             }
 
             if (entries.Count == 0) return;
-            TorlafenObjectViewDef caDef = GetContentArea(tn);
+            AlfaObjectViewDef caDef = GetContentArea(tn);
             // Content areas can be added only to pages. On any other node the selection is dropped
             // without a change.
-            if (tn.Tag is TorlafenViewEntry entry && entry.IsPage)
+            if (tn.Tag is AlfaViewEntry entry && entry.IsPage)
             {
                 BeginUpdate();
-                foreach (TorlafenViewEntry item in entries)
+                foreach (AlfaViewEntry item in entries)
                 {
                     entry.SubEntries.Add(item);
                     // Adapts the layout once per item, after that item has been added to the page.

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using BellaTra;
 using PrideRen.UIThemes;
@@ -16,9 +16,9 @@ namespace ZalsaLio
   
   public partial class PresentationModelTreeManager : DesignTreeManager
   {
-    void CmAddIndicator(TorlafenUniEntry anEntry)
+    void CmAddIndicator(AlfaUniEntry anEntry)
     {
-      IEnumerable<NamedIndicatorType> getElementsToAdd(TorlafenDataSet ds)
+      IEnumerable<NamedIndicatorType> getElementsToAdd(AlfaDataSet ds)
       {
         return ds.Rows.Enumerate().Select(u => u.Tag).Cast<IndicatorType>().Select(createNamedObject);
       }
@@ -33,13 +33,13 @@ namespace ZalsaLio
         return;
 
       TreeNode node = SelectedNode;
-      TorlafenObjectViewDef ovdef = GetContentArea(node);
-      TorlafenViewEntry entry = (SelectedNode.Tag as TorlafenViewEntry);
+      AlfaObjectViewDef ovdef = GetContentArea(node);
+      AlfaViewEntry entry = (SelectedNode.Tag as AlfaViewEntry);
 
       EvaluationManager em = new EvaluationManager(ms.Context);
 
       string ovClassName = ovdef.ClassName;
-      string ovSecondName = TorlafenClass.ParseClassName(ovClassName).Item2;
+      string ovSecondName = AlfaClass.ParseClassName(ovClassName).Item2;
       // An empty class name means the content area is not bound to a class, so only global
       // indicator types may be offered. Otherwise a class name with a second part is queried
       // directly without looking up stereotypes.
@@ -52,15 +52,15 @@ namespace ZalsaLio
       {
         elementsToAdd = getElementsToAdd(
           em.GetAvaliableIndicatorTypes(ovClassName, indType => !bSelectGlobalIndicators || indType.EvaluationType.IsGlobal)
-          ?? new TorlafenDataSet());
+          ?? new AlfaDataSet());
       }
       else
       {
-        TorlafenClass theClass = ms.FindClassByName(ovClassName);
+        AlfaClass theClass = ms.FindClassByName(ovClassName);
         if (theClass == null)
-          throw new TorlafenCoreException(string.Format(Tr.Translate("Class '{0}' does not exist."), ovClassName));
+          throw new AlfaCoreException(string.Format(Tr.Translate("Class '{0}' does not exist."), ovClassName));
 
-        TorlafenStereotypeArray stereotypes = theClass.Stereotypes;
+        AlfaStereotypeArray stereotypes = theClass.Stereotypes;
 
         // A class without stereotypes offers only the indicator types flagged
         // AddToContentRepository.
@@ -68,18 +68,18 @@ namespace ZalsaLio
         {
           elementsToAdd = getElementsToAdd(
             em.GetAvaliableIndicatorTypes(ovClassName, indType => indType.AddToContentRepository)
-            ?? new TorlafenDataSet());
+            ?? new AlfaDataSet());
         }
         else
         {
-          (from el in stereotypes.Cast<TorlafenStereotype>().Select(strt => strt.Name).Append(string.Empty)
+          (from el in stereotypes.Cast<AlfaStereotype>().Select(strt => strt.Name).Append(string.Empty)
            from indType in em.GetAvaliableIndicatorTypes(el)
            select indType).ToArray();
 
           // Each stereotype name plus an empty name is queried, so indicator types registered for
           // no stereotype are offered too. DistinctBy on Reference keeps the first hit when
           // several stereotypes return the same type, so each type is listed once.
-          elementsToAdd = (from el in stereotypes.Cast<TorlafenStereotype>().Select(strt => strt.Name).Append(string.Empty)
+          elementsToAdd = (from el in stereotypes.Cast<AlfaStereotype>().Select(strt => strt.Name).Append(string.Empty)
                            from indType in em.GetAvaliableIndicatorTypes(el)
                            select indType)
                            .DistinctBy(el => el.Reference)
@@ -96,7 +96,7 @@ namespace ZalsaLio
           all.RemoveAt(i);
       }
 
-      TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+      AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
       dlg.Text = Tr.Translate("Select Indicator Type");
       dlg.Items = all;
       dlg.SelectionMode = SelectionMode.One;
@@ -119,7 +119,7 @@ namespace ZalsaLio
       // The entry stores the invariant names of the indicator and of its evaluation type, so it
       // does not depend on the translated display name "EvaluationType/Indicator" shown in the
       // dialog.
-      TorlafenViewEntry newViewEntry = entry.SubEntries.AddIndicator(selectedIndicatorType.Object.NameInvariant);
+      AlfaViewEntry newViewEntry = entry.SubEntries.AddIndicator(selectedIndicatorType.Object.NameInvariant);
       newViewEntry.Parameter = selectedIndicatorType.Object.EvaluationType.NameInvariant;
 
       // The layout is adapted before the tree node is created, so the content area's layout
@@ -137,7 +137,7 @@ namespace ZalsaLio
       SelectedNode.EnsureVisible();
     }
 
-    void CmAddEvaluationType(TorlafenUniEntry anEntry)
+    void CmAddEvaluationType(AlfaUniEntry anEntry)
     {
       IEnumerable<NamedEvaluationType> getElementsToAdd(IEnumerable<EvaluationType> source)
       {
@@ -148,13 +148,13 @@ namespace ZalsaLio
         return;
 
       TreeNode node = SelectedNode;
-      TorlafenObjectViewDef ovdef = GetContentArea(node);
-      TorlafenViewEntry entry = (SelectedNode.Tag as TorlafenViewEntry);
+      AlfaObjectViewDef ovdef = GetContentArea(node);
+      AlfaViewEntry entry = (SelectedNode.Tag as AlfaViewEntry);
 
       EvaluationManager em = new EvaluationManager(ms.Context);
 
       string ovClassName = ovdef.ClassName;
-      string ovSecondName = TorlafenClass.ParseClassName(ovClassName).Item2;
+      string ovSecondName = AlfaClass.ParseClassName(ovClassName).Item2;
       bool bSelectGlobalEvaluationTypes = string.IsNullOrEmpty(ovClassName);
       IEnumerable<NamedEvaluationType> elementsToAdd = null;
 
@@ -177,11 +177,11 @@ namespace ZalsaLio
       }
       else
       {
-        TorlafenClass theClass = ms.FindClassByName(ovClassName);
+        AlfaClass theClass = ms.FindClassByName(ovClassName);
         if (theClass == null)
-          throw new TorlafenCoreException(string.Format(Tr.Translate("Class '{0}' does not exist."), ovClassName));
+          throw new AlfaCoreException(string.Format(Tr.Translate("Class '{0}' does not exist."), ovClassName));
 
-        TorlafenStereotypeArray stereotypes = theClass.Stereotypes;
+        AlfaStereotypeArray stereotypes = theClass.Stereotypes;
 
         if (stereotypes.Count == 0)
         {
@@ -192,7 +192,7 @@ namespace ZalsaLio
         {
           // Each stereotype name plus an empty name is queried, and duplicates returned for
           // several stereotypes are collapsed by Reference, keeping the first one found.
-          elementsToAdd = (from el in stereotypes.Cast<TorlafenStereotype>().Select(strt => strt.Name).Append(string.Empty)
+          elementsToAdd = (from el in stereotypes.Cast<AlfaStereotype>().Select(strt => strt.Name).Append(string.Empty)
                            from evT in em.GetAvailableIndicatorTypeObjects(el)
                            select evT)
                            .DistinctBy(el => el.Reference)
@@ -210,7 +210,7 @@ namespace ZalsaLio
           all.RemoveAt(i);
       }
 
-      TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+      AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
       dlg.Text = Tr.Translate("Select Evaluation Type");
       dlg.Items = all;
       dlg.SelectionMode = SelectionMode.One;
@@ -226,7 +226,7 @@ namespace ZalsaLio
       if (selectedEvaluationType == null)
         return;
 
-      TorlafenViewEntry newViewEntry = entry.SubEntries.AddEvaluation(selectedEvaluationType.Object.NameInvariant);
+      AlfaViewEntry newViewEntry = entry.SubEntries.AddEvaluation(selectedEvaluationType.Object.NameInvariant);
 
       ContentAreaRepository.CA_ExpandCustomizationManager.AdaptCaLayout(ovdef, entry, newViewEntry, true);
 
@@ -241,16 +241,16 @@ namespace ZalsaLio
       SelectedNode.EnsureVisible();
     }
 
-    void CmAddCategorizedVisualItemView(TorlafenUniEntry anEntry)
+    void CmAddCategorizedVisualItemView(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null)
         return;
 
       TreeNode node = SelectedNode;
 
-      TorlafenViewManager vm = VM;
+      AlfaViewManager vm = VM;
       CategorizedVisualItemArray all = new CategorizedVisualItemArray();
-      TorlafenObjectViewDef ovdef = GetContentArea(node);
+      AlfaObjectViewDef ovdef = GetContentArea(node);
 
       all.AddRange(vm.CategorizedVisualItems);
       // The loop runs backwards because items are removed in place. Hidden items are always
@@ -263,15 +263,15 @@ namespace ZalsaLio
           continue;
         }
 
-        TorlafenViewEntry entry = SelectedNode.Tag as TorlafenViewEntry;
-        if (entry != null && entry.Type == TorlafenViewEntry.Types.Page)
+        AlfaViewEntry entry = SelectedNode.Tag as AlfaViewEntry;
+        if (entry != null && entry.Type == AlfaViewEntry.Types.Page)
         {
 
           // Only sub-entries without a ConfigName count as duplicates, so a configured view of the
           // same item does not hide it from the list.
           if (entry.SubEntries.Find(
               e => e.Name == all[i].Name && string.IsNullOrEmpty(e.ConfigName)
-                           && e.Type == TorlafenViewEntry.Types.CategorizedVisualItemView) != null)
+                           && e.Type == AlfaViewEntry.Types.CategorizedVisualItemView) != null)
           {
             all.RemoveAt(i);
           }
@@ -280,8 +280,8 @@ namespace ZalsaLio
 
       all.Sort();
 
-      TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
-      dlg.Text = Tr.Translate(TorlafenUIControlTexts.HwiSelectCategorizedVisualItemView);
+      AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
+      dlg.Text = Tr.Translate(AlfaUIControlTexts.HwiSelectCategorizedVisualItemView);
       dlg.Items = all;
       dlg.SelectionMode = SelectionMode.MultiExtended;
       DialogResult res = dlg.ShowDialog();
@@ -290,7 +290,7 @@ namespace ZalsaLio
       if (res != System.Windows.Forms.DialogResult.OK || dlg.SelectionCount == 0)
         return;
 
-      TorlafenViewEntryArray newEntries = new TorlafenViewEntryArray();
+      AlfaViewEntryArray newEntries = new AlfaViewEntryArray();
 
       for (int i = 0; i < dlg.Selection.Count; i++)
       {
@@ -301,7 +301,7 @@ namespace ZalsaLio
       if (newEntries.Count == 0)
         return;
 
-      TorlafenViewEntry curEntry = SelectedNode.Tag as TorlafenViewEntry;
+      AlfaViewEntry curEntry = SelectedNode.Tag as AlfaViewEntry;
       // The new entries are attached and the view is marked changed only for a page node. For any
       // other node they are built and then discarded, and the node is only expanded.
       if (curEntry != null && curEntry.IsPage)
@@ -322,26 +322,26 @@ namespace ZalsaLio
       SelectedNode.EnsureVisible();
     }
 
-    void CmNewGraphicView(TorlafenUniEntry anEntry)
+    void CmNewGraphicView(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null)
         return;
 
-      TorlafenViewManager vm = VM;
+      AlfaViewManager vm = VM;
       TreeNode node = SelectedNode;
 
-      TorlafenViewDef vdef = new TorlafenViewDef();
+      AlfaViewDef vdef = new AlfaViewDef();
 
       // The view gets a unique name based on "View" and a fresh Guid before it is added and sorted
       // into the view list.
       vdef.Name = vm.GetViewUniqueName("View");
-      vdef.Guid = TorlafenGuid.New();
-      vdef.Type = TorlafenViewDef.Types.GraphicView;
+      vdef.Guid = AlfaGuid.New();
+      vdef.Type = AlfaViewDef.Types.GraphicView;
 
       // In design light mode, new views default to guest access and are visible to everybody.
       if (IsDesignLightMode)
       {
-        vdef.Accessibility = TorlafenAccessibility.HmiGuest;
+        vdef.Accessibility = AlfaAccessibility.HmiGuest;
         vdef.Visibility = QuanoLix.Visibility.ShowEverybody;
       }
 
@@ -353,20 +353,20 @@ namespace ZalsaLio
       // A workspace, or a view entry that acts as a workspace, gets a graphic-view entry pointing
       // at the new view by name. A content area gets one as well. Any other node only gets a node
       // under the views root.
-      if (node.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(node))
+      if (node.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(node))
       {
-        TorlafenWorkSpaceDef space = GetWorkspace(SelectedNode);
-        TorlafenViewEntry viewEntry = space.Entries.AddGraphicView(vdef.Name);
+        AlfaWorkSpaceDef space = GetWorkspace(SelectedNode);
+        AlfaViewEntry viewEntry = space.Entries.AddGraphicView(vdef.Name);
         SetChanges(space);
 
         BeginUpdate();
         RescanWorkSpaceNode(SelectedNode, viewEntry);
         EndUpdate();
       }
-      else if (SelectedNode.Tag is TorlafenObjectViewDef)
+      else if (SelectedNode.Tag is AlfaObjectViewDef)
       {
-        TorlafenObjectViewDef ovdef = (TorlafenObjectViewDef)SelectedNode.Tag;
-        TorlafenViewEntry viewEntry = ovdef.Entries.AddGraphicView(vdef.Name);
+        AlfaObjectViewDef ovdef = (AlfaObjectViewDef)SelectedNode.Tag;
+        AlfaViewEntry viewEntry = ovdef.Entries.AddGraphicView(vdef.Name);
         SetChanges(ovdef);
 
         BeginUpdate();
@@ -379,21 +379,21 @@ namespace ZalsaLio
       }
     }
 
-    void CmNewVisibilityRule(TorlafenUniEntry anEntry)
+    void CmNewVisibilityRule(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null)
         return;
 
-      TorlafenViewManager vm = VM;
+      AlfaViewManager vm = VM;
       TreeNode node = SelectedNode;
 
-      if (node.Tag is TorlafenViewDef)
+      if (node.Tag is AlfaViewDef)
       {
-        TorlafenViewDef vdef = (TorlafenViewDef)node.Tag;
+        AlfaViewDef vdef = (AlfaViewDef)node.Tag;
 
         BeginUpdate();
 
-        TorlafenVisibilityRule rule = new TorlafenVisibilityRule();
+        AlfaVisibilityRule rule = new AlfaVisibilityRule();
 
         // Candidate names are tried as Name1, Name2, and so on until one is unused among the
         // view's control visibility rules.
@@ -407,10 +407,10 @@ namespace ZalsaLio
         RescanViewNode(node, rule);
         EndUpdate();
       }
-      else if (node.Tag is TorlafenViewEntry)
+      else if (node.Tag is AlfaViewEntry)
       {
-        TorlafenViewEntry entry = node.Tag as TorlafenViewEntry;
-        TorlafenVisibilityRule rule = new TorlafenVisibilityRule();
+        AlfaViewEntry entry = node.Tag as AlfaViewEntry;
+        AlfaVisibilityRule rule = new AlfaVisibilityRule();
         rule.Name = entry.VisibilityRules.GetUniqueName(entry.Name + "_Visibility");
         entry.VisibilityRules.Add(rule);
         // The change is recorded on the parent node's object because the view entry belongs to it.
@@ -420,39 +420,39 @@ namespace ZalsaLio
       }
     }
 
-    void CmRemoveGraphicView(TorlafenUniEntry anEntry)
+    void CmRemoveGraphicView(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null)
         return;
 
-      TorlafenViewManager vm = VM;
+      AlfaViewManager vm = VM;
       TreeNode node = SelectedNode;
 
-      if (node.Tag is TorlafenViewEntry)
+      if (node.Tag is AlfaViewEntry)
       {
-        TorlafenViewEntry entry = (TorlafenViewEntry)node.Tag;
+        AlfaViewEntry entry = (AlfaViewEntry)node.Tag;
         TreeNode parentNode = node.Parent;
 
-        if (parentNode.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(parentNode))
+        if (parentNode.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(parentNode))
         {
-          TorlafenWorkSpaceDef space = GetWorkspace(parentNode);
+          AlfaWorkSpaceDef space = GetWorkspace(parentNode);
           space.Entries.RemoveObject(entry);
 
           SetChanges(space);
         }
-        else if (parentNode.Tag is TorlafenObjectViewDef)
+        else if (parentNode.Tag is AlfaObjectViewDef)
         {
-          TorlafenObjectViewDef ovdef = (TorlafenObjectViewDef)parentNode.Tag;
+          AlfaObjectViewDef ovdef = (AlfaObjectViewDef)parentNode.Tag;
           ovdef.Entries.RemoveObject(entry);
           SetChanges(ovdef);
         }
-        else if (parentNode.Tag is TorlafenObjectCockpitDef)
+        else if (parentNode.Tag is AlfaObjectCockpitDef)
         {
-          ((TorlafenObjectCockpitDef)parentNode.Tag).Entries.RemoveObject(entry);
+          ((AlfaObjectCockpitDef)parentNode.Tag).Entries.RemoveObject(entry);
           // A cockpit sits under a content area, so the change is recorded on the grandparent. The
           // cast assumes that the grandparent's tag is an ObjectViewDef.
           parentNode = parentNode.Parent;
-          SetChanges((TorlafenObjectViewDef)parentNode.Tag);
+          SetChanges((AlfaObjectViewDef)parentNode.Tag);
         }
 
         BeginUpdate();
@@ -476,17 +476,17 @@ namespace ZalsaLio
       }
     }
 
-    void CmNewEditView(TorlafenUniEntry anEntry)
+    void CmNewEditView(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null)
         return;
 
-      TorlafenViewManager vm = VM;
+      AlfaViewManager vm = VM;
 
-      TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+      AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
       dlg.Text = Tr.Translate("Select Class");
 
-      TorlafenStrArray all = TorlafenRunTimeEnv.ModelSource.GetAllClassNames();
+      AlfaStrArray all = AlfaRunTimeEnv.ModelSource.GetAllClassNames();
 
       all.Sort();
       dlg.Items = all;
@@ -506,25 +506,25 @@ namespace ZalsaLio
       if (SelectedNode.Tag is string && SelectedNode.Tag.ToString() == "GROUP")
         groupName = SelectedNode.Text;
 
-      TorlafenViewDef vdef = CreateEditView(className, groupName);
+      AlfaViewDef vdef = CreateEditView(className, groupName);
 
       RescanEditViews(vdef);
 
       SetChanges(vdef);
     }
 
-    void CmNewEditViewAsCopy(TorlafenUniEntry anEntry)
+    void CmNewEditViewAsCopy(AlfaUniEntry anEntry)
     {
       try
       {
         if (SelectedNode == null)
           return;
 
-        TorlafenViewManager vm = VM;
+        AlfaViewManager vm = VM;
         // The cast throws when the selected node is not a view definition, and the exception is
         // shown through the catch below.
-        TorlafenViewDef vdef = (TorlafenViewDef)SelectedNode.Tag;
-        TorlafenViewDef ncvdef = new TorlafenViewDef();
+        AlfaViewDef vdef = (AlfaViewDef)SelectedNode.Tag;
+        AlfaViewDef ncvdef = new AlfaViewDef();
 
         // Set copies the source view, after which the identity fields are replaced: a unique name,
         // a new Guid, the creation tech info, an empty Reference and no custom editor. This keeps
@@ -532,7 +532,7 @@ namespace ZalsaLio
         ncvdef.Set(vdef);
         ncvdef.Name = vdef.Name;
         ncvdef.Name = vm.GetEditViewUniqueName(ncvdef.Name);
-        ncvdef.Guid = TorlafenGuid.New();
+        ncvdef.Guid = AlfaGuid.New();
 
         // OriginalView is taken from the source's own OriginalView, so a copy of a copy still
         // points to the same original.
@@ -541,13 +541,13 @@ namespace ZalsaLio
 
         if (IsDesignLightMode)
         {
-          ncvdef.Accessibility = TorlafenAccessibility.HmiGuest;
+          ncvdef.Accessibility = AlfaAccessibility.HmiGuest;
           ncvdef.Visibility = QuanoLix.Visibility.ShowEverybody;
           ncvdef.PropagateDesignLightInfo();
         }
 
         ncvdef.AddCustomEditor = false;
-        ncvdef.Reference = TorlafenReference.Empty;
+        ncvdef.Reference = AlfaReference.Empty;
 
         vm.EditViews.Add(ncvdef);
         vm.EditViews.Sort();
@@ -557,38 +557,38 @@ namespace ZalsaLio
       }
       catch (Exception ex)
       {
-        TorlafenGui.ShowError(tree, ex);
+        AlfaGui.ShowError(tree, ex);
       }
 
     }
 
-    void CmNewAdifAssistant(TorlafenUniEntry anEntry)
+    void CmNewAdifAssistant(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null)
         return;
 
-      TorlafenViewManager vm = VM;
+      AlfaViewManager vm = VM;
 
       const string className = "ADIF_Assistant";
       const string groupName = "ADIF_Assistants";
 
-      TorlafenViewDef vdef = CreateEditView(className, groupName);
+      AlfaViewDef vdef = CreateEditView(className, groupName);
 
       RescanEditViews(vdef);
 
       SetChanges(vdef);
     }
 
-    void CmNewCustomEditor(TorlafenUniEntry anEntry)
+    void CmNewCustomEditor(AlfaUniEntry anEntry)
     {
       try
       {
         if (SelectedNode == null)
           return;
 
-        TorlafenViewManager vm = VM;
-        TorlafenClass theClass = null;
-        TorlafenStrArray allClassNames = new TorlafenStrArray();
+        AlfaViewManager vm = VM;
+        AlfaClass theClass = null;
+        AlfaStrArray allClassNames = new AlfaStrArray();
 
         for (int i = 0; i < vm.ModelSource.Classes.Count; i++)
         {
@@ -602,7 +602,7 @@ namespace ZalsaLio
 
         allClassNames.Sort();
 
-        TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+        AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
         dlg.Text = Tr.Translate("Select Class");
         dlg.Items = allClassNames;
 
@@ -619,12 +619,12 @@ namespace ZalsaLio
         if (theClass == null)
           return;
 
-        TorlafenViewDef cedef = new TorlafenViewDef();
+        AlfaViewDef cedef = new AlfaViewDef();
 
-        cedef.Accessibility = QuanoLix.TorlafenAccessibility.HmiGuest;
-        cedef.Type = TorlafenViewDef.Types.CustomEditor;
+        cedef.Accessibility = QuanoLix.AlfaAccessibility.HmiGuest;
+        cedef.Type = AlfaViewDef.Types.CustomEditor;
         cedef.ClassName = className;
-        cedef.Guid = TorlafenGuid.New();
+        cedef.Guid = AlfaGuid.New();
         cedef.Name = vm.GetCustomEditorUniqueName(className + "_CustomEditor");
         cedef.TechInfo.ChangeTechInfoAsCreated(false);
 
@@ -641,7 +641,7 @@ namespace ZalsaLio
       }
       catch (Exception ex)
       {
-        TorlafenGui.ShowError(tree, ex);
+        AlfaGui.ShowError(tree, ex);
       }
     }
   }

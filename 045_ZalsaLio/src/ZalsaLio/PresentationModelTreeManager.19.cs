@@ -4,14 +4,14 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.TorlafenCE.Common;
-using TorlafenCore.Design;
+using AlfaCore;
+using AlfaCore.AlfaCE.Common;
+using AlfaCore.Design;
 using ADIF_Debugger;
 using ZendeLin;
 using BellaTra;
 using System.Collections.Generic;
-using TorlafenCore.Design.DevExpress;
+using AlfaCore.Design.DevExpress;
 using QuanoLix.Cryptography;
 
 namespace ZalsaLio
@@ -20,18 +20,18 @@ namespace ZalsaLio
 	{
         #region Class View Settings 
         #region Generate Custom Editor
-        private void CmGenerateCustomEditor(TorlafenUniEntry entry)
+        private void CmGenerateCustomEditor(AlfaUniEntry entry)
         {
             try
             {
                 if (SelectedNode == null)
                     return;
 
-                TorlafenViewManager lVm = this.VM;
-                TorlafenClass lClass = null;
+                AlfaViewManager lVm = this.VM;
+                AlfaClass lClass = null;
                 // Only classes with public properties are offered, because a custom editor is
                 // generated for one of them.
-                TorlafenStrArray lClassNames = new TorlafenStrArray();
+                AlfaStrArray lClassNames = new AlfaStrArray();
                 for (int c = 0; c < lVm.ModelSource.Classes.Count; c++)
                 {
                     lClass = lVm.ModelSource.Classes[c];
@@ -41,7 +41,7 @@ namespace ZalsaLio
                 }
 
                 lClassNames.Sort();
-                TorlafenObjSelectComboDlg lDlg = new TorlafenObjSelectComboDlg();
+                AlfaObjSelectComboDlg lDlg = new AlfaObjSelectComboDlg();
                 lDlg.Text = Tr.Translate("Select Class");
                 lDlg.Items = lClassNames;
                 DialogResult lResult = lDlg.ShowDialog();
@@ -60,11 +60,11 @@ namespace ZalsaLio
             }
             catch (Exception lE)
             {
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
         }
 
-        public TorlafenViewDef GenerateCustomEditor(TorlafenClass aClass)
+        public AlfaViewDef GenerateCustomEditor(AlfaClass aClass)
         {
             var lViewDef = VM.GenerateCustomEditor(aClass);
             // A generated editor is marked as not made by a creator; the list is sorted before the
@@ -82,19 +82,19 @@ namespace ZalsaLio
         #endregion
 
         #region * Search  *
-        private void CmSearchableTrueClassSettings(TorlafenUniEntry anEntry)
+        private void CmSearchableTrueClassSettings(AlfaUniEntry anEntry)
         {
             try
             {
                 Cursor = Cursors.WaitCursor;
                 // Sets Searchable on all public class settings in one step; the cursor is reset in
                 // finally even when this throws.
-                TorlafenPMDesigner.ChangePublicClassSettingsSearchable(this.ms, true);
-                TorlafenGui.ShowInfo(Tr.Translate(TorlafenInfo.OperationCompleted));
+                AlfaPMDesigner.ChangePublicClassSettingsSearchable(this.ms, true);
+                AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.OperationCompleted));
             }
             catch (Exception lE)
             {
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
             finally
             {
@@ -102,17 +102,17 @@ namespace ZalsaLio
             }
         }
 
-        private void CmSearchableFalseClassSettings(TorlafenUniEntry anEntry)
+        private void CmSearchableFalseClassSettings(AlfaUniEntry anEntry)
         {
             try
             {
                 Cursor = Cursors.WaitCursor;
-                TorlafenPMDesigner.ChangePublicClassSettingsSearchable(this.ms, false);
-                TorlafenGui.ShowInfo(Tr.Translate(TorlafenInfo.OperationCompleted));
+                AlfaPMDesigner.ChangePublicClassSettingsSearchable(this.ms, false);
+                AlfaGui.ShowInfo(Tr.Translate(AlfaInfo.OperationCompleted));
             }
             catch (Exception lE)
             {
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
             finally
             {
@@ -121,13 +121,13 @@ namespace ZalsaLio
         }
         #endregion
         
-        private void CmNewClassSettings(TorlafenUniEntry anEntry)
+        private void CmNewClassSettings(AlfaUniEntry anEntry)
         {
             try
             {
                 if (SelectedNode == null)
                     return;
-                TorlafenViewManager lVm = this.VM;
+                AlfaViewManager lVm = this.VM;
 
                 string lClassName = "";
                 // On the "ClassSettings" group node the user picks a class from a list; on any
@@ -135,13 +135,13 @@ namespace ZalsaLio
                 // public classes.
                 if (((string)SelectedNode.Tag).Equals("ClassSettings"))
                 {
-                    TorlafenObjSelectComboDlg lDlg = new TorlafenObjSelectComboDlg();
+                    AlfaObjSelectComboDlg lDlg = new AlfaObjSelectComboDlg();
                     lDlg.Text = Tr.Translate("Select Class");
-                    TorlafenStrArray lClassNames = new TorlafenStrArray();
+                    AlfaStrArray lClassNames = new AlfaStrArray();
                     if (IsDesignLightMode)
-                        lClassNames = TorlafenRunTimeEnv.ModelSource.GetAllPublicClassNames(true);
+                        lClassNames = AlfaRunTimeEnv.ModelSource.GetAllPublicClassNames(true);
                     else
-                        lClassNames = TorlafenRunTimeEnv.ModelSource.GetAllClassNames(true);
+                        lClassNames = AlfaRunTimeEnv.ModelSource.GetAllClassNames(true);
                     lClassNames.Sort();
                     lDlg.Items = lClassNames;
                     DialogResult lResult = lDlg.ShowDialog();
@@ -153,7 +153,7 @@ namespace ZalsaLio
                 else
                     lClassName = SelectedNode.Text;
 
-                TorlafenClassSettings lCs = this.CreateClassSettings(lClassName);
+                AlfaClassSettings lCs = this.CreateClassSettings(lClassName);
                 // A null result means nothing was created, and the tree is left as it was.
                 if(lCs == null)
                     return;
@@ -167,24 +167,24 @@ namespace ZalsaLio
             }
             catch (Exception lE)
             {
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
         }
 
-        private void CmNewClassSettingsAsCopy(TorlafenUniEntry anEntry)
+        private void CmNewClassSettingsAsCopy(AlfaUniEntry anEntry)
         {
             try
             {
-                TorlafenViewManager lVm = this.VM;
+                AlfaViewManager lVm = this.VM;
                 // Assumes the selected node's Tag is a TorlafenClassSettings; any other tag throws
                 // an InvalidCastException, which is shown as an error.
-                TorlafenClassSettings lCs = new TorlafenClassSettings((TorlafenClassSettings)SelectedNode.Tag);
+                AlfaClassSettings lCs = new AlfaClassSettings((AlfaClassSettings)SelectedNode.Tag);
                 lCs.Name = lVm.GetClassSettingsUniqueName(lCs.Name);
                 // A copy is never the default, so the source settings stay the default for their
                 // class.
                 lCs.IsDefault = false;
 
-                lCs.Guid = TorlafenGuid.New();
+                lCs.Guid = AlfaGuid.New();
                 // The copy counts as made by a creator only when a license manager exists and does
                 // not support design workspaces; with no license manager it is false.
                 bool lIsCreator = ms.LicenseManager != null ? !ms.LicenseManager.SupportWorkspace_Design : false;
@@ -192,7 +192,7 @@ namespace ZalsaLio
 
                 if (IsDesignLightMode)
                 {
-                    lCs.Accessibility = TorlafenAccessibility.Public;
+                    lCs.Accessibility = AlfaAccessibility.Public;
                     lCs.Visibility = QuanoLix.Visibility.Visible;
                 }
                 lVm.ClassSettingsArray.Add(lCs);
@@ -206,25 +206,25 @@ namespace ZalsaLio
             }
             catch (Exception lE)
             {
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
         }
-        private void CmNewClassSettingsStereotypeAsCopy(TorlafenUniEntry entry)
+        private void CmNewClassSettingsStereotypeAsCopy(AlfaUniEntry entry)
         {
             try
             {
-                TorlafenClassSettings lBaseCs = (TorlafenClassSettings)SelectedNode.Tag;
+                AlfaClassSettings lBaseCs = (AlfaClassSettings)SelectedNode.Tag;
                 // Assumes the base settings' class still exists in the model; a null lClass throws
                 // on the next line and ends up in the error dialog.
-                TorlafenClass lClass = MS.FindClassByName(lBaseCs.ClassName);
+                AlfaClass lClass = MS.FindClassByName(lBaseCs.ClassName);
 
-                TorlafenStrArray lStrings = new TorlafenStrArray();
+                AlfaStrArray lStrings = new AlfaStrArray();
                 lStrings.Add(lClass.Name);
                 for (int i = 0; i < lClass.Stereotypes.Count; i++)
                 {
                     lStrings.Add(lClass.Name + ":" + lClass.Stereotypes[i].Name);
                 }
-                TorlafenObjectSelectDlg lDlg = new TorlafenObjectSelectDlg();
+                AlfaObjectSelectDlg lDlg = new AlfaObjectSelectDlg();
                 lDlg.Items = lStrings;
                 lDlg.ShowDialog(tree);
                 lDlg.Dispose();
@@ -236,9 +236,9 @@ namespace ZalsaLio
                 // ParseClassName takes the "Class:Stereotype" string built above. It returns the
                 // class part and writes the stereotype through the ref argument, which stays ""
                 // when the plain class name was picked.
-                lSelectedString = TorlafenClass.ParseClassName(lSelectedString, ref i_Stereotype);
+                lSelectedString = AlfaClass.ParseClassName(lSelectedString, ref i_Stereotype);
 
-                TorlafenClassSettings lCs = new TorlafenClassSettings(lBaseCs);
+                AlfaClassSettings lCs = new AlfaClassSettings(lBaseCs);
                 lCs.IsDefault = false;
                 lCs.ClassName = lSelectedString;
                 lCs.Stereotype = i_Stereotype;
@@ -248,7 +248,7 @@ namespace ZalsaLio
                 else
                     lCs.Name = VM.GetClassSettingsUniqueName(lSelectedString + "_" + i_Stereotype);
 
-                TorlafenClassSettings lDefaultCs = null;
+                AlfaClassSettings lDefaultCs = null;
                 if (i_Stereotype == "")
                     lDefaultCs = VM.GetDefaultClassSettings(lSelectedString);
                 else
@@ -259,11 +259,11 @@ namespace ZalsaLio
                 // false set above.
                 if (lDefaultCs == null || lDefaultCs.Stereotype != lCs.Stereotype)
                     lCs.IsDefault = true;
-                lCs.Guid = TorlafenGuid.New();
+                lCs.Guid = AlfaGuid.New();
 
                 if (IsDesignLightMode)
                 {
-                    lCs.Accessibility = TorlafenAccessibility.Public;
+                    lCs.Accessibility = AlfaAccessibility.Public;
                     lCs.Visibility = QuanoLix.Visibility.Visible;
                 }
                 VM.ClassSettingsArray.Add(lCs);
@@ -277,7 +277,7 @@ namespace ZalsaLio
             }
             catch (Exception lE)
             {
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
         }
         #endregion
@@ -288,7 +288,7 @@ namespace ZalsaLio
         /// </summary>
         internal override void SetNodeImage(TreeNode aNode)
         {
-            TorlafenConditionDef lCd = aNode.Tag as TorlafenConditionDef;
+            AlfaConditionDef lCd = aNode.Tag as AlfaConditionDef;
             if (lCd != null)
             {
                 aNode.SelectedImageKey = aNode.ImageKey = ExpandUtils.GetObjectExplNodePicture(lCd);
@@ -309,7 +309,7 @@ namespace ZalsaLio
         /// every condition is set, except private ones when in light design mode. Any other
         /// selection changes nothing but still refreshes the grid and icon.
         /// </summary>
-        private void CmSetStateToActive(TorlafenUniEntry entry)
+        private void CmSetStateToActive(AlfaUniEntry entry)
         {
             try
             {
@@ -318,7 +318,7 @@ namespace ZalsaLio
                 storedSelObj = SelectedNode.Tag;
                 if (!CheckAndSaveMMChanges())
                     return;
-                TorlafenExecObjectDef lObjDef = SelectedNode.Tag as TorlafenExecObjectDef;
+                AlfaExecObjectDef lObjDef = SelectedNode.Tag as AlfaExecObjectDef;
                 if (lObjDef != null)
                 {
                     lObjDef.State = DefStates.Active;
@@ -344,17 +344,17 @@ namespace ZalsaLio
                 }
                 SetPropertyGridObject(SelectedNode);
                 SetNodeImage(SelectedNode);
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
                 Cursor = Cursors.Default;
             }
             catch (Exception lE)
             {
                 Cursor = Cursors.Default;
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
         }
 
-        private void CmSetStateToPlan(TorlafenUniEntry entry)
+        private void CmSetStateToPlan(AlfaUniEntry entry)
         {
             try
             {
@@ -362,7 +362,7 @@ namespace ZalsaLio
                 if (!CheckAndSaveMMChanges())
                     return;
 
-                TorlafenExecObjectDef lObjDef = SelectedNode.Tag as TorlafenExecObjectDef;
+                AlfaExecObjectDef lObjDef = SelectedNode.Tag as AlfaExecObjectDef;
                 if (lObjDef != null)
                 {
                     lObjDef.State = DefStates.Plan;
@@ -386,24 +386,24 @@ namespace ZalsaLio
                 }
                 SetPropertyGridObject(SelectedNode);
                 SetNodeImage(SelectedNode);
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
                 Cursor = Cursors.Default;
             }
             catch (Exception lE)
             {
                 Cursor = Cursors.Default;
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
         }
 
-        private void CmSetStateToRetired(TorlafenUniEntry entry)
+        private void CmSetStateToRetired(AlfaUniEntry entry)
         {
             try
             {
                 storedSelObj = SelectedNode.Tag;
                 if (!CheckAndSaveMMChanges())
                     return;
-                TorlafenExecObjectDef lObjDef = SelectedNode.Tag as TorlafenExecObjectDef;
+                AlfaExecObjectDef lObjDef = SelectedNode.Tag as AlfaExecObjectDef;
                 if (lObjDef != null)
                 {
                     lObjDef.State = DefStates.Retired;
@@ -427,13 +427,13 @@ namespace ZalsaLio
                 }
                 SetPropertyGridObject(SelectedNode);
                 SetNodeImage(SelectedNode);
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
                 Cursor = Cursors.Default;
             }
             catch (Exception lE)
             {
                 Cursor = Cursors.Default;
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
         }
 
@@ -441,7 +441,7 @@ namespace ZalsaLio
         /// The condition root always stays enabled because it applies to many conditions at once. A
         /// node that is not a definition falls back to Active, which disables the entry.
         /// </summary>
-        private void CeSetToActive(TorlafenUniEntry entry)
+        private void CeSetToActive(AlfaUniEntry entry)
         {
             if (SelectedNode == conditionRoot)
             {
@@ -451,13 +451,13 @@ namespace ZalsaLio
             DefStates lState = DefStates.Active;
             // A non-definition tag leaves the default state, so the entry is disabled; a
             // definition enables it unless it is already Active.
-            TorlafenExecObjectDef lCon = SelectedNode.Tag as TorlafenExecObjectDef;
+            AlfaExecObjectDef lCon = SelectedNode.Tag as AlfaExecObjectDef;
             if (lCon != null)
                 lState = lCon.State;
             entry.Enabled = lState != DefStates.Active;
         }
 
-        private void CeSetToPlan(TorlafenUniEntry entry)
+        private void CeSetToPlan(AlfaUniEntry entry)
         {
             if (SelectedNode == conditionRoot)
             {
@@ -465,13 +465,13 @@ namespace ZalsaLio
                 return;
             }
             DefStates lState = DefStates.Plan;
-            TorlafenExecObjectDef lCon = SelectedNode.Tag as TorlafenExecObjectDef;
+            AlfaExecObjectDef lCon = SelectedNode.Tag as AlfaExecObjectDef;
             if (lCon != null)
                 lState = lCon.State;
             entry.Enabled = lState != DefStates.Plan;
         }
 
-        private void CeSetToRetired(TorlafenUniEntry entry)
+        private void CeSetToRetired(AlfaUniEntry entry)
         {
             if (SelectedNode == conditionRoot)
             {
@@ -479,37 +479,37 @@ namespace ZalsaLio
                 return;
             }
             DefStates lState = DefStates.Retired;
-            TorlafenExecObjectDef lCon = SelectedNode.Tag as TorlafenExecObjectDef;
+            AlfaExecObjectDef lCon = SelectedNode.Tag as AlfaExecObjectDef;
             if (lCon != null)
                 lState = lCon.State;
             entry.Enabled = lState != DefStates.Retired;
         }
         #endregion
 
-        private void CmTestCondition(TorlafenUniEntry entry)
+        private void CmTestCondition(AlfaUniEntry entry)
         {
             try
             {
                 // Assumes the node holds a TorlafenConditionDef; otherwise lCon is null, and the
                 // NullReferenceException is shown as an error.
-                TorlafenConditionDef lCon = SelectedNode.Tag as TorlafenConditionDef;
-                TorlafenExecObjectUsage lExecObjectUsage = new TorlafenExecObjectUsage();
+                AlfaConditionDef lCon = SelectedNode.Tag as AlfaConditionDef;
+                AlfaExecObjectUsage lExecObjectUsage = new AlfaExecObjectUsage();
                 lExecObjectUsage.Name = lCon.Name;
                 // The condition is opened as an "Expression" usage so the editor can evaluate it
                 // on its own.
                 lExecObjectUsage.Type = "Expression";
 
-                TorlafenConditionUseEditor lForm = new TorlafenConditionUseEditor(MS, lExecObjectUsage);
+                AlfaConditionUseEditor lForm = new AlfaConditionUseEditor(MS, lExecObjectUsage);
                 lForm.ShowDialog(tree);
                 lForm.Dispose();
             }
             catch (Exception lE)
             {
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
         }
 
-        protected void CmShowObjectUsage(TorlafenUniEntry entry)
+        protected void CmShowObjectUsage(AlfaUniEntry entry)
         {
             try
             {
@@ -517,8 +517,8 @@ namespace ZalsaLio
                 if (SelectedNode.Tag is IDefAttributes)
                     i_Obj = (IDefAttributes)SelectedNode.Tag;
                 else if (IsContentRepositoryEntry(SelectedNode))
-                    i_Obj = SelectedNode.Parent.Parent.Tag as TorlafenClassSettings;
-                else if (SelectedNode.Tag is TorlafenViewEntry)
+                    i_Obj = SelectedNode.Parent.Parent.Tag as AlfaClassSettings;
+                else if (SelectedNode.Tag is AlfaViewEntry)
                     i_Obj = GetViewDefFromNode(SelectedNode);
 
                 if (i_Obj != null)
@@ -530,16 +530,16 @@ namespace ZalsaLio
             }
             catch (Exception lE)
             {
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
         }
 
         #region View Scheme     
-        private void CmNewViewScheme(TorlafenUniEntry anEntry)
+        private void CmNewViewScheme(AlfaUniEntry anEntry)
         {
             try
             {
-                TorlafenViewScheme lVs = new TorlafenViewScheme();
+                AlfaViewScheme lVs = new AlfaViewScheme();
                 // Passes only a prefix to GetViewSchemeUniqueName, which returns the name to use;
                 // the new scheme is not sorted into the list, unlike a copy.
                 lVs.Name = VM.GetViewSchemeUniqueName("ViewScheme_");
@@ -549,7 +549,7 @@ namespace ZalsaLio
                 SetChanges(lVs);
                 if (IsDesignLightMode)
                 {
-                    lVs.Accessibility = TorlafenAccessibility.Public;
+                    lVs.Accessibility = AlfaAccessibility.Public;
                     lVs.Visibility = QuanoLix.Visibility.Visible;
                 }
                 BeginUpdate();
@@ -558,26 +558,26 @@ namespace ZalsaLio
             }
             catch (Exception lE)
             {
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
         }
         #endregion
 
         #region Selector
-        private void CmNewSelector(TorlafenUniEntry anEntry)
+        private void CmNewSelector(AlfaUniEntry anEntry)
         {
             try
             {
-                TorlafenSelectorDef lSelector = new TorlafenSelectorDef();
+                AlfaSelectorDef lSelector = new AlfaSelectorDef();
                 lSelector.Name = VM.GetSelectorUniqueName("Selector_");
-                lSelector.Guid = TorlafenGuid.New();
+                lSelector.Guid = AlfaGuid.New();
 
                 lSelector.TechInfo.ChangeTechInfoAsCreated(false);
                 VM.Selectors.Add(lSelector);
                 SetChanges(lSelector);
                 if (IsDesignLightMode)
                 {
-                    lSelector.Accessibility = TorlafenAccessibility.Public;
+                    lSelector.Accessibility = AlfaAccessibility.Public;
                     lSelector.Visibility = QuanoLix.Visibility.Visible;
                 }
                 BeginUpdate();
@@ -586,7 +586,7 @@ namespace ZalsaLio
             }
             catch (Exception lE)
             {
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
         }
 
@@ -596,19 +596,19 @@ namespace ZalsaLio
         /// above a DataSet presentation that fills the rest. Assumes the selected node's Tag is a
         /// TorlafenSelectorDef; any other tag makes the cast throw, and nothing here catches it.
         /// </summary>
-        private void CmNewSelectorClassEntry(TorlafenUniEntry anEntry)
+        private void CmNewSelectorClassEntry(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
                 return;
 
             TreeNode lParent = SelectedNode;
 
-            TorlafenSelectorDef lSelector = (TorlafenSelectorDef)lParent.Tag;
+            AlfaSelectorDef lSelector = (AlfaSelectorDef)lParent.Tag;
 
-            TorlafenObjSelectComboDlg lDlg = new TorlafenObjSelectComboDlg();
+            AlfaObjSelectComboDlg lDlg = new AlfaObjSelectComboDlg();
             lDlg.Text = Tr.Translate("Select Class");
-            TorlafenStrArray lClassNames = TorlafenRunTimeEnv.ModelSource.GetAllClassNames(true, !ms.ExpandManager.IsDeveloper);
-            TorlafenStrArray lSelectedClassNames = lSelector.ClassEntries.GetClassNames();
+            AlfaStrArray lClassNames = AlfaRunTimeEnv.ModelSource.GetAllClassNames(true, !ms.ExpandManager.IsDeveloper);
+            AlfaStrArray lSelectedClassNames = lSelector.ClassEntries.GetClassNames();
 
             // Classes already covered by this selector are removed from the list, so the same
             // class cannot get a second entry under one selector.
@@ -622,34 +622,34 @@ namespace ZalsaLio
 
             string lClassName = (string)lDlg.Selection[0];
 
-            TorlafenSelectorClassEntry lClassEntry = new TorlafenSelectorClassEntry(lClassName);
+            AlfaSelectorClassEntry lClassEntry = new AlfaSelectorClassEntry(lClassName);
             lClassEntry.SelectableClasses.Add(lClassName);
             lSelector.ClassEntries.Add(lClassEntry);
             SetChanges(lSelector);
-            lClassEntry.ViewDef = new TorlafenViewDef();
-            lClassEntry.ViewDef.Accessibility = TorlafenAccessibility.Public;
+            lClassEntry.ViewDef = new AlfaViewDef();
+            lClassEntry.ViewDef.Accessibility = AlfaAccessibility.Public;
             lClassEntry.ViewDef.Visibility = QuanoLix.Visibility.Visible;
-            lClassEntry.ViewDef.Type = TorlafenViewDef.Types.Internal;
-            lClassEntry.ViewDef.DesignType = TorlafenViewDef.DesignTypes.SimpleCustom;
+            lClassEntry.ViewDef.Type = AlfaViewDef.Types.Internal;
+            lClassEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.SimpleCustom;
             // The view name is a fresh GUID, so it is unique and cannot be picked by designers as
             // a normal view name.
-            lClassEntry.ViewDef.Name = QuanoLix.TorlafenGuid.New();   //설계자의 사용을 막기 위하여 이름을 유니크하게 한다.
+            lClassEntry.ViewDef.Name = QuanoLix.AlfaGuid.New();   //설계자의 사용을 막기 위하여 이름을 유니크하게 한다.
             lClassEntry.ViewDef.OwnerTag = lSelector;
             lClassEntry.ViewDef.SaveContext = true;
             lClassEntry.ViewDef.AssemblyName = "ITPlan";
             lClassEntry.ViewDef.AssemblyClass = "ITPlanSolution.CustomSelector_ViewHandler";
             //정의된 이벤트를 핸들러 메소드에 연결
-            lClassEntry.ViewDef.Methods.Add(new TorlafenMethod("OnEnterView", "OnEnterView"));
+            lClassEntry.ViewDef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
 
             // Accessibility and Visibility are already set to Public and Visible above, so this
             // block leaves the values unchanged for non-developers.
             if (!ms.ExpandManager.IsDeveloper)
             {
-                lClassEntry.ViewDef.Accessibility = TorlafenAccessibility.Public;
+                lClassEntry.ViewDef.Accessibility = AlfaAccessibility.Public;
                 lClassEntry.ViewDef.Visibility = QuanoLix.Visibility.Visible;
             }
 
-            TorlafenControlDef lCd = new TorlafenControlDef();
+            AlfaControlDef lCd = new AlfaControlDef();
             lCd.Name = "Panel1";
             lCd.Type = "Panel";
             lCd.TabIndex = 0;
@@ -659,7 +659,7 @@ namespace ZalsaLio
             lCd.HasClearButton = true;
             lClassEntry.ViewDef.Controls.Add(lCd);
 
-            TorlafenControlDef lCd1 = new TorlafenControlDef();
+            AlfaControlDef lCd1 = new AlfaControlDef();
             lCd1.Name = "@aName";
             lCd1.Type = "Edit";
             lCd1.TabIndex = 0;
@@ -671,10 +671,10 @@ namespace ZalsaLio
             // The edit sits at Left 0 with Width 200, and the button starts at Left 210, leaving a
             // 10-pixel gap; both use Top 18 inside the 60-pixel-high panel.
             lCd1.Top = 18;
-            lCd1.ValueType = TorlafenValueType.VarChar;
+            lCd1.ValueType = AlfaValueType.VarChar;
             lCd.Controls.Add(lCd1);
 
-            TorlafenControlDef lCd4 = new TorlafenControlDef();
+            AlfaControlDef lCd4 = new AlfaControlDef();
             lCd4.Name = "btnSubmit";
             lCd4.Type = "Button";
             lCd4.Submit = true;
@@ -689,16 +689,16 @@ namespace ZalsaLio
 
             // lCd is reused here for the second top-level control; Panel1 was already added to the
             // view, so it is not lost.
-            lCd = new TorlafenControlDef();
+            lCd = new AlfaControlDef();
             lCd.Name = "dsSimple1";
             lCd.Type = "Presentation";
             lCd.SubType = "DataSet";
             lCd.Dock = "Fill";
             lCd.TabIndex = 1;
             lCd.RefreshOnSubmit = true;
-            lCd.Methods.Add(new TorlafenMethod("OnGetCustomSqlDataSet", "OnGetPresentationData"));
-            lCd.Methods.Add(new TorlafenMethod("OnBeforeNavigate", "OnBeforeNavigate"));
-            lCd.Methods.Add(new TorlafenMethod("OnExecuteAction", "OnExecuteAction"));
+            lCd.Methods.Add(new AlfaMethod("OnGetCustomSqlDataSet", "OnGetPresentationData"));
+            lCd.Methods.Add(new AlfaMethod("OnBeforeNavigate", "OnBeforeNavigate"));
+            lCd.Methods.Add(new AlfaMethod("OnExecuteAction", "OnExecuteAction"));
             lCd.XmlDef = "<DataSetDef Query=\"\" />";
             lClassEntry.ViewDef.Controls.Add(lCd);
 
@@ -716,17 +716,17 @@ namespace ZalsaLio
         /// a node that holds the view directly. It returns quietly when neither case applies,
         /// including a class entry with no child nodes.
         /// </summary>
-        private void CmEditSelectorEntryView(TorlafenUniEntry anEntry)
+        private void CmEditSelectorEntryView(AlfaUniEntry anEntry)
         {
-            TorlafenViewDef lViewDef = null;
-            if (SelectedNode.Tag is TorlafenSelectorClassEntry && SelectedNode.Nodes.Count > 0)
+            AlfaViewDef lViewDef = null;
+            if (SelectedNode.Tag is AlfaSelectorClassEntry && SelectedNode.Nodes.Count > 0)
             {
-                lViewDef = (TorlafenViewDef)SelectedNode.Nodes[0].Tag;
+                lViewDef = (AlfaViewDef)SelectedNode.Nodes[0].Tag;
             }
             else
             {
-                if (SelectedNode.Tag is TorlafenViewDef)
-                    lViewDef = (TorlafenViewDef)SelectedNode.Tag;
+                if (SelectedNode.Tag is AlfaViewDef)
+                    lViewDef = (AlfaViewDef)SelectedNode.Tag;
             }
 
             if (lViewDef == null)
@@ -735,13 +735,13 @@ namespace ZalsaLio
         }
         #endregion
 
-        private void CmNewViewSchemeAsCopy(TorlafenUniEntry anEntry)
+        private void CmNewViewSchemeAsCopy(AlfaUniEntry anEntry)
         {
             try
             {
-                TorlafenViewManager lVm = this.VM;
+                AlfaViewManager lVm = this.VM;
 
-                TorlafenViewScheme lVS = new TorlafenViewScheme((TorlafenViewScheme)SelectedNode.Tag);
+                AlfaViewScheme lVS = new AlfaViewScheme((AlfaViewScheme)SelectedNode.Tag);
                 lVS.Name = lVm.GetViewSchemeUniqueName(lVS.Name);
 
                 bool lIsCreator = ms.LicenseManager != null ? !ms.LicenseManager.SupportWorkspace_Design : false;
@@ -749,7 +749,7 @@ namespace ZalsaLio
 
                 if (IsDesignLightMode)
                 {
-                    lVS.Accessibility = TorlafenAccessibility.Public;
+                    lVS.Accessibility = AlfaAccessibility.Public;
                     lVS.Visibility = QuanoLix.Visibility.Visible;
                 }
                 lVm.ViewSchemes.Add(lVS);
@@ -762,24 +762,24 @@ namespace ZalsaLio
             }
             catch (Exception lE)
             {
-                TorlafenGui.ShowError(tree, lE);
+                AlfaGui.ShowError(tree, lE);
             }
         }
 
-        private void CmNewPresentationObject(TorlafenUniEntry anEntry)
+        private void CmNewPresentationObject(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
                 return;
 
-            TorlafenViewDef lView;
+            AlfaViewDef lView;
             // Inside a view, the new presentation belongs to that view and gets a GUID-based name;
             // elsewhere it is added to the shared presentation list with a unique name. On a
             // "PresentationGroup" node it also takes that group's text as its Group.
             if (GetViewNode(SelectedNode) != null)
             {
                 lView = GetViewDefFromNode(SelectedNode);
-                TorlafenPresentationDef lPd = new TorlafenPresentationDef();
-                lPd.Name = "PO_" + TorlafenGuid.New();
+                AlfaPresentationDef lPd = new AlfaPresentationDef();
+                lPd.Name = "PO_" + AlfaGuid.New();
                 lView.PresentationObjects.Add(lPd);
                 SetChanges(lView);
                 RescanViewNode(SelectedNode, lPd);
@@ -787,10 +787,10 @@ namespace ZalsaLio
             }
             else
             {
-                TorlafenViewManager lVm = this.VM;
-                TorlafenPresentationDef lPd = new TorlafenPresentationDef();
+                AlfaViewManager lVm = this.VM;
+                AlfaPresentationDef lPd = new AlfaPresentationDef();
                 lPd.Name = lVm.GetPresentationUniqueName("Presentation");
-                lPd.Guid = TorlafenGuid.New();
+                lPd.Guid = AlfaGuid.New();
                 if (SelectedNode.Tag is string && (string)SelectedNode.Tag == "PresentationGroup")
                 {
                     lPd.Group = SelectedNode.Text;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using System.Collections;
 using ZendeLin;
@@ -80,31 +80,31 @@ namespace ZalsaLio
         }
 
         // properties
-        private void CmCreateClassCalculatetPropSettings(TorlafenUniEntry entry)
+        private void CmCreateClassCalculatetPropSettings(AlfaUniEntry entry)
         {
             CmCreateClassPropSettingsImpl(entry, true);
         }
 
-        private void CmCreateClassPropSettings(TorlafenUniEntry entry)
+        private void CmCreateClassPropSettings(AlfaUniEntry entry)
         {
             CmCreateClassPropSettingsImpl(entry, false);
         }
 
-        private void CmCreateClassPropSettingsImpl(TorlafenUniEntry entry, bool isCalculatedPropertyNode)
+        private void CmCreateClassPropSettingsImpl(AlfaUniEntry entry, bool isCalculatedPropertyNode)
         {
             try
             {
                 // The command runs on a folder node whose parent holds the class settings. If the
                 // parent's tag is anything else, clsSet is null, and the resulting
                 // NullReferenceException is reported through the catch.
-                TorlafenClassSettings clsSet = SelectedNode.Parent.Tag as TorlafenClassSettings;
-                TorlafenClass aClass = MS.FindClassByName(clsSet.ClassName);
-                TorlafenClassPropSettings newSet = null;
+                AlfaClassSettings clsSet = SelectedNode.Parent.Tag as AlfaClassSettings;
+                AlfaClass aClass = MS.FindClassByName(clsSet.ClassName);
+                AlfaClassPropSettings newSet = null;
                 // Only the first property that qualifies is taken, in GlobalProperties order, and
                 // the loop then breaks. Each call adds exactly one override with access Off, which
                 // the user edits afterwards. The bool picks either calculated or non-calculated
                 // properties only.
-                foreach (TorlafenProperty cp in aClass.GlobalProperties.Where(prp => prp.IsCalculated == isCalculatedPropertyNode)) 
+                foreach (AlfaProperty cp in aClass.GlobalProperties.Where(prp => prp.IsCalculated == isCalculatedPropertyNode)) 
                 {
                     // In design light mode, properties whose visibility is Control are never
                     // offered.
@@ -112,7 +112,7 @@ namespace ZalsaLio
                         continue;
                     if (clsSet.Properties.HasProperty(cp.Name))
                         continue;
-                    newSet = new TorlafenClassPropSettings { PropName = cp.Name, AccessRight = PropAccessRight.Off, ClassName = clsSet.ClassName };
+                    newSet = new AlfaClassPropSettings { PropName = cp.Name, AccessRight = PropAccessRight.Off, ClassName = clsSet.ClassName };
                     clsSet.Properties.Add(newSet);
                     break;
                 }
@@ -131,21 +131,21 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
         }
 
-        private void CmCreateClassPropGroup(TorlafenUniEntry entry)
+        private void CmCreateClassPropGroup(AlfaUniEntry entry)
         {
             try
             {
-                TorlafenClassSettings clsSet = SelectedNode.Parent.Tag as TorlafenClassSettings;
-                TorlafenClass aClass = MS.FindClassByName(clsSet.ClassName);
+                AlfaClassSettings clsSet = SelectedNode.Parent.Tag as AlfaClassSettings;
+                AlfaClass aClass = MS.FindClassByName(clsSet.ClassName);
                 using (PropGridGroupSelector dlg = new PropGridGroupSelector(MS))
                 {
                     if (dlg.ShowDialog(tree) != DialogResult.OK)
                         return;
-                    TorlafenPropertyGroupArray selGroups = dlg.SelectedGrps;
+                    AlfaPropertyGroupArray selGroups = dlg.SelectedGrps;
                     SetChanges(clsSet);
                     MS.ExpandManager.SetChanges(clsSet);
                     BeginUpdate();
@@ -161,13 +161,13 @@ namespace ZalsaLio
                         // A group is treated as already overridden when a group with the same
                         // Caption exists, not the same Name. Two groups that share a caption
                         // therefore yield at most one override.
-                        TorlafenClassPropGroups newPropGrp = clsSet.PropertyGroups.Find(c => c.Caption == selPropGroup.Caption);
+                        AlfaClassPropGroups newPropGrp = clsSet.PropertyGroups.Find(c => c.Caption == selPropGroup.Caption);
                         if (newPropGrp != null) return;
 
-                        newPropGrp = new TorlafenClassPropGroups();
+                        newPropGrp = new AlfaClassPropGroups();
                         newPropGrp.Caption = selPropGroup.Caption;
                         newPropGrp.Name = selPropGroup.Name;
-                        TorlafenStrArray grpProperties = new TorlafenStrArray();
+                        AlfaStrArray grpProperties = new AlfaStrArray();
                         // The group's property list merges the class's own members of the group
                         // with overrides whose Group lists the group name. RemoveDuplications then
                         // drops names found in both. For example, class members {A, B} plus
@@ -175,7 +175,7 @@ namespace ZalsaLio
                         clsSet.Properties.ForEach(item => { if (item.Group != null && item.Group.Any() && item.Group.Contains(selPropGroup.Name)) grpProperties.Add(item.PropName); });
                         // When the class is not found, the list starts empty and holds only names
                         // taken from existing overrides.
-                        TorlafenStrArray addedGroups = aClass != null ? aClass.GetPropertiesByGroup(selPropGroup.Name) : new TorlafenStrArray();
+                        AlfaStrArray addedGroups = aClass != null ? aClass.GetPropertiesByGroup(selPropGroup.Name) : new AlfaStrArray();
                         addedGroups.AddRange(grpProperties);
                         addedGroups.RemoveDuplications();
                         newPropGrp.AddedGrpProperties = addedGroups;
@@ -190,37 +190,37 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
         }
 
-        private void CmCreateClassExtReportSettings(TorlafenUniEntry entry)
+        private void CmCreateClassExtReportSettings(AlfaUniEntry entry)
         {
             try
             {
-                TorlafenClassSettings clsSet = SelectedNode.Parent.Tag as TorlafenClassSettings;
-                TorlafenClass aClass = MS.FindClassByName(clsSet.ClassName);
-                TorlafenClassExtReportSettings newSet = null;
+                AlfaClassSettings clsSet = SelectedNode.Parent.Tag as AlfaClassSettings;
+                AlfaClass aClass = MS.FindClassByName(clsSet.ClassName);
+                AlfaClassExtReportSettings newSet = null;
                 // Like properties, only the first report that qualifies is added. Reports with no
                 // data workbench access are always skipped, and the new override takes that
                 // report's own access level as its default.
-                foreach (TorlafenReport ep in MS.ReportManager.Reports)
+                foreach (AlfaReport ep in MS.ReportManager.Reports)
                 {
                     if (ep.DataWorkbenchAccessibility == DataWorkbenchReportAccessRight.None)
                         continue;
                     // Light mode also skips reports not visible to All and reports whose
                     // accessibility is Off.
-                    if (IsDesignLightMode && (ep.Visibility != QuanoLix.Visibility.All || ep.Accessibility == TorlafenAccessibility.Off))
+                    if (IsDesignLightMode && (ep.Visibility != QuanoLix.Visibility.All || ep.Accessibility == AlfaAccessibility.Off))
                         continue;
                     if (clsSet.ExtensionReports.HasReport(ep.Name))
                         continue;
-                    newSet = new TorlafenClassExtReportSettings { ReportName = ep.Name, AccessRight = ep.DataWorkbenchAccessibility };
+                    newSet = new AlfaClassExtReportSettings { ReportName = ep.Name, AccessRight = ep.DataWorkbenchAccessibility };
                     clsSet.ExtensionReports.Add(newSet);
                     break;
                 }
                 if (newSet == null)
                 {
-                    throw new Exception(Tr.Translate(TorlafenError.EC008001.GetDescription()));
+                    throw new Exception(Tr.Translate(AlfaError.EC008001.GetDescription()));
                 }
                 SetChanges(clsSet);
                 MS.ExpandManager.SetChanges(clsSet);
@@ -230,16 +230,16 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
         }
 
-        private void CmCreateClassOperSettings(TorlafenUniEntry entry)
+        private void CmCreateClassOperSettings(AlfaUniEntry entry)
         {
             try
             {
-                TorlafenClassSettings clsSet = SelectedNode.Parent.Tag as TorlafenClassSettings;
-                TorlafenClass aClass = MS.FindClassByName(clsSet.ClassName);
+                AlfaClassSettings clsSet = SelectedNode.Parent.Tag as AlfaClassSettings;
+                AlfaClass aClass = MS.FindClassByName(clsSet.ClassName);
                 Dictionary<string, ClassOperation>  dictOfPOs = new Dictionary<string, ClassOperation>();
 
                 foreach (ClassOperation aOper in aClass.Operations)
@@ -258,13 +258,13 @@ namespace ZalsaLio
                 }
                 if (dictOfPOs.Count == 0)
                 {
-                    TorlafenGui.ShowInfo(Tr.Translate("No buttons found"));
+                    AlfaGui.ShowInfo(Tr.Translate("No buttons found"));
                     return;
                 }
 
                 var buttonKeys = dictOfPOs.Select(kvp => kvp.Key).ToList();
 
-                using TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+                using AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
                 dlg.Items = buttonKeys;
                 dlg.MultiSelect = false;
                 // The dialog is cancelled either by a result other than OK or by an empty
@@ -303,15 +303,15 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
         }
 
-        private void CmCreateButtonOperSettings(TorlafenUniEntry entry)
+        private void CmCreateButtonOperSettings(AlfaUniEntry entry)
         {
             try
             {
-                TorlafenClassSettings clsSet = SelectedNode.Parent.Tag as TorlafenClassSettings;
+                AlfaClassSettings clsSet = SelectedNode.Parent.Tag as AlfaClassSettings;
                 ClassOperSettings operSet;
                 // This adds a blank operation override with no name, which the user fills in
                 // afterwards. Operations that already exist are not checked.
@@ -324,24 +324,24 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
         }
 
-        private void CmCreatePOSettings(TorlafenUniEntry entry)
+        private void CmCreatePOSettings(AlfaUniEntry entry)
         {
-            TorlafenClassSettings classSettings = GetClassSettings(SelectedNode);
-            TorlafenStrArray availablePOs = new TorlafenStrArray();
+            AlfaClassSettings classSettings = GetClassSettings(SelectedNode);
+            AlfaStrArray availablePOs = new AlfaStrArray();
 
             try
             {
                 // Only presentations visible to All and not yet overridden for this class are
                 // offered, matched by name.
-                foreach (TorlafenPresentationDef poDef in MS.ViewManager.Presentations)
+                foreach (AlfaPresentationDef poDef in MS.ViewManager.Presentations)
                     if (poDef.Visibility  == QuanoLix.Visibility.All && !classSettings.POSettings.Exists(caSet => caSet.Name == poDef.Name))
                         availablePOs.Add(poDef.Name);
 
-                using TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+                using AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
                 dlg.Items = availablePOs;
                 dlg.MultiSelect = false;
 
@@ -364,20 +364,20 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
         }
 
-        private void CmCreateViewSettings(TorlafenUniEntry entry)
+        private void CmCreateViewSettings(AlfaUniEntry entry)
         {
-            TorlafenClassSettings classSettings = GetClassSettings(SelectedNode);
-            TorlafenStrArray availableViews = new TorlafenStrArray();
+            AlfaClassSettings classSettings = GetClassSettings(SelectedNode);
+            AlfaStrArray availableViews = new AlfaStrArray();
             try
             {
-                foreach (TorlafenViewDef viewDef in MS.ViewManager.Views)
+                foreach (AlfaViewDef viewDef in MS.ViewManager.Views)
                     if (viewDef.Visibility == QuanoLix.Visibility.All && !classSettings.Views.Exists(aSet => aSet.Name == viewDef.Name))
                         availableViews.Add(viewDef.Name);
-                using TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+                using AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
                 dlg.Items = availableViews;
                 dlg.MultiSelect = false;
                 if (dlg.ShowDialog() != DialogResult.OK)
@@ -396,22 +396,22 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
         }
 
-        private void CmCreateEditorSettings(TorlafenUniEntry entry)
+        private void CmCreateEditorSettings(AlfaUniEntry entry)
         {
-            TorlafenClassSettings classSettings = GetClassSettings(SelectedNode);
-            TorlafenStrArray availableEditors = new TorlafenStrArray();
+            AlfaClassSettings classSettings = GetClassSettings(SelectedNode);
+            AlfaStrArray availableEditors = new AlfaStrArray();
             try
             {
                 // Unlike views, custom editors and reports, edit views are not filtered by
                 // Visibility.
-                foreach (TorlafenViewDef editorDef in MS.ViewManager.EditViews)
+                foreach (AlfaViewDef editorDef in MS.ViewManager.EditViews)
                     if (!classSettings.Editors.Exists(aSet => aSet.Name == editorDef.Name))
                         availableEditors.Add(editorDef.Name);
-                using TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+                using AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
                 dlg.Items = availableEditors;
                 dlg.MultiSelect = false;
                 if (dlg.ShowDialog() != DialogResult.OK)
@@ -430,22 +430,22 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
         }
 
-        private void CmCreateCustomEditorSettings(TorlafenUniEntry entry)
+        private void CmCreateCustomEditorSettings(AlfaUniEntry entry)
         {
-            TorlafenClassSettings classSettings = GetClassSettings(SelectedNode);
-            TorlafenStrArray availableEditors = new TorlafenStrArray();
+            AlfaClassSettings classSettings = GetClassSettings(SelectedNode);
+            AlfaStrArray availableEditors = new AlfaStrArray();
 
             try
             {
-                foreach (TorlafenViewDef editorDef in MS.ViewManager.CustomEditors)
+                foreach (AlfaViewDef editorDef in MS.ViewManager.CustomEditors)
                     if (editorDef.Visibility == QuanoLix.Visibility.All && !classSettings.CustomEditors.Exists(aSet => aSet.Name == editorDef.Name))
                         availableEditors.Add(editorDef.Name);
 
-                using TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+                using AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
 
                 dlg.Items = availableEditors;
                 dlg.MultiSelect = false;
@@ -468,22 +468,22 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
         }
 
-        private void CmCreateReportSettings(TorlafenUniEntry entry)
+        private void CmCreateReportSettings(AlfaUniEntry entry)
         {
-            TorlafenClassSettings classSettings = GetClassSettings(SelectedNode);
-            TorlafenStrArray availableReports = new TorlafenStrArray();
+            AlfaClassSettings classSettings = GetClassSettings(SelectedNode);
+            AlfaStrArray availableReports = new AlfaStrArray();
 
             try
             {
-                foreach (TorlafenReport reportDef in MS.ReportManager.Reports)
+                foreach (AlfaReport reportDef in MS.ReportManager.Reports)
                     if (reportDef.Visibility == QuanoLix.Visibility.All && !classSettings.Reports.Exists(aSet => aSet.Name == reportDef.Name))
                         availableReports.Add(reportDef.Name);
 
-                using TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+                using AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
                 dlg.Items = availableReports;
                 dlg.MultiSelect = false;
                 if (dlg.ShowDialog() != DialogResult.OK)
@@ -504,30 +504,30 @@ namespace ZalsaLio
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(exc.Message);
+                AlfaGui.ShowError(exc.Message);
             }
         }
 
-		private void CmCreateContentAreaSettings(TorlafenUniEntry entry)
+		private void CmCreateContentAreaSettings(AlfaUniEntry entry)
 		{
 		    try
 		    {
-		        TorlafenClassSettings classSettings = GetClassSettings(SelectedNode);
+		        AlfaClassSettings classSettings = GetClassSettings(SelectedNode);
 
-		        TorlafenStrArray availableContentAreas = new TorlafenStrArray();
-		        foreach (TorlafenObjectViewDef caDef in VM.ObjectViews)
+		        AlfaStrArray availableContentAreas = new AlfaStrArray();
+		        foreach (AlfaObjectViewDef caDef in VM.ObjectViews)
 		        {
 		            // A global class settings entry is offered only content areas that have no
 		            // class name. A class-specific entry is offered only areas bound to that exact
 		            // class, excluding Classic-version definitions.
 		            if ((string.IsNullOrEmpty(caDef.ClassName) && classSettings.IsGlobal)
-		                || (!string.IsNullOrEmpty(caDef.ClassName) && caDef.ClassName == classSettings.ClassName && caDef.Version != TorlafenObjectViewDef.Versions.Classic))
+		                || (!string.IsNullOrEmpty(caDef.ClassName) && caDef.ClassName == classSettings.ClassName && caDef.Version != AlfaObjectViewDef.Versions.Classic))
 		            {
 		                if (classSettings.ContentAreas.Find(caSet => caSet.Name == caDef.Name) == null)
 		                    availableContentAreas.Add(caDef.Name);
 		            }
 		        }
-		        using TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+		        using AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
 		        dlg.Items = availableContentAreas;
 		        dlg.MultiSelect = false;
 		        if (dlg.ShowDialog() != DialogResult.OK)
@@ -545,28 +545,28 @@ namespace ZalsaLio
 		    }
 		    catch (Exception exc)
 		    {
-		        TorlafenGui.ShowError(exc.Message);
+		        AlfaGui.ShowError(exc.Message);
 		    }
 		}
 
-		private void CmCreateContentPageSettings(TorlafenUniEntry entry)
+		private void CmCreateContentPageSettings(AlfaUniEntry entry)
 		{
 		    try
 		    {
-		        TorlafenClassSettings classSettings = GetClassSettings(SelectedNode);
+		        AlfaClassSettings classSettings = GetClassSettings(SelectedNode);
 		        // The selected node must be a content area node. A null tag makes the access to
 		        // caSet.Name throw, and that error is shown by the catch.
 		        ClassContentAreaSettings caSet = SelectedNode.Tag as ClassContentAreaSettings;
-		        TorlafenObjectViewDef ov = VM.GetObjectViewDef(caSet.Name);
+		        AlfaObjectViewDef ov = VM.GetObjectViewDef(caSet.Name);
 		        // If the content area definition no longer exists, nothing is offered and no
 		        // message is shown.
 		        if (ov == null)
 		            return;
-		        TorlafenStrArray availableContentPages = new TorlafenStrArray();
-		        foreach (TorlafenViewEntry pageEntry in ov.Entries)
+		        AlfaStrArray availableContentPages = new AlfaStrArray();
+		        foreach (AlfaViewEntry pageEntry in ov.Entries)
 		            if (pageEntry.IsPage && caSet.Pages.Find(cpSet => cpSet.Name == pageEntry.Name) == null)
 		                availableContentPages.Add(pageEntry.Name);
-		        using TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+		        using AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
 		        dlg.Items = availableContentPages;
 		        dlg.MultiSelect = false;
 		        if (dlg.ShowDialog() != DialogResult.OK)
@@ -586,7 +586,7 @@ namespace ZalsaLio
 		    }
 		    catch (Exception exc)
 		    {
-		        TorlafenGui.ShowError(exc.Message);
+		        AlfaGui.ShowError(exc.Message);
 		    }
 		}
 		#endregion

@@ -8,10 +8,10 @@ using DevExpress.Utils;
 using DevExpress.XtraTreeList;
 
 using BellaTra;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using ZendeLin;
-using TorlafenCore.Widget;
+using AlfaCore.Widget;
 using QuanoLix.Widgets;
 using PrideRen;
 
@@ -22,26 +22,26 @@ namespace ZalsaLio
   public partial class PresentationModelTreeManager : DesignTreeManager
   {
     #region Widgets
-    private void CmNewBriritorWidget(TorlafenUniEntry anEntry)
+    private void CmNewBriritorWidget(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null) return;
 
-      TorlafenWidget lItem = new TorlafenWidget();
-      lItem.Type = TorlafenWidget.Types.TmpWidget;
-      if (this.IsDesignLightMode) lItem.Accessibility = TorlafenAccessibility.Developer;
+      AlfaWidget lItem = new AlfaWidget();
+      lItem.Type = AlfaWidget.Types.TmpWidget;
+      if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Developer;
 
       lItem.Name = ms.ViewManager.GetWidgetUniqueName("Widget");
 
       lItem.TechInfo.ChangeTechInfoAsCreated();
 
-      TorlafenViewManager lViewManager = this.VM;
+      AlfaViewManager lViewManager = this.VM;
 
       // A temporary widget gets its own view definition, linked both ways through OwnerTag and
       // ViewDef, before it is added to the list.
-      TorlafenViewDef lViewDef = new TorlafenViewDef();
-      lViewDef.Type = TorlafenViewDef.Types.Widget;
+      AlfaViewDef lViewDef = new AlfaViewDef();
+      lViewDef.Type = AlfaViewDef.Types.Widget;
       lViewDef.Name = lItem.Name;
-      lViewDef.Accessibility = TorlafenAccessibility.Developer;
+      lViewDef.Accessibility = AlfaAccessibility.Developer;
       lViewDef.OwnerTag = lItem;
       lItem.ViewDef = lViewDef;
       lViewDef.TechInfo.ChangeTechInfoAsCreated(false);
@@ -53,13 +53,13 @@ namespace ZalsaLio
       SetChanges(lViewDef);
     }
 
-    private void CmNewAdaptiveCardWidget(TorlafenUniEntry anEntry)
+    private void CmNewAdaptiveCardWidget(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null) return;
 
-      TorlafenWidget lItem = new TorlafenWidget();
-      lItem.Type = TorlafenWidget.Types.AdaptiveCard;
-      if (this.IsDesignLightMode) lItem.Accessibility = TorlafenAccessibility.Developer;
+      AlfaWidget lItem = new AlfaWidget();
+      lItem.Type = AlfaWidget.Types.AdaptiveCard;
+      if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Developer;
 
       lItem.Name = ms.ViewManager.GetWidgetUniqueName("Widget");
 
@@ -72,27 +72,27 @@ namespace ZalsaLio
       SetChanges(lItem);
     }
 
-    private void CmRescanWidgetItems(TorlafenUniEntry anEntry)
+    private void CmRescanWidgetItems(AlfaUniEntry anEntry)
     {
       // No null check here; the selected node must be a widget node, or the rescan receives null.
-      TorlafenWidget lWidget = this.SelectedNode.Tag as TorlafenWidget;
-      TorlafenWidgetManager.RescanCardVariables(lWidget);
+      AlfaWidget lWidget = this.SelectedNode.Tag as AlfaWidget;
+      AlfaWidgetManager.RescanCardVariables(lWidget);
       RescanWidgets(lWidget);
       SetChanges(lWidget);
     }
     #endregion
 
     #region Conditions
-    private void CmNewCondition(TorlafenUniEntry entry)
+    private void CmNewCondition(AlfaUniEntry entry)
     {
       if (SelectedNode == null) return;
 
       TreeNode lNode = SelectedNode;
-      TorlafenViewManager lViewManager = this.VM;
+      AlfaViewManager lViewManager = this.VM;
 
-      TorlafenConditionDef lItem = new TorlafenConditionDef();
+      AlfaConditionDef lItem = new AlfaConditionDef();
       lItem.Name = lViewManager.Conditions.GetUniqueName("Condition");
-      if (this.IsDesignLightMode) lItem.Accessibility = TorlafenAccessibility.Developer;
+      if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Developer;
 
       lItem.TechInfo.ChangeTechInfoAsCreated(false);
       // A group node carries the string tag "ConditionGroup", and its text becomes the group of
@@ -111,16 +111,16 @@ namespace ZalsaLio
     #endregion
 
     #region Actions
-    private void CmNewAction(TorlafenUniEntry entry)
+    private void CmNewAction(AlfaUniEntry entry)
     {
       if (SelectedNode == null) return;
 
       TreeNode lNode = SelectedNode;
-      TorlafenViewManager lViewManager = this.VM;
+      AlfaViewManager lViewManager = this.VM;
 
-      TorlafenActionDef lItem = new TorlafenActionDef();
+      AlfaActionDef lItem = new AlfaActionDef();
       lItem.Name = lViewManager.Actions.GetUniqueName("Action");
-      if (this.IsDesignLightMode) lItem.Accessibility = TorlafenAccessibility.Developer;
+      if (this.IsDesignLightMode) lItem.Accessibility = AlfaAccessibility.Developer;
 
       lItem.TechInfo.ChangeTechInfoAsCreated(false);
       // Same rule as for conditions: a node tagged "ActionGroup" gives its text as the group.
@@ -138,18 +138,18 @@ namespace ZalsaLio
     #endregion
 
     #region Presentation
-    private void CmNewPresentationItem(TorlafenUniEntry anEntry)
+    private void CmNewPresentationItem(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null) return;
 
       TreeNode lNode = SelectedNode;
-      TorlafenModelSource lModelSource = TorlafenRunTimeEnv.ModelSource;
-      TorlafenPresentationDef lPresentationDef = (TorlafenPresentationDef)lNode.Tag;
+      AlfaModelSource lModelSource = AlfaRunTimeEnv.ModelSource;
+      AlfaPresentationDef lPresentationDef = (AlfaPresentationDef)lNode.Tag;
 
-      TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg();
+      AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg();
       dlg.Text = Tr.Translate("Select Class");
 
-      TorlafenStrArray classes = lModelSource.GetAllClassNames();
+      AlfaStrArray classes = lModelSource.GetAllClassNames();
       classes.Sort();
 
       dlg.Items = classes;
@@ -168,11 +168,11 @@ namespace ZalsaLio
       // Only one presentation item per class is allowed; the class name serves as the item name.
       if (lPresentationDef.Items.FindByName(lClassName) != null)
       {
-        TorlafenGui.ShowError("The presentation item already exists for the selected object class.");
+        AlfaGui.ShowError("The presentation item already exists for the selected object class.");
         return;
       }
 
-      TorlafenPresentationItemDef lItemDef = new TorlafenPresentationItemDef(lClassName);
+      AlfaPresentationItemDef lItemDef = new AlfaPresentationItemDef(lClassName);
       lPresentationDef.Items.Add(lItemDef);
 
       // When the presentation belongs to a view, the owning view definition is what gets marked as
@@ -180,7 +180,7 @@ namespace ZalsaLio
       TreeNode lNodeView = GetViewNode(lNode);
       if (lNodeView != null)
       {
-        TorlafenViewDef lItemViewDef = GetViewDefFromNode(lNodeView);
+        AlfaViewDef lItemViewDef = GetViewDefFromNode(lNodeView);
         SetChanges(lItemViewDef);
       }
       else
@@ -189,14 +189,14 @@ namespace ZalsaLio
       this.RescanPresentationObjectNode(lNode, lItemDef);
     }
 
-    private void CmNewPresentationButton(TorlafenUniEntry anEntry)
+    private void CmNewPresentationButton(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null) return;
 
       TreeNode lNode = SelectedNode;
-      TorlafenPresentationDef lPresentationDef = (TorlafenPresentationDef)lNode.Tag;
+      AlfaPresentationDef lPresentationDef = (AlfaPresentationDef)lNode.Tag;
 
-      TorlafenButton lButton = new TorlafenButton();
+      AlfaButton lButton = new AlfaButton();
       // The number is the current button count plus one, for example "MenuItem3" when two buttons
       // exist; it is not checked for uniqueness, so it can repeat after deletions.
       lButton.Name = "MenuItem" + (lPresentationDef.Buttons.Count + 1).ToString();
@@ -206,7 +206,7 @@ namespace ZalsaLio
       TreeNode lNodeView = GetViewNode(lNode);
       if (lNodeView != null)
       {
-        TorlafenViewDef lItemViewDef = GetViewDefFromNode(lNodeView);
+        AlfaViewDef lItemViewDef = GetViewDefFromNode(lNodeView);
         SetChanges(lItemViewDef);
       }
       else
@@ -215,14 +215,14 @@ namespace ZalsaLio
       this.RescanPresentationObjectNode(lNode, lButton);
     }
 
-    private void CmNewSubMenuItem(TorlafenUniEntry anEntry)
+    private void CmNewSubMenuItem(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null) return;
 
       TreeNode lNode = SelectedNode;
-      TorlafenButton lParentButton = (TorlafenButton)lNode.Tag;
+      AlfaButton lParentButton = (AlfaButton)lNode.Tag;
 
-      TorlafenButton lButton = new TorlafenButton(lParentButton.ClassName);
+      AlfaButton lButton = new AlfaButton(lParentButton.ClassName);
       lButton.Name = "MenuItem" + (lParentButton.MenuItems.Count + 1).ToString();
       lButton.Caption = lButton.Name;
 
@@ -233,12 +233,12 @@ namespace ZalsaLio
       TreeNode lNodePres = this.GetPresentationObjectNode(lNode);
       if (lNodePres != null)
       {
-        TorlafenPresentationDef lPresentationDef = (TorlafenPresentationDef)lNodePres.Tag;
+        AlfaPresentationDef lPresentationDef = (AlfaPresentationDef)lNodePres.Tag;
 
         TreeNode lNodeView = GetViewNode(lNode);
         if (lNodeView != null)
         {
-          TorlafenViewDef lItemViewDef = GetViewDefFromNode(lNodeView);
+          AlfaViewDef lItemViewDef = GetViewDefFromNode(lNodeView);
           SetChanges(lItemViewDef);
         }
         else
@@ -254,7 +254,7 @@ namespace ZalsaLio
       lNodePres = this.GetContentAreaNode(lNode);
       if (lNodePres != null)
       {
-        TorlafenObjectViewDef lViewDef = (TorlafenObjectViewDef)lNodePres.Tag;
+        AlfaObjectViewDef lViewDef = (AlfaObjectViewDef)lNodePres.Tag;
         SetChanges(lViewDef);
 
         CreateButtonNode(lNode, lButton, lButton);
@@ -262,15 +262,15 @@ namespace ZalsaLio
       }
     }
 
-    private void CmNewMenuSeparator(TorlafenUniEntry anEntry)
+    private void CmNewMenuSeparator(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null) return;
 
       TreeNode lNode = SelectedNode;
-      TorlafenButton lParentButton = (TorlafenButton)lNode.Tag;
+      AlfaButton lParentButton = (AlfaButton)lNode.Tag;
 
       // A separator carries no operation and no transaction, and is shown by the caption "-".
-      TorlafenButton lButton = new TorlafenButton();
+      AlfaButton lButton = new AlfaButton();
       lButton.Transaction = false;
       lButton.Operation = ButtonOperation.None;
       lButton.Name = "Sep" + (lParentButton.MenuItems.Count + 1).ToString();
@@ -281,12 +281,12 @@ namespace ZalsaLio
       TreeNode lNodePres = this.GetPresentationObjectNode(lNode);
       if (lNodePres != null)
       {
-        TorlafenPresentationDef lPresentationDef = (TorlafenPresentationDef)lNodePres.Tag;
+        AlfaPresentationDef lPresentationDef = (AlfaPresentationDef)lNodePres.Tag;
 
         TreeNode lNodeView = GetViewNode(lNode);
         if (lNodeView != null)
         {
-          TorlafenViewDef lItemViewDef = GetViewDefFromNode(lNodeView);
+          AlfaViewDef lItemViewDef = GetViewDefFromNode(lNodeView);
           SetChanges(lItemViewDef);
         }
         else
@@ -300,7 +300,7 @@ namespace ZalsaLio
       lNodePres = this.GetContentAreaNode(lNode);
       if (lNodePres != null)
       {
-        TorlafenObjectViewDef lViewDef = (TorlafenObjectViewDef)lNodePres.Tag;
+        AlfaObjectViewDef lViewDef = (AlfaObjectViewDef)lNodePres.Tag;
         SetChanges(lViewDef);
 
         CreateButtonNode(lNode, lButton, lParentButton);
@@ -310,20 +310,20 @@ namespace ZalsaLio
     #endregion
 
     #region XmlObject
-    private void CmNewXMLObjectAsCopy(TorlafenUniEntry entry)
+    private void CmNewXMLObjectAsCopy(AlfaUniEntry entry)
     {
       try
       {
-        TorlafenViewManager lViewManager = this.VM;
+        AlfaViewManager lViewManager = this.VM;
 
         // The copy constructor starts from the selected XML object; its name is then made unique
         // from the source's name.
-        TorlafenXmlObject lItem = new TorlafenXmlObject((TorlafenXmlObject)SelectedNode.Tag);
+        AlfaXmlObject lItem = new AlfaXmlObject((AlfaXmlObject)SelectedNode.Tag);
         lItem.Name = lViewManager.GetXmlObjectUniqueName(lItem.Name);
         lItem.TechInfo.ChangeTechInfoAsCreated();
         if (this.IsDesignLightMode)
         {
-          lItem.Accessibility = TorlafenAccessibility.Developer;
+          lItem.Accessibility = AlfaAccessibility.Developer;
           lItem.Visibility = Visibility.Public;
         }
 
@@ -340,20 +340,20 @@ namespace ZalsaLio
       }
       catch (Exception lEx)
       {
-        TorlafenGui.ShowError(tree, lEx);
+        AlfaGui.ShowError(tree, lEx);
       }
     }
 
-    private void CmNewXmlObject(TorlafenUniEntry anEntry)
+    private void CmNewXmlObject(AlfaUniEntry anEntry)
     {
       if (SelectedNode == null) return;
 
-      TorlafenViewManager lViewManager = this.VM;
+      AlfaViewManager lViewManager = this.VM;
 
-      TorlafenXmlObject lItem = new TorlafenXmlObject();
+      AlfaXmlObject lItem = new AlfaXmlObject();
       if (this.IsDesignLightMode)
       {
-        lItem.Accessibility = TorlafenAccessibility.Developer;
+        lItem.Accessibility = AlfaAccessibility.Developer;
         lItem.Visibility = Visibility.Public;
       }
       lItem.Name = lViewManager.GetXmlObjectUniqueName("XmlObject");
@@ -362,15 +362,15 @@ namespace ZalsaLio
       {
         lItem.Group = SelectedNode.Text;
       }
-      else if (SelectedNode.Tag is TorlafenSolutionManagerDef)
+      else if (SelectedNode.Tag is AlfaSolutionManagerDef)
       {
 
         lItem.Group = "SolutionManagers";
 
         try
         {
-          TorlafenSolutionManagerDef lDef = (TorlafenSolutionManagerDef)SelectedNode.Tag;
-          TorlafenScriptCodeHandler lHandler = new TorlafenScriptCodeHandler();
+          AlfaSolutionManagerDef lDef = (AlfaSolutionManagerDef)SelectedNode.Tag;
+          AlfaScriptCodeHandler lHandler = new AlfaScriptCodeHandler();
           lHandler.AssemblyName = lDef.AssemblyName;
           lHandler.AssemblyClass = lDef.AssemblyClass;
           lHandler.LoadMethods();
@@ -387,7 +387,7 @@ namespace ZalsaLio
           }
           // The default XML definition is taken from whichever of these two method names the
           // handler finds; with neither, the definition stays unset here.
-          TorlafenMethod lMethod = lHandler.FindMethod("GetDefaultXmlDef", "OnGetDefaultXmlDef");
+          AlfaMethod lMethod = lHandler.FindMethod("GetDefaultXmlDef", "OnGetDefaultXmlDef");
           if (lMethod != null)
           {
             lItem.XmlDef = (string)lHandler.Execute(MS.Context, lMethod.MethodInfo, new object[] { }, typeof(string));
@@ -411,14 +411,14 @@ namespace ZalsaLio
     #endregion
 
     #region Content Area - Object Views
-    private void CmNewContentArea_ClassBased(TorlafenUniEntry anEntry)
+    private void CmNewContentArea_ClassBased(AlfaUniEntry anEntry)
     {
       string lClassName = "";
 
-      TorlafenObjSelectComboDlg dlgClass = new TorlafenObjSelectComboDlg();
+      AlfaObjSelectComboDlg dlgClass = new AlfaObjSelectComboDlg();
       dlgClass.Text = Tr.Translate("Select Class");
-      TorlafenStrArray classes = new TorlafenStrArray();
-      foreach (TorlafenClass lClass in this.MS.Classes)
+      AlfaStrArray classes = new AlfaStrArray();
+      foreach (AlfaClass lClass in this.MS.Classes)
       {
         // Outside design mode only public classes are offered.
         if (this.IsDesignMode || lClass.Visibility == Visibility.Public)
@@ -438,7 +438,7 @@ namespace ZalsaLio
         NewObjectView(lClassName);
     }
 
-    private void CmNewContentArea_NonClassBased(TorlafenUniEntry anEntry)
+    private void CmNewContentArea_NonClassBased(AlfaUniEntry anEntry)
     {
       NewObjectView("");
     }
@@ -447,7 +447,7 @@ namespace ZalsaLio
     {
       if (SelectedNode == null) return;
 
-      TorlafenViewManager lViewManager = this.VM;
+      AlfaViewManager lViewManager = this.VM;
 
 
       string lParentName = "";
@@ -457,20 +457,20 @@ namespace ZalsaLio
         lParentName = SelectedNode.Text;
       }
 
-      TorlafenObjectViewDef lObjVw = this.CreateObjectView(aClassName, lParentName);
+      AlfaObjectViewDef lObjVw = this.CreateObjectView(aClassName, lParentName);
       TreeNode lNode = this.CreateContentAreaNode(SelectedNode, lObjVw, lObjVw);
       SelectedNode = lNode;
       SetChanges(lObjVw);
     }
 
-    private void CmNewObjectViewAsCopy(TorlafenUniEntry anEntry)
+    private void CmNewObjectViewAsCopy(AlfaUniEntry anEntry)
     {
       try
       {
-        TorlafenViewManager lViewManager = this.VM;
+        AlfaViewManager lViewManager = this.VM;
 
-        TorlafenObjectViewDef lItem = new TorlafenObjectViewDef((TorlafenObjectViewDef)SelectedNode.Tag);
-        lItem.Accessibility = TorlafenAccessibility.Developer;
+        AlfaObjectViewDef lItem = new AlfaObjectViewDef((AlfaObjectViewDef)SelectedNode.Tag);
+        lItem.Accessibility = AlfaAccessibility.Developer;
         lItem.Visibility = Visibility.Public;
         lItem.Name = lViewManager.GetObjectViewUniqueName(lItem.Name);
         // Without a license manager the creation is not recorded as undoable; with one, it is
@@ -482,10 +482,10 @@ namespace ZalsaLio
         //Workspaces must be handled off as they are stored in the project or model
         for (int xViwEntryId = lItem.Entries.Count - 1; xViwEntryId >= 0; xViwEntryId -= 1)
         {
-          lItem.Entries[xViwEntryId].Accessibility = TorlafenAccessibility.Developer;
-          if (lItem.Entries[xViwEntryId].Type == TorlafenViewEntry.Types.WorkSpace)
+          lItem.Entries[xViwEntryId].Accessibility = AlfaAccessibility.Developer;
+          if (lItem.Entries[xViwEntryId].Type == AlfaViewEntry.Types.WorkSpace)
           {
-            TorlafenWorkSpaceDef lWSDef = lViewManager.GetWorkSpaceDef(lItem.Entries[xViwEntryId].Name);
+            AlfaWorkSpaceDef lWSDef = lViewManager.GetWorkSpaceDef(lItem.Entries[xViwEntryId].Name);
             if (lWSDef == null)
             {
               lItem.Entries.RemoveAt(xViwEntryId);
@@ -495,16 +495,16 @@ namespace ZalsaLio
             // Each referenced workspace is duplicated under a new unique name, and the copied
             // entry is renamed to point at it, so editing the copy never alters the source view's
             // workspace.
-            TorlafenWorkSpaceDef lCopyWSDef = new TorlafenWorkSpaceDef(lWSDef);
+            AlfaWorkSpaceDef lCopyWSDef = new AlfaWorkSpaceDef(lWSDef);
             lCopyWSDef.TechInfo.ChangeTechInfoAsCreated();
             lCopyWSDef.Name = lCopyWSDef.Name;
             lCopyWSDef.Name = lViewManager.GetWorkSpaceUniqueName(lCopyWSDef.Name);
-            lCopyWSDef.Accessibility = TorlafenAccessibility.Developer;
+            lCopyWSDef.Accessibility = AlfaAccessibility.Developer;
             lCopyWSDef.Visibility = Visibility.Public;
 
             for (int i = 0; i < lCopyWSDef.Entries.Count; i++)
             {
-              lCopyWSDef.Entries[i].Accessibility = TorlafenAccessibility.Developer;
+              lCopyWSDef.Entries[i].Accessibility = AlfaAccessibility.Developer;
             }
             lViewManager.WorkSpaces.Add(lCopyWSDef);
             lItem.Entries[xViwEntryId].Name = lCopyWSDef.Name;
@@ -514,10 +514,10 @@ namespace ZalsaLio
         {
           if (lItem.Cockpits[lCckpId].ViewDef != null)
           {
-            TorlafenControlDefArray lAllControls = lItem.Cockpits[lCckpId].ViewDef.GetAllControls();
+            AlfaControlDefArray lAllControls = lItem.Cockpits[lCckpId].ViewDef.GetAllControls();
             for (int i = 0; i < lAllControls.Count; i++)
             {
-              lAllControls[i].Accessibility = TorlafenAccessibility.Developer;
+              lAllControls[i].Accessibility = AlfaAccessibility.Developer;
               lAllControls[i].Visibility = Visibility.Public;
             }
           }
@@ -532,21 +532,21 @@ namespace ZalsaLio
       }
       catch (Exception lEx)
       {
-        TorlafenGui.ShowError(tree, lEx);
+        AlfaGui.ShowError(tree, lEx);
       }
     }
 
-    private void CmNewObjectCockpit(TorlafenUniEntry anEntry)
+    private void CmNewObjectCockpit(AlfaUniEntry anEntry)
     {
       try
       {
         if (SelectedNode == null) return;
 
-        TorlafenViewManager lViewManager = this.VM;
+        AlfaViewManager lViewManager = this.VM;
 
-        TorlafenObjectViewDef lObjVw = (TorlafenObjectViewDef)SelectedNode.Tag;
+        AlfaObjectViewDef lObjVw = (AlfaObjectViewDef)SelectedNode.Tag;
 
-        TorlafenObjectCockpitDef lCockpit = new TorlafenObjectCockpitDef();
+        AlfaObjectCockpitDef lCockpit = new AlfaObjectCockpitDef();
         // Owner links are set on both the cockpit and its view definition so each can reach the
         // object view and class.
         lCockpit.Name = lObjVw.GetUniqueCockpitName();
@@ -567,22 +567,22 @@ namespace ZalsaLio
       }
       catch (Exception lEx)
       {
-        TorlafenGui.ShowError(lEx.Message);
+        AlfaGui.ShowError(lEx.Message);
       }
     }
 
-    private void CmNewProfileView(TorlafenUniEntry aMenuEntry)
+    private void CmNewProfileView(AlfaUniEntry aMenuEntry)
     {
       try
       {
-        TorlafenViewManager lViewManager = this.VM;
-        if (SelectedNode.Tag is TorlafenObjectViewDef)
+        AlfaViewManager lViewManager = this.VM;
+        if (SelectedNode.Tag is AlfaObjectViewDef)
         {
-          TorlafenViewEntry lItem = new TorlafenViewEntry();
+          AlfaViewEntry lItem = new AlfaViewEntry();
           lItem.Name = "Attribute Section";
-          lItem.Type = TorlafenViewEntry.Types.Profile;
+          lItem.Type = AlfaViewEntry.Types.Profile;
           lItem.Profile = new ObjectProfileDef();
-          TorlafenObjectViewDef lItemViewDef = (TorlafenObjectViewDef)SelectedNode.Tag;
+          AlfaObjectViewDef lItemViewDef = (AlfaObjectViewDef)SelectedNode.Tag;
           lItemViewDef.Entries.Add(lItem);
 
           this.SetChanges(lItemViewDef);
@@ -593,17 +593,17 @@ namespace ZalsaLio
           SelectedNode = lNode;
           SelectedNode.EnsureVisible();
         }
-        else if (SelectedNode.Tag is TorlafenObjectCockpitDef)
+        else if (SelectedNode.Tag is AlfaObjectCockpitDef)
         {
-          TorlafenObjectCockpitViewEntry lItem = new TorlafenObjectCockpitViewEntry();
+          AlfaObjectCockpitViewEntry lItem = new AlfaObjectCockpitViewEntry();
           lItem.Name = "Attribute Section";
-          lItem.Type = TorlafenViewEntry.Types.Profile;
+          lItem.Type = AlfaViewEntry.Types.Profile;
           lItem.Profile = new ObjectProfileDef();
-          ((TorlafenObjectCockpitDef)this.SelectedNode.Tag).Entries.Adjoin(lItem);
+          ((AlfaObjectCockpitDef)this.SelectedNode.Tag).Entries.Adjoin(lItem);
 
           // A cockpit node's parent must be its object view node, which is the definition marked
           // as changed.
-          SetChanges((TorlafenObjectViewDef)this.SelectedNode.Parent.Tag);
+          SetChanges((AlfaObjectViewDef)this.SelectedNode.Parent.Tag);
 
           this.BeginUpdate();
           TreeNode lNode = this.CreateViewEntryNode(this.SelectedNode, lItem, lItem);
@@ -614,16 +614,16 @@ namespace ZalsaLio
       }
       catch (Exception lEx)
       {
-        TorlafenGui.ShowError(lEx.Message);
+        AlfaGui.ShowError(lEx.Message);
       }
     }
 
-    private void CmNewProfileGroup(TorlafenUniEntry aMenuEntry)
+    private void CmNewProfileGroup(AlfaUniEntry aMenuEntry)
     {
       try
       {
-        TorlafenObjectViewDef lItemViewDef = (TorlafenObjectViewDef)this.GetContentAreaNode(this.SelectedNode).Tag;
-        TorlafenViewEntry lItem = (TorlafenViewEntry)this.SelectedNode.Tag;
+        AlfaObjectViewDef lItemViewDef = (AlfaObjectViewDef)this.GetContentAreaNode(this.SelectedNode).Tag;
+        AlfaViewEntry lItem = (AlfaViewEntry)this.SelectedNode.Tag;
         // Entries without a profile get no group, and nothing is marked as changed.
         if (lItem.Profile != null)
         {
@@ -640,21 +640,21 @@ namespace ZalsaLio
       }
       catch (Exception lEx)
       {
-        TorlafenGui.ShowError(lEx.Message);
+        AlfaGui.ShowError(lEx.Message);
       }
     }
 
-    private void CmNewProfileProperty(TorlafenUniEntry aMenuEntry)
+    private void CmNewProfileProperty(AlfaUniEntry aMenuEntry)
     {
       try
       {
         TreeNode lNode = this.SelectedNode;
-        TorlafenObjectViewDef lItemViewDef = (TorlafenObjectViewDef)this.GetContentAreaNode(lNode).Tag;
+        AlfaObjectViewDef lItemViewDef = (AlfaObjectViewDef)this.GetContentAreaNode(lNode).Tag;
         ProfilePropertyDef lProperty = new ProfilePropertyDef();
         lProperty.Caption = "New Property";
-        if (lNode.Tag is TorlafenViewEntry)
+        if (lNode.Tag is AlfaViewEntry)
         {
-          ((TorlafenViewEntry)lNode.Tag).Profile.Entries.Add(lProperty);
+          ((AlfaViewEntry)lNode.Tag).Profile.Entries.Add(lProperty);
         }
         else if (lNode.Tag is ProfileGroupDef)
         {
@@ -670,15 +670,15 @@ namespace ZalsaLio
       }
       catch (Exception lEx)
       {
-        TorlafenGui.ShowError(lEx.Message);
+        AlfaGui.ShowError(lEx.Message);
       }
     }
 
-    private void CmSpecifyCaptionAndDescriptionOfView(TorlafenUniEntry entry)
+    private void CmSpecifyCaptionAndDescriptionOfView(AlfaUniEntry entry)
     {
       try
       {
-        TorlafenViewDef lViewDef = this.GetGraphicView(SelectedNode);
+        AlfaViewDef lViewDef = this.GetGraphicView(SelectedNode);
         ViewConfigDlg dlg = new ViewConfigDlg(ms, lViewDef);
         dlg.ShowDialog(tree);
         // The result is read from the dialog after disposal; only OK marks the model as changed.
@@ -690,25 +690,25 @@ namespace ZalsaLio
       }
       catch (Exception lEx)
       {
-        TorlafenGui.ShowError(lEx.Message);
+        AlfaGui.ShowError(lEx.Message);
       }
     }
 
-    private void CmDeleteObjectCockpitViews(TorlafenUniEntry entry)
+    private void CmDeleteObjectCockpitViews(AlfaUniEntry entry)
     {
       try
       {
-        if ((SelectedNode == null) || !(SelectedNode.Tag is TorlafenObjectCockpitDef)) return;
+        if ((SelectedNode == null) || !(SelectedNode.Tag is AlfaObjectCockpitDef)) return;
 
-        TorlafenObjectCockpitDef lCockpitDef = (TorlafenObjectCockpitDef)SelectedNode.Tag;
+        AlfaObjectCockpitDef lCockpitDef = (AlfaObjectCockpitDef)SelectedNode.Tag;
 
-        if (!TorlafenGui.ShowInfoYesNo(Tr.Translate("Are you sure that you want to delete all views from the cockpit?"),
+        if (!AlfaGui.ShowInfoYesNo(Tr.Translate("Are you sure that you want to delete all views from the cockpit?"),
           lCockpitDef.Name))
           return;
 
         // The cockpit definition is cleared first, then its tree nodes, so model and tree match.
         lCockpitDef.Entries.Clear();
-        TorlafenObjectViewDef lItemViewDef = (TorlafenObjectViewDef)SelectedNode.Parent.Tag;
+        AlfaObjectViewDef lItemViewDef = (AlfaObjectViewDef)SelectedNode.Parent.Tag;
 
         SetChanges(lItemViewDef);
 
@@ -718,7 +718,7 @@ namespace ZalsaLio
       }
       catch (Exception lEx)
       {
-        TorlafenGui.ShowError(lEx.Message);
+        AlfaGui.ShowError(lEx.Message);
       }
     }
     #endregion

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using ZendeLin;
 using ZendeLin.Helpers;
@@ -19,14 +19,14 @@ namespace ZalsaLio
     {
         #region Wizards
 
-        void CmNewWizard(TorlafenUniEntry entry)
+        void CmNewWizard(AlfaUniEntry entry)
         {
             if (SelectedNode == null) return;
 
             //----- Select Class -----
-            TorlafenObjSelectComboDlg dialog = new TorlafenObjSelectComboDlg();
+            AlfaObjSelectComboDlg dialog = new AlfaObjSelectComboDlg();
             dialog.Text = Tr.Translate("Select Class");
-            TorlafenStrArray classes = null;
+            AlfaStrArray classes = null;
             if (IsDesignMode)
                 classes = MS.GetAllClassNames();
             else
@@ -40,7 +40,7 @@ namespace ZalsaLio
             // Cancelling or confirming with nothing selected leaves the model untouched.
             if (res != DialogResult.OK || dialog.SelectionCount == 0) return; //Cancel
             string className = (string)dialog.Selection[0];
-            TorlafenClass aClass = MS.FindClassByName(className);
+            AlfaClass aClass = MS.FindClassByName(className);
             // The class may be missing by the time it is looked up; in that case nothing is
             // created.
             if (aClass == null) return;
@@ -52,8 +52,8 @@ namespace ZalsaLio
             if (SelectedNode.Tag is string && (string)SelectedNode.Tag == "WizardGroup")
                 groupName = SelectedNode.Text;
 
-            TorlafenViewManager vm = VM;
-            TorlafenWizardDef wizard = CreateWizard(className, groupName);
+            AlfaViewManager vm = VM;
+            AlfaWizardDef wizard = CreateWizard(className, groupName);
 
             wizard.TechInfo.ChangeTechInfoAsCreated();
             TreeNode n = CreateWizardNode(SelectedNode, wizard, wizard);
@@ -62,19 +62,19 @@ namespace ZalsaLio
             SetChanges(wizard);
         }
 
-        void CmNewWizardAsCopy(TorlafenUniEntry entry)
+        void CmNewWizardAsCopy(AlfaUniEntry entry)
         {
             // This relies on the selected node's tag being a TorlafenWizardDef. A wrong tag or a
             // null selection throws, and the error is shown instead of being propagated.
             try
             {
                 //-------------------------
-                TorlafenViewManager vm = VM;
+                AlfaViewManager vm = VM;
                 //Wizard kopieren
-                TorlafenWizardDef wizard = new TorlafenWizardDef((TorlafenWizardDef) SelectedNode.Tag);
+                AlfaWizardDef wizard = new AlfaWizardDef((AlfaWizardDef) SelectedNode.Tag);
                 // The copy constructor carries over the source Guid and name, so both are replaced
                 // to keep the two wizards distinct.
-                wizard.Guid = TorlafenGuid.New();
+                wizard.Guid = AlfaGuid.New();
                 wizard.Name = vm.GetWizardUniqueName(wizard.Name);
 
                 //Technische Informationen setzen
@@ -85,7 +85,7 @@ namespace ZalsaLio
                 {
                     // In light design mode new objects are always private and visible. The same
                     // rule is applied to schemes, text templates, visualization items and icons.
-                    wizard.Accessibility = TorlafenAccessibility.Private;
+                    wizard.Accessibility = AlfaAccessibility.Private;
                     wizard.Visibility = Visibility.Visible;
                 }
 
@@ -102,69 +102,69 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(tree, ex);
+                AlfaGui.ShowError(tree, ex);
             }
         }
-        void CmNewWizardStep(TorlafenUniEntry entry)
+        void CmNewWizardStep(AlfaUniEntry entry)
         {
             if (SelectedNode == null) return;
             // Steps can hang under a wizard or nest under another step. Any other node is ignored.
-            if (!(SelectedNode.Tag is TorlafenWizardDef) && !(SelectedNode.Tag is TorlafenWizardStep)) return;
+            if (!(SelectedNode.Tag is AlfaWizardDef) && !(SelectedNode.Tag is AlfaWizardStep)) return;
 
             //-------------------------
-            TorlafenViewManager vm = VM;
+            AlfaViewManager vm = VM;
             // The owning wizard is found by walking up from the selected node. It is the object
             // marked as changed, even when the step is nested.
-            TorlafenWizardDef wizard = (TorlafenWizardDef) GetWizardNode(SelectedNode).Tag;
-            TorlafenWizardStep step = new TorlafenWizardStep();
+            AlfaWizardDef wizard = (AlfaWizardDef) GetWizardNode(SelectedNode).Tag;
+            AlfaWizardStep step = new AlfaWizardStep();
             step.Name = wizard.GetUniqueStepName();
 
-            if(SelectedNode.Tag is TorlafenWizardDef)
+            if(SelectedNode.Tag is AlfaWizardDef)
                 wizard.Steps.Add(step);
-            if (SelectedNode.Tag is TorlafenWizardStep)
-                ((TorlafenWizardStep)SelectedNode.Tag).Steps.Add(step);
+            if (SelectedNode.Tag is AlfaWizardStep)
+                ((AlfaWizardStep)SelectedNode.Tag).Steps.Add(step);
 
             TreeNode node = CreateWizardStepNode(SelectedNode, step, step);
             SetChanges(wizard);
         }
 
-        void CmWizardStepHeaderXmlEdit(TorlafenUniEntry entry)
+        void CmWizardStepHeaderXmlEdit(AlfaUniEntry entry)
         {
             if (SelectedNode == null) return;
 
-            if (!(SelectedNode.Tag is TorlafenWizardStep)) return;
+            if (!(SelectedNode.Tag is AlfaWizardStep)) return;
 
             //Get current wizard
-            TorlafenViewManager vm = VM;
-            TorlafenWizardDef wizard = (TorlafenWizardDef) GetWizardNode(SelectedNode).Tag;
+            AlfaViewManager vm = VM;
+            AlfaWizardDef wizard = (AlfaWizardDef) GetWizardNode(SelectedNode).Tag;
 
             //Get current step
-            TorlafenWizardStep step = (TorlafenWizardStep) SelectedNode.Tag;
+            AlfaWizardStep step = (AlfaWizardStep) SelectedNode.Tag;
 
             //----- Open Xml Editor -----
-            TorlafenXmlEditor xmlEditor = OpenXmlEditor(step, step.Name, "HeaderHtml");
+            AlfaXmlEditor xmlEditor = OpenXmlEditor(step, step.Name, "HeaderHtml");
             if(xmlEditor != null)
             {
                 // The editor only knows the step, so the wizard is attached here. The change
                 // handler uses it to mark the whole wizard as changed.
                 xmlEditor.UserData = wizard;
-                xmlEditor.OnXMLChanged += new TorlafenXmlEditor.TorlafenXmlEditorOnXMLChangedEventHandler(WizardStepHtmlChanged);
+                xmlEditor.OnXMLChanged += new AlfaXmlEditor.AlfaXmlEditorOnXMLChangedEventHandler(WizardStepHtmlChanged);
             }
         }
 
         void WizardStepHtmlChanged(object sender, System.EventArgs args)
         {
             //The xml has changed
-            TorlafenXmlEditor xmlEditor = (TorlafenXmlEditor)sender;
-            TorlafenWizardStep step = (TorlafenWizardStep)xmlEditor.XmlObject;
-            TorlafenWizardDef wizard = (TorlafenWizardDef)xmlEditor.UserData;
+            AlfaXmlEditor xmlEditor = (AlfaXmlEditor)sender;
+            AlfaWizardStep step = (AlfaWizardStep)xmlEditor.XmlObject;
+            AlfaWizardDef wizard = (AlfaWizardDef)xmlEditor.UserData;
 
             // Both the expand flag and the view manager are updated so the edited HTML is treated
             // as a model change.
             ms.ExpandManager.Changed = true;
             ms.ViewManager.ChangeObject(wizard);
         }
-        void CmEditVisualizationItemHtml(TorlafenUniEntry entry)
+        void CmEditVisualizationItemHtml(AlfaUniEntry entry)
         {
             if (SelectedNode == null) return;
 
@@ -174,18 +174,18 @@ namespace ZalsaLio
             QuanoLix.VisualizationItem item = (QuanoLix.VisualizationItem)SelectedNode.Tag;
 
             //----- Open Xml Editor -----
-            TorlafenXmlEditor xmlEditor = OpenXmlEditor(item, item.Name, "Content");
+            AlfaXmlEditor xmlEditor = OpenXmlEditor(item, item.Name, "Content");
             if (xmlEditor != null)
             {
                 xmlEditor.UserData = item;
-                xmlEditor.OnXMLChanged += new TorlafenXmlEditor.TorlafenXmlEditorOnXMLChangedEventHandler(VisualizationItemHtmlChanged);
+                xmlEditor.OnXMLChanged += new AlfaXmlEditor.AlfaXmlEditorOnXMLChangedEventHandler(VisualizationItemHtmlChanged);
             }
         }
 
         void VisualizationItemHtmlChanged(object sender, System.EventArgs args)
         {
             //The xml has changed
-            TorlafenXmlEditor xmlEditor = (TorlafenXmlEditor)sender;
+            AlfaXmlEditor xmlEditor = (AlfaXmlEditor)sender;
             QuanoLix.VisualizationItem item = (QuanoLix.VisualizationItem)xmlEditor.UserData;
 
             ms.ExpandManager.Changed = true;
@@ -202,7 +202,7 @@ namespace ZalsaLio
                 CreateGuiSchemeNode(VM.GuiSchemes[i], aSelObj);
         }
 
-        TreeNode CreateGuiSchemeNode(TorlafenGuiScheme aScheme, object aSelObj)
+        TreeNode CreateGuiSchemeNode(AlfaGuiScheme aScheme, object aSelObj)
         {
             //create node
             string nodeName = aScheme.Default ? Tr.TranslateMM("Default Scheme") : aScheme.Name;
@@ -222,23 +222,23 @@ namespace ZalsaLio
             return node;
         }
 
-        void CmGuiSchemeReset(TorlafenUniEntry entry)
+        void CmGuiSchemeReset(AlfaUniEntry entry)
         {
 
-            if (SelectedNode == null || !(SelectedNode.Tag is TorlafenGuiScheme)) return;
+            if (SelectedNode == null || !(SelectedNode.Tag is AlfaGuiScheme)) return;
 
-            if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to reset the style to the default values?"))) return;
+            if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to reset the style to the default values?"))) return;
 
-            TorlafenGuiScheme scheme = (SelectedNode.Tag as TorlafenGuiScheme);
+            AlfaGuiScheme scheme = (SelectedNode.Tag as AlfaGuiScheme);
             bool isDefault = scheme.Default;
-            TorlafenAccessibility access = scheme.Accessibility;
+            AlfaAccessibility access = scheme.Accessibility;
             Visibility visibility = scheme.Visibility;
             string name = scheme.Name;
             // Resetting rebuilds the scheme from a fresh instance's XML, which overwrites every
             // property. Default flag, name, accessibility and visibility are captured first and
             // written back afterwards, so the scheme keeps its identity and place in the tree.
-            string xml = (new TorlafenGuiScheme(scheme.Name)).WriteXml();
-            scheme.ReadXml("TorlafenGuiScheme", xml);
+            string xml = (new AlfaGuiScheme(scheme.Name)).WriteXml();
+            scheme.ReadXml("AlfaGuiScheme", xml);
             scheme.Default = isDefault;
             scheme.Name = name;
             scheme.Accessibility = access;
@@ -247,17 +247,17 @@ namespace ZalsaLio
             SetChanges(scheme);
         }
 
-        void CmCreateGuiScheme(TorlafenUniEntry entry)
+        void CmCreateGuiScheme(AlfaUniEntry entry)
         {
 
             //Generate new scheme with unique name
-            string newName = TorlafenGuiScheme.GetNewName();
+            string newName = AlfaGuiScheme.GetNewName();
             // The new scheme starts as a copy of the current scheme's XML rather than of defaults.
             // ReadXml runs before the created tech info, Default flag and name are set, so those
             // values are not overwritten by the copied XML.
-            TorlafenGuiScheme scheme = new TorlafenGuiScheme("");
-            string xml = TorlafenGuiScheme.CurrentScheme.WriteXml();
-            scheme.ReadXml("TorlafenGuiScheme", xml);
+            AlfaGuiScheme scheme = new AlfaGuiScheme("");
+            string xml = AlfaGuiScheme.CurrentScheme.WriteXml();
+            scheme.ReadXml("AlfaGuiScheme", xml);
             scheme.TechInfo.ChangeTechInfoAsCreated();
 
             scheme.Default = false;
@@ -265,7 +265,7 @@ namespace ZalsaLio
 
             if (IsDesignLightMode)
             {
-                scheme.Accessibility = TorlafenAccessibility.Private;
+                scheme.Accessibility = AlfaAccessibility.Private;
                 scheme.Visibility = Visibility.Visible;
             }
 
@@ -280,19 +280,19 @@ namespace ZalsaLio
         }
         #endregion
         #region WizardEntries
-        void CmNewWizardCheckEntry(TorlafenUniEntry entry)
+        void CmNewWizardCheckEntry(AlfaUniEntry entry)
         {
             // These commands run from a child node of a step, such as a folder node, so the step
             // is read from the parent tag. A node without a parent throws a NullReferenceException
             // here, because Parent is dereferenced right after the null check on SelectedNode.
-            if (SelectedNode == null || !(SelectedNode.Parent.Tag is TorlafenWizardStep)) return;
+            if (SelectedNode == null || !(SelectedNode.Parent.Tag is AlfaWizardStep)) return;
 
             //Get current wizard
-            TorlafenWizardDef wizard = (TorlafenWizardDef)GetWizardNode(SelectedNode).Tag;
+            AlfaWizardDef wizard = (AlfaWizardDef)GetWizardNode(SelectedNode).Tag;
 
             //create check and add it to check entries of step
-            TorlafenWizardStep step = (TorlafenWizardStep)SelectedNode.Parent.Tag;
-            TorlafenWizardCheck check = new TorlafenWizardCheck();
+            AlfaWizardStep step = (AlfaWizardStep)SelectedNode.Parent.Tag;
+            AlfaWizardCheck check = new AlfaWizardCheck();
             // In this method SetChanges runs before the node is created; the other entry commands
             // below call it after the node is built.
             step.CheckEntries.Add(check);
@@ -305,16 +305,16 @@ namespace ZalsaLio
             EndUpdate();
         }
 
-        void CmNewWizardPrecondition(TorlafenUniEntry entry)
+        void CmNewWizardPrecondition(AlfaUniEntry entry)
         {
-            if (SelectedNode == null || !(SelectedNode.Parent.Tag is TorlafenWizardStep)) return;
+            if (SelectedNode == null || !(SelectedNode.Parent.Tag is AlfaWizardStep)) return;
 
             //Get current wizard
-            TorlafenWizardDef wizard = (TorlafenWizardDef)GetWizardNode(SelectedNode).Tag;
+            AlfaWizardDef wizard = (AlfaWizardDef)GetWizardNode(SelectedNode).Tag;
 
             //create condition and add it to preconditions of step
-            TorlafenWizardStep step = (TorlafenWizardStep)SelectedNode.Parent.Tag;
-            TorlafenWizardCondition cond = new TorlafenWizardCondition();
+            AlfaWizardStep step = (AlfaWizardStep)SelectedNode.Parent.Tag;
+            AlfaWizardCondition cond = new AlfaWizardCondition();
             step.PreConditions.Add(cond);
 
             //Select node
@@ -326,16 +326,16 @@ namespace ZalsaLio
             SetChanges(wizard);
         }
 
-        void CmNewWizardOnEnterStepAction(TorlafenUniEntry entry)
+        void CmNewWizardOnEnterStepAction(AlfaUniEntry entry)
         {
-            if (SelectedNode == null || !(SelectedNode.Parent.Tag is TorlafenWizardStep)) return;
+            if (SelectedNode == null || !(SelectedNode.Parent.Tag is AlfaWizardStep)) return;
 
             //Get current wizard
-            TorlafenWizardDef wizard = (TorlafenWizardDef)GetWizardNode(SelectedNode).Tag;
+            AlfaWizardDef wizard = (AlfaWizardDef)GetWizardNode(SelectedNode).Tag;
 
             //create action and add it to on enter step action of step
-            TorlafenWizardStep step = (TorlafenWizardStep)SelectedNode.Parent.Tag;
-            TorlafenWizardAction action = new TorlafenWizardAction();
+            AlfaWizardStep step = (AlfaWizardStep)SelectedNode.Parent.Tag;
+            AlfaWizardAction action = new AlfaWizardAction();
             // The event type must match the list the action is added to: OnEnterStep goes to
             // PreActions, OnExitStep to PostActions, OnCancelStep to CancelActions.
             action.EventType = WizardActionEventType.OnEnterStep;
@@ -350,16 +350,16 @@ namespace ZalsaLio
             SetChanges(wizard);
         }
 
-        void CmNewWizardOnExitStepAction(TorlafenUniEntry entry)
+        void CmNewWizardOnExitStepAction(AlfaUniEntry entry)
         {
-            if (SelectedNode == null || !(SelectedNode.Parent.Tag is TorlafenWizardStep)) return;
+            if (SelectedNode == null || !(SelectedNode.Parent.Tag is AlfaWizardStep)) return;
 
             //Get current wizard
-            TorlafenWizardDef wizard = (TorlafenWizardDef)GetWizardNode(SelectedNode).Tag;
+            AlfaWizardDef wizard = (AlfaWizardDef)GetWizardNode(SelectedNode).Tag;
 
             //create action and add it to on exit step action of step
-            TorlafenWizardStep step = (TorlafenWizardStep)SelectedNode.Parent.Tag;
-            TorlafenWizardAction action = new TorlafenWizardAction();
+            AlfaWizardStep step = (AlfaWizardStep)SelectedNode.Parent.Tag;
+            AlfaWizardAction action = new AlfaWizardAction();
             action.EventType = WizardActionEventType.OnExitStep;
             step.PostActions.Add(action);
 
@@ -372,16 +372,16 @@ namespace ZalsaLio
             SetChanges(wizard);
         }
 
-        void CmNewWizardOnCancelStepAction(TorlafenUniEntry entry)
+        void CmNewWizardOnCancelStepAction(AlfaUniEntry entry)
         {
-            if (SelectedNode == null || !(SelectedNode.Parent.Tag is TorlafenWizardStep)) return;
+            if (SelectedNode == null || !(SelectedNode.Parent.Tag is AlfaWizardStep)) return;
 
             //Get current wizard
-            TorlafenWizardDef wizard = (TorlafenWizardDef)GetWizardNode(SelectedNode).Tag;
+            AlfaWizardDef wizard = (AlfaWizardDef)GetWizardNode(SelectedNode).Tag;
 
             //create action and add it to cancel actions of step
-            TorlafenWizardStep step = (TorlafenWizardStep)SelectedNode.Parent.Tag;
-            TorlafenWizardAction action = new TorlafenWizardAction();
+            AlfaWizardStep step = (AlfaWizardStep)SelectedNode.Parent.Tag;
+            AlfaWizardAction action = new AlfaWizardAction();
             action.EventType = WizardActionEventType.OnCancelStep;
             step.CancelActions.Add(action);
 
@@ -397,7 +397,7 @@ namespace ZalsaLio
 
         #region Wizard Configuration
 
-        protected void CmConfigureWizard(TorlafenUniEntry anEntry)
+        protected void CmConfigureWizard(AlfaUniEntry anEntry)
         {
             try
             {
@@ -405,13 +405,13 @@ namespace ZalsaLio
                 // saved model. If saving is declined or fails, the command stops.
                 if (!CheckAndSaveMMChanges()) return;
 
-                TorlafenWizardDef wizard = (TorlafenWizardDef)SelectedNode.Tag;
+                AlfaWizardDef wizard = (AlfaWizardDef)SelectedNode.Tag;
                 string param;
 
                 //every step needs a view
                 for (int i = 0; i < wizard.Steps.Count; i++)
                 {
-                    TorlafenWizardStep step = wizard.Steps[i];
+                    AlfaWizardStep step = wizard.Steps[i];
                     // Every top-level step needs a view name; an empty string aborts with a
                     // message naming the step. Nested steps are not checked.
                     if (step.View == "")
@@ -427,17 +427,17 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(tree, ex);
+                AlfaGui.ShowError(tree, ex);
             }
         }
 
-        void CmResetWizardConfiguration(TorlafenUniEntry anEntry)
+        void CmResetWizardConfiguration(AlfaUniEntry anEntry)
         {
             try
             {
-                if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to reset wizard configuration?"))) return;
+                if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to reset wizard configuration?"))) return;
 
-                TorlafenWizardDef wizard = (TorlafenWizardDef)SelectedNode.Tag;
+                AlfaWizardDef wizard = (AlfaWizardDef)SelectedNode.Tag;
                 // Only the view schemes of top-level steps are cleared.
                 for (int i = 0; i < wizard.Steps.Count; i++)
                     wizard.Steps[i].ClearViewScheme();
@@ -447,7 +447,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(tree, ex);
+                AlfaGui.ShowError(tree, ex);
             }
         }
 
@@ -455,13 +455,13 @@ namespace ZalsaLio
 
         #region Menu Commands - Presentation Models - Text Template
 
-        void CmNewTextTemplate(TorlafenUniEntry anEntry)
+        void CmNewTextTemplate(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             
             //-------------------------
-            TorlafenViewManager vm = VM;
-            TorlafenTextTemplate item = new TorlafenTextTemplate();
+            AlfaViewManager vm = VM;
+            AlfaTextTemplate item = new AlfaTextTemplate();
 
             item.Name = vm.GetTextTemplateUniqueName("TextTemplate");
             if (SelectedNode.Tag is string && (string)SelectedNode.Tag == "TextTemplateGroup")
@@ -471,7 +471,7 @@ namespace ZalsaLio
 
             if (IsDesignLightMode)
             {
-                item.Accessibility = TorlafenAccessibility.Private;
+                item.Accessibility = AlfaAccessibility.Private;
                 item.Visibility = Visibility.Visible;
             }
 
@@ -482,23 +482,23 @@ namespace ZalsaLio
             SetChanges(item);
         }
 
-        void CmNewLocaleTextTemplate(TorlafenUniEntry anEntry)
+        void CmNewLocaleTextTemplate(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
 
             TreeNode currNode = SelectedNode;
             var ms = MS;
 
-            TorlafenTextTemplate item = (TorlafenTextTemplate)currNode.Tag;
+            AlfaTextTemplate item = (AlfaTextTemplate)currNode.Tag;
 
-            TorlafenLocaleTextTemplate localeItem = new TorlafenLocaleTextTemplate();
+            AlfaLocaleTextTemplate localeItem = new AlfaLocaleTextTemplate();
             // A new locale always starts with the fixed culture "de-DE" and a copy of the base
             // text. It is private and visible regardless of design mode.
             localeItem.Name = "de-DE";
             localeItem.Text = item.Text;
             item.LocaleTexts.Add(localeItem);
 
-            localeItem.Accessibility = TorlafenAccessibility.Private;
+            localeItem.Accessibility = AlfaAccessibility.Private;
             localeItem.Visibility = Visibility.Visible;
 
             RescanTextTemplateNode(currNode);
@@ -506,13 +506,13 @@ namespace ZalsaLio
         }
 
 
-        private void CmSendTestMail(TorlafenUniEntry anEntry)
+        private void CmSendTestMail(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             TreeNode currNode = SelectedNode;
             var ms = MS;
 
-            TorlafenTextTemplate item = (TorlafenTextTemplate)currNode.Tag;
+            AlfaTextTemplate item = (AlfaTextTemplate)currNode.Tag;
 
             try
             {
@@ -521,7 +521,7 @@ namespace ZalsaLio
                 //Check empty user
                 if (string.IsNullOrEmpty(ms.User.EMail))
                 {
-                    if (string.IsNullOrEmpty(EMailInfo.GetOverridenValue(mail.EmailOptions, TorlafenServerOptions_PropsToOverride.FromEMail))) throw new TorlafenCoreException(Tr.Translate("To send the test email, the email of the current user cannot be empty."));
+                    if (string.IsNullOrEmpty(EMailInfo.GetOverridenValue(mail.EmailOptions, AlfaServerOptions_PropsToOverride.FromEMail))) throw new AlfaCoreException(Tr.Translate("To send the test email, the email of the current user cannot be empty."));
                 } 
 
                 TextTemplateConverter conv = new TextTemplateConverter(ms.Context.ModelSource, item.Name, ms.User.PreferredLanguage);
@@ -541,23 +541,23 @@ namespace ZalsaLio
                 ms.SendMail("", mail);
                 // A success message only confirms that the mail was handed to SendMail, not that
                 // it was delivered.
-                TorlafenGui.ShowInfo(Tr.Translate("The email has been registered."));
+                AlfaGui.ShowInfo(Tr.Translate("The email has been registered."));
             } catch (Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
         }
 
-        void CmNewTextTemplateQuery(TorlafenUniEntry anEntry)
+        void CmNewTextTemplateQuery(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             TreeNode currNode = SelectedNode;
             var ms = MS;
 
-            TorlafenTextTemplate item = (TorlafenTextTemplate)currNode.Tag;
+            AlfaTextTemplate item = (AlfaTextTemplate)currNode.Tag;
 
             // A new query inherits the template's HTML mode.
-            TorlafenTextTemplateQuery newItem = new TorlafenTextTemplateQuery(item.IsHtml);
+            AlfaTextTemplateQuery newItem = new AlfaTextTemplateQuery(item.IsHtml);
             newItem.Name = item.Queries.GetUniqueName("Query");
             item.Queries.Add(newItem);
             CreateTextTemplateQueryNode(currNode, newItem, newItem);
@@ -567,7 +567,7 @@ namespace ZalsaLio
 
         #region Visualization Items
 
-        void CmNewHTMLTemplate(TorlafenUniEntry anEntry)
+        void CmNewHTMLTemplate(AlfaUniEntry anEntry)
         {
             QuanoLix.VisualizationItem item = new QuanoLix.VisualizationItem();
             item.Type = QuanoLix.VisualizationItem.Types.HtmlTemplate;
@@ -577,7 +577,7 @@ namespace ZalsaLio
 
         }
 
-        void CmNewStyleSheet(TorlafenUniEntry anEntry)
+        void CmNewStyleSheet(AlfaUniEntry anEntry)
         {
             QuanoLix.VisualizationItem item = new QuanoLix.VisualizationItem();
             item.Type = QuanoLix.VisualizationItem.Types.StyleSheet;
@@ -587,7 +587,7 @@ namespace ZalsaLio
             NewVisualizationItem(item);
         }
 
-        void CmNewJavaScript(TorlafenUniEntry anEntry)
+        void CmNewJavaScript(AlfaUniEntry anEntry)
         {
             QuanoLix.VisualizationItem item = new QuanoLix.VisualizationItem();
             item.Type = QuanoLix.VisualizationItem.Types.JavaScript;
@@ -609,7 +609,7 @@ namespace ZalsaLio
 
             if (IsDesignLightMode)
             {
-                item.Accessibility = TorlafenAccessibility.Private;
+                item.Accessibility = AlfaAccessibility.Private;
                 item.Visibility = Visibility.Visible;
             }
 
@@ -652,22 +652,22 @@ namespace ZalsaLio
 
         #endregion
 
-        private void CmEditIcons(TorlafenUniEntry anEntry)
+        private void CmEditIcons(AlfaUniEntry anEntry)
         {
             // select already open document
             for (int i = 0; i < designManager.Documents.Count; i++)
             {
                 Control document = (Control)designManager.Documents[i];
-                if ((document is TorlafenIconDesigner) && document.Name == "Icons")
+                if ((document is AlfaIconDesigner) && document.Name == "Icons")
                 {
                     designManager.SelectDocument(document);
                     return;
                 }
             }
 
-            TorlafenIconDesigner designer = new TorlafenIconDesigner(designManager);
-            designer.BaseObject = new DesignObjectInfo("", typeof(TorlafenIconDef));
-            designer.IconType = TorlafenIconType.Normal;
+            AlfaIconDesigner designer = new AlfaIconDesigner(designManager);
+            designer.BaseObject = new DesignObjectInfo("", typeof(AlfaIconDef));
+            designer.IconType = AlfaIconType.Normal;
             // This Name is the key the loop above searches for, so the two strings must stay
             // equal.
             designer.Name = "Icons";
@@ -677,105 +677,105 @@ namespace ZalsaLio
 
         }
 
-        private void CmEditLargeIcons(TorlafenUniEntry anEntry)
+        private void CmEditLargeIcons(AlfaUniEntry anEntry)
         {
             // select already open document
             for (int i = 0; i < designManager.Documents.Count; i++)
             {
                 Control document = (Control)designManager.Documents[i];
-                if ((document is TorlafenIconDesigner) && document.Name == "LargeIcons")
+                if ((document is AlfaIconDesigner) && document.Name == "LargeIcons")
                 {
                     designManager.SelectDocument(document);
                     return;
                 }
             }
 
-            TorlafenIconDesigner designer = new TorlafenIconDesigner(designManager);
-            designer.BaseObject = new DesignObjectInfo("", typeof(TorlafenIconDef));
-            designer.IconType = TorlafenIconType.Large;
+            AlfaIconDesigner designer = new AlfaIconDesigner(designManager);
+            designer.BaseObject = new DesignObjectInfo("", typeof(AlfaIconDef));
+            designer.IconType = AlfaIconType.Large;
             designer.Name = "LargeIcons";
             designer.Caption = Tr.Translate("Large Icons");
             designer.Rescan(null);
             designManager.AddDocument(designer);
         }
 
-        private void CmEditFreeIcons(TorlafenUniEntry anEntry)
+        private void CmEditFreeIcons(AlfaUniEntry anEntry)
         {
             // select already open document
             for (int i = 0; i < designManager.Documents.Count; i++)
             {
                 Control document = (Control)designManager.Documents[i];
-                if ((document is TorlafenIconDesigner) && document.Name == "FreeIcons")
+                if ((document is AlfaIconDesigner) && document.Name == "FreeIcons")
                 {
                     designManager.SelectDocument(document);
                     return;
                 }
             }
 
-            TorlafenIconDesigner designer = new TorlafenIconDesigner(designManager);
-            designer.BaseObject = new DesignObjectInfo("", typeof(TorlafenIconDef));
-            designer.IconType = TorlafenIconType.Free;
+            AlfaIconDesigner designer = new AlfaIconDesigner(designManager);
+            designer.BaseObject = new DesignObjectInfo("", typeof(AlfaIconDef));
+            designer.IconType = AlfaIconType.Free;
             designer.Name = "FreeIcons";
             designer.Caption = Tr.Translate("Free Icons");
             designer.Rescan(null);
             designManager.AddDocument(designer);
         }
 
-        private void CmEditOriginalImages(TorlafenUniEntry anEntry)
+        private void CmEditOriginalImages(AlfaUniEntry anEntry)
         {
             // select already open document
             for (int i = 0; i < designManager.Documents.Count; i++)
             {
                 Control document = (Control)designManager.Documents[i];
-                if ((document is TorlafenIconDesigner) && document.Name == "OriginalImages")
+                if ((document is AlfaIconDesigner) && document.Name == "OriginalImages")
                 {
                     designManager.SelectDocument(document);
                     return;
                 }
             }
 
-            TorlafenIconDesigner designer = new TorlafenIconDesigner(designManager);
-            designer.BaseObject = new DesignObjectInfo("", typeof(TorlafenIconDef));
-            designer.IconType = TorlafenIconType.OriginalImages;
+            AlfaIconDesigner designer = new AlfaIconDesigner(designManager);
+            designer.BaseObject = new DesignObjectInfo("", typeof(AlfaIconDef));
+            designer.IconType = AlfaIconType.OriginalImages;
             designer.Name = "OriginalImages";
             designer.Caption = Tr.Translate("Original Images");
             designer.Rescan(null);
             designManager.AddDocument(designer);
         }
 
-        private void CmEditSVGImages(TorlafenUniEntry anEntry)
+        private void CmEditSVGImages(AlfaUniEntry anEntry)
         {
             // select already open document
             for (int i = 0; i < designManager.Documents.Count; i++)
             {
                 Control document = (Control)designManager.Documents[i];
-                if ((document is TorlafenIconDesigner) && document.Name == "SvgImages")
+                if ((document is AlfaIconDesigner) && document.Name == "SvgImages")
                 {
                     designManager.SelectDocument(document);
                     return;
                 }
             }
 
-            TorlafenIconDesigner designer = new TorlafenIconDesigner(designManager);
-            designer.BaseObject = new DesignObjectInfo("", typeof(TorlafenIconDef));
-            designer.IconType = TorlafenIconType.Svg;
+            AlfaIconDesigner designer = new AlfaIconDesigner(designManager);
+            designer.BaseObject = new DesignObjectInfo("", typeof(AlfaIconDef));
+            designer.IconType = AlfaIconType.Svg;
             designer.Name = "SvgImages";
             designer.Caption = Tr.Translate("SVG Images");
             designer.Rescan(null);
             designManager.AddDocument(designer);
         }
         #region Icons
-        void CmNewIconGroupDef(TorlafenUniEntry anEntry)
+        void CmNewIconGroupDef(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
 
-            TorlafenViewManager vm = VM;
-            QuanoLix.TorlafenIconGroupDef iconGroup = new TorlafenIconGroupDef();
+            AlfaViewManager vm = VM;
+            QuanoLix.AlfaIconGroupDef iconGroup = new AlfaIconGroupDef();
             iconGroup.TechInfo.ChangeTechInfoAsCreated();
             iconGroup.Name = vm.GetIconGroupDefUniqueName("IconGroup");
             if (IsDesignLightMode)
             {
-                iconGroup.Accessibility = TorlafenAccessibility.Private;
+                iconGroup.Accessibility = AlfaAccessibility.Private;
                 iconGroup.Visibility = Visibility.Visible;
             }
 
@@ -786,22 +786,22 @@ namespace ZalsaLio
             SetChanges(iconGroup);
         }
 
-        void CmNewIconDef(TorlafenUniEntry anEntry)
+        void CmNewIconDef(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             var selectedNode = SelectedNode;
 
             // The selected node's tag must be an icon group; any other tag makes the cast throw.
-            TorlafenIconGroupDef iconGroup = (TorlafenIconGroupDef)selectedNode.Tag;
+            AlfaIconGroupDef iconGroup = (AlfaIconGroupDef)selectedNode.Tag;
 
-            TorlafenIconDef iconDef = new TorlafenIconDef();
+            AlfaIconDef iconDef = new AlfaIconDef();
             // The name comes from the current count plus one. For example, with 3 icons the new
             // one is "Item4". This can repeat a name if an earlier icon was renamed or removed.
             iconDef.Name = "Item" + (iconGroup.Icons.Count + 1).ToString();
             iconGroup.Icons.Add(iconDef);
             if (IsDesignLightMode)
             {
-                iconDef.Accessibility = TorlafenAccessibility.Private;
+                iconDef.Accessibility = AlfaAccessibility.Private;
                 iconDef.Visibility = Visibility.Visible;
             }
 
@@ -810,18 +810,18 @@ namespace ZalsaLio
         }
         #endregion
 
-        void CmTestSelector(TorlafenUniEntry anEntry)
+        void CmTestSelector(AlfaUniEntry anEntry)
         {
             try
             {
-                TorlafenSelectorDef sel = (TorlafenSelectorDef)SelectedNode.Tag;
+                AlfaSelectorDef sel = (AlfaSelectorDef)SelectedNode.Tag;
                 // The selector name and user name are inserted into the query string without URL
                 // encoding.
                 designManager.OpenWebAppDesignPage("?Design_CustomizeSelector=" + sel.Name + "&UserName=" + ms.User.Name);
             }
             catch (Exception e)
             {
-                TorlafenGui.ShowError(tree, e);
+                AlfaGui.ShowError(tree, e);
             }
         }
     }

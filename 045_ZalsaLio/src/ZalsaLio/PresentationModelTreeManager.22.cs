@@ -3,15 +3,15 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using BellaTra;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Text;
 using ZendeLin;
 using PrideRen;
 using BellaTra.InstanceConfiguration;
-using TorlafenWin;
-using TorlafenWin.Controls.Edit.ComboEdit;
-using TorlafenWin.Controls.Layout.FlowPanel;
-using TorlafenWin.SmartUX.Core;
+using AlfaWin;
+using AlfaWin.Controls.Edit.ComboEdit;
+using AlfaWin.Controls.Layout.FlowPanel;
+using AlfaWin.SmartUX.Core;
 using DevExpress.Data.Utils.ServiceModel;
 
 
@@ -26,7 +26,7 @@ namespace ZalsaLio
         /// Writes an HTML report on object views to a file the user picks; nothing happens if no
         /// tree node is selected or the dialog is cancelled.
         /// </summary>
-        private void CmObjectViewsReport(TorlafenUniEntry anEntry)
+        private void CmObjectViewsReport(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             System.Windows.Forms.SaveFileDialog lSaveFileDialog = new System.Windows.Forms.SaveFileDialog();
@@ -47,7 +47,7 @@ namespace ZalsaLio
             }
             catch (Exception lEx)
             {
-                TorlafenGui.ShowError(lEx.Message);
+                AlfaGui.ShowError(lEx.Message);
             }
             finally
             {
@@ -57,12 +57,12 @@ namespace ZalsaLio
             }
         }
 
-        private void CmGSStyleFlowPanelsON(TorlafenUniEntry anEntry)
+        private void CmGSStyleFlowPanelsON(AlfaUniEntry anEntry)
         {
             this.ToggleGSStyleFlowPanelsFlag(true);
         }
 
-        private void CmGSStyleFlowPanelsOFF(TorlafenUniEntry anEntry)
+        private void CmGSStyleFlowPanelsOFF(AlfaUniEntry anEntry)
         {
             this.ToggleGSStyleFlowPanelsFlag(false);
         }
@@ -79,10 +79,10 @@ namespace ZalsaLio
             Cursor.Current = Cursors.WaitCursor; // This operation may take some time.
             try
             {
-                List<TorlafenObjectViewDef> lChangedViewArray = VM.ToggleGSStyleFlowPanels(bOn);
+                List<AlfaObjectViewDef> lChangedViewArray = VM.ToggleGSStyleFlowPanels(bOn);
                 for (int i = 0; i < lChangedViewArray.Count; i++)
                 {
-                    TorlafenObjectViewDef lView = lChangedViewArray[i];
+                    AlfaObjectViewDef lView = lChangedViewArray[i];
                     this.SetChanges(lView);
                 }
             }
@@ -96,7 +96,7 @@ namespace ZalsaLio
         /// Migrates object view profiles through the view manager; errors are shown as a message
         /// and do not propagate.
         /// </summary>
-        private void CmMigrateObjectViews_50_51(TorlafenUniEntry anEntry)
+        private void CmMigrateObjectViews_50_51(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             Cursor.Current = Cursors.WaitCursor;
@@ -111,7 +111,7 @@ namespace ZalsaLio
             }
             catch (Exception lEx)
             {
-                TorlafenGui.ShowError(lEx.Message);
+                AlfaGui.ShowError(lEx.Message);
             }
             finally
             {
@@ -123,22 +123,22 @@ namespace ZalsaLio
         /// Creates a state monitor for a class the user picks; the monitor takes the class name as
         /// its own name, so each class can have at most one monitor.
         /// </summary>
-        private void CmNewStateMonitor(TorlafenUniEntry anEntry)
+        private void CmNewStateMonitor(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
-            TorlafenModelSource lModel = MS;
-            TorlafenViewManager lVM = VM;
+            AlfaModelSource lModel = MS;
+            AlfaViewManager lVM = VM;
 
-            TorlafenObjSelectComboDlg lComboDlg = new TorlafenObjSelectComboDlg();
+            AlfaObjSelectComboDlg lComboDlg = new AlfaObjSelectComboDlg();
             lComboDlg.Text = Tr.Translate("Select Class");
-            TorlafenStrArray lNames = new TorlafenStrArray();
+            AlfaStrArray lNames = new AlfaStrArray();
             // In light design mode only public classes from the current model are offered;
             // otherwise the names come from the run-time environment's model source.
             if (IsDesignLightMode)
             {
                 for (int i = 0; i < lModel.Classes.Count; i++)
                 {
-                    TorlafenClass lClass = lModel.Classes[i];
+                    AlfaClass lClass = lModel.Classes[i];
                     if (lClass.IsPublic)
                     {
                         lNames.Add(lClass.Name);
@@ -147,7 +147,7 @@ namespace ZalsaLio
             }
             else
             {
-                lNames = TorlafenRunTimeEnv.ModelSource.GetAllClassNames();
+                lNames = AlfaRunTimeEnv.ModelSource.GetAllClassNames();
             }
             lNames.Sort();
             lComboDlg.Items = lNames;
@@ -160,11 +160,11 @@ namespace ZalsaLio
 
             if (lVM.Monitors.FindByName(lKeyClass) != null)
             {
-                TorlafenGui.ShowError("A monitor already exists for the selected class.");
+                AlfaGui.ShowError("A monitor already exists for the selected class.");
                 return;
             }
 
-            TorlafenStateMonitorDef lMonitor = new TorlafenStateMonitorDef();
+            AlfaStateMonitorDef lMonitor = new AlfaStateMonitorDef();
             lMonitor.Name = lKeyClass;
             lMonitor.ClassName = lKeyClass;
             // When the command is run on a monitor group node, the new monitor joins that group;
@@ -173,10 +173,10 @@ namespace ZalsaLio
             {
                 lMonitor.Group = SelectedNode.Text;
             }
-            lMonitor.Guid = TorlafenGuid.New();
+            lMonitor.Guid = AlfaGuid.New();
             if (IsDesignLightMode)
             {
-                lMonitor.Accessibility = TorlafenAccessibility.InComponent;
+                lMonitor.Accessibility = AlfaAccessibility.InComponent;
             }
             lVM.Monitors.Add(lMonitor);
             // The list is re-sorted after the add so the rescan builds the nodes in name order.
@@ -186,13 +186,13 @@ namespace ZalsaLio
             SetChanges(lMonitor);
         }
 
-        private void CmNewStateMonitorItem(TorlafenUniEntry anEntry)
+        private void CmNewStateMonitorItem(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             TreeNode lSelectedNode = SelectedNode;
             // The selected node must be a monitor node; any other Tag makes this cast throw.
-            TorlafenStateMonitorDef lMonitor = (TorlafenStateMonitorDef)lSelectedNode.Tag;
-            TorlafenStateMonitorItemDef lItem = new TorlafenStateMonitorItemDef();
+            AlfaStateMonitorDef lMonitor = (AlfaStateMonitorDef)lSelectedNode.Tag;
+            AlfaStateMonitorItemDef lItem = new AlfaStateMonitorItemDef();
             lItem.Name = "NoName";
             lMonitor.Items.Add(lItem);
             RescanMonitorNode(lSelectedNode);
@@ -203,16 +203,16 @@ namespace ZalsaLio
         /// <summary>
         /// Adds a solution manager with a unique name built from "SolutionManager".
         /// </summary>
-        private void CmNewSolutionManager(TorlafenUniEntry anEntry)
+        private void CmNewSolutionManager(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
-            TorlafenViewManager lVM = VM;
+            AlfaViewManager lVM = VM;
             string lName = lVM.GetSolutionManagerUniqueName("SolutionManager");
-            TorlafenSolutionManagerDef lSolutionManager = new TorlafenSolutionManagerDef();
+            AlfaSolutionManagerDef lSolutionManager = new AlfaSolutionManagerDef();
             lSolutionManager.Name = lName;
             if (IsDesignLightMode)
             {
-                lSolutionManager.Accessibility = TorlafenAccessibility.InComponent;
+                lSolutionManager.Accessibility = AlfaAccessibility.InComponent;
             }
             lVM.SolutionManagers.Add(lSolutionManager);
             lVM.SolutionManagers.Sort();
@@ -224,19 +224,19 @@ namespace ZalsaLio
             SetChanges(lSolutionManager);        
         }
 
-        private void CmGenerateWebServices(TorlafenUniEntry anEntry)
+        private void CmGenerateWebServices(AlfaUniEntry anEntry)
         {
         }
 
-        private void CmNewGuidedDataView(TorlafenUniEntry anEntry)
+        private void CmNewGuidedDataView(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             string lClassName = "";
 
-            TorlafenObjSelectComboDlg lComboDlg = new TorlafenObjSelectComboDlg();
+            AlfaObjSelectComboDlg lComboDlg = new AlfaObjSelectComboDlg();
             lComboDlg.Text = Tr.Translate("Select Class");
-            TorlafenStrArray lNames = new TorlafenStrArray();
-            foreach (TorlafenClass lClass in MS.Classes)
+            AlfaStrArray lNames = new AlfaStrArray();
+            foreach (AlfaClass lClass in MS.Classes)
             {
                 // In full design mode every class is offered; otherwise only classes with public
                 // visibility.
@@ -253,14 +253,14 @@ namespace ZalsaLio
             lClassName = (string)lComboDlg.Selection[0];
             if (!string.IsNullOrWhiteSpace(lClassName))
             {
-                TorlafenViewManager lVM = VM;
+                AlfaViewManager lVM = VM;
                 string lGroup = "";
                 if (SelectedNode.Tag is string && (string)SelectedNode.Tag == "GuidedDataViewGroup")
                 {
                     lGroup = SelectedNode.Text;
                 }
                 GuidedDataViewDef lView = new GuidedDataViewDef();
-                TorlafenClass lClass = MS.FindClassByName(lClassName);
+                AlfaClass lClass = MS.FindClassByName(lClassName);
                 if (lClass != null)
                 {
                     lView.ClassName = lClassName;
@@ -276,7 +276,7 @@ namespace ZalsaLio
                 lView.TechInfo.ChangeTechInfoAsCreated(false);
                 if (IsDesignLightMode)
                 {
-                    lView.Accessibility = TorlafenAccessibility.InComponent;
+                    lView.Accessibility = AlfaAccessibility.InComponent;
                     lView.Visibility = Visibility.Public;
                 }
                 lVM.GuidedDataViews.Add(lView);
@@ -289,17 +289,17 @@ namespace ZalsaLio
             }
         }
 
-        private void CmNewCategorizedVisualItem(TorlafenUniEntry anEntry)
+        private void CmNewCategorizedVisualItem(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
-            TorlafenViewManager lVM = VM;
+            AlfaViewManager lVM = VM;
             TreeNode lSelectedNode = SelectedNode;
 
             CategorizedVisualItem lCategorizedVisualItem = new CategorizedVisualItem();
             lCategorizedVisualItem.Name = lVM.GetCategorizedVisualItemUniqueName("CategorizedVisualItem");
             if (IsDesignLightMode)
             {
-                lCategorizedVisualItem.Accessibility = TorlafenAccessibility.InComponent;
+                lCategorizedVisualItem.Accessibility = AlfaAccessibility.InComponent;
                 lCategorizedVisualItem.Visibility = Visibility.Public;
             }
             lVM.CategorizedVisualItems.Add(lCategorizedVisualItem);
@@ -314,13 +314,13 @@ namespace ZalsaLio
         /// <summary>
         /// Exports to XML every model object updated after the date the user enters.
         /// </summary>
-        private void CmSaveChangesByDate(TorlafenUniEntry anEntry)
+        private void CmSaveChangesByDate(AlfaUniEntry anEntry)
         {
             #region Get date
 
-            TorlafenViewManager lVM = VM;
+            AlfaViewManager lVM = VM;
             string lDateString = DateTime.Today.ToShortDateString();
-            if (!TorlafenGui.ShowText(Tr.Translate("Enter Date"), ref lDateString, true)) return;
+            if (!AlfaGui.ShowText(Tr.Translate("Enter Date"), ref lDateString, true)) return;
             DateTime lDate;
             try
             {
@@ -330,7 +330,7 @@ namespace ZalsaLio
             }
             catch (Exception lEx)
             {
-                TorlafenGui.ShowError(lEx.Message);
+                AlfaGui.ShowError(lEx.Message);
                 return;
             }
             #endregion
@@ -338,12 +338,12 @@ namespace ZalsaLio
             #region Createfile name
             IxviDexInfoFilter lFilter = new IxviDexInfoFilter();
             lFilter.UpdatedAfter = lDate;
-            TorlafenObjectArray lObs = lVM.GetChangedObjectsByFilter(lFilter);
+            AlfaObjectArray lObs = lVM.GetChangedObjectsByFilter(lFilter);
 
             // The user is told when nothing matched instead of being asked for a file name.
             if(lObs.Count == 0)
             {
-                TorlafenGui.ShowInfo(Tr.Translate("No changes have been found."));
+                AlfaGui.ShowInfo(Tr.Translate("No changes have been found."));
                 return;
             }
             // Builds the day_month_year part of the default file name, e.g. 5 March 2024 gives
@@ -361,24 +361,24 @@ namespace ZalsaLio
             #endregion
             
             string lHeaderText = DateTime.Today.ToShortDateString() + " " + DateTime.Now.ToLongTimeString();
-            TorlafenXmlWriter lWriter = null;
+            AlfaXmlWriter lWriter = null;
             try
             {
-                lWriter = new TorlafenXmlWriter(lSaveFileDialog.FileName, Encoding.UTF8);
+                lWriter = new AlfaXmlWriter(lSaveFileDialog.FileName, Encoding.UTF8);
                 lWriter.WriteStartDocument();
                 lWriter.WriteStartElement("BriritorViewModel");
                 // Each changed object writes itself as a child of the single root element, so the
                 // file stays well-formed.
                 for (int i = 0; i < lObs.Count; i++)
                 {
-                    ((TorlafenObjectDef)lObs[i]).WriteXml(lWriter);
+                    ((AlfaObjectDef)lObs[i]).WriteXml(lWriter);
                 }
                 lWriter.WriteEndElement();
                 lWriter.WriteEndDocument();
             }
             catch (Exception lEx)
             {
-                TorlafenGui.ShowError(lEx.Message);
+                AlfaGui.ShowError(lEx.Message);
             }
             finally
             {
@@ -389,12 +389,12 @@ namespace ZalsaLio
             }
         }
 
-        private void CmAnalyzeViews(TorlafenUniEntry entry)
+        private void CmAnalyzeViews(AlfaUniEntry entry)
         {
             Cursor lCursor = Cursor.Current;
             try
             {
-                TorlafenViewAnalyzerForm lForm = new TorlafenViewAnalyzerForm();
+                AlfaViewAnalyzerForm lForm = new AlfaViewAnalyzerForm();
                 // The analyzer dialog is owned by the tree control; cancelling it does nothing
                 // further.
                 if (lForm.ShowDialog(tree) == DialogResult.OK)
@@ -404,7 +404,7 @@ namespace ZalsaLio
                     // disposed.
                     lForm.Dispose();
                     string lFileName = lForm.OutputFileName;
-                    TorlafenStrArray lDirectoryArray = lForm.DirectoryArray;
+                    AlfaStrArray lDirectoryArray = lForm.DirectoryArray;
                     ViewAnalyser lReport = new ViewAnalyser(MS, lFileName);
                     lReport.DirectoriesToSeek = lDirectoryArray;
                     lReport.Run();
@@ -413,7 +413,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
             finally
             {

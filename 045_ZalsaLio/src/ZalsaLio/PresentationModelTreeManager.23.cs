@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Widgets;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using BellaTra;
 using System;
@@ -10,14 +10,14 @@ using System.Windows.Forms;
 
 namespace ZalsaLio
 {
-    public class PresentationModelTreeManager : DesignTreeManager
+    public partial class PresentationModelTreeManager : DesignTreeManager
     {
         private TreeNode styleRoot;
         #region Fbs
 
-        public TorlafenViewManager VM
+        public AlfaViewManager VM
         {
-            get { return (TorlafenViewManager)VManagerBase; }
+            get { return (AlfaViewManager)VManagerBase; }
         }
 
         #endregion
@@ -27,9 +27,9 @@ namespace ZalsaLio
         /// current view manager. The tree is rescanned and marked changed only when at least one
         /// merge reports success.
         /// </summary>
-        private void MergeFromFiles(TorlafenStrArray files)
+        private void MergeFromFiles(AlfaStrArray files)
         {
-            TorlafenViewManager vm = this.VM;
+            AlfaViewManager vm = this.VM;
 
             int num = 0;
             // files.Count is read on every pass, so paths that Adjoin appends for a folder are
@@ -60,13 +60,13 @@ namespace ZalsaLio
                         {
                             // Each file is read into its own fresh view manager so it can be
                             // compared with the live model before anything is changed.
-                            TorlafenViewManager viewManager = new TorlafenViewManager(TorlafenRunTimeEnv.ModelSource);
+                            AlfaViewManager viewManager = new AlfaViewManager(AlfaRunTimeEnv.ModelSource);
                             viewManager.ReadXml(fileInfo.FullName);
                             string text = "";
                             // CompareContent fills text with the items that would be overwritten.
                             // If it reports a conflict and the user declines the dialog, this file
                             // is skipped. When there is no conflict, no dialog is shown.
-                            if (vm.CompareContent(viewManager, ref text) && !TorlafenGui.ShowText(Tr.Translate("You are about to overload the following items from ") + fileInfo.Name, ref text, true))
+                            if (vm.CompareContent(viewManager, ref text) && !AlfaGui.ShowText(Tr.Translate("You are about to overload the following items from ") + fileInfo.Name, ref text, true))
                             {
                                 continue;
                             }
@@ -81,7 +81,7 @@ namespace ZalsaLio
                         {
                             // A read or merge failure is shown to the user, and the loop moves on
                             // to the next file instead of aborting the whole merge.
-                            TorlafenGui.ShowError(ex.Message);
+                            AlfaGui.ShowError(ex.Message);
                             continue;
                         }
 
@@ -101,19 +101,19 @@ namespace ZalsaLio
                 base.RescanTree(null);
                 base.SelectedNode = this.Nodes[0];
                 this.Nodes[0].EnsureVisible();
-                TorlafenGui.ShowInfo(Tr.Translate("Merge has been executed from ") + num + Tr.Translate(" files."));
+                AlfaGui.ShowInfo(Tr.Translate("Merge has been executed from ") + num + Tr.Translate(" files."));
                 // The model is marked changed only on the success path. The "not required" path
                 // leaves the change state untouched.
                 base.SetChanges(null);
                 return;
             }
-            TorlafenGui.ShowInfo(Tr.Translate("A merge is not required."));
+            AlfaGui.ShowInfo(Tr.Translate("A merge is not required."));
         }
 
         /// <summary>
         /// Cut is enabled under exactly the same conditions as delete.
         /// </summary>
-        internal void CeCut(TorlafenUniEntry entry)
+        internal void CeCut(AlfaUniEntry entry)
         {
             this.CeDelete(entry);
         }
@@ -124,10 +124,10 @@ namespace ZalsaLio
         /// </summary>
         private bool IsfSelectedNodeIsWidgetInternals()
         {
-            return this.SelectedNode.Tag is TorlafenWidgetItem || this.SelectedNode.Tag is TorlafenWidgetItemMappedProperty;
+            return this.SelectedNode.Tag is AlfaWidgetItem || this.SelectedNode.Tag is AlfaWidgetItemMappedProperty;
         }
 
-        internal void CeCopy(TorlafenUniEntry entry)
+        internal void CeCopy(AlfaUniEntry entry)
         {
             // Copy starts disabled. It is enabled only for a selected node whose tag can be
             // serialised to XML, and never for group nodes whose tag is a string.
@@ -137,13 +137,13 @@ namespace ZalsaLio
             {
                 return;
             }
-            if (selectedNode.Tag is ITorlafenXmlSerializable)
+            if (selectedNode.Tag is IAlfaXmlSerializable)
             {
                 entry.Enabled = true;
             }
         }
 
-        internal void CePaste(TorlafenUniEntry entry)
+        internal void CePaste(AlfaUniEntry entry)
         {
             // Paste starts disabled, and a null selection or a widget-internal node keeps it that
             // way.
@@ -168,7 +168,7 @@ namespace ZalsaLio
                     // visibility before that of any guided data view or view definition.
                     if (!ms.ExpandManager.IsDeveloper)
                     {
-                        TorlafenObjectViewDef contentArea = this.GetContentArea(selectedNode);
+                        AlfaObjectViewDef contentArea = this.GetContentArea(selectedNode);
                         GuidedDataViewDef guidedDataView = this.GetGuidedDataView(selectedNode);
                         if (contentArea != null)
                         {
@@ -180,9 +180,9 @@ namespace ZalsaLio
                             entry.Enabled = guidedDataView.IsPublic;
                             return;
                         }
-                        else if (selectedNode.Tag is TorlafenViewDef)
+                        else if (selectedNode.Tag is AlfaViewDef)
                         {
-                            entry.Enabled = ((TorlafenViewDef)selectedNode.Tag).IsPublic;
+                            entry.Enabled = ((AlfaViewDef)selectedNode.Tag).IsPublic;
                             return;
                         }
                         else if (selectedNode.Parent != null)
@@ -192,15 +192,15 @@ namespace ZalsaLio
                             // directly above the node.
                             if (this.GetSelectorDefFromNode(selectedNode) != null)
                             {
-                                entry.Enabled = ((TorlafenSelectorDef)selectedNode.Parent.Tag).IsPublic;
+                                entry.Enabled = ((AlfaSelectorDef)selectedNode.Parent.Tag).IsPublic;
                                 return;
                             }
                             else
                             {
-                                TorlafenViewDef torlafenViewDef = this.GetViewDefFromNode(selectedNode);
-                                if (torlafenViewDef != null)
+                                AlfaViewDef alfaViewDef = this.GetViewDefFromNode(selectedNode);
+                                if (alfaViewDef != null)
                                 {
-                                    entry.Enabled = torlafenViewDef.IsPublic;
+                                    entry.Enabled = alfaViewDef.IsPublic;
                                     return;
                                 }
                             }
@@ -208,22 +208,22 @@ namespace ZalsaLio
                         // This chain is reached only when none of the earlier checks returned. A
                         // node type not listed below keeps the enabled state set by the clipboard
                         // check.
-                        if (this.SelectedNode.Tag is TorlafenPresentationDef)
+                        if (this.SelectedNode.Tag is AlfaPresentationDef)
                         {
-                            TorlafenSelectorDef selectorDefFromNode = this.GetSelectorDefFromNode(this.SelectedNode);
+                            AlfaSelectorDef selectorDefFromNode = this.GetSelectorDefFromNode(this.SelectedNode);
                             entry.Enabled = (selectorDefFromNode != null && selectorDefFromNode.IsPublic);
                         }
-                        else if (this.SelectedNode.Tag is TorlafenPresentationItemDef)
+                        else if (this.SelectedNode.Tag is AlfaPresentationItemDef)
                         {
-                            TorlafenSelectorDef selectorDefFromNode2 = this.GetSelectorDefFromNode(this.SelectedNode);
+                            AlfaSelectorDef selectorDefFromNode2 = this.GetSelectorDefFromNode(this.SelectedNode);
                             entry.Enabled = (selectorDefFromNode2 != null && selectorDefFromNode2.IsPublic);
                         }
-                        else if (this.SelectedNode.Tag is TorlafenButton)
+                        else if (this.SelectedNode.Tag is AlfaButton)
                         {
-                            TorlafenSelectorDef selectorDefFromNode3 = this.GetSelectorDefFromNode(this.SelectedNode);
+                            AlfaSelectorDef selectorDefFromNode3 = this.GetSelectorDefFromNode(this.SelectedNode);
                             entry.Enabled = (selectorDefFromNode3 != null && selectorDefFromNode3.IsPublic);
                         }
-                        else if (selectedNode.Tag is TorlafenGuiScheme || object.ReferenceEquals(selectedNode, this.styleRoot))
+                        else if (selectedNode.Tag is AlfaGuiScheme || object.ReferenceEquals(selectedNode, this.styleRoot))
                         {
                             bool flag = true;
                             entry.Enabled = flag;
@@ -232,7 +232,7 @@ namespace ZalsaLio
                         {
                             // For nodes carrying light info, paste is allowed only into items
                             // marked Private.
-                            entry.Enabled = ((IZalsaLioLightInfo)selectedNode.Tag).Accessibility == TorlafenAccessibility.Private;
+                            entry.Enabled = ((IZalsaLioLightInfo)selectedNode.Tag).Accessibility == AlfaAccessibility.Private;
                         }
                     }
                 }
@@ -250,12 +250,12 @@ namespace ZalsaLio
         /// mode, then the per-type rules for light mode. If neither design mode is active,
         /// entry.Enabled is left unchanged.
         /// </summary>
-        internal void CeDelete(TorlafenUniEntry entry)
+        internal void CeDelete(AlfaUniEntry entry)
         {
             // A view definition placed directly under a selector class entry can never be deleted.
             // This check reads Parent without a null test, so it assumes the selected node has a
             // parent.
-            if (this.SelectedNode.Tag is TorlafenViewDef && this.SelectedNode.Parent.Tag is TorlafenSelectorClassEntry)
+            if (this.SelectedNode.Tag is AlfaViewDef && this.SelectedNode.Parent.Tag is AlfaSelectorClassEntry)
             {
                 entry.Enabled = false;
                 return;
@@ -284,7 +284,7 @@ namespace ZalsaLio
                 if (this.SelectedNode != null && this.SelectedNode.Tag != null)
                 {
                     // A visibility rule can always be deleted in light mode.
-                    if (this.SelectedNode.Tag is TorlafenVisibilityRule)
+                    if (this.SelectedNode.Tag is AlfaVisibilityRule)
                     {
                         entry.Enabled = true;
 
@@ -293,71 +293,71 @@ namespace ZalsaLio
 
                     // This test stands apart from the else-if chain that follows, so the chain is
                     // still evaluated afterwards for the same node.
-                    if (this.SelectedNode.Tag is TorlafenTextTemplate)
+                    if (this.SelectedNode.Tag is AlfaTextTemplate)
                     {
-                        TorlafenTextTemplate torlafenTextTemplate = (TorlafenTextTemplate)this.SelectedNode.Tag;
-                        entry.Enabled = (torlafenTextTemplate.Accessibility == TorlafenAccessibility.Private);
+                        AlfaTextTemplate alfaTextTemplate = (AlfaTextTemplate)this.SelectedNode.Tag;
+                        entry.Enabled = (alfaTextTemplate.Accessibility == AlfaAccessibility.Private);
                     }
-                    if (this.SelectedNode.Tag is TorlafenLocaleTextTemplate)
+                    if (this.SelectedNode.Tag is AlfaLocaleTextTemplate)
                     {
-                        TorlafenTextTemplate torlafenTextTemplate2 = (TorlafenTextTemplate)this.SelectedNode.Parent.Tag;
+                        AlfaTextTemplate alfaTextTemplate2 = (AlfaTextTemplate)this.SelectedNode.Parent.Tag;
                         // The comparison relies on the declared order of TorlafenAccessibility. A
                         // child of a template is deletable only when the parent template ranks
                         // above Public.
-                        entry.Enabled = (torlafenTextTemplate2.Accessibility > TorlafenAccessibility.Public);
+                        entry.Enabled = (alfaTextTemplate2.Accessibility > AlfaAccessibility.Public);
                     }
-                    else if (this.SelectedNode.Tag is TorlafenTextTemplateQuery)
+                    else if (this.SelectedNode.Tag is AlfaTextTemplateQuery)
                     {
-                        TorlafenTextTemplate torlafenTextTemplate3 = (TorlafenTextTemplate)this.SelectedNode.Parent.Tag;
-                        entry.Enabled = (torlafenTextTemplate3.Accessibility > TorlafenAccessibility.Public);
+                        AlfaTextTemplate alfaTextTemplate3 = (AlfaTextTemplate)this.SelectedNode.Parent.Tag;
+                        entry.Enabled = (alfaTextTemplate3.Accessibility > AlfaAccessibility.Public);
                     }
-                    else if (this.SelectedNode.Tag is TorlafenObjectViewDef)
+                    else if (this.SelectedNode.Tag is AlfaObjectViewDef)
                     {
-                        TorlafenObjectViewDef torlafenObjectViewDef = (TorlafenObjectViewDef)this.SelectedNode.Tag;
-                        entry.Enabled = torlafenObjectViewDef.IsPublic;
+                        AlfaObjectViewDef alfaObjectViewDef = (AlfaObjectViewDef)this.SelectedNode.Tag;
+                        entry.Enabled = alfaObjectViewDef.IsPublic;
                     }
                     else if (this.SelectedNode.Tag is SecondaryViewDef)
                     {
                         // Secondary views take their rule from their owner: the object view above
                         // a cockpit, the wizard itself, or the wizard above a step. Public or
                         // protected owners allow delete.
-                        if (this.SelectedNode.Parent.Tag is TorlafenObjectCockpitDef)
+                        if (this.SelectedNode.Parent.Tag is AlfaObjectCockpitDef)
                         {
-                            TorlafenObjectViewDef torlafenObjectViewDef2 = (this.SelectedNode.Parent.Parent.Tag as TorlafenObjectViewDef);
-                            entry.Enabled = torlafenObjectViewDef2.IsPublic || torlafenObjectViewDef2.IsProtected;
+                            AlfaObjectViewDef alfaObjectViewDef2 = (this.SelectedNode.Parent.Parent.Tag as AlfaObjectViewDef);
+                            entry.Enabled = alfaObjectViewDef2.IsPublic || alfaObjectViewDef2.IsProtected;
                         }
-                        else if (this.SelectedNode.Parent.Tag is TorlafenWizardDef)
+                        else if (this.SelectedNode.Parent.Tag is AlfaWizardDef)
                         {
-                            TorlafenWizardDef torlafenWizardDef = (this.SelectedNode.Parent.Tag as TorlafenWizardDef);
-                            entry.Enabled = torlafenWizardDef.IsPublic || torlafenWizardDef.IsProtected;
+                            AlfaWizardDef alfaWizardDef = (this.SelectedNode.Parent.Tag as AlfaWizardDef);
+                            entry.Enabled = alfaWizardDef.IsPublic || alfaWizardDef.IsProtected;
                         }
-                        else if (this.SelectedNode.Parent.Tag is TorlafenWizardStep)
+                        else if (this.SelectedNode.Parent.Tag is AlfaWizardStep)
                         {
-                            TorlafenWizardDef torlafenWizardDef = (this.SelectedNode.Parent.Parent.Tag as TorlafenWizardDef);
-                            entry.Enabled = torlafenWizardDef.IsPublic || torlafenWizardDef.IsProtected;
+                            AlfaWizardDef alfaWizardDef = (this.SelectedNode.Parent.Parent.Tag as AlfaWizardDef);
+                            entry.Enabled = alfaWizardDef.IsPublic || alfaWizardDef.IsProtected;
                         }
                     }
-                    else if (this.SelectedNode.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(this.SelectedNode))
+                    else if (this.SelectedNode.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(this.SelectedNode))
                     {
-                        TorlafenObjectViewDef torlafenObjectViewDef4 = this.GetContentArea(this.SelectedNode) as TorlafenObjectViewDef;
-                        if (torlafenObjectViewDef4 != null)
+                        AlfaObjectViewDef alfaObjectViewDef4 = this.GetContentArea(this.SelectedNode) as AlfaObjectViewDef;
+                        if (alfaObjectViewDef4 != null)
                         {
-                            entry.Enabled = torlafenObjectViewDef4.IsPublic || torlafenObjectViewDef4.IsProtected;
+                            entry.Enabled = alfaObjectViewDef4.IsPublic || alfaObjectViewDef4.IsProtected;
                         }
                         else
                         {
-                            TorlafenWorkSpaceDef workspace = this.GetWorkspace(this.SelectedNode);
+                            AlfaWorkSpaceDef workspace = this.GetWorkspace(this.SelectedNode);
                             if (workspace != null)
                             {
                                 entry.Enabled = workspace.IsPublic;
                             }
                         }
                     }
-                    else if (this.SelectedNode.Tag is TorlafenViewDef || 
-                        (IsViewEntryGraphicView(this.SelectedNode) && this.SelectedNode.Parent.Text != Tr.Translate(TorlafenUIControlTexts.Methods)))
+                    else if (this.SelectedNode.Tag is AlfaViewDef || 
+                        (IsViewEntryGraphicView(this.SelectedNode) && this.SelectedNode.Parent.Text != Tr.Translate(AlfaUIControlTexts.Methods)))
                     {
-                        TorlafenObjectViewDef contentArea = this.GetContentArea(this.SelectedNode);
-                        TorlafenWorkSpaceDef workspace = this.GetWorkspace(this.SelectedNode.Parent);
+                        AlfaObjectViewDef contentArea = this.GetContentArea(this.SelectedNode);
+                        AlfaWorkSpaceDef workspace = this.GetWorkspace(this.SelectedNode.Parent);
                         GuidedDataViewDef guidedDataView = this.GetGuidedDataView(this.SelectedNode);
                         // The checks go from the workspace, to the content area, to the guided
                         // data view, to the graphic view, and the first one found decides. A
@@ -377,109 +377,109 @@ namespace ZalsaLio
                         }
                         else
                         {
-                            TorlafenViewDef torlafenViewDef = this.GetGraphicView(this.SelectedNode);
-                            if (torlafenViewDef != null)
+                            AlfaViewDef alfaViewDef = this.GetGraphicView(this.SelectedNode);
+                            if (alfaViewDef != null)
                             {
-                                entry.Enabled = torlafenViewDef.IsPublic;
+                                entry.Enabled = alfaViewDef.IsPublic;
                             }
                         }
                     }
-                    else if (this.SelectedNode.Tag is TorlafenIconGroupDef)
+                    else if (this.SelectedNode.Tag is AlfaIconGroupDef)
                     {
-                        TorlafenIconGroupDef torlafenIconGroupDef = (TorlafenIconGroupDef)this.SelectedNode.Tag;
-                        entry.Enabled = (torlafenIconGroupDef.Accessibility == TorlafenAccessibility.Private);
+                        AlfaIconGroupDef alfaIconGroupDef = (AlfaIconGroupDef)this.SelectedNode.Tag;
+                        entry.Enabled = (alfaIconGroupDef.Accessibility == AlfaAccessibility.Private);
                     }
-                    else if (this.SelectedNode.Tag is TorlafenIconDef)
+                    else if (this.SelectedNode.Tag is AlfaIconDef)
                     {
-                        TorlafenIconDef torlafenIconDef = (TorlafenIconDef)this.SelectedNode.Tag;
-                        entry.Enabled = (torlafenIconDef.Accessibility == TorlafenAccessibility.Private);
+                        AlfaIconDef alfaIconDef = (AlfaIconDef)this.SelectedNode.Tag;
+                        entry.Enabled = (alfaIconDef.Accessibility == AlfaAccessibility.Private);
                     }
-                    else if (this.SelectedNode.Tag is TorlafenWizardDef)
+                    else if (this.SelectedNode.Tag is AlfaWizardDef)
                     {
-                        TorlafenWizardDef torlafenWizardDef2 = (TorlafenWizardDef)this.SelectedNode.Tag;
-                        entry.Enabled = torlafenWizardDef2.IsPublic;
+                        AlfaWizardDef alfaWizardDef2 = (AlfaWizardDef)this.SelectedNode.Tag;
+                        entry.Enabled = alfaWizardDef2.IsPublic;
                     }
-                    else if (this.SelectedNode.Tag is TorlafenWizardStep)
+                    else if (this.SelectedNode.Tag is AlfaWizardStep)
                     {
                         // Steps, checks, conditions and actions of a wizard can be deleted unless
                         // the enclosing wizard is Private.
-                        TorlafenWizardDef torlafenWizardDef3 = (TorlafenWizardDef)this.GetWizardNode(this.SelectedNode).Tag;
-                        entry.Enabled = (torlafenWizardDef3.IsPrivate == false);
+                        AlfaWizardDef alfaWizardDef3 = (AlfaWizardDef)this.GetWizardNode(this.SelectedNode).Tag;
+                        entry.Enabled = (alfaWizardDef3.IsPrivate == false);
                     }
-                    else if (this.SelectedNode.Tag is TorlafenWizardCheck)
+                    else if (this.SelectedNode.Tag is AlfaWizardCheck)
                     {
-                        TorlafenWizardDef torlafenWizardDef4 = (TorlafenWizardDef)this.GetWizardNode(this.SelectedNode).Tag;
-                        entry.Enabled = (torlafenWizardDef4.IsPrivate == false);
+                        AlfaWizardDef alfaWizardDef4 = (AlfaWizardDef)this.GetWizardNode(this.SelectedNode).Tag;
+                        entry.Enabled = (alfaWizardDef4.IsPrivate == false);
                     }
-                    else if (this.SelectedNode.Tag is TorlafenWizardCondition)
+                    else if (this.SelectedNode.Tag is AlfaWizardCondition)
                     {
-                        TorlafenWizardDef torlafenWizardDef5 = (TorlafenWizardDef)this.GetWizardNode(this.SelectedNode).Tag;
-                        entry.Enabled = (torlafenWizardDef5.IsPrivate == false);
+                        AlfaWizardDef alfaWizardDef5 = (AlfaWizardDef)this.GetWizardNode(this.SelectedNode).Tag;
+                        entry.Enabled = (alfaWizardDef5.IsPrivate == false);
                     }
-                    else if (this.SelectedNode.Tag is TorlafenWizardAction)
+                    else if (this.SelectedNode.Tag is AlfaWizardAction)
                     {
-                        TorlafenWizardDef torlafenWizardDef6 = (TorlafenWizardDef)this.GetWizardNode(this.SelectedNode).Tag;
-                        entry.Enabled = (torlafenWizardDef6.IsPrivate == false);
+                        AlfaWizardDef alfaWizardDef6 = (AlfaWizardDef)this.GetWizardNode(this.SelectedNode).Tag;
+                        entry.Enabled = (alfaWizardDef6.IsPrivate == false);
                     }
-                    else if (this.SelectedNode.Tag is TorlafenXmlObject)
+                    else if (this.SelectedNode.Tag is AlfaXmlObject)
                     {
-                        TorlafenXmlObject torlafenXmlObject2 = (TorlafenXmlObject)this.SelectedNode.Tag;
-                        entry.Enabled = torlafenXmlObject2.IsPublic;
+                        AlfaXmlObject alfaXmlObject2 = (AlfaXmlObject)this.SelectedNode.Tag;
+                        entry.Enabled = alfaXmlObject2.IsPublic;
                     }
-                    else if (this.SelectedNode.Tag is TorlafenClassSettings)
+                    else if (this.SelectedNode.Tag is AlfaClassSettings)
                     {
-                        TorlafenClassSettings torlafenClassSettings = (TorlafenClassSettings)this.SelectedNode.Tag;
-                        entry.Enabled = torlafenClassSettings.IsPublic;
+                        AlfaClassSettings alfaClassSettings = (AlfaClassSettings)this.SelectedNode.Tag;
+                        entry.Enabled = alfaClassSettings.IsPublic;
                     }
-                    else if (this.SelectedNode.Tag is TorlafenClassPropSettings)
+                    else if (this.SelectedNode.Tag is AlfaClassPropSettings)
                     {
                         // Property settings, groups and external report settings sit two levels
                         // below their class settings. The class settings' Public flag decides for
                         // them.
-                        TorlafenClassSettings torlafenClassSettings2 = (TorlafenClassSettings)this.SelectedNode.Parent.Parent.Tag;
-                        entry.Enabled = torlafenClassSettings2.IsPublic;
+                        AlfaClassSettings alfaClassSettings2 = (AlfaClassSettings)this.SelectedNode.Parent.Parent.Tag;
+                        entry.Enabled = alfaClassSettings2.IsPublic;
                     }
-                    else if (this.SelectedNode.Tag is TorlafenClassPropGroups)
+                    else if (this.SelectedNode.Tag is AlfaClassPropGroups)
                     {
-                        TorlafenClassSettings torlafenClassSettings3 = (TorlafenClassSettings)this.SelectedNode.Parent.Parent.Tag;
-                        entry.Enabled = torlafenClassSettings3.IsPublic;
+                        AlfaClassSettings alfaClassSettings3 = (AlfaClassSettings)this.SelectedNode.Parent.Parent.Tag;
+                        entry.Enabled = alfaClassSettings3.IsPublic;
                     }
-                    else if (this.SelectedNode.Tag is TorlafenClassExtReportSettings)
+                    else if (this.SelectedNode.Tag is AlfaClassExtReportSettings)
                     {
-                        TorlafenClassSettings torlafenClassSettings4 = (TorlafenClassSettings)this.SelectedNode.Parent.Parent.Tag;
-                        entry.Enabled = torlafenClassSettings4.IsPublic;
+                        AlfaClassSettings alfaClassSettings4 = (AlfaClassSettings)this.SelectedNode.Parent.Parent.Tag;
+                        entry.Enabled = alfaClassSettings4.IsPublic;
                     }
                     else if (IsContentRepositoryEntry(this.SelectedNode))
                     {
-                        TorlafenClassSettings torlafenClassSettings5 = (TorlafenClassSettings)this.SelectedNode.Parent.Parent.Tag;
-                        entry.Enabled = torlafenClassSettings5.IsPublic;
+                        AlfaClassSettings alfaClassSettings5 = (AlfaClassSettings)this.SelectedNode.Parent.Parent.Tag;
+                        entry.Enabled = alfaClassSettings5.IsPublic;
                     }
-                    else if (this.SelectedNode.Tag is TorlafenViewScheme)
+                    else if (this.SelectedNode.Tag is AlfaViewScheme)
                     {
-                        TorlafenViewScheme torlafenViewScheme = (TorlafenViewScheme)this.SelectedNode.Tag;
-                        entry.Enabled = torlafenViewScheme.IsPublic;
+                        AlfaViewScheme alfaViewScheme = (AlfaViewScheme)this.SelectedNode.Tag;
+                        entry.Enabled = alfaViewScheme.IsPublic;
                     }
-                    else if (this.SelectedNode.Tag is TorlafenSolutionManagerDef)
+                    else if (this.SelectedNode.Tag is AlfaSolutionManagerDef)
                     {
-                        TorlafenSolutionManagerDef torlafenSolutionManagerDef = (TorlafenSolutionManagerDef)this.SelectedNode.Tag;
-                        entry.Enabled = torlafenSolutionManagerDef.IsPublic;
+                        AlfaSolutionManagerDef alfaSolutionManagerDef = (AlfaSolutionManagerDef)this.SelectedNode.Tag;
+                        entry.Enabled = alfaSolutionManagerDef.IsPublic;
                     }
-                    else if (this.SelectedNode.Tag is TorlafenObjectCockpitDef)
+                    else if (this.SelectedNode.Tag is AlfaObjectCockpitDef)
                     {
-                        TorlafenObjectViewDef torlafenObjectViewDef5 = (TorlafenObjectViewDef)this.SelectedNode.Parent.Tag;
-                        entry.Enabled = torlafenObjectViewDef5.IsPublic || torlafenObjectViewDef5.IsProtected;
+                        AlfaObjectViewDef alfaObjectViewDef5 = (AlfaObjectViewDef)this.SelectedNode.Parent.Tag;
+                        entry.Enabled = alfaObjectViewDef5.IsPublic || alfaObjectViewDef5.IsProtected;
                     }
                     else if (this.IsContentRepositoryEntry(this.SelectedNode))
                     {
-                        TorlafenClassSettings torlafenClassSettings = this.SelectedNode.Parent.Parent.Tag as TorlafenClassSettings;
-                        if (torlafenClassSettings != null)
+                        AlfaClassSettings alfaClassSettings = this.SelectedNode.Parent.Parent.Tag as AlfaClassSettings;
+                        if (alfaClassSettings != null)
                         {
-                            entry.Enabled = (torlafenClassSettings.IsPublic || torlafenClassSettings.IsProtected);
+                            entry.Enabled = (alfaClassSettings.IsPublic || alfaClassSettings.IsProtected);
                         }
                     }
-                    else if (this.SelectedNode.Tag is TorlafenViewEntry)
+                    else if (this.SelectedNode.Tag is AlfaViewEntry)
                     {
-                        TorlafenObjectViewDef contentArea = this.GetContentArea(this.SelectedNode);
+                        AlfaObjectViewDef contentArea = this.GetContentArea(this.SelectedNode);
                         if (contentArea != null)
                         {
                             entry.Enabled = (contentArea.IsPublic || contentArea.IsProtected);
@@ -493,9 +493,9 @@ namespace ZalsaLio
                             }
                         }
                     }
-                    else if (this.SelectedNode.Tag is TorlafenObjectCockpitViewEntry)
+                    else if (this.SelectedNode.Tag is AlfaObjectCockpitViewEntry)
                     {
-                        TorlafenObjectViewDef contentArea = this.GetContentArea(this.SelectedNode);
+                        AlfaObjectViewDef contentArea = this.GetContentArea(this.SelectedNode);
                         if (contentArea != null)
                         {
                             entry.Enabled = (contentArea.IsPublic || contentArea.IsProtected);
@@ -503,23 +503,23 @@ namespace ZalsaLio
                     }
                     else if (this.SelectedNode.Tag is ProfilePropertyDef || this.SelectedNode.Tag is ProfileGroupDef)
                     {
-                        TorlafenObjectViewDef torlafenObjectViewDef6 = (TorlafenObjectViewDef)this.GetContentAreaNode(this.SelectedNode).Tag;
-                        entry.Enabled = (torlafenObjectViewDef6.IsPublic || torlafenObjectViewDef6.IsProtected);
+                        AlfaObjectViewDef alfaObjectViewDef6 = (AlfaObjectViewDef)this.GetContentAreaNode(this.SelectedNode).Tag;
+                        entry.Enabled = (alfaObjectViewDef6.IsPublic || alfaObjectViewDef6.IsProtected);
                     }
-                    else if (this.SelectedNode.Tag is TorlafenSelectorDef)
+                    else if (this.SelectedNode.Tag is AlfaSelectorDef)
                     {
-                        TorlafenSelectorDef torlafenSelectorDef = (TorlafenSelectorDef)this.SelectedNode.Tag;
-                        entry.Enabled = torlafenSelectorDef.IsPublic;
+                        AlfaSelectorDef alfaSelectorDef = (AlfaSelectorDef)this.SelectedNode.Tag;
+                        entry.Enabled = alfaSelectorDef.IsPublic;
                     }
-                    else if (this.SelectedNode.Tag is TorlafenSelectorClassEntry)
+                    else if (this.SelectedNode.Tag is AlfaSelectorClassEntry)
                     {
-                        TorlafenSelectorDef torlafenSelectorDef2 = (TorlafenSelectorDef)this.SelectedNode.Parent.Tag;
-                        entry.Enabled = torlafenSelectorDef2.IsPublic;
+                        AlfaSelectorDef alfaSelectorDef2 = (AlfaSelectorDef)this.SelectedNode.Parent.Tag;
+                        entry.Enabled = alfaSelectorDef2.IsPublic;
                     }
                     else
 
-                        if (this.SelectedNode.Tag is TorlafenPresentationDef || this.SelectedNode.Tag is TorlafenPresentationItemDef ||
-                            this.SelectedNode.Tag is TorlafenButton)
+                        if (this.SelectedNode.Tag is AlfaPresentationDef || this.SelectedNode.Tag is AlfaPresentationItemDef ||
+                            this.SelectedNode.Tag is AlfaButton)
                     {
                         // Presentation items inside a view follow CanEditView. Outside a view, a
                         // button needs a content area that is not Private, while other items need
@@ -531,10 +531,10 @@ namespace ZalsaLio
                         }
                         else
                         {
-                            TorlafenObjectViewDef contentArea = this.GetContentArea(this.SelectedNode);
+                            AlfaObjectViewDef contentArea = this.GetContentArea(this.SelectedNode);
                             if (contentArea != null)
                             {
-                                if (this.SelectedNode.Tag is TorlafenButton)
+                                if (this.SelectedNode.Tag is AlfaButton)
                                 {
                                     entry.Enabled = !contentArea.IsPrivate;
                                 }
@@ -561,19 +561,19 @@ namespace ZalsaLio
                     {
                         entry.Enabled = ((VisualizationItem)this.SelectedNode.Tag).IsPublic;
                     }
-                    else if (this.SelectedNode.Tag is TorlafenGuiScheme)
+                    else if (this.SelectedNode.Tag is AlfaGuiScheme)
                     {
                         // The default GUI scheme can never be deleted.
-                        entry.Enabled = !((TorlafenGuiScheme)this.SelectedNode.Tag).Default;
+                        entry.Enabled = !((AlfaGuiScheme)this.SelectedNode.Tag).Default;
                     }
-                    else if (this.SelectedNode.Tag is TorlafenExecObjectDef)
+                    else if (this.SelectedNode.Tag is AlfaExecObjectDef)
                     {
-                        var exObjDef = this.SelectedNode.Tag as TorlafenExecObjectDef;
+                        var exObjDef = this.SelectedNode.Tag as AlfaExecObjectDef;
                         entry.Enabled = exObjDef.IsPublic;
                     }
-                    else if (this.SelectedNode.Tag is ClassOperSettings && this.SelectedNode.Parent.Parent.Tag is TorlafenClassSettings)
+                    else if (this.SelectedNode.Tag is ClassOperSettings && this.SelectedNode.Parent.Parent.Tag is AlfaClassSettings)
                     {
-                        entry.Enabled = ((TorlafenClassSettings)this.SelectedNode.Parent.Parent.Tag).IsPublic;
+                        entry.Enabled = ((AlfaClassSettings)this.SelectedNode.Parent.Parent.Tag).IsPublic;
                     }
                     else if (this.SelectedNode.Tag is ClassPOSettings)
                     {
@@ -591,7 +591,7 @@ namespace ZalsaLio
                     {
                         entry.Enabled = GetClassSettings(this.SelectedNode).IsPublic;
                     }
-                    else if (this.SelectedNode.Tag is TorlafenWidget)
+                    else if (this.SelectedNode.Tag is AlfaWidget)
                     {
                         // Widgets themselves are always deletable in light mode, unlike the widget
                         // internals that were refused earlier.
@@ -633,7 +633,7 @@ namespace ZalsaLio
             bool result = false;
             if (dragNode.Tag != null && 
                 !(dragNode.Tag is string) &&
-                !(dragNode.Tag is TorlafenAppDef)
+                !(dragNode.Tag is AlfaAppDef)
                 )
             {
                 // Copy, move and link are all offered. The drop target decides which one applies.

@@ -17,7 +17,7 @@ using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Serialization;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using BellaTra;
 using DevExpress.Utils.About;
@@ -47,7 +47,7 @@ namespace ZalsaLio
     /// no model object.
     /// </summary>
     public override bool OnDragDrop(TreeNode destNode, object sender, DragEventArgs e) {
-      TorlafenViewManager vm = VM;
+      AlfaViewManager vm = VM;
       if(e.Data.GetDataPresent("System.Windows.Forms.TreeNode", false)) {
         // Move view from workspace to another or copy or add refferent view
         TreeNode sourceNode = (TreeNode)e.Data.GetData(typeof(TreeNode));
@@ -57,15 +57,15 @@ namespace ZalsaLio
         if(destNode.Tag == null || destNode.Tag is string || sourceNode == null) {
           return false;
         }
-        if(sourceNode.Tag is TorlafenWizardStep) {
+        if(sourceNode.Tag is AlfaWizardStep) {
           if(sourceNode == destNode) {
             return true;
           }
           TreeNode wizNode1 = GetWizardNode(sourceNode);
-          TorlafenWizardDef sourceWizDef = (TorlafenWizardDef)wizNode1.Tag;
-          TorlafenWizardStep sourceStepDef = (TorlafenWizardStep)sourceNode.Tag;
-          if(destNode.Tag is TorlafenWizardDef) {
-            TorlafenWizardDef destWizDef = (TorlafenWizardDef)destNode.Tag;
+          AlfaWizardDef sourceWizDef = (AlfaWizardDef)wizNode1.Tag;
+          AlfaWizardStep sourceStepDef = (AlfaWizardStep)sourceNode.Tag;
+          if(destNode.Tag is AlfaWizardDef) {
+            AlfaWizardDef destWizDef = (AlfaWizardDef)destNode.Tag;
             // The step is already a direct child of the destination wizard, so the drop does
             // nothing but still counts as handled.
             if(destWizDef.Steps.IndexOfObject(sourceStepDef) != -1) {
@@ -75,7 +75,7 @@ namespace ZalsaLio
               // A copy is a new step object built from the source, so later edits to one do not
               // change the other. It is renamed through the destination wizard so that the name
               // does not clash there.
-              TorlafenWizardStep newStepDef = new TorlafenWizardStep(sourceStepDef);
+              AlfaWizardStep newStepDef = new AlfaWizardStep(sourceStepDef);
               newStepDef.Name = destWizDef.GetUniqueStepName();
               destWizDef.AddStep(newStepDef);
               SetChanges(destWizDef);
@@ -89,11 +89,11 @@ namespace ZalsaLio
               // The step may sit directly under the wizard or be nested under another step, so it
               // is detached from whichever parent owns it. Without this the moved step would be
               // listed in both places.
-              if (sourceParentNode.Tag is TorlafenWizardDef) {
+              if (sourceParentNode.Tag is AlfaWizardDef) {
                 sourceWizDef.RemoveStep(sourceStepDef);
               }
-              if (sourceParentNode.Tag is TorlafenWizardStep) {
-                TorlafenWizardStep pStepDef = (TorlafenWizardStep)sourceParentNode.Tag;
+              if (sourceParentNode.Tag is AlfaWizardStep) {
+                AlfaWizardStep pStepDef = (AlfaWizardStep)sourceParentNode.Tag;
                 pStepDef.RemoveStep(sourceStepDef);
               }
               destWizDef.AddStep(sourceStepDef);
@@ -110,15 +110,15 @@ namespace ZalsaLio
             } else {
               return true;
             }
-          } else if (destNode.Tag is TorlafenWizardStep) {
+          } else if (destNode.Tag is AlfaWizardStep) {
             TreeNode wizNode2 = GetWizardNode(destNode);
-            TorlafenWizardDef destWizDef = (TorlafenWizardDef)wizNode2.Tag;
-            TorlafenWizardStep destStepDef = (TorlafenWizardStep)destNode.Tag;
+            AlfaWizardDef destWizDef = (AlfaWizardDef)wizNode2.Tag;
+            AlfaWizardStep destStepDef = (AlfaWizardStep)destNode.Tag;
             if(destStepDef.Steps.IndexOfObject(sourceStepDef) != -1) {
               return true;
             }
             if(e.Effect == DragDropEffects.Copy) {
-              TorlafenWizardStep newStepDef = new TorlafenWizardStep(sourceStepDef);
+              AlfaWizardStep newStepDef = new AlfaWizardStep(sourceStepDef);
               // The unique name comes from the wizard that owns the destination step, not from the
               // step itself, so names are checked across the whole wizard.
               newStepDef.Name = destWizDef.GetUniqueStepName();
@@ -131,11 +131,11 @@ namespace ZalsaLio
               return true;
             } else if(e.Effect == DragDropEffects.Move) {
               TreeNode sourceParentNode = sourceNode.Parent;
-              if (sourceParentNode.Tag is TorlafenWizardDef) {
+              if (sourceParentNode.Tag is AlfaWizardDef) {
                 sourceWizDef.RemoveStep(sourceStepDef);
               }
-              if (sourceParentNode.Tag is TorlafenWizardStep) {
-                TorlafenWizardStep pStepDef = (TorlafenWizardStep)sourceParentNode.Tag;
+              if (sourceParentNode.Tag is AlfaWizardStep) {
+                AlfaWizardStep pStepDef = (AlfaWizardStep)sourceParentNode.Tag;
                 pStepDef.RemoveStep(sourceStepDef);
               }
               destStepDef.AddStep(sourceStepDef);
@@ -153,36 +153,36 @@ namespace ZalsaLio
             }
           }
         }
-        if(sourceNode.Tag is TorlafenViewEntry) {
+        if(sourceNode.Tag is AlfaViewEntry) {
           // View description drag/drop:
-          TorlafenViewEntry sourceEntry = (TorlafenViewEntry)sourceNode.Tag;
+          AlfaViewEntry sourceEntry = (AlfaViewEntry)sourceNode.Tag;
           // Every view-entry drop adds a copy of the entry, never the dragged instance, so the
           // source keeps its own entry.
-          TorlafenViewEntry newEntry = new TorlafenViewEntry(sourceEntry);
-          if(destNode.Tag is TorlafenObjectViewDef) {
+          AlfaViewEntry newEntry = new AlfaViewEntry(sourceEntry);
+          if(destNode.Tag is AlfaObjectViewDef) {
             // Drop to view node:
-            TorlafenObjectViewDef destViewDef = (TorlafenObjectViewDef)destNode.Tag;
+            AlfaObjectViewDef destViewDef = (AlfaObjectViewDef)destNode.Tag;
             destViewDef.Entries.Add(newEntry);
             SetChanges(destViewDef);
             BeginUpdate();
             CreateViewEntryNode(destNode, newEntry, newEntry);
             EndUpdate();
           }
-          else if(destNode.Tag is TorlafenObjectCockpitDef) {
+          else if(destNode.Tag is AlfaObjectCockpitDef) {
             // drop to cockpit node
-            TorlafenObjectCockpitDef destCockpitDef = (TorlafenObjectCockpitDef)destNode.Tag;
+            AlfaObjectCockpitDef destCockpitDef = (AlfaObjectCockpitDef)destNode.Tag;
             // Cockpits hold cockpit-specific entries, so the copy is wrapped again. The change is
             // recorded on the parent view definition, which owns the cockpit.
-            newEntry=new TorlafenObjectCockpitViewEntry(newEntry);
+            newEntry=new AlfaObjectCockpitViewEntry(newEntry);
             destCockpitDef.Entries.Add(newEntry);
-            SetChanges((TorlafenObjectViewDef)destNode.Parent.Tag);
+            SetChanges((AlfaObjectViewDef)destNode.Parent.Tag);
             BeginUpdate();
             CreateViewEntryNode(destNode, newEntry, newEntry);
             EndUpdate();
           }
           else if(IsViewEntryWorkspace(destNode) && !sourceEntry.IsWorkspace) {
             // workspace node
-            TorlafenWorkSpaceDef destWspDef = GetWorkspace(destNode);
+            AlfaWorkSpaceDef destWspDef = GetWorkspace(destNode);
             if(destWspDef != null) {
               destWspDef.Entries.Add(newEntry);
               SetChanges(destWspDef);
@@ -191,9 +191,9 @@ namespace ZalsaLio
               EndUpdate();
             }
           }
-          else if(destNode.Tag is TorlafenExplNodeDef && sourceEntry.IsWorkspace) {
+          else if(destNode.Tag is AlfaExplNodeDef && sourceEntry.IsWorkspace) {
             // Drop to explorer node with class specified
-            TorlafenExplNodeDef destExprNodeDef = (TorlafenExplNodeDef)destNode.Tag;
+            AlfaExplNodeDef destExprNodeDef = (AlfaExplNodeDef)destNode.Tag;
             destExprNodeDef.Entries.Add(newEntry);
             SetChanges(destExprNodeDef.Explorer);
             BeginUpdate();
@@ -203,28 +203,28 @@ namespace ZalsaLio
           return true;
         }
         //  Drag/Drop view definition objects drag/drop:
-        TorlafenWorkSpaceDef wspDef = this.GetWorkspace(destNode);
-        TorlafenViewDef viewDef = GetGraphicView(sourceNode);
+        AlfaWorkSpaceDef wspDef = this.GetWorkspace(destNode);
+        AlfaViewDef viewDef = GetGraphicView(sourceNode);
         if(wspDef != null && viewDef != null) {
           if(e.Effect == DragDropEffects.Move) {
             // Move view from workspace to other
-            wspDef.Entries.Adjoin(TorlafenViewEntry.Types.View, viewDef.Name);
+            wspDef.Entries.Adjoin(AlfaViewEntry.Types.View, viewDef.Name);
             // Remove old entry
-            TorlafenWorkSpaceDef oldWsp = (TorlafenWorkSpaceDef)sourceNode.Parent.Tag;
+            AlfaWorkSpaceDef oldWsp = (AlfaWorkSpaceDef)sourceNode.Parent.Tag;
             oldWsp.Entries.Remove(viewDef.Name);
             SetChanges(oldWsp);
           }
           if(e.Effect == DragDropEffects.Copy) {
             // Add new entry and copy view
-            TorlafenViewDef copyView = vm.CopyView(viewDef);
-            wspDef.Entries.Adjoin(TorlafenViewEntry.Types.View, copyView.Name);
+            AlfaViewDef copyView = vm.CopyView(viewDef);
+            wspDef.Entries.Adjoin(AlfaViewEntry.Types.View, copyView.Name);
             // viewDef now points at the copy, so the selection below lands on the new view rather
             // than the original.
             viewDef = copyView;
           }
           if(e.Effect == DragDropEffects.Link) {
             // Add entry referent to the view
-            wspDef.Entries.Adjoin(TorlafenViewEntry.Types.View, viewDef.Name);
+            wspDef.Entries.Adjoin(AlfaViewEntry.Types.View, viewDef.Name);
           }
           BeginUpdate();
           // All workspaces are rescanned from the root node, because the source and destination
@@ -241,34 +241,34 @@ namespace ZalsaLio
           SetChanges(wspDef);
           return true;
         }
-        if(destNode.Tag is TorlafenExplNodeDef) {
+        if(destNode.Tag is AlfaExplNodeDef) {
           // Drag and drop but only workspaces
-          if(sourceNode.Tag is TorlafenWorkSpaceDef) {
-            TorlafenExplorerDef destOwnerExprDef = (TorlafenExplorerDef)destNode.Parent.Tag;
-            TorlafenExplNodeDef destExprNodeDef = (TorlafenExplNodeDef)destNode.Tag;
-            TorlafenWorkSpaceDef wsp = (TorlafenWorkSpaceDef)sourceNode.Tag;
+          if(sourceNode.Tag is AlfaWorkSpaceDef) {
+            AlfaExplorerDef destOwnerExprDef = (AlfaExplorerDef)destNode.Parent.Tag;
+            AlfaExplNodeDef destExprNodeDef = (AlfaExplNodeDef)destNode.Tag;
+            AlfaWorkSpaceDef wsp = (AlfaWorkSpaceDef)sourceNode.Tag;
             if(e.Effect == DragDropEffects.Move) {
               //-- Move
-              destExprNodeDef.Entries.Adjoin(TorlafenViewEntry.Types.Wsp, wsp.Name);
+              destExprNodeDef.Entries.Adjoin(AlfaViewEntry.Types.Wsp, wsp.Name);
               // Rescan nodes
               RescanExplorerClassNode(destNode);
-              if(sourceNode.Parent.Tag is TorlafenExplNodeDef) {
-                ((TorlafenExplNodeDef)sourceNode.Parent.Tag).Entries.Remove(TorlafenViewEntry.Types.Wsp, wsp.Name);
-                TorlafenExplorerDef explDef = (TorlafenExplorerDef)sourceNode.Parent.Parent.Tag;
+              if(sourceNode.Parent.Tag is AlfaExplNodeDef) {
+                ((AlfaExplNodeDef)sourceNode.Parent.Tag).Entries.Remove(AlfaViewEntry.Types.Wsp, wsp.Name);
+                AlfaExplorerDef explDef = (AlfaExplorerDef)sourceNode.Parent.Parent.Tag;
                 SetChanges(explDef);
                 RescanExplorerClassNode(sourceNode.Parent);
               }
             }
             if(e.Effect == DragDropEffects.Copy) {
               //-- Copy
-              TorlafenWorkSpaceDef newWsp = vm.CopyWorkSpace(wsp);
-              destExprNodeDef.Entries.Adjoin(TorlafenViewEntry.Types.Wsp, newWsp.Name);
+              AlfaWorkSpaceDef newWsp = vm.CopyWorkSpace(wsp);
+              destExprNodeDef.Entries.Adjoin(AlfaViewEntry.Types.Wsp, newWsp.Name);
               SetChanges(newWsp);
               RescanExplorerClassNode(destNode);
             }
             if(e.Effect == DragDropEffects.Link) {
               //-- Link
-              destExprNodeDef.Entries.Adjoin(TorlafenViewEntry.Types.Wsp, wsp.Name);
+              destExprNodeDef.Entries.Adjoin(AlfaViewEntry.Types.Wsp, wsp.Name);
               // Rescan nodes
               RescanExplorerClassNode(destNode);
             }
@@ -276,15 +276,15 @@ namespace ZalsaLio
           }
           return true;
         }
-        if(destNode.Tag is TorlafenExplorerDef) {
+        if(destNode.Tag is AlfaExplorerDef) {
           // Drag and drop explorer's in item of explorer list
-          if(sourceNode.Tag is TorlafenExplNodeDef) {
-            TorlafenExplorerDef destExpl = (TorlafenExplorerDef)destNode.Tag;
-            TorlafenExplorerDef sourceExpl = (TorlafenExplorerDef)sourceNode.Parent.Tag;
-            TorlafenExplNodeDef srcExpt = (TorlafenExplNodeDef)sourceNode.Tag;
+          if(sourceNode.Tag is AlfaExplNodeDef) {
+            AlfaExplorerDef destExpl = (AlfaExplorerDef)destNode.Tag;
+            AlfaExplorerDef sourceExpl = (AlfaExplorerDef)sourceNode.Parent.Tag;
+            AlfaExplNodeDef srcExpt = (AlfaExplNodeDef)sourceNode.Tag;
             // The explorer node is always cloned and re-pointed at the destination explorer, even
             // for a move. A move then removes the original from the source explorer.
-            TorlafenExplNodeDef newExplNode = new TorlafenExplNodeDef(srcExpt);
+            AlfaExplNodeDef newExplNode = new AlfaExplNodeDef(srcExpt);
             newExplNode.Explorer = destExpl;
             if(e.Effect == DragDropEffects.Move) {
               //Move
@@ -311,33 +311,33 @@ namespace ZalsaLio
           }
           return true;
         }
-        if(destNode.Tag is TorlafenObjectViewDef) {
-          TorlafenObjectViewDef destViewDef = (TorlafenObjectViewDef)destNode.Tag;
+        if(destNode.Tag is AlfaObjectViewDef) {
+          AlfaObjectViewDef destViewDef = (AlfaObjectViewDef)destNode.Tag;
           // Drag and drop view in view
-          TorlafenWorkSpaceDef wsp = this.GetWorkspace(sourceNode);
+          AlfaWorkSpaceDef wsp = this.GetWorkspace(sourceNode);
           if(wsp != null) {
             if(e.Effect == DragDropEffects.Move) {
               // Add dragged object to destination vie area: 
-              destViewDef.Entries.Adjoin(TorlafenViewEntry.Types.Wsp, wsp.Name);
+              destViewDef.Entries.Adjoin(AlfaViewEntry.Types.Wsp, wsp.Name);
               SetChanges(destViewDef);
               // Make parent view has reference and not referent:
-              if(sourceNode.Parent.Tag is TorlafenObjectViewDef) {
-                TorlafenObjectViewDef parentViewDef = (TorlafenObjectViewDef)sourceNode.Parent.Tag;
-                parentViewDef.Entries.Remove(TorlafenViewEntry.Types.Wsp, wsp.Name);
+              if(sourceNode.Parent.Tag is AlfaObjectViewDef) {
+                AlfaObjectViewDef parentViewDef = (AlfaObjectViewDef)sourceNode.Parent.Tag;
+                parentViewDef.Entries.Remove(AlfaViewEntry.Types.Wsp, wsp.Name);
                 SetChanges(parentViewDef);
                 RescanContentAreaNode(sourceNode.Parent, null);
               }
               RescanContentAreaNode(destNode, destViewDef);
             }
             if(e.Effect == DragDropEffects.Copy) {
-              TorlafenWorkSpaceDef newWsp = vm.CopyWorkSpace(wsp);
-              destViewDef.Entries.Adjoin(TorlafenViewEntry.Types.Wsp, newWsp.Name);
+              AlfaWorkSpaceDef newWsp = vm.CopyWorkSpace(wsp);
+              destViewDef.Entries.Adjoin(AlfaViewEntry.Types.Wsp, newWsp.Name);
               SetChanges(destViewDef);
               SetChanges(newWsp);
               RescanContentAreaNode(destNode, destViewDef);
             }
             if(e.Effect == DragDropEffects.Link) {
-              destViewDef.Entries.Adjoin(TorlafenViewEntry.Types.Wsp, wsp.Name);
+              destViewDef.Entries.Adjoin(AlfaViewEntry.Types.Wsp, wsp.Name);
               SetChanges(destViewDef);
               RescanContentAreaNode(destNode, destViewDef);
             }
@@ -347,37 +347,37 @@ namespace ZalsaLio
           viewDef = this.GetGraphicView(sourceNode);
           if(viewDef != null) {
             if(e.Effect == DragDropEffects.Move) {
-              destViewDef.Entries.Adjoin(TorlafenViewEntry.Types.View, viewDef.Name);
+              destViewDef.Entries.Adjoin(AlfaViewEntry.Types.View, viewDef.Name);
               SetChanges(destViewDef);
-              if(sourceNode.Parent.Tag is TorlafenObjectViewDef) {
-                TorlafenObjectViewDef part = (TorlafenObjectViewDef)sourceNode.Parent.Tag;
-                part.Entries.Remove(TorlafenViewEntry.Types.View, viewDef.Name);
+              if(sourceNode.Parent.Tag is AlfaObjectViewDef) {
+                AlfaObjectViewDef part = (AlfaObjectViewDef)sourceNode.Parent.Tag;
+                part.Entries.Remove(AlfaViewEntry.Types.View, viewDef.Name);
                 SetChanges(part);
                 RescanContentAreaNode(sourceNode.Parent, null);
               }
               RescanContentAreaNode(destNode, destViewDef);
             }
             if(e.Effect == DragDropEffects.Copy) {
-              TorlafenViewDef view = vm.CopyView(viewDef);
-              destViewDef.Entries.Adjoin(TorlafenViewEntry.Types.View, view.Name);
+              AlfaViewDef view = vm.CopyView(viewDef);
+              destViewDef.Entries.Adjoin(AlfaViewEntry.Types.View, view.Name);
               SetChanges(destViewDef);
               SetChanges(view);
               RescanContentAreaNode(destNode, destViewDef);
             }
             if(e.Effect == DragDropEffects.Link) {
-              destViewDef.Entries.Adjoin(TorlafenViewEntry.Types.View, viewDef.Name);
+              destViewDef.Entries.Adjoin(AlfaViewEntry.Types.View, viewDef.Name);
               SetChanges(destViewDef);
               RescanContentAreaNode(destNode, destViewDef);
             }
           }
           return true;
         }
-        if(destNode.Tag is TorlafenAppDef) {
+        if(destNode.Tag is AlfaAppDef) {
           // Drop to application object explorers 
-          if(sourceNode.Tag is TorlafenExplorerDef) {
-            TorlafenAppDef destAppDef = (TorlafenAppDef)destNode.Tag;
-            TorlafenAppDef sourceAppDef = (TorlafenAppDef)sourceNode.Parent.Tag;
-            TorlafenExplorerDef exprDef = (TorlafenExplorerDef)sourceNode.Tag;
+          if(sourceNode.Tag is AlfaExplorerDef) {
+            AlfaAppDef destAppDef = (AlfaAppDef)destNode.Tag;
+            AlfaAppDef sourceAppDef = (AlfaAppDef)sourceNode.Parent.Tag;
+            AlfaExplorerDef exprDef = (AlfaExplorerDef)sourceNode.Tag;
             if(e.Effect == DragDropEffects.Move) {
               // Move
               destAppDef.Explorers.Add(exprDef.Name);
@@ -388,7 +388,7 @@ namespace ZalsaLio
               destAppDef.Explorers.Add(exprDef.Name);
             if(e.Effect == DragDropEffects.Copy) {
               // Copy
-              TorlafenExplorerDef newExpr = vm.CopyExplorer(exprDef);
+              AlfaExplorerDef newExpr = vm.CopyExplorer(exprDef);
               destAppDef.Explorers.Add(newExpr.Name);
               // exprDef is replaced by the copy, so FindNode selects the new explorer.
               exprDef = newExpr;
@@ -415,7 +415,7 @@ namespace ZalsaLio
       } else if(e.Data.GetDataPresent(DataFormats.FileDrop)) {
         // Dropped files are always treated as a copy.
         e.Effect = DragDropEffects.Copy;
-        TorlafenStrArray sources = new TorlafenStrArray((string[])e.Data.GetData(DataFormats.FileDrop));
+        AlfaStrArray sources = new AlfaStrArray((string[])e.Data.GetData(DataFormats.FileDrop));
         this.MergeFromFiles(sources);
         return true;
       }
@@ -448,31 +448,31 @@ namespace ZalsaLio
           Console.WriteLine(ex.Message);
           return false;
         }
-        if(source.Tag is TorlafenViewEntry) {
-          TorlafenViewEntry viewEntry = (TorlafenViewEntry)source.Tag;
+        if(source.Tag is AlfaViewEntry) {
+          AlfaViewEntry viewEntry = (AlfaViewEntry)source.Tag;
           bool allow = false;
           // A view entry is allowed only where an equal entry is not already present, and then
           // always as a copy.
-          if(destNode.Tag is TorlafenObjectViewDef)
-            allow = !((TorlafenObjectViewDef)destNode.Tag).Entries.Contains(viewEntry);
-          else if(destNode.Tag is TorlafenObjectCockpitDef)
-            allow = !((TorlafenObjectCockpitDef)destNode.Tag).Entries.Contains(viewEntry);
+          if(destNode.Tag is AlfaObjectViewDef)
+            allow = !((AlfaObjectViewDef)destNode.Tag).Entries.Contains(viewEntry);
+          else if(destNode.Tag is AlfaObjectCockpitDef)
+            allow = !((AlfaObjectCockpitDef)destNode.Tag).Entries.Contains(viewEntry);
           else if(this.IsViewEntryWorkspace(destNode) && !viewEntry.IsWorkspace) {
-            TorlafenWorkSpaceDef wsp = GetWorkspace(destNode);
+            AlfaWorkSpaceDef wsp = GetWorkspace(destNode);
             if(wsp != null)
               allow = !wsp.Entries.Contains(viewEntry);
-          } else if(destNode.Tag is TorlafenExplNodeDef && viewEntry.IsWorkspace)
-            allow = !((TorlafenExplNodeDef)destNode.Tag).Entries.Contains(viewEntry);
+          } else if(destNode.Tag is AlfaExplNodeDef && viewEntry.IsWorkspace)
+            allow = !((AlfaExplNodeDef)destNode.Tag).Entries.Contains(viewEntry);
           if(allow)
             //Show copy cursor
             e.Effect = DragDropEffects.Copy;
           return true;
         }
-        if(source.Tag is TorlafenExplorerDef && destNode.Tag is TorlafenAppDef) {
+        if(source.Tag is AlfaExplorerDef && destNode.Tag is AlfaAppDef) {
           // Make it ready to be a drop area
-          TorlafenAppDef destApp = (TorlafenAppDef)destNode.Tag;
+          AlfaAppDef destApp = (AlfaAppDef)destNode.Tag;
           // Only WindowsDesign applications accept explorers. Any other application keeps None.
-          if (destApp.AppType != TorlafenAppType.WindowsDesign) {
+          if (destApp.AppType != AlfaAppType.WindowsDesign) {
             return true;
           }
           // KeyState bit 8 is CTRL and bit 4 is SHIFT. CTRL+SHIFT links, CTRL alone copies, no key
@@ -490,12 +490,12 @@ namespace ZalsaLio
             e.Effect = DragDropEffects.Move;
           return true;
         }
-        if(source.Tag is TorlafenExplNodeDef && destNode.Tag is TorlafenExplorerDef) {
+        if(source.Tag is AlfaExplNodeDef && destNode.Tag is AlfaExplorerDef) {
           // Check if exist in destex
-          TorlafenExplNodeDef torlafenExplNodeDef = (TorlafenExplNodeDef)source.Tag;
+          AlfaExplNodeDef alfaExplNodeDef = (AlfaExplNodeDef)source.Tag;
           // An explorer node is accepted only if the destination explorer has no node with the
           // same class name and type.
-          if(((TorlafenExplorerDef)destNode.Tag).Nodes.FindByClassAndType(torlafenExplNodeDef.ClassName, torlafenExplNodeDef.Type) == null) {
+          if(((AlfaExplorerDef)destNode.Tag).Nodes.FindByClassAndType(alfaExplNodeDef.ClassName, alfaExplNodeDef.Type) == null) {
             if((e.KeyState & 8) > 0)
               e.Effect = DragDropEffects.Copy;
             else
@@ -503,20 +503,20 @@ namespace ZalsaLio
             return true;
           }
         }
-        if(source.Tag is TorlafenWizardStep) {
-          TorlafenWizardStep sourceStepDef = (TorlafenWizardStep)source.Tag;
-          if(destNode.Tag is TorlafenWizardDef && ((TorlafenWizardDef)destNode.Tag).Steps.IndexOfObject(sourceStepDef) == -1) {
+        if(source.Tag is AlfaWizardStep) {
+          AlfaWizardStep sourceStepDef = (AlfaWizardStep)source.Tag;
+          if(destNode.Tag is AlfaWizardDef && ((AlfaWizardDef)destNode.Tag).Steps.IndexOfObject(sourceStepDef) == -1) {
             if((e.KeyState & 8) > 0)
               e.Effect = DragDropEffects.Copy;
             else
               e.Effect = DragDropEffects.Move;
             return true;
-          } else if(destNode.Tag is TorlafenWizardStep) {
+          } else if(destNode.Tag is AlfaWizardStep) {
             // Dropping a step onto itself is refused by leaving the effect as None.
             if(destNode == source) {
               return true;
             }
-            if(((TorlafenWizardStep)destNode.Tag).Steps.IndexOfObject(sourceStepDef) == -1) {
+            if(((AlfaWizardStep)destNode.Tag).Steps.IndexOfObject(sourceStepDef) == -1) {
               if((e.KeyState & 8) > 0)
                 e.Effect = DragDropEffects.Copy;
               else
@@ -540,29 +540,29 @@ namespace ZalsaLio
       // The view designer takes precedence. XML objects and view schemes are opened only when the
       // node is not an editable view.
       if(CanEditView(SelectedNode)) {
-        TorlafenViewDef viewDef = GetGraphicView(SelectedNode);
+        AlfaViewDef viewDef = GetGraphicView(SelectedNode);
         OpenViewDesigner(viewDef);
         return;
-      } else if(SelectedNode.Tag is TorlafenXmlObject) {
-        OpenXmlEditor((TorlafenXmlObject)SelectedNode.Tag);
+      } else if(SelectedNode.Tag is AlfaXmlObject) {
+        OpenXmlEditor((AlfaXmlObject)SelectedNode.Tag);
       }
-      if(SelectedNode.Tag is TorlafenViewScheme) {
-        OpenViewSchemeDesigner((TorlafenViewScheme)SelectedNode.Tag);
+      if(SelectedNode.Tag is AlfaViewScheme) {
+        OpenViewSchemeDesigner((AlfaViewScheme)SelectedNode.Tag);
       }
     }
 
 
-        private void CmEditXml(TorlafenUniEntry anEntry) {
-      OpenXmlEditor((TorlafenXmlObject)SelectedNode.Tag);
+        private void CmEditXml(AlfaUniEntry anEntry) {
+      OpenXmlEditor((AlfaXmlObject)SelectedNode.Tag);
     }
 
 
 
     // --- XML ---------------------------------------------
 
-    private void CmGenerateXsdFromXmlTemplate(TorlafenUniEntry entry) {
+    private void CmGenerateXsdFromXmlTemplate(AlfaUniEntry entry) {
       try {
-        TorlafenXmlObject xml = this.SelectedNode.Tag as TorlafenXmlObject;
+        AlfaXmlObject xml = this.SelectedNode.Tag as AlfaXmlObject;
         if (xml == null) {
           return;
         }
@@ -573,16 +573,16 @@ namespace ZalsaLio
           SetChanges(xml);
         }
       } catch (Exception e) {
-        TorlafenGui.ShowError(this.tree, e);
+        AlfaGui.ShowError(this.tree, e);
       }
     }
 
-    public TorlafenXmlEditor OpenXmlEditor(TorlafenXmlObject anXmlObj) {
+    public AlfaXmlEditor OpenXmlEditor(AlfaXmlObject anXmlObj) {
       // In design light mode private objects are not opened, and null is returned.
       if (IsDesignLightMode && anXmlObj.IsPrivate) {
         return null;
       }
-      TorlafenXmlEditor editor = OpenXmlEditor(anXmlObj, anXmlObj.Name, "XmlDef");
+      AlfaXmlEditor editor = OpenXmlEditor(anXmlObj, anXmlObj.Name, "XmlDef");
       if (editor == null) {
         return null;
       }
@@ -602,17 +602,17 @@ namespace ZalsaLio
     /// Only one XML editor is kept per object. If one is already open it is brought to the front
     /// and null is returned. A null result therefore means "already open", not failure.
     /// </summary>
-    public TorlafenXmlEditor OpenXmlEditor(object anObj, string aName, string aGetterSetter) {
+    public AlfaXmlEditor OpenXmlEditor(object anObj, string aName, string aGetterSetter) {
       // Find opened:
       for(int i = 0; i < designManager.Documents.Count; i++) {
         Control doc = (Control)designManager.Documents[i];
-        if(doc is TorlafenXmlEditor && doc.Tag == anObj) {
+        if(doc is AlfaXmlEditor && doc.Tag == anObj) {
           designManager.SelectDocument(doc);
           return null;
         }
       }
       // opened not yet:
-      TorlafenXmlEditor editor = new TorlafenXmlEditor(designManager, anObj, aGetterSetter);
+      AlfaXmlEditor editor = new AlfaXmlEditor(designManager, anObj, aGetterSetter);
       editor.BaseObject = new DesignObjectInfo(aName, anObj.GetType());
       editor.Tag = anObj;
       editor.Name = aName;
@@ -620,9 +620,9 @@ namespace ZalsaLio
       return editor;
     }
 
-    private void CmApplyServerVars(TorlafenUniEntry anEntry) {
+    private void CmApplyServerVars(AlfaUniEntry anEntry) {
       try {
-        TorlafenXmlObject xml = SelectedNode.Tag as TorlafenXmlObject;
+        AlfaXmlObject xml = SelectedNode.Tag as AlfaXmlObject;
         XmlDocument dXml = new XmlDocument();
         // The XML is parsed only to check its syntax. Server variables are applied to the raw
         // string below, not to this document.
@@ -630,7 +630,7 @@ namespace ZalsaLio
           dXml.LoadXml(xml.XmlDef);
         } catch (Exception e) {
           LogHelper.WriteDebug(LogSubjects.GENERAL, e.Message, e);
-          throw new TorlafenSolutionException(TorlafenCore.Tr.Translate("XML object '" + xml.Name + "' does not have a correct syntax."));
+          throw new AlfaSolutionException(AlfaCore.Tr.Translate("XML object '" + xml.Name + "' does not have a correct syntax."));
         }
 
         string sXML = xml.XmlDef;
@@ -653,18 +653,18 @@ namespace ZalsaLio
         sb.AppendLine(sXML);
         string s1 = sb.ToString();
         // The result is only shown. The XML object itself is left unchanged.
-        TorlafenGui.ShowText("Apply server variables", ref s1, false);
+        AlfaGui.ShowText("Apply server variables", ref s1, false);
       } catch (Exception e) {
-        TorlafenGui.ShowError(this.tree, e);
+        AlfaGui.ShowError(this.tree, e);
       }
     }
 
     
-    private void CmOpenViewSchemeDesigner(TorlafenUniEntry anEntry) {
-      TorlafenViewScheme viewScheme = (TorlafenViewScheme)SelectedNode.Tag;
+    private void CmOpenViewSchemeDesigner(AlfaUniEntry anEntry) {
+      AlfaViewScheme viewScheme = (AlfaViewScheme)SelectedNode.Tag;
       OpenViewSchemeDesigner(viewScheme);
     }
-    public void OpenViewSchemeDesigner(TorlafenViewScheme vs) {
+    public void OpenViewSchemeDesigner(AlfaViewScheme vs) {
       if (IsDesignLightMode && vs.IsPrivate) {
         return;
       }
@@ -684,7 +684,7 @@ namespace ZalsaLio
       designManager.AddDocument(d);
     }
 
-    private void CmStartAssistant(TorlafenUniEntry entry) {
+    private void CmStartAssistant(AlfaUniEntry entry) {
       try {
         IDefAttributes def = this.SelectedNode.Tag as IDefAttributes;
         if (def != null) {
@@ -695,12 +695,12 @@ namespace ZalsaLio
           this.designManager.OpenWebAppDesignPage("?Design_StartAssistant=" + paramStr);
         }
       } catch (Exception e) {
-        TorlafenGui.ShowError(this.tree, e);
+        AlfaGui.ShowError(this.tree, e);
       }
     }
 
-    private void CmEditXmlTemplate(TorlafenUniEntry anEntry) {
-      OpenXmlTemplateEditor((TorlafenXmlObject)SelectedNode.Tag);
+    private void CmEditXmlTemplate(AlfaUniEntry anEntry) {
+      OpenXmlTemplateEditor((AlfaXmlObject)SelectedNode.Tag);
     }
 
 

@@ -6,7 +6,7 @@ using System.Collections;
 
 using QuanoLix;
 using BellaTra;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using ZendeLin;
 
@@ -21,7 +21,7 @@ namespace ZalsaLio
         /// dialog leaves the file system untouched, and any failure while writing is shown as an
         /// error message rather than thrown.
         /// </summary>
-        public void CmGraphicViewHtmlDoc(TorlafenUniEntry anEntry)
+        public void CmGraphicViewHtmlDoc(AlfaUniEntry anEntry)
         {
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             saveFileDialog.Filter = "HTML files (*.html)|*.html";
@@ -34,7 +34,7 @@ namespace ZalsaLio
             {
                 return;
             }
-            TorlafenViewManager vm = VM;
+            AlfaViewManager vm = VM;
 
             try
             {                
@@ -49,7 +49,7 @@ namespace ZalsaLio
                 sw.WriteLine("<style>");
                 // The stylesheet is copied into the page itself, so the exported file needs no
                 // companion CSS file next to it.
-                String css = new QuanoLixResources().GetResourceAsText(TorlafenRunTimeEnv.InstanceViewResourcePathCss);
+                String css = new QuanoLixResources().GetResourceAsText(AlfaRunTimeEnv.InstanceViewResourcePathCss);
                 sw.Write(css);
                 sw.WriteLine("</style>");
                 sw.WriteLine("</head>");
@@ -69,7 +69,7 @@ namespace ZalsaLio
             }
             catch (Exception e)
             {
-                TorlafenGui.ShowError(e.Message);
+                AlfaGui.ShowError(e.Message);
             }
         }
 
@@ -77,7 +77,7 @@ namespace ZalsaLio
         /// Same page frame as the graphic view export, filled with every presentation object in
         /// vm.Presentations.
         /// </summary>
-        public void CmPresentationHtmlDoc(TorlafenUniEntry anEntry)
+        public void CmPresentationHtmlDoc(AlfaUniEntry anEntry)
         {
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             saveFileDialog.Filter = "HTML files (*.html)|*.html";
@@ -89,7 +89,7 @@ namespace ZalsaLio
             {
                 return;
             }
-            TorlafenViewManager vm = VM;
+            AlfaViewManager vm = VM;
 
             try
             {                
@@ -100,7 +100,7 @@ namespace ZalsaLio
                 sw.WriteLine("<title>briritor Presentation Objects</title>");
                 sw.WriteLine("<meta http-equiv='Content-Type' content='text/html; charset=iso-8859-1'>");
                 sw.WriteLine("<style>");
-                String css = new QuanoLixResources().GetResourceAsText(TorlafenRunTimeEnv.InstanceViewResourcePathCss);
+                String css = new QuanoLixResources().GetResourceAsText(AlfaRunTimeEnv.InstanceViewResourcePathCss);
                 sw.Write(css);
                 sw.WriteLine("</style>");
                 sw.WriteLine("</head>");
@@ -116,14 +116,14 @@ namespace ZalsaLio
             }
             catch (Exception e)
             {
-                TorlafenGui.ShowError(e.Message);
+                AlfaGui.ShowError(e.Message);
             }
         }
 
         /// <summary>
         /// Same page frame, filled with every monitor in vm.Monitors.
         /// </summary>
-        public void CmStateMonitorsHtmlDoc(TorlafenUniEntry anEntry)
+        public void CmStateMonitorsHtmlDoc(AlfaUniEntry anEntry)
         {
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             saveFileDialog.Filter = "HTML files (*.html)|*.html";
@@ -135,7 +135,7 @@ namespace ZalsaLio
             {
                 return;
             }
-            TorlafenViewManager vm = VM;
+            AlfaViewManager vm = VM;
 
             try
             {
@@ -146,7 +146,7 @@ namespace ZalsaLio
                 sw.WriteLine("<title>briritor Monitors</title>");
                 sw.WriteLine("<meta http-equiv='Content-Type' content='text/html; charset=iso-8859-1'>");
                 sw.WriteLine("<style>");
-                String css = new QuanoLixResources().GetResourceAsText(TorlafenRunTimeEnv.InstanceViewResourcePathCss);
+                String css = new QuanoLixResources().GetResourceAsText(AlfaRunTimeEnv.InstanceViewResourcePathCss);
                 sw.Write(css);
                 sw.WriteLine("</style>");
                 sw.WriteLine("</head>");
@@ -162,7 +162,7 @@ namespace ZalsaLio
             }
             catch (Exception e)
             {
-                TorlafenGui.ShowError(e.Message);
+                AlfaGui.ShowError(e.Message);
             }
         }
 
@@ -171,7 +171,7 @@ namespace ZalsaLio
         /// control, and hands it to the data set HTML writer. No StreamWriter is used here. The
         /// default file name is only a suggestion the user can change.
         /// </summary>
-        public void CmDocumentShowView(TorlafenUniEntry anEntry)
+        public void CmDocumentShowView(AlfaUniEntry anEntry)
         {
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             saveFileDialog.Filter = "HTML files (*.html)|*.html";
@@ -184,19 +184,19 @@ namespace ZalsaLio
             {
                 return;
             }
-            TorlafenViewManager vm = VM;
+            AlfaViewManager vm = VM;
 
-            TorlafenDataSet ds = new TorlafenDataSet();
-            ds.AddColumn("View", TorlafenValueType.UserString, true);
-            ds.AddColumn("PresentationObject", TorlafenValueType.UserString, true);
+            AlfaDataSet ds = new AlfaDataSet();
+            ds.AddColumn("View", AlfaValueType.UserString, true);
+            ds.AddColumn("PresentationObject", AlfaValueType.UserString, true);
 
             for (int i = 0; i < vm.Views.Count; i++)
             {
-                TorlafenViewDef aView = vm.Views[i];
-                TorlafenControlDefArray aArray = aView.GetAllControls();
+                AlfaViewDef aView = vm.Views[i];
+                AlfaControlDefArray aArray = aView.GetAllControls();
                 for (int j = 0; j < aArray.Count; j++)
                 {
-                    TorlafenControlDef aControl = aArray[j];
+                    AlfaControlDef aControl = aArray[j];
                     // Only controls that have a source and are of type PresentationObject or
                     // DataSet count. Controls with an empty source are skipped, so a view without
                     // such controls adds no rows.
@@ -215,12 +215,12 @@ namespace ZalsaLio
             try
             {
                 PORenderSettings settings = new PORenderSettings();
-                TorlafenDataSetHtmlWriter writer = new TorlafenDataSetHtmlWriter(TorlafenRunTimeEnv.ModelSource, settings);
+                AlfaDataSetHtmlWriter writer = new AlfaDataSetHtmlWriter(AlfaRunTimeEnv.ModelSource, settings);
                 writer.WriteHtml(saveFileDialog.FileName, ds);
             }
             catch (Exception e)
             {
-                TorlafenGui.ShowError(e.Message);
+                AlfaGui.ShowError(e.Message);
             }
         }
         #endregion
@@ -229,7 +229,7 @@ namespace ZalsaLio
         /// <summary>
         /// Same page frame as the other exports, filled with every explorer in vm.Explorers.
         /// </summary>
-        public void CmExplorerHtmlDoc(TorlafenUniEntry anEntry)
+        public void CmExplorerHtmlDoc(AlfaUniEntry anEntry)
         {
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             saveFileDialog.Filter = "HTML files (*.html)|*.html";
@@ -241,7 +241,7 @@ namespace ZalsaLio
             {
                 return;
             }
-            TorlafenViewManager vm = VM;
+            AlfaViewManager vm = VM;
 
             try
             {
@@ -252,7 +252,7 @@ namespace ZalsaLio
                 sw.WriteLine("<title>briritor Explorers</title>");
                 sw.WriteLine("<meta http-equiv='Content-Type' content='text/html; charset=iso-8859-1'>");
                 sw.WriteLine("<style>");
-                String css = new QuanoLixResources().GetResourceAsText(TorlafenRunTimeEnv.InstanceViewResourcePathCss);
+                String css = new QuanoLixResources().GetResourceAsText(AlfaRunTimeEnv.InstanceViewResourcePathCss);
                 sw.Write(css);
                 sw.WriteLine("</style>");
                 sw.WriteLine("</head>");
@@ -268,7 +268,7 @@ namespace ZalsaLio
             }
             catch (Exception e)
             {
-                TorlafenGui.ShowError(e.Message);
+                AlfaGui.ShowError(e.Message);
             }
         }
         #endregion
@@ -280,22 +280,22 @@ namespace ZalsaLio
         /// uses the object twice appears twice. Unlike the views report, this check does not look
         /// at the control type.
         /// </summary>
-        void CmPresentationUsageHandler(TorlafenUniEntry anEntry)
+        void CmPresentationUsageHandler(AlfaUniEntry anEntry)
         {
-            TorlafenViewManager vm = VM;
+            AlfaViewManager vm = VM;
             // The selected node's tag must be a TorlafenPresentationDef; any other tag makes this
             // cast throw.
-            string name = ((TorlafenPresentationDef)SelectedNode.Tag).Name;
-            TorlafenStrArray list = new TorlafenStrArray();
+            string name = ((AlfaPresentationDef)SelectedNode.Tag).Name;
+            AlfaStrArray list = new AlfaStrArray();
 
             // Views
             for (int i = 0; i < vm.Views.Count; i++)
             {
-                TorlafenViewDef aView = vm.Views[i];
-                TorlafenControlDefArray aArray = aView.GetAllControls();
+                AlfaViewDef aView = vm.Views[i];
+                AlfaControlDefArray aArray = aView.GetAllControls();
                 for (int j = 0; j < aArray.Count; j++)
                 {
-                    TorlafenControlDef aControl = aArray[j];
+                    AlfaControlDef aControl = aArray[j];
                     if (aControl.Source.Equals(name))
                     {
                         list.Add(aView.Caption + " (" + aView.Name + ") GraphicView");
@@ -305,11 +305,11 @@ namespace ZalsaLio
 
             for (int i = 0; i < vm.EditViews.Count; i++)
             {
-                TorlafenViewDef aView = vm.EditViews[i];
-                TorlafenControlDefArray aArray = aView.GetAllControls();
+                AlfaViewDef aView = vm.EditViews[i];
+                AlfaControlDefArray aArray = aView.GetAllControls();
                 for (int j = 0; j < aArray.Count; j++)
                 {
-                    TorlafenControlDef aControl = aArray[j];
+                    AlfaControlDef aControl = aArray[j];
                     if (aControl.Source.Equals(name))
                     {
                         list.Add(aView.Caption + " (" + aView.Name + ") Editor");
@@ -320,11 +320,11 @@ namespace ZalsaLio
             // An empty list gets its own translated message instead of an empty info box.
             if (list.Count == 0)
             {
-                TorlafenGui.ShowInfo(Tr.Translate("Presentation object is not used in meta-model."));
+                AlfaGui.ShowInfo(Tr.Translate("Presentation object is not used in meta-model."));
             }
             else
             {
-                TorlafenGui.ShowInfo(list.ToText());
+                AlfaGui.ShowInfo(list.ToText());
             }
         }
 
@@ -333,26 +333,26 @@ namespace ZalsaLio
         /// Shows where the selected view is referenced. Which places are searched depends on the
         /// view type. The search through presentation objects runs for every type.
         /// </summary>
-        void CmViewUsageHandler(TorlafenUniEntry anEntry)
+        void CmViewUsageHandler(AlfaUniEntry anEntry)
         {
-            TorlafenViewManager vm = VM;
-            TorlafenViewDef view = null;
+            AlfaViewManager vm = VM;
+            AlfaViewDef view = null;
 
             // The command works on a view definition node or on a view entry node. A view entry is
             // resolved by name through GetGraphicViewDef. Any other node ends the command
             // silently.
-            if (SelectedNode.Tag is TorlafenViewDef)
+            if (SelectedNode.Tag is AlfaViewDef)
             {
-                view = (TorlafenViewDef)SelectedNode.Tag;
+                view = (AlfaViewDef)SelectedNode.Tag;
             }
             else
             {
                 // Content repository entries are left out of the usage search.
                 if (IsContentRepositoryEntry(SelectedNode))
                     return;
-                if (SelectedNode.Tag is TorlafenViewEntry)
+                if (SelectedNode.Tag is AlfaViewEntry)
                 {
-                    TorlafenViewEntry entry = (TorlafenViewEntry)SelectedNode.Tag;
+                    AlfaViewEntry entry = (AlfaViewEntry)SelectedNode.Tag;
                     view = vm.GetGraphicViewDef(entry.Name);
                 }
                 else
@@ -363,14 +363,14 @@ namespace ZalsaLio
 
             switch (view.Type)
             {
-                case TorlafenViewDef.Types.GRAPHIC:
+                case AlfaViewDef.Types.GRAPHIC:
                     // For graphic views, object views and workspaces are searched.
                     for (int i = 0; i < vm.ObjectViews.Count; i++)
                     {
-                        TorlafenObjectViewDef ov = vm.ObjectViews[i];
+                        AlfaObjectViewDef ov = vm.ObjectViews[i];
                         // An object view matches only through an entry of type VIEW with this
                         // name.
-                        if (ov.Entries.Contains(TorlafenViewEntry.Types.VIEW, name))
+                        if (ov.Entries.Contains(AlfaViewEntry.Types.VIEW, name))
                         {
                             sb.AppendLine(String.Format("ObjectView {0}", ov.Name));
                         }
@@ -379,13 +379,13 @@ namespace ZalsaLio
                     // Workspaces
                     for (int i = 0; i < vm.WorkSpaces.Count; i++)
                     {
-                        TorlafenWorkSpaceDef ws = vm.WorkSpaces[i];
+                        AlfaWorkSpaceDef ws = vm.WorkSpaces[i];
                         for (int j = 0; j < ws.Entries.Count; j++)
                         {
                             // A workspace entry counts only when its name resolves to a view in
                             // vm.Views whose name equals this one. A workspace is listed once for
                             // each matching entry.
-                            TorlafenViewDef av = vm.Views.FindByName(ws.Entries[j].Name);
+                            AlfaViewDef av = vm.Views.FindByName(ws.Entries[j].Name);
                             if (av != null && av.Name == name)
                             {
                                 sb.AppendLine(String.Format("Workspace {0}", ws.Name));
@@ -395,9 +395,9 @@ namespace ZalsaLio
                     break;
                 // For editors, class settings match on EditView. For custom editors they match on
                 // CustomEditor.
-                case TorlafenViewDef.Types.EDIT:
+                case AlfaViewDef.Types.EDIT:
                     // Classsettings
-                    foreach (TorlafenClassSettings cs in vm.ClassSettingsArray)
+                    foreach (AlfaClassSettings cs in vm.ClassSettingsArray)
                     {
                         if (cs.EditView.Equals(name))
                         {
@@ -405,9 +405,9 @@ namespace ZalsaLio
                         }
                     }
                     break;
-                case TorlafenViewDef.Types.CUSTOM:
+                case AlfaViewDef.Types.CUSTOM:
                     // Classsettings
-                    foreach (TorlafenClassSettings cs in vm.ClassSettingsArray)
+                    foreach (AlfaClassSettings cs in vm.ClassSettingsArray)
                     {
                         if (cs.CustomEditor.Equals(name))
                         {
@@ -418,15 +418,15 @@ namespace ZalsaLio
 
             }
             // Presentation Objects
-            foreach (TorlafenPresentationDef po in vm.Presentations)
+            foreach (AlfaPresentationDef po in vm.Presentations)
             {
-                foreach (TorlafenButton btn in po.Buttons)
+                foreach (AlfaButton btn in po.Buttons)
                 {
                     // Each top-level button gets a fresh list. GetAllChildren flattens its nested
                     // buttons, so a reference at any depth is found.
-                    TorlafenButtonArray list = new TorlafenButtonArray();
+                    AlfaButtonArray list = new AlfaButtonArray();
                     btn.GetAllChildren(list);
-                    foreach (TorlafenButton item in list)
+                    foreach (AlfaButton item in list)
                     {
                         if (item.View == name)
                         {
@@ -435,7 +435,7 @@ namespace ZalsaLio
                     }
                 }
 
-                foreach (TorlafenPresentationItemDef item in po.Items)
+                foreach (AlfaPresentationItemDef item in po.Items)
                 {
                     // Items match on an exact EditView, or when NavigatorView contains the name.
                     if (item.EditView == name || item.NavigatorView.Contains(name))
@@ -447,23 +447,23 @@ namespace ZalsaLio
 
             string text = sb.ToString();
             // When nothing refers to the view, the box opens with empty text.
-            TorlafenGui.ShowText(tree, String.Format("Usage of {0} '{1}'", view.Type, name), ref text, false);
+            AlfaGui.ShowText(tree, String.Format("Usage of {0} '{1}'", view.Type, name), ref text, false);
         }
 
         /// <summary>
         /// Lets the user pick several explorers by name and removes them. Cancel or an empty
         /// selection changes nothing.
         /// </summary>
-        void CmDeleteExplorers(TorlafenUniEntry anEntry)
+        void CmDeleteExplorers(AlfaUniEntry anEntry)
         {
-            TorlafenViewManager vm = VM;
-            TorlafenStrArray list = new TorlafenStrArray();
+            AlfaViewManager vm = VM;
+            AlfaStrArray list = new AlfaStrArray();
             for (int i = 0; i < vm.Explorers.Count; i++)
                 list.Add(vm.Explorers[i].Name);
             // Names are sorted only for display. Entries are matched back by name, so the order
             // does not affect which objects are removed.
             list.Sort();
-            TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+            AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
             dlg.Items = list;
             dlg.MultiSelect = true;
             DialogResult result = dlg.ShowDialog();
@@ -479,7 +479,7 @@ namespace ZalsaLio
                 return;
             for (int i = 0; i < selection.Count; i++)
             {
-                TorlafenExplorerDef view = vm.Explorers.FindByName((string)selection[i]);
+                AlfaExplorerDef view = vm.Explorers.FindByName((string)selection[i]);
                 vm.Explorers.RemoveObject(view);
             }
             // Rescan runs once after all removals so the tree is rebuilt a single time.
@@ -489,14 +489,14 @@ namespace ZalsaLio
         /// <summary>
         /// Same pick-and-remove flow for workspaces.
         /// </summary>
-        void CmDeleteWorkSpaces(TorlafenUniEntry anEntry)
+        void CmDeleteWorkSpaces(AlfaUniEntry anEntry)
         {
-            TorlafenViewManager vm = VM;
-            TorlafenStrArray list = new TorlafenStrArray();
+            AlfaViewManager vm = VM;
+            AlfaStrArray list = new AlfaStrArray();
             for (int i = 0; i < vm.WorkSpaces.Count; i++)
                 list.Add(vm.WorkSpaces[i].Name);
             list.Sort();
-            TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+            AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
             dlg.Items = list;
             dlg.MultiSelect = true;
             DialogResult result = dlg.ShowDialog();
@@ -512,7 +512,7 @@ namespace ZalsaLio
                 return;
             for (int i = 0; i < selection.Count; i++)
             {
-                TorlafenWorkSpaceDef view = vm.WorkSpaces.FindByName((string)selection[i]);
+                AlfaWorkSpaceDef view = vm.WorkSpaces.FindByName((string)selection[i]);
                 vm.WorkSpaces.RemoveObject(view);
             }
             vm.Rescan();
@@ -522,14 +522,14 @@ namespace ZalsaLio
         /// Same pick-and-remove flow for graphic views. References to them elsewhere are left as
         /// they are.
         /// </summary>
-        void CmDeleteViews(TorlafenUniEntry anEntry)
+        void CmDeleteViews(AlfaUniEntry anEntry)
         {
-            TorlafenViewManager vm = VM;
-            TorlafenStrArray list = new TorlafenStrArray();
+            AlfaViewManager vm = VM;
+            AlfaStrArray list = new AlfaStrArray();
             for (int i = 0; i < vm.Views.Count; i++)
                 list.Add(vm.Views[i].Name);
             list.Sort();
-            TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+            AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
             dlg.Items = list;
             dlg.MultiSelect = true;
             DialogResult result = dlg.ShowDialog();
@@ -545,7 +545,7 @@ namespace ZalsaLio
                 return;
             for (int i = 0; i < selection.Count; i++)
             {
-                TorlafenViewDef view = vm.Views.FindByName((string)selection[i]);
+                AlfaViewDef view = vm.Views.FindByName((string)selection[i]);
                 vm.Views.RemoveObject(view);
             }
             vm.Rescan();
@@ -553,14 +553,14 @@ namespace ZalsaLio
         /// <summary>
         /// Same pick-and-remove flow for editors.
         /// </summary>
-        void CmDeleteEditors(TorlafenUniEntry anEntry)
+        void CmDeleteEditors(AlfaUniEntry anEntry)
         {
-            TorlafenViewManager vm = VM;
-            TorlafenStrArray list = new TorlafenStrArray();
+            AlfaViewManager vm = VM;
+            AlfaStrArray list = new AlfaStrArray();
             for (int i = 0; i < vm.EditViews.Count; i++)
                 list.Add(vm.EditViews[i].Name);
             list.Sort();
-            TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+            AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
             dlg.Items = list;
             dlg.MultiSelect = true;
             DialogResult result = dlg.ShowDialog();
@@ -576,7 +576,7 @@ namespace ZalsaLio
                 return;
             for (int i = 0; i < selection.Count; i++)
             {
-                TorlafenViewDef view = vm.EditViews.FindByName((string)selection[i]);
+                AlfaViewDef view = vm.EditViews.FindByName((string)selection[i]);
                 vm.EditViews.RemoveObject(view);
             }
             vm.Rescan();
@@ -587,27 +587,27 @@ namespace ZalsaLio
         /// otherwise. An existing value is overwritten either way. When a group node is selected,
         /// only editors in that group are touched. Any other selection covers all editors.
         /// </summary>
-        void CmSetAddCustomEditorToEditors(TorlafenUniEntry anEntry)
+        void CmSetAddCustomEditorToEditors(AlfaUniEntry anEntry)
         {
             try
             {
-                TorlafenViewManager vm = VM;
+                AlfaViewManager vm = VM;
                 string Package = "";
                 if (SelectedNode.Tag is string && SelectedNode.Tag.ToString() == "GROUP")
                     Package = SelectedNode.Text;
                 for (int i = 0; i < vm.EditViews.Count; i++)
                 {
-                    TorlafenViewDef obj = vm.EditViews[i];
+                    AlfaViewDef obj = vm.EditViews[i];
                     if (Package != "" && obj.Group != Package)
                         continue; // Other group
 
                     // Get Class Definition
-                    TorlafenClass c = vm.ModelSource.FindClassByName(obj.ClassName);
+                    AlfaClass c = vm.ModelSource.FindClassByName(obj.ClassName);
                     // Editors whose class is not found in the model keep their current flag and
                     // are not passed to ChangeObject.
                     if (c == null)
                         continue;
-                    if (c.Accessibility == TorlafenAccessibility.ABSTRACT)
+                    if (c.Accessibility == AlfaAccessibility.ABSTRACT)
                     {
                         obj.AddCustomEditor = true;
                     }
@@ -624,7 +624,7 @@ namespace ZalsaLio
             }
             catch (Exception e)
             {
-                TorlafenGui.ShowError(e.Message);
+                AlfaGui.ShowError(e.Message);
             }
         }
 
@@ -632,16 +632,16 @@ namespace ZalsaLio
         /// Removes the chosen custom editors. Unlike the other delete commands, it rebuilds only
         /// the custom editor branch of the tree instead of calling Rescan.
         /// </summary>
-        void CmDeleteCustomEditors(TorlafenUniEntry anEntry)
+        void CmDeleteCustomEditors(AlfaUniEntry anEntry)
         {
             try
             {
-                TorlafenViewManager vm = VM;
-                TorlafenStrArray list = new TorlafenStrArray();
+                AlfaViewManager vm = VM;
+                AlfaStrArray list = new AlfaStrArray();
                 for (int i = 0; i < vm.CustomEditors.Count; i++)
                     list.Add(vm.CustomEditors[i].Name);
                 list.Sort();
-                TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+                AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
                 dlg.Items = list;
                 dlg.MultiSelect = true;
                 DialogResult result = dlg.ShowDialog();
@@ -659,7 +659,7 @@ namespace ZalsaLio
                 Cursor = Cursors.WaitCursor;
                 for (int i = 0; i < selection.Count; i++)
                 {
-                    TorlafenViewDef cEditor = vm.CustomEditors.FindByName((string)selection[i]);
+                    AlfaViewDef cEditor = vm.CustomEditors.FindByName((string)selection[i]);
                     // Each editor is removed from the CustomEditors collection and also from the
                     // view manager itself.
                     vm.CustomEditors.RemoveObject(cEditor);
@@ -687,7 +687,7 @@ namespace ZalsaLio
             catch (Exception e)
             {
                 Cursor = Cursors.Default;
-                TorlafenGui.ShowError(e.Message);
+                AlfaGui.ShowError(e.Message);
             }
 
         }
@@ -696,14 +696,14 @@ namespace ZalsaLio
         /// Same pick-and-remove flow for presentation objects. Views whose controls name a removed
         /// object keep that name as their source.
         /// </summary>
-        void CmDeletePresentationObjects(TorlafenUniEntry anEntry)
+        void CmDeletePresentationObjects(AlfaUniEntry anEntry)
         {
-            TorlafenViewManager vm = VM;
-            TorlafenStrArray list = new TorlafenStrArray();
+            AlfaViewManager vm = VM;
+            AlfaStrArray list = new AlfaStrArray();
             for (int i = 0; i < vm.Presentations.Count; i++)
                 list.Add(vm.Presentations[i].Name);
             list.Sort();
-            TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+            AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
             dlg.Items = list;
             dlg.MultiSelect = true;
             DialogResult result = dlg.ShowDialog();
@@ -719,7 +719,7 @@ namespace ZalsaLio
                 return;
             for (int i = 0; i < selection.Count; i++)
             {
-                TorlafenPresentationDef presentation = vm.Presentations.FindByName((string)selection[i]);
+                AlfaPresentationDef presentation = vm.Presentations.FindByName((string)selection[i]);
                 vm.Presentations.RemoveObject(presentation);
             }
             vm.Rescan();

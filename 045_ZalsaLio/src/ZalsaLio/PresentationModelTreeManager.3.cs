@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using ZendeLin.IDEditors;
 using BellaTra;
@@ -17,19 +17,19 @@ namespace ZalsaLio
         /// Adds one button from the content area's object view that has no ClassButtonSettings yet
         /// on this area, then shows it as a new child node.
         /// </summary>
-        private void CmModifyContentAreaButton(TorlafenUniEntry entry)
+        private void CmModifyContentAreaButton(AlfaUniEntry entry)
         {
             try
             {
-                TorlafenClassSettings settings = GetClassSettings(SelectedNode);
+                AlfaClassSettings settings = GetClassSettings(SelectedNode);
 
                 ClassContentAreaSettings caSet = SelectedNode.Tag as ClassContentAreaSettings;
 
-                TorlafenObjectViewDef objectView = VM.GetObjectViewDef(caSet.Name);
+                AlfaObjectViewDef objectView = VM.GetObjectViewDef(caSet.Name);
 
                 if (objectView == null) return;
 
-                Dictionary<string, TorlafenButton> buttonInfo = new Dictionary<string, TorlafenButton>();
+                Dictionary<string, AlfaButton> buttonInfo = new Dictionary<string, AlfaButton>();
                 List<string> displayItems = new List<string>();
 
                 // Only buttons whose Name matches no existing OperName are offered, so the same
@@ -50,11 +50,11 @@ namespace ZalsaLio
 
                 if (buttonInfo.Count == 0)
                 {
-                    TorlafenGui.ShowInfo(Tr.Translate("No buttons found"));
+                    AlfaGui.ShowInfo(Tr.Translate("No buttons found"));
                     return;
                 }
 
-                TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+                AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
 
                 dlg.Items = displayItems;
                 dlg.MultiSelect = false;
@@ -72,7 +72,7 @@ namespace ZalsaLio
                 // For "Save Record:SaveRec" this yields "SaveRec", the key used for buttonInfo.
                 string objectName = selected[0].ToString()?.Split(":")?.Last();
 
-                if (buttonInfo.TryGetValue(objectName, out TorlafenButton btnDef))
+                if (buttonInfo.TryGetValue(objectName, out AlfaButton btnDef))
                 {
                     ClassButtonSettings newButtonSettings = null;
 
@@ -101,7 +101,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
         }
 
@@ -109,22 +109,22 @@ namespace ZalsaLio
         /// Offers the presentation's built-in buttons plus its defined buttons that are not
         /// configured yet. The chosen one is added to the presentation's ClassPOSettings.
         /// </summary>
-        private void CmCreatePOButtonSettings(TorlafenUniEntry entry)
+        private void CmCreatePOButtonSettings(AlfaUniEntry entry)
         {
             try
             {
-                TorlafenClassSettings settings = GetClassSettings(SelectedNode);
+                AlfaClassSettings settings = GetClassSettings(SelectedNode);
 
                 // first fill information about the presentation buttons
 
-                Dictionary<string, TorlafenButton> buttonInfo =
-                    new Dictionary<string, TorlafenButton>();
+                Dictionary<string, AlfaButton> buttonInfo =
+                    new Dictionary<string, AlfaButton>();
 
                 // The node text is the presentation name. It is used both to look up the
                 // definition and to find the matching POSettings entry.
                 string nameKey = SelectedNode.Text.ToString();
 
-                TorlafenPresentationDef aDef = ms.ViewManager.GetPresentationDef(nameKey);
+                AlfaPresentationDef aDef = ms.ViewManager.GetPresentationDef(nameKey);
 
                 if (aDef != null)
                 {
@@ -143,7 +143,7 @@ namespace ZalsaLio
                     {
                         if (check.Value.Invoke())
                         {
-                            TorlafenButton newButton = new TorlafenButton(check.Key);
+                            AlfaButton newButton = new AlfaButton(check.Key);
                             newButton.Name = check.Key;
                             newButton.Caption = check.Key;
                             newButton.Picture = "";
@@ -155,7 +155,7 @@ namespace ZalsaLio
                         }
                     }
 
-                    TorlafenButtonArray buttons = aDef.GetAllButtons();
+                    AlfaButtonArray buttons = aDef.GetAllButtons();
 
                     List<ClassButtonSettings> buttonSettings = settings.POSettings
                         .Find(c => c.Name == nameKey)?.ButtonSettings;
@@ -183,7 +183,7 @@ namespace ZalsaLio
 
                 if (buttonInfo.Count == 0)
                 {
-                    TorlafenGui.ShowInfo(Tr.Translate("No buttons found"));
+                    AlfaGui.ShowInfo(Tr.Translate("No buttons found"));
                     return;
                 }
 
@@ -191,7 +191,7 @@ namespace ZalsaLio
                 // first, then defined ones.
                 List<string> displayItems = buttonInfo.Select(kvp => kvp.Key).ToList();
 
-                TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+                AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
 
                 dlg.Items = displayItems;
                 dlg.MultiSelect = false;
@@ -208,11 +208,11 @@ namespace ZalsaLio
 
                 // The new setting goes into the class settings held by the grandparent node. The
                 // change flags are set on that object, not on the one read at the top.
-                TorlafenClassSettings pSettings = SelectedNode.Parent.Parent.Tag as TorlafenClassSettings;
+                AlfaClassSettings pSettings = SelectedNode.Parent.Parent.Tag as AlfaClassSettings;
 
                 string objectName = selected[0].ToString();
 
-                if (buttonInfo.TryGetValue(objectName, out TorlafenButton btnDef))
+                if (buttonInfo.TryGetValue(objectName, out AlfaButton btnDef))
                 {
                     ClassButtonSettings newButtonSettings = null;
 
@@ -241,7 +241,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
         }
 
@@ -249,7 +249,7 @@ namespace ZalsaLio
         /// Lets the user tick any number of this presentation's button settings to delete, then
         /// rebuilds the node's children from what is left.
         /// </summary>
-        private void CmDeleteMultiplePOButtonSettings(TorlafenUniEntry entry)
+        private void CmDeleteMultiplePOButtonSettings(AlfaUniEntry entry)
         {
             try
             {
@@ -259,13 +259,13 @@ namespace ZalsaLio
 
                 ClassPOSettings poSettings = SelectedNode.Tag as ClassPOSettings;
 
-                TorlafenStrArray arr = new TorlafenStrArray();
+                AlfaStrArray arr = new AlfaStrArray();
 
                 // The operation names listed here are the values later matched against the ticked
                 // items.
                 poSettings.ButtonSettings.ForEach(itSet => { arr.Add(GetOperName(itSet)); });
 
-                TorlafenCheckObjectsDlg eDlg = new TorlafenCheckObjectsDlg(null);
+                AlfaCheckObjectsDlg eDlg = new AlfaCheckObjectsDlg(null);
 
                 eDlg.InitializeWithoutSort(Tr.Translate("Select to Delete Entries"));
 
@@ -281,7 +281,7 @@ namespace ZalsaLio
 
                 if (selected == null) return;
 
-                TorlafenClassSettings clSettings = GetClassSettings(SelectedNode);
+                AlfaClassSettings clSettings = GetClassSettings(SelectedNode);
 
                 // The class settings are flagged as changed once the dialog is confirmed, even if
                 // none of the ticked names is found.
@@ -316,7 +316,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
         }
 
@@ -324,35 +324,35 @@ namespace ZalsaLio
         /// The selected node is a content page whose parent node is the content area. Only
         /// sub-entries of that page with no item settings yet are offered.
         /// </summary>
-        private void CmCreateContentItemSettings(TorlafenUniEntry entry)
+        private void CmCreateContentItemSettings(AlfaUniEntry entry)
         {
             try
             {
-                TorlafenClassSettings settings = GetClassSettings(SelectedNode);
+                AlfaClassSettings settings = GetClassSettings(SelectedNode);
 
                 ClassContentAreaSettings ca = SelectedNode.Parent.Tag as ClassContentAreaSettings;
 
                 ClassContentPageSettings cpSet = SelectedNode.Tag as ClassContentPageSettings;
 
-                TorlafenObjectViewDef objectView = VM.GetObjectViewDef(ca.Name);
+                AlfaObjectViewDef objectView = VM.GetObjectViewDef(ca.Name);
 
                 if (objectView == null) return;
 
                 // If the page no longer exists in the object view, nothing is offered and no
                 // dialog opens.
-                TorlafenViewEntry pageEntry = objectView.Entries.Find(p => p.Name == cpSet.Name);
+                AlfaViewEntry pageEntry = objectView.Entries.Find(p => p.Name == cpSet.Name);
 
                 if (pageEntry == null) return;
 
-                TorlafenStrArray arr = new TorlafenStrArray();
+                AlfaStrArray arr = new AlfaStrArray();
 
-                foreach (TorlafenViewEntry itemEntry in pageEntry.SubEntries)
+                foreach (AlfaViewEntry itemEntry in pageEntry.SubEntries)
                 {
                     if (cpSet.Items.Find(ciSet => ciSet.Name == itemEntry.Name) == null)
                         arr.Add(itemEntry.Name);
                 }
 
-                TorlafenObjectSelectDlg dlg = new TorlafenObjectSelectDlg();
+                AlfaObjectSelectDlg dlg = new AlfaObjectSelectDlg();
 
                 dlg.Items = arr;
                 dlg.MultiSelect = false;
@@ -371,8 +371,8 @@ namespace ZalsaLio
 
                 // A selected entry that is not a Group leaves groupEntry null, and then no
                 // design-time data is attached.
-                TorlafenViewEntry groupEntry = pageEntry.SubEntries.Where(s => s.Name == sel
-                    && s.Type == TorlafenViewEntry.Types.Group).FirstOrDefault();
+                AlfaViewEntry groupEntry = pageEntry.SubEntries.Where(s => s.Name == sel
+                    && s.Type == AlfaViewEntry.Types.Group).FirstOrDefault();
 
                 ClassContentItemSettings items = new ClassContentItemSettings()
                 {
@@ -382,14 +382,14 @@ namespace ZalsaLio
 
                 if (groupEntry != null)
                 {
-                    TorlafenClass torlafenClass = ms.FindClassByName(settings.ClassName);
+                    AlfaClass alfaClass = ms.FindClassByName(settings.ClassName);
 
-                    if (torlafenClass != null)
+                    if (alfaClass != null)
                     {
                         // Design-time data is set only for group entries whose class can be found
                         // by name. Otherwise the item is added without it.
                         items.DesignTimeData = new ClassContentItemSettingsDesignData(
-                            settings, torlafenClass);
+                            settings, alfaClass);
                     }
                 }
 
@@ -406,7 +406,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
         }
 
@@ -416,9 +416,9 @@ namespace ZalsaLio
         /// </summary>
         private void CreateWizardTree(object aSelObj)
         {
-            TorlafenViewManager vm = VM;
+            AlfaViewManager vm = VM;
 
-            TorlafenStrArray groups = vm.GetWizardGroups();
+            AlfaStrArray groups = vm.GetWizardGroups();
 
             for (int i = 0; i < groups.Count; i++)
             {
@@ -429,20 +429,20 @@ namespace ZalsaLio
 
                 for (int j = 0; j < vm.Wizards.Count; j++)
                 {
-                    TorlafenWizardDef aDef = vm.Wizards[j];
+                    AlfaWizardDef aDef = vm.Wizards[j];
 
                     if (aDef.Group == groups[i]) { CreateWizardNode(node, aDef, aSelObj); }
                 }
             }
             for (int j = 0; j < vm.Wizards.Count; j++)
             {
-                TorlafenWizardDef aDef = vm.Wizards[j];
+                AlfaWizardDef aDef = vm.Wizards[j];
 
                 if (aDef.Group == "") { CreateWizardNode(wizardRoot, aDef, aSelObj); }
             }
         }
 
-        public TreeNode CreateWizardNode(TreeNode aParentNode, TorlafenWizardDef aDef, object aSelObj)
+        public TreeNode CreateWizardNode(TreeNode aParentNode, AlfaWizardDef aDef, object aSelObj)
         {
             // In light design mode, only wizards visible Always get a node. The caller receives
             // null for the others.
@@ -484,7 +484,7 @@ namespace ZalsaLio
             return newNode;
         }
 
-        private TreeNode CreateWizardStepNode(TreeNode aParentNode, TorlafenWizardStep aStep, object aSelObj)
+        private TreeNode CreateWizardStepNode(TreeNode aParentNode, AlfaWizardStep aStep, object aSelObj)
         {
             TreeNode newNode = aParentNode.Nodes.Add(aStep.Name);
 
@@ -501,7 +501,7 @@ namespace ZalsaLio
         /// Rebuilds a step's children in a fixed order: pre-conditions, entry, post-conditions,
         /// exit, cancel, then nested steps and secondary views.
         /// </summary>
-        private void RescanWizardStepNode(TreeNode aNode, TorlafenWizardStep aStep, object aSelObj)
+        private void RescanWizardStepNode(TreeNode aNode, AlfaWizardStep aStep, object aSelObj)
         {
             aNode.Nodes.Clear();
 
@@ -560,7 +560,7 @@ namespace ZalsaLio
             }
         }
 
-        private TreeNode CreateWizardCheckNode(TreeNode aParentNode, TorlafenWizardCheck ceDef, object aSelObj)
+        private TreeNode CreateWizardCheckNode(TreeNode aParentNode, AlfaWizardCheck ceDef, object aSelObj)
         {
             TreeNode newNode = aParentNode.Nodes.Add(ceDef.ToString());
 
@@ -578,7 +578,7 @@ namespace ZalsaLio
             return newNode;
         }
 
-        private TreeNode CreateWizardConditionNode(TreeNode aParentNode, TorlafenWizardCondition ceDef, object aSelObj)
+        private TreeNode CreateWizardConditionNode(TreeNode aParentNode, AlfaWizardCondition ceDef, object aSelObj)
         {
             TreeNode newNode = aParentNode.Nodes.Add(ceDef.ToString());
 
@@ -596,7 +596,7 @@ namespace ZalsaLio
             return newNode;
         }
 
-        private TreeNode CreateWizardActionNode(TreeNode aParentNode, TorlafenWizardAction anAction, object aSelObj)
+        private TreeNode CreateWizardActionNode(TreeNode aParentNode, AlfaWizardAction anAction, object aSelObj)
         {
             // An action with a blank or whitespace name is shown by its event type instead.
             string text = anAction.Name.Trim();
@@ -628,7 +628,7 @@ namespace ZalsaLio
         /// </summary>
         private void RescanWizardNode(TreeNode aNode)
         {
-            TorlafenWizardDef newDef = (TorlafenWizardDef)aNode.Tag;
+            AlfaWizardDef newDef = (AlfaWizardDef)aNode.Tag;
 
             aNode.Text = newDef.Name;
 
@@ -666,7 +666,7 @@ namespace ZalsaLio
         {
             aNode.Nodes.Clear();
 
-            TorlafenWizardActionArray actions = (TorlafenWizardActionArray)aNode.Tag;
+            AlfaWizardActionArray actions = (AlfaWizardActionArray)aNode.Tag;
 
             for (int i = 0; i < actions.Count; i++)
             {
@@ -678,7 +678,7 @@ namespace ZalsaLio
         {
             aNode.Nodes.Clear();
 
-            TorlafenWizardConditionArray ces = (TorlafenWizardConditionArray)aNode.Tag;
+            AlfaWizardConditionArray ces = (AlfaWizardConditionArray)aNode.Tag;
 
             for (int i = 0; i < ces.Count; i++)
             {
@@ -690,7 +690,7 @@ namespace ZalsaLio
         {
             aNode.Nodes.Clear();
 
-            TorlafenWizardCheckArray ces = (TorlafenWizardCheckArray)aNode.Tag;
+            AlfaWizardCheckArray ces = (AlfaWizardCheckArray)aNode.Tag;
 
             for (int i = 0; i < ces.Count; i++)
             {
@@ -698,7 +698,7 @@ namespace ZalsaLio
             }
         }
 
-        private TreeNode CreateViewSchemeNode(TreeNode aParentNode, TorlafenViewScheme aDef, object aSelObj)
+        private TreeNode CreateViewSchemeNode(TreeNode aParentNode, AlfaViewScheme aDef, object aSelObj)
         {
             TreeNode newNode = aParentNode.Nodes.Add(aDef.Name);
             newNode.ImageKey = "ViewScheme" + aDef.Accessibility.ToString();
@@ -716,7 +716,7 @@ namespace ZalsaLio
             return newNode;
         }
 
-        private TreeNode CreateSelectorNode(TreeNode aParentNode, TorlafenSelectorDef aDef, object aSelObj)
+        private TreeNode CreateSelectorNode(TreeNode aParentNode, AlfaSelectorDef aDef, object aSelObj)
         {
             TreeNode newNode = aParentNode.Nodes.Add(aDef.Name);
             newNode.ImageKey = "Selector" + aDef.Accessibility.ToString();
@@ -733,7 +733,7 @@ namespace ZalsaLio
 
         private void BuildSelectorNode(TreeNode aNode, object aSelObj)
         {
-            TorlafenSelectorDef aDef = (TorlafenSelectorDef)aNode.Tag;
+            AlfaSelectorDef aDef = (AlfaSelectorDef)aNode.Tag;
 
             aNode.Nodes.Clear();
 
@@ -749,7 +749,7 @@ namespace ZalsaLio
             }
         }
 
-        private TreeNode CreateSelectorClassEntryNode(TreeNode aParentNode, TorlafenSelectorClassEntry anEntry, object aSelObj)
+        private TreeNode CreateSelectorClassEntryNode(TreeNode aParentNode, AlfaSelectorClassEntry anEntry, object aSelObj)
         {
             TreeNode newNode = aParentNode.Nodes.Add(anEntry.ClassName);
             newNode.ImageKey = "SelectorClassEntry";
@@ -765,7 +765,7 @@ namespace ZalsaLio
         {
             aNode.Nodes.Clear();
 
-            TorlafenSelectorClassEntry anEntry = (TorlafenSelectorClassEntry)aNode.Tag;
+            AlfaSelectorClassEntry anEntry = (AlfaSelectorClassEntry)aNode.Tag;
 
             if (aSelObj != null && anEntry == aSelObj)
             {
@@ -802,9 +802,9 @@ namespace ZalsaLio
 
             visualizationRoot.Text = Tr.Translate("Visualization Items");
 
-            TorlafenViewManager vm = VM;
+            AlfaViewManager vm = VM;
 
-            TorlafenStrArray groups = vm.GetVisualizationItemGroups();
+            AlfaStrArray groups = vm.GetVisualizationItemGroups();
 
             for (int i = 0; i < groups.Count; i++)
             {

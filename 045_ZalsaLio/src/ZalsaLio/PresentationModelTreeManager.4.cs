@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenWin.Objects;
+using AlfaCore;
+using AlfaWin.Objects;
 using ZendeLin;
 using ZendeLin.PropGridDescriptors;
 namespace ZalsaLio
@@ -61,7 +61,7 @@ namespace ZalsaLio
             // The node is created with the name and the text is then set from anItem.Name again,
             // so the cast to TorlafenObjectDef only decides the initial label before it is
             // overwritten.
-            nodeA = aParentNode.Nodes.Add(((TorlafenObjectDef)anItem).Name); 
+            nodeA = aParentNode.Nodes.Add(((AlfaObjectDef)anItem).Name); 
 
             nodeA.Text = anItem.Name;
             nodeA.Tag = anItem;
@@ -93,9 +93,9 @@ namespace ZalsaLio
             aNode.SelectedImageKey = aNode.ImageKey;
         }
 
-        private TreeNode CreateWorkSpaceNode(TreeNode aParentNode, TorlafenWorkSpaceDef aDef, TorlafenViewEntry aViewEntry, Object aSelObj)
+        private TreeNode CreateWorkSpaceNode(TreeNode aParentNode, AlfaWorkSpaceDef aDef, AlfaViewEntry aViewEntry, Object aSelObj)
         {
-            TorlafenCore.TorlafenViewManager theVM = VM;
+            AlfaCore.AlfaViewManager theVM = VM;
             int i; 
              
             TreeNode node = aParentNode.Nodes.Add(aDef.Name); 
@@ -123,9 +123,9 @@ namespace ZalsaLio
             return node; 
         }
 
-        private TreeNode CreateViewEntryNode(TreeNode aParentNode, TorlafenViewEntry aViewEntry, Object aSelObj)
+        private TreeNode CreateViewEntryNode(TreeNode aParentNode, AlfaViewEntry aViewEntry, Object aSelObj)
         {
-            TorlafenCore.TorlafenViewManager theVM = VM;
+            AlfaCore.AlfaViewManager theVM = VM;
             TreeNode node = null;
             bool isWarning = false;
 
@@ -136,8 +136,8 @@ namespace ZalsaLio
 
             switch (aViewEntry.Type)
             { 
-                case TorlafenViewEntry.Types.WorkSpace:
-                    TorlafenWorkSpaceDef wsdef = theVM.GetWorkSpaceDef(aViewEntry.Name);
+                case AlfaViewEntry.Types.WorkSpace:
+                    AlfaWorkSpaceDef wsdef = theVM.GetWorkSpaceDef(aViewEntry.Name);
                     if (wsdef != null) 
                     {
                         node = CreateWorkSpaceNode(aParentNode, wsdef, aViewEntry, aSelObj);
@@ -155,9 +155,9 @@ namespace ZalsaLio
                     node.Tag = aViewEntry;
                     break;
 
-                case TorlafenViewEntry.Types.GraphicView:
+                case AlfaViewEntry.Types.GraphicView:
                     node = aParentNode.Nodes.Add(aViewEntry.Name);
-                    TorlafenViewDef aView = theVM.GetGraphicViewDef(aViewEntry.Name);
+                    AlfaViewDef aView = theVM.GetGraphicViewDef(aViewEntry.Name);
                     if (aView == null)
                         isWarning = true;
                     node.Tag = aViewEntry;
@@ -168,9 +168,9 @@ namespace ZalsaLio
                     }
                     break;
 
-                case TorlafenViewEntry.Types.ObjectView:
+                case AlfaViewEntry.Types.ObjectView:
                     node = aParentNode.Nodes.Add(aViewEntry.Name);
-                    TorlafenViewDef oView = theVM.GetObjectViewDef(aViewEntry.Name);
+                    AlfaViewDef oView = theVM.GetObjectViewDef(aViewEntry.Name);
                     if (oView == null)
                         isWarning = true;
                     node.Tag = aViewEntry;
@@ -181,9 +181,9 @@ namespace ZalsaLio
                     }
                     break;
 
-                case TorlafenViewEntry.Types.BusinessFunction:
+                case AlfaViewEntry.Types.BusinessFunction:
                     node = aParentNode.Nodes.Add(aViewEntry.Name);
-                    TorlafenBusinessFunctionDef bfDef = theVM.GetBusinessFunctionDef(aViewEntry.Name);
+                    AlfaBusinessFunctionDef bfDef = theVM.GetBusinessFunctionDef(aViewEntry.Name);
                     if (bfDef == null)
                         isWarning = true;
                     node.Tag = aViewEntry;
@@ -194,9 +194,9 @@ namespace ZalsaLio
                     }
                     break;
 
-                case TorlafenViewEntry.Types.Report:
+                case AlfaViewEntry.Types.Report:
                     node = aParentNode.Nodes.Add(aViewEntry.Name);
-                    TorlafenReport report = null;
+                    AlfaReport report = null;
                     // A failing report lookup is logged and treated like a missing report, so one
                     // broken report does not stop the tree from being built.
                     try
@@ -217,7 +217,7 @@ namespace ZalsaLio
                     }
                     break;
 
-                case TorlafenViewEntry.Types.Profile:
+                case AlfaViewEntry.Types.Profile:
                     if (aViewEntry.Profile != null)
                         node = CreateProfileNode(aParentNode, aViewEntry);
                     else
@@ -232,7 +232,7 @@ namespace ZalsaLio
                         SelectedNode.EnsureVisible();
                     }
                     break; 
-                case TorlafenViewEntry.Types.Object:
+                case AlfaViewEntry.Types.Object:
                     node = aParentNode.Nodes.Add(aViewEntry.Name);
                     node.Tag = aViewEntry;
                     if (aViewEntry == aSelObj)
@@ -242,9 +242,9 @@ namespace ZalsaLio
                     }
                     // Buttons are added before sub-entries so that, under a button container,
                     // buttons occupy the first positions in the child list.
-                    foreach(TorlafenButton btn in aViewEntry.Buttons)                     
+                    foreach(AlfaButton btn in aViewEntry.Buttons)                     
                        CreateButtonNode(node, btn, aSelObj);                    
-                    foreach (TorlafenViewEntry sub in aViewEntry.SubEntries)
+                    foreach (AlfaViewEntry sub in aViewEntry.SubEntries)
                         CreateViewEntryNode(node, sub, aSelObj);
 
                     break;
@@ -285,7 +285,7 @@ namespace ZalsaLio
             return node;
         }
 
-        TreeNode CreateProfileNode(TreeNode aParentNode, TorlafenViewEntry anEntry)
+        TreeNode CreateProfileNode(TreeNode aParentNode, AlfaViewEntry anEntry)
         { 
             ObjectProfileDef def = anEntry.Profile;
             TreeNode node = null;
@@ -308,7 +308,7 @@ namespace ZalsaLio
 
         void RescanProfileNode(TreeNode aParentNode, Object aSelObj)
         {
-            TorlafenViewEntry anEntry = (TorlafenViewEntry)aParentNode.Tag;
+            AlfaViewEntry anEntry = (AlfaViewEntry)aParentNode.Tag;
             ObjectProfileDef def = anEntry.Profile;
 
             aParentNode.Nodes.Clear();
@@ -374,7 +374,7 @@ namespace ZalsaLio
         void RescanViewNode(TreeNode aNode, Object aSelTag)
         {
             TreeNode node;
-            TorlafenViewDef def = GetViewDefFromNode(aNode);
+            AlfaViewDef def = GetViewDefFromNode(aNode);
             int i;
             int n;
 
@@ -408,8 +408,8 @@ namespace ZalsaLio
         void RescanWorkSpaceNode(TreeNode aNode, Object aSelObj)
         {
             int i;
-            TorlafenCore.TorlafenViewManager theVM = VM;
-            QuanoLix.TorlafenWorkSpaceDef def = GetWorkspace(aNode);
+            AlfaCore.AlfaViewManager theVM = VM;
+            QuanoLix.AlfaWorkSpaceDef def = GetWorkspace(aNode);
             // Nothing is refreshed when the node no longer maps to a workspace definition.
             if (def == null)
                 return;
@@ -432,7 +432,7 @@ namespace ZalsaLio
             }
         }
 
-        private TreeNode CreateGraphicViewNode(TreeNode aParentNode, TorlafenViewDef aDef, Object aSelObj)
+        private TreeNode CreateGraphicViewNode(TreeNode aParentNode, AlfaViewDef aDef, Object aSelObj)
         {
             TreeNode result = aParentNode.Nodes.Add(aDef.Name);
             result.Tag = aDef;
@@ -457,7 +457,7 @@ namespace ZalsaLio
             return result;
         }
 
-        public TreeNode CreateEditViewNode(TreeNode aParentNode, TorlafenViewDef aDef, Object aSelObj)
+        public TreeNode CreateEditViewNode(TreeNode aParentNode, AlfaViewDef aDef, Object aSelObj)
         { 
             TreeNode result = aParentNode.Nodes.Add(aDef.Name);
             result.Tag = aDef;
@@ -483,7 +483,7 @@ namespace ZalsaLio
 
             this.viewsRoot.Nodes?.Clear();
 
-            TorlafenCore.TorlafenViewManager theVM = VM;
+            AlfaCore.AlfaViewManager theVM = VM;
 
             // The view list is sorted in place so nodes appear in order; this also reorders the
             // manager's own list.
@@ -491,7 +491,7 @@ namespace ZalsaLio
             this.viewsRoot.Text = "All Graphic Views" + " - " + theVM.Views.Count.ToString();
             for (i = 0; i < theVM.Views.Count; i++)
             {
-                TorlafenViewDef g = theVM.Views[i];
+                AlfaViewDef g = theVM.Views[i];
                 CreateGraphicViewNode(viewsRoot, g, null);
             } 
         }
@@ -514,7 +514,7 @@ namespace ZalsaLio
 
         }
 
-        TreeNode CreateExplorerNode(TreeNode aParentNode, TorlafenExplorerDef aDef)
+        TreeNode CreateExplorerNode(TreeNode aParentNode, AlfaExplorerDef aDef)
         { 
             TreeNode node;
             node = aParentNode.Nodes.Add(aDef.Name);
@@ -532,9 +532,9 @@ namespace ZalsaLio
         {
             int t;
             int i;
-            TorlafenCore.TorlafenViewManager theVM = VM;
+            AlfaCore.AlfaViewManager theVM = VM;
             presentationRoot.Text = Tr.Translate("Presentation Objects") + " - " + theVM.Presentations.Count.ToString();
-            TorlafenStrArray names = theVM.GetPresentationGroups();
+            AlfaStrArray names = theVM.GetPresentationGroups();
             for (t = 0; t < names.Count; t++)
             {
                 TreeNode node = presentationRoot.Nodes.Add(names[t]);
@@ -543,7 +543,7 @@ namespace ZalsaLio
                 node.SelectedImageKey = GROUP;
                 for (i = 0; i < theVM.Presentations.Count; i++)
                 {
-                    TorlafenPresentationDef pres = theVM.Presentations[i];
+                    AlfaPresentationDef pres = theVM.Presentations[i];
                     // Outside design mode only visible presentations are listed; in design mode
                     // every presentation is shown.
                     if (IsDesignMode || pres.Visibility == QuanoLix.Visibility.Visible)
@@ -555,14 +555,14 @@ namespace ZalsaLio
             // nodes.
             for (i = 0; i < theVM.Presentations.Count; i++)
             {
-                TorlafenPresentationDef pres = theVM.Presentations[i];
+                AlfaPresentationDef pres = theVM.Presentations[i];
                 if (IsDesignMode || pres.Visibility == QuanoLix.Visibility.Visible)
                     if (pres.Group == "")
                         CreatePresentationObjectNode(presentationRoot, pres, aSelObj);
             }
         }
 
-        void CreatePresentationObjectNode(TreeNode aParentNode, TorlafenPresentationDef aPresDef, Object aSelObj)
+        void CreatePresentationObjectNode(TreeNode aParentNode, AlfaPresentationDef aPresDef, Object aSelObj)
         {
             int j;
             int i;
@@ -590,12 +590,12 @@ namespace ZalsaLio
                 SelectedNode = node;
             for (j = 0; j < aPresDef.Buttons.Count; j++)
             {
-                TorlafenButton bDef = aPresDef.Buttons[j];
+                AlfaButton bDef = aPresDef.Buttons[j];
                 CreateButtonNode(node, bDef, aSelObj);
             }
             for (i = 0; i < aPresDef.Items.Count; i++)
             {
-                TorlafenPresentationItemDef t = aPresDef.Items[i];
+                AlfaPresentationItemDef t = aPresDef.Items[i];
                 TreeNode nodeP = node.Nodes.Add(t.ClassName);
                 nodeP.Tag = t;
                 nodeP.ImageKey = "PresentationItem";
@@ -619,7 +619,7 @@ namespace ZalsaLio
 
         void RescanPresentationObjectNode(TreeNode aNode, Object aSelObject)
         {
-            TorlafenPresentationDef PresDef = (TorlafenPresentationDef)aNode.Tag;
+            AlfaPresentationDef PresDef = (AlfaPresentationDef)aNode.Tag;
             aNode.Text = PresDef.Name;
             int j;
             int i;
@@ -627,12 +627,12 @@ namespace ZalsaLio
             aNode.Nodes.Clear();
             for (j = 0; j < PresDef.Buttons.Count; j++)
             {
-                TorlafenButton bDef = PresDef.Buttons[j];
+                AlfaButton bDef = PresDef.Buttons[j];
                 CreateButtonNode(aNode, bDef, aSelObject);
             }
             for (i = 0; i < PresDef.Items.Count; i++)
             {
-                TorlafenPresentationItemDef t = PresDef.Items[i];
+                AlfaPresentationItemDef t = PresDef.Items[i];
                 TreeNode node = aNode.Nodes.Add(t.ClassName);
                 node.Tag = t;
                 node.ImageKey = "PresentationItem";
@@ -644,7 +644,7 @@ namespace ZalsaLio
                 SelectedNode = aNode;
         }
 
-        void CreateButtonNode(TreeNode aParentNode, TorlafenButton aButtonDef, Object aSelObj)
+        void CreateButtonNode(TreeNode aParentNode, AlfaButton aButtonDef, Object aSelObj)
         {
             string title = aButtonDef.GetDesignName();
             TreeNode node = null;
@@ -685,15 +685,15 @@ namespace ZalsaLio
             // Menu items are built recursively, so nested menus of any depth become nested nodes.
             for (int j = 0; j < aButtonDef.MenuItems.Count; j++)
             {
-                TorlafenButton mDef = aButtonDef.MenuItems[j];
+                AlfaButton mDef = aButtonDef.MenuItems[j];
                 CreateButtonNode(node, mDef, aSelObj);
             }
         }
 
         void CreateXmlObjectsTree(Object aSelObj)
         {
-            TorlafenCore.TorlafenViewManager theVM = VM;
-            TorlafenStrArray names = theVM.GetXmlObjectsGroups();
+            AlfaCore.AlfaViewManager theVM = VM;
+            AlfaStrArray names = theVM.GetXmlObjectsGroups();
             int i;
             for (int j = 0; j < names.Count; j++)
             {
@@ -704,7 +704,7 @@ namespace ZalsaLio
 
                 for (i = 0; i < theVM.XmlObjects.Count; i++)
                 {
-                    TorlafenXmlObject aXmlObj = theVM.XmlObjects[i];
+                    AlfaXmlObject aXmlObj = theVM.XmlObjects[i];
                     if (aXmlObj.Group == names[j])
                     {
                         CreateXmlObjectNode(node, aXmlObj, aSelObj);
@@ -718,7 +718,7 @@ namespace ZalsaLio
 
             for (i = 0; i < theVM.XmlObjects.Count; i++)
             {
-                TorlafenXmlObject aXmlObj = theVM.XmlObjects[i];
+                AlfaXmlObject aXmlObj = theVM.XmlObjects[i];
                 if (aXmlObj.Group == "")
                 {
                     CreateXmlObjectNode(xmlObjectRoot, aXmlObj, aSelObj);
@@ -726,7 +726,7 @@ namespace ZalsaLio
             }
         }
 
-        void CreateXmlObjectNode(TreeNode aParentNode, TorlafenXmlObject anObj, Object aSelObj)
+        void CreateXmlObjectNode(TreeNode aParentNode, AlfaXmlObject anObj, Object aSelObj)
         {
             // In light design mode objects that are not visible produce no node at all.
             if (IsDesignLightMode && anObj.Visibility != QuanoLix.Visibility.Visible)
@@ -743,8 +743,8 @@ namespace ZalsaLio
         void CreateMonitorsTree(Object aSelObj)
         {
             monitorRoot.Text = Tr.Translate("Monitor Templates");
-            TorlafenCore.TorlafenViewManager theVM = VM;
-            QuanoLix.TorlafenStrArray names = theVM.GetMonitorGroups();
+            AlfaCore.AlfaViewManager theVM = VM;
+            QuanoLix.AlfaStrArray names = theVM.GetMonitorGroups();
             for (int j = 0; j < names.Count; j++)
             {
                 TreeNode node = monitorRoot.Nodes.Add(names[j]);
@@ -753,7 +753,7 @@ namespace ZalsaLio
                 node.SelectedImageKey = GROUP;
                 for (int i = 0; i < theVM.Monitors.Count; i++)
                 {
-                    QuanoLix.TorlafenStateMonitorDef stm = theVM.Monitors[i];
+                    QuanoLix.AlfaStateMonitorDef stm = theVM.Monitors[i];
                     if (stm.Group == names[j])
                     {
                         CreateMonitorNode(node, stm, aSelObj);
@@ -765,7 +765,7 @@ namespace ZalsaLio
             // group nodes.
             for (int i = 0; i < theVM.Monitors.Count; i++)
             {
-                QuanoLix.TorlafenStateMonitorDef stm = theVM.Monitors[i];
+                QuanoLix.AlfaStateMonitorDef stm = theVM.Monitors[i];
                 if (stm.Group == "")
                 {
                     CreateMonitorNode(monitorRoot, stm, aSelObj);

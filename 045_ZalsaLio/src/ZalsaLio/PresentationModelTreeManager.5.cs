@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -7,7 +7,7 @@ namespace ZalsaLio
 {
     public partial class PresentationModelTreeManager : DesignTreeManager
     {
-        private void CreateMonitorNode(TreeNode aParentNode, TorlafenStateMonitorDef aDef, object aSelObj )
+        private void CreateMonitorNode(TreeNode aParentNode, AlfaStateMonitorDef aDef, object aSelObj )
         {
             // In light mode only definitions visible in both modes are shown; skipping the monitor
             // also hides all its items.
@@ -27,7 +27,7 @@ namespace ZalsaLio
             }
         }
 
-        private void CreateMonitorItemNode(TreeNode aParentNode, TorlafenStateMonitorItemDef aDef, object aSelObj )
+        private void CreateMonitorItemNode(TreeNode aParentNode, AlfaStateMonitorItemDef aDef, object aSelObj )
         {
             var node = aParentNode.Nodes.Add(aDef.Name);
             node.Tag = aDef;
@@ -44,7 +44,7 @@ namespace ZalsaLio
         /// </summary>
         private void RescanMonitorNode(TreeNode aNode)
         {
-            TorlafenStateMonitorDef def = (TorlafenStateMonitorDef)aNode.Tag;
+            AlfaStateMonitorDef def = (AlfaStateMonitorDef)aNode.Tag;
             aNode.Text = def.Name;
             // Clearing before re-adding prevents duplicated children when the definition's items
             // change.
@@ -67,15 +67,15 @@ namespace ZalsaLio
             if (this.iconGroupRoot == null)
                 return;
             this.iconGroupRoot.Text = Tr.Translate("Icon Gallery");
-            TorlafenViewManager vm = this.VM;
+            AlfaViewManager vm = this.VM;
             for (int i = 0; i < vm.IconGroups.Count; i++)
             {
-                TorlafenIconGroupDef def = vm.IconGroups[i];
+                AlfaIconGroupDef def = vm.IconGroups[i];
                 CreateIconGroupNode(this.iconGroupRoot, def, aSelObj);
             }
         }
 
-        private void CreateIconGroupNode(TreeNode aParentNode, TorlafenIconGroupDef aDef,
+        private void CreateIconGroupNode(TreeNode aParentNode, AlfaIconGroupDef aDef,
            object aSelObj)
         {
             // A hidden group also hides every icon in it, since icons are only created beneath
@@ -94,12 +94,12 @@ namespace ZalsaLio
                 this.SelectedNode = node;
             for (int i = 0; i < aDef.Icons.Count; i++)
             {
-                TorlafenIconDef iconDef = aDef.Icons[i];
+                AlfaIconDef iconDef = aDef.Icons[i];
                 CreateIconDefNode(node, iconDef, aSelObj);
             }
         }
 
-        private void CreateIconDefNode(TreeNode aParentNode, TorlafenIconDef aDef, object aSelObj)
+        private void CreateIconDefNode(TreeNode aParentNode, AlfaIconDef aDef, object aSelObj)
         {
             // The node text comes only from the Add call; there is no separate Text assignment.
             var node = aParentNode.Nodes.Add( aDef.Name );
@@ -112,12 +112,12 @@ namespace ZalsaLio
 
         private void RescanIconGroupDefNode(TreeNode aNode)
         {
-            TorlafenIconGroupDef def = (TorlafenIconGroupDef)aNode.Tag;
+            AlfaIconGroupDef def = (AlfaIconGroupDef)aNode.Tag;
             aNode.Text = def.Name;
             aNode.Nodes.Clear();
             for (int i = 0; i < def.Icons.Count; i++)
             {
-                TorlafenIconDef iconDef = def.Icons[i];
+                AlfaIconDef iconDef = def.Icons[i];
                 CreateIconDefNode(aNode, iconDef, null);
             }
         }
@@ -143,7 +143,7 @@ namespace ZalsaLio
                 // every group if names repeat.
                 for (int j = 0; j < vm.TextTemplates.Count; j++)
                 {
-                    TorlafenTextTemplate def = vm.TextTemplates[j]; 
+                    AlfaTextTemplate def = vm.TextTemplates[j]; 
                     if (def.Group != groups[i])
                         continue;
                     CreateTextTemplateNode(nd, def, aSelObj);
@@ -151,7 +151,7 @@ namespace ZalsaLio
             }
             for(int j=0; j<vm.TextTemplates.Count; j++)
             {
-                TorlafenTextTemplate def = vm.TextTemplates[j];
+                AlfaTextTemplate def = vm.TextTemplates[j];
                 // Templates with an empty group were skipped by the grouped pass above, because
                 // the group names are presumably non-empty; this second pass attaches them
                 // directly under the root, after all group nodes.
@@ -161,7 +161,7 @@ namespace ZalsaLio
             }
         }
 
-        private void CreateTextTemplateNode(TreeNode aParentNode, TorlafenTextTemplate aDef,
+        private void CreateTextTemplateNode(TreeNode aParentNode, AlfaTextTemplate aDef,
            object aSelObj)
         {
             // Skipping the template hides its locale texts and queries too, whatever their own
@@ -178,12 +178,12 @@ namespace ZalsaLio
                 this.SelectedNode = node;
             for (int i = 0; i < aDef.LocaleTexts.Count; i++)
             {
-                TorlafenLocaleTextTemplate lt = aDef.LocaleTexts[i];
+                AlfaLocaleTextTemplate lt = aDef.LocaleTexts[i];
                 CreateLocaleTextNode(node, lt, aSelObj);
             }
             for (int i = 0; i < aDef.Queries.Count; i++)
             {
-                TorlafenTextTemplateQuery q = aDef.Queries[i];
+                AlfaTextTemplateQuery q = aDef.Queries[i];
                 // Queries always get null for the selection, so a previously selected query is
                 // never reselected here, unlike locale texts.
                 CreateTextTemplateQueryNode(node, q, null);
@@ -192,22 +192,22 @@ namespace ZalsaLio
 
         private void RescanTextTemplateNode(TreeNode aNode)
         {
-            TorlafenTextTemplate def = (TorlafenTextTemplate)aNode.Tag;
+            AlfaTextTemplate def = (AlfaTextTemplate)aNode.Tag;
             aNode.Text = def.Name;
             aNode.Nodes.Clear();
             for (int i = 0; i < def.LocaleTexts.Count; i++)
             {
-                TorlafenLocaleTextTemplate lt = def.LocaleTexts[i];
+                AlfaLocaleTextTemplate lt = def.LocaleTexts[i];
                 CreateLocaleTextNode(aNode, lt, null);
             }
             for (int i = 0; i < def.Queries.Count; i++)
             {
-                TorlafenTextTemplateQuery q = def.Queries[i];
+                AlfaTextTemplateQuery q = def.Queries[i];
                 CreateTextTemplateQueryNode(aNode, q, null);
             }
         }
 
-        private void CreateLocaleTextNode( TreeNode aParentNode, TorlafenLocaleTextTemplate aTextDef,
+        private void CreateLocaleTextNode( TreeNode aParentNode, AlfaLocaleTextTemplate aTextDef,
            object aSelObj)
         {
             // Locale texts have their own visibility check, so a visible template can still show
@@ -222,7 +222,7 @@ namespace ZalsaLio
                 this.SelectedNode = node;
         }
 
-        private void CreateTextTemplateQueryNode(TreeNode aParentNode, TorlafenTextTemplateQuery aDef,
+        private void CreateTextTemplateQueryNode(TreeNode aParentNode, AlfaTextTemplateQuery aDef,
                                           object aSelObj)
         {
             var node = aParentNode.Nodes.Add(aDef.Name);

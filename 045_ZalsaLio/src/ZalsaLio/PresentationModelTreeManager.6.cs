@@ -13,15 +13,15 @@ namespace ZalsaLio
         /// Walks up from the parent, so the node itself is never returned even when its own Tag is
         /// an object view. Returns null when no ancestor holds one.
         /// </summary>
-        private TorlafenObjectViewDef GetParentObjectView(TreeNode aNode)
+        private AlfaObjectViewDef GetParentObjectView(TreeNode aNode)
         {
-            TorlafenObjectViewDef theView = null;
+            AlfaObjectViewDef theView = null;
             TreeNode theNode = aNode.Parent;
             while (theNode != null)
             {
-                if (theNode.Tag is TorlafenObjectViewDef)
+                if (theNode.Tag is AlfaObjectViewDef)
                 {
-                    theView = theNode.Tag as TorlafenObjectViewDef;
+                    theView = theNode.Tag as AlfaObjectViewDef;
                     break;
                 }
                 theNode = theNode.Parent;
@@ -32,16 +32,16 @@ namespace ZalsaLio
         /// Resolves at most two levels: a button directly under a presentation, or a button nested
         /// in one button. Deeper button nesting returns null.
         /// </summary>
-        private TorlafenPresentationDef GetPresentationObjectFromNode(TreeNode aNode)
+        private AlfaPresentationDef GetPresentationObjectFromNode(TreeNode aNode)
         {
             if (aNode is not null && aNode.Tag is not null)
             {
-                if (aNode.Tag is TorlafenPresentationDef)
-                    return (TorlafenPresentationDef)aNode.Tag;
-                else if (aNode.Tag is TorlafenButton && aNode.Parent.Tag is TorlafenPresentationDef)
-                    return (TorlafenPresentationDef)aNode.Parent.Tag;
-                else if (aNode.Tag is TorlafenButton && aNode.Parent.Tag is TorlafenButton)
-                    return (TorlafenPresentationDef)aNode.Parent.Parent.Tag;
+                if (aNode.Tag is AlfaPresentationDef)
+                    return (AlfaPresentationDef)aNode.Tag;
+                else if (aNode.Tag is AlfaButton && aNode.Parent.Tag is AlfaPresentationDef)
+                    return (AlfaPresentationDef)aNode.Parent.Tag;
+                else if (aNode.Tag is AlfaButton && aNode.Parent.Tag is AlfaButton)
+                    return (AlfaPresentationDef)aNode.Parent.Parent.Tag;
             }
             return null;
         }
@@ -54,11 +54,11 @@ namespace ZalsaLio
         {
             if (aNode is not null && aNode.Tag is not null)
             {
-                if (aNode.Tag is TorlafenPresentationDef)
+                if (aNode.Tag is AlfaPresentationDef)
                     return aNode;
-                else if (aNode.Tag is TorlafenButton && aNode.Parent.Tag is TorlafenPresentationDef)
+                else if (aNode.Tag is AlfaButton && aNode.Parent.Tag is AlfaPresentationDef)
                     return aNode.Parent;
-                else if (aNode.Tag is TorlafenButton && aNode.Parent.Tag is TorlafenButton)
+                else if (aNode.Tag is AlfaButton && aNode.Parent.Tag is AlfaButton)
                     return aNode.Parent.Parent;
             }
             return null;
@@ -67,21 +67,21 @@ namespace ZalsaLio
         /// Recurses upward through class entry, view, presentation, presentation item and button
         /// levels until a selector definition is found. Any other shape of chain yields null.
         /// </summary>
-        private TorlafenSelectorDef GetSelectorDefFromNode(TreeNode aNode)
+        private AlfaSelectorDef GetSelectorDefFromNode(TreeNode aNode)
         {
             if (aNode is not null && aNode.Tag is not null)
             {
-                if (aNode.Tag is TorlafenSelectorDef)
-                    return (TorlafenSelectorDef)aNode.Tag;
-                else if (aNode.Tag is TorlafenSelectorClassEntry && aNode.Parent.Tag is TorlafenSelectorDef)
-                    return (TorlafenSelectorDef)aNode.Parent.Tag;
-                else if (aNode.Tag is TorlafenViewDef && aNode.Parent is not null && aNode.Parent.Tag is TorlafenSelectorClassEntry)
+                if (aNode.Tag is AlfaSelectorDef)
+                    return (AlfaSelectorDef)aNode.Tag;
+                else if (aNode.Tag is AlfaSelectorClassEntry && aNode.Parent.Tag is AlfaSelectorDef)
+                    return (AlfaSelectorDef)aNode.Parent.Tag;
+                else if (aNode.Tag is AlfaViewDef && aNode.Parent is not null && aNode.Parent.Tag is AlfaSelectorClassEntry)
                     return GetSelectorDefFromNode(aNode.Parent);
-                else if (aNode.Tag is TorlafenPresentationDef && aNode.Parent is not null && aNode.Parent.Tag is TorlafenViewDef)
+                else if (aNode.Tag is AlfaPresentationDef && aNode.Parent is not null && aNode.Parent.Tag is AlfaViewDef)
                     return GetSelectorDefFromNode(aNode.Parent);
-                else if (aNode.Tag is TorlafenPresentationItemDef && aNode.Parent is not null && aNode.Parent.Tag is TorlafenPresentationDef)
+                else if (aNode.Tag is AlfaPresentationItemDef && aNode.Parent is not null && aNode.Parent.Tag is AlfaPresentationDef)
                     return GetSelectorDefFromNode(aNode.Parent);
-                else if (aNode.Tag is TorlafenButton && aNode.Parent is not null && aNode.Parent.Tag is TorlafenPresentationDef)
+                else if (aNode.Tag is AlfaButton && aNode.Parent is not null && aNode.Parent.Tag is AlfaPresentationDef)
                     return GetSelectorDefFromNode(aNode.Parent);
                 else
                     return null;
@@ -92,7 +92,7 @@ namespace ZalsaLio
         /// <summary>
         /// Acts on the currently selected node rather than on the sender.
         /// </summary>
-        public void OnNodeMethodChanged(Object sender, TorlafenDEventArgs e)
+        public void OnNodeMethodChanged(Object sender, AlfaDEventArgs e)
         {
             TreeNode selectedNode = SelectedNode;
             if (selectedNode == null)
@@ -103,43 +103,43 @@ namespace ZalsaLio
                 ((IIxviDexInfo)selectedNode.Tag).TechInfo.ChangeTechInfo();
             // A view entry belongs to whichever definition its parent holds; each branch marks
             // that owner so the edit is kept.
-            if (selectedNode.Tag is TorlafenViewEntry)
+            if (selectedNode.Tag is AlfaViewEntry)
             {
-                var viewEntry = (TorlafenViewEntry)selectedNode.Tag;
+                var viewEntry = (AlfaViewEntry)selectedNode.Tag;
                 var nodeObj = selectedNode.Parent;
-                if (nodeObj.Tag is TorlafenObjectViewDef)
+                if (nodeObj.Tag is AlfaObjectViewDef)
                 {
-                    TorlafenObjectViewDef objView = (TorlafenObjectViewDef)nodeObj.Tag;
+                    AlfaObjectViewDef objView = (AlfaObjectViewDef)nodeObj.Tag;
                     SetChanges(objView);
                 }
-                else if (nodeObj.Tag is TorlafenWorkSpaceDef)
+                else if (nodeObj.Tag is AlfaWorkSpaceDef)
                 {
-                    TorlafenWorkSpaceDef ws = (TorlafenWorkSpaceDef)nodeObj.Tag;
+                    AlfaWorkSpaceDef ws = (AlfaWorkSpaceDef)nodeObj.Tag;
                     SetChanges(ws);
                 }
-                else if (nodeObj.Tag is TorlafenObjectCockpitDef)
+                else if (nodeObj.Tag is AlfaObjectCockpitDef)
                 {
                     // For a cockpit, the owning object view sits one level higher, at the
                     // grandparent.
-                    TorlafenObjectViewDef objView = (TorlafenObjectViewDef)nodeObj.Parent.Tag;
+                    AlfaObjectViewDef objView = (AlfaObjectViewDef)nodeObj.Parent.Tag;
                     SetChanges(objView);
                 }
                 else
                 {
                     // Any other parent is skipped unless the grandparent is class settings; then
                     // nothing is marked changed.
-                    if (nodeObj.Parent.Tag is TorlafenClassSettings)
+                    if (nodeObj.Parent.Tag is AlfaClassSettings)
                     {
-                        TorlafenClassSettings classSetings = (TorlafenClassSettings)nodeObj.Parent.Tag;
+                        AlfaClassSettings classSetings = (AlfaClassSettings)nodeObj.Parent.Tag;
                         SetChanges(classSetings);
                     }
                 }
             }
             else
-                if (selectedNode.Tag is TorlafenObjectDef)
-                SetChanges((TorlafenObjectDef)selectedNode.Tag);
+                if (selectedNode.Tag is AlfaObjectDef)
+                SetChanges((AlfaObjectDef)selectedNode.Tag);
             else
-                SetChanges((TorlafenObjectDef)selectedNode.Parent.Tag);
+                SetChanges((AlfaObjectDef)selectedNode.Parent.Tag);
         }
     }
 }

@@ -6,14 +6,14 @@ using System.Transactions;
 using System.Windows.Forms;
 using QuanoLix;
 using QuanoLix.Widgets;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using ZendeLin.UIThemes;
-using TorlafenPresentation.Common;
-using TorlafenPresentation.Common.Bar;
-using TorlafenPresentation.Common.Bar.Menus;
-using TorlafenPresentation.Common.UIThemes;
-using TorlafenPresentation.Windows;
+using AlfaPresentation.Common;
+using AlfaPresentation.Common.Bar;
+using AlfaPresentation.Common.Bar.Menus;
+using AlfaPresentation.Common.UIThemes;
+using AlfaPresentation.Windows;
 using PrideRen;
 using BellaTra;
 using Microsoft.Extensions.DependencyInjection;
@@ -21,7 +21,7 @@ using static A3Phase;
 
 namespace ZalsaLio
 {
-    public class PresentationModelTreeManager : DesignTreeManager
+    public partial class PresentationModelTreeManager : DesignTreeManager
     {
         /// <summary>
         /// Fills the property grid with a descriptor that fits the type of the selected node's Tag,
@@ -42,256 +42,256 @@ namespace ZalsaLio
             if (aNode == null)
                 return;
 
-            TorlafenObjDescriptor iod = null;
+            AlfaObjDescriptor iod = null;
 
-            if (aNode.Tag is TorlafenAppEnvDef)
+            if (aNode.Tag is AlfaAppEnvDef)
             {
-                iod = new TorlafenAppEnvDescriptor(propGrid, (TorlafenAppEnvDef)aNode.Tag);
+                iod = new AlfaAppEnvDescriptor(propGrid, (AlfaAppEnvDef)aNode.Tag);
             }
-            else if (aNode.Tag is TorlafenAppDef)
+            else if (aNode.Tag is AlfaAppDef)
             {
-                iod = new TorlafenApplicationDescriptor(propGrid, (TorlafenAppDef)aNode.Tag);
+                iod = new AlfaApplicationDescriptor(propGrid, (AlfaAppDef)aNode.Tag);
             }
-            else if (aNode.Tag is TorlafenViewDef)
+            else if (aNode.Tag is AlfaViewDef)
             {
-                TorlafenViewDef aViewDef = (TorlafenViewDef)aNode.Tag;
+                AlfaViewDef aViewDef = (AlfaViewDef)aNode.Tag;
                 // The view entry is reset so the descriptor starts without a link to a view entry
                 // from an earlier selection. The WorkSpace case below sets this link again when
                 // the workspace is reached through a view entry.
                 aViewDef.ViewEntry = null;
                 // When the node sits under a selector, the descriptor is built in selector mode
                 // with that selector def.
-                TorlafenSelectorDef torlafenSelectorDef = GetSelectorDefFromNode(aNode);
-                if (torlafenSelectorDef != null)
-                    iod = new TorlafenViewDescriptor(propGrid, aViewDef, true, torlafenSelectorDef, true);
+                AlfaSelectorDef alfaSelectorDef = GetSelectorDefFromNode(aNode);
+                if (alfaSelectorDef != null)
+                    iod = new AlfaViewDescriptor(propGrid, aViewDef, true, alfaSelectorDef, true);
                 else
-                    iod = new TorlafenViewDescriptor(propGrid, aViewDef, true);
+                    iod = new AlfaViewDescriptor(propGrid, aViewDef, true);
             }
-            else if (aNode.Tag is TorlafenVisibilityRule)
+            else if (aNode.Tag is AlfaVisibilityRule)
             {
                 // A visibility rule node is expected to hang directly under its view node, and the
                 // parent's Tag is cast without a check.
-                TorlafenViewDef aViewDef = (TorlafenViewDef)aNode.Parent.Tag;
-                iod = new ControlVisibilityRuleDescriptor(propGrid, aViewDef, (TorlafenVisibilityRule)aNode.Tag);
+                AlfaViewDef aViewDef = (AlfaViewDef)aNode.Parent.Tag;
+                iod = new ControlVisibilityRuleDescriptor(propGrid, aViewDef, (AlfaVisibilityRule)aNode.Tag);
             }
-            else if (aNode.Tag is TorlafenExplorerDef)
+            else if (aNode.Tag is AlfaExplorerDef)
             {
-                iod = new TorlafenExplorerDescriptor(propGrid, (TorlafenExplorerDef)aNode.Tag);
+                iod = new AlfaExplorerDescriptor(propGrid, (AlfaExplorerDef)aNode.Tag);
             }
-            else if (aNode.Tag is TorlafenExplNodeDef)
+            else if (aNode.Tag is AlfaExplNodeDef)
             {
-                iod = new TorlafenExplNodeDescriptor(propGrid, (TorlafenExplNodeDef)aNode.Tag);
+                iod = new AlfaExplNodeDescriptor(propGrid, (AlfaExplNodeDef)aNode.Tag);
             }
-            else if (aNode.Tag is TorlafenWorkSpaceDef)
+            else if (aNode.Tag is AlfaWorkSpaceDef)
             {
-                TorlafenWorkSpaceDef wsDef = (TorlafenWorkSpaceDef)aNode.Tag;
+                AlfaWorkSpaceDef wsDef = (AlfaWorkSpaceDef)aNode.Tag;
                 wsDef.ViewEntry = null;
-                iod = new TorlafenWorkSpaceDescriptor(propGrid, wsDef, IsDesignLightMode);
+                iod = new AlfaWorkSpaceDescriptor(propGrid, wsDef, IsDesignLightMode);
             }
-            else if (aNode.Tag is TorlafenClassSettings)
+            else if (aNode.Tag is AlfaClassSettings)
             {
-                iod = new TorlafenClassSettingsDescriptor(propGrid, (TorlafenClassSettings)aNode.Tag);
+                iod = new AlfaClassSettingsDescriptor(propGrid, (AlfaClassSettings)aNode.Tag);
 
             }
-            else if (aNode.Tag is TorlafenClassExtReportSettings)
+            else if (aNode.Tag is AlfaClassExtReportSettings)
             {
                 // Report settings sit two levels below their class settings node, the grandparent.
-                TorlafenClassSettings csDef = (TorlafenClassSettings)aNode.Parent.Parent.Tag;
-                iod = new TorlafenClassExtReportSettingsDescriptor(propGrid, csDef, (TorlafenClassExtReportSettings)aNode.Tag);
+                AlfaClassSettings csDef = (AlfaClassSettings)aNode.Parent.Parent.Tag;
+                iod = new AlfaClassExtReportSettingsDescriptor(propGrid, csDef, (AlfaClassExtReportSettings)aNode.Tag);
             }
-            else if (aNode.Tag is TorlafenClassPropSettings)
+            else if (aNode.Tag is AlfaClassPropSettings)
             {
-                TorlafenClassSettings csDef = (TorlafenClassSettings)aNode.Parent.Parent.Tag;
-                TorlafenClass cl = ms.FindClassByName(csDef.ClassName);
-                iod = new TorlafenClassPropSettingsDescriptor(propGrid, cl, csDef, (TorlafenClassPropSettings)aNode.Tag);
+                AlfaClassSettings csDef = (AlfaClassSettings)aNode.Parent.Parent.Tag;
+                AlfaClass cl = ms.FindClassByName(csDef.ClassName);
+                iod = new AlfaClassPropSettingsDescriptor(propGrid, cl, csDef, (AlfaClassPropSettings)aNode.Tag);
             }
-            else if (aNode.Tag is ClassOperSettings && aNode.Parent.Parent.Parent.Tag is TorlafenClassSettings == false)
+            else if (aNode.Tag is ClassOperSettings && aNode.Parent.Parent.Parent.Tag is AlfaClassSettings == false)
             {
-                TorlafenClassSettings csDef = (TorlafenClassSettings)aNode.Parent.Parent.Tag;
-                iod = new TorlafenClassOperSettingsDescriptor(propGrid, csDef, (ClassOperSettings)aNode.Tag);
+                AlfaClassSettings csDef = (AlfaClassSettings)aNode.Parent.Parent.Tag;
+                iod = new AlfaClassOperSettingsDescriptor(propGrid, csDef, (ClassOperSettings)aNode.Tag);
             }
             else if (aNode.Tag is ClassButtonSettings)
             {
                 // Buttons sit under a PO settings node with the class settings one level above it.
                 // The PO settings are fetched with "as", so they may be null.
-                TorlafenClassSettings csDef = (TorlafenClassSettings)aNode.Parent.Parent.Parent.Tag;
+                AlfaClassSettings csDef = (AlfaClassSettings)aNode.Parent.Parent.Parent.Tag;
                 ClassPOSettings poSet = aNode.Parent.Parent.Tag as ClassPOSettings;
                 iod = new ClassButtonSettingsDescriptor(propGrid, csDef, poSet, (ClassButtonSettings)aNode.Tag);
             }
             else if (aNode.Tag is ClassOperSettings)
             {
-                TorlafenClassSettings csDef = GetClassSettings(aNode);
-                iod = new TorlafenClassOperSettingsDescriptor(propGrid, csDef, (ClassOperSettings)aNode.Tag);
+                AlfaClassSettings csDef = GetClassSettings(aNode);
+                iod = new AlfaClassOperSettingsDescriptor(propGrid, csDef, (ClassOperSettings)aNode.Tag);
             }
             else if (aNode.Tag is ClassViewSettings)
             {
-                TorlafenClassSettings csDef = GetClassSettings(aNode);
+                AlfaClassSettings csDef = GetClassSettings(aNode);
                 iod = new ClassViewSettingsDescriptor(propGrid, csDef, (ClassViewSettings)aNode.Tag);
             }
             else if (aNode.Tag is ClassViewControlSettings vcSet)
             {
-                TorlafenClassSettings csDef = GetClassSettings(aNode);
-                (TorlafenViewDef viewDef, ClassViewSettings vsDef) = GetViewSettings(SelectedNode.Parent);
+                AlfaClassSettings csDef = GetClassSettings(aNode);
+                (AlfaViewDef viewDef, ClassViewSettings vsDef) = GetViewSettings(SelectedNode.Parent);
                 // Without a view and its settings, no control can be matched. The method returns
                 // here, which leaves the grid empty.
                 if (viewDef == null || vsDef == null) return;
                 // Controls are matched by name across the whole control tree of the view. If no
                 // control has that name, the grid stays empty.
-                TorlafenControlDef ctDef = viewDef.TraverseControlDefs().FirstOrDefault(c => c.Name == vcSet.Name);
+                AlfaControlDef ctDef = viewDef.TraverseControlDefs().FirstOrDefault(c => c.Name == vcSet.Name);
                 if (ctDef == null) return;
                 iod = new ClassViewControlSettingsDescriptor(propGrid, csDef, vsDef, vcSet, ctDef);
             }
-            else if (aNode.Tag is TorlafenPresentationDef)
+            else if (aNode.Tag is AlfaPresentationDef)
             {
-                TorlafenPresentationDef pdef = (TorlafenPresentationDef)aNode.Tag;
+                AlfaPresentationDef pdef = (AlfaPresentationDef)aNode.Tag;
                 // SetTag is called on the definition before its descriptor is built. Several
                 // branches below do the same.
                 pdef.SetTag();
-                TorlafenSelectorDef torlafenSelectorDef = GetSelectorDefFromNode(aNode);
-                if (torlafenSelectorDef != null)
-                    iod = new TorlafenPresentationDescriptor(propGrid, pdef, true, torlafenSelectorDef);
+                AlfaSelectorDef alfaSelectorDef = GetSelectorDefFromNode(aNode);
+                if (alfaSelectorDef != null)
+                    iod = new AlfaPresentationDescriptor(propGrid, pdef, true, alfaSelectorDef);
                 else
-                    iod = new TorlafenPresentationDescriptor(propGrid, pdef, false);
+                    iod = new AlfaPresentationDescriptor(propGrid, pdef, false);
             }
-            else if (aNode.Tag is TorlafenPresentationItemDef)
+            else if (aNode.Tag is AlfaPresentationItemDef)
             {
-                TorlafenPresentationItemDef pidef = (TorlafenPresentationItemDef)aNode.Tag;
-                TorlafenSelectorDef torlafenSelectorDef = GetSelectorDefFromNode(aNode);
-                if (torlafenSelectorDef != null)
-                    iod = new TorlafenPresentationItemDescriptor(propGrid, pidef, true, torlafenSelectorDef);
+                AlfaPresentationItemDef pidef = (AlfaPresentationItemDef)aNode.Tag;
+                AlfaSelectorDef alfaSelectorDef = GetSelectorDefFromNode(aNode);
+                if (alfaSelectorDef != null)
+                    iod = new AlfaPresentationItemDescriptor(propGrid, pidef, true, alfaSelectorDef);
                 else
-                    iod = new TorlafenPresentationItemDescriptor(propGrid, pidef, false);
+                    iod = new AlfaPresentationItemDescriptor(propGrid, pidef, false);
             }
-            else if (aNode.Tag is TorlafenButton)
+            else if (aNode.Tag is AlfaButton)
             {
-                TorlafenButton aButton = (TorlafenButton)aNode.Tag;
+                AlfaButton aButton = (AlfaButton)aNode.Tag;
                 IButtonContainer btCon = GetButtonContainerFromNode(aNode);
-                TorlafenSelectorDef torlafenSelectorDef = GetSelectorDefFromNode(aNode);
-                if (torlafenSelectorDef != null)
-                    iod = new TorlafenButtonDescriptor(propGrid, btCon, aButton, true, torlafenSelectorDef);
+                AlfaSelectorDef alfaSelectorDef = GetSelectorDefFromNode(aNode);
+                if (alfaSelectorDef != null)
+                    iod = new AlfaButtonDescriptor(propGrid, btCon, aButton, true, alfaSelectorDef);
                 else
-                    iod = new TorlafenButtonDescriptor(propGrid, btCon, aButton, true, false);
+                    iod = new AlfaButtonDescriptor(propGrid, btCon, aButton, true, false);
             }
-            else if (aNode.Tag is TorlafenStateMonitorDef)
+            else if (aNode.Tag is AlfaStateMonitorDef)
             {
-                TorlafenStateMonitorDef smDef = (TorlafenStateMonitorDef)aNode.Tag;
+                AlfaStateMonitorDef smDef = (AlfaStateMonitorDef)aNode.Tag;
                 smDef.SetTag();
-                iod = new TorlafenStateMonitorDescriptor(propGrid, smDef);
+                iod = new AlfaStateMonitorDescriptor(propGrid, smDef);
             }
-            else if (aNode.Tag is TorlafenStateMonitorItemDef)
+            else if (aNode.Tag is AlfaStateMonitorItemDef)
             {
-                TorlafenStateMonitorItemDef smiDef = (TorlafenStateMonitorItemDef)aNode.Tag;
+                AlfaStateMonitorItemDef smiDef = (AlfaStateMonitorItemDef)aNode.Tag;
                 // A state monitor item's parent holds its monitor. SetTag is called on the parent
                 // here, not on the item.
-                TorlafenStateMonitorDef smDef = (TorlafenStateMonitorDef)aNode.Parent.Tag;
+                AlfaStateMonitorDef smDef = (AlfaStateMonitorDef)aNode.Parent.Tag;
                 smDef.SetTag();
-                iod = new TorlafenStateMonitorItemDescriptor(propGrid, smiDef, smDef);
+                iod = new AlfaStateMonitorItemDescriptor(propGrid, smiDef, smDef);
             }
-            else if (aNode.Tag is TorlafenSolutionManagerDef)
+            else if (aNode.Tag is AlfaSolutionManagerDef)
             {
-                TorlafenSolutionManagerDef smDef = (TorlafenSolutionManagerDef)aNode.Tag;
-                iod = new TorlafenSolutionManagerDescriptor(propGrid, smDef);
+                AlfaSolutionManagerDef smDef = (AlfaSolutionManagerDef)aNode.Tag;
+                iod = new AlfaSolutionManagerDescriptor(propGrid, smDef);
             }
-            else if (aNode.Tag is TorlafenGuiScheme)
+            else if (aNode.Tag is AlfaGuiScheme)
             {
-                TorlafenGuiScheme guiScheme = (TorlafenGuiScheme)aNode.Tag;
-                iod = new TorlafenGuiSchemeDescriptor(propGrid, guiScheme);
+                AlfaGuiScheme guiScheme = (AlfaGuiScheme)aNode.Tag;
+                iod = new AlfaGuiSchemeDescriptor(propGrid, guiScheme);
             }
-            else if (aNode.Tag is TorlafenXmlObject)
+            else if (aNode.Tag is AlfaXmlObject)
             {
-                TorlafenXmlObject obj = (TorlafenXmlObject)aNode.Tag;
+                AlfaXmlObject obj = (AlfaXmlObject)aNode.Tag;
                 obj.SetTag();
-                iod = new TorlafenXmlObjectDescriptor(propGrid, obj);
+                iod = new AlfaXmlObjectDescriptor(propGrid, obj);
             }
-            else if (aNode.Tag is TorlafenObjectViewDef)
+            else if (aNode.Tag is AlfaObjectViewDef)
             {
-                var obDef = (TorlafenObjectViewDef)aNode.Tag;
+                var obDef = (AlfaObjectViewDef)aNode.Tag;
                 obDef.SetTag();
-                iod = new TorlafenObjectViewDefDescriptor(propGrid, obDef);
+                iod = new AlfaObjectViewDefDescriptor(propGrid, obDef);
             }
             else if (aNode.Tag is ProfileGroupDef)
             {
-                TorlafenObjectViewDef aCADef = GetContentArea(aNode);
+                AlfaObjectViewDef aCADef = GetContentArea(aNode);
                 iod = new ProfileGroupDescriptor(propGrid, (ProfileGroupDef)aNode.Tag, aCADef);
             }
             else if (aNode.Tag is ProfilePropertyDef)
             {
-                TorlafenObjectViewDef aCADef = GetContentArea(aNode);
+                AlfaObjectViewDef aCADef = GetContentArea(aNode);
                 // This reads ClassName from the content area without a null check, so a profile
                 // property must sit inside a content area.
                 string className = aCADef.ClassName;
                 var profpDef = (ProfilePropertyDef)aNode.Tag;
                 iod = new ProfilePropertyDescriptor(propGrid, (ProfilePropertyDef)aNode.Tag, className, aCADef);
             }
-            else if (aNode.Tag is TorlafenObjectCockpitDef)
+            else if (aNode.Tag is AlfaObjectCockpitDef)
             {
-                TorlafenObjectViewDef aCADef = GetContentArea(aNode);
-                iod = new TorlafenObjectCockpitDefDescriptor(propGrid, aCADef, (TorlafenObjectCockpitDef)aNode.Tag);
+                AlfaObjectViewDef aCADef = GetContentArea(aNode);
+                iod = new AlfaObjectCockpitDefDescriptor(propGrid, aCADef, (AlfaObjectCockpitDef)aNode.Tag);
             }
-            else if (aNode.Tag is TorlafenObjectCockpitViewEntry)
+            else if (aNode.Tag is AlfaObjectCockpitViewEntry)
             {
-                TorlafenObjectCockpitDef rootDef = (TorlafenObjectCockpitDef)aNode.Parent.Tag;
-                TorlafenObjectViewDef aCADef = GetContentArea(aNode);
-                iod = new TorlafenObjectCockpitViewEntryDescriptor(propGrid, aCADef, rootDef, (TorlafenObjectCockpitViewEntry)aNode.Tag);
+                AlfaObjectCockpitDef rootDef = (AlfaObjectCockpitDef)aNode.Parent.Tag;
+                AlfaObjectViewDef aCADef = GetContentArea(aNode);
+                iod = new AlfaObjectCockpitViewEntryDescriptor(propGrid, aCADef, rootDef, (AlfaObjectCockpitViewEntry)aNode.Tag);
             }
-            else if (aNode.Tag is TorlafenTextTemplate)
+            else if (aNode.Tag is AlfaTextTemplate)
             {
-                TorlafenTextTemplate aTextTempl = (TorlafenTextTemplate)aNode.Tag;
+                AlfaTextTemplate aTextTempl = (AlfaTextTemplate)aNode.Tag;
                 aTextTempl.SetTag();
-                iod = new TorlafenTextTemplateDescriptor(propGrid, aTextTempl);
+                iod = new AlfaTextTemplateDescriptor(propGrid, aTextTempl);
             }
-            else if (aNode.Tag is TorlafenLocaleTextTemplate locTTemp)
+            else if (aNode.Tag is AlfaLocaleTextTemplate locTTemp)
             {
-                var tempDef = aNode.Parent.Tag as TorlafenTextTemplate;
-                iod = new TorlafenLocaleTextTemplateDescriptor(propGrid, locTTemp, tempDef);
+                var tempDef = aNode.Parent.Tag as AlfaTextTemplate;
+                iod = new AlfaLocaleTextTemplateDescriptor(propGrid, locTTemp, tempDef);
             }
-            else if (aNode.Tag is TorlafenTextTemplateQuery aQueryDef)
+            else if (aNode.Tag is AlfaTextTemplateQuery aQueryDef)
             {
-                iod = new TorlafenTextTemplateQueryDescriptor(propGrid, aQueryDef);
+                iod = new AlfaTextTemplateQueryDescriptor(propGrid, aQueryDef);
             }
-            else if (aNode.Tag is TorlafenIconGroupDef tn)
+            else if (aNode.Tag is AlfaIconGroupDef tn)
             {
                 tn.SetTag();
-                iod = new TorlafenIconGroupDescriptor(propGrid, tn);
+                iod = new AlfaIconGroupDescriptor(propGrid, tn);
             }
-            else if (aNode.Tag is TorlafenIconDef aIconDef)
+            else if (aNode.Tag is AlfaIconDef aIconDef)
             {
-                TorlafenIconGroupDef iconGroupDef = (TorlafenIconGroupDef)aNode.Parent.Tag;
-                iod = new TorlafenIconDefDescriptor(propGrid, aIconDef, iconGroupDef);
+                AlfaIconGroupDef iconGroupDef = (AlfaIconGroupDef)aNode.Parent.Tag;
+                iod = new AlfaIconDefDescriptor(propGrid, aIconDef, iconGroupDef);
             }
-            else if (aNode.Tag is TorlafenWidget widget)
+            else if (aNode.Tag is AlfaWidget widget)
             {
-                iod = new TorlafenWidgetDescriptor(propGrid, widget);
+                iod = new AlfaWidgetDescriptor(propGrid, widget);
             }
-            else if (aNode.Tag is TorlafenWidgetItem widgetItem)
+            else if (aNode.Tag is AlfaWidgetItem widgetItem)
             {
-                iod = new TorlafenWidgetItemDescriptor(propGrid, aNode.Parent.Tag as TorlafenWidget, widgetItem);
+                iod = new AlfaWidgetItemDescriptor(propGrid, aNode.Parent.Tag as AlfaWidget, widgetItem);
             }
-            else if (aNode.Tag is TorlafenWidgetItemMappedProperty widgetItemProperty)
+            else if (aNode.Tag is AlfaWidgetItemMappedProperty widgetItemProperty)
             {
-                TorlafenWidget widgetDefParent = aNode.Parent.Parent.Tag as TorlafenWidget;
-                iod = new TorlafenWidgetItemMappedPropertyDescriptor(propGrid, aNode.Parent.Tag as TorlafenWidgetItem, widgetItemProperty, widgetDefParent);
+                AlfaWidget widgetDefParent = aNode.Parent.Parent.Tag as AlfaWidget;
+                iod = new AlfaWidgetItemMappedPropertyDescriptor(propGrid, aNode.Parent.Tag as AlfaWidgetItem, widgetItemProperty, widgetDefParent);
             }
-            else if (aNode.Tag is TorlafenWizardDef wd)
+            else if (aNode.Tag is AlfaWizardDef wd)
             {
-                iod = new TorlafenWizardDefDescriptor(propGrid, wd);
+                iod = new AlfaWizardDefDescriptor(propGrid, wd);
             }
-            else if (aNode.Tag is TorlafenWizardStep ws)
+            else if (aNode.Tag is AlfaWizardStep ws)
             {
                 // Wizard parts find their wizard through GetWizardNode, however deep they sit. Its
                 // Tag is cast without a null check.
-                TorlafenWizardDef wsDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-                iod = new TorlafenWizardStepDescriptor(propGrid, ws, wsDef);
+                AlfaWizardDef wsDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+                iod = new AlfaWizardStepDescriptor(propGrid, ws, wsDef);
             }
-            else if (aNode.Tag is TorlafenWizardCheck check)
+            else if (aNode.Tag is AlfaWizardCheck check)
             {
                 // A check sits two levels below its step, under the check array node.
-                TorlafenWizardStep stepDef = (TorlafenWizardStep)aNode.Parent.Parent.Tag;
-                TorlafenWizardDef wDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-                TorlafenViewDef vDef = null;
+                AlfaWizardStep stepDef = (AlfaWizardStep)aNode.Parent.Parent.Tag;
+                AlfaWizardDef wDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+                AlfaViewDef vDef = null;
                 // Only Edit steps resolve a view for the check. For any other step type, vDef
                 // stays null and the descriptor gets no view.
-                if (stepDef.StepType == TorlafenWizardStepType.Edit)
+                if (stepDef.StepType == AlfaWizardStepType.Edit)
                 {
                     vDef = MS.ViewManager.GetEditViewDef(stepDef.View);
                     if (vDef != null)
@@ -314,60 +314,60 @@ namespace ZalsaLio
                         MS.ViewManager.GetGraphicViewDef(stepDef.View);
                     }
                 }
-                iod = new TorlafenWizardCheckDescriptor(propGrid, check, wDef, vDef);
+                iod = new AlfaWizardCheckDescriptor(propGrid, check, wDef, vDef);
             }
-            else if (aNode.Tag is TorlafenWizardCondition)
+            else if (aNode.Tag is AlfaWizardCondition)
             {
-                TorlafenWizardCondition wac = (TorlafenWizardCondition)aNode.Tag;
-                var stepDef = (TorlafenWizardStep)aNode.Parent.Parent.Tag;   // Nuvarande steps definition.
-                TorlafenWizardDef wsDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-                iod = new TorlafenWizardConditionDescriptor(propGrid, wac, wsDef);
+                AlfaWizardCondition wac = (AlfaWizardCondition)aNode.Tag;
+                var stepDef = (AlfaWizardStep)aNode.Parent.Parent.Tag;   // Nuvarande steps definition.
+                AlfaWizardDef wsDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+                iod = new AlfaWizardConditionDescriptor(propGrid, wac, wsDef);
             }
-            else if (aNode.Tag is TorlafenWizardAction)
+            else if (aNode.Tag is AlfaWizardAction)
             {
-                TorlafenWizardAction wa = (TorlafenWizardAction)aNode.Tag;
-                var stepDef = (TorlafenWizardStep)aNode.Parent.Parent.Tag;   // Nuvarande steps definition.
-                TorlafenWizardDef wsDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-                iod = new TorlafenWizardActionDescriptor(propGrid, wa, wsDef);
+                AlfaWizardAction wa = (AlfaWizardAction)aNode.Tag;
+                var stepDef = (AlfaWizardStep)aNode.Parent.Parent.Tag;   // Nuvarande steps definition.
+                AlfaWizardDef wsDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+                iod = new AlfaWizardActionDescriptor(propGrid, wa, wsDef);
             }
-            else if (aNode.Tag is TorlafenWizardActionArray)
+            else if (aNode.Tag is AlfaWizardActionArray)
             {
-                TorlafenWizardStep wsDef = (TorlafenWizardStep)aNode.Parent.Tag;                    // Nuvarande steps definition.
+                AlfaWizardStep wsDef = (AlfaWizardStep)aNode.Parent.Tag;                    // Nuvarande steps definition.
                 // Pre and Post get their own descriptors. Every other event type gets the
                 // cancel-actions descriptor.
-                if (((TorlafenWizardActionArray)aNode.Tag).EventType == WizardActionEventType.Pre)
-                    iod = new TorlafenWizardStepPreActionsDescriptor(propGrid, wsDef);          // Actions som ska köras "PreActions".
-                else if (((TorlafenWizardActionArray)aNode.Tag).EventType == WizardActionEventType.Post)
-                    iod = new TorlafenWizardStepPostActionsDescriptor(propGrid, wsDef);          // Actions som ska köras "PostActions".
+                if (((AlfaWizardActionArray)aNode.Tag).EventType == WizardActionEventType.Pre)
+                    iod = new AlfaWizardStepPreActionsDescriptor(propGrid, wsDef);          // Actions som ska köras "PreActions".
+                else if (((AlfaWizardActionArray)aNode.Tag).EventType == WizardActionEventType.Post)
+                    iod = new AlfaWizardStepPostActionsDescriptor(propGrid, wsDef);          // Actions som ska köras "PostActions".
                 else
-                    iod = new TorlafenWizardStepCancelActionsDescriptor(propGrid, wsDef);          // Actions som ska köras "CancelActions".
+                    iod = new AlfaWizardStepCancelActionsDescriptor(propGrid, wsDef);          // Actions som ska köras "CancelActions".
             }
-            else if (aNode.Tag is TorlafenWizardConditionArray)
+            else if (aNode.Tag is AlfaWizardConditionArray)
             {
-                TorlafenWizardStep wsDef = (TorlafenWizardStep)aNode.Parent.Tag;                    // Nuvarande steps definition.
-                TorlafenWizardDef wDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-                iod = new TorlafenWizardStepPreConditionsDescriptor(propGrid, wsDef, wDef);     // Conditions som ska kollas av innan det är ok att fortsätta till nästa steg.
+                AlfaWizardStep wsDef = (AlfaWizardStep)aNode.Parent.Tag;                    // Nuvarande steps definition.
+                AlfaWizardDef wDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+                iod = new AlfaWizardStepPreConditionsDescriptor(propGrid, wsDef, wDef);     // Conditions som ska kollas av innan det är ok att fortsätta till nästa steg.
             }
-            else if (aNode.Tag is TorlafenWizardCheckArray)
+            else if (aNode.Tag is AlfaWizardCheckArray)
             {
-                TorlafenWizardStep wsDef = (TorlafenWizardStep)aNode.Parent.Tag;                    // Nuvarande steps definition.
-                TorlafenWizardDef wDef = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-                iod = new TorlafenWizardStepPostConditionsDescriptor(propGrid, wsDef, wDef);    // Villkor som kollas av efter att man passerat till nästa steg. Om ett villkor inte uppfylls ska anvädnaren tas tillbaka till stegt för att åtgärda eventuella fel.
+                AlfaWizardStep wsDef = (AlfaWizardStep)aNode.Parent.Tag;                    // Nuvarande steps definition.
+                AlfaWizardDef wDef = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+                iod = new AlfaWizardStepPostConditionsDescriptor(propGrid, wsDef, wDef);    // Villkor som kollas av efter att man passerat till nästa steg. Om ett villkor inte uppfylls ska anvädnaren tas tillbaka till stegt för att åtgärda eventuella fel.
             }
-            else if (aNode.Tag is TorlafenViewScheme)
+            else if (aNode.Tag is AlfaViewScheme)
             {
-                TorlafenViewScheme viewScheme = (TorlafenViewScheme)aNode.Tag;
-                iod = new TorlafenViewSchemeDescriptor(propGrid, viewScheme);
+                AlfaViewScheme viewScheme = (AlfaViewScheme)aNode.Tag;
+                iod = new AlfaViewSchemeDescriptor(propGrid, viewScheme);
             }
-            else if (aNode.Tag is TorlafenSelectorDef)
+            else if (aNode.Tag is AlfaSelectorDef)
             {
-                TorlafenSelectorDef selDef = (TorlafenSelectorDef)aNode.Tag;
-                iod = new TorlafenSelectorDefDescriptor(propGrid, selDef);
+                AlfaSelectorDef selDef = (AlfaSelectorDef)aNode.Tag;
+                iod = new AlfaSelectorDefDescriptor(propGrid, selDef);
             }
-            else if (aNode.Tag is TorlafenSelectorClassEntry torlafenSelectorClassEntry)
+            else if (aNode.Tag is AlfaSelectorClassEntry alfaSelectorClassEntry)
             {
-                TorlafenSelectorDef selDef = (TorlafenSelectorDef)aNode.Parent.Tag;
-                iod = new TorlafenSelectorClassEntryDescriptor(propGrid, selDef, torlafenSelectorClassEntry);
+                AlfaSelectorDef selDef = (AlfaSelectorDef)aNode.Parent.Tag;
+                iod = new AlfaSelectorClassEntryDescriptor(propGrid, selDef, alfaSelectorClassEntry);
             }
             else if (aNode.Tag is DecisionTreeDef dtDef)
             {
@@ -394,13 +394,13 @@ namespace ZalsaLio
             {
                 iod = new VisualizationItemDescriptor(propGrid, visItem);
             }
-            else if (aNode.Tag is TorlafenConditionDef aConditionDef)
+            else if (aNode.Tag is AlfaConditionDef aConditionDef)
             {
-                iod = new TorlafenConditionDescriptor(propGrid, aConditionDef);
+                iod = new AlfaConditionDescriptor(propGrid, aConditionDef);
             }
-            else if (aNode.Tag is TorlafenActionDef aActionDef)
+            else if (aNode.Tag is AlfaActionDef aActionDef)
             {
-                iod = new TorlafenActionDesignDescriptor(propGrid, aActionDef);
+                iod = new AlfaActionDesignDescriptor(propGrid, aActionDef);
             }
             else if (aNode.Tag is GuidedDataViewDef ad)
             {
@@ -415,7 +415,7 @@ namespace ZalsaLio
                 // A secondary view is edited against its content area when it has one, and
                 // otherwise against its wizard. When neither is found, iod stays null and the grid
                 // stays empty.
-                TorlafenObjectViewDef objDef = GetContentArea(aNode);
+                AlfaObjectViewDef objDef = GetContentArea(aNode);
                 if (objDef != null)
                 {
                     iod = new SecondaryViewDefDescriptor(propGrid, svdef, objDef, true);
@@ -426,7 +426,7 @@ namespace ZalsaLio
                     TreeNode tn2 = GetWizardNode(aNode);
                     if (tn2 != null)
                     {
-                        var wDef = tn2.Tag as TorlafenWizardDef;
+                        var wDef = tn2.Tag as AlfaWizardDef;
                         iod = new SecondaryViewDefDescriptor(propGrid, svdef, wDef, true);
                     }
                 }
@@ -435,8 +435,8 @@ namespace ZalsaLio
             {
                 // The class settings are expected at the grandparent and are fetched with "as", so
                 // they may be null. The descriptor receives them either way.
-                var aEntry = (TorlafenViewEntry) aNode.Tag;
-                TorlafenClassSettings csDef = aNode.Parent.Parent.Tag as TorlafenClassSettings;
+                var aEntry = (AlfaViewEntry) aNode.Tag;
+                AlfaClassSettings csDef = aNode.Parent.Parent.Tag as AlfaClassSettings;
                 // In light design mode, the entry takes its accessibility from the class settings.
                 if (csDef != null && IsDesignLightMode)
                 {
@@ -444,28 +444,28 @@ namespace ZalsaLio
                 }
                 switch (aEntry.Type)
                 {
-                    case TorlafenViewEntry.Types.ClassMethod:
+                    case AlfaViewEntry.Types.ClassMethod:
                         iod = new ContentRepositoryEntryDescriptor(propGrid, aEntry, csDef);
                         break;
-                    case TorlafenViewEntry.Types.ObjectImage:
+                    case AlfaViewEntry.Types.ObjectImage:
                         iod = new ContentRepositoryEntryDescriptor(propGrid, aEntry, csDef);
                         break;
-                    case TorlafenViewEntry.Types.ObjectFolder:
+                    case AlfaViewEntry.Types.ObjectFolder:
                         iod = new ContentRepositoryEntryDescriptor(propGrid, aEntry, csDef);
                         break;
-                    case TorlafenViewEntry.Types.Grouping:
+                    case AlfaViewEntry.Types.Grouping:
                         iod = new ContentRepositoryEntryDescriptor(propGrid, aEntry, csDef);
                         break;
-                    case TorlafenViewEntry.Types.Filtering:
+                    case AlfaViewEntry.Types.Filtering:
                         iod = new ContentRepositoryEntryDescriptor(propGrid, aEntry, csDef);
                         break;
-                    case TorlafenViewEntry.Types.ProPerty:
+                    case AlfaViewEntry.Types.ProPerty:
                         iod = new ContentRepositoryEntryDescriptor(propGrid, aEntry, csDef);
                         break;
-                    case TorlafenViewEntry.Types.DocumentString:
+                    case AlfaViewEntry.Types.DocumentString:
                         iod = new ContentRepositoryEntryDescriptor(propGrid, aEntry, csDef);
                         break;
-                    case TorlafenViewEntry.Types.DataSetPage:
+                    case AlfaViewEntry.Types.DataSetPage:
                         iod = new ContentRepositoryEntryDescriptor(propGrid, aEntry, csDef);
                         break;
                     // Entry types not listed here get no descriptor, so the grid stays empty.
@@ -473,16 +473,16 @@ namespace ZalsaLio
                         break;
                 }
             }
-            else if (aNode.Tag is TorlafenViewEntry)
+            else if (aNode.Tag is AlfaViewEntry)
             {
-                var aEntry = (TorlafenViewEntry)aNode.Tag;
-                TorlafenViewEntry parentViewEntry = null;
+                var aEntry = (AlfaViewEntry)aNode.Tag;
+                AlfaViewEntry parentViewEntry = null;
                 if (aNode.Parent != null)
                 {
-                    TorlafenViewEntry aeEntry = aNode.Parent.Tag as TorlafenViewEntry;
+                    AlfaViewEntry aeEntry = aNode.Parent.Tag as AlfaViewEntry;
                     // The parent is passed along only when it is an ObjectFolder entry. Otherwise
                     // parentViewEntry stays null.
-                    if (aeEntry != null && aeEntry.Type == TorlafenViewEntry.Types.ObjectFolder)
+                    if (aeEntry != null && aeEntry.Type == AlfaViewEntry.Types.ObjectFolder)
                     {
                         parentViewEntry = aeEntry;
                     }
@@ -501,34 +501,34 @@ namespace ZalsaLio
                 }
                 switch (aEntry.Type)
                 {
-                    case TorlafenViewEntry.Types.WorkSpace:
+                    case AlfaViewEntry.Types.WorkSpace:
                         // The workspace is looked up by the entry's name. If none is found the
                         // method returns, and the grid stays empty.
-                        TorlafenWorkSpaceDef wsd = VM.GetWorkSpaceDef(aEntry.Name);
+                        AlfaWorkSpaceDef wsd = VM.GetWorkSpaceDef(aEntry.Name);
                         if (wsd == null) return;
                         // This links the workspace back to the entry it was opened from. The
                         // direct TorlafenWorkSpaceDef branch above clears this link.
                         wsd.ViewEntry = aEntry;
-                        iod = new TorlafenWorkSpaceDescriptor(propGrid, wsd, IsDesignLightMode);
+                        iod = new AlfaWorkSpaceDescriptor(propGrid, wsd, IsDesignLightMode);
                         break;
-                    case TorlafenViewEntry.Types.PropertyGroup:
+                    case AlfaViewEntry.Types.PropertyGroup:
                         ObjectProfileDef pgd = aEntry.Profile;
                         // A PropertyGroup entry without a profile gets no editor.
                         if (pgd == null) return;
                         pgd.ViewEntry = aEntry;
                         iod = new ObjectProfileDescriptor(propGrid, pgd, objDef);
                         break;
-                    case TorlafenViewEntry.Types.ClassMethod:
-                    case TorlafenViewEntry.Types.ObjectImage:
-                    case TorlafenViewEntry.Types.ObjectFolder:
-                    case TorlafenViewEntry.Types.Grouping:
-                    case TorlafenViewEntry.Types.Filtering:
-                    case TorlafenViewEntry.Types.ProPerty:
-                    case TorlafenViewEntry.Types.DocumentString:
-                    case TorlafenViewEntry.Types.DataSetPage:
-                    case TorlafenViewEntry.Types.XMLMarker:
-                    case TorlafenViewEntry.Types.PlaceHolder:
-                        iod = new TorlafenViewEntryDescriptor(propGrid, aEntry, objDef, false, parentViewEntry);
+                    case AlfaViewEntry.Types.ClassMethod:
+                    case AlfaViewEntry.Types.ObjectImage:
+                    case AlfaViewEntry.Types.ObjectFolder:
+                    case AlfaViewEntry.Types.Grouping:
+                    case AlfaViewEntry.Types.Filtering:
+                    case AlfaViewEntry.Types.ProPerty:
+                    case AlfaViewEntry.Types.DocumentString:
+                    case AlfaViewEntry.Types.DataSetPage:
+                    case AlfaViewEntry.Types.XMLMarker:
+                    case AlfaViewEntry.Types.PlaceHolder:
+                        iod = new AlfaViewEntryDescriptor(propGrid, aEntry, objDef, false, parentViewEntry);
                         break;
                     default:
                         break;
@@ -536,34 +536,34 @@ namespace ZalsaLio
             }
             else if (aNode.Tag is ClassContentAreaSettings vm)
             {
-                TorlafenClassSettings csDef = GetClassSettings(aNode);
+                AlfaClassSettings csDef = GetClassSettings(aNode);
                 iod = new ClassContentAreaSettingsDescriptor(propGrid, csDef, vm);
             }
-            else if (aNode.Tag is TorlafenClassPropGroups pg)
+            else if (aNode.Tag is AlfaClassPropGroups pg)
             {
-                TorlafenClassSettings csDef = GetClassSettings(aNode);
+                AlfaClassSettings csDef = GetClassSettings(aNode);
                 iod = new ClassPropertyGroupDescriptor(propGrid, csDef, pg);
             }
             else if (aNode.Tag is ClassContentPageSettings cps)
             {
-                TorlafenClassSettings csDef = GetClassSettings(aNode);
+                AlfaClassSettings csDef = GetClassSettings(aNode);
                 ClassContentAreaSettings caSet = GetClassContentAreaSettings(aNode);
                 iod = new ClassContentPageSettingsDescriptor(propGrid, csDef, caSet, cps);
             }
             else if (aNode.Tag is ClassObjectViewWorkspaceSettings cows)
             {
-                TorlafenClassSettings csDef = GetClassSettings(aNode);
+                AlfaClassSettings csDef = GetClassSettings(aNode);
                 ClassContentAreaSettings caSet = GetClassContentAreaSettings(aNode);
                 iod = new ClassObjectViewSettingsDescriptor(propGrid, csDef, caSet, cows);
             }
             else if (aNode.Tag is ClassContentItemSettings cis)
             {
-                TorlafenClassSettings csDef = GetClassSettings(aNode);
+                AlfaClassSettings csDef = GetClassSettings(aNode);
                 // Design-time data is attached only for items that carry a group view entry. It
                 // gives the descriptor the class settings and the class looked up by name.
                 if (cis.GroupViewEntry != null)
                 {
-                    TorlafenClass cl = ms.FindClassByName(csDef.ClassName);
+                    AlfaClass cl = ms.FindClassByName(csDef.ClassName);
                     cis.DesignTimeData = new ClassContentItemSettingsDesignData(csDef, cl);
                 }
                 ClassContentAreaSettings caSet = GetClassContentAreaSettings(aNode);
@@ -571,8 +571,8 @@ namespace ZalsaLio
             }
             else if (aNode.Tag is ClassOperSettingsArray)
             {
-                TorlafenClassSettings csDef = GetClassSettings(aNode);
-                iod = new TorlafenClassOperSettingsGroupDescriptor(propGrid, csDef);
+                AlfaClassSettings csDef = GetClassSettings(aNode);
+                iod = new AlfaClassOperSettingsGroupDescriptor(propGrid, csDef);
             }
             else if (aNode.Tag is DefConfig dc)
             {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using QuanoLix;
 using QuanoLix.Widgets;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin.LibraryHandler;
 using BellaTra;
 
@@ -39,17 +39,17 @@ namespace ZalsaLio
             if (aNode.Tag == anObj)
                 return aNode;
 
-            if (aNode.Tag is TorlafenViewEntry && anObj is TorlafenViewDef)
+            if (aNode.Tag is AlfaViewEntry && anObj is AlfaViewDef)
             {
-                TorlafenViewEntry ve = (TorlafenViewEntry)aNode.Tag;
-                if (ve.Type == TorlafenViewEntry.Types.Graphic && ve.Name.Equals(((TorlafenViewDef)anObj).Name))
+                AlfaViewEntry ve = (AlfaViewEntry)aNode.Tag;
+                if (ve.Type == AlfaViewEntry.Types.Graphic && ve.Name.Equals(((AlfaViewDef)anObj).Name))
                     return aNode;
             }
 
-            if (aNode.Tag is TorlafenViewEntry && anObj is TorlafenViewDef)
+            if (aNode.Tag is AlfaViewEntry && anObj is AlfaViewDef)
             {
-                TorlafenViewEntry ve = (TorlafenViewEntry)aNode.Tag;
-                if (ve.Type == TorlafenViewEntry.Types.Graphic && ve.Name.Equals(((TorlafenViewDef)anObj).Name))
+                AlfaViewEntry ve = (AlfaViewEntry)aNode.Tag;
+                if (ve.Type == AlfaViewEntry.Types.Graphic && ve.Name.Equals(((AlfaViewDef)anObj).Name))
                     return aNode;
             }
 
@@ -71,55 +71,55 @@ namespace ZalsaLio
                 TreeNode pNode = aNode.Parent;
                 // A renamed application node is removed and re-added so it moves to its new
                 // position among its siblings; the text is set while it is detached.
-                if (anObj is TorlafenAppDef && anObj == aNode.Tag && aNode.Text != ((TorlafenAppDef)aNode.Tag).Name)
+                if (anObj is AlfaAppDef && anObj == aNode.Tag && aNode.Text != ((AlfaAppDef)aNode.Tag).Name)
                 {
                     aNode.Parent.Nodes.Remove(aNode);
-                    aNode.Text = ((TorlafenAppDef)aNode.Tag).Name;
+                    aNode.Text = ((AlfaAppDef)aNode.Tag).Name;
                     pNode.Nodes.Add(aNode);
                 }
 
-                if (anObj is TorlafenExplorerDef && anObj == aNode.Tag && aNode.Text != ((TorlafenExplorerDef)aNode.Tag).Name)
+                if (anObj is AlfaExplorerDef && anObj == aNode.Tag && aNode.Text != ((AlfaExplorerDef)aNode.Tag).Name)
                 {
                     // As with applications, the node is detached before renaming so it is appended
                     // again after the change.
                     aNode.Parent.Nodes.Remove(aNode);
-                    aNode.Text = ((TorlafenExplorerDef)aNode.Tag).Name;
+                    aNode.Text = ((AlfaExplorerDef)aNode.Tag).Name;
                     pNode.Nodes.Add(aNode);
 
                     // Rebuilds the application's explorer list from the child node texts, so the
                     // list follows the tree order after the re-add; this assumes an explorer
                     // node's parent is always tagged with a TorlafenAppDef and would throw
                     // otherwise.
-                    TorlafenAppDef app = (TorlafenAppDef)pNode.Tag;
+                    AlfaAppDef app = (AlfaAppDef)pNode.Tag;
                     app.Explorers.Clear();
                     for (int i = 0; i < pNode.Nodes.Count; i++)
                         app.Explorers.Adjoin(pNode.Nodes[i].Text);
                 }
 
-                if (anObj is TorlafenExplNodeDef && anObj == aNode.Tag)
+                if (anObj is AlfaExplNodeDef && anObj == aNode.Tag)
                 {
                     // The label is the class name, with "/" and the type appended only when the
                     // type is non-empty, e.g. class "Order" and type "Open" give "Order/Open".
-                    TorlafenExplNodeDef enode = (TorlafenExplNodeDef)anObj;
+                    AlfaExplNodeDef enode = (AlfaExplNodeDef)anObj;
                     string text = enode.ClassName;
                     if (enode.Type != "") text += "/" + enode.Type;
 
                     aNode.Text = text;
                 }
 
-                if (anObj is TorlafenWorkSpaceDef && anObj == aNode.Tag)
+                if (anObj is AlfaWorkSpaceDef && anObj == aNode.Tag)
                 {
-                    TorlafenWorkSpaceDef ews = (TorlafenWorkSpaceDef)aNode.Tag;
+                    AlfaWorkSpaceDef ews = (AlfaWorkSpaceDef)aNode.Tag;
 
                     // Only workspaces under an explorer node are renamed here; a workspace under
                     // any other parent keeps its old text.
-                    if (pNode.Tag is TorlafenExplNodeDef)
+                    if (pNode.Tag is AlfaExplNodeDef)
                     {
-                        TorlafenExplNodeDef n = (TorlafenExplNodeDef)pNode.Tag;
+                        AlfaExplNodeDef n = (AlfaExplNodeDef)pNode.Tag;
                         // The entry is looked up by the old node text before the text changes, so
                         // the name on the node must still match the entry name at this point;
                         // without a match the entry is left unchanged.
-                        int idx = n.Entries.IndexOf(TorlafenViewEntry.Types.Workspace, aNode.Text);
+                        int idx = n.Entries.IndexOf(AlfaViewEntry.Types.Workspace, aNode.Text);
                         if (idx >= 0)
                             n.Entries[idx].Name = ews.Name;
 
@@ -127,15 +127,15 @@ namespace ZalsaLio
                     }
                 }
 
-                if (anObj is TorlafenViewDef && anObj == aNode.Tag)
+                if (anObj is AlfaViewDef && anObj == aNode.Tag)
                 {
                     BeginUpdate();
-                    aNode.Text = ((TorlafenViewDef)aNode.Tag).Name;
+                    aNode.Text = ((AlfaViewDef)aNode.Tag).Name;
                     EndUpdate();
                 }
 
-                if (anObj is TorlafenViewScheme && anObj == aNode.Tag)
-                    aNode.Text = ((TorlafenViewScheme)aNode.Tag).Name;
+                if (anObj is AlfaViewScheme && anObj == aNode.Tag)
+                    aNode.Text = ((AlfaViewScheme)aNode.Tag).Name;
             }
 
             // check subnotes
@@ -160,10 +160,10 @@ namespace ZalsaLio
 
             // Group names are collected only from views that will be shown, so a group holding
             // only hidden views gets no node.
-            TorlafenStrArray groupArray = new TorlafenStrArray();
+            AlfaStrArray groupArray = new AlfaStrArray();
             for (int i = 0; i < vm.EditViews.Count; i++)
             {
-                TorlafenViewDef def = vm.EditViews[i];
+                AlfaViewDef def = vm.EditViews[i];
                 if (IsDesignLightMode && def.Visibility == Visibility.Developer)
                     continue;
 
@@ -183,7 +183,7 @@ namespace ZalsaLio
                 group.Tag = "GROUP";
                 for (int j = 0; j < vm.EditViews.Count; j++)
                 {
-                    TorlafenViewDef def = vm.EditViews[j];
+                    AlfaViewDef def = vm.EditViews[j];
                     if (def.Group != groupArray[i])
                         continue;
                     
@@ -197,7 +197,7 @@ namespace ZalsaLio
 
             for (int i = 0; i < vm.EditViews.Count; i++)
             {
-                TorlafenViewDef def = vm.EditViews[i];
+                AlfaViewDef def = vm.EditViews[i];
                 if (def.Group != "")
                     continue;
 
@@ -226,15 +226,15 @@ namespace ZalsaLio
             customEditorRoot.Nodes.Clear();
             vm.CustomEditors.Sort();
             // get all groups
-            TorlafenStrArray groupArray = new TorlafenStrArray();
-            Dictionary<string, List<TorlafenViewDef>> groups = new Dictionary<string, List<TorlafenViewDef>>();
+            AlfaStrArray groupArray = new AlfaStrArray();
+            Dictionary<string, List<AlfaViewDef>> groups = new Dictionary<string, List<AlfaViewDef>>();
             for (int i = 0; i < vm.CustomEditors.Count; i++)
             {
-                TorlafenViewDef def = vm.CustomEditors[i];
-                List<TorlafenViewDef> group;
+                AlfaViewDef def = vm.CustomEditors[i];
+                List<AlfaViewDef> group;
                 if (!groups.TryGetValue(def.Group, out group))
                 {
-                    group = new List<TorlafenViewDef>();
+                    group = new List<AlfaViewDef>();
                     groups.Add(def.Group, group);
                     if (def.Group != "")
                         groupArray.Add(def.Group);
@@ -245,12 +245,12 @@ namespace ZalsaLio
 
             for (int i = 0; i < groupArray.Count; i++)
             {
-                List<TorlafenViewDef> group;
+                List<AlfaViewDef> group;
                 if (groups.TryGetValue(groupArray[i], out group))
                 {
                     TreeNode gnode = customEditorRoot.Nodes.Add(groupArray[i]);
                     gnode.Tag = "CE_GROUP";
-                    foreach (TorlafenViewDef def in group)
+                    foreach (AlfaViewDef def in group)
                         CreateEditViewNode(gnode, def, anObj);
                 }
             }
@@ -258,7 +258,7 @@ namespace ZalsaLio
             // Ungrouped editors are placed after all group nodes, directly under the root.
             if (groups.ContainsKey(""))
             {
-                foreach (TorlafenViewDef def in groups[""])
+                foreach (AlfaViewDef def in groups[""])
                     CreateEditViewNode(customEditorRoot, def, anObj);
             }
 
@@ -279,14 +279,14 @@ namespace ZalsaLio
             classSettingsRoot.Nodes.Clear();
             var vm = VM;
 
-            TorlafenStrArray allClasses = null;
+            AlfaStrArray allClasses = null;
             if (IsDesignMode)
                 allClasses = MS.GetAllClassNames(true);
             else
                 allClasses = MS.GetAllClassNames(true, true);
             // Classes named only in the settings are merged in so settings for classes the model
             // no longer knows still appear.
-            TorlafenStrArray extra = vm.ClassSettingsArray.GetAllClasses();
+            AlfaStrArray extra = vm.ClassSettingsArray.GetAllClasses();
             allClasses.Adjoin(extra);
             allClasses.Sort();
 
@@ -294,11 +294,11 @@ namespace ZalsaLio
             for (int i = 0; i < allClasses.Count; i++)
             {
                 string stereoType = "";
-                string className = TorlafenClass.ParseClassName(allClasses[i], ref stereoType);
+                string className = AlfaClass.ParseClassName(allClasses[i], ref stereoType);
                 // A class is flagged when it cannot be found or lacks the given stereotype; its
                 // node and all child settings then get the warning icon.
                 bool isOk = true;
-                TorlafenClass acls = MS.FindClassByName(className);
+                AlfaClass acls = MS.FindClassByName(className);
 
                 if (acls == null)
                     isOk = false;
@@ -308,7 +308,7 @@ namespace ZalsaLio
                         isOk = false;
                 }
 
-                TorlafenClassSettingsArray csArray = new TorlafenClassSettingsArray();
+                AlfaClassSettingsArray csArray = new AlfaClassSettingsArray();
                 vm.ClassSettingsArray.FindByClass(className, stereoType, csArray);
                 if (csArray.Count > 0)
                 {
@@ -333,7 +333,7 @@ namespace ZalsaLio
 
                     for (int j = 0; j < csArray.Count; j++)
                     {
-                        TorlafenClassSettings cs = csArray[j];
+                        AlfaClassSettings cs = csArray[j];
                         TreeNode node = CreateClassSettingsNode(root, cs, anObj);
                         if (!isOk)
                         {
@@ -352,7 +352,7 @@ namespace ZalsaLio
 
             for (int i = 0; i < VM.ViewSchemes.Count; i++)
             {
-                TorlafenViewScheme scheme = VM.ViewSchemes[i];
+                AlfaViewScheme scheme = VM.ViewSchemes[i];
                 CreateViewSchemeNode(viewSchemeRoot, scheme, aSelNode);
             }
         }
@@ -363,7 +363,7 @@ namespace ZalsaLio
 
             for (int i = 0; i < VM.Selectors.Count; i++)
             {
-                TorlafenSelectorDef selector = VM.Selectors[i];
+                AlfaSelectorDef selector = VM.Selectors[i];
                 // Selectors not marked normal are shown only to developers.
                 if (ms.ExpandManager.IsDeveloper || selector.Visibility == Visibility.Normal)
                     CreateSelectorNode(selectorRoot, selector, aSelNode);
@@ -383,7 +383,7 @@ namespace ZalsaLio
 
             for (int i = 0; i < vm.SolutionManagers.Count; i++)
             {
-                TorlafenSolutionManagerDef def = vm.SolutionManagers[i];
+                AlfaSolutionManagerDef def = vm.SolutionManagers[i];
                 if (IsDesignLightMode && def.Visibility == Visibility.Developer)
                     continue;
 
@@ -398,7 +398,7 @@ namespace ZalsaLio
 
         public void RescanWorkSpaces(TreeNode aNode)
         {
-            if (aNode.Tag is TorlafenWorkSpaceDef)
+            if (aNode.Tag is AlfaWorkSpaceDef)
             {
                 RescanWorkSpaceNode(aNode, false);
             }
@@ -415,14 +415,14 @@ namespace ZalsaLio
         {
             var vm = VM;
 
-            if (aNode.Tag is TorlafenAppDef)
+            if (aNode.Tag is AlfaAppDef)
             {
-                TorlafenAppDef app = (TorlafenAppDef)aNode.Tag;
+                AlfaAppDef app = (AlfaAppDef)aNode.Tag;
                 aNode.Nodes.Clear();
 
                 for (int item = 0; item < app.Explorers.Count; item++)
                 {
-                    TorlafenExplorerDef expl = vm.Explorers.FindByName(app.Explorers[item]);
+                    AlfaExplorerDef expl = vm.Explorers.FindByName(app.Explorers[item]);
                     if (expl != null)
                     {
                         TreeNode node = aNode.Nodes.Add(expl.Name);
@@ -444,7 +444,7 @@ namespace ZalsaLio
         /// <summary>
         /// Stops at the first node tagged with this explorer and does not search below it.
         /// </summary>
-        public void RescanExplorers(TreeNode aNode, TorlafenExplorerDef anExpl)
+        public void RescanExplorers(TreeNode aNode, AlfaExplorerDef anExpl)
         {
             if (aNode.Tag == anExpl)
             {
@@ -454,7 +454,7 @@ namespace ZalsaLio
 
                 for (int item = 0; item < anExpl.Nodes.Count; item++)
                 {
-                    TorlafenExplNodeDef enode = anExpl.Nodes[item];
+                    AlfaExplNodeDef enode = anExpl.Nodes[item];
                     CreateExplorerClassNode(aNode, enode);
                 }
                 return;
@@ -608,7 +608,7 @@ namespace ZalsaLio
         /// </summary>
         public override bool IsManagerObject(TreeNode aNode)
         {
-            if (aNode.Tag is TorlafenAppEnvDef)
+            if (aNode.Tag is AlfaAppEnvDef)
                 return true;
             if (aNode.Tag is string && "Applications".Equals(aNode.Tag))
                 return true;
@@ -629,11 +629,11 @@ namespace ZalsaLio
                 return true;
             if (aNode.Tag is string && "PresentationGroup".Equals(aNode.Tag))
                 return true;
-            if (aNode.Tag is TorlafenXmlObject)
+            if (aNode.Tag is AlfaXmlObject)
                 return true;
             if (aNode.Tag is string && ("XmlObjects".Equals(aNode.Tag) || "XmlObjectGroup".Equals(aNode.Tag)))
                 return true;
-            if (aNode.Tag is TorlafenSolutionManagerDef)
+            if (aNode.Tag is AlfaSolutionManagerDef)
                 return true;
             if (aNode.Tag is string && ("TextTemplates".Equals(aNode.Tag) || "TextTemplateGroup".Equals(aNode.Tag)))
                 return true;
@@ -643,21 +643,21 @@ namespace ZalsaLio
                 return true;
             if (aNode.Tag is string && "WizardGroup".Equals(aNode.Tag))
                 return true;
-            if (aNode.Tag is TorlafenWizardDef)
+            if (aNode.Tag is AlfaWizardDef)
                 return true;
-            if (aNode.Tag is TorlafenWizardStep)
+            if (aNode.Tag is AlfaWizardStep)
                 return true;
-            if (aNode.Tag is TorlafenWizardActionArray)
+            if (aNode.Tag is AlfaWizardActionArray)
                 return true;
-            if (aNode.Tag is TorlafenWizardCheckArray)
+            if (aNode.Tag is AlfaWizardCheckArray)
                 return true;
-            if (aNode.Tag is TorlafenWizardConditionArray)
+            if (aNode.Tag is AlfaWizardConditionArray)
                 return true;
-            if (aNode.Tag is TorlafenWizardCondition)
+            if (aNode.Tag is AlfaWizardCondition)
                 return true;
-            if (aNode.Tag is TorlafenWizardAction)
+            if (aNode.Tag is AlfaWizardAction)
                 return true;
-            if (aNode.Tag is TorlafenWizardCheck)
+            if (aNode.Tag is AlfaWizardCheck)
                 return true;
 
             if (aNode.Tag is string && "AllViews".Equals(aNode.Tag))
@@ -668,19 +668,19 @@ namespace ZalsaLio
             if (aNode.Tag is string && "SolutionManagers".Equals(aNode.Tag))
                 return true;
 
-            if (aNode.Tag is TorlafenAppDef)
+            if (aNode.Tag is AlfaAppDef)
                 return true;
-            if (aNode.Tag is TorlafenExplorerDef)
+            if (aNode.Tag is AlfaExplorerDef)
                 return true;
-            if (aNode.Tag is TorlafenExplNodeDef)
+            if (aNode.Tag is AlfaExplNodeDef)
                 return true;
-            if (aNode.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(aNode))
+            if (aNode.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(aNode))
                 return true;
-            if (aNode.Tag is TorlafenViewEntry)
+            if (aNode.Tag is AlfaViewEntry)
                 return true;
-            if (aNode.Tag is TorlafenViewDef || IsViewEntryGraphicView(aNode))
+            if (aNode.Tag is AlfaViewDef || IsViewEntryGraphicView(aNode))
                 return true;
-            if (aNode.Tag is TorlafenVisibilityRule)
+            if (aNode.Tag is AlfaVisibilityRule)
                 return true;
             // Profile Settings
             if (IsViewEntryProfile(aNode))
@@ -690,42 +690,42 @@ namespace ZalsaLio
             if (aNode.Tag is ProfilePropertyDef)
                 return true;
 
-            if (aNode.Tag is TorlafenClassSettings)
+            if (aNode.Tag is AlfaClassSettings)
                 return true;
 
-            if (aNode.Tag is TorlafenViewScheme)
+            if (aNode.Tag is AlfaViewScheme)
                 return true;
 
             // View definitions are presentation definitions too but are already matched above, so
             // they are excluded here.
-            if (aNode.Tag is TorlafenPresentationDef && !(aNode.Tag is TorlafenViewDef))
+            if (aNode.Tag is AlfaPresentationDef && !(aNode.Tag is AlfaViewDef))
                 return true;
             // Only top-level buttons count; buttons nested under another button are left to other
             // handlers.
-            if (aNode.Tag is TorlafenButton && ((TorlafenButton)aNode.Tag).Parent == null)
+            if (aNode.Tag is AlfaButton && ((AlfaButton)aNode.Tag).Parent == null)
                 return true;
-            if (aNode.Tag is TorlafenObjectViewDef)
+            if (aNode.Tag is AlfaObjectViewDef)
                 return true;
 
             // Cockpits count in design mode, or otherwise only when the parent object view is not
             // private; this assumes the parent node is tagged with an object view.
-            if (aNode.Tag is TorlafenObjectCockpitDef)
+            if (aNode.Tag is AlfaObjectCockpitDef)
             {
-                if (IsDesignMode || !((TorlafenObjectViewDef)aNode.Parent.Tag).IsPrivate)
+                if (IsDesignMode || !((AlfaObjectViewDef)aNode.Parent.Tag).IsPrivate)
                     return true;
             }
 
-            if (aNode.Tag is TorlafenTextTemplate)
+            if (aNode.Tag is AlfaTextTemplate)
                 return true;
-            if (aNode.Tag is TorlafenLocaleTextTemplate)
+            if (aNode.Tag is AlfaLocaleTextTemplate)
                 return true;
-            if (aNode.Tag is TorlafenTextTemplateQuery)
-                return true;
-
-            if (aNode.Tag is TorlafenIconGroupDef)
+            if (aNode.Tag is AlfaTextTemplateQuery)
                 return true;
 
-            if (aNode.Tag is TorlafenSelectorDef)
+            if (aNode.Tag is AlfaIconGroupDef)
+                return true;
+
+            if (aNode.Tag is AlfaSelectorDef)
                 return true;
 
             if (aNode.Tag is string && "DecisionTrees".Equals(aNode.Tag))
@@ -740,10 +740,10 @@ namespace ZalsaLio
             if (aNode.Tag is VisualizationItem)
                 return true;
 
-            if (aNode.Tag is TorlafenConditionDef)
+            if (aNode.Tag is AlfaConditionDef)
                 return true;
 
-            if (aNode.Tag is TorlafenActionDef)
+            if (aNode.Tag is AlfaActionDef)
                 return true;
 
             return false;
@@ -753,7 +753,7 @@ namespace ZalsaLio
         /// Menu order is fixed: object entries, save as, cut, copy, paste, delete, then navigation
         /// and node info.
         /// </summary>
-        public override void FillContextMenu(TorlafenContextMenu cMenu, TreeNode aNode)
+        public override void FillContextMenu(AlfaContextMenu cMenu, TreeNode aNode)
         {
             if (aNode == null)
                 return;
@@ -763,7 +763,7 @@ namespace ZalsaLio
 
             FillObjectContextMenu(cMenu, aNode);        // view handler router
 
-            TorlafenUniEntry ent = null;
+            AlfaUniEntry ent = null;
             if (aNode.Tag != null && IsDesignMode)
             {
                 cMenu.Add(Tr.Translate("Save As..."), new ActionHandler(CmSaveAs));
@@ -771,30 +771,30 @@ namespace ZalsaLio
             }
             if (CanCreateCutEntry(aNode))
             {
-                ent = TorlafenMenuManager.CreateCutEntry();
+                ent = AlfaMenuManager.CreateCutEntry();
                 ent.Handler += new ActionHandler(CmCut);
                 ent.Enabler += new ItemEnabler(CeCut);
                 cMenu.AddEntry(ent);
             }
             // GUI schemes never get copy or paste entries, whatever the checks allow.
-            bool isSchemaEntry = aNode != null && aNode.Tag != null && aNode.Tag is TorlafenGuiScheme;
+            bool isSchemaEntry = aNode != null && aNode.Tag != null && aNode.Tag is AlfaGuiScheme;
             if (CanCreateCopyEntry(aNode) && !isSchemaEntry)
             {
-                ent = TorlafenMenuManager.CreateCopyEntry();
+                ent = AlfaMenuManager.CreateCopyEntry();
                 ent.Handler += new ActionHandler(CmCopy);
                 ent.Enabler += new ItemEnabler(CeCopy);
                 cMenu.AddEntry(ent);
             }
             if (CanCreatePasteEntry(aNode) && !isSchemaEntry)
             {
-                ent = TorlafenMenuManager.CreatePasteEntry();
+                ent = AlfaMenuManager.CreatePasteEntry();
                 ent.Handler += new ActionHandler(CmPaste);
                 ent.Enabler += new ItemEnabler(CePaste);
                 cMenu.AddEntry(ent);
             }
             if (CanCreateDeleteEntry(aNode))
             {
-                ent = TorlafenMenuManager.CreateDeleteEntry();
+                ent = AlfaMenuManager.CreateDeleteEntry();
                 ent.Handler += new ActionHandler(CmDelete);
                 ent.Enabler += new ItemEnabler(CeDelete);
                 cMenu.AddEntry(ent);

@@ -6,7 +6,7 @@ using System.Text;
 using System.Windows.Forms;
 using QuanoLix;
 using QuanoLix.Widgets;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 
 namespace ZalsaLio;
@@ -21,13 +21,13 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
     /// catches any other ClassViewSettings. When no definition exists, viewDef is null and callers
     /// return without acting.
     /// </summary>
-    private (TorlafenViewDef, ClassViewSettings) GetViewSettings(TreeNode aNode) {
-        TorlafenViewDef viewDef = null;
+    private (AlfaViewDef, ClassViewSettings) GetViewSettings(TreeNode aNode) {
+        AlfaViewDef viewDef = null;
         ClassViewSettings viewSettings = null;
         // A report counts only when it both exists and has a ViewDef. Otherwise both results stay
         // null.
         if (aNode.Tag is ClassReportSettings reportSettings) {
-            TorlafenReport report = ms.ReportManager.GetReport(reportSettings.Name);
+            AlfaReport report = ms.ReportManager.GetReport(reportSettings.Name);
             if ((report != null) && (report.ViewDef != null)) {
                 viewDef = report.ViewDef;
                 viewSettings = reportSettings;
@@ -48,15 +48,15 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
         return (viewDef, viewSettings);
     }
 
-    private void CmCreateViewControlSettings(TorlafenUniEntry entry) {
+    private void CmCreateViewControlSettings(AlfaUniEntry entry) {
         List<string> controlSettingsOldTags = new List<string>();
-        List<TorlafenControlDef> controlSettings = new List<TorlafenControlDef>();
+        List<AlfaControlDef> controlSettings = new List<AlfaControlDef>();
         try {
-            (TorlafenViewDef viewDef, ClassViewSettings aViewCS) = GetViewSettings(SelectedNode);
+            (AlfaViewDef viewDef, ClassViewSettings aViewCS) = GetViewSettings(SelectedNode);
             if ((viewDef == null) || (aViewCS == null))
                 return;
 
-            TorlafenClassSettings aClassSettings = GetClassSettings(SelectedNode);
+            AlfaClassSettings aClassSettings = GetClassSettings(SelectedNode);
             viewDef.GetAllControls().ForEach(c => {
                 // Only controls that have no settings entry with the same name yet are offered, so
                 // a control never gets a second entry in one view.
@@ -65,18 +65,18 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
                     controlSettingsOldTags.Add(c.Tag);
                     // Each control's Tag is replaced only for the selection dialog, and its old
                     // value is saved at the same index first so the finally block can restore it.
-                    c.Tag = TorlafenControlDef.ControlDefTagForViewControlSettingsDialog;
+                    c.Tag = AlfaControlDef.ControlDefTagForViewControlSettingsDialog;
                 }
             });
 
             if (controlSettings.Count == 0) {
-                TorlafenGui.ShowInfo(Tr.Translate("No controls found"));
+                AlfaGui.ShowInfo(Tr.Translate("No controls found"));
                 return;
             }
 
             DialogResult dialogResult;
             IList lstSelected;
-            using (TorlafenObjectSelectDlg selectionDlg = new TorlafenObjectSelectDlg()) {
+            using (AlfaObjectSelectDlg selectionDlg = new AlfaObjectSelectDlg()) {
                 selectionDlg.Items = controlSettings;
                 selectionDlg.MultiSelect = false;
                 dialogResult = selectionDlg.ShowDialog();
@@ -87,7 +87,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
             if ((dialogResult != DialogResult.OK) || (lstSelected.Count == 0))
                 return;
 
-            TorlafenControlDef aControl = lstSelected[0] as TorlafenControlDef;
+            AlfaControlDef aControl = lstSelected[0] as AlfaControlDef;
             ClassViewControlSettings controlSettingsItem = new ClassViewControlSettings();
             controlSettingsItem.Name = aControl.Name;
             aViewCS.Controls.Add(controlSettingsItem);
@@ -99,7 +99,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
             EndUpdate();
         }
         catch (Exception ex) {
-            TorlafenGui.ShowError(ex.Message);
+            AlfaGui.ShowError(ex.Message);
         }
         finally {
             // Puts back the Tag values saved while the candidate list was built, even when the
@@ -119,14 +119,14 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
 
     #region View presentation object
 
-    private void CmCreateViewPOSettings(TorlafenUniEntry entry) {
+    private void CmCreateViewPOSettings(AlfaUniEntry entry) {
         try {
-            (TorlafenViewDef viewDef, ClassViewSettings aViewCS) = GetViewSettings(SelectedNode);
+            (AlfaViewDef viewDef, ClassViewSettings aViewCS) = GetViewSettings(SelectedNode);
             if ((viewDef == null) || (aViewCS == null))
                 return;
 
-            TorlafenClassSettings aClassSettings = GetClassSettings(SelectedNode);
-            TorlafenStrArray pONames = new TorlafenStrArray();
+            AlfaClassSettings aClassSettings = GetClassSettings(SelectedNode);
+            AlfaStrArray pONames = new AlfaStrArray();
             viewDef.PresentationObjects.ForEach(po => {
                 // Presentation objects that already have settings in this view are left out, so
                 // each name gets at most one POSettings entry.
@@ -135,7 +135,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
             });
 
             if (pONames.Count == 0) {
-                TorlafenGui.ShowInfo(Tr.Translate("No presentation objects found"));
+                AlfaGui.ShowInfo(Tr.Translate("No presentation objects found"));
                 return;
             }
 
@@ -144,7 +144,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
             IList lstSelected = new List<string>();
             if (pONames.Count > 1) {
                 DialogResult dialogResult;
-                using (TorlafenObjectSelectDlg selectionDlg = new TorlafenObjectSelectDlg()) {
+                using (AlfaObjectSelectDlg selectionDlg = new AlfaObjectSelectDlg()) {
                     selectionDlg.Items = pONames;
                     selectionDlg.MultiSelect = false;
                     dialogResult = selectionDlg.ShowDialog();
@@ -166,7 +166,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
             EndUpdate();
         }
         catch (Exception ex) {
-            TorlafenGui.ShowError(ex.Message);
+            AlfaGui.ShowError(ex.Message);
         }
     }
 
@@ -179,7 +179,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
         // is an exec object definition. That object must be non-private and match the design
         // workspaces under the license.
         if (IsDesignLightMode) {
-            if (SelectedNode.Tag is TorlafenExecObjectDef aDef)
+            if (SelectedNode.Tag is AlfaExecObjectDef aDef)
                 return !aDef.IsPrivate && MS.LicenseManager.IsMatchWorkspaces_Design(aDef);
         }
         return true;
@@ -193,7 +193,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
         // Outside design mode, app environments, workspaces and workspace view entries cannot be
         // cut either.
         if ((aNode.Tag != null) && !(aNode.Tag is string) && !IsDefaultGuiScheme(aNode))
-            if (IsDesignMode || !((aNode.Tag is TorlafenAppEnvDef) || (aNode.Tag is TorlafenWorkSpaceDef) || IsViewEntryWorkspace(aNode)))
+            if (IsDesignMode || !((aNode.Tag is AlfaAppEnvDef) || (aNode.Tag is AlfaWorkSpaceDef) || IsViewEntryWorkspace(aNode)))
                 result = true;
         return result;
     }
@@ -206,7 +206,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
             // Outside design mode, app environment and workspace nodes are refused by the first
             // test. The array and group types listed after it are allowed in that mode too. Copy
             // accepts property groups, which paste does not.
-            if (IsDesignMode || (!((aNode.Tag is TorlafenAppEnvDef) || (aNode.Tag is TorlafenWorkSpaceDef)) ||
+            if (IsDesignMode || (!((aNode.Tag is AlfaAppEnvDef) || (aNode.Tag is AlfaWorkSpaceDef)) ||
                 (aNode.Tag is ClassOperSettingsArray) ||
                 (CLASS_SETTINGS_PROPERTIES_TAG == aNode.Tag) || (CLASS_SETTINGS_CALCULATED_PROPERTIES_TAG == aNode.Tag) ||
                 (aNode.Tag is ClassPOSettingsArray) ||
@@ -215,10 +215,10 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
                 (aNode.Tag is ClassReportSettingsArray) ||
                 (aNode.Tag is ClassEditorSettingsArray) ||
                 (aNode.Tag is ClassCustomEditorSettingsArray) ||
-                (aNode.Tag is TorlafenClassExtReportSettingsArray) ||
-                (aNode.Tag is TorlafenViewEntryArray) ||
-                (aNode.Tag is TorlafenClassPropGroups) ||
-                (aNode.Tag is TorlafenClassPropGroupsArray)
+                (aNode.Tag is AlfaClassExtReportSettingsArray) ||
+                (aNode.Tag is AlfaViewEntryArray) ||
+                (aNode.Tag is AlfaClassPropGroups) ||
+                (aNode.Tag is AlfaClassPropGroupsArray)
               ))
                 result = true;
         }
@@ -231,7 +231,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
     /// </summary>
     public override bool CanCreateDeleteEntry(TreeNode aNode) {
         if ((aNode.Tag != null) && !(aNode.Tag is string) && !IsDefaultGuiScheme(aNode))
-            if (IsDesignMode || !(aNode.Tag is TorlafenAppEnvDef))
+            if (IsDesignMode || !(aNode.Tag is AlfaAppEnvDef))
                 return true;
         return false;
     }
@@ -241,7 +241,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
             return false;
         bool result = false;
         if ((aNode.Tag != null) && !(aNode.Tag is string)) {
-            if (IsDesignMode || (!((aNode.Tag is TorlafenAppEnvDef) || (aNode.Tag is TorlafenWorkSpaceDef)) ||
+            if (IsDesignMode || (!((aNode.Tag is AlfaAppEnvDef) || (aNode.Tag is AlfaWorkSpaceDef)) ||
                 (aNode.Tag is ClassOperSettingsArray) ||
                 (CLASS_SETTINGS_PROPERTIES_TAG == aNode.Tag) || (CLASS_SETTINGS_CALCULATED_PROPERTIES_TAG == aNode.Tag) ||
                 (aNode.Tag is ClassPOSettingsArray) ||
@@ -250,62 +250,62 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
                 (aNode.Tag is ClassReportSettingsArray) ||
                 (aNode.Tag is ClassEditorSettingsArray) ||
                 (aNode.Tag is ClassCustomEditorSettingsArray) ||
-                (aNode.Tag is TorlafenClassExtReportSettingsArray) ||
-                (aNode.Tag is TorlafenViewEntryArray)
+                (aNode.Tag is AlfaClassExtReportSettingsArray) ||
+                (aNode.Tag is AlfaViewEntryArray)
               ))
                 result = true;
         }
         return result;
     }
 
-    private bool IsViewEntryWorkspace(TreeNode aNode) => (aNode.Tag is TorlafenViewEntry) && (aNode.Tag as TorlafenViewEntry).IsWorkspace;
+    private bool IsViewEntryWorkspace(TreeNode aNode) => (aNode.Tag is AlfaViewEntry) && (aNode.Tag as AlfaViewEntry).IsWorkspace;
     private bool IsDefaultGuiScheme(TreeNode aNode) {
         bool result = false;
-        if (aNode.Tag is TorlafenGuiScheme)
-            result = (aNode.Tag as TorlafenGuiScheme).Default;
+        if (aNode.Tag is AlfaGuiScheme)
+            result = (aNode.Tag as AlfaGuiScheme).Default;
         return result;
     }
 
     #region Graphic views
 
-    private bool IsViewEntryGraphicView(TreeNode aNode) => (aNode.Tag is TorlafenViewEntry) && (aNode.Tag as TorlafenViewEntry).IsGraphicView;
-    private bool IsViewEntryReport(TreeNode aNode) => (aNode.Tag is TorlafenViewEntry) && (aNode.Tag as TorlafenViewEntry).IsReport;
-    private bool IsViewEntryProfile(TreeNode aNode) => (aNode.Tag is TorlafenViewEntry) && (aNode.Tag as TorlafenViewEntry).IsProfile;
-    private bool IsViewEntryContentPage(TreeNode aNode) => (aNode.Tag is TorlafenViewEntry) && (aNode.Tag as TorlafenViewEntry).IsPage;
-    private bool IsViewEntryContentPropGroup(TreeNode aNode) => (aNode.Tag is TorlafenViewEntry) && (aNode.Tag as TorlafenViewEntry).IsPropertyGrid;
-    private TorlafenWorkSpaceDef GetWorkspace(TreeNode aNode) {
-        if (aNode.Tag is TorlafenWorkSpaceDef)
-            return aNode.Tag as TorlafenWorkSpaceDef;
-        else if (aNode.Tag is TorlafenViewEntry) {
-            TorlafenViewEntry entry = aNode.Tag as TorlafenViewEntry;
+    private bool IsViewEntryGraphicView(TreeNode aNode) => (aNode.Tag is AlfaViewEntry) && (aNode.Tag as AlfaViewEntry).IsGraphicView;
+    private bool IsViewEntryReport(TreeNode aNode) => (aNode.Tag is AlfaViewEntry) && (aNode.Tag as AlfaViewEntry).IsReport;
+    private bool IsViewEntryProfile(TreeNode aNode) => (aNode.Tag is AlfaViewEntry) && (aNode.Tag as AlfaViewEntry).IsProfile;
+    private bool IsViewEntryContentPage(TreeNode aNode) => (aNode.Tag is AlfaViewEntry) && (aNode.Tag as AlfaViewEntry).IsPage;
+    private bool IsViewEntryContentPropGroup(TreeNode aNode) => (aNode.Tag is AlfaViewEntry) && (aNode.Tag as AlfaViewEntry).IsPropertyGrid;
+    private AlfaWorkSpaceDef GetWorkspace(TreeNode aNode) {
+        if (aNode.Tag is AlfaWorkSpaceDef)
+            return aNode.Tag as AlfaWorkSpaceDef;
+        else if (aNode.Tag is AlfaViewEntry) {
+            AlfaViewEntry entry = aNode.Tag as AlfaViewEntry;
             if (entry.IsWorkspace)
                 return VM.GetWorkSpaceDef(entry.Name);
         }
         // Returns null for a view entry that is not a workspace, and also when the named workspace
         // cannot be resolved.
-        return (TorlafenWorkSpaceDef)null;
+        return (AlfaWorkSpaceDef)null;
     }
 
-    private TorlafenViewDef GetGraphicView(TreeNode aNode) {
-        if (aNode.Tag is TorlafenViewDef)
-            return aNode.Tag as TorlafenViewDef;
-        else if (aNode.Tag is TorlafenObjectCockpitDef cockpitDef && (cockpitDef.ViewDef != null))
+    private AlfaViewDef GetGraphicView(TreeNode aNode) {
+        if (aNode.Tag is AlfaViewDef)
+            return aNode.Tag as AlfaViewDef;
+        else if (aNode.Tag is AlfaObjectCockpitDef cockpitDef && (cockpitDef.ViewDef != null))
             return cockpitDef.ViewDef;
-        else if (aNode.Tag is TorlafenWidget widget && (widget.ViewDef != null))
+        else if (aNode.Tag is AlfaWidget widget && (widget.ViewDef != null))
             return widget.ViewDef;
-        return (TorlafenViewDef)null;
+        return (AlfaViewDef)null;
     }
     private bool IsViewEntryPublic(TreeNode aNode) {
         // Only the parent decides public visibility. Under a cockpit, the grandparent is cast to
         // TorlafenObjectViewDef. A workspace that cannot be resolved, or any other parent, counts
         // as not public.
-        if (aNode.Parent.Tag is TorlafenObjectViewDef viewDef)
+        if (aNode.Parent.Tag is AlfaObjectViewDef viewDef)
             return viewDef.IsPublic;
-        else if (aNode.Parent.Tag is TorlafenObjectCockpitDef cockpitDef)
-            return ((TorlafenObjectViewDef)aNode.Parent.Parent.Tag).IsPublic;
-        else if (aNode.Parent.Tag is TorlafenViewEntry viewEntry) {
+        else if (aNode.Parent.Tag is AlfaObjectCockpitDef cockpitDef)
+            return ((AlfaObjectViewDef)aNode.Parent.Parent.Tag).IsPublic;
+        else if (aNode.Parent.Tag is AlfaViewEntry viewEntry) {
             if (viewEntry.IsWorkspace) {
-                TorlafenWorkSpaceDef def = VM.GetWorkSpaceDef(viewEntry.Name);
+                AlfaWorkSpaceDef def = VM.GetWorkSpaceDef(viewEntry.Name);
                 if (def != null)
                     return def.IsPublic;
             }
@@ -317,14 +317,14 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
 
     #region Clear User Settings
 
-    private void CmClearUsrSettings(TorlafenUniEntry entry) {
+    private void CmClearUsrSettings(AlfaUniEntry entry) {
         TreeNode aNode = SelectedNode;
         if ((aNode == null) || (aNode.Tag is string))
             return;
         // Any non-string tag is cast straight to TorlafenViewDef here, so this entry fits only
         // view definition nodes. The owning class's saved view entries are removed only for the
         // current user.
-        string aClassNameOrFullName = ((TorlafenViewDef)SelectedNode.Tag).ClassName;
+        string aClassNameOrFullName = ((AlfaViewDef)SelectedNode.Tag).ClassName;
         MS.ContextInstanceManager.RemoveCurrentUserViewEntries(aClassNameOrFullName);
 
     }
@@ -333,14 +333,14 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
 
     #region Cut, copy, delete and paste
 
-    internal void CmCut(TorlafenUniEntry anEntry) {
+    internal void CmCut(AlfaUniEntry anEntry) {
         // Cut is a copy followed by a delete of the same selected node. The delete runs whether or
         // not anything could be serialized.
         CmCopy(anEntry);
         CmDelete(anEntry);
     }
 
-    internal void CmCopy(TorlafenUniEntry aMenuEntry) {
+    internal void CmCopy(AlfaUniEntry aMenuEntry) {
         TreeNode aNode = SelectedNode;
         if ((aNode == null) || (aNode.Tag is string))
             return;
@@ -352,9 +352,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
         // Before writing, every settings object under the node is stamped with the ClassName of
         // the class settings node that owns it. The XML then records its source class, which is
         // kept in PreviousCopiedClassName. This changes the live objects, not a copy.
-        if (aNode.Tag is ITorlafenXmlSerializable) {
+        if (aNode.Tag is IAlfaXmlSerializable) {
             MemoryStream streamW = new MemoryStream(1024);
-            TorlafenXmlWriter writer = new TorlafenXmlWriter(streamW, Encoding.UTF8);
+            AlfaXmlWriter writer = new AlfaXmlWriter(streamW, Encoding.UTF8);
             writer.WriteStartDocument();
 
             // Операции
@@ -363,13 +363,13 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
                 // node's Parent. Single items sit one level deeper (Parent.Parent), buttons and
                 // content pages two levels deeper. Each of these casts throws if the tree does not
                 // have that shape.
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Tag).ClassName;
                 (aNode.Tag as ClassOperSettingsArray).DoForEach(c => c.ClassName = PreviousCopiedClassName);
             }
 
             // Презентационные объекты
             if (aNode.Tag is ClassPOSettingsArray) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Tag).ClassName;
                 ClassPOSettingsArray aPOSettings = aNode.Tag as ClassPOSettingsArray;
                 aPOSettings.DoForEach(c => c.ClassName = PreviousCopiedClassName);
                 aPOSettings.DoForEach(c => c.ButtonSettings.ForEach(btnSet => btnSet.ClassName = PreviousCopiedClassName));
@@ -377,79 +377,79 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
 
             // Все представления класса
             if (aNode.Tag is ClassViewSettingsArray) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Tag).ClassName;
                 (aNode.Tag as ClassViewSettingsArray).DoForEach(c => c.ClassName = PreviousCopiedClassName);
             }
 
             // Одно представление класса
             if (aNode.Tag is ClassViewSettings) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Parent.Tag).ClassName;
                 (aNode.Tag as ClassViewSettings).ClassName = PreviousCopiedClassName;
             }
 
             // Все отчеты класса
             if (aNode.Tag is ClassReportSettingsArray) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Tag).ClassName;
                 (aNode.Tag as ClassReportSettingsArray).DoForEach(c => c.ClassName = PreviousCopiedClassName);
             }
 
             // Один отчет
             if (aNode.Tag is ClassReportSettings) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Parent.Tag).ClassName;
                 (aNode.Tag as ClassReportSettings).ClassName = PreviousCopiedClassName;
             }
 
             // Все визуальные редакторы класса
             if (aNode.Tag is ClassCustomEditorSettingsArray) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Tag).ClassName;
                 (aNode.Tag as ClassCustomEditorSettingsArray).DoForEach(c => c.ClassName = PreviousCopiedClassName);
             }
 
             // Один визуальный редактор
             if (aNode.Tag is ClassCustomEditorSettings) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Parent.Tag).ClassName;
                 (aNode.Tag as ClassCustomEditorSettings).ClassName = PreviousCopiedClassName;
             }
 
             // Один редактор
             if (aNode.Tag is ClassEditorSettings) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Parent.Tag).ClassName;
                 (aNode.Tag as ClassEditorSettings).ClassName = PreviousCopiedClassName;
             }
 
             // Все редакторы класса
             if (aNode.Tag is ClassEditorSettingsArray) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Tag).ClassName;
                 (aNode.Tag as ClassEditorSettingsArray).DoForEach(c => c.ClassName = PreviousCopiedClassName);
             }
 
             // Один внешний отчет
-            if (aNode.Tag is TorlafenClassExtReportSettings) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Parent.Tag).ClassName;
-                (aNode.Tag as TorlafenClassExtReportSettings).ClassName = PreviousCopiedClassName;
+            if (aNode.Tag is AlfaClassExtReportSettings) {
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Parent.Tag).ClassName;
+                (aNode.Tag as AlfaClassExtReportSettings).ClassName = PreviousCopiedClassName;
             }
 
             // Все внешние отчеты класса
-            if (aNode.Tag is TorlafenClassExtReportSettingsArray) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Tag).ClassName;
-                (aNode.Tag as TorlafenClassExtReportSettingsArray).DoForEach(c => c.ClassName = PreviousCopiedClassName);
+            if (aNode.Tag is AlfaClassExtReportSettingsArray) {
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Tag).ClassName;
+                (aNode.Tag as AlfaClassExtReportSettingsArray).DoForEach(c => c.ClassName = PreviousCopiedClassName);
             }
 
             // Все входы в объект в рабочее пространство
-            if (aNode.Tag is TorlafenViewEntryArray) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Tag).ClassName;
-                (aNode.Tag as TorlafenViewEntryArray).DoForEach(c => c.ClassName = PreviousCopiedClassName);
+            if (aNode.Tag is AlfaViewEntryArray) {
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Tag).ClassName;
+                (aNode.Tag as AlfaViewEntryArray).DoForEach(c => c.ClassName = PreviousCopiedClassName);
             }
 
             // Один вход в объект в рабочее пространство
-            if ((aNode.Tag is TorlafenViewEntry) && (aNode.Parent.Parent != null) && (aNode.Parent.Parent.Tag is TorlafenClassSettings)) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Parent.Tag).ClassName;
-                (aNode.Tag as TorlafenViewEntry).ClassName = PreviousCopiedClassName;
+            if ((aNode.Tag is AlfaViewEntry) && (aNode.Parent.Parent != null) && (aNode.Parent.Parent.Tag is AlfaClassSettings)) {
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Parent.Tag).ClassName;
+                (aNode.Tag as AlfaViewEntry).ClassName = PreviousCopiedClassName;
             }
 
             // Одно презентационный объект
             if (aNode.Tag is ClassPOSettings) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Parent.Tag).ClassName;
                 ClassPOSettings aPOSettings = aNode.Tag as ClassPOSettings;
                 aPOSettings.ClassName = PreviousCopiedClassName;
                 aPOSettings.ButtonSettings.ForEach(btnSet => btnSet.ClassName = PreviousCopiedClassName);
@@ -457,19 +457,19 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
 
             // Одно кнопка
             if (aNode.Tag is ClassButtonSettings) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Parent.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Parent.Parent.Tag).ClassName;
                 (aNode.Tag as ClassButtonSettings).ClassName = PreviousCopiedClassName;
             }
 
             // Одна область содержания
             if (aNode.Tag is ClassContentAreaSettings) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Parent.Tag).ClassName;
                 (aNode.Tag as ClassContentAreaSettings).ClassName = PreviousCopiedClassName;
             }
 
             // Области содержания
             if (aNode.Tag is ClassContentAreaSettingsArrays) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Tag).ClassName;
                 ClassContentAreaSettingsArrays aCAs = aNode.Tag as ClassContentAreaSettingsArrays;
                 aCAs.DoForEach(c => c.ClassName = PreviousCopiedClassName);
                 aCAs.DoForEach(c => {
@@ -479,30 +479,30 @@ public partial class PresentationModelTreeManager : DesignTreeManager {
 
             // Одна страница
             if (aNode.Tag is ClassContentPageSettings) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Parent.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Parent.Parent.Tag).ClassName;
                 (aNode.Tag as ClassContentPageSettings).ClassName = PreviousCopiedClassName;
             }
 
             // Класс
-            if (aNode.Tag is TorlafenClassSettings) {
+            if (aNode.Tag is AlfaClassSettings) {
                 // A class settings node is not re-tagged, because it already carries its own
                 // ClassName. Its name is still recorded as the copy source.
-                PreviousCopiedClassName = (aNode.Tag as TorlafenClassSettings).ClassName;
+                PreviousCopiedClassName = (aNode.Tag as AlfaClassSettings).ClassName;
             }
 
             // Одна операция
             if (aNode.Tag is ClassOperSettings) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Parent.Tag).ClassName;
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Parent.Tag).ClassName;
                 (aNode.Tag as ClassOperSettings).ClassName = PreviousCopiedClassName;
             }
 
             // Одно свойство из набора
-            if (aNode.Tag is TorlafenClassPropSettings) {
-                PreviousCopiedClassName = ((TorlafenClassSettings)aNode.Parent.Parent.Tag).ClassName;
-                (aNode.Tag as TorlafenClassPropSettings).ClassName = PreviousCopiedClassName;
+            if (aNode.Tag is AlfaClassPropSettings) {
+                PreviousCopiedClassName = ((AlfaClassSettings)aNode.Parent.Parent.Tag).ClassName;
+                (aNode.Tag as AlfaClassPropSettings).ClassName = PreviousCopiedClassName;
             }
 
-            (aNode.Tag as ITorlafenXmlSerializable).WriteXml(writer);
+            (aNode.Tag as IAlfaXmlSerializable).WriteXml(writer);
 
             // The writer is flushed and the stream rewound before reading it back, or the text
             // would be incomplete. The writer is closed only after the text has been read.

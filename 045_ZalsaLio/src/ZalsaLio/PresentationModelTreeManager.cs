@@ -6,7 +6,7 @@ using QuanoLix;
 using ZalsaLio.Common;
 using ZalsaLio.Common.PropsWindows;
 
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZalsaLio;
 
@@ -87,7 +87,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 			}
 	}
 
-	public TreeNode CreateContentAreaNode(TreeNode aParentNode, TorlafenObjectViewDef aDef, object aSelObj)
+	public TreeNode CreateContentAreaNode(TreeNode aParentNode, AlfaObjectViewDef aDef, object aSelObj)
 	{
 		var item = VM;
 		var node = aParentNode.Nodes.Add(aDef.Name);
@@ -96,7 +96,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 		return node;
 	}
 
-	public void BuildContentAreaNode(TreeNode aNode, TorlafenObjectViewDef aDef, object aSelObj)
+	public void BuildContentAreaNode(TreeNode aNode, AlfaObjectViewDef aDef, object aSelObj)
 	{
 		for (int i = 0; i < aDef.Buttons.Count; i++)
 		{
@@ -128,7 +128,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 	private void RescanContentAreaNode(TreeNode aNode, object aSelObj)
 	{
 		var vm = VM;
-		var def = (TorlafenObjectViewDef)aNode.Tag;
+		var def = (AlfaObjectViewDef)aNode.Tag;
 
 		aNode.Text = def.Name;
 		aNode.Nodes.Clear();
@@ -143,8 +143,8 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 	/// </summary>
 	private void RescanContentAreaPageSubEntries(TreeNode aNode, object aSelObj)
 	{
-		var entryDef = aNode.Tag as TorlafenViewEntry;
-		var pageDef = (TorlafenObjectViewDef)aNode.Parent.Tag;
+		var entryDef = aNode.Tag as AlfaViewEntry;
+		var pageDef = (AlfaObjectViewDef)aNode.Parent.Tag;
 
 		var manager = VM;
 		aNode.Nodes.Clear();
@@ -172,7 +172,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 		}
 	}
 
-	private TreeNode CreateObjectCockpitNode(TreeNode aParentNode, TorlafenObjectCockpitDef aDef, object aSelObj)
+	private TreeNode CreateObjectCockpitNode(TreeNode aParentNode, AlfaObjectCockpitDef aDef, object aSelObj)
 	{
 		var item = VM;
 		var node = aParentNode.Nodes.Add(aDef.Name);
@@ -187,7 +187,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 		// the node.
 		var isExpanded = aNode.IsExpanded;
 
-		var oc = (TorlafenObjectCockpitDef)aNode.Tag;
+		var oc = (AlfaObjectCockpitDef)aNode.Tag;
 		var item = VM;
 		aNode.Text = oc.Name;
 		aNode.Nodes.Clear();
@@ -222,7 +222,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 		}
 	}
 
-	public TreeNode CreateClassSettingsNode(TreeNode aParentNode, TorlafenClassSettings aDef, object aSelObj)
+	public TreeNode CreateClassSettingsNode(TreeNode aParentNode, AlfaClassSettings aDef, object aSelObj)
 	{
 		// Invisible class settings get no node in light design mode. Callers must allow for a null
 		// return.
@@ -236,7 +236,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
 	public void BuildClassSettingsNode(TreeNode aNode, object aSelObj)
 	{
-		var def = (TorlafenClassSettings)aNode.Tag;
+		var def = (AlfaClassSettings)aNode.Tag;
 		aNode.Text = def.Name;
 		if (def.IsDefault)
 			aNode.Text += " *";
@@ -256,8 +256,8 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 	{
 		// These rescan helpers expect the node two levels below its class settings node, with a
 		// group node in between. The direct casts throw if the tree has another shape.
-		var item = (TorlafenClassSettings)aNode.Parent.Parent.Tag;
-		if (aSelObj is TorlafenClassPropSettings propSettings)
+		var item = (AlfaClassSettings)aNode.Parent.Parent.Tag;
+		if (aSelObj is AlfaClassPropSettings propSettings)
 		{
 			aNode.Text = $"{propSettings.PropName} [{propSettings.AccessRight}]";
 			aNode.Tag = propSettings;
@@ -267,11 +267,11 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 	}
 	public void RescanPropsGroupNode(TreeNode aNode, object aSelObj)
 	{
-		var item = (TorlafenClassSettings)aNode.Parent.Parent.Tag;
+		var item = (AlfaClassSettings)aNode.Parent.Parent.Tag;
 		// Re-links the group node's Tag to the live collection, so later type checks on the parent
 		// see the current list.
 		aNode.Parent.Tag = item.PropertyGroups;
-		if (aSelObj is TorlafenClassPropGroups rgrSettings)
+		if (aSelObj is AlfaClassPropGroups rgrSettings)
 		{
 			aNode.Text = rgrSettings.Name ?? "";
 			aNode.Tag = rgrSettings;
@@ -282,9 +282,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
 	public void RescanClassSettingsExtReportsNode(TreeNode aNode, object aSelObj)
 	{
-		var item = (TorlafenClassSettings)aNode.Parent.Parent.Tag;
+		var item = (AlfaClassSettings)aNode.Parent.Parent.Tag;
 		aNode.Parent.Tag = item.ExtensionReports;
-		if (aSelObj is TorlafenClassExtReportSettings repSettings)
+		if (aSelObj is AlfaClassExtReportSettings repSettings)
 		{
 			aNode.Text = $"{repSettings.ReportName} [{repSettings.AccessRight}]";
 			aNode.Tag = repSettings;
@@ -295,23 +295,23 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
 	private bool IsContentAreaSubEntry(TreeNode aNode)
 	{
-		if (aNode.Tag is TorlafenViewEntry
-		    && aNode.Parent != null && aNode.Parent.Tag is TorlafenViewEntry
-		                            && aNode.Parent.Parent != null && aNode.Parent.Parent.Tag is TorlafenObjectViewDef)
+		if (aNode.Tag is AlfaViewEntry
+		    && aNode.Parent != null && aNode.Parent.Tag is AlfaViewEntry
+		                            && aNode.Parent.Parent != null && aNode.Parent.Parent.Tag is AlfaObjectViewDef)
 			return true;
 		return false;
 	}
 	private bool IsContentRepositoryEntry(TreeNode aNode)
 	{
-		var vew = aNode.Tag as TorlafenViewEntry;
+		var vew = aNode.Tag as AlfaViewEntry;
 		if (vew is not null && vew.IsSystemRepoItem)
 			return true;
 		return false;
 	}
 	private bool IsContentRepositoryEntryArray(TreeNode aNode)
 	{
-		if (aNode.Tag is TorlafenViewEntryArray
-		    && aNode.Parent != null && aNode.Parent.Tag is TorlafenClassSettings)
+		if (aNode.Tag is AlfaViewEntryArray
+		    && aNode.Parent != null && aNode.Parent.Tag is AlfaClassSettings)
 			return true;
 		return false;
 	}
@@ -319,9 +319,9 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
 	public void RescanClassSettingsRepoItemsNode(TreeNode aNode, object aSelObj)
 	{
-		var item = (TorlafenClassSettings)aNode.Parent.Parent.Tag;
+		var item = (AlfaClassSettings)aNode.Parent.Parent.Tag;
 		aNode.Parent.Tag = item.SystemContentRepoItems;
-		if (aSelObj is TorlafenViewEntry repSettings)
+		if (aSelObj is AlfaViewEntry repSettings)
 		{
 			aNode.Text = repSettings.Name ?? "";
 			aNode.Tag = repSettings;
@@ -332,7 +332,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
 	public void RescanClassSettingsOperNode(TreeNode aNode, object aSelObj)
 	{
-		var item = (TorlafenClassSettings)aNode.Parent.Parent.Tag;
+		var item = (AlfaClassSettings)aNode.Parent.Parent.Tag;
 		aNode.Parent.Tag = item.Operations;
 		if (aSelObj is ClassOperSettings operSettings)
 		{
@@ -347,7 +347,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 	{
 		// Button settings sit three levels below the class settings node. The Tag set here is
 		// overwritten below when aSelObj is a ClassButtonSettings.
-		var item = (TorlafenClassSettings)aNode.Parent.Parent.Parent.Tag;
+		var item = (AlfaClassSettings)aNode.Parent.Parent.Parent.Tag;
 		aNode.Tag = item.POSettings;
 		if (aSelObj is ClassButtonSettings buttonSettings)
 		{
@@ -361,93 +361,93 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
 	private void BuildClassSettingsSubNode(TreeNode aParent, object aSelObj)
 	{
-		var aClassSettings = aParent.Tag as TorlafenClassSettings;
+		var aClassSettings = aParent.Tag as AlfaClassSettings;
 		aParent.Nodes?.Clear();
 		TreeNode grNode = null;
 
 		// The class is looked up by the first part of the parsed class name. The property filters
 		// below call cls directly, so a class that cannot be found throws an exception here.
-		var clsName = TorlafenClass.ParseClassName(aClassSettings.ClassName).Item1;
+		var clsName = AlfaClass.ParseClassName(aClassSettings.ClassName).Item1;
 		var cls = ms.FindClassByName(clsName);
 
 		// Every group node is added even when its collection is empty. Group nodes whose Tag is a
 		// collection identify their kind by that collection.
-		grNode = aParent.Nodes.Add(Tr.Translate(TorlafenUIControlTexts.TorlafenClassPropSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassPropSettings));
 		grNode.Tag = CLASS_SETTINGS_PROPERTIES_TAG;
 		// A property whose name is not found on the class gives null, and null fails both filters.
 		// Such settings therefore appear under neither Properties nor Calculated Properties.
 		foreach (var propSettings in aClassSettings.Properties.Where(el => cls.GetProperty(el.PropName)?.IsCalculated == false))
 			CreateClassPropSettingsNode(grNode, propSettings, aSelObj);
 		//Вычисляемые свойства
-		grNode = aParent.Nodes.Add(Tr.Translate(TorlafenUIControlTexts.TorlafenClassPropSettingsCalc));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassPropSettingsCalc));
 		grNode.Tag = CLASS_SETTINGS_CALCULATED_PROPERTIES_TAG;
 		foreach (var propSettings in aClassSettings.Properties.Where(el => cls.GetProperty(el.PropName)?.IsCalculated ?? false))
 			CreateClassPropSettingsNode(grNode, propSettings, aSelObj);
 
-		grNode = aParent.Nodes.Add(Tr.Translate(TorlafenUIControlTexts.TorlafenClassPropGroupSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassPropGroupSettings));
 		grNode.Tag = aClassSettings.PropertyGroups;
 		aClassSettings.PropertyGroups.DoForEach(s =>
 		{
 			CreateClassPropGroupNode(grNode, s, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(TorlafenUIControlTexts.TorlafenClassOperSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassOperSettings));
 		grNode.Tag = aClassSettings.Operations;
 		aClassSettings.Operations.DoForEach(s =>
 		{
 			CreateClassOperSettingsNode(grNode, s, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(TorlafenUIControlTexts.TorlafenClassPOSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassPOSettings));
 		grNode.Tag = aClassSettings.POSettings;
 		aClassSettings.POSettings.DoForEach(s =>
 		{
 			CreateClassPOSettingsNode(grNode, s, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(TorlafenUIControlTexts.TorlafenClassContentAreaSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassContentAreaSettings));
 		grNode.Tag = aClassSettings.ContentAreas;
 		aClassSettings.ContentAreas.DoForEach(s =>
 		{
 			CreateContentAreaSettingsNode(grNode, s, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(TorlafenUIControlTexts.TorlafenClassViewSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassViewSettings));
 		grNode.Tag = aClassSettings.Views;
 		aClassSettings.Views.DoForEach(v =>
 		{
 			CreateClassViewSettingsNode(grNode, v, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(TorlafenUIControlTexts.TorlafenClassReportSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassReportSettings));
 		grNode.Tag = aClassSettings.Reports;
 		aClassSettings.Reports.DoForEach(r =>
 		{
 			CreateClassViewSettingsNode(grNode, r, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(TorlafenUIControlTexts.TorlafenClassEditorSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassEditorSettings));
 		grNode.Tag = aClassSettings.Editors;
 		aClassSettings.Editors.DoForEach(v =>
 		{
 			CreateClassViewSettingsNode(grNode, v, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(TorlafenUIControlTexts.TorlafenClassCustomEditorSettings));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassCustomEditorSettings));
 		grNode.Tag = aClassSettings.CustomEditors;
 		aClassSettings.CustomEditors.DoForEach(v =>
 		{
 			CreateClassViewSettingsNode(grNode, v, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(TorlafenUIControlTexts.TorlafenClassExtReportSettings.GetDescription()));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaClassExtReportSettings.GetDescription()));
 		grNode.Tag = aClassSettings.ExtensionReports;
 		aClassSettings.ExtensionReports.DoForEach(s =>
 		{
 			CreateClassExtReportSettingsNode(grNode, s, aSelObj);
 		});
 
-		grNode = aParent.Nodes.Add(Tr.Translate(TorlafenUIControlTexts.TorlafenContentRepositoryItemSetting.GetDescription()));
+		grNode = aParent.Nodes.Add(Tr.Translate(AlfaUIControlTexts.AlfaContentRepositoryItemSetting.GetDescription()));
 		grNode.Tag = aClassSettings.SystemContentRepoItems;
 		foreach (var entry in aClassSettings.SystemContentRepoItems)
 		{
@@ -460,7 +460,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 		}
 	}
 
-	private TreeNode CreateClassPropSettingsNode(TreeNode aParent, TorlafenClassPropSettings propSet, object aSelObj)
+	private TreeNode CreateClassPropSettingsNode(TreeNode aParent, AlfaClassPropSettings propSet, object aSelObj)
 	{
 		var node = aParent.Nodes.Add($"{propSet.PropName} [{propSet.AccessRight}]");
 		node.Tag = propSet;
@@ -472,7 +472,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
 		return node;
 	}
-	private TreeNode CreateClassPropGroupNode(TreeNode aParent, TorlafenClassPropGroups propSet, object aSelObj)
+	private TreeNode CreateClassPropGroupNode(TreeNode aParent, AlfaClassPropGroups propSet, object aSelObj)
 	{
 		var node = aParent.Nodes.Add(propSet.Name ?? "");
 		node.Tag = propSet;
@@ -485,7 +485,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 		return node;
 	}
 
-	private TreeNode CreateClassSystemContentRepoItemsNode(TreeNode aParent, TorlafenViewEntry entry, object aSelObj)
+	private TreeNode CreateClassSystemContentRepoItemsNode(TreeNode aParent, AlfaViewEntry entry, object aSelObj)
 	{
 		if (entry == null)
 			return null;
@@ -499,7 +499,7 @@ public partial class PresentationModelTreeManager : DesignTreeManager
 
 		return node;
 	}
-	private TreeNode CreateClassExtReportSettingsNode(TreeNode aParent, TorlafenClassExtReportSettings repSet, object aSelObj)
+	private TreeNode CreateClassExtReportSettingsNode(TreeNode aParent, AlfaClassExtReportSettings repSet, object aSelObj)
 	{
 		var node = aParent.Nodes.Add($"{repSet.ReportName} [{repSet.AccessRight}]");
 		node.Tag = repSet;

@@ -2,8 +2,8 @@ using System;
 using System.Windows.Forms;
 using QuanoLix;
 using QuanoLix.PropGridDescriptors;
-using TorlafenCore;
-using TorlafenCore.ContentAreaRepository;
+using AlfaCore;
+using AlfaCore.ContentAreaRepository;
 using ZalsaLio.Properties;
 using PrideRen;
 using BellaTra;
@@ -18,7 +18,7 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         private void CmDeleteSelectorDef(TreeNode aNode)
         {
-            TorlafenSelectorDef aDef = (TorlafenSelectorDef)aNode.Tag;
+            AlfaSelectorDef aDef = (AlfaSelectorDef)aNode.Tag;
 
             // The selector is taken out of the selector list and out of the object registry, so it
             // can no longer be found by either route.
@@ -61,16 +61,16 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         private void CmDeleteViewEntry(TreeNode aNode)
         {
-            TorlafenViewEntry aDef = (TorlafenViewEntry)aNode.Tag;
+            AlfaViewEntry aDef = (AlfaViewEntry)aNode.Tag;
             TreeNode parentNode = aNode.Parent;
 
             // The parent node's tag type decides which collection holds the entry and which
             // definition must be marked as changed; a parent of none of these types only loses the
             // tree node.
-            if (parentNode.Tag is TorlafenExplNodeDef)
+            if (parentNode.Tag is AlfaExplNodeDef)
             {
-                TorlafenExplNodeDef iDef = (TorlafenExplNodeDef)parentNode.Tag;
-                TorlafenExplorerDef explDef = (TorlafenExplorerDef)parentNode.Parent.Tag;
+                AlfaExplNodeDef iDef = (AlfaExplNodeDef)parentNode.Tag;
+                AlfaExplorerDef explDef = (AlfaExplorerDef)parentNode.Parent.Tag;
                 iDef.Entries.Remove(aDef);
                 SetChanges(explDef);
 
@@ -80,16 +80,16 @@ namespace ZalsaLio
                 SelectedNode = parentNode;
                 SelectedNode.EnsureVisible();
             }
-            else if (parentNode.Tag is TorlafenObjectViewDef)
+            else if (parentNode.Tag is AlfaObjectViewDef)
             {
-                TorlafenObjectViewDef iDef = (TorlafenObjectViewDef)parentNode.Tag;
+                AlfaObjectViewDef iDef = (AlfaObjectViewDef)parentNode.Tag;
                 iDef.Entries.RemoveObject(aDef);
                 SetChanges(iDef);
                 // A public view owns the workspace its entry names, so deleting the entry also
                 // drops that workspace from the model; a private view only loses the reference.
-                if (iDef.IsPublic && aDef.Type == TorlafenViewEntry.Types.WorkSpace)
+                if (iDef.IsPublic && aDef.Type == AlfaViewEntry.Types.WorkSpace)
                 {
-                    TorlafenWorkSpaceDef wsDef = VM.GetWorkSpaceDef(aDef.Name);
+                    AlfaWorkSpaceDef wsDef = VM.GetWorkSpaceDef(aDef.Name);
                     if (wsDef != null)
                     {
                         VM.WorkSpaces.Remove(wsDef);
@@ -97,12 +97,12 @@ namespace ZalsaLio
                     }
                 }
             }
-            else if (parentNode.Tag is TorlafenObjectCockpitDef)
+            else if (parentNode.Tag is AlfaObjectCockpitDef)
             {
-                ((TorlafenObjectCockpitDef)parentNode.Tag).Entries.RemoveObject(aDef);
+                ((AlfaObjectCockpitDef)parentNode.Tag).Entries.RemoveObject(aDef);
                 // A cockpit has no change tracking of its own here; the object view two levels up
                 // is marked as changed in its place.
-                SetChanges((TorlafenObjectViewDef)parentNode.Parent.Tag);
+                SetChanges((AlfaObjectViewDef)parentNode.Parent.Tag);
             }
             else if (parentNode.Tag is GuidedDataViewDef)
             {
@@ -112,7 +112,7 @@ namespace ZalsaLio
             }
             else if (IsViewEntryWorkspace(parentNode))
             {
-                TorlafenWorkSpaceDef wsDef = GetWorkspace(parentNode);
+                AlfaWorkSpaceDef wsDef = GetWorkspace(parentNode);
                 wsDef.Entries.RemoveObject(aDef);
                 SetChanges(wsDef);
             }
@@ -120,16 +120,16 @@ namespace ZalsaLio
             {
                 // Only the entry itself is removed from the parent page below, so this copy takes
                 // no part in the removal.
-                TorlafenViewEntry nvEntry = new TorlafenViewEntry(aDef.Name, aDef.Type);
-                TorlafenObjectViewDef aViewDef = null;
-                if (parentNode.Parent.Tag is TorlafenObjectViewDef)
+                AlfaViewEntry nvEntry = new AlfaViewEntry(aDef.Name, aDef.Type);
+                AlfaObjectViewDef aViewDef = null;
+                if (parentNode.Parent.Tag is AlfaObjectViewDef)
                 {
-                    aViewDef = (TorlafenObjectViewDef)parentNode.Parent.Tag;
+                    aViewDef = (AlfaObjectViewDef)parentNode.Parent.Tag;
                 }
 
                 // A content-page node carries the page entry itself, so the removed entry is one
                 // of its sub-entries and not a top-level view entry.
-                TorlafenViewEntry parentEntry = (TorlafenViewEntry)parentNode.Tag;
+                AlfaViewEntry parentEntry = (AlfaViewEntry)parentNode.Tag;
                 parentEntry.SubEntries.RemoveObject(aDef);
 
                 if (aViewDef != null)
@@ -153,10 +153,10 @@ namespace ZalsaLio
         // ------------------------------------------------------------------------------------------------------------
         private void CmDeleteContentRepositoryEntry(TreeNode aNode)
         {
-            TorlafenViewEntry aDef = (TorlafenViewEntry)aNode.Tag;
+            AlfaViewEntry aDef = (AlfaViewEntry)aNode.Tag;
             // The entry sits two levels under the class-settings node; under any other grandparent
             // only the tree node is removed.
-            if (aNode.Parent.Parent.Tag is TorlafenClassSettings classSettings)
+            if (aNode.Parent.Parent.Tag is AlfaClassSettings classSettings)
             {
                 classSettings.SystemContentRepoItems.Remove(aDef);
                 
@@ -175,14 +175,14 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmNewApplication(TorlafenUniEntry anEntry)
         // ---------------------------------------------------------------------------------------------
-        private void CmNewApplication(TorlafenUniEntry anEntry)
+        private void CmNewApplication(AlfaUniEntry anEntry)
         {
-            TorlafenViewManager view = VM;
-            TorlafenAppDef newDef = new TorlafenAppDef();
+            AlfaViewManager view = VM;
+            AlfaAppDef newDef = new AlfaAppDef();
             // A unique name is asked for before the definition joins the collection, so the new
             // name cannot clash with an existing application.
             newDef.Name = view.GetApplicationUniqueName("Application"); // Cs51436
-            newDef.Guid = TorlafenGuid.New();
+            newDef.Guid = AlfaGuid.New();
             view.Applications.Add(newDef);
 
             // The collection is sorted again after every add; the tree node, however, is appended
@@ -204,21 +204,21 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmAddExplorer(TorlafenUniEntry anEntry)
         // ---------------------------------------------------------------------------------------------
-        private void CmAddExplorer(TorlafenUniEntry anEntry)
+        private void CmAddExplorer(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
                 return;
             }
 
-            TorlafenViewManager view = VM;
+            AlfaViewManager view = VM;
             // The selected node must be an application node; any other tag throws at this cast.
-            TorlafenAppDef iAppDef = (TorlafenAppDef)SelectedNode.Tag;
+            AlfaAppDef iAppDef = (AlfaAppDef)SelectedNode.Tag;
 
-            TorlafenExplorerDefArray explorers = view.Explorers;
+            AlfaExplorerDefArray explorers = view.Explorers;
             explorers.SortByName();
 
-            TorlafenObjSelectComboDlg dlgSelect = new TorlafenObjSelectComboDlg();
+            AlfaObjSelectComboDlg dlgSelect = new AlfaObjSelectComboDlg();
             dlgSelect.Text = Tr.Translate("Select Explorer");
             dlgSelect.Items = explorers;
             DialogResult result = dlgSelect.ShowDialog();
@@ -231,7 +231,7 @@ namespace ZalsaLio
                 return;
             }
 
-            TorlafenExplorerDef explDef = (TorlafenExplorerDef)dlgSelect.Selection[0];
+            AlfaExplorerDef explDef = (AlfaExplorerDef)dlgSelect.Selection[0];
 
             if (explDef == null)
             {
@@ -242,7 +242,7 @@ namespace ZalsaLio
             // explorer twice.
             if (iAppDef.Explorers.IndexOf(explDef.Name) != -1)
             {
-                TorlafenGui.ShowError("Selected explorer is already in application.");
+                AlfaGui.ShowError("Selected explorer is already in application.");
                 return;
             }
 
@@ -265,19 +265,19 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmNewExplorer(TorlafenUniEntry anEntry)
         // ---------------------------------------------------------------------------------------------
-        private void CmNewExplorer(TorlafenUniEntry anEntry)
+        private void CmNewExplorer(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
                 return;
             }
 
-            TorlafenViewManager view = VM;
-            TorlafenExplorerDef newDef = new TorlafenExplorerDef();
+            AlfaViewManager view = VM;
+            AlfaExplorerDef newDef = new AlfaExplorerDef();
             newDef.Name = view.GetExplorerUniqueName("Explorer"); // Cs51436
-            newDef.Guid = TorlafenGuid.New();
+            newDef.Guid = AlfaGuid.New();
 
-            TorlafenAppDef appDef = (TorlafenAppDef)SelectedNode.Tag;
+            AlfaAppDef appDef = (AlfaAppDef)SelectedNode.Tag;
             // The application stores only the explorer's name, while the definition itself goes
             // into the manager's explorer collection.
             appDef.Explorers.Add(newDef.Name);
@@ -299,7 +299,7 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmRemoveExplorer(TorlafenUniEntry anEntry)
         // ---------------------------------------------------------------------------------------------
-        private void CmRemoveExplorer(TorlafenUniEntry anEntry)
+        private void CmRemoveExplorer(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
@@ -307,9 +307,9 @@ namespace ZalsaLio
             }
 
             TreeNode appNode = SelectedNode.Parent;
-            TorlafenExplorerDef explDef = (TorlafenExplorerDef)SelectedNode.Tag;
+            AlfaExplorerDef explDef = (AlfaExplorerDef)SelectedNode.Tag;
 
-            TorlafenAppDef appDef = (TorlafenAppDef)appNode.Tag;
+            AlfaAppDef appDef = (AlfaAppDef)appNode.Tag;
             // Only the name reference is dropped from the application; the explorer definition
             // stays in the model and can still be used by other applications.
             appDef.Explorers.Remove(explDef.Name);
@@ -326,20 +326,20 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmNewExplNode(TorlafenUniEntry anEntry)
         // ---------------------------------------------------------------------------------------------
-        private void CmNewExplNode(TorlafenUniEntry anEntry)
+        private void CmNewExplNode(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
                 return;
             }
             TreeNode explNode = SelectedNode;
-            TorlafenViewManager view = VM;
-            TorlafenModelSource ms = MS;
-            TorlafenExplorerDef explDef = (TorlafenExplorerDef)explNode.Tag;
+            AlfaViewManager view = VM;
+            AlfaModelSource ms = MS;
+            AlfaExplorerDef explDef = (AlfaExplorerDef)explNode.Tag;
 
-            TorlafenObjSelectComboDlg dlgSelect = new TorlafenObjSelectComboDlg();
+            AlfaObjSelectComboDlg dlgSelect = new AlfaObjSelectComboDlg();
             dlgSelect.Text = Tr.Translate("Select Class");
-            TorlafenStrArray classNames = ms.GetAllClassNames();
+            AlfaStrArray classNames = ms.GetAllClassNames();
             classNames.Sort();
             dlgSelect.Items = classNames;
             DialogResult result = dlgSelect.ShowDialog();
@@ -351,7 +351,7 @@ namespace ZalsaLio
             }
             // The new class node is created from the selected class name and is linked back to its
             // explorer before it is added.
-            TorlafenExplNodeDef newDef = new TorlafenExplNodeDef((string)dlgSelect.Selection[0]);
+            AlfaExplNodeDef newDef = new AlfaExplNodeDef((string)dlgSelect.Selection[0]);
             newDef.Explorer = explDef;
             explDef.Nodes.Add(newDef);
 
@@ -370,7 +370,7 @@ namespace ZalsaLio
         }
 
 
-        private void CmNewObjectPresentation(TorlafenUniEntry anEntry)
+        private void CmNewObjectPresentation(AlfaUniEntry anEntry)
         {
 
         }
@@ -378,7 +378,7 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmNewObjectViewButton(TorlafenUniEntry anEntry)
         // ---------------------------------------------------------------------------------------------
-        private void CmNewObjectViewButton(TorlafenUniEntry anEntry)
+        private void CmNewObjectViewButton(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
@@ -386,11 +386,11 @@ namespace ZalsaLio
             }
 
             TreeNode objViewNode = SelectedNode;
-            TorlafenObjectViewDef objViewDef = objViewNode.Tag as TorlafenObjectViewDef;
-            TorlafenButton aBtn;
+            AlfaObjectViewDef objViewDef = objViewNode.Tag as AlfaObjectViewDef;
+            AlfaButton aBtn;
             if (objViewDef != null)
             {
-                aBtn = new TorlafenButton();
+                aBtn = new AlfaButton();
                 // The button name is built from the count, so a view with 2 buttons gets
                 // "MenuItem3"; this can repeat a name after a button has been deleted.
                 aBtn.Name = "MenuItem" + (objViewDef.Buttons.Count + 1);
@@ -407,14 +407,14 @@ namespace ZalsaLio
                 return;
             }
 
-            TorlafenViewEntry aViewEntry = objViewNode.Tag as TorlafenViewEntry;
+            AlfaViewEntry aViewEntry = objViewNode.Tag as AlfaViewEntry;
             // On a page node the button goes to the page entry, while the tree is rebuilt from the
             // object view on the parent node.
             if (aViewEntry != null && aViewEntry.IsPage)
             {
                 TreeNode objViewRootNode = objViewNode.Parent;
-                objViewDef = objViewRootNode.Tag as TorlafenObjectViewDef;
-                aBtn = new TorlafenButton();
+                objViewDef = objViewRootNode.Tag as AlfaObjectViewDef;
+                aBtn = new AlfaButton();
                 aBtn.Name = "MenuItem" + (aViewEntry.Buttons.Count + 1);
                 aBtn.Caption = aBtn.Name;
                 aViewEntry.Buttons.Add(aBtn);
@@ -431,16 +431,16 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmNewWorkSpace(TorlafenUniEntry anEntry)
         // ---------------------------------------------------------------------------------------------
-        private void CmNewWorkSpace(TorlafenUniEntry anEntry)
+        private void CmNewWorkSpace(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
                 return;
             }
-            TorlafenViewManager view = VM;
-            TorlafenWorkSpaceDef newDef = new TorlafenWorkSpaceDef(); // Cs51436
+            AlfaViewManager view = VM;
+            AlfaWorkSpaceDef newDef = new AlfaWorkSpaceDef(); // Cs51436
             newDef.Name = view.GetWorkSpaceUniqueName("WorkSpace");
-            newDef.Guid = TorlafenGuid.New();
+            newDef.Guid = AlfaGuid.New();
             // The workspace definition is registered before the selected node is checked, so it
             // stays in the model even when no scenario below links it anywhere.
             view.WorkSpaces.Add(newDef);
@@ -450,29 +450,29 @@ namespace ZalsaLio
             TreeNode aNode = SelectedNode;
 
             #region Scenario 1 - TorlafenExplNodeDef
-            if (aNode.Tag is TorlafenExplNodeDef)      // быстрый способ добавить workspace в navbar
+            if (aNode.Tag is AlfaExplNodeDef)      // быстрый способ добавить workspace в navbar
             {
-                TorlafenExplNodeDef iDef = (TorlafenExplNodeDef)aNode.Tag;
-                TorlafenExplorerDef explDef = (TorlafenExplorerDef)aNode.Parent.Tag;
-                TorlafenViewEntry aEntry = iDef.Entries.AddWorkspace(newDef.Name);
+                AlfaExplNodeDef iDef = (AlfaExplNodeDef)aNode.Tag;
+                AlfaExplorerDef explDef = (AlfaExplorerDef)aNode.Parent.Tag;
+                AlfaViewEntry aEntry = iDef.Entries.AddWorkspace(newDef.Name);
                 SetChanges(explDef);
                 CreateViewEntryNode(aNode, aEntry, newDef);
             }
             #endregion
 
             #region Scenario 2 - TorlafenObjectViewDef
-            if (aNode.Tag is TorlafenObjectViewDef)
+            if (aNode.Tag is AlfaObjectViewDef)
             {
-                TorlafenObjectViewDef iDef = (TorlafenObjectViewDef)aNode.Tag;
+                AlfaObjectViewDef iDef = (AlfaObjectViewDef)aNode.Tag;
 
                 // Cs51436 Если добавляем новое WS, то не проверяем добавление для новых WS в уже существующие View (если DesignFull)
                 if (IsDesignLightMode || iDef.IsPublic)
                 {
-                    newDef.Accessibility = TorlafenAccessibility.Public;
+                    newDef.Accessibility = AlfaAccessibility.Public;
                     newDef.Visibility = Visibility.OnScreen;
                 }
 
-                TorlafenViewEntry aEntry = iDef.Entries.AddWorkspace(newDef.Name);
+                AlfaViewEntry aEntry = iDef.Entries.AddWorkspace(newDef.Name);
                 SetChanges(iDef);
                 CreateViewEntryNode(aNode, aEntry, aEntry);
 
@@ -497,42 +497,42 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmAddWorkSpace(TorlafenUniEntry anEntry)
         // ---------------------------------------------------------------------------------------------
-        private void CmAddWorkSpace(TorlafenUniEntry anEntry)
+        private void CmAddWorkSpace(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
                 return;
             }
 
-            TorlafenViewManager view = VM;
-            TorlafenWorkSpaceDefArray candidates = new TorlafenWorkSpaceDefArray();
-            if (SelectedNode.Tag is TorlafenExplNodeDef)
+            AlfaViewManager view = VM;
+            AlfaWorkSpaceDefArray candidates = new AlfaWorkSpaceDefArray();
+            if (SelectedNode.Tag is AlfaExplNodeDef)
             {
                 // A class node and a private view may pick from every workspace; a public view may
                 // pick only the workspaces of its original view that it does not have yet; any
                 // other node gets an empty list.
                 candidates = view.WorkSpaces;
             }
-            else if (SelectedNode.Tag is TorlafenObjectViewDef)
+            else if (SelectedNode.Tag is AlfaObjectViewDef)
             {
-                TorlafenObjectViewDef iView = (TorlafenObjectViewDef)SelectedNode.Tag;
+                AlfaObjectViewDef iView = (AlfaObjectViewDef)SelectedNode.Tag;
                 if (!iView.IsPublic)
                 {
                     candidates = view.WorkSpaces;
                 }
                 else
                 {
-                    TorlafenObjectViewDef parentView = view.GetObjectViewDef(iView.OriginalObjectView);
+                    AlfaObjectViewDef parentView = view.GetObjectViewDef(iView.OriginalObjectView);
                     if (parentView != null)
                     {
-                        TorlafenWorkSpaceDefArray parentCandidates = view.GetObjectViewAllWorkspaces(iView);
-                        TorlafenWorkSpaceDefArray allCandidates = view.GetObjectViewAllWorkspaces(parentView);
+                        AlfaWorkSpaceDefArray parentCandidates = view.GetObjectViewAllWorkspaces(iView);
+                        AlfaWorkSpaceDefArray allCandidates = view.GetObjectViewAllWorkspaces(parentView);
                         candidates = allCandidates.Difference(parentCandidates);
                     }
                 }
             }
 
-            TorlafenObjSelectComboDlg dlgSelect = new TorlafenObjSelectComboDlg();
+            AlfaObjSelectComboDlg dlgSelect = new AlfaObjSelectComboDlg();
             dlgSelect.Text = Tr.Translate("Select a Workspace");
             dlgSelect.Items = candidates;
             // Several workspaces may be chosen at once; each one is added on its own in the loop
@@ -552,42 +552,42 @@ namespace ZalsaLio
 
             for (int i = 0; i < dlgSelect.Selection.Count; i++)
             {
-                TorlafenWorkSpaceDef iDef = (TorlafenWorkSpaceDef)dlgSelect.Selection[i];
+                AlfaWorkSpaceDef iDef = (AlfaWorkSpaceDef)dlgSelect.Selection[i];
 
                 #region Some IFs
-                if (SelectedNode.Tag is TorlafenExplNodeDef)      // быстрый способ добавить workspace в navbar
+                if (SelectedNode.Tag is AlfaExplNodeDef)      // быстрый способ добавить workspace в navbar
                 {
-                    TorlafenExplNodeDef nodeDef = (TorlafenExplNodeDef)childRepNode.Tag;
-                    TorlafenExplorerDef explDef = (TorlafenExplorerDef)parentNode.Tag;
+                    AlfaExplNodeDef nodeDef = (AlfaExplNodeDef)childRepNode.Tag;
+                    AlfaExplorerDef explDef = (AlfaExplorerDef)parentNode.Tag;
                     // Workspaces that are already present are skipped, so picking the same
                     // workspace twice adds it only once.
-                    if (nodeDef.Entries.IndexOf(TorlafenViewEntry.Types.WorkSpace, iDef.Name) == -1)
+                    if (nodeDef.Entries.IndexOf(AlfaViewEntry.Types.WorkSpace, iDef.Name) == -1)
                     {
-                        TorlafenViewEntry aEntry = nodeDef.Entries.AddWorkspace(iDef.Name);
+                        AlfaViewEntry aEntry = nodeDef.Entries.AddWorkspace(iDef.Name);
                         SetChanges(explDef);
                         CreateViewEntryNode(childRepNode, aEntry, iDef);
                     }
                 }
-                else if (SelectedNode.Tag is TorlafenObjectViewDef)
+                else if (SelectedNode.Tag is AlfaObjectViewDef)
                 {
-                    TorlafenObjectViewDef iView = (TorlafenObjectViewDef)childRepNode.Tag;
+                    AlfaObjectViewDef iView = (AlfaObjectViewDef)childRepNode.Tag;
 
-                    if (!iView.Entries.Contains(TorlafenViewEntry.Types.WorkSpace, iDef.Name))
+                    if (!iView.Entries.Contains(AlfaViewEntry.Types.WorkSpace, iDef.Name))
                     {
                         if (IsDesignLightMode)
                         {
                             // In light mode the view gets its own public copy under a fresh unique
                             // name, instead of a shared reference to the chosen workspace.
-                            iDef = new TorlafenWorkSpaceDef(iDef.Name);
+                            iDef = new AlfaWorkSpaceDef(iDef.Name);
                             iDef.Name = iDef.Name;
                             iDef.Name = view.GetWorkSpaceUniqueName(iDef.Name);
-                            iDef.Accessibility = TorlafenAccessibility.Public;
+                            iDef.Accessibility = AlfaAccessibility.Public;
                             iDef.Visibility = Visibility.OnScreen;
 
                             view.WorkSpaces.Add(iDef);
                         }
 
-                        TorlafenViewEntry aAlias = iView.Entries.AddWorkspace(iDef.Name);
+                        AlfaViewEntry aAlias = iView.Entries.AddWorkspace(iDef.Name);
                         SetChanges(iView);
                         CreateViewEntryNode(childRepNode, aAlias, aAlias);
                     }
@@ -602,35 +602,35 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmRemoveWorkSpace(TorlafenUniEntry anEntry)
         // ---------------------------------------------------------------------------------------------
-        private void CmRemoveWorkSpace(TorlafenUniEntry anEntry)
+        private void CmRemoveWorkSpace(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
                 return;
             }
 
-            TorlafenViewManager view = VM;
+            AlfaViewManager view = VM;
             BeginUpdate();
             TreeNode repNode = SelectedNode;
             TreeNode parentNode = repNode.Parent;
 
-            if (parentNode.Tag is TorlafenExplNodeDef)
+            if (parentNode.Tag is AlfaExplNodeDef)
             {
-                TorlafenWorkSpaceDef wsDef = (TorlafenWorkSpaceDef)repNode.Tag;
-                TorlafenExplNodeDef explNodeDef = (TorlafenExplNodeDef)parentNode.Tag;
-                TorlafenExplorerDef explDef = (TorlafenExplorerDef)parentNode.Parent.Tag;
+                AlfaWorkSpaceDef wsDef = (AlfaWorkSpaceDef)repNode.Tag;
+                AlfaExplNodeDef explNodeDef = (AlfaExplNodeDef)parentNode.Tag;
+                AlfaExplorerDef explDef = (AlfaExplorerDef)parentNode.Parent.Tag;
 
                 // Under a class node the tag is the workspace definition, and its entry is found
                 // by type and name; the class node is then rebuilt instead of removing one tree
                 // node.
-                explNodeDef.Entries.Remove(TorlafenViewEntry.Types.WorkSpace, wsDef.Name);
+                explNodeDef.Entries.Remove(AlfaViewEntry.Types.WorkSpace, wsDef.Name);
                 SetChanges(explDef);
                 RescanExplorerClassNode(parentNode);
             }
-            else if (repNode.Tag is TorlafenViewEntry)
+            else if (repNode.Tag is AlfaViewEntry)
             {
-                TorlafenViewEntry aEntry = (TorlafenViewEntry)repNode.Tag;
-                TorlafenObjectViewDef iView = (TorlafenObjectViewDef)parentNode.Tag;
+                AlfaViewEntry aEntry = (AlfaViewEntry)repNode.Tag;
+                AlfaObjectViewDef iView = (AlfaObjectViewDef)parentNode.Tag;
                 iView.Entries.RemoveObject(aEntry);
                 SetChanges(iView);
                 repNode.Remove();
@@ -646,14 +646,14 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmNewContentPage(TorlafenUniEntry anEntry))
         // ---------------------------------------------------------------------------------------------
-        private void CmNewContentPage(TorlafenUniEntry anEntry)
+        private void CmNewContentPage(AlfaUniEntry anEntry)
         {
             BeginUpdate();
             TreeNode aNode = SelectedNode;
-            TorlafenObjectViewDef iView = (TorlafenObjectViewDef)aNode.Tag;
+            AlfaObjectViewDef iView = (AlfaObjectViewDef)aNode.Tag;
 
             // The page name is made unique among the view's content pages, starting from "Page".
-            TorlafenViewEntry nwEntry = iView.Entries.AddPage(iView.Entries.GetUniqueName(TorlafenViewEntry.Types.ContentPage, "Page"));
+            AlfaViewEntry nwEntry = iView.Entries.AddPage(iView.Entries.GetUniqueName(AlfaViewEntry.Types.ContentPage, "Page"));
             SetChanges(iView);
             CreateViewEntryNode(aNode, nwEntry, nwEntry);
             EndUpdate();
@@ -662,7 +662,7 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmAddContentPropertyGroup
         // ---------------------------------------------------------------------------------------------
-        private void CmAddContentPropertyGroup(TorlafenUniEntry anEntry)
+        private void CmAddContentPropertyGroup(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
@@ -672,12 +672,12 @@ namespace ZalsaLio
 
             // A property group is added from a page node whose parent holds the object view; the
             // class lookup may return null, and then the group gets an empty property list.
-            TorlafenObjectViewDef iDef = (TorlafenObjectViewDef)aNode.Parent.Tag;
-            TorlafenClass torlafenClass = ms.FindClassByName(iDef.ClassName);
-            TorlafenViewEntryArray existingGroups = new TorlafenViewEntryArray();
+            AlfaObjectViewDef iDef = (AlfaObjectViewDef)aNode.Parent.Tag;
+            AlfaClass alfaClass = ms.FindClassByName(iDef.ClassName);
+            AlfaViewEntryArray existingGroups = new AlfaViewEntryArray();
 
-            TorlafenViewEntry aEntry = SelectedNode.Tag as TorlafenViewEntry;
-            if (aEntry != null && aEntry.Type == TorlafenViewEntry.Types.ContentPage)
+            AlfaViewEntry aEntry = SelectedNode.Tag as AlfaViewEntry;
+            if (aEntry != null && aEntry.Type == AlfaViewEntry.Types.ContentPage)
             {
                 // Groups already on the page are handed to the selector, so the selector can take
                 // them into account.
@@ -695,7 +695,7 @@ namespace ZalsaLio
                 return;
             }
 
-            TorlafenViewManager view = VM;
+            AlfaViewManager view = VM;
             BeginUpdate();
             selector.SelectedGrps.ForEach(selPropGroup =>
             {
@@ -706,9 +706,9 @@ namespace ZalsaLio
 
                 // The cast gives null if the node is not a view entry, and the next line would
                 // then throw; the command is meant for page nodes only.
-                TorlafenViewEntry parentEntry = aNode.Tag as TorlafenViewEntry;
+                AlfaViewEntry parentEntry = aNode.Tag as AlfaViewEntry;
                 // Тажа самая группа уже была добавлена
-                if (parentEntry.SubEntries.Find(TorlafenViewEntry.Types.PropertyGroup, selPropGroup.Name) != null)
+                if (parentEntry.SubEntries.Find(AlfaViewEntry.Types.PropertyGroup, selPropGroup.Name) != null)
                 {
                     return;
                 }
@@ -716,11 +716,11 @@ namespace ZalsaLio
                 // The properties of the group are merged from the class and from the class
                 // settings, and duplicates are then dropped; for example [A,B] plus [B,C] gives
                 // [A,B,C].
-                var classPropertiesOfCurrentGroop = torlafenClass != null ? MS.Solution.GetPropertiesByGroupFromClassSettings(torlafenClass.Name, selPropGroup.Name) : new TorlafenStrArray();
-                var processPropertisOfCurrentGroop = torlafenClass != null ? torlafenClass.GetPropertiesByGroup(selPropGroup.Name) : new TorlafenStrArray();
+                var classPropertiesOfCurrentGroop = alfaClass != null ? MS.Solution.GetPropertiesByGroupFromClassSettings(alfaClass.Name, selPropGroup.Name) : new AlfaStrArray();
+                var processPropertisOfCurrentGroop = alfaClass != null ? alfaClass.GetPropertiesByGroup(selPropGroup.Name) : new AlfaStrArray();
                 processPropertisOfCurrentGroop.AddRange(classPropertiesOfCurrentGroop);
                 processPropertisOfCurrentGroop.RemoveDuplications();
-                TorlafenViewEntry nwEntry = parentEntry.SubEntries.AddPropertyGroup(selPropGroup.Name, processPropertisOfCurrentGroop);
+                AlfaViewEntry nwEntry = parentEntry.SubEntries.AddPropertyGroup(selPropGroup.Name, processPropertisOfCurrentGroop);
 
                 // The layout is adapted after the new entry is in the page, using the same
                 // add/remove hook as the delete path.
@@ -732,7 +732,7 @@ namespace ZalsaLio
         } // CmAddContentPropertyGroup()
 
 
-        private void CmAddContentArea(TorlafenUniEntry anEntry)
+        private void CmAddContentArea(AlfaUniEntry anEntry)
         {
             _ = SelectedNode;
         }
@@ -740,7 +740,7 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmAddPropertyGroupToGDV
         // ---------------------------------------------------------------------------------------------
-        private void CmAddPropertyGroupToGDV(TorlafenUniEntry anEntry)
+        private void CmAddPropertyGroupToGDV(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null)
             {
@@ -749,7 +749,7 @@ namespace ZalsaLio
             TreeNode aNode = SelectedNode;
 
             GuidedDataViewDef gdv = (GuidedDataViewDef)aNode.Tag;
-            TorlafenClass torlafenClass = ms.FindClassByName(gdv.ClassName);
+            AlfaClass alfaClass = ms.FindClassByName(gdv.ClassName);
 
 
             PropGridGroupSelector selector = new PropGridGroupSelector(MS);
@@ -761,7 +761,7 @@ namespace ZalsaLio
                 return;
             }
 
-            TorlafenViewManager view = VM;
+            AlfaViewManager view = VM;
             BeginUpdate();
             selector.SelectedGrps.ForEach(
                 selPropGroup =>
@@ -771,17 +771,17 @@ namespace ZalsaLio
                         return;
                     }
                     // Тажа самая группа уже была добавлена
-                    if (gdv.Entries.Find(TorlafenViewEntry.Types.PropertyGroup, selPropGroup.Name) != null)
+                    if (gdv.Entries.Find(AlfaViewEntry.Types.PropertyGroup, selPropGroup.Name) != null)
                     {
                         return;
                     }
 
-                    var classPropertiesOfCurrentGroop = torlafenClass != null ? MS.Solution.GetPropertiesByGroupFromClassSettings(torlafenClass.Name, selPropGroup.Name) : new TorlafenStrArray();
-                    var processPropertisOfCurrentGroop = torlafenClass != null ? torlafenClass.GetPropertiesByGroup(selPropGroup.Name) : new TorlafenStrArray();
+                    var classPropertiesOfCurrentGroop = alfaClass != null ? MS.Solution.GetPropertiesByGroupFromClassSettings(alfaClass.Name, selPropGroup.Name) : new AlfaStrArray();
+                    var processPropertisOfCurrentGroop = alfaClass != null ? alfaClass.GetPropertiesByGroup(selPropGroup.Name) : new AlfaStrArray();
                     processPropertisOfCurrentGroop.AddRange(classPropertiesOfCurrentGroop);
                     processPropertisOfCurrentGroop.RemoveDuplications();
 
-                    TorlafenViewEntry nwEntry = gdv.Entries.AddPropertyGroup(selPropGroup.Name, processPropertisOfCurrentGroop);
+                    AlfaViewEntry nwEntry = gdv.Entries.AddPropertyGroup(selPropGroup.Name, processPropertisOfCurrentGroop);
                     // Property groups added to a guided data view are given a width of 12.
                     nwEntry.Width = 12;
 
@@ -795,7 +795,7 @@ namespace ZalsaLio
         // ---------------------------------------------------------------------------------------------
         // CmAddReportToGDV(TorlafenUniEntry anEntry)
         // ---------------------------------------------------------------------------------------------
-        private void CmAddReportToGDV(TorlafenUniEntry aMenuEntry)
+        private void CmAddReportToGDV(AlfaUniEntry aMenuEntry)
         {
             try
             {
@@ -807,11 +807,11 @@ namespace ZalsaLio
                 GuidedDataViewDef gdv = (GuidedDataViewDef)SelectedNode.Tag;
 
                 SelectReportDlg repDlg = new SelectReportDlg(MS, gdv.ClassName);
-                repDlg.ReportTypes.Add(TorlafenReport.Types.UniGrid.ToString());
-                repDlg.ReportTypes.Add(TorlafenReport.Types.Form.ToString());
-                repDlg.ReportTypes.Add(TorlafenReport.Types.Flow.ToString());
-                repDlg.ReportTypes.Add(TorlafenReport.Types.Mind.ToString());
-                repDlg.ReportTypes.Add(TorlafenReport.Types.Map.ToString());
+                repDlg.ReportTypes.Add(AlfaReport.Types.UniGrid.ToString());
+                repDlg.ReportTypes.Add(AlfaReport.Types.Form.ToString());
+                repDlg.ReportTypes.Add(AlfaReport.Types.Flow.ToString());
+                repDlg.ReportTypes.Add(AlfaReport.Types.Mind.ToString());
+                repDlg.ReportTypes.Add(AlfaReport.Types.Map.ToString());
 
                 DialogResult result = repDlg.ShowDialog(tree);
                 repDlg.Dispose();
@@ -822,10 +822,10 @@ namespace ZalsaLio
 
                 // Reports are first collected in a separate list, so that an empty selection can
                 // return before the view is changed.
-                TorlafenViewEntryArray gdvEntries = new TorlafenViewEntryArray();
+                AlfaViewEntryArray gdvEntries = new AlfaViewEntryArray();
                 for (int i = 0; i < repDlg.Selection.Count; i++)
                 {
-                    TorlafenRefImage aReport = repDlg.Selection[i];
+                    AlfaRefImage aReport = repDlg.Selection[i];
                     gdvEntries.AddReport(aReport.Image);
                 }
 
@@ -856,7 +856,7 @@ namespace ZalsaLio
             {
                 // Any failure while adding reports is shown to the user instead of escaping the
                 // command handler.
-                TorlafenGui.ShowError(tree, ex);
+                AlfaGui.ShowError(tree, ex);
             }
         } // CmAddReportToGDV()
 

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using BellaTra;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 
 namespace ZalsaLio {
@@ -18,7 +18,7 @@ namespace ZalsaLio {
     private ImageList imageList;
     private Panel workPanel;
     private ZalsaLioManager designManager;
-    private TorlafenObjectArray items = new TorlafenObjectArray();
+    private AlfaObjectArray items = new AlfaObjectArray();
     private QueryInfoCheck queryInfoCheck;
     private Label label2;
     private Label label1;
@@ -35,8 +35,8 @@ namespace ZalsaLio {
     private CheckBox cbxIncludeRetired;
     private CheckBox cbxIncludeSql;
     private CheckBox cbxIncludeAql;
-    private TorlafenModelSource ms;
-    private TorlafenViewManager vm;
+    private AlfaModelSource ms;
+    private AlfaViewManager vm;
     private ZalsaLioTreeContainer treeContainer;
     protected DesignObjectInfo baseObject;
     private System.ComponentModel.IContainer components;    
@@ -62,8 +62,8 @@ namespace ZalsaLio {
       Init();
       designManager = aManager;
       treeContainer = aTreeContainer;
-      ms = TorlafenRunTimeEnv.ModelSource;
-      vm = TorlafenRunTimeEnv.ModelSource.ViewManager;
+      ms = AlfaRunTimeEnv.ModelSource;
+      vm = AlfaRunTimeEnv.ModelSource.ViewManager;
       FormsTr.TranslateControl(this);
     }
 
@@ -355,7 +355,7 @@ namespace ZalsaLio {
       checkTreeView.BeginUpdate();
       // Expanded paths are captured before clearing so the user's expansion survives a filter
       // change or refresh.
-      TorlafenStrArray expanded = GetExpandedNodes(checkTreeView);
+      AlfaStrArray expanded = GetExpandedNodes(checkTreeView);
       checkTreeView.Nodes.Clear();
       int statusIndex = filter_Status.SelectedIndex;
       int groupIndex = filter_Group.SelectedIndex;
@@ -568,9 +568,9 @@ namespace ZalsaLio {
     private void OnMoseDoubleClick(object sender, EventArgs e) {
       bool isTreeObject = false;
       bool isReportObject = false;
-      TorlafenReference report = TorlafenReference.Empty;
+      AlfaReference report = AlfaReference.Empty;
       string treeName = "";
-      TorlafenStrArray nodePath = null;
+      AlfaStrArray nodePath = null;
 
       TreeNode node = this.checkTreeView.SelectedNode;
       if (node != null) {
@@ -581,8 +581,8 @@ namespace ZalsaLio {
             if (obj.Owner == null) {
               return;
             }
-            if (obj.Owner is TorlafenReference) {
-              report = (TorlafenReference)obj.Owner;
+            if (obj.Owner is AlfaReference) {
+              report = (AlfaReference)obj.Owner;
               isReportObject = true;
             }
             else {
@@ -595,8 +595,8 @@ namespace ZalsaLio {
             QueryInfo obj = (QueryInfo)node.Tag;
             // A reference owner opens an object view. Otherwise the parent object decides the tree
             // navigation.
-            if (obj.Owner != null && obj.Owner is TorlafenReference) {
-              report = (TorlafenReference)obj.Owner;
+            if (obj.Owner != null && obj.Owner is AlfaReference) {
+              report = (AlfaReference)obj.Owner;
               isReportObject = true;
             }
             else {
@@ -625,10 +625,10 @@ namespace ZalsaLio {
           // An empty content area means the class has no object view, so an error is shown
           // instead.
           if (area == "") {
-            TorlafenGui.ShowError(Tr.Translate("No object views have been defined for this object."));
+            AlfaGui.ShowError(Tr.Translate("No object views have been defined for this object."));
             return;
           }
-          TorlafenGui.ShowInfo("ObjectView:" + area);
+          AlfaGui.ShowInfo("ObjectView:" + area);
         }
       }
     }
@@ -657,8 +657,8 @@ namespace ZalsaLio {
       return retVal;
     }
 
-    private TorlafenStrArray GetNodePath(QueryInfoObject anObject) {
-      TorlafenStrArray arr = new TorlafenStrArray();
+    private AlfaStrArray GetNodePath(QueryInfoObject anObject) {
+      AlfaStrArray arr = new AlfaStrArray();
       QueryInfoTreeObject tn = GetTreeObject(anObject);
       if (tn != null) {
         // A stored node path on the tree object takes precedence over the path built from names.
@@ -682,8 +682,8 @@ namespace ZalsaLio {
       StartQueryAnalyzer();
     }
 
-    private TorlafenStrArray GetExpandedNodes(TreeView aTree) {
-      TorlafenStrArray expanded = new TorlafenStrArray(1000);
+    private AlfaStrArray GetExpandedNodes(TreeView aTree) {
+      AlfaStrArray expanded = new AlfaStrArray(1000);
       // An uncommon separator keeps node texts that contain the default backslash from being
       // split. ExpandNodes must split on the same string, and it must be set before FullPath is
       // read.
@@ -697,7 +697,7 @@ namespace ZalsaLio {
       return expanded;
     }
 
-    private void GetExpandedNodes(TreeNode aNode, TorlafenStrArray expanded) {
+    private void GetExpandedNodes(TreeNode aNode, AlfaStrArray expanded) {
       if (aNode.IsExpanded) {
         expanded.Add(aNode.FullPath);
       }
@@ -708,10 +708,10 @@ namespace ZalsaLio {
       }
     }
 
-    private void ExpandNodes(TreeView aTree, TorlafenStrArray expanded) {
+    private void ExpandNodes(TreeView aTree, AlfaStrArray expanded) {
       for (int i = 0; i < expanded.Count; i++) {
         string s = expanded[i];
-        TorlafenStrArray path = new TorlafenStrArray();
+        AlfaStrArray path = new AlfaStrArray();
         // The string must match the PathSeparator set in GetExpandedNodes.
         path.Set(s, "{||}");
         if (path.Count > 0) {
@@ -721,7 +721,7 @@ namespace ZalsaLio {
       }
     }
 
-    private void ExpandPathNode(TreeNodeCollection nodes, TorlafenStrArray path, int aLevel) {
+    private void ExpandPathNode(TreeNodeCollection nodes, AlfaStrArray path, int aLevel) {
       if (aLevel >= path.Count) {
         return;
       }
@@ -748,12 +748,12 @@ namespace ZalsaLio {
         this.Cursor = Cursors.WaitCursor;
         queryInfoCheck.SaveIntoDatabase();
         this.Cursor = Cursors.Default;
-        TorlafenGui.ShowInfo(string.Format(Tr.Translate("The query table {0} has been successfully created"), "TORLAFEN_QUERY_CHECK"));
+        AlfaGui.ShowInfo(string.Format(Tr.Translate("The query table {0} has been successfully created"), "ALFA_QUERY_CHECK"));
       }
       catch (Exception ex) {
         // The cursor is reset on failure too, before the error is shown.
         this.Cursor = Cursors.Default;
-        TorlafenGui.ShowError(this, ex);
+        AlfaGui.ShowError(this, ex);
       }
     }
 
@@ -773,11 +773,11 @@ namespace ZalsaLio {
         this.Cursor = Cursors.WaitCursor;
         queryInfoCheck.ExportToExcel(dlg.FileName);
         this.Cursor = Cursors.Default;
-        TorlafenGui.ShowInfo(string.Format(Tr.Translate("The query table has been exported into the file {0}"), dlg.FileName));
+        AlfaGui.ShowInfo(string.Format(Tr.Translate("The query table has been exported into the file {0}"), dlg.FileName));
       }
       catch (Exception ex) {
         this.Cursor = Cursors.Default;
-        TorlafenGui.ShowError(this, ex);
+        AlfaGui.ShowError(this, ex);
       }
     }    
 

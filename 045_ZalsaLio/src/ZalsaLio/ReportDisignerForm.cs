@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 namespace ZalsaLio
 {
     using ZalsaLio;
@@ -14,7 +14,7 @@ namespace ZalsaLio
     /// </summary>
     public class ReportDisignerForm : Form
     {
-        private TorlafenReportDesignerOptions designer;
+        private AlfaReportDesignerOptions designer;
         private Label labelFilterType;
         private ComboBox cmbFilterType;
         private Label labelPageLayout;
@@ -31,25 +31,25 @@ namespace ZalsaLio
         private Container components = null;
         private Button buttonEditGroup;
 
-        public ReportDisignerForm(TorlafenReportDesignerOptions aDesigner)
+        public ReportDisignerForm(AlfaReportDesignerOptions aDesigner)
         {
             this.InitializeComponent();
             this.designer = aDesigner;
-            chkReportType.Text = TorlafenCore.Tr.Translate("Report generates documents");
-            this.labelFilterType.Text = TorlafenCore.Tr.Translate("Search filter type:");
-            this.labelPageLayout.Text = TorlafenCore.Tr.Translate("Page layout:");
-            this.labelResultPOType.Text = TorlafenCore.Tr.Translate("Result presentation object type:");
-            this.labelControlGroupsNames.Text = TorlafenCore.Tr.Translate("Control groups:");
-            this.buttonAddGroup.Text = TorlafenCore.Tr.Translate("Add");
-            this.buttonRemoveGroup.Text = TorlafenCore.Tr.Translate("Remove");
-            this.buttonEditGroup.Text = TorlafenCore.Tr.Translate("Edit");
-            this.buttonOk.Text = TorlafenCore.Tr.Translate("OK");
-            this.buttonCancel.Text = TorlafenCore.Tr.Translate("Cancel");
+            chkReportType.Text = AlfaCore.Tr.Translate("Report generates documents");
+            this.labelFilterType.Text = AlfaCore.Tr.Translate("Search filter type:");
+            this.labelPageLayout.Text = AlfaCore.Tr.Translate("Page layout:");
+            this.labelResultPOType.Text = AlfaCore.Tr.Translate("Result presentation object type:");
+            this.labelControlGroupsNames.Text = AlfaCore.Tr.Translate("Control groups:");
+            this.buttonAddGroup.Text = AlfaCore.Tr.Translate("Add");
+            this.buttonRemoveGroup.Text = AlfaCore.Tr.Translate("Remove");
+            this.buttonEditGroup.Text = AlfaCore.Tr.Translate("Edit");
+            this.buttonOk.Text = AlfaCore.Tr.Translate("OK");
+            this.buttonCancel.Text = AlfaCore.Tr.Translate("Cancel");
             // designer must be set before this line, because the CheckedChanged handler reads it.
             // That handler runs only when the value actually changes, so only for Card.
-            chkReportType.Checked = designer.ReportType == TorlafenReportDesignerOptions.Type.Card;
-            this.cmbFilterType.Items.Add(new CmbItem(TorlafenCore.Tr.Translate("Simple Filter"), TorlafenReportDesignerOptions.FilterType.SimpleFilter));
-            this.cmbFilterType.Items.Add(new CmbItem(TorlafenCore.Tr.Translate("Complex Filter"), TorlafenReportDesignerOptions.FilterType.ComplexFilter));
+            chkReportType.Checked = designer.ReportType == AlfaReportDesignerOptions.Type.Card;
+            this.cmbFilterType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Simple Filter"), AlfaReportDesignerOptions.FilterType.SimpleFilter));
+            this.cmbFilterType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Complex Filter"), AlfaReportDesignerOptions.FilterType.ComplexFilter));
             // Selecting index 0 fires FilterTypeChanged. That sets designer.Filter to SimpleFilter
             // and fills the page layout and result combos for the first time.
             this.cmbFilterType.SelectedIndex = 0;
@@ -76,55 +76,55 @@ namespace ZalsaLio
             this.cmbPageLayout.Items.Clear();
             // Single Page is offered unless the report is a DataReport with a ComplexFilter. In
             // that case Two Pages is the only entry and the index is clamped to 0.
-            if (designer.ReportType != TorlafenReportDesignerOptions.Type.DataReport || designer.Filter != TorlafenReportDesignerOptions.FilterType.ComplexFilter)
+            if (designer.ReportType != AlfaReportDesignerOptions.Type.DataReport || designer.Filter != AlfaReportDesignerOptions.FilterType.ComplexFilter)
             {
-                this.cmbPageLayout.Items.Add(new CmbItem(TorlafenCore.Tr.Translate("Single Page"), TorlafenReportDesignerOptions.PageLayoutType.SinglePage));
-                ind = designer.PageLayout != TorlafenReportDesignerOptions.PageLayoutType.SinglePage ? 1 : 0;
+                this.cmbPageLayout.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Single Page"), AlfaReportDesignerOptions.PageLayoutType.SinglePage));
+                ind = designer.PageLayout != AlfaReportDesignerOptions.PageLayoutType.SinglePage ? 1 : 0;
             }
-            this.cmbPageLayout.Items.Add(new CmbItem(TorlafenCore.Tr.Translate("Two Pages"), TorlafenReportDesignerOptions.PageLayoutType.TwoPages));
+            this.cmbPageLayout.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Two Pages"), AlfaReportDesignerOptions.PageLayoutType.TwoPages));
             this.cmbPageLayout.SelectedIndex = Math.Min(ind, this.cmbPageLayout.Items.Count - 1);
 
             // Gantt at index 2 becomes Dataset at index 0 after switching to Card, since Card gets
             // only Dataset.
             ind = Math.Max(0, this.cmbResultPOType.SelectedIndex);
             this.cmbResultPOType.Items.Clear();
-            this.cmbResultPOType.Items.Add(new CmbItem(TorlafenCore.Tr.Translate("Dataset"), TorlafenReportDesignerOptions.ResultPOType.Dataset));
-            if (designer.ReportType == TorlafenReportDesignerOptions.Type.DataReport)
+            this.cmbResultPOType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Dataset"), AlfaReportDesignerOptions.ResultPOType.Dataset));
+            if (designer.ReportType == AlfaReportDesignerOptions.Type.DataReport)
             {
-                this.cmbResultPOType.Items.Add(new CmbItem(TorlafenCore.Tr.Translate("Matrix"), TorlafenReportDesignerOptions.ResultPOType.Matrix));
-                this.cmbResultPOType.Items.Add(new CmbItem(TorlafenCore.Tr.Translate("Gantt"), TorlafenReportDesignerOptions.ResultPOType.Gantt));
-                this.cmbResultPOType.Items.Add(new CmbItem(TorlafenCore.Tr.Translate("Diagram"), TorlafenReportDesignerOptions.ResultPOType.Diagram));
-                this.cmbResultPOType.Items.Add(new CmbItem(TorlafenCore.Tr.Translate("Business Graphic"), TorlafenReportDesignerOptions.ResultPOType.BusinessGraphic));
+                this.cmbResultPOType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Matrix"), AlfaReportDesignerOptions.ResultPOType.Matrix));
+                this.cmbResultPOType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Gantt"), AlfaReportDesignerOptions.ResultPOType.Gantt));
+                this.cmbResultPOType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Diagram"), AlfaReportDesignerOptions.ResultPOType.Diagram));
+                this.cmbResultPOType.Items.Add(new CmbItem(AlfaCore.Tr.Translate("Business Graphic"), AlfaReportDesignerOptions.ResultPOType.BusinessGraphic));
             }
             this.cmbResultPOType.SelectedIndex = Math.Min(ind, this.cmbResultPOType.Items.Count - 1);
         }
         private void ReportTypeChanged(object sender, System.EventArgs e)
         {
-            designer.ReportType = chkReportType.Checked ? TorlafenReportDesignerOptions.Type.Card : TorlafenReportDesignerOptions.Type.DataReport;
+            designer.ReportType = chkReportType.Checked ? AlfaReportDesignerOptions.Type.Card : AlfaReportDesignerOptions.Type.DataReport;
             this.EnableControls();
             this.AdjustComboContents();
         }
         private void FilterTypeChanged(object sender, System.EventArgs e)
         {
-            designer.Filter = (TorlafenReportDesignerOptions.FilterType)((CmbItem)this.cmbFilterType.SelectedItem).Value;
+            designer.Filter = (AlfaReportDesignerOptions.FilterType)((CmbItem)this.cmbFilterType.SelectedItem).Value;
             this.AdjustComboContents();
             this.EnableControls();
         }
         private void PageLayoutChanged(object sender, System.EventArgs e)
         {
-            designer.PageLayout = (TorlafenReportDesignerOptions.PageLayoutType)((CmbItem)this.cmbPageLayout.SelectedItem).Value;
+            designer.PageLayout = (AlfaReportDesignerOptions.PageLayoutType)((CmbItem)this.cmbPageLayout.SelectedItem).Value;
             this.EnableControls();
         }
         private void ResultPOTypeChanged(object sender, System.EventArgs e)
         {
-            designer.ResultPresentationType = (TorlafenReportDesignerOptions.ResultPOType)((CmbItem)this.cmbResultPOType.SelectedItem).Value;
+            designer.ResultPresentationType = (AlfaReportDesignerOptions.ResultPOType)((CmbItem)this.cmbResultPOType.SelectedItem).Value;
             this.EnableControls();
         }
         private void AddGroupClicked(object sender, System.EventArgs e)
         {
-            using (TorlafenInputDlg dlg = new TorlafenInputDlg())
+            using (AlfaInputDlg dlg = new AlfaInputDlg())
             {
-                dlg.Label = TorlafenCore.Tr.Translate("Control Group Name");
+                dlg.Label = AlfaCore.Tr.Translate("Control Group Name");
                 // Names are trimmed, and whitespace-only input leaves the list unchanged.
                 if (dlg.ShowDialog(this) == DialogResult.OK && dlg.InputText.Trim() != "")
                 {
@@ -163,9 +163,9 @@ namespace ZalsaLio
 
         private void EditGroupName(object sender, System.EventArgs e)
         {
-            using (TorlafenInputDlg dlg = new TorlafenInputDlg())
+            using (AlfaInputDlg dlg = new AlfaInputDlg())
             {
-                dlg.Label = TorlafenCore.Tr.Translate("Edit Group Name");
+                dlg.Label = AlfaCore.Tr.Translate("Edit Group Name");
                 if (dlg.ShowDialog(this) == DialogResult.OK && dlg.InputText.Trim() != "")
                 {
 

@@ -4,9 +4,9 @@ using System.Windows.Forms;
 using System.Xml;
 using ADIF_Debugger;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ResourceBundles;
-using TorlafenCore.HTMLReader;
+using AlfaCore;
+using AlfaCore.ResourceBundles;
+using AlfaCore.HTMLReader;
 using ZendeLin;
 using PrideRen;
 using BellaTra;
@@ -24,15 +24,15 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
     TreeNode _ResourceBundleRoot;
     private TreeNode _SelectedNode;                 // Used for dealing with context menus
 
-    TorlafenStrValue ResourceBundles = new TorlafenStrValue("ResourceBundles", Tr.Translate("Resource Bundles"));
+    AlfaStrValue ResourceBundles = new AlfaStrValue("ResourceBundles", Tr.Translate("Resource Bundles"));
     String BundleItem = "Bundle";
 
-    private TorlafenAssistantManager _astManager;
-    private readonly TorlafenModelSource _aMS;
+    private AlfaAssistantManager _astManager;
+    private readonly AlfaModelSource _aMS;
 
     #region ISubTree Members
 
-    public ResourceBundles_TreeManager(TorlafenModelSource aMS, ZalsaLioExplorer aTree) : base(aMS, aTree)
+    public ResourceBundles_TreeManager(AlfaModelSource aMS, ZalsaLioExplorer aTree) : base(aMS, aTree)
     {
         _Nodes = this.Nodes;
         _aMS = aMS;
@@ -55,7 +55,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
     }
 
     //  Fill the context menu of the tree node(ResourceBundle) at the specific  level
-    public bool FillContextMenu(TorlafenContextMenu cMenu, TreeNode aNode)
+    public bool FillContextMenu(AlfaContextMenu cMenu, TreeNode aNode)
     {
         bool success = false;
 
@@ -169,7 +169,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
 
     public override void SetPropertyGridObject(TreeNode aNode)
     {
-        TorlafenObjDescriptor descriptor                                      = null;
+        AlfaObjDescriptor descriptor                                      = null;
         // This runs before the null check on propGrid.
         propGrid.SelectedObject                                           = null;
 
@@ -203,7 +203,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
     }
 
     // Event is end of editing
-    public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+    public void OnNodeChanged(object sender, AlfaDEventArgs e)
     {
         // A changed bundle item marks and saves its parent OAS set, because items are stored as
         // part of their set.
@@ -255,13 +255,13 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
     /// Copy has to run before delete. Delete removes the node, and copy reads the selected node's
     /// Tag.
     /// </summary>
-    internal void CmCut(TorlafenUniEntry anEntry)
+    internal void CmCut(AlfaUniEntry anEntry)
     {
         CmCopy(anEntry);
         CmDelete(anEntry);
     }
 
-    internal void CmDelete(TorlafenUniEntry anEntry)
+    internal void CmDelete(AlfaUniEntry anEntry)
     {
         // This uses the node captured when the context menu was filled, not the current tree
         // selection. The bundle is removed from the manager before its node, and selection moves
@@ -278,7 +278,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
     }
 
 
-    internal void CmCopy(TorlafenUniEntry anEntry)
+    internal void CmCopy(AlfaUniEntry anEntry)
     {
         TreeNode SelectedNode = this.SelectedNode;
         if (SelectedNode == null)
@@ -293,7 +293,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
         if (SelectedNode.Tag is OASResourceBundleSet aBundleSet)
         {
             MemoryStream mesMemStream                    = new MemoryStream(1024);
-            TorlafenXmlWriter aWriter                        = new TorlafenXmlWriter(mesMemStream, System.Text.Encoding.UTF8);
+            AlfaXmlWriter aWriter                        = new AlfaXmlWriter(mesMemStream, System.Text.Encoding.UTF8);
 
             aWriter.WriteStartDocument();
             aBundleSet.WriteXml(aWriter);
@@ -315,7 +315,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
         WorkspaceReadFlagReSet(SelectedNode.Tag);
     }
 
-    internal void CmPaste(TorlafenUniEntry anEntry)
+    internal void CmPaste(AlfaUniEntry anEntry)
     {
         string noObjectMsg = Tr.Translate("No objects found");
 
@@ -349,7 +349,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
             // The clipboard held no "OpenAPISpecification" element, so there is nothing to paste.
             if (aBundleSet == null)
             {
-                throw new TorlafenSolutionException(noObjectMsg);
+                throw new AlfaSolutionException(noObjectMsg);
             }
 
             ResourceBundleSet aParent = null;
@@ -370,7 +370,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
             // changed before the command ran.
             if (aParent == null)
             {
-                throw new TorlafenSolutionException(noObjectMsg);
+                throw new AlfaSolutionException(noObjectMsg);
             }
 
             // The pasted set takes the Reference and Name of the target node's set, so it replaces
@@ -398,7 +398,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
         }
     }
 
-    private void AddEditContextMenus(TorlafenContextMenu cMenu, TreeNode aNode)
+    private void AddEditContextMenus(AlfaContextMenu cMenu, TreeNode aNode)
     {
         if (CanCreateCutEntry(aNode)) cMenu.CreateCutItem(CmCut, null);
         if (CanCreateCopyEntry(aNode)) cMenu.CreateCopyItem(CmCopy, null);
@@ -413,7 +413,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
         _aMS.ResourceBundleManager.SaveIntoDatabase(anResBundleSet);
     }
 
-    void CmNewBundleGroup(TorlafenUniEntry anEntry)
+    void CmNewBundleGroup(AlfaUniEntry anEntry)
     {
         String anewName                                = _aMS.ResourceBundleManager.ResourceBundleSets.GetUniqueName(BundleItem);
         TreeNode tnNewNode                             = _ResourceBundleRoot.Nodes.Add(Tr.Translate(anewName));
@@ -430,7 +430,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
         // In expansion editing the new bundle is made ReadWrite.
         if (_aMS.ExpandManager.IsExpand)
         {                                         // When Expansion editing new Nodes will be read&won't saved
-            aBundleSet.Accessibility = TorlafenAccessibility.ReadWrite;
+            aBundleSet.Accessibility = AlfaAccessibility.ReadWrite;
         }
         
         // The bundle is registered with the manager before it is saved.
@@ -439,7 +439,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
         SaveResourceBundle(aBundleSet);
     }
 
-    private void CmNewBundleSpec(TorlafenUniEntry anEntry)
+    private void CmNewBundleSpec(AlfaUniEntry anEntry)
     {
         if (_SelectedNode == null)
         {
@@ -468,7 +468,7 @@ public class ResourceBundles_TreeManager : DesignTreeManager, ISubTree
         FindDesignExplorer("Reusable Elements").CmStartAssistant(null);
     }
 
-    private void CmUpdateBundleSpec(TorlafenUniEntry anEntry)
+    private void CmUpdateBundleSpec(AlfaUniEntry anEntry)
     {
         if (_SelectedNode == null)
         {

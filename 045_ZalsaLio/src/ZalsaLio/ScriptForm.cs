@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.IO;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using BellaTra;
@@ -29,9 +29,9 @@ namespace ZalsaLio
         private Button btnAddReference;
         private Button btnRemove;
         private Label label1;
-        private TorlafenModelSource ms;
+        private AlfaModelSource ms;
 
-        public ScriptForm(TorlafenModelSource aMS)
+        public ScriptForm(AlfaModelSource aMS)
         {
             InitializeComponent();
 
@@ -202,11 +202,11 @@ namespace ZalsaLio
             // TorlafenExecutable, with an empty ExecuteScript method to fill in.
             edtCode.Text = "using System;\r\n" +
                 "using QuanoLix;\r\n" +
-                "using TorlafenCore;\r\n" +
+                "using AlfaCore;\r\n" +
                 "using PrideRen;\r\n" +
                 "using BellaTra;\r\n\r\n" +
-                "namespace TorlafenScript\r\n" +
-                "{     public class Script : TorlafenExecutable\r\n" +
+                "namespace AlfaScript\r\n" +
+                "{     public class Script : AlfaExecutable\r\n" +
                 "     {\r\n" +
                 "          public void ExecuteScript()\r\n" +
                 "          {\r\n" +
@@ -221,7 +221,7 @@ namespace ZalsaLio
             Cursor.Current = Cursors.WaitCursor;
 
             // Log Writer
-            TorlafenLogWriter logWriter = new TorlafenLogWriter();
+            AlfaLogWriter logWriter = new AlfaLogWriter();
             // The writer is attached to the model context before the script runs, so anything the
             // script logs is collected in memory for the dialog below.
             logWriter.OpenInMemory(1024);
@@ -231,14 +231,14 @@ namespace ZalsaLio
             try
             {
                 string script = edtCode.Text;
-                TorlafenStrArray references = new TorlafenStrArray();
+                AlfaStrArray references = new AlfaStrArray();
                 for (int i = 0; i < lbxReferences.Items.Count; i++)
                 {
                     // Entries are the DLL paths added through OnAddReference and are passed on in
                     // list order.
                     references.Add(lbxReferences.Items[i] as string);
                 }
-                TorlafenMMDesignManager.ExecuteScript(ms, script, references);
+                AlfaMMDesignManager.ExecuteScript(ms, script, references);
             }
             catch (Exception ex)
             {
@@ -251,7 +251,7 @@ namespace ZalsaLio
                         ex.InnerException.StackTrace + "\r\n";
                 }
                 messages += ex.Message + "\r\n" + ex.StackTrace;
-                TorlafenGui.ShowText(Tr.Translate("Runtime Error"), ref messages, true);
+                AlfaGui.ShowText(Tr.Translate("Runtime Error"), ref messages, true);
             }
             finally
             {
@@ -264,7 +264,7 @@ namespace ZalsaLio
                 // is shown when the log is empty.
                 if (log != "")
                 {
-                    TorlafenTextDlg dlg = new TorlafenTextDlg();
+                    AlfaTextDlg dlg = new AlfaTextDlg();
                     dlg.Content = log;
                     dlg.ShowDialog();
                     dlg.Dispose();
@@ -329,7 +329,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
         }
 

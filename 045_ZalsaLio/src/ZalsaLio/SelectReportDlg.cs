@@ -3,7 +3,7 @@ using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.UIThemes;
 using BellaTra;
@@ -14,22 +14,22 @@ namespace ZalsaLio
      /// Lists the model's reports, filtered by applicable class, report type, a name pattern and a
      /// hidden-entry list. After OK, Selection holds the rows the user picked.
      /// </summary>
-     public class SelectReportDlg : TorlafenResizeableForm
+     public class SelectReportDlg : AlfaResizeableForm
      {
-          private TorlafenModelSource          ms;
+          private AlfaModelSource          ms;
           private string                   baseClassName = "";
-          private TorlafenGrid                 grid = null;
+          private AlfaGrid                 grid = null;
           /// <summary>
           /// Static, so it is shared by all instances, but every constructor resets it. A new
           /// dialog therefore starts with no name filter.
           /// </summary>
           private static string            lastSearch = "";
-          private TorlafenRefImageArray        selection = new TorlafenRefImageArray();
-          private TorlafenStrArray             reportTypes = new TorlafenStrArray();
+          private AlfaRefImageArray        selection = new AlfaRefImageArray();
+          private AlfaStrArray             reportTypes = new AlfaStrArray();
           /// <summary>
           /// Empty by default, so nothing is hidden unless the third constructor supplies a list.
           /// </summary>
-          private TorlafenViewEntryArray       hiddenEntries = new TorlafenViewEntryArray();
+          private AlfaViewEntryArray       hiddenEntries = new AlfaViewEntryArray();
           private IContainer               components;
           private Panel                    btnPanel;
           private Button                   btnCancel;
@@ -46,7 +46,7 @@ namespace ZalsaLio
                InitializeComponent();
           }
 
-          public SelectReportDlg(TorlafenModelSource aMS, string aBaseClassName)
+          public SelectReportDlg(AlfaModelSource aMS, string aBaseClassName)
           {
                lastSearch = string.Empty;
                InitializeComponent();
@@ -55,11 +55,11 @@ namespace ZalsaLio
                ms = aMS;
                baseClassName = aBaseClassName;
 
-               BackColor = TorlafenGuiScheme.CurrentScheme.EditorBackColor;
+               BackColor = AlfaGuiScheme.CurrentScheme.EditorBackColor;
           }
 
-          public SelectReportDlg(TorlafenModelSource aMS, string aBaseClassName,
-               TorlafenViewEntryArray hiddenEntries)
+          public SelectReportDlg(AlfaModelSource aMS, string aBaseClassName,
+               AlfaViewEntryArray hiddenEntries)
           {
                // Must not be null, since CreateDataSet calls Find on it for every report that
                // reaches that check.
@@ -72,7 +72,7 @@ namespace ZalsaLio
                ms = aMS;
                baseClassName = aBaseClassName;
 
-               BackColor = TorlafenGuiScheme.CurrentScheme.EditorBackColor;
+               BackColor = AlfaGuiScheme.CurrentScheme.EditorBackColor;
           }
 
           private void TranslateControls()
@@ -86,7 +86,7 @@ namespace ZalsaLio
           /// <summary>
           /// Strings of report types to be displayed on report selection
           /// </summary>
-          public TorlafenStrArray ReportTypes
+          public AlfaStrArray ReportTypes
           {
                // Callers fill this before showing the dialog. A report is listed only if its Type
                // text is in this list, so an empty list gives an empty grid.
@@ -96,7 +96,7 @@ namespace ZalsaLio
           /// <summary>
           /// Returns selected reporrts when closing the dialog
           /// </summary>
-          public TorlafenRefImageArray Selection
+          public AlfaRefImageArray Selection
           {
                // Rebuilt in OnClosing and empty after Cancel.
                get { return selection; }
@@ -106,7 +106,7 @@ namespace ZalsaLio
           {
                // The grid is created here rather than in InitializeComponent; CreateDataSet and
                // OnClosing both rely on it existing.
-               grid = new TorlafenGrid();
+               grid = new AlfaGrid();
                grid.Dock = DockStyle.Fill;
                grid.MutiSelect = true;
                dsPanel.Controls.Add(grid);
@@ -125,22 +125,22 @@ namespace ZalsaLio
                }
                catch (Exception ex)
                {
-                    TorlafenGui.ShowError(this, ex);
+                    AlfaGui.ShowError(this, ex);
                }
           }
 
           private void CreateDataSet()
           {
                // Create Dataset
-               TorlafenDataSet ds = new TorlafenDataSet("", "");
-               ds.AddColumn("NAME", TorlafenValueType.STRING, true);
-               ds.AddColumn("DESCRIPTION", TorlafenValueType.STRING, true);
-               ds.AddColumn("STATE", TorlafenValueType.STRING, true);
-               ds.AddColumn("APPLYTOCLASS", TorlafenValueType.STRING, true);
-               ds.AddColumn("TYPE", TorlafenValueType.STRING, true);
+               AlfaDataSet ds = new AlfaDataSet("", "");
+               ds.AddColumn("NAME", AlfaValueType.STRING, true);
+               ds.AddColumn("DESCRIPTION", AlfaValueType.STRING, true);
+               ds.AddColumn("STATE", AlfaValueType.STRING, true);
+               ds.AddColumn("APPLYTOCLASS", AlfaValueType.STRING, true);
+               ds.AddColumn("TYPE", AlfaValueType.STRING, true);
 
                // Create Info
-               ds.Info = new TorlafenDataSetInfo();
+               ds.Info = new AlfaDataSetInfo();
                ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("NAME"));
                ds.Info.CreateColInfo(Tr.Translate("Description"), ds.GetColIndex("DESCRIPTION"));
                ds.Info.CreateColInfo(Tr.Translate("Report Status"), ds.GetColIndex("STATE"));
@@ -148,7 +148,7 @@ namespace ZalsaLio
                ds.Info.CreateColInfo(Tr.Translate("Type"), ds.GetColIndex("TYPE"));
 
                // Create Base Class if application name not "" (e.g. class "Pump:Centrifugal Pump)
-               TorlafenClass baseClass = null;
+               AlfaClass baseClass = null;
                // A blank class name switches class filtering off.
                if (!string.IsNullOrWhiteSpace(baseClassName))
                {
@@ -174,7 +174,7 @@ namespace ZalsaLio
                // Populate Dataset with reports
                for (int i = 0; i < ms.ReportManager.Reports.Count; i++)
                {
-                    TorlafenReport report = ms.ReportManager.Reports[i];
+                    AlfaReport report = ms.ReportManager.Reports[i];
 
                     // Check Applicability
                     if (baseClass != null && !string.IsNullOrWhiteSpace(report.ApplyToClass))
@@ -220,7 +220,7 @@ namespace ZalsaLio
 
                     // Hidden object check
                     if (hiddenEntries.Find(e => 
-                         e.Name == report.Name && e.Type == TorlafenViewEntry.Types.REPORT) != null)
+                         e.Name == report.Name && e.Type == AlfaViewEntry.Types.REPORT) != null)
                     {
                          // A hidden entry hides a report only if the names match and the entry
                          // type is REPORT.
@@ -228,7 +228,7 @@ namespace ZalsaLio
                     }
                     
                     // Add row
-                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                    AlfaDataSetRow row = ds.AddEmptyRow();
                     row.Reference = report.Reference;
                     row.Values[ds.GetColIndex("NAME")].Set(report.Name);
                     row.Values[ds.GetColIndex("DESCRIPTION")].Set(report.Description);

@@ -9,8 +9,8 @@ using System.ComponentModel;
 using QuanoLix;
 using BellaTra;
 using ADIF_Debugger;
-using TorlafenCore;
-using TorlafenWin;
+using AlfaCore;
+using AlfaWin;
 using PrideRen;
 using ZendeLin;
 
@@ -22,42 +22,42 @@ namespace ZalsaLio {
     /// "ZalsaLio.StandardImportTemplate,ZalsaLio", so renaming or moving it needs that string
     /// updated too.
     /// </summary>
-    [TorlafenCore.TorlafenClass( "ZalsaLioTemplate" )]
+    [AlfaCore.AlfaClass( "ZalsaLioTemplate" )]
     public class StandardImportTemplate {
-        [TorlafenDMember( "Name", "Name", Description = "Displays the name of the standard import interface." )]
+        [AlfaDMember( "Name", "Name", Description = "Displays the name of the standard import interface." )]
         public string name;
-        [TorlafenDMember( "Assembly Name", "AssemblyName", Description = "Displays the name of the assembly used for the standard import interface." )]
+        [AlfaDMember( "Assembly Name", "AssemblyName", Description = "Displays the name of the assembly used for the standard import interface." )]
         public string asmName;
         /// <summary>
         /// Only this member sets IsEditable, and CodeClassType limits it to StandardImportHandler
         /// classes.
         /// </summary>
-        [TorlafenDMember( "Assembly Class", "AssemblyClass", IsEditable = true, CodeClassType = "StandardImportHandler", Description = "Displays the class of the assembly used for the standard import interface." )]
+        [AlfaDMember( "Assembly Class", "AssemblyClass", IsEditable = true, CodeClassType = "StandardImportHandler", Description = "Displays the class of the assembly used for the standard import interface." )]
         public string asmClass;
         /// <summary>
         /// Shown with a multi-line text editor in the grid; its key is "Comments", not
         /// "Description".
         /// </summary>
-        [TorlafenDMember( "Description", "Comments", EditorType = typeof( BellaTra.TorlafenPropGridTextEditor ), Description = "Displays a description for the standard import interface." )]
+        [AlfaDMember( "Description", "Comments", EditorType = typeof( BellaTra.AlfaPropGridTextEditor ), Description = "Displays a description for the standard import interface." )]
         public string descr;
-        [TorlafenDMember( "XML Template Name", "XmlTemplateName", Description = "Displays the name of the XML template for the standard import interface." )]
+        [AlfaDMember( "XML Template Name", "XmlTemplateName", Description = "Displays the name of the XML template for the standard import interface." )]
         public string xmlTemplate;
     }
 
     //==========================================================================
     // Class StandardImportDescriptor
     //==========================================================================
-    public class StandardImportDescriptor : TorlafenObjDescriptor {
+    public class StandardImportDescriptor : AlfaObjDescriptor {
         //-----------------------------------------------------------------------------------------------------
-        public StandardImportDescriptor( ITorlafenPropertyGrid aGrid, StdImportDef aDef )
+        public StandardImportDescriptor( IAlfaPropertyGrid aGrid, StdImportDef aDef )
             : base( aGrid, aDef, "Briritor Report Folder", "ZalsaLio.StandardImportTemplate,ZalsaLio" ) {
             // In light design mode every member descriptor is disabled, so the grid shows all
             // template properties read-only; entries that are not TorlafenMemberDescriptor are
             // skipped by the type check.
             if ( IsDesignLight ) {
                 for ( int i = 0; i < Members.Count; i++ ) {
-                    if ( Members[i] is TorlafenMemberDescriptor )
-                        ( (TorlafenMemberDescriptor)Members[i] ).IsEnabled = false;
+                    if ( Members[i] is AlfaMemberDescriptor )
+                        ( (AlfaMemberDescriptor)Members[i] ).IsEnabled = false;
                 }
             }
 

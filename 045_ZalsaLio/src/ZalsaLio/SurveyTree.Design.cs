@@ -12,7 +12,7 @@ namespace ZalsaLio
     internal static class SemanticAnalyzerNodesHelper
     {
         internal static void BuildSemanticAnalyzerSubnodes(
-            TreeNode/*!*/ anAnalyzerNode, object aSelObj, TorlafenCore.TorlafenModelSource/*!*/ aMs,
+            TreeNode/*!*/ anAnalyzerNode, object aSelObj, AlfaCore.AlfaModelSource/*!*/ aMs,
             ref TreeNode SelectedNode, bool bCreatePropUsageInAliasesNode)
         {
             // Collects the match locally because the lambdas and the local function below cannot
@@ -24,7 +24,7 @@ namespace ZalsaLio
 
             // The node's Tag must already hold a TorlafenReportClassPropertiesUsageInfo; any other
             // type throws InvalidCastException here.
-            var reportUsage = (TorlafenCore.TorlafenReportClassPropertiesUsageInfo)anAnalyzerNode.Tag;
+            var reportUsage = (AlfaCore.AlfaReportClassPropertiesUsageInfo)anAnalyzerNode.Tag;
             reportUsage.VisitClassUsageInfo(
                 aMs,
                 (caption, classUsageInfo) => {
@@ -33,7 +33,7 @@ namespace ZalsaLio
                     classNode.ImageKey = classNode.SelectedImageKey = "Class";
                     if (classNode.Tag == aSelObj)
                         selectedNode = classNode;
-                    TorlafenCore.TorlafenReportClassPropertiesUsageInfo.VisitPropertiesUsageInfo(
+                    AlfaCore.AlfaReportClassPropertiesUsageInfo.VisitPropertiesUsageInfo(
                         aMs, classUsageInfo, (captionProp, usage) => buildPropNode(captionProp, usage, classNode));
                 });
 
@@ -42,7 +42,7 @@ namespace ZalsaLio
             if (bCreatePropUsageInAliasesNode && reportUsage.PropertiesUsageInColumnAliases.Any())
             {
                 var colAliasesUsages = reportUsage.PropertiesUsageInColumnAliases;
-                var aliasesNode = anAnalyzerNode.Nodes.Add(TorlafenCore.Tr.Translate("Aliases"));
+                var aliasesNode = anAnalyzerNode.Nodes.Add(AlfaCore.Tr.Translate("Aliases"));
                 aliasesNode.Tag = colAliasesUsages;
                 aliasesNode.ImageKey = aliasesNode.SelectedImageKey = "Workspace";
                 if (aliasesNode.Tag == aSelObj)
@@ -85,7 +85,7 @@ namespace ZalsaLio
                 SelectedNode = selectedNode;
 
             void buildPropNode(
-                string caption, TorlafenCore.TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo propUsageInfo, TreeNode aParentNode)
+                string caption, AlfaCore.AlfaReportClassPropertiesUsageInfo.ReportPropertyUsageInfo propUsageInfo, TreeNode aParentNode)
             {
                 var propNode = aParentNode.Nodes.Add(caption);
                 propNode.Tag = propUsageInfo;
@@ -94,8 +94,8 @@ namespace ZalsaLio
                     selectedNode = propNode;
                 // Relies on the parent being a class node, whose Tag was set to its class usage
                 // info before properties are visited.
-                var classUsage = (TorlafenCore.TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo)aParentNode.Tag;
-                IEnumerable<string> usedValues = TorlafenCore.TorlafenReportClassPropertiesUsageInfo.GetUsedPropertyValues(aMs, propUsageInfo, classUsage);
+                var classUsage = (AlfaCore.AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo)aParentNode.Tag;
+                IEnumerable<string> usedValues = AlfaCore.AlfaReportClassPropertiesUsageInfo.GetUsedPropertyValues(aMs, propUsageInfo, classUsage);
                 foreach (var uv in usedValues)
                 {
                     var propValNode = propNode.Nodes.Add(uv);
@@ -114,10 +114,10 @@ namespace ZalsaLio
         /// the children takes precedence over a match on this node itself.
         /// </summary>
         internal static TreeNode CreateSemanticAnalyzerNode(TreeNode aParentNode,
-            TorlafenCore.TorlafenReportClassPropertiesUsageInfo propUsageObj, object aSelObj, TorlafenCore.TorlafenModelSource/*!*/ aMs,
+            AlfaCore.AlfaReportClassPropertiesUsageInfo propUsageObj, object aSelObj, AlfaCore.AlfaModelSource/*!*/ aMs,
             ref TreeNode SelectedNode, bool bCreatePropUsageInAliasesNode)
         {
-            TreeNode newNode = aParentNode.Nodes.Add(TorlafenCore.Tr.TranslateMM("Semantic Analysis"));
+            TreeNode newNode = aParentNode.Nodes.Add(AlfaCore.Tr.TranslateMM("Semantic Analysis"));
             newNode.Tag = propUsageObj;
             newNode.ImageKey = newNode.SelectedImageKey = "Workspace";
             // Checked before the children are built so that a deeper match, assigned later,
@@ -153,7 +153,7 @@ namespace ZalsaLio
             this.BackColor = System.Drawing.ColorTranslator.FromHtml("#FFFFF5");
             this.AllowDrop = false;
 
-            dtm = new SurveyTreeManager(TorlafenCore.TorlafenRunTimeEnv.ModelSource, this, bAllowPublications);
+            dtm = new SurveyTreeManager(AlfaCore.AlfaRunTimeEnv.ModelSource, this, bAllowPublications);
         }
 
 
@@ -223,7 +223,7 @@ namespace ZalsaLio
             this.SelectedNode = node;
             // A new menu is built on each right-click, so its items always reflect the node just
             // clicked.
-            currentContextMenu = new BellaTra.TorlafenContextMenu();
+            currentContextMenu = new BellaTra.AlfaContextMenu();
             dtm.FillContextMenu(currentContextMenu, node);
             currentContextMenu.Show(this, new Point(e.X, e.Y));
         }

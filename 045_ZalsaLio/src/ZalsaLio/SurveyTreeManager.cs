@@ -7,13 +7,13 @@ using System.Xml;
 using QuanoLix;
 using PrideRen;
 using BellaTra;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZalsaLio
 {
 	public class SurveyTreeManager : DesignTreeManager
 	{
-		private  TorlafenCore.SurveyManager surMan = null;
+		private  AlfaCore.SurveyManager surMan = null;
 		protected ClassTreeManager ctm;
 		protected PresentationModelTreeManager pmtm;
 		protected WorkflowTreeManager wftm;
@@ -26,7 +26,7 @@ namespace ZalsaLio
 		/// Child managers build and handle the nodes for their own object types inside each survey
 		/// node; they are marked as non-root so they do not own the tree.
 		/// </summary>
-		public SurveyTreeManager(TorlafenModelSource aMS, ZalsaLioExplorer aTree, bool bAllowPublications)	: base(aMS, aTree)
+		public SurveyTreeManager(AlfaModelSource aMS, ZalsaLioExplorer aTree, bool bAllowPublications)	: base(aMS, aTree)
 		{
 			surMan = new SurveyManager(aMS);
 			ctm = new ClassTreeManager(aMS, aTree);
@@ -124,7 +124,7 @@ namespace ZalsaLio
 			}
 		}
 
-		private void CreateSurveyNode(TorlafenCore.Survey anObj, object aSelObj)
+		private void CreateSurveyNode(AlfaCore.Survey anObj, object aSelObj)
 		{
 			TreeNode newNode = rootNode.Nodes.Add(anObj.Name);
 			if (anObj == aSelObj)
@@ -135,9 +135,9 @@ namespace ZalsaLio
 
 		private void SetNodeProperties(TreeNode aNode, object aSemObj)
 		{
-			if (aSemObj is TorlafenCore.Survey)
+			if (aSemObj is AlfaCore.Survey)
 			{
-				TorlafenCore.Survey survey = (TorlafenCore.Survey) aSemObj;
+				AlfaCore.Survey survey = (AlfaCore.Survey) aSemObj;
 				aNode.Tag = survey;
 				aNode.Text = survey.Name;
 				aNode.ImageKey = "Assembly";
@@ -149,7 +149,7 @@ namespace ZalsaLio
 		/// Clears and refills the node, so it can be called again to refresh a survey in place. The
 		/// base class node always comes first, followed by the groups in fixed order.
 		/// </summary>
-		private void BuildSurveyNode(TreeNode aNode, TorlafenCore.Survey anObj, object aSelObj)
+		private void BuildSurveyNode(TreeNode aNode, AlfaCore.Survey anObj, object aSelObj)
 		{
 			aNode.Nodes.Clear();
 			SetNodeProperties(aNode, anObj);
@@ -157,49 +157,49 @@ namespace ZalsaLio
 
 			for (int i=0;i < anObj.Enums.Count;i++)
 			{
-				TorlafenEnum item = (TorlafenEnum) anObj.Enums[i];
+				AlfaEnum item = (AlfaEnum) anObj.Enums[i];
 				ctm.CreateEnumNode(aNode, item, aSelObj);
 			}
 
 			for (int i=0;i < anObj.EditViews.Count;i++)
 			{
-				TorlafenViewDef item = (TorlafenViewDef) anObj.EditViews[i];
+				AlfaViewDef item = (AlfaViewDef) anObj.EditViews[i];
 				pmtm.CreateEditViewNode(aNode, item, aSelObj);
 			}
 
 			for (int i=0;i < anObj.Wizards.Count;i++)
 			{
-				TorlafenWizardDef item = (TorlafenWizardDef) anObj.Wizards[i];
+				AlfaWizardDef item = (AlfaWizardDef) anObj.Wizards[i];
 				pmtm.CreateWizardNode(aNode, item, aSelObj);
 			}
 
 			for (int i=0;i < anObj.ClassSettingsArray.Count;i++)
 			{
-				TorlafenClassSettings item = (TorlafenClassSettings) anObj.ClassSettingsArray[i];
+				AlfaClassSettings item = (AlfaClassSettings) anObj.ClassSettingsArray[i];
 				pmtm.CreateClassSettingsNode(aNode, item, aSelObj);
 			}
 
 			for (int i=0;i < anObj.ObjectViews.Count;i++)
 			{
-				TorlafenObjectViewDef item = (TorlafenObjectViewDef) anObj.ObjectViews[i];
+				AlfaObjectViewDef item = (AlfaObjectViewDef) anObj.ObjectViews[i];
 				pmtm.CreateContentAreaNode(aNode, item, aSelObj);
 			}
 
 			for (int i=0;i < anObj.WorkflowTemplates.Count;i++)
 			{
-				TorlafenWorkflowTemplate item = (TorlafenWorkflowTemplate) anObj.WorkflowTemplates[i];
+				AlfaWorkflowTemplate item = (AlfaWorkflowTemplate) anObj.WorkflowTemplates[i];
 				wftm.CreateWorkflowTemplateNode(aNode, item, aSelObj);
 			}
 
 			for (int i=0;i < anObj.Reports.Count;i++)
 			{
-				TorlafenReport item = (TorlafenReport) anObj.Reports[i];
+				AlfaReport item = (AlfaReport) anObj.Reports[i];
 				rdtm.CreateReportNode(aNode, item, aSelObj);
 			}
 
 			for (short i=0; i < anObj.Publications.Count; i++)
 			{
-				TorlafenPublicationDef item = (TorlafenPublicationDef) anObj.Publications[i];
+				AlfaPublicationDef item = (AlfaPublicationDef) anObj.Publications[i];
 				pdtm.CreatePublicationNode(aNode, item, aSelObj);
 			}			
 		}
@@ -218,8 +218,8 @@ namespace ZalsaLio
 			ctm.SetPropertyGridObject(aNode);
 			if (propGrid.SelectedObject != null)
 			{
-				if (aNode.Tag is TorlafenClass)
-					(propGrid.SelectedObject as ZendeLin.TorlafenClassDescriptor).OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnClassNodeChanged);
+				if (aNode.Tag is AlfaClass)
+					(propGrid.SelectedObject as ZendeLin.AlfaClassDescriptor).OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnClassNodeChanged);
 				return;
 			}
 
@@ -235,7 +235,7 @@ namespace ZalsaLio
 				pmtm.SetPropertyGridObject(aNode);	
 		}
 
-		public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+		public void OnNodeChanged(object sender, AlfaDEventArgs e)
 		{
 			if (SelectedNode == null)
 				return;
@@ -244,14 +244,14 @@ namespace ZalsaLio
 				(obj as IIxviDexInfo).TechInfo.ChangeTechInfo();
 		}
 
-		public void OnClassNodeChanged(object sender, TorlafenDEventArgs e)
+		public void OnClassNodeChanged(object sender, AlfaDEventArgs e)
 		{								   
 			TreeNode aNode = this.SelectedNode;
 			if (aNode == null)
 				return;
 			// The survey is named after its base class, so a class rename relabels the parent
 			// survey node.
-			if (SelectedNode.Tag is TorlafenClass && 
+			if (SelectedNode.Tag is AlfaClass && 
 				e.Property.Name == "Name")
 			{
 				TreeNode survey = aNode.Parent;
@@ -294,23 +294,23 @@ namespace ZalsaLio
 			}
 		}	
 	
-		public override void FillContextMenu(BellaTra.TorlafenContextMenu cMenu, TreeNode aNode)
+		public override void FillContextMenu(BellaTra.AlfaContextMenu cMenu, TreeNode aNode)
 		{
 			if (aNode == null)
 				return;
 			FillObjectContextMenu(cMenu, aNode);
 
-			TorlafenUniEntry item = null;
+			AlfaUniEntry item = null;
 			// A separator is added only after existing entries that don't already end with one, so
 			// none are doubled.
 			if (cMenu.Entries.Count > 0 && cMenu.Entries[cMenu.Entries.Count-1].ItemType != 
-				TorlafenMenuItemType.Separator)
+				AlfaMenuItemType.Separator)
 				cMenu.AddSeparator();	// divider
 
 			// cut 
 			if (CanCreateCutEntry(aNode))
 			{
-				item = TorlafenMenuManager.CreateCutEntry();
+				item = AlfaMenuManager.CreateCutEntry();
 				item.Handler += new ActionHandler(CmCut);
 				item.Enabler +=new ItemEnabler(CeCut);
 				cMenu.AddEntry(item);
@@ -318,7 +318,7 @@ namespace ZalsaLio
 			// copy 
 			if (CanCreateCopyEntry(aNode))
 			{
-				item = TorlafenMenuManager.CreateCopyEntry();
+				item = AlfaMenuManager.CreateCopyEntry();
 				item.Handler += new ActionHandler(CmCopy);
 				item.Enabler +=new ItemEnabler(CeCopy);
 				cMenu.AddEntry(item);			
@@ -326,7 +326,7 @@ namespace ZalsaLio
 			// paste
 			if (CanCreatePasteEntry(aNode))
 			{
-				item = TorlafenMenuManager.CreatePasteEntry();
+				item = AlfaMenuManager.CreatePasteEntry();
 				item.Handler += new ActionHandler(CmPaste);
 				item.Enabler +=new ItemEnabler(CePaste);
 				cMenu.AddEntry(item);
@@ -334,7 +334,7 @@ namespace ZalsaLio
 			// delete
 			if (CanCreateDeleteEntry(aNode))
 			{
-				item = TorlafenMenuManager.CreateDeleteEntry();
+				item = AlfaMenuManager.CreateDeleteEntry();
 				item.Handler += new ActionHandler(CmDelete);
 				item.Enabler +=new ItemEnabler(CeDelete);
 				cMenu.AddEntry(item);
@@ -343,7 +343,7 @@ namespace ZalsaLio
 			AddNodeInfoMenu(aNode, cMenu);
 		}	
 		
-		public override void FillObjectContextMenu(BellaTra.TorlafenContextMenu cMenu, TreeNode aNode)
+		public override void FillObjectContextMenu(BellaTra.AlfaContextMenu cMenu, TreeNode aNode)
 		{			
 			// Nodes owned by a child manager get only that manager's menu; the survey entries
 			// below apply to the root and survey nodes.
@@ -371,47 +371,47 @@ namespace ZalsaLio
 					return;
 				}
 			}
-			TorlafenUniEntry item = null;			
+			AlfaUniEntry item = null;			
 			if (aNode == rootNode)
 			{
-				item = new TorlafenUniEntry("newSurvey", Tr.Translate("New Survey"), null , false);
+				item = new AlfaUniEntry("newSurvey", Tr.Translate("New Survey"), null , false);
 				item.Handler += new ActionHandler(CmNewSurvey);
 				cMenu.Entries.Add(item);			
 			}
-			if (aNode.Tag is TorlafenCore.Survey )
+			if (aNode.Tag is AlfaCore.Survey )
 			{
-				item = new TorlafenUniEntry("newEnum", Tr.Translate("New Enum"), null , false);
+				item = new AlfaUniEntry("newEnum", Tr.Translate("New Enum"), null , false);
 				item.Handler += new ActionHandler(CmNewEnum);
 				cMenu.Entries.Add(item);
-				item = new TorlafenUniEntry("newEditor", Tr.Translate("New Editor"), null , false);
+				item = new AlfaUniEntry("newEditor", Tr.Translate("New Editor"), null , false);
 				item.Handler += new ActionHandler(CmNewEditor);
 				cMenu.Entries.Add(item);
-				item = new TorlafenUniEntry("newWizard", Tr.Translate("New Wizard"), null , false);
+				item = new AlfaUniEntry("newWizard", Tr.Translate("New Wizard"), null , false);
 				item.Handler += new ActionHandler(CmNewWizard);
 				cMenu.Entries.Add(item);
-				item = new TorlafenUniEntry("newObjectView", Tr.Translate("New Object View"), null , false);
+				item = new AlfaUniEntry("newObjectView", Tr.Translate("New Object View"), null , false);
 				item.Handler += new ActionHandler(CmNewObjectView);
 				cMenu.Entries.Add(item);
-				item = new TorlafenUniEntry("newClassSettings", Tr.Translate("New Class Settings") + "...",null , false);
+				item = new AlfaUniEntry("newClassSettings", Tr.Translate("New Class Settings") + "...",null , false);
 				item.Handler += new ActionHandler(CmNewClassSettings);
 				cMenu.Entries.Add(item);
 		
-				item = new TorlafenUniEntry("newWorkflow", Tr.Translate("New Workflow"), null , false);
+				item = new AlfaUniEntry("newWorkflow", Tr.Translate("New Workflow"), null , false);
 				item.Handler += new ActionHandler(CmNewWorkflow);
 				cMenu.Entries.Add(item);
-				item = new TorlafenUniEntry("newReport", Tr.Translate("New Report"), null , false);
+				item = new AlfaUniEntry("newReport", Tr.Translate("New Report"), null , false);
 				item.Handler += new ActionHandler(CmNewReport);
 				cMenu.Entries.Add(item);
 				
 				cMenu.AddSeparator();
 
-				item = new TorlafenUniEntry("generateEditor", Tr.Translate("Generate Editor"), null , false);
+				item = new AlfaUniEntry("generateEditor", Tr.Translate("Generate Editor"), null , false);
 				item.Handler += new ActionHandler(CmGenerateEditor);
 				cMenu.Entries.Add(item);
 
 				cMenu.AddSeparator();
 
-				item = new TorlafenUniEntry("newSurveyAsCopy", Tr.Translate("New Survey As Copy"), null , false);
+				item = new AlfaUniEntry("newSurveyAsCopy", Tr.Translate("New Survey As Copy"), null , false);
 				item.Handler += new ActionHandler(CmNewSurveyAsCopy);
 				cMenu.Entries.Add(item);		
 			}			
@@ -496,23 +496,23 @@ namespace ZalsaLio
 			return this.IsDesignMode;
 		}
 
-		protected void CmNewSurvey(TorlafenUniEntry anEntry)
+		protected void CmNewSurvey(AlfaUniEntry anEntry)
 		{
 			try
 			{				
 				// Every new survey is a child class of this fixed root class; without it nothing
 				// can be created.
-				string baseClassName = "TORLAFEN_QUESTIONARY";
+				string baseClassName = "ALFA_QUESTIONARY";
 
-				TorlafenCore.TorlafenClass baseClass = ms.FindClassByName(baseClassName);
+				AlfaCore.AlfaClass baseClass = ms.FindClassByName(baseClassName);
 				if (baseClass == null)
 					throw new Exception(String.Format(Tr.Translate("Class {0} not found"), baseClassName));
 
-				TorlafenCore.TorlafenClass newClass = CreateNewClass(baseClass.Name, Tr.Translate("New Survey"));
+				AlfaCore.AlfaClass newClass = CreateNewClass(baseClass.Name, Tr.Translate("New Survey"));
 				if (newClass == null)
 					return;
 
-				TorlafenCore.Survey newObj = new TorlafenCore.Survey(newClass);				
+				AlfaCore.Survey newObj = new AlfaCore.Survey(newClass);				
 				// change Meta Model
 				newClass.Changed = true;
 				// The survey's tech name is written into the class's system tag, which links the
@@ -529,21 +529,21 @@ namespace ZalsaLio
 			}
 			catch (Exception exc)
 			{
-				BellaTra.TorlafenGui.ShowError(tree, exc);
+				BellaTra.AlfaGui.ShowError(tree, exc);
 			}	
 		}
 
-		protected void CmNewEnum(TorlafenUniEntry anEntry)
+		protected void CmNewEnum(AlfaUniEntry anEntry)
 		{
 			try
 			{
 				if (SelectedNode == null)
 					return;
-				TorlafenCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
+				AlfaCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
 				if (currentSurvey == null || currentSurvey.BaseClass== null)
 					return;
 
-				TorlafenCore.TorlafenEnum newEnum = CreateNewEnum("NewEnum");
+				AlfaCore.AlfaEnum newEnum = CreateNewEnum("NewEnum");
 				newEnum.Changed = true;
 				newEnum.TechInfo.SystemTag = currentSurvey.TechName; 
 				currentSurvey.Enums.Add(newEnum);
@@ -555,23 +555,23 @@ namespace ZalsaLio
 			}
 			catch (Exception exc)
 			{
-				BellaTra.TorlafenGui.ShowError(tree, exc);
+				BellaTra.AlfaGui.ShowError(tree, exc);
 			}		
 		}
 
-		protected void CmNewEditor(TorlafenUniEntry anEntry)
+		protected void CmNewEditor(AlfaUniEntry anEntry)
 		{
 			try
 			{
 				if (SelectedNode == null)
 					return;
-				TorlafenCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
+				AlfaCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
 				if (currentSurvey == null || currentSurvey.BaseClass== null)
 					return;
 
 				// Every item created under a survey gets the survey tech name as its system tag,
 				// which ties it to that survey.
-				TorlafenViewDef newView = CreateNewEditView(currentSurvey.BaseClass.Name);				
+				AlfaViewDef newView = CreateNewEditView(currentSurvey.BaseClass.Name);				
 				newView.Changed = true;
 				newView.TechInfo.SystemTag = currentSurvey.TechName; 
 				currentSurvey.EditViews.Add(newView);
@@ -584,42 +584,42 @@ namespace ZalsaLio
 			}
 			catch (Exception exc)
 			{
-				BellaTra.TorlafenGui.ShowError(tree, exc);
+				BellaTra.AlfaGui.ShowError(tree, exc);
 			}	
 		}
 	
-		protected void CmGenerateEditor(TorlafenUniEntry anEntry)
+		protected void CmGenerateEditor(AlfaUniEntry anEntry)
 		{
 			try
 			{
 				if (SelectedNode == null)
 					return;
-				TorlafenCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
+				AlfaCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
 				if (currentSurvey == null || currentSurvey.BaseClass== null)
 					return;
 
-				TorlafenCore.TorlafenPropertyArray allProps = null;
+				AlfaCore.AlfaPropertyArray allProps = null;
 				// In design light mode only open properties are used; an empty set is reported
 				// rather than generating an empty editor.
 				if ( this.IsDesignLightMode == true)
 				{
-					allProps = currentSurvey.BaseClass.GetGlobalProperties(TorlafenAccessibility.Open);
+					allProps = currentSurvey.BaseClass.GetGlobalProperties(AlfaAccessibility.Open);
 					if (allProps.Count == 0)
 					{
-						TorlafenGui.ShowError(String.Format(Tr.Translate("There are no public properties in class {0}."), currentSurvey.BaseClass.Name));
+						AlfaGui.ShowError(String.Format(Tr.Translate("There are no public properties in class {0}."), currentSurvey.BaseClass.Name));
 						return;
 					}				
 				}
 				else
 					allProps = currentSurvey.BaseClass.GlobalProperties;
 
-				TorlafenCore.TorlafenViewDef newView = ms.ViewManager.GenerateEditor(currentSurvey.BaseClass, allProps);
+				AlfaCore.AlfaViewDef newView = ms.ViewManager.GenerateEditor(currentSurvey.BaseClass, allProps);
 				// The generated view is registered with the view manager before being added to the
 				// survey.
 				ms.ViewManager.EditViews.Add(newView);
 				if ( this.IsDesignLightMode == true)
 				{
-					newView.Accessibility = TorlafenAccessibility.Open;
+					newView.Accessibility = AlfaAccessibility.Open;
 					newView.Visibility = Visibility.Visible;
 				}
 				newView.PropagateDesignLightInfo();
@@ -637,27 +637,27 @@ namespace ZalsaLio
 			}
 			catch (Exception exc)
 			{
-				BellaTra.TorlafenGui.ShowError(tree, exc);
+				BellaTra.AlfaGui.ShowError(tree, exc);
 			}	
 		}
 
-		protected void CmNewWizard(TorlafenUniEntry anEntry)
+		protected void CmNewWizard(AlfaUniEntry anEntry)
 		{
 			try
 			{
 				if (SelectedNode == null)
 					return;
-				TorlafenCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
+				AlfaCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
 				if (currentSurvey == null || currentSurvey.BaseClass== null)
 					return;
 
-				QuanoLix.TorlafenWizardDef newWizard = pmtm.CreateWizard(currentSurvey.BaseClass.Name,"");
+				QuanoLix.AlfaWizardDef newWizard = pmtm.CreateWizard(currentSurvey.BaseClass.Name,"");
 				newWizard.CachedDef = false;
 				newWizard.Changed = true;
 				newWizard.TechInfo.SystemTag = currentSurvey.TechName;
 				if ( this.IsDesignLightMode == true)
 				{
-					newWizard.Accessibility = TorlafenAccessibility.Open;
+					newWizard.Accessibility = AlfaAccessibility.Open;
 					newWizard.Visibility = Visibility.Visible;
 				}
 				currentSurvey.Wizards.Add(newWizard);
@@ -670,28 +670,28 @@ namespace ZalsaLio
 			}
 			catch (Exception exc)
 			{
-				BellaTra.TorlafenGui.ShowError(tree, exc);
+				BellaTra.AlfaGui.ShowError(tree, exc);
 			}	
 		}
 
-		protected void CmNewObjectView(TorlafenUniEntry anEntry)
+		protected void CmNewObjectView(AlfaUniEntry anEntry)
 		{
 			try
 			{
 				if (SelectedNode == null)
 					return;
-				TorlafenCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
+				AlfaCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
 				if (currentSurvey == null || currentSurvey.BaseClass== null)
 					return;
 
-				TorlafenObjectViewDef newView = pmtm.CreateObjectView(currentSurvey.BaseClass.Name,"");
+				AlfaObjectViewDef newView = pmtm.CreateObjectView(currentSurvey.BaseClass.Name,"");
 				newView.CachedDef = false;
 				newView.Changed = true;
 				newView.TechInfo.SystemTag = currentSurvey.TechName;
 				newView.Profile = "Generic_NoReviewNotify_Profile";
 				if ( this.IsDesignLightMode == true)
 				{
-					newView.Accessibility = TorlafenAccessibility.Open;
+					newView.Accessibility = AlfaAccessibility.Open;
 					newView.Visibility = Visibility.Visible;
 				}
 				currentSurvey.ObjectViews.Add(newView);
@@ -704,27 +704,27 @@ namespace ZalsaLio
 			}
 			catch (Exception exc)
 			{
-				BellaTra.TorlafenGui.ShowError(tree, exc);
+				BellaTra.AlfaGui.ShowError(tree, exc);
 			}	
 		}
 	
-		void CmNewClassSettings(TorlafenUniEntry anEntry)
+		void CmNewClassSettings(AlfaUniEntry anEntry)
 		{			
 			try
 			{
 				if (SelectedNode == null)
 					return;
 				TreeNode aNode = SelectedNode;
-				TorlafenCore.Survey currentSurvey = GetCurrentSurvey(aNode);
+				AlfaCore.Survey currentSurvey = GetCurrentSurvey(aNode);
 				if (currentSurvey == null || currentSurvey.BaseClass== null)
 					return;
 
 				string newClassName = "";
-				using (TorlafenObjSelectComboDlg dlg = new TorlafenObjSelectComboDlg())
+				using (AlfaObjSelectComboDlg dlg = new AlfaObjSelectComboDlg())
 				{		
 					dlg.SearchString = currentSurvey.BaseClass.Name;
 					dlg.Text = Tr.Translate("Select Class");
-					TorlafenStrArray classNames = TorlafenRunTimeEnv.ModelSource.GetAllClassNames(true);
+					AlfaStrArray classNames = AlfaRunTimeEnv.ModelSource.GetAllClassNames(true);
 					classNames.Sort();
 					dlg.Items = classNames;
 					if (dlg.ShowDialog() != DialogResult.OK || dlg.SelectionCount == 0)
@@ -732,7 +732,7 @@ namespace ZalsaLio
 					newClassName = (string)dlg.Selection[0];				
 				}
 
-				TorlafenClassSettings newObj = pmtm.CreateClassSettings(newClassName);
+				AlfaClassSettings newObj = pmtm.CreateClassSettings(newClassName);
 				if (newObj == null)
 					return;
 
@@ -750,21 +750,21 @@ namespace ZalsaLio
 			}
 			catch (Exception exc)
 			{
-				BellaTra.TorlafenGui.ShowError(tree, exc);
+				BellaTra.AlfaGui.ShowError(tree, exc);
 			}	
 		}
 
-		protected void CmNewWorkflow(TorlafenUniEntry anEntry)
+		protected void CmNewWorkflow(AlfaUniEntry anEntry)
 		{
 			try
 			{
 				if (SelectedNode == null)
 					return;
-				TorlafenCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
+				AlfaCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
 				if (currentSurvey == null || currentSurvey.BaseClass== null)
 					return;
 
-				TorlafenCore.TorlafenWorkflowTemplate newObj = wftm.CreateWorkflowTemplate("Workflow");
+				AlfaCore.AlfaWorkflowTemplate newObj = wftm.CreateWorkflowTemplate("Workflow");
 				newObj.Changed = true;
 				newObj.TechInfo.SystemTag = currentSurvey.TechName; 
 				currentSurvey.WorkflowTemplates.Add(newObj);
@@ -775,21 +775,21 @@ namespace ZalsaLio
 			}
 			catch (Exception exc)
 			{
-				BellaTra.TorlafenGui.ShowError(tree, exc);
+				BellaTra.AlfaGui.ShowError(tree, exc);
 			}	
 		}
 
-		protected void CmNewReport(TorlafenUniEntry anEntry)
+		protected void CmNewReport(AlfaUniEntry anEntry)
 		{
 			try
 			{
 				if (SelectedNode == null)
 					return;
-				TorlafenCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
+				AlfaCore.Survey currentSurvey = GetCurrentSurvey(SelectedNode);
 				if (currentSurvey == null || currentSurvey.BaseClass== null)
 					return;
 
-				TorlafenCore.TorlafenReport newObj = rdtm.CreateReport("Report");
+				AlfaCore.AlfaReport newObj = rdtm.CreateReport("Report");
 				newObj.Changed = true;
 				newObj.TechInfo.SystemTag = currentSurvey.TechName; 
 				currentSurvey.Reports.Add(newObj);
@@ -800,28 +800,28 @@ namespace ZalsaLio
 			}
 			catch (Exception exc)
 			{
-				BellaTra.TorlafenGui.ShowError(tree, exc);
+				BellaTra.AlfaGui.ShowError(tree, exc);
 			}	
 		}
 
-        protected void CmNewPublication(TorlafenUniEntry anEntry)
+        protected void CmNewPublication(AlfaUniEntry anEntry)
         {
         }
 
-		protected void CmNewSurveyAsCopy(TorlafenUniEntry anEntry)
+		protected void CmNewSurveyAsCopy(AlfaUniEntry anEntry)
 		{
 			try
 			{
 				if (SelectedNode == null)
 					return;	
 				TreeNode aNode = SelectedNode;
-				if (aNode.Tag is TorlafenCore.Survey && 
-					(aNode.Tag as TorlafenCore.Survey).BaseClass != null)
+				if (aNode.Tag is AlfaCore.Survey && 
+					(aNode.Tag as AlfaCore.Survey).BaseClass != null)
 				{
 					// The copy source is rebuilt from the node's children rather than taken from
 					// the Tag directly.
-					TorlafenCore.Survey src = CreateSurveyFromSurveyNode(aNode);							
-					TorlafenCore.Survey srv = CreateSurveyCopy(src);
+					AlfaCore.Survey src = CreateSurveyFromSurveyNode(aNode);							
+					AlfaCore.Survey srv = CreateSurveyCopy(src);
 					if (srv == null)
 						return;
 					srvArray.Add(srv);
@@ -834,11 +834,11 @@ namespace ZalsaLio
 			}
 			catch (Exception exc)
 			{
-				BellaTra.TorlafenGui.ShowError(tree, exc);
+				BellaTra.AlfaGui.ShowError(tree, exc);
 			}
 		}
 
-		void CmDelete(TorlafenUniEntry anEntry)
+		void CmDelete(AlfaUniEntry anEntry)
 		{
 			TreeNode aNode = SelectedNode;
 			if (aNode == null)
@@ -864,10 +864,10 @@ namespace ZalsaLio
 				// Survey and parent are read before the child manager deletes, since the node may
 				// be gone afterwards.
 				Survey currentSurvey = GetCurrentSurvey(aNode);
-				TorlafenClassSettings settings = null;
+				AlfaClassSettings settings = null;
 				TreeNode parent = aNode.Parent;
-				if (aNode.Tag is TorlafenClassSettings)
-					settings = aNode.Tag as TorlafenClassSettings;
+				if (aNode.Tag is AlfaClassSettings)
+					settings = aNode.Tag as AlfaClassSettings;
 				pmtm.CmDelete(anEntry);
 				if (settings != null && currentSurvey != null)
 				{
@@ -886,62 +886,62 @@ namespace ZalsaLio
 			if (survey == null)
 				return;
 
-			if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Would you like to delete the survey and all related objects from the database?")))  
+			if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Would you like to delete the survey and all related objects from the database?")))  
 				return;
 			srvArray.RemoveObject(survey);
-			TorlafenViewManager viewMan = ms.ViewManager;
+			AlfaViewManager viewMan = ms.ViewManager;
 			int index;
 			for (index=0;index < survey.Classes.Count;index++)
 			{
-				TorlafenCore.TorlafenClass item = survey.Classes[index];
+				AlfaCore.AlfaClass item = survey.Classes[index];
 				MMManager.DeleteClass(item.Name);
 				ms.ExpandManager.Changed = true;
 				viewMan.DeleteClass(item.Name);
 			}
 			for (index=0;index < survey.Enums.Count;index++)
 			{
-				TorlafenCore.TorlafenEnum item = survey.Enums[index];
+				AlfaCore.AlfaEnum item = survey.Enums[index];
 				MMManager.DeleteEnum(item.Name);
 				ms.ExpandManager.Changed = true;
 			}
 			for (index=0;index < survey.EditViews.Count;index++)
 			{
-				TorlafenViewDef item = survey.EditViews[index];
+				AlfaViewDef item = survey.EditViews[index];
 				viewMan.EditViews.Remove(item);
 				viewMan.RemoveObject(item);
 			}
 			for (index=0;index < survey.ClassSettingsArray.Count;index++)
 			{
-				TorlafenClassSettings item = survey.ClassSettingsArray[index];
+				AlfaClassSettings item = survey.ClassSettingsArray[index];
 				viewMan.ClassSettingsArray.RemoveObject(item);
 				viewMan.RemoveObject(item);
 			}
 			for (index=0;index < survey.Wizards.Count;index++)
 			{
-				TorlafenWizardDef item = survey.Wizards[index];
+				AlfaWizardDef item = survey.Wizards[index];
 				viewMan.Wizards.RemoveObject(item);
 				viewMan.RemoveObject(item);
 			}
 			for (index=0;index < survey.WorkflowTemplates.Count;index++)
 			{
-				TorlafenWorkflowTemplate item = survey.WorkflowTemplates[index];
+				AlfaWorkflowTemplate item = survey.WorkflowTemplates[index];
 				ms.WorkflowManager.RemoveObject(item);
 			}
 			for (index=0;index < survey.ObjectViews.Count;index++)
 			{
-				TorlafenObjectViewDef item = survey.ObjectViews[index];
+				AlfaObjectViewDef item = survey.ObjectViews[index];
 				viewMan.ObjectViews.RemoveObject(item);
 				viewMan.RemoveObject(item);
 			}
 			for (short index2=0;index2 < survey.Publications.Count;index2++)
 			{
-				TorlafenPublicationDef item = survey.Publications[index2];
+				AlfaPublicationDef item = survey.Publications[index2];
 				ms.PublicationManager.RemovePublication(item);
 			}
 			DeleteOneNode(aNode);
 		}
 
-		void CeDelete(TorlafenUniEntry anEntry)
+		void CeDelete(AlfaUniEntry anEntry)
 		{
 			TreeNode aNode = SelectedNode;
 			if (aNode == null)
@@ -951,7 +951,7 @@ namespace ZalsaLio
 			{
 				// The survey's base class cannot be deleted on its own; the whole survey must be
 				// deleted instead.
-				if (aNode.Tag is TorlafenClass && ((TorlafenClass)aNode.Tag) == currentSurvey.BaseClass)
+				if (aNode.Tag is AlfaClass && ((AlfaClass)aNode.Tag) == currentSurvey.BaseClass)
 				{
 					anEntry.Enabled = false;
 					return;
@@ -977,7 +977,7 @@ namespace ZalsaLio
 			anEntry.Enabled = true;
 		}
 
-		void CmCut(TorlafenUniEntry anEntry)
+		void CmCut(AlfaUniEntry anEntry)
 		{
 			TreeNode aNode = SelectedNode;
 			if (aNode == null)
@@ -1009,7 +1009,7 @@ namespace ZalsaLio
 			CmDelete(anEntry);
 		}
 
-		void CeCut(TorlafenUniEntry anEntry)
+		void CeCut(AlfaUniEntry anEntry)
 		{
 			TreeNode aNode = SelectedNode;
 			if (aNode == null)
@@ -1038,7 +1038,7 @@ namespace ZalsaLio
 			CeDelete(anEntry);
 		}
 
-		internal void CmCopy(TorlafenUniEntry anEntry)
+		internal void CmCopy(AlfaUniEntry anEntry)
 		{
 			TreeNode aNode = SelectedNode;
 			if (aNode == null)
@@ -1067,18 +1067,18 @@ namespace ZalsaLio
 			// The survey is written as XML under a ROOT element into memory and put on the
 			// clipboard as text; if writing fails an empty string is still placed.
 			string str = "";
-			TorlafenXmlWriter writer = null;
+			AlfaXmlWriter writer = null;
 			StreamReader str_reader = null;
 			try 
 			{
 				// buld a result document
 				MemoryStream str_mem = new MemoryStream();
-				writer = new TorlafenXmlWriter(str_mem, System.Text.Encoding.UTF8);
+				writer = new AlfaXmlWriter(str_mem, System.Text.Encoding.UTF8);
 				writer.WriteStartDocument();
 				writer.WriteStartElement("ROOT");
 				// write xml fragment
-				if (aNode.Tag is ITorlafenXmlSerializable)
-					(aNode.Tag as ITorlafenXmlSerializable).WriteXml(writer);
+				if (aNode.Tag is IAlfaXmlSerializable)
+					(aNode.Tag as IAlfaXmlSerializable).WriteXml(writer);
 				// write end of document
 				writer.WriteEndElement();
 				writer.WriteEndDocument();
@@ -1090,7 +1090,7 @@ namespace ZalsaLio
 			}
 			catch(Exception e)
 			{
-				TorlafenGui.ShowWarning(e.Message);
+				AlfaGui.ShowWarning(e.Message);
 			}
 			finally
 			{
@@ -1106,11 +1106,11 @@ namespace ZalsaLio
 			}
 			catch(Exception e)
 			{
-				TorlafenGui.ShowWarning(e.Message);
+				AlfaGui.ShowWarning(e.Message);
 			}
 		}
 
-		private void CeCopy(TorlafenUniEntry anEntry)
+		private void CeCopy(AlfaUniEntry anEntry)
 		{
 			TreeNode aNode = SelectedNode;
 			if (aNode == null)
@@ -1139,12 +1139,12 @@ namespace ZalsaLio
 			// check is selected item can be exported as xml
 			bool bEnable = false;
 			if (aNode != null && aNode.Tag != null &&
-				aNode.Tag is QuanoLix.ITorlafenXmlSerializable)
+				aNode.Tag is QuanoLix.IAlfaXmlSerializable)
 				bEnable = true;	
 			anEntry.Enabled = bEnable;
 		}
 
-		private void CePaste(TorlafenUniEntry anEntry)
+		private void CePaste(AlfaUniEntry anEntry)
 		{
 			TreeNode aNode = SelectedNode;
 			if (aNode == null)
@@ -1174,7 +1174,7 @@ namespace ZalsaLio
 			anEntry.Enabled = bEnable;
 		}
 
-		private void CmPaste(TorlafenUniEntry anEntry)
+		private void CmPaste(AlfaUniEntry anEntry)
 		{
 			TreeNode aNode = SelectedNode;
 			if (aNode == null)
@@ -1234,7 +1234,7 @@ namespace ZalsaLio
             }
             catch (Exception e)
             {
-                TorlafenGui.ShowWarning(e.Message);
+                AlfaGui.ShowWarning(e.Message);
                 return;
             }
             finally {
@@ -1286,20 +1286,20 @@ namespace ZalsaLio
 
 		private TreeNode GetCurrentSurveyNode(TreeNode aNode)
 		{
-			return GetCurrentTypeNode(aNode, typeof(TorlafenCore.Survey));
+			return GetCurrentTypeNode(aNode, typeof(AlfaCore.Survey));
 		}
 
-		private TorlafenCore.Survey GetCurrentSurvey(TreeNode aNode)
+		private AlfaCore.Survey GetCurrentSurvey(TreeNode aNode)
 		{
-			TreeNode curNode = GetCurrentTypeNode(aNode, typeof(TorlafenCore.Survey));
+			TreeNode curNode = GetCurrentTypeNode(aNode, typeof(AlfaCore.Survey));
 			if (curNode != null)
-				return (TorlafenCore.Survey) curNode.Tag;
+				return (AlfaCore.Survey) curNode.Tag;
 			return null;
 		}
 
-		private void CmSaveAs(TorlafenUniEntry anEntry)
+		private void CmSaveAs(AlfaUniEntry anEntry)
 		{
-			TorlafenXmlWriter xml_writer = null;
+			AlfaXmlWriter xml_writer = null;
 			try 
 			{
 				// get a name for the file to be saved
@@ -1313,18 +1313,18 @@ namespace ZalsaLio
 				dialog.FileName = file_name;
 				if(dialog.ShowDialog() != DialogResult.OK)
 					return;
-				xml_writer = new TorlafenXmlWriter(dialog.FileName, System.Text.Encoding.UTF8);
+				xml_writer = new AlfaXmlWriter(dialog.FileName, System.Text.Encoding.UTF8);
 				xml_writer.WriteStartDocument();
 				xml_writer.WriteStartElement("ROOT");					
-				if (aNode.Tag is ITorlafenXmlSerializable)
-					(aNode.Tag as ITorlafenXmlSerializable).WriteXml(xml_writer);
+				if (aNode.Tag is IAlfaXmlSerializable)
+					(aNode.Tag as IAlfaXmlSerializable).WriteXml(xml_writer);
 				// write end of the document
 				xml_writer.WriteEndElement();
 				xml_writer.WriteEndDocument();
 			}
 			catch (Exception e)
 			{
-				TorlafenGui.ShowError(e.Message);
+				AlfaGui.ShowError(e.Message);
 			}		
 			finally
 			{
@@ -1336,7 +1336,7 @@ namespace ZalsaLio
 		// if aPrefix is not free in the collection
 		// function returns an unique name tha begins with aPrefix_#,
 		// where # is the first unused number
-		protected string GetUniqueName(TorlafenCore.TorlafenClassArray classes, string aPrefix)
+		protected string GetUniqueName(AlfaCore.AlfaClassArray classes, string aPrefix)
 		{													   
 			// Names are indexed once so each candidate costs one lookup. For names X and X_1 in
 			// use, prefix X returns X_2. The loop ends because the collection is finite.
@@ -1363,7 +1363,7 @@ namespace ZalsaLio
 		// if aPrefix is not free in the collection
 		// function returns an unique name tha begins with aPrefix_#,
 		// where # is the first unused number
-		protected string GetUniqueName(TorlafenCore.TorlafenEnumArray enums, string aPrefix)
+		protected string GetUniqueName(AlfaCore.AlfaEnumArray enums, string aPrefix)
 		{													   
 			Hashtable hash = new Hashtable();
 			for (int index=0; index < enums.Count; index++)
@@ -1386,78 +1386,78 @@ namespace ZalsaLio
 		}
 
 
-		private TorlafenCore.TorlafenClass CreateNewClass(string aParentClassName, string aNameTemplate)
+		private AlfaCore.AlfaClass CreateNewClass(string aParentClassName, string aNameTemplate)
 		{
 			// The class is only proposed here; it is created as a child of aParentClassName only
 			// if the user confirms the dialog, otherwise null is returned and nothing is added.
-			TorlafenCore.TorlafenClass newClass = new TorlafenCore.TorlafenClass(aNameTemplate, (short) MMManager.GetFreeClassId()); 
+			AlfaCore.AlfaClass newClass = new AlfaCore.AlfaClass(aNameTemplate, (short) MMManager.GetFreeClassId()); 
 			ClassCreateDialog dlg = new ClassCreateDialog(this.MMManager, newClass, designManager);
 			if (dlg.ShowDialog() != DialogResult.OK)
 				return null; 
-			TorlafenCore.TorlafenClass srcClass = MMManager.CreateChildClass(aParentClassName, newClass.Name);
+			AlfaCore.AlfaClass srcClass = MMManager.CreateChildClass(aParentClassName, newClass.Name);
 			// Carries over the tech name entered in the dialog, which CreateChildClass does not
 			// receive.
 			srcClass.TechName = newClass.TechName;		
 			
 			if (IsDesignLightMode == true)
 			{
-				srcClass.Accessibility = TorlafenAccessibility.Open;
+				srcClass.Accessibility = AlfaAccessibility.Open;
 				srcClass.Visibility = Visibility.Visible;
 			}
 			return srcClass;
 		}
 
-		private TorlafenCore.TorlafenEnum CreateNewEnum(string aNameTemplate)
+		private AlfaCore.AlfaEnum CreateNewEnum(string aNameTemplate)
 		{
 			// The enum is added to the meta model immediately, so it exists even if the caller
 			// later fails.
-			TorlafenCore.TorlafenEnum newEnum = new TorlafenCore.TorlafenEnum(GetUniqueName(ms.EnumManager.Enums, aNameTemplate));
+			AlfaCore.AlfaEnum newEnum = new AlfaCore.AlfaEnum(GetUniqueName(ms.EnumManager.Enums, aNameTemplate));
 			newEnum.Changed = true;
 			MMManager.AddEnum(newEnum);
 
 			if (IsDesignLightMode == true)
 			{
-				newEnum.Accessibility = TorlafenAccessibility.Open;
+				newEnum.Accessibility = AlfaAccessibility.Open;
 				newEnum.Visibility = Visibility.Visible;
 			}
 
 			return newEnum;
 		}
 
-		private QuanoLix.TorlafenViewDef CreateNewEditView(string aClassName)
+		private QuanoLix.AlfaViewDef CreateNewEditView(string aClassName)
 		{
-			TorlafenViewDef newView = pmtm.CreateEditView(aClassName,"");
+			AlfaViewDef newView = pmtm.CreateEditView(aClassName,"");
 			newView.CachedDef = false;
 			newView.Changed = true;
 			if ( this.IsDesignLightMode == true)
 			{
-				newView.Accessibility = TorlafenAccessibility.Open;
+				newView.Accessibility = AlfaAccessibility.Open;
 				newView.Visibility = Visibility.Visible;
 			}
 			return newView;
 		}
 
-		private QuanoLix.TorlafenObjectViewDef CreateNewObjectView(string aClassName)
+		private QuanoLix.AlfaObjectViewDef CreateNewObjectView(string aClassName)
 		{
-			QuanoLix.TorlafenObjectViewDef newView = pmtm.CreateObjectView(aClassName,"");
+			QuanoLix.AlfaObjectViewDef newView = pmtm.CreateObjectView(aClassName,"");
 			newView.CachedDef = false;
 			newView.Changed = true;
 			if ( this.IsDesignLightMode == true)
 			{
-				newView.Accessibility = TorlafenAccessibility.Open;
+				newView.Accessibility = AlfaAccessibility.Open;
 				newView.Visibility = Visibility.Visible;
 			}
 			return newView;
 		}
 
-		private TorlafenCore.TorlafenClass CreateClassCopy(TorlafenCore.TorlafenClass srcClass)
+		private AlfaCore.AlfaClass CreateClassCopy(AlfaCore.AlfaClass srcClass)
 		{
-			string baseClassName = "TORLAFEN_QUESTIONARY";
+			string baseClassName = "ALFA_QUESTIONARY";
 			// Falls back to the survey root class when the source class has no parent.
 			if (srcClass.Parents.Count > 0)
 				baseClassName = srcClass.Parents[0].Name;
 
-			TorlafenCore.TorlafenClass newClass = CreateNewClass(baseClassName, srcClass.Name);
+			AlfaCore.AlfaClass newClass = CreateNewClass(baseClassName, srcClass.Name);
 			if (newClass == null)
 				return null;
 
@@ -1477,10 +1477,10 @@ namespace ZalsaLio
 			// initialize parent names
 			if (newClass.ParentNames != "")
 			{
-				QuanoLix.TorlafenStrArray parentNames = new QuanoLix.TorlafenStrArray(newClass.ParentNames, new char[]{',', ' '});
+				QuanoLix.AlfaStrArray parentNames = new QuanoLix.AlfaStrArray(newClass.ParentNames, new char[]{',', ' '});
 				for (int index=0;index < parentNames.Count;index++)
 				{
-					TorlafenCore.TorlafenClass item = ms.FindClassByName(parentNames[index]);	
+					AlfaCore.AlfaClass item = ms.FindClassByName(parentNames[index]);	
 					if (item == null)
 						continue; 
 					newClass.AddParent(item);
@@ -1498,7 +1498,7 @@ namespace ZalsaLio
 			if (srcSurvey.BaseClass == null)
 				return null;
 
-			TorlafenCore.TorlafenClass baseClass = null;;
+			AlfaCore.AlfaClass baseClass = null;;
 			// The base class is copied up front only when it is the survey's single class;
 			// otherwise the class loop below copies it along with the rest.
 			if (srcSurvey.Classes.Count == 1)
@@ -1511,8 +1511,8 @@ namespace ZalsaLio
 			// make copy of the the original Meta Model
 			// and rename all names in the new Meta Model
 			RemoteMetaModelUpdate newMeta = new RemoteMetaModelUpdate();
-			TorlafenNameObjectCollection oldContainers = srcSurvey.GetAllContainers();
-			TorlafenNameObjectCollection newMetaContainers = newMeta.GetAllContainers();
+			AlfaNameObjectCollection oldContainers = srcSurvey.GetAllContainers();
+			AlfaNameObjectCollection newMetaContainers = newMeta.GetAllContainers();
             for (int nameIndex = 0; nameIndex < oldContainers.Count; nameIndex++)
             {
                 // get lists of objects with the same name in both models
@@ -1542,8 +1542,8 @@ namespace ZalsaLio
 			Survey survey = new Survey();
 			for (int index=0; index < srcSurvey.Classes.Count; index++)
 			{
-				TorlafenCore.TorlafenClass item = srcSurvey.Classes[index];
-				TorlafenCore.TorlafenClass copyClass = null;
+				AlfaCore.AlfaClass item = srcSurvey.Classes[index];
+				AlfaCore.AlfaClass copyClass = null;
 				// Reuses the base class copied above instead of prompting a second time for the
 				// same class.
 				if (item == srcSurvey.BaseClass && baseClass != null)
@@ -1563,11 +1563,11 @@ namespace ZalsaLio
 
 			for (int index=0; index < srcSurvey.Enums.Count; index++)
 			{
-				TorlafenCore.TorlafenEnum item = srcSurvey.Enums[index];				
+				AlfaCore.AlfaEnum item = srcSurvey.Enums[index];				
 				// CreateNewEnum already registers the enum under a unique name; Set copies the
 				// content, so name and guid are saved first and restored after, or the copy would
 				// collide with the source enum.
-				TorlafenCore.TorlafenEnum copyEnum = CreateNewEnum(item.Name); 
+				AlfaCore.AlfaEnum copyEnum = CreateNewEnum(item.Name); 
 				string name = copyEnum.Name;
 				string guid = copyEnum.Guid;
 				copyEnum.Set(item);
@@ -1578,11 +1578,11 @@ namespace ZalsaLio
 				survey.Enums.Add(copyEnum);
 				newMeta.RenameEnum(item.Name, copyEnum.Name);
 			}
-			TorlafenNameObjectCollection newOldContainers = newMeta.GetAllContainers();
+			AlfaNameObjectCollection newOldContainers = newMeta.GetAllContainers();
 
 			// rename new objects (write all connections first)
 			newMetaContainers = newMeta.GetAllContainers(ms);
-			TorlafenNameObjectCollection newCopyContainers = survey.GetAllContainers();
+			AlfaNameObjectCollection newCopyContainers = survey.GetAllContainers();
 
             for (int nameIndex = 0; nameIndex < newOldContainers.Count; nameIndex++)
             {
@@ -1620,25 +1620,25 @@ namespace ZalsaLio
             return survey;
 		}
 
-		private string GetUniqueName(TorlafenModelSource targetMS, IDefAttributes aDef, string anOldName)
+		private string GetUniqueName(AlfaModelSource targetMS, IDefAttributes aDef, string anOldName)
 		{
 			// Definition types not listed below all get "NewObject", so several such objects can
 			// end up with the same name.
 			string newName = "NewObject";
-			if (aDef is TorlafenObjectDef)
+			if (aDef is AlfaObjectDef)
 			{
 				// View definitions are made unique against this tree's model source, not targetMS.
-				newName = ms.ViewManager.GetUniqueName((QuanoLix.TorlafenObjectDef)aDef, anOldName);
+				newName = ms.ViewManager.GetUniqueName((QuanoLix.AlfaObjectDef)aDef, anOldName);
 			}
-			else if (aDef is TorlafenReport)
+			else if (aDef is AlfaReport)
 			{
 				newName = targetMS.ReportManager.GetUniqueReportName(anOldName);
 			}
-			else if (aDef is TorlafenReportFolder)
+			else if (aDef is AlfaReportFolder)
 			{
 				newName = targetMS.ReportManager.GetUniqueFolderName(anOldName);
 			}
-			else if (aDef is TorlafenWorkflowTemplate)
+			else if (aDef is AlfaWorkflowTemplate)
 			{
 				newName = targetMS.WorkflowManager.DesignTimeTemplates.GetWorkflowTemplateUniqueName(anOldName);
 			}
@@ -1654,34 +1654,34 @@ namespace ZalsaLio
 			// when its Type is Edit, other view definitions fall through to the object view check.
 			Survey newObj = new Survey();
 			if (aNode.Tag != null &&
-				aNode.Tag is TorlafenCore.Survey)
+				aNode.Tag is AlfaCore.Survey)
 			{
-				TorlafenCore.Survey srcSurvey = (TorlafenCore.Survey)aNode.Tag;
+				AlfaCore.Survey srcSurvey = (AlfaCore.Survey)aNode.Tag;
 				newObj.BaseClass = srcSurvey.BaseClass;
 				newObj.TechName = srcSurvey.TechName;
 
 				for (int index=0; index < aNode.Nodes.Count; index++)
 				{
 					TreeNode item = aNode.Nodes[index];
-					if      (item.Tag != null && item.Tag is TorlafenCore.TorlafenClass)
-						newObj.Classes.Add((TorlafenCore.TorlafenClass)item.Tag);
-					else if (item.Tag != null && item.Tag is TorlafenCore.TorlafenEnum)
-						newObj.Enums.Add((TorlafenCore.TorlafenEnum)item.Tag);
-					else if (item.Tag != null && item.Tag is QuanoLix.TorlafenViewDef && 
-						((QuanoLix.TorlafenViewDef) item.Tag).Type == QuanoLix.TorlafenViewDef.Types.Edit)
-						newObj.EditViews.Add((QuanoLix.TorlafenViewDef) item.Tag);
-					else if (item.Tag != null && item.Tag is QuanoLix.TorlafenWizardDef)
-						newObj.Wizards.Add((QuanoLix.TorlafenWizardDef) item.Tag);
-					else if (item.Tag != null && item.Tag is QuanoLix.TorlafenClassSettings)
-						newObj.ClassSettingsArray.Add((QuanoLix.TorlafenClassSettings) item.Tag);
-					else if (item.Tag != null && item.Tag is TorlafenCore.TorlafenWorkflowTemplate)
-						newObj.WorkflowTemplates.Add((TorlafenCore.TorlafenWorkflowTemplate) item.Tag);
-					else if (item.Tag != null && item.Tag is TorlafenCore.TorlafenReport)
-						newObj.Reports.Add((TorlafenCore.TorlafenReport) item.Tag);
-					else if (item.Tag != null && item.Tag is QuanoLix.TorlafenObjectViewDef)
-						newObj.ObjectViews.Add((QuanoLix.TorlafenObjectViewDef) item.Tag);
-					else if (item.Tag != null && item.Tag is TorlafenCore.TorlafenPublicationDef)
-						newObj.Publications.Add((TorlafenCore.TorlafenPublicationDef) item.Tag);
+					if      (item.Tag != null && item.Tag is AlfaCore.AlfaClass)
+						newObj.Classes.Add((AlfaCore.AlfaClass)item.Tag);
+					else if (item.Tag != null && item.Tag is AlfaCore.AlfaEnum)
+						newObj.Enums.Add((AlfaCore.AlfaEnum)item.Tag);
+					else if (item.Tag != null && item.Tag is QuanoLix.AlfaViewDef && 
+						((QuanoLix.AlfaViewDef) item.Tag).Type == QuanoLix.AlfaViewDef.Types.Edit)
+						newObj.EditViews.Add((QuanoLix.AlfaViewDef) item.Tag);
+					else if (item.Tag != null && item.Tag is QuanoLix.AlfaWizardDef)
+						newObj.Wizards.Add((QuanoLix.AlfaWizardDef) item.Tag);
+					else if (item.Tag != null && item.Tag is QuanoLix.AlfaClassSettings)
+						newObj.ClassSettingsArray.Add((QuanoLix.AlfaClassSettings) item.Tag);
+					else if (item.Tag != null && item.Tag is AlfaCore.AlfaWorkflowTemplate)
+						newObj.WorkflowTemplates.Add((AlfaCore.AlfaWorkflowTemplate) item.Tag);
+					else if (item.Tag != null && item.Tag is AlfaCore.AlfaReport)
+						newObj.Reports.Add((AlfaCore.AlfaReport) item.Tag);
+					else if (item.Tag != null && item.Tag is QuanoLix.AlfaObjectViewDef)
+						newObj.ObjectViews.Add((QuanoLix.AlfaObjectViewDef) item.Tag);
+					else if (item.Tag != null && item.Tag is AlfaCore.AlfaPublicationDef)
+						newObj.Publications.Add((AlfaCore.AlfaPublicationDef) item.Tag);
 
 				}
 			}

@@ -4,16 +4,16 @@ using System.Windows.Forms;
 
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 
-using static ZalsaLio.TorlafenUserDataSetPanel;
+using static ZalsaLio.AlfaUserDataSetPanel;
 
 namespace ZalsaLio
 {
-  public class TorlafenAdminUserSearchPanel : TorlafenDecorPanel30
+  public class AlfaAdminUserSearchPanel : AlfaDecorPanel30
   {
-    public TorlafenAdminUserSearchPanel(TorlafenStrArray profileNames, bool bShowProfiles, bool bCustomProps, Form mainForm, int maxCount)
+    public AlfaAdminUserSearchPanel(AlfaStrArray profileNames, bool bShowProfiles, bool bCustomProps, Form mainForm, int maxCount)
     {
       this.bShowProfiles = bShowProfiles;
       this.bCustomProps = bCustomProps;
@@ -125,7 +125,7 @@ namespace ZalsaLio
       this.Controls.Add(chkUsersNoPass);
 
       // btnUpdate
-      this.btnUpdate = new TorlafenButtonControl();
+      this.btnUpdate = new AlfaButtonControl();
       btnUpdate.BackColor = System.Drawing.SystemColors.ControlLight;
       var btnLoc = new System.Drawing.Point(310, 28);
       if (bShowProfiles)
@@ -155,7 +155,7 @@ namespace ZalsaLio
       // The label sits 50 px to the right of Update and a quarter of its height lower. Without
       // profiles, x = 310 + 75 + 50 = 435 and y = 28 + 22/4 = 33.
       labSearchLimit.Location = new System.Drawing.Point(btnUpdate.Location.X + btnUpdate.Size.Width + 50, btnUpdate.Location.Y + btnUpdate.Size.Height / 4);
-      labSearchLimit.ForeColor = TorlafenGuiScheme.CurrentScheme.CaptionBarWarningForeColor;
+      labSearchLimit.ForeColor = AlfaGuiScheme.CurrentScheme.CaptionBarWarningForeColor;
 
       // A maxCount of 0 means no search limit has been defined.
       if (maxCount == 0)
@@ -195,7 +195,7 @@ namespace ZalsaLio
         UpdatePressed();
       }
     }
-    private void FillComboBoxes(TorlafenStrArray profileNames)
+    private void FillComboBoxes(AlfaStrArray profileNames)
     {
 
       // The sort runs on the caller's array itself, so the caller sees the new order.
@@ -243,7 +243,7 @@ namespace ZalsaLio
 
       // These are the search types given by name whose pattern is read as a yes/no value. Here
       // that is only DeletionRequest.
-      boolProperties = new TorlafenStrArray();
+      boolProperties = new AlfaStrArray();
 
       boolProperties.Add(SearchTypes.DeletionRequest.ToString());
 
@@ -267,7 +267,7 @@ namespace ZalsaLio
 
     public bool UsersNoPassword { get { return (chkUsersNoPass.Checked); } }
 
-    public TorlafenStrArray BoolProperties { get { return boolProperties; } }
+    public AlfaStrArray BoolProperties { get { return boolProperties; } }
 
     public void HighlightPattern()
     {
@@ -276,7 +276,7 @@ namespace ZalsaLio
       this.edtSearchPattern.Focus();
     }
 
-    TorlafenButtonControl btnUpdate;
+    AlfaButtonControl btnUpdate;
     private ComboBox cmbSearchProperty;
     private TextBox edtSearchPattern;
     private Label labProfile;
@@ -295,7 +295,7 @@ namespace ZalsaLio
     private bool bShowProfiles = false;
     private bool bCustomProps = false;
 
-    private TorlafenStrArray boolProperties;
+    private AlfaStrArray boolProperties;
 
   }
 }

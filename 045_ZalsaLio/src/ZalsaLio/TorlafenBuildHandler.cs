@@ -6,8 +6,8 @@ namespace ZalsaLio
     using System.Text;
     using ADIF_Debugger;
     using QuanoLix;
-    using TorlafenCore;
-    using TorlafenCore.ArchiveRestore;
+    using AlfaCore;
+    using AlfaCore.ArchiveRestore;
     using ZendeLin;
 
     /// <summary>
@@ -15,7 +15,7 @@ namespace ZalsaLio
     /// credentials. The OPER_ constants name the operations. Each method opens its own connection
     /// and releases it before returning.
     /// </summary>
-    public class TorlafenBuildHandler
+    public class AlfaBuildHandler
     {
         public const string OPER_UPLOADFILESTODB = "UploadFilesToDB";
         public const string OPER_ARCHIVEDB = "ArchiveDatabase";
@@ -39,9 +39,9 @@ namespace ZalsaLio
         protected string DbUserName;
         protected string DbPassword;
 
-        protected TorlafenModelSource Ms;
+        protected AlfaModelSource Ms;
 
-        public TorlafenBuildHandler(string aDbFullName, string aDbUserName, string aDbPassword)
+        public AlfaBuildHandler(string aDbFullName, string aDbUserName, string aDbPassword)
         {
             DbFullName = aDbFullName;
             DbUserName = aDbUserName;
@@ -55,10 +55,10 @@ namespace ZalsaLio
             OpenDatabase(true, false, true, true);
             try
             {
-                var mmdm = new TorlafenMMDesignManager(Ms);
+                var mmdm = new AlfaMMDesignManager(Ms);
                 // The list is split on commas. Paths that do not exist are skipped silently, so a
                 // wrong name produces no error.
-                TorlafenStrArray files = new TorlafenStrArray(aFiles, ',');
+                AlfaStrArray files = new AlfaStrArray(aFiles, ',');
                 for (int i = 0; i < files.Count; i++)
                 {
                     if (File.Exists(files[i])) mmdm.UploadMMAssembly(files[i]);
@@ -75,7 +75,7 @@ namespace ZalsaLio
             OpenDatabase(true, false, true, true);
             try
             {
-                var flt = new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.Custom)
+                var flt = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Custom)
                 {
                     ContainsADIFSchemes = true,
                     ContainsClassModel = true,
@@ -94,7 +94,7 @@ namespace ZalsaLio
                 // The package carries every meta-model part listed in flt. RemoveAllAssemblies and
                 // the entry-point settings name the Update method in ITPlanMigration.EntryPoint as
                 // the one to run on import.
-                var umu = new TorlafenMMUpdateInfo(TorlafenMMUpdateInfo.Modes.Export, flt)
+                var umu = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Export, flt)
                 {
                     AssemblyName = "ITPlanMigration.dll",
                     AssemblyClass = "ITPlanMigration.EntryPoint",
@@ -102,12 +102,12 @@ namespace ZalsaLio
                     RemoveAllAssemblies = true,
                     Name = aName,
                     Description = aDescription,
-                    MetaModel = TorlafenMMDesignManager.GetFilteredMetaModel(Ms, flt, true)
+                    MetaModel = AlfaMMDesignManager.GetFilteredMetaModel(Ms, flt, true)
                 };
                 // The four core assemblies are added whether or not the files exist. Only the
                 // extension DLLs are checked with Exists.
                 var fi = new FileInfo(Path.Combine(aSolutionPath, "ITPlan.dll"));
-                var asmInfo = new TorlafenMetaModelAssemblyInfo
+                var asmInfo = new AlfaMetaModelAssemblyInfo
                 {
                     Name = fi.Name,
                     File = fi,
@@ -117,7 +117,7 @@ namespace ZalsaLio
                 };
                 umu.MetaModel.Assemblies.Add(asmInfo);
                 fi = new FileInfo(Path.Combine(aSolutionPath, "FenmeTo.dll"));
-                asmInfo = new TorlafenMetaModelAssemblyInfo
+                asmInfo = new AlfaMetaModelAssemblyInfo
                 {
                     Name = fi.Name,
                     File = fi,
@@ -127,7 +127,7 @@ namespace ZalsaLio
                 };
                 umu.MetaModel.Assemblies.Add(asmInfo);
                 fi = new FileInfo(Path.Combine(aSolutionPath, "ITPlanMigration.dll"));
-                asmInfo = new TorlafenMetaModelAssemblyInfo
+                asmInfo = new AlfaMetaModelAssemblyInfo
                 {
                     Name = fi.Name,
                     File = fi,
@@ -137,7 +137,7 @@ namespace ZalsaLio
                 };
                 umu.MetaModel.Assemblies.Add(asmInfo);
                 fi = new FileInfo(Path.Combine(aSolutionPath, "ITPlanDesign.dll"));
-                asmInfo = new TorlafenMetaModelAssemblyInfo
+                asmInfo = new AlfaMetaModelAssemblyInfo
                 {
                     Name = fi.Name,
                     File = fi,
@@ -165,7 +165,7 @@ namespace ZalsaLio
                     fi = new FileInfo(Path.Combine(aSolutionPath, extAssembly));
                     if (fi.Exists)
                     {
-                        asmInfo = new TorlafenMetaModelAssemblyInfo
+                        asmInfo = new AlfaMetaModelAssemblyInfo
                         {
                             Name = fi.Name,
                             File = fi,
@@ -182,7 +182,7 @@ namespace ZalsaLio
                 // example, "Upd_yyyyMMdd.upd" becomes "Upd_20240131.upd".
                 umu.FileName = anOutputFile.Replace("yyyyMMdd", today.ToString("yyyyMMdd"));
 
-                TorlafenMMUpdateManager.CreateUpdateFile(Ms, umu);
+                AlfaMMUpdateManager.CreateUpdateFile(Ms, umu);
             }
             finally
             {
@@ -201,7 +201,7 @@ namespace ZalsaLio
                 {
                     // Archive errors are only printed to the console and not rethrown, so callers
                     // see success either way. The database is still closed in finally.
-                    TorlafenDBArchiveManager archiveManager = new TorlafenDBArchiveManager(Ms.DB);
+                    AlfaDBArchiveManager archiveManager = new AlfaDBArchiveManager(Ms.DB);
                     archiveManager.Run(anOutputFile);
                 }
                 catch (Exception e)
@@ -256,20 +256,20 @@ namespace ZalsaLio
                 fi = new FileInfo(Path.Combine(srcPath, "SITMSolution\\FenmeTo\\FenmeTo.csproj"));
                 scanDirs.Add(new NamedTObject<FileInfo>("ITPlan", fi));
 
-                TorlafenVocabulary ext = new TorlafenVocabulary();
+                AlfaVocabulary ext = new AlfaVocabulary();
                 if (File.Exists(extensionsVocFile)) ext.ReadXml(extensionsVocFile);
-                TorlafenTranslationManager tmgr = new TorlafenTranslationManager(Ms);
+                AlfaTranslationManager tmgr = new AlfaTranslationManager(Ms);
                 // The spreadsheet for the extension vocabulary sits beside the .voc file, with the
                 // extension swapped for ".xlsx".
                 string extVocXlfFile = extensionsVocFile.Replace(".voc", ".xlsx");
-                string logFile = Path.Combine(outputPath, Utils.CreateFileNameWithTime("TorlafenTranslationLog", "xlsx"));
-                TorlafenVocCompilation vocComp = VocabularyUtils.ScanForOrigins(tmgr, designRoot, designWeb,
+                string logFile = Path.Combine(outputPath, Utils.CreateFileNameWithTime("AlfaTranslationLog", "xlsx"));
+                AlfaVocCompilation vocComp = VocabularyUtils.ScanForOrigins(tmgr, designRoot, designWeb,
                     scanDirs, logFile, ext, extVocXlfFile);
                 // ReadOriginals replaces the scan result, so everything after this works from the
                 // originals stored in the database.
                 vocComp = tmgr.ReadOriginals();
-                TorlafenVocCompilationArray locTrComps = tmgr.ReadTranslations(false);
-                TorlafenVocabularyArray allVocabularies = locTrComps.GetAllVocabularies();
+                AlfaVocCompilationArray locTrComps = tmgr.ReadTranslations(false);
+                AlfaVocabularyArray allVocabularies = locTrComps.GetAllVocabularies();
 
                 // generate LocTr.bin file
                 string locTrBinFile = Path.Combine(outputPath, "LocTr.bin");
@@ -286,8 +286,8 @@ namespace ZalsaLio
                 vocComp.GetAllVocabularies(allVocabularies);
                 for (int i = 0; i < allVocabularies.Count; i++)
                 {
-                    TorlafenVocabulary v = allVocabularies[i];
-                    string vocFile = Utils.CreateFileNameWithTime("TorlafenVoc_" + v.Source, "voc");
+                    AlfaVocabulary v = allVocabularies[i];
+                    string vocFile = Utils.CreateFileNameWithTime("AlfaVoc_" + v.Source, "voc");
                     vocFile = Path.Combine(outputPath, vocFile);
                     v.WriteXml(vocFile);
                 }
@@ -301,7 +301,7 @@ namespace ZalsaLio
         public void ScanExtensionsTrans(string extRootPath, string outputFile)
         {
             DirectoryInfo extensionDir = new DirectoryInfo(extRootPath);
-            TorlafenTranslationManager tmgr = new TorlafenTranslationManager(Ms);
+            AlfaTranslationManager tmgr = new AlfaTranslationManager(Ms);
             FileInfo fi = new FileInfo(outputFile);
             // The log is written beside the output file, using the same name with ".voc" replaced
             // by ".xlsx".
@@ -314,7 +314,7 @@ namespace ZalsaLio
                 var first = new NamedTObject<FileInfo>(fi.Name, fi);
                 scanDirs.Add(first);
             }
-            TorlafenVocCompilation vocComp = VocabularyUtils.ScanExtensionsForOriginals(tmgr, scanDirs, logFile);
+            AlfaVocCompilation vocComp = VocabularyUtils.ScanExtensionsForOriginals(tmgr, scanDirs, logFile);
             // Only the "Extensions" vocabulary is written. If the scan produced none, no output
             // file is created.
             var extVoc = vocComp.GetVocabulary("Extensions");
@@ -329,7 +329,7 @@ namespace ZalsaLio
             OpenDatabase(true, false, true, true);
             try
             {
-                TorlafenTranslationManager tmgr = new TorlafenTranslationManager(Ms);
+                AlfaTranslationManager tmgr = new AlfaTranslationManager(Ms);
                 tmgr.ExportOriginals(outputFile);
             }
             finally
@@ -343,7 +343,7 @@ namespace ZalsaLio
             OpenDatabase(true, false, true, true);
             try
             {
-                TorlafenTranslationManager tmgr = new TorlafenTranslationManager(Ms);
+                AlfaTranslationManager tmgr = new AlfaTranslationManager(Ms);
                 tmgr.ImportOriginals(srcFile, null);
             }
             finally
@@ -357,7 +357,7 @@ namespace ZalsaLio
             OpenDatabase(true, false, true, true);
             try
             {
-                TorlafenTranslationManager tmgr = new TorlafenTranslationManager(Ms);
+                AlfaTranslationManager tmgr = new AlfaTranslationManager(Ms);
                 tmgr.ExportDesignTemplateOriginals(outputFile);
             }
             finally
@@ -371,7 +371,7 @@ namespace ZalsaLio
             OpenDatabase(true, false, true, true);
             try
             {
-                TorlafenTranslationManager tmgr = new TorlafenTranslationManager(Ms);
+                AlfaTranslationManager tmgr = new AlfaTranslationManager(Ms);
                 tmgr.ImportDesignTemplateOriginals(srcFile, null);
             }
             finally
@@ -385,24 +385,24 @@ namespace ZalsaLio
             // The update file is read before the database is opened, so an unreadable file fails
             // without taking a lock. The temp directory it creates is removed in finally even when
             // the update fails.
-            TorlafenMMUpdateInfo umi = TorlafenMMUpdateManager.ReadUpdateFile(srcFile);
+            AlfaMMUpdateInfo umi = AlfaMMUpdateManager.ReadUpdateFile(srcFile);
 
             // This is the only operation that passes bLock true and skips the version check, so
             // the update can run against an older schema.
             OpenDatabase(false, true, true, true);
             try
             {
-                TorlafenMMUpdateTracer umt = new TorlafenMMUpdateTracer(Ms) { LogWriter = Ms.Context.LogWriter as ITorlafenLogWriter };
+                AlfaMMUpdateTracer umt = new AlfaMMUpdateTracer(Ms) { LogWriter = Ms.Context.LogWriter as IAlfaLogWriter };
                 // The update runs as the system administrator for this alias, with the password
                 // check off.
-                TorlafenLoginInfo li = TorlafenLoginInfo.CreateSysAdminLoginInfo(Ms.Alias);
+                AlfaLoginInfo li = AlfaLoginInfo.CreateSysAdminLoginInfo(Ms.Alias);
                 li.IsCheckPassword = false;
-                TorlafenMMUpdateManager.ExecuteUpdate(Ms, umi, umt, li);
+                AlfaMMUpdateManager.ExecuteUpdate(Ms, umi, umt, li);
             }
             finally
             {
                 CloseDatabase();
-                TorlafenMMUpdateManager.DeleteTempFiles(umi.TempDir);
+                AlfaMMUpdateManager.DeleteTempFiles(umi.TempDir);
             }
         }
 
@@ -411,7 +411,7 @@ namespace ZalsaLio
             OpenDatabase(true, false, true, true);
             try
             {
-                TorlafenMetaModelInfo flt = new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.Selection)
+                AlfaMetaModelInfo flt = new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Selection)
                 {
                     ContainsClassModel = true,
                     ContainsPresentationModel = true,
@@ -427,12 +427,12 @@ namespace ZalsaLio
                     Filter = new IxviDexInfoFilter()
                 };
                 flt.Filter.Tags.Set(tags);
-                TorlafenMMUpdateInfo umu = new TorlafenMMUpdateInfo(TorlafenMMUpdateInfo.Modes.Selection, flt)
+                AlfaMMUpdateInfo umu = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.Selection, flt)
                 {
-                    MetaModel = TorlafenMMDesignManager.GetFilteredMetaModel(Ms, flt, true),
+                    MetaModel = AlfaMMDesignManager.GetFilteredMetaModel(Ms, flt, true),
                     FileName = outputFile
                 };
-                TorlafenMMUpdateManager.CreateUpdateFile(Ms, umu);
+                AlfaMMUpdateManager.CreateUpdateFile(Ms, umu);
             }
             finally
             {
@@ -442,18 +442,18 @@ namespace ZalsaLio
 
         public void GetMmExtensions(string extensions, string outputFile)
         {
-            TorlafenModelSource ms = OpenDatabase();
+            AlfaModelSource ms = OpenDatabase();
             try
             {
                 // A blank value or "*" expands to every TorlafenExtensions name except
                 // NoExtension.
                 if (string.IsNullOrWhiteSpace(extensions) || extensions == "*")
                 {
-                    var allExtList = new TorlafenStrArray(Enum.GetNames(typeof(TorlafenExtensions)));
-                    allExtList.Remove(TorlafenExtensions.NoExtension.ToString());
+                    var allExtList = new AlfaStrArray(Enum.GetNames(typeof(AlfaExtensions)));
+                    allExtList.Remove(AlfaExtensions.NoExtension.ToString());
                     extensions = allExtList.ToCommaString();
                 }
-                TorlafenMMUpdateManager.CreateExtensionsUpdateFile(ms, extensions, "", outputFile);
+                AlfaMMUpdateManager.CreateExtensionsUpdateFile(ms, extensions, "", outputFile);
             }
             finally
             {
@@ -471,16 +471,16 @@ namespace ZalsaLio
         /// </summary>
         public void RestoreDb(string srcFile)
         {
-            var ms_new_rst = new TorlafenMSAlias
+            var ms_new_rst = new AlfaMSAlias
             {
-                DatabaseDriver = TorlafenDbDriverType.Odbc,
+                DatabaseDriver = AlfaDbDriverType.Odbc,
                 Name = "ShowCase",
                 DatabaseFullName = DbFullName,
                 DatabaseUserName = DbUserName,
                 DatabaseUserPassword = DbPassword
             };
-            var ms = new TorlafenModelSource(true) { CheckDbCompatibility = false, CheckProductVersion = false };
-            var db = TorlafenDatabase.CreateDatabaseObject(ms_new_rst, "");
+            var ms = new AlfaModelSource(true) { CheckDbCompatibility = false, CheckProductVersion = false };
+            var db = AlfaDatabase.CreateDatabaseObject(ms_new_rst, "");
             db.IsDatabaseCompatibilityCheckRequired = false;
             db.IsDatabaseLockCheckRequired = false;
             ms.DB = db;
@@ -490,7 +490,7 @@ namespace ZalsaLio
             db.BeforeRestoreDatabase();
             // Restore runs with audit and audit squeezing off, and with case sensitivity
             // respected.
-            var dbRestoreManager = new TorlafenDBRestoreManager(db, DeveloperMode.PowerMaintainer)
+            var dbRestoreManager = new AlfaDBRestoreManager(db, DeveloperMode.PowerMaintainer)
             {
                 Audit = false,
                 SqueezeAudit = false,
@@ -506,30 +506,30 @@ namespace ZalsaLio
         /// </summary>
         private void OpenDatabase(bool bCheckDbVersion, bool bLock, bool bReadMm, bool bOpenDB=true)
         {
-            TorlafenMSAlias msalias = new TorlafenMSAlias
+            AlfaMSAlias msalias = new AlfaMSAlias
             {
-                DatabaseDriver = TorlafenDbDriverType.Odbc,
+                DatabaseDriver = AlfaDbDriverType.Odbc,
                 Name = "ShowCase",
                 DatabaseFullName = DbFullName,
                 DatabaseUserName = DbUserName,
                 DatabaseUserPassword = DbPassword
             };
-            Ms = new TorlafenModelSource(true)
+            Ms = new AlfaModelSource(true)
             {
                 CheckDbCompatibility = bCheckDbVersion,
                 CheckDbAccess = bLock
             };
-            Ms.Context.LogWriter = new TorlafenLogWriter();
-            ((TorlafenLogWriter)Ms.Context.LogWriter).Open();
+            Ms.Context.LogWriter = new AlfaLogWriter();
+            ((AlfaLogWriter)Ms.Context.LogWriter).Open();
             if (bReadMm)
             {
-                TorlafenLoginInfo li = new TorlafenLoginInfo { Alias = msalias, IsCheckPassword = false };
+                AlfaLoginInfo li = new AlfaLoginInfo { Alias = msalias, IsCheckPassword = false };
                 Ms.Start(li);
                 Ms.CreateExpandManager(DeveloperMode.AuthorPublisher);
             }
             else if (bOpenDB)
             {
-                TorlafenDatabase db = TorlafenDatabase.CreateDatabaseObject(msalias, "");
+                AlfaDatabase db = AlfaDatabase.CreateDatabaseObject(msalias, "");
                 db.IsDatabaseCompatibilityCheckRequired = bCheckDbVersion;
                 db.IsDatabaseLockCheckRequired = bLock;
                 Ms.DB = db;
@@ -543,8 +543,8 @@ namespace ZalsaLio
         /// </summary>
         private void CloseDatabase()
         {
-            if (Ms.Context.LogWriter as TorlafenLogWriter != null && ((TorlafenLogWriter)Ms.Context.LogWriter).IsOpen)
-                ((TorlafenLogWriter)Ms.Context.LogWriter).Close();
+            if (Ms.Context.LogWriter as AlfaLogWriter != null && ((AlfaLogWriter)Ms.Context.LogWriter).IsOpen)
+                ((AlfaLogWriter)Ms.Context.LogWriter).Close();
             Ms?.Clear();
             Ms = null;
         }
@@ -553,18 +553,18 @@ namespace ZalsaLio
         /// Opens a separate, fully started model source with version and access checks on. The
         /// caller owns the result and must Clear it.
         /// </summary>
-        private TorlafenModelSource OpenDatabase()
+        private AlfaModelSource OpenDatabase()
         {
-            TorlafenMSAlias msalias = new TorlafenMSAlias
+            AlfaMSAlias msalias = new AlfaMSAlias
             {
-                DatabaseDriver = TorlafenDbDriverType.Odbc,
+                DatabaseDriver = AlfaDbDriverType.Odbc,
                 Name = "ShowCase",
                 DatabaseFullName = DbFullName,
                 DatabaseUserName = DbUserName,
                 DatabaseUserPassword = DbPassword
             };
-            TorlafenModelSource ms = new TorlafenModelSource(true){CheckDbCompatibility = true, CheckDbAccess = true};
-            TorlafenLoginInfo li = new TorlafenLoginInfo{Alias = msalias, IsCheckPassword = false};
+            AlfaModelSource ms = new AlfaModelSource(true){CheckDbCompatibility = true, CheckDbAccess = true};
+            AlfaLoginInfo li = new AlfaLoginInfo{Alias = msalias, IsCheckPassword = false};
             ms.Start(li);
             ms.CreateExpandManager(DeveloperMode.AuthorPublisher);
             return ms;
@@ -578,18 +578,18 @@ namespace ZalsaLio
         public void CreateEmptyDB()
         {
             const string sampleRec = "EmptyDB";
-            TorlafenModelSource ms = OpenDatabase();
-            TorlafenClassModelManager cmMgr = new TorlafenClassModelManager();
+            AlfaModelSource ms = OpenDatabase();
+            AlfaClassModelManager cmMgr = new AlfaClassModelManager();
             cmMgr.ModelSource = ms;
             try
             {
                 // Classes are copied into a separate array first because DeleteClass changes
                 // ms.Classes during the loop. The same copy-then-remove pattern is used for enums,
                 // cultures, profiles, mandates and XML objects.
-                TorlafenClassArray classes = new TorlafenClassArray();
+                AlfaClassArray classes = new AlfaClassArray();
                 classes.AddRange(ms.Classes);
 
-                foreach (TorlafenClass ac in classes)
+                foreach (AlfaClass ac in classes)
                 {
                     // Public classes are deleted outright and skip the property handling below.
                     // Protected classes lose anonymisation, audit, mandates, capture templates and
@@ -611,8 +611,8 @@ namespace ZalsaLio
                         ac.StatutoryLanguage = false;
                     }
 
-                    TorlafenStrArray props = new TorlafenStrArray();
-                    foreach (TorlafenProperty p in ac.GlobalProperties)
+                    AlfaStrArray props = new AlfaStrArray();
+                    foreach (AlfaProperty p in ac.GlobalProperties)
                     {
                         // Only public properties the class itself declares are collected for
                         // deletion, so inherited properties stay. Protected properties keep their
@@ -631,16 +631,16 @@ namespace ZalsaLio
                     cmMgr.DeleteClassProperties(ac, props.ToCommaString());
                     cmMgr.UpdateClass(ac);
                 }
-                TorlafenEnumArray enums = new TorlafenEnumArray();
+                AlfaEnumArray enums = new AlfaEnumArray();
                 enums.AddRange(ms.EnumManager.Enums);
-                foreach (TorlafenEnum en in enums)
+                foreach (AlfaEnum en in enums)
                 {
                     if (en.IsPublic) cmMgr.DeleteEnum(en.Name);
                 }
 
-                TorlafenMMCultureArray mmCultures = new TorlafenMMCultureArray();
+                AlfaMMCultureArray mmCultures = new AlfaMMCultureArray();
                 mmCultures.AddRange(ms.MultiCultureManager.MMCultures);
-                foreach (TorlafenMMCulture culture in mmCultures)
+                foreach (AlfaMMCulture culture in mmCultures)
                 {
                     // Only cultures whose base culture is 1033 are kept. All API cultures are
                     // removed below.
@@ -648,9 +648,9 @@ namespace ZalsaLio
                         ms.MultiCultureManager.MMCultures.Remove(culture);
                 }
 
-                TorlafenApiCultureArray apiCultures = new TorlafenApiCultureArray();
+                AlfaApiCultureArray apiCultures = new AlfaApiCultureArray();
                 apiCultures.AddRange(ms.MultiCultureManager.ApiCultures);
-                foreach (TorlafenApiCulture culture in apiCultures)
+                foreach (AlfaApiCulture culture in apiCultures)
                 {
                     ms.MultiCultureManager.ApiCultures.Remove(culture);
                 }
@@ -665,7 +665,7 @@ namespace ZalsaLio
                 // deletion above. Tables of classes marked EssentialForUseCases "EmptyDB" keep all
                 // rows. Other classes keep only rows whose sample column equals "EmptyDB". The IS
                 // NULL clause is needed because the != test does not match NULL values.
-                foreach (TorlafenClass ac in ms.Classes)
+                foreach (AlfaClass ac in ms.Classes)
                 {
                     if (ac.EssentialForUseCases != sampleRec && ac.HasTable &&
                         ac.HasProperty("SampleRecordForUseCases"))
@@ -684,9 +684,9 @@ namespace ZalsaLio
                     }
                 }
 
-                TorlafenUserProfileArray profiles = new TorlafenUserProfileArray();
+                AlfaUserProfileArray profiles = new AlfaUserProfileArray();
                 profiles.AddRange(ms.UserManager.Profiles);
-                foreach (TorlafenUserProfile profile in profiles)
+                foreach (AlfaUserProfile profile in profiles)
                 {
                     // Only the profile named "Admin" survives, compared case-insensitively. Every
                     // mandate is removed afterwards.
@@ -694,18 +694,18 @@ namespace ZalsaLio
                         ms.UserManager.RemoveProfile(profile);
                 }
 
-                TorlafenMandateArray mandates = new TorlafenMandateArray();
+                AlfaMandateArray mandates = new AlfaMandateArray();
                 mandates.AddRange(ms.UserManager.Mandates);
-                foreach (TorlafenMandate mnd in mandates)
+                foreach (AlfaMandate mnd in mandates)
                 {
                     ms.UserManager.RemoveMandate(mnd);
                 }
 
                 ms.UserManager.SaveIntoDatabase();
 
-                TorlafenXmlObjectArray xmlObjects = new TorlafenXmlObjectArray();
+                AlfaXmlObjectArray xmlObjects = new AlfaXmlObjectArray();
                 xmlObjects.AddRange(ms.ViewManager.XmlObjects);
-                foreach (TorlafenXmlObject xo in xmlObjects)
+                foreach (AlfaXmlObject xo in xmlObjects)
                 {
                     if (xo.IsPublic)
                     {
@@ -729,7 +729,7 @@ namespace ZalsaLio
                 // indexes. Custom editors are removed whether public or not.
                 for (int i = ms.ViewManager.EditViews.Count - 1; i >= 0; i--)
                 {
-                    TorlafenViewDef v = ms.ViewManager.EditViews[i];
+                    AlfaViewDef v = ms.ViewManager.EditViews[i];
                     if (v.IsPublic)
                     {
                         ms.ViewManager.EditViews.RemoveAt(i);
@@ -739,14 +739,14 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.CustomEditors.Count - 1; i >= 0; i--)
                 {
-                    TorlafenViewDef v = ms.ViewManager.CustomEditors[i];
+                    AlfaViewDef v = ms.ViewManager.CustomEditors[i];
                     ms.ViewManager.CustomEditors.RemoveAt(i);
                     ms.ViewManager.RemoveObject(v);
                 }
 
                 for (int i = ms.ViewManager.ClassSettingsArray.Count - 1; i >= 0; i--)
                 {
-                    TorlafenClassSettings v = ms.ViewManager.ClassSettingsArray[i];
+                    AlfaClassSettings v = ms.ViewManager.ClassSettingsArray[i];
                     if (v.IsPublic)
                     {
                         ms.ViewManager.ClassSettingsArray.RemoveAt(i);
@@ -756,7 +756,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.ViewSchemes.Count - 1; i >= 0; i--)
                 {
-                    TorlafenViewScheme sch = ms.ViewManager.ViewSchemes[i];
+                    AlfaViewScheme sch = ms.ViewManager.ViewSchemes[i];
                     if (sch.IsPublic)
                     {
                         ms.ViewManager.ViewSchemes.RemoveAt(i);
@@ -766,7 +766,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.ObjectViews.Count - 1; i >= 0; i--)
                 {
-                    TorlafenObjectViewDef o = ms.ViewManager.ObjectViews[i];
+                    AlfaObjectViewDef o = ms.ViewManager.ObjectViews[i];
                     if (o.IsPublic)
                     {
                         ms.ViewManager.ObjectViews.RemoveAt(i);
@@ -776,7 +776,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.Wizards.Count - 1; i >= 0; i--)
                 {
-                    TorlafenWizardDef w = ms.ViewManager.Wizards[i];
+                    AlfaWizardDef w = ms.ViewManager.Wizards[i];
                     if (w.IsPublic)
                     {
                         ms.ViewManager.Wizards.RemoveAt(i);
@@ -786,7 +786,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.GuiSchemes.Count - 1; i >= 0; i--)
                 {
-                    TorlafenGuiScheme sch = ms.ViewManager.GuiSchemes[i];
+                    AlfaGuiScheme sch = ms.ViewManager.GuiSchemes[i];
                     if (sch.IsPublic)
                     {
                         ms.ViewManager.GuiSchemes.RemoveAt(i);
@@ -796,7 +796,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.TextTemplates.Count - 1; i >= 0; i--)
                 {
-                    TorlafenTextTemplate tmpl = ms.ViewManager.TextTemplates[i];
+                    AlfaTextTemplate tmpl = ms.ViewManager.TextTemplates[i];
                     if (tmpl.IsPublic)
                     {
                         ms.ViewManager.TextTemplates.RemoveAt(i);
@@ -806,7 +806,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.Selectors.Count - 1; i >= 0; i--)
                 {
-                    TorlafenSelectorDef sel = ms.ViewManager.Selectors[i];
+                    AlfaSelectorDef sel = ms.ViewManager.Selectors[i];
                     if (sel.IsPublic)
                     {
                         ms.ViewManager.Selectors.RemoveAt(i);
@@ -826,7 +826,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.Widgets.Count - 1; i >= 0; i--)
                 {
-                    TorlafenViewDef tmpl = ms.ViewManager.Widgets[i];
+                    AlfaViewDef tmpl = ms.ViewManager.Widgets[i];
                     if (tmpl.IsPublic)
                     {
                         ms.ViewManager.Widgets.RemoveAt(i);
@@ -836,7 +836,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.Conditions.Count - 1; i >= 0; i--)
                 {
-                    TorlafenConditionDef tmpl = ms.ViewManager.Conditions[i];
+                    AlfaConditionDef tmpl = ms.ViewManager.Conditions[i];
                     if (tmpl.IsPublic)
                     {
                         ms.ViewManager.Conditions.RemoveAt(i);
@@ -846,7 +846,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.BusinessFunctions.Count - 1; i >= 0; i--)
                 {
-                    TorlafenBFunction tmpl = ms.ViewManager.BusinessFunctions[i];
+                    AlfaBFunction tmpl = ms.ViewManager.BusinessFunctions[i];
                     if (tmpl.IsPublic)
                     {
                         ms.ViewManager.BusinessFunctions.RemoveAt(i);
@@ -891,7 +891,7 @@ namespace ZalsaLio
         /// </summary>
         public void CreateOracleDB()
         {
-            TorlafenModelSource ms = OpenDatabase();
+            AlfaModelSource ms = OpenDatabase();
             try
             {
                 GPProject prj = GPProject.GetProjectFromDb(ms);
@@ -921,7 +921,7 @@ namespace ZalsaLio
                 // matches the start pages and start views deleted from the project above.
                 for (int i = ms.UserManager.Profiles.Count - 1; i >= 0; i--)
                 {
-                    TorlafenUserProfile profile = ms.UserManager.Profiles[i];
+                    AlfaUserProfile profile = ms.UserManager.Profiles[i];
                     if (!string.IsNullOrWhiteSpace(profile.GuidePage) || profile.AllowedGuideViews.Count > 0) 
                         ms.UserManager.RemoveProfile(profile);
                 }
@@ -937,7 +937,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.EditViews.Count - 1; i >= 0; i--)
                 {
-                    TorlafenViewDef v = ms.ViewManager.EditViews[i];
+                    AlfaViewDef v = ms.ViewManager.EditViews[i];
                     if (v.IsPublic)
                     {
                         ms.ViewManager.EditViews.RemoveAt(i);
@@ -947,14 +947,14 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.CustomEditors.Count - 1; i >= 0; i--)
                 {
-                    TorlafenViewDef v = ms.ViewManager.CustomEditors[i];
+                    AlfaViewDef v = ms.ViewManager.CustomEditors[i];
                     ms.ViewManager.CustomEditors.RemoveAt(i);
                     ms.ViewManager.RemoveObject(v);
                 }
 
                 for (int i = ms.ViewManager.ObjectViews.Count - 1; i >= 0; i--)
                 {
-                    TorlafenObjectViewDef o = ms.ViewManager.ObjectViews[i];
+                    AlfaObjectViewDef o = ms.ViewManager.ObjectViews[i];
                     if (o.IsPublic)
                     {
                         ms.ViewManager.ObjectViews.RemoveAt(i);
@@ -966,7 +966,7 @@ namespace ZalsaLio
                 // remaining settings can then become defaults.
                 for (int i = ms.ViewManager.ClassSettingsArray.Count - 1; i >= 0; i--)
                 {
-                    TorlafenClassSettings v = ms.ViewManager.ClassSettingsArray[i];
+                    AlfaClassSettings v = ms.ViewManager.ClassSettingsArray[i];
                     if (v.IsPublic)
                     {
                         ms.ViewManager.ClassSettingsArray.RemoveAt(i);
@@ -981,16 +981,16 @@ namespace ZalsaLio
                 for (int i = 0; i < ms.Classes.Count; i++)
                 {
                     string c = ms.Classes[i].Name;
-                    TorlafenClassSettings classSettings = ms.ViewManager.GetDefaultClassSettings(c);
+                    AlfaClassSettings classSettings = ms.ViewManager.GetDefaultClassSettings(c);
                     if (classSettings != null) 
                         continue;
-                    TorlafenClassSettingsArray csa = new TorlafenClassSettingsArray();
+                    AlfaClassSettingsArray csa = new AlfaClassSettingsArray();
                     ms.ViewManager.ClassSettingsArray.FindByClass(c,"",csa);
                     if (csa.Count == 0) 
                         continue;
                     for (int j = 0; j < csa.Count; j++)
                     {
-                        TorlafenClassSettings fcs = csa[j];
+                        AlfaClassSettings fcs = csa[j];
                         if (fcs.Name.EndsWith("_Standard"))
                         {
                             classSettings = fcs;
@@ -1002,7 +1002,7 @@ namespace ZalsaLio
                     {
                         for (int j = 0; j < csa.Count; j++)
                         {
-                            TorlafenClassSettings cs = csa[j];
+                            AlfaClassSettings cs = csa[j];
                             if (cs.Name == c)
                             {
                                 classSettings = cs;
@@ -1027,7 +1027,7 @@ namespace ZalsaLio
                 
                 for (int i = ms.ViewManager.Wizards.Count - 1; i >= 0; i--)
                 {
-                    TorlafenWizardDef w = ms.ViewManager.Wizards[i];
+                    AlfaWizardDef w = ms.ViewManager.Wizards[i];
                     if (w.IsPublic)
                     {
                         ms.ViewManager.Wizards.RemoveAt(i);
@@ -1037,7 +1037,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.TextTemplates.Count - 1; i >= 0; i--)
                 {
-                    TorlafenTextTemplate tmpl = ms.ViewManager.TextTemplates[i];
+                    AlfaTextTemplate tmpl = ms.ViewManager.TextTemplates[i];
                     if (tmpl.IsPublic)
                     {
                         ms.ViewManager.TextTemplates.RemoveAt(i);
@@ -1047,7 +1047,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.Selectors.Count - 1; i >= 0; i--)
                 {
-                    TorlafenSelectorDef sel = ms.ViewManager.Selectors[i];
+                    AlfaSelectorDef sel = ms.ViewManager.Selectors[i];
                     if (sel.IsPublic)
                     {
                         ms.ViewManager.Selectors.RemoveAt(i);
@@ -1067,7 +1067,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.Widgets.Count - 1; i >= 0; i--)
                 {
-                    TorlafenViewDef tmpl = ms.ViewManager.Widgets[i];
+                    AlfaViewDef tmpl = ms.ViewManager.Widgets[i];
                     if (tmpl.IsPublic)
                     {
                         ms.ViewManager.Widgets.RemoveAt(i);
@@ -1077,7 +1077,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.Conditions.Count - 1; i >= 0; i--)
                 {
-                    TorlafenConditionDef tmpl = ms.ViewManager.Conditions[i];
+                    AlfaConditionDef tmpl = ms.ViewManager.Conditions[i];
                     if (tmpl.IsPublic)
                     {
                         ms.ViewManager.Conditions.RemoveAt(i);
@@ -1087,7 +1087,7 @@ namespace ZalsaLio
 
                 for (int i = ms.ViewManager.BusinessFunctions.Count - 1; i >= 0; i--)
                 {
-                    TorlafenBFunction tmpl = ms.ViewManager.BusinessFunctions[i];
+                    AlfaBFunction tmpl = ms.ViewManager.BusinessFunctions[i];
                     if (tmpl.IsPublic)
                     {
                         ms.ViewManager.BusinessFunctions.RemoveAt(i);
@@ -1136,12 +1136,12 @@ namespace ZalsaLio
                              + "EXISTS (SELECT * FROM INDTYP_COMP_RULE icr WHERE "
                              + "icr.BASEINDICATORTYPE=indt.REFSTR AND icr.QUERIES IS NOT NULL)";
                 var ds = ms.GetDataSetSql(sql);
-                foreach (TorlafenDataSetRow row in ds.Rows)
+                foreach (AlfaDataSetRow row in ds.Rows)
                 {
                     // Each matching row is deleted on its own by its REFSTR value. The reference
                     // is rebuilt from the raw column so that ToSqlString supplies the literal form
                     // the database expects.
-                    TorlafenReference reference = new TorlafenReference(row.GetString(ds.GetColIndex("REFSTR"), true));
+                    AlfaReference reference = new AlfaReference(row.GetString(ds.GetColIndex("REFSTR"), true));
                     sql = "DELETE FROM INDICATORTYPE WHERE REFSTR = " + reference.ToSqlString();
                     ms.DB.ExecuteSql(sql);
                 }

@@ -1,42 +1,42 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System.ComponentModel;
 using System.Drawing.Design;
 
 namespace ZalsaLio
 {
-    [TorlafenClass("ZalsaLioTemplate")]
-    public class TorlafenClassCstmDTemplate
+    [AlfaClass("ZalsaLioTemplate")]
+    public class AlfaClassCstmDTemplate
     {
-        [TorlafenDMember("Name", "Name", IsReadOnly = true)]
+        [AlfaDMember("Name", "Name", IsReadOnly = true)]
         public string name;
 
-        [TorlafenDMember("Class Settings", "ClassSettings", IsReadOnly = true)]
+        [AlfaDMember("Class Settings", "ClassSettings", IsReadOnly = true)]
         public string clsSet;
 
-        [TorlafenDMember("Exclude", "IsExcluded_1015", ShowInExpand = true, IsReadOnly = true)]
+        [AlfaDMember("Exclude", "IsExcluded_1015", ShowInExpand = true, IsReadOnly = true)]
         public bool bExcluded;
     }
     
-    public class TorlafenClassCstmDDescriptor : TorlafenObjDescriptor
+    public class AlfaClassCstmDDescriptor : AlfaObjDescriptor
     {
         string aClassName = "";
         string aStereotype = "";
 
-        public TorlafenClassCstmDDescriptor(ITorlafenPropertyGrid aGrid, TorlafenClassCstm aCstm)
-            : base(aGrid, aCstm, "Class Customization", "ZalsaLio.TorlafenClassCstmDTemplate,ZalsaLio")
+        public AlfaClassCstmDDescriptor(IAlfaPropertyGrid aGrid, AlfaClassCstm aCstm)
+            : base(aGrid, aCstm, "Class Customization", "ZalsaLio.AlfaClassCstmDTemplate,ZalsaLio")
         {
             // ParseClassName splits the customization's name into a class name and, through the
             // ref argument, a stereotype; both later filter the offered settings.
-            aClassName = TorlafenClass.ParseClassName(aCstm.Name, ref aStereotype);
+            aClassName = AlfaClass.ParseClassName(aCstm.Name, ref aStereotype);
             // A non-blank stereotype marks a specialized kind, so the exclude flag is locked for
             // it.
             if(!string.IsNullOrWhiteSpace(aStereotype))
                 SetMemberEnabled("IsExcluded", false);
         }
 
-        public override bool HasMemberCollection(TorlafenMemberDescriptor md)
+        public override bool HasMemberCollection(AlfaMemberDescriptor md)
         {
             if (md.Name == "ClassSettings")
             {
@@ -49,7 +49,7 @@ namespace ZalsaLio
         /// <summary>
         /// Returning true limits ClassSettings to the offered list instead of free text.
         /// </summary>
-        public override bool IsMemberCollectionExclusive(TorlafenMemberDescriptor md)
+        public override bool IsMemberCollectionExclusive(AlfaMemberDescriptor md)
         {
             if (md.Name == "ClassSettings")
             {
@@ -59,16 +59,16 @@ namespace ZalsaLio
             return base.IsMemberCollectionExclusive(md);
         }
 
-        public override TypeConverter.StandardValuesCollection GetMemberCollection(TorlafenMemberDescriptor md)
+        public override TypeConverter.StandardValuesCollection GetMemberCollection(AlfaMemberDescriptor md)
         {
             // The view manager is fetched before the name check, so every call reads ModelSource.
-            TorlafenViewManager viewManager = TorlafenRunTimeEnv.ModelSource.ViewManager;
+            AlfaViewManager viewManager = AlfaRunTimeEnv.ModelSource.ViewManager;
             if (md.Name == "ClassSettings")
             {
-                TorlafenStrArray anArray = new TorlafenStrArray();
+                AlfaStrArray anArray = new AlfaStrArray();
                 for (var i = 0; i < viewManager.ClassSettingsArray.Count; i++)
                 {
-                    TorlafenClassSettings cs = viewManager.ClassSettingsArray[i];
+                    AlfaClassSettings cs = viewManager.ClassSettingsArray[i];
                     // Only settings whose class name and stereotype both match exactly are
                     // offered.
                     if (cs.ClassName == aClassName)

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using BellaTra;
@@ -15,11 +15,11 @@ namespace ZalsaLio
     /// Editor dialog for a view scheme's per-class settings. Descriptor and Property must be set
     /// before EditValue, because the EditValue setter uses both and then builds the whole dialog.
     /// </summary>
-    public class TorlafenClassSettingsDlg : System.Windows.Forms.Form, TorlafenIDEditor
+    public class AlfaClassSettingsDlg : System.Windows.Forms.Form, AlfaIDEditor
     {
         private IWindowsFormsEditorService edSvc = null;
-        private TorlafenObjDescriptor descriptor;
-        private TorlafenObjPropDescriptor property;
+        private AlfaObjDescriptor descriptor;
+        private AlfaObjPropDescriptor property;
         private System.Windows.Forms.Button btnCancel;
         private Panel panel1;
         private Panel mainPanel;
@@ -30,17 +30,17 @@ namespace ZalsaLio
         private Label classLabel;
         private Label label1;
         private System.ComponentModel.Container components;
-        private TorlafenGrid dsGrid;
-        private TorlafenPropertyGrid propGrid;
-        private TorlafenModelSource ms;
-        private TorlafenViewManager vm;
-        private TorlafenViewScheme viewScheme;
+        private AlfaGrid dsGrid;
+        private AlfaPropertyGrid propGrid;
+        private AlfaModelSource ms;
+        private AlfaViewManager vm;
+        private AlfaViewScheme viewScheme;
         private bool bChanged = false;
 
         public enum ClassGroup { All, Semantic, System, Artifact, ITClass, Public, Protected, Private }
         public enum ConfigGroup { All, Assigned, Default, Excluded }
         
-		public TorlafenClassSettingsDlg(TorlafenModelSource aMS)
+		public AlfaClassSettingsDlg(AlfaModelSource aMS)
 		{
             ms = aMS;
 			InitializeComponent();
@@ -53,22 +53,22 @@ namespace ZalsaLio
 
 		}
 
-        public TorlafenModelSource ModelSource { get { return this.ms; } }
+        public AlfaModelSource ModelSource { get { return this.ms; } }
 
         private void Init()
         {
-            dsGrid = new TorlafenGrid();
+            dsGrid = new AlfaGrid();
             dsGrid.Dock = System.Windows.Forms.DockStyle.Fill;
             dsGrid.OnSelectRow += new DataSetSelectEventHandler(OnSelectRow);
             dsGrid.OnToggleDataSetRow += new ToggleDataSetRowEventHandler(OnToggleDataSetRow);
             split.Panel1.Controls.Add(dsGrid);
 
-            propGrid = new TorlafenPropertyGrid(TorlafenRunTimeEnv.ModelSource);
+            propGrid = new AlfaPropertyGrid(AlfaRunTimeEnv.ModelSource);
             propGrid.Dock = System.Windows.Forms.DockStyle.Fill;
             split.Panel2.Controls.Add(propGrid);
 
             // From here on the runtime model source replaces the one passed to the constructor.
-            this.ms = TorlafenRunTimeEnv.ModelSource;
+            this.ms = AlfaRunTimeEnv.ModelSource;
             this.vm = ms.ViewManager;
 
             // Formatting replaces the {0} placeholder in Text, so a second Init would keep the
@@ -85,27 +85,27 @@ namespace ZalsaLio
         /// <summary>
         /// Always editable. Assignments are ignored.
         /// </summary>
-        bool TorlafenIDEditor.ReadOnly
+        bool AlfaIDEditor.ReadOnly
         {
             get { return false; }
             set { }
         }
-        IWindowsFormsEditorService TorlafenIDEditor.Service
+        IWindowsFormsEditorService AlfaIDEditor.Service
         {
             get { return edSvc; }
             set {  edSvc = value; }
         }
-        TorlafenObjDescriptor TorlafenIDEditor.Descriptor
+        AlfaObjDescriptor AlfaIDEditor.Descriptor
         {
             get { return descriptor; }
             set { descriptor = value; }
         }
-        TorlafenObjPropDescriptor TorlafenIDEditor.Property
+        AlfaObjPropDescriptor AlfaIDEditor.Property
         {
             get { return property; }
             set { property = value; }
         }
-        object TorlafenIDEditor.EditValue
+        object AlfaIDEditor.EditValue
         {
             // Returns the scheme's class collection, not the scheme itself.
             get { return viewScheme.Classes; }
@@ -113,7 +113,7 @@ namespace ZalsaLio
             {
                 // The scheme has to be assigned before Init, which reads its name for the caption
                 // and its customizations for every row.
-                viewScheme = (TorlafenViewScheme)descriptor.GetObjectForEditor(property, value);
+                viewScheme = (AlfaViewScheme)descriptor.GetObjectForEditor(property, value);
                 Init();
             }
         }
@@ -140,7 +140,7 @@ namespace ZalsaLio
 		/// </summary>
 		private void InitializeComponent()
 		{
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(TorlafenClassSettingsDlg));
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(AlfaClassSettingsDlg));
             btnCancel = new Button();
             panel1 = new Panel();
             mainPanel = new Panel();
@@ -252,7 +252,7 @@ namespace ZalsaLio
             Controls.Add(mainPanel);
             Controls.Add(panel1);
             Icon = (Icon)resources.GetObject("$this.Icon");
-            Name = "TorlafenClassSettingsDlg";
+            Name = "AlfaClassSettingsDlg";
             StartPosition = FormStartPosition.CenterScreen;
             Text = "The class settings for the view scheme \'{0}\'";
             Closed += new EventHandler(OnClose);
@@ -317,7 +317,7 @@ namespace ZalsaLio
             cgrp = configComboBox.SelectedItem.ToString();
             ConfigGroup configGroup = (ConfigGroup)Enum.Parse(typeof(ConfigGroup), cgrp);
 
-            TorlafenStrArray names = new TorlafenStrArray();
+            AlfaStrArray names = new AlfaStrArray();
 
             switch(classGroup)
             {
@@ -382,15 +382,15 @@ namespace ZalsaLio
             names.Sort();
 
 
-            TorlafenDataSet ds = new TorlafenDataSet();
-            ds.Info = new TorlafenDataSetInfo();
+            AlfaDataSet ds = new AlfaDataSet();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.ShowRowNumbers = false;
             ds.IsTree = true;
             ds.Info.TreeLevel = 2;
 
-            ds.AddColumn("Class", TorlafenValueType.tString, false);
-            ds.AddColumn("Settings", TorlafenValueType.tString, false);
-            ds.AddColumn("Excluded", TorlafenValueType.tBool, false);
+            ds.AddColumn("Class", AlfaValueType.tString, false);
+            ds.AddColumn("Settings", AlfaValueType.tString, false);
+            ds.AddColumn("Excluded", AlfaValueType.tBool, false);
 
             ds.Info.CreateColInfo("Class", 0);
             ds.Info.CreateColInfo("Settings", 1);
@@ -400,19 +400,19 @@ namespace ZalsaLio
             {
                 string stereotype = "";
                 // Splits a "Class:Stereotype" entry back into the class name and the stereotype.
-                string name = TorlafenClass.ParseClassName(names[i], ref stereotype);
-                TorlafenClass aClass = ms.FindClassByName(name);
+                string name = AlfaClass.ParseClassName(names[i], ref stereotype);
+                AlfaClass aClass = ms.FindClassByName(name);
                 // Entries with an unknown class, a class without a table, or a private class in
                 // expand mode get no row.
                 if (aClass == null) continue;
                 if (!aClass.HasTable) continue;
                 if (ms.ExpandManager.IsExpand && aClass.Visibility == Visibility.Private) continue;
 
-                TorlafenClassSettings settings = null;
+                AlfaClassSettings settings = null;
                 bool isExcluded = false;
                 // The lookup uses the full entry, stereotype included, so "Order" and
                 // "Order:Draft" are customized separately.
-                TorlafenClassCstm cstm = viewScheme.GetClassCustomization(names[i]);
+                AlfaClassCstm cstm = viewScheme.GetClassCustomization(names[i]);
                 if (cstm != null)
                 {
                     settings = ms.ViewManager.GetClassSettings(cstm);
@@ -440,31 +440,31 @@ namespace ZalsaLio
 
                 // One top-level row per entry, with no Tag. The settings that can be chosen become
                 // its sub-rows, each tagged with its settings object.
-                TorlafenDataSetRow r1 = ds.AddEmptyRow();
-                r1.RowInfo = new TorlafenDataSetRowInfo();
+                AlfaDataSetRow r1 = ds.AddEmptyRow();
+                r1.RowInfo = new AlfaDataSetRowInfo();
                 r1.RowInfo.BgColor = Color.LightGray;
                 r1.Values[0].Set(names[i]);
                 if (settings != null) r1.Values[1].Set(settings.Name);
                 r1.Values[2].Set(isExcluded);
                 r1.CreateCellInfo(2, false);
 
-                TorlafenDataSet dropDS = new TorlafenDataSet();
+                AlfaDataSet dropDS = new AlfaDataSet();
 
-                dropDS.AddColumn("Name", TorlafenValueType.tString, false);
+                dropDS.AddColumn("Name", AlfaValueType.tString, false);
 
                 // The drop-down list always starts with an empty entry, ahead of the sorted
                 // settings names.
-                TorlafenDataSetRow rr = dropDS.AddEmptyRow();
+                AlfaDataSetRow rr = dropDS.AddEmptyRow();
                 rr.Values[0].Set("");
 
-                TorlafenClassSettingsArray array = new TorlafenClassSettingsArray();
+                AlfaClassSettingsArray array = new AlfaClassSettingsArray();
                 vm.ClassSettingsArray.FindByClass(name, stereotype, array);
                 array.Sort();
                 for (int j = 0; j < array.Count; j++)
                 {
-                    TorlafenClassSettings st2 = (TorlafenClassSettings)array[j];
+                    AlfaClassSettings st2 = (AlfaClassSettings)array[j];
 
-                    TorlafenDataSetRow r2 = r1.CreateSubRow();
+                    AlfaDataSetRow r2 = r1.CreateSubRow();
                     r2.Values[1].Set(st2.Name);
                     r2.Tag = st2;
 
@@ -499,27 +499,27 @@ namespace ZalsaLio
         {
             if(iRow >= 0 && iRow < dsGrid.DataSet.Count) 
             {
-                TorlafenDataSetRow r = dsGrid.DataSet[iRow];
+                AlfaDataSetRow r = dsGrid.DataSet[iRow];
                 // Only settings sub-rows carry a Tag. Selecting a class row, or a row out of
                 // range, clears the property grid.
-                if(r.Tag is TorlafenClassSettings)
+                if(r.Tag is AlfaClassSettings)
                 {
-                    TorlafenClassSettings settings = (TorlafenClassSettings)r.Tag;
+                    AlfaClassSettings settings = (AlfaClassSettings)r.Tag;
 
-                    TorlafenClassSettingsDescriptor d = new TorlafenClassSettingsDescriptor(propGrid, settings);
+                    AlfaClassSettingsDescriptor d = new AlfaClassSettingsDescriptor(propGrid, settings);
                     propGrid.SelectedObject = d;
 
                     // Every selection creates a new descriptor, and the handler is attached to
                     // that one only.
-                    d.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnClassSettingsChanged);
+                    d.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnClassSettingsChanged);
                     return;
                 }
             }
             propGrid.SelectedObject = null;
         }
-        private void OnClassSettingsChanged(object sender, TorlafenDEventArgs e)
+        private void OnClassSettingsChanged(object sender, AlfaDEventArgs e)
         {
-            TorlafenClassSettings settings = (TorlafenClassSettings)e.Descriptor.BaseObject;
+            AlfaClassSettings settings = (AlfaClassSettings)e.Descriptor.BaseObject;
 
             // Property edits go to the view manager right away. Closing the dialog does not undo
             // them.
@@ -533,7 +533,7 @@ namespace ZalsaLio
 
             for (int i = 0; i < dsGrid.DataSet.Count; i++)
             {
-                TorlafenDataSetRow r = dsGrid.DataSet[i];
+                AlfaDataSetRow r = dsGrid.DataSet[i];
 
                 if (r.Changed)
                 {
@@ -564,7 +564,7 @@ namespace ZalsaLio
             catch (Exception ex)
             {
                 // Errors are shown to the user and not rethrown, so the dialog still closes.
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
         }
     }

@@ -2,10 +2,10 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
-using PrideRen.TorlafenWindows;
+using PrideRen.AlfaWindows;
 using BellaTra;
-using TorlafenCore;
-using TorlafenCore.ClassModelDefs;
+using AlfaCore;
+using AlfaCore.ClassModelDefs;
 using ZendeLin.ClassTreeManager;
 using ZendeLin.RuntimeEnvironmentManager;
 
@@ -15,14 +15,14 @@ namespace ZalsaLio
     /// TorlafenClassTree - Occurrence of the ZalsaLioExplorer for Model Manager functions
     /// </summary>
     /// 
-    public class TorlafenClassTree : ZalsaLioExplorer
+    public class AlfaClassTree : ZalsaLioExplorer
     {
         #region ctor
         //Visual elements
         private IContainer components;
         private ImageList menuImageList;
 
-        public TorlafenClassTree(ZalsaLioManager aDesignManager) : base(aDesignManager)
+        public AlfaClassTree(ZalsaLioManager aDesignManager) : base(aDesignManager)
         {
             InitializeComponent();
             // These run after InitializeComponent and so override the designer's values, for
@@ -38,7 +38,7 @@ namespace ZalsaLio
             BackColor = ColorTranslator.FromHtml("#FFFFF5");
             // The tree manager is created after InitializeComponent has wired the AfterSelect and
             // MouseDown handlers, and both handlers use it.
-            dtm = new ClassTreeManager(TorlafenRunTimeEnv.ModelSource, this);
+            dtm = new ClassTreeManager(AlfaRunTimeEnv.ModelSource, this);
             // The designer sets AllowDrop to true, so it is switched off here, after
             // InitializeComponent, when the manager reports light design mode.
             if (dtm.IsDesignLightMode)
@@ -47,8 +47,8 @@ namespace ZalsaLio
         #endregion
 
         #region ITorlafenProperties Members
-        public TorlafenModelSource MS => TorlafenRunTimeEnv.ModelSource;
-        public TorlafenClassModelDesignManager MMManager => TorlafenRunTimeEnv.ModelSource.ExpandManager.ClassModelManager;
+        public AlfaModelSource MS => AlfaRunTimeEnv.ModelSource;
+        public AlfaClassModelDesignManager MMManager => AlfaRunTimeEnv.ModelSource.ExpandManager.ClassModelManager;
 
         #endregion
 
@@ -83,7 +83,7 @@ namespace ZalsaLio
         /// Пересоздание дерева
         /// </summary>
         /// <param name="anEntry">Элемент меню</param>
-        protected override void CmRescanTree(TorlafenUniEntry anEntry)
+        protected override void CmRescanTree(AlfaUniEntry anEntry)
         {
             RescanTree(null);
         }
@@ -119,7 +119,7 @@ namespace ZalsaLio
             SelectedNode = aNode;
             // A new menu is built on each right click and filled by the tree manager for that
             // particular node.
-            currentContextMenu = new TorlafenContextMenu();
+            currentContextMenu = new AlfaContextMenu();
             // Заполняем контекстное меню
             dtm.FillContextMenu(currentContextMenu, aNode);
             // Показываем!
@@ -130,7 +130,7 @@ namespace ZalsaLio
        #region Commands
         #region ITreeCommandTarget Members
 
-        protected override void CmFindNode(TorlafenUniEntry anEntry)
+        protected override void CmFindNode(AlfaUniEntry anEntry)
         {
             MMFindTreeNodeDlg aFindTreeNodeDlg = new MMFindTreeNodeDlg();
             aFindTreeNodeDlg.Tree = this;
@@ -159,7 +159,7 @@ namespace ZalsaLio
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenClassTree));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaClassTree));
             this.menuImageList = new System.Windows.Forms.ImageList(this.components);
             this.SuspendLayout();
             // 

@@ -8,23 +8,23 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using BellaTra;
 
 namespace ZalsaLio
 {
-    public class TorlafenConditionsUseEditor : Form, TorlafenIDEditor
+    public class AlfaConditionsUseEditor : Form, AlfaIDEditor
     {
         IWindowsFormsEditorService edSvc;
-        TorlafenObjDescriptor descriptor;
-        TorlafenObjPropDescriptor property;
-        TorlafenStrArray conds;
-        readonly TorlafenGrid condGrid;
-        readonly TorlafenGrid paramGrid;
-        TorlafenDataSet refNamesDS;
+        AlfaObjDescriptor descriptor;
+        AlfaObjPropDescriptor property;
+        AlfaStrArray conds;
+        readonly AlfaGrid condGrid;
+        readonly AlfaGrid paramGrid;
+        AlfaDataSet refNamesDS;
         ExecutionObjectUseArray usageArray;
-        TorlafenExecObjectUsage selected;
+        AlfaExecObjectUsage selected;
 
         const string NAME = "Name";
         const string CHECKED = "Checked";
@@ -42,12 +42,12 @@ namespace ZalsaLio
         /// <summary>
         /// This constructor leaves both grids and ModelSource null.
         /// </summary>
-        public TorlafenConditionsUseEditor()
+        public AlfaConditionsUseEditor()
         {
             InitializeComponent();
         }
 
-        public TorlafenConditionsUseEditor(TorlafenModelSource aMS)
+        public AlfaConditionsUseEditor(AlfaModelSource aMS)
         {
             ModelSource = aMS;
 
@@ -55,34 +55,34 @@ namespace ZalsaLio
 
             // The grids are created after InitializeComponent because the panels that host them
             // must already exist.
-            condGrid = new TorlafenGrid();
+            condGrid = new AlfaGrid();
             condGrid.Dock = DockStyle.Fill;
             condPanel.Controls.Add(condGrid);
             condGrid.OnCellChanged += OnUseChanged;
             condGrid.OnSelectRow += OnSelectRow;
 
-            paramGrid = new TorlafenGrid();
+            paramGrid = new AlfaGrid();
             paramGrid.Dock = DockStyle.Fill;
             attrPanel.Controls.Add(paramGrid);
 
             Text = Tr.Translate("Conditions Usage Editor");
             BellaTra.FormsTr.TranslateControl(this);
-            TorlafenResizeableForm.ForceResize(this);
+            AlfaResizeableForm.ForceResize(this);
         }
 
-        public TorlafenModelSource ModelSource { get; }
+        public AlfaModelSource ModelSource { get; }
 
         #region AMIDEditor 
 
         /// <summary>
         /// This editor always reports itself as writable and ignores attempts to set ReadOnly.
         /// </summary>
-        bool TorlafenIDEditor.ReadOnly { get { return false; } set { } }
-        IWindowsFormsEditorService TorlafenIDEditor.Service { get { return edSvc; } set { edSvc = value; } }
-        TorlafenObjDescriptor TorlafenIDEditor.Descriptor { get { return descriptor; } set { descriptor = value; } }
-        TorlafenObjPropDescriptor TorlafenIDEditor.Property { get { return property; } set { property = value; } }
+        bool AlfaIDEditor.ReadOnly { get { return false; } set { } }
+        IWindowsFormsEditorService AlfaIDEditor.Service { get { return edSvc; } set { edSvc = value; } }
+        AlfaObjDescriptor AlfaIDEditor.Descriptor { get { return descriptor; } set { descriptor = value; } }
+        AlfaObjPropDescriptor AlfaIDEditor.Property { get { return property; } set { property = value; } }
 
-        object TorlafenIDEditor.EditValue
+        object AlfaIDEditor.EditValue
         {
             get { return usageArray; }
             set
@@ -95,7 +95,7 @@ namespace ZalsaLio
 
                 // Descriptor and Property must already be assigned, because both are read here and
                 // in GetConditions.
-                TorlafenStrArray listRefs = descriptor.GetObjectsForSelector(property);
+                AlfaStrArray listRefs = descriptor.GetObjectsForSelector(property);
                 if (listRefs != null && listRefs.Count > 0)
                 {
                     // The reference list exists only when the selector yields at least one name.
@@ -115,11 +115,11 @@ namespace ZalsaLio
 
         private void GetConditions()
         {
-            TorlafenDataSet conDS = new TorlafenDataSet();
-            conDS.AddColumn(CHECKED, TorlafenValueType.Bool, true);
-            conDS.AddColumn(NAME, TorlafenValueType.String, true);
+            AlfaDataSet conDS = new AlfaDataSet();
+            conDS.AddColumn(CHECKED, AlfaValueType.Bool, true);
+            conDS.AddColumn(NAME, AlfaValueType.String, true);
 
-            conDS.Info = new TorlafenDataSetInfo();
+            conDS.Info = new AlfaDataSetInfo();
             conDS.Info.CreateColInfo(Tr.Translate("Use"), conDS.GetColIndex(CHECKED), 10).ReadOnly = false;
             conDS.Info.CreateColInfo(Tr.Translate(NAME), conDS.GetColIndex(NAME));
 
@@ -128,17 +128,17 @@ namespace ZalsaLio
             {
                 // Each row gets its own new usage object, so edits go to the row's Tag until OK
                 // collects them.
-                TorlafenExecObjectUsage selected = new TorlafenExecObjectUsage();
+                AlfaExecObjectUsage selected = new AlfaExecObjectUsage();
                 selected.Name = conds[i];
                 selected.Type = property.Name;
 
-                TorlafenDataSetRow r = conDS.AddEmptyRow();
+                AlfaDataSetRow r = conDS.AddEmptyRow();
                 r.Tag = selected;
                 r.Values[conDS.GetColIndex(NAME)].Set(conds[i]);
 
                 // Stored usages are matched by name only. A stored name that is no longer a
                 // defined condition gets no row and is gone after OK.
-                TorlafenExecObjectUsage src = usageArray.Find(u => u.Name == conds[i]);
+                AlfaExecObjectUsage src = usageArray.Find(u => u.Name == conds[i]);
                 if (src != null)
                 {
                     XmlSerializableUtils.CopyTo(src, selected);
@@ -148,12 +148,12 @@ namespace ZalsaLio
 
             condGrid.SetDataSet(conDS);
 
-            TorlafenResizeableForm.ForceResize(this);
+            AlfaResizeableForm.ForceResize(this);
         }
 
         private void OnSelectRow(int iRow, int iCol)
         {
-            TorlafenDataSetRow r = condGrid.DataSet[iRow];
+            AlfaDataSetRow r = condGrid.DataSet[iRow];
             // Column 0 is CHECKED because it is added first in GetConditions. Reordering those
             // columns breaks this read.
             bool bChecked = r.GetBool(0);
@@ -162,13 +162,13 @@ namespace ZalsaLio
 
         private void OnUseChanged(int iCol, int iRow, CellChangedEventArgs e)
         {
-            TorlafenDataSetRow r = condGrid.DataSet[iRow];  
+            AlfaDataSetRow r = condGrid.DataSet[iRow];  
             // Any new value other than "true" in any letter case counts as unticked.
             bool bChecked = e.NewValue.Equals("true", StringComparison.InvariantCultureIgnoreCase);
             GetParameters(r,bChecked);
         }
 
-        private void GetParameters(TorlafenDataSetRow selectedRow, bool bChecked)
+        private void GetParameters(AlfaDataSetRow selectedRow, bool bChecked)
         {
             try
             {
@@ -177,14 +177,14 @@ namespace ZalsaLio
                 // PutParameters runs before `selected` is replaced, so the values typed for the
                 // condition shown until now are written into its usage object. Without it,
                 // switching rows would lose those edits.
-                selected = selectedRow.Tag as TorlafenExecObjectUsage;
+                selected = selectedRow.Tag as AlfaExecObjectUsage;
 
-                TorlafenDataSet par = new TorlafenDataSet();
-                par.AddColumn(PARAM_NAME, TorlafenValueType.String, false);
-                par.AddColumn(PARAM_VALUE, TorlafenValueType.String, false);
-                par.AddColumn(PARAM_REF, TorlafenValueType.String, false);
+                AlfaDataSet par = new AlfaDataSet();
+                par.AddColumn(PARAM_NAME, AlfaValueType.String, false);
+                par.AddColumn(PARAM_VALUE, AlfaValueType.String, false);
+                par.AddColumn(PARAM_REF, AlfaValueType.String, false);
 
-                par.Info = new TorlafenDataSetInfo();
+                par.Info = new AlfaDataSetInfo();
                 par.Info.CreateColInfo(Tr.Translate("Parameter Name"), par.GetColIndex(PARAM_NAME));
                 par.Info.CreateColInfo(Tr.Translate("Parameter Value"), par.GetColIndex(PARAM_VALUE));
                 if (refNamesDS != null)
@@ -194,17 +194,17 @@ namespace ZalsaLio
 
                 if (selected != null)
                 {
-                    TorlafenConditionDef cd = this.ModelSource.ViewManager.Conditions.FindByName(this.selected.Name);
+                    AlfaConditionDef cd = this.ModelSource.ViewManager.Conditions.FindByName(this.selected.Name);
                     if (cd != null)
                     {
                         switch (cd.Type)
                         {
-                            case TorlafenConditionDef.Types.Executable:
-                                TorlafenReport report = this.ModelSource.ReportManager.GetReport(cd.Report);
+                            case AlfaConditionDef.Types.Executable:
+                                AlfaReport report = this.ModelSource.ReportManager.GetReport(cd.Report);
                                 if (report != null)
                                 {
-                                    TorlafenStrArray std = TorlafenSql.GetStandardParameters();
-                                    TorlafenStrArray pars = report.GetQueryParamerterNames( this.ModelSource );
+                                    AlfaStrArray std = AlfaSql.GetStandardParameters();
+                                    AlfaStrArray pars = report.GetQueryParamerterNames( this.ModelSource );
 
                                     for (int i = 0; i < pars.Count; i++)
                                     {
@@ -227,7 +227,7 @@ namespace ZalsaLio
                                                 condRef = condRef.Replace("@", "");
                                             }
                                      
-                                            TorlafenDataSetRow pr = par.AddEmptyRow();
+                                            AlfaDataSetRow pr = par.AddEmptyRow();
                                             pr.Values[par.GetColIndex(PARAM_NAME)].Set(pars[i]).TranslatedDatum = condRef;
 
                                             // Attributes are keyed by the raw name with its
@@ -256,11 +256,11 @@ namespace ZalsaLio
                                     }
                                 }
                                 break;
-                            case TorlafenConditionDef.Types.Parametric:
-                                TorlafenConditionExpression condExpr = new TorlafenConditionExpression(cd, "");
+                            case AlfaConditionDef.Types.Parametric:
+                                AlfaConditionExpression condExpr = new AlfaConditionExpression(cd, "");
                                 List<AEMF_ExprToken> tokens = condExpr.Parse();
 
-                                TorlafenStrArray usedParams = new TorlafenStrArray();
+                                AlfaStrArray usedParams = new AlfaStrArray();
                                 for (int i = 0; i < tokens.Count; i++)
                                 {
                                     AEMF_ExprToken token = tokens[i];
@@ -284,7 +284,7 @@ namespace ZalsaLio
                                         {
                                             usedParams.Add(condRef);
 
-                                            TorlafenDataSetRow pr = par.AddEmptyRow();
+                                            AlfaDataSetRow pr = par.AddEmptyRow();
                                             pr.Values[par.GetColIndex(PARAM_NAME)].Set(token.Value).TranslatedDatum = condRef;
 
                                             ExecutionObjecUseAttr at = selected.Attributes[token.Value];
@@ -314,11 +314,11 @@ namespace ZalsaLio
                 // The grid is replaced even when no usage or definition is found, which leaves it
                 // empty.
                 paramGrid.SetDataSet(par);
-                TorlafenResizeableForm.ForceResize(this);
+                AlfaResizeableForm.ForceResize(this);
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
         }
 
@@ -327,7 +327,7 @@ namespace ZalsaLio
             if (selected == null)
                 return;
 
-            TorlafenDataSet ds = paramGrid.DataSet;
+            AlfaDataSet ds = paramGrid.DataSet;
             if (ds == null)
                 return;
 
@@ -355,14 +355,14 @@ namespace ZalsaLio
                 // A new array is built only on OK. On Cancel the getter returns the array that was
                 // set, or the empty one made for a null or foreign value.
                 usageArray = new ExecutionObjectUseArray();
-                TorlafenDataSet eConds = condGrid.DataSet;
+                AlfaDataSet eConds = condGrid.DataSet;
                 for(int i=0; i<eConds.Count; i++)
                 {
                     // Only ticked conditions are kept. Unticked ones are dropped along with any
                     // parameters entered for them.
                     if(eConds.GetBool(i,CHECKED))
                     {
-                        TorlafenExecObjectUsage usage = eConds[i].Tag as TorlafenExecObjectUsage ;
+                        AlfaExecObjectUsage usage = eConds[i].Tag as AlfaExecObjectUsage ;
                         usageArray.Add(usage);
                     }
                 }                
@@ -444,9 +444,9 @@ namespace ZalsaLio
             Controls.Add(attrPanel);
             Controls.Add(panel1);
             Controls.Add(condPanel);
-            Name = "TorlafenConditionsUseEditor";
+            Name = "AlfaConditionsUseEditor";
             StartPosition = FormStartPosition.CenterParent;
-            Text = "TorlafenConditionsUseEditor";
+            Text = "AlfaConditionsUseEditor";
             FormClosing += OnClosing;
             panel1.ResumeLayout(false);
             ResumeLayout(false);

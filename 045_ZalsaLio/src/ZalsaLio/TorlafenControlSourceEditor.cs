@@ -3,8 +3,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
 using QuanoLix;
 using PrideRen;
 using ZendeLin;
@@ -16,15 +16,15 @@ namespace ZalsaLio {
     /// configured report, a page view or a data workbench. The chosen source is returned through
     /// EditValue once the form closes.
     /// </summary>
-    public class TorlafenControlSourceEditor : Form,TorlafenIDEditor {
+    public class AlfaControlSourceEditor : Form,AlfaIDEditor {
         private Container components;
         private Button btnOk;
         private Button btnCancel;
         private ComboBox cmbSources;
         private IWindowsFormsEditorService edSvc;
-        private TorlafenModelSource ms;
-        private TorlafenObjDescriptor descriptor;
-        private TorlafenObjPropDescriptor property;
+        private AlfaModelSource ms;
+        private AlfaObjDescriptor descriptor;
+        private AlfaObjPropDescriptor property;
         private GroupBox grpbxSourceType;
         private RadioButton rbReports;
         private RadioButton rbPO;
@@ -33,12 +33,12 @@ namespace ZalsaLio {
         private RadioButton rbWb;
         private Object editValue;
 
-        public TorlafenControlSourceEditor(TorlafenModelSource aMS) {
+        public AlfaControlSourceEditor(AlfaModelSource aMS) {
             ms = aMS;
             InitializeComponent();
         }
 
-        public TorlafenModelSource ModelSource {
+        public AlfaModelSource ModelSource {
             get { return ms; }
         }
 
@@ -52,7 +52,7 @@ namespace ZalsaLio {
         }
 
         private void InitializeComponent() {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenControlSourceEditor));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaControlSourceEditor));
             this.btnOk = new System.Windows.Forms.Button();
             this.btnCancel = new System.Windows.Forms.Button();
             this.cmbSources = new System.Windows.Forms.ComboBox();
@@ -162,7 +162,7 @@ namespace ZalsaLio {
             this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.btnOk);
             this.Icon = ((Icon)(resources.GetObject("$this.Icon")));
-            this.Name = "TorlafenControlSourceEditor";
+            this.Name = "AlfaControlSourceEditor";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Select Source";
             this.Closed += new EventHandler(OnClose);
@@ -182,21 +182,21 @@ namespace ZalsaLio {
             if(DialogResult == DialogResult.OK) {
                 if(cmbSources.SelectedItem != null) {
                     object rv = ((ControlSourceItem)cmbSources.SelectedItem).item;
-                    TorlafenViewDef view = rv as TorlafenViewDef;
+                    AlfaViewDef view = rv as AlfaViewDef;
                     if(view != null) {
-                        editValue = TorlafenObjectDef.CreateViewLink(TorlafenViewType.View,view.Name);
+                        editValue = AlfaObjectDef.CreateViewLink(AlfaViewType.View,view.Name);
                     } else {
-                        TorlafenPresentationDef prd = rv as TorlafenPresentationDef;
+                        AlfaPresentationDef prd = rv as AlfaPresentationDef;
                         if(prd != null) {
                             editValue = prd.Name;    
                         } else {
-                            TorlafenReport rp = rv as TorlafenReport;
+                            AlfaReport rp = rv as AlfaReport;
                             if(rp != null) {
-                                editValue = TorlafenObjectDef.CreateViewLink(TorlafenViewType.Report,rp.Name);
+                                editValue = AlfaObjectDef.CreateViewLink(AlfaViewType.Report,rp.Name);
                             } else {
                                 DataWorkbenchDef wb = rv as DataWorkbenchDef;
                                 if(wb != null) {
-                                    editValue = TorlafenObjectDef.CreateViewLink(TorlafenViewType.Workbench,(string)wb.Name);
+                                    editValue = AlfaObjectDef.CreateViewLink(AlfaViewType.Workbench,(string)wb.Name);
                                 }
                             }
                         }
@@ -208,7 +208,7 @@ namespace ZalsaLio {
         }
 
         private void OnPresentationObjects(object sender,EventArgs e) {
-            TorlafenViewManager vm = TorlafenRunTimeEnv.ModelSource.ViewManager;
+            AlfaViewManager vm = AlfaRunTimeEnv.ModelSource.ViewManager;
             cmbSources.SelectedIndex = -1;
             cmbSources.Items.Clear();
             for(int i = 0; i < vm.Presentations.Count; i++) {
@@ -217,7 +217,7 @@ namespace ZalsaLio {
             }
             // The designed view's own presentation objects are each inserted at index 0. They come
             // before the model-wide list, in reverse of their stored order.
-            TorlafenViewDef view = GetViewDef();
+            AlfaViewDef view = GetViewDef();
             if(view != null) {
                 for(int i = 0; i < view.PresentationObjects.Count; i++) {
                     ControlSourceItem csi = new ControlSourceItem(view.PresentationObjects[i].Name,"",view.PresentationObjects[i]);
@@ -230,8 +230,8 @@ namespace ZalsaLio {
         /// Returns false when the class is unknown to the model. Otherwise it returns true if the
         /// class has any of the given names as a parent.
         /// </summary>
-        private bool HasBaseClass(TorlafenStrArray aClassNames,string aClassName) {
-            TorlafenClass cls = TorlafenRunTimeEnv.ModelSource.FindClassByName(aClassName);
+        private bool HasBaseClass(AlfaStrArray aClassNames,string aClassName) {
+            AlfaClass cls = AlfaRunTimeEnv.ModelSource.FindClassByName(aClassName);
             if(cls == null) {
                 return false;
             }
@@ -250,27 +250,27 @@ namespace ZalsaLio {
         /// is listed unfiltered.
         /// </summary>
         private void OnViews(object sender, EventArgs e) {
-            TorlafenViewManager vm = TorlafenRunTimeEnv.ModelSource.ViewManager;
+            AlfaViewManager vm = AlfaRunTimeEnv.ModelSource.ViewManager;
             cmbSources.SelectedIndex = -1;
             cmbSources.Items.Clear();
             string className = "";
-            TorlafenObjectViewDef ovd = GetObjectViewDef();
+            AlfaObjectViewDef ovd = GetObjectViewDef();
             if(ovd != null) {
                 className = ovd.ClassName;
-                TorlafenStrArray vds = new TorlafenStrArray();
+                AlfaStrArray vds = new AlfaStrArray();
                 for(int i = 0;i < vm.ObjectViews.Count;i++) {
                     if(vm.ObjectViews[i].ClassName.Equals(className)) {
-                        TorlafenObjectViewDef liov = vm.ObjectViews[i];
+                        AlfaObjectViewDef liov = vm.ObjectViews[i];
                         for(int j = 0;j < liov.Entries.Count;j++) {
-                            TorlafenViewEntry entry = liov.Entries[j];
-                            if(entry.Type == TorlafenViewEntry.Types.PageView) {
+                            AlfaViewEntry entry = liov.Entries[j];
+                            if(entry.Type == AlfaViewEntry.Types.PageView) {
                                 vds.Adjoin(entry.Name);
                             } 
-                            if(entry.Type == TorlafenViewEntry.Types.WorkSpace) {
-                                TorlafenWorkSpaceDef wsd = vm.GetWorkSpaceDef(entry.Name);
+                            if(entry.Type == AlfaViewEntry.Types.WorkSpace) {
+                                AlfaWorkSpaceDef wsd = vm.GetWorkSpaceDef(entry.Name);
                                 if(wsd != null) {
                                     for(int k = 0;k < wsd.Entries.Count;k++) {
-                                        if(wsd.Entries[k].Type == TorlafenViewEntry.Types.PageView) {
+                                        if(wsd.Entries[k].Type == AlfaViewEntry.Types.PageView) {
                                             vds.Adjoin(wsd.Entries[k].Name);
                                         }
                                     }
@@ -281,7 +281,7 @@ namespace ZalsaLio {
                 }
                 vds.Sort();
                 for(int i = 0;i < vds.Count;i++) {
-                    TorlafenViewDef vd = vm.GetGraphicViewDef(vds[i]);
+                    AlfaViewDef vd = vm.GetGraphicViewDef(vds[i]);
                     if(vd != null) {
                         ControlSourceItem csi = new ControlSourceItem(vd.Name,vd.Caption,vd);
                         cmbSources.Items.Add(csi);
@@ -296,17 +296,17 @@ namespace ZalsaLio {
         }
 
         private void OnReports(object sender,EventArgs e) {
-            TorlafenModelSource ms = TorlafenRunTimeEnv.ModelSource;
+            AlfaModelSource ms = AlfaRunTimeEnv.ModelSource;
             cmbSources.Sorted = true;
             cmbSources.SelectedIndex = -1;
             cmbSources.Items.Clear();
             string className = "";
-            TorlafenObjectViewDef ovd = GetObjectViewDef();
+            AlfaObjectViewDef ovd = GetObjectViewDef();
             if(ovd != null) {
                 className = ovd.ClassName;    
             }
             for(int i = 0; i < ms.ReportManager.Reports.Count;i++) {
-                TorlafenReport rpt = ms.ReportManager.Reports[i];
+                AlfaReport rpt = ms.ReportManager.Reports[i];
                 // Offline reports are never offered.
                 if(!rpt.ExecuteOffline) {
                     // Reports are filtered only when the class is known and the report names base
@@ -324,7 +324,7 @@ namespace ZalsaLio {
         }
 
         private void OnWorkbenches(object sender,EventArgs e) {
-            TorlafenModelSource ms = TorlafenRunTimeEnv.ModelSource;
+            AlfaModelSource ms = AlfaRunTimeEnv.ModelSource;
             cmbSources.Sorted = true;
             cmbSources.SelectedIndex = -1;
             cmbSources.Items.Clear();
@@ -338,28 +338,28 @@ namespace ZalsaLio {
         /// <summary>
         /// Returns an object view only for a view owned by an object cockpit, and null otherwise.
         /// </summary>
-        private TorlafenObjectViewDef GetObjectViewDef() {
-            TorlafenObjectViewDef od = null;
-            TorlafenViewDef vd = GetViewDef();
-            if((vd != null) && (vd.OwnerTag is TorlafenObjectCockpitDef)) {
-                TorlafenObjectCockpitDef cd = (TorlafenObjectCockpitDef)(vd.OwnerTag);
+        private AlfaObjectViewDef GetObjectViewDef() {
+            AlfaObjectViewDef od = null;
+            AlfaViewDef vd = GetViewDef();
+            if((vd != null) && (vd.OwnerTag is AlfaObjectCockpitDef)) {
+                AlfaObjectCockpitDef cd = (AlfaObjectCockpitDef)(vd.OwnerTag);
                 od = ms.ViewManager.GetObjectViewDef(cd.ObjectView);
             }
             return od;
         }
 
-        private TorlafenViewDef GetViewDef() {
+        private AlfaViewDef GetViewDef() {
             // Only view control descriptors carry a view. Any other descriptor makes all
             // view-based filtering fall back to unfiltered lists.
-            if(descriptor is TorlafenViewControlDescriptor) {
-                return ((TorlafenViewControlDescriptor)descriptor).ViewDef;        
+            if(descriptor is AlfaViewControlDescriptor) {
+                return ((AlfaViewControlDescriptor)descriptor).ViewDef;        
             } else {
                 return null;    
             }
         }
 
         private bool IsGuidePage() {
-            TorlafenViewDef vd = GetViewDef();
+            AlfaViewDef vd = GetViewDef();
             if((vd != null) && (vd.IsGuidePageView)) {
                 return true;
             } else {
@@ -368,8 +368,8 @@ namespace ZalsaLio {
         }
 
         private bool IsCockpit() {
-            TorlafenViewDef vd = GetViewDef();
-            if((vd != null) && (vd.OwnerTag is TorlafenObjectCockpitDef)) {
+            AlfaViewDef vd = GetViewDef();
+            if((vd != null) && (vd.OwnerTag is AlfaObjectCockpitDef)) {
                 return true;
             } else {
                 return false;    
@@ -378,11 +378,11 @@ namespace ZalsaLio {
 
 
 
-        private TorlafenReport GetReport() {
-            TorlafenReport r = null;
-            TorlafenViewDef vd = GetViewDef();
-            if((vd != null) && (vd.OwnerTag is TorlafenReport)) {
-                r = (TorlafenReport)vd.OwnerTag;
+        private AlfaReport GetReport() {
+            AlfaReport r = null;
+            AlfaViewDef vd = GetViewDef();
+            if((vd != null) && (vd.OwnerTag is AlfaReport)) {
+                r = (AlfaReport)vd.OwnerTag;
             }
             return r;
         }
@@ -399,7 +399,7 @@ namespace ZalsaLio {
         /// parts), and only the name is matched. With any other part count, nothing is selected.
         /// </summary>
         private void SelectCurrentValue() {
-            TorlafenStrArray ids = new TorlafenStrArray((string)editValue,':');
+            AlfaStrArray ids = new AlfaStrArray((string)editValue,':');
             if(ids.Count == 1) {
                 for(int i = 0;i < cmbSources.Items.Count;i++) {
                     if(((ControlSourceItem)cmbSources.Items[i]).name.Equals(ids[0])) {
@@ -420,22 +420,22 @@ namespace ZalsaLio {
         /// <summary>
         /// The editor is never read-only, and assignments are ignored.
         /// </summary>
-        bool TorlafenIDEditor.ReadOnly {
+        bool AlfaIDEditor.ReadOnly {
             get { return false; }
             set { }
         }
 
-        IWindowsFormsEditorService TorlafenIDEditor.Service {
+        IWindowsFormsEditorService AlfaIDEditor.Service {
             get { return edSvc; }
             set { edSvc = value;}
         }
 
-        TorlafenObjDescriptor TorlafenIDEditor.Descriptor {
+        AlfaObjDescriptor AlfaIDEditor.Descriptor {
             get { return descriptor;}
             set { descriptor = value; }
         }
 
-        TorlafenObjPropDescriptor TorlafenIDEditor.Property {
+        AlfaObjPropDescriptor AlfaIDEditor.Property {
             get {return property;}
             set {property = value;}
         }
@@ -445,7 +445,7 @@ namespace ZalsaLio {
         /// string throws on the cast. When a source type is disabled, its branch does nothing and
         /// the list stays empty.
         /// </summary>
-        object TorlafenIDEditor.EditValue {
+        object AlfaIDEditor.EditValue {
             get {return editValue;}
             set { 
                 editValue = value;
@@ -492,9 +492,9 @@ namespace ZalsaLio {
                         string csn = (value == null) ? "" : (string)value;
                         // Only a value containing ':' is parsed as a typed link. A bare name is
                         // treated as a business function (None).
-                        TorlafenViewType link = (!String.IsNullOrWhiteSpace(csn) && (csn.IndexOf(":") != -1)) ? TorlafenObjectDef.ParseViewLink(ref csn) : TorlafenViewType.None;
+                        AlfaViewType link = (!String.IsNullOrWhiteSpace(csn) && (csn.IndexOf(":") != -1)) ? AlfaObjectDef.ParseViewLink(ref csn) : AlfaViewType.None;
                         switch(link) {
-                            case TorlafenViewType.None: {
+                            case AlfaViewType.None: {
                                 if(rbPO.Enabled) {
                                     rbPO.Checked = true;
                                     OnPresentationObjects(this,new EventArgs());
@@ -502,7 +502,7 @@ namespace ZalsaLio {
                                 }
                                 break;
                             }
-                            case TorlafenViewType.View: {
+                            case AlfaViewType.View: {
                                 if(rbViews.Enabled) {
                                     rbViews.Checked = true;
                                     OnViews(this, new EventArgs());
@@ -510,7 +510,7 @@ namespace ZalsaLio {
                                 }
                                 break;
                             }
-                            case TorlafenViewType.Report: {
+                            case AlfaViewType.Report: {
                                 if(rbReports.Enabled) {
                                     OnReports(this,new EventArgs());
                                     rbReports.Checked = true;
@@ -518,7 +518,7 @@ namespace ZalsaLio {
                                 }
                                 break;
                             }
-                            case TorlafenViewType.Workbench: {
+                            case AlfaViewType.Workbench: {
                                 if(rbWb.Enabled) {
                                     rbWb.Checked = true;
                                     OnWorkbenches(this,new EventArgs());

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 
 namespace ZalsaLio
@@ -14,7 +14,7 @@ namespace ZalsaLio
     /// Dialog that edits a list of class names. On OK the edit value becomes a new TorlafenStrArray
     /// in list box order.
     /// </summary>
-    public class TorlafenDTypeInfoEditor : System.Windows.Forms.Form, TorlafenIDEditor
+    public class AlfaDTypeInfoEditor : System.Windows.Forms.Form, AlfaIDEditor
     {
         private System.ComponentModel.Container components;
         private System.Windows.Forms.Button btnOk;
@@ -26,13 +26,13 @@ namespace ZalsaLio
         private System.Windows.Forms.RadioButton rbSystem;
 
         private IWindowsFormsEditorService edSvc;
-        private TorlafenModelSource ms;
-        private PrideRen.TorlafenObjDescriptor descriptor = null;
-        private PrideRen.TorlafenObjPropDescriptor property   = null;
+        private AlfaModelSource ms;
+        private PrideRen.AlfaObjDescriptor descriptor = null;
+        private PrideRen.AlfaObjPropDescriptor property   = null;
         private System.Windows.Forms.RadioButton rbPublic;
         private object editValue = null;
 
-        public TorlafenDTypeInfoEditor(TorlafenModelSource aMS)
+        public AlfaDTypeInfoEditor(AlfaModelSource aMS)
         {
             ms = aMS;
             InitializeComponent();
@@ -47,7 +47,7 @@ namespace ZalsaLio
                 rbPublic.Checked = true;
            }
         }
-        public TorlafenModelSource ModelSource
+        public AlfaModelSource ModelSource
         {
             get { return ms;}
         }
@@ -72,7 +72,7 @@ namespace ZalsaLio
         /// </summary>
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenDTypeInfoEditor));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaDTypeInfoEditor));
             this.btnOk = new System.Windows.Forms.Button();
             this.btnCancel = new System.Windows.Forms.Button();
             this.lbxSelection = new System.Windows.Forms.ListBox();
@@ -180,7 +180,7 @@ namespace ZalsaLio
             this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.btnOk);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
-            this.Name = "TorlafenDTypeInfoEditor";
+            this.Name = "AlfaDTypeInfoEditor";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Select Classes";
             this.Closed += new System.EventHandler(this.OnClose);
@@ -192,7 +192,7 @@ namespace ZalsaLio
         {
             // Cancel leaves editValue as the object that was passed in.
             if (this.DialogResult == DialogResult.OK) {
-                TorlafenStrArray res = new TorlafenStrArray();
+                AlfaStrArray res = new AlfaStrArray();
                 res.Clear();
                 for (int i = 0; i < lbxSelection.Items.Count; i++) {
                     res.Add(lbxSelection.Items[i].ToString());
@@ -233,13 +233,13 @@ namespace ZalsaLio
 
         private void OnSystemClasses(object sender, System.EventArgs e)
         {
-            TorlafenClass sysClass = TorlafenRunTimeEnv.ModelSource.FindClassByName("SYSTEMCLASS");
+            AlfaClass sysClass = AlfaRunTimeEnv.ModelSource.FindClassByName("SYSTEMCLASS");
             // If the root class is missing, the combobox keeps its previous contents.
             if (sysClass == null) {
                 return;
             }
             this.cmbClasses.Items.Clear();
-            TorlafenClassArray cArr = new TorlafenClassArray();
+            AlfaClassArray cArr = new AlfaClassArray();
             sysClass.GetAllChildren(cArr);
             for (int i = 0; i < cArr.Count; i++) {
                 this.cmbClasses.Items.Add(cArr[i].Name);
@@ -248,12 +248,12 @@ namespace ZalsaLio
 
         private void OnSemanticClasses(object sender, System.EventArgs e)
         {
-            TorlafenClass semClass = TorlafenRunTimeEnv.ModelSource.FindClassByName("SEMANTICCLASS");
+            AlfaClass semClass = AlfaRunTimeEnv.ModelSource.FindClassByName("SEMANTICCLASS");
             if (semClass == null) {
                 return;
             }
             this.cmbClasses.Items.Clear();
-            TorlafenClassArray cArr = new TorlafenClassArray();
+            AlfaClassArray cArr = new AlfaClassArray();
             semClass.GetAllChildren(cArr);
             for (int i = 0; i < cArr.Count; i++) {
                 // In expand mode private semantic classes are left out; otherwise every child is
@@ -264,32 +264,32 @@ namespace ZalsaLio
             }
         }
 
-        bool TorlafenIDEditor.ReadOnly 
+        bool AlfaIDEditor.ReadOnly 
         {
             get { return false;}
             set { }
         }
-        IWindowsFormsEditorService TorlafenIDEditor.Service
+        IWindowsFormsEditorService AlfaIDEditor.Service
         {
             get { return edSvc;}
             set { edSvc = value;}
         }
 
-        PrideRen.TorlafenObjDescriptor TorlafenIDEditor.Descriptor
+        PrideRen.AlfaObjDescriptor AlfaIDEditor.Descriptor
         {
             get { return descriptor; }
             set { descriptor = value;}
         }
 
 
-        PrideRen.TorlafenObjPropDescriptor TorlafenIDEditor.Property
+        PrideRen.AlfaObjPropDescriptor AlfaIDEditor.Property
         {
             get { return property; }
             set { property = value;}
         }
 
 
-        object TorlafenIDEditor.EditValue
+        object AlfaIDEditor.EditValue
         {
             get { return editValue; }
             // Expects a non-null TorlafenStrArray; the cast at the end fails on any other type. If
@@ -297,22 +297,22 @@ namespace ZalsaLio
             // box.
             set { 
                 editValue = value;
-                TorlafenModelSource modelSource = TorlafenRunTimeEnv.ModelSource;
+                AlfaModelSource modelSource = AlfaRunTimeEnv.ModelSource;
                 if (ms.ExpandManager.IsExpand) {
                     AddPublicClasses();
                 }
                 else {
-                    TorlafenClass cls = modelSource.FindClassByName("SEMANTICCLASS");
+                    AlfaClass cls = modelSource.FindClassByName("SEMANTICCLASS");
                     if (cls == null) {
                         return;
                     }
-                    TorlafenClassArray cArr = new TorlafenClassArray();
+                    AlfaClassArray cArr = new AlfaClassArray();
                     cls.GetAllChildren(cArr);
                     for (int i = 0; i < cArr.Count; i++) {
                         this.cmbClasses.Items.Add(cArr[i].Name);
                     } 
                 }
-                TorlafenStrArray lbm = (TorlafenStrArray) editValue;
+                AlfaStrArray lbm = (AlfaStrArray) editValue;
                 for (int i = 0; i < lbm.Count; i++) {
                     lbxSelection.Items.Add(lbm[i]);
                 }
@@ -325,7 +325,7 @@ namespace ZalsaLio
         private void AddPublicClasses()
         {
             this.cmbClasses.Items.Clear();
-            TorlafenModelSource ms = TorlafenRunTimeEnv.ModelSource;
+            AlfaModelSource ms = AlfaRunTimeEnv.ModelSource;
             for (int i = 0; i < ms.Classes.Count; i++) {
                 if (ms.Classes[i].IsPublic) {
                     this.cmbClasses.Items.Add(ms.Classes[i].Name);

@@ -3,19 +3,19 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 using PrideRen;
 
 using BellaTra;
 
 namespace ZalsaLio;
-public class TorlafenDataSetPanel : UserControl
+public class AlfaDataSetPanel : UserControl
 {
-    protected TorlafenDataSet ds;
-    protected TorlafenDataSetActionBar actionBar;
-    protected TorlafenGrid grid;
-    protected TorlafenModelSource ms;
+    protected AlfaDataSet ds;
+    protected AlfaDataSetActionBar actionBar;
+    protected AlfaGrid grid;
+    protected AlfaModelSource ms;
     protected bool bShowReportDropDown;
     private ToolStripButton doubleClickButton;
     private bool bAddActionBarButtons = true;
@@ -24,7 +24,7 @@ public class TorlafenDataSetPanel : UserControl
     /// This constructor creates no grid or action bar, so members that use grid or actionBar must
     /// not be called on an instance built this way.
     /// </summary>
-    public TorlafenDataSetPanel()
+    public AlfaDataSetPanel()
     {
 
     }
@@ -32,12 +32,12 @@ public class TorlafenDataSetPanel : UserControl
     /// Chains to the two-flag constructor, which already subscribes Resize, so OnResizeHandler is
     /// attached twice for this overload.
     /// </summary>
-    public TorlafenDataSetPanel(bool bShowActionBar) : this(bShowActionBar, true)
+    public AlfaDataSetPanel(bool bShowActionBar) : this(bShowActionBar, true)
     {
         Resize += new EventHandler(OnResizeHandler);
     }
 
-    public TorlafenDataSetPanel(bool bShowActionBar, bool bAddActionBarButtons)
+    public AlfaDataSetPanel(bool bShowActionBar, bool bAddActionBarButtons)
     {
         Resize += new EventHandler(OnResizeHandler);
 
@@ -57,13 +57,13 @@ public class TorlafenDataSetPanel : UserControl
     {
         if (grid is not null)
         {
-            TorlafenResizeableForm.ForceResize(this);
+            AlfaResizeableForm.ForceResize(this);
         }
     }
 
     private void InitActionBar()
     {
-        actionBar = new TorlafenDataSetActionBar();
+        actionBar = new AlfaDataSetActionBar();
         if (bAddActionBarButtons)
         {
             AddActionBarButtons();
@@ -87,7 +87,7 @@ public class TorlafenDataSetPanel : UserControl
 
     private void InitGrid()
     {
-        grid = new TorlafenGrid();
+        grid = new AlfaGrid();
         grid.Dock = DockStyle.Fill;
         // Called before any data set is assigned, so ds is still null here unless a subclass set
         // it earlier.
@@ -115,7 +115,7 @@ public class TorlafenDataSetPanel : UserControl
     /// Suppresses grid updates while each row is toggled and repaints once at the end; an empty
     /// refs array still runs the final Refresh.
     /// </summary>
-    public void SelectRows(TorlafenRefArray refs, bool bSelect)
+    public void SelectRows(AlfaRefArray refs, bool bSelect)
     {
         grid.Init = true;
 
@@ -131,9 +131,9 @@ public class TorlafenDataSetPanel : UserControl
     /// <summary>
     /// References with no matching row are ignored silently, so stale references never throw here.
     /// </summary>
-    public void SelectRow(TorlafenReference aRef, bool bSelected)
+    public void SelectRow(AlfaReference aRef, bool bSelected)
     {
-        TorlafenDataSetRow foundRow = ds.Rows.FindRowByReference(aRef);
+        AlfaDataSetRow foundRow = ds.Rows.FindRowByReference(aRef);
         if (foundRow != null)
         {
             int rowIndex = ds.Rows.IndexOf(foundRow);
@@ -245,7 +245,7 @@ public class TorlafenDataSetPanel : UserControl
     /// Setting a data set without Info gives it default Info before the grid binds to it; null is
     /// passed straight to the grid.
     /// </summary>
-    public TorlafenDataSet DataSet
+    public AlfaDataSet DataSet
     {
         get
         {
@@ -259,7 +259,7 @@ public class TorlafenDataSetPanel : UserControl
                 ds.CreateDefaultInfo();
             }
             grid.SetDataSet(value);
-            TorlafenResizeableForm.ForceResize(null);
+            AlfaResizeableForm.ForceResize(null);
         }
     }
 
@@ -279,13 +279,13 @@ public class TorlafenDataSetPanel : UserControl
             try
             {
                 PORenderSettings apoRenderSettings = new PORenderSettings();
-                TorlafenDataSetHtmlWriter htmlWriter = new TorlafenDataSetHtmlWriter(TorlafenRunTimeEnv.ModelSource, apoRenderSettings);
+                AlfaDataSetHtmlWriter htmlWriter = new AlfaDataSetHtmlWriter(AlfaRunTimeEnv.ModelSource, apoRenderSettings);
                 htmlWriter.WriteHtml(fileName, ds);
-                TorlafenGui.ShowInfo(Tr.Translate("The report has been successfully generated."));
+                AlfaGui.ShowInfo(Tr.Translate("The report has been successfully generated."));
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(this, exc);
+                AlfaGui.ShowError(this, exc);
             }
 
             Cursor = oldCursor;
@@ -309,7 +309,7 @@ public class TorlafenDataSetPanel : UserControl
 
             try
             {
-                TorlafenDataSetExcelWriter excelWriter = new TorlafenDataSetExcelWriter(TorlafenRunTimeEnv.ModelSource, new PORenderSettings());
+                AlfaDataSetExcelWriter excelWriter = new AlfaDataSetExcelWriter(AlfaRunTimeEnv.ModelSource, new PORenderSettings());
 
                 ds.CreateDefaultInfo();
                 excelWriter.WriteXls(fileName, ds);
@@ -317,13 +317,13 @@ public class TorlafenDataSetPanel : UserControl
             }
             catch (Exception exc)
             {
-                TorlafenGui.ShowError(this, exc);
+                AlfaGui.ShowError(this, exc);
             }
 
             Cursor = oldCursor;
             if (bSuccessfulWriting)
             {
-                TorlafenGui.ShowInfo(Tr.Translate("The report has been successfully generated."));
+                AlfaGui.ShowInfo(Tr.Translate("The report has been successfully generated."));
             }
         }
     }
@@ -357,7 +357,7 @@ public class TorlafenDataSetPanel : UserControl
         // 
         // TorlafenDataSetPanel
         // 
-        Name = "TorlafenDataSetPanel";
+        Name = "AlfaDataSetPanel";
         Size = new Size(495, 322);
         ResumeLayout(false);
 

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using System.Windows.Forms;
-using TorlafenCore;
-using TorlafenWin;
+using AlfaCore;
+using AlfaWin;
 
 namespace ZalsaLio;
 
@@ -9,7 +9,7 @@ namespace ZalsaLio;
 /// Modal picker that writes the chosen horizontal and vertical alignment into the options object it
 /// was given. The caller keeps that object and reads it after the dialog closes.
 /// </summary>
-public class TorlafenDiagramAlignDlg : Form
+public class AlfaDiagramAlignDlg : Form
 {
     private GroupBox       groupBox1;
     private GroupBox       groupBox2;
@@ -32,8 +32,8 @@ public class TorlafenDiagramAlignDlg : Form
     /// <summary>
     /// This is the caller's object and is changed in place. It must not be null once OK is pressed.
     /// </summary>
-    private TorlafenDiagramAlignOptions alignOptions;
-    public TorlafenDiagramAlignDlg(TorlafenDiagramAlignOptions anAlignOptions)
+    private AlfaDiagramAlignOptions alignOptions;
+    public AlfaDiagramAlignDlg(AlfaDiagramAlignOptions anAlignOptions)
     {
         InitializeComponent();
         // Must run after InitializeComponent, because the controls it relabels are created there.
@@ -88,7 +88,7 @@ public class TorlafenDiagramAlignDlg : Form
     /// </summary>
     private void InitializeComponent()
     {
-        var resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenDiagramAlignDlg));
+        var resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaDiagramAlignDlg));
         this.groupBox1          = new System.Windows.Forms.GroupBox();
         this.rbHorCenterDiagram = new System.Windows.Forms.RadioButton();
         this.rbHorEqually       = new System.Windows.Forms.RadioButton();
@@ -264,7 +264,7 @@ public class TorlafenDiagramAlignDlg : Form
         this.Controls.Add(this.groupBox2);
         this.Controls.Add(this.groupBox1);
         this.Icon            = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
-        this.Name            = "TorlafenDiagramAlignDlg";
+        this.Name            = "AlfaDiagramAlignDlg";
         this.ShowInTaskbar   = false;
         this.StartPosition   = System.Windows.Forms.FormStartPosition.CenterScreen;
         this.Text            = "Alignment";
@@ -298,64 +298,64 @@ public class TorlafenDiagramAlignDlg : Form
             // matches, so the order of these checks does not matter.
             if (rbHorNoChange.Checked)
             {
-                alignOptions.HorAlign = TorlafenPositionAlignment.NoChange;
+                alignOptions.HorAlign = AlfaPositionAlignment.NoChange;
             }
 
             if (rbLeft.Checked)
             {
-                alignOptions.HorAlign = TorlafenPositionAlignment.Left;
+                alignOptions.HorAlign = AlfaPositionAlignment.Left;
             }
 
             if (rbCenters.Checked)
             {
-                alignOptions.HorAlign = TorlafenPositionAlignment.Center;
+                alignOptions.HorAlign = AlfaPositionAlignment.Center;
             }
             
             if (rbHorCenterDiagram.Checked)
             {
-                alignOptions.HorAlign = TorlafenPositionAlignment.CenterDiagram;
+                alignOptions.HorAlign = AlfaPositionAlignment.CenterDiagram;
             }
 
             if (rbRight.Checked)
             {
-                alignOptions.HorAlign = TorlafenPositionAlignment.Right;
+                alignOptions.HorAlign = AlfaPositionAlignment.Right;
             }
 
             if (rbHorEqually.Checked)
             {
-                alignOptions.HorAlign = TorlafenPositionAlignment.SpaceEqual;
+                alignOptions.HorAlign = AlfaPositionAlignment.SpaceEqual;
             }
 
             if (rbVerNoChange.Checked)
             {
-                alignOptions.VerAlign = TorlafenPositionAlignment.NoChange;
+                alignOptions.VerAlign = AlfaPositionAlignment.NoChange;
             }
 
             if (rbTop.Checked)
             {
-                alignOptions.VerAlign = TorlafenPositionAlignment.Top;
+                alignOptions.VerAlign = AlfaPositionAlignment.Top;
             }
 
             // Centers and Middles map to the same Center value. The property being set decides the
             // axis.
             if (rbMiddle.Checked)
             {
-                alignOptions.VerAlign = TorlafenPositionAlignment.Center;
+                alignOptions.VerAlign = AlfaPositionAlignment.Center;
             }
             
             if (rbVerCenterDiagram.Checked)
             {
-                alignOptions.VerAlign = TorlafenPositionAlignment.CenterDiagram;
+                alignOptions.VerAlign = AlfaPositionAlignment.CenterDiagram;
             }
 
             if (rbBottom.Checked)
             {
-                alignOptions.VerAlign = TorlafenPositionAlignment.Bottom;
+                alignOptions.VerAlign = AlfaPositionAlignment.Bottom;
             }
 
             if (rbVerEqually.Checked)
             {
-                alignOptions.VerAlign = TorlafenPositionAlignment.SpaceEqual;
+                alignOptions.VerAlign = AlfaPositionAlignment.SpaceEqual;
             }
         }
     }

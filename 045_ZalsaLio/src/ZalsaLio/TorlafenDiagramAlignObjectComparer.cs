@@ -3,16 +3,16 @@ using System.Collections;
 
 namespace ZalsaLio
 {
-    class TorlafenDiagramAlignObjectComparer : IComparer
+    class AlfaDiagramAlignObjectComparer : IComparer
     {
-        private TorlafenDiagramAlignCompareType compareType = TorlafenDiagramAlignCompareType.Vertical;
+        private AlfaDiagramAlignCompareType compareType = AlfaDiagramAlignCompareType.Vertical;
 
-        internal TorlafenDiagramAlignObjectComparer(TorlafenDiagramAlignCompareType aCompareType)
+        internal AlfaDiagramAlignObjectComparer(AlfaDiagramAlignCompareType aCompareType)
         {
             this.compareType = aCompareType;
         }
 
-        internal TorlafenDiagramAlignCompareType CompareType
+        internal AlfaDiagramAlignCompareType CompareType
         {
             get
             {
@@ -41,19 +41,19 @@ namespace ZalsaLio
 
             // Non-null arguments must be TorlafenDiagramAlignObject instances, or the cast throws
             // InvalidCastException.
-            TorlafenDiagramAlignObject TorlafenDiagramAlignObjectX = (TorlafenDiagramAlignObject)x;
-            TorlafenDiagramAlignObject TorlafenDiagramAlignObjectY = (TorlafenDiagramAlignObject)y;
+            AlfaDiagramAlignObject AlfaDiagramAlignObjectX = (AlfaDiagramAlignObject)x;
+            AlfaDiagramAlignObject AlfaDiagramAlignObjectY = (AlfaDiagramAlignObject)y;
 
             // get positions
-            if (this.compareType == TorlafenDiagramAlignCompareType.Horizontal)
+            if (this.compareType == AlfaDiagramAlignCompareType.Horizontal)
             {
                 // The difference is cast to int, so any fraction is dropped and edges less than
                 // one unit apart compare as equal.
-                return (int)(TorlafenDiagramAlignObjectX.Box.Left - TorlafenDiagramAlignObjectY.Box.Left);
+                return (int)(AlfaDiagramAlignObjectX.Box.Left - AlfaDiagramAlignObjectY.Box.Left);
             }
 
             // Any compare type other than Horizontal orders by the top edge.
-            return (int)(TorlafenDiagramAlignObjectX.Box.Top - TorlafenDiagramAlignObjectY.Box.Top);
+            return (int)(AlfaDiagramAlignObjectX.Box.Top - AlfaDiagramAlignObjectY.Box.Top);
         }
     }
 }

@@ -1,15 +1,15 @@
 namespace ZalsaLio
 {
-    public class TorlafenDiagramAlignOptions
+    public class AlfaDiagramAlignOptions
     {
 
         /// <summary>
         /// The four alignment fields start at their enum's zero value until a setter changes them.
         /// </summary>
-        private TorlafenPositionAlignment verAlign;
-        private TorlafenPositionAlignment horAlign;
-        private TorlafenSizeAlignment widthAlign;
-        private TorlafenSizeAlignment heightAlign;
+        private AlfaPositionAlignment verAlign;
+        private AlfaPositionAlignment horAlign;
+        private AlfaSizeAlignment widthAlign;
+        private AlfaSizeAlignment heightAlign;
         /// <summary>
         /// Width and height both start at 5. The setters do no range check, so zero or negative
         /// values are kept as given.
@@ -20,12 +20,12 @@ namespace ZalsaLio
         /// <summary>
         /// Has an empty body, so a new instance holds only the field defaults above.
         /// </summary>
-        public TorlafenDiagramAlignOptions()
+        public AlfaDiagramAlignOptions()
         {
 
         }
 
-        public TorlafenPositionAlignment VerAlign
+        public AlfaPositionAlignment VerAlign
         {
             get
             {
@@ -38,7 +38,7 @@ namespace ZalsaLio
             }
         }
 
-        public TorlafenPositionAlignment HorAlign
+        public AlfaPositionAlignment HorAlign
         {
             get
             {
@@ -51,7 +51,7 @@ namespace ZalsaLio
             }
         }
 
-        public TorlafenSizeAlignment WidthAlign
+        public AlfaSizeAlignment WidthAlign
         {
             get
             {
@@ -64,7 +64,7 @@ namespace ZalsaLio
             }
         }
 
-        public TorlafenSizeAlignment HeightAlign
+        public AlfaSizeAlignment HeightAlign
         {
             get
             {

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -10,7 +10,7 @@ namespace ZalsaLio
 	/// Summary description for TorlafenDiagramAlignSizeDlg.
 	/// Allows the user to input alignment sizing options
 	/// </summary>
-	public class TorlafenDiagramAlignSizeDlg : System.Windows.Forms.Form
+	public class AlfaDiagramAlignSizeDlg : System.Windows.Forms.Form
 	{
 		private System.Windows.Forms.Button button2;
 		private System.Windows.Forms.Button button1;
@@ -28,9 +28,9 @@ namespace ZalsaLio
 		private System.Windows.Forms.TextBox edtHeight;
 
 		private System.ComponentModel.Container components = null;
-		private TorlafenDiagramAlignOptions alignOptions;
+		private AlfaDiagramAlignOptions alignOptions;
 
-		public TorlafenDiagramAlignSizeDlg(TorlafenDiagramAlignOptions anAlignOptions)
+		public AlfaDiagramAlignSizeDlg(AlfaDiagramAlignOptions anAlignOptions)
 		{
 			//
 			// Required for Windows Form Designer support
@@ -83,7 +83,7 @@ namespace ZalsaLio
     }
     private void InitializeComponent()
     {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenDiagramAlignSizeDlg));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaDiagramAlignSizeDlg));
             this.button2 = new System.Windows.Forms.Button();
             this.button1 = new System.Windows.Forms.Button();
             this.groupBox2 = new System.Windows.Forms.GroupBox();
@@ -237,7 +237,7 @@ namespace ZalsaLio
             this.Controls.Add(this.groupBox2);
             this.Controls.Add(this.groupBox1);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
-            this.Name = "TorlafenDiagramAlignSizeDlg";
+            this.Name = "AlfaDiagramAlignSizeDlg";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Size";
             this.Closing += new System.ComponentModel.CancelEventHandler(this.OnClosing);
@@ -298,15 +298,15 @@ namespace ZalsaLio
 				}
 				// Radio buttons in one GroupBox are exclusive, so exactly one of these assignments
 				// applies.
-				if (rbWidthNoChange.Checked) alignOptions.WidthAlign = TorlafenSizeAlignment.NoChange;
-				if (rbWidthSmallest.Checked) alignOptions.WidthAlign = TorlafenSizeAlignment.Smallest;
-				if (rbWidthLargest.Checked) alignOptions.WidthAlign = TorlafenSizeAlignment.Largest;
-				if (rbWidthSet.Checked) alignOptions.WidthAlign = TorlafenSizeAlignment.UserDefined;
+				if (rbWidthNoChange.Checked) alignOptions.WidthAlign = AlfaSizeAlignment.NoChange;
+				if (rbWidthSmallest.Checked) alignOptions.WidthAlign = AlfaSizeAlignment.Smallest;
+				if (rbWidthLargest.Checked) alignOptions.WidthAlign = AlfaSizeAlignment.Largest;
+				if (rbWidthSet.Checked) alignOptions.WidthAlign = AlfaSizeAlignment.UserDefined;
 	
-				if (rbHeightNoChange.Checked) alignOptions.HeightAlign = TorlafenSizeAlignment.NoChange;
-				if (rbHeightSmallest.Checked) alignOptions.HeightAlign = TorlafenSizeAlignment.Smallest;
-				if (rbHeightLargest.Checked) alignOptions.HeightAlign = TorlafenSizeAlignment.Largest;
-				if (rbHeightSet.Checked) alignOptions.HeightAlign = TorlafenSizeAlignment.UserDefined;
+				if (rbHeightNoChange.Checked) alignOptions.HeightAlign = AlfaSizeAlignment.NoChange;
+				if (rbHeightSmallest.Checked) alignOptions.HeightAlign = AlfaSizeAlignment.Smallest;
+				if (rbHeightLargest.Checked) alignOptions.HeightAlign = AlfaSizeAlignment.Largest;
+				if (rbHeightSet.Checked) alignOptions.HeightAlign = AlfaSizeAlignment.UserDefined;
 			}
 		}
 	}

@@ -3,40 +3,40 @@ using System.Drawing;
 using System.Windows.Forms;
 using QuanoLix;
 using BellaTra;
-using TorlafenCore;
-using TorlafenWin;
+using AlfaCore;
+using AlfaWin;
 using PrideRen;
 using Microsoft.Win32;
 
 namespace ZalsaLio
 {
-    public partial class TorlafenDiagramControl : Panel, IPresentationPanel
+    public partial class AlfaDiagramControl : Panel, IPresentationPanel
     {
         /// <summary>
         /// Builds help menu lines as "caption|file". The solution help is always the first line. A
         /// second line follows only when the diagram description gives a help file or index that is
         /// not blank.
         /// </summary>
-        private TorlafenStrArray CreateHelpEntries()
+        private AlfaStrArray CreateHelpEntries()
         {
-            TorlafenStrArray result = new TorlafenStrArray();
+            AlfaStrArray result = new AlfaStrArray();
 
             //we always should add solution help file
-            String hline = TorlafenCore.Tr.Translate("Solution Help") + "|" + TorlafenCore.TorlafenHelpManager.GetHelpFile(dm.ModelSource, "", "");
+            String hline = AlfaCore.Tr.Translate("Solution Help") + "|" + AlfaCore.AlfaHelpManager.GetHelpFile(dm.ModelSource, "", "");
             result.Add(hline);
 
             if (mainDiagram.DiagramDef != null)
             {
-                TorlafenDiagramDescription diagramDef = mainDiagram.DiagramDef;
+                AlfaDiagramDescription diagramDef = mainDiagram.DiagramDef;
                 String helpFile = diagramDef.HelpFile;
                 String helpIndex = diagramDef.HelpIndex;
 
                 // Trim is called directly, so HelpFile and HelpIndex must not be null here.
                 if (helpFile.Trim() != "" || helpIndex.Trim() != "")
                 {
-                    helpFile = TorlafenHelpManager.GetHelpFile(dm.ModelSource, helpFile, helpIndex);
+                    helpFile = AlfaHelpManager.GetHelpFile(dm.ModelSource, helpFile, helpIndex);
 
-                    hline = TorlafenCore.Tr.Translate("Help on ") + TorlafenCore.Tr.Translate(diagramDef.Caption) + "|" + helpFile;
+                    hline = AlfaCore.Tr.Translate("Help on ") + AlfaCore.Tr.Translate(diagramDef.Caption) + "|" + helpFile;
                     result.Add(hline);
                 }
             }
@@ -51,7 +51,7 @@ namespace ZalsaLio
         {
             forceFitToWindow = false;
             adp.SetDefaultPageSettingsFromDiagram();
-            state.ActionType = TorlafenDiagramActionType.NoAction;
+            state.ActionType = AlfaDiagramActionType.NoAction;
             SetEnabledAction(QuanoLix.StandardDiagramPositionActions.Select);
             state.ExecutedAction = QuanoLix.StandardDiagramPositionActions.Select;
 
@@ -93,10 +93,10 @@ namespace ZalsaLio
             Object desktop = this.Parent;
             System.Windows.Forms.ToolStrip ts = new ToolStrip();
             ZalsaLioToolButton b;
-            TorlafenDiagramObjectImageAction objectImageAction;
+            AlfaDiagramObjectImageAction objectImageAction;
 
             objectImageAction = StandardDiagramPositionActions.Select;
-            b = new ZalsaLioToolButton(objectImageAction.Name, TorlafenCore.Tr.Translate(objectImageAction.DisplayName), objectImageAction.Image, desktop);
+            b = new ZalsaLioToolButton(objectImageAction.Name, AlfaCore.Tr.Translate(objectImageAction.DisplayName), objectImageAction.Image, desktop);
             b.Tag = objectImageAction;
             b.Click += new EventHandler(this.OnToolboxItemSelected);
             b.Enabler += new DesignToolStripItemEnabler(this.OnToolboxItemEnabler);
@@ -106,19 +106,19 @@ namespace ZalsaLio
                 selectedToolboxObject = objectImageAction;
             }
 
-            TorlafenDiagramObjectActionArray actions = new TorlafenDiagramObjectActionArray();
+            AlfaDiagramObjectActionArray actions = new AlfaDiagramObjectActionArray();
             dm.ObjectProvider.GetObjectCreateActions(ref actions);
-            TorlafenStrArray names = diagram.Engine.GetAvailableStandardItems();
+            AlfaStrArray names = diagram.Engine.GetAvailableStandardItems();
 
             if (names != null)
             {
                 for (int i = 0; i < names.Count; i++)
                 {
-                    objectImageAction = (TorlafenDiagramObjectImageAction)actions.FindByName(names[i]);
+                    objectImageAction = (AlfaDiagramObjectImageAction)actions.FindByName(names[i]);
                     if (objectImageAction != null)
                     {
 
-                        b = new ZalsaLioToolButton(objectImageAction.Name, TorlafenCore.Tr.Translate(objectImageAction.DisplayName),
+                        b = new ZalsaLioToolButton(objectImageAction.Name, AlfaCore.Tr.Translate(objectImageAction.DisplayName),
                             objectImageAction.Image, desktop);
                         b.Tag = objectImageAction;
                         b.Click += new EventHandler(this.OnToolboxItemSelected);
@@ -128,19 +128,19 @@ namespace ZalsaLio
                 }
             }
 
-            TorlafenButtonArray buttons = diagram.Engine.GetAvailableButtons();
+            AlfaButtonArray buttons = diagram.Engine.GetAvailableButtons();
             if (buttons != null)
             {
                 for (int i = 0; i < buttons.Count; i++)
                 {
-                    TorlafenButton button = buttons[i];
+                    AlfaButton button = buttons[i];
                     // Only menu items of buttons are added; a button with no menu items adds
                     // nothing.
                     if (button.MenuItems.Count != 0)
                     {
                         for (int j = 0; j < button.MenuItems.Count; j++)
                         {
-                            TorlafenButton item = button.MenuItems[j];
+                            AlfaButton item = button.MenuItems[j];
                             if (!item.Visible)
                                 continue;
                             //buttons with these ops cannot be used in layout mode...
@@ -180,11 +180,11 @@ namespace ZalsaLio
             }
         }
         
-        protected void EditObjectText(TorlafenDiagramNodeBase obj)
+        protected void EditObjectText(AlfaDiagramNodeBase obj)
         {
             // The dialog is disposed right after ShowDialog, and its Content is still read
             // afterwards.
-            BellaTra.TorlafenTextDlg dlg = new TorlafenTextDlg();
+            BellaTra.AlfaTextDlg dlg = new AlfaTextDlg();
             dlg.Content = obj.Text;
 
             DialogResult rc = dlg.ShowDialog(this);
@@ -198,14 +198,14 @@ namespace ZalsaLio
             // Source and target values are taken before the object changes, so undo can bring back
             // the old text. The change is applied directly, and the command is only recorded, not
             // executed.
-            TorlafenDiagramPropertyInfo info = new TorlafenDiagramPropertyInfo(obj, "Text");
+            AlfaDiagramPropertyInfo info = new AlfaDiagramPropertyInfo(obj, "Text");
             info.SourceValue = obj.Text;
             info.TargetValue = dlg.Content;
             obj.Text = dlg.Content;
             // Rescan runs after the text changes so the node is laid out again from its new
             // content.
             obj.Rescan();
-            TorlafenDiagramCommandModifyProperty cmd = new TorlafenDiagramCommandModifyProperty(diagram, obj, info);
+            AlfaDiagramCommandModifyProperty cmd = new AlfaDiagramCommandModifyProperty(diagram, obj, info);
             diagram.UndoManager.AddCommand(cmd);
 
             obj.Modified = true;
@@ -336,12 +336,12 @@ namespace ZalsaLio
             if (diagram.Dirty) return;
 
             //currently we support double click actions only to shapes and labels
-            TorlafenDPoint logPoint = state.ToLogPoint(p);
-            TorlafenDiagramObject db = FindSelectionObject(logPoint);
+            AlfaDPoint logPoint = state.ToLogPoint(p);
+            AlfaDiagramObject db = FindSelectionObject(logPoint);
 
             if (db != null)
             {
-                TorlafenReference reference;
+                AlfaReference reference;
                 reference = db.GetActiveReference(logPoint);
                 // A double-click on an active reference activates it. Otherwise, text editing
                 // starts only when the object is already selected.
@@ -349,13 +349,13 @@ namespace ZalsaLio
                 {
                     diagram.OnActivatingObject(db, reference);
                 }
-                else if (db.CheckStateFlags(TorlafenDiagramObjectState.IsSelected))
+                else if (db.CheckStateFlags(AlfaDiagramObjectState.IsSelected))
                 {
                     // Only plain nodes get text editing; user items and non-node objects are left
                     // alone.
-                    if (!(db is TorlafenDiagramNodeBase) || db is QuanoLix.TorlafenDiagramUserItem)
+                    if (!(db is AlfaDiagramNodeBase) || db is QuanoLix.AlfaDiagramUserItem)
                         return;
-                    QuanoLix.TorlafenDiagramNodeBase node = (QuanoLix.TorlafenDiagramNodeBase)db;
+                    QuanoLix.AlfaDiagramNodeBase node = (QuanoLix.AlfaDiagramNodeBase)db;
                     EditObjectText(node);
                 }
             }
@@ -406,9 +406,9 @@ namespace ZalsaLio
 
         private void OnLeftMouseDown(Point point)
         {
-            TorlafenDPoint logPoint = state.ToLogPoint(point);
+            AlfaDPoint logPoint = state.ToLogPoint(point);
             logPoint.Round();
-            TorlafenDPoint gridPoint = logPoint;
+            AlfaDPoint gridPoint = logPoint;
             double gridX, gridY;
             // A grid of 1 means no snapping; the grid point stays equal to the rounded logical
             // point unless grid mode is on.
@@ -438,7 +438,7 @@ namespace ZalsaLio
                 CheckShowModeAction(logPoint);
                 if (state.Current != null)
                 {
-                    TorlafenReference reference;
+                    AlfaReference reference;
                     reference = state.Current.GetActiveReference(logPoint);
                     if (!reference.IsEmpty)
                     {
@@ -453,11 +453,11 @@ namespace ZalsaLio
             {
                 shapeChanged = false;
 
-                TorlafenDPoint p = state.ToLogPoint(point);
+                AlfaDPoint p = state.ToLogPoint(point);
 
                 // check actions only if it is enabled and select tool button
-                if (state.ActionType == TorlafenDiagramActionType.EnabledAction ||
-                    state.ActionType == TorlafenDiagramActionType.NoAction)
+                if (state.ActionType == AlfaDiagramActionType.EnabledAction ||
+                    state.ActionType == AlfaDiagramActionType.NoAction)
                 {
                     // Shift clears Current, so the click that follows toggles or extends the
                     // selection instead of starting a move or resize of a handle. Alt forces the
@@ -487,23 +487,23 @@ namespace ZalsaLio
                 this.Capture = true;
                 switch (state.ActionType)
                 {
-                    case TorlafenDiagramActionType.NoAction:
-                    case TorlafenDiagramActionType.EnabledAction:
-                        this.state.ActionType = TorlafenDiagramActionType.NoAction;
+                    case AlfaDiagramActionType.NoAction:
+                    case AlfaDiagramActionType.EnabledAction:
+                        this.state.ActionType = AlfaDiagramActionType.NoAction;
                         switch (state.ExecutedAction.ActionType)
                         {
-                            case TorlafenDiagramObjectActionType.Create:
+                            case AlfaDiagramObjectActionType.Create:
                                 {
                                     DeselectItems();
-                                    TorlafenDiagramObject db = null;
-                                    if (state.ExecutedAction is TorlafenDiagramUserItemCreateAction)
+                                    AlfaDiagramObject db = null;
+                                    if (state.ExecutedAction is AlfaDiagramUserItemCreateAction)
                                     {
-                                        TorlafenDiagramUserItemCreateAction uca = (TorlafenDiagramUserItemCreateAction)state.ExecutedAction;
+                                        AlfaDiagramUserItemCreateAction uca = (AlfaDiagramUserItemCreateAction)state.ExecutedAction;
                                         db = diagram.CreateUserItem(uca.GroupName, uca.ObjectName, -1);
                                     }
-                                    else if (state.ExecutedAction is TorlafenDiagramUserLinkCreateAction)
+                                    else if (state.ExecutedAction is AlfaDiagramUserLinkCreateAction)
                                     {
-                                        TorlafenDiagramUserLinkCreateAction lca = (TorlafenDiagramUserLinkCreateAction)state.ExecutedAction;
+                                        AlfaDiagramUserLinkCreateAction lca = (AlfaDiagramUserLinkCreateAction)state.ExecutedAction;
                                         db = diagram.CreateUserLink(lca.GroupName, lca.ObjectName, -1);
 
                                     }
@@ -540,7 +540,7 @@ namespace ZalsaLio
                                     db.StartCreateStep(logPoint);
                                     state.Dragged = db;
 
-                                    state.ActionType = TorlafenDiagramActionType.Create;
+                                    state.ActionType = AlfaDiagramActionType.Create;
                                     // next mouse click must lock the drag operation
                                     state.EnabledAction = state.ExecutedAction;
 
@@ -557,9 +557,9 @@ namespace ZalsaLio
                                     }
                                     return;
                                 }
-                            case TorlafenDiagramObjectActionType.Select:
+                            case AlfaDiagramObjectActionType.Select:
                                 {
-                                    TorlafenDiagramObject dbs = FindSelectionObject(p);
+                                    AlfaDiagramObject dbs = FindSelectionObject(p);
                                     // Alt turns a click on an object into a rubber-band selection
                                     // instead of a selection of that object.
                                     bool dshift = (Control.ModifierKeys & Keys.Alt) != 0;
@@ -578,7 +578,7 @@ namespace ZalsaLio
                                             // list and deselected when it is. The command goes on
                                             // the undo stack before Execute runs.
                                             bool selected = state.Selected.IndexOf(dbs) == -1;
-                                            TorlafenDiagramCommandSelect cmds = new TorlafenDiagramCommandSelect(diagram, dbs, selected);
+                                            AlfaDiagramCommandSelect cmds = new AlfaDiagramCommandSelect(diagram, dbs, selected);
                                             diagram.UndoManager.AddCommand(cmds);
                                             cmds.Execute();
                                             SetExecutedAction(QuanoLix.StandardDiagramPositionActions.Select);
@@ -612,14 +612,14 @@ namespace ZalsaLio
                                         // The rubber band starts as a zero-size rectangle at the
                                         // click; OnMouseMove grows it and shapeChanged tells it
                                         // nothing has been drawn yet.
-                                        selectRect = new TorlafenDRect(p, new TorlafenDSize(0, 0));
+                                        selectRect = new AlfaDRect(p, new AlfaDSize(0, 0));
                                         shapeChanged = false;
                                         DisplaySelectRectangleMessage();
-                                        state.ActionType = TorlafenDiagramActionType.Select;
+                                        state.ActionType = AlfaDiagramActionType.Select;
                                     }
                                     break;
                                 }
-                            case TorlafenDiagramObjectActionType.Resize:
+                            case AlfaDiagramObjectActionType.Resize:
                                 {
                                     bool keepScale = (Control.ModifierKeys & Keys.Control) != 0;
                                     if (state.ExecutedAction == StandardDiagramObjectActions.MoveSelectedItems)
@@ -657,7 +657,7 @@ namespace ZalsaLio
                                             StopGdiOperations();
                                         }
 
-                                        state.ActionType = TorlafenDiagramActionType.Move;
+                                        state.ActionType = AlfaDiagramActionType.Move;
 
                                         // prepare appropriate status message
                                         String message = state.Dragged.GetActionMessage(state.ExecutedAction);
@@ -678,7 +678,7 @@ namespace ZalsaLio
                                         {
                                             state.Dragged = state.Current;
                                             state.Current = null;
-                                            state.ActionType = TorlafenDiagramActionType.Resize;
+                                            state.ActionType = AlfaDiagramActionType.Resize;
 
                                             if (keepScale == true)
                                             {
@@ -712,7 +712,7 @@ namespace ZalsaLio
                                 }
                         }
                         return;
-                    case TorlafenDiagramActionType.Select:
+                    case AlfaDiagramActionType.Select:
                         return;
                     default:
                         return;
@@ -729,10 +729,10 @@ namespace ZalsaLio
         private void OnMouseMove(object sender, MouseEventArgs e)
         {
             Point point = new Point(e.X, e.Y);
-            TorlafenDPoint logPoint = state.ToLogPoint(point);
+            AlfaDPoint logPoint = state.ToLogPoint(point);
             logPoint.Round();
 
-            TorlafenDPoint gridPoint = logPoint;
+            AlfaDPoint gridPoint = logPoint;
             double gridX, gridY;
             gridX = gridY = 1;
 
@@ -765,10 +765,10 @@ namespace ZalsaLio
 
                 // mouseMove is the logical point before rounding, while logPoint is rounded. The
                 // rubber band and the hover check use the unrounded value.
-                TorlafenDPoint mouseMove = state.ToLogPoint(point);
+                AlfaDPoint mouseMove = state.ToLogPoint(point);
                 switch (state.ActionType)
                 {
-                    case TorlafenDiagramActionType.Select:
+                    case AlfaDiagramActionType.Select:
                         Rectangle devBoundingRect = state.ToDevRect(selectRect.Normalized());
                         StartGdiOperations();
                         // Drawing with reversible XOR means a second draw of the same rectangle
@@ -783,15 +783,15 @@ namespace ZalsaLio
                         DisplaySelectRectangleMessage();
                         shapeChanged = true;
                         return;
-                    case TorlafenDiagramActionType.Position:
+                    case AlfaDiagramActionType.Position:
                         {
                             DisplayPosition(logPoint);
                             break;
                         }
-                    case TorlafenDiagramActionType.NoAction:
-                    case TorlafenDiagramActionType.EnabledAction:
+                    case AlfaDiagramActionType.NoAction:
+                    case AlfaDiagramActionType.EnabledAction:
                         // set state variable back to allow enabled actions without moving mouse
-                        state.ActionType = TorlafenDiagramActionType.NoAction;
+                        state.ActionType = AlfaDiagramActionType.NoAction;
                         DisplayPosition(logPoint);
                         if ((Control.ModifierKeys & Keys.Shift) != 0
                             || (Control.ModifierKeys & Keys.Alt) != 0)
@@ -800,7 +800,7 @@ namespace ZalsaLio
                         }
                         CheckEnabledAction(mouseMove);
                         return;
-                    case TorlafenDiagramActionType.Create:
+                    case AlfaDiagramActionType.Create:
                         bool scale = (Control.ModifierKeys & Keys.Shift) != 0;
                         // Once the shape has been drawn, each step erases the old outline with a
                         // reversible draw, changes the shape, then draws it again. Changing the
@@ -834,7 +834,7 @@ namespace ZalsaLio
                             DisplayPositionMessage(message);
                         }
                         return;
-                    case TorlafenDiagramActionType.Resize:
+                    case AlfaDiagramActionType.Resize:
                         bool keepScale = (Control.ModifierKeys & Keys.Shift) != 0;
                         if (shapeChanged)
                         {
@@ -867,10 +867,10 @@ namespace ZalsaLio
                             DisplayPositionMessage(resizeMessage);
                         }
                         return;
-                    case TorlafenDiagramActionType.Move:
+                    case AlfaDiagramActionType.Move:
                         // calculate move delta from last mouse down point
                         // note, for moving items we use absolute positions, not incremental ones
-                        TorlafenDSize moveDelta = logPoint - logDownPoint;
+                        AlfaDSize moveDelta = logPoint - logDownPoint;
                         if (mainDiagram.Attributes.GridMode)
                         {
                             // The grid delta compares two points floored the same way, so items
@@ -888,7 +888,7 @@ namespace ZalsaLio
                                 StartGdiOperations();
                                 for (int i = 0; i < state.Selected.Count; i++)
                                 {
-                                    TorlafenDiagramObject db = state.Selected[i];
+                                    AlfaDiagramObject db = state.Selected[i];
                                     ObjectDrawGdiReversableShape(db);
                                     db.Move(ref moveDelta);
                                     ObjectDrawGdiReversableShape(db);
@@ -907,7 +907,7 @@ namespace ZalsaLio
 
                                 for (int i = 0; i < state.Selected.Count; i++)
                                 {
-                                    TorlafenDiagramObject db = state.Selected[i];
+                                    AlfaDiagramObject db = state.Selected[i];
                                     db.Move(ref moveDelta);
                                     ObjectDrawGdiReversableShape(db);
                                 }

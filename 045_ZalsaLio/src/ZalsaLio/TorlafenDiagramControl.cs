@@ -6,45 +6,45 @@ namespace ZalsaLio
     using System.Drawing.Imaging;
     using System.Windows.Forms;
 
-    using TorlafenCore;
+    using AlfaCore;
     using QuanoLix;
     using BellaTra;
     using PrideRen;
 
-    using TorlafenWin;
+    using AlfaWin;
 
-    public partial class TorlafenDiagramControl : System.Windows.Forms.Panel, IPresentationPanel
+    public partial class AlfaDiagramControl : System.Windows.Forms.Panel, IPresentationPanel
     {
         private System.Windows.Forms.MenuStrip mainMenu;
 
-        protected TorlafenDiagramRTE diagramRTE;
-        protected TorlafenDiagram diagram, mainDiagram;
-        protected TorlafenDiagramOptions options;
-        protected TorlafenDiagramDrawState state;
-        protected TorlafenDiagramZoomState zoomState;
+        protected AlfaDiagramRTE diagramRTE;
+        protected AlfaDiagram diagram, mainDiagram;
+        protected AlfaDiagramOptions options;
+        protected AlfaDiagramDrawState state;
+        protected AlfaDiagramZoomState zoomState;
         protected bool shapeChanged = false;
 
         protected bool drawMarkers = true;
 
-        protected TorlafenDiagramManager dm;
-        protected TorlafenWin.TorlafenDC dc = new TorlafenWin.TorlafenDC();
+        protected AlfaDiagramManager dm;
+        protected AlfaWin.AlfaDC dc = new AlfaWin.AlfaDC();
 
-        protected TorlafenPropertyGrid propertyGrid;
+        protected AlfaPropertyGrid propertyGrid;
 
         // Selected clip info
-        protected TorlafenDiagramClipInfo clipInfo = null;
+        protected AlfaDiagramClipInfo clipInfo = null;
 
         // Header and footer info
 
-        protected TorlafenDiagramStateInfo headerInfo = null, footerInfo = null, currInfo = null;
+        protected AlfaDiagramStateInfo headerInfo = null, footerInfo = null, currInfo = null;
 
-        protected TorlafenDiagramStateInfo mainInfo = new TorlafenDiagramStateInfo();
+        protected AlfaDiagramStateInfo mainInfo = new AlfaDiagramStateInfo();
 
-        protected TorlafenDiagramPrint adp = null;
+        protected AlfaDiagramPrint adp = null;
 
-        protected TorlafenDPoint logDownPoint = TorlafenDPoint.Empty;
-        protected TorlafenDPoint logDownGridPoint = TorlafenDPoint.Empty;
-        protected TorlafenDRect selectRect = TorlafenDRect.Empty;
+        protected AlfaDPoint logDownPoint = AlfaDPoint.Empty;
+        protected AlfaDPoint logDownGridPoint = AlfaDPoint.Empty;
+        protected AlfaDRect selectRect = AlfaDRect.Empty;
         protected System.Drawing.Point currScrollPosition = new System.Drawing.Point(0, 0);
 
         protected object selectedToolboxObject;
@@ -56,7 +56,7 @@ namespace ZalsaLio
         private System.Windows.Forms.ImageList diagramToolbarImagelist;
         private System.ComponentModel.IContainer components;
 
-        public TorlafenDiagramControl(TorlafenDiagram aDiagram, TorlafenDiagramRTE aDiagramRTE)
+        public AlfaDiagramControl(AlfaDiagram aDiagram, AlfaDiagramRTE aDiagramRTE)
         {
             // The designer components, including the toolbar image list, must exist before the
             // menus can use them.
@@ -75,7 +75,7 @@ namespace ZalsaLio
             this.diagram = aDiagram;
             this.mainDiagram = aDiagram;
             this.dm = this.diagramRTE.DiagramManager;
-            this.state = new TorlafenDiagramDrawState(this, this.options, dm.ModelSource.GuiScheme);
+            this.state = new AlfaDiagramDrawState(this, this.options, dm.ModelSource.GuiScheme);
             this.state.DesignRenderType = aDiagram.DesignRenderType;
             this.state.SmoothingLength = aDiagram.Attributes.SmoothingLength;
 
@@ -86,7 +86,7 @@ namespace ZalsaLio
 
             // The diagram gets its draw state before OnStartDesigner runs.
             this.diagram.State = this.state;
-            this.zoomState = new TorlafenDiagramZoomState(this.state);
+            this.zoomState = new AlfaDiagramZoomState(this.state);
             aDiagram.Engine.OnStartDesigner();
 
             // The main view's information is kept so the view can return to it after a header or
@@ -97,7 +97,7 @@ namespace ZalsaLio
             this.mainInfo.CurrScrollPosition = this.currScrollPosition;
             this.currInfo = this.mainInfo;
 
-            this.adp = new TorlafenDiagramPrint(mainDiagram, diagramRTE.PrintDoc);
+            this.adp = new AlfaDiagramPrint(mainDiagram, diagramRTE.PrintDoc);
 
             this.SuspendLayout();
 
@@ -137,7 +137,7 @@ namespace ZalsaLio
 
             // Registers the clipboard format name with Windows Forms before any copy or paste uses
             // it.
-            System.Windows.Forms.DataFormats.GetFormat("TorlafenDiagram");
+            System.Windows.Forms.DataFormats.GetFormat("AlfaDiagram");
         }
 
         protected override void Dispose(bool disposing)
@@ -195,13 +195,13 @@ namespace ZalsaLio
 
         public void AddDiagramHandlers()
         {
-            diagram.ModifiedEvent += new TorlafenDiagramOperationEventHandler(OnDiagramModified);
+            diagram.ModifiedEvent += new AlfaDiagramOperationEventHandler(OnDiagramModified);
         }
 
         public void RemoveDiagramHandlers()
         {
             // Removing a new delegate works because delegates compare equal by target and method.
-            diagram.ModifiedEvent -= new TorlafenDiagramOperationEventHandler(OnDiagramModified);
+            diagram.ModifiedEvent -= new AlfaDiagramOperationEventHandler(OnDiagramModified);
         }
 
         public bool Modified
@@ -225,7 +225,7 @@ namespace ZalsaLio
             set { state.ShowMode = value; }
         }
 
-        public TorlafenDiagram MainDiagram
+        public AlfaDiagram MainDiagram
         {
             get { return mainDiagram; }
         }
@@ -234,7 +234,7 @@ namespace ZalsaLio
         /// <summary>
         /// By default a resize fits the whole diagram to the window.
         /// </summary>
-        private int forceFitIndex = TorlafenDiagramZoomState.TrackFull;
+        private int forceFitIndex = AlfaDiagramZoomState.TrackFull;
         public bool ForceFitToWindow
         {
             get { return forceFitToWindow; }
@@ -267,13 +267,13 @@ namespace ZalsaLio
             get { return base.HScroll; }
         }
 
-        public TorlafenPropertyGrid PropertyGrid
+        public AlfaPropertyGrid PropertyGrid
         {
             get { return propertyGrid; }
         }
 
 
-        public TorlafenDiagramDrawState State
+        public AlfaDiagramDrawState State
         {
             get { return state; }
         }
@@ -288,29 +288,29 @@ namespace ZalsaLio
             System.Drawing.Point org = state.DefWinOrigin;
 
             // Margin size
-            TorlafenDSize marg = new TorlafenDSize(org.X * 2, org.Y * 2);
+            AlfaDSize marg = new AlfaDSize(org.X * 2, org.Y * 2);
 
-            TorlafenDSize size = TorlafenDSize.Empty;
+            AlfaDSize size = AlfaDSize.Empty;
             // For SCALE, millimetre and inch units the format size is logical, so the margin is
             // subtracted in logical units before converting to device units.
-            if (diagram.FormatSizeUnit == TorlafenDiagramFormatSizeUnit.SCALE)
+            if (diagram.FormatSizeUnit == AlfaDiagramFormatSizeUnit.SCALE)
             {
                 // Title diagrams take their size from the paper layout rather than from
                 // FormatSize.
-                if (diagram is TorlafenDiagramTitle)
+                if (diagram is AlfaDiagramTitle)
                     size = adp.GetPaperLayoutSize();
                 else
-                    size = new TorlafenDSize(diagram.FormatSize);
+                    size = new AlfaDSize(diagram.FormatSize);
                 size -= marg;
                 size = state.ToDevDoubleSize(size);
             }
-            else if (diagram.FormatSizeUnit == TorlafenDiagramFormatSizeUnit.MILLIMETER ||
-                     diagram.FormatSizeUnit == TorlafenDiagramFormatSizeUnit.INCH)
+            else if (diagram.FormatSizeUnit == AlfaDiagramFormatSizeUnit.MILLIMETER ||
+                     diagram.FormatSizeUnit == AlfaDiagramFormatSizeUnit.INCH)
             {
-                if (diagram is TorlafenDiagramTitle)
+                if (diagram is AlfaDiagramTitle)
                     size = adp.GetPaperLayoutSize();
                 else
-                    size = new TorlafenDSize(TorlafenDiagram.ConvertToMillimeter(diagram.FormatSize, diagram.FormatSizeUnit));
+                    size = new AlfaDSize(AlfaDiagram.ConvertToMillimeter(diagram.FormatSize, diagram.FormatSizeUnit));
 
                 size -= marg;
                 size = state.ToDevDoubleSize(size);
@@ -319,30 +319,30 @@ namespace ZalsaLio
             {
                 // In any other unit FormatSize is already in device units, so the margin is
                 // converted to device units before it is subtracted.
-                TorlafenDSize margDev = state.ToDevDoubleSize(marg);
+                AlfaDSize margDev = state.ToDevDoubleSize(marg);
 
-                size = new TorlafenDSize(diagram.FormatSize);
+                size = new AlfaDSize(diagram.FormatSize);
                 size -= margDev;
             }
 
             // Rounding up ensures the scrollable area is never smaller than the diagram, even by a
             // fraction of a pixel.
-            base.AutoScrollMinSize = TorlafenDSize.Ceiling(size);
+            base.AutoScrollMinSize = AlfaDSize.Ceiling(size);
 
             if (oldVS != base.VScroll || oldHS != base.HScroll)
-                UpdateRulers(TorlafenDiagramRuler.Both);
+                UpdateRulers(AlfaDiagramRuler.Both);
         }
 
         /// <summary>
         /// Scrolls so that the given logical point lands at the top-left of the view.
         /// </summary>
-        void UpdateScrollState(TorlafenDPoint currPos)
+        void UpdateScrollState(AlfaDPoint currPos)
         {
             SetVirtualSize();
 
             // The origin is reset so that ToDevPoint maps from the diagram's own origin rather
             // than from the current scroll offset.
-            state.CurrCS.Origin = new TorlafenDPoint(0, 0);
+            state.CurrCS.Origin = new AlfaDPoint(0, 0);
             System.Drawing.Point devPoint = state.ToDevPoint(currPos);
 
             // The setter of AutoScrollPosition takes positive offsets, even though its getter
@@ -357,14 +357,14 @@ namespace ZalsaLio
             SetVirtualSize();
             // currScrollPosition holds offsets in the getter's form, which are negative, so they
             // are negated before being passed to the setter.
-            state.CurrCS.Origin = new TorlafenDPoint(currScrollPosition);
+            state.CurrCS.Origin = new AlfaDPoint(currScrollPosition);
             base.AutoScrollPosition = new System.Drawing.Point(-currScrollPosition.X, -currScrollPosition.Y);
         }
 
         /// <summary>
         /// Does nothing while the control has no parent.
         /// </summary>
-        void UpdateRulers(TorlafenDiagramRuler direction)
+        void UpdateRulers(AlfaDiagramRuler direction)
         {
             if (this.Parent == null)
                 return;
@@ -373,7 +373,7 @@ namespace ZalsaLio
             {
                 // A parent of any other type makes this cast throw; the exception is swallowed, so
                 // the ruler update is skipped.
-                TorlafenDiagramControlPanel panel = (TorlafenDiagramControlPanel)this.Parent;
+                AlfaDiagramControlPanel panel = (AlfaDiagramControlPanel)this.Parent;
                 if (panel != null)
                     panel.UpdateRulers(direction);
             }
@@ -391,7 +391,7 @@ namespace ZalsaLio
             {
                 // As in UpdateRulers, a parent of another type makes the cast throw and the layout
                 // update is skipped.
-                TorlafenDiagramControlPanel panel = (TorlafenDiagramControlPanel)this.Parent;
+                AlfaDiagramControlPanel panel = (AlfaDiagramControlPanel)this.Parent;
                 if (panel != null)
                     panel.UpdateDiagramLayout();
             }
@@ -409,11 +409,11 @@ namespace ZalsaLio
         /// Calls must be paired with ReleaseControlGraphics. Only the first nested call creates a
         /// Graphics for the control and hands it to the draw state; later calls reuse it.
         /// </summary>
-        protected TorlafenGraphics GetControlGraphics()
+        protected AlfaGraphics GetControlGraphics()
         {
             if (graphicsCounter == 0)
             {
-                TorlafenGraphics tempG = new TorlafenGraphics(this.CreateGraphics());
+                AlfaGraphics tempG = new AlfaGraphics(this.CreateGraphics());
                 state.SetGraphics(tempG);
             }
             graphicsCounter++;
@@ -431,7 +431,7 @@ namespace ZalsaLio
                 // Clamped at zero so that an extra release cannot leave the counter negative and
                 // stop the next Get from creating a Graphics.
                 graphicsCounter = 0;
-                TorlafenGraphics g = state.Graphics;
+                AlfaGraphics g = state.Graphics;
                 if (g.Graphics != null)
                 {
                     this.state.RestoreGraphics();
@@ -452,7 +452,7 @@ namespace ZalsaLio
             if (zoomState.IsZoomTracked() == true)
                 TrackWindowZooming(false, false);
 
-            UpdateRulers(TorlafenDiagramRuler.Both);
+            UpdateRulers(AlfaDiagramRuler.Both);
         }
 
         /// <summary>
@@ -483,7 +483,7 @@ namespace ZalsaLio
                 // Select.
                 case System.Windows.Forms.Keys.ShiftKey:
                 case System.Windows.Forms.Keys.Alt:
-                    if (state.ActionType != TorlafenDiagramActionType.TOOL)
+                    if (state.ActionType != AlfaDiagramActionType.TOOL)
                         break;
                     SetEnabledAction(StandardDiagramPositionActions.Select);
                     break;
@@ -491,13 +491,13 @@ namespace ZalsaLio
                 case System.Windows.Forms.Keys.ControlKey:
                     // Ctrl alone re-evaluates the action under the mouse; with Shift or Alt also
                     // held, the Select action set above is kept.
-                    if ((e.Shift == true) || (e.Alt == true) || (state.ActionType != TorlafenDiagramActionType.TOOL))
+                    if ((e.Shift == true) || (e.Alt == true) || (state.ActionType != AlfaDiagramActionType.TOOL))
                         break;
                     // The key event has no mouse position, so the screen cursor position is
                     // converted to client and then logical coordinates.
                     System.Drawing.Point p = System.Windows.Forms.Control.MousePosition;
                     p = PointToClient(p);
-                    TorlafenDPoint logPoint = state.ToLogPoint(p);
+                    AlfaDPoint logPoint = state.ToLogPoint(p);
                     CheckEnabledAction(logPoint);
                     break;
 
@@ -686,11 +686,11 @@ namespace ZalsaLio
             {
                 case System.Windows.Forms.Keys.ControlKey:
                     // While Shift is still held, the Select action stays in force.
-                    if ((e.Shift != true) && (state.ActionType == TorlafenDiagramActionType.TOOL))
+                    if ((e.Shift != true) && (state.ActionType == AlfaDiagramActionType.TOOL))
                     {
                         System.Drawing.Point p = System.Windows.Forms.Control.MousePosition;
                         p = PointToClient(p);
-                        TorlafenDPoint logPoint = state.ToLogPoint(p);
+                        AlfaDPoint logPoint = state.ToLogPoint(p);
                         CheckEnabledAction(logPoint);
                     }
                     break;
@@ -698,11 +698,11 @@ namespace ZalsaLio
                 case System.Windows.Forms.Keys.ShiftKey:
                 case System.Windows.Forms.Keys.Alt:
 
-                    if (state.ActionType == TorlafenDiagramActionType.TOOL)
+                    if (state.ActionType == AlfaDiagramActionType.TOOL)
                     {
                         System.Drawing.Point p = System.Windows.Forms.Control.MousePosition;
                         p = PointToClient(p);
-                        TorlafenDPoint logPoint = state.ToLogPoint(p);
+                        AlfaDPoint logPoint = state.ToLogPoint(p);
                         CheckEnabledAction(logPoint);
                     }
                     break;

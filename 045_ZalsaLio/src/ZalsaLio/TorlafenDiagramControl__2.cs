@@ -6,14 +6,14 @@ using System.Windows.Forms;
 using QuanoLix;
 using PrideRen;
 using Support = BellaTra;
-using Core = TorlafenCore;
+using Core = AlfaCore;
 
 namespace ZalsaLio
 {
     /// <summary>
     /// A panel containing a diagram of the objects
     /// </summary>
-    public partial class TorlafenDiagramControl: System.Windows.Forms.Panel, IPresentationPanel
+    public partial class AlfaDiagramControl: System.Windows.Forms.Panel, IPresentationPanel
     {
         /// <summary>
         /// Fills a clipping rectangle with a grid dots
@@ -31,9 +31,9 @@ namespace ZalsaLio
             // 7 and drifts from the snapped bounds computed with the double values.
             int gridXInt = (int)this.mainDiagram.Attributes.GridX;
             int gridYInt = (int)this.mainDiagram.Attributes.GridY;
-            TorlafenDSize gridSize = new TorlafenDSize(gridX, gridY);
+            AlfaDSize gridSize = new AlfaDSize(gridX, gridY);
             state.ToDevSize(gridSize);
-            TorlafenDRect logRect = state.ToLogRect(clipRect);
+            AlfaDRect logRect = state.ToLogRect(clipRect);
             // The clip area is widened outward to whole grid cells so dots and lines at the edges
             // of a partial repaint line up with the rest of the grid. With GridX 10 and a clip
             // from 23 to 47, the range becomes 20 to 50.
@@ -121,7 +121,7 @@ namespace ZalsaLio
             diagramRTE.DesignManager.SetStatusString4(zoomSizeMsg);
         }
 
-        private void DisplayPosition(TorlafenDPoint point)
+        private void DisplayPosition(AlfaDPoint point)
         {
             Point pt = point;
             // The logical point is converted to an integer Point before formatting, and each value
@@ -156,8 +156,8 @@ namespace ZalsaLio
                 // The markers are drawn again before the selection changes, so the old markers are
                 // cleared while the selection still holds them.
                 DrawMarkers();
-                TorlafenDiagramCommandSelect seCommand =
-                    new TorlafenDiagramCommandSelect(diagram, state.Selected, false);
+                AlfaDiagramCommandSelect seCommand =
+                    new AlfaDiagramCommandSelect(diagram, state.Selected, false);
                 diagram.UndoManager.AddCommand(seCommand);
                 seCommand.Execute();
                 UpdatePropertyGrid();
@@ -171,17 +171,17 @@ namespace ZalsaLio
         /// </summary>
         protected void CheckSelection()
         {
-            TorlafenDiagramObjectArray hiddenObjects = new TorlafenDiagramObjectArray();
+            AlfaDiagramObjectArray hiddenObjects = new AlfaDiagramObjectArray();
             for (int i = state.Selected.Count - 1; i >= 0; i--)
             {
-                TorlafenDiagramObject anObject = state.Selected[i];
+                AlfaDiagramObject anObject = state.Selected[i];
                 if (!anObject.Visible)
                     hiddenObjects.Add(anObject);
             }
             if (hiddenObjects.Count > 0)
             {
-                TorlafenDiagramCommandSelect seCommand =
-                    new TorlafenDiagramCommandSelect(diagram, hiddenObjects, false);
+                AlfaDiagramCommandSelect seCommand =
+                    new AlfaDiagramCommandSelect(diagram, hiddenObjects, false);
                 diagram.UndoManager.AddCommand(seCommand);
                 seCommand.Execute();
             }
@@ -192,24 +192,24 @@ namespace ZalsaLio
         /// added only if it is fully valid and the diagram's OnSelecting allows it. The result is
         /// false when the item was refused, and in that case the selection ends up empty.
         /// </summary>
-        private bool SelectItem(TorlafenDiagramObject item)
+        private bool SelectItem(AlfaDiagramObject item)
         {
             // The old markers are drawn again before the selection changes, and line 167 draws the
             // markers for the new selection.
             DrawMarkers();
             diagram.UndoManager.StartGroup();
-            TorlafenDiagramCommandSelect seCommand = null;
+            AlfaDiagramCommandSelect seCommand = null;
 
             if (state.Selected.Count > 0)
             {
-                seCommand = new TorlafenDiagramCommandSelect(diagram, state.Selected, false);
+                seCommand = new AlfaDiagramCommandSelect(diagram, state.Selected, false);
                 diagram.UndoManager.AddCommand(seCommand);
                 seCommand.Execute();
             }
             bool res = false;
-            if (item.IsValid(TorlafenDiagramObjectCheck.FullValidityCheck) && diagram.OnSelecting(item))
+            if (item.IsValid(AlfaDiagramObjectCheck.FullValidityCheck) && diagram.OnSelecting(item))
             {
-                seCommand = new TorlafenDiagramCommandSelect(diagram, item, true);
+                seCommand = new AlfaDiagramCommandSelect(diagram, item, true);
                 diagram.UndoManager.AddCommand(seCommand);
                 seCommand.Execute();
                 DrawMarkers();
@@ -225,22 +225,22 @@ namespace ZalsaLio
         /// not already selected. Objects that are already selected stay selected, so this extends
         /// the selection rather than replacing it. All additions form a single undo command.
         /// </summary>
-        protected void SelectItems(TorlafenDRect rect)
+        protected void SelectItems(AlfaDRect rect)
         {
-            TorlafenDiagramObjectArray objectsSelected = new TorlafenDiagramObjectArray();
+            AlfaDiagramObjectArray objectsSelected = new AlfaDiagramObjectArray();
             for (int i = diagram.Objects.Count - 1; i >= 0; i--)
             {
-                TorlafenDiagramObject aDiagramObject = diagram.Objects[i];
+                AlfaDiagramObject aDiagramObject = diagram.Objects[i];
                 if (aDiagramObject.Inside(rect))
                     if (state.Selected.IndexOf(aDiagramObject) == -1)
-                        if (aDiagramObject.IsValid(TorlafenDiagramObjectCheck.FullValidityCheck))
+                        if (aDiagramObject.IsValid(AlfaDiagramObjectCheck.FullValidityCheck))
                             if (diagram.OnSelecting(aDiagramObject))
                                 objectsSelected.Add(aDiagramObject);
             }
             if (objectsSelected.Count > 0)
             {
-                TorlafenDiagramCommandSelect seCommand =
-                    new TorlafenDiagramCommandSelect(diagram, objectsSelected, true);
+                AlfaDiagramCommandSelect seCommand =
+                    new AlfaDiagramCommandSelect(diagram, objectsSelected, true);
                 diagram.UndoManager.AddCommand(seCommand);
                 seCommand.Execute();
             }
@@ -253,19 +253,19 @@ namespace ZalsaLio
         /// </summary>
         protected void SelectItems(System.Collections.ArrayList items)
         {
-            TorlafenDiagramObjectArray objectsSelected = new TorlafenDiagramObjectArray();
+            AlfaDiagramObjectArray objectsSelected = new AlfaDiagramObjectArray();
             for (int i = items.Count - 1; i >= 0; --i)
             {
-                TorlafenDiagramObject aDiagramObject = (TorlafenDiagramObject)items[i];
+                AlfaDiagramObject aDiagramObject = (AlfaDiagramObject)items[i];
                     if (state.Selected.IndexOf(aDiagramObject) == -1)
-                        if (aDiagramObject.IsValid(TorlafenDiagramObjectCheck.FullValidityCheck))
+                        if (aDiagramObject.IsValid(AlfaDiagramObjectCheck.FullValidityCheck))
                             if (diagram.OnSelecting(aDiagramObject))
                                 objectsSelected.Add(aDiagramObject);
             }
             if (objectsSelected.Count > 0)
             {
-                TorlafenDiagramCommandSelect seCommand =
-                    new TorlafenDiagramCommandSelect(diagram, objectsSelected, true);
+                AlfaDiagramCommandSelect seCommand =
+                    new AlfaDiagramCommandSelect(diagram, objectsSelected, true);
                 diagram.UndoManager.AddCommand(seCommand);
                 seCommand.Execute();
             }
@@ -276,7 +276,7 @@ namespace ZalsaLio
         /// This sets the action the cursor would start at this point. It only applies while the
         /// executed action is Select, so a toolbox tool in use is left alone.
         /// </summary>
-        private void CheckEnabledAction(TorlafenDPoint point)
+        private void CheckEnabledAction(AlfaDPoint point)
         {
             if (state.ExecutedAction == StandardDiagramPositionActions.Select)
             {
@@ -291,7 +291,7 @@ namespace ZalsaLio
                 // themselves.
                 for (int i = 0; i < state.Selected.Count; i++)
                 {
-                    TorlafenDiagramObjectAction anAction = ObjectGetEnabledAction(state.Selected[i], point);
+                    AlfaDiagramObjectAction anAction = ObjectGetEnabledAction(state.Selected[i], point);
                     if (anAction != null)
                     {
                         state.Current = state.Selected[i];
@@ -304,7 +304,7 @@ namespace ZalsaLio
                 // presumably drawn on top, win when shapes overlap.
                 for (int i = diagram.Objects.Count - 1; i >= 0; i--)
                 {
-                    TorlafenDiagramObject aDiagramObject = diagram.Objects[i];
+                    AlfaDiagramObject aDiagramObject = diagram.Objects[i];
                     if (aDiagramObject.Visible && aDiagramObject.Contains(point))
                     {
                         if (state.Selected.IndexOf(aDiagramObject) != -1)
@@ -321,12 +321,12 @@ namespace ZalsaLio
         /// <summary>
         /// In show mode only the hit object under the point is tracked. The hand cursor marks it.
         /// </summary>
-        private void CheckShowModeAction(TorlafenDPoint point)
+        private void CheckShowModeAction(AlfaDPoint point)
         {
             state.Current = null;
             for (int i = diagram.Objects.Count - 1; i >= 0; i--)
             {
-                TorlafenDiagramObject aDiagramObject = diagram.Objects[i];
+                AlfaDiagramObject aDiagramObject = diagram.Objects[i];
                 if (aDiagramObject.Visible)
                     if (aDiagramObject.Contains(point))
                     {
@@ -338,11 +338,11 @@ namespace ZalsaLio
             Cursor = System.Windows.Forms.Cursors.Arrow;
         }
 
-         protected virtual void SetObjectDesignName(TorlafenDiagramObject anObject)
+         protected virtual void SetObjectDesignName(AlfaDiagramObject anObject)
         {
         }
 
-        private void SetExecutedAction(TorlafenDiagramObjectAction anAction)
+        private void SetExecutedAction(AlfaDiagramObjectAction anAction)
         {
             state.ExecutedAction = anAction;
             // If the action's Cursor is not a WinForms Cursor, the cast gives null, and the
@@ -350,7 +350,7 @@ namespace ZalsaLio
             Cursor = anAction.Cursor as Cursor;
         }
 
-        private void SetEnabledAction(TorlafenDiagramObjectAction anAction)
+        private void SetEnabledAction(AlfaDiagramObjectAction anAction)
         {
             state.EnabledAction = anAction;
             Cursor = anAction.Cursor as Cursor;
@@ -361,7 +361,7 @@ namespace ZalsaLio
         /// ObjectDrawGdiReversableShape. shapeChanged is set so EndMoveSelectedItems knows to erase
         /// them and apply the move. Without Control the objects are only told a move is starting.
         /// </summary>
-        private void PrepareMoveSelectedItems(TorlafenDPoint point, bool bControlKey)
+        private void PrepareMoveSelectedItems(AlfaDPoint point, bool bControlKey)
         {
             if (bControlKey)
             {
@@ -373,7 +373,7 @@ namespace ZalsaLio
                 StartGdiOperations();
                 for (int i = 0; i < state.Selected.Count; i++)
                 {
-                    TorlafenDiagramObject anObject = state.Selected[i];
+                    AlfaDiagramObject anObject = state.Selected[i];
                     anObject.StartMove(state.ExecutedAction);
                     ObjectDrawGdiReversableShape(anObject);
                 }
@@ -383,7 +383,7 @@ namespace ZalsaLio
                 for (int i = 0; i < state.Selected.Count; i++)
                     state.Selected[i].StartMove(state.ExecutedAction);
 
-            state.ActionType = TorlafenDiagramActionType.Move;
+            state.ActionType = AlfaDiagramActionType.Move;
             if (state.Selected.Count == 1)
             {
                 string msg = state.Selected[0].GetActionMessage(state.ExecutedAction);
@@ -401,10 +401,10 @@ namespace ZalsaLio
         /// The offset is passed by ref because ValidateMove and EndMove may adjust it. Each later
         /// object sees the offset as changed by the ones before it.
         /// </summary>
-        private  void EndMoveSelectedItems(ref TorlafenDSize offset)
+        private  void EndMoveSelectedItems(ref AlfaDSize offset)
         {
-            TorlafenDRectArray        rects = new TorlafenDRectArray(4);
-            TorlafenDiagramObject     anObject;
+            AlfaDRectArray        rects = new AlfaDRectArray(4);
+            AlfaDiagramObject     anObject;
             // When no drag outline was drawn, the objects are only taken out of their action state
             // and nothing moves.
             if (shapeChanged)
@@ -422,10 +422,10 @@ namespace ZalsaLio
 
                 // The area of the objects before the move is kept, so the window repaint can cover
                 // where they were as well as where they are now.
-                TorlafenDRect old_rect = rects.UnionRectangle();
+                AlfaDRect old_rect = rects.UnionRectangle();
                 rects.Clear();
 
-                TorlafenDiagramObjectArray valids = new TorlafenDiagramObjectArray();
+                AlfaDiagramObjectArray valids = new AlfaDiagramObjectArray();
                 for (int i = 0; i < state.Selected.Count; i++)
                 {
                     anObject = state.Selected[i];
@@ -463,24 +463,24 @@ namespace ZalsaLio
                 diagram.OnArrayExecuted(this.state.Selected, state.ExecutedAction);
 
                 state.MoveBackRectangles(rects);
-                TorlafenDRect new_rect = rects.UnionRectangle();
+                AlfaDRect new_rect = rects.UnionRectangle();
                 rects.Clear();
                 rects.Add(old_rect);
                 rects.Add(new_rect);
                 Modified = true;
-                TorlafenDiagramObjectArray inValids = new TorlafenDiagramObjectArray();
+                AlfaDiagramObjectArray inValids = new AlfaDiagramObjectArray();
                 // Objects that are no longer fully valid after the move are deselected as part of
                 // the same undo group.
                 for (int i = state.Selected.Count - 1; i >= 0; i--)
                 {
                     anObject = state.Selected[i];
-                    if (!anObject.IsValid(TorlafenDiagramObjectCheck.FullValidityCheck))
+                    if (!anObject.IsValid(AlfaDiagramObjectCheck.FullValidityCheck))
                         inValids.Add(anObject);
                 }
                 if (inValids.Count > 0)
                 {
-                    TorlafenDiagramCommandSelect seCommand =
-                        new TorlafenDiagramCommandSelect(diagram, inValids, false);
+                    AlfaDiagramCommandSelect seCommand =
+                        new AlfaDiagramCommandSelect(diagram, inValids, false);
                     diagram.UndoManager.AddCommand(seCommand);
                     seCommand.Execute();
                 }
@@ -511,16 +511,16 @@ namespace ZalsaLio
         {
             if (selectedToolboxObject != null)
             {
-                TorlafenDiagramObjectAction newAction = null;
+                AlfaDiagramObjectAction newAction = null;
                 // The toolbox object is either an action itself or a TorlafenButton whose Tag
                 // holds the action. Anything else leaves the current action unchanged.
-                if (selectedToolboxObject is TorlafenDiagramObjectAction)
+                if (selectedToolboxObject is AlfaDiagramObjectAction)
                 {
-                    newAction = (TorlafenDiagramObjectAction)selectedToolboxObject;
+                    newAction = (AlfaDiagramObjectAction)selectedToolboxObject;
                 }
-                if (selectedToolboxObject is TorlafenButton)
+                if (selectedToolboxObject is AlfaButton)
                 {
-                    newAction = (TorlafenDiagramObjectAction)((TorlafenButton)selectedToolboxObject).Tag;
+                    newAction = (AlfaDiagramObjectAction)((AlfaButton)selectedToolboxObject).Tag;
                 }
                 if (newAction != null)
                 {
@@ -537,14 +537,14 @@ namespace ZalsaLio
         /// Called at the start of a drag-create. If a drag-create is already in progress, only the
         /// enabled action is brought back to the executed one.
         /// </summary>
-        private void GetToolboxAction(TorlafenDPoint point)
+        private void GetToolboxAction(AlfaDPoint point)
         {
-            if (state.ActionType == TorlafenDiagramActionType.DragDropCreate)
+            if (state.ActionType == AlfaDiagramActionType.DragDropCreate)
             {
                 state.EnabledAction = state.ExecutedAction;
                 return;
             }
-            state.ActionType = TorlafenDiagramActionType.DragDropCreate;
+            state.ActionType = AlfaDiagramActionType.DragDropCreate;
             state.ExecutedAction = StandardDiagramPositionActions.Select;
             // With LockToolboxItem the chosen tool stays active for the next use. Otherwise the
             // toolbox returns to Select, and its highlighted button is updated only when the
@@ -569,13 +569,13 @@ namespace ZalsaLio
         /// Returns the topmost fully valid object under the point, or null. Unlike hit testing for
         /// the cursor, hidden objects are not skipped here.
         /// </summary>
-        private TorlafenDiagramObject FindSelectionObject(TorlafenDPoint point)
+        private AlfaDiagramObject FindSelectionObject(AlfaDPoint point)
         {
             for (int i = diagram.Objects.Count - 1; i >= 0; i--)
             {
-                TorlafenDiagramObject anObject = diagram.Objects[i];
+                AlfaDiagramObject anObject = diagram.Objects[i];
                 if (anObject.Contains(point))
-                    if (anObject.IsValid(TorlafenDiagramObjectCheck.FullValidityCheck))
+                    if (anObject.IsValid(AlfaDiagramObjectCheck.FullValidityCheck))
                         return anObject;
             }
             return null;
@@ -588,7 +588,7 @@ namespace ZalsaLio
             Update();
         }
 
-        private void UpdateDiagramWindow(TorlafenDRectArray rects)
+        private void UpdateDiagramWindow(AlfaDRectArray rects)
         {
             Invalidate();
             Update();
@@ -635,7 +635,7 @@ namespace ZalsaLio
 
             // Header and footer deletion is not offered inside a title diagram. Each item is
             // enabled only when that part exists.
-            if (!mainDiagram.DesignMode && !(diagram is TorlafenDiagramTitle))
+            if (!mainDiagram.DesignMode && !(diagram is AlfaDiagramTitle))
             {
                 mitem = new Support.ZalsaLioMenuItem("DeleteHeader", Core.Tr.Translate("Delete the diagram header") + "...", uiThemePanel);
                 mitem.Click += new System.EventHandler(CmDeleteHeader);
@@ -657,7 +657,7 @@ namespace ZalsaLio
             diagram.OnFillingPopupMenu(this.diagram, cMenu);
         }
 
-        protected virtual TorlafenObjDescriptor GetObjectDescriptor(object anObject)
+        protected virtual AlfaObjDescriptor GetObjectDescriptor(object anObject)
         {
 
             object objD = null;
@@ -667,9 +667,9 @@ namespace ZalsaLio
             objD = diagram.Engine.GetObjectDescriptor(anObject);
             if (objD == null)
             {
-                if (anObject is TorlafenDiagramObject)
+                if (anObject is AlfaDiagramObject)
                 {
-                    TorlafenDiagramObject aDiagramObject = (TorlafenDiagramObject)anObject;
+                    AlfaDiagramObject aDiagramObject = (AlfaDiagramObject)anObject;
                     System.Type type = System.Type.GetType(aDiagramObject.GetObjectDescriptor());
                     // An unknown type name means no descriptor, and the grid stays empty.
                     if (type == null)
@@ -678,19 +678,19 @@ namespace ZalsaLio
                         System.Reflection.BindingFlags.CreateInstance,
                         null, null, new object[] { propertyGrid, aDiagramObject });
                 }
-                else if (anObject is TorlafenDiagram)
-                    objD = new ZendeLin.TorlafenGeneralDiagramDescriptor(propertyGrid, (TorlafenDiagram)anObject);
+                else if (anObject is AlfaDiagram)
+                    objD = new ZendeLin.AlfaGeneralDiagramDescriptor(propertyGrid, (AlfaDiagram)anObject);
             }
             if (objD != null)
             {
                 // A created object that is not a descriptor is reported to the user and treated as
                 // no descriptor.
-                if (!(objD is TorlafenObjDescriptor))
+                if (!(objD is AlfaObjDescriptor))
                 {
-                    Support.TorlafenGui.ShowError(Core.Tr.Translate("The property grid object is not TorlafenObjDescriptor."));
+                    Support.AlfaGui.ShowError(Core.Tr.Translate("The property grid object is not AlfaObjDescriptor."));
                     return null;
                 }
-                return (TorlafenObjDescriptor)objD;
+                return (AlfaObjDescriptor)objD;
             }
             else return null;
         }
@@ -705,50 +705,50 @@ namespace ZalsaLio
             if (state.Selected.Count == 0)
             {
                 diagramRTE.DesignManager.SetGridCaption(mainDiagram.Name);
-                TorlafenObjDescriptor propObject = GetObjectDescriptor(mainDiagram);
+                AlfaObjDescriptor propObject = GetObjectDescriptor(mainDiagram);
                 if (propObject != null)
                 {
                     propertyGrid.SelectedObject = propObject;
                     // A handler is added to every new descriptor, so edits from the grid reach
                     // OnMemberChanged and become undo commands.
-                    propObject.OnMemberChangeEvent += new PrideRen.TorlafenObjDescrEventHandler(OnMemberChanged);
+                    propObject.OnMemberChangeEvent += new PrideRen.AlfaObjDescrEventHandler(OnMemberChanged);
                 }
             }
             else if (state.Selected.Count == 1)
             {
                 diagramRTE.DesignManager.SetGridCaption(state.Selected[0].DisplayName);
-                TorlafenObjDescriptor propObject = GetObjectDescriptor(state.Selected[0]);
+                AlfaObjDescriptor propObject = GetObjectDescriptor(state.Selected[0]);
                 if (propObject != null)
                 {
                     propertyGrid.SelectedObject = propObject;
                     propObject.OnMemberChangeEvent
-                        += new PrideRen.TorlafenObjDescrEventHandler(OnMemberChanged);
+                        += new PrideRen.AlfaObjDescrEventHandler(OnMemberChanged);
                 }
             }
         }
 
-        public virtual void OnMemberChanged(object sender, TorlafenDEventArgs e)
+        public virtual void OnMemberChanged(object sender, AlfaDEventArgs e)
         {
             if (propertyGrid.SelectedObject != null)
             {
-                TorlafenObjDescriptor descriptor = (TorlafenObjDescriptor)propertyGrid.SelectedObject;
-                if (descriptor.BaseObject is TorlafenDiagramObject)
+                AlfaObjDescriptor descriptor = (AlfaObjDescriptor)propertyGrid.SelectedObject;
+                if (descriptor.BaseObject is AlfaDiagramObject)
                 {
-                    TorlafenDiagramObject aDiagramObject = (TorlafenDiagramObject)descriptor.BaseObject;
+                    AlfaDiagramObject aDiagramObject = (AlfaDiagramObject)descriptor.BaseObject;
                     // The old value comes from the event, and the new value is read back from the
                     // object. Because the grid has already applied the change, the undo command is
                     // added but not executed.
-                    TorlafenDiagramPropertyInfo keeper = new TorlafenDiagramPropertyInfo(e.Field.Owner.BaseObject,
+                    AlfaDiagramPropertyInfo keeper = new AlfaDiagramPropertyInfo(e.Field.Owner.BaseObject,
                                                                                 e.Field.Getter, e.Field.Setter);
                     keeper.SourceValue = e.OldValue;
                     keeper.FillTargetValue();
-                    TorlafenDiagramCommandModifyProperty aCommand = new TorlafenDiagramCommandModifyProperty(diagram,
+                    AlfaDiagramCommandModifyProperty aCommand = new AlfaDiagramCommandModifyProperty(diagram,
                                                                             aDiagramObject, keeper);
                     diagram.UndoManager.AddCommand(aCommand);
 
                     if (e.Property.Name == "ItemSource")
                     {
-                        TorlafenDiagramUserItemArray userItems = new TorlafenDiagramUserItemArray();
+                        AlfaDiagramUserItemArray userItems = new AlfaDiagramUserItemArray();
                         userItems.Add(aDiagramObject);
                         aDiagramObject.Rescan();
                         diagram.DiagramManager.FillDiagramShapeProperties(userItems, diagram, true);
@@ -768,14 +768,14 @@ namespace ZalsaLio
                     aDiagramObject.Modified = true;
                     Modified = true;
                 }
-                if (descriptor.BaseObject is TorlafenDiagram)
+                if (descriptor.BaseObject is AlfaDiagram)
                 {
-                    TorlafenDiagramPropertyInfo keeper = new TorlafenDiagramPropertyInfo(e.Field.Owner.BaseObject,
+                    AlfaDiagramPropertyInfo keeper = new AlfaDiagramPropertyInfo(e.Field.Owner.BaseObject,
                                                                                 e.Field.Getter, e.Field.Setter);
                     keeper.SourceValue = e.OldValue;
                     keeper.FillTargetValue();
-                    TorlafenDiagramCommandDiagramModifyProperty aCommand = new
-                        TorlafenDiagramCommandDiagramModifyProperty(diagram, keeper);
+                    AlfaDiagramCommandDiagramModifyProperty aCommand = new
+                        AlfaDiagramCommandDiagramModifyProperty(diagram, keeper);
                     diagram.UndoManager.AddCommand(aCommand);
 
                     if (e.Property.Name == "ItemName")
@@ -810,20 +810,20 @@ namespace ZalsaLio
             UpdateDiagramWindow();
         }
 
-        protected void OnDiagramModified(object sender, TorlafenDiagramOperationEventArgs e)
+        protected void OnDiagramModified(object sender, AlfaDiagramOperationEventArgs e)
         {
             // Only changes raised by a diagram, and only while the control is parented, are
             // reported to the design manager.
-            if ((sender is TorlafenDiagram) && (base.Parent != null))
+            if ((sender is AlfaDiagram) && (base.Parent != null))
                 diagramRTE.DesignManager.DocumentChanged(base.Parent);
         }
 
         protected void RescanTitles()
         {
             if (mainDiagram.Header != null)
-                ((TorlafenDiagram)mainDiagram.Header).Rescan();
+                ((AlfaDiagram)mainDiagram.Header).Rescan();
             if (mainDiagram.Footer != null)
-                ((TorlafenDiagram)mainDiagram.Footer).Rescan();
+                ((AlfaDiagram)mainDiagram.Footer).Rescan();
         }
 
         private void ResetStatusPanel()

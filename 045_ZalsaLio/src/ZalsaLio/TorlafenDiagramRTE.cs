@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using QuanoLix;
 using QuanoLix.Cryptography;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using PrideRen;
 
@@ -16,18 +16,18 @@ namespace ZalsaLio
 	/// Holds the per-user diagram options and print document for a design manager, and attaches
 	/// toolbar images and cursors from embedded resources to diagram actions.
 	/// </summary>
-	public class TorlafenDiagramRTE
+	public class AlfaDiagramRTE
 	{
-		private TorlafenDiagramOptions options;
+		private AlfaDiagramOptions options;
 		private PrintDocument printDoc;
 		private ZalsaLioManager designManager;
 
-		public TorlafenDiagramRTE(ZalsaLioManager aMngr)
+		public AlfaDiagramRTE(ZalsaLioManager aMngr)
 		{
 			designManager = aMngr;
 			// Options are read once here; later changes to the user's stored options are not seen
 			// by this instance.
-			options = TorlafenDiagramManager.GetUserDiagramOptions(aMngr.ModelSource);
+			options = AlfaDiagramManager.GetUserDiagramOptions(aMngr.ModelSource);
 		}
 
 		public ZalsaLioManager DesignManager
@@ -43,12 +43,12 @@ namespace ZalsaLio
 		}
 
 
-		public TorlafenDiagramOptions Options
+		public AlfaDiagramOptions Options
 		{
 			get { return options; }
 		}
 
-		public TorlafenDiagramManager DiagramManager
+		public AlfaDiagramManager DiagramManager
 		{
 			get { return designManager.ModelSource.DiagramManager; }
 		}
@@ -61,36 +61,36 @@ namespace ZalsaLio
 		{
 			DiagramManager.InitDesignResources();
 
-			TorlafenDiagramObjectProvider op = DiagramManager.ObjectProvider;
+			AlfaDiagramObjectProvider op = DiagramManager.ObjectProvider;
 			if (op.ResourcesInitialized) return;
 
 			InitStandardPositionActions(op);
 
-			foreach (TorlafenDiagramObjectTypeInfo ti in op.TypeInfos)
+			foreach (AlfaDiagramObjectTypeInfo ti in op.TypeInfos)
 				InitTypeInfoResources(ti);
 		}
 
-		private void InitStandardPositionActions(TorlafenDiagramObjectProvider op)
+		private void InitStandardPositionActions(AlfaDiagramObjectProvider op)
 		{
-			TorlafenDiagramObjectActionArray actions = op.GetStandardPositionActions();
+			AlfaDiagramObjectActionArray actions = op.GetStandardPositionActions();
 
 			// Resources are looked up in the assembly that defines the action array, so the names
 			// must be embedded there.
-			Assembly TorlafenCore_Assembly = Assembly.GetAssembly(actions.GetType());
-			if (TorlafenCore_Assembly != null)
+			Assembly AlfaCore_Assembly = Assembly.GetAssembly(actions.GetType());
+			if (AlfaCore_Assembly != null)
 			{
 				// Manifest resource names are the assembly name, a dot, then the image or cursor
 				// name.
-				string size = TorlafenCore_Assembly.GetName().Name;
+				string size = AlfaCore_Assembly.GetName().Name;
 				string resName = "";
 				for (int i = 0; i < actions.Count; i++)
 				{
-					TorlafenDiagramObjectPositionAction action = (TorlafenDiagramObjectPositionAction)actions[i];
+					AlfaDiagramObjectPositionAction action = (AlfaDiagramObjectPositionAction)actions[i];
 
 					if (action.ImageName != "")
 					{
 						resName = size + "." + action.ImageName;
-						System.IO.Stream str = TorlafenCore_Assembly.GetManifestResourceStream(resName);
+						System.IO.Stream str = AlfaCore_Assembly.GetManifestResourceStream(resName);
 						// A missing resource leaves the action without an image instead of
 						// throwing.
 						if (str != null)
@@ -100,7 +100,7 @@ namespace ZalsaLio
 					if (action.CursorName != "")
 					{
 						resName = size + "." + action.CursorName;
-						System.IO.Stream str = TorlafenCore_Assembly.GetManifestResourceStream(resName);
+						System.IO.Stream str = AlfaCore_Assembly.GetManifestResourceStream(resName);
 						if (str != null)
 							action.Cursor = new Cursor(str);
 					}
@@ -112,7 +112,7 @@ namespace ZalsaLio
 		/// Loads the create action's image and cursor and each modify action's cursor from the
 		/// assembly that defines the object type; a type info without an object type is skipped.
 		/// </summary>
-		public void InitTypeInfoResources(TorlafenDiagramObjectTypeInfo anInfo)
+		public void InitTypeInfoResources(AlfaDiagramObjectTypeInfo anInfo)
 		{
 			if (anInfo.ObjectType != null)
 			{
@@ -144,7 +144,7 @@ namespace ZalsaLio
 					{
 						for (int i = 0; i < anInfo.ModifyActions.Count; i++)
 						{
-							TorlafenDiagramObjectAction action = anInfo.ModifyActions[i];
+							AlfaDiagramObjectAction action = anInfo.ModifyActions[i];
 							if (action.CursorName != "")
 							{
 								resName = sizeDiag + "." + action.CursorName;

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZalsaLio
 {
@@ -11,20 +11,20 @@ namespace ZalsaLio
 	/// Ruler drawn beside the diagram control, with a numbered major tick every "size" logical
 	/// units plus half and tenth marks, following the control's zoom and scroll state.
 	/// </summary>
-	public class TorlafenDiagramRulerPanel : Panel
+	public class AlfaDiagramRulerPanel : Panel
 	{
-		private TorlafenDiagramControl diagramControl;
-		private TorlafenDiagramRuler direction = TorlafenDiagramRuler.Horizontal;
+		private AlfaDiagramControl diagramControl;
+		private AlfaDiagramRuler direction = AlfaDiagramRuler.Horizontal;
 
-		public TorlafenDiagramRulerPanel(TorlafenDiagramControl aDiagramControl,
-													TorlafenDiagramRuler aDirection)
+		public AlfaDiagramRulerPanel(AlfaDiagramControl aDiagramControl,
+													AlfaDiagramRuler aDirection)
 		{
 			diagramControl = aDiagramControl;
 			direction = aDirection;
 
 			BackColor = Color.LightGray;
 
-			if (direction == TorlafenDiagramRuler.Horizontal)
+			if (direction == AlfaDiagramRuler.Horizontal)
 				Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right;
 			else
 				Anchor = AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Bottom;
@@ -43,7 +43,7 @@ namespace ZalsaLio
 			Rectangle r = ClientRectangle;
 
 			Pen pen = new Pen(Color.White);
-			if (direction == TorlafenDiagramRuler.Horizontal)
+			if (direction == AlfaDiagramRuler.Horizontal)
 			{
 				e.Graphics.DrawLine(pen, 0, 0, r.Width, 0);
 				e.Graphics.DrawLine(pen, 0, 0, 0, r.Height);
@@ -58,7 +58,7 @@ namespace ZalsaLio
 			Rectangle clipRect = e.ClipRectangle;
 			Rectangle extent = r;
 
-			if (direction == TorlafenDiagramRuler.Horizontal)
+			if (direction == AlfaDiagramRuler.Horizontal)
 			{
 				// The ruler starts after a scrollbar-width gap and stops short of the vertical
 				// scrollbar when that is shown, so ticks line up with the drawing area.
@@ -77,9 +77,9 @@ namespace ZalsaLio
 			// One pixel of slack so ticks lying on the clip edge are still reached by the loops.
 			clipRect.Inflate(1, 1);
 
-			TorlafenDiagramDrawState state = diagramControl.State;
+			AlfaDiagramDrawState state = diagramControl.State;
 
-			if (direction == TorlafenDiagramRuler.Horizontal)
+			if (direction == AlfaDiagramRuler.Horizontal)
 			{
 				int iRight = r.Height;
 				r.Height = iRight - 1;
@@ -108,7 +108,7 @@ namespace ZalsaLio
 				}
 				int sizeDev = state.ToDevXSize(size);
 
-				TorlafenDRect r1 = state.ToLogRect(clipRect);
+				AlfaDRect r1 = state.ToLogRect(clipRect);
 
 				// Snaps the start down to a tick multiple and extends the end one tick past, so
 				// partly visible labels are still drawn.
@@ -120,7 +120,7 @@ namespace ZalsaLio
 				strFormat.LineAlignment = StringAlignment.Near;
 				Brush brush = new SolidBrush(Color.Black);
 
-				TorlafenDPoint p1 = TorlafenDPoint.Empty;
+				AlfaDPoint p1 = AlfaDPoint.Empty;
 				int top = 1;
 				for (p1.X = r1.Left; p1.X < r1.Right; p1.X += size)
 				{
@@ -138,7 +138,7 @@ namespace ZalsaLio
 					e.Graphics.DrawString(description,
 						font, brush, r2, strFormat);
 
-					TorlafenDPoint p3 = TorlafenDPoint.Empty;
+					AlfaDPoint p3 = AlfaDPoint.Empty;
 
 					for (int i = 1; i < 10; i++)
 					{
@@ -189,7 +189,7 @@ namespace ZalsaLio
 
 				int sizeDev = state.ToDevYSize(size);
 
-				TorlafenDRect r1 = state.ToLogRect(clipRect);
+				AlfaDRect r1 = state.ToLogRect(clipRect);
 
 				r1.Top = Math.Floor(r1.Top / size) * size;
 				r1.Bottom = Math.Ceiling(r1.Bottom / size + 1) * size;
@@ -200,7 +200,7 @@ namespace ZalsaLio
 				strFormat.LineAlignment = StringAlignment.Near;
 				Brush brush = new SolidBrush(Color.Black);
 
-				TorlafenDPoint p1 = TorlafenDPoint.Empty;
+				AlfaDPoint p1 = AlfaDPoint.Empty;
 
 				// N must cover every major tick the loop below visits, because positions and
 				// labels are stored in these arrays.
@@ -217,7 +217,7 @@ namespace ZalsaLio
 
 					e.Graphics.DrawLine(blackPen, 1, y, r.Right, y);
 
-					TorlafenDPoint p3 = TorlafenDPoint.Empty;
+					AlfaDPoint p3 = AlfaDPoint.Empty;
 
 					for (int i = 1; i < 10; i++)
 					{

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 
 namespace ZalsaLio
@@ -14,7 +14,7 @@ namespace ZalsaLio
     /// Dialog that picks a diagram source. On OK the edit value becomes a source string built from
     /// a group name and a diagram name.
     /// </summary>
-    public class TorlafenDiagramSourceEditor : System.Windows.Forms.Form, TorlafenIDEditor
+    public class AlfaDiagramSourceEditor : System.Windows.Forms.Form, AlfaIDEditor
     {
 		#region private static fields
 		private static readonly string tagToolDiagramsRoot = "Tool Diagrams";
@@ -39,27 +39,27 @@ namespace ZalsaLio
         private System.Windows.Forms.Button btnOk;
 
         private System.Windows.Forms.Design.IWindowsFormsEditorService edSvc;
-        private TorlafenModelSource                   ms;
-        private PrideRen.TorlafenObjDescriptor descriptor = null;
-        private PrideRen.TorlafenObjPropDescriptor property   = null;
+        private AlfaModelSource                   ms;
+        private PrideRen.AlfaObjDescriptor descriptor = null;
+        private PrideRen.AlfaObjPropDescriptor property   = null;
         private object                            editValue    = null;
         private System.Windows.Forms.ComboBox cmbDiagramType;
         private System.Windows.Forms.TreeView treeDiagram;
         private System.ComponentModel.IContainer components;
-        private TorlafenDiagramManager                dm;
+        private AlfaDiagramManager                dm;
 
         private string                            itemSource   = "";
-        private TorlafenDiagramSource                 diagramSource = new TorlafenDiagramSource();
+        private AlfaDiagramSource                 diagramSource = new AlfaDiagramSource();
 		private System.Windows.Forms.ImageList diagramToolTreeImageList;
         #endregion
 
-        public TorlafenDiagramSourceEditor(TorlafenModelSource aMS)
+        public AlfaDiagramSourceEditor(AlfaModelSource aMS)
         {
             ms = aMS;
             InitializeComponent();
-            dm = TorlafenRunTimeEnv.ModelSource.DiagramManager;
+            dm = AlfaRunTimeEnv.ModelSource.DiagramManager;
         }
-        public TorlafenModelSource ModelSource
+        public AlfaModelSource ModelSource
         {
             get { return ms; }
         }
@@ -76,7 +76,7 @@ namespace ZalsaLio
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenDiagramSourceEditor));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaDiagramSourceEditor));
             this.btnHelp = new System.Windows.Forms.Button();
             this.btnCancel = new System.Windows.Forms.Button();
             this.btnOk = new System.Windows.Forms.Button();
@@ -161,7 +161,7 @@ namespace ZalsaLio
             this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.btnOk);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
-            this.Name = "TorlafenDiagramSourceEditor";
+            this.Name = "AlfaDiagramSourceEditor";
             this.Text = "Select Diagram Source";
             this.Closed += new System.EventHandler(this.OnClose);
             this.ResumeLayout(false);
@@ -193,11 +193,11 @@ namespace ZalsaLio
         private String CreateSourceString()
         {
             System.Windows.Forms.TreeNode selNode = treeDiagram.SelectedNode;
-            if (selNode != null && selNode.Tag is TorlafenDiagram) {
+            if (selNode != null && selNode.Tag is AlfaDiagram) {
                 if (selNode.Parent != null) {
                     // Diagram nodes are only added under group nodes, so Parent.Text is the group
                     // name.
-                    return TorlafenDiagramSource.GetSourceString(selNode.Parent.Text, selNode.Text);
+                    return AlfaDiagramSource.GetSourceString(selNode.Parent.Text, selNode.Text);
                 }
             }
             return itemSource;
@@ -266,7 +266,7 @@ namespace ZalsaLio
         private void BuildToolboxItemsNodes(System.Windows.Forms.TreeNode aParentNode) 
         {
             for (int i = 0; i < dm.Groups.Count; i++) {
-                TorlafenDiagramGroup g = dm.Groups[i];
+                AlfaDiagramGroup g = dm.Groups[i];
                 if (g.Toolbox) {
                    CreateGroupNode(aParentNode, g);
                 }
@@ -275,13 +275,13 @@ namespace ZalsaLio
         private void BuildTemplateDiagramsNodes(System.Windows.Forms.TreeNode aParentNode)
         {
             for (int i = 0; i < dm.Groups.Count; i++) {
-                TorlafenDiagramGroup g = dm.Groups[i];
+                AlfaDiagramGroup g = dm.Groups[i];
                 if (g.Template) {
                    CreateGroupNode(aParentNode, g);
                 }
             }
         }
-        private TreeNode CreateDiagramNode(TreeNode aParentNode, TorlafenDiagram obj)
+        private TreeNode CreateDiagramNode(TreeNode aParentNode, AlfaDiagram obj)
         {
             System.Windows.Forms.TreeNode treeNode = aParentNode.Nodes.Add(obj.Name);
 		    treeNode.Tag = obj;
@@ -296,7 +296,7 @@ namespace ZalsaLio
             treeNode.SelectedImageIndex = image;
             return treeNode;
         }
-        private System.Windows.Forms.TreeNode CreateGroupNode(System.Windows.Forms.TreeNode aParentNode, TorlafenDiagramGroup obj) 
+        private System.Windows.Forms.TreeNode CreateGroupNode(System.Windows.Forms.TreeNode aParentNode, AlfaDiagramGroup obj) 
         {
             System.Windows.Forms.TreeNode treeNode = aParentNode.Nodes.Add(obj.Name);
 		    treeNode.Tag = obj;
@@ -316,7 +316,7 @@ namespace ZalsaLio
         /// <summary>
         /// The icon follows the group's Toolbox flag, not each diagram's own IsToolbox.
         /// </summary>
-        private void BuildGroupNode(TreeNode aParentNode, TorlafenDiagramGroup obj) 
+        private void BuildGroupNode(TreeNode aParentNode, AlfaDiagramGroup obj) 
         {
             int image = 0;
             if (obj.Toolbox) {
@@ -326,7 +326,7 @@ namespace ZalsaLio
                 image = iTemplateDiagram;
             }
             for (int i = 0; i < obj.Diagrams.Count; i++) {
-                TorlafenDiagram d = obj.Diagrams[i];
+                AlfaDiagram d = obj.Diagrams[i];
                 System.Windows.Forms.TreeNode treeNode = aParentNode.Nodes.Add(d.Name);
 		        treeNode.Tag = d;
                 treeNode.ImageIndex = image;
@@ -342,12 +342,12 @@ namespace ZalsaLio
         {
             if ((string) cmbDiagramType.SelectedItem == tagToolDiagramsRoot) {
                if (!diagramSource.StaticDiagram) {
-                    TorlafenDiagramGroup group = dm.Groups.FindByName(diagramSource.GroupName);
+                    AlfaDiagramGroup group = dm.Groups.FindByName(diagramSource.GroupName);
                     if (group != null) {
                         System.Windows.Forms.TreeNode groupNode = FindGroupNode(group);
                         if (groupNode != null) {
                             groupNode.Expand();
-                            TorlafenDiagram diagram = group.Diagrams.FindByItemName(diagramSource.DiagramName);
+                            AlfaDiagram diagram = group.Diagrams.FindByItemName(diagramSource.DiagramName);
                             if (diagram != null) {
                                 for (int i = 0; i < groupNode.Nodes.Count; i++) {
                                     System.Windows.Forms.TreeNode itemNode = groupNode.Nodes[i];
@@ -363,7 +363,7 @@ namespace ZalsaLio
                 }
             }
         }
-        private System.Windows.Forms.TreeNode FindGroupNode(TorlafenDiagramGroup aGroup)
+        private System.Windows.Forms.TreeNode FindGroupNode(AlfaDiagramGroup aGroup)
         {
             System.Windows.Forms.TreeNode groupRoot = null;
             // A group with Toolbox set is searched only under "Toolbox Items", even if Template is
@@ -407,7 +407,7 @@ namespace ZalsaLio
             System.Windows.Forms.TreeNode selNode = treeDiagram.SelectedNode;
             // Only diagram leaves enable OK. Group nodes carry a TorlafenDiagramGroup or a string
             // Tag.
-            if (selNode != null  && selNode.Tag is TorlafenDiagram) {
+            if (selNode != null  && selNode.Tag is AlfaDiagram) {
                 this.btnOk.Enabled = true;
             }
             else {
@@ -418,27 +418,27 @@ namespace ZalsaLio
 		#endregion
 		#region TorlafenIDEditor
 
-		bool TorlafenIDEditor.ReadOnly
+		bool AlfaIDEditor.ReadOnly
         {
             get { return false;} 
             set { }
         }
-        IWindowsFormsEditorService TorlafenIDEditor.Service
+        IWindowsFormsEditorService AlfaIDEditor.Service
         {
             get { return edSvc;} 
             set { edSvc = value; }
         } 		
-        PrideRen.TorlafenObjDescriptor TorlafenIDEditor.Descriptor
+        PrideRen.AlfaObjDescriptor AlfaIDEditor.Descriptor
         {
             get { return descriptor; } 
             set { descriptor = value; } 
         }
-        PrideRen.TorlafenObjPropDescriptor TorlafenIDEditor.Property
+        PrideRen.AlfaObjPropDescriptor AlfaIDEditor.Property
         {
             get { return property; } 
             set  { property = value; } 
         }
-        object TorlafenIDEditor.EditValue
+        object AlfaIDEditor.EditValue
         {
             get { return editValue; }
             // A non-string value is stored but leaves the dialog unpopulated, with the combobox

@@ -2,18 +2,18 @@ using System;
 using System.IO;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZalsaLio
 {
 	#region Visitor Pattern for TorlafenHelpFilesManager
 
-	public abstract class TorlafenTreeVisitor
+	public abstract class AlfaTreeVisitor
 	{
 		#region Public Methods
-		public abstract void visit_BFTree(string BFName, string BFCaption, string name, TorlafenViewManager vm);
-		public abstract void visit_Explorer(TorlafenExplorerDef explorer, TorlafenViewManager vm);
-		public abstract void visit_OVTree(string OVName, TorlafenViewDef view, TorlafenViewManager vm);
+		public abstract void visit_BFTree(string BFName, string BFCaption, string name, AlfaViewManager vm);
+		public abstract void visit_Explorer(AlfaExplorerDef explorer, AlfaViewManager vm);
+		public abstract void visit_OVTree(string OVName, AlfaViewDef view, AlfaViewManager vm);
 
 
 		#endregion
@@ -22,21 +22,21 @@ namespace ZalsaLio
 
 	#region TorlafenHelpFilesManager
 
-	public class TorlafenHelpFilesManager
+	public class AlfaHelpFilesManager
 	{
 		#region Instance Variables
-		private TorlafenApplicationTree bmTree;
+		private AlfaApplicationTree bmTree;
 		private PresentationModelTree appTree;
 
 
 		#endregion
 
 		#region Constructors
-		public TorlafenHelpFilesManager()
+		public AlfaHelpFilesManager()
 		{
 		}
 
-		public TorlafenHelpFilesManager(TorlafenApplicationTree BMTree, PresentationModelTree AMTree)
+		public AlfaHelpFilesManager(AlfaApplicationTree BMTree, PresentationModelTree AMTree)
 		{
 			bmTree = BMTree;
 			appTree = AMTree;
@@ -53,7 +53,7 @@ namespace ZalsaLio
 		/// </summary>
 		public void CreateXmlHelpDocument(string fileName)
 		{
-			TorlafenTreeVisitor_XMLWriter visitor = new TorlafenTreeVisitor_XMLWriter(fileName);
+			AlfaTreeVisitor_XMLWriter visitor = new AlfaTreeVisitor_XMLWriter(fileName);
 			this.TraverseBusinessFunctionsTree(visitor);
 			this.TraversePageViewsOfExplorers(visitor);
 			this.TraverseObjectViewsTree(visitor);
@@ -66,7 +66,7 @@ namespace ZalsaLio
 		/// </summary>
 		public void UpdateHtmlHelpLinks(string path)
 		{
-			TorlafenTreeVisitor_HelpWriter visitor = new TorlafenTreeVisitor_HelpWriter(path);
+			AlfaTreeVisitor_HelpWriter visitor = new AlfaTreeVisitor_HelpWriter(path);
 			TraverseBusinessFunctionsTree(visitor);
 			TraversePageViewsOfExplorers(visitor);
 			TraverseObjectViewsTree(visitor);
@@ -77,10 +77,10 @@ namespace ZalsaLio
 		#region Private Methods
 
 		#region Visitor Methoden
-		private void TraverseBusinessFunctionsTree(TorlafenTreeVisitor visitor)
+		private void TraverseBusinessFunctionsTree(AlfaTreeVisitor visitor)
 		{
-			TorlafenViewManager am = bmTree.VM;
-			foreach (TorlafenBFunction bf in am.BusinessFunctions)
+			AlfaViewManager am = bmTree.VM;
+			foreach (AlfaBFunction bf in am.BusinessFunctions)
 			{
 				string bfName = bf.Name;
 				string bfCaption = bf.Caption;
@@ -96,36 +96,36 @@ namespace ZalsaLio
 			}
 		}
 
-		private void TraverseObjectViewsTree(TorlafenTreeVisitor visitor)
+		private void TraverseObjectViewsTree(AlfaTreeVisitor visitor)
 		{
-			TorlafenViewManager am = appTree.VM;
-			foreach (TorlafenObjectViewDef ov in am.ObjectViews)
+			AlfaViewManager am = appTree.VM;
+			foreach (AlfaObjectViewDef ov in am.ObjectViews)
 			{
 				string ovName = ov.Name;
 				// A null view means the object view itself; each contained view, including those
 				// reached through workspaces, is visited afterwards under the same object view
 				// name.
 				visitor.visit_OVTree(ovName, null, am);
-				foreach (TorlafenViewEntry entry in (ov.Entries))
+				foreach (AlfaViewEntry entry in (ov.Entries))
 				{
 					switch (entry.Type)
 					{
-						case TorlafenViewEntry.Types.View:
+						case AlfaViewEntry.Types.View:
 							// Entries naming views that no longer exist are silently skipped here,
 							// unlike business function items, which are logged as errors.
-							TorlafenViewDef view = (TorlafenViewDef)(am.Views.FindByName(entry.Name));
+							AlfaViewDef view = (AlfaViewDef)(am.Views.FindByName(entry.Name));
 							if (view != null)
 							{
 								visitor.visit_OVTree(ovName, view, am);
 							}
 							break;
-						case TorlafenViewEntry.Types.WorkSpace:
-							TorlafenWorkSpaceDef ws = am.WorkSpaces.FindByName(entry.Name);
+						case AlfaViewEntry.Types.WorkSpace:
+							AlfaWorkSpaceDef ws = am.WorkSpaces.FindByName(entry.Name);
 							if (ws != null)
 							{
-								foreach (TorlafenViewEntry wsEntry in ws.Entries)
+								foreach (AlfaViewEntry wsEntry in ws.Entries)
 								{
-									view = (TorlafenViewDef)(am.Views.FindByName(wsEntry.Name));
+									view = (AlfaViewDef)(am.Views.FindByName(wsEntry.Name));
 									if (view != null)
 									{
 										visitor.visit_OVTree(ovName, view, am);
@@ -137,25 +137,25 @@ namespace ZalsaLio
 				}
 			}
 		}
-		private void TraversePageViewsOfExplorers(TorlafenTreeVisitor visitor)
+		private void TraversePageViewsOfExplorers(AlfaTreeVisitor visitor)
 		{
-			TorlafenViewManager am = bmTree.VM;
-			TorlafenViewType type;
+			AlfaViewManager am = bmTree.VM;
+			AlfaViewType type;
 			string viewType;
 
-			foreach (TorlafenBFunction bf in am.BusinessFunctions)
+			foreach (AlfaBFunction bf in am.BusinessFunctions)
 			{
 				foreach (string str in bf.Items)
 				{
 
 					string viewName = str;
-					type = TorlafenViewType.TorlafenUndefined;
+					type = AlfaViewType.AlfaUndefined;
 					try
 					{
 						// ParseViewLink takes the name by reference and may rewrite it, so a copy
 						// of the item is passed to keep the loop variable unchanged; on a parse
 						// failure the type stays TorlafenUndefined and the item is skipped.
-						type = TorlafenObjectDef.ParseViewLink(ref viewName);
+						type = AlfaObjectDef.ParseViewLink(ref viewName);
 					}
 					catch (Exception err)
 					{
@@ -164,13 +164,13 @@ namespace ZalsaLio
 
 					switch (type)
 					{
-						case TorlafenViewType.TorlafenApplication:
-							TorlafenAppDef app = (TorlafenAppDef)am.Applications.FindByName(viewName);
+						case AlfaViewType.AlfaApplication:
+							AlfaAppDef app = (AlfaAppDef)am.Applications.FindByName(viewName);
 							if (app != null)
 							{
 								foreach (string explName in app.Explorers)
 								{
-									TorlafenExplorerDef explorer = am.Explorers.FindByName(explName);
+									AlfaExplorerDef explorer = am.Explorers.FindByName(explName);
 									if (explorer != null)
 									{
 										visitor.visit_Explorer(explorer, am);
@@ -179,18 +179,18 @@ namespace ZalsaLio
 							}
 							break;
 
-						case TorlafenViewType.TorlafenExplorer:
-							TorlafenExplorerDef explorer1 = am.Explorers.FindByName(viewName);
+						case AlfaViewType.AlfaExplorer:
+							AlfaExplorerDef explorer1 = am.Explorers.FindByName(viewName);
 							if (explorer1 != null)
 							{
 								visitor.visit_Explorer(explorer1, am);
 							}
 							break;
 
-						case TorlafenViewType.TorlafenGraphicView:
+						case AlfaViewType.AlfaGraphicView:
 							break;
 
-						case TorlafenViewType.TorlafenUndefined:
+						case AlfaViewType.AlfaUndefined:
 							break;
 					}
 				}
@@ -206,19 +206,19 @@ namespace ZalsaLio
 		/// same name in the current model; names present in only one model are ignored. Returns
 		/// true when at least one object changed.
 		/// </summary>
-		public bool MergeHelpEntriesFromFile(TorlafenModelSource ms, string aFileName)
+		public bool MergeHelpEntriesFromFile(AlfaModelSource ms, string aFileName)
 		{
 			// The file is read into a separate view manager so the current model is only touched
 			// by the field copies below.
-			TorlafenViewManager viewManager = new TorlafenViewManager(ms);
+			AlfaViewManager viewManager = new AlfaViewManager(ms);
 			viewManager.ReadXml(aFileName);
-			TorlafenViewManager viewManager1 = ms.ViewManager;
+			AlfaViewManager viewManager1 = ms.ViewManager;
 			bool result = false;
 
 			for (int i = 0; i < viewManager.Views.Count; i++)
 			{
-				TorlafenViewDef viewDef = viewManager.Views[i];
-				TorlafenViewDef viewDef1 = viewManager1.Views.FindByName(viewDef.Name);
+				AlfaViewDef viewDef = viewManager.Views[i];
+				AlfaViewDef viewDef1 = viewManager1.Views.FindByName(viewDef.Name);
 				if (viewDef1 != null)
 				{
 					// Only differing entries are marked Changed, so an unchanged merge returns
@@ -234,8 +234,8 @@ namespace ZalsaLio
 			}
 			for (int i = 0; i < viewManager.EditViews.Count; i++)
 			{
-				TorlafenViewDef viewDef = viewManager.EditViews[i];
-				TorlafenViewDef viewDef1 = viewManager1.EditViews.FindByName(viewDef.Name);
+				AlfaViewDef viewDef = viewManager.EditViews[i];
+				AlfaViewDef viewDef1 = viewManager1.EditViews.FindByName(viewDef.Name);
 				if (viewDef1 != null)
 				{
 					if (viewDef1.HelpFile != viewDef.HelpFile || viewDef1.HelpIndex != viewDef.HelpIndex)
@@ -249,15 +249,15 @@ namespace ZalsaLio
 			}
 			for (int i = 0; i < viewManager.BusinessFunctions.Count; i++)
 			{
-				TorlafenBFunction torlafenBFunction = viewManager.BusinessFunctions[i];
-				TorlafenBFunction torlafenBFunction1 = viewManager1.BusinessFunctions.FindByName(torlafenBFunction.Name);
-				if (torlafenBFunction1 != null)
+				AlfaBFunction alfaBFunction = viewManager.BusinessFunctions[i];
+				AlfaBFunction alfaBFunction1 = viewManager1.BusinessFunctions.FindByName(alfaBFunction.Name);
+				if (alfaBFunction1 != null)
 				{
-					if (torlafenBFunction1.HelpFile != torlafenBFunction.HelpFile || torlafenBFunction1.HelpIndex != torlafenBFunction.HelpIndex)
+					if (alfaBFunction1.HelpFile != alfaBFunction.HelpFile || alfaBFunction1.HelpIndex != alfaBFunction.HelpIndex)
 					{
-						torlafenBFunction1.HelpFile = torlafenBFunction.HelpFile;
-						torlafenBFunction1.HelpIndex = torlafenBFunction.HelpIndex;
-						torlafenBFunction1.Changed = true;
+						alfaBFunction1.HelpFile = alfaBFunction.HelpFile;
+						alfaBFunction1.HelpIndex = alfaBFunction.HelpIndex;
+						alfaBFunction1.Changed = true;
 						result = true;
 					}
 				}
@@ -265,26 +265,26 @@ namespace ZalsaLio
 			return result;
 		}
 
-		public void RemoveHelpLinks_BFunctiona(TorlafenModelSource ms)
+		public void RemoveHelpLinks_BFunctiona(AlfaModelSource ms)
 		{
 			for (int i = 0; i < ms.ViewManager.BusinessFunctions.Count; i++)
 			{
-				TorlafenBFunction torlafenBFunction1 = ms.ViewManager.BusinessFunctions[i];
+				AlfaBFunction alfaBFunction1 = ms.ViewManager.BusinessFunctions[i];
 				// HelpFile is left as it is; only HelpIndex is cleared, and ChangeObject is called
 				// only for objects that actually had an index.
-				if (!string.IsNullOrEmpty(torlafenBFunction1.HelpIndex))
+				if (!string.IsNullOrEmpty(alfaBFunction1.HelpIndex))
 				{
-					torlafenBFunction1.HelpIndex = "";
-					ms.ViewManager.ChangeObject(torlafenBFunction1);
+					alfaBFunction1.HelpIndex = "";
+					ms.ViewManager.ChangeObject(alfaBFunction1);
 				}
 
 			}
 		}
-		public void RemoveHelpLinks_Explorers(TorlafenModelSource ms)
+		public void RemoveHelpLinks_Explorers(AlfaModelSource ms)
 		{
 			for (int i = 0; i < ms.ViewManager.Explorers.Count; i++)
 			{
-				TorlafenExplorerDef explorerDef = ms.ViewManager.Explorers[i];
+				AlfaExplorerDef explorerDef = ms.ViewManager.Explorers[i];
 				if (!string.IsNullOrEmpty(explorerDef.HelpIndex))
 				{
 					explorerDef.HelpIndex = "";
@@ -293,11 +293,11 @@ namespace ZalsaLio
 
 			}
 		}
-		public void RemoveHelpLinks_ObjectViews(TorlafenModelSource ms)
+		public void RemoveHelpLinks_ObjectViews(AlfaModelSource ms)
 		{
 			for (int i = 0; i < ms.ViewManager.ObjectViews.Count; i++)
 			{
-				TorlafenObjectViewDef ovDef = ms.ViewManager.ObjectViews[i];
+				AlfaObjectViewDef ovDef = ms.ViewManager.ObjectViews[i];
 				if (!string.IsNullOrEmpty(ovDef.HelpIndex))
 				{
 					ovDef.HelpIndex = "";
@@ -306,11 +306,11 @@ namespace ZalsaLio
 			}
 
 		}
-		public void RemoveHelpLinks_Views(TorlafenModelSource ms)
+		public void RemoveHelpLinks_Views(AlfaModelSource ms)
 		{
 			for (int i = 0; i < ms.ViewManager.Views.Count; i++)
 			{
-				TorlafenViewDef viewDef1 = ms.ViewManager.Views[i];
+				AlfaViewDef viewDef1 = ms.ViewManager.Views[i];
 				if (!string.IsNullOrEmpty(viewDef1.HelpIndex))
 				{
 					viewDef1.HelpIndex = "";
@@ -326,7 +326,7 @@ namespace ZalsaLio
 
 	#region Concrete visitors
 
-	public class TorlafenTreeVisitor_HelpWriter : TorlafenTreeVisitor
+	public class AlfaTreeVisitor_HelpWriter : AlfaTreeVisitor
 	{
 		#region Instance Variables
 		private string path;
@@ -336,7 +336,7 @@ namespace ZalsaLio
 		#endregion
 
 		#region Constructors
-		public TorlafenTreeVisitor_HelpWriter(string aPath)
+		public AlfaTreeVisitor_HelpWriter(string aPath)
 		{
 			// The trailing backslash is appended unconditionally, so a path that already ends in
 			// one yields a doubled separator; every page lookup below is built as path + name +
@@ -360,15 +360,15 @@ namespace ZalsaLio
 		#endregion
 
 		#region Public Methods
-		public override void visit_BFTree(string BFName, string BFCaption, string aName, TorlafenViewManager vm)
+		public override void visit_BFTree(string BFName, string BFCaption, string aName, AlfaViewManager vm)
 		{
-			TorlafenViewType type = TorlafenViewType.TorlafenUndefined;
+			AlfaViewType type = AlfaViewType.AlfaUndefined;
 			try
 			{
 				// aName is rewritten in place by the parser, so later lookups use the parsed view
 				// name rather than the raw item string; on failure the type stays
 				// TorlafenUndefined and the function's own page is linked instead.
-				type = TorlafenObjectDef.ParseViewLink(ref aName);
+				type = AlfaObjectDef.ParseViewLink(ref aName);
 			}
 			catch (Exception err)
 			{
@@ -379,8 +379,8 @@ namespace ZalsaLio
 			{
 				// Both the function entry (empty name) and any item that fails to parse land here,
 				// so a function may be checked more than once per traversal.
-				case TorlafenViewType.TorlafenUndefined:
-					TorlafenBFunction bf = vm.BusinessFunctions.FindByName(BFName);
+				case AlfaViewType.AlfaUndefined:
+					AlfaBFunction bf = vm.BusinessFunctions.FindByName(BFName);
 					if (bf == null)
 					{
 						InsertReportLine(BFName, "Function does not exist more", "Error");
@@ -400,8 +400,8 @@ namespace ZalsaLio
 
 					break;
 
-				case TorlafenViewType.TorlafenGraphicView:
-					TorlafenViewDef gView = vm.Views.FindByName(aName);
+				case AlfaViewType.AlfaGraphicView:
+					AlfaViewDef gView = vm.Views.FindByName(aName);
 					if (gView == null)
 					{
 						InsertReportLine(aName, "GraphicView does not exist more", "Error");
@@ -420,8 +420,8 @@ namespace ZalsaLio
 
 					break;
 
-				case TorlafenViewType.TorlafenApplication:
-					TorlafenAppDef app = vm.Applications.FindByName(aName);
+				case AlfaViewType.AlfaApplication:
+					AlfaAppDef app = vm.Applications.FindByName(aName);
 					if (app == null)
 					{
 						InsertReportLine(aName, "Application does not exist more", "Error");
@@ -430,7 +430,7 @@ namespace ZalsaLio
 
 					foreach (string expl in app.Explorers)
 					{
-						TorlafenExplorerDef expl1 = vm.Explorers.FindByName(expl);
+						AlfaExplorerDef expl1 = vm.Explorers.FindByName(expl);
 						if (expl1 == null)
 						{
 							InsertReportLine(expl, "Explorer does not exist more", "Error");
@@ -449,8 +449,8 @@ namespace ZalsaLio
 
 					break;
 
-				case TorlafenViewType.TorlafenExplorer:
-					TorlafenExplorerDef expl2 = vm.Explorers.FindByName(aName);
+				case AlfaViewType.AlfaExplorer:
+					AlfaExplorerDef expl2 = vm.Explorers.FindByName(aName);
 					if (expl2 == null)
 					{
 						InsertReportLine(aName, "Explorer does not exist more", "Error");
@@ -471,23 +471,23 @@ namespace ZalsaLio
 					break;
 			}
 		}
-		public override void visit_Explorer(TorlafenExplorerDef explorer, TorlafenViewManager vm)
+		public override void visit_Explorer(AlfaExplorerDef explorer, AlfaViewManager vm)
 		{
 			string explorerName = explorer.Name;
-			foreach (TorlafenExplNodeDef node in (explorer.Nodes))
+			foreach (AlfaExplNodeDef node in (explorer.Nodes))
 			{
-				foreach (TorlafenViewEntry entry in node.Entries)
+				foreach (AlfaViewEntry entry in node.Entries)
 				{
 					// Only views inside workspaces are linked; plain view entries on explorer
 					// nodes are not visited.
 					if (entry.IsWorkspace)
 					{
-						TorlafenWorkSpaceDef ws = vm.WorkSpaces.FindByName(entry.Name);
+						AlfaWorkSpaceDef ws = vm.WorkSpaces.FindByName(entry.Name);
 						if (ws != null)
 						{
-							foreach (TorlafenViewEntry wsEntry in ws.Entries)
+							foreach (AlfaViewEntry wsEntry in ws.Entries)
 							{
-								TorlafenViewDef view1 = vm.Views.FindByName(wsEntry.Name);
+								AlfaViewDef view1 = vm.Views.FindByName(wsEntry.Name);
 								if (view1 != null)
 								{
 									if (File.Exists(path + view1.Name + ".html"))
@@ -507,7 +507,7 @@ namespace ZalsaLio
 				}
 			}
 		}
-		public override void visit_OVTree(string OVName, TorlafenViewDef view, TorlafenViewManager vm)
+		public override void visit_OVTree(string OVName, AlfaViewDef view, AlfaViewManager vm)
 		{
 			if (view == null)
 			{
@@ -515,7 +515,7 @@ namespace ZalsaLio
 				{
 					// The object view is assumed to exist because the name comes from the
 					// traversal over ObjectViews; FindByName returning null would throw here.
-					TorlafenObjectViewDef ov = vm.ObjectViews.FindByName(OVName);
+					AlfaObjectViewDef ov = vm.ObjectViews.FindByName(OVName);
 					ov.HelpIndex = ov.Name + ".html";
 					ov.HelpFile = "";
 					vm.ChangeObject(ov);

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.IO;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 
 namespace ZalsaLio
@@ -10,18 +10,18 @@ namespace ZalsaLio
     /// <summary>
     /// Web browser designed for HTML preview of Word files. 
     /// </summary>
-    public class TorlafenHtmlWordControl : TorlafenHtmlControl
+    public class AlfaHtmlWordControl : AlfaHtmlControl
     {
         private readonly string tmpDirName = "PublicationHtmlPreview";
         private readonly DirectoryInfo tmpDir;
         public BookmarkNavigationEventHandler BookmarkClicked;
 
-        public TorlafenHtmlWordControl() : base()
+        public AlfaHtmlWordControl() : base()
         {
-            TorlafenRunTimeEnv.CreateTmpDir();
+            AlfaRunTimeEnv.CreateTmpDir();
             // CreateDirectory does nothing if the folder already exists, so every instance shares
             // this one folder under the runtime temp path.
-            tmpDir = Directory.CreateDirectory(string.Format("{0}\\{1}", TorlafenRunTimeEnv.TmpPhysicalPath, tmpDirName));
+            tmpDir = Directory.CreateDirectory(string.Format("{0}\\{1}", AlfaRunTimeEnv.TmpPhysicalPath, tmpDirName));
 
             Dock = DockStyle.Fill;
         }
@@ -56,7 +56,7 @@ namespace ZalsaLio
             e.Cancel = true;            
             // Only the exact prefix "?TorlafenBookmark=" is removed; any other query passes to the
             // handler whole.
-            string bookmark = e.Url.Query.Replace("?TorlafenBookmark=", "");
+            string bookmark = e.Url.Query.Replace("?AlfaBookmark=", "");
             if(BookmarkClicked != null)
                 BookmarkClicked(bookmark);
         }

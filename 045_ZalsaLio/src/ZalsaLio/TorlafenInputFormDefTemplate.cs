@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using BellaTra;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace ZalsaLio
@@ -9,110 +9,110 @@ namespace ZalsaLio
 	/// <summary>
 	/// Represents the class definition for TorlafenInputFormDef.
 	/// </summary>
-	[TorlafenClass("ZalsaLioTemplate")]
-	public class TorlafenInputFormDefTemplate
+	[AlfaClass("ZalsaLioTemplate")]
+	public class AlfaInputFormDefTemplate
 	{
 		/// <summary>
 		/// Title of the form
 		/// </summary>
-		[TorlafenDMember("Name", "Name", IsEditable = true, ShowInExpand = false)]
+		[AlfaDMember("Name", "Name", IsEditable = true, ShowInExpand = false)]
 		public string name; //name of the Form
 
 		/// <summary>
 		/// Type of the form
 		/// </summary>
-		[TorlafenDMember("Type", "FormType", IsEditable = true, ShowInExpand = false)]
-		public TorlafenCustomReportType type;
+		[AlfaDMember("Type", "FormType", IsEditable = true, ShowInExpand = false)]
+		public AlfaCustomReportType type;
 
 		/// <summary>
 		/// A description of the form and its purpose
 		/// </summary>
-		[TorlafenDMember("Comments", "Comment", EditorType = typeof(TorlafenPropGridTextEditor), ShowInExpand = false)]
+		[AlfaDMember("Comments", "Comment", EditorType = typeof(AlfaPropGridTextEditor), ShowInExpand = false)]
 		public string comment;
 
 		/// <summary>
 		/// Name of the DLL that contains the callback code
 		/// </summary>
-		[TorlafenDMember("Assembly", "AssemblyName", IsEditable = false, ShowInExpand = false)]
+		[AlfaDMember("Assembly", "AssemblyName", IsEditable = false, ShowInExpand = false)]
 		public string assembly;
 
 		/// <summary>
 		/// Name of the .NET class that handles the event of the DLL "GetData" entry point
 		/// </summary>
-		[TorlafenDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "InputFormHandler", ShowInExpand = false)]
+		[AlfaDMember("Assembly Class", "AssemblyClass", IsEditable = false, CodeClassType = "InputFormHandler", ShowInExpand = false)]
 		public string assemblyClass;
 
 		/// <summary>
 		/// Command line parameters to further specialize the .Net assembly behavior
 		/// </summary>
-		[TorlafenDMember("Parameter", "Parameters", Group = "Base", EditorType = typeof(TorlafenPropGridTextEditor), ShowInExpand = false)]
+		[AlfaDMember("Parameter", "Parameters", Group = "Base", EditorType = typeof(AlfaPropGridTextEditor), ShowInExpand = false)]
 		public string parameters;
 
 
 		/// <summary>
 		/// Database table name
 		/// </summary>
-		[TorlafenDMember("Object Class", "ClassName", Group = "Base", IsEditable = true, HasConverter = true, ShowInExpand = false)]
+		[AlfaDMember("Object Class", "ClassName", Group = "Base", IsEditable = true, HasConverter = true, ShowInExpand = false)]
 		public string objectClass;
 
 		/// <summary>
 		/// List of object properties
 		/// </summary>
-		[TorlafenDMember("Object Properties", "ObjectProperties", Group = "Base", IsEditable = true,
-		EditorType = typeof(TorlafenCheckObjectsDlg), ShowInExpand = false, Description = "Defines a list of object properties.")]
+		[AlfaDMember("Object Properties", "ObjectProperties", Group = "Base", IsEditable = true,
+		EditorType = typeof(AlfaCheckObjectsDlg), ShowInExpand = false, Description = "Defines a list of object properties.")]
 		public string properties;
 
 		/// <summary>
 		/// List of properties that are disabled for specified object
 		/// </summary>
-		[TorlafenDMember("Disabled for Object", "DisabledForObject", Group = "Base", IsEditable = true, ShowInExpand = false,
-		EditorType = typeof(TorlafenCheckObjectsDlg), Description = "Defines a list of properties that are disabled for the object.")]
+		[AlfaDMember("Disabled for Object", "DisabledForObject", Group = "Base", IsEditable = true, ShowInExpand = false,
+		EditorType = typeof(AlfaCheckObjectsDlg), Description = "Defines a list of properties that are disabled for the object.")]
 		public string disabledForObject;
 
 		/// <summary>
 		/// SQL string of the query inside the form panel
 		/// </summary>
-		[TorlafenDMember("Query", "Query", Group = "Base", EditInExpand = ExpandEditModes.DoNotUse
-		, IsEditable = true, EditorType = typeof(TorlafenSqlBuilderExDlg), Description = "Define an Briritor query in the Briritor Query Builder in order to assemble the content of the form.")]
+		[AlfaDMember("Query", "Query", Group = "Base", EditInExpand = ExpandEditModes.DoNotUse
+		, IsEditable = true, EditorType = typeof(AlfaSqlBuilderExDlg), Description = "Define an Briritor query in the Briritor Query Builder in order to assemble the content of the form.")]
 		public string sql;
 
 		/// <summary>
 		/// SQL text of the query inside the form panel
 		/// </summary>
-		[TorlafenDMember("Query as Text", "QueryAsText", Group = "Base", EditInExpand = ExpandEditModes.DoNotUse
-		, EditorType = typeof(TorlafenPropGridTextEditor), Description = "Define an Briritor query in the text editor in order to assemble the content of the form.")]
+		[AlfaDMember("Query as Text", "QueryAsText", Group = "Base", EditInExpand = ExpandEditModes.DoNotUse
+		, EditorType = typeof(AlfaPropGridTextEditor), Description = "Define an Briritor query in the text editor in order to assemble the content of the form.")]
 		public string sqlText;
 
 		/// <summary>
 		/// The name of required classes
 		/// </summary>
-		[TorlafenDMember("Base Classes", "BaseClasses", Group = "Base", ShowInExpand = false, EditorType = typeof(TorlafenCheckObjectsDlg),
+		[AlfaDMember("Base Classes", "BaseClasses", Group = "Base", ShowInExpand = false, EditorType = typeof(AlfaCheckObjectsDlg),
 		Description = "Defines a list of classes required to access this form.")]
-		public TorlafenStrArray baseClasses;
+		public AlfaStrArray baseClasses;
 
 		/// <summary>
 		/// Base culture name for form form translation
 		/// </summary>
-		[TorlafenDMember("Base Culture", "DesignBaseCulture", HasConverter = true, Group = "Base", ShowInExpand = false, Description = "Defines the name of the base culture for the form.")]
+		[AlfaDMember("Base Culture", "DesignBaseCulture", HasConverter = true, Group = "Base", ShowInExpand = false, Description = "Defines the name of the base culture for the form.")]
 		public string baseCulture;
 
 		/// <summary>
 		/// The name of MSWord format template of the graphical document
 		/// </summary>
-		[TorlafenDMember("Form MS Word Doc File", "FormDocFile", HasConverter = true, Group = "Form", ShowInExpand = false, Description = "Defines the name of the form document file.")]
+		[AlfaDMember("Form MS Word Doc File", "FormDocFile", HasConverter = true, Group = "Form", ShowInExpand = false, Description = "Defines the name of the form document file.")]
 		public string xslFile;
 
 		/// <summary>
 		/// Defines the form controls source code in text.
 		/// </summary>
-		[TorlafenDMember("Form Controls as Text", "FormControlsAsString", Group = "Form", EditorType = typeof(TorlafenPropGridTextEditor),
+		[AlfaDMember("Form Controls as Text", "FormControlsAsString", Group = "Form", EditorType = typeof(AlfaPropGridTextEditor),
 		ShowInExpand = false, Description = "Description of the form controls definition.")]
 		public string formControlsAsText;
 
 		/// <summary>
 		/// Defines the form controls as a list of TorlafenInputFormControlTemplate objects.
 		/// </summary>
-		[TorlafenDMember("Form Controls", "Controls", Group = "Form", IsEditable = false, EditorType = typeof(TorlafenCollectionEditor),
+		[AlfaDMember("Form Controls", "Controls", Group = "Form", IsEditable = false, EditorType = typeof(AlfaCollectionEditor),
 		ShowInExpand = false, Description = "Description of the form controls definition.")]
 		public string formControls;
 
@@ -121,7 +121,7 @@ namespace ZalsaLio
 		/// in the property grid. The default false keeps the Generate Form page view from offering
 		/// this form.
 		/// </summary>
-		[TorlafenDMember("Export Available", "ExportAvailable", Group = "Form", EditInExpand = ExpandEditModes.DoNotUse,
+		[AlfaDMember("Export Available", "ExportAvailable", Group = "Form", EditInExpand = ExpandEditModes.DoNotUse,
 		Description = "Select True if it should be possible to create the form in the Generate Form page view.")]
 		public bool bExportAvailable;
 
@@ -129,7 +129,7 @@ namespace ZalsaLio
 		/// Also kept out of expand editing. Left at the default false, the Upload Form page view
 		/// cannot write this form's data back to the database.
 		/// </summary>
-		[TorlafenDMember("Import Available", "ImportAvailable", Group = "Form", EditInExpand = ExpandEditModes.DoNotUse,
+		[AlfaDMember("Import Available", "ImportAvailable", Group = "Form", EditInExpand = ExpandEditModes.DoNotUse,
 		Description = "Select True if it should be possible to import the data in the form to the database in the Upload Form page view.")]
 		public bool bImportAvailable;
 
@@ -138,7 +138,7 @@ namespace ZalsaLio
 		/// assemblyClass, which ties this stub to the class chosen there. "OnGetData" is the event
 		/// name, and "Methods" is the group it is listed under.
 		/// </summary>
-		[TorlafenDMethod("InputFormHandler", "OnGetData", "Methods")]
+		[AlfaDMethod("InputFormHandler", "OnGetData", "Methods")]
 		public void OnGetData()
 		{ /* Here comes your method */
 		}
@@ -147,7 +147,7 @@ namespace ZalsaLio
 		/// Pairs with OnGetData under the same handler type and group. The empty body is a template
 		/// the handler class fills in. This is the write side, used when form data is put back.
 		/// </summary>
-		[TorlafenDMethod("InputFormHandler", "OnPutData", "Methods")]
+		[AlfaDMethod("InputFormHandler", "OnPutData", "Methods")]
 		public void OnPutData()
 		{ /* Here comes your method */
 		}

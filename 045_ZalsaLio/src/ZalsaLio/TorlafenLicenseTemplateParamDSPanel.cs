@@ -1,9 +1,9 @@
 using QuanoLix;
 using QuanoLixUI;
-using TorlafenCore;
-using TorlafenCore.Licensing;
-using TorlafenWin;
-using TorlafenWin.Dialogs;
+using AlfaCore;
+using AlfaCore.Licensing;
+using AlfaWin;
+using AlfaWin.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -14,13 +14,13 @@ using ZalsaLio;
 
 namespace ZalsaLio
 {
-    public class TorlafenLicenseTemplateParamDSPanel : TorlafenDataSetPanel
+    public class AlfaLicenseTemplateParamDSPanel : AlfaDataSetPanel
     {
-        private TorlafenLicenseTemplateParametersEditor _anParentEditor;
-        private List<TorlafenLicenseTemplateParameter> _lstTemplateParams = new List<TorlafenLicenseTemplateParameter>();
+        private AlfaLicenseTemplateParametersEditor _anParentEditor;
+        private List<AlfaLicenseTemplateParameter> _lstTemplateParams = new List<AlfaLicenseTemplateParameter>();
         private System.ComponentModel.IContainer components = null;
 
-        public TorlafenLicenseTemplateParamDSPanel(TorlafenModelSource anModelSrc, List<TorlafenLicenseTemplateParameter> lstLicTempParam, Form mainForm)
+        public AlfaLicenseTemplateParamDSPanel(AlfaModelSource anModelSrc, List<AlfaLicenseTemplateParameter> lstLicTempParam, Form mainForm)
             : base(true)
         {
             ms = anModelSrc;
@@ -28,7 +28,7 @@ namespace ZalsaLio
             // mainForm must be a TorlafenLicenseTemplateParametersEditor, or this cast throws
             // InvalidCastException. It is assigned before RefreshDataSet because building rows
             // calls GetValueCaption on the editor.
-            _anParentEditor = (TorlafenLicenseTemplateParametersEditor)(object)mainForm;
+            _anParentEditor = (AlfaLicenseTemplateParametersEditor)(object)mainForm;
             InitializeComponent();
 
             RefreshDataSet(_lstTemplateParams);
@@ -37,7 +37,7 @@ namespace ZalsaLio
         /// <summary>
         /// This replaces the list and rebuilds the whole dataset from it.
         /// </summary>
-        public void RefreshDataSet(List<TorlafenLicenseTemplateParameter> lstLicTempParam)
+        public void RefreshDataSet(List<AlfaLicenseTemplateParameter> lstLicTempParam)
         {
             _lstTemplateParams = lstLicTempParam;
             DataSet = PrepareLicenseDataSet();
@@ -57,7 +57,7 @@ namespace ZalsaLio
         {
             // This assumes at least one row is selected and uses only the first selected one.
             int selectedIndex = grid.DataSet.SelectedIndexes[0];  
-            TorlafenLicenseTemplateParameter anTempParam = new TorlafenLicenseTemplateParameter();
+            AlfaLicenseTemplateParameter anTempParam = new AlfaLicenseTemplateParameter();
             anTempParam.ReadFromDataSet(ds, selectedIndex);
             // This reads the stored raw Options datum, not the displayed caption. It yields null
             // when the value or datum is missing.
@@ -68,7 +68,7 @@ namespace ZalsaLio
         private void OnDeleteBtnClicked(object sender, EventArgs e)
         {
             int selectedIndex = grid.DataSet.SelectedIndexes[0];
-            TorlafenLicenseTemplateParameter anTempParam = new TorlafenLicenseTemplateParameter();
+            AlfaLicenseTemplateParameter anTempParam = new AlfaLicenseTemplateParameter();
             anTempParam.ReadFromDataSet(ds, selectedIndex);
             _anParentEditor.SetDelete(anTempParam);
             // SetDelete receives the filled parameter before it is emptied. The empty one is then
@@ -77,22 +77,22 @@ namespace ZalsaLio
             _anParentEditor.SetControlValues(anTempParam);
         }
 
-        TorlafenDataSet PrepareLicenseDataSet()
+        AlfaDataSet PrepareLicenseDataSet()
         {
-            TorlafenDataSet anLicDS = new TorlafenDataSet();
-            anLicDS.AddColumn("Counter", TorlafenValueType.Int, true);
-            anLicDS.AddColumn("Name", TorlafenValueType.String, true);
-            anLicDS.AddColumn("Value", TorlafenValueType.String, true);
-            anLicDS.AddColumn("TorlafenValueType", TorlafenValueType.String, true);
-            anLicDS.AddColumn("Caption", TorlafenValueType.String, true);
-            anLicDS.AddColumn("SrcName", TorlafenValueType.String, true);
-            anLicDS.AddColumn("Options", TorlafenValueType.String, true);
-            anLicDS.AddColumn("EvaluationValue", TorlafenValueType.String, true);
-            anLicDS.AddColumn("Hide", TorlafenValueType.Bool, true);
-            anLicDS.AddColumn("Mandatory", TorlafenValueType.Bool, true);
-            anLicDS.AddColumn("LICENSE_TEMPLATE_REF", TorlafenValueType.String, false);
+            AlfaDataSet anLicDS = new AlfaDataSet();
+            anLicDS.AddColumn("Counter", AlfaValueType.Int, true);
+            anLicDS.AddColumn("Name", AlfaValueType.String, true);
+            anLicDS.AddColumn("Value", AlfaValueType.String, true);
+            anLicDS.AddColumn("AlfaValueType", AlfaValueType.String, true);
+            anLicDS.AddColumn("Caption", AlfaValueType.String, true);
+            anLicDS.AddColumn("SrcName", AlfaValueType.String, true);
+            anLicDS.AddColumn("Options", AlfaValueType.String, true);
+            anLicDS.AddColumn("EvaluationValue", AlfaValueType.String, true);
+            anLicDS.AddColumn("Hide", AlfaValueType.Bool, true);
+            anLicDS.AddColumn("Mandatory", AlfaValueType.Bool, true);
+            anLicDS.AddColumn("LICENSE_TEMPLATE_REF", AlfaValueType.String, false);
 
-            anLicDS.Info = new TorlafenDataSetInfo();
+            anLicDS.Info = new AlfaDataSetInfo();
             int colIndex = -1;
             // Pre-increment numbers the column infos 0 to 10, in step with the row values.
             anLicDS.Info.CreateColInfo(Tr.Translate(" "), ++colIndex, 5, true);
@@ -124,7 +124,7 @@ namespace ZalsaLio
                         continue;
                     // The values below must be set in the same order as the AddColumn calls above,
                     // because dsIx walks them by position.
-                    TorlafenDataSetRow anRow = anLicDS.AddEmptyRow();
+                    AlfaDataSetRow anRow = anLicDS.AddEmptyRow();
                     int dsIx = -1;
                     anRow.Reference = templateParam.Reference;
                     anRow.Values[++dsIx].Set(RowId);

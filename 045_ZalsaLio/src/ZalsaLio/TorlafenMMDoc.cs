@@ -9,7 +9,7 @@ namespace ZalsaLio
     /// Describes one documented element (type, name, culture) and serialises it as attributes of a
     /// TorlafenMetaModelDoc element.
     /// </summary>
-    public class TorlafenMMDoc : ITorlafenXmlSerializable
+    public class AlfaMMDoc : IAlfaXmlSerializable
     {
         public enum Types
         {
@@ -26,7 +26,7 @@ namespace ZalsaLio
             WORKFLOW
         }
 
-        private const string XMLTAG = "TorlafenMetaModelDoc"; 
+        private const string XMLTAG = "AlfaMetaModelDoc"; 
         public string XmlElementTag { get { return XMLTAG; } }
 
         private Types type;
@@ -37,7 +37,7 @@ namespace ZalsaLio
         /// </summary>
         private int culture = CultureInfo.InvariantCulture.LCID;
         
-        public TorlafenMMDoc()
+        public AlfaMMDoc()
         { }
         //---------------------------------------------------------------------
 
@@ -62,7 +62,7 @@ namespace ZalsaLio
         }
         //---------------------------------------------------------------------
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement(XMLTAG);
 

@@ -3,19 +3,19 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using QuanoLix;
 using BellaTra;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZalsaLio {
 	/// <summary>
 	/// Lists mandates read from the model database and writes create, edit and delete straight back
 	/// to it, rebuilding the grid after each change.
 	/// </summary>
-	public class TorlafenMandatesDataSetPanel : TorlafenDataSetPanel {
+	public class AlfaMandatesDataSetPanel : AlfaDataSetPanel {
 
 		public event ChangedEventHandler Changed;
-		protected TorlafenMandateManager manager;
+		protected AlfaMandateManager manager;
 
-		public TorlafenMandatesDataSetPanel(TorlafenModelSource ms, bool bShowActionBar)
+		public AlfaMandatesDataSetPanel(AlfaModelSource ms, bool bShowActionBar)
 			: base(bShowActionBar) {
 			this.ms = ms;
 			this.Load += new System.EventHandler(OnPanelLoad);
@@ -26,18 +26,18 @@ namespace ZalsaLio {
 		/// only get a manager once the panel is shown.
 		/// </summary>
 		protected virtual void OnPanelLoad(object sender, EventArgs e) {
-			manager = new TorlafenMandateManager(ms);
+			manager = new AlfaMandateManager(ms);
 			manager.Init();
 			DataSet = GetDataSet();
 		}
 
-		protected virtual TorlafenDataSet GetDataSet() {
+		protected virtual AlfaDataSet GetDataSet() {
 			// Get mandates
-			TorlafenSql	sql = new TorlafenSql("TORLAFEN_MANDATE", "NAME,DESCRIPTION", "NAME");
-			TorlafenDataSet dsMandates = ms.GetDataSet(sql);
+			AlfaSql	sql = new AlfaSql("ALFA_MANDATE", "NAME,DESCRIPTION", "NAME");
+			AlfaDataSet dsMandates = ms.GetDataSet(sql);
 
 			for (int i = 0; i < dsMandates.Count; i++) {
-				TorlafenMandate mandate = new TorlafenMandate();
+				AlfaMandate mandate = new AlfaMandate();
 				// Each row keeps its database reference and a mandate object in Tag, which the
 				// edit handler casts back without checking.
 				mandate.Reference = dsMandates[i].Reference;
@@ -53,8 +53,8 @@ namespace ZalsaLio {
 			return dsMandates;
 		}
 
-		protected void CreateDataSetInfo(TorlafenDataSet aDs) {
-			aDs.Info = new TorlafenDataSetInfo();
+		protected void CreateDataSetInfo(AlfaDataSet aDs) {
+			aDs.Info = new AlfaDataSetInfo();
 			aDs.Info.CreateColInfo(Tr.Translate("Name"), aDs.GetColIndex("NAME"), 15, true);
 			aDs.Info.CreateColInfo(Tr.Translate("Description"), aDs.GetColIndex("DESCRIPTION"), 50, true);
 		}
@@ -69,11 +69,11 @@ namespace ZalsaLio {
 		}
 
 		protected virtual void OnCreateClick(object sender, EventArgs e) {
-			TorlafenMandate mandate = new TorlafenMandate();
+			AlfaMandate mandate = new AlfaMandate();
 			mandate.Name = "New Mandate";
 
 			// Show create mandate dialog
-			TorlafenMandateDialog dlg = new TorlafenMandateDialog(mandate, manager, ms);
+			AlfaMandateDialog dlg = new AlfaMandateDialog(mandate, manager, ms);
 				
 			DialogResult result;
 			result = dlg.ShowDialog(this);
@@ -86,8 +86,8 @@ namespace ZalsaLio {
 			try {
 				// The mandate is created under its name first; the description is written
 				// afterwards in its own in-memory transaction on the new reference.
-				TorlafenInstance inst = ms.CreateNewMandate(mandate.Name);
-				TorlafenReference mr = inst.Reference;
+				AlfaInstance inst = ms.CreateNewMandate(mandate.Name);
+				AlfaReference mr = inst.Reference;
 
 				bool bSuccess = false;
 
@@ -110,19 +110,19 @@ namespace ZalsaLio {
 				grid.Refresh();
 
 			} catch (Exception x) {
-				TorlafenGui.ShowError(this, x);
+				AlfaGui.ShowError(this, x);
 			}
 		}
 
 		protected virtual void OnEditClick(object sender, EventArgs e) {
 			// Edit uses only the first selected row, so at least one row must be selected.
 			int i = grid.DataSet.SelectedIndexes[0];
-			TorlafenDataSetRow row = ds[i];
-			TorlafenReference mr = row.Reference;
-			TorlafenMandate mandate = (TorlafenMandate)row.Tag;
+			AlfaDataSetRow row = ds[i];
+			AlfaReference mr = row.Reference;
+			AlfaMandate mandate = (AlfaMandate)row.Tag;
 
 			// Show mandate dialog
-			TorlafenMandateDialog dlg = new TorlafenMandateDialog(mandate, manager, ms);
+			AlfaMandateDialog dlg = new AlfaMandateDialog(mandate, manager, ms);
 				
 			DialogResult result;
 			result = dlg.ShowDialog(this);
@@ -133,14 +133,14 @@ namespace ZalsaLio {
 
 				try {
 					ms.StartInMemoryTransaction(true);
-					TorlafenInstance mandateInst = ms.GetInstanceForUpdate(mr);
+					AlfaInstance mandateInst = ms.GetInstanceForUpdate(mr);
 					mandateInst.PutValue("NAME", mandate.Name);
 					mandateInst.PutValue("DESCRIPTION", mandate.Description);
 
 					bSuccess = true;
 				}
 				catch (Exception x) {
-					TorlafenGui.ShowError(this, x);
+					AlfaGui.ShowError(this, x);
 				}
 				finally	{
 					// Ending the transaction and reloading also happen after a failure, so the
@@ -157,8 +157,8 @@ namespace ZalsaLio {
 		}
 
 		protected virtual void OnDeleteClick(object sender, EventArgs e) {
-			TorlafenRefArray selection = grid.DataSet.Selection;
-			if (!TorlafenGui.ShowWarningYesNo(@"Are you sure to delete the selected mandate(s) pemanently?")) {
+			AlfaRefArray selection = grid.DataSet.Selection;
+			if (!AlfaGui.ShowWarningYesNo(@"Are you sure to delete the selected mandate(s) pemanently?")) {
 				return;
 			}
 
@@ -173,7 +173,7 @@ namespace ZalsaLio {
 				}
 			}
 			catch (Exception x) {
-				TorlafenGui.ShowError(this, x);
+				AlfaGui.ShowError(this, x);
 			}
 			finally	{
 				// Reinitialize

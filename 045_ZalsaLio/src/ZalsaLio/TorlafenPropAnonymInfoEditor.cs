@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using PrideRen;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 
 namespace ZalsaLio
@@ -13,22 +13,22 @@ namespace ZalsaLio
 	/// Lists each property of one class with its anonymization facts and lets the user pick a type
 	/// per row. Only OK replaces EditValue with the picked rules.
 	/// </summary>
-	public class TorlafenPropAnonymInfoEditor : System.Windows.Forms.Form, TorlafenIDEditor
+	public class AlfaPropAnonymInfoEditor : System.Windows.Forms.Form, AlfaIDEditor
 	{
 		private System.ComponentModel.Container components;
 
 		private System.Windows.Forms.Design.IWindowsFormsEditorService edSvc;
 		private string className = "";
-		private TorlafenModelSource ms;
-		private TorlafenObjDescriptor descriptor;
-		private TorlafenObjPropDescriptor property;
+		private AlfaModelSource ms;
+		private AlfaObjDescriptor descriptor;
+		private AlfaObjPropDescriptor property;
 		private object editValue;
 		private PropertyAnonymizationInfoArray properties = new PropertyAnonymizationInfoArray();
-		private TorlafenGrid grid;
+		private AlfaGrid grid;
 		private System.Windows.Forms.Panel panel1;
 		private System.Windows.Forms.Button btnCancel;
 		private System.Windows.Forms.Button btnSave;
-		private TorlafenDataSet ds;
+		private AlfaDataSet ds;
 		private System.Windows.Forms.Panel gridPanel;
 
 		public string ClassName 
@@ -42,49 +42,49 @@ namespace ZalsaLio
 				className = value;
 			}
 		}
-		public TorlafenPropAnonymInfoEditor(TorlafenModelSource aMS, string aClassName)
+		public AlfaPropAnonymInfoEditor(AlfaModelSource aMS, string aClassName)
 		{
 			ms = aMS;
 			className = aClassName;
-			TorlafenClass cl = ms.FindClassByName(aClassName);
+			AlfaClass cl = ms.FindClassByName(aClassName);
 			InitializeComponent();
 			
-			grid = new TorlafenGrid();
+			grid = new AlfaGrid();
 			grid.Dock = DockStyle.Fill;
 			gridPanel.Controls.Add(grid);
 
 			ms = aMS;
-			this.ds = new TorlafenDataSet("","");
+			this.ds = new AlfaDataSet("","");
 			// The column names given here are the keys OnClose reads back ("Property Name",
 			// "Anonymization Type"). Renaming one breaks that lookup. Headers below are translated
 			// separately, so column 1 is named "Type" but shown as "Property Type".
-			ds.AddColumn("Property Name", TorlafenValueType.String, false);
-			ds.AddColumn("Type", TorlafenValueType.String, false);
-			ds.AddColumn("Is Mandatory", TorlafenValueType.String, false);
-			ds.AddColumn("Is Anonymization Key", TorlafenValueType.String, false);
-			ds.AddColumn("In Unique Index", TorlafenValueType.String, false);
-			ds.AddColumn("Has Validator", TorlafenValueType.String, false);
-			ds.AddColumn("Anonymization Type", TorlafenValueType.String, false);
-			ds.Info = new TorlafenDataSetInfo();
-			ds.Info.CreateColInfo( TorlafenCore.Tr.Translate( "Property Name" ), 0 );
-			ds.Info.CreateColInfo( TorlafenCore.Tr.Translate( "Property Type" ), 1 );
-			ds.Info.CreateColInfo( TorlafenCore.Tr.Translate( "Is Mandatory" ), 2 );
-			ds.Info.CreateColInfo( TorlafenCore.Tr.Translate( "Is Anonymization Key" ), 3 );
-			ds.Info.CreateColInfo( TorlafenCore.Tr.Translate( "In Unique Index" ), 4 );
-			ds.Info.CreateColInfo( TorlafenCore.Tr.Translate( "Has Validator" ), 5 );
-			ds.Info.CreateColInfo( TorlafenCore.Tr.Translate( "Anonymization Type" ), 6 );
+			ds.AddColumn("Property Name", AlfaValueType.String, false);
+			ds.AddColumn("Type", AlfaValueType.String, false);
+			ds.AddColumn("Is Mandatory", AlfaValueType.String, false);
+			ds.AddColumn("Is Anonymization Key", AlfaValueType.String, false);
+			ds.AddColumn("In Unique Index", AlfaValueType.String, false);
+			ds.AddColumn("Has Validator", AlfaValueType.String, false);
+			ds.AddColumn("Anonymization Type", AlfaValueType.String, false);
+			ds.Info = new AlfaDataSetInfo();
+			ds.Info.CreateColInfo( AlfaCore.Tr.Translate( "Property Name" ), 0 );
+			ds.Info.CreateColInfo( AlfaCore.Tr.Translate( "Property Type" ), 1 );
+			ds.Info.CreateColInfo( AlfaCore.Tr.Translate( "Is Mandatory" ), 2 );
+			ds.Info.CreateColInfo( AlfaCore.Tr.Translate( "Is Anonymization Key" ), 3 );
+			ds.Info.CreateColInfo( AlfaCore.Tr.Translate( "In Unique Index" ), 4 );
+			ds.Info.CreateColInfo( AlfaCore.Tr.Translate( "Has Validator" ), 5 );
+			ds.Info.CreateColInfo( AlfaCore.Tr.Translate( "Anonymization Type" ), 6 );
 
-			TorlafenStrArray anonymFields = TorlafenAnonymizationConfig.GetPropertiesByClass(this.ModelSource.Context, className);
-			PropertyAnonymizationInfoArray anonymInfo = new TorlafenAnonymizationManager(this.ModelSource).GetClassAnonymizationProperties(cl);
+			AlfaStrArray anonymFields = AlfaAnonymizationConfig.GetPropertiesByClass(this.ModelSource.Context, className);
+			PropertyAnonymizationInfoArray anonymInfo = new AlfaAnonymizationManager(this.ModelSource).GetClassAnonymizationProperties(cl);
 			for( int i = 0; i < anonymInfo.Count; i++ )
 			{
-				TorlafenProperty p = cl.GlobalProperties.Find(anonymInfo[i].PropName);
-				TorlafenDataSetRow dr = ds.AddEmptyRow();
+				AlfaProperty p = cl.GlobalProperties.Find(anonymInfo[i].PropName);
+				AlfaDataSetRow dr = ds.AddEmptyRow();
 				dr.Values[0].Set(p.Name);
 				dr.Values[1].Set(p.Type.ToString());
 				dr.Values[2].Set(p.Mandatory.ToString());
 				dr.Values[3].Set(anonymFields.Contains(p.Name).ToString());
-				bool inUniqueIndex = TorlafenAnonymizationManager.IsPropInUniqueIndex(cl, p.Name);
+				bool inUniqueIndex = AlfaAnonymizationManager.IsPropInUniqueIndex(cl, p.Name);
 				dr.Values[4].Set(inUniqueIndex.ToString());
 				bool hasValidator = !(string.IsNullOrEmpty(p.Validator));
 				dr.Values[5].Set(hasValidator.ToString());
@@ -92,8 +92,8 @@ namespace ZalsaLio
 				// The allowed types for a row depend on its type, mandatory flag, unique index,
 				// validator, key list, class and the user tracking name. Each row therefore gets
 				// its own range.
-				TorlafenStrArray propAnonTypes = AnonymizationTypeDef.GetAnonRange(p.Type, p.Mandatory, p.Name, inUniqueIndex, hasValidator, anonymFields, cl.Name, ModelSource.Alias.ServerOptions.UserTrackingName);
-				TorlafenDataSet rngDS = ms.Context.CreateStringDataSet( propAnonTypes, false, false, false );
+				AlfaStrArray propAnonTypes = AnonymizationTypeDef.GetAnonRange(p.Type, p.Mandatory, p.Name, inUniqueIndex, hasValidator, anonymFields, cl.Name, ModelSource.Alias.ServerOptions.UserTrackingName);
+				AlfaDataSet rngDS = ms.Context.CreateStringDataSet( propAnonTypes, false, false, false );
 				AnonymizationType currentAnonType = AnonymizationTypeDef.GetAnonType(propAnonTypes, anonymInfo[i].AnonymType.ToString());
 
 				// User name property must be (at least) marked as anonymized
@@ -111,17 +111,17 @@ namespace ZalsaLio
 				dr.Values[6].Set(currentAnonType.ToString());
 				// The cell info is created when absent so the per-row range can be attached as the
 				// choice list for column 6.
-				TorlafenDataSetCellInfo cinfo = dr.GetCellInfo(6);
+				AlfaDataSetCellInfo cinfo = dr.GetCellInfo(6);
 				if(cinfo == null) cinfo = dr.CreateCellInfo(6,false);
 				cinfo.Range = rngDS;
 			}
 
 			grid.SetDataSet( ds );
 			FormsTr.TranslateControl(this);
-			BellaTra.TorlafenResizeableForm.ForceResize(this);//resize is needed for controls localization
+			BellaTra.AlfaResizeableForm.ForceResize(this);//resize is needed for controls localization
 		}
 
-		public TorlafenModelSource ModelSource { get { return ms; } }
+		public AlfaModelSource ModelSource { get { return ms; } }
 
 		/// <summary>
 		/// Clean up any resources being used.
@@ -145,7 +145,7 @@ namespace ZalsaLio
 		/// </summary>
 		private void InitializeComponent()
 		{
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ZalsaLio.TorlafenPropAnonymInfoEditor));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ZalsaLio.AlfaPropAnonymInfoEditor));
 			this.panel1 = new System.Windows.Forms.Panel();
 			this.btnCancel = new System.Windows.Forms.Button();
 			this.btnSave = new System.Windows.Forms.Button();
@@ -203,7 +203,7 @@ namespace ZalsaLio
 			this.MaximizeBox = false;
 			this.MaximumSize = new System.Drawing.Size(780, 531);
 			this.MinimumSize = new System.Drawing.Size(780, 531);
-			this.Name = "TorlafenPropAnonymInfoEditor";
+			this.Name = "AlfaPropAnonymInfoEditor";
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 			this.Text = "Anonymization Rules for Class Properties";
 			this.Closed += new System.EventHandler(this.OnClose);
@@ -244,7 +244,7 @@ namespace ZalsaLio
 		/// <summary>
 		/// The editor always reports writable and ignores assignments.
 		/// </summary>
-		bool TorlafenIDEditor.ReadOnly
+		bool AlfaIDEditor.ReadOnly
 		{
 			get
 			{
@@ -255,7 +255,7 @@ namespace ZalsaLio
 			}
 		}
 
-		System.Windows.Forms.Design.IWindowsFormsEditorService TorlafenIDEditor.Service
+		System.Windows.Forms.Design.IWindowsFormsEditorService AlfaIDEditor.Service
 		{
 			get
 			{
@@ -266,7 +266,7 @@ namespace ZalsaLio
 				edSvc = value;
 			}
 		}
-		TorlafenObjDescriptor TorlafenIDEditor.Descriptor
+		AlfaObjDescriptor AlfaIDEditor.Descriptor
 		{
 			get
 			{
@@ -278,7 +278,7 @@ namespace ZalsaLio
 			}
 		}
 
-		TorlafenObjPropDescriptor TorlafenIDEditor.Property
+		AlfaObjPropDescriptor AlfaIDEditor.Property
 		{
 			get
 			{
@@ -290,7 +290,7 @@ namespace ZalsaLio
 			}
 		}
 
-		object TorlafenIDEditor.EditValue
+		object AlfaIDEditor.EditValue
 		{
 			get
 			{

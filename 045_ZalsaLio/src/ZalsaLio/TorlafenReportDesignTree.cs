@@ -1,7 +1,7 @@
 namespace ZalsaLio;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using System;
 using System.Windows.Forms;
@@ -10,14 +10,14 @@ using System.Windows.Forms;
 /// Tree panel for report definitions; selection and focus push the chosen node to the property grid
 /// through dtm, and right-click builds a context menu for the node under the cursor.
 /// </summary>
-public class TorlafenReportDesignTree : ZalsaLioExplorer
+public class AlfaReportDesignTree : ZalsaLioExplorer
 {
 	/// <summary> 
 	/// Required designer variable.
 	/// </summary>
 	private System.ComponentModel.IContainer? components;
 
-	public TorlafenReportDesignTree( ZalsaLioManager aDesignManager,bool bAllowPublications) : base(aDesignManager)
+	public AlfaReportDesignTree( ZalsaLioManager aDesignManager,bool bAllowPublications) : base(aDesignManager)
 	{
 		InitializeComponent();
 		Cursor = Cursors.Default;
@@ -31,10 +31,10 @@ public class TorlafenReportDesignTree : ZalsaLioExplorer
 		// Node image keys are looked up by the names set in InitializeComponent, so a renamed key
 		// leaves nodes without their icon.
 		ImageList = fullImageList;
-		dtm = new ReportDesignTreeManager( TorlafenRunTimeEnv.ModelSource, this, bAllowPublications );				
+		dtm = new ReportDesignTreeManager( AlfaRunTimeEnv.ModelSource, this, bAllowPublications );				
 	}
 
-	public TorlafenModelSource	MS 	{ get { return TorlafenRunTimeEnv.ModelSource; } }
+	public AlfaModelSource	MS 	{ get { return AlfaRunTimeEnv.ModelSource; } }
 
 	protected override void OnGotFocus(EventArgs e)
 	{
@@ -76,7 +76,7 @@ public class TorlafenReportDesignTree : ZalsaLioExplorer
 		// Selecting the node first runs OnAfterSelect, so the grid already shows this node before
 		// its menu opens.
 		SelectedNode = node;
-		currentContextMenu = new TorlafenContextMenu();
+		currentContextMenu = new AlfaContextMenu();
 		dtm.FillContextMenu( currentContextMenu, node );
 		currentContextMenu.Show( this, new System.Drawing.Point( e.X, e.Y ) );
 	}
@@ -108,7 +108,7 @@ public class TorlafenReportDesignTree : ZalsaLioExplorer
 	/// </summary>
 	private void InitializeComponent()
 	{
-		var resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenReportDesignTree));
+		var resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaReportDesignTree));
 		SuspendLayout();
 		// 
 		// fullImageList

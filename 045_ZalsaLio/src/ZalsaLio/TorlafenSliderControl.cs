@@ -8,7 +8,7 @@ using PrideRen;
 
 namespace ZalsaLio
 {
-	public class TorlafenSliderControl : System.Windows.Forms.UserControl
+	public class AlfaSliderControl : System.Windows.Forms.UserControl
 	{
 		/// <summary> 
 		/// Required designer variable.
@@ -16,15 +16,15 @@ namespace ZalsaLio
 		private System.ComponentModel.Container components = null;
 		private System.Windows.Forms.ImageList imageList;
 
-		TorlafenSliderControlManager slManager = new TorlafenSliderControlManager();
+		AlfaSliderControlManager slManager = new AlfaSliderControlManager();
 		SliderItemArray items = new SliderItemArray();
-		PrideRen.TorlafenControl control;			//source control
+		PrideRen.AlfaControl control;			//source control
 		double widthProRangeEl;								//pro range units to width
 		int itemBarInOffset;
 		int itemBarKnobHeight;
 		int itemBarUsedHeight;
 
-		public TorlafenSliderControl()
+		public AlfaSliderControl()
 		{
 			// This call is required by the Windows.Forms Designer.
 			InitializeComponent();
@@ -54,7 +54,7 @@ namespace ZalsaLio
 		private void InitializeComponent()
 		{
 			this.components = new System.ComponentModel.Container();
-			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(TorlafenSliderControl));
+			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(AlfaSliderControl));
 			this.imageList = new System.Windows.Forms.ImageList(this.components);
 			// 
 			// imageList
@@ -65,7 +65,7 @@ namespace ZalsaLio
 			// 
 			// TorlafenSliderControl
 			// 
-			this.Name = "TorlafenSliderControl";
+			this.Name = "AlfaSliderControl";
 		}
 		#endregion
 
@@ -84,7 +84,7 @@ namespace ZalsaLio
 			}
 			catch(Exception e)
 			{
-				TorlafenGui.ShowError(e.Message);
+				AlfaGui.ShowError(e.Message);
 			}
 		}
 
@@ -247,9 +247,9 @@ namespace ZalsaLio
 				set{ base[index] = value;					}
 			}
 
-			public TorlafenRealArray GetValues()
+			public AlfaRealArray GetValues()
 			{
-				TorlafenRealArray res = new TorlafenRealArray(Count);
+				AlfaRealArray res = new AlfaRealArray(Count);
 				
 				for(int i = 0; i < Count; i++)
 				{
@@ -262,7 +262,7 @@ namespace ZalsaLio
 			/// <summary>
 			/// vals must hold at least Count values.
 			/// </summary>
-			public void SetValues(TorlafenRealArray vals)
+			public void SetValues(AlfaRealArray vals)
 			{
 				for(int i = 0; i < Count; i++)
 				{
@@ -340,7 +340,7 @@ namespace ZalsaLio
 		{
 			for(int i = 0; i < imageList.Images.Count; i++)
 			{
-				imageList.Images[i] = TorlafenImageUtils.CreateTransparentBitmap(imageList.Images[i]);
+				imageList.Images[i] = AlfaImageUtils.CreateTransparentBitmap(imageList.Images[i]);
 			}
 		}
 		
@@ -676,14 +676,14 @@ namespace ZalsaLio
 			}
 						
 			//Other sliders must be resized too !
-			if(slManager.Mode == TorlafenSliderSetType.SumEqual)
+			if(slManager.Mode == AlfaSliderSetType.SumEqual)
 			{
 				double diffRange = slItm.CurrentValue - oldRange;
 				// Whatever the other bars could not absorb is taken back from the dragged bar, so
 				// the total stays equal to what it was before the drag.
 				slItm.CurrentValue -= ResizeOtherSliders(slItm, diffRange);
 			}
-			else if(slManager.Mode == TorlafenSliderSetType.SumLessEqual)
+			else if(slManager.Mode == AlfaSliderSetType.SumLessEqual)
 			{
 				// Here the drag is simply undone when the total of all bars would exceed
 				// CompareValue.

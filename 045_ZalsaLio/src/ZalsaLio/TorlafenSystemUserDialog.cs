@@ -5,14 +5,14 @@ using System.Resources;
 
 using QuanoLix;
 
-using TorlafenCore;
-using TorlafenCore.Rest;
+using AlfaCore;
+using AlfaCore.Rest;
 
 using BellaTra;
 
 namespace ZalsaLio
 {
-	public class TorlafenSystemUserDialog : Form
+	public class AlfaSystemUserDialog : Form
 	{
 		IContainer m_components;
         Button btnOK;
@@ -28,8 +28,8 @@ namespace ZalsaLio
 		TextBox edtEMail;
 		TextBox edtLastName;
 		TextBox edtFirstName;
-		TorlafenModelSource ms;
-		TorlafenSystemUser user;
+		AlfaModelSource ms;
+		AlfaSystemUser user;
 		TabPage permissionTabPage;
 		Button btnGenerateApiPassword;
 		TextBox txtApiPassword;
@@ -44,7 +44,7 @@ namespace ZalsaLio
 
 		bool bNew;
 
-		public TorlafenSystemUserDialog(TorlafenModelSource ms, TorlafenSystemUser user)
+		public AlfaSystemUserDialog(AlfaModelSource ms, AlfaSystemUser user)
 		{
 			InitializeComponent();
 			this.ms = ms;
@@ -97,13 +97,13 @@ namespace ZalsaLio
 			if (bNew)
 			{
 				// A new user has no reference yet, so the name is checked against an empty one.
-				ms.UserManager.CheckSystemUserName (TorlafenReference.Empty, user.UserName);
+				ms.UserManager.CheckSystemUserName (AlfaReference.Empty, user.UserName);
 			} 
 			else 
 			{
 				// An existing user may keep its own name; only a match with a different reference
 				// counts as a duplicate.
-				TorlafenSystemUser check = ms.UserManager.ReadSystemUser (user.UserName);
+				AlfaSystemUser check = ms.UserManager.ReadSystemUser (user.UserName);
 				if (check != null && ! check.Reference.Equals (user.Reference))
 				{
 					throw new Exception (Tr.Translate ("User with name '") + user.UserName + "' " + Tr.Translate ("already exists."));
@@ -165,7 +165,7 @@ namespace ZalsaLio
 		{
 			// The key is built from the values last stored on the user, not from the text boxes
 			// being edited.
-			string token = TorlafenTokenGenerator.GetSecretKey ($"{user.UserName}_{user.Email}_{user.FirstName}_{user.LastName}");
+			string token = AlfaTokenGenerator.GetSecretKey ($"{user.UserName}_{user.Email}_{user.FirstName}_{user.LastName}");
 			txtApiPassword.Text = token;
 		}
 
@@ -197,7 +197,7 @@ namespace ZalsaLio
                 catch(Exception ex)
                 {
                     e.Cancel = true;
-                    TorlafenGui.ShowError(this, ex);
+                    AlfaGui.ShowError(this, ex);
                 }
             }
 		}
@@ -441,7 +441,7 @@ namespace ZalsaLio
 				this.Controls.Add(this.tabControl);
 				this.Controls.Add(this.panel1);
 				this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
-				this.Name = "TorlafenSystemUserDialog";
+				this.Name = "AlfaSystemUserDialog";
 				this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
 				this.Text = "System User";
 				this.FormClosing += OnClosing;

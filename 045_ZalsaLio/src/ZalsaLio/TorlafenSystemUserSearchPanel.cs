@@ -1,17 +1,17 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using BellaTra;
 
 namespace ZalsaLio
 {
-	public class TorlafenSystemUserSearchPanel : TorlafenDecorPanel30
+	public class AlfaSystemUserSearchPanel : AlfaDecorPanel30
 	{
 		ComboBox cmbSearchProperty;
 		TextBox edtSearchPattern;
-		TorlafenButtonControl btnUpdate;
+		AlfaButtonControl btnUpdate;
 
 		Label labSearchPattern;
 		Label labSearchLimit;
@@ -19,11 +19,11 @@ namespace ZalsaLio
 		IButtonControl prevAcceptButton;
 		int maxCount;
 
-		public TorlafenSystemUserDataSetPanel.SystemUserUpdateHook UpdatePressed;
+		public AlfaSystemUserDataSetPanel.SystemUserUpdateHook UpdatePressed;
 
-		TorlafenStrArray boolProperties;
+		AlfaStrArray boolProperties;
 
-		public TorlafenSystemUserSearchPanel(Form mainForm, int maxCount)
+		public AlfaSystemUserSearchPanel(Form mainForm, int maxCount)
 		{
 			this.mainForm = mainForm;
 			// Captured before any focus event so Dispose can restore it even if the fields never
@@ -81,7 +81,7 @@ namespace ZalsaLio
 			cmbSearchProperty.DropDownStyle = ComboBoxStyle.DropDownList;
 			Controls.Add(cmbSearchProperty);
 
-			btnUpdate = new TorlafenButtonControl();
+			btnUpdate = new AlfaButtonControl();
 			btnUpdate.BackColor = System.Drawing.SystemColors.ControlLight;
 			btnUpdate.Location = new Point(310, 28);
 			btnUpdate.Size = new Size(75, 22);
@@ -104,7 +104,7 @@ namespace ZalsaLio
 			// Place the limit label 50 pixels right of Update and a quarter of the button height
 			// down: 310 + 75 + 50 = 435, 28 + 22 / 4 = 33.
 			labSearchLimit.Location = new Point(btnUpdate.Location.X + btnUpdate.Size.Width + 50, btnUpdate.Location.Y + btnUpdate.Size.Height / 4);
-			labSearchLimit.ForeColor = TorlafenGuiScheme.CurrentScheme.CaptionBarWarningForeColor;
+			labSearchLimit.ForeColor = AlfaGuiScheme.CurrentScheme.CaptionBarWarningForeColor;
 			// A maxCount of zero means no limit is configured, so no number is shown.
 			if (this.maxCount == 0)
 				labSearchLimit.Text = Tr.Translate("The search limit has not been defined.");
@@ -138,34 +138,34 @@ namespace ZalsaLio
 
 		void FillComboBoxes()
 		{
-			NamedTObject<TorlafenSystemUserDataSetPanel.SearchTypes> pair = new NamedTObject<TorlafenSystemUserDataSetPanel.SearchTypes>(
-				Tr.Translate("Email"), TorlafenSystemUserDataSetPanel.SearchTypes.EMail);
+			NamedTObject<AlfaSystemUserDataSetPanel.SearchTypes> pair = new NamedTObject<AlfaSystemUserDataSetPanel.SearchTypes>(
+				Tr.Translate("Email"), AlfaSystemUserDataSetPanel.SearchTypes.EMail);
 			cmbSearchProperty.Items.Add(pair);
 
-			pair = new NamedTObject<TorlafenSystemUserDataSetPanel.SearchTypes>(Tr.Translate("First Name"), TorlafenSystemUserDataSetPanel.SearchTypes.FirstName);
+			pair = new NamedTObject<AlfaSystemUserDataSetPanel.SearchTypes>(Tr.Translate("First Name"), AlfaSystemUserDataSetPanel.SearchTypes.FirstName);
 			cmbSearchProperty.Items.Add(pair);
 
-			pair = new NamedTObject<TorlafenSystemUserDataSetPanel.SearchTypes>(Tr.Translate("Last Name"), TorlafenSystemUserDataSetPanel.SearchTypes.LastName);
+			pair = new NamedTObject<AlfaSystemUserDataSetPanel.SearchTypes>(Tr.Translate("Last Name"), AlfaSystemUserDataSetPanel.SearchTypes.LastName);
 			cmbSearchProperty.Items.Add(pair);
 
-			pair = new NamedTObject<TorlafenSystemUserDataSetPanel.SearchTypes>(Tr.Translate("User Name"), TorlafenSystemUserDataSetPanel.SearchTypes.UserName);
+			pair = new NamedTObject<AlfaSystemUserDataSetPanel.SearchTypes>(Tr.Translate("User Name"), AlfaSystemUserDataSetPanel.SearchTypes.UserName);
 			cmbSearchProperty.Items.Add(pair);
 
-			boolProperties = new TorlafenStrArray();
-			boolProperties.Add(TorlafenUserDataSetPanel.SearchTypes.DeletionRequest.ToString());
+			boolProperties = new AlfaStrArray();
+			boolProperties.Add(AlfaUserDataSetPanel.SearchTypes.DeletionRequest.ToString());
 
 			// Select the first entry so Property always finds an item; Property would throw if
 			// nothing were selected.
 			cmbSearchProperty.SelectedIndex = 0;
 		}
 
-		public TorlafenSystemUserDataSetPanel.SearchTypes Property
+		public AlfaSystemUserDataSetPanel.SearchTypes Property
 		{
 			get
 			{
 				// Every item added in FillComboBoxes is a NamedTObject of SearchTypes, which keeps
 				// this cast from yielding null.
-				return (cmbSearchProperty.SelectedItem as NamedTObject<TorlafenSystemUserDataSetPanel.SearchTypes>).Object;
+				return (cmbSearchProperty.SelectedItem as NamedTObject<AlfaSystemUserDataSetPanel.SearchTypes>).Object;
 			}
 		}
 
@@ -177,7 +177,7 @@ namespace ZalsaLio
 			}
 		}
 
-		public TorlafenStrArray BoolProperties
+		public AlfaStrArray BoolProperties
 		{
 			get
 			{

@@ -5,46 +5,46 @@ using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using QuanoLix;
 using BellaTra;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 namespace ZalsaLio
 {
 	/// <summary>
 	/// Tree dialog that turns a chosen toolbox diagram into a group/diagram source string.
 	/// </summary>
-	public class TorlafenToolboxItemSelector : System.Windows.Forms.Form, BellaTra.TorlafenIDEditor
+	public class AlfaToolboxItemSelector : System.Windows.Forms.Form, BellaTra.AlfaIDEditor
 	{
 		private System.Windows.Forms.Button btnCancel;
 		private System.Windows.Forms.Button btnOk;
 
 		private IWindowsFormsEditorService edSvc;
-		private TorlafenModelSource ms;
-		private TorlafenObjDescriptor descriptor;
-		private TorlafenObjPropDescriptor property;
+		private AlfaModelSource ms;
+		private AlfaObjDescriptor descriptor;
+		private AlfaObjPropDescriptor property;
 		private object editValue;
 
 		private System.Windows.Forms.TreeView treeDiagram;
 		private System.ComponentModel.IContainer components;
 
-		private TorlafenDiagramManager dm;
+		private AlfaDiagramManager dm;
 		private string itemSource = "";
-		private TorlafenDiagramSource diagramSource = new TorlafenDiagramSource();
+		private AlfaDiagramSource diagramSource = new AlfaDiagramSource();
 
 		private static readonly string	tagToolboxItems	= "Toolbox Items";
 		private static readonly int		iToolboxItemsGroup = 1;
 		private static readonly int		iToolboxItem = 3;
         private ImageList diagramToolTreeImageList;
 
-		public TorlafenToolboxItemSelector(TorlafenModelSource aMS)
+		public AlfaToolboxItemSelector(AlfaModelSource aMS)
 		{
 			ms = aMS;
 			InitializeComponent();
 			
 			// The diagram manager comes from the runtime environment's model source, not from aMS.
-			dm	= TorlafenRunTimeEnv.ModelSource.DiagramManager;
+			dm	= AlfaRunTimeEnv.ModelSource.DiagramManager;
 		}
 
-		public TorlafenModelSource	ModelSource { get { return ms; } }
+		public AlfaModelSource	ModelSource { get { return ms; } }
 
 		protected override void Dispose(bool disposing)
 		{
@@ -58,7 +58,7 @@ namespace ZalsaLio
 		private void InitializeComponent()
 		{
 			components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenToolboxItemSelector));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaToolboxItemSelector));
             this.btnCancel = new System.Windows.Forms.Button();
             this.btnOk = new System.Windows.Forms.Button();
             this.treeDiagram = new System.Windows.Forms.TreeView();
@@ -121,7 +121,7 @@ namespace ZalsaLio
             this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.btnOk);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
-            this.Name = "TorlafenToolboxItemSelector";
+            this.Name = "AlfaToolboxItemSelector";
             this.Text = "Select Diagram Toolbox Item";
             this.Closed += new System.EventHandler(this.OnClose);
             this.ResumeLayout(false);
@@ -153,8 +153,8 @@ namespace ZalsaLio
 
 			// Only a diagram node under a group yields a new source, with the parent's text as the
 			// group name. Any other selection returns the original string.
-			if (node != null && node.Tag is TorlafenDiagram && node.Parent != null)
-				return TorlafenDiagramSource.GetSourceString(node.Parent.Text, node.Text);
+			if (node != null && node.Tag is AlfaDiagram && node.Parent != null)
+				return AlfaDiagramSource.GetSourceString(node.Parent.Text, node.Text);
 
 			return itemSource;
 		}
@@ -196,7 +196,7 @@ namespace ZalsaLio
 		{
 			for (int i = 0; i < dm.Groups.Count; i++)
 			{
-				TorlafenDiagramGroup group = dm.Groups[i];
+				AlfaDiagramGroup group = dm.Groups[i];
 				// Groups without the Toolbox flag are left out, so a source naming one selects
 				// nothing.
 				if (group.Toolbox)
@@ -210,7 +210,7 @@ namespace ZalsaLio
 		{
 			for (int i = 0; i < dm.Groups.Count; i++)
 			{
-				TorlafenDiagramGroup group = dm.Groups[i];
+				AlfaDiagramGroup group = dm.Groups[i];
 				if (group.Template)
 				{
 					CreateGroupNode(aParentNode, group);
@@ -218,7 +218,7 @@ namespace ZalsaLio
 			}
 		}
 
-        private TreeNode CreateDiagramNode(TreeNode aParentNode, TorlafenDiagram obj)
+        private TreeNode CreateDiagramNode(TreeNode aParentNode, AlfaDiagram obj)
         {
             TreeNode node = aParentNode.Nodes.Add(obj.Name);
 
@@ -230,7 +230,7 @@ namespace ZalsaLio
             return node;
         }
 
-        private TreeNode CreateGroupNode( TreeNode aParentNode, TorlafenDiagramGroup obj )
+        private TreeNode CreateGroupNode( TreeNode aParentNode, AlfaDiagramGroup obj )
         {
 			TreeNode	groupNode = aParentNode.Nodes.Add(obj.Name);
 			groupNode.Tag = obj;
@@ -242,12 +242,12 @@ namespace ZalsaLio
 			return groupNode;
 		}
 
-		private void BuildGroupNode( TreeNode aParentNode, TorlafenDiagramGroup obj )
+		private void BuildGroupNode( TreeNode aParentNode, AlfaDiagramGroup obj )
 		{
 			int		ii = iToolboxItem;
 			for (int i = 0; i < obj.Diagrams.Count; i++)
 			{
-				TorlafenDiagram		diag = obj.Diagrams[i];
+				AlfaDiagram		diag = obj.Diagrams[i];
 				TreeNode	node = aParentNode.Nodes.Add(diag.Name);
 				node.Tag = diag;
 				node.ImageIndex = ii;
@@ -257,14 +257,14 @@ namespace ZalsaLio
 
 		private void SelectItemSourceNode()
 		{
-			TorlafenDiagramGroup	group = dm.Groups.FindByName(diagramSource.GroupName);
+			AlfaDiagramGroup	group = dm.Groups.FindByName(diagramSource.GroupName);
 			if (group != null)
 			{
 				TreeNode	groupNode = FindGroupNode(group);
 				if (groupNode != null)
 				{
 					groupNode.Expand();
-					TorlafenDiagram		diagram = group.Diagrams.FindByItemName(diagramSource.DiagramName);
+					AlfaDiagram		diagram = group.Diagrams.FindByItemName(diagramSource.DiagramName);
 					if (diagram != null)
 					{
 						// The tree is sorted, so node order differs from the group's list. Nodes
@@ -284,7 +284,7 @@ namespace ZalsaLio
 			}
 		}
 
-		private TreeNode FindGroupNode(TorlafenDiagramGroup	aGroup)
+		private TreeNode FindGroupNode(AlfaDiagramGroup	aGroup)
 		{
 			TreeNode	root = FindGroupRoot(tagToolboxItems);
 			if (root != null)
@@ -329,7 +329,7 @@ namespace ZalsaLio
 		{
 			TreeNode		node = treeDiagram.SelectedNode;
 
-			if ( node != null && node.Tag is TorlafenDiagram)
+			if ( node != null && node.Tag is AlfaDiagram)
 			{
 				btnOk.Enabled = true;
 			}
@@ -339,14 +339,14 @@ namespace ZalsaLio
 			}
 		}
 
-		bool TorlafenIDEditor.ReadOnly { get {return false;} set {} }
-		IWindowsFormsEditorService TorlafenIDEditor.Service { get {return edSvc;} set {edSvc = value;} }
-		TorlafenObjDescriptor TorlafenIDEditor.Descriptor { get {return descriptor;} set {descriptor = value;} }
-		TorlafenObjPropDescriptor TorlafenIDEditor.Property { get {return property;} set {property = value;} }
+		bool AlfaIDEditor.ReadOnly { get {return false;} set {} }
+		IWindowsFormsEditorService AlfaIDEditor.Service { get {return edSvc;} set {edSvc = value;} }
+		AlfaObjDescriptor AlfaIDEditor.Descriptor { get {return descriptor;} set {descriptor = value;} }
+		AlfaObjPropDescriptor AlfaIDEditor.Property { get {return property;} set {property = value;} }
 		/// <summary>
 		/// Only a string value is parsed and rebuilds the tree. Any other value leaves the tree
 		/// unbuilt and is handed back unchanged on close.
 		/// </summary>
-		object TorlafenIDEditor.EditValue { get {return editValue;} set {editValue = value; if (value is string) {itemSource = (string)value; ParseSource(itemSource); SetDialogControls();}} }
+		object AlfaIDEditor.EditValue { get {return editValue;} set {editValue = value; if (value is string) {itemSource = (string)value; ParseSource(itemSource); SetDialogControls();}} }
 	}
 }

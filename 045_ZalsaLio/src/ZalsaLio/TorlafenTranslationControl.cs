@@ -4,7 +4,7 @@ namespace ZalsaLio
   using System.Windows.Forms;
   using BellaTra;
   using QuanoLix;
-  using TorlafenCore;
+  using AlfaCore;
   using System.Collections.Generic;
   using System.Text.RegularExpressions;
   using System.Drawing;
@@ -14,9 +14,9 @@ namespace ZalsaLio
   /// <summary>
   /// Summary description for TorlafenTranslationControl.
   /// </summary>
-  public class TorlafenTranslationControl : UserControl
+  public class AlfaTranslationControl : UserControl
   {
-    private TorlafenStrArray occCols = new TorlafenStrArray();
+    private AlfaStrArray occCols = new AlfaStrArray();
     private Panel sysPanel;
     private Button srcButton;
     private Button srcOccurrencesButton;
@@ -25,15 +25,15 @@ namespace ZalsaLio
     private CheckBox cbxMatchCase;
     private CheckBox cbxMatchWhole;
 
-    private TorlafenGrid grid;
+    private AlfaGrid grid;
     private StatusStrip miniToolStrip;
     private StatusStrip statusStrip1;
     private ToolStripStatusLabel labelOriginals;
     private ToolStripStatusLabel labelTranslations;
-    private TorlafenModelSource ms;
-    TorlafenStrArray originals = new TorlafenStrArray();
-    TorlafenVocabularyArray originalsVocs;
-    TorlafenVocCompilation compilation;
+    private AlfaModelSource ms;
+    AlfaStrArray originals = new AlfaStrArray();
+    AlfaVocabularyArray originalsVocs;
+    AlfaVocCompilation compilation;
     bool bMatchCase, bMatchWord;
     private Panel gridPanel;
 
@@ -52,22 +52,22 @@ namespace ZalsaLio
 
     bool bEditStandardTranslation = true;
 
-    public TorlafenTranslationControl()
+    public AlfaTranslationControl()
     {
       InitializeComponent();
-      this.grid = new TorlafenGrid();
+      this.grid = new AlfaGrid();
       this.grid.Dock = DockStyle.Fill;
       this.gridPanel.Controls.Add(this.grid);
       grid.OnSelectRow += new DataSetSelectEventHandler(this.OnSelectRow);
 
-      this.ms = TorlafenRunTimeEnv.ModelSource;
+      this.ms = AlfaRunTimeEnv.ModelSource;
       FormsTr.TranslateControl(this);
     }
     public Button SearchButton { get { return srcButton; } }
 
-    public void SetOriginals(TorlafenVocCompilation orig)
+    public void SetOriginals(AlfaVocCompilation orig)
     {
-      this.originalsVocs = new TorlafenVocabularyArray();
+      this.originalsVocs = new AlfaVocabularyArray();
       orig.GetAllVocabularies(this.originalsVocs);
       this.originals.Clear();
 
@@ -86,7 +86,7 @@ namespace ZalsaLio
     /// <summary>
     /// This calls Rescan, so SetOriginals must have run before.
     /// </summary>
-    public void SetTranslations(TorlafenVocCompilation aComp, bool bEditStandard)
+    public void SetTranslations(AlfaVocCompilation aComp, bool bEditStandard)
     {
       this.bEditStandardTranslation = bEditStandard;
       this.compilation = aComp;
@@ -96,12 +96,12 @@ namespace ZalsaLio
       this.Rescan();
     }
 
-    public TorlafenVocCompilation Translations
+    public AlfaVocCompilation Translations
     {
       get { return this.compilation; }
     }
 
-    TorlafenDataSet dsAllRecords = new TorlafenDataSet();
+    AlfaDataSet dsAllRecords = new AlfaDataSet();
 
     /// <summary>
     /// SetOriginals must run first, because originalsVocs is read without a null check. A
@@ -115,35 +115,35 @@ namespace ZalsaLio
       // object.
       if (this.compilation != null && bRefreshTranslations)
       {
-        TorlafenVocCompilation newComp = new TorlafenTranslationManager(this.ms).ReadTranslationsForCulture(this.compilation.Culture, false);
+        AlfaVocCompilation newComp = new AlfaTranslationManager(this.ms).ReadTranslationsForCulture(this.compilation.Culture, false);
         this.compilation = newComp;
       }
 
-      TorlafenDataSet dsNoTranslation = ms.Context.CreateDataSet("", "");
+      AlfaDataSet dsNoTranslation = ms.Context.CreateDataSet("", "");
 
-      dsNoTranslation.AddColumn("Original", TorlafenValueType.stChar, true);
+      dsNoTranslation.AddColumn("Original", AlfaValueType.stChar, true);
       for (int i = 0; i < this.originalsVocs.Count; i++)
       {
-        TorlafenVocabulary voc = this.originalsVocs[i];
-        dsNoTranslation.AddColumn(originalsVocs[i].Source, TorlafenValueType.stChar, true);
+        AlfaVocabulary voc = this.originalsVocs[i];
+        dsNoTranslation.AddColumn(originalsVocs[i].Source, AlfaValueType.stChar, true);
         // occCols collects the hidden occurrence column names across calls and is not reset here.
         // OnSearchOccurrences reads its columns from this list.
         if (!occCols.Contains(originalsVocs[i].Source + "_Occurrences"))
           occCols.Add(originalsVocs[i].Source + "_Occurrences");
-        dsNoTranslation.AddColumn(originalsVocs[i].Source + "_Occurrences", TorlafenValueType.stChar, true);
+        dsNoTranslation.AddColumn(originalsVocs[i].Source + "_Occurrences", AlfaValueType.stChar, true);
       }
       dsNoTranslation.CreateDefaultInfo();
       for (int i = 0; i < occCols.Count; i++)
         dsNoTranslation.GetColInfo(occCols[i]).IsVisible = false;
 
       this.dsAllRecords = ms.Context.CreateDataSet("", "");
-      dsAllRecords.AddColumn("Original", TorlafenValueType.stChar, true);
+      dsAllRecords.AddColumn("Original", AlfaValueType.stChar, true);
 
       for (int i = 0; i < this.originalsVocs.Count; i++)
       {
-        TorlafenVocabulary voc = this.originalsVocs[i];
-        dsAllRecords.AddColumn(originalsVocs[i].Source, TorlafenValueType.stChar, true);
-        dsAllRecords.AddColumn(originalsVocs[i].Source + "_Occurrences", TorlafenValueType.stChar, true);
+        AlfaVocabulary voc = this.originalsVocs[i];
+        dsAllRecords.AddColumn(originalsVocs[i].Source, AlfaValueType.stChar, true);
+        dsAllRecords.AddColumn(originalsVocs[i].Source + "_Occurrences", AlfaValueType.stChar, true);
       }
 
       dsAllRecords.CreateDefaultInfo();
@@ -159,8 +159,8 @@ namespace ZalsaLio
         // Empty originals get no row.
         if (!string.IsNullOrEmpty(original))
         {
-          TorlafenDataSetRow rowMain = null;
-          TorlafenDataSetRow rowCopy = null;
+          AlfaDataSetRow rowMain = null;
+          AlfaDataSetRow rowCopy = null;
           int numEntries = 0;
           int numStandardTranslations = 0;
           int numCustomTranslations = 0;
@@ -170,16 +170,16 @@ namespace ZalsaLio
           int itemAutoTranslations = 0;
           for (int i = 0; i < this.originalsVocs.Count; i++)
           {
-            TorlafenVocabulary voc = this.originalsVocs[i];
+            AlfaVocabulary voc = this.originalsVocs[i];
             if (dsAllRecords.Columns.Contains((this.originalsVocs[i].Source)))
             {
-              TorlafenVocEntry entry = voc.Entries[original];
+              AlfaVocEntry entry = voc.Entries[original];
               if (entry != null)
               {
                 if (rowMain == null)
                 {
                   rowMain = dsAllRecords.AddEmptyRow();
-                  rowMain.RowInfo = new TorlafenDataSetRowInfo();
+                  rowMain.RowInfo = new AlfaDataSetRowInfo();
                   rowMain.RowInfo.BgColor = Color.LightBlue;
                   rowMain.Values[dsAllRecords.GetColIndex("Original")].Set(original);
                   // Only the vocabulary in which the original is first found fills its occurrences
@@ -189,8 +189,8 @@ namespace ZalsaLio
                     rowMain.Values[idx].Set(entry.SourceContextInfo());
                   rowMain.CreateCellInfo(dsAllRecords.GetColIndex("Original"), Color.Black, Color.LightGray);
                 }
-                TorlafenVocEntry standardEntry = null;
-                TorlafenVocabulary vocabulary = this.compilation.GetVocabulary(voc.Source);
+                AlfaVocEntry standardEntry = null;
+                AlfaVocabulary vocabulary = this.compilation.GetVocabulary(voc.Source);
                 if (vocabulary != null)
                   standardEntry = vocabulary.Entries[original];
 
@@ -222,7 +222,7 @@ namespace ZalsaLio
                 else
                   itemHasEntityTranslations++;
 
-                TorlafenDataSetCellInfo ci = rowMain.CreateCellInfo(dsAllRecords.GetColIndex(voc.Source), false);
+                AlfaDataSetCellInfo ci = rowMain.CreateCellInfo(dsAllRecords.GetColIndex(voc.Source), false);
                 ci.BgColor = Color.White;
                 #region recheck translations
                 // Each entry found is counted here and uncounted below when it shows a non-empty
@@ -275,7 +275,7 @@ namespace ZalsaLio
       }
 
       this.grid.SetDataSet(dsNoTranslation);
-      TorlafenResizeableForm.ForceResize(this);
+      AlfaResizeableForm.ForceResize(this);
 
       this.bNoTranslation = this.cbxNoTranslation.Checked;
       this.bAutoTranslation = this.cbxAutoTranslation.Checked;
@@ -310,21 +310,21 @@ namespace ZalsaLio
 
       if (originals.Count == 0)
       {
-        TorlafenGui.ShowInfo(Tr.Translate("No original texts found."));
+        AlfaGui.ShowInfo(Tr.Translate("No original texts found."));
         return;
       }
       if (dsNoTranslation == null || dsNoTranslation.Count == 0)
       {
-        TorlafenGui.ShowInfo(Tr.Translate("No originals without translation found."));
+        AlfaGui.ShowInfo(Tr.Translate("No originals without translation found."));
         return;
       }
     }
 
-    public (TorlafenVocabularyArray changedVocabularies, bool hasMetaModelTranslations) GetChangedVocabularies()
+    public (AlfaVocabularyArray changedVocabularies, bool hasMetaModelTranslations) GetChangedVocabularies()
     {
       bool bHasMetaModelTranslations = false;
-      TorlafenVocabularyArray changedVocabularies = new TorlafenVocabularyArray();
-      TorlafenDataSet ds = this.grid.DataSet;
+      AlfaVocabularyArray changedVocabularies = new AlfaVocabularyArray();
+      AlfaDataSet ds = this.grid.DataSet;
       if (ds == null)
         return (changedVocabularies, bHasMetaModelTranslations);
 
@@ -335,25 +335,25 @@ namespace ZalsaLio
       // first.
       for (int i = 0; i < ds.Count; i++)
       {
-        TorlafenDataSetRow row = ds[i];
+        AlfaDataSetRow row = ds[i];
         if (row.Changed)
         {
           string original = row.GetString(colNumOriginal, true);
           for (int j = 0; j < this.originalsVocs.Count; j++)
           {
-            TorlafenVocabulary voc = this.originalsVocs[j];
-            TorlafenVocEntry entry = voc.Entries[original];
+            AlfaVocabulary voc = this.originalsVocs[j];
+            AlfaVocEntry entry = voc.Entries[original];
             if (entry != null)
             {
-              TorlafenVocabulary compVoc = this.compilation.GetVocabulary(voc.Source);
+              AlfaVocabulary compVoc = this.compilation.GetVocabulary(voc.Source);
               if (compVoc == null)
               {
-                compVoc = new TorlafenVocabulary(this.compilation.Culture, voc.Source);
+                compVoc = new AlfaVocabulary(this.compilation.Culture, voc.Source);
                 this.compilation.AddVocabulary(compVoc);
               }
 
               string translation = row.GetString(ds.GetColIndex(voc.Source), true);
-              TorlafenAccessibility access = entry.Accessibility;
+              AlfaAccessibility access = entry.Accessibility;
               bool bUpdated = false;
               bool bMetaModelTranslationWithOriginalChange = false;
               // The mode passed to SetTranslations decides whether the edit goes into the standard
@@ -382,11 +382,11 @@ namespace ZalsaLio
         return;
 
       Cursor.Current = Cursors.WaitCursor;
-      TorlafenDataSetRow row = this.grid.DataSet.GetFirstSelectedRow();
+      AlfaDataSetRow row = this.grid.DataSet.GetFirstSelectedRow();
       // Column 0 is Original, the first column added in Rescan and FilterTranslations.
       if (row != null && !string.IsNullOrEmpty(row.GetString(0, true)))
       {
-        TorlafenDataSet occs = new TorlafenDataSet("SOURCE,SOURCE_CONTEXT,SOURCE_TECHINFO");
+        AlfaDataSet occs = new AlfaDataSet("SOURCE,SOURCE_CONTEXT,SOURCE_TECHINFO");
         for (int i = 0; i < occCols.Count; i++)
         {
           string occStr = row.GetString(this.grid.DataSet.GetColIndex(occCols[i]), true);
@@ -397,10 +397,10 @@ namespace ZalsaLio
             // The occurrences text is a comma-separated list of items, each "context<;>tech info",
             // with the tech info optional. Example: "A<;>x,B" gives two rows, the second without
             // tech info.
-            TorlafenStrArray arr = new TorlafenStrArray(occStr, ",");
+            AlfaStrArray arr = new AlfaStrArray(occStr, ",");
             for (int j = 0; j < arr.Count; j++)
             {
-              TorlafenStrArray arr2 = new TorlafenStrArray(arr[j], "<;>");
+              AlfaStrArray arr2 = new AlfaStrArray(arr[j], "<;>");
               occs.AddEmptyRow();
               occs.PutValue(occs.Count - 1, "SOURCE", src);
               occs.PutValue(occs.Count - 1, "SOURCE_CONTEXT", arr2[0]);
@@ -409,16 +409,16 @@ namespace ZalsaLio
             }
           }
         }
-        occs.Info = new TorlafenDataSetInfo();
+        occs.Info = new AlfaDataSetInfo();
         occs.Info.CreateColInfo(Tr.Translate("Source"), occs.GetColIndex("SOURCE"));
         occs.Info.CreateColInfo(Tr.Translate("Context"), occs.GetColIndex("SOURCE_CONTEXT"));
         occs.Info.CreateColInfo(Tr.Translate("Tech Info"), occs.GetColIndex("SOURCE_TECHINFO"));
         occs.Name = "EntryOccurrences";
         occs.Caption = Tr.Translate("Entry Occurrences");
         if (occs.Count > 0)
-          TorlafenGui.ShowDataSet(this, Tr.Translate("Entry occurrences"), occs);
+          AlfaGui.ShowDataSet(this, Tr.Translate("Entry occurrences"), occs);
         else
-          TorlafenGui.ShowInfo(Tr.Translate("No occurrences found for this entry"));
+          AlfaGui.ShowInfo(Tr.Translate("No occurrences found for this entry"));
       }
       Cursor.Current = Cursors.Default;
     }
@@ -482,7 +482,7 @@ namespace ZalsaLio
               {
                 for (int k = 0; k < this.originalsVocs.Count; k++)
                 {
-                  TorlafenVocabulary voc = this.originalsVocs[k];
+                  AlfaVocabulary voc = this.originalsVocs[k];
                   string newTranslation = this.grid.DataSet.GetString(i, voc.Source);
                   string oldtranslation = this.dsAllRecords.GetString(j, voc.Source);
 
@@ -532,15 +532,15 @@ namespace ZalsaLio
 
         }
 
-        TorlafenDataSet dsNoTranslation = this.ms.Context.CreateDataSet("", "");
-        dsNoTranslation.AddColumn("Original", TorlafenValueType.stChar, true);
+        AlfaDataSet dsNoTranslation = this.ms.Context.CreateDataSet("", "");
+        dsNoTranslation.AddColumn("Original", AlfaValueType.stChar, true);
         for (int i = 0; i < this.originalsVocs.Count; i++)
         {
-          TorlafenVocabulary voc = this.originalsVocs[i];
-          dsNoTranslation.AddColumn(originalsVocs[i].Source, TorlafenValueType.stChar, true);
+          AlfaVocabulary voc = this.originalsVocs[i];
+          dsNoTranslation.AddColumn(originalsVocs[i].Source, AlfaValueType.stChar, true);
           if (!occCols.Contains(originalsVocs[i].Source + "_Occurrences"))
             occCols.Add(originalsVocs[i].Source + "_Occurrences");
-          dsNoTranslation.AddColumn(originalsVocs[i].Source + "_Occurrences", TorlafenValueType.stChar, true);
+          dsNoTranslation.AddColumn(originalsVocs[i].Source + "_Occurrences", AlfaValueType.stChar, true);
         }
         dsNoTranslation.CreateDefaultInfo();
         for (int i = 0; i < occCols.Count; i++)
@@ -601,7 +601,7 @@ namespace ZalsaLio
             if (bShow)
             {
 
-              TorlafenDataSetRow newRow = this.dsAllRecords[i].CreateCopy(true);
+              AlfaDataSetRow newRow = this.dsAllRecords[i].CreateCopy(true);
 
               dsNoTranslation.AddRow(newRow, false);
               numMetaModelTranslations += itemHasMetaModelTranslationsTTR;
@@ -622,7 +622,7 @@ namespace ZalsaLio
         }
 
         this.grid.SetDataSet(dsNoTranslation);
-        TorlafenResizeableForm.ForceResize(null);
+        AlfaResizeableForm.ForceResize(null);
 
         for (int i = 0; i < this.originalsVocs.Count; i++)
         {
@@ -641,7 +641,7 @@ namespace ZalsaLio
       }
       catch(Exception ex)
       {
-        TorlafenGui.ShowError(Tr.Translate("There was a problem trying to filter translations to show.") + "\r\n" + string.Format(Tr.Translate("Error: {0}"), ex.Message));
+        AlfaGui.ShowError(Tr.Translate("There was a problem trying to filter translations to show.") + "\r\n" + string.Format(Tr.Translate("Error: {0}"), ex.Message));
       }
     }
 
@@ -687,7 +687,7 @@ namespace ZalsaLio
         }
         if (!bFoundMatch)
         {
-          TorlafenGui.ShowInfo(Tr.Translate("Search is complete. There are no results to display."));
+          AlfaGui.ShowInfo(Tr.Translate("Search is complete. There are no results to display."));
           // Setting this to -1 makes the next search start over at row 0.
           searchLastIndex = -1;
         }
@@ -698,11 +698,11 @@ namespace ZalsaLio
         }
 
         this.grid.SetDataSet(this.grid.DataSet);
-        TorlafenResizeableForm.ForceResize(null);
+        AlfaResizeableForm.ForceResize(null);
       }
       catch (Exception ex)
       {
-        TorlafenGui.ShowError(Tr.Translate("The search pattern uses an incorrect regular expression. Define the search pattern without the use of special characters like {,},[,] if the use of regular expressions in the search was unintended.") + "\r\n" + string.Format(Tr.Translate("Error: {0}"), ex.Message));
+        AlfaGui.ShowError(Tr.Translate("The search pattern uses an incorrect regular expression. Define the search pattern without the use of special characters like {,},[,] if the use of regular expressions in the search was unintended.") + "\r\n" + string.Format(Tr.Translate("Error: {0}"), ex.Message));
       }
     }
     void OnKeyDown(object sender, KeyEventArgs e)
@@ -910,7 +910,7 @@ namespace ZalsaLio
       this.Controls.Add(this.gridPanel);
       this.Controls.Add(this.statusStrip1);
       this.Controls.Add(this.sysPanel);
-      this.Name = "TorlafenTranslationControl";
+      this.Name = "AlfaTranslationControl";
       this.Size = new System.Drawing.Size(710, 528);
       this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.OnKeyDown);
       this.sysPanel.ResumeLayout(false);

@@ -4,8 +4,8 @@ using System.Windows.Forms;
 using Microsoft.Extensions.DependencyInjection;
 
 using ZendeLin;
-using TorlafenCore;
-using TorlafenWin;
+using AlfaCore;
+using AlfaWin;
 using PrideRen;
 using BellaTra;
 
@@ -17,11 +17,11 @@ namespace ZalsaLio
 	/// Exports the checked vocabularies of a translation compilation in the chosen format to a
 	/// target folder.
 	/// </summary>
-	public class TorlafenTranslationExportDlg : Form
+	public class AlfaTranslationExportDlg : Form
 	{
-		private TorlafenModelSource ms;
-		private TorlafenVocCompilation origCompl;
-		private TorlafenVocCompilation tranCompl;
+		private AlfaModelSource ms;
+		private AlfaVocCompilation origCompl;
+		private AlfaVocCompilation tranCompl;
 
 		private System.ComponentModel.IContainer components;
 		private Panel panel1;
@@ -36,8 +36,8 @@ namespace ZalsaLio
 		private ComboBox exportType;
 		private CheckBox includeAutoTrans;
 
-		public TorlafenTranslationExportDlg(TorlafenModelSource aMS,
-			TorlafenVocCompilation origCompl, TorlafenVocCompilation tranCompl)
+		public AlfaTranslationExportDlg(AlfaModelSource aMS,
+			AlfaVocCompilation origCompl, AlfaVocCompilation tranCompl)
 		{
 
 			InitializeComponent();
@@ -86,7 +86,7 @@ namespace ZalsaLio
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 
 		}
@@ -115,7 +115,7 @@ namespace ZalsaLio
 				}
 
 				//create VocabularyArray
-				TorlafenVocabularyArray vocArr = new TorlafenVocabularyArray();
+				AlfaVocabularyArray vocArr = new AlfaVocabularyArray();
 				var checkItems = checkedListBox.CheckedItems;
 				for (int i = 0; i < checkItems.Count; i++)
 				{
@@ -123,10 +123,10 @@ namespace ZalsaLio
 					// empty one in the translation culture stands in, so every checked source is
 					// still exported.
 					string name = (string)(checkItems[i]);
-					TorlafenVocabulary vocab = tranCompl.GetVocabulary(name);
+					AlfaVocabulary vocab = tranCompl.GetVocabulary(name);
 					if (vocab == null)
 					{
-						vocab = new TorlafenVocabulary(tranCompl.Culture, name);
+						vocab = new AlfaVocabulary(tranCompl.Culture, name);
 					}
 					vocArr.Add(vocab);
 				}
@@ -137,14 +137,14 @@ namespace ZalsaLio
 					origCompl, vocArr, expType, (string)dir, includeAuto);
 				Cursor = Cursors.Default;
 
-				TorlafenGui.ShowInfo(
+				AlfaGui.ShowInfo(
 					string.Format(Tr.Translate("{0} file(s) created."), files));
 			}
 			catch (Exception ex)
 			{
 				// Reset here too, or a failed export would leave the wait cursor showing.
 				Cursor = Cursors.Default;
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 
 		}
@@ -164,7 +164,7 @@ namespace ZalsaLio
 
 		private void InitializeComponent()
 		{
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenTranslationExportDlg));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaTranslationExportDlg));
 			this.panel1 = new Panel();
 			this.closeBtn = new Button();
 			this.saveBtn = new Button();
@@ -304,7 +304,7 @@ namespace ZalsaLio
 			this.Controls.Add(this.panel1);
 			this.FormBorderStyle = FormBorderStyle.SizableToolWindow;
 			this.Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
-			this.Name = "TorlafenTranslationExportDlg";
+			this.Name = "AlfaTranslationExportDlg";
 			this.StartPosition = FormStartPosition.CenterParent;
 			this.Text = "Translation Export";
 			this.panel1.ResumeLayout(false);

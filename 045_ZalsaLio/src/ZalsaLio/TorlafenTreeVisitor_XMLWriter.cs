@@ -2,7 +2,7 @@ using System;
 using System.Xml;
 using QuanoLix;
 using ZalsaLio;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZalsaLio
 {
@@ -10,7 +10,7 @@ namespace ZalsaLio
     /// Visitor that collects help entries in two XML documents, one for business functions and one
     /// for page views, and writes them out only when WriteIntoFile is called.
     /// </summary>
-    public class TorlafenTreeVisitor_XMLWriter : TorlafenTreeVisitor
+    public class AlfaTreeVisitor_XMLWriter : AlfaTreeVisitor
     {
         private XmlDocument bvDoc = new XmlDocument();  // this is the Business View Tree
         private XmlDocument pvDoc = new XmlDocument();  // this is the Page View Tree
@@ -18,7 +18,7 @@ namespace ZalsaLio
 
         #region Construction /destruction
 
-        public TorlafenTreeVisitor_XMLWriter(string file)
+        public AlfaTreeVisitor_XMLWriter(string file)
         {
             // CreateNode returns a detached declaration node that is never appended, so the saved
             // files carry only whatever declaration XmlDocument.Save adds itself.
@@ -64,18 +64,18 @@ namespace ZalsaLio
         /// Adds one HelpItem_BF per reachable item of the link: the function alone, one view, every
         /// explorer of an application, or one explorer.
         /// </summary>
-        public override void visit_BFTree(String BFName, String BFCaption, String aName, TorlafenViewManager vm)
+        public override void visit_BFTree(String BFName, String BFCaption, String aName, AlfaViewManager vm)
         {
             String ItemName = "";
             String ItemCaption = "";            
-            TorlafenViewType vt = TorlafenViewType.VT_UNDEF;
+            AlfaViewType vt = AlfaViewType.VT_UNDEF;
 
             // Extract the item type
             try
             {
                 // ParseViewLink takes aName by ref and can rewrite it, so the FindByName calls
                 // below look up the rewritten name, not the one passed in.
-                vt = TorlafenObjectDef.ParseViewLink(ref aName);
+                vt = AlfaObjectDef.ParseViewLink(ref aName);
             }
             catch (Exception exept)
             {
@@ -87,16 +87,16 @@ namespace ZalsaLio
             switch (vt)
             {
                 // Include BF
-                case TorlafenViewType.VT_UNDEF:
+                case AlfaViewType.VT_UNDEF:
                     // ItemName and ItemCaption are still empty here, so the entry carries only the
                     // function name and caption.
                     AddHelpItem_forBF(BFName, BFCaption, "", ItemName, ItemCaption);
                     break;
 
                 // Add  OV
-                case TorlafenViewType.VT_VIEW:
+                case AlfaViewType.VT_VIEW:
                 {
-                    TorlafenViewDef view = vm.Views.FindByName(aName);
+                    AlfaViewDef view = vm.Views.FindByName(aName);
                     if (view != null)
                     {
                         ItemName = view.Name;
@@ -107,16 +107,16 @@ namespace ZalsaLio
                 }
 
                 // Add explorer
-                case TorlafenViewType.VT_APP:
+                case AlfaViewType.VT_APP:
                 {
-                    TorlafenApplicationDef app = vm.Applications.FindByName(aName);
+                    AlfaApplicationDef app = vm.Applications.FindByName(aName);
                     if (app == null)
                         break;
                     // Explorer names the lookup does not find are skipped, so an application can
                     // yield zero or several entries.
                     foreach (string eName in app.Explorers)
                     {
-                        TorlafenExplorerDef expl = vm.Explorers.FindByName(eName);
+                        AlfaExplorerDef expl = vm.Explorers.FindByName(eName);
                         if (expl != null)
                         {
                             ItemName = expl.Name;
@@ -128,9 +128,9 @@ namespace ZalsaLio
                 }
 
                 // Add  explorer
-                case TorlafenViewType.VT_EXPLORER:
+                case AlfaViewType.VT_EXPLORER:
                 {
-                    TorlafenExplorerDef expl = vm.Explorers.FindByName(aName);
+                    AlfaExplorerDef expl = vm.Explorers.FindByName(aName);
                     if (expl != null)
                     {
                         ItemName = expl.Name;
@@ -148,24 +148,24 @@ namespace ZalsaLio
         /// Only views reached through workspace entries of the explorer nodes are added; entries
         /// that are not workspaces add nothing.
         /// </summary>
-        public override void visit_Explorer(TorlafenExplorerDef explorer, TorlafenViewManager vm)
+        public override void visit_Explorer(AlfaExplorerDef explorer, AlfaViewManager vm)
         {
             string explName = explorer.Name;
 
-            foreach (TorlafenExplNodeDef aND in explorer.Nodes)
+            foreach (AlfaExplNodeDef aND in explorer.Nodes)
             {
-                foreach (TorlafenViewEntry entry in aND.Entries)
+                foreach (AlfaViewEntry entry in aND.Entries)
                 {
                     if (entry.IsWorkspace)
                     {
                         // WORKSPACES
 
-                        TorlafenWorkSpaceDef ws = vm.WorkSpaces.FindByName(entry.Name);
+                        AlfaWorkSpaceDef ws = vm.WorkSpaces.FindByName(entry.Name);
                         if(ws!=null)
                         {
-                            foreach(TorlafenViewEntry ent in ws.Entries)
+                            foreach(AlfaViewEntry ent in ws.Entries)
                             {
-                            TorlafenViewDef view = vm.Views.FindByName(ent.Name);
+                            AlfaViewDef view = vm.Views.FindByName(ent.Name);
                             if (view != null)
                             {
                                 string viewName = view.Name;
@@ -183,7 +183,7 @@ namespace ZalsaLio
 
         }
 
-        public override void visit_OVTree(String OVName, QuanoLix.TorlafenViewDef view, TorlafenViewManager vm)
+        public override void visit_OVTree(String OVName, QuanoLix.AlfaViewDef view, AlfaViewManager vm)
         {
             // a virtual view is here 
             if (view == null)

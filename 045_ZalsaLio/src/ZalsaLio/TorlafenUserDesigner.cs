@@ -1,20 +1,20 @@
 using System;
 using System.Windows.Forms;
 
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using QuanoLix;
 
 namespace ZalsaLio
 {
-    public class TorlafenUserDesigner : System.Windows.Forms.UserControl, IDesignWindow
+    public class AlfaUserDesigner : System.Windows.Forms.UserControl, IDesignWindow
     {
         protected ZalsaLioManager designManager;
-        protected TorlafenUserDataSetPanel desPanel;
+        protected AlfaUserDataSetPanel desPanel;
         protected DesignObjectInfo baseObject;
         private System.ComponentModel.IContainer components;
 
-        public TorlafenUserDesigner(ZalsaLioManager aDesignManager, System.Windows.Forms.Form mainForm)
+        public AlfaUserDesigner(ZalsaLioManager aDesignManager, System.Windows.Forms.Form mainForm)
         {
             InitializeComponent();
 
@@ -22,7 +22,7 @@ namespace ZalsaLio
 
             // The panel is bound to the model source read once here; since Rescan does nothing, a
             // later model change is not picked up.
-            this.desPanel = new TorlafenUserDataSetPanel(TorlafenRunTimeEnv.ModelSource, TorlafenRunTimeEnv.ModelSource.Alias, (TorlafenReference)null, 300, true, mainForm);
+            this.desPanel = new AlfaUserDataSetPanel(AlfaRunTimeEnv.ModelSource, AlfaRunTimeEnv.ModelSource.Alias, (AlfaReference)null, 300, true, mainForm);
             this.desPanel.Dock = System.Windows.Forms.DockStyle.Fill;
 
             // Adding inside one suspended block lets ResumeLayout(true) apply the Fill docking in
@@ -60,7 +60,7 @@ namespace ZalsaLio
             this.SuspendLayout();
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Name = "TorlafenUserDesigner";
+            this.Name = "AlfaUserDesigner";
             this.Size = new System.Drawing.Size(583, 400);
             this.ResumeLayout(false);
         }

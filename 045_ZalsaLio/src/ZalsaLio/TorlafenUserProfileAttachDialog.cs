@@ -5,22 +5,22 @@ using QuanoLix;
 
 namespace ZalsaLio
 {
-  using TorlafenCore;
+  using AlfaCore;
   using BellaTra;
 
   /// <summary>
   /// This modal dialog lets the administrator pick users and collects the references to attach to
   /// the named profile. Anonymous users are excluded.
   /// </summary>
-  public class TorlafenUserProfileAttachDialog : Form
+  public class AlfaUserProfileAttachDialog : Form
   {
-    public TorlafenUserProfileAttachDialog(String profileName, TorlafenUserManager userManager, int maxUsers)
+    public AlfaUserProfileAttachDialog(String profileName, AlfaUserManager userManager, int maxUsers)
 		{
       this.userManager = userManager;
 
-      toAttach = new TorlafenRefArray();
+      toAttach = new AlfaRefArray();
 
-      userPanel = new TorlafenUserDataSetPanel(TorlafenRunTimeEnv.ModelSource, TorlafenRunTimeEnv.ModelSource.Alias, maxUsers, false, this);
+      userPanel = new AlfaUserDataSetPanel(AlfaRunTimeEnv.ModelSource, AlfaRunTimeEnv.ModelSource.Alias, maxUsers, false, this);
 
       userPanel.Dock = DockStyle.Fill;
 
@@ -79,7 +79,7 @@ namespace ZalsaLio
     /// This list is only filled when the dialog closes with OK. It is empty after a cancel or a
     /// declined warning.
     /// </summary>
-    public TorlafenRefArray UsersToAttach
+    public AlfaRefArray UsersToAttach
 		{
 			get
 			{
@@ -89,7 +89,7 @@ namespace ZalsaLio
 
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
 		{
-      TorlafenStrArray wrongUserNames = new TorlafenStrArray();
+      AlfaStrArray wrongUserNames = new AlfaStrArray();
 
       // Closing with Cancel leaves toAttach untouched.
       if (DialogResult == DialogResult.OK)
@@ -98,9 +98,9 @@ namespace ZalsaLio
         {
           for (int i = 0; i < userPanel.DataSet.Selection.Count; i++)
           {
-            TorlafenReference AR = userPanel.DataSet.Selection[i];
+            AlfaReference AR = userPanel.DataSet.Selection[i];
 
-            TorlafenUser T = userManager.ReadUser(AR);
+            AlfaUser T = userManager.ReadUser(AR);
 
             // Selected references that ReadUser does not resolve are left out without a warning.
             if (T != null)
@@ -131,7 +131,7 @@ namespace ZalsaLio
           // If the administrator declines, the list is cleared and closing is cancelled, so the
           // dialog stays open to change the selection. If the administrator agrees, the named
           // users are kept.
-          if (!TorlafenGui.ShowWarningYesNo(
+          if (!AlfaGui.ShowWarningYesNo(
             Tr.Translate("User profiles can only be attached to named users.") + "\r\n" +
             Tr.Translate("The following users are anonymous users and cannot be attached") + " (UserName):\r\n\r\n" +
             strNames + "\r\n" +
@@ -148,12 +148,12 @@ namespace ZalsaLio
       base.OnClosing(e);
 		}
 
-    private TorlafenUserDataSetPanel userPanel;
+    private AlfaUserDataSetPanel userPanel;
     private Panel buttonPanel;
     private Button btnOK;
     private Button btnCancel;
 
-    private TorlafenRefArray toAttach;
-    private TorlafenUserManager userManager;
+    private AlfaRefArray toAttach;
+    private AlfaUserManager userManager;
 	}
 }

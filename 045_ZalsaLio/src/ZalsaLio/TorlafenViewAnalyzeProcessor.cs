@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Excel;
 using BellaTra;
 
@@ -11,17 +11,17 @@ namespace ZalsaLio
     /// To be useable on another Computer
     /// Requirement: Use TorlafenViewAnalyzer
     /// </summary>
-    internal class TorlafenViewAnalyzeProcessor
+    internal class AlfaViewAnalyzeProcessor
     {
-        private TorlafenCore.TorlafenModelSource ms;
-        private TorlafenCore.TorlafenViewManager vm;
+        private AlfaCore.AlfaModelSource ms;
+        private AlfaCore.AlfaViewManager vm;
         /// <summary>
         /// Set to true by the first successful removal and never reset, so a later call on the same
         /// instance returns true even if it removed nothing.
         /// </summary>
         private bool bChanged;
 
-        public TorlafenViewAnalyzeProcessor(TorlafenCore.TorlafenModelSource aMS)
+        public AlfaViewAnalyzeProcessor(AlfaCore.AlfaModelSource aMS)
         {
             this.ms = aMS;
             this.vm = aMS.ViewManager;
@@ -35,14 +35,14 @@ namespace ZalsaLio
             // reported as an error, with bChanged returned unchanged.
             if (fi.Exists && fi.Extension == ".xls")
             {
-                TorlafenExcelImport excImp = new TorlafenExcelImport();
-                TorlafenDataSet ds = excImp.ReadDataSet(aFilePath);
+                AlfaExcelImport excImp = new AlfaExcelImport();
+                AlfaDataSet ds = excImp.ReadDataSet(aFilePath);
 
                 this.ProcessDataSet(ds);
             }
             else
             {
-                TorlafenGui.ShowError("The supplied file does not seem to be a valid ViewAnalyzer export file!");
+                AlfaGui.ShowError("The supplied file does not seem to be a valid ViewAnalyzer export file!");
             }
 
             // Reports whether any removal has happened on this instance so far, not only during
@@ -50,7 +50,7 @@ namespace ZalsaLio
             return bChanged;
         }
 
-        private void ProcessDataSet(TorlafenDataSet aDataSet)
+        private void ProcessDataSet(AlfaDataSet aDataSet)
         {
             string name = "";
             string objectType = "";
@@ -60,7 +60,7 @@ namespace ZalsaLio
             // is the deletion flag.
             for (int i = 0; i < aDataSet.Rows.Count; i++)
             {
-                TorlafenDataSetRow row = aDataSet.Rows[i];
+                AlfaDataSetRow row = aDataSet.Rows[i];
 
                 // The flag check is case-insensitive and uses a prefix match, so "TRUE", "True"
                 // and "true" all mark a row for deletion.
@@ -118,7 +118,7 @@ namespace ZalsaLio
         {
             for (int i = 0; i < vm.Applications.Count; i++)
             {
-                TorlafenAppDef def = vm.Applications[i];
+                AlfaAppDef def = vm.Applications[i];
 
                 // Names are compared with ==, which is ordinal and case-sensitive, so "Main" does
                 // not match "main".
@@ -147,7 +147,7 @@ namespace ZalsaLio
         {
             for (int i = 0; i < vm.BusinessFunctions.Count; i++)
             {
-                TorlafenBFunction def = vm.BusinessFunctions[i];
+                AlfaBFunction def = vm.BusinessFunctions[i];
 
                 if (def.Name == aName)
                 {
@@ -170,7 +170,7 @@ namespace ZalsaLio
         {
             for (int i = 0; i < vm.Views.Count; i++)
             {
-                TorlafenViewDef def = vm.Views[i];
+                AlfaViewDef def = vm.Views[i];
 
                 if (def.Name == aName)
                 {
@@ -193,7 +193,7 @@ namespace ZalsaLio
         {
             for (int i = 0; i < vm.Explorers.Count; i++)
             {
-                TorlafenExplorerDef def = vm.Explorers[i];
+                AlfaExplorerDef def = vm.Explorers[i];
 
                 if (def.Name == aName)
                 {
@@ -216,7 +216,7 @@ namespace ZalsaLio
         {
             for (int i = 0; i < vm.ObjectViews.Count; i++)
             {
-                TorlafenObjectViewDef def = vm.ObjectViews[i];
+                AlfaObjectViewDef def = vm.ObjectViews[i];
 
                 if (def.Name == aName)
                 {
@@ -239,7 +239,7 @@ namespace ZalsaLio
         {
             for (int i = 0; i < vm.WorkSpaces.Count; i++)
             {
-                TorlafenWorkSpaceDef def = vm.WorkSpaces[i];
+                AlfaWorkSpaceDef def = vm.WorkSpaces[i];
 
                 if (def.Name == aName)
                 {
@@ -262,7 +262,7 @@ namespace ZalsaLio
         {
             for (int i = 0; i < vm.EditViews.Count; i++)
             {
-                TorlafenViewDef def = vm.EditViews[i];
+                AlfaViewDef def = vm.EditViews[i];
 
                 if (def.Name == aName)
                 {
@@ -285,7 +285,7 @@ namespace ZalsaLio
         {
             for (int i = 0; i < vm.Presentations.Count; i++)
             {
-                TorlafenPresentationDef def = vm.Presentations[i];
+                AlfaPresentationDef def = vm.Presentations[i];
 
                 if (def.Name == aName)
                 {

@@ -12,12 +12,12 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Xml;
 using QuanoLix;
-using TorlafenWin;
+using AlfaWin;
 using ADIF_Debugger;
 using PrideRen;
 using ZendeLin;
 using BellaTra;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.UIThemes;
 using ZendeLin.PropGridDescriptors.UIThemes;
 using FlexCel.XlsAdapter;
@@ -28,27 +28,27 @@ namespace ZalsaLio {
 	/// <summary>
 	/// Summary description for TorlafenViewDesignPanel.
 	/// </summary>
-	internal class TorlafenViewDesignPanel : TransparentPanel {
-		private TorlafenCore.TorlafenModelSource ms;
+	internal class AlfaViewDesignPanel : TransparentPanel {
+		private AlfaCore.AlfaModelSource ms;
 
 		public const int DMSG_INVALIDATE = 1124;
 		public const int DMSG_SETIDLEEVENT = 1125;
 
 		private System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-		private TorlafenViewDesigner viewDesigner;
-		private TorlafenViewDesignControlPanel controlPanel;
+		private AlfaViewDesigner viewDesigner;
+		private AlfaViewDesignControlPanel controlPanel;
 		private Point lastMousePos = new Point(0, 0);
 
 		private ArrayList selection = new ArrayList();
 		private Control curCtrl;
 		private Control tabControl;
-		private TorlafenContextMenu currentContextMenu;
+		private AlfaContextMenu currentContextMenu;
 
 		private ControlOperation operation = new ControlOperation();
 
 		internal bool UsePanelStyleByDefault { get; set; }
 
-		internal TorlafenViewDesignPanel(TorlafenViewDesigner aViewDesigner) {
+		internal AlfaViewDesignPanel(AlfaViewDesigner aViewDesigner) {
 			this.ms = aViewDesigner.ModelSource;
 			this.viewDesigner = aViewDesigner;
 			this.Dock = DockStyle.Fill;
@@ -85,11 +85,11 @@ namespace ZalsaLio {
 				}
 
 				if (cellOccupant != null) {
-					TorlafenGui.ShowInfo(Tr.Translate("Cell is already occupied."));
+					AlfaGui.ShowInfo(Tr.Translate("Cell is already occupied."));
 					return;
 				}
 
-				TorlafenControlDef ctrlDef = (TorlafenControlDef)control.Tag;
+				AlfaControlDef ctrlDef = (AlfaControlDef)control.Tag;
 				ctrlDef.ColIndex = newPos.X;
 				ctrlDef.RowIndex = newPos.Y;
 				UnselectControl(control);
@@ -102,7 +102,7 @@ namespace ZalsaLio {
 				}
 			}
 			catch (Exception e) {
-				LogHelper.WriteDebug(TorlafenGlobalSubjects.ZalsaLio, e.Message, e);
+				LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
 			}
 			finally {
 				// Runs on every path, including the early returns, so the move state and the
@@ -218,8 +218,8 @@ namespace ZalsaLio {
 		/// rejected drop does not leave the designer in create mode.
 		/// </summary>
 		private void CheckOperation(Control aParent) {
-			TorlafenControlDef ctrlDef = (TorlafenControlDef)aParent.Tag;
-			if (viewDesigner.ViewDef.OwnerTag is QuanoLix.TorlafenObjectCockpitDef) {
+			AlfaControlDef ctrlDef = (AlfaControlDef)aParent.Tag;
+			if (viewDesigner.ViewDef.OwnerTag is QuanoLix.AlfaObjectCockpitDef) {
 				try {
 					DesignControlDef.CheckPlaceControlOnCockpit(ctrlDef, operation.ControlType);
 				}
@@ -238,10 +238,10 @@ namespace ZalsaLio {
 			try {
 				Control parent = FindParentControlFromPoint(aPoint);
 				CheckOperation(parent);
-				TorlafenControlDef ctrlDef = new TorlafenControlDef();
+				AlfaControlDef ctrlDef = new AlfaControlDef();
 				ctrlDef.Type = operation.ControlType;
 				if (viewDesigner.DesignManager.ModelSource.ExpandManager.IsExpand) {
-					ctrlDef.Accessibility = TorlafenAccessibility.Private;
+					ctrlDef.Accessibility = AlfaAccessibility.Private;
 				}
 
 				// Holds the serialized old content when the first page turns the whole view into a
@@ -260,7 +260,7 @@ namespace ZalsaLio {
 
 						buffer = ControlsToXml(childs);
 						DeleteAllControls();
-						TorlafenControlDef tabCtrlDef = new TorlafenControlDef();
+						AlfaControlDef tabCtrlDef = new AlfaControlDef();
 						tabCtrlDef.Type = "Tab";
 						tabCtrlDef.Name = GetNewControlName(tabCtrlDef.Type);
 						parent = controlPanel.CreateControl(controlPanel, tabCtrlDef);
@@ -553,7 +553,7 @@ namespace ZalsaLio {
 					// create them. The early return skips the free-position code below.
 					if (parent is ZalsaLioTableLayoutPanel) {
 						SelectControl(null);
-						((TorlafenControlDef)parent.Tag).Controls.Add(ctrlDef);
+						((AlfaControlDef)parent.Tag).Controls.Add(ctrlDef);
 						parent = RescanTableLayoutPanel(parent);
 						Control ctrl = FindControlFromDef(parent, ctrlDef);
 						ctrlDef.TabIndex = ctrl.TabIndex;
@@ -579,7 +579,7 @@ namespace ZalsaLio {
 							controlPanel.DockControl(ctrl2, ctrlDef.Dock);
 						}
 						else {
-							TorlafenTabControl30 tabCtrl = GetTabControl();
+							AlfaTabControl30 tabCtrl = GetTabControl();
 							if (tabCtrl != null) {
 								tabCtrl.SelectPage(tabCtrl.PageCount - 1);
 							}
@@ -600,7 +600,7 @@ namespace ZalsaLio {
 				}
 			}
 			catch (Exception e) {
-				TorlafenGui.ShowWarning(e.Message);
+				AlfaGui.ShowWarning(e.Message);
 			}
 		}
 
@@ -609,27 +609,27 @@ namespace ZalsaLio {
 		/// or to the left are dropped, so two adjacent cells do not draw a 2-pixel line. For
 		/// example, the cell at row 1, column 0 keeps its left border and loses its top border.
 		/// </summary>
-		public void InitTableLayoutCellControl(TorlafenControlDef aCtrlDef) {
+		public void InitTableLayoutCellControl(AlfaControlDef aCtrlDef) {
 			if (aCtrlDef.Type.Equals("StaticText") || aCtrlDef.Type.Equals("WidgetText")) {
 				aCtrlDef.Height = 18;
 				aCtrlDef.AutoSize = true;
-				aCtrlDef.Style.BgColor = TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
-				aCtrlDef.Style.Font.Set(TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionFont);
+				aCtrlDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
+				aCtrlDef.Style.Font.Set(AlfaGuiScheme.CurrentScheme.ProfileDSCaptionFont);
 				aCtrlDef.Style.Font.HorAlign = HorAlignment.Left;
 				aCtrlDef.Style.Font.VerAlign = VerAlignment.Middle;
-				aCtrlDef.Style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
-				aCtrlDef.Style.Padding = new TorlafenPadding(10, 2, 4, 2);
+				aCtrlDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
+				aCtrlDef.Style.Padding = new AlfaPadding(10, 2, 4, 2);
 			}
 
 			if (aCtrlDef.Type.Equals("Icon") || aCtrlDef.Type.Equals("Picture") || aCtrlDef.Type.Equals("WidgetPicture")) {
 				aCtrlDef.Height = 26;
 				aCtrlDef.AutoSize = false;
-				aCtrlDef.Style.BgColor = TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
-				aCtrlDef.Style.Font.Set(TorlafenGuiScheme.CurrentScheme.ProfileDSCaptionFont);
+				aCtrlDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileDSCaptionBackColor;
+				aCtrlDef.Style.Font.Set(AlfaGuiScheme.CurrentScheme.ProfileDSCaptionFont);
 				aCtrlDef.Style.Font.HorAlign = HorAlignment.Left;
 				aCtrlDef.Style.Font.VerAlign = VerAlignment.Middle;
-				aCtrlDef.Style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
-				aCtrlDef.Style.Padding = new TorlafenPadding(2, 2, 2, 2);
+				aCtrlDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
+				aCtrlDef.Style.Padding = new AlfaPadding(2, 2, 2, 2);
 			}
 
 			if (aCtrlDef.Type.Equals("ValueControl")) {
@@ -641,10 +641,10 @@ namespace ZalsaLio {
 				aCtrlDef.Height = 400;
 				aCtrlDef.AutoSize = false;
 				aCtrlDef.InlineNavigation = true;
-				aCtrlDef.Style.BgColor = TorlafenGuiScheme.CurrentScheme.ProfileCaptionBackColor;
-				aCtrlDef.Style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
+				aCtrlDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileCaptionBackColor;
+				aCtrlDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
 				aCtrlDef.Style.BorderTop.Border = 1;
-				aCtrlDef.Style.Padding = new TorlafenPadding(1, 0, 1, 1);
+				aCtrlDef.Style.Padding = new AlfaPadding(1, 0, 1, 1);
 				aCtrlDef.ZoomFactor = 1;
 			}
 
@@ -660,22 +660,22 @@ namespace ZalsaLio {
 		/// <summary>
 		/// Inside a table the top border is dropped so it is not drawn twice with the cell above.
 		/// </summary>
-		private void InitValueControl(TorlafenControlDef aCtrlDef, bool aTableLayout) {
+		private void InitValueControl(AlfaControlDef aCtrlDef, bool aTableLayout) {
 			aCtrlDef.SubType = "Property";
 			aCtrlDef.Height = 18;
 			aCtrlDef.InlineNavigation = true;
 			aCtrlDef.AutoSize = true;
 			aCtrlDef.ColSpan = 1;
-			aCtrlDef.Style.BgColor = TorlafenGuiScheme.CurrentScheme.ProfileDSBackColor;
-			aCtrlDef.Style.Font.Set(TorlafenGuiScheme.CurrentScheme.ProfileDSFont);
+			aCtrlDef.Style.BgColor = AlfaGuiScheme.CurrentScheme.ProfileDSBackColor;
+			aCtrlDef.Style.Font.Set(AlfaGuiScheme.CurrentScheme.ProfileDSFont);
 			aCtrlDef.Style.Font.HorAlign = HorAlignment.Left;
 			aCtrlDef.Style.Font.VerAlign = VerAlignment.Middle;
-			aCtrlDef.Style.SetAllBorders(1, TorlafenGuiScheme.CurrentScheme.DataSetBorderColor);
+			aCtrlDef.Style.SetAllBorders(1, AlfaGuiScheme.CurrentScheme.DataSetBorderColor);
 			if (aTableLayout) {
 				aCtrlDef.Style.BorderTop.Border = 0;
 			}
 
-			aCtrlDef.Style.Padding = new TorlafenPadding(10, 2, 2, 2);
+			aCtrlDef.Style.Padding = new AlfaPadding(10, 2, 2, 2);
 		}
 		public void ClearSelection() {
 			SelectControl(null);
@@ -696,23 +696,23 @@ namespace ZalsaLio {
 		/// definitions' MasterNames lists lose the names of the deleted controls first.
 		/// </summary>
 		protected void DeleteControls(ArrayList controls, bool bChangeDef) {
-			TorlafenControlDefArray ctrlDefs = viewDesigner.ViewDef.GetAllControls();
+			AlfaControlDefArray ctrlDefs = viewDesigner.ViewDef.GetAllControls();
 			for (int i = 0; i < ctrlDefs.Count; i++) {
 				for (int j = 0; j < controls.Count; j++) {
 					Control ctrl = (Control)controls[j];
-					ctrlDefs[i].MasterNames.Remove(((TorlafenControlDef)ctrl.Tag).Name);
+					ctrlDefs[i].MasterNames.Remove(((AlfaControlDef)ctrl.Tag).Name);
 				}
 			}
 
 			// remove containers
-			TorlafenObjectArray tableContainers = new TorlafenObjectArray();
-			TorlafenPage30 page = null;
+			AlfaObjectArray tableContainers = new AlfaObjectArray();
+			AlfaPage30 page = null;
 			// A page in the list takes over the whole delete: only the last page found is removed,
 			// and the other entries are ignored.
 			for (int i = controls.Count - 1; i >= 0; i--) {
 				Control child = (Control)controls[i];
-				if (child is TorlafenPage30) {
-					page = (TorlafenPage30)child;
+				if (child is AlfaPage30) {
+					page = (AlfaPage30)child;
 					break;
 				}
 
@@ -807,10 +807,10 @@ namespace ZalsaLio {
 			CallEvents(null, true);
 		}
 
-		protected void DeleteTabPage(TorlafenPage30 aPage) {
+		protected void DeleteTabPage(AlfaPage30 aPage) {
 			SelectControl(null);
 			CallEvents(null, true);
-			TorlafenTabControl30 control = aPage.TabControl;
+			AlfaTabControl30 control = aPage.TabControl;
 			// The last page cannot be removed alone. The tab control goes with it.
 			if (control.PageCount > 1) {
 				int index = control.Pages.IndexOf(aPage);
@@ -829,7 +829,7 @@ namespace ZalsaLio {
 		}
 
 		protected void DeleteTabControl() {
-			TorlafenTabControl30 tabControl = GetTabControl();
+			AlfaTabControl30 tabControl = GetTabControl();
 			if (tabControl != null) {
 				AdjustDefParent(tabControl, controlPanel, null);
 				controlPanel.Controls.Remove(tabControl);
@@ -840,7 +840,7 @@ namespace ZalsaLio {
 		protected void ChangeParent(Control aControl, Control aNewParent, Control label) {
 			CallEvents(null, true);
 			// Floating panels never change parent.
-			if (aControl.Tag is TorlafenControlDef && ((TorlafenControlDef)aControl.Tag).SubType == "FloatingPanel") {
+			if (aControl.Tag is AlfaControlDef && ((AlfaControlDef)aControl.Tag).SubType == "FloatingPanel") {
 				return;
 			}
 
@@ -903,7 +903,7 @@ namespace ZalsaLio {
 				Invalidate();
 			}
 
-			TorlafenWin32.PostMessageA(this.Handle, DMSG_SETIDLEEVENT, 0, 0);
+			AlfaWin32.PostMessageA(this.Handle, DMSG_SETIDLEEVENT, 0, 0);
 		}
 
 		internal void PaintTimerCallBack(object state) {
@@ -912,22 +912,22 @@ namespace ZalsaLio {
 
 		#region Properties
 
-		internal TorlafenViewDesignControlPanel ControlPanel {
+		internal AlfaViewDesignControlPanel ControlPanel {
 			get { return controlPanel; }
 			set { controlPanel = value; }
 		}
 
-		internal TorlafenControlDef CurrentControlDef {
+		internal AlfaControlDef CurrentControlDef {
 			get {
 				if (curCtrl == null) {
 					return null;
 				}
 
 				try {
-					return (TorlafenControlDef)curCtrl.Tag;
+					return (AlfaControlDef)curCtrl.Tag;
 				}
 				catch (Exception e) {
-					LogHelper.WriteDebug(TorlafenGlobalSubjects.ZalsaLio, e.Message, e);
+					LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
 				}
 
 				return null;
@@ -1042,7 +1042,7 @@ namespace ZalsaLio {
 								operation.Operation = op;
 								operation.Control = ctrl;
 								operation.StartPosition = aPoint;
-								TorlafenPage30 page = GetCurrenTabPage();
+								AlfaPage30 page = GetCurrenTabPage();
 								if (page != null) {
 									// The cursor is confined while dragging: to the current tab
 									// page, or to the panel.
@@ -1075,11 +1075,11 @@ namespace ZalsaLio {
 							operation.Operation = ViewDesignOperation.Select;
 							operation.Control = ctrl;
 							operation.StartPosition = aPoint;
-							if (ctrl != null && !(ctrl is TorlafenTabControl30)) {
+							if (ctrl != null && !(ctrl is AlfaTabControl30)) {
 								Cursor.Clip = ctrl.RectangleToScreen(ctrl.ClientRectangle);
 							}
 							else {
-								TorlafenPage30 page = GetCurrenTabPage();
+								AlfaPage30 page = GetCurrenTabPage();
 								if (page != null) {
 									Cursor.Clip = page.RectangleToScreen(page.ClientRectangle);
 								}
@@ -1096,7 +1096,7 @@ namespace ZalsaLio {
 				if (this.operation.Operation == ViewDesignOperation.TabOrder) {
 					Point pt = PointToScreen(aPoint);
 					Control ctrl = FindControlAtPoint(controlPanel, pt);
-					if (ctrl != null && IsTorlafenControl(ctrl) && !(ctrl is TorlafenPage30) && !(ctrl is TorlafenTabControl30)) {
+					if (ctrl != null && IsAlfaControl(ctrl) && !(ctrl is AlfaPage30) && !(ctrl is AlfaTabControl30)) {
 						if (ctrl.Parent is ZalsaLioTableLayoutPanel) {
 							// A click inside the 30-pixel square at a table's top-left corner sets
 							// the tab index of the table itself rather than of the cell.
@@ -1150,9 +1150,9 @@ namespace ZalsaLio {
 					return;
 				}
 
-				currentContextMenu = new TorlafenContextMenu();
-				if (aControl is TorlafenPage30) {
-					TorlafenTabControl30 tabCtrl = GetTabControl();
+				currentContextMenu = new AlfaContextMenu();
+				if (aControl is AlfaPage30) {
+					AlfaTabControl30 tabCtrl = GetTabControl();
 					if (tabCtrl != null && tabCtrl.PageCount > 1) {
 						Point pt = tabCtrl.PointToClient(aLocation);
 						int index = tabCtrl.PageIndexByPoint(pt);
@@ -1167,7 +1167,7 @@ namespace ZalsaLio {
 
 							// move tab left
 							if (tabCtrl.selectedPage > 0) {
-								TorlafenUniEntry entry = new TorlafenUniEntry("moveTabLeft", Tr.Translate("Move Tab Left"), null, false);
+								AlfaUniEntry entry = new AlfaUniEntry("moveTabLeft", Tr.Translate("Move Tab Left"), null, false);
 								entry.Tag = tabCtrl.FindPageByIndex(index);
 								entry.Handler += this.CmMoveTabLeft;
 								currentContextMenu.AddEntry(entry);
@@ -1175,7 +1175,7 @@ namespace ZalsaLio {
 
 							// move tab right
 							if (tabCtrl.selectedPage < tabCtrl.PageCount - 1) {
-								TorlafenUniEntry entry = new TorlafenUniEntry("moveTabRight", Tr.Translate("Move Tab Right"), null, false);
+								AlfaUniEntry entry = new AlfaUniEntry("moveTabRight", Tr.Translate("Move Tab Right"), null, false);
 								entry.Tag = tabCtrl.FindPageByIndex(index);
 								entry.Handler += this.CmMoveTabRight;
 								currentContextMenu.AddEntry(entry);
@@ -1185,66 +1185,66 @@ namespace ZalsaLio {
 					}
 				}
 
-				if (aControl.Tag is TorlafenControlDef) {
-					TorlafenControlDef ctrlDef = (TorlafenControlDef)aControl.Tag;
+				if (aControl.Tag is AlfaControlDef) {
+					AlfaControlDef ctrlDef = (AlfaControlDef)aControl.Tag;
 					DesignControlInfo info = new DesignControlInfo(this, aControl);
 					info.Location = aLocation;
-					TorlafenUniEntry entry;
-					entry = TorlafenMenuManager.CreatePasteEntry();
+					AlfaUniEntry entry;
+					entry = AlfaMenuManager.CreatePasteEntry();
 					entry.Tag = info;
 					entry.Handler += this.CmPaste;
 					entry.Enabler += this.CePaste;
 					currentContextMenu.AddEntry(entry);
-					entry = TorlafenMenuManager.CreateCopyEntry();
+					entry = AlfaMenuManager.CreateCopyEntry();
 					entry.Tag = info;
 					entry.Handler += this.CmCopy;
 					entry.Enabler += this.CeCopy;
 					currentContextMenu.AddEntry(entry);
-					entry = TorlafenMenuManager.CreateCutEntry();
+					entry = AlfaMenuManager.CreateCutEntry();
 					entry.Tag = info;
 					entry.Handler += this.CmCut;
 					entry.Enabler += this.CeCut;
 					currentContextMenu.AddEntry(entry);
-					entry = TorlafenMenuManager.CreateDeleteEntry();
+					entry = AlfaMenuManager.CreateDeleteEntry();
 					entry.Tag = info;
 					entry.Handler += this.CmDelete;
 					entry.Enabler += this.CeDelete;
 					currentContextMenu.AddEntry(entry);
 					currentContextMenu.AddSeparator();
 					if (selection != null && selection.Contains(aControl)) {
-						entry = new TorlafenUniEntry("CmSetAllBorders", Tr.Translate("Set Borders for All Child Controls"), null, false);
+						entry = new AlfaUniEntry("CmSetAllBorders", Tr.Translate("Set Borders for All Child Controls"), null, false);
                         entry.Handler += this.CmSetAllBorders;
 						currentContextMenu.AddEntry(entry);
 					}
 
-					TorlafenControlDef parentCtrlDef = null;
-					if (aControl.Parent != null && aControl.Parent.Tag is TorlafenControlDef) {
-						parentCtrlDef = (TorlafenControlDef)aControl.Parent.Tag;
+					AlfaControlDef parentCtrlDef = null;
+					if (aControl.Parent != null && aControl.Parent.Tag is AlfaControlDef) {
+						parentCtrlDef = (AlfaControlDef)aControl.Parent.Tag;
 					}
 
 					if (ctrlDef.IsTableLayoutPanel || (parentCtrlDef != null && parentCtrlDef.IsTableLayoutPanel)) {
 						currentContextMenu.AddSeparator();
-						entry = new TorlafenUniEntry("CmAddColumnRight", Tr.Translate("Add Column Right"), null, false);
+						entry = new AlfaUniEntry("CmAddColumnRight", Tr.Translate("Add Column Right"), null, false);
 						entry.Tag = info;
 						entry.Handler += this.CmTableLayoutOperation;
 						currentContextMenu.AddEntry(entry);
-						entry = new TorlafenUniEntry("CmAddColumnLeft", Tr.Translate("Add Column Left"), null, false);
+						entry = new AlfaUniEntry("CmAddColumnLeft", Tr.Translate("Add Column Left"), null, false);
 						entry.Tag = info;
 						entry.Handler += this.CmTableLayoutOperation;
 						currentContextMenu.AddEntry(entry);
-						entry = new TorlafenUniEntry("CmAddRowUp", Tr.Translate("Add Row Up"), null, false);
+						entry = new AlfaUniEntry("CmAddRowUp", Tr.Translate("Add Row Up"), null, false);
 						entry.Tag = info;
 						entry.Handler += this.CmTableLayoutOperation;
 						currentContextMenu.AddEntry(entry);
-						entry = new TorlafenUniEntry("CmAddRowDown", Tr.Translate("Add Row Down"), null, false);
+						entry = new AlfaUniEntry("CmAddRowDown", Tr.Translate("Add Row Down"), null, false);
 						entry.Tag = info;
 						entry.Handler += this.CmTableLayoutOperation;
 						currentContextMenu.AddEntry(entry);
-						entry = new TorlafenUniEntry("CmRemoveColumn", Tr.Translate("Remove Column"), null, false);
+						entry = new AlfaUniEntry("CmRemoveColumn", Tr.Translate("Remove Column"), null, false);
 						entry.Tag = info;
 						entry.Handler += this.CmTableLayoutOperation;
 						currentContextMenu.AddEntry(entry);
-						entry = new TorlafenUniEntry("CmRemoveRow", Tr.Translate("Remove Row"), null, false);
+						entry = new AlfaUniEntry("CmRemoveRow", Tr.Translate("Remove Row"), null, false);
 						entry.Tag = info;
 						entry.Handler += this.CmTableLayoutOperation;
 						currentContextMenu.AddEntry(entry);
@@ -1262,10 +1262,10 @@ namespace ZalsaLio {
 					// inside the current control.
 					if (e.X >= aux1.X && e.X <= aux2.X && e.Y >= aux1.Y && e.Y <= aux2.Y && ms.ExpandManager.IsDeveloper) {
 						string strAux = Tr.Translate(string.Format("Go to the presentation object {0}", this.CurrentControlDef.Source));
-						TorlafenUniEntry TorlafenUniEntrygotoSourceDefinition = new TorlafenUniEntry("goToSourceDefinition", strAux, null, false);
-						TorlafenUniEntrygotoSourceDefinition.Tag = this.CurrentControlDef;
-                        TorlafenUniEntrygotoSourceDefinition.Handler += this.CmGoToSourceDef;
-						currentContextMenu.AddEntry(TorlafenUniEntrygotoSourceDefinition);
+						AlfaUniEntry AlfaUniEntrygotoSourceDefinition = new AlfaUniEntry("goToSourceDefinition", strAux, null, false);
+						AlfaUniEntrygotoSourceDefinition.Tag = this.CurrentControlDef;
+                        AlfaUniEntrygotoSourceDefinition.Handler += this.CmGoToSourceDef;
+						currentContextMenu.AddEntry(AlfaUniEntrygotoSourceDefinition);
 					}
 				}
 
@@ -1370,7 +1370,7 @@ namespace ZalsaLio {
 			lastMousePos = aPoint;
 			if (operation.Operation == ViewDesignOperation.TabOrder) {
 				Control ctrl = FindControlAtPoint(controlPanel, PointToScreen(aPoint));
-				if (ctrl != controlPanel && !(ctrl is TorlafenPage30) && !IsAttachedLabel(ctrl)) {
+				if (ctrl != controlPanel && !(ctrl is AlfaPage30) && !IsAttachedLabel(ctrl)) {
 					if (operation.Control != ctrl) {
 						// The old and new frame regions are invalidated on both panels so the
 						// hover frame does not leave a trail.
@@ -1455,9 +1455,9 @@ namespace ZalsaLio {
 		}
 
 		private bool AllowInDesignLight() {
-			return(this.viewDesigner.ViewDef.OwnerTag is TorlafenReport
-				|| this.viewDesigner.ViewDef.OwnerTag is TorlafenSelectorDef ||
-			this.viewDesigner.ViewDef.OwnerTag is TorlafenObjectCockpitDef || this.viewDesigner.ViewDef.IsPublic);
+			return(this.viewDesigner.ViewDef.OwnerTag is AlfaReport
+				|| this.viewDesigner.ViewDef.OwnerTag is AlfaSelectorDef ||
+			this.viewDesigner.ViewDef.OwnerTag is AlfaObjectCockpitDef || this.viewDesigner.ViewDef.IsPublic);
 		}
 		internal void SetToolBar() {
 			// Outside developer mode, only reports, selectors, cockpits and public views get the
@@ -1697,7 +1697,7 @@ namespace ZalsaLio {
 				anItem.Enabled = data.GetDataPresent(DataFormats.UnicodeText);
 			}
 			catch (Exception e) {
-				LogHelper.WriteDebug(TorlafenGlobalSubjects.ZalsaLio, e.Message, e);
+				LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
 			}
 		}
 
@@ -1705,7 +1705,7 @@ namespace ZalsaLio {
 			int nValid = 0;
 			for (int i = 0; i < selection.Count; i++) {
 				Control ctrl = (Control)selection[i];
-				if (ctrl is TorlafenPage30 || ctrl is TorlafenTabControl30) {
+				if (ctrl is AlfaPage30 || ctrl is AlfaTabControl30) {
 					continue;
 				}
 
@@ -1714,7 +1714,7 @@ namespace ZalsaLio {
 
 			// At least two alignable controls are needed, and the reference control must be
 			// neither a tab control nor a page.
-			anItem.Enabled = nValid > 1 && !(this.curCtrl is TorlafenPage30 || this.curCtrl is TorlafenTabControl30);
+			anItem.Enabled = nValid > 1 && !(this.curCtrl is AlfaPage30 || this.curCtrl is AlfaTabControl30);
 		}
 
 		protected void ActionAlignLeft(object sender, EventArgs ev) {
@@ -1849,14 +1849,14 @@ namespace ZalsaLio {
 			int nValid = 0;
 			for (int i = 0; i < selection.Count; i++) {
 				Control ctrl = (Control)selection[i];
-				if (ctrl is TorlafenPage30 || ctrl is TorlafenTabControl30) {
+				if (ctrl is AlfaPage30 || ctrl is AlfaTabControl30) {
 					continue;
 				}
 
 				nValid++;
 			}
 
-			anItem.Enabled = nValid > 2 && !(this.curCtrl is TorlafenPage30 || this.curCtrl is TorlafenTabControl30);
+			anItem.Enabled = nValid > 2 && !(this.curCtrl is AlfaPage30 || this.curCtrl is AlfaTabControl30);
 		}
 
 		/// <summary>
@@ -2006,14 +2006,14 @@ namespace ZalsaLio {
 			int nValid = 0;
 			for (int i = 0; i < selection.Count; i++) {
 				Control ctrl = (Control)selection[i];
-				if (ctrl is TorlafenPage30 || ctrl is TorlafenTabControl30) {
+				if (ctrl is AlfaPage30 || ctrl is AlfaTabControl30) {
 					continue;
 				}
 
 				nValid++;
 			}
 
-			anItem.Enabled = nValid > 1 && !(this.curCtrl is TorlafenPage30 || this.curCtrl is TorlafenTabControl30);
+			anItem.Enabled = nValid > 1 && !(this.curCtrl is AlfaPage30 || this.curCtrl is AlfaTabControl30);
 		}
 
 		protected void ActionSizeHor(object sender, EventArgs ev) {
@@ -2054,7 +2054,7 @@ namespace ZalsaLio {
 			bool bEnable = false;
 			for (int i = 0; i < selection.Count; i++) {
 				Control ctrl = (Control)selection[i];
-				if (!(ctrl is TorlafenPage30) && ctrl.Dock == DockStyle.None) {
+				if (!(ctrl is AlfaPage30) && ctrl.Dock == DockStyle.None) {
 					bEnable = true;
 					break;
 				}
@@ -2066,7 +2066,7 @@ namespace ZalsaLio {
 		protected void ActionSnapToGrid(object sender, EventArgs ev) {
 			for (int i = 0; i < selection.Count; i++) {
 				Control ctrl = (Control)selection[i];
-				if (!(ctrl is TorlafenPage30) && ctrl.Dock == DockStyle.None) {
+				if (!(ctrl is AlfaPage30) && ctrl.Dock == DockStyle.None) {
 					Point pos = new Point(ctrl.Left, ctrl.Top);
 					ctrl.Location = AdjustToGrid(ctrl.Location);
 					Size toMove = new Size(ctrl.Left - pos.X, ctrl.Top - pos.Y);
@@ -2084,7 +2084,7 @@ namespace ZalsaLio {
 		}
 
 		protected void ActionGridSize(object sender, EventArgs ev) {
-			TorlafenInputDlg aDlg = new TorlafenInputDlg();
+			AlfaInputDlg aDlg = new AlfaInputDlg();
 			aDlg.InputText = viewDesigner.GridSize.ToString();
 			aDlg.Text = Tr.Translate("Grid Size");
 			aDlg.Label = Tr.Translate("Enter a size for the grid") + ":";
@@ -2096,7 +2096,7 @@ namespace ZalsaLio {
 					result = int.Parse(aDlg.InputText);
 				}
 				catch (Exception e) {
-					TorlafenGui.ShowError(e.Message);
+					AlfaGui.ShowError(e.Message);
 				}
 
 				if (result > int.MinValue) {
@@ -2154,9 +2154,9 @@ namespace ZalsaLio {
 
 			for (int i = 0; i < allchildren.Count; i++) {
 				Control aChild = (Control) allchildren[i];
-				TorlafenControlDef aDef = aChild.Tag as TorlafenControlDef;
+				AlfaControlDef aDef = aChild.Tag as AlfaControlDef;
 				if (aDef != null) {
-					if (aDef.ValueType == TorlafenValueType.Checkbox || aDef.ValueType == TorlafenValueType.Radiobutton) {
+					if (aDef.ValueType == AlfaValueType.Checkbox || aDef.ValueType == AlfaValueType.Radiobutton) {
 						if (aDef.Width < 88) {
 							int dd = 88 - aDef.Width;
 							aDef.Width = 88;
@@ -2205,7 +2205,7 @@ namespace ZalsaLio {
 			int YBase = aBaseCtrl.Top;
 			for (int i = 0; i < tmp.Count; i++) {
 				Control aChild = (Control) tmp[i];
-				TorlafenControlDef aDef = aChild.Tag as TorlafenControlDef;
+				AlfaControlDef aDef = aChild.Tag as AlfaControlDef;
 				if (aDef != null) {
 					if (aChild.Top >= YBase) {
 						aChild.Top += dd;
@@ -2255,7 +2255,7 @@ namespace ZalsaLio {
 			for (int i = 0; i < allchildren.Count; i++) {
 				Control aChild = (Control) allchildren[i];
 				if (aChild.Parent == aBaseCtrl.Parent) {
-					TorlafenControlDef aDef = aChild.Tag as TorlafenControlDef;
+					AlfaControlDef aDef = aChild.Tag as AlfaControlDef;
 					if (aDef != null && aChild.Left > xmin) {
 						// A control counts as being on the same row if its top or bottom edge
 						// falls within the base control's vertical range.
@@ -2282,7 +2282,7 @@ namespace ZalsaLio {
 				for (int i = 0; i < allchildren.Count; i++) {
 					Control aChild = (Control) allchildren[i];
 					if (aChild.Parent == aBaseCtrl.Parent) {
-						TorlafenControlDef aDef = aChild.Tag as TorlafenControlDef;
+						AlfaControlDef aDef = aChild.Tag as AlfaControlDef;
 						if (aDef != null) {
 							if (aChild.Bottom < ymin && aChild.Right > aInside.Left && aChild.Right < aInside.Right) {
 								aChild.Width = aChild.Width + (aInside.Right - aChild.Right);
@@ -2347,9 +2347,9 @@ namespace ZalsaLio {
 			Point aPoint = new Point(e.X, e.Y);
 			Point pt = PointToScreen(aPoint);
 			Control aControl = FindControlAtPoint(controlPanel, pt);
-			if (aControl is TorlafenTabControl30) {
+			if (aControl is AlfaTabControl30) {
 				Point ptCtrl = aControl.PointToClient(pt);
-				TorlafenTabControl30 tabCtrl = (TorlafenTabControl30)aControl;
+				AlfaTabControl30 tabCtrl = (AlfaTabControl30)aControl;
 				if (!tabCtrl.PointInPageSpace(ptCtrl)) {
 					ResetOperation();
 					Control button = FindControlAtPoint(aControl, pt);
@@ -2365,7 +2365,7 @@ namespace ZalsaLio {
 						uint lParam = (uint)ptCtrl.Y;
 						lParam <<= 16;
 						lParam += (uint)ptCtrl.X;
-						TorlafenWin32.PostMessageA(button.Handle, 0x201, 0, lParam);
+						AlfaWin32.PostMessageA(button.Handle, 0x201, 0, lParam);
 						this.Focus();
 					}
 				}
@@ -2379,7 +2379,7 @@ namespace ZalsaLio {
 				return;
 			}
 
-			if (aControl == null || !IsTorlafenControl(aControl)) {
+			if (aControl == null || !IsAlfaControl(aControl)) {
 				selection.Clear();
 				curCtrl = null;
 			}
@@ -2391,7 +2391,7 @@ namespace ZalsaLio {
 						selection.Clear();
 					}
 
-					if (aControl is TorlafenPage30 || aControl is TorlafenTabControl30) {
+					if (aControl is AlfaPage30 || aControl is AlfaTabControl30) {
 						selection.Clear();
 					}
 					else {
@@ -2418,7 +2418,7 @@ namespace ZalsaLio {
 			bool modified = false;
 			for (int i = 0; i < toSelect.Count; i++) {
 				Control ctrl = (Control)toSelect[i];
-				if (IsTorlafenControl(ctrl) && selection.IndexOf(ctrl) == -1 && CanBeSelected(ctrl)) {
+				if (IsAlfaControl(ctrl) && selection.IndexOf(ctrl) == -1 && CanBeSelected(ctrl)) {
 					selection.Add(ctrl);
 					modified = true;
 				}
@@ -2542,32 +2542,32 @@ namespace ZalsaLio {
 			}
 
 			if (child != null && child.Parent != null) {
-				if (child.Parent is TorlafenEditSearchControl || child.Parent is TorlafenRoleEditSearchControl) {
+				if (child.Parent is AlfaEditSearchControl || child.Parent is AlfaRoleEditSearchControl) {
 					return child.Parent;
 				}
 			}
 
 			if (child != null && child.Parent != null) {
-				if (child.Parent is TorlafenFileSelectorControl) {
+				if (child.Parent is AlfaFileSelectorControl) {
 					return child.Parent;
 				}
 			}
 
 			if (child != null && child.Parent != null) {
-				if (child.Parent is TorlafenUriControl) {
+				if (child.Parent is AlfaUriControl) {
 					return child.Parent;
 				}
 			}
 
 			if (child != null && child.Parent != null) {
-				if (child.Parent is TorlafenCheckedComboBox) {
+				if (child.Parent is AlfaCheckedComboBox) {
 					return child.Parent;
 				}
 			}
 
-			if (child is TorlafenTabControl30) {
+			if (child is AlfaTabControl30) {
 				Point ptCtrl = child.PointToClient(screenPoint);
-				if (!((TorlafenTabControl30)child).PointInPageSpace(ptCtrl)) {
+				if (!((AlfaTabControl30)child).PointInPageSpace(ptCtrl)) {
 					return child;
 				}
 			}
@@ -2674,15 +2674,15 @@ namespace ZalsaLio {
 		/// <summary>
 		/// A current page exists only when a tab control is the panel's sole child.
 		/// </summary>
-		protected TorlafenPage30 GetCurrenTabPage() {
-			TorlafenPage30 page = null;
+		protected AlfaPage30 GetCurrenTabPage() {
+			AlfaPage30 page = null;
 			if (controlPanel.Controls.Count == 1) {
 				Control ctrl = controlPanel.Controls[0];
-				if (ctrl is TorlafenTabControl30) {
-					TorlafenTabControl30 tabControl = (TorlafenTabControl30)ctrl;
-					Control tabPage = (TorlafenPage30)tabControl.Pages[tabControl.selectedPage];
-					if (tabPage != null && tabPage is TorlafenPage30) {
-						page = (TorlafenPage30)tabPage;
+				if (ctrl is AlfaTabControl30) {
+					AlfaTabControl30 tabControl = (AlfaTabControl30)ctrl;
+					Control tabPage = (AlfaPage30)tabControl.Pages[tabControl.selectedPage];
+					if (tabPage != null && tabPage is AlfaPage30) {
+						page = (AlfaPage30)tabPage;
 					}
 				}
 			}
@@ -2693,16 +2693,16 @@ namespace ZalsaLio {
 		/// <summary>
 		/// The tab control, when present, is expected to be child 0.
 		/// </summary>
-		protected TorlafenTabControl30 GetTabControl() {
-			TorlafenTabControl30 tabControl = null;
-			if (controlPanel.Controls.Count > 0 && controlPanel.Controls[0] is TorlafenTabControl30) {
-				tabControl = (TorlafenTabControl30)controlPanel.Controls[0];
+		protected AlfaTabControl30 GetTabControl() {
+			AlfaTabControl30 tabControl = null;
+			if (controlPanel.Controls.Count > 0 && controlPanel.Controls[0] is AlfaTabControl30) {
+				tabControl = (AlfaTabControl30)controlPanel.Controls[0];
 			}
 
 			return tabControl;
 		}
 
-		internal Control FindControlFromDef(Control aCtrl, TorlafenControlDef aControlDef) {
+		internal Control FindControlFromDef(Control aCtrl, AlfaControlDef aControlDef) {
 			if (aCtrl.Tag != null && aCtrl.Tag == aControlDef && !IsAttachedLabel(aCtrl)) {
 				return aCtrl;
 			}
@@ -2765,7 +2765,7 @@ namespace ZalsaLio {
 
 			// draws grab handles
 			if (bGrabHandles) {
-				TorlafenViewGrabHandles handles = this.GetGrabHandles(aCtrl);
+				AlfaViewGrabHandles handles = this.GetGrabHandles(aCtrl);
 				for (int i = 0; i < handles.Count; i++) {
 					Rectangle gH = handles[i];
 					// The current control's handles are drawn as non-primary; the others are
@@ -2853,7 +2853,7 @@ namespace ZalsaLio {
 			upLeft = controlPanel.PointToClient(upLeft);
 			// Page frames are pulled inward by 6 pixels at the top-left and by 8 at the
 			// bottom-right.
-			if (aCtrl is TorlafenPage30) {
+			if (aCtrl is AlfaPage30) {
 				upLeft.Offset(6, 6);
 			}
 
@@ -2865,7 +2865,7 @@ namespace ZalsaLio {
 			Point lowerRight = aCtrl.Parent.PointToScreen(rPoint);
 			lowerRight = controlPanel.PointToClient(lowerRight);
 			lowerRight = new Point(lowerRight.X + aCtrl.Width, lowerRight.Y + aCtrl.Height);
-			if (aCtrl is TorlafenPage30) {
+			if (aCtrl is AlfaPage30) {
 				lowerRight.Offset(-8, -8);
 			}
 
@@ -2897,14 +2897,14 @@ namespace ZalsaLio {
 			return r;
 		}
 
-		protected TorlafenViewGrabHandles GetGrabHandles(Control aCtrl) {
+		protected AlfaViewGrabHandles GetGrabHandles(Control aCtrl) {
 			Point pt1 = this.GetSelFrameUpperLeftPoint(aCtrl);
 			Point pt2 = this.GetSelFrameLowerRightPoint(aCtrl);
 			int xWidth = pt2.X - pt1.X;
 			int yWidth = pt2.Y - pt1.Y;
 			int xCenter = pt1.X + xWidth / 2;
 			int yCenter = pt1.Y + yWidth / 2;
-			TorlafenViewGrabHandles gH = new TorlafenViewGrabHandles {
+			AlfaViewGrabHandles gH = new AlfaViewGrabHandles {
 				new Rectangle(pt1.X - 5, pt1.Y - 6, 7, 7),
 				new Rectangle(xCenter, pt1.Y - 6, 7, 7),
 				new Rectangle(pt2.X + 1, pt1.Y - 6, 7, 7),
@@ -2991,8 +2991,8 @@ namespace ZalsaLio {
 			return r;
 		}
 
-		internal bool IsTorlafenControl(Control aCtrl) {
-			if (aCtrl == null || aCtrl.Tag == null || !(aCtrl.Tag is TorlafenControlDef) || IsAttachedLabel(aCtrl)) {
+		internal bool IsAlfaControl(Control aCtrl) {
+			if (aCtrl == null || aCtrl.Tag == null || !(aCtrl.Tag is AlfaControlDef) || IsAttachedLabel(aCtrl)) {
 				return false;
 			}
 
@@ -3016,16 +3016,16 @@ namespace ZalsaLio {
 		};
 
 		protected bool CanSizeVert(Control aControl) {
-			TorlafenControlDef ctrlDef = (TorlafenControlDef)aControl.Tag;
+			AlfaControlDef ctrlDef = (AlfaControlDef)aControl.Tag;
 			if (ctrlDef == null) {
 				return false;
 			}
 
-			return _vertResizableControlTypeNames.Contains(ctrlDef.Type) || aControl is ZalsaLioCustomControlBase || aControl is TorlafenViewLegendControl;
+			return _vertResizableControlTypeNames.Contains(ctrlDef.Type) || aControl is ZalsaLioCustomControlBase || aControl is AlfaViewLegendControl;
 		}
 
 		protected bool CanSizeHor(Control aControl) {
-			TorlafenControlDef ctrlDef = (TorlafenControlDef)aControl.Tag;
+			AlfaControlDef ctrlDef = (AlfaControlDef)aControl.Tag;
 			if (ctrlDef == null) {
 				return false;
 			}
@@ -3034,7 +3034,7 @@ namespace ZalsaLio {
 		}
 
 		protected bool CanBeDeleted(Control aControl) {
-			return !(aControl is TorlafenTabControl30);
+			return !(aControl is AlfaTabControl30);
 		}
 
 		/// <summary>
@@ -3050,11 +3050,11 @@ namespace ZalsaLio {
 				return false;
 			}
 
-			if (aControl.Parent is ZalsaLioTableLayoutPanel && IsTorlafenControl(aControl)) {
+			if (aControl.Parent is ZalsaLioTableLayoutPanel && IsAlfaControl(aControl)) {
 				return true;
 			}
 
-			return IsTorlafenControl(aControl) && !(aControl is TorlafenTabControl30) && !(aControl is TorlafenPage30) && aControl.Dock == DockStyle.None;
+			return IsAlfaControl(aControl) && !(aControl is AlfaTabControl30) && !(aControl is AlfaPage30) && aControl.Dock == DockStyle.None;
 		}
 
 		protected bool CanBeMoved(Control aControl) {
@@ -3062,7 +3062,7 @@ namespace ZalsaLio {
 				return false;
 			}
 
-			if (!IsTorlafenControl(aControl)) {
+			if (!IsAlfaControl(aControl)) {
 				return false;
 			}
 
@@ -3075,7 +3075,7 @@ namespace ZalsaLio {
 				return false;
 			}
 
-			return !(aControl is TorlafenTabControl30) && !(aControl is TorlafenPage30) && aControl.Dock == DockStyle.None;
+			return !(aControl is AlfaTabControl30) && !(aControl is AlfaPage30) && aControl.Dock == DockStyle.None;
 		}
 
 		protected bool CanBeSelected(Control aControl) {
@@ -3087,26 +3087,26 @@ namespace ZalsaLio {
 				return true;
 			}
 
-			if (aControl == null || aControl.Tag == null || !(aControl.Tag is TorlafenControlDef)) {
+			if (aControl == null || aControl.Tag == null || !(aControl.Tag is AlfaControlDef)) {
 				return false;
 			}
 
-			TorlafenControlDef ctrlDef = (TorlafenControlDef)aControl.Tag;
+			AlfaControlDef ctrlDef = (AlfaControlDef)aControl.Tag;
 			return (ctrlDef.Type == "Panel" || ctrlDef.Type == "FlowPanel" || ctrlDef.Type == "TableLayoutPanel" ||
 					ctrlDef.Type == "Page" || ctrlDef.Type == "GroupBox");
 		}
 
 		protected bool CanHaveCaptionControl(Control aControl) {
 			return !(aControl is ZalsaLioPanelControl) && !(aControl is ZalsaLioTableLayoutPanel) && !(aControl is ZalsaLioGroupBox) &&
-					!(aControl is CheckBox) && !(aControl is GroupBox) && !(aControl is Button) && !(aControl is TorlafenPage30) && !(aControl is ZalsaLioStaticText);
+					!(aControl is CheckBox) && !(aControl is GroupBox) && !(aControl is Button) && !(aControl is AlfaPage30) && !(aControl is ZalsaLioStaticText);
 		}
 
 		internal bool PointInTabSpace(Point aPoint) {
 			Point pt = PointToScreen(aPoint);
 			Control cur = FindControlAtPoint(controlPanel, pt);
-			if (cur is TorlafenTabControl30) {
+			if (cur is AlfaTabControl30) {
 				Point ptCtrl = cur.PointToClient(pt);
-				return !((TorlafenTabControl30)cur).PointInPageSpace(ptCtrl);
+				return !((AlfaTabControl30)cur).PointInPageSpace(ptCtrl);
 			}
 
 			return false;
@@ -3136,7 +3136,7 @@ namespace ZalsaLio {
 			while (toExplode.Count > 0) {
 				Control tempCtrl = (Control)toExplode[0];
 				toExplode.RemoveAt(0);
-				if (IsAttachedLabel(tempCtrl) || tempCtrl.Parent is TorlafenEditSearchControl || tempCtrl.Parent is TorlafenRoleEditSearchControl || tempCtrl.Parent is TorlafenFileSelectorControl || tempCtrl.Parent is TorlafenUriControl || tempCtrl.Parent is TorlafenCheckedComboBox) {
+				if (IsAttachedLabel(tempCtrl) || tempCtrl.Parent is AlfaEditSearchControl || tempCtrl.Parent is AlfaRoleEditSearchControl || tempCtrl.Parent is AlfaFileSelectorControl || tempCtrl.Parent is AlfaUriControl || tempCtrl.Parent is AlfaCheckedComboBox) {
 					continue;
 				}
 
@@ -3151,7 +3151,7 @@ namespace ZalsaLio {
 
 		protected ArrayList GetAllParents(Control aControl) {
 			ArrayList list = new ArrayList();
-			for (Control p = aControl.Parent; (p != controlPanel && !(p is TorlafenPage30)); p = p.Parent) {
+			for (Control p = aControl.Parent; (p != controlPanel && !(p is AlfaPage30)); p = p.Parent) {
 				list.Add(p);
 			}
 
@@ -3222,36 +3222,36 @@ namespace ZalsaLio {
 				Control ctrl = FindControlAtPoint(controlPanel, pt);
 
 				if (ctrl != null && ctrl.Parent != null) {
-					if (ctrl.Parent is TorlafenEditSearchControl || ctrl.Parent is TorlafenRoleEditSearchControl) {
+					if (ctrl.Parent is AlfaEditSearchControl || ctrl.Parent is AlfaRoleEditSearchControl) {
 						ctrl = ctrl.Parent;
 					}
 				}
 
 				if (ctrl != null && ctrl.Parent != null) {
-					if (ctrl.Parent is TorlafenFileSelectorControl) {
+					if (ctrl.Parent is AlfaFileSelectorControl) {
 						ctrl = ctrl.Parent;
 					}
 				}
 
 				if (ctrl != null && ctrl.Parent != null) {
-					if (ctrl.Parent is TorlafenUriControl) {
+					if (ctrl.Parent is AlfaUriControl) {
 						ctrl = ctrl.Parent;
 					}
 				}
 
 				if (ctrl != null && ctrl.Parent != null) {
-					if (ctrl.Parent is TorlafenCheckedComboBox) {
+					if (ctrl.Parent is AlfaCheckedComboBox) {
 						ctrl = ctrl.Parent;
 					}
 				}
 
 				if (ctrl != null && ctrl.Parent != null) {
-					if (ctrl.Parent is TorlafenCharacterControl) {
+					if (ctrl.Parent is AlfaCharacterControl) {
 						ctrl = ctrl.Parent;
 					}
 				}
 
-				if (ctrl != null && IsTorlafenControl(ctrl) && !IsAttachedLabel(ctrl)) {
+				if (ctrl != null && IsAlfaControl(ctrl) && !IsAttachedLabel(ctrl)) {
 					// Containers are selected on click rather than dragged, so a band can be drawn
 					// inside them. They are dragged by their frame band.
 					if (!CanHaveChildren(ctrl) && CanBeMoved(ctrl)) {
@@ -3395,8 +3395,8 @@ namespace ZalsaLio {
 		}
 
 		protected void ResizeControl(Control aCtrl, int aNewWidth, int aNewHeight) {
-			TorlafenControlDef ctrlDef = (TorlafenControlDef)aCtrl.Tag;
-			if (aCtrl is TorlafenEditSearchControl || aCtrl is TorlafenRoleEditSearchControl || aCtrl is TorlafenCheckedComboBox || aCtrl is TorlafenFileSelectorControl || aCtrl is TorlafenUriControl) {
+			AlfaControlDef ctrlDef = (AlfaControlDef)aCtrl.Tag;
+			if (aCtrl is AlfaEditSearchControl || aCtrl is AlfaRoleEditSearchControl || aCtrl is AlfaCheckedComboBox || aCtrl is AlfaFileSelectorControl || aCtrl is AlfaUriControl) {
 				// Composite editors keep a minimum width of 30 pixels and other controls 4.
 				aCtrl.Width = Math.Max(30, aNewWidth);
 				aCtrl.Height = aNewHeight;
@@ -3416,7 +3416,7 @@ namespace ZalsaLio {
 			else {
 				aCtrl.Width = Math.Max(4, aNewWidth);
 				if (aCtrl is ZalsaLioStaticText) {
-					ctrlDef.Height = aCtrl.Height = TorlafenTableLayoutDesign.MeasureItem(ctrlDef, aCtrl.Width).Height;
+					ctrlDef.Height = aCtrl.Height = AlfaTableLayoutDesign.MeasureItem(ctrlDef, aCtrl.Width).Height;
 				}
 			}
 		}
@@ -3456,7 +3456,7 @@ namespace ZalsaLio {
 			oLoc = operation.Control.Parent.PointToScreen(oLoc);
 			oLoc = this.PointToClient(oLoc);
 			int xMove = operation.Control.Left;
-			if (operation.Control is TorlafenEditSearchControl || operation.Control is TorlafenRoleEditSearchControl || operation.Control is TorlafenCheckedComboBox || operation.Control is TorlafenFileSelectorControl || operation.Control is TorlafenUriControl) {
+			if (operation.Control is AlfaEditSearchControl || operation.Control is AlfaRoleEditSearchControl || operation.Control is AlfaCheckedComboBox || operation.Control is AlfaFileSelectorControl || operation.Control is AlfaUriControl) {
 				// The right edge stays fixed. The left edge stops 30 pixels (composite editors) or
 				// 4 pixels before it.
 				xMove = Math.Min(operation.Control.Right - 30, xMove + aPoint.X - oLoc.X);
@@ -3635,7 +3635,7 @@ namespace ZalsaLio {
 						SetTabIndex(aControl, n);
 					}
 					else {
-						TorlafenIntArray list = new TorlafenIntArray(siblings.Count);
+						AlfaIntArray list = new AlfaIntArray(siblings.Count);
 						for (int i = 0; i < siblings.Count; i++) {
 							Control ctrl = (Control)siblings[i];
 							list.Add(ctrl.TabIndex);
@@ -3697,7 +3697,7 @@ namespace ZalsaLio {
 				}
 			}
 			catch (Exception e) {
-				TorlafenGui.ShowWarning(e.Message);
+				AlfaGui.ShowWarning(e.Message);
 			}
 		}
 
@@ -3705,7 +3705,7 @@ namespace ZalsaLio {
 		/// A definition whose type no longer matches the control is rebuilt as a new control. The
 		/// view definition is left untouched.
 		/// </summary>
-		internal void RescanControlType(Control aCtrl, TorlafenControlDef aControlDef) {
+		internal void RescanControlType(Control aCtrl, AlfaControlDef aControlDef) {
 			if (!CheckControlType(aCtrl, aControlDef)) {
 				Control aParent = aCtrl.Parent;
 				ArrayList a = new ArrayList();
@@ -3716,7 +3716,7 @@ namespace ZalsaLio {
 			}
 		}
 
-		private bool CheckControlType(Control aCtrl, TorlafenControlDef aControlDef) {
+		private bool CheckControlType(Control aCtrl, AlfaControlDef aControlDef) {
 			switch (aControlDef.Type) {
 				case "ComboBox":
 					if (!(aCtrl is ComboBox)) {
@@ -3733,14 +3733,14 @@ namespace ZalsaLio {
 					break;
 
 				case "EditSearch":
-					if (!(aCtrl is TorlafenEditSearchControl)) {
+					if (!(aCtrl is AlfaEditSearchControl)) {
 						return false;
 					}
 
 					break;
 
 				case "RoleEditSearch":
-					if (!(aCtrl is TorlafenRoleEditSearchControl)) {
+					if (!(aCtrl is AlfaRoleEditSearchControl)) {
 						return false;
 					}
 
@@ -3754,7 +3754,7 @@ namespace ZalsaLio {
 					break;
 
 				case "CheckedComboBox":
-					if (!(aCtrl is TorlafenCheckedComboBox)) {
+					if (!(aCtrl is AlfaCheckedComboBox)) {
 						return false;
 					}
 
@@ -3764,7 +3764,7 @@ namespace ZalsaLio {
 			return true;
 		}
 
-		internal void RescanControl(TorlafenControlDef aControlDef) {
+		internal void RescanControl(AlfaControlDef aControlDef) {
 			Control aCtrl = FindControlFromDef(controlPanel, aControlDef);
 			if (aCtrl == null) {
 				return;
@@ -3772,8 +3772,8 @@ namespace ZalsaLio {
 
 			RescanControlMandatoryFlag(aCtrl, aControlDef);
 			Control label = viewDesigner.DesignPanel.GetLabel(aCtrl);
-			if (aCtrl is TorlafenPage30) {
-				((TorlafenPage30)aCtrl).Caption = aControlDef.Caption;
+			if (aCtrl is AlfaPage30) {
+				((AlfaPage30)aCtrl).Caption = aControlDef.Caption;
 			}
 
 			if (aCtrl is ComboBox) {
@@ -3805,7 +3805,7 @@ namespace ZalsaLio {
 			// Negative tab indexes in the definition are raised to 0.
 			aCtrl.TabIndex = Math.Max(0, aControlDef.TabIndex);
 			aCtrl.Parent.SuspendLayout();
-			aCtrl.Margin = TorlafenGui.ToWinPadding(aControlDef.Style.Margin);
+			aCtrl.Margin = AlfaGui.ToWinPadding(aControlDef.Style.Margin);
 			if (aControlDef.Type != "Tab" && aControlDef.Type != "Page") {
 				this.controlPanel.DockControl(aCtrl, aControlDef.Dock);
 			}
@@ -3823,11 +3823,11 @@ namespace ZalsaLio {
 			}
 
 			if (aCtrl is ZalsaLioStaticText) {
-				aCtrl.Height = TorlafenTableLayoutDesign.MeasureItem(aControlDef, aControlDef.Width).Height;
+				aCtrl.Height = AlfaTableLayoutDesign.MeasureItem(aControlDef, aControlDef.Width).Height;
 				aControlDef.Height = aCtrl.Height;
 			}
 
-			if (aCtrl is TorlafenViewLegendControl || aCtrl is ZalsaLioStaticText) {
+			if (aCtrl is AlfaViewLegendControl || aCtrl is ZalsaLioStaticText) {
 				aCtrl.Invalidate();
 			}
 
@@ -3837,7 +3837,7 @@ namespace ZalsaLio {
 					aCtrl.ForeColor = aControlDef.FgColor;
 				}
 				catch (Exception e) {
-					LogHelper.WriteDebug(TorlafenGlobalSubjects.ZalsaLio, e.Message, e);
+					LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
 				}
 			}
 
@@ -3874,7 +3874,7 @@ namespace ZalsaLio {
 			}
 		}
 
-		private void RescanControlMandatoryFlag(Control aCtrl, TorlafenControlDef aControlDef) {
+		private void RescanControlMandatoryFlag(Control aCtrl, AlfaControlDef aControlDef) {
 			if (aCtrl.Parent is ZalsaLioTableLayoutPanel) {
 				return;
 			}
@@ -3900,13 +3900,13 @@ namespace ZalsaLio {
 			}
 		}
 
-		private void RescanControlInTablePanel(Control aCtrl, TorlafenControlDef aControlDef) {
+		private void RescanControlInTablePanel(Control aCtrl, AlfaControlDef aControlDef) {
 			try {
 				ZalsaLioTableLayoutPanel tableCtrl = (ZalsaLioTableLayoutPanel)aCtrl.Parent;
-				TorlafenControlDef tableCtrlDef = (TorlafenControlDef)(tableCtrl).Tag;
+				AlfaControlDef tableCtrlDef = (AlfaControlDef)(tableCtrl).Tag;
 				//new display scroll framework support
 				Point location = tableCtrl.Parent.AutoScrollOffset;
-				TorlafenTableLayoutDesign tableLayoutDesign = new TorlafenTableLayoutDesign(tableCtrlDef);
+				AlfaTableLayoutDesign tableLayoutDesign = new AlfaTableLayoutDesign(tableCtrlDef);
 				tableLayoutDesign.Init();
 				tableCtrl.SetProperties(tableLayoutDesign);
 				tableCtrl.SetColumnSpan(aCtrl, aControlDef.ColSpan);
@@ -3915,7 +3915,7 @@ namespace ZalsaLio {
 				tableCtrl.Parent.AutoScrollOffset = location;
 			}
 			catch (Exception e) {
-				LogHelper.WriteDebug(TorlafenGlobalSubjects.ZalsaLio, e.Message, e);
+				LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
 			}
 		}
 
@@ -3927,7 +3927,7 @@ namespace ZalsaLio {
 		/// </summary>
 		private ZalsaLioTableLayoutPanel RescanTableLayoutPanel(Control aCtrl) {
 			try {
-				TorlafenControlDef aControlDef = (TorlafenControlDef)aCtrl.Tag;
+				AlfaControlDef aControlDef = (AlfaControlDef)aCtrl.Tag;
 				this.operation.Reset();
 				Control aParent = aCtrl.Parent;
 				ZalsaLioTableLayoutPanel tableCtrl = (ZalsaLioTableLayoutPanel)aCtrl;
@@ -3942,15 +3942,15 @@ namespace ZalsaLio {
 				return tableCtrl;
 			}
 			catch (Exception e) {
-				LogHelper.WriteDebug(TorlafenGlobalSubjects.ZalsaLio, e.Message, e);
+				LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
 			}
 
 			return null;
 		}
 
 		private void ResizeTableLayoutPanel(Control aCtrl) {
-			TorlafenControlDef aControlDef = (TorlafenControlDef)aCtrl.Tag;
-			TorlafenTableLayoutDesign tableLayoutDesign = new TorlafenTableLayoutDesign(aControlDef);
+			AlfaControlDef aControlDef = (AlfaControlDef)aCtrl.Tag;
+			AlfaTableLayoutDesign tableLayoutDesign = new AlfaTableLayoutDesign(aControlDef);
 			tableLayoutDesign.Init();
 			aCtrl.Width = aControlDef.Width;
 			aCtrl.Height = aControlDef.Height;
@@ -3973,18 +3973,18 @@ namespace ZalsaLio {
 
 		// ####################################################
 
-		protected void CmMoveTabLeft(TorlafenUniEntry anEntry) {
-			TorlafenPage30 page = (TorlafenPage30)anEntry.Tag;
+		protected void CmMoveTabLeft(AlfaUniEntry anEntry) {
+			AlfaPage30 page = (AlfaPage30)anEntry.Tag;
 			if (page != null) {
-				TorlafenTabControl30 tabCtrl = GetTabControl();
+				AlfaTabControl30 tabCtrl = GetTabControl();
 				if (tabCtrl != null) {
 					int index = tabCtrl.Pages.IndexOf(page);
 					tabCtrl.MovePageToPos(page, index - 1);
 					tabCtrl.SelectPage(index - 1);
 					SelectControl(null);
-					TorlafenControlDef otherCd = (TorlafenControlDef)tabCtrl.Tag;
+					AlfaControlDef otherCd = (AlfaControlDef)tabCtrl.Tag;
 					// The definition's child order is kept equal to the page order.
-					TorlafenControlDef child = otherCd.Controls[index];
+					AlfaControlDef child = otherCd.Controls[index];
 					otherCd.Controls.RemoveAt(index);
 					otherCd.Controls.Insert(index - 1, child);
 					CallEvents(null, true);
@@ -3992,17 +3992,17 @@ namespace ZalsaLio {
 			}
 		}
 
-		protected void CmMoveTabRight(TorlafenUniEntry anEntry) {
-			TorlafenPage30 page = (TorlafenPage30)anEntry.Tag;
+		protected void CmMoveTabRight(AlfaUniEntry anEntry) {
+			AlfaPage30 page = (AlfaPage30)anEntry.Tag;
 			if (page != null) {
-				TorlafenTabControl30 tabCtrl = GetTabControl();
+				AlfaTabControl30 tabCtrl = GetTabControl();
 				if (tabCtrl != null) {
 					int index = tabCtrl.Pages.IndexOf(page);
 					tabCtrl.MovePageToPos(page, index + 1);
 					tabCtrl.SelectPage(index + 1);
 					SelectControl(null);
-					TorlafenControlDef otherCd = (TorlafenControlDef)tabCtrl.Tag;
-					TorlafenControlDef child = otherCd.Controls[index];
+					AlfaControlDef otherCd = (AlfaControlDef)tabCtrl.Tag;
+					AlfaControlDef child = otherCd.Controls[index];
 					otherCd.Controls.RemoveAt(index);
 					// After the removal, index + 1 can equal the count; the child is appended
 					// then.
@@ -4018,7 +4018,7 @@ namespace ZalsaLio {
 			}
 		}
 
-		protected void CmPaste(TorlafenUniEntry anEntry) {
+		protected void CmPaste(AlfaUniEntry anEntry) {
 			DesignControlInfo info = (DesignControlInfo)anEntry.Tag;
 			if (info == null) {
 				return;
@@ -4027,7 +4027,7 @@ namespace ZalsaLio {
 			Paste(info);
 		}
 
-		protected void CePaste(TorlafenUniEntry anEntry) {
+		protected void CePaste(AlfaUniEntry anEntry) {
 			anEntry.Enabled = false;
 
 			DesignControlInfo info = (DesignControlInfo)anEntry.Tag;
@@ -4035,7 +4035,7 @@ namespace ZalsaLio {
 				return;
 			}
 
-			TorlafenControlDef ctrlDef = (TorlafenControlDef)info.Control.Tag;
+			AlfaControlDef ctrlDef = (AlfaControlDef)info.Control.Tag;
 			if (ctrlDef == null) {
 				return;
 			}
@@ -4051,16 +4051,16 @@ namespace ZalsaLio {
 				}
 			}
 			catch (Exception e) {
-				LogHelper.WriteDebug(TorlafenGlobalSubjects.ZalsaLio, e.Message, e);
+				LogHelper.WriteDebug(AlfaGlobalSubjects.ZalsaLio, e.Message, e);
 			}
 		}
 
-		protected void CmCut(TorlafenUniEntry anEntry) {
+		protected void CmCut(AlfaUniEntry anEntry) {
 			CopySelectedControls();
 			DeleteSelectedControls();
 		}
 
-		protected void CeCut(TorlafenUniEntry anEntry) {
+		protected void CeCut(AlfaUniEntry anEntry) {
 			anEntry.Enabled = false;
 			if (selection.Count != 1) {
 				return;
@@ -4076,12 +4076,12 @@ namespace ZalsaLio {
 			}
 		}
 
-		protected void CmCopy(TorlafenUniEntry anEntry) {
+		protected void CmCopy(AlfaUniEntry anEntry) {
 			string buffer = ControlsToXml(this.selection);
 			Clipboard.SetDataObject(buffer, true);
 		}
 
-		protected void CeCopy(TorlafenUniEntry anEntry) {
+		protected void CeCopy(AlfaUniEntry anEntry) {
 			anEntry.Enabled = false;
 			if (selection.Count != 1) {
 				return;
@@ -4097,19 +4097,19 @@ namespace ZalsaLio {
 			}
 		}
 
-		protected void CmDelete(TorlafenUniEntry anEntry) {
+		protected void CmDelete(AlfaUniEntry anEntry) {
 			DeleteSelectedControls();
 		}
 
-		protected void CeDelete(TorlafenUniEntry anEntry) {
+		protected void CeDelete(AlfaUniEntry anEntry) {
 			anEntry.Enabled = false;
 			if (selection.Count > 0) {
 				anEntry.Enabled = true;
 			}
 		}
 
-		protected void CmSetAllBorders(TorlafenUniEntry anEntry) {
-			TorlafenControlBorderDlg dlg = new TorlafenControlBorderDlg();
+		protected void CmSetAllBorders(AlfaUniEntry anEntry) {
+			AlfaControlBorderDlg dlg = new AlfaControlBorderDlg();
 			DialogResult res = dlg.ShowDialog(this);
 			dlg.Dispose();
 			if (res != DialogResult.OK) {
@@ -4118,20 +4118,20 @@ namespace ZalsaLio {
 
 			for (int i = 0; i < selection.Count; i++) {
 				Control aControl = (Control) selection[i];
-				TorlafenControlDef aControlDef = (TorlafenControlDef) aControl.Tag;
+				AlfaControlDef aControlDef = (AlfaControlDef) aControl.Tag;
 				// The loop reads the definition before this check, so the check does not guard it.
 				if (aControl != null) {
-					aControlDef.Style.BorderLeft = new TorlafenBorderStyle( dlg.BorderStyle );
-					aControlDef.Style.BorderRight = new TorlafenBorderStyle( dlg.BorderStyle );
-					aControlDef.Style.BorderTop= new TorlafenBorderStyle( dlg.BorderStyle );
-					aControlDef.Style.BorderBottom= new TorlafenBorderStyle( dlg.BorderStyle );
+					aControlDef.Style.BorderLeft = new AlfaBorderStyle( dlg.BorderStyle );
+					aControlDef.Style.BorderRight = new AlfaBorderStyle( dlg.BorderStyle );
+					aControlDef.Style.BorderTop= new AlfaBorderStyle( dlg.BorderStyle );
+					aControlDef.Style.BorderBottom= new AlfaBorderStyle( dlg.BorderStyle );
 					aControl.Invalidate( true );
 					CallEvents( aControl, true );
 				}
 			}
 		}		
 
-		protected void CmTableLayoutOperation(TorlafenUniEntry anEntry) {
+		protected void CmTableLayoutOperation(AlfaUniEntry anEntry) {
 			DesignControlInfo info = (DesignControlInfo)anEntry.Tag;
 			if (info == null) {
 				return;
@@ -4149,10 +4149,10 @@ namespace ZalsaLio {
 			Point p = view.PointToClient(info.Location);
 			ZalsaLioTableLayoutPanel tableView = (ZalsaLioTableLayoutPanel)view;
 			p = tableView.GetRowColumnFromPoint(p);
-			TorlafenGui.ShowInfo(string.Format("Row: {0}, Column: {1}", p.Y, p.X));
-			TorlafenControlDef viewDef = (TorlafenControlDef)view.Tag;
+			AlfaGui.ShowInfo(string.Format("Row: {0}, Column: {1}", p.Y, p.X));
+			AlfaControlDef viewDef = (AlfaControlDef)view.Tag;
 			try {
-				TorlafenTableLayoutDesign layoutDesign = new TorlafenTableLayoutDesign(viewDef);
+				AlfaTableLayoutDesign layoutDesign = new AlfaTableLayoutDesign(viewDef);
 				layoutDesign.Init();
 				bool bRescan = false;
 				switch (anEntry.Name) {
@@ -4192,12 +4192,12 @@ namespace ZalsaLio {
 				SelectControl(tableView);
 			}
 			catch (Exception e) {
-				TorlafenGui.ShowError(this, e);
+				AlfaGui.ShowError(this, e);
 			}
 		}
 
-		protected void CmGoToSourceDef(TorlafenUniEntry anEntry) {
-			TorlafenControlDef aControlDef = (TorlafenControlDef)anEntry.Tag;
+		protected void CmGoToSourceDef(AlfaUniEntry anEntry) {
+			AlfaControlDef aControlDef = (AlfaControlDef)anEntry.Tag;
 			// this should cause the design window to be changed wih that info!
 			if (this.viewDesigner.DesignGoToDefEvent != null) {
 				ZalsaLioViewEventArgs args = new ZalsaLioViewEventArgs(this.viewDesigner.ViewDef, aControlDef);
@@ -4205,7 +4205,7 @@ namespace ZalsaLio {
 			}
 		}
 
-		protected void CmSendToBack(TorlafenUniEntry anEntry) {
+		protected void CmSendToBack(AlfaUniEntry anEntry) {
 			Control aControl = (Control)anEntry.Tag;
 			if (aControl != null) {
 				Control label = GetLabel(aControl);
@@ -4219,7 +4219,7 @@ namespace ZalsaLio {
 			}
 		}
 
-		protected void CmMoveToFront(TorlafenUniEntry anEntry) {
+		protected void CmMoveToFront(AlfaUniEntry anEntry) {
 			Control aControl = (Control)anEntry.Tag;
 			if (aControl != null) {
 				Control label = GetLabel(aControl);
@@ -4233,10 +4233,10 @@ namespace ZalsaLio {
 			}
 		}
 
-		internal TorlafenControlDef GetDefinition(Control aControl) {
-			TorlafenControlDef ctrlDef = null;
-			if (aControl != null && aControl.Tag != null && aControl.Tag is TorlafenControlDef) {
-				ctrlDef = (TorlafenControlDef)aControl.Tag;
+		internal AlfaControlDef GetDefinition(Control aControl) {
+			AlfaControlDef ctrlDef = null;
+			if (aControl != null && aControl.Tag != null && aControl.Tag is AlfaControlDef) {
+				ctrlDef = (AlfaControlDef)aControl.Tag;
 			}
 
 			return ctrlDef;
@@ -4247,12 +4247,12 @@ namespace ZalsaLio {
 		/// "Edit2".
 		/// </summary>
 		protected string GetNewControlName(string aType) {
-			TorlafenStrArray allNames = new TorlafenStrArray();
+			AlfaStrArray allNames = new AlfaStrArray();
 			GetAllControlNames(ref allNames);
 			return GetNewControlName(aType, allNames);
 		}
 
-		protected string GetNewControlName(string aType, TorlafenStrArray allNames) {
+		protected string GetNewControlName(string aType, AlfaStrArray allNames) {
 			int index = 1;
 			string aName = "";
 			while (true) {
@@ -4271,7 +4271,7 @@ namespace ZalsaLio {
 		/// Breadth-first over the whole tree. Tab controls are walked through Pages, so pages that
 		/// are not shown count as well.
 		/// </summary>
-		protected void GetAllControlNames(ref TorlafenStrArray names) {
+		protected void GetAllControlNames(ref AlfaStrArray names) {
 			ArrayList queue = new ArrayList();
 			queue.Add(controlPanel);
 
@@ -4279,7 +4279,7 @@ namespace ZalsaLio {
 				Control ctrl = (Control)queue[0];
 				queue.RemoveAt(0);
 				if (ctrl != controlPanel && !IsAttachedLabel(ctrl)) {
-					TorlafenControlDef ctrlDef = GetDefinition(ctrl);
+					AlfaControlDef ctrlDef = GetDefinition(ctrl);
 					if (ctrlDef != null) {
 						names.Add(ctrlDef.Name);
 					}
@@ -4288,8 +4288,8 @@ namespace ZalsaLio {
 					}
 				}
 
-				if (ctrl is TorlafenTabControl30) {
-					TorlafenTabControl30 tabCtrl = (TorlafenTabControl30)ctrl;
+				if (ctrl is AlfaTabControl30) {
+					AlfaTabControl30 tabCtrl = (AlfaTabControl30)ctrl;
 					for (int i = 0; i < tabCtrl.Pages.Count; i++) {
 						queue.Add(tabCtrl.Pages[i]);
 					}
@@ -4309,7 +4309,7 @@ namespace ZalsaLio {
 		protected void ResumeLayout(Control aControl) {
 			// Composite controls and tables lay out themselves. Other controls need their parent's
 			// layout.
-			if (aControl is TorlafenEditSearchControl || aControl is TorlafenRoleEditSearchControl || aControl is TorlafenCheckedComboBox || aControl is TorlafenFileSelectorControl || aControl is TorlafenUriControl || aControl is ZalsaLioTableLayoutPanel) {
+			if (aControl is AlfaEditSearchControl || aControl is AlfaRoleEditSearchControl || aControl is AlfaCheckedComboBox || aControl is AlfaFileSelectorControl || aControl is AlfaUriControl || aControl is ZalsaLioTableLayoutPanel) {
 				aControl.ResumeLayout(true);
 			}
 			else {
@@ -4352,7 +4352,7 @@ namespace ZalsaLio {
 				return;
 			}
 			else if (aControl == curCtrl) {
-				TorlafenControlDef aControlDef = (TorlafenControlDef)aControl.Tag;
+				AlfaControlDef aControlDef = (AlfaControlDef)aControl.Tag;
 				viewDesigner.CallEvents(aControlDef, bChanged);
 			}
 
@@ -4368,14 +4368,14 @@ namespace ZalsaLio {
 		/// end of that list.
 		/// </summary>
 		protected void AdjustDefParent(Control aControl, Control oldParent, Control newParent) {
-			TorlafenControlDef aControlDef = GetDefinition(aControl);
+			AlfaControlDef aControlDef = GetDefinition(aControl);
 			if (aControlDef != null) {
 				if (oldParent != null) {
 					if (oldParent == controlPanel) {
 						viewDesigner.ViewDef.Controls.Remove(aControlDef);
 					}
 					else {
-						TorlafenControlDef parentDef = GetDefinition(oldParent);
+						AlfaControlDef parentDef = GetDefinition(oldParent);
 						if (parentDef != null) {
 							parentDef.Controls.Remove(aControlDef);
 						}
@@ -4384,13 +4384,13 @@ namespace ZalsaLio {
 
 				if (newParent != null) {
 					if (newParent == controlPanel) {
-						TorlafenViewDef viewDef = viewDesigner.ViewDef;
+						AlfaViewDef viewDef = viewDesigner.ViewDef;
 						if (!viewDef.Controls.Contains(aControlDef)) {
 							viewDef.Controls.Add(aControlDef);
 						}
 					}
 					else {
-						TorlafenControlDef parentDef = GetDefinition(newParent);
+						AlfaControlDef parentDef = GetDefinition(newParent);
 						if (parentDef != null) {
 							if (!parentDef.Controls.Contains(aControlDef)) {
 								parentDef.Controls.Add(aControlDef);
@@ -4406,7 +4406,7 @@ namespace ZalsaLio {
 		/// change, or the saved layout will disagree with the screen.
 		/// </summary>
 		protected void AdjustDefGeometry(Control aControl) {
-			TorlafenControlDef aControlDef = (TorlafenControlDef)aControl.Tag;
+			AlfaControlDef aControlDef = (AlfaControlDef)aControl.Tag;
 			if (aControlDef != null) {
 				aControlDef.Left = aControl.Left;
 				aControlDef.Top = aControl.Top;
@@ -4424,7 +4424,7 @@ namespace ZalsaLio {
 					continue;
 				}
 
-				TorlafenControlDef ctrlDef = (TorlafenControlDef)child.Tag;
+				AlfaControlDef ctrlDef = (AlfaControlDef)child.Tag;
 				if (ctrlDef != null) {
 					ctrlDef.TabIndex = child.TabIndex;
 				}
@@ -4465,7 +4465,7 @@ namespace ZalsaLio {
 		protected string ControlsToXml(ArrayList array) {
 			// The controls are wrapped in a temporary view so the clipboard uses the normal view
 			// XML. Nested selections are written only once, through their parent.
-			TorlafenViewDef xVV = new TorlafenViewDef();
+			AlfaViewDef xVV = new AlfaViewDef();
 			xVV.Name = "__dummy__";
 			ArrayList list = new ArrayList(array.Count);
 			for (int i = 0; i < array.Count; i++) {
@@ -4474,14 +4474,14 @@ namespace ZalsaLio {
 
 			RemoveChildren(list);
 			for (int i = 0; i < list.Count; i++) {
-				TorlafenControlDef ctrlDef = GetDefinition((Control)list[i]);
+				AlfaControlDef ctrlDef = GetDefinition((Control)list[i]);
 				if (ctrlDef != null) {
 					xVV.Controls.Add(ctrlDef);
 				}
 			}
 
 			MemoryStream strBuffer = new MemoryStream();
-			TorlafenXmlWriter writer = new TorlafenXmlWriter(strBuffer, Encoding.UTF8);
+			AlfaXmlWriter writer = new AlfaXmlWriter(strBuffer, Encoding.UTF8);
 			xVV.WriteXml(writer);
 			writer.Flush();
 			strBuffer.Position = 0;
@@ -4513,9 +4513,9 @@ namespace ZalsaLio {
 				XmlTextReader xmlTextReader = new XmlTextReader(sr);
 				// No resolver: external entities in the pasted text are never fetched.
 				xmlTextReader.XmlResolver = null;
-				TorlafenViewDef view = new TorlafenViewDef();
+				AlfaViewDef view = new AlfaViewDef();
 				while (xmlTextReader.Read()) {
-					if (xmlTextReader.NodeType == XmlNodeType.Element && xmlTextReader.Name == "TorlafenView") {
+					if (xmlTextReader.NodeType == XmlNodeType.Element && xmlTextReader.Name == "AlfaView") {
 						view.ReadXml(xmlTextReader);
 						break;
 					}
@@ -4525,13 +4525,13 @@ namespace ZalsaLio {
 					return;
 				}
 
-				TorlafenControlDef tabDef = null;
-				TorlafenControlDefArray pages = new TorlafenControlDefArray();
-				TorlafenControlDefArray ctrlDefs = new TorlafenControlDefArray(view.Controls.Count);
+				AlfaControlDef tabDef = null;
+				AlfaControlDefArray pages = new AlfaControlDefArray();
+				AlfaControlDefArray ctrlDefs = new AlfaControlDefArray(view.Controls.Count);
 				// Moves the definitions out of the parsed view while keeping their order, and
 				// picks out any tab and pages.
 				for (int i = view.Controls.Count - 1; i >= 0; i--) {
-					TorlafenControlDef aControlDef = view.Controls[i];
+					AlfaControlDef aControlDef = view.Controls[i];
 					ctrlDefs.Insert(0, aControlDef);
 					view.Controls.Remove(aControlDef);
 					if (aControlDef.Type == "Tab") {
@@ -4549,25 +4549,25 @@ namespace ZalsaLio {
 					controlPanel.CreateControl(controlPanel, tabDef);
 				}
 				else {
-					TorlafenStrArray allNames = new TorlafenStrArray();
+					AlfaStrArray allNames = new AlfaStrArray();
 					GetAllControlNames(ref allNames);
 					// Duplicate names, nested ones included, are renamed against every name in
 					// use.
 					CheckControlNames(ctrlDefs, allNames);
 					// there are tabs in the buffer: we must put them in a tab control or equivalent.
 					if (pages.Count > 0) {
-						TorlafenTabControl30 tabControl = this.GetTabControl();
+						AlfaTabControl30 tabControl = this.GetTabControl();
 						if (tabControl == null) {
 							// create the tab control
-							tabDef = new TorlafenControlDef();
+							tabDef = new AlfaControlDef();
 							tabDef.Type = "Tab";
 							tabDef.Name = "Tab1";
-							tabControl = (TorlafenTabControl30)controlPanel.CreateControl(controlPanel, tabDef);
+							tabControl = (AlfaTabControl30)controlPanel.CreateControl(controlPanel, tabDef);
 							AdjustDefParent(tabControl, null, controlPanel);
 						}
 
 						for (int i = 0; i < pages.Count; i++) {
-							TorlafenControlDef page = pages[i];
+							AlfaControlDef page = pages[i];
 							Control ctrl = controlPanel.CreateControl(tabControl, page);
 							tabControl.SelectPage(tabControl.PageCount - 1);
 							AdjustDefParent(ctrl, tabControl, tabControl);
@@ -4592,7 +4592,7 @@ namespace ZalsaLio {
 								// first are dropped.
 								ctrlDefs.RemoveAllButFirst();
 								ZalsaLioTableLayoutPanel parentTableLayoutPanel = (ZalsaLioTableLayoutPanel)parent;
-								TorlafenControlDef parentControlDef = (TorlafenControlDef)parentTableLayoutPanel.Tag;
+								AlfaControlDef parentControlDef = (AlfaControlDef)parentTableLayoutPanel.Tag;
 								Point cell = parentTableLayoutPanel.GetRowColumnFromPoint(p);
 								if (ctrlDefs.Count > 0) {
 									if (ctrlDefs[0].FindControlByType("TableLayoutPanel") != null) {
@@ -4609,7 +4609,7 @@ namespace ZalsaLio {
 
 						ArrayList selected = new ArrayList(ctrlDefs.Count);
 						for (int i = 0; i < ctrlDefs.Count; i++) {
-							TorlafenControlDef ctrlDef = ctrlDefs[i];
+							AlfaControlDef ctrlDef = ctrlDefs[i];
 							// The table is rebuilt from its definitions, which already contain the
 							// pasted control.
 							if (parent is ZalsaLioTableLayoutPanel) {
@@ -4647,9 +4647,9 @@ namespace ZalsaLio {
 		/// Every name is added to allNames after it is checked, so two pasted controls never get
 		/// the same new name.
 		/// </summary>
-		protected void CheckControlNames(TorlafenControlDefArray controlDefs, TorlafenStrArray allNames) {
+		protected void CheckControlNames(AlfaControlDefArray controlDefs, AlfaStrArray allNames) {
 			for (int i = 0; i < controlDefs.Count; i++) {
-				TorlafenControlDef ctrlDef = controlDefs[i];
+				AlfaControlDef ctrlDef = controlDefs[i];
 				if (allNames.IndexOf(ctrlDef.Name) != -1) {
 					ctrlDef.Name = GetNewControlName(ctrlDef.Type, allNames);
 				}
@@ -4663,7 +4663,7 @@ namespace ZalsaLio {
 
 		protected void SetTabIndex(Control aControl, int aTabIndex) {
 			aControl.TabIndex = aTabIndex;
-			TorlafenControlDef aControlDef = GetDefinition(aControl);
+			AlfaControlDef aControlDef = GetDefinition(aControl);
 			if (aControlDef != null) {
 				aControl.TabIndex = aTabIndex;
 				aControlDef.TabIndex = aControl.TabIndex;
@@ -4677,29 +4677,29 @@ namespace ZalsaLio {
 			Rectangle aRect = this.RectangleToClient(aScreenRect);
 			Graphics gr = this.CreateGraphics();
 			IntPtr ptr = gr.GetHdc();
-			TorlafenDC ctx = new TorlafenDC();
+			AlfaDC ctx = new AlfaDC();
 			ctx.Init(ptr);
 			try {
 				switch (aStyle) {
 					case FrameStyle.Dashed:
-						ctx.SetROP(TorlafenDC.R2_XORPEN);
-						ctx.SelectStockBrush(TorlafenDC.NULL_BRUSH);
-						int pen = ctx.CreatePen(TorlafenDC.PS_DOT, 1, Color.Black);
+						ctx.SetROP(AlfaDC.R2_XORPEN);
+						ctx.SelectStockBrush(AlfaDC.NULL_BRUSH);
+						int pen = ctx.CreatePen(AlfaDC.PS_DOT, 1, Color.Black);
 
 						ctx.SelectPen(pen);
 						ctx.Rectangle(aRect);
-						ctx.SetROP(TorlafenDC.R2_COPYPEN);
+						ctx.SetROP(AlfaDC.R2_COPYPEN);
 						ctx.RestoreOldObjects();
 						ctx.DeleteObject(pen);
 						break;
 
 					case FrameStyle.Thick:
-						ctx.SetROP(TorlafenDC.R2_NOT);
-						ctx.SelectStockBrush(TorlafenDC.NULL_BRUSH);
-						int pen2 = ctx.CreatePen(TorlafenDC.PS_SOLID, 2, Color.Black);
+						ctx.SetROP(AlfaDC.R2_NOT);
+						ctx.SelectStockBrush(AlfaDC.NULL_BRUSH);
+						int pen2 = ctx.CreatePen(AlfaDC.PS_SOLID, 2, Color.Black);
 						ctx.SelectPen(pen2);
 						ctx.Rectangle( aRect );
-						ctx.SetROP(TorlafenDC.R2_COPYPEN);
+						ctx.SetROP(AlfaDC.R2_COPYPEN);
 						ctx.RestoreOldObjects();
 						ctx.DeleteObject(pen2);
 						break;

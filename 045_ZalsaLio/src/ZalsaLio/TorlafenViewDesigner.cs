@@ -10,21 +10,21 @@ using FlexCel.Pdf;
 
 using BellaTra;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZalsaLio
 {
-  public class TorlafenViewDesigner : Panel, BellaTra.IDesignWindow
+  public class AlfaViewDesigner : Panel, BellaTra.IDesignWindow
   {
     private System.Windows.Forms.Panel mainPanel;
     
-    private TorlafenCore.TorlafenModelSource ms;
-    private QuanoLix.TorlafenViewDef viewDef;
+    private AlfaCore.AlfaModelSource ms;
+    private QuanoLix.AlfaViewDef viewDef;
     private ArrayList backgroundImages = new ArrayList();
     private BellaTra.ZalsaLioManager designManager;
-    private TorlafenViewDesignPanel designPanel;
-    private TorlafenViewDesignControlPanel controlPanel;
+    private AlfaViewDesignPanel designPanel;
+    private AlfaViewDesignControlPanel controlPanel;
     
     private System.Windows.Forms.ImageList imageListToolBox;
     private System.ComponentModel.IContainer components;
@@ -34,9 +34,9 @@ namespace ZalsaLio
     
     private int gridSize = 2;
     
-    protected TorlafenCore.DesignObjectInfo baseObject;
+    protected AlfaCore.DesignObjectInfo baseObject;
     
-    public TorlafenViewDesigner(BellaTra.ZalsaLioManager aDesignManager, QuanoLix.TorlafenViewDef aViewDef)
+    public AlfaViewDesigner(BellaTra.ZalsaLioManager aDesignManager, QuanoLix.AlfaViewDef aViewDef)
     {
       this.ms = aDesignManager.ModelSource;
       this.viewDef = aViewDef;
@@ -61,12 +61,12 @@ namespace ZalsaLio
       mainPanel.AutoScroll = true;
       mainPanel.MouseDown += new System.Windows.Forms.MouseEventHandler(this.MainPanelMouseDown);
       
-      designPanel = new TorlafenViewDesignPanel(this);
+      designPanel = new AlfaViewDesignPanel(this);
       designPanel.Dock = System.Windows.Forms.DockStyle.None;
       designPanel.Size = new System.Drawing.Size(704, 560);
       designPanel.Location = new System.Drawing.Point(0, 0);
       
-      controlPanel = new TorlafenViewDesignControlPanel(this);
+      controlPanel = new AlfaViewDesignControlPanel(this);
       controlPanel.Dock = System.Windows.Forms.DockStyle.None;
       controlPanel.Size = new System.Drawing.Size(704, 560);
       controlPanel.Location = new System.Drawing.Point(0, 0);
@@ -74,7 +74,7 @@ namespace ZalsaLio
       // line. ShowContent can replace it again for Widget views.
       controlPanel.BackColor = System.Drawing.Color.Transparent;
       controlPanel.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
-      controlPanel.BackColor = TorlafenGuiScheme.CurrentScheme.EditorBackColor;
+      controlPanel.BackColor = AlfaGuiScheme.CurrentScheme.EditorBackColor;
       // controlPanel is placed at the same origin as designPanel and is added after it, which sets
       // the z-order between the two layers. Changing the order of the Controls.Add calls changes
       // which layer is on top.
@@ -83,7 +83,7 @@ namespace ZalsaLio
       this.Dock = System.Windows.Forms.DockStyle.Fill;
       // The font is made from the current GUI scheme once, at construction. A later change to the
       // scheme does not reach a designer that already exists.
-      this.Font = TorlafenGuiScheme.CurrentScheme.ViewFont.CreateFont();
+      this.Font = AlfaGuiScheme.CurrentScheme.ViewFont.CreateFont();
 
       mainPanel.Controls.Add(designPanel);
       mainPanel.Controls.Add(controlPanel);
@@ -180,13 +180,13 @@ namespace ZalsaLio
       	backgroundImages.Add(null);
     }
     
-    public TorlafenCore.DesignObjectInfo BaseObject
+    public AlfaCore.DesignObjectInfo BaseObject
     {
       get {return this.baseObject;}
       set {this.baseObject = value;}
     }
 
-    public TorlafenModelSource ModelSource
+    public AlfaModelSource ModelSource
     {
       get {return ms;}
     }
@@ -207,7 +207,7 @@ namespace ZalsaLio
     private void InitializeComponent()
     {
       this.components = new System.ComponentModel.Container();
-      System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ZalsaLio.TorlafenViewDesigner));
+      System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(ZalsaLio.AlfaViewDesigner));
       this.imageListToolBox = new System.Windows.Forms.ImageList(this.components);
       this.SuspendLayout();
       // 
@@ -254,7 +254,7 @@ namespace ZalsaLio
 
     }
 
-    internal TorlafenViewDesignPanel DesignPanel
+    internal AlfaViewDesignPanel DesignPanel
     {
       get
       {
@@ -294,7 +294,7 @@ namespace ZalsaLio
 
       // A custom back colour is applied only to Widget views, and only when the definition flags
       // it as defined. Other view types keep the scheme colour.
-      if ((viewDef.Type == TorlafenViewDef.Types.Widget) &&
+      if ((viewDef.Type == AlfaViewDef.Types.Widget) &&
           (viewDef.BColorDefined))
         this.controlPanel.BackColor = viewDef.BColor;
 
@@ -305,7 +305,7 @@ namespace ZalsaLio
       this.controlPanel.Visible = true;
     }
 
-    internal QuanoLix.TorlafenViewDef ViewDef
+    internal QuanoLix.AlfaViewDef ViewDef
     {
       get {return this.viewDef;}
     }
@@ -390,18 +390,18 @@ namespace ZalsaLio
       // Cockpit definitions are checked before the view type, so a cockpit-owned view always gets
       // the cockpit toolbox whatever its Type. The early return also leaves UsePanelStyleByDefault
       // untouched in that case.
-      if ((this.ViewDef.OwnerTag is QuanoLix.TorlafenObjectCockpitDef))
+      if ((this.ViewDef.OwnerTag is QuanoLix.AlfaObjectCockpitDef))
       {
         CreateCockpitDefToolbar(ts, imgl);
         return;
       }
       else 
       {
-        if (viewDef.Type == TorlafenViewDef.Types.Widget)
+        if (viewDef.Type == AlfaViewDef.Types.Widget)
         {
           // A Widget view with the Visual design type gets an empty toolbar, because no tools are
           // added here. It still gets panel style by default.
-          if (viewDef.DesignType != TorlafenViewDef.DesignTypes.Visual)
+          if (viewDef.DesignType != AlfaViewDef.DesignTypes.Visual)
             CreateWidgetDefToolbar(ts, imgl);
 
           this.DesignPanel.UsePanelStyleByDefault = true;
@@ -462,7 +462,7 @@ namespace ZalsaLio
 
       // Non-developers do not get the Button tool on Puzzle views. Every other view type always
       // gets it.
-      if ((this.ms.ExpandManager.IsDeveloper) || (ViewDef.Type != TorlafenViewDef.Types.Puzzle)) 
+      if ((this.ms.ExpandManager.IsDeveloper) || (ViewDef.Type != AlfaViewDef.Types.Puzzle)) 
       {
         aTool = new ZalsaLioToolButton("Button", Tr.Translate("Button"), imgl[3], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
@@ -522,7 +522,7 @@ namespace ZalsaLio
       aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
       ts.Items.Add(aTool);
 			
-      if ((this.ms.ExpandManager.IsDeveloper) || (ViewDef.Type != TorlafenViewDef.Types.Puzzle)) 
+      if ((this.ms.ExpandManager.IsDeveloper) || (ViewDef.Type != AlfaViewDef.Types.Puzzle)) 
       {
         aTool = new ZalsaLioToolButton("Button", Tr.Translate("Button"), imgl[3], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
@@ -567,7 +567,7 @@ namespace ZalsaLio
 
       // Role Edit Search is offered only on Puzzle and Data views, and developer rights make no
       // difference to that.
-      if ((this.ViewDef.Type == TorlafenViewDef.Types.Puzzle) || (this.ViewDef.Type == TorlafenViewDef.Types.Data))
+      if ((this.ViewDef.Type == AlfaViewDef.Types.Puzzle) || (this.ViewDef.Type == AlfaViewDef.Types.Data))
       {
         aTool = new ZalsaLioToolButton("RoleEditSearch", Tr.Translate("Role Edit Search Field"), imgl[34], this);
         aTool.Click += new System.EventHandler(this.designPanel.DesignItemSelected);
@@ -688,9 +688,9 @@ namespace ZalsaLio
     /// </summary>
     public void Rescan(object anObj)
     {
-      if (anObj is QuanoLix.TorlafenViewDef)
+      if (anObj is QuanoLix.AlfaViewDef)
       {
-        QuanoLix.TorlafenViewDef aViewDef = (QuanoLix.TorlafenViewDef)anObj;
+        QuanoLix.AlfaViewDef aViewDef = (QuanoLix.AlfaViewDef)anObj;
         this.designPanel.Width = aViewDef.Width;
         this.designPanel.Height = aViewDef.Height;
 
@@ -699,7 +699,7 @@ namespace ZalsaLio
       }
       else
       {
-        QuanoLix.TorlafenControlDef aControlDef = (QuanoLix.TorlafenControlDef)anObj;
+        QuanoLix.AlfaControlDef aControlDef = (QuanoLix.AlfaControlDef)anObj;
         Control aControl = this.designPanel.FindControlFromDef(this.controlPanel, aControlDef);
         if (aControl != null)
         {
@@ -784,7 +784,7 @@ namespace ZalsaLio
     /// Nothing is sent when no listener is attached. The event always carries this designer's
     /// viewDef, together with the control definition, which may be null.
     /// </summary>
-    internal void CallEvents(TorlafenControlDef aControlDef, bool bChanged)
+    internal void CallEvents(AlfaControlDef aControlDef, bool bChanged)
     {
       if (this.DesignViewEvent != null)
       {

@@ -1,33 +1,33 @@
 using PrideRen;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Drawing.Design;
 
 namespace ZalsaLio
 {
-    [TorlafenClass("ZalsaLioTemplate")]
-    public class TorlafenViewSchemeItemDTemplate
+    [AlfaClass("ZalsaLioTemplate")]
+    public class AlfaViewSchemeItemDTemplate
     {
-        [TorlafenDMember("Name", "Name", IsReadOnly = true)]
+        [AlfaDMember("Name", "Name", IsReadOnly = true)]
         public string name;
 
         /// <summary>
         /// Edited in a multi-line editor and kept out of the expanded view, since the XML can be
         /// long.
         /// </summary>
-        [TorlafenDMember("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = TorlafenPropGridEditorTypes.MultiLine)]
+        [AlfaDMember("XML Definition", "XmlDef", ShowInExpand = false, DesignEditorType = AlfaPropGridEditorTypes.MultiLine)]
         public string xmlDef;
     }
 
-    public class TorlafenViewSchemeItemDDescriptor : TorlafenObjDescriptor
+    public class AlfaViewSchemeItemDDescriptor : AlfaObjDescriptor
     {
         /// <summary>
         /// The template string names the type and assembly, so renaming either class or assembly
         /// must update it.
         /// </summary>
-        public TorlafenViewSchemeItemDDescriptor(ITorlafenPropertyGrid aGrid, TorlafenViewSchemeItem anItem)
-            : base(aGrid, anItem, "Object Customization", "ZalsaLio.TorlafenViewSchemeItemDTemplate,ZalsaLio")
+        public AlfaViewSchemeItemDDescriptor(IAlfaPropertyGrid aGrid, AlfaViewSchemeItem anItem)
+            : base(aGrid, anItem, "Object Customization", "ZalsaLio.AlfaViewSchemeItemDTemplate,ZalsaLio")
         {
         }
     }

@@ -5,9 +5,9 @@ using BellaTra;
 
 namespace ZalsaLio
 {
-	public class TorlafenWorkflowTree : ZalsaLioExplorer
+	public class AlfaWorkflowTree : ZalsaLioExplorer
 	{
-		public TorlafenWorkflowTree( ZalsaLioManager aMngr ) : base ( aMngr )
+		public AlfaWorkflowTree( ZalsaLioManager aMngr ) : base ( aMngr )
 		{
 			//
 			// Required for Windows Form Designer support
@@ -29,13 +29,13 @@ namespace ZalsaLio
 
 			// Created last, after the image list is assigned, so the manager can use the tree's
 			// icons when it builds nodes.
-			dtm = new WorkflowTreeManager( TorlafenCore.TorlafenRunTimeEnv.ModelSource, this );
+			dtm = new WorkflowTreeManager( AlfaCore.AlfaRunTimeEnv.ModelSource, this );
 		}
 
 
 		private void InitializeComponent()
 		{
-			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenWorkflowTree));
+			System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaWorkflowTree));
 
 			this.SuspendLayout();
 
@@ -317,7 +317,7 @@ namespace ZalsaLio
 			// Select before filling the menu so the tree, property grid and caption show the same
 			// node the menu acts on.
 			SelectedNode = lSelectedNode;
-			currentContextMenu = new TorlafenContextMenu();
+			currentContextMenu = new AlfaContextMenu();
             dtm.FillContextMenu( currentContextMenu, lSelectedNode );
 
 			currentContextMenu.Show( (System.Windows.Forms.Control) this, new Point( e.X, e.Y ) );

@@ -2,8 +2,8 @@
 
 using System.Linq;
 using System.Collections.Generic;
-using TorlafenCore;
-using TorlafenCore.UIThemes.Models;
+using AlfaCore;
+using AlfaCore.UIThemes.Models;
 using PrideRen.UIThemes.Models;
 
 #endregion
@@ -18,8 +18,8 @@ namespace ZalsaLio
     public class UIThemeGridModelConvertor
     {
         #region "Constructor"
-        protected TorlafenModelSource _ms;
-        public UIThemeGridModelConvertor(TorlafenModelSource ms)
+        protected AlfaModelSource _ms;
+        public UIThemeGridModelConvertor(AlfaModelSource ms)
         {
             _ms = ms;
         }

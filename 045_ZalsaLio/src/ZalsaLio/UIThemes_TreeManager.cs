@@ -1,7 +1,7 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.UIThemes;
-using TorlafenCore.UIThemes.Models;
+using AlfaCore;
+using AlfaCore.UIThemes;
+using AlfaCore.UIThemes.Models;
 using ZendeLin;
 using ZendeLin.PropGridDescriptors.UIThemes;
 using PrideRen;
@@ -21,10 +21,10 @@ namespace ZalsaLio
         private TreeNode _themeRoot;
         private UIStyleGroupGridList _uiStyleGroupList = new UIStyleGroupGridList();
         private UIThemeGridList _uiThemeGridList = new UIThemeGridList();
-        private TorlafenCore.TorlafenModelSource _aMS;
+        private AlfaCore.AlfaModelSource _aMS;
         UIThemeGridModelConvertor _uiThemeGridModelFactory;
         UIThemeModelFactory _uiThemeModelFactory;
-        TorlafenRefArray _removedObjects = new TorlafenRefArray();
+        AlfaRefArray _removedObjects = new AlfaRefArray();
         private TreeNode _groupRoot;
         private const string GroupRootName = "RootUIG";
         List<ActionHandler> _contectMenuList = new List<ActionHandler>();
@@ -33,7 +33,7 @@ namespace ZalsaLio
 
         private ContextMenuBuilder _contextMenuBuilder;
 
-        public UIThemes_TreeManager(TorlafenCore.TorlafenModelSource aMS, ZalsaLioExplorer aTree) : base(aMS, aTree)
+        public UIThemes_TreeManager(AlfaCore.AlfaModelSource aMS, ZalsaLioExplorer aTree) : base(aMS, aTree)
         {
             _nodes = Nodes;
             _aMS = aMS;
@@ -58,7 +58,7 @@ namespace ZalsaLio
             // the save is abandoned and nothing is written.
             if (ms.GetActiveTransaction() != null)
             {
-                if (TorlafenGui.ShowWarningYesNo("Transaction is open!\r\nRollback transaction?"))
+                if (AlfaGui.ShowWarningYesNo("Transaction is open!\r\nRollback transaction?"))
                 {
                     ms.EndInMemoryTransaction(false, false);
                 }
@@ -89,7 +89,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowWarning(ex.Message);
+                AlfaGui.ShowWarning(ex.Message);
                 return;
             }
             // The tree is rebuilt from the database after a successful save. On failure the
@@ -112,10 +112,10 @@ namespace ZalsaLio
             // sole test for whether the roots already exist.
             if (aSelObj == null || _nodes.Find(GroupRootName, false).Count() == 0)
             {
-                _groupRoot = _nodes.Add((QuanoLix.TorlafenUIControlTexts.UIStyleGroup_plural.GetDescription()));
+                _groupRoot = _nodes.Add((QuanoLix.AlfaUIControlTexts.UIStyleGroup_plural.GetDescription()));
                 _groupRoot.Name = GroupRootName;
                 _groupRoot.StateImageKey = SubTreeType.UITheme.GetEnumName();
-                _themeRoot = _nodes.Add((QuanoLix.TorlafenUIControlTexts.UITheme_plural.GetDescription()));
+                _themeRoot = _nodes.Add((QuanoLix.AlfaUIControlTexts.UITheme_plural.GetDescription()));
                 _themeRoot.StateImageKey = SubTreeType.UITheme.GetEnumName();
             }
             CreateUIGroupTreeNodes(aSelObj);
@@ -137,19 +137,19 @@ namespace ZalsaLio
             }
         }
 
-        public bool FillContextMenu(TorlafenContextMenu cMenu, TreeNode aNode)
+        public bool FillContextMenu(AlfaContextMenu cMenu, TreeNode aNode)
         {
             // The two root nodes have their own fixed menus. Every other node gets a menu only if
             // its Tag is a UIGrid.
             if (aNode == _themeRoot)
             {
-                cMenu.Add(QuanoLix.TorlafenUIControlTexts.UITheme.GetDescription(), new ActionHandler(CmNewUITheme));
+                cMenu.Add(QuanoLix.AlfaUIControlTexts.UITheme.GetDescription(), new ActionHandler(CmNewUITheme));
                 cMenu.AddSeparator();
                 return true;
             }
             else if (aNode == _groupRoot)
             {
-                cMenu.Add(QuanoLix.TorlafenUIControlTexts.UIStyleGroup.GetDescription(), new ActionHandler(CmNewUIStyleGroup));
+                cMenu.Add(QuanoLix.AlfaUIControlTexts.UIStyleGroup.GetDescription(), new ActionHandler(CmNewUIStyleGroup));
                 cMenu.AddSeparator();
                 return true;
             }
@@ -157,7 +157,7 @@ namespace ZalsaLio
             return AddContextMenu(aNode, aNode.Tag, cMenu);
         }
 
-        private bool AddContextMenu(TreeNode aNode, object value, TorlafenContextMenu cMenu)
+        private bool AddContextMenu(TreeNode aNode, object value, AlfaContextMenu cMenu)
         {
             // Returning false tells the caller that this subtree adds no menu for the node.
             if (!(value is UIGrid))
@@ -178,7 +178,7 @@ namespace ZalsaLio
             {
 
 
-                TorlafenUniEntry contextMenuItem = null;
+                AlfaUniEntry contextMenuItem = null;
 
                 switch (menu.CommandType)
                 {
@@ -215,9 +215,9 @@ namespace ZalsaLio
         /// Delete, copy and paste use the menu's standard items, which bring their own captions.
         /// All other commands use the model's Name as caption.
         /// </summary>
-        private TorlafenUniEntry CreateContextMenu(TorlafenContextMenu cMenu, ThemeContextMenuModel menu, ActionHandler cmd)
+        private AlfaUniEntry CreateContextMenu(AlfaContextMenu cMenu, ThemeContextMenuModel menu, ActionHandler cmd)
         {
-            TorlafenUniEntry entry = null;
+            AlfaUniEntry entry = null;
             switch (menu.Command)
             {
                 case "CmDelete":
@@ -240,7 +240,7 @@ namespace ZalsaLio
 
         public override void SetPropertyGridObject(TreeNode aNode)
         {
-            TorlafenObjDescriptor descr = null;
+            AlfaObjDescriptor descr = null;
             // The grid is cleared first, so a node whose Tag matches none of the types below
             // leaves it empty.
             propGrid.SelectedObject = null;
@@ -290,12 +290,12 @@ namespace ZalsaLio
                 propGrid.SelectedObject = descr;
                 // Both member and method changes go to OnNodeChanged. A fresh descriptor, with
                 // fresh handlers, is built on every selection.
-                descr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-                descr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+                descr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+                descr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
             }
         }
 
-        public void OnNodeChanged(Object sender, TorlafenDEventArgs e)
+        public void OnNodeChanged(Object sender, AlfaDEventArgs e)
         {
             // A change is applied to whatever node is selected when the event fires, which is the
             // node whose descriptor raised it.
@@ -315,19 +315,19 @@ namespace ZalsaLio
             }
         }
 
-        internal void CmCopy(TorlafenUniEntry anEntry)
+        internal void CmCopy(AlfaUniEntry anEntry)
         {
 
         }
 
 
 
-        internal void CmPaste(TorlafenUniEntry anEntry)
+        internal void CmPaste(AlfaUniEntry anEntry)
         {
 
         }
 
-        internal void CmDelete(TorlafenUniEntry anEntry)
+        internal void CmDelete(AlfaUniEntry anEntry)
         {
             // The selection moves to the parent before the node is removed, so the selection never
             // refers to a detached node.
@@ -344,7 +344,7 @@ namespace ZalsaLio
             EndUpdate();
         }
 
-        private void CmNewUIStyleGroup(TorlafenUniEntry anEntry)
+        private void CmNewUIStyleGroup(AlfaUniEntry anEntry)
         {
             string groupName = _uiStyleGroupList.GetUniqueName();
             TreeNode node = _groupRoot.Nodes.Add(groupName);
@@ -359,14 +359,14 @@ namespace ZalsaLio
             node.StateImageKey = SubTreeType.UITheme.GetEnumName();
             if (_aMS.ExpandManager.IsExpand)
             {
-                uIStyleGroup.Accessibility = TorlafenAccessibility.EditAll;
+                uIStyleGroup.Accessibility = AlfaAccessibility.EditAll;
             }
             _uiStyleGroupList.Add(uIStyleGroup);
             _aMS.ExpandManager.Changed = true;
             SelectedNode = node;
         }
 
-        private void CmNewUITheme(TorlafenUniEntry anEntry)
+        private void CmNewUITheme(AlfaUniEntry anEntry)
         {
             // Theme names come from GetUniqueName for the same reason as style groups. EditAll is
             // likewise set only when ExpandManager.IsExpand holds.
@@ -383,39 +383,39 @@ namespace ZalsaLio
             node.StateImageKey = SubTreeType.UITheme.GetEnumName();
             if (_aMS.ExpandManager.IsExpand)
             {
-                uIThemeGrid.Accessibility = TorlafenAccessibility.EditAll;
+                uIThemeGrid.Accessibility = AlfaAccessibility.EditAll;
             }
             _uiThemeGridList.Add(uIThemeGrid);
             _aMS.ExpandManager.Changed = true;
             SelectedNode = node;
         }
 
-        private void CmAddGroup(TorlafenUniEntry anEntry)
+        private void CmAddGroup(AlfaUniEntry anEntry)
         {
             // This command expects a theme node. Its Tag is cast to UIThemeGrid without a further
             // check.
             if (SelectedNode == null) return;
             UIThemeGrid selectedGrid = SelectedNode.Tag as UIThemeGrid;
             List<string> existingGroup = selectedGrid.UIThemeStyleGroupGrids.Select(g => g.Name).ToList();
-            TorlafenObjSelectComboDlg torlafenObjSelectComboDlg = new TorlafenObjSelectComboDlg()
+            AlfaObjSelectComboDlg alfaObjSelectComboDlg = new AlfaObjSelectComboDlg()
             {
                 SelectionMode = System.Windows.Forms.SelectionMode.One,
-                Text = TorlafenCore.Tr.Translate("Select Style Group"),
+                Text = AlfaCore.Tr.Translate("Select Style Group"),
             };
             // The list offers only groups not already in the theme and with a non-empty Reference,
             // so unsaved groups cannot be added.
-            torlafenObjSelectComboDlg.Items = _uiStyleGroupList.Where(ng => existingGroup.Contains(ng.Name) == false && TorlafenReference.IsNullOrEmpty(ng.Reference) == false).Select(g => g.Name).ToList();
+            alfaObjSelectComboDlg.Items = _uiStyleGroupList.Where(ng => existingGroup.Contains(ng.Name) == false && AlfaReference.IsNullOrEmpty(ng.Reference) == false).Select(g => g.Name).ToList();
 
-            DialogResult res = torlafenObjSelectComboDlg.ShowDialog();
-            torlafenObjSelectComboDlg.Dispose();
-            if (res != DialogResult.OK || torlafenObjSelectComboDlg.SelectionCount == 0)
+            DialogResult res = alfaObjSelectComboDlg.ShowDialog();
+            alfaObjSelectComboDlg.Dispose();
+            if (res != DialogResult.OK || alfaObjSelectComboDlg.SelectionCount == 0)
                 return;
 
             string selectedGroup = null;
             // With SelectionMode.One there is at most one selection. The loop keeps the last one.
-            for (int i = 0; i < torlafenObjSelectComboDlg.Selection.Count; i++)
+            for (int i = 0; i < alfaObjSelectComboDlg.Selection.Count; i++)
             {
-                selectedGroup = torlafenObjSelectComboDlg.Selection[i].ToString();
+                selectedGroup = alfaObjSelectComboDlg.Selection[i].ToString();
             }
 
             UIStyleGroupGrid styleGroup = _uiStyleGroupList.FirstOrDefault(g => g.Name == selectedGroup);
@@ -492,7 +492,7 @@ namespace ZalsaLio
         /// attribute values that exist in the source group but are missing here. Matching is by
         /// Name. Existing entries and their values are never changed or removed.
         /// </summary>
-        private void CmUpdateThemeGroupAttributes(TorlafenUniEntry anEntry)
+        private void CmUpdateThemeGroupAttributes(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             UIThemeGrid themeGrid = SelectedNode.Parent.Tag as UIThemeGrid;
@@ -563,7 +563,7 @@ namespace ZalsaLio
         /// This command expects a style-group node. The new style is selected before defaults are
         /// added, so it becomes the selection.
         /// </summary>
-        private void CmNewUIStyle(TorlafenUniEntry anEntry)
+        private void CmNewUIStyle(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             UIStyleGroupGrid styleGroup = SelectedNode.Tag as UIStyleGroupGrid;
@@ -589,7 +589,7 @@ namespace ZalsaLio
             }
         }
 
-        private void CmUpdateDefaultStyle(TorlafenUniEntry anEntry)
+        private void CmUpdateDefaultStyle(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             // ExpandManager is marked changed only when at least one attribute was actually added.
@@ -600,14 +600,14 @@ namespace ZalsaLio
 
         }
 
-        private void CmDefaultUIItems(TorlafenUniEntry anEntry)
+        private void CmDefaultUIItems(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             CreateDefaultItems(SelectedNode);
             _aMS.ExpandManager.Changed = true;
         }
 
-        private void CmSetAsDefaultTheme(TorlafenUniEntry anEntry)
+        private void CmSetAsDefaultTheme(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             UIThemeGrid uIThemeGrid = SelectedNode.Tag as UIThemeGrid;
@@ -615,7 +615,7 @@ namespace ZalsaLio
             RescanTree(this);
         }
 
-        private void CmSetAsCustomerConfigurable(TorlafenUniEntry anEntry)
+        private void CmSetAsCustomerConfigurable(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             UIThemeGrid uIThemeGrid = SelectedNode.Tag as UIThemeGrid;
@@ -735,7 +735,7 @@ namespace ZalsaLio
             return count;
         }
 
-        private void CmNewStyleAttribute(TorlafenUniEntry anEntry)
+        private void CmNewStyleAttribute(AlfaUniEntry anEntry)
         {
             if (SelectedNode == null) return;
             UIStyleGrid selectedUIStyleGrid = SelectedNode.Tag as UIStyleGrid;

@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
 
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using QuanoLix;
 using BellaTra;
@@ -20,13 +20,13 @@ namespace ZalsaLio
 	{
 		//-------
 		private ZalsaLioManager designManager;
-		TorlafenViewScheme viewScheme;
+		AlfaViewScheme viewScheme;
 
-		TorlafenGrid classGrid;
-		TorlafenGrid objGrid;
+		AlfaGrid classGrid;
+		AlfaGrid objGrid;
         DesignObjectInfo baseObject;
 
-        TorlafenDataSetSettings classDSSet = null;
+        AlfaDataSetSettings classDSSet = null;
 
         private System.Windows.Forms.Panel mainPanel;
         private System.ComponentModel.IContainer components;
@@ -57,21 +57,21 @@ namespace ZalsaLio
 		}
 
 		//---------
-		public ViewSchemeDesigner(ZalsaLioManager aDesignManager, TorlafenViewScheme vs)
+		public ViewSchemeDesigner(ZalsaLioManager aDesignManager, AlfaViewScheme vs)
 		{
 			InitializeComponent();
 
 			designManager = aDesignManager;
 			viewScheme = vs;
 
-			classGrid = new TorlafenGrid();
+			classGrid = new AlfaGrid();
 			classGrid.Dock = DockStyle.Fill;
 			classGrid.OnToggleDataSetRow += new ToggleDataSetRowEventHandler(OnToggleClassDataSetRow);
 			classGrid.OnCellChanged += new CellchangedEventHandler(OnClassesCellChanged);
 			classGrid.OnSelectRow += new DataSetSelectEventHandler(OnSelectClassRow);
 			classGridPanel.Controls.Add(classGrid);
 
-			objGrid = new TorlafenGrid();
+			objGrid = new AlfaGrid();
 			objGrid.Dock = DockStyle.Fill;
 			objGrid.OnSelectRow += new DataSetSelectEventHandler(OnSelectObjectRow);
 			objGridPanel.Controls.Add(objGrid);
@@ -168,75 +168,75 @@ namespace ZalsaLio
 		{
 			SetClassesCstm();
 			SetObjectsCstm();
-			TorlafenResizeableForm.ForceResize(null);
+			AlfaResizeableForm.ForceResize(null);
 		}
 		//-------------------
 		private void SetClassesCstm()
 		{
-			TorlafenModelSource modelSource = TorlafenRunTimeEnv.ModelSource;
-			TorlafenViewManager viewManager = modelSource.ViewManager;
+			AlfaModelSource modelSource = AlfaRunTimeEnv.ModelSource;
+			AlfaViewManager viewManager = modelSource.ViewManager;
 
 			if (classGrid.DataSet != null)
 				classDSSet = classGrid.DataSet.GetSettings();
 			else
 				classDSSet = null;
 
-			TorlafenDataSet ds = new TorlafenDataSet();
+			AlfaDataSet ds = new AlfaDataSet();
 			ds.IsTree = true;
-			ds.AddColumn("Name", TorlafenValueType.TYPE_STRING, true);
-            ds.AddColumn("Usage", TorlafenValueType.TYPE_BOOL, true);
+			ds.AddColumn("Name", AlfaValueType.TYPE_STRING, true);
+            ds.AddColumn("Usage", AlfaValueType.TYPE_BOOL, true);
 
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
 			ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));
             ds.Info.CreateColInfo(Tr.Translate("Use in View Scheme"), ds.GetColIndex("Usage"));
 
-			ds.TreeInfoType = DSTreeInfoType.TORLAFEN_DS_TREE_INFO_IMAGE_ONLY;
+			ds.TreeInfoType = DSTreeInfoType.ALFA_DS_TREE_INFO_IMAGE_ONLY;
 
-            TorlafenStrArray classArray = modelSource.GetAllClassNames(true, !designManager.ModelSource.ExpandManager.IsDeveloper, false, false);
+            AlfaStrArray classArray = modelSource.GetAllClassNames(true, !designManager.ModelSource.ExpandManager.IsDeveloper, false, false);
 
 			// по умолчанию сортируем по именам
             classArray.Sort();
 
             for (int i = 0; i < classArray.Count; i++)
             {
-				TorlafenClassCstm cCstm = viewScheme.GetClassCustomization(classArray[i]);
+				AlfaClassCstm cCstm = viewScheme.GetClassCustomization(classArray[i]);
 
 				// This fills viewScheme while rebuilding the grid. It runs for every listed class,
 				// including those later skipped because they have no settings.
 				if (cCstm == null) // такие ситуации получаются после импорта кастомизации
 				{
 					// добавляем кастомизацию на отсутствующий класс в viewScheme
-					cCstm = new TorlafenClassCstm(classArray[i]);
+					cCstm = new AlfaClassCstm(classArray[i]);
 					viewScheme.Classes[classArray[i]] = cCstm;
 				}
 
 				string stereotype = "";
-                string clsName = TorlafenClass.ParseClassName(classArray[i], ref stereotype);
+                string clsName = AlfaClass.ParseClassName(classArray[i], ref stereotype);
 				
-				TorlafenClassSettingsArray cSettings = new TorlafenClassSettingsArray(); 
+				AlfaClassSettingsArray cSettings = new AlfaClassSettingsArray(); 
                 viewManager.ClassSettingsArray.FindByClass(clsName, stereotype, cSettings);
 				
 				// Только те классы, для которых есть настройки
 				if (cSettings.Count != 0)
                 {
-					TorlafenDataSetRow newRow = ds.AddEmptyRow();
+					AlfaDataSetRow newRow = ds.AddEmptyRow();
 					newRow.Tag = cCstm;
 					// RowID comes from string.GetHashCode. In .NET 8 that hash is randomized per
 					// process, so IDs match only within one run, and equal names give equal IDs.
 					newRow.RowID = (int)classArray[i].GetHashCode();
 					newRow.Values[ds.GetColIndex("Name")].Set(classArray[i]);
-					newRow.RowInfo = new TorlafenDataSetRowInfo();
+					newRow.RowInfo = new AlfaDataSetRowInfo();
 					newRow.RowInfo.BgColor = Color.Gainsboro;
 
                     for(int j=0; j<cSettings.Count; j++)
                     {
-                        TorlafenClassSettings cSetting = cSettings[j];
+                        AlfaClassSettings cSetting = cSettings[j];
 
-                        TorlafenDataSetRow clsSetRow = newRow.CreateSubRow();
+                        AlfaDataSetRow clsSetRow = newRow.CreateSubRow();
                         clsSetRow.Tag = cSetting;
                         clsSetRow.RowID = (int)cSetting.Name.GetHashCode();
                         clsSetRow.Values[ds.GetColIndex("Name")].Set(cSetting.Name);
-                        clsSetRow.RowInfo = new TorlafenDataSetRowInfo();
+                        clsSetRow.RowInfo = new AlfaDataSetRowInfo();
                         
                         clsSetRow.CreateCellInfo(ds.GetColIndex("Usage"), false);
                         // A setting is marked used when its name equals the class customization's
@@ -255,33 +255,33 @@ namespace ZalsaLio
 		//--------------
 		private void SetObjectsCstm()
 		{
-			TorlafenDataSet ds = new TorlafenDataSet();
-			ds.Info = new TorlafenDataSetInfo();
+			AlfaDataSet ds = new AlfaDataSet();
+			ds.Info = new AlfaDataSetInfo();
 
-			ds.AddColumn("Name", TorlafenValueType.TYPE_STRING, true);
-			ds.AddColumn("Type", TorlafenValueType.TYPE_STRING, true);
+			ds.AddColumn("Name", AlfaValueType.TYPE_STRING, true);
+			ds.AddColumn("Type", AlfaValueType.TYPE_STRING, true);
 
 			ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));
 			ds.Info.CreateColInfo(Tr.Translate("Type"), ds.GetColIndex("Type"));
 
-			TorlafenViewSchemeItemArray vsItemArray = viewScheme.Items.GetAsArray();
+			AlfaViewSchemeItemArray vsItemArray = viewScheme.Items.GetAsArray();
 
 			for (int i = 0; i < vsItemArray.Count; i++)
 			{
-				TorlafenViewSchemeItem vsItem = vsItemArray[i];
+				AlfaViewSchemeItem vsItem = vsItemArray[i];
 
-                TorlafenDataSetRow row = ds.AddEmptyRow();
+                AlfaDataSetRow row = ds.AddEmptyRow();
                 row.Tag = vsItem;
 
 				row.Values[ds.GetColIndex("Name")].Set(vsItem.Name);
 
 				string tp = "";
 				// The first matching type wins. Items of none of these types get an empty Type.
-				if (vsItem is TorlafenObjectViewCstm)
+				if (vsItem is AlfaObjectViewCstm)
 					tp = "ObjectView";
-                else if (vsItem is TorlafenViewCstm)
+                else if (vsItem is AlfaViewCstm)
 					tp = "ViewDef";
-                else if (vsItem is TorlafenPresObjectCstm)
+                else if (vsItem is AlfaPresObjectCstm)
                     tp = "PresentationObject";
 
 				row.Values[ds.GetColIndex("Type")].Set(tp);
@@ -293,7 +293,7 @@ namespace ZalsaLio
 		protected override void OnResize(EventArgs e)
 		{
 			base.OnResize (e);
-			TorlafenResizeableForm.ForceResize(null);			
+			AlfaResizeableForm.ForceResize(null);			
 		}
 		//---------
 		protected void OnToggleClassDataSetRow(int iRow)
@@ -305,21 +305,21 @@ namespace ZalsaLio
 		//-------
 		private void OnClassesCellChanged(int iCol, int iRow, CellChangedEventArgs e)
 		{
-			TorlafenDataSet ds = classGrid.DataSet;
-			TorlafenDataSetRow curRow = ds[iRow];
+			AlfaDataSet ds = classGrid.DataSet;
+			AlfaDataSetRow curRow = ds[iRow];
 
 			// Only setting rows under a class row are handled. Class rows and rows with other
 			// parents are ignored.
-			if (!(curRow.Tag is TorlafenClassSettings))
+			if (!(curRow.Tag is AlfaClassSettings))
 				return;
 
 			if (curRow.Parent == null)
 				return;
-			if (!(curRow.Parent.Tag is TorlafenClassCstm))
+			if (!(curRow.Parent.Tag is AlfaClassCstm))
 				return;
 
-			TorlafenClassSettings cSetting = (TorlafenClassSettings)curRow.Tag;
-			TorlafenClassCstm cCstm = (TorlafenClassCstm)curRow.Parent.Tag;
+			AlfaClassSettings cSetting = (AlfaClassSettings)curRow.Tag;
+			AlfaClassCstm cCstm = (AlfaClassCstm)curRow.Parent.Tag;
 
 			// Unchecking stores an empty name. No setting row then matches cCstm.ClassSettings in
 			// SetClassesCstm, so none is shown as used.
@@ -333,7 +333,7 @@ namespace ZalsaLio
 		    designManager.ModelSource.ExpandManager.Changed = true;
 
 			// Сбрасываем все остальные подклассы
-			TorlafenDataSetRowArray childs = new TorlafenDataSetRowArray();
+			AlfaDataSetRowArray childs = new AlfaDataSetRowArray();
             curRow.Parent.GetAllChildRows(childs);
 			childs.Remove(curRow);
 			childs.Remove(curRow.Parent);
@@ -356,7 +356,7 @@ namespace ZalsaLio
 			// Selection events outside the row range are ignored.
 			if (iRow >= 0 && iRow < classGrid.DataSet.Count)
 			{
-				TorlafenDataSetRow row = classGrid.DataSet[iRow];
+				AlfaDataSetRow row = classGrid.DataSet[iRow];
 				SetPropertyGridObject(row.Tag);				
 			}
 		}
@@ -365,7 +365,7 @@ namespace ZalsaLio
 		{
 			if (iRow >= 0 && iRow < objGrid.DataSet.Count)
 			{
-				TorlafenDataSetRow row = objGrid.DataSet[iRow];
+				AlfaDataSetRow row = objGrid.DataSet[iRow];
 				SetPropertyGridObject(row.Tag);				
 			}
 		}
@@ -388,31 +388,31 @@ namespace ZalsaLio
             designManager.PropertyGrid.SelectedObject = null;
             designManager.PropertyGrid.Refresh();
 
-			TorlafenObjDescriptor descriptor = null;
+			AlfaObjDescriptor descriptor = null;
 
-			if (anObj is TorlafenClassCstm)
+			if (anObj is AlfaClassCstm)
 			{
-				TorlafenClassCstm theObj = (TorlafenClassCstm)anObj;
+				AlfaClassCstm theObj = (AlfaClassCstm)anObj;
 
                 designManager.SetGridCaption(theObj.Name);
 
-				descriptor = new TorlafenClassCstmDDescriptor(designManager.PropertyGrid, theObj);
+				descriptor = new AlfaClassCstmDDescriptor(designManager.PropertyGrid, theObj);
 			}
-			else if (anObj is TorlafenClassSettings)
+			else if (anObj is AlfaClassSettings)
 			{
-				TorlafenClassSettings theObj = (TorlafenClassSettings)anObj;
+				AlfaClassSettings theObj = (AlfaClassSettings)anObj;
 
                 designManager.SetGridCaption(theObj.Name);
 
-				descriptor = new TorlafenClassSettingsDescriptor(designManager.PropertyGrid, theObj);
+				descriptor = new AlfaClassSettingsDescriptor(designManager.PropertyGrid, theObj);
 			}
-			else if (anObj is TorlafenViewSchemeItem)
+			else if (anObj is AlfaViewSchemeItem)
 			{
-				TorlafenViewSchemeItem theObj = (TorlafenViewSchemeItem)anObj;
+				AlfaViewSchemeItem theObj = (AlfaViewSchemeItem)anObj;
 
                 designManager.SetGridCaption(theObj.Name);
 
-				descriptor = new TorlafenViewSchemeItemDDescriptor(designManager.PropertyGrid, theObj);
+				descriptor = new AlfaViewSchemeItemDDescriptor(designManager.PropertyGrid, theObj);
 			}
 
 			// Если дескриптор установлен - устанавливаем объект и подписываемся на событие изменения дескриптора.
@@ -420,24 +420,24 @@ namespace ZalsaLio
 			{
 				// A new descriptor is made on every selection, so these handlers attach only to
 				// the descriptor now shown.
-				descriptor.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnSelectedNodeMemberChanged);
-				descriptor.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnSelectedNodeMethodChanged);
+				descriptor.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnSelectedNodeMemberChanged);
+				descriptor.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnSelectedNodeMethodChanged);
                 designManager.PropertyGrid.SelectedObject = descriptor;
 			}
 		}
 		//---------
-		private void OnSelectedNodeMemberChanged(object sender, TorlafenDEventArgs args)
+		private void OnSelectedNodeMemberChanged(object sender, AlfaDEventArgs args)
 		{
 			object obj = args.Descriptor.BaseObject;
 
-			if (obj is TorlafenClassCstm)
+			if (obj is AlfaClassCstm)
 			{
 				// так как алгоритм сравнения работает по имени
 				// класса все получилось очень просто
 				// в классах сравнении при проверке равенства объектов происходит проверка
 				// равенства ссылок и выскакивает ошибка повторного добавления объекта
 				// в коллекцию
-				TorlafenClassCstm clsCstm = (TorlafenClassCstm)obj;
+				AlfaClassCstm clsCstm = (AlfaClassCstm)obj;
 				// The customization is added back only when the scheme has none under that name.
 				// Adding it again would fail as a duplicate.
 				if (viewScheme.GetClassCustomization(clsCstm.Name) == null)
@@ -447,20 +447,20 @@ namespace ZalsaLio
 				designManager.ModelSource.ViewManager.ChangeObject(viewScheme);
 				designManager.ModelSource.ExpandManager.Changed = true;
 			}
-			else if (obj is TorlafenGuiScheme.EditorRenderingOptioins)
+			else if (obj is AlfaGuiScheme.EditorRenderingOptioins)
 			{
                 // Rendering options have no change tracking of their own. The change is recorded
                 // on the TorlafenClassSettings of the parent descriptor, which must be of that
                 // type.
-                TorlafenClassSettings clsSet = args.Descriptor.Parent.BaseObject as TorlafenClassSettings;
+                AlfaClassSettings clsSet = args.Descriptor.Parent.BaseObject as AlfaClassSettings;
 				
                 clsSet.Changed = true;
 				designManager.ModelSource.ViewManager.ChangeObject(clsSet);
 				designManager.ModelSource.ExpandManager.Changed = true;
 			}
-            else if (obj is TorlafenClassSettings)
+            else if (obj is AlfaClassSettings)
             {
-                TorlafenClassSettings theObj = obj as TorlafenClassSettings;
+                AlfaClassSettings theObj = obj as AlfaClassSettings;
 
                 theObj.Changed = true;
                 designManager.ModelSource.ViewManager.ChangeObject(theObj);
@@ -468,13 +468,13 @@ namespace ZalsaLio
             }
 		}
 		//-----------
-		private void OnSelectedNodeMethodChanged(object sender, TorlafenDEventArgs args)
+		private void OnSelectedNodeMethodChanged(object sender, AlfaDEventArgs args)
 		{
 			object obj = args.Descriptor.BaseObject;
 
-			if (obj is TorlafenClassSettings)
+			if (obj is AlfaClassSettings)
 			{
-				TorlafenClassSettings theObj = obj as TorlafenClassSettings;
+				AlfaClassSettings theObj = obj as AlfaClassSettings;
 
                 theObj.Changed = true;
 				designManager.ModelSource.ViewManager.ChangeObject(theObj);
@@ -499,14 +499,14 @@ namespace ZalsaLio
 				string filename = saveDlg.FileName;
 
                 PORenderSettings resultViewerParams = new PORenderSettings();
-                resultViewerParams.ExportType = TorlafenExportType.Excel;
-                TorlafenDataSetExcelWriter dsWriter = new TorlafenDataSetExcelWriter(
-                    TorlafenRunTimeEnv.ModelSource, resultViewerParams);
+                resultViewerParams.ExportType = AlfaExportType.Excel;
+                AlfaDataSetExcelWriter dsWriter = new AlfaDataSetExcelWriter(
+                    AlfaRunTimeEnv.ModelSource, resultViewerParams);
                 dsWriter.WriteXls(filename, classGrid.DataSet);
 			}
             catch (Exception ex) 
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
 		}
 		//------------
@@ -514,21 +514,21 @@ namespace ZalsaLio
 		{
 			try
 			{
-				TorlafenViewManager viewManager = TorlafenRunTimeEnv.ModelSource.ViewManager;
+				AlfaViewManager viewManager = AlfaRunTimeEnv.ModelSource.ViewManager;
 
 				// Only the first selected row is used, and it must be a class row carrying a
 				// TorlafenClassCstm. Any other tag makes the cast throw, and the catch below
 				// reports it.
-				TorlafenIntArray rows = classGrid.DataSet.SelectedIndexes;
+				AlfaIntArray rows = classGrid.DataSet.SelectedIndexes;
 
-				TorlafenDataSetRow parentRow = classGrid.DataSet[rows[0]];
-                TorlafenClassCstm cCstm = (TorlafenClassCstm)parentRow.Tag;
+				AlfaDataSetRow parentRow = classGrid.DataSet[rows[0]];
+                AlfaClassCstm cCstm = (AlfaClassCstm)parentRow.Tag;
 
 				string cClassName = "";
                 string stereotype = "";
-                cClassName = TorlafenClass.ParseClassName(cCstm.Name, ref stereotype);
+                cClassName = AlfaClass.ParseClassName(cCstm.Name, ref stereotype);
 
-                TorlafenClassSettings newClsSettings = new TorlafenClassSettings();
+                AlfaClassSettings newClsSettings = new AlfaClassSettings();
                 newClsSettings.ClassName = cClassName;
                 newClsSettings.Stereotype = stereotype;
                 // The unique name starts from the class name, plus "_" and the stereotype when
@@ -543,12 +543,12 @@ namespace ZalsaLio
                 if (viewManager.ClassSettingsArray.FindDefaultByClass(cClassName, stereotype) == null)
                     newClsSettings.IsDefault = true;
 
-				newClsSettings.Guid = TorlafenGuid.New();
+				newClsSettings.Guid = AlfaGuid.New();
 
 				// Settings made by non-developers are protected.
 				if (!designManager.ModelSource.ExpandManager.IsDeveloper)
 				{
-					newClsSettings.Accessibility = TorlafenAccessibility.TORLAFEN_ACCESSIBILITY_PROTECTED;
+					newClsSettings.Accessibility = AlfaAccessibility.ALFA_ACCESSIBILITY_PROTECTED;
 					// иначе не видны в Control Panel на клиентах
                     newClsSettings.Visibility = Visibility.Client;
 				}
@@ -562,20 +562,20 @@ namespace ZalsaLio
 				// The new row, its expansion and its selection go on the current data set before
 				// SetClassesCstm runs. That method reads this data set's settings and carries them
 				// into the rebuilt tree, where a row for the new setting appears.
-				TorlafenDataSetRow clsSetRow = parentRow.CreateSubRow();
+				AlfaDataSetRow clsSetRow = parentRow.CreateSubRow();
 				clsSetRow.Tag = newClsSettings;
 				clsSetRow.Values[classGrid.DataSet.GetColIndex("Name")].Set(newClsSettings.Name);
-				clsSetRow.RowInfo = new TorlafenDataSetRowInfo();
+				clsSetRow.RowInfo = new AlfaDataSetRowInfo();
                 clsSetRow.CreateCellInfo(classGrid.DataSet.GetColIndex("Usage"), false);
 
 				parentRow.IsExpanded = true;
 				clsSetRow.IsSelected = true;
 				SetClassesCstm();
-				TorlafenResizeableForm.ForceResize(this);
+				AlfaResizeableForm.ForceResize(this);
 			}
 			catch (Exception ex) 
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
 		}
 		//------------
@@ -583,16 +583,16 @@ namespace ZalsaLio
 		{
             try
             {
-                TorlafenViewManager viewManager = designManager.ModelSource.ViewManager;
+                AlfaViewManager viewManager = designManager.ModelSource.ViewManager;
 
-                TorlafenDataSetRow parentRow = null;
+                AlfaDataSetRow parentRow = null;
 
-                TorlafenIntArray rows = classGrid.DataSet.SelectedIndexes;
+                AlfaIntArray rows = classGrid.DataSet.SelectedIndexes;
 
                 for (int i = 0; i < rows.Count; i++)
                 {
-                    TorlafenDataSetRow clsSetRow = classGrid.DataSet[rows[i]];
-                    TorlafenClassSettings clsSettings = (TorlafenClassSettings)clsSetRow.Tag;
+                    AlfaDataSetRow clsSetRow = classGrid.DataSet[rows[i]];
+                    AlfaClassSettings clsSettings = (AlfaClassSettings)clsSetRow.Tag;
 
                     if (parentRow == null)
                         parentRow = clsSetRow.Parent;
@@ -613,11 +613,11 @@ namespace ZalsaLio
                     parentRow.IsSelected = true;
 
                 SetClassesCstm();
-                TorlafenResizeableForm.ForceResize(this);
+                AlfaResizeableForm.ForceResize(this);
             }
 			catch (Exception ex) 
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
 		}
 		//------------
@@ -625,7 +625,7 @@ namespace ZalsaLio
 		{
             try
             {
-                TorlafenIntArray rows = classGrid.DataSet.SelectedIndexes;
+                AlfaIntArray rows = classGrid.DataSet.SelectedIndexes;
 
                 if (rows.Count == 0)
                 {
@@ -638,21 +638,21 @@ namespace ZalsaLio
                 // developers or public settings.
                 for (int i = 0; i < rows.Count; i++)
                 {
-                    TorlafenDataSetRow row = classGrid.DataSet[rows[i]];
+                    AlfaDataSetRow row = classGrid.DataSet[rows[i]];
 
-                    if (row.Tag is TorlafenClassCstm)
+                    if (row.Tag is AlfaClassCstm)
                     {
                         aToolStripButton.Enabled = (aToolStripButton == btnCreateClsSet);
 
                     }
                     else
                     {
-                        TorlafenClassSettings clsSet = row.Tag as TorlafenClassSettings;
+                        AlfaClassSettings clsSet = row.Tag as AlfaClassSettings;
 
                         if (clsSet != null)
                         {
                             aToolStripButton.Enabled = (aToolStripButton == btnDeleteClsSet) &&
-								(TorlafenRunTimeEnv.ModelSource.ExpandManager.IsDeveloper
+								(AlfaRunTimeEnv.ModelSource.ExpandManager.IsDeveloper
 								|| clsSet.IsPublic);
                         }
                     }
@@ -661,7 +661,7 @@ namespace ZalsaLio
             }
 			catch (Exception ex) 
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
 		}
 		
@@ -670,7 +670,7 @@ namespace ZalsaLio
 		{
             try
             {
-                TorlafenIntArray rows = objGrid.DataSet.SelectedIndexes;
+                AlfaIntArray rows = objGrid.DataSet.SelectedIndexes;
 
                 if (rows.Count == 0)
                 {
@@ -682,9 +682,9 @@ namespace ZalsaLio
                 // leave the previous value in place.
                 for (int i = 0; i < rows.Count; i++)
                 {
-                    TorlafenDataSetRow row = objGrid.DataSet[rows[i]];
+                    AlfaDataSetRow row = objGrid.DataSet[rows[i]];
 
-                    if (row.Tag is TorlafenViewSchemeItem)
+                    if (row.Tag is AlfaViewSchemeItem)
                     {
                         aToolStripButton.Enabled = (aToolStripButton == btnDeleteCstm);
                     }
@@ -693,7 +693,7 @@ namespace ZalsaLio
             }
             catch (Exception ex)
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
             }
 		}
 		//------------
@@ -713,27 +713,27 @@ namespace ZalsaLio
                 string filename = saveDlg.FileName;
 
                 PORenderSettings resultViewerParams = new PORenderSettings();
-                resultViewerParams.ExportType = TorlafenExportType.Excel;
-                TorlafenDataSetExcelWriter dsWriter = new TorlafenDataSetExcelWriter(
-                    TorlafenRunTimeEnv.ModelSource, resultViewerParams);
+                resultViewerParams.ExportType = AlfaExportType.Excel;
+                AlfaDataSetExcelWriter dsWriter = new AlfaDataSetExcelWriter(
+                    AlfaRunTimeEnv.ModelSource, resultViewerParams);
                 dsWriter.WriteXls(filename, objGrid.DataSet);
 			}
 			catch (Exception ex) 
             {
-                TorlafenGui.ShowError(this, ex);
+                AlfaGui.ShowError(this, ex);
 			}
 		}
 		//------------
 		private void OnDeleteObjectCstm(object sender, EventArgs e)
 		{
 			// Nothing is removed unless the user confirms.
-			if (!TorlafenGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected configuration(s)?")))
+			if (!AlfaGui.ShowWarningYesNo(Tr.Translate("Are you sure that you want to delete the selected configuration(s)?")))
 				return;
 
 			Cursor oldCursor = Cursor.Current;
 			try
 			{
-				TorlafenDataSet ds = objGrid.DataSet;
+				AlfaDataSet ds = objGrid.DataSet;
 				// Without a data set there is nothing to delete.
 				if (ds == null)
 					return;
@@ -741,9 +741,9 @@ namespace ZalsaLio
                 // visited.
                 for (int i = ds.Count - 1; i >= 0; i--)
                 {
-                    if (ds[i].IsSelected && ds[i].Tag is TorlafenViewSchemeItem)
+                    if (ds[i].IsSelected && ds[i].Tag is AlfaViewSchemeItem)
                     {
-                        TorlafenViewSchemeItem vs = (TorlafenViewSchemeItem)ds[i].Tag;
+                        AlfaViewSchemeItem vs = (AlfaViewSchemeItem)ds[i].Tag;
 
                         viewScheme.Items.Remove(vs);
                         ds.Rows.RemoveAt(i);
@@ -755,7 +755,7 @@ namespace ZalsaLio
 		        designManager.ModelSource.ExpandManager.Changed = true;
 
 				SetObjectsCstm();
-				TorlafenResizeableForm.ForceResize(this);
+				AlfaResizeableForm.ForceResize(this);
 
                 this.Cursor = Cursors.Default;
 			}
@@ -763,7 +763,7 @@ namespace ZalsaLio
 			{
                 this.Cursor = Cursors.Default;
 
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 		}
 		//-------------
@@ -773,7 +773,7 @@ namespace ZalsaLio
 			{
 				Cursor = Cursors.WaitCursor;
 				SetClassesCstm();
-				TorlafenResizeableForm.ForceResize(null);
+				AlfaResizeableForm.ForceResize(null);
 
 				// The rebuild replaced the rows, so the property grid no longer shows an object
 				// from the old tree.
@@ -781,7 +781,7 @@ namespace ZalsaLio
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 			finally
 			{

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using System.IO;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Xml;
 using BellaTra;
 using PrideRen;
@@ -18,18 +18,18 @@ namespace ZalsaLio
 	/// Lets users pick vocabulary files into a grid, one row per file or per vocabulary, then
 	/// imports all rows together when the dialog closes with OK.
 	/// </summary>
-	public class VocabularyImportDlg : TorlafenResizeableForm
+	public class VocabularyImportDlg : AlfaResizeableForm
 	{
-		TorlafenDataSet sourcesDS;
-		TorlafenDataSet culturesDS;
-		TorlafenTranslationManager manager;
-        TorlafenVocCompilation originCompls;
-		TorlafenModelSource ms;
-		TorlafenGrid grid;
+		AlfaDataSet sourcesDS;
+		AlfaDataSet culturesDS;
+		AlfaTranslationManager manager;
+        AlfaVocCompilation originCompls;
+		AlfaModelSource ms;
+		AlfaGrid grid;
 
-        TorlafenVocabularyArray sources;
-        TorlafenMMCultureArray cultures;
-        TorlafenMMUpdateErrorInfo errors;
+        AlfaVocabularyArray sources;
+        AlfaMMCultureArray cultures;
+        AlfaMMUpdateErrorInfo errors;
 
         /// <summary>
         /// When set, each grid row holds every vocabulary built from one file, and the source is
@@ -56,29 +56,29 @@ namespace ZalsaLio
 		private ZalsaLioToolButton btnAddVocInternal;
 		private ZalsaLioMenuSeparator sepDesignMenuSeparator1;
 
-        public VocabularyImportDlg(TorlafenVocCompilation originCompls, bool bUniqueIds)
+        public VocabularyImportDlg(AlfaVocCompilation originCompls, bool bUniqueIds)
 		{
 			InitializeComponent();
 
             this.UniqueIds = bUniqueIds;
             
 			// Set members
-			ms = TorlafenRunTimeEnv.ModelSource;
-            manager = new TorlafenTranslationManager(ms);
+			ms = AlfaRunTimeEnv.ModelSource;
+            manager = new AlfaTranslationManager(ms);
 
-            errors = new TorlafenMMUpdateErrorInfo(ms);
+            errors = new AlfaMMUpdateErrorInfo(ms);
 
-            grid = new TorlafenGrid();
+            grid = new AlfaGrid();
 			grid.Dock = DockStyle.Fill;
 			gridPanel.Controls.Add( grid );
 
 			//dataset shown in the grid: one row per imported file
-			TorlafenDataSet ds = ms.Context.CreateDataSet("","");
-			ds.AddColumn("Source",TorlafenValueType._STRING,true);
-			ds.AddColumn("Culture",TorlafenValueType._STRING,true);
-			ds.AddColumn("File",TorlafenValueType._STRING,true);
+			AlfaDataSet ds = ms.Context.CreateDataSet("","");
+			ds.AddColumn("Source",AlfaValueType._STRING,true);
+			ds.AddColumn("Culture",AlfaValueType._STRING,true);
+			ds.AddColumn("File",AlfaValueType._STRING,true);
 
-			ds.Info = new TorlafenDataSetInfo();
+			ds.Info = new AlfaDataSetInfo();
 			ds.Info.CreateColInfo(Tr.Translate("File"),ds.GetColIndex("File"));
 			ds.Info.CreateColInfo(Tr.Translate("Translation Source"),ds.GetColIndex("Source"));
 			ds.Info.CreateColInfo(Tr.Translate("Culture"),ds.GetColIndex("Culture"));
@@ -86,7 +86,7 @@ namespace ZalsaLio
             this.originCompls = originCompls;
 			//all vocabularies of the compilation
 			sources = this.originCompls.GetAllVocabularies();
-            TorlafenStrArray sourceNames = new TorlafenStrArray();
+            AlfaStrArray sourceNames = new AlfaStrArray();
             for (int i=0;i<sources.Count;i++)
             {
 			    sourceNames.Add(sources[i].Source);
@@ -104,13 +104,13 @@ namespace ZalsaLio
 
 			//cultures datasets
 			cultures = ms.MultiCultureManager.MMCultures;
-            sourceNames = new TorlafenStrArray();
+            sourceNames = new AlfaStrArray();
             for ( int i=0; i<cultures.Count; i++ )
 	            sourceNames.Add( cultures[i].DisplayName );
 			culturesDS = ms.Context.CreateStringDataSet(sourceNames,true,false,false);
 
 			grid.SetDataSet(ds);
-			TorlafenResizeableForm.ForceResize(this);
+			AlfaResizeableForm.ForceResize(this);
 
 			FormsTr.TranslateControl(this);
 			btnAddVocInternal.Visible = ms.ExpandManager.IsDeveloper;
@@ -130,7 +130,7 @@ namespace ZalsaLio
 		/// Filled by ImportVocabularies during a successful OK close, so callers read it after the
 		/// dialog returns.
 		/// </summary>
-		public TorlafenMMUpdateErrorInfo Errors
+		public AlfaMMUpdateErrorInfo Errors
 		{
 			get { return errors;}
 		}
@@ -159,7 +159,7 @@ namespace ZalsaLio
 
 		private void AddFiles(bool bLoadAsCustom)
 		{
-			TorlafenDataSet ds = grid.DataSet;
+			AlfaDataSet ds = grid.DataSet;
 			if (ds == null)
 				return;
 
@@ -174,19 +174,19 @@ namespace ZalsaLio
 				if (result != DialogResult.OK)
 					return;
 
-                TorlafenVocabularyArray vocArray = new TorlafenVocabularyArray();
+                AlfaVocabularyArray vocArray = new AlfaVocabularyArray();
 
 				for (int i=0;i < of.FileNames.Length;i++)
 				{
 					FileInfo fi = new FileInfo(of.FileNames[i]);
 					string ext = fi.Extension.ToUpper();
-                    TorlafenVocabulary voc;
+                    AlfaVocabulary voc;
 
 					switch (ext)
 					{
 						case ".XLS":
 						case ".XLSX":
-							voc = new TorlafenVocabulary();
+							voc = new AlfaVocabulary();
 
 							string fileName = fi.Name;
 							
@@ -214,20 +214,20 @@ namespace ZalsaLio
 								}
 							}
 
-							TorlafenDataSetExcelReader excelReader = new TorlafenDataSetExcelReader(
-								TorlafenRunTimeEnv.ModelSource, 
+							AlfaDataSetExcelReader excelReader = new AlfaDataSetExcelReader(
+								AlfaRunTimeEnv.ModelSource, 
 								fi.FullName
 							);
 
 							excelReader.ColHeaderRow = 1;
-							TorlafenDataSet resVocExcel = excelReader.ReadXls();
+							AlfaDataSet resVocExcel = excelReader.ReadXls();
 							
 							for ( int xx=0; xx<resVocExcel.Count; xx++ )
 							{
 								string orig = resVocExcel.GetString(xx, "Original");
 								string trans = resVocExcel.GetString(xx, "Translation");
 
-								TorlafenVocEntry e = new TorlafenVocEntry(orig);
+								AlfaVocEntry e = new AlfaVocEntry(orig);
 								e.Translation = trans;
 								// The CustomTranslation column is optional. A read failure is
 								// logged, and the entry is kept without a custom translation.
@@ -239,13 +239,13 @@ namespace ZalsaLio
 								// The hash uses the source found from the file name at read time.
 								// Changing the Source cell later does not recompute it.
 								if (string.IsNullOrEmpty(e.HashedId))
-									e.HashedId = TorlafenDBTranslationManager.Sha1Hash(voc.Source + "_" + e.Original);
+									e.HashedId = AlfaDBTranslationManager.Sha1Hash(voc.Source + "_" + e.Original);
 								
 								voc.Entries.Add(e);
 							}
 
 							//Add the file content to the dataset.
-							TorlafenDataSetRow vocRow;
+							AlfaDataSetRow vocRow;
 							vocRow = ds.AddEmptyRow();
 							vocRow.Tag = voc;
 							vocRow.Values[ds.GetColIndex("Source")].Set(voc.Source);
@@ -270,24 +270,24 @@ namespace ZalsaLio
 								vocReader.XmlResolver = null;
 								while (vocReader.Read())
 								{
-									if (vocReader.NodeType == XmlNodeType.Element && vocReader.Name == "TorlafenVocabulary")
+									if (vocReader.NodeType == XmlNodeType.Element && vocReader.Name == "AlfaVocabulary")
 									{
 										 // reading TorlafenVocabulary element
-										voc = new TorlafenVocabulary();
+										voc = new AlfaVocabulary();
 										voc.ReadXml(vocReader);
 
 										// Vocabularies of the invariant culture in XML files are
 										// skipped and get no grid row.
-										if (voc.Culture != TorlafenMultiCultureManager.Invariant)
+										if (voc.Culture != AlfaMultiCultureManager.Invariant)
 										{
 											if (bLoadAsCustom)
 												voc.CopyToCustomTranslation();
 
 											//Add the file content to the dataset.
-											TorlafenDataSetRow newVocRow = ds.AddEmptyRow();
+											AlfaDataSetRow newVocRow = ds.AddEmptyRow();
 											newVocRow.Tag = voc;
 											newVocRow.Values[ds.GetColIndex("Source")].Set(voc.Source);
-											if (voc.Culture == TorlafenMultiCultureManager.Invariant)
+											if (voc.Culture == AlfaMultiCultureManager.Invariant)
 												newVocRow.Values[ds.GetColIndex("Culture")].Set("Original");
 											else
 												newVocRow.Values[ds.GetColIndex("Culture")].Set(new System.Globalization.CultureInfo(voc.Culture).DisplayName);
@@ -318,14 +318,14 @@ namespace ZalsaLio
 
 							    for (int k=0;k < j;k++)
 							    {
-								    voc = new TorlafenVocabulary();
+								    voc = new AlfaVocabulary();
 								    voc.GetFromStream(inp);
 								
 								    //Add the file content to the dataset.
-								    TorlafenDataSetRow newVocRow = ds.AddEmptyRow();
+								    AlfaDataSetRow newVocRow = ds.AddEmptyRow();
 								    newVocRow.Tag = voc;
 								    newVocRow.Values[ds.GetColIndex("Source")].Set(voc.Source);
-								    if (voc.Culture == TorlafenMultiCultureManager.Invariant)
+								    if (voc.Culture == AlfaMultiCultureManager.Invariant)
 									    newVocRow.Values[ds.GetColIndex("Culture")].Set("Original");
 								    else
 									    newVocRow.Values[ds.GetColIndex("Culture")].Set(new System.Globalization.CultureInfo(voc.Culture).DisplayName);
@@ -342,17 +342,17 @@ namespace ZalsaLio
 				}
 
 				grid.SetDataSet(ds);
-				TorlafenResizeableForm.ForceResize(this);
+				AlfaResizeableForm.ForceResize(this);
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this,ex);
+				AlfaGui.ShowError(this,ex);
 			}
 		}
 
 		private void AddFilesWithUniqueIds(bool bLoadAsCustom)
 		{
-			TorlafenDataSet ds = grid.DataSet;
+			AlfaDataSet ds = grid.DataSet;
 			if (ds == null)
 				return;
 
@@ -376,19 +376,19 @@ namespace ZalsaLio
 				if (result != DialogResult.OK)
 					return;
 
-				TorlafenVocabularyArray vocArray = new TorlafenVocabularyArray();
+				AlfaVocabularyArray vocArray = new AlfaVocabularyArray();
 
 				for (int i=0;i < of.FileNames.Length;i++)
 				{
 					FileInfo fi = new FileInfo(of.FileNames[i]);
-					TorlafenDataSet fileds = null;
+					AlfaDataSet fileds = null;
 
 					// Only spreadsheets are read up front. Other files are passed with a null
 					// dataset and read by the manager itself.
 					if ((fi.Extension.ToUpper() == ".XLS") ||(fi.Extension.ToUpper() == ".XLSX"))
 					{
-						TorlafenDataSetExcelReader excelReader = new TorlafenDataSetExcelReader(
-							TorlafenRunTimeEnv.ModelSource, 
+						AlfaDataSetExcelReader excelReader = new AlfaDataSetExcelReader(
+							AlfaRunTimeEnv.ModelSource, 
 							fi.FullName
 							);
 
@@ -399,9 +399,9 @@ namespace ZalsaLio
 
 					int culture;
 
-					TorlafenVocabularyArray allvocs = manager.GenerateVocabularyArrayFromFile(fi, originCompls, out culture, fileds);
+					AlfaVocabularyArray allvocs = manager.GenerateVocabularyArrayFromFile(fi, originCompls, out culture, fileds);
 
-					TorlafenDataSetRow newVocRow = ds.AddEmptyRow();
+					AlfaDataSetRow newVocRow = ds.AddEmptyRow();
 					// The Tag holds an array here, not a single vocabulary. OnClosing relies on
 					// this to tell the two row kinds apart.
 					newVocRow.Tag = allvocs;
@@ -416,18 +416,18 @@ namespace ZalsaLio
 
 				}
 				grid.SetDataSet(ds);
-				TorlafenResizeableForm.ForceResize(this);
+				AlfaResizeableForm.ForceResize(this);
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 		}
 
 
 		private void OnRemoveFiles(object sender, EventArgs e)
 		{
-			TorlafenDataSet ds = grid.DataSet;
+			AlfaDataSet ds = grid.DataSet;
 			if (ds == null)
 				return;
 
@@ -439,7 +439,7 @@ namespace ZalsaLio
 					ds.Rows.RemoveAt(i);
 			}
 
-			TorlafenResizeableForm.ForceResize(this);
+			AlfaResizeableForm.ForceResize(this);
 		}
  
 
@@ -454,24 +454,24 @@ namespace ZalsaLio
 
 				Cursor = Cursors.WaitCursor;
 
-				TorlafenDataSet ds = grid.DataSet;
+				AlfaDataSet ds = grid.DataSet;
 				if (ds == null)
 					return;
 
 				DateTime imDatum = DateTime.Now;
-                TorlafenVocabularyArray allVocs = new TorlafenVocabularyArray();
-                TorlafenVocUpdateHistoryInfoArray allHistory = new TorlafenVocUpdateHistoryInfoArray();
+                AlfaVocabularyArray allVocs = new AlfaVocabularyArray();
+                AlfaVocUpdateHistoryInfoArray allHistory = new AlfaVocUpdateHistoryInfoArray();
 
 				for (int i=0;i<ds.Count;i++)
 				{
-					TorlafenDataSetRow r = ds[i];
-                    TorlafenVocabularyArray vocArray = new TorlafenVocabularyArray();
+					AlfaDataSetRow r = ds[i];
+                    AlfaVocabularyArray vocArray = new AlfaVocabularyArray();
 
 					// Rows from AddFiles carry one vocabulary. Any other Tag is cast to a
 					// vocabulary array, so only these two types may be stored.
-					if (r.Tag is TorlafenVocabulary)
+					if (r.Tag is AlfaVocabulary)
 					{
-                        TorlafenVocabulary voc = (TorlafenVocabulary)r.Tag;
+                        AlfaVocabulary voc = (AlfaVocabulary)r.Tag;
 						// The Source cell is read back because the user may have changed it in the
 						// grid. A blank source throws, which cancels the close, and nothing has
 						// been imported yet.
@@ -481,10 +481,10 @@ namespace ZalsaLio
 						vocArray.Add(voc);
 					}
 					else
-						vocArray = (TorlafenVocabularyArray)r.Tag;
+						vocArray = (AlfaVocabularyArray)r.Tag;
 
-                    TorlafenVocUpdateHistoryInfoArray historyArray = new TorlafenVocUpdateHistoryInfoArray();
-                    TorlafenVocabularyArray allVocCultureVocs = manager.SetVocArrayCultureAndHistory(
+                    AlfaVocUpdateHistoryInfoArray historyArray = new AlfaVocUpdateHistoryInfoArray();
+                    AlfaVocabularyArray allVocCultureVocs = manager.SetVocArrayCultureAndHistory(
 						vocArray,
 						ds.GetString(i, "Culture"),
 						r.GetString(ds.GetColIndex("File"), true),
@@ -507,7 +507,7 @@ namespace ZalsaLio
 
 				manager.SaveUpdateHistory(allHistory);
 				Cursor = Cursors.Default;
-				TorlafenGui.ShowInfo(Tr.Translate("The vocabulary file(s) have been imported."));
+				AlfaGui.ShowInfo(Tr.Translate("The vocabulary file(s) have been imported."));
 			}
 			catch (Exception ex)
 			{
@@ -515,7 +515,7 @@ namespace ZalsaLio
 				// retry.
 				e.Cancel = true;
 				Cursor = Cursors.Default;
-				TorlafenGui.ShowError(this,ex);
+				AlfaGui.ShowError(this,ex);
 			}
 		}
 

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.IO;
 using ZendeLin;
 using QuanoLix.Resources;
@@ -58,7 +58,7 @@ namespace ZalsaLio
             }
             else
             {
-                string sPathFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, TorlafenRunTimeEnv.ModelSource.Alias.Name);
+                string sPathFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, AlfaRunTimeEnv.ModelSource.Alias.Name);
                 if (bStandard)
                 {
                     // Suffix follows the save type, so a full-model file and a configuration file
@@ -104,7 +104,7 @@ namespace ZalsaLio
             }
             catch (Exception E)
             {
-                TorlafenGui.ShowError(this, E);
+                AlfaGui.ShowError(this, E);
             }
         }
 
@@ -118,7 +118,7 @@ namespace ZalsaLio
             }
             try
             {               
-                TorlafenMetaModelInfo mm = new TorlafenMetaModelInfo();
+                AlfaMetaModelInfo mm = new AlfaMetaModelInfo();
                 mm.ContainsEnvOptions = true;
                 mm.ContainsMultiCultures = true;
                 mm.ContainsClassModel = true;
@@ -135,16 +135,16 @@ namespace ZalsaLio
                 mm.ContainsDiagrams = false;
                 // Must match the constructor's mode: in multiple-file mode the text box holds a
                 // folder, otherwise a file path.
-                mm.FileMode = bMultipleFiles ? TorlafenMetaModelInfo.FileModes.Multiple : TorlafenMetaModelInfo.FileModes.Single;
+                mm.FileMode = bMultipleFiles ? AlfaMetaModelInfo.FileModes.Multiple : AlfaMetaModelInfo.FileModes.Single;
                 if (bStandard)
                 {
                     if (cbxSaveMMConfig.Checked)
                     {
-                        mm.Type = TorlafenMetaModelInfo.Types.Standard;
+                        mm.Type = AlfaMetaModelInfo.Types.Standard;
                     }
                     else
                     {
-                        mm.Type = TorlafenMetaModelInfo.Types.Function;
+                        mm.Type = AlfaMetaModelInfo.Types.Function;
                     }
 					// Diagrams are written only for a standard save, never for a configuration
 					// save.
@@ -152,12 +152,12 @@ namespace ZalsaLio
                 }
                 else
                 {
-                    mm.Type = TorlafenMetaModelInfo.Types.Configuration;
+                    mm.Type = AlfaMetaModelInfo.Types.Configuration;
                 }
                 
                 Cursor = Cursors.WaitCursor;
                 string sFile = textBoxUpdateFile.Text;
-                TorlafenMMDesignManager.SaveMMStandard(TorlafenRunTimeEnv.ModelSource, sFile, mm);              
+                AlfaMMDesignManager.SaveMMStandard(AlfaRunTimeEnv.ModelSource, sFile, mm);              
                 Cursor = Cursors.Default;
             }
             catch(Exception E)
@@ -166,7 +166,7 @@ namespace ZalsaLio
                 Cursor = Cursors.Default;
                 // Keeps the dialog open on failure so the user can change the target and retry.
                 e.Cancel = true;
-                TorlafenGui.ShowError(this, E);
+                AlfaGui.ShowError(this, E);
             }
         }
 

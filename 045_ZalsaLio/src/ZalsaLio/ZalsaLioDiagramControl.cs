@@ -5,7 +5,7 @@ namespace ZalsaLio
 	using System.Drawing;
 	using System.Windows.Forms;
 	using BellaTra;
-	using TorlafenCore;
+	using AlfaCore;
 	using PrideRen;
 	using ZendeLin;
 	using System.Collections;
@@ -14,19 +14,19 @@ namespace ZalsaLio
 	/// <summary>
 	/// Summary description for ZalsaLioDiagramControl.
 	/// </summary>
-	public class ZalsaLioDiagramControl : TorlafenDiagramControl
+	public class ZalsaLioDiagramControl : AlfaDiagramControl
 	{
 		/// <summary>
 		/// The diagram group
 		/// </summary>
-		protected TorlafenDiagramGroup diagramGroup = null;
+		protected AlfaDiagramGroup diagramGroup = null;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ZalsaLioDiagramControl"/> class.
 		/// </summary>
 		/// <param name="aDiagram">A diagram.</param>
 		/// <param name="aDiagramRTE">A diagram RTE.</param>
-		public ZalsaLioDiagramControl(TorlafenDiagram aDiagram, TorlafenDiagramRTE aDiagramRTE) : base(aDiagram, aDiagramRTE)
+		public ZalsaLioDiagramControl(AlfaDiagram aDiagram, AlfaDiagramRTE aDiagramRTE) : base(aDiagram, aDiagramRTE)
 		{
 			// Activating the undo manager as soon as the control exists means edits made through
 			// this control can be undone.
@@ -36,7 +36,7 @@ namespace ZalsaLio
 		/// <summary>
 		/// Diagram Groop
 		/// </summary>
-		public TorlafenDiagramGroup DiagramGroup
+		public AlfaDiagramGroup DiagramGroup
 		{
 			get { return diagramGroup; }
 			set { diagramGroup = value; }
@@ -52,9 +52,9 @@ namespace ZalsaLio
 				// Drawn only for toolbox diagrams with a visible background shape; the shape is
 				// stretched from the origin to the full format size and takes the control's
 				// current state before drawing.
-				TorlafenDiagramNodeShape bShape = (TorlafenDiagramNodeShape)mainDiagram.BackgroundShape; //3.20
+				AlfaDiagramNodeShape bShape = (AlfaDiagramNodeShape)mainDiagram.BackgroundShape; //3.20
 				bShape.State = state;
-				bShape.Box = new TorlafenDRect(new Point(0, 0), mainDiagram.FormatSize);
+				bShape.Box = new AlfaDRect(new Point(0, 0), mainDiagram.FormatSize);
 				bShape.Draw();            
 			}
 		}
@@ -89,23 +89,23 @@ namespace ZalsaLio
 		/// </summary>
 		/// <param name="anObject">An object.</param>
 		/// <returns></returns>
-		protected override TorlafenObjDescriptor GetObjectDescriptor(object anObject)
+		protected override AlfaObjDescriptor GetObjectDescriptor(object anObject)
 		{
-			if (anObject is TorlafenDiagramObject)
+			if (anObject is AlfaDiagramObject)
 			{
 				// Exact type checks, not "is", so subclasses of line or pool fall through to the
 				// descriptor named by the object itself.
-				if(anObject.GetType() == typeof(TorlafenDiagramLine))
+				if(anObject.GetType() == typeof(AlfaDiagramLine))
 				{
-					return new ZalsaLioDiagramLineDescriptor(propertyGrid, anObject as TorlafenDiagramObject);
+					return new ZalsaLioDiagramLineDescriptor(propertyGrid, anObject as AlfaDiagramObject);
 				}
-				else if (anObject.GetType() == typeof(TorlafenDiagramPool))
+				else if (anObject.GetType() == typeof(AlfaDiagramPool))
 				{
-					return new ZalsaLioDiagramPoolWindowsDescriptor(propertyGrid, anObject as TorlafenDiagramObject);
+					return new ZalsaLioDiagramPoolWindowsDescriptor(propertyGrid, anObject as AlfaDiagramObject);
 				}
 				else
 				{
-					TorlafenDiagramObject obj = (TorlafenDiagramObject)anObject;
+					AlfaDiagramObject obj = (AlfaDiagramObject)anObject;
 					// The object supplies its descriptor type by name; if the name does not
 					// resolve, no descriptor is shown.
 					Type dType = Type.GetType(obj.GetDesignObjectDescriptor());
@@ -120,7 +120,7 @@ namespace ZalsaLio
 						object o = dType.InvokeMember("", BindingFlags.CreateInstance, null, null, new object[]{propertyGrid, obj});
 
 						if (o != null)
-							return (TorlafenObjDescriptor)o;
+							return (AlfaObjDescriptor)o;
 					}
 					catch(Exception e)
 					{
@@ -128,11 +128,11 @@ namespace ZalsaLio
 					}
 				}
 			}
-			else if (anObject is TorlafenDiagram)
+			else if (anObject is AlfaDiagram)
 			{
 				// The diagram itself gets a descriptor that also receives the diagram group, so
 				// the group must be set before the grid is filled.
-				return new ZalsaLioDiagramInEditorDescriptor(propertyGrid, (TorlafenDiagram)anObject, diagramGroup);
+				return new ZalsaLioDiagramInEditorDescriptor(propertyGrid, (AlfaDiagram)anObject, diagramGroup);
 			}
 			return null;
 		}
@@ -144,7 +144,7 @@ namespace ZalsaLio
 		/// </summary>
 		/// <param name="sender">An object.</param>
 		/// <param name="e">An event argument.</param>
-		protected void OnMethodChanged(object sender, TorlafenDEventArgs e)
+		protected void OnMethodChanged(object sender, AlfaDEventArgs e)
 		{
 			((Control)propertyGrid).Refresh();
 			Modified = true;
@@ -156,7 +156,7 @@ namespace ZalsaLio
 		/// Sets the name of the object design.
 		/// </summary>
 		/// <param name="anObject">An object.</param>
-		protected override void SetObjectDesignName(TorlafenDiagramObject anObject)
+		protected override void SetObjectDesignName(AlfaDiagramObject anObject)
 		{
 			// The design name is made unique across the main diagram, using the object's own
 			// prefix.
@@ -180,25 +180,25 @@ namespace ZalsaLio
 			if(state.Selected.Count == 0)
 			{
 				diagramRTE.DesignManager.SetGridCaption(mainDiagram.Name);
-				TorlafenObjDescriptor diagramDesr = GetObjectDescriptor(mainDiagram);
+				AlfaObjDescriptor diagramDesr = GetObjectDescriptor(mainDiagram);
 				if(diagramDesr != null)
 				{
 					propertyGrid.SelectedObject = diagramDesr;
 					// A fresh descriptor is made on every update, so handlers are attached to each
 					// new instance.
-					diagramDesr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnMemberChanged);
-					diagramDesr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnMethodChanged);
+					diagramDesr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnMemberChanged);
+					diagramDesr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnMethodChanged);
 				}
 			}
 			else if(state.Selected.Count == 1)
 			{
 				diagramRTE.DesignManager.SetGridCaption(Tr.Translate(state.Selected[0].DisplayName));
-				TorlafenObjDescriptor objDesr = GetObjectDescriptor(state.Selected[0]);
+				AlfaObjDescriptor objDesr = GetObjectDescriptor(state.Selected[0]);
 				if(objDesr != null)
 				{
 					propertyGrid.SelectedObject = objDesr;
-					objDesr.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnMemberChanged);
-					objDesr.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnMethodChanged);
+					objDesr.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnMemberChanged);
+					objDesr.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnMethodChanged);
 				}
 			}
 		}
@@ -212,7 +212,7 @@ namespace ZalsaLio
 		/// <param name="ev">Event attributes</param>
 		private void CmSelectObjects(object sender, EventArgs ev)
 		{
-			TorlafenSelectObjectsDlg dlg = new TorlafenSelectObjectsDlg(diagram.Objects, state.Selected);
+			AlfaSelectObjectsDlg dlg = new AlfaSelectObjectsDlg(diagram.Objects, state.Selected);
 			dlg.ShowDialog();
 			// DialogResult is still readable after Dispose, so the result is checked after the
 			// dialog is released.
@@ -237,7 +237,7 @@ namespace ZalsaLio
 		/// <param name="ev">Event attributes</param>
 		private void CmReorderObjects(object sender, EventArgs ev)
 		{
-			TorlafenReorderObjectsDlg dlg = new TorlafenReorderObjectsDlg(diagram.Objects);
+			AlfaReorderObjectsDlg dlg = new AlfaReorderObjectsDlg(diagram.Objects);
 			dlg.ShowDialog();
 			dlg.Dispose();
 

@@ -7,19 +7,19 @@ namespace ZalsaLio
 	/// <summary>
 	/// Summary description for ZalsaLioDiagramPanel.
 	/// </summary>
-	public class ZalsaLioDiagramPanel : TorlafenDiagramControlPanel
+	public class ZalsaLioDiagramPanel : AlfaDiagramControlPanel
 	{
 		/// <summary>
 		/// The diagram group
 		/// </summary>
-		protected TorlafenDiagramGroup diagramGroup = null;
+		protected AlfaDiagramGroup diagramGroup = null;
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="ZalsaLioDiagramPanel"/> class.
 		/// </summary>
 		/// <param name="aDiagram">A diagram.</param>
 		/// <param name="aDiagramRTE">A diagram RTE.</param>
-		public ZalsaLioDiagramPanel(TorlafenDiagram aDiagram, TorlafenDiagramRTE aDiagramRTE) : base(aDiagram, aDiagramRTE)
+		public ZalsaLioDiagramPanel(AlfaDiagram aDiagram, AlfaDiagramRTE aDiagramRTE) : base(aDiagram, aDiagramRTE)
 		{
 		}
 
@@ -28,7 +28,7 @@ namespace ZalsaLio
 		/// </summary>
 		/// <param name="aDiagram">A diagram.</param>
 		/// <returns></returns>
-		protected override TorlafenDiagramControl CreateDiagramControl(TorlafenDiagram aDiagram)
+		protected override AlfaDiagramControl CreateDiagramControl(AlfaDiagram aDiagram)
 		{
 			// The panel's current group is passed on when the control is created.
 			return new ZalsaLioDiagramControl(aDiagram, diagramRTE){DiagramGroup = diagramGroup};
@@ -37,7 +37,7 @@ namespace ZalsaLio
 		/// <summary>
 		/// Diagram Groop
 		/// </summary>
-		public TorlafenDiagramGroup DiagramGroup
+		public AlfaDiagramGroup DiagramGroup
 		{
 			get { return diagramGroup; }
 			set 

@@ -6,7 +6,7 @@ namespace ZalsaLio
 	using System.Windows.Forms;
 	using System.IO;
 	using System.Reflection;
-	using TorlafenCore;
+	using AlfaCore;
 	using BellaTra;
 	using QuanoLix;
 
@@ -22,7 +22,7 @@ namespace ZalsaLio
 		/// </summary>
 		/// <param name="aDesignManager">A design manager.</param>
 		/// <param name="aDiagramRTE">A diagram RTE.</param>
-		public ZalsaLioDiagramToolTree(ZalsaLioManager aDesignManager, TorlafenDiagramRTE aDiagramRTE) : base(aDesignManager)
+		public ZalsaLioDiagramToolTree(ZalsaLioManager aDesignManager, AlfaDiagramRTE aDiagramRTE) : base(aDesignManager)
 		{
 			InitializeComponent();
 
@@ -45,15 +45,15 @@ namespace ZalsaLio
 
 			// The tree manager handles property grid content, double clicks and context menus for
 			// this tree.
-			dtm = new DesignDiagramToolTreeManager(TorlafenRunTimeEnv.ModelSource, this, aDiagramRTE);
+			dtm = new DesignDiagramToolTreeManager(AlfaRunTimeEnv.ModelSource, this, aDiagramRTE);
 		}
 
 		/// <summary>
 		/// The model source.
 		/// </summary>
-		public TorlafenModelSource MS
+		public AlfaModelSource MS
 		{
-			get { return TorlafenRunTimeEnv.ModelSource; }
+			get { return AlfaRunTimeEnv.ModelSource; }
 		}
 
 		private void InitializeComponent()
@@ -249,7 +249,7 @@ namespace ZalsaLio
 			// The clicked node becomes selected before the menu is filled, so menu and property
 			// grid refer to the same node.
 			this.SelectedNode = clickedNode;
-			this.currentContextMenu = new TorlafenContextMenu();
+			this.currentContextMenu = new AlfaContextMenu();
 			dtm.FillContextMenu(currentContextMenu, clickedNode);
 			currentContextMenu.Show(this, new Point(e.X, e.Y));
 

@@ -4,8 +4,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore.ClassModelDefs;
-using TorlafenCore;
+using AlfaCore.ClassModelDefs;
+using AlfaCore;
 using System.Collections.Generic;
 using BellaTra;
 using ZendeLin;
@@ -16,8 +16,8 @@ namespace ZalsaLio
 	{
 		// Attributes
 		protected ZalsaLioManager	designManager;
-		protected TorlafenModelSource	ms;
-		protected TorlafenPropertyGrid	propGrid;
+		protected AlfaModelSource	ms;
+		protected AlfaPropertyGrid	propGrid;
 
 		protected ImageList		fullImageList;
 
@@ -27,8 +27,8 @@ namespace ZalsaLio
 		private System.ComponentModel.IContainer components;
 		protected DesignTreeManager dtm;
 		protected ZalsaLioTreeContainer treeContainer;
-		protected TorlafenStrArray      errors = new TorlafenStrArray();
-		protected TorlafenContextMenu   currentContextMenu ;
+		protected AlfaStrArray      errors = new AlfaStrArray();
+		protected AlfaContextMenu   currentContextMenu ;
 		protected bool              AllowRereadFromDb;
 		public string               Caption = "";
 
@@ -55,7 +55,7 @@ namespace ZalsaLio
 		}
 
 
-		public TorlafenModelSource ModelSource
+		public AlfaModelSource ModelSource
 		{
 			get
 			{
@@ -63,7 +63,7 @@ namespace ZalsaLio
 			}
 		}
 
-		public TorlafenClassModelDesignManager MMManager
+		public AlfaClassModelDesignManager MMManager
 		{
 			get
 			{
@@ -378,7 +378,7 @@ namespace ZalsaLio
 			}
 		}
 
-		public TorlafenPropertyGrid PropertyGrid
+		public AlfaPropertyGrid PropertyGrid
 		{
 			get
 			{
@@ -406,7 +406,7 @@ namespace ZalsaLio
 			string image = "";
 			string className = GetType().Name;
 			
-			if ((aNode.Tag != null) && ((!(aNode.Tag is TorlafenReference)) && (!(aNode.Tag is TorlafenRefImage))))
+			if ((aNode.Tag != null) && ((!(aNode.Tag is AlfaReference)) && (!(aNode.Tag is AlfaRefImage))))
 			{
 				image = className + "_";
 				if (aNode.Tag is string)
@@ -468,22 +468,22 @@ namespace ZalsaLio
 			}
 		}
 
-		protected TorlafenIntArray GetSelectionPath()
+		protected AlfaIntArray GetSelectionPath()
 		{
 			return dtm.GetSelectionPath();
 		}
 
-		protected void ExpandSelectionPath(TorlafenIntArray anArray)
+		protected void ExpandSelectionPath(AlfaIntArray anArray)
 		{
 			dtm.ExpandSelectionPath(anArray);
 		}
 
-		virtual public void	AddNavigationMenu(TorlafenContextMenu aMenu)
+		virtual public void	AddNavigationMenu(AlfaContextMenu aMenu)
 		{
-			TorlafenUniEntry entry = new TorlafenUniEntry("-", "-", null, false);
+			AlfaUniEntry entry = new AlfaUniEntry("-", "-", null, false);
 
 			// Tree
-			TorlafenUniEntry trMenu = new TorlafenUniEntry("RescanTree", Tr.Translate("Rescan Tree"), null, false);
+			AlfaUniEntry trMenu = new AlfaUniEntry("RescanTree", Tr.Translate("Rescan Tree"), null, false);
 			trMenu.Handler += new ActionHandler(CmRescanTree);
 			aMenu.AddEntry(trMenu);
 
@@ -497,24 +497,24 @@ namespace ZalsaLio
 			aMenu.AddEntry(entry);
 
 			// Navigation
-			TorlafenUniEntry gotToMenu = new TorlafenUniEntry("Navigation", Tr.Translate("Navigation"), null, false);
+			AlfaUniEntry gotToMenu = new AlfaUniEntry("Navigation", Tr.Translate("Navigation"), null, false);
 			aMenu.AddEntry(gotToMenu);
 
-			trMenu = new TorlafenUniEntry("ExpandAll", Tr.Translate("Expand All"), null, false);
+			trMenu = new AlfaUniEntry("ExpandAll", Tr.Translate("Expand All"), null, false);
 			trMenu.Handler += new ActionHandler(CmExpandAll);
 			gotToMenu.AddEntry(trMenu);
 
-			trMenu = new TorlafenUniEntry("CollapseAll", Tr.Translate("Collapse All"), null, false);
+			trMenu = new AlfaUniEntry("CollapseAll", Tr.Translate("Collapse All"), null, false);
 			trMenu.Handler += new ActionHandler(CmCollapseAll);
 			gotToMenu.AddEntry(trMenu);
 
-			trMenu = new TorlafenUniEntry("FindNode", Tr.Translate("Find Node"), null, false);
+			trMenu = new AlfaUniEntry("FindNode", Tr.Translate("Find Node"), null, false);
 			trMenu.Shortcut = (Keys.Control | Keys.F);
 			trMenu.Handler += new ActionHandler(CmFindNode);
 			gotToMenu.AddEntry(trMenu);
 		}
 
-		virtual protected void CmCollapseAll(TorlafenUniEntry anEntry)
+		virtual protected void CmCollapseAll(AlfaUniEntry anEntry)
 		{
 			if (SelectedNode != null)
 			{
@@ -547,7 +547,7 @@ namespace ZalsaLio
 			}
 		}
 
-		virtual protected void CmExpandAll(TorlafenUniEntry anEntry)
+		virtual protected void CmExpandAll(AlfaUniEntry anEntry)
 		{
 			if (SelectedNode != null)
 			{
@@ -557,7 +557,7 @@ namespace ZalsaLio
 			}
 		}
 
-		public void CmStartAssistant(TorlafenUniEntry entry)
+		public void CmStartAssistant(AlfaUniEntry entry)
 		{
 			try
 			{
@@ -568,7 +568,7 @@ namespace ZalsaLio
 				{
 					throw new Exception(state.Message);
 				}
-				else if (!state.IsEmpty && !TorlafenGui.ShowWarningYesNo(state.Message))
+				else if (!state.IsEmpty && !AlfaGui.ShowWarningYesNo(state.Message))
 				{
 					return;
 				}
@@ -585,11 +585,11 @@ namespace ZalsaLio
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 		}
 
-		virtual protected void CmFindNode(TorlafenUniEntry anEntry)
+		virtual protected void CmFindNode(AlfaUniEntry anEntry)
 		{
 			FindTreeNodeDlg dlg = new FindTreeNodeDlg();
 			dlg.Tree = this;
@@ -637,27 +637,27 @@ namespace ZalsaLio
 			dtm.ExpandNodes(dtm.Nodes, array);
 		}
 
-		virtual protected void CmRescanTree(TorlafenUniEntry anEntry)
+		virtual protected void CmRescanTree(AlfaUniEntry anEntry)
 		{
 			// The selection path is taken before the rescan, which rebuilds the nodes, and
 			// replayed afterwards so the user keeps the selected position.
-			TorlafenIntArray selPath = GetSelectionPath();
+			AlfaIntArray selPath = GetSelectionPath();
 			RescanTree(null);
 			ExpandSelectionPath(selPath);
 		}
 
-		virtual protected void CmRereadFromDb(TorlafenUniEntry anEntry)
+		virtual protected void CmRereadFromDb(AlfaUniEntry anEntry)
 		{
 		}
 
-		virtual protected void CeRereadFromDb(TorlafenUniEntry entry)
+		virtual protected void CeRereadFromDb(AlfaUniEntry entry)
 		{
 			// Rereading is offered only while the expand manager exists and has no unsaved
 			// changes, so pending edits cannot be overwritten.
 			entry.Enabled =  (dtm.MS.ExpandManager != null) && (!dtm.MS.ExpandManager.Changed);
 		}
 
-		public virtual void CmShowObjectUsage(TorlafenUniEntry entry)
+		public virtual void CmShowObjectUsage(AlfaUniEntry entry)
 		{
 			try 
 			{
@@ -671,13 +671,13 @@ namespace ZalsaLio
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 		}
 
 		public virtual void ShowObjectsUsage(List<IDefAttributes> objects)
 		{
-			MMObjectsUsageDlg dlg = new MMObjectsUsageDlg(TorlafenRunTimeEnv.ModelSource, objects);
+			MMObjectsUsageDlg dlg = new MMObjectsUsageDlg(AlfaRunTimeEnv.ModelSource, objects);
 			dlg.ShowDialog(this);
 			dlg.Dispose();
 		}
@@ -686,14 +686,14 @@ namespace ZalsaLio
 		{
 			try
 			{
-				TorlafenModelSource ms = TorlafenRunTimeEnv.ModelSource;
+				AlfaModelSource ms = AlfaRunTimeEnv.ModelSource;
 				object owner = GetEmbeddedObjectOwner(aDef);
 				// A non-blank result is shown to the user in a text dialog. An empty or whitespace
 				// result shows nothing.
-				string message = TorlafenMMDesignManager.RenameObject(ms, aDef, oldName, owner);
+				string message = AlfaMMDesignManager.RenameObject(ms, aDef, oldName, owner);
 				if (!string.IsNullOrWhiteSpace(message))
 				{
-					TorlafenTextDlg dlg = new TorlafenTextDlg();
+					AlfaTextDlg dlg = new AlfaTextDlg();
 					dlg.Content = message;
 					dlg.ShowDialog();
 					dlg.Dispose();
@@ -701,7 +701,7 @@ namespace ZalsaLio
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 		}
 
@@ -709,15 +709,15 @@ namespace ZalsaLio
 		{
 			try
 			{
-				TorlafenModelSource ms = TorlafenRunTimeEnv.ModelSource;
+				AlfaModelSource ms = AlfaRunTimeEnv.ModelSource;
 
 				object owner = GetEmbeddedObjectOwner(aDef);
 
-				TorlafenMMDesignManager.DeleteObject(ms, aDef, owner);
+				AlfaMMDesignManager.DeleteObject(ms, aDef, owner);
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 		}
 
@@ -738,20 +738,20 @@ namespace ZalsaLio
 				string objType = DefTypes.GetDefType(aDef);
 				string objRef  = objType + " " + objName;
 
-				TorlafenMMAnalyzer mma = new TorlafenMMAnalyzer(ms);
-				List<TorlafenObjectRef> usage = mma.GetObjectUsage(aDef);
+				AlfaMMAnalyzer mma = new AlfaMMAnalyzer(ms);
+				List<AlfaObjectRef> usage = mma.GetObjectUsage(aDef);
 				// Either way the user must confirm. The wording only changes with whether any
 				// references were found.
 				if (usage.Count > 0)
 				{
-					return TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The object {0} is still referenced in other configuration objects. Deleting it might result in an inconsistent configuration. Do you want to proceed?"), objRef));
+					return AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The object {0} is still referenced in other configuration objects. Deleting it might result in an inconsistent configuration. Do you want to proceed?"), objRef));
 				}
-				return TorlafenGui.ShowWarningYesNo(string.Format(Tr.Translate("The object {0} might be referenced in other configuration objects. Do you want to proceed?"), objRef));
+				return AlfaGui.ShowWarningYesNo(string.Format(Tr.Translate("The object {0} might be referenced in other configuration objects. Do you want to proceed?"), objRef));
 
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(this, ex);
+				AlfaGui.ShowError(this, ex);
 			}
 
 			// Reached only after an exception was shown, so a failed usage check still lets the
@@ -770,7 +770,7 @@ namespace ZalsaLio
 			// when the menu is not involved.
 			if ((e.KeyCode == Keys.F) && ((Control.ModifierKeys & Keys.Control) == Keys.Control))
 			{
-				CmFindNode(new TorlafenUniEntry());
+				CmFindNode(new AlfaUniEntry());
 				return;
 			}
 			else if (e.KeyCode == Keys.F3)
@@ -780,19 +780,19 @@ namespace ZalsaLio
 			}			
 			else if (e.KeyCode == Keys.F5)
 			{
-				CmRescanTree(new TorlafenUniEntry());
+				CmRescanTree(new AlfaUniEntry());
 				return;
 			}
 		}
 
-		virtual protected void AddNodeInfoMenu(TreeNode aNode, TorlafenContextMenu aMenu)
+		virtual protected void AddNodeInfoMenu(TreeNode aNode, AlfaContextMenu aMenu)
 		{
 			dtm.AddNodeInfoMenu(aNode, aMenu);
 		}
 
 		public void ShowMessage(string aMsg)
 		{
-			TorlafenGui.ShowInfo(aMsg);
+			AlfaGui.ShowInfo(aMsg);
 		}
 
 		virtual public void SetChanges(object anObj)
@@ -810,7 +810,7 @@ namespace ZalsaLio
 			return dtm.NavigateTreeNodeByTag(aNodeTag);
 		}
 
-		public bool NavigateTreeNode(TorlafenStrArray nodePath)
+		public bool NavigateTreeNode(AlfaStrArray nodePath)
 		{
 			return dtm.NavigateTreeNode(nodePath);
 		}
@@ -895,7 +895,7 @@ namespace ZalsaLio
 			}
 			catch (Exception ex)
 			{
-				TorlafenGui.ShowError(ex.Message);
+				AlfaGui.ShowError(ex.Message);
 			}
 		}
 	}

@@ -2,7 +2,7 @@ using System.Windows.Forms;
 
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 
 using PrideRen;
 
@@ -14,13 +14,13 @@ namespace ZalsaLio;
 /// </summary>
 public class ZalsaLioLayoutBase : ObdaLixBase
 {
-    public ZalsaLioLayoutBase(TorlafenModelSource aMS) : base(aMS)
+    public ZalsaLioLayoutBase(AlfaModelSource aMS) : base(aMS)
     { }
-    public ZalsaLioLayoutBase(TorlafenModelSource aMS, TorlafenMenuToolbar aMenuToolbar, TorlafenStatusBar aStatusBar)
+    public ZalsaLioLayoutBase(AlfaModelSource aMS, AlfaMenuToolbar aMenuToolbar, AlfaStatusBar aStatusBar)
         : base(aMS, aMenuToolbar, aStatusBar)
     {
     }
-    public ZalsaLioLayoutBase(TorlafenModelSource aMS, TorlafenMenuToolbar aMenuToolbar, TorlafenStatusBar aStatusBar, bool bToolsLeft)
+    public ZalsaLioLayoutBase(AlfaModelSource aMS, AlfaMenuToolbar aMenuToolbar, AlfaStatusBar aStatusBar, bool bToolsLeft)
         : base(aMS, aMenuToolbar, aStatusBar, bToolsLeft)
     {
     }
@@ -31,7 +31,7 @@ public class ZalsaLioLayoutBase : ObdaLixBase
     /// <summary>
     /// Called by the base layout to build its properties view, bound to the same model source.
     /// </summary>
-    protected override TorlafenPropertiesView CreatePropertiesView() => new ZalsaLioPropertiesView(ms);
+    protected override AlfaPropertiesView CreatePropertiesView() => new ZalsaLioPropertiesView(ms);
 
     /// <summary>
     /// Empty hooks for derived layouts to override.

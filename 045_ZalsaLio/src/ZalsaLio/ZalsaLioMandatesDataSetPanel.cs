@@ -3,16 +3,16 @@ using System.Windows.Forms;
 using System.ComponentModel;
 using BellaTra;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZalsaLio {
 	/// <summary>
 	/// Design-time variant: edits the in-memory mandate list of the user manager instead of the
 	/// database, marks the model changed and raises Changed.
 	/// </summary>
-	public class ZalsaLioMandatesDataSetPanel : TorlafenMandatesDataSetPanel {
+	public class ZalsaLioMandatesDataSetPanel : AlfaMandatesDataSetPanel {
 
-		public ZalsaLioMandatesDataSetPanel(TorlafenModelSource ms , bool bShowActionBar)
+		public ZalsaLioMandatesDataSetPanel(AlfaModelSource ms , bool bShowActionBar)
 			: base(ms, bShowActionBar) {
 		}
 
@@ -21,18 +21,18 @@ namespace ZalsaLio {
 		/// Rows follow the order of the mandate list, so a row index equals the list index, which
 		/// the create and edit handlers rely on.
 		/// </summary>
-		protected override TorlafenDataSet GetDataSet() {
-			TorlafenDataSet ds = new TorlafenDataSet("", "");
+		protected override AlfaDataSet GetDataSet() {
+			AlfaDataSet ds = new AlfaDataSet("", "");
 			ds.ModelSource = ms;
 
-			ds.AddColumn("NAME", TorlafenValueType.String, false);
-			ds.AddColumn("DESCRIPTION", TorlafenValueType.String, false);
+			ds.AddColumn("NAME", AlfaValueType.String, false);
+			ds.AddColumn("DESCRIPTION", AlfaValueType.String, false);
 
 			// Show all mandates
 			for (int i = 0; i < ms.UserManager.Mandates.Count; i++) {
-				TorlafenMandate mandate = ms.UserManager.Mandates[i];
+				AlfaMandate mandate = ms.UserManager.Mandates[i];
 
-				TorlafenDataSetRow row = ds.AddEmptyRow();
+				AlfaDataSetRow row = ds.AddEmptyRow();
 				SetRowValues(ds, row, mandate);
 			}
 
@@ -40,7 +40,7 @@ namespace ZalsaLio {
 			return ds;
 		}
 
-		protected void SetRowValues(TorlafenDataSet ds, TorlafenDataSetRow aRow, TorlafenMandate aMandate) {
+		protected void SetRowValues(AlfaDataSet ds, AlfaDataSetRow aRow, AlfaMandate aMandate) {
 			aRow.Tag = aMandate;
 			ds.SetValue(aRow, "NAME", aMandate.Name);
 			ds.SetValue(aRow, "DESCRIPTION", aMandate.Description);
@@ -51,12 +51,12 @@ namespace ZalsaLio {
 			// mandate may be added.
 			ms.UserManager.CheckMandateCount();
 
-			TorlafenMandate mandate = new TorlafenMandate();
+			AlfaMandate mandate = new AlfaMandate();
 
 			mandate.Name = ms.UserManager.GetMandateUniqueName("New Mandate");
 
 			// Show create mandate dialog
-			TorlafenMandateDialog dlg = new TorlafenMandateDialog(mandate, manager, ms);
+			AlfaMandateDialog dlg = new AlfaMandateDialog(mandate, manager, ms);
 			// The existing names are passed so the dialog can reject a duplicate name.
 			dlg.MandateNames = GetMandateNames();
 
@@ -79,11 +79,11 @@ namespace ZalsaLio {
 
 		protected override void OnEditClick(object sender, EventArgs e) {
 			int i = grid.DataSet.SelectedIndexes[0];
-			TorlafenDataSetRow row = ds[i];
-			TorlafenMandate mandate = (TorlafenMandate)row.Tag;
+			AlfaDataSetRow row = ds[i];
+			AlfaMandate mandate = (AlfaMandate)row.Tag;
 
 			// Show mandate dialog
-			TorlafenMandateDialog dlg = new TorlafenMandateDialog(mandate, manager, ms);
+			AlfaMandateDialog dlg = new AlfaMandateDialog(mandate, manager, ms);
 			dlg.MandateNames = GetMandateNames();
 				
 			DialogResult result;
@@ -104,18 +104,18 @@ namespace ZalsaLio {
 		}
 
 		protected override void OnDeleteClick(object sender, EventArgs e) {
-			TorlafenRefArray selection = grid.DataSet.Selection;
-			if (!TorlafenGui.ShowWarningYesNo(@"Are you sure to delete the selected mandate(s) pemanently?")) {
+			AlfaRefArray selection = grid.DataSet.Selection;
+			if (!AlfaGui.ShowWarningYesNo(@"Are you sure to delete the selected mandate(s) pemanently?")) {
 				return;
 			}
 
 			// Indexes are read before any removal; every mandate is taken from the old data set,
 			// which is only replaced after the loop.
-			TorlafenIntArray selIndexes = DataSet.SelectedIndexes;
+			AlfaIntArray selIndexes = DataSet.SelectedIndexes;
 
 			/* Remove the selected mandate(s) */
 			for (int i = 0; i < selIndexes.Count; i++) {
-				TorlafenMandate mandate = (TorlafenMandate)DataSet [selIndexes[i]].Tag;
+				AlfaMandate mandate = (AlfaMandate)DataSet [selIndexes[i]].Tag;
 				ms.UserManager.RemoveMandate(mandate);
 			}
 
@@ -124,12 +124,12 @@ namespace ZalsaLio {
 			OnChanged();
 		}
 
-		private TorlafenStrArray GetMandateNames() {
-			TorlafenStrArray names = new TorlafenStrArray();
+		private AlfaStrArray GetMandateNames() {
+			AlfaStrArray names = new AlfaStrArray();
 
 			// Collect the names of all mandates
 			for (int i = 0; i < ms.UserManager.Mandates.Count; i++) {
-				TorlafenMandate mandate = ms.UserManager.Mandates[i];
+				AlfaMandate mandate = ms.UserManager.Mandates[i];
 				names.Add(mandate.Name);
 			}
 

@@ -1,6 +1,6 @@
 using System.Windows.Forms;
 
-using TorlafenCore;
+using AlfaCore;
 
 using PrideRen;
 
@@ -10,7 +10,7 @@ namespace ZalsaLio;
 /// <summary>
 /// Properties view whose grid is a plain TorlafenPropertyGrid on the view's model source.
 /// </summary>
-public class ZalsaLioPropertiesView(TorlafenModelSource aMS) : TorlafenPropertiesView(aMS)
+public class ZalsaLioPropertiesView(AlfaModelSource aMS) : AlfaPropertiesView(aMS)
 {
-    protected override TorlafenPropertyGrid CreatePropertyGrid() => new TorlafenPropertyGrid(ms);
+    protected override AlfaPropertyGrid CreatePropertyGrid() => new AlfaPropertyGrid(ms);
 }

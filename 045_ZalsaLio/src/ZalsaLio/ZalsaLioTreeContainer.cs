@@ -5,10 +5,10 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using BellaTra;
-using TorlafenWin;
+using AlfaWin;
 using ZendeLin;
 using System.Drawing.Drawing2D;
 
@@ -26,7 +26,7 @@ namespace ZalsaLio
         private ToolStripDropDownButton sbItems;
 
         private ArrayList items = new ArrayList();
-        private TorlafenIntArray itemWidths = new TorlafenIntArray();
+        private AlfaIntArray itemWidths = new AlfaIntArray();
 
         private int offset = 10;
 
@@ -523,7 +523,7 @@ namespace ZalsaLio
             return false;
         }
 
-        public bool NavigateTreeNode(string aTreeName, TorlafenStrArray nodePath)
+        public bool NavigateTreeNode(string aTreeName, AlfaStrArray nodePath)
         {
             for (int i = 0; i < Items.Count; i++)
             {

@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 
-using TorlafenCore;
+using AlfaCore;
 using BellaTra;
 using QuanoLix;
 
@@ -22,7 +22,7 @@ namespace ZalsaLio
 		private System.Windows.Forms.ToolStripButton sbClose;
 
 		protected ZalsaLioManager designManager;
-		protected TorlafenIntArray itemWidths = new TorlafenIntArray();
+		protected AlfaIntArray itemWidths = new AlfaIntArray();
 		protected int offset = 10;
 
 		public ZalsaLioWindowContainer()

@@ -3,8 +3,8 @@
 using System;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DatabaseTableUsageModel;
+using AlfaCore;
+using AlfaCore.DatabaseTableUsageModel;
 using PrideRen.Expand;
 
 namespace ZendeLin.Expand
@@ -17,9 +17,9 @@ namespace ZendeLin.Expand
         /// is as deep as the nesting. A command that contained itself would never end the
         /// recursion.
         /// </summary>
-        private PrideRen.TorlafenExplNode CreateSqlSubCommandNode(PrideRen.TorlafenExplNode aCmdNode, ADIF_SqlCommand aSubCmd)
+        private PrideRen.AlfaExplNode CreateSqlSubCommandNode(PrideRen.AlfaExplNode aCmdNode, ADIF_SqlCommand aSubCmd)
         {
-            PrideRen.TorlafenExplNode subNode = (aCmdNode.CreateNode(aSubCmd.Name) as PrideRen.TorlafenExplNode)!;
+            PrideRen.AlfaExplNode subNode = (aCmdNode.CreateNode(aSubCmd.Name) as PrideRen.AlfaExplNode)!;
             subNode.HasMenu = true;
             SetNodeImage(subNode, aSubCmd);
 
@@ -36,9 +36,9 @@ namespace ZendeLin.Expand
         /// sub-commands for ADIF_SqlCommand, one child per XML attribute for ADIF_Attribute. Any
         /// other object gets a bare item node.
         /// </summary>
-        private PrideRen.TorlafenExplNode CreateEntryGroupItemNode(PrideRen.TorlafenExplNode aGroupNode, object anObj)
+        private PrideRen.AlfaExplNode CreateEntryGroupItemNode(PrideRen.AlfaExplNode aGroupNode, object anObj)
         {
-            PrideRen.TorlafenExplNode itemNode = (aGroupNode.CreateNode("") as PrideRen.TorlafenExplNode)!;
+            PrideRen.AlfaExplNode itemNode = (aGroupNode.CreateNode("") as PrideRen.AlfaExplNode)!;
             itemNode.HasMenu = true;
             BuildEntryGroupItemNode(itemNode, anObj);
 
@@ -55,7 +55,7 @@ namespace ZendeLin.Expand
                 for (int i = 0; i < attribute.XmlAttributes.Count; i++)
                 {
                     ADIF_XmlAttribute xmlAttribute = attribute.XmlAttributes[i];
-                    PrideRen.TorlafenExplNode xmlNode = (itemNode.CreateNode("") as PrideRen.TorlafenExplNode)!;
+                    PrideRen.AlfaExplNode xmlNode = (itemNode.CreateNode("") as PrideRen.AlfaExplNode)!;
                     xmlNode.HasMenu = true;
                     SetNodeImage(xmlNode, xmlAttribute);
                 }
@@ -69,7 +69,7 @@ namespace ZendeLin.Expand
         /// not leave stale or duplicated children. Callers must add sub-nodes only after this call,
         /// or they would be wiped.
         /// </summary>
-        private void BuildEntryGroupItemNode(PrideRen.TorlafenExplNode aNode, object anObj)
+        private void BuildEntryGroupItemNode(PrideRen.AlfaExplNode aNode, object anObj)
         {
             aNode.ClearNodes();
             SetNodeImage(aNode, anObj);
@@ -79,9 +79,9 @@ namespace ZendeLin.Expand
         /// When the entry node has no child for this group tag, the item is dropped without an
         /// error and no node is created.
         /// </summary>
-        private void CreateEntryItemNode(PrideRen.TorlafenExplNode anEntryNode, object aGroupTag, object anObj)
+        private void CreateEntryItemNode(PrideRen.AlfaExplNode anEntryNode, object aGroupTag, object anObj)
         {
-            PrideRen.TorlafenExplNode? groupNode = GetEntryGroupNode(anEntryNode, aGroupTag);
+            PrideRen.AlfaExplNode? groupNode = GetEntryGroupNode(anEntryNode, aGroupTag);
             if (groupNode != null)
             {
                 CreateEntryGroupItemNode(groupNode, anObj);
@@ -93,14 +93,14 @@ namespace ZendeLin.Expand
         /// object compares references, so an equal but distinct tag object will not match. The
         /// first match wins, and a node with no Nodes collection yields null.
         /// </summary>
-        private PrideRen.TorlafenExplNode? GetEntryGroupNode(PrideRen.TorlafenExplNode anEntryNode, object aGroupTag)
+        private PrideRen.AlfaExplNode? GetEntryGroupNode(PrideRen.AlfaExplNode anEntryNode, object aGroupTag)
         {
-            PrideRen.TorlafenExplNode? result = null;
+            PrideRen.AlfaExplNode? result = null;
             if (anEntryNode.Nodes != null)
             {
                 for (int i = 0; i < anEntryNode.Nodes.Count; i++)
                 {
-                    PrideRen.TorlafenExplNode childNode = anEntryNode.Nodes[i];
+                    PrideRen.AlfaExplNode childNode = anEntryNode.Nodes[i];
                     if (childNode.Tag == aGroupTag)
                     {
                         result = childNode;
@@ -117,7 +117,7 @@ namespace ZendeLin.Expand
         /// is used, subclasses and interfaces (such as ADIF_ICommandContainer) match too. A null
         /// Tag never matches, and null comes back only once the root has been passed without a hit.
         /// </summary>
-        private PrideRen.TorlafenExplNode? GetCurrentTypeNode(PrideRen.TorlafenExplNode aNode, Type aType)
+        private PrideRen.AlfaExplNode? GetCurrentTypeNode(PrideRen.AlfaExplNode aNode, Type aType)
         {
             while (true)
             {
@@ -133,18 +133,18 @@ namespace ZendeLin.Expand
 
                 // Every parent in this tree is expected to be a TorlafenExplNode; the cast keeps
                 // the loop on that type.
-                aNode = (aNode.Parent as PrideRen.TorlafenExplNode)!;
+                aNode = (aNode.Parent as PrideRen.AlfaExplNode)!;
             }
         }
 
-        private PrideRen.TorlafenExplNode? GetCurrentSchemeNode(PrideRen.TorlafenExplNode aNode)
+        private PrideRen.AlfaExplNode? GetCurrentSchemeNode(PrideRen.AlfaExplNode aNode)
         {
             return GetCurrentTypeNode(aNode, typeof(ADIF_Scheme));
         }
 
-        private ADIF_Scheme? GetCurrentScheme(PrideRen.TorlafenExplNode aNode)
+        private ADIF_Scheme? GetCurrentScheme(PrideRen.AlfaExplNode aNode)
         {
-            PrideRen.TorlafenExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_Scheme));
+            PrideRen.AlfaExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_Scheme));
             if (typeNode != null)
             {
                 return (ADIF_Scheme)typeNode.Tag;
@@ -152,7 +152,7 @@ namespace ZendeLin.Expand
             return null;
         }
 
-        private PrideRen.TorlafenExplNode? GetCurrentImportSchemeNode(PrideRen.TorlafenExplNode aNode)
+        private PrideRen.AlfaExplNode? GetCurrentImportSchemeNode(PrideRen.AlfaExplNode aNode)
         {
             return GetCurrentTypeNode(aNode, typeof(ADIF_ImportScheme));
         }
@@ -161,14 +161,14 @@ namespace ZendeLin.Expand
         /// This is the only lookup here that accepts a null node; it returns null for it instead of
         /// walking.
         /// </summary>
-        private ADIF_ImportScheme? GetCurrentImportScheme(PrideRen.TorlafenExplNode? aNode)
+        private ADIF_ImportScheme? GetCurrentImportScheme(PrideRen.AlfaExplNode? aNode)
         {
             if (aNode == null)
             {
                 return null;
             }
 
-            PrideRen.TorlafenExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ImportScheme));
+            PrideRen.AlfaExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ImportScheme));
             if (typeNode != null)
             {
                 return (ADIF_ImportScheme)typeNode.Tag;
@@ -176,14 +176,14 @@ namespace ZendeLin.Expand
             return null;
         }
 
-        private PrideRen.TorlafenExplNode? GetCurrentExportSchemeNode(PrideRen.TorlafenExplNode aNode)
+        private PrideRen.AlfaExplNode? GetCurrentExportSchemeNode(PrideRen.AlfaExplNode aNode)
         {
             return GetCurrentTypeNode(aNode, typeof(ADIF_ExportScheme));
         }
 
-        private ADIF_ExportScheme? GetCurrentExportScheme(PrideRen.TorlafenExplNode aNode)
+        private ADIF_ExportScheme? GetCurrentExportScheme(PrideRen.AlfaExplNode aNode)
         {
-            PrideRen.TorlafenExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ExportScheme));
+            PrideRen.AlfaExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ExportScheme));
             if (typeNode != null)
             {
                 return (ADIF_ExportScheme)typeNode.Tag;
@@ -191,14 +191,14 @@ namespace ZendeLin.Expand
             return null;
         }
 
-        private PrideRen.TorlafenExplNode? GetCurrentEntryNode(PrideRen.TorlafenExplNode aNode)
+        private PrideRen.AlfaExplNode? GetCurrentEntryNode(PrideRen.AlfaExplNode aNode)
         {
             return GetCurrentTypeNode(aNode, typeof(ADIF_Entry));
         }
 
-        private ADIF_Entry? GetCurrentEntry(PrideRen.TorlafenExplNode aNode)
+        private ADIF_Entry? GetCurrentEntry(PrideRen.AlfaExplNode aNode)
         {
-            PrideRen.TorlafenExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_Entry));
+            PrideRen.AlfaExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_Entry));
             if (typeNode != null)
             {
                 return (ADIF_Entry)typeNode.Tag;
@@ -206,9 +206,9 @@ namespace ZendeLin.Expand
             return null;
         }
 
-        private ADIF_ICommandContainer? GetCurrentCommandContainer(PrideRen.TorlafenExplNode aNode)
+        private ADIF_ICommandContainer? GetCurrentCommandContainer(PrideRen.AlfaExplNode aNode)
         {
-            PrideRen.TorlafenExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ICommandContainer));
+            PrideRen.AlfaExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ICommandContainer));
             if (typeNode != null)
             {
                 return (ADIF_ICommandContainer)typeNode.Tag;
@@ -216,19 +216,19 @@ namespace ZendeLin.Expand
             return null;
         }
 
-        private PrideRen.TorlafenExplNode? GetCurrentCommandContainerNode(PrideRen.TorlafenExplNode aNode)
+        private PrideRen.AlfaExplNode? GetCurrentCommandContainerNode(PrideRen.AlfaExplNode aNode)
         {
             return GetCurrentTypeNode(aNode, typeof(ADIF_ICommandContainer));
         }
 
-        private PrideRen.TorlafenExplNode? GetCurrentImportEntryNode(PrideRen.TorlafenExplNode aNode)
+        private PrideRen.AlfaExplNode? GetCurrentImportEntryNode(PrideRen.AlfaExplNode aNode)
         {
             return GetCurrentTypeNode(aNode, typeof(ADIF_ImportEntry));
         }
 
-        private ADIF_ImportEntry? GetCurrentImportEntry(PrideRen.TorlafenExplNode aNode)
+        private ADIF_ImportEntry? GetCurrentImportEntry(PrideRen.AlfaExplNode aNode)
         {
-            PrideRen.TorlafenExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ImportEntry));
+            PrideRen.AlfaExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ImportEntry));
             if (typeNode != null)
             {
                 return (ADIF_ImportEntry)typeNode.Tag;
@@ -236,14 +236,14 @@ namespace ZendeLin.Expand
             return null;
         }
 
-        private PrideRen.TorlafenExplNode? GetCurrentImportSetNode(PrideRen.TorlafenExplNode aNode)
+        private PrideRen.AlfaExplNode? GetCurrentImportSetNode(PrideRen.AlfaExplNode aNode)
         {
             return GetCurrentTypeNode(aNode, typeof(ADIF_ImportSet));
         }
 
-        private ADIF_ImportSet? GetCurrentImportSource(PrideRen.TorlafenExplNode aNode)
+        private ADIF_ImportSet? GetCurrentImportSource(PrideRen.AlfaExplNode aNode)
         {
-            PrideRen.TorlafenExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ImportSet));
+            PrideRen.AlfaExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ImportSet));
             if (typeNode != null)
             {
                 return (ADIF_ImportSet)typeNode.Tag;
@@ -251,14 +251,14 @@ namespace ZendeLin.Expand
             return null;
         }
 
-        private PrideRen.TorlafenExplNode? GetCurrentExportSetNode(PrideRen.TorlafenExplNode aNode)
+        private PrideRen.AlfaExplNode? GetCurrentExportSetNode(PrideRen.AlfaExplNode aNode)
         {
             return GetCurrentTypeNode(aNode, typeof(ADIF_ExportSet));
         }
 
-        private ADIF_ExportSet? GetCurrentExportSource(PrideRen.TorlafenExplNode aNode)
+        private ADIF_ExportSet? GetCurrentExportSource(PrideRen.AlfaExplNode aNode)
         {
-            PrideRen.TorlafenExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ExportSet));
+            PrideRen.AlfaExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ExportSet));
             if (typeNode != null)
             {
                 return (ADIF_ExportSet)typeNode.Tag;
@@ -266,14 +266,14 @@ namespace ZendeLin.Expand
             return null;
         }
 
-        private PrideRen.TorlafenExplNode? GetCurrentExportEntryNode(PrideRen.TorlafenExplNode aNode)
+        private PrideRen.AlfaExplNode? GetCurrentExportEntryNode(PrideRen.AlfaExplNode aNode)
         {
             return GetCurrentTypeNode(aNode, typeof(ADIF_ExportEntry));
         }
 
-        private ADIF_ExportEntry? GetCurrentExportEntry(PrideRen.TorlafenExplNode aNode)
+        private ADIF_ExportEntry? GetCurrentExportEntry(PrideRen.AlfaExplNode aNode)
         {
-            PrideRen.TorlafenExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ExportEntry));
+            PrideRen.AlfaExplNode? typeNode = GetCurrentTypeNode(aNode, typeof(ADIF_ExportEntry));
             if (typeNode != null)
             {
                 return (ADIF_ExportEntry)typeNode.Tag;
@@ -286,7 +286,7 @@ namespace ZendeLin.Expand
         /// result as GetCurrentScheme. FillContextMenu and the permission checks rely on it for the
         /// owning scheme.
         /// </summary>
-        private ADIF_Scheme? GetScheme(PrideRen.TorlafenExplNode aNode)
+        private ADIF_Scheme? GetScheme(PrideRen.AlfaExplNode aNode)
         {
             if (aNode.Tag is ADIF_Scheme)
             {
@@ -295,7 +295,7 @@ namespace ZendeLin.Expand
 
             if (aNode.Parent != null)
             {
-                return GetScheme((aNode.Parent as PrideRen.TorlafenExplNode)!);
+                return GetScheme((aNode.Parent as PrideRen.AlfaExplNode)!);
             }
 
             return null;
@@ -310,7 +310,7 @@ namespace ZendeLin.Expand
         /// them adds at most one type-specific block, and the first matching branch wins. Clipboard
         /// items and navigation always come at the end.
         /// </summary>
-        public override void FillContextMenu(WebDesignerMenu aMenu, PrideRen.TorlafenExplNode aNode)
+        public override void FillContextMenu(WebDesignerMenu aMenu, PrideRen.AlfaExplNode aNode)
         {
             if (aNode == null)
             {
@@ -333,12 +333,12 @@ namespace ZendeLin.Expand
                 // scheme cannot be null here, because GetScheme returns the node's own Tag when
                 // that Tag is a scheme. Developers skip the Release check through
                 // short-circuiting.
-                if (ms.ExpandManager.IsDeveloper || scheme!.Accessibility == TorlafenAccessibility.Release)
+                if (ms.ExpandManager.IsDeveloper || scheme!.Accessibility == AlfaAccessibility.Release)
                 {
                     ADIF_Scheme schemeItem = (ADIF_Scheme)aNode.Tag;
                     if (!string.IsNullOrWhiteSpace(schemeItem.Assistant))
                     {
-                        TorlafenViewDef? dfn = ms.ViewManager.GetEditViewDef(schemeItem.Assistant);
+                        AlfaViewDef? dfn = ms.ViewManager.GetEditViewDef(schemeItem.Assistant);
                         if (dfn != null)
                         {
                             // The wording depends on whether the scheme already has an assembly
@@ -373,7 +373,7 @@ namespace ZendeLin.Expand
                     ADIF_Scheme? tableUseScheme = aNode.Parent?.Tag as ADIF_Scheme;
                     if (tableUseScheme != null)
                     {
-                        if (!ms.ExpandManager.IsExpand || tableUseScheme.Accessibility == TorlafenAccessibility.Release)
+                        if (!ms.ExpandManager.IsExpand || tableUseScheme.Accessibility == AlfaAccessibility.Release)
                         {
                             aMenu.AddItem(Tr.Translate("Add Table Usage"), "CmAddTableUsageManually");
                             aMenu.AddSeparator();
@@ -389,7 +389,7 @@ namespace ZendeLin.Expand
                 // these types and this is their only delete route.
                 if (aNode.Parent?.Parent?.Tag is ADIF_Scheme tableUseScheme)
                 {
-                    if (!ms.ExpandManager.IsExpand || tableUseScheme.Accessibility == TorlafenAccessibility.Release)
+                    if (!ms.ExpandManager.IsExpand || tableUseScheme.Accessibility == AlfaAccessibility.Release)
                     {
                         if (tableUsage.IsManualEntry)
                         {
@@ -562,7 +562,7 @@ namespace ZendeLin.Expand
                 aMenu.AddItem(Tr.Translate("Create Entry"), "CmCreateExportEntry");
                 aMenu.AddSeparator();
             }
-            else if (aNode.Tag is TorlafenClass)
+            else if (aNode.Tag is AlfaClass)
             {
                 aMenu.AddItem(Tr.Translate("Show Class Documentation"), "CmShowClassDocumentation");
             }
@@ -598,9 +598,9 @@ namespace ZendeLin.Expand
         /// selected node first, then from the enclosing entry, then from the scheme; when none of
         /// these is found, deletion stays allowed.
         /// </summary>
-        private bool CanCreateDeleteEntry(PrideRen.TorlafenExplNode aNode)
+        private bool CanCreateDeleteEntry(PrideRen.AlfaExplNode aNode)
         {
-            if (aNode == null || aNode.Tag == null || !(aNode.Tag is ITorlafenXmlSerializable))
+            if (aNode == null || aNode.Tag == null || !(aNode.Tag is IAlfaXmlSerializable))
             {
                 return false;
             }
@@ -618,7 +618,7 @@ namespace ZendeLin.Expand
 
                 if (selectedObject != null)
                 {
-                    result = selectedObject.Accessibility == TorlafenAccessibility.Release;
+                    result = selectedObject.Accessibility == AlfaAccessibility.Release;
                 }
                 else
                 {
@@ -626,7 +626,7 @@ namespace ZendeLin.Expand
 
                     if (curEntry != null)
                     {
-                        result = curEntry.Accessibility == TorlafenAccessibility.Release;
+                        result = curEntry.Accessibility == AlfaAccessibility.Release;
                     }
                     else
                     {
@@ -634,12 +634,12 @@ namespace ZendeLin.Expand
 
                         if (curSchemeNode != null)
                         {
-                            result = curSchemeNode.Accessibility == TorlafenAccessibility.Release;
+                            result = curSchemeNode.Accessibility == AlfaAccessibility.Release;
                         }
 
                         // Parameters and the parameters folder are locked while the scheme is
                         // driven by an assistant, even if the scheme is released.
-                        if (result && (aNode.Tag is TorlafenParameterDef || aNode.Tag == _paramsNode))
+                        if (result && (aNode.Tag is AlfaParameterDef || aNode.Tag == _paramsNode))
                         {
                             result = string.IsNullOrWhiteSpace(curSchemeNode!.Assistant);
                         }
@@ -654,9 +654,9 @@ namespace ZendeLin.Expand
         /// Applies the same rules as CanCreateDeleteEntry, including the parameter lock for schemes
         /// that have an assistant.
         /// </summary>
-        private bool CanCreateCutEntry(PrideRen.TorlafenExplNode aNode)
+        private bool CanCreateCutEntry(PrideRen.AlfaExplNode aNode)
         {
-            if (aNode == null || aNode.Tag == null || !(aNode.Tag is ITorlafenXmlSerializable))
+            if (aNode == null || aNode.Tag == null || !(aNode.Tag is IAlfaXmlSerializable))
             {
                 return false;
             }
@@ -674,7 +674,7 @@ namespace ZendeLin.Expand
 
                 if (selectedObject != null)
                 {
-                    result = selectedObject.Accessibility == TorlafenAccessibility.Release;
+                    result = selectedObject.Accessibility == AlfaAccessibility.Release;
                 }
                 else
                 {
@@ -682,7 +682,7 @@ namespace ZendeLin.Expand
 
                     if (curEntry != null)
                     {
-                        result = curEntry.Accessibility == TorlafenAccessibility.Release;
+                        result = curEntry.Accessibility == AlfaAccessibility.Release;
                     }
                     else
                     {
@@ -690,10 +690,10 @@ namespace ZendeLin.Expand
 
                         if (curSchemeNode != null)
                         {
-                            result = curSchemeNode.Accessibility == TorlafenAccessibility.Release;
+                            result = curSchemeNode.Accessibility == AlfaAccessibility.Release;
                         }
 
-                        if (result && (aNode.Tag is TorlafenParameterDef || aNode.Tag == _paramsNode))
+                        if (result && (aNode.Tag is AlfaParameterDef || aNode.Tag == _paramsNode))
                         {
                             result = string.IsNullOrWhiteSpace(curSchemeNode!.Assistant);
                         }
@@ -708,11 +708,11 @@ namespace ZendeLin.Expand
         /// Copy needs a serializable tag that is not a table usage node, and then passes the shared
         /// expand-mode check.
         /// </summary>
-        private bool CanCreateCopyEntry(PrideRen.TorlafenExplNode aNode)
+        private bool CanCreateCopyEntry(PrideRen.AlfaExplNode aNode)
         {
             bool result = false;
 
-            if (aNode != null && aNode.Tag != null && aNode.Tag is ITorlafenXmlSerializable && !(aNode.Tag is DatabaseTablesUsage || aNode.Tag is DatabaseTableUsageEntry))
+            if (aNode != null && aNode.Tag != null && aNode.Tag is IAlfaXmlSerializable && !(aNode.Tag is DatabaseTablesUsage || aNode.Tag is DatabaseTableUsageEntry))
             {
                 result = true;
             }
@@ -729,7 +729,7 @@ namespace ZendeLin.Expand
         /// Paste needs a non-blank clipboard and no table usage tag. Unlike copy, it does not
         /// require the target to be serializable.
         /// </summary>
-        private bool CanCreatePasteEntry(PrideRen.TorlafenExplNode aNode)
+        private bool CanCreatePasteEntry(PrideRen.AlfaExplNode aNode)
         {
             if (aNode.Tag is DatabaseTablesUsage || aNode.Tag is DatabaseTableUsageEntry)
             {
@@ -750,7 +750,7 @@ namespace ZendeLin.Expand
         /// node, then the scheme above aNode; with none found it allows. Unlike cut and delete, it
         /// has no parameter or assistant rule.
         /// </summary>
-        private bool ADIFSchemeCheckForExpandEdit(PrideRen.TorlafenExplNode aNode)
+        private bool ADIFSchemeCheckForExpandEdit(PrideRen.AlfaExplNode aNode)
         {
             bool result = true;
             if (!ms.ExpandManager.IsExpand)
@@ -763,7 +763,7 @@ namespace ZendeLin.Expand
 
             if (selectedObject != null)
             {
-                result = selectedObject.Accessibility == TorlafenAccessibility.Release;
+                result = selectedObject.Accessibility == AlfaAccessibility.Release;
             }
             else
             {
@@ -773,7 +773,7 @@ namespace ZendeLin.Expand
 
                 if (curEntry != null)
                 {
-                    result = curEntry.Accessibility == TorlafenAccessibility.Release;
+                    result = curEntry.Accessibility == AlfaAccessibility.Release;
                 }
                 else
                 {
@@ -781,7 +781,7 @@ namespace ZendeLin.Expand
 
                     if (curSchemeNode != null)
                     {
-                        result = curSchemeNode.Accessibility == TorlafenAccessibility.Release;
+                        result = curSchemeNode.Accessibility == AlfaAccessibility.Release;
                     }
                 }
             }
@@ -794,7 +794,7 @@ namespace ZendeLin.Expand
         /// and outside expand mode every node is changeable. Without an owning scheme the answer is
         /// also yes.
         /// </summary>
-        private bool CanChangeScheme(PrideRen.TorlafenExplNode aNode)
+        private bool CanChangeScheme(PrideRen.AlfaExplNode aNode)
         {
             if (aNode == null)
             {
@@ -808,24 +808,24 @@ namespace ZendeLin.Expand
                 if (curScheme != null)
                 {
                     // If the current scheme is readonly, the menu is not visible
-                    if (curScheme.Accessibility == TorlafenAccessibility.ReadOnly)
+                    if (curScheme.Accessibility == AlfaAccessibility.ReadOnly)
                     {
                         result = false;
                     }
                     else if (SelectedNode.Tag is ADIF_BaseObject && SelectedNode.Tag != curScheme)
                     {
                         // selectedNode can be different from elected node in tree view!
-                        result = ((ADIF_BaseObject)SelectedNode.Tag).Accessibility == TorlafenAccessibility.Release;
+                        result = ((ADIF_BaseObject)SelectedNode.Tag).Accessibility == AlfaAccessibility.Release;
                     }
                     else if (SelectedNode.Parent.Tag is ADIF_BaseObject && SelectedNode.Parent.Tag != curScheme)
                     {
-                        result = ((ADIF_BaseObject)SelectedNode.Parent.Tag).Accessibility == TorlafenAccessibility.Release;
+                        result = ((ADIF_BaseObject)SelectedNode.Parent.Tag).Accessibility == AlfaAccessibility.Release;
                     }
                     else
                     {
                         // When it falls through to here, the scheme is already known not to be
                         // ReadOnly, so this always yields true.
-                        result = curScheme.Accessibility != TorlafenAccessibility.ReadOnly;
+                        result = curScheme.Accessibility != AlfaAccessibility.ReadOnly;
                     }
                 }
             }

@@ -1,7 +1,7 @@
 using System;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin.Compare.Comparators;
 using PrideRen;
 using PrideRen.Expand;
@@ -33,7 +33,7 @@ public partial class ADIFDesigner : ExpandDesigner
             // visibility. The same rule is repeated in every create command below.
             if (ms.ExpandManager.IsExpand)
             {
-                importSet.Accessibility = TorlafenAccessibility.EditorConfig;
+                importSet.Accessibility = AlfaAccessibility.EditorConfig;
                 importSet.Visibility = Visibility.EditorConfig;
             }
 
@@ -71,7 +71,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             if (ms.ExpandManager.IsExpand)
             {
-                importSet.Accessibility = TorlafenAccessibility.EditorConfig;
+                importSet.Accessibility = AlfaAccessibility.EditorConfig;
                 importSet.Visibility = Visibility.EditorConfig;
             }
 
@@ -104,7 +104,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             if (ms.ExpandManager.IsExpand)
             {
-                importEntry.Accessibility = TorlafenAccessibility.EditorConfig;
+                importEntry.Accessibility = AlfaAccessibility.EditorConfig;
                 importEntry.Visibility = Visibility.EditorConfig;
             }
 
@@ -154,7 +154,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             if (ms.ExpandManager.IsExpand)
             {
-                importEntry.Accessibility = TorlafenAccessibility.EditorConfig;
+                importEntry.Accessibility = AlfaAccessibility.EditorConfig;
                 importEntry.Visibility = Visibility.EditorConfig;
             }
 
@@ -184,7 +184,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             if (ms.ExpandManager.IsExpand)
             {
-                workflowEntry.Accessibility = TorlafenAccessibility.EditorConfig;
+                workflowEntry.Accessibility = AlfaAccessibility.EditorConfig;
                 workflowEntry.Visibility = Visibility.EditorConfig;
             }
 
@@ -225,7 +225,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             // The null-forgiving operator relies on an entry node existing whenever
             // GetCurrentImportEntry found an entry.
-            TorlafenExplNode entryNode = GetCurrentEntryNode(SelectedNode)!;
+            AlfaExplNode entryNode = GetCurrentEntryNode(SelectedNode)!;
 
             // The cast assumes the current entry is an import entry, because only import entries
             // carry an Events list. Any other ADIF_Entry type throws, and the catch below shows
@@ -234,7 +234,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             if (ms.ExpandManager.IsExpand)
             {
-                eventEntry.Accessibility = TorlafenAccessibility.EditorConfig;
+                eventEntry.Accessibility = AlfaAccessibility.EditorConfig;
                 eventEntry.Visibility = Visibility.EditorConfig;
             }
 
@@ -279,7 +279,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (entry == null)
                 return;
 
-            TorlafenExplNode entryNode = GetCurrentEntryNode(SelectedNode)!;
+            AlfaExplNode entryNode = GetCurrentEntryNode(SelectedNode)!;
 
             ADIF_Attribute attribute = new ADIF_Attribute();
 
@@ -306,7 +306,7 @@ public partial class ADIFDesigner : ExpandDesigner
     {
         try
         {
-            TorlafenExplNode? schemeNode = GetCurrentSchemeNode(SelectedNode);
+            AlfaExplNode? schemeNode = GetCurrentSchemeNode(SelectedNode);
 
             if (schemeNode == null)
                 return;
@@ -320,12 +320,12 @@ public partial class ADIFDesigner : ExpandDesigner
             if (schemeNode.Nodes == null || schemeNode.Nodes.Count == 0)
                 return;
 
-            TorlafenExplNode folderNode = SelectedNode!;
+            AlfaExplNode folderNode = SelectedNode!;
 
             if (folderNode.Tag != _paramsNode)
                 return;
 
-            TorlafenParameterDef parameterDef = new TorlafenParameterDef();
+            AlfaParameterDef parameterDef = new AlfaParameterDef();
 
             // Parameters use CreateUniqueName with an "@" prefix, unlike the GetUniqueName calls
             // used for the other item kinds.
@@ -334,7 +334,7 @@ public partial class ADIFDesigner : ExpandDesigner
             // Only Accessibility is set for parameters; unlike the other items they get no
             // Visibility here.
             if (ms.ExpandManager.IsExpand)
-                parameterDef.Accessibility = TorlafenAccessibility.EditorConfig;
+                parameterDef.Accessibility = AlfaAccessibility.EditorConfig;
 
             scheme.Parameters.Add(parameterDef);
 
@@ -382,7 +382,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             // The child node gets an empty caption, so its text presumably comes from SetNodeImage
             // or the later tree rescan.
-            TorlafenExplNode psnode = (SelectedNode.CreateNode("") as TorlafenExplNode)!;
+            AlfaExplNode psnode = (SelectedNode.CreateNode("") as AlfaExplNode)!;
 
             SetNodeImage(psnode, xmlAttribute);
 
@@ -409,7 +409,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (entry == null)
                 return;
 
-            TorlafenExplNode entryNode = GetCurrentImportEntryNode(SelectedNode)!;
+            AlfaExplNode entryNode = GetCurrentImportEntryNode(SelectedNode)!;
 
             ADIF_Relation relation = new ADIF_Relation();
 
@@ -445,7 +445,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (entry == null)
                 return;
 
-            TorlafenExplNode entryNode = GetCurrentImportEntryNode(SelectedNode)!;
+            AlfaExplNode entryNode = GetCurrentImportEntryNode(SelectedNode)!;
 
             ADIF_Index index = new ADIF_Index();
 
@@ -481,7 +481,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (entry == null)
                 return;
 
-            TorlafenExplNode entryNode = GetCurrentImportEntryNode(SelectedNode)!;
+            AlfaExplNode entryNode = GetCurrentImportEntryNode(SelectedNode)!;
 
             ADIF_Indicator indicator = new ADIF_Indicator();
 
@@ -517,7 +517,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (entry == null)
                 return;
 
-            TorlafenExplNode entryNode = GetCurrentImportEntryNode(SelectedNode)!;
+            AlfaExplNode entryNode = GetCurrentImportEntryNode(SelectedNode)!;
 
             ADIF_Role role = new ADIF_Role();
 
@@ -551,7 +551,7 @@ public partial class ADIFDesigner : ExpandDesigner
             if (scheme == null)
                 return;
 
-            TorlafenExplNode commandContainerNode = GetCurrentCommandContainerNode(SelectedNode)!;
+            AlfaExplNode commandContainerNode = GetCurrentCommandContainerNode(SelectedNode)!;
 
             // The container is taken from the node found by walking up from the selected command
             // group, not from the group itself, so the command lands in the nearest owning set or
@@ -633,7 +633,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             Save(scheme);
 
-            TorlafenExplNode newNode = (SelectedNode.CreateNode(sqlCommand.Name) as TorlafenExplNode)!;
+            AlfaExplNode newNode = (SelectedNode.CreateNode(sqlCommand.Name) as AlfaExplNode)!;
             SetNodeImage(newNode, sqlCommand);
 
             // Selection moves to the new sub-command, so the following PrepareTreeUpdate and
@@ -668,7 +668,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
             if (ms.ExpandManager.IsExpand)
             {
-                exportSet.Accessibility = TorlafenAccessibility.EditorConfig;
+                exportSet.Accessibility = AlfaAccessibility.EditorConfig;
                 exportSet.Visibility = Visibility.EditorConfig;
                 // Only export sets propagate the editor-config access level on to their children.
                 exportSet.PropagateAccessibility();
@@ -704,7 +704,7 @@ public partial class ADIFDesigner : ExpandDesigner
             ADIF_ExportEntry exportEntry = new ADIF_ExportEntry(scheme);
             if (ms.ExpandManager.IsExpand)
             {
-                exportEntry.Accessibility = TorlafenAccessibility.EditorConfig;
+                exportEntry.Accessibility = AlfaAccessibility.EditorConfig;
                 exportEntry.Visibility = Visibility.EditorConfig;
             }
 
@@ -750,7 +750,7 @@ public partial class ADIFDesigner : ExpandDesigner
     public override string GetCommandPrompt(string aCmd)
     {
 
-        TorlafenExplNode? Node = SelectedNode;
+        AlfaExplNode? Node = SelectedNode;
         // With nothing selected, or a node without a tag, no prompt is returned, even for commands
         // that would otherwise ask.
         if (Node == null || Node.Tag == null)
@@ -836,7 +836,7 @@ public partial class ADIFDesigner : ExpandDesigner
         // Set before saving so the flag is already on the object that SaveIntoDatabase receives.
         aScheme.Changed = true;
 
-        TorlafenCore.ADIF_SchemeManager.SaveIntoDatabase(ms, aScheme, true);
+        AlfaCore.ADIF_SchemeManager.SaveIntoDatabase(ms, aScheme, true);
     }
 
 }

@@ -5,7 +5,7 @@ using System.Text;
 using System.Xml;
 using QuanoLix;
 using QuanoLix.Collections;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Expand;
 
@@ -25,15 +25,15 @@ public partial class ADIFDesigner : ExpandDesigner
             var node = SelectedNode;
             if (node == null)
                 return;
-            var parent = node.Parent as TorlafenExplNode;
+            var parent = node.Parent as AlfaExplNode;
             var importScheme = GetCurrentImportScheme(node);
             var exportScheme = GetCurrentExportScheme(node);
-            if (node.Tag is TorlafenCore.DatabaseTableUsageModel.DatabaseTableUsageEntry)
+            if (node.Tag is AlfaCore.DatabaseTableUsageModel.DatabaseTableUsageEntry)
             {
-                var entry = (TorlafenCore.DatabaseTableUsageModel.DatabaseTableUsageEntry)(node.Tag);
+                var entry = (AlfaCore.DatabaseTableUsageModel.DatabaseTableUsageEntry)(node.Tag);
                 if (entry.IsManualEntry)
                 {
-                    var usage = parent.Tag as TorlafenCore.DatabaseTableUsageModel.DatabaseTablesUsage;
+                    var usage = parent.Tag as AlfaCore.DatabaseTableUsageModel.DatabaseTablesUsage;
                     if (usage == null)
                         return;
                     var scheme = parent.Parent?.Tag as ADIF_Scheme;
@@ -280,7 +280,7 @@ public partial class ADIFDesigner : ExpandDesigner
             var sb = "";
             using (var stream = new MemoryStream())
             {
-                using (var xhelper = new TorlafenXmlWriter(stream, Encoding.UTF8))
+                using (var xhelper = new AlfaXmlWriter(stream, Encoding.UTF8))
                 {
                     xhelper.WriteStartDocument();
                     xhelper.WriteStartElement("ADIF");
@@ -294,9 +294,9 @@ public partial class ADIFDesigner : ExpandDesigner
                             scheme.WriteXml(xhelper);
                         }
                     }
-                    else if (node.Tag is ITorlafenXmlSerializable)
+                    else if (node.Tag is IAlfaXmlSerializable)
                     {
-                        ((ITorlafenXmlSerializable)node.Tag).WriteXml(xhelper);
+                        ((IAlfaXmlSerializable)node.Tag).WriteXml(xhelper);
                     }
 
                     xhelper.WriteEndElement();
@@ -331,7 +331,7 @@ public partial class ADIFDesigner : ExpandDesigner
         // A blank clipboard is reported to the user and nothing is parsed.
         if (string.IsNullOrWhiteSpace(xml))
         {
-            ShowInfoMessage(ev, TorlafenCore.Tr.Translate("Clipboard is empty"));
+            ShowInfoMessage(ev, AlfaCore.Tr.Translate("Clipboard is empty"));
             return;
         }
         MemoryStream stream = null;
@@ -445,8 +445,8 @@ public partial class ADIFDesigner : ExpandDesigner
         {
             // Other exception types are wrapped so the error display always receives a
             // TorlafenSolutionException.
-            if (!(e is TorlafenSolutionException))
-                e = new TorlafenSolutionException(e);
+            if (!(e is AlfaSolutionException))
+                e = new AlfaSolutionException(e);
             ShowErrorMessage(ev, e);
         }
         finally
@@ -460,7 +460,7 @@ public partial class ADIFDesigner : ExpandDesigner
 
     }
     
-    private void PasteInRootOrGroup(XmlReader reader, TorlafenExplNode aNode)
+    private void PasteInRootOrGroup(XmlReader reader, AlfaExplNode aNode)
     {
         // Only the first scheme element in the clipboard is pasted, because the method returns
         // after handling it. When the root was copied, the remaining schemes are ignored.
@@ -476,7 +476,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     {
                         // In expand mode a pasted scheme becomes modifiable and visible, and the
                         // setting is pushed down to its children.
-                        scheme.Accessibility = TorlafenAccessibility.Modify;
+                        scheme.Accessibility = AlfaAccessibility.Modify;
                         scheme.Visibility = QuanoLix.Visibility.Show;
                         if (scheme is ADIF_ImportScheme)
                             ((ADIF_ImportScheme)scheme).PropagateAccessibility();
@@ -487,7 +487,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     // The pasted copy gets a unique name and an empty reference, so saving creates
                     // a new stored scheme instead of overwriting the source.
                     scheme.Name = ms.ExpandManager.ADIFManager.Schemes.GetUniqueName(scheme.Name);
-                    scheme.Reference = TorlafenReference.Empty;
+                    scheme.Reference = AlfaReference.Empty;
                     if (aNode.Tag is string && "Group".Equals(aNode.Tag))
                         scheme.Group = aNode.Text;
                     // Saved before being added to the list, so the manager only lists a scheme
@@ -504,7 +504,7 @@ public partial class ADIFDesigner : ExpandDesigner
         }
     }
 
-    private void PasteInImportScheme(XmlReader reader, TorlafenExplNode aNode)
+    private void PasteInImportScheme(XmlReader reader, AlfaExplNode aNode)
     {
         var scheme = (ADIF_ImportScheme)aNode.Tag;
         while (reader.Read())
@@ -521,7 +521,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     newScheme.Reference = scheme.Reference;
                     if (ms.ExpandManager.IsExpand)
                     {
-                        newScheme.Accessibility = TorlafenAccessibility.Modify;
+                        newScheme.Accessibility = AlfaAccessibility.Modify;
                         newScheme.Visibility = QuanoLix.Visibility.Show;
                         newScheme.PropagateAccessibility();
                     }
@@ -543,7 +543,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     importSet.ReadXml(reader);
                     if (ms.ExpandManager.IsExpand)
                     {
-                        importSet.Accessibility = TorlafenAccessibility.Modify;
+                        importSet.Accessibility = AlfaAccessibility.Modify;
                         importSet.Visibility = QuanoLix.Visibility.Show;
                         importSet.PropagateAccessibility();
                     }
@@ -562,7 +562,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     importSet.ReadXml(reader);
                     if (ms.ExpandManager.IsExpand)
                     {
-                        importSet.Accessibility = TorlafenAccessibility.Modify;
+                        importSet.Accessibility = AlfaAccessibility.Modify;
                         importSet.Visibility = QuanoLix.Visibility.Show;
                         importSet.PropagateAccessibility();
                     }
@@ -579,7 +579,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     importSet.ReadXml(reader);
                     if (ms.ExpandManager.IsExpand)
                     {
-                        importSet.Accessibility = TorlafenAccessibility.Modify;
+                        importSet.Accessibility = AlfaAccessibility.Modify;
                         importSet.Visibility = QuanoLix.Visibility.Show;
                         importSet.PropagateAccessibility();
                     }
@@ -596,7 +596,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     fileImportSet.ReadXml(reader);
                     if (ms.ExpandManager.IsExpand)
                     {
-                        fileImportSet.Accessibility = TorlafenAccessibility.Modify;
+                        fileImportSet.Accessibility = AlfaAccessibility.Modify;
                         fileImportSet.Visibility = QuanoLix.Visibility.Show;
                         fileImportSet.PropagateAccessibility();
                     }
@@ -613,7 +613,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     entry.ReadXml(reader);
                     if (ms.ExpandManager.IsExpand)
                     {
-                        entry.Accessibility = TorlafenAccessibility.Modify;
+                        entry.Accessibility = AlfaAccessibility.Modify;
                         entry.Visibility = QuanoLix.Visibility.Show;
                     }
 
@@ -629,7 +629,7 @@ public partial class ADIFDesigner : ExpandDesigner
                     workflow.ReadXml(reader);
                     if (ms.ExpandManager.IsExpand)
                     {
-                        workflow.Accessibility = TorlafenAccessibility.Modify;
+                        workflow.Accessibility = AlfaAccessibility.Modify;
                         workflow.Visibility = QuanoLix.Visibility.Show;
                     }
 

@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using System.Xml;
 using System.Xml.Schema;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin.Integration;
 using ZendeLin.Publish;
 using ZendeLin.ToolWinForms;
@@ -18,7 +18,7 @@ public partial class ADIFDesigner : ExpandDesigner
 	/// after every one. A fragment with several elements therefore makes several replacements or
 	/// additions.
 	/// </summary>
-	private void PasteInImportSource(XmlReader reader, TorlafenExplNode aNode)
+	private void PasteInImportSource(XmlReader reader, AlfaExplNode aNode)
 	{
 		// The node's Tag must be an ADIF_ImportSet, or the cast below throws before anything is
 		// read.
@@ -38,7 +38,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				// PropagateAccessibility passes this on to what it contains.
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_XmlImportSet.Accessibility = TorlafenAccessibility.REMOTE;
+					aDIF_XmlImportSet.Accessibility = AlfaAccessibility.REMOTE;
 					aDIF_XmlImportSet.Visibility = Visibility.VISIBLE;
 					aDIF_XmlImportSet.PropagateAccessibility();
 				}
@@ -60,7 +60,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_DatabaseImportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_DatabaseImportSet.Accessibility = TorlafenAccessibility.REMOTE;
+					aDIF_DatabaseImportSet.Accessibility = AlfaAccessibility.REMOTE;
 					aDIF_DatabaseImportSet.Visibility = Visibility.VISIBLE;
 					aDIF_DatabaseImportSet.PropagateAccessibility();
 				}
@@ -78,7 +78,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_ADImportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_ADImportSet.Accessibility = TorlafenAccessibility.REMOTE;
+					aDIF_ADImportSet.Accessibility = AlfaAccessibility.REMOTE;
 					aDIF_ADImportSet.Visibility = Visibility.VISIBLE;
 					aDIF_ADImportSet.PropagateAccessibility();
 				}
@@ -96,7 +96,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_FileImportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_FileImportSet.Accessibility = TorlafenAccessibility.REMOTE;
+					aDIF_FileImportSet.Accessibility = AlfaAccessibility.REMOTE;
 					aDIF_FileImportSet.Visibility = Visibility.VISIBLE;
 					aDIF_FileImportSet.PropagateAccessibility();
 				}
@@ -116,7 +116,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_ImportEntry.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_ImportEntry.Accessibility = TorlafenAccessibility.REMOTE;
+					aDIF_ImportEntry.Accessibility = AlfaAccessibility.REMOTE;
 					aDIF_ImportEntry.Visibility = Visibility.VISIBLE;
 				}
 				// The name is made unique within this set's entries, so pasting the same entry
@@ -154,7 +154,7 @@ public partial class ADIFDesigner : ExpandDesigner
 	/// Paste onto an import entry. An ImportEntry element replaces this entry; any other recognised
 	/// element is added as a child of it.
 	/// </summary>
-	private void PasteInImportEntry(XmlReader reader, TorlafenExplNode aNode)
+	private void PasteInImportEntry(XmlReader reader, AlfaExplNode aNode)
 	{
 		ADIF_ImportScheme currentImportScheme = GetCurrentImportScheme(aNode);
 		ADIF_ImportEntry currentEntry = (ADIF_ImportEntry)aNode.Tag;
@@ -254,7 +254,7 @@ public partial class ADIFDesigner : ExpandDesigner
 		return result;
 	}
 
-	private void PasteInSqlCommandGroup(XmlReader reader, TorlafenExplNode aNode)
+	private void PasteInSqlCommandGroup(XmlReader reader, AlfaExplNode aNode)
 	{
 		ADIF_CommandGroup cmdGroup = (ADIF_CommandGroup)aNode.Tag;
 		ADIF_Scheme currentScheme = GetCurrentScheme(aNode);
@@ -277,11 +277,11 @@ public partial class ADIFDesigner : ExpandDesigner
 			// from earlier elements of the same fragment are already saved.
 			if (aDIF_SqlCommand.SqlCommands.Count > 0 && !PasteSubCommandsAllowedInEntry(currentEntry))
 			{
-				throw new TorlafenSolutionException(Tr.Translate("SQL sub-commands are not allowed in the selected entry."));
+				throw new AlfaSolutionException(Tr.Translate("SQL sub-commands are not allowed in the selected entry."));
 			}
 			currentCommandContainer.AddCommand(aDIF_SqlCommand);
 			Save(currentScheme);
-			TorlafenExplNode aNode2 = CreateEntryGroupItemNode(aNode, aDIF_SqlCommand);
+			AlfaExplNode aNode2 = CreateEntryGroupItemNode(aNode, aDIF_SqlCommand);
 			SetNodeImage(aNode2, aDIF_SqlCommand);
 			PrepareTreeUpdate(aNode, aDIF_SqlCommand);
 		}
@@ -291,11 +291,11 @@ public partial class ADIFDesigner : ExpandDesigner
 	/// Paste onto a group node. An element is used only when the group's Tag has the matching type;
 	/// otherwise it is skipped without being read.
 	/// </summary>
-	private void PasteInEntryGroup(XmlReader reader, TorlafenExplNode aNode)
+	private void PasteInEntryGroup(XmlReader reader, AlfaExplNode aNode)
 	{
 		ADIF_Scheme currentScheme = GetCurrentScheme(aNode);
 		ADIF_Entry currentEntry = GetCurrentEntry(aNode);
-		TorlafenExplNode currentEntryNode = GetCurrentEntryNode(aNode);
+		AlfaExplNode currentEntryNode = GetCurrentEntryNode(aNode);
 		while (reader.Read())
 		{
 			if (reader.NodeType != XmlNodeType.Element)
@@ -371,7 +371,7 @@ public partial class ADIFDesigner : ExpandDesigner
 		}
 	}
 
-	private void PasteInAttribute(XmlReader reader, TorlafenExplNode aNode)
+	private void PasteInAttribute(XmlReader reader, AlfaExplNode aNode)
 	{
 		ADIF_Scheme currentScheme = GetCurrentScheme(aNode);
 		ADIF_Entry currentEntry = GetCurrentEntry(aNode);
@@ -396,7 +396,7 @@ public partial class ADIFDesigner : ExpandDesigner
 		}
 	}
 
-	private void PasteInRelation(XmlReader reader, TorlafenExplNode aNode)
+	private void PasteInRelation(XmlReader reader, AlfaExplNode aNode)
 	{
 		ADIF_ImportScheme currentImportScheme = GetCurrentImportScheme(aNode);
 		ADIF_ImportEntry currentImportEntry = GetCurrentImportEntry(aNode);
@@ -417,7 +417,7 @@ public partial class ADIFDesigner : ExpandDesigner
 		}
 	}
 
-	private void PasteInIndex(XmlReader reader, TorlafenExplNode aNode)
+	private void PasteInIndex(XmlReader reader, AlfaExplNode aNode)
 	{
 		ADIF_ImportScheme currentImportScheme = GetCurrentImportScheme(aNode);
 		ADIF_ImportEntry currentImportEntry = GetCurrentImportEntry(aNode);
@@ -438,7 +438,7 @@ public partial class ADIFDesigner : ExpandDesigner
 		}
 	}
 
-	private void PasteInSqlCommand(XmlReader reader, TorlafenExplNode aNode)
+	private void PasteInSqlCommand(XmlReader reader, AlfaExplNode aNode)
 	{
 		ADIF_Scheme currentScheme = GetCurrentScheme(aNode);
 		ADIF_ICommandContainer currentCommandContainer = GetCurrentCommandContainer(aNode);
@@ -458,7 +458,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				ADIF_Entry parentEntry = sqlCmd.GetParentEntry();
 				if (aDIF_SqlCommand.SqlCommands.Count > 0 && !PasteSubCommandsAllowedInEntry(parentEntry))
 				{
-					throw new TorlafenSolutionException(Tr.Translate("SQL sub-commands are not allowed in the selected entry."));
+					throw new AlfaSolutionException(Tr.Translate("SQL sub-commands are not allowed in the selected entry."));
 				}
 				// A parent node holding an SqlCommand means the target is a sub-command, so the
 				// replacement happens in the parent command's list.
@@ -469,7 +469,7 @@ public partial class ADIFDesigner : ExpandDesigner
 					// is changed.
 					if (index < 0)
 					{
-						throw new TorlafenSolutionException(Tr.Translate("The SQL command to replace was not found."));
+						throw new AlfaSolutionException(Tr.Translate("The SQL command to replace was not found."));
 					}
 					aDIF_SqlCommand2.SqlCommands.RemoveAt(index);
 					aDIF_SqlCommand2.SqlCommands.Insert(index, aDIF_SqlCommand);
@@ -480,7 +480,7 @@ public partial class ADIFDesigner : ExpandDesigner
 					int index2 = currentCommandContainer.SqlCommands.IndexOfObject(sqlCmd);
 					if (index2 < 0)
 					{
-						throw new TorlafenSolutionException(Tr.Translate("The SQL command to replace was not found."));
+						throw new AlfaSolutionException(Tr.Translate("The SQL command to replace was not found."));
 					}
 					currentCommandContainer.SqlCommands.RemoveAt(index2);
 					currentCommandContainer.SqlCommands.Insert(index2, aDIF_SqlCommand);
@@ -502,7 +502,7 @@ public partial class ADIFDesigner : ExpandDesigner
 		}
 	}
 
-	private void PasteInWorkflowEntry(XmlReader reader, TorlafenExplNode aNode)
+	private void PasteInWorkflowEntry(XmlReader reader, AlfaExplNode aNode)
 	{
 		ADIF_Scheme currentScheme = GetCurrentScheme(aNode);
 		ADIF_WorkflowEntry aDIF_WorkflowEntry = (ADIF_WorkflowEntry)aNode.Tag;
@@ -519,7 +519,7 @@ public partial class ADIFDesigner : ExpandDesigner
 			// This sets accessibility on the entry only, with no propagation.
 			if (ms.ExpandManager.IsExpand)
 			{
-				aDIF_WorkflowEntry.Accessibility = TorlafenAccessibility.REMOTE;
+				aDIF_WorkflowEntry.Accessibility = AlfaAccessibility.REMOTE;
 				aDIF_WorkflowEntry.Visibility = Visibility.VISIBLE;
 			}
 			aDIF_WorkflowEntry.Name = name;
@@ -529,7 +529,7 @@ public partial class ADIFDesigner : ExpandDesigner
 		}
 	}
 
-	private void PasteInEventEntry(XmlReader reader, TorlafenExplNode aNode)
+	private void PasteInEventEntry(XmlReader reader, AlfaExplNode aNode)
 	{
 		ADIF_Scheme currentScheme = GetCurrentScheme(aNode);
 		ADIF_EventEntry aDIF_EventEntry = (ADIF_EventEntry)aNode.Tag;
@@ -552,7 +552,7 @@ public partial class ADIFDesigner : ExpandDesigner
 	/// Paste onto an export scheme. An ADIF_ExportScheme element replaces the whole scheme; set and
 	/// entry elements are added to it.
 	/// </summary>
-	private void PasteInExportScheme(XmlReader reader, TorlafenExplNode aNode)
+	private void PasteInExportScheme(XmlReader reader, AlfaExplNode aNode)
 	{
 		ADIF_ExportScheme aDIF_ExportScheme = (ADIF_ExportScheme)aNode.Tag;
 		while (reader.Read())
@@ -570,7 +570,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_ExportScheme2.Reference = aDIF_ExportScheme.Reference;
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_ExportScheme2.Accessibility = TorlafenAccessibility.REMOTE;
+					aDIF_ExportScheme2.Accessibility = AlfaAccessibility.REMOTE;
 					aDIF_ExportScheme2.Visibility = Visibility.VISIBLE;
 					aDIF_ExportScheme2.PropagateAccessibility();
 				}
@@ -591,7 +591,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_XmlExportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_XmlExportSet.Accessibility = TorlafenAccessibility.REMOTE;
+					aDIF_XmlExportSet.Accessibility = AlfaAccessibility.REMOTE;
 					aDIF_XmlExportSet.Visibility = Visibility.VISIBLE;
 					aDIF_XmlExportSet.PropagateAccessibility();
 				}
@@ -609,7 +609,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_DatabaseExportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_DatabaseExportSet.Accessibility = TorlafenAccessibility.REMOTE;
+					aDIF_DatabaseExportSet.Accessibility = AlfaAccessibility.REMOTE;
 					aDIF_DatabaseExportSet.Visibility = Visibility.VISIBLE;
 					aDIF_DatabaseExportSet.PropagateAccessibility();
 				}
@@ -625,7 +625,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				aDIF_FileExportSet.ReadXml(reader);
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_FileExportSet.Accessibility = TorlafenAccessibility.REMOTE;
+					aDIF_FileExportSet.Accessibility = AlfaAccessibility.REMOTE;
 					aDIF_FileExportSet.Visibility = Visibility.VISIBLE;
 					aDIF_FileExportSet.PropagateAccessibility();
 				}
@@ -643,7 +643,7 @@ public partial class ADIFDesigner : ExpandDesigner
 				// entries.
 				if (ms.ExpandManager.IsExpand)
 				{
-					aDIF_ExportEntry.Accessibility = TorlafenAccessibility.REMOTE;
+					aDIF_ExportEntry.Accessibility = AlfaAccessibility.REMOTE;
 					aDIF_ExportEntry.Visibility = Visibility.VISIBLE;
 				}
 				aDIF_ExportEntry.Name = aDIF_ExportScheme.Items.GetUniqueName(aDIF_ExportEntry.Name);

@@ -7,10 +7,10 @@ using System.Xml.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using QuanoLix;
-using TorlafenComp;
-using Torlafen.Core;
-using TorlafenCore;
-using TorlafenCore.Data;
+using AlfaComp;
+using Alfa.Core;
+using AlfaCore;
+using AlfaCore.Data;
 using PrideRen;
 using PrideRen.Expand;
 namespace ZendeLin.Expand
@@ -21,7 +21,7 @@ namespace ZendeLin.Expand
         /// Reads pasted XML and applies every recognised element to the export set held by aNode.
         /// Unknown elements are skipped.
         /// </summary>
-        void PasteInExportSource(XmlReader reader, TorlafenExplNode aNode)
+        void PasteInExportSource(XmlReader reader, AlfaExplNode aNode)
         {
             ADIF_ExportScheme expScheme = this.GetCurrentExportScheme(aNode);
             ADIF_ExportSet eSet = (ADIF_ExportSet)aNode.Tag;
@@ -40,7 +40,7 @@ namespace ZendeLin.Expand
                         xes.Name = eSet.Name;
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            xes.Accessibility = TorlafenAccessibility.All;
+                            xes.Accessibility = AlfaAccessibility.All;
                             xes.Visibility = Visibility.Show;
                             xes.PropagateAccessibility();
                         }
@@ -60,7 +60,7 @@ namespace ZendeLin.Expand
                         dbes.ReadXml(reader);
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            dbes.Accessibility = TorlafenAccessibility.All;
+                            dbes.Accessibility = AlfaAccessibility.All;
                             dbes.Visibility = Visibility.Show;
                             dbes.PropagateAccessibility();
                         }
@@ -81,7 +81,7 @@ namespace ZendeLin.Expand
                         xfes.ReadXml(reader);
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            xfes.Accessibility = TorlafenAccessibility.All;
+                            xfes.Accessibility = AlfaAccessibility.All;
                             xfes.Visibility = Visibility.Show;
                             xfes.PropagateAccessibility();
                         }
@@ -100,7 +100,7 @@ namespace ZendeLin.Expand
                         eEntry.ReadXml(reader);
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            eEntry.Accessibility = TorlafenAccessibility.All;
+                            eEntry.Accessibility = AlfaAccessibility.All;
                             eEntry.Visibility = Visibility.Show;
                         }
                         // Pasted entries are added, not swapped in, so the name is made unique
@@ -135,7 +135,7 @@ namespace ZendeLin.Expand
         /// Reads pasted XML onto the export entry held by aNode. An ExportEntry element replaces
         /// that entry. An Attribute element is added to it.
         /// </summary>
-        void PasteInExportEntry(XmlReader reader, TorlafenExplNode aNode)
+        void PasteInExportEntry(XmlReader reader, AlfaExplNode aNode)
         {
             ADIF_ExportScheme expScheme = this.GetCurrentExportScheme(aNode);
             ADIF_ExportEntry eEntry = (ADIF_ExportEntry)aNode.Tag;
@@ -149,7 +149,7 @@ namespace ZendeLin.Expand
                         eE.ReadXml(reader);
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            eE.Accessibility = TorlafenAccessibility.All;
+                            eE.Accessibility = AlfaAccessibility.All;
                             eE.Visibility = Visibility.Show;
                         }
                         // The replacement keeps the old entry's name, so the node keeps its
@@ -201,9 +201,9 @@ namespace ZendeLin.Expand
             // If the selected node is neither kind, className stays empty and the path ends in
             // "MetaModel_.html".
             string className = "";
-            if ((this.SelectedNode.Tag is TorlafenClass))
+            if ((this.SelectedNode.Tag is AlfaClass))
             {
-                className = ((TorlafenClass)this.SelectedNode.Tag).Name;
+                className = ((AlfaClass)this.SelectedNode.Tag).Name;
             }
             if ((this.SelectedNode.Tag is ADIF_ImportEntry))
             {
@@ -211,7 +211,7 @@ namespace ZendeLin.Expand
             }
             // Backslashes become forward slashes, giving a URL-style path. For example, class
             // "Order" gives ".../MetaModel_Help/MetaModel_Order.html".
-            string fileName = Path.Combine(TorlafenHelpManager.GetHelpPath(this.ms, true), ("MetaModel_Help\\MetaModel_" + (className + ".html"))).Replace("\\", "/");
+            string fileName = Path.Combine(AlfaHelpManager.GetHelpPath(this.ms, true), ("MetaModel_Help\\MetaModel_" + (className + ".html"))).Replace("\\", "/");
             ev.Arg = fileName;
         }
 
@@ -235,10 +235,10 @@ namespace ZendeLin.Expand
         protected void CmCreateClassExcelExportEntry(PresentationEvent ev)
         {
             this.CreateEditEvent(ev, "CmCreateClassExcelExportEntry", "PM_Multi_Selector", DefaultEditorType.ClassSelection, true);
-            TorlafenStrArray cls = new TorlafenStrArray();
+            AlfaStrArray cls = new AlfaStrArray();
             for (int i = 0; (i < this.ms.Classes.Count); i++)
             {
-                TorlafenClass cls1 = this.ms.Classes[i];
+                AlfaClass cls1 = this.ms.Classes[i];
                 if (cls1.HasPublicProperties)
                 {
                     cls.Add(cls1.Name);
@@ -251,10 +251,10 @@ namespace ZendeLin.Expand
         protected void CmCreateClassXmlExportEntry(PresentationEvent ev)
         {
             this.CreateEditEvent(ev, "CmCreateClassXmlExportEntry", "PM_Multi_Selector", DefaultEditorType.ClassSelection, true);
-            TorlafenStrArray cls = new TorlafenStrArray();
+            AlfaStrArray cls = new AlfaStrArray();
             for (int i = 0; (i < this.ms.Classes.Count); i++)
             {
-                TorlafenClass cls1 = this.ms.Classes[i];
+                AlfaClass cls1 = this.ms.Classes[i];
                 if (cls1.HasPublicProperties)
                 {
                     cls.Add(cls1.Name);
@@ -307,11 +307,11 @@ namespace ZendeLin.Expand
                 }
                 // The classes chosen in the selector come from the event's action instance, as a
                 // list of class names. Names that do not resolve to a class are dropped.
-                TorlafenStrArray argArray = this.ms.Context.GetStrArrayValue(ev.ActionInfo.Instance, "StringArray");
-                TorlafenClassArray classes = new TorlafenClassArray();
+                AlfaStrArray argArray = this.ms.Context.GetStrArrayValue(ev.ActionInfo.Instance, "StringArray");
+                AlfaClassArray classes = new AlfaClassArray();
                 for (int i = 0; (i < argArray.Count); i++)
                 {
-                    TorlafenClass amClass = this.ms.FindClassByName(argArray[i]);
+                    AlfaClass amClass = this.ms.FindClassByName(argArray[i]);
                     if ((amClass != null))
                     {
                         classes.Add(amClass);
@@ -327,7 +327,7 @@ namespace ZendeLin.Expand
                 eSet.Name = items.GetUniqueName("Excel Export");
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    eSet.Accessibility = TorlafenAccessibility.All;
+                    eSet.Accessibility = AlfaAccessibility.All;
                     eSet.Visibility = Visibility.Show;
                 }
                 // The set is added before its entries are built. If no class qualifies, an empty
@@ -335,22 +335,22 @@ namespace ZendeLin.Expand
                 items.Add(eSet);
                 for (int j = 0; (j < classes.Count); j++)
                 {
-                    TorlafenClass acl = classes[j];
+                    AlfaClass acl = classes[j];
                     if (!acl.HasTable)
                     {
                         continue;
                     }
-                    argArray = new TorlafenStrArray();
+                    argArray = new AlfaStrArray();
                     for (int i = 0; (i < acl.GlobalProperties.Count); i++)
                     {
-                        TorlafenProperty prop = acl.GlobalProperties[i];
+                        AlfaProperty prop = acl.GlobalProperties[i];
                         // Only simple, non-static, persistent properties map to a table column.
                         if (((prop.IsSimple()
                                     && (!prop.IsStatic)) 
                                     && prop.IsPersistent))
                         {
                             string field = acl.DBFieldName(prop);
-                            if ((prop.Type == TorlafenValueType.Boolean))
+                            if ((prop.Type == AlfaValueType.Boolean))
                             {
                                 // The alias carries a type hint. For example, a boolean property
                                 // "Active" on field ACTIVE gives: ACTIVE "Active[boolean]".
@@ -358,7 +358,7 @@ namespace ZendeLin.Expand
                             }
                             else
                             {
-                                if ((prop.Type == TorlafenValueType.Date))
+                                if ((prop.Type == AlfaValueType.Date))
                                 {
                                     field = (field + (" \"" + (prop.Name + "[date]\"")));
                                 }
@@ -381,7 +381,7 @@ namespace ZendeLin.Expand
                         eEntry.ExportTable = (eEntry.Name + ".xlsx");
                         if (this.ms.ExpandManager.IsExpand)
                         {
-                            eEntry.Accessibility = TorlafenAccessibility.All;
+                            eEntry.Accessibility = AlfaAccessibility.All;
                             eEntry.Visibility = Visibility.Show;
                         }
                         eSet.Entries.Add(eEntry);
@@ -421,11 +421,11 @@ namespace ZendeLin.Expand
                 }
                 // Unlike the Excel path, the class names here come from tmpInstance, not from the
                 // event's action instance.
-                TorlafenStrArray argArray = this.ms.Context.GetStrArrayValue(this.tmpInstance, "StringArray");
-                TorlafenClassArray classes = new TorlafenClassArray();
+                AlfaStrArray argArray = this.ms.Context.GetStrArrayValue(this.tmpInstance, "StringArray");
+                AlfaClassArray classes = new AlfaClassArray();
                 for (int i = 0; (i < argArray.Count); i++)
                 {
-                    TorlafenClass amClass = this.ms.FindClassByName(argArray[i]);
+                    AlfaClass amClass = this.ms.FindClassByName(argArray[i]);
                     if ((amClass != null))
                     {
                         classes.Add(amClass);
@@ -444,13 +444,13 @@ namespace ZendeLin.Expand
                 eEntry.ExportTable = (eEntry.Name + ".xml");
                 if (this.ms.ExpandManager.IsExpand)
                 {
-                    eEntry.Accessibility = TorlafenAccessibility.All;
+                    eEntry.Accessibility = AlfaAccessibility.All;
                     eEntry.Visibility = Visibility.Show;
                 }
                 items.Add(eEntry);
                 for (int j = 0; (j < classes.Count); j++)
                 {
-                    TorlafenClass acl = classes[j];
+                    AlfaClass acl = classes[j];
                     if (acl == null)
                     {
                         continue;
@@ -459,22 +459,22 @@ namespace ZendeLin.Expand
                     {
                         continue;
                     }
-                    argArray = new TorlafenStrArray();
+                    argArray = new AlfaStrArray();
                     for (int i = 0; (i < acl.GlobalProperties.Count); i++)
                     {
-                        TorlafenProperty prop = acl.GlobalProperties[i];
+                        AlfaProperty prop = acl.GlobalProperties[i];
                         if (((prop.IsSimple()
                                     && (!prop.IsStatic)) 
                                     && prop.IsPersistent))
                         {
                             string field = acl.DBFieldName(prop);
-                            if ((prop.Type == TorlafenValueType.Boolean))
+                            if ((prop.Type == AlfaValueType.Boolean))
                             {
                                 field = (field + (" \"" + (prop.Name + "[boolean]\"")));
                             }
                             else
                             {
-                                if ((prop.Type == TorlafenValueType.Date))
+                                if ((prop.Type == AlfaValueType.Date))
                                 {
                                     field = (field + (" \"" + (prop.Name + "[date]\"")));
                                 }

@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DatabaseTableUsageModel;
-using TorlafenCore.Design;
-using TorlafenCore.ADIF.ADIF_SchemeAnalysis;
+using AlfaCore;
+using AlfaCore.DatabaseTableUsageModel;
+using AlfaCore.Design;
+using AlfaCore.ADIF.ADIF_SchemeAnalysis;
 using PrideRen;
 using PrideRen.Expand;
 
@@ -18,12 +18,12 @@ namespace ZendeLin.Expand
 		/// Both lazily built helpers below need the model source passed here, so it must be set
 		/// before either is first used.
 		/// </summary>
-		public ADIFDesigner(TorlafenModelSource ms, TorlafenCore.Design.ExpandModule.Designers aDesignerType)
+		public ADIFDesigner(AlfaModelSource ms, AlfaCore.Design.ExpandModule.Designers aDesignerType)
 			: base(ms, aDesignerType)
 		{ }
 
-		private TorlafenExplNode adifRoot;
-		private TorlafenExplNode mmRoot;
+		private AlfaExplNode adifRoot;
+		private AlfaExplNode mmRoot;
 		private ADIF_Scheme_TableUsageAnalyzer _tableUsageAnalyzer;
 		private DatabaseTableUsageOrderingProvider _tableUsageOrderingProvider;
 
@@ -64,7 +64,7 @@ namespace ZendeLin.Expand
 		/// <summary>
 		/// Cleared at the start of every rescan, so it only holds messages from the latest rescan.
 		/// </summary>
-		TorlafenStrArray errors = new TorlafenStrArray();
+		AlfaStrArray errors = new AlfaStrArray();
 
 		/// <summary>
 		/// One shared instance tags every scheme's Parameters folder, so a handler can recognise
@@ -85,26 +85,26 @@ namespace ZendeLin.Expand
 				// Any exception during the rebuild is caught below and its message goes here
 				// instead of reaching the caller, so the tree may be left partly built.
 				errors.Clear();
-				base.Explorer.rootNode = new TorlafenExplNode(Tr.Translate("ADIF"));
+				base.Explorer.rootNode = new AlfaExplNode(Tr.Translate("ADIF"));
 				base.Explorer.rootNode.Picture = "Folder";
 				base.Explorer.rootNode.Icon = "dlt dlt-icon-folder-open";
 				base.Explorer.rootNode.HasMenu = true;
 
 				// Only these two designer types get the scheme folder; the Meta-Model folder below
 				// has its own set of types, and PgsqlADIF gets both.
-				if ((DesignerType == TorlafenCore.Design.ExpandModule.Designers.PgsqlADIF) ||
-					(DesignerType == TorlafenCore.Design.ExpandModule.Designers.MssqlADIF))
+				if ((DesignerType == AlfaCore.Design.ExpandModule.Designers.PgsqlADIF) ||
+					(DesignerType == AlfaCore.Design.ExpandModule.Designers.MssqlADIF))
 				{
-					adifRoot = base.Explorer.rootNode.CreateNode(Tr.Translate("ADIF Schemes")) as TorlafenExplNode;
+					adifRoot = base.Explorer.rootNode.CreateNode(Tr.Translate("ADIF Schemes")) as AlfaExplNode;
 					adifRoot.Tag = "ADIF";
 					adifRoot.Picture = "Folder";
 					adifRoot.Icon = "dlt dlt-icon-folder";
 					adifRoot.HasMenu = true;
 				}
-				if ((DesignerType == TorlafenCore.Design.ExpandModule.Designers.PgsqlADIF) ||
-					(DesignerType == TorlafenCore.Design.ExpandModule.Designers.MssqlMM))
+				if ((DesignerType == AlfaCore.Design.ExpandModule.Designers.PgsqlADIF) ||
+					(DesignerType == AlfaCore.Design.ExpandModule.Designers.MssqlMM))
 				{
-					mmRoot = base.Explorer.rootNode.CreateNode(Tr.Translate("Meta-Model")) as TorlafenExplNode;
+					mmRoot = base.Explorer.rootNode.CreateNode(Tr.Translate("Meta-Model")) as AlfaExplNode;
 					mmRoot.Tag = "METAMODEL";
 					mmRoot.Picture = "Folder";
 					mmRoot.Icon = "dlt dlt-icon-folder";
@@ -112,7 +112,7 @@ namespace ZendeLin.Expand
 				}
 
 				// save current selected node and object before changes will be displayed
-				TorlafenExplNode curSelectedNode = base.Explorer.SelectedNode;
+				AlfaExplNode curSelectedNode = base.Explorer.SelectedNode;
 
 				// display new gui: rescan tree
 				CreateSchemeTree(adifRoot);
@@ -142,7 +142,7 @@ namespace ZendeLin.Expand
 		/// Creates the tree displaying all schemes.
 		/// </summary>
 		/// <param name="aParentNode"></param>
-		private void CreateSchemeTree(TorlafenExplNode aParentNode)
+		private void CreateSchemeTree(AlfaExplNode aParentNode)
 		{
 			// Sorts the manager's list in place, so the model's own scheme order changes too, not
 			// just the display order.
@@ -163,14 +163,14 @@ namespace ZendeLin.Expand
 		/// Creates the tree displaying the whole Class Model.
 		/// </summary>
 		/// <param name="aParentNode"></param>
-		private void CreateClassTree(TorlafenExplNode aParentNode)
+		private void CreateClassTree(AlfaExplNode aParentNode)
 		{
-			TorlafenClass objClass;
-			TorlafenExplNode tmp;
+			AlfaClass objClass;
+			AlfaExplNode tmp;
 
 			// Recursion starts from the root classes only; subclasses are reached through each
 			// class's Children.
-			tmp = mmRoot.CreateNode(Tr.Translate("Class Model")) as TorlafenExplNode;
+			tmp = mmRoot.CreateNode(Tr.Translate("Class Model")) as AlfaExplNode;
 			tmp.Tag = "CLASSMODEL";
 			tmp.Picture = "Folder";
 			tmp.Icon = "dlt dlt-icon-folder";
@@ -187,12 +187,12 @@ namespace ZendeLin.Expand
 		/// </summary>
 		/// <param name="aParentNode"></param>
 		/// <param name="aClass"></param>
-		private void CreateClassNode(TorlafenExplNode aParentNode, TorlafenClass aClass)
+		private void CreateClassNode(AlfaExplNode aParentNode, AlfaClass aClass)
 		{
-			TorlafenExplNode tmp, classKeys, newProp;
+			AlfaExplNode tmp, classKeys, newProp;
 
 			// Add Class Node
-			tmp = aParentNode.CreateNode(aClass.Name) as TorlafenExplNode;
+			tmp = aParentNode.CreateNode(aClass.Name) as AlfaExplNode;
 			tmp.Tag = aClass;
 			tmp.HasMenu = true;
 			// Classes with their own table get the data entry picture; the rest show as folders.
@@ -207,14 +207,14 @@ namespace ZendeLin.Expand
 			// Add Class Keys
 			if (aClass.Keys.Count > 0)
 			{
-				classKeys = tmp.CreateNode(Tr.Translate("Class Key Group")) as TorlafenExplNode;
+				classKeys = tmp.CreateNode(Tr.Translate("Class Key Group")) as AlfaExplNode;
 				classKeys.Tag = "KEYS";
 				classKeys.Picture = "Folder";
 				classKeys.Icon = "dlt dlt-icon-folder";
 				for (int i = 0; i < aClass.Keys.Count; i++)
 				{
-					TorlafenClassKey key = aClass.Keys[i];
-					newProp = classKeys.CreateNode(key.Name) as TorlafenExplNode;
+					AlfaClassKey key = aClass.Keys[i];
+					newProp = classKeys.CreateNode(key.Name) as AlfaExplNode;
 					newProp.Tag = key;
 					newProp.Picture = "Index";
 				}
@@ -223,16 +223,16 @@ namespace ZendeLin.Expand
 			// Add Properties
 			if (aClass.GlobalProperties.Count > 0)
 			{
-				TorlafenExplNode tmpProp = tmp.CreateNode(Tr.Translate("Properties")) as TorlafenExplNode;
+				AlfaExplNode tmpProp = tmp.CreateNode(Tr.Translate("Properties")) as AlfaExplNode;
 				tmpProp.Tag = "PROPERTIES";
 				tmpProp.Picture = "Folder";
 				tmpProp.Icon = "dlt dlt-icon-folder";
 				for (int i = 0; i < aClass.GlobalProperties.Count; i++)
 				{
-					TorlafenProperty prop = aClass.GlobalProperties[i];
+					AlfaProperty prop = aClass.GlobalProperties[i];
 					if (prop.IsPersistent && !prop.IsStatic)
 					{
-						newProp = tmpProp.CreateNode(prop.Name) as TorlafenExplNode;
+						newProp = tmpProp.CreateNode(prop.Name) as AlfaExplNode;
 						newProp.Tag = prop;
 						if (prop.IsReference())
 							newProp.Picture = "Relation";
@@ -240,7 +240,7 @@ namespace ZendeLin.Expand
 							newProp.Picture = "Attribute";
 						// Mandatory properties are shown in italics.
 						if (prop.Mandatory)
-							newProp.TextSpanStyle = TorlafenExplNode.TextSpanStyles.Italics;
+							newProp.TextSpanStyle = AlfaExplNode.TextSpanStyles.Italics;
 					}
 				}
 			}
@@ -249,7 +249,7 @@ namespace ZendeLin.Expand
 			// inheritance depth.
 			for (int i = 0; i < aClass.Children.Count; i++)
 			{
-				TorlafenClass childClass = aClass.Children[i];
+				AlfaClass childClass = aClass.Children[i];
 				CreateClassNode(tmp, childClass);
 			}
 		}
@@ -257,13 +257,13 @@ namespace ZendeLin.Expand
 		/// Creates the tree displaying the enumerations.
 		/// </summary>
 		/// <param name="aParentNode"></param>
-		private void CreateEnumTree(TorlafenExplNode aParentNode)
+		private void CreateEnumTree(AlfaExplNode aParentNode)
 		{
-			TorlafenEnum objType;
-			TorlafenExplNode tmp;
-			TorlafenExplNode enm;
+			AlfaEnum objType;
+			AlfaExplNode tmp;
+			AlfaExplNode enm;
 
-			tmp = aParentNode.CreateNode(Tr.Translate("Enumerations")) as TorlafenExplNode;
+			tmp = aParentNode.CreateNode(Tr.Translate("Enumerations")) as AlfaExplNode;
 			tmp.Tag = "ENUMERATIONS";
 			tmp.Picture = "Folder";
 			tmp.Icon = "dlt dlt-icon-folder";
@@ -271,7 +271,7 @@ namespace ZendeLin.Expand
 			for (int i = 0; i < ms.EnumManager.Enums.Count; i++)
 			{
 				objType = ms.EnumManager.Enums[i];
-				enm = tmp.CreateNode(objType.Name) as TorlafenExplNode;
+				enm = tmp.CreateNode(objType.Name) as AlfaExplNode;
 				enm.Tag = objType;
 				enm.Picture = "Attribute";
 			}
@@ -286,7 +286,7 @@ namespace ZendeLin.Expand
 			if (adifRoot.Nodes != null)
 				for (int i = adifRoot.Nodes.Count - 1; i >= 0; i--)
 				{
-					TorlafenExplNode schemeNode = adifRoot.Nodes[i];
+					AlfaExplNode schemeNode = adifRoot.Nodes[i];
 					if ("Group".Equals(schemeNode.Tag) && (schemeNode.Nodes.Count == 0))
 						schemeNode.Remove();
 				}
@@ -294,7 +294,7 @@ namespace ZendeLin.Expand
 
 		void CreateSchemeNode(ADIF_Scheme anObj)
 		{
-			TorlafenExplNode groupNode = null;
+			AlfaExplNode groupNode = null;
 			// A scheme with an empty group name goes straight under adifRoot; otherwise it goes
 			// into a folder named after the group.
 			if (anObj.Group != "")
@@ -303,7 +303,7 @@ namespace ZendeLin.Expand
 				{
 					for (int i = 0; i < adifRoot.Nodes.Count; i++)
 					{
-						TorlafenExplNode schemeNode = adifRoot.Nodes[i];
+						AlfaExplNode schemeNode = adifRoot.Nodes[i];
 						// Group folders are matched by exact, case-sensitive text, so "Sales" and
 						// "sales" give two folders.
 						if ("Group".Equals(schemeNode.Tag) && anObj.Group.Equals(schemeNode.Text))
@@ -317,7 +317,7 @@ namespace ZendeLin.Expand
 				// reuse it.
 				if (groupNode == null)
 				{
-					groupNode = adifRoot.CreateNode(anObj.Group) as TorlafenExplNode;
+					groupNode = adifRoot.CreateNode(anObj.Group) as AlfaExplNode;
 					groupNode.Tag = "Group";
 					groupNode.Picture = "Folder";
 					groupNode.Icon = "dlt dlt-icon-folder";
@@ -329,7 +329,7 @@ namespace ZendeLin.Expand
 				groupNode = adifRoot;
 			}
 
-			TorlafenExplNode tmp = groupNode.CreateNode(anObj.Name) as TorlafenExplNode;
+			AlfaExplNode tmp = groupNode.CreateNode(anObj.Name) as AlfaExplNode;
 
 			// Runs for every scheme, so after the loop the last scheme built is the selected one.
 			base.SelectedNode = tmp;
@@ -338,7 +338,7 @@ namespace ZendeLin.Expand
 			BuildSchemeNode(tmp, anObj);
 		}
 
-		private void BuildSchemeNode(TorlafenExplNode aNode, ADIF_Scheme aScheme)
+		private void BuildSchemeNode(AlfaExplNode aNode, ADIF_Scheme aScheme)
 		{
 			if (aScheme is ADIF_ImportScheme)
 			{
@@ -357,7 +357,7 @@ namespace ZendeLin.Expand
 		/// </summary>
 		/// <param name="aNode"></param>
 		/// <param name="aSemObj"></param>
-		private void SetNodeImage(TorlafenExplNode aNode, Object aSemObj)
+		private void SetNodeImage(AlfaExplNode aNode, Object aSemObj)
 		{
 			// Text is replaced by ToString(), so the name given to CreateNode is only a
 			// placeholder.
@@ -366,16 +366,16 @@ namespace ZendeLin.Expand
 			aNode.Picture = ExpandUtils.GetAdifExplNodePicture(aNode.Tag);
 		}
 
-		private void CreateTableUsageNode(TorlafenExplNode aParentNode, DatabaseTablesUsage aUsage)
+		private void CreateTableUsageNode(AlfaExplNode aParentNode, DatabaseTablesUsage aUsage)
 		{
 			// Inserted at index 0 so the table usage node stays the first child of the scheme
 			// node.
-			TorlafenExplNode usageNode = aParentNode.CreateInsertNode(0, Tr.Translate("Table Usage")) as TorlafenExplNode;
+			AlfaExplNode usageNode = aParentNode.CreateInsertNode(0, Tr.Translate("Table Usage")) as AlfaExplNode;
 
 			BuildTableUsageNode(usageNode, aUsage);
 		}
 
-		private void BuildTableUsageNode(TorlafenExplNode aUsageNode, DatabaseTablesUsage aUsage)
+		private void BuildTableUsageNode(AlfaExplNode aUsageNode, DatabaseTablesUsage aUsage)
 		{
 			// Clears first so the same usage node can be rebuilt in place when the usage changes.
 			aUsageNode.ClearNodes();
@@ -387,12 +387,12 @@ namespace ZendeLin.Expand
 			var orderedUsageEntries = TableUsageOrderingProvider.GetOrderedTableUsageEntries(aUsage);
 			foreach (var entry in orderedUsageEntries)
 			{
-				var entryNode = aUsageNode.CreateNode(string.Empty) as TorlafenExplNode;
+				var entryNode = aUsageNode.CreateNode(string.Empty) as AlfaExplNode;
 				SetTableUsageEntryNodeProperties(entryNode, entry);
 			}
 		}
 
-		private void SetTableUsageEntryNodeProperties(TorlafenExplNode entryNode, DatabaseTableUsageEntry entry)
+		private void SetTableUsageEntryNodeProperties(AlfaExplNode entryNode, DatabaseTableUsageEntry entry)
 		{
 			// Gives text such as "Customer (Write)": the table name plus the translated usage
 			// mode.
@@ -407,7 +407,7 @@ namespace ZendeLin.Expand
 			entryNode.HasMenu = entry.IsManualEntry;
 		}
 
-		private void BuildImportSchemeNode(TorlafenExplNode aNode, ADIF_ImportScheme aScheme)
+		private void BuildImportSchemeNode(AlfaExplNode aNode, ADIF_ImportScheme aScheme)
 		{
 			aNode.ClearNodes();
 			SetNodeImage(aNode, aScheme);
@@ -418,7 +418,7 @@ namespace ZendeLin.Expand
 			// all.
 			if (!aScheme.ParamBackwardCompatibilityMode)
 			{
-				TorlafenExplNode tmpParam = aNode.CreateNode(Tr.Translate("Parameters")) as TorlafenExplNode;
+				AlfaExplNode tmpParam = aNode.CreateNode(Tr.Translate("Parameters")) as AlfaExplNode;
 				tmpParam.Tag = this._paramsNode;
 				tmpParam.Picture = "Folder";
 				tmpParam.Icon = "dlt dlt-icon-folder";
@@ -452,7 +452,7 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		private void BuildExportSchemeNode(TorlafenExplNode aNode, ADIF_ExportScheme aScheme)
+		private void BuildExportSchemeNode(AlfaExplNode aNode, ADIF_ExportScheme aScheme)
 		{
 			aNode.ClearNodes();
 			SetNodeImage(aNode, aScheme);
@@ -461,7 +461,7 @@ namespace ZendeLin.Expand
 
 			if (!aScheme.ParamBackwardCompatibilityMode)
 			{
-				TorlafenExplNode tmpParam = aNode.CreateNode(Tr.Translate("Parameters")) as TorlafenExplNode;
+				AlfaExplNode tmpParam = aNode.CreateNode(Tr.Translate("Parameters")) as AlfaExplNode;
 				tmpParam.Tag = this._paramsNode;
 				tmpParam.Picture = "Folder";
 				tmpParam.Icon = "dlt dlt-icon-folder";
@@ -486,17 +486,17 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		void CreateExportSetNode(TorlafenExplNode aParentNode, ADIF_ExportSet anObj)
+		void CreateExportSetNode(AlfaExplNode aParentNode, ADIF_ExportSet anObj)
 		{
-			TorlafenExplNode tmp;
+			AlfaExplNode tmp;
 
-			tmp = aParentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+			tmp = aParentNode.CreateNode(anObj.Name) as AlfaExplNode;
 			tmp.HasMenu = true;
 
 			BuildExportSetNode(tmp, anObj);
 		}
 
-		void BuildExportSetNode(TorlafenExplNode aNode, ADIF_ExportSet anObj)
+		void BuildExportSetNode(AlfaExplNode aNode, ADIF_ExportSet anObj)
 		{
 			aNode.ClearNodes();
 			SetNodeImage(aNode, anObj);
@@ -512,17 +512,17 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		void CreateImportSetNode(TorlafenExplNode aParentNode, ADIF_ImportSet anObj)
+		void CreateImportSetNode(AlfaExplNode aParentNode, ADIF_ImportSet anObj)
 		{
-			TorlafenExplNode tmp;
+			AlfaExplNode tmp;
 
-			tmp = aParentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+			tmp = aParentNode.CreateNode(anObj.Name) as AlfaExplNode;
 			tmp.HasMenu = true;
 
 			BuildImportSetNode(tmp, anObj);
 		}
 
-		void BuildImportSetNode(TorlafenExplNode aNode, ADIF_ImportSet anObj)
+		void BuildImportSetNode(AlfaExplNode aNode, ADIF_ImportSet anObj)
 		{
 			aNode.ClearNodes();
 			SetNodeImage(aNode, anObj);
@@ -537,31 +537,31 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		void CreateImportEntryNode(TorlafenExplNode aParentNode, ADIF_ImportEntry anObj)
+		void CreateImportEntryNode(AlfaExplNode aParentNode, ADIF_ImportEntry anObj)
 		{
-			TorlafenExplNode tmp;
+			AlfaExplNode tmp;
 
-			tmp = aParentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+			tmp = aParentNode.CreateNode(anObj.Name) as AlfaExplNode;
 			tmp.HasMenu = true;
 
 			BuildImportEntryNode(tmp, anObj);
 		}
 
-		void BuildImportEntryNode(TorlafenExplNode aNode, ADIF_ImportEntry anObj)
+		void BuildImportEntryNode(AlfaExplNode aNode, ADIF_ImportEntry anObj)
 		{
 			aNode.ClearNodes();
 			SetNodeImage(aNode, anObj);
 
-			TorlafenExplNode tmp = null;
+			AlfaExplNode tmp = null;
 
-			tmp = aNode.CreateNode(Tr.Translate("Attributes")) as TorlafenExplNode;
+			tmp = aNode.CreateNode(Tr.Translate("Attributes")) as AlfaExplNode;
 			tmp.Picture = "Folder";
 			tmp.Icon = "dlt dlt-icon-folder";
 			tmp.Tag = anObj.Attributes;
 			tmp.HasMenu = true;
 			BuildEntryAttributes(tmp, anObj);
 
-			tmp = aNode.CreateNode(Tr.Translate("Relations")) as TorlafenExplNode;
+			tmp = aNode.CreateNode(Tr.Translate("Relations")) as AlfaExplNode;
 			tmp.Picture = "Folder";
 			tmp.Icon = "dlt dlt-icon-folder";
 			tmp.Tag = anObj.Relations;
@@ -572,7 +572,7 @@ namespace ZendeLin.Expand
 				CreateEntryGroupItemNode(tmp, rel);
 			}
 
-			tmp = aNode.CreateNode(Tr.Translate("Indexes")) as TorlafenExplNode;
+			tmp = aNode.CreateNode(Tr.Translate("Indexes")) as AlfaExplNode;
 			tmp.Picture = "Folder";
 			tmp.Icon = "dlt dlt-icon-folder";
 			tmp.Tag = anObj.Indexes;
@@ -583,7 +583,7 @@ namespace ZendeLin.Expand
 				CreateEntryGroupItemNode(tmp, ind);
 			}
 
-			tmp = aNode.CreateNode(Tr.Translate("Indicators")) as TorlafenExplNode;
+			tmp = aNode.CreateNode(Tr.Translate("Indicators")) as AlfaExplNode;
 			tmp.Picture = "Folder";
 			tmp.Icon = "dlt dlt-icon-folder";
 			tmp.Tag = anObj.Indicators;
@@ -594,7 +594,7 @@ namespace ZendeLin.Expand
 				CreateEntryGroupItemNode(tmp, rel);
 			}
 
-			tmp = aNode.CreateNode(Tr.Translate("Roles")) as TorlafenExplNode;
+			tmp = aNode.CreateNode(Tr.Translate("Roles")) as AlfaExplNode;
 			tmp.Picture = "Folder";
 			tmp.Icon = "dlt dlt-icon-folder";
 			tmp.Tag = anObj.Roles;
@@ -605,7 +605,7 @@ namespace ZendeLin.Expand
 				CreateEntryGroupItemNode(tmp, rel);
 			}
 
-			tmp = aNode.CreateNode(Tr.Translate("Events")) as TorlafenExplNode;
+			tmp = aNode.CreateNode(Tr.Translate("Events")) as AlfaExplNode;
 			tmp.Picture = "Folder";
 			tmp.Icon = "dlt dlt-icon-folder";
 			tmp.Tag = anObj.Events;
@@ -637,7 +637,7 @@ namespace ZendeLin.Expand
 			CreateSqlNodes(aNode, anObj.SqlCommands, "OnComplete");
 		}
 
-		void CreateParameterNode(ITorlafenExplNode aParentNode, TorlafenParameterDef aDef)
+		void CreateParameterNode(IAlfaExplNode aParentNode, AlfaParameterDef aDef)
 		{
 			var tmp = aParentNode.CreateNode(aDef.Name);
 			tmp.Tag = aDef;
@@ -645,7 +645,7 @@ namespace ZendeLin.Expand
 			tmp.Picture = "";
 		}
 
-		void BuildEntryAttributes(TorlafenExplNode aNode, ADIF_Entry anEntry)
+		void BuildEntryAttributes(AlfaExplNode aNode, ADIF_Entry anEntry)
 		{
 			// Clears first so the attribute list can be rebuilt alone after attributes change.
 			aNode.ClearNodes();
@@ -656,27 +656,27 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		void CreateWorkflowEntryNode(TorlafenExplNode aParentNode, ADIF_WorkflowEntry anObj)
+		void CreateWorkflowEntryNode(AlfaExplNode aParentNode, ADIF_WorkflowEntry anObj)
 		{
-			TorlafenExplNode tmp;
+			AlfaExplNode tmp;
 
-			tmp = aParentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+			tmp = aParentNode.CreateNode(anObj.Name) as AlfaExplNode;
 			tmp.HasMenu = true;
 
 			BuildWorkflowEntryNode(tmp, anObj);
 		}
 
-		void CreateEventEntryNode(TorlafenExplNode aParentNode, ADIF_EventEntry anObj)
+		void CreateEventEntryNode(AlfaExplNode aParentNode, ADIF_EventEntry anObj)
 		{
-			TorlafenExplNode tmp;
+			AlfaExplNode tmp;
 
-			tmp = aParentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+			tmp = aParentNode.CreateNode(anObj.Name) as AlfaExplNode;
 			tmp.HasMenu = true;
 
 			BuildEventEntryNode(tmp, anObj);
 		}
 
-		void BuildWorkflowEntryNode(TorlafenExplNode aNode, ADIF_WorkflowEntry anObj)
+		void BuildWorkflowEntryNode(AlfaExplNode aNode, ADIF_WorkflowEntry anObj)
 		{
 			aNode.HasMenu = true;
 			aNode.ClearNodes();
@@ -686,30 +686,30 @@ namespace ZendeLin.Expand
 			CreateSqlNodes(aNode, anObj.SqlCommands, "OnActivate");
 		}
 
-		void BuildEventEntryNode(TorlafenExplNode aNode, ADIF_EventEntry anObj)
+		void BuildEventEntryNode(AlfaExplNode aNode, ADIF_EventEntry anObj)
 		{
 			aNode.HasMenu = true;
 			aNode.ClearNodes();
 			SetNodeImage(aNode, anObj);
 		}
 
-		void CreateExportEntryNode(TorlafenExplNode aParentNode, ADIF_ExportEntry anObj)
+		void CreateExportEntryNode(AlfaExplNode aParentNode, ADIF_ExportEntry anObj)
 		{
-			TorlafenExplNode tmp;
+			AlfaExplNode tmp;
 
-			tmp = aParentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+			tmp = aParentNode.CreateNode(anObj.Name) as AlfaExplNode;
 			tmp.HasMenu = true;
 
 			BuildExportEntryNode(tmp, anObj);
 		}
 
-		void BuildExportEntryNode(TorlafenExplNode aNode, ADIF_ExportEntry anObj)
+		void BuildExportEntryNode(AlfaExplNode aNode, ADIF_ExportEntry anObj)
 		{
 			aNode.ClearNodes();
 			SetNodeImage(aNode, anObj);
 
-			TorlafenExplNode tmp = null;
-			tmp = aNode.CreateNode(Tr.Translate("Attributes")) as TorlafenExplNode;
+			AlfaExplNode tmp = null;
+			tmp = aNode.CreateNode(Tr.Translate("Attributes")) as AlfaExplNode;
 			tmp.HasMenu = true;
 			tmp.Picture = "Folder";
 			tmp.Icon = "dlt dlt-icon-folder";
@@ -728,7 +728,7 @@ namespace ZendeLin.Expand
 			CreateSqlNodes(aNode, anObj.SqlCommands, "OnComplete");
 		}
 
-		private void CreateSqlNodes(TorlafenExplNode aParentNode, ADIF_SqlCommandArray sqlCommands, String sqlType)
+		private void CreateSqlNodes(AlfaExplNode aParentNode, ADIF_SqlCommandArray sqlCommands, String sqlType)
 		{
 			// Associate the commandcontainer, i.e. the importentry or exportentry with the new commandgroup
 			ADIF_ICommandContainer commandContainer;
@@ -737,7 +737,7 @@ namespace ZendeLin.Expand
 			commandContainer = GetCurrentCommandContainer(aParentNode);
 
 			// Add Sql node group
-			TorlafenExplNode tmp = aParentNode.CreateNode(Tr.Translate("SQL Commands") + " - " + sqlType) as TorlafenExplNode;
+			AlfaExplNode tmp = aParentNode.CreateNode(Tr.Translate("SQL Commands") + " - " + sqlType) as AlfaExplNode;
 			tmp.Picture = "Folder";
 			tmp.Icon = "dlt dlt-icon-folder";
 			tmp.Tag = new ADIF_CommandGroup(commandContainer, sqlType);
@@ -754,9 +754,9 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		private TorlafenExplNode CreateSqlCommandNode(TorlafenExplNode aParentNode, ADIF_SqlCommand aCmd)
+		private AlfaExplNode CreateSqlCommandNode(AlfaExplNode aParentNode, ADIF_SqlCommand aCmd)
 		{
-			TorlafenExplNode tmp = aParentNode.CreateNode(aCmd.Name) as TorlafenExplNode;
+			AlfaExplNode tmp = aParentNode.CreateNode(aCmd.Name) as AlfaExplNode;
 			tmp.HasMenu = true;
 
 			// Set node image

@@ -1,6 +1,6 @@
-using Torlafen.Core;
+using Alfa.Core;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 
 namespace ZendeLin.Expand
@@ -10,32 +10,32 @@ namespace ZendeLin.Expand
   /// </summary>
   public class Designer_ExplorerBased
   {
-    protected TorlafenModelSource ms;
+    protected AlfaModelSource ms;
 
-    public Designer_ExplorerBased(TorlafenModelSource ms)
+    public Designer_ExplorerBased(AlfaModelSource ms)
     {
       this.ms = ms;
     }
 
-    public virtual TorlafenViewDef CreateViewDef()
+    public virtual AlfaViewDef CreateViewDef()
     {
       return null;
     }
   }
 
-  [TorlafenClass("ViewHandler")]
-  public class Designer_ExplorerBased_ViewHandler : TorlafenExecutable
+  [AlfaClass("ViewHandler")]
+  public class Designer_ExplorerBased_ViewHandler : AlfaExecutable
   {
-    protected TorlafenModelSource _ms;
+    protected AlfaModelSource _ms;
     protected ExpandDesigner _designer;
-    protected TorlafenPresentationDesignTree _dTree;
-    protected TorlafenStrArray errors { get; set; } = new TorlafenStrArray();
+    protected AlfaPresentationDesignTree _dTree;
+    protected AlfaStrArray errors { get; set; } = new AlfaStrArray();
 
     /// <summary>
     /// Builds the designer view: a design tree filling the main view, and a detail view holding a
     /// property grid and a Save button.
     /// </summary>
-    public static ExpandDesignerViewDef CreateViewDef(TorlafenModelSource ms, ExpandDesigner _designer)
+    public static ExpandDesignerViewDef CreateViewDef(AlfaModelSource ms, ExpandDesigner _designer)
     {
       ExpandDesignerViewDef viewDef = new ExpandDesignerViewDef
       {
@@ -50,33 +50,33 @@ namespace ZendeLin.Expand
       viewDef.Caption = _designer.Caption;
       viewDef.HasCaptionBar = true;
       viewDef.Comment = "";
-      viewDef.Accessibility = TorlafenAccessibility.ReadOnly;
+      viewDef.Accessibility = AlfaAccessibility.ReadOnly;
       viewDef.SaveContext = true;
-      viewDef.Type = TorlafenViewDef.Types.Registrator;
-      viewDef.DesignType = TorlafenViewDef.DesignTypes.System_Admin;
+      viewDef.Type = AlfaViewDef.Types.Registrator;
+      viewDef.DesignType = AlfaViewDef.DesignTypes.System_Admin;
       viewDef.AssemblyName = "ZendeLin";
       // Must match this class's full name and the "OnEnterView" method below, because the view
       // loads its handler by these strings.
       viewDef.AssemblyClass = "ZendeLin.Expand.Designer_ExplorerBased_ViewHandler";
-      viewDef.Methods.Add(new TorlafenMethod("OnEnterView", "OnEnterView"));
+      viewDef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
 
       //DesignTree
-      TorlafenControlDef treeDef = new TorlafenControlDef();
+      AlfaControlDef treeDef = new AlfaControlDef();
       viewDef.Controls.Add(treeDef);
       treeDef.Name = "exp_tree_ctrl";
       treeDef.Type = "Presentation";
       treeDef.SubType = "DesignTree";
       treeDef.Dock = "Fill";
       treeDef.Caption = _designer.Caption;
-      TorlafenViewDef detailViewDef = new TorlafenViewDef
+      AlfaViewDef detailViewDef = new AlfaViewDef
       {
         CanCreateBookmark = true,
         HasCaptionBar = false,
         SaveContext = true,
-        Type = TorlafenViewDef.Types.Registrator,
-        DesignType = TorlafenViewDef.DesignTypes.System_Admin
+        Type = AlfaViewDef.Types.Registrator,
+        DesignType = AlfaViewDef.DesignTypes.System_Admin
       };
-      detailViewDef.Buttons.Add(new TorlafenButton()
+      detailViewDef.Buttons.Add(new AlfaButton()
       {
         Name = "Save",
         Caption = Tr.Translate("Save Changes"),
@@ -85,7 +85,7 @@ namespace ZendeLin.Expand
       viewDef.DetailViewDefinition = detailViewDef;
 
       //PropertyGrid
-      treeDef = new TorlafenControlDef();
+      treeDef = new AlfaControlDef();
       detailViewDef.Controls.Add(treeDef);
       treeDef.Name = "exp_grid_ctrl";
       treeDef.Type = "Presentation";
@@ -95,25 +95,25 @@ namespace ZendeLin.Expand
 
       return viewDef;
     }
-    private static TorlafenButtonArray CreateButtons()
+    private static AlfaButtonArray CreateButtons()
     {
-      TorlafenButtonArray buttons = new TorlafenButtonArray();
-      buttons.Add( new TorlafenButton() { Name = "Save", Operation = ButtonOperation.RenameUnit });
+      AlfaButtonArray buttons = new AlfaButtonArray();
+      buttons.Add( new AlfaButton() { Name = "Save", Operation = ButtonOperation.RenameUnit });
       return buttons;
     }
-    [TorlafenMethod("ViewHandler", "OnEnterView")]
-    public virtual void OnEnterView(ITorlafenView aView)
+    [AlfaMethod("ViewHandler", "OnEnterView")]
+    public virtual void OnEnterView(IAlfaView aView)
     {
       _ms = Cntx.ModelSource;
       // Links the designer to the live view. This assumes the view was built by CreateViewDef,
       // because a different ViewDef type makes the cast null and the next line throws.
       _designer = (aView.ViewDef as ExpandDesignerViewDef).Designer;
-      _designer.View = (object)aView as TorlafenView;
+      _designer.View = (object)aView as AlfaView;
     }
   }
 
-  [TorlafenClass("ViewHandler")]
-  public abstract class Designer_ViewBased_ViewHandler : TorlafenExecutable
+  [AlfaClass("ViewHandler")]
+  public abstract class Designer_ViewBased_ViewHandler : AlfaExecutable
   {
     protected Designer_ViewBased_ViewHandler()
     {

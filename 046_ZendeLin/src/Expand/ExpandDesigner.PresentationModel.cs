@@ -5,9 +5,9 @@ using PrideRen;
 using PrideRen.Expand;
 using QuanoLix;
 using System;
-using TorlafenClientEventDto;
-using TorlafenServerEventDto;
-using TorlafenCore;
+using AlfaClientEventDto;
+using AlfaServerEventDto;
+using AlfaCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Configuration;
 
@@ -33,15 +33,15 @@ namespace ZendeLin.Expand
             if (this.SelectedNode == null || this.SelectedNode.Tag == null) return;
             try
             {
-                TorlafenExplNode node = this.SelectedNode;
+                AlfaExplNode node = this.SelectedNode;
                 // Many branches below dereference pNode or cast its Tag, so they assume the
                 // selected node sits under a TorlafenExplNode parent with the expected owner type
                 // as its Tag.
-                TorlafenExplNode pNode = node.Parent as TorlafenExplNode;
-                TorlafenViewManager view = ms.ViewManager;
-                if (node.Tag is TorlafenAppDef)
+                AlfaExplNode pNode = node.Parent as AlfaExplNode;
+                AlfaViewManager view = ms.ViewManager;
+                if (node.Tag is AlfaAppDef)
                 {
-                    TorlafenAppDef app = (TorlafenAppDef)node.Tag;
+                    AlfaAppDef app = (AlfaAppDef)node.Tag;
                     ((IList)view.Applications).RemoveObject(app);
                     // SetChanges is called while app is still in the view's collections; the node
                     // and the view entry are removed only afterwards.
@@ -50,9 +50,9 @@ namespace ZendeLin.Expand
                     view.RemoveObject(app);
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenExplorerDef)
+                else if (node.Tag is AlfaExplorerDef)
                 {
-                    TorlafenExplorerDef explorer = (TorlafenExplorerDef)node.Tag;
+                    AlfaExplorerDef explorer = (AlfaExplorerDef)node.Tag;
                     view.Explorers.RemoveObject(explorer);
                     // Explorers are referenced from applications by name, so every application
                     // drops that name and is marked changed, whether or not it actually listed
@@ -69,10 +69,10 @@ namespace ZendeLin.Expand
                     view.RemoveObject(explorer);
                     SelectNode(pNode);
                  }
-                else if (node.Tag is TorlafenExplNodeDef)
+                else if (node.Tag is AlfaExplNodeDef)
                 {
-                    TorlafenExplNodeDef aNode = (TorlafenExplNodeDef)this.SelectedNode.Tag;
-                    TorlafenExplorerDef explDef = (TorlafenExplorerDef)pNode.Tag;
+                    AlfaExplNodeDef aNode = (AlfaExplNodeDef)this.SelectedNode.Tag;
+                    AlfaExplorerDef explDef = (AlfaExplorerDef)pNode.Tag;
 
                     explDef.Nodes.RemoveObject(aNode);
                     // The back reference from the node definition to its explorer is cleared as
@@ -84,38 +84,38 @@ namespace ZendeLin.Expand
                     SelectNode(pNode);
                     SetChanges(explDef);
                 }
-                else if (node.Tag is TorlafenObjectCockpitViewEntry)
+                else if (node.Tag is AlfaObjectCockpitViewEntry)
                 {
-                    TorlafenObjectCockpitViewEntry entry = (TorlafenObjectCockpitViewEntry)node.Tag;
-                    ((TorlafenObjectCockpitDef)pNode.Tag).Entries.RemoveObject(entry);
+                    AlfaObjectCockpitViewEntry entry = (AlfaObjectCockpitViewEntry)node.Tag;
+                    ((AlfaObjectCockpitDef)pNode.Tag).Entries.RemoveObject(entry);
                     // A cockpit entry's node sits two levels below the object view that owns the
                     // cockpit, so the change is recorded on that grandparent definition.
-                    TorlafenObjectViewDef viewDef = (TorlafenObjectViewDef)(pNode.Parent.Tag);
+                    AlfaObjectViewDef viewDef = (AlfaObjectViewDef)(pNode.Parent.Tag);
                     SetChanges(viewDef);
                     node.Remove();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(node))
+                else if (node.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(node))
                 {
                     GetWorkspace(node);
                     CmDeleteWorkSpace();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenViewDef || IsViewEntryGraphicView(node))
+                else if (node.Tag is AlfaViewDef || IsViewEntryGraphicView(node))
                 {
                     // Object view entries are removed as ordinary view entries. Any type not
                     // listed in this switch is left in the model, while the selection still moves
                     // to the parent.
                     switch (GetGraphicView(node).Type)
                     {
-                        case TorlafenViewDef.Types.Editor:
-                        case TorlafenViewDef.Types.Compound:
+                        case AlfaViewDef.Types.Editor:
+                        case AlfaViewDef.Types.Compound:
                             CmDeleteEditorView();
                             break;
-                        case TorlafenViewDef.Types.Object:
+                        case AlfaViewDef.Types.Object:
                             CmDeleteViewEntry(node);
                             break;
-                        case TorlafenViewDef.Types.Graphic:
+                        case AlfaViewDef.Types.Graphic:
                             CmDeleteGraphicView();
                             break;
                     }
@@ -123,34 +123,34 @@ namespace ZendeLin.Expand
                 }
                 else if (IsContentRepositoryEntry(node))
                 {
-                    TorlafenViewEntry viewEntry = (TorlafenViewEntry)node.Tag;
+                    AlfaViewEntry viewEntry = (AlfaViewEntry)node.Tag;
                     CmDeleteContentRepositoryEntry(node);
                     SelectNode(pNode);
                     // Content repository entries may sit deep under class settings, so the parent
                     // is scrolled into view after it is selected.
                     SelectedNode.EnsureVisible();
                 }
-                else if (node.Tag is TorlafenViewEntry)
+                else if (node.Tag is AlfaViewEntry)
                 {
-                    TorlafenViewEntry viewEntry = (TorlafenViewEntry)node.Tag;
+                    AlfaViewEntry viewEntry = (AlfaViewEntry)node.Tag;
                     CmDeleteViewEntry(node);
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenVisibilityRule)
+                else if (node.Tag is AlfaVisibilityRule)
                 {
-                    TorlafenVisibilityRule entry = (TorlafenVisibilityRule)node.Tag;
-                    TorlafenViewDef viewDef = (TorlafenViewDef)pNode.Tag;
+                    AlfaVisibilityRule entry = (AlfaVisibilityRule)node.Tag;
+                    AlfaViewDef viewDef = (AlfaViewDef)pNode.Tag;
                     viewDef.ControlVisibilityRules.RemoveObject(entry);
                     node.Remove();
                     SetChanges(viewDef);
                     SelectNode(pNode);
                 }            
-                else if (node.Tag is TorlafenClassPropSettings)
+                else if (node.Tag is AlfaClassPropSettings)
                 {
-                    TorlafenClassPropSettings aClassProp = (TorlafenClassPropSettings)node.Tag;
+                    AlfaClassPropSettings aClassProp = (AlfaClassPropSettings)node.Tag;
                     // A property settings node sits under a grouping node, so the owning class
                     // settings are found at the grandparent.
-                    TorlafenClassSettings aClassSettings = (TorlafenClassSettings)node.Parent.Parent.Tag;
+                    AlfaClassSettings aClassSettings = (AlfaClassSettings)node.Parent.Parent.Tag;
                     
                     aClassSettings.Properties.Remove(aClassProp);
                     SetChanges(aClassSettings);
@@ -158,9 +158,9 @@ namespace ZendeLin.Expand
                     SetChanges();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenClassSettings)
+                else if (node.Tag is AlfaClassSettings)
                 {
-                    TorlafenClassSettings aClassSettings = (TorlafenClassSettings)this.SelectedNode.Tag;
+                    AlfaClassSettings aClassSettings = (AlfaClassSettings)this.SelectedNode.Tag;
 
                     // When the default settings for a class and stereotype are deleted, the first
                     // other settings entry with the same class name and stereotype becomes the
@@ -169,14 +169,14 @@ namespace ZendeLin.Expand
                     {
                         for (int i = 0; i < view.ClassSettingsArray.Count; i++)
                         {
-                            TorlafenClassSettings aDef = view.ClassSettingsArray[i];
+                            AlfaClassSettings aDef = view.ClassSettingsArray[i];
                             if (aDef != aClassSettings && aDef.ClassName == aClassSettings.ClassName && aDef.Stereotype == aClassSettings.Stereotype)
                             {
                                 aDef.IsDefault = true;
                                 // The promoted entry is reported to the view manager as changed,
                                 // and its tree label gets the " *" suffix used to mark a default.
                                 view.ChangeObject(aDef);
-                                TorlafenExplNode defNode = FindNode(classSettingsRoot, aDef);
+                                AlfaExplNode defNode = FindNode(classSettingsRoot, aDef);
                                 if (defNode != null)
                                     defNode.Text = aDef.Name + " *";
                                 
@@ -191,9 +191,9 @@ namespace ZendeLin.Expand
                     SetChanges();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenViewScheme)
+                else if (node.Tag is AlfaViewScheme)
                 {
-                    TorlafenViewScheme aViewScheme = (TorlafenViewScheme)this.SelectedNode.Tag;
+                    AlfaViewScheme aViewScheme = (AlfaViewScheme)this.SelectedNode.Tag;
 
                     view.ViewSchemes.RemoveObject(aViewScheme);
                     view.RemoveObject(aViewScheme);
@@ -202,9 +202,9 @@ namespace ZendeLin.Expand
                     SetChanges();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenGuiScheme)
+                else if (node.Tag is AlfaGuiScheme)
                 {
-                    TorlafenGuiScheme aGuiScheme = (TorlafenGuiScheme)this.SelectedNode.Tag;
+                    AlfaGuiScheme aGuiScheme = (AlfaGuiScheme)this.SelectedNode.Tag;
 
                     view.GuiSchemes.RemoveObject(aGuiScheme);
                     view.RemoveObject(aGuiScheme);
@@ -213,17 +213,17 @@ namespace ZendeLin.Expand
                     SetChanges();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenPresentationDef)
+                else if (node.Tag is AlfaPresentationDef)
                 {
-                    TorlafenPresentationDef presDef = (TorlafenPresentationDef)this.SelectedNode.Tag;
+                    AlfaPresentationDef presDef = (AlfaPresentationDef)this.SelectedNode.Tag;
                     // A presentation definition is either embedded in a view or held globally in
                     // the view manager. The nearest view node up the tree decides which list it is
                     // removed from.
-                    TorlafenExplNode viewNode = GetViewNode(node);
+                    AlfaExplNode viewNode = GetViewNode(node);
                     
                     if (viewNode != null)
                     {
-                        TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+                        AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
                         viewDef.PresentationObjects.RemoveObject(presDef);
                         SetChanges(viewDef);
                         // The embedded case rebuilds the whole view node rather than removing the
@@ -247,7 +247,7 @@ namespace ZendeLin.Expand
                     // A secondary view can belong to a view definition, a wizard, or a wizard
                     // step, tried in that order. The last cast is not null-checked, so any other
                     // owner type ends in an exception that the outer catch records.
-                    TorlafenViewDef viewDef = pViewDef.PrimaryDef as TorlafenViewDef;
+                    AlfaViewDef viewDef = pViewDef.PrimaryDef as AlfaViewDef;
                     if (viewDef != null)
                     {
                         viewDef.SecondaryViews.Remove(pViewDef);
@@ -255,7 +255,7 @@ namespace ZendeLin.Expand
                     }
                     else
                     {
-                        TorlafenWizardDef wizDef = pViewDef.PrimaryDef as TorlafenWizardDef;
+                        AlfaWizardDef wizDef = pViewDef.PrimaryDef as AlfaWizardDef;
                         if (wizDef != null)
                         {
                             wizDef.SecondaryViews.Remove(pViewDef);
@@ -263,7 +263,7 @@ namespace ZendeLin.Expand
                         }
                         else
                         {
-                            TorlafenWizardStep step = pViewDef.PrimaryDef as TorlafenWizardStep;
+                            AlfaWizardStep step = pViewDef.PrimaryDef as AlfaWizardStep;
                             step.SecondaryViews.Remove(pViewDef);
                             SetChanges(step);
                         }
@@ -271,48 +271,48 @@ namespace ZendeLin.Expand
                     // Beyond the direct owner, the enclosing object view, or failing that the
                     // enclosing wizard, is marked changed, because that is the definition that
                     // gets persisted.
-                    TorlafenObjectViewDef objView = GetParentObjectView(node);
+                    AlfaObjectViewDef objView = GetParentObjectView(node);
                     if (objView != null)
                         SetChanges(objView);
                     else
                     {
-                        TorlafenExplNode wizardNode = GetWizardNode(node);
-                        if (wizardNode != null && wizardNode.Tag is TorlafenWizardDef)
+                        AlfaExplNode wizardNode = GetWizardNode(node);
+                        if (wizardNode != null && wizardNode.Tag is AlfaWizardDef)
                             SetChanges(wizardNode.Tag);
                     }
 
                     // The parent node is rebuilt with the rescan that matches its owner type, so
                     // the tree mirrors the updated secondary view list.
-                    if (node.Parent.Tag is TorlafenObjectCockpitDef)
+                    if (node.Parent.Tag is AlfaObjectCockpitDef)
                         PresentationModelDesignerHelpers.RescanObjectCockpitNode(this, node.Parent, node.Parent.Tag);
-                    else if (node.Parent.Tag is TorlafenWizardDef)
+                    else if (node.Parent.Tag is AlfaWizardDef)
                         RescanWizardNode(node.Parent);
-                    else if (node.Parent.Tag is TorlafenWizardStep)
-                        RescanWizardStepNode(node.Parent, node.Parent.Tag as TorlafenWizardStep, node.Parent.Tag);
+                    else if (node.Parent.Tag is AlfaWizardStep)
+                        RescanWizardStepNode(node.Parent, node.Parent.Tag as AlfaWizardStep, node.Parent.Tag);
                     else
                         RescanViewNode(node.Parent, node.Parent.Tag);
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenButton)
+                else if (node.Tag is AlfaButton)
                 {
-                    TorlafenButton aButton = (TorlafenButton)this.SelectedNode.Tag;
+                    AlfaButton aButton = (AlfaButton)this.SelectedNode.Tag;
                     // A button belongs either to a presentation object or to an object view's
                     // content area. In either case it may be a top-level button or a menu item of
                     // a parent button.
-                    TorlafenExplNode presObjNode = GetPresentationObjectNode(node);
+                    AlfaExplNode presObjNode = GetPresentationObjectNode(node);
 
                     if (presObjNode != null)
                     {
-                        TorlafenPresentationDef presDef = (TorlafenPresentationDef)presObjNode.Tag;
-                        if (node.Parent.Tag is TorlafenPresentationDef)
+                        AlfaPresentationDef presDef = (AlfaPresentationDef)presObjNode.Tag;
+                        if (node.Parent.Tag is AlfaPresentationDef)
                             presDef.Buttons.RemoveObject(aButton);
                         else
-                            ((TorlafenButton)node.Parent.Tag).MenuItems.RemoveObject(aButton);
+                            ((AlfaButton)node.Parent.Tag).MenuItems.RemoveObject(aButton);
 
-                        TorlafenExplNode viewNode = GetViewNode(presObjNode);
+                        AlfaExplNode viewNode = GetViewNode(presObjNode);
                         if (viewNode != null)
                         {
-                            TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+                            AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
                             SetChanges(viewDef);
                         }
                         else
@@ -326,15 +326,15 @@ namespace ZendeLin.Expand
                         presObjNode = GetContentAreaNode(node);
                         if (presObjNode != null)
                         {
-                            TorlafenObjectViewDef viewDef = (TorlafenObjectViewDef)presObjNode.Tag;
+                            AlfaObjectViewDef viewDef = (AlfaObjectViewDef)presObjNode.Tag;
                             // Under a content area, a button whose parent node is neither the area
                             // nor a button has no known owner list. The method returns at that
                             // point without removing the node or recording a change.
                             if (node.Parent == presObjNode)
                                 viewDef.Buttons.RemoveObject(aButton);
                             else
-                                if (node.Parent.Tag is TorlafenButton)
-                                    ((node.Parent.Tag) as TorlafenButton).MenuItems.RemoveObject(aButton);
+                                if (node.Parent.Tag is AlfaButton)
+                                    ((node.Parent.Tag) as AlfaButton).MenuItems.RemoveObject(aButton);
                                 else
                                     return;
 
@@ -344,15 +344,15 @@ namespace ZendeLin.Expand
                         }
                     }              
                 }
-                else if (node.Tag is TorlafenPresentationItemDef)
+                else if (node.Tag is AlfaPresentationItemDef)
                 {
-                    TorlafenPresentationDef presDef = (TorlafenPresentationDef)pNode.Tag;
-                    TorlafenPresentationItemDef presItemDef = (TorlafenPresentationItemDef)this.SelectedNode.Tag;
+                    AlfaPresentationDef presDef = (AlfaPresentationDef)pNode.Tag;
+                    AlfaPresentationItemDef presItemDef = (AlfaPresentationItemDef)this.SelectedNode.Tag;
                     presDef.Items.RemoveObject(presItemDef);
-                    TorlafenExplNode viewNode = GetViewNode(pNode);
+                    AlfaExplNode viewNode = GetViewNode(pNode);
                     if (viewNode != null)
                     {
-                        TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+                        AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
                         SetChanges(viewDef);
                     }
                     else
@@ -361,36 +361,36 @@ namespace ZendeLin.Expand
                     node.Remove();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenStateMonitorDef)
+                else if (node.Tag is AlfaStateMonitorDef)
                 {
-                    TorlafenStateMonitorDef monitor = (TorlafenStateMonitorDef)node.Tag;
+                    AlfaStateMonitorDef monitor = (AlfaStateMonitorDef)node.Tag;
                     view.Monitors.RemoveObject(monitor);
                     view.RemoveObject(monitor);
                     node.Remove();
                     SetChanges();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenStateMonitorItemDef)
+                else if (node.Tag is AlfaStateMonitorItemDef)
                 {
-                    TorlafenStateMonitorDef monitorDef = (TorlafenStateMonitorDef)pNode.Tag;
-                    TorlafenStateMonitorItemDef monitorItem = (TorlafenStateMonitorItemDef)this.SelectedNode.Tag;
+                    AlfaStateMonitorDef monitorDef = (AlfaStateMonitorDef)pNode.Tag;
+                    AlfaStateMonitorItemDef monitorItem = (AlfaStateMonitorItemDef)this.SelectedNode.Tag;
                     monitorDef.Items.Remove(monitorItem);
                     node.Remove();
                     SetChanges(monitorDef);
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenXmlObject)
+                else if (node.Tag is AlfaXmlObject)
                 {
-                    TorlafenXmlObject pObject = (TorlafenXmlObject)this.SelectedNode.Tag;
+                    AlfaXmlObject pObject = (AlfaXmlObject)this.SelectedNode.Tag;
                     view.XmlObjects.RemoveObject(pObject);
                     view.RemoveObject(pObject);
                     node.Remove();
                     SetChanges();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenObjectViewDef)
+                else if (node.Tag is AlfaObjectViewDef)
                 {
-                    TorlafenObjectViewDef objDef = (TorlafenObjectViewDef)this.SelectedNode.Tag;
+                    AlfaObjectViewDef objDef = (AlfaObjectViewDef)this.SelectedNode.Tag;
 
                     // Deleting a public object view also deletes the public workspace definitions
                     // named by its workspace entries. Non-public workspaces, and names that
@@ -400,7 +400,7 @@ namespace ZendeLin.Expand
                         for (int i = 0; i < objDef.Entries.Count; i++)
                             if (objDef.Entries[i].IsWorkspace)
                             {
-                                TorlafenWorkSpaceDef wsDef = view.GetWorkSpaceDef(objDef.Entries[i].Name);
+                                AlfaWorkSpaceDef wsDef = view.GetWorkSpaceDef(objDef.Entries[i].Name);
                                 if (wsDef != null && wsDef.IsPublic)
                                 {
                                     view.ObjectViews.RemoveObject(wsDef);
@@ -415,9 +415,9 @@ namespace ZendeLin.Expand
                     SetChanges();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenTextTemplate)
+                else if (node.Tag is AlfaTextTemplate)
                 {
-                    TorlafenTextTemplate template = (TorlafenTextTemplate)this.SelectedNode.Tag;
+                    AlfaTextTemplate template = (AlfaTextTemplate)this.SelectedNode.Tag;
 
                     view.TextTemplates.RemoveObject(template);
                     view.RemoveObject(template);
@@ -426,28 +426,28 @@ namespace ZendeLin.Expand
                     SetChanges();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenLocaleTextTemplate)
+                else if (node.Tag is AlfaLocaleTextTemplate)
                 {
-                    TorlafenTextTemplate tmpDef = (TorlafenTextTemplate)pNode.Tag;
-                    TorlafenLocaleTextTemplate localeTemplate = (TorlafenLocaleTextTemplate)this.SelectedNode.Tag;
+                    AlfaTextTemplate tmpDef = (AlfaTextTemplate)pNode.Tag;
+                    AlfaLocaleTextTemplate localeTemplate = (AlfaLocaleTextTemplate)this.SelectedNode.Tag;
 
                     tmpDef.LocaleTexts.RemoveObject(localeTemplate);
                     node.Remove();
                     SetChanges(tmpDef);
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenTextTemplateQuery)
+                else if (node.Tag is AlfaTextTemplateQuery)
                 {
-                    TorlafenTextTemplate tmpDef = (TorlafenTextTemplate)pNode.Tag;
-                    TorlafenTextTemplateQuery query = (TorlafenTextTemplateQuery)this.SelectedNode.Tag;
+                    AlfaTextTemplate tmpDef = (AlfaTextTemplate)pNode.Tag;
+                    AlfaTextTemplateQuery query = (AlfaTextTemplateQuery)this.SelectedNode.Tag;
                     tmpDef.Queries.RemoveObject(query);
                     node.Remove();
                     SetChanges(tmpDef);
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenWizardDef)
+                else if (node.Tag is AlfaWizardDef)
                 {
-                    TorlafenWizardDef wizDef = (TorlafenWizardDef)this.SelectedNode.Tag;
+                    AlfaWizardDef wizDef = (AlfaWizardDef)this.SelectedNode.Tag;
     
                     view.Wizards.RemoveObject(wizDef);
                     view.RemoveObject(wizDef);
@@ -458,61 +458,61 @@ namespace ZendeLin.Expand
                     // on a node that is about to be detached.
                     if (!pNode.HasSubNodes)
                     {
-                        SelectNode((TorlafenExplNode)pNode.Parent);
+                        SelectNode((AlfaExplNode)pNode.Parent);
                         pNode.Remove();
                     }
                     else
                         SelectNode(pNode);
                     SetChanges();
                 }
-                else if (node.Tag is TorlafenWizardStep)
+                else if (node.Tag is AlfaWizardStep)
                 {
-                    TorlafenWizardStep step = (TorlafenWizardStep)this.SelectedNode.Tag;
+                    AlfaWizardStep step = (AlfaWizardStep)this.SelectedNode.Tag;
                     // Changes to a step are recorded on the owning wizard, which is found by
                     // walking up the tree. Steps can be nested, so the step is removed from
                     // whichever wizard or step is its immediate parent.
-                    TorlafenWizardDef wizDef = (TorlafenWizardDef)GetWizardNode(this.SelectedNode).Tag;
-                    if (pNode.Tag is TorlafenWizardDef)
+                    AlfaWizardDef wizDef = (AlfaWizardDef)GetWizardNode(this.SelectedNode).Tag;
+                    if (pNode.Tag is AlfaWizardDef)
                         wizDef.RemoveStep(step);
-                    else if (pNode.Tag is TorlafenWizardStep)
-                        ((TorlafenWizardStep)pNode.Tag).RemoveStep(step);
+                    else if (pNode.Tag is AlfaWizardStep)
+                        ((AlfaWizardStep)pNode.Tag).RemoveStep(step);
     
                     node.Remove();
                     SetChanges(wizDef);
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenWizardCheck)
+                else if (node.Tag is AlfaWizardCheck)
                 {
-                    TorlafenWizardCheck check = (TorlafenWizardCheck)this.SelectedNode.Tag;
-                    TorlafenExplNode wNode = GetWizardNode(this.SelectedNode);
+                    AlfaWizardCheck check = (AlfaWizardCheck)this.SelectedNode.Tag;
+                    AlfaExplNode wNode = GetWizardNode(this.SelectedNode);
                     // Checks, conditions and actions sit under a grouping node inside their step,
                     // so the step is the grandparent's Tag.
-                    TorlafenWizardStep step = (TorlafenWizardStep)pNode.Parent.Tag;
-                    TorlafenWizardDef wizDef = (TorlafenWizardDef)wNode.Tag;
+                    AlfaWizardStep step = (AlfaWizardStep)pNode.Parent.Tag;
+                    AlfaWizardDef wizDef = (AlfaWizardDef)wNode.Tag;
     
                     step.CheckEntries.Remove(check);
                     node.Remove();
                     SetChanges(wizDef);
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenWizardCondition)
+                else if (node.Tag is AlfaWizardCondition)
                 {
-                    TorlafenWizardCondition condition = (TorlafenWizardCondition)this.SelectedNode.Tag;
-                    TorlafenExplNode wNode = GetWizardNode(this.SelectedNode);
-                    TorlafenWizardStep step = (TorlafenWizardStep)pNode.Parent.Tag;
-                    TorlafenWizardDef wizDef = (TorlafenWizardDef)wNode.Tag;
+                    AlfaWizardCondition condition = (AlfaWizardCondition)this.SelectedNode.Tag;
+                    AlfaExplNode wNode = GetWizardNode(this.SelectedNode);
+                    AlfaWizardStep step = (AlfaWizardStep)pNode.Parent.Tag;
+                    AlfaWizardDef wizDef = (AlfaWizardDef)wNode.Tag;
     
                     step.PreConditions.Remove(condition);
                     SetChanges(wizDef);
                     node.Remove();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenWizardAction)
+                else if (node.Tag is AlfaWizardAction)
                 {
-                    TorlafenWizardAction aAct = (TorlafenWizardAction)this.SelectedNode.Tag;
-                    TorlafenExplNode wNode = GetWizardNode(this.SelectedNode);
-                    TorlafenWizardStep step = (TorlafenWizardStep)pNode.Parent.Tag;
-                    TorlafenWizardDef wizDef = (TorlafenWizardDef)wNode.Tag;
+                    AlfaWizardAction aAct = (AlfaWizardAction)this.SelectedNode.Tag;
+                    AlfaExplNode wNode = GetWizardNode(this.SelectedNode);
+                    AlfaWizardStep step = (AlfaWizardStep)pNode.Parent.Tag;
+                    AlfaWizardDef wizDef = (AlfaWizardDef)wNode.Tag;
     
                     // The action is removed from all three action lists because the node does not
                     // say which list held it. Removing it from a list that never contained it has
@@ -524,19 +524,19 @@ namespace ZendeLin.Expand
                     node.Remove();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenSolutionManagerDef)
+                else if (node.Tag is AlfaSolutionManagerDef)
                 {
-                    TorlafenSolutionManagerDef manager = (TorlafenSolutionManagerDef)node.Tag;
+                    AlfaSolutionManagerDef manager = (AlfaSolutionManagerDef)node.Tag;
                     view.SolutionManagers.Remove(manager);
                     view.RemoveObject(manager);
                     SetChanges();
                     node.Remove();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenObjectCockpitDef)
+                else if (node.Tag is AlfaObjectCockpitDef)
                 {
-                    TorlafenObjectCockpitDef aCockpit = (TorlafenObjectCockpitDef)node.Tag;
-                    TorlafenObjectViewDef viewDef = (TorlafenObjectViewDef)pNode.Tag;
+                    AlfaObjectCockpitDef aCockpit = (AlfaObjectCockpitDef)node.Tag;
+                    AlfaObjectViewDef viewDef = (AlfaObjectViewDef)pNode.Tag;
                     viewDef.Cockpits.RemoveObject(aCockpit);
                     SetChanges(viewDef);
                     node.Remove();
@@ -547,9 +547,9 @@ namespace ZendeLin.Expand
                     ProfileGroupDef aGroup = (ProfileGroupDef)node.Tag;
                     // Profile changes are recorded on the object view that owns the content area,
                     // not on the view entry that holds the profile.
-                    TorlafenObjectViewDef viewDef = (TorlafenObjectViewDef)GetContentAreaNode(node).Tag;
+                    AlfaObjectViewDef viewDef = (AlfaObjectViewDef)GetContentAreaNode(node).Tag;
                     
-                    ((TorlafenViewEntry)pNode.Tag).Profile.Entries.Remove(aGroup);
+                    ((AlfaViewEntry)pNode.Tag).Profile.Entries.Remove(aGroup);
                     SetChanges(viewDef);
                     node.Remove();
                     SelectNode(pNode);
@@ -557,10 +557,10 @@ namespace ZendeLin.Expand
                 else if (node.Tag is ProfilePropertyDef)
                 {
                     ProfilePropertyDef aProfile = (ProfilePropertyDef)node.Tag;
-                    TorlafenObjectViewDef viewDef = (TorlafenObjectViewDef)GetContentAreaNode(node).Tag;
+                    AlfaObjectViewDef viewDef = (AlfaObjectViewDef)GetContentAreaNode(node).Tag;
 
-                    if (pNode.Tag is TorlafenViewEntry)
-                        ((TorlafenViewEntry)pNode.Tag).Profile.Entries.Remove(aProfile);
+                    if (pNode.Tag is AlfaViewEntry)
+                        ((AlfaViewEntry)pNode.Tag).Profile.Entries.Remove(aProfile);
                     else if (pNode.Tag is ProfileGroupDef)
                         ((ProfileGroupDef)pNode.Tag).Entries.Remove(aProfile);
                     
@@ -568,16 +568,16 @@ namespace ZendeLin.Expand
                     node.Remove();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenSelectorDef)
+                else if (node.Tag is AlfaSelectorDef)
                 {
-                    TorlafenSelectorDef aSelDef = (TorlafenSelectorDef)node.Tag;
+                    AlfaSelectorDef aSelDef = (AlfaSelectorDef)node.Tag;
                     CmDeleteSelectorDef(node);
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenSelectorClassEntry)
+                else if (node.Tag is AlfaSelectorClassEntry)
                 {
-                    TorlafenSelectorClassEntry aEntry = (TorlafenSelectorClassEntry)node.Tag;
-                    TorlafenSelectorDef aSelDef = (TorlafenSelectorDef)pNode.Tag;
+                    AlfaSelectorClassEntry aEntry = (AlfaSelectorClassEntry)node.Tag;
+                    AlfaSelectorDef aSelDef = (AlfaSelectorDef)pNode.Tag;
                     aSelDef.ClassEntries.Remove(aEntry);
                     SetChanges(aSelDef);
                     node.Remove();
@@ -635,9 +635,9 @@ namespace ZendeLin.Expand
                     node.Remove();
                     SelectNode(pNode);
                 }
-                else if (node.Tag is TorlafenConditionDef)
+                else if (node.Tag is AlfaConditionDef)
                 {
-                    TorlafenConditionDef aConditionDef = node.Tag as TorlafenConditionDef;
+                    AlfaConditionDef aConditionDef = node.Tag as AlfaConditionDef;
                     view.Conditions.RemoveObject(aConditionDef);
                     view.RemoveObject(aConditionDef);
                     // Beyond removing the condition from the view manager, the shared helper
@@ -659,14 +659,14 @@ namespace ZendeLin.Expand
         /// leaves the root selected. A grouping node left empty is removed and the root is selected
         /// instead.
         /// </summary>
-        private void CmDeleteSelectorDef(TorlafenExplNode aNode)
+        private void CmDeleteSelectorDef(AlfaExplNode aNode)
         {
-            TorlafenViewManager view = ms.ViewManager;
-            TorlafenSelectorDef selDef = (TorlafenSelectorDef)aNode.Tag;
+            AlfaViewManager view = ms.ViewManager;
+            AlfaSelectorDef selDef = (AlfaSelectorDef)aNode.Tag;
             view.Selectors.Remove(selDef);
             view.RemoveObject(selDef);
             SetChanges();
-            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
+            AlfaExplNode parentNode = aNode.Parent as AlfaExplNode;
 
             aNode.Remove();
             if (parentNode == selectorRoot)
@@ -680,13 +680,13 @@ namespace ZendeLin.Expand
              SelectNode(parentNode);
         }
 
-        private void CmDeleteContentRepositoryEntry(TorlafenExplNode aNode)
+        private void CmDeleteContentRepositoryEntry(AlfaExplNode aNode)
         {
-            TorlafenViewEntry viewEntry = (TorlafenViewEntry)aNode.Tag;
+            AlfaViewEntry viewEntry = (AlfaViewEntry)aNode.Tag;
             // Content repository entries sit under a grouping node inside the class settings node,
             // so the owner is the grandparent's Tag. If that Tag is not class settings, only the
             // tree node is removed.
-            TorlafenClassSettings classDef = (aNode.Parent as TorlafenExplNode).Parent.Tag as TorlafenClassSettings;
+            AlfaClassSettings classDef = (aNode.Parent as AlfaExplNode).Parent.Tag as AlfaClassSettings;
 
             if (classDef != null)
             {

@@ -1,9 +1,9 @@
 namespace ZendeLin.Expand
 {
-  using TorlafenCore;
+  using AlfaCore;
   using PrideRen.Expand;
   using PresentationCore.Expand;
-  using TorlafenCore.Design.ExpandModule;
+  using AlfaCore.Design.ExpandModule;
 
   public class ExpandDesignerFactory: IExpandDesignerFactory
   {
@@ -15,8 +15,8 @@ namespace ZendeLin.Expand
     /// Maps a designer type to its designer. Exports, Imports and ADIF share ADIFDesigner, and
     /// Security, Configuration and Package share AdminDesigner.
     /// </summary>
-    public static ExpandDesigner CreateDesigner(TorlafenModelSource ms, 
-                                TorlafenCore.Design.ExpandModule.Designers designerType)
+    public static ExpandDesigner CreateDesigner(AlfaModelSource ms, 
+                                AlfaCore.Design.ExpandModule.Designers designerType)
     {
       ExpandDesigner expandDesigner = null;
       switch (designerType)
@@ -73,7 +73,7 @@ namespace ZendeLin.Expand
       // Any type without a case here gets this exception, not a null designer.
       if (expandDesigner == null)
       {
-        throw new TorlafenSystemException(Tr.Translate("Expand Designer is not implemented yet"));
+        throw new AlfaSystemException(Tr.Translate("Expand Designer is not implemented yet"));
       }
       return expandDesigner;
     }
@@ -81,8 +81,8 @@ namespace ZendeLin.Expand
     /// <summary>
     /// Creates a fresh designer for each call and wraps it in its view definition.
     /// </summary>
-    public ExpandDesignerViewDef CreateViewDef(TorlafenModelSource ms, 
-                                TorlafenCore.Design.ExpandModule.Designers designerType)
+    public ExpandDesignerViewDef CreateViewDef(AlfaModelSource ms, 
+                                AlfaCore.Design.ExpandModule.Designers designerType)
     { 
       ExpandDesigner designer = ExpandDesignerFactory.CreateDesigner(ms, designerType);
       return Designer_ExplorerBased_ViewHandler.CreateViewDef(ms, designer);

@@ -13,7 +13,7 @@ namespace ZendeLin.Expand
     public static void RenameObject( this ExpandDesigner expandDesigner, IDefAttributes aDef, string oldName) 
     {
       Object owner = expandDesigner.GetEmbeddedObjectOwner(aDef);
-      TorlafenMMDesignManager.RenameObject(expandDesigner.ModelSource, aDef, oldName, owner);
+      AlfaMMDesignManager.RenameObject(expandDesigner.ModelSource, aDef, oldName, owner);
     }
 
     /// <summary>
@@ -22,7 +22,7 @@ namespace ZendeLin.Expand
     public static void DeleteObject(this ExpandDesigner expandDesigner, IDefAttributes aDef) 
     {
       Object owner = expandDesigner.GetEmbeddedObjectOwner(aDef);
-      TorlafenMMDesignManager.DeleteObject(expandDesigner.ModelSource, aDef, owner);
+      AlfaMMDesignManager.DeleteObject(expandDesigner.ModelSource, aDef, owner);
     }
   }
 }

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Expand;
 
 namespace ZendeLin.Expand {
@@ -10,6 +10,6 @@ namespace ZendeLin.Expand {
         /// <summary>
         /// Defaults to the model source's view manager.
         /// </summary>
-        TorlafenViewManager VM => MS.ViewManager;
+        AlfaViewManager VM => MS.ViewManager;
     }
 }

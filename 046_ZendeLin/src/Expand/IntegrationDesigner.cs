@@ -1,8 +1,8 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design.ExpandModule;
-using TorlafenCore.DOM;
-using TorlafenCore.DomObjects;
+using AlfaCore;
+using AlfaCore.Design.ExpandModule;
+using AlfaCore.DOM;
+using AlfaCore.DomObjects;
 using PrideRen;
 using PrideRen.ExplorerUtils;
 using PrideRen.Expand;
@@ -38,11 +38,11 @@ namespace ZendeLin.Expand
 		/// </summary>
 		private readonly ITPediaConfig _itpediaCnfg = new();
 
-		public IntegrationDesigner(TorlafenModelSource ms, Designers aDesignerType) : base(ms, aDesignerType)
+		public IntegrationDesigner(AlfaModelSource ms, Designers aDesignerType) : base(ms, aDesignerType)
 		{
 		}
 
-		public override void FillContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+		public override void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
 		{
 			// A null node gets no menu items.
 			if (aNode == null)
@@ -68,12 +68,12 @@ namespace ZendeLin.Expand
 			return base.GetEmbeddedObjectOwner(aDef);
 		}
 
-		public override TorlafenObjDescriptor GetPropertyGridDescriptor(TorlafenExplNode aNode)
+		public override AlfaObjDescriptor GetPropertyGridDescriptor(AlfaExplNode aNode)
 		{
 			return null;
 		}
 
-		public override void OnNodeChanged(TorlafenExplNode aNode, TorlafenObjPropDescriptor pd)
+		public override void OnNodeChanged(AlfaExplNode aNode, AlfaObjPropDescriptor pd)
 		{
 		}
 
@@ -81,14 +81,14 @@ namespace ZendeLin.Expand
 		{
 			// Each rescan replaces the whole tree with a new root, so nodes from earlier scans are
 			// discarded.
-			Explorer.rootNode = new TorlafenExplNode(Tr.Translate("Integrations"));
+			Explorer.rootNode = new AlfaExplNode(Tr.Translate("Integrations"));
 			Explorer.rootNode.Picture = "Folder";
 			Explorer.rootNode.Icon = "dlt dlt-icon-folder";
 			Explorer.rootNode.HasMenu = true;
 
 			// The cast result is used unchecked; if CreateNode returned another type, the next
 			// line would throw.
-			TorlafenExplNode itpediaFolder = Explorer.rootNode.CreateNode(_itpediaCnfg.Name) as TorlafenExplNode;
+			AlfaExplNode itpediaFolder = Explorer.rootNode.CreateNode(_itpediaCnfg.Name) as AlfaExplNode;
 			itpediaFolder.Tag = _itpediaCnfg;
 			itpediaFolder.Picture = "Folder";
 			itpediaFolder.Icon = "dlt dlt-icon-folder";
@@ -99,7 +99,7 @@ namespace ZendeLin.Expand
 		{
 		}
 
-		protected override void MergeFromFile(TorlafenStrArray files, bool bReplace)
+		protected override void MergeFromFile(AlfaStrArray files, bool bReplace)
 		{
 		}
 	}

@@ -1,9 +1,9 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design.ExpandModule;
-using TorlafenCore.DOM;
-using TorlafenCore.DomObjects;
-using TorlafenCore.Utils;
+using AlfaCore;
+using AlfaCore.Design.ExpandModule;
+using AlfaCore.DOM;
+using AlfaCore.DomObjects;
+using AlfaCore.Utils;
 using PrideRen;
 using PrideRen.ExplorerUtils;
 using PrideRen.Expand;

@@ -1,49 +1,49 @@
 using PrideRen.Expand;
 using PrideRen;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections.Generic;
 using System.Xml;
 using System.Text;
 using System.IO;
 using ZendeLin.Expand.ContentArea;
-using TorlafenWebBase;
+using AlfaWebBase;
 using QuanoLix.Widgets;
 using System.Linq;
 using System.CodeDom.Compiler;
 using System.Text.RegularExpressions;
 using gudusoft.gsqlparser;
-using TorlafenCore.WidgetSource;
+using AlfaCore.WidgetSource;
 
 namespace ZendeLin.Expand
 {
     public partial class PresentationModelDesigner : ExpandDesigner, IPresentationModelDesigner
     {
-        void CmDeleteViewEntry(TorlafenExplNode aNode)
+        void CmDeleteViewEntry(AlfaExplNode aNode)
         {
             var viewManager = ms.ViewManager;
-            TorlafenViewEntry viewEntry = (TorlafenViewEntry)aNode.Tag;
-            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
-            if (parentNode.Tag is TorlafenExplNodeDef)
+            AlfaViewEntry viewEntry = (AlfaViewEntry)aNode.Tag;
+            AlfaExplNode parentNode = aNode.Parent as AlfaExplNode;
+            if (parentNode.Tag is AlfaExplNodeDef)
             {
-                TorlafenExplNodeDef us = (TorlafenExplNodeDef)parentNode.Tag;
-                TorlafenExplorerDef exp = (TorlafenExplorerDef)parentNode.Parent.Tag;
+                AlfaExplNodeDef us = (AlfaExplNodeDef)parentNode.Tag;
+                AlfaExplorerDef exp = (AlfaExplorerDef)parentNode.Parent.Tag;
                 us.Entries.Remove(viewEntry);
                 SetChanges(exp);
                 aNode.Remove();
                 SelectNode(parentNode);
             }
-            else if (parentNode.Tag is TorlafenObjectViewDef)
+            else if (parentNode.Tag is AlfaObjectViewDef)
             {
-                TorlafenObjectViewDef ov = (TorlafenObjectViewDef)parentNode.Tag;
+                AlfaObjectViewDef ov = (AlfaObjectViewDef)parentNode.Tag;
                 ov.Entries.RemoveObject(viewEntry);
                 SetChanges(ov);
                 // Only public object views own a workspace by the entry's name, so the workspace
                 // definition itself is dropped as well; for other views only the entry goes.
-                if (ov.IsPublic && viewEntry.Type == TorlafenViewEntry.Types.Workspace)
+                if (ov.IsPublic && viewEntry.Type == AlfaViewEntry.Types.Workspace)
                 {
-                    TorlafenWorkSpaceDef wsDef = viewManager.GetWorkSpaceDef(viewEntry.Name);
+                    AlfaWorkSpaceDef wsDef = viewManager.GetWorkSpaceDef(viewEntry.Name);
                     if (wsDef != null)
                     {
                         viewManager.WorkSpaces.Remove(wsDef);
@@ -51,27 +51,27 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            else if (parentNode.Tag is TorlafenObjectCockpitDef)
+            else if (parentNode.Tag is AlfaObjectCockpitDef)
             {
-                ((TorlafenObjectCockpitDef)parentNode.Tag).Entries.RemoveObject(viewEntry);
+                ((AlfaObjectCockpitDef)parentNode.Tag).Entries.RemoveObject(viewEntry);
                 // The cockpit is not stored on its own, so the change is recorded on the object
                 // view of the grandparent node.
-                SetChanges((TorlafenObjectViewDef)parentNode.Parent.Tag);
+                SetChanges((AlfaObjectViewDef)parentNode.Parent.Tag);
             }
             else if (IsViewEntryWorkspace(parentNode))
             {
-                TorlafenWorkSpaceDef ws = GetWorkspace(parentNode);
+                AlfaWorkSpaceDef ws = GetWorkspace(parentNode);
                 ws.Entries.RemoveObject(viewEntry);
                 SetChanges(ws);
             }
             else if (IsViewEntryContentPage(parentNode))
             {
-                TorlafenObjectViewDef masterOv = null;
+                AlfaObjectViewDef masterOv = null;
                 // The master object view is optional; without it the page change is recorded but
                 // the content area layout is not adapted.
-                if (parentNode.Parent.Tag is TorlafenObjectViewDef)
-                    masterOv = (TorlafenObjectViewDef)parentNode.Parent.Tag;
-                TorlafenViewEntry page = (TorlafenViewEntry)parentNode.Tag;
+                if (parentNode.Parent.Tag is AlfaObjectViewDef)
+                    masterOv = (AlfaObjectViewDef)parentNode.Parent.Tag;
+                AlfaViewEntry page = (AlfaViewEntry)parentNode.Tag;
                 page.SubEntries.RemoveObject(viewEntry);
 
                 if (masterOv != null)
@@ -91,9 +91,9 @@ namespace ZendeLin.Expand
         {
             if (SelectedNode == null)
                 return;
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
             var viewManager = ms.ViewManager;
-            TorlafenWorkSpaceDef wsDef = GetWorkspace(node);
+            AlfaWorkSpaceDef wsDef = GetWorkspace(node);
             if (wsDef == null)
                 return;
             viewManager.WorkSpaces.Remove(wsDef);
@@ -101,7 +101,7 @@ namespace ZendeLin.Expand
             // Null marks a change to the view manager as a whole rather than to one definition.
             SetChanges(null);
 
-            TorlafenViewEntry wsEntry = new TorlafenViewEntry(wsDef.Name, TorlafenViewEntry.Types.Workspace);
+            AlfaViewEntry wsEntry = new AlfaViewEntry(wsDef.Name, AlfaViewEntry.Types.Workspace);
             // Entries that point at the workspace elsewhere are deleted too, and their nodes are
             // pruned from each tree root that has been built.
             viewManager.DeleteObjectByViewEntry(wsEntry);
@@ -121,7 +121,7 @@ namespace ZendeLin.Expand
 
             var viewManager = ms.ViewManager;
 
-            TorlafenViewDef ev = (TorlafenViewDef)SelectedNode.Tag;
+            AlfaViewDef ev = (AlfaViewDef)SelectedNode.Tag;
             // An editor view sits in CustomEditors or in EditViews, never checked in both, so only
             // one list is searched after the other misses.
             if (viewManager.CustomEditors.Contains(ev))
@@ -142,11 +142,11 @@ namespace ZendeLin.Expand
 
 
             var viewManager = ms.ViewManager;
-            TorlafenViewDef gv = GetGraphicView(SelectedNode);
+            AlfaViewDef gv = GetGraphicView(SelectedNode);
 
             // Widgets live in their own list and need a different removal, so they are passed to
             // CmDeleteWidget.
-            if (gv.Type == TorlafenViewDef.Types.Widget)
+            if (gv.Type == AlfaViewDef.Types.Widget)
             {
                 CmDeleteWidget();
                 return;
@@ -155,7 +155,7 @@ namespace ZendeLin.Expand
             viewManager.Views.Remove(gv);
             viewManager.RemoveObject(gv);
             SetChanges(null);
-            TorlafenViewEntry ve = new TorlafenViewEntry(gv.Name, TorlafenViewEntry.Types.Graphic);
+            AlfaViewEntry ve = new AlfaViewEntry(gv.Name, AlfaViewEntry.Types.Graphic);
             viewManager.DeleteObjectByViewEntry(ve);
             // Unlike workspace deletion these roots are not null-checked and must exist when a
             // graphic view is deleted.
@@ -165,10 +165,10 @@ namespace ZendeLin.Expand
         }
         void CmDeleteWidget()
         {
-            TorlafenExplNode node = SelectedNode;
-            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+            AlfaExplNode node = SelectedNode;
+            AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
             var viewManager = ms.ViewManager;
-            TorlafenWidget widget = (TorlafenWidget)node.Tag;
+            AlfaWidget widget = (AlfaWidget)node.Tag;
             viewManager.Widgets.Remove(widget);
             SetChanges(widget);
             node.Remove();
@@ -181,56 +181,56 @@ namespace ZendeLin.Expand
             if (SelectedNode == null)
                 return;
             var viewManager = ms.ViewManager;
-            TorlafenExplNode node = SelectedNode;
-            if (node.Tag is TorlafenViewEntry ve)
+            AlfaExplNode node = SelectedNode;
+            if (node.Tag is AlfaViewEntry ve)
             {
-                TorlafenExplNode parentNode = node.Parent as TorlafenExplNode;
-                if (parentNode.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(parentNode))
+                AlfaExplNode parentNode = node.Parent as AlfaExplNode;
+                if (parentNode.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(parentNode))
                 {
-                    TorlafenWorkSpaceDef us = GetWorkspace(parentNode);
+                    AlfaWorkSpaceDef us = GetWorkspace(parentNode);
                     us.Entries.RemoveObject(ve);
                     SetChanges(us);
                 }
-                else if (parentNode.Tag is TorlafenObjectViewDef)
+                else if (parentNode.Tag is AlfaObjectViewDef)
                 {
-                    TorlafenObjectViewDef ov = (TorlafenObjectViewDef)parentNode.Tag;
+                    AlfaObjectViewDef ov = (AlfaObjectViewDef)parentNode.Tag;
                     ov.Entries.RemoveObject(ve);
                     SetChanges(ov);
                 }
-                else if (parentNode.Tag is TorlafenObjectCockpitDef)
+                else if (parentNode.Tag is AlfaObjectCockpitDef)
                 {
-                    ((TorlafenObjectCockpitDef)parentNode.Tag).Entries.RemoveObject(ve);
+                    ((AlfaObjectCockpitDef)parentNode.Tag).Entries.RemoveObject(ve);
                     // A cockpit node's parent holds the owning object view; that node is also
                     // reselected after removal.
-                    parentNode = parentNode.Parent as TorlafenExplNode;
-                    SetChanges((TorlafenObjectViewDef)parentNode.Tag);
+                    parentNode = parentNode.Parent as AlfaExplNode;
+                    SetChanges((AlfaObjectViewDef)parentNode.Tag);
                 }
                 node.Remove();
                 SelectNode(parentNode);
             }
             else
             {
-                TorlafenExplNode parentNode = node.Parent as TorlafenExplNode;
+                AlfaExplNode parentNode = node.Parent as AlfaExplNode;
                 node.Remove();
                 SelectNode(parentNode);
             }
         }
-        public TorlafenObjectViewDef CreateObjectView(string aClassName, string aGroup)
+        public AlfaObjectViewDef CreateObjectView(string aClassName, string aGroup)
         {
             var viewManager = ms.ViewManager;
 
-            TorlafenObjectViewDef ovd = new TorlafenObjectViewDef();
+            AlfaObjectViewDef ovd = new AlfaObjectViewDef();
 
-            TorlafenClass torlafenClass = ms.FindClassByName(aClassName);
-            if (torlafenClass != (TorlafenClass)null)
+            AlfaClass alfaClass = ms.FindClassByName(aClassName);
+            if (alfaClass != (AlfaClass)null)
             {
                 ovd.ClassName = aClassName;
 
                 // A blank IDPrefix falls back to the class name, e.g. class Order with no prefix
                 // gives "Order_ContentArea".
-                string idPrefix = string.IsNullOrWhiteSpace(torlafenClass.IDPrefix)
-                    ? torlafenClass.Name
-                    : torlafenClass.IDPrefix;
+                string idPrefix = string.IsNullOrWhiteSpace(alfaClass.IDPrefix)
+                    ? alfaClass.Name
+                    : alfaClass.IDPrefix;
 
                 ovd.Name = idPrefix + "_ContentArea";
             }
@@ -249,7 +249,7 @@ namespace ZendeLin.Expand
             // In light design mode new views start read-only and visible to administrators only.
             if (IsDesignLightMode)
             {
-                ovd.Accessibility = TorlafenAccessibility.ReadOnly;
+                ovd.Accessibility = AlfaAccessibility.ReadOnly;
                 ovd.Visibility = Visibility.Administrator;
             }
 
@@ -283,13 +283,13 @@ namespace ZendeLin.Expand
         void CmNewObjectViewButton(PresentationEvent ev)
         {
             state.Clear();
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
             try
             {
                 var viewManager = ms.ViewManager;
-                TorlafenObjectViewDef ovd = (TorlafenObjectViewDef)node.Tag;
+                AlfaObjectViewDef ovd = (AlfaObjectViewDef)node.Tag;
 
-                TorlafenButton menuItem = new TorlafenButton();
+                AlfaButton menuItem = new AlfaButton();
                 // The number is one past the current button count, e.g. 3 buttons give
                 // "MenuItem4"; it is not checked against existing names.
                 menuItem.Name = "MenuItem" + (ovd.Buttons.Count + 1).ToString();
@@ -309,13 +309,13 @@ namespace ZendeLin.Expand
         void CmNewContentPage(PresentationEvent ev)
         {
             state.Clear();
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
             try
             {
-                TorlafenObjectViewDef ovd = node.Tag as TorlafenObjectViewDef;
+                AlfaObjectViewDef ovd = node.Tag as AlfaObjectViewDef;
                 // GetUniqueName derives a page name from "Page" that is unique among this view's
                 // content pages.
-                TorlafenViewEntry page = ovd.Entries.AddPage(ovd.Entries.GetUniqueName(TorlafenViewEntry.Types.ContentPage, "Page"));
+                AlfaViewEntry page = ovd.Entries.AddPage(ovd.Entries.GetUniqueName(AlfaViewEntry.Types.ContentPage, "Page"));
                 CreateViewEntryNode(node, page, page);
                 SetChanges(ovd);
 
@@ -330,13 +330,13 @@ namespace ZendeLin.Expand
 
         void CmResetGuiScheme(PresentationEvent ev)
         {
-            if (this.SelectedNode == null || !(this.SelectedNode.Tag is TorlafenGuiScheme))
+            if (this.SelectedNode == null || !(this.SelectedNode.Tag is AlfaGuiScheme))
                 return;
-            TorlafenExplNode node = this.SelectedNode;
+            AlfaExplNode node = this.SelectedNode;
             try
             {
 
-                TorlafenGuiScheme guiScheme = node.Tag as TorlafenGuiScheme;
+                AlfaGuiScheme guiScheme = node.Tag as AlfaGuiScheme;
 
                 // get original names since they should not be changed on reset
                 bool isDefault = guiScheme.Default;
@@ -345,11 +345,11 @@ namespace ZendeLin.Expand
                 var originalName = guiScheme.Name;
 
                 // reset GuiScheme to werksseitig from xml
-                var xmlFromScratch = new TorlafenGuiScheme(guiScheme.Name).WriteXml();
+                var xmlFromScratch = new AlfaGuiScheme(guiScheme.Name).WriteXml();
                 // Deserializing a freshly constructed scheme's XML into the existing instance
                 // resets every persisted setting while keeping the object identity that the tree
                 // node and other references hold.
-                guiScheme.ReadXml(nameof(TorlafenGuiScheme), xmlFromScratch);
+                guiScheme.ReadXml(nameof(AlfaGuiScheme), xmlFromScratch);
 
                 // revert changes
                 guiScheme.Default = isDefault;
@@ -367,28 +367,28 @@ namespace ZendeLin.Expand
                 state.SetError(exc);
             }
         }
-        bool CanEditView(TorlafenExplNode aNode)
+        bool CanEditView(AlfaExplNode aNode)
         {
             if (aNode == null || aNode.Tag == null)
                 return false;
 
-            TorlafenViewDef gv = GetGraphicView(aNode);
+            AlfaViewDef gv = GetGraphicView(aNode);
             if (gv != null)
             {
                 if (IsDesignMode)
                     return true;
                 // A cockpit node has no flags of its own; its owning object view must be public or
                 // protected.
-                if (aNode.Tag is TorlafenObjectCockpitDef)
+                if (aNode.Tag is AlfaObjectCockpitDef)
                 {
-                    TorlafenObjectViewDef ovd = (TorlafenObjectViewDef)aNode.Parent.Tag;
+                    AlfaObjectViewDef ovd = (AlfaObjectViewDef)aNode.Parent.Tag;
                     return ovd.IsPublic || ovd.IsProtected;
                 }
                 // Selector views take their public flag from the selector definition, not from the
                 // view.
-                if (gv.DesignType == TorlafenViewDef.DesignTypes.Selector)
+                if (gv.DesignType == AlfaViewDef.DesignTypes.Selector)
                 {
-                    TorlafenSelectorDef sel = GetSelectorDefFromNode(aNode);
+                    AlfaSelectorDef sel = GetSelectorDefFromNode(aNode);
                     if (sel != null && sel.IsPublic)
                         return true;
                 }
@@ -418,7 +418,7 @@ namespace ZendeLin.Expand
                 RescanTree(null);
                 SetChanges(null);
 
-                TorlafenExplNode node = RootNode as TorlafenExplNode;
+                AlfaExplNode node = RootNode as AlfaExplNode;
                 SelectNode(node);
                 node.IsExpanded = true;
                 node.EnsureVisible();
@@ -441,7 +441,7 @@ namespace ZendeLin.Expand
                 {
                     // Each stream is read into its own manager so a stream's content reaches the
                     // live model only through MergeContent.
-                    TorlafenViewManager viewManagerToBeMerged = new TorlafenViewManager(ModelSource);
+                    AlfaViewManager viewManagerToBeMerged = new AlfaViewManager(ModelSource);
                     XmlTextReader reader = new XmlTextReader(new StreamReader(streams[i], Encoding.UTF8));
                     reader.XmlResolver = null;
                     viewManagerToBeMerged.ReadXml(reader);
@@ -456,7 +456,7 @@ namespace ZendeLin.Expand
                 {
                     RescanTree(null);
 
-                    TorlafenExplNode node = RootNode as TorlafenExplNode;
+                    AlfaExplNode node = RootNode as AlfaExplNode;
                     SelectNode(node);
                     node.IsExpanded = true;
                     node.EnsureVisible();
@@ -478,11 +478,11 @@ namespace ZendeLin.Expand
                 var viewManager = ms.ViewManager;
                 // The array is created with 10000 as its size; Adjoin adds each group's
                 // translatable strings to it.
-                TorlafenStrArray names = new TorlafenStrArray(10000);
+                AlfaStrArray names = new AlfaStrArray(10000);
 
                 for (int i = 0; i < viewManager.XmlObjects.Count; i++)
                 {
-                    TorlafenXmlObject xmlObject = viewManager.XmlObjects[i];
+                    AlfaXmlObject xmlObject = viewManager.XmlObjects[i];
                     switch (xmlObject.Group)
                     {
                         case "ObjectProfiles":
@@ -503,17 +503,17 @@ namespace ZendeLin.Expand
                     }
                 }
 
-                TorlafenDataSet ds = new TorlafenDataSet();
-                ds.AddColumn("Native", TorlafenValueType.String, true);
-                ds.AddColumn("Translation", TorlafenValueType.String, true);
+                AlfaDataSet ds = new AlfaDataSet();
+                ds.AddColumn("Native", AlfaValueType.String, true);
+                ds.AddColumn("Translation", AlfaValueType.String, true);
 
-                ds.Info = new TorlafenDataSetInfo();
+                ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo("Native", ds.GetColIndex("Native"));
                 ds.Info.CreateColInfo("Translation", ds.GetColIndex("Translation"));
 
                 for (int i = 0; i < names.Count; i++)
                 {
-                    TorlafenDataRow row = ds.AddEmptyRow();
+                    AlfaDataRow row = ds.AddEmptyRow();
                     // Only the Native column is filled; Translation stays empty for the translator
                     // to fill in.
                     row[0].Set(names[i]);
@@ -521,7 +521,7 @@ namespace ZendeLin.Expand
 
                 // With no translatable strings no file is written and only an info message is
                 // shown.
-                if (TorlafenDataSet.IsNullOrEmpty(ds))
+                if (AlfaDataSet.IsNullOrEmpty(ds))
                 {
                     state.InfoMessage = Tr.Translate("No translation for XML objects required.");
                     return;
@@ -530,17 +530,17 @@ namespace ZendeLin.Expand
                 ds.Sort();
 
                 string fn = "XmlObjects_Translation.xlsx";
-                fn = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, fn);
+                fn = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, fn);
 
                 PORenderSettings poSetting = new PORenderSettings();
-                TorlafenDataSetExcelWriter writer = new TorlafenDataSetExcelWriter(ms, poSetting);
+                AlfaDataSetExcelWriter writer = new AlfaDataSetExcelWriter(ms, poSetting);
                 writer.WriteXls(fn, ds);
                 // The file is recorded in tmpFiles so it can be cleaned up later; the download
                 // button action returns it to the user.
                 tmpFiles.Add(fn);
 
-                TorlafenButton btn = new TorlafenButton(ButtonOperation.DownloadXls);
-                ev.ActionInfo = new TorlafenActionInfo(btn);
+                AlfaButton btn = new AlfaButton(ButtonOperation.DownloadXls);
+                ev.ActionInfo = new AlfaActionInfo(btn);
                 ev.ActionInfo.ResultFile = fn;
             }
             catch (Exception exc)

@@ -1,7 +1,7 @@
 using QuanoLix;
 using QuanoLix.Widgets;
 using QuanoLix.Workflows;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin.Expand;
 using PrideRen.Expand;
 using MibeNor;
@@ -24,26 +24,26 @@ namespace ZendeLin.Expand
                 return;
             try
             {
-                TorlafenViewManager vm = ModelSource.ViewManager;
-                TorlafenExplNode eNode = SelectedNode;
+                AlfaViewManager vm = ModelSource.ViewManager;
+                AlfaExplNode eNode = SelectedNode;
                 // This cast assumes the selected node sits under a content area whose tag is a
                 // TorlafenObjectViewDef. Any other ancestry throws, and the catch below records it
                 // as an error.
-                TorlafenObjectViewDef v = (TorlafenObjectViewDef)(GetContentAreaNode(eNode).Tag);
+                AlfaObjectViewDef v = (AlfaObjectViewDef)(GetContentAreaNode(eNode).Tag);
                 ProfilePropertyDef p = new ProfilePropertyDef();
                 p.Caption = "New Property";
                 // Only a view entry or a profile group receives the property. For any other tag
                 // the property is created but attached nowhere, yet changes are still flagged and
                 // the tree is refreshed.
-                if (eNode.Tag is TorlafenViewEntry)
-                    ((TorlafenViewEntry)eNode.Tag).Profile.Entries.Add(p); 
+                if (eNode.Tag is AlfaViewEntry)
+                    ((AlfaViewEntry)eNode.Tag).Profile.Entries.Add(p); 
                 else if (eNode.Tag is ProfileGroupDef)
                 {
                     ((ProfileGroupDef)eNode.Tag).Entries.Add(p);                    
                     // The new property goes into the group, but the rescan and tree update are
                     // anchored on the group's parent node. That node is the view entry that owns
                     // the profile.
-                    eNode = eNode.Parent as TorlafenExplNode;
+                    eNode = eNode.Parent as AlfaExplNode;
                 }
                 
                 SetChanges(v);
@@ -62,8 +62,8 @@ namespace ZendeLin.Expand
                 return;
             try
             {
-                TorlafenViewManager vm = ModelSource.ViewManager;
-                TorlafenExplNode eNode = SelectedNode;
+                AlfaViewManager vm = ModelSource.ViewManager;
+                AlfaExplNode eNode = SelectedNode;
                 string group = "";
                 // A node tagged with the string "GROUP" is a folder. Its text becomes the group of
                 // the new view, so the view appears under the same folder.
@@ -72,7 +72,7 @@ namespace ZendeLin.Expand
                     group = eNode.Text;
                 }
                // An empty class name gives the unique-name lookup the base "Dialog".
-               TorlafenViewDef v = CreateEditView("", group);
+               AlfaViewDef v = CreateEditView("", group);
                 RescanEditViews(v);
                 SetChanges(v);
                 PrepareTreeUpdate(editViewRoot, v);
@@ -82,16 +82,16 @@ namespace ZendeLin.Expand
                 state.SetError(ex);
             }
         }
-        public TorlafenViewDef CreateEditView(string aClassName, string aGroup)
+        public AlfaViewDef CreateEditView(string aClassName, string aGroup)
         {
-            TorlafenViewManager vm = ModelSource.ViewManager;
-            TorlafenViewDef v = new TorlafenViewDef();
-            v.Type = TorlafenViewDef.Types.Component;
+            AlfaViewManager vm = ModelSource.ViewManager;
+            AlfaViewDef v = new AlfaViewDef();
+            v.Type = AlfaViewDef.Types.Component;
             v.ClassName = aClassName;
             // The unique name is derived from the class name, so a class "Order" asks for
             // "OrderDialog". The view manager decides the final name if that one is taken.
             v.Name = vm.GetEditViewUniqueName(aClassName + "Dialog");
-            v.Guid = TorlafenGuid.New();
+            v.Guid = AlfaGuid.New();
             v.Group = aGroup;
             vm.EditViews.Add(v);
             // The list is re-sorted after every insert so that it stays ordered. Both the rescan
@@ -106,9 +106,9 @@ namespace ZendeLin.Expand
                 return;
             try
             {
-                TorlafenViewManager widgetManager = ModelSource.ViewManager;
-                TorlafenExplNode eNode = SelectedNode;
-                TorlafenViewDef v = CreateWidget();
+                AlfaViewManager widgetManager = ModelSource.ViewManager;
+                AlfaExplNode eNode = SelectedNode;
+                AlfaViewDef v = CreateWidget();
                 RescanWidgets(v);
                 SetChanges(v);
                 PrepareTreeUpdate(widgetRoot, v);
@@ -123,15 +123,15 @@ namespace ZendeLin.Expand
         /// A widget is a view definition wrapped in a TorlafenWidget. The view keeps its wrapper in
         /// OwnerTag, and only the wrapper is stored in the manager's widget list.
         /// </summary>
-        private TorlafenViewDef CreateWidget()
+        private AlfaViewDef CreateWidget()
         {           
-			TorlafenViewManager vm = ms.ViewManager;			
-			TorlafenViewDef v = new TorlafenViewDef() { Type = TorlafenViewDef.Types.Widget };
+			AlfaViewManager vm = ms.ViewManager;			
+			AlfaViewDef v = new AlfaViewDef() { Type = AlfaViewDef.Types.Widget };
 
 			v.Name = vm.GetWidgetUniqueName("widget");
-			v.Accessibility = TorlafenAccessibility.Private;
+			v.Accessibility = AlfaAccessibility.Private;
 			v.TechInfo.ChangeTechInfoAsCreated(false);
-			TorlafenWidget widget = new TorlafenWidget() { Type = TorlafenWidget.Types.WidgetView };
+			AlfaWidget widget = new AlfaWidget() { Type = AlfaWidget.Types.WidgetView };
 			// The widget copies its data from the view. For that reason the name, accessibility
 			// and tech info are set on the view before this call.
 			widget.SetFromView(v);
@@ -148,12 +148,12 @@ namespace ZendeLin.Expand
             {
                 if (SelectedNode == null)
                     return;
-                TorlafenExplNode eNode = SelectedNode;
+                AlfaExplNode eNode = SelectedNode;
                 // The selected node must carry a TorlafenViewDef. Any other tag throws, and the
                 // error lands in state.
-                TorlafenViewDef v = (TorlafenViewDef)eNode.Tag;
+                AlfaViewDef v = (AlfaViewDef)eNode.Tag;
 
-                TorlafenVisibilityRule r = new TorlafenVisibilityRule();
+                AlfaVisibilityRule r = new AlfaVisibilityRule();
                 // Rule names are tried in order as "Name1", "Name2" and so on until one is not
                 // already present. With Name1 and Name2 taken, the new rule gets Name3.
                 int ind = 1;
@@ -177,13 +177,13 @@ namespace ZendeLin.Expand
             {
                 if (SelectedNode == null)
                     return;
-                TorlafenViewManager vm = ModelSource.ViewManager;
+                AlfaViewManager vm = ModelSource.ViewManager;
                 // The class name is read from the temporary edit instance's "String" field. A
                 // blank value ends the command silently.
                 string s = ModelSource.Context.GetStrValue(tmpInstance, "String");
                 if (String.IsNullOrWhiteSpace(s))
                     return;
-                TorlafenClass ac = vm.ModelSource.FindClassByName(s);
+                AlfaClass ac = vm.ModelSource.FindClassByName(s);
                 // An unknown class name also ends the command without an error.
                 if (ac != null)
                     GenerateCustomEditor(ac);
@@ -197,9 +197,9 @@ namespace ZendeLin.Expand
         /// The view manager builds the editor. This method registers it, marks it changed and
         /// refreshes the custom editor branch of the tree.
         /// </summary>
-        private TorlafenViewDef GenerateCustomEditor(TorlafenClass aClass)
+        private AlfaViewDef GenerateCustomEditor(AlfaClass aClass)
         {
-            TorlafenViewDef v = ModelSource.ViewManager.GenerateCustomEditor(aClass);
+            AlfaViewDef v = ModelSource.ViewManager.GenerateCustomEditor(aClass);
             ModelSource.ViewManager.CustomEditors.Add(v);
             ModelSource.ViewManager.CustomEditors.Sort();
             SetChanges(v);
@@ -214,18 +214,18 @@ namespace ZendeLin.Expand
                 return;
             try
             {
-                TorlafenViewManager vm = ModelSource.ViewManager;
-                TorlafenExplNode eNode = SelectedNode;
+                AlfaViewManager vm = ModelSource.ViewManager;
+                AlfaExplNode eNode = SelectedNode;
                 string s = ModelSource.Context.GetStrValue(tmpInstance, "String");
                 // An unknown class is a silent no-op here, while CmNewWizard throws for the same
                 // case.
                 if (vm.ModelSource.FindClassByName(s) == null)
                     return;
-                TorlafenViewDef v = new TorlafenViewDef();
-                v.Accessibility = TorlafenAccessibility.Private;
-                v.Type = TorlafenViewDef.Types.CustomEditor;
+                AlfaViewDef v = new AlfaViewDef();
+                v.Accessibility = AlfaAccessibility.Private;
+                v.Type = AlfaViewDef.Types.CustomEditor;
                 v.ClassName = s;
-                v.Guid = TorlafenGuid.New();
+                v.Guid = AlfaGuid.New();
                 // Editor names follow the pattern "<class>_CustomEditor", made unique by the view
                 // manager.
                 v.Name = vm.GetCustomEditorUniqueName(s + "_CustomEditor");
@@ -247,9 +247,9 @@ namespace ZendeLin.Expand
                 return;
             try
 			{
-				TorlafenViewManager vm = ModelSource.ViewManager;				
-				TorlafenViewDef v = (TorlafenViewDef)SelectedNode.Tag;
-				TorlafenViewDef v2 = new TorlafenViewDef();
+				AlfaViewManager vm = ModelSource.ViewManager;				
+				AlfaViewDef v = (AlfaViewDef)SelectedNode.Tag;
+				AlfaViewDef v2 = new AlfaViewDef();
 				// Set copies the source view's content. Identity fields are then overwritten so
 				// the copy does not share a name, guid or reference with the original.
 				v2.Set(v);
@@ -257,26 +257,26 @@ namespace ZendeLin.Expand
 				// Starting from the source name makes the manager derive a variant of it, because
 				// the original name is already taken.
 				v2.Name = vm.GetEditViewUniqueName(v2.Name);
-				v2.Guid = TorlafenGuid.New();
+				v2.Guid = AlfaGuid.New();
 				v2.OriginalView = v.OriginalView;
 				v2.TechInfo.ChangeTechInfoAsCreated(false);
 				// In design light mode a copy always starts private with default visibility. The
 				// light info is then pushed down through the copy.
 				if (IsDesignLightMode)
 				{
-					v2.Accessibility = TorlafenAccessibility.Private;
+					v2.Accessibility = AlfaAccessibility.Private;
 					v2.Visibility = Visibility.Default;
 					v2.PropagateDesignLightInfo();
 				}
 				v2.AddCustomEditor = false;
 				// The copy is detached from any reference and custom editor flag the source view
 				// had.
-				v2.Reference = TorlafenReference.Empty;
+				v2.Reference = AlfaReference.Empty;
 				vm.EditViews.Add(v2);
 				vm.EditViews.Sort();                    
 				RescanEditViews(v2);
 				SetChanges(v2);
-				PrepareTreeUpdate(RootNode as TorlafenExplNode, v2);
+				PrepareTreeUpdate(RootNode as AlfaExplNode, v2);
             }
             catch (Exception ex)
             {
@@ -290,13 +290,13 @@ namespace ZendeLin.Expand
                 return;
             try
             {
-                TorlafenViewManager vm = ModelSource.ViewManager;
-                TorlafenStrArray ar = ModelSource.Context.GetStrArrayValue(tmpInstance, "StringArray");
+                AlfaViewManager vm = ModelSource.ViewManager;
+                AlfaStrArray ar = ModelSource.Context.GetStrArrayValue(tmpInstance, "StringArray");
                 // An empty selection returns before anything is removed or flagged as changed.
                 if (ar.Count == 0)
                     return;
-               TorlafenExplNode eNode = SelectedNode;
-                TorlafenViewDef v; 
+               AlfaExplNode eNode = SelectedNode;
+                AlfaViewDef v; 
                 for (int i = 0; i < ar.Count; i++)
                 {
                     v = vm.CustomEditors.FindByName(ar[i]);
@@ -322,11 +322,11 @@ namespace ZendeLin.Expand
             state.Clear();
             try
             {
-                TorlafenExplNode eNode = SelectedNode;
+                AlfaExplNode eNode = SelectedNode;
                 // String tags mark folder nodes, which hold no definition to copy.
                 if (eNode == null || eNode.Tag is string)
                     return;
-                ITorlafenXmlSerializable sT = eNode.Tag as ITorlafenXmlSerializable;
+                IAlfaXmlSerializable sT = eNode.Tag as IAlfaXmlSerializable;
                 // Tags that are not XML-serializable leave the clipboard unchanged.
                 if (sT != null)
                 {
@@ -344,8 +344,8 @@ namespace ZendeLin.Expand
             state.Clear();           
             try
             {
-                TorlafenExplNode eNode = SelectedNode;
-                TorlafenViewDef v = GetGraphicView(eNode);
+                AlfaExplNode eNode = SelectedNode;
+                AlfaViewDef v = GetGraphicView(eNode);
                 if (v == null)
                     return;
                 string s = XmlSerializableUtils.WriteXml(v);
@@ -361,7 +361,7 @@ namespace ZendeLin.Expand
             state.Clear();           
             try
             {
-                TorlafenExplNode eNode = SelectedNode;
+                AlfaExplNode eNode = SelectedNode;
                 // GetWorkspace's result is serialized without a null check. Any failure is
                 // reported through state.
                 string s = XmlSerializableUtils.WriteXml(GetWorkspace(eNode));
@@ -379,7 +379,7 @@ namespace ZendeLin.Expand
             {
                 // This assumes the selected node carries a TorlafenViewEntry. An entry without a
                 // profile leaves the clipboard unchanged.
-                TorlafenViewEntry ent = (TorlafenViewEntry)SelectedNode.Tag;
+                AlfaViewEntry ent = (AlfaViewEntry)SelectedNode.Tag;
                 if (ent.Profile != null)
                 {
                     string s = XmlSerializableUtils.WriteXml(ent.Profile);
@@ -396,9 +396,9 @@ namespace ZendeLin.Expand
             // This command clears no error state and has no exception handling. It also expects
             // SelectedNode to be non-null.
             object o = SelectedNode.Tag;
-            TorlafenExplNode eNode;
-            TorlafenExplNode eNode2 = SelectedNode;
-            TorlafenViewDef v = GetGraphicView(SelectedNode);
+            AlfaExplNode eNode;
+            AlfaExplNode eNode2 = SelectedNode;
+            AlfaViewDef v = GetGraphicView(SelectedNode);
             // A secondary view goes to the graphic view when there is one. Object cockpits need
             // their own rescan helper.
             if (v != null)
@@ -410,7 +410,7 @@ namespace ZendeLin.Expand
                 s.Name = v.GetUniqueSecondaryViewName("");
                 s.Caption = s.Name;
                 SetChanges(v);
-                if (o is TorlafenObjectCockpitDef)
+                if (o is AlfaObjectCockpitDef)
                     PresentationModelDesignerHelpers.RescanObjectCockpitNode(this, SelectedNode, s);
                 else
                     RescanViewNode(SelectedNode, s);
@@ -421,9 +421,9 @@ namespace ZendeLin.Expand
             eNode = GetWizardNode(SelectedNode);
             if (eNode != null)
             {
-                if (o is TorlafenWizardStep)
+                if (o is AlfaWizardStep)
                 {
-                    TorlafenWizardStep step = (TorlafenWizardStep)eNode2.Tag;                    
+                    AlfaWizardStep step = (AlfaWizardStep)eNode2.Tag;                    
                     SecondaryViewDef s = new SecondaryViewDef(step);
                     step.SecondaryViews.Add(s);
                     s.Name = step.GetUniqueSecondaryViewName("");
@@ -432,11 +432,11 @@ namespace ZendeLin.Expand
                     RescanWizardStepNode(SelectedNode, step, s);
                     PrepareTreeUpdate(eNode2, s);
                 }
-                else if (o is TorlafenWizardDef)
+                else if (o is AlfaWizardDef)
                 {
                     // The wizard is taken from the wizard ancestor node, not from the selected
                     // node.
-                    TorlafenWizardDef wd = (TorlafenWizardDef)eNode.Tag;
+                    AlfaWizardDef wd = (AlfaWizardDef)eNode.Tag;
                     if (wd != null)
                     {
                         SecondaryViewDef s = new SecondaryViewDef(wd);                        
@@ -456,14 +456,14 @@ namespace ZendeLin.Expand
                 return;
             try
             {
-                TorlafenExplNode eNode = SelectedNode;
+                AlfaExplNode eNode = SelectedNode;
                 // Inside a view, the presentation object is local to that view. It is named "PO_"
                 // plus a fresh guid, so it needs no uniqueness check.
                 if (GetViewNode(SelectedNode) != null)
                 {
-                    TorlafenViewDef v = GetViewDefFromNode(SelectedNode);
-                    TorlafenPresentationDef p = new TorlafenPresentationDef();
-                    p.Name = "PO_" + TorlafenGuid.New();
+                    AlfaViewDef v = GetViewDefFromNode(SelectedNode);
+                    AlfaPresentationDef p = new AlfaPresentationDef();
+                    p.Name = "PO_" + AlfaGuid.New();
                     v.PresentationObjects.Add(p);
                     SetChanges(v);
                     RescanViewNode(SelectedNode, p);
@@ -471,10 +471,10 @@ namespace ZendeLin.Expand
                 }
                 else
                 {
-                    TorlafenViewManager vm = ModelSource.ViewManager;
-                    TorlafenPresentationDef p = new TorlafenPresentationDef();
+                    AlfaViewManager vm = ModelSource.ViewManager;
+                    AlfaPresentationDef p = new AlfaPresentationDef();
                     p.Name = vm.GetPresentationUniqueName("Presentation");
-                    p.Guid = TorlafenGuid.New();
+                    p.Guid = AlfaGuid.New();
                     // A "PresentationGroup" folder passes its text on as the group of a new global
                     // presentation.
                     if (SelectedNode.Tag is string && (string)SelectedNode.Tag == "PresentationGroup")
@@ -495,26 +495,26 @@ namespace ZendeLin.Expand
         {
             if (SelectedNode == null)
                 return;
-            TorlafenExplNode eNode;            
+            AlfaExplNode eNode;            
             try
             {
                 eNode = SelectedNode;                
-                TorlafenSource ms = ModelSource;
-                TorlafenPresentationDef p = (TorlafenPresentationDef)eNode.Tag;
+                AlfaSource ms = ModelSource;
+                AlfaPresentationDef p = (AlfaPresentationDef)eNode.Tag;
                 string s = ModelSource.Context.GetStrValue(tmpInstance, "String");
                 // Item names must be unique within the presentation object. A duplicate is
                 // reported as an after-edit error.
                 if (p.Items.FindByName(s) != null)
-                    throw new TorlafenAfterEditException(Tr.Translate("The presentation object item already exists for the selected object class."));
-                TorlafenPresentationItemDef pi = new TorlafenPresentationItemDef(s);
+                    throw new AlfaAfterEditException(Tr.Translate("The presentation object item already exists for the selected object class."));
+                AlfaPresentationItemDef pi = new AlfaPresentationItemDef(s);
                 p.Items.Add(pi);
-                TorlafenExplNode eNode2;
+                AlfaExplNode eNode2;
                 eNode2 = GetViewNode(eNode);
                 // When the presentation object lives inside a view, the owning view is marked
                 // changed instead of the object itself.
                 if (eNode2 != null)
                 {
-                    TorlafenViewDef v = GetViewDefFromNode(eNode2);
+                    AlfaViewDef v = GetViewDefFromNode(eNode2);
                     SetChanges(v);
                 }
                 else
@@ -531,22 +531,22 @@ namespace ZendeLin.Expand
         {
             if (SelectedNode == null)
                 return;
-            TorlafenExplNode eNode;            
+            AlfaExplNode eNode;            
             try
             {
                 eNode = SelectedNode;
-                TorlafenPresentationDef p = (TorlafenPresentationDef)eNode.Tag;                
-                TorlafenButton b = new TorlafenButton();
+                AlfaPresentationDef p = (AlfaPresentationDef)eNode.Tag;                
+                AlfaButton b = new AlfaButton();
                 // Button names are numbered from the current count, so 2 existing buttons give
                 // "MenuItem3". After deletions a name can repeat.
                 b.Name = "MenuItem" + (p.Buttons.Count + 1).ToString();                
                 b.Caption = b.Name;
                 p.Buttons.Add(b);
-                TorlafenExplNode eNode2;
+                AlfaExplNode eNode2;
                 eNode2 = GetViewNode(eNode);
                 if (eNode2 != null)
                 {
-                    TorlafenViewDef v = GetViewDefFromNode(eNode2);
+                    AlfaViewDef v = GetViewDefFromNode(eNode2);
                     SetChanges(v);
                 }
                 else
@@ -565,26 +565,26 @@ namespace ZendeLin.Expand
                 return;
             try
             {
-                TorlafenExplNode eNode = SelectedNode;
-                TorlafenButton p = (TorlafenButton)eNode.Tag;
-                TorlafenButton b = new TorlafenButton(p.ClassName);                
+                AlfaExplNode eNode = SelectedNode;
+                AlfaButton p = (AlfaButton)eNode.Tag;
+                AlfaButton b = new AlfaButton(p.ClassName);                
                 b.Name = "MenuItem" + (p.MenuItems.Count + 1).ToString();
                 b.Caption = b.Name;
                 // CreateChildButton returns the button that was actually added, and the rest of
                 // the method uses that instance.
                 b = p.CreateChildButton(b);
-                TorlafenExplNode eNode2;
+                AlfaExplNode eNode2;
                 eNode2 = GetPresentationObjectNode(eNode);
                 // A menu item belongs either to a presentation object, optionally inside a view,
                 // or to a content area's object view. If it belongs to neither, nothing is marked
                 // changed.
                 if (eNode2 != null)
                 {
-                    TorlafenPresentationDef ppo = (TorlafenPresentationDef)eNode2.Tag;
+                    AlfaPresentationDef ppo = (AlfaPresentationDef)eNode2.Tag;
                     eNode2 = GetViewNode(eNode);
                     if (eNode2 != null)
                     {
-                        TorlafenViewDef v = GetViewDefFromNode(eNode2);
+                        AlfaViewDef v = GetViewDefFromNode(eNode2);
                         SetChanges(v);
                     }
                     else
@@ -597,7 +597,7 @@ namespace ZendeLin.Expand
                     eNode2 = GetContentAreaNode(eNode);
                     if (eNode2 != null)
                     {
-                        TorlafenObjectViewDef ocv = (TorlafenObjectViewDef)eNode2.Tag;
+                        AlfaObjectViewDef ocv = (AlfaObjectViewDef)eNode2.Tag;
                         SetChanges(ocv);
                         CreateButtonNode(eNode, b, b);
                         PrepareTreeUpdate(eNode, b);
@@ -615,24 +615,24 @@ namespace ZendeLin.Expand
                 return;
             try
             {
-                TorlafenExplNode eNode = SelectedNode;
-                TorlafenButton p = (TorlafenButton)eNode.Tag;
-                TorlafenButton b = new TorlafenButton();
+                AlfaExplNode eNode = SelectedNode;
+                AlfaButton p = (AlfaButton)eNode.Tag;
+                AlfaButton b = new AlfaButton();
                 b.Transaction = false;
                 b.Operation = ButtonOperation.Command;
                 b.Name = "Sep" + (p.MenuItems.Count + 1).ToString();
                 // A separator is a non-transactional command button whose caption is "-".
                 b.Caption = "-";
                 b = p.CreateChildButton(b);
-                TorlafenExplNode eNode2;
+                AlfaExplNode eNode2;
                 eNode2 = GetPresentationObjectNode(eNode);
                 if (eNode2 != null)
                 {
-                    TorlafenPresentationDef ppo = (TorlafenPresentationDef)eNode2.Tag;
+                    AlfaPresentationDef ppo = (AlfaPresentationDef)eNode2.Tag;
                     eNode2 = GetViewNode(eNode);
                     if (eNode2 != null)
                     {
-                        TorlafenViewDef v = GetViewDefFromNode(eNode2);
+                        AlfaViewDef v = GetViewDefFromNode(eNode2);
                         SetChanges(v);
                     }
                     else
@@ -647,7 +647,7 @@ namespace ZendeLin.Expand
                     eNode2 = GetContentAreaNode(eNode);
                     if (eNode2 != null)
                     {
-                        TorlafenObjectViewDef ocv = (TorlafenObjectViewDef)eNode2.Tag;
+                        AlfaObjectViewDef ocv = (AlfaObjectViewDef)eNode2.Tag;
                         SetChanges(ocv);
                         CreateButtonNode(eNode, b, p);
                         PrepareTreeUpdate(eNode, b);
@@ -665,15 +665,15 @@ namespace ZendeLin.Expand
                 return;
             try
             {
-                TorlafenExplNode eNode = SelectedNode;
+                AlfaExplNode eNode = SelectedNode;
                 string s = ModelSource.Context.GetStrValue(tmpInstance, "String");
                 // The class must exist, otherwise an after-edit error is raised.
                 if (ModelSource.FindClassByName(s) == null)
-                    throw new TorlafenAfterEditException(Tr.Translate("Class not found"));
+                    throw new AlfaAfterEditException(Tr.Translate("Class not found"));
                 string group = "";
                 if (eNode.Tag is string && (string)eNode.Tag == "WizardGroup")
                     group = eNode.Text;
-                TorlafenWizardDef w = CreateWizard(s, group);
+                AlfaWizardDef w = CreateWizard(s, group);
                 CreateWizardNode(eNode, w, w);
                 SetChanges(w);
                 PrepareTreeUpdate(wizardRoot, w);
@@ -683,14 +683,14 @@ namespace ZendeLin.Expand
                 state.SetError(ex);
             }
         }
-        public TorlafenWizardDef CreateWizard(string aClassName, string aGroup)
+        public AlfaWizardDef CreateWizard(string aClassName, string aGroup)
         {
-            TorlafenViewManager vm = ModelSource.ViewManager;
-            TorlafenClass ac = ModelSource.FindClassByName(aClassName);
+            AlfaViewManager vm = ModelSource.ViewManager;
+            AlfaClass ac = ModelSource.FindClassByName(aClassName);
             if (ac == null)
                 throw new Exception(String.Format(Tr.Translate("Class '{0}' not found"), aClassName));
-            TorlafenWizardDef w = new TorlafenWizardDef();
-            w.Guid = TorlafenGuid.New();
+            AlfaWizardDef w = new AlfaWizardDef();
+            w.Guid = AlfaGuid.New();
             w.Group = aGroup;
             w.ClassName = aClassName;
             // A class with an ID prefix "ORD" yields a wizard named "ORD_Wizard". Without a
@@ -701,7 +701,7 @@ namespace ZendeLin.Expand
                 w.Name = vm.GetWizardUniqueName("Wizard");
             if (IsDesignLightMode)
             {
-                w.Accessibility = TorlafenAccessibility.Private;
+                w.Accessibility = AlfaAccessibility.Private;
                 w.Visibility = Visibility.Default;
             }
             vm.Wizards.Add(w);
@@ -710,20 +710,20 @@ namespace ZendeLin.Expand
         }
 		private void CmNewWizardAsCopy(PresentationEvent ev)
         {
-            TorlafenExplNode eNode = SelectedNode;
+            AlfaExplNode eNode = SelectedNode;
             try
             {
-                TorlafenViewManager vm = ModelSource.ViewManager;
-                TorlafenWizardDef w = (TorlafenWizardDef)SelectedNode.Tag;
+                AlfaViewManager vm = ModelSource.ViewManager;
+                AlfaWizardDef w = (AlfaWizardDef)SelectedNode.Tag;
                 // The copy constructor clones the wizard. Guid, name and tech info are then
                 // renewed so the copy is a separate definition.
-                TorlafenWizardDef w2 = new TorlafenWizardDef(w);
-                w2.Guid = TorlafenGuid.New();
+                AlfaWizardDef w2 = new AlfaWizardDef(w);
+                w2.Guid = AlfaGuid.New();
                 w2.Name = vm.GetWizardUniqueName(w2.Name);                
                 w2.TechInfo.ChangeTechInfoAsCreated(false);
                 if (IsDesignLightMode)
                 {
-                    w2.Accessibility = TorlafenAccessibility.Private;
+                    w2.Accessibility = AlfaAccessibility.Private;
                     w2.Visibility = Visibility.Default;
                 }
                 vm.Wizards.Add(w2);
@@ -741,7 +741,7 @@ namespace ZendeLin.Expand
         {
             try
             {
-                TorlafenWizardDef w = (TorlafenWizardDef)SelectedNode.Tag;               
+                AlfaWizardDef w = (AlfaWizardDef)SelectedNode.Tag;               
                 // Clearing every step's view scheme resets its layout. The manager is notified
                 // before the change is flagged.
                 for (int i = 0; i < w.Steps.Count; i++)
@@ -756,20 +756,20 @@ namespace ZendeLin.Expand
         }
         private void CmNewWizardStep(PresentationEvent ev)
         {                      
-            TorlafenExplNode eNode = SelectedNode;
+            AlfaExplNode eNode = SelectedNode;
             try
             {
                 // Steps can be added to a wizard or nested under another step. Any other selection
                 // is ignored.
-                if (!(eNode.Tag is TorlafenWizardDef || eNode.Tag is TorlafenWizardStep))
+                if (!(eNode.Tag is AlfaWizardDef || eNode.Tag is AlfaWizardStep))
                     return;
-                TorlafenWizardDef w = (TorlafenWizardDef)GetWizardNode(eNode).Tag;
-                TorlafenWizardStep ws = new TorlafenWizardStep();   
+                AlfaWizardDef w = (AlfaWizardDef)GetWizardNode(eNode).Tag;
+                AlfaWizardStep ws = new AlfaWizardStep();   
                 ws.Name = w.GetUniqueStepName();
-                if (eNode.Tag is TorlafenWizardDef)
+                if (eNode.Tag is AlfaWizardDef)
                     w.Steps.Add(ws);
-                else if (eNode.Tag is TorlafenWizardStep)
-                    ((TorlafenWizardStep)eNode.Tag).Steps.Add(ws);
+                else if (eNode.Tag is AlfaWizardStep)
+                    ((AlfaWizardStep)eNode.Tag).Steps.Add(ws);
                 // Changes are always recorded on the wizard, even for a nested step.
                 SetChanges(w);
                 CreateWizardStepNode(eNode, ws, ws);
@@ -782,17 +782,17 @@ namespace ZendeLin.Expand
         }
         private void CmNewWizardPrecondition(PresentationEvent ev)
         {
-            TorlafenExplNode eNode = SelectedNode;
+            AlfaExplNode eNode = SelectedNode;
             try
             {
                 // Preconditions are added only when the selected node's parent is a step. The step
                 // is taken from that parent, and the change is recorded on the wizard.
-                if (!(eNode.Parent.Tag is TorlafenWizardStep))
+                if (!(eNode.Parent.Tag is AlfaWizardStep))
                     return;
-                TorlafenExplNode eNode2 = GetWizardNode(eNode);
-                TorlafenWizardDef w = (TorlafenWizardDef)eNode2.Tag; 
-				TorlafenWizardStep ws = (TorlafenWizardStep)eNode.Parent.Tag;
-                TorlafenWizardCondition pc = new TorlafenWizardCondition();
+                AlfaExplNode eNode2 = GetWizardNode(eNode);
+                AlfaWizardDef w = (AlfaWizardDef)eNode2.Tag; 
+				AlfaWizardStep ws = (AlfaWizardStep)eNode.Parent.Tag;
+                AlfaWizardCondition pc = new AlfaWizardCondition();
                 ws.PreConditions.Add(pc);                
                 SetChanges(w);
                 CreateWizardConditionNode(eNode, pc, pc);

@@ -7,16 +7,16 @@ using QuanoLix.Utilz;
 using QuanoLix.Exceptions;
 using PrideRen;
 using PrideRen.Expand;
-using TorlafenCore;
-using TorlafenCore.Definitions;
-using TorlafenCore.Dependency;
-using TorlafenCore.Utilz;
-using TorlafenCore.Definitions.Enums;
-using TorlafenCore.Overrides.NetFx;
-using TorlafenCore.Context;
-using TorlafenCore.Profiler;
-using TorlafenCore.PsqlStorage;
-using TorlafenCore.Utilz.SplFrame;
+using AlfaCore;
+using AlfaCore.Definitions;
+using AlfaCore.Dependency;
+using AlfaCore.Utilz;
+using AlfaCore.Definitions.Enums;
+using AlfaCore.Overrides.NetFx;
+using AlfaCore.Context;
+using AlfaCore.Profiler;
+using AlfaCore.PsqlStorage;
+using AlfaCore.Utilz.SplFrame;
 using System.Diagnostics.CodeAnalysis;
 
 namespace ZendeLin.Expand
@@ -30,19 +30,19 @@ namespace ZendeLin.Expand
         /// </summary>
         private void CmNewWizardOnEnterStepAction(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
                 // explNode.Parent is dereferenced before the try can filter anything; a null
                 // SelectedNode or a root node throws and lands in state.SetError.
-                if (!(explNode.Parent.Tag is TorlafenWizardStep))
+                if (!(explNode.Parent.Tag is AlfaWizardStep))
                     return;
 
-                TorlafenExplNode wizardNode = GetWizardNode(explNode);
-                TorlafenWizardDef wizardDef = (TorlafenWizardDef)wizardNode.Tag;
-                TorlafenWizardStep stepDef = (TorlafenWizardStep)explNode.Parent.Tag;
+                AlfaExplNode wizardNode = GetWizardNode(explNode);
+                AlfaWizardDef wizardDef = (AlfaWizardDef)wizardNode.Tag;
+                AlfaWizardStep stepDef = (AlfaWizardStep)explNode.Parent.Tag;
 
-                TorlafenWizardAction actionDef = new TorlafenWizardAction();
+                AlfaWizardAction actionDef = new AlfaWizardAction();
                 actionDef.EventType = WizardActionEventType.OnEnter;
                 stepDef.PreActions.Add(actionDef);
                 // The change is flagged on the owning wizard definition, not the step, because the
@@ -66,17 +66,17 @@ namespace ZendeLin.Expand
         /// </summary>
         private void CmNewWizardOnExitStepAction(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                if (!(explNode.Parent.Tag is TorlafenWizardStep))
+                if (!(explNode.Parent.Tag is AlfaWizardStep))
                     return;
 
-                TorlafenExplNode wizardNode = GetWizardNode(explNode);
-                TorlafenWizardDef wizardDef = (TorlafenWizardDef)wizardNode.Tag;
-                TorlafenWizardStep stepDef = (TorlafenWizardStep)explNode.Parent.Tag;
+                AlfaExplNode wizardNode = GetWizardNode(explNode);
+                AlfaWizardDef wizardDef = (AlfaWizardDef)wizardNode.Tag;
+                AlfaWizardStep stepDef = (AlfaWizardStep)explNode.Parent.Tag;
 
-                TorlafenWizardAction actionDef = new TorlafenWizardAction();
+                AlfaWizardAction actionDef = new AlfaWizardAction();
                 actionDef.EventType = WizardActionEventType.OnExit;
                 stepDef.PostActions.Add(actionDef);
                 SetChanges(wizardDef);
@@ -96,17 +96,17 @@ namespace ZendeLin.Expand
         /// </summary>
         private void CmNewWizardOnCancelStepAction(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                if (!(explNode.Parent.Tag is TorlafenWizardStep))
+                if (!(explNode.Parent.Tag is AlfaWizardStep))
                     return;
 
-                TorlafenExplNode wizardNode = GetWizardNode(explNode);
-                TorlafenWizardDef wizardDef = (TorlafenWizardDef)wizardNode.Tag;
-                TorlafenWizardStep stepDef = (TorlafenWizardStep)explNode.Parent.Tag;
+                AlfaExplNode wizardNode = GetWizardNode(explNode);
+                AlfaWizardDef wizardDef = (AlfaWizardDef)wizardNode.Tag;
+                AlfaWizardStep stepDef = (AlfaWizardStep)explNode.Parent.Tag;
 
-                TorlafenWizardAction actionDef = new TorlafenWizardAction();
+                AlfaWizardAction actionDef = new AlfaWizardAction();
                 actionDef.EventType = WizardActionEventType.OnCancel;
                 stepDef.CancelActions.Add(actionDef);
                 SetChanges(wizardDef);
@@ -126,16 +126,16 @@ namespace ZendeLin.Expand
         /// </summary>
         private void CmNewWizardCheckEntry(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                if (!(explNode.Parent.Tag is TorlafenWizardStep))
+                if (!(explNode.Parent.Tag is AlfaWizardStep))
                     return;
 
-                TorlafenExplNode wizardNode = GetWizardNode(explNode);
-                TorlafenWizardDef wizardDef = (TorlafenWizardDef)wizardNode.Tag;
-                TorlafenWizardStep stepDef = (TorlafenWizardStep)explNode.Parent.Tag;
-                TorlafenWizardCheck cheakDef = new TorlafenWizardCheck();
+                AlfaExplNode wizardNode = GetWizardNode(explNode);
+                AlfaWizardDef wizardDef = (AlfaWizardDef)wizardNode.Tag;
+                AlfaWizardStep stepDef = (AlfaWizardStep)explNode.Parent.Tag;
+                AlfaWizardCheck cheakDef = new AlfaWizardCheck();
                 stepDef.CheckEntries.Add(cheakDef);
                 SetChanges(wizardDef);
 
@@ -156,10 +156,10 @@ namespace ZendeLin.Expand
         private void CmNewClassSettings(PresentationEvent ev)
         {
             // This code is called for both creating a new ClassSettings and a new Stereotype
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                TorlafenViewManager viewManager = ModelSource.ViewManager;
+                AlfaViewManager viewManager = ModelSource.ViewManager;
 
                 string aClassName = ModelSource.Context.GetStrValue(tmpInstance, "String");
                 if (string.IsNullOrWhiteSpace(aClassName))
@@ -169,7 +169,7 @@ namespace ZendeLin.Expand
 
                 // CreateClassSettings adds the object to the array and flags the change itself.
                 // The SetChanges call that follows repeats the flag for the same object.
-                TorlafenClassSettings classSettings = CreateClassSettings(aClassName);
+                AlfaClassSettings classSettings = CreateClassSettings(aClassName);
                 if (classSettings == null)
                 {
                     return;
@@ -194,19 +194,19 @@ namespace ZendeLin.Expand
         /// "Class_Stereotype", made unique by the view manager. It returns null only for an exact
         /// empty string; whitespace passes through.
         /// </summary>
-        public TorlafenClassSettings CreateClassSettings(string aClassName)
+        public AlfaClassSettings CreateClassSettings(string aClassName)
         {
             if (aClassName == "")
             {
                 return null;
             }
 
-            TorlafenViewManager viewManager = ModelSource.ViewManager;
+            AlfaViewManager viewManager = ModelSource.ViewManager;
 
             string stereoType = "";
-            aClassName = TorlafenClass.ParseClassName(aClassName, ref stereoType);
+            aClassName = AlfaClass.ParseClassName(aClassName, ref stereoType);
 
-            TorlafenClassSettings classSettings = new TorlafenClassSettings();
+            AlfaClassSettings classSettings = new AlfaClassSettings();
             classSettings.ClassName = aClassName;
             classSettings.Stereotype = stereoType;
 
@@ -216,17 +216,17 @@ namespace ZendeLin.Expand
                 classSettings.Name = viewManager.GetClassSettingsUniqueName(aClassName + "_" + stereoType);
 
             // Is Default?
-            TorlafenClassSettings defaultCS = viewManager.ClassSettingsArray.FindDefaultByClass(aClassName, stereoType);
+            AlfaClassSettings defaultCS = viewManager.ClassSettingsArray.FindDefaultByClass(aClassName, stereoType);
             // The first settings object for a class and stereotype pair becomes the default. Later
             // ones stay non-default.
             if (defaultCS == null)
                 classSettings.IsDefault = true;
 
-            classSettings.Guid = TorlafenGuid.New();
+            classSettings.Guid = AlfaGuid.New();
 
             if (IsDesignLightMode)
             {
-                classSettings.Accessibility = TorlafenAccessibility.Shared;
+                classSettings.Accessibility = AlfaAccessibility.Shared;
                 classSettings.Visibility = Visibility.Manual;
             }
 
@@ -246,14 +246,14 @@ namespace ZendeLin.Expand
         /// </summary>
         private void CmNewClassSettingsAsCopy(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                TorlafenViewManager viewManager = ModelSource.ViewManager;
-                TorlafenClassSettings classSettings = new TorlafenClassSettings((TorlafenClassSettings)explNode.Tag);
+                AlfaViewManager viewManager = ModelSource.ViewManager;
+                AlfaClassSettings classSettings = new AlfaClassSettings((AlfaClassSettings)explNode.Tag);
                 classSettings.Name = viewManager.GetClassSettingsUniqueName(classSettings.Name);
                 classSettings.IsDefault = false;
-                classSettings.Guid = TorlafenGuid.New();
+                classSettings.Guid = AlfaGuid.New();
                 // The tech info is marked as created for export only when a license manager exists
                 // and it does not support workspace design.
                 bool exportForProod = ms.LicenseManager != null && !ms.LicenseManager.SupportWorkspace_Design;
@@ -261,7 +261,7 @@ namespace ZendeLin.Expand
                 // Set an initial access for LightDesign
                 if (IsDesignLightMode)
                 {
-                    classSettings.Accessibility = TorlafenAccessibility.Shared;
+                    classSettings.Accessibility = AlfaAccessibility.Shared;
                     classSettings.Visibility = Visibility.Manual;
                 }
 
@@ -284,19 +284,19 @@ namespace ZendeLin.Expand
         /// </summary>
         private void CmNewClassSettingsStereotypeAsCopy(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                TorlafenViewManager viewManager = ModelSource.ViewManager;
-                TorlafenClassSettings classSettings = (TorlafenClassSettings)explNode.Tag;
+                AlfaViewManager viewManager = ModelSource.ViewManager;
+                AlfaClassSettings classSettings = (AlfaClassSettings)explNode.Tag;
                 string aClassName = ModelSource.Context.GetStrValue(tmpInstance, "String");
                 if (string.IsNullOrWhiteSpace(aClassName))
                 {
                     return;
                 }
                 string aStereotype = "";
-                aClassName = TorlafenClass.ParseClassName(aClassName, ref aStereotype);
-                TorlafenClassSettings newClassSettings = new TorlafenClassSettings(classSettings);
+                aClassName = AlfaClass.ParseClassName(aClassName, ref aStereotype);
+                AlfaClassSettings newClassSettings = new AlfaClassSettings(classSettings);
                 newClassSettings.IsDefault = false;
                 newClassSettings.ClassName = aClassName;
                 newClassSettings.Stereotype = aStereotype;
@@ -309,7 +309,7 @@ namespace ZendeLin.Expand
                     newClassSettings.Name = viewManager.GetClassSettingsUniqueName(aClassName + "_" + aStereotype);
 
                 // Is Default?
-                TorlafenClassSettings defaultCS = null;
+                AlfaClassSettings defaultCS = null;
                 // Looks up an existing default using the same combined "Class_Stereotype" key that
                 // builds the name.
                 if (aStereotype == "")
@@ -323,12 +323,12 @@ namespace ZendeLin.Expand
                     newClassSettings.IsDefault = true;
 
 
-                newClassSettings.Guid = TorlafenGuid.New();
+                newClassSettings.Guid = AlfaGuid.New();
 
                 // Set an initial access for LightDesign
                 if (IsDesignLightMode)
                 {
-                    newClassSettings.Accessibility = TorlafenAccessibility.Shared;
+                    newClassSettings.Accessibility = AlfaAccessibility.Shared;
                     newClassSettings.Visibility = Visibility.Manual;
                 }
 
@@ -356,15 +356,15 @@ namespace ZendeLin.Expand
             {
                 // A parent that is not class settings gives null here, and the next line then
                 // throws inside the try.
-                TorlafenClassSettings clsSettings = SelectedNode.Parent.Tag as TorlafenClassSettings;
-                TorlafenClass cls = ms.FindClassByName(clsSettings.ClassName);
-                TorlafenClassPropSettings propSet = null;
-                foreach (TorlafenProperty prop in cls.GlobalProperties)
+                AlfaClassSettings clsSettings = SelectedNode.Parent.Tag as AlfaClassSettings;
+                AlfaClass cls = ms.FindClassByName(clsSettings.ClassName);
+                AlfaClassPropSettings propSet = null;
+                foreach (AlfaProperty prop in cls.GlobalProperties)
                 {
                     if (!clsSettings.Properties.HasProperty(prop.Name))
                     {
                         // Create a PropSet for this property in the current ClassSettings
-                        propSet = new TorlafenClassPropSettings()
+                        propSet = new AlfaClassPropSettings()
                         {
                             PropName = prop.Name,
                             AccessRight = PropAccessRight.Hidden,
@@ -383,7 +383,7 @@ namespace ZendeLin.Expand
                 // The tree update uses the parent of the new node, so SelectedNode has to be
                 // reassigned first.
                 SelectedNode = CreateClassPropSettingsNode(SelectedNode, propSet, propSet);
-                PrepareTreeUpdate((TorlafenExplNode)SelectedNode.Parent, propSet);
+                PrepareTreeUpdate((AlfaExplNode)SelectedNode.Parent, propSet);
             }
             catch (Exception ex)
             {
@@ -396,9 +396,9 @@ namespace ZendeLin.Expand
         /// The node is selected and scrolled into view only when propSet is the object asked to be
         /// selected.
         /// </summary>
-        private TorlafenExplNode CreateClassPropSettingsNode(TorlafenExplNode aParent, TorlafenClassPropSettings propSet, object aSelObj)
+        private AlfaExplNode CreateClassPropSettingsNode(AlfaExplNode aParent, AlfaClassPropSettings propSet, object aSelObj)
         {
-            TorlafenExplNode node = aParent.CreateNode($"{propSet.PropName} [{propSet.AccessRight}]") as TorlafenExplNode;
+            AlfaExplNode node = aParent.CreateNode($"{propSet.PropName} [{propSet.AccessRight}]") as AlfaExplNode;
             node.Tag = propSet;
             node.Picture = "Attribute";
             node.HasMenu = true;
@@ -412,11 +412,11 @@ namespace ZendeLin.Expand
 
         private void CmNewViewScheme(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                TorlafenViewManager viewManager = ModelSource.ViewManager;
-                TorlafenViewScheme viewScheme = new TorlafenViewScheme();
+                AlfaViewManager viewManager = ModelSource.ViewManager;
+                AlfaViewScheme viewScheme = new AlfaViewScheme();
                 // Uses the "ViewScheme_" prefix so that GetViewSchemeUniqueName can make the name
                 // unique. Unlike the other collections, ViewSchemes is not sorted here.
                 viewScheme.Name = viewManager.GetViewSchemeUniqueName("ViewScheme_");
@@ -430,7 +430,7 @@ namespace ZendeLin.Expand
                 // Set an initial access for LightDesign
                 if (IsDesignLightMode)
                 {
-                    viewScheme.Accessibility = TorlafenAccessibility.Shared;
+                    viewScheme.Accessibility = AlfaAccessibility.Shared;
                     viewScheme.Visibility = Visibility.Manual;
                 }
 
@@ -445,19 +445,19 @@ namespace ZendeLin.Expand
 
         private void CmNewViewSchemeAsCopy(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                TorlafenViewManager viewManager = ModelSource.ViewManager;
+                AlfaViewManager viewManager = ModelSource.ViewManager;
                 // Reads SelectedNode again instead of explNode; both refer to the same node here.
-                TorlafenViewScheme viewScheme = new TorlafenViewScheme((TorlafenViewScheme)SelectedNode.Tag);
+                AlfaViewScheme viewScheme = new AlfaViewScheme((AlfaViewScheme)SelectedNode.Tag);
                 viewScheme.Name = viewManager.GetViewSchemeUniqueName(viewScheme.Name);
                 bool exportForProod = ms.LicenseManager != null && !ms.LicenseManager.SupportWorkspace_Design;
                 viewScheme.TechInfo.ChangeTechInfoAsCreated(exportForProod);
                 // Set an initial access for LightDesign
                 if (IsDesignLightMode)
                 {
-                    viewScheme.Accessibility = TorlafenAccessibility.Shared;
+                    viewScheme.Accessibility = AlfaAccessibility.Shared;
                     viewScheme.Visibility = Visibility.Manual;
                 }
 
@@ -476,11 +476,11 @@ namespace ZendeLin.Expand
 
         private void CmNewTextTemplate(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                TorlafenViewManager viewManager = ModelSource.ViewManager;
-                TorlafenTextTemplate textTemplate = new TorlafenTextTemplate();
+                AlfaViewManager viewManager = ModelSource.ViewManager;
+                AlfaTextTemplate textTemplate = new AlfaTextTemplate();
                 textTemplate.Name = viewManager.GetTextTemplateUniqueName("TextTemplate");
                 // The template joins a group only when it is created from a group node; the group
                 // name is that node's caption.
@@ -490,7 +490,7 @@ namespace ZendeLin.Expand
                 }
                 if (IsDesignLightMode)
                 {
-                    textTemplate.Accessibility = TorlafenAccessibility.Shared;
+                    textTemplate.Accessibility = AlfaAccessibility.Shared;
                     textTemplate.Visibility = Visibility.Manual;
                 }
                 viewManager.TextTemplates.Add(textTemplate);
@@ -510,20 +510,20 @@ namespace ZendeLin.Expand
 
         private void CmNewLocaleTextTemplate(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                TorlafenViewManager viewManager = ModelSource.ViewManager;
-                TorlafenTextTemplate textTemplate = (TorlafenTextTemplate)explNode.Tag;
+                AlfaViewManager viewManager = ModelSource.ViewManager;
+                AlfaTextTemplate textTemplate = (AlfaTextTemplate)explNode.Tag;
 
-                TorlafenLocaleTextTemplate localeTextTemplate = new TorlafenLocaleTextTemplate();
+                AlfaLocaleTextTemplate localeTextTemplate = new AlfaLocaleTextTemplate();
                 // "de-DE" is only a starting locale name, as the existing comment says, and the
                 // user is expected to change it. The new locale text starts as a copy of the base
                 // template text.
                 localeTextTemplate.Name = "de-DE";// Only for initializing
                 localeTextTemplate.Text = textTemplate.Text;
                 textTemplate.LocaleTexts.Add(localeTextTemplate);
-                localeTextTemplate.Accessibility = TorlafenAccessibility.Shared;
+                localeTextTemplate.Accessibility = AlfaAccessibility.Shared;
                 localeTextTemplate.Visibility = Visibility.Manual;
                 SetChanges(textTemplate);
 
@@ -544,15 +544,15 @@ namespace ZendeLin.Expand
         /// </summary>
         private void CmSendTestMail(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                TorlafenTextTemplate textTemplate = (TorlafenTextTemplate)explNode.Tag;
+                AlfaTextTemplate textTemplate = (AlfaTextTemplate)explNode.Tag;
                 EMailInfo mailInfo = EMailInfo.CreateEMailInfo(ms);
                 if (string.IsNullOrEmpty(ms.User.EMail) &&
-					string.IsNullOrEmpty(EMailInfo.GetOverridenValue(mailInfo.EmailOptions, TorlafenServerOptions_PropsToOverride.LoadMailFromProps)))
+					string.IsNullOrEmpty(EMailInfo.GetOverridenValue(mailInfo.EmailOptions, AlfaServerOptions_PropsToOverride.LoadMailFromProps)))
 				{
-					throw new TorlafenCoreException(Tr.Translate("To send the test email, the email of the current user cannot be empty."));
+					throw new AlfaCoreException(Tr.Translate("To send the test email, the email of the current user cannot be empty."));
 				}
                 TextTemplateConverter converter = new TextTemplateConverter(ms.Context.ModelSource, textTemplate.Name, ms.User.PreferredLanguage);
                 converter.AddObjectPrefix(ms.User.Reference, "Person");
@@ -578,14 +578,14 @@ namespace ZendeLin.Expand
 
         private void CmNewTextTemplateQuery(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                TorlafenTextTemplate textTemplate = (TorlafenTextTemplate)explNode.Tag;
+                AlfaTextTemplate textTemplate = (AlfaTextTemplate)explNode.Tag;
 
                 // A new query takes its HTML mode from the template it belongs to. Its name is
                 // made unique only within that template's queries.
-                TorlafenTextTemplateQuery query = new TorlafenTextTemplateQuery(textTemplate.IsHtml);
+                AlfaTextTemplateQuery query = new AlfaTextTemplateQuery(textTemplate.IsHtml);
                 query.Name = textTemplate.Queries.GetUniqueName("Query");
                 textTemplate.Queries.Add(query);
                 SetChanges(textTemplate);
@@ -605,29 +605,29 @@ namespace ZendeLin.Expand
         /// </summary>
         private void CmNewStateMonitor(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                TorlafenViewManager viewManager = ModelSource.ViewManager;
+                AlfaViewManager viewManager = ModelSource.ViewManager;
                 string className = ModelSource.Context.GetStrValue(tmpInstance, "String");
 
                 if (viewManager.Monitors.FindByName(className) != null) {
-                    throw new TorlafenAfterEditException(Tr.Translate("A monitor already exists for the selected class."));
+                    throw new AlfaAfterEditException(Tr.Translate("A monitor already exists for the selected class."));
                 }
 
-                TorlafenStateMonitorDef monitor = new TorlafenStateMonitorDef();
+                AlfaStateMonitorDef monitor = new AlfaStateMonitorDef();
                 monitor.Name = className;
                 monitor.ClassName = className;
                 if (explNode.Tag is string && (string)explNode.Tag == "MonitorGroup")
                 {
                     monitor.Group = explNode.Text;
                 }
-                monitor.Guid = TorlafenGuid.New();
+                monitor.Guid = AlfaGuid.New();
 
                 // Set an initial access for LightDesign
                 if (IsDesignLightMode)
                 {
-                    monitor.Accessibility = TorlafenAccessibility.Shared;
+                    monitor.Accessibility = AlfaAccessibility.Shared;
                 }
                 viewManager.Monitors.Add(monitor);
                 viewManager.Monitors.Sort();
@@ -647,12 +647,12 @@ namespace ZendeLin.Expand
 
         private void CmNewStateMonitorItem(PresentationEvent ev)
         {
-            TorlafenExplNode explNode = SelectedNode;
+            AlfaExplNode explNode = SelectedNode;
             try
             {
-                TorlafenStateMonitorDef monitor = (TorlafenStateMonitorDef)explNode.Tag;
+                AlfaStateMonitorDef monitor = (AlfaStateMonitorDef)explNode.Tag;
 
-                TorlafenStateMonitorItemDef monitorItem = new TorlafenStateMonitorItemDef();
+                AlfaStateMonitorItemDef monitorItem = new AlfaStateMonitorItemDef();
                 // "NoName" is a placeholder that the user renames later. Duplicate item names are
                 // not checked.
                 monitorItem.Name = "NoName";
@@ -676,7 +676,7 @@ namespace ZendeLin.Expand
         private void CmWizardStepHeaderXmlEdit(PresentationEvent ev)
         {
             state.Clear();
-            TorlafenApp ws = ms;
+            AlfaApp ws = ms;
             try
             {
                 string text = ws.Context.GetStrValue(tmpInstance, "Text");
@@ -685,15 +685,15 @@ namespace ZendeLin.Expand
                 text = text.Trim();
                 if (string.IsNullOrEmpty(text))
                     return;
-                TorlafenExplNode actNode = SelectedNode;
+                AlfaExplNode actNode = SelectedNode;
 
-                TorlafenWizardStep stepDef = actNode.Tag as TorlafenWizardStep;
+                AlfaWizardStep stepDef = actNode.Tag as AlfaWizardStep;
 
                 stepDef.HeaderHtml = text;
 
                 // A step is stored inside its wizard, so the wizard definition is what gets marked
                 // changed.
-                TorlafenWizardDef parent = actNode.Parent.Tag as TorlafenWizardDef;
+                AlfaWizardDef parent = actNode.Parent.Tag as AlfaWizardDef;
                 SetChanges(parent);
                 PrepareTreeUpdate(actNode, stepDef);
             }
@@ -712,7 +712,7 @@ namespace ZendeLin.Expand
         public void CmPaste(PresentationEvent ev)
         {
             state.Clear();
-            TorlafenExplNode expln = SelectedNode;
+            AlfaExplNode expln = SelectedNode;
             if (expln == null)
             {
                 return;
@@ -742,19 +742,19 @@ namespace ZendeLin.Expand
 
                 // Graphic-view entries are pasted as views, so this check has to come before the
                 // general TorlafenViewEntry branch.
-                if (expln.Tag is TorlafenViewDef || IsViewEntryGraphicView(expln))
+                if (expln.Tag is AlfaViewDef || IsViewEntryGraphicView(expln))
                 {
                     PasteInView(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenVisibilityRule)
+                else if (expln.Tag is AlfaVisibilityRule)
                 {
                     PasteInVisibilityRules(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(expln))
+                else if (expln.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(expln))
                 {
                     PasteInWorkSpace(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenViewEntry)
+                else if (expln.Tag is AlfaViewEntry)
                 {
                     PasteInViewEntry(ev, reader, expln);
                 }
@@ -766,15 +766,15 @@ namespace ZendeLin.Expand
                 {
                     PasteInProfileProperty(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenExplNodeDef)
+                else if (expln.Tag is AlfaExplNodeDef)
                 {
                     PasteInExplorerNode(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenExplorerDef)
+                else if (expln.Tag is AlfaExplorerDef)
                 {
                     PasteInExplorer(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenAppDef)
+                else if (expln.Tag is AlfaAppDef)
                 {
                     PasteInApplication(ev, reader, expln);
                 }
@@ -790,11 +790,11 @@ namespace ZendeLin.Expand
                 {
                     PasteInPresentationRoot(ev, reader, expln, expln.Text);
                 }
-                else if (expln.Tag is TorlafenPresentationDef)
+                else if (expln.Tag is AlfaPresentationDef)
                 {
                     PasteInPresentationObject(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenButton)
+                else if (expln.Tag is AlfaButton)
                 {
                     PasteInPresentationButton(ev, reader, expln);
                 }
@@ -806,7 +806,7 @@ namespace ZendeLin.Expand
                 {
                     PasteInXmlObjectRoot(ev, reader, expln, expln.Text);
                 }
-                else if (expln.Tag is TorlafenXmlObject)
+                else if (expln.Tag is AlfaXmlObject)
                 {
                     PasteInXmlObject(ev, reader, expln);
                 }
@@ -834,19 +834,19 @@ namespace ZendeLin.Expand
                 {
                     PasteInViewSchemeRoot(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenStateMonitorDef)
+                else if (expln.Tag is AlfaStateMonitorDef)
                 {
                     PasteInStateMonitor(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenStateMonitorItemDef)
+                else if (expln.Tag is AlfaStateMonitorItemDef)
                 {
                     PasteInStateMonitorItem(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenClassSettings)
+                else if (expln.Tag is AlfaClassSettings)
                 {
                     PasteInClassSettings(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenViewScheme)
+                else if (expln.Tag is AlfaViewScheme)
                 {
                     PasteInViewScheme(ev, reader, expln);
                 }
@@ -858,11 +858,11 @@ namespace ZendeLin.Expand
                 {
                     PasteInObjectViewRoot(ev, reader, expln, expln.Text);
                 }
-                else if (expln.Tag is TorlafenObjectViewDef)
+                else if (expln.Tag is AlfaObjectViewDef)
                 {
                     PasteInObjectView(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenObjectCockpitDef)
+                else if (expln.Tag is AlfaObjectCockpitDef)
                 {
                     PasteInObjectCockpit(ev, reader, expln);
                 }
@@ -878,15 +878,15 @@ namespace ZendeLin.Expand
                 {
                     PasteInTextTemplateRoot(ev, reader, expln, expln.Text);
                 }
-                else if (expln.Tag is TorlafenTextTemplate)
+                else if (expln.Tag is AlfaTextTemplate)
                 {
                     PasteInTextTemplate(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenLocaleTextTemplate)
+                else if (expln.Tag is AlfaLocaleTextTemplate)
                 {
                     PasteInLocaleTextTemplate(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenTextTemplateQuery)
+                else if (expln.Tag is AlfaTextTemplateQuery)
                 {
                     PasteInTextTemplateQuery(ev, reader, expln);
                 }
@@ -894,35 +894,35 @@ namespace ZendeLin.Expand
                 {
                     PasteInWizardRoot(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenWizardDef)
+                else if (expln.Tag is AlfaWizardDef)
                 {
                     PasteInWizardDef(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenWizardStep)
+                else if (expln.Tag is AlfaWizardStep)
                 {
                     PasteInWizardStepDef(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenWizardCheck)
+                else if (expln.Tag is AlfaWizardCheck)
                 {
                     PasteInWizardCheck(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenWizardCondition)
+                else if (expln.Tag is AlfaWizardCondition)
                 {
                     PasteInWizardCondition(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenWizardAction)
+                else if (expln.Tag is AlfaWizardAction)
                 {
                     PasteInWizardAction(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenWizardActionArray)
+                else if (expln.Tag is AlfaWizardActionArray)
                 {
                     PasteInWizardStepActions(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenWizardCheckArray)
+                else if (expln.Tag is AlfaWizardCheckArray)
                 {
                     PasteInWizardStepPostConditions(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenWizardConditionArray)
+                else if (expln.Tag is AlfaWizardConditionArray)
                 {
                     PasteInWizardStepPreConditions(ev, reader, expln);
                 }
@@ -930,11 +930,11 @@ namespace ZendeLin.Expand
                 {
                     PasteInSelectorRoot(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenSelectorDef)
+                else if (expln.Tag is AlfaSelectorDef)
                 {
                     PasteInSelectorDef(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenSelectorClassEntry)
+                else if (expln.Tag is AlfaSelectorClassEntry)
                 {
                     PasteInSelectorClassEntry(ev, reader, expln);
                 }
@@ -946,7 +946,7 @@ namespace ZendeLin.Expand
                 {
                     PasteInVisualizationItem(ev, reader, expln);
                 }
-                else if (expln.Tag is TorlafenConditionDef)
+                else if (expln.Tag is AlfaConditionDef)
                 {
                     PasteInCondition(reader, expln);
                 }
@@ -959,8 +959,8 @@ namespace ZendeLin.Expand
             {
                 // Every failure is wrapped as a TorlafenSolutionException, so callers and the
                 // state object see a single exception type.
-                if (!(ex is TorlafenSolutionException))
-                    ex = new TorlafenSolutionException(ex);
+                if (!(ex is AlfaSolutionException))
+                    ex = new AlfaSolutionException(ex);
                 state.SetError(ex);
             }
             finally

@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Expand;
@@ -15,13 +15,13 @@ namespace ZendeLin.Expand
         /// replaces the target view, and visibility rules and presentation objects are appended.
         /// Each appended element is handled, so one paste can add several of them.
         /// </summary>
-        private void PasteInView(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInView(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             // Records whether any element was applied. If the stream held nothing usable, the
             // check at the end reports the paste error.
             bool treeNodeChanged = false;
-            TorlafenViewManager viewmgr = ModelSource.ViewManager;
-            TorlafenViewDef graphicView = GetGraphicView(aNode);
+            AlfaViewManager viewmgr = ModelSource.ViewManager;
+            AlfaViewDef graphicView = GetGraphicView(aNode);
 
             if (graphicView == null)
                 return;
@@ -36,14 +36,14 @@ namespace ZendeLin.Expand
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenViewEntry")
+                    if (xmlReader.Name == "AlfaViewEntry")
                     {
-                        TorlafenViewEntry viewEntry = new TorlafenViewEntry();
+                        AlfaViewEntry viewEntry = new AlfaViewEntry();
                         viewEntry.ReadXml(xmlReader);
                         PasteViewEntry(ev, viewEntry, aNode);
                         return;
                     }
-                    else if (xmlReader.Name == "TorlafenView")
+                    else if (xmlReader.Name == "AlfaView")
                     {
                         // Two-step confirmation. A call with a blank ev.Result only sets the
                         // question and returns with nothing changed. The replacement happens when
@@ -53,7 +53,7 @@ namespace ZendeLin.Expand
                             ev.Message = Tr.Translate("Would you like to replace the view definition?");
                             return;
                         }
-                        TorlafenViewDef viewDef = new TorlafenViewDef();
+                        AlfaViewDef viewDef = new AlfaViewDef();
                         viewDef.ReadXml(xmlReader);
                         // Runs before any model list is touched. A view with duplicate control
                         // names therefore throws and leaves the model unchanged.
@@ -73,9 +73,9 @@ namespace ZendeLin.Expand
                         // back into that same collection.
                         switch (viewDef.Type)
                         {
-                            case TorlafenViewDef.Types.InstanceEditor:
-                                if (graphicView.Type != TorlafenViewDef.Types.InstanceEditor)
-                                    throw new TorlafenSolutionException(Tr.Translate(
+                            case AlfaViewDef.Types.InstanceEditor:
+                                if (graphicView.Type != AlfaViewDef.Types.InstanceEditor)
+                                    throw new AlfaSolutionException(Tr.Translate(
                                         "Cannot paste into instance editor"));
 
                                 // Removing and inserting at the same index keeps the view's
@@ -88,9 +88,9 @@ namespace ZendeLin.Expand
                                 aNode.Tag = viewDef;
                                 break;
 
-                            case TorlafenViewDef.Types.CustomEditor:
-                                if (graphicView.Type != TorlafenViewDef.Types.CustomEditor)
-                                    throw new TorlafenSolutionException(Tr.Translate(
+                            case AlfaViewDef.Types.CustomEditor:
+                                if (graphicView.Type != AlfaViewDef.Types.CustomEditor)
+                                    throw new AlfaSolutionException(Tr.Translate(
                                         "Cannot paste into custom editor"));
 
                                 int index2 = viewmgr.CustomEditors.IndexOf(graphicView);
@@ -102,9 +102,9 @@ namespace ZendeLin.Expand
                                 // A view hanging under a selector class entry is owned by that
                                 // entry, not by the view manager. It is replaced on the entry, and
                                 // its owner is the node two levels up.
-                                if (aNode.Parent.Tag is TorlafenSelectorClassEntry)
+                                if (aNode.Parent.Tag is AlfaSelectorClassEntry)
                                 {
-                                    TorlafenSelectorClassEntry entry = (TorlafenSelectorClassEntry)aNode.Parent.Tag;
+                                    AlfaSelectorClassEntry entry = (AlfaSelectorClassEntry)aNode.Parent.Tag;
                                     entry.ViewDef = viewDef;
                                     viewDef.OwnerTag = aNode.Parent.Parent.Tag;
                                     aNode.Tag = viewDef;
@@ -133,12 +133,12 @@ namespace ZendeLin.Expand
                     }
                     else if (xmlReader.Name == "VisibilityRule") 
                     {
-                        TorlafenVisibilityRule visibilityRule = new TorlafenVisibilityRule();
+                        AlfaVisibilityRule visibilityRule = new AlfaVisibilityRule();
                         visibilityRule.ReadXml(xmlReader);
                         graphicView.ControlVisibilityRules.Add(visibilityRule);
                         SetChanges(graphicView);
                         treeNodeChanged = true;
-                        TorlafenExplNode explNode = aNode.CreateNode(visibilityRule.Name) as TorlafenExplNode;
+                        AlfaExplNode explNode = aNode.CreateNode(visibilityRule.Name) as AlfaExplNode;
                         explNode.Tag = visibilityRule;
                         explNode.Picture = "VisibilityRule";
                         explNode.HasMenu = true;
@@ -146,9 +146,9 @@ namespace ZendeLin.Expand
                         SelectNode(explNode);
                         state.Node = aNode;
                     }
-                    else if (xmlReader.Name == "TorlafenPresentationObject")
+                    else if (xmlReader.Name == "AlfaPresentationObject")
                     {
-                        TorlafenPresentationDef poDef = new TorlafenPresentationDef();
+                        AlfaPresentationDef poDef = new AlfaPresentationDef();
                         poDef.ReadXml(xmlReader);
                         // The pasted object always gets a fresh name unique within this view,
                         // built from "PO". The copied name is never kept, so pasting twice into
@@ -167,7 +167,7 @@ namespace ZendeLin.Expand
             // Reached after the stream is fully read. It throws only if no view, rule or
             // presentation object was applied.
             if (!treeNodeChanged)
-                throw new TorlafenSolutionException(pasteErrorMsg);
+                throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -175,15 +175,15 @@ namespace ZendeLin.Expand
         /// FindDuplicatedNames means there are none. Otherwise it is a comma-separated list, and
         /// the list is shown in the message.
         /// </summary>
-        private void CheckViewControlNames(TorlafenViewDef aViewDef)
+        private void CheckViewControlNames(AlfaViewDef aViewDef)
         {
             string duplicateNames = aViewDef.FindDuplicatedNames();
             if (duplicateNames == "")
                 return;
 
-            TorlafenStrArray duplicateControls = new TorlafenStrArray(duplicateNames, ',');
+            AlfaStrArray duplicateControls = new AlfaStrArray(duplicateNames, ',');
 
-            throw new TorlafenSolutionException(
+            throw new AlfaSolutionException(
                 Tr.Translate("View contains duplicate interface control names. ")
                         + duplicateControls.ToText());
         }
@@ -193,13 +193,13 @@ namespace ZendeLin.Expand
         /// is replaced in its parent container. Otherwise the entry is appended to the workspace,
         /// content area or explorer node that aNode stands for.
         /// </summary>
-        private void PasteViewEntry(PresentationEvent ev, TorlafenViewEntry srcEntry, TorlafenExplNode aNode)
+        private void PasteViewEntry(PresentationEvent ev, AlfaViewEntry srcEntry, AlfaExplNode aNode)
         {
-            TorlafenViewEntry targetEntry = null;
-            if (aNode.Tag is TorlafenViewEntry)
-                targetEntry = aNode.Tag as TorlafenViewEntry;
+            AlfaViewEntry targetEntry = null;
+            if (aNode.Tag is AlfaViewEntry)
+                targetEntry = aNode.Tag as AlfaViewEntry;
 
-            TorlafenExplNode parent = aNode.Parent as TorlafenExplNode;
+            AlfaExplNode parent = aNode.Parent as AlfaExplNode;
 
             // A different type, or a target that is not an entry, falls through to the append
             // path. In that case aNode itself has to be the container.
@@ -216,7 +216,7 @@ namespace ZendeLin.Expand
                 // Paste into WorkSpace
                 if (IsViewEntryWorkspace(parent))
                 {
-                    TorlafenWorkSpaceDef workspace = GetWorkspace(parent);
+                    AlfaWorkSpaceDef workspace = GetWorkspace(parent);
                     int index = workspace.Entries.IndexOf(targetEntry);
                     // If the target is no longer in the container's list, the paste is silently
                     // dropped rather than appended.
@@ -231,9 +231,9 @@ namespace ZendeLin.Expand
                     PrepareTreeUpdate(parent, srcEntry);
                 }    
                 // Paste into ContentArea
-                else if (parent.Tag is TorlafenObjectViewDef)
+                else if (parent.Tag is AlfaObjectViewDef)
                 {
-                    TorlafenObjectViewDef objView = (TorlafenObjectViewDef) parent.Tag;
+                    AlfaObjectViewDef objView = (AlfaObjectViewDef) parent.Tag;
                     int index = objView.Entries.IndexOf(targetEntry);
                     if (index == -1)
                         return;
@@ -245,9 +245,9 @@ namespace ZendeLin.Expand
                     PrepareTreeUpdate(parent, srcEntry);
                 }
                 // Paste into Explorer
-                else if (parent.Tag is TorlafenExplNodeDef)
+                else if (parent.Tag is AlfaExplNodeDef)
                 {
-                    TorlafenExplNodeDef explNodeDef = (TorlafenExplNodeDef) parent.Tag;
+                    AlfaExplNodeDef explNodeDef = (AlfaExplNodeDef) parent.Tag;
                     int index = explNodeDef.Entries.IndexOf(targetEntry);
                     if (index == -1)
                         return;
@@ -271,11 +271,11 @@ namespace ZendeLin.Expand
             {
                 // A workspace holds only graphic and custom view entries. Any other type throws
                 // before the workspace is touched.
-                if (srcEntry.Type != TorlafenViewEntry.Types.GraphicView && srcEntry.Type != TorlafenViewEntry.Types.CustomView)
-                    throw new TorlafenSolutionException(string.Format(
+                if (srcEntry.Type != AlfaViewEntry.Types.GraphicView && srcEntry.Type != AlfaViewEntry.Types.CustomView)
+                    throw new AlfaSolutionException(string.Format(
                         Tr.Translate("Cannot paste {0} here."), srcEntry.Type));
 
-                TorlafenWorkSpaceDef workspace = GetWorkspace(aNode);
+                AlfaWorkSpaceDef workspace = GetWorkspace(aNode);
                 workspace.Entries.Add(srcEntry);
                 SetChanges(workspace);
                 RescanWorkSpaceNode(aNode, srcEntry);
@@ -283,14 +283,14 @@ namespace ZendeLin.Expand
                 PrepareTreeUpdate(aNode, srcEntry);
             }
             // Paste into ContentArea
-            else if (aNode.Tag is TorlafenObjectViewDef)
+            else if (aNode.Tag is AlfaObjectViewDef)
             {
-                TorlafenObjectViewDef objView = (TorlafenObjectViewDef) aNode.Tag;
+                AlfaObjectViewDef objView = (AlfaObjectViewDef) aNode.Tag;
                 // A content area may have only one attribute section. A second one is rejected
                 // once a profile definition exists.
-                if (srcEntry.Type == TorlafenViewEntry.Types.AttributeSection
+                if (srcEntry.Type == AlfaViewEntry.Types.AttributeSection
                     && objView.GetProfileDef() != null)
-                    throw new TorlafenSolutionException(string.Format(
+                    throw new AlfaSolutionException(string.Format(
                         Tr.Translate("{0} has already been defined"), srcEntry.Type));
 
                 objView.Entries.Add(srcEntry);
@@ -302,14 +302,14 @@ namespace ZendeLin.Expand
 
             }
             // Paste into Explorer
-            else if (aNode.Tag is TorlafenExplNodeDef)
+            else if (aNode.Tag is AlfaExplNodeDef)
             {
                 // Explorer nodes accept only operation entries.
-                if (srcEntry.Type != TorlafenViewEntry.Types.Operation)
-                    throw new TorlafenSolutionException(string.Format(
+                if (srcEntry.Type != AlfaViewEntry.Types.Operation)
+                    throw new AlfaSolutionException(string.Format(
                         Tr.Translate("Cannot paste {0} here."), srcEntry.Type));
 
-                TorlafenExplNodeDef explNodeDef = (TorlafenExplNodeDef) aNode.Tag;
+                AlfaExplNodeDef explNodeDef = (AlfaExplNodeDef) aNode.Tag;
                 explNodeDef.Entries.Add(srcEntry);
                 SetChanges(explNodeDef.Explorer);
 
@@ -318,7 +318,7 @@ namespace ZendeLin.Expand
             }
             else
             {
-                throw new TorlafenSolutionException(pasteErrorMsg);
+                throw new AlfaSolutionException(pasteErrorMsg);
             }
         }
 
@@ -327,18 +327,18 @@ namespace ZendeLin.Expand
         /// to the rule stays valid. The old name is put back afterwards, so the pasted name never
         /// replaces it.
         /// </summary>
-        private void PasteInVisibilityRules(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInVisibilityRules(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenVisibilityRule visibilityRule = (TorlafenVisibilityRule)aNode.Tag;
+            AlfaVisibilityRule visibilityRule = (AlfaVisibilityRule)aNode.Tag;
             string ruleName = visibilityRule.Name;
-            TorlafenViewDef graphicView = (TorlafenViewDef)aNode.Parent.Tag;
+            AlfaViewDef graphicView = (AlfaViewDef)aNode.Parent.Tag;
 
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element
                     && xmlReader.Name == "VisibilityRule")
                 {
-                    TorlafenVisibilityRule newRule = new TorlafenVisibilityRule();
+                    AlfaVisibilityRule newRule = new AlfaVisibilityRule();
                     newRule.ReadXml(xmlReader);
                     XmlSerializableUtils.Copy(newRule, "VisibilityRule", visibilityRule);
                     visibilityRule.Name = ruleName;
@@ -352,10 +352,10 @@ namespace ZendeLin.Expand
         /// Pastes onto a workspace node. It can replace the whole workspace, add a view entry, or
         /// add a pasted graphic view as a new view plus an entry for it.
         /// </summary>
-        private void PasteInWorkSpace(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInWorkSpace(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenWorkSpaceDef workspace = GetWorkspace(aNode);
-            TorlafenViewManager viewmgr = ModelSource.ViewManager;
+            AlfaWorkSpaceDef workspace = GetWorkspace(aNode);
+            AlfaViewManager viewmgr = ModelSource.ViewManager;
 
             string workspaceName = workspace.Name;
             string workspaceGuid = workspace.Guid;
@@ -364,21 +364,21 @@ namespace ZendeLin.Expand
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenViewEntry")
+                    if (xmlReader.Name == "AlfaViewEntry")
                     {
-                        TorlafenViewEntry viewEntry = new TorlafenViewEntry();
+                        AlfaViewEntry viewEntry = new AlfaViewEntry();
                         viewEntry.ReadXml(xmlReader);
                         PasteViewEntry(ev, viewEntry, aNode);
                         return;
                     }
-                    else if (xmlReader.Name == "TorlafenWorkSpace")
+                    else if (xmlReader.Name == "AlfaWorkSpace")
                     {
                         if (string.IsNullOrWhiteSpace(ev.Result))
                         {
                             ev.Message = Tr.Translate("Would you like to replace the workspace definition?");
                             return;
                         }
-                        TorlafenWorkSpaceDef wkspaceDef = new TorlafenWorkSpaceDef();
+                        AlfaWorkSpaceDef wkspaceDef = new AlfaWorkSpaceDef();
                         wkspaceDef.ReadXml(xmlReader);
                         // As with views, the replacement keeps the old name, guid, reference and
                         // shared tech info, so references to the workspace still resolve.
@@ -399,26 +399,26 @@ namespace ZendeLin.Expand
                         aNode.IsExpanded = true;
                         return;
                     }
-                    else if (xmlReader.Name == "TorlafenView")
+                    else if (xmlReader.Name == "AlfaView")
                     {
-                        TorlafenViewDef viewDef = new TorlafenViewDef();
+                        AlfaViewDef viewDef = new AlfaViewDef();
                         viewDef.ReadXml(xmlReader);
                         CheckViewControlNames(viewDef);
-                        if (viewDef.Type != TorlafenViewDef.Types.GraphicView)
-                            throw new TorlafenSolutionException(
+                        if (viewDef.Type != AlfaViewDef.Types.GraphicView)
+                            throw new AlfaSolutionException(
                                 string.Format(Tr.Translate("Cannot paste a view of type {0}"),
                                 viewDef.Type));
 
                         // A new view is created, never a replacement. It gets a unique name and a
                         // new guid, so it cannot collide with the view it was copied from.
                         viewDef.Name = viewmgr.GetViewUniqueName(viewDef.Name);
-                        viewDef.Guid = TorlafenGuid.New();
+                        viewDef.Guid = AlfaGuid.New();
                         viewmgr.Views.Add(viewDef);
                         // Keeps the view list ordered after the append.
                         viewmgr.Views.Sort();
                         // The entry refers to the view by name. It has to be added after the
                         // unique name is assigned, or it would point at the original view.
-                        TorlafenViewEntry entry = workspace.Entries.AddGraphicView(viewDef.Name);
+                        AlfaViewEntry entry = workspace.Entries.AddGraphicView(viewDef.Name);
                         CreateViewEntryNode(aNode, entry, entry);
                         SetChanges(workspace);
                         SetChanges(viewDef);
@@ -428,7 +428,7 @@ namespace ZendeLin.Expand
 
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -436,17 +436,17 @@ namespace ZendeLin.Expand
         /// attribute section that already has a profile. A bare ObjectProfileDef is wrapped in a
         /// new attribute-section entry and pasted like any other entry.
         /// </summary>
-        private void PasteInViewEntry(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInViewEntry(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenViewEntry contentAreaEntry = (TorlafenViewEntry)aNode.Tag;
+            AlfaViewEntry contentAreaEntry = (AlfaViewEntry)aNode.Tag;
 
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenViewEntry")
+                    if (xmlReader.Name == "AlfaViewEntry")
                     {
-                        TorlafenViewEntry viewEntry = new TorlafenViewEntry();
+                        AlfaViewEntry viewEntry = new AlfaViewEntry();
                         viewEntry.ReadXml(xmlReader);
                         PasteViewEntry(ev, viewEntry, aNode);
                         return;
@@ -458,18 +458,18 @@ namespace ZendeLin.Expand
                         
                         // Wrapping the profile means the one-attribute-section rule in
                         // PasteViewEntry applies to it too.
-                        TorlafenViewEntry viewEntry = new TorlafenViewEntry("Attribute Section", TorlafenViewEntry.Types.AttributeSection);
+                        AlfaViewEntry viewEntry = new AlfaViewEntry("Attribute Section", AlfaViewEntry.Types.AttributeSection);
                         viewEntry.Profile = profile;
                         PasteViewEntry(ev, viewEntry, aNode);
                         return;
                     }
                     else if (xmlReader.Name == "ProfileGroupDef")
                     {
-                        if (contentAreaEntry.Type != TorlafenViewEntry.Types.AttributeSection)
-                            throw new TorlafenSolutionException(string.Format(Tr.Translate("Cannot paste {0} here."), "Profile Group"));
+                        if (contentAreaEntry.Type != AlfaViewEntry.Types.AttributeSection)
+                            throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot paste {0} here."), "Profile Group"));
 
                         if (contentAreaEntry.Profile == null)
-                            throw new TorlafenSolutionException(Tr.Translate("The user profile has not been defined."));
+                            throw new AlfaSolutionException(Tr.Translate("The user profile has not been defined."));
 
                         ProfileGroupDef profileGroup = new ProfileGroupDef();
                         ((ProfileEntryDef)profileGroup).ReadXml(xmlReader);
@@ -484,11 +484,11 @@ namespace ZendeLin.Expand
                     }
                     else if (xmlReader.Name == "ProfilePropDef")
                     {
-                        if (contentAreaEntry.Type != TorlafenViewEntry.Types.AttributeSection)
-                            throw new TorlafenSolutionException(string.Format(Tr.Translate("Cannot paste {0} here."), "Profile Property"));
+                        if (contentAreaEntry.Type != AlfaViewEntry.Types.AttributeSection)
+                            throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot paste {0} here."), "Profile Property"));
 
                         if (contentAreaEntry.Profile == null)
-                            throw new TorlafenSolutionException(Tr.Translate("The user profile has not been defined."));
+                            throw new AlfaSolutionException(Tr.Translate("The user profile has not been defined."));
 
                         ProfilePropertyDef profileProperty = new ProfilePropertyDef();
                         ((ProfileEntryDef)profileProperty).ReadXml(xmlReader);
@@ -508,14 +508,14 @@ namespace ZendeLin.Expand
         /// Works only beneath a content area. Elsewhere, or with no matching element, it ends in
         /// the paste error.
         /// </summary>
-        private void PasteInProfileGroup(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInProfileGroup(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenExplNode contentAreaNode = GetContentAreaNode(aNode);
+            AlfaExplNode contentAreaNode = GetContentAreaNode(aNode);
 
             if (contentAreaNode != null)
             {
-                TorlafenExplNode parent = aNode.Parent as TorlafenExplNode;
-                TorlafenObjectViewDef contentArea = (TorlafenObjectViewDef)contentAreaNode.Tag;
+                AlfaExplNode parent = aNode.Parent as AlfaExplNode;
+                AlfaObjectViewDef contentArea = (AlfaObjectViewDef)contentAreaNode.Tag;
 
                 while (xmlReader.Read())
                 {
@@ -557,14 +557,14 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
         /// Re-reads the property into the existing object in place, then updates the node text,
         /// because the pasted XML may carry a different name.
         /// </summary>
-        private void PasteInProfileProperty(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInProfileProperty(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             while (xmlReader.Read())
             {
@@ -572,10 +572,10 @@ namespace ZendeLin.Expand
                 {
                     ProfilePropertyDef profPropDef = (ProfilePropertyDef)aNode.Tag;
                     ((ProfileEntryDef)profPropDef).ReadXml(xmlReader);
-                    TorlafenExplNode contentAreaNode = GetContentAreaNode(aNode);
+                    AlfaExplNode contentAreaNode = GetContentAreaNode(aNode);
 
                     // Changes to a profile are recorded against the content area that owns it.
-                    TorlafenObjectViewDef contentArea = (TorlafenObjectViewDef)contentAreaNode.Tag;
+                    AlfaObjectViewDef contentArea = (AlfaObjectViewDef)contentAreaNode.Tag;
                     SetChanges(contentArea);
                     aNode.Text = profPropDef.Name;
                     SelectNode(aNode);
@@ -586,32 +586,32 @@ namespace ZendeLin.Expand
                     return;
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
-        private void PasteInExplorerNode(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInExplorerNode(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenExplNodeDef explNodeDef = (TorlafenExplNodeDef)aNode.Tag;
-            TorlafenExplorerDef explorer = explNodeDef.Explorer;
+            AlfaExplNodeDef explNodeDef = (AlfaExplNodeDef)aNode.Tag;
+            AlfaExplorerDef explorer = explNodeDef.Explorer;
 
             // A replaced explorer node keeps the class name and explorer of the node it replaces,
             // whatever the XML says.
             string className = explNodeDef.ClassName;
 
-            TorlafenViewManager viewmgr = ModelSource.ViewManager;
+            AlfaViewManager viewmgr = ModelSource.ViewManager;
 
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenExplorerNode")
+                    if (xmlReader.Name == "AlfaExplorerNode")
                     {
                         if (string.IsNullOrWhiteSpace(ev.Result))
                         {
                             ev.Message = Tr.Translate("Would you like to replace the explorer node definition?");
                             return;
                         }
-                        TorlafenExplNodeDef explorerNode = new TorlafenExplNodeDef();
+                        AlfaExplNodeDef explorerNode = new AlfaExplNodeDef();
                         explorerNode.ReadXml(xmlReader);
                         explorerNode.ClassName = className;
                         explorerNode.Explorer = explorer;
@@ -628,15 +628,15 @@ namespace ZendeLin.Expand
                         SetChanges(explorer);
                         return;
                     }
-                    else if (xmlReader.Name == "TorlafenWorkSpace")
+                    else if (xmlReader.Name == "AlfaWorkSpace")
                     {
-                        TorlafenWorkSpaceDef wkspace = new TorlafenWorkSpaceDef();
+                        AlfaWorkSpaceDef wkspace = new AlfaWorkSpaceDef();
                         wkspace.ReadXml(xmlReader);
                         // A pasted workspace is always new. It gets a unique name, a new guid and
                         // a "created" tech info, and the copied identity is dropped.
                         wkspace.Name = viewmgr.GetWorkSpaceUniqueName(wkspace.Name);
                         wkspace.TechInfo.ChangeTechInfoAsCreated(false);
-                        wkspace.Guid = TorlafenGuid.New();
+                        wkspace.Guid = AlfaGuid.New();
                         viewmgr.WorkSpaces.Add(wkspace);
                         viewmgr.WorkSpaces.Sort();
 
@@ -650,16 +650,16 @@ namespace ZendeLin.Expand
                         SetChanges(wkspace);
                         return;
                     }
-                    else if (xmlReader.Name == "TorlafenViewEntry")
+                    else if (xmlReader.Name == "AlfaViewEntry")
                     {
-                        TorlafenViewEntry viewEntry = new TorlafenViewEntry();
+                        AlfaViewEntry viewEntry = new AlfaViewEntry();
                         viewEntry.ReadXml(xmlReader);
                         PasteViewEntry(ev, viewEntry, aNode);
                         return;
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -667,10 +667,10 @@ namespace ZendeLin.Expand
         /// or add an explorer node. An existing node with the same class and type is substituted at
         /// its index after confirmation, instead of adding a duplicate.
         /// </summary>
-        private void PasteInExplorer(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInExplorer(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenExplorerDef explorer = (TorlafenExplorerDef)aNode.Tag;
-            TorlafenViewManager viewmgr = ModelSource.ViewManager;
+            AlfaExplorerDef explorer = (AlfaExplorerDef)aNode.Tag;
+            AlfaViewManager viewmgr = ModelSource.ViewManager;
             string explorerName = explorer.Name;
             string explorerGuid = explorer.Guid;
 
@@ -678,14 +678,14 @@ namespace ZendeLin.Expand
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenExplorer")
+                    if (xmlReader.Name == "AlfaExplorer")
                     {
                         if (string.IsNullOrWhiteSpace(ev.Result))
                         {
                             ev.Message = Tr.Translate("Would you like to replace the explorer definition?");
                             return;
                         }
-                        TorlafenExplorerDef expl = new TorlafenExplorerDef();
+                        AlfaExplorerDef expl = new AlfaExplorerDef();
                         expl.ReadXml(xmlReader);
                         expl.Name = explorerName;
                         expl.Guid = explorerGuid;
@@ -704,11 +704,11 @@ namespace ZendeLin.Expand
                         SetChanges(expl);
                         return;
                     }
-                    else if (xmlReader.Name == "TorlafenExplorerNode")
+                    else if (xmlReader.Name == "AlfaExplorerNode")
                     {
-                        TorlafenExplNodeDef node = new TorlafenExplNodeDef();
+                        AlfaExplNodeDef node = new AlfaExplNodeDef();
                         node.ReadXml(xmlReader);
-                        TorlafenExplNodeDef existing = explorer.Nodes.FindByClassAndType(node.ClassName, node.Type);
+                        AlfaExplNodeDef existing = explorer.Nodes.FindByClassAndType(node.ClassName, node.Type);
                         if (existing != null)
                         {
                             if (string.IsNullOrWhiteSpace(ev.Result))
@@ -737,7 +737,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
     }
 

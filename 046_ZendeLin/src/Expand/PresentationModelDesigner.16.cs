@@ -6,7 +6,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.Xsl;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using PrideRen.Expand;
@@ -24,16 +24,16 @@ namespace ZendeLin.Expand
         /// message and returns, so the caller is expected to ask and call again with a non-empty
         /// Result.
         /// </summary>
-        void PasteInWizardAction (PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInWizardAction (PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            var WizAction = (TorlafenWizardAction)aNode.Tag;
+            var WizAction = (AlfaWizardAction)aNode.Tag;
             var oldET = WizAction.EventType;
             var oldName = WizAction.Name;
             var WizNode = GetWizardNode (aNode);
-            var WizDef = (TorlafenWizardDef)WizNode.Tag;
+            var WizDef = (AlfaWizardDef)WizNode.Tag;
             while (xmlReader.Read ())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardAction")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardAction")
                 {
                     // The confirmation check comes after a matching element is found, so XML with
                     // no wizard action throws the paste error instead of asking.
@@ -63,24 +63,24 @@ namespace ZendeLin.Expand
             }
             // This is reached only when the reader runs out without meeting a matching element,
             // which covers empty or unrelated clipboard XML.
-            throw new TorlafenSolutionException (pasteErrorMsg);
+            throw new AlfaSolutionException (pasteErrorMsg);
         }
 
         /// <summary>
         /// Appends the first pasted wizard action whose event type matches this action list.
         /// Actions with another event type are skipped, so the reader goes on to the next element.
         /// </summary>
-        void PasteInWizardStepActions (PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInWizardStepActions (PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             var WizNode = GetWizardNode (aNode);
-            var WizDef = (TorlafenWizardDef)WizNode.Tag;
-            var WizStep = (TorlafenWizardStep)((TorlafenExplNode)aNode.Parent).Tag;
-            var WizActions = (TorlafenWizardActionArray)aNode.Tag;
+            var WizDef = (AlfaWizardDef)WizNode.Tag;
+            var WizStep = (AlfaWizardStep)((AlfaExplNode)aNode.Parent).Tag;
+            var WizActions = (AlfaWizardActionArray)aNode.Tag;
             while (xmlReader.Read ())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardAction")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardAction")
                 {
-                    var action = new TorlafenWizardAction ();
+                    var action = new AlfaWizardAction ();
                     action.ReadXml (xmlReader);
                     // Each list node holds the actions for one event type. Adding a mismatched
                     // action would place it under the wrong event.
@@ -95,24 +95,24 @@ namespace ZendeLin.Expand
             }
             // The paste error is thrown when no element matches or when every pasted action had
             // the wrong event type.
-            throw new TorlafenSolutionException (pasteErrorMsg);
+            throw new AlfaSolutionException (pasteErrorMsg);
         }
 
         /// <summary>
         /// Appends the first pasted TorlafenWizardCondition to the step's condition list held in
         /// this node's Tag. Only one element is taken, even if the XML holds several.
         /// </summary>
-        void PasteInWizardStepPreConditions (PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInWizardStepPreConditions (PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             var WizNode = GetWizardNode (aNode);
-            var WizDef = (TorlafenWizardDef)WizNode.Tag;
-            var WizStep = (TorlafenWizardStep)((TorlafenExplNode)aNode.Parent).Tag;
-            var WizConditions = (TorlafenWizardConditionArray)aNode.Tag;
+            var WizDef = (AlfaWizardDef)WizNode.Tag;
+            var WizStep = (AlfaWizardStep)((AlfaExplNode)aNode.Parent).Tag;
+            var WizConditions = (AlfaWizardConditionArray)aNode.Tag;
             while (xmlReader.Read ())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardCondition")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardCondition")
                 {
-                    var condition = new TorlafenWizardCondition();
+                    var condition = new AlfaWizardCondition();
                     condition.ReadXml (xmlReader);
                     WizConditions.Add(condition);
                     SetChanges(WizDef);
@@ -121,24 +121,24 @@ namespace ZendeLin.Expand
                     return;
                 }
             }
-            throw new TorlafenSolutionException (pasteErrorMsg);
+            throw new AlfaSolutionException (pasteErrorMsg);
         }
 
         /// <summary>
         /// Appends the first pasted TorlafenWizardCheck. It is added to the parent step's
         /// CheckEntries rather than to the array held in this node's Tag.
         /// </summary>
-        void PasteInWizardStepPostConditions (PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInWizardStepPostConditions (PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             var WizNode = GetWizardNode (aNode);
-            var WizDef = (TorlafenWizardDef)WizNode.Tag;
-            var WizStep = (TorlafenWizardStep)((TorlafenExplNode)aNode.Parent).Tag;
-            var WizChecks = (TorlafenWizardCheckArray)aNode.Tag;
+            var WizDef = (AlfaWizardDef)WizNode.Tag;
+            var WizStep = (AlfaWizardStep)((AlfaExplNode)aNode.Parent).Tag;
+            var WizChecks = (AlfaWizardCheckArray)aNode.Tag;
             while (xmlReader.Read ())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenWizardCheck")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaWizardCheck")
                 {
-                    var wizCheck = new TorlafenWizardCheck ();
+                    var wizCheck = new AlfaWizardCheck ();
                     wizCheck.ReadXml (xmlReader);
                     WizStep.CheckEntries.Add (wizCheck);
                     SetChanges (WizDef);
@@ -147,25 +147,25 @@ namespace ZendeLin.Expand
                     return;
                 }
             }
-            throw new TorlafenSolutionException (pasteErrorMsg);
+            throw new AlfaSolutionException (pasteErrorMsg);
         }
         /// <summary>
         /// Adds the first pasted selector as a new selector. Its name is made unique against the
         /// existing selectors and it gets a fresh Guid, so pasting a copy of an existing selector
         /// does not clash with the original.
         /// </summary>
-        void PasteInSelectorRoot (PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInSelectorRoot (PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             var res = ModelSource.ViewManager;
             
             while (xmlReader.Read ())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenSelectorDef")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaSelectorDef")
                 {
-                    var Selector = new TorlafenSelectorDef ();
+                    var Selector = new AlfaSelectorDef ();
                     Selector.ReadXml (xmlReader);
                     Selector.Name = res.GetSelectorUniqueName(Selector.Name);
-                    Selector.Guid = TorlafenGuid.New();
+                    Selector.Guid = AlfaGuid.New();
                     // The pasted tech info describes the source object, so it is reset to mark
                     // this one as newly created.
                     Selector.TechInfo.ChangeTechInfoAsCreated();
@@ -178,7 +178,7 @@ namespace ZendeLin.Expand
                     res.Selectors.Sort();
                     if (IsDesignLightMode)
                     {
-                        Selector.Accessibility = TorlafenAccessibility.Group;
+                        Selector.Accessibility = AlfaAccessibility.Group;
                         Selector.Visibility = Visibility.AllSolutions;
                     }
 
@@ -188,16 +188,16 @@ namespace ZendeLin.Expand
                     return;
                 }
             }
-            throw new TorlafenSolutionException (pasteErrorMsg);
+            throw new AlfaSolutionException (pasteErrorMsg);
         }
         /// <summary>
         /// Handles two kinds of paste onto a selector node. A TorlafenSelectorDef replaces the
         /// whole selector after confirmation. A TorlafenSelectorClassEntry is added as a new class
         /// entry without confirmation. Whichever of the two comes first in the XML wins.
         /// </summary>
-        void PasteInSelectorDef (PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInSelectorDef (PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            var Selector = (TorlafenSelectorDef)aNode.Tag;
+            var Selector = (AlfaSelectorDef)aNode.Tag;
             var oldName = Selector.Name;
             // The tech info is copied here, because ReadXml below replaces it and the copy is what
             // gets restored and then marked as changed.
@@ -207,7 +207,7 @@ namespace ZendeLin.Expand
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenSelectorDef")
+                    if (xmlReader.Name == "AlfaSelectorDef")
                     {
                         if (String.IsNullOrWhiteSpace(ev.Result))
                         {
@@ -224,7 +224,7 @@ namespace ZendeLin.Expand
                         Selector.RenameView();
                         if (IsDesignLightMode)
                         {
-                            Selector.Accessibility = TorlafenAccessibility.Group;
+                            Selector.Accessibility = AlfaAccessibility.Group;
                             Selector.Visibility = Visibility.AllSolutions;
                         }
 
@@ -234,15 +234,15 @@ namespace ZendeLin.Expand
                         return;
                     }
 
-                    if (xmlReader.Name == "TorlafenSelectorClassEntry")
+                    if (xmlReader.Name == "AlfaSelectorClassEntry")
                     {
-                        var ClsEntry = new TorlafenSelectorClassEntry();
+                        var ClsEntry = new AlfaSelectorClassEntry();
                         ClsEntry.ReadXml(xmlReader);
                         // A selector may hold only one entry per class, so a duplicate throws.
                         // This assumes Contains matches entries by class; FindByClassName is used
                         // for the same rule in PasteInSelectorClassEntry.
                         if (Selector.ClassEntries.Contains(ClsEntry))
-                            throw new TorlafenSolutionException(String.Format(Tr.Translate("Selector already contains entry for class {0}"), ClsEntry.ClassName));
+                            throw new AlfaSolutionException(String.Format(Tr.Translate("Selector already contains entry for class {0}"), ClsEntry.ClassName));
 
                         // The view is renamed before the entry is added, so the entry already
                         // carries its final view name when it joins ClassEntries.
@@ -256,30 +256,30 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException (pasteErrorMsg);
+            throw new AlfaSolutionException (pasteErrorMsg);
         }
         /// <summary>
         /// Replaces the selected class entry with the pasted one. The pasted entry may name a
         /// different class, but not a class that another entry of this selector already covers.
         /// </summary>
-        void PasteInSelectorClassEntry (PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInSelectorClassEntry (PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            var Selector = (TorlafenSelectorDef)aNode.Parent.Tag;
-            var ClsEntry = (TorlafenSelectorClassEntry)aNode.Tag;
+            var Selector = (AlfaSelectorDef)aNode.Parent.Tag;
+            var ClsEntry = (AlfaSelectorClassEntry)aNode.Tag;
             var oldName = Selector.Name;
 
 
             while (xmlReader.Read ())
             {
-                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "TorlafenSelectorClassEntry")
+                if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "AlfaSelectorClassEntry")
                 {
-                    TorlafenSelectorClassEntry SelClsEntry = new TorlafenSelectorClassEntry();
+                    AlfaSelectorClassEntry SelClsEntry = new AlfaSelectorClassEntry();
                     SelClsEntry.ReadXml(xmlReader);
                     var SelClsEntryOld = Selector.ClassEntries.FindByClassName(SelClsEntry.ClassName);
                     // Finding the entry being replaced is not a clash, so pasting an entry for the
                     // same class over itself is allowed.
                     if (SelClsEntryOld != null && SelClsEntryOld != ClsEntry)
-                        throw new TorlafenSolutionException(String.Format(Tr.Translate("Selector already contains entry for class {0}"), SelClsEntry.ClassName));
+                        throw new AlfaSolutionException(String.Format(Tr.Translate("Selector already contains entry for class {0}"), SelClsEntry.ClassName));
 
                     // The duplicate check runs before the confirmation prompt, so the user is
                     // never asked to confirm a paste that would then be refused.
@@ -304,14 +304,14 @@ namespace ZendeLin.Expand
                     return;
                 }
             }
-            throw new TorlafenSolutionException (pasteErrorMsg);
+            throw new AlfaSolutionException (pasteErrorMsg);
         }
         /// <summary>
         /// Adds every VisualizationItem element in the pasted XML, unlike the other paste handlers,
         /// which stop after the first. Each item is put into aGroup and given a unique name. The
         /// paste error is thrown only if none was found.
         /// </summary>
-        void PasteInVisualizationItemRoot (PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode, string aGroup)
+        void PasteInVisualizationItemRoot (PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode, string aGroup)
         {
             var res = ModelSource.ViewManager;
             var result = false;
@@ -331,7 +331,7 @@ namespace ZendeLin.Expand
                     res.VisualizationItems.Sort();
                     if (IsDesignLightMode)
                     {
-                        visualItem.Accessibility = TorlafenAccessibility.Group;
+                        visualItem.Accessibility = AlfaAccessibility.Group;
                         visualItem.Visibility = Visibility.AllSolutions;
                     }
 
@@ -343,14 +343,14 @@ namespace ZendeLin.Expand
                 }
             }
             if (! result)
-                throw new TorlafenSolutionException(pasteErrorMsg);
+                throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
         /// Replaces the selected visualization item's definition after confirmation, keeping its
         /// name and tech info. Unlike the root paste, the group is not reset here.
         /// </summary>
-        void PasteInVisualizationItem (PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInVisualizationItem (PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             var VisualItem = (VisualizationItem)aNode.Tag;
             var oldName = VisualItem.Name;
@@ -374,7 +374,7 @@ namespace ZendeLin.Expand
                         VisualItem.TechInfo.ChangeTechInfo();
                         if (IsDesignLightMode)
                         {
-                            VisualItem.Accessibility = TorlafenAccessibility.Group;
+                            VisualItem.Accessibility = AlfaAccessibility.Group;
                             VisualItem.Visibility = Visibility.AllSolutions;
                         }
 
@@ -385,7 +385,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -393,10 +393,10 @@ namespace ZendeLin.Expand
         /// name and tech info. There is no confirmation step, and the PresentationEvent is not
         /// passed in.
         /// </summary>
-        void PasteInCondition (XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInCondition (XmlReader xmlReader, AlfaExplNode aNode)
         {
             var res = ms.ViewManager;
-            var ConditionDef = (TorlafenConditionDef)aNode.Tag;
+            var ConditionDef = (AlfaConditionDef)aNode.Tag;
             var oldName = ConditionDef.Name;
             var oldTechInfo = new IxviDexInfo(ConditionDef.TechInfo);
 
@@ -410,7 +410,7 @@ namespace ZendeLin.Expand
                     ConditionDef.TechInfo.ChangeTechInfo();
                     if (IsDesignLightMode)
                     {
-                        ConditionDef.Accessibility = TorlafenAccessibility.Group;
+                        ConditionDef.Accessibility = AlfaAccessibility.Group;
                         ConditionDef.Visibility = Visibility.AllSolutions;
                     }
 
@@ -419,7 +419,7 @@ namespace ZendeLin.Expand
                     return;
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -435,11 +435,11 @@ namespace ZendeLin.Expand
             {
                 if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name == "Condition")
                 {
-                    TorlafenConditionDef condition = new TorlafenConditionDef();
+                    AlfaConditionDef condition = new AlfaConditionDef();
                     condition.ReadXml(xmlReader);
                     if (IsDesignLightMode)
                     {
-                        condition.Accessibility = TorlafenAccessibility.Group;
+                        condition.Accessibility = AlfaAccessibility.Group;
                         condition.Visibility = Visibility.AllSolutions;
                     }
 
@@ -452,7 +452,7 @@ namespace ZendeLin.Expand
                 }
             }
             if (!result)
-                throw new TorlafenSolutionException(pasteErrorMsg);
+                throw new AlfaSolutionException(pasteErrorMsg);
         }
         #endregion
 
@@ -470,15 +470,15 @@ namespace ZendeLin.Expand
             {
                 var res = ModelSource.ViewManager;
                 var curNode = SelectedNode;
-                var aSelector = new TorlafenSelectorDef();
+                var aSelector = new AlfaSelectorDef();
                 aSelector.Name = res.GetSelectorUniqueName("Selector_");
-                aSelector.Guid = TorlafenGuid.New();
+                aSelector.Guid = AlfaGuid.New();
                 res.Selectors.Add(aSelector);
 
                 SetChanges(aSelector);
                 if (IsDesignLightMode)
                 {
-                    aSelector.Accessibility = TorlafenAccessibility.Group;
+                    aSelector.Accessibility = AlfaAccessibility.Group;
                     aSelector.Visibility = Visibility.AllSolutions;
                 }
 
@@ -502,14 +502,14 @@ namespace ZendeLin.Expand
             var curNode = SelectedNode;
             try
             {
-                var selector = curNode.Tag as TorlafenSelectorDef;
+                var selector = curNode.Tag as AlfaSelectorDef;
                 var res = ModelSource.ViewManager;
 
                 var objName = ModelSource.Context.GetStrValue(tmpInstance, "String");
                 if (String.IsNullOrWhiteSpace(objName))
                     return;
 
-                var classEntry = new TorlafenSelectorClassEntry(objName);
+                var classEntry = new AlfaSelectorClassEntry(objName);
                 
                 // The entry's own class is listed as its only selectable class to begin with.
                 classEntry.SelectableClasses.Add(objName);
@@ -519,24 +519,24 @@ namespace ZendeLin.Expand
 
                 // Each view gets a new Guid as its name, so views of different entries never share
                 // a name.
-                classEntry.ViewDef = new TorlafenViewDef();
-                classEntry.ViewDef.Accessibility = TorlafenAccessibility.Group;
+                classEntry.ViewDef = new AlfaViewDef();
+                classEntry.ViewDef.Accessibility = AlfaAccessibility.Group;
                 classEntry.ViewDef.Visibility = Visibility.AllSolutions;
-                classEntry.ViewDef.Type = TorlafenViewDef.Types.Preview;
-                classEntry.ViewDef.DesignType = TorlafenViewDef.DesignTypes.Both;
-                classEntry.ViewDef.Name = TorlafenGuid.New();
+                classEntry.ViewDef.Type = AlfaViewDef.Types.Preview;
+                classEntry.ViewDef.DesignType = AlfaViewDef.DesignTypes.Both;
+                classEntry.ViewDef.Name = AlfaGuid.New();
                 classEntry.ViewDef.OwnerTag = selector;
                 classEntry.ViewDef.SaveContext = true;
                 classEntry.ViewDef.AssemblyName = "PelleTro";
                 classEntry.ViewDef.AssemblyClass = "PelleTroSolution.CustomSelector_ViewHandler";
-                classEntry.ViewDef.Methods.Add(new TorlafenMethod ("OnEnterView", "OnEnterView"));
+                classEntry.ViewDef.Methods.Add(new AlfaMethod ("OnEnterView", "OnEnterView"));
                 if (!ms.ExpandManager.IsDeveloper)
                 {
-                    classEntry.ViewDef.Accessibility = TorlafenAccessibility.Group;
+                    classEntry.ViewDef.Accessibility = AlfaAccessibility.Group;
                     classEntry.ViewDef.Visibility = Visibility.AllSolutions;
                 }
 
-                var panel1 = new TorlafenControlDef();
+                var panel1 = new AlfaControlDef();
                 panel1.Name = "Panel1";
                 panel1.Type = "Panel";
                 // The panel and the dataset control use TabIndex 0 and 1 within the view. The edit
@@ -549,7 +549,7 @@ namespace ZendeLin.Expand
                 panel1.HasClearButton = true;
                 classEntry.ViewDef.Controls.Add(panel1);
 
-                var aEdit = new TorlafenControlDef();
+                var aEdit = new AlfaControlDef();
                 aEdit.Name = "@aName";
                 aEdit.Type = "Edit";
                 aEdit.TabIndex = 0;
@@ -559,10 +559,10 @@ namespace ZendeLin.Expand
                 aEdit.Width = 200;
                 aEdit.Left = 0;
                 aEdit.Top = 18;
-                aEdit.ValueType = TorlafenValueType.String;
+                aEdit.ValueType = AlfaValueType.String;
                 panel1.Controls.Add(aEdit);
 
-                var btn = new TorlafenControlDef();
+                var btn = new AlfaControlDef();
                 btn.Name = "btnSubmit";
                 btn.Type = "Button";
                 btn.Submit = true;
@@ -577,16 +577,16 @@ namespace ZendeLin.Expand
                 btn.DefaultButton = true;
                 panel1.Controls.Add(btn);
 
-                panel1 = new TorlafenControlDef();
+                panel1 = new AlfaControlDef();
                 panel1.Name = "dsSimple1";
                 panel1.Type = "Presentation";
                 panel1.SubType = "DataSet";
                 panel1.Dock = "Fill";
                 panel1.TabIndex = 1;
                 panel1.RefreshOnSubmit = true;
-                panel1.Methods.Add(new TorlafenMethod("OnGetCustomSqlDataSet", "OnGetPresentationData"));
-                panel1.Methods.Add(new TorlafenMethod("OnBeforeNavigate", "OnBeforeNavigate"));
-                panel1.Methods.Add(new TorlafenMethod("OnExecuteAction", "OnExecuteAction"));
+                panel1.Methods.Add(new AlfaMethod("OnGetCustomSqlDataSet", "OnGetPresentationData"));
+                panel1.Methods.Add(new AlfaMethod("OnBeforeNavigate", "OnBeforeNavigate"));
+                panel1.Methods.Add(new AlfaMethod("OnExecuteAction", "OnExecuteAction"));
                 // The dataset starts with an empty query for the developer to fill in.
                 panel1.XmlDef = "<DataSetDef Query=\"\" />";
                 classEntry.ViewDef.Controls.Add(panel1);
@@ -614,12 +614,12 @@ namespace ZendeLin.Expand
             {
                 var res = ModelSource.ViewManager;
                 var curNode = SelectedNode;
-                var aXmlObject = new TorlafenXmlObject((TorlafenXmlObject)(SelectedNode.Tag));
+                var aXmlObject = new AlfaXmlObject((AlfaXmlObject)(SelectedNode.Tag));
                 aXmlObject.Name = res.GetXmlObjectUniqueName(aXmlObject.Name);
                 aXmlObject.TechInfo.ChangeTechInfoAsCreated();
                 if (IsDesignLightMode)
                 {
-                    aXmlObject.Accessibility = TorlafenAccessibility.Group;
+                    aXmlObject.Accessibility = AlfaAccessibility.Group;
                     aXmlObject.Visibility = Visibility.AllSolutions;
                 }
 
@@ -648,10 +648,10 @@ namespace ZendeLin.Expand
             {
                 var res = ModelSource.ViewManager;
                 var curNode = SelectedNode;
-                var aXmlObject = new TorlafenXmlObject();
+                var aXmlObject = new AlfaXmlObject();
                 if (IsDesignLightMode)
                 {
-                    aXmlObject.Accessibility = TorlafenAccessibility.Group;
+                    aXmlObject.Accessibility = AlfaAccessibility.Group;
                     aXmlObject.Visibility = Visibility.AllSolutions;
                 }
 
@@ -661,15 +661,15 @@ namespace ZendeLin.Expand
                 {
                     aXmlObject.Group = SelectedNode.Text;
                 }
-                else if (SelectedNode.Tag is TorlafenSolutionManagerDef)
+                else if (SelectedNode.Tag is AlfaSolutionManagerDef)
                 {
                     aXmlObject.Group = "SolutionManagers";
                     // Loading the manager's code may fail. The failure is only logged, so the
                     // object is still created with the fallback name and an empty XmlDef.
                     try
                     {
-                      var aDef = (TorlafenSolutionManagerDef)SelectedNode.Tag;
-                        var codeHandler = new TorlafenScriptCodeHandler();
+                      var aDef = (AlfaSolutionManagerDef)SelectedNode.Tag;
+                        var codeHandler = new AlfaScriptCodeHandler();
                         codeHandler.AssemblyName = aDef.AssemblyName;
                         codeHandler.AssemblyClass = aDef.AssemblyClass;
                         codeHandler.LoadMethods(null);
@@ -731,7 +731,7 @@ namespace ZendeLin.Expand
             {
                 var res = ModelSource.ViewManager;
                 var node = SelectedNode;
-                var curXmlObject = node.Tag as TorlafenXmlObject;
+                var curXmlObject = node.Tag as AlfaXmlObject;
                 if (curXmlObject == null)
                     return;
                 if (!string.IsNullOrEmpty (curXmlObject.XmlTemplate))
@@ -756,7 +756,7 @@ namespace ZendeLin.Expand
             try
             {
                 var node = SelectedNode;
-                var curXmlObject = SelectedNode.Tag as TorlafenXmlObject;
+                var curXmlObject = SelectedNode.Tag as AlfaXmlObject;
                 if (curXmlObject == null)
                     return;
                 curXmlObject.XmlDef = curXmlObject.XmlTemplate;

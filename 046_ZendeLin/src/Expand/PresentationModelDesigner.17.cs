@@ -10,8 +10,8 @@ namespace ZendeLin.Expand {
         private void CmNewStyleSheet(PrideRen.PresentationEvent ev) {
             state.Clear();
             try {
-                TorlafenCore.TorlafenViewManager vmanager = ModelSource.ViewManager;
-                PrideRen.TorlafenExplNode sourceNode = SelectedNode;
+                AlfaCore.AlfaViewManager vmanager = ModelSource.ViewManager;
+                PrideRen.AlfaExplNode sourceNode = SelectedNode;
                 QuanoLix.VisualizationItem item = new();
                 item.Type = QuanoLix.VisualizationItem.Types.Stylesheet;
                 item.Name = vmanager.GetVisualizationItemUniqueName("StyleSheet", item.Type);
@@ -28,8 +28,8 @@ namespace ZendeLin.Expand {
         private void CmNewJavaScript(PrideRen.PresentationEvent ev) {
             state.Clear();
             try {
-                TorlafenCore.TorlafenViewManager vmanager = ModelSource.ViewManager;
-                PrideRen.TorlafenExplNode sourceNode = SelectedNode;
+                AlfaCore.AlfaViewManager vmanager = ModelSource.ViewManager;
+                PrideRen.AlfaExplNode sourceNode = SelectedNode;
                 QuanoLix.VisualizationItem item = new();
                 item.Type = QuanoLix.VisualizationItem.Types.Javascript;
                 item.Name = vmanager.GetVisualizationItemUniqueName("JavaScript", item.Type);
@@ -51,7 +51,7 @@ namespace ZendeLin.Expand {
                 item.Group = SelectedNode.Text;
             // In light mode new items start public and visible.
             if (IsDesignLightMode) {
-                item.Accessibility = QuanoLix.TorlafenAccessibility.Public;
+                item.Accessibility = QuanoLix.AlfaAccessibility.Public;
                 item.Visibility = QuanoLix.Visibility.Visible;
             }
             // The item is added to the model before SetChanges and the tree rebuild, which then
@@ -67,8 +67,8 @@ namespace ZendeLin.Expand {
         /// node's parent. Any other definition gets null.
         /// </summary>
         public override object GetEmbeddedObjectOwner(QuanoLix.IDefAttributes aDef) {
-            if (aDef is QuanoLix.TorlafenPresentationDef) {
-                return GetGraphicView(SelectedNode.Parent as PrideRen.TorlafenExplNode);
+            if (aDef is QuanoLix.AlfaPresentationDef) {
+                return GetGraphicView(SelectedNode.Parent as PrideRen.AlfaExplNode);
             }
             return null;
         }
@@ -81,26 +81,26 @@ namespace ZendeLin.Expand {
         private void CmGenerateHTFEditors(PrideRen.PresentationEvent ev) {
             HTFEditorManager manager = new(ModelSource.ViewManager);
             if (SelectedNode == editViewRoot) {
-                int count = manager.GenerateHTFEditors(QuanoLix.TorlafenViewDef.Types.Edit, null, IsDesignLightMode);
+                int count = manager.GenerateHTFEditors(QuanoLix.AlfaViewDef.Types.Edit, null, IsDesignLightMode);
                 if (count > 0) {
                     RescanEditViews(SelectedNode.Tag);
                     state.TreeChanged = true;
                     state.Node = editViewRoot;
                     SelectedNode?.EnsureVisible();
-                    state.InfoMessage = string.Format(TorlafenCore.Tr.Translate("{0} new HTF editors created"), count);
+                    state.InfoMessage = string.Format(AlfaCore.Tr.Translate("{0} new HTF editors created"), count);
                 } else {
-                    state.InfoMessage = TorlafenCore.Tr.Translate("No available editors to create HTF editors");
+                    state.InfoMessage = AlfaCore.Tr.Translate("No available editors to create HTF editors");
                 }
             } else {
-                int count = manager.GenerateHTFEditors(QuanoLix.TorlafenViewDef.Types.CustomEditor, null, IsDesignLightMode);
+                int count = manager.GenerateHTFEditors(QuanoLix.AlfaViewDef.Types.CustomEditor, null, IsDesignLightMode);
                 if (count > 0) {
                     RescanCustomEditors(SelectedNode.Tag);
                     state.TreeChanged = true;
                     state.Node = customEditorRoot;
                     SelectedNode?.EnsureVisible();
-                    state.InfoMessage = string.Format(TorlafenCore.Tr.Translate("{0} new HTF editors created"), count);
+                    state.InfoMessage = string.Format(AlfaCore.Tr.Translate("{0} new HTF editors created"), count);
                 } else {
-                    state.InfoMessage = TorlafenCore.Tr.Translate("No available editors to create HTF editors");
+                    state.InfoMessage = AlfaCore.Tr.Translate("No available editors to create HTF editors");
                 }
 
             }
@@ -111,23 +111,23 @@ namespace ZendeLin.Expand {
         /// HTF editor itself. When no original is found, nothing is shown.
         /// </summary>
         private void CmShowUsageForOriginalEditor(PrideRen.PresentationEvent ev) {
-            if (SelectedNode == null || SelectedNode.Tag == null || !(SelectedNode.Tag is QuanoLix.TorlafenViewDef))
+            if (SelectedNode == null || SelectedNode.Tag == null || !(SelectedNode.Tag is QuanoLix.AlfaViewDef))
                 return;
-            QuanoLix.TorlafenViewDef sourceView = SelectedNode.Tag as QuanoLix.TorlafenViewDef;
+            QuanoLix.AlfaViewDef sourceView = SelectedNode.Tag as QuanoLix.AlfaViewDef;
             if (!HTFEditorManager.IsHTFEditor(ms, sourceView))
                 return;
-            QuanoLix.TorlafenViewDef originalView = HTFEditorManager.GetOriginalEditor(ms, sourceView);
+            QuanoLix.AlfaViewDef originalView = HTFEditorManager.GetOriginalEditor(ms, sourceView);
             if (originalView != null) {
                 List<QuanoLix.IDefAttributes> defList = new List<QuanoLix.IDefAttributes>();
                 defList.Add(originalView);
-                TorlafenCore.TorlafenMMAnalyzer maa = new TorlafenCore.TorlafenMMAnalyzer(ms);
+                AlfaCore.AlfaMMAnalyzer maa = new AlfaCore.AlfaMMAnalyzer(ms);
                 // An empty first argument with a one-item list limits the analysis to the original
                 // editor.
                 maa.GetObjectsUsage(string.Empty, defList);
-                if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(maa.UsageDataSet))
+                if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(maa.UsageDataSet))
                     state.ReportDataSet = maa.UsageDataSet;
                 else
-                    state.InfoMessage = TorlafenCore.Tr.Translate("No usage has been found");
+                    state.InfoMessage = AlfaCore.Tr.Translate("No usage has been found");
             }
         }
 
@@ -136,12 +136,12 @@ namespace ZendeLin.Expand {
         /// edit view tree is rescanned, whatever the editor type.
         /// </summary>
         private void CmReplaceAllUsagesForOriginalEditor(PrideRen.PresentationEvent ev) {
-            if (SelectedNode == null || SelectedNode.Tag == null || !(SelectedNode.Tag is QuanoLix.TorlafenViewDef))
+            if (SelectedNode == null || SelectedNode.Tag == null || !(SelectedNode.Tag is QuanoLix.AlfaViewDef))
                 return;
-            QuanoLix.TorlafenViewDef sourceView = SelectedNode.Tag as QuanoLix.TorlafenViewDef;
+            QuanoLix.AlfaViewDef sourceView = SelectedNode.Tag as QuanoLix.AlfaViewDef;
             if (!HTFEditorManager.IsHTFEditor(ms, sourceView))
                 return;
-            QuanoLix.TorlafenViewDef originalView = HTFEditorManager.GetOriginalEditor(ms, sourceView);
+            QuanoLix.AlfaViewDef originalView = HTFEditorManager.GetOriginalEditor(ms, sourceView);
             if (originalView != null) {
                 HTFEditorManager manager = new(ms.ViewManager);
                 int count = manager.ReplaceAllUsages(originalView.Name, sourceView.Name, sourceView.Type, IsDesignLightMode);
@@ -150,9 +150,9 @@ namespace ZendeLin.Expand {
                     state.TreeChanged = true;
                     state.Node = editViewRoot;
                     SelectedNode?.EnsureVisible();
-                    state.InfoMessage = string.Format(TorlafenCore.Tr.Translate("{0} editor usages updated"), count);
+                    state.InfoMessage = string.Format(AlfaCore.Tr.Translate("{0} editor usages updated"), count);
                 } else {
-                    state.InfoMessage = TorlafenCore.Tr.Translate("There is no editor usages to update");
+                    state.InfoMessage = AlfaCore.Tr.Translate("There is no editor usages to update");
                 }
             }
         }
@@ -162,9 +162,9 @@ namespace ZendeLin.Expand {
         /// the target value. The expand manager is marked changed only when at least one setting
         /// actually changed.
         /// </summary>
-        public static void ChangePublicClassSettingsSearchable(TorlafenCore.TorlafenModelSource ms, bool bSearchable) {
+        public static void ChangePublicClassSettingsSearchable(AlfaCore.AlfaModelSource ms, bool bSearchable) {
             bool bChanges = false;
-            foreach (QuanoLix.TorlafenClassSettings cs in ms.ViewManager.ClassSettingsArray) {
+            foreach (QuanoLix.AlfaClassSettings cs in ms.ViewManager.ClassSettingsArray) {
                 if (cs.Visibility == QuanoLix.Visibility.Visible && cs.IsPublic && cs.Searchable != bSearchable) {
                     cs.Searchable = bSearchable;
                     bChanges = true;
@@ -176,7 +176,7 @@ namespace ZendeLin.Expand {
         }
 
         #region IPresentationModelDesigner
-        TorlafenCore.TorlafenViewManager IPresentationModelDesigner.VM => VM;
+        AlfaCore.AlfaViewManager IPresentationModelDesigner.VM => VM;
         #endregion
     }
 }

@@ -1,6 +1,6 @@
 using QuanoLix;
 
-using TorlafenCore;
+using AlfaCore;
 
 using PrideRen;
 
@@ -12,10 +12,10 @@ using System;
 namespace ZendeLin.Expand {
     public partial class PresentationModelDesigner : ExpandDesigner, IPresentationModelDesigner {
         //---------------------------------------------    
-        private void BuildSelectorClassEntryNode(TorlafenExplNode aNode, object aSelObj)
+        private void BuildSelectorClassEntryNode(AlfaExplNode aNode, object aSelObj)
         {
             aNode.ClearNodes();
-            TorlafenSelectorClassEntry aEntry = (TorlafenSelectorClassEntry)aNode.Tag; 
+            AlfaSelectorClassEntry aEntry = (AlfaSelectorClassEntry)aNode.Tag; 
             // Reference equality: only the exact entry instance selects the node.
             if (aSelObj != null && aEntry == aSelObj) { 
                 SelectNode(aNode); 
@@ -23,7 +23,7 @@ namespace ZendeLin.Expand {
 
             if (aEntry.ViewDef != null)
             {
-                TorlafenExplNode viewNode = aNode.CreateNode(aEntry.ViewDef.Name) as TorlafenExplNode;
+                AlfaExplNode viewNode = aNode.CreateNode(aEntry.ViewDef.Name) as AlfaExplNode;
                 viewNode.HasMenu = true;
                 viewNode.Tag = aEntry.ViewDef;
                 viewNode.Picture = "View.png";
@@ -45,12 +45,12 @@ namespace ZendeLin.Expand {
             visualizationRoot.ClearNodes(); 
             visualizationRoot.Text = Tr.Translate("Visualization Items"); 
 
-            TorlafenViewManager viewMan = ms.ViewManager; 
-            TorlafenStrArray groups = viewMan.GetVisualizationItemGroups(); 
+            AlfaViewManager viewMan = ms.ViewManager; 
+            AlfaStrArray groups = viewMan.GetVisualizationItemGroups(); 
 
             for (int n = 0; n < groups.Count; n++)
             {
-                TorlafenExplNode groupNode = visualizationRoot.CreateNode(groups[n]) as TorlafenExplNode;
+                AlfaExplNode groupNode = visualizationRoot.CreateNode(groups[n]) as AlfaExplNode;
                 groupNode.Tag = "VisualizationItemGroup";
                 groupNode.Picture = "Group";
                 groupNode.HasMenu = true; 
@@ -76,9 +76,9 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------
-        private TorlafenExplNode CreateVisualizationItemNode(TorlafenExplNode aParentNode, VisualizationItem anItem, object aSelObj)
+        private AlfaExplNode CreateVisualizationItemNode(AlfaExplNode aParentNode, VisualizationItem anItem, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(anItem.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(anItem.Name) as AlfaExplNode;
             node.HasMenu = true;
 
             BuildVisualizationItemNode(node, anItem, aSelObj);
@@ -87,7 +87,7 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------
-        private void BuildVisualizationItemNode(TorlafenExplNode aNode, VisualizationItem anItem, object aSelObj)
+        private void BuildVisualizationItemNode(AlfaExplNode aNode, VisualizationItem anItem, object aSelObj)
         {
             aNode.Text = anItem.Name;
             // The icon key depends on the item's accessibility value; for example, a value
@@ -105,9 +105,9 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------    
-        private TorlafenExplNode CreateWorkSpaceNode(TorlafenExplNode aParentNode, TorlafenWorkSpaceDef aDef, TorlafenViewEntry anEntry, object aSelObj)
+        private AlfaExplNode CreateWorkSpaceNode(AlfaExplNode aParentNode, AlfaWorkSpaceDef aDef, AlfaViewEntry anEntry, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.HasMenu = true;
 
             // With an entry, the node is tagged by the entry; standalone definitions are tagged by
@@ -147,10 +147,10 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------
-        private TorlafenExplNode CreateViewEntryNode(TorlafenExplNode aParentNode, TorlafenViewEntry aViewEntry, object aSelObj)
+        private AlfaExplNode CreateViewEntryNode(AlfaExplNode aParentNode, AlfaViewEntry aViewEntry, object aSelObj)
         {
-            TorlafenViewManager viewMan = ms.ViewManager;
-            TorlafenExplNode node = null; 
+            AlfaViewManager viewMan = ms.ViewManager;
+            AlfaExplNode node = null; 
             bool warning = false; 
 
             if (aViewEntry.Visibility == Visibility.Hidden)
@@ -162,9 +162,9 @@ namespace ZendeLin.Expand {
 
             switch (aViewEntry.Type)
             {
-                case TorlafenViewEntry.Types.WorkSpace:
+                case AlfaViewEntry.Types.WorkSpace:
                     {         
-                        TorlafenWorkSpaceDef def = viewMan.GetWorkSpaceDef(aViewEntry.Name);
+                        AlfaWorkSpaceDef def = viewMan.GetWorkSpaceDef(aViewEntry.Name);
                         if (def != null)
                         {
                             node = CreateWorkSpaceNode(aParentNode, def, aViewEntry, aSelObj);
@@ -172,7 +172,7 @@ namespace ZendeLin.Expand {
                         else
                         {
                             warning = true;
-                            node = aParentNode.CreateNode(aViewEntry.Name) as TorlafenExplNode;
+                            node = aParentNode.CreateNode(aViewEntry.Name) as AlfaExplNode;
                             node.HasMenu = true; 
                         }
              
@@ -183,9 +183,9 @@ namespace ZendeLin.Expand {
                         node.Tag = aViewEntry; // Важно!!!                       
                         break;
                     }
-                case TorlafenViewEntry.Types.GraphicView:
+                case AlfaViewEntry.Types.GraphicView:
                     {                    
-                        TorlafenViewDef def = viewMan.GetGraphicViewDef(aViewEntry.Name);
+                        AlfaViewDef def = viewMan.GetGraphicViewDef(aViewEntry.Name);
                         if (def != null)
                         {
                             node = CreateGraphicViewNode(aParentNode, def, aViewEntry, aSelObj);
@@ -193,7 +193,7 @@ namespace ZendeLin.Expand {
                         else
                         {
                             warning = true;
-                            node = aParentNode.CreateNode(aViewEntry.Name) as TorlafenExplNode;
+                            node = aParentNode.CreateNode(aViewEntry.Name) as AlfaExplNode;
                             node.HasMenu = true;
                         }
 
@@ -203,9 +203,9 @@ namespace ZendeLin.Expand {
                         node.Tag = aViewEntry; // Важно!!!    
                         break;
                     }
-                case TorlafenViewEntry.Types.Report:
+                case AlfaViewEntry.Types.Report:
                     {
-                        TorlafenReport report = null;
+                        AlfaReport report = null;
                         // A report that throws while loading is logged and treated like a missing
                         // one. One bad report then doesn't stop the rest of the tree from
                         // building.
@@ -224,7 +224,7 @@ namespace ZendeLin.Expand {
                             warning = true; 
                         }
 
-                        node = aParentNode.CreateNode(aViewEntry.Name) as TorlafenExplNode;
+                        node = aParentNode.CreateNode(aViewEntry.Name) as AlfaExplNode;
                         node.HasMenu = true;    
 
                         // The entry goes on the tag even when the report failed to load. The
@@ -247,7 +247,7 @@ namespace ZendeLin.Expand {
                         }
                         break; 
                     }
-                case TorlafenViewEntry.Types.ObjectProfile:
+                case AlfaViewEntry.Types.ObjectProfile:
                     {
                         if (aViewEntry.Profile != null)
                         {
@@ -256,7 +256,7 @@ namespace ZendeLin.Expand {
                         else // Если объект не загрузился.
                         {
                             warning = true;
-                            node = aParentNode.CreateNode(aViewEntry.Name) as TorlafenExplNode;
+                            node = aParentNode.CreateNode(aViewEntry.Name) as AlfaExplNode;
                             node.HasMenu = true;
                         }
 
@@ -271,10 +271,10 @@ namespace ZendeLin.Expand {
                     }
 
               
-                case TorlafenViewEntry.Types.PanelGroup: 
+                case AlfaViewEntry.Types.PanelGroup: 
                 {
 
-                    node = aParentNode.CreateNode(aViewEntry.Name) as TorlafenExplNode;
+                    node = aParentNode.CreateNode(aViewEntry.Name) as AlfaExplNode;
                     // Panel groups carry no menu and no warning state. Their buttons come before
                     // nested sub-entries, so buttons list first under the group.
                     node.Tag = aViewEntry; // Важно!!!      
@@ -296,7 +296,7 @@ namespace ZendeLin.Expand {
                 }
                 default:
                 {
-                    node = aParentNode.CreateNode(aViewEntry.Name) as TorlafenExplNode;
+                    node = aParentNode.CreateNode(aViewEntry.Name) as AlfaExplNode;
                     node.Tag = aViewEntry;
                     if (aViewEntry == aSelObj)
                     {
@@ -333,21 +333,21 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------    
-        private TorlafenExplNode CreateProfileNode(TorlafenExplNode aParentNode, TorlafenViewEntry anEntry)
+        private AlfaExplNode CreateProfileNode(AlfaExplNode aParentNode, AlfaViewEntry anEntry)
         {
             ObjectProfileDef def = anEntry.Profile as ObjectProfileDef;
 
-            TorlafenExplNode node = null; 
+            AlfaExplNode node = null; 
 
             // Under a button container the profile node keeps its natural order. Elsewhere it is
             // moved to index 0 so it lists above the sibling entries already created.
             if (aParentNode.Tag is IButtonContainer)
             {
-                node = aParentNode.CreateNode(anEntry.Name) as TorlafenExplNode;
+                node = aParentNode.CreateNode(anEntry.Name) as AlfaExplNode;
             }
             else
             {
-                node = aParentNode.CreateNode(anEntry.Name) as TorlafenExplNode;
+                node = aParentNode.CreateNode(anEntry.Name) as AlfaExplNode;
                 aParentNode.Nodes.Remove(node);
                 aParentNode.Nodes.Insert(0, node); 
             }
@@ -366,12 +366,12 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------
-        private void RescanProfileNode(TorlafenExplNode aParentNode, object aSelObj)
+        private void RescanProfileNode(AlfaExplNode aParentNode, object aSelObj)
         {
             // The tag must be a TorlafenViewEntry; any other tag throws an invalid cast.
             // ClearNodes runs before the null check, so a profile that failed to load leaves an
             // empty node.
-            TorlafenViewEntry entry = (TorlafenViewEntry)aParentNode.Tag; 
+            AlfaViewEntry entry = (AlfaViewEntry)aParentNode.Tag; 
 
             ObjectProfileDef def = entry.Profile;
             aParentNode.ClearNodes();
@@ -395,9 +395,9 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------    
-        private void CreateProfileGroupNode(TorlafenExplNode aParentNode, ProfileGroupDef aDef, object aSelObj)
+        private void CreateProfileGroupNode(AlfaExplNode aParentNode, ProfileGroupDef aDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Picture = "Presentation";
             node.Tag = aDef;
             node.HasMenu = true;
@@ -407,7 +407,7 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------  
-        private void RescanProfileGroupNode(TorlafenExplNode aNode, ProfileGroupDef aDef, object aSelObj)
+        private void RescanProfileGroupNode(AlfaExplNode aNode, ProfileGroupDef aDef, object aSelObj)
         {
             aNode.ClearNodes();
 
@@ -428,11 +428,11 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------
-        private void CreateProfilePropertyNode(TorlafenExplNode aParentNode, ProfilePropertyDef aDef, object aSelObj)
+        private void CreateProfilePropertyNode(AlfaExplNode aParentNode, ProfilePropertyDef aDef, object aSelObj)
         {
 
 
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Picture = "MenuItem"; 
             node.Tag = aDef; 
             node.HasMenu = true;
@@ -447,16 +447,16 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------    
-        private void RescanViewNode(TorlafenExplNode aNode, object aSelTag)
+        private void RescanViewNode(AlfaExplNode aNode, object aSelTag)
         {
             // The view definition is taken from the node before ClearNodes, because the clear
             // empties the children of the node.
-            TorlafenViewDef viewDef = GetViewDefFromNode(aNode);
+            AlfaViewDef viewDef = GetViewDefFromNode(aNode);
             aNode.ClearNodes();
 
             for (int k = 0; k < viewDef.PresentationObjects.Count; k++)
             {
-                TorlafenPresentationDef def = viewDef.PresentationObjects[k];
+                AlfaPresentationDef def = viewDef.PresentationObjects[k];
                 CreatePresentationObjectNode(aNode, def, aSelTag); 
             }
 
@@ -474,7 +474,7 @@ namespace ZendeLin.Expand {
             {
                 for (int k = 0; k < aNode.Nodes.Count; k++)
                 {
-                    TorlafenExplNode node = aNode.Nodes[k]; 
+                    AlfaExplNode node = aNode.Nodes[k]; 
                     if (node.Tag == aSelTag)
                     {
                         SelectNode(node); 
@@ -486,12 +486,12 @@ namespace ZendeLin.Expand {
        
    
         //---------------------------------------------    
-        public void RescanWorkSpaceNode(TorlafenExplNode aNode, object aSelObj)
+        public void RescanWorkSpaceNode(AlfaExplNode aNode, object aSelObj)
         {
-            TorlafenViewManager viewMan = ms.ViewManager;
+            AlfaViewManager viewMan = ms.ViewManager;
             // A node that doesn't resolve to a workspace is left untouched, including its children
             // and text.
-            TorlafenWorkSpaceDef worspaceDef = GetWorkspace(aNode);  
+            AlfaWorkSpaceDef worspaceDef = GetWorkspace(aNode);  
 
             if (worspaceDef == null)
             {
@@ -524,9 +524,9 @@ namespace ZendeLin.Expand {
             }       
         }
         //---------------------------------------------    
-        private TorlafenExplNode CreateGraphicViewNode(TorlafenExplNode aParentNode, TorlafenViewDef aDef, TorlafenViewEntry anEntry, object aSelObj)
+        private AlfaExplNode CreateGraphicViewNode(AlfaExplNode aParentNode, AlfaViewDef aDef, AlfaViewEntry anEntry, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.HasMenu = true; 
 
             if (anEntry != null)
@@ -566,9 +566,9 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------
-        public TorlafenExplNode CreateEditViewNode(TorlafenExplNode aParentNode, TorlafenViewDef aDef, object aSelObj)
+        public AlfaExplNode CreateEditViewNode(AlfaExplNode aParentNode, AlfaViewDef aDef, object aSelObj)
         {
-            TorlafenExplNode viewNode = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode viewNode = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             viewNode.Tag = aDef;
             viewNode.HasMenu = true;
 
@@ -609,9 +609,9 @@ namespace ZendeLin.Expand {
         {
         }
         //---------------------------------------------
-        private TorlafenExplNode CreateExplorerNode(TorlafenExplNode aParentNode, TorlafenExplorerDef aDef)
+        private AlfaExplNode CreateExplorerNode(AlfaExplNode aParentNode, AlfaExplorerDef aDef)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Picture = "Explorer";
             node.Tag = aDef;
             node.HasMenu = true; 
@@ -627,22 +627,22 @@ namespace ZendeLin.Expand {
         //---------------------------------------------
         private void CreatePresentationTree(object aSelObj)
         {
-            TorlafenViewManager viewMan = ms.ViewManager;
+            AlfaViewManager viewMan = ms.ViewManager;
             // The root text shows the total count of presentations, grouped and ungrouped alike.
             presentationRoot.Text = Tr.Translate("Presentation Objects") + " - " + viewMan.Presentations.Count.ToString(); 
 
-            TorlafenStrArray groups = viewMan.GetPresentationGroups();
+            AlfaStrArray groups = viewMan.GetPresentationGroups();
 
             for (int n = 0; n < groups.Count; n++)
             {
-                TorlafenExplNode groupNode = presentationRoot.CreateNode(groups[n]) as TorlafenExplNode;
+                AlfaExplNode groupNode = presentationRoot.CreateNode(groups[n]) as AlfaExplNode;
                 groupNode.Tag = "PresentationGroup";
                 groupNode.Picture = "Group";
                 groupNode.HasMenu = true; 
 
                 for (int k = 0; k < viewMan.Presentations.Count; k++)
                 {
-                    TorlafenPresentationDef item = viewMan.Presentations[k];
+                    AlfaPresentationDef item = viewMan.Presentations[k];
                     if (item.Group != groups[n]) { continue; }
                     CreatePresentationObjectNode(groupNode, item, aSelObj); 
                 }
@@ -650,16 +650,16 @@ namespace ZendeLin.Expand {
 
             for (int k = 0; k < viewMan.Presentations.Count; k++)
             {
-                TorlafenPresentationDef item = viewMan.Presentations[k];
+                AlfaPresentationDef item = viewMan.Presentations[k];
                 if (item.Group != "") { continue; }
                 CreatePresentationObjectNode(presentationRoot, item, aSelObj); 
             }
         }
 
         //---------------------------------------------    
-        private void CreatePresentationObjectNode(TorlafenExplNode aParentNode, TorlafenPresentationDef aPresDef, object aSelObj)
+        private void CreatePresentationObjectNode(AlfaExplNode aParentNode, AlfaPresentationDef aPresDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aPresDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aPresDef.Name) as AlfaExplNode;
             node.Tag = aPresDef;
             node.HasMenu = true;
 
@@ -690,17 +690,17 @@ namespace ZendeLin.Expand {
             // Кнопки.
             for (int k = 0; k < aPresDef.Buttons.Count; k++)
             {
-                TorlafenButton button = aPresDef.Buttons[k];
+                AlfaButton button = aPresDef.Buttons[k];
                 CreateButtonNode(node, button, aSelObj);
             }
 
             // Компоненты.
             for (int k = 0; k < aPresDef.Items.Count; k++)
             {
-                TorlafenPresentationItemDef itemDef = aPresDef.Items[k];
+                AlfaPresentationItemDef itemDef = aPresDef.Items[k];
                 // Components are labelled by class name, so two components of the same class show
                 // identical labels.
-                TorlafenExplNode itemNode = node.CreateNode(itemDef.ClassName) as TorlafenExplNode;
+                AlfaExplNode itemNode = node.CreateNode(itemDef.ClassName) as AlfaExplNode;
                 itemNode.Tag = itemDef;
                 itemNode.Picture = "PresentationItem";
                 itemNode.HasMenu = true;
@@ -714,11 +714,11 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------
-        private void RescanPresentationObjectNode(TorlafenExplNode aNode, object aSelObject)
+        private void RescanPresentationObjectNode(AlfaExplNode aNode, object aSelObject)
         {
             // The tag must be a TorlafenPresentationDef or the cast throws. Text is refreshed,
             // since the name may have changed.
-            TorlafenPresentationDef aDef = (TorlafenPresentationDef)aNode.Tag; 
+            AlfaPresentationDef aDef = (AlfaPresentationDef)aNode.Tag; 
 
             aNode.Text = aDef.Name;
             aNode.ClearNodes();
@@ -726,15 +726,15 @@ namespace ZendeLin.Expand {
             // Кнопки.
             for (int k = 0; k < aDef.Buttons.Count; k++)
             {
-                TorlafenButton button = aDef.Buttons[k];
+                AlfaButton button = aDef.Buttons[k];
                 CreateButtonNode(aNode, button, aSelObject);
             }
 
             // Компоненты.
             for (int k = 0; k < aDef.Items.Count; k++)
             {
-                TorlafenPresentationItemDef itemDef = aDef.Items[k];
-                TorlafenExplNode itemNode = aNode.CreateNode(itemDef.ClassName) as TorlafenExplNode;
+                AlfaPresentationItemDef itemDef = aDef.Items[k];
+                AlfaExplNode itemNode = aNode.CreateNode(itemDef.ClassName) as AlfaExplNode;
                 itemNode.Tag = itemDef;
                 itemNode.Picture = "PresentationItem";
                 itemNode.HasMenu = true; 
@@ -752,13 +752,13 @@ namespace ZendeLin.Expand {
         }
 
         //---------------------------------------------
-        private void CreateSecondaryViewNode(TorlafenExplNode aParentNode, SecondaryViewDef aDef, object aSelObj)
+        private void CreateSecondaryViewNode(AlfaExplNode aParentNode, SecondaryViewDef aDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Tag = aDef;
             node.HasMenu = true;
             node.Picture = "SecondaryView.png";   
-            node.PictureType = TorlafenIconType.Small;
+            node.PictureType = AlfaIconType.Small;
 
             if (aDef == aSelObj)
             {
@@ -768,19 +768,19 @@ namespace ZendeLin.Expand {
             }
         }
         //---------------------------------------------
-        private void CreateButtonNode(TorlafenExplNode aParentNode, TorlafenButton aButtonDef, object aSelObj)
+        private void CreateButtonNode(AlfaExplNode aParentNode, AlfaButton aButtonDef, object aSelObj)
         {
             string name = aButtonDef.GetDesignName();
-            TorlafenExplNode node = null;
+            AlfaExplNode node = null;
 
             if (aParentNode.Tag is IButtonContainer)
             {
                 IButtonContainer parent = (IButtonContainer)aParentNode.Tag; 
-                node = aParentNode.CreateNode(name) as TorlafenExplNode;
+                node = aParentNode.CreateNode(name) as AlfaExplNode;
             }
             else
             {
-                node = aParentNode.CreateNode(name) as TorlafenExplNode;
+                node = aParentNode.CreateNode(name) as AlfaExplNode;
             }
 
             node.HasMenu = true;
@@ -812,7 +812,7 @@ namespace ZendeLin.Expand {
             // Menu items are built recursively under their button, to any depth.
             for (int k = 0; k < aButtonDef.MenuItems.Count; k++)
             {
-                TorlafenButton button = aButtonDef.MenuItems[k];
+                AlfaButton button = aButtonDef.MenuItems[k];
                 CreateButtonNode(node, button, aSelObj);
             }
         }
@@ -820,19 +820,19 @@ namespace ZendeLin.Expand {
         //---------------------------------------------    
         private void CreateXmlObjectsTree(object aSelObj)
         {
-            TorlafenViewManager viewMan = ms.ViewManager;
-            TorlafenStrArray groups = viewMan.GetXmlObjectsGroups();
+            AlfaViewManager viewMan = ms.ViewManager;
+            AlfaStrArray groups = viewMan.GetXmlObjectsGroups();
 
             for (int n = 0; n < groups.Count; n++)
             {
-                TorlafenExplNode groupNode = xmlObjectRoot.CreateNode(groups[n]) as TorlafenExplNode;
+                AlfaExplNode groupNode = xmlObjectRoot.CreateNode(groups[n]) as AlfaExplNode;
                 groupNode.Tag ="XmlObjectGroup";
                 groupNode.Picture = "Group";
                 groupNode.HasMenu = true; 
 
                 for (int k = 0; k < viewMan.XmlObjects.Count; k++)
                 {
-                    TorlafenXmlObject item = viewMan.XmlObjects[k];
+                    AlfaXmlObject item = viewMan.XmlObjects[k];
                     if (item.Group != groups[n]) { continue; }
                     CreateXmlObjectNode(groupNode, item, aSelObj); 
                 }
@@ -850,14 +850,14 @@ namespace ZendeLin.Expand {
 
             for (int k = 0; k < viewMan.XmlObjects.Count; k++)
             {
-                TorlafenXmlObject item = viewMan.XmlObjects[k];
+                AlfaXmlObject item = viewMan.XmlObjects[k];
                 if (item.Group != "") { continue; }
                 CreateXmlObjectNode(xmlObjectRoot, item, aSelObj); 
             }
         }
 
         //---------------------------------------------    
-        private void CreateXmlObjectNode(TorlafenExplNode aParentNode, TorlafenXmlObject anObj, object aSelObj)
+        private void CreateXmlObjectNode(AlfaExplNode aParentNode, AlfaXmlObject anObj, object aSelObj)
         {
             // In light mode, objects that are not Visible are skipped. A group of only such
             // objects ends up empty and is removed above.
@@ -866,7 +866,7 @@ namespace ZendeLin.Expand {
             {
                 return;
             }
-            TorlafenExplNode node = aParentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(anObj.Name) as AlfaExplNode;
             node.Tag = anObj;
    
     
@@ -884,19 +884,19 @@ namespace ZendeLin.Expand {
         {
             monitorRoot.Text = Tr.Translate("Monitor Templates"); 
 
-            TorlafenViewManager viewMan = ms.ViewManager;
-            TorlafenStrArray groups = viewMan.GetMonitorGroups();
+            AlfaViewManager viewMan = ms.ViewManager;
+            AlfaStrArray groups = viewMan.GetMonitorGroups();
 
             for (int n = 0; n < groups.Count; n++)
             {
-                TorlafenExplNode groupNode = monitorRoot.CreateNode(groups[n]) as TorlafenExplNode;
+                AlfaExplNode groupNode = monitorRoot.CreateNode(groups[n]) as AlfaExplNode;
                 groupNode.Tag = "MonitorGroup";
                 groupNode.Picture = "Group";
                 groupNode.HasMenu = true;
 
                 for (int k = 0; k < viewMan.Monitors.Count; k++)
                 {
-                    TorlafenStateMonitorDef item = viewMan.Monitors[k];
+                    AlfaStateMonitorDef item = viewMan.Monitors[k];
                     if (item.Group != groups[n]) { continue; }
                     CreateMonitorNode(groupNode, item, aSelObj); 
                 }
@@ -906,7 +906,7 @@ namespace ZendeLin.Expand {
             // groups.
             for (int k = 0; k < viewMan.Monitors.Count; k++)
             {
-                TorlafenStateMonitorDef item = viewMan.Monitors[k];
+                AlfaStateMonitorDef item = viewMan.Monitors[k];
                 if (item.Group != "") { continue; }
                 CreateMonitorNode(monitorRoot, item, aSelObj); 
             }

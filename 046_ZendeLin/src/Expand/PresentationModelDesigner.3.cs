@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design;
+using AlfaCore;
+using AlfaCore.Design;
 using PrideRen;
 using PrideRen.Expand;
 using System;
@@ -12,12 +12,12 @@ namespace ZendeLin.Expand
 {
   public partial class PresentationModelDesigner : ExpandDesigner, IPresentationModelDesigner
   {
-    private void CreateMonitorNode(TorlafenExplNode aParentNode, TorlafenStateMonitorDef aDef, object aSelObj)
+    private void CreateMonitorNode(AlfaExplNode aParentNode, AlfaStateMonitorDef aDef, object aSelObj)
     {
       // In light design mode, only protected monitors are shown.
       if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Protected)
         return;
-      TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+      AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
       node.Tag = aDef;
       node.Text = aDef.Name;
       node.Picture = "StateMonitor";
@@ -28,9 +28,9 @@ namespace ZendeLin.Expand
         CreateMonitorItemNode(node, aDef.Items[i], aSelObj);
     }
 
-    private void CreateMonitorItemNode(TorlafenExplNode aParentNode, TorlafenStateMonitorItemDef aDef, object aSelObj)
+    private void CreateMonitorItemNode(AlfaExplNode aParentNode, AlfaStateMonitorItemDef aDef, object aSelObj)
     {
-      TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+      AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
       node.Tag = aDef;
       node.Text = aDef.Name;
       node.Picture = "Presentation";
@@ -39,9 +39,9 @@ namespace ZendeLin.Expand
         SelectNode(node);
     }
 
-    private void RescanMonitorNode(TorlafenExplNode aNode)
+    private void RescanMonitorNode(AlfaExplNode aNode)
     {
-      TorlafenStateMonitorDef monDef = aNode.Tag as TorlafenStateMonitorDef;
+      AlfaStateMonitorDef monDef = aNode.Tag as AlfaStateMonitorDef;
       aNode.Text = monDef.Name;
       // Item nodes are rebuilt from scratch so they match the current item list. The monitor node
       // keeps its own place.
@@ -54,17 +54,17 @@ namespace ZendeLin.Expand
     private void CreateTextTemplateTree(object aSelObj)
     {
       textTemplateRoot.Text = Tr.Translate("Text Templates");
-      TorlafenViewManager vm = ms.ViewManager;
-      TorlafenStrArray groups = vm.GetTextTemplatesGroups();
+      AlfaViewManager vm = ms.ViewManager;
+      AlfaStrArray groups = vm.GetTextTemplatesGroups();
       for (int g = 0; g < groups.Count; g++)
       {
-        TorlafenExplNode groupNode = textTemplateRoot.CreateNode(groups[g]) as TorlafenExplNode;
+        AlfaExplNode groupNode = textTemplateRoot.CreateNode(groups[g]) as AlfaExplNode;
         groupNode.Tag = "TextTemplateGroup";
         groupNode.Picture = "Group";
         groupNode.HasMenu = true;
         for (int i = 0; i < vm.TextTemplates.Count; i++)
         {
-          TorlafenTextTemplate od = vm.TextTemplates[i];
+          AlfaTextTemplate od = vm.TextTemplates[i];
           if (od.Group != groups[g])
             continue;
           CreateTextTemplateNode(groupNode, od, aSelObj);
@@ -74,18 +74,18 @@ namespace ZendeLin.Expand
       // nodes.
       for (int i = 0; i < vm.TextTemplates.Count; i++)
       {
-        TorlafenTextTemplate od = vm.TextTemplates[i];
+        AlfaTextTemplate od = vm.TextTemplates[i];
         if (od.Group != "")
           continue;
         CreateTextTemplateNode(textTemplateRoot, od, aSelObj);
       }
     }
 
-    private void CreateTextTemplateNode(TorlafenExplNode aParentNode, TorlafenTextTemplate aDef, object aSelObj)
+    private void CreateTextTemplateNode(AlfaExplNode aParentNode, AlfaTextTemplate aDef, object aSelObj)
     {
       if (IsDesignLightMode && aDef.Visibility != QuanoLix.Visibility.Protected)
         return;
-      TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+      AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
       node.Tag = aDef;
       node.Text = aDef.Name;
       node.HasMenu = true;
@@ -94,12 +94,12 @@ namespace ZendeLin.Expand
         SelectNode(node);
       for (int i = 0; i < aDef.LocaleTexts.Count; i++)
       {
-        TorlafenLocaleTextTemplate localDef = aDef.LocaleTexts[i];
+        AlfaLocaleTextTemplate localDef = aDef.LocaleTexts[i];
         CreateLocaleTextNode(node, localDef, aSelObj);
       }
       for (int i = 0; i < aDef.Queries.Count; i++)
       {
-        TorlafenTextTemplateQuery qDef = aDef.Queries[i];
+        AlfaTextTemplateQuery qDef = aDef.Queries[i];
         // Query nodes never receive the selection object, so a selected query is not highlighted
         // on build.
         CreateTextTemplateQueryNode(node, qDef, null);
@@ -107,28 +107,28 @@ namespace ZendeLin.Expand
 
     }
 
-    private void RescanTextTemplateNode(TorlafenExplNode aNode)
+    private void RescanTextTemplateNode(AlfaExplNode aNode)
     {
-      TorlafenTextTemplate ttDef = aNode.Tag as TorlafenTextTemplate;
+      AlfaTextTemplate ttDef = aNode.Tag as AlfaTextTemplate;
       aNode.Text = ttDef.Name;
       aNode.ClearNodes();
       for (int i = 0; i < ttDef.LocaleTexts.Count; i++)
       {
-        TorlafenLocaleTextTemplate localDef = ttDef.LocaleTexts[i];
+        AlfaLocaleTextTemplate localDef = ttDef.LocaleTexts[i];
         CreateLocaleTextNode(aNode, localDef, null);
       }
       for (int i = 0; i < ttDef.Queries.Count; i++)
       {
-        TorlafenTextTemplateQuery qDef = ttDef.Queries[i];
+        AlfaTextTemplateQuery qDef = ttDef.Queries[i];
         CreateTextTemplateQueryNode(aNode, qDef, null);
       }
     }
 
-    private void CreateLocaleTextNode(TorlafenExplNode aParentNode, TorlafenLocaleTextTemplate aTextDef, object aSelObj)
+    private void CreateLocaleTextNode(AlfaExplNode aParentNode, AlfaLocaleTextTemplate aTextDef, object aSelObj)
     {
       if (IsDesignLightMode && aTextDef.Visibility != QuanoLix.Visibility.Protected)
         return;
-      TorlafenExplNode node = aParentNode.CreateNode(aTextDef.DisplayName) as TorlafenExplNode;
+      AlfaExplNode node = aParentNode.CreateNode(aTextDef.DisplayName) as AlfaExplNode;
       node.Tag = aTextDef;
       node.Picture = "TextTemplateLocale";
       node.HasMenu = true;
@@ -136,9 +136,9 @@ namespace ZendeLin.Expand
         SelectNode(node);
     }
 
-    private void CreateTextTemplateQueryNode(TorlafenExplNode aParentNode, TorlafenTextTemplateQuery aDef, object aSelObj)
+    private void CreateTextTemplateQueryNode(AlfaExplNode aParentNode, AlfaTextTemplateQuery aDef, object aSelObj)
     {
-      TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+      AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
       node.Tag = aDef;
       node.Picture = "SqlQuery";
       node.HasMenu = true;
@@ -150,11 +150,11 @@ namespace ZendeLin.Expand
     /// Removes every node in the subtree whose Tag equals the entry, and does not descend below a
     /// removed node.
     /// </summary>
-    private void RemoveNodes(TorlafenExplNode aNode, TorlafenViewEntry anEntry)
+    private void RemoveNodes(AlfaExplNode aNode, AlfaViewEntry anEntry)
     {
       if (aNode == null)
         return;
-      if (aNode.Tag is TorlafenViewEntry && ((TorlafenViewEntry)aNode.Tag).Equals(anEntry))
+      if (aNode.Tag is AlfaViewEntry && ((AlfaViewEntry)aNode.Tag).Equals(anEntry))
       {
         aNode.Remove();
         return;
@@ -174,32 +174,32 @@ namespace ZendeLin.Expand
     /// (reference equality). Renamed app and explorer nodes are removed and re-added so they move
     /// to the end of their parent's node list.
     /// </summary>
-    private void RescanNodeNames(TorlafenExplNode aNode, object anObj)
+    private void RescanNodeNames(AlfaExplNode aNode, object anObj)
     {
       if (aNode.Tag != null)
       {
-        TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
-        if (anObj is TorlafenAppDef && anObj == aNode.Tag && aNode.Text != ((TorlafenAppDef)aNode.Tag).Name)
+        AlfaExplNode parentNode = aNode.Parent as AlfaExplNode;
+        if (anObj is AlfaAppDef && anObj == aNode.Tag && aNode.Text != ((AlfaAppDef)aNode.Tag).Name)
         {
           aNode.Remove();
-          aNode.Text = ((TorlafenAppDef)aNode.Tag).Name;
+          aNode.Text = ((AlfaAppDef)aNode.Tag).Name;
           parentNode.Nodes.Add(aNode);
         }
         // After the re-add, the parent app's Explorers list is rebuilt from the node texts in
         // their current order, so the model's explorer order follows the tree order.
-        if (anObj is TorlafenExplorerDef && anObj == aNode.Tag && aNode.Text != ((TorlafenExplorerDef)aNode.Tag).Name)
+        if (anObj is AlfaExplorerDef && anObj == aNode.Tag && aNode.Text != ((AlfaExplorerDef)aNode.Tag).Name)
         {
           aNode.Remove();
-          aNode.Text = ((TorlafenExplorerDef)aNode.Tag).Name;
+          aNode.Text = ((AlfaExplorerDef)aNode.Tag).Name;
           parentNode.Nodes.Add(aNode);
-          TorlafenAppDef aapp = (TorlafenAppDef)parentNode.Tag;
+          AlfaAppDef aapp = (AlfaAppDef)parentNode.Tag;
           aapp.Explorers.Clear();
           for (int i = 0; i < parentNode.Nodes.Count; i++)
             aapp.Explorers.Adjoin(parentNode.Nodes[i].Text);
         }
-        if (anObj is TorlafenExplNodeDef && anObj == aNode.Tag)
+        if (anObj is AlfaExplNodeDef && anObj == aNode.Tag)
         {
-          TorlafenExplNodeDef enDef = (TorlafenExplNodeDef)anObj;
+          AlfaExplNodeDef enDef = (AlfaExplNodeDef)anObj;
           string nm = enDef.ClassName;
           if (enDef.Type != "")
             nm += "/" + enDef.Type;
@@ -208,23 +208,23 @@ namespace ZendeLin.Expand
         // The parent's entry is looked up by the node's old text, so the lookup must run before
         // the node text is changed. If the parent is not an explorer node definition, the node
         // text is left unchanged.
-        if (anObj is TorlafenWorkSpaceDef && anObj == aNode.Tag)
+        if (anObj is AlfaWorkSpaceDef && anObj == aNode.Tag)
         {
-          TorlafenWorkSpaceDef wsDef = (TorlafenWorkSpaceDef)aNode.Tag;
-          if (parentNode.Tag is TorlafenExplNodeDef)
+          AlfaWorkSpaceDef wsDef = (AlfaWorkSpaceDef)aNode.Tag;
+          if (parentNode.Tag is AlfaExplNodeDef)
           {
-            TorlafenExplNodeDef pen = (TorlafenExplNodeDef)parentNode.Tag;
+            AlfaExplNodeDef pen = (AlfaExplNodeDef)parentNode.Tag;
             // A negative index means no workspace entry has the old name, and no entry is renamed.
-            int ind = pen.Entries.IndexOf(TorlafenViewEntry.Types.WorkSpace, aNode.Text);
+            int ind = pen.Entries.IndexOf(AlfaViewEntry.Types.WorkSpace, aNode.Text);
             if (ind >= 0)
               pen.Entries[ind].Name = wsDef.Name;
             aNode.Text = wsDef.Name;
           }
         }
-        if (anObj is TorlafenViewDef && anObj == aNode.Tag)
-          aNode.Text = ((TorlafenViewDef)aNode.Tag).Name;
-        if (anObj is TorlafenViewScheme && anObj == aNode.Tag)
-          aNode.Text = ((TorlafenViewScheme)aNode.Tag).Name;
+        if (anObj is AlfaViewDef && anObj == aNode.Tag)
+          aNode.Text = ((AlfaViewDef)aNode.Tag).Name;
+        if (anObj is AlfaViewScheme && anObj == aNode.Tag)
+          aNode.Text = ((AlfaViewScheme)aNode.Tag).Name;
       }
       if (aNode.HasSubNodes)
       {
@@ -238,12 +238,12 @@ namespace ZendeLin.Expand
       if (editViewRoot == null)
         return;
       editViewRoot.ClearNodes();
-      TorlafenViewManager vm = ms.ViewManager;
+      AlfaViewManager vm = ms.ViewManager;
       vm.EditViews.Sort();
-      TorlafenStrArray gNames = new TorlafenStrArray();
+      AlfaStrArray gNames = new AlfaStrArray();
       for (int i = 0; i < vm.EditViews.Count; i++)
       {
-        TorlafenViewDef od = vm.EditViews[i];
+        AlfaViewDef od = vm.EditViews[i];
         // Private views are hidden in light design mode, so they must not contribute group names
         // either. Otherwise empty group nodes would appear.
         if (IsDesignLightMode && od.Visibility == QuanoLix.Visibility.Private)
@@ -257,12 +257,12 @@ namespace ZendeLin.Expand
       gNames.Sort();
       for (int j = 0; j < gNames.Count; j++)
       {
-        TorlafenExplNode groupNode = editViewRoot.CreateNode(gNames[j]) as TorlafenExplNode;
+        AlfaExplNode groupNode = editViewRoot.CreateNode(gNames[j]) as AlfaExplNode;
         groupNode.Tag = "GROUP";
         groupNode.HasMenu = true;
         for (int i = 0; i < vm.EditViews.Count; i++)
         {
-          TorlafenViewDef od = vm.EditViews[i];
+          AlfaViewDef od = vm.EditViews[i];
           if (od.Group != gNames[j])
             continue;
           if (IsDesignLightMode && od.Visibility == QuanoLix.Visibility.Private)
@@ -274,7 +274,7 @@ namespace ZendeLin.Expand
       // root.
       for (int i = 0; i < vm.EditViews.Count; i++)
       {
-        TorlafenViewDef od = vm.EditViews[i];
+        AlfaViewDef od = vm.EditViews[i];
         if (od.Group != "")
           continue;
         if (IsDesignLightMode && od.Visibility == QuanoLix.Visibility.Private)
@@ -292,22 +292,22 @@ namespace ZendeLin.Expand
       if (customEditorRoot == null)
         return;
 
-      TorlafenViewManager vm = ms.ViewManager;
+      AlfaViewManager vm = ms.ViewManager;
       customEditorRoot.ClearNodes();
       vm.CustomEditors.Sort();
 
-      TorlafenStrArray groupNames = new TorlafenStrArray();
+      AlfaStrArray groupNames = new AlfaStrArray();
       // Editors are bucketed by group in one pass. The empty-group bucket exists in the dictionary
       // but is kept out of groupNames, so it is not created as a group node.
-      Dictionary<string, List<TorlafenViewDef>> groups = new Dictionary<string, List<TorlafenViewDef>>();
+      Dictionary<string, List<AlfaViewDef>> groups = new Dictionary<string, List<AlfaViewDef>>();
 
       for (int i = 0; i < vm.CustomEditors.Count; i++)
       {
-        TorlafenViewDef od = vm.CustomEditors[i];
-        List<TorlafenViewDef> gbgb;
+        AlfaViewDef od = vm.CustomEditors[i];
+        List<AlfaViewDef> gbgb;
         if (!groups.TryGetValue(od.Group, out gbgb))
         {
-          gbgb = new List<TorlafenViewDef>();
+          gbgb = new List<AlfaViewDef>();
           groups.Add(od.Group, gbgb);
           if (od.Group != "")
             groupNames.Add(od.Group);
@@ -318,12 +318,12 @@ namespace ZendeLin.Expand
 
       for (int i = 0; i < groupNames.Count; i++)
       {
-        List<TorlafenViewDef> gbgb;
+        List<AlfaViewDef> gbgb;
         if (groups.TryGetValue(groupNames[i], out gbgb))
         {
-          TorlafenExplNode groupNode = customEditorRoot.CreateNode(groupNames[i]) as TorlafenExplNode;
+          AlfaExplNode groupNode = customEditorRoot.CreateNode(groupNames[i]) as AlfaExplNode;
           groupNode.Tag = "CE_GROUP";
-          foreach (TorlafenViewDef od in gbgb)
+          foreach (AlfaViewDef od in gbgb)
           {
             CreateEditViewNode(groupNode, od, anObj);
           }
@@ -349,17 +349,17 @@ namespace ZendeLin.Expand
       // The class settings root is created lazily on the first rescan.
       if (classSettingsRoot == null)
       {
-        classSettingsRoot = CreateSubNode(RootNode, "ClassSettings", Tr.Translate("Class Settings"), "ClassSettings", "Group") as TorlafenExplNode;
+        classSettingsRoot = CreateSubNode(RootNode, "ClassSettings", Tr.Translate("Class Settings"), "ClassSettings", "Group") as AlfaExplNode;
         classSettingsRoot.HasMenu = true;
       }
       classSettingsRoot.ClearNodes();
-      TorlafenViewManager vm = ms.ViewManager;
-      TorlafenStrArray clNames = null;
+      AlfaViewManager vm = ms.ViewManager;
+      AlfaStrArray clNames = null;
       if (IsDesignMode)
         clNames = ms.GetAllClassNames(true);
       else
         clNames = ms.GetAllClassNames(true, true);
-      TorlafenStrArray arr2 = vm.ClassSettingsArray.GetAllClasses();
+      AlfaStrArray arr2 = vm.ClassSettingsArray.GetAllClasses();
       // Classes that only have settings are merged in, so settings for classes missing from the
       // model still show. Such classes get the warning picture.
       clNames.Adjoin(arr2);
@@ -368,9 +368,9 @@ namespace ZendeLin.Expand
       for (int i = 0; i < clNames.Count; i++)
       {
         string stereotype = "";
-        string cName = TorlafenClass.ParseClassName(clNames[i], ref stereotype);
+        string cName = AlfaClass.ParseClassName(clNames[i], ref stereotype);
         bool stOk = true;
-        TorlafenClass cls = ms.FindClassByName(cName);
+        AlfaClass cls = ms.FindClassByName(cName);
         if (cls == null)
         {
           stOk = false;
@@ -387,7 +387,7 @@ namespace ZendeLin.Expand
             }
           }
         }
-        TorlafenClassSettingsArray arr = new TorlafenClassSettingsArray();
+        AlfaClassSettingsArray arr = new AlfaClassSettingsArray();
         vm.ClassSettingsArray.FindByClass(cName, stereotype, arr);
         // Classes with no settings get no group node.
         if (arr.Count == 0)
@@ -397,7 +397,7 @@ namespace ZendeLin.Expand
         // Tag adds the "ClassSettings_" prefix to that label.
         if (stereotype != "")
           nm += ":" + stereotype;
-        TorlafenExplNode groupNode = classSettingsRoot.CreateNode(nm) as TorlafenExplNode;
+        AlfaExplNode groupNode = classSettingsRoot.CreateNode(nm) as AlfaExplNode;
         groupNode.Tag = "ClassSettings_" + nm;
         groupNode.HasMenu = true;
         if (stOk)
@@ -406,8 +406,8 @@ namespace ZendeLin.Expand
           groupNode.Picture = "Warning";
         for (int j = 0; j < arr.Count; j++)
         {
-          TorlafenClassSettings od = arr[j];
-          TorlafenExplNode cNode = CreateClassSettingsNode(groupNode, od, anObj);
+          AlfaClassSettings od = arr[j];
+          AlfaExplNode cNode = CreateClassSettingsNode(groupNode, od, anObj);
           if (!stOk)
             cNode.Picture = "Warning";
         }
@@ -417,10 +417,10 @@ namespace ZendeLin.Expand
     private void RescanViewScheme(object aSelNode)
     {
       viewSchemeRoot.ClearNodes();
-      TorlafenViewManager vm = ms.ViewManager;
+      AlfaViewManager vm = ms.ViewManager;
       for (int i = 0; i < vm.ViewSchemes.Count; i++)
       {
-        TorlafenViewScheme od = vm.ViewSchemes[i];
+        AlfaViewScheme od = vm.ViewSchemes[i];
         CreateViewSchemeNode(viewSchemeRoot, od, aSelNode);
       }
     }
@@ -428,9 +428,9 @@ namespace ZendeLin.Expand
     private void RescanWidgets(object aSelNode)
     {
       widgetRoot.ClearNodes();
-      foreach (TorlafenViewDef vd in ms.ViewManager.Widgets.Cast<TorlafenViewDef>())
+      foreach (AlfaViewDef vd in ms.ViewManager.Widgets.Cast<AlfaViewDef>())
       {
-        TorlafenExplNode vNode = widgetRoot.CreateNode(vd.Name) as TorlafenExplNode;
+        AlfaExplNode vNode = widgetRoot.CreateNode(vd.Name) as AlfaExplNode;
         vNode.Tag = vd;
         vNode.Picture = "Widget.png";
         vNode.HasMenu = true;
@@ -448,12 +448,12 @@ namespace ZendeLin.Expand
       if (conditionRoot.Nodes != null)
         conditionRoot.Nodes.Clear();
       ms.ViewManager.Conditions.Sort();
-      TorlafenStrArray groups = ms.ViewManager.Conditions.GetAllGroups(IsDesignMode);
+      AlfaStrArray groups = ms.ViewManager.Conditions.GetAllGroups(IsDesignMode);
       for (int j = 0; j < groups.Count; j++)
       {
         for (int i = 0; i < ms.ViewManager.Conditions.Count; i++)
         {
-          TorlafenConditionDef od = ms.ViewManager.Conditions[i];
+          AlfaConditionDef od = ms.ViewManager.Conditions[i];
           if (od.Group == groups[j])
             CreateConditionNode(od, aSelObj);
         }
@@ -461,7 +461,7 @@ namespace ZendeLin.Expand
       // Ungrouped conditions come after the grouped ones.
       for (int i = 0; i < ms.ViewManager.Conditions.Count; i++)
       {
-        TorlafenConditionDef od = ms.ViewManager.Conditions[i];
+        AlfaConditionDef od = ms.ViewManager.Conditions[i];
         if (od.Group == "")
           CreateConditionNode(od, aSelObj);
       }
@@ -471,11 +471,11 @@ namespace ZendeLin.Expand
     /// Reuses an existing group node that has the same text and the "ConditionGroup" tag, and
     /// creates one only when none exists yet. This keeps one node per group.
     /// </summary>
-    public void CreateConditionNode(TorlafenConditionDef anObj, object aSelObj)
+    public void CreateConditionNode(AlfaConditionDef anObj, object aSelObj)
     {
       if (IsDesignLightMode && anObj.Visibility != QuanoLix.Visibility.Protected)
         return;
-      TorlafenExplNode parentNode = null;
+      AlfaExplNode parentNode = null;
       if (anObj.Group != "")
       {
         if (conditionRoot.Nodes != null)
@@ -489,7 +489,7 @@ namespace ZendeLin.Expand
         }
         if (parentNode == null)
         {
-          parentNode = conditionRoot.CreateNode(anObj.Group) as TorlafenExplNode;
+          parentNode = conditionRoot.CreateNode(anObj.Group) as AlfaExplNode;
           parentNode.HasMenu = true;
           parentNode.Tag = "ConditionGroup";
           parentNode.Picture = "Group";
@@ -497,15 +497,15 @@ namespace ZendeLin.Expand
       }
       else
         parentNode = conditionRoot;
-      TorlafenExplNode node = parentNode.CreateNode(anObj.Name) as TorlafenExplNode;
+      AlfaExplNode node = parentNode.CreateNode(anObj.Name) as AlfaExplNode;
       node.Tag = anObj;
       SetNodeImage(node);
       node.HasMenu = true;
     }
 
-    private void SetNodeImage(TorlafenExplNode aNode)
+    private void SetNodeImage(AlfaExplNode aNode)
     {
-      TorlafenExecObjectDef scObj = aNode.Tag as TorlafenExecObjectDef;
+      AlfaExecObjectDef scObj = aNode.Tag as AlfaExecObjectDef;
       if (scObj != null)
       {
         aNode.Picture = ExpandUtils.GetObjectExplNodePicture(scObj);
@@ -527,13 +527,13 @@ namespace ZendeLin.Expand
         return;
       try
       {
-        TorlafenViewManager vm = ModelSource.ViewManager;
-        TorlafenExplNode n = SelectedNode;
-        TorlafenConditionDef cd = new TorlafenConditionDef();
+        AlfaViewManager vm = ModelSource.ViewManager;
+        AlfaExplNode n = SelectedNode;
+        AlfaConditionDef cd = new AlfaConditionDef();
         // A unique name avoids clashing with an existing condition that has the default name.
         cd.Name = vm.Conditions.GetUniqueName("Condition");
         if (IsDesignLightMode)
-          cd.Accessibility = TorlafenAccessibility.Protected;
+          cd.Accessibility = AlfaAccessibility.Protected;
         cd.TechInfo.ChangeTechInfoAsCreated(false);
         // A Tag that is a definition object rather than a string makes this cast throw, and the
         // catch below reports it as an error.
@@ -562,7 +562,7 @@ namespace ZendeLin.Expand
       state.Clear();
       try
       {
-        TorlafenExecObjectDef eod = SelectedNode.Tag as TorlafenExecObjectDef;
+        AlfaExecObjectDef eod = SelectedNode.Tag as AlfaExecObjectDef;
         if (eod != null)
         {
           eod.State = DefStates.Active;
@@ -589,7 +589,7 @@ namespace ZendeLin.Expand
             SetNodeImage(SelectedNode.Nodes[i]);
         }
         SetPropertyGridObject(SelectedNode);
-        TorlafenMMChangesTracker.SaveMMChangesTracking();
+        AlfaMMChangesTracker.SaveMMChangesTracking();
         PrepareTreeUpdate(SelectedNode, SelectedNode);
       }
       catch (Exception e)
@@ -606,7 +606,7 @@ namespace ZendeLin.Expand
     {
       try
       {
-        TorlafenExecObjectDef eod = SelectedNode.Tag as TorlafenExecObjectDef;
+        AlfaExecObjectDef eod = SelectedNode.Tag as AlfaExecObjectDef;
         if (eod != null)
         {
           eod.State = DefStates.Inactive;
@@ -629,7 +629,7 @@ namespace ZendeLin.Expand
             SetNodeImage(SelectedNode.Nodes[i]);
         }
         SetPropertyGridObject(SelectedNode);
-        TorlafenMMChangesTracker.SaveMMChangesTracking();
+        AlfaMMChangesTracker.SaveMMChangesTracking();
         PrepareTreeUpdate(SelectedNode, SelectedNode);
       }
       catch (Exception e)

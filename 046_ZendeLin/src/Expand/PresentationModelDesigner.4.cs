@@ -3,8 +3,8 @@ using System;
 using System.Windows.Forms;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
 
 using PrideRen;
 using PrideRen.Expand;
@@ -19,7 +19,7 @@ using ZendeLin.Designers.Contents;
 using QuanoLix.Database;
 using PrideRen.Helpers;
 using QuanoLix.Misc;
-using TorlafenCore.MetaData;
+using AlfaCore.MetaData;
 
 namespace ZendeLin.Expand
 {
@@ -34,7 +34,7 @@ namespace ZendeLin.Expand
                 // A node whose Tag is not a TorlafenExecObjectDef only gets the retired state
                 // through the condition root branch. Every other node just has its property grid
                 // and tree refreshed.
-                TorlafenExecObjectDef obj = SelectedNode.Tag as TorlafenExecObjectDef;
+                AlfaExecObjectDef obj = SelectedNode.Tag as AlfaExecObjectDef;
 
                 if (obj != null)
                 {
@@ -75,7 +75,7 @@ namespace ZendeLin.Expand
                 // This runs for every selection, even when neither branch changed anything, so the
                 // grid and tree always match the model afterwards.
                 SetPropertyGridObject(SelectedNode);
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
                 // The selected node is passed both as the node to update and as the node to keep
                 // selected.
                 PrepareTreeUpdate(SelectedNode, SelectedNode);
@@ -100,7 +100,7 @@ namespace ZendeLin.Expand
             // disables the item. For example, a folder node gives active != active, which is
             // false.
             DefStates objState = DefStates.active;
-            TorlafenExecObjectDef obj = SelectedNode.Tag as TorlafenExecObjectDef;
+            AlfaExecObjectDef obj = SelectedNode.Tag as AlfaExecObjectDef;
 
             if (obj != null)
             {
@@ -121,7 +121,7 @@ namespace ZendeLin.Expand
             // As in CeSetToActive, a node with no exec object defaults to the target state, which
             // disables the item.
             DefStates objState = DefStates.planned;
-            TorlafenExecObjectDef obj = SelectedNode.Tag as TorlafenExecObjectDef;
+            AlfaExecObjectDef obj = SelectedNode.Tag as AlfaExecObjectDef;
 
             if (obj != null)
             {
@@ -142,7 +142,7 @@ namespace ZendeLin.Expand
             // As in CeSetToActive, a node with no exec object defaults to the target state, which
             // disables the item.
             DefStates objState = DefStates.retired;
-            TorlafenExecObjectDef obj = SelectedNode.Tag as TorlafenExecObjectDef;
+            AlfaExecObjectDef obj = SelectedNode.Tag as AlfaExecObjectDef;
 
             if (obj != null)
             {
@@ -165,11 +165,11 @@ namespace ZendeLin.Expand
         private void RescanSelectors(object aSelNode)
         {
             selectorRoot.ClearNodes();
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             for (int i = 0; i < vm.Selectors.Count; i++)
             {
-                TorlafenSelectorDef def = vm.Selectors[i];
+                AlfaSelectorDef def = vm.Selectors[i];
 
                 if (IsDesignMode || def.Visibility == Visibility.active)
                 {
@@ -184,7 +184,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public void RescanSolutionManagers(object anObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             objManagerRoot.ClearNodes();
 
@@ -194,13 +194,13 @@ namespace ZendeLin.Expand
 
             for (int i = 0; i < vm.SolutionManagers.Count; i++)
             {
-                TorlafenSolutionManagerDef def = vm.SolutionManagers[i];
+                AlfaSolutionManagerDef def = vm.SolutionManagers[i];
 
                 // only active 
                 if (IsDesignLightMode && def.Visibility == Visibility.notActive)
                     continue;
 
-                TorlafenExplNode node = objManagerRoot.CreateNode(def.Name) as TorlafenExplNode;
+                AlfaExplNode node = objManagerRoot.CreateNode(def.Name) as AlfaExplNode;
                 node.Tag = def;
                 node.Picture = "SolutionManager";
                 node.HasMenu = true;
@@ -218,9 +218,9 @@ namespace ZendeLin.Expand
         /// Walks the whole subtree depth first. A workspace node is rescanned first and its rebuilt
         /// children are then visited too.
         /// </summary>
-        public void RescanWorkSpaces(TorlafenExplNode aNode)
+        public void RescanWorkSpaces(AlfaExplNode aNode)
         {
-            if (aNode.Tag is TorlafenWorkSpaceDef)
+            if (aNode.Tag is AlfaWorkSpaceDef)
             {
                 RescanWorkSpaceNode(aNode, false);
             }
@@ -242,13 +242,13 @@ namespace ZendeLin.Expand
         /// Recursive over the whole subtree. Every application node has its explorer children
         /// rebuilt.
         /// </summary>
-        public void RescanApplications(TorlafenExplNode aNode)
+        public void RescanApplications(AlfaExplNode aNode)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
-            if (aNode.Tag is TorlafenAppDef)
+            if (aNode.Tag is AlfaAppDef)
             {
-                TorlafenAppDef appDef = (TorlafenAppDef)aNode.Tag;
+                AlfaAppDef appDef = (AlfaAppDef)aNode.Tag;
 
                 aNode.ClearNodes();
 
@@ -259,11 +259,11 @@ namespace ZendeLin.Expand
                 {
                     // Explorers are stored by name on the application. Names with no matching
                     // explorer definition are skipped without a node.
-                    TorlafenExplorerDef explDef = vm.Explorers.FindByName(appDef.Explorers[n]);
+                    AlfaExplorerDef explDef = vm.Explorers.FindByName(appDef.Explorers[n]);
 
                     if (explDef != null)
                     {
-                        TorlafenExplNode pnlNode = aNode.CreateNode(explDef.Name) as TorlafenExplNode;
+                        AlfaExplNode pnlNode = aNode.CreateNode(explDef.Name) as AlfaExplNode;
 
                         pnlNode.Tag = explDef;
                         pnlNode.Picture = "Explorer";
@@ -288,7 +288,7 @@ namespace ZendeLin.Expand
         /// Finds the node tagged with this exact explorer object and rebuilds its children from the
         /// explorer's node definitions.
         /// </summary>
-        public void RescanExplorers(TorlafenExplNode aNode, TorlafenExplorerDef anExpl)
+        public void RescanExplorers(AlfaExplNode aNode, AlfaExplorerDef anExpl)
         {
             if (aNode.Tag == anExpl)
             {
@@ -298,7 +298,7 @@ namespace ZendeLin.Expand
                 for (int i = 0; i < anExpl.Nodes.Count; i++)
                 {
                     // The cast throws if an entry in anExpl.Nodes is not a TorlafenExplNodeDef.
-                    TorlafenExplNodeDef explNodeDef = (TorlafenExplNodeDef)anExpl.Nodes[i];
+                    AlfaExplNodeDef explNodeDef = (AlfaExplNodeDef)anExpl.Nodes[i];
                     CreateExplorerClassNode(aNode, explNodeDef);
                 }
                 // Returns here, so nodes below a matched explorer node are not searched again.
@@ -320,7 +320,7 @@ namespace ZendeLin.Expand
         /// </summary>
         public void RescanPresentationObjects(Object anObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
             presentationRoot.ClearNodes();
 
             vm.Presentations.Sort();
@@ -333,7 +333,7 @@ namespace ZendeLin.Expand
 
         public void RescanXmlObjects(Object anObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
             xmlObjectRoot.ClearNodes();
 
             vm.XmlObjects.Sort();
@@ -350,7 +350,7 @@ namespace ZendeLin.Expand
             if (_contentAreaRoot == null)
                 return;
 
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             _contentAreaRoot.ClearNodes();
 
@@ -370,7 +370,7 @@ namespace ZendeLin.Expand
             if (wizardRoot == null)
                 return;
 
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             wizardRoot.ClearNodes();
 
@@ -384,7 +384,7 @@ namespace ZendeLin.Expand
 
         public void RescanTextTemplates(Object anObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
             textTemplateRoot.ClearNodes();
 
@@ -398,7 +398,7 @@ namespace ZendeLin.Expand
 
         public void RescanMonitors(Object anObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
             monitorRoot.ClearNodes();
 
             vm.Monitors.Sort();
@@ -417,15 +417,15 @@ namespace ZendeLin.Expand
         /// Accepts either a workspace definition or a view entry flagged as a workspace. The lookup
         /// by name can still return null.
         /// </summary>
-        public TorlafenWorkSpaceDef GetWorkspace(TorlafenExplNode aNode)
+        public AlfaWorkSpaceDef GetWorkspace(AlfaExplNode aNode)
         {
-            if (aNode.Tag is TorlafenWorkSpaceDef)
+            if (aNode.Tag is AlfaWorkSpaceDef)
             {
-                return (TorlafenWorkSpaceDef)aNode.Tag;
+                return (AlfaWorkSpaceDef)aNode.Tag;
             }
-            else if (aNode.Tag is TorlafenViewEntry)
+            else if (aNode.Tag is AlfaViewEntry)
             {
-                TorlafenViewEntry info = (TorlafenViewEntry)aNode.Tag;
+                AlfaViewEntry info = (AlfaViewEntry)aNode.Tag;
 
                 if (info.IsWorkspace)
                 {
@@ -438,24 +438,24 @@ namespace ZendeLin.Expand
         /// <summary>
         /// Resolves a graphic view from three tag kinds. A cockpit without a ViewDef yields null.
         /// </summary>
-        public TorlafenViewDef GetGraphicView(TorlafenExplNode aNode)
+        public AlfaViewDef GetGraphicView(AlfaExplNode aNode)
         {
-            if (aNode.Tag is TorlafenViewDef)
+            if (aNode.Tag is AlfaViewDef)
             {
-                return (TorlafenViewDef)aNode.Tag;
+                return (AlfaViewDef)aNode.Tag;
             }
-            else if (aNode.Tag is TorlafenViewEntry)
+            else if (aNode.Tag is AlfaViewEntry)
             {
-                TorlafenViewEntry info = (TorlafenViewEntry)aNode.Tag;
+                AlfaViewEntry info = (AlfaViewEntry)aNode.Tag;
 
                 if (info.IsGraphicView)
                 {
                     return ms.ViewManager.GetGraphicViewDef(info.Name);
                 }
             }
-            else if (aNode.Tag is TorlafenObjectCockpitDef)
+            else if (aNode.Tag is AlfaObjectCockpitDef)
             {
-                TorlafenObjectCockpitDef info = (TorlafenObjectCockpitDef)aNode.Tag;
+                AlfaObjectCockpitDef info = (AlfaObjectCockpitDef)aNode.Tag;
 
                 if (info.ViewDef != null)
                     return info.ViewDef;
@@ -467,29 +467,29 @@ namespace ZendeLin.Expand
         /// Checks the node itself first, then its ancestors, and returns the nearest graphic view
         /// node, or null at the root.
         /// </summary>
-        private TorlafenExplNode GetViewNode(TorlafenExplNode aNode)
+        private AlfaExplNode GetViewNode(AlfaExplNode aNode)
         {
             while (aNode != null)
             {
-                if ((aNode.Tag is TorlafenViewDef) ||
-                    ((aNode.Tag is TorlafenViewEntry) && (((TorlafenViewEntry)aNode.Tag).IsGraphicView)))
+                if ((aNode.Tag is AlfaViewDef) ||
+                    ((aNode.Tag is AlfaViewEntry) && (((AlfaViewEntry)aNode.Tag).IsGraphicView)))
                 {
                     return aNode;
                 }
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             }
             return null;
         }
 
-        private TorlafenExplNode GetPresentationObjectNode(TorlafenExplNode aNode)
+        private AlfaExplNode GetPresentationObjectNode(AlfaExplNode aNode)
         {
             while (aNode != null)
             {
-                if (aNode.Tag is TorlafenPresentationDef)
+                if (aNode.Tag is AlfaPresentationDef)
                 {
                     return aNode;
                 }
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             }
             return null;
         }
@@ -498,15 +498,15 @@ namespace ZendeLin.Expand
         /// Unlike GetGraphicView, any view entry is looked up by name here, without checking
         /// IsGraphicView.
         /// </summary>
-        private TorlafenViewDef GetViewDefFromNode(TorlafenExplNode aNode)
+        private AlfaViewDef GetViewDefFromNode(AlfaExplNode aNode)
         {
-            if (aNode.Tag is TorlafenViewDef)
+            if (aNode.Tag is AlfaViewDef)
             {
-                return (TorlafenViewDef)aNode.Tag;
+                return (AlfaViewDef)aNode.Tag;
             }
-            if (aNode.Tag is TorlafenViewEntry)
+            if (aNode.Tag is AlfaViewEntry)
             {
-                TorlafenViewEntry info = (TorlafenViewEntry)aNode.Tag;
+                AlfaViewEntry info = (AlfaViewEntry)aNode.Tag;
                 return ms.ViewManager.GetGraphicViewDef(info.Name);
             }
             return null;
@@ -516,7 +516,7 @@ namespace ZendeLin.Expand
         /// Needs an exact runtime type match, so subclasses of aType are not found.
         /// GetCurrentTypeNode does accept subclasses.
         /// </summary>
-        private TorlafenExplNode FindParentNodeByType(TorlafenExplNode aNode, Object aType)
+        private AlfaExplNode FindParentNodeByType(AlfaExplNode aNode, Object aType)
         {
             while (aNode != null)
             {
@@ -525,7 +525,7 @@ namespace ZendeLin.Expand
                     if (aNode.Tag.GetType().Equals(aType))
                         return aNode;
                 }
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             }
             return null;
         }
@@ -535,24 +535,24 @@ namespace ZendeLin.Expand
         /// Returns the nearest ancestor, or the node itself, whose Tag is a content area
         /// definition.
         /// </summary>
-        public TorlafenExplNode GetContentAreaNode(TorlafenExplNode aNode)
+        public AlfaExplNode GetContentAreaNode(AlfaExplNode aNode)
         {
             while (aNode != null)
             {
-                if (aNode.Tag is TorlafenObjectViewDef)
+                if (aNode.Tag is AlfaObjectViewDef)
                 {
                     return aNode;
                 }
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             }
             return null;
         }
 
-        public TorlafenObjectViewDef GetContentArea(TorlafenExplNode aNode)
+        public AlfaObjectViewDef GetContentArea(AlfaExplNode aNode)
         {
-            TorlafenExplNode node = GetContentAreaNode(aNode);
+            AlfaExplNode node = GetContentAreaNode(aNode);
             if (node != null)
-                return (TorlafenObjectViewDef)node.Tag;
+                return (AlfaObjectViewDef)node.Tag;
             else
                 return null;
         }
@@ -561,24 +561,24 @@ namespace ZendeLin.Expand
         /// Handles a presentation node, a button directly under it, or a button under a button.
         /// Deeper button nesting returns null.
         /// </summary>
-        private TorlafenPresentationDef GetPresentationObjectFromNode(TorlafenExplNode aNode)
+        private AlfaPresentationDef GetPresentationObjectFromNode(AlfaExplNode aNode)
         {
             if (aNode == null || aNode.Tag == null)
             {
                 return null;
             }
 
-            if (aNode.Tag is TorlafenPresentationDef)
+            if (aNode.Tag is AlfaPresentationDef)
             {
-                return (TorlafenPresentationDef)aNode.Tag;
+                return (AlfaPresentationDef)aNode.Tag;
             }
-            else if (aNode.Tag is TorlafenButton && aNode.Parent.Tag is TorlafenPresentationDef)
+            else if (aNode.Tag is AlfaButton && aNode.Parent.Tag is AlfaPresentationDef)
             {
-                return (TorlafenPresentationDef)aNode.Parent.Tag;
+                return (AlfaPresentationDef)aNode.Parent.Tag;
             }
-            else if (aNode.Tag is TorlafenButton && aNode.Parent.Tag is TorlafenButton)
+            else if (aNode.Tag is AlfaButton && aNode.Parent.Tag is AlfaButton)
             {
-                return (TorlafenPresentationDef)aNode.Parent.Parent.Tag;
+                return (AlfaPresentationDef)aNode.Parent.Parent.Tag;
             }
 
             return null;
@@ -588,24 +588,24 @@ namespace ZendeLin.Expand
         /// Same shapes as GetPresentationObjectFromNode, but returns the node instead of its
         /// definition.
         /// </summary>
-        private TorlafenExplNode GetPresentationNodeFromNode(TorlafenExplNode aNode)
+        private AlfaExplNode GetPresentationNodeFromNode(AlfaExplNode aNode)
         {
             if (aNode == null || aNode.Tag == null)
             {
                 return null;
             }
 
-            if (aNode.Tag is TorlafenPresentationDef)
+            if (aNode.Tag is AlfaPresentationDef)
             {
                 return aNode;
             }
-            else if (aNode.Tag is TorlafenButton && aNode.Parent.Tag is TorlafenPresentationDef)
+            else if (aNode.Tag is AlfaButton && aNode.Parent.Tag is AlfaPresentationDef)
             {
-                return aNode.Parent as TorlafenExplNode;
+                return aNode.Parent as AlfaExplNode;
             }
-            else if (aNode.Tag is TorlafenButton && aNode.Parent.Tag is TorlafenButton)
+            else if (aNode.Tag is AlfaButton && aNode.Parent.Tag is AlfaButton)
             {
-                return aNode.Parent.Parent as TorlafenExplNode;
+                return aNode.Parent.Parent as AlfaExplNode;
             }
 
             return null;
@@ -615,36 +615,36 @@ namespace ZendeLin.Expand
         /// Climbs recursively. For example, an item under a presentation under a view under a class
         /// entry resolves through each parent to the selector above the class entry.
         /// </summary>
-        private TorlafenSelectorDef GetSelectorDefFromNode(TorlafenExplNode aNode)
+        private AlfaSelectorDef GetSelectorDefFromNode(AlfaExplNode aNode)
         {
             if (aNode == null || aNode.Tag == null)
             {
                 return null;
             }
 
-            if (aNode.Tag is TorlafenSelectorDef)
+            if (aNode.Tag is AlfaSelectorDef)
             {
-                return (TorlafenSelectorDef)aNode.Tag;
+                return (AlfaSelectorDef)aNode.Tag;
             }
-            else if (aNode.Tag is TorlafenSelectorClassEntry && aNode.Parent.Tag is TorlafenSelectorDef)
+            else if (aNode.Tag is AlfaSelectorClassEntry && aNode.Parent.Tag is AlfaSelectorDef)
             {
-                return (TorlafenSelectorDef)aNode.Parent.Tag;
+                return (AlfaSelectorDef)aNode.Parent.Tag;
             }
-            else if (aNode.Tag is TorlafenViewDef && aNode.Parent != null && aNode.Parent.Tag is TorlafenSelectorClassEntry)
+            else if (aNode.Tag is AlfaViewDef && aNode.Parent != null && aNode.Parent.Tag is AlfaSelectorClassEntry)
             {
-                return GetSelectorDefFromNode(aNode.Parent as TorlafenExplNode);
+                return GetSelectorDefFromNode(aNode.Parent as AlfaExplNode);
             }
-            else if (aNode.Tag is TorlafenPresentationDef && aNode.Parent != null && aNode.Parent.Tag is TorlafenViewDef)
+            else if (aNode.Tag is AlfaPresentationDef && aNode.Parent != null && aNode.Parent.Tag is AlfaViewDef)
             {
-                return GetSelectorDefFromNode(aNode.Parent as TorlafenExplNode);
+                return GetSelectorDefFromNode(aNode.Parent as AlfaExplNode);
             }
-            else if (aNode.Tag is TorlafenPresentationItemDef && aNode.Parent != null && aNode.Parent.Tag is TorlafenPresentationDef)
+            else if (aNode.Tag is AlfaPresentationItemDef && aNode.Parent != null && aNode.Parent.Tag is AlfaPresentationDef)
             {
-                return GetSelectorDefFromNode(aNode.Parent as TorlafenExplNode);
+                return GetSelectorDefFromNode(aNode.Parent as AlfaExplNode);
             }
-            else if (aNode.Tag is TorlafenButton && aNode.Parent != null && aNode.Parent.Tag is TorlafenPresentationDef)
+            else if (aNode.Tag is AlfaButton && aNode.Parent != null && aNode.Parent.Tag is AlfaPresentationDef)
             {
-                return GetSelectorDefFromNode(aNode.Parent as TorlafenExplNode);
+                return GetSelectorDefFromNode(aNode.Parent as AlfaExplNode);
             }
 
             return null;
@@ -653,7 +653,7 @@ namespace ZendeLin.Expand
         /// <summary>
         /// Returns the nearest container of buttons, starting with the node itself.
         /// </summary>
-        private IButtonContainer GetButtonContainerFromNode(TorlafenExplNode aNode)
+        private IButtonContainer GetButtonContainerFromNode(AlfaExplNode aNode)
         {
             while (aNode != null)
             {
@@ -661,12 +661,12 @@ namespace ZendeLin.Expand
                 {
                     return (IButtonContainer)aNode.Tag;
                 }
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             }
             return null;
         }
 
-        private TorlafenExplNode GetDataWorkbenchNode(TorlafenExplNode aNode)
+        private AlfaExplNode GetDataWorkbenchNode(AlfaExplNode aNode)
         {
             while (aNode != null)
             {
@@ -674,27 +674,27 @@ namespace ZendeLin.Expand
                 {
                     return aNode;
                 }
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             }
             return null;
         }
 
-        private TorlafenExplNode GetWizardNode(TorlafenExplNode aNode)
+        private AlfaExplNode GetWizardNode(AlfaExplNode aNode)
         {
             while (aNode != null)
             {
-                if (aNode.Tag is TorlafenWizardDef)
+                if (aNode.Tag is AlfaWizardDef)
                 {
                     return aNode;
                 }
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             }
             return null;
         }
 
-        private DecisionTreeDef GetCurrentDecisionTree(TorlafenExplNode aNode)
+        private DecisionTreeDef GetCurrentDecisionTree(AlfaExplNode aNode)
         {
-            TorlafenExplNode treeNode = GetCurrentTypeNode(aNode, typeof(DecisionTreeDef));
+            AlfaExplNode treeNode = GetCurrentTypeNode(aNode, typeof(DecisionTreeDef));
             if (treeNode != null)
                 return (DecisionTreeDef)(treeNode.Tag);
             else
@@ -703,7 +703,7 @@ namespace ZendeLin.Expand
         /// <summary>
         /// Matches the exact type or any subclass, and stops with null at the tree root.
         /// </summary>
-        private TorlafenExplNode GetCurrentTypeNode(TorlafenExplNode aNode, Type aType)
+        private AlfaExplNode GetCurrentTypeNode(AlfaExplNode aNode, Type aType)
         {
             while (true)
             {
@@ -721,25 +721,25 @@ namespace ZendeLin.Expand
                     return null;
                 }
 
-                aNode = aNode.Parent as TorlafenExplNode;
+                aNode = aNode.Parent as AlfaExplNode;
             }
         }
 
-        public bool IsViewEntryWorkspace(TorlafenExplNode aNode)
+        public bool IsViewEntryWorkspace(AlfaExplNode aNode)
         {
-            return (aNode.Tag is TorlafenViewEntry) && ((TorlafenViewEntry)aNode.Tag).IsWorkspace;
+            return (aNode.Tag is AlfaViewEntry) && ((AlfaViewEntry)aNode.Tag).IsWorkspace;
         }
 
-        private bool IsViewEntryContentPage(TorlafenExplNode aNode)
+        private bool IsViewEntryContentPage(AlfaExplNode aNode)
         {
-            return (aNode.Tag is TorlafenViewEntry) && (((TorlafenViewEntry)aNode.Tag).IsPage);
+            return (aNode.Tag is AlfaViewEntry) && (((AlfaViewEntry)aNode.Tag).IsPage);
         }
 
-        private bool IsContentAreaSubEntry(TorlafenExplNode aNode)
+        private bool IsContentAreaSubEntry(AlfaExplNode aNode)
         {
-            if ((aNode.Tag is TorlafenViewEntry)
-                && (aNode.Parent != null && aNode.Parent.Tag is TorlafenViewEntry)
-                    && (aNode.Parent.Parent != null && aNode.Parent.Parent.Tag is TorlafenObjectViewDef))
+            if ((aNode.Tag is AlfaViewEntry)
+                && (aNode.Parent != null && aNode.Parent.Tag is AlfaViewEntry)
+                    && (aNode.Parent.Parent != null && aNode.Parent.Parent.Tag is AlfaObjectViewDef))
             {
                 return true;
             }
@@ -749,64 +749,64 @@ namespace ZendeLin.Expand
         /// <summary>
         /// Only view entries flagged as system repository items count.
         /// </summary>
-        private bool IsContentRepositoryEntry(TorlafenExplNode aNode)
+        private bool IsContentRepositoryEntry(AlfaExplNode aNode)
         {
-            TorlafenViewEntry viewEntry = (aNode.Tag as TorlafenViewEntry);
+            AlfaViewEntry viewEntry = (aNode.Tag as AlfaViewEntry);
             if ((viewEntry != null) && viewEntry.IsSystemRepoItem)
                 return true;
 
             return false;
         }
 
-        private bool IsDefaultGuiScheme(TorlafenExplNode aNode)
+        private bool IsDefaultGuiScheme(AlfaExplNode aNode)
         {
             bool result = false;
-            if (aNode.Tag is TorlafenGuiScheme)
+            if (aNode.Tag is AlfaGuiScheme)
             {
-                result = ((TorlafenGuiScheme)aNode.Tag).Default;
+                result = ((AlfaGuiScheme)aNode.Tag).Default;
             }
 
             return result;
         }
 
-        private bool IsViewEntryGraphicView(TorlafenExplNode aNode)
+        private bool IsViewEntryGraphicView(AlfaExplNode aNode)
         {
-            return (aNode.Tag is TorlafenViewEntry) && (((TorlafenViewEntry)aNode.Tag).IsGraphicView);
+            return (aNode.Tag is AlfaViewEntry) && (((AlfaViewEntry)aNode.Tag).IsGraphicView);
         }
         #endregion
 
-        private bool IsViewEntryReport(TorlafenExplNode aNode)
+        private bool IsViewEntryReport(AlfaExplNode aNode)
         {
-            return (aNode.Tag is TorlafenViewEntry) && (((TorlafenViewEntry)aNode.Tag).IsReport);
+            return (aNode.Tag is AlfaViewEntry) && (((AlfaViewEntry)aNode.Tag).IsReport);
         }
 
-        private bool IsViewEntryProfile(TorlafenExplNode aNode)
+        private bool IsViewEntryProfile(AlfaExplNode aNode)
         {
-            return (aNode.Tag is TorlafenViewEntry) && (((TorlafenViewEntry)aNode.Tag).IsProfile);
+            return (aNode.Tag is AlfaViewEntry) && (((AlfaViewEntry)aNode.Tag).IsProfile);
         }
 
         /// <summary>
         /// Depth-first search that returns the first match in child order. A graphic view entry
         /// matches a view definition by name, not by reference.
         /// </summary>
-        private TorlafenExplNode FindViewNode(TorlafenExplNode aNode, Object anObj)
+        private AlfaExplNode FindViewNode(AlfaExplNode aNode, Object anObj)
         {
             if (aNode.Tag == anObj)
             {
                 return aNode;
             }
-            else if (aNode.Tag is TorlafenViewEntry)
+            else if (aNode.Tag is AlfaViewEntry)
             {
-                TorlafenViewEntry vEntry = (TorlafenViewEntry)aNode.Tag;
-                if (anObj is TorlafenViewDef && vEntry.Type == TorlafenViewEntry.Types.GRAPHICVIEW && vEntry.Name.Equals(((TorlafenViewDef)anObj).Name))
+                AlfaViewEntry vEntry = (AlfaViewEntry)aNode.Tag;
+                if (anObj is AlfaViewDef && vEntry.Type == AlfaViewEntry.Types.GRAPHICVIEW && vEntry.Name.Equals(((AlfaViewDef)anObj).Name))
                 {
                     return aNode;
                 }
             }
-            else if (aNode.Tag is TorlafenViewEntry && anObj is TorlafenViewDef)
+            else if (aNode.Tag is AlfaViewEntry && anObj is AlfaViewDef)
             {
-                TorlafenViewEntry vEntry = (TorlafenViewEntry)aNode.Tag;
-                if (vEntry.Type == TorlafenViewEntry.Types.GRAPHICVIEW && vEntry.Name.Equals(((TorlafenViewDef)anObj).Name))
+                AlfaViewEntry vEntry = (AlfaViewEntry)aNode.Tag;
+                if (vEntry.Type == AlfaViewEntry.Types.GRAPHICVIEW && vEntry.Name.Equals(((AlfaViewDef)anObj).Name))
                 {
                     return aNode;
                 }
@@ -816,7 +816,7 @@ namespace ZendeLin.Expand
             {
                 for (int i = 0; i < aNode.Nodes.Count; i++)
                 {
-                    TorlafenExplNode retNode = FindViewNode(aNode.Nodes[i], anObj);
+                    AlfaExplNode retNode = FindViewNode(aNode.Nodes[i], anObj);
                     if (retNode != null)
                         return retNode;
                 }

@@ -1,7 +1,7 @@
 using System;
 using MibeNor;
 using PrideRen;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Expand;
 using QuanoLix;
 using Point = System.Drawing.Point;
@@ -23,44 +23,44 @@ namespace ZendeLin.Expand
         /// Returns the editor for the grid, or null when no branch matches. The type checks run in
         /// sequence, so when a tag passes several of them the last matching branch sets the result.
         /// </summary>
-        public override TorlafenObjDescriptor GetPropertyGridDescriptor(TorlafenExplNode aNode)
+        public override AlfaObjDescriptor GetPropertyGridDescriptor(AlfaExplNode aNode)
         {
-            TorlafenObjDescriptor descriptor = null;
-            if (aNode.Tag is TorlafenObjectViewDef)
+            AlfaObjDescriptor descriptor = null;
+            if (aNode.Tag is AlfaObjectViewDef)
             {
-                TorlafenObjectViewDef viewArea = (TorlafenObjectViewDef)aNode.Tag;
+                AlfaObjectViewDef viewArea = (AlfaObjectViewDef)aNode.Tag;
                 viewArea.SetTag();
-                descriptor = new TorlafenObjectViewDefDescriptor(Grid, viewArea);
+                descriptor = new AlfaObjectViewDefDescriptor(Grid, viewArea);
             }
             if (aNode.Tag is ProfileGroupDef)
             {
                 ProfileGroupDef grpDef = (ProfileGroupDef)aNode.Tag;
-                TorlafenObjectViewDef viewArea = GetContentArea(aNode);
+                AlfaObjectViewDef viewArea = GetContentArea(aNode);
                 descriptor = new ProfileGroupDescriptor(Grid, grpDef, viewArea);
             }
             if (aNode.Tag is ProfilePropertyDef)
             {
-                TorlafenObjectViewDef viewArea = GetContentArea(aNode);
+                AlfaObjectViewDef viewArea = GetContentArea(aNode);
                 string oidClassName = viewArea.ClassName;
                 ProfilePropertyDef pdef = (ProfilePropertyDef)aNode.Tag;
                 descriptor = new ProfilePropertyDescriptor(Grid, pdef, oidClassName, viewArea);
             }
 
-            if (aNode.Tag is TorlafenObjectCockpitDef)
+            if (aNode.Tag is AlfaObjectCockpitDef)
             {
-                TorlafenObjectCockpitDef cockpitDef = (TorlafenObjectCockpitDef)aNode.Tag;
-                TorlafenObjectViewDef viewArea = GetContentArea(aNode);
-                descriptor = new TorlafenObjectCockpitDefDescriptor(Grid, viewArea, cockpitDef);
+                AlfaObjectCockpitDef cockpitDef = (AlfaObjectCockpitDef)aNode.Tag;
+                AlfaObjectViewDef viewArea = GetContentArea(aNode);
+                descriptor = new AlfaObjectCockpitDefDescriptor(Grid, viewArea, cockpitDef);
             }
 
-            if (aNode.Tag is TorlafenObjectCockpitViewEntry)
+            if (aNode.Tag is AlfaObjectCockpitViewEntry)
             {
                 // A cockpit view entry expects its parent node's tag to be a
                 // TorlafenObjectCockpitDef. Any other tag makes this cast throw.
-                TorlafenObjectCockpitDef cockpitDef1 = (TorlafenObjectCockpitDef)aNode.Parent.Tag;
-                TorlafenObjectViewDef viewArea = GetContentArea(aNode);
-                TorlafenObjectCockpitViewEntry cockpitEntry = (TorlafenObjectCockpitViewEntry)aNode.Tag;
-                descriptor = new TorlafenObjectCockpitViewEntryDescriptor(Grid, viewArea, cockpitDef1, cockpitEntry);
+                AlfaObjectCockpitDef cockpitDef1 = (AlfaObjectCockpitDef)aNode.Parent.Tag;
+                AlfaObjectViewDef viewArea = GetContentArea(aNode);
+                AlfaObjectCockpitViewEntry cockpitEntry = (AlfaObjectCockpitViewEntry)aNode.Tag;
+                descriptor = new AlfaObjectCockpitViewEntryDescriptor(Grid, viewArea, cockpitDef1, cockpitEntry);
             }
 
             // Content repository entries return here, so the general view-entry handling below
@@ -68,10 +68,10 @@ namespace ZendeLin.Expand
             // instead.
             if (IsContentRepositoryEntry(aNode) && !IsContentAreaSubEntry(aNode))
             {
-                TorlafenViewEntry entry = (TorlafenViewEntry)aNode.Tag;
+                AlfaViewEntry entry = (AlfaViewEntry)aNode.Tag;
                 // The settings object sits on the grandparent node. If it is not a
                 // TorlafenClassSettings, desObj is null and is passed to the descriptor as null.
-                var desObj = aNode.Parent.Parent.Tag as TorlafenClassSettings;
+                var desObj = aNode.Parent.Parent.Tag as AlfaClassSettings;
                 if (desObj != null)
                     if (this.IsDesignLightMode)
                         entry.Accessibility = desObj.Accessibility;
@@ -80,36 +80,36 @@ namespace ZendeLin.Expand
                 // it.
                 switch (entry.Type)
                 {
-                    case TorlafenViewEntry.Types.WorkSpaceTab:
-                    case TorlafenViewEntry.Types.ProgrammViewDef:
-                    case TorlafenViewEntry.Types.GraphicViewDef:
-                    case TorlafenViewEntry.Types.BshScript:
-                    case TorlafenViewEntry.Types.Composite:
-                    case TorlafenViewEntry.Types.ObjectReference:
-                    case TorlafenViewEntry.Types.Schedule:
+                    case AlfaViewEntry.Types.WorkSpaceTab:
+                    case AlfaViewEntry.Types.ProgrammViewDef:
+                    case AlfaViewEntry.Types.GraphicViewDef:
+                    case AlfaViewEntry.Types.BshScript:
+                    case AlfaViewEntry.Types.Composite:
+                    case AlfaViewEntry.Types.ObjectReference:
+                    case AlfaViewEntry.Types.Schedule:
                         descriptor = new ContentRepositoryEntryDescriptor(Grid, entry, desObj);
                         break;
                 }
                 return descriptor;
             }
 
-            if (aNode.Tag is TorlafenViewEntry)
+            if (aNode.Tag is AlfaViewEntry)
             {
 
-                TorlafenViewEntry entry = (TorlafenViewEntry)aNode.Tag;
+                AlfaViewEntry entry = (AlfaViewEntry)aNode.Tag;
 
-                TorlafenViewEntry parentEntry = null;
+                AlfaViewEntry parentEntry = null;
                 // A parent entry is passed on only when it is a composite. Any other parent is
                 // treated as none.
                 if (aNode.Parent != null)
                 {
-                    parentEntry = aNode.Parent.Tag as TorlafenViewEntry;
+                    parentEntry = aNode.Parent.Tag as AlfaViewEntry;
                     if (parentEntry != null)
-                        if (parentEntry.Type != TorlafenViewEntry.Types.Composite)
+                        if (parentEntry.Type != AlfaViewEntry.Types.Composite)
                             parentEntry = null;
                 }
 
-                TorlafenObjectViewDef viewArea = GetContentArea(aNode);
+                AlfaObjectViewDef viewArea = GetContentArea(aNode);
                 // viewArea may be null here, which skips the accessibility copy. The
                 // ProgrammViewDef, GraphicViewDef and BshScript cases still read viewArea.Version,
                 // but only when light mode is on.
@@ -120,47 +120,47 @@ namespace ZendeLin.Expand
 
                 switch (entry.Type)
                 {
-                    case TorlafenViewEntry.Types.WorkSpace:
+                    case AlfaViewEntry.Types.WorkSpace:
                         // The workspace definition is looked up by entry name. When none exists,
                         // descriptor stays null.
-                        TorlafenWorkSpaceDef worky = ms.ViewManager.GetWorkSpaceDef(entry.Name);
+                        AlfaWorkSpaceDef worky = ms.ViewManager.GetWorkSpaceDef(entry.Name);
                         if (worky == null)
                             break;
                         // Linking the definition back to its entry lets the descriptor reach the
                         // entry.
                         worky.ViewEntry = entry;
-                        descriptor = new TorlafenWorkSpaceDescriptor(Grid, worky, IsDesignLightMode);
+                        descriptor = new AlfaWorkSpaceDescriptor(Grid, worky, IsDesignLightMode);
                         break;
-                    case TorlafenViewEntry.Types.WorkSpaceTab:
+                    case AlfaViewEntry.Types.WorkSpaceTab:
                         // A workspace tab is edited through its graphic view definition, found by
                         // the entry's name.
-                        TorlafenViewDef graphicView = ms.ViewManager.GetGraphicViewDef(entry.Name);
+                        AlfaViewDef graphicView = ms.ViewManager.GetGraphicViewDef(entry.Name);
                         if (graphicView == null)
                             break;
                         graphicView.ViewEntry = entry;
-                        descriptor = new TorlafenViewDescriptor(Grid, graphicView, true);
+                        descriptor = new AlfaViewDescriptor(Grid, graphicView, true);
                         break;
-                    case TorlafenViewEntry.Types.Profile:
+                    case AlfaViewEntry.Types.Profile:
                         ObjectProfileDef entryProfile = entry.Profile;
                         if (entryProfile == null)
                             break;
                         entryProfile.ViewEntry = entry;
                         descriptor = new ObjectProfileDescriptor(Grid, entryProfile, viewArea);
                         break;
-                    case TorlafenViewEntry.Types.ProgrammViewDef:
+                    case AlfaViewEntry.Types.ProgrammViewDef:
                         // The flag is true only in light design mode for a SpieceClassic view
                         // area.
-                        descriptor = new TorlafenViewEntryDescriptor(Grid, entry, viewArea,
-                            (IsDesignLightMode && viewArea.Version == TorlafenObjectViewDef.Versions.SpieceClassic), parentEntry);
+                        descriptor = new AlfaViewEntryDescriptor(Grid, entry, viewArea,
+                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.SpieceClassic), parentEntry);
                         break;
 
-                    case TorlafenViewEntry.Types.GraphicViewDef:
-                        descriptor = new TorlafenViewEntryDescriptor(Grid, entry, viewArea,
-                            (IsDesignLightMode && viewArea.Version == TorlafenObjectViewDef.Versions.SpieceClassic), parentEntry);
+                    case AlfaViewEntry.Types.GraphicViewDef:
+                        descriptor = new AlfaViewEntryDescriptor(Grid, entry, viewArea,
+                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.SpieceClassic), parentEntry);
                         break;
-                    case TorlafenViewEntry.Types.BshScript:
-                        descriptor = new TorlafenViewEntryDescriptor(Grid, entry, viewArea,
-                            (IsDesignLightMode && viewArea.Version == TorlafenObjectViewDef.Versions.SpieceClassic), parentEntry);
+                    case AlfaViewEntry.Types.BshScript:
+                        descriptor = new AlfaViewEntryDescriptor(Grid, entry, viewArea,
+                            (IsDesignLightMode && viewArea.Version == AlfaObjectViewDef.Versions.SpieceClassic), parentEntry);
                         break;
                 }
             }

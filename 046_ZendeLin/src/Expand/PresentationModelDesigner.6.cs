@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using PrideRen;
 using PrideRen.Expand;
@@ -15,7 +15,7 @@ namespace ZendeLin.Expand
         /// </summary>
         /// <param name="aNode"></param>
         /// <param name="pd"></param>
-        public override void OnNodeChanged(TorlafenExplNode aNode, TorlafenObjPropDescriptor pd)
+        public override void OnNodeChanged(AlfaExplNode aNode, AlfaObjPropDescriptor pd)
         {
             // Для обработки необходимо сделать предварительную очистку
             state.Clear();
@@ -27,7 +27,7 @@ namespace ZendeLin.Expand
             if (aNode == null || aNode.Tag is string) return;
             // Запомним изменённый узел дерева
             state.Node = aNode;
-            TorlafenViewManager vm = this.ms.ViewManager;
+            AlfaViewManager vm = this.ms.ViewManager;
             // Текущий объект
             object oObj = pd.Owner.BaseObject;
             // For tech-info properties the descriptor owner is the tech-info block itself, so the
@@ -39,13 +39,13 @@ namespace ZendeLin.Expand
             if (oObj is IDefAttributes obj && obj.Name != aNode.Text.TrimEnd(" *"))
                 ExpandDesignerHelpers.RenameObject(this, obj, aNode.Text.TrimEnd(" *"));
 
-            if (oObj is IIxviDexInfo torlafenObj) torlafenObj.TechInfo.ChangeTechInfo();
+            if (oObj is IIxviDexInfo alfaObj) alfaObj.TechInfo.ChangeTechInfo();
 
-            if (aNode.Tag is TorlafenAppEnvDef modelRoot)
+            if (aNode.Tag is AlfaAppEnvDef modelRoot)
             {
                 SetChanges(modelRoot);
             }
-            else if (aNode.Tag is TorlafenAppDef menu)
+            else if (aNode.Tag is AlfaAppDef menu)
             {
                 RescanNodeNames(applRoot, aNode.Tag);
                 SelectNode(aNode);
@@ -54,15 +54,15 @@ namespace ZendeLin.Expand
                 state.Node = applRoot;
                 base.SelectedNode.EnsureVisible();
             }
-            else if (aNode.Tag is TorlafenExplorerDef explorer)
+            else if (aNode.Tag is AlfaExplorerDef explorer)
             {
-                TorlafenAppDef menuRoot = (TorlafenAppDef)aNode.Parent.Tag;
+                AlfaAppDef menuRoot = (AlfaAppDef)aNode.Parent.Tag;
                 // The loop walks backwards so that RemoveAt does not shift entries that have not
                 // been visited yet; names with no matching explorer in the view manager are
                 // dropped.
                 for (int i = menuRoot.Explorers.Count - 1; i >= 0; i--)
                 {
-                    TorlafenExplorerDef doubleExp3 = vm.Explorers.FindByName(menuRoot.Explorers[i]);
+                    AlfaExplorerDef doubleExp3 = vm.Explorers.FindByName(menuRoot.Explorers[i]);
                     if (doubleExp3 == null) menuRoot.Explorers.RemoveAt(i);
                     continue;
                 }
@@ -78,7 +78,7 @@ namespace ZendeLin.Expand
 
                 // The cast yields null if the parent is not a TorlafenExplNode, and the loop below
                 // would then throw; the parent is expected to be the group node.
-                TorlafenExplNode grpNode = aNode.Parent as TorlafenExplNode;
+                AlfaExplNode grpNode = aNode.Parent as AlfaExplNode;
                 // The group is rebuilt first, so the old child nodes are replaced; the loop then
                 // finds the new node by comparing Tag references with the explorer.
                 this.RescanApplications(grpNode);
@@ -97,25 +97,25 @@ namespace ZendeLin.Expand
                 state.Node = grpNode;
                 if (SelectedNode != null) SelectedNode.EnsureVisible();
             }
-            else if (aNode.Tag is TorlafenExplNodeDef menuItem)
+            else if (aNode.Tag is AlfaExplNodeDef menuItem)
             {
                 this.RescanNodeNames(applRoot, aNode.Tag);
 
                 this.SelectNode(aNode);
                 // Menu items have no definition of their own to mark; the change is recorded on
                 // the definition held by the parent node.
-                this.SetChanges((TorlafenObjectDef)aNode.Parent.Tag);
+                this.SetChanges((AlfaObjectDef)aNode.Parent.Tag);
 
                 SelectedNode.EnsureVisible();
             }
-            else if (oObj is TorlafenWorkSpaceDef temp)
+            else if (oObj is AlfaWorkSpaceDef temp)
             {
                 string sNewName = aNode.Text;
                 string sOldName = temp.Name;
                 // The label is set back to the stored name, so a typed new name is not applied
                 // here and the node always shows the definition's current name.
                 aNode.Text = sOldName;
-                if (aNode.Tag is TorlafenViewEntry entry) entry.Name = sOldName;
+                if (aNode.Tag is AlfaViewEntry entry) entry.Name = sOldName;
                 SetChanges(temp);
                 RescanWorkSpaceNode(aNode, false);
                 state.TreeChanged = true;
@@ -139,14 +139,14 @@ namespace ZendeLin.Expand
                 }
                 SetChanges(visTemp);
             }
-            else if (oObj is TorlafenViewDef tempView)
+            else if (oObj is AlfaViewDef tempView)
             {
-                var selector = FindParentNodeByType(aNode, typeof(TorlafenSelectorDef));
+                var selector = FindParentNodeByType(aNode, typeof(AlfaSelectorDef));
                 // A view inside a selector is stored as part of that selector, so the selector is
                 // marked as changed and nothing else is rebuilt.
                 if (selector != null)
                 {
-                    SetChanges((TorlafenSelectorDef)selector.Tag);
+                    SetChanges((AlfaSelectorDef)selector.Tag);
                     return;
                 }
                 SetChanges(tempView);
@@ -155,15 +155,15 @@ namespace ZendeLin.Expand
                 aNode.Text = sOldName;
                 switch (tempView.Type)
                 {
-                    case TorlafenViewDef.Types.EDIT:
+                    case AlfaViewDef.Types.EDIT:
                         // Without the root manager there are no edit-view roots to rebuild; the
                         // refresh goes up two levels instead. This assumes state.Node still holds
                         // aNode and has a parent and grandparent.
                         if (!bIsRootManager)
                         {
                             state.TreeChanged = true;
-                            state.Node = (TorlafenExplNode)state.Node.Parent;
-                            SelectedNode = (TorlafenExplNode)this.state.Node.Parent;
+                            state.Node = (AlfaExplNode)state.Node.Parent;
+                            SelectedNode = (AlfaExplNode)this.state.Node.Parent;
                             return;
                         }
                         vm.EditViews.Sort();
@@ -182,14 +182,14 @@ namespace ZendeLin.Expand
                         state.Node = editViewRoot;
                         if (SelectedNode != null) SelectedNode.EnsureVisible();
                         break;
-                    case TorlafenViewDef.Types.CUSTOM_EDITOR:
+                    case AlfaViewDef.Types.CUSTOM_EDITOR:
                         // This works the same as the EDIT case but uses the custom-editor list and
                         // root.
                         if (!bIsRootManager)
                         {
                             state.TreeChanged = true;
-                            state.Node = (TorlafenExplNode)state.Node.Parent;
-                            SelectedNode = (TorlafenExplNode)this.state.Node.Parent;
+                            state.Node = (AlfaExplNode)state.Node.Parent;
+                            SelectedNode = (AlfaExplNode)this.state.Node.Parent;
                             return;
                         }
                         vm.CustomEditors.Sort();
@@ -214,19 +214,19 @@ namespace ZendeLin.Expand
             // Если выбран профиль и его имя переименовали, то переименовать только узлы оберток для этого профиля
             else if (oObj is ObjectProfileDef)
             {
-                TorlafenExplNode grpNode = aNode.Parent as TorlafenExplNode;
+                AlfaExplNode grpNode = aNode.Parent as AlfaExplNode;
                 // A profile sits either under a content area or under a cockpit; for a cockpit the
                 // content area that owns it is one level higher.
-                if (grpNode.Tag is TorlafenObjectViewDef def)
+                if (grpNode.Tag is AlfaObjectViewDef def)
                 {
                     SetChanges(def);
                     RescanProfileNode(aNode, def);
                     SelectNode(aNode);
                     state.TreeChanged = true;
                 }
-                else if (grpNode.Tag is TorlafenObjectCockpitDef cockDef)
+                else if (grpNode.Tag is AlfaObjectCockpitDef cockDef)
                 {
-                    TorlafenObjectViewDef objDef = (TorlafenObjectViewDef)grpNode.Parent.Tag;
+                    AlfaObjectViewDef objDef = (AlfaObjectViewDef)grpNode.Parent.Tag;
                     SetChanges(objDef);
                     RescanProfileNode(grpNode, objDef);
                 }
@@ -234,21 +234,21 @@ namespace ZendeLin.Expand
             else if (oObj is ProfileGroupDef)
             {
                 aNode.Text = ((ProfileGroupDef)oObj).Caption;
-                TorlafenExplNode grpNode = aNode.Parent.Parent as TorlafenExplNode;
+                AlfaExplNode grpNode = aNode.Parent.Parent as AlfaExplNode;
                 // A group may be wrapped by a view-entry node, which adds one more level between
                 // the group and its owning definition.
-                if (grpNode.Tag is TorlafenViewEntry)
+                if (grpNode.Tag is AlfaViewEntry)
                 {
-                    grpNode = aNode.Parent.Parent.Parent as TorlafenExplNode;
+                    grpNode = aNode.Parent.Parent.Parent as AlfaExplNode;
                 }
-                if (grpNode.Tag is TorlafenObjectViewDef def)
+                if (grpNode.Tag is AlfaObjectViewDef def)
                 {
                     SetChanges(def);
                     RescanProfileGroupNode(aNode, (ProfileGroupDef)oObj, oObj);
                 }
-                else if (grpNode.Tag is TorlafenObjectCockpitDef cockDef)
+                else if (grpNode.Tag is AlfaObjectCockpitDef cockDef)
                 {
-                    TorlafenObjectViewDef objDef = (TorlafenObjectViewDef)grpNode.Parent.Tag;
+                    AlfaObjectViewDef objDef = (AlfaObjectViewDef)grpNode.Parent.Tag;
                     SetChanges(objDef);
                     RescanProfileGroupNode(aNode, (ProfileGroupDef)oObj, oObj);
                 }
@@ -258,24 +258,24 @@ namespace ZendeLin.Expand
                 // The cast to ProfileEntryDef relies on ProfilePropertyDef being an entry type;
                 // the label follows its Caption.
                 aNode.Text = ((ProfileEntryDef)oObj).Caption;
-                TorlafenExplNode grpNode = aNode.Parent.Parent as TorlafenExplNode;
+                AlfaExplNode grpNode = aNode.Parent.Parent as AlfaExplNode;
                 // A property may sit inside a group or a view entry, so the walk goes up one more
                 // level to reach the definition.
-                if (grpNode.Tag is ProfileGroupDef || grpNode.Tag is TorlafenViewEntry)
+                if (grpNode.Tag is ProfileGroupDef || grpNode.Tag is AlfaViewEntry)
                 {
-                    grpNode = grpNode.Parent as TorlafenExplNode;
+                    grpNode = grpNode.Parent as AlfaExplNode;
                 }
-                if (grpNode.Tag is TorlafenObjectViewDef def)
+                if (grpNode.Tag is AlfaObjectViewDef def)
                 {
                     SetChanges(def);
                 }
-                else if (grpNode.Tag is TorlafenObjectCockpitDef cockDef)
+                else if (grpNode.Tag is AlfaObjectCockpitDef cockDef)
                 {
-                    TorlafenObjectViewDef objDef = (TorlafenObjectViewDef)grpNode.Parent.Tag;
+                    AlfaObjectViewDef objDef = (AlfaObjectViewDef)grpNode.Parent.Tag;
                     SetChanges(objDef);
                 }
             }
-            else if (aNode.Tag is TorlafenViewEntry ve)
+            else if (aNode.Tag is AlfaViewEntry ve)
             {
                 if (!string.IsNullOrEmpty(ve.ConfigName))
                 {
@@ -287,56 +287,56 @@ namespace ZendeLin.Expand
                 }
                 if (IsViewEntryWorkspace(aNode))
                 {
-                    TorlafenWorkSpaceDef workspace = GetWorkspace(aNode);
+                    AlfaWorkSpaceDef workspace = GetWorkspace(aNode);
                     if (workspace != null) SetChanges(workspace);
                 }
                 else
                 {
                     if (IsViewEntryGraphicView(aNode))
                     {
-                        TorlafenViewDef viewDef = GetGraphicView(aNode);
+                        AlfaViewDef viewDef = GetGraphicView(aNode);
                         if (viewDef != null) SetChanges(viewDef);
                     }
                 }
                 // The definition that owns the entry depends on where it sits; only the first
                 // matching kind of parent is marked.
-                TorlafenExplNode grpNode = aNode.Parent as TorlafenExplNode;
-                if (grpNode.Tag is TorlafenObjectViewDef def)
+                AlfaExplNode grpNode = aNode.Parent as AlfaExplNode;
+                if (grpNode.Tag is AlfaObjectViewDef def)
                 {
                     SetChanges(def);
                 }
-                else if (grpNode.Tag is TorlafenObjectCockpitDef cockDef)
+                else if (grpNode.Tag is AlfaObjectCockpitDef cockDef)
                 {
-                    TorlafenObjectViewDef objDef = (TorlafenObjectViewDef)grpNode.Parent.Tag;
+                    AlfaObjectViewDef objDef = (AlfaObjectViewDef)grpNode.Parent.Tag;
                     SetChanges(objDef);
                 }
-                else if (grpNode.Tag is TorlafenExplNodeDef tag)
+                else if (grpNode.Tag is AlfaExplNodeDef tag)
                 {
-                    SetChanges((TorlafenObjectDef)grpNode.Parent.Tag);
+                    SetChanges((AlfaObjectDef)grpNode.Parent.Tag);
                 }
                 else if (this.IsViewEntryWorkspace(grpNode))
                 {
-                    TorlafenWorkSpaceDef workspace = this.GetWorkspace(grpNode);
+                    AlfaWorkSpaceDef workspace = this.GetWorkspace(grpNode);
                     SetChanges(workspace);
                 }
                 else if (ve.IsWorkspace)
                 {
-                    TorlafenWorkSpaceDef workspace = this.GetWorkspace(aNode);
+                    AlfaWorkSpaceDef workspace = this.GetWorkspace(aNode);
                     SetChanges(workspace);
                 }
 
             }
-            else if (aNode.Tag is TorlafenVisibilityRule visibilityRule)
+            else if (aNode.Tag is AlfaVisibilityRule visibilityRule)
             {
-                TorlafenViewDef viewDef = (TorlafenViewDef)aNode.Parent.Tag;
+                AlfaViewDef viewDef = (AlfaViewDef)aNode.Parent.Tag;
                 SetChanges(viewDef);
                 aNode.Text = visibilityRule.Name;
             }
-            else if (aNode.Tag is TorlafenClassPropSettings propEntry)
+            else if (aNode.Tag is AlfaClassPropSettings propEntry)
             {
-                TorlafenClassSettings classSettings = aNode.Parent.Parent.Tag as TorlafenClassSettings;
+                AlfaClassSettings classSettings = aNode.Parent.Parent.Tag as AlfaClassSettings;
                 SetChanges(classSettings);
-                this.BuildClassSettingsPropsNode((TorlafenExplNode)aNode.Parent.Parent, propEntry);
+                this.BuildClassSettingsPropsNode((AlfaExplNode)aNode.Parent.Parent, propEntry);
                 // The rebuild above replaces the property node, so the label is copied from
                 // whichever node is selected afterwards.
                 if (aNode != null && base.SelectedNode != null)
@@ -344,21 +344,21 @@ namespace ZendeLin.Expand
                     aNode.Text = base.SelectedNode.Text;
                 }
             }
-            else if (aNode.Tag is TorlafenClassSettings)
+            else if (aNode.Tag is AlfaClassSettings)
             {
-                TorlafenClassSettings classSettings = (TorlafenClassSettings)aNode.Tag;
+                AlfaClassSettings classSettings = (AlfaClassSettings)aNode.Tag;
                 string sClassName = classSettings.ClassName;
                 // sClassName is built here but never used afterwards.
                 if (classSettings.Stereotype != "")
                     sClassName = sClassName + ":" + classSettings.Stereotype;
                 aNode.Text = classSettings.Name;
-                SetChanges((TorlafenClassSettings)aNode.Tag);
+                SetChanges((AlfaClassSettings)aNode.Tag);
                 // The grid descriptor is captured before the rebuild so that the category and
                 // expand state can be copied onto the new descriptor below.
-                TorlafenObjDescriptor curPrevObjDesc = null;
-                if (base.Grid.SelectedObject is TorlafenObjDescriptor)
+                AlfaObjDescriptor curPrevObjDesc = null;
+                if (base.Grid.SelectedObject is AlfaObjDescriptor)
                 {
-                    curPrevObjDesc = base.Grid.SelectedObject as TorlafenObjDescriptor;
+                    curPrevObjDesc = base.Grid.SelectedObject as AlfaObjDescriptor;
                 }
                 // IsDefault changes affect sibling settings, so the whole class-settings tree is
                 // rebuilt; any other property rebuilds only this node.
@@ -371,10 +371,10 @@ namespace ZendeLin.Expand
                     RescanClassSettingsNode(aNode, classSettings);
                 }
                 base.SelectedNode.EnsureVisible();
-                TorlafenObjDescriptor curObjDesc = null;
-                if (base.Grid.SelectedObject is TorlafenObjDescriptor)
+                AlfaObjDescriptor curObjDesc = null;
+                if (base.Grid.SelectedObject is AlfaObjDescriptor)
                 {
-                    curObjDesc = base.Grid.SelectedObject as TorlafenObjDescriptor;
+                    curObjDesc = base.Grid.SelectedObject as AlfaObjDescriptor;
                 }
                 // The UI state is copied only when both descriptors exist and describe the same
                 // template class. The indexers assume every category key also exists in the new
@@ -393,16 +393,16 @@ namespace ZendeLin.Expand
                     {
                         PropertyDescriptor specPd1 = curPrevObjDesc.Members[i];
                         PropertyDescriptor specPd2 = curObjDesc.FindMember(specPd1.Name);
-                        if (specPd2 != null && specPd1 is TorlafenObjPropDescriptor && specPd2 is TorlafenObjPropDescriptor)
+                        if (specPd2 != null && specPd1 is AlfaObjPropDescriptor && specPd2 is AlfaObjPropDescriptor)
                         {
-                            ((TorlafenObjPropDescriptor)specPd2).IsExpanded = ((TorlafenObjPropDescriptor)specPd1).IsExpanded;
+                            ((AlfaObjPropDescriptor)specPd2).IsExpanded = ((AlfaObjPropDescriptor)specPd1).IsExpanded;
                         }
                     }
                 }
             }
-            else if (aNode.Tag is TorlafenViewScheme)
+            else if (aNode.Tag is AlfaViewScheme)
             {
-                var viewScheme = (TorlafenViewScheme)aNode.Tag;
+                var viewScheme = (AlfaViewScheme)aNode.Tag;
                 if (pd.Name == "Name")
                 {
                     string sOldName = viewScheme.Name;
@@ -414,9 +414,9 @@ namespace ZendeLin.Expand
                 aNode.Picture = "ViewScheme" + viewScheme.Accessibility + ".png";
                 SetChanges(viewScheme);
             }
-            else if (aNode.Tag is TorlafenPresentationDef ppDef)
+            else if (aNode.Tag is AlfaPresentationDef ppDef)
             {
-                TorlafenExplNode viewNode = GetViewNode(aNode);
+                AlfaExplNode viewNode = GetViewNode(aNode);
                 // A presentation outside any view is a top-level definition. Inside a view it is
                 // stored in that view, which is marked instead.
                 if (viewNode == null)
@@ -436,7 +436,7 @@ namespace ZendeLin.Expand
                 }
                 else
                 {
-                    TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+                    AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
                     SetChanges(viewDef);
 
                     RescanPresentationObjectNode(aNode, ppDef);
@@ -444,45 +444,45 @@ namespace ZendeLin.Expand
                     state.Node = aNode;
                 }
             }
-            else if (aNode.Tag is TorlafenPresentationItemDef pItemDef)
+            else if (aNode.Tag is AlfaPresentationItemDef pItemDef)
             {
-                TorlafenExplNode ppNode = GetPresentationObjectNode(aNode);
+                AlfaExplNode ppNode = GetPresentationObjectNode(aNode);
                 // The cast assumes the item always lies under a presentation node; a null ppNode
                 // would throw here.
-                TorlafenPresentationDef ownerDef = (TorlafenPresentationDef)ppNode.Tag;
+                AlfaPresentationDef ownerDef = (AlfaPresentationDef)ppNode.Tag;
 
-                TorlafenExplNode viewNode = GetViewNode(aNode);
+                AlfaExplNode viewNode = GetViewNode(aNode);
                 if (viewNode == null)
                 {
                     SetChanges(ownerDef);
                 }
                 else
                 {
-                    TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+                    AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
                     SetChanges(viewDef);
                 }
                 RescanPresentationObjectNode(ppNode, pItemDef);
                 state.TreeChanged = true;
                 state.Node = ppNode;
             }
-            else if (aNode.Tag is TorlafenButton)
+            else if (aNode.Tag is AlfaButton)
             {
-                TorlafenExplNode ppNode = GetPresentationObjectNode(aNode);
+                AlfaExplNode ppNode = GetPresentationObjectNode(aNode);
                 // A button belongs either to a presentation object or to a content area; each case
                 // marks a different owner.
                 if (ppNode != null)
                 {
-                    TorlafenPresentationDef ownerDef = GetPresentationObjectFromNode(aNode);
-                    TorlafenButton button = (TorlafenButton)aNode.Tag;
+                    AlfaPresentationDef ownerDef = GetPresentationObjectFromNode(aNode);
+                    AlfaButton button = (AlfaButton)aNode.Tag;
 
-                    TorlafenExplNode viewNode = GetViewNode(aNode);
+                    AlfaExplNode viewNode = GetViewNode(aNode);
                     if (viewNode == null)
                     {
                         SetChanges(ownerDef);
                     }
                     else
                     {
-                        TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+                        AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
                         SetChanges(viewDef);
                     }
                     RescanPresentationObjectNode(ppNode, button);
@@ -494,14 +494,14 @@ namespace ZendeLin.Expand
                     ppNode = GetContentAreaNode(aNode);
                     if (ppNode != null)
                     {
-                        TorlafenObjectViewDef aView = (TorlafenObjectViewDef)ppNode.Tag;
-                        TorlafenButton button = (TorlafenButton)aNode.Tag;
+                        AlfaObjectViewDef aView = (AlfaObjectViewDef)ppNode.Tag;
+                        AlfaButton button = (AlfaButton)aNode.Tag;
                         SetChanges(aView);
                         PresentationModelDesignerHelpers.RescanContentAreaNode(this, ppNode, button);
                     }
                 }
             }
-            else if (aNode.Tag is TorlafenStateMonitorDef stDef)
+            else if (aNode.Tag is AlfaStateMonitorDef stDef)
             {
                 aNode.Text = stDef.Name;
                 SetChanges(stDef);
@@ -515,10 +515,10 @@ namespace ZendeLin.Expand
                     if (SelectedNode != null) SelectedNode.EnsureVisible();
                 }
             }
-            else if (aNode.Tag is TorlafenStateMonitorItemDef stItemDef)
+            else if (aNode.Tag is AlfaStateMonitorItemDef stItemDef)
             {
                 aNode.Text = stItemDef.Name;
-                TorlafenStateMonitorDef monitorDef = (TorlafenStateMonitorDef)aNode.Parent.Tag;
+                AlfaStateMonitorDef monitorDef = (AlfaStateMonitorDef)aNode.Parent.Tag;
                 SetChanges(monitorDef);
 
                 if (!monitorDef.CompareTag())
@@ -530,22 +530,22 @@ namespace ZendeLin.Expand
                     if (SelectedNode != null) SelectedNode.EnsureVisible();
                 }
             }
-            else if (aNode.Tag is TorlafenSolutionManagerDef solutionManagerDef)
+            else if (aNode.Tag is AlfaSolutionManagerDef solutionManagerDef)
             {
-                aNode.Text = ((TorlafenSolutionManagerDef)aNode.Tag).Name;
+                aNode.Text = ((AlfaSolutionManagerDef)aNode.Tag).Name;
                 base.SelectedNode = aNode;
-                SetChanges(((TorlafenSolutionManagerDef)aNode.Tag));
+                SetChanges(((AlfaSolutionManagerDef)aNode.Tag));
             }
-            else if (aNode.Tag is TorlafenGuiScheme guiScheme)
+            else if (aNode.Tag is AlfaGuiScheme guiScheme)
             {
-                aNode.Text = ((TorlafenGuiScheme)aNode.Tag).Name;
+                aNode.Text = ((AlfaGuiScheme)aNode.Tag).Name;
                 // The icon name uses the lower-case accessibility value; for example Private gives
                 // "GuiScheme_private".
-                aNode.Picture = "GuiScheme_" + ((TorlafenGuiScheme)aNode.Tag).Accessibility.ToString().ToLower();
+                aNode.Picture = "GuiScheme_" + ((AlfaGuiScheme)aNode.Tag).Accessibility.ToString().ToLower();
                 base.SelectedNode = aNode;
-                SetChanges(((TorlafenGuiScheme)aNode.Tag));
+                SetChanges(((AlfaGuiScheme)aNode.Tag));
             }
-            else if (aNode.Tag is TorlafenXmlObject xmlObj)
+            else if (aNode.Tag is AlfaXmlObject xmlObj)
             {
                 SetChanges(xmlObj);
 
@@ -558,7 +558,7 @@ namespace ZendeLin.Expand
                     if (SelectedNode != null) SelectedNode.EnsureVisible();
                 }
             }
-            else if (aNode.Tag is TorlafenObjectViewDef contentArea)
+            else if (aNode.Tag is AlfaObjectViewDef contentArea)
             {
                 // Формирование узла повторно
                 string sCaption = contentArea.Name;
@@ -594,7 +594,7 @@ namespace ZendeLin.Expand
                     if (SelectedNode != null) SelectedNode.EnsureVisible();
                 }
             }
-            else if (aNode.Tag is TorlafenObjectCockpitDef objectCockipit)
+            else if (aNode.Tag is AlfaObjectCockpitDef objectCockipit)
             {
                 // Формирование узла повторно
                 string sCaption = objectCockipit.Name;
@@ -607,17 +607,17 @@ namespace ZendeLin.Expand
                     PresentationModelDesignerHelpers.RescanObjectCockpitNode(this, aNode, objectCockipit);
                 }
 
-                TorlafenObjectViewDef parentEntry = (TorlafenObjectViewDef)aNode.Parent.Tag;
+                AlfaObjectViewDef parentEntry = (AlfaObjectViewDef)aNode.Parent.Tag;
                 SetChanges(parentEntry);
             }
-            else if (aNode.Tag is TorlafenObjectCockpitViewEntry viewEntry)
+            else if (aNode.Tag is AlfaObjectCockpitViewEntry viewEntry)
             {
-                TorlafenObjectViewDef parentEntry = (TorlafenObjectViewDef)aNode.Parent.Parent.Tag;
+                AlfaObjectViewDef parentEntry = (AlfaObjectViewDef)aNode.Parent.Parent.Tag;
                 SetChanges(parentEntry);
             }
-            else if (aNode.Tag is TorlafenTextTemplate)
+            else if (aNode.Tag is AlfaTextTemplate)
             {
-                var oo = (TorlafenTextTemplate)aNode.Tag;
+                var oo = (AlfaTextTemplate)aNode.Tag;
                 SetChanges(oo);
 
                 if (!oo.CompareTag())
@@ -629,21 +629,21 @@ namespace ZendeLin.Expand
                     if (SelectedNode != null) SelectedNode.EnsureVisible();
                 }
             }
-            else if (aNode.Tag is TorlafenLocaleTextTemplate)
+            else if (aNode.Tag is AlfaLocaleTextTemplate)
             {
-                TorlafenTextTemplate oo = (TorlafenTextTemplate)aNode.Parent.Tag;
-                aNode.Text = ((TorlafenLocaleTextTemplate)aNode.Tag).DisplayName;
+                AlfaTextTemplate oo = (AlfaTextTemplate)aNode.Parent.Tag;
+                aNode.Text = ((AlfaLocaleTextTemplate)aNode.Tag).DisplayName;
                 SetChanges(oo);
             }
-            else if (aNode.Tag is TorlafenTextTemplateQuery)
+            else if (aNode.Tag is AlfaTextTemplateQuery)
             {
-                TorlafenTextTemplate oo = (TorlafenTextTemplate)aNode.Parent.Tag;
-                aNode.Text = ((TorlafenTextTemplateQuery)aNode.Tag).Name;
+                AlfaTextTemplate oo = (AlfaTextTemplate)aNode.Parent.Tag;
+                aNode.Text = ((AlfaTextTemplateQuery)aNode.Tag).Name;
                 SetChanges(oo);
             }
-            else if (aNode.Tag is TorlafenWizardDef)
+            else if (aNode.Tag is AlfaWizardDef)
             {
-                TorlafenWizardDef waiDef = (TorlafenWizardDef)aNode.Tag;
+                AlfaWizardDef waiDef = (AlfaWizardDef)aNode.Tag;
                 SetChanges(waiDef);
 
                 if (!waiDef.CompareTag())
@@ -655,8 +655,8 @@ namespace ZendeLin.Expand
                         state.TreeChanged = true;
                         string newName = waiDef.Name;
                         aNode.Text = newName;
-                        state.Node = (TorlafenExplNode)state.Node.Parent;
-                        SelectedNode = (TorlafenExplNode)this.state.Node.Parent;
+                        state.Node = (AlfaExplNode)state.Node.Parent;
+                        SelectedNode = (AlfaExplNode)this.state.Node.Parent;
                         return;
                     }
                     vm.Wizards.Sort();
@@ -666,9 +666,9 @@ namespace ZendeLin.Expand
                     if (SelectedNode != null) SelectedNode.EnsureVisible();
                 }
             }
-            else if (aNode.Tag is TorlafenWizardStep step)
+            else if (aNode.Tag is AlfaWizardStep step)
             {
-                TorlafenWizardDef oo = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
+                AlfaWizardDef oo = (AlfaWizardDef)GetWizardNode(aNode).Tag;
                 SetChanges(oo);
                 aNode.Text = step.Name;
                 if (pd.Name.Equals("Steps"))
@@ -681,28 +681,28 @@ namespace ZendeLin.Expand
                     state.Node = aNode;
                 }
             }
-            else if (aNode.Tag is TorlafenWizardCheck check)
+            else if (aNode.Tag is AlfaWizardCheck check)
             {
-                TorlafenWizardDef oo = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
+                AlfaWizardDef oo = (AlfaWizardDef)GetWizardNode(aNode).Tag;
                 SetChanges(oo);
                 aNode.Text = check.ToString();
             }
-            else if (aNode.Tag is TorlafenWizardCondition condition1)
+            else if (aNode.Tag is AlfaWizardCondition condition1)
             {
-                TorlafenWizardDef oo = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
+                AlfaWizardDef oo = (AlfaWizardDef)GetWizardNode(aNode).Tag;
                 SetChanges(oo);
                 aNode.Text = condition1.ToString();
             }
-            else if (aNode.Tag is TorlafenWizardAction action1)
+            else if (aNode.Tag is AlfaWizardAction action1)
             {
-                TorlafenWizardDef oo = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
+                AlfaWizardDef oo = (AlfaWizardDef)GetWizardNode(aNode).Tag;
                 SetChanges(oo);
                 aNode.Text = action1.ToString();
             }
-            else if (aNode.Tag is TorlafenWizardActionArray actionArray)
+            else if (aNode.Tag is AlfaWizardActionArray actionArray)
             {
-                TorlafenWizardDef oo = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-                TorlafenWizardStep stepTemp = (TorlafenWizardStep)aNode.Parent.Tag;
+                AlfaWizardDef oo = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+                AlfaWizardStep stepTemp = (AlfaWizardStep)aNode.Parent.Tag;
                 // The node Tag is pointed again at the step's current array of the matching event
                 // type. This is needed because the property edit may have replaced the array
                 // instance.
@@ -714,57 +714,57 @@ namespace ZendeLin.Expand
                 RescanWizardStepActions(aNode);
                 state.TreeChanged = true;
             }
-            else if (aNode.Tag is TorlafenWizardConditionArray)
+            else if (aNode.Tag is AlfaWizardConditionArray)
             {
-                TorlafenWizardDef oo = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-                TorlafenWizardStep stepTemp = (TorlafenWizardStep)aNode.Parent.Tag;
+                AlfaWizardDef oo = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+                AlfaWizardStep stepTemp = (AlfaWizardStep)aNode.Parent.Tag;
                 aNode.Tag = stepTemp.PreConditions;
                 SetChanges(oo);
                 RescanWizardStepConditions(aNode, null);
                 state.TreeChanged = true;
             }
-            else if (aNode.Tag is TorlafenWizardCheckArray)
+            else if (aNode.Tag is AlfaWizardCheckArray)
             {
-                TorlafenWizardDef oo = (TorlafenWizardDef)GetWizardNode(aNode).Tag;
-                TorlafenWizardStep stepTemp = (TorlafenWizardStep)aNode.Parent.Tag;
+                AlfaWizardDef oo = (AlfaWizardDef)GetWizardNode(aNode).Tag;
+                AlfaWizardStep stepTemp = (AlfaWizardStep)aNode.Parent.Tag;
                 aNode.Tag = stepTemp.CheckEntries;
                 SetChanges(oo);
                 RescanWizardStepCheckEntries(aNode);
                 state.TreeChanged = true;
             }
-            else if (aNode.Tag is TorlafenSelectorDef)
+            else if (aNode.Tag is AlfaSelectorDef)
             {
-                TorlafenSelectorDef selDef = (TorlafenSelectorDef)aNode.Tag;
+                AlfaSelectorDef selDef = (AlfaSelectorDef)aNode.Tag;
                 aNode.Text = selDef.Name;
                 SetChanges(selDef);
             }
-            else if (aNode.Tag is TorlafenSelectorClassEntry)
+            else if (aNode.Tag is AlfaSelectorClassEntry)
             {
-                TorlafenSelectorDef selDef = (TorlafenSelectorDef)aNode.Parent.Tag;
-                aNode.Text = ((TorlafenSelectorClassEntry)(aNode.Tag)).ClassName;
+                AlfaSelectorDef selDef = (AlfaSelectorDef)aNode.Parent.Tag;
+                aNode.Text = ((AlfaSelectorClassEntry)(aNode.Tag)).ClassName;
                 SetChanges(selDef);
             }
             else if (aNode.Tag is SecondaryViewDef)
             {
                 SecondaryViewDef secViewDef = (SecondaryViewDef)aNode.Tag;
                 aNode.Text = secViewDef.Name;
-                TorlafenViewDef primaryViewDef = secViewDef.PrimaryDef as TorlafenViewDef;
+                AlfaViewDef primaryViewDef = secViewDef.PrimaryDef as AlfaViewDef;
                 // A secondary view is stored inside its primary view, so both the primary view and
                 // the enclosing owner are marked.
                 SetChanges(primaryViewDef);
 
-                TorlafenObjectViewDef ove = this.GetParentObjectView(aNode);
+                AlfaObjectViewDef ove = this.GetParentObjectView(aNode);
                 if (ove != null)
                 {
                     SetChanges(ove);
                 }
                 else
                 {
-                    TorlafenExplNode wizardNode = this.GetWizardNode(aNode);
+                    AlfaExplNode wizardNode = this.GetWizardNode(aNode);
                     if (wizardNode != null)
                     {
                         // Если редактор вызывается из редактора мастера, то указания на необходимость изменения дерева не требуется
-                        TorlafenWizardDef wiz = wizardNode.Tag as TorlafenWizardDef;
+                        AlfaWizardDef wiz = wizardNode.Tag as AlfaWizardDef;
                         if (wiz != null)
                         {
                             SetChanges(wiz);
@@ -772,7 +772,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            else if (aNode.Tag is TorlafenConditionDef cond)
+            else if (aNode.Tag is AlfaConditionDef cond)
             {
                 SetChanges(cond);
                 RescanConditions(cond);

@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 using PrideRen.Expand;
@@ -14,7 +14,7 @@ namespace ZendeLin.Expand
 	/// blocks is the order of items in the menu. Several blocks return early, which also drops
 	/// every block below them.
 	/// </summary>
-	private void FillObjectContextMenu( WebDesignerMenu cMenu, TorlafenExplNode aNode)
+	private void FillObjectContextMenu( WebDesignerMenu cMenu, AlfaExplNode aNode)
         {
             if ((aNode.Tag is string) && (string)aNode.Tag == "ContentAreas")
             {
@@ -40,15 +40,15 @@ namespace ZendeLin.Expand
                 {
                     // Only nodes that resolve to a content area get the content area, page and
                     // profile group items. Other nodes skip straight to the shared blocks below.
-                    TorlafenObjectViewDef AView = GetContentArea(aNode);
+                    AlfaObjectViewDef AView = GetContentArea(aNode);
                     if (AView != null)
                     {   // content area menu items:
 
-                        if (aNode.Tag is TorlafenObjectViewDef)
+                        if (aNode.Tag is AlfaObjectViewDef)
                         {
                             // && binds tighter than ||, so design mode alone is enough; otherwise
                             // the area must be non-private and of version Ver2.
-                            if (IsDesignMode || !AView.IsPrivate && AView.Version == TorlafenObjectViewDef.Versions.Ver2)
+                            if (IsDesignMode || !AView.IsPrivate && AView.Version == AlfaObjectViewDef.Versions.Ver2)
                             {
                                 cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                                 cMenu.AddSeparator();
@@ -60,9 +60,9 @@ namespace ZendeLin.Expand
 
                             // Reached only when the tag is a content area definition. The designer
                             // item appears only when it is also a TorlafenObjectDef.
-                            if (aNode.Tag is TorlafenObjectDef)
+                            if (aNode.Tag is AlfaObjectDef)
                             {
-                                TorlafenObjectDef AObj = aNode.Tag as TorlafenObjectDef;
+                                AlfaObjectDef AObj = aNode.Tag as AlfaObjectDef;
                                 // The designer is offered only for objects without unsaved
                                 // changes. Outside design mode the object must also be public.
                                 if (!AObj.Changed && (IsDesignMode || AObj.IsPublic))
@@ -79,28 +79,28 @@ namespace ZendeLin.Expand
                         // content area page submenu items:
 
 
-                        TorlafenViewEntry vEntry = aNode.Tag as TorlafenViewEntry;
+                        AlfaViewEntry vEntry = aNode.Tag as AlfaViewEntry;
                         if (vEntry != null && vEntry.IsPage)
                         {
                             // Page entries read their rights from the parent node's content area.
                             // A page whose parent tag is not a TorlafenObjectViewDef gets only the
                             // common page items below.
-                            TorlafenObjectViewDef pView = aNode.Parent.Tag as TorlafenObjectViewDef;
+                            AlfaObjectViewDef pView = aNode.Parent.Tag as AlfaObjectViewDef;
                             if (pView != null)
                             {
                                 // The actor-based attribute section makes sense only when the
                                 // content area is bound to a class.
                                 if (!string.IsNullOrWhiteSpace(pView.ClassName))
-                                    cMenu.AddItem(Tr.Translate(TorlafenUIControlTexts.AttributeSectionViaActor), "");
+                                    cMenu.AddItem(Tr.Translate(AlfaUIControlTexts.AttributeSectionViaActor), "");
                                 cMenu.AddItem(Tr.Translate("Add Indicator Item"), "");
                                 cMenu.AddItem(Tr.Translate("Add Evaluation Item"), "");
                             }
-                            cMenu.AddItem(Tr.Translate(TorlafenUIControlTexts.AddAttributeSection), "");
+                            cMenu.AddItem(Tr.Translate(AlfaUIControlTexts.AddAttributeSection), "");
                             cMenu.AddItem(Tr.Translate("Add Report Item"), "");
                             cMenu.AddItem(Tr.Translate("Add Data Workbench Item"), "");
                             cMenu.AddItem(Tr.Translate("Add Content Area Item"), "");
                             cMenu.AddItem(Tr.Translate("Add Categorized Visual Item"), "");
-                            cMenu.AddItem(Tr.Translate(TorlafenUIControlTexts.AddClassEntryForPropertyValues), "");
+                            cMenu.AddItem(Tr.Translate(AlfaUIControlTexts.AddClassEntryForPropertyValues), "");
                             cMenu.AddSeparator();
                         }
 
@@ -110,7 +110,7 @@ namespace ZendeLin.Expand
                         {
                             // This repeats the lookup that produced AView above, which had to be
                             // non-null to reach this point.
-                            TorlafenObjectViewDef View = GetContentArea(aNode);
+                            AlfaObjectViewDef View = GetContentArea(aNode);
                             if (IsDesignMode || !View.IsPrivate)
                                 cMenu.AddItem(Tr.Translate("New Property"), "");
                         }
@@ -119,7 +119,7 @@ namespace ZendeLin.Expand
 
             // application environment:
 
-            if (aNode.Tag is TorlafenAppEnvDef)
+            if (aNode.Tag is AlfaAppEnvDef)
             {
                 if (IsDesignMode)
                 {
@@ -211,11 +211,11 @@ namespace ZendeLin.Expand
 
             // family settings array submenu items:
 
-            if (aNode.Tag is TorlafenClassPropSettingsArray)
+            if (aNode.Tag is AlfaClassPropSettingsArray)
             {
                 // The class is read from the grandparent node. A class-prop settings array is
                 // expected two levels below its TorlafenClass.
-                TorlafenClass AClass = aNode.Parent.Parent.Tag as TorlafenClass;
+                AlfaClass AClass = aNode.Parent.Parent.Tag as AlfaClass;
                 if (IsDesignMode || !AClass.IsPrivate)
                 {
                     cMenu.AddItem(Tr.Translate("Modify Access for Data Workbenches"), "CmCreateClassPropSettings");
@@ -244,9 +244,9 @@ namespace ZendeLin.Expand
             }
 
             // selector submenu items:
-            if (aNode.Tag is TorlafenSelectorDef)
+            if (aNode.Tag is AlfaSelectorDef)
             {
-                TorlafenSelectorDef ASelector = (TorlafenSelectorDef)aNode.Tag;
+                AlfaSelectorDef ASelector = (AlfaSelectorDef)aNode.Tag;
                 // Outside design mode, class entries can be added only to public selectors.
                 if (IsDesignMode || ASelector.IsPublic)
                 {
@@ -283,7 +283,7 @@ namespace ZendeLin.Expand
 
             // XML object submenu items:
 
-            if (aNode.Tag is TorlafenXmlObject)
+            if (aNode.Tag is AlfaXmlObject)
             {
                 // Returns when neither design mode nor light design mode is active, so the later
                 // XML-group and template blocks are also skipped for this node.
@@ -293,9 +293,9 @@ namespace ZendeLin.Expand
                     cMenu.AddItem(Tr.Translate("Generate XSD from XML Template..."), "CmGenerateXsdFromXmlTemplate");
 
                 // Outside design mode, a private XML object cannot be reset from its template.
-                if (IsDesignMode || !((TorlafenXmlObject)aNode.Tag).IsPrivate)
+                if (IsDesignMode || !((AlfaXmlObject)aNode.Tag).IsPrivate)
                 {
-                    if (((TorlafenXmlObject)aNode.Tag).XmlTemplate != "")
+                    if (((AlfaXmlObject)aNode.Tag).XmlTemplate != "")
                     {
                         cMenu.AddItem(Tr.Translate("Replace Configuration with Default Values..."), "CmSetFromXmlTemplate");
                         cMenu.AddSeparator();
@@ -322,7 +322,7 @@ namespace ZendeLin.Expand
 
             // Solution manager nodes offer the same new XML object command as the XML object
             // folders.
-            if (aNode.Tag is TorlafenSolutionManagerDef)
+            if (aNode.Tag is AlfaSolutionManagerDef)
             {
                 if (IsDesignMode)
                 {
@@ -356,13 +356,13 @@ namespace ZendeLin.Expand
 
             // wizard submenu items:
 
-            if (aNode.Tag is TorlafenWizardDef)
+            if (aNode.Tag is AlfaWizardDef)
             {
                 cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                 cMenu.AddSeparator();
                 // Precedence makes this "design mode, or light mode on a non-private wizard";
                 // light mode alone on a private wizard gets no step item.
-                if (IsDesignMode || IsDesignLightMode && !((TorlafenWizardDef)aNode.Tag).IsPrivate)
+                if (IsDesignMode || IsDesignLightMode && !((AlfaWizardDef)aNode.Tag).IsPrivate)
                     cMenu.AddItem(Tr.Translate("New Wizard Step..."), "CmNewWizardStep");
                 cMenu.AddItem(Tr.Translate("New Wizard as Copy..."), "CmNewWizardAsCopy");
 
@@ -373,7 +373,7 @@ namespace ZendeLin.Expand
                 mi = cMenu.AddItem(Tr.Translate("Reset Wizard Configuration..."), "CmResetWizardConfiguration");
                 CeConfigureEnabler(mi);
                 cMenu.AddSeparator();
-                if (IsDesignMode || IsDesignLightMode && !((TorlafenWizardDef)aNode.Tag).IsPrivate)
+                if (IsDesignMode || IsDesignLightMode && !((AlfaWizardDef)aNode.Tag).IsPrivate)
                     cMenu.AddItem(Tr.Translate("Add Secondary View"), "CmAddSecondaryView");
                 cMenu.AddSeparator();
                 if (IsDesignMode)
@@ -385,12 +385,12 @@ namespace ZendeLin.Expand
 
             // wizard step submenu items:
 
-            if (aNode.Tag is TorlafenWizardStep)
+            if (aNode.Tag is AlfaWizardStep)
             {
-                TorlafenExplNode wNode = GetWizardNode(aNode);
+                AlfaExplNode wNode = GetWizardNode(aNode);
                 // Wizard step rights follow the owning wizard, not the step. The cast assumes
                 // GetWizardNode returns a node whose tag is a TorlafenWizardDef.
-                if (IsDesignMode || IsDesignLightMode && !((TorlafenWizardDef)wNode.Tag).IsPrivate)
+                if (IsDesignMode || IsDesignLightMode && !((AlfaWizardDef)wNode.Tag).IsPrivate)
                 {
                     cMenu.AddItem(Tr.Translate("New Wizard Sub-Step..."), "CmNewWizardStep");
                     cMenu.AddItem(Tr.Translate("Edit Wizard Step Header..."), "CmWizardStepHeaderXmlEdit");
@@ -402,13 +402,13 @@ namespace ZendeLin.Expand
 
             // wizard action array submenu items:
 
-            if (aNode.Tag is TorlafenWizardActionArray)
+            if (aNode.Tag is AlfaWizardActionArray)
             {
-                TorlafenWizardActionArray ActArray = (TorlafenWizardActionArray)aNode.Tag;
-                TorlafenExplNode wNode = GetWizardNode(aNode);
+                AlfaWizardActionArray ActArray = (AlfaWizardActionArray)aNode.Tag;
+                AlfaExplNode wNode = GetWizardNode(aNode);
                 // Same owning-wizard rule as for steps: full design mode, or light mode on a
                 // non-private wizard.
-                if (IsDesignMode || IsDesignLightMode && !((TorlafenWizardDef)wNode.Tag).IsPrivate)
+                if (IsDesignMode || IsDesignLightMode && !((AlfaWizardDef)wNode.Tag).IsPrivate)
                 {
                     // Any event type other than enter and exit falls through to the cancel action.
                     if (ActArray.EventType == QuanoLix.WizardActionEventType.OnEnterStep)
@@ -423,10 +423,10 @@ namespace ZendeLin.Expand
 
             // wizard check array submenu items:
 
-            if (aNode.Tag is TorlafenWizardCheckArray)
+            if (aNode.Tag is AlfaWizardCheckArray)
             {
-                TorlafenExplNode wNode = GetWizardNode(aNode);
-                if (IsDesignMode || IsDesignLightMode && !((TorlafenWizardDef)wNode.Tag).IsPrivate)
+                AlfaExplNode wNode = GetWizardNode(aNode);
+                if (IsDesignMode || IsDesignLightMode && !((AlfaWizardDef)wNode.Tag).IsPrivate)
                 {
                     cMenu.AddItem(Tr.Translate("New Post-Condition..."), "CmNewWizardCheckEntry");
                     cMenu.AddSeparator();
@@ -435,10 +435,10 @@ namespace ZendeLin.Expand
 
             // wizard condition array submenu items:
 
-            if (aNode.Tag is TorlafenWizardConditionArray)
+            if (aNode.Tag is AlfaWizardConditionArray)
             {
-                TorlafenExplNode wNode = GetWizardNode(aNode);
-                if (IsDesignMode || IsDesignLightMode && !((TorlafenWizardDef)wNode.Tag).IsPrivate)
+                AlfaExplNode wNode = GetWizardNode(aNode);
+                if (IsDesignMode || IsDesignLightMode && !((AlfaWizardDef)wNode.Tag).IsPrivate)
                 {
                     cMenu.AddItem(Tr.Translate("New Pre-Condition..."), "CmNewWizardPrecondition");
                     cMenu.AddSeparator();
@@ -461,15 +461,15 @@ namespace ZendeLin.Expand
 
             // application submenu items:
 
-            if (aNode.Tag is TorlafenAppDef)
+            if (aNode.Tag is AlfaAppDef)
             {
                 // Returning here outside design mode ends the whole menu for an application node,
                 // including any later blocks it would match.
                 if (!IsDesignMode)
                     return;
-                TorlafenAppType AAppType = ((TorlafenAppDef)aNode.Tag).AppType;
+                AlfaAppType AAppType = ((AlfaAppDef)aNode.Tag).AppType;
                 // An application whose type is Unknown is treated like an Explorer application.
-                if (AAppType == TorlafenAppType.Unknown || AAppType == TorlafenAppType.Explorer)
+                if (AAppType == AlfaAppType.Unknown || AAppType == AlfaAppType.Explorer)
                 {
                     cMenu.AddItem(Tr.Translate("New Explorer..."), "CmNewExplorer");
                     cMenu.AddItem(Tr.Translate("Manage Explorers..."), "CmManageAppExplorers");
@@ -483,7 +483,7 @@ namespace ZendeLin.Expand
 
             // explorer submenu items:
 
-            if (aNode.Tag is TorlafenExplorerDef)
+            if (aNode.Tag is AlfaExplorerDef)
             {
                 // The early return outside design mode also ends the menu for every block that
                 // follows.
@@ -491,7 +491,7 @@ namespace ZendeLin.Expand
                     return;
                 // Adding nodes and detaching are offered only when the explorer hangs directly
                 // under an application.
-                if (aNode.Parent.Tag is TorlafenAppDef)
+                if (aNode.Parent.Tag is AlfaAppDef)
                 {
                     cMenu.AddItem(Tr.Translate("New Node..."), "CmNewExplNode");
                     cMenu.AddItem(Tr.Translate("Detach Explorer from Application"), "CmRemoveExplorer");
@@ -501,13 +501,13 @@ namespace ZendeLin.Expand
 
             // explorer node submenu items:
 
-            if (aNode.Tag is TorlafenExplNodeDef)
+            if (aNode.Tag is AlfaExplNodeDef)
             {
                 // The early return ends the menu outside design mode, as for applications and
                 // explorers above.
                 if (!IsDesignMode)
                     return;
-                TorlafenExplNodeDef aExplNode = (TorlafenExplNodeDef)aNode.Tag;
+                AlfaExplNodeDef aExplNode = (AlfaExplNodeDef)aNode.Tag;
                 cMenu.AddItem(Tr.Translate("New Workspace..."), "CmNewWorkSpace");
                 cMenu.AddItem(Tr.Translate("Add Workspaces..."), "CmAddWorkSpaces");
                 cMenu.AddSeparator();
@@ -515,12 +515,12 @@ namespace ZendeLin.Expand
 
             // work space / presentation submenu items
 
-            if ((aNode.Tag is TorlafenWorkSpaceDef) ||
+            if ((aNode.Tag is AlfaWorkSpaceDef) ||
                (IsViewEntryWorkspace(aNode)))
             {
                 // The workspace is resolved both for workspace definitions and for view entries
                 // that stand for a workspace. Nothing is added when it cannot be resolved.
-                TorlafenWorkSpaceDef wspace = GetWorkspace(aNode);
+                AlfaWorkSpaceDef wspace = GetWorkspace(aNode);
                 if (wspace != null)
                 {
                     // Only design mode may create views. Public workspaces also allow adding
@@ -544,18 +544,18 @@ namespace ZendeLin.Expand
 
             // graphic view submenu items:
 
-            if ((aNode.Tag is TorlafenViewDef) ||
+            if ((aNode.Tag is AlfaViewDef) ||
                  (IsViewEntryGraphicView(aNode)))
             {
                 // The view is resolved both for view definitions and for view entries that point
                 // to a graphic view.
-                TorlafenViewDef AView = GetGraphicView(aNode);
+                AlfaViewDef AView = GetGraphicView(aNode);
                 // Views reached through a selector class entry get no copy, copy-as and
                 // clear-settings items below.
-                bool isSelectorChild = aNode.Parent.Tag is TorlafenSelectorClassEntry;
+                bool isSelectorChild = aNode.Parent.Tag is AlfaSelectorClassEntry;
                 if (AView != null)
                 {
-                    if (AView.Type == TorlafenViewDef.Types.EditDialog || AView.Type == TorlafenViewDef.Types.TaskDialog)
+                    if (AView.Type == AlfaViewDef.Types.EditDialog || AView.Type == AlfaViewDef.Types.TaskDialog)
                     {
                         if (IsDesignMode || AView.IsPublic)
                         {
@@ -576,7 +576,7 @@ namespace ZendeLin.Expand
                             cMenu.AddItem(Tr.Translate("Design Editor"), "CmEditView");
                             // Edit dialogs use the standard review and configure commands. Task
                             // dialogs use the custom-editor review command instead.
-                            if (AView.Type == TorlafenViewDef.Types.EditDialog)
+                            if (AView.Type == AlfaViewDef.Types.EditDialog)
                             {
                                 cMenu.AddItem(Tr.Translate("Review Editor..."), "CmTestEditor");
                                 cMenu.AddItem(Tr.Translate("Configure Editor..."), "CmCustomizeEditor");
@@ -591,7 +591,7 @@ namespace ZendeLin.Expand
                         }
                     }
                         else
-                            if (AView.Type == TorlafenViewDef.Types.ListPresentation )
+                            if (AView.Type == AlfaViewDef.Types.ListPresentation )
                         { 
                         if (IsDesignMode || AView.IsPublic)
                         {
@@ -610,13 +610,13 @@ namespace ZendeLin.Expand
                             cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                             cMenu.AddSeparator();
                             cMenu.AddItem(Tr.Translate("Design View"), "CmEditView");
-                            if (AView.Type != TorlafenViewDef.Types.ListPresentation)
+                            if (AView.Type != AlfaViewDef.Types.ListPresentation)
                                 cMenu.AddItem(Tr.Translate("New Presentation Object..."), "CmNewPresentationObject");
-                            if (AView.Type == TorlafenViewDef.Types.GraphicalObjectView)
+                            if (AView.Type == AlfaViewDef.Types.GraphicalObjectView)
                                 cMenu.AddItem(Tr.Translate("Add Secondary View"), "CmAddSecondaryView");
                         }
                         cMenu.AddSeparator();
-                        if (AView.Type != TorlafenViewDef.Types.ListPresentation)
+                        if (AView.Type != AlfaViewDef.Types.ListPresentation)
                         cMenu.AddItem(Tr.Translate("Specify Caption and Description..."), "CmSpecifyCaptionAndDescriptionOfView");
                         cMenu.AddSeparator();
                     }
@@ -631,7 +631,7 @@ namespace ZendeLin.Expand
 
                         // The copy-as item depends only on the dialog being non-public, not on the
                         // design mode.
-                        if (AView.Type == TorlafenViewDef.Types.EditDialog && !AView.IsPublic)
+                        if (AView.Type == AlfaViewDef.Types.EditDialog && !AView.IsPublic)
                         {
                             cMenu.AddItem(Tr.Translate("New Edit Dialog as Copy..."), "CmNewEditViewAsCopy");
                             cMenu.AddSeparator();
@@ -650,16 +650,16 @@ namespace ZendeLin.Expand
 
             if (IsViewEntryProfile(aNode))
             {
-                TorlafenViewEntry vEntry = (TorlafenViewEntry)aNode.Tag;
+                AlfaViewEntry vEntry = (AlfaViewEntry)aNode.Tag;
                 // Profile items require the entry to actually carry a profile.
                 if (vEntry.Profile != null)
                 {
-                    TorlafenObjectViewDef View = GetContentArea(aNode);
+                    AlfaObjectViewDef View = GetContentArea(aNode);
                     if (IsDesignMode || !View.IsPrivate)
                     {
                         // Property groups can be created only at the top level, directly under a
                         // content area.
-                        if (aNode.Parent.Tag is TorlafenObjectViewDef)
+                        if (aNode.Parent.Tag is AlfaObjectViewDef)
                             cMenu.AddItem(Tr.Translate("New Property Group"), "CmNewProfileGroup");
                         cMenu.AddItem(Tr.Translate("New Property"), "CmNewProfileProperty");
                         cMenu.AddItem(Tr.Translate("Copy Attribute Section"), "CmCopyProfile");
@@ -679,21 +679,21 @@ namespace ZendeLin.Expand
             if (aNode.Tag is ProfileGroupDef)
             {
 
-                TorlafenObjectViewDef View = GetContentArea(aNode);
+                AlfaObjectViewDef View = GetContentArea(aNode);
                 if (IsDesignMode || !View.IsPrivate)
                     cMenu.AddItem(Tr.Translate("New Property"), "CmNewProfileProperty");
             }
 
             // class settings submenu items:
 
-            if (aNode.Tag is TorlafenClassSettings)
+            if (aNode.Tag is AlfaClassSettings)
             {
-                TorlafenClassSettings caSettings = (TorlafenClassSettings)aNode.Tag;
+                AlfaClassSettings caSettings = (AlfaClassSettings)aNode.Tag;
                 cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                 cMenu.AddSeparator();
                 // The class is looked up by the settings' class name and may be null when no class
                 // matches.
-                TorlafenClass caClass = ms.FindClassByName(caSettings.ClassName);
+                AlfaClass caClass = ms.FindClassByName(caSettings.ClassName);
                 cMenu.AddItem(Tr.Translate("New Class Settings as Copy..."), "CmNewClassSettingsAsCopy");
                 // The stereotype copy is offered only when the class can be found by name and has
                 // at least one stereotype.
@@ -704,9 +704,9 @@ namespace ZendeLin.Expand
 
             // view scheme submenu items:
 
-            if (aNode.Tag is TorlafenViewScheme)
+            if (aNode.Tag is AlfaViewScheme)
             {
-                TorlafenViewScheme aScheme = (TorlafenViewScheme)aNode.Tag;
+                AlfaViewScheme aScheme = (AlfaViewScheme)aNode.Tag;
                 cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                 cMenu.AddSeparator();
                 cMenu.AddItem(Tr.Translate("New View Scheme as Copy..."), "CmNewViewSchemeAsCopy");
@@ -715,7 +715,7 @@ namespace ZendeLin.Expand
 
             // object / selector view submenu items:
 
-            if (aNode.Tag is TorlafenPresentationDef && !(aNode.Tag is TorlafenViewDef))
+            if (aNode.Tag is AlfaPresentationDef && !(aNode.Tag is AlfaViewDef))
             {
                 cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                 if (IsDesignMode || CanEditView(aNode))
@@ -728,7 +728,7 @@ namespace ZendeLin.Expand
 
             // submenu button item submenu commands:
 
-            if (aNode.Tag is TorlafenButton && ((TorlafenButton)aNode.Tag).Parent == null)
+            if (aNode.Tag is AlfaButton && ((AlfaButton)aNode.Tag).Parent == null)
             {
                 // The early return outside design mode ends the menu here as well.
                 if (!IsDesignMode)
@@ -746,7 +746,7 @@ namespace ZendeLin.Expand
             }
 
             // monitor summary submenu items
-            if ((aNode.Tag is TorlafenStateMonitorDef) && IsDesignMode)
+            if ((aNode.Tag is AlfaStateMonitorDef) && IsDesignMode)
             {
                 cMenu.AddItem(Tr.Translate("New Monitor Item..."), "CmNewStateMonitorItem");
                 cMenu.AddSeparator();
@@ -755,13 +755,13 @@ namespace ZendeLin.Expand
 
             // text templates submenu items
 
-            if (aNode.Tag is TorlafenTextTemplate)
+            if (aNode.Tag is AlfaTextTemplate)
             {
                 cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                 cMenu.AddSeparator();
                 // Light mode needs a non-private template, and design mode needs nothing more.
                 // Usage is shown always.
-                if (IsDesignMode || IsDesignLightMode && !((TorlafenTextTemplate)aNode.Tag).IsPrivate)
+                if (IsDesignMode || IsDesignLightMode && !((AlfaTextTemplate)aNode.Tag).IsPrivate)
                 {
                     cMenu.AddItem(Tr.Translate("Create Locale Text..."), "CmNewLocaleTextTemplate");
                     cMenu.AddItem(Tr.Translate("Create Text Query"), "CmNewTextTemplateQuery");
@@ -770,25 +770,25 @@ namespace ZendeLin.Expand
             }
             // selector submenu items:
 
-            if (aNode.Tag is TorlafenSelectorDef)
+            if (aNode.Tag is AlfaSelectorDef)
             {
                 cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                 cMenu.AddSeparator();
 
                 // In light mode, selectors with Local accessibility cannot be reviewed. In design
                 // mode every selector can.
-                if (IsDesignMode || IsDesignLightMode && ((TorlafenSelectorDef)aNode.Tag).Accessibility != TorlafenAccessibility.Local)
+                if (IsDesignMode || IsDesignLightMode && ((AlfaSelectorDef)aNode.Tag).Accessibility != AlfaAccessibility.Local)
                     cMenu.AddItem(Tr.Translate("Review Selector..."), "CmTestSelector");
             }
             {
                 // condition submenu items:
 
-                TorlafenConditionDef aCondition = aNode.Tag as TorlafenConditionDef;
+                AlfaConditionDef aCondition = aNode.Tag as AlfaConditionDef;
                 if (aCondition != null)
                 {
                     cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
                     // Testing is offered only for search conditions whose content is not blank.
-                    if (aCondition.Type == TorlafenConditionDef.Types.SearchCondition && !String.IsNullOrWhiteSpace(aCondition.Content))
+                    if (aCondition.Type == AlfaConditionDef.Types.SearchCondition && !String.IsNullOrWhiteSpace(aCondition.Content))
                     {
                         cMenu.AddItem(Tr.Translate("Test Condition..."), "CmTestCondition");
                     }
@@ -800,7 +800,7 @@ namespace ZendeLin.Expand
 
             if (CanChangeState())
             {
-                if (aNode.Tag is TorlafenExecObjectDef || aNode == conditionRoot)
+                if (aNode.Tag is AlfaExecObjectDef || aNode == conditionRoot)
                 {
                     // Each item is passed to its enabler right after creation, so its state can be
                     // set from the current selection.
@@ -835,7 +835,7 @@ namespace ZendeLin.Expand
                     cMenu.AddItem(Tr.Translate("Show Usage..."), "CmShowObjectUsage");
             }
             // GUI scheme submenu items:
-            if (aNode.Tag is TorlafenGuiScheme)
+            if (aNode.Tag is AlfaGuiScheme)
             {
                 if (IsDesignMode || IsDesignLightMode)
                 {

@@ -4,9 +4,9 @@ namespace ZendeLin.Expand
 	using System.ComponentModel;
 	using System.Linq;
 
-	using TorlafenCore;
-	using TorlafenCore.DataWorkbench;
-	using TorlafenCore.Logging;
+	using AlfaCore;
+	using AlfaCore.DataWorkbench;
+	using AlfaCore.Logging;
 	using PrideRen.Expand;
 	using QuanoLix;
 	using PrideRen;
@@ -24,7 +24,7 @@ namespace ZendeLin.Expand
 
 			if (base.IsDesignLightMode == true)
 			{
-				TorlafenExecObjectDef tag = base.SelectedNode.Tag as TorlafenExecObjectDef;
+				AlfaExecObjectDef tag = base.SelectedNode.Tag as AlfaExecObjectDef;
 				if (tag != null)
 				{
 					result = !tag.IsPrivate && ms.LicenseManager.IsMatchWorkspaces_Design(tag);
@@ -39,13 +39,13 @@ namespace ZendeLin.Expand
 		/// design mode it is also refused for application environments, workspaces and view entries
 		/// that stand for a workspace.
 		/// </summary>
-		public bool CanCreateCutEntry(TorlafenExplNode aNode)
+		public bool CanCreateCutEntry(AlfaExplNode aNode)
 		{
 			bool result = false;
 			if (aNode.Tag != null && !(aNode.Tag is string) && IsDefaultGuiScheme(aNode) == false)
 			{
 				if (base.IsDesignMode ||
-					!(aNode.Tag is TorlafenAppEnvDef) && !(aNode.Tag is TorlafenWorkSpaceDef) && (IsViewEntryWorkspace(aNode) == false))
+					!(aNode.Tag is AlfaAppEnvDef) && !(aNode.Tag is AlfaWorkSpaceDef) && (IsViewEntryWorkspace(aNode) == false))
 				{
 					result = true;
 				}
@@ -58,14 +58,14 @@ namespace ZendeLin.Expand
 		/// Same rules as cut except that the default GUI scheme may be copied, because copying
 		/// leaves it in place.
 		/// </summary>
-		public bool CanCreateCopyEntry(TorlafenExplNode aNode)
+		public bool CanCreateCopyEntry(AlfaExplNode aNode)
 		{
 			bool result = false;
 
 			if (aNode.Tag != null && !(aNode.Tag is string))
 			{
 				if (base.IsDesignMode ||
-					!(aNode.Tag is TorlafenAppEnvDef) && !(aNode.Tag is TorlafenWorkSpaceDef) && (IsViewEntryWorkspace(aNode) == false))
+					!(aNode.Tag is AlfaAppEnvDef) && !(aNode.Tag is AlfaWorkSpaceDef) && (IsViewEntryWorkspace(aNode) == false))
 				{
 					result = true;
 				}
@@ -78,7 +78,7 @@ namespace ZendeLin.Expand
 		/// Report view entries can never be deleted, not even in design mode. Outside design mode
 		/// application environments are protected too; workspaces, unlike for cut, may be deleted.
 		/// </summary>
-		public bool CanCreateDeleteEntry(TorlafenExplNode aNode)
+		public bool CanCreateDeleteEntry(AlfaExplNode aNode)
 		{
 			bool result = false;
 			if (IsViewEntryReport(aNode) == true)
@@ -89,7 +89,7 @@ namespace ZendeLin.Expand
 			if (aNode.Tag != null && !(aNode.Tag is string) && IsDefaultGuiScheme(aNode) == false)
 			{
 				if (base.IsDesignMode ||
-					!(aNode.Tag is TorlafenAppEnvDef))
+					!(aNode.Tag is AlfaAppEnvDef))
 				{
 					result = true;
 				}
@@ -101,13 +101,13 @@ namespace ZendeLin.Expand
 		/// <summary>
 		/// Paste is allowed everywhere except onto class settings nodes in light design mode.
 		/// </summary>
-		public bool CanCreatePasteEntry(TorlafenExplNode aNode)
+		public bool CanCreatePasteEntry(AlfaExplNode aNode)
 		{
 			bool result = true;
 
 			if (base.IsDesignLightMode == true)
 			{
-				if ((aNode.Tag is TorlafenClassSettings) == true)
+				if ((aNode.Tag is AlfaClassSettings) == true)
 				{
 					result = false;
 				}
@@ -130,19 +130,19 @@ namespace ZendeLin.Expand
 			// Cut gets the same prompt as delete because CmCut deletes the entry after copying it.
 			if (aCmd == "CmDelete" || aCmd == "CmCut")
 			{
-				TorlafenExplNode currentNode = base.SelectedNode;
-				var parentNodeEx = base.SelectedNode.Parent as TorlafenExplNode;
+				AlfaExplNode currentNode = base.SelectedNode;
+				var parentNodeEx = base.SelectedNode.Parent as AlfaExplNode;
 				var viewManager = ms.ViewManager;
 
 				string propertyMsg = "";
-				TorlafenDataSet viewData = null;
+				AlfaDataSet viewData = null;
 
 				// Only tags that implement IDefAttributes get a usage check; a non-empty result
 				// gives the stronger "still referenced" warning, and an empty or null result the
 				// softer "might be referenced" one.
 				if (currentNode.Tag is IDefAttributes)
 				{
-					viewData = new TorlafenMMAnalyzer(ms).GetObjectUsage(currentNode.Tag as IDefAttributes);
+					viewData = new AlfaMMAnalyzer(ms).GetObjectUsage(currentNode.Tag as IDefAttributes);
 				
 					if (viewData != null && viewData.Count > 0)
 					{
@@ -155,17 +155,17 @@ namespace ZendeLin.Expand
 				}
 
 				string msg = "";
-				if (currentNode.Tag is TorlafenAppDef)
+				if (currentNode.Tag is AlfaAppDef)
 				{
-					TorlafenAppDef tag = (TorlafenAppDef) currentNode.Tag;
+					AlfaAppDef tag = (AlfaAppDef) currentNode.Tag;
 					msg = string.Format(Tr.Translate("Would you like to delete the application {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenExplorerDef)
+				else if (currentNode.Tag is AlfaExplorerDef)
 				{
-					TorlafenExplorerDef tag = (TorlafenExplorerDef) currentNode.Tag;
+					AlfaExplorerDef tag = (AlfaExplorerDef) currentNode.Tag;
 					msg = string.Format(Tr.Translate("Would you like to delete the explorer {0}?"), tag.Name);
 
-					TorlafenStrArray viewRefs = viewManager.GetExplorerReferences(tag.Name);
+					AlfaStrArray viewRefs = viewManager.GetExplorerReferences(tag.Name);
 
 					// The reference list is appended only when more than one reference is
 					// returned; a single reference produces the plain prompt.
@@ -179,29 +179,29 @@ namespace ZendeLin.Expand
 						}
 					}
 				}
-				else if (currentNode.Tag is TorlafenExplNodeDef)
+				else if (currentNode.Tag is AlfaExplNodeDef)
 				{
-					TorlafenExplNodeDef tag = (TorlafenExplNodeDef) currentNode.Tag;
+					AlfaExplNodeDef tag = (AlfaExplNodeDef) currentNode.Tag;
 					// This cast requires the parent node to exist and hold a TorlafenExplorerDef;
 					// otherwise it throws.
-					TorlafenExplorerDef explorerDef = (TorlafenExplorerDef) parentNodeEx.Tag;
+					AlfaExplorerDef explorerDef = (AlfaExplorerDef) parentNodeEx.Tag;
 
 					msg = string.Format(Tr.Translate("Would you like to delete the explorer node {0}?"), tag.ClassName);
 				}
-				else if (currentNode.Tag is TorlafenObjectCockpitViewEntry)
+				else if (currentNode.Tag is AlfaObjectCockpitViewEntry)
 				{
-					TorlafenObjectCockpitViewEntry tag = (TorlafenObjectCockpitViewEntry) currentNode.Tag;
+					AlfaObjectCockpitViewEntry tag = (AlfaObjectCockpitViewEntry) currentNode.Tag;
 
 					msg = string.Format(Tr.Translate("Are you sure that you want to remove the view {0} from the cockpit?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(currentNode) == true)
+				else if (currentNode.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(currentNode) == true)
 				{
 					var dsc = GetWorkspace(currentNode);
 					msg = string.Format(Tr.Translate("Would you like to irrevocably delete the workspace {0}?"), dsc.Name);
 
 					// Same rule as for explorers: the list is shown only for more than one
 					// workspace reference.
-					TorlafenStrArray viewRefs = viewManager.GetWorkSpaceReferences(dsc.Name);
+					AlfaStrArray viewRefs = viewManager.GetWorkSpaceReferences(dsc.Name);
 
 					if (viewRefs.Count > 1)
 					{
@@ -213,30 +213,30 @@ namespace ZendeLin.Expand
 						}
 					}
 				}
-				else if (currentNode.Tag is TorlafenViewDef || IsViewEntryGraphicView(currentNode) == true)
+				else if (currentNode.Tag is AlfaViewDef || IsViewEntryGraphicView(currentNode) == true)
 				{
 					var viewDef = GetGraphicView(currentNode);
 					msg = string.Format(Tr.Translate("Are you sure that you want to remove the view {0}?"), viewDef.Name);
 				}
-				else if (currentNode.Tag is TorlafenClassSettings)
+				else if (currentNode.Tag is AlfaClassSettings)
 				{
-					TorlafenClassSettings tag = (TorlafenClassSettings) currentNode.Tag;
+					AlfaClassSettings tag = (AlfaClassSettings) currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the default setting for the class {0}?"), currentNode.Text);
 				} 
-				else if (currentNode.Tag is TorlafenClassPropSettings)
+				else if (currentNode.Tag is AlfaClassPropSettings)
 				{
 					msg = String.Format(Tr.Translate("Would you like to delete the class property settings '{0}'?"), base.SelectedNode.Text);
 				}
-				else if (currentNode.Tag is TorlafenViewScheme)
+				else if (currentNode.Tag is AlfaViewScheme)
 				{
-					TorlafenViewScheme tag = (TorlafenViewScheme) currentNode.Tag;
+					AlfaViewScheme tag = (AlfaViewScheme) currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to irrevocably delete the view scheme {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenPresentationDef)
+				else if (currentNode.Tag is AlfaPresentationDef)
 				{
-					TorlafenPresentationDef tag = (TorlafenPresentationDef) currentNode.Tag;
+					AlfaPresentationDef tag = (AlfaPresentationDef) currentNode.Tag;
 					var viewNode = GetViewNode(currentNode);
 
 					// When a view node is found the object is deleted outright, so the prompt says
@@ -249,7 +249,7 @@ namespace ZendeLin.Expand
 					{
 						msg = String.Format(Tr.Translate("Would you like to delete the presentation object {0}?"), tag.Name);
 
-						TorlafenStrArray viewRefs = viewManager.GetPresentationReferences(tag.Name);
+						AlfaStrArray viewRefs = viewManager.GetPresentationReferences(tag.Name);
 
 						// Same rule: the referencing views are listed only when more than one is
 						// returned.
@@ -264,20 +264,20 @@ namespace ZendeLin.Expand
 						}
 					}
 				}
-				else if (currentNode.Tag is TorlafenButton)
+				else if (currentNode.Tag is AlfaButton)
 				{
-					TorlafenButton dsc = (TorlafenButton) currentNode.Tag;
+					AlfaButton dsc = (AlfaButton) currentNode.Tag;
 					msg = string.Format(Tr.Translate("Would you like to delete the button {0}?"), dsc.Name);
 				}
-				else if (currentNode.Tag is TorlafenPresentationItemDef)
+				else if (currentNode.Tag is AlfaPresentationItemDef)
 				{
-					TorlafenPresentationItemDef tag = (TorlafenPresentationItemDef) currentNode.Tag;
+					AlfaPresentationItemDef tag = (AlfaPresentationItemDef) currentNode.Tag;
 
 					msg = string.Format(Tr.Translate("Would you like to delete the item {0}?"), tag.ClassName);
 				}
-				else if (currentNode.Tag is TorlafenStateMonitorDef)
+				else if (currentNode.Tag is AlfaStateMonitorDef)
 				{
-					TorlafenStateMonitorDef tag = (TorlafenStateMonitorDef) currentNode.Tag;
+					AlfaStateMonitorDef tag = (AlfaStateMonitorDef) currentNode.Tag;
 
 					string additionalMessage = "";
 
@@ -308,43 +308,43 @@ namespace ZendeLin.Expand
 						// The monitor prompt throws instead of returning a message when other
 						// monitors depend on it, so callers of GetCommandPrompt must be ready for
 						// TorlafenSolutionException before any delete or cut starts.
-						throw new TorlafenSolutionException(msg);
+						throw new AlfaSolutionException(msg);
 					}
 
 					msg = String.Format(Tr.Translate("Would you like to delete the monitor {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenStateMonitorItemDef)
+				else if (currentNode.Tag is AlfaStateMonitorItemDef)
 				{
-					TorlafenStateMonitorItemDef tag = (TorlafenStateMonitorItemDef) currentNode.Tag;
+					AlfaStateMonitorItemDef tag = (AlfaStateMonitorItemDef) currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the monitor item {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenXmlObject)
+				else if (currentNode.Tag is AlfaXmlObject)
 				{
-					TorlafenXmlObject tag = (TorlafenXmlObject) currentNode.Tag;
+					AlfaXmlObject tag = (AlfaXmlObject) currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the XML object {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenObjectViewDef)
+				else if (currentNode.Tag is AlfaObjectViewDef)
 				{
-					TorlafenObjectViewDef tag = (TorlafenObjectViewDef) currentNode.Tag;
+					AlfaObjectViewDef tag = (AlfaObjectViewDef) currentNode.Tag;
 					msg = String.Format(Tr.Translate("Would you like to delete the object view {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenTextTemplate)
+				else if (currentNode.Tag is AlfaTextTemplate)
 				{
-					TorlafenTextTemplate tag = (TorlafenTextTemplate) currentNode.Tag;
+					AlfaTextTemplate tag = (AlfaTextTemplate) currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the text template {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenLocaleTextTemplate)
+				else if (currentNode.Tag is AlfaLocaleTextTemplate)
 				{
-					TorlafenLocaleTextTemplate tag = (TorlafenLocaleTextTemplate)currentNode.Tag;
+					AlfaLocaleTextTemplate tag = (AlfaLocaleTextTemplate)currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the locale text template {0}?"), tag.DisplayName);
 				}
-				else if (currentNode.Tag is TorlafenTextTemplateQuery)
+				else if (currentNode.Tag is AlfaTextTemplateQuery)
 				{
-					TorlafenTextTemplateQuery tag = (TorlafenTextTemplateQuery) currentNode.Tag;
+					AlfaTextTemplateQuery tag = (AlfaTextTemplateQuery) currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the text query {0}?"), tag.Name);
 				}
@@ -354,27 +354,27 @@ namespace ZendeLin.Expand
 
 					msg = String.Format(Tr.Translate("Would you like to delete the data workbench {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenWizardDef)
+				else if (currentNode.Tag is AlfaWizardDef)
 				{
-					TorlafenWizardDef tag = (TorlafenWizardDef)currentNode.Tag;
+					AlfaWizardDef tag = (AlfaWizardDef)currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the wizard {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenWizardStep)
+				else if (currentNode.Tag is AlfaWizardStep)
 				{
-					TorlafenWizardStep tag = (TorlafenWizardStep)currentNode.Tag;
+					AlfaWizardStep tag = (AlfaWizardStep)currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the wizard step {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenWizardCheck)
+				else if (currentNode.Tag is AlfaWizardCheck)
 				{
-					TorlafenWizardCheck tag = (TorlafenWizardCheck)currentNode.Tag;
+					AlfaWizardCheck tag = (AlfaWizardCheck)currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the wizard check entry {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenWizardCondition)
+				else if (currentNode.Tag is AlfaWizardCondition)
 				{
-					TorlafenWizardCondition tag = (TorlafenWizardCondition)currentNode.Tag;
+					AlfaWizardCondition tag = (AlfaWizardCondition)currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the wizard condition entry {0}?"), tag.Name);
 				}
@@ -382,21 +382,21 @@ namespace ZendeLin.Expand
 				// any earlier match; an earlier message survives only when none of the wizard
 				// action, solution manager, cockpit, profile, selector, decision tree,
 				// visualization, GUI scheme, condition or secondary view types match.
-				if (currentNode.Tag is TorlafenWizardAction)
+				if (currentNode.Tag is AlfaWizardAction)
 				{
-					TorlafenWizardAction tag = (TorlafenWizardAction)currentNode.Tag;
+					AlfaWizardAction tag = (AlfaWizardAction)currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the wizard action {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenSolutionManagerDef)
+				else if (currentNode.Tag is AlfaSolutionManagerDef)
 				{
-					TorlafenSolutionManagerDef tag = (TorlafenSolutionManagerDef) currentNode.Tag;
+					AlfaSolutionManagerDef tag = (AlfaSolutionManagerDef) currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the solution manager {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenObjectCockpitDef)
+				else if (currentNode.Tag is AlfaObjectCockpitDef)
 				{
-					TorlafenObjectCockpitDef tag = (TorlafenObjectCockpitDef) currentNode.Tag;
+					AlfaObjectCockpitDef tag = (AlfaObjectCockpitDef) currentNode.Tag;
 					msg = String.Format(Tr.Translate("Would you like to delete object view {0}?"), tag.Name);
 				}
 				else if (currentNode.Tag is ProfileGroupDef)
@@ -411,15 +411,15 @@ namespace ZendeLin.Expand
 
 					msg = String.Format(Tr.Translate("Would you like to delete the attribute {0} from the object profile?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenSelectorDef)
+				else if (currentNode.Tag is AlfaSelectorDef)
 				{
-					TorlafenSelectorDef tag = (TorlafenSelectorDef) currentNode.Tag;
+					AlfaSelectorDef tag = (AlfaSelectorDef) currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the custom selector {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenSelectorClassEntry)
+				else if (currentNode.Tag is AlfaSelectorClassEntry)
 				{
-					TorlafenSelectorClassEntry tag = (TorlafenSelectorClassEntry) currentNode.Tag;
+					AlfaSelectorClassEntry tag = (AlfaSelectorClassEntry) currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the class entry {0}?"), tag.ClassName);
 				}
@@ -447,15 +447,15 @@ namespace ZendeLin.Expand
 
 					msg = String.Format(Tr.Translate("Would you like to delete the visualization item {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenGuiScheme)
+				else if (currentNode.Tag is AlfaGuiScheme)
 				{
-					TorlafenGuiScheme tag = (TorlafenGuiScheme)currentNode.Tag;
+					AlfaGuiScheme tag = (AlfaGuiScheme)currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the GUI scheme {0}?"), tag.Name);
 				}
-				else if (currentNode.Tag is TorlafenConditionDef)
+				else if (currentNode.Tag is AlfaConditionDef)
                 {
-					TorlafenConditionDef tag = (TorlafenConditionDef)currentNode.Tag;
+					AlfaConditionDef tag = (AlfaConditionDef)currentNode.Tag;
 
 					msg = String.Format(Tr.Translate("Would you like to delete the condition {0}?"), tag.Name);
 				}
@@ -506,7 +506,7 @@ namespace ZendeLin.Expand
 			// discards it.
 			state.Clear();
 			
-			TorlafenExplNode currentNode = base.SelectedNode;
+			AlfaExplNode currentNode = base.SelectedNode;
 
 			if (currentNode == null || currentNode.Tag == null)
 			{

@@ -1,6 +1,6 @@
 using System;
 using System.Xml;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen;
 
@@ -18,23 +18,23 @@ namespace ZendeLin.Expand
         /// <param name="ev">Evento con la información del origen del pegado.</param>
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
-        private void PasteInViewScheme(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInViewScheme(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             // Replacing is done in place: the node's tag keeps the same view scheme object, so its
             // name and tech info are saved before ReadXml overwrites them and are restored
             // afterwards.
-            TorlafenViewScheme torlafenViewScheme = aNode.Tag as TorlafenViewScheme;
-            string lastName = torlafenViewScheme.Name;
+            AlfaViewScheme alfaViewScheme = aNode.Tag as AlfaViewScheme;
+            string lastName = alfaViewScheme.Name;
             // The tech info is copied here, not just referenced, so the values that ReadXml
             // overwrites on the live object don't leak into the saved copy.
-            IxviDexInfo lastTechInfo = new IxviDexInfo(torlafenViewScheme.TechInfo);
+            IxviDexInfo lastTechInfo = new IxviDexInfo(alfaViewScheme.TechInfo);
             // The reader is scanned forward to the first element with a known name. Elements with
             // other names are skipped, not rejected.
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenViewScheme")
+                    if (xmlReader.Name == "AlfaViewScheme")
                     {
                         // A paste that replaces something takes two passes. On the first pass
                         // ev.Result is empty, so only the confirmation question is set and nothing
@@ -45,33 +45,33 @@ namespace ZendeLin.Expand
                             ev.Message = Tr.Translate("Would you like to replace the view scheme definition?");
                             return;
                         }
-                        torlafenViewScheme.ReadXml(xmlReader);
+                        alfaViewScheme.ReadXml(xmlReader);
                         // The pasted XML carries the name of the source definition. The node's old
                         // name is put back so that references to this scheme and its place in the
                         // tree stay valid.
-                        torlafenViewScheme.Name = lastName;
-                        torlafenViewScheme.TechInfo = lastTechInfo;
+                        alfaViewScheme.Name = lastName;
+                        alfaViewScheme.TechInfo = lastTechInfo;
                         // ChangeTechInfo runs on the restored tech info, so the replacement counts
                         // as a change to the existing definition rather than a new creation.
-                        torlafenViewScheme.TechInfo.ChangeTechInfo();
+                        alfaViewScheme.TechInfo.ChangeTechInfo();
                         // In light design mode, every pasted or replaced definition is set to
                         // Unmodifiable and Invalid visibility. The same rule is repeated in the
                         // other paste handlers.
                         if (IsDesignLightMode)
                         {
-                            torlafenViewScheme.Accessibility = TorlafenAccessibility.Unmodifiable;
-                            torlafenViewScheme.Visibility = Visibility.Invalid;
+                            alfaViewScheme.Accessibility = AlfaAccessibility.Unmodifiable;
+                            alfaViewScheme.Visibility = Visibility.Invalid;
                         }
-                        SetChanges(torlafenViewScheme);
-                        RescanViewScheme(torlafenViewScheme);
-                        PrepareTreeUpdate(viewSchemeRoot, torlafenViewScheme);
+                        SetChanges(alfaViewScheme);
+                        RescanViewScheme(alfaViewScheme);
+                        PrepareTreeUpdate(viewSchemeRoot, alfaViewScheme);
                         return;
                     }
                 }
             }
             // This is reached only when the XML holds no accepted element. The confirmation pass
             // never gets here, because it returns early.
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -81,16 +81,16 @@ namespace ZendeLin.Expand
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
         /// <param name="aGroup">Nombre del grupo destino del pegado.</param>
-        private void PasteInObjectViewRoot(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode, string aGroup)
+        private void PasteInObjectViewRoot(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode, string aGroup)
         {
-            TorlafenViewManager viewManager = ModelSource.ViewManager;
+            AlfaViewManager viewManager = ModelSource.ViewManager;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenObjectView")
+                    if (xmlReader.Name == "AlfaObjectView")
                     {
-                        TorlafenObjectViewDef objectView = new TorlafenObjectViewDef();
+                        AlfaObjectViewDef objectView = new AlfaObjectViewDef();
                         objectView.ReadXml(xmlReader);
                         // The pasted name is passed through the manager's unique-name check so it
                         // can't clash with an object view that already exists, for example when
@@ -113,7 +113,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -122,10 +122,10 @@ namespace ZendeLin.Expand
         /// <param name="ev">Evento con la información del origen del pegado.</param>
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
-        private void PasteInObjectView(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInObjectView(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenViewManager viewManager = ModelSource.ViewManager;
-            TorlafenObjectViewDef objectView = aNode.Tag as TorlafenObjectViewDef;
+            AlfaViewManager viewManager = ModelSource.ViewManager;
+            AlfaObjectViewDef objectView = aNode.Tag as AlfaObjectViewDef;
             string lastName = objectView.Name;
             // Only the name and tech info are kept when the object view is replaced. Everything
             // else, including entries, cockpits and buttons, comes from the pasted XML.
@@ -134,7 +134,7 @@ namespace ZendeLin.Expand
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenObjectView")
+                    if (xmlReader.Name == "AlfaObjectView")
                     {
                         if (string.IsNullOrWhiteSpace(ev.Result))
                         {
@@ -147,7 +147,7 @@ namespace ZendeLin.Expand
                         objectView.TechInfo.ChangeTechInfo();
                         if (IsDesignLightMode)
                         {
-                            objectView.Accessibility = TorlafenAccessibility.Unmodifiable;
+                            objectView.Accessibility = AlfaAccessibility.Unmodifiable;
                             objectView.Visibility = Visibility.Invalid;
                         }
                         SetChanges(objectView);
@@ -160,16 +160,16 @@ namespace ZendeLin.Expand
                     // Pasting a workspace onto an object view does two things. It registers the
                     // workspace globally under a unique name, and it adds an entry of type
                     // WorkSpace to this view that refers to it.
-                    if (xmlReader.Name == "TorlafenWorkSpace")
+                    if (xmlReader.Name == "AlfaWorkSpace")
                     {
-                        TorlafenWorkSpaceDef workSpace = new TorlafenWorkSpaceDef();
+                        AlfaWorkSpaceDef workSpace = new AlfaWorkSpaceDef();
                         workSpace.ReadXml(xmlReader);
                         workSpace.Name = viewManager.GetWorkSpaceUniqueName(workSpace.Name);
                         workSpace.TechInfo.ChangeTechInfoAsCreated(false);
                         viewManager.WorkSpaces.Add(workSpace);
                         SetChanges(workSpace);
-                        TorlafenViewEntry entry = new TorlafenViewEntry();
-                        entry.Type = TorlafenViewEntry.Types.WorkSpace;
+                        AlfaViewEntry entry = new AlfaViewEntry();
+                        entry.Type = AlfaViewEntry.Types.WorkSpace;
                         // The entry uses the final unique name, not the name from the XML, so the
                         // reference resolves even after a rename.
                         entry.Name = workSpace.Name;
@@ -181,22 +181,22 @@ namespace ZendeLin.Expand
                         aNode.IsExpanded = true;
                         return;
                     }
-                    if (xmlReader.Name == "TorlafenViewEntry")
+                    if (xmlReader.Name == "AlfaViewEntry")
                     {
-                        TorlafenViewEntry viewEntry = new TorlafenViewEntry();
+                        AlfaViewEntry viewEntry = new AlfaViewEntry();
                         viewEntry.ReadXml(xmlReader);
                         PasteViewEntry(ev, viewEntry, aNode);
                         return;
                     }
-                    if (xmlReader.Name == "TorlafenObjectCockpit")
+                    if (xmlReader.Name == "AlfaObjectCockpit")
                     {
-                        TorlafenObjectCockpitDef cockpit = new TorlafenObjectCockpitDef();
+                        AlfaObjectCockpitDef cockpit = new AlfaObjectCockpitDef();
                         cockpit.ReadXml(xmlReader);
                         // A cockpit is accepted only for the class its object view is defined on.
                         // A mismatch aborts the paste before anything is changed.
                         if (objectView.ClassName != cockpit.ClassName)
                         {
-                            throw new TorlafenSolutionException(Tr.Translate("The cockpit and the object view are defined for different classes."));
+                            throw new AlfaSolutionException(Tr.Translate("The cockpit and the object view are defined for different classes."));
                         }
                         // The name in the pasted cockpit is ignored. A fresh unique name is always
                         // generated within this object view.
@@ -211,7 +211,7 @@ namespace ZendeLin.Expand
                     }
                     if (xmlReader.Name == "Button")
                     {
-                        TorlafenButton button = new TorlafenButton();
+                        AlfaButton button = new AlfaButton();
                         button.ReadXml(xmlReader);
                         // Buttons are added without any name check, so pasting the same button
                         // twice gives duplicates.
@@ -225,7 +225,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -234,19 +234,19 @@ namespace ZendeLin.Expand
         /// <param name="ev">Evento con la información del origen del pegado.</param>
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
-        private void PasteInObjectCockpit(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInObjectCockpit(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenObjectCockpitDef cockpit = aNode.Tag as TorlafenObjectCockpitDef;
+            AlfaObjectCockpitDef cockpit = aNode.Tag as AlfaObjectCockpitDef;
             // The parent node's tag is taken as the owning object view. Changes to a cockpit are
             // recorded on that view.
-            TorlafenObjectViewDef objectView = (aNode.Parent as TorlafenExplNode).Tag as TorlafenObjectViewDef;
+            AlfaObjectViewDef objectView = (aNode.Parent as AlfaExplNode).Tag as AlfaObjectViewDef;
             string lastName = cockpit.Name;
             IxviDexInfo lastTechInfo = new IxviDexInfo(cockpit.TechInfo);
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenObjectCockpit")
+                    if (xmlReader.Name == "AlfaObjectCockpit")
                     {
                         if (string.IsNullOrWhiteSpace(ev.Result))
                         {
@@ -267,7 +267,7 @@ namespace ZendeLin.Expand
                     {
                         // The secondary view is attached to the graphic view resolved from the
                         // selected node, not to the cockpit itself.
-                        TorlafenViewDef view = GetGraphicView(SelectedNode);
+                        AlfaViewDef view = GetGraphicView(SelectedNode);
                         SecondaryViewDef secondaryView = new SecondaryViewDef(view);
                         secondaryView.ReadXml(xmlReader);
                         // The unique name is derived from the cockpit's name, not from the name in
@@ -284,7 +284,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -293,19 +293,19 @@ namespace ZendeLin.Expand
         /// <param name="ev">Evento con la información del origen del pegado.</param>
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
-        private void PasteInSecondaryView(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInSecondaryView(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             SecondaryViewDef secondaryView = aNode.Tag as SecondaryViewDef;
 
             // A secondary view node can sit under a cockpit, a wizard step or a wizard. Its parent
             // decides which objects are marked as changed. Any other parent falls through to the
             // paste error.
-            TorlafenExplNode pNode = aNode.Parent as TorlafenExplNode;
-            if (pNode.Tag is TorlafenObjectCockpitDef)
+            AlfaExplNode pNode = aNode.Parent as AlfaExplNode;
+            if (pNode.Tag is AlfaObjectCockpitDef)
             {
                 // Under a cockpit, the grandparent node holds the object view.
-                pNode = aNode.Parent.Parent as TorlafenExplNode;
-                TorlafenObjectViewDef objectView = pNode.Tag as TorlafenObjectViewDef;
+                pNode = aNode.Parent.Parent as AlfaExplNode;
+                AlfaObjectViewDef objectView = pNode.Tag as AlfaObjectViewDef;
                 string lastName = secondaryView.Name;
                 while (xmlReader.Read())
                 {
@@ -320,7 +320,7 @@ namespace ZendeLin.Expand
                             }
                             // The graphic view is resolved from SelectedNode, which is assumed to
                             // be the node being pasted on.
-                            TorlafenViewDef view = GetGraphicView(SelectedNode);
+                            AlfaViewDef view = GetGraphicView(SelectedNode);
                             secondaryView.ReadXml(xmlReader);
                             secondaryView.Name = lastName;
                             SetChanges(view);
@@ -332,21 +332,21 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            else if (pNode.Tag is TorlafenWizardStep || pNode.Tag is TorlafenWizardDef)
+            else if (pNode.Tag is AlfaWizardStep || pNode.Tag is AlfaWizardDef)
             {
                 // Under a step, the grandparent node is the wizard. Directly under a wizard, the
                 // parent node is the wizard itself.
-                TorlafenWizardStep wizardStep = null;
-                if (pNode.Tag is TorlafenWizardStep)
+                AlfaWizardStep wizardStep = null;
+                if (pNode.Tag is AlfaWizardStep)
                 {
-                    wizardStep = pNode.Tag as TorlafenWizardStep;
-                    pNode = aNode.Parent.Parent as TorlafenExplNode;
+                    wizardStep = pNode.Tag as AlfaWizardStep;
+                    pNode = aNode.Parent.Parent as AlfaExplNode;
                 }
 
-                TorlafenWizardDef wizard = null;
-                if (pNode.Tag is TorlafenWizardDef)
+                AlfaWizardDef wizard = null;
+                if (pNode.Tag is AlfaWizardDef)
                 {
-                    wizard = pNode.Tag as TorlafenWizardDef;
+                    wizard = pNode.Tag as AlfaWizardDef;
                 }
 
                 string lastName = secondaryView.Name;
@@ -377,7 +377,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -387,23 +387,23 @@ namespace ZendeLin.Expand
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
         /// <param name="aGroup">Nombre del grupo destino del pegado.</param>
-        private void PasteInTextTemplateRoot(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode, string aGroup)
+        private void PasteInTextTemplateRoot(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode, string aGroup)
         {
-            TorlafenViewManager viewManager = ModelSource.ViewManager;
+            AlfaViewManager viewManager = ModelSource.ViewManager;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenTextTemplate")
+                    if (xmlReader.Name == "AlfaTextTemplate")
                     {
-                        TorlafenTextTemplate tt = new TorlafenTextTemplate();
+                        AlfaTextTemplate tt = new AlfaTextTemplate();
                         tt.ReadXml(xmlReader);
                         tt.Name = viewManager.GetTextTemplateUniqueName(tt.Name);
                         tt.Group = aGroup;
                         tt.TechInfo.ChangeTechInfoAsCreated(false);
                         if (IsDesignLightMode)
                         {
-                            tt.Accessibility = TorlafenAccessibility.Unmodifiable;
+                            tt.Accessibility = AlfaAccessibility.Unmodifiable;
                             tt.Visibility = Visibility.Invalid;
                         }
                         viewManager.TextTemplates.Add(tt);
@@ -415,7 +415,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -424,17 +424,17 @@ namespace ZendeLin.Expand
         /// <param name="ev">Evento con la información del origen del pegado.</param>
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
-        private void PasteInTextTemplate(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInTextTemplate(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenViewManager viewManager = ModelSource.ViewManager;
-            TorlafenTextTemplate tt = aNode.Tag as TorlafenTextTemplate;
+            AlfaViewManager viewManager = ModelSource.ViewManager;
+            AlfaTextTemplate tt = aNode.Tag as AlfaTextTemplate;
             string lastName = tt.Name;
             string lastGroup = tt.Group;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenTextTemplate")
+                    if (xmlReader.Name == "AlfaTextTemplate")
                     {
                         if (string.IsNullOrWhiteSpace(ev.Result))
                         {
@@ -443,13 +443,13 @@ namespace ZendeLin.Expand
                         }
                         // Text templates are replaced with a new object rather than read in place.
                         // The list entry and the node tag are then swapped to the new instance.
-                        TorlafenTextTemplate newtt = new TorlafenTextTemplate();
+                        AlfaTextTemplate newtt = new AlfaTextTemplate();
                         newtt.ReadXml(xmlReader);
                         newtt.Name = lastName;
                         newtt.Group = lastGroup;
                         if (IsDesignLightMode)
                         {
-                            newtt.Accessibility = TorlafenAccessibility.Unmodifiable;
+                            newtt.Accessibility = AlfaAccessibility.Unmodifiable;
                             newtt.Visibility = Visibility.Invalid;
                         }
                         // The Reference and TechInfo objects are moved over from the old template,
@@ -472,9 +472,9 @@ namespace ZendeLin.Expand
                         PrepareTreeUpdate(textTemplateRoot, newtt);
                         return;
                     }
-                    if (xmlReader.Name == "TorlafenLocaleTextTemplate")
+                    if (xmlReader.Name == "AlfaLocaleTextTemplate")
                     {
-                        TorlafenLocaleTextTemplate localeTextTemplate = new TorlafenLocaleTextTemplate();
+                        AlfaLocaleTextTemplate localeTextTemplate = new AlfaLocaleTextTemplate();
                         localeTextTemplate.ReadXml(xmlReader);
                         // Locale texts are appended without a check for a locale that already
                         // exists.
@@ -490,7 +490,7 @@ namespace ZendeLin.Expand
                     {
                         // A pasted query takes its IsHtml setting from the target template, not
                         // from the source.
-                        TorlafenTextTemplateQuery tts = new TorlafenTextTemplateQuery(tt.IsHtml);
+                        AlfaTextTemplateQuery tts = new AlfaTextTemplateQuery(tt.IsHtml);
                         tts.ReadXml(xmlReader);
                         // The query name is made unique only within this template's query list.
                         tts.Name = tt.Queries.GetUniqueName(tts.Name);
@@ -504,7 +504,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -513,22 +513,22 @@ namespace ZendeLin.Expand
         /// <param name="ev">Evento con la información del origen del pegado.</param>
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
-        private void PasteInLocaleTextTemplate(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInLocaleTextTemplate(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenLocaleTextTemplate localeTextTemplate = aNode.Tag as TorlafenLocaleTextTemplate;
-            TorlafenTextTemplate tt = (aNode.Parent as TorlafenExplNode).Tag as TorlafenTextTemplate;
+            AlfaLocaleTextTemplate localeTextTemplate = aNode.Tag as AlfaLocaleTextTemplate;
+            AlfaTextTemplate tt = (aNode.Parent as AlfaExplNode).Tag as AlfaTextTemplate;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenLocaleTextTemplate")
+                    if (xmlReader.Name == "AlfaLocaleTextTemplate")
                     {
                         if (string.IsNullOrWhiteSpace(ev.Result))
                         {
                             ev.Message = Tr.Translate("Would you like to replace the locale text template definition?");
                             return;
                         }
-                        TorlafenLocaleTextTemplate newLocaleTextTemplate = new TorlafenLocaleTextTemplate();
+                        AlfaLocaleTextTemplate newLocaleTextTemplate = new AlfaLocaleTextTemplate();
                         newLocaleTextTemplate.ReadXml(xmlReader);
                         // IndexOfObject is used here, presumably so the match is by instance
                         // rather than by equality. The replacement keeps the original position.
@@ -545,7 +545,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -554,10 +554,10 @@ namespace ZendeLin.Expand
         /// <param name="ev">Evento con la información del origen del pegado.</param>
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
-        private void PasteInTextTemplateQuery(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInTextTemplateQuery(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenTextTemplateQuery tts = aNode.Tag as TorlafenTextTemplateQuery;
-            TorlafenTextTemplate tt = (aNode.Parent as TorlafenExplNode).Tag as TorlafenTextTemplate;
+            AlfaTextTemplateQuery tts = aNode.Tag as AlfaTextTemplateQuery;
+            AlfaTextTemplate tt = (aNode.Parent as AlfaExplNode).Tag as AlfaTextTemplate;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
@@ -569,7 +569,7 @@ namespace ZendeLin.Expand
                             ev.Message = Tr.Translate("Would you like to replace the text template query definition?");
                             return;
                         }
-                        TorlafenTextTemplateQuery newtts = new TorlafenTextTemplateQuery(tt.IsHtml);
+                        AlfaTextTemplateQuery newtts = new AlfaTextTemplateQuery(tt.IsHtml);
                         newtts.ReadXml(xmlReader);
                         // A replaced query keeps the old query's name, so anything that refers to
                         // it by name still resolves.
@@ -584,7 +584,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -593,27 +593,27 @@ namespace ZendeLin.Expand
         /// <param name="ev">Evento con la información del origen del pegado.</param>
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
-        private void PasteInWizardRoot(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInWizardRoot(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenViewManager viewManager = ModelSource.ViewManager;
+            AlfaViewManager viewManager = ModelSource.ViewManager;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenWizard")
+                    if (xmlReader.Name == "AlfaWizard")
                     {
-                        TorlafenWizardDef wizard = new TorlafenWizardDef();
+                        AlfaWizardDef wizard = new AlfaWizardDef();
                         wizard.ReadXml(xmlReader);
                         wizard.Name = viewManager.GetWizardUniqueName(wizard.Name);
                         wizard.TechInfo.ChangeTechInfoAsCreated(false);
                         if (IsDesignLightMode)
                         {
-                            wizard.Accessibility = TorlafenAccessibility.Unmodifiable;
+                            wizard.Accessibility = AlfaAccessibility.Unmodifiable;
                             wizard.Visibility = Visibility.Invalid;
                         }
                         // A pasted wizard always gets a new Guid, so it never shares an identity
                         // with the wizard it was copied from.
-                        wizard.Guid = TorlafenGuid.New();
+                        wizard.Guid = AlfaGuid.New();
                         viewManager.Wizards.Add(wizard);
                         viewManager.Wizards.Sort();
                         SetChanges(wizard);
@@ -623,7 +623,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -632,16 +632,16 @@ namespace ZendeLin.Expand
         /// <param name="ev">Evento con la información del origen del pegado.</param>
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
-        private void PasteInWizardDef(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInWizardDef(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenWizardDef wizard = aNode.Tag as TorlafenWizardDef;
+            AlfaWizardDef wizard = aNode.Tag as AlfaWizardDef;
             string lastName = wizard.Name;
             IxviDexInfo lastTechInfo = new IxviDexInfo(wizard.TechInfo);
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenWizard")
+                    if (xmlReader.Name == "AlfaWizard")
                     {
                         if (string.IsNullOrWhiteSpace(ev.Result))
                         {
@@ -654,7 +654,7 @@ namespace ZendeLin.Expand
                         wizard.TechInfo.ChangeTechInfo();
                         if (IsDesignLightMode)
                         {
-                            wizard.Accessibility = TorlafenAccessibility.Unmodifiable;
+                            wizard.Accessibility = AlfaAccessibility.Unmodifiable;
                             wizard.Visibility = Visibility.Invalid;
                         }
                         SetChanges(wizard);
@@ -680,9 +680,9 @@ namespace ZendeLin.Expand
                         }
                         return;
                     }
-                    if (xmlReader.Name == "TorlafenWizardStep")
+                    if (xmlReader.Name == "AlfaWizardStep")
                     {
-                        TorlafenWizardStep wizardStep = new TorlafenWizardStep();
+                        AlfaWizardStep wizardStep = new AlfaWizardStep();
                         wizardStep.ReadXml(xmlReader);
                         // A new step name is generated only when the pasted name is already taken.
                         // If it is free, the name is kept as it is.
@@ -710,7 +710,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -719,19 +719,19 @@ namespace ZendeLin.Expand
         /// <param name="ev">Evento con la información del origen del pegado.</param>
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
-        private void PasteInWizardStepDef(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInWizardStepDef(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenWizardStep wizardStep = aNode.Tag as TorlafenWizardStep;
+            AlfaWizardStep wizardStep = aNode.Tag as AlfaWizardStep;
             // Steps, checks and conditions can sit at different depths, so the owning wizard is
             // found through GetWizardNode rather than through a fixed parent. All changes are
             // recorded on that wizard.
-            TorlafenExplNode wizardNode = GetWizardNode(aNode);
-            TorlafenWizardDef wizard = wizardNode.Tag as TorlafenWizardDef;
+            AlfaExplNode wizardNode = GetWizardNode(aNode);
+            AlfaWizardDef wizard = wizardNode.Tag as AlfaWizardDef;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenWizardStep")
+                    if (xmlReader.Name == "AlfaWizardStep")
                     {
                         if (string.IsNullOrWhiteSpace(ev.Result))
                         {
@@ -748,9 +748,9 @@ namespace ZendeLin.Expand
                         PrepareTreeUpdate(wizardNode, wizardStep);
                         return;
                     }
-                    if (xmlReader.Name == "TorlafenWizardCondition")
+                    if (xmlReader.Name == "AlfaWizardCondition")
                     {
-                        TorlafenWizardCondition wizardCondition = new TorlafenWizardCondition();
+                        AlfaWizardCondition wizardCondition = new AlfaWizardCondition();
                         wizardCondition.ReadXml(xmlReader);
                         // A pasted condition becomes a precondition of this step. No uniqueness
                         // check is made.
@@ -775,7 +775,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -784,16 +784,16 @@ namespace ZendeLin.Expand
         /// <param name="ev">Evento con la información del origen del pegado.</param>
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
-        private void PasteInWizardCheck(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInWizardCheck(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenWizardCheck wizardCheck = aNode.Tag as TorlafenWizardCheck;
-            TorlafenExplNode wizardNode = GetWizardNode(aNode);
-            TorlafenWizardDef wizard = wizardNode.Tag as TorlafenWizardDef;
+            AlfaWizardCheck wizardCheck = aNode.Tag as AlfaWizardCheck;
+            AlfaExplNode wizardNode = GetWizardNode(aNode);
+            AlfaWizardDef wizard = wizardNode.Tag as AlfaWizardDef;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenWizardCheck")
+                    if (xmlReader.Name == "AlfaWizardCheck")
                     {
                         if (string.IsNullOrWhiteSpace(ev.Result))
                         {
@@ -810,7 +810,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
         /// <summary>
@@ -819,16 +819,16 @@ namespace ZendeLin.Expand
         /// <param name="ev">Evento con la información del origen del pegado.</param>
         /// <param name="xmlReader">Datos en formato xml a pegar.</param>
         /// <param name="aNode">Nodo sobre el que se pega.</param>
-        private void PasteInWizardCondition(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        private void PasteInWizardCondition(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenWizardCondition wizardCondition = aNode.Tag as TorlafenWizardCondition;
-            TorlafenExplNode wizardNode = GetWizardNode(aNode);
-            TorlafenWizardDef wizard = wizardNode.Tag as TorlafenWizardDef;
+            AlfaWizardCondition wizardCondition = aNode.Tag as AlfaWizardCondition;
+            AlfaExplNode wizardNode = GetWizardNode(aNode);
+            AlfaWizardDef wizard = wizardNode.Tag as AlfaWizardDef;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenWizardCondition")
+                    if (xmlReader.Name == "AlfaWizardCondition")
                     {
                         if (string.IsNullOrWhiteSpace(ev.Result))
                         {
@@ -843,7 +843,7 @@ namespace ZendeLin.Expand
                     }
                 }
             }
-            throw new TorlafenSolutionException(pasteErrorMsg);
+            throw new AlfaSolutionException(pasteErrorMsg);
         }
 
     }

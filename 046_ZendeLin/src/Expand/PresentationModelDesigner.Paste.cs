@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor;
 using QuanoLix;
 using PrideRen;
@@ -13,9 +13,9 @@ namespace ZendeLin.Expand
 		/// Pastes into an application node. A pasted application replaces this one after the user
 		/// confirms. A pasted explorer is added to the model and linked to this application.
 		/// </summary>
-		private void PasteInApplication(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInApplication(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
-			TorlafenAppDef applicationDef = (TorlafenAppDef)aNode.Tag;
+			AlfaAppDef applicationDef = (AlfaAppDef)aNode.Tag;
 			var viewManager = ModelSource.ViewManager;
 
 			string oldName = applicationDef.Name;
@@ -24,17 +24,17 @@ namespace ZendeLin.Expand
 			while (xmlReader.Read())
 				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element)
 				{
-					if (xmlReader.Name == "TorlafenApplication")
+					if (xmlReader.Name == "AlfaApplication")
 					{
 						// An empty Result means the user has not answered yet. Set the question
 						// and return before reading, so nothing changes until the call is repeated
 						// with an answer.
 						if (String.IsNullOrWhiteSpace(ev.Result))
 						{
-							ev.Message = TorlafenCore.Tr.Translate("Would you like to replace the functionality definition?");
+							ev.Message = AlfaCore.Tr.Translate("Would you like to replace the functionality definition?");
 							return;
 						}
-						TorlafenAppDef newAppDef = new TorlafenAppDef();
+						AlfaAppDef newAppDef = new AlfaAppDef();
 						newAppDef.ReadXml(xmlReader);
 
 						// The replacement keeps the identity of the node it replaces (name, Guid,
@@ -65,15 +65,15 @@ namespace ZendeLin.Expand
 						SetChanges(newAppDef);
 						return;
 					}
-					else if (xmlReader.Name == "TorlafenExplorer")
+					else if (xmlReader.Name == "AlfaExplorer")
 					{
-						TorlafenExplorerDef newExplDef = new TorlafenExplorerDef();
+						AlfaExplorerDef newExplDef = new AlfaExplorerDef();
 						newExplDef.ReadXml(xmlReader);
 
 						// The name must be made unique before the application stores it. The
 						// application refers to its explorers by name only.
 						newExplDef.Name = viewManager.GetExplorerUniqueName(newExplDef.Name);
-						newExplDef.Guid = TorlafenGuid.New();
+						newExplDef.Guid = AlfaGuid.New();
 						viewManager.Explorers.Add(newExplDef);
 						viewManager.Explorers.Sort();
 						applicationDef.Explorers.Add(newExplDef.Name);
@@ -88,26 +88,26 @@ namespace ZendeLin.Expand
 					}
 				}
 			// Reached only when the reader runs out without an element this method handles.
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
 		/// <summary>
 		/// Adds a pasted application under the applications root with a unique name and a fresh
 		/// Guid. It never replaces an existing application.
 		/// </summary>
-		private void PasteInApplicationRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInApplicationRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
 			var viewManager = ModelSource.ViewManager;
 
 			while (xmlReader.Read())
-				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "TorlafenApplication")
+				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "AlfaApplication")
 				{
-					TorlafenAppDef applicationDef = new TorlafenAppDef();
+					AlfaAppDef applicationDef = new AlfaAppDef();
 					applicationDef.ReadXml(xmlReader);
 
 					applicationDef.TechInfo.ChangeTechInfoAsCreated(false);
 					applicationDef.Name = viewManager.GetApplicationUniqueName(applicationDef.Name);
-					applicationDef.Guid = TorlafenGuid.New();
+					applicationDef.Guid = AlfaGuid.New();
 					viewManager.Applications.Add(applicationDef);
 					viewManager.Applications.Sort();
 					RescanApplications(applRoot);
@@ -115,27 +115,27 @@ namespace ZendeLin.Expand
 					SetChanges(applicationDef);
 					return;
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
 		/// <summary>
 		/// Both a matrix element and a presentation object element are read as a presentation
 		/// definition. The definition is placed in the group of the target node.
 		/// </summary>
-		private void PasteInPresentationRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode, string aGroup)
+		private void PasteInPresentationRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode, string aGroup)
 		{
 			var viewManager = ModelSource.ViewManager;
 
 			while (xmlReader.Read())
 				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element)
 				{
-					if (xmlReader.Name == "TorlafenMatrix" || xmlReader.Name == "TorlafenPresentationObject")
+					if (xmlReader.Name == "AlfaMatrix" || xmlReader.Name == "AlfaPresentationObject")
 					{
-						TorlafenPresentationDef presDef = new TorlafenPresentationDef();
+						AlfaPresentationDef presDef = new AlfaPresentationDef();
 						presDef.ReadXml(xmlReader);
 
 						presDef.Name = viewManager.GetPresentationUniqueName(presDef.Name);
-						presDef.Guid = TorlafenGuid.New();
+						presDef.Guid = AlfaGuid.New();
 						presDef.TechInfo.ChangeTechInfoAsCreated(false);
 
 						presDef.Group = aGroup;
@@ -147,17 +147,17 @@ namespace ZendeLin.Expand
 						return;
 					}
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
-		private void PasteInXmlObjectRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode, string aGroup)
+		private void PasteInXmlObjectRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode, string aGroup)
 		{
 			var viewManager = ModelSource.ViewManager;
 
 			while (xmlReader.Read())
-				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "TorlafenXmlObject")
+				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "AlfaXmlObject")
 				{
-					TorlafenXmlObject xmlObject = new TorlafenXmlObject();
+					AlfaXmlObject xmlObject = new AlfaXmlObject();
 					xmlObject.ReadXml(xmlReader);
 					xmlObject.Name = viewManager.GetXmlObjectUniqueName(xmlObject.Name);
 					xmlObject.TechInfo.ChangeTechInfoAsCreated(false);
@@ -170,7 +170,7 @@ namespace ZendeLin.Expand
 					// the pasted XML carried.
 					if (IsDesignLightMode)
 					{
-						xmlObject.Accessibility = QuanoLix.TorlafenAccessibility.ReadonlyGlobal;
+						xmlObject.Accessibility = QuanoLix.AlfaAccessibility.ReadonlyGlobal;
 						xmlObject.Visibility = QuanoLix.Visibility.All;
 					}
 
@@ -179,17 +179,17 @@ namespace ZendeLin.Expand
 					PrepareTreeUpdate(xmlObjectRoot, xmlObject);
 					return;
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
-		private void PasteInStateMonitorRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInStateMonitorRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
 			var viewManager = ModelSource.ViewManager;
 
 			while (xmlReader.Read())
-				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "TorlafenStateMonitor")
+				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "AlfaStateMonitor")
 				{
-					TorlafenStateMonitorDef monitorDef = new TorlafenStateMonitorDef();
+					AlfaStateMonitorDef monitorDef = new AlfaStateMonitorDef();
 					monitorDef.ReadXml(xmlReader);
 
 					monitorDef.TechInfo.ChangeTechInfoAsCreated(false);
@@ -197,9 +197,9 @@ namespace ZendeLin.Expand
 					// Monitors are matched by class name and never renamed on paste, so a
 					// duplicate is an error rather than a copy with a new name.
 					if (viewManager.Monitors.FindByName(monitorDef.ClassName) != null)
-						throw new TorlafenSolutionException(String.Format(TorlafenCore.Tr.Translate("Monitor definition with class name {0} already exists."), monitorDef.ClassName));
+						throw new AlfaSolutionException(String.Format(AlfaCore.Tr.Translate("Monitor definition with class name {0} already exists."), monitorDef.ClassName));
 
-					monitorDef.Guid = TorlafenGuid.New();
+					monitorDef.Guid = AlfaGuid.New();
 					viewManager.Monitors.Add(monitorDef);
 					viewManager.Monitors.Sort();
 					
@@ -208,7 +208,7 @@ namespace ZendeLin.Expand
 					PrepareTreeUpdate(monitorRoot, monitorDef);
 					return;
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
 		/// <summary>
@@ -216,13 +216,13 @@ namespace ZendeLin.Expand
 		/// When the object sits under a view, the view is recorded as changed instead of the
 		/// object.
 		/// </summary>
-		private void PasteInPresentationObject(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInPresentationObject(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
-			TorlafenPresentationDef paroDef = (TorlafenPresentationDef)aNode.Tag;
+			AlfaPresentationDef paroDef = (AlfaPresentationDef)aNode.Tag;
 			var parentNode = aNode.Parent;
 			var viewManager = ModelSource.ViewManager;
 
-			TorlafenExplNode viewNode = GetViewNode(aNode);
+			AlfaExplNode viewNode = GetViewNode(aNode);
 
 			string oldName = paroDef.Name;
 			string oldGuid = paroDef.Guid;
@@ -230,11 +230,11 @@ namespace ZendeLin.Expand
 			while (xmlReader.Read())
 				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element)
 				{
-					if (xmlReader.Name == "TorlafenPresentationObject")
+					if (xmlReader.Name == "AlfaPresentationObject")
 					{
 						if (String.IsNullOrWhiteSpace(ev.Result))
 						{
-							ev.Message = TorlafenCore.Tr.Translate("Would you like to replace the presentation object definition?");
+							ev.Message = AlfaCore.Tr.Translate("Would you like to replace the presentation object definition?");
 							return;
 						}
 						// Under a view the object is overwritten in place and keeps its instance.
@@ -253,7 +253,7 @@ namespace ZendeLin.Expand
 						}
 						else
 						{
-							TorlafenPresentationDef newParoDef = new TorlafenPresentationDef();
+							AlfaPresentationDef newParoDef = new AlfaPresentationDef();
 							newParoDef.ReadXml(xmlReader);
 
 							newParoDef.Name = oldName;
@@ -276,7 +276,7 @@ namespace ZendeLin.Expand
 					}
 					else if (xmlReader.Name == "Button")
 					{
-						TorlafenButton button = new TorlafenButton();
+						AlfaButton button = new AlfaButton();
 						button.ReadXml(xmlReader);
 						paroDef.Buttons.Add(button);
 						if (viewNode != null)
@@ -294,7 +294,7 @@ namespace ZendeLin.Expand
 					}
 					else if (xmlReader.Name == "Item")
 					{
-						TorlafenPresentationItemDef itemDef = new TorlafenPresentationItemDef();
+						AlfaPresentationItemDef itemDef = new AlfaPresentationItemDef();
 						itemDef.ReadXml(xmlReader);
 
 						// An item whose class name already exists replaces the old one at the same
@@ -309,7 +309,7 @@ namespace ZendeLin.Expand
 							paroDef.Items.Add(itemDef);
 						if (viewNode != null)
 						{
-							TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+							AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
 							SetChanges(viewDef);
 						}
 						else
@@ -321,16 +321,16 @@ namespace ZendeLin.Expand
 						return;
 					}
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
 		/// <summary>
 		/// Pastes a button as a child of a top-level button. The pasted button must have no menu
 		/// items of its own, so menus never go deeper than two levels.
 		/// </summary>
-		private void PasteInPresentationButton(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInPresentationButton(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
-			TorlafenButton buttonDef = (TorlafenButton)aNode.Tag;
+			AlfaButton buttonDef = (AlfaButton)aNode.Tag;
 			// A button that already has a parent is a submenu entry. Pasting onto it is ignored
 			// without an error.
 			if (buttonDef.Parent != null)
@@ -339,10 +339,10 @@ namespace ZendeLin.Expand
 			while (xmlReader.Read())
 				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "Button")
 				{
-					TorlafenButton button = new TorlafenButton();
+					AlfaButton button = new AlfaButton();
 					button.ReadXml(xmlReader);
 					if (button.MenuItems.Count > 0)
-						throw new TorlafenSolutionException(TorlafenCore.Tr.Translate("More than two levels are not allowed."));
+						throw new AlfaSolutionException(AlfaCore.Tr.Translate("More than two levels are not allowed."));
 
 					// The button returned here is the one used afterwards. It is the child created
 					// from the pasted button.
@@ -350,15 +350,15 @@ namespace ZendeLin.Expand
 
 					// The button belongs either to a presentation object or to a content area. If
 					// neither is found, the loop goes on and ends in the paste error.
-					TorlafenExplNode poNode = GetPresentationObjectNode(aNode);
+					AlfaExplNode poNode = GetPresentationObjectNode(aNode);
 					if (poNode != null)
 					{
-						TorlafenPresentationDef pod = (TorlafenPresentationDef)poNode.Tag;
+						AlfaPresentationDef pod = (AlfaPresentationDef)poNode.Tag;
 
-						TorlafenExplNode viewNode = GetViewNode(aNode);
+						AlfaExplNode viewNode = GetViewNode(aNode);
 						if (viewNode != null)
 						{
-							TorlafenViewDef viewDef = GetViewDefFromNode(viewNode);
+							AlfaViewDef viewDef = GetViewDefFromNode(viewNode);
 							SetChanges(viewDef);
 						}
 						else
@@ -373,35 +373,35 @@ namespace ZendeLin.Expand
 					}
 					else
 					{
-						TorlafenExplNode caNode = GetContentAreaNode(aNode);
+						AlfaExplNode caNode = GetContentAreaNode(aNode);
 						if (caNode != null)
 						{
-							SetChanges((TorlafenObjectViewDef)caNode.Tag);
+							SetChanges((AlfaObjectViewDef)caNode.Tag);
 							PresentationModelDesignerHelpers.RescanContentAreaNode(this, caNode, button);
 							PrepareTreeUpdate(caNode, button);
 							return;
 						}
 					}
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
-		private void PasteInXmlObject(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInXmlObject(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
-			TorlafenXmlObject xmlObject = (TorlafenXmlObject)aNode.Tag;
+			AlfaXmlObject xmlObject = (AlfaXmlObject)aNode.Tag;
 			var viewManager = ModelSource.ViewManager;
 
 			string oldName = xmlObject.Name;
 
 			while (xmlReader.Read())
-				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "TorlafenXmlObject")
+				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "AlfaXmlObject")
 				{
 					if (String.IsNullOrWhiteSpace(ev.Result))
 					{
-						ev.Message = TorlafenCore.Tr.Translate("Would you like to replace the XML object definition?");
+						ev.Message = AlfaCore.Tr.Translate("Would you like to replace the XML object definition?");
 						return;
 					}
-					TorlafenXmlObject newXmlObject = new TorlafenXmlObject();
+					AlfaXmlObject newXmlObject = new AlfaXmlObject();
 					newXmlObject.ReadXml(xmlReader);
 
 					// Only the name, reference and tech info are carried over. The pasted Guid is
@@ -421,28 +421,28 @@ namespace ZendeLin.Expand
 					PrepareTreeUpdate(xmlObjectRoot, newXmlObject);
 					return;
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
-		private void PasteInEditViewRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInEditViewRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
 			var viewManager = ModelSource.ViewManager;
 
 			while (xmlReader.Read())
-				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "TorlafenView")
+				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "AlfaView")
 				{
-					TorlafenViewDef viewDef = new TorlafenViewDef();
+					AlfaViewDef viewDef = new AlfaViewDef();
 					// Type is set before ReadXml and again afterwards, so the result is always an
 					// edit view whatever the XML says.
-					viewDef.Type = TorlafenViewDef.Types.EditView;
+					viewDef.Type = AlfaViewDef.Types.EditView;
 					viewDef.ReadXml(xmlReader);
 					CheckViewControlNames(viewDef);
 
 					viewDef.Name = viewManager.GetEditViewUniqueName(viewDef.Name);
 					viewDef.TechInfo.ChangeTechInfoAsCreated(false);
-					viewDef.Type = TorlafenViewDef.Types.EditView;
+					viewDef.Type = AlfaViewDef.Types.EditView;
 
-					viewDef.Guid = TorlafenGuid.New();
+					viewDef.Guid = AlfaGuid.New();
 					viewManager.EditViews.Add(viewDef);
 					viewManager.EditViews.Sort();
 					SetChanges(viewDef);
@@ -450,22 +450,22 @@ namespace ZendeLin.Expand
 					PrepareTreeUpdate(editViewRoot, viewDef);
 					return;
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
-		private void PasteInCustomEditorRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInCustomEditorRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
 			var viewManager = ModelSource.ViewManager;
 
 			while (xmlReader.Read())
-				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "TorlafenView")
+				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "AlfaView")
 				{
-					TorlafenViewDef viewDef = new TorlafenViewDef();
+					AlfaViewDef viewDef = new AlfaViewDef();
 					viewDef.ReadXml(xmlReader);
 
 					CheckViewControlNames(viewDef);
 
-					viewDef.Type = TorlafenViewDef.Types.CustomEditor;
+					viewDef.Type = AlfaViewDef.Types.CustomEditor;
 					// Custom editors are matched by the pasted name. A match is overwritten only
 					// after confirmation, and keeps the old Guid, reference and list position.
 					var oldViedDef = viewManager.CustomEditors.FindByName(viewDef.Name);
@@ -473,7 +473,7 @@ namespace ZendeLin.Expand
 					{
 						if (String.IsNullOrWhiteSpace(ev.Result))
 						{
-							ev.Message = String.Format(TorlafenCore.Tr.Translate("Are you sure that you want to overwrite the custom editor {0}?"), viewDef.Name);
+							ev.Message = String.Format(AlfaCore.Tr.Translate("Are you sure that you want to overwrite the custom editor {0}?"), viewDef.Name);
 							return;
 						}
 						viewDef.Guid = oldViedDef.Guid;
@@ -487,14 +487,14 @@ namespace ZendeLin.Expand
 					}
 					else
 					{
-						viewDef.Guid = TorlafenGuid.New();
+						viewDef.Guid = AlfaGuid.New();
 						viewManager.CustomEditors.Add(viewDef);
 						viewManager.CustomEditors.Sort();
 					}
 
 					if (IsDesignLightMode)
 					{
-						viewDef.Accessibility = QuanoLix.TorlafenAccessibility.ReadonlyGlobal;
+						viewDef.Accessibility = QuanoLix.AlfaAccessibility.ReadonlyGlobal;
 						viewDef.Visibility = QuanoLix.Visibility.All;
 					}
 
@@ -503,17 +503,17 @@ namespace ZendeLin.Expand
 					PrepareTreeUpdate(customEditorRoot, viewDef);
 					return;
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
-		private void PasteInClassSettingsRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInClassSettingsRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
 			var viewManager = ModelSource.ViewManager;
 
 			while (xmlReader.Read())
-				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "TorlafenClassSettings")
+				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "AlfaClassSettings")
 				{
-					TorlafenClassSettings classSettings = new TorlafenClassSettings();
+					AlfaClassSettings classSettings = new AlfaClassSettings();
 					classSettings.ReadXml(xmlReader);
 
 					classSettings.TechInfo.ChangeTechInfoAsCreated(false);
@@ -527,7 +527,7 @@ namespace ZendeLin.Expand
 
 					if (IsDesignLightMode)
 					{
-						classSettings.Accessibility = QuanoLix.TorlafenAccessibility.ReadonlyGlobal;
+						classSettings.Accessibility = QuanoLix.AlfaAccessibility.ReadonlyGlobal;
 						classSettings.Visibility = QuanoLix.Visibility.All;
 					}
 
@@ -536,17 +536,17 @@ namespace ZendeLin.Expand
 					PrepareTreeUpdate(classSettingsRoot, classSettings);
 					return;
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
-		private void PasteInViewSchemeRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInViewSchemeRoot(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
 			var viewManager = ModelSource.ViewManager;
 
 			while (xmlReader.Read())
-				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "TorlafenViewScheme")
+				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "AlfaViewScheme")
 				{
-					TorlafenViewScheme viewScheme = new TorlafenViewScheme();
+					AlfaViewScheme viewScheme = new AlfaViewScheme();
 					viewScheme.ReadXml(xmlReader);
 					
 					viewScheme.Name = viewManager.GetViewSchemeUniqueName(viewScheme.Name);
@@ -556,7 +556,7 @@ namespace ZendeLin.Expand
 
 					if (IsDesignLightMode)
 					{
-						viewScheme.Accessibility = QuanoLix.TorlafenAccessibility.ReadonlyGlobal;
+						viewScheme.Accessibility = QuanoLix.AlfaAccessibility.ReadonlyGlobal;
 						viewScheme.Visibility = QuanoLix.Visibility.All;
 					}
 
@@ -565,14 +565,14 @@ namespace ZendeLin.Expand
 					PrepareTreeUpdate(viewSchemeRoot, viewScheme);
 					return;
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
-		private void PasteInStateMonitor(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInStateMonitor(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
 			var viewManager = ModelSource.ViewManager;
 
-			TorlafenStateMonitorDef monitorDef = (TorlafenStateMonitorDef)aNode.Tag;
+			AlfaStateMonitorDef monitorDef = (AlfaStateMonitorDef)aNode.Tag;
 
 			string oldName = monitorDef.ClassName;
 			string oldGuid = monitorDef.Guid;
@@ -580,14 +580,14 @@ namespace ZendeLin.Expand
 			while (xmlReader.Read())
 				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element)
 				{
-					if (xmlReader.Name == "TorlafenStateMonitor")
+					if (xmlReader.Name == "AlfaStateMonitor")
 					{
 						if (String.IsNullOrWhiteSpace(ev.Result))
 						{
-							ev.Message = TorlafenCore.Tr.Translate("Would you like to replace the monitor definition?");
+							ev.Message = AlfaCore.Tr.Translate("Would you like to replace the monitor definition?");
 							return;
 						}
-						TorlafenStateMonitorDef newMonitorDef = new TorlafenStateMonitorDef();
+						AlfaStateMonitorDef newMonitorDef = new AlfaStateMonitorDef();
 						newMonitorDef.ReadXml(xmlReader);
 
 						newMonitorDef.ClassName = oldName;
@@ -608,7 +608,7 @@ namespace ZendeLin.Expand
 					}
 					else if (xmlReader.Name == "MonitorItem")
 					{
-						TorlafenStateMonitorItemDef itemDef = new TorlafenStateMonitorItemDef();
+						AlfaStateMonitorItemDef itemDef = new AlfaStateMonitorItemDef();
 						itemDef.ReadXml(xmlReader);
 						
 						// The suffix is always added, even when the bare name is free. For
@@ -634,30 +634,30 @@ namespace ZendeLin.Expand
 						return;
 					}
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
 		/// <summary>
 		/// Replaces a monitor item in place after confirmation. The parent node is taken to be the
 		/// monitor node, and the pasted item keeps its own name.
 		/// </summary>
-		private void PasteInStateMonitorItem(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInStateMonitorItem(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
 			var viewManager = ModelSource.ViewManager;
 
-			TorlafenStateMonitorItemDef itemDef = (TorlafenStateMonitorItemDef)aNode.Tag;
-			TorlafenExplNode monitorNode = aNode.Parent as TorlafenExplNode;
-			TorlafenStateMonitorDef monitorDef = (TorlafenStateMonitorDef)monitorNode.Tag;
+			AlfaStateMonitorItemDef itemDef = (AlfaStateMonitorItemDef)aNode.Tag;
+			AlfaExplNode monitorNode = aNode.Parent as AlfaExplNode;
+			AlfaStateMonitorDef monitorDef = (AlfaStateMonitorDef)monitorNode.Tag;
 
 			while (xmlReader.Read())
 				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "MonitorItem")
 				{
 					if (String.IsNullOrWhiteSpace(ev.Result))
 					{
-						ev.Message = TorlafenCore.Tr.Translate("Would you like to replace the monitor item definition?");
+						ev.Message = AlfaCore.Tr.Translate("Would you like to replace the monitor item definition?");
 						return;
 					}
-					TorlafenStateMonitorItemDef newItemDef = new TorlafenStateMonitorItemDef();
+					AlfaStateMonitorItemDef newItemDef = new AlfaStateMonitorItemDef();
 					newItemDef.ReadXml(xmlReader);
 
 					// The new item goes in at the old item's index, and the node is pointed at it
@@ -671,7 +671,7 @@ namespace ZendeLin.Expand
 					PrepareTreeUpdate(monitorNode, newItemDef);
 					return;
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 
 		/// <summary>
@@ -679,21 +679,21 @@ namespace ZendeLin.Expand
 		/// visibility and tech info are saved first and restored afterwards, because ReadXml
 		/// overwrites them.
 		/// </summary>
-		private void PasteInClassSettings(PresentationEvent ev, System.Xml.XmlReader xmlReader, TorlafenExplNode aNode)
+		private void PasteInClassSettings(PresentationEvent ev, System.Xml.XmlReader xmlReader, AlfaExplNode aNode)
 		{
-			TorlafenClassSettings classSettings = (TorlafenClassSettings)aNode.Tag;
+			AlfaClassSettings classSettings = (AlfaClassSettings)aNode.Tag;
 			string oldName = classSettings.Name;
 			bool oldDefault = classSettings.IsDefault;
-			TorlafenAccessibility oldAccessibility = classSettings.Accessibility;
+			AlfaAccessibility oldAccessibility = classSettings.Accessibility;
 			Visibility oldVisibility = classSettings.Visibility;
 			IxviDexInfo oldTechinfo = classSettings.TechInfo;
 
 			while (xmlReader.Read())
-				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "TorlafenClassSettings")
+				if (xmlReader.NodeType == System.Xml.XmlNodeType.Element && xmlReader.Name == "AlfaClassSettings")
 				{
 					if (String.IsNullOrWhiteSpace(ev.Result))
 					{
-						ev.Message = TorlafenCore.Tr.Translate("Would you like to replace the class settings definition?");
+						ev.Message = AlfaCore.Tr.Translate("Would you like to replace the class settings definition?");
 						return;
 					}
 					classSettings.ReadXml(xmlReader);
@@ -710,7 +710,7 @@ namespace ZendeLin.Expand
 					SelectNode(aNode);
 					return;
 				}
-			throw new TorlafenSolutionException(pasteErrorMsg);
+			throw new AlfaSolutionException(pasteErrorMsg);
 		}
 	}
 }

@@ -7,19 +7,19 @@ using QuanoLix;
 using QuanoLix.Data;
 using PrideRen;
 using PrideRen.Expand;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.XmlObject;
-using TorlafenDesign;
-using TorlafenCore.TorlafenReport;
-using TorlafenCore.Design;
-using TorlafenCore.Design.ExpandModule;
-using TorlafenCore.DesignEditors;
-using TorlafenCore.Reactor;
-using TorlafenCore.Share;
-using TorlafenCore.Web;
-using TorlafenCore.SourceParser;
-using TorlafenCore.OpenSource;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.XmlObject;
+using AlfaDesign;
+using AlfaCore.AlfaReport;
+using AlfaCore.Design;
+using AlfaCore.Design.ExpandModule;
+using AlfaCore.DesignEditors;
+using AlfaCore.Reactor;
+using AlfaCore.Share;
+using AlfaCore.Web;
+using AlfaCore.SourceParser;
+using AlfaCore.OpenSource;
 using ZendeLin.DlgDef;
 
 namespace ZendeLin.Expand
@@ -29,23 +29,23 @@ namespace ZendeLin.Expand
         #region constructor/destructor
         private const string ModuleName = "PMDesigner";
 
-        private TorlafenExplNode applRoot;
-        private TorlafenExplNode editViewRoot;
-        private TorlafenExplNode classSettingsRoot;
-        private TorlafenExplNode presentationRoot;
-        private TorlafenExplNode monitorRoot;
-        private TorlafenExplNode styleRoot;
-        private TorlafenExplNode xmlObjectRoot;
-        private TorlafenExplNode objManagerRoot;
-        private TorlafenExplNode explorersRoot;
-        private TorlafenExplNode customEditorRoot;
-        private TorlafenExplNode textTemplateRoot;
-        private TorlafenExplNode wizardRoot;
-        private TorlafenExplNode viewSchemeRoot;
-        private TorlafenExplNode selectorRoot;
-        private TorlafenExplNode visualizationRoot;
-        private TorlafenExplNode widgetRoot;
-        private TorlafenExplNode conditionRoot;
+        private AlfaExplNode applRoot;
+        private AlfaExplNode editViewRoot;
+        private AlfaExplNode classSettingsRoot;
+        private AlfaExplNode presentationRoot;
+        private AlfaExplNode monitorRoot;
+        private AlfaExplNode styleRoot;
+        private AlfaExplNode xmlObjectRoot;
+        private AlfaExplNode objManagerRoot;
+        private AlfaExplNode explorersRoot;
+        private AlfaExplNode customEditorRoot;
+        private AlfaExplNode textTemplateRoot;
+        private AlfaExplNode wizardRoot;
+        private AlfaExplNode viewSchemeRoot;
+        private AlfaExplNode selectorRoot;
+        private AlfaExplNode visualizationRoot;
+        private AlfaExplNode widgetRoot;
+        private AlfaExplNode conditionRoot;
         private bool caDef;
 
         public bool IsRootManager
@@ -56,7 +56,7 @@ namespace ZendeLin.Expand
 
         private bool bIsRootManager = true;
 
-        public PresentationModelDesigner(TorlafenModelSource ms, Designers aDesignerType) : base(ms, aDesignerType)
+        public PresentationModelDesigner(AlfaModelSource ms, Designers aDesignerType) : base(ms, aDesignerType)
         {  
         }
         #endregion
@@ -65,9 +65,9 @@ namespace ZendeLin.Expand
 
         #region IExpandDesigner
 
-        public TorlafenModelSource MS { get { return ms; } }
+        public AlfaModelSource MS { get { return ms; } }
 
-        public new ITorlafenPropertyGrid PropertyGrid { get { return Grid; } }
+        public new IAlfaPropertyGrid PropertyGrid { get { return Grid; } }
 
         #endregion
 
@@ -81,11 +81,11 @@ namespace ZendeLin.Expand
             }
             set
             {
-                Explorer.rootNode = value as TorlafenExplNode;
+                Explorer.rootNode = value as AlfaExplNode;
             }
         }
 
-        private TorlafenExplNode _contentAreaRoot;
+        private AlfaExplNode _contentAreaRoot;
 
         public IExpandDesignerTreeNode ContentAreaRootNode
         {
@@ -95,13 +95,13 @@ namespace ZendeLin.Expand
             }
             set
             {
-                _contentAreaRoot = value as TorlafenExplNode;
+                _contentAreaRoot = value as AlfaExplNode;
             }
         }
 
         public void CreateRootNode()
         {
-            Explorer.rootNode = new TorlafenExplNode();
+            Explorer.rootNode = new AlfaExplNode();
             Explorer.rootNode.Text = Tr.Translate("Presentation Model");
             Explorer.rootNode.Picture = "Group";
             Explorer.rootNode.Icon = "dlt dlt-icon-folder-open";
@@ -111,7 +111,7 @@ namespace ZendeLin.Expand
 
         public IExpandDesignerTreeNode CreateSubNode(IExpandDesignerTreeNode aParentNode, string aName, string aText, object aTag, string anImage)
         {
-            TorlafenExplNode subNode = (aParentNode as TorlafenExplNode).CreateNode(Tr.Translate(aText)) as TorlafenExplNode;
+            AlfaExplNode subNode = (aParentNode as AlfaExplNode).CreateNode(Tr.Translate(aText)) as AlfaExplNode;
             subNode.Tag = aTag;
             subNode.Picture = anImage;
             return subNode;
@@ -119,7 +119,7 @@ namespace ZendeLin.Expand
 
         public IExpandDesignerTreeNode InsertSubNode(IExpandDesignerTreeNode aParentNode, int index, string aName, string aText, object aTag = null, string anImage = "")
         {
-            TorlafenExplNode subNode = (aParentNode as TorlafenExplNode).CreateInsertNode(index, Tr.Translate(aText)) as TorlafenExplNode;
+            AlfaExplNode subNode = (aParentNode as AlfaExplNode).CreateInsertNode(index, Tr.Translate(aText)) as AlfaExplNode;
             subNode.Tag = aTag;
             subNode.Picture = anImage;
             return subNode;
@@ -127,7 +127,7 @@ namespace ZendeLin.Expand
 
         public void SelectNode(IExpandDesignerTreeNode aNode)
         {
-            SelectedNode = aNode as TorlafenExplNode;
+            SelectedNode = aNode as AlfaExplNode;
         }
 
         #endregion
@@ -149,9 +149,9 @@ namespace ZendeLin.Expand
         /// definition in its Tag. The checks run in order and the first match returns true; any
         /// node that matches none returns false.
         /// </summary>
-        public bool IsManagerObject(TorlafenExplNode aNode)
+        public bool IsManagerObject(AlfaExplNode aNode)
         {
-            if (aNode.Tag is TorlafenAppEnvDef)
+            if (aNode.Tag is AlfaAppEnvDef)
                 return true;
 
             if (aNode.Tag is string tag_ && tag_ == "Applications")
@@ -176,14 +176,14 @@ namespace ZendeLin.Expand
             if (aNode.Tag is string tag_____ && tag_____ == "PresentationGroup")
                 return true;
 
-            if (aNode.Tag is TorlafenXmlObject)
+            if (aNode.Tag is AlfaXmlObject)
                 return true;
 
             if (aNode.Tag is string tag______)
                 if (tag______ == "XmlObjects" || tag______ == "XmlObjectGroup")
                     return true;
 
-            if (aNode.Tag is TorlafenSolutionManagerDef)
+            if (aNode.Tag is AlfaSolutionManagerDef)
                 return true;
 
             if (aNode.Tag is string tag______________)
@@ -200,28 +200,28 @@ namespace ZendeLin.Expand
             if (aNode.Tag is DataWorkbenchDef)
                 return true;
 
-            if (aNode.Tag is TorlafenWizardDef)
+            if (aNode.Tag is AlfaWizardDef)
                 return true;
 
-            if (aNode.Tag is TorlafenWizardStep)
+            if (aNode.Tag is AlfaWizardStep)
                 return true;
 
-            if (aNode.Tag is TorlafenWizardActionArray)
+            if (aNode.Tag is AlfaWizardActionArray)
                 return true;
 
-            if (aNode.Tag is TorlafenWizardCheckArray)
+            if (aNode.Tag is AlfaWizardCheckArray)
                 return true;
 
-            if (aNode.Tag is TorlafenWizardConditionArray)
+            if (aNode.Tag is AlfaWizardConditionArray)
                 return true;
 
-            if (aNode.Tag is TorlafenWizardCondition)
+            if (aNode.Tag is AlfaWizardCondition)
                 return true;
 
-            if (aNode.Tag is TorlafenWizardAction)
+            if (aNode.Tag is AlfaWizardAction)
                 return true;
 
-            if (aNode.Tag is TorlafenWizardCheck)
+            if (aNode.Tag is AlfaWizardCheck)
                 return true;
 
             if (aNode.Tag is string tag_________ && tag_________ == "AllViews")
@@ -234,25 +234,25 @@ namespace ZendeLin.Expand
             if (aNode.Tag is string tag__________ && tag__________.Equals("SolutionManagers"))
                 return true;
 
-            if (aNode.Tag is TorlafenAppDef)
+            if (aNode.Tag is AlfaAppDef)
                 return true;
 
-            if (aNode.Tag is TorlafenExplorerDef)
+            if (aNode.Tag is AlfaExplorerDef)
                 return true;
 
-            if (aNode.Tag is TorlafenExplNodeDef)
+            if (aNode.Tag is AlfaExplNodeDef)
                 return true;
 
-            if (aNode.Tag is TorlafenWorkSpaceDef || IsViewEntryWorkspace(aNode))
+            if (aNode.Tag is AlfaWorkSpaceDef || IsViewEntryWorkspace(aNode))
                 return true;
 
-            if (aNode.Tag is TorlafenViewEntry)
+            if (aNode.Tag is AlfaViewEntry)
                 return true;
 
-            if (aNode.Tag is TorlafenViewDef || IsViewEntryGraphicView(aNode))
+            if (aNode.Tag is AlfaViewDef || IsViewEntryGraphicView(aNode))
                 return true;
 
-            if (aNode.Tag is TorlafenVisibilityRule)
+            if (aNode.Tag is AlfaVisibilityRule)
                 return true;
 
             if (IsViewEntryProfile(aNode))
@@ -264,45 +264,45 @@ namespace ZendeLin.Expand
             if (aNode.Tag is ProfilePropertyDef)
                 return true;
 
-            if (aNode.Tag is TorlafenClassSettings)
+            if (aNode.Tag is AlfaClassSettings)
                 return true;
 
-            if (aNode.Tag is TorlafenViewScheme)
+            if (aNode.Tag is AlfaViewScheme)
                 return true;
 
             // TorlafenViewDef is excluded here because view definitions were already accepted
             // above, together with graphic view entries.
-            if (aNode.Tag is TorlafenPresentationDef && (!(aNode.Tag is TorlafenViewDef)))
+            if (aNode.Tag is AlfaPresentationDef && (!(aNode.Tag is AlfaViewDef)))
                 return true;
 
             // Only top-level buttons count; a button with a Parent is handled as part of its
             // owner.
-            if (aNode.Tag is TorlafenButton && ((TorlafenButton)aNode.Tag).Parent == null)
+            if (aNode.Tag is AlfaButton && ((AlfaButton)aNode.Tag).Parent == null)
                 return true;
 
-            if (aNode.Tag is TorlafenObjectViewDef)
+            if (aNode.Tag is AlfaObjectViewDef)
                 return true;
 
             // A cockpit node is expected to sit under an object view node, so its parent's Tag is
             // cast to TorlafenObjectViewDef. Outside design mode, cockpits of private object views
             // are left out.
-            if (aNode.Tag is TorlafenObjectCockpitDef)
-                if (IsDesignMode || ((TorlafenObjectViewDef)aNode.Parent.Tag).IsPrivate == false)
+            if (aNode.Tag is AlfaObjectCockpitDef)
+                if (IsDesignMode || ((AlfaObjectViewDef)aNode.Parent.Tag).IsPrivate == false)
                     return true;
 
-            if (aNode.Tag is TorlafenTextTemplate)
+            if (aNode.Tag is AlfaTextTemplate)
                 return true;
 
-            if (aNode.Tag is TorlafenLocaleTextTemplate)
+            if (aNode.Tag is AlfaLocaleTextTemplate)
                 return true;
 
-            if (aNode.Tag is TorlafenTextTemplateQuery)
+            if (aNode.Tag is AlfaTextTemplateQuery)
                 return true;
 
-            if (aNode.Tag is TorlafenIconGroupDef)
+            if (aNode.Tag is AlfaIconGroupDef)
                 return true;
 
-            if (aNode.Tag is TorlafenSelectorDef)
+            if (aNode.Tag is AlfaSelectorDef)
                 return true;
 
             if (aNode.Tag is string tag___________ && tag___________ == "DecisionTrees")
@@ -320,7 +320,7 @@ namespace ZendeLin.Expand
             if (aNode.Tag is VisualizationItem)
                 return true;
 
-            if (aNode.Tag is TorlafenConditionDef)
+            if (aNode.Tag is AlfaConditionDef)
                 return true;
 
             return false;
@@ -371,11 +371,11 @@ namespace ZendeLin.Expand
         public void CmManageAppExplorers(PresentationEvent ev)
         {
             CreateEditEvent(ev, "CmManageAppExplorers", "PM_Multi_Selector", DefaultEditorType.EditString);
-            TorlafenExplorerDefArray defs = ModelSource.ViewManager.Explorers;
+            AlfaExplorerDefArray defs = ModelSource.ViewManager.Explorers;
             // This sorts the view manager's own explorer array in place, not a copy, so the order
             // stays changed after the dialog closes.
             defs.SortByName();
-            TorlafenStrArray expls = new TorlafenStrArray();
+            AlfaStrArray expls = new AlfaStrArray();
             for (int i = 0; i < defs.Count; i++)
             {
                 expls.Add(defs[i].Name);
@@ -383,10 +383,10 @@ namespace ZendeLin.Expand
             // The dialog reads its choices from this global entry, so it has to be set before the
             // dialog is shown.
             Globals["PM_Selector_Range"] = expls;
-            TorlafenAppDef aDef = (TorlafenAppDef)SelectedNode.Tag;
+            AlfaAppDef aDef = (AlfaAppDef)SelectedNode.Tag;
             // The names are copied into a new array, so editing the dialog's value does not change
             // aDef.Explorers directly.
-            TorlafenStrArray appExpls = new TorlafenStrArray();
+            AlfaStrArray appExpls = new AlfaStrArray();
             for (int i = 0; i < aDef.Explorers.Count; i++)
             {
                 appExpls.Add(aDef.Explorers[i]);
@@ -406,18 +406,18 @@ namespace ZendeLin.Expand
             ms.ViewManager.GuiSchemes.Sort();
             for (int i = 0; i < ms.ViewManager.GuiSchemes.Count; i++)
             {
-                TorlafenGuiScheme aScheme = ms.ViewManager.GuiSchemes[i];
+                AlfaGuiScheme aScheme = ms.ViewManager.GuiSchemes[i];
                 CreateGuiSchemeNode(aScheme, aSelObj);
             }
         }
 
-        private TorlafenExplNode CreateGuiSchemeNode(TorlafenGuiScheme aScheme, object aSelObj)
+        private AlfaExplNode CreateGuiSchemeNode(AlfaGuiScheme aScheme, object aSelObj)
         {
             // The default scheme is shown under a translated label instead of its own name.
             string name = aScheme.Default ?
                 Tr.TranslateMM("Default Scheme") :
                 aScheme.Name;
-            TorlafenExplNode node = styleRoot.CreateNode(name) as TorlafenExplNode;
+            AlfaExplNode node = styleRoot.CreateNode(name) as AlfaExplNode;
             node.Tag = aScheme;
             // Builds an image key from the lower-cased accessibility, for example
             // "GuiScheme_public".
@@ -434,18 +434,18 @@ namespace ZendeLin.Expand
         /// The node label is the class name, with "/Type" added only when the type is not empty,
         /// for example "Order/Internal". It gets one child per view entry.
         /// </summary>
-        private TorlafenExplNode CreateExplorerClassNode(TorlafenExplNode aParentNode, TorlafenExplNodeDef aNodeDef)
+        private AlfaExplNode CreateExplorerClassNode(AlfaExplNode aParentNode, AlfaExplNodeDef aNodeDef)
         {
             string text = aNodeDef.ClassName;
             if (aNodeDef.Type != "")
                 text += "/" + aNodeDef.Type;
-            TorlafenExplNode node = aParentNode.CreateNode(text) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(text) as AlfaExplNode;
             node.Picture = "PresentationItem";
             node.Tag = aNodeDef;
             node.HasMenu = true;
             for (int e = 0; e < aNodeDef.Entries.Count; e++)
             {
-                TorlafenViewEntry be = aNodeDef.Entries[e];
+                AlfaViewEntry be = aNodeDef.Entries[e];
                 CreateViewEntryNode(node, be, null);
             }
             return node;
@@ -456,24 +456,24 @@ namespace ZendeLin.Expand
         /// Protected gives "ReportPlan_protected". Any accessibility other than Protected or
         /// Private uses "_public". A state without a case below returns an empty string.
         /// </summary>
-        private string GetReportStateNodeImageKey(TorlafenReport.States aState, TorlafenAccessibility accessibility = TorlafenAccessibility.Public)
+        private string GetReportStateNodeImageKey(AlfaReport.States aState, AlfaAccessibility accessibility = AlfaAccessibility.Public)
         {
             string accessibilityString = "_public";
-            if (accessibility == TorlafenAccessibility.Protected)
+            if (accessibility == AlfaAccessibility.Protected)
                 accessibilityString = "_protected";
-            if (accessibility == TorlafenAccessibility.Private)
+            if (accessibility == AlfaAccessibility.Private)
                 accessibilityString = "_private";
 
             string key = string.Empty;
             switch (aState)
             {
-                case TorlafenReport.States.Active:
+                case AlfaReport.States.Active:
                     key = "ReportActive" + accessibilityString;
                     break;
-                case TorlafenReport.States.Plan:
+                case AlfaReport.States.Plan:
                     key = "ReportPlan" + accessibilityString;
                     break;
-                case TorlafenReport.States.Retired:
+                case AlfaReport.States.Retired:
                     key = "ReportRetired" + accessibilityString;
                     break;
             }
@@ -485,13 +485,13 @@ namespace ZendeLin.Expand
         /// TorlafenExplNodeDef. Existing children are cleared first so that entries are not shown
         /// twice.
         /// </summary>
-        private void RescanExplorerClassNode(TorlafenExplNode aNode)
+        private void RescanExplorerClassNode(AlfaExplNode aNode)
         {
             aNode.ClearNodes();
-            TorlafenExplNodeDef aNodeDef = (TorlafenExplNodeDef)aNode.Tag;
+            AlfaExplNodeDef aNodeDef = (AlfaExplNodeDef)aNode.Tag;
             for (int e = 0; e < aNodeDef.Entries.Count; e++)
             {
-                TorlafenViewEntry be = aNodeDef.Entries[e];
+                AlfaViewEntry be = aNodeDef.Entries[e];
                 CreateViewEntryNode(aNode, be, null);
             }
         }
@@ -504,11 +504,11 @@ namespace ZendeLin.Expand
         /// Returns null in design-light mode for internal-only settings, so callers must allow for
         /// a missing node.
         /// </summary>
-        public TorlafenExplNode CreateClassSettingsNode(TorlafenExplNode aParentNode, TorlafenClassSettings aDef, object aSelObj)
+        public AlfaExplNode CreateClassSettingsNode(AlfaExplNode aParentNode, AlfaClassSettings aDef, object aSelObj)
         {
             if (IsDesignLightMode && (aDef.Visibility == Visibility.InternalOnly))
                 return null;
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Tag = aDef;
             node.HasMenu = true;
             RescanClassSettingsNode(node, aSelObj);
@@ -519,9 +519,9 @@ namespace ZendeLin.Expand
         /// Updates the label, the image and the children from the current definition; a trailing "
         /// *" marks the default settings.
         /// </summary>
-        public void RescanClassSettingsNode(TorlafenExplNode aNode, object aSelObj)
+        public void RescanClassSettingsNode(AlfaExplNode aNode, object aSelObj)
         {
-            TorlafenClassSettings aDef = (TorlafenClassSettings)aNode.Tag;
+            AlfaClassSettings aDef = (AlfaClassSettings)aNode.Tag;
             aNode.Text = aDef.Name;
             if (aDef.IsDefault)
                 aNode.Text += " *";
@@ -542,20 +542,20 @@ namespace ZendeLin.Expand
         /// </summary>
         private void CreateWizardTree(object aSelObj)
         {
-            TorlafenViewManager vm = ms.ViewManager;
+            AlfaViewManager vm = ms.ViewManager;
 
-            TorlafenStrArray groups = vm.GetWizardGroups();
+            AlfaStrArray groups = vm.GetWizardGroups();
 
             for (int i = 0; i < groups.Count; i++)
             {
-                TorlafenExplNode node = wizardRoot.CreateNode(groups[i]) as TorlafenExplNode;
+                AlfaExplNode node = wizardRoot.CreateNode(groups[i]) as AlfaExplNode;
                 node.Tag = "WizardGroup";
                 node.Picture = "Group";
                 node.HasMenu = true;
 
                 for (int j = 0; j < vm.Wizards.Count; j++)
                 {
-                    TorlafenWizardDef wizDef = vm.Wizards[j];
+                    AlfaWizardDef wizDef = vm.Wizards[j];
 
                     if (wizDef.Group != groups[i])
                         continue;
@@ -565,7 +565,7 @@ namespace ZendeLin.Expand
             }
             for (int i = 0; i < vm.Wizards.Count; i++)
             {
-                TorlafenWizardDef wizDef = vm.Wizards[i];
+                AlfaWizardDef wizDef = vm.Wizards[i];
 
                 if (wizDef.Group != "")
                     continue;
@@ -578,12 +578,12 @@ namespace ZendeLin.Expand
         /// In design-light mode, only wizards visible everywhere get a node; otherwise this returns
         /// null. A warning in the technical info replaces the accessibility image with "Warning".
         /// </summary>
-        public TorlafenExplNode CreateWizardNode(TorlafenExplNode aParentNode, TorlafenWizardDef aDef, object aSelObj)
+        public AlfaExplNode CreateWizardNode(AlfaExplNode aParentNode, AlfaWizardDef aDef, object aSelObj)
         {
             if (IsDesignLightMode && (aDef.Visibility != Visibility.Everywhere))
                 return null;
-            TorlafenViewManager aVM = ms.ViewManager;
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaViewManager aVM = ms.ViewManager;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Tag = aDef;
             node.Picture = "Wizard" + aDef.Accessibility.ToString() + ".png";
             node.HasMenu = true;
@@ -604,9 +604,9 @@ namespace ZendeLin.Expand
             return node;
         }
 
-        private TorlafenExplNode CreateWizardStepNode(TorlafenExplNode aParentNode, TorlafenWizardStep aStep, object aSelObj)
+        private AlfaExplNode CreateWizardStepNode(AlfaExplNode aParentNode, AlfaWizardStep aStep, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aStep.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aStep.Name) as AlfaExplNode;
             node.Tag = aStep;
             node.Picture = "WizardStep.png";
             node.HasMenu = true;
@@ -620,12 +620,12 @@ namespace ZendeLin.Expand
         /// Each group node's Tag holds the step's own collection, and the matching rescan method
         /// casts that Tag.
         /// </summary>
-        private void RescanWizardStepNode(TorlafenExplNode aNode, TorlafenWizardStep aStep, object aSelObj)
+        private void RescanWizardStepNode(AlfaExplNode aNode, AlfaWizardStep aStep, object aSelObj)
         {
             aNode.ClearNodes();
 
             // Preconditions
-            TorlafenExplNode preCondNode = aNode.CreateNode(Tr.Translate("Pre-Conditions")) as TorlafenExplNode;
+            AlfaExplNode preCondNode = aNode.CreateNode(Tr.Translate("Pre-Conditions")) as AlfaExplNode;
             preCondNode.Tag = aStep.PreConditions;
             preCondNode.Picture = "Group";
             preCondNode.HasMenu = true;
@@ -634,28 +634,28 @@ namespace ZendeLin.Expand
             RescanWizardStepConditions(preCondNode, aSelObj);
 
             // Preactions
-            TorlafenExplNode preActNode = aNode.CreateNode(Tr.Translate("Action on Entered Step")) as TorlafenExplNode;
+            AlfaExplNode preActNode = aNode.CreateNode(Tr.Translate("Action on Entered Step")) as AlfaExplNode;
             preActNode.Tag = aStep.PreActions;
             preActNode.Picture = "Group";
             preActNode.HasMenu = true;
             RescanWizardStepActions(preActNode);
 
             // CheckEntries
-            TorlafenExplNode chkNode = aNode.CreateNode(Tr.Translate("Post-Conditions")) as TorlafenExplNode;
+            AlfaExplNode chkNode = aNode.CreateNode(Tr.Translate("Post-Conditions")) as AlfaExplNode;
             chkNode.Tag = aStep.CheckEntries;
             chkNode.Picture = "Group";
             chkNode.HasMenu = true;
             RescanWizardStepCheckEntries(chkNode);
 
             // PostActions
-            TorlafenExplNode postActNode = aNode.CreateNode(Tr.Translate("Action on Exited Step")) as TorlafenExplNode;
+            AlfaExplNode postActNode = aNode.CreateNode(Tr.Translate("Action on Exited Step")) as AlfaExplNode;
             postActNode.Tag = aStep.PostActions;
             postActNode.Picture = "Group";
             postActNode.HasMenu = true;
             RescanWizardStepActions(postActNode);
 
             // CancelActions
-            TorlafenExplNode cancelActNode = aNode.CreateNode(Tr.Translate("Action on Cancelled Step")) as TorlafenExplNode;
+            AlfaExplNode cancelActNode = aNode.CreateNode(Tr.Translate("Action on Cancelled Step")) as AlfaExplNode;
             cancelActNode.Tag = aStep.CancelActions;
             cancelActNode.Picture = "Group";
             cancelActNode.HasMenu = true;
@@ -675,9 +675,9 @@ namespace ZendeLin.Expand
             }
         }
 
-        private TorlafenExplNode CreateWizardCheckNode(TorlafenExplNode aParentNode, TorlafenWizardCheck ceDef, object aSelObj)
+        private AlfaExplNode CreateWizardCheckNode(AlfaExplNode aParentNode, AlfaWizardCheck ceDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(ceDef.ToString()) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(ceDef.ToString()) as AlfaExplNode;
             node.Picture = "StepCondition";
             node.HasMenu = true;
             node.Tag = ceDef;
@@ -689,9 +689,9 @@ namespace ZendeLin.Expand
             return node;
         }
 
-        private TorlafenExplNode CreateWizardConditionNode(TorlafenExplNode aParentNode, TorlafenWizardCondition ceDef, object aSelObj)
+        private AlfaExplNode CreateWizardConditionNode(AlfaExplNode aParentNode, AlfaWizardCondition ceDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(ceDef.ToString()) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(ceDef.ToString()) as AlfaExplNode;
             node.Picture = "StepCondition";
             node.HasMenu = true;
             node.Tag = ceDef;
@@ -707,12 +707,12 @@ namespace ZendeLin.Expand
         /// An action with a blank or whitespace-only name is labelled with its event type instead.
         /// A null Name would throw at Trim.
         /// </summary>
-        private TorlafenExplNode CreateWizardActionNode(TorlafenExplNode aParentNode, TorlafenWizardAction anAction, object aSelObj)
+        private AlfaExplNode CreateWizardActionNode(AlfaExplNode aParentNode, AlfaWizardAction anAction, object aSelObj)
         {
             string text = anAction.Name.Trim();
             if (string.IsNullOrEmpty(text))
                 text = anAction.EventType.ToString();
-            TorlafenExplNode node = aParentNode.CreateNode(text) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(text) as AlfaExplNode;
             node.Picture = "StepAction";
             node.Tag = anAction;
             node.HasMenu = true;
@@ -728,9 +728,9 @@ namespace ZendeLin.Expand
         /// Rebuilds a wizard node without carrying any selection into its children, then always
         /// selects and expands the wizard node itself.
         /// </summary>
-        private void RescanWizardNode(TorlafenExplNode aNode)
+        private void RescanWizardNode(AlfaExplNode aNode)
         {
-            TorlafenWizardDef aDef = (TorlafenWizardDef)aNode.Tag;
+            AlfaWizardDef aDef = (AlfaWizardDef)aNode.Tag;
             aNode.Text = aDef.Name;
             aNode.ClearNodes();
             aNode.Picture = "Wizard" + aDef.Accessibility.ToString() + ".png";
@@ -748,31 +748,31 @@ namespace ZendeLin.Expand
         }
 
 
-        private void RescanWizardStepActions(TorlafenExplNode aNode)
+        private void RescanWizardStepActions(AlfaExplNode aNode)
         {
             aNode.ClearNodes();
 
-            TorlafenWizardActionArray defs = (TorlafenWizardActionArray)aNode.Tag;
+            AlfaWizardActionArray defs = (AlfaWizardActionArray)aNode.Tag;
 
             for (int i = 0; i < defs.Count; i++)
                 CreateWizardActionNode(aNode, defs[i], null);
         }
 
-        private void RescanWizardStepConditions(TorlafenExplNode aNode, object aSelObj)
+        private void RescanWizardStepConditions(AlfaExplNode aNode, object aSelObj)
         {
             aNode.ClearNodes();
 
-            TorlafenWizardConditionArray defs = (TorlafenWizardConditionArray)aNode.Tag;
+            AlfaWizardConditionArray defs = (AlfaWizardConditionArray)aNode.Tag;
 
             for (int i = 0; i < defs.Count; i++)
                 CreateWizardConditionNode(aNode, defs[i], aSelObj);
         }
 
-        private void RescanWizardStepCheckEntries(TorlafenExplNode aNode)
+        private void RescanWizardStepCheckEntries(AlfaExplNode aNode)
         {
             aNode.ClearNodes();
 
-            TorlafenWizardCheckArray defs = (TorlafenWizardCheckArray)aNode.Tag;
+            AlfaWizardCheckArray defs = (AlfaWizardCheckArray)aNode.Tag;
 
             for (int i = 0; i < defs.Count; i++)
                 CreateWizardCheckNode(aNode, defs[i], null);
@@ -781,9 +781,9 @@ namespace ZendeLin.Expand
 
         #region Presentation Logic - View Scheme
 
-        private TorlafenExplNode CreateViewSchemeNode(TorlafenExplNode aParentNode, TorlafenViewScheme aDef, object aSelObj)
+        private AlfaExplNode CreateViewSchemeNode(AlfaExplNode aParentNode, AlfaViewScheme aDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Picture = "ViewScheme" + aDef.Accessibility.ToString() + ".png";
             node.Tag = aDef;
             node.HasMenu = true;
@@ -801,9 +801,9 @@ namespace ZendeLin.Expand
         /// Sorts the selector's class entries in place on the definition before building, so the
         /// children appear in sorted order.
         /// </summary>
-        private TorlafenExplNode CreateSelectorNode(TorlafenExplNode aParentNode, TorlafenSelectorDef aDef, object aSelObj)
+        private AlfaExplNode CreateSelectorNode(AlfaExplNode aParentNode, AlfaSelectorDef aDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
 
             node.Picture = "Presentation";
             node.Tag = aDef;
@@ -818,9 +818,9 @@ namespace ZendeLin.Expand
         /// <summary>
         /// Clears existing children first, so it can be called again to refresh the node.
         /// </summary>
-        private void BuildSelectorNode(TorlafenExplNode aNode, object aSelObj)
+        private void BuildSelectorNode(AlfaExplNode aNode, object aSelObj)
         {
-            TorlafenSelectorDef aDef = (TorlafenSelectorDef)aNode.Tag;
+            AlfaSelectorDef aDef = (AlfaSelectorDef)aNode.Tag;
             aNode.ClearNodes();
             if (aSelObj != null && aDef.Equals(aSelObj))
                 SelectNode(aNode);
@@ -828,9 +828,9 @@ namespace ZendeLin.Expand
                 CreateSelectorClassEntryNode(aNode, aDef.ClassEntries[i], aSelObj);
         }
 
-        private TorlafenExplNode CreateSelectorClassEntryNode(TorlafenExplNode aParentNode, TorlafenSelectorClassEntry anEntry, object aSelObj)
+        private AlfaExplNode CreateSelectorClassEntryNode(AlfaExplNode aParentNode, AlfaSelectorClassEntry anEntry, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(anEntry.ClassName) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(anEntry.ClassName) as AlfaExplNode;
 
             node.Picture = "Class";
             node.Tag = anEntry;

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design.ExpandModule;
+using AlfaCore;
+using AlfaCore.Design.ExpandModule;
 using ZendeLin.View;
 using PrideRen;
 using PrideRen.Expand;
@@ -45,7 +45,7 @@ namespace ZendeLin.Expand
 
 			// Group nodes are created first, so they come before the ungrouped content areas under
 			// the root.
-			TorlafenStrArray viewGroups = designer.VM.GetObjectViewGroups();
+			AlfaStrArray viewGroups = designer.VM.GetObjectViewGroups();
 			//Gruppen einfügen
 			for (int i = 0; i < viewGroups.Count; i++)
 			{
@@ -53,7 +53,7 @@ namespace ZendeLin.Expand
 
 				for (int j = 0; j < designer.VM.ObjectViews.Count; j++)
 				{
-					TorlafenObjectViewDef def = designer.VM.ObjectViews[j];
+					AlfaObjectViewDef def = designer.VM.ObjectViews[j];
 					// Each group scans the whole ObjectViews list. With G groups and N definitions
 					// this costs G×N steps, for example 5 groups and 40 definitions make 200
 					// checks.
@@ -68,7 +68,7 @@ namespace ZendeLin.Expand
 
 			for (int i = 0; i < designer.VM.ObjectViews.Count; i++)
 			{
-				TorlafenObjectViewDef def = designer.VM.ObjectViews[i];
+				AlfaObjectViewDef def = designer.VM.ObjectViews[i];
 				// Only ungrouped definitions are placed directly under the root. Definitions with
 				// a group were handled by the loop above, so each definition gets exactly one
 				// node.
@@ -96,7 +96,7 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		public static IExpandDesignerTreeNode CreateContentAreaNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, TorlafenObjectViewDef aDef, object aSelObj)
+		public static IExpandDesignerTreeNode CreateContentAreaNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, AlfaObjectViewDef aDef, object aSelObj)
 		{
 			IExpandDesignerTreeNode contentNode = designer.CreateSubNode(aParentNode, aDef.Name, aDef.Name, aDef, "");
 			BuildContentAreaNode(designer, contentNode, aDef, aSelObj);
@@ -107,17 +107,17 @@ namespace ZendeLin.Expand
 		{
 			// The node must be tagged with a TorlafenObjectViewDef. The children are cleared so
 			// that rebuilding does not duplicate buttons, entries or cockpits.
-			TorlafenObjectViewDef def = aNode.Tag as TorlafenObjectViewDef;
+			AlfaObjectViewDef def = aNode.Tag as AlfaObjectViewDef;
 			aNode.Text = def.Name;
 			aNode.SubNodes.Clear();
 			BuildContentAreaNode(designer, aNode, def, aSelObj);
 		}
 
-		public static void BuildContentAreaNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aNode, TorlafenObjectViewDef aDef, object aSelObj)
+		public static void BuildContentAreaNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aNode, AlfaObjectViewDef aDef, object aSelObj)
 		{
 			for (int j = 0; j < aDef.Buttons.Count; j++)
 			{
-				TorlafenButton button = aDef.Buttons[j];
+				AlfaButton button = aDef.Buttons[j];
 				CreateButtonNode(designer, aNode, button, aSelObj);
 			}
 
@@ -147,7 +147,7 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		public static void CreateButtonNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, TorlafenButton aButtonDef, object aSelObj)
+		public static void CreateButtonNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, AlfaButton aButtonDef, object aSelObj)
         {
             string txt = aButtonDef.GetDesignName();
 
@@ -191,12 +191,12 @@ namespace ZendeLin.Expand
 			for (int j = 0; j < aButtonDef.MenuItems.Count; j++)
 			{
 
-				TorlafenButton mButtonDef = aButtonDef.MenuItems[j];
+				AlfaButton mButtonDef = aButtonDef.MenuItems[j];
 				CreateButtonNode(designer, buttonNode, mButtonDef, aSelObj);
 			}
 		}
 
-		public static IExpandDesignerTreeNode CreateViewEntryNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, TorlafenViewEntry aViewEntry, object aSelObj)
+		public static IExpandDesignerTreeNode CreateViewEntryNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, AlfaViewEntry aViewEntry, object aSelObj)
 		{
 			IExpandDesignerTreeNode viewEntryNode = null;
 			bool error = false;
@@ -210,9 +210,9 @@ namespace ZendeLin.Expand
 
 			switch (aViewEntry.Type)
 			{
-				case TorlafenViewEntry.Types.WorkSpaceView:
+				case AlfaViewEntry.Types.WorkSpaceView:
 					{
-						TorlafenWorkSpaceDef wsDef = designer.VM.GetWorkSpaceDef(aViewEntry.Name);
+						AlfaWorkSpaceDef wsDef = designer.VM.GetWorkSpaceDef(aViewEntry.Name);
 						if (wsDef != null)
 						{
 							viewEntryNode = CreateWorkSpaceNode(designer, aParentNode, wsDef, aViewEntry, aSelObj);
@@ -229,7 +229,7 @@ namespace ZendeLin.Expand
 						viewEntryNode.Tag = aViewEntry;
 						break;
 					}
-				case TorlafenViewEntry.Types.ProfileView:
+				case AlfaViewEntry.Types.ProfileView:
 					{
 						if (aViewEntry.Profile != null)
 						{
@@ -249,7 +249,7 @@ namespace ZendeLin.Expand
 						}
 						break;
 					}
-				case TorlafenViewEntry.Types.GraphicView:
+				case AlfaViewEntry.Types.GraphicView:
 					{
 						viewEntryNode = designer.CreateSubNode(aParentNode, aViewEntry.Name, aViewEntry.Name, aViewEntry, "");
 						if (designer.VM.GetGraphicViewDef(aViewEntry.Name) == null) { error = true; }
@@ -260,7 +260,7 @@ namespace ZendeLin.Expand
 						}
 						break;
 					}
-				case TorlafenViewEntry.Types.ContextObjectViewName:
+				case AlfaViewEntry.Types.ContextObjectViewName:
 					{
 						viewEntryNode = designer.CreateSubNode(aParentNode, aViewEntry.Name, aViewEntry.Name, aViewEntry, "");
 						if (designer.VM.GetObjectViewDef(aViewEntry.Name) == null) { error = true; }
@@ -271,7 +271,7 @@ namespace ZendeLin.Expand
 						}
 						break;
 					}
-				case TorlafenViewEntry.Types.BusinessFunction:
+				case AlfaViewEntry.Types.BusinessFunction:
 					{
 						viewEntryNode = designer.CreateSubNode(aParentNode, aViewEntry.Name, aViewEntry.Name, aViewEntry, "");
 						if (designer.VM.GetBusinessFunctionDef(aViewEntry.Name) == null) { error = true; }
@@ -282,10 +282,10 @@ namespace ZendeLin.Expand
 						}
 						break;
 					}
-				case TorlafenViewEntry.Types.ReportView:
+				case AlfaViewEntry.Types.ReportView:
 					{
 						viewEntryNode = designer.CreateSubNode(aParentNode, aViewEntry.Name, aViewEntry.Name, aViewEntry, "");
-						TorlafenReport report = null;
+						AlfaReport report = null;
 						// A failing report lookup is only logged at debug level. It then counts as
 						// a missing report, and the node gets the warning icon instead of aborting
 						// the scan.
@@ -305,18 +305,18 @@ namespace ZendeLin.Expand
 						}
 						break;
 					}
-				case TorlafenViewEntry.Types.ViewContainer:
+				case AlfaViewEntry.Types.ViewContainer:
 					{
 						viewEntryNode = designer.CreateSubNode(aParentNode, aViewEntry.Name, aViewEntry.Name, aViewEntry, "");
 						if (aViewEntry == aSelObj)
 						{
 							designer.SelectNode(viewEntryNode);
 						}
-						foreach (TorlafenButton button in aViewEntry.Buttons)
+						foreach (AlfaButton button in aViewEntry.Buttons)
 						{
 							CreateButtonNode(designer, viewEntryNode, button, aSelObj);
 						}
-						foreach (TorlafenViewEntry subEntry in aViewEntry.SubEntries)
+						foreach (AlfaViewEntry subEntry in aViewEntry.SubEntries)
 						{
 							CreateViewEntryNode(designer, viewEntryNode, subEntry, aSelObj);
 						}
@@ -358,7 +358,7 @@ namespace ZendeLin.Expand
 			return viewEntryNode;
 		}
 
-		public static IExpandDesignerTreeNode CreateWorkSpaceNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, TorlafenWorkSpaceDef aDef, TorlafenViewEntry anEntry, object aSelObj)
+		public static IExpandDesignerTreeNode CreateWorkSpaceNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, AlfaWorkSpaceDef aDef, AlfaViewEntry anEntry, object aSelObj)
 		{
 			IExpandDesignerTreeNode wsNode = designer.CreateSubNode(aParentNode, aDef.Name, aDef.Name, null, "");
 
@@ -393,7 +393,7 @@ namespace ZendeLin.Expand
 			return wsNode;
 		}
 
-		static public IExpandDesignerTreeNode CreateProfileNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, TorlafenViewEntry anEntry)
+		static public IExpandDesignerTreeNode CreateProfileNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, AlfaViewEntry anEntry)
 		{
 			IExpandDesignerTreeNode node = null;
 			string name = anEntry.Name;
@@ -425,7 +425,7 @@ namespace ZendeLin.Expand
 		{
 			// The node's tag must be a TorlafenViewEntry. The subnodes are cleared before the
 			// null-profile check, so a missing profile leaves the node empty rather than stale.
-			ObjectProfileDef aDef = (aParentNode.Tag as TorlafenViewEntry).Profile;
+			ObjectProfileDef aDef = (aParentNode.Tag as AlfaViewEntry).Profile;
 
 			aParentNode.SubNodes.Clear();
 
@@ -481,7 +481,7 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		public static IExpandDesignerTreeNode CreateObjectCockpitNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, TorlafenObjectCockpitDef aDef, object aSelObj)
+		public static IExpandDesignerTreeNode CreateObjectCockpitNode(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, AlfaObjectCockpitDef aDef, object aSelObj)
 		{
 			IExpandDesignerTreeNode cockpitNode = designer.CreateSubNode(aParentNode, aDef.Name, aDef.Name, aDef, "");
 
@@ -495,7 +495,7 @@ namespace ZendeLin.Expand
 
 
 
-			TorlafenObjectCockpitDef def = aNode.Tag as TorlafenObjectCockpitDef;
+			AlfaObjectCockpitDef def = aNode.Tag as AlfaObjectCockpitDef;
 
 			aNode.Text = def.Name;
 
@@ -541,11 +541,11 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		public static void CreateVisibilityRuleNodes(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, TorlafenVisibilityRuleArray rules)
+		public static void CreateVisibilityRuleNodes(this IPresentationModelDesigner designer, IExpandDesignerTreeNode aParentNode, AlfaVisibilityRuleArray rules)
 		{
 			for (int j = 0; j < rules.Count; j++)
 			{
-				TorlafenVisibilityRule rule = rules[j];
+				AlfaVisibilityRule rule = rules[j];
 
 				IExpandDesignerTreeNode visRuleNode = designer.CreateSubNode(aParentNode, rule.Name, rule.Name, rule, "VisibilityRule");
 			}

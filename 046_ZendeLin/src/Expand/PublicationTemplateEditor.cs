@@ -1,28 +1,28 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using QuanoLix;
 using System.IO;
-using TorlafenCore.TorlafenBinaryExport;
+using AlfaCore.AlfaBinaryExport;
 
 namespace ZendeLin.Expand
 {
-	[TorlafenClass("EditorHandler")]
-	public class PublicationTemplateEditor : TorlafenExecutable
+	[AlfaClass("EditorHandler")]
+	public class PublicationTemplateEditor : AlfaExecutable
 	{
 		protected PublicationDesigner pubDesigner;
-		protected TorlafenPresentationDesignTree dTree;
+		protected AlfaPresentationDesignTree dTree;
 
-		protected TorlafenModelSource ms;
-		protected TorlafenReport torlafenReport;
-		protected TorlafenPublicationTemplateInfo tInfo;
-		protected TorlafenPublicationDef pubDef;
-		protected TorlafenPublicationEntry pubEntry;
+		protected AlfaModelSource ms;
+		protected AlfaReport alfaReport;
+		protected AlfaPublicationTemplateInfo tInfo;
+		protected AlfaPublicationDef pubDef;
+		protected AlfaPublicationEntry pubEntry;
 		/// <summary>
 		/// Set only by OnNodeChanged; while false, exiting writes nothing back.
 		/// </summary>
 		protected bool bChanged = false;
-		protected TorlafenStrArray errors = new TorlafenStrArray();
+		protected AlfaStrArray errors = new AlfaStrArray();
 
 		#region Solution interface
 
@@ -31,14 +31,14 @@ namespace ZendeLin.Expand
 		{
 		}
 
-		[TorlafenMethod("EditorHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("EditorHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 			try {
 				pubDesigner = aView.Activator as PublicationDesigner;
-				pubDef = aView.Globals["Publication"] as TorlafenPublicationDef;
-				pubEntry = aView.Globals["Entry"] as TorlafenPublicationEntry;
-				tInfo = aView.Globals["Template"] as TorlafenPublicationTemplateInfo;
+				pubDef = aView.Globals["Publication"] as AlfaPublicationDef;
+				pubEntry = aView.Globals["Entry"] as AlfaPublicationEntry;
+				tInfo = aView.Globals["Template"] as AlfaPublicationTemplateInfo;
 				ms = Cntx.ModelSource;
 			}
 			catch (Exception ex) {
@@ -48,8 +48,8 @@ namespace ZendeLin.Expand
 		}
 
 
-		[TorlafenMethod("EditorHandler", "OnExitView")]
-		public void OnExitView(ITorlafenView aView, bool bRes)
+		[AlfaMethod("EditorHandler", "OnExitView")]
+		public void OnExitView(IAlfaView aView, bool bRes)
 		{
 			// A false bRes means the view was left without accepting, so edits are discarded.
 			if (!bRes)
@@ -66,17 +66,17 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		[TorlafenMethod("EditorHandler", "OnGetExplorerMenu")]
-		public void OnGetExplorerMenu(TorlafenPresentationDesignTree anObject, TorlafenExplNode aNode, PrideRen.Expand.WebDesignerMenu aMenu)
+		[AlfaMethod("EditorHandler", "OnGetExplorerMenu")]
+		public void OnGetExplorerMenu(AlfaPresentationDesignTree anObject, AlfaExplNode aNode, PrideRen.Expand.WebDesignerMenu aMenu)
 		{
 		}
 
 
-		[TorlafenMethod("EditorHandler", "OnGetExplorerNodes")]
-		public void OnGetExplorerNodes(TorlafenPresentationPublicationHtml anObject)
+		[AlfaMethod("EditorHandler", "OnGetExplorerNodes")]
+		public void OnGetExplorerNodes(AlfaPresentationPublicationHtml anObject)
 		{
 			try {
-				dTree = anObject as TorlafenPresentationDesignTree;
+				dTree = anObject as AlfaPresentationDesignTree;
 
 				anObject.PubEntry = this.pubEntry;
 				// Mappings are copied before the tree shows them, so grid edits do not touch
@@ -87,7 +87,7 @@ namespace ZendeLin.Expand
 				anObject.TmpFiles.Add(wordFile);
 				string rootDir = Path.GetDirectoryName(wordFile);
 
-				WordExporter exporter = new TorlafenCore.TorlafenBinaryExport.WordExporter(ms);
+				WordExporter exporter = new AlfaCore.AlfaBinaryExport.WordExporter(ms);
 				exporter.OpenDocument(wordFile);
 				SetHtmlHeaderScript(exporter, anObject.Id);
 				string resHtmlFile = exporter.SaveFormattedHtml(rootDir);
@@ -96,8 +96,8 @@ namespace ZendeLin.Expand
 
 				// Maps the physical temp path to its relative form, e.g.
 				// "<TmpPhysicalPath>Preview\x\a.htm" becomes "<TmpRelativePath>Preview\x\a.htm".
-				string resRelPath = resHtmlFile.Replace(TorlafenRunTimeEnv.TmpPhysicalPath, "");
-				resRelPath = TorlafenRunTimeEnv.TmpRelativePath + resRelPath;
+				string resRelPath = resHtmlFile.Replace(AlfaRunTimeEnv.TmpPhysicalPath, "");
+				resRelPath = AlfaRunTimeEnv.TmpRelativePath + resRelPath;
 				anObject.PublicationPath = resRelPath;
 			}
 			catch (Exception ex) {
@@ -106,8 +106,8 @@ namespace ZendeLin.Expand
 		}
 
 
-		[TorlafenMethod("EditorHandler", "OnSelectExplorerNode")]
-		public void OnSelectExplorerNode(TorlafenPresentationDesignTree anObject, TorlafenExplNode aNode)
+		[AlfaMethod("EditorHandler", "OnSelectExplorerNode")]
+		public void OnSelectExplorerNode(AlfaPresentationDesignTree anObject, AlfaExplNode aNode)
 		{
 			try {
 				SelectNode(aNode);
@@ -121,8 +121,8 @@ namespace ZendeLin.Expand
 		}
 
 
-		[TorlafenMethod("EditorHandler", "OnExecuteExplorerMenu")]
-		public void OnExecuteExplorerMenu(TorlafenPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
+		[AlfaMethod("EditorHandler", "OnExecuteExplorerMenu")]
+		public void OnExecuteExplorerMenu(AlfaPresentationDesignTree anObject, string aCmd, PresentationEvent ev)
 		{
 		}
 
@@ -132,15 +132,15 @@ namespace ZendeLin.Expand
 		/// </summary>
 		protected void CloneMappingsToExplorer()
 		{
-			TorlafenExplNode rootNode = dTree.Explorer.RootNode as TorlafenExplNode;
+			AlfaExplNode rootNode = dTree.Explorer.RootNode as AlfaExplNode;
 			rootNode.ClearNodes();
 
 			if (pubEntry != null && pubEntry.Mappings.Count > 0) {
 				for (int i = 0; i < pubEntry.Mappings.Count; i++) {
-					TorlafenMappingInfo info = pubEntry.Mappings[i];
-					TorlafenMappingInfo iNfo = new TorlafenMappingInfo("");
+					AlfaMappingInfo info = pubEntry.Mappings[i];
+					AlfaMappingInfo iNfo = new AlfaMappingInfo("");
 					iNfo.Set(info);
-					TorlafenExplNode node = (rootNode.CreateNode(iNfo.Name) as TorlafenExplNode);
+					AlfaExplNode node = (rootNode.CreateNode(iNfo.Name) as AlfaExplNode);
 					node.Tag = iNfo;
 				}
 			}
@@ -153,16 +153,16 @@ namespace ZendeLin.Expand
 		protected void UpdatePublicationMappings()
 		{
 			if (pubEntry != null && pubEntry.Mappings.Count > 0) {
-				TorlafenExplNode rootNode = dTree.Explorer.RootNode as TorlafenExplNode;
+				AlfaExplNode rootNode = dTree.Explorer.RootNode as AlfaExplNode;
 				for (int i = 0; i < pubEntry.Mappings.Count; i++) {
-					TorlafenMappingInfo iNfo = rootNode.Nodes[i].Tag as TorlafenMappingInfo;
-					TorlafenMappingInfo info = pubEntry.Mappings[i];
+					AlfaMappingInfo iNfo = rootNode.Nodes[i].Tag as AlfaMappingInfo;
+					AlfaMappingInfo info = pubEntry.Mappings[i];
 					info.Set(iNfo);
 				}
 			}
 		}
 
-		protected TorlafenExplNode SelectedNode
+		protected AlfaExplNode SelectedNode
 		{
 			get {
 				if (dTree == null)
@@ -175,7 +175,7 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		protected void SelectNode(TorlafenExplNode aNode)
+		protected void SelectNode(AlfaExplNode aNode)
 		{
 			if (dTree == null)
 				return;
@@ -186,9 +186,9 @@ namespace ZendeLin.Expand
 			dTree.State_OLD.GridChanged = true;
 		}
 
-		protected void PrepareTreeUpdate(TorlafenExplNode aStartNode, object anObj)
+		protected void PrepareTreeUpdate(AlfaExplNode aStartNode, object anObj)
 		{
-			TorlafenExplNode aNode = aStartNode.FindNode(anObj);
+			AlfaExplNode aNode = aStartNode.FindNode(anObj);
 			if (aNode != null) {
 				SelectNode(aNode);
 				aNode.EnsureVisible();
@@ -201,7 +201,7 @@ namespace ZendeLin.Expand
 			SelectNode(aStartNode);
 		}
 
-		protected void SetPropertyGridObject(TorlafenExplNode aNode)
+		protected void SetPropertyGridObject(AlfaExplNode aNode)
 		{
 			if (dTree.Grid == null)
 				return;
@@ -212,22 +212,22 @@ namespace ZendeLin.Expand
 			// Cleared first so a node without a mapping tag leaves the grid empty rather than
 			// showing the previous object.
 			dTree.Grid.SelectedObject = null;
-			TorlafenObjDescriptor descriptor = null;
+			AlfaObjDescriptor descriptor = null;
 
 			// MAPPINGS
-			if (aNode.Tag is TorlafenMappingInfo) {
-				TorlafenMappingInfo mapInfo = (TorlafenMappingInfo)aNode.Tag;
-				TorlafenPublicationEntry pubEntry = this.pubEntry;
+			if (aNode.Tag is AlfaMappingInfo) {
+				AlfaMappingInfo mapInfo = (AlfaMappingInfo)aNode.Tag;
+				AlfaPublicationEntry pubEntry = this.pubEntry;
 				descriptor = new MappingInfoDescriptor(dTree.Grid, mapInfo, pubEntry);
 				dTree.Grid.SelectedObject = descriptor;
 				// Any member or method change in the grid marks the editor as changed, which
 				// enables write-back on exit.
-				descriptor.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-				descriptor.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+				descriptor.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+				descriptor.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 			}
 		}
 
-		public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+		public void OnNodeChanged(object sender, AlfaDEventArgs e)
 		{
 			this.bChanged = true;
 		}
@@ -240,7 +240,7 @@ namespace ZendeLin.Expand
 		/// bForceReload and bMarkFinal are not read; the template content is always written to a
 		/// new file.
 		/// </summary>
-		private string GetTemplateFileDiskPath(TorlafenPublicationTemplateInfo tInfo, bool bForceReload, bool bMarkFinal)
+		private string GetTemplateFileDiskPath(AlfaPublicationTemplateInfo tInfo, bool bForceReload, bool bMarkFinal)
 		{
 			string phFilePath = CreateTempWordFileName(tInfo.Guid);
 			File.WriteAllBytes(phFilePath, tInfo.Content);
@@ -253,7 +253,7 @@ namespace ZendeLin.Expand
 			// previews of the same template land in the same folder.
 			string dir = pubDesigner.TemplatePathHash[aTemplateGuid] as string;
 			if (String.IsNullOrEmpty(dir)) {
-				dir = Path.Combine(Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, @"Preview\"), TorlafenGuid.New() + @"\");
+				dir = Path.Combine(Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, @"Preview\"), AlfaGuid.New() + @"\");
 				Directory.CreateDirectory(dir);
 				pubDesigner.TemplatePathHash[aTemplateGuid] = dir;
 			}
@@ -263,7 +263,7 @@ namespace ZendeLin.Expand
 			return String.Format("{0}{1}{2}.docx", dir, aTemplateGuid, DateTime.Now.ToString("_ddMMyyyy_HHmmssffff"));
 		}
 
-		private void AddTmpFiles(TorlafenStrArray tmpFiles, string aDir)
+		private void AddTmpFiles(AlfaStrArray tmpFiles, string aDir)
 		{
 			// Every file under the output folder, subfolders included, is registered as temporary.
 			string[] arr = Directory.GetFiles(aDir, "*.*", SearchOption.AllDirectories);

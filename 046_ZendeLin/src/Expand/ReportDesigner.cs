@@ -7,8 +7,8 @@ using System.Xml;
 using QuanoLix;
 using QuanoLix.Exceptions;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.Design.ExpandModule;
+using AlfaCore;
+using AlfaCore.Design.ExpandModule;
 using PrideRen;
 using PrideRen.ClassPropertySelector;
 using PrideRen.Expand;
@@ -16,9 +16,9 @@ using Newtonsoft.Json.Linq;
 
 namespace ZendeLin.Expand {
     public class ReportDesigner : ExpandDesigner {
-        public ReportDesigner(TorlafenModelSource ms, Designers aDesignerType) : base(ms, aDesignerType) { }
+        public ReportDesigner(AlfaModelSource ms, Designers aDesignerType) : base(ms, aDesignerType) { }
 
-        TorlafenExplNode repRoot;
+        AlfaExplNode repRoot;
 
         IReportDesignManager reportMan;
 
@@ -26,17 +26,17 @@ namespace ZendeLin.Expand {
 
         readonly bool __IS_PUBLICATION_ENABLED = true;
     
-        TorlafenDbRestrictedUserArray _dbUsers = new();
+        AlfaDbRestrictedUserArray _dbUsers = new();
 
-        public bool IsManagerObject(TorlafenExplNode aNode)
+        public bool IsManagerObject(AlfaExplNode aNode)
         {
             if (aNode == null)
                 return false;
             if (aNode == repRoot)
                 return true;
-            if (aNode.Tag is TorlafenReportFolder)
+            if (aNode.Tag is AlfaReportFolder)
                 return true;
-            if (aNode.Tag is TorlafenReport)
+            if (aNode.Tag is AlfaReport)
                 return true;
             if (GetReportFromNode(aNode) != null)
                 return true;
@@ -48,16 +48,16 @@ namespace ZendeLin.Expand {
         /// and view are only attached when the "SEMANTICCLASS" class exists in the model. Otherwise
         /// the event carries only the button.
         /// </summary>
-        void StartDesignTimeReport(PresentationEvent e, string aBtnName, TorlafenReport aReport)
+        void StartDesignTimeReport(PresentationEvent e, string aBtnName, AlfaReport aReport)
         {
             e.Type = PresentationEventType.StartAction;
             e.SubType = ButtonOperation.Standard;
-            TorlafenButton b = new TorlafenButton();
+            AlfaButton b = new AlfaButton();
             b.Name = aBtnName;
             b.Operation = ButtonOperation.Standard;
-            e.ActionInfo = new TorlafenActionInfo(b);
-            e.TestMode = TorlafenViewTestMode.LoadLauncher;
-            TorlafenClass cl = ms.FindClassByName("SEMANTICCLASS");
+            e.ActionInfo = new AlfaActionInfo(b);
+            e.TestMode = AlfaViewTestMode.LoadLauncher;
+            AlfaClass cl = ms.FindClassByName("SEMANTICCLASS");
             if (cl != null)
             {
                 // tmpInstance is a shared field, so this replaces any temporary instance left by
@@ -71,41 +71,41 @@ namespace ZendeLin.Expand {
 
         public void CmTestAssistantReport(PresentationEvent ev)
         {
-            TorlafenReport n = SelectedNode.Tag as TorlafenReport;
+            AlfaReport n = SelectedNode.Tag as AlfaReport;
             StartDesignTimeReport(ev, "CmTestAssistantReport", n);
         }
 
         public void CmStartReportAssistant(PresentationEvent ev)
         {
-            TorlafenReport n = SelectedNode.Tag as TorlafenReport;
+            AlfaReport n = SelectedNode.Tag as AlfaReport;
             string templateName = n.Template.Trim();
             if (templateName == string.Empty)
-                throw new TorlafenSolutionException(Tr.Translate("Report template is not defined"));
+                throw new AlfaSolutionException(Tr.Translate("Report template is not defined"));
 
-            TorlafenReportTemplate template = ms.ReportManager.Templates.FindByName(templateName);
+            AlfaReportTemplate template = ms.ReportManager.Templates.FindByName(templateName);
             if (template == null || string.IsNullOrEmpty(template.DesignClass))
-                throw new TorlafenSolutionException(Tr.Translate("Report template has not been found"));
+                throw new AlfaSolutionException(Tr.Translate("Report template has not been found"));
 
             // Takes the last dot-separated segment of DesignClass after dropping the first one.
             // For example "A.B.Cx" gives "Cx". A name with no dot yields null and is treated as a
             // missing template.
             string viewName = template.DesignClass.Split('.').Skip(1).LastOrDefault();
             if (viewName == null)
-                throw new TorlafenSolutionException(Tr.Translate("Report template has not been found"));
+                throw new AlfaSolutionException(Tr.Translate("Report template has not been found"));
             
             // The assistant editor view is the design class segment with "Web" appended. For
             // example "Cx" becomes "CxWeb". The same name is written into the event so the client
             // opens that editor.
             viewName = ev.ActionInfo.View = viewName + "Web";
-            TorlafenViewDef viewDef = ModelSource.ViewManager.GetEditViewDef(viewName);
+            AlfaViewDef viewDef = ModelSource.ViewManager.GetEditViewDef(viewName);
             if (viewDef == null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Report assistant editor {0} has not been found."), viewName));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Report assistant editor {0} has not been found."), viewName));
             // The view check comes after the editor lookup, so a missing editor is reported before
             // a missing report view.
             if (n.ViewDef == null || n.View == "")
-                throw new TorlafenSolutionException(Tr.Translate("You must first create a view for the report."));
+                throw new AlfaSolutionException(Tr.Translate("You must first create a view for the report."));
 
-            TorlafenClass cl = ms.FindClassByName(viewDef.ClassName);
+            AlfaClass cl = ms.FindClassByName(viewDef.ClassName);
             if (cl != null)
             {
                 ev.ActionInfo.Instance = ms.CreateTmpInstance(cl);
@@ -125,18 +125,18 @@ namespace ZendeLin.Expand {
             {
                 // Database users are reloaded before the reports so the report property descriptor
                 // gets the current user list.
-                _dbUsers = TorlafenDbExtManager.ReadDbUsersFromDatabase(ms);
+                _dbUsers = AlfaDbExtManager.ReadDbUsersFromDatabase(ms);
                 reportMan.ReadFromDatabaseForRuntime();
                 // The old root's children are cleared before a new root replaces it, so the old
                 // nodes do not keep references to model objects.
                 Explorer.rootNode.ClearNodes();
-                Explorer.rootNode = new TorlafenExplNode(Tr.Translate("Report Designer"));
+                Explorer.rootNode = new AlfaExplNode(Tr.Translate("Report Designer"));
                 Explorer.rootNode.Tag = "Report Designer";
                 Explorer.rootNode.Picture = "folder_open.gif";
                 Explorer.rootNode.Icon = "dlt dlt-icon-folder-open";
                 Explorer.rootNode.IsExpanded = true;
                 Explorer.rootNode.HasMenu = false;
-                repRoot = (TorlafenExplNode) Explorer.rootNode.CreateNode(Tr.Translate("Reports"));
+                repRoot = (AlfaExplNode) Explorer.rootNode.CreateNode(Tr.Translate("Reports"));
                 repRoot.HasMenu = true;
                 repRoot.Tag = "Reports";
                 repRoot.Picture = "Group.gif";
@@ -150,25 +150,25 @@ namespace ZendeLin.Expand {
             }
         }
 
-        public bool IsNodePublicationFolder(TorlafenExplNode aNode)
+        public bool IsNodePublicationFolder(AlfaExplNode aNode)
         {
             if (aNode == null) return false;
             return aNode.Tag is string && (((string)aNode.Tag) == publicationFolderNodeTag);
         }
 
-        TorlafenExplNode CreateTreeNode(TorlafenExplNode aParentNode, object aNodeTag)
+        AlfaExplNode CreateTreeNode(AlfaExplNode aParentNode, object aNodeTag)
         {
             return CreateTreeNode(aParentNode, aNodeTag, true);
         }
-        TorlafenExplNode CreateTreeNode(TorlafenExplNode aParentNode, object aNodeTag, bool bSetSelected)
+        AlfaExplNode CreateTreeNode(AlfaExplNode aParentNode, object aNodeTag, bool bSetSelected)
         {
             string imgKey = string.Empty;
-            if (aNodeTag is TorlafenPublicationDef)
+            if (aNodeTag is AlfaPublicationDef)
             {
-                TorlafenPublicationDef pd = (TorlafenPublicationDef)aNodeTag;
+                AlfaPublicationDef pd = (AlfaPublicationDef)aNodeTag;
                 imgKey = GetPublicationStateNodeImageKey(pd.State);
             }
-            TorlafenExplNode node = (TorlafenExplNode)aParentNode.CreateNode(aNodeTag.ToString());
+            AlfaExplNode node = (AlfaExplNode)aParentNode.CreateNode(aNodeTag.ToString());
             node.HasMenu = true;
             node.Tag = aNodeTag;
             node.Picture = imgKey;
@@ -176,58 +176,58 @@ namespace ZendeLin.Expand {
             return node;
         }
 
-        string GetReportStateNodeImageKey(TorlafenReport.States aState, TorlafenAccessibility accessibility = TorlafenAccessibility.Public)
+        string GetReportStateNodeImageKey(AlfaReport.States aState, AlfaAccessibility accessibility = AlfaAccessibility.Public)
         {
             string imageSuffix = "_public";
-            if (accessibility == TorlafenAccessibility.Protected)
+            if (accessibility == AlfaAccessibility.Protected)
                 imageSuffix = "_protected";
-            if (accessibility == TorlafenAccessibility.Private)
+            if (accessibility == AlfaAccessibility.Private)
                 imageSuffix = "_private";
 
             string nodeImageKey = string.Empty;
             switch (aState)
             {
-                case TorlafenReport.States.Active:
+                case AlfaReport.States.Active:
                     nodeImageKey = "ReportActive" + imageSuffix;
                     break;
-                case TorlafenReport.States.Plan:
+                case AlfaReport.States.Plan:
                     nodeImageKey = "ReportPlan" + imageSuffix;
                     break;
-                case TorlafenReport.States.Retired:
+                case AlfaReport.States.Retired:
                     nodeImageKey = "ReportRetired" + imageSuffix;
                     break;
             }
             return nodeImageKey;
         }
 
-        string GetReportFolderNodeImageKey(TorlafenAccessibility accessibility = TorlafenAccessibility.Public)
+        string GetReportFolderNodeImageKey(AlfaAccessibility accessibility = AlfaAccessibility.Public)
         {
             string nodeImageKey = string.Empty;
-            if (accessibility == TorlafenAccessibility.Protected)
+            if (accessibility == AlfaAccessibility.Protected)
                 nodeImageKey = "ReportFolder_protected.gif";
-            else if (accessibility == TorlafenAccessibility.Private)
+            else if (accessibility == AlfaAccessibility.Private)
                 nodeImageKey = "ReportFolder_private.gif";
-            else if (accessibility == TorlafenAccessibility.Public)
+            else if (accessibility == AlfaAccessibility.Public)
                 nodeImageKey = "ReportFolder.gif";
             return nodeImageKey;
         }
 
-        string GetPublicationStateNodeImageKey(TorlafenReport.States aState)
+        string GetPublicationStateNodeImageKey(AlfaReport.States aState)
         {
             string nodeImageKey = string.Empty;
             switch (aState)
             {
-                case TorlafenReport.States.Active:
+                case AlfaReport.States.Active:
                     {
                         nodeImageKey = "PublicationDefActive";
                         break;
                     }
-                case TorlafenReport.States.Plan:
+                case AlfaReport.States.Plan:
                     {
                         nodeImageKey = "PublicationDefPlan";
                         break;
                     }
-                case TorlafenReport.States.Retired:
+                case AlfaReport.States.Retired:
                     {
                         nodeImageKey = "PublicationDefRetired";
                         break;
@@ -246,9 +246,9 @@ namespace ZendeLin.Expand {
         {
             repRoot.ClearNodes();
             reportMan.RescanHierarchyByParentNames();
-            TorlafenReportFolderArray reportFolders = new TorlafenReportFolderArray();
+            AlfaReportFolderArray reportFolders = new AlfaReportFolderArray();
             reportMan.GetRootFolders(reportFolders);
-            TorlafenReportArray reports = new TorlafenReportArray();
+            AlfaReportArray reports = new AlfaReportArray();
             reportMan.GetRootReports(reports);
             // Folders are sorted recursively so that subfolders also appear in order. Reports at
             // the root are sorted only at this level.
@@ -270,9 +270,9 @@ namespace ZendeLin.Expand {
             }
         }
 
-        TorlafenExplNode CreateReportFolderNode(TorlafenExplNode aParent, TorlafenReportFolder aFolder, object aSelObj)
+        AlfaExplNode CreateReportFolderNode(AlfaExplNode aParent, AlfaReportFolder aFolder, object aSelObj)
         {
-            TorlafenExplNode node = aParent.CreateNode(aFolder.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParent.CreateNode(aFolder.Name) as AlfaExplNode;
             node.HasMenu = true;
             node.Tag = aFolder;
             node.Picture = "Group.gif";
@@ -283,10 +283,10 @@ namespace ZendeLin.Expand {
             return node;
         }
 
-        void BuildReportFolderNode(TorlafenExplNode aNode, object aSelObj)
+        void BuildReportFolderNode(AlfaExplNode aNode, object aSelObj)
         {
             aNode.ClearNodes();
-            TorlafenReportFolder folder = (TorlafenReportFolder)aNode.Tag;
+            AlfaReportFolder folder = (AlfaReportFolder)aNode.Tag;
             SetReportFolderImage(aNode);
             for (int i = 0; i < folder.SubFolders.Count; i++)
             {
@@ -304,9 +304,9 @@ namespace ZendeLin.Expand {
             }
         }
 
-        internal TorlafenExplNode CreateReportNode(TorlafenExplNode aParent, TorlafenReport aReport, object aSelObj)
+        internal AlfaExplNode CreateReportNode(AlfaExplNode aParent, AlfaReport aReport, object aSelObj)
         {
-            TorlafenExplNode node = aParent.CreateNode(aReport.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParent.CreateNode(aReport.Name) as AlfaExplNode;
             node.HasMenu = true;
             node.Tag = aReport;
             if (aReport == aSelObj)
@@ -320,10 +320,10 @@ namespace ZendeLin.Expand {
         /// folder, then the semantic-analysis node. The publication step runs after ClearNodes, so
         /// its lookup for an existing folder finds nothing and a new folder is created.
         /// </summary>
-        public void BuildReportNode(TorlafenExplNode aNode, object aSelObj)
+        public void BuildReportNode(AlfaExplNode aNode, object aSelObj)
         {
             aNode.ClearNodes();
-            TorlafenReport report = (TorlafenReport)aNode.Tag;
+            AlfaReport report = (AlfaReport)aNode.Tag;
             if (report.ViewDef != null)
                 CreateReportViewNode(aNode, report.ViewDef, aSelObj);
 
@@ -332,7 +332,7 @@ namespace ZendeLin.Expand {
             BuildPublicationSubNodes(aNode, false);
             SetReportImage(aNode);
 
-            TorlafenExplNode selectedNode = null;
+            AlfaExplNode selectedNode = null;
             // The helper reports back, through selectedNode, a node whose tag matches aSelObj.
             // Selection is changed only when it found one.
             SemanticAnalyzerExplNodesHelper.CreateSemanticAnalyzerNode(aNode, report.ClassPropertiesUsageInfo, aSelObj, ms, ref selectedNode, false);
@@ -346,12 +346,12 @@ namespace ZendeLin.Expand {
         /// state survives. Otherwise a new one is created. aSelObj here is the currently selected
         /// node itself, not a model object.
         /// </summary>
-        void ReCreateSemanticAnalyzerNode(TorlafenExplNode aParentNode, object aSelObj)
+        void ReCreateSemanticAnalyzerNode(AlfaExplNode aParentNode, object aSelObj)
         {
-            var semAnalyzerInfoNode = aParentNode.HasSubNodes ? aParentNode.Nodes.Cast<TorlafenExplNode>().FirstOrDefault(n => n.Tag is TorlafenReportClassPropertiesUsageInfo) : null;
-            TorlafenExplNode semanticAnalyzerNode = null;
+            var semAnalyzerInfoNode = aParentNode.HasSubNodes ? aParentNode.Nodes.Cast<AlfaExplNode>().FirstOrDefault(n => n.Tag is AlfaReportClassPropertiesUsageInfo) : null;
+            AlfaExplNode semanticAnalyzerNode = null;
             if (semAnalyzerInfoNode == null)
-                SemanticAnalyzerExplNodesHelper.CreateSemanticAnalyzerNode(aParentNode, ((TorlafenReport)aParentNode.Tag).ClassPropertiesUsageInfo, aSelObj, ms, ref semanticAnalyzerNode, false);
+                SemanticAnalyzerExplNodesHelper.CreateSemanticAnalyzerNode(aParentNode, ((AlfaReport)aParentNode.Tag).ClassPropertiesUsageInfo, aSelObj, ms, ref semanticAnalyzerNode, false);
             else
                 SemanticAnalyzerExplNodesHelper.BuildSemanticAnalyzerSubnodes(semAnalyzerInfoNode, aSelObj, ms, ref semanticAnalyzerNode, false);
  
@@ -368,24 +368,24 @@ namespace ZendeLin.Expand {
         /// </summary>
         void RebuildSemanticAnalyzerSubnodes()
         {
-            TorlafenExplNode semanticAnalyzerNode;
+            AlfaExplNode semanticAnalyzerNode;
             object selectedNodeTag = SelectedNode.Tag;
 
             switch (selectedNodeTag)
             {
-                case TorlafenReportClassPropertiesUsageInfo _:
+                case AlfaReportClassPropertiesUsageInfo _:
                     semanticAnalyzerNode = SelectedNode;
                     break;
-                case TorlafenReport _:
-                    semanticAnalyzerNode = SelectedNode.Nodes.Cast<TorlafenExplNode>().FirstOrDefault(n => n.Tag is TorlafenReportClassPropertiesUsageInfo);
+                case AlfaReport _:
+                    semanticAnalyzerNode = SelectedNode.Nodes.Cast<AlfaExplNode>().FirstOrDefault(n => n.Tag is AlfaReportClassPropertiesUsageInfo);
                     break;
-                case TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo _:
-                    semanticAnalyzerNode = (TorlafenExplNode) SelectedNode.Parent;
+                case AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo _:
+                    semanticAnalyzerNode = (AlfaExplNode) SelectedNode.Parent;
                     break;
-                case TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo _:
+                case AlfaReportClassPropertiesUsageInfo.ReportPropertyUsageInfo _:
                     // A property node sits two levels below the analysis root: root, then class,
                     // then property.
-                    semanticAnalyzerNode = (TorlafenExplNode) SelectedNode.Parent.Parent;
+                    semanticAnalyzerNode = (AlfaExplNode) SelectedNode.Parent.Parent;
                     break;
                 default:
                     semanticAnalyzerNode = null;
@@ -395,7 +395,7 @@ namespace ZendeLin.Expand {
             if (semanticAnalyzerNode == null)
                 return;
 
-            TorlafenExplNode newSelectedNode = null;
+            AlfaExplNode newSelectedNode = null;
             SemanticAnalyzerExplNodesHelper.BuildSemanticAnalyzerSubnodes(semanticAnalyzerNode, selectedNodeTag, ms,
                                                                           ref newSelectedNode, false);
             if (newSelectedNode != null)
@@ -412,17 +412,17 @@ namespace ZendeLin.Expand {
         /// publication manager cannot find are skipped. The expand flag is set only when attaching,
         /// so that a plain rebuild does not open the folder.
         /// </summary>
-        void BuildPublicationSubNodes(TorlafenExplNode aReportNode, bool bOnPublicationAttatching)
+        void BuildPublicationSubNodes(AlfaExplNode aReportNode, bool bOnPublicationAttatching)
         {
             if (!__IS_PUBLICATION_ENABLED)
                 return;
-            TorlafenExplNode publicationFolderNode = null;
-            TorlafenReport report = (TorlafenReport)aReportNode.Tag;
+            AlfaExplNode publicationFolderNode = null;
+            AlfaReport report = (AlfaReport)aReportNode.Tag;
             if (aReportNode.HasSubNodes)
             {
                 for (int i = 0; i < aReportNode.Nodes.Count; i++)
                 {
-                    var node = ((TorlafenExplNode)aReportNode.Nodes[i]);
+                    var node = ((AlfaExplNode)aReportNode.Nodes[i]);
                     // The folder is recognised by its string tag rather than its text, because the
                     // text is translated.
                     if (IsNodePublicationFolder(node))
@@ -441,7 +441,7 @@ namespace ZendeLin.Expand {
 
             if (publicationFolderNode == null)
             {
-                publicationFolderNode = aReportNode.CreateNode(Tr.Translate("Publications")) as TorlafenExplNode;
+                publicationFolderNode = aReportNode.CreateNode(Tr.Translate("Publications")) as AlfaExplNode;
                 publicationFolderNode.HasMenu = true;
                 // This string tag is how IsNodePublicationFolder and the menu code tell the folder
                 // apart from model nodes.
@@ -455,10 +455,10 @@ namespace ZendeLin.Expand {
             for (int i = 0; i < report.PublicationDefs.Count; i++)
             {
                 string pubName = report.PublicationDefs[i];
-                TorlafenPublicationDef pd = ms.PublicationManager.Publications.FindByName(pubName);
+                AlfaPublicationDef pd = ms.PublicationManager.Publications.FindByName(pubName);
                 if (pd == null)
                     continue;
-                TorlafenExplNode node = publicationFolderNode.CreateNode(pubName) as TorlafenExplNode;
+                AlfaExplNode node = publicationFolderNode.CreateNode(pubName) as AlfaExplNode;
                 node.HasMenu = true;
                 node.Tag = pd;
                 string imgKey = GetPublicationStateNodeImageKey(pd.State);
@@ -471,9 +471,9 @@ namespace ZendeLin.Expand {
             }
         }
 
-        TorlafenExplNode CreateReportViewNode(TorlafenExplNode aParentNode, TorlafenViewDef aViewDef, object aSelObj)
+        AlfaExplNode CreateReportViewNode(AlfaExplNode aParentNode, AlfaViewDef aViewDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aViewDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aViewDef.Name) as AlfaExplNode;
             node.HasMenu = true;
             node.Tag = aViewDef;
             if (node.Tag == aSelObj)
@@ -482,22 +482,22 @@ namespace ZendeLin.Expand {
             return node;
         }
 
-        void CreateSecondaryViewNode(TorlafenExplNode aParentNode, SecondaryViewDef aDef, object aSelObj)
+        void CreateSecondaryViewNode(AlfaExplNode aParentNode, SecondaryViewDef aDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aDef.Name) as AlfaExplNode;
             node.Tag = aDef;
             node.HasMenu = true;
             node.Picture = "SecondaryView.png";
-            node.PictureType = TorlafenIconType.ResourceFile;
+            node.PictureType = AlfaIconType.ResourceFile;
             if (aDef == aSelObj)
             {
                 SelectedNode = node;
             }
         }
 
-        void BuildReportViewNode(TorlafenExplNode aNode, object aSelObj)
+        void BuildReportViewNode(AlfaExplNode aNode, object aSelObj)
         {
-            TorlafenViewDef view = (TorlafenViewDef)aNode.Tag;
+            AlfaViewDef view = (AlfaViewDef)aNode.Tag;
             aNode.Text = view.Name;
             aNode.ClearNodes();
             for (int i = 0; i < view.PresentationObjects.Count; i++)
@@ -507,49 +507,49 @@ namespace ZendeLin.Expand {
             aNode.Picture = "View.png";
         }
 
-        void SetReportFolderImage(TorlafenExplNode aNode)
+        void SetReportFolderImage(AlfaExplNode aNode)
         {
-            if (aNode.Tag is TorlafenReportFolder)
+            if (aNode.Tag is AlfaReportFolder)
             {
-                TorlafenReportFolder folder = (TorlafenReportFolder)aNode.Tag;
+                AlfaReportFolder folder = (AlfaReportFolder)aNode.Tag;
                 aNode.Picture = GetReportFolderNodeImageKey(folder.Accessibility);
             }
             else if (aNode == repRoot)
             {
-                TorlafenReportFolder folder = (TorlafenReportFolder)aNode.Tag;
+                AlfaReportFolder folder = (AlfaReportFolder)aNode.Tag;
                 aNode.Picture = GetReportFolderNodeImageKey(folder.Accessibility);
             }
         }
 
-        void SetSemanticAnalysisNode(TorlafenExplNode aNode)
+        void SetSemanticAnalysisNode(AlfaExplNode aNode)
         {
             var nodeTag = aNode.Tag;
-            if (nodeTag is TorlafenReport)
+            if (nodeTag is AlfaReport)
                 ReCreateSemanticAnalyzerNode(aNode, SelectedNode);
-            else if (nodeTag is TorlafenReportFolder && aNode.HasSubNodes)
-                foreach (TorlafenExplNode subNode in aNode.Nodes)
+            else if (nodeTag is AlfaReportFolder && aNode.HasSubNodes)
+                foreach (AlfaExplNode subNode in aNode.Nodes)
                 {
                     SetSemanticAnalysisNode(subNode);
                 }
         }
 
-        void SetReportImage(TorlafenExplNode aNode)
+        void SetReportImage(AlfaExplNode aNode)
         {
-            TorlafenReport.States state = TorlafenReport.States.Plan;
-            TorlafenAccessibility accessibility = TorlafenAccessibility.Public;
-            if (aNode.Tag is TorlafenReport)
+            AlfaReport.States state = AlfaReport.States.Plan;
+            AlfaAccessibility accessibility = AlfaAccessibility.Public;
+            if (aNode.Tag is AlfaReport)
             {
-                TorlafenReport r = (TorlafenReport)aNode.Tag;
+                AlfaReport r = (AlfaReport)aNode.Tag;
                 state = r.State;
                 accessibility = r.Accessibility;
             }
-            else if (aNode.Tag is TorlafenReportFolder)
+            else if (aNode.Tag is AlfaReportFolder)
             {
                 if (aNode.HasSubNodes)
                 {
                     for (int i = 0; i < aNode.Nodes.Count; i++)
                     {
-                        SetReportImage((TorlafenExplNode)aNode.Nodes[i]);
+                        SetReportImage((AlfaExplNode)aNode.Nodes[i]);
                     }
                 }
                 return;
@@ -560,7 +560,7 @@ namespace ZendeLin.Expand {
                 {
                     for (int i = 0; i < repRoot.Nodes.Count; i++)
                     {
-                        SetReportImage((TorlafenExplNode)repRoot.Nodes[i]);
+                        SetReportImage((AlfaExplNode)repRoot.Nodes[i]);
                     }
                 }
                 return;
@@ -568,9 +568,9 @@ namespace ZendeLin.Expand {
             aNode.Picture = GetReportStateNodeImageKey(state, accessibility);
         }
 
-        TorlafenExplNode SelectReport(TorlafenExplNode aParentNode, TorlafenReportBase aSelBase)
+        AlfaExplNode SelectReport(AlfaExplNode aParentNode, AlfaReportBase aSelBase)
         {
-            TorlafenExplNode choosenNode = null;
+            AlfaExplNode choosenNode = null;
             if (aParentNode.Tag == aSelBase)
             {
                 choosenNode = aParentNode;
@@ -579,7 +579,7 @@ namespace ZendeLin.Expand {
             {
                 for (int i = 0; i < aParentNode.Nodes.Count; i++)
                 {
-                    TorlafenExplNode node = (TorlafenExplNode)aParentNode.Nodes[i];
+                    AlfaExplNode node = (AlfaExplNode)aParentNode.Nodes[i];
                     if (node.Tag == aSelBase)
                     {
                         choosenNode = node;
@@ -597,9 +597,9 @@ namespace ZendeLin.Expand {
             return choosenNode;
         }
 
-        TorlafenExplNode CreatePresentationObjectNode(TorlafenExplNode aParentNode, TorlafenPresentationDef aPresDef, object aSelObj)
+        AlfaExplNode CreatePresentationObjectNode(AlfaExplNode aParentNode, AlfaPresentationDef aPresDef, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(aPresDef.Name) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(aPresDef.Name) as AlfaExplNode;
             node.HasMenu = true;
             node.Tag = aPresDef;
             node.Picture = "Presentation.gif";
@@ -609,9 +609,9 @@ namespace ZendeLin.Expand {
             return node;
         }
 
-        void BuildPresentationObject(TorlafenExplNode aNode, object aSelObj)
+        void BuildPresentationObject(AlfaExplNode aNode, object aSelObj)
         {
-            TorlafenPresentationDef presentation = (TorlafenPresentationDef)aNode.Tag;
+            AlfaPresentationDef presentation = (AlfaPresentationDef)aNode.Tag;
             aNode.Text = presentation.Name;
             aNode.ClearNodes();
 
@@ -620,14 +620,14 @@ namespace ZendeLin.Expand {
             {
                 for (int i = 0; i < presentation.Buttons.Count; i++)
                 {
-                    TorlafenButton item = (TorlafenButton)presentation.Buttons[i];
+                    AlfaButton item = (AlfaButton)presentation.Buttons[i];
                     CreatePOButtonNode(aNode, item, aSelObj);
                 }
             }
 
             for (int i = 0; i < presentation.Items.Count; i++)
             {
-                TorlafenPresentationItemDef item = presentation.Items[i];
+                AlfaPresentationItemDef item = presentation.Items[i];
                 CreatePOItemNode(aNode, item, aSelObj);
             }
         }
@@ -637,7 +637,7 @@ namespace ZendeLin.Expand {
         /// items in the list. For example, with children [button, button, item], the new button
         /// goes to index 2. Child menu buttons are added recursively under the new node.
         /// </summary>
-        TorlafenExplNode CreatePOButtonNode(TorlafenExplNode aParentNode, TorlafenButton aButtonDef, object aSelObj)
+        AlfaExplNode CreatePOButtonNode(AlfaExplNode aParentNode, AlfaButton aButtonDef, object aSelObj)
         {
             string presItemName = aButtonDef.GetDesignName();
             int lastButtonIndex = 0;
@@ -645,14 +645,14 @@ namespace ZendeLin.Expand {
             {
                 for (int i = 0; i < aParentNode.Nodes.Count; i++)
                 {
-                    if ((((TorlafenExplNode)aParentNode.Nodes[i]).Tag as TorlafenPresentationItemDef) != null)
+                    if ((((AlfaExplNode)aParentNode.Nodes[i]).Tag as AlfaPresentationItemDef) != null)
                     {
                         break;
                     }
                     lastButtonIndex++;
                 }
             }
-            TorlafenExplNode node = aParentNode.CreateNode(presItemName) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(presItemName) as AlfaExplNode;
             node.HasMenu = true;
             node.Tag = aButtonDef;
             // CreateNode appends at the end, so the node is removed and reinserted at the computed
@@ -664,15 +664,15 @@ namespace ZendeLin.Expand {
             SetPOButtonNodeProperties(node);
             for (int i = 0; i < aButtonDef.MenuItems.Count; i++)
             {
-                TorlafenButton currItem = aButtonDef.MenuItems[i];
+                AlfaButton currItem = aButtonDef.MenuItems[i];
                 CreatePOButtonNode(node, currItem, aSelObj);
             }
             return node;
         }
 
-        void SetPOButtonNodeProperties(TorlafenExplNode aNode)
+        void SetPOButtonNodeProperties(AlfaExplNode aNode)
         {
-            TorlafenButton button = (TorlafenButton)aNode.Tag;
+            AlfaButton button = (AlfaButton)aNode.Tag;
             string caption = button.Caption;
             aNode.Text = caption;
             // A caption of exactly "-" marks a menu separator. This matches the separator created
@@ -694,9 +694,9 @@ namespace ZendeLin.Expand {
             }
         }
 
-        TorlafenExplNode CreatePOItemNode(TorlafenExplNode aParentNode, TorlafenPresentationItemDef anItem, object aSelObj)
+        AlfaExplNode CreatePOItemNode(AlfaExplNode aParentNode, AlfaPresentationItemDef anItem, object aSelObj)
         {
-            TorlafenExplNode node = aParentNode.CreateNode(anItem.ClassName) as TorlafenExplNode;
+            AlfaExplNode node = aParentNode.CreateNode(anItem.ClassName) as AlfaExplNode;
             node.HasMenu = true;
             node.Tag = anItem;
             if (anItem == aSelObj)
@@ -705,29 +705,29 @@ namespace ZendeLin.Expand {
             return node;
         }
 
-        void SetPOItemNodeProperties(TorlafenExplNode aNode)
+        void SetPOItemNodeProperties(AlfaExplNode aNode)
         {
             aNode.Picture = "PresentationItem";
-            aNode.Text = ((TorlafenPresentationItemDef)aNode.Tag).ClassName;
+            aNode.Text = ((AlfaPresentationItemDef)aNode.Tag).ClassName;
         }
 
         /// <summary>
         /// Walks up from the node to the nearest ancestor tagged with a report, including the node
         /// itself. Returns null for the Reports root, folders and anything above a report.
         /// </summary>
-        TorlafenReport GetReportFromNode(TorlafenExplNode aNode)
+        AlfaReport GetReportFromNode(AlfaExplNode aNode)
         {
-            for (var currNode = aNode; currNode != null; currNode = currNode.Parent as TorlafenExplNode)
-                if (currNode.Tag is TorlafenReport)
-                    return (TorlafenReport)currNode.Tag;
+            for (var currNode = aNode; currNode != null; currNode = currNode.Parent as AlfaExplNode)
+                if (currNode.Tag is AlfaReport)
+                    return (AlfaReport)currNode.Tag;
             return null;
         }
 
-        TorlafenPresentationDef GetPresentationObjectFromNode(TorlafenExplNode aNode)
+        AlfaPresentationDef GetPresentationObjectFromNode(AlfaExplNode aNode)
         {
-            TorlafenExplNode presNode = GetPresentationNodeFromNode(aNode);
+            AlfaExplNode presNode = GetPresentationNodeFromNode(aNode);
             if (presNode != null && presNode.Tag != null)
-                return presNode.Tag as TorlafenPresentationDef;
+                return presNode.Tag as AlfaPresentationDef;
             return null;
         }
 
@@ -735,19 +735,19 @@ namespace ZendeLin.Expand {
         /// Resolves the presentation node from a presentation, a top-level button, or a one-level
         /// sub-menu button. Deeper nesting and other tags give null.
         /// </summary>
-        TorlafenExplNode GetPresentationNodeFromNode(TorlafenExplNode aNode)
+        AlfaExplNode GetPresentationNodeFromNode(AlfaExplNode aNode)
         {
             if ((aNode == null) || (aNode.Tag == null))
                 return null;
 
-            if (aNode.Tag is TorlafenPresentationDef)
+            if (aNode.Tag is AlfaPresentationDef)
                 return aNode;
-            else if (aNode.Tag is TorlafenButton
-                && aNode.Parent.Tag is TorlafenPresentationDef)
-                return aNode.Parent as TorlafenExplNode;
-            else if (aNode.Tag is TorlafenButton
-                     && aNode.Parent.Tag is TorlafenButton)
-                return aNode.Parent.Parent as TorlafenExplNode;
+            else if (aNode.Tag is AlfaButton
+                && aNode.Parent.Tag is AlfaPresentationDef)
+                return aNode.Parent as AlfaExplNode;
+            else if (aNode.Tag is AlfaButton
+                     && aNode.Parent.Tag is AlfaButton)
+                return aNode.Parent.Parent as AlfaExplNode;
             else
                 return null;
         }
@@ -756,7 +756,7 @@ namespace ZendeLin.Expand {
         /// Reference-equality search over the whole tree. It returns every node carrying the same
         /// object, since one model object can appear in more than one place.
         /// </summary>
-        TorlafenExplNodeArray GetAllTreeNodesByTag(object aTag)
+        AlfaExplNodeArray GetAllTreeNodesByTag(object aTag)
         {
             if (Explorer.rootNode.HasSubNodes)
             {
@@ -764,25 +764,25 @@ namespace ZendeLin.Expand {
             }
             else
             {
-                return new TorlafenExplNodeArray();
+                return new AlfaExplNodeArray();
             }
         }
 
-        TorlafenExplNodeArray GetAllTreeNodesByTag(object aTag, TorlafenExplNodeArray aNodeCollection)
+        AlfaExplNodeArray GetAllTreeNodesByTag(object aTag, AlfaExplNodeArray aNodeCollection)
         {
-            TorlafenExplNodeArray list = new TorlafenExplNodeArray();
+            AlfaExplNodeArray list = new AlfaExplNodeArray();
             if (aNodeCollection == null)
             {
                 return list;
             }
             for (int i = 0; i < aNodeCollection.Count; i++)
             {
-                TorlafenExplNode node = aNodeCollection[i];
+                AlfaExplNode node = aNodeCollection[i];
                 if (node.Tag == aTag)
                 {
                     list.Add(node);
                 }
-                TorlafenExplNodeArray childList = GetAllTreeNodesByTag(aTag, node.Nodes);
+                AlfaExplNodeArray childList = GetAllTreeNodesByTag(aTag, node.Nodes);
                 if (childList.Count > 0)
                 {
                     list.AddRange(childList);
@@ -791,9 +791,9 @@ namespace ZendeLin.Expand {
             return list;
         }
 
-        TorlafenExplNode GetTreeNodeByTag(object aTag)
+        AlfaExplNode GetTreeNodeByTag(object aTag)
         {
-            TorlafenExplNode found = null;
+            AlfaExplNode found = null;
             if (Explorer.rootNode.HasSubNodes)
             {
                 found = GetTreeNodeByTag(aTag, Explorer.rootNode.Nodes);
@@ -804,16 +804,16 @@ namespace ZendeLin.Expand {
         /// <summary>
         /// Depth-first search that stops at the first node whose tag is the same object reference.
         /// </summary>
-        TorlafenExplNode GetTreeNodeByTag(object aTag, TorlafenExplNodeArray aNodeCollection)
+        AlfaExplNode GetTreeNodeByTag(object aTag, AlfaExplNodeArray aNodeCollection)
         {
-            TorlafenExplNode found = null;
+            AlfaExplNode found = null;
             if (aNodeCollection == null)
             {
                 return found;
             }
             for (int i = 0; i < aNodeCollection.Count; i++)
             {
-                TorlafenExplNode node = aNodeCollection[i];
+                AlfaExplNode node = aNodeCollection[i];
                 if (node.Tag == aTag)
                 {
                     found = node;
@@ -833,13 +833,13 @@ namespace ZendeLin.Expand {
         /// Presentation control of subtype Publication. It is used to disable "Add Publication
         /// Control" once one exists.
         /// </summary>
-        bool HasPublicationControl(TorlafenViewDef aViewDef)
+        bool HasPublicationControl(AlfaViewDef aViewDef)
         {
             bool hasPublicationControl = false;
-            TorlafenControlDefArray controls = aViewDef.GetAllControls();
+            AlfaControlDefArray controls = aViewDef.GetAllControls();
             for (int i = 0; i < controls.Count; i++)
             {
-                TorlafenControlDef control = controls[i];
+                AlfaControlDef control = controls[i];
                 if (control.Type.Equals("Presentation") && control.SubType.Equals("Publication"))
                 {
                     hasPublicationControl = true;
@@ -854,43 +854,43 @@ namespace ZendeLin.Expand {
         /// are editable only while the owning report is in Plan state. Tags not listed here, such
         /// as publications or analysis nodes, get null and show no grid.
         /// </summary>
-        public override TorlafenObjDescriptor GetPropertyGridDescriptor(TorlafenExplNode aNode)
+        public override AlfaObjDescriptor GetPropertyGridDescriptor(AlfaExplNode aNode)
         {
-            TorlafenObjDescriptor descriptor = null;
-            if (aNode.Tag is TorlafenReportFolder)
+            AlfaObjDescriptor descriptor = null;
+            if (aNode.Tag is AlfaReportFolder)
             {
-                descriptor = new TorlafenReportFolderDesignDescriptor(Grid, (TorlafenReportFolder)aNode.Tag, reportMan);
+                descriptor = new AlfaReportFolderDesignDescriptor(Grid, (AlfaReportFolder)aNode.Tag, reportMan);
             }
-            else if (aNode.Tag is TorlafenReport)
+            else if (aNode.Tag is AlfaReport)
             {
-                descriptor = new TorlafenReportDesignDescriptor(Grid, (TorlafenReport)aNode.Tag, reportMan, _dbUsers);
+                descriptor = new AlfaReportDesignDescriptor(Grid, (AlfaReport)aNode.Tag, reportMan, _dbUsers);
             }
-            else if (aNode.Tag is TorlafenViewDef)
+            else if (aNode.Tag is AlfaViewDef)
             {
-                TorlafenReport report = GetReportFromNode(aNode);
-                descriptor = new TorlafenViewDescriptor(Grid, (TorlafenViewDef)aNode.Tag, true, report, report.State == TorlafenReport.States.Plan);
+                AlfaReport report = GetReportFromNode(aNode);
+                descriptor = new AlfaViewDescriptor(Grid, (AlfaViewDef)aNode.Tag, true, report, report.State == AlfaReport.States.Plan);
             }
-            else if (aNode.Tag is TorlafenPresentationDef)
+            else if (aNode.Tag is AlfaPresentationDef)
             {
-                ((TorlafenPresentationDef)aNode.Tag).SetTag();
-                TorlafenReport report = GetReportFromNode(aNode);
-                descriptor = new TorlafenPresentationDescriptor(Grid, (TorlafenPresentationDef)aNode.Tag, true, report);
+                ((AlfaPresentationDef)aNode.Tag).SetTag();
+                AlfaReport report = GetReportFromNode(aNode);
+                descriptor = new AlfaPresentationDescriptor(Grid, (AlfaPresentationDef)aNode.Tag, true, report);
             }
-            else if (aNode.Tag is TorlafenPresentationItemDef)
+            else if (aNode.Tag is AlfaPresentationItemDef)
             {
-                TorlafenReport report = GetReportFromNode(aNode);
-                descriptor = new TorlafenPresentationItemDescriptor(Grid, (TorlafenPresentationItemDef)aNode.Tag, true, report);
+                AlfaReport report = GetReportFromNode(aNode);
+                descriptor = new AlfaPresentationItemDescriptor(Grid, (AlfaPresentationItemDef)aNode.Tag, true, report);
             }
-            else if (aNode.Tag is TorlafenButton)
+            else if (aNode.Tag is AlfaButton)
             {
-                TorlafenReport report = GetReportFromNode(aNode);
-                TorlafenPresentationDef def = GetPresentationObjectFromNode(aNode);
-                descriptor = new TorlafenButtonDescriptor(Grid, def, (TorlafenButton)aNode.Tag, true, report);
+                AlfaReport report = GetReportFromNode(aNode);
+                AlfaPresentationDef def = GetPresentationObjectFromNode(aNode);
+                descriptor = new AlfaButtonDescriptor(Grid, def, (AlfaButton)aNode.Tag, true, report);
             }
             else if (aNode.Tag is SecondaryViewDef)
             {
-                TorlafenReport report = GetReportFromNode(aNode);
-                descriptor = new SecondaryViewDefDescriptor(Grid, (SecondaryViewDef)aNode.Tag, report, report.State == TorlafenReport.States.Plan);
+                AlfaReport report = GetReportFromNode(aNode);
+                descriptor = new SecondaryViewDefDescriptor(Grid, (SecondaryViewDef)aNode.Tag, report, report.State == AlfaReport.States.Plan);
             }
             return descriptor;
         }
@@ -900,9 +900,9 @@ namespace ZendeLin.Expand {
         /// change is detected by comparing the model name with the node text, which still holds the
         /// old name at this point. The rename is then propagated before the node text is updated.
         /// </summary>
-        public override void OnNodeChanged(TorlafenExplNode aNode, TorlafenObjPropDescriptor pd)
+        public override void OnNodeChanged(AlfaExplNode aNode, AlfaObjPropDescriptor pd)
         {
-            TorlafenExplNode parentNode = (TorlafenExplNode)aNode.Parent;
+            AlfaExplNode parentNode = (AlfaExplNode)aNode.Parent;
             object tag = aNode.Tag;
             if (tag is IIxviDexInfo)
                 (tag as IIxviDexInfo).TechInfo.ChangeTechInfo();
@@ -914,16 +914,16 @@ namespace ZendeLin.Expand {
                 {
                     // Other reports that use this report are updated from the old name (the node
                     // text) to the new name.
-                    if (def is TorlafenReport)
+                    if (def is AlfaReport)
                         ms.ReportManager.RenameReportUsedInOtherReports(aNode.Text, def.Name);
                     object owner = GetEmbeddedObjectOwner(def);
-                    TorlafenMMDesignManager.RenameObject(ms, def, aNode.Text, owner);
+                    AlfaMMDesignManager.RenameObject(ms, def, aNode.Text, owner);
                 }
             }
 
-            if (tag is TorlafenReportFolder)
+            if (tag is AlfaReportFolder)
             {
-                TorlafenReportFolder folder = (TorlafenReportFolder)aNode.Tag;
+                AlfaReportFolder folder = (AlfaReportFolder)aNode.Tag;
                 SetChanges(folder);
                 SetReportImage(aNode);
                 // Folder parent links are stored by name, so a renamed folder requires the parent
@@ -934,9 +934,9 @@ namespace ZendeLin.Expand {
                 }
                 aNode.Text = folder.Name;
             }
-            else if (tag is TorlafenReport)
+            else if (tag is AlfaReport)
             {
-                TorlafenReport report = (TorlafenReport)aNode.Tag;
+                AlfaReport report = (AlfaReport)aNode.Tag;
                 string s = aNode.Text;
                 aNode.Text = report.Name;
                 SetChanges(report);
@@ -948,42 +948,42 @@ namespace ZendeLin.Expand {
                 BuildPublicationSubNodes(aNode, true);
                 RebuildSemanticAnalyzerSubnodes();
             }
-            else if (aNode.Tag is TorlafenViewDef)
+            else if (aNode.Tag is AlfaViewDef)
             {
-                TorlafenViewDef def = (TorlafenViewDef)aNode.Tag;
+                AlfaViewDef def = (AlfaViewDef)aNode.Tag;
                 string s = def.Name;
                 def.TechInfo.ChangeTechInfo();
-                TorlafenReport report = (TorlafenReport)aNode.Parent.Tag;
+                AlfaReport report = (AlfaReport)aNode.Parent.Tag;
                 // The report's view name is set from the edited def's name. The view node has no
                 // separate name of its own.
                 report.ViewDef.Name = s;
                 SetChanges(report);
                 aNode.Text = s;
             }
-            else if (aNode.Tag is TorlafenPresentationDef)
+            else if (aNode.Tag is AlfaPresentationDef)
             {
-                TorlafenPresentationDef def = (TorlafenPresentationDef)aNode.Tag;
+                AlfaPresentationDef def = (AlfaPresentationDef)aNode.Tag;
                 BuildPresentationObject(aNode, def);
-                TorlafenReport report = GetReportFromNode(aNode);
+                AlfaReport report = GetReportFromNode(aNode);
                 SetChanges(report);
             }
-            else if (aNode.Tag is TorlafenPresentationItemDef)
+            else if (aNode.Tag is AlfaPresentationItemDef)
             {
                 SetPOItemNodeProperties(aNode);
-                TorlafenReport report = GetReportFromNode(aNode);
+                AlfaReport report = GetReportFromNode(aNode);
                 SetChanges(report);
             }
-            else if (aNode.Tag is TorlafenButton)
+            else if (aNode.Tag is AlfaButton)
             {
                 SetPOButtonNodeProperties(aNode);
-                TorlafenReport report = GetReportFromNode(aNode);
+                AlfaReport report = GetReportFromNode(aNode);
                 SetChanges(report);
             }
             else if (aNode.Tag is SecondaryViewDef)
             {
                 SecondaryViewDef def = (SecondaryViewDef)aNode.Tag;
                 aNode.Text = def.Name;
-                TorlafenReport report = GetReportFromNode(aNode);
+                AlfaReport report = GetReportFromNode(aNode);
                 SetChanges(report);
             }
         }
@@ -993,13 +993,13 @@ namespace ZendeLin.Expand {
         /// the object menu. Cut, copy, paste, delete and navigation entries are added for every
         /// node, each gated by its CanCreate check.
         /// </summary>
-        public override void FillContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        public override void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
         {
             object tag = aNode.Tag;
 
             switch (tag)
             {
-                case TorlafenReportClassPropertiesUsageInfo usageInfo:
+                case AlfaReportClassPropertiesUsageInfo usageInfo:
                 {
                     if (usageInfo.HasUsageInNativeQueries)
                     {
@@ -1009,9 +1009,9 @@ namespace ZendeLin.Expand {
 
                     break;
                 }
-                case TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo classUsageInfo:
+                case AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo classUsageInfo:
                 {
-                    if (((TorlafenReportClassPropertiesUsageInfo)aNode.Parent.Tag).HasUsageInNativeQueries)
+                    if (((AlfaReportClassPropertiesUsageInfo)aNode.Parent.Tag).HasUsageInNativeQueries)
                     {
                         aMenu.AddItem(Tr.Translate("Add Properties..."), "CmSemAnAddSingleClassProperties");
                         // A class can be removed only if none of its properties is read-only. An
@@ -1024,7 +1024,7 @@ namespace ZendeLin.Expand {
 
                     break;
                 }
-                case TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo propertyUsageInfo:
+                case AlfaReportClassPropertiesUsageInfo.ReportPropertyUsageInfo propertyUsageInfo:
                 {
                     if (!propertyUsageInfo.IsReadOnly)
                     {
@@ -1037,7 +1037,7 @@ namespace ZendeLin.Expand {
                 default:
                 {
                     FillObjectContextMenu(aMenu, aNode);
-                    if (aNode == repRoot || aNode.Tag is TorlafenReport || aNode.Tag is TorlafenReportFolder)
+                    if (aNode == repRoot || aNode.Tag is AlfaReport || aNode.Tag is AlfaReportFolder)
                     {
                         aMenu.AddItem(Tr.Translate("Save As..."), "CmSaveAs");
                         aMenu.AddSeparator();
@@ -1079,11 +1079,11 @@ namespace ZendeLin.Expand {
         {
             if (IsDesignLightMode)
             {
-                if ((SelectedNode.Tag is TorlafenReportFolder folder))
+                if ((SelectedNode.Tag is AlfaReportFolder folder))
                 {
                     return !folder.IsPrivate;
                 }
-                if ((SelectedNode.Tag is TorlafenReport report))
+                if ((SelectedNode.Tag is AlfaReport report))
                 {
                     return !report.IsPrivate;
                 }
@@ -1096,11 +1096,11 @@ namespace ZendeLin.Expand {
         /// button branches return early when the report is not in Plan state. Those entries only
         /// make sense on an editable report.
         /// </summary>
-        public void FillObjectContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        public void FillObjectContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
         {
             WebDesignerMenuItem item = null;
-            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
-            if ((aNode == repRoot) || aNode.Tag is TorlafenReportFolder)
+            AlfaExplNode parentNode = aNode.Parent as AlfaExplNode;
+            if ((aNode == repRoot) || aNode.Tag is AlfaReportFolder)
             {
                 if (CanCreateNewReportBase())
                 {
@@ -1114,11 +1114,11 @@ namespace ZendeLin.Expand {
                     aMenu.AddSeparator();
                 }
                 bool allowed = true;
-                if (aNode.Tag is TorlafenReportFolder)
+                if (aNode.Tag is AlfaReportFolder)
                 {
-                    TorlafenReportFolder folder = aNode.Tag as TorlafenReportFolder;
+                    AlfaReportFolder folder = aNode.Tag as AlfaReportFolder;
                     // Private folders accept selector changes only from developers.
-                    allowed = ms.ExpandManager.IsDeveloper || folder.Accessibility != TorlafenAccessibility.Private;
+                    allowed = ms.ExpandManager.IsDeveloper || folder.Accessibility != AlfaAccessibility.Private;
                 }
                 if (allowed)
                 {
@@ -1141,9 +1141,9 @@ namespace ZendeLin.Expand {
                 }
                 aMenu.AddItem(Tr.Translate("Update Translation"), "CmUpdateReportTranslation");
             }
-            if (aNode.Tag is TorlafenReport)
+            if (aNode.Tag is AlfaReport)
             {
-                TorlafenReport report = (TorlafenReport)aNode.Tag;
+                AlfaReport report = (AlfaReport)aNode.Tag;
                 if (!string.IsNullOrWhiteSpace(report.Assistant))
                 {
                     aMenu.AddItem(Tr.Translate("Start Assistant"), "CmStartAssistant");
@@ -1155,20 +1155,20 @@ namespace ZendeLin.Expand {
                     AddStateManipulatinEntries(aMenu);
                 }
                 aMenu.AddSeparator();
-                if (ms.ExpandManager.IsDeveloper || report.Accessibility != TorlafenAccessibility.Private)
+                if (ms.ExpandManager.IsDeveloper || report.Accessibility != AlfaAccessibility.Private)
                 {
                     AddSelectorBehaviourEntries(aMenu);
                     aMenu.AddSeparator();
                 }
-                if (ms.ExpandManager.IsDeveloper || report.Accessibility != TorlafenAccessibility.Private)
+                if (ms.ExpandManager.IsDeveloper || report.Accessibility != AlfaAccessibility.Private)
                 {
-                    if (report.State == TorlafenReport.States.Plan)
+                    if (report.State == AlfaReport.States.Plan)
                     {
                         if (report.ViewDef == null)
                         {
                             // List, parent-child semantic view and map reports get an SQL view.
                             // Every other type gets a configured view.
-                            if (report.Type == TorlafenReport.Types.List || report.Type == TorlafenReport.Types.ParentChildSemanticView || report.Type == TorlafenReport.Types.Map)
+                            if (report.Type == AlfaReport.Types.List || report.Type == AlfaReport.Types.ParentChildSemanticView || report.Type == AlfaReport.Types.Map)
                             {
                                 aMenu.AddItem(Tr.Translate("Create SQL Report View"), "CmCreateSqlReportView");
                             }
@@ -1183,7 +1183,7 @@ namespace ZendeLin.Expand {
                             item.Enabled = !HasPublicationControl(report.ViewDef);
                         }
                     }
-                    if (report.State == TorlafenReport.States.Plan || ms.ExpandManager.IsDeveloper)
+                    if (report.State == AlfaReport.States.Plan || ms.ExpandManager.IsDeveloper)
                     {
                         if (reportMan.HasAssistant(report))
                         {
@@ -1199,65 +1199,65 @@ namespace ZendeLin.Expand {
                 if (__IS_PUBLICATION_ENABLED)
                 {
                     item = aMenu.AddItem(Tr.Translate("Add Publication"), "CmAttachPublication");
-                    item.Enabled = !(report.State == TorlafenReport.States.Active);
+                    item.Enabled = !(report.State == AlfaReport.States.Active);
                 }
                 item = aMenu.AddItem(Tr.Translate("Add Secondary View"), "CmAddSecondaryView");
-                item.Enabled = !(report.State == TorlafenReport.States.Active);
+                item.Enabled = !(report.State == AlfaReport.States.Active);
 
                 aMenu.AddSeparator();
             }
             if (IsNodePublicationFolder(aNode))
             {
-                TorlafenReport report = GetReportFromNode(aNode);
+                AlfaReport report = GetReportFromNode(aNode);
                 item = aMenu.AddItem(Tr.Translate("Add Publication"), "CmAttachPublication");
-                item.Enabled = !(report.State == TorlafenReport.States.Active);
+                item.Enabled = !(report.State == AlfaReport.States.Active);
 
                 item = aMenu.AddItem(Tr.Translate("Detach all"), "CmDetachAllPublications");
                 CeDetachAllPublications(item);
                 aMenu.AddSeparator();
             }
-            if (aNode.Tag is TorlafenViewDef)
+            if (aNode.Tag is AlfaViewDef)
             {
-                TorlafenViewDef view = (TorlafenViewDef)aNode.Tag;
-                TorlafenReport report = GetReportFromNode(aNode);
-                if ((report == null) || (report.State != TorlafenReport.States.Plan))
+                AlfaViewDef view = (AlfaViewDef)aNode.Tag;
+                AlfaReport report = GetReportFromNode(aNode);
+                if ((report == null) || (report.State != AlfaReport.States.Plan))
                     return;
-                if (ms.ExpandManager.IsDeveloper || report.Accessibility != TorlafenAccessibility.Private)
+                if (ms.ExpandManager.IsDeveloper || report.Accessibility != AlfaAccessibility.Private)
                 {
                     item = aMenu.AddItem(Tr.Translate("Design View"), "CmEditReportView");
                     item = aMenu.AddItem(Tr.Translate("Create Presentation Object"), "CmCreatePresentationObject");
                 }
             }
-            if (aNode.Tag is TorlafenPresentationDef && !(aNode.Tag is TorlafenViewDef))
+            if (aNode.Tag is AlfaPresentationDef && !(aNode.Tag is AlfaViewDef))
             {
-                TorlafenReport report = GetReportFromNode(aNode);
-                if ((report == null) || (report.State != TorlafenReport.States.Plan))
+                AlfaReport report = GetReportFromNode(aNode);
+                if ((report == null) || (report.State != AlfaReport.States.Plan))
                     return;
-                if (ms.ExpandManager.IsDeveloper || TorlafenRunTimeEnv.IsAdvancedMode)
+                if (ms.ExpandManager.IsDeveloper || AlfaRunTimeEnv.IsAdvancedMode)
                 {
                     aMenu.AddItem(Tr.Translate("Create Button ..."), "CmNewPresentationButton");
                 }
-                if (ms.ExpandManager.IsDeveloper || report.Accessibility != TorlafenAccessibility.Private)
+                if (ms.ExpandManager.IsDeveloper || report.Accessibility != AlfaAccessibility.Private)
                 {
                     aMenu.AddItem(Tr.Translate("Create Presentation Object Item ..."), "CmNewPresentationItem");
                 }
             }
             // Only top-level buttons, those with no parent button, can receive sub-menu entries.
             // This keeps menus one level deep.
-            if (aNode.Tag is TorlafenButton && ((TorlafenButton)aNode.Tag).Parent == null)
+            if (aNode.Tag is AlfaButton && ((AlfaButton)aNode.Tag).Parent == null)
             {
-                TorlafenReport report = GetReportFromNode(aNode);
-                if ((report == null) || (report.State != TorlafenReport.States.Plan))
+                AlfaReport report = GetReportFromNode(aNode);
+                if ((report == null) || (report.State != AlfaReport.States.Plan))
                     return;
-                if (ms.ExpandManager.IsDeveloper || TorlafenRunTimeEnv.IsAdvancedMode)
+                if (ms.ExpandManager.IsDeveloper || AlfaRunTimeEnv.IsAdvancedMode)
                 {
                     aMenu.AddItem(Tr.Translate("Create Sub-Menu Item ..."), "CmNewPresentationButtonMenuItem");
                     aMenu.AddItem(Tr.Translate("Create Menu Separator ..."), "CmNewPresentationButtonMenuSeparator");
                 }
             }
-            else if (aNode.Tag is TorlafenPublicationDef)
+            else if (aNode.Tag is AlfaPublicationDef)
             {
-                TorlafenPublicationDef pd = (TorlafenPublicationDef)aNode.Tag;
+                AlfaPublicationDef pd = (AlfaPublicationDef)aNode.Tag;
                 if (IsNodePublicationFolder(parentNode))
                 {
                     item = aMenu.AddItem(Tr.Translate("Detach Publication"), "CmDetachPublication");
@@ -1275,18 +1275,18 @@ namespace ZendeLin.Expand {
         {
             if (anItem == null)
                 return;
-            if (SelectedNode.Tag is TorlafenPublicationDef)
+            if (SelectedNode.Tag is AlfaPublicationDef)
             {
                 anItem.Enabled = false;
             }
-            else if (SelectedNode.Tag is TorlafenReportFolder)
+            else if (SelectedNode.Tag is AlfaReportFolder)
             {
                 anItem.Enabled = CanChangeReportFolder(SelectedNode);
             }
             else if (SelectedNode != repRoot)
             {
-                TorlafenReport report = GetReportFromNode(SelectedNode);
-                if ((report != null) && (report.State != TorlafenReport.States.Active))
+                AlfaReport report = GetReportFromNode(SelectedNode);
+                if ((report != null) && (report.State != AlfaReport.States.Active))
                 {
                     anItem.Enabled = true;
                 }
@@ -1301,12 +1301,12 @@ namespace ZendeLin.Expand {
         {
             if (anItem == null)
                 return;
-            if (SelectedNode.Tag is TorlafenPublicationDef)
+            if (SelectedNode.Tag is AlfaPublicationDef)
             {
                 anItem.Enabled = false;
                 return;
             }
-            if (SelectedNode.Tag is TorlafenReportFolder)
+            if (SelectedNode.Tag is AlfaReportFolder)
             {
                 anItem.Enabled = CanChangeReportFolder(SelectedNode);
             }
@@ -1328,12 +1328,12 @@ namespace ZendeLin.Expand {
             entry.Enabled = false;
             if (SelectedNode == null)
                 return;
-            if (SelectedNode.Tag is TorlafenPublicationDef)
+            if (SelectedNode.Tag is AlfaPublicationDef)
             {
                 entry.Enabled = false;
                 return;
             }
-            if (SelectedNode.Tag is TorlafenReportFolder)
+            if (SelectedNode.Tag is AlfaReportFolder)
             {
                 entry.Enabled = true;
                 return;
@@ -1390,30 +1390,30 @@ namespace ZendeLin.Expand {
 
         void CeSetToActive(WebDesignerMenuItem anItem)
         {
-            if ((SelectedNode.Tag is TorlafenReportFolder) || (SelectedNode == repRoot))
+            if ((SelectedNode.Tag is AlfaReportFolder) || (SelectedNode == repRoot))
             {
                 anItem.Enabled = true;
                 return;
             }
-            TorlafenReport.States state = TorlafenReport.States.Active;
-            if (SelectedNode.Tag is TorlafenReport)
+            AlfaReport.States state = AlfaReport.States.Active;
+            if (SelectedNode.Tag is AlfaReport)
             {
-                state = ((TorlafenReport)SelectedNode.Tag).State;
+                state = ((AlfaReport)SelectedNode.Tag).State;
             }
-            anItem.Enabled = !(state == TorlafenReport.States.Active);
+            anItem.Enabled = !(state == AlfaReport.States.Active);
         }
 
         void CeSetSelectorVisible(WebDesignerMenuItem anItem)
         {
-            if ((SelectedNode.Tag is TorlafenReportFolder) || (SelectedNode == repRoot))
+            if ((SelectedNode.Tag is AlfaReportFolder) || (SelectedNode == repRoot))
             {
                 anItem.Enabled = true;
                 return;
             }
-            if (SelectedNode.Tag is TorlafenReport)
+            if (SelectedNode.Tag is AlfaReport)
             {
-                TorlafenUIReportBehaviourTypes state = ((TorlafenReport)SelectedNode.Tag).TorlafenUIBehaviour;
-                anItem.Enabled = !(state == TorlafenUIReportBehaviourTypes.Visible);
+                AlfaUIReportBehaviourTypes state = ((AlfaReport)SelectedNode.Tag).AlfaUIBehaviour;
+                anItem.Enabled = !(state == AlfaUIReportBehaviourTypes.Visible);
                 return;
             }
             anItem.Enabled = false;
@@ -1421,15 +1421,15 @@ namespace ZendeLin.Expand {
 
         void CeSetSelectorNotVisible(WebDesignerMenuItem anItem)
         {
-            if ((SelectedNode.Tag is TorlafenReportFolder) || (SelectedNode == repRoot))
+            if ((SelectedNode.Tag is AlfaReportFolder) || (SelectedNode == repRoot))
             {
                 anItem.Enabled = true;
                 return;
             }
-            if (SelectedNode.Tag is TorlafenReport)
+            if (SelectedNode.Tag is AlfaReport)
             {
-                TorlafenUIReportBehaviourTypes state = ((TorlafenReport)SelectedNode.Tag).TorlafenUIBehaviour;
-                anItem.Enabled = !(state == TorlafenUIReportBehaviourTypes.NotVisible);
+                AlfaUIReportBehaviourTypes state = ((AlfaReport)SelectedNode.Tag).AlfaUIBehaviour;
+                anItem.Enabled = !(state == AlfaUIReportBehaviourTypes.NotVisible);
                 return;
             }
             anItem.Enabled = false;
@@ -1437,48 +1437,48 @@ namespace ZendeLin.Expand {
 
         void CeSetToPlan(WebDesignerMenuItem anItem)
         {
-            if ((SelectedNode.Tag is TorlafenReportFolder) || (SelectedNode == repRoot))
+            if ((SelectedNode.Tag is AlfaReportFolder) || (SelectedNode == repRoot))
             {
                 anItem.Enabled = true;
                 return;
             }
-            TorlafenReport.States state = TorlafenReport.States.Plan;
-            if (SelectedNode.Tag is TorlafenReport)
+            AlfaReport.States state = AlfaReport.States.Plan;
+            if (SelectedNode.Tag is AlfaReport)
             {
-                state = ((TorlafenReport)SelectedNode.Tag).State;
+                state = ((AlfaReport)SelectedNode.Tag).State;
             }
-            anItem.Enabled = !(state == TorlafenReport.States.Plan);
+            anItem.Enabled = !(state == AlfaReport.States.Plan);
         }
 
         void CeSetToRetired(WebDesignerMenuItem anItem)
         {
-            if ((SelectedNode.Tag is TorlafenReportFolder) || (SelectedNode == repRoot))
+            if ((SelectedNode.Tag is AlfaReportFolder) || (SelectedNode == repRoot))
             {
                 anItem.Enabled = true;
                 return;
             }
-            TorlafenReport.States state = TorlafenReport.States.Retired;
-            if (SelectedNode.Tag is TorlafenReport)
+            AlfaReport.States state = AlfaReport.States.Retired;
+            if (SelectedNode.Tag is AlfaReport)
             {
-                state = ((TorlafenReport)SelectedNode.Tag).State;
+                state = ((AlfaReport)SelectedNode.Tag).State;
             }
-            anItem.Enabled = !(state == TorlafenReport.States.Retired);
+            anItem.Enabled = !(state == AlfaReport.States.Retired);
         }
 
         void CeCustomizeReport(WebDesignerMenuItem anEntry)
         {
-            TorlafenReport report = (TorlafenReport)SelectedNode.Tag;
+            AlfaReport report = (AlfaReport)SelectedNode.Tag;
             anEntry.Enabled = (!report.Changed) && (!report.Reference.IsEmpty)
-                && (report.Type == TorlafenReport.Types.List
-                    || report.Type == TorlafenReport.Types.ParentChildSemanticView
-                    || report.Type == TorlafenReport.Types.Map
-                    || report.Type == TorlafenReport.Types.Gantt
-                    || report.Type == TorlafenReport.Types.QueryFilterAssistant);
+                && (report.Type == AlfaReport.Types.List
+                    || report.Type == AlfaReport.Types.ParentChildSemanticView
+                    || report.Type == AlfaReport.Types.Map
+                    || report.Type == AlfaReport.Types.Gantt
+                    || report.Type == AlfaReport.Types.QueryFilterAssistant);
         }
 
         void CeDetachAllPublications(WebDesignerMenuItem anEntry)
         {
-            TorlafenReport report = GetReportFromNode(SelectedNode);
+            AlfaReport report = GetReportFromNode(SelectedNode);
             if ((report.PublicationDefs.Count > 0) && (CanChangeReport(SelectedNode)))
             {
                 anEntry.Enabled = true;
@@ -1491,20 +1491,20 @@ namespace ZendeLin.Expand {
 
         private bool IsSemanticAnalysisNode(object nodeTag)
         {
-            return nodeTag is TorlafenReportClassPropertiesUsageInfo
-                   || nodeTag is TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo
-                   || nodeTag is TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo;
+            return nodeTag is AlfaReportClassPropertiesUsageInfo
+                   || nodeTag is AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo
+                   || nodeTag is AlfaReportClassPropertiesUsageInfo.ReportPropertyUsageInfo;
         }
 
         /// <summary>
         /// Cut, copy and delete share these rules: no entry on the Reports root, on the
         /// publications folder, on attached publications or on semantic-analysis nodes.
         /// </summary>
-        public bool CanCreateCutEntry(TorlafenExplNode aNode)
+        public bool CanCreateCutEntry(AlfaExplNode aNode)
         {
             bool bCanCreateEntry = false;
-            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
-            if (aNode.Tag is TorlafenPublicationDef)
+            AlfaExplNode parentNode = aNode.Parent as AlfaExplNode;
+            if (aNode.Tag is AlfaPublicationDef)
             {
                 if (IsNodePublicationFolder(parentNode))
                     bCanCreateEntry = false;
@@ -1518,11 +1518,11 @@ namespace ZendeLin.Expand {
             return bCanCreateEntry;
         }
 
-        public bool CanCreateCopyEntry(TorlafenExplNode aNode)
+        public bool CanCreateCopyEntry(AlfaExplNode aNode)
         {
             bool bCanCreateEntry = false;
-            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
-            if (aNode.Tag is TorlafenPublicationDef)
+            AlfaExplNode parentNode = aNode.Parent as AlfaExplNode;
+            if (aNode.Tag is AlfaPublicationDef)
             {
                 if (IsNodePublicationFolder(parentNode))
                     bCanCreateEntry = false;
@@ -1536,11 +1536,11 @@ namespace ZendeLin.Expand {
             return bCanCreateEntry;
         }
 
-        public bool CanCreateDeleteEntry(TorlafenExplNode aNode)
+        public bool CanCreateDeleteEntry(AlfaExplNode aNode)
         {
             bool bCanCreateEntry = false;
-            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
-            if (aNode.Tag is TorlafenPublicationDef)
+            AlfaExplNode parentNode = aNode.Parent as AlfaExplNode;
+            if (aNode.Tag is AlfaPublicationDef)
             {
                 if (IsNodePublicationFolder(parentNode))
                     bCanCreateEntry = false;
@@ -1558,18 +1558,18 @@ namespace ZendeLin.Expand {
         /// Paste onto a report also needs the report to be changeable. Report nodes are tested
         /// before the analysis check, so their rule comes from CanChangeReport alone.
         /// </summary>
-        public bool CanCreatePasteEntry(TorlafenExplNode aNode)
+        public bool CanCreatePasteEntry(AlfaExplNode aNode)
         {
             bool bCanCreateEntry = false;
-            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
-            if (aNode.Tag is TorlafenPublicationDef)
+            AlfaExplNode parentNode = aNode.Parent as AlfaExplNode;
+            if (aNode.Tag is AlfaPublicationDef)
             {
                 if (IsNodePublicationFolder(parentNode))
                     bCanCreateEntry = false;
             }
             else if (IsNodePublicationFolder(aNode))
                 bCanCreateEntry = false;
-            else if (aNode.Tag is TorlafenReport)
+            else if (aNode.Tag is AlfaReport)
             {
                 bCanCreateEntry = CanChangeReport(aNode);
             }
@@ -1580,10 +1580,10 @@ namespace ZendeLin.Expand {
             return bCanCreateEntry;
         }
 
-        bool CanChangeReport(TorlafenExplNode aNode)
+        bool CanChangeReport(AlfaExplNode aNode)
         {
             bool bReportCanChange = false;
-            TorlafenReport report = GetReportFromNode(aNode);
+            AlfaReport report = GetReportFromNode(aNode);
             if (report != null)
             {
                 bReportCanChange = CanChangeReport(report);
@@ -1595,15 +1595,15 @@ namespace ZendeLin.Expand {
         /// A report is changeable when it is not Active and it is either not private or the user is
         /// a developer.
         /// </summary>
-        bool CanChangeReport(TorlafenReport aReport)
+        bool CanChangeReport(AlfaReport aReport)
         {
-            return aReport.State != TorlafenReport.States.Active
+            return aReport.State != AlfaReport.States.Active
                    && (ms.ExpandManager.IsDeveloper || !aReport.IsPrivate);
         }
 
-        bool CanChangeReportFolder(TorlafenExplNode aNode)
+        bool CanChangeReportFolder(AlfaExplNode aNode)
         {
-            TorlafenReportFolder rootFolder = (TorlafenReportFolder)aNode.Tag;
+            AlfaReportFolder rootFolder = (AlfaReportFolder)aNode.Tag;
             return CanChangeReportFolder(rootFolder);
         }
 
@@ -1612,18 +1612,18 @@ namespace ZendeLin.Expand {
         /// subfolder beneath it is changeable. A single Active report anywhere below locks the
         /// whole folder. An empty public folder passes.
         /// </summary>
-        bool CanChangeReportFolder(TorlafenReportFolder aReportFolder)
+        bool CanChangeReportFolder(AlfaReportFolder aReportFolder)
         {
             bool bFolderCanChange = ms.ExpandManager.IsDeveloper || aReportFolder.IsPublic;
             for (int i = 0; i < aReportFolder.Reports.Count; i++)
             {
-                TorlafenReport r = aReportFolder.Reports[i];
+                AlfaReport r = aReportFolder.Reports[i];
                 bool bReportCanChange = CanChangeReport(r);
                 bFolderCanChange = bFolderCanChange && bReportCanChange;
             }
             for (int i = 0; i < aReportFolder.SubFolders.Count; i++)
             {
-                TorlafenReportFolder f = aReportFolder.SubFolders[i];
+                AlfaReportFolder f = aReportFolder.SubFolders[i];
                 bool bSubFolderCanChange = CanChangeReportFolder(f);
                 bFolderCanChange = bFolderCanChange && bSubFolderCanChange;
             }
@@ -1638,8 +1638,8 @@ namespace ZendeLin.Expand {
         {
             if ((SelectedNode == null) || (SelectedNode.Tag == null))
                 return "";
-            TorlafenExplNode node = SelectedNode;
-            TorlafenExplNode parent = (TorlafenExplNode)node.Parent;
+            AlfaExplNode node = SelectedNode;
+            AlfaExplNode parent = (AlfaExplNode)node.Parent;
 
             if (aCmd == "CmMergeReportsFromFile")
             {
@@ -1651,12 +1651,12 @@ namespace ZendeLin.Expand {
             }
             else if (aCmd == "CmPaste")
             {
-                if (node.Tag is TorlafenReport)
+                if (node.Tag is AlfaReport)
                 {
                     // Replacing a report asks for confirmation only when the clipboard text
                     // contains a report element. Pasting a secondary view into a report just adds
                     // it.
-                    if (ms.ExpandManager.Clipboard.Contains("TorlafenReport"))
+                    if (ms.ExpandManager.Clipboard.Contains("AlfaReport"))
                         return Tr.Translate("Would you like to replace the report definition?");
                     return "";
                 }
@@ -1664,26 +1664,26 @@ namespace ZendeLin.Expand {
                 {
                     return Tr.Translate("Would you like to replace the secondary view definition?");
                 }
-                if (node.Tag is TorlafenViewDef)
+                if (node.Tag is AlfaViewDef)
                 {
                     return Tr.Translate("Would you like to replace the view definition?");
                 }
-                if (node.Tag is TorlafenPresentationDef)
+                if (node.Tag is AlfaPresentationDef)
                 {
                     return Tr.Translate("Would you like to replace the presentation object definition?");
                 }
             }
             else if (aCmd == "CmDelete" || aCmd == "CmCut")
             {
-                if (node.Tag is TorlafenReportFolder)
+                if (node.Tag is AlfaReportFolder)
                 {
                     return Tr.Translate("Are you sure that you want to delete the selected folder with all sub-folders and reports?");
                 }
-                if (node.Tag is TorlafenReport)
+                if (node.Tag is AlfaReport)
                 {
                     return Tr.Translate("Are you sure that you want to delete the selected report?");
                 }
-                if (node.Tag is TorlafenViewDef)
+                if (node.Tag is AlfaViewDef)
                 {
                     return Tr.Translate("Are you sure that you want to delete the report view?");
                 }
@@ -1733,30 +1733,30 @@ namespace ZendeLin.Expand {
                 return;
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+                AlfaExplNode node = SelectedNode;
+                AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
 
-                if (node.Tag is TorlafenReportFolder)
+                if (node.Tag is AlfaReportFolder)
                 {
                     DeleteReportFolder();
                 }
-                else if (node.Tag is TorlafenReport)
+                else if (node.Tag is AlfaReport)
                 {
                     DeleteReport();
                 }
-                else if (node.Tag is TorlafenViewDef)
+                else if (node.Tag is AlfaViewDef)
                 {
                     DeleteReportView();
                 }
-                else if (node.Tag is TorlafenPresentationDef)
+                else if (node.Tag is AlfaPresentationDef)
                 {
                     DeletePresentationObject();
                 }
-                else if (node.Tag is TorlafenButton)
+                else if (node.Tag is AlfaButton)
                 {
                     DeletePOButton();
                 }
-                else if (node.Tag is TorlafenPresentationItemDef)
+                else if (node.Tag is AlfaPresentationItemDef)
                 {
                     DeletePOItem();
                 }
@@ -1777,9 +1777,9 @@ namespace ZendeLin.Expand {
         /// </summary>
         protected void DeleteReportFolder()
         {
-            TorlafenExplNode node = SelectedNode;
-            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
-            TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
+            AlfaExplNode node = SelectedNode;
+            AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
+            AlfaReportFolder folder = (AlfaReportFolder)node.Tag;
             ms.ReportManager.RemoveFolder(folder);
             SetChanges(null);
             SelectNode(parentNode);
@@ -1788,13 +1788,13 @@ namespace ZendeLin.Expand {
 
         protected void DeleteReport()
         {
-            TorlafenExplNode node = SelectedNode;
-            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
-            TorlafenReport report = (TorlafenReport)node.Tag;
+            AlfaExplNode node = SelectedNode;
+            AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
+            AlfaReport report = (AlfaReport)node.Tag;
             ms.ReportManager.RemoveReport(report);
             // The report is removed from the manager and also deleted as a meta-model object.
             // Deleting a folder uses only RemoveFolder.
-            TorlafenMMDesignManager.DeleteObject(ms, report);
+            AlfaMMDesignManager.DeleteObject(ms, report);
             SetChanges(null);
             SelectNode(parentNode);
             node.Remove();
@@ -1802,10 +1802,10 @@ namespace ZendeLin.Expand {
 
         protected void DeleteReportView()
         {
-            TorlafenExplNode node = SelectedNode;
-            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
-            TorlafenViewDef view = (TorlafenViewDef)node.Tag;
-            TorlafenReport report = (TorlafenReport)parentNode.Tag;
+            AlfaExplNode node = SelectedNode;
+            AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
+            AlfaViewDef view = (AlfaViewDef)node.Tag;
+            AlfaReport report = (AlfaReport)parentNode.Tag;
             // View and View name are both cleared. Other code treats either a null ViewDef or an
             // empty View as "no view".
             report.ViewDef = null;
@@ -1817,10 +1817,10 @@ namespace ZendeLin.Expand {
 
         protected void DeleteSecondaryView()
         {
-            TorlafenExplNode node = SelectedNode;
-            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+            AlfaExplNode node = SelectedNode;
+            AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
             SecondaryViewDef view = (SecondaryViewDef)node.Tag;
-            TorlafenReport report = (TorlafenReport)parentNode.Tag;
+            AlfaReport report = (AlfaReport)parentNode.Tag;
             report.SecondaryViews.Remove(view);
             SetChanges(report);
             SelectNode(parentNode);
@@ -1829,11 +1829,11 @@ namespace ZendeLin.Expand {
 
         protected void DeletePresentationObject()
         {
-            TorlafenExplNode node = SelectedNode;
-            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
-            TorlafenReport report = GetReportFromNode(node);
-            TorlafenViewDef view = (TorlafenViewDef)parentNode.Tag;
-            TorlafenPresentationDef presentation = (TorlafenPresentationDef)node.Tag;
+            AlfaExplNode node = SelectedNode;
+            AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
+            AlfaReport report = GetReportFromNode(node);
+            AlfaViewDef view = (AlfaViewDef)parentNode.Tag;
+            AlfaPresentationDef presentation = (AlfaPresentationDef)node.Tag;
             view.PresentationObjects.Remove(presentation);
             SetChanges(report);
             SelectNode(parentNode);
@@ -1842,21 +1842,21 @@ namespace ZendeLin.Expand {
 
         protected void DeletePOButton()
         {
-            TorlafenExplNode node = SelectedNode;
-            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
-            TorlafenReport report = GetReportFromNode(node);
-            TorlafenPresentationDef presentation = null;
+            AlfaExplNode node = SelectedNode;
+            AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
+            AlfaReport report = GetReportFromNode(node);
+            AlfaPresentationDef presentation = null;
             // A button's parent node is either the presentation or a top-level button. The owning
             // presentation is one or two levels up, to match.
-            if (parentNode.Tag is TorlafenPresentationDef)
-                presentation = (TorlafenPresentationDef)parentNode.Tag;
+            if (parentNode.Tag is AlfaPresentationDef)
+                presentation = (AlfaPresentationDef)parentNode.Tag;
             else
-                presentation = (TorlafenPresentationDef)parentNode.Parent.Tag;
-            TorlafenButton button = (TorlafenButton)node.Tag;
-            if (parentNode.Tag is TorlafenPresentationDef)
+                presentation = (AlfaPresentationDef)parentNode.Parent.Tag;
+            AlfaButton button = (AlfaButton)node.Tag;
+            if (parentNode.Tag is AlfaPresentationDef)
                 presentation.Buttons.RemoveObject(button);
             else
-                ((TorlafenButton)parentNode.Tag).MenuItems.RemoveObject(button);
+                ((AlfaButton)parentNode.Tag).MenuItems.RemoveObject(button);
             SetChanges(report);
             SelectNode(parentNode);
             node.Remove();
@@ -1864,11 +1864,11 @@ namespace ZendeLin.Expand {
 
         protected void DeletePOItem()
         {
-            TorlafenExplNode node = SelectedNode;
-            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
-            TorlafenReport report = GetReportFromNode(node);
-            TorlafenPresentationDef presentation = (TorlafenPresentationDef)parentNode.Tag;
-            TorlafenPresentationItemDef item = (TorlafenPresentationItemDef)node.Tag;
+            AlfaExplNode node = SelectedNode;
+            AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
+            AlfaReport report = GetReportFromNode(node);
+            AlfaPresentationDef presentation = (AlfaPresentationDef)parentNode.Tag;
+            AlfaPresentationItemDef item = (AlfaPresentationItemDef)node.Tag;
             presentation.Items.RemoveObject(item);
             SetChanges(report);
             SelectNode(parentNode);
@@ -1883,10 +1883,10 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+                AlfaExplNode node = SelectedNode;
+                AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
 
-                TorlafenReportFolderArray list = new TorlafenReportFolderArray();
+                AlfaReportFolderArray list = new AlfaReportFolderArray();
                 reportMan.GetRootFolders(list);
                 for (int i = 0; i < list.Count; i++)
                 {
@@ -1906,12 +1906,12 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenReportArray list = new TorlafenReportArray();
+                AlfaReportArray list = new AlfaReportArray();
                 reportMan.GetRootReports(list);
                 for (int i = 0; i < list.Count; i++)
                 {
                     reportMan.RemoveReport(list[i]);
-                    TorlafenMMDesignManager.DeleteObject(ms, list[i]);
+                    AlfaMMDesignManager.DeleteObject(ms, list[i]);
                 }
                 SetChanges(true);
                 CreateReportNodes(null);
@@ -1932,14 +1932,14 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                if (node.Tag is TorlafenReport)
+                AlfaExplNode node = SelectedNode;
+                if (node.Tag is AlfaReport)
                 {
-                    TorlafenReport report = (TorlafenReport)node.Tag;
-                    var (bIsDeprecated, details) = TorlafenReportManager.IsDeprecatedReport(report);
+                    AlfaReport report = (AlfaReport)node.Tag;
+                    var (bIsDeprecated, details) = AlfaReportManager.IsDeprecatedReport(report);
                     if (bIsDeprecated)
                     {
-                        throw new TorlafenException(Tr.Translate("This report cannot be activated: ") + details);
+                        throw new AlfaException(Tr.Translate("This report cannot be activated: ") + details);
                     }
                     else
                     {
@@ -1951,10 +1951,10 @@ namespace ZendeLin.Expand {
                         SelectNode(node);
                     }
                 }
-                else if (node.Tag is TorlafenReportFolder)
+                else if (node.Tag is AlfaReportFolder)
                 {
-                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
-                    TorlafenReportArray reports = new TorlafenReportArray();
+                    AlfaReportFolder folder = (AlfaReportFolder)node.Tag;
+                    AlfaReportArray reports = new AlfaReportArray();
                     folder.GetAllReports(reports);
                     for (int i = 0; i < reports.Count; i++)
                     {
@@ -1985,7 +1985,7 @@ namespace ZendeLin.Expand {
                 // node and under every report in a folder.
                 SetSemanticAnalysisNode(node);
                 SelectNode(node);
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
             }
             catch (Exception ex)
             {
@@ -1997,13 +1997,13 @@ namespace ZendeLin.Expand {
         /// Semantic-analysis failures are logged and swallowed, so that one report cannot stop a
         /// bulk activation. The inner exception is logged when there is one.
         /// </summary>
-        void ActivateReport(TorlafenReport aReport)
+        void ActivateReport(AlfaReport aReport)
         {
             try
             {
-                TorlafenReportManager.ActivateReport(ms, aReport);
+                AlfaReportManager.ActivateReport(ms, aReport);
             }
-            catch (TorlafenSemanticAnalysisException ex)
+            catch (AlfaSemanticAnalysisException ex)
             {
                 LogHelper.WriteError(LogSubjects.MM, "Semantic Analysis Error", ex.InnerException ?? ex);
             }
@@ -2013,24 +2013,24 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                if (node.Tag is TorlafenReport)
+                AlfaExplNode node = SelectedNode;
+                if (node.Tag is AlfaReport)
                 {
-                    TorlafenReport report = (TorlafenReport)node.Tag;
-                    report.TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                    AlfaReport report = (AlfaReport)node.Tag;
+                    report.AlfaUIBehaviour = AlfaUIReportBehaviourTypes.NotVisible;
                     report.Changed = true;
                     reportMan.SaveIntoDatabase(false);
                     SetReportImage(node);
                     SelectNode(node);
                 }
-                else if (node.Tag is TorlafenReportFolder)
+                else if (node.Tag is AlfaReportFolder)
                 {
-                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
-                    TorlafenReportArray reports = new TorlafenReportArray();
+                    AlfaReportFolder folder = (AlfaReportFolder)node.Tag;
+                    AlfaReportArray reports = new AlfaReportArray();
                     folder.GetAllReports(reports);
                     for (int i = 0; i < reports.Count; i++)
                     {
-                        reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                        reports[i].AlfaUIBehaviour = AlfaUIReportBehaviourTypes.NotVisible;
                         reports[i].Changed = true;
                     }
                     reportMan.SaveIntoDatabase(false);
@@ -2043,7 +2043,7 @@ namespace ZendeLin.Expand {
                     {
                         if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
                         {
-                            reportMan.Reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                            reportMan.Reports[i].AlfaUIBehaviour = AlfaUIReportBehaviourTypes.NotVisible;
                             reportMan.Reports[i].Changed = true;
                         }
                     }
@@ -2051,7 +2051,7 @@ namespace ZendeLin.Expand {
                     SetReportImage(node);
                     SelectNode(node);
                 }
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
             }
             catch (Exception ex)
             {
@@ -2063,24 +2063,24 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                if (node.Tag is TorlafenReport)
+                AlfaExplNode node = SelectedNode;
+                if (node.Tag is AlfaReport)
                 {
-                    TorlafenReport report = (TorlafenReport)node.Tag;
-                    report.TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                    AlfaReport report = (AlfaReport)node.Tag;
+                    report.AlfaUIBehaviour = AlfaUIReportBehaviourTypes.Visible;
                     report.Changed = true;
                     reportMan.SaveIntoDatabase(false);
                     SetReportImage(node);
                     SelectNode(node);
                 }
-                else if (node.Tag is TorlafenReportFolder)
+                else if (node.Tag is AlfaReportFolder)
                 {
-                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
-                    TorlafenReportArray reports = new TorlafenReportArray();
+                    AlfaReportFolder folder = (AlfaReportFolder)node.Tag;
+                    AlfaReportArray reports = new AlfaReportArray();
                     folder.GetAllReports(reports);
                     for (int i = 0; i < reports.Count; i++)
                     {
-                        reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                        reports[i].AlfaUIBehaviour = AlfaUIReportBehaviourTypes.Visible;
                         reports[i].Changed = true;
                     }
                     reportMan.SaveIntoDatabase(false);
@@ -2093,7 +2093,7 @@ namespace ZendeLin.Expand {
                     {
                         if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
                         {
-                            reportMan.Reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                            reportMan.Reports[i].AlfaUIBehaviour = AlfaUIReportBehaviourTypes.Visible;
                             reportMan.Reports[i].Changed = true;
                         }
                     }
@@ -2101,7 +2101,7 @@ namespace ZendeLin.Expand {
                     SetReportImage(node);
                     SelectNode(node);
                 }
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
             }
             catch (Exception ex)
             {
@@ -2117,22 +2117,22 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                if (node.Tag is TorlafenReportFolder)
+                AlfaExplNode node = SelectedNode;
+                if (node.Tag is AlfaReportFolder)
                 {
-                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
-                    TorlafenReportFolderArray folders = new TorlafenReportFolderArray();
+                    AlfaReportFolder folder = (AlfaReportFolder)node.Tag;
+                    AlfaReportFolderArray folders = new AlfaReportFolderArray();
                     folder.GetAllFolders(folders);
                     for (int i = 0; i < folders.Count; i++)
                     {
-                        folders[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                        folders[i].AlfaUIBehaviour = AlfaUIReportBehaviourTypes.NotVisible;
                         folders[i].Changed = true;
                     }
-                    TorlafenReportArray reports = new TorlafenReportArray();
+                    AlfaReportArray reports = new AlfaReportArray();
                     folder.GetAllReports(reports);
                     for (int i = 0; i < reports.Count; i++)
                     {
-                        reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                        reports[i].AlfaUIBehaviour = AlfaUIReportBehaviourTypes.NotVisible;
                         reports[i].Changed = true;
                     }
                     reportMan.SaveIntoDatabase(false);
@@ -2145,7 +2145,7 @@ namespace ZendeLin.Expand {
                     {
                         if (!reportMan.ReportFolders[i].IsPrivate || !IsDesignLightMode)
                         {
-                            reportMan.ReportFolders[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                            reportMan.ReportFolders[i].AlfaUIBehaviour = AlfaUIReportBehaviourTypes.NotVisible;
                             reportMan.ReportFolders[i].Changed = true;
                         }
                     }
@@ -2153,7 +2153,7 @@ namespace ZendeLin.Expand {
                     {
                         if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
                         {
-                            reportMan.Reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.NotVisible;
+                            reportMan.Reports[i].AlfaUIBehaviour = AlfaUIReportBehaviourTypes.NotVisible;
                             reportMan.Reports[i].Changed = true;
                         }
                     }
@@ -2161,7 +2161,7 @@ namespace ZendeLin.Expand {
                     SetReportImage(node);
                     SelectNode(node);
                 }
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
             }
             catch (Exception ex)
             {
@@ -2173,22 +2173,22 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                if (node.Tag is TorlafenReportFolder)
+                AlfaExplNode node = SelectedNode;
+                if (node.Tag is AlfaReportFolder)
                 {
-                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
-                    TorlafenReportFolderArray folders = new TorlafenReportFolderArray();
+                    AlfaReportFolder folder = (AlfaReportFolder)node.Tag;
+                    AlfaReportFolderArray folders = new AlfaReportFolderArray();
                     folder.GetAllFolders(folders);
                     for (int i = 0; i < folders.Count; i++)
                     {
-                        folders[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                        folders[i].AlfaUIBehaviour = AlfaUIReportBehaviourTypes.Visible;
                         folders[i].Changed = true;
                     }
-                    TorlafenReportArray reports = new TorlafenReportArray();
+                    AlfaReportArray reports = new AlfaReportArray();
                     folder.GetAllReports(reports);
                     for (int i = 0; i < reports.Count; i++)
                     {
-                        reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                        reports[i].AlfaUIBehaviour = AlfaUIReportBehaviourTypes.Visible;
                         reports[i].Changed = true;
                     }
                     reportMan.SaveIntoDatabase(false);
@@ -2201,7 +2201,7 @@ namespace ZendeLin.Expand {
                     {
                         if (!reportMan.ReportFolders[i].IsPrivate || !IsDesignLightMode)
                         {
-                            reportMan.ReportFolders[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                            reportMan.ReportFolders[i].AlfaUIBehaviour = AlfaUIReportBehaviourTypes.Visible;
                             reportMan.ReportFolders[i].Changed = true;
                         }
                     }
@@ -2209,7 +2209,7 @@ namespace ZendeLin.Expand {
                     {
                         if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
                         {
-                            reportMan.Reports[i].TorlafenUIBehaviour = TorlafenUIReportBehaviourTypes.Visible;
+                            reportMan.Reports[i].AlfaUIBehaviour = AlfaUIReportBehaviourTypes.Visible;
                             reportMan.Reports[i].Changed = true;
                         }
                     }
@@ -2217,7 +2217,7 @@ namespace ZendeLin.Expand {
                     SetReportImage(node);
                     SelectNode(node);
                 }
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
             }
             catch (Exception ex)
             {
@@ -2232,26 +2232,26 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                if (node.Tag is TorlafenReport)
+                AlfaExplNode node = SelectedNode;
+                if (node.Tag is AlfaReport)
                 {
-                    TorlafenReport report = (TorlafenReport)node.Tag;
-                    report.State = TorlafenReport.States.Plan;
+                    AlfaReport report = (AlfaReport)node.Tag;
+                    report.State = AlfaReport.States.Plan;
                     report.Changed = true;
                     reportMan.SaveIntoDatabase(false);
                     SetReportImage(node);
                     SelectNode(node);
                 }
-                else if (node.Tag is TorlafenReportFolder)
+                else if (node.Tag is AlfaReportFolder)
                 {
-                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
-                    TorlafenReportArray reports = new TorlafenReportArray();
+                    AlfaReportFolder folder = (AlfaReportFolder)node.Tag;
+                    AlfaReportArray reports = new AlfaReportArray();
                     folder.GetAllReports(reports);
                     for (int i = 0; i < reports.Count; i++)
                     {
                         if (!reports[i].IsPrivate || !IsDesignLightMode)
                         {
-                            reports[i].State = TorlafenReport.States.Plan;
+                            reports[i].State = AlfaReport.States.Plan;
                             reports[i].Changed = true;
                         }
                     }
@@ -2265,7 +2265,7 @@ namespace ZendeLin.Expand {
                     {
                         if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
                         {
-                            reportMan.Reports[i].State = TorlafenReport.States.Plan;
+                            reportMan.Reports[i].State = AlfaReport.States.Plan;
                             reportMan.Reports[i].Changed = true;
                         }
                     }
@@ -2273,7 +2273,7 @@ namespace ZendeLin.Expand {
                     SetReportImage(node);
                     SelectNode(node);
                 }
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
             }
             catch (Exception ex)
             {
@@ -2285,26 +2285,26 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                if (node.Tag is TorlafenReport)
+                AlfaExplNode node = SelectedNode;
+                if (node.Tag is AlfaReport)
                 {
-                    TorlafenReport report = (TorlafenReport)node.Tag;
-                    report.State = TorlafenReport.States.Retired;
+                    AlfaReport report = (AlfaReport)node.Tag;
+                    report.State = AlfaReport.States.Retired;
                     report.Changed = true;
                     reportMan.SaveIntoDatabase(true);
                     SetReportImage(node);
                     SelectNode(node);
                 }
-                else if (node.Tag is TorlafenReportFolder)
+                else if (node.Tag is AlfaReportFolder)
                 {
-                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
-                    TorlafenReportArray reports = new TorlafenReportArray();
+                    AlfaReportFolder folder = (AlfaReportFolder)node.Tag;
+                    AlfaReportArray reports = new AlfaReportArray();
                     folder.GetAllReports(reports);
                     for (int i = 0; i < reports.Count; i++)
                     {
                         if (!reports[i].IsPrivate || !IsDesignLightMode)
                         {
-                            reports[i].State = TorlafenReport.States.Retired;
+                            reports[i].State = AlfaReport.States.Retired;
                             reports[i].Changed = true;
                         }
                     }
@@ -2318,7 +2318,7 @@ namespace ZendeLin.Expand {
                     {
                         if (!reportMan.Reports[i].IsPrivate || !IsDesignLightMode)
                         {
-                            reportMan.Reports[i].State = TorlafenReport.States.Retired;
+                            reportMan.Reports[i].State = AlfaReport.States.Retired;
                             reportMan.Reports[i].Changed = true;
                         }
                     }
@@ -2326,7 +2326,7 @@ namespace ZendeLin.Expand {
                     SetReportImage(node);
                     SelectNode(node);
                 }
-                TorlafenMMChangesTracker.SaveMMChangesTracking();
+                AlfaMMChangesTracker.SaveMMChangesTracking();
             }
             catch (Exception ex)
             {
@@ -2342,7 +2342,7 @@ namespace ZendeLin.Expand {
         {
             if (IsDesignLightMode)
             {
-                if (SelectedNode.Tag is TorlafenReportFolder folder)
+                if (SelectedNode.Tag is AlfaReportFolder folder)
                 {
                     return folder.IsPublic;
                 }
@@ -2359,24 +2359,24 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
-                TorlafenReportFolder newFolder = new TorlafenReportFolder("New Folder");
-                if (node.Tag is TorlafenReportFolder)
+                AlfaExplNode node = SelectedNode;
+                AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
+                AlfaReportFolder newFolder = new AlfaReportFolder("New Folder");
+                if (node.Tag is AlfaReportFolder)
                 {
-                    newFolder.ParentName = ((TorlafenReportFolder)node.Tag).Name;
+                    newFolder.ParentName = ((AlfaReportFolder)node.Tag).Name;
                 }
                 newFolder.TechInfo.ChangeTechInfoAsCreated(false);
                 reportMan.AddFolder(newFolder);
                 if (IsDesignLightMode)
                 {
-                    newFolder.Accessibility = TorlafenAccessibility.Public;
+                    newFolder.Accessibility = AlfaAccessibility.Public;
                     newFolder.Visibility = Visibility.Visible;
                 }
                 SetChanges(newFolder);
                 // Under a folder only that folder is rebuilt. At the root the whole Reports
                 // subtree is rebuilt.
-                if (node.Tag is TorlafenReportFolder)
+                if (node.Tag is AlfaReportFolder)
                 {
                     BuildReportFolderNode(node, newFolder);
                 }
@@ -2396,16 +2396,16 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
+                AlfaExplNode node = SelectedNode;
+                AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
                 string parentFolderName = "";
-                if (node.Tag is TorlafenReportFolder)
+                if (node.Tag is AlfaReportFolder)
                 {
-                    parentFolderName = ((TorlafenReportFolder)node.Tag).Name;
+                    parentFolderName = ((AlfaReportFolder)node.Tag).Name;
                 }
-                TorlafenReport newReport = CreateReport("New Report", parentFolderName);
+                AlfaReport newReport = CreateReport("New Report", parentFolderName);
                 newReport.TechInfo.ChangeTechInfoAsCreated(false);
-                if (node.Tag is TorlafenReportFolder)
+                if (node.Tag is AlfaReportFolder)
                 {
                     BuildReportFolderNode(node, newReport);
                 }
@@ -2425,24 +2425,24 @@ namespace ZendeLin.Expand {
         /// A new report always starts as a List report in Plan state. Plan is set after AddReport,
         /// so it overrides any state set while adding.
         /// </summary>
-        internal TorlafenReport CreateReport(string aNamePrefix, string aParentName)
+        internal AlfaReport CreateReport(string aNamePrefix, string aParentName)
         {
-            TorlafenReport newReport = new TorlafenReport(aNamePrefix);
+            AlfaReport newReport = new AlfaReport(aNamePrefix);
             newReport.ParentName = aParentName;
-            newReport.Type = TorlafenReport.Types.List;
+            newReport.Type = AlfaReport.Types.List;
             newReport.HelpIndex = "PivotTableAnalysis.html";
             reportMan.AddReport(newReport);
-            newReport.State = TorlafenReport.States.Plan;
+            newReport.State = AlfaReport.States.Plan;
             if (IsDesignLightMode)
             {
-                newReport.Accessibility = TorlafenAccessibility.Public;
+                newReport.Accessibility = AlfaAccessibility.Public;
                 newReport.Visibility = Visibility.Visible;
             }
             SetChanges(newReport);
             return newReport;
         }
 
-        internal TorlafenReport CreateReport(string aNamePrefix)
+        internal AlfaReport CreateReport(string aNamePrefix)
         {
             return CreateReport(aNamePrefix, "");
         }
@@ -2452,13 +2452,13 @@ namespace ZendeLin.Expand {
         /// only if at least one file was read. An error reading a file stops the loop, and files
         /// already merged stay merged.
         /// </summary>
-        protected override void MergeFromFile(TorlafenStrArray files, bool bReplace)
+        protected override void MergeFromFile(AlfaStrArray files, bool bReplace)
         {
-            TorlafenViewsManager viewMan = ms.ViewManager;
+            AlfaViewsManager viewMan = ms.ViewManager;
             int nbFiles = 0;
             for (int i = 0; i < files.Count; i++)
             {
-                TorlafenMetaModel mm = new TorlafenMetaModel();
+                AlfaMetaModel mm = new AlfaMetaModel();
                 mm.ReadXml(files[i]);
                 reportMan.MergeContent(mm.ReportManager, bReplace, IsDesignMode);
                 nbFiles++;
@@ -2480,12 +2480,12 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                if (node.Tag is TorlafenReportFolder)
+                AlfaExplNode node = SelectedNode;
+                if (node.Tag is AlfaReportFolder)
                 {
-                    TorlafenReportFolder folder = (TorlafenReportFolder)node.Tag;
+                    AlfaReportFolder folder = (AlfaReportFolder)node.Tag;
                     MemoryStream mStream = new MemoryStream(1024);
-                    TorlafenXmlWriter aw = new TorlafenXmlWriter(mStream, System.Text.Encoding.UTF8);
+                    AlfaXmlWriter aw = new AlfaXmlWriter(mStream, System.Text.Encoding.UTF8);
                     aw.WriteStartDocument();
                     folder.WriteXmlWithHierarchy(aw);
                     aw.WriteEndDocument();
@@ -2498,12 +2498,12 @@ namespace ZendeLin.Expand {
                     aw.Close();
                     ms.ExpandManager.Clipboard = sClipboardValue;
                 }
-                else if (node.Tag is ITorlafenXmlSerializable)
+                else if (node.Tag is IAlfaXmlSerializable)
                 {
                     MemoryStream mStream = new MemoryStream(1024);
-                    TorlafenXmlWriter aw = new TorlafenXmlWriter(mStream, System.Text.Encoding.UTF8);
+                    AlfaXmlWriter aw = new AlfaXmlWriter(mStream, System.Text.Encoding.UTF8);
                     aw.WriteStartDocument();
-                    ((ITorlafenXmlSerializable)node.Tag).WriteXml(aw);
+                    ((IAlfaXmlSerializable)node.Tag).WriteXml(aw);
                     aw.WriteEndDocument();
                     aw.Flush();
                     mStream.Position = 0;
@@ -2526,7 +2526,7 @@ namespace ZendeLin.Expand {
         /// </summary>
         internal void CmPaste(PresentationEvent ev)
         {
-            TorlafenExplNode node = SelectedNode;
+            AlfaExplNode node = SelectedNode;
             string clipboard = ms.ExpandManager.Clipboard;
             if (string.IsNullOrWhiteSpace(clipboard))
             {
@@ -2548,11 +2548,11 @@ namespace ZendeLin.Expand {
                 {
                     PasteInReportRoot(ev, xmlDef, node);
                 }
-                if (node.Tag is TorlafenReportFolder)
+                if (node.Tag is AlfaReportFolder)
                 {
                     PasteInReportFolder(ev, xmlDef, node);
                 }
-                if (node.Tag is TorlafenReport)
+                if (node.Tag is AlfaReport)
                 {
                     PasteInReport(ev, xmlDef, node);
                 }
@@ -2560,19 +2560,19 @@ namespace ZendeLin.Expand {
                 {
                     PasteInSecondaryView(ev, xmlDef, node);
                 }
-                if (node.Tag is TorlafenViewDef)
+                if (node.Tag is AlfaViewDef)
                 {
                     PasteInReportView(ev, xmlDef, node);
                 }
-                else if (node.Tag is TorlafenPresentationDef)
+                else if (node.Tag is AlfaPresentationDef)
                 {
                     PasteInPresentationObject(ev, xmlDef, node);
                 }
             }
             catch (Exception ex)
             {
-                if (!(ex is TorlafenSolutionException))
-                    ex = new TorlafenSolutionException(ex);
+                if (!(ex is AlfaSolutionException))
+                    ex = new AlfaSolutionException(ex);
                 ShowErrorMessage(ev, ex);
             }
             finally
@@ -2587,17 +2587,17 @@ namespace ZendeLin.Expand {
         /// If no such element is found, the clipboard error is shown. Despite its name, the flag is
         /// set when something was pasted.
         /// </summary>
-        void PasteInReportRoot(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInReportRoot(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
             bool bIsPasteNotSuccessful = false;
-            TorlafenExplNode parentNode = (TorlafenExplNode)aNode.Parent;
+            AlfaExplNode parentNode = (AlfaExplNode)aNode.Parent;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenReportFolder")
+                    if (xmlReader.Name == "AlfaReportFolder")
                     {
-                        TorlafenReportFolder newFolder = new TorlafenReportFolder();
+                        AlfaReportFolder newFolder = new AlfaReportFolder();
                         newFolder.ReadXml(xmlReader);
                         // The pasted item is always detached from its source parent, because it
                         // now sits at the root.
@@ -2607,7 +2607,7 @@ namespace ZendeLin.Expand {
                         SetChanges(newFolder);
                         if (IsDesignLightMode)
                         {
-                            newFolder.Accessibility = TorlafenAccessibility.Public;
+                            newFolder.Accessibility = AlfaAccessibility.Public;
                             newFolder.Visibility = Visibility.Visible;
                             // In light mode public accessibility is pushed down to everything
                             // inside the pasted folder.
@@ -2617,18 +2617,18 @@ namespace ZendeLin.Expand {
                         PrepareTreeUpdate(parentNode, newFolder);
                         bIsPasteNotSuccessful = true;
                     }
-                    else if (xmlReader.Name == "TorlafenReport")
+                    else if (xmlReader.Name == "AlfaReport")
                     {
-                        TorlafenReport newReport = new TorlafenReport("New Report");
+                        AlfaReport newReport = new AlfaReport("New Report");
                         newReport.ReadXml(xmlReader);
                         newReport.ParentName = "";
                         newReport.TechInfo.ChangeTechInfoAsCreated(false);
                         reportMan.AddReport(newReport);
-                        newReport.State = TorlafenReport.States.Plan;
+                        newReport.State = AlfaReport.States.Plan;
                         SetChanges(newReport);
                         if (IsDesignLightMode)
                         {
-                            newReport.Accessibility = TorlafenAccessibility.Public;
+                            newReport.Accessibility = AlfaAccessibility.Public;
                             newReport.Visibility = Visibility.Visible;
                         }
                         CreateReportNodes(newReport);
@@ -2644,10 +2644,10 @@ namespace ZendeLin.Expand {
             }
         }
 
-        void PasteInReportFolder(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInReportFolder(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenExplNode parentNode = (TorlafenExplNode)aNode.Parent;
-            TorlafenReportFolder folder = (TorlafenReportFolder)aNode.Tag;
+            AlfaExplNode parentNode = (AlfaExplNode)aNode.Parent;
+            AlfaReportFolder folder = (AlfaReportFolder)aNode.Tag;
             // Pasted folders take a copy of the target folder's technical info, stamped as
             // changed. Pasted reports are stamped as newly created instead.
             IxviDexInfo ti = new IxviDexInfo(folder.TechInfo);
@@ -2656,9 +2656,9 @@ namespace ZendeLin.Expand {
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenReportFolder")
+                    if (xmlReader.Name == "AlfaReportFolder")
                     {
-                        TorlafenReportFolder newFolder = new TorlafenReportFolder();
+                        AlfaReportFolder newFolder = new AlfaReportFolder();
                         newFolder.ReadXml(xmlReader);
                         newFolder.ParentName = folder.Name;
                         newFolder.TechInfo = ti;
@@ -2667,7 +2667,7 @@ namespace ZendeLin.Expand {
                         SetChanges(newFolder);
                         if (IsDesignLightMode)
                         {
-                            newFolder.Accessibility = TorlafenAccessibility.Public;
+                            newFolder.Accessibility = AlfaAccessibility.Public;
                             newFolder.Visibility = Visibility.Visible;
                             newFolder.PropagateAccessibility();
                         }
@@ -2675,18 +2675,18 @@ namespace ZendeLin.Expand {
                         PrepareTreeUpdate(parentNode, newFolder);
                         bIsPasteNotSuccessfull = true;
                     }
-                    else if (xmlReader.Name == "TorlafenReport")
+                    else if (xmlReader.Name == "AlfaReport")
                     {
-                        TorlafenReport newReport = new TorlafenReport("New Report");
+                        AlfaReport newReport = new AlfaReport("New Report");
                         newReport.ReadXml(xmlReader);
                         newReport.ParentName = folder.Name;
                         newReport.TechInfo.ChangeTechInfoAsCreated(false);
                         reportMan.AddReport(newReport);
-                        newReport.State = TorlafenReport.States.Plan;
+                        newReport.State = AlfaReport.States.Plan;
                         SetChanges(newReport);
                         if (IsDesignLightMode)
                         {
-                            newReport.Accessibility = TorlafenAccessibility.Public;
+                            newReport.Accessibility = AlfaAccessibility.Public;
                             newReport.Visibility = Visibility.Visible;
                         }
                         BuildReportFolderNode(aNode, newReport);
@@ -2706,16 +2706,16 @@ namespace ZendeLin.Expand {
         /// A pasted report element overwrites this report, but keeps its name, parent and technical
         /// info, and resets it to Plan. A secondary-view element is added under a unique name.
         /// </summary>
-        void PasteInReport(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInReport(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenExplNode parentNode = (TorlafenExplNode)aNode.Parent;
-            TorlafenReport report = (TorlafenReport)aNode.Tag;
+            AlfaExplNode parentNode = (AlfaExplNode)aNode.Parent;
+            AlfaReport report = (AlfaReport)aNode.Tag;
             bool bIsPasteNotSuccessfull = false;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenReport")
+                    if (xmlReader.Name == "AlfaReport")
                     {
                         string name = report.Name;
                         string parent = report.ParentName;
@@ -2725,12 +2725,12 @@ namespace ZendeLin.Expand {
                         report.TechInfo.ChangeTechInfo();
                         report.Name = name;
                         report.ParentName = parent;
-                        report.State = TorlafenReport.States.Plan;
+                        report.State = AlfaReport.States.Plan;
                         SetChanges(report);
                         bIsPasteNotSuccessfull = true;
                         if (IsDesignLightMode)
                         {
-                            report.Accessibility = TorlafenAccessibility.Public;
+                            report.Accessibility = AlfaAccessibility.Public;
                             report.Visibility = Visibility.Visible;
                         }
                         BuildReportNode(aNode, report);
@@ -2762,11 +2762,11 @@ namespace ZendeLin.Expand {
         /// Overwrites the secondary view from the first matching element but keeps its name, then
         /// stops reading. The clipboard error is shown only when no element matched.
         /// </summary>
-        void PasteInSecondaryView(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInSecondaryView(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenExplNode parentNode = (TorlafenExplNode)aNode.Parent;
+            AlfaExplNode parentNode = (AlfaExplNode)aNode.Parent;
             SecondaryViewDef sv = (SecondaryViewDef)aNode.Tag;
-            TorlafenReport report = (TorlafenReport)parentNode.Tag;
+            AlfaReport report = (AlfaReport)parentNode.Tag;
             string viewName = sv.Name;
             bool bIsPasteNotSuccessfull = false;
             while (xmlReader.Read())
@@ -2794,19 +2794,19 @@ namespace ZendeLin.Expand {
         /// element replaces any existing item with the same class name, so each class appears at
         /// most once.
         /// </summary>
-        void PasteInPresentationObject(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInPresentationObject(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenExplNode parentNode = (TorlafenExplNode)aNode.Parent;
-            TorlafenReport report = GetReportFromNode(aNode);
-            if (!(aNode.Tag is TorlafenPresentationDef))
+            AlfaExplNode parentNode = (AlfaExplNode)aNode.Parent;
+            AlfaReport report = GetReportFromNode(aNode);
+            if (!(aNode.Tag is AlfaPresentationDef))
                 return;
-            TorlafenPresentationDef presentation = (TorlafenPresentationDef)aNode.Tag;
+            AlfaPresentationDef presentation = (AlfaPresentationDef)aNode.Tag;
             bool bIsPasteNotSuccessfull = false;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenPresentationObject")
+                    if (xmlReader.Name == "AlfaPresentationObject")
                     {
                         presentation.ReadXml(xmlReader);
                         SetChanges(report);
@@ -2816,7 +2816,7 @@ namespace ZendeLin.Expand {
                     }
                     if (xmlReader.Name == "Button")
                     {
-                        TorlafenButton button = new TorlafenButton();
+                        AlfaButton button = new AlfaButton();
                         button.ReadXml(xmlReader);
                         presentation.Buttons.Add(button);
                         SetChanges(report);
@@ -2826,9 +2826,9 @@ namespace ZendeLin.Expand {
                     }
                     if (xmlReader.Name == "Item")
                     {
-                        TorlafenPresentationItemDef item = new TorlafenPresentationItemDef();
+                        AlfaPresentationItemDef item = new AlfaPresentationItemDef();
                         item.ReadXml(xmlReader);
-                        TorlafenPresentationItemDef existedItem = presentation.Items.FindByName(item.ClassName);
+                        AlfaPresentationItemDef existedItem = presentation.Items.FindByName(item.ClassName);
                         if (existedItem != null)
                         {
                             presentation.Items.RemoveObject(existedItem);
@@ -2852,18 +2852,18 @@ namespace ZendeLin.Expand {
         /// A view element overwrites the view in place. The report is then reassigned as owner,
         /// because the read replaces the view's contents.
         /// </summary>
-        void PasteInReportView(PresentationEvent ev, XmlReader xmlReader, TorlafenExplNode aNode)
+        void PasteInReportView(PresentationEvent ev, XmlReader xmlReader, AlfaExplNode aNode)
         {
-            TorlafenReport report = GetReportFromNode(aNode);
-            if (!(aNode.Tag is TorlafenViewDef))
+            AlfaReport report = GetReportFromNode(aNode);
+            if (!(aNode.Tag is AlfaViewDef))
                 return;
-            TorlafenViewDef view = (TorlafenViewDef)aNode.Tag;
+            AlfaViewDef view = (AlfaViewDef)aNode.Tag;
             bool bIsPasteNotSuccessfull = false;
             while (xmlReader.Read())
             {
                 if (xmlReader.NodeType == XmlNodeType.Element)
                 {
-                    if (xmlReader.Name == "TorlafenView")
+                    if (xmlReader.Name == "AlfaView")
                     {
                         view.ReadXml(xmlReader);
                         view.OwnerTag = report;
@@ -2889,7 +2889,7 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
+                AlfaExplNode node = SelectedNode;
                 if (node == repRoot)
                 {
                     for (int i = 0; i < reportMan.ReportFolders.Count; i++)
@@ -2899,16 +2899,16 @@ namespace ZendeLin.Expand {
                         reportMan.Reports[i].Changed = true;
 
                     reportMan.SaveIntoDatabase(true);
-                    TorlafenMMChangesTracker.SaveMMChangesTracking();
+                    AlfaMMChangesTracker.SaveMMChangesTracking();
                 }
-                else if (node.Tag is TorlafenReportFolder)
+                else if (node.Tag is AlfaReportFolder)
                 {
-                    (node.Tag as TorlafenReportFolder).SetChangedRecursive();
+                    (node.Tag as AlfaReportFolder).SetChangedRecursive();
                     reportMan.SaveIntoDatabase(true);
                 }
-                else if (node.Tag is TorlafenReport)
+                else if (node.Tag is AlfaReport)
                 {
-                    (node.Tag as TorlafenReport).Changed = true;
+                    (node.Tag as AlfaReport).Changed = true;
                     reportMan.SaveIntoDatabase(true);
                 }
                 ShowInfoMessage(ev, Tr.Translate("The translation has been successfully updated."));
@@ -2927,9 +2927,9 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                TorlafenReport report = node.Tag as TorlafenReport;
-                TorlafenViewDef view = report.CreateSqlReportView(ms);
+                AlfaExplNode node = SelectedNode;
+                AlfaReport report = node.Tag as AlfaReport;
+                AlfaViewDef view = report.CreateSqlReportView(ms);
                 Exception createSemanticAnalyzerViewException = null;
                 if (report.Template != "")
                 {
@@ -2951,7 +2951,7 @@ namespace ZendeLin.Expand {
             }
             catch (Exception ex)
             {
-                if (!(ex is TorlafenSolutionException)) ex = new TorlafenSolutionException(ex);
+                if (!(ex is AlfaSolutionException)) ex = new AlfaSolutionException(ex);
                 ShowErrorMessage(ev, ex);
             }
         }
@@ -2960,15 +2960,15 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                TorlafenReport report = node.Tag as TorlafenReport;
+                AlfaExplNode node = SelectedNode;
+                AlfaReport report = node.Tag as AlfaReport;
                 // The template method may itself set report.ViewDef. A configured view is created
                 // only when it did not.
                 if (report.Template != "")
                 {
                     CreateReportViewFromTemplate(report);
                 }
-                TorlafenViewDef view = report.ViewDef;
+                AlfaViewDef view = report.ViewDef;
                 if (view == null)
                     view = report.CreateCustomReportView(ms);
                 view.OwnerTag = report;
@@ -2978,7 +2978,7 @@ namespace ZendeLin.Expand {
             }
             catch (Exception ex)
             {
-                if (!(ex is TorlafenSolutionException)) ex = new TorlafenSolutionException(ex);
+                if (!(ex is AlfaSolutionException)) ex = new AlfaSolutionException(ex);
                 ShowErrorMessage(ev, ex);
             }
         }
@@ -2990,10 +2990,10 @@ namespace ZendeLin.Expand {
         /// returns quietly. A missing assembly, class or method throws a TorlafenSolutionException
         /// naming the part that could not be resolved.
         /// </summary>
-        void CreateReportViewFromTemplate(TorlafenReport aReport)
+        void CreateReportViewFromTemplate(AlfaReport aReport)
         {
             // This manager is only used to read the templates; never use it to save into the database.
-            TorlafenReportManager man = new TorlafenReportManager(ms);
+            AlfaReportManager man = new AlfaReportManager(ms);
             man.ReadFromDatabaseForRuntime();
             string templateName = aReport.Template.Trim();
             if (string.IsNullOrEmpty(templateName))
@@ -3003,18 +3003,18 @@ namespace ZendeLin.Expand {
                 return;
             // The stored method string is split into assembly, class and method names by the
             // report manager, and each part is resolved below in that order.
-            var (assemblyName, className, methodName) = TorlafenReportManager.DecodeCreateViewMethodName(method);
+            var (assemblyName, className, methodName) = AlfaReportManager.DecodeCreateViewMethodName(method);
             var assembly = ms.AssemblyManager.GetAssembly(assemblyName);
             if (assembly == null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Cannot find the assembly {0}"), assemblyName));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot find the assembly {0}"), assemblyName));
             var classType = assembly.GetType(className);
             if (classType == null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Cannot find the class {0} in assembly {1}"), className, assemblyName));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot find the class {0} in assembly {1}"), className, assemblyName));
             // Public and non-public static methods are both accepted, so the template may name a
             // private helper.
             var methodInfo = classType.GetMethod(methodName, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
             if (methodInfo == null)
-                throw new TorlafenSolutionException(string.Format(Tr.Translate("Cannot find the method {0} in class {1}"), methodName, className));
+                throw new AlfaSolutionException(string.Format(Tr.Translate("Cannot find the method {0} in class {1}"), methodName, className));
             // The target method is called with no instance, so it must be static. Its parameters
             // must be exactly (model source, report), in that order. Anything it throws reaches
             // the caller wrapped by reflection.
@@ -3025,13 +3025,13 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                TorlafenReport report = GetReportFromNode(node);
-                TorlafenViewDef view = node.Tag as TorlafenViewDef;
-                TorlafenPresentationDef presentation = new TorlafenPresentationDef();
+                AlfaExplNode node = SelectedNode;
+                AlfaReport report = GetReportFromNode(node);
+                AlfaViewDef view = node.Tag as AlfaViewDef;
+                AlfaPresentationDef presentation = new AlfaPresentationDef();
                 // A GUID suffix keeps generated presentation names unique without scanning
                 // existing ones.
-                presentation.Name = "PO_" + TorlafenGuid.New();
+                presentation.Name = "PO_" + AlfaGuid.New();
                 view.PresentationObjects.Add(presentation);
                 SetChanges(report);
                 BuildReportViewNode(node, presentation);
@@ -3047,10 +3047,10 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                TorlafenReport report = GetReportFromNode(node);
-                TorlafenPresentationDef presentation = node.Tag as TorlafenPresentationDef;
-                TorlafenButton newButton = new TorlafenButton();
+                AlfaExplNode node = SelectedNode;
+                AlfaReport report = GetReportFromNode(node);
+                AlfaPresentationDef presentation = node.Tag as AlfaPresentationDef;
+                AlfaButton newButton = new AlfaButton();
                 // The default name is based on the count. For example, with 2 buttons the new one
                 // is "MenuItem3". Names can repeat after a deletion.
                 newButton.Name = "MenuItem" + (presentation.Buttons.Count + 1);
@@ -3073,20 +3073,20 @@ namespace ZendeLin.Expand {
                 return;
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                TorlafenReport report = GetReportFromNode(node);
+                AlfaExplNode node = SelectedNode;
+                AlfaReport report = GetReportFromNode(node);
 
-                TorlafenModelSource ms = ModelSource;
-                TorlafenPresentationDef presentation = (TorlafenPresentationDef)node.Tag;
+                AlfaModelSource ms = ModelSource;
+                AlfaPresentationDef presentation = (AlfaPresentationDef)node.Tag;
 
                 // The class name comes from the temporary instance filled by the class-selection
                 // dialog.
                 string classStr = ms.Context.GetStrValue(tmpInstance, "String");
                 if (presentation.Items.FindByName(classStr) != null)
                 {
-                    throw new TorlafenAfterEditException(Tr.Translate("The presentation object item already exists for the selected object class."));
+                    throw new AlfaAfterEditException(Tr.Translate("The presentation object item already exists for the selected object class."));
                 }
-                TorlafenPresentationItemDef item = new TorlafenPresentationItemDef(classStr);
+                AlfaPresentationItemDef item = new AlfaPresentationItemDef(classStr);
                 presentation.Items.Add(item);
 
                 SetChanges(report);
@@ -3105,10 +3105,10 @@ namespace ZendeLin.Expand {
                 return;
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                TorlafenReport report = GetReportFromNode(node);
-                TorlafenButton button = (TorlafenButton)node.Tag;
-                TorlafenButton newButton = new TorlafenButton(button.ClassName);
+                AlfaExplNode node = SelectedNode;
+                AlfaReport report = GetReportFromNode(node);
+                AlfaButton button = (AlfaButton)node.Tag;
+                AlfaButton newButton = new AlfaButton(button.ClassName);
                 newButton.Name = "MenuItem" + (button.MenuItems.Count + 1);
                 newButton.Caption = newButton.Name;
                 // CreateChildButton returns the button actually attached to the parent. Later
@@ -3131,10 +3131,10 @@ namespace ZendeLin.Expand {
                 return;
             try
             {
-                TorlafenExplNode node = SelectedNode;
-                TorlafenReport report = GetReportFromNode(node);
-                TorlafenButton button = (TorlafenButton)node.Tag;
-                TorlafenButton newSep = new TorlafenButton();
+                AlfaExplNode node = SelectedNode;
+                AlfaReport report = GetReportFromNode(node);
+                AlfaButton button = (AlfaButton)node.Tag;
+                AlfaButton newSep = new AlfaButton();
                 newSep.Transaction = false;
                 newSep.Operation = ButtonOperation.None;
                 newSep.Name = "Sep" + (button.MenuItems.Count + 1);
@@ -3163,9 +3163,9 @@ namespace ZendeLin.Expand {
         /// </summary>
         public void CmAttachPublication(PresentationEvent ev)
         {
-            TorlafenReport report = null;
-            TorlafenExplNode node = null;
-            if (SelectedNode.Tag is TorlafenReport)
+            AlfaReport report = null;
+            AlfaExplNode node = null;
+            if (SelectedNode.Tag is AlfaReport)
             {
                 node = SelectedNode;
             }
@@ -3173,15 +3173,15 @@ namespace ZendeLin.Expand {
             {
                 if (IsNodePublicationFolder(SelectedNode))
                 {
-                    node = (TorlafenExplNode)SelectedNode.Parent;
+                    node = (AlfaExplNode)SelectedNode.Parent;
                 }
             }
-            report = ((TorlafenReport)node.Tag);
-            TorlafenStrArray range = new TorlafenStrArray();
-            TorlafenPublicationDefArray publications = ms.PublicationManager.Publications;
+            report = ((AlfaReport)node.Tag);
+            AlfaStrArray range = new AlfaStrArray();
+            AlfaPublicationDefArray publications = ms.PublicationManager.Publications;
             for (int i = 0; i < publications.Count; i++)
             {
-                TorlafenPublicationDef pub = publications[i];
+                AlfaPublicationDef pub = publications[i];
                 if (!report.PublicationDefs.Contains(pub.Name))
                 {
                     range.Add(pub.Name);
@@ -3198,10 +3198,10 @@ namespace ZendeLin.Expand {
                 return;
             try
             {
-                TorlafenExplNode node = SelectedNode;
+                AlfaExplNode node = SelectedNode;
 
-                TorlafenExplNode parentNode = (TorlafenExplNode)SelectedNode.Parent;
-                TorlafenReport report = parentNode.Tag as TorlafenReport;
+                AlfaExplNode parentNode = (AlfaExplNode)SelectedNode.Parent;
+                AlfaReport report = parentNode.Tag as AlfaReport;
 
                 report.PublicationDefs.Clear();
                 SetChanges(report);
@@ -3220,20 +3220,20 @@ namespace ZendeLin.Expand {
         /// </summary>
         void CmDetachPublication(PresentationEvent ev)
         {
-            TorlafenReport report = GetReportFromNode(SelectedNode);
-            TorlafenPublicationDef pd = (TorlafenPublicationDef)SelectedNode.Tag;
+            AlfaReport report = GetReportFromNode(SelectedNode);
+            AlfaPublicationDef pd = (AlfaPublicationDef)SelectedNode.Tag;
 
             report.PublicationDefs.Remove(pd.Name);
             SetChanges(report);
-            TorlafenExplNode parentNode = (TorlafenExplNode)SelectedNode.Parent;
+            AlfaExplNode parentNode = (AlfaExplNode)SelectedNode.Parent;
             SelectedNode.Remove();
             SelectNode(parentNode);
         }
 
         void CmAddSecondaryView(PresentationEvent ev)
         {
-            TorlafenExplNode node = SelectedNode;
-            TorlafenReport report = (TorlafenReport)node.Tag;
+            AlfaExplNode node = SelectedNode;
+            AlfaReport report = (AlfaReport)node.Tag;
             SecondaryViewDef view = new SecondaryViewDef(report);
             report.SecondaryViews.Add(view);
             // An empty base name lets the report generate the next free secondary-view name.
@@ -3253,21 +3253,21 @@ namespace ZendeLin.Expand {
         {
             try
             {
-                TorlafenExplNode node = SelectedNode;
+                AlfaExplNode node = SelectedNode;
                 string fileName = "BriritorReport";
-                if (node.Tag is TorlafenReportBase)
+                if (node.Tag is AlfaReportBase)
                 {
-                    fileName = ((TorlafenReportBase)node.Tag).Name;
+                    fileName = ((AlfaReportBase)node.Tag).Name;
                 }
                 else
                 {
                     fileName = "BriritorReports";
                 }
                 fileName = Utils.CreateFileNameWithTime(fileName, "xml");
-                fileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, fileName);
+                fileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, fileName);
                 using (var outputStream = StartDownloadOperation(fileName, out string fileNameOnClient))
                 {
-                    TorlafenXmlWriter xw = new TorlafenXmlWriter(fileName, System.Text.Encoding.UTF8);
+                    AlfaXmlWriter xw = new AlfaXmlWriter(fileName, System.Text.Encoding.UTF8);
                     xw.WriteStartDocument();
                     xw.WriteStartElement("BriritorReports");
                     if (node == repRoot)
@@ -3281,13 +3281,13 @@ namespace ZendeLin.Expand {
                             reportMan.Reports[i].WriteXml(xw);
                         }
                     }
-                    else if (node.Tag is TorlafenReportFolder)
+                    else if (node.Tag is AlfaReportFolder)
                     {
-                        ((TorlafenReportFolder)node.Tag).WriteXmlWithHierarchy(xw);
+                        ((AlfaReportFolder)node.Tag).WriteXmlWithHierarchy(xw);
                     }
-                    else if (node.Tag is TorlafenReport)
+                    else if (node.Tag is AlfaReport)
                     {
-                        ((TorlafenReport)node.Tag).WriteXml(xw);
+                        ((AlfaReport)node.Tag).WriteXml(xw);
                     }
                     xw.WriteEndElement();
                     xw.WriteEndDocument();
@@ -3296,26 +3296,26 @@ namespace ZendeLin.Expand {
             }
             catch (Exception ex)
             {
-                if (!(ex is TorlafenSolutionException))
-                    ex = new TorlafenSolutionException(ex);
+                if (!(ex is AlfaSolutionException))
+                    ex = new AlfaSolutionException(ex);
                 ShowErrorMessage(ev, ex);
             }
         }
 
         public void CmSemAnAddProperties(PresentationEvent ev)
         {
-            var availableClassesWithCaption = TorlafenReportClassPropertiesUsageInfo.GetAvailableClassesListWithCaptions(ms);
-            var cpssData = new ClassPropertySelectorData(Tr.Translate("Select Properties"), availableClassesWithCaption, new TorlafenPropPickerFilter(), true);
+            var availableClassesWithCaption = AlfaReportClassPropertiesUsageInfo.GetAvailableClassesListWithCaptions(ms);
+            var cpssData = new ClassPropertySelectorData(Tr.Translate("Select Properties"), availableClassesWithCaption, new AlfaPropPickerFilter(), true);
             Globals["classpropertyselectordlg"] = cpssData;
             CreateEditEvent(ev, "CmSemAnAddProperties", "ClassPropertySelectorWithSearchDialog", DefaultEditorType.BMDefaultRUDEditor);
         }
 
         public void CmSemAnAddSingleClassProperties(PresentationEvent ev)
         {
-            TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo curClassUsageInfo = (TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo)SelectedNode.Tag;
-            TorlafenClass newClass = ms.FindClassByName(curClassUsageInfo.ClassName);
-            var availableClassesWithCaption = TorlafenReportClassPropertiesUsageInfo.GetAvailableClassesListWithCaptions(newClass.ToEnumerable());
-            var cpssData = new ClassPropertySelectorData(Tr.Translate("Select Properties"), availableClassesWithCaption, TorlafenReportClassPropertiesUsageInfo.PropertiesFilter, true);
+            AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo curClassUsageInfo = (AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo)SelectedNode.Tag;
+            AlfaClass newClass = ms.FindClassByName(curClassUsageInfo.ClassName);
+            var availableClassesWithCaption = AlfaReportClassPropertiesUsageInfo.GetAvailableClassesListWithCaptions(newClass.ToEnumerable());
+            var cpssData = new ClassPropertySelectorData(Tr.Translate("Select Properties"), availableClassesWithCaption, AlfaReportClassPropertiesUsageInfo.PropertiesFilter, true);
 
             Globals["classpropertyselectordlg"] = cpssData;
             CreateEditEvent(ev, "CmSemAnAddSingleClassProperties", "ClassPropertySelectorWithSearchDialog", DefaultEditorType.BMDefaultRUDEditor);
@@ -3325,13 +3325,13 @@ namespace ZendeLin.Expand {
         /// Adds every selected property to the usage info. Changes are recorded and nodes rebuilt
         /// only if at least one property was actually added.
         /// </summary>
-        void CmSemAnAddPropertiesImpl(PresentationEvent ev, TorlafenExplNode aUsageInfoNode)
+        void CmSemAnAddPropertiesImpl(PresentationEvent ev, AlfaExplNode aUsageInfoNode)
         {
             ClassPropertySelectorData cpssData = Globals["classpropertyselectordlg"] as ClassPropertySelectorData;
             if (cpssData == null) return;
 
             bool atLeastOnePropertyAdded = false;
-            var usageInfo = (TorlafenReportClassPropertiesUsageInfo)aUsageInfoNode.Tag;
+            var usageInfo = (AlfaReportClassPropertiesUsageInfo)aUsageInfoNode.Tag;
             foreach (var queryProperty in cpssData.GetSelection())
                 atLeastOnePropertyAdded |= usageInfo.AddProperty(ms.FindClassByName(queryProperty.ClassName), queryProperty.Name);
 
@@ -3344,10 +3344,10 @@ namespace ZendeLin.Expand {
 
         void CmSemAnRemoveClass(PresentationEvent ev)
         {
-            TorlafenExplNode node = SelectedNode;
-            TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo aClassInfo = node.Tag as TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo;
-            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
-            TorlafenReportClassPropertiesUsageInfo usageInfo = parentNode.Tag as TorlafenReportClassPropertiesUsageInfo;
+            AlfaExplNode node = SelectedNode;
+            AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo aClassInfo = node.Tag as AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo;
+            AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
+            AlfaReportClassPropertiesUsageInfo usageInfo = parentNode.Tag as AlfaReportClassPropertiesUsageInfo;
 
             if ((aClassInfo == null) || (usageInfo == null))
                 return;
@@ -3366,11 +3366,11 @@ namespace ZendeLin.Expand {
 
         void CmSemAnRemoveProperty(PresentationEvent ev)
         {
-            TorlafenExplNode node = SelectedNode;
-            TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo aPropInfo = node.Tag as TorlafenReportClassPropertiesUsageInfo.ReportPropertyUsageInfo;
-            TorlafenExplNode parentNode = (TorlafenExplNode)node.Parent;
-            TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo aClassInfo = parentNode.Tag as TorlafenReportClassPropertiesUsageInfo.ReportClassUsageInfo;
-            TorlafenReportClassPropertiesUsageInfo usageInfo = parentNode.Parent.Tag as TorlafenReportClassPropertiesUsageInfo;
+            AlfaExplNode node = SelectedNode;
+            AlfaReportClassPropertiesUsageInfo.ReportPropertyUsageInfo aPropInfo = node.Tag as AlfaReportClassPropertiesUsageInfo.ReportPropertyUsageInfo;
+            AlfaExplNode parentNode = (AlfaExplNode)node.Parent;
+            AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo aClassInfo = parentNode.Tag as AlfaReportClassPropertiesUsageInfo.ReportClassUsageInfo;
+            AlfaReportClassPropertiesUsageInfo usageInfo = parentNode.Parent.Tag as AlfaReportClassPropertiesUsageInfo;
 
             if ((aPropInfo == null) || (aClassInfo == null) || (usageInfo == null))
                 return;
@@ -3391,7 +3391,7 @@ namespace ZendeLin.Expand {
         /// </summary>
         public override object GetEmbeddedObjectOwner(IDefAttributes aDef)
         {
-            bool isViewOrPresentationDef = aDef is TorlafenViewDef || aDef is TorlafenPresentationDef;
+            bool isViewOrPresentationDef = aDef is AlfaViewDef || aDef is AlfaPresentationDef;
             return isViewOrPresentationDef ? GetReportFromNode(SelectedNode) : null;
         }
 

@@ -1,14 +1,14 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System.IO;
 
 
 namespace ZendeLin.Expand
 {
-	[TorlafenClass("ViewHandler")]
-	public class SYS_TestPublication : TorlafenExecutable
+	[AlfaClass("ViewHandler")]
+	public class SYS_TestPublication : AlfaExecutable
 	{
 		/// <summary>
 		/// Set by OnGetPresentationData and read by the Download action, so the download serves the
@@ -19,8 +19,8 @@ namespace ZendeLin.Expand
 		{
 		}
 
-		[TorlafenMethod("ViewHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView aView)
+		[AlfaMethod("ViewHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView aView)
 		{
 			try {
 				string pubName = aView.Globals["Publication"] as string;
@@ -32,27 +32,27 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		[TorlafenMethod("ViewHandler", "OnGetPresentationData")]
-		public void OnGetPresentationData(TorlafenPresentationDataSet anObject)
+		[AlfaMethod("ViewHandler", "OnGetPresentationData")]
+		public void OnGetPresentationData(AlfaPresentationDataSet anObject)
 		{
 			try {
 				bool debugMode = false;
 				if ( anObject.Application != null )
 					debugMode = anObject.Application.DebugMode;
 
-				TorlafenModelSource ms = Cntx.ModelSource;
+				AlfaModelSource ms = Cntx.ModelSource;
 				string pubName = anObject.Globals["Publication"] as string;
 				if (String.IsNullOrEmpty(pubName))
-					throw new TorlafenSolutionException(Tr.Translate("Publication definition name is empty"));
-				TorlafenPublicationDef pubDef = ms.PublicationManager.GetPublicationDef(ms, pubName);
+					throw new AlfaSolutionException(Tr.Translate("Publication definition name is empty"));
+				AlfaPublicationDef pubDef = ms.PublicationManager.GetPublicationDef(ms, pubName);
 				if (pubDef == null)
-					throw new TorlafenSolutionException(String.Format(Tr.Translate("Publication definition name '{0}' not found"), pubName));
+					throw new AlfaSolutionException(String.Format(Tr.Translate("Publication definition name '{0}' not found"), pubName));
 
-				TorlafenButton dwButton = anObject.FindButtonByName("Download");
+				AlfaButton dwButton = anObject.FindButtonByName("Download");
 				if (dwButton == null)
-					throw new TorlafenSolutionException(Tr.Translate("View does not contain the Download button."));
+					throw new AlfaSolutionException(Tr.Translate("View does not contain the Download button."));
 
-				TorlafenLogWriter lWriter = new TorlafenLogWriter();
+				AlfaLogWriter lWriter = new AlfaLogWriter();
 				lWriter.IsVerboseMode = true;
 				MemoryStream stream = new MemoryStream(1024);
 				lWriter.Open(stream);
@@ -63,16 +63,16 @@ namespace ZendeLin.Expand
 				Exception genEx = null;
 				String logText = "";
 				try {
-					TorlafenPublicationGenerator pGenerator = new TorlafenPublicationGenerator(ms);
+					AlfaPublicationGenerator pGenerator = new AlfaPublicationGenerator(ms);
 					pGenerator.IsTestMode = true;
-					TorlafenPublicationGenerator.PhysicalFileInfo fileInfo = pGenerator.GeneratePublication(pubDef, null, true);
+					AlfaPublicationGenerator.PhysicalFileInfo fileInfo = pGenerator.GeneratePublication(pubDef, null, true);
 					// A null result leaves filePath null, so nothing is registered as a temp file.
 					filePath = fileInfo?.PhysicalFilePath;
 					pGenerator.Dispose();
 					if ( !String.IsNullOrEmpty(filePath))
 						anObject.TmpFiles.Add(filePath);
 				}
-				catch (TorlafenPublicationGenerationException ex) {
+				catch (AlfaPublicationGenerationException ex) {
 					genEx = ex;
 				}
 				catch (Exception ex) {
@@ -123,8 +123,8 @@ namespace ZendeLin.Expand
 			}
 		}
 
-		[TorlafenMethod("ViewHandler", "OnExecuteAction")]
-		public void OnExecuteAction(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+		[AlfaMethod("ViewHandler", "OnExecuteAction")]
+		public void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
 		{
 			try {
 				if (anInfo.Name == "Download") {
@@ -141,12 +141,12 @@ namespace ZendeLin.Expand
 		/// Builds a one-column dataset with one row per log line; a trailing empty line is dropped,
 		/// while empty lines elsewhere are kept.
 		/// </summary>
-		TorlafenDataSet CreateDataSet(string aText)
+		AlfaDataSet CreateDataSet(string aText)
 		{
-			TorlafenDataSet ds = Cntx.CreateDataSet();
-			ds.AddColumn("Text", TorlafenValueType.LONG_TEXT, false);
+			AlfaDataSet ds = Cntx.CreateDataSet();
+			ds.AddColumn("Text", AlfaValueType.LONG_TEXT, false);
 
-			TorlafenStrArray arr = new TorlafenStrArray();
+			AlfaStrArray arr = new AlfaStrArray();
 			arr.SetFromText(aText);
 			for (int i = 0; i < arr.Count; i++) {
 				if (i != arr.Count - 1)
@@ -158,7 +158,7 @@ namespace ZendeLin.Expand
 				}
 			}
 
-			ds.Info = new TorlafenDataSetInfo();
+			ds.Info = new AlfaDataSetInfo();
 			ds.Info.CreateColInfo(Tr.Translate("Publication Log"), 0);
 			return ds;
 		}

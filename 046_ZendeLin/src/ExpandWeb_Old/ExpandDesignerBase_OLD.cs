@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using PrideRen;
 using PrideRen.Expand;
@@ -9,7 +9,7 @@ using QuanoLix;
 
 namespace ZendeLin.ExpandWeb_Old
 {
-	public abstract class ExpandDesignerBase_OLD : TorlafenPresentationDesigner
+	public abstract class ExpandDesignerBase_OLD : AlfaPresentationDesigner
 	{
 		private const string ModuleName = @"Expand";
 
@@ -19,7 +19,7 @@ namespace ZendeLin.ExpandWeb_Old
 
 		#region constructors
 
-		public ExpandDesignerBase_OLD(TorlafenView aView, TorlafenControl aControl)
+		public ExpandDesignerBase_OLD(AlfaView aView, AlfaControl aControl)
 			: base(aView, aControl)
 		{ }
 
@@ -50,15 +50,15 @@ namespace ZendeLin.ExpandWeb_Old
 					var defs = new List<IDefAttributes>();
 					defs.Add(aDefAttributes);
 
-					TorlafenMMAnalyzer analyzer = new TorlafenMMAnalyzer(ms);
+					AlfaMMAnalyzer analyzer = new AlfaMMAnalyzer(ms);
 					// Only the selected object is analyzed. An empty usage set shows an info
 					// message, not an empty report.
 					analyzer.GetObjectsUsage("", defs);
 
-					if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(analyzer.UsageDataSet))
+					if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(analyzer.UsageDataSet))
 						state.ReportDataSet = analyzer.UsageDataSet;
 					else
-						state.InfoMessage = TorlafenCore.Tr.Translate(@"No usage has been found");
+						state.InfoMessage = AlfaCore.Tr.Translate(@"No usage has been found");
 				}
 			}
 			catch (Exception ex)
@@ -76,14 +76,14 @@ namespace ZendeLin.ExpandWeb_Old
 		public virtual void RenameObject(IDefAttributes aDef, string oldName)
 		{
 			object owner = GetEmbeddedObjectOwner(aDef);
-			TorlafenMMDesignManager.RenameObject(ms, aDef, oldName, owner);
+			AlfaMMDesignManager.RenameObject(ms, aDef, oldName, owner);
 
 		}
 
 		public virtual void DeleteObject(IDefAttributes aDef)
 		{
 			object owner = GetEmbeddedObjectOwner(aDef);
-			TorlafenMMDesignManager.DeleteObject(ms, aDef, owner);
+			AlfaMMDesignManager.DeleteObject(ms, aDef, owner);
 
 		}
 

@@ -5,7 +5,7 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using PrideRen.Expand;
 
@@ -14,7 +14,7 @@ namespace ZendeLin.ExpandWeb_Old
 	public class MMDesigner: ExpandDesignerBase_OLD
 	{
 		#region Constructors and Destructors
-		public MMDesigner(TorlafenView aView, TorlafenControl aControl)
+		public MMDesigner(AlfaView aView, AlfaControl aControl)
 			: base(aView, aControl)
 		{
 			// Settings are keyed by the module name, so runtime settings restored in Init are
@@ -26,8 +26,8 @@ namespace ZendeLin.ExpandWeb_Old
 		#region Public Methods
 		public override String GetExpandModuleName(){ return ModuleName;}
 		public override String GetExpandCaption(){ return Tr.Translate("Utilities");}
-		public TorlafenMMUpdateInfo UpdateInfo{ get { return updateInfo;}}
-		public TorlafenMMUpdateInfo UpdateConfigInfo{ get { return updateConfigInfo;}}
+		public AlfaMMUpdateInfo UpdateInfo{ get { return updateInfo;}}
+		public AlfaMMUpdateInfo UpdateConfigInfo{ get { return updateConfigInfo;}}
 		#endregion
 
 		#region Public Methods
@@ -65,14 +65,14 @@ namespace ZendeLin.ExpandWeb_Old
 		public override void Init()
 		{
 			base.Init();
-			trMan = new TorlafenTranslationManager(ms);
-			explorer = new TorlafenExplorer(ms);
-			grid = new TorlafenPresentationPropertyGrid(ms, this);
+			trMan = new AlfaTranslationManager(ms);
+			explorer = new AlfaExplorer(ms);
+			grid = new AlfaPresentationPropertyGrid(ms, this);
 			grid.Id = id + "_grid";
 			// The deployment info is created in UpdateConfig mode with an empty filter, the same
 			// shape that CmResetAMMFile restores.
-			updateInfo = new TorlafenMMUpdateInfo(TorlafenMMUpdateInfo.Modes.UpdateConfig, new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.Configuration), null);
-			updateInfo.MetaModel  = new TorlafenMetaModel();
+			updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Configuration), null);
+			updateInfo.MetaModel  = new AlfaMetaModel();
 			updateInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
 			// Must run before RescanTree, because RescanTree attaches updateConfigInfo to the
 			// configuration node.
@@ -81,7 +81,7 @@ namespace ZendeLin.ExpandWeb_Old
 			this.RestoreRunTimeSettings();
 		}
 
-		protected override WebDesignerMenu GetTreeNodeMenu(TorlafenExplNode aNode)
+		protected override WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
 		{
 			WebDesignerMenu menu = new WebDesignerMenu();
 			FillContextMenu(menu, aNode);
@@ -89,16 +89,16 @@ namespace ZendeLin.ExpandWeb_Old
 			return menu;
 		}
 
-		public void FillContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+		public void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
 		{
 			if(aNode == null) return;
 			FillObjectContextMenu(aMenu, aNode);
 			aMenu.CreateNavigationMenu();
 		}
 
-		private void FillObjectContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+		private void FillObjectContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
 		{
-			if(aNode.Tag is TorlafenEnvOptions)
+			if(aNode.Tag is AlfaEnvOptions)
 			{
 				aMenu.AddItem(Tr.Translate("Rescan"), "CmRescan");
 				aMenu.AddSeparator();
@@ -173,21 +173,21 @@ namespace ZendeLin.ExpandWeb_Old
 				aMenu.AddItem(Tr.Translate("Scan for Originals..."),"CmRescanOriginals", !ms.ExpandManager.Changed);
 				aMenu.AddSeparator();
 				aMenu.AddItem(Tr.Translate("Export Vocabularies with Unique Identifiers..."), "CmSaveWithUniqueIds");
-				if (TorlafenTranslationServicesManager.IsGoogleAdvancedServiceDefined)
+				if (AlfaTranslationServicesManager.IsGoogleAdvancedServiceDefined)
 				{
 					aMenu.AddSeparator();
 					aMenu.AddItem(Tr.Translate("Upload Files to Google Bucket (for Glossary/Model Creation)..."), "CmUploadToBucket");
 				}
 				return;
 			}
-			else if(aNode.Tag is TorlafenMMCulture)
+			else if(aNode.Tag is AlfaMMCulture)
 			{
 				aMenu.AddItem(Tr.Translate("Import Vocabularies With Unique Identifiers..."),"CmUpdateTranslationUniqueIds");
 				return;
 			}
-			else if(aNode.Tag is TorlafenVocInfo) 
+			else if(aNode.Tag is AlfaVocInfo) 
 			{
-				TorlafenVocInfo info = (TorlafenVocInfo)aNode.Tag;
+				AlfaVocInfo info = (AlfaVocInfo)aNode.Tag;
 				WebDesignerMenuItem mItem = aMenu.AddItem(Tr.Translate("Save As..."), "");
 				WebDesignerMenuItem mItemExcel = mItem.AddItem("Excel file (.xlsx)", "");
 				mItemExcel.AddItem("Include automated translations", "CmSaveAs");
@@ -203,7 +203,7 @@ namespace ZendeLin.ExpandWeb_Old
 				// Automated translation is offered only when the culture is not LCID 1033 and the
 				// source is none of ITPlan, PLATFORM or DesignTemplates. Source names are compared
 				// without regard to case.
-				if(info.Culture.LCID != 1033 && info.Source.ToUpper() != "ITPlan".ToUpper() && info.Source.ToUpper() != "PLATFORM".ToUpper() && info.Source.ToUpper() != "DesignTemplates".ToUpper() && TorlafenTranslationServicesManager.AutomatedTranslationsEnabled)
+				if(info.Culture.LCID != 1033 && info.Source.ToUpper() != "ITPlan".ToUpper() && info.Source.ToUpper() != "PLATFORM".ToUpper() && info.Source.ToUpper() != "DesignTemplates".ToUpper() && AlfaTranslationServicesManager.AutomatedTranslationsEnabled)
 				{
 					autoTrEnabled = true;
 				}
@@ -217,43 +217,43 @@ namespace ZendeLin.ExpandWeb_Old
 
 		private void RescanTree()
 		{
-			this.allOriginals = new TorlafenVocabularyArray();
-			allSources = new List<TorlafenSourceInfo>();
+			this.allOriginals = new AlfaVocabularyArray();
+			allSources = new List<AlfaSourceInfo>();
 			// Reads the originals without a forced scan to build the per-source list. Each source
 			// becomes one child node under every culture in CreateTranslationTree.
-			trMan.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.Undefined, false).GetAllVocabularies(allOriginals);
+			trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Undefined, false).GetAllVocabularies(allOriginals);
 			for(int i = 0; i < allOriginals.Count; i++)
 			{
-				TorlafenSourceInfo newSourceInfo = new TorlafenSourceInfo(allOriginals[i].Source);
+				AlfaSourceInfo newSourceInfo = new AlfaSourceInfo(allOriginals[i].Source);
 				newSourceInfo.OriginalCount = this.allOriginals[i].Count;
 				this.allSources.Add(newSourceInfo);
 			}
 
 			// The whole tree is rebuilt from a new root on every rescan, so node references held
 			// elsewhere become stale.
-			explorer.rootNode = new TorlafenExplNode();
-			this.root = explorer.rootNode.CreateNode(Tr.Translate("Utilities")) as TorlafenExplNode;
+			explorer.rootNode = new AlfaExplNode();
+			this.root = explorer.rootNode.CreateNode(Tr.Translate("Utilities")) as AlfaExplNode;
 			root.Tag = ms.EnvOptions;
 			root.Picture = ExpandDesignerBase.GROUP;
 			root.IsExpanded = true;
 			root.HasMenu = true;
 
-			mmDeployRoot = this.root.CreateNode(Tr.Translate("Meta-Model Deployment")) as TorlafenExplNode;
+			mmDeployRoot = this.root.CreateNode(Tr.Translate("Meta-Model Deployment")) as AlfaExplNode;
 			this.mmDeployRoot.Tag = updateInfo;
 			mmDeployRoot.Picture = "DB";
 			mmDeployRoot.HasMenu = true;
 
-			mmConfigRoot = this.root.CreateNode(Tr.Translate("Meta-Model Configuration")) as TorlafenExplNode;
+			mmConfigRoot = this.root.CreateNode(Tr.Translate("Meta-Model Configuration")) as AlfaExplNode;
 			mmConfigRoot.Tag = this.updateConfigInfo;
 			mmConfigRoot.Picture = "DB";
 			mmConfigRoot.HasMenu = true;
 
-			helpMgrRoot = this.root.CreateNode(Tr.Translate("Help Manager")) as TorlafenExplNode;
+			helpMgrRoot = this.root.CreateNode(Tr.Translate("Help Manager")) as AlfaExplNode;
 			helpMgrRoot.Tag = "HelpManager";
 			helpMgrRoot.Picture = ExpandDesignerBase.GROUP;
 			helpMgrRoot.HasMenu = true;
 
-			trRoot = root.CreateNode(Tr.Translate("Vocabularies")) as TorlafenExplNode;
+			trRoot = root.CreateNode(Tr.Translate("Vocabularies")) as AlfaExplNode;
 			trRoot.Tag = trMan;
 			trRoot.Picture = ExpandDesignerBase.GROUP;
 			trRoot.HasMenu = true;
@@ -267,20 +267,20 @@ namespace ZendeLin.ExpandWeb_Old
 			int i = 0;
 			while(i < ms.MultiCultureManager.MMCultures.Count)
 			{
-				TorlafenMMCulture culture = ms.MultiCultureManager.MMCultures[i];
+				AlfaMMCulture culture = ms.MultiCultureManager.MMCultures[i];
 
 				// This local shadows the trRoot field. The field is used explicitly through
 				// this.trRoot on the same line.
-				TorlafenExplNode trRoot = this.trRoot.CreateNode(culture.DisplayName) as TorlafenExplNode;
+				AlfaExplNode trRoot = this.trRoot.CreateNode(culture.DisplayName) as AlfaExplNode;
 				trRoot.Tag = culture;
 				trRoot.HasMenu = true;
 				trRoot.Picture = "MMCulture";
 				for(int j = 0; j < this.allSources.Count; j++)
 				{ 
 					string source = allSources[j].Source;
-					TorlafenVocInfo voc = trMan.ReadVocabularyInfo(culture.BaseCulture, source);
+					AlfaVocInfo voc = trMan.ReadVocabularyInfo(culture.BaseCulture, source);
 
-					TorlafenExplNode vocNode = trRoot.CreateNode(allSources[j].Source) as TorlafenExplNode;
+					AlfaExplNode vocNode = trRoot.CreateNode(allSources[j].Source) as AlfaExplNode;
 					vocNode.Tag = voc;
 					vocNode.HasMenu = true;
 					vocNode.Picture = "Action";
@@ -289,18 +289,18 @@ namespace ZendeLin.ExpandWeb_Old
 			}
 		}
 
-		private TorlafenExplNode CreateMMUpdateInfoNode(TorlafenMMUpdateInfo anInfo)
+		private AlfaExplNode CreateMMUpdateInfoNode(AlfaMMUpdateInfo anInfo)
 		{
-			TorlafenExplNode infoNode = this.mmDeployRoot.CreateNode(anInfo.Name) as TorlafenExplNode;
+			AlfaExplNode infoNode = this.mmDeployRoot.CreateNode(anInfo.Name) as AlfaExplNode;
 			infoNode.Tag = anInfo;
 			infoNode.HasMenu = true;
 			infoNode.Picture = "DB";
 			return infoNode;
 		}
 
-		private TorlafenExplNode CreateVocNode(TorlafenVocInfo aVoc)
+		private AlfaExplNode CreateVocNode(AlfaVocInfo aVoc)
 		{
-			TorlafenExplNode infoNode = this.trRoot.CreateNode(aVoc.ToString()) as TorlafenExplNode;
+			AlfaExplNode infoNode = this.trRoot.CreateNode(aVoc.ToString()) as AlfaExplNode;
 			infoNode.Tag = aVoc;
 			infoNode.HasMenu = true;
 			infoNode.Picture = "Action";
@@ -319,9 +319,9 @@ namespace ZendeLin.ExpandWeb_Old
 		{
 			try
 			{
-				TorlafenMMUpdateInfo info = this.updateConfigInfo;
-				TorlafenMetaModelInfo mmInfo = info.MetaModelInfo;
-				TorlafenStrArray tags = new TorlafenStrArray();
+				AlfaMMUpdateInfo info = this.updateConfigInfo;
+				AlfaMetaModelInfo mmInfo = info.MetaModelInfo;
+				AlfaStrArray tags = new AlfaStrArray();
 				if(info.IncludeTags != null)
 					tags = info.IncludeTags;
 			
@@ -332,7 +332,7 @@ namespace ZendeLin.ExpandWeb_Old
 				mmInfo.ContainsEnvOptions = true;
 				info.IsPrimaryConfig = ms.MultiConfigManager.IsPrimary;
 
-				TorlafenMetaModel newModel = TorlafenMMDesignManager.GetFilteredMetaModel(ms, mmInfo, true);
+				AlfaMetaModel newModel = AlfaMMDesignManager.GetFilteredMetaModel(ms, mmInfo, true);
 				// The filtered model is rebuilt from the database, so assemblies, guide data and
 				// reference data already attached to the info are carried over explicitly.
 				newModel.Assemblies = info.MetaModel.Assemblies;
@@ -343,12 +343,12 @@ namespace ZendeLin.ExpandWeb_Old
 				info.MetaModel = newModel;
 				// The output file name embeds a timestamp, so repeated creates produce distinct
 				// temp files.
-				info.FileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath ,Utils.CreateFileNameWithTime("TorlafenMMConfig", "amm"));
+				info.FileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath ,Utils.CreateFileNameWithTime("AlfaMMConfig", "amm"));
 				// Vocabularies are cleared before writing, so the configuration update file never
 				// carries vocabularies left over from an earlier run.
 				if(info.Vocabularies != null)
 					info.Vocabularies.Clear();
-				TorlafenMMUpdateManager.CreateUpdateFile(ms, info);
+				AlfaMMUpdateManager.CreateUpdateFile(ms, info);
 				ev.Result = info.FileName;
 			}
 			catch(Exception e)
@@ -377,8 +377,8 @@ namespace ZendeLin.ExpandWeb_Old
 		/// </summary>
 		public void InitializeUpdateConfigInfo()
 		{
-			updateConfigInfo = new TorlafenMMUpdateInfo(TorlafenMMUpdateInfo.Modes.UpdateConfig, new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.Configuration), null);
-			this.updateConfigInfo.MetaModel  = new TorlafenMetaModel();
+			updateConfigInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Configuration), null);
+			this.updateConfigInfo.MetaModel  = new AlfaMetaModel();
 			updateConfigInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
 			updateConfigInfo.MetaModelInfo.ContainsEnvOptions = true;
 			updateConfigInfo.MetaModelInfo.ContainsMultiCultures = false;
@@ -402,7 +402,7 @@ namespace ZendeLin.ExpandWeb_Old
 			updateConfigInfo.MigrateWorkflows = false;
 			updateConfigInfo.RemoveAllGuidePages = false;
 			updateConfigInfo.RemoveTagsAsString = "";
-			updateConfigInfo.IncludeTags = new TorlafenStrArray();
+			updateConfigInfo.IncludeTags = new AlfaStrArray();
 			updateConfigInfo.RemoveConfig = false;
 			if (updateConfigInfo.Vocabularies != null)
 				updateConfigInfo.Vocabularies.Clear();
@@ -413,7 +413,7 @@ namespace ZendeLin.ExpandWeb_Old
 		{
 			try
 			{
-				TorlafenMetaModelInfo mmInfo = updateInfo.MetaModelInfo;
+				AlfaMetaModelInfo mmInfo = updateInfo.MetaModelInfo;
 				// If the deployment model already holds icons, the icon flag is forced on.
 				// Otherwise the current icons are merged only when the user asked for them.
 				if(updateInfo.MetaModel.ModelSource.IconManager.IsEmpty())
@@ -431,8 +431,8 @@ namespace ZendeLin.ExpandWeb_Old
 				if(mmInfo.ContainsEnvOptions) 
 					updateInfo.MetaModel.ModelSource.EnvOptions.Set(ms.EnvOptions);
 				if(mmInfo.ContainsVocabularies)
-					TorlafenMMDesignManager.GetMMVocs(ms, updateInfo.MetaModel, mmInfo);
-				updateInfo.FileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath ,Utils.CreateFileNameWithTime("TorlafenMMConfig", "amm"));			TorlafenMMUpdateManager.CreateUpdateFile(ms, updateInfo);
+					AlfaMMDesignManager.GetMMVocs(ms, updateInfo.MetaModel, mmInfo);
+				updateInfo.FileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath ,Utils.CreateFileNameWithTime("AlfaMMConfig", "amm"));			AlfaMMUpdateManager.CreateUpdateFile(ms, updateInfo);
 				ev.Result = updateInfo.FileName;
 			}
 			catch(Exception e)
@@ -447,8 +447,8 @@ namespace ZendeLin.ExpandWeb_Old
 			{
 				// This rebuilds the deployment info inline rather than through a shared helper,
 				// and it clears fewer Contains flags than InitializeUpdateConfigInfo.
-				updateInfo = new TorlafenMMUpdateInfo(TorlafenMMUpdateInfo.Modes.UpdateConfig, new TorlafenMetaModelInfo(TorlafenMetaModelInfo.Types.Configuration), null);
-				this.updateInfo.MetaModel  = new TorlafenMetaModel();
+				updateInfo = new AlfaMMUpdateInfo(AlfaMMUpdateInfo.Modes.UpdateConfig, new AlfaMetaModelInfo(AlfaMetaModelInfo.Types.Configuration), null);
+				this.updateInfo.MetaModel  = new AlfaMetaModel();
 				updateInfo.MetaModelInfo.Filter = IxviDexInfoFilter.Empty;
 				updateInfo.MetaModelInfo.ContainsEnvOptions = false;
 				updateInfo.MetaModelInfo.ContainsMultiCultures = false;
@@ -483,16 +483,16 @@ namespace ZendeLin.ExpandWeb_Old
 		{
 			try
 			{   
-				TorlafenExplNode selectedNode = SelectedNode;
-				if(selectedNode.Tag is TorlafenVocInfo)
+				AlfaExplNode selectedNode = SelectedNode;
+				if(selectedNode.Tag is AlfaVocInfo)
 				{
-					TorlafenVocInfo info = selectedNode.Tag as TorlafenVocInfo;
-					TorlafenVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
+					AlfaVocInfo info = selectedNode.Tag as AlfaVocInfo;
+					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
 
 					if (voc != null)
 					{
 						voc.ClearCustomTranslation();
-						TorlafenMMUpdateErrorInfo error = new TorlafenMMUpdateErrorInfo(ms);
+						AlfaMMUpdateErrorInfo error = new AlfaMMUpdateErrorInfo(ms);
 						trMan.SaveVocabulary(voc, error, false);
 						info.CustomTranslationCount = 0;
 					}
@@ -511,28 +511,28 @@ namespace ZendeLin.ExpandWeb_Old
 			if(SelectedNode == null || SelectedNode.Tag == null) return "";
 			if(aCmd == "CmDelete")
 			{
-				TorlafenExplNode node = SelectedNode;
-				TorlafenExplNode parent = SelectedNode.Parent;
-				if (node.Tag is TorlafenVocInfo)
+				AlfaExplNode node = SelectedNode;
+				AlfaExplNode parent = SelectedNode.Parent;
+				if (node.Tag is AlfaVocInfo)
 				{
-					TorlafenVocInfo info = (TorlafenVocInfo)node.Tag;
+					AlfaVocInfo info = (AlfaVocInfo)node.Tag;
 					return String.Format(Tr.Translate("Would you like to delete the vocabulary {0}?"), info);
 				}
 			}
 			if (aCmd == "CmGetLowConfidenceTranslations")
 			{
-				TorlafenExplNode node = SelectedNode;
-				TorlafenExplNode parent = SelectedNode.Parent;
-				if (node.Tag is TorlafenVocInfo)
+				AlfaExplNode node = SelectedNode;
+				AlfaExplNode parent = SelectedNode.Parent;
+				if (node.Tag is AlfaVocInfo)
 				{
-					TorlafenVocInfo info = (TorlafenVocInfo)node.Tag;
+					AlfaVocInfo info = (AlfaVocInfo)node.Tag;
 					return String.Format(Tr.Translate("Would you like to fetch low-confidence translations via the automated translation capability for your meta-model configuration for the vocabulary {0}?"), info);
 				}
 			}
 			if (aCmd == "CmRescanOriginals")
 			{
-				TorlafenExplNode node = SelectedNode;
-				TorlafenExplNode parent = SelectedNode.Parent;
+				AlfaExplNode node = SelectedNode;
+				AlfaExplNode parent = SelectedNode.Parent;
 				if (node == trRoot)
 				{
 					return Tr.Translate("Would you like to scan for originals in the METAMODEL and GUIDEPAGES vocabularies?");
@@ -548,7 +548,7 @@ namespace ZendeLin.ExpandWeb_Old
 			{
 				if (SelectedNode == helpMgrRoot)
 				{
-					TorlafenStrArray files = AssistantUtils.Export(ms,TorlafenRunTimeEnv.TmpPhysicalPath);
+					AlfaStrArray files = AssistantUtils.Export(ms,AlfaRunTimeEnv.TmpPhysicalPath);
 					if (files.Count > 0)
 					{
 						TmpFiles.Add(files[0]);
@@ -571,7 +571,7 @@ namespace ZendeLin.ExpandWeb_Old
 			{   
 				// The export file name comes from the alias name, so repeated exports for the same
 				// alias overwrite the same temp file.
-				string fileName = Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, ms.Alias.Name + "_AllQueries.xlsx");
+				string fileName = Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, ms.Alias.Name + "_AllQueries.xlsx");
 				QueryInfoCheck queriesCheckTool = new QueryInfoCheck(ms);
 				queriesCheckTool.IncludeAQL = true;
 				queriesCheckTool.IncludeNative = true;
@@ -599,7 +599,7 @@ namespace ZendeLin.ExpandWeb_Old
 					string outText = "";
 					try
 					{
-						List<TorlafenTranslationServiceInfo> AdvancedGoogleServices= TorlafenTranslationServicesManager.GoogleAdvancedServicesDefined;
+						List<AlfaTranslationServiceInfo> AdvancedGoogleServices= AlfaTranslationServicesManager.GoogleAdvancedServicesDefined;
 						if (AdvancedGoogleServices != null)
 						{
 							for (int i = 0; i < AdvancedGoogleServices.Count; i++)
@@ -677,8 +677,8 @@ namespace ZendeLin.ExpandWeb_Old
 			{
 				if (SelectedNode == trRoot)
 				{
-					TorlafenVocCompilation originals = trMan.ReadOriginals(null, true, true, TorlafenTranslationManager.ScanExecutedBy.ExportWithUniqueIds, false);
-					TorlafenVocabularyArray vocs = new TorlafenVocabularyArray();
+					AlfaVocCompilation originals = trMan.ReadOriginals(null, true, true, AlfaTranslationManager.ScanExecutedBy.ExportWithUniqueIds, false);
+					AlfaVocabularyArray vocs = new AlfaVocabularyArray();
 					originals.GetAllVocabularies(vocs);
 					originals = originals.GetConfigCompilation();
 					for (int i = 0; i < vocs.Count; i++)
@@ -690,12 +690,12 @@ namespace ZendeLin.ExpandWeb_Old
 							vocs[i] = vocs[i].GetConfigVocabulary();
 						}
 					}
-					TorlafenStrArray files = VocabularyUtils.ExportWithUniqueIds(ms, originals, vocs, VocFiles.Voc, TorlafenRunTimeEnv.TmpPhysicalPath, 1033);
+					AlfaStrArray files = VocabularyUtils.ExportWithUniqueIds(ms, originals, vocs, VocFiles.Voc, AlfaRunTimeEnv.TmpPhysicalPath, 1033);
 					// A second export set is added only when the default config culture differs
 					// from 1033, so the 1033 files are never produced twice.
 					if (ms.MultiCultureManager.DefaultCulture.ConfigCulture != 1033)
 					{
-						TorlafenStrArray ConfigCultureFiles = VocabularyUtils.ExportWithUniqueIds(ms, originals, vocs, VocFiles.Voc, TorlafenRunTimeEnv.TmpPhysicalPath, ms.MultiCultureManager.DefaultCulture.ConfigCulture);
+						AlfaStrArray ConfigCultureFiles = VocabularyUtils.ExportWithUniqueIds(ms, originals, vocs, VocFiles.Voc, AlfaRunTimeEnv.TmpPhysicalPath, ms.MultiCultureManager.DefaultCulture.ConfigCulture);
 						files.AddRange(ConfigCultureFiles);
 					}
 
@@ -718,19 +718,19 @@ namespace ZendeLin.ExpandWeb_Old
 		{
 			try
 			{
-				TorlafenExplNode selectedNode = SelectedNode;
-				if (selectedNode.Tag is TorlafenVocInfo)
+				AlfaExplNode selectedNode = SelectedNode;
+				if (selectedNode.Tag is AlfaVocInfo)
 				{
-					TorlafenVocInfo info = selectedNode.Tag as TorlafenVocInfo;
-					TorlafenVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
+					AlfaVocInfo info = selectedNode.Tag as AlfaVocInfo;
+					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
 
 					if (voc != null)
 					{
-						TorlafenVocabularyArray vocs = new TorlafenVocabularyArray();
+						AlfaVocabularyArray vocs = new AlfaVocabularyArray();
 						vocs.Add(voc);
 
-						TorlafenVocCompilation originals = trMan.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.Undefined, false);
-						TorlafenStrArray files = VocabularyUtils.Export(ms, originals, vocs, VocFiles.Voc, TorlafenRunTimeEnv.TmpPhysicalPath, true);
+						AlfaVocCompilation originals = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Undefined, false);
+						AlfaStrArray files = VocabularyUtils.Export(ms, originals, vocs, VocFiles.Voc, AlfaRunTimeEnv.TmpPhysicalPath, true);
 						if (files.Count > 0)
 						{
 							TmpFiles.Add(files[0]);
@@ -750,19 +750,19 @@ namespace ZendeLin.ExpandWeb_Old
 		{
 			try
 			{
-				TorlafenExplNode selectedNode = SelectedNode;
-				if (selectedNode.Tag is TorlafenVocInfo)
+				AlfaExplNode selectedNode = SelectedNode;
+				if (selectedNode.Tag is AlfaVocInfo)
 				{
-					TorlafenVocInfo info = selectedNode.Tag as TorlafenVocInfo;
-					TorlafenVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
+					AlfaVocInfo info = selectedNode.Tag as AlfaVocInfo;
+					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
 
 					if (voc != null)
 					{
-						TorlafenVocabularyArray vocs = new TorlafenVocabularyArray();
+						AlfaVocabularyArray vocs = new AlfaVocabularyArray();
 						vocs.Add(voc);
 
-						TorlafenVocCompilation originals = trMan.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.Undefined, false);
-						TorlafenStrArray files = VocabularyUtils.Export(ms, originals, vocs, VocFiles.Voc, TorlafenRunTimeEnv.TmpPhysicalPath, false);
+						AlfaVocCompilation originals = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Undefined, false);
+						AlfaStrArray files = VocabularyUtils.Export(ms, originals, vocs, VocFiles.Voc, AlfaRunTimeEnv.TmpPhysicalPath, false);
 						if (files.Count > 0)
 						{
 							TmpFiles.Add(files[0]);
@@ -782,19 +782,19 @@ namespace ZendeLin.ExpandWeb_Old
 		{
 			try
 			{
-				TorlafenExplNode selectedNode = SelectedNode;
-				if (selectedNode.Tag is TorlafenVocInfo)
+				AlfaExplNode selectedNode = SelectedNode;
+				if (selectedNode.Tag is AlfaVocInfo)
 				{
-					TorlafenVocInfo info = selectedNode.Tag as TorlafenVocInfo;
-					TorlafenVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
+					AlfaVocInfo info = selectedNode.Tag as AlfaVocInfo;
+					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
 
 					if (voc != null)
 					{
-						TorlafenVocabularyArray vocs = new TorlafenVocabularyArray();
+						AlfaVocabularyArray vocs = new AlfaVocabularyArray();
 						vocs.Add(voc);
 
-						TorlafenVocCompilation originals = trMan.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.Undefined, false);
-						TorlafenStrArray files = VocabularyUtils.Export(ms, originals, vocs, VocFiles.Xml, TorlafenRunTimeEnv.TmpPhysicalPath, true);
+						AlfaVocCompilation originals = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Undefined, false);
+						AlfaStrArray files = VocabularyUtils.Export(ms, originals, vocs, VocFiles.Xml, AlfaRunTimeEnv.TmpPhysicalPath, true);
 						if (files.Count > 0)
 						{
 							TmpFiles.Add(files[0]);
@@ -814,19 +814,19 @@ namespace ZendeLin.ExpandWeb_Old
 		{
 			try
 			{
-				TorlafenExplNode selectedNode = SelectedNode;
-				if (selectedNode.Tag is TorlafenVocInfo)
+				AlfaExplNode selectedNode = SelectedNode;
+				if (selectedNode.Tag is AlfaVocInfo)
 				{
-					TorlafenVocInfo info = selectedNode.Tag as TorlafenVocInfo;
-					TorlafenVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
+					AlfaVocInfo info = selectedNode.Tag as AlfaVocInfo;
+					AlfaVocabulary voc = trMan.ReadVocabulary(info.Culture.LCID, info.Source);
 
 					if (voc != null)
 					{
-						TorlafenVocabularyArray vocs = new TorlafenVocabularyArray();
+						AlfaVocabularyArray vocs = new AlfaVocabularyArray();
 						vocs.Add(voc);
 
-						TorlafenVocCompilation originals = trMan.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.Undefined, false);
-						TorlafenStrArray files = VocabularyUtils.Export(ms, originals, vocs, VocFiles.Xml, TorlafenRunTimeEnv.TmpPhysicalPath, false);
+						AlfaVocCompilation originals = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Undefined, false);
+						AlfaStrArray files = VocabularyUtils.Export(ms, originals, vocs, VocFiles.Xml, AlfaRunTimeEnv.TmpPhysicalPath, false);
 						if (files.Count > 0)
 						{
 							TmpFiles.Add(files[0]);
@@ -848,8 +848,8 @@ namespace ZendeLin.ExpandWeb_Old
 			{
 				// Relies on the menu offering this command only on vocabulary nodes. Any other tag
 				// leaves info null, and the exception is reported through state.
-				TorlafenVocInfo info = SelectedNode.Tag as TorlafenVocInfo;
-				TorlafenTranslationManagerGetAutoTranslationsInfo TMGetAutoTrInfo = new TorlafenTranslationManagerGetAutoTranslationsInfo();
+				AlfaVocInfo info = SelectedNode.Tag as AlfaVocInfo;
+				AlfaTranslationManagerGetAutoTranslationsInfo TMGetAutoTrInfo = new AlfaTranslationManagerGetAutoTranslationsInfo();
 
 				TMGetAutoTrInfo.Culture = info.Culture.LCID;
 				TMGetAutoTrInfo.Source = info.Source;
@@ -880,7 +880,7 @@ namespace ZendeLin.ExpandWeb_Old
 		{
 			try
 			{
-				this.trMan.ReadOriginals(null, true, true, TorlafenTranslationManager.ScanExecutedBy.UserAction, false);
+				this.trMan.ReadOriginals(null, true, true, AlfaTranslationManager.ScanExecutedBy.UserAction, false);
 				this.state.InfoMessage = Tr.Translate("Scan Originals finished.");
 			}
 			catch (Exception ex)
@@ -894,8 +894,8 @@ namespace ZendeLin.ExpandWeb_Old
 			try
 			{
 				if (SelectedNode != helpMgrRoot) return;
-				TorlafenDataSet setIn = new TorlafenDataSetExcelReader(ms, stream) { ColHeaderRow = 1 }.ReadXls();
-				TorlafenDataSet setOut = AssistantUtils.CreateEmptyDataSet(ms);
+				AlfaDataSet setIn = new AlfaDataSetExcelReader(ms, stream) { ColHeaderRow = 1 }.ReadXls();
+				AlfaDataSet setOut = AssistantUtils.CreateEmptyDataSet(ms);
 				// Rows are copied into a new set of the expected shape, so ImportAssistants always
 				// sees the same four columns.
 				for (int i = 0; i < setIn.Count; i++)
@@ -929,8 +929,8 @@ namespace ZendeLin.ExpandWeb_Old
 					setOut.PutValue(setOut.Count - 1, AssistantUtils.SubObject, subObj);
 					setOut.PutValue(setOut.Count - 1, AssistantUtils.HtmlFileName, htmlFileName);
 				}
-				TorlafenDataSet errors;
-				TorlafenStrArray files = AssistantUtils.ImportAssistants(ms, setOut, out errors, TorlafenRunTimeEnv.TmpPhysicalPath);
+				AlfaDataSet errors;
+				AlfaStrArray files = AssistantUtils.ImportAssistants(ms, setOut, out errors, AlfaRunTimeEnv.TmpPhysicalPath);
 				// The info message is shown only when no differences are found. Otherwise the
 				// generated file carries the result.
 				if (errors.Count == 0)
@@ -953,21 +953,21 @@ namespace ZendeLin.ExpandWeb_Old
 		{
 			try
 			{
-				TorlafenMMCulture culture = SelectedNode.Tag as TorlafenMMCulture;
+				AlfaMMCulture culture = SelectedNode.Tag as AlfaMMCulture;
 
-				TorlafenVocCompilation originals = trMan.ReadOriginals(null, true, false, TorlafenTranslationManager.ScanExecutedBy.Undefined, false);
-				TorlafenVocabularyArray vocs = new TorlafenVocabularyArray();
+				AlfaVocCompilation originals = trMan.ReadOriginals(null, true, false, AlfaTranslationManager.ScanExecutedBy.Undefined, false);
+				AlfaVocabularyArray vocs = new AlfaVocabularyArray();
 				originals.GetAllVocabularies(vocs);
 
 				// One empty target vocabulary per fixed source, in the base culture of the
 				// selected culture node.
-				TorlafenVocabulary ITPlanEmptyVoc = new TorlafenVocabulary(culture.BaseCulture, "ITPlan");
-				TorlafenVocabulary DesignTemplatesEmptyVoc = new TorlafenVocabulary(culture.BaseCulture, "DesignTemplates");
-				TorlafenVocabulary MetamodelEmptyVoc = new TorlafenVocabulary(culture.BaseCulture, "METAMODEL");
-				TorlafenVocabulary GuidesEmptyVoc = new TorlafenVocabulary(culture.BaseCulture, "GUIDEPAGES");
-				TorlafenVocabulary PlatformEmptyVoc = new TorlafenVocabulary(culture.BaseCulture, "PLATFORM");
+				AlfaVocabulary ITPlanEmptyVoc = new AlfaVocabulary(culture.BaseCulture, "ITPlan");
+				AlfaVocabulary DesignTemplatesEmptyVoc = new AlfaVocabulary(culture.BaseCulture, "DesignTemplates");
+				AlfaVocabulary MetamodelEmptyVoc = new AlfaVocabulary(culture.BaseCulture, "METAMODEL");
+				AlfaVocabulary GuidesEmptyVoc = new AlfaVocabulary(culture.BaseCulture, "GUIDEPAGES");
+				AlfaVocabulary PlatformEmptyVoc = new AlfaVocabulary(culture.BaseCulture, "PLATFORM");
 
-				TorlafenVocabularyArray emptyVocs = new TorlafenVocabularyArray();
+				AlfaVocabularyArray emptyVocs = new AlfaVocabularyArray();
 				emptyVocs.Add(ITPlanEmptyVoc);
 				emptyVocs.Add(DesignTemplatesEmptyVoc);
 				emptyVocs.Add(MetamodelEmptyVoc);
@@ -982,18 +982,18 @@ namespace ZendeLin.ExpandWeb_Old
 					{
 						// Only vocabularies whose source is one of the five sources in emptyVocs
 						// are imported. Every other source is skipped.
-						TorlafenVocabulary emptyVoc = emptyVocs.FindBySource(vocs[i].Source);
+						AlfaVocabulary emptyVoc = emptyVocs.FindBySource(vocs[i].Source);
 						if (emptyVoc != null)
 						{
 							Hashtable newHt = new Hashtable();
-							foreach(KeyValuePair<string, TorlafenVocEntry> pair in vocs[i].Entries)
+							foreach(KeyValuePair<string, AlfaVocEntry> pair in vocs[i].Entries)
 							{
 								// Groups the original entries by HashedId, because several entries
 								// can share one hash. Each imported translation is then fanned out
 								// to every entry in the group.
-								List<TorlafenVocEntry> voc = newHt[pair.Value.HashedId] as List<TorlafenVocEntry>;
+								List<AlfaVocEntry> voc = newHt[pair.Value.HashedId] as List<AlfaVocEntry>;
 								if(voc == null)
-									voc = new List<TorlafenVocEntry>();
+									voc = new List<AlfaVocEntry>();
 								voc.Add(pair.Value);
 								newHt[pair.Value.HashedId] = voc;
 							}
@@ -1003,27 +1003,27 @@ namespace ZendeLin.ExpandWeb_Old
 								DictionaryEntry entry = (DictionaryEntry)enumerator.Current;
 								string hashedId = (string)entry.Key;
 								string translation = (string)entry.Value;
-								List<TorlafenVocEntry> entries = newHt[hashedId] as List<TorlafenVocEntry>;
+								List<AlfaVocEntry> entries = newHt[hashedId] as List<AlfaVocEntry>;
 								if (entries != null)
 								{
 									for (int j = 0; j < entries.Count; j++)
 									{
-										TorlafenVocEntry originalEntry = entries[j];
+										AlfaVocEntry originalEntry = entries[j];
 										// Entries with Default accessibility are never imported.
 										// Developer entries receive the value as Translation,
 										// Consultant entries as CustomerTranslation.
-										if (originalEntry.Accessibility != TorlafenAccessibility.Default)
+										if (originalEntry.Accessibility != AlfaAccessibility.Default)
 										{
-											TorlafenVocEntry newEntry = new TorlafenVocEntry(originalEntry.Original);
+											AlfaVocEntry newEntry = new AlfaVocEntry(originalEntry.Original);
 											newEntry.Accessibility = originalEntry.Accessibility;
 											// Imported values are marked as manual so they are not
 											// treated as automated translations.
 											newEntry.AutomatedTranslation = false;
-											if (originalEntry.Accessibility == TorlafenAccessibility.Developer)
+											if (originalEntry.Accessibility == AlfaAccessibility.Developer)
 											{
 												newEntry.Translation = translation;
 											}
-											else if(originalEntry.Accessibility == TorlafenAccessibility.Consultant)
+											else if(originalEntry.Accessibility == AlfaAccessibility.Consultant)
 											{
 												newEntry.CustomerTranslation = translation;
 											}
@@ -1037,11 +1037,11 @@ namespace ZendeLin.ExpandWeb_Old
 					}
 				}
 
-				TorlafenMMUpdateErrorInfo info = new TorlafenMMUpdateErrorInfo(ms);
+				AlfaMMUpdateErrorInfo info = new AlfaMMUpdateErrorInfo(ms);
 				// Imports into the fresh vocabularies built above rather than the loaded ones, so
 				// only entries whose hash appeared in the uploaded file are written.
 				trMan.ImportVocabularies(emptyVocs, false, info, true);
-				TorlafenMMCulture folder = SelectedNode.Tag as TorlafenMMCulture;
+				AlfaMMCulture folder = SelectedNode.Tag as AlfaMMCulture;
 				this.PrepareTreeUpdate(trRoot, folder);
 				ev.CreateNextEvent(PresentationEventType.UpdateGridProperties);
 				ev.Message =  Tr.Translate("Finished importing vocabularies using unique IDs.");
@@ -1056,15 +1056,15 @@ namespace ZendeLin.ExpandWeb_Old
 		{
 			try
 			{ 
-				TorlafenVocInfo info = SelectedNode.Tag as TorlafenVocInfo;
-				TorlafenVocabulary voc = new TorlafenVocabulary(info.Culture.LCID, info.Source);
+				AlfaVocInfo info = SelectedNode.Tag as AlfaVocInfo;
+				AlfaVocabulary voc = new AlfaVocabulary(info.Culture.LCID, info.Source);
 
-				TorlafenDataSet dataSetIn = new TorlafenDataSetExcelReader(ms, stream) { ColHeaderRow = 1 }.ReadXls();
+				AlfaDataSet dataSetIn = new AlfaDataSetExcelReader(ms, stream) { ColHeaderRow = 1 }.ReadXls();
 				for (int i = 0; i < dataSetIn.Count; i++)
 				{
 					string orig = dataSetIn.GetString(i, "Original");
 					string trString = dataSetIn.GetString(i, "Translation");
-					TorlafenVocEntry entry = new TorlafenVocEntry(orig);
+					AlfaVocEntry entry = new AlfaVocEntry(orig);
 					entry.Translation = trString;
 					
 					// Accepts a CustomTranslation column by name, or any sheet with exactly three
@@ -1079,17 +1079,17 @@ namespace ZendeLin.ExpandWeb_Old
 						// A missing HashedId is derived from the source and the original text. For
 						// example, source "METAMODEL" and original "Name" give
 						// Sha1Hash("METAMODEL_Name").
-						entry.HashedId = TorlafenDBTranslationManager.Sha1Hash(voc.Source + "_" + entry.Original);
+						entry.HashedId = AlfaDBTranslationManager.Sha1Hash(voc.Source + "_" + entry.Original);
 					}
 					voc.Entries.Add(entry);
 				}
 
-				TorlafenVocabularyArray vocs = new TorlafenVocabularyArray();
+				AlfaVocabularyArray vocs = new AlfaVocabularyArray();
 				vocs.Add(voc);
 
-				TorlafenMMUpdateErrorInfo error = new TorlafenMMUpdateErrorInfo(ms);
+				AlfaMMUpdateErrorInfo error = new AlfaMMUpdateErrorInfo(ms);
 				trMan.ImportVocabularies(vocs, false, error, false);
-				TorlafenVocInfo updatedInfo = trMan.ReadVocabularyInfo(info.Culture.LCID, info.Source);
+				AlfaVocInfo updatedInfo = trMan.ReadVocabularyInfo(info.Culture.LCID, info.Source);
 				
 				if (updatedInfo != null)
 				{
@@ -1107,15 +1107,15 @@ namespace ZendeLin.ExpandWeb_Old
 		public void CmUpdateTranslationVoc(PresentationEvent ev, Stream stream)
 		{
 			XmlReader reader = XmlReader.Create(stream);
-			TorlafenVocInfo info = null;
+			AlfaVocInfo info = null;
 			try
 			{
-				info = SelectedNode.Tag as TorlafenVocInfo;
-				TorlafenVocabulary voc = null;
+				info = SelectedNode.Tag as AlfaVocInfo;
+				AlfaVocabulary voc = null;
 
 				while (reader.Read())
 				{
-					if (reader.NodeType == XmlNodeType.Element && reader.Name == "TorlafenVocabulary")
+					if (reader.NodeType == XmlNodeType.Element && reader.Name == "AlfaVocabulary")
 					{
 						string culture = "";
 						string source = "";
@@ -1141,21 +1141,21 @@ namespace ZendeLin.ExpandWeb_Old
 						// example "1031".
 						if (culture != info.Culture.LCID.ToString())
 						{
-							throw new TorlafenException(String.Format(Tr.Translate("File Culture must be '{0}' ({1})."), info.Culture.LCID.ToString(), info.Culture.DisplayName));
+							throw new AlfaException(String.Format(Tr.Translate("File Culture must be '{0}' ({1})."), info.Culture.LCID.ToString(), info.Culture.DisplayName));
 						}
 						else if (source != info.Source)
 						{
-							throw new TorlafenException(String.Format(Tr.Translate("File Source must be {0}."), info.Source));
+							throw new AlfaException(String.Format(Tr.Translate("File Source must be {0}."), info.Source));
 						}
 
-						voc = new TorlafenVocabulary(info.Culture.LCID, info.Source);
+						voc = new AlfaVocabulary(info.Culture.LCID, info.Source);
 					}
 					else if (reader.NodeType == XmlNodeType.Element && reader.Name == "Entry")
 					{
 						string original = "";
 						string translation = "";
 						string customTranslation = "";
-						TorlafenAccessibility accessibility = TorlafenAccessibility.Default;
+						AlfaAccessibility accessibility = AlfaAccessibility.Default;
 						bool hasAccessibility = false;
 						for (int j = 0; j < reader.AttributeCount; j++)
 						{
@@ -1179,7 +1179,7 @@ namespace ZendeLin.ExpandWeb_Old
 									break;
 							}
 						}
-						TorlafenVocEntry entry = new TorlafenVocEntry(original);
+						AlfaVocEntry entry = new AlfaVocEntry(original);
 						entry.Translation = translation;
 						entry.CustomerTranslation = customTranslation;
 						if (hasAccessibility) entry.Accessibility = accessibility;
@@ -1188,7 +1188,7 @@ namespace ZendeLin.ExpandWeb_Old
 						{
 							// If no TorlafenVocabulary element came before this Entry, voc is
 							// still null here, and both this line and the Add below fail.
-							entry.HashedId = TorlafenDBTranslationManager.Sha1Hash(voc.Source + "_" + entry.Original);
+							entry.HashedId = AlfaDBTranslationManager.Sha1Hash(voc.Source + "_" + entry.Original);
 						}
 
 						voc.Entries.Add(entry);
@@ -1199,13 +1199,13 @@ namespace ZendeLin.ExpandWeb_Old
 				// is created outside the try and has no using block.
 				if (reader != null) reader.Close();
 
-				TorlafenVocabularyArray vocs = new TorlafenVocabularyArray();
+				AlfaVocabularyArray vocs = new AlfaVocabularyArray();
 				vocs.Add(voc);
 
-				TorlafenMMUpdateErrorInfo error = new TorlafenMMUpdateErrorInfo(ms);
+				AlfaMMUpdateErrorInfo error = new AlfaMMUpdateErrorInfo(ms);
 				trMan.ImportVocabularies(vocs, false, error, false);
 
-				TorlafenVocInfo updatedInfo = trMan.ReadVocabularyInfo(info.Culture.LCID, info.Source);
+				AlfaVocInfo updatedInfo = trMan.ReadVocabularyInfo(info.Culture.LCID, info.Source);
 				if (updatedInfo != null)
 				{
 					info.CustomTranslationCount = updatedInfo.CustomTranslationCount;
@@ -1260,7 +1260,7 @@ namespace ZendeLin.ExpandWeb_Old
 			{
 				// Each upload gets a fresh GUID-based temp name, so concurrent or repeated uploads
 				// never overwrite each other's file.
-				string file = TorlafenRunTimeEnv.GetTmpPhysFileName(TorlafenGuid.New() + ".amm");
+				string file = AlfaRunTimeEnv.GetTmpPhysFileName(AlfaGuid.New() + ".amm");
 				using (FileStream fileOutStream = File.OpenWrite(file))
 				{
 					// Rewinds the upload before copying, because the stream may already have been
@@ -1270,16 +1270,16 @@ namespace ZendeLin.ExpandWeb_Old
 					stream.CopyTo(fileOutStream);
 				}
 
-				TorlafenMMUpdateInfo info = TorlafenMMUpdateManager.ReadUpdateFile(file);
+				AlfaMMUpdateInfo info = AlfaMMUpdateManager.ReadUpdateFile(file);
 				info.IgnoreCaseSensitivity = bIgnoreCaseSensitivity;
 				info.IgnoreConfigCulure = bIgnoreConfigCulure;
 				// Runs after both ignore flags are set on the info, so the culture check sees the
 				// caller's choice. Moving it above them would check with the values read from the
 				// file.
-				TorlafenMMUpdateManager.CheckUpdateCulture(info, ModelSource);
+				AlfaMMUpdateManager.CheckUpdateCulture(info, ModelSource);
 				// The update is only recorded as a Pending history entry here. Nothing in this
 				// method applies it to the model.
-				TorlafenMMUpdateManager.CreateUpdateConfigHistoryEntry(ModelSource, info, TorlafenMMUpdateHistoryInfo.State.Pending);
+				AlfaMMUpdateManager.CreateUpdateConfigHistoryEntry(ModelSource, info, AlfaMMUpdateHistoryInfo.State.Pending);
 				PrepareTreeUpdate(trRoot, SelectedNode);
 			}
 			catch (Exception e)
@@ -1289,34 +1289,34 @@ namespace ZendeLin.ExpandWeb_Old
 			}
 		}
 
-		public override void SetPropertyGridObject(TorlafenExplNode aNode)
+		public override void SetPropertyGridObject(AlfaExplNode aNode)
 		{
 			state.GridChanged = true;
 			if (aNode == null || grid == null) return;
 			// The grid is cleared first, so a node with no matching descriptor shows an empty grid
 			// rather than the previous object.
 			grid.SelectedObject = null;
-			TorlafenObjDescriptor aDescr = null;
-			if (aNode.Tag is TorlafenEnvOptions)
+			AlfaObjDescriptor aDescr = null;
+			if (aNode.Tag is AlfaEnvOptions)
 			{
-				aDescr = new TorlafenEnvOptionsDescriptor(grid, (aNode.Tag as TorlafenEnvOptions));
+				aDescr = new AlfaEnvOptionsDescriptor(grid, (aNode.Tag as AlfaEnvOptions));
 			}
-			else if (aNode == mmConfigRoot && aNode.Tag is TorlafenMMUpdateInfo)
+			else if (aNode == mmConfigRoot && aNode.Tag is AlfaMMUpdateInfo)
 			{
 				// Tags are rescanned every time the configuration node is selected, so the
 				// descriptor's tag list reflects the current model.
 				ms.ExpandManager.MetaModelTags.Clear();
-				TorlafenMMDesignManager.RescanTags(ms, ms.ExpandManager.MetaModelTags);
-				aDescr = new TorlafenMMUpdateConfigInfoDescriptor(grid, (aNode.Tag as TorlafenMMUpdateInfo), ms.ExpandManager.MetaModelTags);
+				AlfaMMDesignManager.RescanTags(ms, ms.ExpandManager.MetaModelTags);
+				aDescr = new AlfaMMUpdateConfigInfoDescriptor(grid, (aNode.Tag as AlfaMMUpdateInfo), ms.ExpandManager.MetaModelTags);
 			}
-			else if (aNode.Tag is TorlafenMMUpdateInfo)
+			else if (aNode.Tag is AlfaMMUpdateInfo)
 			{
-				aDescr = new TorlafenMMUpdateInfoDescriptor(grid, (aNode.Tag as TorlafenMMUpdateInfo));
+				aDescr = new AlfaMMUpdateInfoDescriptor(grid, (aNode.Tag as AlfaMMUpdateInfo));
 
 			}
-			else if (aNode.Tag is TorlafenVocInfo)
+			else if (aNode.Tag is AlfaVocInfo)
 			{
-				aDescr = new TorlafenVocInfoDescriptor(grid, (aNode.Tag as TorlafenVocInfo));
+				aDescr = new AlfaVocInfoDescriptor(grid, (aNode.Tag as AlfaVocInfo));
 			}
 			if (aDescr != null)
 			{
@@ -1326,14 +1326,14 @@ namespace ZendeLin.ExpandWeb_Old
 			}
 		}
 
-		public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+		public void OnNodeChanged(object sender, AlfaDEventArgs e)
 		{
 			state.GridChanged = true;
-			TorlafenExplNode node = SelectedNode;
+			AlfaExplNode node = SelectedNode;
 			if (node == null) return;
 			// Only edits to the environment options mark the manager as changed. Many menu entries
 			// are disabled while that flag is set.
-			if (node.Tag is TorlafenEnvOptions)
+			if (node.Tag is AlfaEnvOptions)
 			{
 				ms.ExpandManager.Changed = true;
 			}
@@ -1396,20 +1396,20 @@ namespace ZendeLin.ExpandWeb_Old
 
 		#region Private Fields
 		private const String ModuleName = "UtilDesigner";
-		private TorlafenExplNode root = null;
-		private TorlafenExplNode mmDeployRoot = null;
-		private TorlafenExplNode mmConfigRoot = null;
-		private TorlafenExplNode trRoot = null;
-		private TorlafenExplNode helpMgrRoot = null;
-		private TorlafenExplNode repoMngrRoot = null;
+		private AlfaExplNode root = null;
+		private AlfaExplNode mmDeployRoot = null;
+		private AlfaExplNode mmConfigRoot = null;
+		private AlfaExplNode trRoot = null;
+		private AlfaExplNode helpMgrRoot = null;
+		private AlfaExplNode repoMngrRoot = null;
 
-		private TorlafenMMUpdateInfo updateInfo = null;
-		private TorlafenMMUpdateInfo updateConfigInfo = null;
+		private AlfaMMUpdateInfo updateInfo = null;
+		private AlfaMMUpdateInfo updateConfigInfo = null;
 
-		private TorlafenTranslationManager trMan = null;
+		private AlfaTranslationManager trMan = null;
 
-		private TorlafenVocabularyArray allOriginals = null;
-		private List<TorlafenSourceInfo> allSources = null;
+		private AlfaVocabularyArray allOriginals = null;
+		private List<AlfaSourceInfo> allSources = null;
 		#endregion
 	}
 }

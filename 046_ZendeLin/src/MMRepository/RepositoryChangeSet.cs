@@ -9,7 +9,7 @@ namespace ZendeLin.MMRepository
         public Dictionary<string, RepositoryObjectInfo> Items = [];
 
         public DateTime StartTime;
-        public TorlafenCore.TorlafenMetaModel MetaModel;
+        public AlfaCore.AlfaMetaModel MetaModel;
         public string Comment { get; set; } = "";
 
         public int RepoCreated;

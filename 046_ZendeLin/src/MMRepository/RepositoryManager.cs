@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design;
+using AlfaCore;
+using AlfaCore.Design;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,7 +19,7 @@ namespace ZendeLin.MMRepository
 		public abstract string CurrentBranch { get; }
 		public abstract string RepositoryURL { get; }
 
-		protected abstract void Init(TorlafenModelSource ms, TorlafenUser userInfo, RepositoryConfig scConfig);
+		protected abstract void Init(AlfaModelSource ms, AlfaUser userInfo, RepositoryConfig scConfig);
 
 		protected readonly bool bUseFileEncryption;
 		// PROGRESS Handling **************************************
@@ -124,9 +124,9 @@ namespace ZendeLin.MMRepository
 			TransferProgress?.Invoke(this, e);
 		}
 
-		public const String CLASS_SYNC = "TORLAFEN_MMREPO_SYNC";
+		public const String CLASS_SYNC = "ALFA_MMREPO_SYNC";
 
-		public TorlafenModelSource MS { get; protected set; }
+		public AlfaModelSource MS { get; protected set; }
 		public RepositoryConfig Config { get; protected set; }
 		public String Workspace { get; protected set; }
 		public string RepositoryUser => Config?.UserName;
@@ -165,7 +165,7 @@ namespace ZendeLin.MMRepository
 		/// Any failure reading the definition is logged and treated as inactive; it is never
 		/// thrown.
 		/// </summary>
-		public static bool IsActive(TorlafenModelSource ms)
+		public static bool IsActive(AlfaModelSource ms)
 		{
 			try
 			{
@@ -184,7 +184,7 @@ namespace ZendeLin.MMRepository
 		/// <summary>
 		/// Creates RepositoryManger instance if Repository Integration is activated for the current expand.
 		/// </summary>
-		public static RepositoryManager CreateManager(TorlafenModelSource ms)
+		public static RepositoryManager CreateManager(AlfaModelSource ms)
 		{
 			// Every failure, including the configuration exceptions thrown below, is logged and
 			// turned into a null return. A null therefore means either the integration is off or
@@ -207,13 +207,13 @@ namespace ZendeLin.MMRepository
 				}
 
 				if (string.IsNullOrWhiteSpace(repDef.Config))
-					throw new TorlafenSystemException(Tr.Translate("Repository configuration name is not specified."));
+					throw new AlfaSystemException(Tr.Translate("Repository configuration name is not specified."));
 
 				// Looks up the configuration by name, ignoring case. GetDefinition has already
 				// checked that such an entry exists with resolved Branch and Repository values.
 				var cfg = repDef.Configurations.Find(c => c.Name.Equals(repDef.Config, StringComparison.OrdinalIgnoreCase));
 				if (cfg == null)
-					throw new TorlafenSystemException(string.Format(Tr.Translate("Repository configuration '{0}' not found."), repDef.Config));
+					throw new AlfaSystemException(string.Format(Tr.Translate("Repository configuration '{0}' not found."), repDef.Config));
 
 				LogHelper.WriteDebug(LogSubjects.MM, string.Format(Tr.Translate("Repository {0} activated"), repDef.Config));
 
@@ -226,7 +226,7 @@ namespace ZendeLin.MMRepository
 				
 				// Also throws when the loaded type does not derive from RepositoryManager.
 				if(!(Activator.CreateInstance(libType) is RepositoryManager repo))
-					throw new TorlafenSystemException(Tr.Translate("Repository Manager could not be created."));
+					throw new AlfaSystemException(Tr.Translate("Repository Manager could not be created."));
 				LogHelper.WriteDebug(LogSubjects.MM, string.Format(Tr.Translate("Repository Manager '{0}' created"), "CyriZa.GIT.GitRepositoryManager,CyriZa"));
 
 				// Init must run before the manager is returned, because CurrentBranch,
@@ -242,10 +242,10 @@ namespace ZendeLin.MMRepository
 			}
 		}
 
-		protected static RepositoryIntegration GetDefinition(TorlafenModelSource ms)
+		protected static RepositoryIntegration GetDefinition(AlfaModelSource ms)
 		{
 			// Returns null when the definition is missing or empty, or when XML parsing fails.
-			TorlafenXmlObject aDef = ms.ViewManager.GetXmlObjectDef("RepositoryIntegration");
+			AlfaXmlObject aDef = ms.ViewManager.GetXmlObjectDef("RepositoryIntegration");
 			if (aDef == null || String.IsNullOrWhiteSpace(aDef.XmlDef))
 				return null;
 			try
@@ -325,12 +325,12 @@ namespace ZendeLin.MMRepository
 			return true;
 		}
 
-		public List<IDefAttributes> GetLocalObjects(TorlafenMetaModelInfo mmInfo)
+		public List<IDefAttributes> GetLocalObjects(AlfaMetaModelInfo mmInfo)
 		{
 			// FullIfEmpty is false, so an empty filter yields no objects rather than the full
 			// metamodel.
 			mmInfo.Filter = new IxviDexInfoFilter { FullIfEmpty = false };
-			var metamodel = TorlafenMMDesignManager.GetFilteredMetaModel(MS, mmInfo, MS.ExpandManager.IsDeveloper);
+			var metamodel = AlfaMMDesignManager.GetFilteredMetaModel(MS, mmInfo, MS.ExpandManager.IsDeveloper);
 
 			return metamodel.GetAllObjectsInSingleArray();
 		}
@@ -351,8 +351,8 @@ namespace ZendeLin.MMRepository
 		{
 			// Objects marked Invisible are hidden from non-developers. Anything not
 			// ITorlafenDesignLightInfo is never a repository object.
-			if (obj is ITorlafenDesignLightInfo aInfo)
-				return MS.ExpandManager.IsDeveloper || aInfo.Accessibility != TorlafenAccessibility.Invisible;
+			if (obj is IAlfaDesignLightInfo aInfo)
+				return MS.ExpandManager.IsDeveloper || aInfo.Accessibility != AlfaAccessibility.Invisible;
 
 			return false;
 		}
@@ -365,7 +365,7 @@ namespace ZendeLin.MMRepository
 				return IsRepoObject(info.Object);
 			else if (!String.IsNullOrWhiteSpace(info.RepoContent) &&
 					 AccessibilityUtils.ReadAccessibilityFromObjectXml(info.RepoContent, out var accessibility))
-				return MS.ExpandManager.IsDeveloper || accessibility != TorlafenAccessibility.Invisible;
+				return MS.ExpandManager.IsDeveloper || accessibility != AlfaAccessibility.Invisible;
 			return false;
 		}
 
@@ -462,7 +462,7 @@ namespace ZendeLin.MMRepository
 				roInfo.RepoLastUpdate != roInfo.Object.RepoLastUpdate() &&
 				!string.IsNullOrWhiteSpace(roInfo.RepoContent))
 			{
-				XmlSerializableUtils.ReadXml((ITorlafenXmlSerializable)anObj, roInfo.RepoContent);
+				XmlSerializableUtils.ReadXml((IAlfaXmlSerializable)anObj, roInfo.RepoContent);
 
 				anObj.Changed = true;
 				MS.ExpandManager.Changed = true;
@@ -497,7 +497,7 @@ namespace ZendeLin.MMRepository
 			// Does nothing when the timestamps match, which avoids a needless save.
 			if(info.RepoLastUpdate != info.Object.RepoLastUpdate()) 
 			{
-				XmlSerializableUtils.ReadXml((ITorlafenXmlSerializable)info.Object, info.RepoContent);
+				XmlSerializableUtils.ReadXml((IAlfaXmlSerializable)info.Object, info.RepoContent);
 
 				info.Object.Changed = true;
 				MS.ExpandManager.Changed = true;
@@ -594,19 +594,19 @@ namespace ZendeLin.MMRepository
 		/// but unchanged. Items matching none are left out. Categories name the operations allowed
 		/// on each row.
 		/// </summary>
-		public TorlafenDataSet CreateChangesDataSet(RepositoryChangeSet changeSet)
+		public AlfaDataSet CreateChangesDataSet(RepositoryChangeSet changeSet)
 		{
-			TorlafenDataSet gsDsChanges = new TorlafenDataSet();
+			AlfaDataSet gsDsChanges = new AlfaDataSet();
 			gsDsChanges.IsTree = true;
 
-			gsDsChanges.AddColumn(@"Group", TorlafenValueType.String, false);
-			gsDsChanges.AddColumn(@"Locked", TorlafenValueType.Boolean, true);
-			gsDsChanges.AddColumn(@"ObjectType", TorlafenValueType.String, true);
-			gsDsChanges.AddColumn(@"ObjectName", TorlafenValueType.String, true);
-			gsDsChanges.AddColumn(@"Accessibility", TorlafenValueType.String, true);
-			gsDsChanges.AddColumn(@"Changed", TorlafenValueType.String, true);
+			gsDsChanges.AddColumn(@"Group", AlfaValueType.String, false);
+			gsDsChanges.AddColumn(@"Locked", AlfaValueType.Boolean, true);
+			gsDsChanges.AddColumn(@"ObjectType", AlfaValueType.String, true);
+			gsDsChanges.AddColumn(@"ObjectName", AlfaValueType.String, true);
+			gsDsChanges.AddColumn(@"Accessibility", AlfaValueType.String, true);
+			gsDsChanges.AddColumn(@"Changed", AlfaValueType.String, true);
 
-			gsDsChanges.Info = new TorlafenDataSetInfo();
+			gsDsChanges.Info = new AlfaDataSetInfo();
 			gsDsChanges.Info.CreateColInfo(@"", gsDsChanges.GetColIndex(@"Group"));
 			gsDsChanges.Info.CreateColInfo(Tr.Translate(@"Locked"), gsDsChanges.GetColIndex(@"Locked"));
 			gsDsChanges.Info.CreateColInfo(Tr.Translate(@"Object Type"), gsDsChanges.GetColIndex(@"ObjectType"));
@@ -614,13 +614,13 @@ namespace ZendeLin.MMRepository
 			gsDsChanges.Info.CreateColInfo(Tr.Translate(@"Accessibility"), gsDsChanges.GetColIndex(@"Accessibility"));
 			gsDsChanges.Info.CreateColInfo(Tr.Translate(@"Changed"), gsDsChanges.GetColIndex(@"Changed"));
 
-			TorlafenDataSetRow newRow_pc = gsDsChanges.AddEmptyRow();
+			AlfaDataSetRow newRow_pc = gsDsChanges.AddEmptyRow();
 			newRow_pc.Values[gsDsChanges.GetColIndex(@"Group")].Set(Tr.Translate("Pending Changes"));
 
-			TorlafenDataSetRow newRow_conf = gsDsChanges.AddEmptyRow();
+			AlfaDataSetRow newRow_conf = gsDsChanges.AddEmptyRow();
 			newRow_conf.Values[gsDsChanges.GetColIndex(@"Group")].Set(Tr.Translate("Conflicts"));
 
-			TorlafenDataSetRow newRow_lc = gsDsChanges.AddEmptyRow();
+			AlfaDataSetRow newRow_lc = gsDsChanges.AddEmptyRow();
 			newRow_lc.Values[gsDsChanges.GetColIndex(@"Group")].Set(Tr.Translate("Locked unchanged Objects"));
 
 			if (changeSet != null)
@@ -629,7 +629,7 @@ namespace ZendeLin.MMRepository
 				{
 					// Newly created objects count as locked even though they hold no lock.
 					var is_locked = IsCheckedOutForEdit(item) || item.Operation == RepositoryObjectOperations.DB_CREATED;
-					TorlafenDataSetRow newRow_sub = null;
+					AlfaDataSetRow newRow_sub = null;
 					if (item.HasConflict)
 					{
 						newRow_sub = newRow_conf.CreateSubRow();
@@ -637,9 +637,9 @@ namespace ZendeLin.MMRepository
 						newRow_sub.AddCategory(OPER_COMPARE);
 						newRow_sub.AddCategory(OPER_KEEPLOCAL);
 						newRow_sub.AddCategory(OPER_TAKEREMOTE);
-						newRow_sub.RowInfo = new TorlafenDataSetRowInfo();
-						newRow_sub.RowInfo.BgColor = TorlafenGuiScheme.CurrentScheme.ErrorBackColor;
-						newRow_sub.RowInfo.FgColor = TorlafenGuiScheme.CurrentScheme.ErrorForeColor;
+						newRow_sub.RowInfo = new AlfaDataSetRowInfo();
+						newRow_sub.RowInfo.BgColor = AlfaGuiScheme.CurrentScheme.ErrorBackColor;
+						newRow_sub.RowInfo.FgColor = AlfaGuiScheme.CurrentScheme.ErrorForeColor;
 
 						newRow_sub.Values[gsDsChanges.GetColIndex(@"Locked")].Set(is_locked);
 						newRow_sub.Values[gsDsChanges.GetColIndex(@"ObjectType")].Set(item.ObjectType);
@@ -653,7 +653,7 @@ namespace ZendeLin.MMRepository
 						newRow_sub.AddCategory(OPER_CHECKIN);
 						newRow_sub.AddCategory(OPER_LOCK);
 						newRow_sub.AddCategory(OPER_UNDO);
-						newRow_sub.RowInfo = new TorlafenDataSetRowInfo();
+						newRow_sub.RowInfo = new AlfaDataSetRowInfo();
 
 						newRow_sub.Values[gsDsChanges.GetColIndex(@"Locked")].Set(is_locked);
 						newRow_sub.Values[gsDsChanges.GetColIndex(@"ObjectType")].Set(item.ObjectType);
@@ -665,7 +665,7 @@ namespace ZendeLin.MMRepository
 						newRow_sub = newRow_pc.CreateSubRow();
 						newRow_sub.Tag = item;
 						newRow_sub.AddCategory(OPER_UPDATE);
-						newRow_sub.RowInfo = new TorlafenDataSetRowInfo();
+						newRow_sub.RowInfo = new AlfaDataSetRowInfo();
 
 						newRow_sub.Values[gsDsChanges.GetColIndex(@"Locked")].Set(is_locked);
 						newRow_sub.Values[gsDsChanges.GetColIndex(@"ObjectType")].Set(item.ObjectType);
@@ -677,9 +677,9 @@ namespace ZendeLin.MMRepository
 						newRow_sub = newRow_lc.CreateSubRow();
 						newRow_sub.Tag = item;
 						newRow_sub.AddCategory(OPER_UNLOCK);
-						newRow_sub.RowInfo = new TorlafenDataSetRowInfo();
-						newRow_sub.RowInfo.BgColor = TorlafenGuiScheme.CurrentScheme.WarningBackColor;
-						newRow_sub.RowInfo.FgColor = TorlafenGuiScheme.CurrentScheme.WarningForeColor;
+						newRow_sub.RowInfo = new AlfaDataSetRowInfo();
+						newRow_sub.RowInfo.BgColor = AlfaGuiScheme.CurrentScheme.WarningBackColor;
+						newRow_sub.RowInfo.FgColor = AlfaGuiScheme.CurrentScheme.WarningForeColor;
 						newRow_sub.Values[gsDsChanges.GetColIndex(@"Locked")].Set(true);
 						newRow_sub.Values[gsDsChanges.GetColIndex(@"ObjectType")].Set(item.ObjectType);
 						newRow_sub.Values[gsDsChanges.GetColIndex(@"ObjectName")].Set(item.TechName);
@@ -688,7 +688,7 @@ namespace ZendeLin.MMRepository
 
 					if (newRow_sub != null)
 					{
-						if (item.Object is ITorlafenDesignLightInfo aDef)
+						if (item.Object is IAlfaDesignLightInfo aDef)
 							newRow_sub.Values[gsDsChanges.GetColIndex(@"Accessibility")].Set((object)aDef.Accessibility);
 					}
 				}

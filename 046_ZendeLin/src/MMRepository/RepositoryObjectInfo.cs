@@ -25,7 +25,7 @@ namespace ZendeLin.MMRepository
         public RepositoryObjectOperations Operation { get; set; }
         public RepositoryObjectInfo ConflictObject { get; set; }
 
-        public TorlafenCore.TorlafenMMUpdateObjectInfo DeletedObject { get; set; }
+        public AlfaCore.AlfaMMUpdateObjectInfo DeletedObject { get; set; }
 
         public override bool Equals(object obj)
         {

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
@@ -14,8 +14,8 @@ namespace EvlaVex.License
 
         private void GetUniqueSystemIdentifierForm_Load(object sender, EventArgs e)
         {
-            if (TorlafenRunTimeEnv.ModelSource != null && TorlafenRunTimeEnv.ModelSource.DB != null)
-                this.txtIdBox.Text = TorlafenRunTimeEnv.ModelSource.DB.GetGlobalIdSystemPart().ToString();
+            if (AlfaRunTimeEnv.ModelSource != null && AlfaRunTimeEnv.ModelSource.DB != null)
+                this.txtIdBox.Text = AlfaRunTimeEnv.ModelSource.DB.GetGlobalIdSystemPart().ToString();
         }
     }
 }

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Linq;
 using System.Reflection;
@@ -118,7 +118,7 @@ namespace EvlaVex.ParserTests
     {
         public static string GetConnectionString()
         {
-            TorlafenMSAlias alias = TorlafenRunTimeEnv.Alias;
+            AlfaMSAlias alias = AlfaRunTimeEnv.Alias;
             string keysalt = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             CryptoProvider crypto = new CryptoProvider(keysalt, keysalt);
             ConnectionStringDetails details = new ConnectionStringDetails
@@ -128,7 +128,7 @@ namespace EvlaVex.ParserTests
                 DbUser = alias.DatabaseUserName,
                 DbPassword = alias.DatabaseUserPassword
             };
-            if (alias.DatabaseDriver == TorlafenDbDriverType.Oracle)
+            if (alias.DatabaseDriver == AlfaDbDriverType.Oracle)
             {
                 if (int.TryParse(alias.DatabasePort, out int port))
                 {

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Providers.Bridge;
+using AlfaCore;
+using AlfaCore.Providers.Bridge;
 using ZendeLin;
 using FenriDor.Providers.Redis;
 using BellaTra;
@@ -19,11 +19,11 @@ namespace EvlaVex.RedisService
 {
     public partial class RedisServiceDlg : Form
     {
-        TorlafenModelSource _modelSource;   // model source
-        TorlafenMetaModelInfo _metaModelInfo; // meta model info
-        ITorlafenMMStorageManagerBridge _storageManager; // storage manager
+        AlfaModelSource _modelSource;   // model source
+        AlfaMetaModelInfo _metaModelInfo; // meta model info
+        IAlfaMMStorageManagerBridge _storageManager; // storage manager
         IProviderMM _provider; // mm provider
-        readonly TorlafenMetaModelInfo.Contents _contents; // read or write contents
+        readonly AlfaMetaModelInfo.Contents _contents; // read or write contents
         string[] _metaModelInfoArray = { "All" ,"ContainsEnvOptions", "ContainsClassModel", "ContainsDbExtensions",
                                         "ContainsMultiCultures", "ContainsAPICultures", "ContainsPresentationModel",
                                         "ContainsPublications", "ContainsReports", "ContainsEventTemplates", "ContainsWorkflows",
@@ -59,7 +59,7 @@ namespace EvlaVex.RedisService
         private const int REDIS_CONNECT_TIME_OUT = 6000;
         private const int REDIS_SYNC_TIME_OUT = 1000000; //ms
 
-        public RedisServiceDlg(TorlafenModelSource modelSource)
+        public RedisServiceDlg(AlfaModelSource modelSource)
         {
             InitializeComponent();
             _modelSource = modelSource;
@@ -83,13 +83,13 @@ namespace EvlaVex.RedisService
                     UnreachableServerAction = ServerEnumerationStrategy.UnreachableServerActionOptions.Throw
                 };
 
-                var redisService = new TorlafenRedisMMStorage(new RedisDatabase(redisConnection, new NewtonsoftSerializer(), strategy, db: _redisConfiguration.Database, maxValueLength: _redisConfiguration.MaxValueLength, _redisConfiguration.KeyPrefix));
-                _provider = new TorlafenRedisProviderMM(redisService);
+                var redisService = new AlfaRedisMMStorage(new RedisDatabase(redisConnection, new NewtonsoftSerializer(), strategy, db: _redisConfiguration.Database, maxValueLength: _redisConfiguration.MaxValueLength, _redisConfiguration.KeyPrefix));
+                _provider = new AlfaRedisProviderMM(redisService);
             }
             catch (Exception ex)
             {
                 LogHelper.WriteDebug(LogSubjects.CoreTreatMessage, ex.Message, ex);
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
                 Dispose();
             }
         }
@@ -99,9 +99,9 @@ namespace EvlaVex.RedisService
         {
             if (!Equals(cmbxMetaModel.SelectedItem,"All"))
             {
-                _metaModelInfo = new TorlafenMetaModelInfo()
+                _metaModelInfo = new AlfaMetaModelInfo()
                 {
-                    Type = _modelSource.ExpandManager.IsDeveloper ? TorlafenMetaModelInfo.Types.DevMetaModel : TorlafenMetaModelInfo.Types.AdoMetaModel,
+                    Type = _modelSource.ExpandManager.IsDeveloper ? AlfaMetaModelInfo.Types.DevMetaModel : AlfaMetaModelInfo.Types.AdoMetaModel,
                     ContainsEnvOptions = Equals(cmbxMetaModel.SelectedItem, "ContainsEnvOptions") ? true : false,
                     ContainsClassModel = Equals(cmbxMetaModel.SelectedItem, "ContainsClassModel") ? true : false,
                     ContainsDbExtensions = Equals(cmbxMetaModel.SelectedItem, "ContainsDbExtensions") ? true : false,
@@ -125,11 +125,11 @@ namespace EvlaVex.RedisService
                     FullIfEmpty = false
                 };
 
-                var source = TorlafenMMDesignManager.GetFilteredMetaModel(_modelSource, _metaModelInfo, _modelSource.ExpandManager.IsDeveloper);
-                _storageManager = new TorlafenMMStorageManagerBridge(_modelSource, _provider, source);
+                var source = AlfaMMDesignManager.GetFilteredMetaModel(_modelSource, _metaModelInfo, _modelSource.ExpandManager.IsDeveloper);
+                _storageManager = new AlfaMMStorageManagerBridge(_modelSource, _provider, source);
             }
             else
-                _storageManager = new TorlafenMMStorageManagerBridge(_modelSource, _provider);
+                _storageManager = new AlfaMMStorageManagerBridge(_modelSource, _provider);
 
         }
 
@@ -170,12 +170,12 @@ namespace EvlaVex.RedisService
                 double duration = (DateTime.Now - startTime).TotalMilliseconds; // Đo thời gian chạy
 
                 // Hiển thị thời gian chạy lên giao diện
-                TorlafenGui.ShowInfo("Excecution Time: " + duration.ToString() + " ms");
+                AlfaGui.ShowInfo("Excecution Time: " + duration.ToString() + " ms");
             }
             catch (Exception ex)
             {
                 LogHelper.WriteDebug(LogSubjects.CoreTreatMessage, ex.Message, ex);
-                TorlafenGui.ShowError(ex.Message);
+                AlfaGui.ShowError(ex.Message);
             }
             finally
             {
@@ -185,7 +185,7 @@ namespace EvlaVex.RedisService
 
         private void RemoveMetaModel()
         {
-            if (TorlafenGui.ShowWarningYesNo("Are you sure you want to delete this data from redis"))
+            if (AlfaGui.ShowWarningYesNo("Are you sure you want to delete this data from redis"))
             {
                 InitMetaModel();
                 if (!Equals(cmbxMetaModel.SelectedItem, "All"))
@@ -195,7 +195,7 @@ namespace EvlaVex.RedisService
                 else
                 {
                     _storageManager.RemoveAllMetaModel();
-                    TorlafenGui.ShowInfo(Tr.Translate("The selected data(s) has been deleted successfully."));
+                    AlfaGui.ShowInfo(Tr.Translate("The selected data(s) has been deleted successfully."));
                 }
             }
         }
@@ -206,12 +206,12 @@ namespace EvlaVex.RedisService
             if (!Equals(cmbxMetaModel.SelectedItem, "All"))
             {
                 _storageManager.WriteMetaModel(_metaModelInfo);
-                TorlafenGui.ShowInfo(Tr.Translate("The selected data has been readed successfully."));
+                AlfaGui.ShowInfo(Tr.Translate("The selected data has been readed successfully."));
             }
             else
             {
                 _storageManager.WriteAllMetaModel();
-                TorlafenGui.ShowInfo(Tr.Translate("All datas has been readed successfully."));
+                AlfaGui.ShowInfo(Tr.Translate("All datas has been readed successfully."));
             }
 
         }
@@ -221,12 +221,12 @@ namespace EvlaVex.RedisService
             if (!Equals(cmbxMetaModel.SelectedItem, "All"))
             {
                 _storageManager.ReadMetaModel(_metaModelInfo);
-                TorlafenGui.ShowInfo(Tr.Translate("The selected data has been readed successfully."));
+                AlfaGui.ShowInfo(Tr.Translate("The selected data has been readed successfully."));
             }
             else
             {
                 _storageManager.ReadAllMetaModel();
-                TorlafenGui.ShowInfo(Tr.Translate("All datas has been readed successfully."));
+                AlfaGui.ShowInfo(Tr.Translate("All datas has been readed successfully."));
             }
         }
 

@@ -1,7 +1,7 @@
 using System;
 using System.Web;
 using System.Reflection;
-using TorlafenCore;
+using AlfaCore;
 using System.Collections.Specialized;
 using PrideRen;
 using System.Collections.Generic;
@@ -135,7 +135,7 @@ namespace TelbeVo.AjaxReflection
         /// </summary>
         static void ThrowException()
         {
-            throw new AjaxReflectionMapException(TorlafenCore.Tr.Translate("Invalid parameter"));
+            throw new AjaxReflectionMapException(AlfaCore.Tr.Translate("Invalid parameter"));
         }
 
 

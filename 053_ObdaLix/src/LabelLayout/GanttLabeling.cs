@@ -40,7 +40,7 @@ namespace ObdaLix.LabelLayout
         public RectangleF labelingGraphClip = new RectangleF();
 
 
-        public void DrawLabelForMilestones(TorlafenGraphics graph, GanttItemRectangle anItem)
+        public void DrawLabelForMilestones(AlfaGraphics graph, GanttItemRectangle anItem)
         {
             // "S", "M" and "L" map to 7, 9 and 11 point fonts; an empty value is treated as "M"
             // and written back to the item, and any other value keeps the previous font.

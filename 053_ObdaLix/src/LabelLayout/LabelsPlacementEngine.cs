@@ -20,7 +20,7 @@ namespace ObdaLix.LabelLayout
         /// </summary>
         /// <param name="source">Collections with items to place label for. Item2 is the label's size</param>
         /// <param name="labelBoxPadding">padding to be added to each side of the label</param>
-        public ICollection<(ObdaLixObject Item, TorlafenDRect? Label)> PlaceLabels(ICollection<(ObdaLixObject Item, TorlafenDSize? LabelSize)> source, double labelBoxPadding)
+        public ICollection<(ObdaLixObject Item, AlfaDRect? Label)> PlaceLabels(ICollection<(ObdaLixObject Item, AlfaDSize? LabelSize)> source, double labelBoxPadding)
         {
             LayoutGraph g = new DefaultLayoutGraph();
             ILabelLayoutFactory labelFactory = LayoutGraphUtilities.GetLabelFactory(g);
@@ -101,7 +101,7 @@ namespace ObdaLix.LabelLayout
             labeling.ApplyLayout(g);
 
 
-            var result = new List<ValueTuple<ObdaLixObject, TorlafenDRect?>>();
+            var result = new List<ValueTuple<ObdaLixObject, AlfaDRect?>>();
             var rects = new List<YRectangle>();
             // Only item nodes are read back; cage nodes never appear in the result, and the result
             // keeps the source order.
@@ -131,7 +131,7 @@ namespace ObdaLix.LabelLayout
 
                 rects.Add(placedLabel);
 
-                var r = new TorlafenDRect(placedLabel.X, placedLabel.Y, placedLabel.Width, placedLabel.Height);
+                var r = new AlfaDRect(placedLabel.X, placedLabel.Y, placedLabel.Width, placedLabel.Height);
                 result.Add((row, r));
             }
 

@@ -170,7 +170,7 @@ static public class InNodeModeLayoutMaker
 
     void setupGrid(
       PartitionGrid grd,
-      TorlafenDRect aPadding
+      AlfaDRect aPadding
       )
       {
       foreach(var row in grd.Rows)
@@ -244,11 +244,11 @@ static public class InNodeModeLayoutMaker
           // Grows the container until the items fit or a count or size limit is hit. Each grid
           // cell is the largest child plus padding on both sides; e.g. largest child 40x20 with
           // padding 5 gives 50x30 cells.
-          case TorlafenDiagramNodeInNodeResizeModel.AfterMaxZoomOutExpandGroupNode:
+          case AlfaDiagramNodeInNodeResizeModel.AfterMaxZoomOutExpandGroupNode:
             {
-            (var containerSize, var containerColumns, var containerRows, var countedItems) = RectangleContainerPacker.PackItemsInflatingContainer(new TorlafenDSize(maxItemWidth + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding, maxItemHeight + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding),
+            (var containerSize, var containerColumns, var containerRows, var countedItems) = RectangleContainerPacker.PackItemsInflatingContainer(new AlfaDSize(maxItemWidth + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding, maxItemHeight + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding),
                                                                                                                                                   itemCount,
-                                                                                                                                                  new TorlafenDSize(availableFreeSpaceWidth, availableFreeSpaceHeight),
+                                                                                                                                                  new AlfaDSize(availableFreeSpaceWidth, availableFreeSpaceHeight),
                                                                                                                                                   groupLO.NodeInNodeMaximalNumberOfChildNodes,
                                                                                                                                                   groupLO.NodeInNodeMaximalContainterNodeSize
                                                                                                                                                   );
@@ -276,7 +276,7 @@ static public class InNodeModeLayoutMaker
             // here become column and row counts of the grid in that order.
             var grid = new PartitionGrid(containerColumns, containerRows);
 
-            var gridPadding = TorlafenDRect.FromLTRB(groupLO.NodeInNodeChildNodePadding,
+            var gridPadding = AlfaDRect.FromLTRB(groupLO.NodeInNodeChildNodePadding,
                                                  groupLO.NodeInNodeChildNodePadding,
                                                  groupLO.NodeInNodeChildNodePadding,
                                                  groupLO.NodeInNodeChildNodePadding);
@@ -307,16 +307,16 @@ static public class InNodeModeLayoutMaker
             }
           // Keeps the container size and shrinks the children so more fit, but never below the
           // minimal child size, or the largest child size if that is smaller.
-          case TorlafenDiagramNodeInNodeResizeModel.AfterMaxZoomOutScaleGroupNode:
+          case AlfaDiagramNodeInNodeResizeModel.AfterMaxZoomOutScaleGroupNode:
             {
             var minimumItemWidth = Math.Min(groupLO.NodeInNodeMinimalChildNodeSize, maxItemWidth);
             var minimumItemHeight = Math.Min(groupLO.NodeInNodeMinimalChildNodeSize, maxItemHeight);
             // A non-positive maximal child count means no limit, so all children are allowed.
             var nodeInNodeMaxItems = Math.Min(itemCount, groupLO.NodeInNodeMaximalNumberOfChildNodes > 0 ? groupLO.NodeInNodeMaximalNumberOfChildNodes : itemCount);
-            (var containerSize, var containerColumns, var containerRows, var countedItems) = RectangleContainerPacker.PackShrinkingItems(new TorlafenDSize(maxItemWidth + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding, maxItemHeight + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding),
+            (var containerSize, var containerColumns, var containerRows, var countedItems) = RectangleContainerPacker.PackShrinkingItems(new AlfaDSize(maxItemWidth + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding, maxItemHeight + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding),
                                                                                                                                          itemCount,
-                                                                                                                                         new TorlafenDSize(availableFreeSpaceWidth, availableFreeSpaceHeight),
-                                                                                                                                         new TorlafenDSize(minimumItemWidth + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding, minimumItemHeight + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding),
+                                                                                                                                         new AlfaDSize(availableFreeSpaceWidth, availableFreeSpaceHeight),
+                                                                                                                                         new AlfaDSize(minimumItemWidth + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding, minimumItemHeight + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding),
                                                                                                                                          nodeInNodeMaxItems
                                                                                                                                          );
             setupNodeSize(groupNode, groupLO.Width, groupLO.Height);
@@ -327,7 +327,7 @@ static public class InNodeModeLayoutMaker
               {
               var grid = new PartitionGrid(containerColumns, containerRows);
 
-              var gridPadding = TorlafenDRect.FromLTRB(groupLO.NodeInNodeChildNodePadding,
+              var gridPadding = AlfaDRect.FromLTRB(groupLO.NodeInNodeChildNodePadding,
                                                    groupLO.NodeInNodeChildNodePadding,
                                                    groupLO.NodeInNodeChildNodePadding,
                                                    groupLO.NodeInNodeChildNodePadding);
@@ -359,11 +359,11 @@ static public class InNodeModeLayoutMaker
             }
           // Keeps both the container and the child sizes; only the children that fit at their
           // largest size are shown.
-          case TorlafenDiagramNodeInNodeResizeModel.KeepGroupNodeSizeAndMoveInnerContent:
+          case AlfaDiagramNodeInNodeResizeModel.KeepGroupNodeSizeAndMoveInnerContent:
             {
-            (var fittingCount, var containerColumns, var containerRows) = RectangleContainerPacker.CountItemsFittingIntoContainer(new TorlafenDSize(maxItemWidth + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding, maxItemHeight + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding),
+            (var fittingCount, var containerColumns, var containerRows) = RectangleContainerPacker.CountItemsFittingIntoContainer(new AlfaDSize(maxItemWidth + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding, maxItemHeight + groupLO.NodeInNodeChildNodePadding + groupLO.NodeInNodeChildNodePadding),
                                                                                                                                   itemCount,
-                                                                                                                                  new TorlafenDSize(availableFreeSpaceWidth, availableFreeSpaceHeight)
+                                                                                                                                  new AlfaDSize(availableFreeSpaceWidth, availableFreeSpaceHeight)
                                                                                                                                   );
 
             setupNodeSize(groupNode, groupLO.Width, groupLO.Height);
@@ -372,7 +372,7 @@ static public class InNodeModeLayoutMaker
             // and no children are added.
             var grid = new PartitionGrid(containerColumns, containerRows);
 
-            var gridPadding = TorlafenDRect.FromLTRB(groupLO.NodeInNodeChildNodePadding,
+            var gridPadding = AlfaDRect.FromLTRB(groupLO.NodeInNodeChildNodePadding,
                                                  groupLO.NodeInNodeChildNodePadding,
                                                  groupLO.NodeInNodeChildNodePadding,
                                                  groupLO.NodeInNodeChildNodePadding);

@@ -19,7 +19,7 @@ static public class RectangleContainerPacker
   /// first row and the number placed. Zero items or a zero cell size returns the initial container
   /// with zero counts.
   /// </summary>
-  public static ValueTuple<TorlafenDSize, int, int, int> PackItemsInflatingContainer(TorlafenDSize anItemSize, int anItemsCount, TorlafenDSize anInitialContainerSize, int aStopInflatingAfterCount, TorlafenDSize aMaxContainerSize)
+  public static ValueTuple<AlfaDSize, int, int, int> PackItemsInflatingContainer(AlfaDSize anItemSize, int anItemsCount, AlfaDSize anInitialContainerSize, int aStopInflatingAfterCount, AlfaDSize aMaxContainerSize)
     {
     var itemW = anItemSize.Width;
     var itemH = anItemSize.Height;
@@ -180,7 +180,7 @@ static public class RectangleContainerPacker
     var containerRows = keepRows.Last() < itemW ? keepRows.Count - 1 : keepRows.Count;
     var containedItems = totalCountedItems - anItemsCount;
 
-    return (new TorlafenDSize(containerWidth, containerHeight),
+    return (new AlfaDSize(containerWidth, containerHeight),
             containerRows,
             rowsCount,
             containedItems);
@@ -191,7 +191,7 @@ static public class RectangleContainerPacker
   /// count and items per row of the same arrangement. Zero items or a zero cell size returns the
   /// item count with zero rows and columns; a container lower than one cell returns all zeros.
   /// </summary>
-  public static ValueTuple<int, int, int> CountItemsFittingIntoContainer(TorlafenDSize anItemSize, int anItemsCount, TorlafenDSize aContainerSize)
+  public static ValueTuple<int, int, int> CountItemsFittingIntoContainer(AlfaDSize anItemSize, int anItemsCount, AlfaDSize aContainerSize)
     {
     var itemW = anItemSize.Width;
     var itemH = anItemSize.Height;
@@ -247,7 +247,7 @@ static public class RectangleContainerPacker
 
     // Packing just the fitting items into a container sized from one cell recomputes the grid
     // shape; the count limit equals the item count, so growing is never stopped by count.
-    var (_, containerRows, colsCount, _) = PackItemsInflatingContainer(anItemSize, totalCountedItems, TorlafenDSize.Empty, totalCountedItems, TorlafenDSize.Empty);
+    var (_, containerRows, colsCount, _) = PackItemsInflatingContainer(anItemSize, totalCountedItems, AlfaDSize.Empty, totalCountedItems, AlfaDSize.Empty);
     return (totalCountedItems, containerRows, colsCount);
     }
 
@@ -256,7 +256,7 @@ static public class RectangleContainerPacker
   /// are needed. The minimum size is first brought to the initial cell's aspect ratio, so cells
   /// shrink evenly. Any zero input returns zero counts.
   /// </summary>
-  public static ValueTuple<TorlafenDSize, int, int, int> PackShrinkingItems(TorlafenDSize anInitialItemSize, int anItemsCount, TorlafenDSize aContainerSize, TorlafenDSize aMinimumItemSize, int aMaxItemsCount)
+  public static ValueTuple<AlfaDSize, int, int, int> PackShrinkingItems(AlfaDSize anInitialItemSize, int anItemsCount, AlfaDSize aContainerSize, AlfaDSize aMinimumItemSize, int aMaxItemsCount)
     {
     if(anInitialItemSize.Width == 0 ||
       anInitialItemSize.Height == 0 ||
@@ -272,7 +272,7 @@ static public class RectangleContainerPacker
 
     var scaleFactor = Math.Min(aMinimumItemSize.Width / anInitialItemSize.Width,
                                aMinimumItemSize.Height / anInitialItemSize.Height);
-    aMinimumItemSize = new TorlafenDSize(anInitialItemSize.Width * scaleFactor,
+    aMinimumItemSize = new AlfaDSize(anInitialItemSize.Width * scaleFactor,
                                      anInitialItemSize.Height * scaleFactor);
 
     var initialColumns = (int)Math.Floor(aContainerSize.Width / aMinimumItemSize.Width);
@@ -290,7 +290,7 @@ static public class RectangleContainerPacker
                                                                                                                        initialCount,
                                                                                                                        aContainerSize,
                                                                                                                        aMaxItemsCount,
-                                                                                                                       TorlafenDSize.Empty);
+                                                                                                                       AlfaDSize.Empty);
 
     // The container did not need to grow, so the full-size cells already fit.
     if(Math.Abs(inflatedContainerSize.Width - aContainerSize.Width) < doubleEpsilon
@@ -304,7 +304,7 @@ static public class RectangleContainerPacker
                                 ? aContainerSize.Width / inflatedContainerSize.Width
                                 : aContainerSize.Height / inflatedContainerSize.Height;
 
-    return (new TorlafenDSize(anInitialItemSize.Width * containerScale,
+    return (new AlfaDSize(anInitialItemSize.Width * containerScale,
                           anInitialItemSize.Height * containerScale),
             containerColumns,
             CoundEdRows,

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 using FenriDor.Providers.InMemoryCache.MetaModels;
@@ -13,11 +13,11 @@ namespace FenriDor.Providers.InMemoryCache
     /// no data itself, and every call forwards the original content unchanged, so each handler's
     /// own content check still applies.
     /// </summary>
-    public sealed class TorlafenInMemoryCacheProvider : ProviderMMBase
+    public sealed class AlfaInMemoryCacheProvider : ProviderMMBase
     {
-        private TorlafenMetaModel _metaModel;
-        private TorlafenModelSource _modelSource;
-        private TorlafenModelSourceManager _modelSourceManager;
+        private AlfaMetaModel _metaModel;
+        private AlfaModelSource _modelSource;
+        private AlfaModelSourceManager _modelSourceManager;
 
         private readonly ProviderMMBase _envOptionsProvider;
         private readonly ProviderMMBase _multiCulturesProvider;
@@ -39,82 +39,82 @@ namespace FenriDor.Providers.InMemoryCache
         /// Each instance builds its own set of handlers, so two cache providers share no in-memory
         /// state through these fields.
         /// </summary>
-        public TorlafenInMemoryCacheProvider()
+        public AlfaInMemoryCacheProvider()
         {
-            _envOptionsProvider = new TorlafenInMemoryEnvOptionsProvider();
-            _multiCulturesProvider = new TorlafenInMemoryMultiCulturesProvider();
-            _classModelProvider = new TorlafenInMemoryClassModelProvider();
-            _presentationModelProvider = new TorlafenInMemoryPresentationModelProvider();
-            _iconsProvider = new TorlafenInMemoryIconsProvider();
-            _diagramsProvider = new TorlafenInMemoryDiagramsProvider();
-            _publicationsProvider = new TorlafenInMemoryPublicationsProvider();
-            _reportsProvider = new TorlafenInMemoryReportsProvider();
-            _workflowsProvider = new TorlafenInMemoryWorkflowsProvider();
-            _adifSchemesProvider = new TorlafenInMemoryADIFSchemesProvider();
-            _dbExtensionsProvider = new TorlafenInMemoryDbExtensionsProvider();
-            _vocabulariesProvider = new TorlafenInMemoryVocabulariesProvider();
-            _referenceDataProvider = new TorlafenInMemoryReferenceDataProvider();
-            _aemf_TemplatesProvider = new TorlafenInMemoryAEMF_TemplatesProvider();
-            _dataWorkbenchesProvider = new TorlafenInMemoryDataWorkbenchesProvider();
+            _envOptionsProvider = new AlfaInMemoryEnvOptionsProvider();
+            _multiCulturesProvider = new AlfaInMemoryMultiCulturesProvider();
+            _classModelProvider = new AlfaInMemoryClassModelProvider();
+            _presentationModelProvider = new AlfaInMemoryPresentationModelProvider();
+            _iconsProvider = new AlfaInMemoryIconsProvider();
+            _diagramsProvider = new AlfaInMemoryDiagramsProvider();
+            _publicationsProvider = new AlfaInMemoryPublicationsProvider();
+            _reportsProvider = new AlfaInMemoryReportsProvider();
+            _workflowsProvider = new AlfaInMemoryWorkflowsProvider();
+            _adifSchemesProvider = new AlfaInMemoryADIFSchemesProvider();
+            _dbExtensionsProvider = new AlfaInMemoryDbExtensionsProvider();
+            _vocabulariesProvider = new AlfaInMemoryVocabulariesProvider();
+            _referenceDataProvider = new AlfaInMemoryReferenceDataProvider();
+            _aemf_TemplatesProvider = new AlfaInMemoryAEMF_TemplatesProvider();
+            _dataWorkbenchesProvider = new AlfaInMemoryDataWorkbenchesProvider();
         }
 
         // Dictionary에 값 넣기
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            switch ((TorlafenMetaModelInfo.Contents)content)
+            switch ((AlfaMetaModelInfo.Contents)content)
             {
                 // The meta-model info is treated as one set and cannot be written as a single
                 // value, so it always throws here.
-                case TorlafenMetaModelInfo.Contents.MetaModelInfo: // 일단은 무조건 한 세트로 저장
+                case AlfaMetaModelInfo.Contents.MetaModelInfo: // 일단은 무조건 한 세트로 저장
                     throw new NotImplementedException();    // 한 개의 값으로 생성하지 않음
 
-                case TorlafenMetaModelInfo.Contents.EnvironmentOption:
+                case AlfaMetaModelInfo.Contents.EnvironmentOption:
                     return _envOptionsProvider.CreateAsync<T>(content, value, key);
 
                 // MultiCulture and ScreenMessage share one handler. That handler is given the
                 // original content value and must accept both.
-                case TorlafenMetaModelInfo.Contents.MultiCulture:
+                case AlfaMetaModelInfo.Contents.MultiCulture:
                     return _multiCulturesProvider.CreateAsync<T>(content, value, key);
-                case TorlafenMetaModelInfo.Contents.ScreenMessage:
+                case AlfaMetaModelInfo.Contents.ScreenMessage:
                     return _multiCulturesProvider.CreateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.ClassModel:
+                case AlfaMetaModelInfo.Contents.ClassModel:
                     return _classModelProvider.CreateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.PresentationModel:
+                case AlfaMetaModelInfo.Contents.PresentationModel:
                     return _presentationModelProvider.CreateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.Icons:
+                case AlfaMetaModelInfo.Contents.Icons:
                     return _iconsProvider.CreateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.Diagrams:
+                case AlfaMetaModelInfo.Contents.Diagrams:
                     return _diagramsProvider.CreateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.Publications:
+                case AlfaMetaModelInfo.Contents.Publications:
                     return _publicationsProvider.CreateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.Reports:
+                case AlfaMetaModelInfo.Contents.Reports:
                     return _reportsProvider.CreateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.Workflows:
+                case AlfaMetaModelInfo.Contents.Workflows:
                     return _workflowsProvider.CreateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.ADIFSchemes:
+                case AlfaMetaModelInfo.Contents.ADIFSchemes:
                     return _adifSchemesProvider.CreateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.DbExtensions:
+                case AlfaMetaModelInfo.Contents.DbExtensions:
                     return _dbExtensionsProvider.CreateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.Vocabularies:
+                case AlfaMetaModelInfo.Contents.Vocabularies:
                     return _vocabulariesProvider.CreateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.ReferenceData:
+                case AlfaMetaModelInfo.Contents.ReferenceData:
                     return _referenceDataProvider.CreateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.AEMF_Templates:
+                case AlfaMetaModelInfo.Contents.AEMF_Templates:
                     return _aemf_TemplatesProvider.CreateAsync<T>(content, value, key);
                 
-                case TorlafenMetaModelInfo.Contents.DataWorkbenches:
+                case AlfaMetaModelInfo.Contents.DataWorkbenches:
                     return _dataWorkbenchesProvider.CreateAsync<T>(content, value, key);
 
                 // Contents values with no case here throw NotImplementedException. This is a
@@ -129,60 +129,60 @@ namespace FenriDor.Providers.InMemoryCache
         /// Uses the same routing table as Create. A new Contents value needs a case added in all
         /// four methods.
         /// </summary>
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            switch ((TorlafenMetaModelInfo.Contents)content)
+            switch ((AlfaMetaModelInfo.Contents)content)
             {
                 // Deleting the meta-model info as a single item is not supported either.
-                case TorlafenMetaModelInfo.Contents.MetaModelInfo: // 일단은 무조건 한 세트로 저장
+                case AlfaMetaModelInfo.Contents.MetaModelInfo: // 일단은 무조건 한 세트로 저장
                     throw new NotImplementedException();    // 한 개의 값으로 생성하지 않음
 
-                case TorlafenMetaModelInfo.Contents.EnvironmentOption:
+                case AlfaMetaModelInfo.Contents.EnvironmentOption:
                     return _envOptionsProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.MultiCulture:
+                case AlfaMetaModelInfo.Contents.MultiCulture:
                     return _multiCulturesProvider.DeleteAsync(content, key);
                 // Deletes for ScreenMessage reach the same handler as MultiCulture.
-                case TorlafenMetaModelInfo.Contents.ScreenMessage:
+                case AlfaMetaModelInfo.Contents.ScreenMessage:
                     return _multiCulturesProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.ClassModel:
+                case AlfaMetaModelInfo.Contents.ClassModel:
                     return _classModelProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.PresentationModel:
+                case AlfaMetaModelInfo.Contents.PresentationModel:
                     return _presentationModelProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.Icons:
+                case AlfaMetaModelInfo.Contents.Icons:
                     return _iconsProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.Diagrams:
+                case AlfaMetaModelInfo.Contents.Diagrams:
                     return _diagramsProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.Publications:
+                case AlfaMetaModelInfo.Contents.Publications:
                     return _publicationsProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.Reports:
+                case AlfaMetaModelInfo.Contents.Reports:
                     return _reportsProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.Workflows:
+                case AlfaMetaModelInfo.Contents.Workflows:
                     return _workflowsProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.ADIFSchemes:
+                case AlfaMetaModelInfo.Contents.ADIFSchemes:
                     return _adifSchemesProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.DbExtensions:
+                case AlfaMetaModelInfo.Contents.DbExtensions:
                     return _dbExtensionsProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.Vocabularies:
+                case AlfaMetaModelInfo.Contents.Vocabularies:
                     return _vocabulariesProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.ReferenceData:
+                case AlfaMetaModelInfo.Contents.ReferenceData:
                     return _referenceDataProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.AEMF_Templates:
+                case AlfaMetaModelInfo.Contents.AEMF_Templates:
                     return _aemf_TemplatesProvider.DeleteAsync(content, key);
 
-                case TorlafenMetaModelInfo.Contents.DataWorkbenches:
+                case AlfaMetaModelInfo.Contents.DataWorkbenches:
                     return _dataWorkbenchesProvider.DeleteAsync(content, key);
 
                 default:
@@ -193,60 +193,60 @@ namespace FenriDor.Providers.InMemoryCache
         /// <summary>
         /// defType passes through untouched. Each handler decides which tags it accepts.
         /// </summary>
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            switch ((TorlafenMetaModelInfo.Contents)content)
+            switch ((AlfaMetaModelInfo.Contents)content)
             {
                 // The meta-model info cannot be read as a single item through this path.
-                case TorlafenMetaModelInfo.Contents.MetaModelInfo: // 일단은 무조건 한 세트로 저장
+                case AlfaMetaModelInfo.Contents.MetaModelInfo: // 일단은 무조건 한 세트로 저장
                     throw new NotImplementedException();    // 한 개의 값으로 생성하지 않음
 
-                case TorlafenMetaModelInfo.Contents.EnvironmentOption:
+                case AlfaMetaModelInfo.Contents.EnvironmentOption:
                     return _envOptionsProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.MultiCulture:
+                case AlfaMetaModelInfo.Contents.MultiCulture:
                     return _multiCulturesProvider.RetrieveAsync<T>(content, key, defType);
                 // Reads for ScreenMessage are served by the MultiCulture handler.
-                case TorlafenMetaModelInfo.Contents.ScreenMessage:
+                case AlfaMetaModelInfo.Contents.ScreenMessage:
                     return _multiCulturesProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.ClassModel:
+                case AlfaMetaModelInfo.Contents.ClassModel:
                     return _classModelProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.PresentationModel:
+                case AlfaMetaModelInfo.Contents.PresentationModel:
                     return _presentationModelProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.Icons:
+                case AlfaMetaModelInfo.Contents.Icons:
                     return _iconsProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.Diagrams:
+                case AlfaMetaModelInfo.Contents.Diagrams:
                     return _diagramsProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.Publications:
+                case AlfaMetaModelInfo.Contents.Publications:
                     return _publicationsProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.Reports:
+                case AlfaMetaModelInfo.Contents.Reports:
                     return _reportsProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.Workflows:
+                case AlfaMetaModelInfo.Contents.Workflows:
                     return _workflowsProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.ADIFSchemes:
+                case AlfaMetaModelInfo.Contents.ADIFSchemes:
                     return _adifSchemesProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.DbExtensions:
+                case AlfaMetaModelInfo.Contents.DbExtensions:
                     return _dbExtensionsProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.Vocabularies:
+                case AlfaMetaModelInfo.Contents.Vocabularies:
                     return _vocabulariesProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.ReferenceData:
+                case AlfaMetaModelInfo.Contents.ReferenceData:
                     return _referenceDataProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.AEMF_Templates:
+                case AlfaMetaModelInfo.Contents.AEMF_Templates:
                     return _aemf_TemplatesProvider.RetrieveAsync<T>(content, key, defType);
 
-                case TorlafenMetaModelInfo.Contents.DataWorkbenches:
+                case AlfaMetaModelInfo.Contents.DataWorkbenches:
                     return _dataWorkbenchesProvider.RetrieveAsync<T>(content, key, defType);
 
                 default:
@@ -255,62 +255,62 @@ namespace FenriDor.Providers.InMemoryCache
         }
 
         // Dictionary에 해당하는 키의 value를 업데이트
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            switch ((TorlafenMetaModelInfo.Contents)content)
+            switch ((AlfaMetaModelInfo.Contents)content)
             {
                 // Updating the meta-model info piecewise is rejected, the same as creating it.
-                case TorlafenMetaModelInfo.Contents.MetaModelInfo: // 일단은 무조건 한 세트로 저장
+                case AlfaMetaModelInfo.Contents.MetaModelInfo: // 일단은 무조건 한 세트로 저장
                     throw new NotImplementedException();    // 한 개의 값으로 생성하지 않음
 
-                case TorlafenMetaModelInfo.Contents.EnvironmentOption:
+                case AlfaMetaModelInfo.Contents.EnvironmentOption:
                     return _envOptionsProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.MultiCulture:
+                case AlfaMetaModelInfo.Contents.MultiCulture:
                     return _multiCulturesProvider.UpdateAsync<T>(content, value, key);
 
                 // Updates for ScreenMessage also go to the MultiCulture handler, keeping all four
                 // operations consistent for this content.
-                case TorlafenMetaModelInfo.Contents.ScreenMessage:
+                case AlfaMetaModelInfo.Contents.ScreenMessage:
                     return _multiCulturesProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.ClassModel:
+                case AlfaMetaModelInfo.Contents.ClassModel:
                     return _classModelProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.PresentationModel:
+                case AlfaMetaModelInfo.Contents.PresentationModel:
                     return _presentationModelProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.Icons:
+                case AlfaMetaModelInfo.Contents.Icons:
                     return _iconsProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.Diagrams:
+                case AlfaMetaModelInfo.Contents.Diagrams:
                     return _diagramsProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.Publications:
+                case AlfaMetaModelInfo.Contents.Publications:
                     return _publicationsProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.Reports:
+                case AlfaMetaModelInfo.Contents.Reports:
                     return _reportsProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.Workflows:
+                case AlfaMetaModelInfo.Contents.Workflows:
                     return _workflowsProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.ADIFSchemes:
+                case AlfaMetaModelInfo.Contents.ADIFSchemes:
                     return _adifSchemesProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.DbExtensions:
+                case AlfaMetaModelInfo.Contents.DbExtensions:
                     return _dbExtensionsProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.Vocabularies:
+                case AlfaMetaModelInfo.Contents.Vocabularies:
                     return _vocabulariesProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.ReferenceData:
+                case AlfaMetaModelInfo.Contents.ReferenceData:
                     return _referenceDataProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.AEMF_Templates:
+                case AlfaMetaModelInfo.Contents.AEMF_Templates:
                     return _aemf_TemplatesProvider.UpdateAsync<T>(content, value, key);
 
-                case TorlafenMetaModelInfo.Contents.DataWorkbenches:
+                case AlfaMetaModelInfo.Contents.DataWorkbenches:
                     return _dataWorkbenchesProvider.UpdateAsync<T>(content, value, key);
 
                 // Unrouted content throws before any handler is called, so no partial write

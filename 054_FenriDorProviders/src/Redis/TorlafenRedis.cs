@@ -1,9 +1,9 @@
 using QuanoLix;
 using QuanoLix.Widgets;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.Events;
-using TorlafenCore.ReferenceData;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.Events;
+using AlfaCore.ReferenceData;
 using StackExchange.Redis.Extensions.Core.Abstractions;
 
 namespace FenriDor.Providers.Redis
@@ -14,7 +14,7 @@ namespace FenriDor.Providers.Redis
     /// so calls through a Dictionary or IDictionary reference reach the empty base dictionary
     /// instead of Redis.
     /// </summary>
-    public class TorlafenRedisMMService<TValue> : Dictionary<string, TValue>
+    public class AlfaRedisMMService<TValue> : Dictionary<string, TValue>
     {
         private readonly IRedisDatabase redisDatabase;
         private readonly object lockObject = new();
@@ -24,7 +24,7 @@ namespace FenriDor.Providers.Redis
         /// </summary>
         private readonly string prefixInRedis = "redis";
 
-        public TorlafenRedisMMService(
+        public AlfaRedisMMService(
             IRedisDatabase redisDatabaseConnection,
             string redisPrefix)
         {
@@ -35,7 +35,7 @@ namespace FenriDor.Providers.Redis
         /// <summary>
         /// capacity is accepted but not used; it is not passed to the base dictionary either.
         /// </summary>
-        public TorlafenRedisMMService(
+        public AlfaRedisMMService(
             IRedisDatabase redisDatabaseConnection,
             string redisPrefix,
             int capacity)
@@ -203,116 +203,116 @@ namespace FenriDor.Providers.Redis
     /// same META_MODEL_PREFIX, so the same key in two kinds addresses the same Redis entry, and
     /// Count, Keys and Values return the same set for every kind.
     /// </summary>
-    public class TorlafenRedisMMStorage
+    public class AlfaRedisMMStorage
     {
         /// <summary>
         /// Prefix put before each key; for example key "Customer" is stored as
         /// "MetaModel_Customer".
         /// </summary>
         public const string META_MODEL_PREFIX = "MetaModel_";
-        public readonly TorlafenRedisMMService<TorlafenEnvOptions> EnvOptions;
-        public readonly TorlafenRedisMMService<TorlafenMultiCultureManager> MultiCultureManager;
-        public readonly TorlafenRedisMMService<TorlafenClassArray> ClassArray;
-        public readonly TorlafenRedisMMService<TorlafenEnumArray> EnumArray;
-        public readonly TorlafenRedisMMService<TorlafenPropertyGroupArray> PropertyGroupArray;
-        public readonly TorlafenRedisMMService<TorlafenAppDefArray> ApplicationArray;
-        public readonly TorlafenRedisMMService<TorlafenExplorerDefArray> ExplorerArray;
-        public readonly TorlafenRedisMMService<TorlafenWorkSpaceDefArray> WorkSpaceArray;
-        public readonly TorlafenRedisMMService<TorlafenViewDefArray> ViewArray;
+        public readonly AlfaRedisMMService<AlfaEnvOptions> EnvOptions;
+        public readonly AlfaRedisMMService<AlfaMultiCultureManager> MultiCultureManager;
+        public readonly AlfaRedisMMService<AlfaClassArray> ClassArray;
+        public readonly AlfaRedisMMService<AlfaEnumArray> EnumArray;
+        public readonly AlfaRedisMMService<AlfaPropertyGroupArray> PropertyGroupArray;
+        public readonly AlfaRedisMMService<AlfaAppDefArray> ApplicationArray;
+        public readonly AlfaRedisMMService<AlfaExplorerDefArray> ExplorerArray;
+        public readonly AlfaRedisMMService<AlfaWorkSpaceDefArray> WorkSpaceArray;
+        public readonly AlfaRedisMMService<AlfaViewDefArray> ViewArray;
         /// <summary>
         /// EditViewArray and CustomEditorArray share ViewArray's type and prefix, so all three read
         /// and write the same entries.
         /// </summary>
-        public readonly TorlafenRedisMMService<TorlafenViewDefArray> EditViewArray;
-        public readonly TorlafenRedisMMService<TorlafenViewDefArray> CustomEditorArray;
-        public readonly TorlafenRedisMMService<TorlafenClassSettingsArray> ClassSettingsArray;
-        public readonly TorlafenRedisMMService<TorlafenPresentationDefArray> PresentationArray;
-        public readonly TorlafenRedisMMService<TorlafenStateMonitorDefArray> MonitorArray;
-        public readonly TorlafenRedisMMService<TorlafenXmlObjectArray> XmlObjectArray;
-        public readonly TorlafenRedisMMService<TorlafenBFunctionArray> BusinessFunctionArray;
-        public readonly TorlafenRedisMMService<TorlafenObjectViewDefArray> ObjectViewArray;
-        public readonly TorlafenRedisMMService<TorlafenTextTemplateArray> TextTemplateArray;
-        public readonly TorlafenRedisMMService<TorlafenIconGroupDefArray> IconGroupArray;
-        public readonly TorlafenRedisMMService<TorlafenWizardDefArray> WizardArray;
-        public readonly TorlafenRedisMMService<TorlafenViewSchemeArray> ViewSchemeArray;
-        public readonly TorlafenRedisMMService<TorlafenSolutionManagerDefArray> SolutionManagerArray;
-        public readonly TorlafenRedisMMService<TorlafenSelectorDefArray> SelectorArray;
-        public readonly TorlafenRedisMMService<DecisionTreeDefArray> DecisionTreeArray;
-        public readonly TorlafenRedisMMService<VisualizationItemArray> VisualizationItemArray;
-        public readonly TorlafenRedisMMService<TorlafenGuiSchemeArray> GuiSchemeArray;
-        public readonly TorlafenRedisMMService<TorlafenWidgetArray> WidgetArray;
-        public readonly TorlafenRedisMMService<TorlafenConditionDefArray> ConditionArray;
-        public readonly TorlafenRedisMMService<TorlafenActionDefArray> ActionArray;
-        public readonly TorlafenRedisMMService<TorlafenDiagramArray> DiagramArray;
-        public readonly TorlafenRedisMMService<TorlafenDiagramDescriptionArray> DiagramDefinitionArray;
-        public readonly TorlafenRedisMMService<TorlafenIconArray> IconArray;
-        public readonly TorlafenRedisMMService<TorlafenReportArray> ReportArray;
-        public readonly TorlafenRedisMMService<TorlafenReportFolderArray> ReportFolderArray;
-        public readonly TorlafenRedisMMService<TorlafenPublicationDefArray> PublicationArray;
-        public readonly TorlafenRedisMMService<TorlafenWorkflowTemplateArray> WorkflowArray;
-        public readonly TorlafenRedisMMService<AEMF_EventTemplateArray> EventTemplateArray;
-        public readonly TorlafenRedisMMService<TorlafenDbViewArray> DbViewArray;
-        public readonly TorlafenRedisMMService<ADIF_SchemeArray> ADIF_SchemeArray;
-        public readonly TorlafenRedisMMService<ReferenceDataObjectArray> ReferenceDataObjectArray;
-        public readonly TorlafenRedisMMService<TorlafenVocabularyArray> VocabularyArray;
-        public readonly TorlafenRedisMMService<TorlafenVocUpdateHistoryInfoArray> VocUpdateHistoryInfoArray;
-        public readonly TorlafenRedisMMService<TorlafenDesignTemplateOriginals> DesignTemplateOriginals;
-        public readonly TorlafenRedisMMService<DataWorkbenchDefArray> DataWorkbenchArray;
+        public readonly AlfaRedisMMService<AlfaViewDefArray> EditViewArray;
+        public readonly AlfaRedisMMService<AlfaViewDefArray> CustomEditorArray;
+        public readonly AlfaRedisMMService<AlfaClassSettingsArray> ClassSettingsArray;
+        public readonly AlfaRedisMMService<AlfaPresentationDefArray> PresentationArray;
+        public readonly AlfaRedisMMService<AlfaStateMonitorDefArray> MonitorArray;
+        public readonly AlfaRedisMMService<AlfaXmlObjectArray> XmlObjectArray;
+        public readonly AlfaRedisMMService<AlfaBFunctionArray> BusinessFunctionArray;
+        public readonly AlfaRedisMMService<AlfaObjectViewDefArray> ObjectViewArray;
+        public readonly AlfaRedisMMService<AlfaTextTemplateArray> TextTemplateArray;
+        public readonly AlfaRedisMMService<AlfaIconGroupDefArray> IconGroupArray;
+        public readonly AlfaRedisMMService<AlfaWizardDefArray> WizardArray;
+        public readonly AlfaRedisMMService<AlfaViewSchemeArray> ViewSchemeArray;
+        public readonly AlfaRedisMMService<AlfaSolutionManagerDefArray> SolutionManagerArray;
+        public readonly AlfaRedisMMService<AlfaSelectorDefArray> SelectorArray;
+        public readonly AlfaRedisMMService<DecisionTreeDefArray> DecisionTreeArray;
+        public readonly AlfaRedisMMService<VisualizationItemArray> VisualizationItemArray;
+        public readonly AlfaRedisMMService<AlfaGuiSchemeArray> GuiSchemeArray;
+        public readonly AlfaRedisMMService<AlfaWidgetArray> WidgetArray;
+        public readonly AlfaRedisMMService<AlfaConditionDefArray> ConditionArray;
+        public readonly AlfaRedisMMService<AlfaActionDefArray> ActionArray;
+        public readonly AlfaRedisMMService<AlfaDiagramArray> DiagramArray;
+        public readonly AlfaRedisMMService<AlfaDiagramDescriptionArray> DiagramDefinitionArray;
+        public readonly AlfaRedisMMService<AlfaIconArray> IconArray;
+        public readonly AlfaRedisMMService<AlfaReportArray> ReportArray;
+        public readonly AlfaRedisMMService<AlfaReportFolderArray> ReportFolderArray;
+        public readonly AlfaRedisMMService<AlfaPublicationDefArray> PublicationArray;
+        public readonly AlfaRedisMMService<AlfaWorkflowTemplateArray> WorkflowArray;
+        public readonly AlfaRedisMMService<AEMF_EventTemplateArray> EventTemplateArray;
+        public readonly AlfaRedisMMService<AlfaDbViewArray> DbViewArray;
+        public readonly AlfaRedisMMService<ADIF_SchemeArray> ADIF_SchemeArray;
+        public readonly AlfaRedisMMService<ReferenceDataObjectArray> ReferenceDataObjectArray;
+        public readonly AlfaRedisMMService<AlfaVocabularyArray> VocabularyArray;
+        public readonly AlfaRedisMMService<AlfaVocUpdateHistoryInfoArray> VocUpdateHistoryInfoArray;
+        public readonly AlfaRedisMMService<AlfaDesignTemplateOriginals> DesignTemplateOriginals;
+        public readonly AlfaRedisMMService<DataWorkbenchDefArray> DataWorkbenchArray;
         
         /// <summary>
         /// Exposed so callers can reach Redis directly, outside the per-kind services.
         /// </summary>
         public readonly IRedisDatabase RedisDatabase;
 
-        public TorlafenRedisMMStorage(IRedisDatabase redisDatabase)
+        public AlfaRedisMMStorage(IRedisDatabase redisDatabase)
         {
             RedisDatabase = redisDatabase;
-            EnvOptions = new TorlafenRedisMMService<TorlafenEnvOptions>(redisDatabase, META_MODEL_PREFIX);
-            MultiCultureManager = new TorlafenRedisMMService<TorlafenMultiCultureManager>(redisDatabase, META_MODEL_PREFIX);
-            ClassArray = new TorlafenRedisMMService<TorlafenClassArray>(redisDatabase, META_MODEL_PREFIX);
-            EnumArray = new TorlafenRedisMMService<TorlafenEnumArray>(redisDatabase, META_MODEL_PREFIX);
-            PropertyGroupArray = new TorlafenRedisMMService<TorlafenPropertyGroupArray>(redisDatabase, META_MODEL_PREFIX);
-            ApplicationArray = new TorlafenRedisMMService<TorlafenAppDefArray>(redisDatabase, META_MODEL_PREFIX);
-            ExplorerArray = new TorlafenRedisMMService<TorlafenExplorerDefArray>(redisDatabase, META_MODEL_PREFIX);
-            WorkSpaceArray = new TorlafenRedisMMService<TorlafenWorkSpaceDefArray>(redisDatabase, META_MODEL_PREFIX);
-            ViewArray = new TorlafenRedisMMService<TorlafenViewDefArray>(redisDatabase, META_MODEL_PREFIX);
-            EditViewArray = new TorlafenRedisMMService<TorlafenViewDefArray>(redisDatabase, META_MODEL_PREFIX);
-            CustomEditorArray = new TorlafenRedisMMService<TorlafenViewDefArray>(redisDatabase, META_MODEL_PREFIX);
+            EnvOptions = new AlfaRedisMMService<AlfaEnvOptions>(redisDatabase, META_MODEL_PREFIX);
+            MultiCultureManager = new AlfaRedisMMService<AlfaMultiCultureManager>(redisDatabase, META_MODEL_PREFIX);
+            ClassArray = new AlfaRedisMMService<AlfaClassArray>(redisDatabase, META_MODEL_PREFIX);
+            EnumArray = new AlfaRedisMMService<AlfaEnumArray>(redisDatabase, META_MODEL_PREFIX);
+            PropertyGroupArray = new AlfaRedisMMService<AlfaPropertyGroupArray>(redisDatabase, META_MODEL_PREFIX);
+            ApplicationArray = new AlfaRedisMMService<AlfaAppDefArray>(redisDatabase, META_MODEL_PREFIX);
+            ExplorerArray = new AlfaRedisMMService<AlfaExplorerDefArray>(redisDatabase, META_MODEL_PREFIX);
+            WorkSpaceArray = new AlfaRedisMMService<AlfaWorkSpaceDefArray>(redisDatabase, META_MODEL_PREFIX);
+            ViewArray = new AlfaRedisMMService<AlfaViewDefArray>(redisDatabase, META_MODEL_PREFIX);
+            EditViewArray = new AlfaRedisMMService<AlfaViewDefArray>(redisDatabase, META_MODEL_PREFIX);
+            CustomEditorArray = new AlfaRedisMMService<AlfaViewDefArray>(redisDatabase, META_MODEL_PREFIX);
             // Built in a different order from the field list; the order does not matter, since the
             // constructors only store their arguments.
-            WidgetArray = new TorlafenRedisMMService<TorlafenWidgetArray>(redisDatabase, META_MODEL_PREFIX);
-            ClassSettingsArray = new TorlafenRedisMMService<TorlafenClassSettingsArray>(redisDatabase, META_MODEL_PREFIX);
-            PresentationArray = new TorlafenRedisMMService<TorlafenPresentationDefArray>(redisDatabase, META_MODEL_PREFIX);
-            MonitorArray = new TorlafenRedisMMService<TorlafenStateMonitorDefArray>(redisDatabase, META_MODEL_PREFIX);
-            XmlObjectArray = new TorlafenRedisMMService<TorlafenXmlObjectArray>(redisDatabase, META_MODEL_PREFIX);
-            BusinessFunctionArray = new TorlafenRedisMMService<TorlafenBFunctionArray>(redisDatabase, META_MODEL_PREFIX);
-            ObjectViewArray = new TorlafenRedisMMService<TorlafenObjectViewDefArray>(redisDatabase, META_MODEL_PREFIX);
-            TextTemplateArray = new TorlafenRedisMMService<TorlafenTextTemplateArray>(redisDatabase, META_MODEL_PREFIX);
-            IconGroupArray = new TorlafenRedisMMService<TorlafenIconGroupDefArray>(redisDatabase, META_MODEL_PREFIX);
-            WizardArray = new TorlafenRedisMMService<TorlafenWizardDefArray>(redisDatabase, META_MODEL_PREFIX);
-            ViewSchemeArray = new TorlafenRedisMMService<TorlafenViewSchemeArray>(redisDatabase, META_MODEL_PREFIX);
-            SolutionManagerArray = new TorlafenRedisMMService<TorlafenSolutionManagerDefArray>(redisDatabase, META_MODEL_PREFIX);
-            SelectorArray = new TorlafenRedisMMService<TorlafenSelectorDefArray>(redisDatabase, META_MODEL_PREFIX);
-            DecisionTreeArray = new TorlafenRedisMMService<DecisionTreeDefArray>(redisDatabase, META_MODEL_PREFIX);
-            VisualizationItemArray = new TorlafenRedisMMService<VisualizationItemArray>(redisDatabase, META_MODEL_PREFIX);
-            GuiSchemeArray = new TorlafenRedisMMService<TorlafenGuiSchemeArray>(redisDatabase, META_MODEL_PREFIX);
-            ConditionArray = new TorlafenRedisMMService<TorlafenConditionDefArray>(redisDatabase, META_MODEL_PREFIX);
-            ActionArray = new TorlafenRedisMMService<TorlafenActionDefArray>(redisDatabase, META_MODEL_PREFIX);
-            DiagramArray = new TorlafenRedisMMService<TorlafenDiagramArray>(redisDatabase, META_MODEL_PREFIX);
-            DiagramDefinitionArray = new TorlafenRedisMMService<TorlafenDiagramDescriptionArray>(redisDatabase, META_MODEL_PREFIX);
-            IconArray = new TorlafenRedisMMService<TorlafenIconArray>(redisDatabase, META_MODEL_PREFIX);
-            ReportArray = new TorlafenRedisMMService<TorlafenReportArray>(redisDatabase, META_MODEL_PREFIX);
-            ReportFolderArray = new TorlafenRedisMMService<TorlafenReportFolderArray>(redisDatabase, META_MODEL_PREFIX);
-            PublicationArray = new TorlafenRedisMMService<TorlafenPublicationDefArray>(redisDatabase, META_MODEL_PREFIX);
-            WorkflowArray = new TorlafenRedisMMService<TorlafenWorkflowTemplateArray>(redisDatabase, META_MODEL_PREFIX);
-            EventTemplateArray = new TorlafenRedisMMService<AEMF_EventTemplateArray>(redisDatabase, META_MODEL_PREFIX);
-            DbViewArray = new TorlafenRedisMMService<TorlafenDbViewArray>(redisDatabase, META_MODEL_PREFIX);
-            ADIF_SchemeArray = new TorlafenRedisMMService<ADIF_SchemeArray>(redisDatabase, META_MODEL_PREFIX);
-            ReferenceDataObjectArray = new TorlafenRedisMMService<ReferenceDataObjectArray>(redisDatabase, META_MODEL_PREFIX);
-            VocabularyArray = new TorlafenRedisMMService<TorlafenVocabularyArray>(redisDatabase, META_MODEL_PREFIX);
-            VocUpdateHistoryInfoArray = new TorlafenRedisMMService<TorlafenVocUpdateHistoryInfoArray>(redisDatabase, META_MODEL_PREFIX);
-            DesignTemplateOriginals = new TorlafenRedisMMService<TorlafenDesignTemplateOriginals>(redisDatabase, META_MODEL_PREFIX);
-            DataWorkbenchArray = new TorlafenRedisMMService<DataWorkbenchDefArray>(redisDatabase, META_MODEL_PREFIX);
+            WidgetArray = new AlfaRedisMMService<AlfaWidgetArray>(redisDatabase, META_MODEL_PREFIX);
+            ClassSettingsArray = new AlfaRedisMMService<AlfaClassSettingsArray>(redisDatabase, META_MODEL_PREFIX);
+            PresentationArray = new AlfaRedisMMService<AlfaPresentationDefArray>(redisDatabase, META_MODEL_PREFIX);
+            MonitorArray = new AlfaRedisMMService<AlfaStateMonitorDefArray>(redisDatabase, META_MODEL_PREFIX);
+            XmlObjectArray = new AlfaRedisMMService<AlfaXmlObjectArray>(redisDatabase, META_MODEL_PREFIX);
+            BusinessFunctionArray = new AlfaRedisMMService<AlfaBFunctionArray>(redisDatabase, META_MODEL_PREFIX);
+            ObjectViewArray = new AlfaRedisMMService<AlfaObjectViewDefArray>(redisDatabase, META_MODEL_PREFIX);
+            TextTemplateArray = new AlfaRedisMMService<AlfaTextTemplateArray>(redisDatabase, META_MODEL_PREFIX);
+            IconGroupArray = new AlfaRedisMMService<AlfaIconGroupDefArray>(redisDatabase, META_MODEL_PREFIX);
+            WizardArray = new AlfaRedisMMService<AlfaWizardDefArray>(redisDatabase, META_MODEL_PREFIX);
+            ViewSchemeArray = new AlfaRedisMMService<AlfaViewSchemeArray>(redisDatabase, META_MODEL_PREFIX);
+            SolutionManagerArray = new AlfaRedisMMService<AlfaSolutionManagerDefArray>(redisDatabase, META_MODEL_PREFIX);
+            SelectorArray = new AlfaRedisMMService<AlfaSelectorDefArray>(redisDatabase, META_MODEL_PREFIX);
+            DecisionTreeArray = new AlfaRedisMMService<DecisionTreeDefArray>(redisDatabase, META_MODEL_PREFIX);
+            VisualizationItemArray = new AlfaRedisMMService<VisualizationItemArray>(redisDatabase, META_MODEL_PREFIX);
+            GuiSchemeArray = new AlfaRedisMMService<AlfaGuiSchemeArray>(redisDatabase, META_MODEL_PREFIX);
+            ConditionArray = new AlfaRedisMMService<AlfaConditionDefArray>(redisDatabase, META_MODEL_PREFIX);
+            ActionArray = new AlfaRedisMMService<AlfaActionDefArray>(redisDatabase, META_MODEL_PREFIX);
+            DiagramArray = new AlfaRedisMMService<AlfaDiagramArray>(redisDatabase, META_MODEL_PREFIX);
+            DiagramDefinitionArray = new AlfaRedisMMService<AlfaDiagramDescriptionArray>(redisDatabase, META_MODEL_PREFIX);
+            IconArray = new AlfaRedisMMService<AlfaIconArray>(redisDatabase, META_MODEL_PREFIX);
+            ReportArray = new AlfaRedisMMService<AlfaReportArray>(redisDatabase, META_MODEL_PREFIX);
+            ReportFolderArray = new AlfaRedisMMService<AlfaReportFolderArray>(redisDatabase, META_MODEL_PREFIX);
+            PublicationArray = new AlfaRedisMMService<AlfaPublicationDefArray>(redisDatabase, META_MODEL_PREFIX);
+            WorkflowArray = new AlfaRedisMMService<AlfaWorkflowTemplateArray>(redisDatabase, META_MODEL_PREFIX);
+            EventTemplateArray = new AlfaRedisMMService<AEMF_EventTemplateArray>(redisDatabase, META_MODEL_PREFIX);
+            DbViewArray = new AlfaRedisMMService<AlfaDbViewArray>(redisDatabase, META_MODEL_PREFIX);
+            ADIF_SchemeArray = new AlfaRedisMMService<ADIF_SchemeArray>(redisDatabase, META_MODEL_PREFIX);
+            ReferenceDataObjectArray = new AlfaRedisMMService<ReferenceDataObjectArray>(redisDatabase, META_MODEL_PREFIX);
+            VocabularyArray = new AlfaRedisMMService<AlfaVocabularyArray>(redisDatabase, META_MODEL_PREFIX);
+            VocUpdateHistoryInfoArray = new AlfaRedisMMService<AlfaVocUpdateHistoryInfoArray>(redisDatabase, META_MODEL_PREFIX);
+            DesignTemplateOriginals = new AlfaRedisMMService<AlfaDesignTemplateOriginals>(redisDatabase, META_MODEL_PREFIX);
+            DataWorkbenchArray = new AlfaRedisMMService<DataWorkbenchDefArray>(redisDatabase, META_MODEL_PREFIX);
         }
     }
 }

@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Web;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Html;
 using PrideRen.SG;
 using PrideRen.PortfolioElements;

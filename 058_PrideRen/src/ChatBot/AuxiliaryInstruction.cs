@@ -35,8 +35,8 @@ namespace PrideRen.ChatBot
         /// <summary>
         /// Both references start as Empty rather than null.
         /// </summary>
-        private TorlafenReference viewReference = TorlafenReference.Empty;
-        private TorlafenReference baseReference = TorlafenReference.Empty;
+        private AlfaReference viewReference = AlfaReference.Empty;
+        private AlfaReference baseReference = AlfaReference.Empty;
         private List<string> buttonNames = new List<string>();
 
         public FAQBotInstruction()
@@ -45,14 +45,14 @@ namespace PrideRen.ChatBot
         /// Builds an instruction by view names only; class, stereotype and references stay empty.
         /// </summary>
         public FAQBotInstruction(string aViewName, string aPresObjName, string aViewType)
-            : this("", "", aViewName, aViewType, aPresObjName, TorlafenReference.Empty, TorlafenReference.Empty) { }
+            : this("", "", aViewName, aViewType, aPresObjName, AlfaReference.Empty, AlfaReference.Empty) { }
         /// <summary>
         /// Builds an instruction by references only; all name fields stay empty.
         /// </summary>
-        public FAQBotInstruction(TorlafenReference aViewRef, TorlafenReference aBaseRef)
+        public FAQBotInstruction(AlfaReference aViewRef, AlfaReference aBaseRef)
             : this("", "", "", "", "", aViewRef, aBaseRef) { }
 
-        public FAQBotInstruction(string aClassName, string aStereotypeName, string aViewName, string aViewType, string aPresObjName, TorlafenReference aViewRef, TorlafenReference aBaseRef)
+        public FAQBotInstruction(string aClassName, string aStereotypeName, string aViewName, string aViewType, string aPresObjName, AlfaReference aViewRef, AlfaReference aBaseRef)
             : this()
         {
             className = aClassName;
@@ -75,8 +75,8 @@ namespace PrideRen.ChatBot
         /// Read-only reference to the list; callers add button names to it directly.
         /// </summary>
         public List<string> ButtonNames => buttonNames;
-        public TorlafenReference ViewReference { get => viewReference; set => viewReference = value; }
-        public TorlafenReference BaseReference { get => baseReference; set => baseReference = value; }
+        public AlfaReference ViewReference { get => viewReference; set => viewReference = value; }
+        public AlfaReference BaseReference { get => baseReference; set => baseReference = value; }
         public ChatItemBase.Commands InitialIntent { get => initialIntent; set => initialIntent = value; }
     }
 }

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Voice;
+using AlfaCore;
+using AlfaCore.Voice;
 using MibeNor;
 
 namespace PrideRen.ChatBot
@@ -13,7 +13,7 @@ namespace PrideRen.ChatBot
     /// <remarks>
     /// The bot communication channel is a separate object to support isomorphic data exchange between bot runtime and client
     /// </remarks>
-    public class ChatBotClient : TorlafenPresentationObject
+    public class ChatBotClient : AlfaPresentationObject
     {
         public const string CtrlId = "_chat_bot_popup";
 
@@ -27,7 +27,7 @@ namespace PrideRen.ChatBot
         public const string ActionButtonName = "_chat_bot_popup";
         public const string ObjectViewTab = "_chat_bot_objviewtab";
         public const string WizardStep = "_chat_bot_wizardstep";
-        public const string FacetedSearchView = "FacetedTorlafenBotSearch";
+        public const string FacetedSearchView = "FacetedAlfaBotSearch";
 
         #region Private Variables
         /// <summary>
@@ -43,7 +43,7 @@ namespace PrideRen.ChatBot
         /// <summary>
         /// Standard constructor
         /// </summary> 
-        public ChatBotClient(TorlafenView aView, TorlafenControl aControl)
+        public ChatBotClient(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
             Id = CtrlId;
@@ -158,21 +158,21 @@ namespace PrideRen.ChatBot
         /// </summary>
         /// <param name="ms">The model source to creat the runtime object</param>
         /// <returns>ChatBotClient plugin instance</returns>
-        public static ChatBotClient Create(TorlafenModelSource ms)
+        public static ChatBotClient Create(AlfaModelSource ms)
         {
-            TorlafenViewDef vDef = new TorlafenViewDef
+            AlfaViewDef vDef = new AlfaViewDef
             {
                 Name = "ChatBotClientRuntimeViewDef"
             };
-            TorlafenControlDef cDef = new TorlafenControlDef()
+            AlfaControlDef cDef = new AlfaControlDef()
             {
                 Type = "Presentation",
                 SubType = "ChatBot"
             };
             vDef.Controls.Add(cDef);
 
-            var vw = new TorlafenView(ms, vDef, "chatBotClientRuntimeView");
-            var ctrl = new TorlafenControl(vw, cDef, ChatBotClient.CtrlId);
+            var vw = new AlfaView(ms, vDef, "chatBotClientRuntimeView");
+            var ctrl = new AlfaControl(vw, cDef, ChatBotClient.CtrlId);
 
             vw.Controls.Add(ctrl);
 
@@ -214,7 +214,7 @@ namespace PrideRen.ChatBot
                 }
                 catch (Exception ex)
                 {
-                    LogHelper.WriteError(LogSubjects.TorlafenSystem, "Unable to create chat bot object.", ex, false);
+                    LogHelper.WriteError(LogSubjects.AlfaSystem, "Unable to create chat bot object.", ex, false);
                 }
             }
         }
@@ -236,12 +236,12 @@ namespace PrideRen.ChatBot
         {
             IChatBot conv = null;
 
-            var extManager = new TorlafenExtensionManager(ms);
+            var extManager = new AlfaExtensionManager(ms);
             extManager.ReadXml();
 
             // The bot comes from an extension handler read from the extension configuration.
             conv = extManager.CreateCodeHandler<IChatBot>(
-                     TorlafenExtensions.TorlafenInDev,
+                     AlfaExtensions.AlfaInDev,
                      "SolutionManagerHandler",
                      "ChatBotManager");
 
@@ -311,7 +311,7 @@ namespace PrideRen.ChatBot
                             result = new ChatBotResponseForWeb(response.Command, response.Reference);
                             // The base reference is copied only when set, so it otherwise stays
                             // Empty.
-                            if (!TorlafenReference.IsNullOrEmpty(response.BaseReference))
+                            if (!AlfaReference.IsNullOrEmpty(response.BaseReference))
                                 result.BaseReference = response.BaseReference;
                             break;
                         case ChatItemBase.Commands.Edit:
@@ -363,21 +363,21 @@ namespace PrideRen.ChatBot
             return result;
         }
 
-        public static TorlafenReference GetReportBaseReference(PresentationEvent ev)
+        public static AlfaReference GetReportBaseReference(PresentationEvent ev)
         {
-            TorlafenReference result = TorlafenReference.Empty;
+            AlfaReference result = AlfaReference.Empty;
             // Only a chat present button supplies a base reference; otherwise Empty.
             if (ev.ActionInfo?.Operation == ButtonOperation.ChatPresent) // corresponding report button
                 result = ev.Sender.BaseReference;
             return result;
         }
 
-        public static void SaveCreationOptionToDB(TorlafenModelSource ms, FacetedSearch.AdHocReportsHandling aCreationOption)
+        public static void SaveCreationOptionToDB(AlfaModelSource ms, FacetedSearch.AdHocReportsHandling aCreationOption)
         {
             // Stored per user name under the ChatBotClient section.
             ms.POConfigurationManager.WriteToDB(ms.User.Name, "ChatBotClient", "AdHocReportingMode", aCreationOption.ToString());
         }
-        public static FacetedSearch.AdHocReportsHandling ReadCreationOptionFromDB(TorlafenModelSource ms)
+        public static FacetedSearch.AdHocReportsHandling ReadCreationOptionFromDB(AlfaModelSource ms)
         {
             string creDefinition = ms.POConfigurationManager.ReadFromDB(ms.User.Name, "ChatBotClient", "AdHocReportingMode");
 

@@ -11,22 +11,22 @@ namespace PrideRen.ChatBot
     {
         private ChatItemBase.Commands command;
         protected List<AuxiliaryInstruction> auxInstructions;
-        private TorlafenReference reference = TorlafenReference.Empty;
-        private TorlafenReference baseReference = TorlafenReference.Empty;
+        private AlfaReference reference = AlfaReference.Empty;
+        private AlfaReference baseReference = AlfaReference.Empty;
         private string className = "";
         private string stereotypeName = "";
         private string viewName = "";
 
-        public ChatBotResponseForWeb(ChatItemBase.Commands aCommand, TorlafenReference aRef = null)
+        public ChatBotResponseForWeb(ChatItemBase.Commands aCommand, AlfaReference aRef = null)
         {
             command = aCommand;
             // A null or empty reference leaves Reference as Empty, so it is never null.
-            if (!TorlafenReference.IsNullOrEmpty(aRef)) reference = aRef;
+            if (!AlfaReference.IsNullOrEmpty(aRef)) reference = aRef;
         }
 
         public ChatItemBase.Commands Command { get => command; }
-        public TorlafenReference Reference { get => reference; }
-        public TorlafenReference BaseReference { get => baseReference; set => baseReference = value; }
+        public AlfaReference Reference { get => reference; }
+        public AlfaReference BaseReference { get => baseReference; set => baseReference = value; }
         public string ClassName { get => className; set => className = value; }
         public string StereotypeName { get => stereotypeName; set => stereotypeName = value; }
         public string ViewName { get => viewName; set => viewName = value; }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.ChatBot
 {
@@ -62,8 +62,8 @@ namespace PrideRen.ChatBot
         protected Commands command = Commands.Void;
         protected string messageText = "";
         protected List<Option> options = new List<Option>();
-        protected TorlafenReference reference = TorlafenReference.Empty;
-        protected TorlafenReference baseReference = TorlafenReference.Empty;
+        protected AlfaReference reference = AlfaReference.Empty;
+        protected AlfaReference baseReference = AlfaReference.Empty;
         /// <summary>
         /// -1 means no selection; any value of 0 or more makes the item a Selection unless a
         /// command or options are set.
@@ -97,11 +97,11 @@ namespace PrideRen.ChatBot
         /// <summary>
         /// use for COMMAND_MESSAGE
         /// </summary>
-        public TorlafenReference Reference { get => reference; set => reference = value; }
+        public AlfaReference Reference { get => reference; set => reference = value; }
         /// <summary>
         /// use for navigate commands where the base context should be set, too
         /// </summary>
-        public TorlafenReference BaseReference { get => baseReference; set => baseReference = value; }
+        public AlfaReference BaseReference { get => baseReference; set => baseReference = value; }
         /// <summary>
         /// use for storing any additional information. Used e.g. in connection to bot_instructions
         /// </summary>
@@ -213,7 +213,7 @@ namespace PrideRen.ChatBot
         /// <param name="ms">current model source</param>
         /// <param name="aFuncName">business function name</param>
         /// <returns>true, if the function might be triggered, i.e. the profile allows the usage of the applink. otherwise - false</returns>
-        public static bool IsBusinessFunctionAccessible(TorlafenModelSource ms, string aFuncName)
+        public static bool IsBusinessFunctionAccessible(AlfaModelSource ms, string aFuncName)
         {
             bool result = false;
 

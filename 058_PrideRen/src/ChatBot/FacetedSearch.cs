@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Reflection;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Facets;
 using PrideRen.Reporting;
 using PrideRen.ChatBot.ContextAnalysers;
@@ -18,10 +18,10 @@ namespace PrideRen.ChatBot
 		/// The cards view must carry exactly this name, because IsFacetedSearchNavigation
 		/// recognises navigation events from it only by comparing the sender's Name.
 		/// </summary>
-		public const string CardViewName = "FacetTorlafenBotSearchCardView";
+		public const string CardViewName = "FacetAlfaBotSearchCardView";
 
 		protected FacetedFilter				filter;
-		protected TorlafenCore.TorlafenDataSet		resultDataset;
+		protected AlfaCore.AlfaDataSet		resultDataset;
 		protected CardsViewReportDef		reportDef;
 		protected string					inputString = "";
 		protected string					messageString = "";
@@ -33,7 +33,7 @@ namespace PrideRen.ChatBot
 			set { filter	= value; }
 		}
 
-		public TorlafenDataSet ResultDataset
+		public AlfaDataSet ResultDataset
 		{
 			get { return resultDataset; }
 			set { resultDataset = value; }
@@ -124,7 +124,7 @@ namespace PrideRen.ChatBot
 		/// </summary>
 		public static Boolean IsFacetedSearchNavigation(PresentationEvent ev)
 		{
-			TorlafenPresentationCardsView presCV = ev.Sender as TorlafenPresentationCardsView;
+			AlfaPresentationCardsView presCV = ev.Sender as AlfaPresentationCardsView;
 			return (presCV != null) && (presCV.Name == CardViewName);
 		}
 	}
@@ -133,8 +133,8 @@ namespace PrideRen.ChatBot
 	// =============================================================================
 	//	ChatBotFacetedSearchView
 	// =============================================================================
-	[TorlafenClass("ViewHandler")]
-	public class ChatBotFacetedSearchView : TorlafenExecutable
+	[AlfaClass("ViewHandler")]
+	public class ChatBotFacetedSearchView : AlfaExecutable
 	{
 		private const string MainEditName					= "edtInput";
 		private const string MainCbxName					= "cmbAdHocMode";
@@ -143,15 +143,15 @@ namespace PrideRen.ChatBot
 		/// Resolved on every access through the presentation app, so each call sees the bot of the
 		/// current context.
 		/// </summary>
-		private ChatBotClient		ChatBot					{ get { return ((TorlafenPresentationApp)Cntx.ModelSource.PresentationApp).ChatBot; } }
+		private ChatBotClient		ChatBot					{ get { return ((AlfaPresentationApp)Cntx.ModelSource.PresentationApp).ChatBot; } }
 		/// <summary>
 		/// Null when the bot has no Bot instance; callers that dereference it directly assume the
 		/// bot is initialised.
 		/// </summary>
 		private FacetedSearch		FacetedSearch			{ get { return ChatBot.Bot?.FacetedSearch; } }
 
-		[TorlafenMethod("ViewHandler", "OnEnterView")]
-		public void OnEnterView(ITorlafenView	aView)
+		[AlfaMethod("ViewHandler", "OnEnterView")]
+		public void OnEnterView(IAlfaView	aView)
 		{
 			try
 			{
@@ -162,11 +162,11 @@ namespace PrideRen.ChatBot
 				// error state.
 				if (!ChatBot.IsInitialized)
 				{
-					throw new TorlafenSolutionException(Tr.Translate(String.Format("This view requires the TorlafenBot to be active which is not currently the case. This could be caused by a configuration setting or the choice of user interface language.{0}Presently the TorlafenBot is only supported for English languages.", System.Environment.NewLine)));
+					throw new AlfaSolutionException(Tr.Translate(String.Format("This view requires the AlfaBot to be active which is not currently the case. This could be caused by a configuration setting or the choice of user interface language.{0}Presently the AlfaBot is only supported for English languages.", System.Environment.NewLine)));
 				}
-				var facetsPanelCtrl = aView.FindControl("facetsPanel") as TorlafenControl;
+				var facetsPanelCtrl = aView.FindControl("facetsPanel") as AlfaControl;
 				facetsPanelCtrl.DynamicContent = true;
-				((TorlafenControl)(facetsPanelCtrl.Parent)).SubType = "SplitVertically";
+				((AlfaControl)(facetsPanelCtrl.Parent)).SubType = "SplitVertically";
 				if (FacetedSearch != null)
 				{
 					if ((FacetedSearch.Filter != null) && !String.IsNullOrEmpty(FacetedSearch.Filter.Caption))
@@ -177,7 +177,7 @@ namespace PrideRen.ChatBot
 				}
 				// Runs even when FacetedSearch is null; SetFacetedPanel then only clears the
 				// panel.
-				SetFacetedPanel(aView as TorlafenView, facetsPanelCtrl);
+				SetFacetedPanel(aView as AlfaView, facetsPanelCtrl);
 				if ((FacetedSearch != null) && (!String.IsNullOrEmpty(FacetedSearch.MessageString)))
 				{
 					aView.CurrentSubmitMessage.SetInfo(FacetedSearch.MessageString);
@@ -189,17 +189,17 @@ namespace PrideRen.ChatBot
 			}
 		}
 
-		[TorlafenMethod("ViewHandler", "OnButtonClick")]
-		public virtual void OnClickSubmit(ITorlafenView aView, ITorlafenControl aCtrl)
+		[AlfaMethod("ViewHandler", "OnButtonClick")]
+		public virtual void OnClickSubmit(IAlfaView aView, IAlfaControl aCtrl)
 		{
 			try
 			{
-				var facetsPanelCtrl = aView.FindControl("facetsPanel") as TorlafenControl;
+				var facetsPanelCtrl = aView.FindControl("facetsPanel") as AlfaControl;
 				// Order matters: the submit updates InputString, MessageString and Filter, which
 				// the following steps redraw from.
 				SubmitData(aView);
 				SetMainInputControls(aView);
-				SetFacetedPanel(aView as TorlafenView, facetsPanelCtrl);
+				SetFacetedPanel(aView as AlfaView, facetsPanelCtrl);
 				if (!String.IsNullOrEmpty(FacetedSearch.MessageString))
 				{
 					aView.CurrentSubmitMessage.SetInfo(FacetedSearch.MessageString);
@@ -215,17 +215,17 @@ namespace PrideRen.ChatBot
 		}
 
 
-		[TorlafenMethod("ViewHandler", "OnGetControlData")]
-		public void GetGetCreationOptionsDataSet(ITorlafenView aView, ITorlafenControl aCtrl)
+		[AlfaMethod("ViewHandler", "OnGetControlData")]
+		public void GetGetCreationOptionsDataSet(IAlfaView aView, IAlfaControl aCtrl)
 		{
 		}
 
-		[TorlafenMethod("ViewHandler", "OnGetPresentationData")]
-		public void OnGetPresentationData(TorlafenPresentationObject anObject)
+		[AlfaMethod("ViewHandler", "OnGetPresentationData")]
+		public void OnGetPresentationData(AlfaPresentationObject anObject)
 		{
 			try
 			{
-				var presResults = (TorlafenPresentationCardsView)anObject;
+				var presResults = (AlfaPresentationCardsView)anObject;
 				SetResultDatasetControl(presResults);
 			}
 			catch (Exception ex)
@@ -234,17 +234,17 @@ namespace PrideRen.ChatBot
 			}
 		}
 
-		private void SubmitData(ITorlafenView aView)
+		private void SubmitData(IAlfaView aView)
 		{
-			var chatBot = ((TorlafenPresentationApp)Cntx.ModelSource.PresentationApp).ChatBot;
-			var edtCtrl = aView.FindControl(MainEditName) as TorlafenControl;
+			var chatBot = ((AlfaPresentationApp)Cntx.ModelSource.PresentationApp).ChatBot;
+			var edtCtrl = aView.FindControl(MainEditName) as AlfaControl;
 			// The typed text is stored before the bot runs, because the bot reads its input from
 			// InputString.
 			FacetedSearch.InputString = edtCtrl.Data;
 			chatBot.Bot.FacetedSearchSubmit();
 		}
 
-		private void SetResultDatasetControl(TorlafenPresentationCardsView presResults)
+		private void SetResultDatasetControl(AlfaPresentationCardsView presResults)
 		{
 			// Reset first so a missing result empties the cards view instead of leaving the
 			// previous results.
@@ -256,12 +256,12 @@ namespace PrideRen.ChatBot
 			}
 		}
 
-		private void SetMainInputControls(ITorlafenView aView)
+		private void SetMainInputControls(IAlfaView aView)
 		{
-			(aView.FindControl(MainEditName) as TorlafenControl).Data = FacetedSearch.InputString;
+			(aView.FindControl(MainEditName) as AlfaControl).Data = FacetedSearch.InputString;
 		}
 
-		private void SetFacetedPanel(TorlafenView aView, TorlafenControl aPanelCtrl)
+		private void SetFacetedPanel(AlfaView aView, AlfaControl aPanelCtrl)
 		{
 			((ArrayList) aPanelCtrl.Controls).Clear();
 			if (FacetedSearch?.Filter != null)

@@ -1,7 +1,7 @@
 using PrideRen.Infrastructure;
 using PrideRen.Model;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 
 namespace PrideRen.ContentArea
 {
@@ -28,7 +28,7 @@ namespace PrideRen.ContentArea
         /// Only the content area and the explorer's right view can be refreshed; any other location
         /// throws.
         /// </summary>
-        public ResponseModelPart RefreshContentArea(TorlafenView aView, ViewHostingLocation location)
+        public ResponseModelPart RefreshContentArea(AlfaView aView, ViewHostingLocation location)
         {
             switch (location)
             {
@@ -54,7 +54,7 @@ namespace PrideRen.ContentArea
         /// <returns>
         /// null - when no update is required (no toolbar)
         /// </returns>
-        public ConenteAreaToolbarStateModel UpdateContentAreaToolbar(TorlafenView aView, bool bReloadCASettings = true)
+        public ConenteAreaToolbarStateModel UpdateContentAreaToolbar(AlfaView aView, bool bReloadCASettings = true)
         {
             // Throws when the view has no object view for the content area, so a caller must not
             // pass a view without one.
@@ -71,7 +71,7 @@ namespace PrideRen.ContentArea
         /// Lazy iterator: nothing, including the item removal, runs until the caller enumerates the
         /// result.
         /// </summary>
-        public IEnumerable<ResponseModelPart> RescanContentAreaVieOnGlobalFilterChanged(TorlafenView contentAreaView)
+        public IEnumerable<ResponseModelPart> RescanContentAreaVieOnGlobalFilterChanged(AlfaView contentAreaView)
         {
             // Items tied to the user's global base reference and data workbench items are dropped
             // so the refresh rebuilds them under the new global filter.

@@ -1,14 +1,14 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.DataWorkbench
 {
     /// <summary>
     /// Adds nothing to the base presentation beyond the perspective interface.
     /// </summary>
-    internal class DataWorkbenchBusinessGraphics : TorlafenPresentationBusinessGraphics, IDataWorkbenchPerspective
+    internal class DataWorkbenchBusinessGraphics : AlfaPresentationBusinessGraphics, IDataWorkbenchPerspective
     {
-        public DataWorkbenchBusinessGraphics(TorlafenView aView, TorlafenControl aControl) : base(aView, aControl)
+        public DataWorkbenchBusinessGraphics(AlfaView aView, AlfaControl aControl) : base(aView, aControl)
         {
         }
 

@@ -1,8 +1,8 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.TorlafenDataSetImplementation;
-using TorlafenCore.TorlafenDataSetImplementation.DataShaping;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.AlfaDataSetImplementation;
+using AlfaCore.AlfaDataSetImplementation.DataShaping;
+using AlfaCore.DataWorkbench;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,16 +16,16 @@ namespace PrideRen.DataWorkbench
     /// </summary>
     internal class DataWorkbenchConfigurationHelper
     {
-        private readonly TorlafenModelSource _ms;
+        private readonly AlfaModelSource _ms;
         private readonly string _classNameByDefinition;
         private readonly Lazy<EvaluationManager> _evaluationManagerLazyWrapper;
         private readonly DataWorkbenchEditionManager _dataWorkbenchEditionManager;
-        private readonly Lazy<Dictionary<string, TorlafenQueryPropArray>> _rolesAndIndicatorsEntries;
+        private readonly Lazy<Dictionary<string, AlfaQueryPropArray>> _rolesAndIndicatorsEntries;
         private readonly Lazy<Dictionary<string, string>> _roleTypesDescriptionsHash;
 
 
 
-        internal DataWorkbenchConfigurationHelper(TorlafenModelSource ms, string classNameByDefinition)
+        internal DataWorkbenchConfigurationHelper(AlfaModelSource ms, string classNameByDefinition)
         {
             this._ms = ms;
             _classNameByDefinition = classNameByDefinition;
@@ -35,19 +35,19 @@ namespace PrideRen.DataWorkbench
             // Built once and cached, keyed only by the class name of this helper. Role and
             // indicator lookups for any other aClassStName therefore find no entry and yield
             // nothing.
-            _rolesAndIndicatorsEntries = new Lazy<Dictionary<string, TorlafenQueryPropArray>>(() => {
-                Dictionary<string, TorlafenQueryPropArray> d = new Dictionary<string, TorlafenQueryPropArray>();
-                var (stClassName, stTypeAlias) = TorlafenClass.ParseClassName(_classNameByDefinition);
-                TorlafenClass c = ms.FindClassByName(stClassName);
-                var shPropsFilter = new TorlafenQueryShowPropsFilterEx();
-                TorlafenQueryPropArray entr = shPropsFilter.GetAdditionalEntries(ms, c, string.Empty, stTypeAlias);
+            _rolesAndIndicatorsEntries = new Lazy<Dictionary<string, AlfaQueryPropArray>>(() => {
+                Dictionary<string, AlfaQueryPropArray> d = new Dictionary<string, AlfaQueryPropArray>();
+                var (stClassName, stTypeAlias) = AlfaClass.ParseClassName(_classNameByDefinition);
+                AlfaClass c = ms.FindClassByName(stClassName);
+                var shPropsFilter = new AlfaQueryShowPropsFilterEx();
+                AlfaQueryPropArray entr = shPropsFilter.GetAdditionalEntries(ms, c, string.Empty, stTypeAlias);
                 d[_classNameByDefinition] = entr;
                 return d;
             }, LazyThreadSafetyMode.ExecutionAndPublication);
             // Loaded once per helper. ToDictionary throws if two role types share a Name.
             _roleTypesDescriptionsHash = new Lazy<Dictionary<string, string>>(() => {
-                TorlafenSql sqlRoleTypes = new TorlafenSql("RoleType", "Name,Description");
-                TorlafenDataSet dsRoleTypes = ms.GetDataSet(sqlRoleTypes);
+                AlfaSql sqlRoleTypes = new AlfaSql("RoleType", "Name,Description");
+                AlfaDataSet dsRoleTypes = ms.GetDataSet(sqlRoleTypes);
                 int keyColIndex = dsRoleTypes.GetColIndex("Name");
                 int valColIndex = dsRoleTypes.GetColIndex("Description");
                 return dsRoleTypes.Rows.ToDictionary(row => row.GetString(keyColIndex), row => row.GetString(valColIndex));
@@ -58,33 +58,33 @@ namespace PrideRen.DataWorkbench
 
 
 
-        internal TorlafenClass GetClass()
+        internal AlfaClass GetClass()
         {
-            var (stClassName, stTypeAlias) = TorlafenClass.ParseClassName(_classNameByDefinition);
-            TorlafenClass c = _ms.FindClassByName(stClassName);
+            var (stClassName, stTypeAlias) = AlfaClass.ParseClassName(_classNameByDefinition);
+            AlfaClass c = _ms.FindClassByName(stClassName);
             return c;
         }
 
 
-        internal TorlafenQueryPropArray GetProperties(bool bOnlyDefault, Func<string, TorlafenClassSettings> getClassSettingsByQualifiedClassName, bool bTranslate = true, string aClassStName = null)
+        internal AlfaQueryPropArray GetProperties(bool bOnlyDefault, Func<string, AlfaClassSettings> getClassSettingsByQualifiedClassName, bool bTranslate = true, string aClassStName = null)
         {
-            return new TorlafenQueryPropArray(GetPropertiesImpl(bOnlyDefault, getClassSettingsByQualifiedClassName, bTranslate, aClassStName));
+            return new AlfaQueryPropArray(GetPropertiesImpl(bOnlyDefault, getClassSettingsByQualifiedClassName, bTranslate, aClassStName));
         }
 
 
-        internal TorlafenQueryPropArray GetIndicators(bool bTranslateInstances, string aClassStName = "")
+        internal AlfaQueryPropArray GetIndicators(bool bTranslateInstances, string aClassStName = "")
         {
-            return new TorlafenQueryPropArray(GetIndicatorsImpl(bTranslateInstances, aClassStName));
+            return new AlfaQueryPropArray(GetIndicatorsImpl(bTranslateInstances, aClassStName));
         }
 
 
-        internal string GetQueryPropertyHint(TorlafenQueryProperty aProp)
+        internal string GetQueryPropertyHint(AlfaQueryProperty aProp)
         {
             string hint = "";
 
             if (aProp.Type == "Property")
             {
-                TorlafenProperty aProperty = aProp.GetProperty(_ms);
+                AlfaProperty aProperty = aProp.GetProperty(_ms);
                 if (aProperty != null)
                 {
                     string fullClassName = _classNameByDefinition;
@@ -117,9 +117,9 @@ namespace PrideRen.DataWorkbench
         }
 
 
-        internal TorlafenQueryPropArray GetRoles(bool bTranslateInstances, string aClassStName = "")
+        internal AlfaQueryPropArray GetRoles(bool bTranslateInstances, string aClassStName = "")
         {
-            return new TorlafenQueryPropArray(GetRolesImpl(bTranslateInstances, aClassStName));
+            return new AlfaQueryPropArray(GetRolesImpl(bTranslateInstances, aClassStName));
         }
 
         // повертає перекладену назву головного атрибута із сімейства з цим іменем, або саме ім'я
@@ -162,9 +162,9 @@ namespace PrideRen.DataWorkbench
             return null;
         }
 
-        internal TorlafenQueryPropArray AllAvailableColumns(bool bTranslateInstances, Func<string, TorlafenClassSettings> getClassSettingsByQualifiedClassName, string aClassStName = "")
+        internal AlfaQueryPropArray AllAvailableColumns(bool bTranslateInstances, Func<string, AlfaClassSettings> getClassSettingsByQualifiedClassName, string aClassStName = "")
         {
-            return new TorlafenQueryPropArray(GetPropertiesImpl(false, getClassSettingsByQualifiedClassName, true, aClassStName: aClassStName)
+            return new AlfaQueryPropArray(GetPropertiesImpl(false, getClassSettingsByQualifiedClassName, true, aClassStName: aClassStName)
                 .Concat(GetIndicatorsImpl(bTranslateInstances, aClassStName))
                 .Concat(GetRolesImpl(bTranslateInstances, aClassStName))
                 .Concat(GetGenericAttributesImpl(aClassStName)));
@@ -175,9 +175,9 @@ namespace PrideRen.DataWorkbench
         /// Отримати перелік Generic атрибутів класу/вимірювання.
         /// </summary>
         /// <returns>Перелік атрибутів у вигляді масиву об'єктів TorlafenQueryProperty.</returns>
-        internal TorlafenQueryPropArray GetGenericAttributes(string aClassStName = "")
+        internal AlfaQueryPropArray GetGenericAttributes(string aClassStName = "")
         {
-            return new TorlafenQueryPropArray(GetGenericAttributesImpl(aClassStName));
+            return new AlfaQueryPropArray(GetGenericAttributesImpl(aClassStName));
         }
 
 
@@ -185,18 +185,18 @@ namespace PrideRen.DataWorkbench
         internal Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> GetAvailableGenericAttributes(string aClassStName = "")
         {
             Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> dict = new();
-            TorlafenClass aClass = null;
+            AlfaClass aClass = null;
             // An empty type alias is turned into null before reading the configuration, so both
             // mean "no type".
             string? aTypeName = ""; ;
             if (string.IsNullOrEmpty(aClassStName))
             {
                 aClass = this.GetClass();
-                aTypeName = TorlafenClass.ParseClassName(_classNameByDefinition).Item2;
+                aTypeName = AlfaClass.ParseClassName(_classNameByDefinition).Item2;
             }
             else
             {
-                var (stClassName, stTypeAlias) = TorlafenClass.ParseClassName(aClassStName);
+                var (stClassName, stTypeAlias) = AlfaClass.ParseClassName(aClassStName);
                 aTypeName = stTypeAlias;
                 aClass = _ms.FindClassByName(stClassName);
             }
@@ -216,21 +216,21 @@ namespace PrideRen.DataWorkbench
         /// <summary>
         /// Формує структуру набору даних для запиту DataWorkbench по переданих колонках, разом з описом колонок.
         /// </summary>
-        internal TorlafenDataSet CreateDataWorkbenchDataSetStructure(IEnumerable<TorlafenQueryProperty> columnsList)
+        internal AlfaDataSet CreateDataWorkbenchDataSetStructure(IEnumerable<AlfaQueryProperty> columnsList)
         {
             var dwDef = new DataWorkbenchDef()
             {
                 ClassName = _classNameByDefinition,
             };
-            TorlafenDataWorkbench dw = new TorlafenDataWorkbench(_ms, dwDef, false, "", false);
+            AlfaDataWorkbench dw = new AlfaDataWorkbench(_ms, dwDef, false, "", false);
             dw.Cnfg.VisibleColumns = new(columnsList);
 
-            var (stClassName, stTypeAlias) = TorlafenClass.ParseClassName(_classNameByDefinition);
+            var (stClassName, stTypeAlias) = AlfaClass.ParseClassName(_classNameByDefinition);
             // The structure is built for an empty reference, so only the columns and their infos
             // matter here, not any rows.
-            TorlafenSqlQuery sql = dw.PrepareAQLForDataSet(new TorlafenRefArray(QuanoLix.TorlafenReference.Empty), null, false, stClassName, stTypeAlias, "");
+            AlfaSqlQuery sql = dw.PrepareAQLForDataSet(new AlfaRefArray(QuanoLix.AlfaReference.Empty), null, false, stClassName, stTypeAlias, "");
             sql.ForWorkBench = true;
-            TorlafenDataSet ds = _ms.CreateDataSetStructureForExtendedQuery(sql);
+            AlfaDataSet ds = _ms.CreateDataSetStructureForExtendedQuery(sql);
             // Info is built only for a non-empty structure.
             // AdjustClientSideStateToTheCustomizedDataSet throws on a null Info, so callers must
             // check Columns.Count first, as CreateClientSideStateForTheCustomizedColumnsList does.
@@ -247,7 +247,7 @@ namespace PrideRen.DataWorkbench
         /// <param name="customizedColumnsList">Обрані колонки.</param>
         /// <param name="ds">Попередній результат запиту для заповнення таблички.</param>
         /// <returns>Новий стан клієнта для обраних колонок.</returns>
-        internal DatasetClientSideStateInternal CreateClientSideStateForTheCustomizedColumnsList(DatasetClientSideStateInternal state, IEnumerable<TorlafenQueryProperty> customizedColumnsList, TorlafenDataSet ds)
+        internal DatasetClientSideStateInternal CreateClientSideStateForTheCustomizedColumnsList(DatasetClientSideStateInternal state, IEnumerable<AlfaQueryProperty> customizedColumnsList, AlfaDataSet ds)
         {
             // The incoming state is never mutated. Every path returns this serialized copy or a
             // state built from it.
@@ -262,7 +262,7 @@ namespace PrideRen.DataWorkbench
                 return newState;
             }
 
-            TorlafenDataSet customizedDs = CreateDataWorkbenchDataSetStructure(customizedColumnsList);
+            AlfaDataSet customizedDs = CreateDataWorkbenchDataSetStructure(customizedColumnsList);
 
             // An empty structure means nothing valid was chosen. Keeping the old columns or
             // filters would point at columns that no longer exist.
@@ -285,16 +285,16 @@ namespace PrideRen.DataWorkbench
         /// <param name="customizedDs">Структура набору даних для обраних колонок.</param>
         /// <param name="sourceDs">Попередній результат запиту для заповнення.</param>
         /// <returns>Новий стан клієнта</returns>
-        internal DatasetClientSideStateInternal AdjustClientSideStateToTheCustomizedDataSet(DatasetClientSideStateInternal sourceState, TorlafenDataSet customizedDs, TorlafenDataSet sourceDs)
+        internal DatasetClientSideStateInternal AdjustClientSideStateToTheCustomizedDataSet(DatasetClientSideStateInternal sourceState, AlfaDataSet customizedDs, AlfaDataSet sourceDs)
         {
             ArgumentNullException.ThrowIfNull(sourceState, nameof(sourceState));
             DatasetColumnClientSideStateInternal[] columns = sourceState.Columns ?? throw new ArgumentNullException("columns");
 
-            TorlafenDataSetInfo srcInfo = sourceDs.Info ?? throw new ArgumentNullException("sourceDsInfo");
-            TorlafenDataSetInfo customizedInfo = customizedDs.Info ?? throw new ArgumentNullException("customizedDsInfo");
+            AlfaDataSetInfo srcInfo = sourceDs.Info ?? throw new ArgumentNullException("sourceDsInfo");
+            AlfaDataSetInfo customizedInfo = customizedDs.Info ?? throw new ArgumentNullException("customizedDsInfo");
 
             // індекс для продовження нумерації колонок, які мають йти в кінці переліку
-            TorlafenStrArray customizedColumns = customizedDs.Columns;
+            AlfaStrArray customizedColumns = customizedDs.Columns;
             // Columns whose name passes ano (starts with "c_" but is not "c_object") are result
             // columns and get rebuilt. New columns are numbered from the lowest visible index
             // among the old ones, so they take the slots the old result columns held. With result
@@ -303,12 +303,12 @@ namespace PrideRen.DataWorkbench
             // columns after every other one.
             int pureVisIndex = columns.Where(cl => ano(cl.Name)).Select(cl => cl.VisibleIndex ?? -1).Where(idx => idx >= 0).DefaultIfEmpty(columns.Length).Min();
 
-            TorlafenStrArray srcColumns = sourceDs.Columns;
+            AlfaStrArray srcColumns = sourceDs.Columns;
             Dictionary<string, string> rtIdsFromLabelColsToDataCols = new Dictionary<string, string>();
             for (int index = 0; index < srcColumns.Count; index++)
             {
                 string srcColName = srcColumns[index];
-                TorlafenDataSetColInfo srcColInfo = srcInfo.GetColInfo(index);
+                AlfaDataSetColInfo srcColInfo = srcInfo.GetColInfo(index);
                 if (srcColInfo != null)
                 {
                     // Add throws on a duplicate column name in the source dataset, so source
@@ -387,7 +387,7 @@ namespace PrideRen.DataWorkbench
             for (int index = 0; index < srcColumns.Count; index++)
             {
                 string srcColName = srcColumns[index];
-                TorlafenDataSetColInfo srcColInfo = srcInfo.GetColInfo(index);
+                AlfaDataSetColInfo srcColInfo = srcInfo.GetColInfo(index);
                 if (srcColInfo == null)
                     continue;
 
@@ -469,9 +469,9 @@ namespace PrideRen.DataWorkbench
             return string.Empty;
         }
 
-        private IEnumerable<TorlafenQueryProperty> GetRolesImpl(bool bTranslateInstances, string aClassStName)
+        private IEnumerable<AlfaQueryProperty> GetRolesImpl(bool bTranslateInstances, string aClassStName)
         {
-            var added = new List<TorlafenReference>();
+            var added = new List<AlfaReference>();
             if (string.IsNullOrEmpty(aClassStName))
                 aClassStName = _classNameByDefinition;
 
@@ -480,41 +480,41 @@ namespace PrideRen.DataWorkbench
 
             // Work on a copy, because ShowName may be overwritten and the cached entries must not
             // change.
-            TorlafenQueryPropArray tmp = src.GetCopy();
+            AlfaQueryPropArray tmp = src.GetCopy();
             for (int i = 0; i < tmp.Count; i++)
             {
-                TorlafenQueryProperty qp = tmp[i];
+                AlfaQueryProperty qp = tmp[i];
                 if (qp.Type == "RoleType")
                 {
                     // Entries with a reference are returned once per reference. Entries without a
                     // reference are always returned.
-                    if (TorlafenReference.IsNullOrEmpty(qp.Reference) || !added.Contains(qp.Reference))
+                    if (AlfaReference.IsNullOrEmpty(qp.Reference) || !added.Contains(qp.Reference))
                     {
                         if (!bTranslateInstances)
                             qp.ShowName = qp.Name;
 
                         yield return qp;
-                        if (!TorlafenReference.IsNullOrEmpty(qp.Reference))
+                        if (!AlfaReference.IsNullOrEmpty(qp.Reference))
                             added.Add(qp.Reference);
                     }
                 }
             }
         }
 
-        private IEnumerable<TorlafenQueryProperty> GetIndicatorsImpl(bool bTranslateInstances, string aClassStName)
+        private IEnumerable<AlfaQueryProperty> GetIndicatorsImpl(bool bTranslateInstances, string aClassStName)
         {
-            TorlafenInstRefArray evTypesRefs = new TorlafenInstRefArray();
+            AlfaInstRefArray evTypesRefs = new AlfaInstRefArray();
             if (string.IsNullOrEmpty(aClassStName))
                 aClassStName = _classNameByDefinition;
 
             if (!_rolesAndIndicatorsEntries.Value.TryGetValue(aClassStName, out var src))
                 yield break;
 
-            TorlafenQueryPropArray tmp = src.GetCopy();
+            AlfaQueryPropArray tmp = src.GetCopy();
             Dictionary<int, IndicatorType> dictIndTypes = new Dictionary<int, IndicatorType>();
             for (int i = 0; i < tmp.Count; i++)
             {
-                TorlafenQueryProperty qp = tmp[i];
+                AlfaQueryProperty qp = tmp[i];
                 IndicatorType indType = null;
                 if (qp.Type == "Indicator")
                 {
@@ -561,9 +561,9 @@ namespace PrideRen.DataWorkbench
 
         }
 
-        private IEnumerable<TorlafenQueryProperty> GetPropertiesImpl(bool bOnlyDefault, Func<string, TorlafenClassSettings> getClassSettingsByQualifiedClassName, bool bTranslate, string aClassStName)
+        private IEnumerable<AlfaQueryProperty> GetPropertiesImpl(bool bOnlyDefault, Func<string, AlfaClassSettings> getClassSettingsByQualifiedClassName, bool bTranslate, string aClassStName)
         {
-            TorlafenClass aClass;
+            AlfaClass aClass;
             if (string.IsNullOrEmpty(aClassStName))
             {
                 aClassStName = _classNameByDefinition;
@@ -579,7 +579,7 @@ namespace PrideRen.DataWorkbench
                 yield break;
 
 
-            TorlafenPropertyArray props = new TorlafenPropertyArray();
+            AlfaPropertyArray props = new AlfaPropertyArray();
             // REFSTR is always offered first, and MANDATEMASK only for classes with mandates,
             // ahead of the global properties. The order is kept and not sorted.
             props.Add(aClass.GetProperty("REFSTR"));
@@ -587,26 +587,26 @@ namespace PrideRen.DataWorkbench
                 props.Add(aClass.GetProperty("MANDATEMASK"));
             props.AddRange(aClass.GlobalProperties);
 
-            var filter = new TorlafenQueryShowPropsFilterEx();
+            var filter = new AlfaQueryShowPropsFilterEx();
 
             string aClassAlias = string.Empty;
 
-            TorlafenClassSettings classSettings = getClassSettingsByQualifiedClassName(aClassStName);
+            AlfaClassSettings classSettings = getClassSettingsByQualifiedClassName(aClassStName);
 
-            TorlafenStrArray lstPreviewProps = classSettings is null ? new TorlafenStrArray() : new TorlafenStrArray(classSettings.PreviewProperties, ",");
-            TorlafenStrArray lstExcludedProps = classSettings is null ? new TorlafenStrArray() : new TorlafenStrArray(classSettings.ExcludedProperties, ",");
+            AlfaStrArray lstPreviewProps = classSettings is null ? new AlfaStrArray() : new AlfaStrArray(classSettings.PreviewProperties, ",");
+            AlfaStrArray lstExcludedProps = classSettings is null ? new AlfaStrArray() : new AlfaStrArray(classSettings.ExcludedProperties, ",");
 
 
-            TorlafenPropertyArray workArray = bOnlyDefault ?
-                new TorlafenPropertyArray(lstPreviewProps.Select(pn => props.Find(pn)).Where(prp => prp != null))
+            AlfaPropertyArray workArray = bOnlyDefault ?
+                new AlfaPropertyArray(lstPreviewProps.Select(pn => props.Find(pn)).Where(prp => prp != null))
                 : props; // не sort!!!
             foreach (var prp in workArray)
             {
                 if (_ms.Solution.GetClassPropertyAccessRight(aClassStName, prp.Name) != PropAccessRight.None && _ms.Solution.IsMatchWorkspaces(prp, aClassStName))
                 {
-                    TorlafenQueryProperty qpr = new TorlafenQueryProperty(aClass.Name, prp.Name);
+                    AlfaQueryProperty qpr = new AlfaQueryProperty(aClass.Name, prp.Name);
                     qpr.ClassAlias = aClassAlias;
-                    TorlafenClassSettings refClassSettings;
+                    AlfaClassSettings refClassSettings;
 
                     if (prp.TypeInfo.Count > 0)
                     {
@@ -618,7 +618,7 @@ namespace PrideRen.DataWorkbench
                     }
 
                     // mandates skip via filter
-                    if (filter.CanShow(_ms, qpr) || prp.Type == TorlafenValueType.Binary)
+                    if (filter.CanShow(_ms, qpr) || prp.Type == AlfaValueType.Binary)
                     {
                         if (bOnlyDefault)
                             if (!lstPreviewProps.Contains(qpr.Name))
@@ -642,7 +642,7 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        private IEnumerable<TorlafenQueryProperty> GetGenericAttributesImpl(string aClassStName)
+        private IEnumerable<AlfaQueryProperty> GetGenericAttributesImpl(string aClassStName)
         {
 
             var availableAttributes = this.GetAvailableGenericAttributes(aClassStName);
@@ -651,14 +651,14 @@ namespace PrideRen.DataWorkbench
             int attrIndex = 0;
             foreach (var kvp in availableAttributes)
             {
-                TorlafenDataWorkbencConfigProperty qp = null;
+                AlfaDataWorkbencConfigProperty qp = null;
 
                 foreach (var entry in kvp.Value)
                 {
                     var attr = entry.Value;
                     if (qp == null)
                     {
-                        qp = new TorlafenDataWorkbencConfigProperty();
+                        qp = new AlfaDataWorkbencConfigProperty();
                         qp.ClassName = "GenericAttribute";
                         qp.Name = "Value";
                         qp.GenericAttributeName = attr.Name;

@@ -3,20 +3,20 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
 
 namespace PrideRen.DataWorkbench
 {
     public partial class DataWorkbenchEditionManager
     {
-        public void RefreshCellInfo(TorlafenClass selectedClass, string selectedRowFullClassName,
-            TorlafenDataSet ds, TorlafenDataSetRow aRow, int aCol, bool bRescanReadOnly = false)
+        public void RefreshCellInfo(AlfaClass selectedClass, string selectedRowFullClassName,
+            AlfaDataSet ds, AlfaDataSetRow aRow, int aCol, bool bRescanReadOnly = false)
         {
             _dataWorkbench.GetVisibleColumnsByCurrentPerspective(selectedRowFullClassName);
             if (ds.GetColInfo(ds.Columns[aCol]) != null)
             {
-                TorlafenDataSetCellInfo cellInfo = aRow.GetCellInfo(aCol);
+                AlfaDataSetCellInfo cellInfo = aRow.GetCellInfo(aCol);
 
                 // A read-only cell is skipped unless the caller asks to rescan read-only cells; a
                 // missing cell info is always skipped.
@@ -24,7 +24,7 @@ namespace PrideRen.DataWorkbench
                     return;
 
                 // get query property for column
-                TorlafenQueryProperty queryProp = GetQueryProperty(ds, aCol, selectedRowFullClassName);
+                AlfaQueryProperty queryProp = GetQueryProperty(ds, aCol, selectedRowFullClassName);
                 // Columns without a query property get no editing setup, and the early return also
                 // skips finalizing deferred ranges.
                 if (queryProp == null) return;
@@ -33,8 +33,8 @@ namespace PrideRen.DataWorkbench
                 {
                     case "Property":
                         // get torlafen property for query property
-                        TorlafenProperty torlafenProperty = selectedClass.GlobalProperties.Find(queryProp.Name);
-                        if (torlafenProperty == null)
+                        AlfaProperty alfaProperty = selectedClass.GlobalProperties.Find(queryProp.Name);
+                        if (alfaProperty == null)
                         {
                             break;
                         }
@@ -42,16 +42,16 @@ namespace PrideRen.DataWorkbench
                         // Status, ObjectState and Icon always get a choice list by name; other
                         // properties only when they are enum, enumerable or array typed and carry
                         // enum info.
-                        if (torlafenProperty.Name == "Status" || torlafenProperty.Name == "ObjectState" || torlafenProperty.Name == "Icon" ||
-                            ((torlafenProperty.Type == TorlafenValueType.valTpEnum || torlafenProperty.Type == TorlafenValueType.valEnumerable || torlafenProperty.Type == TorlafenValueType.valArray)
-                            && !string.IsNullOrEmpty(torlafenProperty.EnumInfo)))
+                        if (alfaProperty.Name == "Status" || alfaProperty.Name == "ObjectState" || alfaProperty.Name == "Icon" ||
+                            ((alfaProperty.Type == AlfaValueType.valTpEnum || alfaProperty.Type == AlfaValueType.valEnumerable || alfaProperty.Type == AlfaValueType.valArray)
+                            && !string.IsNullOrEmpty(alfaProperty.EnumInfo)))
                         {
-                            SetupCellInfoForEnumerablePropType(selectedClass, torlafenProperty, aRow, aRow.Values[aCol], aCol);
+                            SetupCellInfoForEnumerablePropType(selectedClass, alfaProperty, aRow, aRow.Values[aCol], aCol);
                         }
                         break;
 
                     case "GenericAttribute":
-                        (GenericAttributeDataWorkbench attribute, List<string> attributeNames) = _dataWorkbench.GetFirstGenericAttributeFromAvailable(((TorlafenDataWorkbencConfigProperty)queryProp).GenericAttributeName, null, "");
+                        (GenericAttributeDataWorkbench attribute, List<string> attributeNames) = _dataWorkbench.GetFirstGenericAttributeFromAvailable(((AlfaDataWorkbencConfigProperty)queryProp).GenericAttributeName, null, "");
                         if (attribute == null || attributeNames == null)
                             return;
 
@@ -87,7 +87,7 @@ namespace PrideRen.DataWorkbench
         /// <summary>
         /// Value types whose cells hold references to other objects.
         /// </summary>
-        private static readonly TorlafenValueType[] _valueTypesToLoadHash = new[] { TorlafenValueType.valRef, TorlafenValueType.valPerson, TorlafenValueType.valRefArray, TorlafenValueType.valObjectStateType };
+        private static readonly AlfaValueType[] _valueTypesToLoadHash = new[] { AlfaValueType.valRef, AlfaValueType.valPerson, AlfaValueType.valRefArray, AlfaValueType.valObjectStateType };
 
         private static DeferredRangeHashRecord CreateDeferredRangeHashRecord(string queryText)
         {
@@ -123,7 +123,7 @@ namespace PrideRen.DataWorkbench
                 set;
             }
 
-            internal TorlafenClass Class
+            internal AlfaClass Class
             {
                 get;
                 set;
@@ -137,12 +137,12 @@ namespace PrideRen.DataWorkbench
         {
             internal string RoleTypeName { get; set; } = "";
 
-            internal TorlafenReference RoleTypeRef { get; set; } = TorlafenReference.Empty;
+            internal AlfaReference RoleTypeRef { get; set; } = AlfaReference.Empty;
 
             internal bool IsPerson { get; set; } = true;
 
             internal RoleTypeInfo(string aRoleTypeName,
-                TorlafenReference aRoleTypeRef,
+                AlfaReference aRoleTypeRef,
                 bool bPerson,
                 bool bOrgaUnit,
                 bool bPersonPlurality,
@@ -186,9 +186,9 @@ namespace PrideRen.DataWorkbench
             /// Lists the class names that may hold at most one responsible; empty when every
             /// allowed kind permits plurality or none is allowed.
             /// </summary>
-            internal TorlafenStrArray SingleSelectionClasses()
+            internal AlfaStrArray SingleSelectionClasses()
             {
-                var strings = new TorlafenStrArray();
+                var strings = new AlfaStrArray();
                 if (IsPerson && !PersonPlurality)
                 {
                     strings.Add(PersonClassName);
@@ -238,12 +238,12 @@ namespace PrideRen.DataWorkbench
         /// </summary>
         internal class RoleTypeMap
         {
-            private readonly Dictionary<TorlafenReference, RoleTypeMapObjectEntry> _internalHash;
+            private readonly Dictionary<AlfaReference, RoleTypeMapObjectEntry> _internalHash;
             private readonly HashSet<string> _roleTypeNamesWithMultipleEntries;
 
             internal RoleTypeMap(int aSize)
             {
-                _internalHash = new Dictionary<TorlafenReference, RoleTypeMapObjectEntry>(aSize);
+                _internalHash = new Dictionary<AlfaReference, RoleTypeMapObjectEntry>(aSize);
                 // For the first round this will not contain any data as entries have to be written. 
                 // As soon as a respective entry would be added the roletype will be marked therefore
                 // being aware of its multi entries nature
@@ -258,7 +258,7 @@ namespace PrideRen.DataWorkbench
             /// <param name="aRef"></param>
             /// <param name="anObjEntryFactory"></param>
             /// <returns></returns>
-            internal RoleTypeMapObjectEntry TryAdd(TorlafenReference aRef,
+            internal RoleTypeMapObjectEntry TryAdd(AlfaReference aRef,
                                          Func<RoleTypeMapObjectEntry> anObjEntryFactory)
             {
                 // Returns the existing entry without invoking the factory, so repeated calls for
@@ -278,14 +278,14 @@ namespace PrideRen.DataWorkbench
             /// </summary>
             /// <param name="anObjRef">The Object Ref for which an Object Entry should be returned.</param>
             /// <returns>The Object Entry responsible for the specified object.</returns>
-            internal RoleTypeMapObjectEntry GetObjEntry(TorlafenReference anObjRef)
+            internal RoleTypeMapObjectEntry GetObjEntry(AlfaReference anObjRef)
             {
                 _internalHash.TryGetValue(anObjRef, out var objEntry);
 
                 return objEntry;
             }
 
-            internal RoleTypeInfo GetRoleTypeEntry(TorlafenReference anObjRef, string aRoleTypeName)
+            internal RoleTypeInfo GetRoleTypeEntry(AlfaReference anObjRef, string aRoleTypeName)
             {
                 // Null when either the object or the role type is not in the map.
                 return GetObjEntry(anObjRef)?.GetEntry(aRoleTypeName);
@@ -312,11 +312,11 @@ namespace PrideRen.DataWorkbench
         /// <param name="FilterDataSet">The Filter to calculate the Reference Range for</param>
         /// <param name="RangeSetup">The range setup configuration to use (e.g. from the corresponding Property Definition)</param>
         private record DeferredRangeTargetInfo(
-            TorlafenDataSetCellInfo CellInfo,
-            TorlafenReference ObjRef,
-            TorlafenValue CellValue,
-            TorlafenDataSet FilterDataSet,
-            Func<TorlafenDataSet, TorlafenValue, TorlafenDataSet> RangeSetup,
+            AlfaDataSetCellInfo CellInfo,
+            AlfaReference ObjRef,
+            AlfaValue CellValue,
+            AlfaDataSet FilterDataSet,
+            Func<AlfaDataSet, AlfaValue, AlfaDataSet> RangeSetup,
             DataSetSelMode SelectionMode);
 
         /// <summary>
@@ -334,30 +334,30 @@ namespace PrideRen.DataWorkbench
         /// <param name="QueryText">
         /// Information about the actual query used for calculating the results. Can be used as an Identifier.
         /// </param>
-        private record PropertyRangeCreationResult(PropertyRangeCreationReturnType ReturnType, string HashKey, TorlafenDataSet RangeDs, string QueryText);
+        private record PropertyRangeCreationResult(PropertyRangeCreationReturnType ReturnType, string HashKey, AlfaDataSet RangeDs, string QueryText);
 
         private partial class CellInfoForEditingBuilder
         {
-            private readonly TorlafenDataSetColInfo[] colInfos;
-            private readonly TorlafenQueryProperty[] queryPropertiesForColumns;
-            private readonly TorlafenProperty[] torlafenPropertiesForColumns;
+            private readonly AlfaDataSetColInfo[] colInfos;
+            private readonly AlfaQueryProperty[] queryPropertiesForColumns;
+            private readonly AlfaProperty[] alfaPropertiesForColumns;
             private readonly HashSet<int> colIndicesForRefArrayProps;
-            private readonly TorlafenStrArray dsColumns;
+            private readonly AlfaStrArray dsColumns;
             private readonly DataWorkbenchEditionManager editionManager;
             private readonly EvaluationManager evaluationManager;
-            private readonly TorlafenSolution solution;
-            private readonly TorlafenDataSet dataSet;
+            private readonly AlfaSolution solution;
+            private readonly AlfaDataSet dataSet;
             /// <summary>
             /// Used as a concurrent set of references; the byte value carries no meaning.
             /// </summary>
-            private readonly ConcurrentDictionary<TorlafenReference, byte> refsForRefImagesAccumulator;
+            private readonly ConcurrentDictionary<AlfaReference, byte> refsForRefImagesAccumulator;
 
-            internal CellInfoForEditingBuilder(TorlafenDataSet ds, DataWorkbenchEditionManager parent, string fullClassName)
+            internal CellInfoForEditingBuilder(AlfaDataSet ds, DataWorkbenchEditionManager parent, string fullClassName)
             {
                 {
                     // Starts from the manager's class; it is replaced below only when a class name
                     // is given and the dataset carries a model source.
-                    TorlafenClass cls = parent.aClass;
+                    AlfaClass cls = parent.aClass;
                     // Sad, but comparator class sometimes has fully qualified class name e.g. TorlafenDms:EDocument
                     if (!string.IsNullOrEmpty(fullClassName) && ds.ModelSource != null)
                     {
@@ -370,7 +370,7 @@ namespace PrideRen.DataWorkbench
                         cls = ds.ModelSource.FindClassByName(clsName);
                     }
 
-                    refsForRefImagesAccumulator = new ConcurrentDictionary<TorlafenReference, byte>();
+                    refsForRefImagesAccumulator = new ConcurrentDictionary<AlfaReference, byte>();
                     editionManager = parent;
                     dataSet = ds;
                     dsColumns = ds.Columns;
@@ -384,7 +384,7 @@ namespace PrideRen.DataWorkbench
                             .Select((colIndex) => parent.GetQueryProperty(ds, colIndex, fullClassName))
                             .ToArray();
 
-                    torlafenPropertiesForColumns =
+                    alfaPropertiesForColumns =
                         queryPropertiesForColumns.Select((qp) => qp?.Type == "Property"
                                 ? cls.GetProperty(qp.Name)
                                 : null).ToArray();
@@ -398,8 +398,8 @@ namespace PrideRen.DataWorkbench
                 // this set.
                 for (int colIndex = 0; colIndex < dsColumns.Count; colIndex++)
                 {
-                    TorlafenProperty prop = torlafenPropertiesForColumns[colIndex];
-                    if (prop?.Type == TorlafenValueType.valRefArray)
+                    AlfaProperty prop = alfaPropertiesForColumns[colIndex];
+                    if (prop?.Type == AlfaValueType.valRefArray)
                     {
                         colIndicesForRefArrayProps.Add(colIndex);
                     }

@@ -1,5 +1,5 @@
 #nullable enable
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen.Model;
 using PrideRen.Indicator;
@@ -21,7 +21,7 @@ public partial class DataWorkbenchEditionManager
     /// </summary>
     private partial class CellInfoForEditingBuilder
     {
-        internal void BuildCellInfoForEditing(TorlafenDataSetRow aRow)
+        internal void BuildCellInfoForEditing(AlfaDataSetRow aRow)
         {
             // The cast throws if the row tag is not a string, so a row without a string tag fails
             // here before any cell is built.
@@ -46,12 +46,12 @@ public partial class DataWorkbenchEditionManager
                 if (queryProperty is null)
                     continue;
                 var colInfo = colInfos[colIndex];
-                var torlafenProp = torlafenPropertiesForColumns[colIndex];
+                var alfaProp = alfaPropertiesForColumns[colIndex];
                 if(colInfo is null)
                     continue;
                 // Property columns whose property is missing or not editable are skipped for both
                 // editable and read-only rows.
-                if (queryProperty.Type == "Property" && (torlafenProp is null || !torlafenProp.IsPropEditable()))
+                if (queryProperty.Type == "Property" && (alfaProp is null || !alfaProp.IsPropEditable()))
                     continue;
                 var reference = aRow.Reference;
                 var cellInfo = aRow.GetCellInfo(colIndex);
@@ -70,7 +70,7 @@ public partial class DataWorkbenchEditionManager
                         }
                         else if (queryProperty.Type == "Property")
                         {
-                            editionManager.GenerateClassPropertyCellForEditing(currentClass, torlafenProp!, reference, aRow, colIndex);
+                            editionManager.GenerateClassPropertyCellForEditing(currentClass, alfaProp!, reference, aRow, colIndex);
                             cellInfo = aRow.GetCellInfo(colIndex);
                         }
                     }
@@ -90,10 +90,10 @@ public partial class DataWorkbenchEditionManager
                         break;
                     case "Property":
                         {
-                            editionManager.GenerateClassPropertyCellForEditing(currentClass, torlafenProp!, reference, aRow, colIndex);
+                            editionManager.GenerateClassPropertyCellForEditing(currentClass, alfaProp!, reference, aRow, colIndex);
                             // Image references are gathered only from editable rows, and only
                             // after the cell is generated, since they are read from that cell.
-                            if (torlafenProp!.Type == TorlafenValueType.REF_IMAGE)
+                            if (alfaProp!.Type == AlfaValueType.REF_IMAGE)
                             {
                                 foreach (var refImgRef in aRow.GetCellReferences(colIndex))
                                 {
@@ -127,7 +127,7 @@ public partial class DataWorkbenchEditionManager
         internal void LoadImagesHash()
         {
             // The keys are copied to an array so both loaders below see the same snapshot.
-            IEnumerable<TorlafenReference> refsForImagesHash = refsForRefImagesAccumulator.Keys.ToArray();
+            IEnumerable<AlfaReference> refsForImagesHash = refsForRefImagesAccumulator.Keys.ToArray();
             editionManager.LoadClassFullnameHash(refsForImagesHash);
             editionManager.LoadImagePropertiesHash(refsForImagesHash, dataSet);
         }

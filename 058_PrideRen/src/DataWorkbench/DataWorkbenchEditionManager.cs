@@ -1,10 +1,10 @@
 using QuanoLix;
 using QuanoLix.Logging;
-using TorlafenCore;
-using TorlafenCore.ClassModel;
-using TorlafenCore.DataActionRules;
-using TorlafenCore.DataQualityRules;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.ClassModel;
+using AlfaCore.DataActionRules;
+using AlfaCore.DataQualityRules;
+using AlfaCore.DataWorkbench;
 using PrideRen.InplaceEditing;
 using PrideRen.Model;
 using MibeNor.Factories;
@@ -27,14 +27,14 @@ namespace PrideRen.DataWorkbench
             public string FullClassName;
             public string ClassName;
             public string StereotypeName;
-            public TorlafenClass Class;
+            public AlfaClass Class;
         };
 
-        private readonly TorlafenClass aClass;
+        private readonly AlfaClass aClass;
         private readonly ConcurrentDictionary<string, ClassStereotypeParts> dwbClasses = new();
         private RoleTypeMap _roleTypeMap = null;
-        private ITorlafenContext Cntx;
-        private TorlafenDataWorkbench _dataWorkbench;
+        private IAlfaContext Cntx;
+        private AlfaDataWorkbench _dataWorkbench;
         /// <summary>
         /// This is always the inverse of bIsBulkEditor and is kept in step by the IsBulkEditor
         /// setter.
@@ -42,27 +42,27 @@ namespace PrideRen.DataWorkbench
         private bool bOpenTransaction = true;
         private bool bIsBulkEditor = false;
 
-        public TorlafenReleaseStatusManager mngr;
+        public AlfaReleaseStatusManager mngr;
 
         private ConcurrentDictionary<string, System.Drawing.Color> stateColorsHash = new();
-        private ConcurrentDictionary<string, TorlafenReleaseStatusDef> statusDefHash = new();
+        private ConcurrentDictionary<string, AlfaReleaseStatusDef> statusDefHash = new();
         private ConcurrentDictionary<string, string[]> stereotypesHash = new();
-        private ConcurrentDictionary<TorlafenIconType, TorlafenDataSet> iconsHash = new();
+        private ConcurrentDictionary<AlfaIconType, AlfaDataSet> iconsHash = new();
 
-        private ConcurrentDictionary<string, Lazy<TorlafenDataSet>> enumsHash = new();
+        private ConcurrentDictionary<string, Lazy<AlfaDataSet>> enumsHash = new();
         private ConcurrentDictionary<string, Lazy<RangeQueryDefinitionForClassProperty>> rangeQueryDefinitionsHash = new();
         private ConcurrentDictionary<string, Lazy<string[]>> selectableClassNamesHash = new();
-        private ConcurrentDictionary<string, TorlafenClassSettings> csHash = new();
+        private ConcurrentDictionary<string, AlfaClassSettings> csHash = new();
         private Lazy<EvaluationManager> _evaluationManager;
         private ConcurrentDictionary<string, Lazy<DeferredRangeHashRecord>> deferredRangesHash = new();
-        private Lazy<TorlafenDataSet> _objectStateNamesDsLazy;
-        private ConcurrentDictionary<TorlafenReference, string> _classStereoTypeHash = new();
-        private ConcurrentDictionary<TorlafenReference, string> _imagePropertiesHash = new();
-        private readonly Dictionary<string, TorlafenDataSet> _rangeQueriesByProperty = new();
-        private readonly Dictionary<string, Dictionary<TorlafenReference, TorlafenDataSet>> _instanceDependentRangeQueriesByProperty = new();
+        private Lazy<AlfaDataSet> _objectStateNamesDsLazy;
+        private ConcurrentDictionary<AlfaReference, string> _classStereoTypeHash = new();
+        private ConcurrentDictionary<AlfaReference, string> _imagePropertiesHash = new();
+        private readonly Dictionary<string, AlfaDataSet> _rangeQueriesByProperty = new();
+        private readonly Dictionary<string, Dictionary<AlfaReference, AlfaDataSet>> _instanceDependentRangeQueriesByProperty = new();
         private readonly ConcurrentDictionary<int, Lazy<List<string>>> _columnHeadersRanges = new();
         private GenericInlineEditHelper genericInlineEditHelper;
-        private Dictionary<TorlafenReference, AccessRights> dtInstanceRightsValue;
+        private Dictionary<AlfaReference, AccessRights> dtInstanceRightsValue;
         private ValueFieldFactoryHelper _valueFieldHelper;
 
         private const string IndicatorClassName = "Indicator";
@@ -91,7 +91,7 @@ namespace PrideRen.DataWorkbench
 
         public EvaluationManager EvManager => _evaluationManager.Value;
 
-        public TorlafenClass Class => aClass;
+        public AlfaClass Class => aClass;
 
         // do not use parallel processing in some scenarios
         private bool _disableParallel;
@@ -101,13 +101,13 @@ namespace PrideRen.DataWorkbench
             set => _disableParallel = value;
         }
 
-        public DataWorkbenchEditionManager(ITorlafenContext cntx, TorlafenDataWorkbench dataWorkbench)
+        public DataWorkbenchEditionManager(IAlfaContext cntx, AlfaDataWorkbench dataWorkbench)
         {
             Cntx = cntx;
             _dataWorkbench = dataWorkbench;
             aClass = _dataWorkbench.GetClass();
             string[] vsStereotypes = aClass != null && aClass.HasStereotypes
-                    ? aClass.Stereotypes.Cast<TorlafenStereotype>().Select(st => st.Name).ToArray() : Array.Empty<string>();
+                    ? aClass.Stereotypes.Cast<AlfaStereotype>().Select(st => st.Name).ToArray() : Array.Empty<string>();
             if (aClass != null)
             {
                 stereotypesHash[aClass.Name] = vsStereotypes;
@@ -137,9 +137,9 @@ namespace PrideRen.DataWorkbench
         /// missing from a loaded table yields None rather than null, so callers can tell "unknown"
         /// apart from "no rights".
         /// </summary>
-        private AccessRights? GetInstanceRightsFromHash(TorlafenReference rf)
+        private AccessRights? GetInstanceRightsFromHash(AlfaReference rf)
         {
-            if (dtInstanceRightsValue == null || TorlafenReference.IsNullOrEmpty(rf))
+            if (dtInstanceRightsValue == null || AlfaReference.IsNullOrEmpty(rf))
             {
                 return null;
             }
@@ -166,7 +166,7 @@ namespace PrideRen.DataWorkbench
             }
             else
             {
-                var classNameandStereotype = TorlafenClass.ParseClassName(fullClassName);
+                var classNameandStereotype = AlfaClass.ParseClassName(fullClassName);
                 return classNameandStereotype.ClassName + ".";
             }
             return ""; ;
@@ -176,9 +176,9 @@ namespace PrideRen.DataWorkbench
         /// empty name falls back to the workbench's own class name, so a row without a string tag
         /// resolves to the workbench class.
         /// </summary>
-        public (TorlafenClass, string, string, string) GetClassFromFullClassName(string fullClassName)
+        public (AlfaClass, string, string, string) GetClassFromFullClassName(string fullClassName)
         {
-            TorlafenClass aClass = null;
+            AlfaClass aClass = null;
             string sClassName = "";
             string sStereotypeName = "";
 
@@ -201,7 +201,7 @@ namespace PrideRen.DataWorkbench
                 return (null, "", "", "");
             }
 
-            var classNameandStereotype = TorlafenClass.ParseClassName(fullClassName);
+            var classNameandStereotype = AlfaClass.ParseClassName(fullClassName);
             sClassName = classNameandStereotype.ClassName;
             sStereotypeName = classNameandStereotype.StereotypeName;
 
@@ -217,7 +217,7 @@ namespace PrideRen.DataWorkbench
             return (aClass, fullClassName, sClassName, sStereotypeName);
         }
 
-        private (TorlafenClass, string, string, string) GetCurrentClassFromRowTag(TorlafenDataSetRow aRow)
+        private (AlfaClass, string, string, string) GetCurrentClassFromRowTag(AlfaDataSetRow aRow)
         {
             string rowTag = "";
             if (aRow.Tag is string str)
@@ -232,36 +232,36 @@ namespace PrideRen.DataWorkbench
         /// Returns the class name, property name and row reference for plain property columns only.
         /// Every other case yields empty strings and an empty reference.
         /// </summary>
-        public (string, string, TorlafenReference) GetTriggerDataActionsData(TorlafenDataSet ds, TorlafenDataSetRow aRow, int iCol)            
+        public (string, string, AlfaReference) GetTriggerDataActionsData(AlfaDataSet ds, AlfaDataSetRow aRow, int iCol)            
         {
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
-                return (string.Empty, string.Empty, TorlafenReference.Empty);
+                return (string.Empty, string.Empty, AlfaReference.Empty);
             }
-            TorlafenReference rowRef = aRow.Reference;
+            AlfaReference rowRef = aRow.Reference;
             var currentRow_class_param_ster = GetCurrentClassFromRowTag(aRow);
 
             var qp = GetQueryProperty(ds, iCol, currentRow_class_param_ster.Item2);
             // The row's class must match the class of its reference; otherwise the cell cannot be
             // mapped to a property of that instance and nothing is returned.
-            if (qp == null || TorlafenReference.IsNullOrEmpty(rowRef) || currentRow_class_param_ster.Item1 == null ||
+            if (qp == null || AlfaReference.IsNullOrEmpty(rowRef) || currentRow_class_param_ster.Item1 == null ||
                 currentRow_class_param_ster.Item1.Id != rowRef.ClassId)
-                return (string.Empty, string.Empty, TorlafenReference.Empty);
+                return (string.Empty, string.Empty, AlfaReference.Empty);
 
             switch (qp.Type)
             {
                 case "Property":
-                    TorlafenProperty aProp = currentRow_class_param_ster.Item1.GlobalProperties.Find(qp.Name);
+                    AlfaProperty aProp = currentRow_class_param_ster.Item1.GlobalProperties.Find(qp.Name);
                     if (aProp != null)
                     {
                         string propName = aProp.Name;
                         string classNameOrParameterName = currentRow_class_param_ster.Item1.Name;
-                        TorlafenReference instId = aRow.Reference;
+                        AlfaReference instId = aRow.Reference;
                         return (classNameOrParameterName, propName, instId);
                     }
                     break;
             }
-            return (string.Empty, string.Empty, TorlafenReference.Empty);
+            return (string.Empty, string.Empty, AlfaReference.Empty);
 
         }//GetTriggerDataActionsData
 
@@ -269,18 +269,18 @@ namespace PrideRen.DataWorkbench
         /// Dispatches on the column's query property type. Only the "Property" path returns an
         /// instance; the other paths return null even on success.
         /// </summary>
-        public TorlafenInstance SaveCellNewValue(TorlafenDataSet ds, TorlafenValue newValue, TorlafenDataSetRow aRow, int iCol)
+        public AlfaInstance SaveCellNewValue(AlfaDataSet ds, AlfaValue newValue, AlfaDataSetRow aRow, int iCol)
         {
-            TorlafenInstance inst = null;
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            AlfaInstance inst = null;
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
                 return inst;
             }
-            TorlafenReference rowRef = aRow.Reference;
+            AlfaReference rowRef = aRow.Reference;
             var currentRow_class_param_ster = GetCurrentClassFromRowTag(aRow);
 
             var qp = GetQueryProperty(ds, iCol, currentRow_class_param_ster.Item2);
-            if (qp == null || TorlafenReference.IsNullOrEmpty(rowRef) || currentRow_class_param_ster.Item1 == null ||
+            if (qp == null || AlfaReference.IsNullOrEmpty(rowRef) || currentRow_class_param_ster.Item1 == null ||
                 currentRow_class_param_ster.Item1.Id != rowRef.ClassId)
                 return inst;
 
@@ -296,7 +296,7 @@ namespace PrideRen.DataWorkbench
                     break;
 
                 case "Property":
-                    TorlafenProperty aProp = currentRow_class_param_ster.Item1.GlobalProperties.Find(qp.Name);
+                    AlfaProperty aProp = currentRow_class_param_ster.Item1.GlobalProperties.Find(qp.Name);
                     if (aProp != null)
                     {
                         inst = SaveCellNewPropertValue(currentRow_class_param_ster.Item1, aProp, newValue, aRow.Reference);
@@ -333,11 +333,11 @@ namespace PrideRen.DataWorkbench
         /// table and applicable rules. Any failure is logged at debug level and swallowed, so a
         /// refresh error never undoes a saved edit.
         /// </summary>
-        private void RefreshDataQualityInfo(TorlafenDataSetRow aRow, bool bOnlyProperties, List<string> changedProperties)
+        private void RefreshDataQualityInfo(AlfaDataSetRow aRow, bool bOnlyProperties, List<string> changedProperties)
         {
             try
             {
-                if (TorlafenReference.IsNullOrEmpty(aRow.Reference))
+                if (AlfaReference.IsNullOrEmpty(aRow.Reference))
                 {
                     return;
                 }
@@ -370,7 +370,7 @@ namespace PrideRen.DataWorkbench
                         {
                             // TargetProperties is a CRLF-separated list of property names, and a
                             // rule matches when any changed name appears in it.
-                            var arr = new TorlafenStrArray(rules[i].TargetProperties, "\r\n");
+                            var arr = new AlfaStrArray(rules[i].TargetProperties, "\r\n");
                             if (arr != null && arr.Contains(changedProperties[j]))
                             {
                                 bFounded = true;
@@ -398,9 +398,9 @@ namespace PrideRen.DataWorkbench
 
         }//RefreshDataQualityInfo
 
-        public TorlafenQueryProperty GetQueryProperty(TorlafenDataSet ds, int iCol, string fullClassName = "")
+        public AlfaQueryProperty GetQueryProperty(AlfaDataSet ds, int iCol, string fullClassName = "")
         {
-            TorlafenQueryProperty qp = null;
+            AlfaQueryProperty qp = null;
             var  queryPropNamePair = GetQueryPropertyName(ds, iCol, fullClassName);
             string sClassAlias = queryPropNamePair.Item1;
             string sName = queryPropNamePair.Item2;
@@ -421,7 +421,7 @@ namespace PrideRen.DataWorkbench
         /// "Name". Only the first dot counts, so the rest keeps any further dots. Columns without
         /// the class prefix, or "TmpGA" columns without a dot, keep an empty alias.
         /// </summary>
-        private (string, string) GetQueryPropertyName(TorlafenDataSet ds, int iCol, string fullClassName = "")
+        private (string, string) GetQueryPropertyName(AlfaDataSet ds, int iCol, string fullClassName = "")
         {
             var sColName = ds.Columns[iCol];
             string sClassAlias = "";
@@ -439,12 +439,12 @@ namespace PrideRen.DataWorkbench
         /// created and owned by the row instance. Otherwise the existing instance is updated in
         /// place.
         /// </summary>
-        private void SaveCellNewGenericAttributeValue(TorlafenDataSet ds, TorlafenQueryProperty qp, TorlafenValue aNewVal, TorlafenDataSetRow aRow, int iCol, string fullClassStereotypeName)
+        private void SaveCellNewGenericAttributeValue(AlfaDataSet ds, AlfaQueryProperty qp, AlfaValue aNewVal, AlfaDataSetRow aRow, int iCol, string fullClassStereotypeName)
         {
             var instRef = aRow.Reference;
             var cellInfo = aRow.GetCellInfo(iCol);
 
-            if (qp is not TorlafenDataWorkbencConfigProperty co)
+            if (qp is not AlfaDataWorkbencConfigProperty co)
             {
                 return;
             }
@@ -470,7 +470,7 @@ namespace PrideRen.DataWorkbench
                 {
                     Cntx.StartTransaction();
                 }
-                TorlafenInstance gaInst = null;
+                AlfaInstance gaInst = null;
                 try
                 {
                     bool IsEmptyValue = false;
@@ -482,7 +482,7 @@ namespace PrideRen.DataWorkbench
                         IsEmptyValue = true;
                     }
 
-                    if (TorlafenReference.IsNullOrEmpty(gaBaseRef))
+                    if (AlfaReference.IsNullOrEmpty(gaBaseRef))
                     {
                         if (IsEmptyValue)
                         {
@@ -490,7 +490,7 @@ namespace PrideRen.DataWorkbench
                         }
                         else
                         {
-                            _ga.SetTorlafenValue(aNewVal);
+                            _ga.SetAlfaValue(aNewVal);
                         }
                         gaInst = _dataWorkbench.GenericAttributeManager.CreateInstance(_ga);
                         gaInst.PutValue("Owner", instRef);
@@ -500,7 +500,7 @@ namespace PrideRen.DataWorkbench
                         }
                         // Base is set only when the template's reference really points to a
                         // GenericAttribute instance.
-                        if (!TorlafenReference.IsNullOrEmpty(_ga.Reference) && _ga.Reference.ClassId == gaClass.Id)
+                        if (!AlfaReference.IsNullOrEmpty(_ga.Reference) && _ga.Reference.ClassId == gaClass.Id)
                         {
                             gaInst.PutValue("Base", _ga.Reference);
                         }
@@ -517,7 +517,7 @@ namespace PrideRen.DataWorkbench
                         }
                         else
                         {
-                            _ga.SetTorlafenValue(aNewVal);
+                            _ga.SetAlfaValue(aNewVal);
                         }
 
                         if (!string.IsNullOrEmpty(_ga.Value))
@@ -553,7 +553,7 @@ namespace PrideRen.DataWorkbench
         /// existing indicator instance; a non-empty value creates the indicator if needed and then
         /// sets UpdateTime, SemanticValue and Value.
         /// </summary>
-        private void SaveCellNewIndicatorValue(TorlafenClass aSelectedRowClass, TorlafenDataSet ds, TorlafenQueryProperty qp, TorlafenValue aNewVal, TorlafenDataSetRow aRow, int iCol)            
+        private void SaveCellNewIndicatorValue(AlfaClass aSelectedRowClass, AlfaDataSet ds, AlfaQueryProperty qp, AlfaValue aNewVal, AlfaDataSetRow aRow, int iCol)            
         {
             var instRef = aRow.Reference;
             var cellInfo = aRow.GetCellInfo(iCol);
@@ -572,25 +572,25 @@ namespace PrideRen.DataWorkbench
                 {
                     Cntx.StartTransaction();
                 }
-                TorlafenInstance indInst = null;
+                AlfaInstance indInst = null;
                 try
                 {
                     if (aNewVal == null || aNewVal.Defined() == false || aNewVal.ToString().Trim() == "")
                     {
-                        if (!TorlafenReference.IsNullOrEmpty(cellInfo.Reference))
+                        if (!AlfaReference.IsNullOrEmpty(cellInfo.Reference))
                         {
                             Cntx.DeleteInstance(cellInfo.Reference);
                         }
                     }
                     else
                     {
-                        if (TorlafenReference.IsNullOrEmpty(indRef))
+                        if (AlfaReference.IsNullOrEmpty(indRef))
                         {
                             indInst = CreateNewIndicator(IndicatorClass, cellInfo, instRef);
                             cellInfo.Reference = indInst.Reference;
                         }
                         var propUpdateTime = IndicatorClass.GlobalProperties.Find("UpdateTime");
-                        SetCellNewPropertValue(aSelectedRowClass, propUpdateTime, new TorlafenDateTimeValue(DateTime.Now), cellInfo.Reference);
+                        SetCellNewPropertValue(aSelectedRowClass, propUpdateTime, new AlfaDateTimeValue(DateTime.Now), cellInfo.Reference);
                         var propSemVal = IndicatorClass.GlobalProperties.Find("SemanticValue");
                         SetCellNewPropertValue(aSelectedRowClass, propSemVal, aNewVal, cellInfo.Reference);
 
@@ -618,11 +618,11 @@ namespace PrideRen.DataWorkbench
                                 // The message carries the name of a newly created indicator only.
                                 // For existing indicators the placeholder is filled with an empty
                                 // string.
-                                throw new TorlafenSolutionException(string.Format(TorlafenCore.Tr.Translate("Invalid indicator value {0}"), sInstName));
+                                throw new AlfaSolutionException(string.Format(AlfaCore.Tr.Translate("Invalid indicator value {0}"), sInstName));
                             }
                         }
                         var propVal = IndicatorClass.GlobalProperties.Find("Value");
-                        SetCellNewPropertValue(aSelectedRowClass, propVal, new TorlafenRealValue(dVal), cellInfo.Reference);
+                        SetCellNewPropertValue(aSelectedRowClass, propVal, new AlfaRealValue(dVal), cellInfo.Reference);
                     }
                     bCommit = true;
                 }
@@ -642,11 +642,11 @@ namespace PrideRen.DataWorkbench
 
         }//SaveCellNewIndicatorValue
 
-        private TorlafenInstance CreateNewIndicator(TorlafenClass indClass, TorlafenDataSetCellInfo aCellInfo, TorlafenReference objRef)
+        private AlfaInstance CreateNewIndicator(AlfaClass indClass, AlfaDataSetCellInfo aCellInfo, AlfaReference objRef)
         {
             // The caller commits or rolls back this instance through its own transaction, if one
             // is open.
-            TorlafenInstance newInst = Cntx.ModelSource.CreateInstance(indClass);
+            AlfaInstance newInst = Cntx.ModelSource.CreateInstance(indClass);
             newInst.PutValue("Object", objRef);
 
             IndicatorType ivis = aCellInfo.Tag as IndicatorType;
@@ -659,14 +659,14 @@ namespace PrideRen.DataWorkbench
             return newInst;
         }
 
-        private TorlafenInstance SetCellNewPropertValue(TorlafenClass aSelectedRowClass, TorlafenProperty aProp, TorlafenValue aNewVal, TorlafenReference aRef)
+        private AlfaInstance SetCellNewPropertValue(AlfaClass aSelectedRowClass, AlfaProperty aProp, AlfaValue aNewVal, AlfaReference aRef)
         {
             return genericInlineEditHelper.SetNewPropertyValue(aSelectedRowClass, aProp, aNewVal, aRef, IsBulkEditor);
         }
 
-        private TorlafenInstance SaveCellNewPropertValue(TorlafenClass aSelectedRowClass, TorlafenProperty aProp, TorlafenValue aNewVal, TorlafenReference aRef)
+        private AlfaInstance SaveCellNewPropertValue(AlfaClass aSelectedRowClass, AlfaProperty aProp, AlfaValue aNewVal, AlfaReference aRef)
         {
-            TorlafenInstance inst = null;
+            AlfaInstance inst = null;
             bool bCommit = false;
             // Wizard steps never open a transaction here. Instead the updated instance is
             // collected and written with UpdateInstancesDirect in the finally block, together with
@@ -675,7 +675,7 @@ namespace PrideRen.DataWorkbench
             {
                 Cntx.StartTransaction();
             }
-            TorlafenInstArray updated = new();
+            AlfaInstArray updated = new();
             try
             {
                 inst = SetCellNewPropertValue(aSelectedRowClass, aProp, aNewVal, aRef);
@@ -730,16 +730,16 @@ namespace PrideRen.DataWorkbench
                         // surfaces as DataActionRulesException, with the message included when one
                         // exists. This happens after the catch block, so a data action failure is
                         // thrown even when the property write itself only logged its error.
-                        TorlafenTransactionResult tr = Cntx.EndTransaction(bCommit, true);
+                        AlfaTransactionResult tr = Cntx.EndTransaction(bCommit, true);
                         if (tr != null && (!tr.Executed || !string.IsNullOrEmpty(tr.LastErrorMessage)))
                         {
                             if (!string.IsNullOrEmpty(tr.LastErrorMessage))
                             {
-                                throw new DataActionRulesException(TorlafenErrors.ErrorDataActionRulesWithMessage, tr.LastErrorMessage);
+                                throw new DataActionRulesException(AlfaErrors.ErrorDataActionRulesWithMessage, tr.LastErrorMessage);
                             }
                             else
                             {
-                                throw new DataActionRulesException(TorlafenErrors.ErrorDataActionRules);
+                                throw new DataActionRulesException(AlfaErrors.ErrorDataActionRules);
                             }
                         }
                     }

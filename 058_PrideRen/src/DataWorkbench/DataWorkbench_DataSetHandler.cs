@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 
 namespace PrideRen.DataWorkbench
@@ -7,14 +7,14 @@ namespace PrideRen.DataWorkbench
     /// <summary>
     /// Класс обработки набора данных представления данных
     /// </summary>
-    [TorlafenClass("PresentationObjectHandler")]
-    public class DataWorkbench_DataSetHandler : TorlafenExecutable
+    [AlfaClass("PresentationObjectHandler")]
+    public class DataWorkbench_DataSetHandler : AlfaExecutable
     {
 
         /// <summary>
         /// Holds the workbench of the last view served; it is replaced on every call to OnGetData.
         /// </summary>
-        private TorlafenDataWorkbench? _dataWorkbench;
+        private AlfaDataWorkbench? _dataWorkbench;
 
         /// <summary>
         /// Конструктор по умолчанию
@@ -28,14 +28,14 @@ namespace PrideRen.DataWorkbench
         /// Обработчик получения данных ОП представления данных
         /// </summary>
         /// <param name="anObject"></param>
-        [TorlafenMethod("PresentationObjectHandler", "OnGetData")]
-        public void OnGetData(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("PresentationObjectHandler", "OnGetData")]
+        public void OnGetData(AlfaPresentationDataSet anObject)
         {
             // Any failure is recorded on the presentation object instead of being thrown to the
             // caller.
             try
             {
-                _dataWorkbench = TorlafenDataWorkbenchHelpers.GetDataWorkbench(anObject.View);
+                _dataWorkbench = AlfaDataWorkbenchHelpers.GetDataWorkbench(anObject.View);
                 // The toolbar is built before the data set is requested; if it throws, the data
                 // set is not assigned.
                 _dataWorkbench.CreateToolbarMenu(anObject);
@@ -54,8 +54,8 @@ namespace PrideRen.DataWorkbench
         /// </summary>
         /// <param name="anObject"></param>
         /// <param name="anInfo"></param>
-        [TorlafenMethod("PresentationObjectHandler", "OnExecuteAction")]
-        public void OnExecuteAction(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnExecuteAction")]
+        public void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
 
         }
@@ -65,8 +65,8 @@ namespace PrideRen.DataWorkbench
         /// </summary>
         /// <param name="anObject"></param>
         /// <param name="anInfo"></param>
-        [TorlafenMethod("PresentationObjectHandler", "OnBeforeCellEdit")]
-        public void OnBeforeCellEdit(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("PresentationObjectHandler", "OnBeforeCellEdit")]
+        public void OnBeforeCellEdit(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
 
         }
@@ -77,8 +77,8 @@ namespace PrideRen.DataWorkbench
         /// <param name="anObject">объект</param>
         /// <param name="anInfo">контекст действия</param>
         /// <param name="bRes">Результат (получилось ли редактирование ячейки)</param>
-        [TorlafenMethod("PresentationObjectHandler", "OnAfterCellEdit")]
-        public void OnAfterCellEdit(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo, bool bRes)
+        [AlfaMethod("PresentationObjectHandler", "OnAfterCellEdit")]
+        public void OnAfterCellEdit(AlfaPresentationObject anObject, AlfaActionInfo anInfo, bool bRes)
         {
             // Any exception here is stored on the object's error state rather than thrown.
             try

@@ -1,11 +1,11 @@
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.DataWorkbench
 {
     /// <summary>
     /// Класс обработки круговых диаграмм
     /// </summary>
-    internal class DataWorkbench_PieChartHandler : TorlafenExecutable
+    internal class DataWorkbench_PieChartHandler : AlfaExecutable
     {
         /// <summary>
         /// Конструктор по умолчанию 

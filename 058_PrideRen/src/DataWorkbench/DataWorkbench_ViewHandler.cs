@@ -1,10 +1,10 @@
 using QuanoLix;
 using QuanoLix.Utilities;
 using QuanoLix.Utilities.Extensions;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.DataWorkbench.DataWorkbenchCard;
-using TorlafenCore.DataWorkbench.DataWorkbenchGantt;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.DataWorkbench.DataWorkbenchCard;
+using AlfaCore.DataWorkbench.DataWorkbenchGantt;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,28 +13,28 @@ using System.Linq;
 
 namespace PrideRen.DataWorkbench
 {
-    [TorlafenClass("ViewHandler")]
-    public class DataWorkbench_ViewHandler : TorlafenExecutable
+    [AlfaClass("ViewHandler")]
+    public class DataWorkbench_ViewHandler : AlfaExecutable
     {
-        protected TorlafenDataWorkbench _dataWorkbench;
-        protected TorlafenInstance dsConfigInst;
-        protected TorlafenInstance dsPieConfigInst;
-        protected TorlafenInstance dsKanbanConfigInst;
-        protected TorlafenInstance dsGanttConfigInst;
-        protected TorlafenInstance dsDataQualityConfigInst;
+        protected AlfaDataWorkbench _dataWorkbench;
+        protected AlfaInstance dsConfigInst;
+        protected AlfaInstance dsPieConfigInst;
+        protected AlfaInstance dsKanbanConfigInst;
+        protected AlfaInstance dsGanttConfigInst;
+        protected AlfaInstance dsDataQualityConfigInst;
         bool bReadOnly = true;
 
         bool bOnExitFailed = false;
-        TorlafenClass aClass;
+        AlfaClass aClass;
         private DataWorkbenchEditionManager editManager;
 
-        [TorlafenMethod("ViewHandler", "OnEnterView")]
-        public virtual void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("ViewHandler", "OnEnterView")]
+        public virtual void OnEnterView(IAlfaView aView)
         {
-            _dataWorkbench = (((QuanoLix.TorlafenPresentationDef)aView.ViewDef).OwnerTag) as TorlafenDataWorkbench;
+            _dataWorkbench = (((QuanoLix.AlfaPresentationDef)aView.ViewDef).OwnerTag) as AlfaDataWorkbench;
             editManager = _dataWorkbench.EditManager;
 
-            if (((TorlafenView)aView).HostingContentAreaItemType == TorlafenViewType.View)
+            if (((AlfaView)aView).HostingContentAreaItemType == AlfaViewType.View)
             {
                 string dataWorkbenchName = (string)aView.Globals["DataWorkbench_Name"];
 
@@ -64,8 +64,8 @@ namespace PrideRen.DataWorkbench
             _dataWorkbench.RefreshUsage();
         }
 
-        [TorlafenMethod("EditorHandler", "OnAfterEdit")]
-        public void OnAfterBulkEdit(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo, bool bRes)
+        [AlfaMethod("EditorHandler", "OnAfterEdit")]
+        public void OnAfterBulkEdit(AlfaPresentationObject anObject, AlfaActionInfo anInfo, bool bRes)
         {
             try
             {
@@ -80,8 +80,8 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetPresentationData")]
-        public virtual void OnGetDataQualityDataSet(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
+        public virtual void OnGetDataQualityDataSet(AlfaPresentationDataSet anObject)
         {
             try
             {
@@ -94,62 +94,62 @@ namespace PrideRen.DataWorkbench
                 {
                     _dataWorkbench.CreateToolbarMenu(anObject);
 
-                    TorlafenDataSet dsMain = _dataWorkbench.GetDataSet(anObject);
+                    AlfaDataSet dsMain = _dataWorkbench.GetDataSet(anObject);
 
-                    TorlafenRefArray issueRefs;
-                    TorlafenStrArray allDQGroups;
-                    TorlafenRefArray changeImpactRefs;
+                    AlfaRefArray issueRefs;
+                    AlfaStrArray allDQGroups;
+                    AlfaRefArray changeImpactRefs;
                     _dataWorkbench.FilterByDataQualityGroup(anObject, ref dsMain, out issueRefs, out allDQGroups, out changeImpactRefs);
 
                     _dataWorkbench.MainRefs = issueRefs;
                     _dataWorkbench.SecondaryRefs = changeImpactRefs;
 
-                    TorlafenDataSet ds = Cntx.CreateDataSet();
-                    ds.AddColumn("ID", TorlafenValueType.String, true);
-                    ds.AddColumn("DataQualityScore", TorlafenValueType.Integer, true);
-                    ds.AddColumn("DataQualityMaxSeverity", TorlafenValueType.String, true);
-                    ds.AddColumn("NAME", TorlafenValueType.String, true);
-                    ds.AddColumn("RESOLUTION", TorlafenValueType.Text, true);
-                    ds.AddColumn("SEVERITY", TorlafenValueType.String, true);
-                    ds.AddColumn("SORT_COL", TorlafenValueType.String, true);
+                    AlfaDataSet ds = Cntx.CreateDataSet();
+                    ds.AddColumn("ID", AlfaValueType.String, true);
+                    ds.AddColumn("DataQualityScore", AlfaValueType.Integer, true);
+                    ds.AddColumn("DataQualityMaxSeverity", AlfaValueType.String, true);
+                    ds.AddColumn("NAME", AlfaValueType.String, true);
+                    ds.AddColumn("RESOLUTION", AlfaValueType.Text, true);
+                    ds.AddColumn("SEVERITY", AlfaValueType.String, true);
+                    ds.AddColumn("SORT_COL", AlfaValueType.String, true);
 
-                    ds.Info = new TorlafenDataSetInfo();
+                    ds.Info = new AlfaDataSetInfo();
                     ds.IsTree = true;
                     ds.Info.TreeLevel = 2;
                     ds.Info.ShowRowNumbers = false;
                     ds.Info.ShowSelectRowColumn = false;
-                    ds.Info.CreateColInfo(Tr.Translate(TorlafenUIControlTexts.ID), ds.GetColIndex("ID"));
-                    ds.Info.CreateColInfo(Tr.Translate(TorlafenUIControlTexts.Score), ds.GetColIndex("DataQualityScore"));
-                    ds.Info.CreateColInfo(Tr.Translate(TorlafenUIControlTexts.MaximumSeverity), ds.GetColIndex("DataQualityMaxSeverity"));
-                    ds.Info.CreateColInfo(Tr.Translate(TorlafenUIControlTexts.Name), ds.GetColIndex("NAME"));
-                    ds.Info.CreateColInfo(Tr.Translate(TorlafenUIControlTexts.Resolution.GetDescription()), ds.GetColIndex("RESOLUTION"));
+                    ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.ID), ds.GetColIndex("ID"));
+                    ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Score), ds.GetColIndex("DataQualityScore"));
+                    ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.MaximumSeverity), ds.GetColIndex("DataQualityMaxSeverity"));
+                    ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Name), ds.GetColIndex("NAME"));
+                    ds.Info.CreateColInfo(Tr.Translate(AlfaUIControlTexts.Resolution.GetDescription()), ds.GetColIndex("RESOLUTION"));
                     ds.Info.CreateColInfo(Tr.Translate("Data Quality Severity"), ds.GetColIndex("SEVERITY"));
 
 
-                    TorlafenClass dataQualityRuleClass = Cntx.ModelSource.FindClassByName("DataQualityRule");
-                    TorlafenEnum enumSeverity = Cntx.ModelSource.EnumManager.FindEnum("DataQualityRuleSeverity");
+                    AlfaClass dataQualityRuleClass = Cntx.ModelSource.FindClassByName("DataQualityRule");
+                    AlfaEnum enumSeverity = Cntx.ModelSource.EnumManager.FindEnum("DataQualityRuleSeverity");
                     
                     int nSeverityIndex = ds.GetColIndex("SEVERITY");
                     Hashtable changesByRef = new Hashtable();
-                    TorlafenRefArray refs = issueRefs;
+                    AlfaRefArray refs = issueRefs;
                     if (refs.Count == 0)
-                        refs.Add(new TorlafenReference("-1-0-0"));
+                        refs.Add(new AlfaReference("-1-0-0"));
 
-                    TorlafenDatabase DB = Cntx.ModelSource.DB;
+                    AlfaDatabase DB = Cntx.ModelSource.DB;
                     // The references are split into chunks sized for an IN expression. Each chunk
                     // runs its own query and its own instance load. changesByRef collects findings
                     // from every chunk, but each chunk only builds parent rows for its own
                     // references.
-                    foreach (IEnumerable<TorlafenReference> refsChunk in DB.GetSizeAwareSequenceChunksForInExpression(refs))
+                    foreach (IEnumerable<AlfaReference> refsChunk in DB.GetSizeAwareSequenceChunksForInExpression(refs))
                     {
-                        TorlafenRefArray currentRefs = new TorlafenRefArray(refsChunk);
+                        AlfaRefArray currentRefs = new AlfaRefArray(refsChunk);
 
                         string sqlSelect = "SELECT F.OBJECT DUMMYREF, F.OBJECT, ";
                         
-                        TorlafenClass DataQualityRuleClass = Cntx.ModelSource.FindClassByName("DataQualityRule");
+                        AlfaClass DataQualityRuleClass = Cntx.ModelSource.FindClassByName("DataQualityRule");
                         if (DataQualityRuleClass != null && DataQualityRuleClass.EnableInstanceTranslation)
                         {
-                            TorlafenProperty nameProperty = DataQualityRuleClass.GlobalProperties.Find("Name");
+                            AlfaProperty nameProperty = DataQualityRuleClass.GlobalProperties.Find("Name");
                             if (nameProperty != null && nameProperty.IsTranslatable)
                             {
                                 sqlSelect += " ISNULL(R.NAME/*CULTURE_CODE*/, R.NAME) AS NAME, ";
@@ -159,7 +159,7 @@ namespace PrideRen.DataWorkbench
                                 sqlSelect += " R.NAME, ";
                             }
 
-                            TorlafenProperty resolutionProperty = DataQualityRuleClass.GlobalProperties.Find("Resolution");
+                            AlfaProperty resolutionProperty = DataQualityRuleClass.GlobalProperties.Find("Resolution");
                             if (resolutionProperty != null && resolutionProperty.IsTranslatable)
                             {
                                 // RESOLUTION is prefixed with "<rule ID>: ".
@@ -204,7 +204,7 @@ namespace PrideRen.DataWorkbench
 
                         if (currentRefs != null && currentRefs.Count > 0)
                         {
-                            sqlSelect += $" AND F.OBJECT IN ({DB.GetInExpressionForTorlafenReferenceList(currentRefs)}) \r\n";
+                            sqlSelect += $" AND F.OBJECT IN ({DB.GetInExpressionForAlfaReferenceList(currentRefs)}) \r\n";
                         }
                         else
                         {
@@ -216,56 +216,56 @@ namespace PrideRen.DataWorkbench
                         // SEVERITY
                         sqlSelect += " ORDER BY R.SEVERITY DESC \r\n";
 
-                        TorlafenCore.GeneralQueryExecutor executor = new TorlafenCore.GeneralQueryExecutor(Cntx.ModelSource);
+                        AlfaCore.GeneralQueryExecutor executor = new AlfaCore.GeneralQueryExecutor(Cntx.ModelSource);
                         // The ShowEnumeration instruction makes the query executor attach enum
                         // display info to the SEVERITY cells. That cell info is copied onto the
                         // sub rows later.
                         string strExecuteInstructions = "ShowEnumeration(\"SEVERITY\",\"DataQualityRuleSeverity\",\"true\",\"true\");\r\n";
-                        TorlafenCore.TorlafenNativeSql nativeSql = executor.CreateQuery(sqlSelect, strExecuteInstructions, TorlafenReference.Empty, null, null) as TorlafenCore.TorlafenNativeSql;
+                        AlfaCore.AlfaNativeSql nativeSql = executor.CreateQuery(sqlSelect, strExecuteInstructions, AlfaReference.Empty, null, null) as AlfaCore.AlfaNativeSql;
                         // The instructions are set again on the query object and turned on, so
                         // they run when the data set is fetched.
                         nativeSql.ExecuteInstructions = true;
                         nativeSql.Instructions = strExecuteInstructions;
 
-                        TorlafenCore.TorlafenDataSet subDS = executor.GetDataSetByNativeQuery(nativeSql, new TimeSpan?());
+                        AlfaCore.AlfaDataSet subDS = executor.GetDataSetByNativeQuery(nativeSql, new TimeSpan?());
 
                         for (int i = 0; i < subDS.Count; i++)
                         {
                             // Findings are grouped by the object they belong to. One object can
                             // have several findings, and each becomes a sub row of that object's
                             // row.
-                            TorlafenReference refDQ = (TorlafenReference)subDS.GetReference(i, "OBJECT");
-                            if (!TorlafenReference.IsNullOrEmpty(refDQ))
+                            AlfaReference refDQ = (AlfaReference)subDS.GetReference(i, "OBJECT");
+                            if (!AlfaReference.IsNullOrEmpty(refDQ))
                             {
-                                List<TorlafenDataSetRow> list = changesByRef[refDQ] as List<TorlafenDataSetRow>;
+                                List<AlfaDataSetRow> list = changesByRef[refDQ] as List<AlfaDataSetRow>;
                                 if (list == null)
-                                    list = new List<TorlafenDataSetRow>();
+                                    list = new List<AlfaDataSetRow>();
                                 list.Add(subDS[i]);
                                 changesByRef[refDQ] = list;
                             }
                         }
 
-                        TorlafenInstRefArray refInstances = new TorlafenInstRefArray(currentRefs);
+                        AlfaInstRefArray refInstances = new AlfaInstRefArray(currentRefs);
                         // The instances are loaded in one batch so the loop below can read ID,
                         // score and maximum severity without loading each instance alone.
                         Cntx.ModelSource.GetInstances(refInstances);
 
                         for (int k = 0; k < refInstances.Count; k++)
                         {
-                            TorlafenInstRef instRef = refInstances[k];
-                            if ((TorlafenReference)instRef != null && instRef.Instance != null)
+                            AlfaInstRef instRef = refInstances[k];
+                            if ((AlfaReference)instRef != null && instRef.Instance != null)
                             {
-                                TorlafenReference instRef2 = instRef.Instance.Reference;
+                                AlfaReference instRef2 = instRef.Instance.Reference;
 
-                                if (!TorlafenReference.IsNullOrEmpty(instRef2))
+                                if (!AlfaReference.IsNullOrEmpty(instRef2))
                                 {
 
-                                    TorlafenDataSetRow drMain = ds.AddEmptyRow();
+                                    AlfaDataSetRow drMain = ds.AddEmptyRow();
                                     drMain.Reference = instRef2;
                                     string dataQualityMaxSeverityShort = "";
                                     for (int i = 0; i < instRef.Instance.Class.GlobalProperties.Count; i++)
                                     {
-                                        TorlafenProperty prop = instRef.Instance.Class.GlobalProperties[i];
+                                        AlfaProperty prop = instRef.Instance.Class.GlobalProperties[i];
                                         // Only these three properties are copied into the parent
                                         // row. NAME, RESOLUTION and SEVERITY stay empty on parent
                                         // rows and are filled only on sub rows.
@@ -273,18 +273,18 @@ namespace PrideRen.DataWorkbench
                                         {
                                             if (ds.Columns.Contains(prop.Name))
                                             {
-                                                TorlafenValue value = instRef.Instance.GetValue(i);
+                                                AlfaValue value = instRef.Instance.GetValue(i);
                                                 if (value != null && value.Defined())
                                                 {
                                                     ds.PutValue(ds.Count - 1, prop.Name, value);
                                                     if (prop.Name == "DataQualityMaxSeverity")
                                                     {
-                                                        TorlafenEnumItem item = enumSeverity.Items.FindByNative(value.ToString());
+                                                        AlfaEnumItem item = enumSeverity.Items.FindByNative(value.ToString());
                                                         if (item != null)
                                                         {
                                                             drMain.ApplyShowEnumeration(ds.GetColIndex(prop.Name), true, true, item, Cntx.ModelSource);
                                                         }
-                                                        if (value != null && value is TorlafenStrValue sValue)
+                                                        if (value != null && value is AlfaStrValue sValue)
                                                         {
                                                             // The part of the severity text before the first '-'
                                                             // is used as a sort prefix. For example, a value of
@@ -306,7 +306,7 @@ namespace PrideRen.DataWorkbench
                                     }
 
                                     // find resolutions for this object
-                                    List<TorlafenDataSetRow> changList = changesByRef[drMain.Reference] as List<TorlafenDataSetRow>;
+                                    List<AlfaDataSetRow> changList = changesByRef[drMain.Reference] as List<AlfaDataSetRow>;
                                     // The lookup uses drMain.Reference, which is the instance's
                                     // own reference. It must compare equal to the OBJECT reference
                                     // from the query for the findings to attach.
@@ -314,13 +314,13 @@ namespace PrideRen.DataWorkbench
                                     {
                                         for (int j = 0; j < changList.Count; j++)
                                         {
-                                            TorlafenDataSetRow drSub = drMain.CreateSubRow();
-                                            TorlafenDataSetRow secondaryRow = changList[j];
-                                            TorlafenValue sevVal = secondaryRow.Values[subDS.GetColIndex("SEVERITY")];
-                                            if (sevVal != null && sevVal is TorlafenStrValue fullSev)
+                                            AlfaDataSetRow drSub = drMain.CreateSubRow();
+                                            AlfaDataSetRow secondaryRow = changList[j];
+                                            AlfaValue sevVal = secondaryRow.Values[subDS.GetColIndex("SEVERITY")];
+                                            if (sevVal != null && sevVal is AlfaStrValue fullSev)
                                             {
                                                 string serShotr = fullSev.Datum.Split('-')[0].Trim();
-                                                drSub.Values[ds.GetColIndex("SORT_COL")] = new TorlafenStrValue(dataQualityMaxSeverityShort + "_" + serShotr);
+                                                drSub.Values[ds.GetColIndex("SORT_COL")] = new AlfaStrValue(dataQualityMaxSeverityShort + "_" + serShotr);
                                             }
                                             // Each sub row gets a fresh temporary instance
                                             // reference. This gives it an identity distinct from
@@ -332,10 +332,10 @@ namespace PrideRen.DataWorkbench
                                             GenerateResolutionLink(ds, secondaryRow, subDS, ref drSub);
                                             drSub.Values[ds.GetColIndex("SEVERITY")] = secondaryRow.Values[subDS.GetColIndex("SEVERITY")];
                                            
-                                            TorlafenDataSetCellInfo ch1 = secondaryRow.GetCellInfo(subDS.GetColIndex("SEVERITY"));
+                                            AlfaDataSetCellInfo ch1 = secondaryRow.GetCellInfo(subDS.GetColIndex("SEVERITY"));
                                             if (ch1 != null)
                                             {
-                                                TorlafenDataSetCellInfo ch2 = drSub.GetCellInfo(ds.GetColIndex("SEVERITY"));
+                                                AlfaDataSetCellInfo ch2 = drSub.GetCellInfo(ds.GetColIndex("SEVERITY"));
                                                 if (ch2 == null)
                                                     ch2 = drSub.CreateCellInfo(ds.GetColIndex("SEVERITY"));
                                                 // Set copies the general cell info. SubType and Data
@@ -356,7 +356,7 @@ namespace PrideRen.DataWorkbench
                     editManager.ClearRegisteredColumnValues(ds);
                     // Only the two severity columns get a one-entry range, holding their own
                     // current value. This range is registered as a header value for filtering.
-                    TorlafenStrArray listFullValidStatus = new TorlafenStrArray("DataQualityMaxSeverity" + "," + "SEVERITY", ",");
+                    AlfaStrArray listFullValidStatus = new AlfaStrArray("DataQualityMaxSeverity" + "," + "SEVERITY", ",");
 
                     for (int k = 0; k < ds.Columns.Count; k++)
                     {
@@ -365,17 +365,17 @@ namespace PrideRen.DataWorkbench
                         {
                             for (int es = 0; es < ds.Count; es++)
                             {
-                                TorlafenDataSetCellInfo cellInfo = ds.GetCellInfo(es, k);
+                                AlfaDataSetCellInfo cellInfo = ds.GetCellInfo(es, k);
                                 if (cellInfo != null)
                                 {
-                                    TorlafenValue aValue = ds.GetValue(es, sCol);
+                                    AlfaValue aValue = ds.GetValue(es, sCol);
                                     if (aValue != null)
                                     {
-                                        TorlafenStrValue sValue = aValue as TorlafenStrValue;
+                                        AlfaStrValue sValue = aValue as AlfaStrValue;
                                         if (sValue != null && sValue.Defined())
                                         {
-                                            TorlafenDataSet dsRowRange = new TorlafenDataSet();
-                                            dsRowRange.AddColumn("Name", TorlafenValueType.String, false);
+                                            AlfaDataSet dsRowRange = new AlfaDataSet();
+                                            dsRowRange.AddColumn("Name", AlfaValueType.String, false);
                                             dsRowRange.AddEmptyRow();
                                             dsRowRange.PutValue(dsRowRange.Count - 1, "Name", sValue);
 
@@ -393,15 +393,15 @@ namespace PrideRen.DataWorkbench
                                 // false and the loop does not run.
                                 for (int rs = 0; rs < ds[es].Rows?.Count; rs++)
                                 {
-                                    TorlafenValue aValue = ds[es].Rows[rs].Values[k];
+                                    AlfaValue aValue = ds[es].Rows[rs].Values[k];
                                     cellInfo = ds[es].Rows[rs].GetCellInfo(k);
                                     if (cellInfo != null && aValue != null)
                                     {
-                                        TorlafenStrValue sValue = aValue as TorlafenStrValue;
+                                        AlfaStrValue sValue = aValue as AlfaStrValue;
                                         if (sValue != null && sValue.Defined())
                                         {
-                                            TorlafenDataSet dsSubRange = new TorlafenDataSet();
-                                            dsSubRange.AddColumn("Name", TorlafenValueType.String, false);
+                                            AlfaDataSet dsSubRange = new AlfaDataSet();
+                                            dsSubRange.AddColumn("Name", AlfaValueType.String, false);
                                             dsSubRange.AddEmptyRow();
                                             dsSubRange.PutValue(dsSubRange.Count - 1, "Name", sValue);
 
@@ -436,26 +436,26 @@ namespace PrideRen.DataWorkbench
                                 // Rows with a DataQualityRule class reference are skipped. Sub
                                 // rows built above carry a temporary reference, so they are
                                 // processed.
-                                if (!TorlafenReference.IsNullOrEmpty(ds[i].Rows[j].Reference) 
+                                if (!AlfaReference.IsNullOrEmpty(ds[i].Rows[j].Reference) 
                                     && ds[i].Rows[j].Reference.ClassId != dataQualityRuleClass.Id)
                                 {
-                                    TorlafenValue aValue = ds[i].Rows[j].Values[nSeverityIndex];
+                                    AlfaValue aValue = ds[i].Rows[j].Values[nSeverityIndex];
                                     if (aValue != null)
                                     {
                                         if (aValue.Defined())
                                         {
                                             ds[i].Rows[j].Values[nSortColIndex] = aValue;
-                                            TorlafenEnumItem item = enumSeverity.Items.FindByNative(aValue.ToString());
+                                            AlfaEnumItem item = enumSeverity.Items.FindByNative(aValue.ToString());
                                             if (item != null)
                                             {
                                                 ds[i].Rows[j].ApplyShowEnumeration(nSortColIndex, true, true, item, Cntx.ModelSource);
                                             }
-                                            if (aValue != null && aValue is TorlafenStrValue fullSev)
+                                            if (aValue != null && aValue is AlfaStrValue fullSev)
                                             {
                                                 if (fullSev != null && fullSev.Defined())
                                                 {
-                                                    TorlafenDataSet dsRowRange = new TorlafenDataSet();
-                                                    dsRowRange.AddColumn("Name", TorlafenValueType.String, false);
+                                                    AlfaDataSet dsRowRange = new AlfaDataSet();
+                                                    dsRowRange.AddColumn("Name", AlfaValueType.String, false);
                                                     dsRowRange.AddEmptyRow();
                                                     dsRowRange.PutValue(dsRowRange.Count - 1, "Name", fullSev);
 
@@ -509,13 +509,13 @@ namespace PrideRen.DataWorkbench
         /// view is stored on the rule, or when one can be found for the target properties and
         /// classes, the cell becomes a link.
         /// </summary>
-        private void GenerateResolutionLink(TorlafenDataSet dsMain,
-        TorlafenDataSetRow parentRow, TorlafenDataSet secondaryDS,
-        ref TorlafenDataSetRow subRow)
+        private void GenerateResolutionLink(AlfaDataSet dsMain,
+        AlfaDataSetRow parentRow, AlfaDataSet secondaryDS,
+        ref AlfaDataSetRow subRow)
         {
-            TorlafenReference curRef = parentRow.Reference;
-            TorlafenValue valResVal = parentRow.Values[secondaryDS.GetColIndex("RESOLUTION")];
-            TorlafenValue valResID = parentRow.Values[secondaryDS.GetColIndex("ID")];
+            AlfaReference curRef = parentRow.Reference;
+            AlfaValue valResVal = parentRow.Values[secondaryDS.GetColIndex("RESOLUTION")];
+            AlfaValue valResID = parentRow.Values[secondaryDS.GetColIndex("ID")];
 
             string sRulenID = "";
             if(valResID != null)
@@ -534,26 +534,26 @@ namespace PrideRen.DataWorkbench
             string sTargetPropsText = parentRow.GetString(secondaryDS.GetColIndex("TARGETPROPERTIES"), true);
             string sTargetClassesText = parentRow.GetString(secondaryDS.GetColIndex("TARGETCLASSES"), true);
 
-            TorlafenStrArray targetProps = new TorlafenStrArray(sTargetPropsText, "\r\n");
-            TorlafenStrArray targetClasses = new TorlafenStrArray(sTargetClassesText, "\r\n");
+            AlfaStrArray targetProps = new AlfaStrArray(sTargetPropsText, "\r\n");
+            AlfaStrArray targetClasses = new AlfaStrArray(sTargetClassesText, "\r\n");
             string sResView = parentRow.GetString(secondaryDS.GetColIndex("RESOLUTIONVIEW"), true);
 
             string sResolutionView = "";
             string sResolutionViewArg = "";
-            TorlafenViewType viewType = TorlafenViewType.View;
+            AlfaViewType viewType = AlfaViewType.View;
             // A stored RESOLUTIONVIEW takes precedence. FindResolutionView is only evaluated when
             // none is stored, and only that path fills viewType, sResolutionView and
             // sResolutionViewArg.
             if (!string.IsNullOrEmpty(sResView) || 
                 secondaryDS.FindResolutionView(curRef, targetProps, targetClasses, false, out viewType, out sResolutionView, out sResolutionViewArg, ""))
             {
-                TorlafenDataSetColInfo nameColInfo = dsMain.GetColInfo("RESOLUTION");
-                TorlafenDataSetCellInfo ch = subRow.GetCellInfo(nameColInfo.ColIndex);
+                AlfaDataSetColInfo nameColInfo = dsMain.GetColInfo("RESOLUTION");
+                AlfaDataSetCellInfo ch = subRow.GetCellInfo(nameColInfo.ColIndex);
                 if (ch == null)
                 {
                     ch = subRow.CreateCellInfo(nameColInfo.ColIndex);
                 }
-                TorlafenDsFilter filter = new TorlafenDsFilter("NAVIGATETORESOLUTION");
+                AlfaDsFilter filter = new AlfaDsFilter("NAVIGATETORESOLUTION");
                 if (!string.IsNullOrEmpty(sResView))
                 {
                     // The part of the stored view before ':' names the view type. If it does not
@@ -576,20 +576,20 @@ namespace PrideRen.DataWorkbench
                 // in its place.
                 if (string.IsNullOrEmpty(sResolution) || sResolution == sRulenID + ": ")
                 {
-                    valResVal = new TorlafenStrValue(sRulenID + ": " + Tr.Translate(TorlafenUIControlTexts.NavResolution.GetDescription()));
+                    valResVal = new AlfaStrValue(sRulenID + ": " + Tr.Translate(AlfaUIControlTexts.NavResolution.GetDescription()));
                     subRow.Values[dsMain.GetColIndex("RESOLUTION")] = valResVal;
                 }
                 filter.ColumnName = nameColInfo.ShowName;
                 ch.LinkFilter = filter;
-                ch.SubType = TorlafenDataSetColSubType.LinkToObject;
+                ch.SubType = AlfaDataSetColSubType.LinkToObject;
                 // The cell info, subtype and filter are all set before ApplyNavigateToResolution
                 // is called on the row.
                 subRow.ApplyNavigateToResolution(filter, nameColInfo.ColIndex, curRef);
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetPresentationData")]
-        public virtual void OnGetDataSet(TorlafenPresentationDataSet anObject)
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
+        public virtual void OnGetDataSet(AlfaPresentationDataSet anObject)
         {
             DateTime dt = DateTime.UtcNow;
             LogHelper.WriteDebug(LogSubjects.Visualizer, "DataWorkbench_ViewHandler.OnGetDataSet started.");
@@ -606,7 +606,7 @@ namespace PrideRen.DataWorkbench
 
                 _dataWorkbench.CreateToolbarMenu(anObject);
 
-                TorlafenDataSet dsMain = _dataWorkbench.GetDataSet(anObject);
+                AlfaDataSet dsMain = _dataWorkbench.GetDataSet(anObject);
 
                 TimeSpan dtResponse = DateTime.UtcNow.Subtract(dt);
                 LogHelper.WriteDebug(LogSubjects.Visualizer, $"Time to generate the main DWB dataset - {aClass?.Name}: {dtResponse.TotalSeconds} seconds");
@@ -628,16 +628,16 @@ namespace PrideRen.DataWorkbench
 
                 anObject.View.Globals["last-selected-cell"] = null;
 
-                if (anObject.View.Globals.AllKeys.Contains(TorlafenDataWorkbench.IsNavToDrillDown))
+                if (anObject.View.Globals.AllKeys.Contains(AlfaDataWorkbench.IsNavToDrillDown))
                 {
                     // A missing or null flag counts as false. The flag is removed either way, so
                     // drill-down clearing happens only once per navigation.
-                    if ((bool)(anObject.View.Globals[TorlafenDataWorkbench.IsNavToDrillDown] ?? false))
+                    if ((bool)(anObject.View.Globals[AlfaDataWorkbench.IsNavToDrillDown] ?? false))
                     {
                         Cntx.ModelSource.RuntimeDataWorkbenchManager.ClearSelectedRefs(_dataWorkbench.Def);
                         Cntx.ModelSource.RuntimeDataWorkbenchManager.ClearSelectedIndexes(_dataWorkbench.Def);
                     }
-                    anObject.View.Globals.Remove(TorlafenDataWorkbench.IsNavToDrillDown, true);
+                    anObject.View.Globals.Remove(AlfaDataWorkbench.IsNavToDrillDown, true);
                 }
 
                 // The selection is restored after the drill-down flag is handled. When that flag
@@ -694,7 +694,7 @@ namespace PrideRen.DataWorkbench
         /// Marks the selected rows and sets the client's selected row keys. Row keys are 1-based:
         /// data set index 0 becomes key "1".
         /// </summary>
-        private void RestoreSelectionFromGlobals(TorlafenPresentationDataSet anObject)
+        private void RestoreSelectionFromGlobals(AlfaPresentationDataSet anObject)
         {
             // Stored references are used only for user-repository workbenches on the database
             // perspective. Otherwise, selection comes from the stored indexes, and only when the
@@ -702,7 +702,7 @@ namespace PrideRen.DataWorkbench
             bool isSavedProperly = _dataWorkbench.Cnfg.IsUserContentRepositoryDwbInstance &&
                                    _dataWorkbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Database;
 
-            if (!isSavedProperly && anObject.View.HostingContentAreaItemType != TorlafenViewType.View)
+            if (!isSavedProperly && anObject.View.HostingContentAreaItemType != AlfaViewType.View)
             {
                 return;
             }
@@ -714,19 +714,19 @@ namespace PrideRen.DataWorkbench
                 {
                     return;
                 }
-                TorlafenRefArray torlafenRefArray1 = _dataWorkbench.CurrentPerspective.GetSelectedReferences();
+                AlfaRefArray alfaRefArray1 = _dataWorkbench.CurrentPerspective.GetSelectedReferences();
                 // When the stored references are empty, control falls through to the index-based
                 // selection below.
-                if (torlafenRefArray1.Count > 0)
+                if (alfaRefArray1.Count > 0)
                 {
-                    Dictionary<TorlafenReference, List<string>> dictionary = new Dictionary<TorlafenReference, List<string>>();
+                    Dictionary<AlfaReference, List<string>> dictionary = new Dictionary<AlfaReference, List<string>>();
                     
                     for (int index = 0; index < anObject.DataSet.Count; ++index)
                     {
-                        TorlafenDataSetRow row = anObject.DataSet[index];
+                        AlfaDataSetRow row = anObject.DataSet[index];
                         // One reference can match several rows, so every matching index is
                         // collected under that reference.
-                        if (torlafenRefArray1.Contains(row.Reference))
+                        if (alfaRefArray1.Contains(row.Reference))
                         {
                             row.IsSelected = true;
                             List<string> selection;
@@ -745,10 +745,10 @@ namespace PrideRen.DataWorkbench
                     var rowKeys = new List<string>();
                     // The keys are collected in the order of the stored references, not in row
                     // order. References that no longer match any row add nothing.
-                    for (int index = 0; index < torlafenRefArray1.Count; ++index)
+                    for (int index = 0; index < alfaRefArray1.Count; ++index)
                     {
                         List<string> stringList;
-                        if (dictionary.TryGetValue(torlafenRefArray1[index], out stringList))
+                        if (dictionary.TryGetValue(alfaRefArray1[index], out stringList))
                         {
                             rowKeys.AddRange(stringList);
                         }
@@ -760,8 +760,8 @@ namespace PrideRen.DataWorkbench
                 }
             }
 
-            var torlafenIntArray = Cntx.ModelSource.RuntimeDataWorkbenchManager.GetSelectedIndexes(_dataWorkbench.Def);
-            if (torlafenIntArray == null || torlafenIntArray.Count == 0)
+            var alfaIntArray = Cntx.ModelSource.RuntimeDataWorkbenchManager.GetSelectedIndexes(_dataWorkbench.Def);
+            if (alfaIntArray == null || alfaIntArray.Count == 0)
             {
                 return;
             }
@@ -771,8 +771,8 @@ namespace PrideRen.DataWorkbench
                 return;
             }
 
-            var preSelectedItems = new TorlafenIntArray();
-            foreach (var listItem in torlafenIntArray)
+            var preSelectedItems = new AlfaIntArray();
+            foreach (var listItem in alfaIntArray)
             {
                 // Stored indexes are filtered to the current row range, because the data set may
                 // have shrunk since they were saved.
@@ -795,8 +795,8 @@ namespace PrideRen.DataWorkbench
             return;
         }
 
-        [TorlafenMethod("ViewHandler", "OnMasterPropertyValueChanged")]
-        public void OnMasterPropertyValueChanged(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("ViewHandler", "OnMasterPropertyValueChanged")]
+        public void OnMasterPropertyValueChanged(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             // When a previous exit failed, the change is skipped once and only a rescan is
             // requested. The flag resets at the same time.
@@ -822,7 +822,7 @@ namespace PrideRen.DataWorkbench
 
             // Outside a view host, non-hierarchical grids are asked to redraw the GUI after every
             // change.
-            if (!_dataWorkbench.Def.IsHierarchical && anObject.View.HostingContentAreaItemType != TorlafenViewType.View)
+            if (!_dataWorkbench.Def.IsHierarchical && anObject.View.HostingContentAreaItemType != AlfaViewType.View)
             {
                 anInfo.RescanGUIAfterExecution = true;
             }
@@ -831,12 +831,12 @@ namespace PrideRen.DataWorkbench
         /// Replaces a single edited row with its current database values, so values derived on save
         /// become visible. Errors are logged only, because the edit was already saved.
         /// </summary>
-        void RescanRow(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        void RescanRow(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             try
             {
                 // Wizard pages are skipped, as are batches with more or fewer than one change.
-                if (anObject.View.Parent is TorlafenCore.TorlafenWizard)
+                if (anObject.View.Parent is AlfaCore.AlfaWizard)
                 {
                     return;
                 }
@@ -847,7 +847,7 @@ namespace PrideRen.DataWorkbench
                     return;
                 }
 
-                if (!bReadOnly && !TorlafenDataSet.IsNullOrEmpty(anObject.DataSet))
+                if (!bReadOnly && !AlfaDataSet.IsNullOrEmpty(anObject.DataSet))
                 {
                     if (confirmedChanges.Count == 1)
                     {
@@ -863,10 +863,10 @@ namespace PrideRen.DataWorkbench
 
                         var confirmedRow = cellInfo.Row;
 
-                        if ((anObject.View.ViewDef.OwnerTag as TorlafenDataWorkbench).CurrentPerspective is DataWorkbenchDataSetDef)
+                        if ((anObject.View.ViewDef.OwnerTag as AlfaDataWorkbench).CurrentPerspective is DataWorkbenchDataSetDef)
                         {
                             var rowDataSet = _dataWorkbench.GetTableVisualizationDataSet(
-                                anObject, new TorlafenRefArray() { confirmedRow.Reference }, false);
+                                anObject, new AlfaRefArray() { confirmedRow.Reference }, false);
 
                             var rowsInTable = rowDataSet.FindRowsByReference(confirmedRow.Reference);
                             if (rowsInTable == null || rowsInTable.Count == 0)
@@ -897,7 +897,7 @@ namespace PrideRen.DataWorkbench
                                     }
                                 }
                             }
-                            editManager.PrepareRowsChunkForEditing(rowDataSet, new List<TorlafenDataSetRow>() { confirmedRow }, _dataWorkbench.Def.ClassName, null);
+                            editManager.PrepareRowsChunkForEditing(rowDataSet, new List<AlfaDataSetRow>() { confirmedRow }, _dataWorkbench.Def.ClassName, null);
                         }
                     }
                 }
@@ -912,10 +912,10 @@ namespace PrideRen.DataWorkbench
         /// Saves a single cell change. The previous value is kept in the cell's Tag, so a repeated
         /// event with the same value is not saved twice.
         /// </summary>
-        void OnValueChanged(TorlafenPresentationDataSet aPoDs, TorlafenActionInfo anInfo)
+        void OnValueChanged(AlfaPresentationDataSet aPoDs, AlfaActionInfo anInfo)
         {
-            TorlafenDataSet dataSet = aPoDs.DataSet;
-            if (TorlafenDataSet.IsNullOrEmpty(dataSet))
+            AlfaDataSet dataSet = aPoDs.DataSet;
+            if (AlfaDataSet.IsNullOrEmpty(dataSet))
             {
                 return;
             }
@@ -935,12 +935,12 @@ namespace PrideRen.DataWorkbench
                 return;
             }
 
-            TorlafenValue value = anInfo.Argument as TorlafenValue;
-            TorlafenDataSetCellInfo cell = confirmedRow.GetCellInfo(nCol);
+            AlfaValue value = anInfo.Argument as AlfaValue;
+            AlfaDataSetCellInfo cell = confirmedRow.GetCellInfo(nCol);
 
             if (value != null)
             {
-                TorlafenValue valueOld = cell.Tag as TorlafenValue;
+                AlfaValue valueOld = cell.Tag as AlfaValue;
                 if ((valueOld == null && value != null) || ((valueOld != null && value == null) || (!(valueOld).Equals(value))))
                 {
                     editManager.SaveCellNewValue(dataSet, value, confirmedRow, nCol);
@@ -959,7 +959,7 @@ namespace PrideRen.DataWorkbench
         /// Saves every changed cell in the batch. The first failed change throws and stops the
         /// loop. Cells before it stay saved.
         /// </summary>
-        private void HandleFieldEdit(TorlafenPresentationDataSet anObject, TorlafenActionInfo anInfo)
+        private void HandleFieldEdit(AlfaPresentationDataSet anObject, AlfaActionInfo anInfo)
         {
             var confirmedChanges = anObject.LatestUpdateInfo;
             if (confirmedChanges == null || !confirmedChanges.Any())
@@ -967,7 +967,7 @@ namespace PrideRen.DataWorkbench
                 return;
             }
 
-            if (!bReadOnly && !TorlafenDataSet.IsNullOrEmpty(anObject.DataSet))
+            if (!bReadOnly && !AlfaDataSet.IsNullOrEmpty(anObject.DataSet))
             {
                 for (int i = 0; i < confirmedChanges.Count; ++i)
                 {
@@ -976,7 +976,7 @@ namespace PrideRen.DataWorkbench
                     {
                         if (!string.IsNullOrEmpty(cellInfo.FailedMessage))
                         {
-                            throw new TorlafenSolutionException(cellInfo.FailedMessage);
+                            throw new AlfaSolutionException(cellInfo.FailedMessage);
                         }
 
                         if (cellInfo.IsChanged)
@@ -994,16 +994,16 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetPresentationData")]
-        public virtual void OnGetDataQualityBusinessGraphic(TorlafenPresentationBusinessGraphics anObject)
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
+        public virtual void OnGetDataQualityBusinessGraphic(AlfaPresentationBusinessGraphics anObject)
         {
             _dataWorkbench.RefreshPerspectiveChanged();
             anObject.IsDataQualityView = true;
             _dataWorkbench.OnGetBusinessGraphic(anObject);
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetPresentationData")]
-        public virtual void OnGetBusinessGraphic(TorlafenPresentationBusinessGraphics anObject)
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
+        public virtual void OnGetBusinessGraphic(AlfaPresentationBusinessGraphics anObject)
         {
             _dataWorkbench.RefreshPerspectiveChanged();
             _dataWorkbench.CreateToolbarMenu(anObject);
@@ -1011,8 +1011,8 @@ namespace PrideRen.DataWorkbench
             _dataWorkbench.OnGetBusinessGraphic(anObject);
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetPresentationData")]
-        public virtual void OnGetPortfolioReportBusinessGraphic(TorlafenPresentationBusinessGraphics anObject)
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
+        public virtual void OnGetPortfolioReportBusinessGraphic(AlfaPresentationBusinessGraphics anObject)
         {
             _dataWorkbench.RefreshPerspectiveChanged();
             _dataWorkbench.CreateToolbarMenu(anObject);
@@ -1020,26 +1020,26 @@ namespace PrideRen.DataWorkbench
             _dataWorkbench.OnGetPortfolioReportBusinessGraphic(anObject);
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetControlData")]
-        public virtual void OnGetCardData(TorlafenView view, TorlafenControl control)
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
+        public virtual void OnGetCardData(AlfaView view, AlfaControl control)
         {
-            TorlafenPresentationWidget widget = (TorlafenPresentationWidget)control.PresentationObject;
+            AlfaPresentationWidget widget = (AlfaPresentationWidget)control.PresentationObject;
             _dataWorkbench.CreateToolbarMenu(widget);
             _dataWorkbench.OnGetCardData(widget);
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetPresentationData")]
-        public virtual void OnGetGanttData(TorlafenPresentationGanttDiagram anObject)
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
+        public virtual void OnGetGanttData(AlfaPresentationGanttDiagram anObject)
         {
             _dataWorkbench.RefreshPerspectiveChanged();
             _dataWorkbench.CreateToolbarMenu(anObject);
             _dataWorkbench.OnGetGanttData(anObject);
-            TorlafenDataWorkbenchHelpers.SetDataWorkbench(anObject.View, _dataWorkbench);
+            AlfaDataWorkbenchHelpers.SetDataWorkbench(anObject.View, _dataWorkbench);
         }
 
-        [TorlafenMethod("EditorHandler", "OnAfterEdit")]
-        public void OnAfterGanttSettings(TorlafenPresentationGanttDiagram anObject,
-            TorlafenActionInfo anInfo, bool bRes)
+        [AlfaMethod("EditorHandler", "OnAfterEdit")]
+        public void OnAfterGanttSettings(AlfaPresentationGanttDiagram anObject,
+            AlfaActionInfo anInfo, bool bRes)
         {
             // The view is reopened only when the settings dialog returned true. Context values are
             // passed along as local variables.
@@ -1049,13 +1049,13 @@ namespace PrideRen.DataWorkbench
                 anObject.View.RescanControls();
                 anInfo.RescanAfterExecution = true;
                 anInfo.NextOperation = ButtonOperation.Open;
-                anInfo.View = TorlafenViewType.DataWorkbench + ":" + _dataWorkbench.Def.Name;
+                anInfo.View = AlfaViewType.DataWorkbench + ":" + _dataWorkbench.Def.Name;
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnAfterEdit")]
-        public void OnAfterDataQualitySettings(TorlafenPresentationDataSet anObject,
-            TorlafenActionInfo anInfo, bool bRes)
+        [AlfaMethod("EditorHandler", "OnAfterEdit")]
+        public void OnAfterDataQualitySettings(AlfaPresentationDataSet anObject,
+            AlfaActionInfo anInfo, bool bRes)
         {
             if (bRes)
             {
@@ -1063,13 +1063,13 @@ namespace PrideRen.DataWorkbench
                 // rebuild the grid.
                 anInfo.RescanAfterExecution = false;
                 anInfo.NextOperation = ButtonOperation.Open;
-                anInfo.View = TorlafenViewType.DataWorkbench + ":" + _dataWorkbench.Def.Name;
+                anInfo.View = AlfaViewType.DataWorkbench + ":" + _dataWorkbench.Def.Name;
                 AddLocalVars(anObject.View, anInfo);
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetPresentationData")]
-        public virtual void OnGetMatrixData(TorlafenMatrix anObject)
+        [AlfaMethod("ViewHandler", "OnGetPresentationData")]
+        public virtual void OnGetMatrixData(AlfaMatrix anObject)
         {
             _dataWorkbench.RefreshPerspectiveChanged();
             _dataWorkbench.CreateToolbarMenu(anObject);
@@ -1078,14 +1078,14 @@ namespace PrideRen.DataWorkbench
         }
 
 
-        [TorlafenMethod("ViewHandler", "OnDetachInstance")]
-        public void OnDetachInstanceMatrix(TorlafenMatrix anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("ViewHandler", "OnDetachInstance")]
+        public void OnDetachInstanceMatrix(AlfaMatrix anObject, AlfaActionInfo anInfo)
         {
             _dataWorkbench.OnDetachInstanceMatrix(anObject, anInfo);
         }
 
-        [TorlafenMethod("ViewHandler", "OnCreateInstance")]
-        public void OnCreateInstanceMatrix(TorlafenMatrix anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("ViewHandler", "OnCreateInstance")]
+        public void OnCreateInstanceMatrix(AlfaMatrix anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -1097,8 +1097,8 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnAddInstance")]
-        public void OnAddInstanceMatrix(TorlafenMatrix anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("ViewHandler", "OnAddInstance")]
+        public void OnAddInstanceMatrix(AlfaMatrix anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -1110,8 +1110,8 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnCanDropItem")]
-        public void OnCanDropItemMatrix(TorlafenMatrix anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("ViewHandler", "OnCanDropItem")]
+        public void OnCanDropItemMatrix(AlfaMatrix anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -1123,45 +1123,45 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnBeforeNavigate")]
-        public void OnBeforeNavigate(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("ViewHandler", "OnBeforeNavigate")]
+        public void OnBeforeNavigate(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
             try
             {
                 // For report buttons, the selected references are passed as both :BASES and
                 // @BASES. With no selection, all main references are used, narrowed to the
                 // filtered ones when a filter is applied.
-                if (anInfo.Button != null && anInfo.Button.Tag is TorlafenReport)//Generate Report
+                if (anInfo.Button != null && anInfo.Button.Tag is AlfaReport)//Generate Report
                 {
-                    var torlafenRefArray = new TorlafenRefArray();
+                    var alfaRefArray = new AlfaRefArray();
 
-                    if (anObject is TorlafenPresentationDataSet dsPresentation)
+                    if (anObject is AlfaPresentationDataSet dsPresentation)
                     {
-                        torlafenRefArray = dsPresentation.GetSelection();
+                        alfaRefArray = dsPresentation.GetSelection();
                     }
 
-                    if (torlafenRefArray.Count == 0)//Get All if no Selection
+                    if (alfaRefArray.Count == 0)//Get All if no Selection
                     {
-                        torlafenRefArray = _dataWorkbench.MainRefs;
+                        alfaRefArray = _dataWorkbench.MainRefs;
                         var clientSideState = _dataWorkbench.Cnfg.GetClientSideStateForPerspective(_dataWorkbench.CurrentPerspective, Cntx.ModelSource.DataCulture);
                         if (clientSideState?.IsFilterApplied == true)
                         {
                             var filteredResults = clientSideState.FilteredRefs;
-                            torlafenRefArray = new TorlafenRefArray(filteredResults?.Intersect(torlafenRefArray) ?? Enumerable.Empty<TorlafenReference>());
+                            alfaRefArray = new AlfaRefArray(filteredResults?.Intersect(alfaRefArray) ?? Enumerable.Empty<AlfaReference>());
                         }
                     }
 
                     // An empty list is replaced by one empty reference, so the report parameter is
                     // never an empty array.
-                    if (torlafenRefArray == null || torlafenRefArray.Count == 0)
+                    if (alfaRefArray == null || alfaRefArray.Count == 0)
                     {
-                        torlafenRefArray = new TorlafenRefArray();
-                        torlafenRefArray.Add(TorlafenReference.Empty);
+                        alfaRefArray = new AlfaRefArray();
+                        alfaRefArray.Add(AlfaReference.Empty);
                     }
 
                     var parameters = new Dictionary<string, object>();
-                    parameters.Add(":BASES", torlafenRefArray);
-                    parameters.Add("@BASES", torlafenRefArray);
+                    parameters.Add(":BASES", alfaRefArray);
+                    parameters.Add("@BASES", alfaRefArray);
                     foreach (DictionaryEntry env in anObject.View.ContextValueHash)
                     {
                         string key = (string)env.Key;
@@ -1183,8 +1183,8 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnBeforeNavigate")]
-        public void OnBeforeNavigateMatrix(TorlafenMatrix anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("ViewHandler", "OnBeforeNavigate")]
+        public void OnBeforeNavigateMatrix(AlfaMatrix anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -1201,8 +1201,8 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnMoveItem")]
-        public void OnMoveItemMatrix(TorlafenMatrix anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("ViewHandler", "OnMoveItem")]
+        public void OnMoveItemMatrix(AlfaMatrix anObject, AlfaActionInfo anInfo)
         {
             try
             {
@@ -1214,11 +1214,11 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetConformationMessage")]
-        public void OnGetConformationMessage(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("ViewHandler", "OnGetConformationMessage")]
+        public void OnGetConformationMessage(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
-            TorlafenDataWorkbench.EventType eventType = TorlafenDataWorkbench.GetEventType(anInfo.Button.Name);
-            if(eventType == TorlafenDataWorkbench.EventType.SwitchToDefaultView)
+            AlfaDataWorkbench.EventType eventType = AlfaDataWorkbench.GetEventType(anInfo.Button.Name);
+            if(eventType == AlfaDataWorkbench.EventType.SwitchToDefaultView)
             {
                 string switchToDefault = Tr.Translate("Reset/switch to default view");
                 anInfo.Button.PopupCpation = switchToDefault;
@@ -1235,7 +1235,7 @@ namespace PrideRen.DataWorkbench
                 builder.AppendLine($"\t  <li> {Tr.Translate("Column structure")} </li> </ul>");
                 anInfo.Button.ConfirmMessage = builder.ToString();
             }
-            else if(eventType == TorlafenDataWorkbench.EventType.ResetDefaultView)
+            else if(eventType == AlfaDataWorkbench.EventType.ResetDefaultView)
             {
                 anInfo.Button.ConfirmMessage = Tr.Translate("Are you sure that you want to delete the default view?");
             } 
@@ -1246,11 +1246,11 @@ namespace PrideRen.DataWorkbench
         /// gets the same context. Any failure, such as a duplicate key, is ignored and leaves the
         /// values copied so far.
         /// </summary>
-        private void AddLocalVars(TorlafenView aView, TorlafenActionInfo anInfo)
+        private void AddLocalVars(AlfaView aView, AlfaActionInfo anInfo)
         {
             try
             {
-                TorlafenHashTable ht = aView.ContextValueHash;
+                AlfaHashTable ht = aView.ContextValueHash;
                 if (ht != null)
                 {
                     IDictionaryEnumerator enumerator = ht.GetEnumerator();
@@ -1267,23 +1267,23 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnExecuteAction")]
-        public void OnExecuteAction(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo)
+        [AlfaMethod("ViewHandler", "OnExecuteAction")]
+        public void OnExecuteAction(AlfaPresentationObject anObject, AlfaActionInfo anInfo)
         {
-            if (TorlafenDataWorkbench.GetEventType(anInfo.Name) != TorlafenDataWorkbench.EventType.None)
+            if (AlfaDataWorkbench.GetEventType(anInfo.Name) != AlfaDataWorkbench.EventType.None)
             {
 
                 try
                 {
-                    switch (TorlafenDataWorkbench.GetEventType(anInfo.Name))
+                    switch (AlfaDataWorkbench.GetEventType(anInfo.Name))
                     {
-                        case TorlafenDataWorkbench.EventType.OnSwitchToDatabasePerspective:
+                        case AlfaDataWorkbench.EventType.OnSwitchToDatabasePerspective:
                             {
                                 // The new workbench replaces the field and the global entry. Later
                                 // handlers in this instance work on it.
-                                var isFromGenGrid = anObject.View.HostingContentAreaItemType != TorlafenViewType.View;
+                                var isFromGenGrid = anObject.View.HostingContentAreaItemType != AlfaViewType.View;
 
-                                TorlafenDataWorkbench w = new TorlafenDataWorkbench(Cntx.ModelSource, _dataWorkbench.Def,
+                                AlfaDataWorkbench w = new AlfaDataWorkbench(Cntx.ModelSource, _dataWorkbench.Def,
                                     isFromGenGrid, "", false);
 
                                 _dataWorkbench = w;
@@ -1291,7 +1291,7 @@ namespace PrideRen.DataWorkbench
                                 anObject.Globals["DataWorkbench_Object"] = _dataWorkbench;
                             }
                             break;
-                        case TorlafenDataWorkbench.EventType.ConfigureChart:
+                        case AlfaDataWorkbench.EventType.ConfigureChart:
                             {
                                 anObject.Globals["DataWorkbenchObject"] = _dataWorkbench;
 
@@ -1307,7 +1307,7 @@ namespace PrideRen.DataWorkbench
                                 anInfo.View = "BusinessChartDataWorkbench_ReportDesignerWeb";
                             }
                             break;
-                        case TorlafenDataWorkbench.EventType.ConfigureKanban:
+                        case AlfaDataWorkbench.EventType.ConfigureKanban:
                             {
                                 anObject.Globals["DataWorkbenchObject"] = _dataWorkbench;
 
@@ -1321,7 +1321,7 @@ namespace PrideRen.DataWorkbench
                             }
                             break;
 
-                        case TorlafenDataWorkbench.EventType.ConfigureDataQuality:
+                        case AlfaDataWorkbench.EventType.ConfigureDataQuality:
                             {
                                 anObject.Globals["DataWorkbenchObject"] = _dataWorkbench;
 
@@ -1334,7 +1334,7 @@ namespace PrideRen.DataWorkbench
                                 anInfo.View = "DataWorkbenchDataQuality_DesignerWeb";
                             }
                             break;
-                        case TorlafenDataWorkbench.EventType.ConfigureGantt:
+                        case AlfaDataWorkbench.EventType.ConfigureGantt:
                             {
                                 anObject.Globals["DataWorkbenchObject"] = _dataWorkbench;
 
@@ -1347,15 +1347,15 @@ namespace PrideRen.DataWorkbench
                                 anInfo.View = "DataWorkbenchGanttReport_DesignerWeb";
                             }
                             break;
-                        case TorlafenDataWorkbench.EventType.ConfigureRoles:
-                        case TorlafenDataWorkbench.EventType.ConfigureProperties:
-                        case TorlafenDataWorkbench.EventType.ConfigureIndicators:
-                        case TorlafenDataWorkbench.EventType.ConfigureColumnOrder:
-                        case TorlafenDataWorkbench.EventType.ConfigureGenericAttributes:
+                        case AlfaDataWorkbench.EventType.ConfigureRoles:
+                        case AlfaDataWorkbench.EventType.ConfigureProperties:
+                        case AlfaDataWorkbench.EventType.ConfigureIndicators:
+                        case AlfaDataWorkbench.EventType.ConfigureColumnOrder:
+                        case AlfaDataWorkbench.EventType.ConfigureGenericAttributes:
                             {
                                 anObject.Globals["DataWorkbenchObject"] = _dataWorkbench;
                                 anObject.Globals["DataWorkbenchOperation"] = anInfo.Name;
-                                if (anObject is TorlafenPresentationDataSet dataSet)
+                                if (anObject is AlfaPresentationDataSet dataSet)
                                 {
                                     anObject.Globals["DataWorkbenchPresentationDataSet"] = dataSet;
                                 }
@@ -1369,21 +1369,21 @@ namespace PrideRen.DataWorkbench
                                 anInfo.ViewDef = CreateConfigEditorViewDef();
                                 string sTitle = "";
 
-                                switch (TorlafenDataWorkbench.GetEventType(anInfo.Name))
+                                switch (AlfaDataWorkbench.GetEventType(anInfo.Name))
                                 {
-                                    case TorlafenDataWorkbench.EventType.ConfigureColumnOrder:
+                                    case AlfaDataWorkbench.EventType.ConfigureColumnOrder:
                                         sTitle = Tr.Translate("Configure Columns Order");
                                         break;
-                                    case TorlafenDataWorkbench.EventType.ConfigureProperties:
+                                    case AlfaDataWorkbench.EventType.ConfigureProperties:
                                         sTitle = Tr.Translate("Configure Properties");
                                         break;
-                                    case TorlafenDataWorkbench.EventType.ConfigureRoles:
+                                    case AlfaDataWorkbench.EventType.ConfigureRoles:
                                         sTitle = Tr.Translate("Configure Roles");
                                         break;
-                                    case TorlafenDataWorkbench.EventType.ConfigureIndicators:
+                                    case AlfaDataWorkbench.EventType.ConfigureIndicators:
                                         sTitle = Tr.Translate("Configure Indicators");
                                         break;
-                                    case TorlafenDataWorkbench.EventType.ConfigureGenericAttributes:
+                                    case AlfaDataWorkbench.EventType.ConfigureGenericAttributes:
                                         sTitle = Tr.Translate("Configure Generic Attributes");
                                         break;
                                 }
@@ -1391,17 +1391,17 @@ namespace PrideRen.DataWorkbench
                                 anInfo.ViewDef.Caption = sTitle;
                             }
                             break;
-                        case TorlafenDataWorkbench.EventType.RemoveFilters:
+                        case AlfaDataWorkbench.EventType.RemoveFilters:
                             {
                                 Cntx.ModelSource.RuntimeDataWorkbenchManager.FilteredDatasetSetApply(_dataWorkbench.Def.Name, false);
                             }
                             break;
-                        case TorlafenDataWorkbench.EventType.ApplyFilters:
+                        case AlfaDataWorkbench.EventType.ApplyFilters:
                             {
                                 Cntx.ModelSource.RuntimeDataWorkbenchManager.FilteredDatasetSetApply(_dataWorkbench.Def.Name, true);
                             }
                             break;
-                        case TorlafenDataWorkbench.EventType.OnSwitchToDataSet:
+                        case AlfaDataWorkbench.EventType.OnSwitchToDataSet:
                             {
                                 // Each switch returns early when that perspective is already
                                 // active. Otherwise it reuses the configured perspective of that
@@ -1420,7 +1420,7 @@ namespace PrideRen.DataWorkbench
                                 SetCurrentPerspective(anObject, anInfo, backupDef);
                             }
                             break;
-                        case TorlafenDataWorkbench.EventType.OnSwitchToDataQuality:
+                        case AlfaDataWorkbench.EventType.OnSwitchToDataQuality:
                             {
                                 if (_dataWorkbench.CurrentPerspective is DataWorkbenchDataQualityDef dataQualityDef)//Check if we are on the Data Quality Perspective
                                 {
@@ -1437,7 +1437,7 @@ namespace PrideRen.DataWorkbench
                             }
                             break;
 
-                        case TorlafenDataWorkbench.EventType.OnSwitchToKanban:
+                        case AlfaDataWorkbench.EventType.OnSwitchToKanban:
                             {
                                 if (_dataWorkbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Kanban)//Check if we are on the Kanban Perspective
                                 {
@@ -1455,7 +1455,7 @@ namespace PrideRen.DataWorkbench
                             }
                             break;
 
-                        case TorlafenDataWorkbench.EventType.OnSwitchToPortfolioReport:
+                        case AlfaDataWorkbench.EventType.OnSwitchToPortfolioReport:
                             {
                                 if (_dataWorkbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.PortfolioReport)//Check if we are on the Portfolio Report Perspective
                                 {
@@ -1475,7 +1475,7 @@ namespace PrideRen.DataWorkbench
                             }
                             break;
 
-                        case TorlafenDataWorkbench.EventType.OnSwitchToGantt:
+                        case AlfaDataWorkbench.EventType.OnSwitchToGantt:
                             {
                                 if (_dataWorkbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Gantt)//Check if we are on the Gantt Perspective
                                 {
@@ -1493,7 +1493,7 @@ namespace PrideRen.DataWorkbench
                             }
                             break;
 
-                        case TorlafenDataWorkbench.EventType.OnSwitchToChart:
+                        case AlfaDataWorkbench.EventType.OnSwitchToChart:
                             {
                                 DataWorkbenchBusinessChartDef current = _dataWorkbench.CurrentPerspective as DataWorkbenchBusinessChartDef;
                                 // Button Tag1 holds the chart type. Switching to the chart type
@@ -1550,7 +1550,7 @@ namespace PrideRen.DataWorkbench
                             }
                             break;
 
-                        case TorlafenDataWorkbench.EventType.OnSwitchToCard:
+                        case AlfaDataWorkbench.EventType.OnSwitchToCard:
                             {
                                 if (_dataWorkbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Card)
                                 {
@@ -1567,7 +1567,7 @@ namespace PrideRen.DataWorkbench
                                 SetCurrentPerspective(anObject, anInfo, cardDef);
                             }
                             break;
-                        case TorlafenDataWorkbench.EventType.SaveAsDefaultView:
+                        case AlfaDataWorkbench.EventType.SaveAsDefaultView:
                             {
                                 // Each of these actions turns runtime state saving back on before
                                 // it changes the config.
@@ -1578,7 +1578,7 @@ namespace PrideRen.DataWorkbench
                                 anInfo.Message = Tr.Translate("Data workbench default View saved.");
                                 break;
                             }
-                        case TorlafenDataWorkbench.EventType.ResetDefaultView:
+                        case AlfaDataWorkbench.EventType.ResetDefaultView:
                             {
                                 _dataWorkbench.IsSavingRuntimeStateEnabled = true;
 
@@ -1587,14 +1587,14 @@ namespace PrideRen.DataWorkbench
                                 anInfo.Message = Tr.Translate("Data workbench default View cleared.");
                                 break;
                             }
-                        case TorlafenDataWorkbench.EventType.SwitchToDefaultView:
+                        case AlfaDataWorkbench.EventType.SwitchToDefaultView:
                             {
                                 _dataWorkbench.IsSavingRuntimeStateEnabled = true;
 
                                 SwitchToDefault(anObject);
                                 break;
                             }
-                        case TorlafenDataWorkbench.EventType.UpdateContentItem:
+                        case AlfaDataWorkbench.EventType.UpdateContentItem:
                             {
                                 _dataWorkbench.IsSavingRuntimeStateEnabled = true;
 
@@ -1623,11 +1623,11 @@ namespace PrideRen.DataWorkbench
 
                                 anObject.View.Globals["DataWorkbench_Object"] = _dataWorkbench;
                                 anInfo.NextOperation = ButtonOperation.Notify;
-                                anInfo.Message = Tr.Translate(TorlafenInfo.NotSavedChanges);
+                                anInfo.Message = Tr.Translate(AlfaInfo.NotSavedChanges);
                                 anInfo.RescanAfterExecution = true;
                                 break;
                             }
-                        case TorlafenDataWorkbench.EventType.HideShowPhaseLifeCycle:
+                        case AlfaDataWorkbench.EventType.HideShowPhaseLifeCycle:
                             {
                                 DataWorkbenchGanttReportDef current = _dataWorkbench.CurrentPerspective as DataWorkbenchGanttReportDef;
                                 // The Gantt definition is cloned before the flag is flipped, so
@@ -1641,7 +1641,7 @@ namespace PrideRen.DataWorkbench
                                 _dataWorkbench.RefreshUsage();
 
                                 anInfo.NextOperation = ButtonOperation.Navigate;
-                                anInfo.View = TorlafenViewType.DataWorkbench + ":" + _dataWorkbench.Def.Name;
+                                anInfo.View = AlfaViewType.DataWorkbench + ":" + _dataWorkbench.Def.Name;
                                 AddLocalVars(anObject.View, anInfo);
                                 break;
                             }
@@ -1671,7 +1671,7 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        private void SetCurrentPerspective(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo,
+        private void SetCurrentPerspective(AlfaPresentationObject anObject, AlfaActionInfo anInfo,
             DataWorkbenchPerspectiveDef aDef)
         {
             // For user-repository workbenches, the grid selection is stored on the database
@@ -1683,7 +1683,7 @@ namespace PrideRen.DataWorkbench
                 var currentPerspective = _dataWorkbench.CurrentPerspective;
                 if (currentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Database)
                 {
-                    TorlafenRefArray refs = ((TorlafenPresentationDataSet)anObject).GetSelection();
+                    AlfaRefArray refs = ((AlfaPresentationDataSet)anObject).GetSelection();
                     currentPerspective.SelectedReferences = refs.ToCommaString();
                 }
             }
@@ -1700,12 +1700,12 @@ namespace PrideRen.DataWorkbench
         /// Reloads the shared default config, stored under the empty reference, and records it as
         /// the user's own usage. Nothing happens when there is no user.
         /// </summary>
-        protected void SwitchToDefault(TorlafenPresentationObject anObject)
+        protected void SwitchToDefault(AlfaPresentationObject anObject)
         {
             var user = Cntx.ModelSource.User;
             if (user != null)
             {
-                DataWorkbenchConfig config = Cntx.ModelSource.RuntimeDataWorkbenchManager.GetConfig(Cntx.ModelSource.DataWorkbenchManager, _dataWorkbench.Def.Name, TorlafenReference.Empty, true, "");
+                DataWorkbenchConfig config = Cntx.ModelSource.RuntimeDataWorkbenchManager.GetConfig(Cntx.ModelSource.DataWorkbenchManager, _dataWorkbench.Def.Name, AlfaReference.Empty, true, "");
                 _dataWorkbench.Cnfg = config;
                 _dataWorkbench.LoadDataWorkbenchConfig();
                 Cntx.ModelSource.RuntimeDataWorkbenchManager.UpdateUsage(_dataWorkbench.Def.Reference, _dataWorkbench.Def.Name, Cntx.ModelSource.User?.Reference, config, false, "", false);
@@ -1718,7 +1718,7 @@ namespace PrideRen.DataWorkbench
         /// </summary>
         protected void RefreshDefaultConfig(bool bDelete = false)
         {
-            Cntx.ModelSource.RuntimeDataWorkbenchManager.UpdateUsage(_dataWorkbench.Def.Reference, _dataWorkbench.Def.Name, TorlafenReference.Empty, _dataWorkbench.Cnfg, bDelete, "", true);
+            Cntx.ModelSource.RuntimeDataWorkbenchManager.UpdateUsage(_dataWorkbench.Def.Reference, _dataWorkbench.Def.Name, AlfaReference.Empty, _dataWorkbench.Cnfg, bDelete, "", true);
         }
 
 
@@ -1726,9 +1726,9 @@ namespace PrideRen.DataWorkbench
         /// Builds the column configuration dialog in code. The dialog is handled by the editor
         /// class named below and has a fixed 800x600 size.
         /// </summary>
-        private TorlafenViewDef CreateConfigEditorViewDef()
+        private AlfaViewDef CreateConfigEditorViewDef()
         {
-            TorlafenViewDef ViewDef = new TorlafenViewDef()
+            AlfaViewDef ViewDef = new AlfaViewDef()
             {
                 Name = "DWB_conf_editor",
                 Width = 800,
@@ -1737,12 +1737,12 @@ namespace PrideRen.DataWorkbench
                 AssemblyClass = "PrideRen.DataWorkbench_Configuration_EditorHandler"
             };
 
-            TorlafenMethod m1 = new TorlafenMethod();
+            AlfaMethod m1 = new AlfaMethod();
             m1.Type = "OnEnterView";
             m1.Name = "OnEnterView";
             ViewDef.AddMethod(m1);
 
-            TorlafenControlDef c1 = new TorlafenControlDef();
+            AlfaControlDef c1 = new AlfaControlDef();
             ViewDef.Controls.Add(c1);
             c1.Name = "Panel";
             c1.Type = "Panel";
@@ -1750,9 +1750,9 @@ namespace PrideRen.DataWorkbench
             c1.Height = 50;
             // c2 keeps the panel, so the static text is added inside the panel rather than to the
             // view.
-            TorlafenControlDef c2 = c1;
+            AlfaControlDef c2 = c1;
 
-            c1 = new TorlafenControlDef();
+            c1 = new AlfaControlDef();
             c2.Controls.Add(c1);
             c1.Name = "StaticText1";
             c1.Type = "StaticText";

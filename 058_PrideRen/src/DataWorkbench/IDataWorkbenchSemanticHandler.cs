@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 
@@ -12,38 +12,38 @@ namespace PrideRen.DataWorkbench
     /// </summary>
     public interface IDataWorkbenchSemanticHandler
     {
-        void Init(TorlafenDataWorkbench _workbench);
-        void CreateOperations(TorlafenPresentationObject anObject);
+        void Init(AlfaDataWorkbench _workbench);
+        void CreateOperations(AlfaPresentationObject anObject);
         /// <summary>
         /// Every parameter after refs is optional. The three string filters default to empty
         /// strings and parentRef to null, so a caller that passes only refs depends on how the
         /// implementation treats those defaults.
         /// </summary>
-        TorlafenDataSet GetSecondaryDataSet(TorlafenRefArray refs, string aClassName = "", string aStereotype = "", TorlafenReference parentRef = null,
+        AlfaDataSet GetSecondaryDataSet(AlfaRefArray refs, string aClassName = "", string aStereotype = "", AlfaReference parentRef = null,
            string hasSublevelsSubSelect = "");
 
-        void HandleOperation(TorlafenButton aBtn);
+        void HandleOperation(AlfaButton aBtn);
 
 
-        void OnGetPortfolioReportBusinessGraphic(TorlafenPresentationBusinessGraphics anObject);
+        void OnGetPortfolioReportBusinessGraphic(AlfaPresentationBusinessGraphics anObject);
 
 
         // Card Methods
-        void OnGetCardData(TorlafenPresentationWidget anObject);
+        void OnGetCardData(AlfaPresentationWidget anObject);
 
 
         // Business Graphic methods
-        void OnGetBusinessGraphic(TorlafenPresentationBusinessGraphics anObject);
+        void OnGetBusinessGraphic(AlfaPresentationBusinessGraphics anObject);
 
         // Matrix Methods
-        void OnGetMatrixData(TorlafenMatrix anObject);
-        void OnDetachInstanceMatrix(TorlafenMatrix anObject, TorlafenActionInfo anInfo);
-        void OnMoveItemMatrix(TorlafenMatrix anObject, TorlafenActionInfo anInfo);
-        void OnBeforeNavigateMatrix(TorlafenMatrix anObject, TorlafenActionInfo anInfo);
-        void OnCanDropItemMatrix(TorlafenMatrix anObject, TorlafenActionInfo anInfo);
-        void OnAddInstanceMatrix(TorlafenMatrix anObject, TorlafenActionInfo anInfo);
-        void OnCreateInstanceMatrix(TorlafenMatrix anObject, TorlafenActionInfo anInfo);
-        void OnExecuteActionMatrix(TorlafenPresentationObject anObject, TorlafenActionInfo anInfo);
+        void OnGetMatrixData(AlfaMatrix anObject);
+        void OnDetachInstanceMatrix(AlfaMatrix anObject, AlfaActionInfo anInfo);
+        void OnMoveItemMatrix(AlfaMatrix anObject, AlfaActionInfo anInfo);
+        void OnBeforeNavigateMatrix(AlfaMatrix anObject, AlfaActionInfo anInfo);
+        void OnCanDropItemMatrix(AlfaMatrix anObject, AlfaActionInfo anInfo);
+        void OnAddInstanceMatrix(AlfaMatrix anObject, AlfaActionInfo anInfo);
+        void OnCreateInstanceMatrix(AlfaMatrix anObject, AlfaActionInfo anInfo);
+        void OnExecuteActionMatrix(AlfaPresentationObject anObject, AlfaActionInfo anInfo);
 
         (string selectPart, string fromPart, string externalPropertiesPart) GetQueryPartsForChart(bool bIncludeAllColumns = false, bool bIncludeIndicators = false, string sortType = "");
         (string selectPart, string fromPart) GetQueryPartsForPortfolioReport(bool bIncludeAllColumns = false, bool bIncludeIndicators = false);
@@ -52,11 +52,11 @@ namespace PrideRen.DataWorkbench
         /// Item1 and Item2 instead of named parts.
         /// </summary>
         Tuple<string, string> GetQueryPartsForKanban(bool bIncludeAllColumns = false, bool bIncludeIndicators = false);
-        TorlafenQueryPropArray GetPropertiesForKanban(bool bForImage = false);
-        TorlafenQueryPropArray GetPropertiesForPortfolioChart(bool bForImage = false);
+        AlfaQueryPropArray GetPropertiesForKanban(bool bForImage = false);
+        AlfaQueryPropArray GetPropertiesForPortfolioChart(bool bForImage = false);
 
         // Gantt Methods
-        void OnGetGanttData(TorlafenPresentationGanttDiagram anObject);
+        void OnGetGanttData(AlfaPresentationGanttDiagram anObject);
 
         // Other
         void Cleanup();

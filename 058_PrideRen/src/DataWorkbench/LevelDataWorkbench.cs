@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
 using PrideRen.PresentationDataSet;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,24 +10,24 @@ namespace PrideRen.DataWorkbench
     /// <summary>
     /// This class is used for multilevel classification dataworkbenchs
     /// </summary>
-    public class LevelDataWorkbench : TorlafenDataWorkbench
+    public class LevelDataWorkbench : AlfaDataWorkbench
     {
-        private readonly TorlafenDataWorkbench _rootDataWorkbench;
-        public TorlafenDataWorkbench GetRootDataWorkbench()
+        private readonly AlfaDataWorkbench _rootDataWorkbench;
+        public AlfaDataWorkbench GetRootDataWorkbench()
         {
             return _rootDataWorkbench;
         }
 
         public  bool HasChildLevel { get; set; }
-        private IEnumerable<TorlafenReference> _queryReferenceRange = System.Array.Empty<TorlafenReference>();
+        private IEnumerable<AlfaReference> _queryReferenceRange = System.Array.Empty<AlfaReference>();
 
         /// <summary>
         /// A child level takes its settings, initial settings and visible columns from the root
         /// grid through delegates, so it always reflects the root's current state rather than its
         /// own.
         /// </summary>
-        public LevelDataWorkbench(TorlafenModelSource aMS, DataWorkbenchDef aDef, bool bHasChildLevel, bool bEmbedded, 
-            TorlafenDataWorkbench rootDataWorkbench, string perspectiveName, IDatasetClientSideSettingsManager clientSideSettingsManager) :
+        public LevelDataWorkbench(AlfaModelSource aMS, DataWorkbenchDef aDef, bool bHasChildLevel, bool bEmbedded, 
+            AlfaDataWorkbench rootDataWorkbench, string perspectiveName, IDatasetClientSideSettingsManager clientSideSettingsManager) :
             base(aMS, aDef, bEmbedded, perspectiveName ?? string.Empty, false, 
                 (dwb) => clientSideSettingsManager, 
                 () => rootDataWorkbench.Cnfg, 
@@ -37,7 +37,7 @@ namespace PrideRen.DataWorkbench
             HasChildLevel = bHasChildLevel;
             _rootDataWorkbench = rootDataWorkbench;
         }
-        public override TorlafenQueryPropArray GetVisibleColumnsByPerspective(DataWorkbenchPerspectiveDef perspective, string aClassStName = null)
+        public override AlfaQueryPropArray GetVisibleColumnsByPerspective(DataWorkbenchPerspectiveDef perspective, string aClassStName = null)
         {
             // The perspective is resolved by the root grid, keyed on this level's class name, so
             // the passed class name is ignored.
@@ -53,7 +53,7 @@ namespace PrideRen.DataWorkbench
         /// The range is read only when the query is built, so it must be set before data is loaded
         /// to take effect.
         /// </summary>
-        public void SetQueryReferenceRange(IEnumerable<TorlafenReference> refRange)
+        public void SetQueryReferenceRange(IEnumerable<AlfaReference> refRange)
         {
             _queryReferenceRange = refRange;
         }

@@ -1,12 +1,12 @@
 using QuanoLix;
-using TorlafenCore.DataWorkbench;
+using AlfaCore.DataWorkbench;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace PrideRen.DataWorkbench
 {
-    public class MultilevelDataWorkbenchViewDef : TorlafenViewDef
+    public class MultilevelDataWorkbenchViewDef : AlfaViewDef
     {
         private readonly DataWorkbenchDef[][] _levelDefinitions;
         public MultilevelDataWorkbenchViewDef(DataWorkbenchDef[][] levelDefinitions)
@@ -16,7 +16,7 @@ namespace PrideRen.DataWorkbench
         internal DataWorkbenchDef GetRootWorbenchDefinition()
         {
             // Assumes OwnerTag holds the root grid; any other owner makes this cast throw.
-            return ((TorlafenDataWorkbench)(object)this.OwnerTag).Def;
+            return ((AlfaDataWorkbench)(object)this.OwnerTag).Def;
         }
         internal IEnumerable<DataWorkbenchDef> GetChildLevelsWorkbenchDefinitions()
         {

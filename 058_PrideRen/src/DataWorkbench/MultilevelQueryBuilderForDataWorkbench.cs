@@ -7,9 +7,9 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.Extensions;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.Extensions;
 
 namespace PrideRen.DataWorkbench;
 
@@ -19,9 +19,9 @@ namespace PrideRen.DataWorkbench;
 /// </summary>
 internal class MultilevelQueryBuilderForDataWorkbench
 {
-    private readonly Func<string, TorlafenClass?> _findClass;
+    private readonly Func<string, AlfaClass?> _findClass;
 
-    internal MultilevelQueryBuilderForDataWorkbench(Func<string, TorlafenClass?> findClass)
+    internal MultilevelQueryBuilderForDataWorkbench(Func<string, AlfaClass?> findClass)
     {
         _findClass = findClass;
     }
@@ -44,7 +44,7 @@ internal class MultilevelQueryBuilderForDataWorkbench
 
     internal IEnumerable<QueryBuildingResult> BuildMultilevelQueries(
         DataWorkbenchSubEntryDefArray subEntries,
-        TorlafenClass parentClass, string parentStereotypeName)
+        AlfaClass parentClass, string parentStereotypeName)
     {
         var seedingEntries = new Stack<SeedingEntry>();
         seedingEntries.Push(new SeedingEntry(
@@ -177,7 +177,7 @@ internal class MultilevelQueryBuilderForDataWorkbench
         if (rootDef.SubEntries.Count == 0)
             return Array.Empty<DataWorkbenchDef[]>();
 
-        var (parent, parentStereotype) = TorlafenClass.ParseClassName(rootDef.ClassName);
+        var (parent, parentStereotype) = AlfaClass.ParseClassName(rootDef.ClassName);
         if (string.IsNullOrEmpty(parent))
             return Array.Empty<DataWorkbenchDef[]>();
 
@@ -193,13 +193,13 @@ internal class MultilevelQueryBuilderForDataWorkbench
         return rootDefParts;
     }
 
-    private (string? query, int insertionIndex, string recordColumnTechName, TorlafenClass childClass) StartBuildingLevelQuery(
+    private (string? query, int insertionIndex, string recordColumnTechName, AlfaClass childClass) StartBuildingLevelQuery(
         DataWorkbenchSubEntryDef entry,
-        TorlafenClass parentClass, string? parentStereotype,
+        AlfaClass parentClass, string? parentStereotype,
         ParentRefColumnSource parentRefColumnSource)
     {
-        var parentFullClassName = TorlafenClass.ToFullClassName(parentClass.Name, parentStereotype);
-        var (childClassName, childStereotypeName) = TorlafenClass.ParseClassName(entry.ClassStereotypeName);
+        var parentFullClassName = AlfaClass.ToFullClassName(parentClass.Name, parentStereotype);
+        var (childClassName, childStereotypeName) = AlfaClass.ParseClassName(entry.ClassStereotypeName);
         var childClass = _findClass(childClassName);
         if (childClass is null)
         {
@@ -227,8 +227,8 @@ internal class MultilevelQueryBuilderForDataWorkbench
     }
 
     private (string? query, int insertionIndex, string newEntriesRefColTechName) BuildUpToDownLevelQueryBase(
-        TorlafenClass parentClass, string? parentStereotypeName,
-        TorlafenClass childClass, string? childStereotypeName,
+        AlfaClass parentClass, string? parentStereotypeName,
+        AlfaClass childClass, string? childStereotypeName,
         string linkPropertyName, ParentRefColumnSource parentColumnSource)
     {
         // In up-to-down mode the link property belongs to the parent class.
@@ -254,8 +254,8 @@ internal class MultilevelQueryBuilderForDataWorkbench
     }
 
     private (string? query, int insertionIndex, string newEntriesRefColTechName) BuildDownToUpLevelQueryBase(
-        TorlafenClass parentClass, string? parentStereotypeName,
-        TorlafenClass levelClass, string? childStereotypeName,
+        AlfaClass parentClass, string? parentStereotypeName,
+        AlfaClass levelClass, string? childStereotypeName,
         string linkPropertyName, ParentRefColumnSource parentColumnSource)
     {
         var linkProperty = parentClass.GetProperty(linkPropertyName);
@@ -291,25 +291,25 @@ internal class MultilevelQueryBuilderForDataWorkbench
     /// A stereotype the class does not declare adds no filter, so the query then covers every row
     /// of the class table.
     /// </summary>
-    private static bool ShouldAddStereotypeCondition(TorlafenClass cls, string? stereotypeName)
+    private static bool ShouldAddStereotypeCondition(AlfaClass cls, string? stereotypeName)
         => !string.IsNullOrEmpty(stereotypeName)
            && cls.HasStereotypes
            && cls.Stereotypes.Find(stereotypeName) is not null;
 
     private static (string? query, int insertionIndex, string newEntriesRefColTechName)
         BuildLevelQueryBase(
-            TorlafenClass parentClass, string? parentStereotypeName,
-            TorlafenClass childClass, string? childStereotypeName,
+            AlfaClass parentClass, string? parentStereotypeName,
+            AlfaClass childClass, string? childStereotypeName,
             string linkPropertyName,
             string colTechName, string parentColTechName, string childrenColTechName,
             string joinRelCol, string childrenRelCol,
             string linkPropertyColName,
-            TorlafenValueType linkPropertyType, string childrenJoinCol, ParentRefColumnSource parentRefColumnSource)
+            AlfaValueType linkPropertyType, string childrenJoinCol, ParentRefColumnSource parentRefColumnSource)
     {
         // The link column is always read from the table aliased P.
         childrenJoinCol = "P." + childrenJoinCol;
 
-        if (linkPropertyType == TorlafenValueType.TorlafenRef)
+        if (linkPropertyType == AlfaValueType.AlfaRef)
         {
             var sb = new StringBuilder("SELECT P.").Append(childrenColTechName).Append(" AS REFSTR, ");
             if(parentRefColumnSource == ParentRefColumnSource.ClassTable)
@@ -338,7 +338,7 @@ internal class MultilevelQueryBuilderForDataWorkbench
             return (query, endOfFromSection, "P." + colTechName);
         }
 
-        if (linkPropertyType == TorlafenValueType.Relation)
+        if (linkPropertyType == AlfaValueType.Relation)
         {
             var sb = new StringBuilder("SELECT ").Append(childrenRelCol).Append(" AS REFSTR, ");
             if(parentRefColumnSource == ParentRefColumnSource.ClassTable)
@@ -374,6 +374,6 @@ internal class MultilevelQueryBuilderForDataWorkbench
     /// </summary>
     private record SeedingEntry(
         string? Query, bool IsVisible,
-        TorlafenClass ParentClass, string? ParentStereotypeName,
+        AlfaClass ParentClass, string? ParentStereotypeName,
         IEnumerator<DataWorkbenchSubEntryDef> items, int Level);
 }

@@ -1,8 +1,8 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
-using TorlafenCore;
-using TorlafenCore.Admin;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.Admin;
+using AlfaCore.DataWorkbench;
 using PrideRen.DataWorkbench.Model.Properties;
 using PrideRen.PresentationDataSet;
 using MibeNor;
@@ -13,15 +13,15 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Serialization;
-using static TorlafenCore.DataWorkbench.DataWorkbenchPerspectiveDef;
+using static AlfaCore.DataWorkbench.DataWorkbenchPerspectiveDef;
 
 #nullable enable
 
 namespace PrideRen.DataWorkbench
 {
-    public partial class TorlafenDataWorkbench
+    public partial class AlfaDataWorkbench
     {
-        public TorlafenRefArray MainRefs { get; set; } = new TorlafenRefArray();
+        public AlfaRefArray MainRefs { get; set; } = new AlfaRefArray();
         public string RefsKey { get; set; } = "";
 
         void SwitchDataWorkbenchPerspective(string perspectiveName)
@@ -31,24 +31,24 @@ namespace PrideRen.DataWorkbench
             // The event name may carry one parameter after an underscore. For example
             // "OnSwitchToChart_X" gives the event "OnSwitchToChart" and the parameter "X". Any
             // text after a second underscore is ignored.
-            var splitPerspective = new TorlafenStrArray(perspectiveName, "_");
+            var splitPerspective = new AlfaStrArray(perspectiveName, "_");
             string param = "";
             if (splitPerspective.Count > 1)
             {
                 param = splitPerspective[1];
             }
             perspectiveName = splitPerspective[0];
-            var evntType = TorlafenDataWorkbench.EventType.Unknown;
+            var evntType = AlfaDataWorkbench.EventType.Unknown;
             // A name that is not an EventType member makes the switch do nothing.
-            if (!Enum.TryParse<TorlafenDataWorkbench.EventType>(perspectiveName, out evntType))
+            if (!Enum.TryParse<AlfaDataWorkbench.EventType>(perspectiveName, out evntType))
                 return;
             switch (evntType)
             {
-                case TorlafenDataWorkbench.EventType.OnSwitchToDataSet:
+                case AlfaDataWorkbench.EventType.OnSwitchToDataSet:
                     {
                         // Only the first dataset perspective is used. If none exists, a new one is
                         // created and made current without being added here.
-                        var datasetPerspective = (TorlafenCore.DataWorkbench.DataWorkbenchDataSetDef?)Cnfg.Perspectives.Find((p) => { return p is DataWorkbenchDataSetDef; });
+                        var datasetPerspective = (AlfaCore.DataWorkbench.DataWorkbenchDataSetDef?)Cnfg.Perspectives.Find((p) => { return p is DataWorkbenchDataSetDef; });
                         if (datasetPerspective != null && datasetPerspective.IsCurrent)
                             return;
                         if (datasetPerspective == null)
@@ -62,7 +62,7 @@ namespace PrideRen.DataWorkbench
                             Cnfg.Reference = config.Reference;
                     }
                     break;
-                case TorlafenDataWorkbench.EventType.OnSwitchToGantt:
+                case AlfaDataWorkbench.EventType.OnSwitchToGantt:
                     {
                         // A Gantt perspective counts only when both its class and its
                         // PerspectiveType say Gantt.
@@ -77,7 +77,7 @@ namespace PrideRen.DataWorkbench
                             Cnfg.Reference = config.Reference;
                     }
                     break;
-                case TorlafenDataWorkbench.EventType.OnSwitchToDataQuality:
+                case AlfaDataWorkbench.EventType.OnSwitchToDataQuality:
                     {
                         var qualityPerspective = Cnfg.Perspectives.Find((p) => { return p is DataWorkbenchDataQualityDef; });
                         if (qualityPerspective != null && qualityPerspective.IsCurrent)
@@ -90,7 +90,7 @@ namespace PrideRen.DataWorkbench
                             Cnfg.Reference = config.Reference;
                     }
                     break;
-                case TorlafenDataWorkbench.EventType.OnSwitchToKanban:
+                case AlfaDataWorkbench.EventType.OnSwitchToKanban:
                     {
                         var kanbanPerspective = Cnfg.Perspectives.Find((p) => { return p is DataWorkbenchKanbanReportDef; });
                         if (kanbanPerspective != null && kanbanPerspective.IsCurrent)
@@ -103,7 +103,7 @@ namespace PrideRen.DataWorkbench
                             Cnfg.Reference = config.Reference;
                     }
                     break;
-                case TorlafenDataWorkbench.EventType.OnSwitchToChart:
+                case AlfaDataWorkbench.EventType.OnSwitchToChart:
                     {
                         var chartPerspective = Cnfg.Perspectives.Find((p) => { return p is DataWorkbenchBusinessChartDef; }) as DataWorkbenchBusinessChartDef;
                         // Reuse the chart perspective when no chart type is asked for or when its
@@ -161,7 +161,7 @@ namespace PrideRen.DataWorkbench
                         }
                     }
                     break;
-                case TorlafenDataWorkbench.EventType.OnSwitchToCard:
+                case AlfaDataWorkbench.EventType.OnSwitchToCard:
                     // The card perspective is updated only when it is not already current. This
                     // matches the early return in the other cases.
                     var cardPerspective = Cnfg.Perspectives.OfType<DataWorkbenchCard.DataWorkbenchCardDef>().FirstOrDefault() ?? new DataWorkbenchCard.DataWorkbenchCardDef();
@@ -181,7 +181,7 @@ namespace PrideRen.DataWorkbench
         /// workbench coming from a card goes back to the dataset view, and the flag is cleared so
         /// the next call uses perspectiveName.
         /// </summary>
-        public static TorlafenDataWorkbench SetupDataWorkbenchFromExisting(TorlafenDataWorkbench dw, bool bEmbedded = false, string perspectiveName = "")
+        public static AlfaDataWorkbench SetupDataWorkbenchFromExisting(AlfaDataWorkbench dw, bool bEmbedded = false, string perspectiveName = "")
         {
             if (dw.Def.IsValid())
             {
@@ -200,7 +200,7 @@ namespace PrideRen.DataWorkbench
             return dw;
         }
 
-        public TorlafenDataWorkbench(TorlafenModelSource aMS, DataWorkbenchDef aDef, bool bEmbedded = false, string perspectiveName = "", bool bFromCard = false) :
+        public AlfaDataWorkbench(AlfaModelSource aMS, DataWorkbenchDef aDef, bool bEmbedded = false, string perspectiveName = "", bool bFromCard = false) :
             this(aMS, aDef, bEmbedded, perspectiveName, bFromCard,
                  (dwb) => new DatasetClientSideSettingsManagerForDataWorkbench(dwb, true),
                   () => aMS.RuntimeDataWorkbenchManager.GetConfig(aMS.DataWorkbenchManager, aDef.Name, aMS.User.Reference, true, aDef.ConfigName),
@@ -214,12 +214,12 @@ namespace PrideRen.DataWorkbench
         /// and configuration sources. When the last delegate is given, it replaces the default way
         /// of reading the visible columns, but only for the permission filtering below.
         /// </summary>
-        protected TorlafenDataWorkbench(TorlafenModelSource aMS, DataWorkbenchDef aDef, bool bEmbedded,
+        protected AlfaDataWorkbench(AlfaModelSource aMS, DataWorkbenchDef aDef, bool bEmbedded,
             string perspectiveName, bool bFromCard,
-            Func<TorlafenDataWorkbench, IDatasetClientSideSettingsManager> clientSideSettingsManagerFactoryMethod,
+            Func<AlfaDataWorkbench, IDatasetClientSideSettingsManager> clientSideSettingsManagerFactoryMethod,
             Func<DataWorkbenchConfig> configProviderMethod,
             Func<DataWorkbenchConfig> intialConfigProviderMethod,
-             [MaybeNull] Func<TorlafenQueryPropArray>? getVisibleColumnsByCurrentPerspectiveForConstructor)
+             [MaybeNull] Func<AlfaQueryPropArray>? getVisibleColumnsByCurrentPerspectiveForConstructor)
         {
             MS = aMS;
             Def = aDef;
@@ -232,7 +232,7 @@ namespace PrideRen.DataWorkbench
 
             // The available columns are computed once, on first use. ExecutionAndPublication
             // ensures the computation runs on a single thread.
-            _allVisibleColumns = new Lazy<TorlafenQueryPropArray>(() => AllAvailableColumns(), System.Threading.LazyThreadSafetyMode.ExecutionAndPublication);
+            _allVisibleColumns = new Lazy<AlfaQueryPropArray>(() => AllAvailableColumns(), System.Threading.LazyThreadSafetyMode.ExecutionAndPublication);
 
             // The configuration must be loaded before the perspective switch below, because the
             // switch reads Cnfg.Perspectives.
@@ -252,16 +252,16 @@ namespace PrideRen.DataWorkbench
                 // The stereotype names are parsed and their extra entries are looked up only on
                 // first access. The result is cached per full class and stereotype name, and empty
                 // names are skipped.
-                _rolesAndIndicatorsEntries = new Lazy<Dictionary<string, TorlafenQueryPropArray>>(() =>
+                _rolesAndIndicatorsEntries = new Lazy<Dictionary<string, AlfaQueryPropArray>>(() =>
                 {
-                    var dict = new Dictionary<string, TorlafenQueryPropArray>();
+                    var dict = new Dictionary<string, AlfaQueryPropArray>();
                     foreach (var n in GetAllClassStereotypeNames(bOnlyBizObjRelated: true))
                     {
                         if (String.IsNullOrEmpty(n))
                             continue;
-                        (string className, string stereotypeName) = TorlafenCore.TorlafenClass.ParseClassName(n);
+                        (string className, string stereotypeName) = AlfaCore.AlfaClass.ParseClassName(n);
                         var aClass = MS.FindClassByName(className);
-                        var entries = new TorlafenQueryShowPropsFilterEx().GetAdditionalEntries(MS, aClass, part: stereotypeName);
+                        var entries = new AlfaQueryShowPropsFilterEx().GetAdditionalEntries(MS, aClass, part: stereotypeName);
                         dict[n] = entries;
                     }
                     return dict;
@@ -272,15 +272,15 @@ namespace PrideRen.DataWorkbench
                 // A configuration with no reference or no perspectives is filled from the shared
                 // configuration, which is read with an empty user reference. The original
                 // reference is kept, and ownership goes to the current user.
-                if (TorlafenReference.IsNullOrEmpty(Cnfg.Reference) || Cnfg.Perspectives.Count == 0)
+                if (AlfaReference.IsNullOrEmpty(Cnfg.Reference) || Cnfg.Perspectives.Count == 0)
                 {
                     var reference = Cnfg.Reference;
-                    if ((!TorlafenReference.IsNullOrEmpty(reference)) && Cnfg.Perspectives.Count == 0)
+                    if ((!AlfaReference.IsNullOrEmpty(reference)) && Cnfg.Perspectives.Count == 0)
                     {
                         //This means that user has deleted all perspectives - reinit config
                         MS.DataWorkbenchManager.CreateDefaultConfig(Cnfg);
                     }
-                    var firstOrDefault = MS.RuntimeDataWorkbenchManager.GetConfig(MS.DataWorkbenchManager, Def.Name, TorlafenReference.Empty, persist: false, cfgName: Def.ConfigName);
+                    var firstOrDefault = MS.RuntimeDataWorkbenchManager.GetConfig(MS.DataWorkbenchManager, Def.Name, AlfaReference.Empty, persist: false, cfgName: Def.ConfigName);
                     // With no shared configuration, only the visible columns fall back to the
                     // defaults.
                     if (firstOrDefault == null)
@@ -289,7 +289,7 @@ namespace PrideRen.DataWorkbench
                     {
                         Cnfg.Perspectives.Clear();
                         XmlSerializableUtils.CopyTo(firstOrDefault, Cnfg);
-                        Cnfg.Reference = TorlafenReference.IsNullOrEmpty(reference) ? TorlafenReference.Empty : reference;
+                        Cnfg.Reference = AlfaReference.IsNullOrEmpty(reference) ? AlfaReference.Empty : reference;
                         Cnfg.Owner = MS.User.Reference;
                     }
                 }
@@ -319,25 +319,25 @@ namespace PrideRen.DataWorkbench
         /// type the user can access. Role types and generic attributes must be among the
         /// workbench's available ones. A null list is left as is.
         /// </summary>
-        public static void RemoveNotAllowedProperties(TorlafenModelSource ms, string classAndStereotype, TorlafenQueryPropArray? props, EvaluationManager evaluationManager, TorlafenDataWorkbench dw)
+        public static void RemoveNotAllowedProperties(AlfaModelSource ms, string classAndStereotype, AlfaQueryPropArray? props, EvaluationManager evaluationManager, AlfaDataWorkbench dw)
         {
             //Possibly filter
-            TorlafenQueryPropArray? indicators = null;
-            TorlafenQueryPropArray? roleTypes = null;
-            TorlafenQueryPropArray? generics = null;
+            AlfaQueryPropArray? indicators = null;
+            AlfaQueryPropArray? roleTypes = null;
+            AlfaQueryPropArray? generics = null;
             if (props == null)
                 return;
             // Walking backwards keeps the indexes still to be visited valid after RemoveAt.
             for (int i = props.Count - 1; i >= 0; i--)
             {
-                TorlafenQueryProperty prop = props[i];
+                AlfaQueryProperty prop = props[i];
                 if (prop.Type == "Property")
                 {
                     if (ms.Solution.GetClassPropertyAccessRight(classAndStereotype, prop.Name) == PropAccessRight.aprNone)
                         props.RemoveAt(i);
                     else
                     {
-                        TorlafenProperty? aProp = prop.GetProperty(ms);
+                        AlfaProperty? aProp = prop.GetProperty(ms);
                         if (aProp == null)
                         {
                             props.RemoveAt(i);
@@ -392,7 +392,7 @@ namespace PrideRen.DataWorkbench
                         // Both items are cast directly, so a generic attribute column of another
                         // type throws InvalidCastException. Matching uses only the attribute name,
                         // not the class or stereotype.
-                        if (((TorlafenDataWorkbencConfigProperty)generics[j]).GenericAttributeName == ((TorlafenDataWorkbencConfigProperty)prop).GenericAttributeName)
+                        if (((AlfaDataWorkbencConfigProperty)generics[j]).GenericAttributeName == ((AlfaDataWorkbencConfigProperty)prop).GenericAttributeName)
                         {
                             bFound = true;
                             break;
@@ -448,7 +448,7 @@ namespace PrideRen.DataWorkbench
             Cnfg.VisibleColumns = GetDefaultProperties();
         }
 
-        internal IDataWorkbenchSemanticHandler? CreateSemanticHandler(ITorlafenContext aCntx)
+        internal IDataWorkbenchSemanticHandler? CreateSemanticHandler(IAlfaContext aCntx)
         {
             var alglibAssembly = "ITPlan";
             var alglibClass = "ITPlanSolution.StandardDataWorkbenchSemanticHandler";
@@ -468,7 +468,7 @@ namespace PrideRen.DataWorkbench
             if ((datSlope) != null)
             {
                 // Executable handlers get the context before Init, so Init can already use it.
-                if ((datSlope) is TorlafenExecutable slopeExe)
+                if ((datSlope) is AlfaExecutable slopeExe)
                     slopeExe.SetContext(aCntx);
             }
 
@@ -476,9 +476,9 @@ namespace PrideRen.DataWorkbench
             return datSlope;
         }
 
-        public string GetObjectColumnCaption(TorlafenDataSet? ds = null, bool bAppendSt = false, bool bTranslate = true)
+        public string GetObjectColumnCaption(AlfaDataSet? ds = null, bool bAppendSt = false, bool bTranslate = true)
         {
-            TorlafenClass? cl = null;
+            AlfaClass? cl = null;
             string stereotype = "";
             if (ds != null && ds.Count > 0)
             {
@@ -488,7 +488,7 @@ namespace PrideRen.DataWorkbench
                 var tag = ds.Rows[0].Tag as string;
                 if (tag != null && !String.IsNullOrEmpty(tag))
                 {
-                    var split = new TorlafenStrArray(tag, ":");
+                    var split = new AlfaStrArray(tag, ":");
                     cl = MS.FindClassByName(split[0]);
                     if (split.Count > 1)
                         stereotype = split[1];
@@ -501,7 +501,7 @@ namespace PrideRen.DataWorkbench
             }
 
             // This generic caption is used only when no class resolves.
-            var name = TorlafenUIControlTexts.Object.GetDescription();
+            var name = AlfaUIControlTexts.Object.GetDescription();
             if (bTranslate)
                 name = Tr.Translate(name);
             if (cl != null)
@@ -530,14 +530,14 @@ namespace PrideRen.DataWorkbench
             return name;
         }
 
-        public TorlafenClass? GetClass()
+        public AlfaClass? GetClass()
         {
             return _configurationHelper.GetClass();
         }
 
         public string GetStereotype()
         {
-            return TorlafenCore.TorlafenClass.ParseClassName(Def.ClassName).Item2;
+            return AlfaCore.AlfaClass.ParseClassName(Def.ClassName).Item2;
         }
 
         /// <summary>
@@ -550,7 +550,7 @@ namespace PrideRen.DataWorkbench
             {
                 if (index < 0)
                     return "";
-                TorlafenClass? cls = GetClass();
+                AlfaClass? cls = GetClass();
                 if (cls != null)
                 {
                     if (cls.Stereotypes?.Count > index)
@@ -567,7 +567,7 @@ namespace PrideRen.DataWorkbench
             return "";
         }
 
-        public TorlafenQueryProperty? GetFirstVisibleProperty(string aName, string? stereotype)
+        public AlfaQueryProperty? GetFirstVisibleProperty(string aName, string? stereotype)
         {
             var selectedProps = GetVisibleColumnsByCurrentPerspective();
             return GetFirstVisibleProperty(selectedProps, aName, stereotype);
@@ -577,11 +577,11 @@ namespace PrideRen.DataWorkbench
         /// An exact name match among the columns wins. Otherwise the name is tried as a generic
         /// attribute.
         /// </summary>
-        public TorlafenQueryProperty? GetFirstVisibleProperty(TorlafenQueryPropArray selectedProps, string aName, string? stereotype)
+        public AlfaQueryProperty? GetFirstVisibleProperty(AlfaQueryPropArray selectedProps, string aName, string? stereotype)
         {
             for (var i = 0; i < selectedProps.Count; i++)
             {
-                TorlafenQueryProperty selectedProp = selectedProps[i];
+                AlfaQueryProperty selectedProp = selectedProps[i];
                 if (selectedProp.Name == aName)
                     return selectedProp;
             }
@@ -599,7 +599,7 @@ namespace PrideRen.DataWorkbench
         /// The class name is used when the alias is empty. For example, alias "" on class "Task"
         /// with name "Start" gives "Task.Start". A null property gives an empty string.
         /// </summary>
-        public string GetAQLColName(TorlafenQueryProperty? qp)
+        public string GetAQLColName(AlfaQueryProperty? qp)
         {
             if (qp == null)
                 return "";
@@ -609,11 +609,11 @@ namespace PrideRen.DataWorkbench
             return $"{classAlias}.{qp.Name}";
         }
 
-        public TorlafenDataWorkbencConfigProperty? GetFirstGenericAttributeColumn(TorlafenQueryPropArray selectedProps, string gaName, string? stereotype = null)
+        public AlfaDataWorkbencConfigProperty? GetFirstGenericAttributeColumn(AlfaQueryPropArray selectedProps, string gaName, string? stereotype = null)
         {
             for (var i = 0; i < selectedProps?.Count; i++)
             {
-                var selectedProp = selectedProps[i] as TorlafenDataWorkbencConfigProperty;
+                var selectedProp = selectedProps[i] as AlfaDataWorkbencConfigProperty;
                 if (selectedProp != null)
                 {
                     // A generic attribute column is recognised by its shape. The type and class
@@ -639,7 +639,7 @@ namespace PrideRen.DataWorkbench
             return null;
         }
 
-        public TorlafenDataWorkbencConfigProperty? GetFirstGenericAttributeColumn(string gaName, string stereotype)
+        public AlfaDataWorkbencConfigProperty? GetFirstGenericAttributeColumn(string gaName, string stereotype)
         {
             var selectedProps = GetVisibleColumnsByCurrentPerspective();
             return GetFirstGenericAttributeColumn(selectedProps, gaName, stereotype);

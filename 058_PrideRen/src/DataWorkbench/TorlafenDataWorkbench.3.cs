@@ -1,5 +1,5 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,20 +10,20 @@ using System.Data;
 using PrideRen.DataWorkbench.PortfolioChart;
 using PrideRen.DataWorkbench.PortfolioChart.Data;
 using PrideRen.DataWorkbench.Deviations;
-using TorlafenCore.DataWorkbench;
+using AlfaCore.DataWorkbench;
 using PrideRen.DataWorkbench.Timeline;
 
 using PrideRen.DataWorkbench.Gantt;
 using MS;
 using System.Web;
 using PrideRen.Documents;
-using static TorlafenCore.TorlafenEditManager;
-using TorlafenCore.BackgroundActions;
+using static AlfaCore.AlfaEditManager;
+using AlfaCore.BackgroundActions;
 
 
 namespace PrideRen.DataWorkbench
 {
-    public partial class TorlafenDataWorkbench
+    public partial class AlfaDataWorkbench
     {
         #region Portfolio Report
 
@@ -31,7 +31,7 @@ namespace PrideRen.DataWorkbench
         {
             if (!Def.IsValid())
             {
-                throw new TorlafenCoreException(Tr.Translate("The data workbench definition is not valid. Please, review its configuration in Expand."));
+                throw new AlfaCoreException(Tr.Translate("The data workbench definition is not valid. Please, review its configuration in Expand."));
             }
             string adaptedQueryForPortfolioReport = "";
 
@@ -43,21 +43,21 @@ namespace PrideRen.DataWorkbench
                     var query = _semanticHandler.GetQueryPartsForPortfolioReport(bAllColumns, true);
 
                     var stereotype = "";
-                    var className = TorlafenClass.ParseClassName(Def.ClassName, ref stereotype);
+                    var className = AlfaClass.ParseClassName(Def.ClassName, ref stereotype);
 
-                    TorlafenClass aClass = GetClass();
+                    AlfaClass aClass = GetClass();
                     var cs = MS.Context.GetClassSettings(Def.ClassName);
 
                     string sTooltipColumn = String.Empty;
                     if (cs != null && !string.IsNullOrEmpty(cs.ImageProperties))
                     {
-                        foreach (var sPropName in new TorlafenStrArray(cs.ImageProperties))
+                        foreach (var sPropName in new AlfaStrArray(cs.ImageProperties))
                         {
                             var p = aClass.GlobalProperties.Find(sPropName);
                             if (p != null && !string.IsNullOrEmpty(p.TechName) && p.IsPersistent)
                             {
                                 var pName = "";
-                                if (p.Type == TorlafenValueType.Enum || p.Type == TorlafenValueType.Multiline)
+                                if (p.Type == AlfaValueType.Enum || p.Type == AlfaValueType.Multiline)
                                 {
                                     if (p.IsTranslatable && aClass.EnableInstanceTranslation)
                                     {
@@ -92,7 +92,7 @@ namespace PrideRen.DataWorkbench
                     {
                         sTooltipColumn = "NULL";
                     }
-                    sTooltipColumn += " AS TORLAFEN_TOOLTIP_COL";
+                    sTooltipColumn += " AS ALFA_TOOLTIP_COL";
 
 
                     string genericAttributesHandledQuery = query.Item1;
@@ -147,11 +147,11 @@ namespace PrideRen.DataWorkbench
                         }
                         else if (prop.Type == "Property")
                         {
-                            TorlafenProperty p = aClass.GetProperty(prop.Name);
+                            AlfaProperty p = aClass.GetProperty(prop.Name);
                             if (p != null)
                             {
-                                if (p.Type == TorlafenValueType.Integer ||
-                                    p.Type == TorlafenValueType.Double)
+                                if (p.Type == AlfaValueType.Integer ||
+                                    p.Type == AlfaValueType.Double)
                                 {
                                     if (!p.IsCalculated)
                                     {
@@ -165,15 +165,15 @@ namespace PrideRen.DataWorkbench
                                     }
                                     nCols++;
                                 }
-                                else if (p.Type == TorlafenValueType.Enum)
+                                else if (p.Type == AlfaValueType.Enum)
                                 {
-                                    var enumValues = new TorlafenStrArray();
+                                    var enumValues = new AlfaStrArray();
                                     if (!string.IsNullOrEmpty(p.EnumInfo))
                                     {
-                                        var torlafenEnum = MS.EnumManager.FindEnum(p.EnumInfo);
-                                        if (torlafenEnum is not null)
+                                        var alfaEnum = MS.EnumManager.FindEnum(p.EnumInfo);
+                                        if (alfaEnum is not null)
                                         {
-                                            foreach (TorlafenEnumItem aenemItem in torlafenEnum.Items)
+                                            foreach (AlfaEnumItem aenemItem in alfaEnum.Items)
                                             {
                                                 enumValues.Add(aenemItem.NativeValue);
                                             }
@@ -185,7 +185,7 @@ namespace PrideRen.DataWorkbench
                                     }
                                     else if (p.Name == "Status")
                                     {
-                                        var sm = new TorlafenReleaseStatusManager();
+                                        var sm = new AlfaReleaseStatusManager();
                                         sm.Init(MS);
                                         // Statuses are looked up for class plus stereotype first.
                                         // If that gives none, the plain class name is tried.
@@ -246,8 +246,8 @@ namespace PrideRen.DataWorkbench
                         }
                         else if (prop.Type == "GenericAttribute")
                         {
-                            var enumValues = new TorlafenStrArray();
-                            var aConfigProp = (TorlafenDataWorkbencConfigProperty)prop;
+                            var enumValues = new AlfaStrArray();
+                            var aConfigProp = (AlfaDataWorkbencConfigProperty)prop;
 
                             if (availableGenericAttributes != null &&
                                 availableGenericAttributes.TryGetValue(aConfigProp.GenericAttributeName, out var ga) &&
@@ -264,7 +264,7 @@ namespace PrideRen.DataWorkbench
                                         var posibleTypeInfo = MS.EnumManager.FindEnum(typeInfo);
                                         if (posibleTypeInfo != null)
                                         {
-                                            foreach (TorlafenEnumItem item in posibleTypeInfo.Items)
+                                            foreach (AlfaEnumItem item in posibleTypeInfo.Items)
                                             {
                                                 enumValues.Add(item.NativeValue);
                                             }
@@ -281,7 +281,7 @@ namespace PrideRen.DataWorkbench
                                     {
                                         rangeSplitter = "\r\n";
                                     }
-                                    foreach (var item in new TorlafenStrArray(rawRange, rangeSplitter))
+                                    foreach (var item in new AlfaStrArray(rawRange, rangeSplitter))
                                     {
                                         enumValues.Add(item);
                                     }
@@ -369,17 +369,17 @@ namespace PrideRen.DataWorkbench
                         // Transparency is fixed at 50 and the image column is NULL for every row;
                         // TMP.* carries REF_COL_0, the tooltip and the numbered value columns
                         // through unchanged.
-                        adaptedQueryForPortfolioReport = "SELECT TMP.*, 50 AS TORLAFEN_TRANSPARENCY_COL, NULL TORLAFEN_IMAGE_COL \r\n";
+                        adaptedQueryForPortfolioReport = "SELECT TMP.*, 50 AS ALFA_TRANSPARENCY_COL, NULL ALFA_IMAGE_COL \r\n";
                         adaptedQueryForPortfolioReport += " FROM ( \r\n";
                         adaptedQueryForPortfolioReport = adaptedQueryForPortfolioReport + newQuery + " \r\n";
                         adaptedQueryForPortfolioReport += " ) TMP \r\n";
                     }
                     else
                     {
-                        adaptedQueryForPortfolioReport = "SELECT NULL AS REF_COL_0, NULL TORLAFEN_TRANSPARENCY_COL, NULL TORLAFEN_IMAGE_COL, NULL TORLAFEN_TOOLTIP_COL, NULL TORLAFEN_XVALUE_COL, NULL TORLAFEN_YVALUE_COL, NULL TORLAFEN_PVALUE_COL ";
+                        adaptedQueryForPortfolioReport = "SELECT NULL AS REF_COL_0, NULL ALFA_TRANSPARENCY_COL, NULL ALFA_IMAGE_COL, NULL ALFA_TOOLTIP_COL, NULL ALFA_XVALUE_COL, NULL ALFA_YVALUE_COL, NULL ALFA_PVALUE_COL ";
                         // Oracle needs a FROM clause even for a constant SELECT, so DUAL is added;
                         // other drivers accept the bare SELECT.
-                        if (MS.Alias.DatabaseDriver == TorlafenDbDriverType.Oracle)
+                        if (MS.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
                         {
                             adaptedQueryForPortfolioReport += "FROM DUAL";
                         }
@@ -399,24 +399,24 @@ namespace PrideRen.DataWorkbench
         #endregion
 
         #region Gantt methods
-        public string GetQueryForGantt(TorlafenQueryPropArray selectedProperties = null)
+        public string GetQueryForGantt(AlfaQueryPropArray selectedProperties = null)
         {
             if (!Def.IsValid())
             {
-                throw new TorlafenCoreException(Tr.Translate("The data workbench definition is not valid. Please, review its configuration in Expand."));
+                throw new AlfaCoreException(Tr.Translate("The data workbench definition is not valid. Please, review its configuration in Expand."));
             }
             if (GetClass() is null)
             {
-                throw new TorlafenCoreException(Tr.Translate("The data workbench definition is not valid. Please, review its configuration in Expand."));
+                throw new AlfaCoreException(Tr.Translate("The data workbench definition is not valid. Please, review its configuration in Expand."));
             }
             // A Gantt query is the Kanban AQL query built for all columns. GetClass is checked
             // first, so a missing class fails with the same message as an invalid definition.
             return GetQueryForKanban(true, true, selectedProperties);
         }
 
-        public TorlafenQueryPropArray GetPropertiesForPortfolioChart()
+        public AlfaQueryPropArray GetPropertiesForPortfolioChart()
         {
-            TorlafenQueryPropArray props = new TorlafenQueryPropArray();
+            AlfaQueryPropArray props = new AlfaQueryPropArray();
 
             if (!Def.IsValid())
             {
@@ -429,9 +429,9 @@ namespace PrideRen.DataWorkbench
             return props;
         }
 
-        public TorlafenQueryPropArray GetPropertiesForKanban(bool bForImage = false)
+        public AlfaQueryPropArray GetPropertiesForKanban(bool bForImage = false)
         {
-            TorlafenQueryPropArray props = new TorlafenQueryPropArray();
+            AlfaQueryPropArray props = new AlfaQueryPropArray();
             if (!Def.IsValid())
             {
                 return props;
@@ -443,11 +443,11 @@ namespace PrideRen.DataWorkbench
             return props;
         }
 
-        public string GetQueryForKanban(bool bAllColumns = true, bool bAQL = true, TorlafenQueryPropArray selectedProps = null)
+        public string GetQueryForKanban(bool bAllColumns = true, bool bAQL = true, AlfaQueryPropArray selectedProps = null)
         {
             if (!Def.IsValid())
             {
-                throw new TorlafenCoreException(Tr.Translate("The data workbench definition is not valid. Please, review its configuration in Expand."));
+                throw new AlfaCoreException(Tr.Translate("The data workbench definition is not valid. Please, review its configuration in Expand."));
             }
             if (bAQL)
             {
@@ -457,30 +457,30 @@ namespace PrideRen.DataWorkbench
             return "";
         }
 
-        private void HandleEnumTranslations(TorlafenClass aWBClass, TorlafenQueryPropArray selectedProps, ref TorlafenStrArray instructionsToAdd, string fullClassName = "")
+        private void HandleEnumTranslations(AlfaClass aWBClass, AlfaQueryPropArray selectedProps, ref AlfaStrArray instructionsToAdd, string fullClassName = "")
         {
-            TorlafenStrArray enumList = new TorlafenStrArray();
+            AlfaStrArray enumList = new AlfaStrArray();
             if (string.IsNullOrEmpty(fullClassName))
             {
                 fullClassName = Def.ClassName;
             }
             DataWorkbenchPerspectiveDef perspective = GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Standard);
-            TorlafenQueryPropArray visibleColumns = GetVisibleColumnsByPerspective(perspective, fullClassName);
+            AlfaQueryPropArray visibleColumns = GetVisibleColumnsByPerspective(perspective, fullClassName);
             // The ?. in the loop bound makes a null column list run zero times, because a
             // comparison with a null int is false.
             for (int i = 0; i < visibleColumns?.Count; i++)
             {
-                TorlafenQueryProperty col = visibleColumns[i];
+                AlfaQueryProperty col = visibleColumns[i];
                 // A null selectedProps means every visible column counts. Otherwise only columns
                 // named in it are used.
                 if (selectedProps == null || selectedProps.FindByName(col.Name) != null)
                 {
                     if (col.Type == "Property")
                     {
-                        TorlafenProperty p = aWBClass.GetProperty(col.Name);
+                        AlfaProperty p = aWBClass.GetProperty(col.Name);
                         if (p != null)
                         {
-                            if (p.Type == TorlafenValueType.Enum)
+                            if (p.Type == AlfaValueType.Enum)
                             {
                                 var tableAlias = col.ClassName;
                                 if (!string.IsNullOrEmpty(col.ClassAlias))
@@ -509,12 +509,12 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        private void HandleRefPropertiesWithTypeInfoAQL(TorlafenClass aWBClass, TorlafenQueryPropArray selectedProps,
-            out TorlafenStrArray instructionsToAdd, out TorlafenStrArray showPropertiesToAdd, out TorlafenStrArray joinsToAdd, string aClassStereotypeName = "")
+        private void HandleRefPropertiesWithTypeInfoAQL(AlfaClass aWBClass, AlfaQueryPropArray selectedProps,
+            out AlfaStrArray instructionsToAdd, out AlfaStrArray showPropertiesToAdd, out AlfaStrArray joinsToAdd, string aClassStereotypeName = "")
         {
-            instructionsToAdd = new TorlafenStrArray();
-            showPropertiesToAdd = new TorlafenStrArray();
-            joinsToAdd = new TorlafenStrArray();
+            instructionsToAdd = new AlfaStrArray();
+            showPropertiesToAdd = new AlfaStrArray();
+            joinsToAdd = new AlfaStrArray();
 
             if (aWBClass is null)
             {
@@ -526,17 +526,17 @@ namespace PrideRen.DataWorkbench
                 var visibleProperties = GetVisibleColumnsByCurrentPerspective(aClassStereotypeName);
                 for (int i = 0; i < visibleProperties?.Count; i++)
                 {
-                    TorlafenQueryProperty col = visibleProperties[i];
+                    AlfaQueryProperty col = visibleProperties[i];
                     if (selectedProps == null || selectedProps.FindByName(col.Name) != null)
                     {
                         if (col.Type == "Property")
                         {
-                            TorlafenProperty p = aWBClass.GetProperty(col.Name);
+                            AlfaProperty p = aWBClass.GetProperty(col.Name);
                             if (p != null)
                             {
                                 if (p.IsCalculated == false)
                                 {
-                                    if (p.Type == TorlafenValueType.Ref && !p.IsShadow)
+                                    if (p.Type == AlfaValueType.Ref && !p.IsShadow)
                                     {
                                         // TypeInfo lists the target classes a reference can point
                                         // to. Each target gets its own LeftJoin alias Tmp0, Tmp1
@@ -553,10 +553,10 @@ namespace PrideRen.DataWorkbench
                                                 var aliasValue = $"Tmp{count}";
                                                 var cs = EditManager.GetClassSettingsFromHash(iKey);
 
-                                                var imageProperties = new TorlafenStrArray();
+                                                var imageProperties = new AlfaStrArray();
                                                 if (cs != null)
                                                 {
-                                                    imageProperties = new TorlafenStrArray(cs.ImageProperties, ",");
+                                                    imageProperties = new AlfaStrArray(cs.ImageProperties, ",");
 
                                                     joinsToAdd.Add($"LeftJoin {iKey} AS {aliasValue} ON {aliasValue}.REFSTR = {aWBClass.Name}.{p.Name}");
                                                     var allOfThemStr = "";
@@ -616,7 +616,7 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        private void HandleGenericAttributesAQL(TorlafenClass aWBClass, TorlafenQueryPropArray selectedProps, ref TorlafenStrArray joinsToAdd, string fullClassName = "")
+        private void HandleGenericAttributesAQL(AlfaClass aWBClass, AlfaQueryPropArray selectedProps, ref AlfaStrArray joinsToAdd, string fullClassName = "")
         {
             if (aWBClass is null)
             {
@@ -627,11 +627,11 @@ namespace PrideRen.DataWorkbench
                 fullClassName = Def.ClassName;
             }
             var gaClass = MS.FindClassByName("GENERICATTRIBUTE");
-            TorlafenQueryPropArray visibleColumns = GetVisibleColumnsByCurrentPerspective(fullClassName);
+            AlfaQueryPropArray visibleColumns = GetVisibleColumnsByCurrentPerspective(fullClassName);
             for (int i = 0; i < visibleColumns?.Count; i++)
             {
-                TorlafenQueryProperty col = visibleColumns[i];
-                if (col is TorlafenDataWorkbencConfigProperty config)
+                AlfaQueryProperty col = visibleColumns[i];
+                if (col is AlfaDataWorkbencConfigProperty config)
                 {
                     if (col.Type != "GenericAttribute")
                     {
@@ -672,12 +672,12 @@ namespace PrideRen.DataWorkbench
             return GetAvailableGenericAttributes()?.Count > 0;
         }
 
-        public TorlafenSqlQuery PrepareAQLForDataSet(TorlafenRefArray refs, TorlafenQueryPropArray selectedProps = null, bool bForKanban = false, string aClassName = "", string aStereotype = "", string hasSublevelsSubSelect = "")
+        public AlfaSqlQuery PrepareAQLForDataSet(AlfaRefArray refs, AlfaQueryPropArray selectedProps = null, bool bForKanban = false, string aClassName = "", string aStereotype = "", string hasSublevelsSubSelect = "")
         {
             // The AQL text is built first and then parsed into an SQL query with the parser chosen
             // for this MS instance.
             var sSql = GetQuery(refs, selectedProps, bForKanban, aClassName, aStereotype, hasSublevelsSubSelect);
-            TorlafenSqlParser aSQLParser = TorlafenSqlParser.GetParser(sSql, MS);
+            AlfaSqlParser aSQLParser = AlfaSqlParser.GetParser(sSql, MS);
             return aSQLParser.CreateQuery(sSql);
         }
 

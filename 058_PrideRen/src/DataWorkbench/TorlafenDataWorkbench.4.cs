@@ -3,15 +3,15 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.TorlafenDataSetImplementation.DataShaping;
-using TorlafenCore.TorlafenDataSetImplementation.DataTableObjects;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.AlfaDataSetImplementation.DataShaping;
+using AlfaCore.AlfaDataSetImplementation.DataTableObjects;
 using Newtonsoft.Json;
 
 namespace PrideRen.DataWorkbench
 {
-    public partial class TorlafenDataWorkbench
+    public partial class AlfaDataWorkbench
     {
         /// <summary>
         /// Returns the refs of the given rows whose indicators match every filter. A filter with a
@@ -20,13 +20,13 @@ namespace PrideRen.DataWorkbench
         /// instead requires that no such indicator exists. All filters are combined with AND, so an
         /// object must pass every one. If no filter applies, the result is empty.
         /// </summary>
-        private IEnumerable<TorlafenReference> RowRefsByIndicatorFilters(string filterToReplaceTag, IEnumerable<KeyValuePair<string, string>> indFiltersToApply, IEnumerable<TorlafenDataSetRow> rows)
+        private IEnumerable<AlfaReference> RowRefsByIndicatorFilters(string filterToReplaceTag, IEnumerable<KeyValuePair<string, string>> indFiltersToApply, IEnumerable<AlfaDataSetRow> rows)
         {
             string strSQL = " SELECT A.REFSTR\r\n" +
                                      "FROM " + GetClass().TechName + " A\r\n" +
                                      " WHERE " + filterToReplaceTag + " \r\n";
             string innerWhere = "";
-            TorlafenStrArray strArrFilterItems = new TorlafenStrArray();
+            AlfaStrArray strArrFilterItems = new AlfaStrArray();
             foreach (KeyValuePair<string, string> obj1 in indFiltersToApply)
             {
                 // Empty values are skipped here and handled by the NOT EXISTS loop below, so one
@@ -92,7 +92,7 @@ namespace PrideRen.DataWorkbench
                 return dtbl.Rows.Select(row => row.GetReference(0));
             }
 
-            return Enumerable.Empty<TorlafenReference>();
+            return Enumerable.Empty<AlfaReference>();
         }
 
         /// <summary>
@@ -101,18 +101,18 @@ namespace PrideRen.DataWorkbench
         /// null (treated as an empty string), must equal G.A_VALUE exactly. Only attributes with a
         /// non-null BASE are considered, both when matching and when checking for absence.
         /// </summary>
-        private IEnumerable<TorlafenReference> RowRefsByGAFilters(string filterToReplaceTag, IEnumerable<KeyValuePair<string, string>> gaFiltersToApply, IEnumerable<TorlafenDataSetRow> rows)
+        private IEnumerable<AlfaReference> RowRefsByGAFilters(string filterToReplaceTag, IEnumerable<KeyValuePair<string, string>> gaFiltersToApply, IEnumerable<AlfaDataSetRow> rows)
         {
             string strSQL = " SELECT A.REFSTR\r\n" +
                                      "FROM " + GetClass().TechName + " A \r\n" +
                                      "WHERE " + filterToReplaceTag + "\r\n";
             string innerWhere = "";
-            TorlafenStrArray strArrFilterItems = new TorlafenStrArray();
+            AlfaStrArray strArrFilterItems = new AlfaStrArray();
             foreach (KeyValuePair<string, string> obj1 in gaFiltersToApply)
             {
                 // This test compares against the translated text, so the filter values must come
                 // in the current UI language or they will be treated as literal values.
-                if (obj1.Value != Tr.Translate(TorlafenUIControlTexts.NotApply_446))
+                if (obj1.Value != Tr.Translate(AlfaUIControlTexts.NotApply_446))
                 {
                     if (!string.IsNullOrEmpty(innerWhere))
                         innerWhere = innerWhere + " AND ";
@@ -137,7 +137,7 @@ namespace PrideRen.DataWorkbench
 
             foreach (KeyValuePair<string, string> obj1 in gaFiltersToApply)
             {
-                if (obj1.Value == Tr.Translate(TorlafenUIControlTexts.NotApply_446))
+                if (obj1.Value == Tr.Translate(AlfaUIControlTexts.NotApply_446))
                 {
                     string strSQLNotExistsGA = $" SELECT A.REFSTR\r\n" +
                                                $"FROM {GetClass().TechName} A \r\n" +
@@ -162,7 +162,7 @@ namespace PrideRen.DataWorkbench
                 return dtbl.Rows.Select(row => row.GetReference(0));
             }
 
-            return Enumerable.Empty<TorlafenReference>();
+            return Enumerable.Empty<AlfaReference>();
         }
 
         /// <summary>
@@ -170,13 +170,13 @@ namespace PrideRen.DataWorkbench
         /// either as an org unit name or as a person's "NAME FIRSTNAME". The translated
         /// "Unassigned" text requires that the object has no role of that role type at all.
         /// </summary>
-        private IEnumerable<TorlafenReference> RowRefsByRoleFilters(string filterToReplaceTag, IEnumerable<KeyValuePair<string, string>> roleFiltersToApply, IEnumerable<TorlafenDataSetRow> rows)
+        private IEnumerable<AlfaReference> RowRefsByRoleFilters(string filterToReplaceTag, IEnumerable<KeyValuePair<string, string>> roleFiltersToApply, IEnumerable<AlfaDataSetRow> rows)
         {
             string strSQL = " SELECT A.REFSTR\r\n" +
                                      "FROM " + GetClass().TechName + " A \r\n" +
                                      "WHERE " + filterToReplaceTag + "\r\n";
             string innerWhere = "";
-            TorlafenStrArray strArrFilterItems = new TorlafenStrArray();
+            AlfaStrArray strArrFilterItems = new AlfaStrArray();
             foreach (KeyValuePair<string, string> obj1 in roleFiltersToApply)
             {
                 if (obj1.Value != Tr.Translate("Unassigned"))
@@ -234,7 +234,7 @@ namespace PrideRen.DataWorkbench
                 return dtbl.Rows.Select(row => row.GetReference(0));
             }
 
-            return Enumerable.Empty<TorlafenReference>();
+            return Enumerable.Empty<AlfaReference>();
         }
 
         // Returns a dataset with all the items belonging to the data workbench. The first column is the reference
@@ -245,7 +245,7 @@ namespace PrideRen.DataWorkbench
         // SIN CONSIDERAR si se está en modo multilevels o no. Lo he hecho así para mantener compatibilidad con el comportamiento anterior
         // que solo consideraba DWB "simples", i.e. de referencia a un objeto concreto. Ahora la cosa cambia conceptualmente.
         // Ya que ahora en una DWB multilevel, solo la entrada en root con este parámetro vacío tiene que usar la def de DWB root.
-        private TorlafenDataSet GetSecondaryDataSet(TorlafenRefArray refs, string aClassName = "", string aStereotype = "", TorlafenReference parentRef = null)
+        private AlfaDataSet GetSecondaryDataSet(AlfaRefArray refs, string aClassName = "", string aStereotype = "", AlfaReference parentRef = null)
         {
             // The empty last argument is passed on unchanged to the semantic handler.
             return _semanticHandler.GetSecondaryDataSet(refs, aClassName, aStereotype, parentRef, "");
@@ -257,20 +257,20 @@ namespace PrideRen.DataWorkbench
         /// exception, the error is logged, MainRefs on this instance is cleared, and an empty
         /// dataset is returned. The main table refs are always deleted in the finally block.
         /// </summary>
-        public TorlafenDataSet GetTableVisualizationDataSet(TorlafenPresentationObject po, TorlafenRefArray refsToLoad = null, bool bIncludeObjectNavigationColumnID = true)
+        public AlfaDataSet GetTableVisualizationDataSet(AlfaPresentationObject po, AlfaRefArray refsToLoad = null, bool bIncludeObjectNavigationColumnID = true)
         {
             try
             {
                 // The workbench counts as hosted by the display manager whenever the view's
                 // hosting item type is anything other than None.
                 bool bFromDataWorkbenchDispMgr = po.View.HostingContentAreaItemType != HostingContentAreaItemType.None;
-                TorlafenDataWorkbench table = new TorlafenDataWorkbench(MS, Def, bFromDataWorkbenchDispMgr,"", FromCard);
+                AlfaDataWorkbench table = new AlfaDataWorkbench(MS, Def, bFromDataWorkbenchDispMgr,"", FromCard);
                 var dbCurrentPersp = table.GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.Dataworkbench);
                 // The perspective is both set through the method and assigned to the property.
                 table.SetCurrentPerspective(dbCurrentPersp);
                 table.CurrentPerspective = dbCurrentPersp;
 
-                TorlafenRefArray refs = null;
+                AlfaRefArray refs = null;
                 
                 // If there already is a set of refs (coming back from a save request by the user), we use them.
                 // If not, we get them from the main dataset
@@ -282,12 +282,12 @@ namespace PrideRen.DataWorkbench
                 else
                 {
                     table.GetMainDataset(po);
-                    refs = new TorlafenRefArray(table.MainRefs);
+                    refs = new AlfaRefArray(table.MainRefs);
                 }
                 
                 string clName = table.GetClass()?.Name;
                 string stereotype = table.GetStereotype();
-                TorlafenDataSet data = table.GetSecondaryDataSet(refs, clName, stereotype);
+                AlfaDataSet data = table.GetSecondaryDataSet(refs, clName, stereotype);
 
                 table.GetClass();
 
@@ -303,7 +303,7 @@ namespace PrideRen.DataWorkbench
                 {
                     // c_object is added after the cell info is created, so CreateCellInfo does not
                     // cover it. Its column info is created separately on the next line.
-                    data.AddColumn("c_object", TorlafenValueType.Reference);
+                    data.AddColumn("c_object", AlfaValueType.Reference);
                     data.Info.CreateColInfo("c_object", data.GetColIndex("c_object"));
                 }
                 return data;
@@ -311,8 +311,8 @@ namespace PrideRen.DataWorkbench
             catch (Exception ex)
             {
                 LogHelper.WriteError(LogSubjects.Data, ex.Message, ex);
-                MainRefs = new TorlafenRefArray();
-                return new TorlafenDataSet();
+                MainRefs = new AlfaRefArray();
+                return new AlfaDataSet();
             }
             finally
             {
@@ -326,35 +326,35 @@ namespace PrideRen.DataWorkbench
         ///     we build hash tables with the query props of the columns to avoid going trough the whole header
         ///     array in every row shown
         /// </summary>
-        public Hashtable GetFinalColumnCaptions(TorlafenQueryPropArray propArray)
+        public Hashtable GetFinalColumnCaptions(AlfaQueryPropArray propArray)
         {
             Hashtable allCaptionsHash = new Hashtable();
             // Indicators, roles and generic attributes are each keyed by ClassName + ClassAlias +
             // Name. The same key must be built when looking a property up in
             // GetTranslatedQueryPropTexts.
-            TorlafenQueryPropArray allIndicators = GetIndicators(true, "");
+            AlfaQueryPropArray allIndicators = GetIndicators(true, "");
             Hashtable allIndicatorsHash = new Hashtable();
             for (int i = 0; i < allIndicators.Count; i++)
             {
-                TorlafenQueryProperty prop = allIndicators[i];
+                AlfaQueryProperty prop = allIndicators[i];
                 string queryPropID = prop.ClassName + prop.ClassAlias + prop.Name;
                 allIndicatorsHash[queryPropID] = prop;
             }
 
-            TorlafenQueryPropArray allRoles = GetRoles(true, "");
+            AlfaQueryPropArray allRoles = GetRoles(true, "");
             Hashtable allRolesHash = new Hashtable();
             for (int i = 0; i < allRoles.Count; i++)
             {
-                TorlafenQueryProperty prop = allRoles[i];
+                AlfaQueryProperty prop = allRoles[i];
                 string queryPropID = prop.ClassName + prop.ClassAlias + prop.Name;
                 allRolesHash[queryPropID] = prop;
             }
 
             Hashtable allGAHash = new Hashtable();
-            TorlafenQueryPropArray allGAs = GetGenericAttributes("");
+            AlfaQueryPropArray allGAs = GetGenericAttributes("");
             for (int i = 0; i < allGAs.Count; i++)
             {
-                TorlafenQueryProperty prop = allGAs[i];
+                AlfaQueryProperty prop = allGAs[i];
                 string queryPropID = prop.ClassName + prop.ClassAlias + prop.Name;
                 allGAHash[queryPropID] = prop;
             }
@@ -364,7 +364,7 @@ namespace PrideRen.DataWorkbench
             // and GA's have a name from the config which is always translated (multimessage is used there in current models)
             for (int i = 0; i < propArray.Count; i++)
             {
-                TorlafenQueryProperty queryProp = propArray[i];
+                AlfaQueryProperty queryProp = propArray[i];
                 var propTexts = GetTranslatedQueryPropTexts(allIndicatorsHash, allRolesHash, allGAHash, queryProp);
                 string showName = propTexts.Item1;
                 string hint = propTexts.Item2;
@@ -390,32 +390,32 @@ namespace PrideRen.DataWorkbench
         ///  builds a map from the incoming indicators/roles/properties (the ones that make the dataset) to the
         ///  translated ShowName. This translated name is useful for the labels in the column headers
         /// </summary>
-        public Hashtable GetTranslatedShowNames(TorlafenQueryPropArray props)
+        public Hashtable GetTranslatedShowNames(AlfaQueryPropArray props)
         {
             Hashtable translatedHash = new Hashtable();
-            TorlafenQueryPropArray allIndicators = GetIndicators(true, "");
+            AlfaQueryPropArray allIndicators = GetIndicators(true, "");
             Hashtable allIndicatorsHash = new Hashtable();
             for (int i = 0; i < allIndicators.Count; i++)
             {
-                TorlafenQueryProperty prop = allIndicators[i];
+                AlfaQueryProperty prop = allIndicators[i];
                 string queryPropID = prop.ClassName + prop.ClassAlias + prop.Name;
                 allIndicatorsHash[queryPropID] = prop;
             }
 
-            TorlafenQueryPropArray allRoles = GetRoles(true, "");
+            AlfaQueryPropArray allRoles = GetRoles(true, "");
             Hashtable allRolesHash = new Hashtable();
             for (int i = 0; i < allRoles.Count; i++)
             {
-                TorlafenQueryProperty prop = allRoles[i];
+                AlfaQueryProperty prop = allRoles[i];
                 string queryPropID = prop.ClassName + prop.ClassAlias + prop.Name;
                 allRolesHash[queryPropID] = prop;
             }
 
             Hashtable allGAHash = new Hashtable();
-            TorlafenQueryPropArray allGAs = GetGenericAttributes("");
+            AlfaQueryPropArray allGAs = GetGenericAttributes("");
             for (int i = 0; i < allGAs.Count; i++)
             {
-                TorlafenQueryProperty prop = allGAs[i];
+                AlfaQueryProperty prop = allGAs[i];
                 string queryPropID = prop.ClassName + prop.ClassAlias + prop.Name;
                 allGAHash[queryPropID] = prop;
             }
@@ -440,7 +440,7 @@ namespace PrideRen.DataWorkbench
         /// Returns (show name, hint, column field name). It returns (null, null, null) when a
         /// generic attribute, role or indicator is missing from its lookup table.
         /// </summary>
-        private (string, string, string) GetTranslatedQueryPropTexts(Hashtable allIndicatorsHash, Hashtable allRolesHash, Hashtable allGAHash, TorlafenQueryProperty aProp)
+        private (string, string, string) GetTranslatedQueryPropTexts(Hashtable allIndicatorsHash, Hashtable allRolesHash, Hashtable allGAHash, AlfaQueryProperty aProp)
         {
             var prop = aProp;
 
@@ -456,7 +456,7 @@ namespace PrideRen.DataWorkbench
 
                 // Un generic attribute puede existir realmente en base de datos pero puede haberse cambiado el nombre en la definición de la DWB.
                 // Entonces lo que nos viene del promise es el nombre antiguo y no le encontramos el queryprop y contamos el necessitando buscarlo por el DB ref.
-                TorlafenDataWorkbencConfigProperty queryProp = (TorlafenDataWorkbencConfigProperty)allGAHash[queryPropID];
+                AlfaDataWorkbencConfigProperty queryProp = (AlfaDataWorkbencConfigProperty)allGAHash[queryPropID];
                 if (queryProp == null)
                     return (null, null, null);
                 // The name is resolved from the stored attribute name, so a renamed attribute
@@ -470,7 +470,7 @@ namespace PrideRen.DataWorkbench
             if (prop.Type == "RoleType")
             {
                 string queryPropID = prop.ClassName + prop.ClassAlias + prop.Name;
-                TorlafenQueryProperty queryProp = (TorlafenQueryProperty)allRolesHash[queryPropID];
+                AlfaQueryProperty queryProp = (AlfaQueryProperty)allRolesHash[queryPropID];
                 if (queryProp == null)
                     return (null,null,null);
                 DataWorkbenchColumnTexts dwg = new DataWorkbenchColumnTexts();
@@ -481,7 +481,7 @@ namespace PrideRen.DataWorkbench
             if (prop.Type == "Indicator")
             {
                 string queryPropID = prop.ClassName + prop.ClassAlias + prop.Name;
-                TorlafenQueryProperty queryProp = (TorlafenQueryProperty)allIndicatorsHash[queryPropID];
+                AlfaQueryProperty queryProp = (AlfaQueryProperty)allIndicatorsHash[queryPropID];
                 if (queryProp == null)
                     return (null, null, null);
                 DataWorkbenchColumnTexts dwg = new DataWorkbenchColumnTexts();
@@ -518,19 +518,19 @@ namespace PrideRen.DataWorkbench
         /// <param name="shapingParams"></param>
         /// <param name="bUseFunctions"></param>
         /// <returns></returns>
-        internal (int, TorlafenRefArray, TorlafenDataSet) GetDataSetFromDBObjects(DatasetDataDemandParameters shapingParams, bool bUseFunctions=true)
+        internal (int, AlfaRefArray, AlfaDataSet) GetDataSetFromDBObjects(DatasetDataDemandParameters shapingParams, bool bUseFunctions=true)
         {
             try
             {
                 DataTableObjects tableObjects = new DataTableObjects(MS, bUseFunctions);
 
-                TorlafenPropertyArray props = new TorlafenPropertyArray();
+                AlfaPropertyArray props = new AlfaPropertyArray();
                 List<string> roleNames = new List<string>();
                 List<string> gaNames = new List<string>();
                 List<string> indicatorNames = new List<string>();
                 // Only columns visible in the current perspective become joins, so hidden columns
                 // add no cost to the query.
-                TorlafenQueryPropArray visibleProps = GetVisibleColumnsByCurrentPerspective(null);
+                AlfaQueryPropArray visibleProps = GetVisibleColumnsByCurrentPerspective(null);
                 foreach (var visibleProp in visibleProps)
                 {
                     if (visibleProp.Type == "Property")
@@ -548,7 +548,7 @@ namespace PrideRen.DataWorkbench
                     }
                     else if (visibleProp.Type == "GenericAttribute")
                     {
-                        var ga = visibleProp as TorlafenDataWorkbencConfigProperty;
+                        var ga = visibleProp as AlfaDataWorkbencConfigProperty;
                         // This cast assumes every generic attribute column is a
                         // TorlafenDataWorkbencConfigProperty.
                         gaNames.Add(ga.GenericAttributeName);
@@ -563,7 +563,7 @@ namespace PrideRen.DataWorkbench
                     return (-1, null, null);
 
                 // Get the refs
-                TorlafenRefArray refs = new TorlafenRefArray(dataSet.GetString(0, "REFS"), ',');
+                AlfaRefArray refs = new AlfaRefArray(dataSet.GetString(0, "REFS"), ',');
               
                 // Save data refs in MainRefs only once
                 this.MainRefs = refs;
@@ -588,7 +588,7 @@ namespace PrideRen.DataWorkbench
         /// </summary>
         /// <param name="anObject"></param>
         /// <returns></returns>
-        private string GetHasChildrenSubQueryForHierarchicalDataWorkbench(TorlafenPresentationDataSet anObject)
+        private string GetHasChildrenSubQueryForHierarchicalDataWorkbench(AlfaPresentationDataSet anObject)
         {
             // Only hierarchical workbenches shown in the Dataworkbench perspective get a children
             // subquery. Every other case returns an empty string.

@@ -1,14 +1,14 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
-using TorlafenCore;
-using TorlafenCore.TorlafenDataSetImplementation;
-using TorlafenCore.Cartography;
-using TorlafenCore.Data.Factory;
-using TorlafenCore.Data.MappingDescription;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.MappingDescription;
-using TorlafenCore.ServerSideExpressions;
-using TorlafenCore.ServerSideExpressions.Context;
+using AlfaCore;
+using AlfaCore.AlfaDataSetImplementation;
+using AlfaCore.Cartography;
+using AlfaCore.Data.Factory;
+using AlfaCore.Data.MappingDescription;
+using AlfaCore.DataWorkbench;
+using AlfaCore.MappingDescription;
+using AlfaCore.ServerSideExpressions;
+using AlfaCore.ServerSideExpressions.Context;
 using PrideRen.DataWorkbench;
 using PrideRen.DataWorkbench.WorkbenchItems;
 using PrideRen.PresentationDataSet;
@@ -27,18 +27,18 @@ using System.Xml.Serialization;
 
 namespace PrideRen.DataWorkbench
 {
-  public partial class TorlafenDataWorkbench
+  public partial class AlfaDataWorkbench
   {
     /// <summary>
     /// returns objects for the activity view
     /// </summary>
     /// <returns></returns>
-    internal TorlafenDataSet GetDataSet(TorlafenPresentationDataSet anObject)
+    internal AlfaDataSet GetDataSet(AlfaPresentationDataSet anObject)
     {
       // This is thrown before the try, so the error reaches the caller and the finally cleanup
       // does not run.
       if (!this.Def.IsValid())
-        throw new TorlafenCoreException(Tr.Translate("The data workbench definition is not valid. Please, review its configuration in Expand."));
+        throw new AlfaCoreException(Tr.Translate("The data workbench definition is not valid. Please, review its configuration in Expand."));
 
       try
       {
@@ -56,12 +56,12 @@ namespace PrideRen.DataWorkbench
           // The Database execution mode does not support Presentation side features. It executes the recurve partitions at most.
           // IMPORTANT: By the moment it only support to apply the filters and clear the semantic search query.
           bool countForClasses = dataSetLoadingExecutionMode == BriritorRuntimeOptionsExperimentalFeatures.LoadDataWorkbenchDataSetExecutionMode.ByDatabase;
-          (int ClassesRef, TorlafenRefArray ObjectsRef, TorlafenDataSet DataSet) classData = this.GetDataSetFromDBObjects(
-              new TorlafenCore.TorlafenDataSetImplementation.DataShaping.DatasetDataDemandParameters()
+          (int ClassesRef, AlfaRefArray ObjectsRef, AlfaDataSet DataSet) classData = this.GetDataSetFromDBObjects(
+              new AlfaCore.AlfaDataSetImplementation.DataShaping.DatasetDataDemandParameters()
               {
                 Skip = 0,
                 Take = 40,
-                Sort = new List<TorlafenCore.TorlafenDataSetImplementation.DataShaping.DataShapingSortInformation>().ToArray()
+                Sort = new List<AlfaCore.AlfaDataSetImplementation.DataShaping.DataShapingSortInformation>().ToArray()
               }, countForClasses);
           // only the class is known, the dataset now has class, attributes and relationships, no objects by themselves.
           // use the function AdaptDataSetToDWB. we don't have the references for secondary objects.
@@ -72,7 +72,7 @@ namespace PrideRen.DataWorkbench
           }
         }
 
-        TorlafenDataSet dsObjects = this.GetMainDataset(anObject);
+        AlfaDataSet dsObjects = this.GetMainDataset(anObject);
 
         // if AQL execution mode is selected and the DWB is not of type Pattern (list and graph) we can run the ISemanticSearchHandler provider. If an additional AQL has been defined it takes precedence.
         // In the constructor ctor(ms, ref, view, finalfeed, string.empty, string.empty, null); the feed is always null, thus won't get here.
@@ -93,20 +93,20 @@ namespace PrideRen.DataWorkbench
               {
                 hasChildrenSubquery = GetHasChildrenSubQueryForHierarchicalDataWorkbench(anObject);
               }
-              LogHelper.WriteDebug(LogSubjects.DataWorkbench, $"TorlafenDataWorkbench.GetDataSet - Hierarchical DWB - include subselect to show/hide the row expand icon: {checkHasSublevels}");
+              LogHelper.WriteDebug(LogSubjects.DataWorkbench, $"AlfaDataWorkbench.GetDataSet - Hierarchical DWB - include subselect to show/hide the row expand icon: {checkHasSublevels}");
             }
             dsObjects = _semanticHandler.GetSecondaryDataSet(MainRefs, string.Empty, string.Empty, null, hasChildrenSubquery);
           }
 
           CheckNavToDwbFilters(anObject, ref dsObjects);
 
-          TorlafenQueryPropArray queryList = this.GetVisibleColumnsByCurrentPerspective(null);
+          AlfaQueryPropArray queryList = this.GetVisibleColumnsByCurrentPerspective(null);
           Hashtable htCaptions = this.GetFinalColumnCaptions(
             queryList);
 
           for (int i = 0; i < queryList.Count; i++)
           {
-            TorlafenQueryProperty qItem = (TorlafenQueryProperty)queryList[i];
+            AlfaQueryProperty qItem = (AlfaQueryProperty)queryList[i];
             // The key must match both the dataset column names and the caption table. Generic
             // attributes use the class alias instead of the class name.
             bool isGaType = qItem.Type == "GenericAttribute";
@@ -116,7 +116,7 @@ namespace PrideRen.DataWorkbench
             // Hashtable returns null for a missing key, so texts may be null and every use checks
             // it.
             DataWorkbenchColumnTexts texts = (DataWorkbenchColumnTexts)htCaptions[colLabel];
-            TorlafenDataSetColInfo colInfo = null;
+            AlfaDataSetColInfo colInfo = null;
             if (dsObjects.Columns.Contains(colLabel))
             {
               colInfo = dsObjects.GetColInfo(colLabel);
@@ -159,8 +159,8 @@ namespace PrideRen.DataWorkbench
         // Any failure yields an empty dataset. MainRefs is reset so later calls do not work with
         // references from the failed load. Callers see the same result as an empty query.
         LogHelper.WriteError(LogSubjects.None, err.Message, err);
-        this.MainRefs = new TorlafenRefArray();
-        return new TorlafenDataSet();
+        this.MainRefs = new AlfaRefArray();
+        return new AlfaDataSet();
       }
       finally
       {
@@ -174,7 +174,7 @@ namespace PrideRen.DataWorkbench
     /// Obtiene los parámetros para inyectar en la query de la dwb
     /// </summary>    
     /// <returns>un NameValueCollection</returns>
-    public NameValueCollection GetParamsFromView(TorlafenPresentationObject anObject)
+    public NameValueCollection GetParamsFromView(AlfaPresentationObject anObject)
     {
       NameValueCollection htParams = null;
       try
@@ -186,14 +186,14 @@ namespace PrideRen.DataWorkbench
           {
             // Values of other types are skipped. Undefined or empty values become the empty SQL
             // literal ''.
-            if (anEntry.Value is TorlafenStrValue strValue)
+            if (anEntry.Value is AlfaStrValue strValue)
             {
               if (strValue.Defined())
                 htParams.Add((string)anEntry.Key, QuoteParamValue(strValue.ToString()));
               else
                 htParams.Add((string)anEntry.Key, "''");
             }
-            else if (anEntry.Value is TorlafenTextValue textValue)
+            else if (anEntry.Value is AlfaTextValue textValue)
             {
               if (textValue.Defined())
                 htParams.Add((string)anEntry.Key, QuoteParamValue(textValue.ToString()));
@@ -219,14 +219,14 @@ namespace PrideRen.DataWorkbench
               // A context value from the view wins over a global of the same name.
               if (!htParams.ContainsKey(auxkey))
               {
-                if (anObject.Globals[akey] is TorlafenStrValue strValue)
+                if (anObject.Globals[akey] is AlfaStrValue strValue)
                 {
                   if (strValue.Defined())
                     htParams.Add(auxkey, QuoteParamValue(strValue.Datum));
                   else
                     htParams.Add(auxkey, "''");
                 }
-                else if (anObject.Globals[akey] is TorlafenTextValue textValue)
+                else if (anObject.Globals[akey] is AlfaTextValue textValue)
                 {
                   if (textValue.Defined())
                     htParams.Add(auxkey, QuoteParamValue(textValue.Datum));
@@ -273,13 +273,13 @@ namespace PrideRen.DataWorkbench
     /// se tienen que hacer a partir del DataSet resultante
     /// </summary>
     /// <returns>Los resultados de la query </returns>
-    private TorlafenDataSet GetMainDataset(TorlafenPresentationObject anObject)
+    private AlfaDataSet GetMainDataset(AlfaPresentationObject anObject)
     {
       GeneralQueryExecutor queryExec = new GeneralQueryExecutor(this.MS);
       // A MaxCount of 0 or less keeps the executor's default.
       if (this.Def.MaxCount > 0)
         queryExec.MaxRecCount = this.Def.MaxCount;
-      if (MS.Alias.DatabaseDriver == TorlafenDbDriverType.Sqlite)
+      if (MS.Alias.DatabaseDriver == AlfaDbDriverType.Sqlite)
       {
         // On SQLite the cap is at most 1000, also when MaxCount is 0 (no limit). MaxCount 5000
         // gives 1000, while 300 stays 300.
@@ -288,7 +288,7 @@ namespace PrideRen.DataWorkbench
       }
       NameValueCollection htParams = GetParamsFromView(anObject);
 
-      TorlafenDataSet dsObjects = queryExec.ExecuteQuery(GetDataQuery(), string.Empty, anObject.View.BaseReference, anObject.ContextReference, htParams);
+      AlfaDataSet dsObjects = queryExec.ExecuteQuery(GetDataQuery(), string.Empty, anObject.View.BaseReference, anObject.ContextReference, htParams);
 
       if (this.Def.QueryType == DataWorkbenchDef.QueryTypes.AQLStateIsType)
         dsObjects = FilterStereotypesFromDatasetAQL(dsObjects);
@@ -306,7 +306,7 @@ namespace PrideRen.DataWorkbench
 
       // En los TorlafenGridPerspective es posible filtrar la grid, para la persistencia de los filtros de la GridPerspective se almacenan en su clasepadre DataWorkbenchPerspective
       // Traemos los filtros de GrdiPerspective
-      HashSet<TorlafenReference> persistedFilteredRefs = null;
+      HashSet<AlfaReference> persistedFilteredRefs = null;
       // For non-list perspectives the filters narrow one another: the list perspective's persisted
       // filter, the view selection and the simple-graph filter are intersected. Example: {A,B,C}
       // intersected with a selection {B,C,D} gives {B,C}.
@@ -318,26 +318,26 @@ namespace PrideRen.DataWorkbench
         // En el caso de estar en vista árbol o Web
         if (anObject.View.HostingContentAreaItemType == GenericWorkbenchItemType.View)
         {
-          TorlafenRefArray selectedRefs = this.MS.RuntimeDataWorkbenchManager.GetSelectedRefs(this.Def);
+          AlfaRefArray selectedRefs = this.MS.RuntimeDataWorkbenchManager.GetSelectedRefs(this.Def);
           if (selectedRefs != null && selectedRefs.Count > 0)
           {
             if (persistedFilteredRefs != null)
               persistedFilteredRefs.IntersectWith(selectedRefs);
             else
-              persistedFilteredRefs = new HashSet<TorlafenReference>(selectedRefs);
+              persistedFilteredRefs = new HashSet<AlfaReference>(selectedRefs);
           }
         }
         // En los TorlafenGraphPerspective es posible filtrar el grafo, para la persistencia de los filtros de la GraphPerspective se almacenan en su clasepadre DataWorkbenchPerspective
         // Traemos los filtros de GraphPerspective
         if (this.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.GraphSimple)
         {
-          IEnumerable<TorlafenReference> graphFilteredRefs = DatasetClientSideStateHelper.GetFilteredReferences(Cnfg.GetClientSideStateForPerspective(CurrentPerspective, this.MS.DataCulture));
+          IEnumerable<AlfaReference> graphFilteredRefs = DatasetClientSideStateHelper.GetFilteredReferences(Cnfg.GetClientSideStateForPerspective(CurrentPerspective, this.MS.DataCulture));
           if (graphFilteredRefs != null)
           {
             if (persistedFilteredRefs != null)
               persistedFilteredRefs.IntersectWith(graphFilteredRefs);
             else
-              persistedFilteredRefs = new HashSet<TorlafenReference>(graphFilteredRefs);
+              persistedFilteredRefs = new HashSet<AlfaReference>(graphFilteredRefs);
           }
         }
       }
@@ -349,7 +349,7 @@ namespace PrideRen.DataWorkbench
         var dwbPerspecitve = GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.List);
         if (dwbPerspecitve != null && !string.IsNullOrEmpty(dwbPerspecitve.SelectedReferences))
         {
-          TorlafenRefArray selectedRefs = dwbPerspecitve.GetSelectedReferences();
+          AlfaRefArray selectedRefs = dwbPerspecitve.GetSelectedReferences();
           if (selectedRefs.Count > 0)
           {
             MS.RuntimeDataWorkbenchManager.SaveSelectedRefs(this.Def, selectedRefs);
@@ -361,7 +361,7 @@ namespace PrideRen.DataWorkbench
                 if (persistedFilteredRefs != null)
                   persistedFilteredRefs.IntersectWith(selectedRefs);
                 else
-                  persistedFilteredRefs = new HashSet<TorlafenReference>(selectedRefs);
+                  persistedFilteredRefs = new HashSet<AlfaReference>(selectedRefs);
               }
             }
           }
@@ -388,7 +388,7 @@ namespace PrideRen.DataWorkbench
       this.HasFilteredRefs = curObjectsCount != count;
 
       //You must keep the references of the last query.
-      MainRefs = persistedFilteredRefs != null ? new TorlafenRefArray(persistedFilteredRefs) : dsObjects.GetRowsReferences();
+      MainRefs = persistedFilteredRefs != null ? new AlfaRefArray(persistedFilteredRefs) : dsObjects.GetRowsReferences();
       return dsObjects;
     }
 
@@ -397,10 +397,10 @@ namespace PrideRen.DataWorkbench
     /// </summary>
     /// <param name="ds"> The data set with object to filter by stereotype.</param>
     /// <returns></returns>
-    public TorlafenDataSet FilterStereotypesFromDatasetAQL(TorlafenDataSet ds)
+    public AlfaDataSet FilterStereotypesFromDatasetAQL(AlfaDataSet ds)
     {
       string activeStereotypeSymbol = GetStereotype();
-      TorlafenClass theClass = GetClass();
+      AlfaClass theClass = GetClass();
       // If the class has no stereotypes or no stereotype is active, the dataset is returned
       // unchanged.
       if (theClass != null && theClass.HasStereotypes && !string.IsNullOrEmpty(activeStereotypeSymbol))
@@ -410,7 +410,7 @@ namespace PrideRen.DataWorkbench
         // place and the same instance is returned.
         for (int i = ds.Count - 1; i >= 0; i--)
         {
-          TorlafenDataSetRow row = ds[i];
+          AlfaDataSetRow row = ds[i];
           if (row.Stereotype != idxStereotype)
             ds.Rows.RemoveAt(i);
         }
@@ -418,9 +418,9 @@ namespace PrideRen.DataWorkbench
       return ds;
     }
 
-    public TorlafenRefArray GetCurrentMainReferences()
+    public AlfaRefArray GetCurrentMainReferences()
     {
-      TorlafenRefArray mainRefs = new TorlafenRefArray();
+      AlfaRefArray mainRefs = new AlfaRefArray();
       // Non-list perspectives always get an empty array.
       if (this.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.List)
       {
@@ -430,22 +430,22 @@ namespace PrideRen.DataWorkbench
         // an empty array.
         if (clientSideState?.IsFilterApplied == true)
         {
-          IEnumerable<TorlafenReference> filteredRefs = clientSideState.FilteredRefs;
-          mainRefs = new TorlafenRefArray(filteredRefs ?? Enumerable.Empty<TorlafenReference>());
+          IEnumerable<AlfaReference> filteredRefs = clientSideState.FilteredRefs;
+          mainRefs = new AlfaRefArray(filteredRefs ?? Enumerable.Empty<AlfaReference>());
         }
       }
       return mainRefs;
     }
 
-    public string InsertIntoMainTable(TorlafenDataSet ds, TorlafenPresentationObject anObject, NameValueCollection sqlParams)
+    public string InsertIntoMainTable(AlfaDataSet ds, AlfaPresentationObject anObject, NameValueCollection sqlParams)
     {
       string main_table_refs = DataWorkbenchDef.MAIN_TABLE_REFS;
       // The key has the shape DWB_<definition name>_<user reference with '-' as '_'>_<new guid>.
       // The guid keeps each call's rows apart, even for the same user and definition.
       string key = $"DWB_{Def.Name}";
-      if (MS.User != null && !TorlafenReference.IsNullOrEmpty(MS.User.Reference))
+      if (MS.User != null && !AlfaReference.IsNullOrEmpty(MS.User.Reference))
         key += $"_{MS.User.Reference.ToString().Replace("-", "_")}";
-      key += $"_{TorlafenGuid.New()}";
+      key += $"_{AlfaGuid.New()}";
       // Quotes are doubled only for the SQL literal; the returned key stays unescaped.
       string sqlKey = key.Replace("'", "''");
       GeneralQueryExecutor queryExec = new GeneralQueryExecutor(this.MS);
@@ -463,14 +463,14 @@ namespace PrideRen.DataWorkbench
       catch (Exception)
       {
         //do manual insert one sql one by one 
-        TorlafenStrArray updateByColSqls = new TorlafenStrArray();
+        AlfaStrArray updateByColSqls = new AlfaStrArray();
         int count = 0;
         // Statements are sent in batches of 500, so 1,234 rows give batches of 500, 500 and 234.
         int max = 500;
-        foreach (TorlafenDataSetRow row in ds.Rows)
+        foreach (AlfaDataSetRow row in ds.Rows)
         {
-          TorlafenReference refrow = row.Reference;
-          if (!TorlafenReference.IsNullOrEmpty(refrow))
+          AlfaReference refrow = row.Reference;
+          if (!AlfaReference.IsNullOrEmpty(refrow))
           {
             string sql = $"INSERT INTO {main_table_refs} (A_KEY, REFSTR, CREATED_DATE) VALUES ('{sqlKey}','{refrow.ToString().Replace("'", "''")}', GETDATE())";
             updateByColSqls.Add(sql);
@@ -507,15 +507,15 @@ namespace PrideRen.DataWorkbench
       return key;
     }
 
-    internal void OnGetDataForGraphicObject(TorlafenPresentationObject anObject)
+    internal void OnGetDataForGraphicObject(AlfaPresentationObject anObject)
     {
       // Loading and filtering are the same as in GetDataSet, but without its error handling or
       // finally cleanup.
-      TorlafenDataSet dsObjects = this.GetMainDataset(anObject);
+      AlfaDataSet dsObjects = this.GetMainDataset(anObject);
       this.CheckNavToDwbFilters(anObject, ref dsObjects);
       if (CurrentPerspective is DataWorkbenchDataQualityDef)
       {
-        FilterByDataQualityGroup(anObject, ref dsObjects, out TorlafenRefArray refs, out TorlafenStrArray groupNames, out TorlafenRefArray secondaryRefs);
+        FilterByDataQualityGroup(anObject, ref dsObjects, out AlfaRefArray refs, out AlfaStrArray groupNames, out AlfaRefArray secondaryRefs);
         this.MainRefs = refs;
         this.SecondaryRefs = secondaryRefs;
         // The count shown is the client-side grid filter's count when one is applied, otherwise
@@ -529,7 +529,7 @@ namespace PrideRen.DataWorkbench
         anObject.CaptionBarString = string.Format(Tr.Translate("Found: {0}"), dsObjects.Count);
     }
 
-    public void FilterByDataQualityGroup(TorlafenPresentationObject anObject, ref TorlafenDataSet dsObjects, out TorlafenRefArray refs, out TorlafenStrArray groupNames, out TorlafenRefArray secondaryRefs)
+    public void FilterByDataQualityGroup(AlfaPresentationObject anObject, ref AlfaDataSet dsObjects, out AlfaRefArray refs, out AlfaStrArray groupNames, out AlfaRefArray secondaryRefs)
     {
       secondaryRefs = null;
       refs = null;
@@ -549,20 +549,20 @@ namespace PrideRen.DataWorkbench
         {
           DatasetClientSideStateInternal clientSideState = null;
           //need to check if the data set has filtered state, and apply it to these refs
-          TorlafenControl gridControl = anObject.View.FindControlByName(DataQualityDataSetControlName());
+          AlfaControl gridControl = anObject.View.FindControlByName(DataQualityDataSetControlName());
           // Client state comes from the stored settings of the data quality grid. secondaryRefs is
           // set only when that grid has a filter applied.
           if (gridControl != null && gridControl.PresentationObject != null)
           {
-            string client = TorlafenPresentationObject.ReadClientSettingsFromDb(gridControl.PresentationObject, "DatasetClientSideState");
+            string client = AlfaPresentationObject.ReadClientSettingsFromDb(gridControl.PresentationObject, "DatasetClientSideState");
             if (!string.IsNullOrEmpty(client))
             {
               clientSideState = JsonUtils.DeserializeObject<DatasetClientSideStateInternal>(client.ToString(), false);
               // necesitamos obtener las refs sin filtrar de la dwb.
               if (clientSideState?.IsFilterApplied == true)
               {
-                IEnumerable<TorlafenReference> filteredRefs = clientSideState.FilteredRefs;
-                secondaryRefs = new TorlafenRefArray(filteredRefs ?? Enumerable.Empty<TorlafenReference>());
+                IEnumerable<AlfaReference> filteredRefs = clientSideState.FilteredRefs;
+                secondaryRefs = new AlfaRefArray(filteredRefs ?? Enumerable.Empty<AlfaReference>());
               }
             }
           }
@@ -582,7 +582,7 @@ namespace PrideRen.DataWorkbench
           sqlInform += " AND REL.FROMREF = G.REFSTR AND REL.TOREF = F.DATAQUALITYRULE AND REL.PROPERTY = 'DataQualityRules' \r\n";
           sqlInform += " AND G.NAME IN " + groupNames.ToString_NativeSql() + " \r\n";
           sqlInform += " AND F.OBJECT IN (" + this.MS.DB.GetSizeAwareInExpressions(refs).First() + ") \r\n";
-          TorlafenRefArray refsFiltered = MS.GetDataSetSql(sqlInform).GetColumnRefArray("OBJECT");
+          AlfaRefArray refsFiltered = MS.GetDataSetSql(sqlInform).GetColumnRefArray("OBJECT");
 
           // Keeps only rows with at least one unwaived finding in the configured groups.
           dsObjects.RemoveRowsIfNot(refsFiltered);

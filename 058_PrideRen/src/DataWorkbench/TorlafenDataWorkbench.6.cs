@@ -1,8 +1,8 @@
 using QuanoLix;
 using QuanoLix.Web.PresentationObjects;
-using TorlafenCore;
-using TorlafenCore.TorlafenDataSetImplementation.DataShaping;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.AlfaDataSetImplementation.DataShaping;
+using AlfaCore.DataWorkbench;
 using PrideRen.Graphics.WebHtmlBrowserControl30;
 using PrideRen.PresentationDataSet;
 using Microsoft.AspNetCore.Mvc;
@@ -22,11 +22,11 @@ using System.Runtime.InteropServices.JavaScript;
 using System.Security.Principal;
 using System.Text;
 using yWorks.Layout.Hierarchic;
-using TorlafenDataSetImplementation = TorlafenCore.TorlafenDataSetImplementation;
+using AlfaDataSetImplementation = AlfaCore.AlfaDataSetImplementation;
 
 namespace PrideRen.DataWorkbench
 {
-    public partial class TorlafenDataWorkbench
+    public partial class AlfaDataWorkbench
     {
         /// <summary>
         /// fullClassName: obligatory for Compare mode & Data visualizations perspective (can not obtain info from GetClass() as it is converted to AllEntities class)
@@ -34,11 +34,11 @@ namespace PrideRen.DataWorkbench
         /// </summary>
         /// <param name="ds"></param>
         /// <param name="fullClassName"></param>
-        public void GetRefArrayProps(TorlafenDataSet ds, string fullClassName = "")
+        public void GetRefArrayProps(AlfaDataSet ds, string fullClassName = "")
         {
             // The part of fullClassName before ':' is the class name. Without fullClassName the
             // workbench class is used.
-            TorlafenClass cls = null;
+            AlfaClass cls = null;
             if (string.IsNullOrEmpty(fullClassName))
                 cls = GetClass();
             else
@@ -53,19 +53,19 @@ namespace PrideRen.DataWorkbench
             Hashtable propNamesByDisplayColumnName = new Hashtable();
             // These two arrays are read pairwise by the same index when values are written back
             // into ds, so entry j of the names must belong to entry j of the column indexes.
-            TorlafenStrArray propertyWithCollectionRelation = new TorlafenStrArray();
-            TorlafenIntArray propertyWithCollectionRelationColIndex = new TorlafenIntArray();
+            AlfaStrArray propertyWithCollectionRelation = new AlfaStrArray();
+            AlfaIntArray propertyWithCollectionRelationColIndex = new AlfaIntArray();
 
-            TorlafenQueryPropArray visibleColumns = GetVisibleColumnsByCurrentPerspective(fullClassName);
+            AlfaQueryPropArray visibleColumns = GetVisibleColumnsByCurrentPerspective(fullClassName);
 
             for (int k = 0; k < visibleColumns.Count; k++)
             {
                 if (visibleColumns[k].Type != "Property")
                     continue;
 
-                TorlafenProperty p = visibleColumns[k].GetProperty(MS);
+                AlfaProperty p = visibleColumns[k].GetProperty(MS);
 
-                if (p != null && p.Type == TorlafenValueType.avtRefArray)
+                if (p != null && p.Type == AlfaValueType.avtRefArray)
                 {
                     string colKey = cls.Name + "." + p.Name;
 
@@ -79,7 +79,7 @@ namespace PrideRen.DataWorkbench
                         if (CurrentPerspective.PerspectiveType != DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.RegularDataGrid)
                             continue;
 
-                        ds.AddColumn(colKey, TorlafenValueType.avtRefImageArray);
+                        ds.AddColumn(colKey, AlfaValueType.avtRefImageArray);
                     }
 
                     if (p.IsSqlRelation)
@@ -91,21 +91,21 @@ namespace PrideRen.DataWorkbench
                                 // Shadow collections are keyed by their back reference name.
                                 // propNamesByDisplayColumnName maps that name back to the visible
                                 // property, for the lookup when the SQL is built.
-                                TorlafenStrArray SqlProps = (TorlafenStrArray)sqlCollectionsGATypes[cls.Name];
-                                if (SqlProps == null) SqlProps = new TorlafenStrArray();
+                                AlfaStrArray SqlProps = (AlfaStrArray)sqlCollectionsGATypes[cls.Name];
+                                if (SqlProps == null) SqlProps = new AlfaStrArray();
                                 SqlProps.Add(p.BackReference);
                                 sqlCollectionsGATypes[cls.Name] = SqlProps;
                                 propNamesByDisplayColumnName[(string)p.BackReference] = p.Name;
                                 propertyWithCollectionRelationColIndex.Add(ds.GetColIndex(colKey));
 
-                                if (MS.ClassModelManager.GetBackProperty(p) != null && p.Type == TorlafenValueType.avtRefArray) //GA TYPES ARE TYPE OF FORWARD
+                                if (MS.ClassModelManager.GetBackProperty(p) != null && p.Type == AlfaValueType.avtRefArray) //GA TYPES ARE TYPE OF FORWARD
                                     propertyWithCollectionRelation.Add(colKey);
                             }
                         }
                         else
                         {
-                            TorlafenStrArray SqlProps = (TorlafenStrArray)sqlCollectionsProps[cls.Name];
-                            if (SqlProps == null) SqlProps = new TorlafenStrArray();
+                            AlfaStrArray SqlProps = (AlfaStrArray)sqlCollectionsProps[cls.Name];
+                            if (SqlProps == null) SqlProps = new AlfaStrArray();
                             SqlProps.Add(p.Name);
                             sqlCollectionsProps[cls.Name] = SqlProps;
 
@@ -120,7 +120,7 @@ namespace PrideRen.DataWorkbench
             {
                 if (sqlCollectionsProps.Count > 0 || sqlCollectionsGATypes.Count > 0)
                 {
-                    TorlafenRefArray refs = ds.GetRowsReferences();
+                    AlfaRefArray refs = ds.GetRowsReferences();
                     // With no row references there is nothing to query, so ds is left untouched.
                     if (refs.Count > 0)
                     {
@@ -129,7 +129,7 @@ namespace PrideRen.DataWorkbench
                         foreach (DictionaryEntry pair in sqlCollectionsProps)
                         {
                             string currCls = (string)pair.Key;
-                            TorlafenStrArray SqlProps = (TorlafenStrArray)pair.Value;
+                            AlfaStrArray SqlProps = (AlfaStrArray)pair.Value;
 
                             for (int i = 0; i < SqlProps.Count; i++)
                             {
@@ -151,9 +151,9 @@ namespace PrideRen.DataWorkbench
                         {
 
                             string currCls = (string)pair.Key;
-                            TorlafenStrArray genAttrsNames = (TorlafenStrArray)pair.Value;
+                            AlfaStrArray genAttrsNames = (AlfaStrArray)pair.Value;
 
-                            TorlafenClass backPropCls = MS.FindClassByName(currCls);
+                            AlfaClass backPropCls = MS.FindClassByName(currCls);
 
                             if (backPropCls == null)
                                 continue;
@@ -165,12 +165,12 @@ namespace PrideRen.DataWorkbench
                                 if (string.IsNullOrEmpty(displayColumnName))
                                     continue;
 
-                                TorlafenProperty forward = backPropCls.GlobalProperties.Find(displayColumnName);
+                                AlfaProperty forward = backPropCls.GlobalProperties.Find(displayColumnName);
 
                                 if (forward == null)
                                     continue;
 
-                                TorlafenProperty otherSide = MS.ClassModelManager.GetBackProperty(forward);
+                                AlfaProperty otherSide = MS.ClassModelManager.GetBackProperty(forward);
 
                                 // When the other side of the relation is a single reference, the
                                 // links are not read from RELATIONS. That column on each class in
@@ -178,18 +178,18 @@ namespace PrideRen.DataWorkbench
                                 // FROMREF, the row's own REFSTR as TOREF, and the display property
                                 // name as PROPERTY. This way the lookup key at the fill loop
                                 // matches the forward column.
-                                if (otherSide != null && otherSide.Type == TorlafenValueType.avtReference) //collection types are inverted if define back reference:
+                                if (otherSide != null && otherSide.Type == AlfaValueType.avtReference) //collection types are inverted if define back reference:
                                                                                                        //the case of Dep.Devices and Device.Departments
                                 {
-                                    List<TorlafenClass> classes = MS.ClassModelManager.GetBackPropertyClasses(forward);
-                                    foreach (TorlafenClass backPropClass in classes)
+                                    List<AlfaClass> classes = MS.ClassModelManager.GetBackPropertyClasses(forward);
+                                    foreach (AlfaClass backPropClass in classes)
                                     {
                                         if (!string.IsNullOrEmpty(sqlAux))
                                         {
                                             sqlAux += "\r\n UNION \r\n";
                                         }
 
-                                        if (otherSide != null && otherSide.Type == TorlafenValueType.avtReference)
+                                        if (otherSide != null && otherSide.Type == AlfaValueType.avtReference)
                                         {
                                             sqlAux += @$" SELECT {otherSide.TechName} AS FROMREF, REFSTR AS TOREF, '{displayColumnName.Replace("'", "''")}' AS PROPERTY FROM {backPropClass.TechName} 
                                                       WHERE {otherSide.TechName} IN ({MS.DB.GetSizeAwareInExpressions(refs).First()}) ";
@@ -213,7 +213,7 @@ namespace PrideRen.DataWorkbench
                             }
                         }
 
-                        TorlafenDataSet dsAux = MS.GetDataSetSql(sqlAux);
+                        AlfaDataSet dsAux = MS.GetDataSetSql(sqlAux);
 
                         // Target references are grouped by row reference text + "__sep__" +
                         // property name. For example, two RELATIONS rows from the same object with
@@ -221,14 +221,14 @@ namespace PrideRen.DataWorkbench
                         Hashtable auxHash = new Hashtable();
                         for (int i = 0; i < dsAux.Count; i++)
                         {
-                            TorlafenReference refE = dsAux.GetReference(i, "FROMREF");
-                            TorlafenReference refstr = dsAux.GetReference(i, "TOREF");
+                            AlfaReference refE = dsAux.GetReference(i, "FROMREF");
+                            AlfaReference refstr = dsAux.GetReference(i, "TOREF");
                             string property = dsAux.GetString(i, "PROPERTY");
                             string auxKey = refE.ToString() + "__sep__" + property;
 
-                            TorlafenRefArray refArr = (TorlafenRefArray)auxHash[auxKey];
+                            AlfaRefArray refArr = (AlfaRefArray)auxHash[auxKey];
                             if (refArr == null)
-                                refArr = new TorlafenRefArray();
+                                refArr = new AlfaRefArray();
 
                             refArr.Add(refstr);
                             auxHash[auxKey] = refArr;
@@ -242,8 +242,8 @@ namespace PrideRen.DataWorkbench
                                 // first dot is the property name used in the key. Rows with no
                                 // match get an empty TorlafenRefCValue, so the cell is reset
                                 // rather than left with its previous value.
-                                TorlafenRefArray refArr = (TorlafenRefArray)auxHash[ds[i].Reference.ToString() + "__sep__" + propertyWithCollectionRelation[j].Split('.')[1]];
-                                TorlafenRefCValue valRef = new TorlafenRefCValue();
+                                AlfaRefArray refArr = (AlfaRefArray)auxHash[ds[i].Reference.ToString() + "__sep__" + propertyWithCollectionRelation[j].Split('.')[1]];
+                                AlfaRefCValue valRef = new AlfaRefCValue();
                                 if (refArr != null)
                                     valRef.Set(refArr);
 
@@ -274,24 +274,24 @@ namespace PrideRen.DataWorkbench
 
             try
             {
-                TorlafenQueryPropArray visibleColumns = GetVisibleColumnsByCurrentPerspective();
+                AlfaQueryPropArray visibleColumns = GetVisibleColumnsByCurrentPerspective();
 
                 Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> genericAttrsDict =
                     GetAvailableGenericAttributes();
 
                 string currClsName = "";
-                TorlafenClass.ParseClassName(Def.ClassName, ref currClsName);
+                AlfaClass.ParseClassName(Def.ClassName, ref currClsName);
 
-                TorlafenClass cls = GetClass();
+                AlfaClass cls = GetClass();
 
                 // Dictionary.Add throws on a duplicate key. The catch below then logs it and
                 // returns the entries gathered so far.
-                foreach (TorlafenQueryProperty query in visibleColumns)
+                foreach (AlfaQueryProperty query in visibleColumns)
                 {
                     if (query.Type == "Property")
                     {
-                        TorlafenProperty property = cls.GetProperty(query.Name);
-                        if (property != null && (property.Type == TorlafenValueType.avtString || property.Type == TorlafenValueType.avtInteger))
+                        AlfaProperty property = cls.GetProperty(query.Name);
+                        if (property != null && (property.Type == AlfaValueType.avtString || property.Type == AlfaValueType.avtInteger))
                         {
                             result.Add(query.Name, Tr.TranslateMM(cls.GetPropertyCaption(property)));
                         }
@@ -316,7 +316,7 @@ namespace PrideRen.DataWorkbench
                     }
                     else if (query.Type == "GenericAttribute")
                     {
-                        TorlafenDataWorkbencConfigProperty config = (TorlafenDataWorkbencConfigProperty)query;
+                        AlfaDataWorkbencConfigProperty config = (AlfaDataWorkbencConfigProperty)query;
 
                         if (genericAttrsDict != null && genericAttrsDict.TryGetValue(config.GenericAttributeName,
                                                                                 out Dictionary<string, GenericAttributeDataWorkbench> attrsByClass) &&
@@ -329,12 +329,12 @@ namespace PrideRen.DataWorkbench
                                 (((GenericAttribute)foundAttr).Type == AttributeType.atInteger || ((GenericAttribute)foundAttr).Type == AttributeType.atString))
                             {
                                 string attrDisplayName = ((GenericAttribute)foundAttr).Name;
-                                TorlafenTrValueArray translationArray = ((GenericAttribute)foundAttr).NameTranslations;
+                                AlfaTrValueArray translationArray = ((GenericAttribute)foundAttr).NameTranslations;
                                 if (translationArray != null)
                                 {
                                     // The translation for the current culture is used when
                                     // defined. Otherwise the untranslated attribute name is kept.
-                                    TorlafenTrValue selectedTranslation = translationArray.FindByCulture(MS.CurrentCulture.LCID);
+                                    AlfaTrValue selectedTranslation = translationArray.FindByCulture(MS.CurrentCulture.LCID);
                                     if (selectedTranslation != null && selectedTranslation.Defined())
                                         attrDisplayName = selectedTranslation.Datum;
                                 }
@@ -359,14 +359,14 @@ namespace PrideRen.DataWorkbench
         /// Return the TorlafenProperty of the given name
         /// </summary>
         /// <returns></returns>
-        public TorlafenProperty GetProperty(string propertyName)
+        public AlfaProperty GetProperty(string propertyName)
         {
             return GetClass().GetProperty(propertyName);
         }
 
-        private string GetQueryForCardGroupingOperation(string propName, string propType, TorlafenStrArray values = null)
+        private string GetQueryForCardGroupingOperation(string propName, string propType, AlfaStrArray values = null)
         {
-            TorlafenClass currCls = GetClass();
+            AlfaClass currCls = GetClass();
             string selectColumn = "";
             string filterColumn = "";
 
@@ -374,7 +374,7 @@ namespace PrideRen.DataWorkbench
             {
                 // For "Property" the name must exist on the class, otherwise prop is null and this
                 // throws.
-                TorlafenProperty prop = currCls.GlobalProperties.Find(propName);
+                AlfaProperty prop = currCls.GlobalProperties.Find(propName);
                 selectColumn = "W." + prop.TechName + " AS A_VALUE";
                 filterColumn = "W." + prop.TechName;
             }
@@ -399,7 +399,7 @@ namespace PrideRen.DataWorkbench
             if (propType == "Indicator")
             {
                 //obtain EValuation type name and indicator name from the given one which is together using "/"
-                TorlafenStrArray splittedIndicatorName = new TorlafenStrArray(propName, "/");
+                AlfaStrArray splittedIndicatorName = new AlfaStrArray(propName, "/");
                 // A name without exactly one '/' keeps the "-" placeholders, so the subqueries
                 // look up types literally named "-".
                 string evaluationTypeName = "-";
@@ -459,7 +459,7 @@ namespace PrideRen.DataWorkbench
         /// <param name="sqlText">the query to run</param>
         /// <param name="instructions">the instructions passed to the executor</param>
         /// <returns>the resulting dataset</returns>
-        public TorlafenDataSet GetDataSetFromDataWorkbenchQuery(CustomReportExecutor executor, string sqlText, string instructions)
+        public AlfaDataSet GetDataSetFromDataWorkbenchQuery(CustomReportExecutor executor, string sqlText, string instructions)
         {
             int maxNumberElements = MS.DB.MaxNumberElementsInInExpression;
             if (MainRefs.Count > maxNumberElements && !string.IsNullOrEmpty(RefsKey))
@@ -473,7 +473,7 @@ namespace PrideRen.DataWorkbench
 
                 tmpTables.Add(DataWorkbenchDef.PARAM_IN_DWB_REFS, allRefsFromRefKey);
 
-                return executor.ExecuteQuery(sqlText, instructions, TorlafenReference.Empty, TorlafenReference.Empty, tmpTables);
+                return executor.ExecuteQuery(sqlText, instructions, AlfaReference.Empty, AlfaReference.Empty, tmpTables);
             }
 
             return executor.ExecuteQuery(sqlText, instructions);
@@ -488,9 +488,9 @@ namespace PrideRen.DataWorkbench
         /// <returns>the list of numeric values from the chosen column for all the rows</returns>
         public IEnumerable<double?> GetNumericColumnValues(string propName, string propType)
         {
-            CustomReportExecutor executor = new CustomReportExecutor(MS, TorlafenDbRestrictedUserType.ReadOnly);
+            CustomReportExecutor executor = new CustomReportExecutor(MS, AlfaDbRestrictedUserType.ReadOnly);
             string query = GetQueryForCardGroupingOperation(propName, propType);
-            TorlafenDataSet dataset = GetDataSetFromDataWorkbenchQuery(executor, query, string.Empty);
+            AlfaDataSet dataset = GetDataSetFromDataWorkbenchQuery(executor, query, string.Empty);
 
             // This is an iterator, so the executor is created and the query runs only when the
             // sequence is enumerated, and again on every new enumeration.
@@ -519,13 +519,13 @@ namespace PrideRen.DataWorkbench
         /// <param name="propTpye">the type the the column is</param>
         /// <param name="values">the array of values for the column used to filter additionally the retrieved results</param>
         /// <returns></returns>
-        public int GetRecordCount(string propName, string propTpye, TorlafenStrArray values)
+        public int GetRecordCount(string propName, string propTpye, AlfaStrArray values)
         {
             string sqlAux = GetQueryForCardGroupingOperation(propName, propTpye, values);
 
-            CustomReportExecutor executor = new CustomReportExecutor(MS, TorlafenDbRestrictedUserType.ReadOnly);
+            CustomReportExecutor executor = new CustomReportExecutor(MS, AlfaDbRestrictedUserType.ReadOnly);
 
-            TorlafenDataSet ds = GetDataSetFromDataWorkbenchQuery(executor, sqlAux, string.Empty);
+            AlfaDataSet ds = GetDataSetFromDataWorkbenchQuery(executor, sqlAux, string.Empty);
 
             // This counts result rows, not distinct objects. A join that matches several rows per
             // object counts that object more than once.
@@ -538,7 +538,7 @@ namespace PrideRen.DataWorkbench
         /// </summary>
         /// <param name="ds"></param>
         /// <returns></returns>
-        public TorlafenDataSet AddInternalColumnToDataSet(TorlafenDataSet ds, TorlafenModelSource ms)
+        public AlfaDataSet AddInternalColumnToDataSet(AlfaDataSet ds, AlfaModelSource ms)
         {
             try
             {
@@ -546,7 +546,7 @@ namespace PrideRen.DataWorkbench
 
                 if (string.IsNullOrEmpty(internalColumnName))
                 {
-                    internalColumnName = TorlafenCore.Tr.Translate(TorlafenUIControlTexts.strCaption.GetDescription());
+                    internalColumnName = AlfaCore.Tr.Translate(AlfaUIControlTexts.strCaption.GetDescription());
                 }
 
                 // A null dataset, or any perspective other than the regular grid, gets the input
@@ -555,15 +555,15 @@ namespace PrideRen.DataWorkbench
                     return ds;
 
                 ds.PreloadInstances();
-                TorlafenDataSet newDs = new TorlafenDataSet();
+                AlfaDataSet newDs = new AlfaDataSet();
                 newDs.CopyFrom(ds);
-                newDs.AddColumn(internalColumnName, TorlafenValueType.avtRefCaption);
+                newDs.AddColumn(internalColumnName, AlfaValueType.avtRefCaption);
                 // Column infos are rebuilt from scratch. The caption column's info is created
                 // first, then the source infos are copied over.
                 newDs.Info.Columns.Clear();
 
                 string additionalLabel = "";
-                TorlafenClass cls = GetClass();
+                AlfaClass cls = GetClass();
                 if (cls != null)
                 {
                     additionalLabel = ms.Context.GetClassCaption(cls.Name);
@@ -571,7 +571,7 @@ namespace PrideRen.DataWorkbench
                     var stereotypeRef = GetStereotype();
                     if (!string.IsNullOrEmpty(stereotypeRef))
                     {
-                        TorlafenStereotype foundStereotype = cls.Stereotypes.Find(stereotypeRef);
+                        AlfaStereotype foundStereotype = cls.Stereotypes.Find(stereotypeRef);
                         if (foundStereotype != null)
                             additionalLabel = additionalLabel + ":" + (string.IsNullOrEmpty(foundStereotype.Caption)
                                ? Tr.TranslateMM(foundStereotype.Name)
@@ -583,46 +583,46 @@ namespace PrideRen.DataWorkbench
                 newDs.Info.CreateColInfo(additionalLabel, addedColumnIndex);
 
 
-                TorlafenRefArray rowReferences = new TorlafenRefArray();
+                AlfaRefArray rowReferences = new AlfaRefArray();
 
                 // The loop reads ds[i] and writes newDs[i], which relies on CopyFrom keeping the
                 // row count and order.
                 for (int i = 0; i < newDs.Count; i++)
                 {
-                    TorlafenDataSetRow row = ds[i];
+                    AlfaDataSetRow row = ds[i];
                     // Every row's reference is collected, empty ones included, so refImageArray[i]
                     // below belongs to row i.
                     rowReferences.Add(row.Reference);
 
                     // Rows without a reference still get an image value below, but no cell info.
-                    if (TorlafenReference.IsNullOrEmpty(ds[i].Reference)) //nothing to calculate on the interface for now
+                    if (AlfaReference.IsNullOrEmpty(ds[i].Reference)) //nothing to calculate on the interface for now
                         continue;
 
                     // recalculate the way the reference is displayed
-                    TorlafenDataSetRow newRow = newDs[i];
+                    AlfaDataSetRow newRow = newDs[i];
                     EditManager.GetClassSettingsFromHash(newRow, ds[i].Reference, cls,
                         out var settings, out var table, out var column);
 
                     if (settings != null)
                     {
-                        TorlafenDataSetCellInfo cInfo = newRow.GetCellInfo(addedColumnIndex);
+                        AlfaDataSetCellInfo cInfo = newRow.GetCellInfo(addedColumnIndex);
 
                         if (cInfo == null)
-                            cInfo = (TorlafenDataSetCellInfo)newRow.CreateCellInfo(addedColumnIndex);
+                            cInfo = (AlfaDataSetCellInfo)newRow.CreateCellInfo(addedColumnIndex);
 
-                        cInfo.SubType = TorlafenDataSetColSubType.Image;
+                        cInfo.SubType = AlfaDataSetColSubType.Image;
                         if (!string.IsNullOrEmpty(settings.Picture))
                             cInfo.Data = settings.Picture;
 
-                        cInfo.LinkFilter = new TorlafenDsFilter("link");
-                        cInfo.LinkFilter.LinkType = TorlafenViewType.avtDataSet;
+                        cInfo.LinkFilter = new AlfaDsFilter("link");
+                        cInfo.LinkFilter.LinkType = AlfaViewType.avtDataSet;
 
                         cInfo.Reference = newRow.Reference;
                     }
                 }
 
                 // The image array is indexed like rowReferences, which has one entry per row.
-                TorlafenRefImageArray refImageArray = ms.GetRefImages(rowReferences, " ");
+                AlfaRefImageArray refImageArray = ms.GetRefImages(rowReferences, " ");
                 for (int i = 0; i < newDs.Count; i++)
                 {
                     newDs.Rows[i].Values[addedColumnIndex].Set(refImageArray[i]);
@@ -631,7 +631,7 @@ namespace PrideRen.DataWorkbench
                 for (int i = 0; i < ds.Columns.Count; i++)
                 {
                     string colKey = ds.Columns[i];
-                    TorlafenDataSetColInfo sourceInfo = ds.GetColInfo(colKey);
+                    AlfaDataSetColInfo sourceInfo = ds.GetColInfo(colKey);
 
                     if (sourceInfo != null)
                     {
@@ -654,7 +654,7 @@ namespace PrideRen.DataWorkbench
         /// True if the any settings of data worbench configuration was changed
         /// </summary>
         /// <returns></returns>
-        public bool ConfigurationChanged(TorlafenDataSetImplementation.DatasetClientSideStateInternal dsClientStateInternal)
+        public bool ConfigurationChanged(AlfaDataSetImplementation.DatasetClientSideStateInternal dsClientStateInternal)
         {
             bool result = false;
 
@@ -692,7 +692,7 @@ namespace PrideRen.DataWorkbench
                             var newConfigPersp = newConfiguration.Perspectives[perspectiveIndex];
                             if (newConfigPersp.PerspectiveType == perspective.PerspectiveType)
                             {
-                                TorlafenDataSetImplementation.DatasetClientSideStateInternal currentClientSideState = Cnfg.GetClientSideStateForPerspective(perspective, MS.DataCulture);
+                                AlfaDataSetImplementation.DatasetClientSideStateInternal currentClientSideState = Cnfg.GetClientSideStateForPerspective(perspective, MS.DataCulture);
 
                                 // For the active perspective the live client state passed in
                                 // replaces the one stored in Cnfg.
@@ -701,7 +701,7 @@ namespace PrideRen.DataWorkbench
 
                                 if (newConfigPersp.PerspectiveType == perspective.PerspectiveType)
                                 {
-                                    TorlafenDataSetImplementation.DatasetClientSideStateInternal newClientSideState = newConfiguration.GetClientSideStateForPerspective(newConfigPersp, MS.DataCulture);
+                                    AlfaDataSetImplementation.DatasetClientSideStateInternal newClientSideState = newConfiguration.GetClientSideStateForPerspective(newConfigPersp, MS.DataCulture);
 
                                     if (currentClientSideState is not null || newClientSideState is not null)
                                     {
@@ -773,11 +773,11 @@ namespace PrideRen.DataWorkbench
                                         if (perspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.FixedList ||
                                             perspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.RegularDataGrid)
                                         {
-                                            TorlafenQueryPropArray visibleColumnsCurr= null;
-                                            TorlafenQueryPropArray visibleColumnsNew = null;
+                                            AlfaQueryPropArray visibleColumnsCurr= null;
+                                            AlfaQueryPropArray visibleColumnsNew = null;
                                             for (int i = 0; i < currentClientSideState.Columns.Length; i++)
                                             {
-                                                TorlafenDataSetImplementation.DatasetColumnClientSideStateInternal currentClientSideStateCol = currentClientSideState.Columns[i];
+                                                AlfaDataSetImplementation.DatasetColumnClientSideStateInternal currentClientSideStateCol = currentClientSideState.Columns[i];
                                                 // Only columns whose names start with "c_" are
                                                 // compared. For the grid, state column i is paired
                                                 // with visible column i of each configuration, and
@@ -795,14 +795,14 @@ namespace PrideRen.DataWorkbench
 
                                                         if (currentClientSideStateCol.Name != "c_object")
                                                         {
-                                                            TorlafenQueryProperty currVisibleColumn = visibleColumnsCurr[i];
-                                                            TorlafenQueryProperty newVisibleColumn = visibleColumnsNew[i];
+                                                            AlfaQueryProperty currVisibleColumn = visibleColumnsCurr[i];
+                                                            AlfaQueryProperty newVisibleColumn = visibleColumnsNew[i];
                                                             if (currVisibleColumn.ShowName != newVisibleColumn.ShowName)
                                                                 return true;
                                                         }
                                                     }
 
-                                                    TorlafenDataSetImplementation.DatasetColumnClientSideStateInternal newClientSideStateCol = newClientSideState.Columns[i];
+                                                    AlfaDataSetImplementation.DatasetColumnClientSideStateInternal newClientSideStateCol = newClientSideState.Columns[i];
                                                     if (currentClientSideStateCol.SortOrder != newClientSideStateCol.SortOrder)
                                                         return true;
                                                 }
@@ -825,12 +825,12 @@ namespace PrideRen.DataWorkbench
             return false;
         }
 
-        public void RescanDataQualityBusinessChart(TorlafenView aView)
+        public void RescanDataQualityBusinessChart(AlfaView aView)
         {
             if (aView != null)
             {
                 // Only the first business graphics object of the view is rescanned.
-                TorlafenPresentationBusinessGraphics aGraphObj = aView.GetFirstBusinessGraphicsPresentationObject();
+                AlfaPresentationBusinessGraphics aGraphObj = aView.GetFirstBusinessGraphicsPresentationObject();
                 if (aGraphObj != null)
                 {
                     aGraphObj.RescanObject();
@@ -839,7 +839,7 @@ namespace PrideRen.DataWorkbench
             }
         }
 
-        public void RescanMainDataSetWithFilters(TorlafenView aView)
+        public void RescanMainDataSetWithFilters(AlfaView aView)
         {
             // This runs only when another perspective is active. It re-evaluates the stored filter
             // of the regular grid perspective against the table visualization data.
@@ -850,7 +850,7 @@ namespace PrideRen.DataWorkbench
             if (dwbPersp == null)
                 return;
 
-            TorlafenDataSetImplementation.DatasetClientSideStateInternal persp = Cnfg.GetClientSideStateForPerspective(dwbPersp, MS.DataCulture);
+            AlfaDataSetImplementation.DatasetClientSideStateInternal persp = Cnfg.GetClientSideStateForPerspective(dwbPersp, MS.DataCulture);
             // Without an applied, non-empty filter, FilteredRefs is left as stored.
             if (persp == null || !persp.IsFilterApplied || persp.FilterValue.Count == 0)
                 return; //no filter: no refilter needed
@@ -859,9 +859,9 @@ namespace PrideRen.DataWorkbench
             if (presObj == null)
                 return;
 
-            TorlafenDataSet ds = GetTableVisualizationDataSet(presObj);
+            AlfaDataSet ds = GetTableVisualizationDataSet(presObj);
 
-            TorlafenPresentationDataSet pds = new TorlafenPresentationDataSet();
+            AlfaPresentationDataSet pds = new AlfaPresentationDataSet();
             pds.ModelSource = MS;
             pds.DataSet = ds;
             pds.ClientSideSettingsManager = new DatasetClientSideSettingsManagerForDataWorkbench(this, false);
@@ -871,7 +871,7 @@ namespace PrideRen.DataWorkbench
             var filteredDataRowReferences = MS.ServiceProvider.GetRequiredService<DataShapingHelper>()
                  ?.GetFilteredDataRowReferences(persp.FilterValue, ds, MS);
 
-            HashSet<TorlafenReference> refs = filteredDataRowReferences != null ? filteredDataRowReferences.ToHashSet() : new HashSet<TorlafenReference>();
+            HashSet<AlfaReference> refs = filteredDataRowReferences != null ? filteredDataRowReferences.ToHashSet() : new HashSet<AlfaReference>();
 
             // State is saved and usage updated only when the serialized set of filtered references
             // differs from the stored one.

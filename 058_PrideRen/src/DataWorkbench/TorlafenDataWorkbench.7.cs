@@ -7,42 +7,42 @@ using System.Linq;
 using System.Text;
 using QuanoLix;
 using QuanoLix.Cryptography;
-using TorlafenCore;
-using TorlafenCore.TorlafenDataSetImplementation.DataTableObjects;
-using TorlafenCore.TorlafenModel.ClientQuery;
-using TorlafenCore.TorlafenModel.ClientQuery.ExportSet;
-using TorlafenCore.TorlafenModel.Token;
-using TorlafenCore.TorlafenModel.WebApiModel.DataWorkbench;
-using TorlafenCore.TorlafenValues;
-using TorlafenCore.DataWorkbench.MultipleReferenceEdit;
-using TorlafenCore.ModelDefinition;
-using ObdaLix.TorlafenView.TorlafenBaseContentObjects.TorlafenTouchImageObjects;
-using TorlafenPresentation;
-using TorlafenPresentation.Administration.Control;
-using TorlafenPresentation.Administration.Model.Management;
-using TorlafenPresentation.Administration.Model.Management.Kpi;
+using AlfaCore;
+using AlfaCore.AlfaDataSetImplementation.DataTableObjects;
+using AlfaCore.AlfaModel.ClientQuery;
+using AlfaCore.AlfaModel.ClientQuery.ExportSet;
+using AlfaCore.AlfaModel.Token;
+using AlfaCore.AlfaModel.WebApiModel.DataWorkbench;
+using AlfaCore.AlfaValues;
+using AlfaCore.DataWorkbench.MultipleReferenceEdit;
+using AlfaCore.ModelDefinition;
+using ObdaLix.AlfaView.AlfaBaseContentObjects.AlfaTouchImageObjects;
+using AlfaPresentation;
+using AlfaPresentation.Administration.Control;
+using AlfaPresentation.Administration.Model.Management;
+using AlfaPresentation.Administration.Model.Management.Kpi;
 using ObdaLix.Core.BaseLayoutControlInfo;
 
-using TorlafenPresentation.Administration.Model.Management.Reporting;
-using TorlafenPresentation.Administration.Model.Management.StargateT1;
-using TorlafenPresentation.Administration.Model.Report;
-using TorlafenPresentation.CrossSection.Model.Management;
-using TorlafenPresentation.CrossSection.Model.Visualization;
-using TorlafenPresentation.Documents.Conversion;
-using TorlafenPresentation.Graph.Model.Writers;
-using TorlafenPresentation.LayoutBehaviours.Events;
-using TorlafenPresentation.Model.DataWorkbench;
-using TorlafenPresentation.Modeling;
-using TorlafenPresentation.PrivateUse.ImportAndEnrichment.Model;
-using TorlafenPresentation.Project.Publication.Model;
-using TorlafenPresentation.Reporting.Processing.Document.Editing;
-using TorlafenPresentation.Reporting.Processing.Generation;
-using TorlafenPresentation.Reporting.Processing.Generation.ImageBuilder;
-using TorlafenPresentation.Reporting.Processing.Token;
-using TorlafenPresentation.Services;
-using TorlafenPresentation.Services.Context;
-using TorlafenPresentation.Services.General;
-using PrideRen.DataWorkbench.TorlafenCustomPropertyHelper.Model;
+using AlfaPresentation.Administration.Model.Management.Reporting;
+using AlfaPresentation.Administration.Model.Management.StargateT1;
+using AlfaPresentation.Administration.Model.Report;
+using AlfaPresentation.CrossSection.Model.Management;
+using AlfaPresentation.CrossSection.Model.Visualization;
+using AlfaPresentation.Documents.Conversion;
+using AlfaPresentation.Graph.Model.Writers;
+using AlfaPresentation.LayoutBehaviours.Events;
+using AlfaPresentation.Model.DataWorkbench;
+using AlfaPresentation.Modeling;
+using AlfaPresentation.PrivateUse.ImportAndEnrichment.Model;
+using AlfaPresentation.Project.Publication.Model;
+using AlfaPresentation.Reporting.Processing.Document.Editing;
+using AlfaPresentation.Reporting.Processing.Generation;
+using AlfaPresentation.Reporting.Processing.Generation.ImageBuilder;
+using AlfaPresentation.Reporting.Processing.Token;
+using AlfaPresentation.Services;
+using AlfaPresentation.Services.Context;
+using AlfaPresentation.Services.General;
+using PrideRen.DataWorkbench.AlfaCustomPropertyHelper.Model;
 using PrideRen.DataProcessingModel;
 using PrideRen.Documents.Conversion;
 using PrideRen.Properties;
@@ -56,26 +56,26 @@ using DevExpress.Utils.Commands;
 using FlexCel.Render;
 using HtmlSanitizationLibrary;
 using Newtonsoft.Json;
-using static TorlafenCore.TorlafenModel.WebApiModel.DataWorkbench.TorlafenDataWorkbenchExportTableDataModel;
+using static AlfaCore.AlfaModel.WebApiModel.DataWorkbench.AlfaDataWorkbenchExportTableDataModel;
 using System.IO.Compression;
 using System.Security.Cryptography;
-using TorlafenCore.TorlafenModel.ODataEndpoint;
-using TorlafenPresentation.GraphachTypes.Abstraction;
+using AlfaCore.AlfaModel.ODataEndpoint;
+using AlfaPresentation.GraphachTypes.Abstraction;
 using PrideRen.DataWorkbench.Grouping.Query;
-using TorlafenPresentation.Administration.Model.Management.DataViewer;
+using AlfaPresentation.Administration.Model.Management.DataViewer;
 using PrideRen.TouchInterface.TouchModel.Alerts;
 using PrideRen.Administration.Model.Management.Reporting;
 using PrideRen.Reporting;
 using MibeNor.Model.Configuration;
-using ObdaLix.TorlafenView.Components.TorlafenImageComponents;
-using PrideRen.DataWorkbench.TorlafenCustomPropertyHelper.TorlafenCustomPropertyRenderer;
+using ObdaLix.AlfaView.Components.AlfaImageComponents;
+using PrideRen.DataWorkbench.AlfaCustomPropertyHelper.AlfaCustomPropertyRenderer;
 using PrideRen.Documents.Conversion.Image;
-using TorlafenCore.TorlafenModel;
-using TorlafenCore.DataProviding;
+using AlfaCore.AlfaModel;
+using AlfaCore.DataProviding;
 
 namespace PrideRen.DataWorkbench
 {
-    public partial class TorlafenDataWorkbench
+    public partial class AlfaDataWorkbench
     {
         /// <summary>
         /// Builds a new dataset with one string column per visible column of the current
@@ -85,7 +85,7 @@ namespace PrideRen.DataWorkbench
         /// cells are filled from every input row. When no class stereotype name is given, the main
         /// class name is used for the role and indicator lookups.
         /// </summary>
-        public TorlafenDataSet AdaptDataSetToDWB(TorlafenDataSet dsInput, string classStereotypeName = "")
+        public AlfaDataSet AdaptDataSetToDWB(AlfaDataSet dsInput, string classStereotypeName = "")
         {
             if (string.IsNullOrEmpty(classStereotypeName))
             {
@@ -94,19 +94,19 @@ namespace PrideRen.DataWorkbench
             string sRefParamSep = DataTableObjects.trColSuffix;
             string sRichTextSuffix = DataTableObjects.richTextColSuffix;
             string sRefCSuffix = DataTableObjects.refColSuffix;
-            TorlafenQueryPropArray colProps = GetVisibleColumnsByCurrentPerspective();
-            TorlafenClass aClass = GetClass();
+            AlfaQueryPropArray colProps = GetVisibleColumnsByCurrentPerspective();
+            AlfaClass aClass = GetClass();
             string aStereotype = GetStereotype();
             var genericAttributes = GetAvailableGenericAttributes();
-            var cachedClasses = new Dictionary<int, TorlafenClass>();
+            var cachedClasses = new Dictionary<int, AlfaClass>();
 
             Dictionary<string, int> colMap;
-            var refLoadedRows = new Dictionary<TorlafenReference, TorlafenDataSetRow>();
-            TorlafenDataSet ds = new TorlafenDataSet();
+            var refLoadedRows = new Dictionary<AlfaReference, AlfaDataSetRow>();
+            AlfaDataSet ds = new AlfaDataSet();
 
-            TorlafenMMCulture srvCult = MS.MultiCultureManager.DefaultCulture;
-            TorlafenMMCulture clientTorlafenCulture = MS.MultiCultureManager.MMCultures.Find(MS.DataCulture);
-            if (clientTorlafenCulture == null) { clientTorlafenCulture = srvCult; }
+            AlfaMMCulture srvCult = MS.MultiCultureManager.DefaultCulture;
+            AlfaMMCulture clientAlfaCulture = MS.MultiCultureManager.MMCultures.Find(MS.DataCulture);
+            if (clientAlfaCulture == null) { clientAlfaCulture = srvCult; }
             double qualityPerfMeasureNetTime;
 
             var tempTime = DateTime.UtcNow;
@@ -116,15 +116,15 @@ namespace PrideRen.DataWorkbench
             qualityPerfMeasureNetTime = (DateTime.UtcNow - tempTime).TotalSeconds;
             colMap = new Dictionary<string, int>();
             colFilledWithEmpty = new Dictionary<string, int>();
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             int idx = -1;
             for (int i = 0; i < colProps.Count; i++)
             {
-                TorlafenQueryProperty prop = colProps[i];
+                AlfaQueryProperty prop = colProps[i];
                 // The key is built the same way as in the row loop below; both must match, or the
                 // colMap lookup there fails.
                 string key = prop.ClassName + "." + prop.Name;
-                var wbProp = prop as TorlafenDataWorkbencConfigProperty;
+                var wbProp = prop as AlfaDataWorkbencConfigProperty;
 
                 if (wbProp != null)//GenericAttribute
                 {
@@ -135,19 +135,19 @@ namespace PrideRen.DataWorkbench
 
                 // Every column is created as a string column; the real value type is recorded
                 // separately as the column subtype.
-                ds.AddColumn(key, TorlafenValueType.STR, false);
+                ds.AddColumn(key, AlfaValueType.STR, false);
                 idx++;
 
                 colMap[key] = idx;
-                TorlafenDataSetColInfo colInfo = ds.Info.CreateColInfo(prop.ShowName, idx);
-                TorlafenValueType defaultDataSetColType = TorlafenValueType.STR;
+                AlfaDataSetColInfo colInfo = ds.Info.CreateColInfo(prop.ShowName, idx);
+                AlfaValueType defaultDataSetColType = AlfaValueType.STR;
                 switch (prop.Type)
                 {
                     case "Property":
-                        TorlafenProperty prp = prop.GetProperty(MS);
+                        AlfaProperty prp = prop.GetProperty(MS);
                         if (prp != null)
                         {
-                            if (prp.Type == TorlafenValueType.STR || prp.Type == TorlafenValueType.RICHSTR)
+                            if (prp.Type == AlfaValueType.STR || prp.Type == AlfaValueType.RICHSTR)
                             {
                                 string valriableColSUffixName = prp.TechName + sRefParamSep;
                                 if (dsInput.GetColIndex(valriableColSUffixName) > -1)
@@ -157,7 +157,7 @@ namespace PrideRen.DataWorkbench
                                     // present and reads the translated text only then.
                                     colFilledWithEmpty[valriableColSUffixName] = 1;
                                 }
-                                if (prp.Type == TorlafenValueType.RICHSTR &&
+                                if (prp.Type == AlfaValueType.RICHSTR &&
                                     aClass.GetEffectiveHasRichText(prp))
                                 {
                                     // Rich text has its own translation column, named from the
@@ -171,10 +171,10 @@ namespace PrideRen.DataWorkbench
                                 }
                             }
 
-                            if (prp.Type == TorlafenValueType.BOOL)
+                            if (prp.Type == AlfaValueType.BOOL)
                             {
                                 // Boolean properties are exposed with an integer subtype.
-                                ds.SetDWBColSubType(key, TorlafenValueType.INT);
+                                ds.SetDWBColSubType(key, AlfaValueType.INT);
                             }
                             else if (prp.Type != defaultDataSetColType)
                             {
@@ -186,10 +186,10 @@ namespace PrideRen.DataWorkbench
                     case "RoleType":
                         // Role columns always carry an array subtype, whether or not a role entry
                         // is found for the class.
-                        ds.SetDWBColSubType(key, TorlafenValueType.ARRAY);
+                        ds.SetDWBColSubType(key, AlfaValueType.ARRAY);
                         if (_rolesAndIndicatorsEntries.Value.TryGetValue(classStereotypeName, out var colRoleTypeProps))
                         {
-                            TorlafenQueryProperty colProp = colRoleTypeProps.FindByName(prop.Name);
+                            AlfaQueryProperty colProp = colRoleTypeProps.FindByName(prop.Name);
                             if (colProp != null)
                             {
                                 colInfo.ShowName = colProp.ShowName;
@@ -204,23 +204,23 @@ namespace PrideRen.DataWorkbench
                         {
                             colFilledWithEmpty[sRefParamSepRows] = 1;
                         }
-                        var wbProp1 = (TorlafenDataWorkbencConfigProperty)prop;
+                        var wbProp1 = (AlfaDataWorkbencConfigProperty)prop;
                         if (genericAttributes != null && genericAttributes.TryGetValue(wbProp1.GenericAttributeName, out var genericAttribute) && genericAttribute != null && genericAttribute.TryGetValue(aStereotype, out var gaByStereotype))
                         {
                             AttributeType type = gaByStereotype.Type;
                             // The attribute type is mapped to a value type by enum name. A name
                             // with no matching value type, or a type of STR or 0, keeps the
                             // default string column.
-                            if (Enum.TryParse(type.ToString(), out TorlafenValueType aType) && aType != TorlafenValueType.STR && aType != 0)
+                            if (Enum.TryParse(type.ToString(), out AlfaValueType aType) && aType != AlfaValueType.STR && aType != 0)
                             {
                                 ds.SetDWBColSubType(key, aType);
                             }
                             if (gaByStereotype.Type == AttributeType.INDICATOR)
                             {                               
-                                colInfo.SubType = TorlafenDataSetColSubType.Indicator;
+                                colInfo.SubType = AlfaDataSetColSubType.Indicator;
                             }
                         }
-                        var wbProp2 = (TorlafenDataWorkbencConfigProperty)prop;
+                        var wbProp2 = (AlfaDataWorkbencConfigProperty)prop;
                         string code = wbProp2.GenericAttributeName;
                         // The caption comes from the current generic attribute name for the code,
                         // not from the property's show name.
@@ -231,7 +231,7 @@ namespace PrideRen.DataWorkbench
                     case "Indicator":
                         if (_rolesAndIndicatorsEntries.Value.TryGetValue(classStereotypeName, out var colIndicatorProps))
                         {
-                            TorlafenQueryProperty colProp = colIndicatorProps.FindByName(prop.Name);
+                            AlfaQueryProperty colProp = colIndicatorProps.FindByName(prop.Name);
                             if (colProp != null)
                             {
                                 string colShowName = colProp.ShowName;
@@ -239,7 +239,7 @@ namespace PrideRen.DataWorkbench
                                 // "Quality/Score" is shown as "Score" with the full
                                 // "Quality/Score" as the hint, and a name without "/" is shown
                                 // unchanged.
-                                TorlafenStrArray ar = new TorlafenStrArray(colShowName, "/");
+                                AlfaStrArray ar = new AlfaStrArray(colShowName, "/");
                                 if (ar.Count > 1)
                                 {
                                     colInfo.ShowName = ar[1];
@@ -266,20 +266,20 @@ namespace PrideRen.DataWorkbench
             for (int rowIndex = 0; rowIndex < dsInput?.Count; rowIndex++)
             {
                 bool bCreatedByDataloss = false;
-                TorlafenDataSetRow row = dsInput[rowIndex];
+                AlfaDataSetRow row = dsInput[rowIndex];
                 // All column lookups share this dictionary across rows and columns, so each input
                 // column name is looked up by the same rule everywhere.
                 int iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, "REFSTR" + sRefCSuffix);
-                TorlafenReference objRef = null;
+                AlfaReference objRef = null;
                 if (iMainClassIdCol >= 0)
                 {
                     objRef = row.GetReference(iMainClassIdCol);
                 }
 
-                TorlafenDataSetRow destRow = null;
+                AlfaDataSetRow destRow = null;
                 // An input row whose reference is empty gets no output row of its own, and destRow
                 // stays null for it.
-                if (!TorlafenReference.IsNullOrEmpty(objRef) && !refLoadedRows.TryGetValue(objRef, out destRow))
+                if (!AlfaReference.IsNullOrEmpty(objRef) && !refLoadedRows.TryGetValue(objRef, out destRow))
                 {
                     destRow = ds.AddEmptyRow();
                     destRow.Reference = objRef;
@@ -301,7 +301,7 @@ namespace PrideRen.DataWorkbench
                 // The stereotype is applied only when the row has both a stereotype and a
                 // reference. It is set again for each input row of the same object, so the last
                 // non-empty value wins.
-                if (!string.IsNullOrEmpty(sStereotype) && (!TorlafenReference.IsNullOrEmpty(objRef)))
+                if (!string.IsNullOrEmpty(sStereotype) && (!AlfaReference.IsNullOrEmpty(objRef)))
                 {
                     // Classes are cached by class id, including a null result, so each class id is
                     // searched at most once per call.
@@ -317,9 +317,9 @@ namespace PrideRen.DataWorkbench
                 }
                 for (int colIndex = 0; colIndex < colProps.Count; colIndex++)
                 {
-                    TorlafenQueryProperty prop = colProps[colIndex];
+                    AlfaQueryProperty prop = colProps[colIndex];
                     string key = prop.ClassName + "." + prop.Name;
-                    var wbProp = prop as TorlafenDataWorkbencConfigProperty;
+                    var wbProp = prop as AlfaDataWorkbencConfigProperty;
                     if (wbProp != null)//GenericAttribute
                     {
                         key = wbProp.ClassAlias + "." + wbProp.Name;
@@ -334,10 +334,10 @@ namespace PrideRen.DataWorkbench
                             case "Property":
                                 if (bCreatedByDataloss)
                                 {
-                                    TorlafenProperty prp = prop.GetProperty(MS);
+                                    AlfaProperty prp = prop.GetProperty(MS);
                                     if (prp != null)
                                     {
-                                        if (prp.Type == TorlafenValueType.EMAIL)
+                                        if (prp.Type == AlfaValueType.EMAIL)
                                         {
                                             string emailData = "";
                                             iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
@@ -349,13 +349,13 @@ namespace PrideRen.DataWorkbench
                                             // storing an empty value.
                                             if (!string.IsNullOrEmpty(emailData))
                                             {
-                                                TorlafenEmailValue emaV = new TorlafenEmailValue();
+                                                AlfaEmailValue emaV = new AlfaEmailValue();
 
                                                 emaV.Datum = emailData;
                                                 destRow.Values[colMap[key]] = emaV;
                                             }
                                         }
-                                        else if (prp.Type == TorlafenValueType.URL)
+                                        else if (prp.Type == AlfaValueType.URL)
                                         {
                                             string urlData = "";
                                             iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
@@ -365,32 +365,32 @@ namespace PrideRen.DataWorkbench
                                             }
                                             if (!string.IsNullOrEmpty(urlData))
                                             {
-                                                TorlafenStrArray arrUrlData = null;
+                                                AlfaStrArray arrUrlData = null;
                                                 if (urlData.Contains("\r\n"))
                                                 {
-                                                    arrUrlData = new TorlafenStrArray(urlData, "\r\n");
+                                                    arrUrlData = new AlfaStrArray(urlData, "\r\n");
                                                 }
                                                 else
                                                 {
-                                                    arrUrlData = new TorlafenStrArray(urlData, "\n");
+                                                    arrUrlData = new AlfaStrArray(urlData, "\n");
                                                 }
 
-                                                TorlafenUrlValue urlV = new TorlafenUrlValue();
+                                                AlfaUrlValue urlV = new AlfaUrlValue();
 
                                                 if (arrUrlData.Count == 2)
                                                 {
-                                                    urlV.Datum = new TorlafenUri(arrUrlData[0], arrUrlData[1]);
+                                                    urlV.Datum = new AlfaUri(arrUrlData[0], arrUrlData[1]);
                                                 }
                                                 else if (arrUrlData.Count == 1)
                                                 {
-                                                    urlV.Datum = new TorlafenUri("", arrUrlData[0]);
+                                                    urlV.Datum = new AlfaUri("", arrUrlData[0]);
                                                 }
                                                 destRow.Values[colMap[key]] = urlV;
                                             }
                                         }
-                                        else if (prp.Type == TorlafenValueType.STR)
+                                        else if (prp.Type == AlfaValueType.STR)
                                         {
-                                            TorlafenStrValue strV = null;
+                                            AlfaStrValue strV = null;
                                             string strData = "";
                                             iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
                                             if (iMainClassIdCol >= 0)
@@ -416,15 +416,15 @@ namespace PrideRen.DataWorkbench
                                                     strTrData = row.GetString(iMainClassIdCol, true);
                                                 }
 
-                                                strV = new TorlafenStrValue(strData, strTrData);
+                                                strV = new AlfaStrValue(strData, strTrData);
                                             }
                                             else
                                             {
-                                                strV = new TorlafenStrValue(strData);
+                                                strV = new AlfaStrValue(strData);
                                             }
                                             destRow.Values[colMap[key]] = strV;
                                         }
-                                        else if (prp.Type == TorlafenValueType.RICHSTR)
+                                        else if (prp.Type == AlfaValueType.RICHSTR)
                                         {
                                             string strData = "";
                                             iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
@@ -484,9 +484,9 @@ namespace PrideRen.DataWorkbench
                                                     // when the data culture is unknown.
                                                     if (!string.IsNullOrEmpty(richTextData))
                                                     {
-                                                        TorlafenTextValue theRszStrV = new TorlafenTextValue(strData, strTrData);
+                                                        AlfaTextValue theRszStrV = new AlfaTextValue(strData, strTrData);
                                                         theRszStrV.PutRichTextTrValue(richTextData, srvCult.BaseCulture, srvCult.BaseCulture);
-                                                        theRszStrV.PutRichTextTrValue(richTextTrData, clientTorlafenCulture.BaseCulture, srvCult.BaseCulture);
+                                                        theRszStrV.PutRichTextTrValue(richTextTrData, clientAlfaCulture.BaseCulture, srvCult.BaseCulture);
                                                         destRow.Values[colMap[key]] = theRszStrV;
                                                     }
                                                 }
@@ -494,14 +494,14 @@ namespace PrideRen.DataWorkbench
                                                 {
                                                     if (!string.IsNullOrEmpty(richTextData))
                                                     {
-                                                        TorlafenTextValue theRszStrV = new TorlafenTextValue(strData);
-                                                        theRszStrV.PutRichTextTrValue(richTextData, clientTorlafenCulture.BaseCulture, srvCult.BaseCulture);
+                                                        AlfaTextValue theRszStrV = new AlfaTextValue(strData);
+                                                        theRszStrV.PutRichTextTrValue(richTextData, clientAlfaCulture.BaseCulture, srvCult.BaseCulture);
                                                         destRow.Values[colMap[key]] = theRszStrV;
                                                     }
                                                 }
                                             }
                                         }
-                                        else if (prp.Type == TorlafenValueType.REFC)
+                                        else if (prp.Type == AlfaValueType.REFC)
                                         {
                                             string sRelatedReferencesColName = prp.TechName + sRefCSuffix;
                                             string sRelatedReferencesPropName = prp.TechName;
@@ -513,18 +513,18 @@ namespace PrideRen.DataWorkbench
                                             }
                                             if (!string.IsNullOrEmpty(sRelatedReference))
                                             {
-                                                TorlafenRefCValue objTAAV = new TorlafenRefCValue();
+                                                AlfaRefCValue objTAAV = new AlfaRefCValue();
                                                 // Referenced objects are listed one per line; blank
                                                 // lines are skipped, so an entry with only blank
                                                 // lines yields an empty collection value.
-                                                TorlafenStrArray pdList = new TorlafenStrArray(sRelatedReference, "\r\n");
+                                                AlfaStrArray pdList = new AlfaStrArray(sRelatedReference, "\r\n");
                                                 for (int pdListIdx = 0; pdListIdx < pdList.Count; pdListIdx++)
                                                 {
                                                     string sRelatedObjSSId = pdList[pdListIdx];
 
                                                     if (!string.IsNullOrEmpty(sRelatedObjSSId))
                                                     {
-                                                        TorlafenReference objAReference = new TorlafenReference(sRelatedObjSSId);
+                                                        AlfaReference objAReference = new AlfaReference(sRelatedObjSSId);
                                                         objTAAV.Add(objAReference);
                                                     }
                                                 }
@@ -532,7 +532,7 @@ namespace PrideRen.DataWorkbench
                                             }
 
                                         }
-                                        else if (prp.Type == TorlafenValueType.REF)
+                                        else if (prp.Type == AlfaValueType.REF)
                                         {
                                             string sRelatedReferenceColName = prp.TechName + sRefCSuffix;
                                             string sRelatedReferencePropName = prp.TechName;
@@ -547,9 +547,9 @@ namespace PrideRen.DataWorkbench
                                             {
                                                 // A single reference is parsed from the whole cell
                                                 // text without splitting.
-                                                TorlafenReference aRelatedReference = new TorlafenReference(sRelatedReference);
+                                                AlfaReference aRelatedReference = new AlfaReference(sRelatedReference);
 
-                                                TorlafenRefValue aRef = new TorlafenRefValue();
+                                                AlfaRefValue aRef = new AlfaRefValue();
                                                 aRef.Datum = aRelatedReference;
                                                 destRow.Values[colMap[key]] = aRef;
                                             }
@@ -558,7 +558,7 @@ namespace PrideRen.DataWorkbench
                                         {
                                             // Other property types copy the input value unchanged.
                                             // A missing input column stores null.
-                                            TorlafenValue val = null;
+                                            AlfaValue val = null;
                                             iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, prp.TechName);
                                             if (iMainClassIdCol >= 0)
                                             {
@@ -586,7 +586,7 @@ namespace PrideRen.DataWorkbench
                                 // position j in each belongs to the same role. For example, role
                                 // names "A<sep>B" with references "r1<sep>r2" give this column r2
                                 // when the column is B.
-                                TorlafenStrArray arrRRRealNames = new TorlafenStrArray(sRestrRoleNames, DataTableObjects.MULTIVALUESEP);
+                                AlfaStrArray arrRRRealNames = new AlfaStrArray(sRestrRoleNames, DataTableObjects.MULTIVALUESEP);
                                 for (int j = 0; j < arrRRRealNames.Count; j++)
                                 {
                                     sRestrRoleNames = arrRRRealNames[j];
@@ -608,7 +608,7 @@ namespace PrideRen.DataWorkbench
 
                                         if (!string.IsNullOrEmpty(sRelResponsibles))
                                         {
-                                            TorlafenStrArray arrRelResponsibles = new TorlafenStrArray(sRelResponsibles, DataTableObjects.MULTIVALUESEP);
+                                            AlfaStrArray arrRelResponsibles = new AlfaStrArray(sRelResponsibles, DataTableObjects.MULTIVALUESEP);
 
                                             // A role with no reference entry at its position
                                             // leaves the cell unset. A missing name entry only
@@ -616,7 +616,7 @@ namespace PrideRen.DataWorkbench
                                             if (arrRelResponsibles.Count > j)
                                             {
                                                 sRelResponsibles = arrRelResponsibles[j];
-                                                TorlafenStrArray arrRolInstByRelNames = new TorlafenStrArray(sRolInstByRelNames, DataTableObjects.MULTIVALUESEP);
+                                                AlfaStrArray arrRolInstByRelNames = new AlfaStrArray(sRolInstByRelNames, DataTableObjects.MULTIVALUESEP);
                                                 if (arrRolInstByRelNames.Count > j)
                                                 {
                                                     sRolInstByRelNames = arrRolInstByRelNames[j];
@@ -626,26 +626,26 @@ namespace PrideRen.DataWorkbench
                                                     sRolInstByRelNames = "";
                                                 }
 
-                                                TorlafenRefImageValue traiv = new TorlafenRefImageValue();
-                                                List<TorlafenRefImage> objList = new List<TorlafenRefImage>();
-                                                TorlafenStrArray arr1 = new TorlafenStrArray(sRelResponsibles, "\r\n");
+                                                AlfaRefImageValue traiv = new AlfaRefImageValue();
+                                                List<AlfaRefImage> objList = new List<AlfaRefImage>();
+                                                AlfaStrArray arr1 = new AlfaStrArray(sRelResponsibles, "\r\n");
                                                 // Within one role entry, references and names are
                                                 // again aligned by line. Datum ends up holding the
                                                 // last reference, while the full list is kept in the
                                                 // cell info tag.
                                                 for (int i = 0; i < arr1.Count; i++)
                                                 {
-                                                    TorlafenStrArray arr2 = new TorlafenStrArray(sRolInstByRelNames, "\r\n");
+                                                    AlfaStrArray arr2 = new AlfaStrArray(sRolInstByRelNames, "\r\n");
                                                     if (!string.IsNullOrEmpty(arr1[i]))
                                                     {
-                                                        TorlafenReference arrReference = new TorlafenReference(arr1[i]);
+                                                        AlfaReference arrReference = new AlfaReference(arr1[i]);
                                                         string sRolInstByRelName = "";
                                                         if (arr2.Count > i)
                                                         {
                                                             sRolInstByRelName = arr2[i];
                                                         }
 
-                                                        TorlafenRefImage refImg = new TorlafenRefImage(arrReference);
+                                                        AlfaRefImage refImg = new AlfaRefImage(arrReference);
 
                                                         refImg.Image = sRolInstByRelName;
                                                         objList.Add(refImg);
@@ -673,12 +673,12 @@ namespace PrideRen.DataWorkbench
                                 // GA_NAME, GA_REFSTR with the reference suffix and GA_A_VALUE are
                                 // parallel multi-value lists aligned by position i, matched
                                 // against this column's generic attribute name.
-                                TorlafenStrArray arrGAName = new TorlafenStrArray(sRefParamSepPropName, DataTableObjects.MULTIVALUESEP);
+                                AlfaStrArray arrGAName = new AlfaStrArray(sRefParamSepPropName, DataTableObjects.MULTIVALUESEP);
                                 for (int i = 0; i < arrGAName.Count; i++)
                                 {
                                     sRefParamSepPropName = arrGAName[i];
 
-                                    var wbProp1 = (TorlafenDataWorkbencConfigProperty)prop;
+                                    var wbProp1 = (AlfaDataWorkbencConfigProperty)prop;
                                     // The cast throws for a property that is not a workbench
                                     // config property, so generic attribute columns must always be
                                     // of that type.
@@ -692,7 +692,7 @@ namespace PrideRen.DataWorkbench
                                             sEnumValues = row.GetString(iMainClassIdCol, true);
                                         }
 
-                                        TorlafenStrArray arrSV = new TorlafenStrArray(sEnumValues, DataTableObjects.MULTIVALUESEP);
+                                        AlfaStrArray arrSV = new AlfaStrArray(sEnumValues, DataTableObjects.MULTIVALUESEP);
                                         if (arrSV.Count > i)
                                         {
                                             sEnumValues = arrSV[i];
@@ -708,14 +708,14 @@ namespace PrideRen.DataWorkbench
                                         {
                                             // The cell keeps the attribute reference so the value
                                             // can be edited in place.
-                                            destRow.GetOrCreateCellInfo(colMap[key]).Reference = new TorlafenReference(sEnumValues);
+                                            destRow.GetOrCreateCellInfo(colMap[key]).Reference = new AlfaReference(sEnumValues);
                                             string strValue = "";
                                             iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, "GA_A_VALUE");
                                             if (iMainClassIdCol >= 0)
                                             {
                                                 strValue = row.GetString(iMainClassIdCol, true);
                                             }
-                                            TorlafenStrArray values = new TorlafenStrArray(strValue, DataTableObjects.MULTIVALUESEP);
+                                            AlfaStrArray values = new AlfaStrArray(strValue, DataTableObjects.MULTIVALUESEP);
                                             if (values.Count > i)
                                             {
                                                 strValue = values[i];
@@ -724,7 +724,7 @@ namespace PrideRen.DataWorkbench
                                             {
                                                 strValue = "";
                                             }
-                                            TorlafenStrValue strV = new TorlafenStrValue(strValue);
+                                            AlfaStrValue strV = new AlfaStrValue(strValue);
                                             destRow.Values[colMap[key]] = strV;
                                         }
                                     }
@@ -733,7 +733,7 @@ namespace PrideRen.DataWorkbench
 
                             case "Indicator":
                                 {
-                                    TorlafenReference objectGAReference = TorlafenReference.Empty;
+                                    AlfaReference objectGAReference = AlfaReference.Empty;
                                     string sObjectColName = "I_REFSTR" + sRefCSuffix;
                                     string sObjectGARefParamNamesValue = "";
                                     iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, sObjectColName);
@@ -746,14 +746,14 @@ namespace PrideRen.DataWorkbench
                                     // I_SEMANTICVALUE and I_SEMANTICVALUE_TR are parallel lists
                                     // aligned by position i. An entry fills this column only when
                                     // its combined name equals the column's property name.
-                                    TorlafenStrArray objectValuesList = new TorlafenStrArray(sObjectGARefParamNamesValue, DataTableObjects.MULTIVALUESEP);
+                                    AlfaStrArray objectValuesList = new AlfaStrArray(sObjectGARefParamNamesValue, DataTableObjects.MULTIVALUESEP);
                                     for (int i = 0; i < objectValuesList.Count; i++)
                                     {
                                         sObjectGARefParamNamesValue = objectValuesList[i];
-                                        objectGAReference = new TorlafenReference(sObjectGARefParamNamesValue);
+                                        objectGAReference = new AlfaReference(sObjectGARefParamNamesValue);
                                         // Empty references at a position are skipped, so their
                                         // names and values are never read.
-                                        if (!TorlafenReference.IsNullOrEmpty(objectGAReference))
+                                        if (!AlfaReference.IsNullOrEmpty(objectGAReference))
                                         {
                                             string sObjectGARefParamNames = "";
                                             iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, "I_COMBINED_IT_NAME");
@@ -762,7 +762,7 @@ namespace PrideRen.DataWorkbench
                                                 sObjectGARefParamNames = row.GetString(iMainClassIdCol, true);
                                             }
 
-                                            TorlafenStrArray objNames = new TorlafenStrArray(sObjectGARefParamNames, DataTableObjects.MULTIVALUESEP);
+                                            AlfaStrArray objNames = new AlfaStrArray(sObjectGARefParamNames, DataTableObjects.MULTIVALUESEP);
                                             if (objNames.Count > i)
                                             {
                                                 sObjectGARefParamNames = objNames[i];
@@ -773,14 +773,14 @@ namespace PrideRen.DataWorkbench
                                             }
                                             if (sObjectGARefParamNames == prop.Name)
                                             {
-                                                destRow.GetOrCreateCellInfo(colMap[key]).Reference = new TorlafenReference(objectGAReference);
+                                                destRow.GetOrCreateCellInfo(colMap[key]).Reference = new AlfaReference(objectGAReference);
                                                 string objectGAReferenceValue = "";
                                                 iMainClassIdCol = GetColIndex(refParamSepColCell, dsInput, "I_SEMANTICVALUE");
                                                 if (iMainClassIdCol >= 0)
                                                 {
                                                     objectGAReferenceValue = row.GetString(iMainClassIdCol, true);
                                                 }
-                                                TorlafenStrArray objectGAReferenceValueList = new TorlafenStrArray(objectGAReferenceValue, DataTableObjects.MULTIVALUESEP);
+                                                AlfaStrArray objectGAReferenceValueList = new AlfaStrArray(objectGAReferenceValue, DataTableObjects.MULTIVALUESEP);
                                                 if (objectGAReferenceValueList.Count > i)
                                                 {
                                                     objectGAReferenceValue = objectGAReferenceValueList[i];
@@ -795,7 +795,7 @@ namespace PrideRen.DataWorkbench
                                                 {
                                                     objectGAReferenceTrValue = row.GetString(iMainClassIdCol, true);
                                                 }
-                                                TorlafenStrArray objectGAReferenceTrValueList = new TorlafenStrArray(objectGAReferenceTrValue, DataTableObjects.MULTIVALUESEP);
+                                                AlfaStrArray objectGAReferenceTrValueList = new AlfaStrArray(objectGAReferenceTrValue, DataTableObjects.MULTIVALUESEP);
                                                 if (objectGAReferenceTrValueList.Count > i)
                                                 {
                                                     objectGAReferenceTrValue = objectGAReferenceTrValueList[i];
@@ -808,7 +808,7 @@ namespace PrideRen.DataWorkbench
                                                 // Both the value and its translation are stored. A
                                                 // missing entry at position i becomes an empty
                                                 // string, not a missing value.
-                                                TorlafenStrValue objectGAReferenceStrValue = new TorlafenStrValue(objectGAReferenceValue, objectGAReferenceTrValue);
+                                                AlfaStrValue objectGAReferenceStrValue = new AlfaStrValue(objectGAReferenceValue, objectGAReferenceTrValue);
                                                 destRow.Values[colMap[key]] = objectGAReferenceStrValue;
                                             }
                                         }
@@ -828,7 +828,7 @@ namespace PrideRen.DataWorkbench
             return ds;
         }
 
-        public TorlafenStrArray GetSubEntriesClasses(bool bOnlyVisible = false)
+        public AlfaStrArray GetSubEntriesClasses(bool bOnlyVisible = false)
         {
             return Def.SubEntries.GetSubEntriesClasses(bOnlyVisible);
         }
@@ -836,10 +836,10 @@ namespace PrideRen.DataWorkbench
         /// Lists the main class first, followed by the sub-entry classes, with duplicates and empty
         /// names removed.
         /// </summary>
-        public TorlafenStrArray GetAllClassStereotypeNames(bool bOnlyVisible = false)
+        public AlfaStrArray GetAllClassStereotypeNames(bool bOnlyVisible = false)
         {
             var subEntryClasses = GetSubEntriesClasses(bOnlyVisible);
-            var result = new TorlafenStrArray();
+            var result = new AlfaStrArray();
             result.Add(Def.ClassName);
             result.AddRange(subEntryClasses);
             result.RemoveDuplications();
@@ -861,7 +861,7 @@ namespace PrideRen.DataWorkbench
             return false;
         }
 
-        public void SaveVisibleColumns(string classStereotypeName, TorlafenQueryPropArray props)
+        public void SaveVisibleColumns(string classStereotypeName, AlfaQueryPropArray props)
         {
             // The main class keeps its columns in the config root, while other classes keep them
             // in a dictionary keyed by name.
@@ -887,7 +887,7 @@ namespace PrideRen.DataWorkbench
             {
                 // Other classes get a new empty list, which also creates the entry when none
                 // exists, instead of clearing a list that may not be there.
-                Cnfg.VisibleColumnsPerClass[classStereotypeName] = new TorlafenQueryPropArray();
+                Cnfg.VisibleColumnsPerClass[classStereotypeName] = new AlfaQueryPropArray();
             }
         }
 
@@ -903,12 +903,12 @@ namespace PrideRen.DataWorkbench
         /// Prepares cell info for viewing and, unless read-only, for editing. It then publishes the
         /// dataset on the presentation object, last of all when bSaveInPO is set.
         /// </summary>
-        internal void CreateTableDataSet(TorlafenDataSet ds, TorlafenPresentationDataSet anObject, DataWorkbenchEditionManager editManager, bool bReadOnly, TorlafenClass aClass, string selectedRowFullClassName, bool bDefaultDataProvidingModeImmediate = false, bool bSaveInPO = true)
+        internal void CreateTableDataSet(AlfaDataSet ds, AlfaPresentationDataSet anObject, DataWorkbenchEditionManager editManager, bool bReadOnly, AlfaClass aClass, string selectedRowFullClassName, bool bDefaultDataProvidingModeImmediate = false, bool bSaveInPO = true)
         {
             var tempTime = DateTime.UtcNow;
 
             //Generacion de la cellinfo
-            TorlafenDataSetInfo info = ds.Info;
+            AlfaDataSetInfo info = ds.Info;
             if (info != null)
             {
                 // Tiles always show the row number column. Other hosts hide it until the client
@@ -933,7 +933,7 @@ namespace PrideRen.DataWorkbench
                 // column a null info stays null.
                 if (info == null)
                 {
-                    ds.Info = new TorlafenDataSetInfo();
+                    ds.Info = new AlfaDataSetInfo();
                     info = ds.Info;
                 }
 
@@ -968,7 +968,7 @@ namespace PrideRen.DataWorkbench
                     qualityPerfMeasureNetTime = (DateTime.UtcNow.Subtract(tempTime)).TotalSeconds;
                     LogHelper.WriteDebug(LogSubjects.PERFORMANCE_COUNTER, $"Time to generate DWB editable cell info - {aClass.Name}: {qualityPerfMeasureNetTime} seconds");
                     //Preparation(Editing set cell info && setup of sing color) is not called for each individual object, because all are already editable; so DataProvidingMode can be set as Immediate to prevent preparation
-                    anObject.PrepareRowsChunkForEditing = TorlafenPresentationDataSet.DefaultPrepareRowsChunkForEditing;
+                    anObject.PrepareRowsChunkForEditing = AlfaPresentationDataSet.DefaultPrepareRowsChunkForEditing;
                 }
                 else
                 {

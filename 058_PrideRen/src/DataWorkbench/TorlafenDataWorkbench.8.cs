@@ -3,25 +3,25 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.DataWorkbench.DataWorkbenchBulkGrid;
-using TorlafenCore.DataWorkbench.DataWorkbenchKanban;
-using TorlafenCore.DataWorkbench.DataWorkbenchChart;
-using TorlafenCore.DataWorkbench.DataWorkbenchDataQuality;
-using TorlafenCore.DataWorkbench.DataWorkbenchGantt;
-using TorlafenCore.DataWorkbench.DataWorkbenchPhasesMatrix;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.DataWorkbench.DataWorkbenchBulkGrid;
+using AlfaCore.DataWorkbench.DataWorkbenchKanban;
+using AlfaCore.DataWorkbench.DataWorkbenchChart;
+using AlfaCore.DataWorkbench.DataWorkbenchDataQuality;
+using AlfaCore.DataWorkbench.DataWorkbenchGantt;
+using AlfaCore.DataWorkbench.DataWorkbenchPhasesMatrix;
 using PrideRen.PresentationDataSet;
 using MibeNor.PresentationDataSet;
-using TorlafenCore.DataWorkbench.DataWorkbenchCard;
-using TorlafenCore.DataWorkbench.DataWorkbenchCustomTableGrid;
+using AlfaCore.DataWorkbench.DataWorkbenchCard;
+using AlfaCore.DataWorkbench.DataWorkbenchCustomTableGrid;
 using MibeNor;
-using TorlafenCore.DataWorkbench.DataWorkbenchPivotGrid;
-using TorlafenCore.DataWorkbench.DataWorkbenchDashboard;
+using AlfaCore.DataWorkbench.DataWorkbenchPivotGrid;
+using AlfaCore.DataWorkbench.DataWorkbenchDashboard;
 
 namespace PrideRen.DataWorkbench
 {
-    public partial class TorlafenDataWorkbench
+    public partial class AlfaDataWorkbench
     {
         #region Fileds
         public static string HierarchicalDWB_SubLevelsColName = "SYS_DWB_ROW_HAS_SUBLEVELS";
@@ -46,7 +46,7 @@ namespace PrideRen.DataWorkbench
         {
             if (IsSavingRuntimeStateEnabled)
             {
-                TorlafenCore.TorlafenInstance dataWorkbenchUsage = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, false, Def.ConfigName, PersistChanges);
+                AlfaCore.AlfaInstance dataWorkbenchUsage = MS.RuntimeDataWorkbenchManager.UpdateUsage(Def.Reference, Def.Name, MS.User?.Reference, Cnfg, false, Def.ConfigName, PersistChanges);
                 if (dataWorkbenchUsage != null)
                 {
                     Cnfg.Reference = dataWorkbenchUsage.Reference;
@@ -58,19 +58,19 @@ namespace PrideRen.DataWorkbench
         /// Hierarchical workbenches never get the filter button. Otherwise a new child button is
         /// added under the owner's root button on every call.
         /// </summary>
-        internal void CreateFilterButtonIfRequired(TorlafenPresentationObject dwbOwner)
+        internal void CreateFilterButtonIfRequired(AlfaPresentationObject dwbOwner)
         {
             if (Def.IsHierarchical)
                 return;
 
-            QuanoLix.TorlafenButton newButton = dwbOwner.RootButton.CreateChildButton();
+            QuanoLix.AlfaButton newButton = dwbOwner.RootButton.CreateChildButton();
             newButton.Operation = QuanoLix.ButtonOperation.Unknown;
             newButton.Name = dwbOwner.Name + "_dwb_filter_btn";
             // The button Id and Name are derived from the owner's Id and Name, so two workbench
             // owners with the same Id would produce duplicate button Ids.
             newButton.Id = dwbOwner.Id + "_dwb_fb";
             newButton.Picture = "torlafen torlafen-icon-filter";
-            newButton.Caption = TorlafenCore.Tr.Translate("Filter");
+            newButton.Caption = AlfaCore.Tr.Translate("Filter");
             newButton.ApplyTo = QuanoLix.ButtonOperationTarget.System.ToString();
             newButton.DisableInShowMode = false;
             newButton.IsStandard = true;
@@ -98,15 +98,15 @@ namespace PrideRen.DataWorkbench
         internal IEnumerable<double?> GetCardGroupingValues(string propName, string propType)
         {
             string query = GetQueryForCardGroupingOperation(propName, propType, null);
-            CustomReportExecutor executor = new CustomReportExecutor(MS, TorlafenCore.TorlafenDbRestrictedUserType.CurrentUser, null);
-            TorlafenDataSet dataSet = GetDataSetFromDataWorkbenchQuery(executor, query, string.Empty);
-            if (TorlafenDataSet.IsNullOrEmpty(dataSet))
+            CustomReportExecutor executor = new CustomReportExecutor(MS, AlfaCore.AlfaDbRestrictedUserType.CurrentUser, null);
+            AlfaDataSet dataSet = GetDataSetFromDataWorkbenchQuery(executor, query, string.Empty);
+            if (AlfaDataSet.IsNullOrEmpty(dataSet))
                 yield break;
 
             // Reads the column by its literal name, which equals DQ_Value_ColName. If the query
             // renames the value column, this lookup breaks.
             int colIndex = dataSet.GetColIndex("A_VALUE");
-            foreach (TorlafenValue value in dataSet.Rows.Select(row => row[colIndex]))
+            foreach (AlfaValue value in dataSet.Rows.Select(row => row[colIndex]))
             {
                 // Undefined values and the MinValue sentinels become null. Values that are neither
                 // real nor int are skipped entirely, so the count can be lower than the row count.
@@ -114,11 +114,11 @@ namespace PrideRen.DataWorkbench
                 {
                     yield return null;
                 }
-                else if (value is TorlafenCore.TorlafenRealValue realValue)
+                else if (value is AlfaCore.AlfaRealValue realValue)
                 {
                     yield return realValue.Datum == double.MinValue ? null : realValue.Datum;
                 }
-                else if (value is TorlafenCore.TorlafenIntValue intValue)
+                else if (value is AlfaCore.AlfaIntValue intValue)
                 {
                     yield return intValue.Datum == int.MinValue ? null : Convert.ToDouble(intValue.Datum);
                 }
@@ -142,7 +142,7 @@ namespace PrideRen.DataWorkbench
 
         internal class CalculatedPropertyColData
         {
-            internal TorlafenCore.TorlafenProperty Prop;
+            internal AlfaCore.AlfaProperty Prop;
             internal int MainDataSetColIndex;
             internal int TmpDataSetColIndex;
         }
@@ -205,19 +205,19 @@ namespace PrideRen.DataWorkbench
         #region filters
 
 
-        internal void CreateOrApplyFilters(DataWorkbenchRuntime workbenchRuntime, TorlafenDataSetImplementation filteredRows, TorlafenDataSetImplementation filteredCols, Dictionary<string, string> propFiltersToApply)
+        internal void CreateOrApplyFilters(DataWorkbenchRuntime workbenchRuntime, AlfaDataSetImplementation filteredRows, AlfaDataSetImplementation filteredCols, Dictionary<string, string> propFiltersToApply)
         {
-            string emptyFilterValueTr = TorlafenCore.Tr.Translate("Empty");
-            TorlafenDataSetRowArray rows = workbenchRuntime.Data.Rows;
+            string emptyFilterValueTr = AlfaCore.Tr.Translate("Empty");
+            AlfaDataSetRowArray rows = workbenchRuntime.Data.Rows;
 
-            Func<QuanoLix.TorlafenReference, string> getRefImageString = (rf) =>
+            Func<QuanoLix.AlfaReference, string> getRefImageString = (rf) =>
             {
                 return MS.GetRefImage(rf, ",")?.Image;
             };
 
             // Row predicate for the property filters: every key in propFiltersToApply must match,
             // so the filters are ANDed. An empty dictionary lets every row through.
-            Func<TorlafenDataSetRow, bool> selectPropsValue = row =>
+            Func<AlfaDataSetRow, bool> selectPropsValue = row =>
             { // apply all filters
                 //	                                  AND
                 //	AND +=====================+ AND (***)
@@ -229,7 +229,7 @@ namespace PrideRen.DataWorkbench
                 foreach (KeyValuePair<string, string> pair in propFiltersToApply)
                 {
                     string compareWith = pair.Value;
-                    TorlafenValue value = MS.GetValue(row.Reference, pair.Key);
+                    AlfaValue value = MS.GetValue(row.Reference, pair.Key);
 
                     // An undefined value matches only an empty filter value or the translated
                     // "Empty" caption. Any other filter value rejects the row.
@@ -242,9 +242,9 @@ namespace PrideRen.DataWorkbench
                     }
 
 
-                    if (value is TorlafenCore.TorlafenRefCValue refCvalue)
+                    if (value is AlfaCore.AlfaRefCValue refCvalue)
                     {
-                        TorlafenRefArray rc = refCvalue.Datum;
+                        AlfaRefArray rc = refCvalue.Datum;
                         // Blank reference images are dropped before joining, so a collection with
                         // one unresolvable reference still compares against the images of the
                         // rest.
@@ -255,12 +255,12 @@ namespace PrideRen.DataWorkbench
                         if (string.Join(",", arr) != compareWith && string.Join(" ", arr) != compareWith)
                             return false;
                     }
-                    else if (value is TorlafenCore.TorlafenRefValue refValue)
+                    else if (value is AlfaCore.AlfaRefValue refValue)
                     {
                         if (MS.GetRefImage(refValue.Datum, ",")?.Image != compareWith)
                             return false;
                     }
-                    else if (value is TorlafenCore.TorlafenDateTimeValue dateTimeValue)
+                    else if (value is AlfaCore.AlfaDateTimeValue dateTimeValue)
                     {
                         // Only the date part is compared, formatted with the current culture, so
                         // the filter value must be built the same way or no row matches.
@@ -276,26 +276,26 @@ namespace PrideRen.DataWorkbench
                 return true;
             };
 
-            Func<TorlafenDataSetRow, bool> selectFilteredRefs = (row) =>
+            Func<AlfaDataSetRow, bool> selectFilteredRefs = (row) =>
             {
                 return workbenchRuntime.WorkbenchFilteredRows.Contains(row.Reference);
             };
 
             // Each of the three lookups receives the same property filters and all rows, and is
             // materialised once here. That keeps the per-row checks below from re-running them.
-            QuanoLix.TorlafenReference[] rolesFilterRefs = RowRefsByRoleFilters(FilterToReplaceTag, propFiltersToApply.ToArray(), rows).ToArray();
-            QuanoLix.TorlafenReference[] gaFilterRefs = RowRefsByGAFilters(FilterToReplaceTag, propFiltersToApply.ToArray(), rows).ToArray();
-            QuanoLix.TorlafenReference[] indFilterRefs = RowRefsByIndicatorFilters(FilterToReplaceTag, propFiltersToApply.ToArray(), rows).ToArray();
+            QuanoLix.AlfaReference[] rolesFilterRefs = RowRefsByRoleFilters(FilterToReplaceTag, propFiltersToApply.ToArray(), rows).ToArray();
+            QuanoLix.AlfaReference[] gaFilterRefs = RowRefsByGAFilters(FilterToReplaceTag, propFiltersToApply.ToArray(), rows).ToArray();
+            QuanoLix.AlfaReference[] indFilterRefs = RowRefsByIndicatorFilters(FilterToReplaceTag, propFiltersToApply.ToArray(), rows).ToArray();
 
-            Func<TorlafenDataSetRow, bool> selectRolesFilterRefs = (row) =>
+            Func<AlfaDataSetRow, bool> selectRolesFilterRefs = (row) =>
             {
                 return rolesFilterRefs.Contains(row.Reference);
             };
-            Func<TorlafenDataSetRow, bool> selectGAFilterRefs = (row) =>
+            Func<AlfaDataSetRow, bool> selectGAFilterRefs = (row) =>
             {
                 return gaFilterRefs.Contains(row.Reference);
             };
-            Func<TorlafenDataSetRow, bool> selectIndiFilterRefs = (row) =>
+            Func<AlfaDataSetRow, bool> selectIndiFilterRefs = (row) =>
             {
                 return indFilterRefs.Contains(row.Reference);
             };
@@ -318,22 +318,22 @@ namespace PrideRen.DataWorkbench
             // whatever the source column type is.
             foreach (string colName in filteredRows.ColumnsNames)
             {
-                filteredCols.AddColumns(new TorlafenDataSetColumn(colName, typeof(string), "", null));
+                filteredCols.AddColumns(new AlfaDataSetColumn(colName, typeof(string), "", null));
             }
         }
         #endregion
     }
 
-    public static class TorlafenDataWorkbenchHelpers
+    public static class AlfaDataWorkbenchHelpers
     {
         private const string VAR_NAME = "DataWorkbench";
 
-        public static TorlafenDataWorkbench GetDataWorkbench(this ITorlafenView aView)
+        public static AlfaDataWorkbench GetDataWorkbench(this IAlfaView aView)
         {
-            return aView.Globals[VAR_NAME] as TorlafenDataWorkbench;
+            return aView.Globals[VAR_NAME] as AlfaDataWorkbench;
         }
 
-        public static void SetDataWorkbench(this ITorlafenView aView, TorlafenDataWorkbench dataWorkbench)
+        public static void SetDataWorkbench(this IAlfaView aView, AlfaDataWorkbench dataWorkbench)
         {
             aView.Globals[VAR_NAME] = dataWorkbench;
         }
@@ -342,7 +342,7 @@ namespace PrideRen.DataWorkbench
         /// Any exception raised while reading CurrentPerspective is swallowed and reported as "not
         /// a card view".
         /// </summary>
-        public static bool IsCardVisualization(TorlafenDataWorkbench dw)
+        public static bool IsCardVisualization(AlfaDataWorkbench dw)
         {
             try
             {
@@ -362,10 +362,10 @@ namespace PrideRen.DataWorkbench
 
     internal class DatasetClientSideSettingsManagerForDataWorkbench : IDatasetClientSideSettingsManager
     {
-        private readonly TorlafenDataWorkbench _dataWorkbench;
+        private readonly AlfaDataWorkbench _dataWorkbench;
         private readonly bool _shouldConsiderContextUpdates;
 
-        internal DatasetClientSideSettingsManagerForDataWorkbench(TorlafenDataWorkbench workbench, bool shouldConsiderContextUpdates)
+        internal DatasetClientSideSettingsManagerForDataWorkbench(AlfaDataWorkbench workbench, bool shouldConsiderContextUpdates)
         {
             _dataWorkbench = workbench;
             _shouldConsiderContextUpdates = shouldConsiderContextUpdates;
@@ -375,7 +375,7 @@ namespace PrideRen.DataWorkbench
         /// Both branches read the same per-perspective state. The only difference is that the
         /// context-aware manager returns null when the usage does not save runtime state.
         /// </summary>
-        public TorlafenDataSetImplementation.DatasetClientSideStateInternal? GetClientSideState(int iCulture)
+        public AlfaDataSetImplementation.DatasetClientSideStateInternal? GetClientSideState(int iCulture)
         {
             if (_shouldConsiderContextUpdates)
             {
@@ -402,7 +402,7 @@ namespace PrideRen.DataWorkbench
         /// A null state is passed through unchanged, which clears the stored state for the current
         /// perspective.
         /// </summary>
-        public void SaveClientSideState(TorlafenDataSetImplementation.DatasetClientSideStateInternal? clientSideState)
+        public void SaveClientSideState(AlfaDataSetImplementation.DatasetClientSideStateInternal? clientSideState)
         {
             if (clientSideState != null)
             {

@@ -5,26 +5,26 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.TorlafenDataSetImplementation;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.AlfaDataSetImplementation;
+using AlfaCore.DataWorkbench;
 using PrideRen.PresentationDataSet;
 using Newtonsoft.Json;
 
 namespace PrideRen.DataWorkbench
 {
-    public partial class TorlafenDataWorkbench
+    public partial class AlfaDataWorkbench
     {
         private bool bInsertIntoMainTableEnabled;
-        private Lazy<TorlafenQueryPropArray> _allVisibleColumns;
+        private Lazy<AlfaQueryPropArray> _allVisibleColumns;
 
         private const string viewNamePrefix = "DataWorkbench_View_";
 
-        public TorlafenModelSource MS { get; internal set; }
+        public AlfaModelSource MS { get; internal set; }
         public DataWorkbenchEditionManager EditManager { get; internal set; }
-        internal TorlafenQueryPropArray allIndicatorsTmp;
+        internal AlfaQueryPropArray allIndicatorsTmp;
         internal IDataWorkbenchSemanticHandler _semanticHandler;
-        internal TorlafenViewDef _viewDef;
+        internal AlfaViewDef _viewDef;
 
         public DataWorkbenchDef Def { get; internal set; }
         public DataWorkbenchConfig Cnfg { get; internal set; }
@@ -39,7 +39,7 @@ namespace PrideRen.DataWorkbench
 
         internal EvaluationManager evaluationManager;
         private readonly DataWorkbenchConfigurationHelper _configurationHelper;
-        private readonly Lazy<Dictionary<string, TorlafenQueryPropArray>> _rolesAndIndicatorsEntries;
+        private readonly Lazy<Dictionary<string, AlfaQueryPropArray>> _rolesAndIndicatorsEntries;
 
         public DataWorkbenchPerspectiveDef GetPerspective(DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType aType)
         {
@@ -49,7 +49,7 @@ namespace PrideRen.DataWorkbench
         public DataWorkbenchPerspectiveDef CurrentPerspective { get; internal set; }
 
         public bool HasFilteredRefs { get; set; }
-        internal TorlafenRefArray SecondaryRefs { get; set; }
+        internal AlfaRefArray SecondaryRefs { get; set; }
 
         public void RefreshPerspectiveChanged()
         {
@@ -94,7 +94,7 @@ namespace PrideRen.DataWorkbench
                         // The row number column is forced visible in both copies, so hiding or
                         // showing it never counts as a layout change.
                         DatasetColumnClientSideStateInternal? rowNumberColumnIni = initialDeep.Columns.ToList()
-                                .Find(c => c.Name == TorlafenDataSetInfo.num_rownumbercol_name);
+                                .Find(c => c.Name == AlfaDataSetInfo.num_rownumbercol_name);
 
                         if (rowNumberColumnIni != null)
                         {
@@ -102,7 +102,7 @@ namespace PrideRen.DataWorkbench
                         }
 
                         DatasetColumnClientSideStateInternal? rowNumberColumnCur = currentDeep.Columns.ToList()
-                                                          .Find(c => c.Name == TorlafenDataSetInfo.num_rownumbercol_name);
+                                                          .Find(c => c.Name == AlfaDataSetInfo.num_rownumbercol_name);
 
                         if (rowNumberColumnCur != null)
                         {
@@ -186,23 +186,23 @@ namespace PrideRen.DataWorkbench
         {
             return "DataWorkbench_DQ_DataSet_" + Def.Name;
         }
-        public static TorlafenDataWorkbench GetWorkbench(TorlafenView aView)
+        public static AlfaDataWorkbench GetWorkbench(AlfaView aView)
         {
-            return aView?.ViewDef?.OwnerTag as TorlafenDataWorkbench;
+            return aView?.ViewDef?.OwnerTag as AlfaDataWorkbench;
         }
 
-        TorlafenCore.GenericAttributeManager gaMgr;
-        public TorlafenCore.GenericAttributeManager GenericAttributeManager
+        AlfaCore.GenericAttributeManager gaMgr;
+        public AlfaCore.GenericAttributeManager GenericAttributeManager
         {
             get { return gaMgr; }
         }
 
-        public static TorlafenPropertyArray GetPropsFromPropertyArray(TorlafenModelSource ms, TorlafenQueryPropArray qPropArray)
+        public static AlfaPropertyArray GetPropsFromPropertyArray(AlfaModelSource ms, AlfaQueryPropArray qPropArray)
         {
-            TorlafenPropertyArray result = new TorlafenPropertyArray();
+            AlfaPropertyArray result = new AlfaPropertyArray();
             for (int i = 0; i < qPropArray.Count; i++)
             {
-                TorlafenQueryProperty qp = qPropArray[i];
+                AlfaQueryProperty qp = qPropArray[i];
                 // Only entries of type "Property" that resolve in the model source are kept; any
                 // other entry is skipped silently.
                 if (qp == null || qp.Type != "Property")
@@ -210,7 +210,7 @@ namespace PrideRen.DataWorkbench
                     continue;
                 }
 
-                TorlafenProperty prop = qp.GetProperty(ms);
+                AlfaProperty prop = qp.GetProperty(ms);
                 if (prop == null)
                 {
                     continue;
@@ -222,12 +222,12 @@ namespace PrideRen.DataWorkbench
             return result;
         }
 
-        public static TorlafenStrArray GetViewNamesForCalculatedProps(TorlafenModelSource ms, TorlafenQueryPropArray visibleColumns)
+        public static AlfaStrArray GetViewNamesForCalculatedProps(AlfaModelSource ms, AlfaQueryPropArray visibleColumns)
         {
             return GetPropsFromPropertyArray(ms, visibleColumns).GetViewNamesForCalculatedProps(ms);
         }
 
-        public static TorlafenQueryPropArray GetDataWorkbenchVisiblePropsForChartVisualizations(TorlafenModelSource ms, TorlafenDataWorkbench dwb)
+        public static AlfaQueryPropArray GetDataWorkbenchVisiblePropsForChartVisualizations(AlfaModelSource ms, AlfaDataWorkbench dwb)
         {
             try
             {
@@ -245,7 +245,7 @@ namespace PrideRen.DataWorkbench
             return null;
         }
 
-        public TorlafenQueryPropArray GetVisibleColumnsByCurrentPerspective(string aClassStName = null)
+        public AlfaQueryPropArray GetVisibleColumnsByCurrentPerspective(string aClassStName = null)
         {
             return GetVisibleColumnsByPerspective(CurrentPerspective, aClassStName);
         }
@@ -254,7 +254,7 @@ namespace PrideRen.DataWorkbench
         /// Removes calculated properties in place, walking backwards so that RemoveAt does not skip
         /// elements; the array passed in is changed and then returned.
         /// </summary>
-        private static TorlafenQueryPropArray GetVisibleColumnsRemoveCalculatedProps(TorlafenModelSource ms, TorlafenQueryPropArray visibleProps)
+        private static AlfaQueryPropArray GetVisibleColumnsRemoveCalculatedProps(AlfaModelSource ms, AlfaQueryPropArray visibleProps)
         {
             if (visibleProps == null)
             {
@@ -265,7 +265,7 @@ namespace PrideRen.DataWorkbench
             {
                 if (visibleProps[i].IsProperty)
                 {
-                    TorlafenProperty prop = visibleProps[i].GetProperty(ms);
+                    AlfaProperty prop = visibleProps[i].GetProperty(ms);
                     if (prop != null && prop.IsCalculated)
                     {
                         visibleProps.RemoveAt(i);
@@ -276,7 +276,7 @@ namespace PrideRen.DataWorkbench
             return visibleProps;
         }
 
-        private TorlafenQueryPropArray GetVisibleColumnsByPerspectiveBaseImpl([MaybeNull] DataWorkbenchPerspectiveDef perspective, [MaybeNull] string aClassStName = null)
+        private AlfaQueryPropArray GetVisibleColumnsByPerspectiveBaseImpl([MaybeNull] DataWorkbenchPerspectiveDef perspective, [MaybeNull] string aClassStName = null)
         {
             // Perspectives other than data set and data quality, such as charts, share one column
             // list that does not depend on the class.
@@ -302,24 +302,24 @@ namespace PrideRen.DataWorkbench
             // The first request for another known class builds its default columns and stores them
             // in the per-class map, so later calls return the same array instance. An unknown
             // class gets a new empty array each time, and nothing is stored.
-            TorlafenClassSettings classSett = MS.Solution.GetClassSettings(aClassStName, false);
+            AlfaClassSettings classSett = MS.Solution.GetClassSettings(aClassStName, false);
             if (classSett != null)
             {
-                TorlafenQueryPropArray props = GetDefaultProperties(true, aClassStName);
+                AlfaQueryPropArray props = GetDefaultProperties(true, aClassStName);
                 Cnfg.VisibleColumnsPerClass[aClassStName] = props;
 
                 return props;
             }
 
-            return new TorlafenQueryPropArray();
+            return new AlfaQueryPropArray();
         }
         
-        public virtual TorlafenQueryPropArray GetVisibleColumnsByPerspective([MaybeNull] DataWorkbenchPerspectiveDef perspective, [MaybeNull] string aClassStName = null)
+        public virtual AlfaQueryPropArray GetVisibleColumnsByPerspective([MaybeNull] DataWorkbenchPerspectiveDef perspective, [MaybeNull] string aClassStName = null)
         {
             return GetVisibleColumnsByPerspectiveBaseImpl(perspective, aClassStName);
         }
 
-        public static bool HasEmbeddedCaption(object viewObject, TorlafenModelSource ms, bool bInContentArea = true)
+        public static bool HasEmbeddedCaption(object viewObject, AlfaModelSource ms, bool bInContentArea = true)
         {
             try
             {
@@ -329,7 +329,7 @@ namespace PrideRen.DataWorkbench
                 {
                     // A full workbench is built only to read its configuration; whatever fails
                     // while building it is logged and the result is false.
-                    var aDataWorkbench = new TorlafenDataWorkbench(ms, dwbDef, bInContentArea);
+                    var aDataWorkbench = new AlfaDataWorkbench(ms, dwbDef, bInContentArea);
 
                     if (aDataWorkbench.Cnfg.IsCard())
                     { return true; }
@@ -344,7 +344,7 @@ namespace PrideRen.DataWorkbench
             return false;
         }
 
-        public static bool CurrentPerspectiveDataSet(object viewObject, TorlafenModelSource ms, bool bInContentArea = true)
+        public static bool CurrentPerspectiveDataSet(object viewObject, AlfaModelSource ms, bool bInContentArea = true)
         {
             if (!bInContentArea)
             { return false; }
@@ -355,7 +355,7 @@ namespace PrideRen.DataWorkbench
 
                 if (dwbDef != null)
                 {
-                    var aDataWorkbench = new TorlafenDataWorkbench(ms, dwbDef, bInContentArea);
+                    var aDataWorkbench = new AlfaDataWorkbench(ms, dwbDef, bInContentArea);
 
                     // Throws, and so returns false, when the workbench has no current perspective.
                     return aDataWorkbench.CurrentPerspective.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.DataSet;
@@ -369,7 +369,7 @@ namespace PrideRen.DataWorkbench
             return false;
         }
 
-        public TorlafenQueryPropArray AllAvailableColumns(bool bTranslateInstances, string aClassStName = "")
+        public AlfaQueryPropArray AllAvailableColumns(bool bTranslateInstances, string aClassStName = "")
         {
             return _configurationHelper.AllAvailableColumns(bTranslateInstances, EditManager.GetClassSettingsFromHash, aClassStName);
         }
@@ -458,9 +458,9 @@ namespace PrideRen.DataWorkbench
                 // with an empty reference. It is copied in, then its reference is reset to empty
                 // and its owner is set to the current user, so it counts as this user's unsaved
                 // copy.
-                if (TorlafenReference.IsNullOrEmpty(Cnfg.Reference))
+                if (AlfaReference.IsNullOrEmpty(Cnfg.Reference))
                 {
-                    var cnfg = MS.RuntimeDataWorkbenchManager.GetConfig(MS.DataWorkbenchManager, Def.Name, TorlafenReference.Empty);
+                    var cnfg = MS.RuntimeDataWorkbenchManager.GetConfig(MS.DataWorkbenchManager, Def.Name, AlfaReference.Empty);
                     if (cnfg == null)
                     {
                         Cnfg.VisibleColumns = GetDefaultProperties();
@@ -468,7 +468,7 @@ namespace PrideRen.DataWorkbench
                     else
                     {
                         XmlSerializableUtils.CopyTo(cnfg, Cnfg);
-                        Cnfg.Reference = TorlafenReference.Empty;
+                        Cnfg.Reference = AlfaReference.Empty;
                         Cnfg.Owner = MS.User.Reference;
                     }
                 }
@@ -491,7 +491,7 @@ namespace PrideRen.DataWorkbench
 
         public bool HasIndicatorsToRescan()
         {
-            TorlafenClass aClassObj = GetClass();
+            AlfaClass aClassObj = GetClass();
             if (aClassObj == null)
             {
                 return false;
@@ -534,25 +534,25 @@ namespace PrideRen.DataWorkbench
         {
             string strAns = "";
 
-            string strTrMsgIndRevaluated = Tr.Translate(TorlafenInfo.COM_MSG_IND_REVALUATED);
+            string strTrMsgIndRevaluated = Tr.Translate(AlfaInfo.COM_MSG_IND_REVALUATED);
             
-            TorlafenRefArray lrefs = GetCurrentMainReferences();
+            AlfaRefArray lrefs = GetCurrentMainReferences();
             if (lrefs.Count > 0)
             {
                 // get distinct evaluation class names of selected objects
-                TorlafenStrArray scdns = EditManager.EvManager.GetClassNamesForIndicatorComputation(lrefs);
+                AlfaStrArray scdns = EditManager.EvManager.GetClassNamesForIndicatorComputation(lrefs);
                 for (int i = 0; i < scdns.Count; i++)
                 {
                     string sec_tn = scdns[i], tn;
                     // Entries may have the form "class:suffix"; the class is looked up by the part
                     // before the colon, but the whole entry is passed on to the rescan.
-                    TorlafenStrArray v = new TorlafenStrArray(sec_tn, ":");
+                    AlfaStrArray v = new AlfaStrArray(sec_tn, ":");
                     tn = v[0];
-                    TorlafenClass cls_Obj = MS.FindClassByName(tn);
+                    AlfaClass cls_Obj = MS.FindClassByName(tn);
                     if (cls_Obj == null)
                         continue;
                     // Compute indicators
-                    string strAns2 = EvaluationManager.ExecuteRescanIndicatorsFlexAsync(new TorlafenRefArray(string.Join(",", lrefs.Where(e => e.ClassId == cls_Obj.Id).ToList()), ','), MS, sec_tn);
+                    string strAns2 = EvaluationManager.ExecuteRescanIndicatorsFlexAsync(new AlfaRefArray(string.Join(",", lrefs.Where(e => e.ClassId == cls_Obj.Id).ToList()), ','), MS, sec_tn);
                     // Only the first non-empty answer is kept; later answers are discarded.
                     if (string.IsNullOrEmpty(strAns))
                     {

@@ -1,5 +1,5 @@
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 
 namespace PrideRen.DesignSupport
@@ -8,18 +8,18 @@ namespace PrideRen.DesignSupport
     /// Each Create call builds a new manager over the model source of the current user session, not
     /// the administrative one.
     /// </summary>
-    internal class DefaultTorlafenAssistantManagerFactory : ITorlafenAssistantManagerFactory
+    internal class DefaultAlfaAssistantManagerFactory : IAlfaAssistantManagerFactory
     {
         private readonly IUserSessionModelSourceAccessor _userSessionModelSourceAccessor;
 
-        public DefaultTorlafenAssistantManagerFactory(IUserSessionModelSourceAccessor userSessionModelSourceAccessor)
+        public DefaultAlfaAssistantManagerFactory(IUserSessionModelSourceAccessor userSessionModelSourceAccessor)
         {
             _userSessionModelSourceAccessor = userSessionModelSourceAccessor;
         }
 
-        public TorlafenAssistantManager Create()
+        public AlfaAssistantManager Create()
         {
-            return new TorlafenAssistantManager(_userSessionModelSourceAccessor.UserModelSource);
+            return new AlfaAssistantManager(_userSessionModelSourceAccessor.UserModelSource);
         }
     }
 }

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 
 using System.Collections.Specialized;
 using System.Web;
@@ -9,9 +9,9 @@ namespace PrideRen.DesignSupport
 {
     internal class DesignContextCreatorServiceImpl : IDesignContextCreatorService
     {
-        private readonly ITorlafenClassInstancesService _torlafenClassInstancesService;
-        private readonly ITorlafenClassesService _torlafenClassesService;
-        private readonly ITorlafenTransactionsService _torlafenTransactionsService;
+        private readonly IAlfaClassInstancesService _alfaClassInstancesService;
+        private readonly IAlfaClassesService _alfaClassesService;
+        private readonly IAlfaTransactionsService _alfaTransactionsService;
 
         /// <summary>
         /// All three services come from the one administrative model source, so the token is
@@ -22,11 +22,11 @@ namespace PrideRen.DesignSupport
                    msAccessor.AdministrativeModelSource,
                    msAccessor.AdministrativeModelSource)
         { }
-        public DesignContextCreatorServiceImpl(ITorlafenClassInstancesService torlafenClassInstancesService, ITorlafenClassesService torlafenClassesService, ITorlafenTransactionsService torlafenTransactionsService)
+        public DesignContextCreatorServiceImpl(IAlfaClassInstancesService alfaClassInstancesService, IAlfaClassesService alfaClassesService, IAlfaTransactionsService alfaTransactionsService)
         {
-            _torlafenClassInstancesService = torlafenClassInstancesService;
-            _torlafenClassesService = torlafenClassesService;
-            _torlafenTransactionsService = torlafenTransactionsService;
+            _alfaClassInstancesService = alfaClassInstancesService;
+            _alfaClassesService = alfaClassesService;
+            _alfaTransactionsService = alfaTransactionsService;
         }
 
         /// <summary>
@@ -54,27 +54,27 @@ namespace PrideRen.DesignSupport
         /// </summary>
         private string CreateAndStoreStoreDesignToken()
         {
-            var cl = _torlafenClassesService.FindClassByName(DesignContextDefinitions.DesignTMPClassName);
+            var cl = _alfaClassesService.FindClassByName(DesignContextDefinitions.DesignTMPClassName);
             if(cl == null)
             {
-                throw new TorlafenCoreException(Tr.Translate("The class has not been found: ") + DesignContextDefinitions.DesignTMPClassName);
+                throw new AlfaCoreException(Tr.Translate("The class has not been found: ") + DesignContextDefinitions.DesignTMPClassName);
             }
             // The in-memory transaction is committed only when allGood is set; a failure while
             // creating or writing the instance rolls it back and the exception still propagates.
-            _torlafenTransactionsService.StartInMemoryTransaction(true);
-            var token = TorlafenGuid.New();
+            _alfaTransactionsService.StartInMemoryTransaction(true);
+            var token = AlfaGuid.New();
             var allGood = false;
             try
             {
                 var instance = cl.Reference.IsEmpty ?
-                    _torlafenClassInstancesService.CreateInstance(cl) :
-                    _torlafenClassInstancesService.GetInstanceForUpdate(cl.Reference);
+                    _alfaClassInstancesService.CreateInstance(cl) :
+                    _alfaClassInstancesService.GetInstanceForUpdate(cl.Reference);
                 instance.PutValue(DesignContextDefinitions.ContextTokenClassPropName, token);
                 allGood = true;
             }
             finally
             {
-                _torlafenTransactionsService.EndInMemoryTransaction(allGood);
+                _alfaTransactionsService.EndInMemoryTransaction(allGood);
             }
             return token;
         }

@@ -8,7 +8,7 @@ namespace PrideRen.DesignSupport
     {
         internal static readonly string IsDesignPageParamName = "IsDesignPage";
         internal static readonly string ParamContextArgs = "ContextArgs";
-        internal static readonly string DesignTMPClassName = "TORLAFEN_DESIGN_TMP";
+        internal static readonly string DesignTMPClassName = "ALFA_DESIGN_TMP";
         public static readonly string ParamUserName = "UserName";
         public static readonly string Runtime_ApplicationParamName = "Design_RunApplication";
         public static readonly string UserprofileParamName = "UserProfile";

@@ -1,6 +1,6 @@
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices.Exceptions;
-using TorlafenCore.Extensions;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices.Exceptions;
+using AlfaCore.Extensions;
 
 using PrideRen.Infrastructure;
 
@@ -15,10 +15,10 @@ namespace PrideRen.DesignSupport
 {
     internal class DesignProviderServiceImpl : IDesignProviderService
     {
-        private readonly TorlafenUrlManager _urlManager;
+        private readonly AlfaUrlManager _urlManager;
         private readonly ILoginLogoutProcessor _loginLogoutProcessor;
 
-        public DesignProviderServiceImpl(TorlafenUrlManager urlManager, ILoginLogoutProcessor loginLogoutProcessor)
+        public DesignProviderServiceImpl(AlfaUrlManager urlManager, ILoginLogoutProcessor loginLogoutProcessor)
         {
             _urlManager = urlManager;
             _loginLogoutProcessor = loginLogoutProcessor;
@@ -27,7 +27,7 @@ namespace PrideRen.DesignSupport
         /// With no run-application parameter the event comes from the return URL; when one is
         /// present, default navigation is used instead.
         /// </summary>
-        public PresentationEvent CreateDesignPresentationEvent(BrowserRequestEvent ev, TorlafenPresentationManager pm)
+        public PresentationEvent CreateDesignPresentationEvent(BrowserRequestEvent ev, AlfaPresentationManager pm)
         {
             var fromUrl = ev.QueryString;
             var dict = _urlManager.DecryptAndParseQueryString(fromUrl);
@@ -91,7 +91,7 @@ namespace PrideRen.DesignSupport
             {
                 if (!IsDesignContextValid(session.UserModelSource, contextStr))
                 {
-                    throw new TorlafenException(QuanoLix.TorlafenError.INVALID_PARAM_VALUE_ERROR);
+                    throw new AlfaException(QuanoLix.AlfaError.INVALID_PARAM_VALUE_ERROR);
                 }
             }
             catch (System.Exception)
@@ -115,9 +115,9 @@ namespace PrideRen.DesignSupport
         /// The check deletes the matching row, so each token can be used once: a second login with
         /// it finds no row and fails.
         /// </summary>
-        private bool IsDesignContextValid(TorlafenModelSource userMs, string contextToken)
+        private bool IsDesignContextValid(AlfaModelSource userMs, string contextToken)
         {
-            var sql = new TorlafenDeleteSql(DesignContextDefinitions.DesignTMPClassName) { DeleteRelations = false, Where = $"{DesignContextDefinitions.ContextTokenClassPropName} = '{contextToken.EscapeSqlString()}'" };
+            var sql = new AlfaDeleteSql(DesignContextDefinitions.DesignTMPClassName) { DeleteRelations = false, Where = $"{DesignContextDefinitions.ContextTokenClassPropName} = '{contextToken.EscapeSqlString()}'" };
             return userMs.ExecuteCommandSqlDirect(sql) > 0;
         }
     }

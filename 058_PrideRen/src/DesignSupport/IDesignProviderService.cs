@@ -13,6 +13,6 @@ namespace PrideRen.DesignSupport
     /// <summary>
     /// Turns a browser request into a presentation event tied to the given manager.
     /// </summary>
-    PresentationEvent CreateDesignPresentationEvent(BrowserRequestEvent ev, TorlafenPresentationManager pm);
+    PresentationEvent CreateDesignPresentationEvent(BrowserRequestEvent ev, AlfaPresentationManager pm);
   }
 }

@@ -1,12 +1,12 @@
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.DesignSupport
 {
   /// <summary>
   /// Each call to Create yields the assistant manager that a caller will use.
   /// </summary>
-  public interface ITorlafenAssistantManagerFactory
+  public interface IAlfaAssistantManagerFactory
   {
-    TorlafenAssistantManager Create();
+    AlfaAssistantManager Create();
   }
 }

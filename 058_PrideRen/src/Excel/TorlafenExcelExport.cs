@@ -1,7 +1,7 @@
 using System;
 using FlexCel.Core;
 using FlexCel.XlsAdapter;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.IO;
 using Syncfusion.Calculate;
@@ -16,7 +16,7 @@ namespace PrideRen.Excel
 	/// </summary>
 	public delegate object GetExcelCellData(int aRow, int aCol);
 
-	public class TorlafenExcelExport
+	public class AlfaExcelExport
 	{
 		/// <summary>
 		/// A new workbook is only created by NewFile in Export. One instance reuses the same
@@ -30,19 +30,19 @@ namespace PrideRen.Excel
 
 		private string error = "";
 
-		public TorlafenExcelExport()
+		public AlfaExcelExport()
 		{
 		}
 
-		public TorlafenExcelExport(int aRowCount, int aColCount)
+		public AlfaExcelExport(int aRowCount, int aColCount)
 		{
 			rowCount = aRowCount;
 			colCount = aColCount;
 		}
 
-		public static void CheckDataSet(TorlafenDataSet aDS)
+		public static void CheckDataSet(AlfaDataSet aDS)
 		{
-			if (TorlafenDataSet.IsNullOrEmpty(aDS))
+			if (AlfaDataSet.IsNullOrEmpty(aDS))
 			{
 				throw new PrideRenException(Tr.Translate("Data set is empty."));
 			}
@@ -110,7 +110,7 @@ namespace PrideRen.Excel
 			return Export(fileName, bShow, null);
 		}
 
-		public bool Export(string fileName, bool bShow, TorlafenViewSummary aViewSummary)
+		public bool Export(string fileName, bool bShow, AlfaViewSummary aViewSummary)
 		{
 			// Only an empty name is rejected here. Null or whitespace passes on to Save.
 			if (fileName == "")
@@ -175,21 +175,21 @@ namespace PrideRen.Excel
 			return true;
 		}              
 
-		private void ExportViewSummary(XlsFile xls, TorlafenViewSummary aViewSummary)
+		private void ExportViewSummary(XlsFile xls, AlfaViewSummary aViewSummary)
 		{
 			// The summary always goes on the last sheet, which is sheet 2 when a summary exists.
 			xls.ActiveSheet = xls.SheetCount;
 			xls.SheetName = Tr.Translate("Filter Summary");
 			
 			#region Caption adding
-			TorlafenViewSummaryItemArray items = aViewSummary.GetAllItems();			
+			AlfaViewSummaryItemArray items = aViewSummary.GetAllItems();			
 			xls.SetCellValue(1, 1, Tr.Translate("Caption"));
 			xls.SetCellValue(1, 2, Tr.Translate("Value"));
 			#endregion Caption adding
 
 			for (var i = 0; i < items.Count; i++)
 			{
-				TorlafenViewSummaryItem item = items[i];
+				AlfaViewSummaryItem item = items[i];
 				// Row 1 holds the caption headers, so item i goes to row i+2.
 				int n = i + 2;
 				// A non-empty item is written as a caption spanning both columns. A normal item
@@ -213,14 +213,14 @@ namespace PrideRen.Excel
 			}
 		}
 
-		public bool Export(string fileName, TorlafenDataSet ds, bool bShow)
+		public bool Export(string fileName, AlfaDataSet ds, bool bShow)
 		{
-			TorlafenDataSetArray dss = new TorlafenDataSetArray();
+			AlfaDataSetArray dss = new AlfaDataSetArray();
 			dss.Add(ds);
 			return Export(fileName, dss, bShow);
 		}
 
-		public bool Export(string fileName, TorlafenDataSetArray dss, bool bShow)
+		public bool Export(string fileName, AlfaDataSetArray dss, bool bShow)
 		{
 			if (fileName == "")
 			{
@@ -232,49 +232,49 @@ namespace PrideRen.Excel
 			xls.NewFile(dss.Count);
 			for (int i = 0; i < dss.Count; i++)
 			{
-				TorlafenDataSet ds = dss[i];
+				AlfaDataSet ds = dss[i];
 				// Default info must exist before GetEndColumns reads the visible column list.
 				ds.CreateDefaultInfo();
-				TorlafenDataSetColInfoArray columns = ds.Info.GetEndColumns();
+				AlfaDataSetColInfoArray columns = ds.Info.GetEndColumns();
 				xls.ActiveSheet = i + 1;
 				for (int r = 0; r < ds.Count; r++)
 				{
 					curRow = r + 1;
 					int curCol = 0;
-					TorlafenDataSetRow row = ds[r];
+					AlfaDataSetRow row = ds[r];
 					for (int c = 0; c < columns.Count; c++)
 					{
 						curCol = c + 1;
-						TorlafenDataSetColInfo col = columns[c];
-						TorlafenValue value = row[col.ColIndex];
+						AlfaDataSetColInfo col = columns[c];
+						AlfaValue value = row[col.ColIndex];
 
 						if (value.Defined())
 						{
 							switch (value.Type)
 							{
-								case TorlafenValueType.Date:
-								case TorlafenValueType.DateTime:
-								case TorlafenValueType.Timestamp:
+								case AlfaValueType.Date:
+								case AlfaValueType.DateTime:
+								case AlfaValueType.Timestamp:
 									DateTime dValue = (DateTime)value.Datum;
 									xls.SetCellValue(curRow, curCol, dValue);
 									break;
-								case TorlafenValueType.Percent:
-								case TorlafenValueType.RGB:
-								case TorlafenValueType.Text_Short:
-								case TorlafenValueType.Text_Long:
-								case TorlafenValueType.URL:
+								case AlfaValueType.Percent:
+								case AlfaValueType.RGB:
+								case AlfaValueType.Text_Short:
+								case AlfaValueType.Text_Long:
+								case AlfaValueType.URL:
 									string sValue = value.ToTranslatedString().Replace("\r\n", "\n");
 									xls.SetCellValue(curRow, curCol, sValue);
 									break;
-								case TorlafenValueType.Real:
+								case AlfaValueType.Real:
 									// The real value is rounded through an "N2" string and parsed
 									// back, giving 2 decimals: 3.14159 becomes 3.14. Group
 									// separators in N2 depend on the current culture, and the
 									// parse uses that same culture.
-									double rValue = Convert.ToDouble(((TorlafenRealValue)value).Datum.ToString("N2"));
+									double rValue = Convert.ToDouble(((AlfaRealValue)value).Datum.ToString("N2"));
 									xls.SetCellValue(curRow, curCol, rValue);
 									break;
-								case TorlafenValueType.Bool:
+								case AlfaValueType.Bool:
 									string bValue = string.Empty;
 									// A nonzero byte is written as "X" and false as an empty cell.
 									if ((byte)value.Datum > 0)
@@ -301,14 +301,14 @@ namespace PrideRen.Excel
 		}		
 	}
 
-	public class TorlafenExcelExportSyncfusion
+	public class AlfaExcelExportSyncfusion
 	{
 		/// <summary>
 		/// Holds the reason the last Export returned false. It is null until a check fails.
 		/// </summary>
 		public string Error {get; private set;}
 
-		public bool Export(string fileName, Func<int, int, object> dataProvider, int rowCount, int colCount, TorlafenViewSummaryItemArray aViewSummaryItems = null)
+		public bool Export(string fileName, Func<int, int, object> dataProvider, int rowCount, int colCount, AlfaViewSummaryItemArray aViewSummaryItems = null)
 		{
 			if (String.IsNullOrWhiteSpace(fileName))
 			{
@@ -348,7 +348,7 @@ namespace PrideRen.Excel
 			xls.Save(fileName);
 		}
 
-		private static bool HasViewSummary(TorlafenViewSummaryItemArray aViewSummaryItems)
+		private static bool HasViewSummary(AlfaViewSummaryItemArray aViewSummaryItems)
 		{
 			return (aViewSummaryItems != null && aViewSummaryItems.Count > 0);
 		}
@@ -388,7 +388,7 @@ namespace PrideRen.Excel
 				sheet[iRow + 1 ,iCol + 1].Text = sData;			
 		}
 
-		private void CreateWorkSheets(IApplication xls, TorlafenViewSummaryItemArray items)
+		private void CreateWorkSheets(IApplication xls, AlfaViewSummaryItemArray items)
 		{
 			int workSheets = HasViewSummary(items) ? 2 : 1;
 			CreateWorkSheets(xls, workSheets);
@@ -399,7 +399,7 @@ namespace PrideRen.Excel
 			xls.Workbooks.Create(workSheetsCount);
 		}		
 
-		private void ExportViewSummary(IApplication xls, TorlafenViewSummaryItemArray items)
+		private void ExportViewSummary(IApplication xls, AlfaViewSummaryItemArray items)
 		{
 			// Creating two worksheets in CreateWorkSheets guarantees that index 1 exists here.
 			IWorksheet sheet = xls.Worksheets[1];
@@ -417,7 +417,7 @@ namespace PrideRen.Excel
 
 			for (var i = 0; i < items.Count; i++)
 			{
-				TorlafenViewSummaryItem item = items[i];
+				AlfaViewSummaryItem item = items[i];
 				// ExportSingleCell adds 1 to the row, and the headers sit in row 1, so item i
 				// lands in row i+2. The Merge call uses one-based n+1 for that same row.
 				int n = i + 1;
@@ -439,14 +439,14 @@ namespace PrideRen.Excel
 			}
         }
 
-        public bool Export(string fileName, TorlafenDataSet ds, bool bShow)
+        public bool Export(string fileName, AlfaDataSet ds, bool bShow)
 		{
-			TorlafenDataSetArray dss = new TorlafenDataSetArray();
+			AlfaDataSetArray dss = new AlfaDataSetArray();
 			dss.Add(ds);
 			return Export(fileName, dss);
 		}
 
-		public bool Export(string fileName, TorlafenDataSetArray dss)
+		public bool Export(string fileName, AlfaDataSetArray dss)
 		{
 			if (string.IsNullOrWhiteSpace(fileName))
 			{
@@ -461,22 +461,22 @@ namespace PrideRen.Excel
 
 			for (int i = 0; i < dss.Count; i++)
 			{
-				TorlafenDataSet ds = dss[i];
+				AlfaDataSet ds = dss[i];
 				ds.CreateDefaultInfo();
-				TorlafenDataSetColInfoArray columns = ds.Info.GetEndColumns();
+				AlfaDataSetColInfoArray columns = ds.Info.GetEndColumns();
 
 				IWorksheet sheet = xls.Worksheets[i];
                 // Unlike the FlexCel version, a header row of column show names fills row 1, and
                 // data starts at row 2.
                 for (int c = 0; c < columns.Count; c++)
 				{
-					TorlafenDataSetColInfo col = columns[c];
+					AlfaDataSetColInfo col = columns[c];
 					ExportSingleCell(sheet, 0, c, col.ShowName);
 				}
 
 				for (int r = 0; r < ds.Count; r++)
 				{
-					TorlafenDataSetRow row = ds[r];
+					AlfaDataSetRow row = ds[r];
 					for (int c = 0; c < columns.Count; c++)
 					{
 						HandleSingleCell(c, r, columns, row, sheet);
@@ -488,10 +488,10 @@ namespace PrideRen.Excel
 			return true;
 		}		
 
-		private void HandleSingleCell(int iCol, int iRow, TorlafenDataSetColInfoArray columns, TorlafenDataSetRow aRow, IWorksheet activeSheet)
+		private void HandleSingleCell(int iCol, int iRow, AlfaDataSetColInfoArray columns, AlfaDataSetRow aRow, IWorksheet activeSheet)
 		{
-			TorlafenDataSetColInfo col = columns[iCol];
-			TorlafenValue value = aRow[col.ColIndex];
+			AlfaDataSetColInfo col = columns[iCol];
+			AlfaValue value = aRow[col.ColIndex];
 			// The row is shifted by one to leave room for the header, and ExportSingleCell adds
 			// another 1. Data row 0 therefore lands in row 2.
 			int n = iRow + 1;
@@ -501,28 +501,28 @@ namespace PrideRen.Excel
 			{
 				switch (value.Type)
 				{
-					case TorlafenValueType.Date:
-					case TorlafenValueType.DateTime:
-					case TorlafenValueType.Timestamp:
+					case AlfaValueType.Date:
+					case AlfaValueType.DateTime:
+					case AlfaValueType.Timestamp:
 					{
 						DateTime dValue = (DateTime)value.Datum;
 						ExportSingleCell(activeSheet, n, m, dValue);
 					}
 					break;
-					case TorlafenValueType.Percent:
-					case TorlafenValueType.RGB:
-					case TorlafenValueType.Text_Short:
-					case TorlafenValueType.Text_Long:
-					case TorlafenValueType.URL:
+					case AlfaValueType.Percent:
+					case AlfaValueType.RGB:
+					case AlfaValueType.Text_Short:
+					case AlfaValueType.Text_Long:
+					case AlfaValueType.URL:
 					{
 						string sValue = value.ToTranslatedString().Replace("\r\n", "\n");
 						ExportSingleCell(activeSheet, n, m, sValue);
 					}
 					break;
-					case TorlafenValueType.Real:
+					case AlfaValueType.Real:
 					{
 						double rValue;
-						double oRValueToStr = ((TorlafenRealValue)value).Datum;
+						double oRValueToStr = ((AlfaRealValue)value).Datum;
 							// Rounded to 2 decimals, as in the FlexCel export. It then passes
 							// through Convert.ToString and Double.TryParse, so it ends up as
 							// Value2.
@@ -531,7 +531,7 @@ namespace PrideRen.Excel
 
 					}
 					break;
-					case TorlafenValueType.Bool:
+					case AlfaValueType.Bool:
 					{
 						string bValue = string.Empty;
 						if ((byte)value.Datum > 0)

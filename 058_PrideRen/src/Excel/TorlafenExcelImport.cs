@@ -2,24 +2,24 @@ using System;
 using System.IO;
 using FlexCel.Core;
 using FlexCel.XlsAdapter;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using Syncfusion.XlsIO;
 using Syncfusion.Calculate;
 
 namespace PrideRen.Excel
 {
-	public class TorlafenExcelImport
+	public class AlfaExcelImport
 	{
 		private XlsFile xls = new XlsFile(false);
-		private TorlafenDataSet ds = new TorlafenDataSet();
+		private AlfaDataSet ds = new AlfaDataSet();
 		private int colHeaderRow = 1;
 		
-		public TorlafenExcelImport()
+		public AlfaExcelImport()
 		{
 		}
 
-		public TorlafenDataSet ReadDataSet(string aFileName)
+		public AlfaDataSet ReadDataSet(string aFileName)
 		{   
 			// A missing file does not throw. The data set is then built from an empty workbook, so
 			// it has no columns and no rows.
@@ -48,7 +48,7 @@ namespace PrideRen.Excel
 			if (!isNonEmptyRow)
 				return;
 		
-			TorlafenDataSetRow newRow = ds.AddEmptyRow();
+			AlfaDataSetRow newRow = ds.AddEmptyRow();
 
 			// Cell j+1 is read into data set column j. This assumes the header row has no blank
 			// cells, because blank headers are skipped in BuildDS and would shift later columns.
@@ -86,7 +86,7 @@ namespace PrideRen.Excel
 				string cellAsString = cell.ToString();
 
 				if (!string.IsNullOrEmpty(cellAsString))
-					ds.AddColumn(cellAsString, TorlafenValueType.Text_Short, false);
+					ds.AddColumn(cellAsString, AlfaValueType.Text_Short, false);
 			}
 		}
 		
@@ -137,10 +137,10 @@ namespace PrideRen.Excel
 		}
 	}
 
-	public class TorlafenExcelImportSyncfusion
+	public class AlfaExcelImportSyncfusion
 	{
 		private const int colHeaderRow = 1;
-		public TorlafenDataSet ReadDataSet(string aFileName)
+		public AlfaDataSet ReadDataSet(string aFileName)
 		{
 			using var excelEngine = new ExcelEngine();
 			var xls = excelEngine.Excel;
@@ -156,7 +156,7 @@ namespace PrideRen.Excel
 			}
 			
 			var sheet = xls.ActiveSheet ?? xls.Worksheets[0];
-			var ds = new TorlafenDataSet();
+			var ds = new AlfaDataSet();
 			BuildDS(ds, sheet);
 
 			// Rows.Length is taken as the last row to read, counting from row 2 after the header.
@@ -171,11 +171,11 @@ namespace PrideRen.Excel
 			return ds;
 		}
 
-		private static void ImportRow(int row, int columns, IWorksheet sheet, TorlafenDataSet ds)
+		private static void ImportRow(int row, int columns, IWorksheet sheet, AlfaDataSet ds)
 		{
 			// Unlike the FlexCel import, every row gets a data set row, even when all its cells
 			// are empty.
-			TorlafenDataSetRow newRow = ds.AddEmptyRow();
+			AlfaDataSetRow newRow = ds.AddEmptyRow();
 
 			for (int j = 1; j <= columns; j++)
 			{
@@ -191,7 +191,7 @@ namespace PrideRen.Excel
 				newRow.Values[j - 1].Set(sVal);
 			}
 		}
-		private void BuildDS(TorlafenDataSet ds, IWorksheet sheet)
+		private void BuildDS(AlfaDataSet ds, IWorksheet sheet)
 		{
 			int row = colHeaderRow;
 			int count = sheet.Columns.Length;
@@ -206,7 +206,7 @@ namespace PrideRen.Excel
 				string cellAsString = cell.ToString();
 
 				if (!string.IsNullOrEmpty(cellAsString))
-					ds.AddColumn(cellAsString, TorlafenValueType.Text_Short, false);
+					ds.AddColumn(cellAsString, AlfaValueType.Text_Short, false);
 			}
 		}
 	}

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 using System;
 using System.Collections.Generic;
@@ -8,13 +8,13 @@ using System.Runtime.Serialization;
 
 namespace PrideRen.Exceptions
 {
-    public class PropertyRangeValidationException : TorlafenSolutionException
+    public class PropertyRangeValidationException : AlfaSolutionException
     {
         /// <summary>
         /// The failed values are copied into new arrays, so later changes to the caller's sequences
         /// do not reach the exception; a null sequence throws here.
         /// </summary>
-        public PropertyRangeValidationException(TorlafenValueType typeOfFailedValues, IEnumerable<InvalidRange> invalidRangeValues, String message = null)
+        public PropertyRangeValidationException(AlfaValueType typeOfFailedValues, IEnumerable<InvalidRange> invalidRangeValues, String message = null)
             : base(message)
         {
             TypeOfFailedValues = typeOfFailedValues;
@@ -27,9 +27,9 @@ namespace PrideRen.Exceptions
             // default after deserialization.
             FailedObects = (InvalidRange[])info.GetValue(nameof(FailedObects), typeof(InvalidRange[])) ?? Array.Empty<InvalidRange>();
         }
-        public TorlafenValueType TypeOfFailedValues { get; init; }
+        public AlfaValueType TypeOfFailedValues { get; init; }
         public InvalidRange[] FailedObects { get; init; }
 
-        public record InvalidRange(TorlafenReference InstanceReference, object[] InvalidValues);
+        public record InvalidRange(AlfaReference InstanceReference, object[] InvalidValues);
     }
 }

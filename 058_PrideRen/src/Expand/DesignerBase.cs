@@ -1,10 +1,10 @@
 using QuanoLix;
 using System.Collections.Generic;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Text.RegularExpressions;
 using System.Reflection;
-using TorlafenCore.ClassModelDefs;
+using AlfaCore.ClassModelDefs;
 
 namespace PrideRen.Expand
 {
@@ -19,15 +19,15 @@ namespace PrideRen.Expand
     /// Base for designers that pair an explorer tree with a property grid; state records which node
     /// to refresh and whether to focus the selection.
     /// </summary>
-    public abstract class WebDesignerBase : TorlafenPresentationObject
+    public abstract class WebDesignerBase : AlfaPresentationObject
     {
         protected string settingsKey = "";
 
-        protected TorlafenExplorer explorer;
-        protected TorlafenPresentationPropertyGrid grid;
-        public TorlafenControl GridControl;
+        protected AlfaExplorer explorer;
+        protected AlfaPresentationPropertyGrid grid;
+        public AlfaControl GridControl;
         protected WebDesignerState state;
-        protected TorlafenExplNode searchNode;
+        protected AlfaExplNode searchNode;
         public abstract string GetExpandCaption();
 
         public WebDesignerBase()
@@ -37,7 +37,7 @@ namespace PrideRen.Expand
             state = CreateState();
         }
 
-        public WebDesignerBase(TorlafenView aView, TorlafenControl aControl)
+        public WebDesignerBase(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
             state = CreateState();
@@ -67,13 +67,13 @@ namespace PrideRen.Expand
                 yield return grid;
         }
 
-        public TorlafenExplorer Explorer
+        public AlfaExplorer Explorer
         {
             get { return explorer; }
             set { explorer = value; }
         }
 
-        public TorlafenPresentationPropertyGrid Grid
+        public AlfaPresentationPropertyGrid Grid
         {
             get { return grid; }
             set { grid = value; }
@@ -100,7 +100,7 @@ namespace PrideRen.Expand
             get { return ms.ExpandManager.IsExpand; }
         }
 
-        public TorlafenExplNode SelectedNode
+        public AlfaExplNode SelectedNode
         {
             get { return explorer.SelectedNode; }
             set { explorer.SelectedNode = value; }
@@ -127,7 +127,7 @@ namespace PrideRen.Expand
             ms.ExpandManager.SetChanges(anObj);
         }
 
-        public TorlafenClassModelDesignManager MMManager
+        public AlfaClassModelDesignManager MMManager
         {
             get { return ms.ExpandManager.ClassModelManager; }
         }
@@ -136,29 +136,29 @@ namespace PrideRen.Expand
         {
         }
 
-        public TorlafenExplNode GetTreeNodeById(string aNodeId)
+        public AlfaExplNode GetTreeNodeById(string aNodeId)
         {
             if (explorer == null || explorer.RootNode == null)
                 return null;
 
-            return ((TorlafenExplNode)explorer.RootNode).FindNodeById(aNodeId);
+            return ((AlfaExplNode)explorer.RootNode).FindNodeById(aNodeId);
         }
 
-        protected virtual TorlafenExplNode GetNodeByEvent(PresentationEvent ev)
+        protected virtual AlfaExplNode GetNodeByEvent(PresentationEvent ev)
         {
             // The node id arrives in ev.Arg; nodes without a Tag are treated as not found.
             string nodeId = ev.Arg as string;
             if (string.IsNullOrEmpty(nodeId))
                 return null;
 
-            TorlafenExplNode node = GetTreeNodeById(nodeId);
+            AlfaExplNode node = GetTreeNodeById(nodeId);
             if (node == null || node.Tag == null)
                 return null;
 
             return node;            
         }
 
-        protected virtual void SelectNode(TorlafenExplNode aNode)
+        protected virtual void SelectNode(AlfaExplNode aNode)
         {
             SelectedNode = aNode;
             state.Node = aNode;
@@ -175,7 +175,7 @@ namespace PrideRen.Expand
                     // example "Name (SomeClass)".
                     if (ms.ExpandManager.IsDeveloper && grid.SelectedObject != null)
                     {
-                        string className = ((TorlafenObjDescriptor)grid.SelectedObject).TemplateClassName;
+                        string className = ((AlfaObjDescriptor)grid.SelectedObject).TemplateClassName;
                         caption = caption + " (" + className + ")";
                     }
                 }
@@ -184,7 +184,7 @@ namespace PrideRen.Expand
             }
         }
 
-        public virtual void SetPropertyGridObject(TorlafenExplNode aNode)
+        public virtual void SetPropertyGridObject(AlfaExplNode aNode)
         {
         }
 
@@ -195,7 +195,7 @@ namespace PrideRen.Expand
         public virtual void ToggleNode(PresentationEvent ev)
         {
             state.Clear();
-            TorlafenExplNode node = GetNodeByEvent(ev);
+            AlfaExplNode node = GetNodeByEvent(ev);
             if (node == null)
                 return;
 
@@ -224,7 +224,7 @@ namespace PrideRen.Expand
             {
                 case "CmClipboard":
                     {
-                        this.CreateEditEvent(e, cmd, TorlafenViewType.TextEditor.ToString());
+                        this.CreateEditEvent(e, cmd, AlfaViewType.TextEditor.ToString());
                         string szText = ms.ExpandManager.Clipboard;
                         if (szText == null)
                             szText = "";
@@ -241,14 +241,14 @@ namespace PrideRen.Expand
             }
         }
 
-        protected TorlafenExplNode FindNode(TorlafenExplNode aStartNode, object anObj)
+        protected AlfaExplNode FindNode(AlfaExplNode aStartNode, object anObj)
         {
             return aStartNode.FindNode(anObj);
         }
 
-        protected TorlafenExplNode ReplaceNodeTag(TorlafenExplNode aStartNode, object anObj, object aNewTagObj)
+        protected AlfaExplNode ReplaceNodeTag(AlfaExplNode aStartNode, object anObj, object aNewTagObj)
         {
-            TorlafenExplNode node = FindNode(aStartNode, anObj);
+            AlfaExplNode node = FindNode(aStartNode, anObj);
             if (node != null)
             {
                 node.Tag = aNewTagObj;
@@ -256,9 +256,9 @@ namespace PrideRen.Expand
             return node;
         }
 
-        protected void PrepareTreeUpdate(TorlafenExplNode aNodeToUpdate, object anObjToSelect)
+        protected void PrepareTreeUpdate(AlfaExplNode aNodeToUpdate, object anObjToSelect)
         {
-            TorlafenExplNode node = FindNode(aNodeToUpdate, anObjToSelect);
+            AlfaExplNode node = FindNode(aNodeToUpdate, anObjToSelect);
             if (node != null)
             {
                 SelectNode(node);
@@ -270,13 +270,13 @@ namespace PrideRen.Expand
         /// <summary>
         /// The XML is written to a memory stream, then rewound and read back as UTF-8 text.
         /// </summary>
-        protected string GetObjectXml(ITorlafenXmlSerializable anObj)
+        protected string GetObjectXml(IAlfaXmlSerializable anObj)
         {
             System.IO.MemoryStream m = null;
             try
             {
                 m = new System.IO.MemoryStream(1024);
-                TorlafenXmlWriter writer = new TorlafenXmlWriter(m, System.Text.Encoding.UTF8);
+                AlfaXmlWriter writer = new AlfaXmlWriter(m, System.Text.Encoding.UTF8);
                 writer.WriteStartDocument();
                 anObj.WriteXml(writer);
                 writer.WriteEndDocument();
@@ -314,7 +314,7 @@ namespace PrideRen.Expand
             {
                 case PresentationEventType.Explorer_SelectNode:
                     {
-                        TorlafenExplNode selnode = GetNodeByEvent(ev);
+                        AlfaExplNode selnode = GetNodeByEvent(ev);
                         if (selnode == null)
                             return;
 
@@ -327,7 +327,7 @@ namespace PrideRen.Expand
                     }
                 case PresentationEventType.Explorer_GetCntxMenu:
                     {
-                        TorlafenExplNode node = GetNodeByEvent(ev);
+                        AlfaExplNode node = GetNodeByEvent(ev);
                         if (node == null)
                             return;
 
@@ -338,7 +338,7 @@ namespace PrideRen.Expand
             }
         }
 
-        protected virtual WebDesignerMenu GetTreeNodeMenu(TorlafenExplNode aNode)
+        protected virtual WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
         {
             return new WebDesignerMenu();
         }
@@ -383,27 +383,27 @@ namespace PrideRen.Expand
             }
         }
 
-        public virtual void ExpandNode(TorlafenExplNode aNode)
+        public virtual void ExpandNode(AlfaExplNode aNode)
         {
             aNode.IsExpanded = true;
             if (aNode.HasSubNodes)
             {
                 for (int i = 0; i < aNode.Nodes.Count; i++)
                 {
-                    TorlafenExplNode childNode = aNode.Nodes[i];
+                    AlfaExplNode childNode = aNode.Nodes[i];
                     ExpandNode(childNode);
                 }
             }
         }
 
-        public virtual void CollapseNode(TorlafenExplNode aNode)
+        public virtual void CollapseNode(AlfaExplNode aNode)
         {
             aNode.IsExpanded = false;
             if (aNode.HasSubNodes)
             {
                 for (int i = 0; i < aNode.Nodes.Count; i++)
                 {
-                    TorlafenExplNode childNode = aNode.Nodes[i];
+                    AlfaExplNode childNode = aNode.Nodes[i];
                     CollapseNode(childNode);
                 }
             }
@@ -451,14 +451,14 @@ namespace PrideRen.Expand
                 // The start node itself is skipped the first time so repeated searches advance
                 // past the current match; siblings and parents' siblings are then checked
                 // including themselves.
-                TorlafenExplNode node = FindNode(searchNode, regex, bSelf);
+                AlfaExplNode node = FindNode(searchNode, regex, bSelf);
                 bSelf = false;
                 if (node != null)
                 {
                     SelectNode(node);
                     node.MakeVisible();
                     state.FocusSelection = true;
-                    state.Node = node.Root as TorlafenExplNode;
+                    state.Node = node.Root as AlfaExplNode;
                     searchNode = node;
                     bFound = true;
                     break;
@@ -483,17 +483,17 @@ namespace PrideRen.Expand
                 throw new PrideRenException(Tr.Translate("The specified text has not been found"));
         }
 
-        protected TorlafenExplNode GetParentNextNode(TorlafenExplNode aNode)
+        protected AlfaExplNode GetParentNextNode(AlfaExplNode aNode)
         {
             if (aNode.Parent == null)
                 return null;
-            TorlafenExplNode parentNode = aNode.Parent as TorlafenExplNode;
+            AlfaExplNode parentNode = aNode.Parent as AlfaExplNode;
             if (parentNode.NextNode != null)
                 return parentNode.NextNode;
             return GetParentNextNode(parentNode);
         }
 
-        protected virtual TorlafenExplNode FindNode(TorlafenExplNode aStartNode, Regex regex, bool bCheckSelf)
+        protected virtual AlfaExplNode FindNode(AlfaExplNode aStartNode, Regex regex, bool bCheckSelf)
         {
             if (bCheckSelf)
             {
@@ -505,8 +505,8 @@ namespace PrideRen.Expand
             {
                 for (int i = 0; i < aStartNode.Nodes.Count; i++)
                 {
-                    TorlafenExplNode childNode = aStartNode.Nodes[i];
-                    TorlafenExplNode node = FindNode(childNode, regex, true);
+                    AlfaExplNode childNode = aStartNode.Nodes[i];
+                    AlfaExplNode node = FindNode(childNode, regex, true);
                     if (node != null)
                         return node;
                 }
@@ -514,16 +514,16 @@ namespace PrideRen.Expand
             return null;
         }
 
-        protected void CreateAssistanMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        protected void CreateAssistanMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
         {
-            ITorlafenDesignLightInfo lightInfo = aNode.Tag as ITorlafenDesignLightInfo;
+            IAlfaDesignLightInfo lightInfo = aNode.Tag as IAlfaDesignLightInfo;
             if (lightInfo == null)
                 return;
 
             // In design light mode, nodes with no accessibility get no assistant menu item.
             if (IsDesignLightMode)
             {
-                if (lightInfo.Accessibility == TorlafenAccessibility.None)
+                if (lightInfo.Accessibility == AlfaAccessibility.None)
                 {
                     return;
                 }
@@ -584,7 +584,7 @@ namespace PrideRen.Expand
             // object to show.
             if (SelectedNode == null)
             {
-                SelectNode((TorlafenExplNode)explorer.RootNode);
+                SelectNode((AlfaExplNode)explorer.RootNode);
             }
         }
     }

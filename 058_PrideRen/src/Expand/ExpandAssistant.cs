@@ -1,6 +1,6 @@
-using TorlafenCore.Design;
+using AlfaCore.Design;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Expand
 {
@@ -10,7 +10,7 @@ namespace PrideRen.Expand
         /// Both properties have getters only and are never assigned, so they stay at their default
         /// values.
         /// </summary>
-        public TorlafenModelSource MS { get; }
-        public TorlafenCore.Design.ExpandModule.Designers DesignerType { get; }
+        public AlfaModelSource MS { get; }
+        public AlfaCore.Design.ExpandModule.Designers DesignerType { get; }
     }
 }

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design;
+using AlfaCore;
+using AlfaCore.Design;
 using MibeNor.ResourceProviders;
 using Microsoft.Extensions.DependencyInjection;
 using System;
@@ -23,12 +23,12 @@ namespace PrideRen.Expand
         /// <summary>
         /// Gets .Net TorlafenModelSource object
         /// </summary>
-        public TorlafenModelSource ModelSource
+        public AlfaModelSource ModelSource
         {
             get { return ms; }
         }
-        protected TorlafenModelSource ms;       
-        protected TorlafenInstance tmpInstance;
+        protected AlfaModelSource ms;       
+        protected AlfaInstance tmpInstance;
         protected WebDesignerState state;
 
         /// <summary>
@@ -41,21 +41,21 @@ namespace PrideRen.Expand
         /// Gets property grid descriptor object for specific node
         /// </summary>
         /// <param name="aNode">Explorer node</param>
-        public abstract TorlafenObjDescriptor GetPropertyGridDescriptor(TorlafenExplNode aNode);
+        public abstract AlfaObjDescriptor GetPropertyGridDescriptor(AlfaExplNode aNode);
 
         /// <summary>
         /// Processes property change of node object
         /// </summary>
         /// <param name="aNode">Changed node</param>
         /// <param name="pd">Changed property</param>
-        public abstract void OnNodeChanged(TorlafenExplNode aNode, TorlafenObjPropDescriptor pd);
+        public abstract void OnNodeChanged(AlfaExplNode aNode, AlfaObjPropDescriptor pd);
 
         /// <summary>
         /// Fills context menu of node
         /// </summary>
         /// <param name="aMenu">Context menu</param>
         /// <param name="aNode">Node which context menu is filled</param>
-        public abstract void FillContextMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode);
+        public abstract void FillContextMenu(WebDesignerMenu aMenu, AlfaExplNode aNode);
 
         /// <summary>
         /// Gets prompt of context menu command
@@ -74,12 +74,12 @@ namespace PrideRen.Expand
         /// </summary>
         /// <param name="files">Uploaded files</param>
         /// <param name="bReplace">True to replace content, false to merge</param>
-        protected abstract void MergeFromFile(TorlafenStrArray files, bool bReplace);
+        protected abstract void MergeFromFile(AlfaStrArray files, bool bReplace);
 
         /// <summary>
         /// Gets .Net TorlafenModelSource object
         /// </summary>
-        public TorlafenModelSource MS { get { return ms; } }
+        public AlfaModelSource MS { get { return ms; } }
 
         /// <summary>
         /// The message is translated once, when the designer is constructed.
@@ -89,7 +89,7 @@ namespace PrideRen.Expand
         /// <summary>
         /// Temp file names
         /// </summary>
-        protected TorlafenStrArray tmpFiles = new TorlafenStrArray();
+        protected AlfaStrArray tmpFiles = new AlfaStrArray();
 
         protected Design.ExpandModule.Designers _designerType = Design.ExpandModule.Designers.UNDEF;
 
@@ -102,7 +102,7 @@ namespace PrideRen.Expand
         /// Constructor of class
         /// </summary>
         /// <param name="ms">Model source is required for designer module to work with model and model elements programmably</param>
-        public ExpandDesigner(TorlafenModelSource ms, Design.ExpandModule.Designers aDesignerType)
+        public ExpandDesigner(AlfaModelSource ms, Design.ExpandModule.Designers aDesignerType)
         {
             this.ms = ms;
             _designerType = aDesignerType;
@@ -120,31 +120,31 @@ namespace PrideRen.Expand
         /// <summary>
         /// View object with controls definitions required by this inheritor, set when inheritor init is executed.
         /// </summary>
-        public TorlafenView View { get; set; }
+        public AlfaView View { get; set; }
 
         /// <summary>
         /// Gets Globals variables from view object, null value if view is not set.
         /// </summary>
-        public TorlafenGlobalVars Globals
+        public AlfaGlobalVars Globals
         {
             get { return View?.Globals; }
         }
         /// <summary>
         /// Design tree object, set when inheritor init is called.
         /// </summary>
-        public TorlafenPresentationDesignTree DesignTree { get; set; }
+        public AlfaPresentationDesignTree DesignTree { get; set; }
 
         /// <summary>
         /// Gets explorer object from design tree control (DesignTree), null value if DesignTree is not set.
         /// </summary>
-        public TorlafenExplorer Explorer
+        public AlfaExplorer Explorer
         {
             get { return DesignTree?.Explorer; }
         }
         /// <summary>
         /// Gets property grid object from design tree control (DesignTree).
         /// </summary>
-        public TorlafenPresentationPropertyGrid Grid
+        public AlfaPresentationPropertyGrid Grid
         {
             get { return DesignTree?.Grid; }
         }
@@ -152,7 +152,7 @@ namespace PrideRen.Expand
         /// <summary>
         /// Gets models source view manager
         /// </summary>
-        public TorlafenViewManager VM
+        public AlfaViewManager VM
         {
             get { return ms.ViewManager; }
         }
@@ -162,16 +162,16 @@ namespace PrideRen.Expand
         /// Inits DesignTree, Grid and DesignTree's desginer properties.
         /// </summary>
         /// <param name="torlafenPresentationDesignTree">Design tree object, needed to get required insight objects</param>
-        internal void Init(TorlafenPresentationDesignTree torlafenPresentationDesignTree)
+        internal void Init(AlfaPresentationDesignTree alfaPresentationDesignTree)
         {
             // Requires View to be set before Init; both controls are found by their fixed ids, and
             // a missing control throws.
-            TorlafenControl explc = View.FindControl(CNTRL_TREE) as TorlafenControl;
-            TorlafenControl gridc = torlafenPresentationDesignTree.DetailView.FindControl(CNTRL_GRID) as TorlafenControl;
+            AlfaControl explc = View.FindControl(CNTRL_TREE) as AlfaControl;
+            AlfaControl gridc = alfaPresentationDesignTree.DetailView.FindControl(CNTRL_GRID) as AlfaControl;
 
-            DesignTree = explc.PresentationObject as TorlafenPresentationDesignTree;
+            DesignTree = explc.PresentationObject as AlfaPresentationDesignTree;
             DesignTree.Designer = this;
-            DesignTree.Grid = gridc.PresentationObject as TorlafenPresentationPropertyGrid;
+            DesignTree.Grid = gridc.PresentationObject as AlfaPresentationPropertyGrid;
             DesignTree.GridControl = gridc;
         }
 
@@ -210,13 +210,13 @@ namespace PrideRen.Expand
         /// <summary>
         /// Gets or sets selected node in Explorer
         /// </summary>
-        public TorlafenExplNode SelectedNode { get { return Explorer.SelectedNode; } set { Explorer.SelectedNode = value; } }
+        public AlfaExplNode SelectedNode { get { return Explorer.SelectedNode; } set { Explorer.SelectedNode = value; } }
 
         /// <summary>
         /// Select node at explorer control, set property grid object to selected explorer node object and sets caption in property grid to selected node text. 
         /// </summary>
         /// <param name="aNode">Node to select</param>
-        public void SelectNode(TorlafenExplNode aNode)
+        public void SelectNode(AlfaExplNode aNode)
         {
             SelectedNode = aNode;
             SetPropertyGridObject(aNode);
@@ -226,7 +226,7 @@ namespace PrideRen.Expand
                 caption = aNode.Text;
                 if (ms.ExpandManager.IsDeveloper && Grid.SelectedObject != null)
                 {
-                    string s = ((TorlafenObjDescriptor)Grid.SelectedObject).TemplateClassName;
+                    string s = ((AlfaObjDescriptor)Grid.SelectedObject).TemplateClassName;
                     caption += " (" + s + ")";
                 }
             }
@@ -238,7 +238,7 @@ namespace PrideRen.Expand
         /// Display information about selected node in property grid
         /// </summary>
         /// <param name="aNode"></param>
-        public void SetPropertyGridObject(TorlafenExplNode aNode)
+        public void SetPropertyGridObject(AlfaExplNode aNode)
         {
             // The grid is cleared first so that a node without a descriptor leaves it empty
             // instead of showing the previous object.
@@ -247,26 +247,26 @@ namespace PrideRen.Expand
                 return;
 
             //Get property descriptor object for specific node
-            TorlafenObjDescriptor pd = GetPropertyGridDescriptor(aNode);
+            AlfaObjDescriptor pd = GetPropertyGridDescriptor(aNode);
             if (pd == null)
                 return;
 
             Grid.SelectedObject = pd;
             // Each call subscribes again to the descriptor it gets back; if the same descriptor
             // comes back, the handler is attached once more.
-            pd.OnMemberChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
-            pd.OnMethodChangeEvent += new TorlafenObjDescrEventHandler(OnNodeChanged);
+            pd.OnMemberChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
+            pd.OnMethodChangeEvent += new AlfaObjDescrEventHandler(OnNodeChanged);
 
         }        
 
         /// <summary>
         /// Notify designer that property grid value is being changed
         /// </summary>
-        public void OnNodeChanged(object sender, TorlafenDEventArgs e)
+        public void OnNodeChanged(object sender, AlfaDEventArgs e)
         {
             // Changes are applied to the node selected at the time the event fires, not to the
             // node the descriptor was created for.
-            TorlafenExplNode n = SelectedNode;
+            AlfaExplNode n = SelectedNode;
             OnNodeChanged(n, e.Property);
         }
 
@@ -276,13 +276,13 @@ namespace PrideRen.Expand
         /// <param name="aStartNode">Node to start search</param>
         /// <param name="anObj">Object to search in tree</param>
         /// <returns></returns>
-        protected TorlafenExplNode FindNode(TorlafenExplNode aStartNode, object anObj)
+        protected AlfaExplNode FindNode(AlfaExplNode aStartNode, object anObj)
         {
             return aStartNode.FindNode(anObj);
         }
-        protected TorlafenExplNode ReplaceNodeTag(TorlafenExplNode aStartNode, object anObj, object aNewTagObj)
+        protected AlfaExplNode ReplaceNodeTag(AlfaExplNode aStartNode, object anObj, object aNewTagObj)
         {
-            TorlafenExplNode aNode = FindNode(aStartNode, anObj);
+            AlfaExplNode aNode = FindNode(aStartNode, anObj);
             if (aNode != null)
                 aNode.Tag = aNewTagObj;
             return aNode;
@@ -292,9 +292,9 @@ namespace PrideRen.Expand
         /// </summary>
         /// <param name="aNodeToUpdate">Node where changes are done</param>
         /// <param name="anObjToSelect">Object which will be selected in node</param>
-        protected void PrepareTreeUpdate(TorlafenExplNode aNodeToUpdate, object anObjToSelect)
+        protected void PrepareTreeUpdate(AlfaExplNode aNodeToUpdate, object anObjToSelect)
         {
-            TorlafenExplNode selNode = FindNode(aNodeToUpdate, anObjToSelect);
+            AlfaExplNode selNode = FindNode(aNodeToUpdate, anObjToSelect);
             if (selNode != null)
             {
                 SelectNode(selNode);
@@ -319,9 +319,9 @@ namespace PrideRen.Expand
                 // Any editor type other than Undefined is opened as a dialog; the specific value
                 // passed is not forwarded.
                 if (edType == DefaultEditorType.Undefined)
-                    TorlafenPresentationObject.CreateEditEvent(ms, ev.PendingEvent, aBtnName, anEditorName, bOpenTransaction);
+                    AlfaPresentationObject.CreateEditEvent(ms, ev.PendingEvent, aBtnName, anEditorName, bOpenTransaction);
                 else
-                    TorlafenPresentationObject.CreateEditEvent(ms, ev.PendingEvent, aBtnName, anEditorName, bOpenTransaction, DefaultEditorType.Dialog);
+                    AlfaPresentationObject.CreateEditEvent(ms, ev.PendingEvent, aBtnName, anEditorName, bOpenTransaction, DefaultEditorType.Dialog);
             }
             catch (Exception ex)
             {
@@ -451,7 +451,7 @@ namespace PrideRen.Expand
         /// <param name="aMsg">Question message</param>
         public void ShowPrompt(PresentationEvent ev)
         {
-            ev.ActionInfo = new TorlafenActionInfo();
+            ev.ActionInfo = new AlfaActionInfo();
             ev.ActionInfo.Message = ev.Message;
             ev.Type = PresentationEventType.Explorer_Prompt_Show;
             ev.EventMessage = new EventMessage(ev.Message, MessageType.Question, MessageBoxButtons.YesNoCancel, "");
@@ -474,8 +474,8 @@ namespace PrideRen.Expand
             else
                 ms.UploadDownloadStorageTokens.Add(fileToken);
 
-            ev.ActionInfo = new TorlafenActionInfo(aCmd, ButtonOperation.DownloadOperation);
-            ev.ActionInfo.ResultFileInfo = new TorlafenActionInfo.ResultFileInformation(fileName, fileToken, true);
+            ev.ActionInfo = new AlfaActionInfo(aCmd, ButtonOperation.DownloadOperation);
+            ev.ActionInfo.ResultFileInfo = new AlfaActionInfo.ResultFileInformation(fileName, fileToken, true);
             ev.ActionInfo.NextOperation = ButtonOperation.DownloadOperation;
         }
         protected void CmMergeFromFile(PresentationEvent ev)
@@ -526,12 +526,12 @@ namespace PrideRen.Expand
             ev.NextEvent = new PresentationEvent(ev);
             ev.Type = PresentationEventType.Action;
             ev.SubType = ButtonOperation.UploadOperation;
-            TorlafenButton button = new TorlafenButton();
+            AlfaButton button = new AlfaButton();
             button.Name = aCmd;
             button.Operation = ButtonOperation.UploadOperation;
             // The upload itself runs without a transaction.
             button.Transaction = false;
-            ev.ActionInfo = new TorlafenActionInfo(button);
+            ev.ActionInfo = new AlfaActionInfo(button);
 
         }
     }
@@ -541,12 +541,12 @@ namespace PrideRen.Expand
     /// (one to present tree and second - detail view to show description about tree node) 
     /// and implements ExpandDesigner object with CNTRL_TREE and CNTRL_GRID identifiers.
     /// </summary>
-    public class ExpandDesignerViewDef : TorlafenViewDef
+    public class ExpandDesignerViewDef : AlfaViewDef
     {
         /// <summary>
         /// Gets or sets View definition, which represents content in tree control.
         /// </summary>
-        public TorlafenViewDef DetailViewDefinition { get; set; }
+        public AlfaViewDef DetailViewDefinition { get; set; }
         public ExpandDesignerViewDef()
         {
         }
@@ -572,7 +572,7 @@ namespace PrideRen.Expand
         /// microsoft.com/en-us/library/ms173154.aspx
         /// </summary>
         /// <returns></returns>
-        TorlafenModelSource MS { get; }
+        AlfaModelSource MS { get; }
         Design.ExpandModule.Designers DesignerType { get; }
 
 

@@ -1,6 +1,6 @@
-using TorlafenCore;
-using TorlafenCore.Design;
-using TorlafenCore.Design.ExpandModule;
+using AlfaCore;
+using AlfaCore.Design;
+using AlfaCore.Design.ExpandModule;
 
 namespace PrideRen.Expand
 {
@@ -9,6 +9,6 @@ namespace PrideRen.Expand
     /// </summary>
     public interface IExpandDesignerFactory
     {
-        ExpandDesignerViewDef CreateViewDef(TorlafenModelSource ms, Designers designerType);
+        ExpandDesignerViewDef CreateViewDef(AlfaModelSource ms, Designers designerType);
     }
 }

@@ -9,7 +9,7 @@ namespace PrideRen.Expand
   public interface IExpandDesignerTree : IExpandDesigner
   {
     IExpandDesignerTreeNode RootNode { get; set; }
-    ITorlafenPropertyGrid PropertyGrid { get; }
+    IAlfaPropertyGrid PropertyGrid { get; }
     void CreateRootNode();
     /// <summary>
     /// Optional tag defaults to null and image to an empty string, so callers may give only name

@@ -1,7 +1,7 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Design;
-using TorlafenCore.ClassModelDefs;
+using AlfaCore;
+using AlfaCore.Design;
+using AlfaCore.ClassModelDefs;
 using System;
 using System.Collections;
 using System.IO;
@@ -16,21 +16,21 @@ namespace PrideRen.Expand
     /// <summary>
     /// Base presentation object for advanced graphical design (mmDesigner and cmpDesigner)
     /// </summary>
-    public abstract class TorlafenPresentationDesigner : TorlafenPresentationObject
+    public abstract class AlfaPresentationDesigner : AlfaPresentationObject
     {
         /// <summary>
         /// Explorer object that has gaphical interface to represent objects (class model, user interfаce, assistants).
         /// </summary>
-        protected TorlafenExplorer explorer;
+        protected AlfaExplorer explorer;
 
         /// <summary>
         /// Property grid object that has gaphical interface to represent and edit object attribute values
         /// </summary>
-        protected TorlafenPresentationPropertyGrid grid;
+        protected AlfaPresentationPropertyGrid grid;
         /// <summary>
         /// Control object where property grid is located.
         /// </summary>
-        public TorlafenControl GridControl;
+        public AlfaControl GridControl;
         /// <summary>
         /// Object which stores information about current Designer state
         /// </summary>
@@ -38,7 +38,7 @@ namespace PrideRen.Expand
         /// <summary>
         /// Internal variable for tree search operation
         /// </summary>
-        protected TorlafenExplNode searchNode;
+        protected AlfaExplNode searchNode;
 
         /// <summary>
         /// Returns Expand module title
@@ -48,7 +48,7 @@ namespace PrideRen.Expand
         /// <summary>
         /// Create an instance.
         /// </summary>
-        public TorlafenPresentationDesigner()
+        public AlfaPresentationDesigner()
         {
              // The state object is created in both constructors so that event handlers can call
              // state.Clear() without a null check; subclasses supply their own state type through
@@ -61,7 +61,7 @@ namespace PrideRen.Expand
         /// </summary>
         /// <param name="aView">View object which contains the control</param>
         /// <param name="aControl">Control object which is represented by this presentation object</param>
-        public TorlafenPresentationDesigner(TorlafenView aView, TorlafenControl aControl): base(aView, aControl)
+        public AlfaPresentationDesigner(AlfaView aView, AlfaControl aControl): base(aView, aControl)
         {
             state = CreateState();
         }
@@ -114,11 +114,11 @@ namespace PrideRen.Expand
         /// <summary>
         /// Gets or sets Explorer object
         /// </summary>
-        public TorlafenExplorer Explorer { get { return explorer; } set { explorer = value; } }
+        public AlfaExplorer Explorer { get { return explorer; } set { explorer = value; } }
         /// <summary>
         /// Gets or sets Grid object
         /// </summary>
-        public TorlafenPresentationPropertyGrid Grid { get { return grid; } set { grid = value; } }
+        public AlfaPresentationPropertyGrid Grid { get { return grid; } set { grid = value; } }
         /// <summary>
         /// Gets or sets designer state object
         /// </summary>
@@ -140,7 +140,7 @@ namespace PrideRen.Expand
         /// <summary>
         /// Gets or sets selected node in Explorer
         /// </summary>
-        public TorlafenExplNode SelectedNode { get { return explorer.SelectedNode; } set { explorer.SelectedNode = value; } }
+        public AlfaExplNode SelectedNode { get { return explorer.SelectedNode; } set { explorer.SelectedNode = value; } }
 
         /// <summary>
         /// Returns name of Explorer object
@@ -181,7 +181,7 @@ namespace PrideRen.Expand
         /// <summary>
         /// Returns the Class model manager
         /// </summary>
-        public TorlafenClassModelDesignManager MMManager { get { return ms.ExpandManager.ClassModelManager; } }
+        public AlfaClassModelDesignManager MMManager { get { return ms.ExpandManager.ClassModelManager; } }
 
         /// <summary>
         /// Rescans designer content (Content Definition, User Interface, Process Maps)
@@ -194,7 +194,7 @@ namespace PrideRen.Expand
         /// </summary>
         /// <param name="aNodeId">Node identifier</param>
         /// <returns>.Net TorlafenExplorer UI node</returns>
-        public TorlafenExplNode GetTreeNodeById(string aNodeId)
+        public AlfaExplNode GetTreeNodeById(string aNodeId)
         {
             // Returns null rather than throwing when the explorer or its root has not been built
             // yet, for example before the first scan.
@@ -208,14 +208,14 @@ namespace PrideRen.Expand
         /// </summary>
         /// <param name="ev">Command event</param>
         /// <returns>Explorer node</returns>
-        protected virtual TorlafenExplNode GetNodeByEvent(PresentationEvent ev)
+        protected virtual AlfaExplNode GetNodeByEvent(PresentationEvent ev)
         {
             string aNodeId = ev.Arg as string;
             // A missing or empty node id in the event argument is treated as "no node", not as an
             // error.
             if (string.IsNullOrEmpty(aNodeId))  return null;
 
-            TorlafenExplNode DesignerNode = GetTreeNodeById(aNodeId);
+            AlfaExplNode DesignerNode = GetTreeNodeById(aNodeId);
             // Nodes without a Tag are rejected, since the handlers that follow work on the model
             // object stored in the Tag.
             if (DesignerNode == null || DesignerNode.Tag == null)
@@ -232,7 +232,7 @@ namespace PrideRen.Expand
         /// Override method if need to show additional elements in the property grid or additional actions are required.
         /// </summary>
         /// <param name="aNode">Node to select</param>
-        protected virtual void SelectNode(TorlafenExplNode aNode)
+        protected virtual void SelectNode(AlfaExplNode aNode)
         {
             // Selection is set in the explorer first and then recorded in the state, so the
             // browser redraws this node.
@@ -250,7 +250,7 @@ namespace PrideRen.Expand
                     // TorlafenObjDescriptor.
                     if (ms.ExpandManager.IsDeveloper && grid.SelectedObject != null)
                     {
-                        string s = ((TorlafenObjDescriptor)grid.SelectedObject).TemplateClassName;
+                        string s = ((AlfaObjDescriptor)grid.SelectedObject).TemplateClassName;
                         caption += " (" + s + ")";
                     }
                 }
@@ -263,7 +263,7 @@ namespace PrideRen.Expand
         /// Display information about selected node in property grid
         /// </summary>
         /// <param name="aNode"></param>
-        public virtual void SetPropertyGridObject(TorlafenExplNode aNode)
+        public virtual void SetPropertyGridObject(AlfaExplNode aNode)
         {
         }
 
@@ -284,7 +284,7 @@ namespace PrideRen.Expand
             // The state is reset first, so leftovers from an earlier request are never sent back
             // with this toggle.
             state.Clear();
-            TorlafenExplNode n = GetNodeByEvent(ev);
+            AlfaExplNode n = GetNodeByEvent(ev);
             if (n == null)
                 return;
 
@@ -334,7 +334,7 @@ namespace PrideRen.Expand
         /// <param name="aStartNode">Node from where to start search</param>
         /// <param name="anObj">Object to search in nodes</param>
         /// <returns>Explorer node</returns>
-        protected TorlafenExplNode FindNode(TorlafenExplNode aStartNode, object anObj) {
+        protected AlfaExplNode FindNode(AlfaExplNode aStartNode, object anObj) {
             return aStartNode.FindNode(anObj);
         }
 
@@ -345,9 +345,9 @@ namespace PrideRen.Expand
         /// <param name="anObj">Object to search in nodes</param>
         /// <param name="aNewTagObj">Object which replaces node tag of found node</param>
         /// <returns>Explorer node</returns>
-        protected TorlafenExplNode ReplaceNodeTag(TorlafenExplNode aStartNode, object anObj, object aNewTagObj)
+        protected AlfaExplNode ReplaceNodeTag(AlfaExplNode aStartNode, object anObj, object aNewTagObj)
         {
-            TorlafenExplNode aNode = FindNode(aStartNode, anObj);
+            AlfaExplNode aNode = FindNode(aStartNode, anObj);
             if(aNode != null)
                 aNode.Tag = aNewTagObj;
             return aNode;
@@ -357,9 +357,9 @@ namespace PrideRen.Expand
         /// </summary>
         /// <param name="aNodeToUpdate">Node which description needs to update</param>
         /// <param name="anObjToSelect">Object to search and select in nodes</param>
-        protected void PrepareTreeUpdate(TorlafenExplNode aNodeToUpdate, object anObjToSelect)
+        protected void PrepareTreeUpdate(AlfaExplNode aNodeToUpdate, object anObjToSelect)
         {
-            TorlafenExplNode selNode = FindNode(aNodeToUpdate, anObjToSelect);
+            AlfaExplNode selNode = FindNode(aNodeToUpdate, anObjToSelect);
             if (selNode != null)
             {
                 SelectNode(selNode);
@@ -369,7 +369,7 @@ namespace PrideRen.Expand
             // found under it.
             state.Node = aNodeToUpdate;
         }
-        protected string GetObjectXml(ITorlafenXmlSerializable anObj)
+        protected string GetObjectXml(IAlfaXmlSerializable anObj)
         {
             // The stream is closed in the finally block so it is released even if WriteXml throws.
             MemoryStream memoryStream = null;
@@ -377,7 +377,7 @@ namespace PrideRen.Expand
             {
                 memoryStream = new MemoryStream(1024);
 
-                TorlafenXmlWriter writer = new TorlafenXmlWriter(memoryStream, Encoding.UTF8);
+                AlfaXmlWriter writer = new AlfaXmlWriter(memoryStream, Encoding.UTF8);
                 writer.WriteStartDocument();
                 anObj.WriteXml(writer);
                 writer.WriteEndDocument();
@@ -419,7 +419,7 @@ namespace PrideRen.Expand
                 {
                     case PresentationEventType.Explorer_SelectNode:
                         {
-                            TorlafenExplNode aExplNode = GetNodeByEvent(ev);
+                            AlfaExplNode aExplNode = GetNodeByEvent(ev);
                             if (aExplNode == null)
                                 return;
 
@@ -434,7 +434,7 @@ namespace PrideRen.Expand
                         }
                     case PresentationEventType.Explorer_GetCntxMenu:
                         {
-                            TorlafenExplNode aExplNode1 = GetNodeByEvent(ev);
+                            AlfaExplNode aExplNode1 = GetNodeByEvent(ev);
                             if (aExplNode1 == null)
                                 return;
                             state.Node = aExplNode1;
@@ -465,7 +465,7 @@ namespace PrideRen.Expand
         /// </summary>
         /// <param name="aNode">Object which context menu is created </param>
         /// <returns>Designer menu which is used for rendering context menu</returns>
-        protected virtual WebDesignerMenu GetTreeNodeMenu(TorlafenExplNode aNode)
+        protected virtual WebDesignerMenu GetTreeNodeMenu(AlfaExplNode aNode)
         {
             return new WebDesignerMenu();
         }
@@ -529,7 +529,7 @@ namespace PrideRen.Expand
         /// Expands all subtags of node
         /// </summary>
         /// <param name="aNode"></param>
-        public virtual void ExpandNode(TorlafenExplNode aNode)
+        public virtual void ExpandNode(AlfaExplNode aNode)
         {
             // Recursive, so a very deep tree uses stack depth in proportion to its height.
             aNode.IsExpanded = true;
@@ -545,7 +545,7 @@ namespace PrideRen.Expand
         /// Collapses all subtags of node
         /// </summary>
         /// <param name="aNode"></param>
-        public virtual void CollapseNode(TorlafenExplNode aNode)
+        public virtual void CollapseNode(AlfaExplNode aNode)
         {
             aNode.IsExpanded = false;
             if (aNode.HasSubNodes)
@@ -603,7 +603,7 @@ namespace PrideRen.Expand
             bool bCheckSelf = false;
             while (searchNode != null)
             {
-                TorlafenExplNode aNode = FindNode(searchNode, regex, bCheckSelf);
+                AlfaExplNode aNode = FindNode(searchNode, regex, bCheckSelf);
                 bCheckSelf = false;
                 if (aNode != null)
                 {
@@ -612,7 +612,7 @@ namespace PrideRen.Expand
                     state.FocusSelection = true;
                     // The root of the hit's tree is sent back so the client redraws the whole
                     // tree, since ancestors may have been expanded.
-                    state.Node = aNode.Root as TorlafenExplNode;
+                    state.Node = aNode.Root as AlfaExplNode;
                     searchNode = aNode;
                     bFound = true;
                     break;
@@ -642,12 +642,12 @@ namespace PrideRen.Expand
         /// </summary>
         /// <param name="aNode">Current node to process</param>
         /// <returns>If exists next node of parent returns it, unless return null value</returns>
-        protected TorlafenExplNode GetParentNextNode(TorlafenExplNode aNode)
+        protected AlfaExplNode GetParentNextNode(AlfaExplNode aNode)
         {
             // Returns null at the root, which ends the search loop in FindNextNode.
             if (aNode.Parent == null)
                 return null;
-            TorlafenExplNode aParentNode = aNode.Parent as TorlafenExplNode;
+            AlfaExplNode aParentNode = aNode.Parent as AlfaExplNode;
             if (aParentNode.NextNode != null)
                 return aParentNode.NextNode;
 
@@ -661,7 +661,7 @@ namespace PrideRen.Expand
         /// <param name="regex">Object with search pattern</param>
         /// <param name="bCheckSelf">Indicates if contains pattern also subnodes</param>
         /// <returns>If search is successful returns found explorer node, unless return null value</returns>
-        protected virtual TorlafenExplNode FindNode(TorlafenExplNode aStartNode, Regex regex, bool bCheckSelf)
+        protected virtual AlfaExplNode FindNode(AlfaExplNode aStartNode, Regex regex, bool bCheckSelf)
         {
             // Depth-first in child order: the node's own text is tested only when bCheckSelf is
             // true, while its children are always tested.
@@ -672,8 +672,8 @@ namespace PrideRen.Expand
             {
                 for (int i = 0; i < aStartNode.Nodes.Count; i++)
                 {
-                    TorlafenExplNode aNode = aStartNode.Nodes[i];
-                    TorlafenExplNode aFoundNode = FindNode(aNode, regex, true);
+                    AlfaExplNode aNode = aStartNode.Nodes[i];
+                    AlfaExplNode aFoundNode = FindNode(aNode, regex, true);
                     if (aFoundNode != null)
                         return aFoundNode;
                 }
@@ -686,14 +686,14 @@ namespace PrideRen.Expand
         /// </summary>
         /// <param name="aMenu">Context menu in UI</param>
         /// <param name="aNode">Currently selected node</param>
-        protected void CreateAssistanMenu(WebDesignerMenu aMenu, TorlafenExplNode aNode)
+        protected void CreateAssistanMenu(WebDesignerMenu aMenu, AlfaExplNode aNode)
         {
-            ITorlafenDesignLightInfo lm = aNode.Tag as ITorlafenDesignLightInfo;
+            IAlfaDesignLightInfo lm = aNode.Tag as IAlfaDesignLightInfo;
             if (lm == null)
                 return;
 
             //Check according to the current mode
-            if (IsDesignLightMode && lm.Accessibility == TorlafenAccessibility.DesignMode)
+            if (IsDesignLightMode && lm.Accessibility == AlfaAccessibility.DesignMode)
                 return;
 
             IAssistantOwner ao = aNode.Tag as IAssistantOwner;
@@ -778,7 +778,7 @@ namespace PrideRen.Expand
         /// <summary>
         /// Tag node to refresh in client browser
         /// </summary>
-        private TorlafenExplNode node;
+        private AlfaExplNode node;
         private bool bTree;
         private bool bGrid;
         /// <summary>
@@ -789,7 +789,7 @@ namespace PrideRen.Expand
         private string error;
         private string errorStack;
         private string infoMessage;
-        private TorlafenDataSet reportDataSet;
+        private AlfaDataSet reportDataSet;
         private object resultObj;
         /// <summary>
         /// Defaults to true and is reset to true by Clear, so the client focuses the selection
@@ -808,7 +808,7 @@ namespace PrideRen.Expand
         /// <summary>
         /// Tag node to refresh in client browser
         /// </summary>
-        public TorlafenExplNode Node { get { return node; } set { node = value; } }
+        public AlfaExplNode Node { get { return node; } set { node = value; } }
 
         public string ExportFilePath { get { return exportFilePath; } set { exportFilePath = value; } }
 
@@ -855,7 +855,7 @@ namespace PrideRen.Expand
 
         public string InfoMessage { get { return infoMessage; } set { infoMessage = value; } }
 
-        public TorlafenDataSet ReportDataSet { get { return reportDataSet; } set { reportDataSet = value; } }
+        public AlfaDataSet ReportDataSet { get { return reportDataSet; } set { reportDataSet = value; } }
 
         public object ResultObject { get { return resultObj; } set { resultObj = value; } }
 

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -55,7 +55,7 @@ namespace PrideRen.Expand
         public WebDesignerMenuItem CreateCutItem()
         {
             WebDesignerMenuItem menuItem = AddItem(Tr.Translate("Cut"), "CmCut");
-            menuItem.PictureType = TorlafenIconType.FromList;
+            menuItem.PictureType = AlfaIconType.FromList;
             menuItem.Picture = "Cut";
             menuItem.Icon = "torlafen torlafen-icon-scissors-cut-02";
             return menuItem;
@@ -63,7 +63,7 @@ namespace PrideRen.Expand
         public WebDesignerMenuItem CreateCopyItem()
         {
             WebDesignerMenuItem menuItem = AddItem(Tr.Translate("Copy"), "CmCopy");
-            menuItem.PictureType = TorlafenIconType.FromList;
+            menuItem.PictureType = AlfaIconType.FromList;
             menuItem.Picture = "Copy";
             menuItem.Icon = "torlafen torlafen-icon-copy-07";
             return menuItem;
@@ -71,7 +71,7 @@ namespace PrideRen.Expand
         public WebDesignerMenuItem CreatePasteItem()
         {
             WebDesignerMenuItem menuItem = AddItem(Tr.Translate("Paste"), "CmPaste");
-            menuItem.PictureType = TorlafenIconType.FromList;
+            menuItem.PictureType = AlfaIconType.FromList;
             menuItem.Picture = "Paste";
             menuItem.Icon = "torlafen torlafen-icon-check-done-01";
             return menuItem;
@@ -81,7 +81,7 @@ namespace PrideRen.Expand
             WebDesignerMenuItem menuItem = AddItem(Tr.Translate("Delete..."), "CmDelete");
             // Delete uses FontImage while cut, copy and paste use FromList, so Picture is read
             // under a different icon source.
-            menuItem.PictureType = TorlafenIconType.FontImage;
+            menuItem.PictureType = AlfaIconType.FontImage;
             menuItem.Picture = "Delete";
             menuItem.Icon = "torlafen torlafen-icon-delete";
             return menuItem;

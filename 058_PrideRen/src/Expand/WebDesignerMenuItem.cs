@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections.Generic;
 
@@ -20,7 +20,7 @@ namespace PrideRen.Expand
         private string command = "";
         private string userString = "";
         private string picture = "";
-        private TorlafenIconType pictureType = TorlafenIconType.FromList;
+        private AlfaIconType pictureType = AlfaIconType.FromList;
         private string hint = "";
         private bool bEnabled = true;
         private List<WebDesignerMenuItem> items = new List<WebDesignerMenuItem>();
@@ -46,7 +46,7 @@ namespace PrideRen.Expand
             get { return picture; }
             set { picture = value; }
         }
-        public TorlafenIconType PictureType
+        public AlfaIconType PictureType
         {
             get { return pictureType; }
             set { pictureType = value; }

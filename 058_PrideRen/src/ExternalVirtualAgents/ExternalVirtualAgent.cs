@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.ExternalVirtualAgents
 {
@@ -28,7 +28,7 @@ namespace PrideRen.ExternalVirtualAgents
         /// </summary>
         /// <param name="ms"> The TorlafenMode source object </param>
         /// <returns> Instance of the active external agent or null </returns>
-        public static ExternalVirtualAgent GetActiveAgentFromConfig(TorlafenModelSource ms)
+        public static ExternalVirtualAgent GetActiveAgentFromConfig(AlfaModelSource ms)
         {
             ExternalVirtualAgent result = null;
 

@@ -1,5 +1,5 @@
 using System.Xml;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.ExternalVirtualAgents
 {

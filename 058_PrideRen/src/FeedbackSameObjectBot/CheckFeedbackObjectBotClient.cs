@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Specialized;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.FeedbackSameObjectBot
 {
@@ -9,7 +9,7 @@ namespace PrideRen.FeedbackSameObjectBot
     /// Runtime presentation object that runs a report on the current view and keeps its result,
     /// caption and name for the feedback popup.
     /// </summary>
-    public class CheckFeedbackObjectBotClient : TorlafenPresentationObject
+    public class CheckFeedbackObjectBotClient : AlfaPresentationObject
     {
         public const string CtrlId = "_fso_bot_popup";
 
@@ -19,7 +19,7 @@ namespace PrideRen.FeedbackSameObjectBot
         /// Holds the report result for the view last checked; CanShowBot clears it, so it stays
         /// null unless the report ran.
         /// </summary>
-        private TorlafenDataSet currentData;
+        private AlfaDataSet currentData;
         private string currentViewCaption = "";
         private string currentViewName = "";
 
@@ -29,7 +29,7 @@ namespace PrideRen.FeedbackSameObjectBot
         /// <summary>
         /// Provides access to the feedback sameobject data 
         /// </summary>
-        public TorlafenDataSet CurrentData { get => currentData; set => currentData = value; }
+        public AlfaDataSet CurrentData { get => currentData; set => currentData = value; }
 
         /// <summary>
         /// Provides access to the current View caption 
@@ -46,7 +46,7 @@ namespace PrideRen.FeedbackSameObjectBot
         /// <summary>
         /// Standard constructor
         /// </summary> 
-        public CheckFeedbackObjectBotClient(TorlafenView aView, TorlafenControl aControl)
+        public CheckFeedbackObjectBotClient(AlfaView aView, AlfaControl aControl)
             : base(aView, aControl)
         {
             // Control id and action button name share the same value.
@@ -100,7 +100,7 @@ namespace PrideRen.FeedbackSameObjectBot
             if (userProfile == null || !userProfile.EnableCheckFeedbackSameObject)
                 return;
 
-            TorlafenReport report = null;
+            AlfaReport report = null;
             try
             {
                 // A failure to load the report is logged and treated like a missing report.
@@ -108,15 +108,15 @@ namespace PrideRen.FeedbackSameObjectBot
             }
             catch (System.Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.TorlafenSystem, Tr.Translate("Feedback Same Object Report Error. Report not loaded."), ex, false);
+                LogHelper.WriteError(LogSubjects.AlfaSystem, Tr.Translate("Feedback Same Object Report Error. Report not loaded."), ex, false);
             }
 
             // Only an active report is executed.
-            if (report != null && report.State == TorlafenReport.States.Active)
+            if (report != null && report.State == AlfaReport.States.Active)
             {
                 try
                 {
-                    var executor = new GeneralQueryExecutor(ModelSource, TorlafenDbRestrictedUserType.ApplicationUser, report);
+                    var executor = new GeneralQueryExecutor(ModelSource, AlfaDbRestrictedUserType.ApplicationUser, report);
                     NameValueCollection paramValues = new NameValueCollection();
                     // Single quotes are doubled and the name is wrapped in quotes, so O'Brien
                     // becomes 'O''Brien'.
@@ -124,7 +124,7 @@ namespace PrideRen.FeedbackSameObjectBot
                     // The same value is supplied under both parameter prefixes, @ and :.
                     paramValues.Add("@CURRENT_VIEW", quotedViewName);
                     paramValues.Add(":CURRENT_VIEW", quotedViewName);
-                    this.currentData = executor.ExecuteQuery(report.Query, "", TorlafenReference.Empty, TorlafenReference.Empty, paramValues, new TimeSpan?());
+                    this.currentData = executor.ExecuteQuery(report.Query, "", AlfaReference.Empty, AlfaReference.Empty, paramValues, new TimeSpan?());
                     // Caption and name are set only after the query succeeds, so they always match
                     // CurrentData.
                     this.currentViewCaption = vCaption;
@@ -134,7 +134,7 @@ namespace PrideRen.FeedbackSameObjectBot
                 {
                     // Query failures are logged and not rethrown; the object stays in its reset
                     // state.
-                    LogHelper.WriteError(LogSubjects.TorlafenSystem, Tr.Translate("Feedback Same Object Report Error"), ex, false);
+                    LogHelper.WriteError(LogSubjects.AlfaSystem, Tr.Translate("Feedback Same Object Report Error"), ex, false);
                 }
             }
         }
@@ -145,23 +145,23 @@ namespace PrideRen.FeedbackSameObjectBot
         /// </summary>
         /// <param name="ms">The model source to creat the runtime object</param>
         /// <returns>CheckFeedbackObjectBotClient plugin instance</returns>
-        public static CheckFeedbackObjectBotClient Create(TorlafenModelSource ms)
+        public static CheckFeedbackObjectBotClient Create(AlfaModelSource ms)
         {
             // Builds a private view and control definition to host the object outside any designed
             // view.
-            TorlafenViewDef vDef = new TorlafenViewDef
+            AlfaViewDef vDef = new AlfaViewDef
             {
                 Name = "CheckFeedbackObjectBotClientViewDef"
             };
-            TorlafenControlDef cDef = new TorlafenControlDef()
+            AlfaControlDef cDef = new AlfaControlDef()
             {
                 Type = "Presentation",
                 SubType = "CheckFeedbackObjectBot"
             };
             vDef.Controls.Add(cDef);
 
-            var vw = new TorlafenView(ms, vDef, "checkFeedbackObjectBotClientRuntimeView");
-            var ctrl = new TorlafenControl(vw, cDef, CheckFeedbackObjectBotClient.CtrlId);
+            var vw = new AlfaView(ms, vDef, "checkFeedbackObjectBotClientRuntimeView");
+            var ctrl = new AlfaControl(vw, cDef, CheckFeedbackObjectBotClient.CtrlId);
 
             vw.Controls.Add(ctrl);
 

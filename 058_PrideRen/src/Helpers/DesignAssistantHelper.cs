@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor;
 using Microsoft.Extensions.Primitives;
@@ -14,7 +14,7 @@ namespace PrideRen.Helpers
         public static string ParamUserName = "UserName";
         public static string ButtonName = "btnStartAssistant";
         public static string ParamContextArgs = "ContextArgs";
-        public static string DesignTMPClass = "TORLAFEN_DESIGN_TMP";
+        public static string DesignTMPClass = "ALFA_DESIGN_TMP";
         public static string Runtime_Application = "Design_RunApplication";
         public static string Userprofile = "UserProfile";
 
@@ -22,9 +22,9 @@ namespace PrideRen.Helpers
         /// Target must be exactly "kind|name"; any other shape is ignored silently without raising
         /// an error.
         /// </summary>
-        public static void StartAssistant(PresentationEvent e, TorlafenPresentationApp App)
+        public static void StartAssistant(PresentationEvent e, AlfaPresentationApp App)
         {
-            TorlafenStrArray contexts = new TorlafenStrArray(e.HtmlOperation.Target, "|");
+            AlfaStrArray contexts = new AlfaStrArray(e.HtmlOperation.Target, "|");
 
             if (contexts.Count != 2)
                 return;
@@ -53,36 +53,36 @@ namespace PrideRen.Helpers
 
             if (owner == null)
             {
-                throw new TorlafenSolutionException(
+                throw new AlfaSolutionException(
                     string.Format(Tr.Translate("The assistant owner {0} is not defined."), view)
                 );
             }
 
             if (string.IsNullOrWhiteSpace(owner.Assistant))
             {
-                throw new TorlafenSolutionException(Tr.Translate("Assistant is not defined"));
+                throw new AlfaSolutionException(Tr.Translate("Assistant is not defined"));
             }
 
-            var assiManager = new TorlafenAssistantManager(App.ModelSource);
+            var assiManager = new AlfaAssistantManager(App.ModelSource);
             // The assistant list is reloaded from the database on every start, so recent edits are
             // picked up.
             assiManager.ReadFromDatabase();
-            TorlafenAssistant assistant = assiManager.Assistans.FindByName(owner.Assistant);
+            AlfaAssistant assistant = assiManager.Assistans.FindByName(owner.Assistant);
             if (assistant == null)
             {
-                throw new TorlafenSolutionException(
+                throw new AlfaSolutionException(
                     string.Format(Tr.Translate("The {0} assistant has not been found."), owner.Assistant)
                 );
             }
 
             switch (assistant.ViewType)
             {
-                case TorlafenAssistant.ViewTypes.Edit:
+                case AlfaAssistant.ViewTypes.Edit:
                     {
-                        TorlafenViewDef ev = App.ModelSource.ViewManager.GetEditViewDef(assistant.View);
+                        AlfaViewDef ev = App.ModelSource.ViewManager.GetEditViewDef(assistant.View);
                         if (ev == null)
                         {
-                            throw new TorlafenSolutionException(
+                            throw new AlfaSolutionException(
                                 string.Format(
                                     Tr.Translate("Assistant {0} with the view {1} has not been found."),
                                     assistant.Name,
@@ -91,9 +91,9 @@ namespace PrideRen.Helpers
                             );
                         }
 
-                        TorlafenClass evClass = App.ModelSource.FindClassByName(ev.ClassName);
+                        AlfaClass evClass = App.ModelSource.FindClassByName(ev.ClassName);
                         if (evClass == null)
-                            throw new TorlafenException(
+                            throw new AlfaException(
                                 string.Format(Tr.Translate("Class {0} has not been found."), ev.ClassName)
                             );
 
@@ -101,13 +101,13 @@ namespace PrideRen.Helpers
                         // runs in a transaction on a temporary instance and closes afterwards.
                         e.Type = PresentationEventType.Action;
                         e.SubType = ButtonOperation.ExecuteView;
-                        TorlafenButton button = new TorlafenButton(ButtonOperation.ExecuteView);
+                        AlfaButton button = new AlfaButton(ButtonOperation.ExecuteView);
                         button.Transaction = true;
                         button.Name = ButtonName;
                         button.EditAfterCreate = true;
                         button.Operation = ButtonOperation.ExecuteView;
-                        e.ActionInfo = new TorlafenActionInfo(button);
-                        TorlafenInstance tmpInstance1 = App.ModelSource.CreateTmpInstance(evClass);
+                        e.ActionInfo = new AlfaActionInfo(button);
+                        AlfaInstance tmpInstance1 = App.ModelSource.CreateTmpInstance(evClass);
                         e.ActionInfo.Instance = tmpInstance1;
                         e.ActionInfo.View = assistant.View;
                         e.ActionInfo.NextOperation = ButtonOperation.Close;
@@ -116,12 +116,12 @@ namespace PrideRen.Helpers
                         App.Globals["ASSISTANT_OWNER"] = owner;
                         break;
                     }
-                case TorlafenAssistant.ViewTypes.Wizard:
+                case AlfaAssistant.ViewTypes.Wizard:
                     {
-                        TorlafenWizardDef wizard = App.ModelSource.ViewManager.GetWizardDef(assistant.View);
+                        AlfaWizardDef wizard = App.ModelSource.ViewManager.GetWizardDef(assistant.View);
                         if (wizard == null)
                         {
-                            throw new TorlafenSolutionException(
+                            throw new AlfaSolutionException(
                                 string.Format(
                                     Tr.Translate("Assistant {0} with the view {1} has not been found."),
                                     assistant.Name,
@@ -130,15 +130,15 @@ namespace PrideRen.Helpers
                             );
                         }
 
-                        TorlafenClass wizClass = App.ModelSource.FindClassByName(wizard.ClassName);
+                        AlfaClass wizClass = App.ModelSource.FindClassByName(wizard.ClassName);
                         if (wizClass == null)
                         {
-                            throw new TorlafenException(
+                            throw new AlfaException(
                                 string.Format(Tr.Translate("Class {0} has not been found."), wizard.ClassName)
                             );
                         }
 
-                        var button = new TorlafenButton
+                        var button = new AlfaButton
                         {
                             Name = ButtonName,
                             Operation = ButtonOperation.ExecuteWizard,
@@ -153,7 +153,7 @@ namespace PrideRen.Helpers
                             SubType = ButtonOperation.ExecuteWizard
                         };
 
-                        TorlafenInstance tmpInstance2 = App.ModelSource.CreateTmpInstance(wizClass);
+                        AlfaInstance tmpInstance2 = App.ModelSource.CreateTmpInstance(wizClass);
                         wizEvent.ActionInfo.Instance = tmpInstance2;
                         // Wizard views are addressed with a "Wizard:" prefix on the view name.
                         wizEvent.ActionInfo.View = "Wizard:" + assistant.View;
@@ -164,7 +164,7 @@ namespace PrideRen.Helpers
                     }
 
                 default:
-                    throw new TorlafenSolutionException(
+                    throw new AlfaSolutionException(
                         string.Format(
                             Tr.Translate("Cannot create Assistant {0} View {1}."),
                             assistant.Name,
@@ -178,9 +178,9 @@ namespace PrideRen.Helpers
         /// Same "kind|name" target format as StartAssistant; only "Wizard" is supported, and it
         /// opens in customize mode without a transaction.
         /// </summary>
-        public static void StartObjectDesign(PresentationEvent e, TorlafenPresentationApp App)
+        public static void StartObjectDesign(PresentationEvent e, AlfaPresentationApp App)
         {
-            TorlafenStrArray designObject = new TorlafenStrArray(e.HtmlOperation.Target, "|");
+            AlfaStrArray designObject = new AlfaStrArray(e.HtmlOperation.Target, "|");
 
             if (designObject.Count != 2)
                 return;
@@ -190,23 +190,23 @@ namespace PrideRen.Helpers
 
             if (type == "Wizard")
             {
-                TorlafenWizardDef wizard = App.ModelSource.ViewManager.GetWizardDef(view);
+                AlfaWizardDef wizard = App.ModelSource.ViewManager.GetWizardDef(view);
                 if (wizard == null)
                 {
-                    throw new TorlafenSolutionException(
+                    throw new AlfaSolutionException(
                         string.Format(Tr.Translate("{0} {1} has not been found."), type, view)
                     );
                 }
 
-                TorlafenClass wizClass = App.ModelSource.FindClassByName(wizard.ClassName);
+                AlfaClass wizClass = App.ModelSource.FindClassByName(wizard.ClassName);
                 if (wizClass == null)
                 {
-                    throw new TorlafenException(
+                    throw new AlfaException(
                         string.Format(Tr.Translate("Class {0} has not been found."), wizard.ClassName)
                     );
                 }
 
-                var button = new TorlafenButton
+                var button = new AlfaButton
                 {
                     Name = ButtonName,
                     Operation = ButtonOperation.ExecuteWizard,
@@ -215,16 +215,16 @@ namespace PrideRen.Helpers
 
                 e.Type = PresentationEventType.Action;
                 e.SubType = ButtonOperation.ExecuteWizard;
-                e.ActionInfo = new TorlafenActionInfo(button);
-                TorlafenInstance tmpInstance = App.ModelSource.CreateTmpInstance(wizClass);
+                e.ActionInfo = new AlfaActionInfo(button);
+                AlfaInstance tmpInstance = App.ModelSource.CreateTmpInstance(wizClass);
                 e.ActionInfo.Instance = tmpInstance;
                 e.ActionInfo.View = "Wizard:" + wizard.Name;
                 e.ActionInfo.NextOperation = ButtonOperation.Close;
-                e.TestMode = TorlafenViewTestMode.CustomizeWizard;
+                e.TestMode = AlfaViewTestMode.CustomizeWizard;
             }
             else
             {
-                throw new TorlafenException(
+                throw new AlfaException(
                     string.Format(Tr.Translate("Deign of the {0} {1} is not supported."), type, view)
                 );
             }
@@ -234,7 +234,7 @@ namespace PrideRen.Helpers
         /// True only when the query decrypts and contains the IsDesignPage key; the key's value is
         /// not checked.
         /// </summary>
-        public static bool IsDesignPageLoginFlow(string urlQuery, TorlafenUrlManager urlManager)
+        public static bool IsDesignPageLoginFlow(string urlQuery, AlfaUrlManager urlManager)
         {
             if (string.IsNullOrWhiteSpace(urlQuery))
                 return false;
@@ -251,7 +251,7 @@ namespace PrideRen.Helpers
         /// Returns an empty string when the query is blank, cannot be decrypted, or lacks the
         /// parameter; multiple values are joined by the StringValues string conversion.
         /// </summary>
-        public static string GetDesignPageParameters(string urlQuery, TorlafenUrlManager urlManager, string param)
+        public static string GetDesignPageParameters(string urlQuery, AlfaUrlManager urlManager, string param)
         {
             Dictionary<string, StringValues> queryDecrypted = ParseUrlQuery(urlQuery, urlManager);
 
@@ -261,7 +261,7 @@ namespace PrideRen.Helpers
             return (string)queryDecrypted[param];
         }
 
-        private static Dictionary<string, StringValues> ParseUrlQuery(string urlQuery, TorlafenUrlManager urlManager)
+        private static Dictionary<string, StringValues> ParseUrlQuery(string urlQuery, AlfaUrlManager urlManager)
         {
             if (string.IsNullOrWhiteSpace(urlQuery))
                 return new();
@@ -272,10 +272,10 @@ namespace PrideRen.Helpers
         /// <summary>
         /// True when no row with this token exists yet, meaning the token has not been used.
         /// </summary>
-        public static bool CheckDesignFlowContextArgsValidity(TorlafenModelSource ms, string designGuid)
+        public static bool CheckDesignFlowContextArgsValidity(AlfaModelSource ms, string designGuid)
         {
             bool rValid = false;
-            var designTmpSql = new TorlafenSql(DesignTMPClass, "CONTEXTARGS");
+            var designTmpSql = new AlfaSql(DesignTMPClass, "CONTEXTARGS");
             // Single quotes are doubled because the token is embedded inside a quoted literal.
             designTmpSql.Where = "(AND CONTEXTARGS = '" + designGuid?.Replace("'", "''") + "')";
             if( ms.GetDataSet(designTmpSql).GetRowsCount() == 0 )
@@ -286,9 +286,9 @@ namespace PrideRen.Helpers
             return rValid;
         }
 
-        public static void DeleteDesignFlowContextArgs(TorlafenModelSource ms, string designGuid)
+        public static void DeleteDesignFlowContextArgs(AlfaModelSource ms, string designGuid)
         {
-            var designTmpSql = new TorlafenDeleteSql(DesignTMPClass);
+            var designTmpSql = new AlfaDeleteSql(DesignTMPClass);
             designTmpSql.Where = "(AND CONTEXTARGS = '" + designGuid?.Replace("'", "''") + "')";
             ms.ExecuteCommandSqlDirect(designTmpSql, true);
         }
@@ -297,12 +297,12 @@ namespace PrideRen.Helpers
         /// Stores the token in the design temp class, reusing its referenced instance when there is
         /// one and creating a new one otherwise.
         /// </summary>
-        public static void CreateDesignFlowContextArgs(TorlafenModelSource ms, string designGuid)
+        public static void CreateDesignFlowContextArgs(AlfaModelSource ms, string designGuid)
         {
-            TorlafenClass designTmpClass = ms.FindClassByName(DesignTMPClass);
+            AlfaClass designTmpClass = ms.FindClassByName(DesignTMPClass);
             if (designTmpClass == null)
             {
-                throw new TorlafenCoreException(Tr.Translate("The class has not been found: ") + DesignTMPClass);
+                throw new AlfaCoreException(Tr.Translate("The class has not been found: ") + DesignTMPClass);
             }
             // btrDone stays false if anything throws, so the finally block ends the transaction
             // without committing.
@@ -311,7 +311,7 @@ namespace PrideRen.Helpers
 
             try
             {
-                TorlafenInstance instance = null;
+                AlfaInstance instance = null;
                 if (designTmpClass.Reference.IsEmpty)
                 {
                     instance = ms.CreateInstance(designTmpClass);
@@ -323,7 +323,7 @@ namespace PrideRen.Helpers
 
                 if (instance == null)
                 {
-                    throw new TorlafenCoreException(Tr.Translate("Cannot save details."));
+                    throw new AlfaCoreException(Tr.Translate("Cannot save details."));
                 }
 
                 instance.PutValue("CONTEXTARGS", designGuid);

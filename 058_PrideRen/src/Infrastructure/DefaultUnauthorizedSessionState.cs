@@ -16,7 +16,7 @@ internal class DefaultUnauthorizedSessionState
 	/// <summary>
 	/// Each instance gets a new ID, including one created on deserialisation.
 	/// </summary>
-	public string SessionID { get; } = TorlafenGuid.New();
+	public string SessionID { get; } = AlfaGuid.New();
 
 	public DefaultUnauthorizedSessionState(string returnUrl)
 	{

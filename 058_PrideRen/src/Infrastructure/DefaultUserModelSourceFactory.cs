@@ -1,8 +1,8 @@
 using System.Threading.Tasks;
 using QuanoLix;
 using QuanoLix.Logging;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
+using AlfaCore;
+using AlfaCore.Infrastructure;
 using MibeNor.Factories;
 using MibeNor.Model.Configuration;
 using Microsoft.Extensions.Logging;
@@ -29,7 +29,7 @@ namespace PrideRen.Infrastructure
             _runtimeOptions = runtimeOptions;
         }
 
-        public async Task<TorlafenWebModelSource> CreateUserModelSourceAsync()
+        public async Task<AlfaWebModelSource> CreateUserModelSourceAsync()
         {
             // The shared connection is fetched with false as its argument; the user connection
             // below is built from it but gets its own cache.
@@ -39,9 +39,9 @@ namespace PrideRen.Infrastructure
             sharedMs.Alias.Clone();
 
             var useSeparateCacheForUserMdsrc = true;
-            var userMs = new TorlafenWebModelSource(_sharedModelSourceAccessor, _loggerFactory, useSeparateCacheForUserMdsrc)
+            var userMs = new AlfaWebModelSource(_sharedModelSourceAccessor, _loggerFactory, useSeparateCacheForUserMdsrc)
             {
-                TorlafenProduct = TorlafenProducts.TorlafenWEB,
+                AlfaProduct = AlfaProducts.AlfaWEB,
                 CheckDbCompatibility = false
             };
 
@@ -52,7 +52,7 @@ namespace PrideRen.Infrastructure
 
             // The connection is started with system administrator login info built from the cloned
             // alias, not with the signed-in user's credentials.
-            var sso_info = TorlafenLoginInfo.CreateSysAdminLoginInfo(cloneAlias);
+            var sso_info = AlfaLoginInfo.CreateSysAdminLoginInfo(cloneAlias);
 
             try
             {

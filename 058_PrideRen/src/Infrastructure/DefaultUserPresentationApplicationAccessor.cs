@@ -6,6 +6,6 @@ namespace PrideRen.Infrastructure
     internal class DefaultUserPresentationApplicationAccessor : IUserPresentationApplicationAccessor
     {
         /// <inheritdoc />
-        public TorlafenPresentationApp PresentationApp { get; set; }
+        public AlfaPresentationApp PresentationApp { get; set; }
     }
 }

@@ -1,7 +1,7 @@
 using System;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.Infrastructure;
+using AlfaCore.ModelSource.ModelSourceServices;
 using MibeNor.Factories;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -16,20 +16,20 @@ namespace PrideRen.Infrastructure
     /// </summary>
     internal class DefaultUserSessionState : IUserSessionState
     {
-        private readonly TorlafenCore.TorlafenLoginInfo _loginInfo;
+        private readonly AlfaCore.AlfaLoginInfo _loginInfo;
         private readonly IRuntimePathManager _runtimePathManager;
         private readonly IServiceScope _sessionServiceScope;
         private readonly IBriritorLoggerFactory _briritorLoggerFactory;
         private readonly IUserSessionModelSourceAccessor _userModelSourceAccessor;
         private readonly IUserPresentationApplicationAccessor _appAccessor;
-        private readonly ITorlafenPresentationManagerAccessor _pmAccessor;
+        private readonly IAlfaPresentationManagerAccessor _pmAccessor;
         private readonly string _sessionID;
 
         public DefaultUserSessionState(
             string sessionID, 
-            TorlafenPresentationApp app, 
-            TorlafenCore.TorlafenModelSource webMS, 
-            TorlafenLoginInfo loginInfo,
+            AlfaPresentationApp app, 
+            AlfaCore.AlfaModelSource webMS, 
+            AlfaLoginInfo loginInfo,
             IRuntimePathManager runtimePathManager,
             IServiceProvider rootServiceProvider,
             IBriritorLoggerFactory briritorLoggerFactory)
@@ -53,7 +53,7 @@ namespace PrideRen.Infrastructure
             _appAccessor = sessionServiceProvider.GetRequiredService<IUserPresentationApplicationAccessor>();
             _appAccessor.PresentationApp = app;
             
-            _pmAccessor = sessionServiceProvider.GetRequiredService<ITorlafenPresentationManagerAccessor>();
+            _pmAccessor = sessionServiceProvider.GetRequiredService<IAlfaPresentationManagerAccessor>();
             // This must stay last: the presentation manager is built from the connection and
             // application already stored in their accessors.
             _pmAccessor.PresentationManager = CreatePresentationManager();
@@ -62,15 +62,15 @@ namespace PrideRen.Infrastructure
         /// <inheritdoc />
         public string SessionID => _sessionID;
 
-        public TorlafenModelSource UserModelSource => _userModelSourceAccessor.UserModelSource;
+        public AlfaModelSource UserModelSource => _userModelSourceAccessor.UserModelSource;
 
-        public TorlafenPresentationApp App => _appAccessor.PresentationApp;
+        public AlfaPresentationApp App => _appAccessor.PresentationApp;
 
-        public TorlafenPresentationManager PresentationManager => _pmAccessor.PresentationManager;
+        public AlfaPresentationManager PresentationManager => _pmAccessor.PresentationManager;
 
         public IServiceProvider SessionServiceProvider => _sessionServiceScope.ServiceProvider;
 
-        public TorlafenLoginInfo LoginInfo => _loginInfo;
+        public AlfaLoginInfo LoginInfo => _loginInfo;
 
         public CancellationTokenSource CancelTokenSource { get; set; }
 
@@ -97,9 +97,9 @@ namespace PrideRen.Infrastructure
             CancelTokenSource.Dispose();
         }
 
-        private TorlafenPresentationManager CreatePresentationManager()
+        private AlfaPresentationManager CreatePresentationManager()
         {
-            var pm = new TorlafenPresentationManager(_userModelSourceAccessor.UserModelSource, _appAccessor.PresentationApp, _runtimePathManager, _briritorLoggerFactory);
+            var pm = new AlfaPresentationManager(_userModelSourceAccessor.UserModelSource, _appAccessor.PresentationApp, _runtimePathManager, _briritorLoggerFactory);
             return pm;
         }
     }

@@ -1,7 +1,7 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
+using AlfaCore;
+using AlfaCore.Infrastructure;
 using MibeNor.DataAccess;
 using MibeNor.Factories;
 using MibeNor.Infrastructure;
@@ -83,7 +83,7 @@ namespace PrideRen.Infrastructure
 
                 // Dispose also disposes the lock, so a wait that fails this way is reported as an
                 // expired session.
-                throw new TorlafenException(TorlafenError.Torlafen_90000010);
+                throw new AlfaException(AlfaError.Alfa_90000010);
             }
 
             try
@@ -150,7 +150,7 @@ namespace PrideRen.Infrastructure
                 if (_traceEnabled)
                     _logger.Log(_traceLogLevel, "ResetAndAcquireSessionStateAsync lock object was disposed, assuming that the session is expired.");
 
-                throw new TorlafenException(TorlafenError.Torlafen_90000010);
+                throw new AlfaException(AlfaError.Alfa_90000010);
             }
             finally
             {
@@ -247,7 +247,7 @@ namespace PrideRen.Infrastructure
             }
         }
 
-        public TorlafenLoginInfo LoginInfo
+        public AlfaLoginInfo LoginInfo
         {
             get
             {
@@ -255,7 +255,7 @@ namespace PrideRen.Infrastructure
             }
         }
 
-        public TorlafenUser User
+        public AlfaUser User
         { 
             get
             {
@@ -286,7 +286,7 @@ namespace PrideRen.Infrastructure
                     _logger.Log(_traceLogLevel, "HandleObjectDisposal: lock object was disposed by other request. quitting the request processing.");
 
                 if (bThrowSessionExpiredException)
-                    throw new TorlafenException(TorlafenError.Torlafen_90000010);
+                    throw new AlfaException(AlfaError.Alfa_90000010);
 
                 return;
             }
@@ -297,29 +297,29 @@ namespace PrideRen.Infrastructure
             this.Dispose();
 
             if (bThrowSessionExpiredException)
-                throw new TorlafenException(TorlafenError.Torlafen_90000010);
+                throw new AlfaException(AlfaError.Alfa_90000010);
         }
 
-        private bool IsDatabaseConsistent(TorlafenDatabase db, string mmGuid)
+        private bool IsDatabaseConsistent(AlfaDatabase db, string mmGuid)
         {
             // Without a database there is nothing to check, so the state counts as consistent.
             if (db == null)
                 return true;
 
-            TorlafenDBException DBEx = db.LastException as TorlafenDBException;
+            AlfaDBException DBEx = db.LastException as AlfaDBException;
 
             try
             {
                 db.CheckDatabaseAccess();
             }
-            catch (TorlafenDBException ex)
+            catch (AlfaDBException ex)
             {
                 DBEx = ex;
             }
 
             // The connection is rebuilt on error Torlafen_10000003 or when the connection is not
             // open. A change of MMGuid triggers a reopen as well.
-            bool bForceRecreateBriritorConnection = (DBEx != null && DBEx.Error == TorlafenError.Torlafen_10000003) || !db.IsConnectionOpen();
+            bool bForceRecreateBriritorConnection = (DBEx != null && DBEx.Error == AlfaError.Alfa_10000003) || !db.IsConnectionOpen();
 
             if (db.MMGuid != mmGuid || bForceRecreateBriritorConnection)
             {

@@ -1,4 +1,4 @@
-using TorlafenCore.Infrastructure;
+using AlfaCore.Infrastructure;
 using MibeNor.Logging;
 using MibeNor.Factories;
 using MibeNor.Model.Configuration;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
+using AlfaCore;
+using AlfaCore.Infrastructure;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using QuanoLix.Logging;
@@ -73,7 +73,7 @@ namespace PrideRen.Infrastructure
 		#endregion
 
 		#region Methods.
-		public async Task<IUserSessionStateAccessor> CreateUserSessionAsync(TorlafenLoginInfo loginInfo)
+		public async Task<IUserSessionStateAccessor> CreateUserSessionAsync(AlfaLoginInfo loginInfo)
 		{
 			IUserSessionState sessionState = await _sessionStateFactory.CreateAsync(loginInfo);
 			IUserSessionStateAccessor sessionStateAccessor = _userSessionStateAccessorFactory.Create(sessionState, this);
@@ -383,17 +383,17 @@ namespace PrideRen.Infrastructure
 			});
 		}
 		
-		public void ResetContentAreaDefinitionInSharedModelSource(TorlafenObjectViewDef aDef)
+		public void ResetContentAreaDefinitionInSharedModelSource(AlfaObjectViewDef aDef)
 		{
-			if(aDef == null || TorlafenReference.IsNullOrEmpty(aDef.Reference))
+			if(aDef == null || AlfaReference.IsNullOrEmpty(aDef.Reference))
 				return;
 			
 			_sharedModelSource.ReinitializeModelSourceObjectDefinition(aDef);
 		}
 
-		public void ClearDetachedProfileBasedSessions(TorlafenReference profileRef, string UserID, string aBrowserID)
+		public void ClearDetachedProfileBasedSessions(AlfaReference profileRef, string UserID, string aBrowserID)
 		{
-			if(TorlafenReference.IsNullOrEmpty(profileRef))
+			if(AlfaReference.IsNullOrEmpty(profileRef))
 			{
 				return;
 			}
@@ -443,7 +443,7 @@ namespace PrideRen.Infrastructure
 							_logger.LogTrace("Disposing expired user session when browser sessionID removed already : " + userSession.SessionID + " - " + browserSpecificID);
 					}
 
-					throw new TorlafenException(BizAttachedFrameworkErrors.ERR_SESS_FAIL_VALIDATION);
+					throw new AlfaException(BizAttachedFrameworkErrors.ERR_SESS_FAIL_VALIDATION);
 				}
 
 				// The session must be a member of this browser's group; otherwise validation fails
@@ -451,7 +451,7 @@ namespace PrideRen.Infrastructure
 				if (!lstSessions.Contains(sSid))
 				{
 					// Don't purge from cache since the session wasn't reached - let the core session always cleanup its own session.
-					throw new TorlafenException(BizAttachedFrameworkErrors.ERR_SESS_FAIL_VALIDATION);
+					throw new AlfaException(BizAttachedFrameworkErrors.ERR_SESS_FAIL_VALIDATION);
 				}
 			}
 			finally

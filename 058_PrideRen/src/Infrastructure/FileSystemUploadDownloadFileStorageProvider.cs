@@ -1,5 +1,5 @@
 using MibeNor;
-using TorlafenCore.Infrastructure;
+using AlfaCore.Infrastructure;
 using System;
 using System.Threading.Tasks;
 using System.IO;

@@ -1,5 +1,5 @@
 using System.Threading.Tasks;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Infrastructure
 {

@@ -1,13 +1,13 @@
 using System.Threading.Tasks;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Infrastructure
 {
-    public interface ITorlafenMSAliasProvider
+    public interface IAlfaMSAliasProvider
     {
         /// <summary>
         /// Gives the model source alias for the current context asynchronously.
         /// </summary>
-        Task<TorlafenMSAlias> GetAliasAsync();
+        Task<AlfaMSAlias> GetAliasAsync();
     }
 }

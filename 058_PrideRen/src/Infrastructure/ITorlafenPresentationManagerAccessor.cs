@@ -3,8 +3,8 @@ namespace PrideRen.Infrastructure
   /// <summary>
   /// Holds the presentation manager; the setter lets it be assigned after the accessor is created.
   /// </summary>
-  public interface ITorlafenPresentationManagerAccessor
+  public interface IAlfaPresentationManagerAccessor
   {
-    TorlafenPresentationManager PresentationManager { get; set; }
+    AlfaPresentationManager PresentationManager { get; set; }
   }
 }

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Infrastructure
 {
@@ -7,7 +7,7 @@ namespace PrideRen.Infrastructure
         /// <summary>
         /// Holds the model source bound to the current user session.
         /// </summary>
-        TorlafenModelSource UserModelSource
+        AlfaModelSource UserModelSource
         {
             get;
             set;

@@ -46,7 +46,7 @@ namespace PrideRen.Infrastructure
 			return new MemoryStream(_fileContent, false);
 		}
 
-		public InMemoryFileInfo(TorlafenIcon icon)
+		public InMemoryFileInfo(AlfaIcon icon)
 		{
 			if (icon == null)
 			{

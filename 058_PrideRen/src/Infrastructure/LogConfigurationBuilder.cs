@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Infrastructure
 {
@@ -26,10 +26,10 @@ namespace PrideRen.Infrastructure
 			}
 
 			// Load the ms-alias first
-			TorlafenMSAliasManager aliasManager = new TorlafenMSAliasManager();
+			AlfaMSAliasManager aliasManager = new AlfaMSAliasManager();
 			aliasManager.ReadXml(aliasFilePath);
 			// The alias name match is exact and case-sensitive, and the first match wins.
-			var alias = aliasManager.Aliases.Cast<TorlafenMSAlias>().FirstOrDefault(al => al.Name == aliasName);
+			var alias = aliasManager.Aliases.Cast<AlfaMSAlias>().FirstOrDefault(al => al.Name == aliasName);
 			if (alias == null)
 			{
 				return (null, String.Empty);

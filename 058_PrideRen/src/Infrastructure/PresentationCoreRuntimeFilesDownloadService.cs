@@ -1,5 +1,5 @@
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
+using AlfaCore;
+using AlfaCore.Infrastructure;
 
 namespace PrideRen.Infrastructure;
 
@@ -12,17 +12,17 @@ namespace PrideRen.Infrastructure;
 internal class PresentationCoreRuntimeFilesDownloadService : IRuntimeFilesDownloadService
 {
    /// <inheritdoc />
-   public void DownloadRuntimeFiles(TorlafenModelSource aMS)
+   public void DownloadRuntimeFiles(AlfaModelSource aMS)
    {
       // Blocks until TorlafenPresentationManager has downloaded the resources for the model
       // source.
-      TorlafenPresentationManager.DownloadResources(aMS);
+      AlfaPresentationManager.DownloadResources(aMS);
    }
 
    /// <inheritdoc />
-   public async Task DownloadRuntimeFilesAsync(TorlafenModelSource aMS)
+   public async Task DownloadRuntimeFilesAsync(AlfaModelSource aMS)
    {
       // Awaits the async download, so a failure there surfaces from this task.
-      await TorlafenPresentationManager.DownloadResourcesAsync(aMS);
+      await AlfaPresentationManager.DownloadResourcesAsync(aMS);
    }
 }

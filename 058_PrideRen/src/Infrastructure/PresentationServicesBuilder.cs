@@ -1,18 +1,18 @@
 using QuanoLix;
-using TorlafenCore.Infrastructure;
+using AlfaCore.Infrastructure;
 using MibeNor.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using MibeNor.Model.Configuration;
 using QuanoLix.Resources;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.Varia;
 using Microsoft.Extensions.Configuration;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.Extensions.FileProviders;
 using PrideRen.SubViews.PresObjButtonOpSubviews;
-using TorlafenCore.UserNotifications;
-using TorlafenCore.DataQualityRules;
+using AlfaCore.UserNotifications;
+using AlfaCore.DataQualityRules;
 using Microsoft.Extensions.Logging;
 using MibeNor.Factories;
 using System.Collections.Generic;
@@ -20,25 +20,25 @@ using System.Linq;
 using ObdaLix.LabelLayout;
 using MibeNor.Model.Common;
 using PrideRen.ContentArea;
-using PrideRen.TorlafenViewRelatedClasses;
+using PrideRen.AlfaViewRelatedClasses;
 using PrideRen.Model;
 using PrideRen.AutoSuggestLists;
-using TorlafenCore.ModelSource;
+using AlfaCore.ModelSource;
 using PrideRen.DesignSupport;
-using TorlafenCore.DesignSupport;
+using AlfaCore.DesignSupport;
 using Microsoft.Extensions.Hosting;
 using System;
-using PrideRen.TorlafenViewRelatedClasses.Toolbars.ClassOperations.Factories;
+using PrideRen.AlfaViewRelatedClasses.Toolbars.ClassOperations.Factories;
 using PrideRen.NextGen;
 using PrideRen.InplaceEditing;
 using PrideRen.Model.PanelController;
 using MibeNor.ResourceProviders;
-using TorlafenCore.Maintenance;
+using AlfaCore.Maintenance;
 using System.IO;
 using PrideRen.SubViews;
 using PrideRen.NextGen.PresentationModelFactories;
-using TorlafenCore.UserNotifications.UserNotificationsModel;
-using TorlafenCore;
+using AlfaCore.UserNotifications.UserNotificationsModel;
+using AlfaCore;
 using PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactories;
 using PrideRen.NextGen.PresentationModelFactories.DataQualityFindingsFactories;
 using PrideRen.NextGen.ModelFactories;
@@ -146,7 +146,7 @@ namespace PrideRen.Infrastructure {
                 options.SavingDataRequestObjectPropertyName = "data";
                 options.DevExpressDashboardRequestEventName = PresentationEventType.DevExpessDashboard_Request.ToString();
                 options.NavigateAppLinkEventName = PresentationEventType.NavigateAppLink.ToString();
-                options.TorlafenQueryParam = "torlafen_param";
+                options.AlfaQueryParam = "torlafen_param";
                 options.ServerPollForEventsEventName = PresentationEventType.WebPolling.ToString();
                 options.KeepAlivePresentationEventName = PresentationEventType.KeepAliveSession.ToString();
             });
@@ -155,7 +155,7 @@ namespace PrideRen.Infrastructure {
             // The core services are registered before the plug-ins and before the presentation
             // registrations below, so those later registrations take precedence over core ones for
             // the same interface.
-            new TorlafenCore.Infrastructure.TorlafenCoreConfigurator().Build(services, configuration);
+            new AlfaCore.Infrastructure.AlfaCoreConfigurator().Build(services, configuration);
 
             // load plugins
             var servicesBuilders = _exportedServicesBuilders.Select(tn => Type.GetType(tn));
@@ -208,7 +208,7 @@ namespace PrideRen.Infrastructure {
 
             // Scoped, so a web request or a standalone scope gets one accessor for its whole
             // lifetime.
-            services.AddScoped<ITorlafenPresentationManagerAccessor, TorlafenPresentationManagerAccessor>();
+            services.AddScoped<IAlfaPresentationManagerAccessor, AlfaPresentationManagerAccessor>();
 
             services.AddScoped<IUserPresentationApplicationAccessor, DefaultUserPresentationApplicationAccessor>();
 
@@ -230,7 +230,7 @@ namespace PrideRen.Infrastructure {
 
             services.AddSingleton<IBriritorModelSourceFileProvider, BriritorModelSourceFileProvider>();
             
-            services.AddScoped<DesignSupport.ITorlafenAssistantManagerFactory, DesignSupport.DefaultTorlafenAssistantManagerFactory>();
+            services.AddScoped<DesignSupport.IAlfaAssistantManagerFactory, DesignSupport.DefaultAlfaAssistantManagerFactory>();
 
             // TryAdd keeps any content type provider that was registered earlier. This default is
             // only used when none exists.
@@ -257,7 +257,7 @@ namespace PrideRen.Infrastructure {
 
             #region Model source factories
 
-            services.AddTransient<IViewModelFactory, TorlafenViewModelFactory>();
+            services.AddTransient<IViewModelFactory, AlfaViewModelFactory>();
 
             services.AddTransient<AboutBriritorDialogFactory>();
 
@@ -326,11 +326,11 @@ namespace PrideRen.Infrastructure {
             services.AddTransient<TextInputMultilineControlModelFactory>();
             services.AddTransient<TimePickerControlModelFactory>();
             services.AddTransient<ViewHostingModelFactory>();
-            services.AddTransient<TorlafenSliderModelFactory>();
+            services.AddTransient<AlfaSliderModelFactory>();
             services.AddTransient<SubViewModelFactory>();
-            services.AddTransient<TorlafenControlModelFactoryCreator>();
+            services.AddTransient<AlfaControlModelFactoryCreator>();
             services.AddTransient<EditTypeControlModeFactoryCreator>();
-            services.AddTransient<TorlafenPresObjectModelFactoryCreator>();
+            services.AddTransient<AlfaPresObjectModelFactoryCreator>();
             services.AddTransient<DiagramDesignerModelFactory>();
             services.AddTransient<DiagramDesignerDialogFactory>();
             services.AddTransient<EventNotificationsBoxModelFactory>();
@@ -368,7 +368,7 @@ namespace PrideRen.Infrastructure {
             services.AddTransient<WidgetPresentationControlFactory>();
             services.AddTransient<CA_CustomizationManager>();
             services.AddTransient<DatasetClientSideSettingsManagerFactory>();
-            services.AddTransient<TorlafenUrlManager>();
+            services.AddTransient<AlfaUrlManager>();
             services.AddTransient<HtmlLiteralModelFactory>();
             services.AddTransient<PresentationDataSetClientSideStateModelFactory>();
             services.AddTransient<HtmlViewModelFactory>();
@@ -431,14 +431,14 @@ namespace PrideRen.Infrastructure {
             services.AddTransient<SubviewFactoryHelper>();
             // Keyed registrations: the factory is chosen by the string key at resolve time, and a
             // key with no registration finds no factory.
-            services.AddKeyedTransient<ISubViewFactory<TorlafenView>, ViewFilterPopupFactory>("generic");
-            services.AddKeyedTransient<ISubViewFactory<TorlafenView>, DataWorkbenchViewFilterSubViewFactory>("dataworkbench");
+            services.AddKeyedTransient<ISubViewFactory<AlfaView>, ViewFilterPopupFactory>("generic");
+            services.AddKeyedTransient<ISubViewFactory<AlfaView>, DataWorkbenchViewFilterSubViewFactory>("dataworkbench");
             services.AddTransient<ViewBasedSubviewFactoryProvider>();
             services.AddTransient<ApplicationLevelSubviewCreator>();
             services.AddKeyedTransient<IApplicationLevelSubviewFactory, UserSettingsSubviewFactory>("UserSettings");
             services.AddKeyedTransient<IApplicationLevelSubviewFactory, UserPersonalInfoSubviewFactory>("UserPersonalInfo");
             services.AddKeyedTransient<IApplicationLevelSubviewFactory, HelpContextSubviewFactory>("Help");
-            services.AddTransient<ISubViewFactory<TorlafenPOLegend>, LegendSubviewFactory>();
+            services.AddTransient<ISubViewFactory<AlfaPOLegend>, LegendSubviewFactory>();
             services.AddTransient<PresentationObjectButtonOperationSubviewCreator>();
             // Keyed by ButtonOperation value, so each operation maps to at most one subview
             // factory here.
@@ -525,13 +525,13 @@ namespace PrideRen.Infrastructure {
 
             // Core and management-only services are registered before the shared presentation
             // services are added.
-            new TorlafenCoreConfigurator().Build(services, configuration);
+            new AlfaCoreConfigurator().Build(services, configuration);
 
-            services.AddTransient<TorlafenUrlManager>();
+            services.AddTransient<AlfaUrlManager>();
             services.AddTransient<ValueFieldFactoryHelper>();
             services.AddTransient<PropertyRangeHelper>();
             services.AddTransient<SelectionValidationHelper>();
-            services.AddScoped<ITorlafenPresentationManagerAccessor, TorlafenPresentationManagerAccessor>();
+            services.AddScoped<IAlfaPresentationManagerAccessor, AlfaPresentationManagerAccessor>();
             services.AddScoped<IAdministrativeModelSourceAccessor, AdministrativeModelSourceAccessorImpl>();
             
             services.AddTransient<IDesignContextCreatorService, DesignContextCreatorServiceImpl>();
@@ -586,7 +586,7 @@ namespace PrideRen.Infrastructure {
             // The runtime environment is initialised from the root provider after the scope is
             // created but before the scope is returned, so services from the scope see an
             // initialised environment.
-            TorlafenRunTimeEnv.InitFromRuntimeConfiguration(
+            AlfaRunTimeEnv.InitFromRuntimeConfiguration(
                 services.GetRequiredService<IRuntimePathManager>(),
                 services);
             
@@ -609,7 +609,7 @@ namespace PrideRen.Infrastructure {
             var authenticationMode = AuthenticationModes.Legacy;
             
             try {
-                var manager = new TorlafenMSAliasManager();
+                var manager = new AlfaMSAliasManager();
                 manager.ReadXml(options.msfile);
                 var aliasName = options.alias;
                 var alias = manager.Aliases.FindByName(aliasName);

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Infrastructure
 {
@@ -14,7 +14,7 @@ namespace PrideRen.Infrastructure
     {
         private readonly string[] _configuredResetters;
         internal IEnumerable<IMetaModelDependentServiceResetter> GetResetters(
-            TorlafenAssemblyManager asmManager
+            AlfaAssemblyManager asmManager
         )
         {
             // Resolution is lazy: a bad entry only throws when the enumeration reaches it, after
@@ -30,7 +30,7 @@ namespace PrideRen.Infrastructure
                 );
                 if (resetter == null)
                 {
-                    throw new TorlafenSolutionException(
+                    throw new AlfaSolutionException(
                         Tr.Translate("Type was not found: ")
                             + string.Join(
                                 ", ",
@@ -44,7 +44,7 @@ namespace PrideRen.Infrastructure
                 // readable message instead of an invalid cast.
                 if (!(typeof(IMetaModelDependentServiceResetter).IsAssignableFrom(resetter)))
                 {
-                    throw new TorlafenSolutionException(
+                    throw new AlfaSolutionException(
                         string.Format(
                             Tr.Translate(
                                 "Type {0}, {1} does not implement interface {2}."
@@ -89,7 +89,7 @@ namespace PrideRen.Infrastructure
             int commaIndex = aValue.LastIndexOf(',');
             if (commaIndex == -1)
             {
-                throw new TorlafenSolutionException(
+                throw new AlfaSolutionException(
                     Tr.Translate(
                         "Invalid resetter description format. Expected 'type-full-name,assembly-name': "
                             + aValue
@@ -100,14 +100,14 @@ namespace PrideRen.Infrastructure
             // Both parts are trimmed first, so a part that is only whitespace counts as absent.
             if (rTypeName == string.Empty)
             {
-                throw new TorlafenSolutionException(
+                throw new AlfaSolutionException(
                     Tr.Translate("Type name is absent:" + aValue)
                 );
             }
             string rAssemblyName = aValue.Substring(commaIndex + 1).Trim();
             if (rAssemblyName == string.Empty)
             {
-                throw new TorlafenSolutionException(
+                throw new AlfaSolutionException(
                     Tr.Translate("Assembly name is absent:" + aValue)
                 );
             }

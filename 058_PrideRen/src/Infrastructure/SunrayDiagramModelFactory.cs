@@ -1,28 +1,28 @@
 using System;
 using System.Drawing;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Model;
 using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor.Model.Response;
 
 namespace PrideRen.Infrastructure
 {
-	internal class SunrayDiagramModelFactory : TorlafenPresObjectModelFactory
+	internal class SunrayDiagramModelFactory : AlfaPresObjectModelFactory
 	{
 		private readonly NoDataPresentationObjectFactory _noDataFactory;
 		private readonly BusinessGraphicsLabelsPlacementHelper _bgLabelsPlacementHelper;
 
-		public SunrayDiagramModelFactory(NoDataPresentationObjectFactory noDataFactory, BusinessGraphicsLabelsPlacementHelper bgLabelsPlacementHelper, ITorlafenPresentationManagerAccessor aPmAccessor, PresentationObjectToolbarModelFactory toolbarFactory, PresentationObjectCaptionbarModelFactory captionbarFactory) : base(aPmAccessor, toolbarFactory, captionbarFactory)
+		public SunrayDiagramModelFactory(NoDataPresentationObjectFactory noDataFactory, BusinessGraphicsLabelsPlacementHelper bgLabelsPlacementHelper, IAlfaPresentationManagerAccessor aPmAccessor, PresentationObjectToolbarModelFactory toolbarFactory, PresentationObjectCaptionbarModelFactory captionbarFactory) : base(aPmAccessor, toolbarFactory, captionbarFactory)
 		{
 			_noDataFactory = noDataFactory;
 			_bgLabelsPlacementHelper = bgLabelsPlacementHelper;
 		}
 
-		public override ResponseModelPart Create(TorlafenControl aControl)
+		public override ResponseModelPart Create(AlfaControl aControl)
 		{
 			// Only business graphics that hold a sunray diagram are accepted. Any other pairing is
 			// a wiring error, not a data condition.
-			if (aControl.PresentationObject is not TorlafenPresentationBusinessGraphics aPresBg)
+			if (aControl.PresentationObject is not AlfaPresentationBusinessGraphics aPresBg)
 			{
 				throw new InvalidOperationException("Incorrect type of Presentation object.");
 			}
@@ -89,7 +89,7 @@ namespace PrideRen.Infrastructure
                     PoId = aPresBg.Id,
                     FixedSize = true,
                     MainDiv = mainDivId,
-                    SelectionOutlineColor = (graphics.SelectionOutlineColor != Color.Empty) ? TorlafenColorTranslator.ToHtml(graphics.SelectionOutlineColor) : String.Empty,
+                    SelectionOutlineColor = (graphics.SelectionOutlineColor != Color.Empty) ? AlfaColorTranslator.ToHtml(graphics.SelectionOutlineColor) : String.Empty,
                     SelectionOutlineWidth = graphics.SelectionOutlineWidth,
                     IsWebExport = aPresBg.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize),
                     IsAnimationEnabled = aPresBg.IsAnimationEnabled && aPresBg.RenderForWebExport == WebExportRenderingOptions.None,

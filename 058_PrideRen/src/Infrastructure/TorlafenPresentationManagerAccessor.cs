@@ -7,10 +7,10 @@ using MibeNor;
 namespace PrideRen.Infrastructure;
 
 /// <inheritdoc cref="ITorlafenPresentationManagerAccessor" />
-class TorlafenPresentationManagerAccessor : ITorlafenPresentationManagerAccessor
+class AlfaPresentationManagerAccessor : IAlfaPresentationManagerAccessor
 {
     /// <summary>
     /// Null until something assigns the current manager.
     /// </summary>
-    public TorlafenPresentationManager? PresentationManager { get; set; }
+    public AlfaPresentationManager? PresentationManager { get; set; }
 }

@@ -13,11 +13,11 @@ namespace PrideRen.LegacyHTML
     {
         private List<HtmlBlock> blocks = new List<HtmlBlock>();
         private List<LegacyScriptModel> _es = new List<LegacyScriptModel>();
-        private TorlafenPresentationManager pm;
+        private AlfaPresentationManager pm;
 
         internal string RelativePathMarker { get; }
 
-        public ContentProvider(TorlafenPresentationManager aPm)
+        public ContentProvider(AlfaPresentationManager aPm)
         {
             pm = aPm;
             // One marker per provider, so every URL template made by its controls uses the same
@@ -46,12 +46,12 @@ namespace PrideRen.LegacyHTML
             get { return false; }
         }
 
-        public TorlafenPresentationApp App
+        public AlfaPresentationApp App
         {
             get { return pm.App; }
         }
 
-        public TorlafenPresentationManager PresentationManager
+        public AlfaPresentationManager PresentationManager
         {
             get { return pm; }
         }

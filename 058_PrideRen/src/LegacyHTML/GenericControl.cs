@@ -7,8 +7,8 @@ namespace PrideRen.LegacyHTML
     using QuanoLix;
     using System.IO;
     using PrideRen.Html;
-    using TorlafenCore;
-    using TorlafenCore.Infrastructure;
+    using AlfaCore;
+    using AlfaCore.Infrastructure;
 
     /// <summary>
     /// Base HTML element with class helpers, mirrored left/right styles for right-to-left layouts
@@ -64,13 +64,13 @@ namespace PrideRen.LegacyHTML
 
         protected string GenerateSmallIconPath(string iconName)
         {
-            var path = _runtimePathManager.GetGalleryIconVirtualPath(iconName, TorlafenIconType.Small);
+            var path = _runtimePathManager.GetGalleryIconVirtualPath(iconName, AlfaIconType.Small);
             return GenerateUrlTemplate(path);            
         }
         
         protected string GenerateSVGIconPath(string iconName)
         {
-            var path = _runtimePathManager.GetGalleryIconVirtualPath(iconName, TorlafenIconType.SVG);
+            var path = _runtimePathManager.GetGalleryIconVirtualPath(iconName, AlfaIconType.SVG);
             return GenerateUrlTemplate(path);            
         }
 
@@ -238,7 +238,7 @@ namespace PrideRen.LegacyHTML
                 cname = aClassName;
             else
             {
-                TorlafenStrArray ar = new QuanoLix.TorlafenStrArray(cname, ' ');
+                AlfaStrArray ar = new QuanoLix.AlfaStrArray(cname, ' ');
                 ar.Adjoin(aClassName);
                 cname = ar.ToString(" ");
             }
@@ -260,7 +260,7 @@ namespace PrideRen.LegacyHTML
 
         public void RemoveClass(string aClassName)
         {
-            TorlafenStrArray ar = new QuanoLix.TorlafenStrArray(ClassName, ' ');
+            AlfaStrArray ar = new QuanoLix.AlfaStrArray(ClassName, ' ');
             ar.Remove(aClassName);
             ClassName = ar.ToString(" ");
         }
@@ -356,7 +356,7 @@ namespace PrideRen.LegacyHTML
         {
             // Uses the runtime full path, not the marker template used by the Generate*Path
             // helpers.
-            aCtrl.Style["background-image"] = "url('"+ TorlafenCore.TorlafenRunTimeEnv.GetGalleryIconFullPath(pDef.IconName, pDef.IconType) + "')";
+            aCtrl.Style["background-image"] = "url('"+ AlfaCore.AlfaRunTimeEnv.GetGalleryIconFullPath(pDef.IconName, pDef.IconType) + "')";
             // A null Position passes this check and is written as is.
             if (pDef.Position != "")
                 aCtrl.Style["background-position"] = pDef.Position;

@@ -10,7 +10,7 @@ namespace PrideRen.LegacyHTML
     /// </summary>
     public class POTool : GenericControl
     {
-        TorlafenPresentationObject presObj;
+        AlfaPresentationObject presObj;
         string varName = "";
         string poId = "";
         string mainDiv = "";
@@ -24,7 +24,7 @@ namespace PrideRen.LegacyHTML
         string pageInfo = "";
         public const string NavImageName = "Navigate";
 
-        public POTool( ContentProvider anOwner, TorlafenPresentationObject aPresObj, string aMainDiv ) : base(anOwner, "div")
+        public POTool( ContentProvider anOwner, AlfaPresentationObject aPresObj, string aMainDiv ) : base(anOwner, "div")
         {
 
             presObj = aPresObj;
@@ -114,8 +114,8 @@ namespace PrideRen.LegacyHTML
             owner.AddScript(varName, "SetServerVars", false,
                 new Dictionary<string, object>()
                 {
-                    { "col", TorlafenCore.Tr.Translate("Collapse")},
-                    { "exp", TorlafenCore.Tr.Translate("Expand")},
+                    { "col", AlfaCore.Tr.Translate("Collapse")},
+                    { "exp", AlfaCore.Tr.Translate("Expand")},
                     { "expImg", expIcon},
                     { "colImg", colIcon} 
                 });
@@ -158,7 +158,7 @@ namespace PrideRen.LegacyHTML
                 // previous, 1 next, -3 last.
                 string pageString = "pdir";
                 GenericControl ftr = ctrl.CreateControl("li");
-                ftr.Attributes["title"] = TorlafenCore.Tr.Translate("First Page");
+                ftr.Attributes["title"] = AlfaCore.Tr.Translate("First Page");
 
                 itm = ftr.CreateControl("button");
                 itm.CreateControl("img").Attributes["src"] = this.GenerateSystemIconPath("pagetop.gif");
@@ -167,7 +167,7 @@ namespace PrideRen.LegacyHTML
                    itm.Attributes["disabled"] = "";
 
                 GenericControl ptr = ctrl.CreateControl("li");
-                ptr.Attributes["title"] = TorlafenCore.Tr.Translate("Previous Page");
+                ptr.Attributes["title"] = AlfaCore.Tr.Translate("Previous Page");
                 itm = ptr.CreateControl("button");
                 itm.CreateControl("img").Attributes["src"] = this.GenerateSystemIconPath("pageback.gif");
                 itm.Attributes[pageString] = "-1";
@@ -175,7 +175,7 @@ namespace PrideRen.LegacyHTML
                     itm.Attributes["disabled"] = "";
 
                 GenericControl ntr = ctrl.CreateControl("li");
-                ntr.Attributes["title"] = TorlafenCore.Tr.Translate("Next Page");
+                ntr.Attributes["title"] = AlfaCore.Tr.Translate("Next Page");
                 itm = ntr.CreateControl("button");
                 itm.CreateControl("img").Attributes["src"] = this.GenerateSystemIconPath("pagenext.gif");
                 itm.Attributes[pageString] = "1";
@@ -183,7 +183,7 @@ namespace PrideRen.LegacyHTML
                     itm.Attributes["disabled"] = "";
 
                 GenericControl ltr = ctrl.CreateControl("li");
-                ltr.Attributes["title"] = TorlafenCore.Tr.Translate("Last Page");
+                ltr.Attributes["title"] = AlfaCore.Tr.Translate("Last Page");
                 itm = ltr.CreateControl("button");
                 itm.CreateControl("img").Attributes["src"] = this.GenerateSystemIconPath("pagebottom.gif");
                 itm.Attributes[pageString] = "-3";
@@ -194,25 +194,25 @@ namespace PrideRen.LegacyHTML
             if (bHasZoom)
             {
                 GenericControl fli = ctrl.CreateControl("li");
-                fli.Attributes["title"] = TorlafenCore.Tr.Translate("Fit to window");
+                fli.Attributes["title"] = AlfaCore.Tr.Translate("Fit to window");
                 itm = fli.CreateControl("button");
                 itm.CreateControl("img").Attributes["src"] = this.GenerateSystemIconPath("fitwindow_16.png");
                 itm.Attributes["onclick"] = this.varName + ".Fit2Window();";
 
                 GenericControl osi = ctrl.CreateControl("li");
-                osi.Attributes["title"] = TorlafenCore.Tr.Translate("Original size");
+                osi.Attributes["title"] = AlfaCore.Tr.Translate("Original size");
                 itm = osi.CreateControl("button");
                 itm.CreateControl("img").Attributes["src"] = this.GenerateSystemIconPath("100_percent_16.png");
                 itm.Attributes["onclick"] = this.varName + ".OriginalSize();";
 
                 GenericControl zoi = ctrl.CreateControl("li");
-                zoi.Attributes["title"] = TorlafenCore.Tr.Translate("Zoom Out");
+                zoi.Attributes["title"] = AlfaCore.Tr.Translate("Zoom Out");
                 itm = zoi.CreateControl("button");
                 itm.CreateControl("img").Attributes["src"] = this.GenerateSystemIconPath("zoomout_16.png");
                 itm.Attributes["onclick"] = this.varName + ".ZoomOut();";
 
                 GenericControl zii = ctrl.CreateControl("li");
-                zii.Attributes["title"] = TorlafenCore.Tr.Translate("Zoom In");
+                zii.Attributes["title"] = AlfaCore.Tr.Translate("Zoom In");
                 itm = zii.CreateControl("button");
                 itm.CreateControl("img").Attributes["src"] = this.GenerateSystemIconPath("zoomin_16.png");
                 itm.Attributes["onclick"] = this.varName + ".ZoomIn();";
@@ -225,7 +225,7 @@ namespace PrideRen.LegacyHTML
                 if (presObj.Legend == null || !presObj.Legend.IsEmpty)
                 {
                     GenericControl lgi = ctrl.CreateControl("li");
-                    lgi.Attributes["title"] = TorlafenCore.Tr.Translate("Legend");
+                    lgi.Attributes["title"] = AlfaCore.Tr.Translate("Legend");
                     itm = lgi.CreateControl("button");
                     itm.CreateControl("img").Attributes["src"] = this.GenerateSystemIconPath("legend_16.png");
                     itm.Attributes["onclick"] = this.varName + ".ShowLegend();";
@@ -235,7 +235,7 @@ namespace PrideRen.LegacyHTML
             if (bHasPrint)
             {
                 GenericControl pri = ctrl.CreateControl("li");
-                pri.Attributes["title"] = TorlafenCore.Tr.Translate("Print");
+                pri.Attributes["title"] = AlfaCore.Tr.Translate("Print");
                 itm = pri.CreateControl("button");
                 itm.CreateControl("img").Attributes["src"] = this.GenerateSystemIconPath("print_16.png");
                 itm.Attributes["onclick"] = this.varName + ".Print();";
@@ -244,7 +244,7 @@ namespace PrideRen.LegacyHTML
             if (this.HasExport)
             {
                 GenericControl exi = ctrl.CreateControl("li");
-                exi.Attributes["title"] = TorlafenCore.Tr.Translate("Export");                
+                exi.Attributes["title"] = AlfaCore.Tr.Translate("Export");                
                 itm = exi.CreateControl("button");
                 itm.CreateControl("img").Attributes["src"] = this.GenerateSystemIconPath("export_16.png");
                 itm.Attributes["onclick"] = this.varName + ".Export();";

@@ -1,7 +1,7 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.PresentationSchema;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.PresentationSchema;
 using PrideRen.SubViews;
 using Attribute = QuanoLix.Attribute;
 using PrideRen.Utils;
@@ -41,7 +41,7 @@ namespace PrideRen.Model
         public string? Hint { get; set; }
         public object? Tag1 { get; set; }
         public ButtonLocation? Location { get; set; }
-        public TorlafenButtonType? Type { get; set; }
+        public AlfaButtonType? Type { get; set; }
         public string? XmlDef { get; set; }
         public string? Parameters { get; set; }
     }
@@ -55,8 +55,8 @@ namespace PrideRen.Model
         /// Every case passes its arguments straight through in the same order, so a new factory
         /// must keep that constructor signature.
         /// </summary>
-        public static ClassOperationButtonFactory GetFactory(ButtonOperation buttonType, TorlafenModelSource ms,
-            string fullClassName, TorlafenReference baseReference, TorlafenReference cntxReference,
+        public static ClassOperationButtonFactory GetFactory(ButtonOperation buttonType, AlfaModelSource ms,
+            string fullClassName, AlfaReference baseReference, AlfaReference cntxReference,
             string currentObject, string stereotype, string className)
         {
             switch (buttonType)

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 using System.Collections.Generic;
@@ -11,17 +11,17 @@ namespace PrideRen.Model
     /// Builds an accordion model. A control with no SubType becomes a filter panel with up to three
     /// sections, and any other SubType becomes a help panel with one item per child.
     /// </summary>
-    internal class AccordionControlModelFactory : TorlafenControlModelFactoryBase
+    internal class AccordionControlModelFactory : AlfaControlModelFactoryBase
     {
         private ChildControlsFactory _childControlsFactory;
 
-        public AccordionControlModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, ChildControlsFactory childControlsFactory)
+        public AccordionControlModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, ChildControlsFactory childControlsFactory)
             : base(aPmAccessor)
         {
             _childControlsFactory = childControlsFactory;
         }
 
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             // Null, empty and whitespace-only SubType all select the filter accordion.
             if (string.IsNullOrWhiteSpace(aControl.SubType))
@@ -34,7 +34,7 @@ namespace PrideRen.Model
             }
         }
 
-        private AccordionControlModel CreateFilterAccordion(TorlafenControl aControl)
+        private AccordionControlModel CreateFilterAccordion(AlfaControl aControl)
         {
             var ctrl = new AccordionControlModel()
             {
@@ -67,7 +67,7 @@ namespace PrideRen.Model
                 // hidden, the whole group is dropped, not rendered as an empty panel.
                 if (globalFilters.Any(c => c.Visible))
                 {
-                    var controlsArray = new TorlafenControlArray();
+                    var controlsArray = new AlfaControlArray();
                     controlsArray.AddRange(globalFilters.ToList());
                     // The whole group is passed, hidden ones included, so each child's own Visible
                     // flag still reaches its model.
@@ -89,7 +89,7 @@ namespace PrideRen.Model
             {
                 if (nonGlobalFilters.Any(c => c.Visible))
                 {
-                    var controlsArray = new TorlafenControlArray();
+                    var controlsArray = new AlfaControlArray();
                     controlsArray.AddRange(nonGlobalFilters.ToList());
                     _childControlsFactory.CreateControls(aControl.View, aControl, controlsArray, accordionItemModelReport.Controls);
                     ctrl.Items.Add(accordionItemModelReport);
@@ -117,7 +117,7 @@ namespace PrideRen.Model
         /// Only the first data set presentation object in the view is used. With none, the
         /// container ids, the caption and the event name stay unset.
         /// </summary>
-        private void UpdateUserFilterDetails(TorlafenControl aControl, AccordionControlModel ctrl)
+        private void UpdateUserFilterDetails(AlfaControl aControl, AccordionControlModel ctrl)
         {
             var presObject = aControl.View.GetFirstDataSetPresentationObject();
             if (presObject == null)
@@ -139,7 +139,7 @@ namespace PrideRen.Model
             ctrl.userFiltersDSInfo = new List<UserFilterDataSetInfo>();
             // Adds one entry per column, in column order, pairing the display name with the
             // runtime id.
-            foreach (TorlafenDataSetColInfo col in presObject.DataSet.Info.Columns)
+            foreach (AlfaDataSetColInfo col in presObject.DataSet.Info.Columns)
             {
                 var dsInfo = new UserFilterDataSetInfo
                 {
@@ -154,7 +154,7 @@ namespace PrideRen.Model
         /// Every help item is forced into stack layout whatever the control's settings, and each
         /// wraps exactly one child control.
         /// </summary>
-        private AccordionControlModel CreateHelpAccordion(TorlafenControl aControl)
+        private AccordionControlModel CreateHelpAccordion(AlfaControl aControl)
         {
             var ctrl = new AccordionControlModel()
             {
@@ -173,7 +173,7 @@ namespace PrideRen.Model
                     Visible = a.Visible,
                 };
 
-                var controlsArray = new TorlafenControlArray();
+                var controlsArray = new AlfaControlArray();
                 controlsArray.Add(a);
                 _childControlsFactory.CreateControls(aControl.View, aControl, controlsArray, item.Controls);
                 ctrl.Items.Add(item);

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Model
 {
@@ -9,13 +9,13 @@ namespace PrideRen.Model
     /// </summary>
     public class ActionButtonFactory : ClassOperationButtonFactory
     {
-        public ActionButtonFactory(TorlafenModelSource ms, string fullClassName, TorlafenReference baseReference,
-                                   TorlafenReference cntxReference, string currentObject, string stereotype, string className) :
+        public ActionButtonFactory(AlfaModelSource ms, string fullClassName, AlfaReference baseReference,
+                                   AlfaReference cntxReference, string currentObject, string stereotype, string className) :
             base(ms, fullClassName, baseReference, cntxReference, currentObject, stereotype, className) { }
 
         protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)
         {
-            buttonConfig.Type = TorlafenButtonType.CustomButton;
+            buttonConfig.Type = AlfaButtonType.CustomButton;
             buttonConfig.Picture = "torlafen torlafen-icon-edit";
             buttonConfig.IsStandard = false;
             buttonConfig.DisableInShowMode = false;

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Model
 {
@@ -9,13 +9,13 @@ namespace PrideRen.Model
     /// </summary>
     public class AddToClipboardButtonFactory : ClassOperationButtonFactory
     {
-        public AddToClipboardButtonFactory(TorlafenModelSource ms, string fullClassName, TorlafenReference baseReference,
-                                           TorlafenReference cntxReference, string currentObject, string stereotype, string className) :
+        public AddToClipboardButtonFactory(AlfaModelSource ms, string fullClassName, AlfaReference baseReference,
+                                           AlfaReference cntxReference, string currentObject, string stereotype, string className) :
             base(ms, fullClassName, baseReference, cntxReference, currentObject, stereotype, className) { }
 
         protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)
         {
-            buttonConfig.Type = TorlafenButtonType.InterfaceButton;
+            buttonConfig.Type = AlfaButtonType.InterfaceButton;
             buttonConfig.Picture = "torlafen torlafen-icon-add-to-clipboard";
             buttonConfig.IsStandard = false;
             buttonConfig.DisableInShowMode = false;

@@ -1,7 +1,7 @@
 using QuanoLix;
 using QuanoLix.Types.Operation.Input;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using System;
 
 namespace PrideRen.Model
@@ -12,12 +12,12 @@ namespace PrideRen.Model
 		/// Any failure while parsing or building the link is swallowed, and the result is an empty
 		/// string.
 		/// </summary>
-		public static string CreateViewNavigationLink(TorlafenModelSource ms, TorlafenActionInfo anInfo, string aGlobals)
+		public static string CreateViewNavigationLink(AlfaModelSource ms, AlfaActionInfo anInfo, string aGlobals)
 		{
 			string result = "";
 			try
 			{
-				(TorlafenViewType linkTargetType, string linkTargerName) = TorlafenObjectDef.ParseViewLink(anInfo.View);
+				(AlfaViewType linkTargetType, string linkTargerName) = AlfaObjectDef.ParseViewLink(anInfo.View);
 
 				result = GetLink(ms, linkTargetType, linkTargerName, anInfo.Reference, anInfo.Parameters,
 					anInfo.LocalVars, anInfo.ViewMode == AppViewMode.ViewReadOnly, aGlobals);
@@ -27,16 +27,16 @@ namespace PrideRen.Model
 			return result;
 		}
 
-		public static string CreateReportNavigationLink(TorlafenModelSource ms, TorlafenActionInfo anInfo, string aGlobalsGuid)
+		public static string CreateReportNavigationLink(AlfaModelSource ms, AlfaActionInfo anInfo, string aGlobalsGuid)
 		{
 			// The view string has the form "View=Rpt&a=1": the View pair names the report, and
 			// every other pair becomes a parameter. Segments without exactly one '=' are skipped.
-			TorlafenStrArray anArr = new TorlafenStrArray(anInfo.View, '&');
+			AlfaStrArray anArr = new AlfaStrArray(anInfo.View, '&');
 			string report = "";
-			TorlafenStrArray pars = new TorlafenStrArray();
+			AlfaStrArray pars = new AlfaStrArray();
 			for (int i = 0; i < anArr.Count; i++)
 			{
-				TorlafenStrArray line = new TorlafenStrArray(anArr[i], '=');
+				AlfaStrArray line = new AlfaStrArray(anArr[i], '=');
 				if (line.Count == 2)
 				{
 					if (line[0].Equals("View", StringComparison.InvariantCultureIgnoreCase))
@@ -56,7 +56,7 @@ namespace PrideRen.Model
 			}
 			// Without a View pair, this returns an empty string before any link is built.
 			if (string.IsNullOrEmpty(report)) return string.Empty;
-			(TorlafenViewType linkTargetType, string linkTargerName) = TorlafenObjectDef.ParseViewLink(report);
+			(AlfaViewType linkTargetType, string linkTargerName) = AlfaObjectDef.ParseViewLink(report);
 
 			return GetLink(ms, linkTargetType, linkTargerName, anInfo.Reference, anInfo.Parameters,
 				anInfo.LocalVars, anInfo.ViewMode == AppViewMode.ViewReadOnly, aGlobalsGuid);
@@ -66,25 +66,25 @@ namespace PrideRen.Model
 		/// Unlike the action-info overload, this never builds a read-only link, and it targets the
 		/// operation's own object. A null operation or any exception yields an empty string.
 		/// </summary>
-		public static string CreateViewNavigationLink(TorlafenModelSource ms, TorlafenHtmlOperation operation, TorlafenActionInfo anInfo = null)
+		public static string CreateViewNavigationLink(AlfaModelSource ms, AlfaHtmlOperation operation, AlfaActionInfo anInfo = null)
 		{
 			string result = "";
 			try
 			{
 				if (operation != null)
 				{
-					TorlafenLocalVars localVars = null;
+					AlfaLocalVars localVars = null;
 					if (anInfo != null)
 						localVars = anInfo.LocalVars;
 
 					// Falls back to an empty reference when there is no action info or no selected
 					// bookmark.
-					TorlafenReference selectedBookmark = (anInfo != null) && (anInfo.SelectedBookmark != null)
-						? anInfo.SelectedBookmark : TorlafenReference.Empty;
+					AlfaReference selectedBookmark = (anInfo != null) && (anInfo.SelectedBookmark != null)
+						? anInfo.SelectedBookmark : AlfaReference.Empty;
 
-					(TorlafenViewType linkTargetType, string linkTargerName) = TorlafenObjectDef.ParseViewLink(operation.GetNameForObjectView());
+					(AlfaViewType linkTargetType, string linkTargerName) = AlfaObjectDef.ParseViewLink(operation.GetNameForObjectView());
 
-					result = GetLink(ms, linkTargetType, linkTargerName, new TorlafenReference(operation.Target), operation.ContextArgs,
+					result = GetLink(ms, linkTargetType, linkTargerName, new AlfaReference(operation.Target), operation.ContextArgs,
 						localVars, bReadOnly: false, aBookmarkSel: selectedBookmark);
 				}
 			}
@@ -94,47 +94,47 @@ namespace PrideRen.Model
 			return result;
 		}
 
-		public static string GetLink(TorlafenModelSource ms, TorlafenViewType linkTargetType, string linkTargerName, TorlafenReference aRef = null,
-			string parameters = "", TorlafenLocalVars localVars = null, bool bReadOnly = false, string aGlobals = "", TorlafenReference aBookmarkSel = null)
+		public static string GetLink(AlfaModelSource ms, AlfaViewType linkTargetType, string linkTargerName, AlfaReference aRef = null,
+			string parameters = "", AlfaLocalVars localVars = null, bool bReadOnly = false, string aGlobals = "", AlfaReference aBookmarkSel = null)
 		{
 			// Single place that fixes the remaining arguments of the core link builder, so all
 			// link types behave alike.
-			return TorlafenHtmlOperation.CreateViewNavigationLink(ms, linkTargetType, linkTargerName, aRef, parameters, localVars, bReadOnly, aGlobals, null, true, aBookmarkSel);
+			return AlfaHtmlOperation.CreateViewNavigationLink(ms, linkTargetType, linkTargerName, aRef, parameters, localVars, bReadOnly, aGlobals, null, true, aBookmarkSel);
 		}
 
-		public static string GetSolutionHtmlLink(PresentationEventType presEventType, TorlafenModelSource ms, string linkTargerName, TorlafenReference aRef)
+		public static string GetSolutionHtmlLink(PresentationEventType presEventType, AlfaModelSource ms, string linkTargerName, AlfaReference aRef)
 		{
-			return TorlafenHtmlOperation.CreateNavigationLinkForSolutionHtml(ms, presEventType, linkTargerName, aRef);
+			return AlfaHtmlOperation.CreateNavigationLinkForSolutionHtml(ms, presEventType, linkTargerName, aRef);
 		}
 
 		/// <summary>
 		/// Turns the incoming event into a Navigate action on the given reference; the event is
 		/// changed in place and returned.
 		/// </summary>
-		public static PresentationEvent MakeNavigateToReferenceEvent(PresentationEvent ev, TorlafenReference aRef, TorlafenModelSource ms)
+		public static PresentationEvent MakeNavigateToReferenceEvent(PresentationEvent ev, AlfaReference aRef, AlfaModelSource ms)
 		{
 			ev.Type = PresentationEventType.Action;
 			ev.SubType = QuanoLix.ButtonOperation.Navigate;
 			// The payload must contain "keys"; if it does not, the lookup fails before anything
 			// else is set.
 			ev.SetEventTab((string)ev.EventPayload["keys"]);
-			ev.ActionInfo = new TorlafenActionInfo("Navigate", QuanoLix.ButtonOperation.Navigate);
+			ev.ActionInfo = new AlfaActionInfo("Navigate", QuanoLix.ButtonOperation.Navigate);
 			ev.ActionInfo.Reference = aRef;
-			TorlafenInstance instance = ms.GetInstance(aRef);
+			AlfaInstance instance = ms.GetInstance(aRef);
 			if (instance == null)
-				throw new QuanoLix.TorlafenSolutionException(TorlafenCore.Tr.Translate("Object not found."));
+				throw new QuanoLix.AlfaSolutionException(AlfaCore.Tr.Translate("Object not found."));
 			string linkTargetView = ms.Solution.GetClassNavigationViewLink(instance.ClassAndStereotypeName);
 			// If no navigation view is defined for the class plus stereotype, this falls back to
 			// the plain class name found by class id.
 			if (linkTargetView.IsEmptyOrNull())
 			{
-				TorlafenClass aClass = ms.FindClassById(ev.ActionInfo.Reference.ClassId);
+				AlfaClass aClass = ms.FindClassById(ev.ActionInfo.Reference.ClassId);
 				linkTargetView = ms.Solution.GetClassNavigationViewLink(aClass.Name);
 			}
 			// Throws when neither lookup finds a view, so the caller never gets an event without a
 			// target view.
 			if (string.IsNullOrEmpty(linkTargetView))
-				throw new QuanoLix.TorlafenSolutionException(TorlafenCore.Tr.Translate("Object view not defined."));
+				throw new QuanoLix.AlfaSolutionException(AlfaCore.Tr.Translate("Object view not defined."));
 			ev.ActionInfo.View = linkTargetView;
 			return ev;
 		}

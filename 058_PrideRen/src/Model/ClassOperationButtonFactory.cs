@@ -1,7 +1,7 @@
 using System;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Model
 {
@@ -12,21 +12,21 @@ namespace PrideRen.Model
     /// </summary>
     public abstract class ClassOperationButtonFactory
     {
-        public readonly TorlafenModelSource _ms;
+        public readonly AlfaModelSource _ms;
         public readonly string _fullClassName;
         public readonly string _currentObject;
         public readonly string _stereotype;
         public readonly string _className;
-        public readonly TorlafenReference _baseReference;
-        public readonly TorlafenReference _cntxReference;
+        public readonly AlfaReference _baseReference;
+        public readonly AlfaReference _cntxReference;
         /// <summary>
         /// Runs after the shared config is built and may overwrite any of its fields. Setting
         /// Allowed to false makes Create return null.
         /// </summary>
         protected abstract void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation);
 
-        protected ClassOperationButtonFactory(TorlafenModelSource ms, string fullClassName, TorlafenReference baseReference,
-                                              TorlafenReference cntxReference, string currentObject, string stereotype, string className)
+        protected ClassOperationButtonFactory(AlfaModelSource ms, string fullClassName, AlfaReference baseReference,
+                                              AlfaReference cntxReference, string currentObject, string stereotype, string className)
         {
             _ms = ms;
             _fullClassName = fullClassName;
@@ -42,7 +42,7 @@ namespace PrideRen.Model
         /// button's current value, so a partial config only changes what it sets. The same button
         /// instance is returned.
         /// </summary>
-        protected TorlafenButton InitializeButton(TorlafenButton button, ButtonConfig config)
+        protected AlfaButton InitializeButton(AlfaButton button, ButtonConfig config)
         {
             button.Name = config.Name ?? button.Name;
             button.Caption = config.Caption ?? button.Caption;
@@ -78,7 +78,7 @@ namespace PrideRen.Model
         /// solution disables it, or when the subclass rejects it. Otherwise it returns
         /// parentButton, filled in from the config.
         /// </summary>
-        public TorlafenButton Create(ClassOperation classOperation, TorlafenClass operationClass, TorlafenClass baseClass, TorlafenButton parentButton)
+        public AlfaButton Create(ClassOperation classOperation, AlfaClass operationClass, AlfaClass baseClass, AlfaButton parentButton)
         {
             // These defaults stay in place when no settings exist for the class and operation, so
             // such operations are visible and enabled.
@@ -160,7 +160,7 @@ namespace PrideRen.Model
         /// Decides by screen: "ContentArea" or "DataWorkbench". Any other screen value never allows
         /// the button. The Source, Target and Context class combinations decide the rest.
         /// </summary>
-        protected virtual bool IsButtonAllowed(ClassOperation classOperation, TorlafenClass baseClass, TorlafenClass operationClass)
+        protected virtual bool IsButtonAllowed(ClassOperation classOperation, AlfaClass baseClass, AlfaClass operationClass)
         {
             bool isAllowed = false;
             switch (_currentObject)
@@ -263,7 +263,7 @@ namespace PrideRen.Model
         /// button applies to, and the class it applies to. Paths with no match return an empty
         /// class name with Both.
         /// </summary>
-        private (string, ClassOperSources, string) GetOperationApplyProperties(TorlafenModelSource ms, ClassOperation oper, TorlafenClass operClass, TorlafenClass baseClass)
+        private (string, ClassOperSources, string) GetOperationApplyProperties(AlfaModelSource ms, ClassOperation oper, AlfaClass operClass, AlfaClass baseClass)
         {
             ClassOperSources _applyToSource = ClassOperSources.Both;
             string _applyToClass = "";
@@ -426,7 +426,7 @@ namespace PrideRen.Model
             {
                 if (settings.VisibilityConditions.Count > 0)
                 {
-                    var result = _ms.ExecuteConditions(settings.VisibilityConditions, "", new TorlafenNameValueCollection(), _baseReference, _cntxReference);
+                    var result = _ms.ExecuteConditions(settings.VisibilityConditions, "", new AlfaNameValueCollection(), _baseReference, _cntxReference);
                     visible = result.IsOk;
                 }
                 else if (settings.AccessRight == ButtonAccessRight.NoAccess)
@@ -436,7 +436,7 @@ namespace PrideRen.Model
 
                 if (settings.ReadOnlyCondition != null && !settings.ReadOnlyCondition.IsEmpty)
                 {
-                    var result = _ms.ExecuteCondition(settings.ReadOnlyCondition, "", new TorlafenNameValueCollection(), _baseReference, _cntxReference);
+                    var result = _ms.ExecuteCondition(settings.ReadOnlyCondition, "", new AlfaNameValueCollection(), _baseReference, _cntxReference);
                     // A read-only condition that holds disables the button. Enabled is the
                     // negation of the condition result.
                     enabled = result.IsOk == false;

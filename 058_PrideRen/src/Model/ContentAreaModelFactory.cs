@@ -3,20 +3,20 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataQuality;
-using TorlafenCore.DataQualityRules;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.ModelSource.ModelSourceServices;
-using TorlafenCore.Web;
+using AlfaCore;
+using AlfaCore.DataQuality;
+using AlfaCore.DataQualityRules;
+using AlfaCore.Infrastructure;
+using AlfaCore.ModelSource.ModelSourceServices;
+using AlfaCore.Web;
 using ObdaLix;
 using PrideRen.DataWorkbench;
 using PrideRen.Infrastructure;
-using TorlafenPresentationIntegration;
+using AlfaPresentationIntegration;
 using MibeNor.Model.Configuration;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
-using MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels;
+using MibeNor.Model.Response.AlfaControlModels;
+using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels;
 using MibeNor.Model.Response.ContentArea;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
@@ -33,15 +33,15 @@ public class ContentAreaModelFactory : BasePresentationFactory
     private readonly Lazy<ViewHostingModelFactory> _viewHostingModelFactory;
     private readonly Lazy<PrideRen.NextGen.PresentationModelFactories.CategorizedVisualItemFactory> _cviModelFactory;
 
-    private TorlafenObjectView ov;
+    private AlfaObjectView ov;
 
-    private TorlafenModelSource ms;
+    private AlfaModelSource ms;
 
     private ClassContentAreaSettings caClassSettings;
 
     private const string MoreHorizontalTealIcon = "more_horizontal_teal.png";
 
-    public ContentAreaModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, IViewModelFactory viewModelFactory, PrideRen.NextGen.PresentationModelFactories.PresentationObjectToolbarModelFactory toolbarFactory, IRuntimePathManager pathManager, CA_CustomizationManager caCustMan, IUserSessionModelSourceAccessor msAccessor, IOptions<BriritorRuntimeOptions> runtimeOptions, IServiceProvider serviceProvider) : base(aPmAccessor)
+    public ContentAreaModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, IViewModelFactory viewModelFactory, PrideRen.NextGen.PresentationModelFactories.PresentationObjectToolbarModelFactory toolbarFactory, IRuntimePathManager pathManager, CA_CustomizationManager caCustMan, IUserSessionModelSourceAccessor msAccessor, IOptions<BriritorRuntimeOptions> runtimeOptions, IServiceProvider serviceProvider) : base(aPmAccessor)
     {
         _viewModelFactory = viewModelFactory;
         _toolbarFactory = toolbarFactory;
@@ -53,7 +53,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
         _cviModelFactory = new Lazy<PrideRen.NextGen.PresentationModelFactories.CategorizedVisualItemFactory>(() => serviceProvider.GetRequiredService<PrideRen.NextGen.PresentationModelFactories.CategorizedVisualItemFactory>());
     }
 
-    public ResponseModelPart Create(TorlafenObjectView objectView)
+    public ResponseModelPart Create(AlfaObjectView objectView)
     {
         // The view is kept in a field because CreateItems and GetItemNavigationLink read it later.
         // This makes the factory stateful, so one instance should build one content area at a
@@ -63,9 +63,9 @@ public class ContentAreaModelFactory : BasePresentationFactory
 
         // Per-class caption overrides only apply when the object view has a base reference.
         // Without one, caClassSettings keeps whatever an earlier Create call on this instance set.
-        if (!TorlafenReference.IsNullOrEmpty(ov.BaseReference))
+        if (!AlfaReference.IsNullOrEmpty(ov.BaseReference))
         {
-            TorlafenClassSettings clsSettings = objectView.View.GetViewClassSettings();
+            AlfaClassSettings clsSettings = objectView.View.GetViewClassSettings();
             if (clsSettings != null)
             {
                 caClassSettings = clsSettings.ContentAreas
@@ -98,7 +98,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
         string icon = objectView.GetIcon();
         if (!string.IsNullOrWhiteSpace(icon))
         {
-            TorlafenIconType iconType = objectView.ModelSource.IconManager.GetIconType(icon);
+            AlfaIconType iconType = objectView.ModelSource.IconManager.GetIconType(icon);
             model.Icon = new IconModel
             {
                 IconSourceType = IconModel.IconSourceTypes.Url,
@@ -108,20 +108,20 @@ public class ContentAreaModelFactory : BasePresentationFactory
 
         // A content area with no base reference is never read-only; otherwise the rights manager
         // decides based on that instance.
-        model.IsReadOnly = !TorlafenReference.IsNullOrEmpty(objectView.BaseReference) && !pm.ModelSource.RightsManager.IsInstanceEditable(objectView.BaseReference);
+        model.IsReadOnly = !AlfaReference.IsNullOrEmpty(objectView.BaseReference) && !pm.ModelSource.RightsManager.IsInstanceEditable(objectView.BaseReference);
 
         CreatePages(objectView, model);
 
         return model;
     }
 
-    public ContentAreaFetchItemsRequestModel CreateFetchItemsRequest(TorlafenObjectView objView)
+    public ContentAreaFetchItemsRequestModel CreateFetchItemsRequest(AlfaObjectView objView)
     {
         IEnumerable<string> hostingContentAreaButtonIDs = objView.GetCreatedViews().Select(vw => vw.HostingContentAreaItemButton.Id);
         return CreateRequestFetchSpecificItems(objView, hostingContentAreaButtonIDs);
     }
 
-    public ContentAreaFetchItemsRequestModel CreateRequestFetchSpecificItems(TorlafenObjectView objView, IEnumerable<string> hostingContentAreaButtonIDs)
+    public ContentAreaFetchItemsRequestModel CreateRequestFetchSpecificItems(AlfaObjectView objView, IEnumerable<string> hostingContentAreaButtonIDs)
     {
         string aViewId = objView.View.Id;
         // Only ids that belong to views this object view has created are kept, in the order
@@ -138,11 +138,11 @@ public class ContentAreaModelFactory : BasePresentationFactory
         };
     }
 
-    public ConenteAreaToolbarStateModel CreateToolbarState(TorlafenView aView)
+    public ConenteAreaToolbarStateModel CreateToolbarState(AlfaView aView)
     {
         List<MenuItemStateModel> itemStates = new List<MenuItemStateModel>();
 
-        TorlafenPresentationObject toolbar = aView?.ObjectViewForContenArea?.Toolbar;
+        AlfaPresentationObject toolbar = aView?.ObjectViewForContenArea?.Toolbar;
         if (toolbar != null)
         {
             var toolbarState = _toolbarFactory.CreateToolbarState(toolbar).MenuState;
@@ -171,7 +171,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
                             // In object-view customization mode, every listed toolbar button not
                             // marked as applying at design time is disabled. The change is written
                             // onto the button itself and persists beyond this model.
-                            if (aView != null && aView.TestMode == TorlafenViewTestMode.CustomizeObjectView && item.ApplyTo != TorlafenButton.ButtonApplyToDesignTime.ToString())
+                            if (aView != null && aView.TestMode == AlfaViewTestMode.CustomizeObjectView && item.ApplyTo != AlfaButton.ButtonApplyToDesignTime.ToString())
                             {
                                 item.Enabled = false;
                             }
@@ -201,10 +201,10 @@ public class ContentAreaModelFactory : BasePresentationFactory
             MenuState = itemStates
         };
     }
-    private void CreatePages(TorlafenObjectView objectView, ContentAreaModel areaModel)
+    private void CreatePages(AlfaObjectView objectView, ContentAreaModel areaModel)
     {
         int? selectedIndex = null;
-        TorlafenButtonArray btnArr = objectView.ContentRoot.MenuItems;
+        AlfaButtonArray btnArr = objectView.ContentRoot.MenuItems;
         string viewId = objectView.View.Id;
 
         // An area with no pages is rejected outright, so the "pages.Any()" fallback further down
@@ -214,7 +214,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
             throw new InvalidOperationException(@"Content area cannot be created because it doesn't contain any items");
         }
 
-        TorlafenButton tabRoot = objectView.TabRoot;
+        AlfaButton tabRoot = objectView.TabRoot;
         // A page can only become the selected tab when the view has more than one button root
         // item. Otherwise the selection falls back to the first page.
         bool allButtonsInContentArea = objectView.View.HasMoreThanOneButtonRootItem();
@@ -222,14 +222,14 @@ public class ContentAreaModelFactory : BasePresentationFactory
         if(objectView.Toolbar != null)
         {
             // One toolbar model is built for the object view and shared by every page model.
-            toolbar = _toolbarFactory.Create(objectView.Toolbar, TorlafenIconType.OV);
+            toolbar = _toolbarFactory.Create(objectView.Toolbar, AlfaIconType.OV);
         }
 
         List<ContentPageModel> pages = new List<ContentPageModel>();
         bool isTableOfContentsMode = false;
         for (int i = 0, count = btnArr.Count; i < count; i++)
         {
-            TorlafenButton btn = btnArr[i];
+            AlfaButton btn = btnArr[i];
             string pageCaption = btn.Caption;
 
             if (caClassSettings != null)
@@ -243,12 +243,12 @@ public class ContentAreaModelFactory : BasePresentationFactory
 
             bool allowMoveItems = objectView.AllowContentItemMove(btn);
             string viewEntryNameRaw = objectView.GetPageNameWithoutCaNamePrefix(btn.Name);
-            TorlafenViewEntry viewEntryRaw = null;
+            AlfaViewEntry viewEntryRaw = null;
             if (!string.IsNullOrEmpty(viewEntryNameRaw))
             {
                 viewEntryRaw = objectView.ObjectViewDef.Entries.Find(viewEntryNameRaw);
             }
-            bool pageIsNew = viewEntryRaw != null && viewEntryRaw.ContentAreaItemWebStatus == TorlafenViewEntry.ContentAreaItemWebStatusTypes.New;
+            bool pageIsNew = viewEntryRaw != null && viewEntryRaw.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.New;
 
             ContentPageModel page = new ContentPageModel
             {
@@ -288,13 +288,13 @@ public class ContentAreaModelFactory : BasePresentationFactory
         areaModel.Pages = pages;
     }
 
-    private List<ContentItemModel> CreateItems(ContentAreaModel areaModel, TorlafenButton aBtn, string viewId)
+    private List<ContentItemModel> CreateItems(ContentAreaModel areaModel, AlfaButton aBtn, string viewId)
     {
         List<ContentItemModel> items = new List<ContentItemModel>();
         bool hasPreviewView = _runtimeOptions.Value.ExperimentalFeatures.PictureContentItemsRendering == BriritorRuntimeOptionsExperimentalFeatures.PictureContentItemsRenderingMode.Enabled;
 
         string aButnId = aBtn.Id;
-        foreach (TorlafenButton itemButton in aBtn.MenuItems)
+        foreach (AlfaButton itemButton in aBtn.MenuItems)
         {
             string viewNavigationLink = string.Empty;
             if (ItemHasNavigationLink(itemButton))
@@ -302,7 +302,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
                 viewNavigationLink = GetItemNavigationLink(itemButton);
             }
 
-            TorlafenView.HostingContentAreaItemTypes hostType = TorlafenObjectView.GetPageItemType(itemButton);
+            AlfaView.HostingContentAreaItemTypes hostType = AlfaObjectView.GetPageItemType(itemButton);
 
             string persName = String.Empty;
             // Default item size is 4 wide by 3 high. A view entry's own width or height replaces
@@ -313,7 +313,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
             // Runtime options are read only when the button has a tag; otherwise there is no view
             // entry, so no colours, "new" status or persistent name.
             ObjectViewRuntimeTagOptions btn = itemButton.Tag==null ? null : itemButton.OvRuntimeOptions();
-            TorlafenViewEntry viewEntry = btn?.ViewEntry;
+            AlfaViewEntry viewEntry = btn?.ViewEntry;
             if (btn?.ViewDef != null)
             {
                 persName = btn.PersistentNameForContentArea;
@@ -321,7 +321,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
                 height = viewEntry?.Height ?? height;
             }
 
-            string contItemID = TorlafenObjectView.GetContentItemId(viewId, aButnId, itemButton.Id);
+            string contItemID = AlfaObjectView.GetContentItemId(viewId, aButnId, itemButton.Id);
             
             string foreColor = string.Empty;
             string backColor = string.Empty;
@@ -332,21 +332,21 @@ public class ContentAreaModelFactory : BasePresentationFactory
                 // its default colours. A set colour goes out as HTML, for example "#FF0000".
                 foreColor = (viewEntry.ForeColor != Color.Empty) ? ColorTranslator.ToHtml(viewEntry.ForeColor) : string.Empty;
                 backColor = (viewEntry.BackColor != Color.Empty) ? ColorTranslator.ToHtml(viewEntry.BackColor) : string.Empty;
-                isNew = viewEntry.ContentAreaItemWebStatus == TorlafenViewEntry.ContentAreaItemWebStatusTypes.New;
+                isNew = viewEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.New;
             }
 
             // Unlike the null-checked lookup above, this reads the runtime options regardless of
             // whether the button has a tag.
-            bool hasEmbeddedCaption = DataWorkbench.TorlafenDataWorkbench.HasEmbeddedCaption(itemButton.OvRuntimeOptions().ViewObject, pm.ModelSource, true);
+            bool hasEmbeddedCaption = DataWorkbench.AlfaDataWorkbench.HasEmbeddedCaption(itemButton.OvRuntimeOptions().ViewObject, pm.ModelSource, true);
 
             
-            TorlafenPresentationObject dummyPo = btn?.DummyPO;
+            AlfaPresentationObject dummyPo = btn?.DummyPO;
             if (dummyPo == null)
             {
                 // Items without a cached placeholder presentation object get one with a single
                 // dummy menu item, so a content-item toolbar can always be built.
-                dummyPo = TorlafenObjectView.CreateDummyPresentatioObject(ov, itemButton);
-                dummyPo.RootButton.MenuItems.Add(new TorlafenButton(ButtonOperation.DummyOperation) { Name = "d", Id = "d" });
+                dummyPo = AlfaObjectView.CreateDummyPresentatioObject(ov, itemButton);
+                dummyPo.RootButton.MenuItems.Add(new AlfaButton(ButtonOperation.DummyOperation) { Name = "d", Id = "d" });
             }
 
             string itemCaption = itemButton.Caption;
@@ -364,10 +364,10 @@ public class ContentAreaModelFactory : BasePresentationFactory
             var previewView = btn?.PreviewView;
             // A preview is built only when the picture-item rendering feature is enabled and the
             // item carries a preview view.
-            ViewHostingModel viewHostingModel = hasPreviewView && previewView != null ? _viewHostingModelFactory.Value.CreateContentAreaItemHostingModel(previewView, TorlafenObjectView.GetContentItemId(viewId, aBtn.Id, itemButton.Id)) : null;
+            ViewHostingModel viewHostingModel = hasPreviewView && previewView != null ? _viewHostingModelFactory.Value.CreateContentAreaItemHostingModel(previewView, AlfaObjectView.GetContentItemId(viewId, aBtn.Id, itemButton.Id)) : null;
             
             CategorizedVisualItemModel categorisedVisualItemModel = null;
-            if (hostType == TorlafenView.HostingContentAreaItemTypes.CategorizedVisualItem)
+            if (hostType == AlfaView.HostingContentAreaItemTypes.CategorizedVisualItem)
             {
                 // Use cached CVI from runtime data (fetched in TorlafenObjectView.InitializeContentPages)
                 // instead of fetching from DWB again - DWB is single-threaded and shared, causing concurrency errors
@@ -380,13 +380,13 @@ public class ContentAreaModelFactory : BasePresentationFactory
                 CaptionLink = viewNavigationLink,
                 ButtonID = itemButton.Id,
                 ContentItemID = contItemID,
-                AdjustToContent = (hostType == TorlafenView.HostingContentAreaItemTypes.Workspace || hostType == TorlafenView.HostingContentAreaItemTypes.PropertyGroup),
+                AdjustToContent = (hostType == AlfaView.HostingContentAreaItemTypes.Workspace || hostType == AlfaView.HostingContentAreaItemTypes.PropertyGroup),
                 PersName = persName ?? String.Empty,
                 Width = width,
                 Height = height,
-                Toolbar = dummyPo != null ? _toolbarFactory.CreateForContentItem(dummyPo, TorlafenIconType.OV) : null,
+                Toolbar = dummyPo != null ? _toolbarFactory.CreateForContentItem(dummyPo, AlfaIconType.OV) : null,
                 //Widget we have a title so we do not need to show a captionpanel. DWB have the property set to true since the title already can be shown.
-                HasEmbeddedCaption = hostType == TorlafenView.HostingContentAreaItemTypes.Widget || hasEmbeddedCaption,
+                HasEmbeddedCaption = hostType == AlfaView.HostingContentAreaItemTypes.Widget || hasEmbeddedCaption,
                 ForeColor  = foreColor,
                 BackColor = backColor,
                 DataQualityFindings = CreateDataQualityViolationModel(itemButton, ov?.View),
@@ -400,16 +400,16 @@ public class ContentAreaModelFactory : BasePresentationFactory
         return items;
     }
 
-    private MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.DataQualityFindingsModel CreateDataQualityViolationModel(QuanoLix.TorlafenButton subBtn, TorlafenView aView)
+    private MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.DataQualityFindingsModel CreateDataQualityViolationModel(QuanoLix.AlfaButton subBtn, AlfaView aView)
     {
-        MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.DataQualityFindingsModel dqFinding = null;
+        MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.DataQualityFindingsModel dqFinding = null;
 
         if (aView == null || subBtn == null || subBtn.OvRuntimeOptions().ViewEntry == null)
         {
             return dqFinding;
         }
 
-        QuanoLix.TorlafenReference baseRef = aView.BaseReference;
+        QuanoLix.AlfaReference baseRef = aView.BaseReference;
         // An item that carries its own non-empty base reference is checked against that object
         // instead of the view's.
         if (subBtn.OvRuntimeOptions().CAInfo != null && !subBtn.OvRuntimeOptions().CAInfo.BaseReference.IsEmpty)
@@ -432,18 +432,18 @@ public class ContentAreaModelFactory : BasePresentationFactory
                 viewEntryName = $"{subBtn.OvRuntimeOptions().ViewEntry?.Type.ToString()}:{viewEntryName}";
             }
 
-            dqFinding = new MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.DataQualityFindingsModel
+            dqFinding = new MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.DataQualityFindingsModel
             {
                 ServerEventTypeName = PresentationEventType.OpenDataQualityFindingsSubview.ToString()
             };
 
             if (aView.ViolatedDataQualityRules != null)
             {
-                foreach (TorlafenCore.DataQuality.DataQualityFinding dqf in aView.ViolatedDataQualityRules.DataQualityFindings)
+                foreach (AlfaCore.DataQuality.DataQualityFinding dqf in aView.ViolatedDataQualityRules.DataQualityFindings)
                 {
                     if (dqf.DataQualityRule != null && dqf.DataQualityRule.ResolutionView == viewEntryName)
                     {
-                        MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.DataQualityFindingModel dqm = new MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.DataQualityFindingModel();
+                        MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.DataQualityFindingModel dqm = new MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.DataQualityFindingModel();
                         dqm.Severity = dqf.DataQualityRule.Severity;
                         dqm.FindingRef = dqf.Reference.ToString();
                         dqm.ResolutionView = dqf.DataQualityRule.ResolutionView;
@@ -459,15 +459,15 @@ public class ContentAreaModelFactory : BasePresentationFactory
                         //format severity first so it is possible to update the format without have to rebuild this data cache
                         dqm.Hint = dqf.DataQualityRule.Description;
 
-                        TorlafenEnum dqEnum = DataQualityRulesManager.GetSeverityEnumerationCollection(aView.ModelSource.EnumManager);
+                        AlfaEnum dqEnum = DataQualityRulesManager.GetSeverityEnumerationCollection(aView.ModelSource.EnumManager);
                         if (dqEnum != null)
                         {
-                            TorlafenEnumItem ei = dqEnum.Items.FindByNative(dqf.DataQualityRule.Severity);
+                            AlfaEnumItem ei = dqEnum.Items.FindByNative(dqf.DataQualityRule.Severity);
                             if (ei != null)
                             {
-                                dqm.BgColor = TorlafenColorTranslator.ToHtml(aView.ModelSource.EnumManager.GetBackgroundColor(ei));
-                                dqm.BorderColor = TorlafenColorTranslator.ToHtml(aView.ModelSource.EnumManager.GetBorderColor(ei));
-                                dqm.Color = TorlafenColorTranslator.ToHtml(aView.ModelSource.EnumManager.GetForegroundColor(ei));
+                                dqm.BgColor = AlfaColorTranslator.ToHtml(aView.ModelSource.EnumManager.GetBackgroundColor(ei));
+                                dqm.BorderColor = AlfaColorTranslator.ToHtml(aView.ModelSource.EnumManager.GetBorderColor(ei));
+                                dqm.Color = AlfaColorTranslator.ToHtml(aView.ModelSource.EnumManager.GetForegroundColor(ei));
 
                                 // The enumeration caption replaces the raw severity text, which is
                                 // then translated. The numeric key above is taken first, from the
@@ -482,7 +482,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
                         // even though the findings model itself is returned.
                         if (dqFinding.Findings == null)
                         {
-                            dqFinding.Findings = new List<MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.DataQualityFindingModel>();
+                            dqFinding.Findings = new List<MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.DataQualityFindingModel>();
                         }
 
                         dqFinding.Findings.Add(dqm);
@@ -494,19 +494,19 @@ public class ContentAreaModelFactory : BasePresentationFactory
         return dqFinding;
     }
 
-    private string GetItemNavigationLink(TorlafenButton aBtn)
+    private string GetItemNavigationLink(AlfaButton aBtn)
     {
-        var (viewType, viewName) = TorlafenObjectView.GetItemButtonViewTypeAndName(aBtn);
+        var (viewType, viewName) = AlfaObjectView.GetItemButtonViewTypeAndName(aBtn);
         string globalsStoreId = "";
 
-        if (viewType == TorlafenViewType.DataWorkbench)
+        if (viewType == AlfaViewType.DataWorkbench)
         {
             globalsStoreId = SaveGlobalsForDwbNavigationLink(aBtn);
         }
 
         // The item's own base reference is preferred; the object view's reference is used when the
         // item has none.
-        TorlafenReference baseRef = aBtn.OvRuntimeOptions().CAInfo?.BaseReference;
+        AlfaReference baseRef = aBtn.OvRuntimeOptions().CAInfo?.BaseReference;
         if (baseRef == null)
         {
             baseRef = ov?.BaseReference;
@@ -515,16 +515,16 @@ public class ContentAreaModelFactory : BasePresentationFactory
         return CreateContItemNavigationLink(pm.ModelSource, viewType, viewName, baseRef, globalsStoreId);
     }
 
-    public static bool ItemHasNavigationLink(TorlafenButton itemButton)
+    public static bool ItemHasNavigationLink(AlfaButton itemButton)
     {
-        TorlafenView.HostingContentAreaItemTypes hostType = TorlafenObjectView.GetPageItemType(itemButton);
+        AlfaView.HostingContentAreaItemTypes hostType = AlfaObjectView.GetPageItemType(itemButton);
         // The && binds tighter than ||: graphic views always get a link, while categorized visual
         // items get one only when they have a view object.
-        return hostType == TorlafenView.HostingContentAreaItemTypes.GraphicView ||
-               hostType == TorlafenView.HostingContentAreaItemTypes.CategorizedVisualItem && itemButton.OvRuntimeOptions().ViewObject != null;
+        return hostType == AlfaView.HostingContentAreaItemTypes.GraphicView ||
+               hostType == AlfaView.HostingContentAreaItemTypes.CategorizedVisualItem && itemButton.OvRuntimeOptions().ViewObject != null;
     }
 
-    private string SaveGlobalsForDwbNavigationLink(TorlafenButton aBtn)
+    private string SaveGlobalsForDwbNavigationLink(AlfaButton aBtn)
     {
         string globalsStoreId = "";
 
@@ -532,7 +532,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
         {
             if (aBtn.OvRuntimeOptions().ViewDef != null)
             {
-                TorlafenDataWorkbench dwb = aBtn.OvRuntimeOptions().ViewDef?.OwnerTag as TorlafenDataWorkbench;
+                AlfaDataWorkbench dwb = aBtn.OvRuntimeOptions().ViewDef?.OwnerTag as AlfaDataWorkbench;
                 if (dwb != null && pm.App.CurrentView != null)
                 {
                     // Card workbenches get an empty globals id, which makes the link render the
@@ -546,7 +546,7 @@ public class ContentAreaModelFactory : BasePresentationFactory
                     {
                         // A throwaway view is used only to carry the embedded flag into the saved
                         // globals; its id is what the link refers to.
-                        TorlafenView fakeView = new TorlafenView(pm.ModelSource, TorlafenGuid.New());
+                        AlfaView fakeView = new AlfaView(pm.ModelSource, AlfaGuid.New());
                         fakeView.Globals["Initial_DataWorkbench_Embedded"] = dwb.InitialEmbedded;
                         globalsStoreId = pm.App.SaveGlobals(fakeView);
                     }
@@ -564,12 +564,12 @@ public class ContentAreaModelFactory : BasePresentationFactory
         return globalsStoreId;
     }
 
-    public static string CreateContItemNavigationLink(TorlafenModelSource ms, TorlafenViewType viewType, string viewName, TorlafenReference baseRef, string aGlobalsId = "")
+    public static string CreateContItemNavigationLink(AlfaModelSource ms, AlfaViewType viewType, string viewName, AlfaReference baseRef, string aGlobalsId = "")
     {
         // For Session views (xvw_Session_ and xss_Session_) the reference is an briritor token, and not
         // a semantic reference. Make sure that it doesn't get used as such when building the view entry type link.
-        if (viewType == TorlafenViewType.SessionView || viewType == TorlafenViewType.ScriptRuntime)
-            baseRef = TorlafenReference.Empty;
+        if (viewType == AlfaViewType.SessionView || viewType == AlfaViewType.ScriptRuntime)
+            baseRef = AlfaReference.Empty;
 
         return ApplicationLinkFactory.GetLink(
             ms,

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Model
 {
@@ -9,8 +9,8 @@ namespace PrideRen.Model
     /// </summary>
     public class CreateAsCopyButtonFactory : ClassOperationButtonFactory
     {
-        public CreateAsCopyButtonFactory(TorlafenModelSource ms, string fullClassName, TorlafenReference baseReference,
-                                         TorlafenReference cntxReference, string currentObject, string stereotype, string className) :
+        public CreateAsCopyButtonFactory(AlfaModelSource ms, string fullClassName, AlfaReference baseReference,
+                                         AlfaReference cntxReference, string currentObject, string stereotype, string className) :
             base(ms, fullClassName, baseReference, cntxReference, currentObject, stereotype, className) { }
 
         protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)

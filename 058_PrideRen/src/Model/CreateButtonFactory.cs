@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Model
 {
@@ -10,8 +10,8 @@ namespace PrideRen.Model
     /// </summary>
     public class CreateButtonFactory : ClassOperationButtonFactory
     {
-        public CreateButtonFactory(TorlafenModelSource ms, string fullClassName, TorlafenReference baseReference,
-                                   TorlafenReference cntxReference, string currentObject, string stereotype, string className) :
+        public CreateButtonFactory(AlfaModelSource ms, string fullClassName, AlfaReference baseReference,
+                                   AlfaReference cntxReference, string currentObject, string stereotype, string className) :
             base(ms, fullClassName, baseReference, cntxReference, currentObject, stereotype, className) { }
 
         protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)
@@ -23,14 +23,14 @@ namespace PrideRen.Model
 
             // Looks up settings for the class name that Create resolved. That name can be empty on
             // paths where no apply properties matched.
-            TorlafenClassSettings settings = _ms.Solution.GetClassSettings(buttonConfig.ClassName);
+            AlfaClassSettings settings = _ms.Solution.GetClassSettings(buttonConfig.ClassName);
             if (!string.IsNullOrWhiteSpace(settings.Workflow))
             {
-                TorlafenWorkflowTemplate workflow = _ms.WorkflowManager.GetWorkflowTemplate(settings.Workflow);
+                AlfaWorkflowTemplate workflow = _ms.WorkflowManager.GetWorkflowTemplate(settings.Workflow);
                 buttonConfig.Operation = ButtonOperation.WorkflowCreate;
                 // The tag is replaced with the workflow info, so handlers receive that object
                 // instead of the ClassOperation.
-                buttonConfig.Tag = new TorlafenWorkflowInfo(workflow, workflow.CanStartForNewObject);
+                buttonConfig.Tag = new AlfaWorkflowInfo(workflow, workflow.CanStartForNewObject);
             }
         }
     }

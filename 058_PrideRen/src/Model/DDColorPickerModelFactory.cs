@@ -1,20 +1,20 @@
 using System;
-using TorlafenCore.Infrastructure;
+using AlfaCore.Infrastructure;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 
 namespace PrideRen.Model
 {
-    internal class DDColorPickerModelFactory : TorlafenControlModelFactoryBase
+    internal class DDColorPickerModelFactory : AlfaControlModelFactoryBase
     {
         private readonly IRuntimePathManager _runtimePathManager;
 
-        public DDColorPickerModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, IRuntimePathManager runtimePathManager) : base(aPmAccessor)
+        public DDColorPickerModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, IRuntimePathManager runtimePathManager) : base(aPmAccessor)
         {
             _runtimePathManager = runtimePathManager;
         }
 
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             // The control data is expected to deserialize into a model; SetBaseControlProps runs
             // on that result afterwards.

@@ -9,15 +9,15 @@ namespace PrideRen.Model
     /// Builds the date picker model; the display format and the parsing of the stored value both
     /// use the culture captured when the factory is constructed.
     /// </summary>
-    internal class DatePickerControlModelFactory : TorlafenControlModelFactoryBase
+    internal class DatePickerControlModelFactory : AlfaControlModelFactoryBase
     {
         private CultureInfo cultureInfo;
 
-        public DatePickerControlModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
+        public DatePickerControlModelFactory(IAlfaPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
         {
             cultureInfo = aPmAccessor.PresentationManager.ModelSource.CurrentCulture;
         }
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             DatePickerControlModel model = new DatePickerControlModel();
             model.Format = cultureInfo.DateTimeFormat.ShortDatePattern;

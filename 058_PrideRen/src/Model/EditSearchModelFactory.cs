@@ -1,27 +1,27 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
+using AlfaCore;
+using AlfaCore.Infrastructure;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 
 namespace PrideRen.Model
 {
-    internal class EditSearchModelFactory : TorlafenControlModelFactoryBase
+    internal class EditSearchModelFactory : AlfaControlModelFactoryBase
     {
         private readonly IRuntimePathManager _runtimePathManager;
 
-        public EditSearchModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, IRuntimePathManager runtimePathManager) : base(aPmAccessor)
+        public EditSearchModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, IRuntimePathManager runtimePathManager) : base(aPmAccessor)
         {
             _runtimePathManager = runtimePathManager;
         }
 
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             // The lens icon and the empty-result text are fixed per model, not taken from the
             // control.
             var model = new EditSearchModel()
             {
-                SearchIconRelativePath = _runtimePathManager.GetGalleryIconVirtualPath("DlLensDarkGrey", TorlafenIconType.Md32),
+                SearchIconRelativePath = _runtimePathManager.GetGalleryIconVirtualPath("DlLensDarkGrey", AlfaIconType.Md32),
                 NoDataText = Tr.Translate("No data to display"),
             };
             SetBaseControlProps(model, aControl);

@@ -8,11 +8,11 @@ namespace PrideRen.Model
     public class EditTypeControlModeFactoryCreator
     {
         private readonly IServiceProvider _serviceProvider;
-        private readonly TorlafenPresentationManager _pm;
+        private readonly AlfaPresentationManager _pm;
 
         public EditTypeControlModeFactoryCreator(
             IServiceProvider serviceProvider,
-            ITorlafenPresentationManagerAccessor pmAccessor)
+            IAlfaPresentationManagerAccessor pmAccessor)
         {
             _serviceProvider = serviceProvider;
             _pm = pmAccessor.PresentationManager;
@@ -22,7 +22,7 @@ namespace PrideRen.Model
         /// Picks the model factory type for an edit-type control and resolves it from the service
         /// container.
         /// </summary>
-        internal TorlafenControlModelFactoryBase CreateFactory(TorlafenControl aControl)
+        internal AlfaControlModelFactoryBase CreateFactory(AlfaControl aControl)
         {
             var cntrlDef = aControl.ControlDef;
             string cntrlType;
@@ -37,7 +37,7 @@ namespace PrideRen.Model
             {
                 cntrlType = "EditLookahead";
             }
-            else if (cntrlDef.ValueType == TorlafenValueType.VdDate)
+            else if (cntrlDef.ValueType == AlfaValueType.VdDate)
             {
                 cntrlType = "Calendar";
             }
@@ -59,7 +59,7 @@ namespace PrideRen.Model
             };
 
             // GetRequiredService throws when the chosen factory type is not registered.
-            return (TorlafenControlModelFactoryBase) _serviceProvider.GetRequiredService(factoryType);
+            return (AlfaControlModelFactoryBase) _serviceProvider.GetRequiredService(factoryType);
         }
     }
 }

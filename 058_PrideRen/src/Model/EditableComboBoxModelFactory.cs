@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 
@@ -10,11 +10,11 @@ namespace PrideRen.Model
     /// </summary>
     internal class EditableComboBoxModelFactory : SelectModelBaseFactory
     {
-        public EditableComboBoxModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
+        public EditableComboBoxModelFactory(IAlfaPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
         {
         }
 
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             EditableComboBoxModel model = new EditableComboBoxModel();
             SetBaseControlProps(model, aControl);

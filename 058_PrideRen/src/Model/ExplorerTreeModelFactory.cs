@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
+using AlfaCore;
+using AlfaCore.Infrastructure;
 using PrideRen.Infrastructure;
 using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor.Model.Request;
@@ -21,7 +21,7 @@ namespace PrideRen.Model
         private readonly IRuntimePathManager _pathManager;
         private readonly ExplorerContextMenuFactory _explorerContextMenuFactory;
 
-        public ExplorerTreeModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, IRuntimePathManager pathManager, ExplorerContextMenuFactory explorerContextMenuFactory) : base(aPmAccessor)
+        public ExplorerTreeModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, IRuntimePathManager pathManager, ExplorerContextMenuFactory explorerContextMenuFactory) : base(aPmAccessor)
         {
             _pathManager = pathManager;
             _explorerContextMenuFactory = explorerContextMenuFactory;
@@ -31,7 +31,7 @@ namespace PrideRen.Model
         /// isMultiSelect is passed through as is, so null leaves the choice to the front end.
         /// </summary>
         public  ExplorerTreeModel Create(
-            TorlafenExplorer anExplorer, 
+            AlfaExplorer anExplorer, 
             string id, 
             string searchStatus, 
             bool bHasToolbar, 
@@ -82,7 +82,7 @@ namespace PrideRen.Model
         /// <summary>
         /// Converts a set of nodes, each with its whole loaded subtree.
         /// </summary>
-        public ICollection<ExplorerNodeModel> CreateNodeModels(ICollection<TorlafenExplNode> aNodes)
+        public ICollection<ExplorerNodeModel> CreateNodeModels(ICollection<AlfaExplNode> aNodes)
         {
             return aNodes.Select(CreateExplorerNodeModel).ToArray();
         }
@@ -91,7 +91,7 @@ namespace PrideRen.Model
         /// Recurses through child nodes; a node that reports no sub-nodes gets null Nodes even if
         /// its collection is filled.
         /// </summary>
-        public ExplorerNodeModel CreateExplorerNodeModel(TorlafenExplNode aNode)
+        public ExplorerNodeModel CreateExplorerNodeModel(AlfaExplNode aNode)
         {
             var nodes = aNode.Nodes != null && aNode.HasSubNodes ? aNode.Nodes.Select(en =>
             {
@@ -118,7 +118,7 @@ namespace PrideRen.Model
         /// <summary>
         /// The icon type is looked up per picture so the matching gallery variant is resolved.
         /// </summary>
-        private string GetNodeImagePath(TorlafenExplNode aNode)
+        private string GetNodeImagePath(AlfaExplNode aNode)
         {
             return _pathManager.GetGalleryIconVirtualPath(aNode.Picture, pm.ModelSource.IconManager.GetIconType(aNode.Picture));
         }

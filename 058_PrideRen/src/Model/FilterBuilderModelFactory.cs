@@ -1,13 +1,13 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
-using TorlafenCore.DataWorkbench;
+using AlfaCore.DataWorkbench;
 using PrideRen.DataWorkbench;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 
 namespace PrideRen.Model
 {
@@ -15,22 +15,22 @@ namespace PrideRen.Model
 	/// Builds a filter builder over a data workbench's columns, with value lists for dates,
 	/// booleans, enums, object states, release statuses and indicators.
 	/// </summary>
-	internal class FilterBuilderModelFactory : TorlafenControlModelFactoryBase
+	internal class FilterBuilderModelFactory : AlfaControlModelFactoryBase
 	{
 		private readonly ValueFieldFactoryHelper _valueFieldFactoryHelper;
 
-		public FilterBuilderModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor,
+		public FilterBuilderModelFactory(IAlfaPresentationManagerAccessor aPmAccessor,
 			ValueFieldFactoryHelper valueFieldFactoryHelper)
 			: base(aPmAccessor)
 		{
 			_valueFieldFactoryHelper = valueFieldFactoryHelper;
 		}
 
-		public override ResponseModelPart Create(TorlafenControl aControl)
+		public override ResponseModelPart Create(AlfaControl aControl)
 		{
 			// The control must belong to a view whose owner is a data workbench; otherwise an
 			// empty response part is returned and no base props are set.
-			TorlafenDataWorkbench dataWorkbench = ((TorlafenPresentationDef) aControl.View.ViewDef).OwnerTag as TorlafenDataWorkbench;
+			AlfaDataWorkbench dataWorkbench = ((AlfaPresentationDef) aControl.View.ViewDef).OwnerTag as AlfaDataWorkbench;
 			if (dataWorkbench == null)
 			{
 				return new ResponseModelPart();
@@ -41,13 +41,13 @@ namespace PrideRen.Model
 			return model;
 		}
 
-		private FilterBuilderControlModel CreateModel(TorlafenDataWorkbench dwb)
+		private FilterBuilderControlModel CreateModel(AlfaDataWorkbench dwb)
 		{
 			var result = new FilterBuilderControlModel
 			{
 				TargetControlId = dwb.Def.Name,
-				IsAnyOfFilterOperationCaption = Tr.Translate(TorlafenUIControlTexts.IsAnyOfFilterOperationCaption),
-				IsNoneOfFilterOperationCaption = Tr.Translate(TorlafenUIControlTexts.IsNoneOfFilterOperationCaption)
+				IsAnyOfFilterOperationCaption = Tr.Translate(AlfaUIControlTexts.IsAnyOfFilterOperationCaption),
+				IsNoneOfFilterOperationCaption = Tr.Translate(AlfaUIControlTexts.IsNoneOfFilterOperationCaption)
 			};
 
 			// The current filter value is taken before the field list is built; both read the same
@@ -59,18 +59,18 @@ namespace PrideRen.Model
 			return result;
 		}
 
-		private void AssignFilterValue(TorlafenDataWorkbench dwb, FilterBuilderControlModel model)
+		private void AssignFilterValue(AlfaDataWorkbench dwb, FilterBuilderControlModel model)
 		{
 			// Uses the standard perspective's client-side state for the data culture; Find gives
 			// null if none exists.
 			DataWorkbenchPerspectiveDef perspective = dwb.Cnfg.Perspectives.Find(p =>
 				p.PerspectiveType == DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType.StandardPerspective);
 			int culture = this.pm.ModelSource.DataCulture;
-			TorlafenCore.TorlafenDataSetImplementation.DatasetClientSideStateInternal state = dwb.Cnfg.GetClientSideStateForPerspective(perspective, culture);
+			AlfaCore.AlfaDataSetImplementation.DatasetClientSideStateInternal state = dwb.Cnfg.GetClientSideStateForPerspective(perspective, culture);
 			model.Value = state.FilterValue;
 		}
 
-		private void AddDataFields(TorlafenDataWorkbench dwb, FilterBuilderControlModel model)
+		private void AddDataFields(AlfaDataWorkbench dwb, FilterBuilderControlModel model)
 		{
 			// The object column always comes first under the fixed field name "c_object", even
 			// when no other columns have captions.
@@ -87,16 +87,16 @@ namespace PrideRen.Model
 			{
 				return;
 			}
-			TorlafenClass aClass = dwb.GetClass();
+			AlfaClass aClass = dwb.GetClass();
 			// Field names follow the position in the visible column list, so column i maps to "c_"
 			// plus i, e.g. the third column is "c_2".
 			for (int i = 0; i < dwb.Cnfg.VisibleColumns.Count; ++i)
 			{
-				TorlafenQueryProperty column = dwb.Cnfg.VisibleColumns[i];
+				AlfaQueryProperty column = dwb.Cnfg.VisibleColumns[i];
 				// Captions are keyed by class name and column name joined with a dot.
 				string key = column.GetClassName() + "." + column.Name;
-				TorlafenDataWorkbench.DataWorkbenchColumnTexts texts =
-					columnCaptions[key] as TorlafenDataWorkbench.DataWorkbenchColumnTexts;
+				AlfaDataWorkbench.DataWorkbenchColumnTexts texts =
+					columnCaptions[key] as AlfaDataWorkbench.DataWorkbenchColumnTexts;
 
 				FilterBuilderFieldModel fieldModel = new FilterBuilderFieldModel
 				{
@@ -106,17 +106,17 @@ namespace PrideRen.Model
 
 				// Class properties take priority; indicator handling applies only to columns with
 				// no matching property.
-				TorlafenProperty property = aClass.GetProperty(column.Name);
+				AlfaProperty property = aClass.GetProperty(column.Name);
 				if (property != null)
 				{
-					if (property.Type == TorlafenValueType.VdDate || property.Type == TorlafenValueType.VdDatetime)
+					if (property.Type == AlfaValueType.VdDate || property.Type == AlfaValueType.VdDatetime)
 					{
 						fieldModel.DataType = "date";
 					}
 
 					// Booleans get a value list only in combo style; the range includes an empty
 					// entry depending on whether the property has no default.
-					if (property.Type == TorlafenValueType.VdBool && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo)
+					if (property.Type == AlfaValueType.VdBool && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo)
 					{
 						IEnumerable<string> boolRange = _valueFieldFactoryHelper.GetBooleanRange(!property.DefaultValue.Defined());
 						fieldModel.DataSource = new List<string>();
@@ -128,17 +128,17 @@ namespace PrideRen.Model
 					else if (!string.IsNullOrEmpty(property.EnumInfo))
 					{
 						string enumInfo = property.EnumInfo;
-						TorlafenCore.TorlafenDataSet dataSet = _valueFieldFactoryHelper.GetEnumDataset(enumInfo, true, false);
+						AlfaCore.AlfaDataSet dataSet = _valueFieldFactoryHelper.GetEnumDataset(enumInfo, true, false);
 
 						fieldModel.DataSource = new List<string>();
-						foreach (TorlafenCore.TorlafenDataSetRow row in dataSet.Rows)
+						foreach (AlfaCore.AlfaDataSetRow row in dataSet.Rows)
 						{
 							fieldModel.DataSource.Add(row.GetString(0, true));
 						}
 					}
 					else if (property.Name == "ObjectState")
 					{
-						TorlafenStrArray states = _valueFieldFactoryHelper.GetObjectStateNames();
+						AlfaStrArray states = _valueFieldFactoryHelper.GetObjectStateNames();
 						fieldModel.DataSource = new List<string>();
 						foreach (string state in states)
 						{
@@ -149,13 +149,13 @@ namespace PrideRen.Model
 					{
 						// Status values come from the release status definition of the workbench's
 						// class; with no definition the list stays empty.
-						TorlafenCore.TorlafenReleaseStatusManager asm = new TorlafenCore.TorlafenReleaseStatusManager(pm.ModelSource);
+						AlfaCore.AlfaReleaseStatusManager asm = new AlfaCore.AlfaReleaseStatusManager(pm.ModelSource);
 						asm.Init(this.pm.ModelSource);
-						TorlafenCore.TorlafenReleaseStatusDef statusDef = asm.GetReleaseStatusDef(dwb.GetClass().Name);
+						AlfaCore.AlfaReleaseStatusDef statusDef = asm.GetReleaseStatusDef(dwb.GetClass().Name);
 						fieldModel.DataSource = new List<string>();
 						if (statusDef != null)
 						{
-							foreach (TorlafenCore.TorlafenReleaseStatus status in statusDef.Statuses)
+							foreach (AlfaCore.AlfaReleaseStatus status in statusDef.Statuses)
 							{
 								fieldModel.DataSource.Add(Tr.TranslateMM(status.Name));
 							}
@@ -164,15 +164,15 @@ namespace PrideRen.Model
 				}
 				else if (column.Type == "Indicator")
 				{
-					TorlafenCore.IndicatorVisualization indVisualization = pm.ModelSource.Solution.GetIndicatorVisualization(column.Name);
+					AlfaCore.IndicatorVisualization indVisualization = pm.ModelSource.Solution.GetIndicatorVisualization(column.Name);
 					if (indVisualization != null)
 					{
-						TorlafenCore.IndicatorType indType = dwb.EditManager.EvManager.GetIndicatorType(indVisualization.IndTypeRef);
+						AlfaCore.IndicatorType indType = dwb.EditManager.EvManager.GetIndicatorType(indVisualization.IndTypeRef);
 						// Indicators offer a list only when their type defines a range data set.
 						if (indType.RangeDataSet != null)
 						{
 							fieldModel.DataSource = new List<string>();
-							foreach (TorlafenCore.TorlafenDataSetRow row in indType.RangeDataSet.Rows)
+							foreach (AlfaCore.AlfaDataSetRow row in indType.RangeDataSet.Rows)
 							{
 								fieldModel.DataSource.Add(row.GetString(0, true));
 							}

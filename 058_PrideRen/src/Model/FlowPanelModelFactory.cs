@@ -1,6 +1,6 @@
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 
 namespace PrideRen.Model
 {
@@ -8,21 +8,21 @@ namespace PrideRen.Model
     /// Lays out child controls in a flow panel, building each child's model through the shared
     /// factory creator.
     /// </summary>
-    internal class FlowPanelModelFactory : TorlafenControlModelFactoryBase
+    internal class FlowPanelModelFactory : AlfaControlModelFactoryBase
     {
-        private readonly TorlafenControlModelFactoryCreator _factoryCreator;
+        private readonly AlfaControlModelFactoryCreator _factoryCreator;
         
-        public FlowPanelModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, TorlafenControlModelFactoryCreator factoryCreator) : base(aPmAccessor)
+        public FlowPanelModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, AlfaControlModelFactoryCreator factoryCreator) : base(aPmAccessor)
         {
             _factoryCreator = factoryCreator;
         }
         
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             var model = new FlowPanelModel();
             SetBaseControlProps(model, aControl);
             var aView = aControl.View;
-            foreach (TorlafenControl child in aControl.Controls)
+            foreach (AlfaControl child in aControl.Controls)
             {
                 // Master children with a presentation object are submitted to the view before
                 // their model is built.
@@ -33,7 +33,7 @@ namespace PrideRen.Model
                 
                 // Children whose factory is missing or returns something other than a control
                 // model are left out.
-                if (_factoryCreator.CreateFactory(child)?.Create(child) is TorlafenControlModelBase childModel)
+                if (_factoryCreator.CreateFactory(child)?.Create(child) is AlfaControlModelBase childModel)
                 {
                     var rectangle = new ControlRectangle();
                     switch (child.Type)

@@ -1,9 +1,9 @@
 using ObdaLix.UIModel.Interfaces;
 using QuanoLix;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.Structures;
-using TorlafenCore;
-using TorlafenCore.Utils;
+using AlfaCore.Infrastructure;
+using AlfaCore.Structures;
+using AlfaCore;
+using AlfaCore.Utils;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 using System;
@@ -12,13 +12,13 @@ using System.Globalization;
 namespace PrideRen.Model
 {
     /// <summary>Модель данных для создания представления контролов типа <see cref="GenericListDef"/></summary>
-    internal class GenericListModelFactory : TorlafenControlModelFactoryBase
+    internal class GenericListModelFactory : AlfaControlModelFactoryBase
     {
         private const int DefaultIconSize = 18;
 
         private readonly IRuntimePathManager _pathManager;
         
-        public GenericListModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, IRuntimePathManager pathManager) : base(aPmAccessor)
+        public GenericListModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, IRuntimePathManager pathManager) : base(aPmAccessor)
         {
             _pathManager = pathManager;
         }
@@ -27,7 +27,7 @@ namespace PrideRen.Model
         /// Builds a list model from a GenericListDef control; the cast assumes ControlDef is a
         /// GenericListDef, otherwise listOptions access throws a NullReferenceException.
         /// </summary>
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             GenericListModel rsp = new GenericListModel();
             SetBaseControlProps(rsp, aControl);
@@ -58,7 +58,7 @@ namespace PrideRen.Model
             }
             
             var dataSet = aControl.DataSet;
-            if (!TorlafenDataSet.IsNullOrEmpty(dataSet))
+            if (!AlfaDataSet.IsNullOrEmpty(dataSet))
             {
                 for (var iRow = 0; iRow < dataSet.Count; iRow++)
                 {
@@ -72,7 +72,7 @@ namespace PrideRen.Model
                     // A row is disabled only when the disable column exists, holds a defined value
                     // and that value is a true boolean; missing columns or other types leave it
                     // enabled.
-                    rowModel.Disabled = disabledVal != null && disabledVal.Defined() && disabledVal is TorlafenBoolValue boolVal && boolVal.Datum;
+                    rowModel.Disabled = disabledVal != null && disabledVal.Defined() && disabledVal is AlfaBoolValue boolVal && boolVal.Datum;
 
                     var draggableValue = GetValue(dataSet, iRow, listOptions.CanDragRowColName);
                     // Any defined value in the drag column allows dragging, even a false boolean,
@@ -137,11 +137,11 @@ namespace PrideRen.Model
                                     {
                                         Enum.TryParse(imageData.iconType, out currentIconType);
                                     }
-                                    if (currentIconType == TorlafenIconType.UserIcon)
+                                    if (currentIconType == AlfaIconType.UserIcon)
                                         iconModel.IconSource = imageData.iconSrc; // для пользовательских иконок передаём путь не через сервис, а напрямую
                                     else
                                         iconModel.IconSource = _pathManager.GetGalleryIconVirtualPath(imageData.iconSrc, currentIconType);
-                                    iconModel.IconSourceType = currentIconType == TorlafenIconType.UserIcon ?
+                                    iconModel.IconSourceType = currentIconType == AlfaIconType.UserIcon ?
                                         IconModel.IconSourceTypes.UserFile : IconModel.IconSourceTypes.GalleryIcon;
                                     break;
 
@@ -149,12 +149,12 @@ namespace PrideRen.Model
                                     var result = GetValue(dataSet, iRow, cell.CellValueColName);
                                     // Checked-list-box controls produce a different checkbox id,
                                     // so the flag must match the control type.
-                                    var isCheckedListBox = aControl.Type == TorlafenControl.ControlTypes.CheckedListBox;  
+                                    var isCheckedListBox = aControl.Type == AlfaControl.ControlTypes.CheckedListBox;  
                                     boolModel.Id = cell.GetCheckBoxControlId(dataSetRow.RowID, isCheckedListBox, aControl.Name);
                                     boolModel.Style = CheckBoxModel.InputStyle.CheckBox;
                                     // A cell without a defined boolean value hides its checkbox
                                     // instead of showing it unchecked.
-                                    if (result != null && result.Defined() && result is TorlafenBoolValue boolResult)
+                                    if (result != null && result.Defined() && result is AlfaBoolValue boolResult)
                                         boolModel.Checked = boolResult.Datum;
                                     else
                                         boolModel.Invisible = true;
@@ -172,7 +172,7 @@ namespace PrideRen.Model
         /// Builds a two-cell list (label and switch) for a checked list box, using options from
         /// ControlDef instead of ListOptions.
         /// </summary>
-        public ResponseModelPart CreateFromCheckedListBox(TorlafenControl aControl)
+        public ResponseModelPart CreateFromCheckedListBox(AlfaControl aControl)
         {
             GenericListModel rsp = new GenericListModel();
             rsp.HasBorder = aControl.ControlDef.HasBorder;
@@ -199,7 +199,7 @@ namespace PrideRen.Model
                 // written back into the data set.
                 if (!ds.Columns.Contains("Selected"))
                 {
-                    ds.AddColumn("Selected", TorlafenValueType.BOOLEAN);
+                    ds.AddColumn("Selected", AlfaValueType.BOOLEAN);
                 }
 
                 int iSelectedColumn = ds.GetColIndex("Selected");
@@ -259,9 +259,9 @@ namespace PrideRen.Model
         /// <param name="iRow">Номер строки в <see cref="ds"/></param>
         /// <param name="colName">Название проверяемой колонки</param>
         /// <returns>Объект типизованной ячейки</returns>
-        private TorlafenValue GetValue(TorlafenDataSet ds, int iRow, string colName)
+        private AlfaValue GetValue(AlfaDataSet ds, int iRow, string colName)
         {
-            TorlafenValue val = null;
+            AlfaValue val = null;
             if (!string.IsNullOrEmpty(colName) && ds.Columns.Contains(colName))
             {
                 val = ds.GetValue(iRow, colName);
@@ -275,7 +275,7 @@ namespace PrideRen.Model
         /// <param name="iRow">Номер строки в <see cref="ds"/></param>
         /// <param name="colName">Название колонки</param>
         /// <returns>Строковое значение ячейки</returns>
-        private string GetStrValueString(TorlafenDataSet ds, int iRow, string colName)
+        private string GetStrValueString(AlfaDataSet ds, int iRow, string colName)
         {
             return GetValueString(GetValue(ds, iRow, colName));
         }
@@ -283,10 +283,10 @@ namespace PrideRen.Model
         /// <summary>Получить строковое значение указанного <see cref="TorlafenValue"/></summary>
         /// <param name="val">Исходное типизованное значение <see cref="TorlafenValue"/></param>
         /// <returns>Строковое представление значения <see cref="TorlafenValue"/> </returns>
-        private string GetValueString(TorlafenValue val) 
+        private string GetValueString(AlfaValue val) 
         {
             string rtn = string.Empty;
-            if (!TorlafenValue.IsNullOrEmpty(val))
+            if (!AlfaValue.IsNullOrEmpty(val))
             {
                 rtn = val.TranslationDefined() 
                     ? val.TranslatedDatum.ToString() 

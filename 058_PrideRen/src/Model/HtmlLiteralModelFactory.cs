@@ -1,8 +1,8 @@
 using ObdaLix.UIModel.Interfaces;
 using QuanoLix.Utilities;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.Structures;
-using TorlafenCore;
+using AlfaCore.Infrastructure;
+using AlfaCore.Structures;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 
@@ -10,9 +10,9 @@ namespace PrideRen.Model
 {
     /// <summary>Модель данных для создания представления контролов типа <see cref="T:TorlafenControl.ControlTypes.HtmlLiteral"/></summary>
     /// <remarks><b>Дата создания:</b> 06/11/2023</remarks>
-    internal class HtmlLiteralModelFactory : TorlafenControlModelFactoryBase
+    internal class HtmlLiteralModelFactory : AlfaControlModelFactoryBase
     {
-        public HtmlLiteralModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
+        public HtmlLiteralModelFactory(IAlfaPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
         {
         }
 
@@ -20,9 +20,9 @@ namespace PrideRen.Model
         /// Rich text is used as is when present; otherwise the plain Data text is converted to rich
         /// text.
         /// </summary>
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
-            TorlafenControlModelBase rsp = new HtmlLiteralControlModel { 
+            AlfaControlModelBase rsp = new HtmlLiteralControlModel { 
                 HtmlContent = !string.IsNullOrEmpty(aControl.RichTextData) ? aControl.RichTextData :
                 aControl.Data.ConvertPlainTextToRichText(true)
             };

@@ -1,9 +1,9 @@
 using ObdaLix.UIModel.Interfaces;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.Structures;
-using TorlafenCore;
+using AlfaCore.Infrastructure;
+using AlfaCore.Structures;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using System.Drawing;
 using MibeNor.Model.Response;
@@ -14,7 +14,7 @@ namespace PrideRen.Model
     {
         private readonly IRuntimePathManager _runtimePathManager;
 
-        public IconModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, IRuntimePathManager runtimePathManager) : 
+        public IconModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, IRuntimePathManager runtimePathManager) : 
             base(aPmAccessor)
         {
             _runtimePathManager = runtimePathManager;
@@ -24,27 +24,27 @@ namespace PrideRen.Model
         /// Maps the control subtype to a gallery icon type; unknown subtypes let the path manager
         /// pick with Auto.
         /// </summary>
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             IconModel rtn = new IconModel();
             SetLinkControlProps(rtn, aControl);
-            var iconType = TorlafenIconType.Auto;
+            var iconType = AlfaIconType.Auto;
             switch(aControl.SubType)
             {
-                case TorlafenControl.SubTypes.IconLarge:
-                    iconType = TorlafenIconType.Large32;
+                case AlfaControl.SubTypes.IconLarge:
+                    iconType = AlfaIconType.Large32;
                     break;
-                case TorlafenControl.SubTypes.IconFree:
-                    iconType = TorlafenIconType.Free;
+                case AlfaControl.SubTypes.IconFree:
+                    iconType = AlfaIconType.Free;
                     break;
 
                 // This subtype is matched by a literal string rather than a SubTypes constant.
                 case "SVGImage":
-                    iconType = TorlafenIconType.SVG;
+                    iconType = AlfaIconType.SVG;
                     break;
 
                 default:
-                    iconType = TorlafenIconType.Auto;
+                    iconType = AlfaIconType.Auto;
                     break;
             }
 

@@ -9,11 +9,11 @@ namespace PrideRen.Model
 {
     internal class PanelModelFactory : ContainerControlModelFactory
     {
-        public PanelModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, ChildControlsFactory childControlsFactory) : base(aPmAccessor, childControlsFactory)
+        public PanelModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, ChildControlsFactory childControlsFactory) : base(aPmAccessor, childControlsFactory)
         {
         }
 
-        public override MibeNor.Model.Response.ResponseModelPart Create(TorlafenControl aControl)
+        public override MibeNor.Model.Response.ResponseModelPart Create(AlfaControl aControl)
         {
             // Stack layout needs at least one docked child as well as IsStackLayout; a panel with
             // no docked children is never stacked.
@@ -23,7 +23,7 @@ namespace PrideRen.Model
             SetBaseControlProps(panelModel, aControl);
             CreateChildControls(panelModel, aControl);
 
-            panelModel.WsLinksPanel = ((TorlafenObjectDef)aControl.ControlDef).Name == "ws_links_panel";
+            panelModel.WsLinksPanel = ((AlfaObjectDef)aControl.ControlDef).Name == "ws_links_panel";
             panelModel.StackLayout = lStackLayout;
 
             // Horizontal padding is only decided for stacked panels; other panels leave it at its
@@ -36,7 +36,7 @@ namespace PrideRen.Model
             return panelModel;
         }
 
-        static bool GetHorizontalPadding(TorlafenControlDef aDef)
+        static bool GetHorizontalPadding(AlfaControlDef aDef)
         {
             // A panel docked Left or Right gets horizontal padding regardless of its own
             // HorizontalPadding setting.

@@ -1,34 +1,34 @@
 using System.Globalization;
 using System.Linq;
-using TorlafenExpand;
+using AlfaExpand;
 using PrideRen.Expand;
 using PrideRen.Infrastructure;
 using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels.ContextMenu;
-using TorlafenControl = TorlafenCore.Presentation.TorlafenControl;
+using MibeNor.Model.Response.AlfaControlModels.ContextMenu;
+using AlfaControl = AlfaCore.Presentation.AlfaControl;
 
 namespace PrideRen.Model
 {
-    internal class PresentationDesignTreeModelFactory : TorlafenPresObjectModelFactory
+    internal class PresentationDesignTreeModelFactory : AlfaPresObjectModelFactory
     {
         private readonly ExplorerTreeModelFactory _treeFactory;
         private readonly ExplorerContextMenuFactory _explorerContextMenuFactory;
         private readonly ViewHostingModelFactory _viewHostingModelFactory;
 
-        public PresentationDesignTreeModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, PresentationObjectToolbarModelFactory toolbarFactory, PresentationObjectCaptionbarModelFactory captionbarFactory, ExplorerTreeModelFactory treeFactory, ExplorerContextMenuFactory explorerContextMenuFactory, ViewHostingModelFactory viewHostingModelFactory) : base(aPmAccessor, toolbarFactory, captionbarFactory)
+        public PresentationDesignTreeModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, PresentationObjectToolbarModelFactory toolbarFactory, PresentationObjectCaptionbarModelFactory captionbarFactory, ExplorerTreeModelFactory treeFactory, ExplorerContextMenuFactory explorerContextMenuFactory, ViewHostingModelFactory viewHostingModelFactory) : base(aPmAccessor, toolbarFactory, captionbarFactory)
         {
             _treeFactory = treeFactory;
             _explorerContextMenuFactory = explorerContextMenuFactory;
             _viewHostingModelFactory = viewHostingModelFactory;
         }
         
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             // The as-cast yields null for any other presentation object type, and the next
             // dereference of presDesignControl then throws, so this factory only serves design
             // tree controls.
-            var presDesignControl = aControl.PresentationObject as TorlafenPresentationDesignTree;
+            var presDesignControl = aControl.PresentationObject as AlfaPresentationDesignTree;
             var controlId = aControl.Id;
 
             var rm = new PresentationExplorerModel ();

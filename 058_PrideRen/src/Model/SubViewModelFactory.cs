@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
+using AlfaCore;
+using AlfaCore.Infrastructure;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 
@@ -17,7 +17,7 @@ namespace PrideRen.Model
 		private readonly IViewModelFactory _viewModelFactory;
 		private IRuntimePathManager _pathManager;
 
-		public SubViewModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, IViewModelFactory aViewModelFactory, IRuntimePathManager pathManager) : base(aPmAccessor)
+		public SubViewModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, IViewModelFactory aViewModelFactory, IRuntimePathManager pathManager) : base(aPmAccessor)
 		{
 			_viewModelFactory = aViewModelFactory;
 			_pathManager = pathManager;
@@ -43,7 +43,7 @@ namespace PrideRen.Model
 					Caption = sPanel.Caption.TranslateMM(),
 					Width = sPanel.Width,
 					Subcaption = sPanel.View.SubCaption,
-					ViewModel = _viewModelFactory.Create(sPanel.View, sPanel.SplitOffViewFilters) as TorlafenViewModel,
+					ViewModel = _viewModelFactory.Create(sPanel.View, sPanel.SplitOffViewFilters) as AlfaViewModel,
 					Position = sPanel.Position.ToString(),
 					Boundary = sPanel.Boundary.ToString(),
 					ClickAway = sPanel.ClickAway,
@@ -83,7 +83,7 @@ namespace PrideRen.Model
 				SubView.ToolbarButtonPosition.Center => SubViewModel.SubviewToolbarButtonPosition.Center,
 				_ => throw new System.InvalidOperationException("Unknown button position."),
 			};
-			TorlafenButton aButton = button.Button;
+			AlfaButton aButton = button.Button;
 			string aIconName = aButton.Picture;
 			string iconType = null;
 			string iconSrc = null;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 
@@ -11,16 +11,16 @@ namespace PrideRen.Model
 	/// Builds a tab strip where only the current tab's panel is materialised; the other tabs send
 	/// only their captions.
 	/// </summary>
-	internal class TabControlModelFactory : TorlafenControlModelFactoryBase
+	internal class TabControlModelFactory : AlfaControlModelFactoryBase
 	{
 		private readonly PanelModelFactory _panelModelFactory;
 		
-		public TabControlModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, PanelModelFactory panelModelFactory) : base(aPmAccessor)
+		public TabControlModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, PanelModelFactory panelModelFactory) : base(aPmAccessor)
 		{
 			_panelModelFactory = panelModelFactory;
 		}
 
-		public override ResponseModelPart Create(TorlafenControl aControl)
+		public override ResponseModelPart Create(AlfaControl aControl)
 		{
 			if (aControl.Type != "Tab")
 				throw new InvalidOperationException(nameof(TabControlModelFactory) + " is invoked for invalid control type: '" + aControl.Type + "'.");
@@ -32,13 +32,13 @@ namespace PrideRen.Model
 				return new TabControlModel();
 			}
 
-			TorlafenView aView = aControl.View;
+			AlfaView aView = aControl.View;
 			// A negative page index is clamped to 0, but it is not capped to the visible tab
 			// count.
 			int curTabIndex = Math.Max(0, aView.GetCurrentPageIndex());
 			// Hidden tabs are dropped before indexing, so the current index counts visible tabs
 			// only.
-			TorlafenControlArray controlsArray = new TorlafenControlArray(aControl.Controls.Where(ctr => ctr.Visible).ToList());
+			AlfaControlArray controlsArray = new AlfaControlArray(aControl.Controls.Where(ctr => ctr.Visible).ToList());
 			string[] tabCaptions = controlsArray.Select(ctr => ctr.Caption.CleanInvalidXmlChars()).ToArray();
 			PanelModel currentTabViewModel = (PanelModel) _panelModelFactory.Create(controlsArray[curTabIndex]);
 			TabControlModel result = new TabControlModel()

@@ -1,60 +1,60 @@
 using System.Collections.Generic;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataQualityRules;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.DataQualityRules;
+using AlfaCore.Infrastructure;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 
 namespace PrideRen.Model
 {
 	/// <summary>
 	/// Builds a contents list whose rows show data-quality violation counts coloured by severity.
 	/// </summary>
-	internal class TableOfContentControlModelFactory : TorlafenControlModelFactoryBase
+	internal class TableOfContentControlModelFactory : AlfaControlModelFactoryBase
 	{
 		private readonly IRuntimePathManager _runtimePathManager;
 		private readonly IUserSessionModelSourceAccessor _userModelSourceAccessor;
 
-		public TableOfContentControlModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, IRuntimePathManager runtimePathManager, IUserSessionModelSourceAccessor userModelSourceAccessor) : base(aPmAccessor)
+		public TableOfContentControlModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, IRuntimePathManager runtimePathManager, IUserSessionModelSourceAccessor userModelSourceAccessor) : base(aPmAccessor)
 		{
 			_runtimePathManager = runtimePathManager;
 			_userModelSourceAccessor = userModelSourceAccessor;
 		}
 
 
-		public override ResponseModelPart Create(TorlafenControl aControl)
+		public override ResponseModelPart Create(AlfaControl aControl)
 		{
-			TorlafenEnumManager userEnumManager = _userModelSourceAccessor.UserModelSource.EnumManager;
+			AlfaEnumManager userEnumManager = _userModelSourceAccessor.UserModelSource.EnumManager;
 			TableOfContentControlModel result = new TableOfContentControlModel();
 			string dataQualityRuleErrorColor = null, dataQualityRuleWarningColor = null, dataQualityRuleHintColor = null;
 			// Each severity's border colour from the user's enum configuration is looked up once,
 			// outside the row loop. A severity with no matching enum item keeps a null colour.
-			foreach (TorlafenEnumItem enumItem in DataQualityRulesManager.GetSeverityEnumerationCollection(_userModelSourceAccessor.UserModelSource.EnumManager).Items)
+			foreach (AlfaEnumItem enumItem in DataQualityRulesManager.GetSeverityEnumerationCollection(_userModelSourceAccessor.UserModelSource.EnumManager).Items)
 			{
 				switch (DataQualityRulesManager.GetSeverityEnum(enumItem.ToString()))
 				{
 					case DataQualityRulesManager.DataQualityRuleSeverity.Hint:
-						dataQualityRuleHintColor = TorlafenColorTranslator.ToHtml(userEnumManager.GetBorderColor(enumItem));
+						dataQualityRuleHintColor = AlfaColorTranslator.ToHtml(userEnumManager.GetBorderColor(enumItem));
 						break;
 					case DataQualityRulesManager.DataQualityRuleSeverity.Warning:
-						dataQualityRuleWarningColor = TorlafenColorTranslator.ToHtml(userEnumManager.GetBorderColor(enumItem));
+						dataQualityRuleWarningColor = AlfaColorTranslator.ToHtml(userEnumManager.GetBorderColor(enumItem));
 						break;
 					case DataQualityRulesManager.DataQualityRuleSeverity.Error:
-						dataQualityRuleErrorColor = TorlafenColorTranslator.ToHtml(userEnumManager.GetBorderColor(enumItem));
+						dataQualityRuleErrorColor = AlfaColorTranslator.ToHtml(userEnumManager.GetBorderColor(enumItem));
 						break;
 				}
 			}
 
-			TorlafenDataSet tableOfContentDataSet = aControl.DataSet;
+			AlfaDataSet tableOfContentDataSet = aControl.DataSet;
 			// A null or empty data set leaves Items null rather than an empty list.
 			if (tableOfContentDataSet is { Count: > 0 })
 			{
 				result.Items = new List<TableOfContentControlItemModel>();
 				// The no-violations text is translated once and shared by every row.
-				string noViolationsText = TorlafenCore.Tr.Translate(TorlafenUIControlTexts.NoViolations.GetDescription());
+				string noViolationsText = AlfaCore.Tr.Translate(AlfaUIControlTexts.NoViolations.GetDescription());
 				for (int i = 0; i < tableOfContentDataSet.Count; i++)
 				{
 					string caption = tableOfContentDataSet.GetString(i, "Caption");

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 
@@ -7,15 +7,15 @@ namespace PrideRen.Model
 	/// <summary>
 	/// Text input with look-ahead; it carries only the base control properties.
 	/// </summary>
-	internal class TextInputLookAheadModelFactory : TorlafenControlModelFactoryBase
+	internal class TextInputLookAheadModelFactory : AlfaControlModelFactoryBase
 	{
-		public TextInputLookAheadModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
+		public TextInputLookAheadModelFactory(IAlfaPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
 		{
 		}
 
-		public override ResponseModelPart Create(TorlafenControl aControl)
+		public override ResponseModelPart Create(AlfaControl aControl)
 		{
-			TorlafenControlModelBase result = new TextInputLookAheadControlModel();
+			AlfaControlModelBase result = new TextInputLookAheadControlModel();
 			SetBaseControlProps(result, aControl);
 			return result;
 		}

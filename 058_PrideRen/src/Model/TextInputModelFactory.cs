@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 
@@ -7,15 +7,15 @@ namespace PrideRen.Model
 	/// <summary>
 	/// Plain single-line text input; it carries only the base control properties.
 	/// </summary>
-	internal class TextInputModelFactory : TorlafenControlModelFactoryBase
+	internal class TextInputModelFactory : AlfaControlModelFactoryBase
 	{
-		public TextInputModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
+		public TextInputModelFactory(IAlfaPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
 		{
 		}
 
-		public override ResponseModelPart Create(TorlafenControl aControl)
+		public override ResponseModelPart Create(AlfaControl aControl)
 		{
-			TorlafenControlModelBase inputControlModel = new TextInputControlModel();
+			AlfaControlModelBase inputControlModel = new TextInputControlModel();
 			SetBaseControlProps(inputControlModel, aControl);
 			return inputControlModel;
 		}

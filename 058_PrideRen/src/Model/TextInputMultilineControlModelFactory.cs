@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 
@@ -7,15 +7,15 @@ namespace PrideRen.Model
 	/// <summary>
 	/// Multi-line text input. Only the model type differs from the single-line factory.
 	/// </summary>
-	internal class TextInputMultilineControlModelFactory : TorlafenControlModelFactoryBase
+	internal class TextInputMultilineControlModelFactory : AlfaControlModelFactoryBase
 	{
-		public TextInputMultilineControlModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
+		public TextInputMultilineControlModelFactory(IAlfaPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
 		{
 		}
 
-		public override ResponseModelPart Create(TorlafenControl aControl)
+		public override ResponseModelPart Create(AlfaControl aControl)
 		{
-			TorlafenControlModelBase inputControlModel = new TextInputMultilineControlModel();
+			AlfaControlModelBase inputControlModel = new TextInputMultilineControlModel();
 			SetBaseControlProps(inputControlModel, aControl);
 			return inputControlModel;
 		}

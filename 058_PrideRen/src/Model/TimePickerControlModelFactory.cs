@@ -1,18 +1,18 @@
 using System;
 using System.Threading;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 
 namespace PrideRen.Model
 {
-	internal class TimePickerControlModelFactory : TorlafenControlModelFactoryBase
+	internal class TimePickerControlModelFactory : AlfaControlModelFactoryBase
 	{
-		public TimePickerControlModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
+		public TimePickerControlModelFactory(IAlfaPresentationManagerAccessor aPmAccessor) : base(aPmAccessor)
 		{
 		}
 
-		public override ResponseModelPart Create(TorlafenControl aControl)
+		public override ResponseModelPart Create(AlfaControl aControl)
 		{
 			TimePickerControlModel timePickerControlModel = new TimePickerControlModel();
 			SetBaseControlProps(timePickerControlModel, aControl);

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using PrideRen.NextGen.PresentationModelFactories.UtilsAndHelpers;
 using MibeNor.Model.Response;
@@ -7,19 +7,19 @@ using System;
 
 namespace PrideRen.Model
 {
-    public abstract class TorlafenControlModelFactoryBase : BasePresentationFactory
+    public abstract class AlfaControlModelFactoryBase : BasePresentationFactory
     {
-        internal TorlafenControlModelFactoryBase(ITorlafenPresentationManagerAccessor aPmAccessor) : base (aPmAccessor)
+        internal AlfaControlModelFactoryBase(IAlfaPresentationManagerAccessor aPmAccessor) : base (aPmAccessor)
         {
         }
 
-        public abstract ResponseModelPart Create(TorlafenControl aControl);
+        public abstract ResponseModelPart Create(AlfaControl aControl);
 
         /// <summary>
         /// Fills the properties shared by all control models. Subclasses that override this should
         /// call it first and then adjust the result.
         /// </summary>
-        protected virtual void SetBaseControlProps(TorlafenControlModelBase aModel, TorlafenControl aControl)
+        protected virtual void SetBaseControlProps(AlfaControlModelBase aModel, AlfaControl aControl)
         {
             aModel.Id = aControl.GetModelId();
             aModel.BriritorType = aControl.Type;
@@ -79,19 +79,19 @@ namespace PrideRen.Model
         /// that does not opt out. Anything that is not a TorlafenControl with a ControlDef gets
         /// false.
         /// </summary>
-        protected static bool IsGUISchemeCommonContainerSkinApplicable(ITorlafenStyle aCtrl)
+        protected static bool IsGUISchemeCommonContainerSkinApplicable(IAlfaStyle aCtrl)
         {
             bool result = false;
             if (aCtrl is ITypedControl typedCtrl)
             {
-                if (typedCtrl is TorlafenControl torlafenControl && torlafenControl.ControlDef != null)
+                if (typedCtrl is AlfaControl alfaControl && alfaControl.ControlDef != null)
                 {
-                    if (TorlafenControlDef.IsEligableGUISchemeSkinnedContainer(torlafenControl.Type) && !torlafenControl.ControlDef.IgnoreGUISchemeCommonContainerSkin
-                        || !TorlafenControlDef.IsEligableGUISchemeSkinnedContainer(torlafenControl.Type)
-                                                                && torlafenControl.Parent is TorlafenControl parent && TorlafenControlDef.IsEligableGUISchemeSkinnedContainer(parent.Type)
+                    if (AlfaControlDef.IsEligableGUISchemeSkinnedContainer(alfaControl.Type) && !alfaControl.ControlDef.IgnoreGUISchemeCommonContainerSkin
+                        || !AlfaControlDef.IsEligableGUISchemeSkinnedContainer(alfaControl.Type)
+                                                                && alfaControl.Parent is AlfaControl parent && AlfaControlDef.IsEligableGUISchemeSkinnedContainer(parent.Type)
                                                                 && parent.ControlDef != null
                                                                 && !parent.ControlDef.IgnoreGUISchemeCommonContainerSkin
-                                                                && TorlafenControlDef.CanUseGUISchemeCommonContainerSkin(torlafenControl.Type))
+                                                                && AlfaControlDef.CanUseGUISchemeCommonContainerSkin(alfaControl.Type))
                     {
                         result = true;
                     }
@@ -100,7 +100,7 @@ namespace PrideRen.Model
             return result;
         }
 
-        protected string ApplyStyles(TorlafenControl ctrl)
+        protected string ApplyStyles(AlfaControl ctrl)
         {
             if (ctrl.UseStyle)
             {
@@ -110,31 +110,31 @@ namespace PrideRen.Model
             return null;
         }
 
-        protected TorlafenControlStyle GetStyleToApply(ITorlafenStyle aCtrl)
+        protected AlfaControlStyle GetStyleToApply(IAlfaStyle aCtrl)
         {
-            TorlafenGuiScheme guiScheme = pm.ModelSource.GuiScheme;
+            AlfaGuiScheme guiScheme = pm.ModelSource.GuiScheme;
             var result = aCtrl.Style;
             // The original style is copied before the skin is applied, so the shared aCtrl.Style
             // is left unchanged.
             if (IsGUISchemeCommonContainerSkinApplicable(aCtrl))
             {
-                result = new TorlafenControlStyle(aCtrl.Style);
+                result = new AlfaControlStyle(aCtrl.Style);
                 var typeName = (aCtrl as ITypedControl).Type;
                 // Layout panels take only background and padding. Other containers take the full
                 // box skin.
                 if (typeName == "FlowPanel" || typeName == "TableLayoutPanel")
                 {
                     result.BgColor = guiScheme.CommonContainerSkin.BgColor;
-                    result.Padding = new TorlafenPadding(guiScheme.CommonContainerSkin.Padding);
+                    result.Padding = new AlfaPadding(guiScheme.CommonContainerSkin.Padding);
                 }
                 else
                 {
                     result.BoxShadow = new BoxShadow(guiScheme.CommonContainerSkin.BoxShadow);
-                    result.Margin = new TorlafenPadding(guiScheme.CommonContainerSkin.Margin);
-                    result.BorderLeft = new TorlafenBorderStyle(guiScheme.CommonContainerSkin.BorderLeft);
-                    result.BorderRight = new TorlafenBorderStyle(guiScheme.CommonContainerSkin.BorderRight);
-                    result.BorderTop = new TorlafenBorderStyle(guiScheme.CommonContainerSkin.BorderTop);
-                    result.BorderBottom = new TorlafenBorderStyle(guiScheme.CommonContainerSkin.BorderBottom);
+                    result.Margin = new AlfaPadding(guiScheme.CommonContainerSkin.Margin);
+                    result.BorderLeft = new AlfaBorderStyle(guiScheme.CommonContainerSkin.BorderLeft);
+                    result.BorderRight = new AlfaBorderStyle(guiScheme.CommonContainerSkin.BorderRight);
+                    result.BorderTop = new AlfaBorderStyle(guiScheme.CommonContainerSkin.BorderTop);
+                    result.BorderBottom = new AlfaBorderStyle(guiScheme.CommonContainerSkin.BorderBottom);
                     result.BorderRadius = guiScheme.CommonContainerSkin.BorderRadius;
                     result.Font = new TextAttributes(guiScheme.CommonContainerSkin.Font);
 

@@ -11,13 +11,13 @@ namespace PrideRen.Model
     /// Picks the model factory for a control, resolving it from the DI container. Every factory
     /// type named here must be registered, or GetRequiredService throws.
     /// </summary>
-    public class TorlafenControlModelFactoryCreator { 
+    public class AlfaControlModelFactoryCreator { 
 
         private readonly IServiceProvider _serviceProvider;
-        private readonly TorlafenPresObjectModelFactoryCreator _presObjFactoryCreator;
+        private readonly AlfaPresObjectModelFactoryCreator _presObjFactoryCreator;
         private readonly EditTypeControlModeFactoryCreator _editTypeControlModeFactoryCreator;
 
-        public TorlafenControlModelFactoryCreator(IServiceProvider serviceProvider, TorlafenPresObjectModelFactoryCreator presObjFactoryCreator,
+        public AlfaControlModelFactoryCreator(IServiceProvider serviceProvider, AlfaPresObjectModelFactoryCreator presObjFactoryCreator,
             EditTypeControlModeFactoryCreator editTypeControlModeFactoryCreator)
         {
             _serviceProvider = serviceProvider;
@@ -54,14 +54,14 @@ namespace PrideRen.Model
                 {"WidgetPicture", typeof(WidgetPictureControlModelFactory) },
                 {"WidgetText" , typeof(WidgetTextControlModelFactory)},
                 {"DataQualityFindingsControl", typeof(DataQualityFindingsControlModelFactory)},
-                {"Slider", typeof(TorlafenSliderModelFactory)},
+                {"Slider", typeof(AlfaSliderModelFactory)},
                 { "DDColorPicker",typeof(DDColorPickerModelFactory)},
                 {"FilterBuilder", typeof(FilterBuilderModelFactory)},
                 {"TableOfContent",typeof(TableOfContentControlModelFactory)},
                 {"SearchControl", typeof(SearchControlModelFactory)},
                 {"ReorderControl",typeof(ReorderModelFactory)}
             };
-        public TorlafenControlModelFactoryBase CreateFactory(TorlafenControl aControl)
+        public AlfaControlModelFactoryBase CreateFactory(AlfaControl aControl)
         {
 
             var ctrlTypeName = aControl.Type;
@@ -69,10 +69,10 @@ namespace PrideRen.Model
             // The map is checked first, so a type listed there never reaches the switch below.
             if (_controlTypeNameToModelFactoryTypeMap.TryGetValue(ctrlTypeName, out Type factoryType))
             {
-                return (TorlafenControlModelFactoryBase)_serviceProvider.GetRequiredService(factoryType);
+                return (AlfaControlModelFactoryBase)_serviceProvider.GetRequiredService(factoryType);
             }
 
-            TorlafenControlModelFactoryBase result = null;
+            AlfaControlModelFactoryBase result = null;
             var controlDef = aControl.ControlDef;
             // These types are not in the map because the factory depends on the presentation
             // object, the edit kind or the SubType.
@@ -101,11 +101,11 @@ namespace PrideRen.Model
                 case "Memo":
                     if (aControl.UseRichTextData)
                     {
-                        result = (TorlafenControlModelFactoryBase)_serviceProvider.GetRequiredService(typeof(HtmlInputModelFactory));
+                        result = (AlfaControlModelFactoryBase)_serviceProvider.GetRequiredService(typeof(HtmlInputModelFactory));
                     }
                     else
                     {
-                        result = (TorlafenControlModelFactoryBase)_serviceProvider.GetRequiredService(typeof(TextInputMultilineControlModelFactory));
+                        result = (AlfaControlModelFactoryBase)_serviceProvider.GetRequiredService(typeof(TextInputMultilineControlModelFactory));
                     }
                     break;
                 case "GroupBox":

@@ -1,16 +1,16 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor.Model.Response;
 
 namespace PrideRen.Model
 {
-    public abstract class TorlafenPresObjectModelFactory : TorlafenControlModelFactoryBase
+    public abstract class AlfaPresObjectModelFactory : AlfaControlModelFactoryBase
     {
         protected readonly PresentationObjectToolbarModelFactory _toolbarFactory;
         private readonly PresentationObjectCaptionbarModelFactory _captionbarFactory;
-        internal TorlafenPresObjectModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, PresentationObjectToolbarModelFactory toolbarFactory,
+        internal AlfaPresObjectModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, PresentationObjectToolbarModelFactory toolbarFactory,
             PresentationObjectCaptionbarModelFactory captionbarFactory) : base(aPmAccessor)
         {
             _toolbarFactory = toolbarFactory;
@@ -22,7 +22,7 @@ namespace PrideRen.Model
         /// object, and the Caption does too unless the object's caption is empty. Toolbar and
         /// caption bar are set only when the object exists.
         /// </summary>
-        protected void SetCommonPresentationObjectProperties(PresentationObjectModel presModel, TorlafenControl control)
+        protected void SetCommonPresentationObjectProperties(PresentationObjectModel presModel, AlfaControl control)
         {
             base.SetBaseControlProps(presModel, control);
             presModel.ControlId = control.Id;
@@ -37,7 +37,7 @@ namespace PrideRen.Model
 
                 if (presObject.ShowToolbar())
                 {
-                    presModel.Toolbar = _toolbarFactory.Create(presObject, TorlafenIconType.SmallBlack);
+                    presModel.Toolbar = _toolbarFactory.Create(presObject, AlfaIconType.SmallBlack);
                     presModel.HasToolbar = true;
                 }
                 else
@@ -58,7 +58,7 @@ namespace PrideRen.Model
             }
         }
 
-        protected override void SetBaseControlProps(TorlafenControlModelBase aModel, TorlafenControl aControl)
+        protected override void SetBaseControlProps(AlfaControlModelBase aModel, AlfaControl aControl)
         {
             base.SetBaseControlProps(aModel, aControl);
             // This replaces the control-derived Id with the presentation object's Id. The Id is

@@ -9,12 +9,12 @@ namespace PrideRen.Model
     /// <summary>
     /// Chooses the model factory from the presentation object's runtime type.
     /// </summary>
-    public class TorlafenPresObjectModelFactoryCreator {
+    public class AlfaPresObjectModelFactoryCreator {
 
         private readonly IServiceProvider _serviceProvider;
         private readonly NoDataPresentationObjectFactory _noDataFactory;
 
-        public TorlafenPresObjectModelFactoryCreator(IServiceProvider serviceProvider, NoDataPresentationObjectFactory noDataFactory)
+        public AlfaPresObjectModelFactoryCreator(IServiceProvider serviceProvider, NoDataPresentationObjectFactory noDataFactory)
         {
             _serviceProvider = serviceProvider;
             _noDataFactory = noDataFactory;
@@ -23,22 +23,22 @@ namespace PrideRen.Model
         private static readonly Dictionary<Type, Type> _presObjTypeToModelFactoryTypeMap = new Dictionary<Type, Type>()
         {
             {typeof(MultilevelPresentationDataSet), typeof(PresentationDatasetModelFactory)},
-            {typeof(TorlafenPresentationDataSet), typeof(PresentationDatasetModelFactory)},
-            {typeof(TorlafenPresentationExplorer), typeof(PresentationExplorerModelFactory)},
-            {typeof(TorlafenPresentationDiagram), typeof(PresentationDiagramModelFactory)},
-            {typeof(TorlafenPresentationTreeDiagram), typeof(NextGen.PresentationModelFactories.PresentationTreeDiagramModelFactory)},
-            {typeof(TorlafenMatrix), typeof(PresentationMatrixModelFactory)},
-            {typeof(TorlafenPresentationPropertyGrid), typeof(NextGen.PresentationModelFactories.PropertyGridModelFactory)},
-            {typeof(TorlafenPresentationSelector), typeof(NextGen.PresentationModelFactories.SelectorControlFactory)},
-            {typeof(TorlafenDocumentDesktop), typeof(NextGen.PresentationModelFactories.DocumentDesktopModelFactory)},
-            {typeof(TorlafenPresentationDesignTree), typeof(PresentationDesignTreeModelFactory)},
-            {typeof(TorlafenPresentationWidget), typeof(NextGen.PresentationModelFactories.WidgetPresentationControlFactory)},
-            {typeof(TorlafenPresentationHtml), typeof(NextGen.PresentationModelFactories.HtmlViewModelFactory)},
-            {typeof(TorlafenPresentationDataTable), typeof(LegacyDataTableModelFactory)},
-            {typeof(TorlafenPresentationCalendar),typeof(NextGen.PresentationModelFactories.PresentationCalendarModelFactory)}
+            {typeof(AlfaPresentationDataSet), typeof(PresentationDatasetModelFactory)},
+            {typeof(AlfaPresentationExplorer), typeof(PresentationExplorerModelFactory)},
+            {typeof(AlfaPresentationDiagram), typeof(PresentationDiagramModelFactory)},
+            {typeof(AlfaPresentationTreeDiagram), typeof(NextGen.PresentationModelFactories.PresentationTreeDiagramModelFactory)},
+            {typeof(AlfaMatrix), typeof(PresentationMatrixModelFactory)},
+            {typeof(AlfaPresentationPropertyGrid), typeof(NextGen.PresentationModelFactories.PropertyGridModelFactory)},
+            {typeof(AlfaPresentationSelector), typeof(NextGen.PresentationModelFactories.SelectorControlFactory)},
+            {typeof(AlfaDocumentDesktop), typeof(NextGen.PresentationModelFactories.DocumentDesktopModelFactory)},
+            {typeof(AlfaPresentationDesignTree), typeof(PresentationDesignTreeModelFactory)},
+            {typeof(AlfaPresentationWidget), typeof(NextGen.PresentationModelFactories.WidgetPresentationControlFactory)},
+            {typeof(AlfaPresentationHtml), typeof(NextGen.PresentationModelFactories.HtmlViewModelFactory)},
+            {typeof(AlfaPresentationDataTable), typeof(LegacyDataTableModelFactory)},
+            {typeof(AlfaPresentationCalendar),typeof(NextGen.PresentationModelFactories.PresentationCalendarModelFactory)}
         };
 
-        public TorlafenControlModelFactoryBase CreateFactory(TorlafenControl aControl)
+        public AlfaControlModelFactoryBase CreateFactory(AlfaControl aControl)
         {
             var presObj = aControl.PresentationObject;
             if (presObj == null)
@@ -49,7 +49,7 @@ namespace PrideRen.Model
                 {
                     return null;
                 } 
-                throw new InvalidOperationException("Presentation Object is null while called TorlafenPresObjectModelFactoryCreator");
+                throw new InvalidOperationException("Presentation Object is null while called AlfaPresObjectModelFactoryCreator");
             }
 
             var presObjType = presObj.GetType();
@@ -57,19 +57,19 @@ namespace PrideRen.Model
             // to the pattern switch.
             if (_presObjTypeToModelFactoryTypeMap.TryGetValue(presObjType, out Type factoryType))
             {
-                return (TorlafenControlModelFactoryBase)_serviceProvider.GetRequiredService(factoryType);
+                return (AlfaControlModelFactoryBase)_serviceProvider.GetRequiredService(factoryType);
             }
 
             Type factoryTypeToUse;
             switch (presObj)
             {
-                case TorlafenPresentationBusinessGraphics bizGraphics:
+                case AlfaPresentationBusinessGraphics bizGraphics:
                     // The chart factory depends on the wrapped graphic object, and for fusion
                     // charts also on the configured web client vendor.
                     switch (bizGraphics.GraphicObject)
                     {
-                        case TorlafenFusionChartsBusinessGraphicBase fusionChartGraph:
-                            if (fusionChartGraph.WebClientVendor == TorlafenCore.SolutionOptions.ChartWebClientVendor.AnyServer)
+                        case AlfaFusionChartsBusinessGraphicBase fusionChartGraph:
+                            if (fusionChartGraph.WebClientVendor == AlfaCore.SolutionOptions.ChartWebClientVendor.AnyServer)
                             {
                                 factoryTypeToUse = typeof(BusinessGraphicsPlainChartModelFactory);
                             }
@@ -87,7 +87,7 @@ namespace PrideRen.Model
                             factoryTypeToUse = typeof(NextGen.PresentationModelFactories.WordsCloudModelFactory);
                             break;
 
-                        case TorlafenPortfolioGraphics portfolioGraphics:
+                        case AlfaPortfolioGraphics portfolioGraphics:
                             factoryTypeToUse = typeof(NextGen.PresentationModelFactories.PortfolioGraphicsModelFactory);
                             break;
                         
@@ -97,13 +97,13 @@ namespace PrideRen.Model
                             return _noDataFactory;
                     }
                     break;
-                case TorlafenPresentationGanttDiagram gantt:
+                case AlfaPresentationGanttDiagram gantt:
                     factoryTypeToUse = typeof(BusinessGraphicsGanttDiagramModelFactory);
                     break;
-                case TorlafenMatrix torlafenMatrix:
+                case AlfaMatrix alfaMatrix:
                     // TorlafenMatrix is in the map, so only a subclass of it reaches this case.
                     return _noDataFactory;
-                case TorlafenDevExpDashboardPresentationObject torlafenDashboard:
+                case AlfaDevExpDashboardPresentationObject alfaDashboard:
                     factoryTypeToUse = typeof(NextGen.PresentationModelFactories.DevExpDashboardModelFactory);
                     break;
                 default:
@@ -112,7 +112,7 @@ namespace PrideRen.Model
             }
 
 
-            return (TorlafenControlModelFactoryBase)_serviceProvider.GetRequiredService(factoryTypeToUse);
+            return (AlfaControlModelFactoryBase)_serviceProvider.GetRequiredService(factoryTypeToUse);
         }
     }
 }

@@ -1,24 +1,24 @@
 using System;
 using MibeNor.Utilities;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
+using AlfaCore;
+using AlfaCore.Infrastructure;
 using MibeNor.Infrastructure;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Infrastructure;
 using MibeNor.Model.Response;
-using TorlafenCore.ClassModel;
-using TorlafenCore.DataQuality;
-using TorlafenCore.InstanceTranslation;
-using TorlafenCore.MultiCulture;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore.ClassModel;
+using AlfaCore.DataQuality;
+using AlfaCore.InstanceTranslation;
+using AlfaCore.MultiCulture;
+using AlfaCore.ModelSource.ModelSourceServices;
 using System.Linq;
 using QuanoLix.Cryptography;
 using QuanoLix;
 using PrideRen.InplaceEditing;
 using System.Collections.Generic;
 using System.Web;
-using MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels;
-using TorlafenCore.DataQualityRules;
+using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels;
+using AlfaCore.DataQualityRules;
 using ObdaLix;
 using QuanoLix.Utilities;
 using System.Drawing;
@@ -27,18 +27,18 @@ using System.Globalization;
 
 namespace PrideRen.Model
 {
-    internal class ValueControlModelFactory : TorlafenControlModelFactoryBase
+    internal class ValueControlModelFactory : AlfaControlModelFactoryBase
     {
         private readonly IRuntimePathManager _pathManager;
         private readonly PicturePickerControlModelFactory _picturePicketModelFactory;
         private readonly ValueFieldFactoryHelper _valueFieldFactoryHelper;
         private readonly PropertyRangeHelper _propertyRangeHelper;
 
-        private readonly TorlafenModelSource ms;
-        private readonly TorlafenContext cntx;
+        private readonly AlfaModelSource ms;
+        private readonly AlfaContext cntx;
 
         public ValueControlModelFactory(
-            ITorlafenPresentationManagerAccessor aPmAccessor,
+            IAlfaPresentationManagerAccessor aPmAccessor,
             IRuntimePathManager pathManager,
             PicturePickerControlModelFactory picturePicketModelFactory,
             ValueFieldFactoryHelper valueFieldFactoryHelper,
@@ -54,7 +54,7 @@ namespace PrideRen.Model
             cntx = ms.Context;
         }
 
-        public override ResponseModelPart Create(TorlafenControl aControl) {
+        public override ResponseModelPart Create(AlfaControl aControl) {
 
             var valueControlModel = new ValueControlModel() {
                 DataQualityViolation = CreateDataQualityViolationModel(aControl)
@@ -104,7 +104,7 @@ namespace PrideRen.Model
                 } else {
                     valueControlModel.Data = refImage.Image;
                 }
-            } else if (!TorlafenDataSet.IsNullOrEmpty(aControl.DataSet)) {
+            } else if (!AlfaDataSet.IsNullOrEmpty(aControl.DataSet)) {
                 for (var i = 0; i < aControl.DataSet.Count; ++i) {
                     var refImage = aControl.DataSet.GetRefImage(i);
                     AddAnchor(cs, valueControlModel, aControl.PropertyName, i, refImage.Image, refImage.Reference);
@@ -112,7 +112,7 @@ namespace PrideRen.Model
             }
 
             valueControlModel.TextForUndefinedLink = Tr.Translate("none");
-            valueControlModel.CheckedIconPath = _pathManager.GetGalleryIconVirtualPath("check", QuanoLix.TorlafenIconType.ClassCommon);
+            valueControlModel.CheckedIconPath = _pathManager.GetGalleryIconVirtualPath("check", QuanoLix.AlfaIconType.ClassCommon);
             valueControlModel.ShowAllText = Tr.Translate("Show All");
             valueControlModel.ShowLessText = Tr.Translate("Show Less");
 
@@ -121,10 +121,10 @@ namespace PrideRen.Model
 
 
 
-        private ValueFieldModel CreateValueFieldModel(TorlafenControl aControl) {
+        private ValueFieldModel CreateValueFieldModel(AlfaControl aControl) {
             var vfm = new ValueFieldModel();
             var baseRef = aControl.View.BaseReference;
-            if (!TorlafenReference.IsNullOrEmpty(aControl.Wfs_ArtifactRef)) {
+            if (!AlfaReference.IsNullOrEmpty(aControl.Wfs_ArtifactRef)) {
                 baseRef = aControl.Wfs_ArtifactRef;
             }
 
@@ -132,14 +132,14 @@ namespace PrideRen.Model
             var def = valueCtrlDef as ValueControlDef;
             var propertyName = def != null ? aControl.PropertyName : valueCtrlDef.ValueControlDef?.PropName;
 
-            if (!TorlafenReference.IsNullOrEmpty(baseRef) && !string.IsNullOrEmpty(propertyName)) {
-                TorlafenInstance aInstance;
-                TorlafenValue aValue;
+            if (!AlfaReference.IsNullOrEmpty(baseRef) && !string.IsNullOrEmpty(propertyName)) {
+                AlfaInstance aInstance;
+                AlfaValue aValue;
                 (aInstance, aValue) = ms.GetPathValueAndRealInstance(ms.GetInstance(baseRef), propertyName);
                 // A path that does not resolve to an instance is a configuration error, so it
                 // throws rather than returning an empty model.
                 if (aInstance is null) {
-                    throw new TorlafenSolutionException(Tr.Translate($"Could not find property {propertyName} in the class {ms.FindClassById(baseRef.ClassId)}."));
+                    throw new AlfaSolutionException(Tr.Translate($"Could not find property {propertyName} in the class {ms.FindClassById(baseRef.ClassId)}."));
                 }
 
                 if (aInstance.Class != null) {
@@ -150,7 +150,7 @@ namespace PrideRen.Model
                     if (resolvedProperty is not null && resolvedProperty.IsCalculated) {
                         aValue = aInstance.Class.GetCalculatedPropertyValue(cntx.ModelSource, resolvedProperty, aInstance.Reference, aControl.CalculatedPropertyViewName);
                         if (aValue is null) {
-                            aValue = new TorlafenStrValue();
+                            aValue = new AlfaStrValue();
                         }
                     }
                 }
@@ -158,8 +158,8 @@ namespace PrideRen.Model
                 var isObjectEditable = ms.RightsManager.IsInstanceEditable(baseRef);
                 var realReference = aInstance.Reference;
                 string className;
-                TorlafenClass dataClass;
-                TorlafenProperty dataProp;
+                AlfaClass dataClass;
+                AlfaProperty dataProp;
                 bool isPropEditable;
                 if (baseRef.Equals(realReference)) {
                     className = ms.GetClassAndStereotypeName(baseRef);
@@ -185,12 +185,12 @@ namespace PrideRen.Model
 
                 // Marking the definition as an integer enum must happen before the range is
                 // generated further below, which reads IsIntEnum.
-                if (def is not null && dataProp.CustomValueType == QuanoLix.TorlafenCustomValueType.EnumInt && !string.IsNullOrEmpty(dataProp.EnumInfo)) {
+                if (def is not null && dataProp.CustomValueType == QuanoLix.AlfaCustomValueType.EnumInt && !string.IsNullOrEmpty(dataProp.EnumInfo)) {
                     def.IsIntEnum = true;
                 }
 
                 var classSettings = ms.Solution.GetClassSettings(className);
-                TorlafenDataSet ds = null;
+                AlfaDataSet ds = null;
 
                 var isInstanceTranslatable = dataClass != null && dataClass.EnableInstanceTranslation && dataProp.IsTranslatable;
                 // A translatable value counts as present when only its translation is defined, so
@@ -224,12 +224,12 @@ namespace PrideRen.Model
                         _ = rangeQueryDef.QueryDefinition;
                     }
 
-                    if (dataProp.Type == TorlafenValueType.Bool && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo) {
+                    if (dataProp.Type == AlfaValueType.Bool && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo) {
                         // The boolean range gets an empty choice only when the property has no
                         // default value.
                         ds = _valueFieldFactoryHelper.CreateRangeDataSetFromSqlAndSource(rangeQueryDef, cntx.CreateStringDataSet(_valueFieldFactoryHelper.GetBooleanRange(!dataProp.DefaultValue.Defined()), false), baseRef);
                     } else if (!string.IsNullOrEmpty(dataProp.EnumInfo)
-                           && (dataProp.Type == TorlafenValueType.EnumInt || dataProp.Type == TorlafenValueType.EnumString || dataProp.Type == TorlafenValueType.EnumStringArray))
+                           && (dataProp.Type == AlfaValueType.EnumInt || dataProp.Type == AlfaValueType.EnumString || dataProp.Type == AlfaValueType.EnumStringArray))
                     {
                         ds = _valueFieldFactoryHelper.CreateRangeDataSetFromSqlAndSource(rangeQueryDef, _valueFieldFactoryHelper.GetEnumDataset(dataProp.EnumInfo, false), baseRef);
 
@@ -262,10 +262,10 @@ namespace PrideRen.Model
                             vfm.BorderColor = ColorTranslator.ToHtml(border);
                         }
                     } else if (propertyName == "Icon") {
-                        ds = _valueFieldFactoryHelper.CreateRangeDataSetFromSqlAndSource(rangeQueryDef, _valueFieldFactoryHelper.GetIconsDataset(TorlafenIconType.Unknown), baseRef);
+                        ds = _valueFieldFactoryHelper.CreateRangeDataSetFromSqlAndSource(rangeQueryDef, _valueFieldFactoryHelper.GetIconsDataset(AlfaIconType.Unknown), baseRef);
                     } else if (propertyName == "Status") {
                         var ctx = ms;
-                        var statusManager = new TorlafenReleaseStatusManager(ms);
+                        var statusManager = new AlfaReleaseStatusManager(ms);
                         statusManager.Init(ctx);
                         ds = _valueFieldFactoryHelper.CreateRangeDataSetFromSqlAndSource(rangeQueryDef, _valueFieldFactoryHelper.GetStatusDataset(className, statusManager), baseRef);
                         var (fgCol, bgCol, borderCol, text) = _valueFieldFactoryHelper.GetStatusColorsAndText(aValue, className, statusManager);
@@ -281,8 +281,8 @@ namespace PrideRen.Model
                         ds = _valueFieldFactoryHelper.CreateRangeDataSetFromSqlAndSource(rangeQueryDef, null, baseRef);
                     }
 
-                    if (aValue.Defined() && dataProp.Type == TorlafenValueType.Url) {
-                        var uri = ((TorlafenUrlValue)aValue).Datum;
+                    if (aValue.Defined() && dataProp.Type == AlfaValueType.Url) {
+                        var uri = ((AlfaUrlValue)aValue).Datum;
                         var urlText = uri.Name;
                         var urlAddress = uri.Link;
                         // With a name, the link text is the name, then CRLF, then the address;
@@ -305,7 +305,7 @@ namespace PrideRen.Model
 
                 // Range data is applied only when a ValueControlDef is present, since the
                 // selection style and dataset are stored on it.
-                if (!TorlafenDataSet.IsNullOrEmpty(ds) && def != null) {
+                if (!AlfaDataSet.IsNullOrEmpty(ds) && def != null) {
                     def.ChoicePresentationStyle = _valueFieldFactoryHelper.SetRangeSelection(dataProp.Type, ds, aValue);
                     _valueFieldFactoryHelper.GenerateFieldRangeUsingSelectedRows(vfm, ds, def.IsIntEnum);
                     def.RangeDataset = ds;
@@ -332,12 +332,12 @@ namespace PrideRen.Model
                     vfm.IsRichText = true;
 
                     vfm.UploadRestrictions = new FileUploadRestrictionsModel() {
-                        AllowedFileExtensions = TorlafenImage.GetAllowedImageFileExtensions().ToArray(),
+                        AllowedFileExtensions = AlfaImage.GetAllowedImageFileExtensions().ToArray(),
                         InvalidMaxFileSizeMessage = string.Format(Tr.Translate("The size of image must be less than {0}K"), 100L),
                         MaxFileSizeBytes = 100L * 1024
                     };
 
-                    var torlafenTextValue = (TorlafenTextValue)aValue;
+                    var alfaTextValue = (AlfaTextValue)aValue;
                     var projectDefaultCultureCode = ms.MultiCultureManager.DefaultOrConfigCultureCode;
                     var cultureContext = CultureInfo.CurrentCulture.LCID;
                     var ctxCulture = ms.MultiCultureManager.GetCulture(cultureContext);
@@ -347,12 +347,12 @@ namespace PrideRen.Model
                     if (ctxCulture == null || !ctxCulture.IsInstTrans || !dataClass.EnableInstanceTranslation || !dataProp.Translatable) {
                         cultureContext = projectDefaultCultureCode;
                     }
-                    vfm.Text = torlafenTextValue.GetRichText(cultureContext, projectDefaultCultureCode);
+                    vfm.Text = alfaTextValue.GetRichText(cultureContext, projectDefaultCultureCode);
 
                     // For native-value cultures the raw text and HTML go to the native fields and
                     // the display text is cleared, which SetPlaceholder later relies on.
                     if(aControl.IsNativeValueForUITranslatedCulture){
-                        vfm.NativeValue = torlafenTextValue.Datum.ToString();
+                        vfm.NativeValue = alfaTextValue.Datum.ToString();
                         vfm.NativeHtmlValue = vfm.Text;
                         vfm.Text = null;
                     }
@@ -373,7 +373,7 @@ namespace PrideRen.Model
             return vfm;
         }
 
-        private ValueFieldModel CreateValueFieldModelForGenericAttribute(TorlafenControl aControl) {
+        private ValueFieldModel CreateValueFieldModelForGenericAttribute(AlfaControl aControl) {
             var vfm = new ValueFieldModel();
 
             var valueCtrlDef = aControl.ControlDef as ValueControlDef;
@@ -387,26 +387,26 @@ namespace PrideRen.Model
                 return vfm;
 
             if (genericAttr == null) {
-                throw new TorlafenSolutionException(Tr.Translate($"Could not find  generic attribute {propertyName} in the class {ms.FindClassById(baseRef.ClassId)}."));
+                throw new AlfaSolutionException(Tr.Translate($"Could not find  generic attribute {propertyName} in the class {ms.FindClassById(baseRef.ClassId)}."));
             }
 
-            TorlafenValue aVal = genericAttr.GetTorlafenValue();
+            AlfaValue aVal = genericAttr.GetAlfaValue();
             // The value is shown only when the attribute belongs to this view's base object.
             if (aVal.Defined() && baseRef.Equals(genericAttr.Owner)) {
                 CreateValueSimple(vfm, aControl, aVal);
             }
 
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
 
             if (ValueFieldFactoryHelper.IsObjectSelectorValueType(aVal.Type)) {
                 var selectedValues = _valueFieldFactoryHelper.SetObjectSelectorModelProperties(vfm, aVal, null, true);
                 if (selectedValues != null && selectedValues.Length != 0) {
                     _valueFieldFactoryHelper.SetAppLink(selectedValues, vfm);
                 }
-            } else if (aVal.Type == TorlafenValueType.Bool && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo) {
+            } else if (aVal.Type == AlfaValueType.Bool && _valueFieldFactoryHelper.BooleanStyle == ValueFieldFactoryHelper.BoolStyle.Combo) {
                 ds = cntx.CreateStringDataSet(_valueFieldFactoryHelper.GetBooleanRange(false), false);
             } else {
-                if (genericAttr.ControlInfo != null && (aVal.Type == TorlafenValueType.EnumInt || aVal.Type == TorlafenValueType.EnumString)) {
+                if (genericAttr.ControlInfo != null && (aVal.Type == AlfaValueType.EnumInt || aVal.Type == AlfaValueType.EnumString)) {
                     if (genericAttr.Type == AttributeType.Range)
                         ds = _valueFieldFactoryHelper.GetRangeDataSet(genericAttr.Range, true, true, genericAttr.GetTranslatedRange(ms.DataCulture));
                     else
@@ -432,7 +432,7 @@ namespace PrideRen.Model
                         vfm.BorderColor = ColorTranslator.ToHtml(border);
                     }
                 } else if (genericAttr.Type == AttributeType.Icon) {
-                    ds = _valueFieldFactoryHelper.GetIconsDataset(TorlafenIconType.Unknown);
+                    ds = _valueFieldFactoryHelper.GetIconsDataset(AlfaIconType.Unknown);
                     vfm.Text = genericAttr.Value;
                     var typeQualifiedIconName = _valueFieldFactoryHelper.GetTypeQualifiedIconName(genericAttr.Value);
 					vfm.IconPath = GetIconPath(typeQualifiedIconName);
@@ -445,7 +445,7 @@ namespace PrideRen.Model
                 }
             }
 
-            if (!TorlafenDataSet.IsNullOrEmpty(ds) && valueCtrlDef is not null) {
+            if (!AlfaDataSet.IsNullOrEmpty(ds) && valueCtrlDef is not null) {
                 valueCtrlDef.ChoicePresentationStyle = _valueFieldFactoryHelper.SetRangeSelection(aVal.Type, ds, aVal);
                 _valueFieldFactoryHelper.GenerateFieldRangeUsingSelectedRows(vfm, ds, valueCtrlDef.IsIntEnum);
                 valueCtrlDef.RangeDataset = ds;
@@ -458,7 +458,7 @@ namespace PrideRen.Model
             return vfm;
         }
 
-        private ValueFieldModel CreateValueFieldModelForRoleType(TorlafenControl control) {
+        private ValueFieldModel CreateValueFieldModelForRoleType(AlfaControl control) {
 
             // Role and indicator controls require their specific definition types and throw when
             // the definition has another type.
@@ -472,12 +472,12 @@ namespace PrideRen.Model
             vfm.IsMultiSelect = RoleTypeUtility.MultipleValuesAllowed(roleCtrlDef.RoleTypeTraits);
 
             // Role fields are always marked editable here; the instance rights are not consulted.
-            SetCommonValueFieldProperties(vfm, control, true, TorlafenValueType.RoleReference);
+            SetCommonValueFieldProperties(vfm, control, true, AlfaValueType.RoleReference);
 
             return vfm;
         }
 
-        private ValueFieldModel CreateValueFieldModelForIndicator(TorlafenControl control) {
+        private ValueFieldModel CreateValueFieldModelForIndicator(AlfaControl control) {
             var indicatorCtrlDef = (control.ControlDef as IndicatorValueControlDef)
                 ?? throw new ArgumentNullException("indicatorCtrlDef");
 
@@ -495,7 +495,7 @@ namespace PrideRen.Model
             var rangeDataSet = indicatorCtrlDef.RangeDataset;
 
             if (rangeDataSet != null) {
-                _valueFieldFactoryHelper.GenerateFieldRangeAndSelectValue(vfm, rangeDataSet, new TorlafenStrValue(text));
+                _valueFieldFactoryHelper.GenerateFieldRangeAndSelectValue(vfm, rangeDataSet, new AlfaStrValue(text));
             }
 
             // Computable indicators are editable; otherwise editability depends on the type having
@@ -510,13 +510,13 @@ namespace PrideRen.Model
                 vfm.IndicatorOptions = ValueFieldModel.IndicatorOptionsEnum.NonComputableAndNotEditable;
             }
 
-            SetCommonValueFieldProperties(vfm, control, indTypeProp.IsEditable, TorlafenValueType.EnumString);
+            SetCommonValueFieldProperties(vfm, control, indTypeProp.IsEditable, AlfaValueType.EnumString);
 
             return vfm;
         }
 
 
-        private void SetCommonValueFieldProperties(ValueFieldModel vfm, TorlafenControl control, bool isEditable, TorlafenValueType valueType) {
+        private void SetCommonValueFieldProperties(ValueFieldModel vfm, AlfaControl control, bool isEditable, AlfaValueType valueType) {
 
             vfm.IsEditable = isEditable;
             vfm.ControlId = control.Id;
@@ -524,7 +524,7 @@ namespace PrideRen.Model
             vfm.DateTimeFormat = _valueFieldFactoryHelper.GetDateTimeFormatInfoIfAny(valueType);
         }
 
-        private void CreateValueSimple(ValueFieldModel f, TorlafenControl aControl, TorlafenValue aVal) {
+        private void CreateValueSimple(ValueFieldModel f, AlfaControl aControl, AlfaValue aVal) {
             var (universalValue, originalString, dateString) = _valueFieldFactoryHelper.GetUniversalAndStringValues(aVal, aControl.View, _pathManager);
 
             f.Value = universalValue ?? originalString;
@@ -540,7 +540,7 @@ namespace PrideRen.Model
             }
         }
 
-        private bool IsPropertyEditable(string classAndStereotypeName, TorlafenProperty aProp, TorlafenReference expectedBaseReference) {
+        private bool IsPropertyEditable(string classAndStereotypeName, AlfaProperty aProp, AlfaReference expectedBaseReference) {
             if (aProp == null)
                 return false;
 
@@ -548,7 +548,7 @@ namespace PrideRen.Model
             return ms.Solution.GetClassPropertyAccessRight(classAndStereotypeName, aProp.Name, expectedBaseReference) == PropAccessRight.ReadWrite && ValueFieldFactoryHelper.IsPropEditable(aProp);
         }
 
-        private string GetPlaceholder(TorlafenClass aClass, TorlafenProperty aProperty) {
+        private string GetPlaceholder(AlfaClass aClass, AlfaProperty aProperty) {
             string placeholder = null;
             if (aProperty.IsReference() && aProperty.TypeInfo != null) {
                 if (aProperty.TypeInfo?.Count > 0) {
@@ -558,7 +558,7 @@ namespace PrideRen.Model
             return placeholder;
         }
 
-        private void SetPlaceholder(ValueFieldModel vfm, TorlafenProperty aProperty, string caption) {
+        private void SetPlaceholder(ValueFieldModel vfm, AlfaProperty aProperty, string caption) {
             // Native-value placeholders apply only when no display text exists; a read-only empty
             // field always shows "Undefined" and skips every later branch.
             if (!vfm.Text.HasContent()) {
@@ -602,14 +602,14 @@ namespace PrideRen.Model
                 var imageTypeProvided = parts[0];
                 picture = parts[1];
 
-                if (!Enum.TryParse(imageTypeProvided, true, out TorlafenIconType iconType))
-                    iconType = TorlafenIconType.Unknown;
+                if (!Enum.TryParse(imageTypeProvided, true, out AlfaIconType iconType))
+                    iconType = AlfaIconType.Unknown;
                 picture = _pathManager.GetGalleryIconVirtualPath(picture, iconType);
             }
             return picture;
         }
 
-        private void AddAnchor(TorlafenClassSettings cs, ValueControlModel aCtrlModel, string propName, int index, string aCaption, TorlafenReference aRef) {
+        private void AddAnchor(AlfaClassSettings cs, ValueControlModel aCtrlModel, string propName, int index, string aCaption, AlfaReference aRef) {
             // Without class settings there is no navigation view to link to, so no anchor is added
             // at all and LinkModels may stay null.
             if (cs == null)
@@ -629,19 +629,19 @@ namespace PrideRen.Model
 
 
             if (!string.IsNullOrEmpty(propName)) {
-                TorlafenStrArray classes;
+                AlfaStrArray classes;
                 // Class-settings selectable classes take precedence over the ones declared on the
                 // property itself; only when the settings give none does the property's list
                 // apply.
                 var classesForHiddenStatus = cs.Properties.Find(p => p.PropName == propName)?.SelectableClasses;
                 if (classesForHiddenStatus != null && classesForHiddenStatus.Any()) {
-                    classes = new TorlafenStrArray(classesForHiddenStatus);
+                    classes = new AlfaStrArray(classesForHiddenStatus);
                 } else {
                     var classesFromNavigationProperty = ms.FindPropertyByName(cs.ClassName, propName)?.SelectableClasses;
                     if (classesFromNavigationProperty != null && classesFromNavigationProperty.Any()) {
-                        classes = new TorlafenStrArray(classesFromNavigationProperty);
+                        classes = new AlfaStrArray(classesFromNavigationProperty);
                     } else {
-                        classes = new TorlafenStrArray();
+                        classes = new AlfaStrArray();
                     }
                 }
 
@@ -658,7 +658,7 @@ namespace PrideRen.Model
 
 
 
-		private DataQualityViolationElementModel CreateDataQualityViolationModel(TorlafenControl aCtrl) {
+		private DataQualityViolationElementModel CreateDataQualityViolationModel(AlfaControl aCtrl) {
 			if (aCtrl.SubType != "Property") {
 				return null;
 			}
@@ -687,14 +687,14 @@ namespace PrideRen.Model
             var itemsEnum = DataQualityRulesManager.GetSeverityEnumerationCollection(ms.EnumManager);
             var itemNameEnum = itemsEnum?.Items.FindByNative(topSeverityViolation.Severity);            
             var bgColor = ms.EnumManager.GetBackgroundColor(itemNameEnum);
-            var htmlBgColor = itemNameEnum != null && bgColor != Color.Transparent ? TorlafenColorTranslator.ToHtml(bgColor) : null;
+            var htmlBgColor = itemNameEnum != null && bgColor != Color.Transparent ? AlfaColorTranslator.ToHtml(bgColor) : null;
             var charColorPart = ms.EnumManager.GetBorderColor(itemNameEnum);
             // The border colour falls back to the enum's character colour when no border colour is
             // set; a transparent result gives no highlight at all.
             if (charColorPart.IsEmpty) {
                 charColorPart = ms.EnumManager.GetCharColor(itemNameEnum);
             }
-            var htmlBorderColor = itemNameEnum != null && charColorPart != Color.Transparent ? TorlafenColorTranslator.ToHtml(charColorPart) : null;
+            var htmlBorderColor = itemNameEnum != null && charColorPart != Color.Transparent ? AlfaColorTranslator.ToHtml(charColorPart) : null;
 
             // One rule shows its resolution as is; several are numbered from 1 and joined by CRLF,
             // e.g. "1. Fill name\r\n2. Set owner".
@@ -706,16 +706,16 @@ namespace PrideRen.Model
             // "argtargetpropertieskey:Microsoft_AL_ClassModelBase.Hint"
             if (aCtrl.View != null && !string.IsNullOrEmpty(aCtrl.View.ContextArgs) && aCtrl.View.ContextArgs.Contains("argtargetpropertieskey")) {
                 // look for argtargetpropertieskey
-                foreach (var cpair in new TorlafenStrArray(aCtrl.View.ContextArgs, "|")) {
-                    var pair = new TorlafenStrArray(cpair, ":");
+                foreach (var cpair in new AlfaStrArray(aCtrl.View.ContextArgs, "|")) {
+                    var pair = new AlfaStrArray(cpair, ":");
                     // A pair must split into exactly two parts on ":", so a value that itself
                     // contains ":" is skipped.
                     if (pair.Count != 2 || pair[0] != "argtargetpropertieskey") {
                         continue;
                     }
 
-                    foreach (var item in new TorlafenStrArray(pair[1], ",")) {
-                        var itemPair = new TorlafenStrArray(item, ".");
+                    foreach (var item in new AlfaStrArray(pair[1], ",")) {
+                        var itemPair = new AlfaStrArray(item, ".");
                         if (itemPair.Count != 2) {
                             continue;
                         }
@@ -724,7 +724,7 @@ namespace PrideRen.Model
                         // name of the view's base object match an item.
                         if (itemPair[1] == propertyName) {
                             var currentReference = aCtrl.View.BaseReference;
-                            if (!TorlafenReference.IsNullOrEmpty(currentReference)) {
+                            if (!AlfaReference.IsNullOrEmpty(currentReference)) {
                                 var currentClass = ms.FindClassById(currentReference.ClassId);
                                 if (currentClass != null && itemPair[0] == currentClass.Name) {
                                     showTooltipOnLoad = true;

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 
@@ -9,7 +9,7 @@ namespace PrideRen.Model
     {
         private readonly IViewModelFactory _viewModelFactory;
         private readonly ContentAreaModelFactory _contentAreaModelFactory;
-        public ViewHostingModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, IViewModelFactory viewModelFactory, ContentAreaModelFactory contAreaModelFactory) : base (aPmAccessor) 
+        public ViewHostingModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, IViewModelFactory viewModelFactory, ContentAreaModelFactory contAreaModelFactory) : base (aPmAccessor) 
         {
             _viewModelFactory = viewModelFactory;
             _contentAreaModelFactory = contAreaModelFactory;
@@ -19,12 +19,12 @@ namespace PrideRen.Model
         /// when the view has an object view for a content area. Any other location with a null view
         /// gets a generated empty view.
         /// </summary>
-        public ResponseModelPart Create(TorlafenView currentView, ViewHostingLocation aLocation)
+        public ResponseModelPart Create(AlfaView currentView, ViewHostingLocation aLocation)
         {
            ViewHostingModel  hostingModel  = null;
            if (aLocation == ViewHostingLocation.SubView)
             {
-                TorlafenViewModel viewModel = _viewModelFactory.Create(currentView, false) as TorlafenViewModel;
+                AlfaViewModel viewModel = _viewModelFactory.Create(currentView, false) as AlfaViewModel;
                 hostingModel = new ViewHostingModel(aLocation)
                 {
                     ViewModel = viewModel,
@@ -45,7 +45,7 @@ namespace PrideRen.Model
                 }
                 else
                 {
-                    TorlafenViewModel viewModel = _viewModelFactory.Create(currentView, false) as TorlafenViewModel;
+                    AlfaViewModel viewModel = _viewModelFactory.Create(currentView, false) as AlfaViewModel;
                     if (aLocation ==ViewHostingLocation.MainView)
                     {
                         // Read-only is taken from the view mode only in the main area. At other
@@ -62,8 +62,8 @@ namespace PrideRen.Model
             {
                 // The name gets a fresh GUID suffix, so each empty placeholder view has its own
                 // name.
-                TorlafenView emptyView = new TorlafenView(pm.ModelSource, new TorlafenViewDef(), "emptyView_" + TorlafenGuid.New());
-                TorlafenViewModel viewModel = _viewModelFactory.Create(emptyView, false) as TorlafenViewModel;
+                AlfaView emptyView = new AlfaView(pm.ModelSource, new AlfaViewDef(), "emptyView_" + AlfaGuid.New());
+                AlfaViewModel viewModel = _viewModelFactory.Create(emptyView, false) as AlfaViewModel;
                 hostingModel = new ViewHostingModel(aLocation)
                 {
                     ViewModel = viewModel,
@@ -72,13 +72,13 @@ namespace PrideRen.Model
             return hostingModel;
         }
 
-        public ViewHostingModel CreateContentAreaItemHostingModel(TorlafenView aView, string aHostId)
+        public ViewHostingModel CreateContentAreaItemHostingModel(AlfaView aView, string aHostId)
         {
             ViewHostingModel contentAreaItemViewHostingModel = null;
 
             // Only object views get a hosting model. Any other view type returns null, so callers
             // must handle null.
-            if (aView.ViewType == TorlafenViewType.eTorlafenViewTypeObject)
+            if (aView.ViewType == AlfaViewType.eAlfaViewTypeObject)
             {
                 contentAreaItemViewHostingModel =  Create(aView, ViewHostingLocation.ContentAreaSubview) as ViewHostingModel;
                 contentAreaItemViewHostingModel.HostingElementId = aHostId;
@@ -86,10 +86,10 @@ namespace PrideRen.Model
             }
             return contentAreaItemViewHostingModel;
         }
-        public ViewHostingModel CreateSubViewHostingModel(TorlafenView aView, string aHostId)
+        public ViewHostingModel CreateSubViewHostingModel(AlfaView aView, string aHostId)
         {
             ViewHostingModel subViewHostingModel = null;
-            if (aView.ViewType == TorlafenViewType.eTorlafenViewTypeObject)
+            if (aView.ViewType == AlfaViewType.eAlfaViewTypeObject)
             {
                 subViewHostingModel = Create(aView, ViewHostingLocation.SubView) as ViewHostingModel;
                 subViewHostingModel.HostingElementId= aHostId;

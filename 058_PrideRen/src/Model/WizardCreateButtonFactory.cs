@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Model
 {
@@ -10,8 +10,8 @@ namespace PrideRen.Model
     /// </summary>
     public class WizardCreateButtonFactory : ClassOperationButtonFactory
     {
-        public WizardCreateButtonFactory(TorlafenModelSource ms, string fullClassName, TorlafenReference baseReference,
-                                         TorlafenReference cntxReference, string currentObject, string stereotype, string className) :
+        public WizardCreateButtonFactory(AlfaModelSource ms, string fullClassName, AlfaReference baseReference,
+                                         AlfaReference cntxReference, string currentObject, string stereotype, string className) :
             base(ms, fullClassName, baseReference, cntxReference, currentObject, stereotype, className) { }
 
         protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)

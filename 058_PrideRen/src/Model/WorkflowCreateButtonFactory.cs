@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.Model
 {
@@ -10,13 +10,13 @@ namespace PrideRen.Model
     /// </summary>
     public class WorkflowCreateButtonFactory : ClassOperationButtonFactory
     {
-        public WorkflowCreateButtonFactory(TorlafenModelSource ms, string fullClassName, TorlafenReference baseReference,
-                                           TorlafenReference cntxReference, string currentObject, string stereotype, string className) :
+        public WorkflowCreateButtonFactory(AlfaModelSource ms, string fullClassName, AlfaReference baseReference,
+                                           AlfaReference cntxReference, string currentObject, string stereotype, string className) :
             base(ms, fullClassName, baseReference, cntxReference, currentObject, stereotype, className) { }
 
         protected override void SetButtonConfig(ButtonConfig buttonConfig, ClassOperation classOperation)
         {
-            TorlafenWorkflowTemplate template = _ms.WorkflowManager.GetWorkflowTemplate(classOperation.View);
+            AlfaWorkflowTemplate template = _ms.WorkflowManager.GetWorkflowTemplate(classOperation.View);
             if (template == null || !_ms.Solution.IsMatchWorkspaces(template, ""))
             {
                 buttonConfig.Allowed = false;
@@ -31,7 +31,7 @@ namespace PrideRen.Model
                 hasPermissions = _ms.RightsManager.HasEditRights(_baseReference);
             }
 
-            if (!hasPermissions && template.ObjectPermission != TorlafenWorkflowTemplate.Permissions.Anonymous)
+            if (!hasPermissions && template.ObjectPermission != AlfaWorkflowTemplate.Permissions.Anonymous)
             {
                 buttonConfig.Allowed = false;
                 return;
@@ -42,7 +42,7 @@ namespace PrideRen.Model
             if (template.CanStartForExistingObject && (template.StartBaseClass.Equals(_fullClassName) || template.StartBaseClass.Equals(_className)) ||
                 template.CanStartForNewObject && (template.SourceBaseClass.Equals(_fullClassName) || template.SourceBaseClass.Equals(_className)))
             {
-                TorlafenWorkflowInfo workflowInfo = new TorlafenWorkflowInfo(template, template.CanStartForNewObject) { ClassOperation = classOperation };
+                AlfaWorkflowInfo workflowInfo = new AlfaWorkflowInfo(template, template.CanStartForNewObject) { ClassOperation = classOperation };
                 // Templates that can start on existing objects use the caption for existing
                 // objects even when they can also start on new ones.
                 string caption = template.CanStartForExistingObject ? Tr.TranslateMM(template.CaptionForExistingObject) : Tr.TranslateMM(template.CaptionForNewObject);

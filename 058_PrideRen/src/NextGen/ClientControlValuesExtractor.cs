@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ namespace PrideRen.NextGen
     internal class ClientControlValuesExtractor
     {
 
-        internal void PutTextEditData(TorlafenControl aCtrl, string aValue, TorlafenViewManager viewManager)
+        internal void PutTextEditData(AlfaControl aCtrl, string aValue, AlfaViewManager viewManager)
         {
             string plainTextToPresent;
             // Only rich-text memos keep HTML. Their plain text comes from the validator, so Data
@@ -50,13 +50,13 @@ namespace PrideRen.NextGen
 				// Date and time values are re-parsed with the model's culture and stored in
 				// TorlafenDateTimeValue form. If parsing fails, the exception is swallowed and
 				// Data keeps the cleaned client text.
-				if (aCtrl.ControlDef.ValueType == TorlafenValueType.Date || aCtrl.ControlDef.ValueType == TorlafenValueType.DBDate ||
-					aCtrl.ControlDef.ValueType == TorlafenValueType.Time)
+				if (aCtrl.ControlDef.ValueType == AlfaValueType.Date || aCtrl.ControlDef.ValueType == AlfaValueType.DBDate ||
+					aCtrl.ControlDef.ValueType == AlfaValueType.Time)
 				{
 					try
 					{ 
 						var dt = DateTime.Parse(aCtrl.Data, viewManager.ModelSource.CurrentCulture.DateTimeFormat);
-						var v = new TorlafenDateTimeValue(aCtrl.ControlDef.ValueType);
+						var v = new AlfaDateTimeValue(aCtrl.ControlDef.ValueType);
 						v.Set(dt);
 						aCtrl.Data = v.ToString();
 					}
@@ -69,7 +69,7 @@ namespace PrideRen.NextGen
 			}
 		}
 
-        internal void PutTimePickerData(TorlafenControl aCtrl, JToken? anVal, TorlafenViewManager viewManager)
+        internal void PutTimePickerData(AlfaControl aCtrl, JToken? anVal, AlfaViewManager viewManager)
         {
 			// Anything that is not a JSON date, including null, clears the value. A failed
 			// conversion leaves the old Data untouched.
@@ -79,8 +79,8 @@ namespace PrideRen.NextGen
 				{
 					if (aCtrl.ControlDef.Type.Equals("TimePicker"))
 					{
-						var dt = TorlafenDateTimeValue.GetTimeValue((DateTime)anVal);
-                        var v = new TorlafenDateTimeValue();
+						var dt = AlfaDateTimeValue.GetTimeValue((DateTime)anVal);
+                        var v = new AlfaDateTimeValue();
                         v.Set(dt);
                         aCtrl.Data = v.ToString();
                     }
@@ -93,9 +93,9 @@ namespace PrideRen.NextGen
 						if (!DateTime.TryParse(inputDt, viewManager.ModelSource.CurrentCulture.DateTimeFormat,
 						  System.Globalization.DateTimeStyles.None, out var dt))
 						{
-							dt = TorlafenDateTimeValue.GetTimeValue(inputDt);
+							dt = AlfaDateTimeValue.GetTimeValue(inputDt);
                         }
-					    var v = new TorlafenDateTimeValue(aCtrl.ControlDef.ValueType);
+					    var v = new AlfaDateTimeValue(aCtrl.ControlDef.ValueType);
 					    v.Set(dt);
 					    aCtrl.Data = v.ToString();
 
@@ -113,21 +113,21 @@ namespace PrideRen.NextGen
         /// Returns false without touching the selection when there is no data set or it is empty.
         /// Otherwise the given row is the only selected one.
         /// </summary>
-        internal bool PutSingleSelectData(TorlafenControl aCtrl, int aValue)
+        internal bool PutSingleSelectData(AlfaControl aCtrl, int aValue)
         {
-			TorlafenDataSet? dataset = aCtrl.DataSet;
-			if (TorlafenDataSet.IsNullOrEmpty(dataset))
+			AlfaDataSet? dataset = aCtrl.DataSet;
+			if (AlfaDataSet.IsNullOrEmpty(dataset))
 				return false;
 			dataset.ClearSelect();
 			dataset.Select(aValue, true);
 			
 			return true;
 		}
-		internal bool PutMultiSelectData(TorlafenControl aCtrl, IEnumerable<int> aValues)
+		internal bool PutMultiSelectData(AlfaControl aCtrl, IEnumerable<int> aValues)
 		{
-			TorlafenDataSet? dataset = aCtrl.DataSet;
+			AlfaDataSet? dataset = aCtrl.DataSet;
 
-			if (TorlafenDataSet.IsNullOrEmpty(dataset))
+			if (AlfaDataSet.IsNullOrEmpty(dataset))
 				return false;
 
 			dataset.ClearSelect();
@@ -144,25 +144,25 @@ namespace PrideRen.NextGen
 		/// only the row whose index is 0. Out-of-range indexes are skipped, and a non-numeric index
 		/// makes int.Parse throw.
 		/// </summary>
-		internal bool PutReorderControlData(TorlafenControl aCtrl, string aValue)
+		internal bool PutReorderControlData(AlfaControl aCtrl, string aValue)
 		{
-			if (TorlafenDataSet.IsNullOrEmpty(aCtrl.DataSet))
+			if (AlfaDataSet.IsNullOrEmpty(aCtrl.DataSet))
 				return false;
 
-			TorlafenDataSetRowArray newRows = new TorlafenDataSetRowArray();
+			AlfaDataSetRowArray newRows = new AlfaDataSetRowArray();
 			string? sets = aValue;
 
 			if (!string.IsNullOrEmpty(sets))
 			{
-				TorlafenStrArray aArray = new TorlafenStrArray(sets.Trim(), ';');
+				AlfaStrArray aArray = new AlfaStrArray(sets.Trim(), ';');
 
-				TorlafenStrArray sarr = new TorlafenStrArray(aArray[0], ' ');
+				AlfaStrArray sarr = new AlfaStrArray(aArray[0], ' ');
 
-				TorlafenStrArray? strCheckedValues = null;
+				AlfaStrArray? strCheckedValues = null;
 
 				if (aArray.Count > 1)
 
-					strCheckedValues = new TorlafenStrArray(aArray[1], ' ');
+					strCheckedValues = new AlfaStrArray(aArray[1], ' ');
 
 				for (int j = 0; j < sarr.Count; j++)
 				{
@@ -190,7 +190,7 @@ namespace PrideRen.NextGen
 		}
 
 
-		internal void PutEditSearchData(TorlafenControl aCtrl, JToken val)
+		internal void PutEditSearchData(AlfaControl aCtrl, JToken val)
 		{
 			string? valueOrRef = val.Type != JTokenType.Null // In case value is null
 
@@ -200,18 +200,18 @@ namespace PrideRen.NextGen
 
 			if (string.IsNullOrEmpty(valueOrRef))
 			{
-				aCtrl.RefImage = new TorlafenRefImage();
+				aCtrl.RefImage = new AlfaRefImage();
 				aCtrl.Data = "";
 			}
 			else
 			{
-				TorlafenReference reference = new TorlafenReference(valueOrRef);
+				AlfaReference reference = new AlfaReference(valueOrRef);
 				string image = (string?)val["image"] ?? "";
-				aCtrl.RefImage = new TorlafenRefImage(reference, image);
+				aCtrl.RefImage = new AlfaRefImage(reference, image);
 			}
 		}
 
-		internal void PutRoleEditSearchData(TorlafenControl aCtrl, JToken val)
+		internal void PutRoleEditSearchData(AlfaControl aCtrl, JToken val)
 		{
 			// Unlike PutEditSearchData, a JSON null token is not guarded here. With a value
 			// present, only ResponsibleImage is set and RefImage is left as it was.
@@ -219,19 +219,19 @@ namespace PrideRen.NextGen
 
 			if (string.IsNullOrEmpty(valueOrRef))
 			{
-				aCtrl.RefImage = new TorlafenRefImage();
+				aCtrl.RefImage = new AlfaRefImage();
 				aCtrl.Data = "";
-				aCtrl.ResponsibleImage = new TorlafenRefImage();
+				aCtrl.ResponsibleImage = new AlfaRefImage();
 			}
 			else
 			{
-				TorlafenReference reference = new TorlafenReference(valueOrRef);
+				AlfaReference reference = new AlfaReference(valueOrRef);
 				string image = (string?)val["image"] ?? "";
-				aCtrl.ResponsibleImage = new TorlafenRefImage(reference, image);
+				aCtrl.ResponsibleImage = new AlfaRefImage(reference, image);
 			}
 		}
 
-		internal void PutLifecycleEditorData(TorlafenControl aCtrl, JToken val)
+		internal void PutLifecycleEditorData(AlfaControl aCtrl, JToken val)
 		{
 			void updatePhase(ObjectPhase ph, PhaseRecord clientPh)
 			{
@@ -262,9 +262,9 @@ namespace PrideRen.NextGen
 			}
 		}
 
-		internal void PutDecisionTreeData(TorlafenControl aCtrl, string aStr)
+		internal void PutDecisionTreeData(AlfaControl aCtrl, string aStr)
 		{
-			var tree = (TorlafenPresentationDecisionTree)aCtrl.PresentationObject;
+			var tree = (AlfaPresentationDecisionTree)aCtrl.PresentationObject;
 			var stateMan = tree.DecisionTreeStateManager;
 			// The string is an index into the current node's branches. A non-numeric or
 			// out-of-range value throws.
@@ -273,11 +273,11 @@ namespace PrideRen.NextGen
 			stateMan.SelectBranch(br);
 		}
 
-        internal bool PutGenericListData(TorlafenControl aCtrl, JToken data)
+        internal bool PutGenericListData(AlfaControl aCtrl, JToken data)
         {
             bool outcome = false;
-			TorlafenDataSet? theSet = aCtrl.DataSet;
-            if (!TorlafenDataSet.IsNullOrEmpty(theSet))
+			AlfaDataSet? theSet = aCtrl.DataSet;
+            if (!AlfaDataSet.IsNullOrEmpty(theSet))
             {
                 if (theSet.Count > 0)
                 {
@@ -290,7 +290,7 @@ namespace PrideRen.NextGen
                         // Rows are looked up by RowID, but reordering uses their positional index.
                         // Unknown row ids are ignored and, through the reorder, removed from the
                         // set.
-                        TorlafenDataSetRow? r = theSet.Rows.FirstOrDefault(row => row.RowID == rowId);
+                        AlfaDataSetRow? r = theSet.Rows.FirstOrDefault(row => row.RowID == rowId);
                         if (r != null)
                         {
                             int iRow = theSet.Rows.IndexOf(r);
@@ -330,7 +330,7 @@ namespace PrideRen.NextGen
             }
             return outcome;
         }
-        internal void PutFilterBuilderData(TorlafenControl aCtrl, JToken val)
+        internal void PutFilterBuilderData(AlfaControl aCtrl, JToken val)
         {
 			aCtrl.Data = val.ToString();
         }

@@ -2,8 +2,8 @@ using System;
 
 using QuanoLix;
 using MibeNor;
-using ObjectMode = QuanoLix.TorlafenConstants.ObjectMode;
-using LinkMode = QuanoLix.TorlafenConstants.LinkMode;
+using ObjectMode = QuanoLix.AlfaConstants.ObjectMode;
+using LinkMode = QuanoLix.AlfaConstants.LinkMode;
 using System.Drawing;
 using System.Xml;
 
@@ -13,7 +13,7 @@ namespace PrideRen.ObjectPublication
     /// Contains all informations about the publishing of an object as a document.
     /// By reading and setting these values we can change the document layouts.
     /// </summary>
-    public class ObjectPublishInfo : ITorlafenXmlSerializable
+    public class ObjectPublishInfo : IAlfaXmlSerializable
     {
         // general document settings
         protected string docType = "DOC";
@@ -26,7 +26,7 @@ namespace PrideRen.ObjectPublication
         // include comments for views
         protected bool bIncludeComments = true;
         // different orientation per view name
-        protected TorlafenNameValueCollection customOrientation = new TorlafenNameValueCollection();
+        protected AlfaNameValueCollection customOrientation = new AlfaNameValueCollection();
 
         protected Font pageViewNameFont;
         protected Font pageViewCommentFont;
@@ -45,7 +45,7 @@ namespace PrideRen.ObjectPublication
         protected float parSpacing; 
 
         // cstm of entire document (colors, fonts, etc)
-        protected TorlafenObjectViewCstm docCstm;
+        protected AlfaObjectViewCstm docCstm;
 
 
         /// <summary>
@@ -53,12 +53,12 @@ namespace PrideRen.ObjectPublication
         /// </summary>
         public ObjectPublishInfo()
         {
-            docCstm = new TorlafenObjectViewCstm();
+            docCstm = new AlfaObjectViewCstm();
 
             // The three derived fonts are sized from the standard scheme font. If the standard
             // size is 10, names get 12 bold, comments get 10 italic and the footer gets 8 bold.
             // Paragraph spacing starts at 10.
-            this.pageViewStdFont = TorlafenGuiScheme.CurrentScheme.DSFont.CreateFont();
+            this.pageViewStdFont = AlfaGuiScheme.CurrentScheme.DSFont.CreateFont();
             this.pageViewNameFont = new Font(pageViewStdFont.FontFamily, pageViewStdFont.Size + 2, FontStyle.Bold);
             this.pageViewCommentFont = new Font(pageViewStdFont.FontFamily, pageViewStdFont.Size, FontStyle.Italic);
             // A standard font size of 2 or less makes this size zero or negative, which the Font
@@ -185,7 +185,7 @@ namespace PrideRen.ObjectPublication
         #endregion
 
         #region Document-wide Customizations
-        public TorlafenObjectViewCstm DocCstm
+        public AlfaObjectViewCstm DocCstm
         {
             get { return docCstm; }
         }
@@ -224,18 +224,18 @@ namespace PrideRen.ObjectPublication
 
         public string XmlElementTag
         {
-            get { return "TorlafenObjectPublishInfo"; }
+            get { return "AlfaObjectPublishInfo"; }
         }
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             // The custom orientations are flattened into one attribute as "view:orient" pairs
             // joined by commas. ReadXml splits them on ',' and ':' in the same way.
-            TorlafenStrArray arrStr = new TorlafenStrArray();
+            AlfaStrArray arrStr = new AlfaStrArray();
             foreach (string s in customOrientation.AllKeys)
                 arrStr.Add(s + ":" + customOrientation[s]); 
 
-            writer.WriteStartElement("TorlafenObjectPublishInfo");
+            writer.WriteStartElement("AlfaObjectPublishInfo");
 
             writer.WriteStartElement("DocumentLayout");
             writer.WriteAttributeString("DocumentTitle", docTitle);
@@ -308,11 +308,11 @@ namespace PrideRen.ObjectPublication
             while (reader.Read())
             {
                 if (reader.NodeType == System.Xml.XmlNodeType.Element &&
-                        reader.Name == "TorlafenObjectViewCustomization")
+                        reader.Name == "AlfaObjectViewCustomization")
                 {
                     // A customization element in the stream replaces docCstm with a new instance
                     // that reads itself from the current position.
-                    docCstm = new TorlafenObjectViewCstm();
+                    docCstm = new AlfaObjectViewCstm();
                     docCstm.ReadXml(reader);
                 }
                 else if (reader.NodeType == System.Xml.XmlNodeType.Element && reader.Name == "DocumentLayout")
@@ -347,14 +347,14 @@ namespace PrideRen.ObjectPublication
                     if (sAttr != null)
                     {
                         // parse
-                        TorlafenStrArray arrStr = new TorlafenStrArray(sAttr, ',');
+                        AlfaStrArray arrStr = new AlfaStrArray(sAttr, ',');
                         for (int i = 0; i < arrStr.Count; i++)
                         {
                             // Each entry has the form "viewName:orientation". An entry that does
                             // not split into exactly two parts is dropped, for example a view name
                             // that itself contains ':'. A view name containing ',' also splits
                             // apart at the outer level.
-                            TorlafenStrArray arrKey = new TorlafenStrArray(arrStr[i], ':');
+                            AlfaStrArray arrKey = new AlfaStrArray(arrStr[i], ':');
                             if (arrKey.Count == 2)
                                 this.customOrientation.Add(arrKey[0], arrKey[1]);
                         }

@@ -1,8 +1,8 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.TorlafenBinaryExport;
+using AlfaCore;
+using AlfaCore.AlfaBinaryExport;
 using ObdaLix;
 using System;
 using System.Collections.Generic;
@@ -18,24 +18,24 @@ namespace PrideRen.ObjectPublication
 {
     public abstract class ObjectPublisherBase
     {
-        protected readonly ITorlafenContext cntx;
+        protected readonly IAlfaContext cntx;
         protected ObjectPublishInfo docInfo = null;
-        protected TorlafenInstance objInst = null;
-        protected TorlafenReference objRef = null;
-        private static readonly string ObjectPublicationsIDOCFolderPath = string.Join("\\", TorlafenDocMan.PathRoot, PublicationsIDOCFolder);
-        public const string XmlTag = "TORLAFEN_OBJDOC_SETTINGS";
+        protected AlfaInstance objInst = null;
+        protected AlfaReference objRef = null;
+        private static readonly string ObjectPublicationsIDOCFolderPath = string.Join("\\", AlfaDocMan.PathRoot, PublicationsIDOCFolder);
+        public const string XmlTag = "ALFA_OBJDOC_SETTINGS";
 
         public static string PublicationsIDOCFolder
         {
             get { return "OBJECT_PUBLICATIONS"; }
         }
 
-        public ObjectPublisherBase(ITorlafenContext aCntx)
+        public ObjectPublisherBase(IAlfaContext aCntx)
         {
             cntx = aCntx;
         }
 
-        public ITorlafenContext Cntx
+        public IAlfaContext Cntx
         {
             get { return cntx; }
         }
@@ -58,13 +58,13 @@ namespace PrideRen.ObjectPublication
         /// <param name="aPresProfile"></param>
         /// <param name="aXmlSerializedPublicationSettings">XML For ObjectPublishInfo</param>
         /// <returns>true if publication settings are found that can be used for publishing the object.</returns>
-        public bool PreparePublishing(TorlafenReference anObjRef, TorlafenPresentationProfile aPresProfile, string aXmlSerializedPublicationSettings)
+        public bool PreparePublishing(AlfaReference anObjRef, AlfaPresentationProfile aPresProfile, string aXmlSerializedPublicationSettings)
         {
             objRef = anObjRef;
             objInst = cntx.ModelSource.GetInstance(anObjRef);
             if (objInst == null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("The object to publish cannot be found."));
+                throw new AlfaSolutionException(Tr.Translate("The object to publish cannot be found."));
             }
             docInfo = LoadDocumentSettings(aPresProfile, aXmlSerializedPublicationSettings);
             if (docInfo == null) { return false; }
@@ -100,38 +100,38 @@ namespace PrideRen.ObjectPublication
         /// is built per object type. The result is null when there is nothing worth placing in the
         /// document.
         /// </summary>
-        protected async Task<Object> GetPresentationObjectContentAsync(TorlafenPresentationObject aPO)
+        protected async Task<Object> GetPresentationObjectContentAsync(AlfaPresentationObject aPO)
         {
-            if (TorlafenPublicationGenerator.EssentialObjects.CanGeneratePresentationObjectImage(aPO))
+            if (AlfaPublicationGenerator.EssentialObjects.CanGeneratePresentationObjectImage(aPO))
             {
-                return await TorlafenPublicationGenerator.EssentialObjects.GetPresentationObjectImageAsync(aPO, null);
+                return await AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImageAsync(aPO, null);
             }
             return GetPresentationObjectContentByObjectType(aPO);
         }
-        protected Object GetPresentationObjectContent(TorlafenPresentationObject aPO)
+        protected Object GetPresentationObjectContent(AlfaPresentationObject aPO)
         {
-            if (TorlafenPublicationGenerator.EssentialObjects.CanGeneratePresentationObjectImage(aPO))
+            if (AlfaPublicationGenerator.EssentialObjects.CanGeneratePresentationObjectImage(aPO))
             {
-                return TorlafenPublicationGenerator.EssentialObjects.GetPresentationObjectImage(aPO, objRef, (ICollection<string>)null);
+                return AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage(aPO, objRef, (ICollection<string>)null);
             }
             return GetPresentationObjectContentByObjectType(aPO);
         }
-        private Object GetPresentationObjectContentByObjectType(TorlafenPresentationObject aPO)
+        private Object GetPresentationObjectContentByObjectType(AlfaPresentationObject aPO)
         {
             switch (aPO)
             {
-                case TorlafenPresentationDataSet:
-                    TorlafenDataSet ds = ((TorlafenPresentationDataSet)aPO).DataSet ?? ((TorlafenPresentationDataSet)aPO).Control.DataSet;
+                case AlfaPresentationDataSet:
+                    AlfaDataSet ds = ((AlfaPresentationDataSet)aPO).DataSet ?? ((AlfaPresentationDataSet)aPO).Control.DataSet;
                     // An empty data set yields null, so no empty table is written.
                     if (ds.Count == 0)
                     {
                         return null;
                     }
                     return ds;
-                case TorlafenPresentationGanttDiagram:
-                    ((TorlafenPresentationGanttDiagram)aPO).CreateLayout();
-                    GanttDiagramConverter conv = new GanttDiagramConverter((TorlafenPresentationGanttDiagram)aPO);
-                    TorlafenPOImage bitmapGanttDgrm = conv.GetBitmap();
+                case AlfaPresentationGanttDiagram:
+                    ((AlfaPresentationGanttDiagram)aPO).CreateLayout();
+                    GanttDiagramConverter conv = new GanttDiagramConverter((AlfaPresentationGanttDiagram)aPO);
+                    AlfaPOImage bitmapGanttDgrm = conv.GetBitmap();
                     // Images lower than 10 pixels are treated as having no content and are left
                     // out. The same threshold applies to every image type below.
                     if (bitmapGanttDgrm == null || bitmapGanttDgrm.Size.Height < 10)
@@ -139,33 +139,33 @@ namespace PrideRen.ObjectPublication
                         return null;
                     }
                     return bitmapGanttDgrm;
-                case TorlafenMatrix:
-                    TorlafenPOImage bitmapMatrix = GetImageFromMatrix((TorlafenMatrix)aPO);
+                case AlfaMatrix:
+                    AlfaPOImage bitmapMatrix = GetImageFromMatrix((AlfaMatrix)aPO);
                     if (bitmapMatrix == null || bitmapMatrix.Size.Height < 10)
                     {
                         return null;
                     }
                     return bitmapMatrix;
-                case TorlafenPresentationDiagram:
-                    TorlafenPOImage bitmapDgrm = ((TorlafenPresentationDiagram)aPO).Converter.GetBitmap();
+                case AlfaPresentationDiagram:
+                    AlfaPOImage bitmapDgrm = ((AlfaPresentationDiagram)aPO).Converter.GetBitmap();
                     if (bitmapDgrm == null || bitmapDgrm.Size.Height < 10)
                     {
                         return null;
                     }
                     return bitmapDgrm;
-                case TorlafenPresentationWidget:
-                    TorlafenPresentationWidgetConverter widgetConv = new TorlafenPresentationWidgetConverter((TorlafenPresentationWidget)aPO);
+                case AlfaPresentationWidget:
+                    AlfaPresentationWidgetConverter widgetConv = new AlfaPresentationWidgetConverter((AlfaPresentationWidget)aPO);
                     Image bitmapWgt = widgetConv.GetWidgetImage();
                     if (bitmapWgt == null || bitmapWgt.Size.Height < 10)
                     {
                         return null;
                     }
                     return bitmapWgt;
-                case TorlafenPresentationTreeDiagram:
-                    TorlafenPOImage bitmapTreeDgrm;
+                case AlfaPresentationTreeDiagram:
+                    AlfaPOImage bitmapTreeDgrm;
                     // The converter is disposed as soon as the bitmap has been taken from it; the
                     // height check only looks at the returned bitmap.
-                    using (PresentationTreeDiagramConverter diagConverter = new PresentationTreeDiagramConverter((TorlafenPresentationTreeDiagram)aPO, null))
+                    using (PresentationTreeDiagramConverter diagConverter = new PresentationTreeDiagramConverter((AlfaPresentationTreeDiagram)aPO, null))
                     {
                         bitmapTreeDgrm = diagConverter.GetBitmap();
                     }
@@ -178,7 +178,7 @@ namespace PrideRen.ObjectPublication
                     return null;
             }
         }
-        protected IBinaryExporter GetExporter(TorlafenPresentationProfile aPresProfile)
+        protected IBinaryExporter GetExporter(AlfaPresentationProfile aPresProfile)
         {
             IBinaryExporter export = new WordExporter(cntx.ModelSource, docInfo.PageSize);
             SetCurrentPageOrientation(docInfo.PageOrientation, export);
@@ -195,8 +195,8 @@ namespace PrideRen.ObjectPublication
                 {
                     footerObjectName += Tr.Translate("Object Image") + ": ";
                 }
-                TorlafenObjectViewDef objViewDef = aPresProfile.ObjectView.ObjectViewDef;
-                string ofi = TorlafenView.GetBaseRefImage(cntx.ModelSource, objRef, objViewDef.FormatString, objViewDef.FormatSql);
+                AlfaObjectViewDef objViewDef = aPresProfile.ObjectView.ObjectViewDef;
+                string ofi = AlfaView.GetBaseRefImage(cntx.ModelSource, objRef, objViewDef.FormatString, objViewDef.FormatSql);
                 // Only the text from the first space of the object image onward is kept, so that
                 // space is part of the footer text.
                 footerObjectName += ofi.Substring(ofi.IndexOf(" "));
@@ -267,7 +267,7 @@ namespace PrideRen.ObjectPublication
         /// timestamp goes down to ten-thousandths of a second, so two publications of the same
         /// object get different names.
         /// </summary>
-        private string GetTargetFileName(TorlafenReference anObjRef, string anExtension)
+        private string GetTargetFileName(AlfaReference anObjRef, string anExtension)
         {
             // Cut off name part to meet document name length restrictions
             string name = cntx.GetInstanceImage(anObjRef, "ID,Name", "_");
@@ -290,9 +290,9 @@ namespace PrideRen.ObjectPublication
         /// given an expiry one day ahead. Then it is deleted. A failed delete does not stop
         /// publishing and is logged only when debug logging is on.
         /// </summary>
-        protected TorlafenRefImage StoreIDOC(string aPublicationFilePath, TorlafenReference anObjRef)
+        protected AlfaRefImage StoreIDOC(string aPublicationFilePath, AlfaReference anObjRef)
         {
-            TorlafenDocMan docMan = cntx.ModelSource.DocManager;
+            AlfaDocMan docMan = cntx.ModelSource.DocManager;
             DocNodeInfo objectPublicationsFoldNode = new DocNodeInfo(DocNodeType.Folder, docMan.CreateFolderPath(ObjectPublicationsIDOCFolderPath));
             string extension = Path.GetExtension(aPublicationFilePath);
             string fileName = GetTargetFileName(anObjRef,extension);
@@ -308,7 +308,7 @@ namespace PrideRen.ObjectPublication
                     LogHelper.WriteDebug(LogSubjects.Error,Tr.Translate("Could not delete the object publication file ") + aPublicationFilePath,ex);  
                 }
             }
-            return new TorlafenRefImage(docNI.Reference, fileName);
+            return new AlfaRefImage(docNI.Reference, fileName);
         }
         /// <summary>
         /// A new base-36 GUID per file keeps parallel publications in the temporary folder from
@@ -316,7 +316,7 @@ namespace PrideRen.ObjectPublication
         /// </summary>
         protected string GetPublicationFilePath(string aFileExtension)
         {
-            return Path.Combine(TorlafenRunTimeEnv.TmpPhysicalPath, Base36Utility.CreateBase36Guid() + aFileExtension);
+            return Path.Combine(AlfaRunTimeEnv.TmpPhysicalPath, Base36Utility.CreateBase36Guid() + aFileExtension);
         }
         /// <summary>
         /// Keeps the result at 20 characters or fewer: a 25-character name becomes its first 19
@@ -331,7 +331,7 @@ namespace PrideRen.ObjectPublication
             }
             return aStr;
         }
-        private TorlafenPOImage GetImageFromMatrix(TorlafenMatrix aMatrix)
+        private AlfaPOImage GetImageFromMatrix(AlfaMatrix aMatrix)
         {
             aMatrix.CreateLayout();
             MatrixConverter converter = new MatrixConverter(aMatrix);
@@ -340,7 +340,7 @@ namespace PrideRen.ObjectPublication
             // The matrix image is only produced when a screen graphics context can be obtained;
             // otherwise null is returned, and the content is left out.
             Graphics graphics = Graphics.FromHwnd(IntPtr.Zero);
-            TorlafenPOImage image = null;
+            AlfaPOImage image = null;
             Size size = aMatrix.RealSize;
             try
             {
@@ -364,11 +364,11 @@ namespace PrideRen.ObjectPublication
             // including an empty one, gives portrait.
             if (orientation == "Landscape" || orientation.StartsWith("Landscape"))
             {
-                export.SetCurrentPageOrientation(TorlafenCore.TorlafenBinaryExport.PageOrientation.Landscape);
+                export.SetCurrentPageOrientation(AlfaCore.AlfaBinaryExport.PageOrientation.Landscape);
             }
             else
             {
-                export.SetCurrentPageOrientation(TorlafenCore.TorlafenBinaryExport.PageOrientation.Portrait);
+                export.SetCurrentPageOrientation(AlfaCore.AlfaBinaryExport.PageOrientation.Portrait);
             }
         }
 
@@ -380,19 +380,19 @@ namespace PrideRen.ObjectPublication
         /// user, user profile, class and object profile. All other users take them from the
         /// presentation profile globals under XmlTag.
         /// </summary>
-        public string GetObjectPublishInfoXmlString(TorlafenPresentationProfile aPresProfile)
+        public string GetObjectPublishInfoXmlString(AlfaPresentationProfile aPresProfile)
         {
-            TorlafenReference currProfile = cntx.GetCurrentUserProfile();
-            TorlafenUser user = cntx.GetCurrentUser();
-            TorlafenReference userRef = user.Reference;
+            AlfaReference currProfile = cntx.GetCurrentUserProfile();
+            AlfaUser user = cntx.GetCurrentUser();
+            AlfaReference userRef = user.Reference;
             string xmlDef;
             if (user.Type == UserType.Client || user.Type == UserType.System)
             {
                 //XML Instance lesen
-                TorlafenInstance settingsInst = GetPublicationSettingsInstance(userRef, currProfile, objInst.Class.Name, aPresProfile.ObjectView.ObjectViewDef.Name);
+                AlfaInstance settingsInst = GetPublicationSettingsInstance(userRef, currProfile, objInst.Class.Name, aPresProfile.ObjectView.ObjectViewDef.Name);
                 if (settingsInst == null)
                 {
-                    throw new TorlafenSolutionException(Tr.Translate("The configuration does not exist."));
+                    throw new AlfaSolutionException(Tr.Translate("The configuration does not exist."));
                 }
                 xmlDef = cntx.GetStrValue(settingsInst, "XMLDEF").Trim();
             }
@@ -411,7 +411,7 @@ namespace PrideRen.ObjectPublication
             if (anXmlDef.HasContent())
             {
                 docInfo = new ObjectPublishInfo();
-                XmlSerializableUtils.ReadXml(docInfo, "TorlafenObjectPublishInfo", anXmlDef);
+                XmlSerializableUtils.ReadXml(docInfo, "AlfaObjectPublishInfo", anXmlDef);
             }
             else { docInfo = null; }
             return docInfo;
@@ -420,7 +420,7 @@ namespace PrideRen.ObjectPublication
         /// The first settings loaded win. While docInfo is set, neither the passed XML nor the
         /// profile is read again, so later calls on the same publisher reuse the earlier settings.
         /// </summary>
-        public ObjectPublishInfo LoadDocumentSettings(TorlafenPresentationProfile aPresProfile, string aXmlSerializedPublicationSettings)
+        public ObjectPublishInfo LoadDocumentSettings(AlfaPresentationProfile aPresProfile, string aXmlSerializedPublicationSettings)
         {
             if (docInfo != null)
             {
@@ -433,20 +433,20 @@ namespace PrideRen.ObjectPublication
             return SetDocInfo(xmlDef);
         }
 
-        private TorlafenInstance GetPublicationSettingsInstance(TorlafenReference aUserRef, TorlafenReference aProfileRef, string aClassName, string anObjProfile)
+        private AlfaInstance GetPublicationSettingsInstance(AlfaReference aUserRef, AlfaReference aProfileRef, string aClassName, string anObjProfile)
         {
-            TorlafenSql accSql = new TorlafenSql(XmlTag, "XMLDEF");
+            AlfaSql accSql = new AlfaSql(XmlTag, "XMLDEF");
             // Class and object profile names are embedded as quoted literals, so single quotes in
             // them are doubled first.
             accSql.Where = "(AND " + "USER CONTAINS " + aUserRef.ToSqlString() + " " + "USER_PROFILE CONTAINS " + aProfileRef.ToSqlString() + " " + "CLASS = '" + EscapeSqlLiteral(aClassName) + "' " + "OBJECT_PROFILE = '" + EscapeSqlLiteral(anObjProfile) + "')";
-            TorlafenDataSet aDataset = cntx.GetDataSet(accSql);
-            if (TorlafenDataSet.IsNullOrEmpty(aDataset)) { return null; }
+            AlfaDataSet aDataset = cntx.GetDataSet(accSql);
+            if (AlfaDataSet.IsNullOrEmpty(aDataset)) { return null; }
             // An empty result means "no settings", but a row whose instance cannot be loaded is
             // treated as an error.
-            TorlafenInstance settingsInst = cntx.GetInstance(aDataset[0].Reference);
+            AlfaInstance settingsInst = cntx.GetInstance(aDataset[0].Reference);
             if (settingsInst == null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Cannot find the publication settings."));
+                throw new AlfaSolutionException(Tr.Translate("Cannot find the publication settings."));
             }
             return settingsInst;
         }
@@ -469,7 +469,7 @@ namespace PrideRen.ObjectPublication
             }
             try
             {
-                var imagesFolder = Path.Combine(TorlafenRunTimeEnv.RuntimePhysicalPath, "images");
+                var imagesFolder = Path.Combine(AlfaRunTimeEnv.RuntimePhysicalPath, "images");
                 switch (subType)
                 {
                     case "Icon":

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DatabaseTableUsageModel;
+using AlfaCore;
+using AlfaCore.DatabaseTableUsageModel;
 using PrideRen.PowerPoint;
 
 using System;
@@ -24,7 +24,7 @@ namespace PrideRen.ObjectPublication
         protected string footerLeftText = "";
         protected string footerRightText = "";
 
-        public PowerPointPublisher(ITorlafenContext aCntx) : base(aCntx) { }
+        public PowerPointPublisher(IAlfaContext aCntx) : base(aCntx) { }
 
         /// <summary>
         /// Copies the settings of an existing publisher, so both publishers work on the same object
@@ -50,10 +50,10 @@ namespace PrideRen.ObjectPublication
         /// added without its caption shifts every caption below it. With bAddDefault false the list
         /// starts at Widescreen16_10.
         /// </summary>
-        public static TorlafenDataSet CreatePPTFormatsDataset(ITorlafenContext aCntx, bool bAddDefault, bool bNativeAsNumber)
+        public static AlfaDataSet CreatePPTFormatsDataset(IAlfaContext aCntx, bool bAddDefault, bool bNativeAsNumber)
         {
-            TorlafenStrArray fValues = new TorlafenStrArray();
-            TorlafenStrArray fCaptions = new TorlafenStrArray();
+            AlfaStrArray fValues = new AlfaStrArray();
+            AlfaStrArray fCaptions = new AlfaStrArray();
 
             // When bNativeAsNumber is set, each value is stored as the enum's integer text rather
             // than its name, so the consumer must parse it the same way.
@@ -80,16 +80,16 @@ namespace PrideRen.ObjectPublication
             fCaptions.Add(Tr.Translate("Widescreen") + " 16:9");
             fCaptions.Add(Tr.Translate("Standard") + " 4:3");
 
-            TorlafenDataSet formatsDs = aCntx.CreateStringDataSet(fValues, false, false, false);
+            AlfaDataSet formatsDs = aCntx.CreateStringDataSet(fValues, false, false, false);
             CommonUtil.TranslateStringDataSet(formatsDs, fCaptions);
 
             return formatsDs;
         }
 
-        public TorlafenRefImage PublishObject(TorlafenReference anObjRef, TorlafenPresentationProfile aPresProfile, string aSerializedDocInfo)
+        public AlfaRefImage PublishObject(AlfaReference anObjRef, AlfaPresentationProfile aPresProfile, string aSerializedDocInfo)
         {
             if (!PreparePublishing(anObjRef, aPresProfile, aSerializedDocInfo))
-                return new TorlafenRefImage();
+                return new AlfaRefImage();
             return PublishCurrentObject(aPresProfile);
         }
 
@@ -98,7 +98,7 @@ namespace PrideRen.ObjectPublication
         /// entries as the publish path but never completes view initialisation, so no data is
         /// fetched.
         /// </summary>
-        public DatabaseTablesUsage GetPublishingObjectDatabaseTablesUsage(TorlafenReference anObjRef, TorlafenPresentationProfile aPresProfile, string aXmlSerializedPublicationSettings)
+        public DatabaseTablesUsage GetPublishingObjectDatabaseTablesUsage(AlfaReference anObjRef, AlfaPresentationProfile aPresProfile, string aXmlSerializedPublicationSettings)
         {
             var tablesUsage = new DatabaseTablesUsage();
             if (!PreparePublishing(anObjRef, aPresProfile, aXmlSerializedPublicationSettings))
@@ -106,27 +106,27 @@ namespace PrideRen.ObjectPublication
 
             // Collection runs only between Start and Stop. The finally block stops it even if a
             // view throws, so collection is never left switched on.
-            TorlafenReport.StartCollectingTableUsage(tablesUsage);
+            AlfaReport.StartCollectingTableUsage(tablesUsage);
             try
             {
-                foreach (var entry in aPresProfile.View.ObjectView.ContentRoot.MenuItems.Cast<TorlafenButton>().Select(btn => GetViewEntryCstm(btn)).Where(ent => ent != null))
+                foreach (var entry in aPresProfile.View.ObjectView.ContentRoot.MenuItems.Cast<AlfaButton>().Select(btn => GetViewEntryCstm(btn)).Where(ent => ent != null))
                 {
-                    TorlafenView entryView = CreateViewForEntry(entry);
+                    AlfaView entryView = CreateViewForEntry(entry);
                     if (entryView != null)
                         InitViewWithoutGetData(entryView);
 
                     // A workspace entry is visited both as itself and through its child entries,
                     // the same way the publish path does it.
-                    if (entry.EntryType == TorlafenViewEntry.Types.TorlafenWorkSpaceC)
+                    if (entry.EntryType == AlfaViewEntry.Types.AlfaWorkSpaceC)
                     {
-                        foreach (var view in entry.Entries.Cast<TorlafenViewEntryCstm>().Select(CreateViewForEntry).Where(v => v != null))
+                        foreach (var view in entry.Entries.Cast<AlfaViewEntryCstm>().Select(CreateViewForEntry).Where(v => v != null))
                             InitViewWithoutGetData(view);
                     }
                 }
             }
             finally
             {
-                TorlafenReport.StopCollectingTableUsage();
+                AlfaReport.StopCollectingTableUsage();
             }
 
             return tablesUsage;
@@ -147,7 +147,7 @@ namespace PrideRen.ObjectPublication
 
             internal PublishExecutor(PowerPointPublisher aPublisher) { _ppPublisher = aPublisher; }
 
-            internal void Initialize(TorlafenPresentationProfile aPresProfile)
+            internal void Initialize(AlfaPresentationProfile aPresProfile)
             {
                 anExp = AsposeSlideExporter.CreateDefault();
 
@@ -187,7 +187,7 @@ namespace PrideRen.ObjectPublication
             /// exists, so they cover the whole deck. The file is saved before it is stored, because
             /// StoreIDOC reads it from outputFile.
             /// </summary>
-            internal TorlafenRefImage CompletePublication()
+            internal AlfaRefImage CompletePublication()
             {
                 var slidePPT = new AsposeSlidePresentation(null);
                 slidePPT.AddNavigationButtons(anExp);
@@ -223,11 +223,11 @@ namespace PrideRen.ObjectPublication
             #endregion
         }
 
-        public async Task<TorlafenRefImage> PublishObjectAsync(TorlafenReference anObjRef, TorlafenPresentationProfile aPresProfile,
+        public async Task<AlfaRefImage> PublishObjectAsync(AlfaReference anObjRef, AlfaPresentationProfile aPresProfile,
                                                                                     string aSerializedDocInfo)
         {
             if (!PreparePublishing(anObjRef, aPresProfile, aSerializedDocInfo))
-                return new TorlafenRefImage();
+                return new AlfaRefImage();
             return await PublishCurrentObjectAsync(aPresProfile);
         }
 
@@ -235,22 +235,22 @@ namespace PrideRen.ObjectPublication
         /// Slides follow the order of the content root's menu items. A workspace adds its own slide
         /// first and then one slide per child entry.
         /// </summary>
-        internal TorlafenRefImage PublishCurrentObject(TorlafenPresentationProfile aPresProfile)
+        internal AlfaRefImage PublishCurrentObject(AlfaPresentationProfile aPresProfile)
         {
             using (var executor = new PublishExecutor(this))
             {
                 executor.Initialize(aPresProfile);
 
-                foreach (TorlafenButton wsBtn in aPresProfile.View.ObjectView.ContentRoot.MenuItems)
+                foreach (AlfaButton wsBtn in aPresProfile.View.ObjectView.ContentRoot.MenuItems)
                 {
                     var entry = GetViewEntryCstm(wsBtn);
                     if (entry != null)
                     {
                         PublishEntry(executor.anExp, entry, wsBtn, true);
 
-                        if (entry.EntryType == TorlafenViewEntry.Types.TorlafenWorkSpaceC)
+                        if (entry.EntryType == AlfaViewEntry.Types.AlfaWorkSpaceC)
                         {
-                            foreach (TorlafenViewEntryCstm ent in entry.Entries)
+                            foreach (AlfaViewEntryCstm ent in entry.Entries)
                                 PublishEntry(executor.anExp, ent, wsBtn, false);
                         }
                     }
@@ -264,24 +264,24 @@ namespace PrideRen.ObjectPublication
         /// Same order and structure as PublishCurrentObject. Only gallery entries are inserted
         /// asynchronously, through PublishEntryAsync.
         /// </summary>
-        internal async Task<TorlafenRefImage> PublishCurrentObjectAsync(TorlafenPresentationProfile aPresProfile)
+        internal async Task<AlfaRefImage> PublishCurrentObjectAsync(AlfaPresentationProfile aPresProfile)
         {
             using (var executor = new PublishExecutor(this))
             {
                 executor.Initialize(aPresProfile);
 
-                TorlafenButton docRoot = aPresProfile.View.ObjectView.ContentRoot;
+                AlfaButton docRoot = aPresProfile.View.ObjectView.ContentRoot;
                 
-                foreach (TorlafenButton wsBtn in docRoot.MenuItems)
+                foreach (AlfaButton wsBtn in docRoot.MenuItems)
                 {
                     var docEntryCstm = GetViewEntryCstm(wsBtn);
                     if (docEntryCstm != null)
                     {
                         await PublishEntryAsync(executor.anExp, docEntryCstm, wsBtn, true);
 
-                        if (docEntryCstm.EntryType == TorlafenViewEntry.Types.TorlafenWorkSpaceC)
+                        if (docEntryCstm.EntryType == AlfaViewEntry.Types.AlfaWorkSpaceC)
                         {
-                            foreach (TorlafenViewEntryCstm ent in docEntryCstm.Entries)
+                            foreach (AlfaViewEntryCstm ent in docEntryCstm.Entries)
                                 await PublishEntryAsync(executor.anExp, ent, wsBtn, false);
                         }
                     }
@@ -296,31 +296,31 @@ namespace PrideRen.ObjectPublication
         /// profile customisation's ExcludedControls list. A group's properties are considered only
         /// when the group name is in that list; non-custom groups are looked up as "Attributes".
         /// </summary>
-        private void PublishAttributes(AsposeSlideExporter anExp, TorlafenReference anObjRef, TorlafenPresentationProfile aPresProfile)
+        private void PublishAttributes(AsposeSlideExporter anExp, AlfaReference anObjRef, AlfaPresentationProfile aPresProfile)
         {
             ObjectProfileDef docProfileDef = aPresProfile.ObjectView.ObjectViewDef.GetProfileDef();
             if (docProfileDef != null)
             {
-                var docProfilePV = new TorlafenProfileView(cntx.ModelSource, objInst, docProfileDef);
+                var docProfilePV = new AlfaProfileView(cntx.ModelSource, objInst, docProfileDef);
                 var docProfileCstm = docProfilePV.ProfileCstm;
             }
 
             string captionProperty = Tr.Translate("Attributes");
-            TorlafenDataSet dataSet = null;
+            AlfaDataSet dataSet = null;
 
             // attributes
-            TorlafenViewCstm profileCstm = docInfo.DocCstm.GetProfileCstm();
+            AlfaViewCstm profileCstm = docInfo.DocCstm.GetProfileCstm();
             // Without a profile customisation, no attributes slide is produced.
             if (profileCstm != null)
             {
                 dataSet = cntx.CreateDataSet("", "");
-                dataSet.AddColumn("Attribute", TorlafenValueType.String, false);
-                dataSet.AddColumn("Value", TorlafenValueType.String, false);
-                dataSet.Info = new TorlafenDataSetInfo();
+                dataSet.AddColumn("Attribute", AlfaValueType.String, false);
+                dataSet.AddColumn("Value", AlfaValueType.String, false);
+                dataSet.Info = new AlfaDataSetInfo();
                 dataSet.Info.CreateColInfo(Tr.TranslateMM("Attribute"), dataSet.GetColIndex("Attribute"));
                 dataSet.Info.CreateColInfo(Tr.TranslateMM("Value"), dataSet.GetColIndex("Value"));
 
-                var profileView = new TorlafenProfileView(cntx.ModelSource, cntx.GetInstance(anObjRef));
+                var profileView = new AlfaProfileView(cntx.ModelSource, cntx.GetInstance(anObjRef));
                 for (int i = 0; i < docProfileDef.Entries.Count; i++)
                 {
                     if (docProfileDef.Entries[i] is ProfileGroupDef)
@@ -331,13 +331,13 @@ namespace PrideRen.ObjectPublication
                             groupName = "Attributes";
                         if (profileCstm == null || profileCstm.ExcludedControls.Contains(groupName))
                         {
-                            ArrayList ProfProps = docGroupDef.GetProperties(TorlafenShowType.Profile);
+                            ArrayList ProfProps = docGroupDef.GetProperties(AlfaShowType.Profile);
                             for (int j = 0; j < ProfProps.Count; j++)
                             {
                                 ProfilePropertyDef ProfPropDef = (ProfilePropertyDef)ProfProps[j];
                                 if (profileCstm != null && profileCstm.ExcludedControls.Contains(ProfPropDef.Name))
                                 {
-                                    TorlafenDataSetRow row = dataSet.AddEmptyRow();
+                                    AlfaDataSetRow row = dataSet.AddEmptyRow();
                                     string regularValue = profileView.GetPropertyStringValue(objInst, ProfPropDef);
                                     row.Values[dataSet.GetColIndex("Attribute")].Set(Tr.TranslateMM(ProfPropDef.Caption));
                                     row.Values[dataSet.GetColIndex("Value")].Set(regularValue);
@@ -350,7 +350,7 @@ namespace PrideRen.ObjectPublication
                         ProfilePropertyDef propDef = (ProfilePropertyDef)docProfileDef.Entries[i];
                         if (profileCstm != null && profileCstm.ExcludedControls.Contains(propDef.Name))
                         {
-                            TorlafenDataSetRow row = dataSet.AddEmptyRow();
+                            AlfaDataSetRow row = dataSet.AddEmptyRow();
                             string regularValue = profileView.GetPropertyStringValue(objInst, propDef);
                             row.Values[dataSet.GetColIndex("Attribute")].Set(Tr.TranslateMM(propDef.Caption));
                             row.Values[dataSet.GetColIndex("Value")].Set(regularValue);
@@ -372,18 +372,18 @@ namespace PrideRen.ObjectPublication
         /// Returns null for excluded entries, missing reports, entry types other than diagram or
         /// report, and invisible view definitions. Callers treat null as "skip this entry".
         /// </summary>
-        TorlafenView CreateViewForEntry(TorlafenViewEntryCstm entry)
+        AlfaView CreateViewForEntry(AlfaViewEntryCstm entry)
         {
             if (entry.IsExcluded)
                 return null;
-            TorlafenViewDef viewDef = null;
+            AlfaViewDef viewDef = null;
             switch (entry.EntryType)
             {
-                case TorlafenViewEntry.Types.TorlafenDiagramC:
+                case AlfaViewEntry.Types.AlfaDiagramC:
                     viewDef = cntx.ModelSource.ViewManager.GetGraphicViewDef(entry.Name);
                     break;
-                case TorlafenViewEntry.Types.TorlafenReportC:
-                    TorlafenReport report = cntx.ModelSource.ReportManager.GetReport(entry.Name);
+                case AlfaViewEntry.Types.AlfaReportC:
+                    AlfaReport report = cntx.ModelSource.ReportManager.GetReport(entry.Name);
                     if (report == null)
                         return null;
                     // A report has no stored view definition, so a temporary one is created from
@@ -394,12 +394,12 @@ namespace PrideRen.ObjectPublication
             if (viewDef == null || !viewDef.Visible)
                 return null;
 
-            return new TorlafenView(Cntx.ModelSource, viewDef, viewDef.RunTimeIdStr);
+            return new AlfaView(Cntx.ModelSource, viewDef, viewDef.RunTimeIdStr);
         }
 
-        void InitViewWithoutGetData(TorlafenView aView)
+        void InitViewWithoutGetData(AlfaView aView)
         {
-            aView.Globals = new TorlafenGlobalVars("GraphicView");
+            aView.Globals = new AlfaGlobalVars("GraphicView");
             aView.SetBaseReference(objRef);
             aView.InitWithoutGetData();
         }
@@ -408,26 +408,26 @@ namespace PrideRen.ObjectPublication
         /// first such object is switched to metafile export with the legend drawn inside it.
         /// CompleteInit runs only after these settings are made, so it uses them.
         /// </summary>
-        TorlafenView PrepareViewFromEntry(AsposeSlideExporter anExp, TorlafenViewEntryCstm entry, TorlafenButton wsBtn, bool bFlatEntry)
+        AlfaView PrepareViewFromEntry(AsposeSlideExporter anExp, AlfaViewEntryCstm entry, AlfaButton wsBtn, bool bFlatEntry)
         {
-            TorlafenView torlafenView = CreateViewForEntry(entry);
+            AlfaView alfaView = CreateViewForEntry(entry);
 
-            if (torlafenView == null)
+            if (alfaView == null)
                 return null;
 
-            InitViewWithoutGetData(torlafenView);
+            InitViewWithoutGetData(alfaView);
 
-            TorlafenPresentationObject firstPO = null;
-            var childControls = torlafenView.GetAllControls();
+            AlfaPresentationObject firstPO = null;
+            var childControls = alfaView.GetAllControls();
 
             for (int j = 0; j < childControls.Count; j++)
             {
                 // exports chosen powerpoint view and related diagram
                 IPresentationObject pObj = childControls[j].PresentationObject;
-                if (pObj != null && pObj is TorlafenPresentationObject)
+                if (pObj != null && pObj is AlfaPresentationObject)
                 {
-                    firstPO = (TorlafenPresentationObject)pObj;
-                    firstPO.RenderSettings.ExportType = TorlafenExportType.Metafile;
+                    firstPO = (AlfaPresentationObject)pObj;
+                    firstPO.RenderSettings.ExportType = AlfaExportType.Metafile;
                     firstPO.RenderSettings.ExternalLegend = false;
                     break;
                 }
@@ -437,19 +437,19 @@ namespace PrideRen.ObjectPublication
             if (firstPO == null)
                 return null;
 
-            torlafenView.CompleteInit();
+            alfaView.CompleteInit();
 
-            return torlafenView;
+            return alfaView;
         }
 
 
         /// <summary>
         /// A report's caption takes precedence over the caption of its view definition.
         /// </summary>
-        public static string GetObjectPublicationCaption(TorlafenViewDef aViewDef)
+        public static string GetObjectPublicationCaption(AlfaViewDef aViewDef)
         {
             string viewCapt = aViewDef.Caption;
-            var reportBase = aViewDef.OwnerTag as TorlafenReportBase;
+            var reportBase = aViewDef.OwnerTag as AlfaReportBase;
             if (reportBase != null)
                 viewCapt = reportBase.Caption;
             return viewCapt;
@@ -459,7 +459,7 @@ namespace PrideRen.ObjectPublication
         /// The subcaption stays empty unless the caption is non-empty, comments are enabled and the
         /// view has a comment.
         /// </summary>
-        private (string caption, string subcaption) GetCaptionAndSubcaption(TorlafenViewDef aViewDef)
+        private (string caption, string subcaption) GetCaptionAndSubcaption(AlfaViewDef aViewDef)
         {
             string viewCapt = GetObjectPublicationCaption(aViewDef);
             string subCaption = string.Empty;
@@ -480,17 +480,17 @@ namespace PrideRen.ObjectPublication
         /// Each presentation type maps to its slide presentation. Gantt and matrix objects need
         /// CreateLayout before they are inserted. Any unlisted type adds no slide.
         /// </summary>
-        void InsertContentByObectType(TorlafenPresentationObject po, AsposeSlideExporter anExp, string viewCapt, string subCaption)
+        void InsertContentByObectType(AlfaPresentationObject po, AsposeSlideExporter anExp, string viewCapt, string subCaption)
         {
             switch (po)
             {
-                case TorlafenGalleryDiagram galleryDiagram:
+                case AlfaGalleryDiagram galleryDiagram:
                      new GalleryDiagramPPPresentation(galleryDiagram, viewCapt, subCaption, null).Insert(anExp);
                     break;
 
-                case TorlafenPresentationDataSet presDtSet:
+                case AlfaPresentationDataSet presDtSet:
                     {
-                        TorlafenDataSet ds = presDtSet.DataSet;
+                        AlfaDataSet ds = presDtSet.DataSet;
                         // Small data sets whose rows reference project-derived classes become one
                         // diagram slide per referenced object, not a table slide.
                         if (IsDiagramDataSet(ds))
@@ -504,33 +504,33 @@ namespace PrideRen.ObjectPublication
                         }
                         break;
                     }
-                case TorlafenPresentationGanttDiagram presGnt:
+                case AlfaPresentationGanttDiagram presGnt:
                     {
                         presGnt.CreateLayout();
                         var ganttPresentation = new GanttPPPresentation(presGnt, viewCapt, subCaption, null);
                         ganttPresentation.Insert(anExp);
                         break;
                     }
-                case TorlafenMatrix presMatrix:
+                case AlfaMatrix presMatrix:
                     {
                         presMatrix.CreateLayout();
                         var matrixPresentation = new MatrixPPPresentation(presMatrix, viewCapt, subCaption, null);
                         matrixPresentation.Insert(anExp);
                         break;
                     }
-                case TorlafenPresentationDiagram presPolar:
+                case AlfaPresentationDiagram presPolar:
                     {
                         var diagramPresentation = new DiagramPPPresentation(presPolar, viewCapt, subCaption, null);
                         diagramPresentation.Insert(anExp);
                         break;
                     }
-                case TorlafenPresentationBusinessGraphics presPG:
+                case AlfaPresentationBusinessGraphics presPG:
                     {
                         var bsnessGraphicsPresentation = new BusinessGraphicsPPPresentation(presPG, viewCapt, subCaption, null);
                         bsnessGraphicsPresentation.Insert(anExp);
                         break;
                     }
-                case TorlafenPresentationTreeDiagram presTreeDiag:
+                case AlfaPresentationTreeDiagram presTreeDiag:
                     {
                         var treeDiagramPresentation = new TreeDiagramPPPresentation(presTreeDiag, viewCapt, subCaption, null);
                         treeDiagramPresentation.Insert(anExp);
@@ -545,9 +545,9 @@ namespace PrideRen.ObjectPublication
         /// Views that cannot be prepared, or whose first presentation object is empty, add no
         /// slide.
         /// </summary>
-        protected void PublishEntry(AsposeSlideExporter anExp, TorlafenViewEntryCstm entry, TorlafenButton wsBtn, bool bFlatEntry)
+        protected void PublishEntry(AsposeSlideExporter anExp, AlfaViewEntryCstm entry, AlfaButton wsBtn, bool bFlatEntry)
         {
-            using (TorlafenView view = PrepareViewFromEntry(anExp, entry, wsBtn, bFlatEntry))
+            using (AlfaView view = PrepareViewFromEntry(anExp, entry, wsBtn, bFlatEntry))
             {
                 if (view == null)
                     return;
@@ -563,7 +563,7 @@ namespace PrideRen.ObjectPublication
             }
         }
 
-        protected async Task PublishEntryAsync(AsposeSlideExporter anExp, TorlafenViewEntryCstm entry, TorlafenButton wsBtn, bool bFlatEntry)
+        protected async Task PublishEntryAsync(AsposeSlideExporter anExp, AlfaViewEntryCstm entry, AlfaButton wsBtn, bool bFlatEntry)
         {
             using (var view = PrepareViewFromEntry(anExp, entry, wsBtn, bFlatEntry))
             {
@@ -580,7 +580,7 @@ namespace PrideRen.ObjectPublication
                 // synchronous mapping.
                 switch (po)
                 {
-                    case TorlafenGalleryDiagram galleryDiagram:
+                    case AlfaGalleryDiagram galleryDiagram:
                         var ghp = new GalleryDiagramPPPresentation(galleryDiagram, viewCapt, subCaption, null);
                         await ghp.InsertAsync(anExp);
                         break;
@@ -595,7 +595,7 @@ namespace PrideRen.ObjectPublication
         /// Uses a screen-compatible Graphics from the desktop window handle as the drawing context.
         /// The caller owns the returned image.
         /// </summary>
-        protected Image CreateLegendImage(TorlafenPOLegend poLegend)
+        protected Image CreateLegendImage(AlfaPOLegend poLegend)
         {
             using (var gSource = Graphics.FromHwnd(IntPtr.Zero))
             {
@@ -608,19 +608,19 @@ namespace PrideRen.ObjectPublication
         /// Tables with more than 100 rows are never treated as diagram sets, which keeps the scan
         /// of every child row bounded. One match among the child rows is enough to return true.
         /// </summary>
-        protected bool IsDiagramDataSet(TorlafenDataSet ds)
+        protected bool IsDiagramDataSet(AlfaDataSet ds)
         {
             if (ds.Count > 100) // large tables are excluded from consideration
                 return false;
 
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenDataSetRowArray rows = new TorlafenDataSetRowArray();
+                AlfaDataSetRowArray rows = new AlfaDataSetRowArray();
                 ds[i].GetAllChildRows(rows);
                 for (int j = 0; j < rows.Count; j++)
                 {
-                    TorlafenReference currRef = rows[j].Reference;
-                    TorlafenClass currClass = cntx.FindClassById(currRef.ClassId);
+                    AlfaReference currRef = rows[j].Reference;
+                    AlfaClass currClass = cntx.FindClassById(currRef.ClassId);
                     if (currClass != null && currClass.HasParent("USERPROJECT"))
                         return true;
                 }
@@ -633,17 +633,17 @@ namespace PrideRen.ObjectPublication
         /// each one's class settings. References whose class has no settings or no graphic view
         /// name, or whose view is not found, are skipped.
         /// </summary>
-        protected void PublishDiagramDataSet(AsposeSlideExporter anExp, TorlafenDataSet ds)
+        protected void PublishDiagramDataSet(AsposeSlideExporter anExp, AlfaDataSet ds)
         {
-            TorlafenRefArray anRefArray = new TorlafenRefArray();
+            AlfaRefArray anRefArray = new AlfaRefArray();
             for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenDataSetRowArray rows = new TorlafenDataSetRowArray();
+                AlfaDataSetRowArray rows = new AlfaDataSetRowArray();
                 ds[i].GetAllChildRows(rows);
                 for (int j = 0; j < rows.Count; j++)
                 {
-                    TorlafenReference currRef = rows[j].Reference;
-                    TorlafenClass currClass = cntx.FindClassById(currRef.ClassId);
+                    AlfaReference currRef = rows[j].Reference;
+                    AlfaClass currClass = cntx.FindClassById(currRef.ClassId);
                     if (currClass != null && currClass.HasParent("USERPROJECT"))
                         anRefArray.Add(currRef);
                 }
@@ -653,31 +653,31 @@ namespace PrideRen.ObjectPublication
 
             for (int i = 0; i < anRefArray.Count; i++)
             {
-                TorlafenClass refClass = cntx.FindClassById(anRefArray[i].ClassId);
-                TorlafenClassSettings classSettings = cntx.ModelSource.Solution.GetClassSettings(refClass.Name, false);
+                AlfaClass refClass = cntx.FindClassById(anRefArray[i].ClassId);
+                AlfaClassSettings classSettings = cntx.ModelSource.Solution.GetClassSettings(refClass.Name, false);
                 if (classSettings == null)
                     continue;
                 if (classSettings.GraphicView == "")
                     continue;
-                TorlafenViewDef viewDef = cntx.ModelSource.ViewManager.GetGraphicViewDef(classSettings.GraphicView);
+                AlfaViewDef viewDef = cntx.ModelSource.ViewManager.GetGraphicViewDef(classSettings.GraphicView);
                 if (viewDef == null)
                     continue;
-                TorlafenView torlafenView = new TorlafenView(cntx.ModelSource, viewDef, viewDef.RunTimeIdStr);
+                AlfaView alfaView = new AlfaView(cntx.ModelSource, viewDef, viewDef.RunTimeIdStr);
                 try
                 {
-                    torlafenView.Globals = new TorlafenGlobalVars("GraphicView");
-                    torlafenView.SetBaseReference(anRefArray[i]);
-                    torlafenView.InitWithoutGetData();
-                    TorlafenPresentationObject firstPO = null;
-                    var childControls = torlafenView.GetAllControls();
+                    alfaView.Globals = new AlfaGlobalVars("GraphicView");
+                    alfaView.SetBaseReference(anRefArray[i]);
+                    alfaView.InitWithoutGetData();
+                    AlfaPresentationObject firstPO = null;
+                    var childControls = alfaView.GetAllControls();
                     for (int j = 0; j < childControls.Count; j++)
                     {
                         // exports chosen powerpoint view and related diagram
                         IPresentationObject pObj = childControls[j].PresentationObject;
-                        if (pObj != null && pObj is TorlafenPresentationDiagram)
+                        if (pObj != null && pObj is AlfaPresentationDiagram)
                         {
-                            firstPO = (TorlafenPresentationObject)pObj;
-                            firstPO.RenderSettings.ExportType = TorlafenExportType.Metafile;
+                            firstPO = (AlfaPresentationObject)pObj;
+                            firstPO.RenderSettings.ExportType = AlfaExportType.Metafile;
                             firstPO.RenderSettings.ExternalLegend = false;
                             break;
                         }
@@ -687,20 +687,20 @@ namespace PrideRen.ObjectPublication
                     if (firstPO == null)
                         break;
                     // diagram PO is created at this point
-                    torlafenView.CompleteInit();
+                    alfaView.CompleteInit();
                     string subCapt = "";
-                    if (firstPO is TorlafenPresentationDiagram && !firstPO.IsEmpty())
+                    if (firstPO is AlfaPresentationDiagram && !firstPO.IsEmpty())
                     {
                         if (firstPO.Legend != null)
                             CreateLegendImage(firstPO.Legend);
-                        var diagramPresentation = new DiagramPPPresentation(firstPO as TorlafenPresentationDiagram, torlafenView.Caption, subCapt, null);
+                        var diagramPresentation = new DiagramPPPresentation(firstPO as AlfaPresentationDiagram, alfaView.Caption, subCapt, null);
                         diagramPresentation.Insert(anExp);
                     }
                 }
                 catch { }
                 finally
                 {
-                    torlafenView.Dispose();
+                    alfaView.Dispose();
                 }
             }
         }
@@ -709,15 +709,15 @@ namespace PrideRen.ObjectPublication
         /// Matches the button's tag to a document customisation entry by name and entry type. A tag
         /// of any other type, or no match, gives null and the button is skipped.
         /// </summary>
-        protected TorlafenViewEntryCstm GetViewEntryCstm(TorlafenButton wsBtn)
+        protected AlfaViewEntryCstm GetViewEntryCstm(AlfaButton wsBtn)
         {
-            TorlafenViewEntryCstm entry = null;
-            if (wsBtn.Tag is TorlafenWorkSpaceDef)
-                entry = docInfo.DocCstm.Entries.Find(((TorlafenWorkSpaceDef)wsBtn.Tag).Name, TorlafenViewEntry.Types.TorlafenWorkSpaceC);
-            else if (wsBtn.Tag is TorlafenViewDef)
-                entry = docInfo.DocCstm.Entries.Find(((TorlafenViewDef)wsBtn.Tag).Name, TorlafenViewEntry.Types.TorlafenDiagramC);
-            else if (wsBtn.Tag is TorlafenReport)
-                entry = docInfo.DocCstm.Entries.Find(((TorlafenReport)wsBtn.Tag).Name, TorlafenViewEntry.Types.TorlafenReportC);
+            AlfaViewEntryCstm entry = null;
+            if (wsBtn.Tag is AlfaWorkSpaceDef)
+                entry = docInfo.DocCstm.Entries.Find(((AlfaWorkSpaceDef)wsBtn.Tag).Name, AlfaViewEntry.Types.AlfaWorkSpaceC);
+            else if (wsBtn.Tag is AlfaViewDef)
+                entry = docInfo.DocCstm.Entries.Find(((AlfaViewDef)wsBtn.Tag).Name, AlfaViewEntry.Types.AlfaDiagramC);
+            else if (wsBtn.Tag is AlfaReport)
+                entry = docInfo.DocCstm.Entries.Find(((AlfaReport)wsBtn.Tag).Name, AlfaViewEntry.Types.AlfaReportC);
             return entry;
         }
 
@@ -738,15 +738,15 @@ namespace PrideRen.ObjectPublication
         /// timestamp and then the user. Each part is joined with six spaces only when the second
         /// part is non-empty.
         /// </summary>
-        protected void SetFooterTexts(TorlafenPresentationProfile aPresProfile)
+        protected void SetFooterTexts(AlfaPresentationProfile aPresProfile)
         {
             string leftText = "";
             if (docInfo.IncludeFooterObjectImgProperty)
             {
                 if (docInfo.IncludeFooterPropertyCaptions)
                     leftText += Tr.Translate("Object Image") + ": ";
-                TorlafenObjectViewDef viewDef = aPresProfile.ObjectView.ObjectViewDef;
-                string refImage = TorlafenView.GetBaseRefImage(
+                AlfaObjectViewDef viewDef = aPresProfile.ObjectView.ObjectViewDef;
+                string refImage = AlfaView.GetBaseRefImage(
                     cntx.ModelSource, objRef, viewDef.FormatString, viewDef.FormatSql);
                 // Keeps everything from the first space on, including that space. This assumes the
                 // image text contains a space.

@@ -3,8 +3,8 @@ using System.IO;
 using QuanoLix;
 using QuanoLix.Cryptography;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.Events;
+using AlfaCore;
+using AlfaCore.Events;
 using System.Linq;
 namespace PrideRen.OfflineExecution
 {
@@ -13,7 +13,7 @@ namespace PrideRen.OfflineExecution
     /// </summary>
     internal class OfflineDataRepository : OfflineExecutionStateManager.IOfflineDataStore
     {
-        const string TableName = "TORLAFEN_OFFLINE_EXECUTION_RESULTS";
+        const string TableName = "ALFA_OFFLINE_EXECUTION_RESULTS";
         const string ResultContentColumnName = "RESULT_CONTENT";
         const string ResultAuxiliaryContentColumnName = "RESULT_AUX_CONTENT";
         const string ExpirationTimeColumnName = "EXPIRATION_TIME";
@@ -58,9 +58,9 @@ namespace PrideRen.OfflineExecution
         /// appends, so each instance works on the rows picked by its constructor.
         /// </summary>
         private string _whereClause;
-        private readonly TorlafenDatabase _db;
+        private readonly AlfaDatabase _db;
 
-        internal OfflineDataRepository(TorlafenDatabase aDb, TorlafenReference aRecordRef) 
+        internal OfflineDataRepository(AlfaDatabase aDb, AlfaReference aRecordRef) 
         {
             _db = aDb;
 
@@ -94,7 +94,7 @@ namespace PrideRen.OfflineExecution
         /// The token is spliced between quotes, so it must go through GetValidatedExecutionToken
         /// first to keep only base-36 text inside the literal.
         /// </summary>
-        internal OfflineDataRepository(TorlafenDatabase aDb, string anExecutionToken)
+        internal OfflineDataRepository(AlfaDatabase aDb, string anExecutionToken)
         {
             _db = aDb;
             var calculatedRefToken = GetValidatedExecutionToken(anExecutionToken);
@@ -105,7 +105,7 @@ namespace PrideRen.OfflineExecution
         /// Leaves _whereClause unset; used only through CreateWithCondition, which supplies the
         /// filter right after construction.
         /// </summary>
-        private OfflineDataRepository(TorlafenDatabase aDb) 
+        private OfflineDataRepository(AlfaDatabase aDb) 
         {
             _db = aDb;
         }
@@ -126,7 +126,7 @@ namespace PrideRen.OfflineExecution
                         " " + ResultSuccessColumnName + "=@" + ResultStatusParamName +
                         " ," + ErrorMessageColumnName + "=@" + ErrorMessageParamName +
                         " ," + ExpirationTimeColumnName + "=" +
-                        (_db.DriverType == TorlafenDbDriverType.MSSQL ? "DATEADD(HOUR,@" + ExpirationTimeParamName + ",GETDATE())" : "sysdate + (1/24 * @" + ExpirationTimeParamName + ")") +
+                        (_db.DriverType == AlfaDbDriverType.MSSQL ? "DATEADD(HOUR,@" + ExpirationTimeParamName + ",GETDATE())" : "sysdate + (1/24 * @" + ExpirationTimeParamName + ")") +
                         " ," + ResultContentColumnName + "=@" + ResultContentParamName +
                         " ," + ResultAuxiliaryContentColumnName + "=@" + AuxiliaryResultContentParamName +
                         _whereClause;
@@ -151,20 +151,20 @@ namespace PrideRen.OfflineExecution
             get { return Tr.Translate("Offline execution record was not found"); } 
         }
 
-        internal static OfflineExecutionStateManager.ExecutionEnvironmentRestoreData GetExecutionEnvironmentDataForEvent(TorlafenDatabase aDb, TorlafenReference anEventRef)
+        internal static OfflineExecutionStateManager.ExecutionEnvironmentRestoreData GetExecutionEnvironmentDataForEvent(AlfaDatabase aDb, AlfaReference anEventRef)
         {
             // Looks up the row by its event reference instead of its own record reference.
             return CreateWithCondition(aDb, EventRefPropName + "=" + anEventRef.ToSqlString()).GetExecutionEnvironmentData();
         }
 
-        internal static OfflineExecutionStateManager.ExecutionEnvironmentRestoreData GetExecutionEnvironmentDataForOfflineExecInst(TorlafenDatabase aDb, 
-            TorlafenReference anInstRef)
+        internal static OfflineExecutionStateManager.ExecutionEnvironmentRestoreData GetExecutionEnvironmentDataForOfflineExecInst(AlfaDatabase aDb, 
+            AlfaReference anInstRef)
         {
             string whereCondition = TableName + "." + RefstrColumnName + "=" + anInstRef.ToSqlString();
             return CreateWithCondition(aDb, whereCondition).GetExecutionEnvironmentData();
         }
 
-        private static OfflineDataRepository CreateWithCondition(TorlafenDatabase aDb,  string aWhereCondition)
+        private static OfflineDataRepository CreateWithCondition(AlfaDatabase aDb,  string aWhereCondition)
         {
             return new OfflineDataRepository(aDb) { _whereClause = " WHERE " + aWhereCondition };
         }
@@ -177,10 +177,10 @@ namespace PrideRen.OfflineExecution
         {
             string selectSql = ExecutionEnvironmentDataSelect + _whereClause;
 
-            TorlafenDataSet ds = _db.GetDataSet(selectSql);
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            AlfaDataSet ds = _db.GetDataSet(selectSql);
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
-                throw new TorlafenOfflineResultException(OfflineExecutionRecordNotFoundMessage);
+                throw new AlfaOfflineResultException(OfflineExecutionRecordNotFoundMessage);
             }
             var row = ds[0];
             OfflineExecutionType execType;
@@ -190,7 +190,7 @@ namespace PrideRen.OfflineExecution
 
             var result = new OfflineExecutionStateManager.ExecutionEnvironmentRestoreData
             {
-                SerializedState = ((TorlafenBufferValue)row[0]).Datum,
+                SerializedState = ((AlfaBufferValue)row[0]).Datum,
                 ExecutableReference = row.GetReference(1),
                 ExecutionType = execType,
                 ExecutionEnvirontmentInstanceRef = execRef,
@@ -206,7 +206,7 @@ namespace PrideRen.OfflineExecution
             /// <summary>
             /// Reference of the offline execution record
             /// </summary>
-            internal TorlafenReference RecordRef { get; set; }
+            internal AlfaReference RecordRef { get; set; }
 
             /// <summary>
             /// Caption of the execution that generated the result (report caption, object type caption, etc.)
@@ -228,7 +228,7 @@ namespace PrideRen.OfflineExecution
             /// <summary>
             /// Reference of the executable that was executed as a part of the execution
             /// </summary>
-            internal TorlafenReference ExecutableRef { get; set; }
+            internal AlfaReference ExecutableRef { get; set; }
 
             /// <summary>
             /// Type of the execution (report, publication, etc.)
@@ -246,8 +246,8 @@ namespace PrideRen.OfflineExecution
         /// reads only the first row.
         /// </summary>
         internal static OfflineExecutionResultRecord GetResultRecordForEvent(
-            TorlafenDatabase aDb, 
-            TorlafenReference anEventRef)
+            AlfaDatabase aDb, 
+            AlfaReference anEventRef)
         {
             var fieldList = string.Join(",", new[]
             {
@@ -261,10 +261,10 @@ namespace PrideRen.OfflineExecution
                 ErrorMessageColumnName
             });
             var sql = "SELECT " + fieldList + " FROM " + TableName + " WHERE " + EventRefPropName + "=" + anEventRef.ToSqlString();
-            TorlafenDataSet ds = aDb.GetDataSet(sql);
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            AlfaDataSet ds = aDb.GetDataSet(sql);
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
-                throw new TorlafenOfflineResultException(OfflineExecutionRecordNotFoundMessage);
+                throw new AlfaOfflineResultException(OfflineExecutionRecordNotFoundMessage);
             }
             OfflineExecutionResultRecord result = new OfflineExecutionResultRecord
             {
@@ -279,13 +279,13 @@ namespace PrideRen.OfflineExecution
             //and RecordRef should be extracted from the caption. That's why there are different extraction methods
             if (result.ExecutionType == OfflineExecutionType.Publication || result.ExecutionType == OfflineExecutionType.ObjectPublication)
             {
-                var refImage = new TorlafenRefImage();
+                var refImage = new AlfaRefImage();
                 var content = ds.GetValue(0, ResultContentColumnName);
                 // With no stored content, the caption and record reference come from an empty
                 // TorlafenRefImage.
                 if (content.Defined())
                 {
-                    using (var buf = new TorlafenBuffer(((TorlafenBufferValue)content).Datum))
+                    using (var buf = new AlfaBuffer(((AlfaBufferValue)content).Datum))
                     {
                         refImage.GetFromBuffer(buf);
                     }
@@ -316,30 +316,30 @@ namespace PrideRen.OfflineExecution
                 private get; 
                 set; } = String.Empty;
 
-            internal TorlafenReference EventReference { private get; set; }
-            internal TorlafenReference ExecutableReference { private get; set; }
-            internal TorlafenBufferValue SerializedContext { private get; set; }
+            internal AlfaReference EventReference { private get; set; }
+            internal AlfaReference ExecutableReference { private get; set; }
+            internal AlfaBufferValue SerializedContext { private get; set; }
             internal string AccessToken { private get; set; }
             internal OfflineExecutionType ExecutionType { private get; set; }
 
-            internal void Build(TorlafenModelSource aMs)
+            internal void Build(AlfaModelSource aMs)
             {
                 if (EventReference == null)
                 {
-                    throw new TorlafenSystemException(Tr.Translate("Event reference must be provided."));
+                    throw new AlfaSystemException(Tr.Translate("Event reference must be provided."));
                 }
                 if (SerializedContext == null)
                 {
-                    throw new TorlafenSystemException(Tr.Translate("Serialized context must be provided."));
+                    throw new AlfaSystemException(Tr.Translate("Serialized context must be provided."));
                 }
                 // ExecutionType.None is rejected because the type is stored as its name and later
                 // parsed back to choose how content is read.
                 if (ExecutionType == OfflineExecutionType.None)
                 {
-                    throw new TorlafenSystemException(Tr.Translate("Execution type must be provided."));
+                    throw new AlfaSystemException(Tr.Translate("Execution type must be provided."));
                 }
 
-                TorlafenInstance instance = aMs.Context.CreateInstance(ClassName);
+                AlfaInstance instance = aMs.Context.CreateInstance(ClassName);
                 instance.PutValue(EventRefPropName, EventReference);
                 instance.PutValue(ExecRefPropName, ExecutableReference);
                 instance.PutValue(SerializedContextPropName, SerializedContext);
@@ -360,7 +360,7 @@ namespace PrideRen.OfflineExecution
         /// String containing written-back data of an execution 
         /// (for example, values of variables, whose types allow writing back, in a report execution)
         /// </param>
-        public void SaveResult(OfflineExecutionResult anExecResult, TorlafenBuffer anAuxiliaryResultContent)
+        public void SaveResult(OfflineExecutionResult anExecResult, AlfaBuffer anAuxiliaryResultContent)
         {
             try
             { 
@@ -369,7 +369,7 @@ namespace PrideRen.OfflineExecution
                 // written.
                 double numHours = (anExecResult.ExpirationDateTime - DateTime.Now).TotalHours;
 
-                var paramValues = new TorlafenNameObjectCollection()
+                var paramValues = new AlfaNameObjectCollection()
                 {
                     { ResultStatusParamName, anExecResult.IsSuccessful },
                     { ErrorMessageParamName, anExecResult.ErrorMessage },
@@ -396,10 +396,10 @@ namespace PrideRen.OfflineExecution
         {
             var fieldList = string.Join(",", new[] { AccessTokenPropName });
             string sql = "SELECT " + fieldList + " FROM " + TableName + _whereClause;
-            TorlafenDataSet ds = _db.GetDataSet(sql);
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            AlfaDataSet ds = _db.GetDataSet(sql);
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
-                throw new TorlafenOfflineResultException(OfflineExecutionRecordNotFoundMessage);
+                throw new AlfaOfflineResultException(OfflineExecutionRecordNotFoundMessage);
             }
             
             return ds.GetString(0, AccessTokenPropName);
@@ -415,7 +415,7 @@ namespace PrideRen.OfflineExecution
             string updateSql = "UPDATE " + TableName + " SET " + ResultAuxiliaryContentColumnName + "=@" +
                                ResultAuxiliaryContentColumnName + _whereClause;
 
-            var paramValues = new TorlafenNameObjectCollection()
+            var paramValues = new AlfaNameObjectCollection()
             {
                 { ResultAuxiliaryContentColumnName, aData is null ? _emptyBinaryContent : aData }
             };
@@ -430,14 +430,14 @@ namespace PrideRen.OfflineExecution
         public byte[] GetAuxiliaryData()
         {
             string sql = "SELECT " + ResultAuxiliaryContentColumnName + " FROM " + TableName + _whereClause;
-            TorlafenDataSet ds = _db.GetDataSet(sql);
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            AlfaDataSet ds = _db.GetDataSet(sql);
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
-                throw new TorlafenOfflineResultException(OfflineExecutionRecordNotFoundMessage);
+                throw new AlfaOfflineResultException(OfflineExecutionRecordNotFoundMessage);
             }
 
-            TorlafenValue val = ds.GetValue(0, ResultAuxiliaryContentColumnName);
-            return !val.Defined() ? null : ((TorlafenBufferValue) val).Datum;
+            AlfaValue val = ds.GetValue(0, ResultAuxiliaryContentColumnName);
+            return !val.Defined() ? null : ((AlfaBufferValue) val).Datum;
         }
 
         private void UpdateLastViewed()
@@ -445,7 +445,7 @@ namespace PrideRen.OfflineExecution
             const string LastViewed = "LastViewed";
             var sql = "UPDATE " + TableName + " SET LAST_VIEWED_TIME=@" + LastViewed  + _whereClause;
 
-            var param = new TorlafenNameObjectCollection{ { LastViewed, DateTime.Now } };
+            var param = new AlfaNameObjectCollection{ { LastViewed, DateTime.Now } };
             _db.ExecuteSqlWithParams(sql, param);
         }
         
@@ -456,11 +456,11 @@ namespace PrideRen.OfflineExecution
         public OfflineExecutionResult GetResult()
         {
             string sql = GetResultSelectClause() + _whereClause;
-            TorlafenDataSet ds = _db.GetDataSet(sql);
+            AlfaDataSet ds = _db.GetDataSet(sql);
 
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
-                throw new TorlafenOfflineResultException(OfflineExecutionRecordNotFoundMessage);
+                throw new AlfaOfflineResultException(OfflineExecutionRecordNotFoundMessage);
             }
 
             // A row whose success flag is still NULL has not been finished by SaveResult, so it is
@@ -479,14 +479,14 @@ namespace PrideRen.OfflineExecution
                 ExpirationDateTime = ds.GetDate(0, ExpirationTimeColumnName)
             };
 
-            TorlafenValue val = ds.GetValue(0, ResultContentColumnName);
-            var res1 = val.Defined() ? new TorlafenSerializedDataSet(((TorlafenBufferValue)val).Datum) : null;
+            AlfaValue val = ds.GetValue(0, ResultContentColumnName);
+            var res1 = val.Defined() ? new AlfaSerializedDataSet(((AlfaBufferValue)val).Datum) : null;
             res.Result = res1;
 
             val = ds.GetValue(0, SerializedContextPropName);
             if (val.Defined())
             {
-                res.SerializedExcutionState = ((TorlafenBufferValue)val).Datum;
+                res.SerializedExcutionState = ((AlfaBufferValue)val).Datum;
             }
             
             // Only a completed result updates the last-viewed time; NotReady returns before this.
@@ -494,15 +494,15 @@ namespace PrideRen.OfflineExecution
             return res;
         }
 
-        internal static void DeleteExpiredRecords(TorlafenDatabase aDb)
+        internal static void DeleteExpiredRecords(AlfaDatabase aDb)
         {
             // Uses the database clock, matching how SaveResult computes the expiration, so both
             // sides use the same time source.
-            string condition = ExpirationTimeColumnName + " < " + (aDb.DriverType == TorlafenDbDriverType.MSSQL ? "GETDATE()" : "sysdate");
+            string condition = ExpirationTimeColumnName + " < " + (aDb.DriverType == AlfaDbDriverType.MSSQL ? "GETDATE()" : "sysdate");
             DeleteByCondition(condition, aDb);
         }
 
-        internal static void DeleteExecutionRecord(string anAccessToken, TorlafenDatabase aDb)
+        internal static void DeleteExecutionRecord(string anAccessToken, AlfaDatabase aDb)
         {
             anAccessToken = GetValidatedExecutionToken(anAccessToken);
             var condition = AccessTokenPropName + "='" + anAccessToken + "'";
@@ -520,9 +520,9 @@ namespace PrideRen.OfflineExecution
         /// those events through the result rows. Both deletes share one transaction, which is
         /// committed only if both succeed.
         /// </summary>
-        private static void DeleteByCondition(string aCondition, TorlafenDatabase aDb)
+        private static void DeleteByCondition(string aCondition, AlfaDatabase aDb)
         {
-            const string EventTableName = "TORLAFEN_EVENT_BUS";
+            const string EventTableName = "ALFA_EVENT_BUS";
 
             string whereCondition = " WHERE " + aCondition;
 
@@ -543,11 +543,11 @@ namespace PrideRen.OfflineExecution
             }
         }
 
-        internal static TorlafenDataSet GetExecutionResults(TorlafenModelSource aMs, TorlafenReference aReportRef)
+        internal static AlfaDataSet GetExecutionResults(AlfaModelSource aMs, AlfaReference aReportRef)
         {
             const string ExecRefParamName = "EXEC_REF";
 
-            TorlafenReport report = aMs.ReportManager.GetReport(CompletedExecutionsReportName);
+            AlfaReport report = aMs.ReportManager.GetReport(CompletedExecutionsReportName);
             if (report == null)
             {
                 LogHelper.WriteDebug(LogSubjects.General, Tr.Translate("Offline execution utility report was not found."));
@@ -557,19 +557,19 @@ namespace PrideRen.OfflineExecution
             string reportRef = aReportRef.ToSqlString();
             // The reference is given under both ':' and '@' prefixes so the same report query can
             // bind it on either driver; an empty reference passes no parameters.
-            TorlafenNameValueCollection queryParams = (!TorlafenReference.IsNullOrEmpty(aReportRef))
-                ? new TorlafenNameValueCollection
+            AlfaNameValueCollection queryParams = (!AlfaReference.IsNullOrEmpty(aReportRef))
+                ? new AlfaNameValueCollection
                 {
                     { ":" + ExecRefParamName, reportRef },
                     { "@" + ExecRefParamName, reportRef}
                 }
-                : new TorlafenNameValueCollection();
+                : new AlfaNameValueCollection();
             
             GeneralQueryExecutor executor = new GeneralQueryExecutor(aMs);
-            return executor.ExecuteQuery(report.Query, string.Empty, TorlafenReference.Empty, TorlafenReference.Empty, queryParams);
+            return executor.ExecuteQuery(report.Query, string.Empty, AlfaReference.Empty, AlfaReference.Empty, queryParams);
         }
 
-        internal static OfflineExecutionResult TryGettingOfflineResult(TorlafenModelSource aMs, string aResultAccessToken, bool bWithContent)
+        internal static OfflineExecutionResult TryGettingOfflineResult(AlfaModelSource aMs, string aResultAccessToken, bool bWithContent)
         {
             if (aResultAccessToken.IsEmptyOrNull())
             {
@@ -579,31 +579,31 @@ namespace PrideRen.OfflineExecution
             // replaces it.
             if (!Base36Utility.ValidBase36(aResultAccessToken))
             {
-                throw new TorlafenSystemException(Tr.Translate("Offline result access token is not valid."));
+                throw new AlfaSystemException(Tr.Translate("Offline result access token is not valid."));
             }
 
-            TorlafenReport report = aMs.ReportManager.GetReport(GetExecutionResultReportName);
+            AlfaReport report = aMs.ReportManager.GetReport(GetExecutionResultReportName);
             if (report == null)
             {
                 string message = Tr.Translate("Offline execution utility report was not found.");
                 LogHelper.WriteDebug(LogSubjects.General, message);
-                throw new TorlafenOfflineResultException(message);
+                throw new AlfaOfflineResultException(message);
             }
             
             // The quotes are part of the value, so the query gets a string literal.
             string accessTokenWithType = "'" + aResultAccessToken  + "'";
-            var queryParams = new TorlafenNameValueCollection
+            var queryParams = new AlfaNameValueCollection
             {
                 { ":" + AccessTokenPropName, accessTokenWithType },
                 { "@" + AccessTokenPropName, accessTokenWithType }
             };
             
             GeneralQueryExecutor executor = new GeneralQueryExecutor(aMs);
-            TorlafenDataSet resultDs = executor.ExecuteQuery(report.Query, string.Empty, TorlafenReference.Empty, TorlafenReference.Empty, queryParams);
+            AlfaDataSet resultDs = executor.ExecuteQuery(report.Query, string.Empty, AlfaReference.Empty, AlfaReference.Empty, queryParams);
 
-            if (TorlafenDataSet.IsNullOrEmpty(resultDs))
+            if (AlfaDataSet.IsNullOrEmpty(resultDs))
             {
-                throw new TorlafenOfflineResultException(OfflineExecutionRecordNotFoundMessage);
+                throw new AlfaOfflineResultException(OfflineExecutionRecordNotFoundMessage);
             }
 
             bool hasResult = resultDs.GetValue(0, ResultSuccessColumnName).Defined();
@@ -625,27 +625,27 @@ namespace PrideRen.OfflineExecution
                 execType = OfflineExecutionType.Report;
             res.OfflineResultType = execType;
             
-            TorlafenValue val = resultDs.GetValue(0, SerializedContextPropName);
+            AlfaValue val = resultDs.GetValue(0, SerializedContextPropName);
             if (val.Defined())
             {
-                res.SerializedExcutionState = ((TorlafenBufferValue) val).Datum;
+                res.SerializedExcutionState = ((AlfaBufferValue) val).Datum;
             }
 
             if (bWithContent)
             {
                 val = resultDs.GetValue(0, ResultContentColumnName);
                 if (!val.Defined()) return res;
-                TorlafenBuffer result = null;
+                AlfaBuffer result = null;
                 // Only Report, Publication and ViewSnapshot get content; any other type leaves
                 // Result null even when content is stored.
                 switch (execType)
                 {
                     case OfflineExecutionType.Report:
-                        result = new TorlafenSerializedDataSet(((TorlafenBufferValue)val).Datum);
+                        result = new AlfaSerializedDataSet(((AlfaBufferValue)val).Datum);
                         break;
                     case OfflineExecutionType.Publication:
                     case OfflineExecutionType.ViewSnapshot:
-                        result = new TorlafenBuffer(((TorlafenBufferValue)val).Datum);
+                        result = new AlfaBuffer(((AlfaBufferValue)val).Datum);
                         break;
                 }
                 res.Result = result;
@@ -660,19 +660,19 @@ namespace PrideRen.OfflineExecution
         public byte[] GetSerializedContext()
         {
             string sql = "SELECT " + SerializedContextPropName + " FROM " + TableName + " " + _whereClause;
-            TorlafenDataSet ds = _db.GetDataSet(sql);
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            AlfaDataSet ds = _db.GetDataSet(sql);
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
-                throw new TorlafenSolutionException(Tr.Translate("Offline context was not found for ") + _whereClause);
+                throw new AlfaSolutionException(Tr.Translate("Offline context was not found for ") + _whereClause);
             }
 
             var context = ds.GetValue(0, SerializedContextPropName);
             if (!context.Defined())
             {
-                throw new TorlafenSolutionException(Tr.Translate("Offline context is null for " + _whereClause));
+                throw new AlfaSolutionException(Tr.Translate("Offline context is null for " + _whereClause));
             }
 
-            return ((TorlafenBufferValue)context).Datum;
+            return ((AlfaBufferValue)context).Datum;
         }
 
         public byte[] GetAuxiliaryResult(long anOffset, int count)
@@ -682,7 +682,7 @@ namespace PrideRen.OfflineExecution
             if (count == 0) return new byte[0];
             if (count < 0)
             {
-                throw new TorlafenSolutionException(Tr.Translate("bytes count cannot be negative."));
+                throw new AlfaSolutionException(Tr.Translate("bytes count cannot be negative."));
             }
 
             var sql = "SELECT " + string.Join(", ", new[] { RefstrColumnName,  ResultAuxiliaryContentColumnName   }) +
@@ -697,7 +697,7 @@ namespace PrideRen.OfflineExecution
             // null, so callers stop on null instead of on a short chunk.
             if(!eof && readByteCount < count)
             {
-                throw new TorlafenOfflineResultException(Tr.Translate("Cannot read requested number of bytes from auxiliary buffer."));
+                throw new AlfaOfflineResultException(Tr.Translate("Cannot read requested number of bytes from auxiliary buffer."));
             }
 
             return eof ? null : chunk;

@@ -1,8 +1,8 @@
 using System;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.Events;
+using AlfaCore;
+using AlfaCore.Events;
 
 namespace PrideRen.OfflineExecution
 {
@@ -11,13 +11,13 @@ namespace PrideRen.OfflineExecution
 	/// </summary>
 	public class OfflineExecutionResultsHandler : IEventResultHandler
     {
-        private readonly TorlafenModelSource _ms;
+        private readonly AlfaModelSource _ms;
 
 		/// <summary>
 		/// Constructor OfflineExecutionResultsHandler
 		/// </summary>
 		/// <param name="aMs">TorlafenModelSource a ms</param>
-        public OfflineExecutionResultsHandler(TorlafenModelSource aMs)
+        public OfflineExecutionResultsHandler(AlfaModelSource aMs)
         {
             _ms = aMs;
         }
@@ -69,7 +69,7 @@ namespace PrideRen.OfflineExecution
                     ret.Message = message;
                     if (eventState != EventStates.Failed)
                     {
-                        ret.NavigationPath = OfflineExecutionStateManager.CreateViewLink(record.RecordRef, TorlafenObjectDef.CreateViewLink(TorlafenViewType.Toolbar, record.ExecutableRef.ToString()));
+                        ret.NavigationPath = OfflineExecutionStateManager.CreateViewLink(record.RecordRef, AlfaObjectDef.CreateViewLink(AlfaViewType.Toolbar, record.ExecutableRef.ToString()));
                         ret.NavigationCaption = record.Caption;
                     }
                     else

@@ -10,7 +10,7 @@ namespace PrideRen.PDFExport
         /// Builds the header items and then the footer items from the page setup. Each list is
         /// passed on only when its setup string is non-empty.
         /// </summary>
-        internal static void ReadValuesForHeaderAndFooterParagraph (IWSection aSection, ExportPageSetup aPageSetup, TorlafenPresentationObject aPo)
+        internal static void ReadValuesForHeaderAndFooterParagraph (IWSection aSection, ExportPageSetup aPageSetup, AlfaPresentationObject aPo)
         {
             var headerItems = new List<string>();
             var footerItems = new List<string>();

@@ -14,7 +14,7 @@ namespace PrideRen.PortfolioElements
         /// </summary>
         /// <param name="aCenter">The center of the circle.</param>
         /// <param name="aCircumference">The circumference.</param>
-        internal PortfolioItemCircle(TorlafenDPoint aCenter, double aCircumference)
+        internal PortfolioItemCircle(AlfaDPoint aCenter, double aCircumference)
             : base(aCenter, aCircumference)
         {
         }
@@ -72,9 +72,9 @@ namespace PrideRen.PortfolioElements
         /// <returns>
         /// The center connection point.
         /// </returns>
-        public override TorlafenDPoint GetCenterLineIntersectionPoint(TorlafenDPoint otherEndOfLine)
+        public override AlfaDPoint GetCenterLineIntersectionPoint(AlfaDPoint otherEndOfLine)
         {
-            TorlafenDPoint intersection;
+            AlfaDPoint intersection;
 
             double dist = Math.Sqrt(Math.Pow(otherEndOfLine.X - x, 2) + Math.Pow(otherEndOfLine.Y - y, 2));
             // A zero distance or radius leaves no direction, so the center is returned instead of
@@ -82,7 +82,7 @@ namespace PrideRen.PortfolioElements
             if (dist <= double.Epsilon || r <= double.Epsilon)
             {
                 // Avoid division by zero by returning the center point itself if there is no direction.
-                return new TorlafenDPoint(x, y);
+                return new AlfaDPoint(x, y);
             }
 
             // The center is moved toward the other point by a fraction of the distance equal to
@@ -91,7 +91,7 @@ namespace PrideRen.PortfolioElements
             var per = r / dist;
             var newX = x + (otherEndOfLine.X - x) * per;
             var newY = y + (otherEndOfLine.Y - y) * per;
-            intersection = new TorlafenDPoint(newX, newY);
+            intersection = new AlfaDPoint(newX, newY);
 
             return intersection;
         }
@@ -99,14 +99,14 @@ namespace PrideRen.PortfolioElements
         /// <summary>
         /// Gets the bounding rectangle size.
         /// </summary>
-        public override TorlafenDSize BoundingRectangleSize
+        public override AlfaDSize BoundingRectangleSize
         {
             get
             {
                 // The bounding box is a square with sides equal to the diameter, for example 10 by
                 // 10 for r 5.
                 double size = r + r;
-                return new TorlafenDSize(size, size);
+                return new AlfaDSize(size, size);
             }
         }
     }

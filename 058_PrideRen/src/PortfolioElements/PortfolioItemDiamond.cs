@@ -18,12 +18,12 @@ namespace PrideRen.PortfolioElements
         double eps;
         double h; // half width of rhomb
 
-        public PortfolioItemDiamond(TorlafenDPoint aCenter, double aCircumference)
+        public PortfolioItemDiamond(AlfaDPoint aCenter, double aCircumference)
             : this(aCenter, aCircumference, defaultAxesRatio)
         {
         }
 
-        public PortfolioItemDiamond(TorlafenDPoint aCenter, double aCircumference, double anAxesRatio)
+        public PortfolioItemDiamond(AlfaDPoint aCenter, double aCircumference, double anAxesRatio)
             : base(aCenter, aCircumference)
         {
             // eps is the reciprocal of the ratio and the edge slope used by the intersection code.
@@ -46,7 +46,7 @@ namespace PrideRen.PortfolioElements
         {
             // Vertices go right, top, left, bottom, and Z closes the outline.
             var pathBuilder = new StringBuilder().Append("M ");
-            var point = new TorlafenDPoint(x + h, y);
+            var point = new AlfaDPoint(x + h, y);
             pathBuilder.Append(point.ToXmlString());
 
             point.X = x;
@@ -78,7 +78,7 @@ namespace PrideRen.PortfolioElements
         /// crosses the outline. Example: r = 10, ratio 0.8, direction (1, 1) gives X = 10 / (1 +
         /// 1.25) ≈ 4.44, Y ≈ 4.44.
         /// </summary>
-        TorlafenDPoint GetIntersectionPointCenteredAtShape(TorlafenDPoint otherEndOffsetted)
+        AlfaDPoint GetIntersectionPointCenteredAtShape(AlfaDPoint otherEndOffsetted)
         {
             double dX = otherEndOffsetted.X;
             double dY = otherEndOffsetted.Y;
@@ -87,7 +87,7 @@ namespace PrideRen.PortfolioElements
             // inside. The slope formulas below would divide by zero here.
             if (Math.Abs(dX) < double.Epsilon)
             {
-                return new TorlafenDPoint(0, Math.Sign(dY) * Math.Min(r, Math.Abs(dY)));
+                return new AlfaDPoint(0, Math.Sign(dY) * Math.Min(r, Math.Abs(dY)));
             }
 
             if (dX > 0)
@@ -97,12 +97,12 @@ namespace PrideRen.PortfolioElements
                     // Quadrant edge Y + eps * X = r intersected with Y = (dY/dX) * X.
                     double qX = r / (dY / dX + eps);
                     double qY = qX * dY / dX;
-                    return new TorlafenDPoint(qX, qY);
+                    return new AlfaDPoint(qX, qY);
                 }
 
                 double pX = r / (eps - dY / dX);
                 double pY = pX * dY / dX;
-                return new TorlafenDPoint(pX, pY);
+                return new AlfaDPoint(pX, pY);
             }
             else
             {
@@ -110,25 +110,25 @@ namespace PrideRen.PortfolioElements
                 {
                     double qX = r / (dY / dX - eps); // note: dX is negative
                     double qY = qX * dY / dX; // note: dX is negative
-                    return new TorlafenDPoint(qX, qY);
+                    return new AlfaDPoint(qX, qY);
                 }
 
                 double pX = -r / (dY / dX + eps); // note: dX is negative
                 double pY = pX * dY / dX; // note: dX is negative
-                return new TorlafenDPoint(pX, pY);
+                return new AlfaDPoint(pX, pY);
             }
         }
 
-        public override TorlafenDPoint GetCenterLineIntersectionPoint(TorlafenDPoint otherEndOfLine)
+        public override AlfaDPoint GetCenterLineIntersectionPoint(AlfaDPoint otherEndOfLine)
         {
-            TorlafenDPoint otherEndOffsetted = otherEndOfLine.OffsetBy(-x, -y);
+            AlfaDPoint otherEndOffsetted = otherEndOfLine.OffsetBy(-x, -y);
             return GetIntersectionPointCenteredAtShape(otherEndOffsetted).OffsetBy(x, y);
         }
 
-        public override TorlafenDSize BoundingRectangleSize
+        public override AlfaDSize BoundingRectangleSize
         {
             // Both sides use r, so the width is reported as 2r rather than 2h.
-            get { return new TorlafenDSize(r + r, r + r); }
+            get { return new AlfaDSize(r + r, r + r); }
         }
     }
 }

@@ -14,7 +14,7 @@ namespace PrideRen.PortfolioElements
         static double sq3 = Math.Sqrt(3.0);
         double r2; // half of r
 
-        public PortfolioItemFlippedTriangle(TorlafenDPoint aCenter, double aCircumference)
+        public PortfolioItemFlippedTriangle(AlfaDPoint aCenter, double aCircumference)
             : base(aCenter, aCircumference)
         {
             r2 = r / 2.0;
@@ -36,9 +36,9 @@ namespace PrideRen.PortfolioElements
             // the triangle inscribed in radius r.
             double halfA = r2 * sq3;
 
-            var topPoint = new TorlafenDPoint(x, y + r);
-            var leftPoint = new TorlafenDPoint(x - halfA, y - r2);
-            var rightPoint = new TorlafenDPoint(x + halfA, y - r2);
+            var topPoint = new AlfaDPoint(x, y + r);
+            var leftPoint = new AlfaDPoint(x - halfA, y - r2);
+            var rightPoint = new AlfaDPoint(x + halfA, y - r2);
 
             var pathBuilder = new StringBuilder();
             pathBuilder.Append("M ").Append(topPoint.ToXmlString()).Append(" L ").
@@ -57,7 +57,7 @@ namespace PrideRen.PortfolioElements
         /// Returns the outline point on the ray from the centre towards the offset end. Example: r
         /// = 10, direction (1, 0) meets the right edge at X = 10 / sqrt(3) ≈ 5.77.
         /// </summary>
-        TorlafenDPoint GetIntersectionPointCenteredAtShape(TorlafenDPoint otherEndOffsetted)
+        AlfaDPoint GetIntersectionPointCenteredAtShape(AlfaDPoint otherEndOffsetted)
         {
             double dX = otherEndOffsetted.X;
             double dY = otherEndOffsetted.Y;
@@ -68,11 +68,11 @@ namespace PrideRen.PortfolioElements
             {
                 if (dY < 0)
                 {
-                    return dY > -r2 ? new TorlafenDPoint(0, dY) : new TorlafenDPoint(0, -r2);
+                    return dY > -r2 ? new AlfaDPoint(0, dY) : new AlfaDPoint(0, -r2);
                 }
                 else
                 {
-                    return dY < r ? new TorlafenDPoint(0, dY) : new TorlafenDPoint(0, r);
+                    return dY < r ? new AlfaDPoint(0, dY) : new AlfaDPoint(0, r);
                 }
             }
 
@@ -86,12 +86,12 @@ namespace PrideRen.PortfolioElements
                 {
                     double qX = r / (ratio + sq3);
                     double qY = qX * ratio;
-                    return new TorlafenDPoint(qX, qY);
+                    return new AlfaDPoint(qX, qY);
                 }
                 else
                 {
                     // Base line Y = -r/2, so X = -r/2 divided by the slope.
-                    return new TorlafenDPoint(-r2 / ratio, -r2);
+                    return new AlfaDPoint(-r2 / ratio, -r2);
                 }
             }
 
@@ -100,23 +100,23 @@ namespace PrideRen.PortfolioElements
             {
                 double qX = r / (ratio - sq3); // note: dX is negative
                 double qY = qX * ratio; // note: dX is negative
-                return new TorlafenDPoint(qX, qY);
+                return new AlfaDPoint(qX, qY);
             }
             else
             {
-                return new TorlafenDPoint(-r2 / ratio, -r2);
+                return new AlfaDPoint(-r2 / ratio, -r2);
             }
         }
 
-        public override TorlafenDPoint GetCenterLineIntersectionPoint(TorlafenDPoint otherEndOfLine)
+        public override AlfaDPoint GetCenterLineIntersectionPoint(AlfaDPoint otherEndOfLine)
         {
-            TorlafenDPoint otherEndOffsetted = otherEndOfLine.OffsetBy(-x, -y);
+            AlfaDPoint otherEndOffsetted = otherEndOfLine.OffsetBy(-x, -y);
             return GetIntersectionPointCenteredAtShape(otherEndOffsetted).OffsetBy(x, y);
         }
 
-        public override TorlafenDSize BoundingRectangleSize
+        public override AlfaDSize BoundingRectangleSize
         {
-            get { return new TorlafenDSize(r + r, r + r); }
+            get { return new AlfaDSize(r + r, r + r); }
         }
     }
 }

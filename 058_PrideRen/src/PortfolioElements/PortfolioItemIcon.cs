@@ -1,7 +1,7 @@
 using System.Globalization;
 
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 using PrideRen.Html;
 
@@ -15,8 +15,8 @@ namespace PrideRen.PortfolioElements
     {
         readonly string hRef;
 
-        public PortfolioItemIcon(TorlafenDPoint aCenter, DSIconInfo anIconInfo)
-            : base(aCenter, new TorlafenDSize(anIconInfo.width, anIconInfo.height))
+        public PortfolioItemIcon(AlfaDPoint aCenter, DSIconInfo anIconInfo)
+            : base(aCenter, new AlfaDSize(anIconInfo.width, anIconInfo.height))
         {
             hRef = anIconInfo.picPath;
         }
@@ -52,9 +52,9 @@ namespace PrideRen.PortfolioElements
             anElement.AddClass("alfashape_icon");
         }
 
-        public override TorlafenDSize BoundingRectangleSize
+        public override AlfaDSize BoundingRectangleSize
         {
-            get { return new TorlafenDSize(l + l, h + h); }
+            get { return new AlfaDSize(l + l, h + h); }
         }
     }
 }

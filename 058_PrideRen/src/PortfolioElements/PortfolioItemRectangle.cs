@@ -15,7 +15,7 @@ namespace PrideRen.PortfolioElements
         protected double h; // half height of shape
         protected double ratio;
 
-        public PortfolioItemRectangle(TorlafenDPoint aCenter, double aCircumference)
+        public PortfolioItemRectangle(AlfaDPoint aCenter, double aCircumference)
             : base(aCenter, aCircumference)
         {
             // Square whose half diagonal equals the given radius. For r = 10, l = h ≈ 7.07.
@@ -23,7 +23,7 @@ namespace PrideRen.PortfolioElements
             ratio = 1.0;
         }
 
-        public PortfolioItemRectangle(TorlafenDPoint aCenter, TorlafenDSize aSize)
+        public PortfolioItemRectangle(AlfaDPoint aCenter, AlfaDSize aSize)
             : base(aCenter, Math.Sqrt((aSize.Width * aSize.Width) / 4.0 + (aSize.Height * aSize.Height) / 4.0))
         {
             l = aSize.Width / 2.0; h = aSize.Height / 2.0;
@@ -42,10 +42,10 @@ namespace PrideRen.PortfolioElements
 
         public override void GenerateSpecificSvgAttributes(HtmlGenericControl anElement)
         {
-            var topLeftPoint = new TorlafenDPoint(x - l, y - h);
-            var topRightPoint = new TorlafenDPoint(x + l, y - h);
-            var bottomLeftPoint = new TorlafenDPoint(x - l, y + h);
-            var bottomRightPoint = new TorlafenDPoint(x + l, y + h);
+            var topLeftPoint = new AlfaDPoint(x - l, y - h);
+            var topRightPoint = new AlfaDPoint(x + l, y - h);
+            var bottomLeftPoint = new AlfaDPoint(x - l, y + h);
+            var bottomRightPoint = new AlfaDPoint(x + l, y + h);
 
             var pathBuilder = new StringBuilder();
             pathBuilder.Append("M ").Append(topLeftPoint.ToXmlString()).Append(" L ").
@@ -66,7 +66,7 @@ namespace PrideRen.PortfolioElements
         /// Returns the point where the ray from the centre to the given offset point leaves the
         /// rectangle. Points inside are used only on the axis-aligned paths.
         /// </summary>
-        TorlafenDPoint GetCenterLineIntersectionPointForCentered(TorlafenDPoint otherEndOfLineWithOffset)
+        AlfaDPoint GetCenterLineIntersectionPointForCentered(AlfaDPoint otherEndOfLineWithOffset)
         {
             double dX = otherEndOfLineWithOffset.X;
             double dY = otherEndOfLineWithOffset.Y;
@@ -77,11 +77,11 @@ namespace PrideRen.PortfolioElements
             {
                 double x = 0; // impossible chance
                 double y = Math.Sign(dY) * Math.Min(h, Math.Abs(dY));
-                return new TorlafenDPoint(x, y);
+                return new AlfaDPoint(x, y);
             }
 
             if (Math.Abs(dY) <= double.Epsilon)
-                return new TorlafenDPoint(Math.Sign(dX) * Math.Min(l, Math.Abs(dX)), 0);
+                return new AlfaDPoint(Math.Sign(dX) * Math.Min(l, Math.Abs(dX)), 0);
 
             double slope = dY / dX;
 
@@ -94,22 +94,22 @@ namespace PrideRen.PortfolioElements
                 {
                     if (dY <= dX * ratio)
                     {
-                        return new TorlafenDPoint(l, slope * l);
+                        return new AlfaDPoint(l, slope * l);
                     }
                     else
                     {
-                        return new TorlafenDPoint(h / slope, h);
+                        return new AlfaDPoint(h / slope, h);
                     }
                 }
                 else
                 {
                     if (dY <= -dX * ratio)
                     {
-                        return new TorlafenDPoint(-l, -slope * l);
+                        return new AlfaDPoint(-l, -slope * l);
                     }
                     else
                     {
-                        return new TorlafenDPoint(h / slope, h);
+                        return new AlfaDPoint(h / slope, h);
                     }
                 }
             }
@@ -119,36 +119,36 @@ namespace PrideRen.PortfolioElements
                 {
                     if (dY >= -dX * ratio)
                     {
-                        return new TorlafenDPoint(l, slope * l);
+                        return new AlfaDPoint(l, slope * l);
                     }
                     else
                     {
-                        return new TorlafenDPoint(-h / slope, -h);
+                        return new AlfaDPoint(-h / slope, -h);
                     }
                 }
                 else
                 {
                     if (dY <= dX * ratio)
                     {
-                        return new TorlafenDPoint(-h / slope, -h);
+                        return new AlfaDPoint(-h / slope, -h);
                     }
                     else
                     {
-                        return new TorlafenDPoint(-l, -l * slope);
+                        return new AlfaDPoint(-l, -l * slope);
                     }
                 }
             }
         }
 
-        public override TorlafenDPoint GetCenterLineIntersectionPoint(TorlafenDPoint otherEndOfLine)
+        public override AlfaDPoint GetCenterLineIntersectionPoint(AlfaDPoint otherEndOfLine)
         {
-            TorlafenDPoint otherEndOfLineWithOffset = otherEndOfLine.OffsetBy(-x, -y);
+            AlfaDPoint otherEndOfLineWithOffset = otherEndOfLine.OffsetBy(-x, -y);
             return GetCenterLineIntersectionPointForCentered(otherEndOfLineWithOffset).OffsetBy(x, y);
         }
 
-        public override TorlafenDSize BoundingRectangleSize
+        public override AlfaDSize BoundingRectangleSize
         {
-            get { return new TorlafenDSize(l + l, h + h); }
+            get { return new AlfaDSize(l + l, h + h); }
         }
     }
 }

@@ -22,9 +22,9 @@ namespace PrideRen.PortfolioElements
         public double X { get { return x; } }
         public double Y { get { return y; } }
         public double R { get { return r; } }
-        public TorlafenDPoint CenterPoint { get { return new TorlafenDPoint(x, y); } }
+        public AlfaDPoint CenterPoint { get { return new AlfaDPoint(x, y); } }
 
-        internal PortfolioItemShape(TorlafenDPoint aCenter, double aCircumference)
+        internal PortfolioItemShape(AlfaDPoint aCenter, double aCircumference)
         {
             x = aCenter.X; y = aCenter.Y;
             r = aCircumference;
@@ -58,8 +58,8 @@ namespace PrideRen.PortfolioElements
         /// Takes and returns absolute coordinates. Every subclass shifts to centre-relative
         /// coordinates, intersects there, and shifts back.
         /// </summary>
-        public abstract TorlafenDPoint GetCenterLineIntersectionPoint(TorlafenDPoint otherEndOfLine);
+        public abstract AlfaDPoint GetCenterLineIntersectionPoint(AlfaDPoint otherEndOfLine);
 
-        public abstract TorlafenDSize BoundingRectangleSize { get; }
+        public abstract AlfaDSize BoundingRectangleSize { get; }
     }
 }

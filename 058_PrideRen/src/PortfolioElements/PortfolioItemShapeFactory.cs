@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ObdaLix;
 
 namespace PrideRen.PortfolioElements
@@ -10,9 +10,9 @@ namespace PrideRen.PortfolioElements
         /// The icon is used only when the item asks for it and actually has icon info. Otherwise
         /// the item falls back to its regular shape.
         /// </summary>
-        public PortfolioItemShape CreateShape(TorlafenPortfolioItem anItem, TorlafenDPoint aCenter, double aCircumference)
+        public PortfolioItemShape CreateShape(AlfaPortfolioItem anItem, AlfaDPoint aCenter, double aCircumference)
         {
-            if (anItem.ShapeSource == TorlafenPortfolioItem.ItemShapeSource.Icon && anItem.ItemIcon != null) {
+            if (anItem.ShapeSource == AlfaPortfolioItem.ItemShapeSource.Icon && anItem.ItemIcon != null) {
                 return new PortfolioItemIcon(aCenter, anItem.ItemIcon);
             }
             else {
@@ -25,21 +25,21 @@ namespace PrideRen.PortfolioElements
         /// without icon info returns null, which is always the case when called from the overload
         /// above.
         /// </summary>
-        public PortfolioItemShape CreateShape(TorlafenMilestoneShape aShape, TorlafenDPoint aCenter, double aCircumference, DSIconInfo anIconInfo = null)
+        public PortfolioItemShape CreateShape(AlfaMilestoneShape aShape, AlfaDPoint aCenter, double aCircumference, DSIconInfo anIconInfo = null)
         {
             switch (aShape)
             {
-                case TorlafenMilestoneShape.Rectangle:
+                case AlfaMilestoneShape.Rectangle:
                     return new PortfolioItemSquare(aCenter, aCircumference);
-                case TorlafenMilestoneShape.Triangle:
+                case AlfaMilestoneShape.Triangle:
                     return new PortfolioItemTriangle(aCenter, aCircumference);
-                case TorlafenMilestoneShape.Circle:
+                case AlfaMilestoneShape.Circle:
                     return new PortfolioItemCircle(aCenter, aCircumference);
-                case TorlafenMilestoneShape.Diamond:
+                case AlfaMilestoneShape.Diamond:
                     return new PortfolioItemDiamond(aCenter, aCircumference);
-                case TorlafenMilestoneShape.FlippedTriangle:
+                case AlfaMilestoneShape.FlippedTriangle:
                     return new PortfolioItemFlippedTriangle(aCenter, aCircumference);
-                case TorlafenMilestoneShape.Icon:
+                case AlfaMilestoneShape.Icon:
                     if (anIconInfo == null)
                         return null;
                     return new PortfolioItemIcon(aCenter, anIconInfo);

@@ -7,7 +7,7 @@ namespace PrideRen.PortfolioElements
     /// </summary>
     internal class PortfolioItemSquare : PortfolioItemRectangle
     {
-        public PortfolioItemSquare(TorlafenDPoint aCenter, double aCircumference)
+        public PortfolioItemSquare(AlfaDPoint aCenter, double aCircumference)
             : base(aCenter, aCircumference)
         {
         }

@@ -16,7 +16,7 @@ namespace PrideRen.PortfolioElements
         static double sq3 = Math.Sqrt(3.0);
         double r2; // half of r
         
-        public PortfolioItemTriangle(TorlafenDPoint aCenter, double aCircumference)
+        public PortfolioItemTriangle(AlfaDPoint aCenter, double aCircumference)
             : base(aCenter, aCircumference)
         {
             r2 = r / 2.0;
@@ -36,9 +36,9 @@ namespace PrideRen.PortfolioElements
         {
             double halfA = r2 * sq3;
 
-            var topPoint = new TorlafenDPoint(x, y - r);
-            var leftPoint = new TorlafenDPoint(x - halfA, y + r2);
-            var rightPoint = new TorlafenDPoint(x + halfA, y + r2);
+            var topPoint = new AlfaDPoint(x, y - r);
+            var leftPoint = new AlfaDPoint(x - halfA, y + r2);
+            var rightPoint = new AlfaDPoint(x + halfA, y + r2);
 
             var pathBuilder = new StringBuilder();
             pathBuilder.Append("M ").Append(topPoint.ToXmlString()).Append(" L ").
@@ -58,7 +58,7 @@ namespace PrideRen.PortfolioElements
         /// r = 10, direction (1, -1) hits the right edge at X = 10 / (sqrt(3) + 1) ≈ 3.66, Y ≈
         /// -3.66.
         /// </summary>
-        TorlafenDPoint GetIntersectionPointCenteredAtShape(TorlafenDPoint otherEndOffsetted)
+        AlfaDPoint GetIntersectionPointCenteredAtShape(AlfaDPoint otherEndOffsetted)
         {
             double dX = otherEndOffsetted.X;
             double dY = otherEndOffsetted.Y;
@@ -69,11 +69,11 @@ namespace PrideRen.PortfolioElements
             {
                 if (dY < 0)
                 {
-                    return dY > -r ? new TorlafenDPoint(0, dY) : new TorlafenDPoint(0, -r);
+                    return dY > -r ? new AlfaDPoint(0, dY) : new AlfaDPoint(0, -r);
                 }
                 else
                 {
-                    return dY < r2 ? new TorlafenDPoint(0, dY) : new TorlafenDPoint(0, r2);
+                    return dY < r2 ? new AlfaDPoint(0, dY) : new AlfaDPoint(0, r2);
                 }
             }
 
@@ -89,7 +89,7 @@ namespace PrideRen.PortfolioElements
                 {
                     double qX = -r / (sq3 + dY / dX); // note: dX is negative
                     double qY = qX * dY / dX;         // note: dX is negative
-                    return new TorlafenDPoint(qX, qY);
+                    return new AlfaDPoint(qX, qY);
                 }
             }
             else
@@ -102,28 +102,28 @@ namespace PrideRen.PortfolioElements
                 {
                     double qX = r / (sq3 - dY / dX);
                     double qY = qX * dY / dX;
-                    return new TorlafenDPoint(qX, qY);
+                    return new AlfaDPoint(qX, qY);
                 }
             }
         }
 
-        private TorlafenDPoint GetIntersectionPointForLowerSector(TorlafenDPoint otherEndOffsetted)
+        private AlfaDPoint GetIntersectionPointForLowerSector(AlfaDPoint otherEndOffsetted)
         {
             double dX = otherEndOffsetted.X;
             double dY = otherEndOffsetted.Y;
             // Base line Y = r/2, so X scales by the inverse slope.
-            return new TorlafenDPoint(r2 * dX / dY, r2);
+            return new AlfaDPoint(r2 * dX / dY, r2);
         }
 
-        public override TorlafenDPoint GetCenterLineIntersectionPoint(TorlafenDPoint otherEndOfLine)
+        public override AlfaDPoint GetCenterLineIntersectionPoint(AlfaDPoint otherEndOfLine)
         {
-            TorlafenDPoint otherEndOffsetted = otherEndOfLine.OffsetBy(-x, -y);
+            AlfaDPoint otherEndOffsetted = otherEndOfLine.OffsetBy(-x, -y);
             return GetIntersectionPointCenteredAtShape(otherEndOffsetted).OffsetBy(x, y);
         }
 
-        public override TorlafenDSize BoundingRectangleSize
+        public override AlfaDSize BoundingRectangleSize
         {
-            get { return new TorlafenDSize(r + r, r + r); }
+            get { return new AlfaDSize(r + r, r + r); }
         }
     }
 }

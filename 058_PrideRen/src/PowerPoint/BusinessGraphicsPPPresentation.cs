@@ -12,21 +12,21 @@ namespace PrideRen.PowerPoint
     /// </summary>
     public class BusinessGraphicsPPPresentation : AsposeSlidePresentation
     {
-        private TorlafenPresentationBusinessGraphics poBG;
+        private AlfaPresentationBusinessGraphics poBG;
 
-        public BusinessGraphicsPPPresentation(TorlafenPresentationBusinessGraphics aBG, String aTitle, String aSubTitle, TorlafenViewSummaryItemArray aViewSummary)
+        public BusinessGraphicsPPPresentation(AlfaPresentationBusinessGraphics aBG, String aTitle, String aSubTitle, AlfaViewSummaryItemArray aViewSummary)
               : base(aBG, aTitle, aSubTitle, aViewSummary)
         {
             poBG = aBG;
         }
 
-        public BusinessGraphicsPPPresentation(TorlafenPresentationBusinessGraphics aBG)
+        public BusinessGraphicsPPPresentation(AlfaPresentationBusinessGraphics aBG)
             : base(aBG)
         {
             poBG = aBG;
         }
 
-        public override TorlafenPresentationObject PresentationObject
+        public override AlfaPresentationObject PresentationObject
         {
             get { return poBG; }
         }
@@ -37,7 +37,7 @@ namespace PrideRen.PowerPoint
             bool canInsert = executor.PrepareForInsert();
             if (!canInsert) { return; }
             // Passing null for the collection argument asks for the image with no extra selection.
-            Image anImage = TorlafenPublicationGenerator.EssentialObjects.GetPresentationObjectImage((TorlafenPresentationObject)poBG, (System.Collections.Generic.ICollection<string>)null);
+            Image anImage = AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImage((AlfaPresentationObject)poBG, (System.Collections.Generic.ICollection<string>)null);
             executor.InsertContent(anImage);
         }
 
@@ -46,7 +46,7 @@ namespace PrideRen.PowerPoint
             InsertExecutor executor = new InsertExecutor(anExp, this);
             bool canInsert = executor.PrepareForInsert();
             if (!canInsert) { return; }
-            Image anImage = await TorlafenPublicationGenerator.EssentialObjects.GetPresentationObjectImageAsync(poBG, null);
+            Image anImage = await AlfaPublicationGenerator.EssentialObjects.GetPresentationObjectImageAsync(poBG, null);
             executor.InsertContent(anImage);
         }
 

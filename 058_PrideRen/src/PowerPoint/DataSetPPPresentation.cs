@@ -5,7 +5,7 @@ using System.Linq;
 using Aspose.Slides;
 using System.Drawing;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.PowerPoint
 {
@@ -17,9 +17,9 @@ namespace PrideRen.PowerPoint
     public class DataSetPPPresentation : AsposeSlidePresentation
     {
         #region Fields
-        protected TorlafenDataSet ds;
-        TorlafenModelSource ms;
-        protected TorlafenPresentationDataSet poDataSet;            
+        protected AlfaDataSet ds;
+        AlfaModelSource ms;
+        protected AlfaPresentationDataSet poDataSet;            
         /// <summary>
         /// Scratch slide used only for text measurement during layout; Insert removes it from the
         /// presentation once all table slides are filled.
@@ -61,7 +61,7 @@ namespace PrideRen.PowerPoint
         float levelIndent = 12f;
         #endregion
         #region Constructor, Initialization
-        public DataSetPPPresentation(TorlafenPresentationDataSet anObject, string aTitle, string aSubTitle, TorlafenViewSummaryItemArray aViewSummary)
+        public DataSetPPPresentation(AlfaPresentationDataSet anObject, string aTitle, string aSubTitle, AlfaViewSummaryItemArray aViewSummary)
             : base(anObject, aTitle, aSubTitle, aViewSummary)
         {
             poDataSet = anObject;
@@ -69,7 +69,7 @@ namespace PrideRen.PowerPoint
             ms = anObject.ModelSource;
         }
 
-        public DataSetPPPresentation(TorlafenPresentationDataSet anObject)
+        public DataSetPPPresentation(AlfaPresentationDataSet anObject)
             : base(anObject)
         {
             poDataSet = anObject;
@@ -81,7 +81,7 @@ namespace PrideRen.PowerPoint
         /// No presentation object is given here, so poDataSet stays null and PresentationObject
         /// returns null for this instance.
         /// </summary>
-        public DataSetPPPresentation(TorlafenDataSet aDataSet, string aTitle, TorlafenViewSummaryItemArray aViewSummary)
+        public DataSetPPPresentation(AlfaDataSet aDataSet, string aTitle, AlfaViewSummaryItemArray aViewSummary)
             : base(null, aTitle, "",aViewSummary)
         {
             ds = aDataSet;
@@ -89,7 +89,7 @@ namespace PrideRen.PowerPoint
         }
         #endregion
         #region Public properties
-        public TorlafenDataSet DataSet
+        public AlfaDataSet DataSet
         {
             get
             {
@@ -121,7 +121,7 @@ namespace PrideRen.PowerPoint
         }
         #endregion
         #region Overrides
-        public override TorlafenPresentationObject PresentationObject
+        public override AlfaPresentationObject PresentationObject
         {
             get { return poDataSet; }
         }
@@ -146,7 +146,7 @@ namespace PrideRen.PowerPoint
 
             // An empty data set still takes one grid cell, as a single "no data" slide, so the
             // grid positions that follow stay consistent.
-            if (TorlafenDataSet.IsNullOrEmpty(ds))
+            if (AlfaDataSet.IsNullOrEmpty(ds))
             {
                 ISlide noDataSlide = CreateNoDataSlide(anExp);
                 slideDict.Add(new Tuple<int, int>(slideOffset.X, slideOffset.Y), noDataSlide);
@@ -156,7 +156,7 @@ namespace PrideRen.PowerPoint
 
             var slideRect = anExp.ContentSize;
 
-            if (TorlafenDataSet.IsNullOrEmpty(ds))    // there is no data to insert
+            if (AlfaDataSet.IsNullOrEmpty(ds))    // there is no data to insert
             {
                 return;
             }
@@ -735,7 +735,7 @@ namespace PrideRen.PowerPoint
                     Hashtable images = _dsPres.ms.IconManager.GetHashtableByType(ico.picType);
                     if (images != null)
                     {
-                        TorlafenIcon picIco = (TorlafenIcon)images[ico.picName];
+                        AlfaIcon picIco = (AlfaIcon)images[ico.picName];
                         if (picIco != null && picIco.Image != null)
                         {
                             image = pres.Images.AddImage(picIco.Image);

@@ -13,23 +13,23 @@ namespace PrideRen.PowerPoint
     /// </summary>
     public class DiagramPPPresentation : AsposeSlidePresentation
     {
-        TorlafenPresentationDiagram poDiagram;
+        AlfaPresentationDiagram poDiagram;
 
-        public DiagramPPPresentation(TorlafenPresentationDiagram aDiagram, string aTitle, string aSubTitle, TorlafenViewSummaryItemArray aViewSummary)
+        public DiagramPPPresentation(AlfaPresentationDiagram aDiagram, string aTitle, string aSubTitle, AlfaViewSummaryItemArray aViewSummary)
             : base(aDiagram, aTitle, aSubTitle, aViewSummary)
         {
             poDiagram = aDiagram;
             bRenderAsMetafile = true;
             bFitToPlaceholder = aDiagram.IsDashboardView;
         }
-        public DiagramPPPresentation(TorlafenPresentationDiagram aDiagram)
+        public DiagramPPPresentation(AlfaPresentationDiagram aDiagram)
             : base(aDiagram)
         {
             poDiagram = aDiagram;
             bRenderAsMetafile = true;
         }
 
-        public override TorlafenPresentationObject PresentationObject
+        public override AlfaPresentationObject PresentationObject
         {
             get { return poDiagram; }
         }
@@ -90,10 +90,10 @@ namespace PrideRen.PowerPoint
                     presenter.Init(poDiagram, anExp.MFOptions);
 
                     var size = anExp.ContentSize;
-                    TorlafenDSize torlafenSize = TorlafenDSize.Empty;
-                    torlafenSize.Width = TorlafenDiagram.ConvertToMillimeter(size.Width, TorlafenDiagramFormatSizeUnit.Point);
-                    torlafenSize.Height = TorlafenDiagram.ConvertToMillimeter(size.Height, TorlafenDiagramFormatSizeUnit.Point);
-                    diaPageSize = TorlafenDSize.Floor(torlafenSize);
+                    AlfaDSize alfaSize = AlfaDSize.Empty;
+                    alfaSize.Width = AlfaDiagram.ConvertToMillimeter(size.Width, AlfaDiagramFormatSizeUnit.Point);
+                    alfaSize.Height = AlfaDiagram.ConvertToMillimeter(size.Height, AlfaDiagramFormatSizeUnit.Point);
+                    diaPageSize = AlfaDSize.Floor(alfaSize);
                 }
 
                 // Layout returns page counts, not sizes: Width is the number of page columns and
@@ -106,7 +106,7 @@ namespace PrideRen.PowerPoint
                 {
                     for (int y = 0; y < vCount; y++)
                     {
-                        TorlafenDSize imgSize = TorlafenDSize.Empty;
+                        AlfaDSize imgSize = AlfaDSize.Empty;
                         var img = presenter.GetPageImage(x, y, ref imgSize);
 
                         IPPImage ppImage = null;

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Aspose.Slides;
 using Aspose.Slides.Export;
 using QuanoLix;
-using TorlafenPublicationGenerator;
+using AlfaPublicationGenerator;
 using Rectangle = System.Drawing.Rectangle;
 
 namespace PrideRen.PowerPoint
@@ -15,12 +15,12 @@ namespace PrideRen.PowerPoint
     /// </summary>
     public class GalleryDiagramPPPresentation : DataSetPPPresentation
     {
-        public GalleryDiagramPPPresentation(TorlafenGalleryDiagram aDiagram, String aTitle, String aSubTitle, TorlafenViewSummaryItemArray aViewSummary)
+        public GalleryDiagramPPPresentation(AlfaGalleryDiagram aDiagram, String aTitle, String aSubTitle, AlfaViewSummaryItemArray aViewSummary)
               : base(aDiagram, aTitle, aSubTitle, aViewSummary)
         {
         }
 
-        public GalleryDiagramPPPresentation(TorlafenGalleryDiagram aDiagram)
+        public GalleryDiagramPPPresentation(AlfaGalleryDiagram aDiagram)
             : base(aDiagram)
         {
         }
@@ -97,7 +97,7 @@ namespace PrideRen.PowerPoint
                 }
                 // The data set is assumed to be a gallery diagram; any other type gives null here
                 // and fails on DiagramDef.
-                GalleryDiagramDef def = (_ppPresentation.poDataSet as TorlafenGalleryDiagram).DiagramDef;
+                GalleryDiagramDef def = (_ppPresentation.poDataSet as AlfaGalleryDiagram).DiagramDef;
                 SizeF contSize = _exporter.ContentSize;
                 Size ctSize = new Size((int)PointToPixel(contSize.Width), (int)PointToPixel(contSize.Height));
                 slicingResult = def.Slice(_ppPresentation.poDataSet, ctSize, _ppPresentation.bFitToPlaceholder);

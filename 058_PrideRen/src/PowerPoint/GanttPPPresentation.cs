@@ -14,23 +14,23 @@ namespace PrideRen.PowerPoint
   /// </summary>
   public class GanttPPPresentation : AsposeSlidePresentation
   {
-        private TorlafenPresentationGanttDiagram poGantt;
+        private AlfaPresentationGanttDiagram poGantt;
 
-        public GanttPPPresentation(TorlafenPresentationGanttDiagram aGantt, String aTitle, String aSubTitle, TorlafenViewSummaryItemArray aViewSummary)
+        public GanttPPPresentation(AlfaPresentationGanttDiagram aGantt, String aTitle, String aSubTitle, AlfaViewSummaryItemArray aViewSummary)
             : base(aGantt, aTitle, aSubTitle, aViewSummary)
       {
         poGantt = aGantt;
         bRenderAsMetafile = true;
       }
 
-        public GanttPPPresentation(TorlafenPresentationGanttDiagram aGantt)
+        public GanttPPPresentation(AlfaPresentationGanttDiagram aGantt)
             : base(aGantt)
         {
             poGantt = aGantt;
             bRenderAsMetafile = true;
         }
 
-        public override TorlafenPresentationObject PresentationObject
+        public override AlfaPresentationObject PresentationObject
         {
             get { return poGantt; }
         }
@@ -74,7 +74,7 @@ namespace PrideRen.PowerPoint
                 SizeF contSize = anExp.ContentSize;
                 Size ctSize = new Size((int)PointToPixel(contSize.Width), (int)PointToPixel(contSize.Height));
 
-                TorlafenPresentationGanttDiagram.GanttExportSlicing slicing = poGantt.CalculateExportSlicing(ctSize, bFitToPlaceholder);
+                AlfaPresentationGanttDiagram.GanttExportSlicing slicing = poGantt.CalculateExportSlicing(ctSize, bFitToPlaceholder);
                 int horSlicesCnt = slicing.HorSlicesCount;
                 int vertSlicesCnt = slicing.VertSlicesCount;
                 int ctW = slicing.ContentPageWidth;

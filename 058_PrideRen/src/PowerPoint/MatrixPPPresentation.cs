@@ -13,23 +13,23 @@ namespace PrideRen.PowerPoint
   /// </summary>
   public class MatrixPPPresentation : AsposeSlidePresentation 
   {
-    private TorlafenMatrix poMatrix;
+    private AlfaMatrix poMatrix;
 
-    public MatrixPPPresentation(TorlafenMatrix aMatrix, String aTitle, String aSubTitle, TorlafenViewSummaryItemArray aViewSummary)
+    public MatrixPPPresentation(AlfaMatrix aMatrix, String aTitle, String aSubTitle, AlfaViewSummaryItemArray aViewSummary)
       : base(aMatrix, aTitle, aSubTitle, aViewSummary)
     {
       poMatrix = aMatrix;
       bRenderAsMetafile = true;
     }
 
-        public MatrixPPPresentation(TorlafenMatrix aMatrix)
+        public MatrixPPPresentation(AlfaMatrix aMatrix)
             : base(aMatrix)
         {
             poMatrix = aMatrix;
             bRenderAsMetafile = true;
         }
 
-        public override TorlafenPresentationObject PresentationObject
+        public override AlfaPresentationObject PresentationObject
         {
             get { return poMatrix; }
         }
@@ -64,13 +64,13 @@ namespace PrideRen.PowerPoint
                 poMatrix.CreateLayout();
                 SizeF contSize = anExp.ContentSize;
                 Size ctSize = new Size((int)PointToPixel(contSize.Width), (int)PointToPixel(contSize.Height));
-                TorlafenMatrix.MatrixExportSlicing slicing = poMatrix.CalculateExportSlicing(ctSize, bFitToPlaceholder);
+                AlfaMatrix.MatrixExportSlicing slicing = poMatrix.CalculateExportSlicing(ctSize, bFitToPlaceholder);
                 int horSlicesCnt = slicing.HorSlicesCount;
                 int vertSlicesCnt = slicing.VertSlicesCount;
                 int ctW = slicing.ContentPageWidth;
 
-                TorlafenIntArray vertSliceStarts = slicing.VertSliceStarts;
-                TorlafenIntArray vertSliceHeights = slicing.VertSliceHeights;
+                AlfaIntArray vertSliceStarts = slicing.VertSliceStarts;
+                AlfaIntArray vertSliceHeights = slicing.VertSliceHeights;
                 MatrixConverter converter = new MatrixConverter(poMatrix);
                 converter.DrawSelection = false;
                 converter.MFOptions = anExp.MFOptions;
@@ -105,7 +105,7 @@ namespace PrideRen.PowerPoint
                         }
                         else
                         {
-                            TorlafenPOImage aloi = converter.GetBitmap(imageSize);
+                            AlfaPOImage aloi = converter.GetBitmap(imageSize);
                             if (horzScrl != 0 || vertScrl != 0)
                             {
                                 poMatrix.UpdateMatrixByScroll(-horzScrl, -vertScrl);

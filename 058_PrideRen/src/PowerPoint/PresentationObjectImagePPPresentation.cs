@@ -15,7 +15,7 @@ namespace PrideRen.PowerPoint
     {
         private readonly Image _image;
 
-        public PresentationObjectImagePPPresentation(Image anImage, TorlafenPresentationObject anObject, string aTitle, string aSubTitle, TorlafenViewSummaryItemArray aViewSummary)
+        public PresentationObjectImagePPPresentation(Image anImage, AlfaPresentationObject anObject, string aTitle, string aSubTitle, AlfaViewSummaryItemArray aViewSummary)
               : base(anObject, aTitle, aSubTitle, aViewSummary)
         {
             _image = anImage;
@@ -43,8 +43,8 @@ namespace PrideRen.PowerPoint
 
             //get the size of the image on the screen in mm
             Size imageSize = new Size(
-                TorlafenDiagram.ConvertToMillimeter(_image.Width, TorlafenDiagramFormatSizeUnit.Pixel),
-                TorlafenDiagram.ConvertToMillimeter(_image.Height, TorlafenDiagramFormatSizeUnit.Pixel));
+                AlfaDiagram.ConvertToMillimeter(_image.Width, AlfaDiagramFormatSizeUnit.Pixel),
+                AlfaDiagram.ConvertToMillimeter(_image.Height, AlfaDiagramFormatSizeUnit.Pixel));
 
             IPPImage ppImage = null;
 

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System.Collections.Concurrent;
 using System.Threading.Tasks;
 
@@ -33,34 +33,34 @@ namespace PrideRen.PresentationDataSet
         private readonly ConcurrentDictionary<int, byte> _selectedRowIDsAccumulator =
             new ConcurrentDictionary<int, byte>();
 
-        private readonly TorlafenDataSet? _ds;
+        private readonly AlfaDataSet? _ds;
         private readonly int _colCount;
         private bool _scanCompleted;
 
-        private static readonly TorlafenValueType[] _objectSelectorValueTypes = new[]
+        private static readonly AlfaValueType[] _objectSelectorValueTypes = new[]
         {
-            TorlafenValueType.Bool,
-            TorlafenValueType.TextChoice,
-            TorlafenValueType.TextMulty,
-            TorlafenValueType.Custom,
+            AlfaValueType.Bool,
+            AlfaValueType.TextChoice,
+            AlfaValueType.TextMulty,
+            AlfaValueType.Custom,
         };
 
-        private Func<TorlafenDataSetRow, bool> _isRowSelected;
+        private Func<AlfaDataSetRow, bool> _isRowSelected;
 
-        internal DataSetIntegralTraitsCollector(TorlafenDataSet ds)
+        internal DataSetIntegralTraitsCollector(AlfaDataSet ds)
         {
             _ds = ds;
             _isRowSelected = (row) => row.IsSelected;
             _colCount = ds?.Columns?.Count ?? 0;
         }
 
-        private void FullyExamineRow(TorlafenDataSetRow row)
+        private void FullyExamineRow(AlfaDataSetRow row)
         {
             ApplySelected(row);
             ExamineRowLevels(row);
         }
 
-        private Func<TorlafenDataSetRow, bool> IsRowSelectedFactory(IEnumerable<int>? selectedRowIDs)
+        private Func<AlfaDataSetRow, bool> IsRowSelectedFactory(IEnumerable<int>? selectedRowIDs)
         {
             // Building a new predicate resets the accumulated selection, so the ids reflect only
             // the latest pass.
@@ -76,7 +76,7 @@ namespace PrideRen.PresentationDataSet
             return (row) => selectedHash.Contains(row.RowID);
         }
 
-        private void ApplySelected(TorlafenDataSetRow row)
+        private void ApplySelected(AlfaDataSetRow row)
         {
             var isSelected = _isRowSelected(row);
             // The flag is written back to the row, so rows missing from the id list are
@@ -88,7 +88,7 @@ namespace PrideRen.PresentationDataSet
             }
         }
 
-        private void ExamineRowLevels(TorlafenDataSetRow row)
+        private void ExamineRowLevels(AlfaDataSetRow row)
         {
             var rowLevel = row.Level;
             int maxLevelInitial;
@@ -101,13 +101,13 @@ namespace PrideRen.PresentationDataSet
                      && maxLevelInitial != Interlocked.CompareExchange(ref _level, rowLevel, maxLevelInitial));
         }
 
-        internal IEnumerable<TorlafenDataSetRow> EnumerateAllRows(IEnumerable<int>? rowIDsToSelect)
+        internal IEnumerable<AlfaDataSetRow> EnumerateAllRows(IEnumerable<int>? rowIDsToSelect)
         {
             _isRowSelected = IsRowSelectedFactory(rowIDsToSelect);
             // Once a full scan has run, the levels are already known and only selection is
             // reapplied.
             var examineAction = _scanCompleted
-                ? (Action<TorlafenDataSetRow>) ApplySelected
+                ? (Action<AlfaDataSetRow>) ApplySelected
                 : FullyExamineRow;
             // This runs lazily: nothing is examined until the caller enumerates, and rows not
             // enumerated are not touched.

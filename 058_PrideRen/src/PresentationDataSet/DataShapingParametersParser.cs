@@ -1,5 +1,5 @@
-using TorlafenCore;
-using TorlafenCore.TorlafenDataSetImplementation.DataShaping;
+using AlfaCore;
+using AlfaCore.AlfaDataSetImplementation.DataShaping;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

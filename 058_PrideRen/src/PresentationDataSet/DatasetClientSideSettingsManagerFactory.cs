@@ -5,10 +5,10 @@ namespace PrideRen.PresentationDataSet
 {
     internal class DatasetClientSideSettingsManagerFactory
     {
-        public IDatasetClientSideSettingsManager Create(TorlafenPresentationDataSet poDs)
+        public IDatasetClientSideSettingsManager Create(AlfaPresentationDataSet poDs)
         {
             // Structure views and datasets without a view neither save nor restore client state.
-            if (poDs.View is null || poDs.View.ViewType == TorlafenViewType.Structure)
+            if (poDs.View is null || poDs.View.ViewType == AlfaViewType.Structure)
             {
                 return new NoOpDatasetClientSideSettingsManager();
             }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore.TorlafenDataSetImplementation;
+using AlfaCore.AlfaDataSetImplementation;
 using MibeNor.Model.DatasetClientSideStateModel;
 using System.Linq;
 
@@ -124,7 +124,7 @@ namespace PrideRen.PresentationDataSet
         /// <summary>
         /// Extracts filtered references from internal state.
         /// </summary>
-        internal static IEnumerable<TorlafenReference>? GetFilteredReferences(DatasetClientSideStateInternal state)
+        internal static IEnumerable<AlfaReference>? GetFilteredReferences(DatasetClientSideStateInternal state)
         {
             // References are returned only when a filter is applied, so null means no filter and
             // not an empty result.

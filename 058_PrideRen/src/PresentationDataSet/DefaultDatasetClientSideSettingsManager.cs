@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore.TorlafenDataSetImplementation;
+using AlfaCore.AlfaDataSetImplementation;
 using Newtonsoft.Json;
 using System.Globalization;
 
@@ -7,9 +7,9 @@ namespace PrideRen.PresentationDataSet
 {
     internal class DefaultDatasetClientSideSettingsManager : IDatasetClientSideSettingsManager
     {
-        private readonly TorlafenPresentationDataSet _dataSetPo;
+        private readonly AlfaPresentationDataSet _dataSetPo;
 
-        internal DefaultDatasetClientSideSettingsManager(TorlafenPresentationDataSet dataSetPo)
+        internal DefaultDatasetClientSideSettingsManager(AlfaPresentationDataSet dataSetPo)
         {
             _dataSetPo = dataSetPo;
         }
@@ -74,7 +74,7 @@ namespace PrideRen.PresentationDataSet
         /// <summary>
         /// Apart from the persistence check, this does nothing with the given references.
         /// </summary>
-        public void SetFilteredRowRefs(IEnumerable<TorlafenReference>? filteredRowsRef)
+        public void SetFilteredRowRefs(IEnumerable<AlfaReference>? filteredRowsRef)
         {
             if (!ShouldSaveRestoreState)
             {
@@ -86,12 +86,12 @@ namespace PrideRen.PresentationDataSet
 
         private void WriteClientSettingsToDb(string settingKey, string settingVal)
         {
-            TorlafenPresentationObject.WriteClientSettingsToDb(_dataSetPo, settingKey, settingVal);
+            AlfaPresentationObject.WriteClientSettingsToDb(_dataSetPo, settingKey, settingVal);
         }
 
         private string ReadClientSettingsFromDb(string settingKey)
         {
-            return TorlafenPresentationObject.ReadClientSettingsFromDb(_dataSetPo, settingKey);
+            return AlfaPresentationObject.ReadClientSettingsFromDb(_dataSetPo, settingKey);
         }
     }
 }

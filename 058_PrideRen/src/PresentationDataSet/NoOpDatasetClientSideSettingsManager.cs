@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore.TorlafenDataSetImplementation;
+using AlfaCore.AlfaDataSetImplementation;
 
 namespace PrideRen.PresentationDataSet
 {

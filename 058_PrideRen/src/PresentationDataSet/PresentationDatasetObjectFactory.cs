@@ -8,7 +8,7 @@ namespace PrideRen.PresentationDataSet
     /// </summary>
     internal class PresentationDatasetObjectFactory
     {
-        internal TorlafenPresentationDataSet Create(TorlafenView view, TorlafenControl control)
+        internal AlfaPresentationDataSet Create(AlfaView view, AlfaControl control)
         {
             // Multilevel workbench views need the multilevel dataset; every other view gets the
             // plain one.
@@ -17,7 +17,7 @@ namespace PrideRen.PresentationDataSet
                 return new MultilevelPresentationDataSet(view, control);
             }
 
-            return new TorlafenPresentationDataSet(view, control);
+            return new AlfaPresentationDataSet(view, control);
         }
     }
 }

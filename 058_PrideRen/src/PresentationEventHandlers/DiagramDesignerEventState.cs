@@ -1,7 +1,7 @@
 namespace PrideRen.PresentationEventHandlers
 {
     using QuanoLix;
-    using TorlafenCore;
+    using AlfaCore;
 
     // Вспомогательный класс для хранения состояния для действий с группами объектов, когда нужно подтверждение
     internal class DiagramDesignerEventState
@@ -14,10 +14,10 @@ namespace PrideRen.PresentationEventHandlers
         // Объект диаграммы, с которым имеет смысл связывать выполняемые операции
         public object ContextObject { get; set; }
         // Действующий объект диаграммы
-        public TorlafenDiagramObject ActionObject { get; set; }
+        public AlfaDiagramObject ActionObject { get; set; }
         // Сведения о дополнительных объектах, которые необходимо добавить к диаграмме в результате выполнения
         //  операции над объектами диаграммы
-        public TorlafenRefArray Refs { get; set; } = new TorlafenRefArray();
+        public AlfaRefArray Refs { get; set; } = new AlfaRefArray();
         // Признак выполнения действия для объекта диаграммы
         public bool ActionExecuted { get; set; }
         // Исключение, возникшее во время выполнения действия для объекта диаграммы

@@ -3,7 +3,7 @@ using QuanoLix.Utilities;
 
 namespace PrideRen.PresentationEventHandlers {
     public class DiagramDesignerObjectConverter {
-        private TorlafenCore.TorlafenModelSource ms;
+        private AlfaCore.AlfaModelSource ms;
         /// <summary>
         /// When true, incoming designer values are taken as model units without scaling.
         /// </summary>
@@ -17,19 +17,19 @@ namespace PrideRen.PresentationEventHandlers {
         /// The def* fields hold designer defaults. Outgoing attributes that equal them are left
         /// null so the serializer drops them, and the designer fills them back in.
         /// </summary>
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush defBrush= MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush.Default;
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DPenAttributes defPen= MibeNor.Model.Response.TorlafenControlModels.Diagram.DPenAttributes.Default;
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DTextAttributes defText= MibeNor.Model.Response.TorlafenControlModels.Diagram.DTextAttributes.Default;
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DNodeStyle defNodeStyle= MibeNor.Model.Response.TorlafenControlModels.Diagram.DNodeStyle.Default;
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush defBrush= MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush.Default;
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DPenAttributes defPen= MibeNor.Model.Response.AlfaControlModels.Diagram.DPenAttributes.Default;
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DTextAttributes defText= MibeNor.Model.Response.AlfaControlModels.Diagram.DTextAttributes.Default;
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DNodeStyle defNodeStyle= MibeNor.Model.Response.AlfaControlModels.Diagram.DNodeStyle.Default;
 
-        public DiagramDesignerObjectConverter(TorlafenCore.TorlafenModelSource aMS) {
+        public DiagramDesignerObjectConverter(AlfaCore.AlfaModelSource aMS) {
             ms= aMS;
         }
-        public MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode GetNode(QuanoLix.TorlafenDiagramNodeBase aNode) {
+        public MibeNor.Model.Response.AlfaControlModels.Diagram.DNode GetNode(QuanoLix.AlfaDiagramNodeBase aNode) {
             if(aNode == null) {
                 return null;
             }
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DNode result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DNode {
                 OT= aNode.ObjectNameShort,
                 Id= aNode.UniqueId,
                 MF= (int)this.GetObjectFlags(aNode),
@@ -47,33 +47,33 @@ namespace PrideRen.PresentationEventHandlers {
                 result.HU= true;
             }
 
-            if(aNode is QuanoLix.TorlafenDiagramUserItem dUserItem) {
+            if(aNode is QuanoLix.AlfaDiagramUserItem dUserItem) {
                 if(!dUserItem.IsResizableItem()) {
                     // The designer learns that an item cannot be resized through the persistent
                     // flags, not through a separate property. This bit is added only to the
                     // outgoing copy, not to the node.
-                    result.PF |= (int)QuanoLix.TorlafenDiagramObjectPersistentState.Unresizable;
+                    result.PF |= (int)QuanoLix.AlfaDiagramObjectPersistentState.Unresizable;
                 }
                 result.Source= dUserItem?.Source;
                 result.BGShapeVisible= dUserItem.VisibleBackgroundShape;
                 result.OC= dUserItem.OriginalContent;
             }
-            if (aNode is QuanoLix.TorlafenDiagramBitmap dBitmap) {
+            if (aNode is QuanoLix.AlfaDiagramBitmap dBitmap) {
                 // Must run before the shape is read, so the image fields read in SetNodeFromShape
                 // are current.
                 dBitmap.SetShapeImage();
             }
-            QuanoLix.TorlafenDiagramNodeShape sh= aNode.Shape as QuanoLix.TorlafenDiagramNodeShape;
+            QuanoLix.AlfaDiagramNodeShape sh= aNode.Shape as QuanoLix.AlfaDiagramNodeShape;
             if (sh != null) {
                 SetNodeFromShape(sh, result);
             }
-            if (aNode is QuanoLix.TorlafenDiagramPool aPool) {
+            if (aNode is QuanoLix.AlfaDiagramPool aPool) {
                 result.Pool= GetPool(aPool);
             }
             return result;
         }
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode GetLineNode(QuanoLix.TorlafenDiagramLine aLine) {
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DNode GetLineNode(QuanoLix.AlfaDiagramLine aLine) {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DNode result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DNode {
                 OT= aLine.ObjectNameShort,
                 Id= aLine.UniqueId
             };
@@ -81,7 +81,7 @@ namespace PrideRen.PresentationEventHandlers {
                 result.Group= aLine.GroupOwner.UniqueId;
             }
             result.BasicStyle= GetBasicStyle(aLine.Shape);
-            QuanoLix.TorlafenDRect box= aLine.OccupiedRectangle();
+            QuanoLix.AlfaDRect box= aLine.OccupiedRectangle();
             result.Rect= GetRectangle(box);
             // A line with a single point gets no point list, only its bounding rectangle.
             if(aLine.Points.Count > 1) {
@@ -89,8 +89,8 @@ namespace PrideRen.PresentationEventHandlers {
             }
             return result;
         }
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DPool GetPool(QuanoLix.TorlafenDiagramPool aPool) {
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DPool result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DPool {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DPool GetPool(QuanoLix.AlfaDiagramPool aPool) {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DPool result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DPool {
                 Caption= ConvertString(aPool.Text),
                 TitleColor= ConvertColorToHtml(aPool.TitleColor),
                 TitlePosition= aPool.TitlePosition,
@@ -101,9 +101,9 @@ namespace PrideRen.PresentationEventHandlers {
                 GridPenStyle= (int)aPool.GridPenStyle
             };
             if (aPool.Columns.Count > 0) {
-                result.Columns= new System.Collections.Generic.List<MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoolColumn>();
+                result.Columns= new System.Collections.Generic.List<MibeNor.Model.Response.AlfaControlModels.Diagram.DPoolColumn>();
                 int poolExt= 0;
-                QuanoLix.TorlafenDRect box= aPool.Box;
+                QuanoLix.AlfaDRect box= aPool.Box;
                 // Columns run across the pool's width when the title is at the top or bottom, and
                 // across its height otherwise. The title position strings are compared
                 // case-sensitively.
@@ -115,7 +115,7 @@ namespace PrideRen.PresentationEventHandlers {
                 }
                 int cumWidth= 0;
                 for (int k= 0; k < aPool.Columns.Count; k++) {
-                    QuanoLix.TorlafenDiagramTableColumn aColumn= aPool.Columns[k] as QuanoLix.TorlafenDiagramTableColumn;
+                    QuanoLix.AlfaDiagramTableColumn aColumn= aPool.Columns[k] as QuanoLix.AlfaDiagramTableColumn;
                     if(aColumn != null) {
                         int columnWidth= aColumn.Width;
                         // The last column absorbs whatever is left of the pool extent, so the
@@ -127,7 +127,7 @@ namespace PrideRen.PresentationEventHandlers {
                         }
                         // Column width is sent in pixels. UpdatePool divides by pxmm and floors on
                         // the way back.
-                        result.Columns.Add(new MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoolColumn { Caption= aColumn.Text, Width= columnWidth * this.pxmm, Color= ConvertColorToHtml(aColumn.Color)});
+                        result.Columns.Add(new MibeNor.Model.Response.AlfaControlModels.Diagram.DPoolColumn { Caption= aColumn.Text, Width= columnWidth * this.pxmm, Color= ConvertColorToHtml(aColumn.Color)});
                         cumWidth+= columnWidth;
                     }
                 }
@@ -135,16 +135,16 @@ namespace PrideRen.PresentationEventHandlers {
             return result;
         }
 
-        private void SetNodeFromShape(QuanoLix.TorlafenDiagramNodeShape aShape, MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode result) {
+        private void SetNodeFromShape(QuanoLix.AlfaDiagramNodeShape aShape, MibeNor.Model.Response.AlfaControlModels.Diagram.DNode result) {
             if(aShape == null) {
                 return;
             }
             result.Type= GetTypeFromShape(aShape);
             result.BasicStyle= GetBasicStyle(aShape);
             result.NodeStyle= GetNodeStyle(aShape);
-            QuanoLix.TorlafenDRect box= aShape.Box;
+            QuanoLix.AlfaDRect box= aShape.Box;
             result.Rect= GetRectangle(box);
-            result.InternalContent= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DNodeInternalContent {
+            result.InternalContent= new MibeNor.Model.Response.AlfaControlModels.Diagram.DNodeInternalContent {
                 Text= ConvertString(aShape.Text)
             };
             if(aShape?.Image != null) {
@@ -152,7 +152,7 @@ namespace PrideRen.PresentationEventHandlers {
             }
         }
 
-        public MibeNor.Model.Response.TorlafenControlModels.Diagram.DEdge GetEdge(QuanoLix.TorlafenDiagramLink aLink) {
+        public MibeNor.Model.Response.AlfaControlModels.Diagram.DEdge GetEdge(QuanoLix.AlfaDiagramLink aLink) {
             if(aLink == null) {
                 return null;
             }
@@ -161,7 +161,7 @@ namespace PrideRen.PresentationEventHandlers {
             if(aLink.From == null || aLink.To == null || aLink.Points.Count < 2) {
                 return null;
             }
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DEdge result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DEdge {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DEdge result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DEdge {
                 Id= aLink.UniqueId,
                 OT= aLink.ObjectNameShort,
                 MF= (int)this.GetObjectFlags(aLink),
@@ -182,23 +182,23 @@ namespace PrideRen.PresentationEventHandlers {
             }
             result.Type= GetTypeFromShape(aLink.Shape);
 
-            if(aLink is QuanoLix.TorlafenDiagramUserLink dUserLink) {
+            if(aLink is QuanoLix.AlfaDiagramUserLink dUserLink) {
                 result.Source= dUserLink.Source;
                 result.BGShapeVisible= dUserLink?.VisibleBackgroundShape;
-                result.EdgeStyle= GetEdgeStyle(aLink.Shape as QuanoLix.TorlafenDiagramLinkShape);
+                result.EdgeStyle= GetEdgeStyle(aLink.Shape as QuanoLix.AlfaDiagramLinkShape);
             }
             else {
-                result.EdgeStyle= GetEdgeStyle(aLink.Shape as QuanoLix.TorlafenDiagramLinkShape);
+                result.EdgeStyle= GetEdgeStyle(aLink.Shape as QuanoLix.AlfaDiagramLinkShape);
             }
 
             // The first and last points are the port positions. Only the points between them are
             // sent as bends.
-            QuanoLix.TorlafenDPoint fromPort= aLink.Points[0];
-            QuanoLix.TorlafenDPoint toPort= aLink.Points[aLink.Points.Count - 1];
+            QuanoLix.AlfaDPoint fromPort= aLink.Points[0];
+            QuanoLix.AlfaDPoint toPort= aLink.Points[aLink.Points.Count - 1];
             if (aLink.Points.Count > 2) {
                 result.Bends= GetBendPoints(aLink.Points);
             }
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DPort port= null;
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DPort port= null;
             if(aLink.FromPort != null) {
                 port= GetPort(aLink.FromPort);
             }
@@ -221,10 +221,10 @@ namespace PrideRen.PresentationEventHandlers {
             return result;
         }
 
-        public MibeNor.Model.Response.TorlafenControlModels.Diagram.DPort GetPort(QuanoLix.TorlafenDiagramPort aPort) {
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DPort result= null;
+        public MibeNor.Model.Response.AlfaControlModels.Diagram.DPort GetPort(QuanoLix.AlfaDiagramPort aPort) {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DPort result= null;
             if(aPort != null && aPort.PortOwner != null) {
-                result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DPort() {
+                result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DPort() {
                     Id= aPort.UniqueId,
                     Location= GetPoint(aPort.Location),
                     Owner= aPort.PortOwner.UniqueId,
@@ -234,22 +234,22 @@ namespace PrideRen.PresentationEventHandlers {
             return result;
         }
 
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DPort CreatePort(QuanoLix.TorlafenDiagram aDiagram, int aNodeId, QuanoLix.TorlafenDPoint aPortPoint) {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DPort CreatePort(QuanoLix.AlfaDiagram aDiagram, int aNodeId, QuanoLix.AlfaDPoint aPortPoint) {
             int ownerId= aNodeId;
             int portId= aDiagram.GetUniqueId();
-            return new MibeNor.Model.Response.TorlafenControlModels.Diagram.DPort() {
+            return new MibeNor.Model.Response.AlfaControlModels.Diagram.DPort() {
                 Id= portId,
                 Location= GetPoint(aPortPoint),
                 Owner= ownerId
             };
         }
         
-        public MibeNor.Model.Response.TorlafenControlModels.Diagram.DLabel GetLabel(QuanoLix.TorlafenDiagramTextBox aTextBox) {
+        public MibeNor.Model.Response.AlfaControlModels.Diagram.DLabel GetLabel(QuanoLix.AlfaDiagramTextBox aTextBox) {
             if (aTextBox == null || aTextBox.AttachedTo == null) {
                 return null;
             }
-            QuanoLix.TorlafenDiagramObject owner= aTextBox.AttachedTo;
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DLabel result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DLabel();
+            QuanoLix.AlfaDiagramObject owner= aTextBox.AttachedTo;
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DLabel result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DLabel();
             result.Id= aTextBox.UniqueId;
             result.Type= GetTypeFromShape(aTextBox.Shape);
             result.OT= aTextBox.ObjectNameShort;
@@ -257,37 +257,37 @@ namespace PrideRen.PresentationEventHandlers {
             result.Owner= owner?.UniqueId;
             result.BasicStyle= GetBasicStyle(aTextBox.Shape);
             result.Enabled= aTextBox.Enabled;
-            QuanoLix.TorlafenDRect box= aTextBox.Box;
+            QuanoLix.AlfaDRect box= aTextBox.Box;
             result.Rect= GetRectangle(box);
             if (!aTextBox.LocParam.IsEmptyOrNull()) {
                 result.LocParam= aTextBox.LocParam;
             }
 
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DLabelConnnectionInfo conInfo= null;
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DLabelConnnectionInfo conInfo= null;
             if(aTextBox.DecorDef != null) {
                 conInfo= GetLabelInfoFromDecorDef(aTextBox);
             }
             // Decoration placement wins. TieInfo is used only when there is no decoration or the
             // decoration yields no connection info.
             if (conInfo == null && aTextBox.TieInfo != null) {
-                conInfo= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DLabelConnnectionInfo() {
+                conInfo= new MibeNor.Model.Response.AlfaControlModels.Diagram.DLabelConnnectionInfo() {
                     Angle= aTextBox.TieInfo.Angle,
                     Ratio= aTextBox.TieInfo.Distance,
                     OwnerPosition= aTextBox.TieInfo.Position,
                     Distance= aTextBox.TieInfo.OrtoDistance * this.pxmm,
                     FromStart= true
                 };
-                if (owner is QuanoLix.TorlafenDiagramLink olink) {
+                if (owner is QuanoLix.AlfaDiagramLink olink) {
                     // For a rotated label, the offset is reduced to the smallest distance from the
                     // segment to any box corner whose projection falls on the segment. This keeps
                     // the designer from pushing the label farther away than the model draws it. An
                     // angle of 0 keeps the stored orthogonal distance.
                     if (aTextBox.TieInfo.Angle != 0 && aTextBox.State != null) {
                         // The cast assumes a label tied to a link always has a link shape.
-                        QuanoLix.TorlafenDiagramLineSegmentShape line= ((QuanoLix.TorlafenDiagramLinkShape)olink.Shape).CreateSegmentShape(aTextBox.TieInfo);
+                        QuanoLix.AlfaDiagramLineSegmentShape line= ((QuanoLix.AlfaDiagramLinkShape)olink.Shape).CreateSegmentShape(aTextBox.TieInfo);
                         double dist= aTextBox.TieInfo.OrtoDistance;
                         bool cross= false;
-                        QuanoLix.TorlafenDPoint corner= box.TopLeft;
+                        QuanoLix.AlfaDPoint corner= box.TopLeft;
                         double aDist= line.GetPointDistance(ref corner, ref cross);
                         if(cross && aDist < dist) {
                             dist= aDist;
@@ -339,10 +339,10 @@ namespace PrideRen.PresentationEventHandlers {
                     }
                 }
             }
-            if (aTextBox is QuanoLix.TorlafenDiagramDecorBox) {
+            if (aTextBox is QuanoLix.AlfaDiagramDecorBox) {
                 result.IsDBox= true;
                 // A decor box that is not attached to a shape hides its connecting line.
-                if(((QuanoLix.TorlafenDiagramDecorBoxShape)aTextBox.Shape).AttachedTo == null) {
+                if(((QuanoLix.AlfaDiagramDecorBoxShape)aTextBox.Shape).AttachedTo == null) {
                     result.HideDBLine= true;
                 }
             }
@@ -350,8 +350,8 @@ namespace PrideRen.PresentationEventHandlers {
             return result;
         }
 
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DLabelConnnectionInfo GetLabelInfoFromDecorDef(QuanoLix.TorlafenDiagramTextBox aTextBox) {
-            if (aTextBox.AttachedTo != null && aTextBox.AttachedTo is QuanoLix.TorlafenDiagramNodeBase dNode) {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DLabelConnnectionInfo GetLabelInfoFromDecorDef(QuanoLix.AlfaDiagramTextBox aTextBox) {
+            if (aTextBox.AttachedTo != null && aTextBox.AttachedTo is QuanoLix.AlfaDiagramNodeBase dNode) {
                 QuanoLix.DiagramObjectDecoration decorDef= aTextBox.DecorDef;
                 if (decorDef == null) {
                     return null;
@@ -359,55 +359,55 @@ namespace PrideRen.PresentationEventHandlers {
                 // Node decorations sit at a fixed 3 mm offset, which is 12 px at the default
                 // scale.
                 double dis= 3;
-                return new MibeNor.Model.Response.TorlafenControlModels.Diagram.DLabelConnnectionInfo() { OwnerPosition= (int)decorDef.Position, Distance= dis * this.pxmm };
+                return new MibeNor.Model.Response.AlfaControlModels.Diagram.DLabelConnnectionInfo() { OwnerPosition= (int)decorDef.Position, Distance= dis * this.pxmm };
             }
             else if (aTextBox.DecorDef is QuanoLix.LinkDecoration decorDef) {
-                if (decorDef.Position == QuanoLix.TorlafenDecorationPosition.None) {
+                if (decorDef.Position == QuanoLix.AlfaDecorationPosition.None) {
                     return null;
                 }
                 // Link decorations start from the label's own tie position. Distance 1 and angle 0
                 // are the defaults, and each case below overrides only what differs. A position
                 // not listed keeps these defaults.
-                MibeNor.Model.Response.TorlafenControlModels.Diagram.DLabelConnnectionInfo conInfo= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DLabelConnnectionInfo() { OwnerPosition= aTextBox.TieInfo.Position, FromStart= true };
+                MibeNor.Model.Response.AlfaControlModels.Diagram.DLabelConnnectionInfo conInfo= new MibeNor.Model.Response.AlfaControlModels.Diagram.DLabelConnnectionInfo() { OwnerPosition= aTextBox.TieInfo.Position, FromStart= true };
                 conInfo.Angle= 0;
                 conInfo.Distance= 1;
                 switch (decorDef.Position) {
-                    case QuanoLix.TorlafenDecorationPosition.PreviousSegment:
+                    case QuanoLix.AlfaDecorationPosition.PreviousSegment:
                         conInfo.Distance= 0;
                         conInfo.OwnerPosition= 0;
                         conInfo.Ratio= 0.2;
                         break;
-                    case QuanoLix.TorlafenDecorationPosition.StartPoint:
+                    case QuanoLix.AlfaDecorationPosition.StartPoint:
                         conInfo.OwnerPosition= 0;
                         conInfo.Ratio= 0.2;
                         break;
-                    case QuanoLix.TorlafenDecorationPosition.AfterSegment:
+                    case QuanoLix.AlfaDecorationPosition.AfterSegment:
                         int nPoints= 2;
-                        if (aTextBox.AttachedTo != null && aTextBox.AttachedTo is QuanoLix.TorlafenDiagramLink link) {
+                        if (aTextBox.AttachedTo != null && aTextBox.AttachedTo is QuanoLix.AlfaDiagramLink link) {
                             nPoints= link.Points.Count;
                         }
                         // -3 is passed to ToPointIndex together with the link's point count. A
                         // label attached to something other than a link assumes a 2-point link.
-                        conInfo.OwnerPosition= QuanoLix.TorlafenDiagramTiePosition.ToPointIndex(-3, nPoints);
+                        conInfo.OwnerPosition= QuanoLix.AlfaDiagramTiePosition.ToPointIndex(-3, nPoints);
                         conInfo.Ratio= 0.5;
                         break;
-                    case QuanoLix.TorlafenDecorationPosition.PerpFootOnSegment:
+                    case QuanoLix.AlfaDecorationPosition.PerpFootOnSegment:
                         int nP= 2;
-                        if (aTextBox.AttachedTo != null && aTextBox.AttachedTo is QuanoLix.TorlafenDiagramLink l1) {
+                        if (aTextBox.AttachedTo != null && aTextBox.AttachedTo is QuanoLix.AlfaDiagramLink l1) {
                             nP= l1.Points.Count;
                         }
-                        conInfo.OwnerPosition= QuanoLix.TorlafenDiagramTiePosition.ToPointIndex(-3, nP);
+                        conInfo.OwnerPosition= QuanoLix.AlfaDiagramTiePosition.ToPointIndex(-3, nP);
                         conInfo.Ratio= 0.5;
                         conInfo.Distance= 0;
                         break;
-                    case QuanoLix.TorlafenDecorationPosition.EndPoint:
+                    case QuanoLix.AlfaDecorationPosition.EndPoint:
                         conInfo.Distance= 0;
                         // FromStart = false makes the ratio count from the link's end, so 0.2 sits
                         // near the target.
                         conInfo.FromStart= false;
                         conInfo.Ratio= 0.2;
                         break;
-                    case QuanoLix.TorlafenDecorationPosition.NextSegment:
+                    case QuanoLix.AlfaDecorationPosition.NextSegment:
                         conInfo.FromStart= false;
                         conInfo.Ratio= 0.2;
                         break;
@@ -417,43 +417,43 @@ namespace PrideRen.PresentationEventHandlers {
             return null;
         }
 
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DEdgeStyle GetEdgeStyle(QuanoLix.TorlafenDiagramLinkShape aLink) {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DEdgeStyle GetEdgeStyle(QuanoLix.AlfaDiagramLinkShape aLink) {
             if(aLink == null) {
                 return null;
             }
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DEdgeStyle result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DEdgeStyle();
-            if(aLink.StartArrow.Style != QuanoLix.TorlafenLinkArrowStyle.None) {
-                result.StartArrow= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DEdgeArrow {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DEdgeStyle result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DEdgeStyle();
+            if(aLink.StartArrow.Style != QuanoLix.AlfaLinkArrowStyle.None) {
+                result.StartArrow= new MibeNor.Model.Response.AlfaControlModels.Diagram.DEdgeArrow {
                     Length= (int)aLink.StartArrow.Size,
                     Type= (int)aLink.StartArrow.Style
                 };
             }
-            if (aLink.EndArrow.Style != QuanoLix.TorlafenLinkArrowStyle.None) {
-                result.EndArrow= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DEdgeArrow {
+            if (aLink.EndArrow.Style != QuanoLix.AlfaLinkArrowStyle.None) {
+                result.EndArrow= new MibeNor.Model.Response.AlfaControlModels.Diagram.DEdgeArrow {
                     Length= (int)aLink.EndArrow.Size,
                     Type= (int)aLink.EndArrow.Style
                 };
             }
             return result;
         }
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DNodeStyle GetNodeStyle(QuanoLix.TorlafenDiagramNodeShape aNode) {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DNodeStyle GetNodeStyle(QuanoLix.AlfaDiagramNodeShape aNode) {
             if(aNode == null) {
                 return null;
             }
-            QuanoLix.TorlafenDiagramBoxForm boxForm= 0;
+            QuanoLix.AlfaDiagramBoxForm boxForm= 0;
             if (aNode.BoxRounded) {
-                boxForm|= QuanoLix.TorlafenDiagramBoxForm.Rounded;
+                boxForm|= QuanoLix.AlfaDiagramBoxForm.Rounded;
             }
             if (aNode.BoxDoubleBorder) {
-                boxForm|= QuanoLix.TorlafenDiagramBoxForm.DoubleBorder;
+                boxForm|= QuanoLix.AlfaDiagramBoxForm.DoubleBorder;
             }
             if (aNode.BoxNonRectangular) {
-                boxForm|= QuanoLix.TorlafenDiagramBoxForm.NonRectangular;
+                boxForm|= QuanoLix.AlfaDiagramBoxForm.NonRectangular;
             }
             if (aNode.BoxContentPlaceholder) {
-                boxForm|= QuanoLix.TorlafenDiagramBoxForm.ContentPlaceholder;
+                boxForm|= QuanoLix.AlfaDiagramBoxForm.ContentPlaceholder;
             }
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DNodeStyle result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DNodeStyle {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DNodeStyle result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DNodeStyle {
                 BoxForm= (int)boxForm
             };
             if (aNode.Shadow != defNodeStyle.Shadow) {
@@ -468,7 +468,7 @@ namespace PrideRen.PresentationEventHandlers {
             if (aNode.BoxDoubleBorder && aNode.DoubleBorderSize != defNodeStyle.DoubleBorderSize) {
                 result.DoubleBorderSize= aNode.DoubleBorderSize * this.pxmm;
             }
-            if(aNode != null && aNode is QuanoLix.TorlafenDiagramPolygonalShape poly) {
+            if(aNode != null && aNode is QuanoLix.AlfaDiagramPolygonalShape poly) {
                 if (poly != null) {
                     if (poly.ArrowLength != defNodeStyle.ArrowLen) {
                         result.ArrowLen= poly.ArrowLength * this.pxmm;
@@ -480,11 +480,11 @@ namespace PrideRen.PresentationEventHandlers {
             }
             return result;
         }
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DBasicStyle GetBasicStyle(QuanoLix.TorlafenDiagramObjectShape anObj) {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DBasicStyle GetBasicStyle(QuanoLix.AlfaDiagramObjectShape anObj) {
             if(anObj == null) {
                 return null;
             }
-            return new MibeNor.Model.Response.TorlafenControlModels.Diagram.DBasicStyle {
+            return new MibeNor.Model.Response.AlfaControlModels.Diagram.DBasicStyle {
                 PenAttr= GetPenAttributes(anObj.PenAttr),
                 TAttr= GetTextAttributes(anObj.TextAttr),
                 Brush= GetBrush(anObj),
@@ -492,32 +492,32 @@ namespace PrideRen.PresentationEventHandlers {
             };
         }
 
-        private string GetTypeFromShape(QuanoLix.TorlafenDiagramObjectShape aShape) {
+        private string GetTypeFromShape(QuanoLix.AlfaDiagramObjectShape aShape) {
             // The first match wins, so the more derived shape types must be tested before their
             // bases. "obj" is returned for any other shape, including null.
             string objType= "obj";
-            if(aShape is QuanoLix.TorlafenDiagramPoolShape) {
+            if(aShape is QuanoLix.AlfaDiagramPoolShape) {
                 objType= "pool";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramContainerShape) {
+            else if (aShape is QuanoLix.AlfaDiagramContainerShape) {
                 objType= "ctr";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramPolygonalShape) {
+            else if (aShape is QuanoLix.AlfaDiagramPolygonalShape) {
                 objType= "po";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramEllipseShape) {
+            else if (aShape is QuanoLix.AlfaDiagramEllipseShape) {
                 objType= "el";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramLinkShape) {
+            else if (aShape is QuanoLix.AlfaDiagramLinkShape) {
                 objType= "link";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramPolygonShape) {
+            else if (aShape is QuanoLix.AlfaDiagramPolygonShape) {
                 objType= "poly";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramLineShape) {
+            else if (aShape is QuanoLix.AlfaDiagramLineShape) {
                 objType= "line";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramNodeShape) {
+            else if (aShape is QuanoLix.AlfaDiagramNodeShape) {
                 objType= "node";
             }
             return objType;
@@ -526,42 +526,42 @@ namespace PrideRen.PresentationEventHandlers {
         /// Uses the same order rules as GetTypeFromShape, but with the model's internal codes and
         /// finer shape kinds.
         /// </summary>
-        private string GetObjectTypeFromShape(QuanoLix.TorlafenDiagramObjectShape aShape) {
+        private string GetObjectTypeFromShape(QuanoLix.AlfaDiagramObjectShape aShape) {
             string objType= "obj";
-            if (aShape is QuanoLix.TorlafenDiagramPoolShape) {
+            if (aShape is QuanoLix.AlfaDiagramPoolShape) {
                 objType= "POOL";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramContainerShape) {
+            else if (aShape is QuanoLix.AlfaDiagramContainerShape) {
                 objType= "UI";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramRhombShape) {
+            else if (aShape is QuanoLix.AlfaDiagramRhombShape) {
                 objType= "RM";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramTriangleShape) {
+            else if (aShape is QuanoLix.AlfaDiagramTriangleShape) {
                 objType= "TR";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramArrowRectangleShape) {
+            else if (aShape is QuanoLix.AlfaDiagramArrowRectangleShape) {
                 objType= "AR";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramDoubleArrowRectangleShape) {
+            else if (aShape is QuanoLix.AlfaDiagramDoubleArrowRectangleShape) {
                 objType= "DAR";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramPolygonalShape) {
+            else if (aShape is QuanoLix.AlfaDiagramPolygonalShape) {
                 objType= "PO";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramEllipseShape) {
+            else if (aShape is QuanoLix.AlfaDiagramEllipseShape) {
                 objType= "E";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramLinkShape) {
+            else if (aShape is QuanoLix.AlfaDiagramLinkShape) {
                 objType= "UL";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramPolygonShape) {
+            else if (aShape is QuanoLix.AlfaDiagramPolygonShape) {
                 objType= "POL";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramLineShape) {
+            else if (aShape is QuanoLix.AlfaDiagramLineShape) {
                 objType= "LN";
             }
-            else if (aShape is QuanoLix.TorlafenDiagramNodeShape) {
+            else if (aShape is QuanoLix.AlfaDiagramNodeShape) {
                 objType= "RT";
             }
             return objType;
@@ -613,11 +613,11 @@ namespace PrideRen.PresentationEventHandlers {
             return aInternalType;
         }
 
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DTextAttributes GetTextAttributes(QuanoLix.TextAttributes tAttr) {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DTextAttributes GetTextAttributes(QuanoLix.TextAttributes tAttr) {
             if(tAttr == null) {
                 return null;
             }
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DTextAttributes result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DTextAttributes();
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DTextAttributes result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DTextAttributes();
             // Only differences from the designer defaults are sent. A null field in the result
             // means "use the default", not "clear".
             if (tAttr.Name != this.defText.Name) {
@@ -646,11 +646,11 @@ namespace PrideRen.PresentationEventHandlers {
             }
             return result;
         }
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DPenAttributes GetPenAttributes(QuanoLix.PenAttributes penAttr) {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DPenAttributes GetPenAttributes(QuanoLix.PenAttributes penAttr) {
             if(penAttr == null) {
                 return null;
             }
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DPenAttributes result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DPenAttributes();
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DPenAttributes result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DPenAttributes();
             if (!penAttr.Color.Equals(defPen.Color)) {
                 result.Color= this.ConvertColorToHtml(penAttr.Color);
             }
@@ -662,11 +662,11 @@ namespace PrideRen.PresentationEventHandlers {
             }
             return result;
         }
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush GetBrush(QuanoLix.TorlafenDiagramObjectShape aShape) {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush GetBrush(QuanoLix.AlfaDiagramObjectShape aShape) {
             if(aShape == null) {
                 return null;
             }
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush {
                 Type= (int)aShape.BackBrushType
             };
             QuanoLix.DiagramShapeBackBrushDef brush= null;
@@ -707,21 +707,21 @@ namespace PrideRen.PresentationEventHandlers {
             return System.Drawing.ColorTranslator.ToHtml(aColor);
         }
 
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DObjectFlags GetObjectFlags(QuanoLix.TorlafenDiagramObject anObj) {
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DObjectFlags result= 0;
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DObjectFlags GetObjectFlags(QuanoLix.AlfaDiagramObject anObj) {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DObjectFlags result= 0;
             if (anObj != null) {
                 // This writes Locked into the object's own StateFlags, not just into the result.
                 // The flag stays on the model object after conversion.
                 if (anObj.IsSemantic && anObj.CanEdit) {
-                    anObj.StateFlags|= QuanoLix.TorlafenDiagramObjectState.Locked;
+                    anObj.StateFlags|= QuanoLix.AlfaDiagramObjectState.Locked;
                 }
-                if (anObj is QuanoLix.TorlafenDiagramNode aNode) {
+                if (anObj is QuanoLix.AlfaDiagramNode aNode) {
                     if (aNode.NodeDef != null) {
                         if (aNode.NodeDef.EnableSubstitute) {
                             // Substitution is flagged only when a selector is set. An empty string
                             // counts as no selector, and a null selector also passes this check.
                             if (aNode.NodeDef.AddSelector != "") {
-                                aNode.StateFlags|= QuanoLix.TorlafenDiagramObjectState.EnableSubstitution;
+                                aNode.StateFlags|= QuanoLix.AlfaDiagramObjectState.EnableSubstitution;
                             }
                         }
                     }
@@ -729,30 +729,30 @@ namespace PrideRen.PresentationEventHandlers {
                 // The model state bits are reused directly as designer flags, so both enums must
                 // keep the same bit layout. The Semantic bit is then forced to match
                 // IsSemanticNode or IsSemanticLink, whatever StateFlags held.
-                result= (MibeNor.Model.Response.TorlafenControlModels.Diagram.DObjectFlags)anObj.StateFlags;
+                result= (MibeNor.Model.Response.AlfaControlModels.Diagram.DObjectFlags)anObj.StateFlags;
                 if (anObj.IsSemanticNode || anObj.IsSemanticLink) {
-                    result|= MibeNor.Model.Response.TorlafenControlModels.Diagram.DObjectFlags.Semantic;
+                    result|= MibeNor.Model.Response.AlfaControlModels.Diagram.DObjectFlags.Semantic;
                 }
                 else {
-                    result&= ~MibeNor.Model.Response.TorlafenControlModels.Diagram.DObjectFlags.Semantic;
+                    result&= ~MibeNor.Model.Response.AlfaControlModels.Diagram.DObjectFlags.Semantic;
                 }
             }
             return result;
         }
 
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DImage GetImage(QuanoLix.TorlafenDiagramNodeShape aShape) {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DImage GetImage(QuanoLix.AlfaDiagramNodeShape aShape) {
             if(aShape == null) {
                 return null;
             }
             return GetImage(aShape.Image, aShape.ImageName, aShape.ImageScaling);
         }
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DImage GetImage(QuanoLix.NodeImage nodeImage, string imageName, QuanoLix.DiagramShapeImageScaling imageScaling) {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DImage GetImage(QuanoLix.NodeImage nodeImage, string imageName, QuanoLix.DiagramShapeImageScaling imageScaling) {
             // When there is no bitmap, icons are sized by type: small icons at 22x22 px and large
             // ones at 32x32 px. Any other icon type leaves the size unset.
             if(nodeImage == null) {
                 return null;
             }
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DImage result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DImage {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DImage result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DImage {
                 Name= imageName
             };
             // AutoSize is the designer default, so its scaling type is not sent.
@@ -765,11 +765,11 @@ namespace PrideRen.PresentationEventHandlers {
             }
             else {
                 switch (nodeImage.GetIconType()) {
-                    case QuanoLix.TorlafenIconType.Small:
+                    case QuanoLix.AlfaIconType.Small:
                         result.Width= 22;
                         result.Height= 22;
                         break;
-                    case QuanoLix.TorlafenIconType.Large:
+                    case QuanoLix.AlfaIconType.Large:
                         result.Width= 32;
                         result.Height= 32;
                         break;
@@ -782,32 +782,32 @@ namespace PrideRen.PresentationEventHandlers {
             return result;
         }
 
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DRect GetRectangle(QuanoLix.TorlafenDRect aBox) {
-            return new MibeNor.Model.Response.TorlafenControlModels.Diagram.DRect {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DRect GetRectangle(QuanoLix.AlfaDRect aBox) {
+            return new MibeNor.Model.Response.AlfaControlModels.Diagram.DRect {
                 X= aBox.X * this.pxmm,
                 Y= aBox.Y * this.pxmm,
                 Width= aBox.Width * pxmm,
                 Height= aBox.Height * this.pxmm
             };
         }
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DRect GetRectangle(System.Drawing.Rectangle aBox) {
-            return new MibeNor.Model.Response.TorlafenControlModels.Diagram.DRect {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DRect GetRectangle(System.Drawing.Rectangle aBox) {
+            return new MibeNor.Model.Response.AlfaControlModels.Diagram.DRect {
                 X= aBox.X * this.pxmm,
                 Y= aBox.Y * this.pxmm,
                 Width= aBox.Width * pxmm,
                 Height= aBox.Height * this.pxmm
             };
         }
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoint GetPoint(QuanoLix.TorlafenDPoint aPoint) {
-            return new MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoint {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DPoint GetPoint(QuanoLix.AlfaDPoint aPoint) {
+            return new MibeNor.Model.Response.AlfaControlModels.Diagram.DPoint {
                 X= aPoint.X * this.pxmm,
                 Y= aPoint.Y * this.pxmm
             };
         }
-        private System.Collections.Generic.List<MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoint> GetBendPoints(QuanoLix.TorlafenDPointArray points) {
-            System.Collections.Generic.List<MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoint> result= new System.Collections.Generic.List<MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoint>();
+        private System.Collections.Generic.List<MibeNor.Model.Response.AlfaControlModels.Diagram.DPoint> GetBendPoints(QuanoLix.AlfaDPointArray points) {
+            System.Collections.Generic.List<MibeNor.Model.Response.AlfaControlModels.Diagram.DPoint> result= new System.Collections.Generic.List<MibeNor.Model.Response.AlfaControlModels.Diagram.DPoint>();
             for(int i= 1; i < points.Count - 1; i++) {
-                result.Add(new MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoint {
+                result.Add(new MibeNor.Model.Response.AlfaControlModels.Diagram.DPoint {
                     X= points[i].X * this.pxmm,
                     Y= points[i].Y * this.pxmm
                 });
@@ -815,10 +815,10 @@ namespace PrideRen.PresentationEventHandlers {
             return result;
         }
 
-        private System.Collections.Generic.List<MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoint> GetAllPoints(QuanoLix.TorlafenDPointArray points) {
-            System.Collections.Generic.List<MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoint> result= new System.Collections.Generic.List<MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoint>();
+        private System.Collections.Generic.List<MibeNor.Model.Response.AlfaControlModels.Diagram.DPoint> GetAllPoints(QuanoLix.AlfaDPointArray points) {
+            System.Collections.Generic.List<MibeNor.Model.Response.AlfaControlModels.Diagram.DPoint> result= new System.Collections.Generic.List<MibeNor.Model.Response.AlfaControlModels.Diagram.DPoint>();
             for (int i= 0; i < points.Count; i++) {
-                result.Add(new MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoint {
+                result.Add(new MibeNor.Model.Response.AlfaControlModels.Diagram.DPoint {
                     X= points[i].X * this.pxmm,
                     Y= points[i].Y * this.pxmm
                 });
@@ -826,11 +826,11 @@ namespace PrideRen.PresentationEventHandlers {
             return result;
         }
 
-        private MibeNor.Model.Response.TorlafenControlModels.Diagram.DTemplateBackground GetOriginalBackground(QuanoLix.TorlafenDiagramNodeShape aShape) {
+        private MibeNor.Model.Response.AlfaControlModels.Diagram.DTemplateBackground GetOriginalBackground(QuanoLix.AlfaDiagramNodeShape aShape) {
             if(aShape == null) {
                 return null;
             }
-            return new MibeNor.Model.Response.TorlafenControlModels.Diagram.DTemplateBackground {
+            return new MibeNor.Model.Response.AlfaControlModels.Diagram.DTemplateBackground {
                 Type= GetTypeFromShape(aShape),
                 BasicStyle= GetBasicStyle(aShape),
                 NodeStyle= GetNodeStyle(aShape),
@@ -856,31 +856,31 @@ namespace PrideRen.PresentationEventHandlers {
             }
         }
 
-        public void UpdateDiagramObject(QuanoLix.TorlafenDiagramObject anObj, System.Object dObj) {
+        public void UpdateDiagramObject(QuanoLix.AlfaDiagramObject anObj, System.Object dObj) {
             // A text box may come back from the designer either as a label or as a node, so dl is
             // tested before the cast. Links must come back as DEdge, or the cast throws.
             switch (anObj) {
-                case QuanoLix.TorlafenDiagramLink link:
-                    MibeNor.Model.Response.TorlafenControlModels.Diagram.DEdge denot= (MibeNor.Model.Response.TorlafenControlModels.Diagram.DEdge)dObj;
+                case QuanoLix.AlfaDiagramLink link:
+                    MibeNor.Model.Response.AlfaControlModels.Diagram.DEdge denot= (MibeNor.Model.Response.AlfaControlModels.Diagram.DEdge)dObj;
                     this.UpdateEdge(link, denot);
                     break;
-                case QuanoLix.TorlafenDiagramTextBox textBox:
-                    if(dObj is MibeNor.Model.Response.TorlafenControlModels.Diagram.DLabel dl) {
+                case QuanoLix.AlfaDiagramTextBox textBox:
+                    if(dObj is MibeNor.Model.Response.AlfaControlModels.Diagram.DLabel dl) {
                         this.UpdateLabel(textBox, dl);
                     }
                     else {
-                        MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode dn= (MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode)dObj;
+                        MibeNor.Model.Response.AlfaControlModels.Diagram.DNode dn= (MibeNor.Model.Response.AlfaControlModels.Diagram.DNode)dObj;
                         this.UpdateNode(anObj, dn);
                     }
                     break;
                 default:
-                    MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode donp= (MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode)dObj;
+                    MibeNor.Model.Response.AlfaControlModels.Diagram.DNode donp= (MibeNor.Model.Response.AlfaControlModels.Diagram.DNode)dObj;
                     this.UpdateNode(anObj, donp);
                     break;
             }
         }
 
-        public void UpdateLabel(QuanoLix.TorlafenDiagramTextBox aTextBox, MibeNor.Model.Response.TorlafenControlModels.Diagram.DLabel dl) {
+        public void UpdateLabel(QuanoLix.AlfaDiagramTextBox aTextBox, MibeNor.Model.Response.AlfaControlModels.Diagram.DLabel dl) {
             // A missing OT marks an update with no object data, so nothing is changed. The same
             // rule applies to nodes and edges.
             if (dl.OT == null) {
@@ -895,7 +895,7 @@ namespace PrideRen.PresentationEventHandlers {
             }
         }
 
-        public void UpdateLabelLayout(QuanoLix.TorlafenDiagramTextBox aTextBox, MibeNor.Model.Response.TorlafenControlModels.Diagram.DLabel dl) {
+        public void UpdateLabelLayout(QuanoLix.AlfaDiagramTextBox aTextBox, MibeNor.Model.Response.AlfaControlModels.Diagram.DLabel dl) {
             if(dl.Rect != null) {
                 aTextBox.Box= GetLogRect(dl.Rect);
                 if(aTextBox.AttachedTo != null) {
@@ -905,13 +905,13 @@ namespace PrideRen.PresentationEventHandlers {
                 }
             }
         }
-        public void UpdateNode(QuanoLix.TorlafenDiagramObject anObj, MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode dn) {
-            if (anObj is QuanoLix.TorlafenDiagramNodeBase aNode) {
+        public void UpdateNode(QuanoLix.AlfaDiagramObject anObj, MibeNor.Model.Response.AlfaControlModels.Diagram.DNode dn) {
+            if (anObj is QuanoLix.AlfaDiagramNodeBase aNode) {
                 if (dn.OT == null) {
                     return;
                 }
                 if (dn.PF.HasValue) {
-                    aNode.PersistentFlags= (QuanoLix.TorlafenDiagramObjectPersistentState)dn.PF.Value;
+                    aNode.PersistentFlags= (QuanoLix.AlfaDiagramObjectPersistentState)dn.PF.Value;
                 }
                 if (dn.Ref != null) {
                     aNode.ObjRef.Set(dn.Ref);
@@ -926,7 +926,7 @@ namespace PrideRen.PresentationEventHandlers {
                 // Missing internal content clears the node text.
                 aNode.Text= dn.InternalContent?.Text ?? "";
 
-                if(anObj is QuanoLix.TorlafenDiagramUserItem dUserItem) {
+                if(anObj is QuanoLix.AlfaDiagramUserItem dUserItem) {
                     // A missing original content is stored as an empty string.
                     dUserItem.OriginalContent= dn.OC ?? "";
                     if(dn.Source != null && dn.Source != dUserItem.Source) {
@@ -940,23 +940,23 @@ namespace PrideRen.PresentationEventHandlers {
                 UpdateBasicStyle(anObj, dn.BasicStyle);
                 // The cast assumes every node base has a node shape. A different shape type throws
                 // here.
-                UpdateNodeStyle((QuanoLix.TorlafenDiagramNodeShape)aNode.Shape, dn.NodeStyle);
-                if(aNode.Shape is QuanoLix.TorlafenDiagramPolygonalShape polygonalShape) {
+                UpdateNodeStyle((QuanoLix.AlfaDiagramNodeShape)aNode.Shape, dn.NodeStyle);
+                if(aNode.Shape is QuanoLix.AlfaDiagramPolygonalShape polygonalShape) {
                     UpdatePolygonalNodeStyle(polygonalShape, dn.NodeStyle);
                 }
 
                 string iPath= dn.InternalContent?.Image?.Path;
-                if (iPath != null && aNode is QuanoLix.TorlafenDiagramRectObj aRectObj) {
+                if (iPath != null && aNode is QuanoLix.AlfaDiagramRectObj aRectObj) {
                     aRectObj.ImagePath= iPath;
                 }
 
-                if (aNode is QuanoLix.TorlafenDiagramPool aPool) {
+                if (aNode is QuanoLix.AlfaDiagramPool aPool) {
                     UpdatePool(aPool, dn.Pool);
                 }
             }
         }
 
-        public void UpdatePool(QuanoLix.TorlafenDiagramPool aPool, MibeNor.Model.Response.TorlafenControlModels.Diagram.DPool dp) {
+        public void UpdatePool(QuanoLix.AlfaDiagramPool aPool, MibeNor.Model.Response.AlfaControlModels.Diagram.DPool dp) {
             aPool.Text= dp.Caption ?? "";
             if(dp.TitleColor != null) {
                 aPool.TitleColor= System.Drawing.ColorTranslator.FromHtml(dp.TitleColor);
@@ -977,8 +977,8 @@ namespace PrideRen.PresentationEventHandlers {
             aPool.Columns.Clear();
             if (dp.Columns != null) {
                 for (int i= 0; i < dp.Columns.Count; i++) {
-                    MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoolColumn jColumn= dp.Columns[i];
-                    QuanoLix.TorlafenDiagramTableColumn aColumn= new QuanoLix.TorlafenDiagramTableColumn();
+                    MibeNor.Model.Response.AlfaControlModels.Diagram.DPoolColumn jColumn= dp.Columns[i];
+                    QuanoLix.AlfaDiagramTableColumn aColumn= new QuanoLix.AlfaDiagramTableColumn();
                     if(jColumn.Caption != null) {
                         aColumn.Text= jColumn.Caption;
                     }
@@ -992,24 +992,24 @@ namespace PrideRen.PresentationEventHandlers {
                 }
             }
         }
-        public void UpdateNodeLayout(QuanoLix.TorlafenDiagramObject anObj, MibeNor.Model.Response.TorlafenControlModels.Diagram.DNode dn) {
-            if(anObj is QuanoLix.TorlafenDiagramNodeBase aNode) {
+        public void UpdateNodeLayout(QuanoLix.AlfaDiagramObject anObj, MibeNor.Model.Response.AlfaControlModels.Diagram.DNode dn) {
+            if(anObj is QuanoLix.AlfaDiagramNodeBase aNode) {
                 if (dn.Rect != null) {
                     aNode.Box= GetLogRect(dn.Rect);
                 }
             }
         }
-        public void UpdateEdge(QuanoLix.TorlafenDiagramLink aLink, MibeNor.Model.Response.TorlafenControlModels.Diagram.DEdge de) {
+        public void UpdateEdge(QuanoLix.AlfaDiagramLink aLink, MibeNor.Model.Response.AlfaControlModels.Diagram.DEdge de) {
             if (de.OT == null) {
                 return;
             }
             if (de.MF.HasValue) {
                 // MF is written back as raw state flags. It must use the same bit values that
                 // GetObjectFlags sends out.
-                aLink.StateFlags= (QuanoLix.TorlafenDiagramObjectState)de.MF.Value;
+                aLink.StateFlags= (QuanoLix.AlfaDiagramObjectState)de.MF.Value;
             }
             if (de.PF.HasValue) {
-                aLink.PersistentFlags= (QuanoLix.TorlafenDiagramObjectPersistentState)de.PF.Value;
+                aLink.PersistentFlags= (QuanoLix.AlfaDiagramObjectPersistentState)de.PF.Value;
             }
             if (de.Ref != null) {
                 aLink.ObjRef.Set(de.Ref);
@@ -1021,7 +1021,7 @@ namespace PrideRen.PresentationEventHandlers {
                 aLink.HiddenByUser= de.HU.Value;
             }
             UpdateEdgeLayout(aLink, de);
-            if(aLink is QuanoLix.TorlafenDiagramUserLink dULink) {
+            if(aLink is QuanoLix.AlfaDiagramUserLink dULink) {
                 if(de.Source != null && de.Source != dULink.Source) {
                     dULink.Source= de.Source;
                 }
@@ -1031,7 +1031,7 @@ namespace PrideRen.PresentationEventHandlers {
             }
             UpdateBasicStyle(aLink, de.BasicStyle);
         }
-        public void UpdateEdgeLayout(QuanoLix.TorlafenDiagramLink aLink, MibeNor.Model.Response.TorlafenControlModels.Diagram.DEdge de) {
+        public void UpdateEdgeLayout(QuanoLix.AlfaDiagramLink aLink, MibeNor.Model.Response.AlfaControlModels.Diagram.DEdge de) {
             // The point list is rebuilt from scratch: the start port location, the designer bends,
             // then the end port location. A missing port drops that end point instead of keeping
             // the old one.
@@ -1051,9 +1051,9 @@ namespace PrideRen.PresentationEventHandlers {
             }
         }
 
-        public void UpdatePort(QuanoLix.TorlafenDiagramPort aPort, MibeNor.Model.Response.TorlafenControlModels.Diagram.DPort dp) {
+        public void UpdatePort(QuanoLix.AlfaDiagramPort aPort, MibeNor.Model.Response.AlfaControlModels.Diagram.DPort dp) {
             if (dp.Location != null) {
-                QuanoLix.TorlafenDPoint aPortPoint= GetLogPoint(dp.Location);
+                QuanoLix.AlfaDPoint aPortPoint= GetLogPoint(dp.Location);
                 aPort.Location= aPortPoint;
             }
             if (dp.LocParam != null) {
@@ -1061,18 +1061,18 @@ namespace PrideRen.PresentationEventHandlers {
             }
         }
 
-        private void UpdateNodeStyle(QuanoLix.TorlafenDiagramNodeShape aNode, MibeNor.Model.Response.TorlafenControlModels.Diagram.DNodeStyle style) {
+        private void UpdateNodeStyle(QuanoLix.AlfaDiagramNodeShape aNode, MibeNor.Model.Response.AlfaControlModels.Diagram.DNodeStyle style) {
             if (style == null) {
                 return;
             }
             if (style.BoxForm != null) {
                 // The designer value is truncated to a byte before it is cast, so only the low 8
                 // bits of the box form survive.
-                QuanoLix.TorlafenDiagramBoxForm boxForm= (QuanoLix.TorlafenDiagramBoxForm)(byte)style.BoxForm;
-                aNode.BoxRounded= (boxForm & QuanoLix.TorlafenDiagramBoxForm.Rounded) != 0;
-                aNode.BoxDoubleBorder= (boxForm & QuanoLix.TorlafenDiagramBoxForm.DoubleBorder) != 0;
-                aNode.BoxNonRectangular= (boxForm & QuanoLix.TorlafenDiagramBoxForm.NonRectangular) != 0;
-                aNode.BoxContentPlaceholder= (boxForm & QuanoLix.TorlafenDiagramBoxForm.ContentPlaceholder) != 0;
+                QuanoLix.AlfaDiagramBoxForm boxForm= (QuanoLix.AlfaDiagramBoxForm)(byte)style.BoxForm;
+                aNode.BoxRounded= (boxForm & QuanoLix.AlfaDiagramBoxForm.Rounded) != 0;
+                aNode.BoxDoubleBorder= (boxForm & QuanoLix.AlfaDiagramBoxForm.DoubleBorder) != 0;
+                aNode.BoxNonRectangular= (boxForm & QuanoLix.AlfaDiagramBoxForm.NonRectangular) != 0;
+                aNode.BoxContentPlaceholder= (boxForm & QuanoLix.AlfaDiagramBoxForm.ContentPlaceholder) != 0;
             }
             if(style.RoundSize != null) {
                 // Reverses the halving in GetNodeStyle. 10 px gives floor(10 * 2 / 4) = 5 mm.
@@ -1086,7 +1086,7 @@ namespace PrideRen.PresentationEventHandlers {
             }
         }
 
-        private void UpdatePolygonalNodeStyle(QuanoLix.TorlafenDiagramPolygonalShape anObj, MibeNor.Model.Response.TorlafenControlModels.Diagram.DNodeStyle style) {
+        private void UpdatePolygonalNodeStyle(QuanoLix.AlfaDiagramPolygonalShape anObj, MibeNor.Model.Response.AlfaControlModels.Diagram.DNodeStyle style) {
             if (style == null) {
                 return;
             }
@@ -1094,10 +1094,10 @@ namespace PrideRen.PresentationEventHandlers {
                 anObj.ArrowLength= GetLogValue((double)style.ArrowLen);
             }
             if(style.EdgeDir != null) {
-                anObj.Edge= (QuanoLix.TorlafenEdgeDirection)(byte)style.EdgeDir;
+                anObj.Edge= (QuanoLix.AlfaEdgeDirection)(byte)style.EdgeDir;
             }
         }
-        private void UpdateBasicStyle(QuanoLix.TorlafenDiagramObject anObj, MibeNor.Model.Response.TorlafenControlModels.Diagram.DBasicStyle style) {
+        private void UpdateBasicStyle(QuanoLix.AlfaDiagramObject anObj, MibeNor.Model.Response.AlfaControlModels.Diagram.DBasicStyle style) {
             if(style == null) {
                 return;
             }
@@ -1108,7 +1108,7 @@ namespace PrideRen.PresentationEventHandlers {
             UpdateTextAttributes(anObj.TextAttr, style.TAttr);
             UpdateBrush(anObj.Shape, style.Brush);
         }
-        private void UpdatePenAttributes(QuanoLix.PenAttributes penAttr, MibeNor.Model.Response.TorlafenControlModels.Diagram.DPenAttributes dAttr) {
+        private void UpdatePenAttributes(QuanoLix.PenAttributes penAttr, MibeNor.Model.Response.AlfaControlModels.Diagram.DPenAttributes dAttr) {
             if(dAttr == null) {
                 return;
             }
@@ -1122,7 +1122,7 @@ namespace PrideRen.PresentationEventHandlers {
                 penAttr.Style= (System.Drawing.Drawing2D.DashStyle)dAttr.Style;
             }
         }
-        private void UpdateTextAttributes(QuanoLix.TextAttributes tAttr, MibeNor.Model.Response.TorlafenControlModels.Diagram.DTextAttributes dAttr) {
+        private void UpdateTextAttributes(QuanoLix.TextAttributes tAttr, MibeNor.Model.Response.AlfaControlModels.Diagram.DTextAttributes dAttr) {
             if(dAttr == null) {
                 return;
             }
@@ -1137,7 +1137,7 @@ namespace PrideRen.PresentationEventHandlers {
             if(dAttr.Color != null) {
                 // A text color that cannot be parsed leaves the current color in place.
                 try {
-                    tAttr.Color= TorlafenCore.TorlafenColorTranslator.FromHtml(dAttr.Color);
+                    tAttr.Color= AlfaCore.AlfaColorTranslator.FromHtml(dAttr.Color);
                 }
                 catch {
 
@@ -1156,7 +1156,7 @@ namespace PrideRen.PresentationEventHandlers {
                 tAttr.WordWrap= (bool)dAttr.WordWrap;
             }
         }
-        private void UpdateBrush(QuanoLix.TorlafenDiagramObjectShape aShape, MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush dBrush) {
+        private void UpdateBrush(QuanoLix.AlfaDiagramObjectShape aShape, MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush dBrush) {
             if(dBrush == null) {
                 return;
             }
@@ -1173,7 +1173,7 @@ namespace PrideRen.PresentationEventHandlers {
                     if(dBrush.MC != null) {
                         // A color that cannot be parsed is ignored and the previous color is kept.
                         try  {
-                            aShape.BackColor= TorlafenCore.TorlafenColorTranslator.FromHtml(dBrush.MC);
+                            aShape.BackColor= AlfaCore.AlfaColorTranslator.FromHtml(dBrush.MC);
                         }
                         catch {
 
@@ -1185,7 +1185,7 @@ namespace PrideRen.PresentationEventHandlers {
                     QuanoLix.DiagramShapeBackBrushDef brush= aShape.BackBrushDef;
                     if(dBrush.SC != null) {
                         try {
-                            brush.StartColor= TorlafenCore.TorlafenColorTranslator.FromHtml(dBrush.SC);
+                            brush.StartColor= AlfaCore.AlfaColorTranslator.FromHtml(dBrush.SC);
                         }
                         catch {
 
@@ -1193,7 +1193,7 @@ namespace PrideRen.PresentationEventHandlers {
                     }
                     if(dBrush.MC != null) {
                         try {
-                            brush.MiddleColor= TorlafenCore.TorlafenColorTranslator.FromHtml(dBrush.MC);
+                            brush.MiddleColor= AlfaCore.AlfaColorTranslator.FromHtml(dBrush.MC);
                         }
                         catch {
 
@@ -1201,7 +1201,7 @@ namespace PrideRen.PresentationEventHandlers {
                     }
                     if(dBrush.EC != null) {
                         try {
-                            brush.EndColor= TorlafenCore.TorlafenColorTranslator.FromHtml(dBrush.EC);
+                            brush.EndColor= AlfaCore.AlfaColorTranslator.FromHtml(dBrush.EC);
                         }
                         catch {
 
@@ -1216,9 +1216,9 @@ namespace PrideRen.PresentationEventHandlers {
             }
         }
 
-        public MibeNor.Model.Response.TorlafenControlModels.Diagram.DiagramSettings GetDesignerSettings(TorlafenCore.TorlafenInstance anInst) {
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DiagramSettings settings= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DiagramSettings();
-            TorlafenCore.ITorlafenContext context= this.ms.Context;
+        public MibeNor.Model.Response.AlfaControlModels.Diagram.DiagramSettings GetDesignerSettings(AlfaCore.AlfaInstance anInst) {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DiagramSettings settings= new MibeNor.Model.Response.AlfaControlModels.Diagram.DiagramSettings();
+            AlfaCore.IAlfaContext context= this.ms.Context;
             // Integer settings return Int32.MinValue when they have no value, and such settings
             // are left null in the result.
             settings.DrawGrid= context.GetBoolValue(anInst, "DrawGrid");
@@ -1258,9 +1258,9 @@ namespace PrideRen.PresentationEventHandlers {
             return settings;
         }
 
-        public MibeNor.Model.Response.TorlafenControlModels.Diagram.DTextAttributes GetTextAttributes(TorlafenCore.TorlafenInstance anInst) {
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DTextAttributes tAttr= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DTextAttributes();
-            TorlafenCore.ITorlafenContext anCont= this.ms.Context;
+        public MibeNor.Model.Response.AlfaControlModels.Diagram.DTextAttributes GetTextAttributes(AlfaCore.AlfaInstance anInst) {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DTextAttributes tAttr= new MibeNor.Model.Response.AlfaControlModels.Diagram.DTextAttributes();
+            AlfaCore.IAlfaContext anCont= this.ms.Context;
             int size= anCont.GetIntValue(anInst, "Size");
             // A size of zero or less counts as unset.
             if(size != Int32.MinValue && size > 0) {
@@ -1313,11 +1313,11 @@ namespace PrideRen.PresentationEventHandlers {
             }
             return tAttr;
         }
-        public MibeNor.Model.Response.TorlafenControlModels.Diagram.DPool GetPoolSettings(TorlafenCore.TorlafenInstance anInst) {
-            TorlafenCore.ITorlafenContext anCont= this.ms.Context;
+        public MibeNor.Model.Response.AlfaControlModels.Diagram.DPool GetPoolSettings(AlfaCore.AlfaInstance anInst) {
+            AlfaCore.IAlfaContext anCont= this.ms.Context;
             // Starts from the designer pool defaults and overrides only the values configured on
             // the instance.
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DPool pSet= MibeNor.Model.Response.TorlafenControlModels.Diagram.DPool.Default;
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DPool pSet= MibeNor.Model.Response.AlfaControlModels.Diagram.DPool.Default;
             string str= anCont.GetStrValue(anInst, "HeaderPosition");
             if(!str.IsEmptyOrNull()) {
                 pSet.TitlePosition= str;
@@ -1333,13 +1333,13 @@ namespace PrideRen.PresentationEventHandlers {
             return pSet;
         }
 
-        public MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush GetDBrush(TorlafenCore.TorlafenInstance anInst) {
-            MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush result= new MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush();
-            string val= ((TorlafenCore.ITorlafenContext)ms.Context).GetStrValue(anInst, "Value");
+        public MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush GetDBrush(AlfaCore.AlfaInstance anInst) {
+            MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush result= new MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush();
+            string val= ((AlfaCore.IAlfaContext)ms.Context).GetStrValue(anInst, "Value");
             // A missing value gives an empty brush. Otherwise the result is whatever the stored
             // JSON deserializes to.
             if (val != null) {
-                result= QuanoLix.JsonUtils.DeserializeObject<MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush>(val, false);
+                result= QuanoLix.JsonUtils.DeserializeObject<MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush>(val, false);
             }
             return result;
         }
@@ -1348,7 +1348,7 @@ namespace PrideRen.PresentationEventHandlers {
         /// Converts the grid and smoothing values to model units in place. Call it once only,
         /// because a second call divides again.
         /// </summary>
-        public void ToLogValues(MibeNor.Model.Response.TorlafenControlModels.Diagram.DiagramSettings settings) {
+        public void ToLogValues(MibeNor.Model.Response.AlfaControlModels.Diagram.DiagramSettings settings) {
             if(settings == null) {
                 return;
             }
@@ -1360,26 +1360,26 @@ namespace PrideRen.PresentationEventHandlers {
             }
         }
 
-        private QuanoLix.TorlafenDPoint GetLogPoint(MibeNor.Model.Response.TorlafenControlModels.Diagram.DPoint aPoint) {
+        private QuanoLix.AlfaDPoint GetLogPoint(MibeNor.Model.Response.AlfaControlModels.Diagram.DPoint aPoint) {
             if(bPixelUnits) {
-                return new QuanoLix.TorlafenDPoint(aPoint.X, aPoint.Y);
+                return new QuanoLix.AlfaDPoint(aPoint.X, aPoint.Y);
             }
             else {
                 // Model coordinates are floored, so x = 43 px becomes 10 mm. Sending it back out
                 // gives 40 px, which snaps the point to the 4 px grid.
-                return new QuanoLix.TorlafenDPoint(Math.Floor(aPoint.X / this.pxmm), Math.Floor(aPoint.Y / this.pxmm));
+                return new QuanoLix.AlfaDPoint(Math.Floor(aPoint.X / this.pxmm), Math.Floor(aPoint.Y / this.pxmm));
             }
         }
 
-        private QuanoLix.TorlafenDRect GetLogRect(MibeNor.Model.Response.TorlafenControlModels.Diagram.DRect aRect) {
+        private QuanoLix.AlfaDRect GetLogRect(MibeNor.Model.Response.AlfaControlModels.Diagram.DRect aRect) {
             if (bPixelUnits) {
-                return new QuanoLix.TorlafenDRect(aRect.X, aRect.Y, aRect.Width, aRect.Height);
+                return new QuanoLix.AlfaDRect(aRect.X, aRect.Y, aRect.Width, aRect.Height);
             }
             else {
                 // Each of the four values is floored on its own. A rect at 43,43 px sized 81x81 px
                 // becomes 10,10 mm sized 20x20 mm, so position and size can both shrink by up to 3
                 // px.
-                return new QuanoLix.TorlafenDRect(Math.Floor(aRect.X / this.pxmm), Math.Floor(aRect.Y / this.pxmm), Math.Floor(aRect.Width / this.pxmm), Math.Floor(aRect.Height / this.pxmm));
+                return new QuanoLix.AlfaDRect(Math.Floor(aRect.X / this.pxmm), Math.Floor(aRect.Y / this.pxmm), Math.Floor(aRect.Width / this.pxmm), Math.Floor(aRect.Height / this.pxmm));
             }
         }
         /// <summary>

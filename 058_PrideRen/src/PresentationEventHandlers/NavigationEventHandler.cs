@@ -5,7 +5,7 @@ using QuanoLix.Report;
 using QuanoLix.Report.DataMiner;
 using QuanoLix.Utilities;
 using QuanoLix.VcsInterfaces;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor.Model.Metadata;
 using MibeNor.Model.Response;
 using PrideRen.PresentationEventHandlers;
@@ -13,14 +13,14 @@ using PrideRen.NextGen;
 
 namespace PrideRen.PresentationEventHandlers
 {
-    internal partial class NavigationEventHandler : TorlafenPresentationHandler
+    internal partial class NavigationEventHandler : AlfaPresentationHandler
     {
         /// <summary>
         /// Only a true flag with a non-empty Query lets HandleEvent go on; any other result clears
         /// e.UrlQuery.
         /// </summary>
         internal record HandlingResult(bool CanContinueProcessing, string? Query);
-        public NavigationEventHandler(TorlafenPresentationManager? aMngr) : base(aMngr, null)
+        public NavigationEventHandler(AlfaPresentationManager? aMngr) : base(aMngr, null)
         {
         }
 
@@ -51,7 +51,7 @@ namespace PrideRen.PresentationEventHandlers
             // The link is parsed back into an operation. Only a link that names an operation
             // produces a pending event, and that event takes its view name from the parsed
             // operation.
-            TorlafenHtmlOperation nextOp = new TorlafenHtmlOperation();
+            AlfaHtmlOperation nextOp = new AlfaHtmlOperation();
             nextOp.Parse(e.UrlQuery, ModelSource);
             if (nextOp.Type != IxleLix.None)
             {
@@ -79,18 +79,18 @@ namespace PrideRen.PresentationEventHandlers
                     // This becomes true only for a global search whose reference is neither a
                     // report nor a bookmark.
                     bool isGlobalSearch = false;
-                    TorlafenReference aRef = new TorlafenReference((string)e.Arg);
+                    AlfaReference aRef = new AlfaReference((string)e.Arg);
                     if (IsGlobalSearchEvent(e))
                     {
                         //Is Report
-                        if (TorlafenReportBase.IsReportReference(ModelSource, aRef))
+                        if (AlfaReportBase.IsReportReference(ModelSource, aRef))
                         {
-                            TorlafenPresentationObject ao = DefaultPresentationObject.Create(ms, "");
-                            CustomReportExecutor.SetupNavigateReportEvent(e, ao, "g_search", aRef, TorlafenReference.Empty);
+                            AlfaPresentationObject ao = DefaultPresentationObject.Create(ms, "");
+                            CustomReportExecutor.SetupNavigateReportEvent(e, ao, "g_search", aRef, AlfaReference.Empty);
                         }
                         else if (AppBookMarkManager.IsBookmarkReference(ModelSource, aRef)) //bookmark
                         {
-                            TorlafenActionInfo actionInfo = new TorlafenActionInfo(string.Empty, ButtonOperation.View);
+                            AlfaActionInfo actionInfo = new AlfaActionInfo(string.Empty, ButtonOperation.View);
                             actionInfo.Reference = aRef;
                             // The view string resolves to "GraphicView:BMK_DGRM_Navigation".
                             actionInfo.View = $"GraphicView:{"BMK_DGRM_Navigation"}";
@@ -218,7 +218,7 @@ namespace PrideRen.PresentationEventHandlers
                         string st = "";
                         // Globals are saved only when the sender is a data workbench view.
                         // Otherwise the link carries an empty string.
-                        if (e.Sender is TorlafenPresentationBusinessGraphics fromBusinessView && fromBusinessView.View.IsDataWorkbench)
+                        if (e.Sender is AlfaPresentationBusinessGraphics fromBusinessView && fromBusinessView.View.IsDataWorkbench)
                         {
                             st = app.SaveGlobals(fromBusinessView.View);
                         }
@@ -261,7 +261,7 @@ namespace PrideRen.PresentationEventHandlers
                 try
                 {
                     e.SubType = ButtonOperation.View;
-                    e.ActionInfo.View = TorlafenViewType.DataWorkbench.ToString()
+                    e.ActionInfo.View = AlfaViewType.DataWorkbench.ToString()
                         + ":" + e.ActionInfo.Button.DataWorkbenchName;
                 }
                 catch (Exception)
@@ -286,7 +286,7 @@ namespace PrideRen.PresentationEventHandlers
                 if (e.EventMessage != null)
                 {
                     // An error reported by the open-document check is raised rather than shown.
-                    throw new TorlafenSolutionException(e.EventMessage.Message);
+                    throw new AlfaSolutionException(e.EventMessage.Message);
                 }
                 e.NavigationTarget = NavigationTargetOptions.NewTab;
                 #region OpenDocument
@@ -339,7 +339,7 @@ namespace PrideRen.PresentationEventHandlers
 
             // When a data set is present, the choice goes to a selector form instead of a link,
             // and the event ends as None.
-            if (!TorlafenDataSet.IsNullOrEmpty(e.ActionInfo.DataSet))
+            if (!AlfaDataSet.IsNullOrEmpty(e.ActionInfo.DataSet))
             {
                 CreateNavigationSelectorForm(e);
                 e.Type = PresentationEventType.None;
@@ -347,7 +347,7 @@ namespace PrideRen.PresentationEventHandlers
             }
 
             // From here on, ActionInfo.Reference must be non-null.
-            TorlafenClass? targetClass = ModelSource.FindClassById(e.ActionInfo.Reference!.ClassId);
+            AlfaClass? targetClass = ModelSource.FindClassById(e.ActionInfo.Reference!.ClassId);
             // A bookmark-class target opens as the view "Bookmark:<reference>", and its link
             // carries no saved globals.
             if (targetClass != null && targetClass.Name!.Equals(AppBookMark.BookmarkClass))
@@ -361,33 +361,33 @@ namespace PrideRen.PresentationEventHandlers
 
             if (!string.IsNullOrEmpty(e.ActionInfo.View))
             {
-                TorlafenReference? aRef = e.ActionInfo.Reference;
+                AlfaReference? aRef = e.ActionInfo.Reference;
 
                 if (e.ActionInfo?.Operation == ButtonOperation.StartNavigateWithNewChatBotCategory
                     && e.Sender is PrideRen.ChatBot.ChatBotClient chatBotClient)
                 {
                     aRef = PrideRen.ChatBot.ChatBotClient.GetReportBaseReference(e);
                 }
-                else if (targetClass != null && targetClass.Name!.Equals("TORLAFEN_REPORT")
+                else if (targetClass != null && targetClass.Name!.Equals("ALFA_REPORT")
                         && app.CurrentView != null && !e.ActionInfo.View.StartsWith("ObjectView:"))
                 {
-                    TorlafenReference curRef = app.CurrentView.BaseReference;
+                    AlfaReference curRef = app.CurrentView.BaseReference;
                     if (!aRef.Equals(curRef))
                     {
                         aRef = curRef;
                     }
                     else
                     {
-                        aRef = TorlafenReference.Empty;
+                        aRef = AlfaReference.Empty;
                     }
                 }
                 // In a global search, report references are cleared and other references are kept
                 // as given. The adjustments made to aRef above do not apply.
                 if (IsGlobalSearchEvent(e))
                 {
-                    if (TorlafenReportBase.IsReportReference(app.ModelSource, e.ActionInfo.Reference))
+                    if (AlfaReportBase.IsReportReference(app.ModelSource, e.ActionInfo.Reference))
                     {
-                        e.ActionInfo.Reference = TorlafenReference.Empty;
+                        e.ActionInfo.Reference = AlfaReference.Empty;
                     }
                 }
                 else
@@ -396,7 +396,7 @@ namespace PrideRen.PresentationEventHandlers
                 }
                 // An empty reference falls back to the current view's base reference. It stays
                 // null when there is no current view.
-                if (TorlafenReference.IsNullOrEmpty(e.ActionInfo.Reference))
+                if (AlfaReference.IsNullOrEmpty(e.ActionInfo.Reference))
                 {
                     e.ActionInfo.Reference = app.CurrentView?.BaseReference;
                 }
@@ -413,7 +413,7 @@ namespace PrideRen.PresentationEventHandlers
             #endregion
         }
 
-        private void MakeNavigateReferenceEvent(PresentationEvent ev, TorlafenReference aRef)
+        private void MakeNavigateReferenceEvent(PresentationEvent ev, AlfaReference aRef)
         {
             PrideRen.Model.ApplicationLinkFactory.MakeNavigateToReferenceEvent(ev, aRef, ModelSource);
             ev.Sender = manager.App;

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.Exceptions;
 using PrideRen.InplaceEditing;
 using MibeNor;
@@ -15,7 +15,7 @@ namespace PrideRen.PresentationEventHandlers
         private readonly IUserSessionModelSourceAccessor _msAccessor;
         private readonly PropertyRangeHelper _propertyRangeHelper;
 
-        private TorlafenModelSource ms => _msAccessor.UserModelSource;
+        private AlfaModelSource ms => _msAccessor.UserModelSource;
 
         public SelectionValidationHelper(IUserSessionModelSourceAccessor msAccessor, PropertyRangeHelper propertyRangeHelper)
         {
@@ -41,9 +41,9 @@ namespace PrideRen.PresentationEventHandlers
                 var classNames = selectableClasses.ToCommaString();
                 // A single selectable class equal to the document marker gets its own message; any
                 // other list is formatted into the generic class message.
-                message = classNames == "TORLAFEN_IDOCUMENT"
-                    ? Tr.Translate(TorlafenError.Action_InvalidSelection_IDocument)
-                    : string.Format(Tr.Translate(TorlafenError.Action_InvalidSelection_Class), classNames);
+                message = classNames == "ALFA_IDOCUMENT"
+                    ? Tr.Translate(AlfaError.Action_InvalidSelection_IDocument)
+                    : string.Format(Tr.Translate(AlfaError.Action_InvalidSelection_Class), classNames);
             }
             else
             {
@@ -67,22 +67,22 @@ namespace PrideRen.PresentationEventHandlers
         /// Validates the selection of the event, based on event actioninfo and a passed TorlafenRefArray
         /// returns true if passed, false if not passed validation
         /// </summary>
-        public bool ValidateSelection(PresentationEvent e, TorlafenRefArray aSelection, IPresentationObject sender)
+        public bool ValidateSelection(PresentationEvent e, AlfaRefArray aSelection, IPresentationObject sender)
         {
             // A view sender contributes the base reference of the clicked control; a dataset
             // sender contributes the action's row plus any additional rows still found in the
             // dataset.
-            var instanceRefsToApplySelection = new TorlafenRefArray();
+            var instanceRefsToApplySelection = new AlfaRefArray();
 
-            if (sender is TorlafenView aView)
+            if (sender is AlfaView aView)
             {
                 var control = aView.FindControlById(e.ButtonId);
-                if (!TorlafenReference.IsNullOrEmpty(control?.BaseReference))
+                if (!AlfaReference.IsNullOrEmpty(control?.BaseReference))
                 {
                     instanceRefsToApplySelection.Add(control?.BaseReference!);
                 }
             }
-            else if (sender is TorlafenPresentationDataSet ds)
+            else if (sender is AlfaPresentationDataSet ds)
             {
                 var actionInfo = e.ActionInfo;
                 instanceRefsToApplySelection.Add(actionInfo.Reference!);
@@ -107,7 +107,7 @@ namespace PrideRen.PresentationEventHandlers
         /// Validates the selection of the event, based on event actioninfo and a passed TorlafenRefArray
         /// returns true if passed, false if not passed validation
         /// </summary>
-        public bool ValidateSelection(PresentationEvent e, TorlafenRefArray aSelection, IEnumerable<TorlafenReference> instanceRefsToApplySelection)
+        public bool ValidateSelection(PresentationEvent e, AlfaRefArray aSelection, IEnumerable<AlfaReference> instanceRefsToApplySelection)
         {
             // empty selection is valid and should apply filter in all cases
             // backend is supposed to not allow applying it to full dataset
@@ -145,9 +145,9 @@ namespace PrideRen.PresentationEventHandlers
         }
 
         private void ValidateByPropertyRestrictions(
-            TorlafenQueryProperty queryProperty,
-            TorlafenRefArray selection,
-            IEnumerable<TorlafenReference> instanceRefsToApplySelection)
+            AlfaQueryProperty queryProperty,
+            AlfaRefArray selection,
+            IEnumerable<AlfaReference> instanceRefsToApplySelection)
         {
             ArgumentNullException.ThrowIfNull(queryProperty, nameof(queryProperty));
             ArgumentNullException.ThrowIfNull(selection, nameof(selection));
@@ -173,7 +173,7 @@ namespace PrideRen.PresentationEventHandlers
                 return;
             }
 
-            var isReferenceSelection = TorlafenProperty.IsRerefenceKindPropertyType(property.Type);
+            var isReferenceSelection = AlfaProperty.IsRerefenceKindPropertyType(property.Type);
             if (!isReferenceSelection)
             {
                 return;
@@ -190,7 +190,7 @@ namespace PrideRen.PresentationEventHandlers
         /// Selection fails only if at least one reference fails and none passes; a mixed selection
         /// passes, and empty or unknown references count as neither.
         /// </summary>
-        private bool ValidateBySelectorSelectableClasses(TorlafenStrArray selectableClasses, TorlafenRefArray selection)
+        private bool ValidateBySelectorSelectableClasses(AlfaStrArray selectableClasses, AlfaRefArray selection)
         {
             var hasPassedValidation = false;
             var hasFailedValidation = false;
@@ -198,8 +198,8 @@ namespace PrideRen.PresentationEventHandlers
             for (var i = 0; i < selection.Count; i++)
             {
                 var passedValidation = false;
-                var reference = (TorlafenReference)selection[i]!;
-                if (TorlafenReference.IsNullOrEmpty(reference))
+                var reference = (AlfaReference)selection[i]!;
+                if (AlfaReference.IsNullOrEmpty(reference))
                 {
                     continue;
                 }
@@ -214,7 +214,7 @@ namespace PrideRen.PresentationEventHandlers
                     var selectableClassName = selectableClasses[j];
                     // The class name is parsed out of the entry before lookup, so an entry with a
                     // stereotype still matches on its class.
-                    var (className, _) = TorlafenClass.ParseClassName(selectableClasses[j]);
+                    var (className, _) = AlfaClass.ParseClassName(selectableClasses[j]);
                     var allowedClass = ms.FindClassByName(className);
 
                     if (allowedClass != null && reference.ClassId == allowedClass.Id)

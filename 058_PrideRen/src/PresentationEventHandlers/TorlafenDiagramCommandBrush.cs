@@ -1,5 +1,5 @@
 using QuanoLix;
-using MibeNor.Model.Response.TorlafenControlModels.Diagram;
+using MibeNor.Model.Response.AlfaControlModels.Diagram;
 using Newtonsoft.Json;
 
 namespace PrideRen.PresentationEventHandlers;
@@ -8,12 +8,12 @@ namespace PrideRen.PresentationEventHandlers;
 /// Records a new fill brush for the diagram; undo and redo only complete the step and leave the
 /// model unchanged.
 /// </summary>
-public class TorlafenDiagramCommandBrush : TorlafenDiagramCommandDiagram
+public class AlfaDiagramCommandBrush : AlfaDiagramCommandDiagram
 {
     private readonly DBrush nv;
 
-    public TorlafenDiagramCommandBrush(TorlafenDiagram aDiagram, DBrush aNewVal)
-        : base(aDiagram, TorlafenDiagramCommandType.DiagramAttributes)
+    public AlfaDiagramCommandBrush(AlfaDiagram aDiagram, DBrush aNewVal)
+        : base(aDiagram, AlfaDiagramCommandType.DiagramAttributes)
     {
         nv = aNewVal;
     }

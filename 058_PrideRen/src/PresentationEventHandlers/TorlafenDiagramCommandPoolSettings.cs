@@ -1,5 +1,5 @@
 using QuanoLix;
-using MibeNor.Model.Response.TorlafenControlModels.Diagram;
+using MibeNor.Model.Response.AlfaControlModels.Diagram;
 using Newtonsoft.Json;
 
 namespace PrideRen.PresentationEventHandlers;
@@ -8,12 +8,12 @@ namespace PrideRen.PresentationEventHandlers;
 /// Records new pool settings; undo and redo only complete the step, so the pool is not changed back
 /// here.
 /// </summary>
-public class TorlafenDiagramCommandPoolSettings : TorlafenDiagramCommandDiagram
+public class AlfaDiagramCommandPoolSettings : AlfaDiagramCommandDiagram
 {
     private readonly DPool nv;
 
-    public TorlafenDiagramCommandPoolSettings(TorlafenDiagram aDiagram, DPool aNewVal)
-        : base(aDiagram, TorlafenDiagramCommandType.DiagramAttributes)
+    public AlfaDiagramCommandPoolSettings(AlfaDiagram aDiagram, DPool aNewVal)
+        : base(aDiagram, AlfaDiagramCommandType.DiagramAttributes)
     {
         nv = aNewVal;
     }

@@ -6,15 +6,15 @@ namespace PrideRen.PresentationEventHandlers;
 /// Swaps an object's state between the old and new values through the converter; both values are
 /// untyped and are passed on to the converter as they are.
 /// </summary>
-public class TorlafenDiagramCommandSet : TorlafenDiagramCommandObjectModify
+public class AlfaDiagramCommandSet : AlfaDiagramCommandObjectModify
 {
     private readonly object ov;
     private readonly object nv;
     private readonly DiagramDesignerObjectConverter dc;
 
-    public TorlafenDiagramCommandSet(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, object anOldVal, object aNewVal,
+    public AlfaDiagramCommandSet(AlfaDiagram aDiagram, AlfaDiagramObject anObject, object anOldVal, object aNewVal,
         DiagramDesignerObjectConverter aDC)
-        : base(aDiagram, anObject, TorlafenDiagramCommandType.ObjectModify)
+        : base(aDiagram, anObject, AlfaDiagramCommandType.ObjectModify)
     {
         ov = anOldVal;
         nv = aNewVal;

@@ -1,5 +1,5 @@
 using QuanoLix;
-using MibeNor.Model.Response.TorlafenControlModels.Diagram;
+using MibeNor.Model.Response.AlfaControlModels.Diagram;
 
 namespace PrideRen.PresentationEventHandlers;
 
@@ -7,17 +7,17 @@ namespace PrideRen.PresentationEventHandlers;
 /// Swaps a single port's state between the old and new port values through the converter; the
 /// owning object is kept for the command record.
 /// </summary>
-public class TorlafenDiagramCommandSetPort : TorlafenDiagramCommandObjectModify
+public class AlfaDiagramCommandSetPort : AlfaDiagramCommandObjectModify
 {
     private readonly DPort ov;
     private readonly DPort nv;
-    private readonly TorlafenDiagramPort port;
+    private readonly AlfaDiagramPort port;
     private readonly DiagramDesignerObjectConverter dc;
 
-    public TorlafenDiagramCommandSetPort(TorlafenDiagram aDiagram, TorlafenDiagramObject anObject, TorlafenDiagramPort aPort,
+    public AlfaDiagramCommandSetPort(AlfaDiagram aDiagram, AlfaDiagramObject anObject, AlfaDiagramPort aPort,
         DPort anOldVal, DPort aNewVal,
         DiagramDesignerObjectConverter aDC)
-        : base(aDiagram, anObject, TorlafenDiagramCommandType.ObjectModify)
+        : base(aDiagram, anObject, AlfaDiagramCommandType.ObjectModify)
     {
         ov = anOldVal;
         nv = aNewVal;

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 using QuanoLix;
-using MibeNor.Model.Response.TorlafenControlModels.Diagram;
+using MibeNor.Model.Response.AlfaControlModels.Diagram;
 
 namespace PrideRen.PresentationEventHandlers;
 
@@ -9,13 +9,13 @@ namespace PrideRen.PresentationEventHandlers;
 /// Swaps the whole set of diagram-wide settings between the old and new values, so each undo or
 /// redo rewrites every attribute and the page format at once.
 /// </summary>
-public class TorlafenDiagramCommandSettings : TorlafenDiagramCommandDiagram
+public class AlfaDiagramCommandSettings : AlfaDiagramCommandDiagram
 {
     private readonly DiagramSettings ov;
     private readonly DiagramSettings nv;
 
-    public TorlafenDiagramCommandSettings(TorlafenDiagram aDiagram, DiagramSettings anOldVal, DiagramSettings aNewVal)
-        : base(aDiagram, TorlafenDiagramCommandType.DiagramAttributes)
+    public AlfaDiagramCommandSettings(AlfaDiagram aDiagram, DiagramSettings anOldVal, DiagramSettings aNewVal)
+        : base(aDiagram, AlfaDiagramCommandType.DiagramAttributes)
     {
         ov = anOldVal;
         nv = aNewVal;
@@ -48,9 +48,9 @@ public class TorlafenDiagramCommandSettings : TorlafenDiagramCommandDiagram
     /// Every missing setting falls back to a fixed default, so applying a partly filled settings
     /// object still overwrites all attributes instead of keeping their current values.
     /// </summary>
-    private void ApplyDesignerSettingsToDiagram(DiagramSettings settings, TorlafenDiagram aDiagram)
+    private void ApplyDesignerSettingsToDiagram(DiagramSettings settings, AlfaDiagram aDiagram)
     {
-        TorlafenDiagramAttributes attributes = aDiagram.Attributes;
+        AlfaDiagramAttributes attributes = aDiagram.Attributes;
 
         attributes.DrawGrid = settings.DrawGrid ?? false;
         attributes.GridX = settings.GridSize ?? 5;
@@ -64,16 +64,16 @@ public class TorlafenDiagramCommandSettings : TorlafenDiagramCommandDiagram
         attributes.WarnOnSemanticLayoutChanges = settings.WarnLayoutChanges ?? false;
         attributes.RescanOnLoad = settings.AutomaticallyRescan ?? false;
 
-        string defFormat = TorlafenDiagramFormat.DefaultFormatName;
-        Size defSize = TorlafenDiagramFormat.DefaultFormatSize;
+        string defFormat = AlfaDiagramFormat.DefaultFormatName;
+        Size defSize = AlfaDiagramFormat.DefaultFormatSize;
 
         aDiagram.Format = settings.Format ?? defFormat;
         aDiagram.Landscape = settings.Landscape ?? false;
         // The unit is reset to millimetres first, so a missing or unparsable unit ends as
         // millimetres rather than keeping the previous unit.
-        aDiagram.FormatSizeUnit = TorlafenDiagramFormatSizeUnit.Millimeter;
+        aDiagram.FormatSizeUnit = AlfaDiagramFormatSizeUnit.Millimeter;
         if (settings.DiagramSizeUnit != null)
-            if (Enum.TryParse(settings.DiagramSizeUnit.ToString(), out TorlafenDiagramFormatSizeUnit unit))
+            if (Enum.TryParse(settings.DiagramSizeUnit.ToString(), out AlfaDiagramFormatSizeUnit unit))
                 aDiagram.FormatSizeUnit = unit;
 
         // A missing width or height takes the default format's size, even when a format name is

@@ -1,5 +1,5 @@
 using QuanoLix;
-using MibeNor.Model.Response.TorlafenControlModels.Diagram;
+using MibeNor.Model.Response.AlfaControlModels.Diagram;
 using Newtonsoft.Json;
 
 namespace PrideRen.PresentationEventHandlers;
@@ -8,13 +8,13 @@ namespace PrideRen.PresentationEventHandlers;
 /// Records a new text-attribute value for the diagram; undo and redo change no model state here and
 /// only complete the step through the base class.
 /// </summary>
-public class TorlafenDiagramCommandTextAttributes : TorlafenDiagramCommandDiagram
+public class AlfaDiagramCommandTextAttributes : AlfaDiagramCommandDiagram
 {
     private readonly DTextAttributes ov;
     private readonly DTextAttributes nv;
 
-    public TorlafenDiagramCommandTextAttributes(TorlafenDiagram aDiagram, DTextAttributes aNewVal)
-        : base(aDiagram, TorlafenDiagramCommandType.DiagramAttributes)
+    public AlfaDiagramCommandTextAttributes(AlfaDiagram aDiagram, DTextAttributes aNewVal)
+        : base(aDiagram, AlfaDiagramCommandType.DiagramAttributes)
     {
         nv = aNewVal;
     }

@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using Microsoft.Extensions.FileProviders;
 using System;
 
@@ -10,9 +10,9 @@ namespace PrideRen.PresentationEventHandlers
     /// Handles action buttons: an optional confirmation, then the semantic action and class
     /// operation, then either a rescan or a switch into the edit step of the base handler.
     /// </summary>
-    public class TorlafenPresentationHandlerAction : TorlafenPresentationHandlerEdit
+    public class AlfaPresentationHandlerAction : AlfaPresentationHandlerEdit
     {
-        public TorlafenPresentationHandlerAction(TorlafenPresentationManager aMngr) :
+        public AlfaPresentationHandlerAction(AlfaPresentationManager aMngr) :
             base(aMngr)
         {
         }
@@ -177,9 +177,9 @@ namespace PrideRen.PresentationEventHandlers
 
                 // The base comes from the presentation object. When that is empty and the sender
                 // is a data set, the data set's base is used instead.
-                var realBase = presObject?.BaseReference ?? TorlafenReference.Empty;
-                var sources = e.ActionInfo.Tag as TorlafenRefArray;
-                TorlafenPresentationDataSet pds = e.Sender as TorlafenPresentationDataSet;
+                var realBase = presObject?.BaseReference ?? AlfaReference.Empty;
+                var sources = e.ActionInfo.Tag as AlfaRefArray;
+                AlfaPresentationDataSet pds = e.Sender as AlfaPresentationDataSet;
                 if (pds != null)
                 {
                     // Sources passed in Tag take priority, and the data set selection is used only
@@ -211,7 +211,7 @@ namespace PrideRen.PresentationEventHandlers
                     // the next operation stays as it was.
                     if (e.ActionInfo.ClassOperation.View.IsDefined() && !string.IsNullOrWhiteSpace(e.ActionInfo.ClassName) && e.ActionInfo.ClassOperation.Type == ButtonOperation.Modeless)
                     {
-                        TorlafenClass myClass = ms.FindClassByName(e.ActionInfo.ClassName);
+                        AlfaClass myClass = ms.FindClassByName(e.ActionInfo.ClassName);
                         e.ActionInfo.Instance = ms.CreateTmpInstance(myClass);
                         e.ActionInfo.NextOperation = ButtonOperation.Edit;
                         e.ActionInfo.View = e.ActionInfo.ClassOperation.View;
@@ -230,9 +230,9 @@ namespace PrideRen.PresentationEventHandlers
             if (finalClassOpetation != null)
             {
 
-                var realBase = presObject?.BaseReference ?? TorlafenReference.Empty;
-                var sources = e.ActionInfo.Tag as TorlafenRefArray;
-                TorlafenPresentationDataSet pds = e.Sender as TorlafenPresentationDataSet;
+                var realBase = presObject?.BaseReference ?? AlfaReference.Empty;
+                var sources = e.ActionInfo.Tag as AlfaRefArray;
+                AlfaPresentationDataSet pds = e.Sender as AlfaPresentationDataSet;
                 if (pds != null)
                 {
                     if (sources == null || sources.Count == 0)

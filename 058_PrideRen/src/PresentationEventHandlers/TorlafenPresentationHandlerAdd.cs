@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor;
 using MibeNor.Model.Response;
@@ -20,14 +20,14 @@ namespace PrideRen.PresentationEventHandlers
     /// list live in fields because the selector and upload events arrive later on this same
     /// handler.
     /// </summary>
-    public class TorlafenPresentationHandlerAdd : TorlafenPresentationHandlerEdit
+    public class AlfaPresentationHandlerAdd : AlfaPresentationHandlerEdit
     {
         private IPresentationObject realSender;
         private FileUploadHandlingHelper uploadHelper;
 
         private readonly SelectionValidationHelper _selectionValidationHelper;
 
-        public TorlafenPresentationHandlerAdd(TorlafenPresentationManager aMngr,
+        public AlfaPresentationHandlerAdd(AlfaPresentationManager aMngr,
             SelectionValidationHelper selectionValidationHelper) :
             base(aMngr)
         {
@@ -185,7 +185,7 @@ namespace PrideRen.PresentationEventHandlers
                                 uploadHelper?.TerminateUploadingFiles(e);
                             }
 
-                            if (e.Arg is TorlafenRefArray ara && ara.Count > 0)
+                            if (e.Arg is AlfaRefArray ara && ara.Count > 0)
                             {
                                 CompleteSelection(ara);
                                 // Empty references are removed after completion. When none remain,
@@ -204,7 +204,7 @@ namespace PrideRen.PresentationEventHandlers
                                     e.ActionInfo.Tag = ara;
                                     // Only the first reference is written into views and
                                     // selector-based objects. A data set gets the whole array.
-                                    TorlafenReference sel = ara[0];
+                                    AlfaReference sel = ara[0];
                                     if (isSelectorClose)
                                     {
                                         // Validation runs only for a selector close. When it
@@ -219,7 +219,7 @@ namespace PrideRen.PresentationEventHandlers
                                             break;
                                         }
                                     }
-                                    TorlafenView v = realSender as TorlafenView;
+                                    AlfaView v = realSender as AlfaView;
                                     if (v != null)
                                     {
                                         v.SetEditSearchValue(e.ButtonId, sel);
@@ -230,7 +230,7 @@ namespace PrideRen.PresentationEventHandlers
                                         s.SetBaseReference(sel);
                                         e.NeedRescan = true;
                                     }
-                                    TorlafenPresentationDataSet ds = realSender as TorlafenPresentationDataSet;
+                                    AlfaPresentationDataSet ds = realSender as AlfaPresentationDataSet;
                                     if (ds != null)
                                     {
                                         ds.SetSelectorResult(e, ara);
@@ -270,24 +270,24 @@ namespace PrideRen.PresentationEventHandlers
                                             // The selection comes from the data set when it has
                                             // one. When it is empty, the sender's base is used as
                                             // the only item.
-                                            TorlafenRefArray selection = new TorlafenRefArray();
-                                            TorlafenPresentationDataSet pds = realSender as TorlafenPresentationDataSet;
+                                            AlfaRefArray selection = new AlfaRefArray();
+                                            AlfaPresentationDataSet pds = realSender as AlfaPresentationDataSet;
                                             if (pds != null)
                                             {
                                                 selection = pds.GetSelection();
                                             }
                                             if (selection.Count == 0)
                                             {
-                                                if (!TorlafenReference.IsNullOrEmpty(realSender?.BaseReference))
+                                                if (!AlfaReference.IsNullOrEmpty(realSender?.BaseReference))
                                                 {
-                                                    selection = new TorlafenRefArray(realSender?.BaseReference);
+                                                    selection = new AlfaRefArray(realSender?.BaseReference);
                                                 }
                                             }
                                             var coep = new ClassOperationStartInfo(e.ActionInfo.ClassOperationOwner,
                                                 finalClassOpetation)
                                             {
                                                 Base = realSender?.BaseReference, // base не как в Images / Attachment
-                                                Sources = e.ActionInfo.Tag as TorlafenRefArray,
+                                                Sources = e.ActionInfo.Tag as AlfaRefArray,
                                                 Selection = selection,
                                                 Instance = e.ActionInfo.Instance
                                             };
@@ -318,7 +318,7 @@ namespace PrideRen.PresentationEventHandlers
                                             }
                                             else if (e.ActionInfo.ClassOperation.View.IsDefined())
                                             {
-                                                TorlafenClass myClass =
+                                                AlfaClass myClass =
                                                     ms.FindClassByName(e.ActionInfo.ClassName);
                                                 e.ActionInfo.Instance = ms.CreateTmpInstance(myClass);
                                                 e.ActionInfo.NextOperation = ButtonOperation.Edit;
@@ -330,10 +330,10 @@ namespace PrideRen.PresentationEventHandlers
                                             EndTransaction(true, false);
                                             // Tag here holds the selected array written above, and
                                             // the cast throws when Tag holds any other type.
-                                            var refArray = (TorlafenRefArray)e.ActionInfo.Tag;
+                                            var refArray = (AlfaRefArray)e.ActionInfo.Tag;
                                             if (refArray != null)
                                             {
-                                                var handler = e.Sender as TorlafenPresentationObject;
+                                                var handler = e.Sender as AlfaPresentationObject;
                                                 if (handler != null)
                                                 {
                                                     handler.RescanIndicatorsFlexBaseObject(refArray);
@@ -375,7 +375,7 @@ namespace PrideRen.PresentationEventHandlers
                 case PresentationEventType.Message_Close:
                     {
                         // Explorer senders leave this message close to the base handler.
-                        if (e.Sender != null && e.Sender is TorlafenPresentationExplorer)
+                        if (e.Sender != null && e.Sender is AlfaPresentationExplorer)
                         {
                             base.HandleEvent(e);
                         }
@@ -395,10 +395,10 @@ namespace PrideRen.PresentationEventHandlers
                                     EndTransaction(confirmed, false);
                                     if (confirmed)
                                     {
-                                        TorlafenRefArray refArray = (TorlafenRefArray)e.ActionInfo.Tag;
+                                        AlfaRefArray refArray = (AlfaRefArray)e.ActionInfo.Tag;
                                         if (refArray != null)
                                         {
-                                            var handler = e.Sender as TorlafenPresentationObject;
+                                            var handler = e.Sender as AlfaPresentationObject;
                                             if (handler != null)
                                             {
                                                 handler.RescanIndicatorsFlexBaseObject(refArray);

@@ -1,7 +1,7 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.ContentAreaRepository;
+using AlfaCore;
+using AlfaCore.ContentAreaRepository;
 using MibeNor.Model.Response;
 using System;
 using System.Collections.Generic;
@@ -15,9 +15,9 @@ namespace PrideRen.PresentationEventHandlers
     /// Deletes bookmark folders together with their subfolders and bookmarks. The presentation
     /// object passed in is ignored, and null goes to the base.
     /// </summary>
-    public class TorlafenPresentationHandlerBookMarkDelete : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerBookMarkDelete : AlfaPresentationHandler
     {
-        public TorlafenPresentationHandlerBookMarkDelete(TorlafenPresentationManager aMngr, IPresentationObject anObj) :
+        public AlfaPresentationHandlerBookMarkDelete(AlfaPresentationManager aMngr, IPresentationObject anObj) :
             base(aMngr, null)
         {
         }
@@ -29,7 +29,7 @@ namespace PrideRen.PresentationEventHandlers
             {
                 case PresentationEventType.Start:
                     //Check selection
-                    var hset = new HashSet<TorlafenReference>();
+                    var hset = new HashSet<AlfaReference>();
                     string delMessage = string.Empty;
                     if (e.Sender is PageableDataSetBasedPO)
                     {
@@ -39,10 +39,10 @@ namespace PrideRen.PresentationEventHandlers
                         // several.
                         for (int i = 0; i < pageableDataSetBasedPO.DataSet.Count; i++)
                         {
-                            TorlafenDataSetRow dr = pageableDataSetBasedPO.DataSet.Rows[i];
+                            AlfaDataSetRow dr = pageableDataSetBasedPO.DataSet.Rows[i];
                             if (dr.HasChildren && dr.IsSelected)
                             {
-                                TorlafenDataSetRowArray child = new TorlafenDataSetRowArray();
+                                AlfaDataSetRowArray child = new AlfaDataSetRowArray();
                                 dr.GetAllChildRows(child);
                                 for (int j = 0; j < child.Count; j++)
                                 {
@@ -58,11 +58,11 @@ namespace PrideRen.PresentationEventHandlers
                         if (hset.Count > 1)
                         {
                             // The format gets the count and a line break as its two arguments.
-                            delMessage = string.Format(Tr.Translate(TorlafenUIControlTexts.DWBBookmarksMsgDeleteMultipleGroups.GetDescription()), hset.Count, "\r\n");
+                            delMessage = string.Format(Tr.Translate(AlfaUIControlTexts.DWBBookmarksMsgDeleteMultipleGroups.GetDescription()), hset.Count, "\r\n");
                         }
                         else
                         {
-                            delMessage = Tr.Translate(TorlafenUIControlTexts.DWBBookmarksMsgDeleteOnlyGroup.GetDescription());
+                            delMessage = Tr.Translate(AlfaUIControlTexts.DWBBookmarksMsgDeleteOnlyGroup.GetDescription());
                         }
                         e.Message = delMessage;
                     }
@@ -126,8 +126,8 @@ namespace PrideRen.PresentationEventHandlers
                         {
                             var realUser = ms.Context.GetCurrentUser().Reference;
                             StartTransactionIfAny(e);
-                            TorlafenRefArray arAll = new TorlafenRefArray();
-                            TorlafenRefArray arSelection = new TorlafenRefArray();
+                            AlfaRefArray arAll = new AlfaRefArray();
+                            AlfaRefArray arSelection = new AlfaRefArray();
                             if (e.Sender is PageableDataSetBasedPO)
                             {
                                 // Selected rows are deleted one by one before the folder
@@ -138,13 +138,13 @@ namespace PrideRen.PresentationEventHandlers
                                     ms.Context.DeleteInstance(arSelection[index]);
                                 }
                             }
-                            TorlafenReference delref = e.ActionInfo.Reference;
+                            AlfaReference delref = e.ActionInfo.Reference;
                             arAll.Add(delref);
-                            TorlafenSql sql = new TorlafenSql(AppBookMark.FolderClass, "REFSTR", "NAME");
+                            AlfaSql sql = new AlfaSql(AppBookMark.FolderClass, "REFSTR", "NAME");
                             // This finds the folder itself and the folders that directly belong to
                             // it. Deeper levels are not followed.
                             sql.Where = $"(OR REFSTR={delref.ToSqlString()} BELONGSTO = {delref.ToSqlString()})";
-                            TorlafenDataSet ds = ms.GetDataSet(sql);
+                            AlfaDataSet ds = ms.GetDataSet(sql);
 
                             for (var index = 0; index < ds.Count; index++)
                             {
@@ -152,7 +152,7 @@ namespace PrideRen.PresentationEventHandlers
                                 arAll.Add(row.Reference);
                             }
 
-                            sql = new TorlafenSql(AppBookMark.BookmarkClass, "REFSTR", "NAME");
+                            sql = new AlfaSql(AppBookMark.BookmarkClass, "REFSTR", "NAME");
                             // All bookmarks in the collected folders are added, so folders and
                             // bookmarks are deleted in a single loop.
                             sql.Where = $"(BELONGSTO IN {arAll.ToString_AQL()})";
@@ -165,7 +165,7 @@ namespace PrideRen.PresentationEventHandlers
 
                             for (int index = 0; index < arAll.Count; index++)
                             {
-                                TorlafenReference aRef = arAll[index];
+                                AlfaReference aRef = arAll[index];
                                 AppBookMark appBM = AppBookMarkManager.ReadBookmark(ms, aRef);
                                 if (appBM != null)
                                 {

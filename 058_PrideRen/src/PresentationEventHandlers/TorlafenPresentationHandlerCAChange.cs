@@ -5,9 +5,9 @@ using PrideRen.NextGen.PresentationModelFactories;
 using PrideRen.ContentArea;
 using MibeNor.Layout;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 using MibeNor.ResourceProviders;
-using TorlafenCore;
+using AlfaCore;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen.PresentationEventHandlers
@@ -16,10 +16,10 @@ namespace PrideRen.PresentationEventHandlers
 	/// Asks for confirmation before a content-area page change, then applies it only when the
 	/// answer is Yes.
 	/// </summary>
-	public class TorlafenPresentationHandlerCAChange : TorlafenPresentationHandler
+	public class AlfaPresentationHandlerCAChange : AlfaPresentationHandler
 	{
 		private readonly ContentAreaPresentationHelper _contentAreaPresentationHelper;
-		public TorlafenPresentationHandlerCAChange(TorlafenPresentationManager aMngr, IPresentationObject anObj)
+		public AlfaPresentationHandlerCAChange(AlfaPresentationManager aMngr, IPresentationObject anObj)
 			: base(aMngr, null)
 		{
 			_contentAreaPresentationHelper = aMngr.ModelSource.ServiceProvider.GetRequiredService<ContentAreaPresentationHelper>();
@@ -35,7 +35,7 @@ namespace PrideRen.PresentationEventHandlers
 				case PresentationEventType.Start:
 				{
 					string message = string.Empty;
-					TorlafenPresentationObject presentationObject = (TorlafenPresentationObject)e.Sender;
+					AlfaPresentationObject presentationObject = (AlfaPresentationObject)e.Sender;
 					if (presentationObject?.View != null && presentationObject.View.ObjectViewForContenArea != null)
 					{
 						// Define messages for each scenario
@@ -81,7 +81,7 @@ namespace PrideRen.PresentationEventHandlers
 					e.Arg = isYes;
 					if (isYes && e.Sender != null)
 					{
-						var presObject = (TorlafenPresentationObject)e.Sender;
+						var presObject = (AlfaPresentationObject)e.Sender;
 						var view = presObject.View;
 						if (view != null && view.ObjectViewForContenArea != null)
 						{
@@ -130,7 +130,7 @@ namespace PrideRen.PresentationEventHandlers
 									}
 								case ButtonOperation.RestorePage:
 									{
-										var tabName = TorlafenObjectView.GetPageName(view.ObjectViewForContenArea.GetSelectedTabButton());
+										var tabName = AlfaObjectView.GetPageName(view.ObjectViewForContenArea.GetSelectedTabButton());
 										view.ObjectViewForContenArea.RestoreOriginalPageDesign(tabName);
 										var selectedPages = view.ObjectViewForContenArea.TabRoot.MenuItems;
 										// After a restore no tab may be selected, so the first

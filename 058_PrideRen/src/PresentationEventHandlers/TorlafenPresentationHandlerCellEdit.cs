@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using MibeNor;
 using MibeNor.ResourceProviders;
@@ -13,11 +13,11 @@ namespace PrideRen.PresentationEventHandlers
 	/// <summary>
 	/// Saves edited table cells and chooses between a full rescan and a targeted UI update.
 	/// </summary>
-	public class TorlafenPresentationHandlerCellEdit : TorlafenPresentationHandlerEdit
+	public class AlfaPresentationHandlerCellEdit : AlfaPresentationHandlerEdit
 	{
-		TorlafenPresentationDataSet? _presDs;
+		AlfaPresentationDataSet? _presDs;
 
-		public TorlafenPresentationHandlerCellEdit(TorlafenPresentationManager aMngr)
+		public AlfaPresentationHandlerCellEdit(AlfaPresentationManager aMngr)
 			: base(aMngr)
 		{
 		}
@@ -39,7 +39,7 @@ namespace PrideRen.PresentationEventHandlers
 			switch (e.Type)
 			{
 				case PresentationEventType.Start:
-					_presDs = e.Sender as TorlafenPresentationDataSet;
+					_presDs = e.Sender as AlfaPresentationDataSet;
 					if (_presDs == null)
 					{
 						valid = false;
@@ -54,7 +54,7 @@ namespace PrideRen.PresentationEventHandlers
 						{
 							// Data-quality rules and indicators are rescanned only when the data
 							// set has a base object.
-							if (!TorlafenReference.IsNullOrEmpty(_presDs.BaseReference))
+							if (!AlfaReference.IsNullOrEmpty(_presDs.BaseReference))
 							{
 								_presDs.RescanDataQualityRulesBaseObject();
 								_presDs.RescanIndicatorsFlexBaseObject();

@@ -1,15 +1,15 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.PresentationEventHandlers
 {
     /// <summary>
     /// Handler of button with left click action
     /// </summary>
-    public class TorlafenPresentationHandlerClick : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerClick : AlfaPresentationHandler
     {
-        public TorlafenPresentationHandlerClick(TorlafenPresentationManager aMngr) : base(aMngr)
+        public AlfaPresentationHandlerClick(AlfaPresentationManager aMngr) : base(aMngr)
         {
         }
 

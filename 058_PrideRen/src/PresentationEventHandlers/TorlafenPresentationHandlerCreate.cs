@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System;
 
@@ -7,9 +7,9 @@ namespace PrideRen.PresentationEventHandlers
 	/// <summary>
 	/// Creates an instance, then either commits it at once or continues into editing.
 	/// </summary>
-	public class TorlafenPresentationHandlerCreate : TorlafenPresentationHandlerEdit
+	public class AlfaPresentationHandlerCreate : AlfaPresentationHandlerEdit
 	{
-		public TorlafenPresentationHandlerCreate(TorlafenPresentationManager aMngr)
+		public AlfaPresentationHandlerCreate(AlfaPresentationManager aMngr)
 			: base(aMngr)
 		{
 		}
@@ -28,7 +28,7 @@ namespace PrideRen.PresentationEventHandlers
 					throw new PrideRenException(Tr.Translate("ActionInfo has not been defined."));
 				if (e.ActionInfo.Instance == null)
 					throw new PrideRenException(Tr.Translate("Cannot create the instance."));
-				manager.WorkflowHandler.CompleteCreateInstance(e.ActionInfo.Instance, new TorlafenRefArray());
+				manager.WorkflowHandler.CompleteCreateInstance(e.ActionInfo.Instance, new AlfaRefArray());
 				// LEADLANGUAGE is written only for positive values, and zero leaves the instance
 				// default unchanged.
 				if (e.ActionInfo.LeadLanguage > 0)

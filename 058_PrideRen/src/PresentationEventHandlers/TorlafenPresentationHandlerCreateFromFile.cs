@@ -5,9 +5,9 @@ namespace PrideRen.PresentationEventHandlers
 	/// <summary>
 	/// Asks for a file first, then hands over to the create flow with the operation rewritten.
 	/// </summary>
-	public class TorlafenPresentationHandlerCreateFromFile : TorlafenPresentationHandlerCreate
+	public class AlfaPresentationHandlerCreateFromFile : AlfaPresentationHandlerCreate
 	{
-		public TorlafenPresentationHandlerCreateFromFile(TorlafenPresentationManager aMngr)
+		public AlfaPresentationHandlerCreateFromFile(AlfaPresentationManager aMngr)
 			: base(aMngr)
 		{
 		}

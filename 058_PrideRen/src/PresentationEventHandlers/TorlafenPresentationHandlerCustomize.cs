@@ -1,16 +1,16 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.PresentationEventHandlers
 {
 	/// <summary>
 	/// Opens the customization dialog on a temporary CntxCustomization instance.
 	/// </summary>
-	public class TorlafenPresentationHandlerCustomize : TorlafenPresentationHandlerEdit
+	public class AlfaPresentationHandlerCustomize : AlfaPresentationHandlerEdit
 	{
 		public const string ButtonName = "Customize";
 
-		public TorlafenPresentationHandlerCustomize(TorlafenPresentationManager aMngr)
+		public AlfaPresentationHandlerCustomize(AlfaPresentationManager aMngr)
 			: base(aMngr)
 		{
 			ms = aMngr.ModelSource;
@@ -24,16 +24,16 @@ namespace PrideRen.PresentationEventHandlers
 				e.SubType = ButtonOperation.Edit;
 				// A new ActionInfo is built only outside the customize editors. This keeps an
 				// existing customize action from being replaced when the editor re-enters.
-				if (e.TestMode != TorlafenViewTestMode.CustomizeEditor && e.TestMode != TorlafenViewTestMode.CustomizeCustomEditor &&
+				if (e.TestMode != AlfaViewTestMode.CustomizeEditor && e.TestMode != AlfaViewTestMode.CustomizeCustomEditor &&
 					!IsCustomizeEditor(e))
 				{
 					// Prepare ActionInfo
-					TorlafenButton btn = new TorlafenButton();
+					AlfaButton btn = new AlfaButton();
 					btn.Name = ButtonName;
 					btn.Operation = ButtonOperation.Edit;
 					btn.Transaction = false;
-					e.ActionInfo = new TorlafenActionInfo(btn);
-					TorlafenClass? CustomizationClass = ms.FindClassByName("CntxCustomization");
+					e.ActionInfo = new AlfaActionInfo(btn);
+					AlfaClass? CustomizationClass = ms.FindClassByName("CntxCustomization");
 					e.ActionInfo.Instance = ms.CreateTmpInstance(CustomizationClass!);
 					e.ActionInfo.View = "CustomizationDialog";
 				}

@@ -1,15 +1,15 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.PresentationEventHandlers
 {
 	/// <summary>
 	/// Handler of button with semantic action Delete
 	/// </summary>
-	public class TorlafenPresentationHandlerDelete : TorlafenPresentationHandler
+	public class AlfaPresentationHandlerDelete : AlfaPresentationHandler
 	{
-		public TorlafenPresentationHandlerDelete(TorlafenPresentationManager aMngr) : base(aMngr)
+		public AlfaPresentationHandlerDelete(AlfaPresentationManager aMngr) : base(aMngr)
 		{
 		}
 
@@ -85,12 +85,12 @@ namespace PrideRen.PresentationEventHandlers
                             {
                                 // Falls back to the current object's reference when nothing is
                                 // selected or the sender is not a data set.
-                                TorlafenRefArray ids = new TorlafenRefArray();
-                                var aDataSet = sender as TorlafenPresentationDataSet;
+                                AlfaRefArray ids = new AlfaRefArray();
+                                var aDataSet = sender as AlfaPresentationDataSet;
                                 if (aDataSet != null) { ids = aDataSet.GetSelection(); }
                                 if (ids.Count == 0)
                                 {
-                                    ids = new TorlafenRefArray(presObject?.BaseReference);
+                                    ids = new AlfaRefArray(presObject?.BaseReference);
 								}
 
 								// The finally block always ends the in-memory transaction, even

@@ -7,9 +7,9 @@ namespace PrideRen.PresentationEventHandlers
     /// <summary>
     /// Event handler for registering downloading file
     /// </summary>
-    public class TorlafenPresentationHandlerDownloadFile : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerDownloadFile : AlfaPresentationHandler
     {
-        public TorlafenPresentationHandlerDownloadFile(TorlafenPresentationManager aMngr) : base(aMngr)
+        public AlfaPresentationHandlerDownloadFile(AlfaPresentationManager aMngr) : base(aMngr)
         {
         }
 

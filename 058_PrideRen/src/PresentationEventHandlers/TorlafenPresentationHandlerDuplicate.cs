@@ -1,15 +1,15 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor.Model.Response;
 using System;
 
 namespace PrideRen.PresentationEventHandlers
 {
-	public class TorlafenPresentationHandlerDuplicate : TorlafenPresentationHandlerEdit
+	public class AlfaPresentationHandlerDuplicate : AlfaPresentationHandlerEdit
 	{
 		private readonly SelectionValidationHelper _selectionValidationHelper;
-		public TorlafenPresentationHandlerDuplicate(TorlafenPresentationManager aMngr, SelectionValidationHelper selectionValidationHelper) :
+		public AlfaPresentationHandlerDuplicate(AlfaPresentationManager aMngr, SelectionValidationHelper selectionValidationHelper) :
 			base(aMngr)
 		{
 			_selectionValidationHelper = selectionValidationHelper;
@@ -22,7 +22,7 @@ namespace PrideRen.PresentationEventHandlers
 		/// </summary>
 		bool HandleWizardSelectorError(PresentationEvent e, string exMessage)
 		{
-			var presObj = e.Sender as TorlafenPresentationObject;
+			var presObj = e.Sender as AlfaPresentationObject;
 			if (presObj != null && presObj.HasWizardParent())
 			{	
 				EndTransaction(false, false);
@@ -52,7 +52,7 @@ namespace PrideRen.PresentationEventHandlers
 						StartTransactionIfAny(e);
 						e.ActionInfo.ExecuteOnBeforeEdit = false;
 						ExecuteSemanticAction(e);
-						var refCharges = new TorlafenRefArray();
+						var refCharges = new AlfaRefArray();
 						manager.WorkflowHandler.CompleteCreateInstance(e.ActionInfo.Instance, refCharges);
 
 						if (!e.ActionInfo.AfterEdit)
@@ -97,13 +97,13 @@ namespace PrideRen.PresentationEventHandlers
 						e.NeedRescan = false;
 						e.Type = PresentationEventType.Selector_Close;
 						// A cancelled or empty selection ends the flow without any transaction.
-						if (e.Arg == null || !(e.Arg is TorlafenRefArray) || ((TorlafenRefArray)e.Arg).Count == 0)
+						if (e.Arg == null || !(e.Arg is AlfaRefArray) || ((AlfaRefArray)e.Arg).Count == 0)
 						{
 							ClearPostOperation(e);
 							e.Stop = true;
 							break;
 						}
-						TorlafenRefArray refCharges = (TorlafenRefArray)e.Arg;
+						AlfaRefArray refCharges = (AlfaRefArray)e.Arg;
 						CompleteSelection(refCharges);
 						// Empty refs are removed after completion, so a selection of only empty
 						// entries also ends the flow.

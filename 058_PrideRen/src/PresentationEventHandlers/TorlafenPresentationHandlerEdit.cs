@@ -1,9 +1,9 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.DataActionRules;
-using TorlafenCore.Runtime;
+using AlfaCore;
+using AlfaCore.DataActionRules;
+using AlfaCore.Runtime;
 using ObdaLix.Model;
 using PrideRen.DesignSupport;
 using PrideRen.Export.HttpHandlers;
@@ -26,9 +26,9 @@ namespace PrideRen.PresentationEventHandlers
     /// <summary>
     /// EditObject event handler
     /// </summary>
-    public class TorlafenPresentationHandlerEdit : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerEdit : AlfaPresentationHandler
     {
-        private TorlafenPresentationManager _aMngr;
+        private AlfaPresentationManager _aMngr;
         /// <summary>
         /// Wizard read only mode
         /// </summary>
@@ -37,7 +37,7 @@ namespace PrideRen.PresentationEventHandlers
         /// <summary>
         /// edit instance
         /// </summary>
-        protected TorlafenInstance wizardInstance;
+        protected AlfaInstance wizardInstance;
 
         /// <summary>
         /// using for wizard steps, that apply to new objects
@@ -63,7 +63,7 @@ namespace PrideRen.PresentationEventHandlers
         /// Class constructor
         /// </summary>
         /// <param name="aMngr"></param>
-        public TorlafenPresentationHandlerEdit(TorlafenPresentationManager aMngr) : base(aMngr)
+        public AlfaPresentationHandlerEdit(AlfaPresentationManager aMngr) : base(aMngr)
         {
             _aMngr = aMngr;
         }
@@ -73,24 +73,24 @@ namespace PrideRen.PresentationEventHandlers
         /// </summary>
         public override bool IsWizardHandler
         {
-            get { return presObject is TorlafenWizard; }
+            get { return presObject is AlfaWizard; }
         }
 
         /// <summary>
         /// Rescans only for a top-level view that was not opened from a data set; errors are logged
         /// and ignored so the edit itself still succeeds.
         /// </summary>
-        private void ExecuteRescanDataQualityRulesBaseObjectAfterEdition(TorlafenView aView)
+        private void ExecuteRescanDataQualityRulesBaseObjectAfterEdition(AlfaView aView)
         {
             try
             {
                 if (aView == null) return;
                 if (aView.Parent == null)
                 {
-                    if (!(aView.Activator is TorlafenPresentationDataSet childView) ||
+                    if (!(aView.Activator is AlfaPresentationDataSet childView) ||
                         childView == null)
                     {
-                        TorlafenPresentationDataSet presentationDataSet = aView.Activator as TorlafenPresentationDataSet;
+                        AlfaPresentationDataSet presentationDataSet = aView.Activator as AlfaPresentationDataSet;
                         RescanDataQualityAndIndicatorsForPresentationObject(presentationDataSet);
                     }
                 }
@@ -105,16 +105,16 @@ namespace PrideRen.PresentationEventHandlers
         /// Same rule as the data quality rescan, and it also needs a base reference; errors are
         /// logged and ignored.
         /// </summary>
-        private void ExecuteRescanIndicatorsFlexBaseObjectAfterEdition(TorlafenView aView)
+        private void ExecuteRescanIndicatorsFlexBaseObjectAfterEdition(AlfaView aView)
         {
             try
             {
                 if (aView == null) return;
                 if (aView.Parent == null)
                 {
-                    if (!(aView.Activator is TorlafenPresentationDataSet childView) || childView == null)
+                    if (!(aView.Activator is AlfaPresentationDataSet childView) || childView == null)
                     {
-                        if (!TorlafenReference.IsNullOrEmpty(aView.BaseReference))
+                        if (!AlfaReference.IsNullOrEmpty(aView.BaseReference))
                         {
                             aView.RescanIndicatorsFlexBaseObject();
                         }
@@ -156,7 +156,7 @@ namespace PrideRen.PresentationEventHandlers
                         manager.WorkflowHandler.CompleteEditInstance(e.ActionInfo.Instance);            // Workflow service hook
 
                         if ((e.ActionInfo.View == "") && (e.ActionInfo.ViewDef == null))
-                            throw new TorlafenEditorNotDefinedException();
+                            throw new AlfaEditorNotDefinedException();
 
                         // Unless the server option allows it, the signed-in user cannot open an
                         // Edit on their own user object.
@@ -165,11 +165,11 @@ namespace PrideRen.PresentationEventHandlers
                             e.ActionInfo.Button.Name == "Edit" &&
                             ms.User != null)
                         {
-                            TorlafenReference refUser = ms.User.Reference;
+                            AlfaReference refUser = ms.User.Reference;
                             if (e.ActionInfo.Reference.ClassId == refUser.ClassId &&
                                 refUser.ToString() == e.ActionInfo.Reference.ToString())
                             {
-                                throw new PrideRenException(TorlafenCore.Tr.Translate("The current user's permissions cannot be edited."));
+                                throw new PrideRenException(AlfaCore.Tr.Translate("The current user's permissions cannot be edited."));
                             }
                         }
 
@@ -178,7 +178,7 @@ namespace PrideRen.PresentationEventHandlers
                         {
                             if (e.SubType == ButtonOperation.Setting)
                             {
-                                TorlafenMemTransaction tr = ms.GetActiveTransaction();
+                                AlfaMemTransaction tr = ms.GetActiveTransaction();
                                 // An instance already new in the active transaction puts the
                                 // wizard in create mode, which requires an editable or
                                 // decision-tree first step.
@@ -190,7 +190,7 @@ namespace PrideRen.PresentationEventHandlers
 
                             else if (e.SubType == ButtonOperation.Customize)
                             {
-                                e.TestMode = TorlafenViewTestMode.CustomizeWizard;
+                                e.TestMode = AlfaViewTestMode.CustomizeWizard;
                                 StartWizard(e);
                             }
                             else
@@ -216,7 +216,7 @@ namespace PrideRen.PresentationEventHandlers
                     {
                         if (bReadOnly)
                             throw new PrideRenException(Tr.Translate("System Error: Can't use Next/Previous operations in non transactional environment."));
-                        TorlafenView aView = (TorlafenView)e.Sender;
+                        AlfaView aView = (AlfaView)e.Sender;
                         e.CurrentObject = aView;
                         // Past the last record, Next acts as Close and commits the current record.
                         if (!aView.HasNextBaseReference)
@@ -231,16 +231,16 @@ namespace PrideRen.PresentationEventHandlers
                         // Each record is committed in its own transaction before the next one is
                         // loaded; a failed load rolls back only the new empty transaction.
                         EndTransaction(true, false);
-                        TorlafenReference refNext = aView.GetNextBaseReference();
+                        AlfaReference refNext = aView.GetNextBaseReference();
                         StartTransaction();
 
-                        TorlafenInstanceAccessor ia = new TorlafenInstanceAccessor(ms);
-                        TorlafenInstance instNext = ia.GetInstanceForEdit(refNext, aView.ViewDef.CheckRights);
+                        AlfaInstanceAccessor ia = new AlfaInstanceAccessor(ms);
+                        AlfaInstance instNext = ia.GetInstanceForEdit(refNext, aView.ViewDef.CheckRights);
                         if (instNext == null)
                         {
                             EndTransaction(false, false);
                             e.Stop = true;
-                            throw new QuanoLix.TorlafenSolutionException(Tr.Translate("Cannot edit the instance: ") + ia.Error);
+                            throw new QuanoLix.AlfaSolutionException(Tr.Translate("Cannot edit the instance: ") + ia.Error);
                         }
                         aView.ResetBaseReference(instNext.Reference);
                         return;
@@ -250,23 +250,23 @@ namespace PrideRen.PresentationEventHandlers
                     {
                         if (bReadOnly)
                             throw new PrideRenException(Tr.Translate("System Error: Can't use Next/Previous operations in non transactional environment."));
-                        TorlafenView aView = (TorlafenView)e.Sender;
+                        AlfaView aView = (AlfaView)e.Sender;
                         e.CurrentObject = aView;
                         if (!CompleteEditOperation(e))
                             return;
 
                         EndTransaction(true, false);
-                        TorlafenReference refPrev = aView.GetPreviousBaseReference();
+                        AlfaReference refPrev = aView.GetPreviousBaseReference();
                         StartTransaction();
 
-                        TorlafenInstanceAccessor ia = new TorlafenInstanceAccessor(ms);
-                        TorlafenInstance instPrev = ia.GetInstanceForEdit(refPrev, aView.ViewDef.CheckRights);
+                        AlfaInstanceAccessor ia = new AlfaInstanceAccessor(ms);
+                        AlfaInstance instPrev = ia.GetInstanceForEdit(refPrev, aView.ViewDef.CheckRights);
 
                         if (instPrev == null)
                         {
                             EndTransaction(false, false);
                             e.Stop = true;
-                            throw new QuanoLix.TorlafenSolutionException(Tr.Translate("Cannot edit the instance: ") + ia.Error);
+                            throw new QuanoLix.AlfaSolutionException(Tr.Translate("Cannot edit the instance: ") + ia.Error);
                         }
                         aView.ResetBaseReference(instPrev.Reference);
                         return;
@@ -277,7 +277,7 @@ namespace PrideRen.PresentationEventHandlers
                         // Arg must hold a bool saying whether translated strings changed; if
                         // nothing changed the event falls through unchanged.
                         bool isChanged = (bool)e.Arg;
-                        TorlafenView aView = (TorlafenView)e.CurrentObject;
+                        AlfaView aView = (AlfaView)e.CurrentObject;
                         if (!isChanged)
                             break;
 
@@ -323,7 +323,7 @@ namespace PrideRen.PresentationEventHandlers
                         {
                             manager.PutControlValues(CurrentEditorView, e);
 
-                            var isCustomizeMode = bReadOnly && (e.TestMode == TorlafenViewTestMode.CustomizeEditor || e.TestMode == TorlafenViewTestMode.CustomizeCustomEditor);
+                            var isCustomizeMode = bReadOnly && (e.TestMode == AlfaViewTestMode.CustomizeEditor || e.TestMode == AlfaViewTestMode.CustomizeCustomEditor);
                             // In customize mode nothing is edited, so validation is skipped and
                             // the editor closes directly.
                             if (!isCustomizeMode && !CompleteEditOperation(e))
@@ -407,19 +407,19 @@ namespace PrideRen.PresentationEventHandlers
                                     break;
                                 }
 
-                                var contentArea = ms.Solution.GetClassContentArea(TorlafenWorkflowStep.CLASS_NAME);
-                                e.ActionInfo.View = TorlafenObjectDef.CreateViewLink(TorlafenViewType.InAppList, contentArea);
+                                var contentArea = ms.Solution.GetClassContentArea(AlfaWorkflowStep.CLASS_NAME);
+                                e.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.InAppList, contentArea);
                                 e.ActionInfo.Reference = step.Reference;
                                 // The workflow is switched off so this redirect happens only once.
                                 manager.WorkflowHandler.IsActive = false;
 
                                 return;
                             }
-                            e.ActionInfo.View = TorlafenObjectDef.CreateViewLink(TorlafenViewType.GuidedDataView, CurrentEditorView.OptionalGuidedDataView);
+                            e.ActionInfo.View = AlfaObjectDef.CreateViewLink(AlfaViewType.GuidedDataView, CurrentEditorView.OptionalGuidedDataView);
                             return;
                         }
 
-                        if (isClose && (ModalEvent.Sender is TorlafenMastheadClient))
+                        if (isClose && (ModalEvent.Sender is AlfaMastheadClient))
                         {
                             if ("New".Equals(modalEvent.ActionInfo?.Button?.Name))
                             {
@@ -447,8 +447,8 @@ namespace PrideRen.PresentationEventHandlers
 
                 case PresentationEventType.Wizard_Reset:
                     {
-                        TorlafenWizard wizard = (TorlafenWizard)presObject;
-                        TorlafenWizardStep step = wizard.CurrentStep;
+                        AlfaWizard wizard = (AlfaWizard)presObject;
+                        AlfaWizardStep step = wizard.CurrentStep;
                         e.NeedRescan = true;
                         // Reset reloads the instance only for an editable, non-read-only editor
                         // step outside create mode; otherwise it only asks for a rescan.
@@ -467,13 +467,13 @@ namespace PrideRen.PresentationEventHandlers
 
                 case PresentationEventType.Wizard_For_Inplace_Control_Close:
                     {
-                        TorlafenWizard aWizard = presObject as TorlafenWizard;
+                        AlfaWizard aWizard = presObject as AlfaWizard;
                         if (aWizard != null)
                         {
                             var step = aWizard.CurrentStep;
                             // Values are committed only when a transaction is active and the step
                             // is not a decision tree; failed validation keeps the wizard open.
-                            bool needSaveVal = ms.GetActiveTransaction() != null && step.StepType != TorlafenWizardStepType.DecisionTree;
+                            bool needSaveVal = ms.GetActiveTransaction() != null && step.StepType != AlfaWizardStepType.DecisionTree;
                             continueEvent = new PresentationEvent(e);
                             continueEvent.CopyEventPayload(e);
                             if (needSaveVal)
@@ -496,8 +496,8 @@ namespace PrideRen.PresentationEventHandlers
                 case PresentationEventType.Wizard_Back_CheckTrToPrimary:
                 case PresentationEventType.Wizard_NavigateToItem_CheckTrToPrimary:
                     {
-                        var aWizard = (TorlafenWizard)presObject;
-                        TorlafenWizardStep step = aWizard.CurrentStep;
+                        var aWizard = (AlfaWizard)presObject;
+                        AlfaWizardStep step = aWizard.CurrentStep;
 
                         continueEvent = new PresentationEvent(e);
                         continueEvent.CopyEventPayload(e);
@@ -530,11 +530,11 @@ namespace PrideRen.PresentationEventHandlers
                     {
                         var senderId = e.SenderId;
                         ms.RightsManager.ClearShortTermHash();
-                        TorlafenWizard wizard = (TorlafenWizard)presObject;
+                        AlfaWizard wizard = (AlfaWizard)presObject;
                         if (!PreprocessWizardMovementEvent(wizard, e))
                             return;
 
-                        TorlafenWizardStep step = wizard.CurrentStep;
+                        AlfaWizardStep step = wizard.CurrentStep;
                         // ButtonId carries the target step index; for example current index 3 and
                         // target 1 becomes Wizard_Back, target 5 becomes Wizard_Forward. A value
                         // of -1, the current index, or a non-numeric id ends handling with no
@@ -554,7 +554,7 @@ namespace PrideRen.PresentationEventHandlers
                                 return;
                         }
 
-                        if (step.StepType == TorlafenWizardStepType.DecisionTree)
+                        if (step.StepType == AlfaWizardStepType.DecisionTree)
                         {
                             DecisionTreeStateManager stateMgr = (DecisionTreeStateManager)step.Tag;
                             stateMgr.LeaveNode(wizardInstance, e.Type);
@@ -570,7 +570,7 @@ namespace PrideRen.PresentationEventHandlers
                                     continueEvent.CopyEventPayload(e);
                                     EventMessage em2 = new EventMessage(wizard.ErrorMessage, MessageType.Error, MessageBoxButtons.Ok, "");
                                     e.Arg = em2;
-                                    e.ActionInfo = new TorlafenActionInfo();
+                                    e.ActionInfo = new AlfaActionInfo();
                                     e.ActionInfo.Message = em2.Message;
                                     e.Type = PresentationEventType.Wizard_Message_Show;
                                     return;
@@ -592,7 +592,7 @@ namespace PrideRen.PresentationEventHandlers
 
                         // Decision-tree steps are not saved on movement; their state is kept by
                         // the DecisionTreeStateManager in step.Tag.
-                        bool needSaveVal = ms.GetActiveTransaction() != null && step.StepType != TorlafenWizardStepType.DecisionTree;
+                        bool needSaveVal = ms.GetActiveTransaction() != null && step.StepType != AlfaWizardStepType.DecisionTree;
                         if (needSaveVal)
                         {
                             if (!CompleteEditOperation(e))
@@ -625,9 +625,9 @@ namespace PrideRen.PresentationEventHandlers
                                 bool isEditStep = wizard.IsEditorStep;
                                 EndTransaction(true, isEditStep);
                             }
-                            catch (TorlafenSolutionException alEx)
+                            catch (AlfaSolutionException alEx)
                             {
-                                TorlafenTACondition postCondition = alEx.Subject as TorlafenTACondition;
+                                AlfaTACondition postCondition = alEx.Subject as AlfaTACondition;
                                 if (postCondition != null)
                                 {
                                     // EndTransaction failed on a post-condition, so the counter is
@@ -639,7 +639,7 @@ namespace PrideRen.PresentationEventHandlers
                                     e.Type = PresentationEventType.Wizard_Message_Show;
                                     EventMessage msg = new EventMessage(Tr.TranslateMM(postCondition.Message), MessageType.Error, MessageBoxButtons.Ok);
 
-                                    if (postCondition.Presence == TorlafenWizardCheckType.Warning)
+                                    if (postCondition.Presence == AlfaWizardCheckType.Warning)
                                     {
                                         msg.MessageType = MessageType.Warning;
                                         msg.Caption = Tr.Translate("Warning");
@@ -661,7 +661,7 @@ namespace PrideRen.PresentationEventHandlers
 
                         wizardState = WizardState.Normal;
 
-                        wizard.ExecuteStepActions(step, TorlafenWizardOperation.Next, step.PostActions);        // execute event actions
+                        wizard.ExecuteStepActions(step, AlfaWizardOperation.Next, step.PostActions);        // execute event actions
 
                         manager.WorkflowHandler.CompleteWizardFirstStep();                                // Workflow service hook
                         
@@ -713,7 +713,7 @@ namespace PrideRen.PresentationEventHandlers
                     {
                         CompleteWizardOpteration(e, false);
 
-                        TorlafenMastheadClient masthead = ModalEvent.Sender as TorlafenMastheadClient;
+                        AlfaMastheadClient masthead = ModalEvent.Sender as AlfaMastheadClient;
                         if (masthead == null)
                             break;
 
@@ -732,7 +732,7 @@ namespace PrideRen.PresentationEventHandlers
                         if (!isClose)
                             break;
 
-                        TorlafenMastheadClient masthead = ModalEvent.Sender as TorlafenMastheadClient;
+                        AlfaMastheadClient masthead = ModalEvent.Sender as AlfaMastheadClient;
                         if (masthead == null)
                         {
                             break;
@@ -749,7 +749,7 @@ namespace PrideRen.PresentationEventHandlers
 
                 case PresentationEventType.Wizard_TrToPrimaryMessage_Close:
                     {
-                        TorlafenWizard aWizard = (TorlafenWizard)presObject;
+                        AlfaWizard aWizard = (AlfaWizard)presObject;
                         bool response = (bool)e.Arg;
                         wizardState = WizardState.Continue;
                         aWizard.CurrentView.TranslateToPrimary_Current = response;  // update elements set
@@ -769,7 +769,7 @@ namespace PrideRen.PresentationEventHandlers
 
                 case PresentationEventType.Editor_TrToPrimaryMessage_Close:
                     {
-                        TorlafenView aView = (TorlafenView)presObject;
+                        AlfaView aView = (AlfaView)presObject;
                         bool response = (bool)e.Arg;
                         aView.TranslateToPrimary_Current = response;  // update elements set
                         if (continueEvent != null)
@@ -785,7 +785,7 @@ namespace PrideRen.PresentationEventHandlers
 
                 case PresentationEventType.Wizard_Message_Close:
                     {
-                        TorlafenWizard wizard = (TorlafenWizard)presObject;
+                        AlfaWizard wizard = (AlfaWizard)presObject;
                         bool response = (bool)e.Arg;
 
                         if (response)
@@ -802,7 +802,7 @@ namespace PrideRen.PresentationEventHandlers
 
                             if (wizard.WizardDef.DoCheckInTransaction)
                             {
-                                TorlafenMemTransaction tr = ms.GetActiveTransaction();
+                                AlfaMemTransaction tr = ms.GetActiveTransaction();
                                 if (tr != null && !tr.RollbackTransactionIfFailed)
                                 {
                                     tr.PostConditions.Clear();
@@ -829,7 +829,7 @@ namespace PrideRen.PresentationEventHandlers
                         if (wizard.IsEditorStep && !wizard.CurrentStep.IsReadOnly && !wizard.WizardDef.DoCheckInTransaction)
                         {
                             StartTransaction();
-                            TorlafenMemTransaction tr = ms.GetActiveTransaction();
+                            AlfaMemTransaction tr = ms.GetActiveTransaction();
                             wizardInstance = tr.RegisterInstanceForUpdate(wizardInstance);
                             wizard.CurrentView.DeepRescan();                    // to put instance into view
                         }
@@ -840,7 +840,7 @@ namespace PrideRen.PresentationEventHandlers
 
                 case PresentationEventType.Wizard_CancelStepMessage_Close:
                     {
-                        TorlafenWizard wizard = (TorlafenWizard)presObject;
+                        AlfaWizard wizard = (AlfaWizard)presObject;
 
                         // Yes re-runs the original cancel; its payload already holds
                         // skipStepActionPrompt, so CompleteWizardOpteration goes straight to
@@ -875,7 +875,7 @@ namespace PrideRen.PresentationEventHandlers
                             string senderId = e.SenderId;
                             if (e.Sender != null)
                             {
-                                TorlafenPresentationDataSet ds = e.Sender as TorlafenPresentationDataSet;
+                                AlfaPresentationDataSet ds = e.Sender as AlfaPresentationDataSet;
                                 if (ds != null &&
                                     ds.HasWizardParent())
                                 {
@@ -937,7 +937,7 @@ namespace PrideRen.PresentationEventHandlers
         /// <param name="wizard"></param>
         /// <param name="e"></param>
         /// <returns></returns>
-        protected bool PreprocessWizardMovementEvent(TorlafenWizard wizard, PresentationEvent e)
+        protected bool PreprocessWizardMovementEvent(AlfaWizard wizard, PresentationEvent e)
         {
             if (wizard.ShouldSaveValues)
             {
@@ -969,7 +969,7 @@ namespace PrideRen.PresentationEventHandlers
         {
             ms.RightsManager.ClearShortTermHash();
             string wizName = string.Empty;
-            TorlafenStrArray strArray = new TorlafenStrArray(e.ActionInfo.View, ',');
+            AlfaStrArray strArray = new AlfaStrArray(e.ActionInfo.View, ',');
             // The view string may be "view,wizard"; the part after the comma names the wizard
             // unless a colon form follows.
             if (strArray.Count > 1)
@@ -989,7 +989,7 @@ namespace PrideRen.PresentationEventHandlers
             else
                 wizName = e.ActionInfo.View;
 
-            TorlafenWizardDef wizardDef = ms.ViewManager.GetWizardDef(wizName);
+            AlfaWizardDef wizardDef = ms.ViewManager.GetWizardDef(wizName);
             if (wizardDef == null)
                 throw new PrideRenException(String.Format(Tr.Translate("Invalid wizard name {0}"), e.ActionInfo.View));
 
@@ -997,14 +997,14 @@ namespace PrideRen.PresentationEventHandlers
             // wizard definition is not changed.
             if (!string.IsNullOrWhiteSpace(e.ActionInfo.Button.ViewPrefix) || !string.IsNullOrWhiteSpace(e.ActionInfo.Button.ViewSuffix))
             {
-                TorlafenWizardDef wd = new TorlafenWizardDef(wizardDef);
+                AlfaWizardDef wd = new AlfaWizardDef(wizardDef);
 
                 if (!string.IsNullOrWhiteSpace(e.ActionInfo.Button.ViewPrefix))
                 {
-                    TorlafenViewDef aEidtView = ms.ViewManager.GetEditViewDef(e.ActionInfo.Button.ViewPrefix);
+                    AlfaViewDef aEidtView = ms.ViewManager.GetEditViewDef(e.ActionInfo.Button.ViewPrefix);
                     if (aEidtView != null)
                     {
-                        TorlafenWizardStep step = new TorlafenWizardStep(e.ActionInfo.Button.ViewPrefix, TorlafenWizardStepType.EditorStep);
+                        AlfaWizardStep step = new AlfaWizardStep(e.ActionInfo.Button.ViewPrefix, AlfaWizardStepType.EditorStep);
                         step.Caption = aEidtView.Caption;
                         wd.Steps.Insert(0, step);
                     }
@@ -1012,10 +1012,10 @@ namespace PrideRen.PresentationEventHandlers
 
                 if (!string.IsNullOrWhiteSpace(e.ActionInfo.Button.ViewSuffix))
                 {
-                    TorlafenViewDef aEidtView = ms.ViewManager.GetEditViewDef(e.ActionInfo.Button.ViewSuffix);
+                    AlfaViewDef aEidtView = ms.ViewManager.GetEditViewDef(e.ActionInfo.Button.ViewSuffix);
                     if (aEidtView != null)
                     {
-                        TorlafenWizardStep step = new TorlafenWizardStep(e.ActionInfo.Button.ViewSuffix, TorlafenWizardStepType.EditorStep);
+                        AlfaWizardStep step = new AlfaWizardStep(e.ActionInfo.Button.ViewSuffix, AlfaWizardStepType.EditorStep);
                         step.Caption = aEidtView.Caption;
                         wd.Steps.Add(step);
                     }
@@ -1038,7 +1038,7 @@ namespace PrideRen.PresentationEventHandlers
                 if (presObject == null)
                     return;
                 e.CurrentObject = presObject;
-                TorlafenWizardStep step0 = ((TorlafenWizard)presObject).CurrentStep;
+                AlfaWizardStep step0 = ((AlfaWizard)presObject).CurrentStep;
                 if (bCreateMode)
                 {
                     if (step0.IsReadOnly || (!step0.IsEditor && !step0.IsDecisionTree))
@@ -1059,10 +1059,10 @@ namespace PrideRen.PresentationEventHandlers
             }
         }
 
-        private void GetInstanceForEdit(PresentationEvent e, TorlafenWizardStep aStep)
+        private void GetInstanceForEdit(PresentationEvent e, AlfaWizardStep aStep)
         {
             // Wizards in test mode load no instances.
-            if (((TorlafenWizard)presObject).TestMode != TorlafenViewTestMode.None)
+            if (((AlfaWizard)presObject).TestMode != AlfaViewTestMode.None)
                 return;
             bool bEditStep = aStep.IsEditor && !aStep.IsReadOnly;
             if (aStep.IsDecisionTree)
@@ -1075,16 +1075,16 @@ namespace PrideRen.PresentationEventHandlers
             if ( bEditStep )
             {
                 StartTransaction();
-                TorlafenInstance inst = ms.GetInstanceForUpdate(aStep.BaseReference);
+                AlfaInstance inst = ms.GetInstanceForUpdate(aStep.BaseReference);
                 if (inst == null)
-                    throw new TorlafenSolutionException(Tr.Translate("Cannot edit the instance."));
+                    throw new AlfaSolutionException(Tr.Translate("Cannot edit the instance."));
                 wizardInstance = inst;
             }
             else
             {
-                TorlafenInstance inst = ms.GetInstance(aStep.BaseReference);
+                AlfaInstance inst = ms.GetInstance(aStep.BaseReference);
                 if (inst == null)
-                    throw new TorlafenSolutionException(Tr.Translate("Cannot find the object."));
+                    throw new AlfaSolutionException(Tr.Translate("Cannot find the object."));
                 wizardInstance = inst;
             }
             if (e.ActionInfo != null)
@@ -1094,14 +1094,14 @@ namespace PrideRen.PresentationEventHandlers
         /// <summary>
         /// Current editor view
         /// </summary>
-        protected TorlafenView CurrentEditorView
+        protected AlfaView CurrentEditorView
         {
             get
             {
                 return presObject switch
                 {
-                    TorlafenView x => x,
-                    TorlafenWizard y => y.CurrentView,
+                    AlfaView x => x,
+                    AlfaWizard y => y.CurrentView,
                     _ => null,
                 };
             }
@@ -1114,13 +1114,13 @@ namespace PrideRen.PresentationEventHandlers
         /// <returns></returns>
         protected bool CompleteEditOperation(PresentationEvent ev)
         {
-            TorlafenView aView = CurrentEditorView;
+            AlfaView aView = CurrentEditorView;
             if (aView != null)
             {
                 // Checks run in a fixed order and stop at the first failure: mandatory fields,
                 // format (editors only), unique key, exit method, then submit messages. Each
                 // failure sets the event type and message and returns false.
-                TorlafenControlArray arr = aView.ValidateControls();
+                AlfaControlArray arr = aView.ValidateControls();
                 if (arr.Count > 0)
                 {
                     ev.Type = PresentationEventType.Editor_Validation_Error;
@@ -1139,7 +1139,7 @@ namespace PrideRen.PresentationEventHandlers
                         ev.Result += id;
                         res += "\r\n" + Tr.TranslateMM(arr[iRes].Caption);
                     }
-                    if (presObject is TorlafenWizard)
+                    if (presObject is AlfaWizard)
                         res += "\r\n" + Tr.Translate("Define the fields before you proceed.");
                     else
                         res += "\r\n" + Tr.Translate("Define the fields and then click the OK button.");
@@ -1148,7 +1148,7 @@ namespace PrideRen.PresentationEventHandlers
                     return false;
                 }
 
-                if (presObject as TorlafenView != null && ((TorlafenView)presObject).IsEditor)
+                if (presObject as AlfaView != null && ((AlfaView)presObject).IsEditor)
                 {
                     arr = aView.ValidateControlFormat();
                     if (arr.Count > 0)
@@ -1156,7 +1156,7 @@ namespace PrideRen.PresentationEventHandlers
                         ev.Type = PresentationEventType.Editor_Validation_Error;
                         ev.Result = "";
 
-                        string res = Tr.Translate((TorlafenError)8008);
+                        string res = Tr.Translate((AlfaError)8008);
                         for (int iRes = 0; iRes < arr.Count; iRes++)
                         {
                             string id = arr[iRes].Id;
@@ -1168,7 +1168,7 @@ namespace PrideRen.PresentationEventHandlers
                             res += "\r\n" + Tr.TranslateMM(arr[iRes].Caption); ;
                         }
 
-                        res += "\r\n" + Tr.Translate((TorlafenError)8009);
+                        res += "\r\n" + Tr.Translate((AlfaError)8009);
                         ev.EventMessage = new EventMessage(res, MessageType.Stop, MessageBoxButtons.Ok, "");
                         return false;
                     }
@@ -1208,8 +1208,8 @@ namespace PrideRen.PresentationEventHandlers
             }
             else if (aView == null)
             {
-                TorlafenException ex = new TorlafenException(Tr.Translate("CurrentObject is neither TorlafenWizard nor TorlafenView"));
-                LogHelper.WriteDebug(LogSubjects.ApplicationControl, "TorlafenPresentationHandlerEdit.CompleteEditOperation - aView object is null", ex);
+                AlfaException ex = new AlfaException(Tr.Translate("CurrentObject is neither AlfaWizard nor AlfaView"));
+                LogHelper.WriteDebug(LogSubjects.ApplicationControl, "AlfaPresentationHandlerEdit.CompleteEditOperation - aView object is null", ex);
                 throw ex;
             }
             return true;
@@ -1223,7 +1223,7 @@ namespace PrideRen.PresentationEventHandlers
         {
             // Only an incomplete license result sends the next operation to the expiration
             // handling.
-            if (LicenseState?.Result == TorlafenLicenseValidationState.Results.Incomplete)
+            if (LicenseState?.Result == AlfaLicenseValidationState.Results.Incomplete)
             {
                 ev.ActionInfo.NextOperation = ButtonOperation.ExpirationProblem;
                 ev.LicenseState = LicenseState;
@@ -1234,8 +1234,8 @@ namespace PrideRen.PresentationEventHandlers
         private void CompleteWizardOpteration(PresentationEvent e, bool isClose)
         {
             string senderId = e.SenderId;
-            TorlafenWizard aWiz = (TorlafenWizard)presObject;
-            TorlafenWizardStep aStep = aWiz.CurrentStep;
+            AlfaWizard aWiz = (AlfaWizard)presObject;
+            AlfaWizardStep aStep = aWiz.CurrentStep;
 
             // Cancel-step actions can ask the user first; the prompt is skipped in create mode and
             // once the payload carries skipStepActionPrompt, so the follow-up
@@ -1284,7 +1284,7 @@ namespace PrideRen.PresentationEventHandlers
 
             if (!isClose && !aWiz.IsCreateMode)
             {
-                aWiz.ExecuteStepActions(aStep, TorlafenWizardOperation.Next, aStep.CancelActions);        // execute event actions
+                aWiz.ExecuteStepActions(aStep, AlfaWizardOperation.Next, aStep.CancelActions);        // execute event actions
             }
 
             if (e.ActionInfo != null)
@@ -1321,7 +1321,7 @@ namespace PrideRen.PresentationEventHandlers
             bool needRecreate = false;
             if (e.ActionInfo?.Instance != null)
             {
-                TorlafenInstance inst = e.ActionInfo?.Instance;
+                AlfaInstance inst = e.ActionInfo?.Instance;
                 // Bookmark and folder objects change the page layout, so the class names, compared
                 // without case, trigger a rebuild of the page model.
                 if (string.Equals(inst.Class.Name, AppBookMark.BookmarkClass, StringComparison.OrdinalIgnoreCase) || string.Equals(inst.Class.Name, AppBookMark.FolderClass, StringComparison.OrdinalIgnoreCase))

@@ -1,10 +1,10 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.PresentationObjects;
 using PrideRen.PresentationObjects.MultilevelPresentationDataSetClasses;
 using PrideRen.PresentationObjects.PresentationObjectInterfaces;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 using System;
 
 namespace PrideRen.PresentationEventHandlers;
@@ -13,7 +13,7 @@ namespace PrideRen.PresentationEventHandlers;
 /// Edit handler that first asks for an uploaded file, then reruns the base edit handling as an
 /// import from that file.
 /// </summary>
-public class TorlafenPresentationHandlerEditFromFile : TorlafenPresentationHandlerEdit
+public class AlfaPresentationHandlerEditFromFile : AlfaPresentationHandlerEdit
 {
     #region Ctor
 
@@ -21,7 +21,7 @@ public class TorlafenPresentationHandlerEditFromFile : TorlafenPresentationHandl
     ///   Create an instance of the edit event handler.
     /// </summary>
     /// <param name="aMngr">Presentation manager.</param>
-    public TorlafenPresentationHandlerEditFromFile(TorlafenPresentationManager aMngr) : base(aMngr) {}
+    public AlfaPresentationHandlerEditFromFile(AlfaPresentationManager aMngr) : base(aMngr) {}
 
     #endregion Ctor
 

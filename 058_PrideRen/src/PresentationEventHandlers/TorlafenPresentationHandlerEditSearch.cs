@@ -1,14 +1,14 @@
 using QuanoLix;
 using QuanoLix.Database;
-using TorlafenCore;
-using TorlafenCore.Attachments.DataModel;
+using AlfaCore;
+using AlfaCore.Attachments.DataModel;
 using PrideRen.NextGen.PresentationModelFactories;
 using PrideRen.PresentationObjects;
 using PrideRen.PresentationObjects.DataSetClasses;
 using PrideRen.PresentationObjects.MultilevelPresentationDataSetClasses;
 using PrideRen.PresentationObjects.PresentationObjectInterfaces;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 using System;
 using System.Linq;
 
@@ -17,7 +17,7 @@ namespace PrideRen.PresentationEventHandlers;
 /// <summary>
 ///   Handles edit search events.
 /// </summary>
-public class TorlafenPresentationHandlerEditSearch : TorlafenPresentationHandler
+public class AlfaPresentationHandlerEditSearch : AlfaPresentationHandler
 {
     #region Private fields
 
@@ -31,7 +31,7 @@ public class TorlafenPresentationHandlerEditSearch : TorlafenPresentationHandler
     /// <summary>
     ///   Create an instance of the lookup event handler.
     /// </summary>
-    public TorlafenPresentationHandlerEditSearch(TorlafenPresentationManager aMngr, SelectionValidationHelper selectionValidationHelper) : base(aMngr, null)
+    public AlfaPresentationHandlerEditSearch(AlfaPresentationManager aMngr, SelectionValidationHelper selectionValidationHelper) : base(aMngr, null)
     {
       _selectionValidationHelper = selectionValidationHelper;
     }
@@ -59,20 +59,20 @@ public class TorlafenPresentationHandlerEditSearch : TorlafenPresentationHandler
           // realSender keeps the object that receives the selection, even when e.Sender is later
           // swapped for preprocessing.
           realSender = e.Sender;
-          TorlafenView originalSender = null;
+          AlfaView originalSender = null;
 
           var multilevelPresentationDataSet = e.Sender as MultilevelPresentationDataSet;
           if (multilevelPresentationDataSet != null)
           {
             e.Sender = multilevelPresentationDataSet.DetectActualEventSenderPresentationObject(e);
           }
-          else if (e.Sender is TorlafenPresentationDataSet)
+          else if (e.Sender is AlfaPresentationDataSet)
           {
             originalSender = null;
           }
           else
           {
-            TorlafenControl ctrl = e.Sender as TorlafenControl;
+            AlfaControl ctrl = e.Sender as AlfaControl;
             if (ctrl != null)
             {
               originalSender = ctrl.View;
@@ -81,7 +81,7 @@ public class TorlafenPresentationHandlerEditSearch : TorlafenPresentationHandler
             }
             else
             {
-              originalSender = e.Sender as TorlafenView;
+              originalSender = e.Sender as AlfaView;
               // A view sender relies on ButtonId to locate the control; a null view here throws
               // before the missing-control check.
               ctrl = originalSender.FindControlById(e.ButtonId);
@@ -92,7 +92,7 @@ public class TorlafenPresentationHandlerEditSearch : TorlafenPresentationHandler
 
             // Selector-based views, and datasets searched by criteria, receive the selection
             // themselves instead of the view.
-            if (ctrl.PresentationObject is SelectorBasedObjectView || (ctrl.PresentationObject is TorlafenPresentationDataSet && e.SubType == ButtonOperation.ByCriteria))
+            if (ctrl.PresentationObject is SelectorBasedObjectView || (ctrl.PresentationObject is AlfaPresentationDataSet && e.SubType == ButtonOperation.ByCriteria))
             {
               realSender = ctrl.PresentationObject;
               e.Sender = ctrl.PresentationObject;
@@ -149,20 +149,20 @@ public class TorlafenPresentationHandlerEditSearch : TorlafenPresentationHandler
             e.NeedRescan = false;
             e.Type = PresentationEventType.Control_EditSearchClosed;
           
-            if (e.Arg == null || !(e.Arg is TorlafenRefArray) || ((TorlafenRefArray)e.Arg).Count == 0)
+            if (e.Arg == null || !(e.Arg is AlfaRefArray) || ((AlfaRefArray)e.Arg).Count == 0)
             {
               // An explicitly empty array means the user cleared the selection, so workbench
               // datasets and value controls are reset to empty; a null Arg leaves them unchanged.
-              if (e.Arg != null && (e.Arg as TorlafenRefArray) is { Count: 0 })
+              if (e.Arg != null && (e.Arg as AlfaRefArray) is { Count: 0 })
               {
-                if (realSender is TorlafenPresentationDataSet { View.IsDataWorkbench: true } dataSet)
+                if (realSender is AlfaPresentationDataSet { View.IsDataWorkbench: true } dataSet)
                 {
                   dataSet.SetSelectorResult(e, []);
                   e.NeedRescan = e.PendingEvent == null;
                 }
-                else if (realSender is TorlafenControl { PropertyName: { Length: > 0 }, ControlDef: ValueControlDef } ctrl)
+                else if (realSender is AlfaControl { PropertyName: { Length: > 0 }, ControlDef: ValueControlDef } ctrl)
                 {
-                  var emptyReferenceArray = new TorlafenRefArray();
+                  var emptyReferenceArray = new AlfaRefArray();
                   ctrl.View.SetEditSearchValue(ctrl, emptyReferenceArray);
                 }
               }
@@ -171,9 +171,9 @@ public class TorlafenPresentationHandlerEditSearch : TorlafenPresentationHandler
             }
 
             // Cancel always yields an empty selection, whatever Arg holds.
-            TorlafenRefArray selection = selectionCompleted
-                                       ? (e.Arg != null) ? (TorlafenRefArray)e.Arg : new TorlafenRefArray()
-                                       : new TorlafenRefArray();
+            AlfaRefArray selection = selectionCompleted
+                                       ? (e.Arg != null) ? (AlfaRefArray)e.Arg : new AlfaRefArray()
+                                       : new AlfaRefArray();
 
             if (selectionCompleted)
             {
@@ -181,7 +181,7 @@ public class TorlafenPresentationHandlerEditSearch : TorlafenPresentationHandler
             }
             else
             {
-              selection = new TorlafenRefArray();
+              selection = new AlfaRefArray();
             }
 
             // Empty references are dropped before counting, so a selection of only empty entries
@@ -193,7 +193,7 @@ public class TorlafenPresentationHandlerEditSearch : TorlafenPresentationHandler
 
             // Single-value targets take only the first reference; TorlafenReference.Empty when
             // nothing was selected.
-            var reference = selection.Any() ? selection[0] : TorlafenReference.Empty;
+            var reference = selection.Any() ? selection[0] : AlfaReference.Empty;
 
             if (selectionCompleted)
             {
@@ -212,7 +212,7 @@ public class TorlafenPresentationHandlerEditSearch : TorlafenPresentationHandler
               // TorlafenPresentationDataSet or the general case would catch it.
               switch (realSender)
               {
-                case TorlafenView view:
+                case AlfaView view:
                   view.SetEditSearchValue(e.ButtonId, reference);
                   break;
       
@@ -224,19 +224,19 @@ public class TorlafenPresentationHandlerEditSearch : TorlafenPresentationHandler
                 case MultilevelPresentationDataSet mldsObj:
                   // e.Sender here is the level detected at Start, which takes the result instead
                   // of the multilevel set.
-                  var senderDataSet = e.Sender as TorlafenPresentationDataSet;
+                  var senderDataSet = e.Sender as AlfaPresentationDataSet;
                   senderDataSet.SetSelectorResult(e, selection);
                   // Rescan only when no event is waiting, so a pending event is not preempted.
                   e.NeedRescan = e.PendingEvent == null;
                   e.Sender = mldsObj; // Restore the original event sender for re-posting
                   break;
 
-                case TorlafenPresentationDataSet dset:
+                case AlfaPresentationDataSet dset:
                   dset.SetSelectorResult(e, selection);
                   e.NeedRescan = e.PendingEvent == null;
                   break;
       
-                case TorlafenControl ctrl:
+                case AlfaControl ctrl:
                   ctrl.View.SetEditSearchValue(ctrl, selection);
                   break;
               };

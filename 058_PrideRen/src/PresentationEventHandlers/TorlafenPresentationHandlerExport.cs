@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Database;
-using TorlafenCore.Infrastructure;
+using AlfaCore.Infrastructure;
 using PrideRen.NextGen.PresentationModelFactories;
 using PrideRen.PresentationExport;
 using PrideRen.PresentationObjects;
@@ -9,7 +9,7 @@ using PrideRen.PresentationObjects.PresentationObjectInterfaces;
 using PrideRen.Utils;
 using MibeNor.Model.Request;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Globalization;
@@ -20,7 +20,7 @@ namespace PrideRen.PresentationEventHandlers;
 /// <summary>
 ///   Handles export events.
 /// </summary>
-internal class TorlafenPresentationHandlerExport : TorlafenPresentationHandler
+internal class AlfaPresentationHandlerExport : AlfaPresentationHandler
 {
   /// <summary>
   /// List of export extensions sent without compression.
@@ -32,7 +32,7 @@ internal class TorlafenPresentationHandlerExport : TorlafenPresentationHandler
   /// <summary>
   ///   Create an instance of the export event handler.
   /// </summary>
-  public TorlafenPresentationHandlerExport(TorlafenPresentationManager aMngr, IPresentationObject anObj) : base(aMngr, null) {}
+  public AlfaPresentationHandlerExport(AlfaPresentationManager aMngr, IPresentationObject anObj) : base(aMngr, null) {}
 
   #endregion Ctor
 
@@ -48,7 +48,7 @@ internal class TorlafenPresentationHandlerExport : TorlafenPresentationHandler
       if (ev.ActionInfo == null || ev.ActionInfo.Button == null || ev.Sender == null)
         return;
 
-      var sender = (TorlafenPresentationObject)ev.Sender;
+      var sender = (AlfaPresentationObject)ev.Sender;
       // The filter-summary button only toggles a flag and refreshes the toolbar; no file is
       // produced.
       if (ev.ActionInfo.Name.Equals("IncludeFilterSummary"))
@@ -60,13 +60,13 @@ internal class TorlafenPresentationHandlerExport : TorlafenPresentationHandler
       }
       
       // If the button belongs to a multilevel dataset, use that one.
-      if (ev.ActionInfo.Button.DelegatingOwner is TorlafenPresentationObject multilevel)
+      if (ev.ActionInfo.Button.DelegatingOwner is AlfaPresentationObject multilevel)
       {
         sender = multilevel;
         ev.Sender = sender;
       }
 
-      TorlafenPresentationExport exportClass = manager.ModelSource.ServiceProvider.GetRequiredService<PresentationExportObjectFactory>().GetPresentationExportObject(sender);
+      AlfaPresentationExport exportClass = manager.ModelSource.ServiceProvider.GetRequiredService<PresentationExportObjectFactory>().GetPresentationExportObject(sender);
       if (exportClass == null)
         return;
 
@@ -90,7 +90,7 @@ internal class TorlafenPresentationHandlerExport : TorlafenPresentationHandler
       var ext = exportClass.GetDownloadFileExtension(op);
       // A GUID name keeps concurrent exports from clashing in the shared temp folder; the readable
       // name is set separately below.
-      string exportFileName = TorlafenGuid.New() + ext;
+      string exportFileName = AlfaGuid.New() + ext;
       string physFileName = Path.Combine(manager.BriritorServicesProvider.GetRequiredService<IRuntimePathManager>().GetTempFolderPhysicalPath(), exportFileName);
 
       // Without client media a default screen model is used, so the screen variables are always
@@ -106,8 +106,8 @@ internal class TorlafenPresentationHandlerExport : TorlafenPresentationHandler
       try
       {
         exportClass.CreateExportFileWeb(physFileName, op, actionInfo);
-        string fn = TorlafenPresentationExport.GetExportFileName(sender) + ext;
-        ev.ActionInfo.ResultFileInfo = new TorlafenActionInfo.ResultFileInformation(fn, physFileName, true);
+        string fn = AlfaPresentationExport.GetExportFileName(sender) + ext;
+        ev.ActionInfo.ResultFileInfo = new AlfaActionInfo.ResultFileInformation(fn, physFileName, true);
         // Switching to Download_File sends the prepared file on to the download step.
         ev.Type = PresentationEventType.Download_File;
       }

@@ -13,7 +13,7 @@ namespace PrideRen.PresentationEventHandlers;
 /// Handles file downloads events.
 /// Creates a dialog that triggers a prepared file for download.
 /// </summary>
-internal class TorlafenPresentationHandlerFileDownload : TorlafenPresentationHandler
+internal class AlfaPresentationHandlerFileDownload : AlfaPresentationHandler
 {
   #region Private fields
   /// <summary>
@@ -31,18 +31,18 @@ internal class TorlafenPresentationHandlerFileDownload : TorlafenPresentationHan
   /// <summary>
   ///   Create an instance of the file download event handler.
   /// </summary>
-  public TorlafenPresentationHandlerFileDownload(TorlafenPresentationManager aMngr, IPresentationObject anObj, string path, string finalFileName, string prompt ) : base(aMngr, anObj)
+  public AlfaPresentationHandlerFileDownload(AlfaPresentationManager aMngr, IPresentationObject anObj, string path, string finalFileName, string prompt ) : base(aMngr, anObj)
   {
     // Both path and final name are required up front because the download step uses them with no
     // further check.
     if (string.IsNullOrEmpty(path))
     {
-      throw new InvalidOperationException("file path is null or empty in the presentation handler TorlafenPresentationHandlerFileDownload");
+      throw new InvalidOperationException("file path is null or empty in the presentation handler AlfaPresentationHandlerFileDownload");
     }
     
     if (string.IsNullOrEmpty(finalFileName))
     {
-      throw new InvalidOperationException("final file name is null or empty in the presentation handler TorlafenPresentationHandlerFileDownload");
+      throw new InvalidOperationException("final file name is null or empty in the presentation handler AlfaPresentationHandlerFileDownload");
     }
     
     _path = path;
@@ -66,13 +66,13 @@ internal class TorlafenPresentationHandlerFileDownload : TorlafenPresentationHan
         var viewDef = ms.ViewManager.GetEditViewDef(FileDownloadEditorViewDefName);
         if (viewDef == null)
         {
-          throw new TorlafenSolutionException(string.Format(Tr.Translate("The Edit view {0} does not exist."), FileDownloadEditorViewDefName));
+          throw new AlfaSolutionException(string.Format(Tr.Translate("The Edit view {0} does not exist."), FileDownloadEditorViewDefName));
         }
 
         // The handler id and the view definition's runtime id together keep the dialog view id
         // unique.
         string viewId = "edt" + id + '_' + viewDef.RunTimeId;
-        var obj = new TorlafenView(ms, viewDef, viewId)
+        var obj = new AlfaView(ms, viewDef, viewId)
         {
           TestMode = e.TestMode,
           TestView = e.TestView,
@@ -126,7 +126,7 @@ internal class TorlafenPresentationHandlerFileDownload : TorlafenPresentationHan
 
     // The handler only knows Start, Download_File and Editor_Cancel; anything else throws.
     default:
-        throw new InvalidOperationException($"Unknown event type: {e.Type} in TorlafenPresentationHandlerDownloadFile.");
+        throw new InvalidOperationException($"Unknown event type: {e.Type} in AlfaPresentationHandlerDownloadFile.");
     }
   }
   #endregion Event handling.

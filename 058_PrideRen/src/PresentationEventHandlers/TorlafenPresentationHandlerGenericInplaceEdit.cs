@@ -5,8 +5,8 @@ namespace PrideRen.PresentationEventHandlers
     using System.Linq;
     using System.Threading.Tasks;
     using QuanoLix;
-    using TorlafenCore;
-    using TorlafenCore.DataActionRules;
+    using AlfaCore;
+    using AlfaCore.DataActionRules;
     using PrideRen.Exceptions;
     using PrideRen.Model;
     using MibeNor.Model.Response;
@@ -14,22 +14,22 @@ namespace PrideRen.PresentationEventHandlers
     using Microsoft.Extensions.DependencyInjection;
     using Newtonsoft.Json.Linq;
 
-    public class TorlafenPresentationHandlerGenericInplaceEdit : TorlafenPresentationHandlerEdit
+    public class AlfaPresentationHandlerGenericInplaceEdit : AlfaPresentationHandlerEdit
     {
-        private TorlafenContext cntx;
+        private AlfaContext cntx;
         private GenericInlineEditHelper genericInlineEditHelper;
-        private TorlafenView view;
-        private TorlafenControl ctrl;
-        private TorlafenClass baseClass;
-        private TorlafenProperty property;
-        private (TorlafenValue value, TorlafenObjectView objectView) pendingSave;
+        private AlfaView view;
+        private AlfaControl ctrl;
+        private AlfaClass baseClass;
+        private AlfaProperty property;
+        private (AlfaValue value, AlfaObjectView objectView) pendingSave;
         private GenericAttributeManager genAttrManager;
         private readonly IUploadDownloadFileStorageProvider _storageProvider;
 
-        public TorlafenPresentationHandlerGenericInplaceEdit(TorlafenPresentationManager aMngr)
+        public AlfaPresentationHandlerGenericInplaceEdit(AlfaPresentationManager aMngr)
           : base(aMngr)
         {
-            this.cntx = new TorlafenContext(this.ms);
+            this.cntx = new AlfaContext(this.ms);
             this.genericInlineEditHelper = this.ms.ServiceProvider.GetService<GenericInlineEditHelper>();
             this._storageProvider = this.ms.ServiceProvider.GetRequiredService<IUploadDownloadFileStorageProvider>();
             this.genAttrManager = new GenericAttributeManager(this.ms);
@@ -44,7 +44,7 @@ namespace PrideRen.PresentationEventHandlers
             switch (e.Type)
             {
                 case PresentationEventType.Start:
-                    this.ctrl = e.Sender as TorlafenControl;
+                    this.ctrl = e.Sender as AlfaControl;
                     if (this.ctrl == null)
                     {
                         // Nothing was edited, so the event stops without a rescan or a returned
@@ -133,9 +133,9 @@ namespace PrideRen.PresentationEventHandlers
         /// The control's own artifact reference takes precedence over the view's base instance, and
         /// an empty reference falls back to the view.
         /// </summary>
-        private TorlafenInstance GetBaseInstance(TorlafenControl ctrl)
+        private AlfaInstance GetBaseInstance(AlfaControl ctrl)
         {
-            if (ctrl != null && !TorlafenReference.IsNullOrEmpty(ctrl.Wfs_ArtifactRef))
+            if (ctrl != null && !AlfaReference.IsNullOrEmpty(ctrl.Wfs_ArtifactRef))
             {
                 return this.ms.GetInstance(ctrl.Wfs_ArtifactRef);
             }
@@ -143,9 +143,9 @@ namespace PrideRen.PresentationEventHandlers
             return this.view.BaseInstance;
         }
 
-        private TorlafenReference GetBaseReference(TorlafenControl ctrl)
+        private AlfaReference GetBaseReference(AlfaControl ctrl)
         {
-            if (ctrl != null && !TorlafenReference.IsNullOrEmpty(ctrl.Wfs_ArtifactRef))
+            if (ctrl != null && !AlfaReference.IsNullOrEmpty(ctrl.Wfs_ArtifactRef))
             {
 
                 return ctrl.Wfs_ArtifactRef;
@@ -169,7 +169,7 @@ namespace PrideRen.PresentationEventHandlers
 
             if (data == null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Invalid client request."));
+                throw new AlfaSolutionException(Tr.Translate("Invalid client request."));
             }
 
             if (this.ctrl.SubType == "Role")
@@ -185,15 +185,15 @@ namespace PrideRen.PresentationEventHandlers
             }
 
             bool result = true;
-            TorlafenValue aVal = this.GetBaseInstance(this.ctrl).GetValue(this.property.Name);
+            AlfaValue aVal = this.GetBaseInstance(this.ctrl).GetValue(this.property.Name);
 
-            TorlafenValue newValue = TorlafenValue.MakeValue(aVal.Type);
+            AlfaValue newValue = AlfaValue.MakeValue(aVal.Type);
 
             var valueControlDef = this.ctrl.ControlDef as ValueControlDef;
 
             // Lazy flag for the helper: true only for string properties that have no defined
             // default value.
-            Func<bool> fromDb = () => aVal.Type == TorlafenValueType.String && this.property.DefaultValue?.Defined() != true;
+            Func<bool> fromDb = () => aVal.Type == AlfaValueType.String && this.property.DefaultValue?.Defined() != true;
 
             var setNewValueResult = this.genericInlineEditHelper.SetNewValueFromClientData(
                 data,
@@ -208,23 +208,23 @@ namespace PrideRen.PresentationEventHandlers
             var errorMessage = setNewValueResult.Item1;
             // Rich-text validation is skipped once parsing has already failed, so only the parse
             // error is reported.
-            if (aVal.Type == TorlafenValueType.Text && this.ms.FindClassById(this.GetBaseInstance(this.ctrl).ClassId).GetEffectiveHasRichText(this.property.Name) && string.IsNullOrEmpty(errorMessage))
+            if (aVal.Type == AlfaValueType.Text && this.ms.FindClassById(this.GetBaseInstance(this.ctrl).ClassId).GetEffectiveHasRichText(this.property.Name) && string.IsNullOrEmpty(errorMessage))
             {
-                var newTorlafenTextValue = (TorlafenTextValue)newValue;
+                var newAlfaTextValue = (AlfaTextValue)newValue;
 
-                if (!string.IsNullOrEmpty(newTorlafenTextValue.Datum))
+                if (!string.IsNullOrEmpty(newAlfaTextValue.Datum))
                 {
                     // The plain text becomes the stored value, and the validated HTML is stored as
                     // a translation for the current culture.
-                    var validatedHtml = HtmlContentValidator.ValidateRichTextHtmlFragmentWithUserFriendlyExceptionMessage(newTorlafenTextValue.Datum, this.ms.ViewManager);
+                    var validatedHtml = HtmlContentValidator.ValidateRichTextHtmlFragmentWithUserFriendlyExceptionMessage(newAlfaTextValue.Datum, this.ms.ViewManager);
 
-                    newTorlafenTextValue.Set(validatedHtml.ClearText);
-                    newTorlafenTextValue.PutRichTextTrValue(validatedHtml.Html, this.ms.CurrentCulture.LCID, this.ms.MultiCultureManager.DefaultOrConfigCultureCode);
+                    newAlfaTextValue.Set(validatedHtml.ClearText);
+                    newAlfaTextValue.PutRichTextTrValue(validatedHtml.Html, this.ms.CurrentCulture.LCID, this.ms.MultiCultureManager.DefaultOrConfigCultureCode);
                 }
                 else
                 {
                     // An empty edit also clears any rich-text translations the value held.
-                    newTorlafenTextValue.Clear();
+                    newAlfaTextValue.Clear();
                 }
             }
             if (!string.IsNullOrEmpty(errorMessage))
@@ -246,7 +246,7 @@ namespace PrideRen.PresentationEventHandlers
 
 
             var fileUids = ev.FileIDs;
-            TorlafenObjectView owner = null;
+            AlfaObjectView owner = null;
             if (this.ctrl.Type == "ValueControl")
             {
                 // Only value controls record their hosting content area, and that view is
@@ -268,9 +268,9 @@ namespace PrideRen.PresentationEventHandlers
             }
             // Clearing a document reference (a picture) does not save now: it asks for
             // confirmation through ActionInfo and returns false.
-            if (newValue.Type == TorlafenValueType.DocumentRef && !newValue.Defined())
+            if (newValue.Type == AlfaValueType.DocumentRef && !newValue.Defined())
             {
-                ev.ActionInfo = new TorlafenActionInfo(new TorlafenButton
+                ev.ActionInfo = new AlfaActionInfo(new AlfaButton
                 {
                     Operation = ButtonOperation.ClassOfDocumentRef_ClearReferenceValue,
                     RescanAfterExecution = false,
@@ -312,8 +312,8 @@ namespace PrideRen.PresentationEventHandlers
         private bool SaveIndicatorValue(JToken data, GenericInlineEditHelper.UpdatedValuesExtractorHelper extractorHelper)
         {
             var indicatorTypeProperties = ((IndicatorValueControlDef)this.ctrl.ControlDef).IndicatorTypeProperties;
-            TorlafenValue indicatorValue = TorlafenValue.MakeValue(TorlafenValueType.LinearIndicator);
-            TorlafenValue tmpValue = TorlafenValue.MakeValue(TorlafenValueType.LinearIndicator);
+            AlfaValue indicatorValue = AlfaValue.MakeValue(AlfaValueType.LinearIndicator);
+            AlfaValue tmpValue = AlfaValue.MakeValue(AlfaValueType.LinearIndicator);
 
             // The parse error result is ignored here, so an invalid indicator input is saved as
             // whatever the helper produced.
@@ -333,10 +333,10 @@ namespace PrideRen.PresentationEventHandlers
             return true;
         }
 
-        private bool SavePropertValueInInstance((TorlafenValue value, TorlafenObjectView objectView) pendingSave)
+        private bool SavePropertValueInInstance((AlfaValue value, AlfaObjectView objectView) pendingSave)
         {
-            TorlafenValue value = pendingSave.value;
-            TorlafenTransactionResult tres = null;
+            AlfaValue value = pendingSave.value;
+            AlfaTransactionResult tres = null;
             bool result = false;
             this.cntx.StartTransaction();
             try
@@ -381,7 +381,7 @@ namespace PrideRen.PresentationEventHandlers
             // user-facing exception. The view is then not recreated.
             if (tres != null && !tres.Executed)
             {
-                throw new TorlafenSolutionException(tres.LastErrorMessage);
+                throw new AlfaSolutionException(tres.LastErrorMessage);
             }
 
             if (pendingSave.objectView is not null)
@@ -398,16 +398,16 @@ namespace PrideRen.PresentationEventHandlers
         {
             var baseReference = this.GetBaseReference(this.ctrl);
             ValueControlDef aControlDef = this.ctrl.ControlDef as ValueControlDef;
-            var attrRef = ((TorlafenObjectDef)aControlDef).Reference;
+            var attrRef = ((AlfaObjectDef)aControlDef).Reference;
 
             var attr = genAttrManager.GetAttributeForEditWithTranslations(attrRef);
-            var curValue = attr.GetTorlafenValue();
-            TorlafenValue newValue = TorlafenValue.MakeValue(curValue.Type);
+            var curValue = attr.GetAlfaValue();
+            AlfaValue newValue = AlfaValue.MakeValue(curValue.Type);
 
             var data = (ev.EventPayload["data"] as JArray)?.FirstOrDefault();
             if (data == null)
             {
-                throw new TorlafenSolutionException(Tr.Translate("Invalid client request."));
+                throw new AlfaSolutionException(Tr.Translate("Invalid client request."));
             }
 
             var extractorHelper = new GenericInlineEditHelper.UpdatedValuesExtractorHelper(data, ev, this._storageProvider);
@@ -439,12 +439,12 @@ namespace PrideRen.PresentationEventHandlers
             }
 
             this.cntx.StartTransaction();
-            TorlafenTransactionResult tres = null;
+            AlfaTransactionResult tres = null;
             bool result = false;
             try
             {
-                TorlafenInstance inst = this.ms.GetInstanceForUpdate(attrRef);
-                TorlafenValue ownerVal = inst.GetValue("Owner");
+                AlfaInstance inst = this.ms.GetInstanceForUpdate(attrRef);
+                AlfaValue ownerVal = inst.GetValue("Owner");
 
                 bool removeValue = false;
                 // Null, undefined or whitespace-only values all mean "remove the value".
@@ -463,7 +463,7 @@ namespace PrideRen.PresentationEventHandlers
                     }
                     else
                     {
-                        attr.SetTorlafenValue(newValue);
+                        attr.SetAlfaValue(newValue);
                     }
                     // An empty attribute value clears the stored "Value" rather than writing an
                     // empty string.
@@ -490,7 +490,7 @@ namespace PrideRen.PresentationEventHandlers
                     // The new instance keeps a reference to the attribute it was derived from
                     // in its Base property
                     cloneInst.PutValue("Base", attr.Reference);
-                    ((TorlafenObjectDef)aControlDef).Reference = cloneInst.Reference;
+                    ((AlfaObjectDef)aControlDef).Reference = cloneInst.Reference;
                 }
                 result = true;
             }
@@ -504,7 +504,7 @@ namespace PrideRen.PresentationEventHandlers
             }
             if (tres != null && !tres.Executed)
             {
-                throw new TorlafenSolutionException(tres.LastErrorMessage);
+                throw new AlfaSolutionException(tres.LastErrorMessage);
             }
 
             return result;

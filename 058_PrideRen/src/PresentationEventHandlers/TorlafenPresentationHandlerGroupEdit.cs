@@ -6,14 +6,14 @@ namespace PrideRen.PresentationEventHandlers
     /// <summary>
     /// Represents handler of page  events corresponding to editing objects 
     /// </summary>
-    public class TorlafenPresentationHandlerGroupEdit : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerGroupEdit : AlfaPresentationHandler
     {
         #region Contructor
         /// <summary>
         /// Create instance of this facade <see cref="TorlafenPresentationHandlerGroupEdit"/>
         /// </summary>
         /// <param name="aMngr">Instance parent <see cref="TorlafenPresentationManager"/></param>
-        public TorlafenPresentationHandlerGroupEdit(TorlafenPresentationManager aMngr) : base(aMngr)
+        public AlfaPresentationHandlerGroupEdit(AlfaPresentationManager aMngr) : base(aMngr)
         {
         }
         #endregion
@@ -60,7 +60,7 @@ namespace PrideRen.PresentationEventHandlers
 
         #region Service Function
 
-        private void CreateErrorEvent(TorlafenPresentationGroupEditor aGroupEditor, PresentationEvent e)
+        private void CreateErrorEvent(AlfaPresentationGroupEditor aGroupEditor, PresentationEvent e)
         {
             e.Type = PresentationEventType.Message_Show;
             e.EventMessage = new EventMessage(aGroupEditor.ErrorState.Message, MessageType.Error, QuanoLix.MessageBoxButtons.OK, "");

@@ -1,15 +1,15 @@
 namespace PrideRen.PresentationEventHandlers
 {
     using QuanoLix;
-    using TorlafenCore;
+    using AlfaCore;
     using PrideRen.Services;
 
-    public class TorlafenPresentationHandlerLicense : TorlafenPresentationHandlerEdit
+    public class AlfaPresentationHandlerLicense : AlfaPresentationHandlerEdit
     {
         /// <summary>
         /// Сообщение о ошибке проверки лицензии
         /// </summary>
-        protected TorlafenLicenseValidationState licState;
+        protected AlfaLicenseValidationState licState;
         /// <summary>
         /// Ид формы лицензии для сообщения проблем с ней
         /// </summary>
@@ -19,7 +19,7 @@ namespace PrideRen.PresentationEventHandlers
         /// </summary>
         public const string LIC_ERROR_DLG = "CntxLicenseDialog_ErrorMsg";
 
-        public TorlafenPresentationHandlerLicense(TorlafenPresentationManager aMngr) : base(aMngr)
+        public AlfaPresentationHandlerLicense(AlfaPresentationManager aMngr) : base(aMngr)
         {
             this.ms = aMngr.ModelSource;
         }
@@ -36,8 +36,8 @@ namespace PrideRen.PresentationEventHandlers
                     // This Start event is stored as the modal event, and Editor_Close restores it
                     // with e.Set.
                     this.SetModalEvent(e);
-                    e.ActionInfo = new TorlafenActionInfo();
-                    e.ActionInfo.Button = new TorlafenButton();
+                    e.ActionInfo = new AlfaActionInfo();
+                    e.ActionInfo.Button = new AlfaButton();
                     e.ActionInfo.Button.Transaction = false;
                     e.Type = PresentationEventType.Start;
                     e.ActionInfo.SetOperation(ButtonOperation.OpenRecord);
@@ -45,23 +45,23 @@ namespace PrideRen.PresentationEventHandlers
                     e.ActionInfo.View = LIC_WARNING_DLG;
                     // The warning dialog is the default. An Error result switches to the error
                     // form; other results keep the warning form.
-                    if (this.licState.Result == TorlafenLicenseValidationState.Results.Error)
+                    if (this.licState.Result == AlfaLicenseValidationState.Results.Error)
                     {
                         e.ActionInfo.View = LIC_ERROR_DLG;
                     }
                     e.ActionInfo.Button.Transaction = false;
-                    TorlafenClass cls = this.ms.FindClassByName("CntxLicense");
+                    AlfaClass cls = this.ms.FindClassByName("CntxLicense");
                     // A temporary CntxLicense instance carries the message into the dialog and is
                     // not meant to be saved.
                     e.ActionInfo.Instance = this.ms.CreateTmpInstance(cls);
-                    this.ms.Context.PutValue((ITorlafenInstance)e.ActionInfo.Instance, "Message", licState.Message);
-                    LogHelper.WriteInfo(LogSubjects.General, "TorlafenPresentationHandlerLicense HandleEvent Start.");
+                    this.ms.Context.PutValue((IAlfaInstance)e.ActionInfo.Instance, "Message", licState.Message);
+                    LogHelper.WriteInfo(LogSubjects.General, "AlfaPresentationHandlerLicense HandleEvent Start.");
                     base.HandleEvent(e);
                     break;
                 case PresentationEventType.Editor_Close:
                     // A fatal license state closes as a wizard. The state is cleared, so a second
                     // close goes through the normal path below.
-                    if (licState != null && licState.Result == TorlafenLicenseValidationState.Results.Fatal)
+                    if (licState != null && licState.Result == AlfaLicenseValidationState.Results.Fatal)
                     {
                         // Фатальная ошибка? Не вылетаем, а оставляем окошко просмотра
                         this.licState = null;
@@ -88,7 +88,7 @@ namespace PrideRen.PresentationEventHandlers
                     e.Type = PresentationEventType.LicenseForm_Close;
                     // A null state here throws, for example after a fatal close has already
                     // cleared it.
-                    if (this.licState.Result == TorlafenLicenseValidationState.Results.Error)
+                    if (this.licState.Result == AlfaLicenseValidationState.Results.Error)
                     {
                         // Если Invalid, то вылетаем, договорившись делать очередной Start (Сначала закрывается окно, и с шансом 50/50
                         // уже после этого событие открытие и ловит окно обратно, поэтому вылетание найдет окно в процессе открытия - что конечно будет странно)
@@ -96,15 +96,15 @@ namespace PrideRen.PresentationEventHandlers
                         e.Type = PresentationEventType.Message_Close;
                         e.EventMessage = new EventMessage("License Error")
                         {
-                            MessageType = (licState.Result == TorlafenLicenseValidationState.Results.Error) ? MessageType.Error : MessageType.Information,
+                            MessageType = (licState.Result == AlfaLicenseValidationState.Results.Error) ? MessageType.Error : MessageType.Information,
                         };
 
                         e.PendingEvent.Type = PresentationEventType.Start;
                     }
                     // The state is reset to Ok, so this shared object does not trigger the error
                     // dialog again.
-                    licState.Result = TorlafenLicenseValidationState.Results.Ok;
-                    LogHelper.WriteInfo(LogSubjects.General, "TorlafenPresentationHandlerLicense HandleEvent Close.");
+                    licState.Result = AlfaLicenseValidationState.Results.Ok;
+                    LogHelper.WriteInfo(LogSubjects.General, "AlfaPresentationHandlerLicense HandleEvent Close.");
                     e.Arg = arg;
                     e.Stop = true;
                     break;

@@ -1,12 +1,12 @@
 using QuanoLix;
 using QuanoLix.Utilities;
 
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using PrideRen.NextGen;
 using PrideRen.NextGen.PresentationModelFactories;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels.Diagram;
+using MibeNor.Model.Response.AlfaControlModels.Diagram;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using System;
@@ -21,20 +21,20 @@ namespace PrideRen.PresentationEventHandlers
     /// <summary>
     /// Handler for OpenDiagram and related diagram designer events.
     /// </summary>
-    public class TorlafenPresentationHandlerOpenDiagram : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerOpenDiagram : AlfaPresentationHandler
     {
         #region Fields
         /// <summary>
         /// The diagram being edited. CreateDiagramModel sets it, and loading a work-in-progress
         /// version replaces it.
         /// </summary>
-        private TorlafenDiagram designerDiagram;
-        private TorlafenView designerView;
+        private AlfaDiagram designerDiagram;
+        private AlfaView designerView;
         /// <summary>
         /// Plain mode skips rescans when a diagram or work-in-progress version is loaded.
         /// </summary>
-        private TorlafenDiagramOpenInfo.OpenMode designerMode;
-        private TorlafenDiagramObject actionObjectPlaceHolder;
+        private AlfaDiagramOpenInfo.OpenMode designerMode;
+        private AlfaDiagramObject actionObjectPlaceHolder;
         private DiagramDesignerObjectConverter objectConverter;
         /// <summary>
         /// Only ever set to true; after any save, closing reports ok.
@@ -50,11 +50,11 @@ namespace PrideRen.PresentationEventHandlers
         /// 100.
         /// </summary>
         private float devicePixelRatio = 1;
-        private Dictionary<string, TorlafenInstance> actionInstances = new Dictionary<string, TorlafenInstance>();
+        private Dictionary<string, AlfaInstance> actionInstances = new Dictionary<string, AlfaInstance>();
         #endregion
 
         #region Construction & destruction
-        public TorlafenPresentationHandlerOpenDiagram(TorlafenPresentationManager aMngr)
+        public AlfaPresentationHandlerOpenDiagram(AlfaPresentationManager aMngr)
             : base(aMngr, null)
         {
             objectConverter = new DiagramDesignerObjectConverter(ModelSource);
@@ -82,17 +82,17 @@ namespace PrideRen.PresentationEventHandlers
                 case PresentationEventType.Start:
                     {
                         PreprocessEvent(e);
-                        if (e.Sender is TorlafenPresentationObject)
+                        if (e.Sender is AlfaPresentationObject)
                         {
-                            TorlafenPresentationObject presObj = (TorlafenPresentationObject)e.Sender;
+                            AlfaPresentationObject presObj = (AlfaPresentationObject)e.Sender;
                             // Include the toolbar state for the view.
                             if (presObj.HasToolBar)
                             {
                                 var _modelFactory = manager.GetModelFactory<PresentationObjectToolbarModelFactory>();
                                 ResponseModelPart obj = null;
-                                if (presObj is TorlafenPresentationDataSet)
+                                if (presObj is AlfaPresentationDataSet)
                                 {
-                                    obj = _modelFactory.Create(presObj, TorlafenIconType.None);
+                                    obj = _modelFactory.Create(presObj, AlfaIconType.None);
                                 }
                                 else
                                 {
@@ -145,7 +145,7 @@ namespace PrideRen.PresentationEventHandlers
                         // DiagramAction_Complete is the default next step. HandleDiagramEvent may
                         // rewrite the event into an Action for a confirmation or dialog.
                         e.Type = PresentationEventType.DiagramAction_Complete;
-                        TorlafenPresentationDiagramEditor po = GetPresentationObject(designerDiagram);
+                        AlfaPresentationDiagramEditor po = GetPresentationObject(designerDiagram);
                         // The event state is kept on the editor object so Message_Close can tell
                         // whether the message came from an exception.
                         po.EventState = GetEventState(dev);
@@ -162,7 +162,7 @@ namespace PrideRen.PresentationEventHandlers
                     }
                     catch (Exception x)
                     {
-                        TorlafenPresentationDiagramEditor po = GetPresentationObject(designerDiagram);
+                        AlfaPresentationDiagramEditor po = GetPresentationObject(designerDiagram);
                         // The flag makes the following Message_Close send an "Exception"
                         // action_complete, so the designer's pending action is closed.
                         po.EventState.Exception = true;
@@ -193,7 +193,7 @@ namespace PrideRen.PresentationEventHandlers
                     }
                     catch (Exception x)
                     {
-                        TorlafenPresentationDiagramEditor po = GetPresentationObject(designerDiagram);
+                        AlfaPresentationDiagramEditor po = GetPresentationObject(designerDiagram);
                         po.EventState.Exception = true;
                         e.ResponseParts.Add(EmptyResponseModel.Default);
                         e.PendingEvent = new PresentationEvent(e.Sender, PresentationEventType.Message_Show);
@@ -206,7 +206,7 @@ namespace PrideRen.PresentationEventHandlers
 
                 case PresentationEventType.Message_Close:
                     {
-                        TorlafenPresentationDiagramEditor p_o = GetPresentationObject(designerDiagram);
+                        AlfaPresentationDiagramEditor p_o = GetPresentationObject(designerDiagram);
                         if (p_o.EventState != null)
                         {
                             // After an exception message, the flag is cleared and the designer is
@@ -240,7 +240,7 @@ namespace PrideRen.PresentationEventHandlers
         /// <param name="ev"> Presentation event </param>
         /// <param name="dupRefs"> The reference array of the instances which are included in the diagram. </param>
         /// <returns> Confirmation event if the conformation is needed </returns>
-        private PresentationEvent CreateConfirmDuplicateObjectsEvent(DiagramDesignerEvent dev, PresentationEvent ev, TorlafenRefArray dupRefs)
+        private PresentationEvent CreateConfirmDuplicateObjectsEvent(DiagramDesignerEvent dev, PresentationEvent ev, AlfaRefArray dupRefs)
         {
             DiagramDesignerEventState devState = GetEventState(dev);
 
@@ -249,17 +249,17 @@ namespace PrideRen.PresentationEventHandlers
             // has hidden it.
             if (dupRefs.Count == 1)
             {
-                strMessage = TorlafenCore.Tr.Translate("The instance is already included in the diagram") + ".";
-                TorlafenDiagramNode TorlafenDiagramNode = (TorlafenDiagramNode)designerDiagram.FindNode(dupRefs[0]);
-                if ((TorlafenDiagramNode != null) && (!TorlafenDiagramNode.Visible))
+                strMessage = AlfaCore.Tr.Translate("The instance is already included in the diagram") + ".";
+                AlfaDiagramNode AlfaDiagramNode = (AlfaDiagramNode)designerDiagram.FindNode(dupRefs[0]);
+                if ((AlfaDiagramNode != null) && (!AlfaDiagramNode.Visible))
                 {
-                    strMessage = TorlafenCore.Tr.Translate("The object is already in the diagram but it has been hidden by another user") + ".";
+                    strMessage = AlfaCore.Tr.Translate("The object is already in the diagram but it has been hidden by another user") + ".";
                 }
-                strMessage += "\r\n" + TorlafenCore.Tr.Translate("Would you like to add it again?");
+                strMessage += "\r\n" + AlfaCore.Tr.Translate("Would you like to add it again?");
             }
             else
             {
-                strMessage = TorlafenCore.Tr.Translate("The instances have already been included in the diagram.") + "\r\n" + TorlafenCore.Tr.Translate("Would you like to add them again?");
+                strMessage = AlfaCore.Tr.Translate("The instances have already been included in the diagram.") + "\r\n" + AlfaCore.Tr.Translate("Would you like to add them again?");
             }
 
             // ConfirmDuplicate is the state in which the AddObjects step resumes.
@@ -279,8 +279,8 @@ namespace PrideRen.PresentationEventHandlers
             // Guarantees a button, so the pending complete event always carries a non-null one.
             if (ev.ActionInfo == null)
             {
-                ev.ActionInfo = new TorlafenActionInfo("None", ButtonOperation.None);
-                ev.ActionInfo.Button = new TorlafenButton();
+                ev.ActionInfo = new AlfaActionInfo("None", ButtonOperation.None);
+                ev.ActionInfo.Button = new AlfaButton();
             }
 
             // The pending event is injected before ev is turned into a confirmation, so it keeps
@@ -309,7 +309,7 @@ namespace PrideRen.PresentationEventHandlers
         /// <param name="evObj"> The Diagram object for the action. </param>
         /// <param name="aSrcRef"> The reference to the source object. </param>
         /// <returns> New presentation event for the action. </returns>
-        private PresentationEvent CreateEventForCreateAsCopyOneObject(DiagramDesignerEvent dev, PresentationEvent ev, TorlafenDiagramObject evObj, TorlafenReference aSrcRef)
+        private PresentationEvent CreateEventForCreateAsCopyOneObject(DiagramDesignerEvent dev, PresentationEvent ev, AlfaDiagramObject evObj, AlfaReference aSrcRef)
         {
             // EditAfterDuplicate is the state in which the CreateAsCopy step resumes after the
             // edit wizard.
@@ -318,12 +318,12 @@ namespace PrideRen.PresentationEventHandlers
 
             // The wizard gets a copy of the button switched to CreateAsCopy; the pending event
             // keeps the original button and its parameters.
-            var eventButton = new TorlafenButton(ev.ActionInfo.Button);
+            var eventButton = new AlfaButton(ev.ActionInfo.Button);
             eventButton.ApplyTo = "System";
             eventButton.Operation = ButtonOperation.CreateAsCopy;
             InjectPendingCompleteEvent(ev, dev, ev.ActionInfo.Button);
 
-            ev.ActionInfo = new TorlafenActionInfo(eventButton);
+            ev.ActionInfo = new AlfaActionInfo(eventButton);
 
             ev.Type = PresentationEventType.Action;
             ev.SubType = ButtonOperation.CreateAsCopy;
@@ -341,7 +341,7 @@ namespace PrideRen.PresentationEventHandlers
         /// pend.NextEvent is e. When pend runs later, CompletePresentationDiagramAction reads the
         /// user's answer (Result, RefBlock, Reference, Type) from e through NextEvent.
         /// </summary>
-        private PresentationEvent InjectPendingCompleteEvent(PresentationEvent e, DiagramDesignerEvent dev, TorlafenButton actButton)
+        private PresentationEvent InjectPendingCompleteEvent(PresentationEvent e, DiagramDesignerEvent dev, AlfaButton actButton)
         {
             PresentationEvent pend = new PresentationEvent(e);
             // The sender is redirected to the diagram editor before pend.Sender is copied from it,
@@ -366,16 +366,16 @@ namespace PrideRen.PresentationEventHandlers
         /// </summary>
         /// <param name="e"> Target presentation event </param>
         /// <param name="dev"> Diagram event </param>
-        private void SetDiagramEventIntoPresentationEvent(PresentationEvent e, DiagramDesignerEvent dev, TorlafenButton actButton)
+        private void SetDiagramEventIntoPresentationEvent(PresentationEvent e, DiagramDesignerEvent dev, AlfaButton actButton)
         {
             if (e.ActionInfo == null)
             {
-                e.ActionInfo = new TorlafenActionInfo();
+                e.ActionInfo = new AlfaActionInfo();
             }
 
             if (actButton == null)
             {
-                actButton = new TorlafenButton();
+                actButton = new AlfaButton();
             }
 
             // Argument is where CompletePresentationDiagramAction reads the designer event back.
@@ -561,10 +561,10 @@ namespace PrideRen.PresentationEventHandlers
                                     {
                                         // Hidden objects are collected first and then shown with
                                         // one cascade call, followed by a full designer rescan.
-                                        TorlafenDiagramObjectArray restoredObjects = new TorlafenDiagramObjectArray();
+                                        AlfaDiagramObjectArray restoredObjects = new AlfaDiagramObjectArray();
                                         for (int i = 0; i < designerDiagram.Objects.Count; i++)
                                         {
-                                            TorlafenDiagramObject el = designerDiagram.Objects[i];
+                                            AlfaDiagramObject el = designerDiagram.Objects[i];
                                             if (el.HiddenByUser)
                                             {
                                                 restoredObjects.Add(el);
@@ -635,11 +635,11 @@ namespace PrideRen.PresentationEventHandlers
                                         {
                                             break;
                                         }
-                                        TorlafenRefArray newDiagramRefs = pendEv.ActionInfo.RefBlock;
+                                        AlfaRefArray newDiagramRefs = pendEv.ActionInfo.RefBlock;
                                         devState.Refs = newDiagramRefs;
-                                        TorlafenReference diagramRef = devState.Refs[0];
-                                        TorlafenDiagramObject aDiagramObj = designerDiagram.State.Selected[0];
-                                        TorlafenDiagramCommand cmd = new TorlafenDiagramCommandNavigationDiagram(designerDiagram, aDiagramObj, diagramRef);
+                                        AlfaReference diagramRef = devState.Refs[0];
+                                        AlfaDiagramObject aDiagramObj = designerDiagram.State.Selected[0];
+                                        AlfaDiagramCommand cmd = new AlfaDiagramCommandNavigationDiagram(designerDiagram, aDiagramObj, diagramRef);
                                         cmd.Execute();
                                         designerDiagram.UndoManager.AddCommand(cmd);
                                         designerDiagram.Modified = true;
@@ -653,9 +653,9 @@ namespace PrideRen.PresentationEventHandlers
                                         {
                                             break;
                                         }
-                                        TorlafenDiagramObject aDiagramObj = designerDiagram.State.Selected[0];
+                                        AlfaDiagramObject aDiagramObj = designerDiagram.State.Selected[0];
                                         // An empty reference detaches the navigation diagram.
-                                        TorlafenDiagramCommand cmd = new TorlafenDiagramCommandNavigationDiagram(designerDiagram, aDiagramObj, TorlafenReference.Empty);
+                                        AlfaDiagramCommand cmd = new AlfaDiagramCommandNavigationDiagram(designerDiagram, aDiagramObj, AlfaReference.Empty);
                                         cmd.Execute();
                                         designerDiagram.UndoManager.AddCommand(cmd);
                                         designerDiagram.Modified = true;
@@ -703,9 +703,9 @@ namespace PrideRen.PresentationEventHandlers
                                                     {
                                                         break;
                                                     }
-                                                    TorlafenRefArray selRefs = pendEv.ActionInfo.RefBlock;
+                                                    AlfaRefArray selRefs = pendEv.ActionInfo.RefBlock;
                                                     devState.Refs = selRefs;
-                                                    TorlafenDiagramObject jDiagram = designerDiagram.State.Selected[0];
+                                                    AlfaDiagramObject jDiagram = designerDiagram.State.Selected[0];
                                                     bool dupFound = false;
                                                     bool critical = true;
                                                     for (int i = 0; i < selRefs.Count; i++)
@@ -714,7 +714,7 @@ namespace PrideRen.PresentationEventHandlers
                                                         // node's group. A duplicate that is not visible
                                                         // turns the message into the "hidden by another
                                                         // user" variant.
-                                                        TorlafenDiagramObject fnd = (TorlafenDiagramObject)jDiagram.Group.FindByObjRef(selRefs[i]);
+                                                        AlfaDiagramObject fnd = (AlfaDiagramObject)jDiagram.Group.FindByObjRef(selRefs[i]);
                                                         if (fnd != null)
                                                         {
                                                             dupFound = true;
@@ -726,12 +726,12 @@ namespace PrideRen.PresentationEventHandlers
                                                     }
                                                     if (dupFound)
                                                     {
-                                                        string strMessage = TorlafenCore.Tr.Translate("Some objects are already on diagram") + ".";
+                                                        string strMessage = AlfaCore.Tr.Translate("Some objects are already on diagram") + ".";
                                                         if (!critical)
                                                         {
-                                                            strMessage = TorlafenCore.Tr.Translate("Some objects are already in the diagram but they have been hidden by another user") + ".";
+                                                            strMessage = AlfaCore.Tr.Translate("Some objects are already in the diagram but they have been hidden by another user") + ".";
                                                         }
-                                                        strMessage += "\r\n" + TorlafenCore.Tr.Translate("Proceed anyway?");
+                                                        strMessage += "\r\n" + AlfaCore.Tr.Translate("Proceed anyway?");
                                                         devState.Current = "ConfirmSkip";
                                                         return CreateConfirmationEvent(ev, dev, strMessage);
                                                     }
@@ -770,27 +770,27 @@ namespace PrideRen.PresentationEventHandlers
                                                     {
                                                         break;
                                                     }
-                                                    TorlafenRefArray selRefs = pendEv.ActionInfo.RefBlock;
+                                                    AlfaRefArray selRefs = pendEv.ActionInfo.RefBlock;
                                                     devState.Refs = selRefs;
                                                     // Only the first picked reference is used; the
                                                     // picker is opened with MultiSelect off.
-                                                    TorlafenReference ref1 = devState.Refs[0];
-                                                    TorlafenDiagramObject jDiagram = designerDiagram.State.Selected[0];
+                                                    AlfaReference ref1 = devState.Refs[0];
+                                                    AlfaDiagramObject jDiagram = designerDiagram.State.Selected[0];
                                                     if (engine.IsOutsideOfNodeGroup(jDiagram, ref1))
                                                     {
-                                                        string strMessage = TorlafenCore.Tr.Translate("The selected object is not part of a group.") + "\r\n" + TorlafenCore.Tr.Translate("Would you like to substitute it?");
+                                                        string strMessage = AlfaCore.Tr.Translate("The selected object is not part of a group.") + "\r\n" + AlfaCore.Tr.Translate("Would you like to substitute it?");
                                                         devState.Current = "ConfirmGroup";
                                                         return CreateConfirmationEvent(ev, dev, strMessage);
                                                     }
-                                                    TorlafenDiagramNode jOther = (TorlafenDiagramNode)designerDiagram.FindNode(ref1);
+                                                    AlfaDiagramNode jOther = (AlfaDiagramNode)designerDiagram.FindNode(ref1);
                                                     if (jOther != null)
                                                     {
-                                                        string strMessage = TorlafenCore.Tr.Translate("The instance is already included in the diagram") + ".";
+                                                        string strMessage = AlfaCore.Tr.Translate("The instance is already included in the diagram") + ".";
                                                         if (!jOther.Visible)
                                                         {
-                                                            strMessage = TorlafenCore.Tr.Translate("The object is already in the diagram but it has been hidden by another user") + ".";
+                                                            strMessage = AlfaCore.Tr.Translate("The object is already in the diagram but it has been hidden by another user") + ".";
                                                         }
-                                                        strMessage += "\r\n" + TorlafenCore.Tr.Translate("Would you like to add it again?");
+                                                        strMessage += "\r\n" + AlfaCore.Tr.Translate("Would you like to add it again?");
                                                         devState.Current = "ConfirmDuplication";
                                                         return CreateConfirmationEvent(ev, dev, strMessage);
                                                     }
@@ -808,16 +808,16 @@ namespace PrideRen.PresentationEventHandlers
                                                     {
                                                         devState.RemoveFromGroup = true;
                                                     }
-                                                    TorlafenReference ref2 = devState.Refs[0];
-                                                    TorlafenDiagramNode jOther2 = (TorlafenDiagramNode)designerDiagram.FindNode(ref2);
+                                                    AlfaReference ref2 = devState.Refs[0];
+                                                    AlfaDiagramNode jOther2 = (AlfaDiagramNode)designerDiagram.FindNode(ref2);
                                                     if (jOther2 != null)
                                                     {
-                                                        string strMessage = TorlafenCore.Tr.Translate("The instance is already included in the diagram") + ".";
+                                                        string strMessage = AlfaCore.Tr.Translate("The instance is already included in the diagram") + ".";
                                                         if (!jOther2.Visible)
                                                         {
-                                                            strMessage = TorlafenCore.Tr.Translate("The object is already in the diagram but it has been hidden by another user") + ".";
+                                                            strMessage = AlfaCore.Tr.Translate("The object is already in the diagram but it has been hidden by another user") + ".";
                                                         }
-                                                        strMessage += "\r\n" + TorlafenCore.Tr.Translate("Would you like to add it again?");
+                                                        strMessage += "\r\n" + AlfaCore.Tr.Translate("Would you like to add it again?");
                                                         devState.Current = "ConfirmDuplication";
                                                         return CreateConfirmationEvent(ev, dev, strMessage);
                                                     }
@@ -951,7 +951,7 @@ namespace PrideRen.PresentationEventHandlers
                                                 if (devState.ActionExecuted)
                                                 {
                                                     bool confirmed = devState.Confirmed;
-                                                    TorlafenReference objRef = devState.ActionObject.ObjRef;
+                                                    AlfaReference objRef = devState.ActionObject.ObjRef;
                                                     // An empty ObjRef on the action object means the
                                                     // instance was created by the wizard; its reference
                                                     // is taken from the response event.
@@ -977,7 +977,7 @@ namespace PrideRen.PresentationEventHandlers
                                                     if (confirmed)
                                                     {
                                                         string parameters = ev.ActionInfo.Button.Parameters;
-                                                        TorlafenDiagramObject aDiagramObject = devState.ActionObject;
+                                                        AlfaDiagramObject aDiagramObject = devState.ActionObject;
                                                         // One edge with at least two ports means a link was
                                                         // drawn. Ports[0] is the source end and Ports[1] the
                                                         // target end; otherwise Nodes[0] is the dropped
@@ -992,11 +992,11 @@ namespace PrideRen.PresentationEventHandlers
                                                             // connection has no link class.
                                                             if (devState.Current == "CreateRelation")
                                                             {
-                                                                CreateRelation(ev.ActionInfo.Button, jLink, sourcePort, targetPort, parameters, (TorlafenDiagramLink)aDiagramObject);
+                                                                CreateRelation(ev.ActionInfo.Button, jLink, sourcePort, targetPort, parameters, (AlfaDiagramLink)aDiagramObject);
                                                             }
                                                             else
                                                             {
-                                                                CreateClassConnection(objRef, jLink, sourcePort, targetPort, parameters, (TorlafenDiagramLink)aDiagramObject);
+                                                                CreateClassConnection(objRef, jLink, sourcePort, targetPort, parameters, (AlfaDiagramLink)aDiagramObject);
                                                             }
                                                         }
                                                         else
@@ -1012,7 +1012,7 @@ namespace PrideRen.PresentationEventHandlers
                                                 break;
                                             case ButtonOperation.AddObjects:
                                                 {
-                                                    TorlafenButton button = ev.ActionInfo.Button;
+                                                    AlfaButton button = ev.ActionInfo.Button;
                                                     string parameters = button.Parameters;
                                                     string current3 = devState.Current;
                                                     switch (current3)
@@ -1027,7 +1027,7 @@ namespace PrideRen.PresentationEventHandlers
                                                                 {
                                                                     break;
                                                                 }
-                                                                TorlafenRefArray selRefs = pendEv.ActionInfo?.RefBlock;
+                                                                AlfaRefArray selRefs = pendEv.ActionInfo?.RefBlock;
                                                                 devState.Refs = selRefs;
                                                                 if ((dev.Diagram is { } && dev.Diagram.Nodes?.Count > 0))
                                                                 {
@@ -1046,7 +1046,7 @@ namespace PrideRen.PresentationEventHandlers
                                                                 {
                                                                     break;
                                                                 }
-                                                                TorlafenRefArray selRefs = pendEv.ActionInfo?.RefBlock;
+                                                                AlfaRefArray selRefs = pendEv.ActionInfo?.RefBlock;
                                                                 devState.Refs = selRefs;
                                                                 if ((dev.Diagram?.Nodes?.Count > 0))
                                                                 {
@@ -1054,7 +1054,7 @@ namespace PrideRen.PresentationEventHandlers
                                                                     // duplicate check, even if it is already present.
                                                                     if (parameters != "SystemItems:ChangeLegend")
                                                                     {
-                                                                        TorlafenRefArray dupRefs = engine.GetDuplicatedReferences(selRefs);
+                                                                        AlfaRefArray dupRefs = engine.GetDuplicatedReferences(selRefs);
                                                                         if (dupRefs.Count > 0)
                                                                         {
                                                                             // Duplicates stop the action with a confirmation in
@@ -1070,7 +1070,7 @@ namespace PrideRen.PresentationEventHandlers
                                                                     }
                                                                     else
                                                                     {
-                                                                        TorlafenRefArray dupRefs = new TorlafenRefArray();
+                                                                        AlfaRefArray dupRefs = new AlfaRefArray();
                                                                         dbChanges = AddClassNodes(dev, button, selRefs, dupRefs, true);
                                                                         if (!designerDiagram.LayoutMode)
                                                                         {
@@ -1089,10 +1089,10 @@ namespace PrideRen.PresentationEventHandlers
                                                                 // saved state because the confirmation response
                                                                 // carries none.
                                                                 bool bAddDup = devState.Confirmed;
-                                                                TorlafenRefArray selRefs = devState.Refs;
+                                                                AlfaRefArray selRefs = devState.Refs;
                                                                 if ((dev.Diagram?.Nodes?.Count > 0))
                                                                 {
-                                                                    TorlafenRefArray dupRefs = engine.GetDuplicatedReferences(selRefs);
+                                                                    AlfaRefArray dupRefs = engine.GetDuplicatedReferences(selRefs);
                                                                     dbChanges = AddClassNodes(dev, button, selRefs, dupRefs, bAddDup);
                                                                     if (!designerDiagram.LayoutMode)
                                                                     {
@@ -1108,7 +1108,7 @@ namespace PrideRen.PresentationEventHandlers
                                                 break;
                                             case ButtonOperation.CreateAsCopy:
                                                 {
-                                                    TorlafenButton btn = ev.ActionInfo.Button;
+                                                    AlfaButton btn = ev.ActionInfo.Button;
                                                     string current3 = devState.Current;
                                                     switch (current3)
                                                     {
@@ -1120,7 +1120,7 @@ namespace PrideRen.PresentationEventHandlers
                                                                 {
                                                                     break;
                                                                 }
-                                                                TorlafenRefArray selRefs = pendEv.ActionInfo?.RefBlock;
+                                                                AlfaRefArray selRefs = pendEv.ActionInfo?.RefBlock;
                                                                 devState.Refs = selRefs;
                                                                 // A single pick with EditAfterCreate opens the copy
                                                                 // in an edit wizard first. Several picks are copied
@@ -1141,7 +1141,7 @@ namespace PrideRen.PresentationEventHandlers
                                                             if (devState.ActionExecuted)
                                                             {
                                                                 bool confirmed = devState.Confirmed;
-                                                                TorlafenReference objRef = devState.ActionObject.ObjRef;
+                                                                AlfaReference objRef = devState.ActionObject.ObjRef;
                                                                 if (objRef.IsEmpty)
                                                                 {
                                                                     objRef = pendEv.ActionInfo.Reference;
@@ -1188,7 +1188,7 @@ namespace PrideRen.PresentationEventHandlers
                             // is still false, so the group is undone and an action_complete with
                             // result cancel is added to ev before the confirmation is returned.
                             List<DCommand> dcmds = new List<DCommand>();
-                            TorlafenDiagramUndoManager undo = designerDiagram.UndoManager;
+                            AlfaDiagramUndoManager undo = designerDiagram.UndoManager;
                             // The group opened by StartGroup must be closed before Undo or
                             // CreateCommands, because both act on the last closed group.
                             undo.CloseGroup();
@@ -1290,7 +1290,7 @@ namespace PrideRen.PresentationEventHandlers
                 if ((designerDiagram.State != null) && (designerDiagram.State.Selected.Count > 0))
                 {
                     dev.RelativeIds = new List<int>();
-                    foreach (TorlafenDiagramObject jDiagram in designerDiagram.State.Selected)
+                    foreach (AlfaDiagramObject jDiagram in designerDiagram.State.Selected)
                     {
                         dev.RelativeIds.Add(jDiagram.UniqueId);
                     }
@@ -1308,7 +1308,7 @@ namespace PrideRen.PresentationEventHandlers
 
 
             // Create graph and its commands
-            TorlafenDiagramObjectArray objGraph = new TorlafenDiagramObjectArray();
+            AlfaDiagramObjectArray objGraph = new AlfaDiagramObjectArray();
             Dictionary<string, string> objHash = new Dictionary<string, string>();
             List<DiagramDesignerCommand> objCmd = new List<DiagramDesignerCommand>();
             bool zOrderMove = false;
@@ -1327,7 +1327,7 @@ namespace PrideRen.PresentationEventHandlers
                             if (ignoredObjects.ContainsKey(dCmd.obj) || objHash.ContainsKey(dCmd.obj))
                                 continue;
 
-                            TorlafenDiagramObject obj = dCmd.pObj;
+                            AlfaDiagramObject obj = dCmd.pObj;
                             objGraph.Add(obj);
                             objHash[dCmd.obj] = dCmd.obj;
                             skip = true;
@@ -1338,7 +1338,7 @@ namespace PrideRen.PresentationEventHandlers
                             if (ignoredObjects.ContainsKey(dCmd.obj) || objHash.ContainsKey(dCmd.obj))
                                 continue;
 
-                            TorlafenDiagramObject obj = dCmd.pObj;
+                            AlfaDiagramObject obj = dCmd.pObj;
                             // A set command without an object is not sent.
                             if (obj == null)
                                 break;
@@ -1667,7 +1667,7 @@ namespace PrideRen.PresentationEventHandlers
                 {
                     DiagramDesignerEventState devState = GetEventState(dev);
                     devState.Current = "ConfirmUpdate";
-                    string strMessage = TorlafenCore.Tr.Translate("You are about to update the groups for all objects in the diagram.") + "\r\n" + TorlafenCore.Tr.Translate("Would you like to continue?");
+                    string strMessage = AlfaCore.Tr.Translate("You are about to update the groups for all objects in the diagram.") + "\r\n" + AlfaCore.Tr.Translate("Would you like to continue?");
                     // A confirmation is always returned. The update runs in
                     // CompletePresentationDiagramAction once the user has answered.
                     if (this.CreateConfirmationEvent(ev, dev, strMessage) == null)
@@ -1681,7 +1681,7 @@ namespace PrideRen.PresentationEventHandlers
                     {
                         // A missing selection is treated as a malformed event here; the exception
                         // reaches the catch in HandleEvent and is shown as a message.
-                        throw new Exception(string.Format(TorlafenCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
+                        throw new Exception(string.Format(AlfaCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
                     }
                     SetSelectionFromIds(dev.RelativeIds);
                     if (designerDiagram.State.Selected.Count == 0)
@@ -1774,7 +1774,7 @@ namespace PrideRen.PresentationEventHandlers
                     {
                         if (dev.RelativeIds == null || dev.RelativeIds.Count == 0)
                         {
-                            throw new Exception(string.Format(TorlafenCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
+                            throw new Exception(string.Format(AlfaCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
                         }
                         SetSelectionFromIds(dev.RelativeIds);
                         if (designerDiagram.State.Selected.Count == 0)
@@ -1801,7 +1801,7 @@ namespace PrideRen.PresentationEventHandlers
                 {
                     if (dev.RelativeIds == null || dev.RelativeIds.Count == 0)
                     {
-                        throw new Exception(string.Format(TorlafenCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
+                        throw new Exception(string.Format(AlfaCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
                     }
                     SetSelectionFromIds(dev.RelativeIds);
                     if (designerDiagram.State.Selected.Count == 0)
@@ -1837,7 +1837,7 @@ namespace PrideRen.PresentationEventHandlers
                     // Create needs at least one node or edge describing what the user dropped.
                     if (dev.Diagram == null || (dev.Diagram.Nodes?.Count == 0 && dev.Diagram.Edges?.Count == 0))
                     {
-                        throw new Exception(string.Format(TorlafenCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
+                        throw new Exception(string.Format(AlfaCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
                     }
                     if (this.PreparePresentationEvent(ev, dev) == null)
                     {
@@ -1848,7 +1848,7 @@ namespace PrideRen.PresentationEventHandlers
                 case "Edit":
                     if (dev.RelativeIds == null || dev.RelativeIds.Count == 0)
                     {
-                        throw new Exception(string.Format(TorlafenCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
+                        throw new Exception(string.Format(AlfaCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
                     }
                     SetSelectionFromIds(dev.RelativeIds);
                     if (designerDiagram.State.Selected.Count == 0)
@@ -1870,7 +1870,7 @@ namespace PrideRen.PresentationEventHandlers
                 case "GenerateNet":
                     if (dev.RelativeIds == null || dev.RelativeIds.Count == 0)
                     {
-                        throw new Exception(string.Format(TorlafenCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
+                        throw new Exception(string.Format(AlfaCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
                     }
                     SetSelectionFromIds(dev.RelativeIds);
                     if (designerDiagram.State.Selected.Count == 0)
@@ -1887,7 +1887,7 @@ namespace PrideRen.PresentationEventHandlers
                 case "UpdateSubordinates":
                     if (dev.RelativeIds == null || dev.RelativeIds.Count == 0)
                     {
-                        throw new Exception(string.Format(TorlafenCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
+                        throw new Exception(string.Format(AlfaCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
                     }
                     SetSelectionFromIds(dev.RelativeIds);
                     if (designerDiagram.State.Selected.Count == 0)
@@ -1911,7 +1911,7 @@ namespace PrideRen.PresentationEventHandlers
                 case "EditOutlineColor":
                     if (dev.RelativeIds == null || dev.RelativeIds.Count == 0)
                     {
-                        throw new Exception(string.Format(TorlafenCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
+                        throw new Exception(string.Format(AlfaCore.Tr.Translate("Invalid diagram event object for operation {0}."), dev.Type));
                     }
                     SetSelectionFromIds(dev.RelativeIds);
                     if (designerDiagram.State.Selected.Count == 0)
@@ -1936,13 +1936,13 @@ namespace PrideRen.PresentationEventHandlers
         /// </summary>
         private PresentationEvent PreparePresentationEvent(PresentationEvent ev, DiagramDesignerEvent dev)
         {
-            TorlafenPresentationDiagramEditor po = GetPresentationObject(designerDiagram);
+            AlfaPresentationDiagramEditor po = GetPresentationObject(designerDiagram);
             PresentationEvent pev = null;
             string st = dev.Type;
             switch (st)
             {
                 case "OpenWorkInProgress":
-                    string strMessage = TorlafenCore.Tr.Translate("A more recent work-in-progress version of the diagram exists. Would you like to open this version?");
+                    string strMessage = AlfaCore.Tr.Translate("A more recent work-in-progress version of the diagram exists. Would you like to open this version?");
                     GetEventState(dev).Current = "ConfirmLoad";
                     return this.CreateConfirmationEvent(ev, dev, strMessage);
 
@@ -1962,7 +1962,7 @@ namespace PrideRen.PresentationEventHandlers
                     if (dev.Result == "close")
                     {
                         // Create confirmation for save or lose changes
-                        strMessage = TorlafenCore.Tr.Translate("Diagram has been changed. Would you like to save changes?");
+                        strMessage = AlfaCore.Tr.Translate("Diagram has been changed. Would you like to save changes?");
                         GetEventState(dev).Current = "ExitOrSave";
                         return this.CreateConfirmationEvent(ev, dev, strMessage);
                     }
@@ -1986,7 +1986,7 @@ namespace PrideRen.PresentationEventHandlers
                         pev = ev;
                         InjectPendingCompleteEvent(ev, dev, null);
 
-                        TorlafenDiagramNodeBase aDiagramObj = (TorlafenDiagramNodeBase)designerDiagram.State.Selected[0];
+                        AlfaDiagramNodeBase aDiagramObj = (AlfaDiagramNodeBase)designerDiagram.State.Selected[0];
                         DiagramDesignerEventState devState = GetEventState(dev);
                         // The state is set to Select so the Complete stage knows it is receiving
                         // the picker's answer.
@@ -1995,7 +1995,7 @@ namespace PrideRen.PresentationEventHandlers
                         pev.Type = PresentationEventType.Action;
                         pev.SubType = ButtonOperation.SelectObjects;
                         pev.Sender = po;
-                        TorlafenButton button = new TorlafenButton();
+                        AlfaButton button = new AlfaButton();
                         button.Name = "AttachNavigationDiagram";
                         button.Operation = ButtonOperation.SelectObjects;
                         button.Transaction = false;
@@ -2003,7 +2003,7 @@ namespace PrideRen.PresentationEventHandlers
                         button.ObjectSelector = "";
                         button.MultiSelect = false;
                         button.ApplyTo = "BaseInstance";
-                        pev.ActionInfo = new TorlafenActionInfo(button);
+                        pev.ActionInfo = new AlfaActionInfo(button);
                         pev.ActionInfo.Argument = aDiagramObj;
                         break;
                     }
@@ -2016,14 +2016,14 @@ namespace PrideRen.PresentationEventHandlers
 
                         pev = ev;
                         InjectPendingCompleteEvent(ev, dev, null);
-                        TorlafenDiagramNode aDiagramObj = (TorlafenDiagramNode)designerDiagram.State.Selected[0];
+                        AlfaDiagramNode aDiagramObj = (AlfaDiagramNode)designerDiagram.State.Selected[0];
                         DiagramDesignerEventState devState = GetEventState(dev);
                         devState.Current = "Select";
                         devState.ActionObject = aDiagramObj;
                         pev.Type = PresentationEventType.Action;
                         pev.SubType = ButtonOperation.SelectObjects;
                         pev.Sender = po;
-                        TorlafenButton button = new TorlafenButton();
+                        AlfaButton button = new AlfaButton();
                         button.Name = "AddSubordinates";
                         button.Operation = ButtonOperation.SelectObjects;
                         button.Transaction = false;
@@ -2033,7 +2033,7 @@ namespace PrideRen.PresentationEventHandlers
                         button.ObjectSelector = "";
                         button.MultiSelect = true;
                         button.ApplyTo = "SingleSelection";
-                        pev.ActionInfo = new TorlafenActionInfo(button);
+                        pev.ActionInfo = new AlfaActionInfo(button);
                         pev.ActionInfo.Argument = aDiagramObj;
                         break;
                     }
@@ -2046,7 +2046,7 @@ namespace PrideRen.PresentationEventHandlers
 
                         pev = ev;
                         InjectPendingCompleteEvent(ev, dev, null);
-                        TorlafenDiagramNode aDiagramObj = (TorlafenDiagramNode)designerDiagram.State.Selected[0];
+                        AlfaDiagramNode aDiagramObj = (AlfaDiagramNode)designerDiagram.State.Selected[0];
                         // Nodes without a node definition are resolved through the diagram's
                         // substitutable shapes by their Source. The found definition is stored on
                         // the node, so later steps can read the class and selector.
@@ -2054,15 +2054,15 @@ namespace PrideRen.PresentationEventHandlers
                         {
                             if (aDiagramObj.Source.IsEmptyOrNull())
                             {
-                                throw new TorlafenSolutionException(string.Format(TorlafenCore.Tr.Translate("Invalid operation for the current node {0}"), ""));
+                                throw new AlfaSolutionException(string.Format(AlfaCore.Tr.Translate("Invalid operation for the current node {0}"), ""));
                             }
                             // Find the shape in the description list
-                            ITorlafenDiagramObjectDescription jDef;
+                            IAlfaDiagramObjectDescription jDef;
                             if (!designerDiagram.DiagramDef.SubstitutableShapes.TryGetValue(aDiagramObj.Source, out jDef))
                             {
-                                throw new TorlafenSolutionException(string.Format(TorlafenCore.Tr.Translate("Invalid operation for the current node {0}"), "'" + aDiagramObj.Source + "'"));
+                                throw new AlfaSolutionException(string.Format(AlfaCore.Tr.Translate("Invalid operation for the current node {0}"), "'" + aDiagramObj.Source + "'"));
                             }
-                            aDiagramObj.NodeDef = (TorlafenNodeDescription)jDef;
+                            aDiagramObj.NodeDef = (AlfaNodeDescription)jDef;
                         }
                         DiagramDesignerEventState devState = GetEventState(dev);
                         devState.Current = "Select";
@@ -2070,14 +2070,14 @@ namespace PrideRen.PresentationEventHandlers
                         pev.Type = PresentationEventType.Action;
                         pev.SubType = ButtonOperation.SelectObjects;
                         pev.Sender = po;
-                        TorlafenButton button = new TorlafenButton();
+                        AlfaButton button = new AlfaButton();
                         button.Operation = ButtonOperation.SelectObjects;
                         button.Transaction = false;
                         button.ClassName = aDiagramObj.NodeDef.ClassName;
                         button.ObjectSelector = aDiagramObj.NodeDef.AddSelector;
                         button.MultiSelect = false;
                         button.ApplyTo = "BaseInstance";
-                        pev.ActionInfo = new TorlafenActionInfo(button);
+                        pev.ActionInfo = new AlfaActionInfo(button);
                         pev.ActionInfo.Argument = aDiagramObj;
                         break;
                     }
@@ -2101,10 +2101,10 @@ namespace PrideRen.PresentationEventHandlers
                             string strMoveMessage = info.Item3;
                             if(string.IsNullOrEmpty(strMoveMessage))
                             {
-                                strMoveMessage = TorlafenCore.Tr.Translate("The change in layout you are about to make will result in the '{0}' for the {1} to change.");
+                                strMoveMessage = AlfaCore.Tr.Translate("The change in layout you are about to make will result in the '{0}' for the {1} to change.");
                             }
                             strMoveMessage = string.Format(strMoveMessage, info.Item1, info.Item2) +
-                                         "\r\n" + TorlafenCore.Tr.Translate(" Do you want to proceed?");
+                                         "\r\n" + AlfaCore.Tr.Translate(" Do you want to proceed?");
                             return this.CreateConfirmationEvent(ev, dev, strMoveMessage);
                         }
                         break;
@@ -2112,7 +2112,7 @@ namespace PrideRen.PresentationEventHandlers
 
                 case "Delete":
                 {
-                    strMessage = TorlafenCore.Tr.Translate("Would you like to remove the selected object(s) and applicable related objects?");
+                    strMessage = AlfaCore.Tr.Translate("Would you like to remove the selected object(s) and applicable related objects?");
                     GetEventState(dev).Current = "ConfirmDelete";
                     return this.CreateConfirmationEvent(ev, dev, strMessage);
                 }
@@ -2126,7 +2126,7 @@ namespace PrideRen.PresentationEventHandlers
                         // bt null.
                         string buttonId = ev.EventPayload["button"].Value<string>();
 
-                        TorlafenButton bt = po.FindButtonById(buttonId);
+                        AlfaButton bt = po.FindButtonById(buttonId);
                         pev = ev;
                         // The pending complete event is injected before the null check, so even an
                         // unknown button yields an Action event of subtype Create.
@@ -2140,7 +2140,7 @@ namespace PrideRen.PresentationEventHandlers
 
                         DiagramDesignerEventState devState = GetEventState(dev);
                         devState.Current = "AppAction";
-                        pev.ActionInfo = new TorlafenActionInfo(bt);
+                        pev.ActionInfo = new AlfaActionInfo(bt);
                         pev.SubType = bt.Operation;
                         pev.Sender = po;
                         // The Complete stage branches on this stored operation.
@@ -2180,14 +2180,14 @@ namespace PrideRen.PresentationEventHandlers
                     {
                         return null;
                     }
-                    TorlafenDiagramObject aDiagramObj2 = designerDiagram.State.Selected[0];
+                    AlfaDiagramObject aDiagramObj2 = designerDiagram.State.Selected[0];
                     // Objects without a model reference, or with an unknown class, cannot be
                     // edited, so pev stays null.
                     if (aDiagramObj2.ObjRef.IsEmpty)
                     {
                         break;
                     }
-                    TorlafenClass jClass = ModelSource.FindClassById(aDiagramObj2.ObjRef.ClassId);
+                    AlfaClass jClass = ModelSource.FindClassById(aDiagramObj2.ObjRef.ClassId);
                     if (jClass == null)
                     {
                         break;
@@ -2196,7 +2196,7 @@ namespace PrideRen.PresentationEventHandlers
                     /* check for special case of change comment on diagram
                      * instance should be DD_Diagram instance so we check class name of object
                      * class name of object shouldn't be applied to check from diagram because we will run into infinite loop for standard dd diagram */
-                    if (aDiagramObj2 is TorlafenDiagramUserItem && ((TorlafenDiagramUserItem)aDiagramObj2).ItemSource == "SystemItems:ChangeLegend")
+                    if (aDiagramObj2 is AlfaDiagramUserItem && ((AlfaDiagramUserItem)aDiagramObj2).ItemSource == "SystemItems:ChangeLegend")
                     {
                         commentChange = true;
                     }
@@ -2215,9 +2215,9 @@ namespace PrideRen.PresentationEventHandlers
                     pev.Type = PresentationEventType.Action;
                     pev.SubType = ButtonOperation.Edit;
                     pev.Sender = po;
-                    TorlafenButton button2 = new TorlafenButton(jClass.Name);
+                    AlfaButton button2 = new AlfaButton(jClass.Name);
                     button2.Operation = ButtonOperation.Edit;
-                    pev.ActionInfo = new TorlafenActionInfo(button2);
+                    pev.ActionInfo = new AlfaActionInfo(button2);
                     pev.ActionInfo.Reference = aDiagramObj2.ObjRef;
                     pev.ActionInfo.Argument = aDiagramObj2;
                     if (commentChange)
@@ -2305,7 +2305,7 @@ namespace PrideRen.PresentationEventHandlers
             {
                 if ((dtLast - designerDiagram.LastTimestamp).TotalSeconds >= 1)
                 {
-                    string strMessage = TorlafenCore.Tr.Translate("You are attempting to save a diagram that another user has concurrently changed. If you save the diagram, the changes that they have made to the diagram may be overwritten.  Do you want to save the diagram?");
+                    string strMessage = AlfaCore.Tr.Translate("You are attempting to save a diagram that another user has concurrently changed. If you save the diagram, the changes that they have made to the diagram may be overwritten.  Do you want to save the diagram?");
                     GetEventState(dev).Current = "ConfirmSave";
                     return CreateConfirmationEvent(ev, dev, strMessage);
                 }
@@ -2319,7 +2319,7 @@ namespace PrideRen.PresentationEventHandlers
         /// <param name="optionsClass"> Options model for editing </param>
         private PresentationEvent PreparePresentationEventForOptionsEditor(PresentationEvent ev, DiagramDesignerEvent dev, string optionsClass)
         {
-            TorlafenPresentationDiagramEditor po = GetPresentationObject(designerDiagram);
+            AlfaPresentationDiagramEditor po = GetPresentationObject(designerDiagram);
             PresentationEvent pev = ev;
             InjectPendingCompleteEvent(ev, dev, null);
             // The diagram is published in the editor's globals under "DesignerDiagram" for the
@@ -2329,7 +2329,7 @@ namespace PrideRen.PresentationEventHandlers
             DiagramDesignerEventState devState = GetEventState(dev);
             SetDefaultActionObject(devState);
             // Set options to the ActionObject
-            TorlafenInstance anInst = GetOptionsInstance(optionsClass, devState);
+            AlfaInstance anInst = GetOptionsInstance(optionsClass, devState);
             // Set the object of the action to the options instance.
             devState.ActionObject.ObjRef = anInst.Reference;
             // Fill the options instance with the displayed current values.
@@ -2338,10 +2338,10 @@ namespace PrideRen.PresentationEventHandlers
             pev.Type = PresentationEventType.Action;
             pev.SubType = ButtonOperation.Edit;
             pev.Sender = po;
-            TorlafenButton button = new TorlafenButton(optionsClass);
+            AlfaButton button = new AlfaButton(optionsClass);
             button.View = _optionsClassToEditorMap[optionsClass];
             button.Operation = ButtonOperation.Edit;
-            pev.ActionInfo = new TorlafenActionInfo(button);
+            pev.ActionInfo = new AlfaActionInfo(button);
             pev.ActionInfo.Reference = devState.ActionObject.ObjRef;
             pev.ActionInfo.Argument = devState.ActionObject;
             return pev;
@@ -2350,23 +2350,23 @@ namespace PrideRen.PresentationEventHandlers
         /// <summary>
         /// Create pending event for the new node creation.
         /// </summary>
-        private bool PreparePresentationEventForCreateNode(PresentationEvent pev, DiagramDesignerEventState devState, DNode jNode, TorlafenButton aBtn)
+        private bool PreparePresentationEventForCreateNode(PresentationEvent pev, DiagramDesignerEventState devState, DNode jNode, AlfaButton aBtn)
         {
             // Returns false when the action was completed inline and no dialog is needed.
-            TorlafenModelSource ms = ModelSource;
-            TorlafenButton newButton = null;
+            AlfaModelSource ms = ModelSource;
+            AlfaButton newButton = null;
             // A Bitmap button opens a document picker instead of a wizard; the bitmap node is
             // created once a document is chosen.
             if (aBtn.Name == "Bitmap")
             {
-                newButton = new TorlafenButton(aBtn);
+                newButton = new AlfaButton(aBtn);
                 newButton.ApplyTo = "BaseInstance";
-                newButton.ClassName = "TORLAFEN_IDOCUMENT";
+                newButton.ClassName = "ALFA_IDOCUMENT";
                 newButton.MultiSelect = false;
                 newButton.Operation = ButtonOperation.SelectObjects;
                 newButton.Transaction = false;
                 pev.SubType = ButtonOperation.SelectObjects;
-                pev.ActionInfo = new TorlafenActionInfo(newButton);
+                pev.ActionInfo = new AlfaActionInfo(newButton);
                 devState.ActionObject = designerDiagram.CreateObjectByName("Bitmap", 0);
                 pev.ActionInfo.Argument = devState.ActionObject;
                 devState.Current = "SelectBitmap";
@@ -2379,53 +2379,53 @@ namespace PrideRen.PresentationEventHandlers
             if (strParams == "SystemItems:ChangeLegend")
             {
                 PresentationEvent pendEv = pev.PendingEvent;
-                MibeNor.Model.Response.TorlafenControlModels.Diagram.DiagramDesignerEvent dev = (MibeNor.Model.Response.TorlafenControlModels.Diagram.DiagramDesignerEvent)pendEv.ActionInfo.Argument;
+                MibeNor.Model.Response.AlfaControlModels.Diagram.DiagramDesignerEvent dev = (MibeNor.Model.Response.AlfaControlModels.Diagram.DiagramDesignerEvent)pendEv.ActionInfo.Argument;
                 pev.PendingEvent = null;
 
                 SetDiagramEventIntoPresentationEvent(pev, dev, aBtn);
                 PresentationEvent nextEvent = pendEv;
                 pev.NextEvent = nextEvent;
-                nextEvent.ActionInfo.RefBlock = new TorlafenRefArray(designerDiagram.Reference);
+                nextEvent.ActionInfo.RefBlock = new AlfaRefArray(designerDiagram.Reference);
                 devState.Current = "SelectObject";
                 CompletePresentationDiagramAction(pev);
                 return false;
             }
             // The node description comes from the button first, with the button parameters as a
             // fallback; failing both, an exception is thrown.
-            TorlafenNodeDescription jDef = designerDiagram.Engine.GetNodeDescription(aBtn);
+            AlfaNodeDescription jDef = designerDiagram.Engine.GetNodeDescription(aBtn);
             {
                 if (jDef == null)
                 {
                     jDef = designerDiagram.Engine.GetNodeDescription(strParams);
                     if (jDef == null)
                     {
-                        throw new TorlafenSolutionException(string.Format(TorlafenCore.Tr.Translate("A node '{0}' cannot be created."), strParams));
+                        throw new AlfaSolutionException(string.Format(AlfaCore.Tr.Translate("A node '{0}' cannot be created."), strParams));
                     }
                 }
-                TorlafenClass aClass = ms.FindClassByName(jDef.ClassName);
+                AlfaClass aClass = ms.FindClassByName(jDef.ClassName);
                 if (aClass == null)
                 {
-                    throw new TorlafenSolutionException(string.Format(TorlafenCore.Tr.Translate("The node class has not been found '{0}'."), jDef.ClassName));
+                    throw new AlfaSolutionException(string.Format(AlfaCore.Tr.Translate("The node class has not been found '{0}'."), jDef.ClassName));
                 }
                 if (!GetDiagramEngine(designerDiagram).CreateNodeEnabled(aClass.Name))
                 {
-                    throw new TorlafenSolutionException(string.Format(TorlafenCore.Tr.Translate("A node '{0}' cannot be created by diagram designer constraints."), jDef.ClassName));
+                    throw new AlfaSolutionException(string.Format(AlfaCore.Tr.Translate("A node '{0}' cannot be created by diagram designer constraints."), jDef.ClassName));
                 }
                 // A temporary user item, placed from the client node, is used to find the group
                 // owner and to check group-only creation before any wizard opens.
-                TorlafenDiagramUserItem jNeu = designerDiagram.CreateNewUserItemObject();
+                AlfaDiagramUserItem jNeu = designerDiagram.CreateNewUserItemObject();
                 jNeu.NodeDef = jDef;
                 jNeu.ItemSource = strParams;
                 objectConverter.UpdateNode(jNeu, jNode);
                 {
-                    TorlafenDRect DR = jNeu.OccupiedRectangle();
+                    AlfaDRect DR = jNeu.OccupiedRectangle();
                     jNeu.GroupOwner = GetDiagramEngine(designerDiagram).FindGroupOwner(jNeu, DR);
                     if (jDef.GroupItemOnly)
                     {
                         GetDiagramEngine(designerDiagram).CheckGroupItemCreation(aClass, jNeu.GroupOwner);
                     }
                 }
-                newButton = new TorlafenButton(aBtn);
+                newButton = new AlfaButton(aBtn);
                 // The diagram engine may override the button's edit-after-create flag for this
                 // class.
                 newButton.EditAfterCreate = GetDiagramEngine(designerDiagram).GetEditAfterCreateFlag(aClass.Name, newButton.EditAfterCreate);
@@ -2463,7 +2463,7 @@ namespace PrideRen.PresentationEventHandlers
                         }
                     }             
                
-                pev.ActionInfo = new TorlafenActionInfo(newButton);
+                pev.ActionInfo = new AlfaActionInfo(newButton);
                 devState.ActionObject = jNeu;
                 pev.ActionInfo.Argument = jNeu;
             }
@@ -2477,23 +2477,23 @@ namespace PrideRen.PresentationEventHandlers
         /// <param name="sourcePort"></param>
         /// <param name="targetPort"></param>
         /// <param name="aBtn"></param>
-        private bool PreparePresentationEventForCreateLink(PresentationEvent pev, DiagramDesignerEventState devState, DEdge jLink, DPort sourcePort, DPort targetPort, TorlafenButton aBtn)
+        private bool PreparePresentationEventForCreateLink(PresentationEvent pev, DiagramDesignerEventState devState, DEdge jLink, DPort sourcePort, DPort targetPort, AlfaButton aBtn)
         {
             string strParams = aBtn.Parameters;
             DiagramBaseEngine jeng = (DiagramBaseEngine)designerDiagram.Engine;
-            TorlafenModelSource ms = ModelSource;
+            AlfaModelSource ms = ModelSource;
             var hash = designerDiagram.IdHash;
             // Link ends are resolved through the owners of the two client ports.
-            TorlafenDiagramNode aDiagramObj1 = (TorlafenDiagramNode)hash[sourcePort.Owner.ToString()];
-            TorlafenDiagramNode aDiagramObj2 = (TorlafenDiagramNode)designerDiagram.IdHash[targetPort.Owner.ToString()];
+            AlfaDiagramNode aDiagramObj1 = (AlfaDiagramNode)hash[sourcePort.Owner.ToString()];
+            AlfaDiagramNode aDiagramObj2 = (AlfaDiagramNode)designerDiagram.IdHash[targetPort.Owner.ToString()];
             if ((aDiagramObj1 == null) || (aDiagramObj2 == null))
             {
                 return false;
             }
-            TorlafenReference objRef1 = aDiagramObj1.ObjRef;
-            TorlafenReference objRef2 = aDiagramObj2.ObjRef;
-            TorlafenClass class1 = ms.FindClassById(objRef1.ClassId);
-            TorlafenClass class2 = ms.FindClassById(objRef2.ClassId);
+            AlfaReference objRef1 = aDiagramObj1.ObjRef;
+            AlfaReference objRef2 = aDiagramObj2.ObjRef;
+            AlfaClass class1 = ms.FindClassById(objRef1.ClassId);
+            AlfaClass class2 = ms.FindClassById(objRef2.ClassId);
             if ((class1 == null) || (class2 == null))
             {
                 return false;
@@ -2501,7 +2501,7 @@ namespace PrideRen.PresentationEventHandlers
             // An empty class name on the button is passed on as the curLinks flag to both
             // description lookups.
             bool curLinks = string.IsNullOrEmpty(aBtn.ClassName);
-            TorlafenConnectionDescription className = jeng.GetConnectionDescription(aBtn, curLinks, class1, class2);
+            AlfaConnectionDescription className = jeng.GetConnectionDescription(aBtn, curLinks, class1, class2);
             if (className == null)
             {
                 // Fallback lookup by the button parameters; if no description is found either way,
@@ -2509,7 +2509,7 @@ namespace PrideRen.PresentationEventHandlers
                 className = jeng.GetConnectionDescription(strParams, curLinks, null, class1, class2);
                 if (className == null)
                 {
-                    throw new TorlafenSolutionException(string.Format(TorlafenCore.Tr.Translate("A selected connection from '{0}' to '{1}' is not possible."), class1.Name, class2.Name));
+                    throw new AlfaSolutionException(string.Format(AlfaCore.Tr.Translate("A selected connection from '{0}' to '{1}' is not possible."), class1.Name, class2.Name));
                 }
             }
             // Without AllowSelfConnection, a link is refused both between a node and itself and
@@ -2519,7 +2519,7 @@ namespace PrideRen.PresentationEventHandlers
                 if ((aDiagramObj1 == aDiagramObj2)
                     || (!aDiagramObj1.ObjRef.IsEmpty && aDiagramObj1.ObjRef.Equals(aDiagramObj2.ObjRef)))
                 {
-                    throw new TorlafenSolutionException(TorlafenCore.Tr.Translate("A connection with object itself is not possible."));
+                    throw new AlfaSolutionException(AlfaCore.Tr.Translate("A connection with object itself is not possible."));
                 }
             }
             // No link class means a relation without its own instance. It is created at once,
@@ -2529,7 +2529,7 @@ namespace PrideRen.PresentationEventHandlers
             {
                 // Create relation
                 devState.Current = "CreateRelation";
-                TorlafenDiagramUserLink evObj = designerDiagram.CreateNewUserLinkObject();
+                AlfaDiagramUserLink evObj = designerDiagram.CreateNewUserLinkObject();
                 evObj.LinkSource = strParams;
                 evObj.From = aDiagramObj1;
                 evObj.To = aDiagramObj2;
@@ -2538,8 +2538,8 @@ namespace PrideRen.PresentationEventHandlers
                 // Create relevant presentation event 
                 devState.ActionExecuted = true;
                 devState.Confirmed = true;
-                TorlafenButton newBtn = new TorlafenButton(aBtn);
-                pev.ActionInfo = new TorlafenActionInfo(newBtn);
+                AlfaButton newBtn = new AlfaButton(aBtn);
+                pev.ActionInfo = new AlfaActionInfo(newBtn);
                 pev.ActionInfo.Argument = className;
                 CompletePresentationDiagramAction(pev.PendingEvent);
                 // Add the presentation event just created to the response from the pending event
@@ -2547,35 +2547,35 @@ namespace PrideRen.PresentationEventHandlers
                 pev.PendingEvent = null;
                 return false;
             }
-            TorlafenClass linkClass = ms.FindClassByName(className.LinkClass);
+            AlfaClass linkClass = ms.FindClassByName(className.LinkClass);
             if (linkClass == null)
             {
-                throw new TorlafenSolutionException(string.Format(TorlafenCore.Tr.Translate("The connection class '{0}' has not been found."), className.LinkClass));
+                throw new AlfaSolutionException(string.Format(AlfaCore.Tr.Translate("The connection class '{0}' has not been found."), className.LinkClass));
             }
             // A connection with a link class allows one outgoing reference on the source and one
             // incoming reference on the target. An existing reference value on either side is
             // refused.
-            TorlafenValue val = ms.GetValue(objRef1, className.OutputProperty);
-            if ((val != null) && val.Defined() && (val is TorlafenRefValue))
+            AlfaValue val = ms.GetValue(objRef1, className.OutputProperty);
+            if ((val != null) && val.Defined() && (val is AlfaRefValue))
             {
-                throw new TorlafenSolutionException(TorlafenCore.Tr.Translate("The outgoing connection from the source node already exists."));
+                throw new AlfaSolutionException(AlfaCore.Tr.Translate("The outgoing connection from the source node already exists."));
             }
             val = ms.GetValue(objRef2, className.InputProperty);
-            if ((val != null) && val.Defined() && (val is TorlafenRefValue))
+            if ((val != null) && val.Defined() && (val is AlfaRefValue))
             {
-                throw new TorlafenSolutionException(TorlafenCore.Tr.Translate("The incoming connection to the target node already exists."));
+                throw new AlfaSolutionException(AlfaCore.Tr.Translate("The incoming connection to the target node already exists."));
             }
 
             if (!jeng.CreateConnectionEnabled(linkClass.Name))
             {
-                throw new TorlafenSolutionException(string.Format(TorlafenCore.Tr.Translate("The connection object '{0}' cannot be created by diagram designer constraints."), linkClass.Name));
+                throw new AlfaSolutionException(string.Format(AlfaCore.Tr.Translate("The connection object '{0}' cannot be created by diagram designer constraints."), linkClass.Name));
             }
-            TorlafenDiagramUserLink jNeu2 = designerDiagram.CreateNewUserLinkObject();
+            AlfaDiagramUserLink jNeu2 = designerDiagram.CreateNewUserLinkObject();
             jNeu2.LinkSource = strParams;
             jNeu2.From = aDiagramObj1;
             jNeu2.To = aDiagramObj2;
             jNeu2.ConDef = className;
-            TorlafenButton newBtn1 = new TorlafenButton(aBtn);
+            AlfaButton newBtn1 = new AlfaButton(aBtn);
             newBtn1.EditAfterCreate = jeng.GetEditAfterCreateFlag(linkClass.Name, newBtn1.EditAfterCreate);
             if(newBtn1.Operation == ButtonOperation.AddObjects)
             {
@@ -2591,13 +2591,13 @@ namespace PrideRen.PresentationEventHandlers
                 newBtn1.Transaction = false;
                 pev.SubType = ButtonOperation.SelectObjects;
             }
-            pev.ActionInfo = new TorlafenActionInfo(newBtn1);
+            pev.ActionInfo = new AlfaActionInfo(newBtn1);
             devState.ActionObject = jNeu2;
             pev.ActionInfo.Argument = jNeu2;
             pev.ActionInfo.ClassName = className.LinkClass;
             // The wizard for the link instance starts with its From and To properties filled with
             // the endpoint references.
-            pev.ActionInfo.Values = new TorlafenNameValueCollection();
+            pev.ActionInfo.Values = new AlfaNameValueCollection();
             pev.ActionInfo.Values.Add(className.FromProperty, objRef1.ToString());
             pev.ActionInfo.Values.Add(className.ToProperty, objRef2.ToString());
             return true;
@@ -2619,7 +2619,7 @@ namespace PrideRen.PresentationEventHandlers
             }
             foreach (int idTmp in ids)
             {
-                TorlafenDiagramObject jDiagram = (TorlafenDiagramObject)designerDiagram.IdHash[idTmp.ToString()];
+                AlfaDiagramObject jDiagram = (AlfaDiagramObject)designerDiagram.IdHash[idTmp.ToString()];
                 if (jDiagram != null)
                 {
                     designerDiagram.State.Selected.Add(jDiagram);
@@ -2634,8 +2634,8 @@ namespace PrideRen.PresentationEventHandlers
         {
             string strData = "";
 
-            TorlafenView aView = ev.Sender as TorlafenView;
-            TorlafenControl aControl = null;
+            AlfaView aView = ev.Sender as AlfaView;
+            AlfaControl aControl = null;
             // Opening from a view control runs the control's OnOpenDiagram method and reads
             // control.Data; opening from a presentation object runs its OnOpenPresentationDiagram
             // action and reads ActionInfo.Parameters.
@@ -2655,7 +2655,7 @@ namespace PrideRen.PresentationEventHandlers
             }
             else
             {
-                TorlafenPresentationObject po = (TorlafenPresentationObject)ev.Sender;
+                AlfaPresentationObject po = (AlfaPresentationObject)ev.Sender;
                 aView = po.View;
                 po.ExecuteActionEvent("OnOpenPresentationDiagram", ev.ActionInfo);
                 strData = ev.ActionInfo.Parameters;
@@ -2666,15 +2666,15 @@ namespace PrideRen.PresentationEventHandlers
             }
 
             // Parse request for the diagram open.
-            TorlafenDiagramOperationInfo opInfo = new TorlafenDiagramOperationInfo();
+            AlfaDiagramOperationInfo opInfo = new AlfaDiagramOperationInfo();
             opInfo.SetXmlString(strData);
-            designerMode = TorlafenDiagramOpenInfo.OpenMode.EditDiagram;
-            TorlafenReference diaRef;
+            designerMode = AlfaDiagramOpenInfo.OpenMode.EditDiagram;
+            AlfaReference diaRef;
             // Create operations make a new diagram reference under the view's base reference and
             // always open in EditDiagram mode.
             if (opInfo.IsCreateOperation)
             {
-                TorlafenDiagramCreateInfo createInfo = opInfo.CreateInfo;
+                AlfaDiagramCreateInfo createInfo = opInfo.CreateInfo;
                 createInfo.BaseReference = aView.BaseReference;
                 diaRef = ms.DiagramManager.CreateNewDiagramReference(createInfo, ms);
             }
@@ -2684,7 +2684,7 @@ namespace PrideRen.PresentationEventHandlers
                 designerMode = opInfo.OpenInfo.Mode;
             }
             // Load diagram 
-            TorlafenDiagram aDiagram = ms.DiagramManager.LoadRuntimeDiagram(diaRef, ms);
+            AlfaDiagram aDiagram = ms.DiagramManager.LoadRuntimeDiagram(diaRef, ms);
             // Create initial diagram state.
             SetDiagramDrawState(aDiagram);
             // Plain mode skips the rescan, so the status warning stays empty and HasNewerVersion
@@ -2692,7 +2692,7 @@ namespace PrideRen.PresentationEventHandlers
             string strWarn = "";
             bool propertyTips = false;
             // Rescan (for everything except PLAIN = pure editing mode.)
-            if (designerMode != TorlafenDiagramOpenInfo.OpenMode.Plain)
+            if (designerMode != AlfaDiagramOpenInfo.OpenMode.Plain)
             {
                 (strWarn, propertyTips) = RescanDiagram(aDiagram, true);
             }
@@ -2703,13 +2703,13 @@ namespace PrideRen.PresentationEventHandlers
             aDiagram.UndoManager.Activate();
             aDiagram.UndoManager.AddEmptyGroup = true;
 
-            TorlafenPresentationDiagramEditor po = GetPresentationObject(aDiagram);
+            AlfaPresentationDiagramEditor po = GetPresentationObject(aDiagram);
             PresentationObject = po;
             // A private view "V_DD" with control "C_DD" hosts the editor object, so designer
             // actions have a view and control to work against.
-            TorlafenViewDef jDef = new TorlafenViewDef();
-            designerView = new TorlafenView(ModelSource, jDef, "V_DD");
-            TorlafenControl control = new TorlafenControl(designerView, new TorlafenControlDef(), "C_DD");
+            AlfaViewDef jDef = new AlfaViewDef();
+            designerView = new AlfaView(ModelSource, jDef, "V_DD");
+            AlfaControl control = new AlfaControl(designerView, new AlfaControlDef(), "C_DD");
             designerView.Controls.Add(control);
             control.PresentationObject = po;
             po.View = designerView;
@@ -2732,7 +2732,7 @@ namespace PrideRen.PresentationEventHandlers
                     var engine = (DiagramBaseEngine)aDiagram.Engine; 
                     if (engine != null)
                     {
-                        TorlafenDiagramNetOptions jPar = engine.GetGenerateNetOptions();
+                        AlfaDiagramNetOptions jPar = engine.GetGenerateNetOptions();
                         // Generate-net is offered only when the engine reports connection types.
                         rm1.DesignerModel.GenNetAvailable = jPar.AvailableConnections != null && jPar.AvailableConnections.Count > 0;
                     }
@@ -2758,11 +2758,11 @@ namespace PrideRen.PresentationEventHandlers
         /// Set initial diagram state for diagram draw.
         /// </summary>
         /// <param name="aDiagram"> diagram In view </param>
-        private void SetDiagramDrawState(TorlafenDiagram aDiagram)
+        private void SetDiagramDrawState(AlfaDiagram aDiagram)
         {
             // The draw state starts at the origin, with the diagram's render type, pixel units and
             // smoothing length.
-            TorlafenDiagramDrawState state = new TorlafenDiagramDrawState(null, null, ms.GuiScheme);
+            AlfaDiagramDrawState state = new AlfaDiagramDrawState(null, null, ms.GuiScheme);
             state.DefWinOrigin = new Point(0, 0);
             state.DesignRenderType = aDiagram.DesignRenderType;
             state.SetInitialState(aDiagram.PixelUnits);
@@ -2774,14 +2774,14 @@ namespace PrideRen.PresentationEventHandlers
         /// Load and read diagram from work in progress version
         /// </summary>
         /// <param name="aMainDiagram"> The diagram opend from database</param>
-        private (string, DGraph) CreateWorkInProgressDiagramModel(TorlafenDiagram aMainDiagram)
+        private (string, DGraph) CreateWorkInProgressDiagramModel(AlfaDiagram aMainDiagram)
         {
             // Replaces the open diagram with its newer work-in-progress version. An empty
             // NewerVersion returns an empty warning with a null graph, which the caller reports as
             // cancel.
             var diagramResultGraph = (DGraph)null;
-            TorlafenDiagram wipDiagram = null;
-            TorlafenReference newRef = aMainDiagram.NewerVersion;
+            AlfaDiagram wipDiagram = null;
+            AlfaReference newRef = aMainDiagram.NewerVersion;
             var warning = "";
 
             if (!newRef.IsEmpty)
@@ -2791,7 +2791,7 @@ namespace PrideRen.PresentationEventHandlers
                 // diagram stays open.
                 if (wipDiagram.ErrorState.IsError)
                 {
-                    warning = string.Format(TorlafenCore.Tr.Translate("An error occurred regarding the Work in Progress functionality in the diagram: {0}. The original diagram was loaded."), wipDiagram.ErrorState.Message);
+                    warning = string.Format(AlfaCore.Tr.Translate("An error occurred regarding the Work in Progress functionality in the diagram: {0}. The original diagram was loaded."), wipDiagram.ErrorState.Message);
                     wipDiagram.Dispose();
                     wipDiagram = null;
                 }
@@ -2802,7 +2802,7 @@ namespace PrideRen.PresentationEventHandlers
                 // Create initial diagram state.
                 SetDiagramDrawState(wipDiagram);
                 // Rescan (for everything except PLAIN = pure editing mode.)
-                if (designerMode != TorlafenDiagramOpenInfo.OpenMode.Plain)
+                if (designerMode != AlfaDiagramOpenInfo.OpenMode.Plain)
                 {
                     // The rescan warning and newer-version flag are discarded for the
                     // work-in-progress diagram.
@@ -2817,9 +2817,9 @@ namespace PrideRen.PresentationEventHandlers
 
                 // The new editor object takes over the existing view and control, so the client's
                 // designer stays attached.
-                TorlafenPresentationDiagramEditor po = GetPresentationObject(wipDiagram);
+                AlfaPresentationDiagramEditor po = GetPresentationObject(wipDiagram);
                 po.View = designerView;
-                po.Control = ((TorlafenPresentationObject)PresentationObject).Control;
+                po.Control = ((AlfaPresentationObject)PresentationObject).Control;
 
                 // Create designer model from the diagram
                 diagramResultGraph = ms.ServiceProvider.GetRequiredService<DiagramModelFactory>().Create(wipDiagram, DiagramModelFactory.BuildMode.DiagramDesign);
@@ -2846,11 +2846,11 @@ namespace PrideRen.PresentationEventHandlers
         /// </summary>
         /// <param name="aDiagram"> Designer diagram. </param>
         /// <returns> The wrapper for designer core. </returns>
-        private TorlafenPresentationDiagramEditor GetPresentationObject(TorlafenDiagram aDiagram)
+        private AlfaPresentationDiagramEditor GetPresentationObject(AlfaDiagram aDiagram)
         {
             // Null is returned only when the engine is a DiagramBaseEngine without a presentation
             // object; any other engine makes GetDiagramEngine throw.
-            TorlafenPresentationDiagramEditor po = (TorlafenPresentationDiagramEditor)aDiagram.Engine.PresentationObject;
+            AlfaPresentationDiagramEditor po = (AlfaPresentationDiagramEditor)aDiagram.Engine.PresentationObject;
             if (po == null)
             {
                 // Create error from Engine
@@ -2865,23 +2865,23 @@ namespace PrideRen.PresentationEventHandlers
         /// </summary>
         /// <param name="aDiagram"> Diagram </param>
         /// <returns> Diagram engine </returns>
-        private DiagramBaseEngine GetDiagramEngine(TorlafenDiagram aDiagram)
+        private DiagramBaseEngine GetDiagramEngine(AlfaDiagram aDiagram)
         {
             if (!(aDiagram.Engine is DiagramBaseEngine))
             {
-                TorlafenDiagramDescription dsc = aDiagram.Engine.DiagramDef;
+                AlfaDiagramDescription dsc = aDiagram.Engine.DiagramDef;
                 // A definition that is named but empty gets its own message naming the missing
                 // definition.
                 if ((dsc != null) && dsc.IsEmpty && dsc.IsDefined)
                 {
-                    throw new Exception(string.Format(TorlafenCore.Tr.Translate("Diagram definition not found '{0}'."), dsc.Name));
+                    throw new Exception(string.Format(AlfaCore.Tr.Translate("Diagram definition not found '{0}'."), dsc.Name));
                 }
-                throw new Exception(TorlafenCore.Tr.Translate("Diagram doesn't correspond current designer implementation"));
+                throw new Exception(AlfaCore.Tr.Translate("Diagram doesn't correspond current designer implementation"));
             }
             return (DiagramBaseEngine)aDiagram.Engine;
         }
 
-        private bool AddClassNodes(DiagramDesignerEvent dev, TorlafenButton aBtn, TorlafenRefArray selRefs, TorlafenRefArray dupRefs, bool bAddDuplications)
+        private bool AddClassNodes(DiagramDesignerEvent dev, AlfaButton aBtn, AlfaRefArray selRefs, AlfaRefArray dupRefs, bool bAddDuplications)
         {
             DNode jNode = dev.Diagram?.Nodes?[0];
             // Without permission to add duplicates, references already in the diagram are dropped.
@@ -2894,7 +2894,7 @@ namespace PrideRen.PresentationEventHandlers
             {
                 return false;
             }
-            TorlafenDiagramUserItem jNew = null;
+            AlfaDiagramUserItem jNew = null;
             bool bPropRescan = designerDiagram.ObjectRescanProperties;
             bool bDBChanges = false;
 
@@ -2906,7 +2906,7 @@ namespace PrideRen.PresentationEventHandlers
                 jNew = designerDiagram.CreateNewUserItemObject();
                 // A temporary item placed from the client node supplies the target rectangle.
                 objectConverter.UpdateNode(jNew, jNode);
-                TorlafenDRect DR = jNew.OccupiedRectangle();
+                AlfaDRect DR = jNew.OccupiedRectangle();
                 // The client node id, or -1 when it has none, is passed on to the engine.
                 int jOwner = jNode.Id ?? -1;
                 bDBChanges = GetDiagramEngine(designerDiagram).AddClassNodes(aBtn, DR, selRefs, jOwner);
@@ -2918,14 +2918,14 @@ namespace PrideRen.PresentationEventHandlers
             return bDBChanges;
         }
 
-        private bool CreateAsCopyClassNodes(DiagramDesignerEvent dev, TorlafenButton aBtn, TorlafenRefArray selRefs)
+        private bool CreateAsCopyClassNodes(DiagramDesignerEvent dev, AlfaButton aBtn, AlfaRefArray selRefs)
         {
             DNode jNode = dev.Diagram?.Nodes?[0];
             if (selRefs.Count == 0)
             {
                 return false;
             }
-            TorlafenDiagramUserItem jNew = null;
+            AlfaDiagramUserItem jNew = null;
             bool bDBChanges = false;
             bool bPropRescan = designerDiagram.ObjectRescanProperties;
             try
@@ -2933,7 +2933,7 @@ namespace PrideRen.PresentationEventHandlers
                 designerDiagram.ObjectRescanProperties = true;
                 jNew = designerDiagram.CreateNewUserItemObject();
                 objectConverter.UpdateNode(jNew, jNode);
-                TorlafenDRect DR = jNew.OccupiedRectangle();
+                AlfaDRect DR = jNew.OccupiedRectangle();
                 int jOwner = jNode.Id ?? -1;
                 bDBChanges = GetDiagramEngine(designerDiagram).CreateAsCopyClassNodes(aBtn, DR, selRefs, jOwner);
             }
@@ -2953,11 +2953,11 @@ namespace PrideRen.PresentationEventHandlers
         /// <param name="aDiagram"> Designer diagram. </param>
         /// <param name="bCheckNewerVersion"> If diagram content has been rescanned check for newer version of the diagram. </param>
         /// <returns> Warning message and set flag for new version available. </returns>
-        private (string, bool) RescanDiagram(TorlafenDiagram aDiagram, bool bCheckNewerVersion)
+        private (string, bool) RescanDiagram(AlfaDiagram aDiagram, bool bCheckNewerVersion)
         {
             bool bChecked = false;
             string strWarn = "";
-            TorlafenDiagramManager dm = (TorlafenDiagramManager)aDiagram.DiagramManager;
+            AlfaDiagramManager dm = (AlfaDiagramManager)aDiagram.DiagramManager;
             if (IsRescanNeeded)
             {
                 aDiagram.Dirty = true;
@@ -2970,7 +2970,7 @@ namespace PrideRen.PresentationEventHandlers
                     {
                         Exception x = aDiagram.ErrorState.Exception;
                         aDiagram.Dispose();
-                        throw new Exception(TorlafenCore.Tr.Translate("Error on rescan diagram") + ": " + x.Message, x);
+                        throw new Exception(AlfaCore.Tr.Translate("Error on rescan diagram") + ": " + x.Message, x);
                     }
                 }
                 else
@@ -2981,12 +2981,12 @@ namespace PrideRen.PresentationEventHandlers
                     {
                         Exception x = aDiagram.ErrorState.Exception;
                         aDiagram.Dispose();
-                        throw new Exception(TorlafenCore.Tr.Translate("Error on rescan diagram") + ": " + x.Message, x);
+                        throw new Exception(AlfaCore.Tr.Translate("Error on rescan diagram") + ": " + x.Message, x);
                     }
                     // Undo traced rescan changes
                     if (aDiagram.UndoManager.CanUndo())
                     {
-                        strWarn = TorlafenCore.Tr.Translate("The diagram does not represent completely current information. Automated updating has been disabled by the designer of the diagram.");
+                        strWarn = AlfaCore.Tr.Translate("The diagram does not represent completely current information. Automated updating has been disabled by the designer of the diagram.");
                     }
                     aDiagram.UndoTracedRescan();
                 }
@@ -2994,7 +2994,7 @@ namespace PrideRen.PresentationEventHandlers
                 {
                     // A newer version is recorded on the diagram and reported as the second
                     // result.
-                    TorlafenReference newRef = dm.GetNewerVersion(aDiagram.Reference, ms);
+                    AlfaReference newRef = dm.GetNewerVersion(aDiagram.Reference, ms);
                     if (!newRef.IsEmpty)
                     {
                         aDiagram.NewerVersion = newRef;
@@ -3015,14 +3015,14 @@ namespace PrideRen.PresentationEventHandlers
         /// sent with the Unchanged flag and carry a null value in idGraph, so only their z order
         /// and their existence are taken from the graph.
         /// </summary>
-        private void UpdateDiagram(DGraph aGraph, TorlafenDiagram aDiagram)
+        private void UpdateDiagram(DGraph aGraph, AlfaDiagram aDiagram)
         {
             List<string> conflicts = new List<string>();
             var (idGraph, zGraph) = CreateGraphDictionary(aGraph, conflicts);
             var idDiagram = CreateDiagramDictionary(aDiagram, conflicts);
 
-            TorlafenDiagram aDi = aDiagram;
-            TorlafenDiagramCommand cmd;
+            AlfaDiagram aDi = aDiagram;
+            AlfaDiagramCommand cmd;
             // The client's id counter is taken first, so objects created below keep the ids the
             // client already assigned.
             aDi.UniqueIdCounter = aGraph.IdCounter ?? aDiagram.UniqueIdCounter;
@@ -3032,7 +3032,7 @@ namespace PrideRen.PresentationEventHandlers
             Hashtable IdHash = aDiagram.IdHash;
             foreach (var id in idGraph.Keys)
             {
-                ITorlafenDiagramGraphObject obj = (ITorlafenDiagramGraphObject)GetFromIdHash(id, IdHash);
+                IAlfaDiagramGraphObject obj = (IAlfaDiagramGraphObject)GetFromIdHash(id, IdHash);
 
                 object gid; // may be a node, a link, a port or a label
                 if (obj != null)
@@ -3049,8 +3049,8 @@ namespace PrideRen.PresentationEventHandlers
                             // A changed group parent is detached from the old owner before it is
                             // attached to the new one. A null parent leaves the node ungrouped.
                             case DNode nd:
-                                TorlafenDiagramObject parent = (TorlafenDiagramObject)GetFromIdHash(nd.Group, IdHash);
-                                TorlafenDiagramObject GObj = (TorlafenDiagramObject)obj;
+                                AlfaDiagramObject parent = (AlfaDiagramObject)GetFromIdHash(nd.Group, IdHash);
+                                AlfaDiagramObject GObj = (AlfaDiagramObject)obj;
                                 if (parent != GObj.GroupOwner)
                                 {
                                     if (GObj.GroupOwner != null)
@@ -3064,8 +3064,8 @@ namespace PrideRen.PresentationEventHandlers
                                 }
                                 break;
                             case DEdge gLnk:
-                                TorlafenDiagramLink dLnk = (TorlafenDiagramLink)obj;
-                                var Source = (TorlafenDiagramNode)GetFromIdHash(gLnk.SourceNode, IdHash);
+                                AlfaDiagramLink dLnk = (AlfaDiagramLink)obj;
+                                var Source = (AlfaDiagramNode)GetFromIdHash(gLnk.SourceNode, IdHash);
                                 if (Source != dLnk.From)
                                 {
                                     // For each link end, the old relation is removed and then the
@@ -3073,70 +3073,70 @@ namespace PrideRen.PresentationEventHandlers
                                     // sync can be rolled back by the group in SynchronizeDiagram.
                                     if (dLnk.From != null)
                                     {
-                                        cmd = new TorlafenDiagramCommandLinkRelation(aDiagram, dLnk.From, dLnk, true, false);
+                                        cmd = new AlfaDiagramCommandLinkRelation(aDiagram, dLnk.From, dLnk, true, false);
                                         aDiagram.UndoManager.AddCommand(cmd);
                                         cmd.Execute();
                                     }
                                     if (Source != null)
                                     {
-                                        cmd = new TorlafenDiagramCommandLinkRelation(aDiagram, Source, dLnk, true, true);
+                                        cmd = new AlfaDiagramCommandLinkRelation(aDiagram, Source, dLnk, true, true);
                                         aDiagram.UndoManager.AddCommand(cmd);
                                         cmd.Execute();
                                     }
                                 }
-                                var Target = (TorlafenDiagramNode)GetFromIdHash(gLnk.TargetNode, IdHash);
+                                var Target = (AlfaDiagramNode)GetFromIdHash(gLnk.TargetNode, IdHash);
                                 if (Target != dLnk.To)
                                 {
                                     if (dLnk.To != null)
                                     {
-                                        cmd = new TorlafenDiagramCommandLinkRelation(aDiagram, dLnk.To, dLnk, false, false);
+                                        cmd = new AlfaDiagramCommandLinkRelation(aDiagram, dLnk.To, dLnk, false, false);
                                         aDiagram.UndoManager.AddCommand(cmd);
                                         cmd.Execute();
                                     }
                                     if (Target != null)
                                     {
-                                        cmd = new TorlafenDiagramCommandLinkRelation(aDiagram, Target, dLnk, false, true);
+                                        cmd = new AlfaDiagramCommandLinkRelation(aDiagram, Target, dLnk, false, true);
                                         aDiagram.UndoManager.AddCommand(cmd);
                                         cmd.Execute();
                                     }
                                 }
 
-                                TorlafenDiagramPort SourcePort = (TorlafenDiagramPort)GetFromIdHash(gLnk.SourcePort, IdHash);
+                                AlfaDiagramPort SourcePort = (AlfaDiagramPort)GetFromIdHash(gLnk.SourcePort, IdHash);
                                 if (SourcePort != dLnk.FromPort)
                                 {
                                     if (dLnk.FromPort != null)
                                     {
-                                        cmd = new TorlafenDiagramCommandLinkPortRelation(aDiagram, dLnk, dLnk.FromPort, true, false);
+                                        cmd = new AlfaDiagramCommandLinkPortRelation(aDiagram, dLnk, dLnk.FromPort, true, false);
                                         aDiagram.UndoManager.AddCommand(cmd);
                                         cmd.Execute();
                                     }
                                     if (SourcePort != null)
                                     {
-                                        cmd = new TorlafenDiagramCommandLinkPortRelation(aDiagram, dLnk, SourcePort, true, true);
+                                        cmd = new AlfaDiagramCommandLinkPortRelation(aDiagram, dLnk, SourcePort, true, true);
                                         aDiagram.UndoManager.AddCommand(cmd);
                                         cmd.Execute();
                                     }
                                 }
-                                TorlafenDiagramPort TargetPort = (TorlafenDiagramPort)GetFromIdHash(gLnk.TargetPort, IdHash);
+                                AlfaDiagramPort TargetPort = (AlfaDiagramPort)GetFromIdHash(gLnk.TargetPort, IdHash);
                                 if (TargetPort != dLnk.ToPort)
                                 {
                                     if (dLnk.ToPort != null)
                                     {
-                                        cmd = new TorlafenDiagramCommandLinkPortRelation(aDiagram, dLnk, dLnk.ToPort, false, false);
+                                        cmd = new AlfaDiagramCommandLinkPortRelation(aDiagram, dLnk, dLnk.ToPort, false, false);
                                         aDiagram.UndoManager.AddCommand(cmd);
                                         cmd.Execute();
                                     }
                                     if (TargetPort != null)
                                     {
-                                        cmd = new TorlafenDiagramCommandLinkPortRelation(aDiagram, dLnk, TargetPort, false, true);
+                                        cmd = new AlfaDiagramCommandLinkPortRelation(aDiagram, dLnk, TargetPort, false, true);
                                         aDiagram.UndoManager.AddCommand(cmd);
                                         cmd.Execute();
                                     }
                                 }
                                 break;
                             case DPort gPort:
-                                TorlafenDiagramPort dPort = (TorlafenDiagramPort)obj;
-                                var owner = (TorlafenDiagramNode)GetFromIdHash(gPort.Owner, IdHash);
+                                AlfaDiagramPort dPort = (AlfaDiagramPort)obj;
+                                var owner = (AlfaDiagramNode)GetFromIdHash(gPort.Owner, IdHash);
                                 if (dPort.PortOwner != owner)
                                 {
                                     // A port that changed owner is removed outright and then
@@ -3148,26 +3148,26 @@ namespace PrideRen.PresentationEventHandlers
                                     }
                                     if (owner != null)
                                     {
-                                        cmd = new TorlafenDiagramCommandCreatePort(aDiagram, owner, dPort);
+                                        cmd = new AlfaDiagramCommandCreatePort(aDiagram, owner, dPort);
                                         aDiagram.UndoManager.AddCommand(cmd);
                                         cmd.Execute();
                                     }
                                 }
                                 break;
                             case DLabel gLbl:
-                                TorlafenDiagramObject owner1 = (TorlafenDiagramObject)GetFromIdHash(gLbl.Owner, IdHash);
-                                TorlafenDiagramTextBox dLbl = (TorlafenDiagramTextBox)obj;
+                                AlfaDiagramObject owner1 = (AlfaDiagramObject)GetFromIdHash(gLbl.Owner, IdHash);
+                                AlfaDiagramTextBox dLbl = (AlfaDiagramTextBox)obj;
                                 if (owner1 != dLbl.AttachedTo)
                                 {
                                     if (dLbl.AttachedTo != null)
                                     {
-                                        cmd = new TorlafenDiagramCommandTextBoxRelation(aDiagram, dLbl, dLbl.AttachedTo, false);
+                                        cmd = new AlfaDiagramCommandTextBoxRelation(aDiagram, dLbl, dLbl.AttachedTo, false);
                                         aDiagram.UndoManager.AddCommand(cmd);
                                         cmd.Execute();
                                     }
                                     if (owner1 != null)
                                     {
-                                        cmd = new TorlafenDiagramCommandTextBoxRelation(aDiagram, dLbl, owner1, true);
+                                        cmd = new AlfaDiagramCommandTextBoxRelation(aDiagram, dLbl, owner1, true);
                                         aDiagram.UndoManager.AddCommand(cmd);
                                         cmd.Execute();
                                     }
@@ -3181,11 +3181,11 @@ namespace PrideRen.PresentationEventHandlers
             // first, then ports, edges and labels.
             foreach (var node in aGraph.Nodes)
             {
-                TorlafenDiagramObject obj = (TorlafenDiagramObject)GetFromIdHash(node.Id, IdHash);
+                AlfaDiagramObject obj = (AlfaDiagramObject)GetFromIdHash(node.Id, IdHash);
                 if (obj != null)
                 {
                     DNode jOld = objectConverter.GetNode(obj);
-                    cmd = new TorlafenDiagramCommandSet(aDiagram, obj, jOld, node, objectConverter);
+                    cmd = new AlfaDiagramCommandSet(aDiagram, obj, jOld, node, objectConverter);
                     aDiagram.UndoManager.AddCommand(cmd);
                     cmd.Execute();
                 }
@@ -3193,11 +3193,11 @@ namespace PrideRen.PresentationEventHandlers
 
             foreach (var port in aGraph.Ports)
             {
-                TorlafenDiagramPort p = (TorlafenDiagramPort)GetFromIdHash(port.Id, IdHash);
+                AlfaDiagramPort p = (AlfaDiagramPort)GetFromIdHash(port.Id, IdHash);
                 if (p != null)
                 {
                     DPort jOld = objectConverter.GetPort(p);
-                    cmd = new TorlafenDiagramCommandSetPort(aDiagram, p.PortOwner, p, jOld, port, objectConverter);
+                    cmd = new AlfaDiagramCommandSetPort(aDiagram, p.PortOwner, p, jOld, port, objectConverter);
                     aDiagram.UndoManager.AddCommand(cmd);
                     cmd.Execute();
                     objectConverter.UpdatePort(p, port);
@@ -3206,7 +3206,7 @@ namespace PrideRen.PresentationEventHandlers
             Dictionary<int?, DLabel> explicitLabels = new Dictionary<int?, DLabel>();
             foreach (var lbl in aGraph.Labels)
             {
-                TorlafenDiagramTextBox p = (TorlafenDiagramTextBox)GetFromIdHash(lbl.Id, IdHash);
+                AlfaDiagramTextBox p = (AlfaDiagramTextBox)GetFromIdHash(lbl.Id, IdHash);
                 if (p != null)
                 {
                     DLabel jOld = objectConverter.GetLabel(p);
@@ -3216,22 +3216,22 @@ namespace PrideRen.PresentationEventHandlers
 
             foreach (var link in aGraph.Edges)
             {
-                TorlafenDiagramLink obj = (TorlafenDiagramLink)GetFromIdHash(link.Id, IdHash);
+                AlfaDiagramLink obj = (AlfaDiagramLink)GetFromIdHash(link.Id, IdHash);
                 if (obj != null)
                 {
                     DEdge jOld = objectConverter.GetEdge(obj);
-                    cmd = new TorlafenDiagramCommandSet(aDiagram, obj, jOld, link, objectConverter);
+                    cmd = new AlfaDiagramCommandSet(aDiagram, obj, jOld, link, objectConverter);
                     aDiagram.UndoManager.AddCommand(cmd);
                     cmd.Execute();
                 }
             }
             foreach (var lbl in aGraph.Labels)
             {
-                TorlafenDiagramTextBox txt = (TorlafenDiagramTextBox)GetFromIdHash(lbl.Id, IdHash);
+                AlfaDiagramTextBox txt = (AlfaDiagramTextBox)GetFromIdHash(lbl.Id, IdHash);
                 if (txt != null)
                 {
                     DLabel jOld = explicitLabels[lbl.Id];
-                    cmd = new TorlafenDiagramCommandSet(aDiagram, txt, jOld, lbl, objectConverter);
+                    cmd = new AlfaDiagramCommandSet(aDiagram, txt, jOld, lbl, objectConverter);
                     aDiagram.UndoManager.AddCommand(cmd);
                     cmd.Execute();
                 }
@@ -3272,7 +3272,7 @@ namespace PrideRen.PresentationEventHandlers
             return idHash[id.ToString(CultureInfo.InvariantCulture)];
         }
 
-        private void CreateNewDiagramObjects(TorlafenDiagram aDiagram, Dictionary<int, ITorlafenDiagramGraphObject> idDiagram, Dictionary<int?, object> idGraph)
+        private void CreateNewDiagramObjects(AlfaDiagram aDiagram, Dictionary<int, IAlfaDiagramGraphObject> idDiagram, Dictionary<int?, object> idGraph)
         {
             var nodes = new List<DNode>();
             var edges = new List<DEdge>();
@@ -3339,12 +3339,12 @@ namespace PrideRen.PresentationEventHandlers
             }
         }
 
-        private TorlafenDiagramObject CreateNode(TorlafenDiagram aDiagram, DNode dNode)
+        private AlfaDiagramObject CreateNode(AlfaDiagram aDiagram, DNode dNode)
         {
             int id = dNode.Id.Value;
             // "UI" nodes are user items built from Source; other short types are generic objects
             // that need owner, state and flags set by hand.
-            TorlafenDiagramObject aDiagramObj = dNode.OT == "UI"
+            AlfaDiagramObject aDiagramObj = dNode.OT == "UI"
                 ? aDiagram.CreateUserItem(dNode.Source, id)
                 : aDiagram.CreateObjectByShortName(dNode.OT, id);
             if (dNode.OT != "UI")
@@ -3359,19 +3359,19 @@ namespace PrideRen.PresentationEventHandlers
             // Registered in IdHash at once, so later lookups in the same sync find it. The create
             // command only records the creation for undo.
             aDiagram.IdHash[aDiagramObj.UniqueIdStr] = aDiagramObj;
-            TorlafenDiagramCommandCreate cmd = new TorlafenDiagramCommandCreate(aDiagram, aDiagramObj);
+            AlfaDiagramCommandCreate cmd = new AlfaDiagramCommandCreate(aDiagram, aDiagramObj);
             aDiagram.UndoManager.AddCommand(cmd);
             return aDiagramObj;
         }
 
         #region Port operations
 
-        private TorlafenDiagramPort CreatePort(TorlafenDiagram aDiagram, DPort dPort)
+        private AlfaDiagramPort CreatePort(AlfaDiagram aDiagram, DPort dPort)
         {
             int id = dPort.Id;
             // Only the port object is made here; its owner is attached in UpdateDiagram through a
             // create-port command.
-            TorlafenDiagramPort port = new TorlafenDiagramPort(aDiagram);
+            AlfaDiagramPort port = new AlfaDiagramPort(aDiagram);
             port.UniqueId = id;
             aDiagram.IdHash[port.UniqueIdStr] = port;
             return port;
@@ -3381,10 +3381,10 @@ namespace PrideRen.PresentationEventHandlers
 
         #region Label operations
 
-        private TorlafenDiagramObject CreateLabel(TorlafenDiagram aDiagram, DLabel dLabel)
+        private AlfaDiagramObject CreateLabel(AlfaDiagram aDiagram, DLabel dLabel)
         {
             int id = dLabel.Id.Value;
-            TorlafenDiagramObject aDiagramObj = aDiagram.CreateObjectByShortName(dLabel.OT, id);
+            AlfaDiagramObject aDiagramObj = aDiagram.CreateObjectByShortName(dLabel.OT, id);
             aDiagram.SetDefaultDesignTextAttributes(aDiagramObj);
             aDiagram.SetOwner(aDiagramObj);
             aDiagramObj.State = aDiagram.State;
@@ -3392,7 +3392,7 @@ namespace PrideRen.PresentationEventHandlers
             aDiagramObj.Modified = true;
             aDiagramObj.PostCreate();
             aDiagram.IdHash[aDiagramObj.UniqueIdStr] = aDiagramObj;
-            TorlafenDiagramCommandCreate cmd = new TorlafenDiagramCommandCreate(aDiagram, aDiagramObj);
+            AlfaDiagramCommandCreate cmd = new AlfaDiagramCommandCreate(aDiagram, aDiagramObj);
             aDiagram.UndoManager.AddCommand(cmd);
             return aDiagramObj;
         }
@@ -3402,14 +3402,14 @@ namespace PrideRen.PresentationEventHandlers
 
         #region Link operations
 
-        private TorlafenDiagramObject CreateLink(TorlafenDiagram aDiagram, DEdge dEdge)
+        private AlfaDiagramObject CreateLink(AlfaDiagram aDiagram, DEdge dEdge)
         {
             int id = dEdge.Id.Value;
             // "UL" edges are user links built from Source and rescanned; other short types are set
             // up by hand like generic nodes.
-            TorlafenDiagramLink link = dEdge.OT == "UL"
+            AlfaDiagramLink link = dEdge.OT == "UL"
                 ? aDiagram.CreateUserLink(dEdge.Source, id)
-                : (TorlafenDiagramLink)aDiagram.CreateObjectByShortName(dEdge.OT, id);
+                : (AlfaDiagramLink)aDiagram.CreateObjectByShortName(dEdge.OT, id);
             if (dEdge.OT == "UL")
             {
                 link.Rescan();
@@ -3427,7 +3427,7 @@ namespace PrideRen.PresentationEventHandlers
             aDiagram.IdHash[link.UniqueIdStr] = link;
             // Links are added to Objects explicitly.
             aDiagram.Objects.Add(link);
-            TorlafenDiagramCommandCreate cmd = new TorlafenDiagramCommandCreate(aDiagram, link);
+            AlfaDiagramCommandCreate cmd = new AlfaDiagramCommandCreate(aDiagram, link);
             aDiagram.UndoManager.AddCommand(cmd);
             return link;
         }
@@ -3441,24 +3441,24 @@ namespace PrideRen.PresentationEventHandlers
         /// <param name="aDiagram"></param>
         /// <param name="conflicts"></param>
         /// <returns></returns>
-        private Dictionary<int, ITorlafenDiagramGraphObject> CreateDiagramDictionary(TorlafenDiagram aDiagram, List<string> conflicts)
+        private Dictionary<int, IAlfaDiagramGraphObject> CreateDiagramDictionary(AlfaDiagram aDiagram, List<string> conflicts)
         {
-            Dictionary<int, ITorlafenDiagramGraphObject> idDiagram = new Dictionary<int, ITorlafenDiagramGraphObject>();
+            Dictionary<int, IAlfaDiagramGraphObject> idDiagram = new Dictionary<int, IAlfaDiagramGraphObject>();
             // Duplicate ids are recorded in conflicts, and the first object wins.
-            void addDiagramObject(int id, ITorlafenDiagramGraphObject diagramObj)
+            void addDiagramObject(int id, IAlfaDiagramGraphObject diagramObj)
             {
-                ITorlafenDiagramGraphObject gob;
+                IAlfaDiagramGraphObject gob;
                 if (idDiagram.TryGetValue(id, out gob))
                     conflicts.Add(string.Format("for diagram '{0}' '{1}' object '{2}' already exists", diagramObj.GetType().Name, id, gob.GetType().Name));
                 else
                     idDiagram[id] = diagramObj;
 
             }
-            foreach (TorlafenDiagramObject el in aDiagram.Objects)
+            foreach (AlfaDiagramObject el in aDiagram.Objects)
             {
                 addDiagramObject(el.UniqueId, el);
             }
-            foreach (TorlafenDiagramPort port in aDiagram.Ports)
+            foreach (AlfaDiagramPort port in aDiagram.Ports)
             {
                 addDiagramObject(port.UniqueId, port);
             }
@@ -3555,7 +3555,7 @@ namespace PrideRen.PresentationEventHandlers
         /// </summary>
         /// <param name="target"></param>
         /// <param name="source"></param>
-        private void RecalculateTargetZOrder(Dictionary<int?, int?> target, Dictionary<int, Tuple<int, TorlafenDiagramObject>> source)
+        private void RecalculateTargetZOrder(Dictionary<int?, int?> target, Dictionary<int, Tuple<int, AlfaDiagramObject>> source)
         {
             // Turns the client's z numbers into a dense sequence 0..n-1, placing new objects by
             // their current list position. Example: A has z 0, B has z 2, and new object C has no
@@ -3618,11 +3618,11 @@ namespace PrideRen.PresentationEventHandlers
             // Moves objects to the target z order through undoable index commands. The moves are
             // first simulated on infos. Commands are recorded and the list rebuilt only when the
             // simulation puts every entry at its target; otherwise the order is left unchanged.
-            Dictionary<int, Tuple<int, TorlafenDiagramObject>> source = new Dictionary<int, Tuple<int, TorlafenDiagramObject>>();
+            Dictionary<int, Tuple<int, AlfaDiagramObject>> source = new Dictionary<int, Tuple<int, AlfaDiagramObject>>();
             for (int i = 0; i < designerDiagram.Objects.Count; i++)
             {
                 var el = designerDiagram.Objects[i];
-                source.Add(el.UniqueId, new Tuple<int, TorlafenDiagramObject>(i, el));
+                source.Add(el.UniqueId, new Tuple<int, AlfaDiagramObject>(i, el));
             }
             RecalculateTargetZOrder(target, source);
             // Prepare data for mutation
@@ -3657,7 +3657,7 @@ namespace PrideRen.PresentationEventHandlers
             });
 
             // Move element if not placed
-            List<TorlafenDiagramCommandObjectIndex> undoManageList = new List<TorlafenDiagramCommandObjectIndex>();
+            List<AlfaDiagramCommandObjectIndex> undoManageList = new List<AlfaDiagramCommandObjectIndex>();
             foreach (ZOrderInfo info in order)
             {
                 var indexOld = info.CurrentPos;
@@ -3672,7 +3672,7 @@ namespace PrideRen.PresentationEventHandlers
                 else
                     infos.Insert(indexNew, info);
                 info.CurrentPos = indexNew;
-                TorlafenDiagramCommandObjectIndex cmd = new TorlafenDiagramCommandObjectIndex(designerDiagram, info.DObject, indexNew, indexOld);
+                AlfaDiagramCommandObjectIndex cmd = new AlfaDiagramCommandObjectIndex(designerDiagram, info.DObject, indexNew, indexOld);
                 undoManageList.Add(cmd);
 
                 // Adjust all intermediate elements
@@ -3728,7 +3728,7 @@ namespace PrideRen.PresentationEventHandlers
             public int SourcePos;
             public int CurrentPos;
             public int TargetPos;
-            public TorlafenDiagramObject DObject;
+            public AlfaDiagramObject DObject;
 
             public override string ToString()
             {
@@ -3744,7 +3744,7 @@ namespace PrideRen.PresentationEventHandlers
         /// image at ratio 2 gives 151 before conversion to logical units. An empty document path
         /// adds nothing and returns false.
         /// </summary>
-        private bool AddBitmapNode(DNode jNode, TorlafenReference aDocRef)
+        private bool AddBitmapNode(DNode jNode, AlfaReference aDocRef)
         {
             bool bPropRescan = designerDiagram.ObjectRescanProperties;
             bool bDBChanges = false;
@@ -3760,7 +3760,7 @@ namespace PrideRen.PresentationEventHandlers
                 // The client node id, or -1 when it has none, is passed on when the bitmap is
                 // created.
                 int jOwner = jNode.Id ?? -1;
-                TorlafenDiagramBitmap aBitmap = (TorlafenDiagramBitmap)designerDiagram.CreateObjectByName("Bitmap", jOwner);
+                AlfaDiagramBitmap aBitmap = (AlfaDiagramBitmap)designerDiagram.CreateObjectByName("Bitmap", jOwner);
                 aBitmap.ImagePath = strPath;
                 designerDiagram.SetOwner(aBitmap);
                 aBitmap.State = designerDiagram.State;
@@ -3769,7 +3769,7 @@ namespace PrideRen.PresentationEventHandlers
 
                 designerDiagram.IdHash[aBitmap.UniqueIdStr] = aBitmap;
                 aBitmap.SetShapeImage();
-                TorlafenDiagramCommandCreate cmd = new TorlafenDiagramCommandCreate(designerDiagram, aBitmap);
+                AlfaDiagramCommandCreate cmd = new AlfaDiagramCommandCreate(designerDiagram, aBitmap);
                 designerDiagram.UndoManager.AddCommand(cmd);
 
                 // The client geometry is applied first; the box size is then overridden from the
@@ -3777,13 +3777,13 @@ namespace PrideRen.PresentationEventHandlers
                 objectConverter.UpdateNode(aBitmap, jNode);
                 aBitmap.ImageScaling = DiagramShapeImageScaling.Proportional;
                 // Override node size
-                TorlafenDiagramNodeShape shape = aBitmap.Shape as TorlafenDiagramNodeShape;
+                AlfaDiagramNodeShape shape = aBitmap.Shape as AlfaDiagramNodeShape;
                 if (shape.Image != null)
                 {
                     var img = shape.Image.Image;
                     if (img != null && img.Width > 0 && img.Height > 0)
                     {
-                        TorlafenDRect rect = aBitmap.Box;
+                        AlfaDRect rect = aBitmap.Box;
                         // Pixels are divided by the device pixel ratio and rounded up before
                         // conversion to logical units.
                         rect.Width = objectConverter.GetLogCeilingValue((int)Math.Ceiling(img.Width / devicePixelRatio));
@@ -3806,32 +3806,32 @@ namespace PrideRen.PresentationEventHandlers
         /// <param name="aRef"></param>
         /// <param name="aSource"></param>
         /// <param name="pev"></param>
-        private bool CreateClassNode(DNode jNode, TorlafenReference aRef, string aSource,PresentationEvent pev)
+        private bool CreateClassNode(DNode jNode, AlfaReference aRef, string aSource,PresentationEvent pev)
         {
-            TorlafenDiagramObject aDiagramObj = null;
+            AlfaDiagramObject aDiagramObj = null;
             if (pev.ActionInfo != null && pev.ActionInfo.Argument != null)
             {
-                aDiagramObj = (TorlafenDiagramObject)pev.ActionInfo.Argument;
+                aDiagramObj = (AlfaDiagramObject)pev.ActionInfo.Argument;
             }
             bool bPropRescan = designerDiagram.ObjectRescanProperties;
             try
             {
                 designerDiagram.ObjectRescanProperties = true;
                 int jOwner = jNode.Id ?? -1;
-                TorlafenDiagramUserItem aDiagramTmp = designerDiagram.CreateUserItem(aRef, aSource, new TorlafenDRect(), false, jOwner);
-                TorlafenDiagramObject jOwnerObj = null;
-                if (aDiagramObj is { } && aDiagramObj is TorlafenDiagramNode)
+                AlfaDiagramUserItem aDiagramTmp = designerDiagram.CreateUserItem(aRef, aSource, new AlfaDRect(), false, jOwner);
+                AlfaDiagramObject jOwnerObj = null;
+                if (aDiagramObj is { } && aDiagramObj is AlfaDiagramNode)
                 {
-                    aDiagramTmp.NodeDef = ((TorlafenDiagramNode)aDiagramObj).NodeDef;
+                    aDiagramTmp.NodeDef = ((AlfaDiagramNode)aDiagramObj).NodeDef;
                     jOwnerObj = aDiagramObj.GroupOwner;
                 }
-                TorlafenDiagramCommandCreate cmd = new TorlafenDiagramCommandCreate(designerDiagram, aDiagramTmp);
+                AlfaDiagramCommandCreate cmd = new AlfaDiagramCommandCreate(designerDiagram, aDiagramTmp);
                 designerDiagram.UndoManager.AddCommand(cmd);
                 objectConverter.UpdateNodeLayout(aDiagramTmp, jNode);
                 // Rescanned before measuring, so the occupied rectangle reflects the object's
                 // content.
                 aDiagramTmp.Rescan();
-                TorlafenDRect DR = aDiagramTmp.OccupiedRectangle();
+                AlfaDRect DR = aDiagramTmp.OccupiedRectangle();
                 DiagramBaseEngine engine = GetDiagramEngine(designerDiagram);
                 if (jOwnerObj == null)
                 {
@@ -3842,7 +3842,7 @@ namespace PrideRen.PresentationEventHandlers
                     jOwnerObj.AddGroupItem(aDiagramTmp);
                     jOwnerObj.AdjustPositionToGroup();
                 }
-                TorlafenDiagramObjectActionEventArgs aAction = new TorlafenDiagramObjectActionEventArgs(aDiagramTmp, null);
+                AlfaDiagramObjectActionEventArgs aAction = new AlfaDiagramObjectActionEventArgs(aDiagramTmp, null);
                 engine.OnCreated(designerDiagram, aAction);
                 // The new node becomes the only selection, and addSelected returns its id to the
                 // client.
@@ -3859,10 +3859,10 @@ namespace PrideRen.PresentationEventHandlers
         /// <summary>
         /// Create draw link for the object.
         /// </summary>
-        private bool CreateRelation(TorlafenButton aBtn, DEdge jLink, DPort sourcePort, DPort targetPort, string aSource, TorlafenDiagramLink evObj)
+        private bool CreateRelation(AlfaButton aBtn, DEdge jLink, DPort sourcePort, DPort targetPort, string aSource, AlfaDiagramLink evObj)
         {
-            TorlafenDiagramNode aTmp = (TorlafenDiagramNode)designerDiagram.IdHash[sourcePort.Owner.ToString()];
-            TorlafenDiagramNode aOther = (TorlafenDiagramNode)designerDiagram.IdHash[targetPort.Owner.ToString()];
+            AlfaDiagramNode aTmp = (AlfaDiagramNode)designerDiagram.IdHash[sourcePort.Owner.ToString()];
+            AlfaDiagramNode aOther = (AlfaDiagramNode)designerDiagram.IdHash[targetPort.Owner.ToString()];
             var bDBChanges = false;
             bool bPropRescan = designerDiagram.ObjectRescanProperties;
             try
@@ -3871,31 +3871,31 @@ namespace PrideRen.PresentationEventHandlers
                 if ((aTmp != null) || (aOther != null))
                 {
                     int jOwner = jLink.Id ?? -1;
-                    TorlafenDiagramLink li = designerDiagram.CreateUserLink(aTmp, aOther, TorlafenReference.Empty, aSource, jOwner);
+                    AlfaDiagramLink li = designerDiagram.CreateUserLink(aTmp, aOther, AlfaReference.Empty, aSource, jOwner);
                     if ((evObj is { }) && (evObj is { }))
                     {
                         li.ConDef = evObj.ConDef;
                     }
 
                     // Add ports
-                    TorlafenDiagramPort p = aTmp.CreatePort();
-                    TorlafenDiagramPort p2 = aOther.CreatePort();
-                    TorlafenDiagramCommand cmd;
-                    cmd = new TorlafenDiagramCommandCreatePort(designerDiagram, aTmp, p);
+                    AlfaDiagramPort p = aTmp.CreatePort();
+                    AlfaDiagramPort p2 = aOther.CreatePort();
+                    AlfaDiagramCommand cmd;
+                    cmd = new AlfaDiagramCommandCreatePort(designerDiagram, aTmp, p);
                     designerDiagram.UndoManager.AddCommand(cmd);
-                    cmd = new TorlafenDiagramCommandCreatePort(designerDiagram, aOther, p2);
+                    cmd = new AlfaDiagramCommandCreatePort(designerDiagram, aOther, p2);
                     designerDiagram.UndoManager.AddCommand(cmd);
 
-                    cmd = new TorlafenDiagramCommandCreate(designerDiagram, li);
+                    cmd = new AlfaDiagramCommandCreate(designerDiagram, li);
                     designerDiagram.UndoManager.AddCommand(cmd);
-                    cmd = new TorlafenDiagramCommandLinkRelation(designerDiagram, aTmp, li, true, true);
+                    cmd = new AlfaDiagramCommandLinkRelation(designerDiagram, aTmp, li, true, true);
                     designerDiagram.UndoManager.AddCommand(cmd);
-                    cmd = new TorlafenDiagramCommandLinkRelation(designerDiagram, aOther, li, false, true);
+                    cmd = new AlfaDiagramCommandLinkRelation(designerDiagram, aOther, li, false, true);
                     designerDiagram.UndoManager.AddCommand(cmd);
-                    cmd = new TorlafenDiagramCommandLinkPortRelation(designerDiagram, li, p, true, true);
+                    cmd = new AlfaDiagramCommandLinkPortRelation(designerDiagram, li, p, true, true);
                     designerDiagram.UndoManager.AddCommand(cmd);
                     cmd.Execute();
-                    cmd = new TorlafenDiagramCommandLinkPortRelation(designerDiagram, li, p2, false, true);
+                    cmd = new AlfaDiagramCommandLinkPortRelation(designerDiagram, li, p2, false, true);
                     designerDiagram.UndoManager.AddCommand(cmd);
                     cmd.Execute();
 
@@ -3921,38 +3921,38 @@ namespace PrideRen.PresentationEventHandlers
         /// <summary>
         /// Create draw link for the object.
         /// </summary>
-        private void CreateClassConnection(TorlafenReference aRef, DEdge jLink, DPort sourcePort, DPort targetPort, string aSource, TorlafenDiagramLink evObj)
+        private void CreateClassConnection(AlfaReference aRef, DEdge jLink, DPort sourcePort, DPort targetPort, string aSource, AlfaDiagramLink evObj)
         {
-            TorlafenDiagramNode aTmp = (TorlafenDiagramNode)designerDiagram.IdHash[sourcePort.Owner.ToString()];
-            TorlafenDiagramNode aOther = (TorlafenDiagramNode)designerDiagram.IdHash[targetPort.Owner.ToString()];
+            AlfaDiagramNode aTmp = (AlfaDiagramNode)designerDiagram.IdHash[sourcePort.Owner.ToString()];
+            AlfaDiagramNode aOther = (AlfaDiagramNode)designerDiagram.IdHash[targetPort.Owner.ToString()];
             if ((aTmp != null) || (aOther != null))
             {
                 int jOwner = jLink.Id ?? -1;
-                TorlafenDiagramLink li = designerDiagram.CreateUserLink(aTmp, aOther, aRef, aSource, jOwner);
+                AlfaDiagramLink li = designerDiagram.CreateUserLink(aTmp, aOther, aRef, aSource, jOwner);
                 if ((evObj is { }) && (evObj is { }))
                 {
                     li.ConDef = evObj.ConDef;
                 }
 
                 // Add ports
-                TorlafenDiagramPort p = aTmp.CreatePort();
-                TorlafenDiagramPort p2 = aOther.CreatePort();
-                TorlafenDiagramCommand cmd;
-                cmd = new TorlafenDiagramCommandCreatePort(designerDiagram, aTmp, p);
+                AlfaDiagramPort p = aTmp.CreatePort();
+                AlfaDiagramPort p2 = aOther.CreatePort();
+                AlfaDiagramCommand cmd;
+                cmd = new AlfaDiagramCommandCreatePort(designerDiagram, aTmp, p);
                 designerDiagram.UndoManager.AddCommand(cmd);
-                cmd = new TorlafenDiagramCommandCreatePort(designerDiagram, aOther, p2);
+                cmd = new AlfaDiagramCommandCreatePort(designerDiagram, aOther, p2);
                 designerDiagram.UndoManager.AddCommand(cmd);
 
-                cmd = new TorlafenDiagramCommandCreate(designerDiagram, li);
+                cmd = new AlfaDiagramCommandCreate(designerDiagram, li);
                 designerDiagram.UndoManager.AddCommand(cmd);
-                cmd = new TorlafenDiagramCommandLinkRelation(designerDiagram, aTmp, li, true, true);
+                cmd = new AlfaDiagramCommandLinkRelation(designerDiagram, aTmp, li, true, true);
                 designerDiagram.UndoManager.AddCommand(cmd);
-                cmd = new TorlafenDiagramCommandLinkRelation(designerDiagram, aOther, li, false, true);
+                cmd = new AlfaDiagramCommandLinkRelation(designerDiagram, aOther, li, false, true);
                 designerDiagram.UndoManager.AddCommand(cmd);
-                cmd = new TorlafenDiagramCommandLinkPortRelation(designerDiagram, li, p, true, true);
+                cmd = new AlfaDiagramCommandLinkPortRelation(designerDiagram, li, p, true, true);
                 designerDiagram.UndoManager.AddCommand(cmd);
                 cmd.Execute();
-                cmd = new TorlafenDiagramCommandLinkPortRelation(designerDiagram, li, p2, false, true);
+                cmd = new AlfaDiagramCommandLinkPortRelation(designerDiagram, li, p2, false, true);
                 designerDiagram.UndoManager.AddCommand(cmd);
                 cmd.Execute();
 
@@ -4003,8 +4003,8 @@ namespace PrideRen.PresentationEventHandlers
                 {
                     // Set diagram attribute and update diagram actions only when this is necessary.
                     objectConverter.ToLogValues(jSettings);
-                    MibeNor.Model.Response.TorlafenControlModels.Diagram.DiagramSettings oldSettings = TorlafenPresentationDiagramEditor.GetDiagramSettings(designerDiagram, false, 4);
-                    TorlafenDiagramCommandSettings cmd = new TorlafenDiagramCommandSettings(designerDiagram, oldSettings, jSettings);
+                    MibeNor.Model.Response.AlfaControlModels.Diagram.DiagramSettings oldSettings = AlfaPresentationDiagramEditor.GetDiagramSettings(designerDiagram, false, 4);
+                    AlfaDiagramCommandSettings cmd = new AlfaDiagramCommandSettings(designerDiagram, oldSettings, jSettings);
                     cmd.Execute();
                     designerDiagram.UndoManager.AddCommand(cmd);
                     designerDiagram.Modified = true;
@@ -4039,9 +4039,9 @@ namespace PrideRen.PresentationEventHandlers
         {
             // Mark all to be deleted
             int relIndex = 0;
-            TorlafenDiagramObjectArray removes = new TorlafenDiagramObjectArray();
-            TorlafenDiagramObjectArray selected = designerDiagram.State.Selected;
-            foreach (TorlafenDiagramObject el in selected)
+            AlfaDiagramObjectArray removes = new AlfaDiagramObjectArray();
+            AlfaDiagramObjectArray selected = designerDiagram.State.Selected;
+            foreach (AlfaDiagramObject el in selected)
             {
                 el.ClipboardEnumerate(ref relIndex);
                 removes.Add(el);
@@ -4050,14 +4050,14 @@ namespace PrideRen.PresentationEventHandlers
             // Narrow list of selected
             for (int i = selected.Count - 1; i >= 0; i--)
             {
-                if (!selected[i].IsValid(TorlafenDiagramObjectCheck.Standard))
+                if (!selected[i].IsValid(AlfaDiagramObjectCheck.Standard))
                 {
                     selected.RemoveAt(i);
                 }
             }
 
             // Reset relIndexes
-            foreach (TorlafenDiagramObject el in removes)
+            foreach (AlfaDiagramObject el in removes)
             {
                 el.ClipNumber = -1;
             }
@@ -4081,7 +4081,7 @@ namespace PrideRen.PresentationEventHandlers
             // The loop ends only when each pass shrinks the selection; an exception stops it.
             while (designerDiagram.State.Selected.Count > 0)
             {
-                TorlafenDiagramObject aDiagramTmp = designerDiagram.State.Selected[0];
+                AlfaDiagramObject aDiagramTmp = designerDiagram.State.Selected[0];
                 try
                 {
                     if (!bGraphicOnly)
@@ -4109,14 +4109,14 @@ namespace PrideRen.PresentationEventHandlers
             return bDBChanges;
         }
 
-        private TorlafenDiagramClipInfo GetClipInfo()
+        private AlfaDiagramClipInfo GetClipInfo()
         {
             // The clipboard lives in the solution settings under this name, not in this handler.
             const string cFieldName = "DiagramDesignerClipInfo";
-            TorlafenDiagramClipInfo clip = (TorlafenDiagramClipInfo)ModelSource.Solution.GetSettings(cFieldName);
+            AlfaDiagramClipInfo clip = (AlfaDiagramClipInfo)ModelSource.Solution.GetSettings(cFieldName);
             if (clip == null)
             {
-                clip = new TorlafenDiagramClipInfo();
+                clip = new AlfaDiagramClipInfo();
                 ModelSource.Solution.SetSettings(cFieldName, clip);
             }
             return clip;
@@ -4124,13 +4124,13 @@ namespace PrideRen.PresentationEventHandlers
 
         private bool IsPasteAvailable()
         {
-            TorlafenDiagramClipInfo clip = GetClipInfo();
+            AlfaDiagramClipInfo clip = GetClipInfo();
             return clip.Buffer != null;
         }
 
         private bool CreateClipInfo(DiagramDesignerEvent dev)
         {
-            TorlafenDiagramClipInfo clip = GetClipInfo();
+            AlfaDiagramClipInfo clip = GetClipInfo();
             // Cleared first, so a failed copy leaves nothing to paste.
             clip.Buffer = null;
             if (dev.RelativeIds == null || dev.RelativeIds.Count == 0)
@@ -4142,9 +4142,9 @@ namespace PrideRen.PresentationEventHandlers
             {
                 return false;
             }
-            TorlafenDiagramObjectArray objects = new TorlafenDiagramObjectArray(designerDiagram.State.Selected.Count);
+            AlfaDiagramObjectArray objects = new AlfaDiagramObjectArray(designerDiagram.State.Selected.Count);
             objects.Add(designerDiagram.State.Selected);
-            TorlafenBuffer xmlBuffer = GetDiagramEngine(designerDiagram).CreateClipInfo(objects);
+            AlfaBuffer xmlBuffer = GetDiagramEngine(designerDiagram).CreateClipInfo(objects);
             clip.Buffer = xmlBuffer;
             return xmlBuffer != null;
         }
@@ -4154,7 +4154,7 @@ namespace PrideRen.PresentationEventHandlers
             bool ok = false;
             if (IsPasteAvailable())
             {
-                TorlafenDiagramObjectArray objects = GetDiagramEngine(designerDiagram).PasteNativeObjects(GetClipInfo().Buffer);
+                AlfaDiagramObjectArray objects = GetDiagramEngine(designerDiagram).PasteNativeObjects(GetClipInfo().Buffer);
                 // A paste is followed by a full diagram rescan. The pasted objects become the
                 // selection, and ok is true even when the engine returned no objects.
                 designerDiagram.Dirty = true;
@@ -4164,7 +4164,7 @@ namespace PrideRen.PresentationEventHandlers
                     designerDiagram.State.Selected.Clear();
                     for (int i = 0; i < objects.Count; i++)
                     {
-                        TorlafenDiagramObject jDiagram = objects[i];
+                        AlfaDiagramObject jDiagram = objects[i];
                         designerDiagram.State.Selected.Add(jDiagram);
                     }
                 }
@@ -4177,7 +4177,7 @@ namespace PrideRen.PresentationEventHandlers
         {
             // One placeholder object is created per handler and reused as ActionObject for all
             // options editors.
-            TorlafenDiagramObject aDiagramObj = actionObjectPlaceHolder;
+            AlfaDiagramObject aDiagramObj = actionObjectPlaceHolder;
             if (aDiagramObj == null)
             {
                 actionObjectPlaceHolder = designerDiagram.CreateNewUserItemObject();
@@ -4186,9 +4186,9 @@ namespace PrideRen.PresentationEventHandlers
             devState.ActionObject = aDiagramObj;
         }
 
-        private TorlafenInstance GetOptionsInstance(string aClassName, DiagramDesignerEventState devState)
+        private AlfaInstance GetOptionsInstance(string aClassName, DiagramDesignerEventState devState)
         {
-            TorlafenClass aClass = ModelSource.FindClassByName(aClassName);
+            AlfaClass aClass = ModelSource.FindClassByName(aClassName);
             if (aClass == null)
             {
                 return null;
@@ -4207,7 +4207,7 @@ namespace PrideRen.PresentationEventHandlers
         /// Fills the options instance with the current values of the first object in objects, or
         /// with defaults when objects is empty.
         /// </summary>
-        private void FillOptionsInstance(TorlafenInstance anInst, TorlafenDiagramObjectArray objects, string aSubType)
+        private void FillOptionsInstance(AlfaInstance anInst, AlfaDiagramObjectArray objects, string aSubType)
         {
             string cName = anInst.Class.Name;
             switch (cName)
@@ -4219,9 +4219,9 @@ namespace PrideRen.PresentationEventHandlers
                         if (objects.Count > 0)
                         {
                             var dObj = objects[0];
-                            if (dObj is TorlafenDiagramUserItem)
+                            if (dObj is AlfaDiagramUserItem)
                             {
-                                var dObj2 = (TorlafenDiagramContainerShape)dObj.Shape;
+                                var dObj2 = (AlfaDiagramContainerShape)dObj.Shape;
                                 // For user items whose background shape is hidden, colors come
                                 // from the original back shape.
                                 if (!dObj2.VisibleBackgroundShape && dObj2.OriginalBackShape != null)
@@ -4242,11 +4242,11 @@ namespace PrideRen.PresentationEventHandlers
                             }
                         }
 
-                        MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush db = new MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush
+                        MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush db = new MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush
                         {
-                            SC = TorlafenColorTranslator.ToHtmlHex(aBackBrushDef.StartColor),
-                            MC = TorlafenColorTranslator.ToHtmlHex(aBackBrushDef.MiddleColor),
-                            EC = TorlafenColorTranslator.ToHtmlHex(aBackBrushDef.EndColor),
+                            SC = AlfaColorTranslator.ToHtmlHex(aBackBrushDef.StartColor),
+                            MC = AlfaColorTranslator.ToHtmlHex(aBackBrushDef.MiddleColor),
+                            EC = AlfaColorTranslator.ToHtmlHex(aBackBrushDef.EndColor),
                             R = aBackBrushDef.Ratio,
                             Type = (int?)aBackBrushType
                         };
@@ -4270,9 +4270,9 @@ namespace PrideRen.PresentationEventHandlers
                         if (objects.Count > 0)
                         {
                             var dObj = objects[0];
-                            if (dObj is TorlafenDiagramUserItem)
+                            if (dObj is AlfaDiagramUserItem)
                             {
-                                var dObj2 = (TorlafenDiagramContainerShape)dObj.Shape;
+                                var dObj2 = (AlfaDiagramContainerShape)dObj.Shape;
                                 if (!dObj2.VisibleBackgroundShape && dObj2.OriginalBackShape != null)
                                 {
                                     aOutlineAttributes = dObj2.OriginalBackShape.PenAttr;
@@ -4290,10 +4290,10 @@ namespace PrideRen.PresentationEventHandlers
 
                         // The outline editor reuses the brush model: only the middle color carries
                         // the pen color, and type 1 is fixed.
-                        MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush db = new MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush
+                        MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush db = new MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush
                         {
                             SC = "",
-                            MC = TorlafenColorTranslator.ToHtmlHex(aOutlineAttributes.Color),
+                            MC = AlfaColorTranslator.ToHtmlHex(aOutlineAttributes.Color),
                             EC = "",
                             R = 0,
                             Type = 1
@@ -4315,12 +4315,12 @@ namespace PrideRen.PresentationEventHandlers
                                 aFontAttributes = objects[0].TextAttr;
 
                             }
-                            else if (aSubType == "Lane" && objects[0] is TorlafenDiagramPool)
+                            else if (aSubType == "Lane" && objects[0] is AlfaDiagramPool)
                             {
-                                aFontAttributes = ((TorlafenDiagramPool)objects[0]).LaneTextAttr;
+                                aFontAttributes = ((AlfaDiagramPool)objects[0]).LaneTextAttr;
                             }
                         }
-                        string familyName = TorlafenPresentationDiagramEditor.GetAppFontFamily(ModelSource);
+                        string familyName = AlfaPresentationDiagramEditor.GetAppFontFamily(ModelSource);
                         // The application font family, when set, replaces the object's font name.
                         if (familyName.IsEmptyOrNull())
                         {
@@ -4339,21 +4339,21 @@ namespace PrideRen.PresentationEventHandlers
                     break;
                 case "CntxGenerateNetOptions":
                     {
-                        TorlafenDiagramNetOptions options = GetDiagramEngine(designerDiagram).GetGenerateNetOptions(objects);
+                        AlfaDiagramNetOptions options = GetDiagramEngine(designerDiagram).GetGenerateNetOptions(objects);
                         anInst.PutValue("VerDistance", options.VerDistance);
                         anInst.PutValue("HorDistance", options.HorDistance);
                         anInst.PutValue("Placement", options.Horizontal ? "Horizontally" : "Vertically");
                         anInst.PutValue("MaxDepth", options.Levels);
                         anInst.PutValue("Backward", options.Reverse);
                         int cId = anInst.Class.Id;
-                        TorlafenRefArray lst = new TorlafenRefArray();
+                        AlfaRefArray lst = new AlfaRefArray();
                         // Each available connection is encoded as a reference whose instance id is
                         // its index, so all are preselected. SetNetOptionsValues turns these
                         // indices back into connections. Example: three connections give ids 0, 1
                         // and 2.
                         for (int i = 0; i < options.AvailableConnections.Count; i++)
                         {
-                            var ref1 = new TorlafenReference(cId, i);
+                            var ref1 = new AlfaReference(cId, i);
                             lst.Add(ref1);
                         }
                         // Set the check options for generation.
@@ -4362,16 +4362,16 @@ namespace PrideRen.PresentationEventHandlers
                     break;
                 case "CntxGenerateDefaultObjects":
                     {
-                        TorlafenDiagramGenDefObjectsOptions options = GetDiagramEngine(designerDiagram).GetGenerateDefObjectsOptions();
+                        AlfaDiagramGenDefObjectsOptions options = GetDiagramEngine(designerDiagram).GetGenerateDefObjectsOptions();
                         // Set values of the options which are used.
                         anInst.PutValue("VerDistance", options.VerDistance >= 0 ? options.VerDistance : Int32.MinValue);
                         anInst.PutValue("HorDistance", options.HorDistance >= 0 ? options.HorDistance : Int32.MinValue);
                         anInst.PutValue("Placement", options.Horizontal ? "Horizontally" : "Vertically");
                         int cId = anInst.Class.Id;
-                        TorlafenRefArray lst = new TorlafenRefArray();
+                        AlfaRefArray lst = new AlfaRefArray();
                         for (int i = 0; i < options.AvailableQueryReports.Count; i++)
                         {
-                            var ref1 = new TorlafenReference(cId, i);
+                            var ref1 = new AlfaReference(cId, i);
                             lst.Add(ref1);
                         }
 
@@ -4384,10 +4384,10 @@ namespace PrideRen.PresentationEventHandlers
                         bool bKeepLayout = false;
                         int jKeepLayout = 0;
                         bool bByRows = true;
-                        TorlafenDiagramNode aDiagramObj = null;
+                        AlfaDiagramNode aDiagramObj = null;
                         if (objects.Count > 0)
                         {
-                            aDiagramObj = (TorlafenDiagramNode)objects[0];
+                            aDiagramObj = (AlfaDiagramNode)objects[0];
                         }
                         if (aDiagramObj != null)
                         {
@@ -4414,7 +4414,7 @@ namespace PrideRen.PresentationEventHandlers
                     break;
                 case "CntxDiagramSettings":
                     {
-                        TorlafenDiagramAttributes da = designerDiagram.Attributes;
+                        AlfaDiagramAttributes da = designerDiagram.Attributes;
                         anInst.PutValue("CenterConnections", da.CenterConnection);
                         anInst.PutValue("ElbowedConnections", da.StraitConnection);
                         anInst.PutValue("GridMode", da.GridMode);
@@ -4435,11 +4435,11 @@ namespace PrideRen.PresentationEventHandlers
                     break;
                 case "CntxPoolSettings":
                     {
-                        MibeNor.Model.Response.TorlafenControlModels.Diagram.DPool jPool = DPool.Default;
-                        TorlafenDiagramPool aPool = null;
-                        if ((objects.Count > 0) && (objects[0] is TorlafenDiagramPool))
+                        MibeNor.Model.Response.AlfaControlModels.Diagram.DPool jPool = DPool.Default;
+                        AlfaDiagramPool aPool = null;
+                        if ((objects.Count > 0) && (objects[0] is AlfaDiagramPool))
                         {
-                            aPool = (TorlafenDiagramPool)objects[0];
+                            aPool = (AlfaDiagramPool)objects[0];
                         }
                         if (aPool != null)
                         {
@@ -4455,7 +4455,7 @@ namespace PrideRen.PresentationEventHandlers
             }
         }
 
-        private DiagramPageFormatInfo CreateDiagramPageInfo(TorlafenDiagram aDiagram)
+        private DiagramPageFormatInfo CreateDiagramPageInfo(AlfaDiagram aDiagram)
         {
             DiagramPageFormatInfo jInfo = new DiagramPageFormatInfo();
             jInfo.Landscape = aDiagram.Landscape;
@@ -4473,7 +4473,7 @@ namespace PrideRen.PresentationEventHandlers
         {
             public string Format = "";
             public bool Landscape = true;
-            public TorlafenDiagramFormatSizeUnit SizeUnit;
+            public AlfaDiagramFormatSizeUnit SizeUnit;
             public double Width;
             public double Height;
         }
@@ -4499,8 +4499,8 @@ namespace PrideRen.PresentationEventHandlers
                 // Create options by the request.
                 string devState = "CntxGenerateDefaultObjects";
                 DiagramDesignerEventState state = GetEventState(dev);
-                TorlafenInstance anInst = GetOptionsInstance(devState, state);
-                TorlafenDiagramGenDefObjectsOptions jPar = engine.GetGenerateDefObjectsOptions();
+                AlfaInstance anInst = GetOptionsInstance(devState, state);
+                AlfaDiagramGenDefObjectsOptions jPar = engine.GetGenerateDefObjectsOptions();
                 SetDefObjectsOptionsValues(jPar, anInst);
                 // When the engine does not enable default object generation, at least one query
                 // must be selected.
@@ -4508,10 +4508,10 @@ namespace PrideRen.PresentationEventHandlers
                 {
                     if ((jPar.QueryReports == null) || (jPar.QueryReports.Count == 0))
                     {
-                        throw new TorlafenSolutionException(TorlafenCore.Tr.Translate("No selected queries."));
+                        throw new AlfaSolutionException(AlfaCore.Tr.Translate("No selected queries."));
                     }
                 }
-                TorlafenDiagramObjectArray objects = engine.GenerateDefaultObjects(jPar);
+                AlfaDiagramObjectArray objects = engine.GenerateDefaultObjects(jPar);
                 // No generated objects returns false, so the caller undoes the group and reports
                 // cancel.
                 if ((objects != null) && (objects.Count > 0))
@@ -4535,9 +4535,9 @@ namespace PrideRen.PresentationEventHandlers
         /// </summary>
         /// <param name="options">  </param>
         /// <param name="anInst"></param>
-        public void SetDefObjectsOptionsValues(TorlafenDiagramGenDefObjectsOptions options, TorlafenInstance anInst)
+        public void SetDefObjectsOptionsValues(AlfaDiagramGenDefObjectsOptions options, AlfaInstance anInst)
         {
-            TorlafenContext context = ModelSource.Context;
+            AlfaContext context = ModelSource.Context;
             // Int32.MinValue means the field is unset; negative distances are ignored.
             int val = context.GetIntValue(anInst, "HorDistance");
             if (val != int.MinValue)
@@ -4557,7 +4557,7 @@ namespace PrideRen.PresentationEventHandlers
             }
             string strVal = context.GetStrValue(anInst, "Placement");
             options.Horizontal = (strVal == "Horizontally");
-            TorlafenRefArray jReps = context.GetRefArrayValue(anInst, "Queries");
+            AlfaRefArray jReps = context.GetRefArrayValue(anInst, "Queries");
             List<string> queries = new List<string>();
             for (int i = 0; i < jReps.Count; i++)
             {
@@ -4593,21 +4593,21 @@ namespace PrideRen.PresentationEventHandlers
                 // Create options by the request.
                 string devState = "CntxGenerateNetOptions";
                 DiagramDesignerEventState state = GetEventState(dev);
-                TorlafenInstance anInst = GetOptionsInstance(devState, state);
-                TorlafenDiagramNetOptions jPar = engine.GetGenerateNetOptions(designerDiagram.State.Selected);
+                AlfaInstance anInst = GetOptionsInstance(devState, state);
+                AlfaDiagramNetOptions jPar = engine.GetGenerateNetOptions(designerDiagram.State.Selected);
                 SetNetOptionsValues(jPar, anInst);
                 // The thrown exception unwinds through the undo group in
                 // CompletePresentationDiagramAction and is shown as a message.
                 if ((jPar.Connections == null) || (jPar.Connections.Count == 0))
                 {
-                    throw new TorlafenSolutionException(TorlafenCore.Tr.Translate("No selected connections."));
+                    throw new AlfaSolutionException(AlfaCore.Tr.Translate("No selected connections."));
                 }
-                foreach (TorlafenDiagramObject el in designerDiagram.State.Selected)
+                foreach (AlfaDiagramObject el in designerDiagram.State.Selected)
                 {
                     // Only semantic nodes in the selection are expanded.
                     if (el.IsSemanticNode)
                     {
-                        TorlafenDiagramNode aDiagramObj = el as TorlafenDiagramNode;
+                        AlfaDiagramNode aDiagramObj = el as AlfaDiagramNode;
                         engine.GenerateNet(aDiagramObj, jPar);
                     }
                 }
@@ -4628,9 +4628,9 @@ namespace PrideRen.PresentationEventHandlers
         /// </summary>
         /// <param name="options"> Option data </param>
         /// <param name="anInst"></param>
-        public void SetNetOptionsValues(TorlafenDiagramNetOptions options, TorlafenInstance anInst)
+        public void SetNetOptionsValues(AlfaDiagramNetOptions options, AlfaInstance anInst)
         {
-            TorlafenContext context = ModelSource.Context;
+            AlfaContext context = ModelSource.Context;
             int val = context.GetIntValue(anInst, "HorDistance");
             if (val != int.MinValue)
             {
@@ -4648,8 +4648,8 @@ namespace PrideRen.PresentationEventHandlers
             {
                 options.Levels = val;
             }
-            TorlafenRefArray jConns = context.GetRefArrayValue(anInst, "ConnectionTypes");
-            TorlafenConnectionDescriptionArray conns = new TorlafenConnectionDescriptionArray();
+            AlfaRefArray jConns = context.GetRefArrayValue(anInst, "ConnectionTypes");
+            AlfaConnectionDescriptionArray conns = new AlfaConnectionDescriptionArray();
             for (int i = 0; i < jConns.Count; i++)
             {
                 // Instance ids are indices into AvailableConnections. Out-of-range entries are
@@ -4684,12 +4684,12 @@ namespace PrideRen.PresentationEventHandlers
             try
             {
                 // Simple check for selection validity.
-                TorlafenDiagramNode aNode = (TorlafenDiagramNode)designerDiagram.State.Selected[0];
+                AlfaDiagramNode aNode = (AlfaDiagramNode)designerDiagram.State.Selected[0];
 
                 // Create options by the request.
                 string devState = "CntxUpdateSubordinates";
                 DiagramDesignerEventState state = GetEventState(dev);
-                TorlafenInstance anInst = GetOptionsInstance(devState, state);
+                AlfaInstance anInst = GetOptionsInstance(devState, state);
                 // Writes the layout settings to the node as one undo command before the group is
                 // actualized.
                 SetGroupLayoutValues(aNode, anInst, out bool bKeepLayout);
@@ -4721,24 +4721,24 @@ namespace PrideRen.PresentationEventHandlers
         /// <param name="anInst"> Settings entity. </param>
         /// <param name="bKeepLayout"></param>
         /// <exception cref="TorlafenSolutionException"> for wrong node organization data. </exception>
-        protected void SetGroupLayoutValues(TorlafenDiagramNode aNode, TorlafenInstance anInst, out bool bKeepLayout)
+        protected void SetGroupLayoutValues(AlfaDiagramNode aNode, AlfaInstance anInst, out bool bKeepLayout)
         {
             // Fill property collection of sources
-            TorlafenDiagramPropertyInfo jGroupLayout = new TorlafenDiagramPropertyInfo(aNode, "GroupTableLayout");
+            AlfaDiagramPropertyInfo jGroupLayout = new AlfaDiagramPropertyInfo(aNode, "GroupTableLayout");
             jGroupLayout.FillSourceValue();
-            TorlafenDiagramPropertyInfo jGroupRows = new TorlafenDiagramPropertyInfo(aNode, "GroupRows");
+            AlfaDiagramPropertyInfo jGroupRows = new AlfaDiagramPropertyInfo(aNode, "GroupRows");
             jGroupRows.FillSourceValue();
-            TorlafenDiagramPropertyInfo jGroupColumns = new TorlafenDiagramPropertyInfo(aNode, "GroupColumns");
+            AlfaDiagramPropertyInfo jGroupColumns = new AlfaDiagramPropertyInfo(aNode, "GroupColumns");
             jGroupColumns.FillSourceValue();
-            TorlafenDiagramPropertyInfo jKeepLayout = new TorlafenDiagramPropertyInfo(aNode, "KeepTableLayout");
+            AlfaDiagramPropertyInfo jKeepLayout = new AlfaDiagramPropertyInfo(aNode, "KeepTableLayout");
             jKeepLayout.FillSourceValue();
 
-            TorlafenDiagramPropertyInfoArray jProps = new TorlafenDiagramPropertyInfoArray(3);
+            AlfaDiagramPropertyInfoArray jProps = new AlfaDiagramPropertyInfoArray(3);
             jProps.Add(jGroupLayout);
             jProps.Add(jGroupRows);
             jProps.Add(jGroupColumns);
             jProps.Add(jKeepLayout);
-            TorlafenContext context = ModelSource.Context;
+            AlfaContext context = ModelSource.Context;
             // Extract the rest settings.
             bool bStatus = context.GetBoolValue(anInst, "GroupTableLayout");
             bKeepLayout = context.GetBoolValue(anInst, "Reapply");
@@ -4781,7 +4781,7 @@ namespace PrideRen.PresentationEventHandlers
             jGroupColumns.FillTargetValue();
             jKeepLayout.FillTargetValue();
             // Create modification command
-            TorlafenDiagramCommandModifyProperty cmd = new TorlafenDiagramCommandModifyProperty(designerDiagram, aNode, jProps);
+            AlfaDiagramCommandModifyProperty cmd = new AlfaDiagramCommandModifyProperty(designerDiagram, aNode, jProps);
             designerDiagram.UndoManager.AddCommand(cmd);
         }
 
@@ -4800,11 +4800,11 @@ namespace PrideRen.PresentationEventHandlers
                 // Create options by the request.
                 string devState = "CntxDiagramSettings";
                 DiagramDesignerEventState state = GetEventState(dev);
-                TorlafenInstance anInst = GetOptionsInstance(devState, state);
+                AlfaInstance anInst = GetOptionsInstance(devState, state);
                 // The current settings are captured so the command can restore them on undo.
-                MibeNor.Model.Response.TorlafenControlModels.Diagram.DiagramSettings oldSettings = TorlafenPresentationDiagramEditor.GetDiagramSettings(designerDiagram, false, 4);
-                MibeNor.Model.Response.TorlafenControlModels.Diagram.DiagramSettings newSettings = objectConverter.GetDesignerSettings(anInst);
-                TorlafenDiagramCommandSettings cmd = new TorlafenDiagramCommandSettings(designerDiagram, oldSettings, newSettings);
+                MibeNor.Model.Response.AlfaControlModels.Diagram.DiagramSettings oldSettings = AlfaPresentationDiagramEditor.GetDiagramSettings(designerDiagram, false, 4);
+                MibeNor.Model.Response.AlfaControlModels.Diagram.DiagramSettings newSettings = objectConverter.GetDesignerSettings(anInst);
+                AlfaDiagramCommandSettings cmd = new AlfaDiagramCommandSettings(designerDiagram, oldSettings, newSettings);
                 cmd.Execute();
                 designerDiagram.UndoManager.AddCommand(cmd);
                 designerDiagram.Modified = true;
@@ -4826,14 +4826,14 @@ namespace PrideRen.PresentationEventHandlers
         {
             invHash[anId] = anId;
             object obj = designerDiagram.IdHash[anId];
-            if ((obj != null) && (obj is TorlafenDiagramObject))
+            if ((obj != null) && (obj is AlfaDiagramObject))
             {
-                TorlafenDiagramObject aDiagramObj = (TorlafenDiagramObject)obj;
+                AlfaDiagramObject aDiagramObj = (AlfaDiagramObject)obj;
                 for (int i = 0; i < aDiagramObj.Group.Count; i++)
                 {
                     CancelOperation(aDiagramObj.Group[i].UniqueIdStr, invHash);
                 }
-                TorlafenDiagramLinkArray refLinks = new TorlafenDiagramLinkArray();
+                AlfaDiagramLinkArray refLinks = new AlfaDiagramLinkArray();
                 aDiagramObj.GetGroupLinks(aDiagramObj, refLinks);
                 for (int i = 0; i < refLinks.Count; i++)
                 {
@@ -4843,9 +4843,9 @@ namespace PrideRen.PresentationEventHandlers
                 {
                     CancelOperation(aDiagramObj.AttachedBoxes[i].UniqueIdStr, invHash);
                 }
-                if (aDiagramObj is TorlafenDiagramNode)
+                if (aDiagramObj is AlfaDiagramNode)
                 {
-                    TorlafenDiagramNode aNode = (TorlafenDiagramNode)aDiagramObj;
+                    AlfaDiagramNode aNode = (AlfaDiagramNode)aDiagramObj;
                     for (int i = 0; i < aNode.Ports.Count; i++)
                     {
                         CancelOperation(aNode.Ports[i].UniqueIdStr, invHash);
@@ -4891,14 +4891,14 @@ namespace PrideRen.PresentationEventHandlers
                 Hashtable IdHash = designerDiagram.IdHash;
                 foreach (var node in jGraph.Nodes)
                 {
-                    TorlafenDiagramObject obj = (TorlafenDiagramObject)GetFromIdHash(node.Id, IdHash);
+                    AlfaDiagramObject obj = (AlfaDiagramObject)GetFromIdHash(node.Id, IdHash);
                     if (obj != null)
                     {
                         // Object is not affected by undo
                         if (!invHash.ContainsKey(node.Id))
                         {
                             DNode jOld = objectConverter.GetNode(obj);
-                            TorlafenDiagramCommand cmd = new TorlafenDiagramCommandSet(designerDiagram, obj, jOld, node, objectConverter);
+                            AlfaDiagramCommand cmd = new AlfaDiagramCommandSet(designerDiagram, obj, jOld, node, objectConverter);
                             designerDiagram.UndoManager.AddCommand(cmd);
                             cmd.Execute();
                         }
@@ -4907,14 +4907,14 @@ namespace PrideRen.PresentationEventHandlers
 
                 foreach (var port in jGraph.Ports)
                 {
-                    TorlafenDiagramPort p = (TorlafenDiagramPort)GetFromIdHash(port.Id, IdHash);
+                    AlfaDiagramPort p = (AlfaDiagramPort)GetFromIdHash(port.Id, IdHash);
                     if (p != null)
                     {
                         // Object is not affected by undo
                         if (!invHash.ContainsKey(port.Id))
                         {
                             DPort jOld = objectConverter.GetPort(p);
-                            TorlafenDiagramCommand cmd = new TorlafenDiagramCommandSetPort(designerDiagram, p.PortOwner, p, jOld, port, objectConverter);
+                            AlfaDiagramCommand cmd = new AlfaDiagramCommandSetPort(designerDiagram, p.PortOwner, p, jOld, port, objectConverter);
                             designerDiagram.UndoManager.AddCommand(cmd);
                             cmd.Execute();
                             objectConverter.UpdatePort(p, port);
@@ -4924,14 +4924,14 @@ namespace PrideRen.PresentationEventHandlers
 
                 foreach (var link in jGraph.Edges)
                 {
-                    TorlafenDiagramLink obj = (TorlafenDiagramLink)GetFromIdHash(link.Id, IdHash);
+                    AlfaDiagramLink obj = (AlfaDiagramLink)GetFromIdHash(link.Id, IdHash);
                     if (obj != null)
                     {
                         // Object is not affected by undo
                         if (!invHash.ContainsKey(obj.Id))
                         {                            
                             DEdge jOld = objectConverter.GetEdge(obj);
-                            TorlafenDiagramCommand cmd = new TorlafenDiagramCommandSet(designerDiagram, obj, jOld, link, objectConverter);
+                            AlfaDiagramCommand cmd = new AlfaDiagramCommandSet(designerDiagram, obj, jOld, link, objectConverter);
                             designerDiagram.UndoManager.AddCommand(cmd);
                             cmd.Execute();
                         }
@@ -4940,14 +4940,14 @@ namespace PrideRen.PresentationEventHandlers
 
                 foreach (var lbl in jGraph.Labels)
                 {
-                    TorlafenDiagramTextBox txt = (TorlafenDiagramTextBox)GetFromIdHash(lbl.Id, IdHash);
+                    AlfaDiagramTextBox txt = (AlfaDiagramTextBox)GetFromIdHash(lbl.Id, IdHash);
                     if (txt != null)
                     {
                         // Object is not affected by undo
                         if (!invHash.ContainsKey(lbl.Id))
                         {
                             DLabel jOld = objectConverter.GetLabel(txt);
-                            TorlafenDiagramCommand cmd = new TorlafenDiagramCommandSet(designerDiagram, txt, jOld, lbl, objectConverter);
+                            AlfaDiagramCommand cmd = new AlfaDiagramCommandSet(designerDiagram, txt, jOld, lbl, objectConverter);
                             designerDiagram.UndoManager.AddCommand(cmd);
                             cmd.Execute();
                         }
@@ -4974,24 +4974,24 @@ namespace PrideRen.PresentationEventHandlers
                 return false;
             }
             DiagramBaseEngine engine = GetDiagramEngine(designerDiagram);
-            TorlafenReference ref1 = state.Refs[0];
+            AlfaReference ref1 = state.Refs[0];
             // Simple check for selection validity.
-            TorlafenDiagramNode aNode = (TorlafenDiagramNode)designerDiagram.State.Selected[0];
+            AlfaDiagramNode aNode = (AlfaDiagramNode)designerDiagram.State.Selected[0];
             // The reference swap is recorded before the engine runs. A failure returns false, and
             // the caller undoes the group.
-            TorlafenDiagramPropertyInfo jObjRef = new TorlafenDiagramPropertyInfo(aNode, "ObjRef");
+            AlfaDiagramPropertyInfo jObjRef = new AlfaDiagramPropertyInfo(aNode, "ObjRef");
             jObjRef.SourceValue = aNode.ObjRef;
             jObjRef.TargetValue = ref1;
-            TorlafenDiagramCommandModifyProperty cmd = new TorlafenDiagramCommandModifyProperty(designerDiagram, aNode, jObjRef);
+            AlfaDiagramCommandModifyProperty cmd = new AlfaDiagramCommandModifyProperty(designerDiagram, aNode, jObjRef);
             designerDiagram.UndoManager.AddCommand(cmd);
             // Set the source property for substitute operation
             if (aNode.ObjRef.IsEmpty && !aNode.Source.IsEmptyOrNull() && aNode.NodeDef != null && aNode.NodeDef.Source != null)
             {
-                jObjRef = new TorlafenDiagramPropertyInfo(aNode, "Source");
+                jObjRef = new AlfaDiagramPropertyInfo(aNode, "Source");
                 jObjRef.FillSourceValue();
                 aNode.Source = aNode.NodeDef.Source.ItemSource;
                 jObjRef.FillTargetValue();
-                cmd = new TorlafenDiagramCommandSetSource(designerDiagram, aNode, jObjRef);
+                cmd = new AlfaDiagramCommandSetSource(designerDiagram, aNode, jObjRef);
                 designerDiagram.UndoManager.AddCommand(cmd);
             }
             bool ok = engine.SubstituteNode(aNode, ref1);
@@ -4999,8 +4999,8 @@ namespace PrideRen.PresentationEventHandlers
             {
                 // After success the node leaves substitute mode, is flagged for a check and, if
                 // the user agreed, is removed from its group.
-                aNode.SetPersistentFlags(TorlafenDiagramObjectPersistentState.SubstituteMode, false);
-                aNode.SetStateFlags(TorlafenDiagramObjectState.CheckState, true);
+                aNode.SetPersistentFlags(AlfaDiagramObjectPersistentState.SubstituteMode, false);
+                aNode.SetStateFlags(AlfaDiagramObjectState.CheckState, true);
                 if (state.RemoveFromGroup && aNode.GroupOwner != null)
                 {
                     aNode.GroupOwner.RemoveGroupItem(aNode);
@@ -5022,9 +5022,9 @@ namespace PrideRen.PresentationEventHandlers
             {
                 return "";
             }
-            TorlafenDiagramObject aDiagramObj = designerDiagram.State.Selected[0];
+            AlfaDiagramObject aDiagramObj = designerDiagram.State.Selected[0];
             string cName = ms.GetClassAndStereotypeName(aDiagramObj.ObjRef);
-            (TorlafenViewType gen, string aView) = ms.Solution.GetClassNavigationView(cName);
+            (AlfaViewType gen, string aView) = ms.Solution.GetClassNavigationView(cName);
             // Without a navigation view for the object's class and stereotype, an empty link is
             // returned.
             if (aView.IsEmptyOrNull())
@@ -5055,7 +5055,7 @@ namespace PrideRen.PresentationEventHandlers
             DiagramBaseEngine engine = GetDiagramEngine(designerDiagram);
 
             // Simple check for selection validity.
-            TorlafenDiagramNode aNode = (TorlafenDiagramNode)designerDiagram.State.Selected[0];
+            AlfaDiagramNode aNode = (AlfaDiagramNode)designerDiagram.State.Selected[0];
             // The picked references are added under the first selected node; the cast throws when
             // that is not a node.
             bool bOk = engine.AddSubordinatesNodes(aNode, state.Refs);
@@ -5130,9 +5130,9 @@ namespace PrideRen.PresentationEventHandlers
                 // Create options by the request.
                 string devState = "CntxFontProperties";
                 DiagramDesignerEventState state = GetEventState(dev);
-                TorlafenInstance anInst = GetOptionsInstance(devState, state);
-                MibeNor.Model.Response.TorlafenControlModels.Diagram.DTextAttributes textAttr = objectConverter.GetTextAttributes(anInst);
-                TorlafenDiagramCommandTextAttributes cmd = new TorlafenDiagramCommandTextAttributes(designerDiagram, textAttr);
+                AlfaInstance anInst = GetOptionsInstance(devState, state);
+                MibeNor.Model.Response.AlfaControlModels.Diagram.DTextAttributes textAttr = objectConverter.GetTextAttributes(anInst);
+                AlfaDiagramCommandTextAttributes cmd = new AlfaDiagramCommandTextAttributes(designerDiagram, textAttr);
                 designerDiagram.UndoManager.AddCommand(cmd);
                 bOk = true;
             }
@@ -5158,9 +5158,9 @@ namespace PrideRen.PresentationEventHandlers
                 // Create options by the request.
                 string devState = "CntxPoolSettings";
                 DiagramDesignerEventState state = GetEventState(dev);
-                TorlafenInstance anInst = GetOptionsInstance(devState, state);
-                MibeNor.Model.Response.TorlafenControlModels.Diagram.DPool pool = objectConverter.GetPoolSettings(anInst);
-                TorlafenDiagramCommandPoolSettings cmd = new TorlafenDiagramCommandPoolSettings(designerDiagram, pool);
+                AlfaInstance anInst = GetOptionsInstance(devState, state);
+                MibeNor.Model.Response.AlfaControlModels.Diagram.DPool pool = objectConverter.GetPoolSettings(anInst);
+                AlfaDiagramCommandPoolSettings cmd = new AlfaDiagramCommandPoolSettings(designerDiagram, pool);
                 designerDiagram.UndoManager.AddCommand(cmd);
                 bOk = true;
             }
@@ -5187,9 +5187,9 @@ namespace PrideRen.PresentationEventHandlers
                 string devState = "CntxDDFillColor";
                 DiagramDesignerEventState state = GetEventState(dev);
 
-                TorlafenInstance anInst = GetOptionsInstance(devState, state);
-                MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush c = objectConverter.GetDBrush(anInst);
-                TorlafenDiagramCommandBrush cmd = new TorlafenDiagramCommandBrush(designerDiagram, c);
+                AlfaInstance anInst = GetOptionsInstance(devState, state);
+                MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush c = objectConverter.GetDBrush(anInst);
+                AlfaDiagramCommandBrush cmd = new AlfaDiagramCommandBrush(designerDiagram, c);
                 designerDiagram.UndoManager.AddCommand(cmd);
                 bOk = true;
             }
@@ -5215,9 +5215,9 @@ namespace PrideRen.PresentationEventHandlers
                 // Create options by the request.
                 string devState = "CntxDDOutlineColor";
                 DiagramDesignerEventState state = GetEventState(dev);
-                TorlafenInstance anInst = GetOptionsInstance(devState, state);
-                MibeNor.Model.Response.TorlafenControlModels.Diagram.DBrush c = objectConverter.GetDBrush(anInst);
-                TorlafenDiagramCommandBrush cmd = new TorlafenDiagramCommandBrush(designerDiagram, c);
+                AlfaInstance anInst = GetOptionsInstance(devState, state);
+                MibeNor.Model.Response.AlfaControlModels.Diagram.DBrush c = objectConverter.GetDBrush(anInst);
+                AlfaDiagramCommandBrush cmd = new AlfaDiagramCommandBrush(designerDiagram, c);
                 designerDiagram.UndoManager.AddCommand(cmd);
                 bOk = true;
             }
@@ -5255,13 +5255,13 @@ namespace PrideRen.PresentationEventHandlers
             // selected objects are ignored. The result is true even when no link changed.
             for (int i = 0; i < designerDiagram.State.Selected.Count; i++)
             {
-                TorlafenDiagramObject aDiagramObj = designerDiagram.State.Selected[i];
-                if (aDiagramObj is TorlafenDiagramNode)
+                AlfaDiagramObject aDiagramObj = designerDiagram.State.Selected[i];
+                if (aDiagramObj is AlfaDiagramNode)
                 {
-                    TorlafenDiagramNode aNode = (TorlafenDiagramNode)aDiagramObj;
+                    AlfaDiagramNode aNode = (AlfaDiagramNode)aDiagramObj;
                     for (int j = 0; j < aNode.Inputs.Count; j++)
                     {
-                        TorlafenDiagramLink li = aNode.Inputs[j];
+                        AlfaDiagramLink li = aNode.Inputs[j];
                         if (bVisible)
                         {
                             li.ShowByUserCascade();
@@ -5273,7 +5273,7 @@ namespace PrideRen.PresentationEventHandlers
                     }
                     for (int j = 0; j < aNode.Outputs.Count; j++)
                     {
-                        TorlafenDiagramLink li = aNode.Outputs[j];
+                        AlfaDiagramLink li = aNode.Outputs[j];
                         if (bVisible)
                         {
                             li.ShowByUserCascade();

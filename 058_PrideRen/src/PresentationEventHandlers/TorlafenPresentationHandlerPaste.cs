@@ -9,9 +9,9 @@ namespace PrideRen.PresentationEventHandlers
     /// semantic action inside a transaction and either rescans or hands over to the edit flow of
     /// the base class.
     /// </summary>
-    public class TorlafenPresentationHandlerPaste : TorlafenPresentationHandlerEdit
+    public class AlfaPresentationHandlerPaste : AlfaPresentationHandlerEdit
     {
-        public TorlafenPresentationHandlerPaste(TorlafenPresentationManager aMngr) : base(aMngr)
+        public AlfaPresentationHandlerPaste(AlfaPresentationManager aMngr) : base(aMngr)
         {
         }
 
@@ -24,7 +24,7 @@ namespace PrideRen.PresentationEventHandlers
                     {
                         // An empty clipboard stops the event before any preprocessing, so nothing
                         // is executed and no dialog is shown.
-                        if (((TorlafenPresentationObject)e.Sender).Clipboard.Count == 0)
+                        if (((AlfaPresentationObject)e.Sender).Clipboard.Count == 0)
                         {
                             e.Stop = true;
                             return;
@@ -79,7 +79,7 @@ namespace PrideRen.PresentationEventHandlers
                                 var refArray = e.ActionInfo.RescanIndicatorsForObjects;
                                 if (refArray != null)
                                 {
-                                    var selObj = e.Sender as TorlafenPresentationObject;
+                                    var selObj = e.Sender as AlfaPresentationObject;
                                     if (selObj != null)
                                     {
                                         selObj.RescanIndicatorsFlexBaseObject(refArray);
@@ -89,7 +89,7 @@ namespace PrideRen.PresentationEventHandlers
 
                                 // This runs whenever RescanIndicators is set, even when the object
                                 // list is null or the sender is not a TorlafenPresentationObject.
-                                TorlafenCore.EvaluationManager.GenerateRescanIndicatorsFlexForObjects(ms.Context, e.ActionInfo.RescanIndicatorsForObjects);
+                                AlfaCore.EvaluationManager.GenerateRescanIndicatorsFlexForObjects(ms.Context, e.ActionInfo.RescanIndicatorsForObjects);
                             }
 
                             this.SetNeedRescan(e);
@@ -124,14 +124,14 @@ namespace PrideRen.PresentationEventHandlers
                                 var refArray = e.ActionInfo.RescanIndicatorsForObjects;
                                 if (refArray != null)
                                 {
-                                    var selObj = e.Sender as TorlafenPresentationObject;
+                                    var selObj = e.Sender as AlfaPresentationObject;
                                     if (selObj != null)
                                     {
                                         selObj.RescanIndicatorsFlexBaseObject(refArray);
                                         selObj.RescanDataQualityRulesBaseObject(refArray);
                                     }
                                 }
-                                TorlafenCore.EvaluationManager.GenerateRescanIndicatorsFlexForObjects(ms.Context, e.ActionInfo.RescanIndicatorsForObjects);
+                                AlfaCore.EvaluationManager.GenerateRescanIndicatorsFlexForObjects(ms.Context, e.ActionInfo.RescanIndicatorsForObjects);
                             }
 
                             this.SetNeedRescan(e);

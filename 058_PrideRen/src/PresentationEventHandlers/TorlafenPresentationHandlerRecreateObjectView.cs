@@ -2,9 +2,9 @@ using MibeNor;
 
 namespace PrideRen.PresentationEventHandlers
 {
-   public class TorlafenPresentationHandlerRecreateObjectView : TorlafenPresentationHandler
+   public class AlfaPresentationHandlerRecreateObjectView : AlfaPresentationHandler
    {
-      public TorlafenPresentationHandlerRecreateObjectView(TorlafenPresentationManager aMngr) : base(aMngr, null)
+      public AlfaPresentationHandlerRecreateObjectView(AlfaPresentationManager aMngr) : base(aMngr, null)
       {
       }
 
@@ -13,11 +13,11 @@ namespace PrideRen.PresentationEventHandlers
          curEvent = e;
          if (e.Type == PresentationEventType.Start)
          {
-            TorlafenView myView = null;
-            if (e.Sender is TorlafenPresentationObject)
-               myView = ((TorlafenPresentationObject) e.Sender).View;
-            else if (e.Sender is TorlafenView)
-               myView = (TorlafenView) e.Sender;
+            AlfaView myView = null;
+            if (e.Sender is AlfaPresentationObject)
+               myView = ((AlfaPresentationObject) e.Sender).View;
+            else if (e.Sender is AlfaView)
+               myView = (AlfaView) e.Sender;
             if (myView != null && myView.ObjectView != null)
             {
                myView.RecreateObjectView(e.ActionInfo.View);

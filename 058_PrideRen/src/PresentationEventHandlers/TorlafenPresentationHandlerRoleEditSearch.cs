@@ -1,7 +1,7 @@
 namespace PrideRen.PresentationEventHandlers
 {
     using QuanoLix;
-    using TorlafenCore;
+    using AlfaCore;
     using MibeNor;
     using System;
 
@@ -10,7 +10,7 @@ namespace PrideRen.PresentationEventHandlers
     /// Its main event method is called only when the related GUI button is pressed.
     /// </summary>
     /// <seealso cref="PrideRen.PresentationEventHandlers.TorlafenPresentationHandler" />
-    public class TorlafenPresentationHandlerRoleEditSearch : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerRoleEditSearch : AlfaPresentationHandler
     {
         /// <summary>
         /// The object whose value the selection finally updates. This is the view itself, or the
@@ -19,7 +19,7 @@ namespace PrideRen.PresentationEventHandlers
         private IPresentationObject realSender;
         private readonly SelectionValidationHelper _selectionValidationHelper;
 
-        public TorlafenPresentationHandlerRoleEditSearch(TorlafenPresentationManager aMngr, SelectionValidationHelper selectionValidationHelper) : base(aMngr)
+        public AlfaPresentationHandlerRoleEditSearch(AlfaPresentationManager aMngr, SelectionValidationHelper selectionValidationHelper) : base(aMngr)
         {
             _selectionValidationHelper = selectionValidationHelper;
         }
@@ -32,15 +32,15 @@ namespace PrideRen.PresentationEventHandlers
         {
             // Only views and wizards are supported. For a wizard, the current step view is
             // validated, and any other object type throws.
-            QuanoLix.TorlafenControlArray ctlArr;
-            TorlafenCore.TorlafenView aView = null;
-            if (presObject is TorlafenCore.TorlafenView)
+            QuanoLix.AlfaControlArray ctlArr;
+            AlfaCore.AlfaView aView = null;
+            if (presObject is AlfaCore.AlfaView)
             {
-                aView = (TorlafenCore.TorlafenView)presObject;
+                aView = (AlfaCore.AlfaView)presObject;
             }
-            if (presObject is TorlafenWizard)
+            if (presObject is AlfaWizard)
             {
-                aView = ((TorlafenWizard)(presObject)).CurrentView;
+                aView = ((AlfaWizard)(presObject)).CurrentView;
             }
             if (aView != null)
             {
@@ -65,7 +65,7 @@ namespace PrideRen.PresentationEventHandlers
                         ev.Result = ev.Result + ctlArr[iWeb].Id;
                         strErr = strErr + "\r\n" + Tr.TranslateMM(ctlArr[iWeb].Caption);
                     }
-                    if (presObject is TorlafenWizard)
+                    if (presObject is AlfaWizard)
                     {
                         strErr = strErr + "\r\n" + Tr.Translate("Define the fields before you proceed.");
                     }
@@ -115,9 +115,9 @@ namespace PrideRen.PresentationEventHandlers
             }
             else if (aView == null)
             {
-                TorlafenCore.TorlafenException strErr = new TorlafenCore.TorlafenException(
-                    Tr.Translate("CurrentObject is neither TorlafenWizard nor TorlafenView"));
-                LogHelper.WriteDebug(LogSubjects.GeneralEditing, "TorlafenPresentationHandlerRoleEditSearch.CompleteEditOperation - aView object is null", strErr);
+                AlfaCore.AlfaException strErr = new AlfaCore.AlfaException(
+                    Tr.Translate("CurrentObject is neither AlfaWizard nor AlfaView"));
+                LogHelper.WriteDebug(LogSubjects.GeneralEditing, "AlfaPresentationHandlerRoleEditSearch.CompleteEditOperation - aView object is null", strErr);
                 throw strErr;
             }
             return true;
@@ -134,8 +134,8 @@ namespace PrideRen.PresentationEventHandlers
                         // finally blocks restore the view. realSender keeps the actual target for
                         // the close events.
                         realSender = e.Sender;
-                        TorlafenView aViewRoleEdit = e.Sender as TorlafenView;
-                        TorlafenControl ctrl = aViewRoleEdit.FindControlById(e.ButtonId);
+                        AlfaView aViewRoleEdit = e.Sender as AlfaView;
+                        AlfaControl ctrl = aViewRoleEdit.FindControlById(e.ButtonId);
                         if (ctrl == null)
                         {
                             throw new PrideRenException(Tr.Translate("Cannot find interface control to search for role in editor."));
@@ -143,7 +143,7 @@ namespace PrideRen.PresentationEventHandlers
 
                         // A data set control counts as a target only for Edit. For other
                         // operations the view stays the sender.
-                        if (ctrl.PresentationObject is SelectorBasedObjectView || (e.SubType == ButtonOperation.Operation_Edit && ctrl.PresentationObject is TorlafenPresentationDataSet))
+                        if (ctrl.PresentationObject is SelectorBasedObjectView || (e.SubType == ButtonOperation.Operation_Edit && ctrl.PresentationObject is AlfaPresentationDataSet))
                         {
                             realSender = ctrl.PresentationObject;
                             e.Sender = ctrl.PresentationObject;
@@ -153,13 +153,13 @@ namespace PrideRen.PresentationEventHandlers
                         // happens and the switch simply breaks.
                         if (e.SubType == ButtonOperation.Operation_Insert)
                         {
-                            QuanoLix.TorlafenReference role = ctrl.GetRoleEditorSearch_Role();
-                            if (!QuanoLix.TorlafenReference.IsNullOrEmpty(role))
+                            QuanoLix.AlfaReference role = ctrl.GetRoleEditorSearch_Role();
+                            if (!QuanoLix.AlfaReference.IsNullOrEmpty(role))
                             {
-                                e.ActionInfo = new TorlafenActionInfo();
-                                e.ActionInfo.Reference = (QuanoLix.TorlafenReference)role;
-                                e.ActionInfo.Instance = ms.GetInstance((TorlafenReference)role);
-                                e.ActionInfo.Button = new TorlafenButton(ButtonOperation.Operation_Insert);
+                                e.ActionInfo = new AlfaActionInfo();
+                                e.ActionInfo.Reference = (QuanoLix.AlfaReference)role;
+                                e.ActionInfo.Instance = ms.GetInstance((AlfaReference)role);
+                                e.ActionInfo.Button = new AlfaButton(ButtonOperation.Operation_Insert);
                                 e.ActionInfo.Button.Transaction = true;
                                 // A transaction is started only when none is open yet. If the
                                 // editor fails to open, it is rolled back before the exception is
@@ -235,9 +235,9 @@ namespace PrideRen.PresentationEventHandlers
 
                         this.ExecuteAfterEditEvent(e, bRes);
                         e.NeedRescan = false;
-                        if (bRes && realSender is TorlafenView)
+                        if (bRes && realSender is AlfaView)
                         {
-                            TorlafenView aView = realSender as TorlafenView;
+                            AlfaView aView = realSender as AlfaView;
                             var role = aView.FindControlById(e.ButtonId).GetRoleEditorSearch_Role();
                             aView.RefreshRoleEditSearchValue(e.ButtonId);
                         }
@@ -262,13 +262,13 @@ namespace PrideRen.PresentationEventHandlers
                         e.Type = PresentationEventType.Control_RoleEditSearchClosed;
                         // A missing, wrong-typed or empty result ends the event with no change,
                         // and the same applies once empty references have been removed.
-                        if (e.Arg == null || !(e.Arg is TorlafenRefArray) || ((TorlafenRefArray)(e.Arg)).Count == 0)
+                        if (e.Arg == null || !(e.Arg is AlfaRefArray) || ((AlfaRefArray)(e.Arg)).Count == 0)
                         {
                             this.ClearPostOperation(e);
                             return;
                         }
 
-                        TorlafenRefArray arArr = (TorlafenRefArray)(e.Arg);
+                        AlfaRefArray arArr = (AlfaRefArray)(e.Arg);
                         CompleteSelection(arArr);
                         arArr.RemoveEmpty();
                         if (arArr.Count == 0)
@@ -279,7 +279,7 @@ namespace PrideRen.PresentationEventHandlers
 
                         // Only the first reference is used for a view or selector target. A data
                         // set target receives the whole array.
-                        TorlafenReference cSel = arArr[0];
+                        AlfaReference cSel = arArr[0];
                         if (bRes)
                         {
                             if (!_selectionValidationHelper.ValidateSelection(e, arArr, realSender))
@@ -290,9 +290,9 @@ namespace PrideRen.PresentationEventHandlers
                                 return;
                             }
                         }
-                        if (realSender is TorlafenView)
+                        if (realSender is AlfaView)
                         {
-                            (realSender as TorlafenView).SetRoleEditSearchValue(e.ButtonId, (TorlafenReference)cSel);
+                            (realSender as AlfaView).SetRoleEditSearchValue(e.ButtonId, (AlfaReference)cSel);
                         }
                         if (realSender is SelectorBasedObjectView)
                         {
@@ -300,9 +300,9 @@ namespace PrideRen.PresentationEventHandlers
                             e.NeedRescan = true;
                         }
 
-                        if (realSender is TorlafenPresentationDataSet realSenderDS)
+                        if (realSender is AlfaPresentationDataSet realSenderDS)
                         {
-                            ((TorlafenPresentationDataSet)(realSenderDS)).SetSelectorResult(e, arArr);
+                            ((AlfaPresentationDataSet)(realSenderDS)).SetSelectorResult(e, arArr);
                             // A data set rescans only when no event is pending.
                             e.NeedRescan = e.NeedRescan = e.PendingEvent == null;
                         }

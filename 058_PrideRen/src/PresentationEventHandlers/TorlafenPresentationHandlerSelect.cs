@@ -3,7 +3,7 @@ namespace PrideRen.PresentationEventHandlers
     using System;
     using System.Collections.Generic;
     using QuanoLix;
-    using TorlafenCore;
+    using AlfaCore;
     using PrideRen.NextGen.PresentationModelFactories;
     using MibeNor;
     using MibeNor.Model.Configuration;
@@ -19,14 +19,14 @@ namespace PrideRen.PresentationEventHandlers
     /// Its main event method is called only when the related GUI button is pressed.
     /// </summary>
     /// <seealso cref="PrideRen.PresentationEventHandlers.TorlafenPresentationHandler" />
-    public class TorlafenPresentationHandlerSelect : TorlafenPresentationHandler
+    public class AlfaPresentationHandlerSelect : AlfaPresentationHandler
     {
         /// <summary>
         /// Determines the dialog from which the event handler has been fired
         /// </summary>
         private IPresentationObject realSender;
 
-        public TorlafenPresentationHandlerSelect(TorlafenPresentationManager aMngr, SelectionValidationHelper selectionValidationHelper) : base(aMngr)
+        public AlfaPresentationHandlerSelect(AlfaPresentationManager aMngr, SelectionValidationHelper selectionValidationHelper) : base(aMngr)
         {
             _selectionValidationHelper = selectionValidationHelper;
         }
@@ -134,7 +134,7 @@ namespace PrideRen.PresentationEventHandlers
                                 e.Arg = UploadFiles(e);
                             }
 
-                            if (e.Arg == null || !(e.Arg is TorlafenRefArray) || ((TorlafenRefArray)(e.Arg)).Count == 0)
+                            if (e.Arg == null || !(e.Arg is AlfaRefArray) || ((AlfaRefArray)(e.Arg)).Count == 0)
                             {
                                 this.ClearPostOperation(e);
                                 break;
@@ -151,7 +151,7 @@ namespace PrideRen.PresentationEventHandlers
                                 uploadHelper?.TerminateUploadingFiles(e);
                             }
 
-                            TorlafenRefArray arArr = (TorlafenRefArray)(e.Arg);
+                            AlfaRefArray arArr = (AlfaRefArray)(e.Arg);
                             CompleteSelection(arArr);
                             arArr.RemoveEmpty();
                             if (arArr.Count == 0)

@@ -1,7 +1,7 @@
 namespace PrideRen.PresentationEventHandlers
 {
     using QuanoLix;
-    using TorlafenCore;
+    using AlfaCore;
     using MibeNor.Model.Response;
     using System.Collections.Generic;
 
@@ -9,15 +9,15 @@ namespace PrideRen.PresentationEventHandlers
     /// Lets the user pick the lead language for duplicated objects, either from a list dialog or
     /// through a decision-tree wizard. The result is written to the pending event's ActionInfo.
     /// </summary>
-    public class TorlafenPresentationHandlerSelectLeadLanguage : TorlafenPresentationHandlerEdit
+    public class AlfaPresentationHandlerSelectLeadLanguage : AlfaPresentationHandlerEdit
     {
         /// <summary>
         /// Index positions match StatutoryLanguageNames and the Selection value stored in
         /// SelectorData. A null entry means no lead language.
         /// </summary>
-        private TorlafenMMCultureArray cultures = new TorlafenMMCultureArray();
+        private AlfaMMCultureArray cultures = new AlfaMMCultureArray();
 
-        public TorlafenPresentationHandlerSelectLeadLanguage(TorlafenPresentationManager aMngr) : base(aMngr)
+        public AlfaPresentationHandlerSelectLeadLanguage(AlfaPresentationManager aMngr) : base(aMngr)
         {
         }
 
@@ -27,13 +27,13 @@ namespace PrideRen.PresentationEventHandlers
             switch (e.Type)
             {
                 case PresentationEventType.LeadLanguageSelector_Show:
-                    this.cultures = (TorlafenMMCultureArray)e.Arg;
+                    this.cultures = (AlfaMMCultureArray)e.Arg;
                     this.SetModalEvent(e);
 
                     string viewDefName = "LeadlanguageSelector";
-                    TorlafenViewDef viewDef = this.ModelSource.ViewManager.GetEditViewDef(viewDefName);
+                    AlfaViewDef viewDef = this.ModelSource.ViewManager.GetEditViewDef(viewDefName);
                     if (viewDef == null)
-                        throw new TorlafenSolutionException(string.Format(Tr.Translate("Editor dialog '{0}' has not been found."), viewDefName));
+                        throw new AlfaSolutionException(string.Format(Tr.Translate("Editor dialog '{0}' has not been found."), viewDefName));
 
                     var data = new SelectorData();
                     var cultureNames = new List<string>();
@@ -41,14 +41,14 @@ namespace PrideRen.PresentationEventHandlers
                     // false.
                     for (int i = 0; i < this.cultures?.Count; i++)
                     {
-                        TorlafenMMCulture torlafenMMCulture = this.cultures[i];
-                        if (torlafenMMCulture == null)
+                        AlfaMMCulture alfaMMCulture = this.cultures[i];
+                        if (alfaMMCulture == null)
                         {
                             cultureNames.Add(Tr.Translate("None"));
                         }
                         else
                         {
-                            cultureNames.Add(torlafenMMCulture.DisplayName);
+                            cultureNames.Add(alfaMMCulture.DisplayName);
                         }
                     }
 
@@ -59,12 +59,12 @@ namespace PrideRen.PresentationEventHandlers
                     // LeadLanguageSelector_EditorHandler reads and writes it.
                     e.PendingEvent.Sender.Globals[SelectorData.GlobalsTag] = data;
 
-                    TorlafenButton button = new TorlafenButton(ButtonOperation.Operation_Open);
-                    button.Type = TorlafenButtonType.DialogOpen;
+                    AlfaButton button = new AlfaButton(ButtonOperation.Operation_Open);
+                    button.Type = AlfaButtonType.DialogOpen;
                     button.Transaction = false;
-                    e.ActionInfo = new TorlafenActionInfo(button);
+                    e.ActionInfo = new AlfaActionInfo(button);
                     e.ActionInfo.View = viewDefName;
-                    TorlafenClass cls = ms.FindClassByName(viewDef.ClassName);
+                    AlfaClass cls = ms.FindClassByName(viewDef.ClassName);
                     if (cls != null)
                     {
                         // The temporary instance is created only when the view's class exists.
@@ -77,7 +77,7 @@ namespace PrideRen.PresentationEventHandlers
 
                 case PresentationEventType.Wizard_Show:
                     DecisionTreeDef dtd = (DecisionTreeDef)(e.Arg);
-                    TorlafenWizard aWizard = TorlafenWizard.CreateDecisionTreeWizard(ms, dtd.Name);
+                    AlfaWizard aWizard = AlfaWizard.CreateDecisionTreeWizard(ms, dtd.Name);
                     presObject = aWizard;
                     SetModalEvent(e);
                     break;
@@ -106,7 +106,7 @@ namespace PrideRen.PresentationEventHandlers
                                 // language.
                                 if (sData.Selection >= 0)
                                 {
-                                    TorlafenMMCulture resultCulture = this.cultures[sData.Selection];
+                                    AlfaMMCulture resultCulture = this.cultures[sData.Selection];
                                     if (resultCulture == null)
                                     {
                                         instance.ActionInfo.LeadLanguage = 0;
@@ -138,7 +138,7 @@ namespace PrideRen.PresentationEventHandlers
                 case PresentationEventType.Wizard_Forward:
                 case PresentationEventType.Wizard_Back:
                     {
-                        TorlafenWizard wizard = (TorlafenWizard)(presObject);
+                        AlfaWizard wizard = (AlfaWizard)(presObject);
                         if (!this.PreprocessWizardMovementEvent(wizard, e))
                         {
                             break;
@@ -171,8 +171,8 @@ namespace PrideRen.PresentationEventHandlers
                             break;
                         }
 
-                        DecisionTreeStateManager stateManager = ((DecisionTreeStateManager)(((TorlafenWizard)presObject).CurrentStep.Tag));
-                        TorlafenNameValueCollection selvs = stateManager.GetSelectedValues();
+                        DecisionTreeStateManager stateManager = ((DecisionTreeStateManager)(((AlfaWizard)presObject).CurrentStep.Tag));
+                        AlfaNameValueCollection selvs = stateManager.GetSelectedValues();
                         // A wizard without a Culture answer cancels the pending operation, just as
                         // a cancel does.
                         if (string.IsNullOrEmpty(selvs["Culture"]))

@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using MibeNor.Model.Response;
 
 namespace PrideRen.PresentationEventHandlers
@@ -8,7 +8,7 @@ namespace PrideRen.PresentationEventHandlers
     //-----------------------------------------------
     // Выбор стереотипа
 
-    public class TorlafenPresentationHandlerSelectStereotype : TorlafenPresentationHandlerEdit
+    public class AlfaPresentationHandlerSelectStereotype : AlfaPresentationHandlerEdit
     {
         /// <summary>
         /// Данные, передаваемые редактору
@@ -19,7 +19,7 @@ namespace PrideRen.PresentationEventHandlers
             /// Names of the offered stereotypes; the combo box rows, the captions and Selection all
             /// share this index order.
             /// </summary>
-            public TorlafenStrArray StereotypeNames
+            public AlfaStrArray StereotypeNames
             {
                 get;
                 set;
@@ -28,11 +28,11 @@ namespace PrideRen.PresentationEventHandlers
             /// <summary>
             /// Display captions, one per entry of StereotypeNames, in the same order.
             /// </summary>
-            public TorlafenStrArray StereotypeCaptions
+            public AlfaStrArray StereotypeCaptions
             {
                 get;
                 set;
-            } = new TorlafenStrArray();
+            } = new AlfaStrArray();
 
             public string Message
             {
@@ -60,11 +60,11 @@ namespace PrideRen.PresentationEventHandlers
         /// Stereotypes last shown by this handler; the index chosen in the editor is resolved
         /// against this array on close.
         /// </summary>
-        private TorlafenStereotypeArray stereotypes = new TorlafenStereotypeArray();
+        private AlfaStereotypeArray stereotypes = new AlfaStereotypeArray();
 
         //-----------------------------------------------
 
-        public TorlafenPresentationHandlerSelectStereotype(TorlafenPresentationManager aMngr) :
+        public AlfaPresentationHandlerSelectStereotype(AlfaPresentationManager aMngr) :
             base(aMngr)
         {
         }
@@ -105,7 +105,7 @@ namespace PrideRen.PresentationEventHandlers
                             // dropped as on cancel.
                             if (selectorData.Selection >= 0)
                             {
-                                TorlafenClass rightClass = ms.FindClassByName(e.ActionInfo.ClassName);
+                                AlfaClass rightClass = ms.FindClassByName(e.ActionInfo.ClassName);
                                 if (rightClass != null)
                                 {
                                     needPendingEvent = true;
@@ -134,27 +134,27 @@ namespace PrideRen.PresentationEventHandlers
                 {
                     // Stored in a field because the close branch later maps the chosen index back
                     // to a stereotype.
-                    stereotypes = (TorlafenStereotypeArray)e.Arg;
+                    stereotypes = (AlfaStereotypeArray)e.Arg;
                     SetModalEvent(e);
 
                     string editViewName = "StereotypeSelector";
-                    TorlafenViewDef avd = ModelSource.ViewManager.GetEditViewDef(editViewName);
+                    AlfaViewDef avd = ModelSource.ViewManager.GetEditViewDef(editViewName);
                     if (avd == null)
                     {
-                        throw new TorlafenSolutionException(string.Format(TorlafenCore.Tr.Translate("Report assistant editor {0} has not been found."), editViewName));
+                        throw new AlfaSolutionException(string.Format(AlfaCore.Tr.Translate("Report assistant editor {0} has not been found."), editViewName));
                     }
 
                     SelectorData selectorData = new SelectorData();
                     selectorData.StereotypeNames = stereotypes.GetNames();
-                    foreach (TorlafenStereotype st in stereotypes)
+                    foreach (AlfaStereotype st in stereotypes)
                     {
                         // Captions are translated here, once, while names stay untranslated
                         // because they form the class name suffix.
-                        selectorData.StereotypeCaptions.Add(TorlafenCore.Tr.TranslateMM(st.Caption));
+                        selectorData.StereotypeCaptions.Add(AlfaCore.Tr.TranslateMM(st.Caption));
                     }
                     selectorData.Message = e.Message;
 
-                    TorlafenClass relatedClass = ms.FindClassByName(e.ActionInfo.ClassName);
+                    AlfaClass relatedClass = ms.FindClassByName(e.ActionInfo.ClassName);
                     if (relatedClass != null && relatedClass.HasStereotypes)
                     {
                         // The class's default Stereotype value preselects a row; IndexOf gives -1
@@ -172,13 +172,13 @@ namespace PrideRen.PresentationEventHandlers
 
                     // The editor runs on a temporary instance with a cancel-type button and no
                     // transaction, so nothing is saved by the dialog itself.
-                    TorlafenButton btn = new TorlafenButton(ButtonOperation.Custom);
-                    btn.Type = TorlafenButtonType.Cancel;
+                    AlfaButton btn = new AlfaButton(ButtonOperation.Custom);
+                    btn.Type = AlfaButtonType.Cancel;
                     btn.Transaction = false;
-                    e.ActionInfo = new TorlafenActionInfo(btn);
+                    e.ActionInfo = new AlfaActionInfo(btn);
 
                     e.ActionInfo.View = editViewName;
-                    TorlafenClass editViewClass = ms.FindClassByName(avd.ClassName);
+                    AlfaClass editViewClass = ms.FindClassByName(avd.ClassName);
                     if (editViewClass != null)
                     {
                         e.ActionInfo.Instance = ms.CreateTmpInstance(editViewClass);
@@ -191,7 +191,7 @@ namespace PrideRen.PresentationEventHandlers
             case PresentationEventType.Wizard_Show:
                 {
                     var tree = (DecisionTreeDef)e.Arg;
-                    var wizard = TorlafenWizard.CreateDecisionTreeWizard(ms, tree.Name);
+                    var wizard = AlfaWizard.CreateDecisionTreeWizard(ms, tree.Name);
                     this.presObject = wizard;
                     SetModalEvent(e);
                 }
@@ -200,7 +200,7 @@ namespace PrideRen.PresentationEventHandlers
             case PresentationEventType.Wizard_Forward:
             case PresentationEventType.Wizard_Back:
                 {
-                    TorlafenWizard wizard = (TorlafenWizard)presObject;
+                    AlfaWizard wizard = (AlfaWizard)presObject;
                     // PreprocessWizardMovementEvent can veto the move; the event is then left as
                     // it is.
                     if (!PreprocessWizardMovementEvent(wizard, e))
@@ -240,7 +240,7 @@ namespace PrideRen.PresentationEventHandlers
                         return;
                     }
 
-                    TorlafenNameValueCollection values = ((DecisionTreeStateManager)((TorlafenWizard)presObject).CurrentStep.Tag).GetSelectedValues();
+                    AlfaNameValueCollection values = ((DecisionTreeStateManager)((AlfaWizard)presObject).CurrentStep.Tag).GetSelectedValues();
                     // Without a Stereotype value from the decision tree the pending action cannot
                     // get a subtype and is dropped.
                     string stereotype = values["Stereotype"];
@@ -250,7 +250,7 @@ namespace PrideRen.PresentationEventHandlers
                         return;
                     }
                     PresentationEvent pendingEvent = e.PendingEvent;
-                    TorlafenClass relatedClass = ms.FindClassByName(e.ActionInfo.ClassName);
+                    AlfaClass relatedClass = ms.FindClassByName(e.ActionInfo.ClassName);
                     if (relatedClass != null)
                     {
                         // All values gathered in the wizard are passed on with the pending action,
@@ -264,17 +264,17 @@ namespace PrideRen.PresentationEventHandlers
         }
     }
     
-    [TorlafenClass("EditorHandler")]
-    public class StereotypeSelector_EditorHandler : TorlafenExecutable
+    [AlfaClass("EditorHandler")]
+    public class StereotypeSelector_EditorHandler : AlfaExecutable
     {
-        [TorlafenMethod("EditorHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("EditorHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             try
             {
-                TorlafenPresentationHandlerSelectStereotype.SelectorData selectorData = aView.Activator.Globals[TorlafenPresentationHandlerSelectStereotype.SelectorData.GlobalsTag] as TorlafenPresentationHandlerSelectStereotype.SelectorData;
+                AlfaPresentationHandlerSelectStereotype.SelectorData selectorData = aView.Activator.Globals[AlfaPresentationHandlerSelectStereotype.SelectorData.GlobalsTag] as AlfaPresentationHandlerSelectStereotype.SelectorData;
 
-                ITorlafenControl cbx = aView.FindControl("cbxNames");
+                IAlfaControl cbx = aView.FindControl("cbxNames");
                 // Row order follows StereotypeNames, so a row index equals an index into that
                 // array.
                 cbx.DataSet = this.Cntx.CreateStringDataSet(selectorData.StereotypeNames, selectorData.StereotypeCaptions, includeEmptyRow: false, includeIDColumn: false);
@@ -294,13 +294,13 @@ namespace PrideRen.PresentationEventHandlers
             }
         }
 
-        [TorlafenMethod("EditorHandler", "OnExitView")]
-        public void OnExitView(ITorlafenView aView, bool bRes)
+        [AlfaMethod("EditorHandler", "OnExitView")]
+        public void OnExitView(IAlfaView aView, bool bRes)
         {
             try
             {
-                TorlafenPresentationHandlerSelectStereotype.SelectorData selectorData = aView.Activator.Globals[TorlafenPresentationHandlerSelectStereotype.SelectorData.GlobalsTag] as TorlafenPresentationHandlerSelectStereotype.SelectorData;
-                ITorlafenControl cbx = aView.FindControl("cbxNames");
+                AlfaPresentationHandlerSelectStereotype.SelectorData selectorData = aView.Activator.Globals[AlfaPresentationHandlerSelectStereotype.SelectorData.GlobalsTag] as AlfaPresentationHandlerSelectStereotype.SelectorData;
+                IAlfaControl cbx = aView.FindControl("cbxNames");
                 // Only the first selected row is taken; with no row selected, Selection keeps its
                 // earlier value.
                 if (cbx.DataSet.SelectedIndexes.Count > 0)

@@ -1,7 +1,7 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Infrastructure.WidspreadChanges;
+using AlfaCore;
+using AlfaCore.Infrastructure.WidspreadChanges;
 using PrideRen.NextGen;
 using MibeNor.Model.Response;
 using Microsoft.Extensions.DependencyInjection;
@@ -11,18 +11,18 @@ namespace PrideRen.PresentationEventHandlers
     /// <summary>
     /// Обработчик события смены пароля
     /// </summary>
-    internal class TorlafenPresentationHandlerUserChangePassword : TorlafenPresentationHandlerEdit
+    internal class AlfaPresentationHandlerUserChangePassword : AlfaPresentationHandlerEdit
     {
         /// <summary>
         /// URL query from the Start event, used after the password change to navigate back into the
         /// application.
         /// </summary>
         private string _originalQueryString;
-        private TorlafenPresentationManager _aMngr;
+        private AlfaPresentationManager _aMngr;
 
         public IServiceProvider BriritorServicesProvider => ModelSource.ServiceProvider;
 
-        public TorlafenPresentationHandlerUserChangePassword(TorlafenPresentationManager aMngr) : base(aMngr)
+        public AlfaPresentationHandlerUserChangePassword(AlfaPresentationManager aMngr) : base(aMngr)
         {
             _aMngr = aMngr;
         }
@@ -38,14 +38,14 @@ namespace PrideRen.PresentationEventHandlers
                     // User_ChangePassword view is set up.
                     if (e.ActionInfo?.Button == null)
                     {
-                        TorlafenButton btn = new TorlafenButton(ButtonOperation.Edit)
+                        AlfaButton btn = new AlfaButton(ButtonOperation.Edit)
                         {
                             ApplyTo = "System",
                             View = "User_ChangePassword",
                             Transaction = false,
                             Name = "ChangePassword"
                         };
-                        e.ActionInfo = new TorlafenActionInfo(btn);
+                        e.ActionInfo = new AlfaActionInfo(btn);
                         e.ActionInfo.Instance = ms.GetInstance(ms.User.Reference);
                         e.SubType = ButtonOperation.Edit;
                     }
@@ -69,7 +69,7 @@ namespace PrideRen.PresentationEventHandlers
                 {
                     // The same user is signed in again without a password check and without
                     // updating login details or licence tables.
-                    TorlafenLoginInfo li = new TorlafenLoginInfo
+                    AlfaLoginInfo li = new AlfaLoginInfo
                     {
                         Username = ms.User.Name,
                         CheckProfiles = true,
@@ -77,7 +77,7 @@ namespace PrideRen.PresentationEventHandlers
                         UpdateUserLoginDetail = false,
                         UpdateLicenceTables = false
                     };
-                    TorlafenUser su = ms.LoginNamedUser(li, null);
+                    AlfaUser su = ms.LoginNamedUser(li, null);
                     // The new user object replaces the session's user before navigating back.
                     manager.App.SetUser(su);
 

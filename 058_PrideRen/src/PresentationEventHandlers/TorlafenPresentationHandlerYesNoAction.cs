@@ -14,11 +14,11 @@ namespace PrideRen.PresentationEventHandlers
     /// <summary>
     /// Runs an action, asking for yes/no confirmation first when the action requires it.
     /// </summary>
-    public class TorlafenPresentationHandlerYesNoAction : TorlafenPresentationHandlerEdit
+    public class AlfaPresentationHandlerYesNoAction : AlfaPresentationHandlerEdit
     {
         //-----------------------------------------------
 
-        public TorlafenPresentationHandlerYesNoAction(TorlafenPresentationManager aMngr) :
+        public AlfaPresentationHandlerYesNoAction(AlfaPresentationManager aMngr) :
             base(aMngr)
         {
         }

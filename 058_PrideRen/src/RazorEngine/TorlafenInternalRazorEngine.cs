@@ -2,12 +2,12 @@ using Razor.Templating.Core;
 
 namespace PrideRen.RazorEngine;
 
-public class TorlafenInternalRazorEngine : ITorlafenInternalRazorEngine
+public class AlfaInternalRazorEngine : IAlfaInternalRazorEngine
 {
     private IRazorTemplateEngine _engine;
 
 
-    public TorlafenInternalRazorEngine(IRazorTemplateEngine engine)
+    public AlfaInternalRazorEngine(IRazorTemplateEngine engine)
     {
         _engine = engine;
     }

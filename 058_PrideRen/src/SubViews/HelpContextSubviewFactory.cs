@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Configuration;
 using System.Collections.Generic;
@@ -46,10 +46,10 @@ namespace PrideRen.SubViews
             // colon, or an empty one, is kept whole.
             _currentUIID = viewName.Split(":").Last();
 
-            var definition = new TorlafenViewDef
+            var definition = new AlfaViewDef
             {
                 Name = HelpContextView,
-                Type = TorlafenViewDef.Types.Dialog
+                Type = AlfaViewDef.Types.Dialog
             };
 
 
@@ -58,7 +58,7 @@ namespace PrideRen.SubViews
             // controls are looked up in the built view.
             CreateHelpViewPanel(definition);
 
-            var helpView = new TorlafenView(_msAccessor.UserModelSource, definition, HelpSubView);
+            var helpView = new AlfaView(_msAccessor.UserModelSource, definition, HelpSubView);
             // This fills the controls in place and returns the same view instance.
             helpView = UpdateHlpCtrls(helpView);
             var subview = new HelpContextSubView(helpView, _msAccessor, HelpParentPane, HelpAccordianContent,
@@ -76,12 +76,12 @@ namespace PrideRen.SubViews
             return subview;
         }
 
-        private TorlafenView UpdateHlpCtrls(TorlafenView view)
+        private AlfaView UpdateHlpCtrls(AlfaView view)
         {
 
-            foreach (TorlafenControl torlafenCtrl in view.Controls)
+            foreach (AlfaControl alfaCtrl in view.Controls)
             {
-                UpdateInternalConrols(torlafenCtrl);
+                UpdateInternalConrols(alfaCtrl);
             }
 
             return view;
@@ -92,64 +92,64 @@ namespace PrideRen.SubViews
         /// Footer and middle controls are searched for under each top-level control. A control that
         /// isn't found comes back null and is skipped.
         /// </summary>
-        private void UpdateInternalConrols(TorlafenControl anTorlafenCtrl)
+        private void UpdateInternalConrols(AlfaControl anAlfaCtrl)
         {
-            UpdateControlValues(anTorlafenCtrl.FindControl(HelpFooterCtrl));
-            UpdateControlValues(anTorlafenCtrl.FindControl(HelpMiddleCtrl));
+            UpdateControlValues(anAlfaCtrl.FindControl(HelpFooterCtrl));
+            UpdateControlValues(anAlfaCtrl.FindControl(HelpMiddleCtrl));
         }
 
-        private void UpdateControlValues(TorlafenControl anTorlafenCtrl)
+        private void UpdateControlValues(AlfaControl anAlfaCtrl)
         {
-            if (anTorlafenCtrl == null)
+            if (anAlfaCtrl == null)
             {
                 return;
             }
             // The footer always shows the help center's index page as rich text.
-            if (string.Equals(anTorlafenCtrl.Name, HelpFooterCtrl))
+            if (string.Equals(anAlfaCtrl.Name, HelpFooterCtrl))
             {
-                anTorlafenCtrl.UseRichTextData = true;
-                anTorlafenCtrl.RichTextData = _msAccessor.UserModelSource.HelpContentManager.GetHelpCenterContent("index.html");
+                anAlfaCtrl.UseRichTextData = true;
+                anAlfaCtrl.RichTextData = _msAccessor.UserModelSource.HelpContentManager.GetHelpCenterContent("index.html");
             }
-            if (string.Equals(anTorlafenCtrl.Name, HelpMiddleCtrl))
+            if (string.Equals(anAlfaCtrl.Name, HelpMiddleCtrl))
             {
                 // Each dictionary entry becomes one collapsed accordion section, with the key as
                 // its caption and the value as its body.
                 var dict = GetHelpLoadContent();
-                var acc = new TorlafenControlArray();
+                var acc = new AlfaControlArray();
                 // A hidden empty section always comes first, so the accordion holds one entry more
                 // than the dictionary. An empty dictionary gives only this hidden entry.
-                var newCtrl = new TorlafenControl()
+                var newCtrl = new AlfaControl()
                 {
-                    Type = anTorlafenCtrl.Type,
+                    Type = anAlfaCtrl.Type,
                     UseRichTextData = true,
                     Caption = string.Empty,
                     RichTextData = string.Empty,
                     IsExpanded = false,
                     Visible = false
                 };
-                newCtrl.ControlDef = anTorlafenCtrl.ControlDef;
+                newCtrl.ControlDef = anAlfaCtrl.ControlDef;
                 acc.Add(newCtrl);
                 // Each section reuses the template's type and control definition so that it
                 // renders like the one it replaces.
                 foreach (var (key, value) in dict)
                 {
-                    newCtrl = new TorlafenControl()
+                    newCtrl = new AlfaControl()
                     {
-                        Type = anTorlafenCtrl.Type,
+                        Type = anAlfaCtrl.Type,
                         UseRichTextData = true,
                         Caption = key,
                         RichTextData = value,
                         IsExpanded = false
                     };
-                    newCtrl.ControlDef = anTorlafenCtrl.ControlDef;
+                    newCtrl.ControlDef = anAlfaCtrl.ControlDef;
                     acc.Add(newCtrl);
                 }
 
-                ((TorlafenControl)anTorlafenCtrl.Parent).Controls = acc;
+                ((AlfaControl)anAlfaCtrl.Parent).Controls = acc;
             }
         }
 
-        private void CreateHelpViewPanel(TorlafenViewDef aViewDef)
+        private void CreateHelpViewPanel(AlfaViewDef aViewDef)
         {
             // The index starts at -1 so that the first pre-increment gives the panel tab index 0.
             // Each later control takes the next number.
@@ -166,7 +166,7 @@ namespace PrideRen.SubViews
 
 
             // This button takes a tab index, but it is never added to the panel.
-            var ctrlBtnSearch = new TorlafenControlDef
+            var ctrlBtnSearch = new AlfaControlDef
             {
                 Type = "Button",
                 Name = "btn",
@@ -181,7 +181,7 @@ namespace PrideRen.SubViews
             // indexes after it shift by nothing, because the increment is skipped too.
             if (_msAccessor.UserModelSource.HelpSearchIndexIsAvailable())
             {
-                var ctrlSearch = new TorlafenControlDef
+                var ctrlSearch = new AlfaControlDef
                 {
                     Type = "SearchControl",
                     SubType = "Help",
@@ -190,7 +190,7 @@ namespace PrideRen.SubViews
                 };
                 panel.Controls.Add(ctrlSearch);
             }
-            var ctrlAcc = new TorlafenControlDef
+            var ctrlAcc = new AlfaControlDef
             {
                 Type = "Accordion",
                 SubType = "Help",
@@ -210,9 +210,9 @@ namespace PrideRen.SubViews
             aViewDef.Controls.Add(panel);
         }
 
-        private TorlafenControlDef CreateHlpCenterControl(string sCtrlName, int index)
+        private AlfaControlDef CreateHlpCenterControl(string sCtrlName, int index)
         {
-            var ctrl = new TorlafenControlDef
+            var ctrl = new AlfaControlDef
             {
                 Name = sCtrlName,
                 Type = "Html",

@@ -1,7 +1,7 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.TorlafenDataSetImplementation;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.AlfaDataSetImplementation;
+using AlfaCore.DataWorkbench;
 using System.Diagnostics.CodeAnalysis;
 using PrideRen.DataWorkbench;
 using PrideRen.PresentationObjects.MultilevelPresentationDataSetClasses;
@@ -9,19 +9,19 @@ using QuanoLix.Cryptography;
 
 namespace PrideRen.SubViews
 {
-    [TorlafenClass("ViewHandler")]
-    internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, DataWorkbenchCustomizeColumnsFactory.IPresentationObjectInsertable
+    [AlfaClass("ViewHandler")]
+    internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : AlfaExecutable, DataWorkbenchCustomizeColumnsFactory.IPresentationObjectInsertable
     {
-        public TorlafenPresentationObject PresentationObject { private get; set; }
+        public AlfaPresentationObject PresentationObject { private get; set; }
         private MultilevelPresentationDataSet _multilevelDsPo => PresentationObject as MultilevelPresentationDataSet;
 
         private const string CLASS_SELECTOR_SHOW_COLUMN_NAME = "Name";
-        private TorlafenDataSet _classSelectorDataSet;
-        private Dictionary<string, TorlafenDataSet> _propertiesDataSetsMap;
+        private AlfaDataSet _classSelectorDataSet;
+        private Dictionary<string, AlfaDataSet> _propertiesDataSetsMap;
         private ColumnsCustomizationData[] _columnsData;
 
-        [TorlafenMethod("ViewHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("ViewHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             // The presentation object is read through an "as" cast, so a missing object and one of
             // another type both end up null here.
@@ -34,24 +34,24 @@ namespace PrideRen.SubViews
             // The row of the class that matches the topmost selected grid row starts out selected
             // in the class selector.
             var classNameToSelect = multilevelDs.GetQualifiedClassNameForTopmostSelectedRow();
-            var ownerWorkbench = (TorlafenDataWorkbench)((TorlafenPresentationDef)multilevelDs.View.ViewDef).OwnerTag;
+            var ownerWorkbench = (AlfaDataWorkbench)((AlfaPresentationDef)multilevelDs.View.ViewDef).OwnerTag;
 
             var addedClassNames = new HashSet<string>();
             var modelSource = Cntx.ModelSource;
-            var propsDataSetsMap = new Dictionary<string, TorlafenDataSet>();
+            var propsDataSetsMap = new Dictionary<string, AlfaDataSet>();
             var classSelDataSet = Cntx.CreateDataSet();
-            classSelDataSet.AddColumn(CLASS_SELECTOR_SHOW_COLUMN_NAME, TorlafenValueType.torlafenStr);
+            classSelDataSet.AddColumn(CLASS_SELECTOR_SHOW_COLUMN_NAME, AlfaValueType.alfaStr);
             var showColIndex = classSelDataSet.GetColIndex(CLASS_SELECTOR_SHOW_COLUMN_NAME);
             // Each class is added once. The name goes into addedClassNames so that later child
             // levels with the same class are skipped and propsDataSetsMap.Add never meets a
             // duplicate key.
-            void AddClassToClassesList(DataWorkbenchDef wbd, TorlafenQueryPropArray visibleColumns)
+            void AddClassToClassesList(DataWorkbenchDef wbd, AlfaQueryPropArray visibleColumns)
             {
                 var className = wbd.ClassName;
                 addedClassNames.Add(className);
                 // A class name with no ':' gives one part and uses the whole name for the caption.
                 // Otherwise the second part is used, so for "a:b" the caption comes from "b".
-                var firstClassInHierarchy = new TorlafenStrArray(className, ":");
+                var firstClassInHierarchy = new AlfaStrArray(className, ":");
                 var fullClassDescription = "";
                 if (firstClassInHierarchy.Count < 2)
                 {
@@ -65,7 +65,7 @@ namespace PrideRen.SubViews
                 // The stored value is the class name, and the caption is only for display.
                 // OnRefreshListAfterClassChanged reads this value back as the key into
                 // _propertiesDataSetsMap.
-                classNameRow.Values[showColIndex] = new TorlafenStrValue(className, fullClassDescription);
+                classNameRow.Values[showColIndex] = new AlfaStrValue(className, fullClassDescription);
                 classNameRow.IsSelected = className == classNameToSelect;
 
                 var propertiesDs = CreatePropertiesDataSet(visibleColumns, className);
@@ -99,14 +99,14 @@ namespace PrideRen.SubViews
             _classSelectorDataSet = classSelDataSet;
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetControlData")]
-        public void OnGetClassStereotype(TorlafenView view, TorlafenControl control)
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
+        public void OnGetClassStereotype(AlfaView view, AlfaControl control)
         {
             control.DataSet = _classSelectorDataSet;
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetControlData")]
-        public void OnRefreshListAfterClassChanged(TorlafenView view, TorlafenControl control)
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
+        public void OnRefreshListAfterClassChanged(AlfaView view, AlfaControl control)
         {
             // The list is cleared first, so it stays empty when no class is selected or the
             // selected class has no properties data set.
@@ -126,8 +126,8 @@ namespace PrideRen.SubViews
             control.DataSet = propertiesDataSetForClass;
         }
 
-        [TorlafenMethod("ViewHandler", "OnButtonClick")]
-        public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl)
+        [AlfaMethod("ViewHandler", "OnButtonClick")]
+        public void OnSubmit(IAlfaView aView, IAlfaControl aControl)
         {
             var multilevelDs = _multilevelDsPo;
             var ms = Cntx.ModelSource;
@@ -137,12 +137,12 @@ namespace PrideRen.SubViews
             // order-sensitive.
             var comparer = new QueryPropertyComparerByNameAndType();
 
-            var workbench = (TorlafenDataWorkbench)((TorlafenPresentationDef)multilevelDs.View.ViewDef).OwnerTag;
+            var workbench = (AlfaDataWorkbench)((AlfaPresentationDef)multilevelDs.View.ViewDef).OwnerTag;
             var wbDef = workbench.Def;
             var wbConfig = workbench.Cnfg;
-            var customizedVisibleColumnsByClass = new Dictionary<string, TorlafenQueryProperty[]>();
+            var customizedVisibleColumnsByClass = new Dictionary<string, AlfaQueryProperty[]>();
 
-            (bool IsChanged, TorlafenQueryProperty[] NewQueryProperties) GetCustomizedVisibleColumnsByClass(string qualifiedClassName, TorlafenQueryPropArray configuredVisibleColumns)
+            (bool IsChanged, AlfaQueryProperty[] NewQueryProperties) GetCustomizedVisibleColumnsByClass(string qualifiedClassName, AlfaQueryPropArray configuredVisibleColumns)
             {
                 // The selection for each class is built once and cached. Later levels of the same
                 // class reuse the same array, so every level saves identical columns.
@@ -152,7 +152,7 @@ namespace PrideRen.SubViews
                     var columnIndex = propertiesDataSet.GetColIndex("Selected");
                     customizedVisibleColumns = propertiesDataSet.Rows
                         .Where(row => row.GetBool(columnIndex))
-                        .Select(row => (TorlafenQueryProperty)row.Tag!)
+                        .Select(row => (AlfaQueryProperty)row.Tag!)
                         .ToArray();
 
                     customizedVisibleColumnsByClass.Add(qualifiedClassName, customizedVisibleColumns);
@@ -210,7 +210,7 @@ namespace PrideRen.SubViews
                 {
                     if (childLevelClientSideStates is not null)
                     {
-                        TorlafenDataSet? childLevelDs = null;
+                        AlfaDataSet? childLevelDs = null;
                         foreach (var levelIndex in qualifiedClassNamesAssociatedWithChildLevels[childLevelClassName])
                         {
                             // This list is indexed by the level's position in
@@ -278,23 +278,23 @@ namespace PrideRen.SubViews
         /// Adds one row for a property. The Tag keeps the property for OnSubmit, and generic
         /// attributes use their resolved name as the caption.
         /// </summary>
-        private static void AddQueryPropertiesToDataset(TorlafenQueryProperty qp, bool isVisible, ref DatasetStructHelper helper)
+        private static void AddQueryPropertiesToDataset(AlfaQueryProperty qp, bool isVisible, ref DatasetStructHelper helper)
         {
             var row = helper.DataSet.AddEmptyRow();
             row.Tag = qp;
             var caption = qp.Type == "GenericAttribute"
-                ? helper.DataWorkbenchHelper.GetGenericAttributeName(((TorlafenDataWorkbencConfigProperty)qp).GenericAttributeName)
+                ? helper.DataWorkbenchHelper.GetGenericAttributeName(((AlfaDataWorkbencConfigProperty)qp).GenericAttributeName)
                 : qp.ShowName + qp.MeasurmentUnitDisplay;
-            row[helper.PropertyNameColIndex] = new TorlafenStrValue(qp.Name, caption);
-            row[helper.SelectedColIndex] = new TorlafenBoolValue(isVisible);
+            row[helper.PropertyNameColIndex] = new AlfaStrValue(qp.Name, caption);
+            row[helper.SelectedColIndex] = new AlfaBoolValue(isVisible);
             row[helper.HintColIndex].Set(helper.DataWorkbenchHelper.GetQueryPropertyHint(qp));
         }
 
-        private record ColumnsCustomizationData(TorlafenQueryProperty QueryProperty, bool Visible, int SequentialNumber);
+        private record ColumnsCustomizationData(AlfaQueryProperty QueryProperty, bool Visible, int SequentialNumber);
 
         private struct DatasetStructHelper
         {
-            public TorlafenDataSet DataSet;
+            public AlfaDataSet DataSet;
             public DataWorkbenchConfigurationHelper DataWorkbenchHelper;
             public int PropertyNameColIndex;
             public int SelectedColIndex;
@@ -305,9 +305,9 @@ namespace PrideRen.SubViews
         /// Compares by ordinal Name and Type only, and two nulls count as equal. GetHashCode uses
         /// the same two fields so that hashing agrees with Equals.
         /// </summary>
-        private class QueryPropertyComparerByNameAndType : IEqualityComparer<TorlafenQueryProperty>
+        private class QueryPropertyComparerByNameAndType : IEqualityComparer<AlfaQueryProperty>
         {
-            public bool Equals(TorlafenQueryProperty? x, TorlafenQueryProperty? y)
+            public bool Equals(AlfaQueryProperty? x, AlfaQueryProperty? y)
             {
                 if (x is null && y is null)
                 {
@@ -323,7 +323,7 @@ namespace PrideRen.SubViews
                        x.Type.Equals(y.Type, StringComparison.Ordinal);
             }
 
-            public int GetHashCode([DisallowNull] TorlafenQueryProperty obj)
+            public int GetHashCode([DisallowNull] AlfaQueryProperty obj)
             {
                 return HashCode.Combine(obj.Name, obj.Type);
             }

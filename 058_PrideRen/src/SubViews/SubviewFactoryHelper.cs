@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using System;
 
@@ -25,14 +25,14 @@ namespace PrideRen.SubViews
         /// </summary>
         public string CreateSubviewID(string masterObjectID, string suffix)
         {
-            return string.Join('_', masterObjectID, TorlafenGuid.New(), suffix);
+            return string.Join('_', masterObjectID, AlfaGuid.New(), suffix);
         }
 
         /// <summary>
         /// The view is initialised without loading data before the subview is created. The caption
         /// is set after registration.
         /// </summary>
-        public SubView InitializeViewAndCreateSubview(TorlafenView view, Func<TorlafenView, SubView> createSubview, string subViewCaption)
+        public SubView InitializeViewAndCreateSubview(AlfaView view, Func<AlfaView, SubView> createSubview, string subViewCaption)
         {
             view.InitWithoutGetData();
             view.CompleteInit();

@@ -11,14 +11,14 @@ namespace PrideRen.SubViews
 
         public override bool StackedViewLayout { get; protected set; }
 
-        public UserPersonalInfoSubview(TorlafenView view) : base(view)
+        public UserPersonalInfoSubview(AlfaView view) : base(view)
         {
             SplitOffViewFilters = false;
             Width = "40%";
             StackedViewLayout = true;
         }
 
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
         }
 

@@ -2,15 +2,15 @@ using QuanoLix;
 using QuanoLix.Json;
 using QuanoLix.Json.Validation;
 using QuanoLix.Validation;
-using TorlafenCore;
-using TorlafenCore.Helpers;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.Helpers;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.Infrastructure;
 using MibeNor.Util;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using static QuanoLix.TorlafenUIControlTexts;
+using static QuanoLix.AlfaUIControlTexts;
 #pragma warning disable
 namespace PrideRen.SubViews
 {
@@ -32,24 +32,24 @@ namespace PrideRen.SubViews
 
         public SubView Create()
         {
-            var definition = new TorlafenViewDef
+            var definition = new AlfaViewDef
             {
                 Name = UserPersonalInfoSubview.SubviewName,
-                Type = TorlafenViewDef.Types.Dialog,
+                Type = AlfaViewDef.Types.Dialog,
                 AssemblyName = typeof(UserPersonalInfoSubViewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(UserPersonalInfoSubViewHandler).FullName
             };
-            definition.Methods.Add(new TorlafenMethod("OnEnterView", "OnEnterView"));
-            definition.Methods.Add(new TorlafenMethod("OnExitView", "OnExitView"));
+            definition.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
+            definition.Methods.Add(new AlfaMethod("OnExitView", "OnExitView"));
             CreateTabs(definition);
             // This is called after all tabs exist, so that it reaches every control definition.
             definition.PropagateDesignLightInfo();
-            var view = new TorlafenView(_msAccessor.UserModelSource, definition, "UserPersonalInfoFactory_SubView");
-            TorlafenReference torlafenRef = _msAccessor.UserModelSource.User.Reference;
+            var view = new AlfaView(_msAccessor.UserModelSource, definition, "UserPersonalInfoFactory_SubView");
+            AlfaReference alfaRef = _msAccessor.UserModelSource.User.Reference;
             // A null or empty user reference leaves the view without a base reference.
-            if (!TorlafenReference.IsNullOrEmpty(torlafenRef))
+            if (!AlfaReference.IsNullOrEmpty(alfaRef))
             {
-                view.SetBaseReference(torlafenRef);
+                view.SetBaseReference(alfaRef);
             }
             return _svHelper.InitializeViewAndCreateSubview(view, vw => new UserPersonalInfoSubview(vw), Tr.Translate(UserPersonalInfo));
         }
@@ -57,20 +57,20 @@ namespace PrideRen.SubViews
         /// This stores a copy of the definition as it is now in its own TagObject. Changes made to
         /// the definition afterwards are not in that copy.
         /// </summary>
-        private void SetControlDefTagObject(TorlafenControlDef aControlDef)
+        private void SetControlDefTagObject(AlfaControlDef aControlDef)
         {
-            var ctrlDef = new TorlafenControlDef();
+            var ctrlDef = new AlfaControlDef();
             XmlSerializableUtils.CopyTo(aControlDef, ctrlDef);
             aControlDef.TagObject = ctrlDef;
         }
-        private void CreateTabs(TorlafenViewDef aViewDef)
+        private void CreateTabs(AlfaViewDef aViewDef)
         {
 
             int iTabIndex = 0;
             int offsetY = 10;
             // offsetX is used as the width of fields and buttons, not as a horizontal offset.
             int offsetX = 450;
-            TorlafenControlDef resultGroupBox = new()
+            AlfaControlDef resultGroupBox = new()
             {
                 Type = "GroupBox",
                 Caption = Tr.Translate(GettingRegistered.GetDescription()),
@@ -79,10 +79,10 @@ namespace PrideRen.SubViews
             resultGroupBox.TabIndex = 1;
             resultGroupBox.Top = offsetY;
 
-            var ctrlPicture = new TorlafenControlDef
+            var ctrlPicture = new AlfaControlDef
             {
                 Type = "Picture",
-                ValueType = TorlafenValueType.AttributeTypeBlob,
+                ValueType = AlfaValueType.AttributeTypeBlob,
                 Name = UserInfoSubviewsDefinitions.UserPicture,
                 PropertyName = "Picture",
                 Submit = false,
@@ -102,7 +102,7 @@ namespace PrideRen.SubViews
             // offsetY moves from 10 to 250 here to clear the 150-pixel picture. The email field
             // then sits at 250 and its button at 310.
             offsetY += 240;
-            var ctrl = new TorlafenControlDef
+            var ctrl = new AlfaControlDef
             {
                 Type = "Button",
                 Name = UserInfoSubviewsDefinitions.SubmitPicturePersonalSettingsButtonControlName,
@@ -120,24 +120,24 @@ namespace PrideRen.SubViews
             resultGroupBox.Controls.Add(ctrl);
             // All submit buttons share the OnButtonClick handler and are told apart by control
             // name.
-            var method = new TorlafenMethod("OnClickSubmit", "OnButtonClick");
+            var method = new AlfaMethod("OnClickSubmit", "OnButtonClick");
             ctrl.Methods.Add(method);
 
 
             //email
-            resultGroupBox = new TorlafenControlDef
+            resultGroupBox = new AlfaControlDef
             {
                 Caption = Tr.Translate(ChangeEmail.GetDescription()),
                 Type = "GroupBox",
                 TabIndex = 2
             };
             aViewDef.Controls.Add(resultGroupBox);
-            ctrl = new TorlafenControlDef
+            ctrl = new AlfaControlDef
             {
                 Name = UserInfoSubviewsDefinitions.Email,
                 SubType = "",
                 Type = "Edit",
-                ValueType = TorlafenValueType.AttributeTypeString,
+                ValueType = AlfaValueType.AttributeTypeString,
                 Caption = Tr.Translate(DefineEmail.GetDescription()),
                 Top = offsetY,
                 Left = 10,
@@ -149,7 +149,7 @@ namespace PrideRen.SubViews
             };
             resultGroupBox.Controls.Add(ctrl);
             offsetY += 60;
-            ctrl = new TorlafenControlDef
+            ctrl = new AlfaControlDef
             {
                 Type = "Button",
                 Name = UserInfoSubviewsDefinitions.SubmitEmailPersonalSettingsButtonControlName,
@@ -165,26 +165,26 @@ namespace PrideRen.SubViews
             SetControlDefTagObject(ctrl);
             ctrl.TabIndex = iTabIndex++;
             resultGroupBox.Controls.Add(ctrl);
-            method = new TorlafenMethod("OnClickSubmit", "OnButtonClick");
+            method = new AlfaMethod("OnClickSubmit", "OnButtonClick");
             ctrl.Methods.Add(method);
 
             //Password
             if (_msAccessor.UserModelSource.Alias.AuthConfiguration.AuthenticationMode == AuthenticationModes.Password
                         && _msAccessor.UserModelSource.User.Name != "" && _msAccessor.UserModelSource.User.Type != UserType.Normal)
             {
-                resultGroupBox = new TorlafenControlDef
+                resultGroupBox = new AlfaControlDef
                 {
                     Caption = Tr.Translate(ChangePassword.GetDescription()),
                     Type = "GroupBox",
                     TabIndex = 3
                 };
                 aViewDef.Controls.Add(resultGroupBox);
-                ctrl = new TorlafenControlDef
+                ctrl = new AlfaControlDef
                 {
                     Name = UserInfoSubviewsDefinitions.OldPassword,
                     SubType = "Password",
                     Type = "Edit",
-                    ValueType = TorlafenValueType.AttributeTypeString,
+                    ValueType = AlfaValueType.AttributeTypeString,
                     Caption = Tr.Translate(DefineOldPassword.GetDescription()),
                     Top = offsetY,
                     Left = 10,
@@ -198,12 +198,12 @@ namespace PrideRen.SubViews
                 // The password fields continue from the email button's offsetY of 310, so the
                 // fields sit at 310, 370 and 430, the button at 480 and the message at 530.
                 offsetY += 60;
-                ctrl = new TorlafenControlDef
+                ctrl = new AlfaControlDef
                 {
                     Name = UserInfoSubviewsDefinitions.NewPassword1,
                     SubType = "Password",
                     Type = "Edit",
-                    ValueType = TorlafenValueType.AttributeTypeString,
+                    ValueType = AlfaValueType.AttributeTypeString,
                     Caption = Tr.Translate(DefineNewPassword.GetDescription()),
                     Top = offsetY,
                     Left = 10,
@@ -215,12 +215,12 @@ namespace PrideRen.SubViews
                 };
                 resultGroupBox.Controls.Add(ctrl);
                 offsetY += 60;
-                ctrl = new TorlafenControlDef
+                ctrl = new AlfaControlDef
                 {
                     Name = UserInfoSubviewsDefinitions.NewPassword2,
                     SubType = "Password",
                     Type = "Edit",
-                    ValueType = TorlafenValueType.AttributeTypeString,
+                    ValueType = AlfaValueType.AttributeTypeString,
                     Caption = Tr.Translate(RepeatNewPassword.GetDescription()),
                     Top = offsetY,
                     Left = 10,
@@ -232,7 +232,7 @@ namespace PrideRen.SubViews
                 };
                 resultGroupBox.Controls.Add(ctrl);
                 offsetY += 50;
-                ctrl = new TorlafenControlDef
+                ctrl = new AlfaControlDef
                 {
                     Type = "Button",
                     Name = UserInfoSubviewsDefinitions.SubmitPassPersonalSettingsButtonControlName,
@@ -249,16 +249,16 @@ namespace PrideRen.SubViews
                 SetControlDefTagObject(ctrl);
                 ctrl.TabIndex = iTabIndex++;
                 resultGroupBox.Controls.Add(ctrl);
-                method = new TorlafenMethod("OnClickSubmit", "OnButtonClick");
+                method = new AlfaMethod("OnClickSubmit", "OnButtonClick");
                 ctrl.Methods.Add(method);
                 offsetY += 50;
                 // This text shows the password result after submit and is refreshed on each
                 // submit. It has no TagObject copy.
-                TorlafenControlDef messageStaticText = new()
+                AlfaControlDef messageStaticText = new()
                 {
                     Name = UserInfoSubviewsDefinitions.StaticPwdMessage,
                     Type = "StaticText",
-                    ValueType = TorlafenValueType.AttributeTypeString,
+                    ValueType = AlfaValueType.AttributeTypeString,
                     Top = offsetY,
                     Left = 10,
                     Width = offsetX,

@@ -1,4 +1,4 @@
-using TorlafenCore.Helpers;
+using AlfaCore.Helpers;
 using PrideRen.Infrastructure;
 using PrideRen.NextGen;
 
@@ -13,7 +13,7 @@ namespace PrideRen.SubViews
         public static readonly string SubviewName = "usersettings_subview";
         private readonly IUserPresentationApplicationAccessor _appAccessor;
 
-        public UserSettingsSubview(TorlafenView view, IUserPresentationApplicationAccessor appAccessor) : base(view)
+        public UserSettingsSubview(AlfaView view, IUserPresentationApplicationAccessor appAccessor) : base(view)
         {
             _appAccessor = appAccessor;
         }

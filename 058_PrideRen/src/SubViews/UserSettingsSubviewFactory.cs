@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.Infrastructure;
 
 namespace PrideRen.SubViews
@@ -25,32 +25,32 @@ namespace PrideRen.SubViews
 
         public SubView Create()
         {
-            TorlafenViewDef view = new TorlafenViewDef();
+            AlfaViewDef view = new AlfaViewDef();
             view.Name = UserSettingsSubview.SubviewName;
-            view.Type = TorlafenViewDef.Types.Structure;
+            view.Type = AlfaViewDef.Types.Structure;
             // The handler is located by assembly name and full class name, so renaming or moving
             // UserSettingsSubViewHandler changes these strings.
             view.AssemblyName = typeof(UserSettingsSubViewHandler).Assembly.GetName().Name;
             view.AssemblyClass = typeof(UserSettingsSubViewHandler).FullName;
-            view.Methods.Add(new TorlafenMethod("OnEnterView", TorlafenPresentationDef.OnEnterViewMethodName));
-            view.Methods.Add(new TorlafenMethod("OnExitView", TorlafenPresentationDef.OnExitViewMethodName));
+            view.Methods.Add(new AlfaMethod("OnEnterView", AlfaPresentationDef.OnEnterViewMethodName));
+            view.Methods.Add(new AlfaMethod("OnExitView", AlfaPresentationDef.OnExitViewMethodName));
 
             CreateControls(view);
             // Runs after every control has been added, so the controls created in CreateControls
             // are covered.
             view.PropagateDesignLightInfo();
 
-            TorlafenView avw = new TorlafenView(_msAccessor.UserModelSource, view, "UserSettingsFactory_SubView");
+            AlfaView avw = new AlfaView(_msAccessor.UserModelSource, view, "UserSettingsFactory_SubView");
 
             // The base reference is set only when the user has a non-empty reference; otherwise
             // the view is left without one.
-            TorlafenReference userReference = _msAccessor.UserModelSource.User.Reference;
-            if (!TorlafenReference.IsNullOrEmpty(userReference))
+            AlfaReference userReference = _msAccessor.UserModelSource.User.Reference;
+            if (!AlfaReference.IsNullOrEmpty(userReference))
             {
                 avw.SetBaseReference(userReference);
             }
 
-            return _svHelper.InitializeViewAndCreateSubview(avw, vw => new UserSettingsSubview(vw, _appAccessor), Tr.Translate(TorlafenUIControlTexts.UserInfo));
+            return _svHelper.InitializeViewAndCreateSubview(avw, vw => new UserSettingsSubview(vw, _appAccessor), Tr.Translate(AlfaUIControlTexts.UserInfo));
         }
 
         /// <summary>
@@ -58,15 +58,15 @@ namespace PrideRen.SubViews
         /// definition cannot serialize itself. The copy reflects the definition at call time, so
         /// later changes such as TabIndex are not in it.
         /// </summary>
-        private void SetControlDefTagObject(TorlafenControlDef aControlDef)
+        private void SetControlDefTagObject(AlfaControlDef aControlDef)
         {
             // Se copia porque no se puede serializar a si mismo
-            TorlafenControlDef copy = new TorlafenControlDef();
+            AlfaControlDef copy = new AlfaControlDef();
             XmlSerializableUtils.CopyTo(aControlDef, copy);
             aControlDef.TagObject = copy;
         }
 
-        private void CreateControls(TorlafenViewDef aViewDef)
+        private void CreateControls(AlfaViewDef aViewDef)
         {
             // tabIndex runs across both group boxes, so controls get 0 to 5 in creation order.
             // nextTop is the running vertical position inside the current group box.
@@ -74,9 +74,9 @@ namespace PrideRen.SubViews
             int cboWidth = 500;
             int nextTop = 10;
 
-            TorlafenControlDef grbSystemPreferences = new TorlafenControlDef();
+            AlfaControlDef grbSystemPreferences = new AlfaControlDef();
             grbSystemPreferences.Type = "GroupBox";
-            grbSystemPreferences.Caption = Tr.Translate(TorlafenUIControlTexts.GrbSystemPreferences.GetDescription());
+            grbSystemPreferences.Caption = Tr.Translate(AlfaUIControlTexts.GrbSystemPreferences.GetDescription());
             aViewDef.Controls.Add(grbSystemPreferences);
             // Group boxes use fixed tab indexes 1 and 2, separate from the counter used for the
             // controls inside them.
@@ -86,7 +86,7 @@ namespace PrideRen.SubViews
             //
             // Cbo perfiles
             //
-            TorlafenControlDef cboProfile = new TorlafenControlDef();
+            AlfaControlDef cboProfile = new AlfaControlDef();
             grbSystemPreferences.Controls.Add(cboProfile);
             cboProfile.Type = "ComboBox";
             cboProfile.Name = UserInfoSubviewsDefinitions.CmbProfile;
@@ -96,13 +96,13 @@ namespace PrideRen.SubViews
             cboProfile.Height = 22;
             cboProfile.Width = cboWidth;
             cboProfile.AutoSize = true;
-            cboProfile.Hint = Tr.Translate(TorlafenUIControlTexts.HintProfile.GetDescription());
-            cboProfile.Caption = Tr.Translate(TorlafenUIControlTexts.CaptionProfile.GetDescription());
+            cboProfile.Hint = Tr.Translate(AlfaUIControlTexts.HintProfile.GetDescription());
+            cboProfile.Caption = Tr.Translate(AlfaUIControlTexts.CaptionProfile.GetDescription());
 
             SetControlDefTagObject(cboProfile);
             cboProfile.TabIndex = tabIndex++;
 
-            TorlafenMethod methodLoadContent = new TorlafenMethod("OnGetProfiles", TorlafenControlHandler.OnGetControlDataMethodName);
+            AlfaMethod methodLoadContent = new AlfaMethod("OnGetProfiles", AlfaControlHandler.OnGetControlDataMethodName);
             cboProfile.Methods.Add(methodLoadContent);
 
             // Each combo takes 60 units: with nextTop at 10, the profile combo sits at 10, the
@@ -112,7 +112,7 @@ namespace PrideRen.SubViews
             //
             // Cbo theme
             //
-            TorlafenControlDef cboTheme = new TorlafenControlDef();
+            AlfaControlDef cboTheme = new AlfaControlDef();
             grbSystemPreferences.Controls.Add(cboTheme);
             cboTheme.Type = "ComboBox";
             cboTheme.Name = UserInfoSubviewsDefinitions.CmbTheme;
@@ -122,13 +122,13 @@ namespace PrideRen.SubViews
             cboTheme.Height = 22;
             cboTheme.Width = cboWidth;
             cboTheme.AutoSize = true;
-            cboTheme.Hint = Tr.Translate(TorlafenUIControlTexts.UISkin_Hint.GetDescription());
-            cboTheme.Caption = Tr.Translate(TorlafenUIControlTexts.CaptionTheme.GetDescription());
+            cboTheme.Hint = Tr.Translate(AlfaUIControlTexts.UISkin_Hint.GetDescription());
+            cboTheme.Caption = Tr.Translate(AlfaUIControlTexts.CaptionTheme.GetDescription());
 
             SetControlDefTagObject(cboTheme);
             cboTheme.TabIndex = tabIndex++;
 
-            TorlafenMethod methodLoadContent2 = new TorlafenMethod("OnGetThemes", TorlafenControlHandler.OnGetControlDataMethodName);
+            AlfaMethod methodLoadContent2 = new AlfaMethod("OnGetThemes", AlfaControlHandler.OnGetControlDataMethodName);
             cboTheme.Methods.Add(methodLoadContent2);
 
             nextTop += 60;
@@ -154,7 +154,7 @@ namespace PrideRen.SubViews
             //
             // Boton para grabar las preferencias del sistema
             //
-            TorlafenControlDef buttonChangeSystemPreferences = new TorlafenControlDef();
+            AlfaControlDef buttonChangeSystemPreferences = new AlfaControlDef();
             grbSystemPreferences.Controls.Add(buttonChangeSystemPreferences);
             buttonChangeSystemPreferences.Type = "Button";
             buttonChangeSystemPreferences.Name = UserInfoSubviewsDefinitions.SubmitSystemPreferencesButtonControlName;
@@ -167,13 +167,13 @@ namespace PrideRen.SubViews
             buttonChangeSystemPreferences.Width = cboWidth;
             buttonChangeSystemPreferences.AutoSize = true;
             buttonChangeSystemPreferences.DefaultSubmitButtonPosition = false;
-            buttonChangeSystemPreferences.Caption = Tr.Translate(TorlafenUIControlTexts.SUBMIT.GetDescription());
+            buttonChangeSystemPreferences.Caption = Tr.Translate(AlfaUIControlTexts.SUBMIT.GetDescription());
             buttonChangeSystemPreferences.SubmitSection = true;
 
             SetControlDefTagObject(buttonChangeSystemPreferences);
             buttonChangeSystemPreferences.TabIndex = tabIndex++;
 
-            TorlafenMethod method1 = new TorlafenMethod("OnClickSubmit", TorlafenControlHandler.OnButtonClickMethodName);
+            AlfaMethod method1 = new AlfaMethod("OnClickSubmit", AlfaControlHandler.OnButtonClickMethodName);
             buttonChangeSystemPreferences.Methods.Add(method1);
 
             nextTop += 50;
@@ -181,9 +181,9 @@ namespace PrideRen.SubViews
             //
             // Group Box de los lenguajes
             //
-            grbSystemPreferences = new TorlafenControlDef();
+            grbSystemPreferences = new AlfaControlDef();
             grbSystemPreferences.Type = "GroupBox";
-            grbSystemPreferences.Caption = Tr.Translate(TorlafenUIControlTexts.GroupBox_Languages.GetDescription());
+            grbSystemPreferences.Caption = Tr.Translate(AlfaUIControlTexts.GroupBox_Languages.GetDescription());
             aViewDef.Controls.Add(grbSystemPreferences);
             grbSystemPreferences.TabIndex = 2;
             grbSystemPreferences.Top = nextTop;
@@ -202,7 +202,7 @@ namespace PrideRen.SubViews
             //
             // List de lenguajes
             //
-            TorlafenControlDef rbtLanguages = new TorlafenControlDef();
+            AlfaControlDef rbtLanguages = new AlfaControlDef();
             grbSystemPreferences.Controls.Add(rbtLanguages);
             rbtLanguages.Type = "RadioButtonGroup";
             rbtLanguages.Name = UserInfoSubviewsDefinitions.RadioButtonLanguages;
@@ -212,12 +212,12 @@ namespace PrideRen.SubViews
             rbtLanguages.Height = lngPreferencesHeight;
             rbtLanguages.Width = cboWidth;
             rbtLanguages.AutoSize = true;
-            rbtLanguages.Caption = Tr.Translate(TorlafenUIControlTexts.UserPreferences.GetDescription());
+            rbtLanguages.Caption = Tr.Translate(AlfaUIControlTexts.UserPreferences.GetDescription());
 
             SetControlDefTagObject(rbtLanguages);
             rbtLanguages.TabIndex = tabIndex++;
 
-            TorlafenMethod methodLoadLanguages = new TorlafenMethod("OnGetLanguages", TorlafenControlHandler.OnGetControlDataMethodName);
+            AlfaMethod methodLoadLanguages = new AlfaMethod("OnGetLanguages", AlfaControlHandler.OnGetControlDataMethodName);
             rbtLanguages.Methods.Add(methodLoadLanguages);
 
 
@@ -228,7 +228,7 @@ namespace PrideRen.SubViews
             //
             // Boton para grabar las preferencias de los lenguajes
             //
-            TorlafenControlDef buttonChangeLanguage = new TorlafenControlDef();
+            AlfaControlDef buttonChangeLanguage = new AlfaControlDef();
             grbSystemPreferences.Controls.Add(buttonChangeLanguage);
             buttonChangeLanguage.Type = "Button";
             buttonChangeLanguage.Name = UserInfoSubviewsDefinitions.SubmitLanguageButtonControlName;
@@ -239,14 +239,14 @@ namespace PrideRen.SubViews
             buttonChangeLanguage.Height = 20;
             buttonChangeLanguage.DefaultSubmitButtonPosition = false;
             buttonChangeLanguage.AutoSize = true;
-            buttonChangeLanguage.Caption = Tr.Translate(TorlafenUIControlTexts.SUBMIT.GetDescription());
+            buttonChangeLanguage.Caption = Tr.Translate(AlfaUIControlTexts.SUBMIT.GetDescription());
             buttonChangeLanguage.SubmitSection = true;
 
             SetControlDefTagObject(buttonChangeLanguage);
             buttonChangeLanguage.TabIndex = tabIndex++;
 
             // Both submit buttons bind the same OnClickSubmit handler method.
-            TorlafenMethod methodUserIdentitySubmit = new TorlafenMethod("OnClickSubmit", TorlafenControlHandler.OnButtonClickMethodName);
+            AlfaMethod methodUserIdentitySubmit = new AlfaMethod("OnClickSubmit", AlfaControlHandler.OnButtonClickMethodName);
             buttonChangeLanguage.Methods.Add(methodUserIdentitySubmit);
         }
     }

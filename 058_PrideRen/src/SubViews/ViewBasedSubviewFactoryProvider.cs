@@ -7,8 +7,8 @@ namespace PrideRen.SubViews;
 /// registrations must use exactly these key strings.
 /// </summary>
 class ViewBasedSubviewFactoryProvider(
-    [FromKeyedServices(ViewBasedSubviewFactoryProvider.GenericViewBasedFactoryServiceKey)] ISubViewFactory<TorlafenView> genericFactory,
-    [FromKeyedServices(ViewBasedSubviewFactoryProvider.DataWorkBenchViewBasedFactoryServiceKey)] ISubViewFactory<TorlafenView> dataWorkbenchFactory)
+    [FromKeyedServices(ViewBasedSubviewFactoryProvider.GenericViewBasedFactoryServiceKey)] ISubViewFactory<AlfaView> genericFactory,
+    [FromKeyedServices(ViewBasedSubviewFactoryProvider.DataWorkBenchViewBasedFactoryServiceKey)] ISubViewFactory<AlfaView> dataWorkbenchFactory)
 {
     internal const string GenericViewBasedFactoryServiceKey = "generic";
     internal const string DataWorkBenchViewBasedFactoryServiceKey = "dataworkbench";
@@ -16,5 +16,5 @@ class ViewBasedSubviewFactoryProvider(
     /// <summary>
     /// Data workbench views get their own factory; every other view uses the generic one.
     /// </summary>
-    public ISubViewFactory<TorlafenView> Create(TorlafenView view) => view.IsDataWorkbench ? dataWorkbenchFactory : genericFactory;
+    public ISubViewFactory<AlfaView> Create(AlfaView view) => view.IsDataWorkbench ? dataWorkbenchFactory : genericFactory;
 }

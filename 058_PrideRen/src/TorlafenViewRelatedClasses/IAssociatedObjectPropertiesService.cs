@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using QuanoLix;
 
-namespace PrideRen.TorlafenViewRelatedClasses
+namespace PrideRen.AlfaViewRelatedClasses
 {
   /// <summary>
   /// Handles indicator and role values of controls tied to a base object; Clear drops whatever was
@@ -13,16 +13,16 @@ namespace PrideRen.TorlafenViewRelatedClasses
     /// <summary>
     /// Loads values for many controls in one call, ahead of the per-control Set calls.
     /// </summary>
-    void PrefetchAssociatedPropertiesValues(IEnumerable<TorlafenControl> controlsToRescan, TorlafenReference baseReference);
-    void SetControlValueForIndicator(TorlafenControl control);
-    void SetControlValueForRole(TorlafenControl control);
-    AutoSuggestList CreateSuggestorForRole(TorlafenControl control);
+    void PrefetchAssociatedPropertiesValues(IEnumerable<AlfaControl> controlsToRescan, AlfaReference baseReference);
+    void SetControlValueForIndicator(AlfaControl control);
+    void SetControlValueForRole(AlfaControl control);
+    AutoSuggestList CreateSuggestorForRole(AlfaControl control);
     /// <summary>
     /// Two overloads take role values either as strings or as references; both need the base object
     /// reference.
     /// </summary>
-    void SaveUpdatedRoleValue(TorlafenControl control, string[] vals, TorlafenReference baseObjectReference);
-    void SaveUpdatedRoleValue(TorlafenControl control, IEnumerable<TorlafenReference> vals, TorlafenReference baseObjectReference);
-    void SaveUpdatedIndicatorValue(TorlafenControl control, string val, TorlafenReference baseObjectReference);
+    void SaveUpdatedRoleValue(AlfaControl control, string[] vals, AlfaReference baseObjectReference);
+    void SaveUpdatedRoleValue(AlfaControl control, IEnumerable<AlfaReference> vals, AlfaReference baseObjectReference);
+    void SaveUpdatedIndicatorValue(AlfaControl control, string val, AlfaReference baseObjectReference);
   }
 }

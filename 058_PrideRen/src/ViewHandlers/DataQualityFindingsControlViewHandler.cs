@@ -1,8 +1,8 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataQualityRules;
-using TorlafenCore.Grids;
-using TorlafenCore.Reports;
+using AlfaCore;
+using AlfaCore.DataQualityRules;
+using AlfaCore.Grids;
+using AlfaCore.Reports;
 using MibeNor.Model.Response;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,12 +13,12 @@ namespace PrideRen.ViewHandlers;
 /// Fills the data quality findings list and keeps the user's row selection across reloads, matched
 /// by row reference.
 /// </summary>
-public class DataQualityFindingsControlViewHandler : TorlafenExecutable
+public class DataQualityFindingsControlViewHandler : AlfaExecutable
 {
 	#region Event Listeners
 
-	[TorlafenMethod("ViewHandler", "OnGetControlData")]
-	public void GetDataQualityFindingsItems(ITorlafenView aView, ITorlafenControl aCtrl)
+	[AlfaMethod("ViewHandler", "OnGetControlData")]
+	public void GetDataQualityFindingsItems(IAlfaView aView, IAlfaControl aCtrl)
 	{
 		GetDataQualityFindingsItemsImpl(aCtrl);
 	}
@@ -27,7 +27,7 @@ public class DataQualityFindingsControlViewHandler : TorlafenExecutable
 
 	#region Object-Level Methods (alphabetically)
 
-	protected virtual void GetDataQualityFindingsItemsImpl(ITorlafenControl aCtrl)
+	protected virtual void GetDataQualityFindingsItemsImpl(IAlfaControl aCtrl)
 	{
 		SetDataQualityFindingsItemsDataset(aCtrl);
 	}
@@ -37,9 +37,9 @@ public class DataQualityFindingsControlViewHandler : TorlafenExecutable
 	#region Feature Methods (categorically)
 
 
-	protected void SetDataQualityFindingsItemsDataset(ITorlafenControl aCtrl, bool bFetchAll = false)
+	protected void SetDataQualityFindingsItemsDataset(IAlfaControl aCtrl, bool bFetchAll = false)
 	{
-		DataQualityFindingsParameters lookupParameters = ((TorlafenControl)aCtrl).View.ViewDef.TagObject as DataQualityFindingsParameters;
+		DataQualityFindingsParameters lookupParameters = ((AlfaControl)aCtrl).View.ViewDef.TagObject as DataQualityFindingsParameters;
 
 		// Selection is captured from the old dataset before it is replaced; on first load there is
 		// none, so nothing is carried over.
@@ -49,7 +49,7 @@ public class DataQualityFindingsControlViewHandler : TorlafenExecutable
 				.Where(row => row.IsSelected)
 				.Select(row => row.Reference)
 				.ToHashSet()
-			: new HashSet<TorlafenReference>();
+			: new HashSet<AlfaReference>();
 
 		var newDataSet = this.Cntx.ModelSource.DataQualityManager.FetchFindings(lookupParameters);
 
@@ -71,13 +71,13 @@ public class DataQualityFindingsControlViewHandler : TorlafenExecutable
 
 	#endregion
 
-	[TorlafenMethod("ViewHandler", "OnExecuteAction")]
-	public void OnExecuteAction(TorlafenControl anObject, TorlafenActionInfo anInfo)
+	[AlfaMethod("ViewHandler", "OnExecuteAction")]
+	public void OnExecuteAction(AlfaControl anObject, AlfaActionInfo anInfo)
 	{
 		OnExecuteActionImpl(anObject, anInfo);
 	}
 
-	protected virtual void OnExecuteActionImpl(TorlafenControl anObject, TorlafenActionInfo anInfo)
+	protected virtual void OnExecuteActionImpl(AlfaControl anObject, AlfaActionInfo anInfo)
 	{
 	}
 }

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Reports;
+using AlfaCore;
+using AlfaCore.Reports;
 using MibeNor.Model.Response;
 using System;
 
@@ -10,7 +10,7 @@ internal class DataQualityFindingsViewHelper
 {
 	static readonly Type _findingControlHandlerType = typeof(DataQualityFindingsControlViewHandler);
 
-	internal static TorlafenViewDef CreateDataQualityFindingsControlViewDef(TorlafenModelSource ms)
+	internal static AlfaViewDef CreateDataQualityFindingsControlViewDef(AlfaModelSource ms)
 	{
 		var controlDefType = DataQualityFindingsViewHelper._findingControlHandlerType;
 
@@ -23,20 +23,20 @@ internal class DataQualityFindingsViewHelper
 	/// Returns null when the finding has no rule, the rule has no resolution view, or the view spec
 	/// is malformed.
 	/// </summary>
-	internal static string CreateResolutionViewLink(TorlafenModelSource ms, TorlafenReference aRef)
+	internal static string CreateResolutionViewLink(AlfaModelSource ms, AlfaReference aRef)
 	{
-		TorlafenReference ruleRef = ms.Context.GetRefValue(aRef, "DataQualityRule");
+		AlfaReference ruleRef = ms.Context.GetRefValue(aRef, "DataQualityRule");
 
-		if (TorlafenReference.IsNullOrEmpty(ruleRef))
+		if (AlfaReference.IsNullOrEmpty(ruleRef))
 		{
 			return null;
 		}
 
 		// A finding without an object still gets a link, navigating with an empty reference.
-		TorlafenReference viewObjRef = ms.Context.GetRefValue(aRef, "Object");
-		if (TorlafenReference.IsNullOrEmpty(viewObjRef))
+		AlfaReference viewObjRef = ms.Context.GetRefValue(aRef, "Object");
+		if (AlfaReference.IsNullOrEmpty(viewObjRef))
 		{
-			viewObjRef = TorlafenReference.Empty;
+			viewObjRef = AlfaReference.Empty;
 		}
 
 		string resolutionView = ms.Context.GetStrValue(ruleRef, "ResolutionView");
@@ -48,7 +48,7 @@ internal class DataQualityFindingsViewHelper
 
 		// The resolution view is expected as "ViewType:Name"; any other number of colon-separated
 		// parts yields no link.
-		TorlafenStrArray parts = new(resolutionView, ":");
+		AlfaStrArray parts = new(resolutionView, ":");
 
 		if (parts.Count != 2)
 		{
@@ -56,35 +56,35 @@ internal class DataQualityFindingsViewHelper
 		}
 
 		// The first part must name a TorlafenViewType member, otherwise no link is produced.
-		if (!Enum.TryParse<TorlafenViewType>(parts[0], out var viewType))
+		if (!Enum.TryParse<AlfaViewType>(parts[0], out var viewType))
 		{
 			return null;
 		}
-		return TorlafenHtmlOperation.CreateViewNavigationLink(ms, viewType, parts[1], viewObjRef);
+		return AlfaHtmlOperation.CreateViewNavigationLink(ms, viewType, parts[1], viewObjRef);
 	}
 
 	/// <summary>
 	/// Builds a single-control view that fills the view area; the method names must match the
 	/// TorlafenMethod attributes on DataQualityFindingsControlViewHandler so events reach it.
 	/// </summary>
-	private static TorlafenViewDef BuildCenterViewDefinition(Type handlerType, string controlType, string caption, TorlafenModelSource ms)
+	private static AlfaViewDef BuildCenterViewDefinition(Type handlerType, string controlType, string caption, AlfaModelSource ms)
 	{
-		var viewDef = new TorlafenViewDef
+		var viewDef = new AlfaViewDef
 		{
 			Caption = caption,
 			Name = controlType + "_view",
-			Type = TorlafenViewDef.Types.Normal,
+			Type = AlfaViewDef.Types.Normal,
 			AssemblyName = handlerType.Assembly.GetName().Name,
 			AssemblyClass = handlerType.FullName
 		};
 
-		var controlDef = new TorlafenControlDef()
+		var controlDef = new AlfaControlDef()
 		{
 			Type = controlType,
-			Methods = new TorlafenMethodArray()
+			Methods = new AlfaMethodArray()
 				{
-					new TorlafenMethod("GetDataQualityFindingsItems", "OnGetControlData"),
-					new TorlafenMethod("OnExecuteAction", "OnExecuteAction"),
+					new AlfaMethod("GetDataQualityFindingsItems", "OnGetControlData"),
+					new AlfaMethod("OnExecuteAction", "OnExecuteAction"),
 				}
 		};
 		// With Submit and RefreshOnSubmit the control reloads after a submit, which is when the
@@ -97,24 +97,24 @@ internal class DataQualityFindingsViewHelper
 		return viewDef;
 	}
 
-	private static TorlafenViewDef BuildViewDefinition(Type handlerType, string controlType, string caption)
+	private static AlfaViewDef BuildViewDefinition(Type handlerType, string controlType, string caption)
 	{
-		var viewDef = new TorlafenViewDef
+		var viewDef = new AlfaViewDef
 		{
 			Caption = caption,
 			Name = controlType + "_view",
-			Type = TorlafenViewDef.Types.Normal,
+			Type = AlfaViewDef.Types.Normal,
 			AssemblyName = handlerType.Assembly.GetName().Name,
 			AssemblyClass = handlerType.FullName
 		};
 
-		var controlDef = new TorlafenControlDef()
+		var controlDef = new AlfaControlDef()
 		{
 			Type = controlType,
-			Methods = new TorlafenMethodArray()
+			Methods = new AlfaMethodArray()
 				{
-					new TorlafenMethod("GetDataQualityFindingsItems", "OnGetControlData"),
-					new TorlafenMethod("OnExecuteAction", "OnExecuteAction"),
+					new AlfaMethod("GetDataQualityFindingsItems", "OnGetControlData"),
+					new AlfaMethod("OnExecuteAction", "OnExecuteAction"),
 				}
 		};
 		controlDef.Submit = true;

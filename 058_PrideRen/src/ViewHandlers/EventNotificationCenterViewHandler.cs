@@ -8,12 +8,12 @@ using System.Linq;
 using QuanoLix;
 using QuanoLix.Cryptography;
 
-using TorlafenCore;
-using TorlafenCore.Events;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.ModelItems;
-using TorlafenCore.ModelItems.Interfaces;
-using TorlafenCore.UserNotifications;
+using AlfaCore;
+using AlfaCore.Events;
+using AlfaCore.Infrastructure;
+using AlfaCore.ModelItems;
+using AlfaCore.ModelItems.Interfaces;
+using AlfaCore.UserNotifications;
 
 using MibeNor.ResourceProviders;
 
@@ -31,19 +31,19 @@ public class EventNotificationCenterViewHandler : EventNotificationsBoxViewHandl
     /// OnEnterView
     /// </summary>
     /// <param name="aView"></param>
-    [TorlafenMethodAttribute("ViewHandler", "OnEnterView")]
-    public void OnEnterView(ITorlafenView aView)
+    [AlfaMethodAttribute("ViewHandler", "OnEnterView")]
+    public void OnEnterView(IAlfaView aView)
     {
         // The center reuses the first "Html" control of the view and retypes it, so the view must
         // contain at least one such control or entering it fails.
-        var c = ((TorlafenView)aView).TraverseControls().FirstOrDefault(ctrl => ctrl.Type == "Html");
+        var c = ((AlfaView)aView).TraverseControls().FirstOrDefault(ctrl => ctrl.Type == "Html");
         if (c == null)
             throw new InvalidOperationException("Expected control has not been found.");
 
         c.Type = "EventNotificationCenter";
     }
 
-    protected override void GetNotificationItemsImpl(ITorlafenControl aCtrl)
+    protected override void GetNotificationItemsImpl(IAlfaControl aCtrl)
     {
         // Passing true fetches all notifications, not only the subset the box shows; filtering is
         // left to the client.
@@ -54,7 +54,7 @@ public class EventNotificationCenterViewHandler : EventNotificationsBoxViewHandl
     /// Category is ignored here: with no row selected every row is affected, otherwise only the
     /// selected ones.
     /// </summary>
-    protected override IEnumerable<TorlafenReference> SelectAffectedEventRefs(TorlafenDataSet ds, UserNotificationsParameters parameters)
+    protected override IEnumerable<AlfaReference> SelectAffectedEventRefs(AlfaDataSet ds, UserNotificationsParameters parameters)
     {
         // actual filtering for Notification Center is done on client side! Here we just accept or of selected or all events as actually selected
         bool isNothingSelected = !ds.Rows.Enumerate().Any(row => row.IsSelected);
@@ -66,7 +66,7 @@ public class EventNotificationCenterViewHandler : EventNotificationsBoxViewHandl
     /// Selection actions only touch the data set held on the server; unknown action names fall
     /// through to the box handler.
     /// </summary>
-    protected override void OnExecuteActionImpl(TorlafenControl anObject, TorlafenActionInfo anInfo)
+    protected override void OnExecuteActionImpl(AlfaControl anObject, AlfaActionInfo anInfo)
     {
         switch (anInfo.Name)
         {
@@ -137,7 +137,7 @@ public class EventNotificationCenterViewHandler : EventNotificationsBoxViewHandl
                 int actionColIndex = ds.GetColIndex(UserNotificationsDataSet.ColumnNames.ACTIONS.ToString()),
                     notificationSourceColIndex = ds.GetColIndex(UserNotificationsDataSet.ColumnNames.NOTIFICATIONSOURCE.ToString());
 
-                List<TorlafenActionInfo.ResultFileInformation> filesToBeDownloadedPhysically = new();
+                List<AlfaActionInfo.ResultFileInformation> filesToBeDownloadedPhysically = new();
 
                 var view = anObject.View;
                 var runtimePathManager = Cntx.ModelSource.ServiceProvider.GetRequiredService<IRuntimePathManager>();
@@ -152,7 +152,7 @@ public class EventNotificationCenterViewHandler : EventNotificationsBoxViewHandl
 
                         // Rows without a notification source are skipped silently instead of
                         // failing the whole batch.
-                        if (TorlafenReference.IsNullOrEmpty(r.GetReference(notificationSourceColIndex)))
+                        if (AlfaReference.IsNullOrEmpty(r.GetReference(notificationSourceColIndex)))
                             continue;       // no affected documents defined, so no files might be downloaded for this element
 
                         var serializedActions = r.GetString(actionColIndex, false);
@@ -196,7 +196,7 @@ public class EventNotificationCenterViewHandler : EventNotificationsBoxViewHandl
                     // verify name collision - get distinct names of documents
                     filesToBeDownloadedPhysically = filesToBeDownloadedPhysically
                         .GroupBy(fi => fi.TargetName.ToLowerInvariant())
-                        .SelectMany(gr => gr.Select((el, index) => new TorlafenActionInfo.ResultFileInformation(GetIndexedFileName(el.TargetName, index), el.PhysicalFilePath, true)))
+                        .SelectMany(gr => gr.Select((el, index) => new AlfaActionInfo.ResultFileInformation(GetIndexedFileName(el.TargetName, index), el.PhysicalFilePath, true)))
                         .ToList();
 
                     // Zip all and attach as action result
@@ -220,7 +220,7 @@ public class EventNotificationCenterViewHandler : EventNotificationsBoxViewHandl
                         ZipUtils.ZipFiles(outFile, physicalFiles, false, string.Empty, string.Empty, targetNames);
                     }
 
-                    anInfo.ResultFileInfo = new TorlafenActionInfo.ResultFileInformation(batchDownloadZipFileName, zipTargetPhysicalPath, true);
+                    anInfo.ResultFileInfo = new AlfaActionInfo.ResultFileInformation(batchDownloadZipFileName, zipTargetPhysicalPath, true);
                 }
                 finally
                 {

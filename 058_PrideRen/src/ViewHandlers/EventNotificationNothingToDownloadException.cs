@@ -10,7 +10,7 @@ namespace PrideRen.ViewHandlers;
 /// reaches the user.
 /// </summary>
 [Serializable]
-public class EventNotificationNothingToDownloadException : TorlafenSolutionException
+public class EventNotificationNothingToDownloadException : AlfaSolutionException
 {
     public EventNotificationNothingToDownloadException(string aMessage)
         : base(aMessage)

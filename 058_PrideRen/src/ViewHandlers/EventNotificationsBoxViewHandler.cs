@@ -7,12 +7,12 @@ using QuanoLix;
 using QuanoLix.Cryptography;
 using QuanoLix.Utilities;
 
-using TorlafenCore;
-using TorlafenCore.Events;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.ModelItems;
-using TorlafenCore.Tasks;
-using TorlafenCore.UserNotifications;
+using AlfaCore;
+using AlfaCore.Events;
+using AlfaCore.Infrastructure;
+using AlfaCore.ModelItems;
+using AlfaCore.Tasks;
+using AlfaCore.UserNotifications;
 
 using MibeNor.ResourceProviders;
 
@@ -24,29 +24,29 @@ namespace PrideRen.ViewHandlers;
 /// Handler for the notification box: loads notifications, marks them read and produces single-file
 /// downloads for one event.
 /// </summary>
-public class EventNotificationsBoxViewHandler : TorlafenExecutable
+public class EventNotificationsBoxViewHandler : AlfaExecutable
 {
     /// <summary>
     /// OnGetControlData
     /// </summary>
     /// <param name="aView"></param>
     /// <param name="aCtrl"></param>
-    [TorlafenMethodAttribute("ViewHandler", "OnGetControlData")]
-    public void GetNotificationItems(ITorlafenView aView, ITorlafenControl aCtrl)
+    [AlfaMethodAttribute("ViewHandler", "OnGetControlData")]
+    public void GetNotificationItems(IAlfaView aView, IAlfaControl aCtrl)
     {
         GetNotificationItemsImpl(aCtrl);
     }
 
-    protected virtual void GetNotificationItemsImpl(ITorlafenControl aCtrl)
+    protected virtual void GetNotificationItemsImpl(IAlfaControl aCtrl)
     {
         SetNotificationItemsDataset(aCtrl, false);
     }
 
-    protected void SetNotificationItemsDataset(ITorlafenControl aCtrl, bool bFetchAll)
+    protected void SetNotificationItemsDataset(IAlfaControl aCtrl, bool bFetchAll)
     {
         // Selected references are captured before the data set is replaced, so a refresh keeps the
         // user's selection for rows that still exist.
-        var selectedRowRefs = aCtrl.DataSet?.Rows.Enumerate().Where(row => row.IsSelected).Select(row => row.Reference).ToHashSet() ?? new HashSet<TorlafenReference>();
+        var selectedRowRefs = aCtrl.DataSet?.Rows.Enumerate().Where(row => row.IsSelected).Select(row => row.Reference).ToHashSet() ?? new HashSet<AlfaReference>();
 
         var notificationManager = base.Cntx.ModelSource.ServiceProvider.GetRequiredService<IUserEventsNotificationManager>();
         // bFetchAll is passed through to the manager; the center passes true and the box passes
@@ -69,20 +69,20 @@ public class EventNotificationsBoxViewHandler : TorlafenExecutable
     /// </summary>
     /// <param name="anObject"></param>
     /// <param name="anInfo"></param>
-    [TorlafenMethodAttribute("ViewHandler", "OnExecuteAction")]
-    public void OnExecuteAction(TorlafenControl anObject, TorlafenActionInfo anInfo)
+    [AlfaMethodAttribute("ViewHandler", "OnExecuteAction")]
+    public void OnExecuteAction(AlfaControl anObject, AlfaActionInfo anInfo)
     {
         OnExecuteActionImpl(anObject, anInfo);
     }
 
-    protected virtual void OnExecuteActionImpl(TorlafenControl anObject, TorlafenActionInfo anInfo)
+    protected virtual void OnExecuteActionImpl(AlfaControl anObject, AlfaActionInfo anInfo)
     {
         switch (anInfo.Name)
         {
             case "MarkAsRead":
                 // 'anInfo.Reference' should refer to clicked element
                 var refForMarkingAsRead = anInfo.Reference;
-                if (TorlafenReference.IsNullOrEmpty(refForMarkingAsRead))
+                if (AlfaReference.IsNullOrEmpty(refForMarkingAsRead))
                     throw new InvalidOperationException("No item reference passed.");
 
                 // mark specific item as read
@@ -144,7 +144,7 @@ public class EventNotificationsBoxViewHandler : TorlafenExecutable
     /// otherwise to a temp path with a random name that the caller must delete. Throws if the event
     /// has no result action or the document cannot be found.
     /// </summary>
-    protected TorlafenActionInfo.ResultFileInformation CreateDownloadResultPhysicalFile(TorlafenControl anObject, TorlafenReference eventRef, bool bUseStorageProvider)
+    protected AlfaActionInfo.ResultFileInformation CreateDownloadResultPhysicalFile(AlfaControl anObject, AlfaReference eventRef, bool bUseStorageProvider)
     {
         var ds = anObject.DataSet ?? throw new InvalidOperationException("Events data set has not been provided");
 
@@ -152,14 +152,14 @@ public class EventNotificationsBoxViewHandler : TorlafenExecutable
         if (resutlActionInfo == null)
             throw new InvalidOperationException($"action {NotificationAction.NotificationActionTypes.DownloadResultFile} has not been found.");
 
-        var documentReference = new TorlafenReference(resutlActionInfo.ID);
-        if (TorlafenReference.IsNullOrEmpty(documentReference))
+        var documentReference = new AlfaReference(resutlActionInfo.ID);
+        if (AlfaReference.IsNullOrEmpty(documentReference))
             throw new InvalidOperationException("File for downloading does not exist.");
 
         var docMan = Cntx.ModelSource.DocManager;
         var doc = docMan.FindDocumentByReference(documentReference);
         if (doc == null)
-            throw new TorlafenSolutionException(Tr.Translate("File has not been found."));
+            throw new AlfaSolutionException(Tr.Translate("File has not been found."));
 
         // create temp physical file and return its path.
         if (bUseStorageProvider)
@@ -169,7 +169,7 @@ public class EventNotificationsBoxViewHandler : TorlafenExecutable
             using (Stream tmpStm = fileProvider.CreateWriteStream(physicalFilePath))
                 docMan.DownloadDocument(doc, tmpStm);
 
-            return new TorlafenActionInfo.ResultFileInformation(doc.Name, physicalFilePath, true);
+            return new AlfaActionInfo.ResultFileInformation(doc.Name, physicalFilePath, true);
         }
 
         // The physical name is random so that concurrent downloads of documents with the same name
@@ -179,14 +179,14 @@ public class EventNotificationsBoxViewHandler : TorlafenExecutable
         docMan.DownloadDocument(doc, filePath);
 
         // write result by documents manager.
-        return new TorlafenActionInfo.ResultFileInformation(doc.Name, filePath, true);
+        return new AlfaActionInfo.ResultFileInformation(doc.Name, filePath, true);
     }
 
     /// <summary>
     /// Produces a text file whose content comes from the view's log-download event for the
     /// notification source, not from a stored document.
     /// </summary>
-    protected TorlafenActionInfo.ResultFileInformation CreateLogPhysicalFile(TorlafenControl anObject, TorlafenReference eventRef, bool bUseStorageProvider)
+    protected AlfaActionInfo.ResultFileInformation CreateLogPhysicalFile(AlfaControl anObject, AlfaReference eventRef, bool bUseStorageProvider)
     {
         var ds = anObject.DataSet ?? throw new InvalidOperationException("Events data set has not been provided");
 
@@ -199,12 +199,12 @@ public class EventNotificationsBoxViewHandler : TorlafenExecutable
         if (rw == null) throw new InvalidOperationException("Event reference is incorrect.");
         var notificationSourceReference = rw.GetReference(ds.GetColIndex(UserNotificationsDataSet.ColumnNames.NOTIFICATIONSOURCE.ToString()));
 
-        if (TorlafenReference.IsNullOrEmpty(notificationSourceReference))
+        if (AlfaReference.IsNullOrEmpty(notificationSourceReference))
             throw new InvalidOperationException("Notification Event Source is incorrect.");
 
-        var view = (TorlafenView)anObject.View;
+        var view = (AlfaView)anObject.View;
 
-        var presentationEvent = new PresentationEvent(view, new TorlafenButton() { Operation = ButtonOperation.NotificationLogDownload });
+        var presentationEvent = new PresentationEvent(view, new AlfaButton() { Operation = ButtonOperation.NotificationLogDownload });
         presentationEvent.ActionInfo.Reference = notificationSourceReference;
         // The log text arrives in the event's Message; a null message gives a file holding just a
         // line break.
@@ -212,7 +212,7 @@ public class EventNotificationsBoxViewHandler : TorlafenExecutable
 
         var logText = presentationEvent.Message ?? string.Empty;
         // A random file name is used, so several logs in one batch never clash on name.
-        var fileName = TorlafenGuid.New() + ".txt";
+        var fileName = AlfaGuid.New() + ".txt";
 
         // create temp physical file and return its path.
         if (bUseStorageProvider)
@@ -225,7 +225,7 @@ public class EventNotificationsBoxViewHandler : TorlafenExecutable
                 tempWriter.WriteLine(logText);
             }
 
-            return new TorlafenActionInfo.ResultFileInformation(fileName, physicalFilePath, true);
+            return new AlfaActionInfo.ResultFileInformation(fileName, physicalFilePath, true);
         }
         else
         {
@@ -239,11 +239,11 @@ public class EventNotificationsBoxViewHandler : TorlafenExecutable
                 tempWriter.WriteLine(logText);
             }
 
-            return new TorlafenActionInfo.ResultFileInformation(fileName, filePath, true);
+            return new AlfaActionInfo.ResultFileInformation(fileName, filePath, true);
         }
     }
 
-    protected virtual IEnumerable<TorlafenReference> SelectAffectedEventRefs(TorlafenDataSet ds, UserNotificationsParameters parameters)
+    protected virtual IEnumerable<AlfaReference> SelectAffectedEventRefs(AlfaDataSet ds, UserNotificationsParameters parameters)
     {
         EventNotificationCategory currentCat = parameters.SelectedNotificationCategory;
 
@@ -258,7 +258,7 @@ public class EventNotificationsBoxViewHandler : TorlafenExecutable
             .Select(row => row.Reference);
     }
 
-    private EventNotificationCategory GetEventCategory(TorlafenDataSetRow row, int colIndex)
+    private EventNotificationCategory GetEventCategory(AlfaDataSetRow row, int colIndex)
     {
         // Values that do not parse fall back to All, so such rows match only when the filter is
         // All.

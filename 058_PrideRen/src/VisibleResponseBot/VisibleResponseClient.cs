@@ -5,8 +5,8 @@ using System.Linq;
 using System.Text;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Events;
+using AlfaCore;
+using AlfaCore.Events;
 
 
 namespace PrideRen.VisibleResponseBot
@@ -16,12 +16,12 @@ namespace PrideRen.VisibleResponseBot
     /// polls, and todaysEventsHash is rebuilt on each check. Keys are event reference strings and
     /// values are event bus reference strings.
     /// </summary>
-    public class VisibleResponseClient : TorlafenPresentationObject
+    public class VisibleResponseClient : AlfaPresentationObject
     {
         public const string CtrlId = "_vr_bot_popup";
         public const string ActionButtonName = "_vr_bot_popup";
 
-        protected TorlafenWebAppMode webMode = TorlafenWebAppMode.Edit;
+        protected AlfaWebAppMode webMode = AlfaWebAppMode.Edit;
         protected VisibleResponseBotManager bot = null;
 
         protected Hashtable eventsHash = new Hashtable();
@@ -44,7 +44,7 @@ namespace PrideRen.VisibleResponseBot
         private bool bEventsShown = false;
         private bool bTodaysEventsButtonShown = false;
 
-        public VisibleResponseClient(TorlafenView aView, TorlafenControl aControl, TorlafenWebAppMode mode, bool debugMode) : base(aView, aControl)
+        public VisibleResponseClient(AlfaView aView, AlfaControl aControl, AlfaWebAppMode mode, bool debugMode) : base(aView, aControl)
         {
             this.Id = CtrlId;
             this.webMode = mode;
@@ -112,27 +112,27 @@ namespace PrideRen.VisibleResponseBot
         /// stored-procedure result (null if the read failed), so ChechForTodaysEvents can reuse it
         /// without a second database call.
         /// </summary>
-        public virtual bool CheckForNewEvents(out TorlafenDataSet dsEvData )
+        public virtual bool CheckForNewEvents(out AlfaDataSet dsEvData )
         {
             eventObjectsHash = new Hashtable();
             eventResultsHash = new Hashtable();
 
             int oldCount = eventsHash.Count;
-            TorlafenDataSet dsNewEvents = ReadVisibleResponseEvents(out dsEvData);
+            AlfaDataSet dsNewEvents = ReadVisibleResponseEvents(out dsEvData);
 
             if (dsNewEvents.Count > 0)
             {
                 int iRefstrColIndex = dsNewEvents.GetColIndex("REFSTR");
                 // Dereferenced without a check, so the model must define TORLAFEN_EVENT_BUS;
                 // otherwise this method throws.
-                TorlafenClass eventBusClass = ms.FindClassByName("TORLAFEN_EVENT_BUS");
-                List<TorlafenReference> eventsToDelete = new List<TorlafenReference>();
+                AlfaClass eventBusClass = ms.FindClassByName("ALFA_EVENT_BUS");
+                List<AlfaReference> eventsToDelete = new List<AlfaReference>();
                 for (int i = 0; i < dsNewEvents.Count; i++)
                 {
                     // Datasets built by ReadVisibleResponseEventsFromDataSet always have REFSTR,
                     // so the row Reference is only a fallback.
-                    TorlafenReference eventBusRef = (iRefstrColIndex >= 0) ? dsNewEvents[i].GetReference(iRefstrColIndex) : dsNewEvents[i].Reference;
-                    if (!TorlafenReference.IsNullOrEmpty(eventBusRef))
+                    AlfaReference eventBusRef = (iRefstrColIndex >= 0) ? dsNewEvents[i].GetReference(iRefstrColIndex) : dsNewEvents[i].Reference;
+                    if (!AlfaReference.IsNullOrEmpty(eventBusRef))
                     {
                         string eventName;
                         // Rows of another class skip every filter below and are kept, so they
@@ -152,9 +152,9 @@ namespace PrideRen.VisibleResponseBot
                         // template skip this check.
                         if (template != null && !debugMode)
                         {
-                            if (webMode == TorlafenWebAppMode.Runtime || webMode == TorlafenWebAppMode.Preview)
+                            if (webMode == AlfaWebAppMode.Runtime || webMode == AlfaWebAppMode.Preview)
                             {
-                                if (template.Accessibility == TorlafenAccessibility.Read || template.Visibility == Visibility.Invisible)
+                                if (template.Accessibility == AlfaAccessibility.Read || template.Visibility == Visibility.Invisible)
                                 {
                                     eventsToDelete.Add(eventBusRef);
                                     continue;
@@ -180,10 +180,10 @@ namespace PrideRen.VisibleResponseBot
                 {
                     for (int i = 0; i < dsNewEvents.Count; i++)
                     {
-                        TorlafenDataSetRow dataSetRow = dsNewEvents[i];
+                        AlfaDataSetRow dataSetRow = dsNewEvents[i];
                         string evRefStr = ((iRefstrColIndex >= 0) ? dataSetRow.GetReference(iRefstrColIndex) : dataSetRow.Reference).ToString();
                         int iEventBusRefstrColIndex = dsNewEvents.GetColIndex("EVENT_BUS_REFSTR");
-                        string evBusRefStr = TorlafenReference.Empty.ToString();
+                        string evBusRefStr = AlfaReference.Empty.ToString();
                         if (iEventBusRefstrColIndex >= 0)
                         {
                             evBusRefStr = dataSetRow.GetReference(iEventBusRefstrColIndex).ToString();
@@ -214,7 +214,7 @@ namespace PrideRen.VisibleResponseBot
         /// A database failure is logged and leaves dsResult null, which yields an empty two-column
         /// dataset instead of an exception.
         /// </summary>
-        private TorlafenDataSet ReadVisibleResponseEvents(out TorlafenDataSet dsResult, bool bOnlyNewEvents = true)
+        private AlfaDataSet ReadVisibleResponseEvents(out AlfaDataSet dsResult, bool bOnlyNewEvents = true)
         {
             dsResult = null;
             try
@@ -233,11 +233,11 @@ namespace PrideRen.VisibleResponseBot
         /// The output has REFSTR in column 0 and EVENT_BUS_REFSTR in column 1; the PutValue indices
         /// below depend on this order. With bOnlyNewEvents, only rows whose ISNEW is "1" are kept.
         /// </summary>
-        private TorlafenDataSet ReadVisibleResponseEventsFromDataSet(TorlafenDataSet dsInput, bool bOnlyNewEvents = true)
+        private AlfaDataSet ReadVisibleResponseEventsFromDataSet(AlfaDataSet dsInput, bool bOnlyNewEvents = true)
         {
-            TorlafenDataSet dsResult = new TorlafenDataSet();
-            dsResult.AddColumn("REFSTR", QuanoLix.TorlafenValueType.Reference);
-            dsResult.AddColumn("EVENT_BUS_REFSTR", QuanoLix.TorlafenValueType.Reference);
+            AlfaDataSet dsResult = new AlfaDataSet();
+            dsResult.AddColumn("REFSTR", QuanoLix.AlfaValueType.Reference);
+            dsResult.AddColumn("EVENT_BUS_REFSTR", QuanoLix.AlfaValueType.Reference);
 
             try
             {
@@ -254,9 +254,9 @@ namespace PrideRen.VisibleResponseBot
 
                         try
                         {
-                            TorlafenReference evtRef = dsInput.GetReference(i, "REFSTR");
+                            AlfaReference evtRef = dsInput.GetReference(i, "REFSTR");
                             // Rows without an event reference are skipped before a row is added.
-                            if (TorlafenReference.IsNullOrEmpty(evtRef))
+                            if (AlfaReference.IsNullOrEmpty(evtRef))
                             {
                                 continue;
                             }
@@ -265,10 +265,10 @@ namespace PrideRen.VisibleResponseBot
                             dsResult.PutValue(dsResult.Count - 1, 0, evtRef);
                             // EVT_REFSTR in the input becomes the event bus column; it is left
                             // unset when empty.
-                            TorlafenReference evtBusRef = dsInput.GetReference(i, "EVT_REFSTR");
-                            if (!TorlafenReference.IsNullOrEmpty(evtBusRef))
+                            AlfaReference evtBusRef = dsInput.GetReference(i, "EVT_REFSTR");
+                            if (!AlfaReference.IsNullOrEmpty(evtBusRef))
                             {
-                                dsResult.PutValue(dsResult.Count - 1, 1, new TorlafenReference(evtBusRef));
+                                dsResult.PutValue(dsResult.Count - 1, 1, new AlfaReference(evtBusRef));
                             }
                         }
                         catch(Exception e)
@@ -291,7 +291,7 @@ namespace PrideRen.VisibleResponseBot
         /// instead of querying again, and a null dsEvData gives no events. ISNEW is not filtered.
         /// Errors are logged rather than thrown.
         /// </summary>
-        public virtual bool ChechForTodaysEvents(TorlafenDataSet dsEvData = null, bool bReuseData = false)
+        public virtual bool ChechForTodaysEvents(AlfaDataSet dsEvData = null, bool bReuseData = false)
         {
             bool bEventsExist = false;
 
@@ -307,7 +307,7 @@ namespace PrideRen.VisibleResponseBot
 
             try
             {
-                TorlafenDataSet dsTodayEvents = null;
+                AlfaDataSet dsTodayEvents = null;
                 if (!bReuseData)
                 {
                     dsTodayEvents = ReadVisibleResponseEvents(out dsEvData, false);
@@ -321,13 +321,13 @@ namespace PrideRen.VisibleResponseBot
                 if (dsTodayEvents.Count > 0)
                 {
                     int iRefstrColIndex = dsTodayEvents.GetColIndex("REFSTR");
-                    TorlafenClass eventBusClass = ms.FindClassByName("TORLAFEN_EVENT_BUS");
-                    List<TorlafenReference> eventsToDelete = new List<TorlafenReference>();
+                    AlfaClass eventBusClass = ms.FindClassByName("ALFA_EVENT_BUS");
+                    List<AlfaReference> eventsToDelete = new List<AlfaReference>();
 
                     for (int i = 0; i < dsTodayEvents.Count; i++)
                     {
-                        TorlafenReference evtBusRef = (iRefstrColIndex >= 0) ? dsTodayEvents[i].GetReference(iRefstrColIndex) : dsTodayEvents[i].Reference;
-                        if (!TorlafenReference.IsNullOrEmpty(evtBusRef))
+                        AlfaReference evtBusRef = (iRefstrColIndex >= 0) ? dsTodayEvents[i].GetReference(iRefstrColIndex) : dsTodayEvents[i].Reference;
+                        if (!AlfaReference.IsNullOrEmpty(evtBusRef))
                         {
                             string eventName;
                             if (eventBusClass.Id == evtBusRef.ClassId)
@@ -342,9 +342,9 @@ namespace PrideRen.VisibleResponseBot
                             AEMF_EventTemplate template = ms.EventManager.EventTemplates.Find(t => t.Name == eventName);
                             if (template != null && !debugMode)
                             {
-                                if (webMode == TorlafenWebAppMode.Runtime || webMode == TorlafenWebAppMode.Preview)
+                                if (webMode == AlfaWebAppMode.Runtime || webMode == AlfaWebAppMode.Preview)
                                 {
-                                    if (template.Accessibility == TorlafenAccessibility.Read || template.Visibility == Visibility.Invisible)
+                                    if (template.Accessibility == AlfaAccessibility.Read || template.Visibility == Visibility.Invisible)
                                     {
                                         eventsToDelete.Add(evtBusRef);
                                         continue;
@@ -370,10 +370,10 @@ namespace PrideRen.VisibleResponseBot
                         bEventsExist = true;
                         for (int i = 0; i < dsTodayEvents.Count; i++)
                         {
-                            TorlafenDataSetRow dataSetRow = dsTodayEvents[i];
+                            AlfaDataSetRow dataSetRow = dsTodayEvents[i];
                             string evRefStr = ((iRefstrColIndex >= 0) ? dataSetRow.GetReference(iRefstrColIndex) : dataSetRow.Reference).ToString();
                             int iEventBusRefstrColIndex = dsTodayEvents.GetColIndex("EVENT_BUS_REFSTR");
-                            string evBusRefStr = TorlafenReference.Empty.ToString();
+                            string evBusRefStr = AlfaReference.Empty.ToString();
                             if(iEventBusRefstrColIndex >= 0)
                             {
                                 evBusRefStr = dataSetRow.GetReference(iEventBusRefstrColIndex).ToString();
@@ -404,16 +404,16 @@ namespace PrideRen.VisibleResponseBot
         /// Builds a one-control view for this client and links control and client both ways; the
         /// client Id and the control id both equal CtrlId.
         /// </summary>
-        public static VisibleResponseClient Create(TorlafenModelSource ms, TorlafenWebAppMode mode, bool debugMode)
+        public static VisibleResponseClient Create(AlfaModelSource ms, AlfaWebAppMode mode, bool debugMode)
         {
-            TorlafenViewDef viewDef = new TorlafenViewDef();
+            AlfaViewDef viewDef = new AlfaViewDef();
             viewDef.Name = "VisibleResponseMechanismClient";
-            TorlafenControlDef aControlDef = new TorlafenControlDef();
+            AlfaControlDef aControlDef = new AlfaControlDef();
             aControlDef.Type = "Presentation";
             aControlDef.SubType = "VisibleResponseBot";
             viewDef.Controls.Add(aControlDef);
-            TorlafenView view = new TorlafenView(ms, viewDef, "visibleResponseBotClientRuntimeView");
-            TorlafenControl control = new TorlafenControl(view, aControlDef, CtrlId);
+            AlfaView view = new AlfaView(ms, viewDef, "visibleResponseBotClientRuntimeView");
+            AlfaControl control = new AlfaControl(view, aControlDef, CtrlId);
             view.Controls.Add(control);
             VisibleResponseClient client = new VisibleResponseClient(view, control, mode, debugMode);
             control.PresentationObject = client;
@@ -423,7 +423,7 @@ namespace PrideRen.VisibleResponseBot
         /// <summary>
         /// Returns 0, meaning no polling, whenever asynchronous publication is off.
         /// </summary>
-        public static int GetPollingInterval(TorlafenModelSource ms)
+        public static int GetPollingInterval(AlfaModelSource ms)
         {
             int pollingInterval = 0;
             SolutionOptions options = SolutionOptionsManager.GetOptions(ms.Context);

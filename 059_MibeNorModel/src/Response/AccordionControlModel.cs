@@ -8,7 +8,7 @@ namespace MibeNor.Model.Response
 /// Sets controlModelType to the same string as ClientControlModelTypes.Accordion. Keep the two in
 /// step.
 /// </summary>
-public class AccordionControlModel : TorlafenControlModelBase
+public class AccordionControlModel : AlfaControlModelBase
 {
 	public AccordionControlModel() : base()
 	{
@@ -57,7 +57,7 @@ public class AccordionItemModel
 {
     public string? Caption { get; set; }
 
-	public List<TorlafenControlModelBase> Controls
+	public List<AlfaControlModelBase> Controls
 	{
 		get { return _controls; }
 	}
@@ -80,7 +80,7 @@ public class AccordionItemModel
     /// Starts empty and is shared through Controls. Subclasses may replace it; readers then see the
     /// new list.
     /// </summary>
-    protected List<TorlafenControlModelBase> _controls = [];
+    protected List<AlfaControlModelBase> _controls = [];
     #endregion
 }
 

@@ -9,7 +9,7 @@ namespace MibeNor.Model.Response
         /// </summary>
         public MastHeadTextInputAutoComplete()
         {
-            Controls = new List<TorlafenControlModelBase>();
+            Controls = new List<AlfaControlModelBase>();
             Params = new List<string>();
 
         }
@@ -26,7 +26,7 @@ namespace MibeNor.Model.Response
 
         public string CustomId { get; set; }
         public List<string> Params { get; set; }
-        public List<TorlafenControlModelBase> Controls { get; set; }
+        public List<AlfaControlModelBase> Controls { get; set; }
         public string NoDataText { get; set; }
         public string Text { get; set; }
         public string Value { get; set; }

@@ -27,7 +27,7 @@ namespace MibeNor.Model.Response
         public bool ClickAway { get; set; } = true;
         public bool StackLayout { get; set; } = true;
         public string Width { set; get; } = "25%";
-        public TorlafenViewModel ViewModel { set; get; }
+        public AlfaViewModel ViewModel { set; get; }
         public string CloseEventTypeName { set; get; }
         public string CssClass { set; get; }
         public bool HasCloseButton { set; get; }

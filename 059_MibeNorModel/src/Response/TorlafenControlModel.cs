@@ -11,9 +11,9 @@ namespace MibeNor.Model.Response
 /// Derived constructors set controlModelType. The value must match a ClientControlModelTypes string
 /// for the client to pick the control.
 /// </summary>
-public abstract class TorlafenControlModelBase : ResponseModelPart
+public abstract class AlfaControlModelBase : ResponseModelPart
 {
-	public TorlafenControlModelBase() : base() { }
+	public AlfaControlModelBase() : base() { }
 
     /// <summary>
     /// Must not be set to null: StylesStr would then throw when it enumerates the dictionary.
@@ -321,7 +321,7 @@ public class AnchorModel : AppLinkControlModelBase
 namespace MibeNor.Model.Response
 {
 
-public class AppLinkControlModelBase : TorlafenControlModelBase
+public class AppLinkControlModelBase : AlfaControlModelBase
 {
 	public AppLinkControlModelBase() : base() { }
 
@@ -341,7 +341,7 @@ public class AppLinkControlModelBase : TorlafenControlModelBase
 
 namespace MibeNor.Model.Response
 {
-	public class ButtonModel : TorlafenControlModelBase
+	public class ButtonModel : AlfaControlModelBase
 	{
 		public ButtonModel() : base()
 		{

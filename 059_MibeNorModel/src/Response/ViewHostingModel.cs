@@ -8,7 +8,7 @@ namespace MibeNor.Model.Response
         private ViewHostingLocation location;
         private string hostingElementId = string.Empty;
         private ContentAreaModel contentAreaModel;
-        private TorlafenViewModel viewModel;
+        private AlfaViewModel viewModel;
 
         /// <summary>
         /// Location must be given at construction because there is no parameterless constructor. It
@@ -37,7 +37,7 @@ namespace MibeNor.Model.Response
             get { return contentAreaModel; }
         }
 
-        public TorlafenViewModel ViewModel
+        public AlfaViewModel ViewModel
         {
             set { viewModel = value; }
             get { return viewModel; }

@@ -2,8 +2,8 @@ using QuanoLix;
 using QuanoLix.Logging;
 using QuanoLix.Logging.NLogBasedLogging;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
+using AlfaCore;
+using AlfaCore.Infrastructure;
 using PrideRen;
 using PrideRen.DesignSupport;
 using PrideRen.Helpers;
@@ -39,8 +39,8 @@ namespace QualeRex.Integrated
 
         private readonly IWidespreadChangesMonitor _widespreadChangesMonitor;
 
-        private readonly ITorlafenMSAliasProvider _aliasProvider;
-        private readonly TorlafenUrlManager _urlMan;
+        private readonly IAlfaMSAliasProvider _aliasProvider;
+        private readonly AlfaUrlManager _urlMan;
 
         private readonly IDesignProviderService _designProviderService;
         private readonly bool _traceEnabled;
@@ -58,11 +58,11 @@ namespace QualeRex.Integrated
             LocaleConfigurationModelFactory localeConfigurationModelFactory,
             UIThemeContentModelFactory themeContentModelFactory,
             IWidespreadChangesMonitor widespreadChangesMonitor,
-            ITorlafenMSAliasProvider aliasProvider,
+            IAlfaMSAliasProvider aliasProvider,
             IDesignProviderService designProviderService,
             IBriritorLoggerFactory loggerFactory,
 
-            TorlafenUrlManager urlMan
+            AlfaUrlManager urlMan
             )
         {
             _sessionCache = sessionCache;
@@ -102,7 +102,7 @@ namespace QualeRex.Integrated
         {
             try
             {
-                TorlafenModelSource? s = (await _sharedModelSourceAccessor.GetSharedModelSourceAsync(false))?.ModelSource;
+                AlfaModelSource? s = (await _sharedModelSourceAccessor.GetSharedModelSourceAsync(false))?.ModelSource;
                 s?.SetMMCulture(s.MMCulture);
             }
             catch (Exception)
@@ -118,7 +118,7 @@ namespace QualeRex.Integrated
         async Task<BaseResponseModel> IPresentationSessionManager.HandleEventAsync(BrowserRequestEvent anEvent)
         {
             using var _ = CreateLoggerScope(anEvent);
-            TorlafenModelSource m = (await _sharedModelSourceAccessor.GetSharedModelSourceAsync(false)).ModelSource;
+            AlfaModelSource m = (await _sharedModelSourceAccessor.GetSharedModelSourceAsync(false)).ModelSource;
             m.SetMMCulture(m.MMCulture);
             PresentationEventType eventType = anEvent.GetPresentationEventType();
             bool skipPostProcessing = false;
@@ -164,7 +164,7 @@ namespace QualeRex.Integrated
                             // acquired.
                             IUserSessionStateAccessor? usAccessor = await _sessionCache.GetUserSessionAsync(anEvent.SessionId);
                             if (usAccessor == null)
-                                throw new TorlafenException(TorlafenError.Code90000010_Session_expired);
+                                throw new AlfaException(AlfaError.Code90000010_Session_expired);
 
                             await _sessionCache.ValidateUserSessionAsync(usAccessor, anEvent.BrowserSpecificID);
 
@@ -183,7 +183,7 @@ namespace QualeRex.Integrated
                             // enforcement is enabled; it resets the session state before acquiring
                             // it rather than queueing behind the running request.
                             var isForcedNavigation = PresentationEventType.GO_TO_PAGE == eventType && _briritorRuntimeOptions.Value.EnableNavigationEnforcement;
-                            var responseModelFactory = () => new BaseResponseModel(anEvent.SessionId ?? string.Empty, _presentationServiceOptions!.Value.sessionTimeout!.Value, PresentationResponseTypes.TORLAFEN_AJAX_RESPONSE);
+                            var responseModelFactory = () => new BaseResponseModel(anEvent.SessionId ?? string.Empty, _presentationServiceOptions!.Value.sessionTimeout!.Value, PresentationResponseTypes.ALFA_AJAX_RESPONSE);
                             var isAsyncWebPollingEvent = eventType == PresentationEventType.WEB_ASYNC_POLL;
                             try
                             {
@@ -390,7 +390,7 @@ namespace QualeRex.Integrated
             {
                 _logger.Log(_traceLogLevel, "CreateContentAsync executing");
             }
-            TorlafenModelSource m;
+            AlfaModelSource m;
             IUserSessionStateAccessor? userSessionAccessor;
             bool requestCanceled = false;
             {
@@ -416,8 +416,8 @@ namespace QualeRex.Integrated
                         (userSessionAccessor, BrowserRequestEvent ev) =
                             await _loginLogoutProcessor.TryGetSessionStateFromEvent(anEvent);
 
-                        TorlafenMSAlias? j_TorlafenMSAlias = await _aliasProvider.GetAliasAsync();
-                        AppBookMark? extBookmark = BookmarksHelper.TryCreatingExternalBookmarkFromUrlQuery(ev.QueryString, j_TorlafenMSAlias);
+                        AlfaMSAlias? j_AlfaMSAlias = await _aliasProvider.GetAliasAsync();
+                        AppBookMark? extBookmark = BookmarksHelper.TryCreatingExternalBookmarkFromUrlQuery(ev.QueryString, j_AlfaMSAlias);
 
                         // A bookmark grants external access only when no session exists yet; with
                         // a session present, the bookmark is replayed as a
@@ -602,7 +602,7 @@ namespace QualeRex.Integrated
             BaseResponseModel result = new BaseResponseModel(
                     anEvent.SessionId ?? string.Empty,
                     _presentationServiceOptions.Value.sessionTimeout.Value,
-                    PresentationResponseTypes.TORLAFEN_AJAX_RESPONSE);
+                    PresentationResponseTypes.ALFA_AJAX_RESPONSE);
             result.Parts.Add(CancelRequestResponseModel.Default);
             return result;
         }
@@ -618,7 +618,7 @@ namespace QualeRex.Integrated
         {
             return _logger.BeginScope(new KeyValuePair<string, object?>[]
             {
-                new(NLogLoggerHelper.LoggerTorlafenTraceIdPropName, anEvent.TraceIdentifier),
+                new(NLogLoggerHelper.LoggerAlfaTraceIdPropName, anEvent.TraceIdentifier),
             });
         }
 
@@ -630,7 +630,7 @@ namespace QualeRex.Integrated
             BaseResponseModel responseModel = new BaseResponseModel(
                anEvent.SessionId ?? string.Empty,
                _presentationServiceOptions.Value.sessionTimeout.Value,
-               PresentationResponseTypes.TORLAFEN_AJAX_RESPONSE);
+               PresentationResponseTypes.ALFA_AJAX_RESPONSE);
             responseModel.Parts.Add(WallpaperResponseModelFactory.Create());
             // Task.FromResult only satisfies the async signature; the response is already complete
             // at this point.
@@ -669,7 +669,7 @@ namespace QualeRex.Integrated
             var bm = new BaseResponseModel(
                     anEvent.SubSession,
                     _presentationServiceOptions.Value.sessionTimeout.Value,
-                    PresentationResponseTypes.TORLAFEN_AJAX_RESPONSE)
+                    PresentationResponseTypes.ALFA_AJAX_RESPONSE)
             {
                 ServerViewSkinVersion = aSkinViewVersion ?? string.Empty
             };
@@ -719,8 +719,8 @@ namespace QualeRex.Integrated
             try
             {
                 var pm = newUserSession.PresentationManager;
-                var j_TorlafenMSAlias = await _aliasProvider.GetAliasAsync();
-                var externalBm = BookmarksHelper.TryCreatingExternalBookmarkFromUrl(returnUrl, alias: j_TorlafenMSAlias);
+                var j_AlfaMSAlias = await _aliasProvider.GetAliasAsync();
+                var externalBm = BookmarksHelper.TryCreatingExternalBookmarkFromUrl(returnUrl, alias: j_AlfaMSAlias);
                 var pe = externalBm == null ? pm.CreatePresentationEventFromUrl(returnUrl) : pm.CreatePresentationEventFromExternalAccessBookmark(externalBm);
 
                 // A pending password change overrides whatever page the return URL asked for.
@@ -867,7 +867,7 @@ namespace QualeRex.Integrated
         }
 
         private async Task<BaseResponseModel> HandlePresentationEventAsync(
-            TorlafenPresentationManager aPm,
+            AlfaPresentationManager aPm,
             PresentationEvent anEvent,
             IUserSessionState session)
         {
@@ -875,7 +875,7 @@ namespace QualeRex.Integrated
             var isAsyncPollingEvent = anEvent.Type == PresentationEventType.WEB_ASYNC_POLL;
             var responseModelFactory = () => new BaseResponseModel(anEvent.SubSession,
                     _presentationServiceOptions!.Value.sessionTimeout!.Value,
-                    PresentationResponseTypes.TORLAFEN_AJAX_RESPONSE);
+                    PresentationResponseTypes.ALFA_AJAX_RESPONSE);
             try
             {
                 // A login response is replaced by the default navigation event, while the
@@ -958,7 +958,7 @@ namespace QualeRex.Integrated
             var bm = new BaseResponseModel(
                 anEvent.SubSession,
                 _presentationServiceOptions!.Value.sessionTimeout!.Value,
-                PresentationResponseTypes.TORLAFEN_AJAX_RESPONSE);
+                PresentationResponseTypes.ALFA_AJAX_RESPONSE);
 
             bm.Parts.Add(factory.Create(_new.ToEnumerable(), PresentationEventType.EXCEPTION_HANDLED_LOG, null, true));
 

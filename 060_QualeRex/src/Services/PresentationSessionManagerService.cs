@@ -7,7 +7,7 @@ using QuanoLix.Cryptography;
 using QuanoLix.Logging;
 using QuanoLix.Logging.NLogBasedLogging;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor;
 using MibeNor.Factories;

@@ -5,7 +5,7 @@ using System.Reflection;
 using QuanoLix.Cryptography;
 using QuanoLix.Logging.NLogBasedLogging;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor;
 using MibeNor.Factories;

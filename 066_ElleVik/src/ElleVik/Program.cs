@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using IxleLix.Utils;
 using ElleVik.Configuration;
 using Newtonsoft.Json;
@@ -46,7 +46,7 @@ namespace ElleVik
             string webSite = "";
             string webServerScheme = "https";
 
-            TorlafenNameValueCollection argumentCollection = GetArgumentCollection(args);
+            AlfaNameValueCollection argumentCollection = GetArgumentCollection(args);
             // The argument list is encrypted and printed for later use with -encodedparams. No
             // check is run.
             if (argumentCollection.ContainsKey("encodeparams"))
@@ -255,9 +255,9 @@ namespace ElleVik
                                         LogMessage("Check with config file " + configFile + " - misconfigured briritor web definition", EventLogEntryType.Error, ErrorCodes.WebDefinitionMisconfigured);
                                     }
 
-                                    if (checkConfig.TorlafenServer != null && checkConfig.TorlafenServer.IsValid())
+                                    if (checkConfig.AlfaServer != null && checkConfig.AlfaServer.IsValid())
                                     {
-                                        retCode = CheckTorlafenServer(checkConfig.TorlafenServer.Host, checkConfig.TorlafenServer.GetPort(), checkConfig.TorlafenServer.ServicePath);
+                                        retCode = CheckAlfaServer(checkConfig.AlfaServer.Host, checkConfig.AlfaServer.GetPort(), checkConfig.AlfaServer.ServicePath);
                                     }
                                     else
                                     {
@@ -272,7 +272,7 @@ namespace ElleVik
                                         if (!string.IsNullOrEmpty(checkConfig.Database.AliasName) &&
                                             !string.IsNullOrWhiteSpace(checkConfig.Database.AliasName))
                                         {
-                                            TorlafenMSAliasManager aliasManager = new TorlafenMSAliasManager();
+                                            AlfaMSAliasManager aliasManager = new AlfaMSAliasManager();
                                             // Loads the alias definitions before the lookup. An
                                             // unknown name becomes a definition error, not a
                                             // connection error.
@@ -285,14 +285,14 @@ namespace ElleVik
                                             }
                                             else
                                             {
-                                                var torlafenDB = TorlafenDatabase.CreateDatabaseObject(foundAlias, "");
-                                                var torlafenConnectionString = torlafenDB.GetConnectionString(foundAlias);
+                                                var alfaDB = AlfaDatabase.CreateDatabaseObject(foundAlias, "");
+                                                var alfaConnectionString = alfaDB.GetConnectionString(foundAlias);
 
-                                                if (!string.IsNullOrEmpty(torlafenConnectionString) && !string.IsNullOrWhiteSpace(torlafenConnectionString))
+                                                if (!string.IsNullOrEmpty(alfaConnectionString) && !string.IsNullOrWhiteSpace(alfaConnectionString))
                                                 {
                                                     try
                                                     {
-                                                        torlafenDB.OpenConnection(torlafenConnectionString);
+                                                        alfaDB.OpenConnection(alfaConnectionString);
                                                         LogMessage("CheckDatabase - connection to database from alias - Ok",
                                                             EventLogEntryType.Information, ErrorCodes.Success);
                                                         retCode = (int)ErrorCodes.Success;
@@ -306,7 +306,7 @@ namespace ElleVik
                                                     finally
                                                     {
                                                         // Runs whether the open succeeded or failed.
-                                                        torlafenDB.CloseConnection();
+                                                        alfaDB.CloseConnection();
                                                     }
                                                 }
                                                 else
@@ -374,7 +374,7 @@ namespace ElleVik
             // options are ignored.
             if (!string.IsNullOrWhiteSpace(briritorServerHost) && !string.IsNullOrWhiteSpace(briritorServer) && briritorServerPort != -1)
             {
-                retCode = CheckTorlafenServer(briritorServerHost, briritorServerPort, briritorServer);
+                retCode = CheckAlfaServer(briritorServerHost, briritorServerPort, briritorServer);
             }
             else if (!string.IsNullOrWhiteSpace(webServerHost))
             {
@@ -433,7 +433,7 @@ namespace ElleVik
             }
             aDecodedParameters = aDecodedParameters.TrimEnd();
 
-            string aEncodedParameters = TorlafenSymmetricCryptographyManager.EncryptDataToString(aDecodedParameters);
+            string aEncodedParameters = AlfaSymmetricCryptographyManager.EncryptDataToString(aDecodedParameters);
 
             return aEncodedParameters;
         }
@@ -443,7 +443,7 @@ namespace ElleVik
         /// </summary>
         static string[] DecodeValues(string paramValue)
         {
-            string aDecodedParameters = TorlafenSymmetricCryptographyManager.DecryptDataFromString(paramValue);
+            string aDecodedParameters = AlfaSymmetricCryptographyManager.DecryptDataFromString(paramValue);
             var aParams = aDecodedParameters.Split(' ');
 
             return aParams;
@@ -458,52 +458,52 @@ namespace ElleVik
         /// Stops at the first failed TCP port test. Otherwise it connects, pings and tests the
         /// database, and a database failure code overrides a ping failure code.
         /// </summary>
-        private static int CheckTorlafenServer(string briritorServerHost, int briritorServerPort, string briritorServer)
+        private static int CheckAlfaServer(string briritorServerHost, int briritorServerPort, string briritorServer)
         {
             int retCode = (int)ErrorCodes.Success;
 
             if (!DnsUtils.CheckPort(briritorServerHost, briritorServerPort))
             {
-                LogMessage(string.Format("CheckTorlafenServer: Host: {0} Port: {1} - briritor server port not opened", briritorServerHost, briritorServerPort),
+                LogMessage(string.Format("CheckAlfaServer: Host: {0} Port: {1} - briritor server port not opened", briritorServerHost, briritorServerPort),
                     EventLogEntryType.Error, ErrorCodes.ServerPortNotOpened);
                 retCode = (int)ErrorCodes.ServerPortNotOpened;
                 return retCode;
             }
 
 
-            var torlafenServerMonitor = new CheckServerPort(briritorServerHost, briritorServerPort, briritorServer);
-            if (torlafenServerMonitor.TryConnect())
+            var alfaServerMonitor = new CheckServerPort(briritorServerHost, briritorServerPort, briritorServer);
+            if (alfaServerMonitor.TryConnect())
             {
-                if (!torlafenServerMonitor.Ping())
+                if (!alfaServerMonitor.Ping())
                 {
-                    LogMessage(string.Format("CheckTorlafenServer: Host: {0} Port: {1} - connection to briritor server not possible", briritorServerHost, briritorServerPort),
+                    LogMessage(string.Format("CheckAlfaServer: Host: {0} Port: {1} - connection to briritor server not possible", briritorServerHost, briritorServerPort),
                         EventLogEntryType.Error, ErrorCodes.ServerConnectionNotPossible);
                     retCode = (int)ErrorCodes.ServerConnectionNotPossible;
                 }
                 else
                 {
                     // Successful steps are logged with Error entry type but event id 0.
-                    LogMessage(string.Format("CheckTorlafenServer: Host: {0} Port: {1} - connection to briritor server Ok", briritorServerHost, briritorServerPort),
+                    LogMessage(string.Format("CheckAlfaServer: Host: {0} Port: {1} - connection to briritor server Ok", briritorServerHost, briritorServerPort),
                         EventLogEntryType.Error, ErrorCodes.Success);
                 }
 
-                if (!torlafenServerMonitor.CheckIsDbOk())
+                if (!alfaServerMonitor.CheckIsDbOk())
                 {
-                    LogMessage(string.Format("CheckTorlafenServer: Host: {0} Port: {1} - database not accessible", briritorServerHost, briritorServerPort),
+                    LogMessage(string.Format("CheckAlfaServer: Host: {0} Port: {1} - database not accessible", briritorServerHost, briritorServerPort),
                         EventLogEntryType.Error, ErrorCodes.ServerConnectionToDatabaseNotPossible);
                     retCode = (int)ErrorCodes.ServerConnectionToDatabaseNotPossible;
                 }
                 else
                 {
-                    LogMessage(string.Format("CheckTorlafenServer: Host: {0} Port: {1} - database connection Ok", briritorServerHost, briritorServerPort),
+                    LogMessage(string.Format("CheckAlfaServer: Host: {0} Port: {1} - database connection Ok", briritorServerHost, briritorServerPort),
                         EventLogEntryType.Error, ErrorCodes.Success);
                 }
 
-                torlafenServerMonitor.TryDisconnect();
+                alfaServerMonitor.TryDisconnect();
             }
             else
             {
-                LogMessage(string.Format("CheckTorlafenServer: Host: {0} Port: {1} - connection to briritor server port not possible", briritorServerHost, briritorServerPort),
+                LogMessage(string.Format("CheckAlfaServer: Host: {0} Port: {1} - connection to briritor server port not possible", briritorServerHost, briritorServerPort),
                     EventLogEntryType.Error, ErrorCodes.ServerConnectionNotPossible);
                 retCode = (int)ErrorCodes.ServerConnectionNotPossible;
 
@@ -511,7 +511,7 @@ namespace ElleVik
 
             if ((int)ErrorCodes.Success == retCode)
             {
-                LogMessage(string.Format("CheckTorlafenServer: Host: {0} Port: {1} - success", briritorServerHost, briritorServerPort),
+                LogMessage(string.Format("CheckAlfaServer: Host: {0} Port: {1} - success", briritorServerHost, briritorServerPort),
                     EventLogEntryType.Information, ErrorCodes.Success);
                 retCode = (int)ErrorCodes.Success;
             }
@@ -556,7 +556,7 @@ namespace ElleVik
             Console.WriteLine("{0} -webserverscheme http[s] -webserverhost hostname -webserverport port -webserverpath path", exeName);
             Console.WriteLine();
             Console.WriteLine("Example");
-            Console.WriteLine("{0} -webserverscheme http[s] -webserverhost localhost [-webserverport 443] [-webserverpath TorlafenWebApplication]", exeName);
+            Console.WriteLine("{0} -webserverscheme http[s] -webserverhost localhost [-webserverport 443] [-webserverpath AlfaWebApplication]", exeName);
             Console.WriteLine();
             Console.WriteLine("or");
             Console.WriteLine();
@@ -584,9 +584,9 @@ namespace ElleVik
         /// followed by another dash-prefixed token, or by nothing, gets "". For example, "-A x -b"
         /// becomes a=x, b="".
         /// </summary>
-        protected TorlafenNameValueCollection GetArgumentCollection(string[] args)
+        protected AlfaNameValueCollection GetArgumentCollection(string[] args)
         {
-            TorlafenNameValueCollection dict = new TorlafenNameValueCollection(args.Length);
+            AlfaNameValueCollection dict = new AlfaNameValueCollection(args.Length);
             int i = 0;
             char trimmer = '-';
 

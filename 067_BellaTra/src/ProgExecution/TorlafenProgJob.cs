@@ -2,21 +2,21 @@ namespace BellaTra.ProgExecution
 {
     using System;
     using QuanoLix;
-    using TorlafenCore;
+    using AlfaCore;
     /// <summary>
     /// A stored job names an assembly, a class and a method to run, plus a parameter string for
     /// that method.
     /// </summary>
-    public class TorlafenProgJob
+    public class AlfaProgJob
     {
-        private TorlafenReference reference = new TorlafenReference();
+        private AlfaReference reference = new AlfaReference();
         string           name       = "";
         string           asmName    = "";
         string           className  = "";
         string           methodName = "";
         string           parameters = "";
 
-        public TorlafenProgJob()
+        public AlfaProgJob()
         {
         }
 
@@ -46,12 +46,12 @@ namespace BellaTra.ProgExecution
             set { parameters = value; }
         }
 
-        public static string TorlafenClass
+        public static string AlfaClass
         {
-            get { return "TORLAFEN_PROG_JOB"; }
+            get { return "ALFA_PROG_JOB"; }
         }
 
-        public TorlafenReference Reference
+        public AlfaReference Reference
         {
             get { return reference; }
             set { reference = value; }
@@ -64,10 +64,10 @@ namespace BellaTra.ProgExecution
         /// </summary>
         public override bool Equals(object anObj)
         {
-            if (anObj is TorlafenProgJob)
-                return reference.Equals(((TorlafenProgJob)anObj).Reference);
-            else if (anObj is TorlafenReference)
-                return reference.Equals((TorlafenReference)anObj);
+            if (anObj is AlfaProgJob)
+                return reference.Equals(((AlfaProgJob)anObj).Reference);
+            else if (anObj is AlfaReference)
+                return reference.Equals((AlfaReference)anObj);
             else if (anObj is string)
                 return name == (string)anObj;
 
@@ -86,11 +86,11 @@ namespace BellaTra.ProgExecution
             return base.GetHashCode();
         }
 
-        public void ReadFromDB(TorlafenInstance anInst)
+        public void ReadFromDB(AlfaInstance anInst)
         {
         }
 
-        public void SaveIntoDB(TorlafenInstance anInst)
+        public void SaveIntoDB(AlfaInstance anInst)
         {
         }
     }
@@ -98,26 +98,26 @@ namespace BellaTra.ProgExecution
     /// <summary>
     /// МАССИВ ЗАДАНИЙ
     /// </summary>
-    public class TorlafenProgJobArray : TorlafenObjectArray
+    public class AlfaProgJobArray : AlfaObjectArray
     {
-        public TorlafenProgJobArray()
+        public AlfaProgJobArray()
         {
         }
 
-        public new TorlafenProgJob this[int index]
+        public new AlfaProgJob this[int index]
         {
-            get { return (TorlafenProgJob)base[index]; }
+            get { return (AlfaProgJob)base[index]; }
             set { base[index] = value; }
         }
 
         /// <summary>
         /// Linear search by reference. Returns null when nothing matches.
         /// </summary>
-        public TorlafenProgJob Find(TorlafenReference aRef)
+        public AlfaProgJob Find(AlfaReference aRef)
         {
             for (int i = 0; i < Count; i++)
             {
-                TorlafenProgJob item = this[i];
+                AlfaProgJob item = this[i];
                 if (item.Reference.Equals(aRef))
                     return item;
             }
@@ -127,11 +127,11 @@ namespace BellaTra.ProgExecution
         /// <summary>
         /// Linear search by exact name. Returns null when nothing matches.
         /// </summary>
-        public TorlafenProgJob Find(string aName)
+        public AlfaProgJob Find(string aName)
         {
             for (int i = 0; i < Count; i++)
             {
-                TorlafenProgJob item = this[i];
+                AlfaProgJob item = this[i];
                 if (item.Name == aName)
                     return item;
             }
@@ -141,9 +141,9 @@ namespace BellaTra.ProgExecution
         /// <summary>
         /// Keeps the same order as the list. Empty references are included as they are.
         /// </summary>
-        public TorlafenRefArray GetReferences()
+        public AlfaRefArray GetReferences()
         {
-            TorlafenRefArray array = new TorlafenRefArray();
+            AlfaRefArray array = new AlfaRefArray();
             for (int i = 0; i < Count; i++)
                 array.Add(this[i].Reference);
             return array;
@@ -153,21 +153,21 @@ namespace BellaTra.ProgExecution
     /// <summary>
     /// МАССИВ ПАКЕТОВ ЗАДАНИЙ
     /// </summary>
-    public class TorlafenProgBatchArray : TorlafenObjectArray
+    public class AlfaProgBatchArray : AlfaObjectArray
     {
-        public TorlafenProgBatchArray()
+        public AlfaProgBatchArray()
         {
         }
 
-        public new TorlafenProgBatch this[int index]
+        public new AlfaProgBatch this[int index]
         {
-            get { return (TorlafenProgBatch)base[index]; }
+            get { return (AlfaProgBatch)base[index]; }
             set { base[index] = value; }
         }
 
-        public TorlafenRefArray GetReferences()
+        public AlfaRefArray GetReferences()
         {
-            TorlafenRefArray array = new TorlafenRefArray();
+            AlfaRefArray array = new AlfaRefArray();
             for (int i = 0; i < Count; i++)
                 array.Add(this[i].Reference);
             return array;
@@ -177,19 +177,19 @@ namespace BellaTra.ProgExecution
     /// <summary>
     /// ПАКЕТ ЗАДАНИЙ.
     /// </summary>
-    public class TorlafenProgBatch : System.IComparable
+    public class AlfaProgBatch : System.IComparable
     {
-        TorlafenReference reference = new TorlafenReference();
+        AlfaReference reference = new AlfaReference();
         string        name      = "";
         string        comment   = "";
 
-        TorlafenProgJobArray jobs = new TorlafenProgJobArray();
+        AlfaProgJobArray jobs = new AlfaProgJobArray();
         
-        public TorlafenProgBatch()
+        public AlfaProgBatch()
         {
         }
 
-        public TorlafenReference Reference
+        public AlfaReference Reference
         {
             get { return reference; }
             set { reference = value; }
@@ -204,13 +204,13 @@ namespace BellaTra.ProgExecution
             get { return comment; }
             set { comment = value; }
         }
-        public TorlafenProgJobArray Jobs
+        public AlfaProgJobArray Jobs
         {
             get { return jobs; }
         }
-        public static string TorlafenClass
+        public static string AlfaClass
         {
-            get { return "TORLAFEN_PROG_BATCH"; }
+            get { return "ALFA_PROG_BATCH"; }
         }
 
         /// <summary>
@@ -222,11 +222,11 @@ namespace BellaTra.ProgExecution
             if (obj is string)
                 return this.name == (string)obj;
 
-            else if (obj is TorlafenReference)
-                return reference.Equals((TorlafenReference)obj);
+            else if (obj is AlfaReference)
+                return reference.Equals((AlfaReference)obj);
 
-            else if (obj is TorlafenProgBatch)
-                return name.Equals(((TorlafenProgBatch)obj).Name);
+            else if (obj is AlfaProgBatch)
+                return name.Equals(((AlfaProgBatch)obj).Name);
 
             return (object)this == obj;
         }
@@ -244,12 +244,12 @@ namespace BellaTra.ProgExecution
             if (obj is string)
                 return name.CompareTo((string)obj);
 
-            else if (obj is TorlafenReference)
-                return reference.CompareTo((TorlafenReference)obj);
+            else if (obj is AlfaReference)
+                return reference.CompareTo((AlfaReference)obj);
 
-            else if (obj is TorlafenProgBatch)
+            else if (obj is AlfaProgBatch)
             {
-                TorlafenProgBatch progBatch = (TorlafenProgBatch)obj;
+                AlfaProgBatch progBatch = (AlfaProgBatch)obj;
                 return name.CompareTo(progBatch.Name);
             }
             return -1;
@@ -259,12 +259,12 @@ namespace BellaTra.ProgExecution
         /// Job links resolve only through jobs already loaded in the manager. References to jobs
         /// that are not loaded are dropped.
         /// </summary>
-        internal void ReadFromDB(TorlafenInstance anInst, TorlafenProgManager aManager)
+        internal void ReadFromDB(AlfaInstance anInst, AlfaProgManager aManager)
         {
-            reference = new TorlafenReference(anInst.Reference);
-            TorlafenStrValue    strValue   = null;
-            TorlafenTextValue   textValue  = null;
-            TorlafenRefCValue   refCValue  = null;
+            reference = new AlfaReference(anInst.Reference);
+            AlfaStrValue    strValue   = null;
+            AlfaTextValue   textValue  = null;
+            AlfaRefCValue   refCValue  = null;
 
             strValue  = anInst.GetStrValue("NAME");
             if (strValue != null && strValue.Defined())
@@ -278,25 +278,25 @@ namespace BellaTra.ProgExecution
             refCValue = anInst.GetRefCValue("ITEMS");
             if (refCValue != null && refCValue.Defined())
             {
-                TorlafenRefArray itemRefs = refCValue.Datum;
+                AlfaRefArray itemRefs = refCValue.Datum;
                 for (int i = 0; i < itemRefs.Count; i++)
                 {
-                    TorlafenProgJob prog = aManager.Jobs.Find(itemRefs[i]);
+                    AlfaProgJob prog = aManager.Jobs.Find(itemRefs[i]);
                     if (prog != null)
                         jobs.Add(prog);
                 }
             }
         }
 
-        internal void SaveIntoDB(TorlafenInstance anInst)
+        internal void SaveIntoDB(AlfaInstance anInst)
         {
-            reference = new TorlafenReference(anInst.Reference);
+            reference = new AlfaReference(anInst.Reference);
 
-            anInst.PutValue("NAME", new TorlafenStrValue(name));
-            anInst.PutValue("COMMENT", new TorlafenTextValue(comment));
+            anInst.PutValue("NAME", new AlfaStrValue(name));
+            anInst.PutValue("COMMENT", new AlfaTextValue(comment));
             // ITEMS is cleared rather than written empty when the batch has no jobs.
             if (jobs.Count > 0)
-                anInst.PutValue("ITEMS", new TorlafenRefCValue(jobs.GetReferences()));
+                anInst.PutValue("ITEMS", new AlfaRefCValue(jobs.GetReferences()));
             else
                 anInst.ClearValue("ITEMS", false);
         }

@@ -1,8 +1,8 @@
 namespace BellaTra.ProgExecution
 {
     using QuanoLix;
-    using TorlafenCore;
-    using TorlafenRest;
+    using AlfaCore;
+    using AlfaRest;
     using System;
     using System.Reflection;
 
@@ -10,28 +10,28 @@ namespace BellaTra.ProgExecution
     /// Holds the model source plus the in-memory lists of jobs and batches, and mirrors every
     /// create, update, delete and link into the model inside an in-memory transaction.
     /// </summary>
-    public class TorlafenProgManager
+    public class AlfaProgManager
     {
-        private TorlafenModelSource ms;
-        private TorlafenProgJobArray jobs = new TorlafenProgJobArray();
-        private TorlafenProgBatchArray batches = new TorlafenProgBatchArray();
+        private AlfaModelSource ms;
+        private AlfaProgJobArray jobs = new AlfaProgJobArray();
+        private AlfaProgBatchArray batches = new AlfaProgBatchArray();
 
-        public TorlafenProgManager(TorlafenModelSource aModelSource)
+        public AlfaProgManager(AlfaModelSource aModelSource)
         {
             this.ms = aModelSource;
         }
 
-        public TorlafenModelSource ModelSource
+        public AlfaModelSource ModelSource
         {
             get { return ms; }
         }
 
-        public TorlafenProgJobArray Jobs
+        public AlfaProgJobArray Jobs
         {
             get { return jobs; }
         }
 
-        public TorlafenProgBatchArray Batches
+        public AlfaProgBatchArray Batches
         {
             get { return batches; }
         }
@@ -44,28 +44,28 @@ namespace BellaTra.ProgExecution
         {
             Clear();
 
-            TorlafenInstArray progJobs = new TorlafenInstArray(100);
+            AlfaInstArray progJobs = new AlfaInstArray(100);
 
-            TorlafenClass cls = this.ms.FindClassByName(TorlafenProgJob.TorlafenClass);
+            AlfaClass cls = this.ms.FindClassByName(AlfaProgJob.AlfaClass);
             if (cls == null)
-                throw new Exception(Tr.Translate("The class has not been found: ") + TorlafenProgJob.TorlafenClass);
+                throw new Exception(Tr.Translate("The class has not been found: ") + AlfaProgJob.AlfaClass);
 
-            TorlafenSql sql = new TorlafenSql(cls.Name, "", "");
-            TorlafenDataSet dataSet = this.ms.GetDataSet(sql.GetQuery());
+            AlfaSql sql = new AlfaSql(cls.Name, "", "");
+            AlfaDataSet dataSet = this.ms.GetDataSet(sql.GetQuery());
             if ((dataSet == null) || (dataSet.Count == 0))
                 return;
 
             // Instances are loaded in one call for all row references. Rows whose instance comes
             // back null are skipped.
-            TorlafenInstRefArray refs = new TorlafenInstRefArray(dataSet.GetRowsReferences());
+            AlfaInstRefArray refs = new AlfaInstRefArray(dataSet.GetRowsReferences());
 
             this.ms.GetActualInstances(refs, false);
             for (int i = 0; i < refs.Count; i++)
             {
-                TorlafenInstance inst = refs[i].Instance;
+                AlfaInstance inst = refs[i].Instance;
                 if (inst != null)
                 {
-                    TorlafenProgJob job = new TorlafenProgJob();
+                    AlfaProgJob job = new AlfaProgJob();
                     job.ReadFromDB(inst);
 
                     this.jobs.Add(job);
@@ -87,7 +87,7 @@ namespace BellaTra.ProgExecution
         /// <summary>
         /// ОБРАБОТКА С ПОМОЩЬЮ ОТДЕЛЬНОГО ПОТОКА
         /// </summary>
-        public void ExecuteJob(TorlafenProgJob aProgJob)
+        public void ExecuteJob(AlfaProgJob aProgJob)
         {
             ErrorState err = new ErrorState();
             // Параметры запуска
@@ -95,7 +95,7 @@ namespace BellaTra.ProgExecution
 
             // The job's parameters and an ErrorState are passed as the method's arguments. Because
             // the call returns without waiting for the thread, no error reaches the caller here.
-            TorlafenProcessWorker moScanThread = new TorlafenProcessWorker(aProgJob.AssemblyName, aProgJob.ClassName, aProgJob.MethodName, parms);
+            AlfaProcessWorker moScanThread = new AlfaProcessWorker(aProgJob.AssemblyName, aProgJob.ClassName, aProgJob.MethodName, parms);
             moScanThread.StartInTheard();
         }
 
@@ -103,7 +103,7 @@ namespace BellaTra.ProgExecution
         /// Does nothing for a job that already has a reference. Any error, including one from
         /// ending the transaction, is rethrown only after the transaction has been closed.
         /// </summary>
-        public void CreateJob(TorlafenProgJob aJob)
+        public void CreateJob(AlfaProgJob aJob)
         {
             if (!aJob.Reference.IsEmpty)
                 return;
@@ -112,13 +112,13 @@ namespace BellaTra.ProgExecution
             this.ms.StartInMemoryTransaction(true);
             try
             {
-                TorlafenClass cls = this.ms.FindClassByName(TorlafenProgJob.TorlafenClass);
+                AlfaClass cls = this.ms.FindClassByName(AlfaProgJob.AlfaClass);
                 if (cls == null)
-                    throw new Exception(Tr.Translate("The class has not been found: ") + TorlafenProgJob.TorlafenClass);
+                    throw new Exception(Tr.Translate("The class has not been found: ") + AlfaProgJob.AlfaClass);
 
-                TorlafenInstance inst = this.ms.CreateInstance(cls);
+                AlfaInstance inst = this.ms.CreateInstance(cls);
                 if (inst == null)
-                    throw new Exception(Tr.Translate("Cannot create the instance of the class: ") + TorlafenProgJob.TorlafenClass);
+                    throw new Exception(Tr.Translate("Cannot create the instance of the class: ") + AlfaProgJob.AlfaClass);
 
                 // Makes the name unique by appending a counter. For example, "Job" becomes "Job1"
                 // and then "Job2" while those names are taken.
@@ -158,7 +158,7 @@ namespace BellaTra.ProgExecution
         /// <summary>
         /// A job with no reference has never been stored, so it is created instead.
         /// </summary>
-        public void UpdateJob(TorlafenProgJob aJob)
+        public void UpdateJob(AlfaProgJob aJob)
         {
             if (aJob.Reference.IsEmpty)
             {
@@ -169,8 +169,8 @@ namespace BellaTra.ProgExecution
             this.ms.StartInMemoryTransaction(true);
             try
             {
-                TorlafenInstanceAccessor accessor = new TorlafenInstanceAccessor(this.ms);
-                TorlafenInstance inst = accessor.GetInstanceForEdit(aJob.Reference, true);
+                AlfaInstanceAccessor accessor = new AlfaInstanceAccessor(this.ms);
+                AlfaInstance inst = accessor.GetInstanceForEdit(aJob.Reference, true);
                 if (inst == null) throw new Exception(Tr.Translate("Cannot write the instance: ") + accessor.Error);
 
                 aJob.SaveIntoDB(inst);
@@ -198,7 +198,7 @@ namespace BellaTra.ProgExecution
         /// <summary>
         /// The object is removed from the in-memory lists only after the deletion commits.
         /// </summary>
-        public void DeleteJob(TorlafenProgJob aJob)
+        public void DeleteJob(AlfaProgJob aJob)
         {
             this.ms.StartInMemoryTransaction(true);
             Exception exc = null;
@@ -230,7 +230,7 @@ namespace BellaTra.ProgExecution
             // detach fails, the batches after it keep the job.
             for (int i = 0; i < batches.Count; i++)
             {
-                TorlafenProgBatch batch = batches[i];
+                AlfaProgBatch batch = batches[i];
                 if (batch.Jobs.ContainsObject(aJob))
                     DetachJob(aJob, batch);
             }
@@ -240,7 +240,7 @@ namespace BellaTra.ProgExecution
         /// The name is made unique before the transaction starts, so the later duplicate check
         /// inside the transaction cannot fire for this name.
         /// </summary>
-        public void CreateBatch(TorlafenProgBatch aBatch)
+        public void CreateBatch(AlfaProgBatch aBatch)
         {
             if (!aBatch.Reference.IsEmpty)
                 return;      // Уже.
@@ -255,13 +255,13 @@ namespace BellaTra.ProgExecution
             Exception exc = null;
             try
             {
-                TorlafenClass cls = this.ms.FindClassByName(TorlafenProgBatch.TorlafenClass);
+                AlfaClass cls = this.ms.FindClassByName(AlfaProgBatch.AlfaClass);
                 if (cls == null)
-                    throw new Exception(Tr.Translate("The class has not been found: ") + TorlafenProgBatch.TorlafenClass);
+                    throw new Exception(Tr.Translate("The class has not been found: ") + AlfaProgBatch.AlfaClass);
 
-                TorlafenInstance inst = this.ms.CreateInstance(cls);
+                AlfaInstance inst = this.ms.CreateInstance(cls);
                 if (inst == null)
-                    throw new Exception(Tr.Translate("Cannot create the instance of the class: ") + TorlafenProgBatch.TorlafenClass);
+                    throw new Exception(Tr.Translate("Cannot create the instance of the class: ") + AlfaProgBatch.AlfaClass);
 
                 if (batches.Contains(aBatch.Name))
                     throw new Exception(Tr.Translate("The name is already used. Please enter another name."));
@@ -289,7 +289,7 @@ namespace BellaTra.ProgExecution
             batches.Add(aBatch);
         }
 
-        public void UpdateBatch(TorlafenProgBatch aBatch)
+        public void UpdateBatch(AlfaProgBatch aBatch)
         {
             if (aBatch.Reference.IsEmpty)
             {
@@ -303,8 +303,8 @@ namespace BellaTra.ProgExecution
 
             try
             {
-                TorlafenInstanceAccessor accessor = new TorlafenInstanceAccessor(this.ms);
-                TorlafenInstance inst = accessor.GetInstanceForEdit(aBatch.Reference, true);
+                AlfaInstanceAccessor accessor = new AlfaInstanceAccessor(this.ms);
+                AlfaInstance inst = accessor.GetInstanceForEdit(aBatch.Reference, true);
                 if (inst == null) throw new Exception(Tr.Translate("The instance cannot be written") + @": " + accessor.Error);
 
                 aBatch.SaveIntoDB(inst);
@@ -329,7 +329,7 @@ namespace BellaTra.ProgExecution
                 throw exc;
         }
 
-        public void DeleteBatch(TorlafenProgBatch aBatch)
+        public void DeleteBatch(AlfaProgBatch aBatch)
         {
             this.ms.StartInMemoryTransaction(true);
             Exception exc = null;
@@ -362,7 +362,7 @@ namespace BellaTra.ProgExecution
         /// Adds an ITEMS relation from the batch to the job, then records the job in the batch's
         /// list only after the commit succeeds.
         /// </summary>
-        public void AttachJob(TorlafenProgJob aJob, TorlafenProgBatch aBatch)
+        public void AttachJob(AlfaProgJob aJob, AlfaProgBatch aBatch)
         {
                 this.ms.StartInMemoryTransaction(true);
             Exception exc = null;
@@ -395,7 +395,7 @@ namespace BellaTra.ProgExecution
         /// All relations go into one transaction, so either every job is linked or none is. The
         /// in-memory list is updated only after that.
         /// </summary>
-        public void AttachJobs(TorlafenProgJobArray aJobs, TorlafenProgBatch aBatch)
+        public void AttachJobs(AlfaProgJobArray aJobs, AlfaProgBatch aBatch)
         {
             this.ms.StartInMemoryTransaction(true);
             Exception exc = null;
@@ -422,14 +422,14 @@ namespace BellaTra.ProgExecution
             if (exc != null)
                 throw exc;
 
-            foreach (TorlafenProgJob job in aJobs)
+            foreach (AlfaProgJob job in aJobs)
                 aBatch.Jobs.Add(job);
         }
 
         /// <summary>
         /// Mirrors AttachJob by removing the ITEMS relation first and then the in-memory entry.
         /// </summary>
-        public void DetachJob(TorlafenProgJob aJob, TorlafenProgBatch aBatch)
+        public void DetachJob(AlfaProgJob aJob, AlfaProgBatch aBatch)
         {
             this.ms.StartInMemoryTransaction(true);
             Exception exc = null;

@@ -1,6 +1,6 @@
 namespace BellaTra.SpecialControls
 {
-    partial class TorlafenJSONTextBoxEx
+    partial class AlfaJSONTextBoxEx
     {
         private System.ComponentModel.IContainer components = null;
 
@@ -17,7 +17,7 @@ namespace BellaTra.SpecialControls
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenJSONTextBoxEx));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaJSONTextBoxEx));
             this.xmlEditor = new QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor.SyntaxEditor();
             this.splitContainer1 = new System.Windows.Forms.SplitContainer();
             ((System.ComponentModel.ISupportInitialize)(this.splitContainer1)).BeginInit();
@@ -47,7 +47,7 @@ namespace BellaTra.SpecialControls
             // 
             this.Controls.Add(this.splitContainer1);
             this.DoubleBuffered = true;
-            this.Name = "TorlafenJSONTextBoxEx";
+            this.Name = "AlfaJSONTextBoxEx";
             resources.ApplyResources(this, "$this");
             this.Load += new System.EventHandler(this.OnLoad);
             this.splitContainer1.Panel1.ResumeLayout(false);

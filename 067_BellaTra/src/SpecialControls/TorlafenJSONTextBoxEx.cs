@@ -8,17 +8,17 @@ using System.Windows.Forms;
 
 namespace BellaTra.SpecialControls
 {
-    public partial class TorlafenJSONTextBoxEx : UserControl
+    public partial class AlfaJSONTextBoxEx : UserControl
     {
         /// <summary>
         /// The static constructor runs once, before the first instance, so the license is
         /// registered before InitializeComponent creates the SyntaxEditor.
         /// </summary>
-        static TorlafenJSONTextBoxEx()
+        static AlfaJSONTextBoxEx()
         {
             QuaneniaLicenseManager.RegisterLicense(@"Example Licensee", @"YOUR-LICENSE-KEY");
         }
-        public TorlafenJSONTextBoxEx()
+        public AlfaJSONTextBoxEx()
         {
             InitializeComponent();
             // Collapsing the second panel lets the editor fill the whole control.

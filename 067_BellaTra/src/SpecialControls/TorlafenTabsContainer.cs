@@ -5,15 +5,15 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 namespace BellaTra.SpecialControls;
 
-public class TorlafenTabsContainer : UserControl
+public class AlfaTabsContainer : UserControl
 {
     #region Public Methods
 
-    public TorlafenTabsContainer()
+    public AlfaTabsContainer()
     {
         InitializeComponent();
         DoubleBuffered = true;
@@ -37,7 +37,7 @@ public class TorlafenTabsContainer : UserControl
 
     #region Private Fields
 
-    private readonly TorlafenIntArray itemWidths = [];
+    private readonly AlfaIntArray itemWidths = [];
     private readonly int offset = 10;
     private int tabIndex = -1;
     private readonly ArrayList items = new ArrayList();
@@ -613,7 +613,7 @@ public class TorlafenTabsContainer : UserControl
 
     private void InitializeComponent()
     {
-        var resources = new ComponentResourceManager(typeof(TorlafenTabsContainer));
+        var resources = new ComponentResourceManager(typeof(AlfaTabsContainer));
         topPanel = new Panel();
         tabPanel = new Panel();
         toolPanel = new Panel();
@@ -709,7 +709,7 @@ public class TorlafenTabsContainer : UserControl
         AutoScaleMode = AutoScaleMode.Font;
         Controls.Add(workPanel);
         Controls.Add(topPanel);
-        Name = "TorlafenDesignWindowContainer";
+        Name = "AlfaDesignWindowContainer";
         Size = new Size(768, 634);
         topPanel.ResumeLayout(false);
         toolPanel.ResumeLayout(false);

@@ -1,6 +1,6 @@
 namespace BellaTra.SpecialControls
 {
-    partial class TorlafenXMLTextBox
+    partial class AlfaXMLTextBox
     {
         private System.ComponentModel.IContainer components = null;
 
@@ -17,7 +17,7 @@ namespace BellaTra.SpecialControls
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(TorlafenXMLTextBox));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(AlfaXMLTextBox));
             this.xmlEditor = new QuaneniaSoftware.UI.WinForms.Controls.SyntaxEditor.SyntaxEditor();
             this.errListView = new System.Windows.Forms.ListView();
             this.lineColumnHeader = new System.Windows.Forms.ColumnHeader();
@@ -81,7 +81,7 @@ namespace BellaTra.SpecialControls
             // 
             this.Controls.Add(this.splitContainer1);
             this.DoubleBuffered = true;
-            this.Name = "TorlafenXMLTextBox";
+            this.Name = "AlfaXMLTextBox";
             resources.ApplyResources(this, "$this");
             this.Load += new System.EventHandler(this.OnLoad);
             this.splitContainer1.Panel1.ResumeLayout(false);

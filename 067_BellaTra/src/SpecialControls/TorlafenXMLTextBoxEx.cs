@@ -13,17 +13,17 @@ using QuanoLix;
 
 namespace BellaTra.SpecialControls
 {
-    public partial class TorlafenXMLTextBox : UserControl
+    public partial class AlfaXMLTextBox : UserControl
     {
         #region CTOR&DTOR
 
-        static TorlafenXMLTextBox()
+        static AlfaXMLTextBox()
         {
             // The static constructor runs once, before the first instance, so the license is
             // registered before InitializeComponent creates the SyntaxEditor.
             QuaneniaLicenseManager.RegisterLicense(@"Example Licensee", @"YOUR-LICENSE-KEY");
         }
-        public TorlafenXMLTextBox()
+        public AlfaXMLTextBox()
         {
             InitializeComponent();
             this.ShowErrors = false;

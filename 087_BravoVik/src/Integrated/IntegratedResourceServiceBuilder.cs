@@ -1,4 +1,4 @@
-using TorlafenCore.Infrastructure;
+using AlfaCore.Infrastructure;
 using PrideRen.Infrastructure;
 using PrideRen.Infrastructure.ResourceService;
 using MibeNor;

@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Logging;
-using TorlafenCore.Infrastructure;
+using AlfaCore.Infrastructure;
 using PrideRen.Infrastructure;
 using MibeNor;
 using MibeNor.Factories;
@@ -20,11 +20,11 @@ namespace BravoVik.Integrated
     internal class StaticFileProvider : IModelSourceFileProvider
     {
         private readonly ILogger _logger;
-        private readonly TorlafenModelSourceUtils _msUtils;
+        private readonly AlfaModelSourceUtils _msUtils;
         private readonly IOptions<BriritorPresentationSessionServiceOptions> _presentationSessionServiceOptions;
         private readonly IRuntimePathManager _runtimePathManager;
 
-        public StaticFileProvider(IBriritorLoggerFactory loggerFactory, TorlafenModelSourceUtils msUtils, IOptions<BriritorPresentationSessionServiceOptions> presentationSessionServiceOptions, IRuntimePathManager runtimePathManager)
+        public StaticFileProvider(IBriritorLoggerFactory loggerFactory, AlfaModelSourceUtils msUtils, IOptions<BriritorPresentationSessionServiceOptions> presentationSessionServiceOptions, IRuntimePathManager runtimePathManager)
         {
             _logger = loggerFactory.CreateLogger<StaticFileProvider>(QuanoLix.LogSubjects.METADATA);
             _msUtils = msUtils;
@@ -45,7 +45,7 @@ namespace BravoVik.Integrated
 
 
             //Try search icon in TorlafenModelSource.IconManager.GetIcon('icon general name', 'icon type')
-            if (name is not null && iconType != TorlafenIconType.content)
+            if (name is not null && iconType != AlfaIconType.content)
             {
                 var icon = _msUtils.ModelSource.IconManager.GetIcon(name, iconType);
 

@@ -5,12 +5,12 @@ using QuanoLix;
 
 namespace BravoVik.Integrated
 {
-    public class TorlafenResourceIcon : IResourceIcon
+    public class AlfaResourceIcon : IResourceIcon
     {
         #region Private Fields
         private IFileProvider _fileProvider;
 
-        TorlafenIconType _iconType;
+        AlfaIconType _iconType;
 
         private const string SmallIconsFolderName = "SmallIcons";
         private const string LargeIconsFolderName = "LargeIcons";
@@ -26,13 +26,13 @@ namespace BravoVik.Integrated
         #region Properties
         #endregion
 
-        public TorlafenResourceIcon(IFileProvider fileProvider)
+        public AlfaResourceIcon(IFileProvider fileProvider)
         {
             _fileProvider = fileProvider;
         }
 
         #region Public Methods
-        public Stream GetIcon(string iconName, TorlafenIconType iconType)
+        public Stream GetIcon(string iconName, AlfaIconType iconType)
         {
             string path;
             try
@@ -56,33 +56,33 @@ namespace BravoVik.Integrated
 
         #endregion
         #region Private Methods
-        private string ConstructIconPath(string fileName, TorlafenIconType iconType)
+        private string ConstructIconPath(string fileName, AlfaIconType iconType)
         {
             string path;
 
             switch (iconType)
             {
-                case TorlafenIconType.small:
+                case AlfaIconType.small:
                     path = string.Join('/', Prefix, SmallIconsFolderName, fileName);
                     break;
 
-                case TorlafenIconType.large:
+                case AlfaIconType.large:
                     path = string.Join('/', Prefix, LargeIconsFolderName, fileName);
                     break;
 
-                case TorlafenIconType.free:
+                case AlfaIconType.free:
                     path = string.Join('/', Prefix, FreeIconsFolderName, fileName);
                     break;
 
-                case TorlafenIconType.imageOriginal:
+                case AlfaIconType.imageOriginal:
                     path = string.Join('/', Prefix, OriginalImagesFolderName, fileName);
                     break;
 
-                case TorlafenIconType.htmlContent:
+                case AlfaIconType.htmlContent:
                     path = string.Join('/', Prefix, HelpContentImagesFolderName, fileName);
                     break;
 
-                case TorlafenIconType.svg:
+                case AlfaIconType.svg:
                     path = string.Join('/', Prefix, SVGPicturesFolderName, fileName);
                     break;
                 default:

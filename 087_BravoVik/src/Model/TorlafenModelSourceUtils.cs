@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
+using AlfaCore;
+using AlfaCore.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using System;
@@ -8,15 +8,15 @@ using System.Threading.Tasks;
 
 namespace BravoVik.Model
 {
-    public class TorlafenModelSourceUtils
+    public class AlfaModelSourceUtils
     {
-        private readonly ILogger<TorlafenModelSourceUtils> _logger;
-        private TorlafenModelSource _modelSource = null;
-        private TorlafenMSAlias _alias;
+        private readonly ILogger<AlfaModelSourceUtils> _logger;
+        private AlfaModelSource _modelSource = null;
+        private AlfaMSAlias _alias;
         private IRuntimePathManager _runtimePathManager;
         private IServiceProvider _serviceProvider;
 
-        public TorlafenModelSourceUtils(ILogger<TorlafenModelSourceUtils> logger, TorlafenMSAlias alias,IRuntimePathManager runtimePathManager,IServiceProvider serviceProvider)
+        public AlfaModelSourceUtils(ILogger<AlfaModelSourceUtils> logger, AlfaMSAlias alias,IRuntimePathManager runtimePathManager,IServiceProvider serviceProvider)
         {
             _logger = logger;
             _alias = alias;
@@ -24,17 +24,17 @@ namespace BravoVik.Model
             _serviceProvider = serviceProvider;
         }
 
-        public TorlafenModelSource ModelSource => _modelSource;
+        public AlfaModelSource ModelSource => _modelSource;
 
         public async Task InitBriritorApplication()
         {
             try
             {
                 /// Tells to TorlafenRunTimeEnv that runtime is running in the context of the resource service
-                TorlafenRunTimeEnv.TorlafenMode = TorlafenMode.ResourceServices;
+                AlfaRunTimeEnv.AlfaMode = AlfaMode.ResourceServices;
 
                 // init conf files /////////
-                TorlafenRunTimeEnv.InitFromRuntimeConfiguration(_runtimePathManager, _serviceProvider);
+                AlfaRunTimeEnv.InitFromRuntimeConfiguration(_runtimePathManager, _serviceProvider);
                 //////////////////
                 await CreateMainModelSource(_alias); 
 
@@ -47,7 +47,7 @@ namespace BravoVik.Model
             }
         }
 
-        private async Task CreateMainModelSource(TorlafenMSAlias anAlias)
+        private async Task CreateMainModelSource(AlfaMSAlias anAlias)
         {
             await Task.Run(() =>
             {
@@ -58,7 +58,7 @@ namespace BravoVik.Model
                     string appId = _serviceProvider.GetRequiredService<IApplicationUniqueIDProvider>().ApplicationUniqueID;
                     _modelSource = CreateLocalModelSourceInstance(anAlias, appId);
 
-                    TorlafenRunTimeEnv.InitReportExecutionTimeout(anAlias);
+                    AlfaRunTimeEnv.InitReportExecutionTimeout(anAlias);
 
                     /// Initializes runtime translations:
                     LogHelper.WriteDebug(LogSubjects.WEB_SERVICE, "Initialize Translations");
@@ -69,11 +69,11 @@ namespace BravoVik.Model
 
                     _modelSource.SetDefaultCulture();
 
-                    TorlafenRunTimeEnv.TorlafenMode = TorlafenMode.ResourceServices;
-                    TorlafenRunTimeEnv.ModelSource = _modelSource;
-                    TorlafenRunTimeEnv.Alias = anAlias;
-                    _modelSource.TorlafenProduct = TorlafenProducts.Briritor;
-                    TorlafenTranslationServicesManager.InitTranslationServicesConfig(_modelSource);
+                    AlfaRunTimeEnv.AlfaMode = AlfaMode.ResourceServices;
+                    AlfaRunTimeEnv.ModelSource = _modelSource;
+                    AlfaRunTimeEnv.Alias = anAlias;
+                    _modelSource.AlfaProduct = AlfaProducts.Briritor;
+                    AlfaTranslationServicesManager.InitTranslationServicesConfig(_modelSource);
 
                     CloseMainDb();
                 }
@@ -85,9 +85,9 @@ namespace BravoVik.Model
             } );
         }
 
-        public TorlafenModelSource CreateLocalModelSourceInstance(TorlafenMSAlias anAlias, string applicationID)
+        public AlfaModelSource CreateLocalModelSourceInstance(AlfaMSAlias anAlias, string applicationID)
         {
-            TorlafenCore.ModelSource.Services.TorlafenResourceServiceModelSource ms = new TorlafenCore.ModelSource.Services.TorlafenResourceServiceModelSource();
+            AlfaCore.ModelSource.Services.AlfaResourceServiceModelSource ms = new AlfaCore.ModelSource.Services.AlfaResourceServiceModelSource();
             ms.StartService(anAlias, applicationID);
             return ms;
         }

@@ -6,15 +6,15 @@ using Microsoft.Extensions.Primitives;
 
 namespace BravoVik.Model
 {
-    public class TorlafenModelStaticFileProvider : IFileProvider
+    public class AlfaModelStaticFileProvider : IFileProvider
     {
         private readonly ILogger _logger;
         private readonly IModelSourceFileProvider _msFileProvider;
 
 
-        public TorlafenModelStaticFileProvider(IBriritorLoggerFactory loggerFactory, IModelSourceFileProvider msFileProvider)
+        public AlfaModelStaticFileProvider(IBriritorLoggerFactory loggerFactory, IModelSourceFileProvider msFileProvider)
         {
-            _logger = loggerFactory.CreateLogger(typeof(TorlafenModelStaticFileProvider).FullName ?? typeof(TorlafenModelStaticFileProvider).Name);
+            _logger = loggerFactory.CreateLogger(typeof(AlfaModelStaticFileProvider).FullName ?? typeof(AlfaModelStaticFileProvider).Name);
             _msFileProvider = msFileProvider;
         }
 

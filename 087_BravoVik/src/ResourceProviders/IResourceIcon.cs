@@ -5,7 +5,7 @@ namespace BravoVik.ResourceProviders
     public interface IResourceIcon : IResourceManager
     {
         # region Methods
-        Stream GetIcon(string iconName, TorlafenIconType iconType); 
+        Stream GetIcon(string iconName, AlfaIconType iconType); 
         #endregion
     }
 }

@@ -1,6 +1,6 @@
-using TorlafenCore;
-using TorlafenCore.UIThemes;
-using TorlafenCore.UIThemes.Models;
+using AlfaCore;
+using AlfaCore.UIThemes;
+using AlfaCore.UIThemes.Models;
 using PrideRen.UIControl;
 using System.Text.Json.Serialization;
 using System.Windows.Forms;

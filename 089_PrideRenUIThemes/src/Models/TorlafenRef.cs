@@ -4,9 +4,9 @@ using System.Linq;
 using System.Windows.Forms;
 using QuanoLix.Dev;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.UIThemes.Models;
-using TorlafenCore.Dev;
+using AlfaCore;
+using AlfaCore.UIThemes.Models;
+using AlfaCore.Dev;
 
 namespace PrideRen.UIThemes.Models
 {
@@ -37,13 +37,13 @@ namespace PrideRen.UIThemes.Models
         /// <summary>
         /// Reference starts as Empty. The theme menu treats an empty reference as not yet saved.
         /// </summary>
-        public TorlafenReference Reference { get; set; } = TorlafenReference.Empty;
+        public AlfaReference Reference { get; set; } = AlfaReference.Empty;
         public bool Changed { get; set; }
        
-        public virtual void NodeChange(TorlafenDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
+        public virtual void NodeChange(AlfaDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
         { }
      
-        public virtual UIContextMenu GetContextMenuBuilder(TorlafenModelSource aMS)
+        public virtual UIContextMenu GetContextMenuBuilder(AlfaModelSource aMS)
         {
             return null;
         }
@@ -52,9 +52,9 @@ namespace PrideRen.UIThemes.Models
         /// Returns the references the caller should delete for this node. The base returns an empty
         /// array, so nothing is deleted.
         /// </summary>
-        public virtual TorlafenRefArray NodeDelete(TorlafenModelSource aMS)
+        public virtual AlfaRefArray NodeDelete(AlfaModelSource aMS)
         {
-            return new TorlafenRefArray();
+            return new AlfaRefArray();
         }
     }
 
@@ -64,7 +64,7 @@ namespace PrideRen.UIThemes.Models
         public object Value { get; set; } = string.Empty;
         public string Description { get; set; } = string.Empty;
         public int Order { get; set; } = -1;
-        public TorlafenReference Style { get; set; }
+        public AlfaReference Style { get; set; }
 
         /// <summary>
         /// An unnamed attribute shows its value type as its caption.
@@ -81,7 +81,7 @@ namespace PrideRen.UIThemes.Models
         /// Called after a property edit on the node. It marks the model changed and keeps the tree
         /// caption in step with Name.
         /// </summary>
-        public override void NodeChange(TorlafenDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
+        public override void NodeChange(AlfaDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
         {
 
             UIStyleAttributeGrid uiStyleAttribute = selectedNode.Tag as UIStyleAttributeGrid;
@@ -102,13 +102,13 @@ namespace PrideRen.UIThemes.Models
        
             }
         }
-        public override UIContextMenu GetContextMenuBuilder(TorlafenModelSource aMS)
+        public override UIContextMenu GetContextMenuBuilder(AlfaModelSource aMS)
         {
             return new UIStyleAttributeGridContextMenuBuilder(aMS, this);
         }
-        public override TorlafenRefArray NodeDelete(TorlafenModelSource aMS)
+        public override AlfaRefArray NodeDelete(AlfaModelSource aMS)
         {
-            TorlafenRefArray arrReferences = new TorlafenRefArray();
+            AlfaRefArray arrReferences = new AlfaRefArray();
             arrReferences.Add(Reference);
             return arrReferences;
         }
@@ -120,9 +120,9 @@ namespace PrideRen.UIThemes.Models
     {
         public UIStyleAttributeGridList UIStyleAttributes { get; set; } = new UIStyleAttributeGridList();
 
-        public TorlafenReference StyleGroup { get; set; }
+        public AlfaReference StyleGroup { get; set; }
 
-        public TorlafenAccessibility Accessibility { get; set; }
+        public AlfaAccessibility Accessibility { get; set; }
 
         public Visibility Visibility { get; set; }
 
@@ -141,7 +141,7 @@ namespace PrideRen.UIThemes.Models
         /// Before the caption is updated, a renamed style must be unique within its parent group's
         /// styles.
         /// </summary>
-        public override void NodeChange(TorlafenDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
+        public override void NodeChange(AlfaDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
         {
             UIStyleGrid uiStyle = selectedNode.Tag as UIStyleGrid;
             uiStyle.Changed = true;
@@ -155,7 +155,7 @@ namespace PrideRen.UIThemes.Models
                 // caption is left unchanged. The comparison is case-sensitive.
                 if (nodeStyle.UIStyles.Where(s => s.Name.Equals(e.NewValue)).Count() > 1)
                 {
-                    throw new TorlafenSolutionException("Can not add duplicate style.");
+                    throw new AlfaSolutionException("Can not add duplicate style.");
                 }
                 selectedNode.Text = uiStyle.Name;
 
@@ -180,13 +180,13 @@ namespace PrideRen.UIThemes.Models
             }
             return tmp;
         }
-        public override UIContextMenu GetContextMenuBuilder(TorlafenModelSource aMS)
+        public override UIContextMenu GetContextMenuBuilder(AlfaModelSource aMS)
         {
             return new UIStyleContextMenuBuilder(aMS, this);
         }
-        public override TorlafenRefArray NodeDelete(TorlafenModelSource aMS)
+        public override AlfaRefArray NodeDelete(AlfaModelSource aMS)
         {
-            TorlafenRefArray arrReferences = new TorlafenRefArray();
+            AlfaRefArray arrReferences = new AlfaRefArray();
             arrReferences.Add(Reference);
             return arrReferences;
         }
@@ -194,12 +194,12 @@ namespace PrideRen.UIThemes.Models
     public class UIStyleGridList : List<UIStyleGrid>
     {
     }
-    public class UIStyleGroupGrid : UIGrid, IUIStyleGroupGrid, ITorlafenDesignLightInfo, IIxviDexInfo
+    public class UIStyleGroupGrid : UIGrid, IUIStyleGroupGrid, IAlfaDesignLightInfo, IIxviDexInfo
     {
         private string UIStyleNamePrefix = "Style";
         public UIStyleGridList UIStyles { get; set; } = new UIStyleGridList();
 
-        public TorlafenAccessibility Accessibility { get; set; }
+        public AlfaAccessibility Accessibility { get; set; }
 
         public Visibility Visibility { get; set; }
 
@@ -223,7 +223,7 @@ namespace PrideRen.UIThemes.Models
             return tmp;
         }
 
-        public override UIContextMenu GetContextMenuBuilder(TorlafenModelSource aMS)
+        public override UIContextMenu GetContextMenuBuilder(AlfaModelSource aMS)
         {
             return new UIStyleGroupContextMenuBuilder(aMS, this);
         }
@@ -231,14 +231,14 @@ namespace PrideRen.UIThemes.Models
         /// A group still used by any theme cannot be deleted; it throws instead of returning
         /// references.
         /// </summary>
-        public override TorlafenRefArray NodeDelete(TorlafenModelSource aMS)
+        public override AlfaRefArray NodeDelete(AlfaModelSource aMS)
         {
             if (aMS.ThemeManager.Themes.HasGroup(Reference))
             {
-                throw new TorlafenSolutionException(TorlafenError.StyleGroupCanNotDeleteBecauseItIsUsedInTheme.GetDescription());
+                throw new AlfaSolutionException(AlfaError.StyleGroupCanNotDeleteBecauseItIsUsedInTheme.GetDescription());
             }
 
-            TorlafenRefArray arrReferences = new TorlafenRefArray();
+            AlfaRefArray arrReferences = new AlfaRefArray();
             arrReferences.Add(Reference);
             return arrReferences;
         }
@@ -247,7 +247,7 @@ namespace PrideRen.UIThemes.Models
         /// uiGroupList is expected to already contain the edited group with its new value, which is
         /// why the duplicate checks allow one match.
         /// </summary>
-        public override void NodeChange(TorlafenDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
+        public override void NodeChange(AlfaDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
         {
             UIStyleGroupGrid groupAttribute = selectedNode.Tag as UIStyleGroupGrid;
             groupAttribute.Changed = true;
@@ -257,7 +257,7 @@ namespace PrideRen.UIThemes.Models
             {
                 if (uiGroupList.Where(g => g.Type.Equals(e.NewValue)).Count() > 1)
                 {
-                    throw new TorlafenSolutionException("Can not add more than one private group.");
+                    throw new AlfaSolutionException("Can not add more than one private group.");
                 }
                 // Name and caption are taken from the type after the duplicate check, so a
                 // rejected change leaves them as they were.
@@ -270,7 +270,7 @@ namespace PrideRen.UIThemes.Models
             {
                 if (uiGroupList.Where(g => g.Name.Equals(e.NewValue)).Count() > 1)
                 {
-                    throw new TorlafenSolutionException("Can not add duplicate group.");
+                    throw new AlfaSolutionException("Can not add duplicate group.");
                 }
                 selectedNode.Text = groupAttribute.Name;
             }
@@ -304,9 +304,9 @@ namespace PrideRen.UIThemes.Models
         /// Returns false when no group matches, because Remove then receives null and finds nothing
         /// to remove.
         /// </summary>
-        public bool RemoveByReference(TorlafenReference torlafenReference)
+        public bool RemoveByReference(AlfaReference alfaReference)
         {
-            return Remove(this.FirstOrDefault(g => g.Reference.Equals(torlafenReference)));
+            return Remove(this.FirstOrDefault(g => g.Reference.Equals(alfaReference)));
         }
         public bool RemoveByName(string name)
         {
@@ -314,13 +314,13 @@ namespace PrideRen.UIThemes.Models
         }
 
     }
-    public class UIThemeGrid : UIGrid, ITorlafenDesignLightInfo, IIxviDexInfo
+    public class UIThemeGrid : UIGrid, IAlfaDesignLightInfo, IIxviDexInfo
     {
         public bool Default { get; set; }
         public bool IsActive { get; set; }
         public bool CustomerConfigurable { get; set; }
         public UIThemeType Type { get; set; }
-        public TorlafenAccessibility Accessibility { get; set; }
+        public AlfaAccessibility Accessibility { get; set; }
         public Visibility Visibility { get; set; }
 
         public UIThemeStyleGroupGridList UIThemeStyleGroupGrids { get; set; } = new UIThemeStyleGroupGridList();
@@ -329,7 +329,7 @@ namespace PrideRen.UIThemes.Models
         /// <summary>
         /// Marks the theme changed, syncs the caption on rename and stamps the tech info.
         /// </summary>
-        public override void NodeChange(TorlafenDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
+        public override void NodeChange(AlfaDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
         {
             UIThemeGrid groupAttribute = selectedNode.Tag as UIThemeGrid;
             groupAttribute.Changed = true;
@@ -339,14 +339,14 @@ namespace PrideRen.UIThemes.Models
             }
             this.TechInfo.ChangeTechInfo();
         }
-        public override UIContextMenu GetContextMenuBuilder(TorlafenModelSource aMS)
+        public override UIContextMenu GetContextMenuBuilder(AlfaModelSource aMS)
         {
             return new UIThemeGridContextMenuBuilder(aMS, this);
         }
 
-        public override TorlafenRefArray NodeDelete(TorlafenModelSource aMS)
+        public override AlfaRefArray NodeDelete(AlfaModelSource aMS)
         {
-            TorlafenRefArray arrReferences = new TorlafenRefArray();
+            AlfaRefArray arrReferences = new AlfaRefArray();
             arrReferences.Add(Reference);
             return arrReferences;
         }
@@ -377,19 +377,19 @@ namespace PrideRen.UIThemes.Models
     {
         public UIStyleAttributeValueType Type { get; set; }
         public object Value { get; set; } = string.Empty;
-        public TorlafenReference Style { get; set; }
-        public TorlafenReference Theme { get; set; }
-        public TorlafenReference StyleAttribute { get; set; }
+        public AlfaReference Style { get; set; }
+        public AlfaReference Theme { get; set; }
+        public AlfaReference StyleAttribute { get; set; }
 
-        public override void NodeChange(TorlafenDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
+        public override void NodeChange(AlfaDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
         {
 
             UIThemeStyleAttributeValueGrid themeValue = selectedNode.Tag as UIThemeStyleAttributeValueGrid;
             themeValue.Changed = true;
         }
-        public override TorlafenRefArray NodeDelete(TorlafenModelSource aMS)
+        public override AlfaRefArray NodeDelete(AlfaModelSource aMS)
         {
-            TorlafenRefArray arrReferences = new TorlafenRefArray();
+            AlfaRefArray arrReferences = new AlfaRefArray();
             arrReferences.Add(Reference);
             return arrReferences;
         }
@@ -401,16 +401,16 @@ namespace PrideRen.UIThemes.Models
     {
         public UIThemeStyleAttributeValueGridList UIStyleAttributeValues { get; set; } =
             new UIThemeStyleAttributeValueGridList();
-        public TorlafenReference StyleGroup { get; set; }
+        public AlfaReference StyleGroup { get; set; }
 
-        public override void NodeChange(TorlafenDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
+        public override void NodeChange(AlfaDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
         {
             UIThemeStyleAttributeValueGrid themeValue = selectedNode.Tag as UIThemeStyleAttributeValueGrid;
             themeValue.Changed = true;
         }
-        public override TorlafenRefArray NodeDelete(TorlafenModelSource aMS)
+        public override AlfaRefArray NodeDelete(AlfaModelSource aMS)
         {
-            TorlafenRefArray arrReferences = new TorlafenRefArray();
+            AlfaRefArray arrReferences = new AlfaRefArray();
             arrReferences.Add(Reference);
             return arrReferences;
         }
@@ -418,16 +418,16 @@ namespace PrideRen.UIThemes.Models
     public class UIThemeStyleGridList : List<UIThemeStyleGrid>
     {
     }
-    public class UIThemeStyleGroupGrid : UIGrid, ITorlafenDesignLightInfo
+    public class UIThemeStyleGroupGrid : UIGrid, IAlfaDesignLightInfo
     {
-        public TorlafenReference Theme { get; set; } = TorlafenReference.Empty;
+        public AlfaReference Theme { get; set; } = AlfaReference.Empty;
         public UIThemeStyleGridList UIThemeStyleGrids { get; set; } = new UIThemeStyleGridList();
 
         public UIStyleGroupType Type { get; set; }
-        public TorlafenAccessibility Accessibility { get; set; }
+        public AlfaAccessibility Accessibility { get; set; }
         public Visibility Visibility { get; set; }
 
-        public override void NodeChange(TorlafenDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
+        public override void NodeChange(AlfaDEventArgs e, TreeNode selectedNode, UIStyleGroupGridList uiGroupList)
         {
             UIThemeGrid groupAttribute = selectedNode.Tag as UIThemeGrid;
             groupAttribute.Changed = true;
@@ -436,7 +436,7 @@ namespace PrideRen.UIThemes.Models
                 selectedNode.Text = groupAttribute.Name;
             }
         }
-        public override UIContextMenu GetContextMenuBuilder(TorlafenModelSource aMS)
+        public override UIContextMenu GetContextMenuBuilder(AlfaModelSource aMS)
         {
             return new UIThemeStyleGroupGridContextMenuBuilder(aMS, this);
         }
@@ -444,9 +444,9 @@ namespace PrideRen.UIThemes.Models
         /// Deleting a theme style group returns the references of all attribute values under all of
         /// its styles, not the group's own reference.
         /// </summary>
-        public override TorlafenRefArray NodeDelete(TorlafenModelSource aMS)
+        public override AlfaRefArray NodeDelete(AlfaModelSource aMS)
         {
-            return new TorlafenRefArray(this.UIThemeStyleGrids.SelectMany(s => s.UIStyleAttributeValues).Select(s => s.Reference));
+            return new AlfaRefArray(this.UIThemeStyleGrids.SelectMany(s => s.UIStyleAttributeValues).Select(s => s.Reference));
         }
     }
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Data;
 using Microsoft.Data.SqlClient;
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.Data.Common;
 
@@ -13,7 +13,7 @@ namespace ZalraNo.DB.MSSQL
     /// </summary>
     public class DbHelper : IDisposable
     {
-        private TorlafenExternalSourceConnection _sourceConnection;
+        private AlfaExternalSourceConnection _sourceConnection;
         private SqlConnection _conn;
         private bool _connected;
 
@@ -21,7 +21,7 @@ namespace ZalraNo.DB.MSSQL
         /// Connection constructor
         /// </summary>
         /// <param name="anExtSource">Source connection with all information on connection.</param>
-        public DbHelper(TorlafenExternalSourceConnection anExtSource)
+        public DbHelper(AlfaExternalSourceConnection anExtSource)
         {
             if (anExtSource != null)
             {
@@ -30,7 +30,7 @@ namespace ZalraNo.DB.MSSQL
             }
             else
             {
-                throw new TorlafenExternalSourceConnectionException(SourceConnectionErrors.NoConnection);
+                throw new AlfaExternalSourceConnectionException(SourceConnectionErrors.NoConnection);
             }
         }
 
@@ -130,9 +130,9 @@ namespace ZalraNo.DB.MSSQL
         /// Reads all the database names on the server from the internal connection.
         /// </summary>
         /// <returns>A collection of database names.</returns>
-        public TorlafenStrArray ReadAllDatabases()
+        public AlfaStrArray ReadAllDatabases()
         {
-            TorlafenStrArray dbs = new TorlafenStrArray();
+            AlfaStrArray dbs = new AlfaStrArray();
 
             // A missing or closed connection yields an empty list rather than an error.
             if (_conn != null && _conn.State == System.Data.ConnectionState.Open)
@@ -154,9 +154,9 @@ namespace ZalraNo.DB.MSSQL
         /// Read all the table names from the database in the internal connection.
         /// </summary>
         /// <returns>A collection of table names of the database in the internal connection.</returns>
-        public TorlafenStrArray ReadAllDatabaseTables()
+        public AlfaStrArray ReadAllDatabaseTables()
         {
-            TorlafenStrArray ts = new TorlafenStrArray();
+            AlfaStrArray ts = new AlfaStrArray();
 
             if (_conn != null && _conn.State == System.Data.ConnectionState.Open)
             {
@@ -180,9 +180,9 @@ namespace ZalraNo.DB.MSSQL
         /// </summary>
         /// <param name="aServerName">server filter to find for (can be set to an empty string)</param>
         /// <returns>An array of servers on the local machine.</returns>
-        public static TorlafenStrArray GetInstalledServers(string aServerName)
+        public static AlfaStrArray GetInstalledServers(string aServerName)
         {
-            TorlafenStrArray ServerNames = new TorlafenStrArray();
+            AlfaStrArray ServerNames = new AlfaStrArray();
 
             try
             {

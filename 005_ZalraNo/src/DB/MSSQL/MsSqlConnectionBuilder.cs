@@ -53,7 +53,7 @@ namespace ZalraNo.DB.MSSQL
             // list. A typed server name not in the list is still used.
             if (cmb_ServerName.Items.Count == 0)
             {
-                TorlafenStrArray srvs = DbHelper.GetInstalledServers("");
+                AlfaStrArray srvs = DbHelper.GetInstalledServers("");
                 for (int i = 0; i < srvs.Count; i++)
                 {
                     cmb_ServerName.Items.Add(srvs[i]);
@@ -87,7 +87,7 @@ namespace ZalraNo.DB.MSSQL
             try
             {
                 using var testConn = new DbHelper(DbHelper.ConnectionBuilder(cmb_ServerName.Text, radio_UseIntegratedSecurity.Checked, text_UserName.Text, text_Password.Text, "master"));
-                TorlafenStrArray dbs = testConn.ReadAllDatabases();
+                AlfaStrArray dbs = testConn.ReadAllDatabases();
                 for (int i = 0; i < dbs.Count; i++)
                 {
                     cmb_InitialDatabase.Items.Add(dbs[i]);

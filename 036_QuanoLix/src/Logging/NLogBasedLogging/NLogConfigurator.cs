@@ -162,7 +162,7 @@ public class NLogConfigurator
         var commonLayout = string.Concat("${logger:shortName=true}|",
             "${when:when=level == LogLevel.Fatal:Inner=${uppercase:${level}}:else=${level}}|",
             "${date:format=MM/dd/yy HH\\:mm\\:ss.fffffff zzz}|",
-            $"${{scope-property:{NLogLoggerHelper.LoggerTorlafenTraceIdPropName}}}|",
+            $"${{scope-property:{NLogLoggerHelper.LoggerAlfaTraceIdPropName}}}|",
             $"${{event-properties:item={NLogLoggerHelper.LoggerClassNamePropName}}}|",
             $"${{when:when=level <= LogLevel.Debug:Inner=${{callsite:className=true:fileName=true:includeSourcePath=true:methodName=true}}|}}",
             $"${{message}}${{onexception:${{newline}}${{exception:format=tostring}}}}${{newline}}"

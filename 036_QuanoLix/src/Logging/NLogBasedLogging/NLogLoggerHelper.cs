@@ -12,7 +12,7 @@ namespace QuanoLix.Logging.NLogBasedLogging
         /// that loggers and layouts use.
         /// </summary>
         public static string LoggerClassNamePropName = "loggerclass";
-        public static string LoggerTorlafenTraceIdPropName = "briritortraceid"; // name the property as the logger method would accept it is the correct casing
+        public static string LoggerAlfaTraceIdPropName = "briritortraceid"; // name the property as the logger method would accept it is the correct casing
 
         /// Makes a 'full' logger name (with the prefix) for the given subject
         public static string MakeLoggerName(LogSubjects aSubject)

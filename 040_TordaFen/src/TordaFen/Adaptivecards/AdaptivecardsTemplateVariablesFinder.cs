@@ -2,7 +2,7 @@ using Antlr4.Runtime;
 using Antlr4.Runtime.Tree;
 using System.Text.Json;
 
-namespace TordaFen.Adaptivecards;
+namespace AlfaCore.Adaptivecards;
 
 public class PropertiesSchema
 {

@@ -5,7 +5,7 @@ using QuanoLix;
 using QuanoLix.Internal;
 using System.Reflection;
 
-namespace TordaFen.AssemblyExtensions;
+namespace AlfaCore.AssemblyExtensions;
 
 public class AssemblyResolverDesignTime
 {
@@ -15,7 +15,7 @@ public class AssemblyResolverDesignTime
         // name. Types from any other dependency fail to resolve while being inspected.
         var coreAssemblies = new List<string>(Directory.GetFiles(System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory(), "*.dll"))
         {
-            "TordaFen.dll",
+            "AlfaCore.dll",
             "QuanoLix.dll",
             "PrideRen.dll",
             "ZendeLin.dll"
@@ -92,9 +92,9 @@ public class AssemblyResolverDesignTime
     /// This returns the full names of public classes whose TorlafenClassAttribute has a constructor
     /// argument equal to aCategory, sorted.
     /// </summary>
-    public TorlafenStrArray GetClasses(string assemblyName, string aCategory)
+    public AlfaStrArray GetClasses(string assemblyName, string aCategory)
     {
-        var res = new TorlafenStrArray();
+        var res = new AlfaStrArray();
         var path = GetAssemblyFullPathName(assemblyName);
 
         var originalLoadContext = InitiateMetadataLoadContext();
@@ -114,7 +114,7 @@ public class AssemblyResolverDesignTime
                         {
                             foreach (var attr in attrList)
                             {
-                                if (attr.AttributeType.Name == "TorlafenClassAttribute")
+                                if (attr.AttributeType.Name == "AlfaClassAttribute")
                                 {
                                     foreach (var arg in attr.ConstructorArguments)
                                     {
@@ -254,9 +254,9 @@ public class AssemblyResolverDesignTime
     /// within aCategory, where any method attribute has a constructor argument equal to
     /// aMethodType.
     /// </summary>
-    public TorlafenStrArray GetClassMethodsFromAssemblyManager(string assemblyName, string aClassName, string aCategory, string aMethodType)
+    public AlfaStrArray GetClassMethodsFromAssemblyManager(string assemblyName, string aClassName, string aCategory, string aMethodType)
     {
-        var res = new TorlafenStrArray();
+        var res = new AlfaStrArray();
         var path = GetAssemblyFullPathName(assemblyName);
         var originalLoadContext = InitiateMetadataLoadContext();
 
@@ -275,7 +275,7 @@ public class AssemblyResolverDesignTime
                         {
                             foreach (var attr in attrList)
                             {
-                                if (attr.AttributeType.Name == "TorlafenClassAttribute")
+                                if (attr.AttributeType.Name == "AlfaClassAttribute")
                                 {
                                     foreach (var arg in attr.ConstructorArguments)
                                     {

@@ -1,13 +1,13 @@
 using QuanoLix;
-using TordaFen.ClassModelDefs;
-using TordaFen.Extensions;
-using TordaFen.ModelSource.ModelSourceServices;
+using AlfaCore.ClassModelDefs;
+using AlfaCore.Extensions;
+using AlfaCore.ModelSource.ModelSourceServices;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace TordaFen.ClassModel
+namespace AlfaCore.ClassModel
 {
     /// <summary>
     /// Turns a class's configured role types and indicator types into query properties, each tagged
@@ -15,13 +15,13 @@ namespace TordaFen.ClassModel
     /// </summary>
     internal class AssociatedQueryPropertiesFactory: IAssociatedQueryPropertiesFactory
     {
-        private readonly ITorlafenClassesService _classesService;
-        private readonly ITorlafenDataSetService _datasetService;
-        private readonly ITorlafenDatabaseQueryService _queryService;
+        private readonly IAlfaClassesService _classesService;
+        private readonly IAlfaDataSetService _datasetService;
+        private readonly IAlfaDatabaseQueryService _queryService;
         private readonly EvaluationManager _evaluationManager;
 
-        public AssociatedQueryPropertiesFactory(ITorlafenClassesService classesService, 
-            ITorlafenDataSetService datasetService, ITorlafenDatabaseQueryService queryService, EvaluationManager evaluationManager)
+        public AssociatedQueryPropertiesFactory(IAlfaClassesService classesService, 
+            IAlfaDataSetService datasetService, IAlfaDatabaseQueryService queryService, EvaluationManager evaluationManager)
         {
             this._classesService=classesService;
             this._datasetService=datasetService;
@@ -78,7 +78,7 @@ namespace TordaFen.ClassModel
         /// Returns a lazy sequence: no query runs until the caller starts enumerating, and each
         /// enumeration runs all queries again.
         /// </summary>
-        public IEnumerable<TorlafenQueryProperty> CreateRolesAndIndicatorsQueryPropertiesForClass(
+        public IEnumerable<AlfaQueryProperty> CreateRolesAndIndicatorsQueryPropertiesForClass(
             string baseClassName, string stereotypeName, string classAliasName,
             bool onlyWithPropertyGroup, 
             string evaluationNameAndIndicatorNameSeparator)
@@ -111,7 +111,7 @@ namespace TordaFen.ClassModel
                     .Append(" Stereotype = '").Append(stereotypeName.EscapeSqlString()).Append("')");
             }
 
-            var sql = new TorlafenSql(TableName: "ClassConfiguration", GetColumns: _indConfPropsList)
+            var sql = new AlfaSql(TableName: "ClassConfiguration", GetColumns: _indConfPropsList)
             {
                         Where = wb.ToString()
             };
@@ -129,7 +129,7 @@ namespace TordaFen.ClassModel
 
             // Yields the references from every evaluation-type column across all rows, duplicates
             // included.
-            IEnumerable<TorlafenReference> GetIndTypeReferences()
+            IEnumerable<AlfaReference> GetIndTypeReferences()
             {
                 foreach (var indConfName in _indicatorConfPropNames)
                 {
@@ -156,7 +156,7 @@ namespace TordaFen.ClassModel
                 wbRoles.Append(" RoleTypeConfig.PropertyGroup IS NOT NULL)");
             }
 
-            var roleTypesSql = new TorlafenSql(TableName: "RoleType", GetColumns: _roleTypePropsList, Orderby: "RoleType.Name")
+            var roleTypesSql = new AlfaSql(TableName: "RoleType", GetColumns: _roleTypePropsList, Orderby: "RoleType.Name")
             {
                 Join = "INNERJOIN RoleTypeConfig ON RoleTypeConfig.RoleType = RoleType.RefStr",
                 Where = wbRoles.ToString()
@@ -164,7 +164,7 @@ namespace TordaFen.ClassModel
 
             var roleTypesDs = this._datasetService.GetDataSet(roleTypesSql);
             // The same full class name is used for both role and indicator properties.
-            var fullClassName = TorlafenClass.ToFullClassName(baseClassName, stereotypeName);
+            var fullClassName = AlfaClass.ToFullClassName(baseClassName, stereotypeName);
 
             var roleTypeNameColInd = roleTypesDs.GetColIndex("RoleType.Name");
             var propGroupColInd = roleTypesDs.GetColIndex("RoleTypeConfig.PropertyGroup");
@@ -215,7 +215,7 @@ namespace TordaFen.ClassModel
                     indWB.Append(")");
                 }
 
-                var indicatorTypeSql = new TorlafenSql(TableName: "IndicatorType", GetColumns: _indicatorPropsList, Orderby: string.Empty)
+                var indicatorTypeSql = new AlfaSql(TableName: "IndicatorType", GetColumns: _indicatorPropsList, Orderby: string.Empty)
                 {
                     Join = indQueryJoin,
                     Where = indWB.ToString()

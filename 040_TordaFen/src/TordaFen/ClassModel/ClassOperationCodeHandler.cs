@@ -1,19 +1,19 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TordaFen.ClassModelDefs;
+using AlfaCore.ClassModelDefs;
 
-namespace TordaFen.ClassModel
+namespace AlfaCore.ClassModel
 {
     /// <summary>
     /// Loads the code handler for a class, falling back to the standard handler when the class
     /// names no handler class.
     /// </summary>
-    public class ClassOperationCodeHandler : TorlafenCodeHandler
+    public class ClassOperationCodeHandler : AlfaCodeHandler
     {
         public const string DEFAULT_HANDLER_ASSEMBLY = "ITPlan";
         public const string DEFAULT_HANDLER_CLASS = "ITPlanSolution.ClassHandler_Standard";
 
-        ClassOperationCodeHandler(TorlafenModelSource ms, TorlafenClass aClass)
+        ClassOperationCodeHandler(AlfaModelSource ms, AlfaClass aClass)
         {
             this.AssemblyName = aClass.AssemblyName;
             // The fallback replaces the assembly as well, so a class with an assembly but no class
@@ -33,7 +33,7 @@ namespace TordaFen.ClassModel
         /// Returns null when the loaded executable does not implement IClassHandler; callers must
         /// check for it.
         /// </summary>
-        public static IClassHandler CreateClassHandler(TorlafenModelSource ms, TorlafenClass aClass)
+        public static IClassHandler CreateClassHandler(AlfaModelSource ms, AlfaClass aClass)
         {
             ClassOperationCodeHandler handler = new ClassOperationCodeHandler(ms, aClass);
             handler.InitCodeExecutor(ms.AssemblyManager);

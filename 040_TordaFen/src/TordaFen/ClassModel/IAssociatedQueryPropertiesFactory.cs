@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-namespace TordaFen.ClassModel
+namespace AlfaCore.ClassModel
 {
     public interface IAssociatedQueryPropertiesFactory
     {
@@ -7,7 +7,7 @@ namespace TordaFen.ClassModel
         /// A null stereotypeName and an empty one select different configuration rows; see the
         /// implementing class.
         /// </summary>
-        IEnumerable<TorlafenQueryProperty> CreateRolesAndIndicatorsQueryPropertiesForClass(
+        IEnumerable<AlfaQueryProperty> CreateRolesAndIndicatorsQueryPropertiesForClass(
             string baseClassName, string stereotypeName, string classAliasName,
             bool onlyWithPropertyGroup,
             string evaluationNameAndIndicatorNameSeparator);
@@ -15,12 +15,12 @@ namespace TordaFen.ClassModel
         /// Splits a qualified class name into base name and stereotype before delegating to the
         /// main overload.
         /// </summary>
-        public IEnumerable<TorlafenQueryProperty> CreateRolesAndIndicatorsQueryPropertiesForClass(
+        public IEnumerable<AlfaQueryProperty> CreateRolesAndIndicatorsQueryPropertiesForClass(
             string qualifiedClassName, string classAliasName,
             bool onlyWithPropertyGroup,
             string evaluationNameAndIndicatorNameSeparator)
         {
-            var (baseClassName, stereotypeName) = TorlafenClass.ParseClassName(qualifiedClassName);
+            var (baseClassName, stereotypeName) = AlfaClass.ParseClassName(qualifiedClassName);
             return this.CreateRolesAndIndicatorsQueryPropertiesForClass(baseClassName, stereotypeName, classAliasName,
                 onlyWithPropertyGroup, evaluationNameAndIndicatorNameSeparator);
         }

@@ -1,11 +1,11 @@
 using QuanoLix;
-using TordaFen.Extensions;
-using TordaFen.ModelSource.ModelSourceServices;
+using AlfaCore.Extensions;
+using AlfaCore.ModelSource.ModelSourceServices;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-namespace TordaFen.ClassModel
+namespace AlfaCore.ClassModel
 {
     // Here we manage queries regarding role types applicable to the class properties
     internal class RoleTypeConfigurationProviderService
@@ -24,7 +24,7 @@ namespace TordaFen.ClassModel
         /// <summary>
         /// Looks up role types grouped by property group for a class's configuration.
         /// </summary>
-        public RoleTypeConfigurationProviderService(ITorlafenDataSetService datasetService, ClassConfigurationManager classConfigurationManager)
+        public RoleTypeConfigurationProviderService(IAlfaDataSetService datasetService, ClassConfigurationManager classConfigurationManager)
         {
             this._datasetService = datasetService;
             this._classConfigurationManager = classConfigurationManager;
@@ -35,7 +35,7 @@ namespace TordaFen.ClassModel
         private static string columnsList = "RoleType.Name" + "," + PROP_GROUP_COL_NAME;
 
 
-        private readonly ITorlafenDataSetService _datasetService;
+        private readonly IAlfaDataSetService _datasetService;
         private readonly ClassConfigurationManager _classConfigurationManager;
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace TordaFen.ClassModel
             // A class without a configuration object yields an empty dictionary instead of running
             // a query.
             var classViewDef = _classConfigurationManager.GetConfigurationObject(fullyQualifiedClassName);
-            if (TorlafenReference.IsNullOrEmpty(classViewDef))
+            if (AlfaReference.IsNullOrEmpty(classViewDef))
             {
                 return new Dictionary<string, (string, string)[]>();
             }
@@ -77,7 +77,7 @@ namespace TordaFen.ClassModel
             }
             wb.Append(")");
 
-            var sql = new TorlafenSql(TableName:"RoleType", GetColumns:columnsList) 
+            var sql = new AlfaSql(TableName:"RoleType", GetColumns:columnsList) 
                 {
                     Join= joinClause,
                     Where = wb.ToString()

@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen.ClassModel
+namespace AlfaCore.ClassModel
 {
     public static class RoleTypeUtility
     {

@@ -1,22 +1,22 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using TordaFen.ClassModel;
+using AlfaCore.ClassModel;
 
-namespace TordaFen.ClassModelDefs
+namespace AlfaCore.ClassModelDefs
 {
     /// <summary>
     /// Indexes classes by id, guid, upper-cased name and upper-cased table name; name and table
     /// name lookups ignore case.
     /// </summary>
-    public class TorlafenClassHash
+    public class AlfaClassHash
     {
-        Dictionary<int, TorlafenClass> _clsById = new Dictionary<int, TorlafenClass>();
-        Dictionary<string, TorlafenClass> _clsByGuid = new Dictionary<string, TorlafenClass>();
-        Dictionary<string, TorlafenClass> _clsByName = new Dictionary<string, TorlafenClass>();
-        Dictionary<string, TorlafenClass> _clsByTechName = new Dictionary<string, TorlafenClass>();
+        Dictionary<int, AlfaClass> _clsById = new Dictionary<int, AlfaClass>();
+        Dictionary<string, AlfaClass> _clsByGuid = new Dictionary<string, AlfaClass>();
+        Dictionary<string, AlfaClass> _clsByName = new Dictionary<string, AlfaClass>();
+        Dictionary<string, AlfaClass> _clsByTechName = new Dictionary<string, AlfaClass>();
 
-        public TorlafenClassHash()
+        public AlfaClassHash()
         {
         }
 
@@ -32,7 +32,7 @@ namespace TordaFen.ClassModelDefs
         /// Id, guid and name entries overwrite any earlier class with the same key; only the table
         /// name is checked for duplicates.
         /// </summary>
-        public void Add(TorlafenClass aClass)
+        public void Add(AlfaClass aClass)
         {
             _clsById[aClass.Id] = aClass;
             _clsByGuid[aClass.Guid] = aClass;
@@ -46,7 +46,7 @@ namespace TordaFen.ClassModelDefs
                 {
                     // This throw comes after the id, guid and name entries are written, so those
                     // stay in place when the table name clashes.
-                    throw new TorlafenSolutionException(
+                    throw new AlfaSolutionException(
                             String.Format(Tr.Translate("The technical name specified for the class {0} is already used by another class."), 
                             aClass.Name));
                 }
@@ -54,9 +54,9 @@ namespace TordaFen.ClassModelDefs
             }
         }
 
-        public TorlafenClass FindById(int id)
+        public AlfaClass FindById(int id)
         {
-            TorlafenClass aClass;
+            AlfaClass aClass;
             if (_clsById.TryGetValue(id, out aClass))
             {
                 return aClass;
@@ -65,9 +65,9 @@ namespace TordaFen.ClassModelDefs
             return null;
         }
 
-        public TorlafenClass FindByGuid(string guid)
+        public AlfaClass FindByGuid(string guid)
         {
-            TorlafenClass aClass;
+            AlfaClass aClass;
             if (_clsByGuid.TryGetValue(guid, out aClass))
             {
                 return aClass;
@@ -76,9 +76,9 @@ namespace TordaFen.ClassModelDefs
             return null;
         }
 
-        public TorlafenClass FindByName(String name)
+        public AlfaClass FindByName(String name)
         {
-            TorlafenClass aClass;
+            AlfaClass aClass;
             if (_clsByName.TryGetValue(name.ToUpperInvariant(), out aClass))
             {
                 return aClass;
@@ -87,9 +87,9 @@ namespace TordaFen.ClassModelDefs
             return null;
         }
 
-        public TorlafenClass FindByTechName(String techName)
+        public AlfaClass FindByTechName(String techName)
         {
-            TorlafenClass aClass;
+            AlfaClass aClass;
             if (_clsByTechName.TryGetValue(techName.ToUpperInvariant(), out aClass))
             {
                 return aClass;
@@ -122,7 +122,7 @@ namespace TordaFen.ClassModelDefs
         /// Each index entry is removed only if present, so removing a class that was never added
         /// does nothing.
         /// </summary>
-        public void Remove(TorlafenClass aClass)
+        public void Remove(AlfaClass aClass)
         {
             if (_clsById.ContainsKey(aClass.Id))
             {
@@ -146,9 +146,9 @@ namespace TordaFen.ClassModelDefs
         /// <summary>
         /// Lists every class id currently indexed.
         /// </summary>
-        public TorlafenIntArray GetUsedClassId()
+        public AlfaIntArray GetUsedClassId()
         {
-            return new TorlafenIntArray(_clsById.Keys);
+            return new AlfaIntArray(_clsById.Keys);
         }
     }
 }

@@ -7,7 +7,7 @@ using System.Text;
 using QuanoLix;
 using Newtonsoft.Json;
 
-namespace TordaFen.ContentAreaRepository
+namespace AlfaCore.ContentAreaRepository
 {
     /// <summary>
     /// Class used to manage things related to Expand Content areas
@@ -19,7 +19,7 @@ namespace TordaFen.ContentAreaRepository
         /// <summary>
         /// The model source used by the manager
         /// </summary>
-        private TorlafenModelSource _ms;
+        private AlfaModelSource _ms;
 
         /// <summary>
         /// Separator used between an entry type and its name
@@ -39,7 +39,7 @@ namespace TordaFen.ContentAreaRepository
         /// Constructor: takes as input the Model Source to use
         /// </summary>
         /// <param name="ms">Model source</param>
-        public CA_ExpandCustomizationManager(TorlafenModelSource ms) {
+        public CA_ExpandCustomizationManager(AlfaModelSource ms) {
             _ms = ms;
         }
 
@@ -59,7 +59,7 @@ namespace TordaFen.ContentAreaRepository
             // text are left untouched. Rows with a null OWNER, the default definitions, are
             // excluded.
             string sqlCmd = 
-                "UPDATE TORLAFEN_CONTENTAREA_USAGE \r\n" +
+                "UPDATE ALFA_CONTENTAREA_USAGE \r\n" +
                  "SET CONTENT = REPLACE(CONTENT,'\"LastUpdateVersion\":',' \"AdaptForHarmonizeMigration\": true, \"LastUpdateVersion\":') \r\n" +
                  "WHERE CONTENT IS NOT NULL \r\n" +
                  "AND OWNER IS NOT NULL";
@@ -76,18 +76,18 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="instRef">Reference of the content area definition</param>
         /// <param name="ovBaseDef">Old content area definition</param>
         /// <returns>Tuple containing new CA definition and a bool that tells us if we actually changed something.</returns>
-        public (ObjectViewBaseDef, bool) MigrateUserContentAreaSettings(TorlafenReference instRef, ObjectViewBaseDef ovBaseDef) {
+        public (ObjectViewBaseDef, bool) MigrateUserContentAreaSettings(AlfaReference instRef, ObjectViewBaseDef ovBaseDef) {
             // Any exception is logged at debug level and swallowed. The caller then receives the
             // input definition unchanged, flagged as migrated, with false.
             try {
                 bool bSomethingChanged = false;
 
-                if (!TorlafenReference.IsNullOrEmpty(instRef)) {
-                    if (ovBaseDef is TorlafenObjectViewDef oldCADef) {
+                if (!AlfaReference.IsNullOrEmpty(instRef)) {
+                    if (ovBaseDef is AlfaObjectViewDef oldCADef) {
                         // The current definition is looked up by name. If no definition has this
                         // name, newCaDef is null and reading its Entries throws, which lands in
                         // the catch below.
-                        TorlafenObjectViewDef newCaDef = _ms.ViewManager.ObjectViews.FindByName(oldCADef.Name);
+                        AlfaObjectViewDef newCaDef = _ms.ViewManager.ObjectViews.FindByName(oldCADef.Name);
 
                         // Only entries of the stored user definition are visited. Entries that
                         // exist only in the current definition are not handled here.
@@ -95,7 +95,7 @@ namespace TordaFen.ContentAreaRepository
                             // FindEntry matches pages by type, name and parameter, and other
                             // entries by type, name and config name. An entry is treated as
                             // user-made only when none of those match.
-                            TorlafenViewEntry newEntry = FindEntry(newCaDef.Entries, oldCADef.Entries[i]);
+                            AlfaViewEntry newEntry = FindEntry(newCaDef.Entries, oldCADef.Entries[i]);
 
                             // Add custom entries that are new
                             if (newEntry == null) {
@@ -103,7 +103,7 @@ namespace TordaFen.ContentAreaRepository
                                 // are marked Added. Other unmatched entries are left with their
                                 // status as is.
                                 if (oldCADef.Entries[i].Name.StartsWith("New_Custom_Page_")) {
-                                    oldCADef.Entries[i].ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Added;
+                                    oldCADef.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
                                     bSomethingChanged = true;
                                 }
                                 continue;
@@ -117,7 +117,7 @@ namespace TordaFen.ContentAreaRepository
                                 if (FindEntry(newEntry.SubEntries, oldCADef.Entries[i].SubEntries[j]) == null) {
                                     if(oldCADef.Entries[i].SubEntries[j].IsContentRepositoryItem)
                                     {
-                                        oldCADef.Entries[i].SubEntries[j].ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Added;
+                                        oldCADef.Entries[i].SubEntries[j].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
                                         bSomethingChanged = true;
                                     }
                                 }
@@ -138,8 +138,8 @@ namespace TordaFen.ContentAreaRepository
 
                             // Save the definition
                             string sqlUpdate =
-                                $"UPDATE {Consts.TorlafenContentAreaUsageTableName} \r\n" +
-                                $" SET {Consts.TorlafenContentAreaUsageTable_CONTENT} = '{content.Replace(@"'", @"''")}'" +
+                                $"UPDATE {Consts.AlfaContentAreaUsageTableName} \r\n" +
+                                $" SET {Consts.AlfaContentAreaUsageTable_CONTENT} = '{content.Replace(@"'", @"''")}'" +
                                 $" WHERE REFSTR = '{instRef.ToString()}'";
 
                             // Single quotes are doubled so the JSON can sit inside a SQL string
@@ -184,20 +184,20 @@ namespace TordaFen.ContentAreaRepository
             // Rows with a null OWNER are the default definitions that were kept in the database.
             // User rows are not touched here.
             string sqlQuery =
-                $"SELECT {Consts.TorlafenContentAreaUsageTable_REFSTR}, {Consts.TorlafenContentAreaUsageTable_OBJECT}, {Consts.TorlafenContentAreaUsageTable_CONTENT}, {Consts.TorlafenContentAreaUsageTable_LAYOUT} \r\n" +
-                $" FROM {Consts.TorlafenContentAreaUsageTableName} \r\n" +
-                $" WHERE {Consts.TorlafenContentAreaUsageTable_OWNER} IS NULL \r\n";
+                $"SELECT {Consts.AlfaContentAreaUsageTable_REFSTR}, {Consts.AlfaContentAreaUsageTable_OBJECT}, {Consts.AlfaContentAreaUsageTable_CONTENT}, {Consts.AlfaContentAreaUsageTable_LAYOUT} \r\n" +
+                $" FROM {Consts.AlfaContentAreaUsageTableName} \r\n" +
+                $" WHERE {Consts.AlfaContentAreaUsageTable_OWNER} IS NULL \r\n";
             
             // Only rows that migrated successfully are deleted. Failed rows stay in the table so
             // they can be retried or inspected.
-            TorlafenRefArray refsToDelete = new TorlafenRefArray();
+            AlfaRefArray refsToDelete = new AlfaRefArray();
 
-            TorlafenDataSet ds = _ms.GetDataSetSql(sqlQuery);
+            AlfaDataSet ds = _ms.GetDataSetSql(sqlQuery);
 
             for (int i = 0; i < ds.Count; i++) {
-                TorlafenReference caRef = ds.GetReference(i, Consts.TorlafenContentAreaUsageTable_OBJECT);
-                string contentStr = ds.GetString(i, Consts.TorlafenContentAreaUsageTable_CONTENT);
-                string layoutStr = ds.GetString(i, Consts.TorlafenContentAreaUsageTable_LAYOUT);
+                AlfaReference caRef = ds.GetReference(i, Consts.AlfaContentAreaUsageTable_OBJECT);
+                string contentStr = ds.GetString(i, Consts.AlfaContentAreaUsageTable_CONTENT);
+                string layoutStr = ds.GetString(i, Consts.AlfaContentAreaUsageTable_LAYOUT);
 
                 // MigrateToExpand returns an empty string on success, so a non-empty response is
                 // an error message.
@@ -205,7 +205,7 @@ namespace TordaFen.ContentAreaRepository
                 if(!string.IsNullOrEmpty(response))
                     sb.AppendLine(response);
                 else {
-                    TorlafenReference caUsageRef = ds.GetReference(i, Consts.TorlafenContentAreaUsageTable_REFSTR);
+                    AlfaReference caUsageRef = ds.GetReference(i, Consts.AlfaContentAreaUsageTable_REFSTR);
                     refsToDelete.Add(caUsageRef);
                 }
             }
@@ -272,15 +272,15 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="className">Class name</param>
         /// <param name="em">Evaluation manager</param>
         /// <returns>Indicators list</returns>
-        public static List<NamedTObject<IndicatorType>> GetIndicators(TorlafenModelSource ms, bool bIsClassBased, string className, EvaluationManager em) {
+        public static List<NamedTObject<IndicatorType>> GetIndicators(AlfaModelSource ms, bool bIsClassBased, string className, EvaluationManager em) {
             // A null data set from the evaluation manager is treated as no indicators.
             List<NamedTObject<IndicatorType>> indicatorsList = new List<NamedTObject<IndicatorType>>();
 
             //Execute query to get all indicator types
-            TorlafenDataSet evaluationTypesDSet = em.GetAvaliableIndicatorTypes(className);
-            if (evaluationTypesDSet == null) { evaluationTypesDSet = new TorlafenDataSet(); }
+            AlfaDataSet evaluationTypesDSet = em.GetAvaliableIndicatorTypes(className);
+            if (evaluationTypesDSet == null) { evaluationTypesDSet = new AlfaDataSet(); }
             //for each row create an IndicatorType
-            foreach (TorlafenDataSetRow row in evaluationTypesDSet.Rows) {
+            foreach (AlfaDataSetRow row in evaluationTypesDSet.Rows) {
                 // Each row's Tag is expected to be an IndicatorType. A row with any other Tag
                 // yields null and the next line throws.
                 IndicatorType indType = row.Tag as IndicatorType;
@@ -317,7 +317,7 @@ namespace TordaFen.ContentAreaRepository
             EvaluationManager em = new EvaluationManager(_ms.Context);
             // Item2 of the parsed name is tested as a marker. An empty class name, or a name whose
             // Item2 is present, goes to the first branch without looking up the class.
-            string evtTypeName = TorlafenClass.ParseClassName(ovClassName).Item2;
+            string evtTypeName = AlfaClass.ParseClassName(ovClassName).Item2;
             // A null or empty class name means global entries, so only types marked IsGlobal are
             // kept below.
             if (string.IsNullOrEmpty(ovClassName) || !string.IsNullOrEmpty(evtTypeName)) {
@@ -335,23 +335,23 @@ namespace TordaFen.ContentAreaRepository
                 elementsToAdd = getElementsToAdd(tlElements);
             }
             else {
-                TorlafenClass ovClass = _ms.FindClassByName(ovClassName);
+                AlfaClass ovClass = _ms.FindClassByName(ovClassName);
                 if (ovClass == null) {
                     // An unknown class is an error rather than an empty list.
-                    throw new TordaFenException(string.Format(Tr.Translate("Class '{0}' does not exist."), ovClassName));
+                    throw new AlfaCoreException(string.Format(Tr.Translate("Class '{0}' does not exist."), ovClassName));
                 }
 
-                TorlafenStereotypeArray stereotypes = (TorlafenStereotypeArray)ovClass.Stereotypes;
+                AlfaStereotypeArray stereotypes = (AlfaStereotypeArray)ovClass.Stereotypes;
                 if (stereotypes.Count == 0) {
                     elementsToAdd = getElementsToAdd(em.GetAvailableIndicatorTypeObjects(ovClassName, IsContentRepositoryIndicator));
                 } else {
                     // Queries each stereotype's full class name plus the bare class name, which is
                     // the appended empty string. DistinctBy on Reference keeps only the first
                     // occurrence of a type found through several of them.
-                    var tEvts = stereotypes.Cast<TorlafenStereotype>().Select(strt => strt.Name)
+                    var tEvts = stereotypes.Cast<AlfaStereotype>().Select(strt => strt.Name)
                         .Append(string.Empty)// get elements from it class too
                         .SelectMany(str => {
-                            string fullClassName = string.IsNullOrEmpty(str) ? ovClassName : TorlafenClass.ToFullClassName(ovClassName, str);
+                            string fullClassName = string.IsNullOrEmpty(str) ? ovClassName : AlfaClass.ToFullClassName(ovClassName, str);
                             return em.GetAvailableIndicatorTypeObjects(fullClassName, IsContentRepositoryIndicator);
                         }).DistinctBy(el => el.Reference);
 
@@ -374,7 +374,7 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="entries">Entries to search in</param>
         /// <param name="entry">Entry to search for</param>
         /// <returns>The entry found, or null</returns>
-        public static TorlafenViewEntry FindEntry(TorlafenViewEntryArray entries, TorlafenViewEntry entry) {
+        public static AlfaViewEntry FindEntry(AlfaViewEntryArray entries, AlfaViewEntry entry) {
             // Null or empty inputs give null, so callers can treat "not found" and "nothing to
             // search" alike.
             if (entries == null || entries.Count == 0)
@@ -385,7 +385,7 @@ namespace TordaFen.ContentAreaRepository
             // BuilderPage and DefaultPage entries are identified by their Parameter, and all
             // others by ConfigName. Both lookups also compare the content repository and system
             // repository flags, so the same name with different flags does not match.
-            if (entry.Type == TorlafenViewEntry.Types.BuilderPage || entry.Type == TorlafenViewEntry.Types.DefaultPage)
+            if (entry.Type == AlfaViewEntry.Types.BuilderPage || entry.Type == AlfaViewEntry.Types.DefaultPage)
                 return entries.FindByNameAndParameter(entry.Type, entry.Name, entry.Parameter, entry.IsContentRepositoryItem, entry.IsSystemRepoItem).Item1;
 
             return entries.FindByNameAndConfigName(entry.Type, entry.Name, entry.ConfigName, entry.IsContentRepositoryItem, entry.IsSystemRepoItem).Item1;
@@ -398,11 +398,11 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="caDef">Content Area definition that is being customized</param>
         /// <param name="anEntry">Entry that contains the sub entry</param>
         /// <param name="subEntry">Sub entry to hide</param>
-        public static void AddUserHiddenEntry(TorlafenModelSource ms, TorlafenObjectViewDef caDef, TorlafenViewEntry anEntry, TorlafenViewEntry subEntry) {
+        public static void AddUserHiddenEntry(AlfaModelSource ms, AlfaObjectViewDef caDef, AlfaViewEntry anEntry, AlfaViewEntry subEntry) {
             // Hiding is recorded only for entries that exist in the in-memory definition of the
             // same name. If that definition is missing, nothing is recorded.
             var vManager = ms.ViewManager;
-            TorlafenObjectViewDef contentAreaExpandDef = vManager.ObjectViews.FindByName(caDef.Name);
+            AlfaObjectViewDef contentAreaExpandDef = vManager.ObjectViews.FindByName(caDef.Name);
             if (contentAreaExpandDef == null)
                 return;
             // Unless we are trying to hide parent entries of sub entry, do not add in user hidden
@@ -429,14 +429,14 @@ namespace TordaFen.ContentAreaRepository
         /// * Key is used as the persistent identifier for elements in layout
         /// * Key is supposed to be: [CaDefName]__Type_Name_HashParameter
         /// </summary>
-        public static string GeneratePersistentSubEntryKey(TorlafenObjectViewDef caDef, TorlafenViewEntry anEntry, TorlafenViewEntry subEntry, string subEntryRuntime = "", bool bGenerateOnlyPagePrefix = false, bool bGenerateUserAddedSuffix = false) {
+        public static string GeneratePersistentSubEntryKey(AlfaObjectViewDef caDef, AlfaViewEntry anEntry, AlfaViewEntry subEntry, string subEntryRuntime = "", bool bGenerateOnlyPagePrefix = false, bool bGenerateUserAddedSuffix = false) {
             // With no sub entry, the sub entry parts of the key are empty, so the key ends in "__"
             // followed by "_".
             if (subEntry == null)
                 return GeneratePersistentSubEntryKey(caDef.Name, anEntry.Type.ToString(), anEntry.Name, string.Empty, string.Empty, string.Empty, subEntryRuntime, bGenerateOnlyPagePrefix, bGenerateUserAddedSuffix);
             // BuilderPage sub entries get no config name hash, so changing their config name does
             // not change their layout key.
-            if (subEntry.Type == TorlafenViewEntry.Types.BuilderPage)
+            if (subEntry.Type == AlfaViewEntry.Types.BuilderPage)
                 return GeneratePersistentSubEntryKey(caDef.Name, anEntry.Type.ToString(), anEntry.Name, subEntry.Type.ToString(), subEntry.Name, string.Empty, subEntryRuntime, bGenerateOnlyPagePrefix, bGenerateUserAddedSuffix);
             return GeneratePersistentSubEntryKey(caDef.Name, anEntry.Type.ToString(), anEntry.Name, subEntry.Type.ToString(), subEntry.Name, subEntry.ConfigName, subEntryRuntime, bGenerateOnlyPagePrefix, bGenerateUserAddedSuffix);
         }
@@ -446,12 +446,12 @@ namespace TordaFen.ContentAreaRepository
         /// * Key is used as the persistent identifier for elements in layout
         /// * Key is supposed to be: [CaDefName]__Type_Name_HashParameter
         /// </summary>
-        public static string GenerateSubEntryKeyForSubView(TorlafenObjectViewDef caDef, TorlafenViewEntry subEntry) {
+        public static string GenerateSubEntryKeyForSubView(AlfaObjectViewDef caDef, AlfaViewEntry subEntry) {
             // Sub views use "Page" as the entry type and an empty entry name, so keys look like
             // "<ca>__Page___<type>_<name>" and do not depend on the parent page.
-            if (subEntry.Type == TorlafenViewEntry.Types.BuilderPage)
-                return GeneratePersistentSubEntryKey(caDef.Name, TorlafenViewEntry.Types.Page.ToString(), "", subEntry.Type.ToString(), subEntry.Name, string.Empty);
-            return GeneratePersistentSubEntryKey(caDef.Name, TorlafenViewEntry.Types.Page.ToString(), "", subEntry.Type.ToString(), subEntry.Name, subEntry.ConfigName);
+            if (subEntry.Type == AlfaViewEntry.Types.BuilderPage)
+                return GeneratePersistentSubEntryKey(caDef.Name, AlfaViewEntry.Types.Page.ToString(), "", subEntry.Type.ToString(), subEntry.Name, string.Empty);
+            return GeneratePersistentSubEntryKey(caDef.Name, AlfaViewEntry.Types.Page.ToString(), "", subEntry.Type.ToString(), subEntry.Name, subEntry.ConfigName);
         }
 
         /// <summary>
@@ -485,7 +485,7 @@ namespace TordaFen.ContentAreaRepository
                       $"{layout_entry_parts_separator}{caSubEntryType}{layout_entry_type_name_separator}{caSubEntryName}";
                 // RuntimePage keys get a runtime identifier appended. A null identifier gives a
                 // trailing "__".
-                if (caSubEntryType == TorlafenViewEntry.Types.RuntimePage.ToString()) {
+                if (caSubEntryType == AlfaViewEntry.Types.RuntimePage.ToString()) {
                     // For runtime we need a unique identifier
                     res += layout_entry_parts_separator + subEntryRuntime;
                 }
@@ -494,7 +494,7 @@ namespace TordaFen.ContentAreaRepository
             // Added is appended after the page prefix too, so "CA__Page_Home__Added". This form is
             // used when comparing entry order.
             if (bGenerateUserAddedSuffix) {
-                res += layout_entry_parts_separator + TorlafenViewEntry.ContentAreaItemWebStatusTypes.Added.ToString();
+                res += layout_entry_parts_separator + AlfaViewEntry.ContentAreaItemWebStatusTypes.Added.ToString();
             }
 
             // Ensure we don't have weird characters in the element id, such as # used by certain languages / dialects
@@ -515,7 +515,7 @@ namespace TordaFen.ContentAreaRepository
             // Splits on "<caName>_" and takes the part after the first occurrence, if any.
             // Example: "CA_Home" with caName "CA" gives "Home". A name without that prefix is
             // returned whole.
-            TorlafenStrArray parts = new TorlafenStrArray(aPageName, caName + "_");
+            AlfaStrArray parts = new AlfaStrArray(aPageName, caName + "_");
             if (parts.Count > 1)
                 return parts[1];
             return parts[0];
@@ -527,10 +527,10 @@ namespace TordaFen.ContentAreaRepository
         /// </summary>
         /// <param name="aDef">Content area definition</param>
         /// <param name="layout">Layout in data base</param>
-        private static void SortExpandSubEntriesFromLayout(TorlafenObjectViewDef aDef, CALayout layout) {
+        private static void SortExpandSubEntriesFromLayout(AlfaObjectViewDef aDef, CALayout layout) {
             // Keys are built with a null runtime identifier. RuntimePage sub entries therefore get
             // a trailing "__" and will not match layout keys that carry a real identifier.
-            Dictionary<string, TorlafenViewEntry> subEntriesDictionary = new Dictionary<string, TorlafenViewEntry>();
+            Dictionary<string, AlfaViewEntry> subEntriesDictionary = new Dictionary<string, AlfaViewEntry>();
             for (int i = 0; i < aDef.Entries.Count; i++) {
                 var anEntry = aDef.Entries[i];
                 for (int j = 0; j < anEntry.SubEntries.Count; j++) {
@@ -548,7 +548,7 @@ namespace TordaFen.ContentAreaRepository
             // Layout pages that have no matching Page entry in the definition are skipped.
             foreach (var pageName in layout) {
                 string page = GetPageEntryName(aDef.Name, pageName.Key);
-                TorlafenViewEntry expandEntry = aDef.Entries.Find(TorlafenViewEntry.Types.Page, page);
+                AlfaViewEntry expandEntry = aDef.Entries.Find(AlfaViewEntry.Types.Page, page);
                 if (expandEntry == null)
                     continue;
 
@@ -589,18 +589,18 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="contentStr">Old definition content</param>
         /// <param name="layoutStr">Old layout</param>
         /// <returns>An error message, or an empty string on success</returns>
-        private string MigrateToExpand(TorlafenReference caRef, string contentStr, string layoutStr) {
+        private string MigrateToExpand(AlfaReference caRef, string contentStr, string layoutStr) {
             // The definition must already exist in memory. The database row only supplies its
             // content and layout.
-            TorlafenObjectViewDef caDef = _ms.ViewManager.ObjectViews.FindByReference(caRef);
+            AlfaObjectViewDef caDef = _ms.ViewManager.ObjectViews.FindByReference(caRef);
             if (caDef == null)
                 return string.Format(Tr.Translate("Content Area definition for object '{0}' not found in Expand."), caRef.ToString());
             // An empty content string means the default definition had no stored entries. See the
             // branch that clears Entries below.
             if (!string.IsNullOrEmpty(contentStr)) {
-                TorlafenObjectViewDef oldDef;
+                AlfaObjectViewDef oldDef;
                 // Invalid JSON aborts this definition with a message, so the row is not deleted.
-                if (!JsonUtils.DeserializeObject<TorlafenObjectViewDef>(contentStr, out oldDef, true))
+                if (!JsonUtils.DeserializeObject<AlfaObjectViewDef>(contentStr, out oldDef, true))
                     return string.Format(Tr.Translate("Cannot load the default content area definition for object '{0}': '{1}'."), caRef.ToString(), caDef.Name);
 
                 if (!string.IsNullOrEmpty(layoutStr)) {
@@ -625,7 +625,7 @@ namespace TordaFen.ContentAreaRepository
                 for (int i = oldDef.Entries.Count - 1; i >= 0; i--) {
                     // Hidden custom pages are removed. Other hidden pages become visible but
                     // default to OFF, so the hidden state moves into DefaultVisibility.
-                    if (oldDef.Entries[i].Type == TorlafenViewEntry.Types.Page && oldDef.Entries[i].Visibility == Visibility.OFF) {
+                    if (oldDef.Entries[i].Type == AlfaViewEntry.Types.Page && oldDef.Entries[i].Visibility == Visibility.OFF) {
                         if (oldDef.Entries[i].Name.StartsWith("New_Custom_Page_")) oldDef.Entries.RemoveAt(i);
                         else 
                         {
@@ -637,11 +637,11 @@ namespace TordaFen.ContentAreaRepository
 
                 // Expand entries and subentries, add new items
                 for (int i = 0; i < caDef.Entries.Count; i++) {
-                    TorlafenViewEntry oldEntry = FindEntry(oldDef.Entries, caDef.Entries[i]);
+                    AlfaViewEntry oldEntry = FindEntry(oldDef.Entries, caDef.Entries[i]);
                     if (oldEntry != null) {
                         for (int j = 0; j < caDef.Entries[i].SubEntries.Count; j++) {
                             if (FindEntry(oldEntry.SubEntries, caDef.Entries[i].SubEntries[j]) == null) {
-                                TorlafenViewEntry newSubEntry = new TorlafenViewEntry();
+                                AlfaViewEntry newSubEntry = new AlfaViewEntry();
                                 // A copy is added rather than the shared instance, so later edits
                                 // to oldDef do not change caDef before the final copy.
                                 XmlSerializableUtils.CopyTo(caDef.Entries[i].SubEntries[j], newSubEntry);
@@ -651,7 +651,7 @@ namespace TordaFen.ContentAreaRepository
                         }
                     }
                     else {
-                        TorlafenViewEntry newOldEntry = new TorlafenViewEntry();
+                        AlfaViewEntry newOldEntry = new AlfaViewEntry();
                         XmlSerializableUtils.CopyTo(caDef.Entries[i], newOldEntry);
                         newOldEntry.DefaultVisibility = Visibility.OFF;
                         oldDef.Entries.Add(newOldEntry);
@@ -703,7 +703,7 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="caDef">Content area definition</param>
         /// <param name="oldName">Old name of the content are</param>
         /// <param name="newName">New name of the content area</param>
-        public static void AdaptUserDefinedLayoutPageName(TorlafenObjectViewDef caDef, string oldName, string newName) {
+        public static void AdaptUserDefinedLayoutPageName(AlfaObjectViewDef caDef, string oldName, string newName) {
             // No user defined layout, return
             if (string.IsNullOrEmpty(caDef.UserDefinedLayout))
                 return;
@@ -754,7 +754,7 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="caDef">Content area definition</param>
         /// <param name="entry">Add/delete entry</param>
         /// <param name="subEntry">Added/Deleted sub entry</param>
-        public static void AdaptUserDefinedLayoutWidthHeight(TorlafenObjectViewDef caDef, TorlafenViewEntry entry, TorlafenViewEntry subEntry, int width = Int32.MinValue, int heigth = Int32.MinValue) {
+        public static void AdaptUserDefinedLayoutWidthHeight(AlfaObjectViewDef caDef, AlfaViewEntry entry, AlfaViewEntry subEntry, int width = Int32.MinValue, int heigth = Int32.MinValue) {
 
             // No user defined layout, return
             if (string.IsNullOrEmpty(caDef.UserDefinedLayout))
@@ -800,7 +800,7 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="page">Page entry with the sub entry</param>
         /// <param name="entry">Added/Deleted sub entry</param>
         /// <param name="bIsAdd">Is it and addition sub entry or a deletion</param>
-        public static void AdaptCaLayout(TorlafenObjectViewDef caDef, TorlafenViewEntry page, TorlafenViewEntry entry, bool bIsAdd) {
+        public static void AdaptCaLayout(AlfaObjectViewDef caDef, AlfaViewEntry page, AlfaViewEntry entry, bool bIsAdd) {
             // No user defined layout, return
             if (string.IsNullOrEmpty(caDef.UserDefinedLayout))
                 return;
@@ -830,7 +830,7 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="page">Page entry with the sub entry</param>
         /// <param name="entry">Added/Deleted sub entry</param>
         /// <param name="bIsAdd">Is it and addition sub entry or a deletion</param>
-        public static void AdaptCaLayout(CALayout layout, TorlafenObjectViewDef caDef, TorlafenViewEntry page, TorlafenViewEntry entry, bool bIsAdd) {
+        public static void AdaptCaLayout(CALayout layout, AlfaObjectViewDef caDef, AlfaViewEntry page, AlfaViewEntry entry, bool bIsAdd) {
             // No user defined layout, return
             if (layout==null)
                 return;
@@ -850,7 +850,7 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="entry">Affected sub entry</param>
         /// <param name="ovDefName">Content Area name</param>
         /// <param name="pageButtonName">Page entry name</param>
-        private static void AdaptLayout(ref ContPageLayout currentButtonLayout, bool bIsAdd, TorlafenViewEntry entry, string ovDefName, string pageButtonName) {
+        private static void AdaptLayout(ref ContPageLayout currentButtonLayout, bool bIsAdd, AlfaViewEntry entry, string ovDefName, string pageButtonName) {
             // Exceptions are logged at debug level and swallowed. The page layout may be left
             // partly changed.
             try {
@@ -864,8 +864,8 @@ namespace TordaFen.ContentAreaRepository
                 // layout.
                 if (!bIsAdd) {
                     // Find the key for entry
-                    key = GeneratePersistentSubEntryKey(ovDefName, TorlafenViewEntry.Types.Page.ToString(), pageButtonName,
-                        entry.Type.ToString(), entry.Type==TorlafenViewEntry.Types.BuilderPage ? entry.Parameter : entry.Name, entry.Type!=TorlafenViewEntry.Types.BuilderPage ? entry.ConfigName : string.Empty);
+                    key = GeneratePersistentSubEntryKey(ovDefName, AlfaViewEntry.Types.Page.ToString(), pageButtonName,
+                        entry.Type.ToString(), entry.Type==AlfaViewEntry.Types.BuilderPage ? entry.Parameter : entry.Name, entry.Type!=AlfaViewEntry.Types.BuilderPage ? entry.ConfigName : string.Empty);
 
                     // Delete the element
                     currentButtonLayout.Remove(key);
@@ -873,8 +873,8 @@ namespace TordaFen.ContentAreaRepository
                 }
 
                 // Additions use the entry name for every type, including BuilderPage.
-                key = GeneratePersistentSubEntryKey(ovDefName, TorlafenViewEntry.Types.Page.ToString(), pageButtonName,
-                    entry.Type.ToString(), entry.Name, entry.Type!= TorlafenViewEntry.Types.BuilderPage ? entry.ConfigName : string.Empty);
+                key = GeneratePersistentSubEntryKey(ovDefName, AlfaViewEntry.Types.Page.ToString(), pageButtonName,
+                    entry.Type.ToString(), entry.Name, entry.Type!= AlfaViewEntry.Types.BuilderPage ? entry.ConfigName : string.Empty);
 
                 // maxY starts at -1 and maxHeight starts at the entry's own height. An empty page
                 // therefore places the item at GsY = entry.Height. Example: height 2 gives GsY 2.
@@ -915,16 +915,16 @@ namespace TordaFen.ContentAreaRepository
         /// Clears the ContentAreaItemWebStatus new flags already stabilized from Expand Mermory to FrontEnd view
         /// </summary>
         /// <param name="userConfig">Object View Definition</param>
-        private void ClearExpandNewFlag(ref TorlafenObjectViewDef userConfig) {
+        private void ClearExpandNewFlag(ref AlfaObjectViewDef userConfig) {
             // Only New becomes Default. The Added and Removed statuses must survive a save so that
             // the merge can still tell user items apart.
             for (int i = 0; i < userConfig.Entries.Count; i++) {
-                if (userConfig.Entries[i].ContentAreaItemWebStatus == TorlafenViewEntry.ContentAreaItemWebStatusTypes.New) {
-                    userConfig.Entries[i].ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Default;
+                if (userConfig.Entries[i].ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.New) {
+                    userConfig.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Default;
                 }
                 for (int j = 0; j < userConfig.Entries[i].SubEntries.Count; j++) {
-                    if (userConfig.Entries[i].SubEntries[j].ContentAreaItemWebStatus == TorlafenViewEntry.ContentAreaItemWebStatusTypes.New) {
-                        userConfig.Entries[i].SubEntries[j].ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Default;
+                    if (userConfig.Entries[i].SubEntries[j].ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.New) {
+                        userConfig.Entries[i].SubEntries[j].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Default;
                     }
                 }
             }
@@ -934,13 +934,13 @@ namespace TordaFen.ContentAreaRepository
         /// Resets the ContentAreaItemWebStatus to default for the entries and subentries of the view.
         /// </summary>
         /// <param name="userConfig">Object View Definition</param>
-        public static void ResetContentAreaItemWebStatus(ref TorlafenObjectViewDef userConfig) {
+        public static void ResetContentAreaItemWebStatus(ref AlfaObjectViewDef userConfig) {
             // Every status, including Added and Removed, becomes Default. Use this only when the
             // definition stops being a user configuration.
             for (int i = 0; i < userConfig.Entries.Count; i++) {
-                userConfig.Entries[i].ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Default;
+                userConfig.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Default;
                 for (int j = 0; j < userConfig.Entries[i].SubEntries.Count; j++) {
-                    userConfig.Entries[i].SubEntries[j].ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Default;
+                    userConfig.Entries[i].SubEntries[j].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Default;
                 }
             }
         }
@@ -952,14 +952,14 @@ namespace TordaFen.ContentAreaRepository
         /// </summary>
         /// <param name="contentStr">Serialized definition</param>
         /// <returns>The definition, or null</returns>
-        public TorlafenObjectViewDef GetObjectDefinitionFromStrings(string contentStr) {
+        public AlfaObjectViewDef GetObjectDefinitionFromStrings(string contentStr) {
             // Empty input gives null. If deserialisation fails, the out value is returned and not
             // checked.
             if (string.IsNullOrEmpty(contentStr))
                 return null;
 
-            TorlafenObjectViewDef result;
-            JsonUtils.DeserializeObject<TorlafenObjectViewDef>(contentStr, out result, true);
+            AlfaObjectViewDef result;
+            JsonUtils.DeserializeObject<AlfaObjectViewDef>(contentStr, out result, true);
 
             return result;
         }
@@ -969,10 +969,10 @@ namespace TordaFen.ContentAreaRepository
         /// </summary>
         /// <param name="userConfig">Object view definition for the configuration</param>
         /// <param name="userConfigRef">User configuration reference</param>
-        public void SaveUserConfiguration(TorlafenObjectViewDef userConfig, TorlafenReference userConfigRef) {
+        public void SaveUserConfiguration(AlfaObjectViewDef userConfig, AlfaReference userConfigRef) {
             // The usage instance is loaded before the changes. A reference with no instance leads
             // to a failure on the calls below.
-            TorlafenInstance instance = _ms.GetInstance(userConfigRef);
+            AlfaInstance instance = _ms.GetInstance(userConfigRef);
             // The version stamp is updated before serialising, so the stored content carries it.
             userConfig.UpdateLastUpdateVersion();
 
@@ -985,17 +985,17 @@ namespace TordaFen.ContentAreaRepository
             {
                 // An empty layout clears the column rather than storing an empty string. This is
                 // what "Reset" relies on.
-                instance.ClearValue(Consts.TorlafenContentAreaUsageTable_LAYOUT, false);
+                instance.ClearValue(Consts.AlfaContentAreaUsageTable_LAYOUT, false);
             }
             else
             {
-                instance.PutValue(Consts.TorlafenContentAreaUsageTable_LAYOUT, userConfig.UserDefinedLayout);
+                instance.PutValue(Consts.AlfaContentAreaUsageTable_LAYOUT, userConfig.UserDefinedLayout);
             }
 
             //Adapt the AdapteEntries
             string newContent = JsonUtils.SerializeObject((object)userConfig, false, true);
-            instance.PutValue(Consts.TorlafenContentAreaUsageTable_CONTENT, newContent);
-            TorlafenInstArray instarr = new TorlafenInstArray();
+            instance.PutValue(Consts.AlfaContentAreaUsageTable_CONTENT, newContent);
+            AlfaInstArray instarr = new AlfaInstArray();
             instarr.Add(instance);
             // The instance is written directly with the new content and layout together.
             _ms.UpdateInstancesDirect(instarr, false, true, null);
@@ -1008,7 +1008,7 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="entry">Content Area entry</param>
         /// <param name="subEntry">Optional content area sub entry</param>
         /// <returns>True if it is hidden, false otherwise</returns>
-        private bool IsHiddenEntry(TorlafenObjectViewDef caDef, TorlafenViewEntry entry, TorlafenViewEntry subEntry) {
+        private bool IsHiddenEntry(AlfaObjectViewDef caDef, AlfaViewEntry entry, AlfaViewEntry subEntry) {
             // The key is built only when there are hidden entries, so it costs nothing otherwise.
             if (caDef.UserHiddenEntries.Count > 0) {
                 var key = GeneratePersistentSubEntryKey(caDef, entry, subEntry);
@@ -1028,34 +1028,34 @@ namespace TordaFen.ContentAreaRepository
             // Any failure is logged. userDef is then returned as it was at that point, possibly
             // already partly overwritten.
             try {
-                if (expandDef is TorlafenObjectViewDef expandTorlafenView) {
-                    if (userDef is TorlafenObjectViewDef userTorlafenView) {
+                if (expandDef is AlfaObjectViewDef expandAlfaView) {
+                    if (userDef is AlfaObjectViewDef userAlfaView) {
                         // The user's entries are deep-copied before the whole definition is copied
                         // from expand, so the user items survive the overwrite.
-                        TorlafenViewEntryArray userEntries = new TorlafenViewEntryArray();
-                        for (int i = 0; i < userTorlafenView.Entries.Count; i++) {
-                            TorlafenViewEntry newEntry = new TorlafenViewEntry();
-                            XmlSerializableUtils.CopyTo(userTorlafenView.Entries[i], newEntry);
+                        AlfaViewEntryArray userEntries = new AlfaViewEntryArray();
+                        for (int i = 0; i < userAlfaView.Entries.Count; i++) {
+                            AlfaViewEntry newEntry = new AlfaViewEntry();
+                            XmlSerializableUtils.CopyTo(userAlfaView.Entries[i], newEntry);
                             userEntries.Add(newEntry);
                         }
                         // The hidden list is copied by splitting a comma-joined string. A hidden
                         // key containing a comma would split into two keys.
-                        TorlafenStrArray userHiddenEntries = new TorlafenStrArray(userTorlafenView.UserHiddenEntries.ToCommaString(), ",");
-                        string userLayout = userTorlafenView.UserDefinedLayout;
+                        AlfaStrArray userHiddenEntries = new AlfaStrArray(userAlfaView.UserHiddenEntries.ToCommaString(), ",");
+                        string userLayout = userAlfaView.UserDefinedLayout;
                         // Only the entries, hidden keys and layout are taken from the user. Every
                         // other property comes from the expand definition.
-                        XmlSerializableUtils.CopyTo(expandTorlafenView, userTorlafenView);
-                        userTorlafenView.Entries = userEntries;
-                        userTorlafenView.UserHiddenEntries = userHiddenEntries;
-                        userTorlafenView.UserDefinedLayout = userLayout;
+                        XmlSerializableUtils.CopyTo(expandAlfaView, userAlfaView);
+                        userAlfaView.Entries = userEntries;
+                        userAlfaView.UserHiddenEntries = userHiddenEntries;
+                        userAlfaView.UserDefinedLayout = userLayout;
 
                         // MergeEntries changes userTorlafenView in place and returns it. Sorting
                         // therefore still acts on the result.
-                        userDef = MergeEntries(expandTorlafenView, userTorlafenView);
+                        userDef = MergeEntries(expandAlfaView, userAlfaView);
 
                         // Page sorting comes after merging, because the merge adds new entries at
                         // the end.
-                        SortUserContentAreaEntries(expandTorlafenView, userTorlafenView);
+                        SortUserContentAreaEntries(expandAlfaView, userAlfaView);
                     }
                 }
             }
@@ -1070,14 +1070,14 @@ namespace TordaFen.ContentAreaRepository
         /// </summary>
         /// <param name="caDef">Content area definition</param>
         /// <param name="aLayout">The layout object</param>
-        public static void RegenerateLayout(TorlafenObjectViewDef caDef, CALayout aLayout) {
+        public static void RegenerateLayout(AlfaObjectViewDef caDef, CALayout aLayout) {
             // Adapt Layout
             if (aLayout == null) {
                 // A null layout clears the stored layout.
                 caDef.UserDefinedLayout = string.Empty;
             }
             else {
-                TorlafenStrArray keysToRemove = new TorlafenStrArray();
+                AlfaStrArray keysToRemove = new AlfaStrArray();
                 foreach (var pair in aLayout) {
                     var pageKey = pair.Key;
                     // Pages are matched by the layout key alone. A layout page with no entry of
@@ -1088,8 +1088,8 @@ namespace TordaFen.ContentAreaRepository
                         keysToRemove.Add(pageKey);
                     }
                     else {
-                        TorlafenStrArray newkeysToRemove = new TorlafenStrArray();
-                        TorlafenStrArray includedKeys = new TorlafenStrArray();
+                        AlfaStrArray newkeysToRemove = new AlfaStrArray();
+                        AlfaStrArray includedKeys = new AlfaStrArray();
                         for (int i = 0; i < currentPage.SubEntries.Count; i++) {
                             // Keys are built with an empty runtime identifier. RuntimePage items
                             // need the "RuntimeViewEntry" suffix below to survive.
@@ -1143,7 +1143,7 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="expandCaDef">Views expand configuration</param>
         /// <param name="userCaDef">Views user configuration</param>
         /// <returns>The merged user configuration</returns>
-        private TorlafenObjectViewDef MergeEntries(TorlafenObjectViewDef expandCaDef, TorlafenObjectViewDef userCaDef) {
+        private AlfaObjectViewDef MergeEntries(AlfaObjectViewDef expandCaDef, AlfaObjectViewDef userCaDef) {
             // Both layouts are parsed once here. Helpers change userLayout in place, and
             // RegenerateLayout stores it at the end.
             CALayout userLayout = null;
@@ -1155,15 +1155,15 @@ namespace TordaFen.ContentAreaRepository
 
             // Remove non added entries that are not in expand definition anymore
             for (int i = userCaDef.Entries.Count - 1; i >= 0; i--) {
-                TorlafenViewEntry userEntry = userCaDef.Entries[i];
+                AlfaViewEntry userEntry = userCaDef.Entries[i];
 
                 // Content Area Transition: Don't remove custom entries
-                if (userEntry.ContentAreaItemWebStatus == TorlafenViewEntry.ContentAreaItemWebStatusTypes.Added)
+                if (userEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Added)
                     continue;
 
                 // The match uses type, name and config name, not FindEntry, so parameter and
                 // repository flags are ignored here.
-                TorlafenViewEntry expandEntry = expandCaDef.Entries.Find(exPage => exPage.Type == userEntry.Type && exPage.Name == userEntry.Name && exPage.ConfigName == userEntry.ConfigName);
+                AlfaViewEntry expandEntry = expandCaDef.Entries.Find(exPage => exPage.Type == userEntry.Type && exPage.Name == userEntry.Name && exPage.ConfigName == userEntry.ConfigName);
                 if (expandEntry == null) {
                     // Entry not found in expand configuration, remove it
                     if (userCaDef.UserHiddenEntries.Count > 0) {
@@ -1179,9 +1179,9 @@ namespace TordaFen.ContentAreaRepository
             }
             // Add new entries from expand configuration
             for (int i = 0; i < expandCaDef.Entries.Count; i++) {
-                TorlafenViewEntry expandEntry = expandCaDef.Entries[i];
+                AlfaViewEntry expandEntry = expandCaDef.Entries[i];
                 // This uses the same match rule as the removal step above.
-                TorlafenViewEntry userEntry = userCaDef.Entries.Find(e => e.Type == expandEntry.Type && e.Name == expandEntry.Name && e.ConfigName == expandEntry.ConfigName);
+                AlfaViewEntry userEntry = userCaDef.Entries.Find(e => e.Type == expandEntry.Type && e.Name == expandEntry.Name && e.ConfigName == expandEntry.ConfigName);
                 //In your Content Area there is already a page with the name of the page you want to remove
                 //Remove page if it is in UserHiddenEntries
                 if (userEntry != null) {
@@ -1190,25 +1190,25 @@ namespace TordaFen.ContentAreaRepository
                     if (!IsHiddenEntry(userCaDef, userEntry, null)) {
                         // The sub entries are saved first because copying the expand entry would
                         // replace them with expand's list.
-                        TorlafenViewEntryArray tempSubEntries = new TorlafenViewEntryArray();
+                        AlfaViewEntryArray tempSubEntries = new AlfaViewEntryArray();
                         // Copy user subentries to not lose them
                         for (int j = 0; j < userEntry.SubEntries.Count; j++) {
-                            TorlafenViewEntry subEntry = new TorlafenViewEntry();
+                            AlfaViewEntry subEntry = new AlfaViewEntry();
                             XmlSerializableUtils.CopyTo(userEntry.SubEntries[j], subEntry);
                             tempSubEntries.Add(subEntry);
                         }
 
                         // Copy the expand entry to the user def
-                        bool savedAdded = userEntry.ContentAreaItemWebStatus == TorlafenViewEntry.ContentAreaItemWebStatusTypes.Added;
-                        bool savedRemoved = userEntry.ContentAreaItemWebStatus == TorlafenViewEntry.ContentAreaItemWebStatusTypes.Removed;
+                        bool savedAdded = userEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
+                        bool savedRemoved = userEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Removed;
 
                         XmlSerializableUtils.CopyTo(expandEntry, userEntry);
                         if (savedAdded) {
-                            userEntry.ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Added;
+                            userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
                         } else if (savedRemoved) {
-                            userEntry.ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Removed;
+                            userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Removed;
                         } else {
-                            userEntry.ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Default;
+                            userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Default;
                         }
 
                         // Restore the sub entries list, as now this is already merged (order matters for layout generation!)
@@ -1227,11 +1227,11 @@ namespace TordaFen.ContentAreaRepository
                 else {
                     // A new entry and all its sub entries are flagged New, so they can be shown as
                     // new until the next save.
-                    TorlafenViewEntry newEntry = new TorlafenViewEntry();
+                    AlfaViewEntry newEntry = new AlfaViewEntry();
                     XmlSerializableUtils.CopyTo(expandEntry, newEntry);
-                    newEntry.ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.New;
+                    newEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.New;
                     // Also flag the sub entries of the new entry
-                    for(int z = 0; z < newEntry.SubEntries.Count; z++) newEntry.SubEntries[z].ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.New;
+                    for(int z = 0; z < newEntry.SubEntries.Count; z++) newEntry.SubEntries[z].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.New;
 
                     // A page that the user hid keeps being hidden and is not added again.
                     if (!IsHiddenEntry(userCaDef, newEntry, null)) {
@@ -1259,13 +1259,13 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="userDef">User definition for the configuration</param>
         /// <param name="userLayout">Layout from the user</param>
         /// <param name="expandLayout">Layout from expand</param>
-        private void MergeSubEntries(TorlafenViewEntry expandDef, TorlafenObjectViewDef userCaDef, TorlafenViewEntry userDef, CALayout userLayout, CALayout expandLayout) {
+        private void MergeSubEntries(AlfaViewEntry expandDef, AlfaObjectViewDef userCaDef, AlfaViewEntry userDef, CALayout userLayout, CALayout expandLayout) {
             // Remove extras
             for (int i = userDef.SubEntries.Count - 1; i >= 0; i--) {
                 var userSubEntry = userDef.SubEntries[i];
                 
                 // Content Area Transition: Don't remove custom entries
-                if(userSubEntry.ContentAreaItemWebStatus == TorlafenViewEntry.ContentAreaItemWebStatusTypes.Added)
+                if(userSubEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Added)
                     continue;
 
                 if (FindEntry(expandDef.SubEntries, userSubEntry) == null) {
@@ -1283,27 +1283,27 @@ namespace TordaFen.ContentAreaRepository
 
             // Copy & add
             for (int i = 0; i < expandDef.SubEntries.Count; i++) {
-                TorlafenViewEntry expandEntry = expandDef.SubEntries[i];
-                TorlafenViewEntry userEntry = FindEntry(userDef.SubEntries, expandEntry);
+                AlfaViewEntry expandEntry = expandDef.SubEntries[i];
+                AlfaViewEntry userEntry = FindEntry(userDef.SubEntries, expandEntry);
                 if (userEntry != null) {
                     // Hidden sub entries keep the user's copy. Only visible ones are refreshed
                     // from expand.
                     if (!IsHiddenEntry(userCaDef, userDef, userEntry)) {
-                        var savedAdded = userEntry.ContentAreaItemWebStatus == TorlafenViewEntry.ContentAreaItemWebStatusTypes.Added;
+                        var savedAdded = userEntry.ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
                         XmlSerializableUtils.CopyTo(expandEntry, userEntry);
                         // Only Added is kept here. Removed becomes Default for sub entries, unlike
                         // page entries.
-                        if(savedAdded) userEntry.ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Added;
+                        if(savedAdded) userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
                         else {
-                            userEntry.ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Default;
+                            userEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Default;
                         }
 
                     }
                 }
                 else {
-                    TorlafenViewEntry newEntry = new TorlafenViewEntry();
+                    AlfaViewEntry newEntry = new AlfaViewEntry();
                     XmlSerializableUtils.CopyTo(expandEntry, newEntry);
-                    newEntry.ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.New;
+                    newEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.New;
                     // The hidden check uses the new copy, so a key hidden earlier stops the sub
                     // entry from coming back.
                     if (!IsHiddenEntry(userCaDef, userDef, newEntry)) {
@@ -1321,12 +1321,12 @@ namespace TordaFen.ContentAreaRepository
         /// </summary>
         /// <param name="expandCaDef">Expand configuration reference</param>
         /// <param name="userCaDef">User definition for the configuration</param>
-        private void SortUserContentAreaEntries(TorlafenObjectViewDef expandCaDef, TorlafenObjectViewDef userCaDef) {
+        private void SortUserContentAreaEntries(AlfaObjectViewDef expandCaDef, AlfaObjectViewDef userCaDef) {
             // Only entries that are visible take part. The keys use the page prefix with the Added
             // suffix, so they ignore sub entries and parameters.
             if (expandCaDef == null || userCaDef == null) return;
 
-            TorlafenStrArray expandEntriesKeys = new TorlafenStrArray();
+            AlfaStrArray expandEntriesKeys = new AlfaStrArray();
             for (int i = 0; i < expandCaDef.Entries.Count; i++) {
                 if (expandCaDef.Entries[i].Visibility != Visibility.OFF) {
                     string key = GeneratePersistentSubEntryKey(expandCaDef, expandCaDef.Entries[i], null, null, false, true);
@@ -1334,12 +1334,12 @@ namespace TordaFen.ContentAreaRepository
                 }
             }
 
-            TorlafenStrArray userEntriesKeys = new TorlafenStrArray();
+            AlfaStrArray userEntriesKeys = new AlfaStrArray();
             for (int i = 0; i < userCaDef.Entries.Count; i++) {
                 if (userCaDef.Entries[i].Visibility != Visibility.OFF) {
                     
                     //Don't sort if contains Removed Entries
-                    if (userCaDef.Entries[i].ContentAreaItemWebStatus == TorlafenViewEntry.ContentAreaItemWebStatusTypes.Removed)
+                    if (userCaDef.Entries[i].ContentAreaItemWebStatus == AlfaViewEntry.ContentAreaItemWebStatusTypes.Removed)
                     {
                         // Any visible entry flagged Removed leaves the user's order as it is.
                         return;
@@ -1367,7 +1367,7 @@ namespace TordaFen.ContentAreaRepository
 
             // Sort the user entries by the expand configuration (will keep user entries in last place)
             for (int i = 0; i < expandCaDef.Entries.Count; i++) {
-                TorlafenViewEntry evEntry = expandCaDef.Entries[i];
+                AlfaViewEntry evEntry = expandCaDef.Entries[i];
                 if (evEntry != null) {
                     var uEntry = FindEntry(userCaDef.Entries, evEntry);
                     if (uEntry != null) {
@@ -1387,18 +1387,18 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="userCaDef">User definition for the configuration</param>
         /// <param name="userPage">User definition for the configuration</param>
         /// <param name="userLayout">User definition for the layout</param>
-        private void SortUserPageEntries(TorlafenObjectViewDef expandCaDef, TorlafenViewEntry expandPage, TorlafenObjectViewDef userCaDef, TorlafenViewEntry userPage, CALayout userLayout) {
+        private void SortUserPageEntries(AlfaObjectViewDef expandCaDef, AlfaViewEntry expandPage, AlfaObjectViewDef userCaDef, AlfaViewEntry userPage, CALayout userLayout) {
             // Only Page entries have a sub entry order to align.
-            if (expandPage == null || expandPage.Type != TorlafenViewEntry.Types.Page)
+            if (expandPage == null || expandPage.Type != AlfaViewEntry.Types.Page)
                 return;
-            if (userPage == null || userPage.Type != TorlafenViewEntry.Types.Page)
+            if (userPage == null || userPage.Type != AlfaViewEntry.Types.Page)
                 return;
 
             // Do not sort if there is a custom layout
             if (userLayout != null && userLayout.TryGetValue(userPage.Name, out var userContLayout) && userContLayout.Count > 0)
                 return;
 
-            TorlafenStrArray expandEntriesKeys = new TorlafenStrArray();
+            AlfaStrArray expandEntriesKeys = new AlfaStrArray();
             for (int i = 0; i < expandPage.SubEntries.Count; i++) {
                 var expandSubEntry = expandPage.SubEntries[i];
                 // Full sub entry keys with the Added suffix are used. RuntimePage sub entries get
@@ -1407,7 +1407,7 @@ namespace TordaFen.ContentAreaRepository
                 expandEntriesKeys.Add(key);
             }
 
-            TorlafenStrArray userEntriesKeys = new TorlafenStrArray();
+            AlfaStrArray userEntriesKeys = new AlfaStrArray();
             for (int i = 0; i < userPage.SubEntries.Count; i++) {
                 var userSubEntry = userPage.SubEntries[i];
                 string key = GeneratePersistentSubEntryKey(userCaDef, userPage, userSubEntry, null, false, true);
@@ -1430,7 +1430,7 @@ namespace TordaFen.ContentAreaRepository
 
             // Sort the user entries by the expand configuration (will keep user entries in last place)
             for (int i = 0; i < expandPage.SubEntries.Count; i++) {
-                TorlafenViewEntry evSubEntry = expandPage.SubEntries[i];
+                AlfaViewEntry evSubEntry = expandPage.SubEntries[i];
                 if (evSubEntry != null) {
                     var uSubEntry = FindEntry(userPage.SubEntries, evSubEntry);
                     if (uSubEntry != null) {
@@ -1448,7 +1448,7 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="expandLayout">Layout from expand</param>
         /// <param name="userLayout">Layout from the user</param>
         /// <param name="newEntry">Page entry whose layout is added</param>
-        private void AddExpandPageLayoutToUserLayout(CALayout expandLayout, CALayout userLayout, TorlafenViewEntry newEntry) {
+        private void AddExpandPageLayoutToUserLayout(CALayout expandLayout, CALayout userLayout, AlfaViewEntry newEntry) {
             // Only Page entries can bring a layout across, and only when expand has one for that
             // name.
             if (newEntry == null)
@@ -1457,7 +1457,7 @@ namespace TordaFen.ContentAreaRepository
             if (expandLayout == null)
                 return;
             
-            if (newEntry.Type == TorlafenViewEntry.Types.Page) {
+            if (newEntry.Type == AlfaViewEntry.Types.Page) {
                 if (!expandLayout.ContainsKey(newEntry.Name))
                     return; // Nothing to add, no layout exists for the item
                 
@@ -1478,7 +1478,7 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="caDef">Content area definition</param>
         /// <param name="subEntry">Sub entry to add</param>
         /// <param name="userLayout">User defined layout</param>
-        private static void AddSubEntryToLayout(TorlafenObjectViewDef caDef, TorlafenViewEntry page, TorlafenViewEntry subEntry, CALayout userLayout, bool bRegenerateUserDefinedLayout = true) {
+        private static void AddSubEntryToLayout(AlfaObjectViewDef caDef, AlfaViewEntry page, AlfaViewEntry subEntry, CALayout userLayout, bool bRegenerateUserDefinedLayout = true) {
             // Without a layout for the page, nothing is added. The grid then places items by list
             // order.
             if (userLayout == null)
@@ -1514,7 +1514,7 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="caDef">Content area definition</param>
         /// <param name="subEntry">Sub entry to remove</param>
         /// <param name="userLayout">User defined layout</param>
-        private static void RemoveSubEntryFromLayout(TorlafenObjectViewDef caDef, TorlafenViewEntry page, TorlafenViewEntry subEntry, CALayout userLayout, bool bRegenerateUserDefinedLayout = true) {
+        private static void RemoveSubEntryFromLayout(AlfaObjectViewDef caDef, AlfaViewEntry page, AlfaViewEntry subEntry, CALayout userLayout, bool bRegenerateUserDefinedLayout = true) {
             if (userLayout == null)
                 return;
 
@@ -1554,12 +1554,12 @@ namespace TordaFen.ContentAreaRepository
         /// </summary>
         /// <param name="ms">Model source</param>
         /// <param name="aRef">Instance to delete</param>
-        public static void DeleteConfigContentAreaUsageInstance(TorlafenModelSource ms, TorlafenReference aRef)
+        public static void DeleteConfigContentAreaUsageInstance(AlfaModelSource ms, AlfaReference aRef)
         {
             // Only expand config rows, IS_EXPAND_CONFIG = 1, are deleted. Other rows with the same
             // reference stay.
             string deleteCommand =
-                $"DELETE FROM {Consts.TorlafenContentAreaUsageTableName} WHERE REFSTR = '{aRef.ToString()}' " +
+                $"DELETE FROM {Consts.AlfaContentAreaUsageTableName} WHERE REFSTR = '{aRef.ToString()}' " +
                  "AND IS_EXPAND_CONFIG = 1 ";
             ms.ExecuteNativeSqlDirect(deleteCommand);
         }
@@ -1570,12 +1570,12 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="ms">Model source</param>
         /// <param name="aUserRef">User reference</param>
         /// <param name="aCaRef">Content area designer reference</param>
-        public static void DeleteConfigContentAreaUsageInstance(TorlafenModelSource ms, TorlafenReference aUserRef, TorlafenReference aCaRef) {
+        public static void DeleteConfigContentAreaUsageInstance(AlfaModelSource ms, AlfaReference aUserRef, AlfaReference aCaRef) {
             // Deletes the expand config rows of one user for one content area.
             string deleteCommand =
-                $"DELETE FROM {Consts.TorlafenContentAreaUsageTableName} \r\n " +
-                $" WHERE {Consts.TorlafenContentAreaUsageTable_OWNER} = '{aUserRef.ToString()}'\r\n" +
-                $" AND {Consts.TorlafenContentAreaUsageTable_OBJECT} = '{aCaRef.ToString()}'\r\n" +
+                $"DELETE FROM {Consts.AlfaContentAreaUsageTableName} \r\n " +
+                $" WHERE {Consts.AlfaContentAreaUsageTable_OWNER} = '{aUserRef.ToString()}'\r\n" +
+                $" AND {Consts.AlfaContentAreaUsageTable_OBJECT} = '{aCaRef.ToString()}'\r\n" +
                  " AND IS_EXPAND_CONFIG = 1 ";
             ms.ExecuteNativeSqlDirect(deleteCommand);
         }
@@ -1585,7 +1585,7 @@ namespace TordaFen.ContentAreaRepository
         /// </summary>
         /// <param name="ms">Model source to use</param>
         /// <param name="aDef">Definition to push to Expand memory</param>
-        public static void PushContentAreaToExpand(TorlafenModelSource ms, TorlafenObjectViewDef aDef) {
+        public static void PushContentAreaToExpand(AlfaModelSource ms, AlfaObjectViewDef aDef) {
             // Clear user hidden entries only for the Content Area Designer, for which we push a whole User configuration
             aDef.UserHiddenEntries.Clear();
 
@@ -1596,7 +1596,7 @@ namespace TordaFen.ContentAreaRepository
             string xmlContent = XmlSerializableUtils.WriteXmlContent(aDef);
             // Quotes are doubled for the SQL literal.
             string sqlUpdate =
-                "UPDATE TORLAFEN_GUIDEF " +
+                "UPDATE ALFA_GUIDEF " +
                  $"SET CONTENT = '{xmlContent.Replace(@"'", @"''")}'" +
                  $" WHERE REFSTR = '{aDef.Reference.ToString()}'";
             ms.ExecuteNativeSqlDirect(sqlUpdate);
@@ -1607,7 +1607,7 @@ namespace TordaFen.ContentAreaRepository
         /// </summary>
         /// <param name="ms">Model source to use</param>
         /// <param name="aDef">Definition to push to Expand memory</param>
-        public static string PushContentAreaToExpandCommand(TorlafenModelSource ms, TorlafenObjectViewDef aDef) {
+        public static string PushContentAreaToExpandCommand(AlfaModelSource ms, AlfaObjectViewDef aDef) {
             // Clear user hidden entries only for the Content Area Designer, for which we push a whole User configuration
             aDef.UserHiddenEntries.Clear();
 
@@ -1616,7 +1616,7 @@ namespace TordaFen.ContentAreaRepository
 
             string xmlContent = XmlSerializableUtils.WriteXmlContent(aDef);
             string sqlUpdate =
-                "UPDATE TORLAFEN_GUIDEF " +
+                "UPDATE ALFA_GUIDEF " +
                 $"SET CONTENT = '{xmlContent.Replace(@"'", @"''")}'" +
                 $" WHERE REFSTR = '{aDef.Reference.ToString()}' ";
 
@@ -1630,7 +1630,7 @@ namespace TordaFen.ContentAreaRepository
         /// <param name="aDef">Content area definition</param>
         /// <param name="aRef">Content area usage reference</param>
         /// <param name="layout">Layout for the user configuration</param>
-        public static string PushContentAreaToUserContentAreaConfig(TorlafenModelSource ms, TorlafenObjectViewDef aDef, TorlafenReference aRef, string layout) {
+        public static string PushContentAreaToUserContentAreaConfig(AlfaModelSource ms, AlfaObjectViewDef aDef, AlfaReference aRef, string layout) {
             // Clear user hidden entries only for the Content Area Designer, for which we push a whole User configuration
             aDef.UserHiddenEntries.Clear();
 
@@ -1641,15 +1641,15 @@ namespace TordaFen.ContentAreaRepository
             // NULL when it is empty.
             string content = JsonUtils.SerializeObject(aDef, false, true);
             string sqlUpdate =
-                $"UPDATE {Consts.TorlafenContentAreaUsageTableName} \r\n" +
-                $"SET {Consts.TorlafenContentAreaUsageTable_CONTENT} = '{content.Replace(@"'", @"''")}' \r\n";
+                $"UPDATE {Consts.AlfaContentAreaUsageTableName} \r\n" +
+                $"SET {Consts.AlfaContentAreaUsageTable_CONTENT} = '{content.Replace(@"'", @"''")}' \r\n";
             if (!string.IsNullOrEmpty(layout)) {
                 sqlUpdate +=
-                    $", {Consts.TorlafenContentAreaUsageTable_LAYOUT} = '{layout.Replace(@"'", @"''")}' \r\n";
+                    $", {Consts.AlfaContentAreaUsageTable_LAYOUT} = '{layout.Replace(@"'", @"''")}' \r\n";
             }
             else {
                 sqlUpdate +=
-                    $", {Consts.TorlafenContentAreaUsageTable_LAYOUT} = NULL \r\n";
+                    $", {Consts.AlfaContentAreaUsageTable_LAYOUT} = NULL \r\n";
             }
             sqlUpdate += $" WHERE REFSTR = '{aRef.ToString()}' ";
 
@@ -1693,7 +1693,7 @@ namespace TordaFen.ContentAreaRepository
         ///     page cords no longer correspond with the name of the subentry they contain when one modifies resolution from 1920x1080 to 2560x1080, making the sorting process no longer work properly  
         /// </summary>
         /// <param name="aDef">Content area definition</param>
-        public static void PushLayoutToExpand(TorlafenObjectViewDef aDef) {
+        public static void PushLayoutToExpand(AlfaObjectViewDef aDef) {
             // An empty or invalid stored layout gives null, and the sub entry order is left as it
             // is.
             CALayout aLayout = GetLayoutFromString(aDef.UserDefinedLayout);

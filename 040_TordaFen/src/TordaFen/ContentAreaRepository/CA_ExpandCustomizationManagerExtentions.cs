@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
 
-namespace TordaFen.ContentAreaRepository
+namespace AlfaCore.ContentAreaRepository
 {
 
     /// <summary>

@@ -1,11 +1,11 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TordaFen.Events;
+using AlfaCore.Events;
 using System;
 using System.Collections.Generic;
 using System.Text;
 
-namespace TordaFen.DataActionRules
+namespace AlfaCore.DataActionRules
 {
     /// <summary>
     /// Loads data actions and the rules that link them to a class operation or an inline-edited
@@ -13,9 +13,9 @@ namespace TordaFen.DataActionRules
     /// </summary>
     public class DataActionRulesManager
     {
-        private readonly TorlafenModelSource _ms;
+        private readonly AlfaModelSource _ms;
 
-        public DataActionRulesManager(TorlafenModelSource ms)
+        public DataActionRulesManager(AlfaModelSource ms)
         {
             _ms = ms;
         }
@@ -23,13 +23,13 @@ namespace TordaFen.DataActionRules
         public List<DataAction> GetAllDataActions()
         {
             // Selects no DETAILREF column, so actions returned here never have RuleDetailRef set.
-            TorlafenSql dataActionsQuery = new TorlafenSql("DataAction", "Name,Description,ActionType,QueryDefinition,EventTemplate,QualifyingQuery,IsAsynchronous");
+            AlfaSql dataActionsQuery = new AlfaSql("DataAction", "Name,Description,ActionType,QueryDefinition,EventTemplate,QualifyingQuery,IsAsynchronous");
             var ds = _ms.GetDataSet(dataActionsQuery);
 
             return GetDataActions(ds);
         }
 
-        private List<DataAction> GetDataActions(TorlafenDataSet ds)
+        private List<DataAction> GetDataActions(AlfaDataSet ds)
         {
             List<DataAction> dataActions = new List<DataAction>();
             for (int ix = 0; ix < ds.Rows.Count; ix++)
@@ -59,7 +59,7 @@ namespace TordaFen.DataActionRules
             return dataActions;
         }
 
-        public List<DataActionRuleDetail> GetRuleDetails(TorlafenReference ruleRef)
+        public List<DataActionRuleDetail> GetRuleDetails(AlfaReference ruleRef)
         {
             // Ordered by EXECUTIONORDER so callers get details in the order they are meant to run.
             string sql = $"SELECT * FROM DATAACTIONRULEDETAIL WHERE A_RULE={ruleRef.ToSqlString()} ORDER BY EXECUTIONORDER";
@@ -68,7 +68,7 @@ namespace TordaFen.DataActionRules
             return GetRuleDetails(ds);
         }
 
-        private List<DataActionRuleDetail> GetRuleDetails(TorlafenDataSet ds)
+        private List<DataActionRuleDetail> GetRuleDetails(AlfaDataSet ds)
         {
             List<DataActionRuleDetail> ruleDetails = new List<DataActionRuleDetail>();
             for (int ix = 0; ix < ds.Rows.Count; ix++)
@@ -86,16 +86,16 @@ namespace TordaFen.DataActionRules
             return ruleDetails;
         }
 
-        public void DeleteRuleDetails(TorlafenReference ruleRef)
+        public void DeleteRuleDetails(AlfaReference ruleRef)
         {
             string sql = $"DELETE FROM DataActionRuleDetail WHERE A_RULE = {ruleRef.ToSqlString()}";
             _ms.ExecuteNativeSqlDirect(sql);
         }
 
-        public TorlafenClassArray GetSupportedClasses()
+        public AlfaClassArray GetSupportedClasses()
         {
             var classesNames = _ms.GetAllSubClassesNames("Artifact");
-            TorlafenClassArray acArray = new TorlafenClassArray();
+            AlfaClassArray acArray = new AlfaClassArray();
             foreach (string name in classesNames)
             {
                 var cls = _ms.FindClassByName(name);
@@ -136,7 +136,7 @@ namespace TordaFen.DataActionRules
         /// No catch here: a failing action propagates its exception and the later actions do not
         /// run.
         /// </summary>
-        public void ExecuteDataActionRules(TorlafenClass aClass, ClassOperation classOp, TorlafenReference baseRef)
+        public void ExecuteDataActionRules(AlfaClass aClass, ClassOperation classOp, AlfaReference baseRef)
         {
             var dataActions = GetDataActionsForClassOperation(aClass.Name, classOp.Name);
             foreach (var action in dataActions)
@@ -174,7 +174,7 @@ namespace TordaFen.DataActionRules
             return GetDataActions(ds);
         }
 
-        private void ExecuteDataAction(DataAction action, TorlafenReference baseRef)
+        private void ExecuteDataAction(DataAction action, AlfaReference baseRef)
         {
             try
             {
@@ -213,7 +213,7 @@ namespace TordaFen.DataActionRules
         /// <summary>
         /// An empty qualifying query always qualifies. A null result or zero rows disqualifies.
         /// </summary>
-        private bool IsQualifyingQuerySuccess(DataAction action, TorlafenReference baseRef)
+        private bool IsQualifyingQuerySuccess(DataAction action, AlfaReference baseRef)
         {
             if (string.IsNullOrEmpty(action.QualifyingQuery)) return true;
 
@@ -225,7 +225,7 @@ namespace TordaFen.DataActionRules
             return true;
         }
 
-        private void ExecuteSqlDataAction(DataAction action, TorlafenReference baseRef)
+        private void ExecuteSqlDataAction(DataAction action, AlfaReference baseRef)
         {
             string sql = action.QueryDefinition;
             // An undefined query is skipped silently rather than raising an error.
@@ -251,7 +251,7 @@ namespace TordaFen.DataActionRules
             _ms.EventManager.RegisterEvent(serviceInvocationDetail);
         }
 
-        private string GetQueryStatement(string query, TorlafenReference baseRef)
+        private string GetQueryStatement(string query, AlfaReference baseRef)
         {
             NativeSqlParser _parser;
             _parser = new NativeSqlParser(_ms);
@@ -270,12 +270,12 @@ namespace TordaFen.DataActionRules
                     }
                 }
             }
-            TorlafenNativeSql an = new TorlafenNativeSql(query);
+            AlfaNativeSql an = new AlfaNativeSql(query);
             _parser.SetVars(an, _params);
             return an.Statement;
         }
 
-        private void ExecuteEventTemplateDataAction(DataAction action, TorlafenReference baseRef)
+        private void ExecuteEventTemplateDataAction(DataAction action, AlfaReference baseRef)
         {
             // The event runs whenever the event manager processes it. IsAsynchronous is not
             // consulted for this action type.
@@ -295,7 +295,7 @@ namespace TordaFen.DataActionRules
         /// baseRef is the rule being edited, so it is excluded and does not count as its own
         /// duplicate.
         /// </summary>
-        public bool RuleExists(string className, string classOpName, string classPropName, TorlafenReference baseRef)
+        public bool RuleExists(string className, string classOpName, string classPropName, AlfaReference baseRef)
         {
             string sql = $"SELECT COUNT(*) FROM DATAACTIONRULE WHERE TARGETCLASS = '{EscapeSql(className)}' AND TARGETCLASSOPERATION = '{EscapeSql(classOpName)}'";
             // A null or empty property matches only rules without a property, which mirrors the
@@ -317,7 +317,7 @@ namespace TordaFen.DataActionRules
             return false;
         }
 
-        private string GetDataActionRuleName(TorlafenReference ruleDetailRef)
+        private string GetDataActionRuleName(AlfaReference ruleDetailRef)
         {
 
             StringBuilder sb = new StringBuilder();

@@ -1,4 +1,4 @@
-namespace TordaFen.DataQualityRules
+namespace AlfaCore.DataQualityRules
 {
     public class DataQualityFindingAction
     {

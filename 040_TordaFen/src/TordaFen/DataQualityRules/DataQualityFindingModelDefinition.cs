@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen.DataQualityRules
+namespace AlfaCore.DataQualityRules
 {
     public class DataQualityFindingModelDefinition
     {

@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen.DataQualityRules
+namespace AlfaCore.DataQualityRules
 {
     /// <summary>
     /// Parameters for a findings query. BaseObjectRef and ViewName may be left null.
@@ -8,7 +8,7 @@ namespace TordaFen.DataQualityRules
     public class DataQualityFindingsParameters
     {
         public static DataQualityFindingsParameters Default { get; } = new DataQualityFindingsParameters();
-        public TorlafenReference BaseObjectRef { get; set; }
+        public AlfaReference BaseObjectRef { get; set; }
         public string ViewName { get; set; }
 
     }

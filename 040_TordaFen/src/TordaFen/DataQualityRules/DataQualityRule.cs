@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using static System.Net.Mime.MediaTypeNames;
 
-namespace TordaFen.DataQualityRules
+namespace AlfaCore.DataQualityRules
 {
     public class DataQualityRule
     {
@@ -38,7 +38,7 @@ namespace TordaFen.DataQualityRules
 
         public string  ResolutionView { get; set; } = "";
 
-        public TorlafenReference Reference { get; set; } = TorlafenReference.Empty;
+        public AlfaReference Reference { get; set; } = AlfaReference.Empty;
 
         private Lazy<string[]> parsedTargetClasses;
         private Lazy<string[]> parsedTargetProperties;
@@ -59,7 +59,7 @@ namespace TordaFen.DataQualityRules
         /// The field order here must match GetFromBuffer exactly. Note that ValidTo is written
         /// before ValidFrom.
         /// </summary>
-        internal void PutIntoBuffer(TorlafenBuffer aBuffer)
+        internal void PutIntoBuffer(AlfaBuffer aBuffer)
         {
             aBuffer.Put(Reference.ToString());
             aBuffer.Put(Name);
@@ -85,14 +85,14 @@ namespace TordaFen.DataQualityRules
         /// Reads the fields in the same order PutIntoBuffer wrote them. An empty reference string
         /// leaves Reference unchanged.
         /// </summary>
-        internal void GetFromBuffer(TorlafenBuffer aBuffer)
+        internal void GetFromBuffer(AlfaBuffer aBuffer)
         {
             string dtsStr;
             DateTime dateTime;
             string refStr = aBuffer.GetString();
             if (!string.IsNullOrEmpty(refStr))
             {
-                Reference = new TorlafenReference(refStr);
+                Reference = new AlfaReference(refStr);
             }
 
             this.Name = aBuffer.GetString();
@@ -131,7 +131,7 @@ namespace TordaFen.DataQualityRules
         /// <summary>
         /// Fills every field from row iRow, overwriting all previous values.
         /// </summary>
-        public void SetAttributes(TorlafenDataSet ds, int iRow)
+        public void SetAttributes(AlfaDataSet ds, int iRow)
         {
             Reference = ds[iRow].Reference;
             this.Name = ds.GetString(iRow, "Name");
@@ -153,15 +153,15 @@ namespace TordaFen.DataQualityRules
         /// Only attributes that are present and defined overwrite the current values. Any other
         /// attribute keeps its previous value.
         /// </summary>
-        public void SetAttributes(TorlafenInstance anInstance)
+        public void SetAttributes(AlfaInstance anInstance)
         {
             this.Reference = anInstance.Reference;
-            TorlafenStrValue strValue = anInstance.GetStrValue("Name");
+            AlfaStrValue strValue = anInstance.GetStrValue("Name");
             if (strValue != null && strValue.Defined())
             {
                 this.Name = strValue.Datum;
             }
-            TorlafenBoolValue boolValue = anInstance.GetBoolValue("IsActive");
+            AlfaBoolValue boolValue = anInstance.GetBoolValue("IsActive");
             if (boolValue != null && boolValue.Defined())
             {
                 this.IsActive = boolValue.Datum;
@@ -181,7 +181,7 @@ namespace TordaFen.DataQualityRules
             {
                 this.Resolution = strValue.Datum;
             }
-            TorlafenStrCValue cValue = anInstance.GetStrCValue("TargetProperties");
+            AlfaStrCValue cValue = anInstance.GetStrCValue("TargetProperties");
             if (cValue != null && cValue.Defined())
             {
                 // Multi-valued attributes are joined with CRLF so that CreateParsedStringArray can
@@ -208,12 +208,12 @@ namespace TordaFen.DataQualityRules
             {
                 this.ResolutionView = strValue.Datum;
             }
-            TorlafenBoolValue boolValue1 = anInstance.GetBoolValue("ComplexSQL");
+            AlfaBoolValue boolValue1 = anInstance.GetBoolValue("ComplexSQL");
             if (boolValue1 != null && boolValue1.Defined())
             {
                 this.ComplexSQL = boolValue1.Datum;
             }
-            TorlafenDateTimeValue dateTimeValue = anInstance.GetDateTimeValue("ValidTo");
+            AlfaDateTimeValue dateTimeValue = anInstance.GetDateTimeValue("ValidTo");
             if (dateTimeValue != null && dateTimeValue.Defined())
             {
                 this.ValidTo = dateTimeValue.Datum;

@@ -3,7 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace TordaFen.DataQualityRules
+namespace AlfaCore.DataQualityRules
 {
     /// <summary>
     /// Process-wide cache that maps a class name to its currently active rules. All access goes
@@ -19,7 +19,7 @@ namespace TordaFen.DataQualityRules
         /// The lock target must stay the same object for the whole process. Reassigning it would
         /// split the locking.
         /// </summary>
-        private static TorlafenReference mutex = TorlafenReference.Empty;
+        private static AlfaReference mutex = AlfaReference.Empty;
 
         public static void Reset()
         {
@@ -30,7 +30,7 @@ namespace TordaFen.DataQualityRules
         /// Applies one edited rule to the cache without a full reload. It does nothing if the cache
         /// has not been built yet.
         /// </summary>
-        public static void Refresh(TorlafenModelSource ms, TorlafenInstance instance)
+        public static void Refresh(AlfaModelSource ms, AlfaInstance instance)
         {
             // instance should be some instance of DataQualityRule class
             if (instance == null) return;
@@ -47,7 +47,7 @@ namespace TordaFen.DataQualityRules
         /// Returns null if the cache could not be built, or if no rules target the class. An empty
         /// className returns each rule once, across all classes, compared by Reference.
         /// </summary>
-        public static List<DataQualityRule> GetApplicableRules(TorlafenModelSource ms, string className)
+        public static List<DataQualityRule> GetApplicableRules(AlfaModelSource ms, string className)
         {
             List<DataQualityRule> result;
             
@@ -139,7 +139,7 @@ namespace TordaFen.DataQualityRules
 
             // prepare list of relevant classess
 
-            TorlafenStrArray classArray = new TorlafenStrArray(rule.TargetClasses, "\r\n");
+            AlfaStrArray classArray = new AlfaStrArray(rule.TargetClasses, "\r\n");
 
             foreach (var className in classArray)
             {
@@ -165,7 +165,7 @@ namespace TordaFen.DataQualityRules
         /// Reloads when the culture changes, or when refreshTime minutes have passed since the last
         /// successful load. Example: 60 gives 3600 seconds.
         /// </summary>
-        protected static void ReadBasicInformation(TorlafenModelSource ms)
+        protected static void ReadBasicInformation(AlfaModelSource ms)
         {
             lock (mutex)
             {
@@ -194,8 +194,8 @@ namespace TordaFen.DataQualityRules
                         ms.FlushClassInstances(aClass);
                     }
 
-                    TorlafenSql torlafenSql = new TorlafenSql("DataQualityRule", DataQualityRule.SqlAttributes, "Name");
-                    TorlafenDataSet ds = ms.GetDataSet(torlafenSql);
+                    AlfaSql alfaSql = new AlfaSql("DataQualityRule", DataQualityRule.SqlAttributes, "Name");
+                    AlfaDataSet ds = ms.GetDataSet(alfaSql);
 
                     for (int i = 0; i < ds.Count; i++)
                     {

@@ -6,19 +6,19 @@ using System.Text;
 using System.ComponentModel;
 using QuanoLix;
 using ObdaLix;
-using TordaFen.Events;
-using TordaFen.DatabaseTableUsageModel;
-using TordaFen.DataQuality;
+using AlfaCore.Events;
+using AlfaCore.DatabaseTableUsageModel;
+using AlfaCore.DataQuality;
 using System.Collections.Concurrent;
 using System.Threading;
 
 #pragma warning disable CS8602
 
-namespace TordaFen.DataQualityRules
+namespace AlfaCore.DataQualityRules
 {
     public class DataQualityRulesManager
     {
-        public static TorlafenStrArray DQR_PARENT_CLASSES = new TorlafenStrArray(new List<string>() { "Artifact", "ITClass", "TORLAFEN_QUESTIONARY" });
+        public static AlfaStrArray DQR_PARENT_CLASSES = new AlfaStrArray(new List<string>() { "Artifact", "ITClass", "ALFA_QUESTIONARY" });
         public const bool bRescanRulesSyncExecution = true; //Ticket 51091 By default execution is synchronous
         public const string CLASS_OPERATION_SCANDATAQUALITYRULE = "RescanDataQualityRuleClassOperation"; //!!!There are place in scripts and code that uses this name - make sure if name change
 
@@ -34,7 +34,7 @@ namespace TordaFen.DataQualityRules
 
         private readonly Lazy<IRescanDataQualityRules> _solutionExecutor;
         public Lazy<IRescanDataQualityRules> SolutionExecutor { get { return _solutionExecutor; } }
-        private readonly TorlafenModelSource _ms;
+        private readonly AlfaModelSource _ms;
         public enum NoticationTargetEnum
         {
            [Description("Direct Object Roles")]
@@ -56,9 +56,9 @@ namespace TordaFen.DataQualityRules
             Error,
         }
 
-        static Lazy<TorlafenEnum>? _severityEnumCollection;
+        static Lazy<AlfaEnum>? _severityEnumCollection;
 
-        public DataQualityRulesManager(TorlafenModelSource ms)
+        public DataQualityRulesManager(AlfaModelSource ms)
         {
             _ms = ms;
             // The executor is resolved by reflection on first use. It must be the type
@@ -69,15 +69,15 @@ namespace TordaFen.DataQualityRules
                 Type? solutionExecutionType = ms.AssemblyManager.GetAssembly("ITPlan")
                                                                 ?.GetType("ITPlanSolution.RescanDataQualityRulesBulk");
                 if (solutionExecutionType == null)
-                    throw new TorlafenSolutionException(Tr.Translate("Solution DLL or Data Quality implementation class has not been found."));
+                    throw new AlfaSolutionException(Tr.Translate("Solution DLL or Data Quality implementation class has not been found."));
 
-                var ctor = solutionExecutionType.GetConstructor(new Type[] { typeof(ITorlafenContext) });
+                var ctor = solutionExecutionType.GetConstructor(new Type[] { typeof(IAlfaContext) });
                 if (ctor == null)
-                    throw new TorlafenSolutionException(Tr.Translate("Data Quality implementation class does not have a required constructor."));
+                    throw new AlfaSolutionException(Tr.Translate("Data Quality implementation class does not have a required constructor."));
 
                 var ret = ctor.Invoke(new object[] { ms.Context }) as IRescanDataQualityRules;
                 if (ret == null)
-                    throw new TorlafenSolutionException(Tr.Translate("Data Quality implementation class does not implement a required interface."));
+                    throw new AlfaSolutionException(Tr.Translate("Data Quality implementation class does not implement a required interface."));
 
                 return ret;
             }, LazyThreadSafetyMode.PublicationOnly);
@@ -88,7 +88,7 @@ namespace TordaFen.DataQualityRules
         /// of the matching item in the DataQualityRuleSeverity enum is used if it exists, and the
         /// result is passed through TranslateMM.
         /// </summary>
-        public static string GetEnumName(TorlafenModelSource ms, DataQualityRuleSeverity e, bool bTranslation = false)
+        public static string GetEnumName(AlfaModelSource ms, DataQualityRuleSeverity e, bool bTranslation = false)
         {
             var ret = e.ToString();
             if (e == DataQualityRuleSeverity.None)
@@ -133,18 +133,18 @@ namespace TordaFen.DataQualityRules
             return DataQualityRuleSeverity.None;
         }
 
-        public static TorlafenEnum GetSeverityEnumerationCollection(TorlafenEnumManager enumManager)
+        public static AlfaEnum GetSeverityEnumerationCollection(AlfaEnumManager enumManager)
         {
             // The enum is resolved once per process from whichever enum manager is passed first.
             // Later calls return that cached value even when they pass a different manager, and a
             // null lookup result stays cached.
             if (_severityEnumCollection == null)
-                _severityEnumCollection = new Lazy<TorlafenEnum>(() => enumManager.FindEnum(DATA_QUALITY_RULE_SEVERITY_ENUM_NAME));
+                _severityEnumCollection = new Lazy<AlfaEnum>(() => enumManager.FindEnum(DATA_QUALITY_RULE_SEVERITY_ENUM_NAME));
             return _severityEnumCollection.Value;
             
         }
 
-        private void RescanDataQualityRulesSync(TorlafenReference aRef, TorlafenStrArray? changedProperties, List<DataQualityRule> rules, bool bInsert)
+        private void RescanDataQualityRulesSync(AlfaReference aRef, AlfaStrArray? changedProperties, List<DataQualityRule> rules, bool bInsert)
         {
             // An update with no changed properties has nothing to match against rules. An insert
             // always proceeds, so that a finding such as a missing required property can be
@@ -163,7 +163,7 @@ namespace TordaFen.DataQualityRules
                 // Ticket 53031 : We need also indicate that this operation is insert it could happen that on insert only properties is changed
                 // so here we merged InternalObjectCreation string with changedProperties
                 if (changedProperties == null)
-                    changedProperties = new TorlafenStrArray();
+                    changedProperties = new AlfaStrArray();
                 // InternalObjectCreation is added at most once. The merged list is what gets
                 // passed to the executor, so the executor can tell this is an insert even when
                 // real properties also changed.
@@ -194,7 +194,7 @@ namespace TordaFen.DataQualityRules
                     {
                         // TargetProperties is a CRLF-separated list of property names, and a rule
                         // matches when any changed property is among them.
-                        var ruleTargetProps = new TorlafenStrArray(rule.TargetProperties, "\r\n");
+                        var ruleTargetProps = new AlfaStrArray(rule.TargetProperties, "\r\n");
                         if (ruleTargetProps.Contains(changedProp))
                         {
                             rulesToExec.Add(rule);
@@ -213,11 +213,11 @@ namespace TordaFen.DataQualityRules
         /// </summary>
         /// <param name="aRef">TorlafenReference of the changed object</param>
         /// <param name="changedProperties">List of changed properties</param>
-        private void GenerateRescanDataQualityRulesEvent(TorlafenReference aRef, TorlafenStrArray? changedProperties, bool bInsert)
+        private void GenerateRescanDataQualityRulesEvent(AlfaReference aRef, AlfaStrArray? changedProperties, bool bInsert)
         {
             try
             {
-                if (TorlafenReference.IsNullOrEmpty(aRef))
+                if (AlfaReference.IsNullOrEmpty(aRef))
                     return;
                 var aClass = _ms.FindClassById(aRef.ClassId);
                 if (aClass == null)
@@ -233,7 +233,7 @@ namespace TordaFen.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORLAFEN_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
             }
         }
 
@@ -242,15 +242,15 @@ namespace TordaFen.DataQualityRules
         /// from-object and the back reference (or a matching shadow InstRef property) to the
         /// to-object, so that rules on either end get rescanned.
         /// </summary>
-        public static void MergeRelations(TorlafenRelationArray rels, ref Hashtable toRescan, TorlafenModelSource ms)
+        public static void MergeRelations(AlfaRelationArray rels, ref Hashtable toRescan, AlfaModelSource ms)
         {
             try
             {
-                if (TorlafenRunTimeEnv.TorlafenMode != TorlafenMode.WebService)
+                if (AlfaRunTimeEnv.AlfaMode != AlfaMode.WebService)
                     return;
                 for (int i = 0; i < rels?.Count; i++)
                 {
-                    var fromTuple = (Tuple<TorlafenStrArray?, bool>?)toRescan[rels[i].FromRef];
+                    var fromTuple = (Tuple<AlfaStrArray?, bool>?)toRescan[rels[i].FromRef];
                     var fromChangedProps = fromTuple?.Item1;
                     var fromChangedInsert = false;
                     if(fromTuple != null)
@@ -258,7 +258,7 @@ namespace TordaFen.DataQualityRules
                         fromChangedInsert = fromTuple.Item2;
                     }
 
-                    var toTuple = (Tuple<TorlafenStrArray?, bool>?)toRescan[rels[i].ToRef];
+                    var toTuple = (Tuple<AlfaStrArray?, bool>?)toRescan[rels[i].ToRef];
                     var toChangedProps = toTuple?.Item1;
                     var toChangedInsert = false; 
                     if (toTuple != null)
@@ -269,9 +269,9 @@ namespace TordaFen.DataQualityRules
                     // Empty arrays are created so that the property names added below always have
                     // somewhere to go, even for objects not yet present in toRescan.
                     if (fromChangedProps == null)
-                        fromChangedProps = new TorlafenStrArray();
+                        fromChangedProps = new AlfaStrArray();
                     if (toChangedProps == null)
-                        toChangedProps = new TorlafenStrArray();
+                        toChangedProps = new AlfaStrArray();
 
                     var fromClass = ms.FindClassById(rels[i].FromRef.ClassId);
                     if (fromClass != null)
@@ -291,7 +291,7 @@ namespace TordaFen.DataQualityRules
                             if (toClass != null)
                             {
                                 var shadowProp = toClass.GlobalProperties.Find((p) => p.IsShadow && p.BackReference == srcProp.Name
-                                   && (p.Type == TorlafenValueType.InstRef || p.Type == TorlafenValueType.InstRefArray));
+                                   && (p.Type == AlfaValueType.InstRef || p.Type == AlfaValueType.InstRefArray));
                                 if (shadowProp != null)
                                     toChangedProps.Add(shadowProp.Name);
                             }
@@ -303,7 +303,7 @@ namespace TordaFen.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORLAFEN_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
             }
         }
 
@@ -311,17 +311,17 @@ namespace TordaFen.DataQualityRules
         /// Merges changed properties into an existing entry and removes duplicates. The insert flag
         /// is sticky: once an object has been marked as an insert, later merges never clear it.
         /// </summary>
-        private static void MergeRescanTuple(Hashtable toRescan, TorlafenReference aRef, TorlafenStrArray? array, bool bInsert)
+        private static void MergeRescanTuple(Hashtable toRescan, AlfaReference aRef, AlfaStrArray? array, bool bInsert)
         {
             if (toRescan == null)
                 return;
             if (toRescan.ContainsKey(aRef))
             {
-                var orig = (Tuple<TorlafenStrArray?, bool>?)toRescan[aRef];
+                var orig = (Tuple<AlfaStrArray?, bool>?)toRescan[aRef];
                 if (orig != null)
                 {
                     bool IsInsert = bInsert;
-                    var target = new TorlafenStrArray();
+                    var target = new AlfaStrArray();
                     if (array != null)
                         target.Add(array);
                     if (orig.Item1 != null)
@@ -331,13 +331,13 @@ namespace TordaFen.DataQualityRules
                     target.RemoveDuplications();
                     if (orig.Item2) //keep insert if was on before and add changed properties
                         IsInsert = true;
-                    toRescan[aRef] = new Tuple<TorlafenStrArray, bool>(target, IsInsert);
+                    toRescan[aRef] = new Tuple<AlfaStrArray, bool>(target, IsInsert);
                 }
                 else
-                    toRescan[aRef] = new Tuple<TorlafenStrArray?, bool>(array, bInsert);
+                    toRescan[aRef] = new Tuple<AlfaStrArray?, bool>(array, bInsert);
             }
             else
-                toRescan[aRef] = new Tuple<TorlafenStrArray?, bool>(array, bInsert);
+                toRescan[aRef] = new Tuple<AlfaStrArray?, bool>(array, bInsert);
         }
 
         /// <summary>
@@ -347,7 +347,7 @@ namespace TordaFen.DataQualityRules
         /// <param name="ms">Torlafen model manager</param>
         /// <param name="anInst"> Inctance to check dataqualitychanged server</param>
         /// <param name="toRescan"> List of items to be rescaned</param>
-        private static void CheckShadowPropertiesLinkedToReferenceProperty(TorlafenModelSource ms, TorlafenInstance? anInst, ref Hashtable toRescan, ref TorlafenInstArray insts )
+        private static void CheckShadowPropertiesLinkedToReferenceProperty(AlfaModelSource ms, AlfaInstance? anInst, ref Hashtable toRescan, ref AlfaInstArray insts )
         {
             try
             {
@@ -360,12 +360,12 @@ namespace TordaFen.DataQualityRules
                     if (aProp == null)
                         continue;
 
-                    if (aProp.Type != TorlafenValueType.InstRef)
+                    if (aProp.Type != AlfaValueType.InstRef)
                         continue;
 
                     if (aProp.TypeInfo.Count > 0)
                     {
-                        TorlafenRefArray? checkRefs = new TorlafenRefArray();
+                        AlfaRefArray? checkRefs = new AlfaRefArray();
                         var oldVal = anInst.DataQualityOldRefValues(aProp.Name);
                         // The old target is taken from the values captured for data quality,
                         // because the instance already holds the new value at this point.
@@ -375,15 +375,15 @@ namespace TordaFen.DataQualityRules
                         var newVal = anInst.GetValue(aProp.Name);
                         // The new target is added only if it differs from the old one, so an
                         // unchanged link is checked once.
-                        if (((newVal is TorlafenRefValue) && newVal.Defined() && !checkRefs.Contains(((TorlafenRefValue)newVal).Datum)))
-                            checkRefs.Add(((TorlafenRefValue)newVal).Datum);
+                        if (((newVal is AlfaRefValue) && newVal.Defined() && !checkRefs.Contains(((AlfaRefValue)newVal).Datum)))
+                            checkRefs.Add(((AlfaRefValue)newVal).Datum);
 
                         for (int j = 0; j < checkRefs.Count; j++)
                         {
 
                             var checkRef = checkRefs[j];
 
-                            if (TorlafenReference.IsNullOrEmpty(checkRef))
+                            if (AlfaReference.IsNullOrEmpty(checkRef))
                                 continue;
 
                             var classRef1 = ms.FindClassById(checkRef.ClassId);
@@ -391,7 +391,7 @@ namespace TordaFen.DataQualityRules
                             if (classRef1 == null)
                                 continue;
 
-                            var shadowProps = classRef1.GlobalProperties.FindAll(p => p.BackReference == aProp.Name && p.IsShadow && aProp.Type == TorlafenValueType.InstRef);
+                            var shadowProps = classRef1.GlobalProperties.FindAll(p => p.BackReference == aProp.Name && p.IsShadow && aProp.Type == AlfaValueType.InstRef);
 
                             if (shadowProps == null)
                                 continue;
@@ -399,8 +399,8 @@ namespace TordaFen.DataQualityRules
                             for (int h = 0; h < shadowProps.Count; h++)
                             {
                                 var shadowProp = shadowProps[h];
-                                var rescTuple = (Tuple<TorlafenStrArray?, bool>?)toRescan[checkRef];
-                                TorlafenStrArray? array = null;
+                                var rescTuple = (Tuple<AlfaStrArray?, bool>?)toRescan[checkRef];
+                                AlfaStrArray? array = null;
                                 bool IsInsert = false;
                                 // An existing entry is taken out and merged back in with the
                                 // shadow property added. Its insert flag is carried over.
@@ -415,12 +415,12 @@ namespace TordaFen.DataQualityRules
                                     // An object that is not yet queued is loaded and appended to
                                     // insts. Because insts is the same array that MergeReferences
                                     // is iterating, its loop will visit this object too.
-                                    TorlafenInstance aaa = ms.GetInstance(checkRef);
+                                    AlfaInstance aaa = ms.GetInstance(checkRef);
                                     insts.Add(aaa);
                                 }
 
                                 if (array == null)
-                                    array = new TorlafenStrArray();
+                                    array = new AlfaStrArray();
                                 array.Add(shadowProp.Name);
                                 MergeRescanTuple(toRescan,checkRef, array, IsInsert);
                             }
@@ -429,7 +429,7 @@ namespace TordaFen.DataQualityRules
                 }
             } catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORLAFEN_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
             }
         }
 
@@ -441,20 +441,20 @@ namespace TordaFen.DataQualityRules
         /// <param name="insts">Instance to check</param>
         /// <param name="toRescan">List of items to be rescaned</param>
         /// <param name="bInsert">Is there was an updates in instance or was inserted</param>
-        public static void MergeReferences(TorlafenInstArray insts, ref Hashtable toRescan, TorlafenModelSource ms, bool bInsert = false)
+        public static void MergeReferences(AlfaInstArray insts, ref Hashtable toRescan, AlfaModelSource ms, bool bInsert = false)
         {
             try
             {
-            if (TorlafenRunTimeEnv.TorlafenMode != TorlafenMode.WebService)
+            if (AlfaRunTimeEnv.AlfaMode != AlfaMode.WebService)
                 return;
             for (int i = 0; i < insts?.Count; i++)
             {
-                var rescTuple = (Tuple<TorlafenStrArray?, bool>?)toRescan[insts[i].Reference];
+                var rescTuple = (Tuple<AlfaStrArray?, bool>?)toRescan[insts[i].Reference];
                 var array = rescTuple?.Item1;
 
                 // CHG : Fix for exception smth is null :)
                     if (array == null)
-                        array = new TorlafenStrArray();
+                        array = new AlfaStrArray();
 
                 // Once bInsert has become true in this loop, it stays true for every instance that
                 // follows.
@@ -471,7 +471,7 @@ namespace TordaFen.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORLAFEN_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
             }
         }
 
@@ -479,18 +479,18 @@ namespace TordaFen.DataQualityRules
         /// Overload used for deletions. Each deleted reference is marked with
         /// InternalInstanceDeletion, so every applicable rule is rescanned for it.
         /// </summary>
-        public static void MergeReferences(TorlafenRefArray insts, ref Hashtable toRescan, Hashtable shadowProps, TorlafenModelSource ms)
+        public static void MergeReferences(AlfaRefArray insts, ref Hashtable toRescan, Hashtable shadowProps, AlfaModelSource ms)
         {
             try
             {
-            if (TorlafenRunTimeEnv.TorlafenMode != TorlafenMode.WebService)
+            if (AlfaRunTimeEnv.AlfaMode != AlfaMode.WebService)
                 return;
             for (int i = 0; i < insts?.Count; i++)
             {
-                var rescTuple = (Tuple<TorlafenStrArray?, bool>?)toRescan[insts[i]];
+                var rescTuple = (Tuple<AlfaStrArray?, bool>?)toRescan[insts[i]];
                 var array = rescTuple != null ? rescTuple.Item1 : null;
                 if (array == null)
-                    array = new TorlafenStrArray();
+                    array = new AlfaStrArray();
                 bool bInsert = false;
                 if (rescTuple != null)
                     bInsert = rescTuple.Item2;
@@ -504,21 +504,21 @@ namespace TordaFen.DataQualityRules
                 var idict = shadowProps.GetEnumerator();
                 while(idict.MoveNext())
                 {
-                    var refKey = (TorlafenReference)idict.Key;
-                    var properties = (TorlafenStrArray?)idict.Value;
+                    var refKey = (AlfaReference)idict.Key;
+                    var properties = (AlfaStrArray?)idict.Value;
                     if(properties != null && properties.Count > 0)
                     {
-                        var rescTuple = (Tuple<TorlafenStrArray?, bool>?)toRescan[refKey];
+                        var rescTuple = (Tuple<AlfaStrArray?, bool>?)toRescan[refKey];
                         var array = rescTuple != null ? rescTuple.Item1 : null;
                         if (array == null)
-                            array = new TorlafenStrArray();
+                            array = new AlfaStrArray();
                         bool bInsert = false;
                         if (rescTuple != null)
                             bInsert = rescTuple.Item2;
                         array.Add(properties);
                         // The tuple is written directly and then merged with the same array, so
                         // the final entry holds that array with its duplicates removed.
-                        toRescan[refKey] = new Tuple<TorlafenStrArray, bool>(array, bInsert);
+                        toRescan[refKey] = new Tuple<AlfaStrArray, bool>(array, bInsert);
                         MergeRescanTuple(toRescan, refKey, array, bInsert);
                     }
                 }
@@ -527,7 +527,7 @@ namespace TordaFen.DataQualityRules
         }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORLAFEN_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
             }
         }
         
@@ -541,7 +541,7 @@ namespace TordaFen.DataQualityRules
         {
             try
             {
-                if (TorlafenRunTimeEnv.TorlafenMode != TorlafenMode.WebService)
+                if (AlfaRunTimeEnv.AlfaMode != AlfaMode.WebService)
                     return;
                 if (insts == null || insts.Count == 0)
                     return;
@@ -549,11 +549,11 @@ namespace TordaFen.DataQualityRules
                 IDictionaryEnumerator dict = insts.GetEnumerator();
                 while (dict.MoveNext())
                 {
-                    TorlafenReference aRef = (TorlafenReference)dict.Key;
-                    var rescTuple = (Tuple<TorlafenStrArray?, bool>?)dict.Value;
+                    AlfaReference aRef = (AlfaReference)dict.Key;
+                    var rescTuple = (Tuple<AlfaStrArray?, bool>?)dict.Value;
                     // A missing tuple becomes an empty update, which the rule-level check then
                     // skips, because it is not an insert.
-                    TorlafenStrArray changedProps = rescTuple == null ? new TorlafenStrArray() : rescTuple.Item1;
+                    AlfaStrArray changedProps = rescTuple == null ? new AlfaStrArray() : rescTuple.Item1;
                     bool bInsert = false;
                     if (rescTuple != null)
                         bInsert = rescTuple.Item2;
@@ -563,7 +563,7 @@ namespace TordaFen.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORLAFEN_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
             }
             finally
             {
@@ -577,21 +577,21 @@ namespace TordaFen.DataQualityRules
                         // from the finally block.
                         foreach (DictionaryEntry dictEnt in insts)
                         {
-                            TorlafenReference aRef = (TorlafenReference)dictEnt.Key;
-                            TorlafenInstance aInst = _ms.FindInstanceInMemory(aRef);
+                            AlfaReference aRef = (AlfaReference)dictEnt.Key;
+                            AlfaInstance aInst = _ms.FindInstanceInMemory(aRef);
 
                             if (aInst != null)
                                 aInst.ClearDataQualityChangedProperties();
                         }
                     } catch (Exception ex)
                     {
-                        LogHelper.WriteDebug(LogSubjects.TORLAFEN_STARTUP, ex.Message, ex);
+                        LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
                     }
                 }
             }
         }
 
-        public static bool GenerateRescanDataQualityRulesEvent(TorlafenModelSource ms, TorlafenClass aClass, bool bRegisterInstanceIntoDB = false, string templateName = "")
+        public static bool GenerateRescanDataQualityRulesEvent(AlfaModelSource ms, AlfaClass aClass, bool bRegisterInstanceIntoDB = false, string templateName = "")
         {
             try
             {
@@ -615,7 +615,7 @@ namespace TordaFen.DataQualityRules
                 if (!string.IsNullOrEmpty(templateName))
                     eventTemplate = templateName;
 
-                ms.EventManager.RegisterEvent(eventTemplate, TorlafenReference.Empty, TorlafenReference.Empty, TorlafenReference.Empty,
+                ms.EventManager.RegisterEvent(eventTemplate, AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty,
                         parameters, "", DateTime.MinValue, 0, bRegisterInstanceIntoDB,
                         EventTriggerTypes.BRIRITOR, "", "", databaseTablesUsage);
 
@@ -623,7 +623,7 @@ namespace TordaFen.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORLAFEN_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
             }
 
             return false;
@@ -633,8 +633,8 @@ namespace TordaFen.DataQualityRules
         /// Queues one rescan event for all qualifying objects. Objects whose classes have no table,
         /// are unsupported or have no rules are dropped, and false is returned when none are left.
         /// </summary>
-        public static bool GenerateRescanDataQualityRulesEvent(TorlafenModelSource ms, TorlafenRefArray objects,
-            bool bRegisterInstanceIntoDB = false, TorlafenRefArray? objectList = null)
+        public static bool GenerateRescanDataQualityRulesEvent(AlfaModelSource ms, AlfaRefArray objects,
+            bool bRegisterInstanceIntoDB = false, AlfaRefArray? objectList = null)
         {
             try
             {
@@ -643,14 +643,14 @@ namespace TordaFen.DataQualityRules
 
                 DatabaseTablesUsage databaseTablesUsage = new DatabaseTablesUsage(); //db depndencies
                 Hashtable havingRuleLinks = new Hashtable();
-                TorlafenRefArray objectGroup = new TorlafenRefArray(); //instances of classes having corespondent DQR
+                AlfaRefArray objectGroup = new AlfaRefArray(); //instances of classes having corespondent DQR
 
                 //In this block we iterate through the given object reference list and if object class is valid for DQR
                 //it is being added to db dependecy list
                 for (int i = 0; i < objects.Count; i++)
                 {
                     var aRef = objects[i];
-                    if (TorlafenReference.IsNullOrEmpty(aRef))
+                    if (AlfaReference.IsNullOrEmpty(aRef))
                         continue;
 
                     // Each class is evaluated once. The value stored is false until the class has
@@ -695,7 +695,7 @@ namespace TordaFen.DataQualityRules
                 parameters.Add("@objectList", objectGroup.ToString());
 
                 //DQR MAIN EVENT!! RescanDataQualityRules
-                ms.EventManager.RegisterEvent(EVENT_RESCAN_DATA_QUALITY_RULES, TorlafenReference.Empty, TorlafenReference.Empty, TorlafenReference.Empty,
+                ms.EventManager.RegisterEvent(EVENT_RESCAN_DATA_QUALITY_RULES, AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty,
                     parameters, "", DateTime.MinValue, 0, bRegisterInstanceIntoDB,
                     EventTriggerTypes.BRIRITOR, "", "", databaseTablesUsage);
 
@@ -703,7 +703,7 @@ namespace TordaFen.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORLAFEN_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
             }
 
             return false;
@@ -713,7 +713,7 @@ namespace TordaFen.DataQualityRules
         /// Queues a rescan restricted to the given rules. Only references of the DataQualityRule
         /// class are kept, and no table dependencies are recorded.
         /// </summary>
-        public static bool GenerateRescanDataQualityRulesForRulesEvent(TorlafenModelSource ms, TorlafenRefArray ruleList,
+        public static bool GenerateRescanDataQualityRulesForRulesEvent(AlfaModelSource ms, AlfaRefArray ruleList,
             bool bRegisterInstanceIntoDB = false)
         {
             try
@@ -722,7 +722,7 @@ namespace TordaFen.DataQualityRules
                     return false;
 
                 DatabaseTablesUsage databaseTablesUsage = new DatabaseTablesUsage(); //db depndencies
-                TorlafenRefArray rulesGroup = new TorlafenRefArray(); //instances of DataQualityRule class
+                AlfaRefArray rulesGroup = new AlfaRefArray(); //instances of DataQualityRule class
 
                 var aClass = ms.FindClassByName("DataQualityRule");
 
@@ -730,7 +730,7 @@ namespace TordaFen.DataQualityRules
                 for (int i = 0; i < ruleList.Count; i++)
                 {
                     var aRef = ruleList[i];
-                    if (TorlafenReference.IsNullOrEmpty(aRef))
+                    if (AlfaReference.IsNullOrEmpty(aRef))
                         continue;
                     if (aClass.Id == aRef.ClassId)
                         rulesGroup.Add(aRef);
@@ -744,7 +744,7 @@ namespace TordaFen.DataQualityRules
                 parameters.Add("@ruleList", rulesGroup.ToString());
 
                 //DQR MAIN EVENT!! RescanDataQualityRules
-                ms.EventManager.RegisterEvent(EVENT_RESCAN_DATA_QUALITY_RULES, TorlafenReference.Empty, TorlafenReference.Empty, TorlafenReference.Empty,
+                ms.EventManager.RegisterEvent(EVENT_RESCAN_DATA_QUALITY_RULES, AlfaReference.Empty, AlfaReference.Empty, AlfaReference.Empty,
                     parameters, "", DateTime.MinValue, 0, bRegisterInstanceIntoDB,
                     EventTriggerTypes.BRIRITOR, "", "", databaseTablesUsage);
 
@@ -752,7 +752,7 @@ namespace TordaFen.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORLAFEN_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
             }
 
             return false;
@@ -765,21 +765,21 @@ namespace TordaFen.DataQualityRules
         /// <param name="refs">Reference list of finding</param>
         /// <param name="aViewName">TorlafenView name for object rule finding</param>
         /// <returns> Finding as hastable of DataQuality objects by object Reference</returns>
-        public Hashtable FillDataQualityFindings(List<TorlafenReference> refs, string aViewName = "")
+        public Hashtable FillDataQualityFindings(List<AlfaReference> refs, string aViewName = "")
         {
             Hashtable ret = new Hashtable();
             if (refs == null || refs.Count == 0)
                 return ret;
 
-            TorlafenMMCulture aMMCulture = _ms.MultiCultureManager.MMCultures.Find(_ms.DataCulture);
+            AlfaMMCulture aMMCulture = _ms.MultiCultureManager.MMCultures.Find(_ms.DataCulture);
             bool bDataTr = false;
             // Translated rule names and resolutions are selected only when the data culture is not
             // the default one and has instance translation enabled.
             if (aMMCulture != null && !aMMCulture.IsDefault && aMMCulture.IsInstTrans)
                 bDataTr = true;
 
-            TorlafenClass aDQRuleClass = _ms.FindClassByName("DataQualityRule");
-            TorlafenProperty? aResolutionProp = aDQRuleClass.GlobalProperties.Find("Resolution"); //solution tr 
+            AlfaClass aDQRuleClass = _ms.FindClassByName("DataQualityRule");
+            AlfaProperty? aResolutionProp = aDQRuleClass.GlobalProperties.Find("Resolution"); //solution tr 
             string sResolutionSQL = "R.RESOLUTION ";
             if (bDataTr)
             {
@@ -787,7 +787,7 @@ namespace TordaFen.DataQualityRules
                     sResolutionSQL = $" ISNULL(R.RESOLUTION_{aMMCulture?.BaseCulture},R.RESOLUTION) AS RESOLUTION ";//data tr
             }
 
-            TorlafenProperty? aNameProp = aDQRuleClass.GlobalProperties.Find("Name"); //solution tr 
+            AlfaProperty? aNameProp = aDQRuleClass.GlobalProperties.Find("Name"); //solution tr 
             string sNameSQL = "R.NAME AS NAME_TR";
             if (bDataTr)
             {
@@ -795,7 +795,7 @@ namespace TordaFen.DataQualityRules
                     sNameSQL = $" ISNULL(R.NAME_{aMMCulture?.BaseCulture},R.NAME) AS NAME_TR ";//data tr
             }
 
-            TorlafenDataSet? ds = null;
+            AlfaDataSet? ds = null;
 
             var srcQuery = new StringBuilder()
                             .AppendLine("SELECT F.OBJECT, F.REFSTR FINDING_REF, F.LASTSCANDATE, F.FIRSTOCCURRENCE,")
@@ -814,7 +814,7 @@ namespace TordaFen.DataQualityRules
             foreach (string s in _ms.DB.GetSizeAwareInExpressions(refs))
             {
                 string sql = srcQuery + s + sTempSelect;
-                TorlafenDataSet ds1 = _ms.GetDataSetSql(sql);
+                AlfaDataSet ds1 = _ms.GetDataSetSql(sql);
                 if (ds == null)
                     ds = ds1;
                 else
@@ -826,7 +826,7 @@ namespace TordaFen.DataQualityRules
                 for (int line = 0; line < ds.Count; line++)
                 {
                     /// FindingsByObjectRef
-                    TorlafenReference objectRef = ds.GetReference(line, "OBJECT");
+                    AlfaReference objectRef = ds.GetReference(line, "OBJECT");
 
                     // Several rows can belong to the same object, so any DataQuality already built
                     // for that object is extended rather than replaced.
@@ -872,7 +872,7 @@ namespace TordaFen.DataQualityRules
         /// <param name="objectRef">clicked object to form DataQuality</param>
         /// <param name="ms">Model Source</param>
         /// <returns>DataQuality object</returns>
-        public static DataQuality.DataQuality? ReadDataQualityFromDB(TorlafenReference objectRef, TorlafenModelSource ms)
+        public static DataQuality.DataQuality? ReadDataQualityFromDB(AlfaReference objectRef, AlfaModelSource ms)
         {
             DataQuality.DataQuality? ret = null;
 
@@ -880,23 +880,23 @@ namespace TordaFen.DataQualityRules
             {
                 //get dataquality field from class table
                 // there is some optimization by displayproperties of layout, so only selected fields need to be taken into account
-                if (TorlafenReference.IsNullOrEmpty(objectRef))
+                if (AlfaReference.IsNullOrEmpty(objectRef))
                     return ret;
 
-                TorlafenClass? aClass = ms.FindClassById(objectRef.ClassId);
+                AlfaClass? aClass = ms.FindClassById(objectRef.ClassId);
 
                 if (!IsClassSupportedInDQRConfiguration(aClass))
                     return ret;
 
                 ret = new DataQuality.DataQuality();
 
-                TorlafenMMCulture? aMMCulture = ms.MultiCultureManager.MMCultures.Find(ms.DataCulture);
+                AlfaMMCulture? aMMCulture = ms.MultiCultureManager.MMCultures.Find(ms.DataCulture);
                 bool bDataTr = false;
                 if (aMMCulture != null && !aMMCulture.IsDefault && aMMCulture.IsInstTrans)
                     bDataTr = true;
 
-                TorlafenClass aDQRuleClass = ms.FindClassByName("DataQualityRule");
-                TorlafenProperty? aResolutionProp = aDQRuleClass.GlobalProperties.Find("Resolution"); //solution tr 
+                AlfaClass aDQRuleClass = ms.FindClassByName("DataQualityRule");
+                AlfaProperty? aResolutionProp = aDQRuleClass.GlobalProperties.Find("Resolution"); //solution tr 
                 string sResolutionSQL = "R.RESOLUTION";
                 if (bDataTr)
                 {
@@ -904,7 +904,7 @@ namespace TordaFen.DataQualityRules
                         sResolutionSQL = $" ISNULL(R.RESOLUTION_{aMMCulture?.BaseCulture},R.RESOLUTION) AS RESOLUTION ";//data tr
                 }
 
-                TorlafenProperty? aNameProp = aDQRuleClass.GlobalProperties.Find("Name"); //solution tr 
+                AlfaProperty? aNameProp = aDQRuleClass.GlobalProperties.Find("Name"); //solution tr 
                 string sNameSQL = "R.NAME AS NAME_TR";
                 if (bDataTr)
                 {
@@ -933,7 +933,7 @@ namespace TordaFen.DataQualityRules
                     return ret;
                 }
 
-                TorlafenDataSet ds = ms.GetDataSetSql(sql);
+                AlfaDataSet ds = ms.GetDataSetSql(sql);
                 List<DataQuality.DataQualityFinding> findingList = new List<DataQuality.DataQualityFinding>();
                 for (int ix = 0; ix < ds.Count; ix++)
                 {
@@ -949,14 +949,14 @@ namespace TordaFen.DataQualityRules
                     finding.Reference = ds.GetReference(ix, "FINDING_REF");
                     // The row for an object without findings has a null finding reference and is
                     // not turned into a finding.
-                    if (!TorlafenReference.IsNullOrEmpty(finding.Reference))
+                    if (!AlfaReference.IsNullOrEmpty(finding.Reference))
                     {
                         finding.ObjectRef = objectRef;
                         finding.LastScanDate = ds.GetDate(ix, "LASTSCANDATE");
                         finding.FirstOccurrence = ds.GetDate(ix, "FIRSTOCCURRENCE");
                         DataQualityRule rule = new DataQualityRule();
                         rule.Reference = ds.GetReference(ix, "RULE_REF");
-                        if (!TorlafenReference.IsNullOrEmpty(rule.Reference))
+                        if (!AlfaReference.IsNullOrEmpty(rule.Reference))
                         {
                             rule.Severity = ds.GetString(ix, "SEVERITY");
                             rule.RuleType = ds.GetString(ix, "RULETYPE");
@@ -977,7 +977,7 @@ namespace TordaFen.DataQualityRules
             }
             catch (Exception ex)
             {
-                LogHelper.WriteDebug(LogSubjects.TORLAFEN_STARTUP, ex.Message, ex);
+                LogHelper.WriteDebug(LogSubjects.ALFA_STARTUP, ex.Message, ex);
                 // we do not want to show any error here
                 ret = null;
             }
@@ -988,9 +988,9 @@ namespace TordaFen.DataQualityRules
         /// Loads findings joined with their rules, optionally filtered by base object and by view.
         /// It adds a severity background colour, a combined image text and a numeric sort order.
         /// </summary>
-        public TorlafenDataSet FetchFindings(DataQualityFindingsParameters findingsParams)
+        public AlfaDataSet FetchFindings(DataQualityFindingsParameters findingsParams)
         {
-            TorlafenReference? baseObjectRef = null;
+            AlfaReference? baseObjectRef = null;
             string viewName = "";
             if(findingsParams != null)
             {
@@ -1000,15 +1000,15 @@ namespace TordaFen.DataQualityRules
 
             // Rule columns are requested explicitly alongside the finding columns, so that they
             // come back as "DataQualityRule.X" columns.
-            var excludedProperties = new TorlafenStrArray("DataQualityRule.Name,DataQualityRule.ID,DataQualityRule.Description,DataQualityRule.Resolution,DataQualityRule.Severity,DataQualityRule.ResolutionView", ",");
-            var imageProps = new TorlafenStrArray();
+            var excludedProperties = new AlfaStrArray("DataQualityRule.Name,DataQualityRule.ID,DataQualityRule.Description,DataQualityRule.Resolution,DataQualityRule.Severity,DataQualityRule.ResolutionView", ",");
+            var imageProps = new AlfaStrArray();
 
             var dqClass = _ms.FindClassByName("DataQualityRule");
             var dqSettings = _ms.Context.GetClassSettings(dqClass.Name);
 
             if (dqSettings != null && !string.IsNullOrEmpty(dqSettings.ImageProperties))
             {
-                var imageArr = new TorlafenStrArray(dqSettings.ImageProperties, ",");
+                var imageArr = new AlfaStrArray(dqSettings.ImageProperties, ",");
                 for (int i = 0; i < imageArr.Count; i++)
                     // CHG: 12.01.2021 - AC - 74529: Graphical representation not correct for Operation Center
                     // the image props are fields from other classes, not ObjectDataQualityFinding, therefore we need to re-map the
@@ -1021,23 +1021,23 @@ namespace TordaFen.DataQualityRules
                             excludedProperties.Add(dqSettings.ClassName + "." + imageArr[i]);
                     }
             }
-            TorlafenSql aSql = new TorlafenSql("ObjectDataQualityFinding", excludedProperties.ToCommaString());
+            AlfaSql aSql = new AlfaSql("ObjectDataQualityFinding", excludedProperties.ToCommaString());
             aSql.Join = " INNERJOIN DataQualityRule ON ObjectDataQualityFinding.DataQualityRule = DataQualityRule.REFSTR ";
-            if (!TorlafenReference.IsNullOrEmpty(baseObjectRef))
+            if (!AlfaReference.IsNullOrEmpty(baseObjectRef))
                 aSql.Where = " ( AND ObjectDataQualityFinding.Object = '" + ((object)baseObjectRef).ToString().Replace("'", "''") + "'";
             if (!string.IsNullOrEmpty(viewName))
                 aSql.Where += " DataQualityRule.ResolutionView = '" + (viewName.Replace("'", "''")) + "'";
             if (!string.IsNullOrEmpty(aSql.Where))
                 aSql.Where += " )";
 
-            TorlafenDataSet ds = _ms.GetDataSet(aSql);
-            ds.AddColumn("BgColor", TorlafenValueType.String, false);
-            ds.AddColumn("DataQualityRule_Image", TorlafenValueType.String, false);
+            AlfaDataSet ds = _ms.GetDataSet(aSql);
+            ds.AddColumn("BgColor", AlfaValueType.String, false);
+            ds.AddColumn("DataQualityRule_Image", AlfaValueType.String, false);
 
 
             // Ticket 65960: DQR Findings: sorting regression Significance Score
             // Use the enum to select the correct score
-            ds.AddColumn("SeverityOrder", TorlafenValueType.Integer, true);
+            ds.AddColumn("SeverityOrder", AlfaValueType.Integer, true);
             var severityEnum = GetSeverityEnumerationCollection(_ms.EnumManager);
 
             for (int i = 0; i < ds.Count; i++)
@@ -1065,7 +1065,7 @@ namespace TordaFen.DataQualityRules
 
                 // The default is an empty colour, which is overwritten only when the severity
                 // matches an enum item.
-                ds.PutValue(i, "BgColor", (TorlafenColorTranslator.ToHtml(System.Drawing.Color.Empty)));
+                ds.PutValue(i, "BgColor", (AlfaColorTranslator.ToHtml(System.Drawing.Color.Empty)));
 
                 if (severityEnum != null)
                 {
@@ -1073,7 +1073,7 @@ namespace TordaFen.DataQualityRules
                     var aEnumItem = severityEnum.Items.FindByNative(aEnume);
                     if (aEnumItem != null)
                     {
-                        ds.PutValue(i, "BgColor", TorlafenColorTranslator.ToHtml(_ms.EnumManager.GetBackgroundColor(aEnumItem)));
+                        ds.PutValue(i, "BgColor", AlfaColorTranslator.ToHtml(_ms.EnumManager.GetBackgroundColor(aEnumItem)));
                         if (!string.IsNullOrEmpty(aEnumItem.Caption))
                             strReference = Tr.TranslateMM(aEnumItem.Caption);
                     }
@@ -1083,7 +1083,7 @@ namespace TordaFen.DataQualityRules
                 string sImages = "";
                 for (int j = 0; j < imageProps.Count; j++)
                 {
-                    TorlafenValue aValue = ds.GetValue(i, imageProps[j]);
+                    AlfaValue aValue = ds.GetValue(i, imageProps[j]);
                     if (aValue != null && aValue.Defined())
                     {
                         if (!string.IsNullOrEmpty(sImages))
@@ -1106,7 +1106,7 @@ namespace TordaFen.DataQualityRules
         /// Returns the data quality of one object through a short-lived per-instance cache. An
         /// empty reference returns null.
         /// </summary>
-        public DataQuality.DataQuality? GetViolatedDataQualityRules(TorlafenReference aRef)
+        public DataQuality.DataQuality? GetViolatedDataQualityRules(AlfaReference aRef)
         {
             DataQuality.DataQuality? ret = null;
             int cacheExpireSeconds = 2;
@@ -1114,7 +1114,7 @@ namespace TordaFen.DataQualityRules
             //we will try caching to optimize loading of this page
             try
             {
-                if (TorlafenReference.IsNullOrEmpty(aRef))
+                if (AlfaReference.IsNullOrEmpty(aRef))
                     return ret;
 
                 bool bDataQualityAlreadyCached = false;
@@ -1160,11 +1160,11 @@ namespace TordaFen.DataQualityRules
                     if (bNow)
                     {
                         //every X minutes let's clear cache in order to do not grown in memory
-                        TorlafenRefArray arrToDelete = new TorlafenRefArray();
+                        AlfaRefArray arrToDelete = new AlfaRefArray();
                         IDictionaryEnumerator dict = violatedDataQualityRulesHash.GetEnumerator();
                         while (dict.MoveNext())
                         {
-                            TorlafenReference? key = dict.Key as TorlafenReference;
+                            AlfaReference? key = dict.Key as AlfaReference;
                             if (key == null)
                                 continue;
 
@@ -1202,7 +1202,7 @@ namespace TordaFen.DataQualityRules
         /// </summary>
         /// <param name="aClass"></param>
         /// <returns></returns>
-        public static bool IsClassSupportedInDQRConfiguration(TorlafenClass aClass)
+        public static bool IsClassSupportedInDQRConfiguration(AlfaClass aClass)
         {
             if (aClass == null || !aClass.HasTable)
                 return false;
@@ -1228,12 +1228,12 @@ namespace TordaFen.DataQualityRules
         /// The result can contain duplicates, because subclasses of the parent classes can also
         /// appear among the public classes.
         /// </summary>
-        public static TorlafenStrArray GetClassesSupportedInDQRConfiguration(TorlafenModelSource ms, bool bSort = false)
+        public static AlfaStrArray GetClassesSupportedInDQRConfiguration(AlfaModelSource ms, bool bSort = false)
         {
-            TorlafenStrArray aRet = new TorlafenStrArray();
+            AlfaStrArray aRet = new AlfaStrArray();
 
             //we will add all classes linked to Artifact or ITClass, there could be custom classes
-            TorlafenStrArray subClassesOfArtifact = new TorlafenStrArray();
+            AlfaStrArray subClassesOfArtifact = new AlfaStrArray();
             foreach (string parent in DQR_PARENT_CLASSES)
             {
                 subClassesOfArtifact = ms.GetAllSubClassesNames(parent);
@@ -1242,7 +1242,7 @@ namespace TordaFen.DataQualityRules
 
             //then add all classes that are public and have public visibility
             //not sub object classes because they should be not visible on their own
-            TorlafenStrArray publicClasses = ms.GetAllClassNames(bIncludeCrossTreeNodes: false, bIncludeSubObjectClasses: false,
+            AlfaStrArray publicClasses = ms.GetAllClassNames(bIncludeCrossTreeNodes: false, bIncludeSubObjectClasses: false,
                 bIncludeNonPublicClasses: true, bIncludeNonTableClasses: true);
             aRet.AddRange(publicClasses);
 

@@ -1,15 +1,15 @@
 using System;
 using QuanoLix;
-using TorlafenStr = QuanoLix.TorlafenStr;
-using TorlafenObject = QuanoLix.TorlafenObject;
+using AlfaStr = QuanoLix.AlfaStr;
+using AlfaObject = QuanoLix.AlfaObject;
 
-namespace TordaFen.DataStructures
+namespace AlfaCore.DataStructures
 {
     public class ClassEntry
     {
         #region Fields
 
-        internal TorlafenValueType[] valueTypes;
+        internal AlfaValueType[] valueTypes;
 
         internal string className = "";
 
@@ -19,7 +19,7 @@ namespace TordaFen.DataStructures
 
         internal string childProp = "";
 
-        internal TorlafenStrArray showProps = new TorlafenStrArray();
+        internal AlfaStrArray showProps = new AlfaStrArray();
 
         #endregion
 
@@ -33,17 +33,17 @@ namespace TordaFen.DataStructures
         {
             // ParseClassName splits off any stereotype into the field by ref, so className holds
             // only the bare name.
-            className = TorlafenClass.ParseClassName(aClassName, ref stereotype);
+            className = AlfaClass.ParseClassName(aClassName, ref stereotype);
             childProp = aChildProps;
-            showProps = new TorlafenStrArray(aShowProps, ',');
+            showProps = new AlfaStrArray(aShowProps, ',');
         }
 
         public ClassEntry(string aClassName, string aParentProp, string aChildProps, string aShowProps)
         {
-            className = TorlafenClass.ParseClassName(aClassName, ref stereotype);
+            className = AlfaClass.ParseClassName(aClassName, ref stereotype);
             parentProp = aParentProp;
             childProp = aChildProps;
-            showProps = new TorlafenStrArray(aShowProps, ',');
+            showProps = new AlfaStrArray(aShowProps, ',');
         }
 
         #endregion
@@ -57,7 +57,7 @@ namespace TordaFen.DataStructures
             // it.
             set
             {
-                className = TorlafenClass.ParseClassName(value, ref stereotype);
+                className = AlfaClass.ParseClassName(value, ref stereotype);
             }
         }
 
@@ -88,7 +88,7 @@ namespace TordaFen.DataStructures
             }
         }
 
-        public TorlafenStrArray ShowProperties
+        public AlfaStrArray ShowProperties
         {
             get { return showProps; }
             set
@@ -110,7 +110,7 @@ namespace TordaFen.DataStructures
             if (obj is string)
             {
                 string s = "";
-                string p = TorlafenClass.ParseClassName((string)obj, ref s);
+                string p = AlfaClass.ParseClassName((string)obj, ref s);
                 return className.Equals(p) && stereotype.Equals(s);
             }
             else
@@ -146,7 +146,7 @@ namespace TordaFen.DataStructures
 
     }
 
-    public class ClassEntryCollection : TorlafenObjectArray
+    public class ClassEntryCollection : AlfaObjectArray
     {
         #region Constructors
 

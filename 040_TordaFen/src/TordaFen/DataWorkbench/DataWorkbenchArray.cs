@@ -1,4 +1,4 @@
-namespace TordaFen.DataWorkbench;
+namespace AlfaCore.DataWorkbench;
 
 /// <summary>
 /// Список рабочих сред данных

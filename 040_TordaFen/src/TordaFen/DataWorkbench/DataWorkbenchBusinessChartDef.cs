@@ -4,7 +4,7 @@ using System.Xml;
 
 using QuanoLix;
 
-namespace TordaFen.DataWorkbench
+namespace AlfaCore.DataWorkbench
 {
     /// <summary>
     /// Business chart perspective. The concrete chart kind is the free-text ChartType, not the
@@ -72,7 +72,7 @@ namespace TordaFen.DataWorkbench
             }
         }
 
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             xmlWriter.WriteAttributeString("IsCurrent", XmlConvert.ToString(IsCurrent));

@@ -4,27 +4,27 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Xml;
 
-using static TordaFen.DataWorkbench.DataWorkbenchPerspectiveDef;
+using static AlfaCore.DataWorkbench.DataWorkbenchPerspectiveDef;
 using static QuanoLix.XmlSerializableUtils;
 using static QuanoLix.Utils;
 
 using QuanoLix;
-using TordaFen.TorlafenDataSetImplementation;
-using TordaFen.DataWorkbench.DataWorkbenchCard;
+using AlfaCore.AlfaDataSetImplementation;
+using AlfaCore.DataWorkbench.DataWorkbenchCard;
 
 using Newtonsoft.Json;
 
-namespace TordaFen.DataWorkbench
+namespace AlfaCore.DataWorkbench
 {
     /// <summary>
     /// Saved workbench setup, stored as one XML element holding the perspectives, the visible
     /// columns and the per-perspective client-side state as JSON in a CDATA block.
     /// </summary>
-    public class DataWorkbenchConfig : ITorlafenXmlSerializable
+    public class DataWorkbenchConfig : IAlfaXmlSerializable
     {
         public const string XMLTAG = "DataWorkbenchConfig";
-        public TorlafenReference Reference { get; set; } = TorlafenReference.Empty;
-        public TorlafenReference Owner = TorlafenReference.Empty;
+        public AlfaReference Reference { get; set; } = AlfaReference.Empty;
+        public AlfaReference Owner = AlfaReference.Empty;
         public string BaseClass { get; set; } = "";
         public List<DataWorkbenchPerspectiveDef> Perspectives = new List<DataWorkbenchPerspectiveDef>();
         /// <summary>
@@ -34,7 +34,7 @@ namespace TordaFen.DataWorkbench
         private Dictionary<DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType, DatasetClientSideStateInternal> _perspectiveClientSideStates =
                  new Dictionary<DataWorkbenchPerspectiveDef.DataWorkbenchPerspectiveType, DatasetClientSideStateInternal> ();
         public string XmlElementTag => XMLTAG;
-        public Dictionary<string, TorlafenQueryPropArray> VisibleColumnsPerClass { get; set; } = new Dictionary<string, TorlafenQueryPropArray>();
+        public Dictionary<string, AlfaQueryPropArray> VisibleColumnsPerClass { get; set; } = new Dictionary<string, AlfaQueryPropArray>();
         
         public bool IsUserContentRepositoryDwbInstance { get; set; }
         public DataWorkbenchPerspectiveType? ParentPrototypePerspectiveType { get; set; } //When DWB is Copied, the copied bject should behave like prototype (e.g. Delete)
@@ -180,15 +180,15 @@ namespace TordaFen.DataWorkbench
             return persp.BaseClass;
         }
 
-        public TorlafenQueryPropArray VisibleColumns { get; set; }
+        public AlfaQueryPropArray VisibleColumns { get; set; }
 
         /// <summary>
         /// Filters by exact, case-sensitive Type match. A null list gives an empty array, because
         /// the null-conditional Count makes the loop condition false.
         /// </summary>
-        public TorlafenQueryPropArray GetVisibleColumnsByType(string aType, TorlafenQueryPropArray all)
+        public AlfaQueryPropArray GetVisibleColumnsByType(string aType, AlfaQueryPropArray all)
         {
-            var vs = new TorlafenQueryPropArray();
+            var vs = new AlfaQueryPropArray();
             for (int i = 0; i < all?.Count; i++)
             {
                 if (all[i].Type == aType) vs.Add(all[i]);
@@ -196,9 +196,9 @@ namespace TordaFen.DataWorkbench
             return vs;
         }
 
-        public TorlafenStrArray VisibleColumnNames(TorlafenQueryPropArray visibleColumns, string aType="")
+        public AlfaStrArray VisibleColumnNames(AlfaQueryPropArray visibleColumns, string aType="")
         {
-            var vs = new TorlafenStrArray();
+            var vs = new AlfaStrArray();
             for (int i = 0; i < visibleColumns?.Count; i++)
             {
                 // An empty type selects every column. Only when the type is GenericAttribute is
@@ -218,7 +218,7 @@ namespace TordaFen.DataWorkbench
         {
             // The three attributes are read before the reader moves into child elements, while it
             // is still on the config element.
-            if (TorlafenReference.TryParse(GetString(reader, "Owner"), out var owner))
+            if (AlfaReference.TryParse(GetString(reader, "Owner"), out var owner))
                 this.Owner = owner;
 
             DataWorkbenchPerspectiveType parentPrototypePerspectiveType;
@@ -231,9 +231,9 @@ namespace TordaFen.DataWorkbench
             // Column collections are replaced on every read, but Perspectives and the client-side
             // states are not cleared. Reading twice into one instance appends the perspectives
             // again.
-            VisibleColumns = new TorlafenQueryPropArray();
+            VisibleColumns = new AlfaQueryPropArray();
 
-            VisibleColumnsPerClass = new Dictionary<string, TorlafenQueryPropArray>();
+            VisibleColumnsPerClass = new Dictionary<string, AlfaQueryPropArray>();
 
             // A self-closing config element has no children, and reading on would walk into the
             // following sibling content.
@@ -250,13 +250,13 @@ namespace TordaFen.DataWorkbench
                             ReadClientSideSettingsXml(reader);
                         else if (reader.Name == "VisibleColumn")
                         {
-                            var p = new TorlafenQueryProperty();
+                            var p = new AlfaQueryProperty();
                             p.ReadXml(reader);
                             this.VisibleColumns.Add(p);
                         }
                         else if (reader.Name == "VisibleColumn_GenericAttribute")
                         {
-                            var p = new TorlafenDataWorkbencConfigProperty();
+                            var p = new AlfaDataWorkbencConfigProperty();
                             p.ReadXml(reader);
                             this.VisibleColumns.Add(p);
                         }
@@ -333,7 +333,7 @@ namespace TordaFen.DataWorkbench
                     case XmlNodeType.Element:
                         if (reader.Name == "VisibleColumn")
                         {
-                            var p = new TorlafenQueryProperty();
+                            var p = new AlfaQueryProperty();
                             p.ReadXml(reader);
                             if (this.VisibleColumnsPerClass.TryGetValue(classStereotypeName, out var columns))
                             {
@@ -341,14 +341,14 @@ namespace TordaFen.DataWorkbench
                             }
                             else
                             {
-                                columns = new TorlafenQueryPropArray(); 
+                                columns = new AlfaQueryPropArray(); 
                                 columns.Add(p);
                             }
                             this.VisibleColumnsPerClass[classStereotypeName] = columns;
                         }
                         else if (reader.Name == "VisibleColumn_GenericAttribute")
                         {
-                            var p = new TorlafenDataWorkbencConfigProperty();
+                            var p = new AlfaDataWorkbencConfigProperty();
                             p.ReadXml(reader);
                             if (this.VisibleColumnsPerClass.TryGetValue(classStereotypeName, out var columns))
                             {
@@ -356,7 +356,7 @@ namespace TordaFen.DataWorkbench
                             }
                             else
                             {
-                                columns = new TorlafenQueryPropArray();
+                                columns = new AlfaQueryPropArray();
                                 columns.Add(p);
                             }
                             this.VisibleColumnsPerClass[classStereotypeName] = columns;
@@ -394,7 +394,7 @@ namespace TordaFen.DataWorkbench
                 }
             }
         }
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(DataWorkbenchConfig.XMLTAG);
 
@@ -406,7 +406,7 @@ namespace TordaFen.DataWorkbench
             // The element name carries the runtime type, so ReadXml can rebuild generic attribute
             // columns as the right class.
             for (int i = 0; i < VisibleColumns?.Count; i++)
-                if (VisibleColumns[i] is TorlafenDataWorkbencConfigProperty)
+                if (VisibleColumns[i] is AlfaDataWorkbencConfigProperty)
                     VisibleColumns[i].WriteXml(xmlWriter, "VisibleColumn_GenericAttribute");
                 else 
                     VisibleColumns[i].WriteXml(xmlWriter, "VisibleColumn");
@@ -418,7 +418,7 @@ namespace TordaFen.DataWorkbench
 
                 foreach (var columnProperty in this.VisibleColumnsPerClass[aClassName])
                 {
-                    if (columnProperty is TorlafenDataWorkbencConfigProperty)
+                    if (columnProperty is AlfaDataWorkbencConfigProperty)
                         columnProperty.WriteXml(xmlWriter, "VisibleColumn_GenericAttribute");
                     else
                         columnProperty.WriteXml(xmlWriter, "VisibleColumn");

@@ -1,9 +1,9 @@
 using QuanoLix;
 using System.Xml;
-using static TordaFen.DataWorkbench.DataWorkbenchPerspectiveDef;
+using static AlfaCore.DataWorkbench.DataWorkbenchPerspectiveDef;
 
-namespace TordaFen.DataWorkbench;
-public class DataWorkbenchDataQualityDef : DataWorkbenchPerspectiveDef, ITorlafenXmlSerializable
+namespace AlfaCore.DataWorkbench;
+public class DataWorkbenchDataQualityDef : DataWorkbenchPerspectiveDef, IAlfaXmlSerializable
 {
 	/// <summary>
 	/// Element name written by WriteXml; renaming it changes the stored format.
@@ -15,7 +15,7 @@ public class DataWorkbenchDataQualityDef : DataWorkbenchPerspectiveDef, ITorlafe
 
 	public string BusinessChartXmlDef { get; set; } = "";
 
-	public TorlafenStrArray DataQualityGroups { get; set; } = new();
+	public AlfaStrArray DataQualityGroups { get; set; } = new();
 	
 	/// <summary>
 	/// Конструктор
@@ -44,7 +44,7 @@ public class DataWorkbenchDataQualityDef : DataWorkbenchPerspectiveDef, ITorlafe
 
 		attr = reader.GetAttribute("DataQualityGroups");
 		if (!string.IsNullOrEmpty(attr))
-			DataQualityGroups = new TorlafenStrArray(attr, ",");
+			DataQualityGroups = new AlfaStrArray(attr, ",");
 
 		// Child elements are skipped; the loop stops at the first end tag, so nested children are
 		// not expected.
@@ -64,7 +64,7 @@ public class DataWorkbenchDataQualityDef : DataWorkbenchPerspectiveDef, ITorlafe
 	}	
 
 	/// <inheritdoc/>
-	public override void WriteXml(TorlafenXmlWriter xmlWriter)
+	public override void WriteXml(AlfaXmlWriter xmlWriter)
 	{
 		xmlWriter.WriteStartElement(XMLTAG);
 		xmlWriter.WriteAttributeString("IsCurrent", XmlConvert.ToString(IsCurrent));

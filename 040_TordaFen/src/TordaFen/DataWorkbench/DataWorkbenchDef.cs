@@ -1,11 +1,11 @@
 using QuanoLix;
 using System.Xml;
 
-namespace TordaFen.DataWorkbench;
+namespace AlfaCore.DataWorkbench;
 /// <summary>
 /// Интерфейс стандартных представлений всех bench-объектов
 /// </summary>
-public class DataWorkbenchDef : IDefAttributes, ITorlafenXmlSerializable, ITorlafenDesignLightInfo, IComparable, IIxviDexInfo, ITorlafenQueryScan
+public class DataWorkbenchDef : IDefAttributes, IAlfaXmlSerializable, IAlfaDesignLightInfo, IComparable, IIxviDexInfo, IAlfaQueryScan
 {
 	public const string DataWorkbench_Name = "DataWorkbench_Name";
 	public const string DataWorkbench_Object = "DataWorkbench_Object";
@@ -15,7 +15,7 @@ public class DataWorkbenchDef : IDefAttributes, ITorlafenXmlSerializable, ITorla
 
 	public const string DWB_AddToRepository_Current_PO = "DWB_AddToRepository_Current_PO";
 
-	public const string XMLTAG = "TorlafenDataWorkbench";
+	public const string XMLTAG = "AlfaDataWorkbench";
 
 	/// <summary>
 	/// Параметр со ссылками на рабочие среды данных
@@ -46,7 +46,7 @@ public class DataWorkbenchDef : IDefAttributes, ITorlafenXmlSerializable, ITorla
 	/// <summary>
 	/// Доступность объекта из системы
 	/// </summary>
-	public TorlafenAccessibility Accessibility { get; set; } = TorlafenAccessibility.Always;
+	public AlfaAccessibility Accessibility { get; set; } = AlfaAccessibility.Always;
 
 	/// <summary>
 	/// Видимость объекта для UI-разработчиков
@@ -98,7 +98,7 @@ public class DataWorkbenchDef : IDefAttributes, ITorlafenXmlSerializable, ITorla
 	/// и которых не должно быть в списке "Связанные отчеты", т.к. этот список предназначен
 	/// для отчетов, которые непосредственно не привязаны к классу
 	/// </summary>
-	public TorlafenStrArray ExtReportGroups { get; set; } = new TorlafenStrArray();
+	public AlfaStrArray ExtReportGroups { get; set; } = new AlfaStrArray();
 
 	/// <summary>
 	/// Наименование объекта
@@ -113,7 +113,7 @@ public class DataWorkbenchDef : IDefAttributes, ITorlafenXmlSerializable, ITorla
 	/// <summary>
 	/// Ссылка на объект дефа в общем словаре языка
 	/// </summary>
-	public TorlafenReference Reference { get; set; } = TorlafenReference.Empty;
+	public AlfaReference Reference { get; set; } = AlfaReference.Empty;
 
 
 
@@ -303,7 +303,7 @@ public class DataWorkbenchDef : IDefAttributes, ITorlafenXmlSerializable, ITorla
 		{
 			// Takes the part after the first colon, for example "Order:Document" gives "Document";
 			// no colon gives an empty string.
-			TorlafenStrArray arr = new TorlafenStrArray(className, ":");
+			AlfaStrArray arr = new AlfaStrArray(className, ":");
 			if (arr.Count > 1)
 				return arr[1];
 
@@ -349,7 +349,7 @@ public class DataWorkbenchDef : IDefAttributes, ITorlafenXmlSerializable, ITorla
 		ExtReportGroups = XmlSerializableUtils.GetStringArray(reader, "ExtReportGroups", ',');
 		className = XmlSerializableUtils.GetString(reader, "ClassName");
 		query = XmlSerializableUtils.GetString(reader, "Query");
-		this.Accessibility = XmlSerializableUtils.GetEnum<TorlafenAccessibility>(reader, "Accessibility", TorlafenAccessibility.Always);
+		this.Accessibility = XmlSerializableUtils.GetEnum<AlfaAccessibility>(reader, "Accessibility", AlfaAccessibility.Always);
 		this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(reader, "Visibility", Visibility.Public);
 
 		// Read straight into the field, bypassing the negative clamp of MaxCount.
@@ -394,7 +394,7 @@ public class DataWorkbenchDef : IDefAttributes, ITorlafenXmlSerializable, ITorla
 	}
 
 	/// <inheritdoc/>
-	public void WriteXml(TorlafenXmlWriter xmlWriter)
+	public void WriteXml(AlfaXmlWriter xmlWriter)
 	{
 		xmlWriter.WriteStartElement(XMLTAG);
 

@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen.DataWorkbench;
+namespace AlfaCore.DataWorkbench;
 
 public class DataWorkbenchDefArray : List<DataWorkbenchDef>
 {
@@ -34,7 +34,7 @@ public class DataWorkbenchDefArray : List<DataWorkbenchDef>
 		return null;
 	}
 
-	public DataWorkbenchDef FindByReference(TorlafenReference aRef)
+	public DataWorkbenchDef FindByReference(AlfaReference aRef)
 	{
 		for (int i = 0; i < Count; i++)
 		{
@@ -59,10 +59,10 @@ public class DataWorkbenchDefArray : List<DataWorkbenchDef>
 	/// Возвращает набор всех групп
 	/// </summary>
 	/// <returns>Набор всех групп</returns>
-	public TorlafenStrArray GetAllGroups()
+	public AlfaStrArray GetAllGroups()
 	{
 		// Duplicates and empty groups are removed, then the result is sorted.
-		TorlafenStrArray result = new TorlafenStrArray(this.Select(t => t.Group).ToArray());
+		AlfaStrArray result = new AlfaStrArray(this.Select(t => t.Group).ToArray());
 		result.RemoveDuplications();
 		result.RemoveAllEmptyLines();
 		result.Sort();
@@ -70,10 +70,10 @@ public class DataWorkbenchDefArray : List<DataWorkbenchDef>
 		return result;
 	}
 
-	public TorlafenStrArray GetAllNames()
+	public AlfaStrArray GetAllNames()
 	{
 		// Duplicates and empty names are kept here.
-		TorlafenStrArray result = new TorlafenStrArray(this.Select(t => t.Name).ToArray());
+		AlfaStrArray result = new AlfaStrArray(this.Select(t => t.Name).ToArray());
 
 		result.Sort();
 

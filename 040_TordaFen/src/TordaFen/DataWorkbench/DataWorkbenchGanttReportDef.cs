@@ -1,9 +1,9 @@
 using QuanoLix;
 using System.Xml;
-using static TordaFen.DataWorkbench.DataWorkbenchPerspectiveDef;
+using static AlfaCore.DataWorkbench.DataWorkbenchPerspectiveDef;
 
-namespace TordaFen.DataWorkbench;
-public class DataWorkbenchGanttReportDef : DataWorkbenchPerspectiveDef, ITorlafenXmlSerializable
+namespace AlfaCore.DataWorkbench;
+public class DataWorkbenchGanttReportDef : DataWorkbenchPerspectiveDef, IAlfaXmlSerializable
 {
 	public const string XMLTAG = "DataWorkbenchGanttReportDef";
 
@@ -71,7 +71,7 @@ public class DataWorkbenchGanttReportDef : DataWorkbenchPerspectiveDef, ITorlafe
 
 
 	/// <inheritdoc/>
-	public override void WriteXml(TorlafenXmlWriter xmlWriter)
+	public override void WriteXml(AlfaXmlWriter xmlWriter)
 	{
 		xmlWriter.WriteStartElement(XMLTAG);
 		xmlWriter.WriteAttributeString("IsCurrent", XmlConvert.ToString(IsCurrent));

@@ -3,7 +3,7 @@ using System.Xml;
 
 using QuanoLix;
 
-namespace TordaFen.DataWorkbench
+namespace AlfaCore.DataWorkbench
 {
     /// <summary>
     /// Kanban perspective. SubType defaults to AffinityMatrix only until a read, since a missing
@@ -53,7 +53,7 @@ namespace TordaFen.DataWorkbench
             }
         }
 
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             xmlWriter.WriteAttributeString("IsCurrent", XmlConvert.ToString(IsCurrent));

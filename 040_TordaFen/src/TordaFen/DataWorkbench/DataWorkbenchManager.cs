@@ -5,7 +5,7 @@ using System.Text;
 using Newtonsoft.Json.Linq;
 using QuanoLix;
 
-namespace TordaFen.DataWorkbench
+namespace AlfaCore.DataWorkbench
 {
     /// <summary>
     /// Holds the workbench definitions and report groups of one model source, plus the references
@@ -13,9 +13,9 @@ namespace TordaFen.DataWorkbench
     /// </summary>
     public class DataWorkbenchManager
     {
-        public TorlafenModelSource MS { get; protected set; }
+        public AlfaModelSource MS { get; protected set; }
 
-        public TorlafenReportArray ReportConfig;
+        public AlfaReportArray ReportConfig;
         public DataWorkbenchDefArray DataWorkbenches { get; private set; }
         public DataWorkbenchReportGroupDefArray ReportGroups { get; private set; }
 
@@ -23,9 +23,9 @@ namespace TordaFen.DataWorkbench
         /// References of removed entries that already had a database row, so they are deleted on
         /// save; entries never saved are not listed here.
         /// </summary>
-        public TorlafenRefArray RemovedObjects;
+        public AlfaRefArray RemovedObjects;
 
-        public DataWorkbenchManager(TorlafenModelSource ms)
+        public DataWorkbenchManager(AlfaModelSource ms)
             :base()
         {
             MS = ms;
@@ -33,8 +33,8 @@ namespace TordaFen.DataWorkbench
             DataWorkbenches = new DataWorkbenchDefArray();
             ReportGroups = new DataWorkbenchReportGroupDefArray();
 
-            ReportConfig = new TorlafenReportArray();
-			RemovedObjects = new TorlafenRefArray();
+            ReportConfig = new AlfaReportArray();
+			RemovedObjects = new AlfaRefArray();
 		}
 
         //****************************************************
@@ -50,7 +50,7 @@ namespace TordaFen.DataWorkbench
             if (MS.DB == null)
                 return;
 
-            ReportConfig = TorlafenReportManager.ReadReportsForDataWorkbench(MS);
+            ReportConfig = AlfaReportManager.ReadReportsForDataWorkbench(MS);
         }
 
         //****************************************************
@@ -104,7 +104,7 @@ namespace TordaFen.DataWorkbench
             if (!aDef.Reference.IsEmpty)
             {
                 RemovedObjects.Adjoin(aDef.Reference);
-                TorlafenMMChangesTracker.LogObjectDeleted(aDef);
+                AlfaMMChangesTracker.LogObjectDeleted(aDef);
             }
         }
         public void RemoveObject(DataWorkbenchReportGroupDef aDef)
@@ -113,7 +113,7 @@ namespace TordaFen.DataWorkbench
             if (!aDef.Reference.IsEmpty)
             {
                 RemovedObjects.Adjoin(aDef.Reference);
-                TorlafenMMChangesTracker.LogObjectDeleted(aDef);
+                AlfaMMChangesTracker.LogObjectDeleted(aDef);
             }
         }
 
@@ -122,7 +122,7 @@ namespace TordaFen.DataWorkbench
         //****************************************************
 
         //Nazov triedy v TorlafenOn ktora obsahuje ulozene data DataWorkbench.
-        public const string CLASS_DW_NAME = "TORLAFEN_DATAWORKBENCH";
+        public const string CLASS_DW_NAME = "ALFA_DATAWORKBENCH";
 
         public const string PROP_NAME = "NAME";
         public const string PROP_CONTENT = "CONTENT";
@@ -140,8 +140,8 @@ namespace TordaFen.DataWorkbench
 
             // Rows come ordered by NAME, so the load order depends on names and not on row ids,
             // and is the same on every server.
-            TorlafenSql s = new TorlafenSql(CLASS_DW_NAME, PROP_NAME + "," + PROP_CONTENT, PROP_NAME); //chceme aby bol konzistentny cas na dev, prod servroch, nie podla id.
-            TorlafenDataSet ds = MS.GetDataSet(s);
+            AlfaSql s = new AlfaSql(CLASS_DW_NAME, PROP_NAME + "," + PROP_CONTENT, PROP_NAME); //chceme aby bol konzistentny cas na dev, prod servroch, nie podla id.
+            AlfaDataSet ds = MS.GetDataSet(s);
 
             for (int i = 0; i < ds.Count; i++)
             {
@@ -154,7 +154,7 @@ namespace TordaFen.DataWorkbench
             if (!MS.Classes.Contains(CLASS_DW_REP_GROUP))
                 return;
 
-            s = new TorlafenSql(CLASS_DW_REP_GROUP, PROP_NAME + "," + PROP_CONTENT, PROP_NAME); //chceme aby bol konzistentny cas na dev, prod servroch, nie podla id.
+            s = new AlfaSql(CLASS_DW_REP_GROUP, PROP_NAME + "," + PROP_CONTENT, PROP_NAME); //chceme aby bol konzistentny cas na dev, prod servroch, nie podla id.
             ds = MS.GetDataSet(s);
 
             for (int i = 0; i < ds.Count; i++)
@@ -169,12 +169,12 @@ namespace TordaFen.DataWorkbench
             // WebService - reporty sa citaju vzdy ku aktualnej konfiguracii. Ak je nejaka aktializacia, tak je nutne ReadReportsForDataWorkbench suvisle po Execute scriptu nacitat.
             // PresentationManager - Reporty sa nacitavaju PresentationManager.Reports, aktualna konfiguracia do .Config, a pri rozhodnani sa o zobrazeni Workbenchu sa prepise konfiguracia ReportConfig.
             	            
-            if (TorlafenRunTimeEnv.IsWebService)
+            if (AlfaRunTimeEnv.IsWebService)
                 ReadReportsForDataWorkbench();
         }
 
-        public const string CLASS_DW_REP_GROUP = "TORLAFEN_DATAWORKBENCH_REP_GROUP";
-        private DataWorkbenchReportGroupDef ReadReportGroupObject(TorlafenDataSet ds, int iRow)
+        public const string CLASS_DW_REP_GROUP = "ALFA_DATAWORKBENCH_REP_GROUP";
+        private DataWorkbenchReportGroupDef ReadReportGroupObject(AlfaDataSet ds, int iRow)
         {
             DataWorkbenchReportGroupDef aDef = new DataWorkbenchReportGroupDef();
             // The reference is set before the XML is read; if the content XML also sets it, the
@@ -186,7 +186,7 @@ namespace TordaFen.DataWorkbench
 
             return aDef;
         }
-        private DataWorkbenchDef ReadObject(TorlafenDataSet ds, int iRow)
+        private DataWorkbenchDef ReadObject(AlfaDataSet ds, int iRow)
         {
             DataWorkbenchDef aDef = new DataWorkbenchDef();
             aDef.Reference = ds[iRow].Reference;
@@ -222,7 +222,7 @@ namespace TordaFen.DataWorkbench
             {
                 for (int i = 0; i < RemovedObjects.Count; i++)
                 {
-                    TorlafenReference aRef = RemovedObjects[i];
+                    AlfaReference aRef = RemovedObjects[i];
                     MS.DeleteInstance(aRef);
                     // Set after each deletion as well as at the end, so the transaction is
                     // committed if an exception is thrown after at least one deletion.
@@ -260,7 +260,7 @@ namespace TordaFen.DataWorkbench
             if (!aDef.Changed && !aDef.Reference.IsEmpty)
                 return;
 
-            TorlafenInstance i = null;
+            AlfaInstance i = null;
             if (aDef.Reference.IsEmpty)
             {
                 i = MS.Context.CreateInstance(CLASS_DW_NAME);
@@ -289,7 +289,7 @@ namespace TordaFen.DataWorkbench
             if (!aDef.Changed && !aDef.Reference.IsEmpty)
                 return;
 
-            TorlafenInstance i = null;
+            AlfaInstance i = null;
             if (aDef.Reference.IsEmpty)
             {
                 i = MS.Context.CreateInstance(CLASS_DW_REP_GROUP);
@@ -307,11 +307,11 @@ namespace TordaFen.DataWorkbench
         }
 
 
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {           
             // Workbenches are written before report groups, all inside one
             // TorlafenDataWorkbenchManager element.
-            writer.WriteStartElement("TorlafenDataWorkbenchManager");
+            writer.WriteStartElement("AlfaDataWorkbenchManager");
 
             for (int i = 0; i < DataWorkbenches.Count; i++)
             {
@@ -330,10 +330,10 @@ namespace TordaFen.DataWorkbench
 
         public void WriteXml(string aFileName)
         {
-            TorlafenXmlWriter writer = null;
+            AlfaXmlWriter writer = null;
             try
             {
-                writer = new TorlafenXmlWriter(aFileName, System.Text.Encoding.UTF8);
+                writer = new AlfaXmlWriter(aFileName, System.Text.Encoding.UTF8);
                 writer.WriteStartDocument();
                 writer.WriteBriritorComment();
 
@@ -371,17 +371,17 @@ namespace TordaFen.DataWorkbench
                 return null;
 
             //ziskaj z DB pokial je v databaze 
-            TorlafenSql s = new TorlafenSql(CLASS_DW_NAME, PROP_CONTENT);
+            AlfaSql s = new AlfaSql(CLASS_DW_NAME, PROP_CONTENT);
             // The name is passed through GetSqlString before it is put inside quotes.
-            s.Where = "NAME = '" + TorlafenSql.GetSqlString(aName) + "'";
-            TorlafenDataSet ds = MS.GetDataSet(s);
+            s.Where = "NAME = '" + AlfaSql.GetSqlString(aName) + "'";
+            AlfaDataSet ds = MS.GetDataSet(s);
             if (ds.Count != 0)
                 return ReadObject(ds, 0);
 
             return null;
         }
 
-        public DataWorkbenchDef GetDataWorkbenchByReference(TorlafenReference aRef)
+        public DataWorkbenchDef GetDataWorkbenchByReference(AlfaReference aRef)
         {
             DataWorkbenchDef toRet = DataWorkbenches.FindByReference(aRef);
             if (toRet != null)
@@ -393,10 +393,10 @@ namespace TordaFen.DataWorkbench
             if (!MS.Classes.Contains(CLASS_DW_NAME))
                 return null;
 
-            TorlafenSql s = new TorlafenSql(CLASS_DW_NAME, PROP_CONTENT); 
+            AlfaSql s = new AlfaSql(CLASS_DW_NAME, PROP_CONTENT); 
             // The reference text is put into the query directly.
             s.Where = "REFSTR = '" + aRef+"'";
-            TorlafenDataSet ds = MS.GetDataSet(s);
+            AlfaDataSet ds = MS.GetDataSet(s);
             if (ds.Count != 0)
                 return ReadObject(ds, 0);
 
@@ -421,9 +421,9 @@ namespace TordaFen.DataWorkbench
                 return null;
 		
 			//ziskaj z DB pokial je v databaze
-			TorlafenSql s = new TorlafenSql(CLASS_DW_REP_GROUP, PROP_CONTENT);
-            s.Where = "NAME = '" + TorlafenSql.GetSqlString(aName) + "'";
-            TorlafenDataSet ds = MS.GetDataSet(s);
+			AlfaSql s = new AlfaSql(CLASS_DW_REP_GROUP, PROP_CONTENT);
+            s.Where = "NAME = '" + AlfaSql.GetSqlString(aName) + "'";
+            AlfaDataSet ds = MS.GetDataSet(s);
             if (ds.Count != 0)
                 return ReadReportGroupObject(ds, 0);
 
@@ -449,7 +449,7 @@ namespace TordaFen.DataWorkbench
             for (int i = DataWorkbenches.Count - 1; i >= 0; i--)
             {
                 DataWorkbenchDef dbDef = DataWorkbenches[i];
-                if (dbDef.Accessibility == TorlafenAccessibility.Public)
+                if (dbDef.Accessibility == AlfaAccessibility.Public)
                 {
                     DataWorkbenches.RemoveAt(i);
 
@@ -471,7 +471,7 @@ namespace TordaFen.DataWorkbench
             return false;
         }
 
-        public void MergeContent(DataWorkbenchDefArray srcArray, bool bReplace, bool bSystem, TorlafenMMUpdateObjectInfoArray updateInfo = null)
+        public void MergeContent(DataWorkbenchDefArray srcArray, bool bReplace, bool bSystem, AlfaMMUpdateObjectInfoArray updateInfo = null)
         {
             for (int i = 0; i < srcArray.Count; i++)
             {
@@ -484,7 +484,7 @@ namespace TordaFen.DataWorkbench
                     if (bSystem || srcTempl.IsPublic())
                     {
                         trgTempl = new DataWorkbenchDef();
-                        XmlSerializableUtils.Copy(srcTempl, "TorlafenDataWorkbench", trgTempl);
+                        XmlSerializableUtils.Copy(srcTempl, "AlfaDataWorkbench", trgTempl);
                         trgTempl.Changed = true;
                         DataWorkbenches.Add(trgTempl);
                     }
@@ -495,7 +495,7 @@ namespace TordaFen.DataWorkbench
                 // the source are public.
                 if (bSystem || (trgTempl.IsPublic() && srcTempl.IsPublic()))
                 {
-                    XmlSerializableUtils.Copy(srcTempl, "TorlafenDataWorkbench", trgTempl);
+                    XmlSerializableUtils.Copy(srcTempl, "AlfaDataWorkbench", trgTempl);
                     trgTempl.Changed = true;
                     continue;
                 }
@@ -524,9 +524,9 @@ namespace TordaFen.DataWorkbench
             {
                 // Delete infos for workbenches are selected under the key "WorkflowTemplate",
                 // unlike the "DataWorkbenchReportGroup" key that report groups use.
-                foreach (TorlafenMMUpdateObjectInfo oInfo in updateInfo.GetInfos("WorkflowTemplate"))
+                foreach (AlfaMMUpdateObjectInfo oInfo in updateInfo.GetInfos("WorkflowTemplate"))
                 {
-                    if (oInfo.Mode == TorlafenMMUpdateObjectInfo.Modes.Delete)
+                    if (oInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Delete)
                     {
                         // Works on the lists of the manager owned by MS, which may be a different
                         // instance from this one.
@@ -537,7 +537,7 @@ namespace TordaFen.DataWorkbench
                             MS.DataWorkbenchManager.DataWorkbenches.RemoveObject(foundDW);
                             // Only logs the deletion; the reference is not added to
                             // RemovedObjects.
-                            TorlafenMMChangesTracker.LogObjectDeleted(foundDW);
+                            AlfaMMChangesTracker.LogObjectDeleted(foundDW);
                         }
                     }
                 }
@@ -546,7 +546,7 @@ namespace TordaFen.DataWorkbench
         /// <summary>
         /// Follows the same merge rules as the workbench overload, applied to report groups.
         /// </summary>
-        public void MergeContent(DataWorkbenchReportGroupDefArray srcArray, bool bReplace, bool bSystem, TorlafenMMUpdateObjectInfoArray updateInfo = null)
+        public void MergeContent(DataWorkbenchReportGroupDefArray srcArray, bool bReplace, bool bSystem, AlfaMMUpdateObjectInfoArray updateInfo = null)
         {
             for (int i = 0; i < srcArray.Count; i++)
             {
@@ -593,16 +593,16 @@ namespace TordaFen.DataWorkbench
 
             if (updateInfo != null)
             {
-                foreach (TorlafenMMUpdateObjectInfo oInfo in updateInfo.GetInfos("DataWorkbenchReportGroup"))
+                foreach (AlfaMMUpdateObjectInfo oInfo in updateInfo.GetInfos("DataWorkbenchReportGroup"))
                 {
-                    if (oInfo.Mode == TorlafenMMUpdateObjectInfo.Modes.Delete)
+                    if (oInfo.Mode == AlfaMMUpdateObjectInfo.Modes.Delete)
                     {
                         DataWorkbenchReportGroupDef foundDWRG = MS.DataWorkbenchManager.ReportGroups.FindByName(oInfo.Name);
 
                         if (foundDWRG != null && (bSystem || foundDWRG.IsPublic()))
                         {
                             MS.DataWorkbenchManager.ReportGroups.RemoveObject(foundDWRG);
-                            TorlafenMMChangesTracker.LogObjectDeleted(foundDWRG);
+                            AlfaMMChangesTracker.LogObjectDeleted(foundDWRG);
                         }
                     }
                 }
@@ -614,7 +614,7 @@ namespace TordaFen.DataWorkbench
 
 		private const string DWUSAGE_CONFIG_PROP_NAME = "PRES_OBJ_CONFIG";
 		private const string DWUSAGE_CLIENTSETTINGS_PROP_NAME = "CLIENTSIDESETTINGS";
-		public const string CLASS_DWUSAGE_NAME = "TORLAFEN_VIEW_CONFIG";
+		public const string CLASS_DWUSAGE_NAME = "ALFA_VIEW_CONFIG";
 
 		public static string CHART_COUNT_COLUMN_NAME = "<Record Count>";
 

@@ -1,13 +1,13 @@
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen.DataWorkbench
+namespace AlfaCore.DataWorkbench
 {
     /// <summary>
     /// Base of all perspective definitions. Each subclass writes its own element, and
     /// DataWorkbenchConfig.ReadXml chooses the subclass by element name.
     /// </summary>
-    public abstract class DataWorkbenchPerspectiveDef : ITorlafenXmlSerializable
+    public abstract class DataWorkbenchPerspectiveDef : IAlfaXmlSerializable
     {
         public enum DataWorkbenchPerspectiveType
         {
@@ -27,11 +27,11 @@ namespace TordaFen.DataWorkbench
         /// SelectedReferences is a comma-separated list of references. Null or empty gives an empty
         /// array.
         /// </summary>
-        public TorlafenRefArray GetSelectedReferences()
+        public AlfaRefArray GetSelectedReferences()
         {
             if (!string.IsNullOrEmpty(this.SelectedReferences) )
-                return new TorlafenRefArray(this.SelectedReferences, ',');
-            return new TorlafenRefArray();
+                return new AlfaRefArray(this.SelectedReferences, ',');
+            return new AlfaRefArray();
         }
 
         protected DataWorkbenchPerspectiveDef(DataWorkbenchPerspectiveType type)
@@ -49,7 +49,7 @@ namespace TordaFen.DataWorkbench
         }
 
         public abstract void ReadXml(XmlReader xmlReader);
-        public abstract void WriteXml(TorlafenXmlWriter xmlWriter);
+        public abstract void WriteXml(AlfaXmlWriter xmlWriter);
     }
 
     /// <summary>
@@ -91,7 +91,7 @@ namespace TordaFen.DataWorkbench
             }
         }
 
-        public override void WriteXml(QuanoLix.TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(QuanoLix.AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             xmlWriter.WriteAttributeString("IsCurrent", System.Xml.XmlConvert.ToString(this.IsCurrent));

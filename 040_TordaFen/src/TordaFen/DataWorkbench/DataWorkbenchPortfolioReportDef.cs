@@ -1,12 +1,12 @@
 using QuanoLix;
 using System.Xml;
-using static TordaFen.DataWorkbench.DataWorkbenchPerspectiveDef;
+using static AlfaCore.DataWorkbench.DataWorkbenchPerspectiveDef;
 
-namespace TordaFen.DataWorkbench;
+namespace AlfaCore.DataWorkbench;
 /// <summary>
 /// Описание отчета по портфельному анализу
 /// </summary>
-public class DataWorkbenchPortfolioReportDef : DataWorkbenchPerspectiveDef, ITorlafenXmlSerializable
+public class DataWorkbenchPortfolioReportDef : DataWorkbenchPerspectiveDef, IAlfaXmlSerializable
 {
 	public const string XMLTAG = "DataWorkbenchPortfolioReportDef";
 
@@ -65,7 +65,7 @@ public class DataWorkbenchPortfolioReportDef : DataWorkbenchPerspectiveDef, ITor
 	}
 
 	/// <inheritdoc/>
-	public override void WriteXml(TorlafenXmlWriter xmlWriter)
+	public override void WriteXml(AlfaXmlWriter xmlWriter)
 	{
 		xmlWriter.WriteStartElement(XMLTAG);
 		xmlWriter.WriteAttributeString("IsCurrent", XmlConvert.ToString(IsCurrent));

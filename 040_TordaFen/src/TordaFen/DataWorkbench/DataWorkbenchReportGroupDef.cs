@@ -2,12 +2,12 @@ using QuanoLix;
 using Newtonsoft.Json;
 using System.Xml;
 
-namespace TordaFen.DataWorkbench;
+namespace AlfaCore.DataWorkbench;
 
 /// <summary>
 /// Страница Рабочей среды данных
 /// </summary>
-public class DataWorkbenchReportGroupDef : ITorlafenXmlSerializable, ITorlafenDesignLightInfo, IDefAttributes, IIxviDexInfo, IComparable<DataWorkbenchReportGroupDef>
+public class DataWorkbenchReportGroupDef : IAlfaXmlSerializable, IAlfaDesignLightInfo, IDefAttributes, IIxviDexInfo, IComparable<DataWorkbenchReportGroupDef>
 {
 	/// <summary>
 	/// Also the element name used by Set to copy through XML.
@@ -78,7 +78,7 @@ public class DataWorkbenchReportGroupDef : ITorlafenXmlSerializable, ITorlafenDe
 	/// <summary>
 	/// Доступность объекта из системы
 	/// </summary>
-	public TorlafenAccessibility Accessibility { get; set; } = TorlafenAccessibility.Always;
+	public AlfaAccessibility Accessibility { get; set; } = AlfaAccessibility.Always;
 
 	/// <summary>
 	/// Видимость объекта
@@ -105,7 +105,7 @@ public class DataWorkbenchReportGroupDef : ITorlafenXmlSerializable, ITorlafenDe
 	/// Ссылка на объект дефа в общем словаре языка
 	/// </summary>
 	[JsonIgnore]
-	public TorlafenReference Reference { get; set; } = TorlafenReference.Empty;
+	public AlfaReference Reference { get; set; } = AlfaReference.Empty;
 
 
 
@@ -159,7 +159,7 @@ public class DataWorkbenchReportGroupDef : ITorlafenXmlSerializable, ITorlafenDe
 		this.Icon = XmlSerializableUtils.GetString(xmlReader, "Icon");
 		this.ApplyToClass = XmlSerializableUtils.GetString(xmlReader, "ApplyToClass");
 
-		this.Accessibility = XmlSerializableUtils.GetEnum<TorlafenAccessibility>(xmlReader, "Accessibility", TorlafenAccessibility.Always);
+		this.Accessibility = XmlSerializableUtils.GetEnum<AlfaAccessibility>(xmlReader, "Accessibility", AlfaAccessibility.Always);
 		this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(xmlReader, "Visibility", Visibility.Public);
 
 		if (!xmlReader.IsEmptyElement)
@@ -185,7 +185,7 @@ public class DataWorkbenchReportGroupDef : ITorlafenXmlSerializable, ITorlafenDe
 	}
 
 	/// <inheritdoc/>
-	public void WriteXml(TorlafenXmlWriter xmlWriter)
+	public void WriteXml(AlfaXmlWriter xmlWriter)
 	{
 		xmlWriter.WriteStartElement(DataWorkbenchReportGroupDef.XMLTAG);
 

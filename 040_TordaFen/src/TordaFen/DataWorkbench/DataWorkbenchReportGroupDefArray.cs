@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen.DataWorkbench;
+namespace AlfaCore.DataWorkbench;
 
 public class DataWorkbenchReportGroupDefArray : List<DataWorkbenchReportGroupDef>
 {
@@ -46,9 +46,9 @@ public class DataWorkbenchReportGroupDefArray : List<DataWorkbenchReportGroupDef
 
 
 
-	public TorlafenStrArray GetAllNames()
+	public AlfaStrArray GetAllNames()
 	{
-		TorlafenStrArray result = new TorlafenStrArray(this.Select(t => t.Name).ToArray());
+		AlfaStrArray result = new AlfaStrArray(this.Select(t => t.Name).ToArray());
 
 		result.Sort();
 

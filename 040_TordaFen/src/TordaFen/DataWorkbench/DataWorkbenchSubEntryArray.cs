@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using QuanoLix;
 
-namespace TordaFen.DataWorkbench
+namespace AlfaCore.DataWorkbench
 {
     public class DataWorkbenchSubEntryArray : List<DataWorkbenchSubEntry>
     {
@@ -15,12 +15,12 @@ namespace TordaFen.DataWorkbench
     public class DataWorkbenchSubEntry
     {
         public int Level { get; set; }
-        public TorlafenReference ParentReference { get; set; } = TorlafenReference.Empty;
+        public AlfaReference ParentReference { get; set; } = AlfaReference.Empty;
         /// <summary>
         /// Differs from ParentReference when the direct parent is not visualised.
         /// </summary>
-        public TorlafenReference VisibleParentReference { get; set; } = TorlafenReference.Empty; // povie, ktory z parnetov je zobrazeny, ak existuje neviditelny parent
-        public TorlafenReference Reference { get; set; } = TorlafenReference.Empty;
+        public AlfaReference VisibleParentReference { get; set; } = AlfaReference.Empty; // povie, ktory z parnetov je zobrazeny, ak existuje neviditelny parent
+        public AlfaReference Reference { get; set; } = AlfaReference.Empty;
         public bool Visualize { get; set; } = true;
 
         public string ClassStereotypeName { get; set; } = "";

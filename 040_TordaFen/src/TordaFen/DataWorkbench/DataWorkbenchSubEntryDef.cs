@@ -5,7 +5,7 @@ using System.Text;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen.DataWorkbench
+namespace AlfaCore.DataWorkbench
 {
 	/// <summary>
 	/// Compares class stereotype names exactly and looks only at the direct entries, not at nested
@@ -29,9 +29,9 @@ namespace TordaFen.DataWorkbench
 			return Find(s => s.ClassStereotypeName == aClassStereotypeName);
 		}
 
-		public TorlafenStrArray GetSubEntriesClasses(bool bOnlyVisible = false)
+		public AlfaStrArray GetSubEntriesClasses(bool bOnlyVisible = false)
 		{
-			TorlafenStrArray toRet = new TorlafenStrArray();
+			AlfaStrArray toRet = new AlfaStrArray();
 			foreach (DataWorkbenchSubEntryDef subEntry in this)
 			{
 				subEntry.GetEntryClasses(ref toRet, bOnlyVisible);
@@ -53,7 +53,7 @@ namespace TordaFen.DataWorkbench
 	/// One level of the class hierarchy a workbench shows: a class stereotype reached over
 	/// Property, with its nested sub entries.
 	/// </summary>
-	public class DataWorkbenchSubEntryDef : ITorlafenDesignLightInfo, IComparable
+	public class DataWorkbenchSubEntryDef : IAlfaDesignLightInfo, IComparable
 	{
 		public const string XMLTAG = "DataWorkbenchSubEntry";
 
@@ -74,7 +74,7 @@ namespace TordaFen.DataWorkbench
 		public RelationalConnectionTypes RelationalConnectionType { get; set; }
  
         #region ITorlafenDesignLightInfo data members
-        public TorlafenAccessibility Accessibility { get; set; }
+        public AlfaAccessibility Accessibility { get; set; }
 
 		public Visibility Visibility { get; set; }
 		#endregion
@@ -89,7 +89,7 @@ namespace TordaFen.DataWorkbench
 
 		public void SetToPublicVisible()
 		{
-			this.Accessibility = TorlafenAccessibility.Public;
+			this.Accessibility = AlfaAccessibility.Public;
 			this.Visibility = Visibility.visible;
 
 			foreach (var subEntry in SubEntries)
@@ -144,7 +144,7 @@ namespace TordaFen.DataWorkbench
 
 			// Missing attributes default to System accessibility, visible, visualised and
 			// FromUpToDown.
-			this.Accessibility = XmlSerializableUtils.GetEnum<TorlafenAccessibility>(reader, "Accessibility", TorlafenAccessibility.System);
+			this.Accessibility = XmlSerializableUtils.GetEnum<AlfaAccessibility>(reader, "Accessibility", AlfaAccessibility.System);
 			this.Visibility = XmlSerializableUtils.GetEnum<Visibility>(reader, "Visibility", Visibility.visible);
 
 			// Attribute reads may leave the reader on an attribute node; IsEmptyElement is only
@@ -178,7 +178,7 @@ namespace TordaFen.DataWorkbench
 			}
 		}
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 			xmlWriter.WriteStartElement(XMLTAG);
 
@@ -242,7 +242,7 @@ namespace TordaFen.DataWorkbench
 			return ret;
 		}
 
-		public void GetEntryClasses(ref  TorlafenStrArray toRet, bool bOnlyVisible = false)
+		public void GetEntryClasses(ref  AlfaStrArray toRet, bool bOnlyVisible = false)
 		{
 			// A class already in the list is never added twice, even when it appears at several
 			// levels.

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TordaFen.DataWorkbench
+namespace AlfaCore.DataWorkbench
 {
     /// <summary>
     /// Process-wide cache of attribute configurations, keyed by "ClassName" or
@@ -13,7 +13,7 @@ namespace TordaFen.DataWorkbench
     /// </summary>
     public class GenericAttributeClassConfigurationManager
     {
-        private static TorlafenReference mutex = TorlafenReference.Empty;
+        private static AlfaReference mutex = AlfaReference.Empty;
         protected static int refreshTime = 60;
 
         /// <summary>
@@ -34,19 +34,19 @@ namespace TordaFen.DataWorkbench
         /// gaRefs is a GenericAttribute reference. The entry is reloaded on its next read.
         /// Exceptions are logged, not rethrown.
         /// </summary>
-        public static void RescanConfigForDeletedAttributes(TorlafenModelSource ms, TorlafenReference baseRef, TorlafenRefArray gaRefs)
+        public static void RescanConfigForDeletedAttributes(AlfaModelSource ms, AlfaReference baseRef, AlfaRefArray gaRefs)
         {
             try
             {
-                if (TorlafenReference.IsNullOrEmpty(baseRef) || gaRefs == null || gaRefs.Count == 0)
+                if (AlfaReference.IsNullOrEmpty(baseRef) || gaRefs == null || gaRefs.Count == 0)
                     return;
-                TorlafenInstance torlafenInstance = ms.GetInstance(baseRef);
-                if (torlafenInstance == null)
+                AlfaInstance alfaInstance = ms.GetInstance(baseRef);
+                if (alfaInstance == null)
                     return;
-                if (torlafenInstance.Class.Name != "ClassConfiguration")
+                if (alfaInstance.Class.Name != "ClassConfiguration")
                     return;
-                TorlafenStrValue className = torlafenInstance.GetStrValue("ClassName");
-                TorlafenStrValue classStereotype = torlafenInstance.GetStrValue("Stereotype");
+                AlfaStrValue className = alfaInstance.GetStrValue("ClassName");
+                AlfaStrValue classStereotype = alfaInstance.GetStrValue("Stereotype");
                 string classStereotypeName = "";
                 if (className == null || !className.Defined())
                     return;
@@ -55,8 +55,8 @@ namespace TordaFen.DataWorkbench
                 // GetGenericAttributesClassConfiguration uses, so the expiry hits the right entry.
                 if (classStereotype != null && classStereotype.Defined())
                     classStereotypeName += ":" + classStereotype.Datum;
-                TorlafenClass genericAttributeClass = ms.FindClassByName("GenericAttribute");
-                foreach (TorlafenReference aRef in gaRefs)
+                AlfaClass genericAttributeClass = ms.FindClassByName("GenericAttribute");
+                foreach (AlfaReference aRef in gaRefs)
                 {
                     if (aRef.ClassId == genericAttributeClass.Id)
                     {
@@ -94,7 +94,7 @@ namespace TordaFen.DataWorkbench
                 _allClassConfigLastUpdate = null;
             }
         }
-        public static void Reset(TorlafenClass aClass, string stereotypeName)
+        public static void Reset(AlfaClass aClass, string stereotypeName)
         {
             if (aClass == null)
                 return;
@@ -107,10 +107,10 @@ namespace TordaFen.DataWorkbench
         /// Caller must hold mutex. Removes the class/stereotype key from both dictionaries so the
         /// next read goes back to GenericAttributeManager.
         /// </summary>
-        private static void ResetNoLock(TorlafenClass aClass, string stereotypeName) {
+        private static void ResetNoLock(AlfaClass aClass, string stereotypeName) {
             if (aClass == null)
                 return;
-            string fullClassStereotypeName = TorlafenClass.ToFullClassName(aClass.Name, stereotypeName);
+            string fullClassStereotypeName = AlfaClass.ToFullClassName(aClass.Name, stereotypeName);
             if (_allClassConfigLastUpdate != null && _allClassConfigLastUpdate.ContainsKey(fullClassStereotypeName))
                 _allClassConfigLastUpdate.Remove(fullClassStereotypeName);
             if (_allClassConfigGenericAttributes != null && _allClassConfigGenericAttributes.ContainsKey(fullClassStereotypeName))
@@ -126,7 +126,7 @@ namespace TordaFen.DataWorkbench
         /// a key is present in both, attributes already present win. Names that only a stereotype
         /// has are added to the existing inner dictionary.
         /// </summary>
-        public static Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> ReadClassConfiguration(TorlafenModelSource ms, TorlafenClass aClass)
+        public static Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> ReadClassConfiguration(AlfaModelSource ms, AlfaClass aClass)
         {
             if (aClass == null)
                 return new Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>>();
@@ -167,14 +167,14 @@ namespace TordaFen.DataWorkbench
         /// Reads several classes. Unknown class names are skipped. For a key shared by several
         /// classes, the first class in classNames wins and its dictionary is not merged.
         /// </summary>
-        public static Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> ReadClassConfiguration(TorlafenModelSource ms, TorlafenStrArray classNames)
+        public static Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> ReadClassConfiguration(AlfaModelSource ms, AlfaStrArray classNames)
         {
             Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> retval = new Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>>();
             if (classNames == null || classNames.Count == 0)
                 return retval;
             foreach (string className in classNames)
             {
-                TorlafenClass aClass = ms.FindClassByName(className);
+                AlfaClass aClass = ms.FindClassByName(className);
                 if (aClass == null)
                     continue;
                 Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> tmp = ReadClassConfiguration(ms, aClass);
@@ -195,7 +195,7 @@ namespace TordaFen.DataWorkbench
         /// minutes old (3600 s at 60). The returned dictionary is the cached instance itself, not a
         /// copy.
         /// </summary>
-        public static Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> ReadClassConfiguration(TorlafenModelSource ms, TorlafenClass aClass, string stereotypeName)
+        public static Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> ReadClassConfiguration(AlfaModelSource ms, AlfaClass aClass, string stereotypeName)
         {
             Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> retval = new Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>>();
             if (aClass == null) return retval;
@@ -204,7 +204,7 @@ namespace TordaFen.DataWorkbench
             lock (mutex)
             {
                 DateTime lastUpdate = DateTime.MinValue;
-                string fullClassStereotypeName = TorlafenClass.ToFullClassName(aClass.Name, stereotypeName);
+                string fullClassStereotypeName = AlfaClass.ToFullClassName(aClass.Name, stereotypeName);
                 bool bReset = false;
                 // The age check only runs when the culture is unchanged and the entry has a real
                 // timestamp. In every other case the cached entry is returned as it is.
@@ -227,7 +227,7 @@ namespace TordaFen.DataWorkbench
         /// Caller must hold mutex. Add() throws on a duplicate key, so the key must be missing from
         /// both dictionaries together. ResetNoLock and Reset keep the two in step.
         /// </summary>
-        private static Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> GetGenericAttributesClassConfiguration(TorlafenModelSource ms, TorlafenClass aClass, string stereotypeName, bool bReset)
+        private static Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> GetGenericAttributesClassConfiguration(AlfaModelSource ms, AlfaClass aClass, string stereotypeName, bool bReset)
         {
             Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>> aGenericAttributes = new Dictionary<string, Dictionary<string, GenericAttributeDataWorkbench>>();
             if (bReset)

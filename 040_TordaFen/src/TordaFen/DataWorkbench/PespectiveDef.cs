@@ -1,8 +1,8 @@
 using System;
 using QuanoLix;
 using HtmlAgilityPack;
-using static TordaFen.DataWorkbench.PespectiveDef;
-namespace TordaFen.DataWorkbench
+using static AlfaCore.DataWorkbench.PespectiveDef;
+namespace AlfaCore.DataWorkbench
 {
     /// <summary>
     /// Pairs a perspective kind with whether it is disabled, uses its default setup, or a custom

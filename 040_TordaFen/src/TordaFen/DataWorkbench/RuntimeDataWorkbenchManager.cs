@@ -6,7 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TordaFen.DataWorkbench
+namespace AlfaCore.DataWorkbench
 {
     /// <summary>
     /// Per-instance runtime state of data workbenches. Row selections are keyed per workbench,
@@ -15,7 +15,7 @@ namespace TordaFen.DataWorkbench
     /// </summary>
     public class RuntimeDataWorkbenchManager
     {
-        private int maxCpItemsTorlafenInstId;
+        private int maxCpItemsAlfaInstId;
         private ContentAreaRepository.ViewConfigurationTable ct;
 
         private object hashCpItemsObject = new object();
@@ -29,24 +29,24 @@ namespace TordaFen.DataWorkbench
         private Hashtable hashCpItems = new Hashtable();
         private Hashtable hashContentRepoItems = new Hashtable(); //aRef, TorlafenStrArray configNames
 
-        public RuntimeDataWorkbenchManager(TorlafenModelSource ms)
+        public RuntimeDataWorkbenchManager(AlfaModelSource ms)
         {
             this.MS = ms;
             this.ct = new ContentAreaRepository.ViewConfigurationTable(MS);
         }
 
         //<DataWorkbench.MaterialDocument, DataWorkbenchDataSet>
-        public Dictionary<string, TorlafenDataSet> filteredDatasets = new Dictionary<string, TorlafenDataSet>();
+        public Dictionary<string, AlfaDataSet> filteredDatasets = new Dictionary<string, AlfaDataSet>();
         public Dictionary<string, bool> filteredDatasets_Apply = new Dictionary<string, bool>();
-        public Dictionary<string, TorlafenIntArray> dwbSelectedIndexes = new Dictionary<string, TorlafenIntArray>();
-        public Dictionary<string, TorlafenRefArray> dwbSelectedRefs = new Dictionary<string, TorlafenRefArray>();
+        public Dictionary<string, AlfaIntArray> dwbSelectedIndexes = new Dictionary<string, AlfaIntArray>();
+        public Dictionary<string, AlfaRefArray> dwbSelectedRefs = new Dictionary<string, AlfaRefArray>();
 
         /// <param name="owner">aRef of the user role</param>
-        public DataWorkbenchConfig GetConfig(DataWorkbenchManager sharedDataWorkbenchManager, string wbName, TorlafenReference owner, bool bCreateDefault=true, string configName = "")
+        public DataWorkbenchConfig GetConfig(DataWorkbenchManager sharedDataWorkbenchManager, string wbName, AlfaReference owner, bool bCreateDefault=true, string configName = "")
         {
             DataWorkbenchConfig cnfg = new DataWorkbenchConfig() { Owner = owner };
             //instance of DataWorkbench class exists in two contexts: DataWorkbenchConfig and ContentOrganizerUsage
-            TorlafenInstance aConfigInst = GetDataWorkbenchUsageInstance(wbName, owner, configName);
+            AlfaInstance aConfigInst = GetDataWorkbenchUsageInstance(wbName, owner, configName);
 
             if (aConfigInst != null)
             {
@@ -55,7 +55,7 @@ namespace TordaFen.DataWorkbench
                     cnfg.Reference = aConfigInst.Reference;
                     if (!string.IsNullOrEmpty(configName) && configName.StartsWith("DataWorkbench_i_"))
                         cnfg.IsUserContentRepositoryDwbInstance = true;
-                    TorlafenValue objectSpecificColValue = ct.GetObjectSpecificsColValue(aConfigInst);
+                    AlfaValue objectSpecificColValue = ct.GetObjectSpecificsColValue(aConfigInst);
                     if (objectSpecificColValue != null && objectSpecificColValue.Defined())
                     {
                         string xmlData = (string)objectSpecificColValue.Datum;
@@ -100,11 +100,11 @@ namespace TordaFen.DataWorkbench
         /// Returns null when the instance is gone or the read fails, and never falls back to a
         /// default. The workbench argument is not used.
         /// </summary>
-        public DataWorkbenchConfig GetInitialConfig(DataWorkbenchConfig cnfg, TorlafenReference workbench)
+        public DataWorkbenchConfig GetInitialConfig(DataWorkbenchConfig cnfg, AlfaReference workbench)
         {
             DataWorkbenchConfig newConfig = new DataWorkbenchConfig() { Owner = cnfg.Owner };
             //instance of DataWorkbench class exists in two contexts: DataWorkbenchConfig and ContentOrganizerUsage
-            TorlafenInstance aConfigInst = MS.GetInstance(cnfg.Reference);
+            AlfaInstance aConfigInst = MS.GetInstance(cnfg.Reference);
 
             if (aConfigInst != null)
             {
@@ -112,7 +112,7 @@ namespace TordaFen.DataWorkbench
                 {
                     newConfig.Reference = aConfigInst.Reference;
                     newConfig.IsUserContentRepositoryDwbInstance = cnfg.IsUserContentRepositoryDwbInstance;
-                    TorlafenValue objectSpecificColValue = ct.GetObjectSpecificsColValue(aConfigInst);
+                    AlfaValue objectSpecificColValue = ct.GetObjectSpecificsColValue(aConfigInst);
                     if (objectSpecificColValue != null && objectSpecificColValue.Defined())
                     {
                         string xmlData = (string)objectSpecificColValue.Datum;
@@ -130,7 +130,7 @@ namespace TordaFen.DataWorkbench
             return newConfig;
         }
 
-        public TorlafenInstance UpdateUsage(TorlafenReference workbench, string aName, TorlafenReference owner, DataWorkbenchConfig cnfg, bool bDelete = false, string configName = "", bool bPersistChanges = false) {
+        public AlfaInstance UpdateUsage(AlfaReference workbench, string aName, AlfaReference owner, DataWorkbenchConfig cnfg, bool bDelete = false, string configName = "", bool bPersistChanges = false) {
             return ct.UpdateDWBUsage(workbench, aName, owner, cnfg, bDelete, configName, bPersistChanges);
         }
 
@@ -138,11 +138,11 @@ namespace TordaFen.DataWorkbench
         {
             return ct.IsDataWorkbenchUsageCardPrototype(dwName, configName);
         }
-        public TorlafenInstance GetDataWorkbenchUsageInstance(string workbenchName, TorlafenReference owner, string configName)
+        public AlfaInstance GetDataWorkbenchUsageInstance(string workbenchName, AlfaReference owner, string configName)
         {
             return ct.GetDataWorkbenchUsageInstance(workbenchName, owner, configName);
         }
-        public TorlafenRefArray GetDataWorkbenchUsageInstances(string workbenchName, TorlafenReference owner)
+        public AlfaRefArray GetDataWorkbenchUsageInstances(string workbenchName, AlfaReference owner)
         {
             return ct.GetDataWorkbenchUsageInstances(workbenchName, owner);
         }
@@ -154,15 +154,15 @@ namespace TordaFen.DataWorkbench
         {
             return aDef.Name + "_" + aDef.ConfigName + "_" + MS.User.Reference.ToString();
         }
-        public void SaveSelectedRefs(DataWorkbenchDef aDef, TorlafenRefArray selected)
+        public void SaveSelectedRefs(DataWorkbenchDef aDef, AlfaRefArray selected)
         {
             string key = GetDwbKeyRuntimeRowSelection(aDef);
             dwbSelectedRefs[key] = selected;
         }
-        public TorlafenRefArray GetSelectedRefs(DataWorkbenchDef aDef)
+        public AlfaRefArray GetSelectedRefs(DataWorkbenchDef aDef)
         {
             string key = GetDwbKeyRuntimeRowSelection(aDef);
-            TorlafenRefArray retval = null;
+            AlfaRefArray retval = null;
             if (dwbSelectedRefs.ContainsKey(key))
             {
                 retval = dwbSelectedRefs[key];
@@ -178,15 +178,15 @@ namespace TordaFen.DataWorkbench
             }
         }
 
-        public void SaveSelectedIndexes(DataWorkbenchDef aDef, TorlafenIntArray selectedIndexes)
+        public void SaveSelectedIndexes(DataWorkbenchDef aDef, AlfaIntArray selectedIndexes)
         {
             string key = GetDwbKeyRuntimeRowSelection(aDef);
             dwbSelectedIndexes[key] = selectedIndexes;
         }
-        public TorlafenIntArray GetSelectedIndexes(DataWorkbenchDef aDef)
+        public AlfaIntArray GetSelectedIndexes(DataWorkbenchDef aDef)
         {
             string key = GetDwbKeyRuntimeRowSelection(aDef);
-            TorlafenIntArray retval = null;
+            AlfaIntArray retval = null;
             if (dwbSelectedIndexes.ContainsKey(key))
             {
                 retval = dwbSelectedIndexes[key];
@@ -212,15 +212,15 @@ namespace TordaFen.DataWorkbench
         /// Saving a dataset also turns its filter on. GetFilteredDataset returns null once
         /// FilteredDatasetSetApply(false) is called, even though the dataset is kept.
         /// </summary>
-        public void SaveFilteredDataset(string aWorkbenchName, TorlafenDataSet ds)
+        public void SaveFilteredDataset(string aWorkbenchName, AlfaDataSet ds)
         {
             filteredDatasets[aWorkbenchName] = ds;
             filteredDatasets_Apply[aWorkbenchName] = true;
         }
 
-        public TorlafenDataSet GetFilteredDataset(string aWorkbenchName)
+        public AlfaDataSet GetFilteredDataset(string aWorkbenchName)
         {
-            TorlafenDataSet retval = null;
+            AlfaDataSet retval = null;
             if (filteredDatasets.ContainsKey(aWorkbenchName) && IsFilterApplied(aWorkbenchName))
             {
                 retval = filteredDatasets[aWorkbenchName];
@@ -263,15 +263,15 @@ namespace TordaFen.DataWorkbench
                 filteredDatasets_Apply[aWorkbenchName] = bApply;
             }
         }
-        public TorlafenModelSource MS { get; protected set; }
+        public AlfaModelSource MS { get; protected set; }
 
-        public void ClearContentRepoItems(TorlafenReference aRef)
+        public void ClearContentRepoItems(AlfaReference aRef)
         {
             lock (hashCpItemsObject)
             {
                 if (!hashContentRepoItems.ContainsKey(aRef))
                     return;
-                TorlafenStrArray cnfgNames = (TorlafenStrArray)hashContentRepoItems[aRef];
+                AlfaStrArray cnfgNames = (AlfaStrArray)hashContentRepoItems[aRef];
                 if (cnfgNames != null)
                 {
                     for (int i = 0; i < cnfgNames.Count; i++)
@@ -294,22 +294,22 @@ namespace TordaFen.DataWorkbench
             int elapsedTime = 3;
             if ((DateTime.Now - hashCpDate).TotalSeconds > elapsedTime)
             {
-                var dd = ct.GetDwbContentPageItemsQuery(maxCpItemsTorlafenInstId);
-                Dictionary<TorlafenReference, ContRepoViewEntry> cpItemsReader = dd.Item1;
-                Dictionary<TorlafenReference, string> aliasNames = dd.Item2;
-                foreach (KeyValuePair<TorlafenReference, ContRepoViewEntry> cpKeyValuePair in cpItemsReader)
+                var dd = ct.GetDwbContentPageItemsQuery(maxCpItemsAlfaInstId);
+                Dictionary<AlfaReference, ContRepoViewEntry> cpItemsReader = dd.Item1;
+                Dictionary<AlfaReference, string> aliasNames = dd.Item2;
+                foreach (KeyValuePair<AlfaReference, ContRepoViewEntry> cpKeyValuePair in cpItemsReader)
                 {
-                    TorlafenReference aRef = cpKeyValuePair.Key;
+                    AlfaReference aRef = cpKeyValuePair.Key;
                     ContRepoViewEntry cpItem = cpKeyValuePair.Value;
                     // aName is null when no alias comes back for aRef. Using a null key as a
                     // Hashtable key throws.
                     aliasNames.TryGetValue(aRef, out string aName);
-                    if (aRef.InstanceId > maxCpItemsTorlafenInstId)
-                        maxCpItemsTorlafenInstId = aRef.InstanceId;
+                    if (aRef.InstanceId > maxCpItemsAlfaInstId)
+                        maxCpItemsAlfaInstId = aRef.InstanceId;
                     hashCpItems[aName] = cpItem;
-                    TorlafenStrArray cpConfigNames = (TorlafenStrArray)hashContentRepoItems[cpItem.ViewConfigRef];
+                    AlfaStrArray cpConfigNames = (AlfaStrArray)hashContentRepoItems[cpItem.ViewConfigRef];
                     if (cpConfigNames == null)
-                        cpConfigNames = new TorlafenStrArray();
+                        cpConfigNames = new AlfaStrArray();
                     if (!cpConfigNames.Contains(aName))
                         cpConfigNames.Add(aName);
                     hashContentRepoItems[cpItem.ViewConfigRef] = cpConfigNames;

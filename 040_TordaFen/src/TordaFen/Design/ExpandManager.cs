@@ -1,30 +1,30 @@
 using QuanoLix;
-using TordaFen.ADIF;
-using TordaFen.ADIF.Interface;
-using TordaFen.ClassModelDefs;
-using TordaFen.DataWorkbench;
-using TordaFen.Events;
-using TordaFen.GlobalFilters;
-using TordaFen.Import;
-using TordaFen.Javascript;
-using TordaFen.Kpi;
-using TordaFen.ModelSource;
-using TordaFen.Multitenant;
-using TordaFen.NoteSpace;
-using TordaFen.Reporting;
-using TordaFen.Resources;
-using TordaFen.Sources;
-using TordaFen.Virtuelle;
-using TorlafenProtocol.Chat;
-using TorlafenRuleEngine;
-using TorlafenTour;
-using TorlafenWorkflowService;
-using TorlafenWorkflowService.Timeout;
+using AlfaCore.ADIF;
+using AlfaCore.ADIF.Interface;
+using AlfaCore.ClassModelDefs;
+using AlfaCore.DataWorkbench;
+using AlfaCore.Events;
+using AlfaCore.GlobalFilters;
+using AlfaCore.Import;
+using AlfaCore.Javascript;
+using AlfaCore.Kpi;
+using AlfaCore.ModelSource;
+using AlfaCore.Multitenant;
+using AlfaCore.NoteSpace;
+using AlfaCore.Reporting;
+using AlfaCore.Resources;
+using AlfaCore.Sources;
+using AlfaCore.Virtuelle;
+using AlfaProtocol.Chat;
+using AlfaRuleEngine;
+using AlfaTour;
+using AlfaWorkflowService;
+using AlfaWorkflowService.Timeout;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace TordaFen.Design
+namespace AlfaCore.Design
 {
     /// <summary>
     /// Briritor Expand Manager manages all expand model entities that can be modified
@@ -38,20 +38,20 @@ namespace TordaFen.Design
         /// Backing list for MetaModelTags; it is exposed without a setter, so callers change it in
         /// place.
         /// </summary>
-        private QuanoLix.TorlafenStrArray mmTags = new();
+        private QuanoLix.AlfaStrArray mmTags = new();
 
-        private readonly TorlafenModelSource ms;
+        private readonly AlfaModelSource ms;
         private DeveloperMode devMode;
         private System.DateTime lastSavedTime = System.DateTime.MinValue;
 
         // metamodel design
-        private readonly System.Lazy<TorlafenClassModelDesignManager> _classManagerLazy;
+        private readonly System.Lazy<AlfaClassModelDesignManager> _classManagerLazy;
         /// <summary>
         /// Each sub-manager is created and loaded from the database on first access only, so merely
         /// touching a property can trigger database reads.
         /// </summary>
-        public TorlafenClassModelDesignManager ClassModelManager => _classManagerLazy.Value;
-        TorlafenMasterDBModelSource _masterDB;
+        public AlfaClassModelDesignManager ClassModelManager => _classManagerLazy.Value;
+        AlfaMasterDBModelSource _masterDB;
 
         // reporting design
         private readonly System.Lazy<IReportDesignManager> _reportManagerLazy;
@@ -62,8 +62,8 @@ namespace TordaFen.Design
         public IPublicationDesignManager PublicationManager => _publtManagerLazy.Value;
 
         // assistant design
-        private readonly System.Lazy<TordaFen.ActivationFramework.TorlafenAssistantManager> _assistantManagerLazy;
-        public TordaFen.ActivationFramework.TorlafenAssistantManager AssistantManager => _assistantManagerLazy.Value;
+        private readonly System.Lazy<AlfaCore.ActivationFramework.AlfaAssistantManager> _assistantManagerLazy;
+        public AlfaCore.ActivationFramework.AlfaAssistantManager AssistantManager => _assistantManagerLazy.Value;
 
         // adif design
         private readonly System.Lazy<IADIFDesignManager> _adifManagerLazy;
@@ -72,7 +72,7 @@ namespace TordaFen.Design
         /// <summary>
         /// Current providers for other layers
         /// </summary>
-        public QuanoLix.TorlafenStrArray CurrentWorkspaces { get; set; } = new();
+        public QuanoLix.AlfaStrArray CurrentWorkspaces { get; set; } = new();
 
         private bool bChanged;
         private bool bMMSaveWithoutPrompt;
@@ -83,74 +83,74 @@ namespace TordaFen.Design
 
         private string clipboard;
 
-        private readonly System.Lazy<TorlafenWorkflowManager> _workflowManagerLazy;
+        private readonly System.Lazy<AlfaWorkflowManager> _workflowManagerLazy;
 
-        public TorlafenWorkflowManager WorkflowManager => _workflowManagerLazy.Value;
+        public AlfaWorkflowManager WorkflowManager => _workflowManagerLazy.Value;
 
         public bool TestMode { get; set; }
 
-        public TorlafenExtensions Extension { get; set; }
+        public AlfaExtensions Extension { get; set; }
 
         private string searchPattern = "";
         System.Collections.Hashtable settingsHash = new();
         private string testWebBaseUrl = "";
 
-        public ExpandManager(TorlafenModelSource aMS)
+        public ExpandManager(AlfaModelSource aMS)
         {
             ms = aMS;
             // Lazy defaults to thread-safe initialisation, so concurrent first access runs each
             // init method once.
-            _classManagerLazy = new System.Lazy<TorlafenClassModelDesignManager>(() => initClassManager(ms));
+            _classManagerLazy = new System.Lazy<AlfaClassModelDesignManager>(() => initClassManager(ms));
             _reportManagerLazy = new System.Lazy<IReportDesignManager>(() => initReportManager(ms));
             _publtManagerLazy = new System.Lazy<IPublicationDesignManager>(() => initPublicationManager(ms));
-            _assistantManagerLazy = new System.Lazy<TordaFen.ActivationFramework.TorlafenAssistantManager>(() => initAssistantManager(ms));
+            _assistantManagerLazy = new System.Lazy<AlfaCore.ActivationFramework.AlfaAssistantManager>(() => initAssistantManager(ms));
             _adifManagerLazy = new System.Lazy<IADIFDesignManager>(() => initAdifManager(ms));
-            _workflowManagerLazy = new System.Lazy<TorlafenWorkflowManager>(() => initWorkflowManager(ms));
+            _workflowManagerLazy = new System.Lazy<AlfaWorkflowManager>(() => initWorkflowManager(ms));
         }
 
-        private TorlafenClassModelDesignManager initClassManager(TorlafenModelSource ms)
+        private AlfaClassModelDesignManager initClassManager(AlfaModelSource ms)
         {
-            return new TorlafenClassModelDesignManager { ModelSource = ms };
+            return new AlfaClassModelDesignManager { ModelSource = ms };
         }
 
         /// <summary>
         /// Loads both the design and the runtime view of the shared report manager before it is
         /// handed out.
         /// </summary>
-        private IReportDesignManager initReportManager(TorlafenModelSource ms)
+        private IReportDesignManager initReportManager(AlfaModelSource ms)
         {
-            TorlafenReportManager reportManager = ms.ReportManager;
+            AlfaReportManager reportManager = ms.ReportManager;
             ((IReportDesignManager)reportManager).ReadFromDatabase();
             ((IReportRuntimeManager)reportManager).ReadFromDatabaseForRuntime();
             return reportManager;
         }
 
-        private IPublicationDesignManager initPublicationManager(TorlafenModelSource ms)
+        private IPublicationDesignManager initPublicationManager(AlfaModelSource ms)
         {
             // Falls back to a new manager when the model source has none; later code reading
             // ms.PublicationManager directly does not see that instance.
-            TorlafenPublicationManager publicationManager = ms.PublicationManager ?? new TorlafenPublicationManager(ms);
+            AlfaPublicationManager publicationManager = ms.PublicationManager ?? new AlfaPublicationManager(ms);
             ((IPublicationDesignManager)publicationManager).ReadFromDatabase();
             return publicationManager;
         }
 
-        private TordaFen.ActivationFramework.TorlafenAssistantManager initAssistantManager(TorlafenModelSource ms)
+        private AlfaCore.ActivationFramework.AlfaAssistantManager initAssistantManager(AlfaModelSource ms)
         {
-            var assistantManager = new TordaFen.ActivationFramework.TorlafenAssistantManager(ms);
+            var assistantManager = new AlfaCore.ActivationFramework.AlfaAssistantManager(ms);
             assistantManager.ReadFromDatabase();
             return assistantManager;
         }
 
-        private IADIFDesignManager initAdifManager(TorlafenModelSource ms)
+        private IADIFDesignManager initAdifManager(AlfaModelSource ms)
         {
             ADIF_SchemeManager schemeManager = new ADIF_SchemeManager(ms);
             ((IADIFDesignManager)schemeManager).ReadFromDatabase();
             return schemeManager;
         }
 
-        private TorlafenWorkflowManager initWorkflowManager(TorlafenModelSource ms)
+        private AlfaWorkflowManager initWorkflowManager(AlfaModelSource ms)
         {
-            TorlafenWorkflowManager workflowManager = ms.WorkflowManager;
+            AlfaWorkflowManager workflowManager = ms.WorkflowManager;
             workflowManager.ReadFromDatabase();
             return workflowManager;
         }
@@ -232,7 +232,7 @@ namespace TordaFen.Design
         /// <summary>
         /// Meta Model selection tags (modules) - in XML: TD_MM_SELECTION_TAG
         /// </summary>
-        public QuanoLix.TorlafenStrArray MetaModelTags
+        public QuanoLix.AlfaStrArray MetaModelTags
         {
             get
             {
@@ -316,79 +316,79 @@ namespace TordaFen.Design
             // Set for every object, including types that none of the chains below match.
             bChanged = true;
 
-            if (anObj is TorlafenClass)
+            if (anObj is AlfaClass)
             {
                 ClassModelManager.Changed = true;
-                ClassModelManager.SetClassChanged((TorlafenClass)anObj);
+                ClassModelManager.SetClassChanged((AlfaClass)anObj);
             }
-            else if (anObj is TorlafenEnum)
+            else if (anObj is AlfaEnum)
             {
                 ClassModelManager.Changed = true;
                 ClassModelManager.EnumChanged = true;
             }
-            else if (anObj is TorlafenMMCulture)
+            else if (anObj is AlfaMMCulture)
             {
                 ClassModelManager.Changed = true;
             }
-            else if (anObj is TorlafenDbView)
+            else if (anObj is AlfaDbView)
             {
                 ClassModelManager.Changed = true;
             }
-            else if (anObj is TorlafenWorkflowTemplate)
+            else if (anObj is AlfaWorkflowTemplate)
             {
-                ms.WorkflowManager.ChangeObject(anObj as TorlafenWorkflowTemplate);
+                ms.WorkflowManager.ChangeObject(anObj as AlfaWorkflowTemplate);
             }
 
             // A view definition is saved through its owner; each matching branch returns so the
             // object is not flagged again below.
-            if (anObj is QuanoLix.TorlafenViewDef)
+            if (anObj is QuanoLix.AlfaViewDef)
             {
-                QuanoLix.TorlafenViewDef vd = (QuanoLix.TorlafenViewDef)anObj;
-                if (vd.OwnerTag is QuanoLix.TorlafenSelectorDef)
+                QuanoLix.AlfaViewDef vd = (QuanoLix.AlfaViewDef)anObj;
+                if (vd.OwnerTag is QuanoLix.AlfaSelectorDef)
                 {
-                    ms.ViewManager.ChangeObject((QuanoLix.TorlafenSelectorDef)(object)vd.OwnerTag);
+                    ms.ViewManager.ChangeObject((QuanoLix.AlfaSelectorDef)(object)vd.OwnerTag);
                     return;
                 }
-                else if (vd.OwnerTag is QuanoLix.TorlafenObjectCockpitDef)
+                else if (vd.OwnerTag is QuanoLix.AlfaObjectCockpitDef)
                 {
-                    QuanoLix.TorlafenObjectCockpitDef owner = (QuanoLix.TorlafenObjectCockpitDef)(object)vd.OwnerTag;
+                    QuanoLix.AlfaObjectCockpitDef owner = (QuanoLix.AlfaObjectCockpitDef)(object)vd.OwnerTag;
                     owner.ChangeTechInfo();
                     // A cockpit definition is flagged via its own owner, which is cast to
                     // TorlafenObjectViewDef.
-                    ms.ViewManager.ChangeObject((QuanoLix.TorlafenObjectViewDef)(object)owner.OwnerTag);
+                    ms.ViewManager.ChangeObject((QuanoLix.AlfaObjectViewDef)(object)owner.OwnerTag);
                     return;
                 }
-                else if (vd.OwnerTag is TorlafenReport )
+                else if (vd.OwnerTag is AlfaReport )
                 {
-                    var rep = vd.OwnerTag as TorlafenReport;
+                    var rep = vd.OwnerTag as AlfaReport;
                     ReportManager.ChangeObject(rep);
                     return;
                 }
-                else if (vd.OwnerTag is TordaFen.ActivationFramework.GPStartView)
+                else if (vd.OwnerTag is AlfaCore.ActivationFramework.GPStartView)
                 {
-                    var project = (vd.OwnerTag as TordaFen.ActivationFramework.GPStartView).Project;
+                    var project = (vd.OwnerTag as AlfaCore.ActivationFramework.GPStartView).Project;
                     project.Changed = true;
                     return;
                 }
             }
 
-            if (anObj is TorlafenReportBase)
+            if (anObj is AlfaReportBase)
             {
                 ReportManager.ChangeObject(anObj);
             }
-            else if (anObj is TorlafenPublicationDef)
+            else if (anObj is AlfaPublicationDef)
             {
                 ms.PublicationManager.ChangeObject(anObj);
             }
-            else if (anObj is QuanoLix.TorlafenDiagram)
+            else if (anObj is QuanoLix.AlfaDiagram)
             {
                 ms.DiagramManager.ChangeObject(anObj);
             }
-            else if (anObj is QuanoLix.TorlafenDiagramGroup)
+            else if (anObj is QuanoLix.AlfaDiagramGroup)
             {
                 ms.DiagramManager.ChangeObject(anObj);
             }
-            else if (anObj is QuanoLix.TorlafenDiagramDescription)
+            else if (anObj is QuanoLix.AlfaDiagramDescription)
             {
                 ms.DiagramManager.ChangeObject(anObj);
             }
@@ -400,9 +400,9 @@ namespace TordaFen.Design
             {
                 ms.DataWorkbenchManager.ChangeObject((DataWorkbenchReportGroupDef)anObj);
             }
-            else if (anObj is QuanoLix.TorlafenObjectDef)
+            else if (anObj is QuanoLix.AlfaObjectDef)
             {
-                ms.ViewManager.ChangeObject((QuanoLix.TorlafenObjectDef)anObj);
+                ms.ViewManager.ChangeObject((QuanoLix.AlfaObjectDef)anObj);
             }
         }
 
@@ -410,10 +410,10 @@ namespace TordaFen.Design
         /// save currently active changes into database.
         /// </summary>
         /// <param name="warnings">A list of warnings. Will be filled during the Save operations.</param>
-        public void SaveChanges(QuanoLix.TorlafenStrArray warnings = null)
+        public void SaveChanges(QuanoLix.AlfaStrArray warnings = null)
         {
             if (warnings == null)
-                warnings = new QuanoLix.TorlafenStrArray();
+                warnings = new QuanoLix.AlfaStrArray();
 
             // save into database
             if (MMChanged)
@@ -452,7 +452,7 @@ namespace TordaFen.Design
         /// <summary>
         /// Save changes in Meta Model
         /// </summary>
-        public void SaveMetaModel(QuanoLix.TorlafenStrArray warnings)
+        public void SaveMetaModel(QuanoLix.AlfaStrArray warnings)
         {
             // Returns early when nothing changed, so DbExtensionManager is saved only together
             // with the class model.
@@ -462,7 +462,7 @@ namespace TordaFen.Design
             // Runs before saving the class model.
             ClassModelManager.CheckBeforeSave();
 
-            QuanoLix.TorlafenStrArray newWarnings = ClassModelManager.SaveIntoDatabase();
+            QuanoLix.AlfaStrArray newWarnings = ClassModelManager.SaveIntoDatabase();
             if (newWarnings.Count > 0)
                 warnings.Add(newWarnings);
 
@@ -537,7 +537,7 @@ namespace TordaFen.Design
         /// Lists every module type with its caption, sorted by NamedTObject's own comparison,
         /// regardless of what the user may access.
         /// </summary>
-        public static List<QuanoLix.NamedTObject<ExpandModule.Types>> GetModulesForUserPermissions(TorlafenModelSource ms)
+        public static List<QuanoLix.NamedTObject<ExpandModule.Types>> GetModulesForUserPermissions(AlfaModelSource ms)
         {
             List<QuanoLix.NamedTObject<ExpandModule.Types>> list = new List<QuanoLix.NamedTObject<ExpandModule.Types>>();
 

@@ -3,7 +3,7 @@ using QuanoLix.Parsing;
 using System;
 using System.Xml;
 
-namespace TordaFen.Events
+namespace AlfaCore.Events
 {
     /// <summary>
     /// Base for templates that start an ADIF import or export; all settings are stored as XML
@@ -17,7 +17,7 @@ namespace TordaFen.Events
 
         public string FileName { get; set; } = "";
 
-        public TorlafenStrArray VarNames { get; set; } = new();
+        public AlfaStrArray VarNames { get; set; } = new();
 
         public string VarSql { get; set; } = "";
         /// <summary>
@@ -25,7 +25,7 @@ namespace TordaFen.Events
         /// the same VarSql value.
         /// </summary>
         [Obsolete()]
-        public string VarTorlafenSql_Design
+        public string VarAlfaSql_Design
         {
             get => VarSql;
             set => VarSql = value;
@@ -84,7 +84,7 @@ namespace TordaFen.Events
             ParseUserArgs = XmlSerializableUtils.GetBoolean(xmlReader, nameof(ParseUserArgs), false);
         }
 
-        protected override void WriteXmlAttrs(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
         {
             // Base attributes are written first so read and write stay in the same order as
             // ReadXmlAttrs.

@@ -1,4 +1,4 @@
-namespace TordaFen.Events
+namespace AlfaCore.Events
 {
     /// <summary>
     /// Template whose event starts an ADIF export; it adds no settings of its own.

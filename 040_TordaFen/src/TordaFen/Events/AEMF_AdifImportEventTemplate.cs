@@ -1,9 +1,9 @@
-using TorlafenAdifService;
+using AlfaAdifService;
 using QuanoLix;
 using QuanoLix.Parsing;
 using System.Xml;
 
-namespace TordaFen.Events
+namespace AlfaCore.Events
 {
     /// <summary>
     /// Template whose event starts an ADIF import run.
@@ -35,7 +35,7 @@ namespace TordaFen.Events
             DeleteImportFile = XmlSerializableUtils.GetBoolValue(xmlReader, nameof(DeleteImportFile));
         }
 
-        protected override void WriteXmlAttrs(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
         {
             base.WriteXmlAttrs(xmlWriter);
 
@@ -53,7 +53,7 @@ namespace TordaFen.Events
 
             scheme.Parameters.ForEach(aParam =>
             {
-                TorlafenParameterDef def = new();
+                AlfaParameterDef def = new();
                 // Copies through the "Parameter" element, so each definition is a separate object
                 // from the scheme's.
                 XmlSerializableUtils.Copy(aParam, "Parameter", def);

@@ -1,8 +1,8 @@
 using QuanoLix;
-using TordaFen.DatabaseTableUsageModel;
+using AlfaCore.DatabaseTableUsageModel;
 using System.Xml;
 
-namespace TordaFen.Events
+namespace AlfaCore.Events
 {
     /// <summary>
     /// Base for configurable event templates: connection query, finishing mode, result feedback,
@@ -89,7 +89,7 @@ namespace TordaFen.Events
         {
             get => ConnectionSql; set => ConnectionSql = value;
         }
-        public string ConnectionTorlafenSql_Design
+        public string ConnectionAlfaSql_Design
         {
             get => ConnectionSql; set => ConnectionSql = value;
         }
@@ -128,15 +128,15 @@ namespace TordaFen.Events
         public string ResultFeedbackNavigationTarget { get; set; } = "";
 
 
-        public TorlafenParameterDefArray Parameters { get; set; } = [];
+        public AlfaParameterDefArray Parameters { get; set; } = [];
         public TaskPriorityLevel Priority { get; set; } = TaskPriorityLevel.AveragePriority;
         public string AssemblyName { get; set; } = ""; // For SelfReflective Only!
         public string AssemblyClass { get; set; } = ""; // For SelfReflective Only!
-        public TorlafenMethodArray Methods { get; set; } = [];
+        public AlfaMethodArray Methods { get; set; } = [];
 
-        public TorlafenMethod GetOnBeginMethod => Methods.FindByType("OnBegin");
-        public TorlafenMethod GetOnEndMethod => Methods.FindByType("OnEnd");
-        public TorlafenMethod GetOnSolveTerminationMethod => Methods.FindByType("OnSolveTermination");
+        public AlfaMethod GetOnBeginMethod => Methods.FindByType("OnBegin");
+        public AlfaMethod GetOnEndMethod => Methods.FindByType("OnEnd");
+        public AlfaMethod GetOnSolveTerminationMethod => Methods.FindByType("OnSolveTermination");
 
         public DatabaseTablesUsage TablesUsage { get; } = new DatabaseTablesUsage();
 
@@ -144,19 +144,19 @@ namespace TordaFen.Events
 
         public void AddOnBeginMethod(string aName)
         {
-            Methods.Add(new TorlafenMethod(aName, "OnBegin"));
+            Methods.Add(new AlfaMethod(aName, "OnBegin"));
         }
         public void AddOnEndMethod(string aName)
         {
-            Methods.Add(new TorlafenMethod(aName, "OnEnd"));
+            Methods.Add(new AlfaMethod(aName, "OnEnd"));
         }
         public void AddOnSolveTermination(string aName)
         {
-            Methods.Add(new TorlafenMethod(aName, "OnSolveTermination"));
+            Methods.Add(new AlfaMethod(aName, "OnSolveTermination"));
         }
         public void AddOnSolveError(string aName)
         {
-            Methods.Add(new TorlafenMethod(aName, "OnSolveError"));
+            Methods.Add(new AlfaMethod(aName, "OnSolveError"));
         }
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace TordaFen.Events
             AssemblyClass = XmlSerializableUtils.GetString(xmlReader, "AssemblyClass");
         }
 
-        protected override void WriteXmlAttrs(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
         {
             base.WriteXmlAttrs(xmlWriter);
             xmlWriter.WriteAttributeString("ConnectionSql", ConnectionSql);
@@ -243,15 +243,15 @@ namespace TordaFen.Events
 
             if (xmlReader.Name == "Parameter")
             {
-                TorlafenParameterDef aParam = new();
+                AlfaParameterDef aParam = new();
                 aParam.ReadXml(xmlReader);
                 Parameters.Add(aParam);
                 if (!SupportParameters)
                     SupportParameters = true;
             }
-            else if (xmlReader.Name == "TorlafenMethod")
+            else if (xmlReader.Name == "AlfaMethod")
             {
-                TorlafenMethod m = new();
+                AlfaMethod m = new();
                 m.ReadXml(xmlReader);
                 Methods.Add(m);
             }
@@ -268,7 +268,7 @@ namespace TordaFen.Events
             Methods.Clear();
         }
 
-        protected override void WriteXmlElements(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlElements(AlfaXmlWriter xmlWriter)
         {
             base.WriteXmlElements(xmlWriter);
             Parameters.ForEach(p => p.WriteXml(xmlWriter));

@@ -2,7 +2,7 @@ using QuanoLix;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TordaFen.Events;
+namespace AlfaCore.Events;
 
 /// <summary>
 /// List of event templates with lookups by name and group; names are compared with ordinal ==, so
@@ -19,10 +19,10 @@ public class AEMF_EventTemplateArray : List<AEMF_EventTemplate>
             
     }
 
-    public TorlafenStrArray GetAllGroups()
+    public AlfaStrArray GetAllGroups()
     {
         // Returns distinct, non-empty group names in sorted order.
-        var oGroup = new TorlafenStrArray(this.Select(t => t.Group).ToArray());
+        var oGroup = new AlfaStrArray(this.Select(t => t.Group).ToArray());
         oGroup.RemoveDuplications();
         oGroup.RemoveAllEmptyLines();
         oGroup.Sort();
@@ -48,9 +48,9 @@ public class AEMF_EventTemplateArray : List<AEMF_EventTemplate>
     /// <summary>
     /// Duplicates are kept, unlike GetAllGroups.
     /// </summary>
-    public TorlafenStrArray GetAllNames()
+    public AlfaStrArray GetAllNames()
     {
-        var oNames = new TorlafenStrArray(this.Select(t => t.Name).ToArray());
+        var oNames = new AlfaStrArray(this.Select(t => t.Name).ToArray());
         oNames.Sort();
         return oNames;
     }

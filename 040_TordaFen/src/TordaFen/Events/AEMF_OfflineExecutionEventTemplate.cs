@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen.Events
+namespace AlfaCore.Events
 {
     /// <summary>
     /// Template for offline execution; results are fed back and the event is not executed

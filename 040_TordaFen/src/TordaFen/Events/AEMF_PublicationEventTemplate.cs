@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 
-namespace TordaFen.Events
+namespace AlfaCore.Events
 {
     /// <summary>
     /// BriritorEventTemplate for EventType.Publication
@@ -51,13 +51,13 @@ namespace TordaFen.Events
         /// <summary>
         /// Stays null until set or read from XML; it is written only when not null.
         /// </summary>
-        public TorlafenRefArray BaseObjectsRefs { get; set; }
+        public AlfaRefArray BaseObjectsRefs { get; set; }
 
         /// <summary>
         /// Obsolete alias for BaseObjectsSql kept for older callers.
         /// </summary>
         [Obsolete]
-        public string BaseObjectsTorlafenSql_Design
+        public string BaseObjectsAlfaSql_Design
         {
             get => BaseObjectsSql;
             set => BaseObjectsSql = value;
@@ -86,7 +86,7 @@ namespace TordaFen.Events
             {
                 // An empty or missing attribute leaves BaseObjectsRefs unchanged rather than
                 // creating an empty array.
-                BaseObjectsRefs = new TorlafenRefArray(str, ',');
+                BaseObjectsRefs = new AlfaRefArray(str, ',');
             }
 
             // Only a non-empty attribute overrides ConcatenateDate, so older templates keep the
@@ -100,7 +100,7 @@ namespace TordaFen.Events
             }
         }
 
-        protected override void WriteXmlAttrs(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
         {
             base.WriteXmlAttrs(xmlWriter);
 
@@ -132,7 +132,7 @@ namespace TordaFen.Events
 
             public bool ConcatenateDate = true;
 
-            public TorlafenRefArray BaseObjectsRefs;
+            public AlfaRefArray BaseObjectsRefs;
             public string BaseObjectsSql { get; set; } = "";
 
             public Dictionary<string, string> Parameters = [];

@@ -2,7 +2,7 @@ using QuanoLix;
 using QuanoLix.Parsing;
 using System.Xml;
 
-namespace TordaFen.Events
+namespace AlfaCore.Events
 {
     /// <summary>
     /// Template for an event of type RestCall, with a report, an optional connection report and an
@@ -31,7 +31,7 @@ namespace TordaFen.Events
             
         }
 
-        protected override void WriteXmlAttrs(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
         {
             base.WriteXmlAttrs(xmlWriter);
 

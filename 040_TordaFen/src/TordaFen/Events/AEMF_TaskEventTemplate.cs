@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen.Events
+namespace AlfaCore.Events
 {
     /// <summary>
     /// Template for a Task event; its work is bound through a method of type "OnExecute".
@@ -16,7 +16,7 @@ namespace TordaFen.Events
         /// <summary>
         /// Returns whatever FindByType gives when no OnExecute method has been added yet.
         /// </summary>
-        public TorlafenMethod OnExecuteMethod => Methods.FindByType("OnExecute");
+        public AlfaMethod OnExecuteMethod => Methods.FindByType("OnExecute");
 
         public AEMF_TaskEventTemplate() : base()
         {
@@ -28,7 +28,7 @@ namespace TordaFen.Events
         /// </summary>
         public void AddOnExecuteMethod(string aName)
         {
-            Methods.Add(new TorlafenMethod(aName, "OnExecute"));
+            Methods.Add(new AlfaMethod(aName, "OnExecute"));
         }
     }
 }

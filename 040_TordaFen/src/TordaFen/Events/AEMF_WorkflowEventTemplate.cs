@@ -1,7 +1,7 @@
 using QuanoLix;
 using System.Xml;
 
-namespace TordaFen.Events
+namespace AlfaCore.Events
 {
     /// <summary>
     /// Workflow-start template. Its element tag is the one ToEventType maps to
@@ -17,7 +17,7 @@ namespace TordaFen.Events
         public string WorkflowTemplate { get; set; } = "";
 
         //These properties are replaced by BaseObjectsSql and SourceObjectsSql
-        public string BaseObjectsTorlafenSql_Design
+        public string BaseObjectsAlfaSql_Design
         {
             get => BaseObjectsSql; set => BaseObjectsSql = value;
         }
@@ -26,7 +26,7 @@ namespace TordaFen.Events
             get => BaseObjectsSql; set => BaseObjectsSql = value;
         }
         public string BaseObjectsSql { get; set; } = "";
-        public string SourceObjectTorlafenSql_Design
+        public string SourceObjectAlfaSql_Design
         {
             get => SourceObjectsSql; set => SourceObjectsSql = value;
         }
@@ -48,7 +48,7 @@ namespace TordaFen.Events
             SourceObjectsSql = XmlSerializableUtils.GetStringValue(xmlReader, "SourceObjectsSql");
         }
 
-        protected override void WriteXmlAttrs(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
         {
             base.WriteXmlAttrs(xmlWriter);
             xmlWriter.WriteAttributeString("WorkflowTemplate", WorkflowTemplate);

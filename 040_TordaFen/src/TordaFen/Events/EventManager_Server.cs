@@ -1,17 +1,17 @@
 using QuanoLix;
 
-namespace TordaFen.Events
+namespace AlfaCore.Events
 {
     /// <summary>
     /// Polls the event queue on a timer: runs pending events first, and only when none are pending
     /// does it pick up terminated and failed events for solving.
     /// </summary>
-    public class EventManager_Server : TorlafenServer_ManagerBase
+    public class EventManager_Server : AlfaServer_ManagerBase
     {
         private string _execServerName = "";
 
 
-        public EventManager_Server(TorlafenServer aServer, TorlafenModelSource aMainMS)
+        public EventManager_Server(AlfaServer aServer, AlfaModelSource aMainMS)
             : base(aServer, aMainMS)
         { }
 
@@ -41,7 +41,7 @@ namespace TordaFen.Events
         /// </summary>
         protected override void BeforeExecute()
         {
-            _execServerName = _ms.Alias.GetTorlafenServerUniqueID();
+            _execServerName = _ms.Alias.GetAlfaServerUniqueID();
 
             try
             {
@@ -121,7 +121,7 @@ namespace TordaFen.Events
                     // system task, and the next event is read from the list.
                     if (ev.ExclusiveDbAccess)
                     {
-                        TorlafenServerSystemTask t = new TorlafenServerSystemTask { Event = ev, Message = ev.Name };
+                        AlfaServerSystemTask t = new AlfaServerSystemTask { Event = ev, Message = ev.Name };
                         _server.SystemTask = t;
 
                         continue; // for,  Continue with other events
@@ -130,7 +130,7 @@ namespace TordaFen.Events
                     // Each event gets its own model source opened under the requesting user, and
                     // the lambda captures it. The callbacks therefore never run through the main
                     // model source.
-                    TorlafenModelSource eventMs = OpenEventTaskModelSource(ev);
+                    AlfaModelSource eventMs = OpenEventTaskModelSource(ev);
 
                     RunActionAsynchronously(eventMs, "Executing Event", $"Event:{ev.Reference}", () =>
                     {
@@ -176,7 +176,7 @@ namespace TordaFen.Events
                         continue;
                     }
 
-                    TorlafenModelSource eventMs = OpenEventTaskModelSource(ev);
+                    AlfaModelSource eventMs = OpenEventTaskModelSource(ev);
 
                     RunActionAsynchronously(eventMs, "Solving Event Termination", $"Event:{ev.Reference}", () =>
                     {
@@ -212,7 +212,7 @@ namespace TordaFen.Events
                         continue;
                     }
 
-                    TorlafenModelSource eventMs = OpenEventTaskModelSource(ev);
+                    AlfaModelSource eventMs = OpenEventTaskModelSource(ev);
 
                     RunActionAsynchronously(eventMs, "Solving Event Error", $"Event:{ev.Reference}", () =>
                     {
@@ -248,7 +248,7 @@ namespace TordaFen.Events
                         continue;
                     }
 
-                    TorlafenModelSource eventMs = OpenEventTaskModelSource(ev);
+                    AlfaModelSource eventMs = OpenEventTaskModelSource(ev);
 
                     RunActionAsynchronously(eventMs, "Solving Event Execution Error", $"Event:{ev.Reference}", () =>
                     {
@@ -267,9 +267,9 @@ namespace TordaFen.Events
         /// missing or can't be parsed, an empty request is used instead, and the session falls back
         /// to the system administrator.
         /// </summary>
-        private TorlafenModelSource OpenEventTaskModelSource(Event ev)
+        private AlfaModelSource OpenEventTaskModelSource(Event ev)
         {
-            TorlafenLoginInfo loginInfo = null;
+            AlfaLoginInfo loginInfo = null;
             // 127 marks "no culture given". The model source culture is changed only when the args
             // carry some other value.
             int currentCulture = 127;
@@ -289,14 +289,14 @@ namespace TordaFen.Events
 
             if (!string.IsNullOrWhiteSpace(res.CurrentUser))
             {
-                loginInfo = new TorlafenLoginInfo
+                loginInfo = new AlfaLoginInfo
                 {
                     Username = res.CurrentUser,
                 };
             }
             else
             {
-                loginInfo = TorlafenLoginInfo.CreateSysAdminLoginInfo(_mainMS.Alias);
+                loginInfo = AlfaLoginInfo.CreateSysAdminLoginInfo(_mainMS.Alias);
             }
 
             // Password, profile and login-detail checks are turned off because the session
@@ -317,7 +317,7 @@ namespace TordaFen.Events
 
             currentCulture = res.CurrentCulture;
 
-            TorlafenModelSource eventMs = CreateTmpModelSource(loginInfo, Name + ":Event Connection");
+            AlfaModelSource eventMs = CreateTmpModelSource(loginInfo, Name + ":Event Connection");
 
             if (currentCulture != 127)
                 eventMs.SetMMCulture(currentCulture);

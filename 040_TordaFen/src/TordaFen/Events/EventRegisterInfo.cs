@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using TordaFen.DatabaseTableUsageModel;
-using TordaFen.Rest.v2;
+using AlfaCore.DatabaseTableUsageModel;
+using AlfaCore.Rest.v2;
 
-namespace TordaFen.Events
+namespace AlfaCore.Events
 {
     /// <include file="Includes/Includes.match" path="MW/Function[@name='EventRegisterInfo']" />
     public class EventRegisterInfo
@@ -16,11 +16,11 @@ namespace TordaFen.Events
         /// </summary>
         internal AEMF_EventTemplate Template;
 
-        public TorlafenReference BaseObject = TorlafenReference.Empty;
+        public AlfaReference BaseObject = AlfaReference.Empty;
 
-        public TorlafenReference CntxObject = TorlafenReference.Empty;
+        public AlfaReference CntxObject = AlfaReference.Empty;
 
-        public TorlafenReference EventOwner = TorlafenReference.Empty;
+        public AlfaReference EventOwner = AlfaReference.Empty;
 
         public EventTriggerTypes TriggerType;
 
@@ -55,7 +55,7 @@ namespace TordaFen.Events
 
         public bool ExecuteImmediately { get; internal set; }
 
-        internal TorlafenRestConnectionInfo CallBackConnection;
+        internal AlfaRestConnectionInfo CallBackConnection;
 
         internal string OriginatingUserRef;
 

@@ -1,6 +1,6 @@
 using QuanoLix.TextFormatting;
 
-namespace TordaFen.Events
+namespace AlfaCore.Events
 {
     /// <summary>
     /// Result of an event as shown to the user. Navigation and download are offered only when both

@@ -3,7 +3,7 @@ using System.Data.Common;
 using System.Linq;
 using QuanoLix.Internal;
 
-namespace TordaFen.Exceptions;
+namespace AlfaCore.Exceptions;
 
 public static class ErrorTextHelper
 {
@@ -18,7 +18,7 @@ public static class ErrorTextHelper
     {
         // A forcibly closed connection gets a fixed translated message, which takes priority over
         // the raw text.
-        if (ex is TorlafenDBException { Error: TorlafenError.ELK_CONNECTION_FORCIBLY_CLOSED })
+        if (ex is AlfaDBException { Error: AlfaError.ELK_CONNECTION_FORCIBLY_CLOSED })
         {
             return string.Join(" ",
                 Tr.Translate("Connection to the database has been forcibly closed."),

@@ -2,7 +2,7 @@ using QuanoLix;
 using System;
 using System.Runtime.Serialization;
 
-namespace TordaFen.Exceptions
+namespace AlfaCore.Exceptions
 {
 
     /// <summary>
@@ -10,17 +10,17 @@ namespace TordaFen.Exceptions
     /// serialized and restored through the base type.
     /// </summary>
     [Serializable]
-    public class TorlafenConfigurationException : TorlafenException
+    public class AlfaConfigurationException : AlfaException
     {
 
-        public TorlafenConfigurationException()
-            : base(TorlafenError.Default, GetMessage(TorlafenError.Default))
+        public AlfaConfigurationException()
+            : base(AlfaError.Default, GetMessage(AlfaError.Default))
         {
-            _errCode = GetCodeByError(TorlafenError.Default);
-            _error = TorlafenError.Default;
+            _errCode = GetCodeByError(AlfaError.Default);
+            _error = AlfaError.Default;
         }
 
-        public TorlafenConfigurationException(TorlafenError anError)
+        public AlfaConfigurationException(AlfaError anError)
             : base(anError, GetMessage(anError))
         {
             _error = anError;
@@ -30,37 +30,37 @@ namespace TordaFen.Exceptions
         /// <summary>
         /// Both the message and the error are looked up from the numeric code.
         /// </summary>
-        public TorlafenConfigurationException(uint anErrorCode)
+        public AlfaConfigurationException(uint anErrorCode)
             : base(GetMessage(anErrorCode))
         {
             _error = GetErrorByCode(anErrorCode);
             _errCode = anErrorCode;
         }
 
-        public TorlafenConfigurationException(string message)
+        public AlfaConfigurationException(string message)
             : base(message)
         {
         }
 
-        public TorlafenConfigurationException(TorlafenError anError, string aMessage)
+        public AlfaConfigurationException(AlfaError anError, string aMessage)
             : base(anError, aMessage)
         {
             _errCode = GetCodeByError(anError);
         }
 
-        public TorlafenConfigurationException(uint anErrorCode, string aMessage)
+        public AlfaConfigurationException(uint anErrorCode, string aMessage)
             : base(aMessage)
         {
             _error = GetErrorByCode(anErrorCode);
             _errCode = anErrorCode;
         }
 
-        public TorlafenConfigurationException(Exception e, string aMessage)
+        public AlfaConfigurationException(Exception e, string aMessage)
             : base(e, aMessage)
         {
         }
 
-        public TorlafenConfigurationException(TorlafenError anError, Exception ex)
+        public AlfaConfigurationException(AlfaError anError, Exception ex)
             : base(anError, GetMessage(anError), ex)
         {
         }
@@ -68,8 +68,8 @@ namespace TordaFen.Exceptions
         /// <summary>
         /// Only the message uses args. No code field is assigned here.
         /// </summary>
-        public TorlafenConfigurationException(TorlafenError anError, params object[] args)
-            : base(anError, TorlafenExceptionHelper.GetMessage(anError, args))
+        public AlfaConfigurationException(AlfaError anError, params object[] args)
+            : base(anError, AlfaExceptionHelper.GetMessage(anError, args))
         {
         }
 
@@ -77,14 +77,14 @@ namespace TordaFen.Exceptions
         /// The chained constructor runs first and derives both fields from errCode. The assignments
         /// below then replace that error and set ErrorCode from the separate errorCode.
         /// </summary>
-        public TorlafenConfigurationException(uint errCode, TorlafenError error, uint errorCode)
+        public AlfaConfigurationException(uint errCode, AlfaError error, uint errorCode)
             : this(errCode)
         {
             _error = error;
             ErrorCode = errorCode;
         }
 
-        protected TorlafenConfigurationException(SerializationInfo info, StreamingContext context) : base(info, context)
+        protected AlfaConfigurationException(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
     }

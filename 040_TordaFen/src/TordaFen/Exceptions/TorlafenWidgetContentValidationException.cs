@@ -2,17 +2,17 @@ using QuanoLix;
 using System;
 using System.Runtime.Serialization;
 
-namespace TordaFen.Exceptions
+namespace AlfaCore.Exceptions
 {
     /// <summary>
     /// Carries only a message and an optional inner exception. No constructor takes an error enum
     /// or code.
     /// </summary>
     [Serializable]
-    public class TorlafenWidgetContentValidationException : TorlafenException
+    public class AlfaWidgetContentValidationException : AlfaException
     {
-        public TorlafenWidgetContentValidationException(string aMessage) : base(aMessage) { }
-        public TorlafenWidgetContentValidationException(Exception e, string aMessage) : base(e, aMessage) { }
-        public TorlafenWidgetContentValidationException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+        public AlfaWidgetContentValidationException(string aMessage) : base(aMessage) { }
+        public AlfaWidgetContentValidationException(Exception e, string aMessage) : base(e, aMessage) { }
+        public AlfaWidgetContentValidationException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
 }

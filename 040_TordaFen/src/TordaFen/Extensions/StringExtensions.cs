@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using QuanoLix;
 
-namespace TordaFen.Extensions;
+namespace AlfaCore.Extensions;
 
 public static class StringExtensions
 {
@@ -95,7 +95,7 @@ public static class StringExtensions
             .ToString();
     }
 
-    public static string ToSqlArray(this IEnumerable<TorlafenReference> src)
+    public static string ToSqlArray(this IEnumerable<AlfaReference> src)
     {
         // An empty sequence gives "()".
         return $"({string.Join(",", src.Select(el => el.ToSqlString()))})";

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TordaFen.Filtering;
+namespace AlfaCore.Filtering;
 
 public class Filter : IFilterFieldContainer
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace TordaFen.Filtering;
+namespace AlfaCore.Filtering;
 
 /// <summary>
 /// This is a node in the filter tree. Each field may hold nested sub-fields through the explicit
@@ -13,7 +13,7 @@ public class FilterField : IFilterFieldContainer
     public string Name { get; set; } = string.Empty;
     public string Caption { get; set; } = string.Empty;
 
-    public TorlafenValue Value { get; set; }
-    public TorlafenProperty Property { get; set; }
+    public AlfaValue Value { get; set; }
+    public AlfaProperty Property { get; set; }
     List<FilterField> IFilterFieldContainer.Fields => _fields;
 }

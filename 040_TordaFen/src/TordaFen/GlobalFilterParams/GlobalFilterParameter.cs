@@ -2,23 +2,23 @@ using System;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen.GlobalFilterParams;
+namespace AlfaCore.GlobalFilterParams;
 
 [Serializable]
-public class GlobalFilterParameter : ITorlafenDesignLightInfo, IIxviDexInfo, ITorlafenXmlSerializable, IDefAttributes, IComparable, IComparable<GlobalFilterParameter>
+public class GlobalFilterParameter : IAlfaDesignLightInfo, IIxviDexInfo, IAlfaXmlSerializable, IDefAttributes, IComparable, IComparable<GlobalFilterParameter>
 {
     public string XmlElementTag => "GlobalFilterParameter";
 
     public bool Changed { get; set; }
     public bool CachedDef { get; set; }
 
-    public TorlafenReference Reference { get; set; } = TorlafenReference.Empty;
+    public AlfaReference Reference { get; set; } = AlfaReference.Empty;
 
     public string Name { get; set; } = string.Empty;
 
     public string parameterName { get; set; } = string.Empty;
 
-    public TorlafenValueType valueType { get; set; }
+    public AlfaValueType valueType { get; set; }
     public string valueSubType { get; set; } = string.Empty;
 
     public string controlType { get; set; } = string.Empty;
@@ -29,7 +29,7 @@ public class GlobalFilterParameter : ITorlafenDesignLightInfo, IIxviDexInfo, ITo
 
     public string selector { get; set; } = string.Empty;
 
-    public TorlafenAccessibility Accessibility { get; set; } = TorlafenAccessibility.Variable;
+    public AlfaAccessibility Accessibility { get; set; } = AlfaAccessibility.Variable;
 
     public Visibility Visibility { get; set; }
 
@@ -42,9 +42,9 @@ public class GlobalFilterParameter : ITorlafenDesignLightInfo, IIxviDexInfo, ITo
         var tmpTypeVal = XmlSerializableUtils.GetStringValue(xmlReader, "valueType");
         // If the stored valueType text is not a known enum name, it falls back to Undefined
         // instead of throwing.
-        if (!Enum.TryParse(tmpTypeVal, out TorlafenValueType tmpValType))
+        if (!Enum.TryParse(tmpTypeVal, out AlfaValueType tmpValType))
         {
-            valueType = TorlafenValueType.Undefined;
+            valueType = AlfaValueType.Undefined;
         }
         else
         {
@@ -79,7 +79,7 @@ public class GlobalFilterParameter : ITorlafenDesignLightInfo, IIxviDexInfo, ITo
         }
     }
 
-    public void WriteXml(TorlafenXmlWriter xmlWriter)
+    public void WriteXml(AlfaXmlWriter xmlWriter)
     {
         xmlWriter.WriteStartElement(XmlElementTag);
         xmlWriter.WriteAttributeString("Name", Name);

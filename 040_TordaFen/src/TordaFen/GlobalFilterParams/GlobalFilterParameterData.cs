@@ -3,14 +3,14 @@ using System.Collections.Generic;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen.GlobalFilterParams;
+namespace AlfaCore.GlobalFilterParams;
 
 [Serializable]
-public class GlobalFilterParameterUserData : ITorlafenXmlSerializable
+public class GlobalFilterParameterUserData : IAlfaXmlSerializable
 {
     public string XmlElementTag => "GlobalFilterParameterUserData";
 
-    public TorlafenReference anUserReference { get; set; }
+    public AlfaReference anUserReference { get; set; }
 
     public List<GlobalFilterParameterData> parametersData { get; set; }
 
@@ -64,7 +64,7 @@ public class GlobalFilterParameterUserData : ITorlafenXmlSerializable
         }
     }
 
-    public void WriteXml(TorlafenXmlWriter xmlWriter)
+    public void WriteXml(AlfaXmlWriter xmlWriter)
     {
         xmlWriter.WriteStartElement(XmlElementTag);
         // This throws if parametersData was never assigned.
@@ -74,14 +74,14 @@ public class GlobalFilterParameterUserData : ITorlafenXmlSerializable
 }
 
 [Serializable]
-public class GlobalFilterParameterData : ITorlafenXmlSerializable
+public class GlobalFilterParameterData : IAlfaXmlSerializable
 {
     public string XmlElementTag => "GlobalFilterParameterData";
 
     public string ParamName { get; set; }
     public string ParamValue { get; set; }
-    public TorlafenValue CurrentValue { get; set; }
-    public TorlafenValueType ParamType { get; set; }
+    public AlfaValue CurrentValue { get; set; }
+    public AlfaValueType ParamType { get; set; }
 
 
     public void ReadXml(XmlReader xmlReader)
@@ -89,9 +89,9 @@ public class GlobalFilterParameterData : ITorlafenXmlSerializable
         ParamName = XmlSerializableUtils.GetStringValue(xmlReader, "ParamName");
         ParamValue = XmlSerializableUtils.GetStringValue(xmlReader, "ParamValue");
         var paramTypeAttributeValue = XmlSerializableUtils.GetStringValue(xmlReader, "ParamType");
-        if (!Enum.TryParse(paramTypeAttributeValue, out TorlafenValueType paramType))
+        if (!Enum.TryParse(paramTypeAttributeValue, out AlfaValueType paramType))
         {
-            ParamType = TorlafenValueType.Undefined;
+            ParamType = AlfaValueType.Undefined;
         }
         else
         {
@@ -100,7 +100,7 @@ public class GlobalFilterParameterData : ITorlafenXmlSerializable
 
         // This uses the parsed local, not ParamType. If parsing failed, the local is the default
         // value, so no value is read.
-        if (paramType != TorlafenValueType.Undefined)
+        if (paramType != AlfaValueType.Undefined)
         {
             while (xmlReader.Read())
             {
@@ -109,8 +109,8 @@ public class GlobalFilterParameterData : ITorlafenXmlSerializable
                     case XmlNodeType.Element:
                         // A fresh typed value is created for every element seen, even one that is
                         // not a value element.
-                        CurrentValue = TorlafenValue.MakeValue(ParamType);
-                        if (xmlReader.Name == TorlafenValue.XmlElementTag)
+                        CurrentValue = AlfaValue.MakeValue(ParamType);
+                        if (xmlReader.Name == AlfaValue.XmlElementTag)
                         {
                             CurrentValue.ReadXmlDatum(xmlReader);
                             // Reading stops right after the first value element, leaving this
@@ -120,7 +120,7 @@ public class GlobalFilterParameterData : ITorlafenXmlSerializable
                         break;
                     case XmlNodeType.EndElement:
                         {
-                            if (xmlReader.Name == TorlafenValue.XmlElementTag ||
+                            if (xmlReader.Name == AlfaValue.XmlElementTag ||
                                 xmlReader.Name == XmlElementTag) return;
                             break;
                         }
@@ -129,7 +129,7 @@ public class GlobalFilterParameterData : ITorlafenXmlSerializable
         }
     }
 
-    public void WriteXml(TorlafenXmlWriter xmlWriter)
+    public void WriteXml(AlfaXmlWriter xmlWriter)
     {
         xmlWriter.WriteStartElement(XmlElementTag);
         xmlWriter.WriteAttributeString("ParamName", ParamName);

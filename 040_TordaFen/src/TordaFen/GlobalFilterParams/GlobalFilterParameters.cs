@@ -2,10 +2,10 @@ using QuanoLix;
 using System;
 using System.Xml;
 
-namespace TordaFen.GlobalFilterParams;
+namespace AlfaCore.GlobalFilterParams;
 
 [Serializable]
-public class GlobalFilterParameters : ITorlafenDesignLightInfo, IIxviDexInfo
+public class GlobalFilterParameters : IAlfaDesignLightInfo, IIxviDexInfo
 {
     public Visibility Visibility { get; set; }
 
@@ -17,7 +17,7 @@ public class GlobalFilterParameters : ITorlafenDesignLightInfo, IIxviDexInfo
 
     public string customPrefix { get; set; } = string.Empty;
 
-    public TorlafenAccessibility Accessibility { get; set; } = TorlafenAccessibility.Public;
+    public AlfaAccessibility Accessibility { get; set; } = AlfaAccessibility.Public;
 
     public IxviDexInfo TechInfo { get; set; } = new IxviDexInfo(true, true);
     public string GetParameterName(string sName)
@@ -31,7 +31,7 @@ public class GlobalFilterParameters : ITorlafenDesignLightInfo, IIxviDexInfo
         this.customPrefix = XmlSerializableUtils.GetStringValue(xmlReader, "customPrefix");
     }
 
-    public void WriteXmlAttributes(TorlafenXmlWriter xmlWriter)
+    public void WriteXmlAttributes(AlfaXmlWriter xmlWriter)
     {
         xmlWriter.WriteAttributeString("defaultPrefix", this.defaultPrefix);
         xmlWriter.WriteAttributeString("customPrefix", this.customPrefix);

@@ -7,7 +7,7 @@ using System.Globalization;
 using System.Linq;
 using QuanoLix;
 
-namespace TordaFen.IndicatorsManagement;
+namespace AlfaCore.IndicatorsManagement;
 
 /// <summary>
 /// Per-context cache of evaluation types, indicator types and computation rules, plus lazily built
@@ -20,13 +20,13 @@ public class EvaluationDataHash
     private bool _initalized;// признак загружены ли данные
     //функции получения данных о типах оценки и работы с кэшем
 
-    internal EvaluationType GetEvaluationType(TorlafenReference aRef)
+    internal EvaluationType GetEvaluationType(AlfaReference aRef)
     {
         // Returns null for an unknown reference, so callers must check for null.
         return this._evTypeHash.TryGetValue(aRef, out EvaluationType evType) ? evType : null;
     }
 
-    internal IndicatorType GetIndicatorType(TorlafenReference aRef)
+    internal IndicatorType GetIndicatorType(AlfaReference aRef)
     {
         return this._indTypeHash.TryGetValue(aRef, out IndicatorType eIndType) ? eIndType : null;
     }
@@ -36,11 +36,11 @@ public class EvaluationDataHash
     /// code shown, and a partly failed run leaves the dictionaries half filled, so calling it again
     /// can hit duplicate keys in Add.
     /// </summary>
-    internal void Initialize(ITorlafenContext cntx)
+    internal void Initialize(IAlfaContext cntx)
     {
         void flushClassData(string className)
         {
-            TorlafenClass iTasks = cntx.FindClassByName(className);
+            AlfaClass iTasks = cntx.FindClassByName(className);
             if (iTasks is not null)
             {
                 cntx.ModelSource.FlushClassInstances(iTasks);
@@ -58,8 +58,8 @@ public class EvaluationDataHash
         flushClassData("IndicatorType");
 
         //Все типы оценки
-        TorlafenSql queryEvTypes = new TorlafenSql("EvaluationType", EvaluationType.SqlAttributes, "Name");
-        TorlafenDataSet typeDataSet = cntx.GetDataSet(queryEvTypes);
+        AlfaSql queryEvTypes = new AlfaSql("EvaluationType", EvaluationType.SqlAttributes, "Name");
+        AlfaDataSet typeDataSet = cntx.GetDataSet(queryEvTypes);
 
         //Типы оценки
         for (int i = 0; i < typeDataSet.Count; i++)
@@ -76,7 +76,7 @@ public class EvaluationDataHash
         }
 
         //Все типы показателей
-        TorlafenSql queryIndTypes = new TorlafenSql("IndicatorType", IndicatorType.SqlAttributes, "EvaluationType, OrdinalNumber, Name");
+        AlfaSql queryIndTypes = new AlfaSql("IndicatorType", IndicatorType.SqlAttributes, "EvaluationType, OrdinalNumber, Name");
         typeDataSet = cntx.GetDataSet(queryIndTypes);
 
         //получение единиц измерения для показателей
@@ -84,14 +84,14 @@ public class EvaluationDataHash
         string refSymblMU = "MeasurementUnit.Symbol";
         // The left joins keep indicators that have no unit; both joins use the MeasurementUnit
         // column, so that reference can point at either a unit or a currency.
-        TorlafenSql queryIndUnits = new TorlafenSql("IndicatorType",
+        AlfaSql queryIndUnits = new AlfaSql("IndicatorType",
             $"IndicatorType.Name,{refSymblMU},{refSymblCurrency}",
             string.Empty)
         { Join = "LEFTJOIN MeasurementUnit ON IndicatorType.MeasurementUnit = MeasurementUnit.REFSTR " +
                  "LEFTJOIN Currency ON IndicatorType.MeasurementUnit = Currency.REFSTR"
         };
 
-        TorlafenDataSet ds_units = cntx.GetDataSet(queryIndUnits);
+        AlfaDataSet ds_units = cntx.GetDataSet(queryIndUnits);
 
         // Lazy, so the default currency is looked up at most once and only if some indicator asks
         // for it.
@@ -130,9 +130,9 @@ public class EvaluationDataHash
                     measurementUnit = sSymbolMU;
                 }
             }
-            indType.MeasurementUnitSuffix = TorlafenQueryProperty.GetMeasurmentUnitDisplay(measurementUnit);
+            indType.MeasurementUnitSuffix = AlfaQueryProperty.GetMeasurmentUnitDisplay(measurementUnit);
 
-            TorlafenReference aEvTypeRef = typeDataSet.GetReference(i, "EvaluationType");
+            AlfaReference aEvTypeRef = typeDataSet.GetReference(i, "EvaluationType");
             // Indicators whose evaluation type is empty or unknown are left out of the cache
             // entirely, so GetIndicatorType returns null for them.
             if (!aEvTypeRef.IsEmpty &&
@@ -148,10 +148,10 @@ public class EvaluationDataHash
             }
         }
 
-        var computationRulesHash = new Dictionary<TorlafenReference, IndicatorTypeComputationRule>();
+        var computationRulesHash = new Dictionary<AlfaReference, IndicatorTypeComputationRule>();
 
         //Все способы вычислений
-        TorlafenSql queryIndTypeCompRules = new TorlafenSql("IndicatorTypeComputationRule", rule_attributes, "Name");
+        AlfaSql queryIndTypeCompRules = new AlfaSql("IndicatorTypeComputationRule", rule_attributes, "Name");
         typeDataSet = cntx.GetDataSet(queryIndTypeCompRules);
 
         //Получим способы вычислений в первую очередь
@@ -159,7 +159,7 @@ public class EvaluationDataHash
         {
             var compRule = new IndicatorTypeComputationRule();
 
-            TorlafenReference aRef = typeDataSet.GetReference(i, "BaseIndicatorType");
+            AlfaReference aRef = typeDataSet.GetReference(i, "BaseIndicatorType");
             // Rules whose base indicator was not cached are dropped, so their relations below are
             // ignored too.
             if (this._indTypeHash.TryGetValue(aRef, out IndicatorType indType))
@@ -185,8 +185,8 @@ public class EvaluationDataHash
         for (int i = 0; i < typeDataSet.Count; i++)
         {
             //Получим ссылки
-            TorlafenReference aRefInd = typeDataSet.GetReference(i, "FROMREF");
-            TorlafenReference aRefType = typeDataSet.GetReference(i, "TOREF");
+            AlfaReference aRefInd = typeDataSet.GetReference(i, "FROMREF");
+            AlfaReference aRefType = typeDataSet.GetReference(i, "TOREF");
 
             //Получим объекты по ссылкам
             if (computationRulesHash.TryGetValue(aRefInd, out IndicatorTypeComputationRule compRule) &&
@@ -202,21 +202,21 @@ public class EvaluationDataHash
     /// Cached per evaluation type; Lazy makes the factory run once even under concurrent GetOrAdd.
     /// The context from the first call is captured and used for the whole cache lifetime.
     /// </summary>
-    internal TorlafenRefArray GetAllowedProfilesForEvaluationType(TorlafenReference evTypeRef, ITorlafenContext cntx) =>
-        this._evTypeProfileHash.GetOrAdd(evTypeRef, _ => new Lazy<TorlafenRefArray>(() =>
+    internal AlfaRefArray GetAllowedProfilesForEvaluationType(AlfaReference evTypeRef, IAlfaContext cntx) =>
+        this._evTypeProfileHash.GetOrAdd(evTypeRef, _ => new Lazy<AlfaRefArray>(() =>
         {
-            TorlafenDataSet? dataset = cntx.GetDataSet(evTypeRef, "UserProfiles",
+            AlfaDataSet? dataset = cntx.GetDataSet(evTypeRef, "UserProfiles",
                 string.Empty);
             if (dataset?.Count > 0)
             {
                 return dataset.GetRefArray(0, "UserProfiles");
             }
 
-            return new TorlafenRefArray();
+            return new AlfaRefArray();
         })).Value;
 
-    public TorlafenDataSet GetAvaliableEvaluationTypes(string className, string propForConfRef, string indClassName,
-        ITorlafenContext cntx, string propNames)
+    public AlfaDataSet GetAvaliableEvaluationTypes(string className, string propForConfRef, string indClassName,
+        IAlfaContext cntx, string propNames)
     {
         Hashtable hashConfRefArray_Flex = new Hashtable();
         return this.GetAvaliableEvaluationTypes(className, propForConfRef, indClassName, cntx,
@@ -227,9 +227,9 @@ public class EvaluationDataHash
     /// The result is cached by class name, indicator class and configuration property only, so
     /// propNames, allClassNames and ccRefs from later calls do not change a cached result.
     /// </summary>
-    public TorlafenDataSet GetAvaliableEvaluationTypes(string className, string propForConfRef, string indClassName,
-        ITorlafenContext cntx, string propNames, ref Hashtable hashConfRefArray_Flex,
-        TorlafenStrArray? allClassNames  = null, TorlafenRefArray? ccRefs = null)
+    public AlfaDataSet GetAvaliableEvaluationTypes(string className, string propForConfRef, string indClassName,
+        IAlfaContext cntx, string propNames, ref Hashtable hashConfRefArray_Flex,
+        AlfaStrArray? allClassNames  = null, AlfaRefArray? ccRefs = null)
     {
         // The caller's table is written back in finally, so a table built inside the factory
         // reaches the caller even when an exception is thrown.
@@ -238,16 +238,16 @@ public class EvaluationDataHash
         {
             string classNames = string.Join(':', className, indClassName, propForConfRef);
             return this._classEvalHash.GetOrAdd(classNames, _ =>
-                new Lazy<TorlafenDataSet>(() =>
+                new Lazy<AlfaDataSet>(() =>
             {
                 //Отбор справочников
-                TorlafenRefArray refArr = new TorlafenRefArray();
+                AlfaRefArray refArr = new AlfaRefArray();
                 if (className != "GlobalIndicatorHost")
                 {
                     if (string.IsNullOrEmpty(className))
                     {
                         //Все типы оценки
-                        TorlafenDataSet dsEvTypes = cntx.ModelSource.GetDataSetSql("SELECT REFSTR FROM EVALUATIONTYPE");
+                        AlfaDataSet dsEvTypes = cntx.ModelSource.GetDataSetSql("SELECT REFSTR FROM EVALUATIONTYPE");
                         refArr = dsEvTypes.GetColumnRefArray(0);
                     }
                     else
@@ -268,7 +268,7 @@ public class EvaluationDataHash
                             {
                                 // A class missing from the table gives a null refArr, and
                                 // refArr.Count below would then throw.
-                                refArr = (TorlafenRefArray)hashConfRefArray_Flex_Tmp[className];
+                                refArr = (AlfaRefArray)hashConfRefArray_Flex_Tmp[className];
                             }
                         }
                         else
@@ -279,7 +279,7 @@ public class EvaluationDataHash
                 }
                 else
                 {
-                    foreach (TorlafenReference oRef in this._evTypeGlobalHash.Keys)
+                    foreach (AlfaReference oRef in this._evTypeGlobalHash.Keys)
                     {
                         refArr.Add(oRef);
                     }
@@ -287,11 +287,11 @@ public class EvaluationDataHash
 
                 if (refArr.Count == 0)
                 {
-                    return new TorlafenDataSet();
+                    return new AlfaDataSet();
                 }
 
                 //запрашиваем данные
-                TorlafenDataSet dataSet = cntx.GetDataSet(refArr, propNames, "Name");
+                AlfaDataSet dataSet = cntx.GetDataSet(refArr, propNames, "Name");
 
                 if (dataSet.Count == 0)
                 {
@@ -325,10 +325,10 @@ public class EvaluationDataHash
     /// only types that have indicators and pass the filter are returned.
     /// </summary>
     internal IEnumerable<EvaluationType> GetAvailableEvaluationTypes(string className, string propForConfRef,
-        ITorlafenContext cntx, Func<EvaluationType, bool>? filter = null)
+        IAlfaContext cntx, Func<EvaluationType, bool>? filter = null)
     {
         //отбор для типов оценки
-        TorlafenReference[] refs;
+        AlfaReference[] refs;
         if (className != "GlobalIndicatorHost")
         {
             if (string.IsNullOrEmpty(className))
@@ -339,7 +339,7 @@ public class EvaluationDataHash
             //получим объекты классов, конфигурирующих тип оценки
             ClassConfigurationManager ccManager = new ClassConfigurationManager(cntx);
             refs = ccManager.GetConfRefArray(className, propForConfRef)
-                .Cast<TorlafenReference>()
+                .Cast<AlfaReference>()
                 .ToArray();
         }
         else
@@ -380,21 +380,21 @@ public class EvaluationDataHash
         ",Assembly,AssemblyClass,AssemblyMethod" +
         ",Description";
 
-    private Dictionary<TorlafenReference, EvaluationType> _evTypeHash { get; } =
-        new Dictionary<TorlafenReference, EvaluationType>();
+    private Dictionary<AlfaReference, EvaluationType> _evTypeHash { get; } =
+        new Dictionary<AlfaReference, EvaluationType>();
 
-    private Dictionary<TorlafenReference, IndicatorType> _indTypeHash { get; } =
-        new Dictionary<TorlafenReference, IndicatorType>();
+    private Dictionary<AlfaReference, IndicatorType> _indTypeHash { get; } =
+        new Dictionary<AlfaReference, IndicatorType>();
 
-    private ConcurrentDictionary<string, Lazy<TorlafenDataSet>> _classEvalHash { get; } =
-        new ConcurrentDictionary<string, Lazy<TorlafenDataSet>>();
+    private ConcurrentDictionary<string, Lazy<AlfaDataSet>> _classEvalHash { get; } =
+        new ConcurrentDictionary<string, Lazy<AlfaDataSet>>();
 
 
-    private ConcurrentDictionary<TorlafenReference, Lazy<TorlafenRefArray>> _evTypeProfileHash { get; } =
-        new ConcurrentDictionary<TorlafenReference, Lazy<TorlafenRefArray>>();
+    private ConcurrentDictionary<AlfaReference, Lazy<AlfaRefArray>> _evTypeProfileHash { get; } =
+        new ConcurrentDictionary<AlfaReference, Lazy<AlfaRefArray>>();
 
-    private Dictionary<TorlafenReference, EvaluationType> _evTypeGlobalHash { get; } =
-        new Dictionary<TorlafenReference, EvaluationType>();
+    private Dictionary<AlfaReference, EvaluationType> _evTypeGlobalHash { get; } =
+        new Dictionary<AlfaReference, EvaluationType>();
 
     #endregion
 }

@@ -2,7 +2,7 @@ using QuanoLix;
 
 using System;
 
-namespace TordaFen.IndicatorsManagement;
+namespace AlfaCore.IndicatorsManagement;
 
 /// <summary>
 /// Entries expire 10 minutes after being added; Lazy values let concurrent requests for the same

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using Newtonsoft.Json;
 
-namespace TordaFen.Infrastructure
+namespace AlfaCore.Infrastructure
 {
 	internal class ColorJsonConverter : JsonConverter<Color>
 	{
@@ -18,7 +18,7 @@ namespace TordaFen.Infrastructure
 		{
 			// Transparent is written as the literal "transparent"; every other color is written as
 			// the HTML hex string from the translator.
-			string jsonValue = value == Color.Transparent ? "transparent" : TorlafenColorTranslator.ToHtmlHex(value);
+			string jsonValue = value == Color.Transparent ? "transparent" : AlfaColorTranslator.ToHtmlHex(value);
 			writer.WriteValue(jsonValue);
 		}
 	}

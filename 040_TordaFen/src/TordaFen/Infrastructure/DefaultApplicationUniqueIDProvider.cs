@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen.Infrastructure
+namespace AlfaCore.Infrastructure
 {
 	public class DefaultApplicationUniqueIDProvider : IApplicationUniqueIDProvider
 	{
@@ -8,7 +8,7 @@ namespace TordaFen.Infrastructure
 		/// Static, so every instance in this process returns the same ID, created once when the
 		/// type is first used.
 		/// </summary>
-		private static readonly string _applicationUniqueID = TorlafenGuid.New();
+		private static readonly string _applicationUniqueID = AlfaGuid.New();
 		public string ApplicationUniqueID => _applicationUniqueID;
 	}
 }

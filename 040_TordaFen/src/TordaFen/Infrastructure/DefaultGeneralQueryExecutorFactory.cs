@@ -1,6 +1,6 @@
-using TordaFen.ModelSource.ModelSourceServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 
-namespace TordaFen.Infrastructure
+namespace AlfaCore.Infrastructure
 {
 	/// <summary>
 	/// Each executor is built on the model source of the current user session.
@@ -13,7 +13,7 @@ namespace TordaFen.Infrastructure
 			_userSessionModelSourceAccessor = userSessionModelSourceAccessor;
 		}
 
-		public IGeneralQueryExecutor CreateGeneralQueryExecutor(TorlafenDbRestrictedUserType objType, ITorlafenDbRestrictedObject obj)
+		public IGeneralQueryExecutor CreateGeneralQueryExecutor(AlfaDbRestrictedUserType objType, IAlfaDbRestrictedObject obj)
 		{
 			// Reads UserModelSource at the moment of the call, not when the factory was
 			// constructed.

@@ -5,7 +5,7 @@ using System.IO;
 using System.Collections.Generic;
 using System;
 
-namespace TordaFen.Infrastructure
+namespace AlfaCore.Infrastructure
 {
 	/// <summary>
 	/// Virtual paths are joined with '/' and physical paths with '\\'. Folder getters pass a
@@ -49,7 +49,7 @@ namespace TordaFen.Infrastructure
 			_runtimeOptions = runtimeOptions;
 		}
 
-		string IRuntimePathManager.GetGalleryIconVirtualPath(string anIconName, TorlafenIconType aType)
+		string IRuntimePathManager.GetGalleryIconVirtualPath(string anIconName, AlfaIconType aType)
 		{
 			// A null or blank name yields null, not a path.
 			if (string.IsNullOrWhiteSpace(anIconName))
@@ -73,8 +73,8 @@ namespace TordaFen.Infrastructure
 
 			switch (aType)
 			{
-				case TorlafenIconType.Original:
-				case TorlafenIconType.OriginalInline:
+				case AlfaIconType.Original:
+				case AlfaIconType.OriginalInline:
 					// Original images take their extension from the cache, and get an empty string
 					// if the name was never registered.
 					fileExtension = GetOriginalImageFileExtentions(anIconName);
@@ -86,7 +86,7 @@ namespace TordaFen.Infrastructure
 
 			// An SVG name without an extension gets ".svg", replacing the ".png" set by the
 			// default branch.
-			if (!includesExtension && aType == TorlafenIconType.SVG)
+			if (!includesExtension && aType == AlfaIconType.SVG)
 			{
 				fileExtension = SVG_FILE_EXTENSION;
 			}
@@ -101,7 +101,7 @@ namespace TordaFen.Infrastructure
 		/// Unlike the virtual path, the name is assumed to have no extension, and ".png" is always
 		/// appended for non-original types.
 		/// </summary>
-		string IRuntimePathManager.GetGalleryIconPhysicalPath(string anIconName, TorlafenIconType aType)
+		string IRuntimePathManager.GetGalleryIconPhysicalPath(string anIconName, AlfaIconType aType)
 		{
 			string folderName = _iconTypeToFolderNameMap[aType];
 			if (string.IsNullOrEmpty(folderName))
@@ -113,8 +113,8 @@ namespace TordaFen.Infrastructure
 			string fileExtension;
 			switch (aType)
 			{
-				case TorlafenIconType.Original:
-				case TorlafenIconType.OriginalInline:
+				case AlfaIconType.Original:
+				case AlfaIconType.OriginalInline:
 					fileExtension = GetOriginalImageFileExtentions(anIconName);
 					break;
 				default:
@@ -310,24 +310,24 @@ namespace TordaFen.Infrastructure
 			return string.Join('\\', _presentationServerOptions.Value.runtimeFolderPhysicalPath, TmpFolderName, SolutionGuideFolderName, string.Empty);
 		}
 
-		(string, TorlafenIconType) IRuntimePathManager.GetIconInfoFromRelativePath(string[] aFilePathParts)
+		(string, AlfaIconType) IRuntimePathManager.GetIconInfoFromRelativePath(string[] aFilePathParts)
 		{
 			if (aFilePathParts.Length != 3 || 
 				!ImagesFolderName.Equals(aFilePathParts[0], StringComparison.OrdinalIgnoreCase) ||
-				!_folderNameToIconTypeMap.TryGetValue(aFilePathParts[1], out TorlafenIconType aType))
+				!_folderNameToIconTypeMap.TryGetValue(aFilePathParts[1], out AlfaIconType aType))
 			{
-				return (null, TorlafenIconType.Undefined);
+				return (null, AlfaIconType.Undefined);
 			}
 
 			string fileName = aFilePathParts[2];
 			string fileExtension = Path.GetExtension(fileName);
 
 			// The SVG folder accepts only files ending in .svg, in any case.
-			if (aType == TorlafenIconType.SVG) //.svg as sole SVG extension
+			if (aType == AlfaIconType.SVG) //.svg as sole SVG extension
 			{
 				if (!SVG_FILE_EXTENSION.Equals(fileExtension, StringComparison.OrdinalIgnoreCase))
 				{
-					return (null, TorlafenIconType.Undefined);
+					return (null, AlfaIconType.Undefined);
 				}
 				// Returns the name without its extension, e.g. "logo.SVG" gives "logo".
 				return (fileName.Substring(0, fileName.Length - fileExtension.Length), aType);
@@ -335,19 +335,19 @@ namespace TordaFen.Infrastructure
 
 			switch (aType)
 			{
-				case TorlafenIconType.Original:
-				case TorlafenIconType.OriginalInline:
+				case AlfaIconType.Original:
+				case AlfaIconType.OriginalInline:
 					string nameVariant = fileName.Substring(0, fileName.Length - fileExtension.Length);
 					// The extension must match the one registered for the base name, ignoring
 					// case; an unregistered name has an empty expected extension, so any file with
 					// an extension is rejected.
 					if (fileExtension.Equals(GetOriginalImageFileExtentions(nameVariant), StringComparison.OrdinalIgnoreCase))
 					{
-						return aType == TorlafenIconType.Original 
-							? (nameVariant, TorlafenIconType.Original) 
-							: (nameVariant, TorlafenIconType.OriginalInline);
+						return aType == AlfaIconType.Original 
+							? (nameVariant, AlfaIconType.Original) 
+							: (nameVariant, AlfaIconType.OriginalInline);
 					}
-					return (null, TorlafenIconType.Undefined);
+					return (null, AlfaIconType.Undefined);
 
 				default:
 					// All other gallery types accept only .png.
@@ -355,7 +355,7 @@ namespace TordaFen.Infrastructure
 					{
 						return (fileName.Substring(0, fileName.Length - fileExtension.Length), aType);
 					}
-					return (null, TorlafenIconType.Undefined);
+					return (null, AlfaIconType.Undefined);
 			}
 		}
 
@@ -363,30 +363,30 @@ namespace TordaFen.Infrastructure
 		/// Emoji and Undefined map to an empty string, which the getters treat as the system icon
 		/// folder.
 		/// </summary>
-		static Dictionary<TorlafenIconType, string> _iconTypeToFolderNameMap = new Dictionary<TorlafenIconType, string>
+		static Dictionary<AlfaIconType, string> _iconTypeToFolderNameMap = new Dictionary<AlfaIconType, string>
 		{
-			{ TorlafenIconType.Small, SmallIconsFolderName},
-			{ TorlafenIconType.Big, LargeIconsFolderName},
-			{ TorlafenIconType.Free, FreeIconsFolderName},
-			{ TorlafenIconType.Original, OriginalImagesFolderName},
-			{ TorlafenIconType.SVG, SVGPicturesFolderName},
-			{ TorlafenIconType.Emoji, string.Empty},
-			{ TorlafenIconType.OriginalInline, HelpContentImagesFolderName},
-			{TorlafenIconType.Undefined, string.Empty }
+			{ AlfaIconType.Small, SmallIconsFolderName},
+			{ AlfaIconType.Big, LargeIconsFolderName},
+			{ AlfaIconType.Free, FreeIconsFolderName},
+			{ AlfaIconType.Original, OriginalImagesFolderName},
+			{ AlfaIconType.SVG, SVGPicturesFolderName},
+			{ AlfaIconType.Emoji, string.Empty},
+			{ AlfaIconType.OriginalInline, HelpContentImagesFolderName},
+			{AlfaIconType.Undefined, string.Empty }
 		};
 
 		/// <summary>
 		/// These names are the reverse of the gallery part of the map above, with Emoji and
 		/// Undefined left out, so system folders never resolve to a type.
 		/// </summary>
-		static Dictionary<string, TorlafenIconType> _folderNameToIconTypeMap = new Dictionary<string, TorlafenIconType>(StringComparer.OrdinalIgnoreCase)
+		static Dictionary<string, AlfaIconType> _folderNameToIconTypeMap = new Dictionary<string, AlfaIconType>(StringComparer.OrdinalIgnoreCase)
 		{
-			{SmallIconsFolderName, TorlafenIconType.Small },
-			{LargeIconsFolderName, TorlafenIconType.Big},
-			{FreeIconsFolderName, TorlafenIconType.Free },
-			{OriginalImagesFolderName, TorlafenIconType.Original },
-			{SVGPicturesFolderName, TorlafenIconType.SVG },
-			{HelpContentImagesFolderName, TorlafenIconType.OriginalInline }
+			{SmallIconsFolderName, AlfaIconType.Small },
+			{LargeIconsFolderName, AlfaIconType.Big},
+			{FreeIconsFolderName, AlfaIconType.Free },
+			{OriginalImagesFolderName, AlfaIconType.Original },
+			{SVGPicturesFolderName, AlfaIconType.SVG },
+			{HelpContentImagesFolderName, AlfaIconType.OriginalInline }
 		};
 	}
 }

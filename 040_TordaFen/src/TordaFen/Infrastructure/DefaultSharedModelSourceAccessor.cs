@@ -12,7 +12,7 @@ using QuanoLix.Logging;
 using Microsoft.Extensions.Logging;
 using System.Collections.Generic;
 
-namespace TordaFen.Infrastructure
+namespace AlfaCore.Infrastructure
 {
 	/// <summary>
 	/// Holds a single shared model source, built once at construction and rebuilt when the database
@@ -28,14 +28,14 @@ namespace TordaFen.Infrastructure
 
 		private readonly BriritorPresentationSessionServiceOptions _presentationSessionServiceOptions;
 		private readonly bool _bUseResourceService;
-		private readonly ITorlafenMSAliasProvider _aliasProvider;
+		private readonly IAlfaMSAliasProvider _aliasProvider;
 		private readonly IOptions<BriritorRuntimeOptions> _runtimeOptions;
 		private readonly IServiceProvider _serviceProvider;
 		private readonly IRuntimePathManager _runtimePathManager;
 		private readonly IRuntimeFilesDownloadService _runtimeFilesDownloadService;
 		private readonly IApplicationUniqueIDProvider _applicationUniqueIDProvider;
 
-		public DefaultSharedModelSourceAccessor(ITorlafenMSAliasProvider aliasProvider, IOptions<BriritorPresentationSessionServiceOptions> presentationSessionServiceOptions, IOptions<BriritorWebOptions> briritorWebOptions, IRuntimePathManager runtimePathManager, IServiceProvider serviceProvider, IBriritorLoggerFactory loggerFactory, IOptions<BriritorRuntimeOptions> runtimeOptions, IRuntimeFilesDownloadService runtimeFilesDownloadService, IApplicationUniqueIDProvider applicationUniqueIDProvider)
+		public DefaultSharedModelSourceAccessor(IAlfaMSAliasProvider aliasProvider, IOptions<BriritorPresentationSessionServiceOptions> presentationSessionServiceOptions, IOptions<BriritorWebOptions> briritorWebOptions, IRuntimePathManager runtimePathManager, IServiceProvider serviceProvider, IBriritorLoggerFactory loggerFactory, IOptions<BriritorRuntimeOptions> runtimeOptions, IRuntimeFilesDownloadService runtimeFilesDownloadService, IApplicationUniqueIDProvider applicationUniqueIDProvider)
 		{
 			_aliasProvider = aliasProvider;
 			_presentationSessionServiceOptions = presentationSessionServiceOptions.Value;
@@ -49,8 +49,8 @@ namespace TordaFen.Infrastructure
 
 			// Global runtime state is set before cleanup and initialization begin, because
 			// initialization reads it.
-			TorlafenRunTimeEnv.TorlafenMode = TorlafenMode.WebService;
-			TorlafenRunTimeEnv.InitFromRuntimeConfiguration(runtimePathManager, serviceProvider);
+			AlfaRunTimeEnv.AlfaMode = AlfaMode.WebService;
+			AlfaRunTimeEnv.InitFromRuntimeConfiguration(runtimePathManager, serviceProvider);
 			// Deletes the temp folder before initialization starts, so files from a previous run
 			// do not remain.
 			ClearTempFiles();
@@ -90,7 +90,7 @@ namespace TordaFen.Infrastructure
 
 		public async Task ReinitializeModelSource(string actualMMGuid)
 		{
-			TorlafenMSAlias alias = await _aliasProvider.GetAliasAsync();
+			AlfaMSAlias alias = await _aliasProvider.GetAliasAsync();
 			bool needToDispose;
 			// With a request-based connection, the check connection must go back to the pool
 			// before it is disposed.
@@ -100,7 +100,7 @@ namespace TordaFen.Infrastructure
 			await _msTaskLock.WaitAsync();
 			try
 			{
-				TorlafenDatabase db = CreateTorlafenDatabase(alias);
+				AlfaDatabase db = CreateAlfaDatabase(alias);
 
 				db.CheckDatabaseAccess();
 				// The model is rebuilt only when the database MMGuid differs from the caller's; in
@@ -108,14 +108,14 @@ namespace TordaFen.Infrastructure
 				if (actualMMGuid != db.MMGuid)
 				{
 					// need to recreate Shared Model Source
-					TorlafenModelSource torlafenMs = (await _modelSourceInitTask).ModelSource;
+					AlfaModelSource alfaMs = (await _modelSourceInitTask).ModelSource;
 					if (_logger.IsEnabled(LogLevel.Trace))
 					{
 						_logger.LogTrace("GetSharedModelSourceAsync database is not consistent, recreating");
 					}
 					// The old model is cleared before the rebuild starts, so anyone still holding
 					// it sees it empty.
-					torlafenMs.Clear();
+					alfaMs.Clear();
 					_modelSourceInitTask = CreateSharedModelSourceAsync(alias, db);
 				}
 				else
@@ -134,17 +134,17 @@ namespace TordaFen.Infrastructure
 			}
 		}
 
-		public async Task ReinitializeModelSourceObjectDefinition(TorlafenObjectViewDef aDef)
+		public async Task ReinitializeModelSourceObjectDefinition(AlfaObjectViewDef aDef)
 		{
 			await _aliasProvider.GetAliasAsync();
 
 			await _msTaskLock.WaitAsync();
 			try
 			{
-				TorlafenModelSource torlafenMs = (await _modelSourceInitTask).ModelSource;
+				AlfaModelSource alfaMs = (await _modelSourceInitTask).ModelSource;
 				// Remove, then Add, replaces the existing definition in place.
-				torlafenMs.ViewManager.ObjectViews.Remove(aDef);
-				torlafenMs.ViewManager.ObjectViews.Add(aDef);
+				alfaMs.ViewManager.ObjectViews.Remove(aDef);
+				alfaMs.ViewManager.ObjectViews.Add(aDef);
 			}
 			finally
 			{
@@ -154,17 +154,17 @@ namespace TordaFen.Infrastructure
 
 		private async Task<SharedModelSource> InitializeSharedModelSource()
 		{
-			TorlafenMSAlias alias = await _aliasProvider.GetAliasAsync();
+			AlfaMSAlias alias = await _aliasProvider.GetAliasAsync();
 			//timeout must be read from database
-			TorlafenRunTimeEnv.InitReportExecutionTimeout(alias);
-			TorlafenDatabase db = CreateTorlafenDatabase(alias);
+			AlfaRunTimeEnv.InitReportExecutionTimeout(alias);
+			AlfaDatabase db = CreateAlfaDatabase(alias);
 			db.CheckDatabaseAccess();
 			return await CreateSharedModelSourceAsync(alias, db);
 		}
 
-		private TorlafenDatabase CreateTorlafenDatabase(TorlafenMSAlias alias)
+		private AlfaDatabase CreateAlfaDatabase(AlfaMSAlias alias)
 		{
-			TorlafenDatabase db = TorlafenDatabase.CreateDatabaseObject(alias, _applicationUniqueIDProvider.ApplicationUniqueID);
+			AlfaDatabase db = AlfaDatabase.CreateDatabaseObject(alias, _applicationUniqueIDProvider.ApplicationUniqueID);
 			// Both checks are turned on before the connection is opened, so they apply to it.
 			db.IsDatabaseCompatibilityCheckRequired = true;
 			db.IsDatabaseLockCheckRequired = true;
@@ -174,43 +174,43 @@ namespace TordaFen.Infrastructure
 			return db;
 		}
 
-		private async Task<SharedModelSource> CreateSharedModelSourceAsync(TorlafenMSAlias alias, TorlafenDatabase torlafenDb)
+		private async Task<SharedModelSource> CreateSharedModelSourceAsync(AlfaMSAlias alias, AlfaDatabase alfaDb)
 		{
 			if (_runtimeOptions.Value.IsDevelopmentSolutionAssembliesSearchStrategy)
 			{
-				TorlafenAssemblyManager.SolutionAssemblyPath = "..\\platform\\solutions";
+				AlfaAssemblyManager.SolutionAssemblyPath = "..\\platform\\solutions";
 			}
 			// The steps below depend on their order: Start comes before translation, culture and
 			// license, and the view map is built before runtime files are downloaded and the
 			// project is read.
-			TorlafenModelSource torlafenMs = new TorlafenModelSource(true) { Alias = alias, ServiceProvider = _serviceProvider };
-			torlafenMs.CheckProductVersion = true;
-			torlafenMs.UseResourceService = _bUseResourceService;
+			AlfaModelSource alfaMs = new AlfaModelSource(true) { Alias = alias, ServiceProvider = _serviceProvider };
+			alfaMs.CheckProductVersion = true;
+			alfaMs.UseResourceService = _bUseResourceService;
 			// The database is detached and disposed after the resetters have run, so they can
 			// still use it.
-			torlafenMs.Start(torlafenDb, true);
-			Tr.InitRuntimeTranslation(torlafenMs);
-			Tr.InitDesignTemplatesRuntimeTranslation(torlafenMs);
-			torlafenMs.SetDefaultCulture();
-			TorlafenRunTimeEnv.ModelSource = torlafenMs;
-			TorlafenRunTimeEnv.Alias = alias;
-			torlafenMs.TorlafenProduct = TorlafenProducts.WebApplication;
-			TorlafenRunTimeEnv.InitFenlaNex(torlafenMs);
+			alfaMs.Start(alfaDb, true);
+			Tr.InitRuntimeTranslation(alfaMs);
+			Tr.InitDesignTemplatesRuntimeTranslation(alfaMs);
+			alfaMs.SetDefaultCulture();
+			AlfaRunTimeEnv.ModelSource = alfaMs;
+			AlfaRunTimeEnv.Alias = alias;
+			alfaMs.AlfaProduct = AlfaProducts.WebApplication;
+			AlfaRunTimeEnv.InitFenlaNex(alfaMs);
 
-			torlafenMs.ViewManager.UseViewMap = true;
-			torlafenMs.ViewManager.CreateGeneralViewMap();
-			torlafenMs.ViewManager.EnumerateObjects();
+			alfaMs.ViewManager.UseViewMap = true;
+			alfaMs.ViewManager.CreateGeneralViewMap();
+			alfaMs.ViewManager.EnumerateObjects();
 
-			await _runtimeFilesDownloadService.DownloadRuntimeFilesAsync(torlafenMs);
+			await _runtimeFilesDownloadService.DownloadRuntimeFilesAsync(alfaMs);
 
-			torlafenMs.GPManager.ReadMainRuntimeProjectFromDatabase();
+			alfaMs.GPManager.ReadMainRuntimeProjectFromDatabase();
 
 			// Dependent services are reset only after the new model is fully loaded, so they
 			// rebuild against it.
 			EvaluationManager.Reset(_serviceProvider); 
 
 			SolutionResettersCollection resetters = new SolutionResettersCollection(_presentationSessionServiceOptions.SolutionResetters);
-			foreach (IMetaModelDependentServiceResetter resetter in resetters.GetResetters(torlafenMs.AssemblyManager))
+			foreach (IMetaModelDependentServiceResetter resetter in resetters.GetResetters(alfaMs.AssemblyManager))
 			{
 				resetter.Reset();
 			}
@@ -218,9 +218,9 @@ namespace TordaFen.Infrastructure
 			SolutionOptionsManager.Reset();
 			DataWorkbench.GenericAttributeClassConfigurationManager.Reset();
 			DataQualityRules.DataQualityRulesConfiguration.Reset();
-			TorlafenTranslationServicesManager.InitTranslationServicesConfig(torlafenMs);
-			TorlafenMSTeamsConfigurationManager.Reset();
-			TorlafenDatabase db = torlafenMs.DB;
+			AlfaTranslationServicesManager.InitTranslationServicesConfig(alfaMs);
+			AlfaMSTeamsConfigurationManager.Reset();
+			AlfaDatabase db = alfaMs.DB;
 			// MMGuid is read before the database is disposed; it is kept for the consistency check
 			// in ReinitializeModelSource.
 			string mmGuid = db.MMGuid;
@@ -231,18 +231,18 @@ namespace TordaFen.Infrastructure
 			}
 
 			// The shared model keeps no database connection once startup is over.
-			torlafenMs.DB = null;
+			alfaMs.DB = null;
 			db.Dispose();
 			_logger.LogDebug("Shared Model Source has been initialized.");
 
-			return new SharedModelSource { ModelSource = torlafenMs, DatabaseMMGuid = mmGuid, ModelSourceInstanceID = TorlafenGuid.New() };
+			return new SharedModelSource { ModelSource = alfaMs, DatabaseMMGuid = mmGuid, ModelSourceInstanceID = AlfaGuid.New() };
 		}
 
 		/// <summary>
 		/// Each DLL is looked up in the platform base folder first, then in ..\solution\BIN.
 		/// Missing files are skipped, and load errors are logged per file so the loop goes on.
 		/// </summary>
-		private static void LoadDlls(string[] dllPaths, TorlafenModelSource torlafenMs)
+		private static void LoadDlls(string[] dllPaths, AlfaModelSource alfaMs)
 		{
 			AppDomain domain = AppDomain.CurrentDomain;
 			string solutionBinDll = (new FileInfo(Path.Combine(domain.BaseDirectory, "..\\solution\\BIN"))).FullName;
@@ -267,7 +267,7 @@ namespace TordaFen.Infrastructure
 						Assembly module = domain.Load(rawAssembly);
 						if (module != null)
 						{
-							torlafenMs.AssemblyManager.AddAssembly(module);
+							alfaMs.AssemblyManager.AddAssembly(module);
 						}
 					}
 				}

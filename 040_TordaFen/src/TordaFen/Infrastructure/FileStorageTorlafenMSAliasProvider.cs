@@ -3,7 +3,7 @@ using System.Security.Principal;
 
 using QuanoLix.Logging;
 
-using TordaFen.Exceptions;
+using AlfaCore.Exceptions;
 
 using MibeNor.Factories;
 using MibeNor.Model.Configuration;
@@ -11,16 +11,16 @@ using MibeNor.Model.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
-namespace TordaFen.Infrastructure;
+namespace AlfaCore.Infrastructure;
 
-public class FileStorageTorlafenMSAliasProvider : ITorlafenMSAliasProvider
+public class FileStorageAlfaMSAliasProvider : IAlfaMSAliasProvider
 {
-    public FileStorageTorlafenMSAliasProvider(
+    public FileStorageAlfaMSAliasProvider(
         IOptions<BriritorPresentationSessionServiceOptions> presentationSessionServiceOptions,
         IBriritorLoggerFactory loggerFactory)
     {
         _presentationSessionServiceOptions = presentationSessionServiceOptions.Value;
-        _logger = loggerFactory.CreateLogger<FileStorageTorlafenMSAliasProvider>(LogSubjects.Port);
+        _logger = loggerFactory.CreateLogger<FileStorageAlfaMSAliasProvider>(LogSubjects.Port);
     }
 
     /// <summary>
@@ -28,17 +28,17 @@ public class FileStorageTorlafenMSAliasProvider : ITorlafenMSAliasProvider
     /// newer than the last load; throws a configuration exception when the path, alias name, file
     /// or alias is missing.
     /// </summary>
-    public async Task<TorlafenMSAlias?> GetAliasAsync()
+    public async Task<AlfaMSAlias?> GetAliasAsync()
     {
         string? fullPathToAliasConfigurationFile = _presentationSessionServiceOptions.msfile;
         if (string.IsNullOrWhiteSpace(fullPathToAliasConfigurationFile))
         {
-            throw new TorlafenConfigurationException("Path to Aliases Configuration File was not supplied.");
+            throw new AlfaConfigurationException("Path to Aliases Configuration File was not supplied.");
         }
 
         if (string.IsNullOrWhiteSpace(_presentationSessionServiceOptions.alias))
         {
-            throw new TorlafenConfigurationException("Alias name was not supplied.");
+            throw new AlfaConfigurationException("Alias name was not supplied.");
         }
 
         // A relative path is resolved against the current working directory, so the same setting
@@ -54,7 +54,7 @@ public class FileStorageTorlafenMSAliasProvider : ITorlafenMSAliasProvider
         if (!fileInfo.Exists)
         {
             _logger.LogError("briritorms.xml with path: " + fullPathToAliasConfigurationFile + " was not found.");
-            throw new TorlafenConfigurationException(QuanoLix.TorlafenError.Core_Configuration_BriritormsNotFound); //with detailed error information
+            throw new AlfaConfigurationException(QuanoLix.AlfaError.Core_Configuration_BriritormsNotFound); //with detailed error information
         }
 
         // Unlocked fast path: if the file has not changed since the last load, the cached alias is
@@ -76,21 +76,21 @@ public class FileStorageTorlafenMSAliasProvider : ITorlafenMSAliasProvider
                 fileInfo = new FileInfo(fullPathToAliasConfigurationFile);
                 if (!fileInfo.Exists)
                 {
-                    throw new TorlafenConfigurationException(QuanoLix.TorlafenError.Core_Configuration_BriritormsNotFound);
+                    throw new AlfaConfigurationException(QuanoLix.AlfaError.Core_Configuration_BriritormsNotFound);
                 }
 
                 // Double check: a caller that waited may find that another caller has already
                 // loaded this write time, and then it skips the reload.
                 if (_lastUpdated is null || _lastUpdated.Value < fileInfo.LastWriteTimeUtc)
                 {
-                    var aliasManager = new TorlafenMSAliasManager();
+                    var aliasManager = new AlfaMSAliasManager();
 
                     aliasManager.ReadXml(fullPathToAliasConfigurationFile);
                     var aliasName = _presentationSessionServiceOptions.alias!;
-                    TorlafenMSAlias? alias = aliasManager.Aliases.FindByName(aliasName);
+                    AlfaMSAlias? alias = aliasManager.Aliases.FindByName(aliasName);
                     if (alias is null)
                     {
-                        throw new TorlafenConfigurationException("Alias " + aliasName + " has not been found.");
+                        throw new AlfaConfigurationException("Alias " + aliasName + " has not been found.");
                     }
 
                     // The alias is stored before the timestamp, so a failed read or a missing
@@ -127,7 +127,7 @@ public class FileStorageTorlafenMSAliasProvider : ITorlafenMSAliasProvider
         AuthorizationRuleCollection rules = fSecurity.GetAccessRules(true, true, typeof(SecurityIdentifier));
         if (rules.Count <= 0)
         {
-            throw new TorlafenConfigurationException(QuanoLix.TorlafenError.Core_Configuration_BriritormsNotFound); //with detailed error information
+            throw new AlfaConfigurationException(QuanoLix.AlfaError.Core_Configuration_BriritormsNotFound); //with detailed error information
         }
 
         // Necessary file rights - reading
@@ -158,7 +158,7 @@ public class FileStorageTorlafenMSAliasProvider : ITorlafenMSAliasProvider
     private readonly ILogger _logger;
     private readonly BriritorPresentationSessionServiceOptions _presentationSessionServiceOptions;
 
-    private TorlafenMSAlias? _alias;
+    private AlfaMSAlias? _alias;
     private DateTime? _lastUpdated;
 
     /// <summary>

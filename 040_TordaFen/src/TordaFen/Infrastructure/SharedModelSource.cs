@@ -1,4 +1,4 @@
-namespace TordaFen.Infrastructure;
+namespace AlfaCore.Infrastructure;
 
 /// <summary>
 /// Holds a model source together with the identifiers of its content; the properties are init-only.
@@ -8,7 +8,7 @@ public class SharedModelSource
     /// <summary>
     /// Shared Model Source
     /// </summary>
-    public TorlafenModelSource? ModelSource { get; init; }
+    public AlfaModelSource? ModelSource { get; init; }
 
     /// <summary>
     /// MMDB Guid Of Content

@@ -1,6 +1,6 @@
 using QuanoLix;
 
-namespace TordaFen.Infrastructure;
+namespace AlfaCore.Infrastructure;
 /// <summary>
 /// Turns configured "type-full-name,assembly-name" strings into resetter instances.
 /// </summary>
@@ -17,16 +17,16 @@ internal class SolutionResettersCollection
     /// Lazy iterator: nothing is parsed or created until enumeration, so format and type errors
     /// surface while iterating, and each enumeration builds new instances.
     /// </summary>
-    internal IEnumerable<IMetaModelDependentServiceResetter> GetResetters(TorlafenAssemblyManager asmManager)
+    internal IEnumerable<IMetaModelDependentServiceResetter> GetResetters(AlfaAssemblyManager asmManager)
     {
         foreach (var item in this._configuredResetters)
         {
             ResetterType resetterType = this.ParseResetterType(item);
-            var type = asmManager.GetClass(resetterType.AssemblyName, resetterType.TypeName) ?? throw new TorlafenSolutionException(
+            var type = asmManager.GetClass(resetterType.AssemblyName, resetterType.TypeName) ?? throw new AlfaSolutionException(
                 Tr.Translate("Type was not found: ") + string.Join(", ", resetterType.TypeName, resetterType.AssemblyName));
             if (!typeof(IMetaModelDependentServiceResetter).IsAssignableFrom(type))
             {
-                throw new TorlafenSolutionException(string.Format(
+                throw new AlfaSolutionException(string.Format(
                     Tr.Translate("Type {0}, {1} does not implement interface {2}."),
                     resetterType.TypeName,
                     resetterType.AssemblyName,
@@ -46,17 +46,17 @@ internal class SolutionResettersCollection
         int snIndex = aValue.LastIndexOf(',');
         if (snIndex == -1)
         {
-            throw new TorlafenSolutionException(Tr.Translate("Invalid resetter description format. Expected 'type-full-name,assembly-name': " + aValue));
+            throw new AlfaSolutionException(Tr.Translate("Invalid resetter description format. Expected 'type-full-name,assembly-name': " + aValue));
         }
         string tStr = aValue.Substring(0, snIndex).Trim();
         if (tStr == string.Empty)
         {
-            throw new TorlafenSolutionException(Tr.Translate("Type name is absent:" + aValue));
+            throw new AlfaSolutionException(Tr.Translate("Type name is absent:" + aValue));
         }
         string sStr = aValue.Substring(snIndex + 1).Trim();
         if (sStr == string.Empty)
         {
-            throw new TorlafenSolutionException(Tr.Translate("Assembly name is absent:" + aValue));
+            throw new AlfaSolutionException(Tr.Translate("Assembly name is absent:" + aValue));
         }
         return new ResetterType(tStr, sStr);
     }

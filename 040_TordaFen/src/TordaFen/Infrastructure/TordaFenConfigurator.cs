@@ -1,21 +1,21 @@
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using TordaFen.TorlafenDataSetImplementation.DataShaping;
-using TordaFen.Infrastructure.WidspreadChanges;
-using TordaFen.ModelSource.ModelSourceServices;
-using TordaFen.ClassModel;
-using TordaFen.IndicatorsManagement;
+using AlfaCore.AlfaDataSetImplementation.DataShaping;
+using AlfaCore.Infrastructure.WidspreadChanges;
+using AlfaCore.ModelSource.ModelSourceServices;
+using AlfaCore.ClassModel;
+using AlfaCore.IndicatorsManagement;
 
-namespace TordaFen.Infrastructure
+namespace AlfaCore.Infrastructure
 {
-	public class TordaFenConfigurator : MibeNor.Configuration.IExportedServicesBuilder
+	public class AlfaCoreConfigurator : MibeNor.Configuration.IExportedServicesBuilder
 	{
 		public void Build(IServiceCollection services, IConfiguration configuration)
 		{
 			// Registers the path, alias and ID services as singletons, so one instance of each is
 			// shared by every request for the life of the process.
 			services.AddSingleton<IApplicationUniqueIDProvider, DefaultApplicationUniqueIDProvider>();
-			services.AddSingleton<ITorlafenMSAliasProvider, FileStorageTorlafenMSAliasProvider>();
+			services.AddSingleton<IAlfaMSAliasProvider, FileStorageAlfaMSAliasProvider>();
 		
 			services.AddSingleton<IRuntimePathManager, DefaultRuntimePathManager>();
 
@@ -28,7 +28,7 @@ namespace TordaFen.Infrastructure
 			services.AddSingleton<IWidespreadChangesCollection, DefaultWidespreadChangesCollection>();
 
 			// known no-state singletons
-			services.AddSingleton(TorlafenDataSetRowAccessorCompilerWrapper.Instance);
+			services.AddSingleton(AlfaDataSetRowAccessorCompilerWrapper.Instance);
 			// Transient registrations build a new instance on each resolve, so no state is shared
 			// between consumers.
 			services.AddTransient<DataLoadingOptionsProcessor>();

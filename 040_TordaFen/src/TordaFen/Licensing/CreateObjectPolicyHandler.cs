@@ -1,18 +1,18 @@
 using System.Security.Policy;
-using TordaFen.Licensing.V3;
+using AlfaCore.Licensing.V3;
 using QuanoLix;
 
 
 
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     /// <summary>
     /// Holds the license rules that object-creation checks are made against.
     /// </summary>
     public class CreateObjectPolicyHandler
     {
-        private Licensing.V3.TorlafenLicense rules = null;
-        public CreateObjectPolicyHandler(Licensing.V3.TorlafenLicense aLicenseRules)
+        private Licensing.V3.AlfaLicense rules = null;
+        public CreateObjectPolicyHandler(Licensing.V3.AlfaLicense aLicenseRules)
         {
             rules = aLicenseRules;
         }

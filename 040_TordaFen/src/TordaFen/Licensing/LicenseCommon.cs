@@ -5,24 +5,24 @@ using System;
 using System.Text;
 using System.Globalization;
 
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     [System.Obsolete]
     public static class LicenseCommon
     {
-        public static string GetLicProps(bool bIncludeTorlafenLic, bool bIncludeProdLic, bool bIncludeGuid = false)
+        public static string GetLicProps(bool bIncludeAlfaLic, bool bIncludeProdLic, bool bIncludeGuid = false)
         {
-            TorlafenStrArray arrLocalLic = new TorlafenStrArray();
+            AlfaStrArray arrLocalLic = new AlfaStrArray();
             if (bIncludeGuid)
             {
                 arrLocalLic.Add("INSTGUID");
             }
             arrLocalLic.Add("NAME");
-            arrLocalLic.Add(TorlafenLicenseConstants.ALFALIC_SERIALNUMER.Datum);
+            arrLocalLic.Add(AlfaLicenseConstants.ALFALIC_SERIALNUMER.Datum);
             arrLocalLic.Add("ENV_ID");
             arrLocalLic.Add("ENV_TYPE");
             arrLocalLic.Add("UPLOADED_DATE");
-            if (bIncludeTorlafenLic)
+            if (bIncludeAlfaLic)
             {
                 arrLocalLic.Add("LICENSE");
             }
@@ -33,23 +33,23 @@ namespace TordaFen.Licensing
             return arrLocalLic.ToCommaString();
         }
 
-        public static int GetDataSetCount(string sClassName, string sqlQuery, TorlafenModelSource oTorlafenModelSource, bool bUserAudit = false)
+        public static int GetDataSetCount(string sClassName, string sqlQuery, AlfaModelSource oAlfaModelSource, bool bUserAudit = false)
         {
-            TorlafenClass clsTorlafenClsRef = oTorlafenModelSource.FindClassByName(sClassName);
-            if (clsTorlafenClsRef == null)
+            AlfaClass clsAlfaClsRef = oAlfaModelSource.FindClassByName(sClassName);
+            if (clsAlfaClsRef == null)
             {
                 return 0;
             }
             if (bUserAudit)
             {
-                bool bEnableAudit = clsTorlafenClsRef.Audit && (!string.IsNullOrWhiteSpace(clsTorlafenClsRef.AuditTableName));
+                bool bEnableAudit = clsAlfaClsRef.Audit && (!string.IsNullOrWhiteSpace(clsAlfaClsRef.AuditTableName));
                 if (!bEnableAudit)
                 {
                     return 0;
                 }
             }
             LogHelper.WriteInfo(LogSubjects.CoreExceptions, $"Lic GetDataSetCount SQL {sqlQuery}.");
-            TorlafenDataSet adsResult = oTorlafenModelSource.GetDataSetSql(sqlQuery);
+            AlfaDataSet adsResult = oAlfaModelSource.GetDataSetSql(sqlQuery);
             if (adsResult == null)
             {
                 return 0;
@@ -61,7 +61,7 @@ namespace TordaFen.Licensing
             return adsResult.Rows[0].GetInt(0);
         }
 
-        public static string GetDataSetReference(string sqlQuery, TorlafenModelSource oTorlafenModelSource, TorlafenUser anUserRef = null)
+        public static string GetDataSetReference(string sqlQuery, AlfaModelSource oAlfaModelSource, AlfaUser anUserRef = null)
         {
             string strOrgRef = string.Empty;
             try
@@ -70,13 +70,13 @@ namespace TordaFen.Licensing
                 {
                     return strOrgRef;
                 }
-                if (TorlafenReference.IsNullOrEmpty(oTorlafenModelSource.User?.Reference))
+                if (AlfaReference.IsNullOrEmpty(oAlfaModelSource.User?.Reference))
                 {
-                    oTorlafenModelSource.User = anUserRef;
+                    oAlfaModelSource.User = anUserRef;
                 }
-                sqlQuery = TorlafenSql.GetParametrizedSql(oTorlafenModelSource, sqlQuery);
+                sqlQuery = AlfaSql.GetParametrizedSql(oAlfaModelSource, sqlQuery);
                 LogHelper.WriteInfo(LogSubjects.CoreExceptions, $"Lic GetDataSetReference SQL {sqlQuery}.");
-                TorlafenDataSet adsResult = oTorlafenModelSource.GetDataSetSql(sqlQuery);
+                AlfaDataSet adsResult = oAlfaModelSource.GetDataSetSql(sqlQuery);
                 if (adsResult?.Rows.Count > 0)
                 {
                     for (int iCount = 0; iCount < adsResult?.Rows.Count; iCount++)
@@ -103,7 +103,7 @@ namespace TordaFen.Licensing
             return iCount;
         }
 
-        public static string GetReferenceArrayAsString(TorlafenLicenseItemContent itmLicContent)
+        public static string GetReferenceArrayAsString(AlfaLicenseItemContent itmLicContent)
         {
             string strPreviousPoliciesReference = itmLicContent.PreviousPoliciesReference;
             string strPolicyReference = itmLicContent.PolicyReference;
@@ -127,20 +127,20 @@ namespace TordaFen.Licensing
             return date1.ToUniversalTime() > date2.ToUniversalTime() ? date1 : date2;
         }
 
-        public static bool CheckUserApplicability(TorlafenModelSource oTorlafenModelSource, TorlafenUser msUser, TorlafenUserProfile anProfile, TorlafenLicenseItemContent item)
+        public static bool CheckUserApplicability(AlfaModelSource oAlfaModelSource, AlfaUser msUser, AlfaUserProfile anProfile, AlfaLicenseItemContent item)
         {
             if (item == null)
             {
                 return true;
             }
 
-            string strAppliedUsers = GetDataSetReference(item.sUserQuery, oTorlafenModelSource, msUser);
-            string strAppliedUsersProfile = GetDataSetReference(item.sUserProfileQuery, oTorlafenModelSource, msUser);
+            string strAppliedUsers = GetDataSetReference(item.sUserQuery, oAlfaModelSource, msUser);
+            string strAppliedUsersProfile = GetDataSetReference(item.sUserProfileQuery, oAlfaModelSource, msUser);
             bool bIsAppliedbyUser = !string.IsNullOrWhiteSpace(item.sUserQuery);
             bool bIsAppliedbyProfile = !string.IsNullOrWhiteSpace(item.sUserProfileQuery);
             bool bIsAppliedbyProfileName = !string.IsNullOrWhiteSpace(item.UserProfileNames);
-            bool bIsWebLogin = oTorlafenModelSource.TorlafenProduct == TorlafenProducts.ExpandWeb;
-            bool bRestApi = oTorlafenModelSource.TorlafenProduct == TorlafenProducts.REST_API;
+            bool bIsWebLogin = oAlfaModelSource.AlfaProduct == AlfaProducts.ExpandWeb;
+            bool bRestApi = oAlfaModelSource.AlfaProduct == AlfaProducts.REST_API;
             bool bIsAnonymousLogin = item.Type == LicenseItemType.AnonymousLogin;
 
             if (!bIsAppliedbyUser && !bIsAppliedbyProfile && !bIsAppliedbyProfileName && !bIsWebLogin && !bIsAnonymousLogin)
@@ -222,49 +222,49 @@ namespace TordaFen.Licensing
                 return false;
         }
 
-        public static TorlafenDataSet GetLicenseInfo(ITorlafenContext oCntx, string sClassName, TorlafenReference anTorlafenRef, string sParentProperty)
+        public static AlfaDataSet GetLicenseInfo(IAlfaContext oCntx, string sClassName, AlfaReference anAlfaRef, string sParentProperty)
         {
-            TorlafenDataSet adsResult = new TorlafenDataSet();
-            TorlafenClass TorlafenClsLicRef = oCntx.FindClassByName(sClassName);
-            if (TorlafenClsLicRef == null)
+            AlfaDataSet adsResult = new AlfaDataSet();
+            AlfaClass AlfaClsLicRef = oCntx.FindClassByName(sClassName);
+            if (AlfaClsLicRef == null)
             {
                 return adsResult;
             }
-            string strQuery = @"Select * from " + TorlafenClsLicRef.DBTableName;
-            if (!TorlafenReference.IsNullOrEmpty(anTorlafenRef) && !string.IsNullOrEmpty(sParentProperty))
+            string strQuery = @"Select * from " + AlfaClsLicRef.DBTableName;
+            if (!AlfaReference.IsNullOrEmpty(anAlfaRef) && !string.IsNullOrEmpty(sParentProperty))
             {
-                TorlafenProperty torlafenProp = TorlafenClsLicRef.GlobalProperties.Find(sParentProperty);
-                if (torlafenProp != null)
+                AlfaProperty alfaProp = AlfaClsLicRef.GlobalProperties.Find(sParentProperty);
+                if (alfaProp != null)
                 {
-                    sParentProperty = torlafenProp.TechName;
+                    sParentProperty = alfaProp.TechName;
                 }
-                strQuery += $" Where {sParentProperty} in ({anTorlafenRef.ToSqlString()})";
+                strQuery += $" Where {sParentProperty} in ({anAlfaRef.ToSqlString()})";
             }
             LogHelper.WriteInfo(LogSubjects.CoreExceptions, $"Lic GetLicenseInfo SQL {strQuery}.");
             return oCntx.ModelSource.GetDataSetSql(strQuery);
         }
 
-        public static TorlafenDataSet GetLicenseInfo(ITorlafenContext oCntx, TorlafenReference anContract, string sClassName)
+        public static AlfaDataSet GetLicenseInfo(IAlfaContext oCntx, AlfaReference anContract, string sClassName)
         {
-            TorlafenClass TorlafenClsLicRef = oCntx.FindClassByName(sClassName);
-            if (TorlafenClsLicRef == null)
+            AlfaClass AlfaClsLicRef = oCntx.FindClassByName(sClassName);
+            if (AlfaClsLicRef == null)
             {
-                return new TorlafenDataSet();
+                return new AlfaDataSet();
             }
             bool bIsAdminLogin = CheckAdminLogin(oCntx);
             string strLicInfoSql = $"SELECT lic.*, con.ID as conID, con.NAME as conName, con.CONTRACTNUMBER as conNumber " +
-                $"FROM TORLAFEN_LICENSE_POLICYBASE lic " +
+                $"FROM ALFA_LICENSE_POLICYBASE lic " +
                 $"JOIN {"Contract".ToUpper()} con " +
                 $"ON lic.CONTRACT = con.REFSTR";
             string strWhereCond = string.Empty;
-            if (!TorlafenReference.IsNullOrEmpty(anContract))
+            if (!AlfaReference.IsNullOrEmpty(anContract))
             {
                 strWhereCond = $"lic.{"Contract".ToUpper()} = {anContract.ToSqlString()} ";
             }
             if (!bIsAdminLogin)
             {
-                TorlafenUser objTorlafenUser = oCntx.GetCurrentUser();
-                TorlafenReference anOrga = GetUserOrgaUnit(oCntx, objTorlafenUser);
+                AlfaUser objAlfaUser = oCntx.GetCurrentUser();
+                AlfaReference anOrga = GetUserOrgaUnit(oCntx, objAlfaUser);
                 strWhereCond = string.IsNullOrWhiteSpace(strWhereCond) ? string.Empty : (" " + strWhereCond + " and ");
                 strWhereCond += $" con.RESPONSIBLEORGANIZATION = {anOrga.ToSqlString()} ";
             }
@@ -272,17 +272,17 @@ namespace TordaFen.Licensing
             {
                 strWhereCond = "where " + strWhereCond;
             }
-            strLicInfoSql += " " + strWhereCond + " ORDER BY lic.TORLAFEN_INSTID desc";
+            strLicInfoSql += " " + strWhereCond + " ORDER BY lic.ALFA_INSTID desc";
             LogHelper.WriteInfo(LogSubjects.CoreExceptions, $"Lic GetLicenseInfo SQL {strLicInfoSql}.");
             return oCntx.ModelSource.GetDataSetSql(strLicInfoSql);
         }
 
-        public static TorlafenReference GetUserOrgaUnit(ITorlafenContext oCntx, TorlafenUser anCurrentUser)
+        public static AlfaReference GetUserOrgaUnit(IAlfaContext oCntx, AlfaUser anCurrentUser)
         {
-            TorlafenReference anCurrentUserOrga = TorlafenReference.Empty;
+            AlfaReference anCurrentUserOrga = AlfaReference.Empty;
             string strSQLQuery = "Select ORGAUNITID from PERSON where REFSTR like " + anCurrentUser.Reference.ToSqlString();
             LogHelper.WriteInfo(LogSubjects.CoreExceptions, $"Lic GetUserOrgaUnit SQL {strSQLQuery}.");
-            TorlafenDataSet adsResult = oCntx.ModelSource.GetDataSetSql(strSQLQuery);
+            AlfaDataSet adsResult = oCntx.ModelSource.GetDataSetSql(strSQLQuery);
             if (adsResult != null && adsResult.Rows.Count > 0)
             {
                 anCurrentUserOrga = adsResult.GetReference(0, "ORGAUNITID");
@@ -290,25 +290,25 @@ namespace TordaFen.Licensing
             return anCurrentUserOrga;
         }
 
-        public static TorlafenDataSet GetLicenseDownloadInfo(ITorlafenContext oCntx)
+        public static AlfaDataSet GetLicenseDownloadInfo(IAlfaContext oCntx)
         {
-            TorlafenUser anCurrentUser = oCntx.GetCurrentUser();
+            AlfaUser anCurrentUser = oCntx.GetCurrentUser();
             bool bIsAdminLogin = CheckAdminLogin(oCntx);
-            string strLicDownloadInfoSql = $"select org.NAME as '{TorlafenLicenseConstants.ALFALICFILE_PROP_ORGANAME.Datum}', " +
-                $"prs.NAME as '{TorlafenLicenseConstants.ALFALIC_PROP_USERNAME.Datum}', " +
+            string strLicDownloadInfoSql = $"select org.NAME as '{AlfaLicenseConstants.ALFALICFILE_PROP_ORGANAME.Datum}', " +
+                $"prs.NAME as '{AlfaLicenseConstants.ALFALIC_PROP_USERNAME.Datum}', " +
                 $"licFile.NAME as " +
-                $"'{TorlafenLicenseConstants.ALFALICFILE_PROP_DOWNLOADFILENAME.Datum}', " +
-                $"licFile.CREATION_DATE as '{TorlafenLicenseConstants.ALFALICFILE_PROP_DOWNLOADDATE.Datum}', " +
-                $"licFile.{TorlafenLicenseConstants.ALFALIC_SERIALNUMER.Datum} " +
-                $"from {TorlafenLicenseConstants.ALFALICFILEDETAILSCLASS} licFile ";
+                $"'{AlfaLicenseConstants.ALFALICFILE_PROP_DOWNLOADFILENAME.Datum}', " +
+                $"licFile.CREATION_DATE as '{AlfaLicenseConstants.ALFALICFILE_PROP_DOWNLOADDATE.Datum}', " +
+                $"licFile.{AlfaLicenseConstants.ALFALIC_SERIALNUMER.Datum} " +
+                $"from {AlfaLicenseConstants.ALFALICFILEDETAILSCLASS} licFile ";
             if (bIsAdminLogin)
             {
-                strLicDownloadInfoSql += "OUTER Apply(select* from " + TorlafenUser.TorlafenClass.ToUpper() + " where REFSTR = licFile.CREATION_USER_REF) as prs " +
+                strLicDownloadInfoSql += "OUTER Apply(select* from " + AlfaUser.AlfaClass.ToUpper() + " where REFSTR = licFile.CREATION_USER_REF) as prs " +
                     "OUTER Apply(select* from ORGAUNIT where  REFSTR = prs.ORGAUNITID) as org ";
             }
             else
             {
-                strLicDownloadInfoSql += $"OUTER Apply(select * from {TorlafenUser.TorlafenClass.ToUpper()} where REFSTR like {anCurrentUser.Reference.ToSqlString()}) as prs " +
+                strLicDownloadInfoSql += $"OUTER Apply(select * from {AlfaUser.AlfaClass.ToUpper()} where REFSTR like {anCurrentUser.Reference.ToSqlString()}) as prs " +
                     $"OUTER Apply(select * from ORGAUNIT where REFSTR = prs.ORGAUNITID) as org " +
                     $"where licFile.CREATION_USER_REF = {anCurrentUser.Reference.ToSqlString()}";
             }
@@ -316,22 +316,22 @@ namespace TordaFen.Licensing
             return oCntx.ModelSource.GetDataSetSql(strLicDownloadInfoSql);
         }
 
-        public static (string filename, string strLicContent, string strSerialnumber) GetLicenseContent(TorlafenReference anPolicyBase, ITorlafenContext oCntx, bool bWithSignature = false)
+        public static (string filename, string strLicContent, string strSerialnumber) GetLicenseContent(AlfaReference anPolicyBase, IAlfaContext oCntx, bool bWithSignature = false)
         {
             string strLicContent = Tr.Translate("Error in creating the license content.");
             string filename = string.Empty;
-            if (TorlafenReference.IsNullOrEmpty(anPolicyBase))
+            if (AlfaReference.IsNullOrEmpty(anPolicyBase))
             {
                 return (filename, strLicContent, string.Empty);
             }
-            TorlafenLicenseContentConverter oTorlafenCntConvRef = new TorlafenLicenseContentConverter(oCntx);
-            if (!oTorlafenCntConvRef.ConvertDBContentToFileContent(anPolicyBase, out TorlafenLicenseItems oLicItms))
+            AlfaLicenseContentConverter oAlfaCntConvRef = new AlfaLicenseContentConverter(oCntx);
+            if (!oAlfaCntConvRef.ConvertDBContentToFileContent(anPolicyBase, out AlfaLicenseItems oLicItms))
             {
                 return (filename, strLicContent, string.Empty);
             }
             if (bWithSignature)
             {
-                oLicItms.Signature = TorlafenRunTimeEnv.LicenseManager?.GetEncryptedLicenseContent(oLicItms);
+                oLicItms.Signature = AlfaRunTimeEnv.LicenseManager?.GetEncryptedLicenseContent(oLicItms);
             }
             strLicContent = XmlSerializableUtils.SerializeToXml(oLicItms, Encoding.UTF8);
             filename = string.Format("{0}.alfalic", oLicItms.Name.ToValidFileName());
@@ -364,40 +364,40 @@ namespace TordaFen.Licensing
             return aStringBuilder.ToString();
         }
 
-        public static string GetValueFromClass(ITorlafenContext oCntx, TorlafenReference objTorlafenRef, string sClassName, string sPropName)
+        public static string GetValueFromClass(IAlfaContext oCntx, AlfaReference objAlfaRef, string sClassName, string sPropName)
         {
             string sValue = string.Empty;
-            TorlafenClass objTorlafenClsRef = oCntx.ModelSource.FindClassByName(sClassName);
-            if (objTorlafenClsRef == null)
+            AlfaClass objAlfaClsRef = oCntx.ModelSource.FindClassByName(sClassName);
+            if (objAlfaClsRef == null)
             {
                 return sValue;
             }
-            List<string> propertyNames = objTorlafenClsRef.GetPropertiesNames().ToList();
-            sValue = oCntx.GetStrValue(objTorlafenRef, propertyNames.Find(itm => string.Equals(sPropName, itm, System.StringComparison.OrdinalIgnoreCase)));
+            List<string> propertyNames = objAlfaClsRef.GetPropertiesNames().ToList();
+            sValue = oCntx.GetStrValue(objAlfaRef, propertyNames.Find(itm => string.Equals(sPropName, itm, System.StringComparison.OrdinalIgnoreCase)));
             return sValue;
         }
 
-        public static TorlafenInstance GetInstanceForDB(TorlafenModelSource anModelSrc, string sClassName, TorlafenReference anIpReference)
+        public static AlfaInstance GetInstanceForDB(AlfaModelSource anModelSrc, string sClassName, AlfaReference anIpReference)
         {
-            TorlafenClass TorlafenClsLicItmsRefObj = anModelSrc.FindClassByName(sClassName);
-            if (TorlafenClsLicItmsRefObj == null)
+            AlfaClass AlfaClsLicItmsRefObj = anModelSrc.FindClassByName(sClassName);
+            if (AlfaClsLicItmsRefObj == null)
             {
-                throw new TordaFenException(String.Format(Tr.Translate("The class {0} does not exist."), sClassName));
+                throw new AlfaCoreException(String.Format(Tr.Translate("The class {0} does not exist."), sClassName));
             }
 
-            TorlafenInstance oTorlafenInstRef = null;
-            TorlafenClass clsTorlafenClsRef = anIpReference == null ? null : anModelSrc.Context.FindClassById(anIpReference.ClassId);
-            if (anIpReference == null || anIpReference.IsEmpty || clsTorlafenClsRef == null)
+            AlfaInstance oAlfaInstRef = null;
+            AlfaClass clsAlfaClsRef = anIpReference == null ? null : anModelSrc.Context.FindClassById(anIpReference.ClassId);
+            if (anIpReference == null || anIpReference.IsEmpty || clsAlfaClsRef == null)
             {
-                oTorlafenInstRef = anModelSrc.CreateInstance(TorlafenClsLicItmsRefObj);
+                oAlfaInstRef = anModelSrc.CreateInstance(AlfaClsLicItmsRefObj);
             }
             else
             {
-                TorlafenInstRef refLic = new TorlafenInstRef(anIpReference);
+                AlfaInstRef refLic = new AlfaInstRef(anIpReference);
                 anModelSrc.GetInstanceForUpdate(refLic);
-                oTorlafenInstRef = refLic.Instance;
+                oAlfaInstRef = refLic.Instance;
             }
-            return oTorlafenInstRef;
+            return oAlfaInstRef;
         }
 
         public static string GetFormattedDateString(DateTime dtInput)
@@ -405,23 +405,23 @@ namespace TordaFen.Licensing
             return dtInput.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture);
         }
 
-        public static bool CheckForLoginSource(TorlafenProducts anCurrentProdType, LicenseItemType anLicType)
+        public static bool CheckForLoginSource(AlfaProducts anCurrentProdType, LicenseItemType anLicType)
         {
-            if (anCurrentProdType == TorlafenProducts.ExpandWindows || anCurrentProdType == TorlafenProducts.ExpandWeb)
+            if (anCurrentProdType == AlfaProducts.ExpandWindows || anCurrentProdType == AlfaProducts.ExpandWeb)
             {
                 if (anLicType != LicenseItemType.ExpandAccess)
                 {
                     return false;
                 }
             }
-            if (anCurrentProdType == TorlafenProducts.REST_API)
+            if (anCurrentProdType == AlfaProducts.REST_API)
             {
                 if (anLicType != LicenseItemType.APIAccess)
                 {
                     return false;
                 }
             }
-            if (anCurrentProdType != TorlafenProducts.ExpandWeb && anCurrentProdType != TorlafenProducts.ExpandWindows && anCurrentProdType != TorlafenProducts.REST_API)
+            if (anCurrentProdType != AlfaProducts.ExpandWeb && anCurrentProdType != AlfaProducts.ExpandWindows && anCurrentProdType != AlfaProducts.REST_API)
             {
                 if (anLicType == LicenseItemType.ExpandAccess || anLicType == LicenseItemType.APIAccess)
                 {
@@ -431,7 +431,7 @@ namespace TordaFen.Licensing
             return true;
         }
 
-        public static bool CheckAdminLogin(ITorlafenContext oCntx)
+        public static bool CheckAdminLogin(IAlfaContext oCntx)
         {
             if (string.Equals(oCntx.GetCurrentUser().CurrentProfile.Name, "Admin", System.StringComparison.OrdinalIgnoreCase))
             {
@@ -440,12 +440,12 @@ namespace TordaFen.Licensing
             return false;
         }
 
-        public static TorlafenDataSet GetLicenseUsageDetails(ITorlafenContext oCntx, string sSerialNumber)
+        public static AlfaDataSet GetLicenseUsageDetails(IAlfaContext oCntx, string sSerialNumber)
         {
             string sSafeSerialNumber = sSerialNumber?.Replace("'", "''");
             string strUsgDtlsSql = $"Select fldetails.LICENSE_CONTENT, fldetails.SERIAL_NUMBER, trkDetails.UPLOADEDTO from LICENSECONSUMPTION_TRACKER trkDetails INNER JOIN " +
-                $"{TorlafenLicenseConstants.ALFALICFILEDETAILSCLASS} fldetails on fldetails.SERIAL_NUMBER = '{sSafeSerialNumber}' and trkDetails.SERIALNUMBERS like '%{sSafeSerialNumber}%' " +
-                $"order by trkDetails.TORLAFEN_INSTID desc";
+                $"{AlfaLicenseConstants.ALFALICFILEDETAILSCLASS} fldetails on fldetails.SERIAL_NUMBER = '{sSafeSerialNumber}' and trkDetails.SERIALNUMBERS like '%{sSafeSerialNumber}%' " +
+                $"order by trkDetails.ALFA_INSTID desc";
             return oCntx.ModelSource.GetDataSetSql(strUsgDtlsSql);
         }
     }

@@ -1,4 +1,4 @@
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     public class LicenseVersion
     {

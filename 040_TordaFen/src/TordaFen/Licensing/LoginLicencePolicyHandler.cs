@@ -1,14 +1,14 @@
 using QuanoLix;
 using System.Security.Policy;
 
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     public class LoginLicencePolicyHandler
     {
-        private Licensing.V3.TorlafenLicense rules = null;
+        private Licensing.V3.AlfaLicense rules = null;
 
         private object oLockMe = new object();
-        public LoginLicencePolicyHandler(Licensing.V3.TorlafenLicense aLicenseRules)
+        public LoginLicencePolicyHandler(Licensing.V3.AlfaLicense aLicenseRules)
         {
             rules = aLicenseRules;
         }
@@ -16,7 +16,7 @@ namespace TordaFen.Licensing
         /// <summary>
         /// With no rules, the user's validation state is left unchanged.
         /// </summary>
-        public void LoginUser(TorlafenModelSource anMs, TorlafenUser aUser)
+        public void LoginUser(AlfaModelSource anMs, AlfaUser aUser)
         {
             if (rules == null)
                 return;
@@ -30,7 +30,7 @@ namespace TordaFen.Licensing
             }
         }
 
-        public void LogoutUser(TorlafenModelSource anMs, TorlafenUser aUser)
+        public void LogoutUser(AlfaModelSource anMs, AlfaUser aUser)
         {
             lock (oLockMe)
             {

@@ -1,4 +1,4 @@
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     /// <summary>
     /// Request body sent to the remote license service.

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     /// <summary>
     /// Reply from the remote license service; both fields default to empty.

@@ -1,48 +1,48 @@
 using System;
 
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     /// <summary>
     /// These names are the keys stored licence records are written and read under, so changing a
     /// value breaks data already saved and licence files already issued.
     /// </summary>
     [Obsolete]
-    public static class TorlafenLicenseConstants
+    public static class AlfaLicenseConstants
     {
         /// <summary>
         /// Class names must match the class names in the data model; the converter looks classes up
         /// by these strings and skips a step when a lookup finds nothing.
         /// </summary>
-        public const string ALFALIC_CLASS = "TORLAFEN_LICENSE";
-        public const string ALFALIC_CLASS_DETAILS = "TORLAFEN_LICENSE_DETAILS";
-        public const string TORLAFEN_USERLOGIN_DETAIL = "TORLAFEN_USERLOGIN_DETAIL";
-        public const string TORLAFEN_USERLOGIN_DETAIL_AU = "TORLAFEN_USERLOGIN_DETAIL_AU";
-        public const string TORLAFEN_ANONYMOUSLOGIN_DETAIL = "TORLAFEN_ANONYMOUSLOGIN_DETAIL";
+        public const string ALFALIC_CLASS = "ALFA_LICENSE";
+        public const string ALFALIC_CLASS_DETAILS = "ALFA_LICENSE_DETAILS";
+        public const string ALFA_USERLOGIN_DETAIL = "ALFA_USERLOGIN_DETAIL";
+        public const string ALFA_USERLOGIN_DETAIL_AU = "ALFA_USERLOGIN_DETAIL_AU";
+        public const string ALFA_ANONYMOUSLOGIN_DETAIL = "ALFA_ANONYMOUSLOGIN_DETAIL";
         /// <summary>
         /// Template classes mirror the licence policy classes one to one; keep each pair in step
         /// when renaming.
         /// </summary>
-        public const string Class_LICENSE_TEMPLATEPOLICYBASE = "TORLAFEN_LICTEMPLATE_POLICYBASE";
-        public const string Class_LICENSE_POLICYBASE = "TORLAFEN_LICENSE_POLICYBASE";
-        public const string Class_LICENSE_POLICYGROUPS = "TORLAFEN_LICENSE_POLICYGROUP";
-        public const string Class_LICENSE_TEMPLATEPOLICYGROUPS = "TORLAFEN_LICTEMPLATE_POLICYGROUP";
+        public const string Class_LICENSE_TEMPLATEPOLICYBASE = "ALFA_LICTEMPLATE_POLICYBASE";
+        public const string Class_LICENSE_POLICYBASE = "ALFA_LICENSE_POLICYBASE";
+        public const string Class_LICENSE_POLICYGROUPS = "ALFA_LICENSE_POLICYGROUP";
+        public const string Class_LICENSE_TEMPLATEPOLICYGROUPS = "ALFA_LICTEMPLATE_POLICYGROUP";
         /// <summary>
         /// CreatePolicyItems returns without writing any items when no class of this name exists in
         /// the model.
         /// </summary>
-        public const string Class_LICENSE_POLICYITEMS = "TORLAFEN_LICENSE_POLICYITEM";
-        public const string Class_LICENSE_TEMPLATEPOLICYITEMS = "TORLAFEN_LICTEMPLATE_POLICYITEM";
+        public const string Class_LICENSE_POLICYITEMS = "ALFA_LICENSE_POLICYITEM";
+        public const string Class_LICENSE_TEMPLATEPOLICYITEMS = "ALFA_LICTEMPLATE_POLICYITEM";
         /// <summary>
         /// CreatePolicySubItems returns without writing any sub-items when no class of this name
         /// exists in the model.
         /// </summary>
-        public const string Class_LICENSE_POLICYSUBITEMS = "TORLAFEN_LICENSE_POLICYSUBITEM";
-        public const string Class_LICENSE_TEMPLATEPOLICYSUBITEMS = "TORLAFEN_LICTEMPLATE_POLICYSUBITEM";
-        public const string Class_LICENSE_TEMPLATE = "TORLAFEN_LICENSE_TEMPLATE";
-        public const string Class_LICENSE_TEMPLATE_PARAMETERS = "TORLAFEN_LICTEMPLATE_PARAMETERS";
-        public const string Class_LICENSE_FILEDETAILS = "TORLAFEN_LICENSE_FILEDETAILS";
+        public const string Class_LICENSE_POLICYSUBITEMS = "ALFA_LICENSE_POLICYSUBITEM";
+        public const string Class_LICENSE_TEMPLATEPOLICYSUBITEMS = "ALFA_LICTEMPLATE_POLICYSUBITEM";
+        public const string Class_LICENSE_TEMPLATE = "ALFA_LICENSE_TEMPLATE";
+        public const string Class_LICENSE_TEMPLATE_PARAMETERS = "ALFA_LICTEMPLATE_PARAMETERS";
+        public const string Class_LICENSE_FILEDETAILS = "ALFA_LICENSE_FILEDETAILS";
         public const string Class_LICENSECONSUMPTION_TRACKER = "LICENSECONSUMPTION_TRACKER";
-        public const string TORLAFEN_LCIENSE_ActualLicButton = "mnCreateActualLicense";
+        public const string ALFA_LCIENSE_ActualLicButton = "mnCreateActualLicense";
         public const string ALFALIC_PROP_ENVID = "ENV_ID";
         public const string ALFALIC_PROP_ENVTYPE = "ENV_TYPE";
         public const string ALFALIC_PROP_SN = "SN";
@@ -50,7 +50,7 @@ namespace TordaFen.Licensing
         public const string ALFALIC_PROP_LICENSESIGNATURE = "LICENSE_SIGNATURE";
         public const string ALFALIC_INSTGUID = "INSTGUID";
         public const string ALFALIC_UPLOADEDDATE = "UPLOADED_DATE";
-        public const string ALFALIC_PROP_LICREF = "TORLAFEN_LICENSE_REF";
+        public const string ALFALIC_PROP_LICREF = "ALFA_LICENSE_REF";
         public const string ALFALIC_PROP_POLICYTYPE = "POLICY_TYPE";
         public const string ALFALIC_PROP_POLICYITEMNAME = "NAME_POLICYITEM";
         public const string ALFALIC_PROP_VALIDFROM = "VALID_FROM";
@@ -64,7 +64,7 @@ namespace TordaFen.Licensing
         /// Upper-case and mixed-case forms of the same word are both kept because different records
         /// use different spellings.
         /// </summary>
-        public const string ALFALIC_PROP_LICENSE_POLICYREF = "TORLAFEN_LICENSE_POLICY";
+        public const string ALFALIC_PROP_LICENSE_POLICYREF = "ALFA_LICENSE_POLICY";
         public const string ALFALIC_PROP_CREATION_USER_REFSTR = "CREATION_USER_REF";
         public const string ALFALIC_PROP_CREATION_DATE = "CREATION_DATE";
         public const string AFLALIC_PROP_LASTLOGINDATE = "LASTLOGIN";
@@ -129,7 +129,7 @@ namespace TordaFen.Licensing
         public const string ALFALIC_PROP_TEMPLATEXML = "TEMPLATEXML";
         public const string ALFALIC_PROP_ParameterSrcName = "SrcName";
         public const string ALFALIC_PROP_ParameterValue = "Value";
-        public const string ALFALIC_PROP_ParameterTorlafenValueType = "TorlafenValueType";
+        public const string ALFALIC_PROP_ParameterAlfaValueType = "AlfaValueType";
         public const string ALFALIC_PROP_ParameterCaption = "Caption";
         public const string ALFALIC_PROP_ParameterHide = "Hide";
         public const string ALFALIC_PROP_ParameterMandatory = "Mandatory";
@@ -140,7 +140,7 @@ namespace TordaFen.Licensing
         /// Built once when the class is first used, so the caption keeps the language active at
         /// that time.
         /// </summary>
-        public static TorlafenStrValue ALFALIC_SERIALNUMER = new TorlafenStrValue("SERIAL_NUMBER", Tr.Translate("License file serial number"));
+        public static AlfaStrValue ALFALIC_SERIALNUMER = new AlfaStrValue("SERIAL_NUMBER", Tr.Translate("License file serial number"));
         /// <summary>
         /// Values starting with the § symbol mark placeholders rather than literal text.
         /// </summary>
@@ -152,11 +152,11 @@ namespace TordaFen.Licensing
         /// Static fields, not constants, because the caption is translated when the class is first
         /// used.
         /// </summary>
-        public static TorlafenStrValue ALFALIC_PROP_USERNAME = new TorlafenStrValue("User Name", Tr.Translate("User Name"));
-        public static TorlafenStrValue ALFALICFILE_PROP_ORGANAME = new TorlafenStrValue("Organization Name", Tr.Translate("Organization Name"));
-        public static TorlafenStrValue ALFALICFILE_PROP_DOWNLOADDATE = new TorlafenStrValue("Last downloaded", Tr.Translate("Last downloaded"));
-        public static TorlafenStrValue ALFALICFILE_PROP_DOWNLOADFILENAME = new TorlafenStrValue("File Name", Tr.Translate("File Name"));
-        public static TorlafenStrValue ALFALIC_PROP_OWNER = new TorlafenStrValue("OWNER", Tr.Translate("Created From"));
+        public static AlfaStrValue ALFALIC_PROP_USERNAME = new AlfaStrValue("User Name", Tr.Translate("User Name"));
+        public static AlfaStrValue ALFALICFILE_PROP_ORGANAME = new AlfaStrValue("Organization Name", Tr.Translate("Organization Name"));
+        public static AlfaStrValue ALFALICFILE_PROP_DOWNLOADDATE = new AlfaStrValue("Last downloaded", Tr.Translate("Last downloaded"));
+        public static AlfaStrValue ALFALICFILE_PROP_DOWNLOADFILENAME = new AlfaStrValue("File Name", Tr.Translate("File Name"));
+        public static AlfaStrValue ALFALIC_PROP_OWNER = new AlfaStrValue("OWNER", Tr.Translate("Created From"));
         public const string ALFALIC_PROP_TechInfo = "TechInfo";
         public const string ALFALIC_PROP_Functionalities = "Functionalities";
         public const string ALFALIC_PROP_Contract = "Contract";

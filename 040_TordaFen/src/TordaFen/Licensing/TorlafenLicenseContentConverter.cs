@@ -1,19 +1,19 @@
 using System;
 using QuanoLix;
-using TordaFen;
+using AlfaCore;
 
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     /// <summary>
     /// Converts licence policies in both directions: from an uploaded file into stored records, and
     /// from stored records into file content for download.
     /// </summary>
-    public class TorlafenLicenseContentConverter
+    public class AlfaLicenseContentConverter
     {
-        private readonly ITorlafenContext _iTorlafenCtx;
-        public TorlafenLicenseContentConverter(ITorlafenContext anContext)
+        private readonly IAlfaContext _iAlfaCtx;
+        public AlfaLicenseContentConverter(IAlfaContext anContext)
         {
-            _iTorlafenCtx = anContext;
+            _iAlfaCtx = anContext;
         }
         // This method performs conversion from file content to database content.
         // The first parameter is file content object read from the license file.
@@ -21,14 +21,14 @@ namespace TordaFen.Licensing
         // The last parameter is a flag.
         // True - will create only new objects.
         // False - will update existing objects.
-        public bool ConvertFileContentToDBContent(TorlafenLicenseItems anLicItems,
-                                                  TorlafenReference anPolicyBase,
-                                                  TorlafenReference anTemplateRef,
+        public bool ConvertFileContentToDBContent(AlfaLicenseItems anLicItems,
+                                                  AlfaReference anPolicyBase,
+                                                  AlfaReference anTemplateRef,
                                                   bool bCreateNew)
         {
             // With no policy base there is nothing to attach groups to, so the call returns false
             // and nothing is written.
-            if (TorlafenReference.IsNullOrEmpty(anPolicyBase))
+            if (AlfaReference.IsNullOrEmpty(anPolicyBase))
                 return false;
             bool bRetVal = CreatePolicyBaseDetails(anLicItems, anPolicyBase, anTemplateRef, bCreateNew);
 
@@ -41,8 +41,8 @@ namespace TordaFen.Licensing
         // The first parameter is a reference to the license policy base
         // The second parameter is the output parameter, will contain
         // the file content object converted from database.
-        public bool ConvertDBContentToFileContent(TorlafenReference anPolicyBase,
-                                                 out TorlafenLicenseItems anLicItems)
+        public bool ConvertDBContentToFileContent(AlfaReference anPolicyBase,
+                                                 out AlfaLicenseItems anLicItems)
         {
             // The download path recalculates the next report date as part of reading.
             anLicItems = CreatePolicyBaseDetails(anPolicyBase);
@@ -66,7 +66,7 @@ namespace TordaFen.Licensing
             DateTime dtNewDate = dtLicenseStart.AddDays(iLicFrequency);
             // Uses the database clock, not the local machine clock, so every client gets the same
             // result.
-            DateTime dtCurrentDbDate = TorlafenSql.GetCurrentDbDateTime_AsDateTime(((TorlafenContext)_iTorlafenCtx).ModelSource);
+            DateTime dtCurrentDbDate = AlfaSql.GetCurrentDbDateTime_AsDateTime(((AlfaContext)_iAlfaCtx).ModelSource);
             // A frequency of zero or less never moves the date forward, so the loop would not end;
             // callers must pass a positive value.
             while (dtCurrentDbDate > dtNewDate)
@@ -84,13 +84,13 @@ namespace TordaFen.Licensing
         }
 
         // Creates Policy base details from file content.
-        private bool CreatePolicyBaseDetails(TorlafenLicenseItems anLicItems,
-                                     TorlafenReference anPolicyBase,
-                                     TorlafenReference anTemplateRef, bool bCreateNew)
+        private bool CreatePolicyBaseDetails(AlfaLicenseItems anLicItems,
+                                     AlfaReference anPolicyBase,
+                                     AlfaReference anTemplateRef, bool bCreateNew)
         {
             try
             {
-                TorlafenInstance baseInstance = _iTorlafenCtx.GetInstance(anPolicyBase);
+                AlfaInstance baseInstance = _iAlfaCtx.GetInstance(anPolicyBase);
                 // The template reference is set before saving so the saved base record keeps its
                 // link to the template.
                 anLicItems.ParentReference = anTemplateRef; //link this instance to the originating template
@@ -99,25 +99,25 @@ namespace TordaFen.Licensing
                 {
                     // In create mode the reference is emptied so new records are made; otherwise
                     // the reference from the file picks the record to update.
-                    TorlafenReference anLicPolicyRef = bCreateNew ? TorlafenReference.Empty : anLicItems.UserLoginPolicies.Reference;
-                    TorlafenReference polUserRef = CreatePolicyGroupBase(anPolicyBase, anLicPolicyRef,
-                      anLicItems.UserLoginPolicies.Active, TorlafenLicensePolicyTypes.UserLoginPolicy);
-                    CreatePolicyItems(polUserRef, (anLicItems.UserLoginPolicies as TorlafenLicenseItemPolicies), bCreateNew);
+                    AlfaReference anLicPolicyRef = bCreateNew ? AlfaReference.Empty : anLicItems.UserLoginPolicies.Reference;
+                    AlfaReference polUserRef = CreatePolicyGroupBase(anPolicyBase, anLicPolicyRef,
+                      anLicItems.UserLoginPolicies.Active, AlfaLicensePolicyTypes.UserLoginPolicy);
+                    CreatePolicyItems(polUserRef, (anLicItems.UserLoginPolicies as AlfaLicenseItemPolicies), bCreateNew);
                 }
                 if (anLicItems.UserAccessPolicies != null)
                 {
-                    TorlafenReference anLicPolicyRef = bCreateNew ? TorlafenReference.Empty : anLicItems.UserAccessPolicies.Reference;
-                    TorlafenReference polUserRef = CreatePolicyGroupBase(anPolicyBase, anLicPolicyRef,
-                      anLicItems.UserAccessPolicies.Active, TorlafenLicensePolicyTypes.UserAccessPolicy);
-                    CreatePolicyItems(polUserRef, (anLicItems.UserAccessPolicies as TorlafenLicenseItemPolicies), bCreateNew);
+                    AlfaReference anLicPolicyRef = bCreateNew ? AlfaReference.Empty : anLicItems.UserAccessPolicies.Reference;
+                    AlfaReference polUserRef = CreatePolicyGroupBase(anPolicyBase, anLicPolicyRef,
+                      anLicItems.UserAccessPolicies.Active, AlfaLicensePolicyTypes.UserAccessPolicy);
+                    CreatePolicyItems(polUserRef, (anLicItems.UserAccessPolicies as AlfaLicenseItemPolicies), bCreateNew);
                 }
 
                 if (anLicItems.ObjectCreationPolicies != null)
                 {
-                    TorlafenReference anLicPolicyRef = bCreateNew ? TorlafenReference.Empty : anLicItems.ObjectCreationPolicies.Reference;
-                    TorlafenReference polUserRef = CreatePolicyGroupBase(anPolicyBase, anLicPolicyRef,
-                      anLicItems.ObjectCreationPolicies.Active, TorlafenLicensePolicyTypes.ObjectCreationPolicy);
-                    CreatePolicyItems(polUserRef, (anLicItems.ObjectCreationPolicies as TorlafenLicenseItemPolicies), bCreateNew);
+                    AlfaReference anLicPolicyRef = bCreateNew ? AlfaReference.Empty : anLicItems.ObjectCreationPolicies.Reference;
+                    AlfaReference polUserRef = CreatePolicyGroupBase(anPolicyBase, anLicPolicyRef,
+                      anLicItems.ObjectCreationPolicies.Active, AlfaLicensePolicyTypes.ObjectCreationPolicy);
+                    CreatePolicyItems(polUserRef, (anLicItems.ObjectCreationPolicies as AlfaLicenseItemPolicies), bCreateNew);
                 }
                 LogHelper.WriteInfo(LogSubjects.CoreFunc, 
                     "CreatePolicyBaseDetails - completed.", nameof(CreatePolicyBaseDetails));
@@ -133,13 +133,13 @@ namespace TordaFen.Licensing
             return true;
         }
         // Creates policy Group base from file content.
-        private TorlafenReference CreatePolicyGroupBase(TorlafenReference polRef, TorlafenReference grpPolRef, bool bIsActive, TorlafenLicensePolicyTypes anPolicyType)
+        private AlfaReference CreatePolicyGroupBase(AlfaReference polRef, AlfaReference grpPolRef, bool bIsActive, AlfaLicensePolicyTypes anPolicyType)
         {
             // An empty reference means a new group record is made.
-            TorlafenInstance objPolicyGrp = LicenseCommon.GetInstanceForDB(_iTorlafenCtx.ModelSource,
-              TorlafenLicenseConstants.Class_LICENSE_POLICYGROUPS, grpPolRef);
+            AlfaInstance objPolicyGrp = LicenseCommon.GetInstanceForDB(_iAlfaCtx.ModelSource,
+              AlfaLicenseConstants.Class_LICENSE_POLICYGROUPS, grpPolRef);
 
-            TorlafenLicenseItemPolicies objPolicyItems = new TorlafenLicenseItemPolicies();
+            AlfaLicenseItemPolicies objPolicyItems = new AlfaLicenseItemPolicies();
             objPolicyItems.PolicyType = anPolicyType;
             objPolicyItems.ParentReference = polRef;
             objPolicyItems.Active = bIsActive;
@@ -150,46 +150,46 @@ namespace TordaFen.Licensing
             return objPolicyGrp.Reference;
         }
         // Creates Policy Items from file content.
-        private void CreatePolicyItems(TorlafenReference polUserRef, TorlafenLicenseItemPolicies anPolicyItems, bool bCreateNew)
+        private void CreatePolicyItems(AlfaReference polUserRef, AlfaLicenseItemPolicies anPolicyItems, bool bCreateNew)
         {
-            if (_iTorlafenCtx.ModelSource.FindClassByName(
-                TorlafenLicenseConstants.Class_LICENSE_POLICYITEMS) == null)
+            if (_iAlfaCtx.ModelSource.FindClassByName(
+                AlfaLicenseConstants.Class_LICENSE_POLICYITEMS) == null)
                 return;
             // A missing or empty item list is not an error; the group stays with no items.
             if (anPolicyItems == null ||
-                anPolicyItems.TorlafenLicenseItems == null)
+                anPolicyItems.AlfaLicenseItems == null)
                 return;
-            if (anPolicyItems.TorlafenLicenseItems.Length == 0)
+            if (anPolicyItems.AlfaLicenseItems.Length == 0)
                 return;
-            foreach (TorlafenLicenseItem pol in anPolicyItems.TorlafenLicenseItems)
+            foreach (AlfaLicenseItem pol in anPolicyItems.AlfaLicenseItems)
             {
-                TorlafenReference anLicPolItemRef = bCreateNew ? TorlafenReference.Empty : pol.Reference;
-                TorlafenInstance objPolicyItems = LicenseCommon.GetInstanceForDB(_iTorlafenCtx.ModelSource, TorlafenLicenseConstants.Class_LICENSE_POLICYITEMS, anLicPolItemRef);
+                AlfaReference anLicPolItemRef = bCreateNew ? AlfaReference.Empty : pol.Reference;
+                AlfaInstance objPolicyItems = LicenseCommon.GetInstanceForDB(_iAlfaCtx.ModelSource, AlfaLicenseConstants.Class_LICENSE_POLICYITEMS, anLicPolItemRef);
                 // The parent is set before saving so each item is stored under the group just
                 // written.
                 pol.ParentReference = polUserRef;
                 pol.SaveIntoInstance(objPolicyItems);
                 // The parent reference is the saved item's reference, so the item must be saved
                 // before its sub-items.
-                CreatePolicySubItems(objPolicyItems.Reference, pol.TorlafenSubLicenseItems,bCreateNew);
+                CreatePolicySubItems(objPolicyItems.Reference, pol.AlfaSubLicenseItems,bCreateNew);
             }
             LogHelper.WriteInfo(LogSubjects.CoreFunc,
                 "CreatePolicyItems - completed.", nameof(CreatePolicyItems));
         }
         // Creates License con policy Sub-Items from file content.
-        private void CreatePolicySubItems(TorlafenReference polUserPolicyRef, TorlafenSubLicenseItem[] arrSubLicItems,bool bCreateNew)
+        private void CreatePolicySubItems(AlfaReference polUserPolicyRef, AlfaSubLicenseItem[] arrSubLicItems,bool bCreateNew)
         {
-            TorlafenClass classLicenseSubItem = _iTorlafenCtx.ModelSource.FindClassByName(TorlafenLicenseConstants.Class_LICENSE_POLICYSUBITEMS);
+            AlfaClass classLicenseSubItem = _iAlfaCtx.ModelSource.FindClassByName(AlfaLicenseConstants.Class_LICENSE_POLICYSUBITEMS);
             if (classLicenseSubItem == null)
                 return;
 
             if ((arrSubLicItems == null) || (arrSubLicItems.Length == 0))
                 return;
 
-            foreach (TorlafenSubLicenseItem sub in arrSubLicItems)
+            foreach (AlfaSubLicenseItem sub in arrSubLicItems)
             {
-                TorlafenReference anLicInfoRef = bCreateNew ? TorlafenReference.Empty : sub.Reference;
-                TorlafenInstance objLicenseSubItem = LicenseCommon.GetInstanceForDB(_iTorlafenCtx.ModelSource, TorlafenLicenseConstants.Class_LICENSE_POLICYSUBITEMS, anLicInfoRef);
+                AlfaReference anLicInfoRef = bCreateNew ? AlfaReference.Empty : sub.Reference;
+                AlfaInstance objLicenseSubItem = LicenseCommon.GetInstanceForDB(_iAlfaCtx.ModelSource, AlfaLicenseConstants.Class_LICENSE_POLICYSUBITEMS, anLicInfoRef);
 
                 sub.ParentReference = polUserPolicyRef;
                 sub.SaveIntoInstance(objLicenseSubItem);
@@ -198,12 +198,12 @@ namespace TordaFen.Licensing
                 "CreatePolicySubItems - completed.", nameof(CreatePolicySubItems));
         }
         //Create the License content from database for dowload purpose
-        private TorlafenLicenseItems CreatePolicyBaseDetails(TorlafenReference anPolicyBase)
+        private AlfaLicenseItems CreatePolicyBaseDetails(AlfaReference anPolicyBase)
         {
-            TorlafenLicenseItems objLicenseItems = new TorlafenLicenseItems();
-            string sPropNames = TorlafenLicenseItems.GetClassProperties(_iTorlafenCtx.ModelSource, "TORLAFEN_LICENSE_POLICYBASE");
+            AlfaLicenseItems objLicenseItems = new AlfaLicenseItems();
+            string sPropNames = AlfaLicenseItems.GetClassProperties(_iAlfaCtx.ModelSource, "ALFA_LICENSE_POLICYBASE");
 
-            var anPolicyBasedDs = _iTorlafenCtx.GetDataSet(anPolicyBase, sPropNames, string.Empty);
+            var anPolicyBasedDs = _iAlfaCtx.GetDataSet(anPolicyBase, sPropNames, string.Empty);
             // Active is set before reading the dataset, so a value read from the dataset replaces
             // it.
             objLicenseItems.Active = true;
@@ -220,44 +220,44 @@ namespace TordaFen.Licensing
 
             return objLicenseItems;
         }
-        private void CreatePolicyGroups(TorlafenLicenseItems objLicenseItems, TorlafenReference torlafenReference)
+        private void CreatePolicyGroups(AlfaLicenseItems objLicenseItems, AlfaReference alfaReference)
         {
 
             // If more than one group of the same type exists, the last one read replaces the ones
             // before it.
-            TorlafenRefArray GroupsBasesRef = GetDBContent(torlafenReference, TorlafenLicenseConstants.Class_LICENSE_POLICYGROUPS, TorlafenLicenseConstants.ALFALIC_PROP_POLICYBASE);
+            AlfaRefArray GroupsBasesRef = GetDBContent(alfaReference, AlfaLicenseConstants.Class_LICENSE_POLICYGROUPS, AlfaLicenseConstants.ALFALIC_PROP_POLICYBASE);
 
             for (int i = 0; i < GroupsBasesRef.Count; i++)
             {
-                string sPolicyType = _iTorlafenCtx.GetStrValue(GroupsBasesRef[i], TorlafenLicenseConstants.ALFALIC_PROP_LicensePolicyType);
-                TorlafenLicensePolicyTypes enPolicyType;
+                string sPolicyType = _iAlfaCtx.GetStrValue(GroupsBasesRef[i], AlfaLicenseConstants.ALFALIC_PROP_LicensePolicyType);
+                AlfaLicensePolicyTypes enPolicyType;
                 // Group types that cannot be parsed are skipped and leave nothing in the result.
                 if (!Enum.TryParse(sPolicyType, out enPolicyType))
                     continue;
                 switch (enPolicyType)
                 {
-                    case TorlafenLicensePolicyTypes.UserLoginPolicy:
+                    case AlfaLicensePolicyTypes.UserLoginPolicy:
                         if (objLicenseItems.UserLoginPolicies == null)
-                            objLicenseItems.UserLoginPolicies = new TorlafenLicUserLoginPolicies();
+                            objLicenseItems.UserLoginPolicies = new AlfaLicUserLoginPolicies();
                         objLicenseItems.UserLoginPolicies.Reference = GroupsBasesRef[i];
-                        objLicenseItems.UserLoginPolicies.Active = _iTorlafenCtx.GetBoolValue(GroupsBasesRef[i], TorlafenLicenseConstants.ALFALIC_PROP_IsActive);
-                        objLicenseItems.UserLoginPolicies.TorlafenLicenseItems = ReadGroupPolicyItems(GroupsBasesRef[i], true);
+                        objLicenseItems.UserLoginPolicies.Active = _iAlfaCtx.GetBoolValue(GroupsBasesRef[i], AlfaLicenseConstants.ALFALIC_PROP_IsActive);
+                        objLicenseItems.UserLoginPolicies.AlfaLicenseItems = ReadGroupPolicyItems(GroupsBasesRef[i], true);
                         break;
-                    case TorlafenLicensePolicyTypes.UserAccessPolicy:
+                    case AlfaLicensePolicyTypes.UserAccessPolicy:
                         if (objLicenseItems.UserAccessPolicies == null)
-                            objLicenseItems.UserAccessPolicies = new TorlafenLicUserAccessPolicies();
+                            objLicenseItems.UserAccessPolicies = new AlfaLicUserAccessPolicies();
                         objLicenseItems.UserAccessPolicies.Reference = GroupsBasesRef[i];
-                        objLicenseItems.UserAccessPolicies.Active = _iTorlafenCtx.GetBoolValue(GroupsBasesRef[i], TorlafenLicenseConstants.ALFALIC_PROP_IsActive);
+                        objLicenseItems.UserAccessPolicies.Active = _iAlfaCtx.GetBoolValue(GroupsBasesRef[i], AlfaLicenseConstants.ALFALIC_PROP_IsActive);
                         // Access items are kept even when their max count is zero; only login and
                         // object-creation items are filtered.
-                        objLicenseItems.UserAccessPolicies.TorlafenLicenseItems = ReadGroupPolicyItems(GroupsBasesRef[i], false);
+                        objLicenseItems.UserAccessPolicies.AlfaLicenseItems = ReadGroupPolicyItems(GroupsBasesRef[i], false);
                         break;
-                    case TorlafenLicensePolicyTypes.ObjectCreationPolicy:
+                    case AlfaLicensePolicyTypes.ObjectCreationPolicy:
                         if (objLicenseItems.ObjectCreationPolicies == null)
-                            objLicenseItems.ObjectCreationPolicies = new TorlafenLicObjectCreationPolicies();
+                            objLicenseItems.ObjectCreationPolicies = new AlfaLicObjectCreationPolicies();
                         objLicenseItems.ObjectCreationPolicies.Reference = GroupsBasesRef[i];
-                        objLicenseItems.ObjectCreationPolicies.Active = _iTorlafenCtx.GetBoolValue(GroupsBasesRef[i], TorlafenLicenseConstants.ALFALIC_PROP_IsActive);
-                        objLicenseItems.ObjectCreationPolicies.TorlafenLicenseItems = ReadGroupPolicyItems(GroupsBasesRef[i], true);
+                        objLicenseItems.ObjectCreationPolicies.Active = _iAlfaCtx.GetBoolValue(GroupsBasesRef[i], AlfaLicenseConstants.ALFALIC_PROP_IsActive);
+                        objLicenseItems.ObjectCreationPolicies.AlfaLicenseItems = ReadGroupPolicyItems(GroupsBasesRef[i], true);
                         break;
                 }
             }
@@ -266,18 +266,18 @@ namespace TordaFen.Licensing
         }
 
 
-        private TorlafenLicenseItem[] ReadGroupPolicyItems(TorlafenReference anClassRef, bool bCheckMaxCount)
+        private AlfaLicenseItem[] ReadGroupPolicyItems(AlfaReference anClassRef, bool bCheckMaxCount)
         {
-            System.Collections.Generic.List<TorlafenLicenseItem> itemPoliciesList = new System.Collections.Generic.List<TorlafenLicenseItem>();
-            TorlafenDataSet torlafenLicPolicyItemsDs = GetDatasetContent(anClassRef, TorlafenLicenseConstants.Class_LICENSE_POLICYITEMS, TorlafenLicenseConstants.ALFALIC_PROP_POLICYGROUP);
-            if ((torlafenLicPolicyItemsDs == null) || (torlafenLicPolicyItemsDs.Rows == null) || (torlafenLicPolicyItemsDs.Rows.Count <= 0))
+            System.Collections.Generic.List<AlfaLicenseItem> itemPoliciesList = new System.Collections.Generic.List<AlfaLicenseItem>();
+            AlfaDataSet alfaLicPolicyItemsDs = GetDatasetContent(anClassRef, AlfaLicenseConstants.Class_LICENSE_POLICYITEMS, AlfaLicenseConstants.ALFALIC_PROP_POLICYGROUP);
+            if ((alfaLicPolicyItemsDs == null) || (alfaLicPolicyItemsDs.Rows == null) || (alfaLicPolicyItemsDs.Rows.Count <= 0))
                 return null;
 
-            for (int i = 0; i < torlafenLicPolicyItemsDs.Rows.Count; i++)
+            for (int i = 0; i < alfaLicPolicyItemsDs.Rows.Count; i++)
             {
-                TorlafenLicenseItem policyItem = new TorlafenLicenseItem();
-                policyItem.ReadFromDataSet(torlafenLicPolicyItemsDs, i);
-                policyItem.TorlafenSubLicenseItems = ReadPolicySubItems(policyItem.Reference);
+                AlfaLicenseItem policyItem = new AlfaLicenseItem();
+                policyItem.ReadFromDataSet(alfaLicPolicyItemsDs, i);
+                policyItem.AlfaSubLicenseItems = ReadPolicySubItems(policyItem.Reference);
 
                 // Condition To Exclude if Max Count == 0 for User Login Policy and Create Object Policy Group
                 if (!bCheckMaxCount || (policyItem.MaxCount > 0))
@@ -290,20 +290,20 @@ namespace TordaFen.Licensing
             return itemPoliciesList.ToArray();
         }
 
-        private TorlafenSubLicenseItem[] ReadPolicySubItems(TorlafenReference anClassRef)
+        private AlfaSubLicenseItem[] ReadPolicySubItems(AlfaReference anClassRef)
         {
-            System.Collections.Generic.List<TorlafenSubLicenseItem> subItemsList =
-                new System.Collections.Generic.List<TorlafenSubLicenseItem>();
-            TorlafenDataSet torlafenSubLicenseItemDs =
+            System.Collections.Generic.List<AlfaSubLicenseItem> subItemsList =
+                new System.Collections.Generic.List<AlfaSubLicenseItem>();
+            AlfaDataSet alfaSubLicenseItemDs =
                 GetDatasetContent(anClassRef,
-                TorlafenLicenseConstants.Class_LICENSE_POLICYSUBITEMS, TorlafenLicenseConstants.ALFALIC_PROP_PolicyItem);
+                AlfaLicenseConstants.Class_LICENSE_POLICYSUBITEMS, AlfaLicenseConstants.ALFALIC_PROP_PolicyItem);
 
-            if ((torlafenSubLicenseItemDs == null) || (torlafenSubLicenseItemDs.Rows == null) || (torlafenSubLicenseItemDs.Rows.Count <= 0))
+            if ((alfaSubLicenseItemDs == null) || (alfaSubLicenseItemDs.Rows == null) || (alfaSubLicenseItemDs.Rows.Count <= 0))
                 return null;
-            for (int i = 0; i < torlafenSubLicenseItemDs.Rows.Count; i++)
+            for (int i = 0; i < alfaSubLicenseItemDs.Rows.Count; i++)
             {
-                TorlafenSubLicenseItem licenseSubItem = new TorlafenSubLicenseItem();
-                licenseSubItem.ReadFromDataSet(torlafenSubLicenseItemDs, i);
+                AlfaSubLicenseItem licenseSubItem = new AlfaSubLicenseItem();
+                licenseSubItem.ReadFromDataSet(alfaSubLicenseItemDs, i);
                 subItemsList.Add(licenseSubItem);
             }
             LogHelper.WriteInfo(LogSubjects.CoreFunc,
@@ -311,27 +311,27 @@ namespace TordaFen.Licensing
             return subItemsList.ToArray();
         }
 
-        private TorlafenDataSet GetDatasetContent(TorlafenReference anClassRef, string sClassName, string sPropName)
+        private AlfaDataSet GetDatasetContent(AlfaReference anClassRef, string sClassName, string sPropName)
         {
-            TorlafenDataSet torlafenLicenseDs = LicenseCommon.GetLicenseInfo(_iTorlafenCtx, sClassName, anClassRef, sPropName);
-            if ((torlafenLicenseDs == null) || (torlafenLicenseDs.Rows == null) || (torlafenLicenseDs.Rows.Count <= 0))
+            AlfaDataSet alfaLicenseDs = LicenseCommon.GetLicenseInfo(_iAlfaCtx, sClassName, anClassRef, sPropName);
+            if ((alfaLicenseDs == null) || (alfaLicenseDs.Rows == null) || (alfaLicenseDs.Rows.Count <= 0))
                 return null;
             LogHelper.WriteInfo(LogSubjects.CoreFunc,
                 "GetDBContent - completed.", nameof(GetDatasetContent));
-            return torlafenLicenseDs;
+            return alfaLicenseDs;
         }
-        private TorlafenRefArray GetDBContent(TorlafenReference anClassRef, string sClassName, string sPropName)
+        private AlfaRefArray GetDBContent(AlfaReference anClassRef, string sClassName, string sPropName)
         {
-            TorlafenRefArray refArray = new TorlafenRefArray();
-            TorlafenDataSet torlafenLicenseDs = LicenseCommon.GetLicenseInfo(_iTorlafenCtx, sClassName, anClassRef, sPropName);
-            if ((torlafenLicenseDs == null) || (torlafenLicenseDs.Rows == null) || (torlafenLicenseDs.Rows.Count <= 0))
+            AlfaRefArray refArray = new AlfaRefArray();
+            AlfaDataSet alfaLicenseDs = LicenseCommon.GetLicenseInfo(_iAlfaCtx, sClassName, anClassRef, sPropName);
+            if ((alfaLicenseDs == null) || (alfaLicenseDs.Rows == null) || (alfaLicenseDs.Rows.Count <= 0))
                 return refArray;
-            for (int i = 0; i < torlafenLicenseDs.Rows.Count; i++)
+            for (int i = 0; i < alfaLicenseDs.Rows.Count; i++)
             {
-                TorlafenReference anContentRef = torlafenLicenseDs.GetReference(i, TorlafenLicenseConstants.ALFALIC_PROP_REFSTR);
+                AlfaReference anContentRef = alfaLicenseDs.GetReference(i, AlfaLicenseConstants.ALFALIC_PROP_REFSTR);
                 // Rows with an empty reference are skipped, so the result can be shorter than the
                 // number of rows.
-                if (!TorlafenReference.IsNullOrEmpty(anContentRef))
+                if (!AlfaReference.IsNullOrEmpty(anContentRef))
                     refArray.Add(anContentRef);
             }
             LogHelper.WriteInfo(LogSubjects.CoreFunc,

@@ -6,8 +6,8 @@ using System.Xml.Schema;
 using System.Xml.Serialization;
 using QuanoLix;
 
-namespace TordaFen.Licensing {
-    public class TorlafenLicenseItems {
+namespace AlfaCore.Licensing {
+    public class AlfaLicenseItems {
         [XmlIgnore] public string sName { get; set; } = string.Empty; //used in SaveIntoInstance
         [XmlAttribute("LicenseType")] public string sLicenseType { get; set; } = string.Empty;
         [XmlAttribute("ValidFrom")] public string sValidFrom { get; set; } = string.Empty;
@@ -22,16 +22,16 @@ namespace TordaFen.Licensing {
         ///<summary>
         ///Default Constructor .
         ///</summary>
-        public TorlafenLicenseItems() {
+        public AlfaLicenseItems() {
             // Reference starts as TorlafenReference.Empty rather than null for objects built by
             // the XML serializer, which needs this parameterless constructor.
-            Reference = TorlafenReference.Empty;
+            Reference = AlfaReference.Empty;
         }
 
         /// <summary>
         ///.Constructor .
         /// </summary>
-        public TorlafenLicenseItems(TorlafenReference anRef, string sTmpName) {
+        public AlfaLicenseItems(AlfaReference anRef, string sTmpName) {
             Reference = anRef;
             sName = sTmpName;
         }
@@ -41,20 +41,20 @@ namespace TordaFen.Licensing {
         /// deserialisation they are null, except Reference, which the default constructor sets to
         /// TorlafenReference.Empty.
         /// </summary>
-        [XmlIgnore] public TorlafenReference Reference { get; set; } //is TorlafenReference of the License instance
-        [XmlIgnore] public TorlafenReference ParentReference { get; set; } //parent reference
+        [XmlIgnore] public AlfaReference Reference { get; set; } //is TorlafenReference of the License instance
+        [XmlIgnore] public AlfaReference ParentReference { get; set; } //parent reference
         [XmlIgnore] public string Description { get; set; }
         [XmlIgnore] private string sLicMode { get; set; }
-        [XmlIgnore] public TorlafenReference Contract { get; set; }
+        [XmlIgnore] public AlfaReference Contract { get; set; }
 
         [XmlElement("ObjectCreationPolicies", Form = XmlSchemaForm.Unqualified)]
-        public TorlafenLicObjectCreationPolicies ObjectCreationPolicies { get; set; }
+        public AlfaLicObjectCreationPolicies ObjectCreationPolicies { get; set; }
 
         [XmlElement("UserLoginPolicies", Form = XmlSchemaForm.Unqualified)]
-        public TorlafenLicUserLoginPolicies UserLoginPolicies { get; set; }
+        public AlfaLicUserLoginPolicies UserLoginPolicies { get; set; }
 
         [XmlElement("UserAccessPolicies", Form = XmlSchemaForm.Unqualified)]
-        public TorlafenLicUserAccessPolicies UserAccessPolicies { get; set; }
+        public AlfaLicUserAccessPolicies UserAccessPolicies { get; set; }
 
         [XmlAttribute("Name")]
         public string Name {
@@ -200,11 +200,11 @@ namespace TordaFen.Licensing {
         /// <param name="ms"> the Model source of the current dataset</param>
         /// <param name="sClassName">class name  of the license</param>
         /// <returns>the properties to use for the datarows</returns>
-        public static string GetClassProperties(TorlafenModelSource ms, string sClassName) {
+        public static string GetClassProperties(AlfaModelSource ms, string sClassName) {
             // These columns are always requested. The optional ones below are appended only when
             // the class defines them, so the query never names a column the class lacks.
             string sProps = "Name,SERIALNUMBER,UNIQUESYSTEMID,LICENSECATEGORY,LICENSETYPE,ValidFrom,ValidTo,Duration,LICENSE_TEMPLATE_REF,Description";
-            TorlafenClass aClass = ms.FindClassByName(sClassName);
+            AlfaClass aClass = ms.FindClassByName(sClassName);
             // An unknown class gives an empty list rather than the base columns.
             if (aClass is null) { return ""; }
             if (aClass.Properties.Contains("IsActive")) {
@@ -213,14 +213,14 @@ namespace TordaFen.Licensing {
             if (aClass.Properties.Contains("Contract")) {
                 sProps += ",Contract";
             }
-            if (aClass.Properties.Contains(TorlafenLicenseConstants.ALFALIC_PROP_LastLicReportDate)) {
-                sProps += "," + TorlafenLicenseConstants.ALFALIC_PROP_LastLicReportDate;
+            if (aClass.Properties.Contains(AlfaLicenseConstants.ALFALIC_PROP_LastLicReportDate)) {
+                sProps += "," + AlfaLicenseConstants.ALFALIC_PROP_LastLicReportDate;
             }
-            if (aClass.Properties.Contains(TorlafenLicenseConstants.ALFALIC_PROP_NextLicReportDate)) {
-                sProps += "," + TorlafenLicenseConstants.ALFALIC_PROP_NextLicReportDate;
+            if (aClass.Properties.Contains(AlfaLicenseConstants.ALFALIC_PROP_NextLicReportDate)) {
+                sProps += "," + AlfaLicenseConstants.ALFALIC_PROP_NextLicReportDate;
             }
-            if (aClass.Properties.Contains(TorlafenLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays)) {
-                sProps += "," + TorlafenLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays;
+            if (aClass.Properties.Contains(AlfaLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays)) {
+                sProps += "," + AlfaLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays;
             }
             return sProps;
         }
@@ -230,10 +230,10 @@ namespace TordaFen.Licensing {
         /// </summary>
         /// <param name="ds">the dataset</param>
         /// <param name="index">the index of the dataset.</param>
-        public virtual void ReadFromDataSet(TorlafenDataSet ds, int index) {
+        public virtual void ReadFromDataSet(AlfaDataSet ds, int index) {
             Reference = ds[index].Reference;
             // Rows with an empty Reference fall back to the REFSTR column.
-            if (TorlafenReference.IsNullOrEmpty(Reference)) { Reference = ds.GetReference(index, "REFSTR"); }
+            if (AlfaReference.IsNullOrEmpty(Reference)) { Reference = ds.GetReference(index, "REFSTR"); }
 
             sName = ds.GetString(index, "Name");
             Description = ds.GetString(index, "Description");
@@ -260,12 +260,12 @@ namespace TordaFen.Licensing {
             sDuration = ds.GetString(index, "Duration");
             ParentReference = ds.GetReference(index, "LICENSE_TEMPLATE_REF");
             Contract = ds.GetReference(index, "Contract");
-            DateTime tmpNextLicReportDate = ds.GetDate(index, TorlafenLicenseConstants.ALFALIC_PROP_NextLicReportDate);
+            DateTime tmpNextLicReportDate = ds.GetDate(index, AlfaLicenseConstants.ALFALIC_PROP_NextLicReportDate);
             if (LicenseCommon.IsDateValid(tmpNextLicReportDate)) {
                 sNextLicReportDate = LicenseCommon.GetFormattedDateString(tmpNextLicReportDate);
             }
-            sLicRefreshFrequency = ds.GetString(index, TorlafenLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays);
-            DateTime tmpLastLicReportDate = ds.GetDate(index, TorlafenLicenseConstants.ALFALIC_PROP_LastLicReportDate);
+            sLicRefreshFrequency = ds.GetString(index, AlfaLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays);
+            DateTime tmpLastLicReportDate = ds.GetDate(index, AlfaLicenseConstants.ALFALIC_PROP_LastLicReportDate);
             if (LicenseCommon.IsDateValid(tmpLastLicReportDate)) {
                 sLastLicReportDate = LicenseCommon.GetFormattedDateString(tmpLastLicReportDate);
             }
@@ -275,9 +275,9 @@ namespace TordaFen.Licensing {
         /// Unlike ReadFromDataSet, dates are copied as raw strings without validation or
         /// reformatting. Description, Contract and the report dates are not read at all.
         /// </summary>
-        public virtual void ReadFromDataSetForTemplate(TorlafenDataSet ds, int index) {
+        public virtual void ReadFromDataSetForTemplate(AlfaDataSet ds, int index) {
             Reference = ds[index].Reference;
-            if (TorlafenReference.IsNullOrEmpty(Reference)) { Reference = ds.GetReference(index, "REFSTR"); }
+            if (AlfaReference.IsNullOrEmpty(Reference)) { Reference = ds.GetReference(index, "REFSTR"); }
 
             sName = ds.GetString(index, "Name");
             serialnumber = ds.GetString(index, "SERIALNUMBER");
@@ -291,13 +291,13 @@ namespace TordaFen.Licensing {
             sValidTo = ds.GetString(index, "ValidTo");
             sDuration = ds.GetString(index, "Duration");
             ParentReference = ds.GetReference(index, "LICENSE_TEMPLATE_REF");
-            sLicRefreshFrequency = ds.GetString(index, TorlafenLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays);
+            sLicRefreshFrequency = ds.GetString(index, AlfaLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays);
         }
         /// <summary>
         /// Set the license data into an instance.
         /// </summary>
         /// <param name="anInst"></param>
-        public virtual void SaveIntoInstance(TorlafenInstance anInst) {
+        public virtual void SaveIntoInstance(AlfaInstance anInst) {
             // Reference is taken from the target instance before any value is written, so it is
             // updated even if a later PutValue throws.
             Reference = anInst.Reference;
@@ -326,13 +326,13 @@ namespace TordaFen.Licensing {
                 anInst.PutValue("LICENSE_TEMPLATE_REF", ParentReference);
                 anInst.PutValue("Contract", Contract);
                 if (!string.IsNullOrWhiteSpace(sNextLicReportDate)) {
-                    anInst.PutValue(TorlafenLicenseConstants.ALFALIC_PROP_NextLicReportDate, sNextLicReportDate);
+                    anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_NextLicReportDate, sNextLicReportDate);
                 }
                 if (!string.IsNullOrWhiteSpace(sLastLicReportDate)) {
-                    anInst.PutValue(TorlafenLicenseConstants.ALFALIC_PROP_LastLicReportDate, sLastLicReportDate);
+                    anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_LastLicReportDate, sLastLicReportDate);
                 }
                 if (!string.IsNullOrWhiteSpace(sLicRefreshFrequency) && int.TryParse(sLicRefreshFrequency, out var frequency)) {
-                    anInst.PutValue(TorlafenLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays, frequency);
+                    anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays, frequency);
                 }
             }
             catch (Exception ex) {
@@ -345,7 +345,7 @@ namespace TordaFen.Licensing {
         /// numbers. It also uses the SerialNumber getter, so a blank serial number is stored as the
         /// fixed token.
         /// </summary>
-        public virtual void SaveIntoInstanceForTemplate(TorlafenInstance anInst) {
+        public virtual void SaveIntoInstanceForTemplate(AlfaInstance anInst) {
             Reference = anInst.Reference;
             try {
                 anInst.PutValue("Name", sName);
@@ -359,7 +359,7 @@ namespace TordaFen.Licensing {
                 anInst.PutValue("ValidTo", sValidTo);
                 anInst.PutValue("Duration", sDuration);
                 anInst.PutValue("LICENSE_TEMPLATE_REF", ParentReference);
-                anInst.PutValue(TorlafenLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays, sLicRefreshFrequency);
+                anInst.PutValue(AlfaLicenseConstants.ALFALIC_PROP_LICUsageFreqReportDays, sLicRefreshFrequency);
             }
             catch (Exception ex) {
                 LogHelper.WriteDebug(LogSubjects.Licensing, ex.Message, ex);
@@ -383,7 +383,7 @@ namespace TordaFen.Licensing {
         /// <param name="sName">The name of the element to use.</param>
         /// <param name="anReference">The reference of the element</param>
         /// <returns>True if the part could be removed, otherwisse False</returns>
-        public bool Remove(string sName, TorlafenReference anReference) {
+        public bool Remove(string sName, AlfaReference anReference) {
             // The groups are checked in a fixed order (object creation, user login, user access),
             // and the search stops at the first removal. If several items match, only the first
             // one found is removed.

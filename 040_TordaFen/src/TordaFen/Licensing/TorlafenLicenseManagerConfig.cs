@@ -1,13 +1,13 @@
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     /// <summary>
     /// Settings for the license manager, kept in the model as one stored XML object under the
     /// "LicenseManager" tag.
     /// </summary>
-    public class TorlafenLicenseManagerConfig : ITorlafenXmlSerializable
+    public class AlfaLicenseManagerConfig : IAlfaXmlSerializable
     {
         public const string XMLTAG = "LicenseManager";
 
@@ -30,9 +30,9 @@ namespace TordaFen.Licensing
         public string LicenseCreatorType = "External";
 
         public string Service = "http://localhost/pit102";
-        public TorlafenLicenseManagerConfig() { }
+        public AlfaLicenseManagerConfig() { }
 
-        public TorlafenLicenseManagerConfig(TorlafenModelSource ms)
+        public AlfaLicenseManagerConfig(AlfaModelSource ms)
         {
             ReadFromDatabase(ms);
         }
@@ -40,11 +40,11 @@ namespace TordaFen.Licensing
         /// <summary>
         /// Does nothing when no stored definition is found, so the current field values are kept.
         /// </summary>
-        public void ReadFromDatabase(TorlafenModelSource ms)
+        public void ReadFromDatabase(AlfaModelSource ms)
         {
-            QuanoLix.TorlafenXmlObject xmlObject = ms.ViewManager.GetXmlObjectDef(XMLTAG);
+            QuanoLix.AlfaXmlObject xmlObject = ms.ViewManager.GetXmlObjectDef(XMLTAG);
             if (xmlObject != null)
-                XmlSerializableUtils.ReadXml((ITorlafenXmlSerializable)this, XMLTAG, xmlObject.XmlDef);
+                XmlSerializableUtils.ReadXml((IAlfaXmlSerializable)this, XMLTAG, xmlObject.XmlDef);
         }
 
         public void ReadXml(System.Xml.XmlReader reader)
@@ -69,7 +69,7 @@ namespace TordaFen.Licensing
             }                    
         }
 
-        public void WriteXml(QuanoLix.TorlafenXmlWriter xmlWriter)
+        public void WriteXml(QuanoLix.AlfaXmlWriter xmlWriter)
         {
             // Writes one element whose attributes use the same names that ReadXml matches, so a
             // written element can be read back into these fields.

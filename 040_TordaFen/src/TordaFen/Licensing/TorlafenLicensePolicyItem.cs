@@ -6,21 +6,21 @@ using System.Xml.Serialization;
 using QuanoLix;
 using Newtonsoft.Json;
 
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     [Serializable]
-    [XmlInclude(typeof(TorlafenLicenseItemContent))]
-    public class TorlafenLicenseItem
+    [XmlInclude(typeof(AlfaLicenseItemContent))]
+    public class AlfaLicenseItem
     {
-        public TorlafenLicenseItem()
+        public AlfaLicenseItem()
         {
-            Reference = TorlafenReference.Empty;
+            Reference = AlfaReference.Empty;
         }
 
         [XmlIgnore]
-        public TorlafenReference Reference { get; set; }
+        public AlfaReference Reference { get; set; }
         [XmlIgnore]
-        public TorlafenReference ParentReference { get; set; }
+        public AlfaReference ParentReference { get; set; }
 
         [XmlIgnore]
         public string Name { get; set; } = string.Empty;
@@ -269,8 +269,8 @@ namespace TordaFen.Licensing
             set { sConsumptionQuery = LicenseCommon.ToReplaceXmlAtrrString(value); }
         }
 
-        [XmlElement("TorlafenSubLicenseItem", Form = System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        public TorlafenSubLicenseItem[] TorlafenSubLicenseItems { get; set; }
+        [XmlElement("AlfaSubLicenseItem", Form = System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public AlfaSubLicenseItem[] AlfaSubLicenseItems { get; set; }
 
         /// <summary>
         /// -1 marks a priority that was not loaded; only the template read and save use it.
@@ -286,14 +286,14 @@ namespace TordaFen.Licensing
         /// Builds the comma-separated column list for a dataset query on sClassName; returns an
         /// empty string when the class is not in the model.
         /// </summary>
-        public static string GetClassProperties(TorlafenModelSource ms, string sClassName)
+        public static string GetClassProperties(AlfaModelSource ms, string sClassName)
         {
             // The column names here must match those read in ReadFromDataSet and
             // ReadFromDataSetForTemplate.
             string propsString = "Name,Description,ValidFrom,ValidTo,MaxCount,RenewalDays,IsActive,ClassNames,UserProfileNames,UserQuery,UserProfileQuery" +
                                         ",ConsumptionQuery,LicenseItemType,EnforcementLevel,PolicyGroup";
 
-            TorlafenClass cl = ms.FindClassByName(sClassName);
+            AlfaClass cl = ms.FindClassByName(sClassName);
             if (cl == null)
                 return "";
             // Priority is added only when the model class defines it, so callers never request a
@@ -304,11 +304,11 @@ namespace TordaFen.Licensing
             return propsString;
         }
 
-        public virtual void ReadFromDataSet(TorlafenDataSet ds, int index)
+        public virtual void ReadFromDataSet(AlfaDataSet ds, int index)
         {
             // A row without its own reference falls back to the REFSTR column.
             this.Reference = ds[index].Reference;
-            if (TorlafenReference.IsNullOrEmpty(this.Reference))
+            if (AlfaReference.IsNullOrEmpty(this.Reference))
                 this.Reference = ds.GetReference(index, "REFSTR");
             this.Name = ds.GetString(index, "Name");
             this.Description = ds.GetString(index, "Description");
@@ -342,10 +342,10 @@ namespace TordaFen.Licensing
                 this.EnforcementLevel = enforcementLevel;
         }
 
-        public virtual void ReadFromDataSetForTemplate(TorlafenDataSet ds, int index)
+        public virtual void ReadFromDataSetForTemplate(AlfaDataSet ds, int index)
         {
             this.Reference = ds[index].Reference;
-            if (TorlafenReference.IsNullOrEmpty(this.Reference))
+            if (AlfaReference.IsNullOrEmpty(this.Reference))
                 this.Reference = ds.GetReference(index, "REFSTR");
             this.Name = ds.GetString(index, "Name");
             this.Description = ds.GetString(index, "Description");
@@ -373,7 +373,7 @@ namespace TordaFen.Licensing
                 this.EnforcementLevel = enforcementLevel;
         }
 
-        public virtual void SaveIntoInstance(TorlafenInstance anInst)
+        public virtual void SaveIntoInstance(AlfaInstance anInst)
         {
             // The item takes the instance's reference before any value is written, so the
             // reference is kept even if a PutValue throws.
@@ -410,7 +410,7 @@ namespace TordaFen.Licensing
         /// Writes the raw string fields rather than the typed properties, so text that would parse
         /// to 0 or MaxValue is kept as stored, and Priority is included.
         /// </summary>
-        public virtual void SaveIntoInstanceForTemplate(TorlafenInstance anInst)
+        public virtual void SaveIntoInstanceForTemplate(AlfaInstance anInst)
         {
             Reference = anInst.Reference;
             try
@@ -444,19 +444,19 @@ namespace TordaFen.Licensing
         /// <param name="sName">name of the item</param>
         /// <param name="anReference">torlafen reference of the item to remove from</param>
         /// <returns></returns>
-        public bool RemoveLicenseSubItem(string sName, TorlafenReference anReference)
+        public bool RemoveLicenseSubItem(string sName, AlfaReference anReference)
         {
             // Removal needs both a case-insensitive name match and an equal reference; every
             // matching entry is removed, not only the first.
             bool bRet = false;
 
             // Create new list for the container
-            List<TorlafenSubLicenseItem> lstNewTorlafenLicSubItems = new List<TorlafenSubLicenseItem>();
+            List<AlfaSubLicenseItem> lstNewAlfaLicSubItems = new List<AlfaSubLicenseItem>();
 
             // Copy to the new list except sub-license items specified as sName & anReference parameter
-            if (TorlafenSubLicenseItems != null)
+            if (AlfaSubLicenseItems != null)
             {
-                (TorlafenSubLicenseItems.ToList()).ForEach(item =>
+                (AlfaSubLicenseItems.ToList()).ForEach(item =>
                 {
                     // item.Reference is dereferenced here, so a sub-item whose reference was set
                     // to null would throw.
@@ -467,13 +467,13 @@ namespace TordaFen.Licensing
                     }
                     else
                     {
-                        lstNewTorlafenLicSubItems.Add(item);
+                        lstNewAlfaLicSubItems.Add(item);
                     }
                 });
             }
 
             //Replace the whole list
-            TorlafenSubLicenseItems = lstNewTorlafenLicSubItems.ToArray();
+            AlfaSubLicenseItems = lstNewAlfaLicSubItems.ToArray();
             // The array is always replaced, so a null collection becomes an empty array even when
             // nothing was removed.
             return bRet;
@@ -495,42 +495,42 @@ namespace TordaFen.Licensing
     /// as raw XML attributes.
     /// </summary>
     [Serializable]
-    public class TorlafenLicenseItemContent : TorlafenLicenseItem
+    public class AlfaLicenseItemContent : AlfaLicenseItem
     {
-        public TorlafenLicenseItemContent()
+        public AlfaLicenseItemContent()
         {
-            Reference = TorlafenReference.Empty;
+            Reference = AlfaReference.Empty;
         }
 
         /// <summary>
         /// Copies values field by field; Reference, ParentReference and Priority are not copied,
         /// and the sub-item array is shared with the source rather than cloned.
         /// </summary>
-        public TorlafenLicenseItemContent(TorlafenLicenseItem objTorlafenLicItem)
+        public AlfaLicenseItemContent(AlfaLicenseItem objAlfaLicItem)
         {
-            this.Name = objTorlafenLicItem.Name;
-            this.Description = objTorlafenLicItem.Description;
-            this.MaxCount = objTorlafenLicItem.MaxCount;
+            this.Name = objAlfaLicItem.Name;
+            this.Description = objAlfaLicItem.Description;
+            this.MaxCount = objAlfaLicItem.MaxCount;
 
             // The date strings are copied raw so an empty date stays empty instead of becoming
             // DateTime.MaxValue.Date through the typed properties.
-            this.sValidFrom = objTorlafenLicItem.sValidFrom;
-            this.sValidTo = objTorlafenLicItem.sValidTo;
+            this.sValidFrom = objAlfaLicItem.sValidFrom;
+            this.sValidTo = objAlfaLicItem.sValidTo;
 
-            this.Active = objTorlafenLicItem.Active;
-            this.Type = objTorlafenLicItem.Type;
-            this.RenewalDays = objTorlafenLicItem.RenewalDays;
-            this.EnforcementLevel = objTorlafenLicItem.EnforcementLevel;
-            this.ClassNames = objTorlafenLicItem.ClassNames;
-            this.UserProfileNames = objTorlafenLicItem.UserProfileNames;
+            this.Active = objAlfaLicItem.Active;
+            this.Type = objAlfaLicItem.Type;
+            this.RenewalDays = objAlfaLicItem.RenewalDays;
+            this.EnforcementLevel = objAlfaLicItem.EnforcementLevel;
+            this.ClassNames = objAlfaLicItem.ClassNames;
+            this.UserProfileNames = objAlfaLicItem.UserProfileNames;
 
-            this.TorlafenSubLicenseItems = objTorlafenLicItem.TorlafenSubLicenseItems;
+            this.AlfaSubLicenseItems = objAlfaLicItem.AlfaSubLicenseItems;
             // This repeats the Active copy above through the parsed form, so unparsable Active
             // text ends up as "false".
-            this.IsActive = objTorlafenLicItem.IsActive;
-            this.sUserProfileQuery = objTorlafenLicItem.sUserProfileQuery;
-            this.sUserQuery = objTorlafenLicItem.sUserQuery;
-            this.sConsumptionQuery = objTorlafenLicItem.sConsumptionQuery;
+            this.IsActive = objAlfaLicItem.IsActive;
+            this.sUserProfileQuery = objAlfaLicItem.sUserProfileQuery;
+            this.sUserQuery = objAlfaLicItem.sUserQuery;
+            this.sConsumptionQuery = objAlfaLicItem.sConsumptionQuery;
         }
 
         [System.Xml.Serialization.XmlAttribute]
@@ -538,24 +538,24 @@ namespace TordaFen.Licensing
         [System.Xml.Serialization.XmlAttribute]
         public string PreviousPoliciesReference { get; set; }
 
-        public static new string GetClassProperties(TorlafenModelSource ms, string sClassName)
+        public static new string GetClassProperties(AlfaModelSource ms, string sClassName)
         {
             // Type and Priority are not listed, unlike the base class; the list ends with "
             // Description" including its leading space.
             string propsString = "Name,ValidFrom,ValidTo,MaxCount,RenewalDays,IsActive,ClassNames,UserProfileNames,UserQuery,UserProfileQuery" +
                                     ",ConsumptionQuery,EnforcementLevel,PolicyGroup, Description";
 
-            TorlafenClass cl = ms.FindClassByName(sClassName);
+            AlfaClass cl = ms.FindClassByName(sClassName);
             if (cl == null)
                 return "";
 
             return propsString;
         }
 
-        public override void ReadFromDataSet(TorlafenDataSet ds, int index)
+        public override void ReadFromDataSet(AlfaDataSet ds, int index)
         {
             this.Reference = ds[index].Reference;
-            if (TorlafenReference.IsNullOrEmpty(this.Reference))
+            if (AlfaReference.IsNullOrEmpty(this.Reference))
                 this.Reference = ds.GetReference(index, "REFSTR");
             this.Name = ds.GetString(index, "Name");
             this.Description = ds.GetString(index, "Description");
@@ -577,10 +577,10 @@ namespace TordaFen.Licensing
             this.ParentReference = ds.GetReference(index, "PolicyGroup");
         }
 
-        public override void ReadFromDataSetForTemplate(TorlafenDataSet ds, int index)
+        public override void ReadFromDataSetForTemplate(AlfaDataSet ds, int index)
         {
             this.Reference = ds[index].Reference;
-            if (TorlafenReference.IsNullOrEmpty(this.Reference))
+            if (AlfaReference.IsNullOrEmpty(this.Reference))
                 this.Reference = ds.GetReference(index, "REFSTR");
             this.Name = ds.GetString(index, "Name");
             this.Description = ds.GetString(index, "Description");
@@ -601,7 +601,7 @@ namespace TordaFen.Licensing
             this.ParentReference = ds.GetReference(index, "PolicyGroup");
         }
 
-        public override void SaveIntoInstance(TorlafenInstance anInst)
+        public override void SaveIntoInstance(AlfaInstance anInst)
         {
             Reference = anInst.Reference;
             try
@@ -630,7 +630,7 @@ namespace TordaFen.Licensing
 
         }
 
-        public override void SaveIntoInstanceForTemplate(TorlafenInstance anInst)
+        public override void SaveIntoInstanceForTemplate(AlfaInstance anInst)
         {
             Reference = anInst.Reference;
             try
@@ -662,15 +662,15 @@ namespace TordaFen.Licensing
     /// A weighted sub-entry of a policy item; its PolicyItem column links back to the owning item
     /// through ParentReference.
     /// </summary>
-    public class TorlafenSubLicenseItem
+    public class AlfaSubLicenseItem
     {
-        public TorlafenSubLicenseItem()
+        public AlfaSubLicenseItem()
         {
-            Reference = TorlafenReference.Empty;
+            Reference = AlfaReference.Empty;
         }
 
         [XmlIgnore]
-        public TorlafenReference Reference { get; set; }
+        public AlfaReference Reference { get; set; }
 
         [System.Xml.Serialization.XmlAttribute("Weight")]
         public string sWeight { get; set; } = string.Empty;
@@ -704,7 +704,7 @@ namespace TordaFen.Licensing
         }
         [XmlIgnore]
 
-        public TorlafenReference ParentReference { get; set; }
+        public AlfaReference ParentReference { get; set; }
 
         [XmlIgnore]
         public string Name { get; set; }
@@ -781,23 +781,23 @@ namespace TordaFen.Licensing
             set { sFunctionalities = value; }
         }
 
-        public static string GetClassProperties(TorlafenModelSource ms, string sClassName)
+        public static string GetClassProperties(AlfaModelSource ms, string sClassName)
         {
             // The spaces inside this list are kept as they are and go into the column list
             // unchanged.
             string propsString = "Name,ClassName,Weight,                Query, UserQuery,UserProfileQuery,PolicyItem,Functionalities";
 
-            TorlafenClass cl = ms.FindClassByName(sClassName);
+            AlfaClass cl = ms.FindClassByName(sClassName);
             if (cl == null)
                 return "";
 
             return propsString;
         }
 
-        public void ReadFromDataSet(TorlafenDataSet ds, int index)
+        public void ReadFromDataSet(AlfaDataSet ds, int index)
         {
             this.Reference = ds[index].Reference;
-            if (TorlafenReference.IsNullOrEmpty(this.Reference))
+            if (AlfaReference.IsNullOrEmpty(this.Reference))
                 this.Reference = ds.GetReference(index, "REFSTR");
             this.Name = ds.GetString(index, "Name");
             this.ClassName = ds.GetString(index, "ClassName");
@@ -812,10 +812,10 @@ namespace TordaFen.Licensing
 
         }
 
-        public void ReadFromDataSetForTemplate(TorlafenDataSet ds, int index)
+        public void ReadFromDataSetForTemplate(AlfaDataSet ds, int index)
         {
             this.Reference = ds[index].Reference;
-            if (TorlafenReference.IsNullOrEmpty(this.Reference))
+            if (AlfaReference.IsNullOrEmpty(this.Reference))
                 this.Reference = ds.GetReference(index, "REFSTR");
             this.Name = ds.GetString(index, "Name");
             this.ClassName = ds.GetString(index, "ClassName");
@@ -828,7 +828,7 @@ namespace TordaFen.Licensing
 
         }
 
-        public void SaveIntoInstance(TorlafenInstance anInst)
+        public void SaveIntoInstance(AlfaInstance anInst)
         {
             Reference = anInst.Reference;
             try
@@ -848,7 +848,7 @@ namespace TordaFen.Licensing
             }
         }
 
-        public void SaveIntoInstanceForTemplate(TorlafenInstance anInst)
+        public void SaveIntoInstanceForTemplate(AlfaInstance anInst)
         {
             Reference = anInst.Reference;
             try
@@ -884,11 +884,11 @@ namespace TordaFen.Licensing
     /// XML root wrapper that holds the list of license templates as repeated unqualified
     /// TorlafenLicenseTemplate elements.
     /// </summary>
-    public class TorlafenLicenseTemplates
+    public class AlfaLicenseTemplates
     {
-        [XmlElement("TorlafenLicenseTemplate", Form = System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        public TorlafenLicenseTemplate[] TorlafenLicenseTemplateItems { get; set; }
+        [XmlElement("AlfaLicenseTemplate", Form = System.Xml.Schema.XmlSchemaForm.Unqualified)]
+        public AlfaLicenseTemplate[] AlfaLicenseTemplateItems { get; set; }
 
-        public TorlafenLicenseTemplates() : base() { }
+        public AlfaLicenseTemplates() : base() { }
     }
 }

@@ -4,16 +4,16 @@ using System.Text;
 using QuanoLix;
 using System.Collections.Generic;
 
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     /// <summary>
     /// Loads license templates from stored XML into the template class table.
     /// </summary>
-    public class TorlafenLicenseTemplateReader
+    public class AlfaLicenseTemplateReader
     {
-        private ITorlafenContext _anCntx = null;
+        private IAlfaContext _anCntx = null;
 
-        public TorlafenLicenseTemplateReader(TorlafenModelSource ms)
+        public AlfaLicenseTemplateReader(AlfaModelSource ms)
         {
             _anCntx = ms.Context;
         }
@@ -25,33 +25,33 @@ namespace TordaFen.Licensing
         /// </summary>
         public void PopulateTemplateContentIntoTable()
         {
-            TorlafenClass anLicTemplateClass = _anCntx.FindClassByName("TORLAFEN_LICENSE_TEMPLATE");
+            AlfaClass anLicTemplateClass = _anCntx.FindClassByName("ALFA_LICENSE_TEMPLATE");
             if (anLicTemplateClass == null)
                 return;
             SoftDeleteExistingLicTemplates(anLicTemplateClass);
-            QuanoLix.TorlafenXmlObject amTemplates = _anCntx.ModelSource.ViewManager.GetXmlObjectDef("TorlafenLicenseTemplates");
+            QuanoLix.AlfaXmlObject amTemplates = _anCntx.ModelSource.ViewManager.GetXmlObjectDef("AlfaLicenseTemplates");
             if (amTemplates == null)
                 return;
-            TorlafenLicenseTemplates templateContents = XmlSerializableUtils.DeserializeFromXml<TorlafenLicenseTemplates>(amTemplates.XmlDef);
+            AlfaLicenseTemplates templateContents = XmlSerializableUtils.DeserializeFromXml<AlfaLicenseTemplates>(amTemplates.XmlDef);
             // The new instances are created inside this in-memory transaction, which is closed
             // below even when there are no template items.
             _anCntx.ModelSource.StartInMemoryTransaction(true);
             if (templateContents != null)
             {
-                TorlafenLicenseTemplate[] templateset = templateContents!.TorlafenLicenseTemplateItems;
+                AlfaLicenseTemplate[] templateset = templateContents!.AlfaLicenseTemplateItems;
                 if (templateset != null)
                 {
-                    templateset.ToList<TorlafenLicenseTemplate>()
+                    templateset.ToList<AlfaLicenseTemplate>()
                         .ForEach(item =>
                         {
-                            TorlafenInstance anTemplateInst = _anCntx.ModelSource.CreateInstance(anLicTemplateClass);
+                            AlfaInstance anTemplateInst = _anCntx.ModelSource.CreateInstance(anLicTemplateClass);
                             anTemplateInst.PutValue("Name", item.Name);
                             anTemplateInst.PutValue("Description", item.Description);
                             // The main template is serialized before CreateEvaluationTemplate
                             // runs, because that method changes the item's parameter list and
                             // license category.
-                            string serilXml_TorlafenLicenseDetail = XmlSerializableUtils.SerializeToXml(item.TorlafenLicenseDetail!, Encoding.UTF8);
-                            anTemplateInst.PutValue("TemplateXML", LicenseCommon.ToReplaceXmlAtrrString(serilXml_TorlafenLicenseDetail));
+                            string serilXml_AlfaLicenseDetail = XmlSerializableUtils.SerializeToXml(item.AlfaLicenseDetail!, Encoding.UTF8);
+                            anTemplateInst.PutValue("TemplateXML", LicenseCommon.ToReplaceXmlAtrrString(serilXml_AlfaLicenseDetail));
                             string serilXml_Params = XmlSerializableUtils.SerializeToXml(item.ParametersList!, Encoding.UTF8);
                             anTemplateInst.PutValue("Parameters", serilXml_Params);
                             anTemplateInst.PutValue("IsActive", item.Active);
@@ -66,7 +66,7 @@ namespace TordaFen.Licensing
         /// <summary>
         /// Updates every row, with no filter, through direct SQL rather than the instance API.
         /// </summary>
-        private void SoftDeleteExistingLicTemplates(TorlafenClass anLicTemplateClass)
+        private void SoftDeleteExistingLicTemplates(AlfaClass anLicTemplateClass)
         {
             string tblName = anLicTemplateClass.DBTableName;
             string isActive = "ISACTIVE";
@@ -78,17 +78,17 @@ namespace TordaFen.Licensing
         /// Runs only when the template asks for an evaluation variant. It adds a second row named
         /// with an "-Evaluation" suffix that points back to the source row.
         /// </summary>
-        private void CreateEvaluationTemplate(TorlafenClass anLicTemplateClass, TorlafenReference anSrcRef, TorlafenLicenseTemplate anLicTemplate)
+        private void CreateEvaluationTemplate(AlfaClass anLicTemplateClass, AlfaReference anSrcRef, AlfaLicenseTemplate anLicTemplate)
         {
             if (!anLicTemplate.CreateEvaluation)
                 return;
-            TorlafenInstance anTemplateInst = _anCntx.ModelSource.CreateInstance(anLicTemplateClass);
+            AlfaInstance anTemplateInst = _anCntx.ModelSource.CreateInstance(anLicTemplateClass);
             string name = anLicTemplate.Name;
             name += "-Evaluation";
             anTemplateInst.PutValue("Name", name);
             anTemplateInst.PutValue("Description", anLicTemplate.Description);
             Dictionary<string, string> dtEvaluationParams = new Dictionary<string, string>();
-            List<TorlafenLicenseTemplateParameter> lstParams = new List<TorlafenLicenseTemplateParameter>();
+            List<AlfaLicenseTemplateParameter> lstParams = new List<AlfaLicenseTemplateParameter>();
             anLicTemplate.ParametersList!.ParameterList.ToList()
                 .ForEach(item =>
                 {
@@ -104,17 +104,17 @@ namespace TordaFen.Licensing
                         lstParams.Add(item);
                 });
             // This replaces the parameter list on the source item itself, not on a copy.
-            anLicTemplate.ParametersList = new TorlafenLicenseTemplateParameters() { ParameterList = lstParams.ToArray() };
+            anLicTemplate.ParametersList = new AlfaLicenseTemplateParameters() { ParameterList = lstParams.ToArray() };
             string serilXml_Params = XmlSerializableUtils.SerializeToXml(anLicTemplate.ParametersList!, Encoding.UTF8);
             anTemplateInst.PutValue("Parameters", serilXml_Params);
-            anLicTemplate.TorlafenLicenseDetail!.LicenseCategory = LicenseMode.Evaluation;
-            string serilXml_TorlafenLicenseDetail = XmlSerializableUtils.SerializeToXml(anLicTemplate.TorlafenLicenseDetail!, Encoding.UTF8);
+            anLicTemplate.AlfaLicenseDetail!.LicenseCategory = LicenseMode.Evaluation;
+            string serilXml_AlfaLicenseDetail = XmlSerializableUtils.SerializeToXml(anLicTemplate.AlfaLicenseDetail!, Encoding.UTF8);
             // Plain text replacement, so every occurrence of the parameter name anywhere in the
             // XML is replaced, including inside other words or tags.
             foreach (KeyValuePair<string, string> item in dtEvaluationParams)
-                serilXml_TorlafenLicenseDetail = serilXml_TorlafenLicenseDetail.Replace(item.Key, item.Value);
+                serilXml_AlfaLicenseDetail = serilXml_AlfaLicenseDetail.Replace(item.Key, item.Value);
             anTemplateInst.PutValue("SourceREFSTR", anSrcRef);
-            anTemplateInst.PutValue("TemplateXML", LicenseCommon.ToReplaceXmlAtrrString(serilXml_TorlafenLicenseDetail));
+            anTemplateInst.PutValue("TemplateXML", LicenseCommon.ToReplaceXmlAtrrString(serilXml_AlfaLicenseDetail));
             anTemplateInst.PutValue("IsActive", anLicTemplate.Active);
         }
     }

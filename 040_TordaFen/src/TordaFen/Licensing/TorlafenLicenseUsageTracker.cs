@@ -2,18 +2,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
-using TordaFen.Licensing.V3;
+using AlfaCore.Licensing.V3;
 
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     /// <summary>
     /// Reads license policy definitions and their current consumption through the given model
     /// source.
     /// </summary>
-    public class TorlafenLicenseUsageTracker
+    public class AlfaLicenseUsageTracker
     {
-        TorlafenModelSource _anMS = null;
-        public TorlafenLicenseUsageTracker(TorlafenModelSource anMS)
+        AlfaModelSource _anMS = null;
+        public AlfaLicenseUsageTracker(AlfaModelSource anMS)
         {
             _anMS = anMS;
         }
@@ -22,13 +22,13 @@ namespace TordaFen.Licensing
         /// Builds one row per login policy. The Name cell holds the policy reference with the name
         /// as its translated text, and Description stays empty when blank.
         /// </summary>
-        public TorlafenDataSet GetUserLoginUsagePolicies(TorlafenLicense currentRules)
+        public AlfaDataSet GetUserLoginUsagePolicies(AlfaLicense currentRules)
         {
             if (currentRules == null)
                 return null;
-            TorlafenLicUserLoginPolicies lUserLoginPolicy = currentRules.GetUserLoginPolicies();
-            TorlafenDataSet dsUserLoginPolicy = new TorlafenDataSet(new TorlafenStrArray() { "Name", "Description" }, new TorlafenStrArray());
-            lUserLoginPolicy.lstTorlafenLicenseItems.ForEach(item =>
+            AlfaLicUserLoginPolicies lUserLoginPolicy = currentRules.GetUserLoginPolicies();
+            AlfaDataSet dsUserLoginPolicy = new AlfaDataSet(new AlfaStrArray() { "Name", "Description" }, new AlfaStrArray());
+            lUserLoginPolicy.lstAlfaLicenseItems.ForEach(item =>
             {
                 var row = dsUserLoginPolicy.AddEmptyRow();
                 row.Values[0].Set(item.PolicyReference).TranslatedDatum = item.Name;
@@ -39,14 +39,14 @@ namespace TordaFen.Licensing
             return dsUserLoginPolicy;
         }
 
-        public TorlafenDataSet GetObjectCreationUsagePolicies(TorlafenLicense currentRules)
+        public AlfaDataSet GetObjectCreationUsagePolicies(AlfaLicense currentRules)
         {
             if (currentRules == null)
                 return null;
 
-            TorlafenLicObjectCreationPolicies lObjCreationPolicy = currentRules.GetObjectCreationPolicies();
-            TorlafenDataSet dsObjCreationPolicy = new TorlafenDataSet(new TorlafenStrArray() { "Name", "Description" }, new TorlafenStrArray());
-            lObjCreationPolicy.lstTorlafenLicenseItems.ForEach(item =>
+            AlfaLicObjectCreationPolicies lObjCreationPolicy = currentRules.GetObjectCreationPolicies();
+            AlfaDataSet dsObjCreationPolicy = new AlfaDataSet(new AlfaStrArray() { "Name", "Description" }, new AlfaStrArray());
+            lObjCreationPolicy.lstAlfaLicenseItems.ForEach(item =>
             {
                 var row = dsObjCreationPolicy.AddEmptyRow();
                 row.Values[0].Set(item.PolicyReference).TranslatedDatum = item.Name;
@@ -61,24 +61,24 @@ namespace TordaFen.Licensing
         /// If the stored text does not parse, TryParse resets type to the enum's zero value and
         /// does not keep the None initializer.
         /// </summary>
-        public TorlafenLicensePolicyTypes GetPolicyType(TorlafenReference anSelRef)
+        public AlfaLicensePolicyTypes GetPolicyType(AlfaReference anSelRef)
         {
-            TorlafenLicensePolicyTypes type = TorlafenLicensePolicyTypes.None;
+            AlfaLicensePolicyTypes type = AlfaLicensePolicyTypes.None;
             string policy = _anMS.GetStrValue(anSelRef, "POLICY_TYPE").Datum;
             Enum.TryParse(policy, out type);
             return type;
         }
-        public TorlafenDataSet GetUserLoginPolicyUsageDetails(TorlafenReference anPolicyRef)
+        public AlfaDataSet GetUserLoginPolicyUsageDetails(AlfaReference anPolicyRef)
         {
-            if (TorlafenReference.IsNullOrEmpty(anPolicyRef))
+            if (AlfaReference.IsNullOrEmpty(anPolicyRef))
                 return null;
             // The newest logins come first. A null reference or a missing DB gives null, not an
             // empty set.
-            string sSearchString = "Select * from TORLAFEN_USERLOGIN_DETAIL_AU where TORLAFEN_LICENSE_POLICY like " + anPolicyRef.ToSqlString() + " ORDER by LASTLOGIN desc ";
+            string sSearchString = "Select * from ALFA_USERLOGIN_DETAIL_AU where ALFA_LICENSE_POLICY like " + anPolicyRef.ToSqlString() + " ORDER by LASTLOGIN desc ";
 
             if (_anMS?.DB == null)
                 return null;
-            TorlafenDataSet dsDetails = _anMS.GetDataSetSql(sSearchString);
+            AlfaDataSet dsDetails = _anMS.GetDataSetSql(sSearchString);
             return dsDetails;
         }
 
@@ -86,27 +86,27 @@ namespace TordaFen.Licensing
         /// If several items carry the matching reference, the class names of the last one win. With
         /// no match, the result is an empty set with the two columns.
         /// </summary>
-        public TorlafenDataSet GetObjectCreationUsageDetails(TorlafenLicense anCurrentRules, TorlafenReference anPolicyRef)
+        public AlfaDataSet GetObjectCreationUsageDetails(AlfaLicense anCurrentRules, AlfaReference anPolicyRef)
         {
-            TorlafenDataSet dsPolicyUsage = null;
+            AlfaDataSet dsPolicyUsage = null;
             if (anCurrentRules == null)
                 return dsPolicyUsage;
 
-            TorlafenLicObjectCreationPolicies lObjCreationPolicy = anCurrentRules.GetObjectCreationPolicies();
-            if (lObjCreationPolicy == null || lObjCreationPolicy.lstTorlafenLicenseItems == null)
+            AlfaLicObjectCreationPolicies lObjCreationPolicy = anCurrentRules.GetObjectCreationPolicies();
+            if (lObjCreationPolicy == null || lObjCreationPolicy.lstAlfaLicenseItems == null)
                 return dsPolicyUsage;
 
             var lstClassNames = new List<string>();
-            lObjCreationPolicy.lstTorlafenLicenseItems.ForEach(item =>
+            lObjCreationPolicy.lstAlfaLicenseItems.ForEach(item =>
             {
-                TorlafenReference sPolicyRefstr = string.IsNullOrWhiteSpace(item.PolicyReference) ? new TorlafenReference() : new TorlafenReference(item.PolicyReference);
+                AlfaReference sPolicyRefstr = string.IsNullOrWhiteSpace(item.PolicyReference) ? new AlfaReference() : new AlfaReference(item.PolicyReference);
                 if (item.PolicyReference != null && sPolicyRefstr.Equals(anPolicyRef))
                 {
                     if (!string.IsNullOrWhiteSpace(item.ClassNames))
                         lstClassNames = item.ClassNames.Split(',').ToList();
                 }
             });
-            TorlafenDataSet dsObjectsCreated = GetObjectCreatedDetails(lstClassNames, anPolicyRef.ToRefString());
+            AlfaDataSet dsObjectsCreated = GetObjectCreatedDetails(lstClassNames, anPolicyRef.ToRefString());
             return dsObjectsCreated;
         }
 
@@ -119,26 +119,26 @@ namespace TordaFen.Licensing
         {
             string sLicenseUsgDetails = string.Empty;
             //Get List of Licenses from TORLAFEN_LICNESE
-            string sSearchString = "Select REFSTR, NAME, " + TorlafenLicenseConstants.ALFALIC_SERIALNUMER.Datum + " from TORLAFEN_LICENSE order by TORLAFEN_INSTID desc";
-            TorlafenDataSet dsLicInfo = _anMS.GetDataSetSql(sSearchString);
-            List<TorlafenLicenseUsage> lstTorlafenLicUsage = new List<TorlafenLicenseUsage>();
+            string sSearchString = "Select REFSTR, NAME, " + AlfaLicenseConstants.ALFALIC_SERIALNUMER.Datum + " from ALFA_LICENSE order by ALFA_INSTID desc";
+            AlfaDataSet dsLicInfo = _anMS.GetDataSetSql(sSearchString);
+            List<AlfaLicenseUsage> lstAlfaLicUsage = new List<AlfaLicenseUsage>();
             for (int i = 0; i < dsLicInfo.Rows.Count; i++)
             {
-                var oLicenseUsage = new TorlafenLicenseUsage()
+                var oLicenseUsage = new AlfaLicenseUsage()
                 {
                     Name = dsLicInfo.GetString(i, "NAME"),
                     LicenseRef = dsLicInfo.GetString(i, "REFSTR"),
-                    SerialNumber = dsLicInfo.GetString(i, TorlafenLicenseConstants.ALFALIC_SERIALNUMER.Datum)
+                    SerialNumber = dsLicInfo.GetString(i, AlfaLicenseConstants.ALFALIC_SERIALNUMER.Datum)
                 };
                 bool bActive;
                 oLicenseUsage.LicensePolicies = FetchLicensePolicies(oLicenseUsage.LicenseRef, out bActive);
                 oLicenseUsage.Active = bActive;
-                lstTorlafenLicUsage.Add(oLicenseUsage);
+                lstAlfaLicUsage.Add(oLicenseUsage);
             }
 
-            TorlafenLicUsageDetails licenseInfo = new TorlafenLicUsageDetails()
+            AlfaLicUsageDetails licenseInfo = new AlfaLicUsageDetails()
             {
-                LicenseUsage = lstTorlafenLicUsage,
+                LicenseUsage = lstAlfaLicUsage,
                 Digest = string.Empty
             };
             //Get Hash
@@ -151,30 +151,30 @@ namespace TordaFen.Licensing
         }
 
 
-        public List<TorlafenLicensePolicy> FetchLicensePolicies(string sLicParentRef, out bool bActive)
+        public List<AlfaLicensePolicy> FetchLicensePolicies(string sLicParentRef, out bool bActive)
         {
-            var lTorlafenLicensePolicies = new List<TorlafenLicensePolicy>();
+            var lAlfaLicensePolicies = new List<AlfaLicensePolicy>();
 
             // Single quotes are doubled to keep the value inside the SQL literal. LIKE with no
             // wildcard acts as an equality match.
-            string sSearchString = "Select * from TORLAFEN_LICENSE_DETAILS where TORLAFEN_LICENSE_REF like '" + sLicParentRef?.Replace("'", "''") + "'";
-            TorlafenDataSet dsDetails = _anMS.GetDataSetSql(sSearchString);
+            string sSearchString = "Select * from ALFA_LICENSE_DETAILS where ALFA_LICENSE_REF like '" + sLicParentRef?.Replace("'", "''") + "'";
+            AlfaDataSet dsDetails = _anMS.GetDataSetSql(sSearchString);
             bool bActiveLicense = false;
             for (var d = 0; d < dsDetails.Rows.Count; d++)
             {
-                var licensePolicy = new TorlafenLicensePolicy()
+                var licensePolicy = new AlfaLicensePolicy()
                 {
                     Name = dsDetails.GetString(d, "NAME_POLICYITEM"),
                     LicenseRef = dsDetails.GetString(d, "REFSTR"),
                     Type = dsDetails.GetString(d, "POLICY_TYPE")
                 };
 
-                TorlafenLicensePolicyTypes policyType;
+                AlfaLicensePolicyTypes policyType;
                 // A row whose type does not parse is listed without a usage count and does not
                 // affect the active flag.
                 if (!Enum.TryParse(licensePolicy.Type, out policyType))
                 {
-                    lTorlafenLicensePolicies.Add(licensePolicy);
+                    lAlfaLicensePolicies.Add(licensePolicy);
                     continue;
                 }
 
@@ -184,7 +184,7 @@ namespace TordaFen.Licensing
                     // ACTIVERULE is stored encrypted. The decrypted text must be "True" or
                     // "False", or bool.Parse throws. One active row makes the whole license
                     // active.
-                    sActiveRule = TorlafenSymmetricCryptographyManager.DecryptDataFromString(sActiveRule, "");
+                    sActiveRule = AlfaSymmetricCryptographyManager.DecryptDataFromString(sActiveRule, "");
                     if (bool.Parse(sActiveRule))
                         bActiveLicense = true;
                 }
@@ -194,12 +194,12 @@ namespace TordaFen.Licensing
                 // count.
                 if (licensePolicy.UsedCount != -1)
                 {
-                    lTorlafenLicensePolicies.Add(licensePolicy);
+                    lAlfaLicensePolicies.Add(licensePolicy);
                     continue;
                 }
                 // Policy types other than login and object creation keep -1.
                 int iCount = -1; // No broken count found. Reset count to -1
-                if (policyType == TorlafenLicensePolicyTypes.UserLoginPolicy)
+                if (policyType == AlfaLicensePolicyTypes.UserLoginPolicy)
                 {
                     // Falls back to anonymous logins when no user logins are counted.
                     iCount = ReadCount_LoginPolicy(licensePolicy.LicenseRef, true/*userlogin*/);
@@ -207,25 +207,25 @@ namespace TordaFen.Licensing
                         iCount = ReadCount_LoginPolicy(licensePolicy.LicenseRef, false/*anonymouslogin*/);
                     licensePolicy.UsedCount = iCount;
                 }
-                if (policyType == TorlafenLicensePolicyTypes.ObjectCreationPolicy)
+                if (policyType == AlfaLicensePolicyTypes.ObjectCreationPolicy)
                 {
                     iCount = ReadCount_ObjectPolicy(dsDetails, d, licensePolicy.LicenseRef);
                     licensePolicy.UsedCount = iCount;
                 }
-                lTorlafenLicensePolicies.Add(licensePolicy);
+                lAlfaLicensePolicies.Add(licensePolicy);
             }
 
 
             bActive = bActiveLicense;
-            return lTorlafenLicensePolicies;
+            return lAlfaLicensePolicies;
         }
 
         public int ReadCount_LoginPolicy(string sLicRef, bool bUserLogin)
         {
             int iCount = 0;
-            string sLoginTableName = bUserLogin ? "TORLAFEN_USERLOGIN_DETAIL_AU" : "TORLAFEN_ANONYMOUSLOGIN_DETAIL";
-            string sSearchString = "Select count(*) from " + sLoginTableName + " where TORLAFEN_LICENSE_POLICY like '" + sLicRef?.Replace("'", "''") + "'";
-            TorlafenDataSet dsDetails = _anMS.GetDataSetSql(sSearchString);
+            string sLoginTableName = bUserLogin ? "ALFA_USERLOGIN_DETAIL_AU" : "ALFA_ANONYMOUSLOGIN_DETAIL";
+            string sSearchString = "Select count(*) from " + sLoginTableName + " where ALFA_LICENSE_POLICY like '" + sLicRef?.Replace("'", "''") + "'";
+            AlfaDataSet dsDetails = _anMS.GetDataSetSql(sSearchString);
             if (dsDetails == null || dsDetails.Count <= 0)
             {
                 return iCount;
@@ -235,14 +235,14 @@ namespace TordaFen.Licensing
             return iCount;
         }
 
-        public int ReadCount_ObjectPolicy(TorlafenDataSet oTorlafenLicContDs, int iRow, string sLicRef)
+        public int ReadCount_ObjectPolicy(AlfaDataSet oAlfaLicContDs, int iRow, string sLicRef)
         {
             int iCount = 0;
-            var objPolicy = TorlafenRunTimeEnv.LicenseManager.ReadLicenseInfo(oTorlafenLicContDs, iRow);
+            var objPolicy = AlfaRunTimeEnv.LicenseManager.ReadLicenseInfo(oAlfaLicContDs, iRow);
             var lstClassNames = new List<string>();
             // ClassNames must be non-null here; it is a comma-separated list.
             lstClassNames = objPolicy.ClassNames.Split(',').ToList();
-            TorlafenDataSet dsObjectsCreated = GetObjectCreatedDetails(lstClassNames, sLicRef);
+            AlfaDataSet dsObjectsCreated = GetObjectCreatedDetails(lstClassNames, sLicRef);
             if (dsObjectsCreated != null && dsObjectsCreated.Rows != null)
                 iCount = dsObjectsCreated.Rows.Count;
             return iCount;
@@ -252,47 +252,47 @@ namespace TordaFen.Licensing
         /// The result always has REFSTR and CREATION_DATE columns, even when empty. Unknown class
         /// names and a missing DB are skipped rather than failing.
         /// </summary>
-        private TorlafenDataSet GetObjectCreatedDetails(List<string> lstClassNames, string sLicRef)
+        private AlfaDataSet GetObjectCreatedDetails(List<string> lstClassNames, string sLicRef)
         {
-            TorlafenDataSet dsObjectsCreated = new TorlafenDataSet();
-            dsObjectsCreated.AddColumn("REFSTR", TorlafenValueType.Reference, false);
-            dsObjectsCreated.AddColumn("CREATION_DATE", TorlafenValueType.DateTime, false);
+            AlfaDataSet dsObjectsCreated = new AlfaDataSet();
+            dsObjectsCreated.AddColumn("REFSTR", AlfaValueType.Reference, false);
+            dsObjectsCreated.AddColumn("CREATION_DATE", AlfaValueType.DateTime, false);
 
             lstClassNames?.ForEach(item =>
             {
-                TorlafenClass classNameSearch = _anMS.FindClassByName(item);
+                AlfaClass classNameSearch = _anMS.FindClassByName(item);
                 if (classNameSearch == null)
                     return;
-                string sSearchString = "Select REFSTR, CREATION_DATE from " + classNameSearch.DBTableName + " where TORLAFEN_LICENSE_POLICY like '" + sLicRef?.Replace("'", "''") + "' ORDER by CREATION_DATE desc ";
+                string sSearchString = "Select REFSTR, CREATION_DATE from " + classNameSearch.DBTableName + " where ALFA_LICENSE_POLICY like '" + sLicRef?.Replace("'", "''") + "' ORDER by CREATION_DATE desc ";
                 if (_anMS?.DB == null)
                     return;
-                TorlafenDataSet dsMerge = _anMS.GetDataSetSql(sSearchString);
+                AlfaDataSet dsMerge = _anMS.GetDataSetSql(sSearchString);
                 dsObjectsCreated.MergeDataSet(dsMerge);
             });
             return dsObjectsCreated;
         }
 
-        private TorlafenLicensePolicy ReadUsageFromQuery(TorlafenDataSet anDs, int iRow, TorlafenLicensePolicy anLicPolicy)
+        private AlfaLicensePolicy ReadUsageFromQuery(AlfaDataSet anDs, int iRow, AlfaLicensePolicy anLicPolicy)
         {
             // UsedCount stays -1 when there is no query, the query returns no rows, or it throws.
             // Exceptions are logged, not rethrown.
             anLicPolicy.UsedCount = -1;
             try
             {
-                var licenseUsage = TorlafenRunTimeEnv.LicenseManager.ReadLicenseInfo(anDs, iRow);
+                var licenseUsage = AlfaRunTimeEnv.LicenseManager.ReadLicenseInfo(anDs, iRow);
                 if ((licenseUsage == null) || string.IsNullOrWhiteSpace(licenseUsage.sConsumptionQuery))
                     return anLicPolicy;
                 var sQuery = licenseUsage.sConsumptionQuery;
-                TorlafenDataSet dsUsage = _anMS.GetDataSetSql(sQuery);
+                AlfaDataSet dsUsage = _anMS.GetDataSetSql(sQuery);
                 if (dsUsage == null || dsUsage.Rows.Count == 0)
                 {
                     return anLicPolicy;
                 }
                 int iCount = 0;
-                anLicPolicy.UsageBreakups = new List<TorlafenLicenseUsageBreakups>();
+                anLicPolicy.UsageBreakups = new List<AlfaLicenseUsageBreakups>();
                 for (int i = 0; i < dsUsage.Rows.Count; i++)
                 {
-                    var usageBreakup = new TorlafenLicenseUsageBreakups()
+                    var usageBreakup = new AlfaLicenseUsageBreakups()
                     {
                         ConsumedCount = dsUsage.GetInt(i, "ConsumedCount"),
                         Period = dsUsage.GetString(i, "Period")

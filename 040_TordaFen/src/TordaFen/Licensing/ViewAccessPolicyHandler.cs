@@ -1,16 +1,16 @@
-using TordaFen.Licensing.V3;
+using AlfaCore.Licensing.V3;
 using System.Security;
 using System.Security.Policy;
 
-namespace TordaFen.Licensing
+namespace AlfaCore.Licensing
 {
     /// <summary>
     /// Holds the license rules that view-access checks are made against.
     /// </summary>
     public class ViewAccessPolicyHandler
     {
-        private Licensing.V3.TorlafenLicense rules = null;
-        public ViewAccessPolicyHandler(Licensing.V3.TorlafenLicense aLicenseRules)
+        private Licensing.V3.AlfaLicense rules = null;
+        public ViewAccessPolicyHandler(Licensing.V3.AlfaLicense aLicenseRules)
         {
             rules = aLicenseRules;
         }

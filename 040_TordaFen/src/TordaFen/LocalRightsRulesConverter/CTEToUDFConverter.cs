@@ -5,9 +5,9 @@ using System.Text;
 using gudusoft.gsqlparser;
 using gudusoft.gsqlparser.nodes;
 using gudusoft.gsqlparser.stmt;
-using TordaFen.SQLColumnsFinder;
+using AlfaCore.SQLColumnsFinder;
 
-namespace TordaFen.LocalRightsRulesConverter
+namespace AlfaCore.LocalRightsRulesConverter
 {
 	/// <summary>
 	/// Turns the CTEs of a single SELECT into table-valued functions and rewrites the query to call
@@ -54,12 +54,12 @@ namespace TordaFen.LocalRightsRulesConverter
 		private const string RETVAL_VARIABLE_NAME = "@retval";
 
 		private readonly string _udfNamePrefix;
-		private readonly TorlafenModelSource _ms;
+		private readonly AlfaModelSource _ms;
 		
 		/// <summary>
 		/// Private, so that every instance goes through the argument checks in ConvertCTEsIntoUDFs.
 		/// </summary>
-		private CTEToUDFConverter(string udfNamePrefix, TorlafenModelSource ms)
+		private CTEToUDFConverter(string udfNamePrefix, AlfaModelSource ms)
 		{
 			this._udfNamePrefix = udfNamePrefix;
 			this._ms = ms;
@@ -75,7 +75,7 @@ namespace TordaFen.LocalRightsRulesConverter
 		/// <returns><see cref="ConversionResult"/> with the data about the conversion result.</returns>
 		/// <exception cref="ArgumentException"></exception>
 		/// <exception cref="ArgumentNullException"></exception>
-		public static ConversionResult ConvertCTEsIntoUDFs(string sqlText, TorlafenModelSource ms, string UDFNamePrefix, IEnumerable<string> cteParametersNamesThatPreventConversion)
+		public static ConversionResult ConvertCTEsIntoUDFs(string sqlText, AlfaModelSource ms, string UDFNamePrefix, IEnumerable<string> cteParametersNamesThatPreventConversion)
 		{
 			// An empty prefix is rejected because generated function names could then collide with
 			// existing database objects.
@@ -206,28 +206,28 @@ namespace TordaFen.LocalRightsRulesConverter
 
 				case "@CURRENT_MANDATE":
 				case "@CURRENT_CULTURE":
-					return _ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Integer, isUnicode: true);
+					return _ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Integer, isUnicode: true);
 
-				case "@TORLAFEN_SERVER_URL":
-				case "@TORLAFEN_REST_URL":
+				case "@ALFA_SERVER_URL":
+				case "@ALFA_REST_URL":
 				case "@WORKSPACES":
-					return _ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Text, isUnicode: true);
+					return _ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Text, isUnicode: true);
 
 				case "@TODAY":
-					return _ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Date, isUnicode: true);
+					return _ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Date, isUnicode: true);
 
 				case "@CURRENT_THEME":
 				case "@ALIASNAME":
-					return _ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.UnicodeString, 128, isUnicode: true);
+					return _ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, 128, isUnicode: true);
 
 				case "@ALIASCAPTION":
-					return _ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.UnicodeString, isUnicode: true);
+					return _ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.UnicodeString, isUnicode: true);
 
 				default:
 					break;
 			}
 
-			return _ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Text, isUnicode: true);
+			return _ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Text, isUnicode: true);
 		}
 
 		/// <summary>
@@ -237,13 +237,13 @@ namespace TordaFen.LocalRightsRulesConverter
 		/// </summary>
 		private string GetOutputColumnDataType(CommonTableExpressionReplacer.ColumnInfo colInfo)
 		{
-			TorlafenProperty prop = TorlafenClass.GetClassIntrinsicProperty(colInfo.ColumnName);
+			AlfaProperty prop = AlfaClass.GetClassIntrinsicProperty(colInfo.ColumnName);
 			if (prop is null)
 			{
-				TorlafenClass cls = _ms.FindClassByTechName(colInfo.TableName);
+				AlfaClass cls = _ms.FindClassByTechName(colInfo.TableName);
 				prop = cls?.GetPropertyByTechName(colInfo.ColumnName);
 				if (prop is null)
-					return _ms.DB.GetColumnTypeSqlName(TorlafenDbColumnType.Text, isUnicode: true);
+					return _ms.DB.GetColumnTypeSqlName(AlfaDbColumnType.Text, isUnicode: true);
 			}
 
 			return _ms.DB.GetSqlDataTypeForProperty(prop);

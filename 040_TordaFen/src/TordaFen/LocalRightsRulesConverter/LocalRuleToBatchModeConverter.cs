@@ -1,4 +1,4 @@
-using TordaFen.RightsManagement;
+using AlfaCore.RightsManagement;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,13 +8,13 @@ using QuanoLix;
 using QuanoLix.Cryptography;
 using QuanoLix.Logging;
 using MibeNor.Factories;
-using TordaFen;
+using AlfaCore;
 using gudusoft.gsqlparser.nodes;
 using gudusoft.gsqlparser;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
-namespace TordaFen.LocalRightsRulesConverter
+namespace AlfaCore.LocalRightsRulesConverter
 {
 	public class LocalRuleToBatchModeConverter
 	{
@@ -33,7 +33,7 @@ namespace TordaFen.LocalRightsRulesConverter
 		#endregion
 
 		#region private fields
-		private readonly TorlafenModelSource _ms;
+		private readonly AlfaModelSource _ms;
 		private readonly ILogger _logger;
 
 		/// <summary>
@@ -41,7 +41,7 @@ namespace TordaFen.LocalRightsRulesConverter
 		/// </summary>
 		private readonly string[] _parameterNamesConversionStopList = [BASE_VAR_NAME];
 		#endregion
-		public LocalRuleToBatchModeConverter(TorlafenModelSource ms)
+		public LocalRuleToBatchModeConverter(AlfaModelSource ms)
 		{
 			_ms = ms;
 			_logger = _ms.ServiceProvider.GetRequiredService<IBriritorLoggerFactory>().CreateLogger<LocalRuleToBatchModeConverter>(LogSubjects.LocalRightsRulesConversion);
@@ -74,11 +74,11 @@ namespace TordaFen.LocalRightsRulesConverter
 			ArgumentException.ThrowIfNullOrEmpty(className);
 
 			// Only the first part returned by ParseClassName is used as the class name.
-			className = TorlafenClass.ParseClassName(className).Item1;
+			className = AlfaClass.ParseClassName(className).Item1;
 
 			string tableName = _ms.FindClassByName(className)?.DBTableName;
 			if (string.IsNullOrEmpty(tableName))
-				throw new TordaFenException(string.Format(Tr.Translate("Table name is unknown for the class '{0}'"), className));
+				throw new AlfaCoreException(string.Format(Tr.Translate("Table name is unknown for the class '{0}'"), className));
 
 			TGSqlParser sqlParser = new TGSqlParser(EDbVendor.dbvmssql);
 			sqlParser.sqltext = ruleText;
@@ -98,7 +98,7 @@ namespace TordaFen.LocalRightsRulesConverter
 				foundTableAliasWithNoConflicts = !ruleText.Contains(tableAlias, StringComparison.InvariantCultureIgnoreCase);
 			}
 			if (!foundTableAliasWithNoConflicts)
-				throw new TordaFenException(string.Format(Tr.Translate("Unique table alias not found after {0} retries"), TABLE_ALIAS_RETRIES));
+				throw new AlfaCoreException(string.Format(Tr.Translate("Unique table alias not found after {0} retries"), TABLE_ALIAS_RETRIES));
 
 			string joinCondition = tableAlias + ".REFSTR";
 			// The rewrite is done on tokens, so @BASE.NAME becomes alias.REFSTR.NAME. Matching
@@ -127,7 +127,7 @@ namespace TordaFen.LocalRightsRulesConverter
 
 			return newQueryMask;
 		}
-		public TorlafenLocalRightsRuleExecutionInfo CreateLocalRightsRuleBatchExecutionEnvironment(TorlafenRightsRule sourceRoule, string udfPrefix)
+		public AlfaLocalRightsRuleExecutionInfo CreateLocalRightsRuleBatchExecutionEnvironment(AlfaRightsRule sourceRoule, string udfPrefix)
 		{
 			ArgumentException.ThrowIfNullOrEmpty(sourceRoule.Query);
 			ArgumentException.ThrowIfNullOrEmpty(udfPrefix);
@@ -136,9 +136,9 @@ namespace TordaFen.LocalRightsRulesConverter
 				throw new ArgumentException("Only rules of type 'Local' allowed.");
 
 			string ruleQuery = sourceRoule.Query;
-			if (TorlafenSqlParser.IsAQL(ruleQuery))
+			if (AlfaSqlParser.IsAQL(ruleQuery))
 			{
-				var query = TorlafenSqlParser.GetParser(ruleQuery, _ms).CreateQuery(ruleQuery);
+				var query = AlfaSqlParser.GetParser(ruleQuery, _ms).CreateQuery(ruleQuery);
 				// Default sorting is turned off so that no ORDER BY is generated for the rule
 				// query.
 				query.SortByDefault = false; // This is needed to avoid the order by clause in the localrigth rule.
@@ -147,7 +147,7 @@ namespace TordaFen.LocalRightsRulesConverter
 
 			// A serialize and deserialize round trip copies the rule, so that setting batch fields
 			// on the copy never changes sourceRoule.
-			TorlafenLocalRightsRuleExecutionInfo result = TorlafenJsonUtility.Deserialize<TorlafenLocalRightsRuleExecutionInfo>(TorlafenJsonUtility.Serialize(sourceRoule));
+			AlfaLocalRightsRuleExecutionInfo result = AlfaJsonUtility.Deserialize<AlfaLocalRightsRuleExecutionInfo>(AlfaJsonUtility.Serialize(sourceRoule));
 
 			CTEToUDFConverter.ConversionResult conversionResult = CTEToUDFConverter.ConvertCTEsIntoUDFs(ruleQuery, _ms, udfPrefix, _parameterNamesConversionStopList);
 			if (!conversionResult.IsSuccessful)
@@ -180,7 +180,7 @@ namespace TordaFen.LocalRightsRulesConverter
 
 			// This runs only after every function was created, so the batch query never refers to
 			// a missing function.
-			string newQuery = ConvertLocalRule(conversionResult.FinalSQLQuery, result.FullClassName, result.ResultType == TorlafenRuleResultType.Positive);
+			string newQuery = ConvertLocalRule(conversionResult.FinalSQLQuery, result.FullClassName, result.ResultType == AlfaRuleResultType.Positive);
 
 			result.UdfsInfo = udfList.ToArray();
 			result.BatchQuery = newQuery;
@@ -208,7 +208,7 @@ namespace TordaFen.LocalRightsRulesConverter
 		}
 	}
 
-	public class RightsRuleCannotBeConvertedToBatchRuleException : TordaFenException
+	public class RightsRuleCannotBeConvertedToBatchRuleException : AlfaCoreException
 	{
 		public RightsRuleCannotBeConvertedToBatchRuleException(string message) : base(message)
 		{

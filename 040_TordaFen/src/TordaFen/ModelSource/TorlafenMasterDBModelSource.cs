@@ -1,13 +1,13 @@
 using QuanoLix;
 
-namespace TordaFen.ModelSource
+namespace AlfaCore.ModelSource
 {
     /// <summary>
     /// Model source with no members of its own; every behaviour comes from TorlafenModelSource.
     /// </summary>
-    public class TorlafenMasterDBModelSource : TorlafenModelSource
+    public class AlfaMasterDBModelSource : AlfaModelSource
     {
-        public TorlafenMasterDBModelSource()
+        public AlfaMasterDBModelSource()
         {
         }
     }

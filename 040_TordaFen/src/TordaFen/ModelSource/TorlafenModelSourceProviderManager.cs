@@ -1,27 +1,27 @@
-using TordaFen.Program.License;
-using TordaFen;
+using AlfaCore.Program.License;
+using AlfaCore;
 using System.Resources;
 using QuanoLix;
-using TordaFen.ModelSource;
+using AlfaCore.ModelSource;
 
-namespace TordaFen.ModelSource
+namespace AlfaCore.ModelSource
 {
     //////////////////////////////////////////////////////////////////////
     //  TorlafenModelSourceProviderManager
     //////////////////////////////////////////////////////////////////////
-    public class TorlafenModelSourceProviderManager : TorlafenModelSourceManager
+    public class AlfaModelSourceProviderManager : AlfaModelSourceManager
     {
         /// <summary>
         /// The base constructor receives the model source this manager serves.
         /// </summary>
-        public TorlafenModelSourceProviderManager(TorlafenModelSource aModelSource) : base(aModelSource)
+        public AlfaModelSourceProviderManager(AlfaModelSource aModelSource) : base(aModelSource)
         {
         }
         /// <summary>
         /// The properties below only read and write the backing fields of the base manager, so a
         /// setter replaces the manager that every later call uses.
         /// </summary>
-        public TorlafenViewManager ViewManager
+        public AlfaViewManager ViewManager
         {
             get
             {
@@ -32,7 +32,7 @@ namespace TordaFen.ModelSource
                 viewManager = value;
             }
         }
-        public TorlafenEnumManager EnumManager
+        public AlfaEnumManager EnumManager
         {
             get
             {
@@ -43,7 +43,7 @@ namespace TordaFen.ModelSource
                 enumManager = value;
             }
         }
-        public TorlafenUserManager UserManager
+        public AlfaUserManager UserManager
         {
             get
             {
@@ -54,7 +54,7 @@ namespace TordaFen.ModelSource
                 userManager = value;
             }
         }
-        public TorlafenIconManager IconManager
+        public AlfaIconManager IconManager
         {
             get
             {
@@ -65,7 +65,7 @@ namespace TordaFen.ModelSource
                 iconManager = value;
             }
         }
-        public TorlafenDiagramManager DiagramManager
+        public AlfaDiagramManager DiagramManager
         {
             get
             {
@@ -76,7 +76,7 @@ namespace TordaFen.ModelSource
                 diagramManager = value;
             }
         }
-        public TorlafenMultiCultureManager CultureManager
+        public AlfaMultiCultureManager CultureManager
         {
             get
             {
@@ -87,7 +87,7 @@ namespace TordaFen.ModelSource
                 cultureManager = value;
             }
         }
-        public TorlafenMandateManager MandateManager
+        public AlfaMandateManager MandateManager
         {
             get
             {
@@ -109,7 +109,7 @@ namespace TordaFen.ModelSource
                 gpManager = value;
             }
         }
-        public TorlafenDbExtManager DbExtManager
+        public AlfaDbExtManager DbExtManager
         {
             get
             {
@@ -120,7 +120,7 @@ namespace TordaFen.ModelSource
                 dbExtManager = value;
             }
         }
-        public TordaFen.Licensing.V3.TorlafenLicenseTemplateManager LicenseTemplateManager
+        public AlfaCore.Licensing.V3.AlfaLicenseTemplateManager LicenseTemplateManager
         {
             get
             {
@@ -131,7 +131,7 @@ namespace TordaFen.ModelSource
                 anLicTemplateManager = value;
             }
         }
-        public TorlafenMultiConfigManager MultiConfigManager
+        public AlfaMultiConfigManager MultiConfigManager
         {
             get
             {
@@ -142,7 +142,7 @@ namespace TordaFen.ModelSource
                 multiConfigManager = value;
             }
         }
-        public TorlafenClassModelManager ClassModelManager
+        public AlfaClassModelManager ClassModelManager
         {
             get
             {
@@ -153,7 +153,7 @@ namespace TordaFen.ModelSource
                 classModelManager = value;
             }
         }
-        public TorlafenEnvOptions EnvOptions
+        public AlfaEnvOptions EnvOptions
         {
             get { return envOptions; }
             set { envOptions = value; }
@@ -163,7 +163,7 @@ namespace TordaFen.ModelSource
         /// Hands the entries to the current view manager; ViewManager must be set before this is
         /// called, because a null field throws here.
         /// </summary>
-        public void RescanViewEntries(TorlafenViewEntryArray entries)
+        public void RescanViewEntries(AlfaViewEntryArray entries)
         {
             viewManager.RescanViewEntries(entries);
         }

@@ -1,13 +1,13 @@
 using QuanoLix;
 
-namespace TordaFen.ModelSource
+namespace AlfaCore.ModelSource
 {
     /// <summary>
     /// Holds no state and derives from nothing.
     /// </summary>
-    public class TorlafenUnitTestModelSource
+    public class AlfaUnitTestModelSource
     {
-        public TorlafenUnitTestModelSource()
+        public AlfaUnitTestModelSource()
         {
         }
     }

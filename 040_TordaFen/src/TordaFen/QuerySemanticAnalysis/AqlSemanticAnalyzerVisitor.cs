@@ -4,7 +4,7 @@ using System.Linq;
 using QuanoLix;
 using QuanoLix.Utilities;
 
-namespace TordaFen.QuerySemanticAnalysis
+namespace AlfaCore.QuerySemanticAnalysis
 {
     /// <summary>
     /// Walks an AQL search tree and reports every class property it references through the
@@ -51,13 +51,13 @@ namespace TordaFen.QuerySemanticAnalysis
         /// Collects the contents of every single-quoted literal across all value items, so "IN
         /// ('A','B')" yields A and B.
         /// </summary>
-        private IEnumerable<string> SqlItemValueToEnum(TorlafenSqlItemValueArray arr)
+        private IEnumerable<string> SqlItemValueToEnum(AlfaSqlItemValueArray arr)
         {
-            return arr.Cast<TorlafenSqlItemValue>()
+            return arr.Cast<AlfaSqlItemValue>()
                 .SelectMany(v => v.Val.GetQuotedStringsContents('\''));
         }
 
-        private void AnalyzeSpecialProperties(TorlafenSqlItem anItem)
+        private void AnalyzeSpecialProperties(AlfaSqlItem anItem)
         {
             // Operator matching is exact and case-sensitive, so "in" or "not in" would be skipped.
             if (!_eligibleSpecialFieldOperations.Contains(anItem.Operator))
@@ -79,7 +79,7 @@ namespace TordaFen.QuerySemanticAnalysis
             {
                 usageType = SpecialUsagePropertyType.ObjectName;
             }
-            else if (anItem.Property.Type == TorlafenValueType.avtBoolean)
+            else if (anItem.Property.Type == AlfaValueType.avtBoolean)
             {
                 usageType = SpecialUsagePropertyType.Boolean;
             }
@@ -107,7 +107,7 @@ namespace TordaFen.QuerySemanticAnalysis
                 // and then as an integer, while unquoted text is split on commas and read as
                 // integers, where any nonzero counts as True. For example "'1'", "'true'" and "5"
                 // all give True.
-                foreach (string value in anItem.Value.Cast<TorlafenSqlItemValue>().Select(v => v.Val))
+                foreach (string value in anItem.Value.Cast<AlfaSqlItemValue>().Select(v => v.Val))
                 {
                     if (value.HasContent() && value.Trim().StartsWith("'"))
                     {
@@ -161,13 +161,13 @@ namespace TordaFen.QuerySemanticAnalysis
         /// The implicit REFSTR of the main class is reported first, then every property reached in
         /// the tree.
         /// </summary>
-        internal void VisitAllProperties(TorlafenSqlItem aSearchRoot)
+        internal void VisitAllProperties(AlfaSqlItem aSearchRoot)
         {
             VisitSearchRootDefaultProperties(aSearchRoot);
             VisitSqlItemClassProperties(aSearchRoot);
         }
 
-        private void VisitSqlItemClassProperties(TorlafenSqlItem anItem)
+        private void VisitSqlItemClassProperties(AlfaSqlItem anItem)
         {
             // Outside WHERE every referenced property is reported plainly, including the
             // right-hand side of a property-to-property comparison; inside WHERE only the special
@@ -196,7 +196,7 @@ namespace TordaFen.QuerySemanticAnalysis
                 }
             }
 
-            foreach (TorlafenSqlItem child in anItem.Children)
+            foreach (AlfaSqlItem child in anItem.Children)
             {
                 // A WHERE child is walked twice: once in special-value mode with the previous mode
                 // restored afterwards, and then again below in the mode the caller had. Its
@@ -213,7 +213,7 @@ namespace TordaFen.QuerySemanticAnalysis
             }
         }
 
-        internal void VisitSearchRootDefaultProperties(TorlafenSqlItem aSearchRoot)
+        internal void VisitSearchRootDefaultProperties(AlfaSqlItem aSearchRoot)
         {
             // 1. Неявка выборка REFSTR из главного класса, если таковой есть
             string mainClassName = aSearchRoot?.Class?.Name;

@@ -7,7 +7,7 @@ using gudusoft.gsqlparser;
 using gudusoft.gsqlparser.nodes;
 using gudusoft.gsqlparser.stmt;
 
-namespace TordaFen.QuerySemanticAnalysis
+namespace AlfaCore.QuerySemanticAnalysis
 {
     /// <summary>
     /// Traces a column reference through subqueries, set operations and CTEs down to the column

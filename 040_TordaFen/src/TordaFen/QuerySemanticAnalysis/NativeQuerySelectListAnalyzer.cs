@@ -7,13 +7,13 @@ using gudusoft.gsqlparser;
 using gudusoft.gsqlparser.nodes;
 using gudusoft.gsqlparser.stmt;
 
-namespace TordaFen.QuerySemanticAnalysis
+namespace AlfaCore.QuerySemanticAnalysis
 {
     public class ColumnAliasFoundActionArgs
     {
         public int StatementIndex { get; set; }
         public string ColumnAlias { get; set; }
-        public ICollection<TorlafenQueryProperty> Properties { get; set; }
+        public ICollection<AlfaQueryProperty> Properties { get; set; }
     }
 
     public class NativeQuerySelectListAnalyzer
@@ -134,7 +134,7 @@ namespace TordaFen.QuerySemanticAnalysis
         /// properties it derives from. StatementIndex is the position in the whole list, non-select
         /// statements included.
         /// </summary>
-        public static void Analyze(TStatementList stmtList, TorlafenModelSource ms, Action<ColumnAliasFoundActionArgs> onColumnAliasFound)
+        public static void Analyze(TStatementList stmtList, AlfaModelSource ms, Action<ColumnAliasFoundActionArgs> onColumnAliasFound)
         {
             // The table-to-class mapping is built lazily, only once some column actually resolves
             // to a base field.
@@ -174,20 +174,20 @@ namespace TordaFen.QuerySemanticAnalysis
                     }
 
                     TableNamesToClassMappingHelper helper = classes.Value;
-                    var properties = new List<TorlafenQueryProperty>();
+                    var properties = new List<AlfaQueryProperty>();
 
                     foreach (Tuple<string, string> matchedProperty in foundProperties)
                     {
-                        TorlafenClass cls = helper.FindClass(matchedProperty.Item1);
+                        AlfaClass cls = helper.FindClass(matchedProperty.Item1);
                         if (cls == null)
                         {
                             continue;
                         }
 
-                        TorlafenProperty prop = helper.FindProperty(cls, matchedProperty.Item2);
+                        AlfaProperty prop = helper.FindProperty(cls, matchedProperty.Item2);
                         if (prop != null)
                         {
-                            properties.Add(new TorlafenQueryProperty(cls.Name, prop.Name));
+                            properties.Add(new AlfaQueryProperty(cls.Name, prop.Name));
                         }
                     }
 

@@ -5,7 +5,7 @@ using gudusoft.gsqlparser;
 using gudusoft.gsqlparser.nodes;
 using QuanoLix.Utilities;
 
-namespace TordaFen.QuerySemanticAnalysis
+namespace AlfaCore.QuerySemanticAnalysis
 {
 	/// <summary>
 	/// Прошивка для поиска объектов метамодели используемых в нативных SQL запросах
@@ -123,17 +123,17 @@ namespace TordaFen.QuerySemanticAnalysis
 				return aSource;
 		}
 
-		TorlafenClass FindClass(string tableName)
+		AlfaClass FindClass(string tableName)
 		{
 			return _mappingHelper.FindClass(tableName);
 		}
 
-		TorlafenClass FindClass(int classId)
+		AlfaClass FindClass(int classId)
 		{
 			return _mappingHelper.FindClass(classId);
 		}
 
-		TorlafenProperty FindProperty(TorlafenClass aClass, string aTableColumnName)
+		AlfaProperty FindProperty(AlfaClass aClass, string aTableColumnName)
 		{
 			return _mappingHelper.FindProperty(aClass, aTableColumnName);
 		}
@@ -145,7 +145,7 @@ namespace TordaFen.QuerySemanticAnalysis
 		/// </summary>
 		IEnumerable<Tuple<string, string>> GetAllSimpleClassProperties(string defaultTableName)
 		{
-			Lazy<TorlafenClass> defaultClass = new Lazy<TorlafenClass>(
+			Lazy<AlfaClass> defaultClass = new Lazy<AlfaClass>(
 				() =>
 					{
 						if (defaultTableName.HasContent())
@@ -407,7 +407,7 @@ namespace TordaFen.QuerySemanticAnalysis
 
 						// The split is limited to 2 parts, so only the text before the first ':'
 						// is parsed as the class id. Example: '12:ABC:REF1%' gives class id 12.
-						string[] parts = refpath.Split(_torlafenRefSplitChar, 2);
+						string[] parts = refpath.Split(_alfaRefSplitChar, 2);
 						if (parts.Length < 2)
 							return false;
 
@@ -759,26 +759,26 @@ namespace TordaFen.QuerySemanticAnalysis
 		void AddIndirectlyUsedStereotype(string tableName, string fieldName, IEnumerable<string> aQuotedValues, bool bAsExceptOf)
 		{
 			//tableName и fieldName - имя реквизита ссылки
-			TorlafenClass aClass = FindClass(tableName);
+			AlfaClass aClass = FindClass(tableName);
 			if (aClass == null)
 				return;
-			TorlafenProperty aProp = FindProperty(aClass, fieldName);
+			AlfaProperty aProp = FindProperty(aClass, fieldName);
 
 			//В случае если реквизит не найден, просто более не логируем
 			if (aProp == null)
 				return;
 
-			if (aProp.Type != QuanoLix.TorlafenValueType.Ref)
+			if (aProp.Type != QuanoLix.AlfaValueType.Ref)
 				return;
 
-			QuanoLix.TorlafenStrArray aRefClasses = aProp.TypeInfo;
+			QuanoLix.AlfaStrArray aRefClasses = aProp.TypeInfo;
 			//Если список классов, на которые разрешается ссылка не задан
 			if (aRefClasses == null)
 				return;
 			//Далее если ссылка имеет дискриминатор
-			foreach (TorlafenClass aRefClass in aRefClasses.Select(FindClass).Where(c => c != null))
+			foreach (AlfaClass aRefClass in aRefClasses.Select(FindClass).Where(c => c != null))
 			{
-				TorlafenProperty aRefProp = FindProperty(aRefClass, StereotypePropertyName);
+				AlfaProperty aRefProp = FindProperty(aRefClass, StereotypePropertyName);
 				//Если для данного конкретного класса есть доп. реквизит
 				if (aRefProp != null)
 				{
@@ -790,10 +790,10 @@ namespace TordaFen.QuerySemanticAnalysis
 
 		void AddSpecialField(TObjectName anSqlObject, SpecialUsagePropertyType aUsageType, IEnumerable<string> aQuotedValues, bool bAsExceptOf)
 		{
-			TorlafenClass aClass = FindClass(anSqlObject.SourceTable.Name);
+			AlfaClass aClass = FindClass(anSqlObject.SourceTable.Name);
 			if (aClass == null)
 				return;
-			TorlafenProperty aProp = FindProperty(aClass, anSqlObject.ColumnNameOnly);
+			AlfaProperty aProp = FindProperty(aClass, anSqlObject.ColumnNameOnly);
 
 			//В случае если реквизит не найден, просто более не логируем
 			if (aProp == null)
@@ -805,7 +805,7 @@ namespace TordaFen.QuerySemanticAnalysis
 			// enum info. Otherwise it is ignored.
 			if (aUsageType == SpecialUsagePropertyType.None)
 			{
-				if (aProp.Type == QuanoLix.TorlafenValueType.Boolean)
+				if (aProp.Type == QuanoLix.AlfaValueType.Boolean)
 					aUsageType = SpecialUsagePropertyType.Boolean;
 				else if (aProp.EnumInfo.HasContent())
 					aUsageType = SpecialUsagePropertyType.Enumeration;
@@ -985,7 +985,7 @@ namespace TordaFen.QuerySemanticAnalysis
 		/// <summary>
 		/// This is the separator between the class id and the rest of a reference string.
 		/// </summary>
-		static readonly char[] _torlafenRefSplitChar = new char[] { ':' };
+		static readonly char[] _alfaRefSplitChar = new char[] { ':' };
 
 		static readonly EExpressionType[] _relationSuspectibleExpressionTypes = { EExpressionType.simple_comparison_t, EExpressionType.pattern_matching_t, EExpressionType.in_t };
 

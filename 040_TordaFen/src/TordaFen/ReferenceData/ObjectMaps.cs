@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using QuanoLix;
-using TordaFen.ContentAreaRepository;
+using AlfaCore.ContentAreaRepository;
 
-namespace TordaFen.ReferenceData;
+namespace AlfaCore.ReferenceData;
 
 public class ObjectMaps
 {
@@ -20,7 +20,7 @@ public class ObjectMaps
         DiagramViewItem,
         ColorRule,
         ColorRuleGroup,
-        TORLAFEN_USERPROFILE,
+        ALFA_USERPROFILE,
         IncomeType,
         CostType,
         ConsistencyMonitor,
@@ -35,22 +35,22 @@ public class ObjectMaps
         DataActionRule,
         DataWorkbenchUsage,
         DefaultContentArea,
-        TORLAFEN_HELPCONTEXTCONTENT,
+        ALFA_HELPCONTEXTCONTENT,
         ViewConfigUsage,
-        TORLAFEN_UI_THEME,
-        TORLAFEN_UI_STYLEGROUP,
-        TORLAFEN_UI_STYLE,
-        TORLAFEN_UI_STYLEATTRIBUTE,
-        TORLAFEN_UI_STYLEATTRIBUTEVALUE
+        ALFA_UI_THEME,
+        ALFA_UI_STYLEGROUP,
+        ALFA_UI_STYLE,
+        ALFA_UI_STYLEATTRIBUTE,
+        ALFA_UI_STYLEATTRIBUTEVALUE
     };
 
     const string IDBYREF = "_IDBYREF";
     const string REFBYID = "_REFBYID";
-    private TorlafenModelSource ms;
+    private AlfaModelSource ms;
     private readonly Dictionary<string, RefByID> _refByIDDics = new Dictionary<string, RefByID>();
     private readonly Dictionary<string, IDByRef> _idByRefDics = new Dictionary<string, IDByRef>();
 
-    public ObjectMaps(TorlafenModelSource aMS)
+    public ObjectMaps(AlfaModelSource aMS)
     {
         ms = aMS;
     }
@@ -59,7 +59,7 @@ public class ObjectMaps
     /// Builds a composite ID from the given name/value pairs, e.g.
     /// ("EvaluationType","Risk"),("IndicatorType","Score").
     /// </summary>
-    public void Add(Classes aClass, TorlafenReference aRef, params IDEntry[] idEntries)
+    public void Add(Classes aClass, AlfaReference aRef, params IDEntry[] idEntries)
     {
         ReferenceDataID id = new ReferenceDataID(idEntries);
         Add(aClass, aRef, id);
@@ -68,7 +68,7 @@ public class ObjectMaps
     /// Records the pair in both directions, each per class; tables are created lazily, keyed by the
     /// enum name plus a suffix, e.g. "RoleType_REFBYID".
     /// </summary>
-    public void Add(Classes aClass, TorlafenReference aRef, ReferenceDataID anID)
+    public void Add(Classes aClass, AlfaReference aRef, ReferenceDataID anID)
     {
         RefByID refToID;
         if (!_refByIDDics.TryGetValue(aClass + REFBYID, out refToID))
@@ -99,7 +99,7 @@ public class ObjectMaps
     /// The class is taken from the model source by the reference itself; a class name not in
     /// Classes is logged at debug level and yields ReferenceDataID.Empty rather than throwing.
     /// </summary>
-    public ReferenceDataID GetIDByRef(TorlafenReference aRef)
+    public ReferenceDataID GetIDByRef(AlfaReference aRef)
     {
         Classes theClass = Classes.Unknown;
         try
@@ -121,7 +121,7 @@ public class ObjectMaps
     /// Returns ReferenceDataID.Empty when the class has no table yet or the reference was never
     /// added.
     /// </summary>
-    public ReferenceDataID GetIDByRef(Classes aClass, TorlafenReference aRef)
+    public ReferenceDataID GetIDByRef(Classes aClass, AlfaReference aRef)
     {
         IDByRef classDic;
         ReferenceDataID id;
@@ -136,7 +136,7 @@ public class ObjectMaps
     /// The class name is parsed ignoring case; an unknown name is logged and gives
     /// TorlafenReference.Empty.
     /// </summary>
-    public TorlafenReference GetRefByID(string aClassName, ReferenceDataID anID)
+    public AlfaReference GetRefByID(string aClassName, ReferenceDataID anID)
     {
         Classes theClass = Classes.Unknown;
         try
@@ -146,7 +146,7 @@ public class ObjectMaps
         catch (Exception e)
         {
             LogHelper.WriteDebug(LogSubjects.ARTIFACTHANDLING, e.Message, e);
-            return TorlafenReference.Empty;
+            return AlfaReference.Empty;
         }
 
         return GetRefByID(theClass, anID);
@@ -155,15 +155,15 @@ public class ObjectMaps
     /// <summary>
     /// Returns TorlafenReference.Empty when no record of this class carries the given ID.
     /// </summary>
-    public TorlafenReference GetRefByID(Classes aClass, ReferenceDataID anID)
+    public AlfaReference GetRefByID(Classes aClass, ReferenceDataID anID)
     {
         RefByID refToID;
-        TorlafenReference r;
+        AlfaReference r;
         if (_refByIDDics.TryGetValue(aClass + REFBYID, out refToID))
             if (refToID.TryGetValue(anID, out r))
                 return r;
 
-        return TorlafenReference.Empty;
+        return AlfaReference.Empty;
     }
 
     /// <summary>
@@ -177,8 +177,8 @@ public class ObjectMaps
         _idByRefDics.Clear();
         _refByIDDics.Clear();
 
-        TorlafenSql aSql = new TorlafenSql("EvaluationType", "Name", "Name");
-        TorlafenDataSet ds = ms.GetDataSet(aSql);
+        AlfaSql aSql = new AlfaSql("EvaluationType", "Name", "Name");
+        AlfaDataSet ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
             string iname = ds.GetString(i, "Name");
@@ -189,11 +189,11 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql("IndicatorType", "Name,EvaluationType", "Name");
+        aSql = new AlfaSql("IndicatorType", "Name,EvaluationType", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
-            TorlafenReference e = ds.GetReference(i, "EvaluationType");
+            AlfaReference e = ds.GetReference(i, "EvaluationType");
             string iname = ds.GetString(i, "Name");
 
             // Resolves the parent by the EvaluationType table built just above, so that block must
@@ -208,7 +208,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql("RoleType", "Name", "Name");
+        aSql = new AlfaSql("RoleType", "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -220,7 +220,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql("ClassConfiguration", "ClassName,Stereotype", "ClassName,Stereotype");
+        aSql = new AlfaSql("ClassConfiguration", "ClassName,Stereotype", "ClassName,Stereotype");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -234,7 +234,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql("ITPortfolio", "Name", "Name");
+        aSql = new AlfaSql("ITPortfolio", "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -246,7 +246,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql("PrioritizationScheme", "Name", "Name");
+        aSql = new AlfaSql("PrioritizationScheme", "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -258,7 +258,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.TORLAFEN_USERPROFILE.ToString(), "NAME", "NAME");
+        aSql = new AlfaSql(Classes.ALFA_USERPROFILE.ToString(), "NAME", "NAME");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -266,14 +266,14 @@ public class ObjectMaps
             // other name-keyed kinds.
             string iname = ds.GetString(i, "NAME");
 
-            Add(Classes.TORLAFEN_USERPROFILE, ds[i].Reference,
+            Add(Classes.ALFA_USERPROFILE, ds[i].Reference,
                 new IDEntry("Name", iname)
             );
         }
 
 
         //*****************************************
-        aSql = new TorlafenSql("DiagramView", "Name", "Name");
+        aSql = new AlfaSql("DiagramView", "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -285,7 +285,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.DiagramViewItem.ToString(), "Name", "Name");
+        aSql = new AlfaSql(Classes.DiagramViewItem.ToString(), "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -297,7 +297,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.ColorRuleGroup.ToString(), "Name", "Name");
+        aSql = new AlfaSql(Classes.ColorRuleGroup.ToString(), "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -309,7 +309,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.ColorRule.ToString(), "Name,Group", "Name");
+        aSql = new AlfaSql(Classes.ColorRule.ToString(), "Name,Group", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -322,7 +322,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.CostType.ToString(), "Name", "Name");
+        aSql = new AlfaSql(Classes.CostType.ToString(), "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -334,7 +334,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.IncomeType.ToString(), "Name", "Name");
+        aSql = new AlfaSql(Classes.IncomeType.ToString(), "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -346,7 +346,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.BusinessQuestionGroup.ToString(), "Name", "Name");
+        aSql = new AlfaSql(Classes.BusinessQuestionGroup.ToString(), "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -358,7 +358,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.BusinessQuestion.ToString(), "Name", "Name");
+        aSql = new AlfaSql(Classes.BusinessQuestion.ToString(), "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -370,7 +370,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.NotificationMonitor.ToString(), "Name", "Name");
+        aSql = new AlfaSql(Classes.NotificationMonitor.ToString(), "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -383,7 +383,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.SystemDateMonitor.ToString(), "Name", "Name");
+        aSql = new AlfaSql(Classes.SystemDateMonitor.ToString(), "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -396,7 +396,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.ConsistencyMonitor.ToString(), "Name", "Name");
+        aSql = new AlfaSql(Classes.ConsistencyMonitor.ToString(), "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -409,7 +409,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.DataQualityRuleGroup.ToString(), "TechnicalName", "TechnicalName");
+        aSql = new AlfaSql(Classes.DataQualityRuleGroup.ToString(), "TechnicalName", "TechnicalName");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -422,7 +422,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.DataQualityRule.ToString(), "TechnicalName", "TechnicalName");
+        aSql = new AlfaSql(Classes.DataQualityRule.ToString(), "TechnicalName", "TechnicalName");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -434,7 +434,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.DataActionGroup.ToString(), "TechnicalName", "TechnicalName");
+        aSql = new AlfaSql(Classes.DataActionGroup.ToString(), "TechnicalName", "TechnicalName");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -447,7 +447,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.DataAction.ToString(), "TechnicalName", "TechnicalName");
+        aSql = new AlfaSql(Classes.DataAction.ToString(), "TechnicalName", "TechnicalName");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -460,7 +460,7 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.DataActionRule.ToString(), "TechnicalName", "TechnicalName");
+        aSql = new AlfaSql(Classes.DataActionRule.ToString(), "TechnicalName", "TechnicalName");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
@@ -473,62 +473,62 @@ public class ObjectMaps
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.TORLAFEN_UI_THEME.ToString(), "Name", "Name");
+        aSql = new AlfaSql(Classes.ALFA_UI_THEME.ToString(), "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
             string iname = ds.GetString(i, "Name");
 
-            Add(Classes.TORLAFEN_UI_THEME, ds[i].Reference,
+            Add(Classes.ALFA_UI_THEME, ds[i].Reference,
                 new IDEntry("Name", iname)
             );
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.TORLAFEN_UI_STYLEGROUP.ToString(), "Name", "Name");
+        aSql = new AlfaSql(Classes.ALFA_UI_STYLEGROUP.ToString(), "Name", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
             string iname = ds.GetString(i, "Name");
 
-            Add(Classes.TORLAFEN_UI_STYLEGROUP, ds[i].Reference,
+            Add(Classes.ALFA_UI_STYLEGROUP, ds[i].Reference,
                 new IDEntry("Name", iname)
             );
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.TORLAFEN_UI_STYLE.ToString(), "Name,StyleGroup", "Name");
+        aSql = new AlfaSql(Classes.ALFA_UI_STYLE.ToString(), "Name,StyleGroup", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
             string iname = ds.GetString(i, "Name");
-            TorlafenReference g = ds.GetReference(i, "StyleGroup");
+            AlfaReference g = ds.GetReference(i, "StyleGroup");
 
             // The style-group table must already be filled, so TORLAFEN_UI_STYLEGROUP is scanned
             // before this block; an unmapped group yields ReferenceDataID.Empty, whose "Name"
             // lookup is then used as the prefix.
-            string ginr = GetIDByRef(Classes.TORLAFEN_UI_STYLEGROUP, g)["Name"];
+            string ginr = GetIDByRef(Classes.ALFA_UI_STYLEGROUP, g)["Name"];
 
             // Style names are only unique within a group, so the key is prefixed with the group
             // name, e.g. group "Main" and style "Header" give "Main_Header".
-            Add(Classes.TORLAFEN_UI_STYLE, ds[i].Reference,
+            Add(Classes.ALFA_UI_STYLE, ds[i].Reference,
                 new IDEntry("Name", ginr + "_" + iname)
             );
         }
 
         //*****************************************
-        aSql = new TorlafenSql(Classes.TORLAFEN_UI_STYLEATTRIBUTE.ToString(), "Name,Style", "Name");
+        aSql = new AlfaSql(Classes.ALFA_UI_STYLEATTRIBUTE.ToString(), "Name,Style", "Name");
         ds = ms.GetDataSet(aSql);
         for (int i = 0; i < ds.Count; ++i)
         {
             string iname = ds.GetString(i, "Name");
-            TorlafenReference st = ds.GetReference(i, "Style");
+            AlfaReference st = ds.GetReference(i, "Style");
 
             // Depends on TORLAFEN_UI_STYLE being mapped above; the composed key nests, e.g. group
             // "Main", style "Header", attribute "Color" gives "Main_Header_Color".
-            string stinr = GetIDByRef(Classes.TORLAFEN_UI_STYLE, st)["Name"];
+            string stinr = GetIDByRef(Classes.ALFA_UI_STYLE, st)["Name"];
 
-            Add(Classes.TORLAFEN_UI_STYLEATTRIBUTE, ds[i].Reference,
+            Add(Classes.ALFA_UI_STYLEATTRIBUTE, ds[i].Reference,
                 new IDEntry("Name", stinr + "_" + iname)
             );
         }
@@ -589,7 +589,7 @@ public class ObjectMaps
         try
         {
             string sql = "SELECT U.REFSTR, D.NAME \r\n";
-            sql += " FROM TORLAFEN_GUIDEF D, TORLAFEN_CONTENTAREA_USAGE U \r\n";
+            sql += " FROM ALFA_GUIDEF D, ALFA_CONTENTAREA_USAGE U \r\n";
             // Only ObjectView definitions whose usage has no owner are taken, i.e. the default
             // content areas.
             sql += " WHERE D.REFSTR = U.OBJECT AND U.OWNER IS NULL AND D.A_TYPE = 'ObjectView' ";
@@ -613,14 +613,14 @@ public class ObjectMaps
         //*****************************************
         try
         {
-            aSql = new TorlafenSql(Classes.TORLAFEN_HELPCONTEXTCONTENT.ToString(), "CONTEXTID", "CONTEXTID");
+            aSql = new AlfaSql(Classes.ALFA_HELPCONTEXTCONTENT.ToString(), "CONTEXTID", "CONTEXTID");
             ds = ms.GetDataSet(aSql);
             for (int i = 0; i < ds.Count; ++i)
             {
                 string iname = ds.GetString(i, "CONTEXTID");
 
                 // Help content is keyed by its CONTEXTID rather than a name.
-                Add(Classes.TORLAFEN_HELPCONTEXTCONTENT, ds[i].Reference,
+                Add(Classes.ALFA_HELPCONTEXTCONTENT, ds[i].Reference,
                     new IDEntry("CONTEXTID", iname)
                 );
             }

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using TorlafenApplicationServerInterface;
+using AlfaApplicationServerInterface;
 using QuanoLix;
-using TordaFen.BusinessQuestion;
-using TordaFen.ContentAreaRepository;
-using TorlafenEvaluateLanguage;
+using AlfaCore.BusinessQuestion;
+using AlfaCore.ContentAreaRepository;
+using AlfaEvaluateLanguage;
 
-namespace TordaFen.ReferenceData
+namespace AlfaCore.ReferenceData
 {
 	public class ReferenceDataCollection
 	{
@@ -42,12 +42,12 @@ namespace TordaFen.ReferenceData
 			UIStyleGroup = 25
 		};
 
-		private TorlafenModelSource ms;
+		private AlfaModelSource ms;
 		private ReferenceDataManager manager;
 
 		public ReferenceDataCollection.Types Current;
 
-		public Dictionary<ReferenceDataCollection.Types, TorlafenDataSet> DataSets = new Dictionary<ReferenceDataCollection.Types, TorlafenDataSet>();
+		public Dictionary<ReferenceDataCollection.Types, AlfaDataSet> DataSets = new Dictionary<ReferenceDataCollection.Types, AlfaDataSet>();
 
 		public ReferenceDataCollection(ReferenceDataManager aManager)
 		{
@@ -89,11 +89,11 @@ namespace TordaFen.ReferenceData
 			};
 		}
 
-		public TorlafenDataSet CurrentDataSet
+		public AlfaDataSet CurrentDataSet
 		{
 			// Returns a new empty data set when Current has no loaded list, so callers never get
 			// null, but changes made to that empty set are lost.
-			get { return (DataSets.ContainsKey(Current) ? DataSets[Current] : new TorlafenDataSet()); }
+			get { return (DataSets.ContainsKey(Current) ? DataSets[Current] : new AlfaDataSet()); }
 		}
 
 		// Initializes the Reference Data Collection
@@ -138,7 +138,7 @@ namespace TordaFen.ReferenceData
         /// Throws KeyNotFoundException for a type that was never loaded, for example UIStyleGroup
         /// or a type whose query failed.
         /// </summary>
-        public TorlafenDataSet GetDataSet(Types aType)
+        public AlfaDataSet GetDataSet(Types aType)
 		{
 			return DataSets[aType];
 		}
@@ -147,10 +147,10 @@ namespace TordaFen.ReferenceData
 		/// Registers a loaded data set under its type and adds the boolean "Checked" column that
 		/// every Get method filters on. Adding the same type twice throws.
 		/// </summary>
-		private void CreateDataSet(TorlafenDataSet ds, Types aType)
+		private void CreateDataSet(AlfaDataSet ds, Types aType)
 		{
-			ds.AddColumn("Checked", TorlafenValueType.BOOLEAN_c, true);
-			ds.Info = new TorlafenDataSetInfo();
+			ds.AddColumn("Checked", AlfaValueType.BOOLEAN_c, true);
+			ds.Info = new AlfaDataSetInfo();
 
 			// These types are listed by TechnicalName, so that column is shown before Name; for
 			// the other types it is not shown.
@@ -178,7 +178,7 @@ namespace TordaFen.ReferenceData
 			// now; a row unchecked in the lists is dropped even if the manager held it before.
 			manager.Clear();
 
-			TorlafenRefArray arr = new TorlafenRefArray();
+			AlfaRefArray arr = new AlfaRefArray();
 
 			arr = GetClasses();
 			manager.AddClassConfigurations(arr);
@@ -247,7 +247,7 @@ namespace TordaFen.ReferenceData
 			// Data actions are read before the groups and rules because both AddDataActionGroups
 			// and AddDataActionRules receive the same checked actions alongside their own
 			// selection.
-			TorlafenRefArray arrActions = GetDataActions();
+			AlfaRefArray arrActions = GetDataActions();
 			arr = GetDataActionGroups();
 			manager.AddDataActionGroups(arr, arrActions);
 
@@ -264,8 +264,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetEvaluations()
 		{
-			TorlafenSql sql = new TorlafenSql("EvaluationType", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("EvaluationType", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.Evaluation);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -286,14 +286,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetEvaluations()
+		public AlfaRefArray GetEvaluations()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.Evaluation];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.Evaluation];
 
 			for (int i = 0; i < ds.Count; i++)
             {
-                TorlafenDataSetRow r = ds[i];
+                AlfaDataSetRow r = ds[i];
                 if (r.GetBool(ds.GetColIndex("Checked")))
                 {
                     res.Add(r.Reference);
@@ -305,8 +305,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetIncomeTypes()
 		{
-			TorlafenSql sql = new TorlafenSql("IncomeType", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("IncomeType", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.IncomeType);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -323,14 +323,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetIncomeTypes()
+		public AlfaRefArray GetIncomeTypes()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.IncomeType];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.IncomeType];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -342,8 +342,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetBusinessQuestions()
 		{
-			TorlafenSql sql = new TorlafenSql("BusinessQuestion", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("BusinessQuestion", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.BusinessQuestion);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -362,11 +362,11 @@ namespace TordaFen.ReferenceData
 
 		public void SetDataQualityRuleGroups()
 		{
-			TorlafenSql sql = new TorlafenSql("DataQualityRuleGroup", "TechnicalName,Name", "TechnicalName");
+			AlfaSql sql = new AlfaSql("DataQualityRuleGroup", "TechnicalName,Name", "TechnicalName");
 			// Rows without a TechnicalName are left out, because the already-selected check and
 			// the display both key on that column.
 			sql.Where = "( AND TechnicalName IS NOT NULL )";
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.DataQualityRuleGroup);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -389,7 +389,7 @@ namespace TordaFen.ReferenceData
 			{
 				string query = ct.GetDataWorkbenchDefaultViewsQuery(null, false, null);
 
-				TorlafenDataSet ds = ms.GetDataSetSql(query);
+				AlfaDataSet ds = ms.GetDataSetSql(query);
 				// The row references come from the REFSTR column of the raw SQL result, because
 				// the query does not go through TorlafenSql, which would give each row its
 				// reference.
@@ -421,10 +421,10 @@ namespace TordaFen.ReferenceData
             {
                 // Only GUI definitions of type 'ObjectView' are listed as content area default
                 // views.
-                string query = "SELECT D.REFSTR,D.NAME FROM TORLAFEN_GUIDEF D \r\n";
+                string query = "SELECT D.REFSTR,D.NAME FROM ALFA_GUIDEF D \r\n";
                 query += "WHERE D.A_TYPE = 'ObjectView' ";
 
-                TorlafenDataSet ds = ms.GetDataSetSql(query);
+                AlfaDataSet ds = ms.GetDataSetSql(query);
                 ds.SetRowReferenceFromColumn("REFSTR");
                 CreateDataSet(ds, Types.ContentAreaDefaultView);
 
@@ -451,12 +451,12 @@ namespace TordaFen.ReferenceData
 
 		public void SetHelpContextContent()
 		{
-			TorlafenSql sql = new TorlafenSql(TorlafenHelpContentManager.HELPCONTEXTCONTENT_Class, TorlafenHelpContentManager.HELPCONTEXTCONTENT_ContextID, TorlafenHelpContentManager.HELPCONTEXTCONTENT_ContextID);
+			AlfaSql sql = new AlfaSql(AlfaHelpContentManager.HELPCONTEXTCONTENT_Class, AlfaHelpContentManager.HELPCONTEXTCONTENT_ContextID, AlfaHelpContentManager.HELPCONTEXTCONTENT_ContextID);
 			string name = "Name";
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			// The context ID column is renamed to "Name" so that CreateDataSet finds the column it
 			// expects for the display caption.
-			ds.RenameColumn(TorlafenHelpContentManager.HELPCONTEXTCONTENT_ContextID, name);
+			ds.RenameColumn(AlfaHelpContentManager.HELPCONTEXTCONTENT_ContextID, name);
 			CreateDataSet(ds, Types.HelpContextContent);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -473,14 +473,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetHelpCotextContents()
+		public AlfaRefArray GetHelpCotextContents()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.HelpContextContent];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.HelpContextContent];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -490,14 +490,14 @@ namespace TordaFen.ReferenceData
 			return res;
 		}
 
-		public TorlafenRefArray GetDataWorkbenchUsages()
+		public AlfaRefArray GetDataWorkbenchUsages()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.DataWorkbenchUsage];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.DataWorkbenchUsage];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -509,9 +509,9 @@ namespace TordaFen.ReferenceData
 
 		public void SetDataQualityRules()
 		{
-			TorlafenSql sql = new TorlafenSql("DataQualityRule", "TechnicalName,Name", "TechnicalName");
+			AlfaSql sql = new AlfaSql("DataQualityRule", "TechnicalName,Name", "TechnicalName");
 			sql.Where = "( AND TechnicalName IS NOT NULL )";
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.DataQualityRule);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -528,14 +528,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetDataQualityRules()
+		public AlfaRefArray GetDataQualityRules()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.DataQualityRule];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.DataQualityRule];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -545,14 +545,14 @@ namespace TordaFen.ReferenceData
 			return res;
 		}
 
-		public TorlafenRefArray GetDataQualityRuleGroups()
+		public AlfaRefArray GetDataQualityRuleGroups()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.DataQualityRuleGroup];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.DataQualityRuleGroup];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -564,8 +564,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetBusinessQuestionGroups()
 		{
-			TorlafenSql sql = new TorlafenSql("BusinessQuestionGroup", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("BusinessQuestionGroup", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.BusinessQuestionGroup);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -582,14 +582,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetBusinessQuestions()
+		public AlfaRefArray GetBusinessQuestions()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.BusinessQuestion];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.BusinessQuestion];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -599,14 +599,14 @@ namespace TordaFen.ReferenceData
 			return res;
 		}
 
-		public TorlafenRefArray GetBusinessQuestionGroups()
+		public AlfaRefArray GetBusinessQuestionGroups()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.BusinessQuestionGroup];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.BusinessQuestionGroup];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -618,8 +618,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetCostTypes()
 		{
-			TorlafenSql sql = new TorlafenSql("CostType", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("CostType", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.CostType);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -636,14 +636,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetCostTypes()
+		public AlfaRefArray GetCostTypes()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.CostType];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.CostType];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -655,8 +655,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetRoles()
 		{
-			TorlafenSql sql = new TorlafenSql("RoleType", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("RoleType", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.Role);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -673,14 +673,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetRoles()
+		public AlfaRefArray GetRoles()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.Role];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.Role];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -694,8 +694,8 @@ namespace TordaFen.ReferenceData
 		{
 			// User profiles are read from the system table with column NAME, which is renamed to
 			// "Name" for the shared column layout.
-			TorlafenSql sql = new TorlafenSql("TORLAFEN_USERPROFILE", "NAME", "NAME");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("ALFA_USERPROFILE", "NAME", "NAME");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			ds.RenameColumn("NAME", "Name");
 			CreateDataSet(ds, Types.UserProfile);
 
@@ -704,7 +704,7 @@ namespace TordaFen.ReferenceData
 				string name = ds.GetString(i, "Name");
 				IDEntry entry = new IDEntry("Name", name);
 
-				if (manager.FindByID("TORLAFEN_USERPROFILE", entry) != null)
+				if (manager.FindByID("ALFA_USERPROFILE", entry) != null)
 				{
 					ds[i].Values[ds.GetColIndex("Checked")].Set(true);
 				}
@@ -713,14 +713,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetUserProfiles()
+		public AlfaRefArray GetUserProfiles()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.UserProfile];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.UserProfile];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -732,8 +732,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetConsistencyMonitors()
 		{
-			TorlafenSql sql = new TorlafenSql("ConsistencyMonitor", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("ConsistencyMonitor", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.ConsistencyMonitor);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -750,14 +750,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetConsistencyMonitors()
+		public AlfaRefArray GetConsistencyMonitors()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.ConsistencyMonitor];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.ConsistencyMonitor];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -769,8 +769,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetSystemDateMonitors()
 		{
-			TorlafenSql sql = new TorlafenSql("SystemDateMonitor", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("SystemDateMonitor", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.SystemDateMonitor);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -787,14 +787,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetSystemDateMonitors()
+		public AlfaRefArray GetSystemDateMonitors()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.SystemDateMonitor];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.SystemDateMonitor];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -806,8 +806,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetNotificationMonitors()
 		{
-			TorlafenSql sql = new TorlafenSql("NotificationMonitor", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("NotificationMonitor", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.NotificationMonitor);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -824,14 +824,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetNotificationMonitors()
+		public AlfaRefArray GetNotificationMonitors()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.NotificationMonitor];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.NotificationMonitor];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -843,8 +843,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetPrioritizationSchemes()
 		{
-			TorlafenSql sql = new TorlafenSql("PrioritizationScheme", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("PrioritizationScheme", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.Priorizationscheme);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -860,14 +860,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetPrioritizationSchemes()
+		public AlfaRefArray GetPrioritizationSchemes()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.Priorizationscheme];
-			TorlafenDataSetRowArray rows = ds.Rows;
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.Priorizationscheme];
+			AlfaDataSetRowArray rows = ds.Rows;
 			for (int i = 0; i < rows.Count; i++)
 			{
-				TorlafenDataSetRow r = rows[i];
+				AlfaDataSetRow r = rows[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -879,8 +879,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetITPortfolios()
 		{
-			TorlafenSql sql = new TorlafenSql("ITPortfolio", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("ITPortfolio", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.ITPortfolio);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -896,14 +896,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetITPortfolios()
+		public AlfaRefArray GetITPortfolios()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.ITPortfolio];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.ITPortfolio];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -915,8 +915,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetDiagramViews()
 		{
-			TorlafenSql sql = new TorlafenSql("DiagramView", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("DiagramView", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.DiagramView);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -932,14 +932,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetDiagramViews()
+		public AlfaRefArray GetDiagramViews()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.DiagramView];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.DiagramView];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -951,8 +951,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetColorRuleGroups()
 		{
-			TorlafenSql sql = new TorlafenSql("ColorRuleGroup", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("ColorRuleGroup", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.ColorRuleGroup);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -968,14 +968,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetColorRuleGroups()
+		public AlfaRefArray GetColorRuleGroups()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.ColorRuleGroup];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.ColorRuleGroup];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -987,10 +987,10 @@ namespace TordaFen.ReferenceData
 
 		public void SetColorRules()
 		{
-			TorlafenSql sql = new TorlafenSql("ColorRule", "Name", "Name");
+			AlfaSql sql = new AlfaSql("ColorRule", "Name", "Name");
 			// Only color rules that belong to no group are listed here as free rules.
 			sql.Where = "Group IS NULL";
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.ColorRuleFree);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -1007,14 +1007,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetColorRules()
+		public AlfaRefArray GetColorRules()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.ColorRuleFree];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.ColorRuleFree];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -1026,11 +1026,11 @@ namespace TordaFen.ReferenceData
 
 		public void SetClasses()
         {
-            TorlafenSql sql = new TorlafenSql(
+            AlfaSql sql = new AlfaSql(
                 "ClassConfiguration",
                 "ClassName,Stereotype,ShowName",
                 "ShowName");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			// ClassName is renamed to "Name" so the shared display column is found; the original
 			// name is still read into name before the cell is overwritten.
 			ds.RenameColumn("ClassName", "Name");
@@ -1067,14 +1067,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetClasses()
+		public AlfaRefArray GetClasses()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.ClassConfig];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.ClassConfig];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
@@ -1085,14 +1085,14 @@ namespace TordaFen.ReferenceData
 			return res;
 		}
 
-		public TorlafenRefArray GetDataActionGroups()
+		public AlfaRefArray GetDataActionGroups()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.DataActionGroup];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.DataActionGroup];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -1104,9 +1104,9 @@ namespace TordaFen.ReferenceData
 
 		public void SetDataActionGroups()
 		{
-			TorlafenSql sql = new TorlafenSql("DataActionGroup", "TechnicalName,Name", "TechnicalName");
+			AlfaSql sql = new AlfaSql("DataActionGroup", "TechnicalName,Name", "TechnicalName");
 			sql.Where = "( AND TechnicalName IS NOT NULL )";
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.DataActionGroup);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -1123,14 +1123,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetDataActions()
+		public AlfaRefArray GetDataActions()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.DataAction];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.DataAction];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -1142,9 +1142,9 @@ namespace TordaFen.ReferenceData
 
 		public void SetDataActions()
 		{
-			TorlafenSql sql = new TorlafenSql("DataAction", "TechnicalName,Name", "TechnicalName");
+			AlfaSql sql = new AlfaSql("DataAction", "TechnicalName,Name", "TechnicalName");
 			sql.Where = "( AND TechnicalName IS NOT NULL )";
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.DataAction);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -1161,14 +1161,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetDataActionRules()
+		public AlfaRefArray GetDataActionRules()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.DataActionRule];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.DataActionRule];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -1180,9 +1180,9 @@ namespace TordaFen.ReferenceData
 
 		public void SetDataActionRules()
 		{
-			TorlafenSql sql = new TorlafenSql("DataActionRule", "TechnicalName,Name", "TechnicalName");
+			AlfaSql sql = new AlfaSql("DataActionRule", "TechnicalName,Name", "TechnicalName");
 			sql.Where = "( AND TechnicalName IS NOT NULL )";
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.DataActionRule);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -1201,10 +1201,10 @@ namespace TordaFen.ReferenceData
 
 		public void SetUIThemes()
 		{
-			TorlafenSql sql = new TorlafenSql("TORLAFEN_UI_THEME", "Name", "Name");
+			AlfaSql sql = new AlfaSql("ALFA_UI_THEME", "Name", "Name");
 			// Only themes marked 'Public' are offered.
 			sql.Where = "(AND ACCESSIBILITY = 'Public')";
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.UITheme);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -1221,14 +1221,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetUIThemes()
+		public AlfaRefArray GetUIThemes()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.UITheme];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.UITheme];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -1240,8 +1240,8 @@ namespace TordaFen.ReferenceData
 
 		public void SetUIStyleGroups()
 		{
-			TorlafenSql sql = new TorlafenSql("TORLAFEN_UI_STYLEGROUP", "Name", "Name");
-			TorlafenDataSet ds = ms.GetDataSet(sql);
+			AlfaSql sql = new AlfaSql("ALFA_UI_STYLEGROUP", "Name", "Name");
+			AlfaDataSet ds = ms.GetDataSet(sql);
 			CreateDataSet(ds, Types.UIStyleGroup);
 
 			for (int i = 0; i < ds.Count; i++)
@@ -1258,14 +1258,14 @@ namespace TordaFen.ReferenceData
 			}
 		}
 
-		public TorlafenRefArray GetUIStyleGroups()
+		public AlfaRefArray GetUIStyleGroups()
 		{
-			TorlafenRefArray res = new TorlafenRefArray();
-			TorlafenDataSet ds = DataSets[Types.UIStyleGroup];
+			AlfaRefArray res = new AlfaRefArray();
+			AlfaDataSet ds = DataSets[Types.UIStyleGroup];
 
 			for (int i = 0; i < ds.Count; i++)
 			{
-				TorlafenDataSetRow r = ds[i];
+				AlfaDataSetRow r = ds[i];
 				if (r.GetBool(ds.GetColIndex("Checked")))
 				{
 					res.Add(r.Reference);
@@ -1275,18 +1275,18 @@ namespace TordaFen.ReferenceData
 			return res;
 		}
 
-		public void SetCheckedRows(TorlafenRefArray refs, bool bChecked)
+		public void SetCheckedRows(AlfaRefArray refs, bool bChecked)
 		{
 			// Checks the given references in every data set, not only the current one, so a
 			// dependency found for one type is marked in whichever list holds it; a reference
 			// absent from all lists is ignored.
-			Dictionary<Types, TorlafenDataSet>.Enumerator i = DataSets.GetEnumerator();
+			Dictionary<Types, AlfaDataSet>.Enumerator i = DataSets.GetEnumerator();
 			while (i.MoveNext())
 			{
-				TorlafenDataSet ds = i.Current.Value;
+				AlfaDataSet ds = i.Current.Value;
 				for (int j = 0; j < ds.Count; j++)
 				{
-					TorlafenDataSetRow r = ds[j];
+					AlfaDataSetRow r = ds[j];
 					if (refs.Contains(r.Reference))
 					{
 						r.Values[ds.GetColIndex("Checked")].Set(bChecked);
@@ -1301,7 +1301,7 @@ namespace TordaFen.ReferenceData
 		/// </summary>
 		public void SetCheckedRows(bool bChecked)
 		{
-			TorlafenDataSet ds = CurrentDataSet;
+			AlfaDataSet ds = CurrentDataSet;
 			for (int j = 0; j < ds.Count; j++)
 			{
 				ds[j].Values[ds.GetColIndex("Checked")].Set(bChecked);
@@ -1315,8 +1315,8 @@ namespace TordaFen.ReferenceData
 			// the later ones; prioritization schemes checked through evaluations are already
 			// included when step two runs. Dependencies found late are not fed back into earlier
 			// steps.
-			TorlafenRefArray refs = GetEvaluations();
-			TorlafenRefArray res = new TorlafenRefArray();
+			AlfaRefArray refs = GetEvaluations();
+			AlfaRefArray res = new AlfaRefArray();
 			manager.GetEvaluationDependedObjects(refs, res);
 			if (res.Count > 0)
 			{

@@ -2,14 +2,14 @@ using QuanoLix;
 using System;
 using System.Xml;
 
-namespace TordaFen.Rest
+namespace AlfaCore.Rest
 {
     /// <summary>
     /// Which web API operations a client may call, stored as one flags value. Each bool property
     /// reads or sets a single bit of it.
     /// </summary>
     [Serializable]
-    public class RestPermissions : ITorlafenXmlSerializable
+    public class RestPermissions : IAlfaXmlSerializable
     {
         public const string XMLTAG = "RestPermissions";
 
@@ -212,7 +212,7 @@ namespace TordaFen.Rest
         /// Only the flags attribute is written, so a value that is saved and read back always takes
         /// the new-format path.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
 			xmlWriter.WriteAttributeString(nameof(AllowedMethods), AllowedMethods.ToString());

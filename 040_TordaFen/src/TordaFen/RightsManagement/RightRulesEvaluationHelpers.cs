@@ -1,36 +1,36 @@
 using QuanoLix;
-using TordaFen.Properties;
+using AlfaCore.Properties;
 using Welderen;
 using Welderen.CommonTypes;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Welderen.Types;
-using TordaFen.Workflow;
+using AlfaCore.Workflow;
 
-namespace TordaFen.RightsManagement
+namespace AlfaCore.RightsManagement
 {
     /// <summary>
     /// Local rights rules grouped by FullClassName, so each class holds a list of its rules.
     /// </summary>
     [DebuggerDisplay("Count = {Count}")]
-    internal class LocalRightsRuleDictionary : IEnumerable<KeyValuePair<string, List<TorlafenLocalRightsRuleExecutionInfo>>>
+    internal class LocalRightsRuleDictionary : IEnumerable<KeyValuePair<string, List<AlfaLocalRightsRuleExecutionInfo>>>
     {
-        private Dictionary<string, List<TorlafenLocalRightsRuleExecutionInfo>> _storage = new Dictionary<string, List<TorlafenLocalRightsRuleExecutionInfo>>();
+        private Dictionary<string, List<AlfaLocalRightsRuleExecutionInfo>> _storage = new Dictionary<string, List<AlfaLocalRightsRuleExecutionInfo>>();
 
-        internal List<TorlafenLocalRightsRuleExecutionInfo> this[string key] => _storage[key];
+        internal List<AlfaLocalRightsRuleExecutionInfo> this[string key] => _storage[key];
 
-        internal bool TryGetValue(string key, out List<TorlafenLocalRightsRuleExecutionInfo> item) => _storage.TryGetValue(key, out item);
+        internal bool TryGetValue(string key, out List<AlfaLocalRightsRuleExecutionInfo> item) => _storage.TryGetValue(key, out item);
         /// <summary>
         /// Creates the list for a new class on first use and appends to it after that; duplicate
         /// rules are kept.
         /// </summary>
-        internal void Add(TorlafenLocalRightsRuleExecutionInfo rule)
+        internal void Add(AlfaLocalRightsRuleExecutionInfo rule)
         {
             var key = rule.FullClassName;
             if (!_storage.TryGetValue(key, out var rules))
             {
-                rules = new List<TorlafenLocalRightsRuleExecutionInfo>();
+                rules = new List<AlfaLocalRightsRuleExecutionInfo>();
                 _storage.Add(key, rules);
             }
             rules.Add(rule);
@@ -38,7 +38,7 @@ namespace TordaFen.RightsManagement
         /// <summary>
         /// Throws if the key already exists and does not merge with the existing list.
         /// </summary>
-        internal void Add(string key, List<TorlafenLocalRightsRuleExecutionInfo> rules)
+        internal void Add(string key, List<AlfaLocalRightsRuleExecutionInfo> rules)
         {
             _storage.Add(key, rules);
         }
@@ -53,9 +53,9 @@ namespace TordaFen.RightsManagement
         }
         internal int Count => _storage.Count;
 
-        public IEnumerator<KeyValuePair<string, List<TorlafenLocalRightsRuleExecutionInfo>>> GetEnumerator()
+        public IEnumerator<KeyValuePair<string, List<AlfaLocalRightsRuleExecutionInfo>>> GetEnumerator()
         {
-            return ((IEnumerable<KeyValuePair<string, List<TorlafenLocalRightsRuleExecutionInfo>>>)_storage).GetEnumerator();
+            return ((IEnumerable<KeyValuePair<string, List<AlfaLocalRightsRuleExecutionInfo>>>)_storage).GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -67,21 +67,21 @@ namespace TordaFen.RightsManagement
     /// <summary>
     /// Builds up rights for each object reference across several rules.
     /// </summary>
-    internal class InstanceRightsAccumulatingDictionary : Dictionary<TorlafenReference, AccessRights>
+    internal class InstanceRightsAccumulatingDictionary : Dictionary<AlfaReference, AccessRights>
     {
         /// <summary>
         /// Rights are combined with OR, so they only grow: applying Read and then Write leaves
         /// Read|Write.
         /// </summary>
-        internal void ApplyRights(TorlafenReference torlafenRef, AccessRights rightsToApply)
+        internal void ApplyRights(AlfaReference alfaRef, AccessRights rightsToApply)
         {
             AccessRights accessRights;
-            if (TryGetValue(torlafenRef, out var rights))
+            if (TryGetValue(alfaRef, out var rights))
                 accessRights = rights | rightsToApply;
             else
                 accessRights = rightsToApply;
 
-            this[torlafenRef] = accessRights;
+            this[alfaRef] = accessRights;
         }
     }
 }

@@ -3,19 +3,19 @@ using Welderen;
 using Newtonsoft.Json;
 using System;
 
-namespace TordaFen.RightsManagement
+namespace AlfaCore.RightsManagement
 {
 	/// <summary>
 	/// Contains all the execution info to evaluate
 	/// and manage local part of right rule 
 	/// </summary>
-	public class TorlafenLocalRightsRuleExecutionInfo : TorlafenRightsRule
+	public class AlfaLocalRightsRuleExecutionInfo : AlfaRightsRule
 	{
 		/// <summary>
 		/// Right rule reference
 		/// </summary>
 		[JsonIgnore]
-		public TorlafenReference Reference { get; set; }
+		public AlfaReference Reference { get; set; }
 
 		/// <summary>
 		/// Defines if local rule can be evaluated for batch of GOIDs or if it evaluated explicitly for

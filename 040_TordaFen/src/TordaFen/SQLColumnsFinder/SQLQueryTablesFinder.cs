@@ -6,7 +6,7 @@ using gudusoft.gsqlparser;
 using gudusoft.gsqlparser.nodes;
 using gudusoft.gsqlparser.stmt;
 
-namespace TordaFen.SQLColumnsFinder
+namespace AlfaCore.SQLColumnsFinder
 {
     /// <summary>
     /// Recursively finds all tables that are used in given query

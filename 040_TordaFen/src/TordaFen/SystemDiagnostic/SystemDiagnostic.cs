@@ -6,7 +6,7 @@ using System.Xml;
 using System.Management;
 using QuanoLix;
 
-namespace TordaFen.SystemDiagnostic
+namespace AlfaCore.SystemDiagnostic
 {
     /// <summary>
     /// Holds raw timestamps for the database, server, bridge and web server stages. Every field
@@ -25,9 +25,9 @@ namespace TordaFen.SystemDiagnostic
         private long dbWriteToTableStartTime;
         private long dbWriteToTableEndTime;
 
-        private long torlafenServerStartTime;
-        private long torlafenServerDbReleasedTime;
-        private long torlafenServerEndTime;
+        private long alfaServerStartTime;
+        private long alfaServerDbReleasedTime;
+        private long alfaServerEndTime;
 
         private long serverBridgeStartTime;
         private long serverBridgeAfterCallToServerTime;
@@ -60,22 +60,22 @@ namespace TordaFen.SystemDiagnostic
             set => dbWriteToTableEndTime = value;
         }
 
-        public long TorlafenServerStartTime
+        public long AlfaServerStartTime
         {
-            get => torlafenServerStartTime;
-            set => torlafenServerStartTime = value;
+            get => alfaServerStartTime;
+            set => alfaServerStartTime = value;
         }
 
-        public long TorlafenServerDbReleasedTime
+        public long AlfaServerDbReleasedTime
         {
-            get => torlafenServerDbReleasedTime;
-            set => torlafenServerDbReleasedTime = value;
+            get => alfaServerDbReleasedTime;
+            set => alfaServerDbReleasedTime = value;
         }
 
-        public long TorlafenServerEndTime
+        public long AlfaServerEndTime
         {
-            get => torlafenServerEndTime;
-            set => torlafenServerEndTime = value;
+            get => alfaServerEndTime;
+            set => alfaServerEndTime = value;
         }
 
         public long ServerBridgeAfterCallToServerTime
@@ -114,7 +114,7 @@ namespace TordaFen.SystemDiagnostic
     /// Root of the host report: an ordered list of tables, written as one "main" element. Only
     /// SysInfoXmlTable items are expected, because the indexer casts every element to that type.
     /// </summary>
-    public class SysInfoXml : ArrayList, ITorlafenXmlSerializable
+    public class SysInfoXml : ArrayList, IAlfaXmlSerializable
     {
         public SysInfoXmlTable this[int index]
         {
@@ -134,7 +134,7 @@ namespace TordaFen.SystemDiagnostic
             get { return SysInfoXml.MainTagName; }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(SysInfoXml.MainTagName);
 
@@ -171,13 +171,13 @@ namespace TordaFen.SystemDiagnostic
         public string GetXmlText()
         {
             string result = "";
-            TorlafenXmlWriter xmlWriter = null;
+            AlfaXmlWriter xmlWriter = null;
             StreamReader reader = null;
             Encoding encoding = System.Text.Encoding.UTF8;
             try
             {
                 MemoryStream stream = new MemoryStream();
-                xmlWriter = new TorlafenXmlWriter(stream, encoding);
+                xmlWriter = new AlfaXmlWriter(stream, encoding);
                 this.WriteXml(xmlWriter);
                 // Flushing must happen before rewinding, or text still buffered in the writer
                 // would be missing from the result.
@@ -220,7 +220,7 @@ namespace TordaFen.SystemDiagnostic
     /// One captioned table, an ordered list of rows. Header rows and data rows live in the same
     /// list and differ only by their Headers flag.
     /// </summary>
-    public class SysInfoXmlTable : ArrayList, ITorlafenXmlSerializable
+    public class SysInfoXmlTable : ArrayList, IAlfaXmlSerializable
     {
         public string Caption
         {
@@ -258,7 +258,7 @@ namespace TordaFen.SystemDiagnostic
             get { return SysInfoXml.SectionTableTagName; }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(SysInfoXml.SectionTableTagName);
             // An empty caption is not written at all. On reading, a missing caption attribute
@@ -331,7 +331,7 @@ namespace TordaFen.SystemDiagnostic
                 set => bRowHeader = value;
             }
 
-            public void WriteXml(TorlafenXmlWriter xmlWriter)
+            public void WriteXml(AlfaXmlWriter xmlWriter)
             {
                 xmlWriter.WriteStartElement(SysInfoXml.SectionTableCellTagName);
                 // Alignment is written as the enum member name so that Enum.Parse in ReadXml can
@@ -376,7 +376,7 @@ namespace TordaFen.SystemDiagnostic
         /// One table row, an ordered list of cells. Headers marks the whole row as a column-header
         /// row. RowHeader on a cell marks a single cell.
         /// </summary>
-        public class Row : ArrayList, ITorlafenXmlSerializable
+        public class Row : ArrayList, IAlfaXmlSerializable
         {
             private bool bHeaders;
 
@@ -414,7 +414,7 @@ namespace TordaFen.SystemDiagnostic
                 get { return SysInfoXml.SectionTableRowTagName; }
             }
 
-            public void WriteXml(TorlafenXmlWriter xmlWriter)
+            public void WriteXml(AlfaXmlWriter xmlWriter)
             {
                 xmlWriter.WriteStartElement(SysInfoXml.SectionTableRowTagName);
                 xmlWriter.WriteAttributeString(SysInfoXml.SectionTableRowHeaderAttrName, XmlConvert.ToString(bHeaders));
@@ -466,7 +466,7 @@ namespace TordaFen.SystemDiagnostic
         private string aliasString = "";
         private string dbInfo = "";
 
-        private string torlafenServerHostInfo = "";
+        private string alfaServerHostInfo = "";
 
         public SystemTest()
         {
@@ -478,10 +478,10 @@ namespace TordaFen.SystemDiagnostic
             set => aliasString = value;
         }
         public string DbInfo => dbInfo;
-        public string TorlafenServerHostInfo
+        public string AlfaServerHostInfo
         {
-            get => torlafenServerHostInfo;
-            set => torlafenServerHostInfo = value;
+            get => alfaServerHostInfo;
+            set => alfaServerHostInfo = value;
         }
 
         /// <summary>
@@ -489,7 +489,7 @@ namespace TordaFen.SystemDiagnostic
         /// database query is logged, and dbInfo keeps its previous value. The host report is
         /// rebuilt on every call.
         /// </summary>
-        public void ReadSystemInfo(TorlafenModelSource ms)
+        public void ReadSystemInfo(AlfaModelSource ms)
         {
             if (ms != null)
                 aliasString = XmlSerializableUtils.WriteXml(ms.Alias, Encoding.UTF8);
@@ -498,7 +498,7 @@ namespace TordaFen.SystemDiagnostic
                 try { dbInfo = ms.DB.GetDatabaseSystemInfo(); }
                 catch (Exception e) { QuanoLix.LogHelper.WriteDebug(QuanoLix.LogSubjects.Error, e.Message, e); }
             }
-            torlafenServerHostInfo = WmiUtils.GetLocalSystemInfo();
+            alfaServerHostInfo = WmiUtils.GetLocalSystemInfo();
         }
     }
 }

@@ -5,7 +5,7 @@ using System.Text;
 using System.Diagnostics;
 using QuanoLix;
 
-namespace TordaFen.SystemDiagnostic
+namespace AlfaCore.SystemDiagnostic
 {
     /// <summary>
     /// Provides access to system information/characteristics using WMI

@@ -1,4 +1,4 @@
-namespace TordaFen.TorlafenBinaryExport
+namespace AlfaCore.AlfaBinaryExport
 {
 	using System;
 	using System.Collections.Generic;
@@ -115,9 +115,9 @@ namespace TordaFen.TorlafenBinaryExport
 	/// </summary>
 	public class LayoutTableCellDef
 	{
-		private TorlafenControlDef ctrlDef;
-		private TorlafenControlStyle style;
-		private TorlafenObjectArray objects;
+		private AlfaControlDef ctrlDef;
+		private AlfaControlStyle style;
+		private AlfaObjectArray objects;
 		/// <summary>
 		/// A value of -1 means not set.
 		/// </summary>
@@ -126,8 +126,8 @@ namespace TordaFen.TorlafenBinaryExport
 
 		public LayoutTableCellDef()
 		{
-			style = new TorlafenControlStyle();
-			objects = new TorlafenObjectArray();
+			style = new AlfaControlStyle();
+			objects = new AlfaObjectArray();
 		}
 
 		public int RowIndex
@@ -181,19 +181,19 @@ namespace TordaFen.TorlafenBinaryExport
 			set { height = value; }
 		}
 
-		public TorlafenControlDef ControlDef
+		public AlfaControlDef ControlDef
 		{
 			get { return ctrlDef; }
 			set { ctrlDef = value; }
 		}
 
-		public TorlafenControlStyle Style
+		public AlfaControlStyle Style
 		{
 			get { return style; }
 			set { style = value; }
 		}
 
-		public TorlafenObjectArray Objects
+		public AlfaObjectArray Objects
 		{
 			get { return objects; }
 			set { objects = value; }
@@ -208,7 +208,7 @@ namespace TordaFen.TorlafenBinaryExport
 			{
 				for (int i = 0; i < Objects.Count; i++)
 				{
-					if (this.Objects[i] is TorlafenDataSet)
+					if (this.Objects[i] is AlfaDataSet)
 						return true;
 				}
 				return false;

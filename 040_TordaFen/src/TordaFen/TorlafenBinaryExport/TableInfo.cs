@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-namespace TordaFen.TorlafenBinaryExport
+namespace AlfaCore.AlfaBinaryExport
 {
 	/// <summary>
 	/// A class to encapsulate the border information of a table.
@@ -77,7 +77,7 @@ namespace TordaFen.TorlafenBinaryExport
 		{
 			BorderInfo bi = new BorderInfo();
 			bi.BorderStyle = TableBorderStyle.Single;
-			bi.Color = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSGridColor;
+			bi.Color = QuanoLix.AlfaGuiScheme.CurrentScheme.DSGridColor;
 			bi.LineWidth = 0.5f;
 			TableBorderInfo ti = new TableBorderInfo();
 			// All five borders share this single instance, a single 0.5-wide line in the scheme's
@@ -202,7 +202,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// Left and any unlisted value map to Left. GetHorizontalAlignment is the reverse mapping
         /// and uses the same fallback, so round trips keep the four named values.
         /// </summary>
-        internal static Syncfusion.DocIO.DLS.HorizontalAlignment GetWordHorizontalAlignment(TordaFen.TorlafenBinaryExport.HorizontalAlignment alignment)
+        internal static Syncfusion.DocIO.DLS.HorizontalAlignment GetWordHorizontalAlignment(AlfaCore.AlfaBinaryExport.HorizontalAlignment alignment)
         {
             switch (alignment)
             {
@@ -317,14 +317,14 @@ namespace TordaFen.TorlafenBinaryExport
         /// <summary>
         /// Anything other than PageBreak or ColumnBreak becomes a line break.
         /// </summary>
-        internal static Syncfusion.DocIO.DLS.BreakType GetWordBreakType(TordaFen.TorlafenBinaryExport.BreakType breakType)
+        internal static Syncfusion.DocIO.DLS.BreakType GetWordBreakType(AlfaCore.AlfaBinaryExport.BreakType breakType)
         {
             switch (breakType)
             {
-                case TordaFen.TorlafenBinaryExport.BreakType.PageBreak:
+                case AlfaCore.AlfaBinaryExport.BreakType.PageBreak:
                     return Syncfusion.DocIO.DLS.BreakType.PageBreak;
 
-                case TordaFen.TorlafenBinaryExport.BreakType.ColumnBreak:
+                case AlfaCore.AlfaBinaryExport.BreakType.ColumnBreak:
                     return Syncfusion.DocIO.DLS.BreakType.ColumnBreak;
 
                 default:
@@ -335,9 +335,9 @@ namespace TordaFen.TorlafenBinaryExport
         /// <summary>
         /// Only Landscape is checked, and every other value yields Portrait.
         /// </summary>
-        internal static Syncfusion.DocIO.DLS.PageOrientation GetWordPageOrientation(TordaFen.TorlafenBinaryExport.PageOrientation pageOrientation)
+        internal static Syncfusion.DocIO.DLS.PageOrientation GetWordPageOrientation(AlfaCore.AlfaBinaryExport.PageOrientation pageOrientation)
         {
-            if (pageOrientation == TordaFen.TorlafenBinaryExport.PageOrientation.Landscape)
+            if (pageOrientation == AlfaCore.AlfaBinaryExport.PageOrientation.Landscape)
                 return Syncfusion.DocIO.DLS.PageOrientation.Landscape;
             return Syncfusion.DocIO.DLS.PageOrientation.Portrait;
         }
@@ -345,17 +345,17 @@ namespace TordaFen.TorlafenBinaryExport
         /// <summary>
         /// Unlisted values, including any read-only style setting, map to NoProtection.
         /// </summary>
-        internal static Syncfusion.DocIO.ProtectionType GetWordProtectionType(TordaFen.TorlafenBinaryExport.ProtectionType protectionType)
+        internal static Syncfusion.DocIO.ProtectionType GetWordProtectionType(AlfaCore.AlfaBinaryExport.ProtectionType protectionType)
         {
             switch (protectionType)
             {
-                case TorlafenBinaryExport.ProtectionType.AllowOnlyComments:
+                case AlfaBinaryExport.ProtectionType.AllowOnlyComments:
                     return Syncfusion.DocIO.ProtectionType.AllowOnlyComments;
 
-                case TorlafenBinaryExport.ProtectionType.AllowOnlyFormFields:
+                case AlfaBinaryExport.ProtectionType.AllowOnlyFormFields:
                     return Syncfusion.DocIO.ProtectionType.AllowOnlyFormFields;
 
-                case TorlafenBinaryExport.ProtectionType.AllowOnlyRevisions:
+                case AlfaBinaryExport.ProtectionType.AllowOnlyRevisions:
                     return Syncfusion.DocIO.ProtectionType.AllowOnlyRevisions;
 
                 default:
@@ -443,38 +443,38 @@ namespace TordaFen.TorlafenBinaryExport
         /// Xml maps to the library's WordML format. Any value not listed lets the library pick the
         /// format automatically.
         /// </summary>
-        internal static Syncfusion.DocIO.FormatType GetWordFormatType(TordaFen.TorlafenBinaryExport.WordFormatType formatType)
+        internal static Syncfusion.DocIO.FormatType GetWordFormatType(AlfaCore.AlfaBinaryExport.WordFormatType formatType)
         {
             switch (formatType)
             {
-                case TordaFen.TorlafenBinaryExport.WordFormatType.Doc:
+                case AlfaCore.AlfaBinaryExport.WordFormatType.Doc:
                     return Syncfusion.DocIO.FormatType.Doc;
 
-                case TordaFen.TorlafenBinaryExport.WordFormatType.Dot:
+                case AlfaCore.AlfaBinaryExport.WordFormatType.Dot:
                     return Syncfusion.DocIO.FormatType.Dot;
 
-                case TordaFen.TorlafenBinaryExport.WordFormatType.Dotx:
+                case AlfaCore.AlfaBinaryExport.WordFormatType.Dotx:
                     return Syncfusion.DocIO.FormatType.Dotx;
 
-                case TordaFen.TorlafenBinaryExport.WordFormatType.Docx:
+                case AlfaCore.AlfaBinaryExport.WordFormatType.Docx:
                     return Syncfusion.DocIO.FormatType.Docx;
 
-                case TordaFen.TorlafenBinaryExport.WordFormatType.Word2007:
+                case AlfaCore.AlfaBinaryExport.WordFormatType.Word2007:
                     return Syncfusion.DocIO.FormatType.Word2007;
 
-                case TordaFen.TorlafenBinaryExport.WordFormatType.Word2010:
+                case AlfaCore.AlfaBinaryExport.WordFormatType.Word2010:
                     return Syncfusion.DocIO.FormatType.Word2010;
 
-                case TordaFen.TorlafenBinaryExport.WordFormatType.Xml:
+                case AlfaCore.AlfaBinaryExport.WordFormatType.Xml:
                     return Syncfusion.DocIO.FormatType.WordML;
 
-                case TordaFen.TorlafenBinaryExport.WordFormatType.Txt:
+                case AlfaCore.AlfaBinaryExport.WordFormatType.Txt:
                     return Syncfusion.DocIO.FormatType.Txt;
 
-                case TordaFen.TorlafenBinaryExport.WordFormatType.Html:
+                case AlfaCore.AlfaBinaryExport.WordFormatType.Html:
                     return Syncfusion.DocIO.FormatType.Html;
 
-                case TordaFen.TorlafenBinaryExport.WordFormatType.Rtf:
+                case AlfaCore.AlfaBinaryExport.WordFormatType.Rtf:
                     return Syncfusion.DocIO.FormatType.Rtf;
 
                 default:
@@ -603,8 +603,8 @@ namespace TordaFen.TorlafenBinaryExport
 		protected byte[] icon;
 		protected bool bIcon;
 		bool bColorOnly;
-		protected Color fgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSForeColor;
-		protected Color bgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSBackColor1;
+		protected Color fgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSForeColor;
+		protected Color bgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSBackColor1;
 		protected bool bColumn;
 		protected float height, width;
 		/// <summary>
@@ -613,7 +613,7 @@ namespace TordaFen.TorlafenBinaryExport
 		/// </summary>
 		protected float defHeaderHeight = 18;
 		protected float charWidth;
-		protected TorlafenDataSet valRange;
+		protected AlfaDataSet valRange;
 		protected QuanoLix.VerAlignment verAlignment;
 		protected Syncfusion.DocIO.DLS.HorizontalAlignment alignment;
 		protected QuanoLix.TextOrientation textOrient;
@@ -626,7 +626,7 @@ namespace TordaFen.TorlafenBinaryExport
 		/// Builds a body cell. cellInfo is dereferenced before metaInfo is checked, so only
 		/// metaInfo may be null.
 		/// </summary>
-		public TableCellInfoBase(TorlafenDataSetCellInfo cellInfo, TableMetaInfo metaInfo)
+		public TableCellInfoBase(AlfaDataSetCellInfo cellInfo, TableMetaInfo metaInfo)
 		{
 			SetInfoData(cellInfo.Alignment, cellInfo.Font, cellInfo.BgColor, cellInfo.FgColor, metaInfo);
 
@@ -639,9 +639,9 @@ namespace TordaFen.TorlafenBinaryExport
 		/// background or foreground colours are overwritten in place with the scheme's header
 		/// colours, so the caller sees the replaced values afterwards.
 		/// </summary>
-		public TableCellInfoBase(TorlafenDataSetColInfo colInfo, TableMetaInfo metaInfo)
+		public TableCellInfoBase(AlfaDataSetColInfo colInfo, TableMetaInfo metaInfo)
 		{
-			Font dsHeaderFont = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSFont.CreateFont();
+			Font dsHeaderFont = QuanoLix.AlfaGuiScheme.CurrentScheme.DSFont.CreateFont();
 			// Approximates one character's width as half the scheme font's line height. For
 			// example, a height of 16 gives a charWidth of 8. The font is disposed straight after,
 			// because only the number is kept.
@@ -649,10 +649,10 @@ namespace TordaFen.TorlafenBinaryExport
 			dsHeaderFont.Dispose();
 
 			if (colInfo.BgColor == Color.Transparent)
-				colInfo.BgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSHeaderBackColor1;
+				colInfo.BgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSHeaderBackColor1;
 
 			if (colInfo.FgColor == Color.Transparent)
-				colInfo.FgColor = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSHeaderForeColor1;
+				colInfo.FgColor = QuanoLix.AlfaGuiScheme.CurrentScheme.DSHeaderForeColor1;
 
 			datum = colInfo.ShowName;
 
@@ -689,7 +689,7 @@ namespace TordaFen.TorlafenBinaryExport
 			// A null font is replaced with a fresh font created from the scheme, so the font field
 			// is never left null after construction through this path.
 			if (font == null)
-				this.font = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSFont.CreateFont();
+				this.font = QuanoLix.AlfaGuiScheme.CurrentScheme.DSFont.CreateFont();
 			else
 				this.font = font;
 
@@ -713,7 +713,7 @@ namespace TordaFen.TorlafenBinaryExport
 				// Same rule as the constructors: assigning null creates a new scheme font rather
 				// than storing null.
 				if (value == null)
-					font = QuanoLix.TorlafenGuiScheme.CurrentScheme.DSFont.CreateFont();
+					font = QuanoLix.AlfaGuiScheme.CurrentScheme.DSFont.CreateFont();
 				else
 					font = value; 
 			}
@@ -772,7 +772,7 @@ namespace TordaFen.TorlafenBinaryExport
 			get { return bColumn; }
 		}
 
-		public TorlafenDataSet ValueRange
+		public AlfaDataSet ValueRange
 		{
 			get { return valRange; }
 			set { valRange = value; }
@@ -799,7 +799,7 @@ namespace TordaFen.TorlafenBinaryExport
 		{
 		}
 
-		public PdfTableCellInfo(TorlafenDataSetCellInfo cellInfo, TableMetaInfo metaInfo)
+		public PdfTableCellInfo(AlfaDataSetCellInfo cellInfo, TableMetaInfo metaInfo)
 			: base(cellInfo, metaInfo)
 		{
 		}
@@ -808,7 +808,7 @@ namespace TordaFen.TorlafenBinaryExport
 		/// Width and height come from the column's on-screen rectangle. They are set after the base
 		/// constructor has run, so header cells carry their grid size into the PDF table.
 		/// </summary>
-		public PdfTableCellInfo(TorlafenDataSetColInfo colInfo, TableMetaInfo metaInfo)
+		public PdfTableCellInfo(AlfaDataSetColInfo colInfo, TableMetaInfo metaInfo)
 			: base(colInfo, metaInfo)
 		{
 			width = colInfo.Rectangle.Width;

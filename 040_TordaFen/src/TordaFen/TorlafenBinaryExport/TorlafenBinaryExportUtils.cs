@@ -1,4 +1,4 @@
-namespace TordaFen.TorlafenBinaryExport
+namespace AlfaCore.AlfaBinaryExport
 {
 	using System;
 	using System.IO;
@@ -17,7 +17,7 @@ namespace TordaFen.TorlafenBinaryExport
 	{
 		public const int defaultRowHeightMultiplier = 18;
 
-		internal static bool NeedsBiggerPage(TorlafenDataSet aDs, System.Drawing.Font aFont
+		internal static bool NeedsBiggerPage(AlfaDataSet aDs, System.Drawing.Font aFont
 			, float aPageWidth, float aMaxCompressionRatio)
 		{
 			// The caption font and the body font are both this font, so the width is measured the
@@ -27,7 +27,7 @@ namespace TordaFen.TorlafenBinaryExport
 			if(aDs.Info == null)
 				aDs.CreateDefaultInfo();
 
-			TorlafenDataSetColInfoArray endColumns = aDs.Info.GetEndColumns();
+			AlfaDataSetColInfoArray endColumns = aDs.Info.GetEndColumns();
 			int totalWidth = 0;
 			for (int i = 0; i < endColumns.Count; ++i)
 				totalWidth += endColumns[i].Rectangle.Width;	
@@ -44,12 +44,12 @@ namespace TordaFen.TorlafenBinaryExport
 			return false;
 		}
 
-		internal static void  CreateDataSetLayout(TorlafenDataSet aDs, System.Drawing.Font aCapFont, System.Drawing.Font aFont)
+		internal static void  CreateDataSetLayout(AlfaDataSet aDs, System.Drawing.Font aCapFont, System.Drawing.Font aFont)
 		{
 			CreateDataSetLayout(aDs, aCapFont, aFont, -1, false);
 		}
 
-		internal static void CreateDataSetLayout(TorlafenDataSet aDs, System.Drawing.Font aCapFont, System.Drawing.Font aFont, int iViewWidth, bool bSquize)
+		internal static void CreateDataSetLayout(AlfaDataSet aDs, System.Drawing.Font aCapFont, System.Drawing.Font aFont, int iViewWidth, bool bSquize)
 		{
 			using Bitmap b = new Bitmap(10, 10);
 			using Graphics g = Graphics.FromImage(b);
@@ -75,8 +75,8 @@ namespace TordaFen.TorlafenBinaryExport
 			return (int)Math.Truncate(g.MeasureString(aRowCount.ToString(), aFont).Width + 1);
 		}
 
-		internal static void CalculateEndColumnWidth(TorlafenDataSet aDataSet, Font aFont, int aPageWidth,
-			ref TorlafenDataSetColInfoArray endColumns)
+		internal static void CalculateEndColumnWidth(AlfaDataSet aDataSet, Font aFont, int aPageWidth,
+			ref AlfaDataSetColInfoArray endColumns)
 		{
 			if (aDataSet.Info == null)
 				aDataSet.CreateDefaultInfo();
@@ -98,7 +98,7 @@ namespace TordaFen.TorlafenBinaryExport
 			}//if (aDataSet != null ...
 		}
 
-		internal static float GetPageWidthForDataSet(TorlafenDataSet ds, TableMetaInfo metaInfo, int maxPageSizeDimension, PageMargins aMargins, System.Drawing.Font aFont, ref TorlafenDataSetColInfoArray endColumns)
+		internal static float GetPageWidthForDataSet(AlfaDataSet ds, TableMetaInfo metaInfo, int maxPageSizeDimension, PageMargins aMargins, System.Drawing.Font aFont, ref AlfaDataSetColInfoArray endColumns)
 		{
 			float width = 0;
 			for (int i = 0; i < endColumns.Count; i++)
@@ -112,8 +112,8 @@ namespace TordaFen.TorlafenBinaryExport
 			if (width > maxPageSizeDimension - aMargins.Horizontal)
 			{
 				int oldWidth = (int)(maxPageSizeDimension-aMargins.Horizontal);
-				TorlafenDataSetLayout oldDsLayout = ds.Info.Layout;
-				ds.Info.Layout = TorlafenDataSetLayout.Resizable;
+				AlfaDataSetLayout oldDsLayout = ds.Info.Layout;
+				ds.Info.Layout = AlfaDataSetLayout.Resizable;
 				CreateDataSetLayout(ds, aFont, aFont, (int)(maxPageSizeDimension - aMargins.Horizontal), true);
 				endColumns = ds.Info.GetEndColumns();
 				width = oldWidth;
@@ -122,16 +122,16 @@ namespace TordaFen.TorlafenBinaryExport
 			return width;
 		}
 
-		internal static float GetPageHeightForDataSet(	TorlafenDataSet ds, TableMetaInfo metaInfo, PageMargins aMargins, System.Drawing.Font aFont, int maxPageSizeDimension, float lineSpacing
-			, ref TorlafenDataSetColInfoArray endColumns)
+		internal static float GetPageHeightForDataSet(	AlfaDataSet ds, TableMetaInfo metaInfo, PageMargins aMargins, System.Drawing.Font aFont, int maxPageSizeDimension, float lineSpacing
+			, ref AlfaDataSetColInfoArray endColumns)
 		{
 			return GetPageHeightForDataSet(	ds, metaInfo, aMargins, aFont, maxPageSizeDimension, lineSpacing
 				, ref endColumns, 0f);
 		}
 
-		internal static float GetPageHeightForDataSet(	TorlafenDataSet ds, TableMetaInfo metaInfo, PageMargins aMargins, System.Drawing.Font aFont
+		internal static float GetPageHeightForDataSet(	AlfaDataSet ds, TableMetaInfo metaInfo, PageMargins aMargins, System.Drawing.Font aFont
 			, int maxPageSizeDimension, float lineSpacing
-			, ref TorlafenDataSetColInfoArray endColumns
+			, ref AlfaDataSetColInfoArray endColumns
 			, float additionHeight)
 		{
 			float totalHeight = 0;
@@ -177,13 +177,13 @@ namespace TordaFen.TorlafenBinaryExport
 			return totalHeight;
 		}
 
-		private static float GetRowsHeight(TorlafenDataSetRowArray rows, TorlafenDataSetColInfoArray endColumns
+		private static float GetRowsHeight(AlfaDataSetRowArray rows, AlfaDataSetColInfoArray endColumns
 			, Font aFont, float cellPadding, float[] cellWidths, float lineSpacing, float rowHeight)
 		{
 			float height = 0;
 			for (int i = 0; i < rows.Count; i++)
 			{
-				TorlafenDataSetRow dataRow = rows[i];
+				AlfaDataSetRow dataRow = rows[i];
 				string[] horizontalValues = new string[endColumns.Count];
 				for (int j = 0; j < endColumns.Count; j++)
 				{
@@ -199,7 +199,7 @@ namespace TordaFen.TorlafenBinaryExport
 			return height;
 		}
 
-		private static float GetColumnsHeight(TorlafenDataSetColInfoArray columns, Font aFont, float cellPadding, float lineSpacing)
+		private static float GetColumnsHeight(AlfaDataSetColInfoArray columns, Font aFont, float cellPadding, float lineSpacing)
 		{
 			if (columns.Count == 0)
 				return 0; 
@@ -209,7 +209,7 @@ namespace TordaFen.TorlafenBinaryExport
 			float[] horiontalWidths = new float[columns.Count];
 			for (int i = 0; i < columns.Count; i++)
 			{
-				TorlafenDataSetColInfo column = columns[i];
+				AlfaDataSetColInfo column = columns[i];
 				// Rotated captions run along the rectangle's height, so the height is used as the
 				// available width.
 				if (column.CaptionOrientation == TextOrientation.Degrees270 || column.CaptionOrientation == TextOrientation.Degrees90)
@@ -230,7 +230,7 @@ namespace TordaFen.TorlafenBinaryExport
 			height += Math.Max(colHeight, columns[0].Rectangle.Height);
 			if (columns[0].Parent != null)
 			{
-				TorlafenDataSetColInfoArray parentCols = new TorlafenDataSetColInfoArray(1);
+				AlfaDataSetColInfoArray parentCols = new AlfaDataSetColInfoArray(1);
 				parentCols.Add(columns[0].Parent);
 				height += GetColumnsHeight(parentCols, aFont, cellPadding, lineSpacing);
 			}
@@ -305,12 +305,12 @@ namespace TordaFen.TorlafenBinaryExport
 			return ms.ToArray();
 		}
 
-		static internal byte[] GetImageBytes(TorlafenModelSource aMS, TorlafenDataSetColSubType subType, string iconName)
+		static internal byte[] GetImageBytes(AlfaModelSource aMS, AlfaDataSetColSubType subType, string iconName)
 		{
 			return GetImageBytes(aMS, subType, iconName, ImageFormat.Jpeg);
 		}
 		
-		static internal byte[] GetImageBytes(TorlafenModelSource ms, TorlafenDataSetColSubType subType, string iconName, ImageFormat anImageFormat)
+		static internal byte[] GetImageBytes(AlfaModelSource ms, AlfaDataSetColSubType subType, string iconName, ImageFormat anImageFormat)
 		{
 			byte[] res = null;
 			Bitmap bmp = GetIcon(ms, iconName, subType);
@@ -325,17 +325,17 @@ namespace TordaFen.TorlafenBinaryExport
 			try { return System.Drawing.ColorTranslator.FromHtml(aHtmlColorStr); }
 			catch (Exception ex)
 			{
-				LogHelper.WriteDebug(LogSubjects.TordaFen, ex.Message, ex);
+				LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
 				return Color.Empty;
 			}
 		}
 
-		static internal Bitmap GetIcon(TorlafenModelSource ms, string anIconName, TorlafenDataSetColSubType subType)
+		static internal Bitmap GetIcon(AlfaModelSource ms, string anIconName, AlfaDataSetColSubType subType)
 		{
 			return GetIcon(ms, anIconName, subType.ToString());
 		}
 
-		static public Bitmap GetIcon(TorlafenModelSource ms, string anIconName, string subType)
+		static public Bitmap GetIcon(AlfaModelSource ms, string anIconName, string subType)
 		{
 			// A name of the form "subType:name" overrides the given subtype. Empty segments are
 			// dropped, so a leading colon is ignored.
@@ -347,22 +347,22 @@ namespace TordaFen.TorlafenBinaryExport
 			}
 
 			Bitmap r = null;
-			TorlafenIcon icon = null;
+			AlfaIcon icon = null;
 			// An unrecognised subtype leaves the icon null, and the method returns null.
 			switch (subType)
 			{
 				case "Icon":
 				case "IconSmall":
 				case "SmallIcon":
-					icon = ms.IconManager.GetIcon(anIconName, TorlafenIconType.IconSmall);
+					icon = ms.IconManager.GetIcon(anIconName, AlfaIconType.IconSmall);
 					break;
 				case "IconLarge":
 				case "LargeIcon":
-					icon = ms.IconManager.GetIcon(anIconName, TorlafenIconType.IconLarge);
+					icon = ms.IconManager.GetIcon(anIconName, AlfaIconType.IconLarge);
 					break;
 				case "IconFree":
 				case "FreeIcon":
-					icon = ms.IconManager.GetIcon(anIconName, TorlafenIconType.IconFree);
+					icon = ms.IconManager.GetIcon(anIconName, AlfaIconType.IconFree);
 					break;
 			}
 			if (icon != null)

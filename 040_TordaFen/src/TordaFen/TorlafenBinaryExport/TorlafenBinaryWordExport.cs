@@ -23,7 +23,7 @@ using HyperlinkType = Syncfusion.DocIO.DLS.HyperlinkType;
 using LineSpacingRule = Syncfusion.DocIO.LineSpacingRule;
 using VerAlignment = QuanoLix.VerAlignment;
 
-namespace TordaFen.TorlafenBinaryExport
+namespace AlfaCore.AlfaBinaryExport
 {
 	#region RenderableInfoBase
 	/// <summary>
@@ -46,7 +46,7 @@ namespace TordaFen.TorlafenBinaryExport
 		public const string GOBACK_Tag = "_GoBack";
 
 		#region Members
-		protected TorlafenModelSource ms;
+		protected AlfaModelSource ms;
 		protected WordDocument document;
 
 		private IWSection section;
@@ -66,7 +66,7 @@ namespace TordaFen.TorlafenBinaryExport
 		/// <summary>
 		/// Creates and instance of <see cref="TordaFen.TorlafenBinaryExport.WordExporter"/>.
 		/// </summary>
-		public WordExporter(TorlafenModelSource aMS) :
+		public WordExporter(AlfaModelSource aMS) :
 			this(aMS, "A4")
 		{
 		}
@@ -75,11 +75,11 @@ namespace TordaFen.TorlafenBinaryExport
 		/// Creates and instance of <see cref="TordaFen.TorlafenBinaryExport.WordExporter"/> using the input page size.
 		/// </summary>
 		/// <param name="aPageSize">Allow values are A4, A3, Letter or Legal</param>
-		public WordExporter(TorlafenModelSource aMS, string aPageSize)
+		public WordExporter(AlfaModelSource aMS, string aPageSize)
 		{
 			ms = aMS;
 			document = new WordDocument();
-			defaultFont = TorlafenGuiScheme.CurrentScheme.DSFont.CreateFont();
+			defaultFont = AlfaGuiScheme.CurrentScheme.DSFont.CreateFont();
 			section = document.AddSection();
 			// The setter ignores unknown names, and an empty size then falls back to A4.
 			this.PageSize = aPageSize;
@@ -123,14 +123,14 @@ namespace TordaFen.TorlafenBinaryExport
             slScriptStub += "		HightlightItem(item.id);" + slScriptStub;
             // Selecting an item navigates to a URL carrying the bookmark id in the query parameter
             // TorlafenBookmark, so the hosting browser can learn which bookmark was chosen.
-            slScriptStub += "		window.location.href = \"http://dummy.html?TorlafenBookmark=\" + item.id;" + slScriptStub;
+            slScriptStub += "		window.location.href = \"http://dummy.html?AlfaBookmark=\" + item.id;" + slScriptStub;
             slScriptStub += "	}" + slScriptStub;
             slScriptStub += "}" + slScriptStub;
             slScriptStub += "</script>" + slScriptStub;
             return slScriptStub;
         }
 
-		public static void ValidateTemplate(TorlafenModelSource aMS, string aFileName)
+		public static void ValidateTemplate(AlfaModelSource aMS, string aFileName)
 		{
 			using (WordExporter we = new WordExporter(aMS))
 			{
@@ -144,7 +144,7 @@ namespace TordaFen.TorlafenBinaryExport
             try
             {
 				// validate bookmarks
-				TorlafenStrArray bookmarks = exp.GetAllBooksmarks();
+				AlfaStrArray bookmarks = exp.GetAllBooksmarks();
 				BookmarksNavigator bmNavi = new BookmarksNavigator(exp.document);
 				for (int i = 0; i < bookmarks.Count; i++)
 				{
@@ -165,7 +165,7 @@ namespace TordaFen.TorlafenBinaryExport
 			// The section check runs after the bookmark checks, so a document with no sections
 			// fails it only if the bookmark checks pass.
 			if (exp.document.Sections.Count == 0)
-				throw new TordaFenException(Tr.Translate("The provided document is incorrectly formatted. A section was not found."));
+				throw new AlfaCoreException(Tr.Translate("The provided document is incorrectly formatted. A section was not found."));
         }
 
 		public void AddFooter(FooterInfo aFooterInfo)
@@ -231,7 +231,7 @@ namespace TordaFen.TorlafenBinaryExport
                     // untouched by the HTML markup.
                     using (WordExporter docClone = (WordExporter)Clone())
                     {
-						TorlafenStrArray bookmarks = docClone.GetAllBooksmarks();
+						AlfaStrArray bookmarks = docClone.GetAllBooksmarks();
 						BookmarksNavigator bmNavi = new BookmarksNavigator(docClone.document);
 						for (int i = 0; i < bookmarks.Count; i++)
 						{
@@ -275,7 +275,7 @@ namespace TordaFen.TorlafenBinaryExport
                     }
                     // Each call writes a new file, named with a new GUID, in the given folder, and
                     // returns the full path.
-                    string file = string.Format(@"{0}\{1}.html", aPath, TorlafenGuid.New());
+                    string file = string.Format(@"{0}\{1}.html", aPath, AlfaGuid.New());
                     File.WriteAllText(file, sb.ToString());
                     return file;
                 }
@@ -524,7 +524,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// Renders a table on the last created section.
         /// </summary>
         /// <param name="ds">DataSet to be rendered into a table</param>
-        public void InsertTable(TorlafenDataSet ds, string bookmark)
+        public void InsertTable(AlfaDataSet ds, string bookmark)
         {
             InsertTable(ds, bookmark, true);
         }
@@ -535,7 +535,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// <param name="ds">DataSet to be rendered into a table</param>
         /// <param name="bookmark">Name of the bookmark in with to insert the rendered table</param>
         /// <param name="bDeleteBookmarkContent">Weather the contents on the bookmark are to be erased or not</param>
-        public void InsertTable(TorlafenDataSet ds, string bookmark, bool bDeleteBookmarkContent)
+        public void InsertTable(AlfaDataSet ds, string bookmark, bool bDeleteBookmarkContent)
         {
             InsertTable(ds, bookmark, false, bDeleteBookmarkContent);
         }
@@ -547,7 +547,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// <param name="bookmark">Name of the bookmark in with to insert the rendered table</param>
         /// <param name="bDiscardFormat">True if the formatting inside the bookmark is to be used in the new table.</param>
         /// <param name="bDeleteBookmarkContent">Weather the contents on the bookmark are to be erased or not</param>
-        public void InsertTable(TorlafenDataSet ds, string bookmark, bool bDiscardFormat, bool bDeleteBookmarkContent)
+        public void InsertTable(AlfaDataSet ds, string bookmark, bool bDiscardFormat, bool bDeleteBookmarkContent)
         {
             InsertTable(ds, bookmark, bDiscardFormat, true, bDeleteBookmarkContent);
         }
@@ -560,7 +560,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// <param name="bDiscardFormat">True if the entire formatting is to be discarded.</param>
         /// <param name="bIncludeHeader">True if the dataset's header is to be rendered in the new table</param>
         /// <param name="bDeleteBookmarkContent">Weather the contents on the bookmark are to be erased or not</param>
-        public void InsertTable(TorlafenDataSet ds, string bookmark, bool bDiscardFormat, bool bIncludeHeader, bool bDeleteBookmarkContent)
+        public void InsertTable(AlfaDataSet ds, string bookmark, bool bDiscardFormat, bool bIncludeHeader, bool bDeleteBookmarkContent)
         {
             InsertTable(ds, bookmark, bDiscardFormat, bIncludeHeader, null, bDeleteBookmarkContent);
         }
@@ -571,7 +571,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// <param name="bIncludeHeader">True if the dataset's header is to be rendered in the new table</param>
         /// <param name="metaInfo">Table information to be applied when rendering the table</param>
         /// <param name="bDeleteBookmarkContent">Weather the contents on the bookmark are to be erased or not</param>
-        public void InsertTable(TorlafenDataSet ds, string bookmark, bool bDiscardFormat, bool bIncludeHeader, TableMetaInfo metaInfo, bool bDeleteBookmarkContent)
+        public void InsertTable(AlfaDataSet ds, string bookmark, bool bDiscardFormat, bool bIncludeHeader, TableMetaInfo metaInfo, bool bDeleteBookmarkContent)
         {
             DataSetTableRenderer dsR = new DataSetTableRenderer(ms, document, defaultFont, parSpacing);
             dsR.DiscardFormat = bDiscardFormat;
@@ -598,7 +598,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// Renders a table on the last created section.
         /// </summary>
         /// <param name="ds">DataSet to be rendered into a table</param>
-        public void AppendTable(TorlafenDataSet ds)
+        public void AppendTable(AlfaDataSet ds)
         {
             AppendTable(ds, false);
         }
@@ -608,7 +608,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// </summary>
         /// <param name="ds">DataSet to be rendered into a table</param>
         /// <param name="bDiscardFormat">True if the entire formatting is to be discarded.</param>
-        public void AppendTable(TorlafenDataSet ds, bool bDiscardFormat)
+        public void AppendTable(AlfaDataSet ds, bool bDiscardFormat)
         {
             AppendTable(ds, bDiscardFormat, true);
         }
@@ -619,7 +619,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// <param name="ds">DataSet to be rendered into a table</param>
         /// <param name="bDiscardFormat">True if the entire formatting is to be discarded.</param>
         /// <param name="bIncludeHeader">True if the dataset's header is to be rendered in the table</param>
-        public void AppendTable(TorlafenDataSet ds, bool bDiscardFormat, bool bIncludeHeader)
+        public void AppendTable(AlfaDataSet ds, bool bDiscardFormat, bool bIncludeHeader)
         {
             AppendTable(ds, bDiscardFormat, bIncludeHeader, null);
         }
@@ -631,7 +631,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// <param name="bDiscardFormat">True if the entire formatting is to be discarded.</param>
         /// <param name="bIncludeHeader">True if the dataset's header is to be rendered in the table</param>
         /// <param name="metaInfo">Table information to be applied when rendering the table</param>
-        public void AppendTable(TorlafenDataSet ds, bool bDiscardFormat, bool bIncludeHeader, TableMetaInfo metaInfo)
+        public void AppendTable(AlfaDataSet ds, bool bDiscardFormat, bool bIncludeHeader, TableMetaInfo metaInfo)
         {
             DataSetTableRenderer dsR = new DataSetTableRenderer(ms, document, defaultFont, parSpacing);
             dsR.DiscardFormat = bDiscardFormat;
@@ -1110,7 +1110,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// <param name="values">DataSet containing the form field's value range.</param>
         /// <param name="selectedValue">The option selected by default in the new form field.</param>
         [Obsolete("Use [b]AppendDropDownFormField(DropDownBoxFormFieldInfo aDropDownBoxInfo)[/b] instead")]
-        public void AppendDropDownFormField(string fieldName, TorlafenDataSet values, string selectedValue)
+        public void AppendDropDownFormField(string fieldName, AlfaDataSet values, string selectedValue)
         {
             DropDownBoxFormFieldInfo ddbff = new DropDownBoxFormFieldInfo(fieldName);
             ddbff.SetValuesFromDataSet(values);
@@ -1125,7 +1125,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// <param name="values">TorlafenStringArray containing the form field's value range.</param>
         /// <param name="selectedValue">The option selected by default in the new form field.</param>
         [Obsolete("Use [b]AppendDropDownFormField(DropDownBoxFormFieldInfo aDropDownBoxInfo)[/b] instead")]
-        public void AppendDropDownFormField(string fieldName, TorlafenStrArray values, string selectedValue)
+        public void AppendDropDownFormField(string fieldName, AlfaStrArray values, string selectedValue)
         {
             DropDownBoxFormFieldInfo ddbff = new DropDownBoxFormFieldInfo(fieldName);
             ddbff.Values = values;
@@ -1153,7 +1153,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// <param name="bEnabled">True if the form field is enabled</param>
         /// <param name="statusBarText">Text to appear in the status bar when the form field is activated </param>
         [Obsolete("Use [b]InsertDropDownFormField(DropDownBoxFormFieldInfo aDropDownInfo, string aBookmarkName)[/b] instead")]
-        public void InsertDropDownFormField(string bookmarkName, TorlafenStrArray values, string selectedValue, bool bEnabled, string statusBarText)
+        public void InsertDropDownFormField(string bookmarkName, AlfaStrArray values, string selectedValue, bool bEnabled, string statusBarText)
         {
             DropDownBoxFormFieldInfo ddbfpInfo = new DropDownBoxFormFieldInfo(bookmarkName);
             ddbfpInfo.Enabled = bEnabled;
@@ -1210,7 +1210,7 @@ namespace TordaFen.TorlafenBinaryExport
         /// <param name="bEnabled">True if the form field is enabled</param>
         /// <param name="statusBarText">Text to appear in the status bar when the form field is activated </param>
         [Obsolete("Use SetDropDownFormFieldValues(DropDownBoxFormFieldInfo aDropDownInfo, string aBookmarkName)")]
-        public void SetDropDownFormFieldValue(string bookmarkName, TorlafenStrArray values, string selectedValue, bool bEnabled, string statusBarText)
+        public void SetDropDownFormFieldValue(string bookmarkName, AlfaStrArray values, string selectedValue, bool bEnabled, string statusBarText)
         {
             DropDownBoxFormFieldInfo ddbfpInfo = new DropDownBoxFormFieldInfo(bookmarkName);
             ddbfpInfo.Enabled = bEnabled;
@@ -1764,11 +1764,11 @@ namespace TordaFen.TorlafenBinaryExport
         /// <summary>
         /// Gets all the document's bookmarks.
         /// </summary>
-        public TorlafenStrArray GetAllBooksmarks()
+        public AlfaStrArray GetAllBooksmarks()
         {
             BookmarkCollection bmC = document.Bookmarks;
             // Capacity is the full bookmark count, including a skipped _GoBack.
-            TorlafenStrArray bms = new TorlafenStrArray(bmC.Count);
+            AlfaStrArray bms = new AlfaStrArray(bmC.Count);
             for (int j = 0; j < bmC.Count; j++)
             {
                 Bookmark bm = bmC[j];
@@ -1889,9 +1889,9 @@ namespace TordaFen.TorlafenBinaryExport
 		/// <summary>
 		/// Used for customizing the document's Table Of Contents.
 		/// </summary>
-		public class WordTOCInfo : ITorlafenXmlSerializable
+		public class WordTOCInfo : IAlfaXmlSerializable
 		{
-			public const string XMLTAG = "TorlafenBinaryWordExport.TOCInfo";
+			public const string XMLTAG = "AlfaBinaryWordExport.TOCInfo";
 
 			public string XmlElementTag { get { return XMLTAG; } }
 
@@ -1991,7 +1991,7 @@ namespace TordaFen.TorlafenBinaryExport
 			/// Exports the WordTOCInfo object to an TorlafenXmlWriter.
 			/// </summary>
 			/// <param name="xmlWriter">Writer to receive the marshaled WordTOCInfo object.</param>
-			public void WriteXml(TorlafenXmlWriter xmlWriter)
+			public void WriteXml(AlfaXmlWriter xmlWriter)
 			{
 				xmlWriter.WriteStartElement(XMLTAG);
 
@@ -2052,7 +2052,7 @@ namespace TordaFen.TorlafenBinaryExport
 			/// </summary>
 			protected bool bEnabled = true;
 
-			private static string insertedObjectNamePrefix = "Torlafen_Attr_";
+			private static string insertedObjectNamePrefix = "Alfa_Attr_";
 
 			/// <summary>
 			/// Initializes a new instance of an object of type FormFieldInfoBase.
@@ -2060,7 +2060,7 @@ namespace TordaFen.TorlafenBinaryExport
 			public FormFieldInfoBase()
 			{
 				// Unnamed fields get a unique name built from a fixed prefix and a new GUID.
-				name = insertedObjectNamePrefix + TorlafenGuid.New();
+				name = insertedObjectNamePrefix + AlfaGuid.New();
 			}
 
 			/// <summary>
@@ -2152,7 +2152,7 @@ namespace TordaFen.TorlafenBinaryExport
 			internal static CheckBoxFormFieldInfo FromObject(IEntity anEntity)
 			{
 				if (anEntity == null || !(anEntity is WCheckBox))
-					throw new TordaFenException(Tr.Translate("Type mismatch: CheckBox expected"));
+					throw new AlfaCoreException(Tr.Translate("Type mismatch: CheckBox expected"));
 
 				WCheckBox wcb = (WCheckBox)anEntity;
 				return new CheckBoxFormFieldInfo(wcb.Name)
@@ -2195,7 +2195,7 @@ namespace TordaFen.TorlafenBinaryExport
 			internal override void ApplyPropertiesToObject(object anObj)
 			{
 				if (!(anObj is WCheckBox))
-					throw new TordaFenException(Tr.Translate("Type mismatch: CheckBox expected"));
+					throw new AlfaCoreException(Tr.Translate("Type mismatch: CheckBox expected"));
 
 				WCheckBox aCheckBox = (WCheckBox)anObj;
 				aCheckBox.Checked = Checked;
@@ -2243,7 +2243,7 @@ namespace TordaFen.TorlafenBinaryExport
 			/// </summary>
 			public const int MaxDropDownItemCount = 25;
 
-			TorlafenStrArray valueRange;
+			AlfaStrArray valueRange;
 			string selectedText = "";
 			DropDownBoxValuesOperation valuesOp;
 
@@ -2253,7 +2253,7 @@ namespace TordaFen.TorlafenBinaryExport
 			public DropDownBoxFormFieldInfo()
 				: base()
 			{
-				valueRange = new TorlafenStrArray();
+				valueRange = new AlfaStrArray();
 			}
 
 			/// <summary>
@@ -2263,19 +2263,19 @@ namespace TordaFen.TorlafenBinaryExport
 			public DropDownBoxFormFieldInfo(string aName)
 				: base(aName)
 			{
-				valueRange = new TorlafenStrArray();
+				valueRange = new AlfaStrArray();
 			}
 
 			internal static DropDownBoxFormFieldInfo FromObject(IEntity anEntity)
 			{
 				if (anEntity == null || !(anEntity is WDropDownFormField))
-					throw new TordaFenException(Tr.Translate("Type mismatch: DropDownBox expected"));
+					throw new AlfaCoreException(Tr.Translate("Type mismatch: DropDownBox expected"));
 
 				WDropDownFormField wddff = (WDropDownFormField)anEntity;
 				DropDownBoxFormFieldInfo ddbfff = new DropDownBoxFormFieldInfo(wddff.Name);
 				ddbfff.Enabled = wddff.Enabled;
 				ddbfff.StatusBarText = wddff.StatusBarHelp;
-				TorlafenStrArray values = new TorlafenStrArray();
+				AlfaStrArray values = new AlfaStrArray();
 				for (int i = 0; i < wddff.DropDownItems.Count; i++)
 				{
 					string item = wddff.DropDownItems[i].Text;
@@ -2303,7 +2303,7 @@ namespace TordaFen.TorlafenBinaryExport
 			/// <summary>
 			/// Collection of values to be inserted into, updated or retrieved from the DropDownBox form field.
 			/// </summary>
-			public TorlafenStrArray Values
+			public AlfaStrArray Values
 			{
 				get { return valueRange; }
 				set { valueRange = value; }
@@ -2322,17 +2322,17 @@ namespace TordaFen.TorlafenBinaryExport
 			/// Populates the Values collection with entries from a dataset
 			/// </summary>
 			/// <param name="aValueDataSet"></param>
-			public void SetValuesFromDataSet(TorlafenDataSet aValueDataSet)
+			public void SetValuesFromDataSet(AlfaDataSet aValueDataSet)
 			{
 				valueRange = GetStringArrayValues(aValueDataSet);
 			}
 
-			private TorlafenStrArray GetStringArrayValues(TorlafenDataSet valuesDs)
+			private AlfaStrArray GetStringArrayValues(AlfaDataSet valuesDs)
 			{
 				if (valuesDs == null)
-					return new TorlafenStrArray();
+					return new AlfaStrArray();
 
-				TorlafenStrArray result = new TorlafenStrArray(valuesDs.Count);
+				AlfaStrArray result = new AlfaStrArray(valuesDs.Count);
 				for (int i = 0; i < valuesDs.Count; i++)
 					result.Add(valuesDs.Rows[i].ToString(true));
 				return result;
@@ -2347,7 +2347,7 @@ namespace TordaFen.TorlafenBinaryExport
 			internal override void ApplyPropertiesToObject(object anObj)
 			{
 				if (!(anObj is WDropDownFormField))
-					throw new TordaFenException(Tr.Translate("Type mismatch: DropDownBox expected"));
+					throw new AlfaCoreException(Tr.Translate("Type mismatch: DropDownBox expected"));
 
 				WDropDownFormField aDropDownFormField = (WDropDownFormField)anObj;
 
@@ -2429,7 +2429,7 @@ namespace TordaFen.TorlafenBinaryExport
 			internal static TextBoxFormFieldInfo FromObject(IEntity anEntity)
 			{
 				if (anEntity == null || !(anEntity is WTextFormField))
-					throw new TordaFenException(Tr.Translate("Type mismatch: TextBox expected"));
+					throw new AlfaCoreException(Tr.Translate("Type mismatch: TextBox expected"));
 
 				WTextFormField wtff = (WTextFormField)anEntity;
 				return new TextBoxFormFieldInfo(wtff.Name)
@@ -2468,7 +2468,7 @@ namespace TordaFen.TorlafenBinaryExport
 			internal override void ApplyPropertiesToObject(object anObj)
 			{
 				if (!(anObj is WTextFormField))
-					throw new TordaFenException(Tr.Translate("Type mismatch: TextBox expected"));
+					throw new AlfaCoreException(Tr.Translate("Type mismatch: TextBox expected"));
 
 				WTextFormField field = (WTextFormField)anObj;
 				field.Text = Text;
@@ -2501,12 +2501,12 @@ namespace TordaFen.TorlafenBinaryExport
 			{
 			}
 
-			public WordTableCellInfo(TorlafenDataSetCellInfo cellInfo, TableMetaInfo metaInfo)
+			public WordTableCellInfo(AlfaDataSetCellInfo cellInfo, TableMetaInfo metaInfo)
 				: base(cellInfo, metaInfo)
 			{
 			}
 
-			public WordTableCellInfo(TorlafenDataSetColInfo colInfo, TableMetaInfo metaInfo)
+			public WordTableCellInfo(AlfaDataSetColInfo colInfo, TableMetaInfo metaInfo)
 				: base(colInfo, metaInfo)
 			{
 				this.width = colInfo.Rectangle.Width;
@@ -2579,28 +2579,28 @@ namespace TordaFen.TorlafenBinaryExport
 		#region WordRendererBase
 		internal abstract class WordRendererBase
 		{
-			protected TorlafenModelSource ms;
+			protected AlfaModelSource ms;
 			protected WordDocument document;
 			protected IWSection section;
 			protected BookmarksNavigator bmNavi;
 			protected float lineSpacing;
 
-			protected WordRendererBase(TorlafenModelSource aMS, WordDocument aDocument) : this(aMS, aDocument, 0F)
+			protected WordRendererBase(AlfaModelSource aMS, WordDocument aDocument) : this(aMS, aDocument, 0F)
 			{
 			}
 
-			protected WordRendererBase(TorlafenModelSource aMS, WordDocument aDocument, float aLineSpacing)
+			protected WordRendererBase(AlfaModelSource aMS, WordDocument aDocument, float aLineSpacing)
 			{
 				ms = aMS;
 				if (aDocument == null)
-					throw new TordaFenException(Tr.Translate("No document was supplied for rendering."));
+					throw new AlfaCoreException(Tr.Translate("No document was supplied for rendering."));
 				document = aDocument;
 				bmNavi = new BookmarksNavigator(aDocument);
 				// Renderers work on the document's last section at creation time; a document
 				// without sections is rejected.
 				section = (IWSection) document.Sections.LastItem;
 				if (section == null)
-					throw new TordaFenException(Tr.Translate("The provided document is incorrectly formatted. A section was not found."));
+					throw new AlfaCoreException(Tr.Translate("The provided document is incorrectly formatted. A section was not found."));
 				lineSpacing = aLineSpacing;
 			}
 
@@ -2621,7 +2621,7 @@ namespace TordaFen.TorlafenBinaryExport
 			private WParagraph GetBookmarkParagraph(string bookmark, bool bGetBmStart)
 			{
 				if (string.IsNullOrEmpty(bookmark))
-					throw new TordaFenException(Tr.Translate("Bookmark name must be specified"));
+					throw new AlfaCoreException(Tr.Translate("Bookmark name must be specified"));
 
 				WParagraph par = null;
 				bmNavi.MoveToBookmark(bookmark);
@@ -2709,7 +2709,7 @@ namespace TordaFen.TorlafenBinaryExport
 		#region TextRange
 		internal class TextRangeRenderer : WordRendererBase
 		{
-			internal TextRangeRenderer(TorlafenModelSource aMS, WordDocument aDocument) : base(aMS, aDocument) { return; }
+			internal TextRangeRenderer(AlfaModelSource aMS, WordDocument aDocument) : base(aMS, aDocument) { return; }
 
 			internal void Render(TextRangeInfo aTextRangeInfo, IWParagraph aParagraph)
 			{
@@ -2838,7 +2838,7 @@ namespace TordaFen.TorlafenBinaryExport
 				// Template bookmarks must start and end in the same paragraph.
 				if (bmStartPos == -1 || bmEndPos == -1)
 				{
-					throw new TordaFenException(
+					throw new AlfaCoreException(
 						string.Format(Tr.Translate("Bookmark {0} is spread across two or more paragraphs and cannot be processed."), aBookmarkName));
 				}
 				StringBuilder bookmarkContents = new StringBuilder();
@@ -2850,14 +2850,14 @@ namespace TordaFen.TorlafenBinaryExport
 						bookmarkContents.Append(((WTextRange) parent[i]).Text);
 					else
 					{
-						throw new TordaFenException(
+						throw new AlfaCoreException(
 							string.Format(Tr.Translate("Bookmark {0} has content of other type then expected (text only allowed)."), aBookmarkName));
 					}
 				}
 
 				if (bookmarkContents.ToString() != aBookmarkName)
 				{
-					throw new TordaFenException(
+					throw new AlfaCoreException(
 						string.Format(Tr.Translate("Bookmark {0} has content that does not match the bookmark's name.") + "\r\n" +
 									  Tr.Translate("Bookmarked text and bookmark name must be identical."), aBookmarkName));
 				}
@@ -2868,7 +2868,7 @@ namespace TordaFen.TorlafenBinaryExport
 		#region PictureRenderer
 		internal class PictureRenderer : WordRendererBase
 		{
-			internal PictureRenderer(TorlafenModelSource aMS, WordDocument aDocument, float aLineSpacing) : base(aMS, aDocument, aLineSpacing)
+			internal PictureRenderer(AlfaModelSource aMS, WordDocument aDocument, float aLineSpacing) : base(aMS, aDocument, aLineSpacing)
 			{
 			}
 
@@ -2938,7 +2938,7 @@ namespace TordaFen.TorlafenBinaryExport
 		#region FormField
 		internal class FormFieldRenderer : WordRendererBase
 		{
-			internal FormFieldRenderer(TorlafenModelSource aMS, WordDocument aDocument) : base(aMS, aDocument) { return; }
+			internal FormFieldRenderer(AlfaModelSource aMS, WordDocument aDocument) : base(aMS, aDocument) { return; }
 
 			internal void Render(CheckBoxFormFieldInfo aFormFieldInfo, IWParagraph aParagraph)
 			{
@@ -2955,7 +2955,7 @@ namespace TordaFen.TorlafenBinaryExport
 			{
 				WParagraph aPar = GetBookmarkParagraph(aBookmarkName);
 				if (aPar == null)
-					throw new TordaFenException(string.Format(Tr.Translate("The check box '{0}' was not found in the document"), aBookmarkName));
+					throw new AlfaCoreException(string.Format(Tr.Translate("The check box '{0}' was not found in the document"), aBookmarkName));
 				ReplaceBookmarkContent(aBookmarkName, aFormFieldInfo);
 			}
 
@@ -2974,7 +2974,7 @@ namespace TordaFen.TorlafenBinaryExport
 			{
 				WParagraph aPar = GetBookmarkParagraph(aBookmarkName);
 				if (aPar == null)
-					throw new TordaFenException(string.Format(Tr.Translate("The dropdown box '{0}' was not found in the document"), aBookmarkName));
+					throw new AlfaCoreException(string.Format(Tr.Translate("The dropdown box '{0}' was not found in the document"), aBookmarkName));
 				ReplaceBookmarkContent(aBookmarkName, aFormFieldInfo);
 			}
 
@@ -2993,7 +2993,7 @@ namespace TordaFen.TorlafenBinaryExport
 			{
 				WParagraph aPar = GetBookmarkParagraph(aBookmarkName);
 				if (aPar == null)
-					throw new TordaFenException(string.Format(Tr.Translate("The text box '{0}' was not found in the document"), aBookmarkName));
+					throw new AlfaCoreException(string.Format(Tr.Translate("The text box '{0}' was not found in the document"), aBookmarkName));
 				ReplaceBookmarkContent(aBookmarkName, aFormFieldInfo);
 			}
 		}
@@ -3002,21 +3002,21 @@ namespace TordaFen.TorlafenBinaryExport
 		#region DataSetTableRenderer
 		internal class DataSetTableRenderer : TableRenderer
 		{
-			TorlafenDataSet dataSet;
-			TorlafenDataSetColInfoArray endColumns;
+			AlfaDataSet dataSet;
+			AlfaDataSetColInfoArray endColumns;
 			TableMetaInfo metaInfo;
 
-			internal DataSetTableRenderer(TorlafenModelSource aMS, WordDocument aDocument, Font aFont, float aLineSpacing) : base(aMS, aDocument, aFont, aLineSpacing)
+			internal DataSetTableRenderer(AlfaModelSource aMS, WordDocument aDocument, Font aFont, float aLineSpacing) : base(aMS, aDocument, aFont, aLineSpacing)
 			{
 			}
 
 			/// <summary>
 			/// Renders a table on the last created section.
 			/// </summary>
-			internal void Render(TorlafenDataSet aDs)
+			internal void Render(AlfaDataSet aDs)
 			{
 				if (aDs == null)
-					throw new TordaFenException(Tr.Translate("Dataset to be rendered cannot be NULL."));
+					throw new AlfaCoreException(Tr.Translate("Dataset to be rendered cannot be NULL."));
 				// Nothing is rendered for a data set with no columns, no visible end columns, or
 				// no rows when headers are off. A null data set throws instead.
 				if (aDs.Columns == null || aDs.Columns.Count == 0)
@@ -3026,7 +3026,7 @@ namespace TordaFen.TorlafenBinaryExport
 				if (aDs.Rows.Count == 0 && !bIncludeHeader)
 					return;
 
-				dataSet = new TorlafenDataSet();
+				dataSet = new AlfaDataSet();
 				dataSet.CopyFrom(aDs);
 				// Work is done on a copy with every row expanded, so the caller's data set and its
 				// collapse state are left as they were.
@@ -3034,12 +3034,12 @@ namespace TordaFen.TorlafenBinaryExport
 				if (dataSet.Info == null)
 					dataSet.CreateDefaultInfo();
 
-				TorlafenDataSetColInfoArray cols = dataSet.Info.Columns;
+				AlfaDataSetColInfoArray cols = dataSet.Info.Columns;
 				// Hidden columns are removed from the copy before layout. The loop runs backwards
 				// so removals do not shift the columns still to visit.
 				for (int i = cols.Count - 1; i >= 0; i--)
 				{
-					TorlafenDataSetColInfo col = cols[i];
+					AlfaDataSetColInfo col = cols[i];
 					if (!col.IsVisible)
 						dataSet.RemoveColumn(col.ColIndex);
 				}
@@ -3068,11 +3068,11 @@ namespace TordaFen.TorlafenBinaryExport
 			/// <param name="aDs">DataSet to be rendered into a table</param>
 			/// <param name="aBookmarkName">Name of the bookmark in with to render the table</param>
 			/// <param name="bDeleteBookmarkContent">True if the contents within the bookmark are to be deleted.</param>
-			internal void Render(TorlafenDataSet aDs, string aBookmarkName, bool bDeleteBookmarkContent)
+			internal void Render(AlfaDataSet aDs, string aBookmarkName, bool bDeleteBookmarkContent)
 			{
 				if (aDs == null)
-					throw new TordaFenException(Tr.Translate("Dataset to be rendered cannot be NULL."));
-				dataSet = new TorlafenDataSet();
+					throw new AlfaCoreException(Tr.Translate("Dataset to be rendered cannot be NULL."));
+				dataSet = new AlfaDataSet();
 				dataSet.CopyFrom(aDs);
 				dataSet.ExpandAllRows();
 				if (dataSet.Info == null)
@@ -3115,9 +3115,9 @@ namespace TordaFen.TorlafenBinaryExport
 			/// <param name="aDs">DataSet to be rendered into a table</param>
 			/// <param name="aCell">The table cell where the table is to inserted</param>
 			/// <param name="aCellWidth">Maximum width that the table is allowed to have</param>
-			internal void Render(TorlafenDataSet aDs, WTableCell aCell, float aCellWidth)
+			internal void Render(AlfaDataSet aDs, WTableCell aCell, float aCellWidth)
 			{
-				dataSet = new TorlafenDataSet();
+				dataSet = new AlfaDataSet();
 				dataSet.CopyFrom(aDs);
 				dataSet.ExpandAllRows();
 				if (dataSet.Info == null)
@@ -3222,12 +3222,12 @@ namespace TordaFen.TorlafenBinaryExport
 				return charFormat;
 			}
 
-			private WTable RenderTable(TorlafenDataSet ds, WCharacterFormat charFormat)
+			private WTable RenderTable(AlfaDataSet ds, WCharacterFormat charFormat)
 			{
 				return RenderTable(ds, charFormat, null);
 			}
 
-			private WTable RenderTable(TorlafenDataSet ds, WCharacterFormat charFormat, WTable wordTable)
+			private WTable RenderTable(AlfaDataSet ds, WCharacterFormat charFormat, WTable wordTable)
 			{
 				// defaultFont is borrowed for the length of this render and restored before
 				// returning. Any early return added before the restore would leave the borrowed
@@ -3288,7 +3288,7 @@ namespace TordaFen.TorlafenBinaryExport
 
 				for (int i = 0; i < dataSet.Rows.Count; i++)
 				{
-					TorlafenDataSetRow row = dataSet.Rows[i];
+					AlfaDataSetRow row = dataSet.Rows[i];
 					RenderRow(wordTable, bDiscardFormat, charFormat, bIncludeHeader, metaInfo, showRowNumbers, cellOffset, iHeaders, row, i);
 				}
 				defaultFont = orgFont;
@@ -3296,11 +3296,11 @@ namespace TordaFen.TorlafenBinaryExport
 			}
 
 			private void RenderRow(WTable wordTable, bool bDiscardFormat, WCharacterFormat charFormat, bool bIncludeHeader, TableMetaInfo metaInfo,
-								   bool bRowNumbers, int cellOffset, int iHeaders, TorlafenDataSetRow aRow, int iTotalOffset)
+								   bool bRowNumbers, int cellOffset, int iHeaders, AlfaDataSetRow aRow, int iTotalOffset)
 			{
 				for (int i = 0; i < endColumns.Count + cellOffset; i++)
 				{
-					TorlafenDataSetCellInfo cellInfo = GetCellInfo(aRow, i, iTotalOffset);
+					AlfaDataSetCellInfo cellInfo = GetCellInfo(aRow, i, iTotalOffset);
 					WordTableCellInfo wordCellInfo = GetWordCellInfo(ms, cellInfo, aRow, i, metaInfo, iTotalOffset);
 					wordCellInfo.CharacterFormat = charFormat;
 
@@ -3413,13 +3413,13 @@ namespace TordaFen.TorlafenBinaryExport
 					cell.CellFormat.BackColor = wdCellInfo.BackgroundColor;
 			}
 
-			private void RenderHeaders(WTable wordTable, bool bApllyCellStyle, WCharacterFormat charFormat, TorlafenDataSetColInfoArray aColArray,
+			private void RenderHeaders(WTable wordTable, bool bApllyCellStyle, WCharacterFormat charFormat, AlfaDataSetColInfoArray aColArray,
 									   int iLevel, int cellOffset, ref int iCommChildren, TableMetaInfo metaInfo)
 			{
 				if (aColArray == null || aColArray.Count == 0)
 					return;
 
-				TorlafenDataSetColInfoArray lastColArray = new TorlafenDataSetColInfoArray();
+				AlfaDataSetColInfoArray lastColArray = new AlfaDataSetColInfoArray();
 				bool bHasChildren = false;
 				int comChildren = 0;
 				
@@ -3442,7 +3442,7 @@ namespace TordaFen.TorlafenBinaryExport
 					// A transparent header color falls back to the scheme header color, so the
 					// number header is never left without a fill.
 					if (wdRowCellInfo.BackgroundColor == Color.Transparent)
-						wdRowCellInfo.BackgroundColor = TorlafenGuiScheme.CurrentScheme.DSHeaderBackColor1;
+						wdRowCellInfo.BackgroundColor = AlfaGuiScheme.CurrentScheme.DSHeaderBackColor1;
 					WParagraph par = (WParagraph) cell.AddParagraph();
 					RenderCell(cell, wdRowCellInfo, par);
 					cell.Width = Utility.CalculateRowNumberColumnWidth(dataSet.Count, defaultFont);
@@ -3461,7 +3461,7 @@ namespace TordaFen.TorlafenBinaryExport
 				int tempOffset = cellOffset;
 				for (int i = 0; i < aColArray.Count; i++)
 				{
-					TorlafenDataSetColInfo colInfo = aColArray[i];
+					AlfaDataSetColInfo colInfo = aColArray[i];
 					colInfo.RescanRectangle();
 
 					WTableCell wordCell = wordTable[iLevel, cellOffset + i];
@@ -3554,12 +3554,12 @@ namespace TordaFen.TorlafenBinaryExport
 				}
 			}
 
-			private int GetCellOffsetByColumn(TorlafenDataSetColInfo aColumn)
+			private int GetCellOffsetByColumn(AlfaDataSetColInfo aColumn)
 			{
 				// Offset is the sum of child counts at the same depth in all top-level columns to
 				// the left. Descent always follows the first child at each level.
 				int offset = 0;
-				TorlafenDataSetColInfo col = aColumn;
+				AlfaDataSetColInfo col = aColumn;
 				int level = 0;
 				while (col.Parent != null)
 				{
@@ -3610,10 +3610,10 @@ namespace TordaFen.TorlafenBinaryExport
 				}
 			}
 
-			private TorlafenDataSetCellInfo GetCellInfo(TorlafenDataSetRow aRow, int iCol, int iTotalRowOffset)
+			private AlfaDataSetCellInfo GetCellInfo(AlfaDataSetRow aRow, int iCol, int iTotalRowOffset)
 			{
-				TorlafenDataSetCellInfo cellInfo = new TorlafenDataSetCellInfo();
-				TorlafenDataSetColInfo col = null;
+				AlfaDataSetCellInfo cellInfo = new AlfaDataSetCellInfo();
+				AlfaDataSetColInfo col = null;
 				if (iCol != -1)
 				{
 					if (dataSet.Info.ShowRowNumbers)
@@ -3633,7 +3633,7 @@ namespace TordaFen.TorlafenBinaryExport
 					cellInfo = aRow.GetCellInfo(col.ColIndex);
 					if (cellInfo == null)
 					{
-						cellInfo = new TorlafenDataSetCellInfo();
+						cellInfo = new AlfaDataSetCellInfo();
 						cellInfo.ReadOnly = col.ReadOnly;
 						cellInfo.Range = col.Range;
 						cellInfo.SubType = col.SubType;
@@ -3641,9 +3641,9 @@ namespace TordaFen.TorlafenBinaryExport
 						cellInfo.ValueFormat = col.ValueFormat;
 					}
 					else
-						cellInfo = new TorlafenDataSetCellInfo(cellInfo);
+						cellInfo = new AlfaDataSetCellInfo(cellInfo);
 				}
-				TorlafenDataSetRowInfo rowInfo = aRow.RowInfo;
+				AlfaDataSetRowInfo rowInfo = aRow.RowInfo;
 				// Font falls back from cell to column to row, with the row font winning over the
 				// column font, and finally to the renderer's default font.
 				if (cellInfo.Font == null)
@@ -3662,7 +3662,7 @@ namespace TordaFen.TorlafenBinaryExport
 				if (cellInfo.Font == null)
 					cellInfo.Font = defaultFont;
 				if (cellInfo.FgColor == Color.Transparent)
-					cellInfo.FgColor = TorlafenGuiScheme.CurrentScheme.DSForeColor;
+					cellInfo.FgColor = AlfaGuiScheme.CurrentScheme.DSForeColor;
 				if (cellInfo.BgColor == Color.Transparent)
 					cellInfo.BgColor = GetCellBackColor(iTotalRowOffset);
 
@@ -3671,16 +3671,16 @@ namespace TordaFen.TorlafenBinaryExport
 
 			private Color GetCellBackColor(int iRow)
 			{
-				Color cellBackColor = TorlafenGuiScheme.CurrentScheme.DSBackColor1;
+				Color cellBackColor = AlfaGuiScheme.CurrentScheme.DSBackColor1;
 
-				if (TorlafenGuiScheme.CurrentScheme.DSBackColor1 != TorlafenGuiScheme.CurrentScheme.DSBackAlterColor1)
+				if (AlfaGuiScheme.CurrentScheme.DSBackColor1 != AlfaGuiScheme.CurrentScheme.DSBackAlterColor1)
 				{
-					cellBackColor = TorlafenGuiScheme.CurrentScheme.DSBackAlterColor1;
+					cellBackColor = AlfaGuiScheme.CurrentScheme.DSBackAlterColor1;
 					// Rows alternate colors only when the two scheme colors differ. Even rows use
 					// the alternate color and odd rows the base color, e.g. row 0 alternate, row 1
 					// base.
 					if (Math.IEEERemainder(iRow, 2) != 0)
-						cellBackColor = TorlafenGuiScheme.CurrentScheme.DSBackColor1;
+						cellBackColor = AlfaGuiScheme.CurrentScheme.DSBackColor1;
 				}
 				return cellBackColor;
 			}
@@ -3715,13 +3715,13 @@ namespace TordaFen.TorlafenBinaryExport
 				if (!bBottomOuter)	ApplyBorderProperties(cf.Borders.Bottom, biSpec);
 			}
 
-			private WordTableCellInfo GetWordCellInfo(TorlafenModelSource ms, TorlafenDataSetCellInfo cellInfo, TorlafenDataSetRow aRow, int iCol, TableMetaInfo metaInfo, int iTotalOffset)
+			private WordTableCellInfo GetWordCellInfo(AlfaModelSource ms, AlfaDataSetCellInfo cellInfo, AlfaDataSetRow aRow, int iCol, TableMetaInfo metaInfo, int iTotalOffset)
 			{
 				// The number column is recognised by the tag set in GetCellInfo, not by its index.
 				if (cellInfo.Tag is string && (string) cellInfo.Tag == rowNumberColumnName)
 				{
 					WordTableCellInfo wdLineInfo = new WordTableCellInfo();
-					wdLineInfo.ForegroundColor = TorlafenGuiScheme.CurrentScheme.DSForeColor;
+					wdLineInfo.ForegroundColor = AlfaGuiScheme.CurrentScheme.DSForeColor;
 					wdLineInfo.BackgroundColor = GetCellBackColor(iTotalOffset);
 
 					wdLineInfo.Font = defaultFont;
@@ -3738,13 +3738,13 @@ namespace TordaFen.TorlafenBinaryExport
 				bool bAlignCell = false;
 				// iCol counts the number column, so one is subtracted before indexing the end
 				// columns when row numbers are shown.
-				TorlafenDataSetColInfo col = endColumns[iCol - showRowNumber];
+				AlfaDataSetColInfo col = endColumns[iCol - showRowNumber];
 				col.RescanRectangle();
-				TorlafenValue datum = aRow[col.ColIndex];
+				AlfaValue datum = aRow[col.ColIndex];
 				wordCellInfo.Height = aRow.Height;
 				wordCellInfo.Width = col.Rectangle.Width;
 
-				TorlafenDataSetColSubType colSubType = cellInfo.SubType;
+				AlfaDataSetColSubType colSubType = cellInfo.SubType;
 				string colVF = cellInfo.ValueFormat;
 
 				if (datum.Defined())
@@ -3752,10 +3752,10 @@ namespace TordaFen.TorlafenBinaryExport
 					string datuString = string.Empty;
 					switch (datum.Type)
 					{
-						case TorlafenValueType.Real:
+						case AlfaValueType.Real:
 							try
 							{
-								double val = ((TorlafenRealValue) datum).Datum;
+								double val = ((AlfaRealValue) datum).Datum;
 								// Real values use the column's value format, or "N2" when there is
 								// none, so 1234.5 prints as "1,234.50" in an English culture. A
 								// bad format string is logged and leaves the text empty.
@@ -3768,15 +3768,15 @@ namespace TordaFen.TorlafenBinaryExport
 							hAlignment = HorizontalAlignment2.Right;
 							bAlignCell = true;
 							break;
-						case TorlafenValueType.Integer:
+						case AlfaValueType.Integer:
 							datuString = datum.ToString();
 							hAlignment = HorizontalAlignment2.Right;
 							bAlignCell = true;
 							break;
-						case TorlafenValueType.Date:
-						case TorlafenValueType.DateTime:
-						case TorlafenValueType.Time:
-							DateTime dt = ((TorlafenDateTimeValue) datum).Datum;
+						case AlfaValueType.Date:
+						case AlfaValueType.DateTime:
+						case AlfaValueType.Time:
+							DateTime dt = ((AlfaDateTimeValue) datum).Datum;
 							if (colVF.HasContent())
 							{
 								try
@@ -3795,11 +3795,11 @@ namespace TordaFen.TorlafenBinaryExport
 							hAlignment = HorizontalAlignment2.Center;
 							bAlignCell = true;
 							break;
-						case TorlafenValueType.Boolean:
+						case AlfaValueType.Boolean:
 							{
 								hAlignment = HorizontalAlignment2.Center;
 								bAlignCell = true;
-								bool bChecked = ((TorlafenBoolValue) datum).Datum;
+								bool bChecked = ((AlfaBoolValue) datum).Datum;
 								// Read-only booleans print "x" or nothing. Editable ones become
 								// check box form fields, and RenderCell reads the "x" back as the
 								// checked state.
@@ -3824,15 +3824,15 @@ namespace TordaFen.TorlafenBinaryExport
 					// Data is set.
 					if (!string.IsNullOrEmpty(cellInfo.Data))
 					{
-						datum = new TorlafenStrValue(cellInfo.Data);
+						datum = new AlfaStrValue(cellInfo.Data);
 						datuString = cellInfo.Data;
 					}
 
-					if (datum.Type == TorlafenValueType.Image || datum.Type == TorlafenValueType.Color)
+					if (datum.Type == AlfaValueType.Image || datum.Type == AlfaValueType.Color)
 					{
 						switch (colSubType)
 						{
-							case TorlafenDataSetColSubType.Icon:
+							case AlfaDataSetColSubType.Icon:
 								Bitmap image = Utility.GetIcon(ms, datuString, colSubType);
 								if (image != null)
 								{
@@ -3840,7 +3840,7 @@ namespace TordaFen.TorlafenBinaryExport
 									image.Dispose();
 								}
 								break;
-							case TorlafenDataSetColSubType.Color:
+							case AlfaDataSetColSubType.Color:
 								Color color = Utility.GetColorFromHtml(datuString);
 								if (color != Color.Empty)
 									wordCellInfo.BackgroundColor = color;
@@ -3895,7 +3895,7 @@ namespace TordaFen.TorlafenBinaryExport
 			protected FormFieldRenderer ffRenderer;
 			protected float maxColumnCompressionRatio = 0.3F;
 
-			internal TableRenderer(TorlafenModelSource aMS, WordDocument aDocument, Font aFont, float aLineSpacing) : base (aMS, aDocument, aLineSpacing)
+			internal TableRenderer(AlfaModelSource aMS, WordDocument aDocument, Font aFont, float aLineSpacing) : base (aMS, aDocument, aLineSpacing)
 			{
 				defaultFont = new Font(aFont.FontFamily, aFont.Size, aFont.Style, aFont.Unit);
 				lineSpacing = aLineSpacing;
@@ -4020,7 +4020,7 @@ namespace TordaFen.TorlafenBinaryExport
 			private DataSetTableRenderer dsRenderer;
 			private TextRangeRenderer tRenderer;
 
-			internal LayoutTableRenderer(TorlafenModelSource aMS, WordDocument aDocument, Font aFont, float aLineSpacing)
+			internal LayoutTableRenderer(AlfaModelSource aMS, WordDocument aDocument, Font aFont, float aLineSpacing)
 				: base(aMS, aDocument, aFont, aLineSpacing)
 			{
 			}
@@ -4069,7 +4069,7 @@ namespace TordaFen.TorlafenBinaryExport
 				}
 				aCell.CellFormat.VerticalAlignment = wordVertAlign;
 
-				TorlafenControlStyle cellStyle = aCellDef.Style;
+				AlfaControlStyle cellStyle = aCellDef.Style;
 				if (cellStyle == null)
 					return;
 				aCell.CellFormat.Borders.Bottom.BorderType = BorderStyle.Single;
@@ -4111,7 +4111,7 @@ namespace TordaFen.TorlafenBinaryExport
 				// Cells of type "Presentation" take the scheme view color rather than the style's
 				// color.
 				if (aCellDef.ControlDef.Type == "Presentation")
-					aCell.CellFormat.BackColor = TorlafenGuiScheme.CurrentScheme.ViewBackColor;
+					aCell.CellFormat.BackColor = AlfaGuiScheme.CurrentScheme.ViewBackColor;
 				else
 					aCell.CellFormat.BackColor = cellStyle.BgColor;
 			}
@@ -4187,22 +4187,22 @@ namespace TordaFen.TorlafenBinaryExport
 						IWParagraph oorp = aCell.LastParagraph;
 						if (oorp == null)
 							oorp = aCell.AddParagraph();
-						TorlafenPadding padd = aCellDef.Style.Padding;
+						AlfaPadding padd = aCellDef.Style.Padding;
 						PictureInfo pi = new PictureInfo((Bitmap) o);
 						// Pictures larger than 22 in either dimension get 8 extra padding on the
 						// left and right.
 						if (pi.Size.Width > 22 || pi.Size.Height > 22)
-							pi.Padding = new TorlafenPadding(padd.Left + 8, padd.Top, padd.Right + 8, padd.Bottom);
+							pi.Padding = new AlfaPadding(padd.Left + 8, padd.Top, padd.Right + 8, padd.Bottom);
 						pi.LayoutSize =
 							new Size((int) anEndWidth, (int) anEndHeight);
 						PictureRenderer.Render(pi, oorp);
 					}
-					else if (o is TorlafenDataSet)
+					else if (o is AlfaDataSet)
 					{
 						// Nested tables fill the cell with no padding; 20 points are taken off the
 						// width to leave room.
 						aCell.CellFormat.Paddings.All = 0;
-						TorlafenDataSet set = (TorlafenDataSet) o;
+						AlfaDataSet set = (AlfaDataSet) o;
 						DataSetRenderer.Render(set, aCell, anEndWidth - 20);
 					}
 				}

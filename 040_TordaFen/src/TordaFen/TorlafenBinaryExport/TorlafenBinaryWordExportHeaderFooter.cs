@@ -1,26 +1,26 @@
-namespace TordaFen.TorlafenBinaryExport
+namespace AlfaCore.AlfaBinaryExport
 {
-	public class TorlafenBinaryWordExportHeaderFooter
+	public class AlfaBinaryWordExportHeaderFooter
 	{
-		public enum TorlafenBinaryWordHeaderFooterType
+		public enum AlfaBinaryWordHeaderFooterType
 		{
 			Header,
 			Footer
 		}
-		TorlafenBinaryWordHeaderFooterType type;
+		AlfaBinaryWordHeaderFooterType type;
 		
-		TorlafenDataSet? ds;
+		AlfaDataSet? ds;
 		/// <summary>
 		/// Set only by the DataSet setter, so it tells a deliberately assigned data set apart from
 		/// one never set, even when null was assigned.
 		/// </summary>
 		bool bDataSet;
 
-		public TorlafenBinaryWordExportHeaderFooter(TorlafenBinaryWordHeaderFooterType type)
+		public AlfaBinaryWordExportHeaderFooter(AlfaBinaryWordHeaderFooterType type)
 		{
 			this.type = type;
 		}
-		public TorlafenDataSet DataSet
+		public AlfaDataSet DataSet
         {
             get { return ds; }
             set { ds = value; bDataSet = true; }
@@ -29,7 +29,7 @@ namespace TordaFen.TorlafenBinaryExport
 		{
 			get { return bDataSet; }
 		}
-		internal TorlafenBinaryWordHeaderFooterType Type
+		internal AlfaBinaryWordHeaderFooterType Type
         {
             get { return type; }
         }

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
-using TordaFen.TorlafenDataSetImplementation.DataShaping;
+using AlfaCore.AlfaDataSetImplementation.DataShaping;
 
-namespace TordaFen.TorlafenDataSetImplementation
+namespace AlfaCore.AlfaDataSetImplementation
 {
     public class BooleanRangeHelper
     {
@@ -15,9 +15,9 @@ namespace TordaFen.TorlafenDataSetImplementation
         {
             {Tr.Translate("Yes"), true},
             {Tr.Translate("No"), false},
-            {Tr.Translate(TorlafenStr.StrNull), null}
+            {Tr.Translate(AlfaStr.StrNull), null}
         };
-        private const string NullString = TorlafenStr.StrNull;
+        private const string NullString = AlfaStr.StrNull;
 
         /// <summary>
         /// The empty entry comes first when nullable, followed by yes then no.
@@ -32,7 +32,7 @@ namespace TordaFen.TorlafenDataSetImplementation
             return lst;
         }
 
-        public string GetBoolString(TorlafenBoolValue v)
+        public string GetBoolString(AlfaBoolValue v)
         {
             // An undefined value maps to null and so to the translated empty string.
             bool? bVal = !v.Defined() ? (bool?) null : v.Datum;
@@ -47,14 +47,14 @@ namespace TordaFen.TorlafenDataSetImplementation
             return _range.Where(t => t.Value == bVal).Select(t => t.Key).First();
         }
 
-        public TorlafenBoolValue GetBool(string aStr)
+        public AlfaBoolValue GetBool(string aStr)
         {
             // A null input is treated as the untranslated null string, which only finds a key if
             // its translation equals it.
             aStr = aStr ?? NullString;
             // An unknown string throws KeyNotFoundException.
             bool? b = _range[aStr];
-            return b == null ? new TorlafenBoolValue() : new TorlafenBoolValue(b.Value);
+            return b == null ? new AlfaBoolValue() : new AlfaBoolValue(b.Value);
         }
 
         /// <summary>

@@ -2,11 +2,11 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using QuanoLix;
 
-namespace TordaFen.TorlafenDataSetImplementation
+namespace AlfaCore.AlfaDataSetImplementation
 {
     public class DatasetClientSideStateInternal
     {
-        public HashSet<TorlafenReference> FilteredRefs { get; set; }
+        public HashSet<AlfaReference> FilteredRefs { get; set; }
         public string[] SelectedRowKeys { get; set; }
         public DatasetColumnClientSideStateInternal[] Columns { get; set; }
         public int[] AllowedPageSizes { get; set; }

@@ -5,7 +5,7 @@ using System.Xml.Serialization;
 using System.Data;
 using QuanoLix;
 
-namespace TordaFen.UAT
+namespace AlfaCore.UAT
 {
 	/// <summary>
 	/// One usage record: which object a user touched, how, and on which day.
@@ -68,7 +68,7 @@ namespace TordaFen.UAT
 			set { date = value; }
 		}
 
-		public void PutIntoBuffer(TorlafenBuffer aBuffer)
+		public void PutIntoBuffer(AlfaBuffer aBuffer)
 		{
 			aBuffer.Put(key);
 			aBuffer.Put((byte)objType);
@@ -84,7 +84,7 @@ namespace TordaFen.UAT
 		/// Reads the fields back in exactly the order PutIntoBuffer writes them; changing either
 		/// order breaks existing data.
 		/// </summary>
-		public void GetFromBuffer(TorlafenBuffer aBuffer)
+		public void GetFromBuffer(AlfaBuffer aBuffer)
 		{
 			key = aBuffer.GetString();
 			objType = (ObjectTypes)(byte)aBuffer.ReadByte();

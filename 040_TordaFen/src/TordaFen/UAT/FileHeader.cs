@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace TordaFen.UAT
+namespace AlfaCore.UAT
 {
 	/// <summary>
 	/// Header of a monthly file: year, month and one offset per day of that month.
@@ -37,7 +37,7 @@ namespace TordaFen.UAT
 			}
 		}
 
-		public void PutIntoBuffer(QuanoLix.TorlafenBuffer aBuffer)
+		public void PutIntoBuffer(QuanoLix.AlfaBuffer aBuffer)
 		{
 			aBuffer.Put(Year);
 			aBuffer.Put(Month);
@@ -45,7 +45,7 @@ namespace TordaFen.UAT
 				aBuffer.Put(Offsets[i]);
 		}
 
-		public void GetFromBuffer(QuanoLix.TorlafenBuffer aBuffer)
+		public void GetFromBuffer(QuanoLix.AlfaBuffer aBuffer)
 		{
 			Year = aBuffer.GetInt();
 			Month = aBuffer.GetInt();

@@ -1,7 +1,7 @@
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 using System.Collections.Generic;
 
-namespace TordaFen.UIThemes
+namespace AlfaCore.UIThemes
 {
     /// <summary>
     /// Header area defaults: text, background and border colours, logos with tooltip and link, and

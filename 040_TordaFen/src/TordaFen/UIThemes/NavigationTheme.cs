@@ -1,7 +1,7 @@
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 using System.Collections.Generic;
 
-namespace TordaFen.UIThemes
+namespace AlfaCore.UIThemes
 {
     /// <summary>
     /// Navigation defaults: text, background and border colours.

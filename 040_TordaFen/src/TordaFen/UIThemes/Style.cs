@@ -1,6 +1,6 @@
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 
-namespace TordaFen.UIThemes
+namespace AlfaCore.UIThemes
 {
 	/// <summary>
 	/// Fallback style whose attribute has no name, caption or type set.

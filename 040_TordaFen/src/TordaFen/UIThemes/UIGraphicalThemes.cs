@@ -1,10 +1,10 @@
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using QuanoLix;
 
-namespace TordaFen.UIThemes
+namespace AlfaCore.UIThemes
 {
     /// <summary>
     /// UIGraphicalThemes contains the methods that are used for getting the ThemeColors and
@@ -18,7 +18,7 @@ namespace TordaFen.UIThemes
         /// Collects the colour values of the bar chart style group of the user's current theme, in
         /// attribute Order within each style.
         /// </summary>
-        public static List<string> GetThemeForGraphic(TorlafenModelSource ms)
+        public static List<string> GetThemeForGraphic(AlfaModelSource ms)
         {
             List<string> colorList = new List<string>();
 

@@ -1,6 +1,6 @@
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 
-namespace TordaFen.UIThemes
+namespace AlfaCore.UIThemes
 {
 	/// <summary>
 	/// Execute style factory methods to create one style by type

@@ -1,8 +1,8 @@
 using QuanoLix;
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 using System;
 
-namespace TordaFen.UIThemes
+namespace AlfaCore.UIThemes
 {
 	/// <summary>
 	/// Creates the chart colour attribute, typed as Color like the other colour styles.

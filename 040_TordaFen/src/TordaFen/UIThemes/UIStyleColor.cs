@@ -1,8 +1,8 @@
 using QuanoLix;
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 using System;
 
-namespace TordaFen.UIThemes
+namespace AlfaCore.UIThemes
 {
 	/// <summary>
 	/// Base color

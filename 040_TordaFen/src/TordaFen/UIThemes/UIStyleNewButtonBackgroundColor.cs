@@ -1,7 +1,7 @@
 using QuanoLix;
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 
-namespace TordaFen.UIThemes
+namespace AlfaCore.UIThemes
 {
 	/// <summary>
 	/// Creates the new button background colour attribute, typed as Color.

@@ -1,7 +1,7 @@
 using QuanoLix;
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 
-namespace TordaFen.UIThemes
+namespace AlfaCore.UIThemes
 {
 	/// <summary>
 	/// Creates the small logo attribute; its value type is Image.

@@ -5,29 +5,29 @@ using System.Xml;
 using System.Threading;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TordaFen.UIThemes.Interfaces;
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Interfaces;
+using AlfaCore.UIThemes.Models;
 using System.ComponentModel;
-using TordaFen.Infrastructure.WidspreadChanges;
+using AlfaCore.Infrastructure.WidspreadChanges;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace TordaFen.UIThemes
+namespace AlfaCore.UIThemes
 {
-    public class UIThemeManager :ITorlafenXmlSerializable
+    public class UIThemeManager :IAlfaXmlSerializable
 	{
         #region Fields
 
-        public const string CLASS_NAME = "TORLAFEN_RESOURCE_THEMESYTLEGROUP";
+        public const string CLASS_NAME = "ALFA_RESOURCE_THEMESYTLEGROUP";
 
-        public const string StyleGroupClass = "TORLAFEN_UI_STYLEGROUP";
+        public const string StyleGroupClass = "ALFA_UI_STYLEGROUP";
 
-        public const string ThemeClass = "TORLAFEN_UI_THEME";
+        public const string ThemeClass = "ALFA_UI_THEME";
 
-        public const string StyleAttributeClass = "TORLAFEN_UI_STYLEATTRIBUTE";
+        public const string StyleAttributeClass = "ALFA_UI_STYLEATTRIBUTE";
 
-        public const string StyleAttributeValueClass = "TORLAFEN_UI_STYLEATTRIBUTEVALUE";
+        public const string StyleAttributeValueClass = "ALFA_UI_STYLEATTRIBUTEVALUE";
 
-        public const string StyleClass = "TORLAFEN_UI_STYLE";
+        public const string StyleClass = "ALFA_UI_STYLE";
 
         #endregion
 
@@ -47,7 +47,7 @@ namespace TordaFen.UIThemes
         #endregion
 
         #region Private Fields
-        private TorlafenRefArray _removedObjects = new TorlafenRefArray();
+        private AlfaRefArray _removedObjects = new AlfaRefArray();
         private UIThemeList _uiThemes = new UIThemeList();
         private UIStyleGroupList _styleGroups = new UIStyleGroupList();
         private UIThemeModelFactory _uiThemeModelFactory;
@@ -65,7 +65,7 @@ namespace TordaFen.UIThemes
         /// Holds a static, process-wide mutex while loading, so concurrent initializations of any
         /// instance run one at a time. Groups must load before themes.
         /// </summary>
-        public void Initialize(TorlafenModelSource modelSource)
+        public void Initialize(AlfaModelSource modelSource)
         {
             try
             {
@@ -120,7 +120,7 @@ namespace TordaFen.UIThemes
             return theme;
         }
 
-        public TorlafenReference GetDefaultThemeReference()
+        public AlfaReference GetDefaultThemeReference()
         {
             UITheme defaultTheme = _uiThemes.FirstOrDefault(t => t.IsDefault);
 
@@ -131,7 +131,7 @@ namespace TordaFen.UIThemes
 
             if (defaultTheme == null)
             {
-                return TorlafenReference.Empty;
+                return AlfaReference.Empty;
             }
 
             return defaultTheme.Reference;
@@ -140,7 +140,7 @@ namespace TordaFen.UIThemes
         /// <summary>
         /// Returns null, not TorlafenReference.Empty, for an unknown name.
         /// </summary>
-        public TorlafenReference GetThemeReference(string themeName)
+        public AlfaReference GetThemeReference(string themeName)
         {
             var theme = _uiThemes.FirstOrDefault(t => t.Name.Equals(themeName));
 
@@ -158,7 +158,7 @@ namespace TordaFen.UIThemes
         /// saving a style stamps its reference onto its attributes. Those child references must be
         /// set before the children are written.
         /// </summary>
-        public void SaveIntoDatabase(UIStyleGroupList styleGroups, TorlafenModelSource modelSource)
+        public void SaveIntoDatabase(UIStyleGroupList styleGroups, AlfaModelSource modelSource)
         {
             bool commit = false;
 
@@ -167,13 +167,13 @@ namespace TordaFen.UIThemes
                 modelSource.StartInMemoryTransaction(true);
 
                 //styleGroups
-                var groupsToSave = styleGroups.Where(g => TorlafenReference.IsNullOrEmpty(g.Reference) || g.Changed).ToList();
+                var groupsToSave = styleGroups.Where(g => AlfaReference.IsNullOrEmpty(g.Reference) || g.Changed).ToList();
 
                 //styles to save
-                var stylesToSave = styleGroups.SelectMany(g => g.UIStyles).Where(s => TorlafenReference.IsNullOrEmpty(s.Reference) || s.Changed).ToList();
+                var stylesToSave = styleGroups.SelectMany(g => g.UIStyles).Where(s => AlfaReference.IsNullOrEmpty(s.Reference) || s.Changed).ToList();
 
                 //styleAttributes to save
-                var styleAttributes = styleGroups.SelectMany(g => g.UIStyles).SelectMany(s => s.UIStyleAttributes).Where(a => TorlafenReference.IsNullOrEmpty(a.Reference) || a.Changed).ToList();
+                var styleAttributes = styleGroups.SelectMany(g => g.UIStyles).SelectMany(s => s.UIStyleAttributes).Where(a => AlfaReference.IsNullOrEmpty(a.Reference) || a.Changed).ToList();
 
 
                 //save styleGroups
@@ -218,7 +218,7 @@ namespace TordaFen.UIThemes
         /// its pending attribute values. The values are saved afterwards with that THEME reference.
         /// The tree is then reloaded.
         /// </summary>
-        public void SaveIntoDatabase(UIThemeList themes, TorlafenModelSource modelSource)
+        public void SaveIntoDatabase(UIThemeList themes, AlfaModelSource modelSource)
         {
             bool commit = false;
             try
@@ -228,7 +228,7 @@ namespace TordaFen.UIThemes
                 //UITheme
                 foreach (var theme in themes)
                 {
-                    if (TorlafenReference.IsNullOrEmpty(theme.Reference) || theme.Changed)
+                    if (AlfaReference.IsNullOrEmpty(theme.Reference) || theme.Changed)
                     {
                         theme.Reference = CreateUpdateThemeInstance(theme, modelSource);
                         commit = true;
@@ -236,7 +236,7 @@ namespace TordaFen.UIThemes
                 }
 
                 //styleAttributeValues to save
-                var themeStyleAttributesValues = themes.SelectMany(t => t.UIThemeStyleGroups).SelectMany(g => g.UIStyles).SelectMany(s => s.UIStyleAttributes).Select(a => a.StyleAttributeValue).Where(attr => TorlafenReference.IsNullOrEmpty(attr.Reference) || attr.Changed).ToList();
+                var themeStyleAttributesValues = themes.SelectMany(t => t.UIThemeStyleGroups).SelectMany(g => g.UIStyles).SelectMany(s => s.UIStyleAttributes).Select(a => a.StyleAttributeValue).Where(attr => AlfaReference.IsNullOrEmpty(attr.Reference) || attr.Changed).ToList();
                 foreach (var themeStyleAttributeValue in themeStyleAttributesValues)
                 {
                     themeStyleAttributeValue.Reference = CreateThemeStyleAttributeValueInstance(themeStyleAttributeValue, modelSource);
@@ -255,7 +255,7 @@ namespace TordaFen.UIThemes
         /// that removed rows are gone before the saves and reloads. Groups are saved before themes
         /// because themes point to group attributes.
         /// </summary>
-        public void SaveIntoDatabase(TorlafenModelSource modelSource)
+        public void SaveIntoDatabase(AlfaModelSource modelSource)
         {
             if (!modelSource.Classes.Contains(UIThemeManager.StyleGroupClass))
                 return;
@@ -283,7 +283,7 @@ namespace TordaFen.UIThemes
         /// Deletes each queued reference in one transaction. Any exception rolls back all of these
         /// deletions and is not rethrown, so the caller gets no sign that the delete failed.
         /// </summary>
-        public void DeleteFromDatabase(TorlafenRefArray removedObjects, TorlafenModelSource modelSource)
+        public void DeleteFromDatabase(AlfaRefArray removedObjects, AlfaModelSource modelSource)
         {
             bool commit = false;
             try
@@ -292,7 +292,7 @@ namespace TordaFen.UIThemes
                 commit = true;
                 for (int i = 0; i < removedObjects.Count; i++)
                 {
-                    TorlafenReference aRef = removedObjects[i];
+                    AlfaReference aRef = removedObjects[i];
                     modelSource.DeleteInstance(aRef);
                 }
             }
@@ -341,7 +341,7 @@ namespace TordaFen.UIThemes
         /// theme overrides only a button's color, asking for the button's font still returns the
         /// group's default font.
         /// </summary>
-        public string GetCurrrentStyleAttributeValue(TorlafenReference currentThemeRef, string groupName, string styleName, string attrName)
+        public string GetCurrrentStyleAttributeValue(AlfaReference currentThemeRef, string groupName, string styleName, string attrName)
         {
 
             var theme = Themes.Find(t => t.Reference.Equals(currentThemeRef));
@@ -406,7 +406,7 @@ namespace TordaFen.UIThemes
         /// style, only its theme copy is used; the shared group style is read only when the theme
         /// lacks it. If neither is found, the list is empty, never null.
         /// </summary>
-        public IList<EffectiveUIStyleAttribute> GetCurrentStyle(TorlafenReference currentThemeRef, string groupName, string styleName)
+        public IList<EffectiveUIStyleAttribute> GetCurrentStyle(AlfaReference currentThemeRef, string groupName, string styleName)
         {
             //styles
             var theme = Themes.Find(t => t.Reference.Equals(currentThemeRef));
@@ -440,21 +440,21 @@ namespace TordaFen.UIThemes
         /// statements. A null themeRef marks no theme as default. In-memory IsDefault flags are not
         /// refreshed by this call.
         /// </summary>
-        public void UpdateDefaultTheme(TorlafenReference themeRef, TorlafenModelSource modelSource)
+        public void UpdateDefaultTheme(AlfaReference themeRef, AlfaModelSource modelSource)
         {
-            var query = $"UPDATE TORLAFEN_UI_THEME SET ISDEFAULT=0";
+            var query = $"UPDATE ALFA_UI_THEME SET ISDEFAULT=0";
             modelSource.ExecuteNativeSqlDirect(query);
 
             // Single quotes are doubled, so O'x becomes O''x, because the reference is placed
             // inside a SQL string literal.
-            query = $"UPDATE TORLAFEN_UI_THEME SET ISDEFAULT=1 WHERE REFSTR='{themeRef?.ToString().Replace("'", "''")}'";
+            query = $"UPDATE ALFA_UI_THEME SET ISDEFAULT=1 WHERE REFSTR='{themeRef?.ToString().Replace("'", "''")}'";
             modelSource.ExecuteNativeSqlDirect(query);
         }
 
         #endregion
 
         #region public XML methods
-        public void WriteXml(TorlafenXmlWriter writer)
+        public void WriteXml(AlfaXmlWriter writer)
         {
             writer.WriteStartElement("UIThemeManager");
 
@@ -566,7 +566,7 @@ namespace TordaFen.UIThemes
         /// <summary>
         /// XML MERGE
         /// </summary>
-        public void MergeContent(UIStyleGroupList srcStyleGroups, bool bReplace, bool bSystem, TorlafenMMUpdateObjectInfoArray updateInfo = null)
+        public void MergeContent(UIStyleGroupList srcStyleGroups, bool bReplace, bool bSystem, AlfaMMUpdateObjectInfoArray updateInfo = null)
         {
             try
             {
@@ -575,7 +575,7 @@ namespace TordaFen.UIThemes
                     var foundGrp = _styleGroups.Find(tgItem => string.Equals(tgItem.Name, srcGrp.Name, StringComparison.OrdinalIgnoreCase));
                     if (foundGrp == null)
                     {
-                        if (bSystem || srcGrp.Accessibility == TorlafenAccessibility.Public)
+                        if (bSystem || srcGrp.Accessibility == AlfaAccessibility.Public)
                         {
                             foundGrp = new UIStyleGroup();
 
@@ -594,8 +594,8 @@ namespace TordaFen.UIThemes
                         {
                             switch (foundGrp.Accessibility)
                             {
-                                case TorlafenAccessibility.Public:
-                                    if (srcGrp.Accessibility == TorlafenAccessibility.Public)
+                                case AlfaAccessibility.Public:
+                                    if (srcGrp.Accessibility == AlfaAccessibility.Public)
                                     {
                                         UpdateStyles(foundGrp, srcGrp);
                                     }
@@ -622,8 +622,8 @@ namespace TordaFen.UIThemes
                         UIStyleGroup foundGrp = srcStyleGroups.Find(tgItem => string.Equals(templGrp.Name, tgItem.Name, StringComparison.OrdinalIgnoreCase));
                         if (foundGrp == null)
                         {
-                            if ((bSystem && (templGrp).Accessibility != TorlafenAccessibility.Public)
-                                || (!bSystem && (templGrp).Accessibility == TorlafenAccessibility.Public))
+                            if ((bSystem && (templGrp).Accessibility != AlfaAccessibility.Public)
+                                || (!bSystem && (templGrp).Accessibility == AlfaAccessibility.Public))
                             {
                                 _styleGroups.RemoveAt(t);
                                 RemoveObject(templGrp);
@@ -643,7 +643,7 @@ namespace TordaFen.UIThemes
         /// The same merge rules as for style groups, applied to themes. UpdateThemes also relinks
         /// the theme's attributes to the local group attributes by name.
         /// </summary>
-        public void MergeContent(UIThemeList srcThemeLsts, bool bReplace, bool bSystem, TorlafenMMUpdateObjectInfoArray updateInfo = null)
+        public void MergeContent(UIThemeList srcThemeLsts, bool bReplace, bool bSystem, AlfaMMUpdateObjectInfoArray updateInfo = null)
         {
             try
             {
@@ -654,7 +654,7 @@ namespace TordaFen.UIThemes
                     var foundGrp = _uiThemes.Find(tgItem => string.Equals(tgItem.Name, srcGrp.Name, StringComparison.OrdinalIgnoreCase));
                     if (foundGrp == null)
                     {
-                        if (bSystem || srcGrp.Accessibility == TorlafenAccessibility.Public)
+                        if (bSystem || srcGrp.Accessibility == AlfaAccessibility.Public)
                         {
                             foundGrp = new UITheme();
 
@@ -674,8 +674,8 @@ namespace TordaFen.UIThemes
                         {
                             switch (foundGrp.Accessibility)
                             {
-                                case TorlafenAccessibility.Public:
-                                    if (srcGrp.Accessibility == TorlafenAccessibility.Public)
+                                case AlfaAccessibility.Public:
+                                    if (srcGrp.Accessibility == AlfaAccessibility.Public)
                                     {
                                         UpdateThemes(foundGrp, srcGrp);
                                     }
@@ -699,8 +699,8 @@ namespace TordaFen.UIThemes
                         UITheme foundGrp = srcThemeLsts.Find(tgItem => string.Equals(templGrp.Name, tgItem.Name, StringComparison.OrdinalIgnoreCase));
                         if (foundGrp == null)
                         {
-                            if ((bSystem && (templGrp).Accessibility != TorlafenAccessibility.Public)
-                                || (!bSystem && (templGrp).Accessibility == TorlafenAccessibility.Public))
+                            if ((bSystem && (templGrp).Accessibility != AlfaAccessibility.Public)
+                                || (!bSystem && (templGrp).Accessibility == AlfaAccessibility.Public))
                             {
                                 _uiThemes.RemoveAt(t);
                                 RemoveObject(templGrp);
@@ -721,7 +721,7 @@ namespace TordaFen.UIThemes
         /// have, then saves every group. Existing attributes keep their values. Errors are logged,
         /// not thrown.
         /// </summary>
-        public void MigrateDefaultGroupStyleAttributes(TorlafenModelSource modelSource)
+        public void MigrateDefaultGroupStyleAttributes(AlfaModelSource modelSource)
         {
             try
             {
@@ -768,12 +768,12 @@ namespace TordaFen.UIThemes
         /// attribute pair, it keeps one row and deletes the rest; which row is kept is arbitrary.
         /// Returns nothing; the two counts are added for the log only.
         /// </summary>
-        public void CleanupUITheme(TorlafenModelSource modelSource)
+        public void CleanupUITheme(AlfaModelSource modelSource)
         {
-            string query = @"DELETE TORLAFEN_UI_STYLEATTRIBUTEVALUE WHERE THEME IS NULL OR STYLEATTRIBUTE IS NULL";
+            string query = @"DELETE ALFA_UI_STYLEATTRIBUTEVALUE WHERE THEME IS NULL OR STYLEATTRIBUTE IS NULL";
             int deletedCount = modelSource.ExecuteNativeSqlDirect(query);
 
-            query = @";WITH CTE AS (SELECT *, ROW_NUMBER() OVER (PARTITION BY THEME, STYLEATTRIBUTE ORDER BY (SELECT NULL)) AS rn FROM TORLAFEN_UI_STYLEATTRIBUTEVALUE) DELETE FROM CTE WHERE rn > 1;";
+            query = @";WITH CTE AS (SELECT *, ROW_NUMBER() OVER (PARTITION BY THEME, STYLEATTRIBUTE ORDER BY (SELECT NULL)) AS rn FROM ALFA_UI_STYLEATTRIBUTEVALUE) DELETE FROM CTE WHERE rn > 1;";
             deletedCount = deletedCount + modelSource.ExecuteNativeSqlDirect(query);
             LogHelper.WriteDebug(LogSubjects.Controller, $"Total number of deleted rows:{deletedCount}");
         }
@@ -790,17 +790,17 @@ namespace TordaFen.UIThemes
         /// Clears and reloads _styleGroups with their styles and attributes. If the style group
         /// class is not in the model, the list stays empty.
         /// </summary>
-        private void ReadGroupFromDatabase(TorlafenModelSource modelSource)
+        private void ReadGroupFromDatabase(AlfaModelSource modelSource)
         {
             _styleGroups.Clear();
 
-            TorlafenClass aClass = modelSource.FindClassByName(StyleGroupClass);
+            AlfaClass aClass = modelSource.FindClassByName(StyleGroupClass);
 
             if (aClass == null)
                 return;
 
             string props = aClass.GetGlobalPropertiesNames().ToCommaString();
-            TorlafenSql sqlInfo = new TorlafenSql(StyleGroupClass, props);
+            AlfaSql sqlInfo = new AlfaSql(StyleGroupClass, props);
             var dataSet = modelSource.GetDataSet(sqlInfo); // read styleGroups
 
             //Read Styles
@@ -811,7 +811,7 @@ namespace TordaFen.UIThemes
                 var styleGroup = new UIStyleGroup();
                 styleGroup.Name = dataSet.GetString(i, "NAME");
                 styleGroup.Reference = dataSet[i].Reference;
-                styleGroup.Accessibility = dataSet.GetString(i, "ACCESSIBILITY").ParseEnum<TorlafenAccessibility>();
+                styleGroup.Accessibility = dataSet.GetString(i, "ACCESSIBILITY").ParseEnum<AlfaAccessibility>();
                 styleGroup.Visibility = dataSet.GetString(i, "VISIBILITY").ParseEnum<Visibility>();
                 styleGroup.Type = dataSet.GetString(i, "TYPE").ParseEnum<UIStyleGroupType>();
                 if (dataSet.Columns.Contains("CAPTION"))
@@ -837,11 +837,11 @@ namespace TordaFen.UIThemes
         /// matches against _styleGroups, so ReadGroupFromDatabase must have run first; Initialize
         /// keeps that order.
         /// </summary>
-        private void ReadThemeFromDatabase(TorlafenModelSource modelSource)
+        private void ReadThemeFromDatabase(AlfaModelSource modelSource)
         {
             _uiThemes.Clear();
 
-            TorlafenClass aClass = modelSource.FindClassByName(ThemeClass);
+            AlfaClass aClass = modelSource.FindClassByName(ThemeClass);
 
             if (aClass == null)
                 return;
@@ -849,7 +849,7 @@ namespace TordaFen.UIThemes
             var styleAttributeValuesDataset = ReadUIStyleAttributeDataSet(modelSource);
 
             string props = aClass.GetGlobalPropertiesNames().ToCommaString();
-            TorlafenSql sqlInfo = new TorlafenSql(ThemeClass, props);
+            AlfaSql sqlInfo = new AlfaSql(ThemeClass, props);
 
             var aDataSet = modelSource.GetDataSet(sqlInfo); // read all themes
 
@@ -878,7 +878,7 @@ namespace TordaFen.UIThemes
                 {
                     theme.IsActive = aDataSet.GetBool(i, "ISACTIVE");
                 }
-                theme.Accessibility = aDataSet.GetString(i, "ACCESSIBILITY").ParseEnum<TorlafenAccessibility>();
+                theme.Accessibility = aDataSet.GetString(i, "ACCESSIBILITY").ParseEnum<AlfaAccessibility>();
                 theme.Visibility = aDataSet.GetString(i, "VISIBILITY").ParseEnum<Visibility>();
                 if (aDataSet.Columns.Contains("TYPE"))
                 {
@@ -889,9 +889,9 @@ namespace TordaFen.UIThemes
 
                 //ADD ThemeStyleGroups
                 var anStylLstRows = styleAttributeValuesDataset.FindRowsByValue("THEME", theme.Reference.ToString());
-                TorlafenDataSet anStylLstDs = styleAttributeValuesDataset.CreateEmptyCopy(true);
+                AlfaDataSet anStylLstDs = styleAttributeValuesDataset.CreateEmptyCopy(true);
                 anStylLstDs.Rows.Add(anStylLstRows); //styles for this themegroup
-                foreach (TorlafenReference styleGroupRef in anStylLstDs.GetColumnRefArray("STYLEGROUP").Distinct().ToList())
+                foreach (AlfaReference styleGroupRef in anStylLstDs.GetColumnRefArray("STYLEGROUP").Distinct().ToList())
                 {
                     //overriden styleGRoups
                     var anOrigStylGrp = _styleGroups.FirstOrDefault(g => g.Reference.Equals(styleGroupRef));
@@ -907,10 +907,10 @@ namespace TordaFen.UIThemes
 
                     //create stylegroup
                     var anStylRows = anStylLstDs.FindRowsByValue("STYLEGROUP", anStyleGroup.Reference.ToString());
-                    TorlafenDataSet anStylDs = styleAttributeValuesDataset.CreateEmptyCopy(true);
+                    AlfaDataSet anStylDs = styleAttributeValuesDataset.CreateEmptyCopy(true);
                     anStylDs.Rows.Add(anStylRows); //styles for this themegroup
 
-                    foreach (TorlafenReference styleRef in anStylDs.GetColumnRefArray("STYLE").Distinct().ToList())
+                    foreach (AlfaReference styleRef in anStylDs.GetColumnRefArray("STYLE").Distinct().ToList())
                     {
                         var anOrigStyl = anOrigStylGrp.UIStyles.FirstOrDefault(s => s.Reference.Equals(styleRef));
                         var anStyle = new UIStyle();
@@ -926,9 +926,9 @@ namespace TordaFen.UIThemes
 
                         //create styles
                         var anStylAttrbRows = anStylDs.FindRowsByValue("STYLE", anStyle.Reference.ToString());
-                        TorlafenDataSet anStylAttrbDs = styleAttributeValuesDataset.CreateEmptyCopy(true);
+                        AlfaDataSet anStylAttrbDs = styleAttributeValuesDataset.CreateEmptyCopy(true);
                         anStylAttrbDs.Rows.Add(anStylAttrbRows); //styles for this themegroup
-                        foreach (TorlafenReference styleAttributeRef in anStylAttrbDs.GetColumnRefArray("STYLEATTRIBUTE").Distinct().ToList())
+                        foreach (AlfaReference styleAttributeRef in anStylAttrbDs.GetColumnRefArray("STYLEATTRIBUTE").Distinct().ToList())
                         {
                             var anOrigStyleAttrib = anOrigStyl.UIStyleAttributes.FirstOrDefault(a => a.Reference.Equals(styleAttributeRef));
                             var anStyleAttrib = new UIStyleAttribute();
@@ -945,7 +945,7 @@ namespace TordaFen.UIThemes
 
                             //overriden styleAttributes
                             var attrRows = anStylAttrbDs.FindRowsByValue("STYLEATTRIBUTE", anStyleAttrib.Reference.ToString());
-                            TorlafenDataSet attrDs = styleAttributeValuesDataset.CreateEmptyCopy(true);
+                            AlfaDataSet attrDs = styleAttributeValuesDataset.CreateEmptyCopy(true);
                             attrDs.Rows.Add(attrRows);
                             // If several value rows share this theme and attribute, each pass
                             // overwrites StyleAttributeValue, so only the last row read is kept.
@@ -977,7 +977,7 @@ namespace TordaFen.UIThemes
         /// sparse tree. This lets callers see full defaults without changing the stored theme.
         /// Styles that exist only partly in the theme are not given their missing attributes.
         /// </summary>
-        public UITheme GetThemeWithDefaultValues(TorlafenReference themeRef)
+        public UITheme GetThemeWithDefaultValues(AlfaReference themeRef)
         {
             UITheme copyTheme = null;
 
@@ -1022,17 +1022,17 @@ namespace TordaFen.UIThemes
         /// Loads every style with its default attributes attached. If the style class is not in the
         /// model, it returns an empty list rather than null.
         /// </summary>
-        private List<UIStyle> ReadUIStyleFromDatabase(TorlafenModelSource modelSource)
+        private List<UIStyle> ReadUIStyleFromDatabase(AlfaModelSource modelSource)
         {
             List<UIStyle> uiStyles = new List<UIStyle>();
 
-            TorlafenClass aClass = modelSource.FindClassByName(StyleClass);
+            AlfaClass aClass = modelSource.FindClassByName(StyleClass);
 
             if (aClass == null)
                 return uiStyles;
 
             string props = aClass.GetGlobalPropertiesNames().ToCommaString();
-            TorlafenSql sqlInfo = new TorlafenSql(StyleClass, props);
+            AlfaSql sqlInfo = new AlfaSql(StyleClass, props);
             var aDataSet = modelSource.GetDataSet(sqlInfo); //styles
 
             //read style attributes
@@ -1063,17 +1063,17 @@ namespace TordaFen.UIThemes
         /// Reads the default attribute values, which apply when a theme has no value of its own.
         /// SORTORDER is optional; without that column, Order keeps its default.
         /// </summary>
-        private List<UIStyleAttribute> ReadUIStyleAttributeFromDatabase(TorlafenModelSource modelSource)
+        private List<UIStyleAttribute> ReadUIStyleAttributeFromDatabase(AlfaModelSource modelSource)
         {
             List<UIStyleAttribute> uiStyleAttributes = new List<UIStyleAttribute>();
 
-            TorlafenClass aClass = modelSource.FindClassByName(StyleAttributeClass);
+            AlfaClass aClass = modelSource.FindClassByName(StyleAttributeClass);
 
             if (aClass == null)
                 return uiStyleAttributes;
 
             string props = aClass.GetGlobalPropertiesNames().ToCommaString();
-            TorlafenSql sqlInfo = new TorlafenSql(StyleAttributeClass, props);
+            AlfaSql sqlInfo = new AlfaSql(StyleAttributeClass, props);
             var aDataSet = modelSource.GetDataSet(sqlInfo); //styleattributes
 
             for (int i = 0; i < aDataSet.Count; i++)
@@ -1102,12 +1102,12 @@ namespace TordaFen.UIThemes
             return uiStyleAttributes;
         }
 
-        private TorlafenDataSet ReadUIStyleAttributeDataSet(TorlafenModelSource modelSource)
+        private AlfaDataSet ReadUIStyleAttributeDataSet(AlfaModelSource modelSource)
         {
-            string query = @"SELECT V.REFSTR,V.THEME,V.STYLEATTRIBUTE,V.A_VALUE AS VALUE,S.REFSTR AS STYLE,G.REFSTR AS STYLEGROUP FROM TORLAFEN_UI_STYLEATTRIBUTEVALUE V
-LEFT OUTER JOIN TORLAFEN_UI_STYLEATTRIBUTE A ON V.STYLEATTRIBUTE = A.REFSTR 
-LEFT OUTER JOIN TORLAFEN_UI_STYLE S ON A.STYLE = S.REFSTR
-LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEME IS NOT NULL";
+            string query = @"SELECT V.REFSTR,V.THEME,V.STYLEATTRIBUTE,V.A_VALUE AS VALUE,S.REFSTR AS STYLE,G.REFSTR AS STYLEGROUP FROM ALFA_UI_STYLEATTRIBUTEVALUE V
+LEFT OUTER JOIN ALFA_UI_STYLEATTRIBUTE A ON V.STYLEATTRIBUTE = A.REFSTR 
+LEFT OUTER JOIN ALFA_UI_STYLE S ON A.STYLE = S.REFSTR
+LEFT OUTER JOIN ALFA_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEME IS NOT NULL";
             var aDataSet= modelSource.GetDataSetSql(query); //styleattributes
             // The raw SQL result has no row references of its own. This takes them from REFSTR, so
             // attrDs[j].Reference in ReadThemeFromDatabase yields the attribute value's own
@@ -1121,9 +1121,9 @@ LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEM
         /// stamps the new reference onto the theme's pending attribute values before they are
         /// saved.
         /// </summary>
-        private TorlafenReference CreateUpdateThemeInstance(UITheme theme, TorlafenModelSource modelSource)
+        private AlfaReference CreateUpdateThemeInstance(UITheme theme, AlfaModelSource modelSource)
         {
-            var themeIns = TorlafenReference.IsNullOrEmpty(theme.Reference)
+            var themeIns = AlfaReference.IsNullOrEmpty(theme.Reference)
                 ? modelSource.Context.CreateInstance(ThemeClass)
                 : modelSource.Context.GetInstanceForUpdate(theme.Reference);
 
@@ -1138,7 +1138,7 @@ LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEM
             themeIns.PutValue("TECHINFO", theme.strTechInfo);
 
             var attributeValues = theme.UIThemeStyleGroups.SelectMany(g => g.UIStyles).SelectMany(s => s.UIStyleAttributes)
-                .Select(a => a.StyleAttributeValue).Where(attr => TorlafenReference.IsNullOrEmpty(attr.Reference) || attr.Changed).ToList();
+                .Select(a => a.StyleAttributeValue).Where(attr => AlfaReference.IsNullOrEmpty(attr.Reference) || attr.Changed).ToList();
 
             foreach (var valuableTheme in attributeValues)
             {
@@ -1151,16 +1151,16 @@ LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEM
         /// A group of type Undefined cannot be saved and throws. The group's styles receive its
         /// reference before the styles are saved.
         /// </summary>
-        private TorlafenReference CreateNewGroupInstance(UIStyleGroup styleGroup, TorlafenModelSource modelSource)
+        private AlfaReference CreateNewGroupInstance(UIStyleGroup styleGroup, AlfaModelSource modelSource)
         {
             if (styleGroup.Type == UIStyleGroupType.Undefined)
             {
 
-                throw new TorlafenSolutionException(((TorlafenError)8011).GetDescription());
+                throw new AlfaSolutionException(((AlfaError)8011).GetDescription());
 
             }
 
-            var styleGroupIns = TorlafenReference.IsNullOrEmpty(styleGroup.Reference)
+            var styleGroupIns = AlfaReference.IsNullOrEmpty(styleGroup.Reference)
                 ? modelSource.Context.CreateInstance(StyleGroupClass)
                 : modelSource.Context.GetInstanceForUpdate(styleGroup.Reference);
 
@@ -1180,9 +1180,9 @@ LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEM
             return styleGroupIns.Reference;
         }
 
-        private TorlafenReference CreateStyleInstance(UIStyle style, TorlafenModelSource modelSource)
+        private AlfaReference CreateStyleInstance(UIStyle style, AlfaModelSource modelSource)
         {
-            var styleIns = TorlafenReference.IsNullOrEmpty(style.Reference)
+            var styleIns = AlfaReference.IsNullOrEmpty(style.Reference)
             ? modelSource.Context.CreateInstance(StyleClass)
             : modelSource.Context.GetInstanceForUpdate(style.Reference);
 
@@ -1199,9 +1199,9 @@ LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEM
             return styleIns.Reference;
         }
 
-        private TorlafenReference CreateStyleAttributeInstance(UIStyleAttribute uiStyleAttribute, TorlafenModelSource modelSource)
+        private AlfaReference CreateStyleAttributeInstance(UIStyleAttribute uiStyleAttribute, AlfaModelSource modelSource)
         {
-            var styleAttributeIns = TorlafenReference.IsNullOrEmpty(uiStyleAttribute.Reference)
+            var styleAttributeIns = AlfaReference.IsNullOrEmpty(uiStyleAttribute.Reference)
             ? modelSource.Context.CreateInstance(StyleAttributeClass)
             : modelSource.Context.GetInstanceForUpdate(uiStyleAttribute.Reference);
 
@@ -1221,17 +1221,17 @@ LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEM
         /// Empty StyleAttribute or Theme references are left unwritten rather than cleared.
         /// CleanupUITheme later deletes rows where either one is still null.
         /// </summary>
-        private TorlafenReference CreateThemeStyleAttributeValueInstance(UIStyleAttributeValue uiStyleAttributeValue, TorlafenModelSource modelSource)
+        private AlfaReference CreateThemeStyleAttributeValueInstance(UIStyleAttributeValue uiStyleAttributeValue, AlfaModelSource modelSource)
         {
-            var styleAttributeValueIns = TorlafenReference.IsNullOrEmpty(uiStyleAttributeValue.Reference)
+            var styleAttributeValueIns = AlfaReference.IsNullOrEmpty(uiStyleAttributeValue.Reference)
             ? modelSource.Context.CreateInstance(StyleAttributeValueClass)
             : modelSource.Context.GetInstanceForUpdate(uiStyleAttributeValue.Reference);
 
-            if (!TorlafenReference.IsNullOrEmpty(uiStyleAttributeValue.StyleAttribute))
+            if (!AlfaReference.IsNullOrEmpty(uiStyleAttributeValue.StyleAttribute))
             {
                 styleAttributeValueIns.PutValue("STYLEATTRIBUTE", uiStyleAttributeValue.StyleAttribute);
             }
-            if (!TorlafenReference.IsNullOrEmpty(uiStyleAttributeValue.Theme))
+            if (!AlfaReference.IsNullOrEmpty(uiStyleAttributeValue.Theme))
             {
                 styleAttributeValueIns.PutValue("THEME", uiStyleAttributeValue.Theme);
             }
@@ -1247,7 +1247,7 @@ LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEM
         /// Writes the list as one serialized string inside its element. An empty list writes an
         /// empty string, which ReadXml turns back into an empty list.
         /// </summary>
-        private void WriteThemeXml(TorlafenXmlWriter writer, UIThemeList themes)
+        private void WriteThemeXml(AlfaXmlWriter writer, UIThemeList themes)
         {
             if (themes == null)
                 return;
@@ -1265,7 +1265,7 @@ LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEM
             writer.WriteEndElement();
         }
 
-        private void WriteGroupXml(TorlafenXmlWriter writer, UIStyleGroupList styleGroups)
+        private void WriteGroupXml(AlfaXmlWriter writer, UIStyleGroupList styleGroups)
         {
             if (styleGroups == null)
                 return;
@@ -1297,7 +1297,7 @@ LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEM
             if (!obj.Reference.IsEmpty)
             {
                 _removedObjects.Adjoin(obj.Reference);
-                TorlafenMMChangesTracker.LogObjectDeleted(obj);
+                AlfaMMChangesTracker.LogObjectDeleted(obj);
             }
         }
 
@@ -1308,7 +1308,7 @@ LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEM
             if (!obj.Reference.IsEmpty)
             {
                 _removedObjects.Adjoin(obj.Reference);
-                TorlafenMMChangesTracker.LogObjectDeleted(obj);
+                AlfaMMChangesTracker.LogObjectDeleted(obj);
             }
         }
 
@@ -1337,7 +1337,7 @@ LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEM
 
                             //update foundStyles's value
 
-                            if (anAttribute != null && !anAttribute.Reference.IsEmpty && TorlafenReference.IsNullOrEmpty(itmStylAttrib.StyleAttributeValue.StyleAttribute))
+                            if (anAttribute != null && !anAttribute.Reference.IsEmpty && AlfaReference.IsNullOrEmpty(itmStylAttrib.StyleAttributeValue.StyleAttribute))
                             {
                                 itmStylAttrib.StyleAttributeValue.StyleAttribute = anAttribute.Reference;
                             }
@@ -1419,7 +1419,7 @@ LEFT OUTER JOIN TORLAFEN_UI_STYLEGROUP G ON S.STYLEGROUP = G.REFSTR WHERE V.THEM
         /// Queues a change notice for this web session through the session's service provider,
         /// which must have IWidespreadChangesCollection registered, or the call throws.
         /// </summary>
-        public void NotifyThemesChanged(TorlafenModelSource modelSource)
+        public void NotifyThemesChanged(AlfaModelSource modelSource)
         {
             
             var collection = modelSource.ServiceProvider.GetRequiredService<IWidespreadChangesCollection>();

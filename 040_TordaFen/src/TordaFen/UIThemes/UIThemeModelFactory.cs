@@ -1,9 +1,9 @@
 using QuanoLix;
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 using System;
 using System.Collections.Generic;
 
-namespace TordaFen.UIThemes
+namespace AlfaCore.UIThemes
 {
     /// <summary>
     /// Maps each style group type name to the theme that supplies its default style attributes.

@@ -1,10 +1,10 @@
 using QuanoLix;
 using QuanoLix.UIStyles;
-using TordaFen.UIThemes.Models;
+using AlfaCore.UIThemes.Models;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TordaFen.UIThemes
+namespace AlfaCore.UIThemes
 {
     public static class UIThemeUtility
     {
@@ -27,21 +27,21 @@ namespace TordaFen.UIThemes
         }
 
         //Update Customer configurable property
-        public static void UpdateCustomerConfigurable(TorlafenModelSource ms, TorlafenReference themeRef)
+        public static void UpdateCustomerConfigurable(AlfaModelSource ms, AlfaReference themeRef)
         {
             // Single quotes in the reference are doubled so the value stays inside the SQL string
             // literal.
-            string sSql = "UPDATE TORLAFEN_UI_THEME SET ISCUSTOMERCONFIGURABLE=1 WHERE REFSTR='" + themeRef.ToString().Replace("'", "''") + "'";
+            string sSql = "UPDATE ALFA_UI_THEME SET ISCUSTOMERCONFIGURABLE=1 WHERE REFSTR='" + themeRef.ToString().Replace("'", "''") + "'";
             ms.ExecuteNativeSqlDirect(sSql);
         }
 
-        public static TorlafenDataSet GetStyleAttributeValue(ITorlafenContext Cntx, TorlafenReference theme)
+        public static AlfaDataSet GetStyleAttributeValue(IAlfaContext Cntx, AlfaReference theme)
         {
             // The group reference is selected twice, the second time under the column name
             // STYLEGROUP. One row comes back per stored attribute value of the theme, so a group
             // can repeat.
             string sSql = "SELECT SG.REFSTR,SG.REFSTR 'STYLEGROUP' \r\n";
-            sSql += " FROM TORLAFEN_UI_THEME T, TORLAFEN_UI_STYLEATTRIBUTEVALUE SAV, TORLAFEN_UI_STYLE S, TORLAFEN_UI_STYLEATTRIBUTE SA, TORLAFEN_UI_STYLEGROUP SG \r\n";
+            sSql += " FROM ALFA_UI_THEME T, ALFA_UI_STYLEATTRIBUTEVALUE SAV, ALFA_UI_STYLE S, ALFA_UI_STYLEATTRIBUTE SA, ALFA_UI_STYLEGROUP SG \r\n";
             sSql += " WHERE SAV.THEME = T.REFSTR \r\n";
             sSql += " AND SAV.STYLEATTRIBUTE = SA.REFSTR \r\n";
             sSql += " AND SA.STYLE = S.REFSTR \r\n";
@@ -68,11 +68,11 @@ namespace TordaFen.UIThemes
         /// Builds paired stored values and display texts in the same sorted order, so index i of
         /// each list describes the same item.
         /// </summary>
-        public static TorlafenDataSet CreateOrderedUIItemsQualifiedNamesDataSet(TorlafenModelSource ms,
+        public static AlfaDataSet CreateOrderedUIItemsQualifiedNamesDataSet(AlfaModelSource ms,
             System.Func<UIStyleGroup, bool> filter, bool bAddEmtpyValue)
         {
-            var dbValues = new TorlafenStrArray();
-            var prsValues = new TorlafenStrArray();
+            var dbValues = new AlfaStrArray();
+            var prsValues = new AlfaStrArray();
             foreach (UIItemQualifiedName item in GetOrderedUIItemsQualifiedNames(ms.ThemeManager, filter))
             {
                 dbValues.Add(item.DBValue);

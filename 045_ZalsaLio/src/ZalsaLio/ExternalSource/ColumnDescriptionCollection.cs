@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using TorlafenCore;
+using AlfaCore;
 
 namespace ZalsaLio.ExternalSource;
 

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.DirectoryServices;
 using System.DirectoryServices.Protocols;
@@ -13,16 +13,16 @@ namespace ZalsaLio.ExternalSource
     /// </summary>
     public abstract class ExternalSourceDesignHandler
     {
-        protected TorlafenModelSource ms;
-        protected TorlafenExternalSource extSrc;
-        protected TorlafenExternalSourceConnection testConn;
-        protected TorlafenExternalSourceConnector connector;
+        protected AlfaModelSource ms;
+        protected AlfaExternalSource extSrc;
+        protected AlfaExternalSourceConnection testConn;
+        protected AlfaExternalSourceConnector connector;
 
         public ExternalSourceDesignHandler()
         {
         }
 
-        public ExternalSourceDesignHandler(TorlafenExternalSource extSrc)
+        public ExternalSourceDesignHandler(AlfaExternalSource extSrc)
         {
             this.extSrc = extSrc;
         }
@@ -32,18 +32,18 @@ namespace ZalsaLio.ExternalSource
         /// external source manager. The connector is assigned after construction because the
         /// type-specific constructors only store the source.
         /// </summary>
-        public static ExternalSourceDesignHandler? CreateHandler(TorlafenModelSource ms, TorlafenExternalSource extSrc)
+        public static ExternalSourceDesignHandler? CreateHandler(AlfaModelSource ms, AlfaExternalSource extSrc)
         {
             ExternalSourceDesignHandler? extSourceDesignHandler = null;
             switch (extSrc.Type)
             {
-                case TorlafenExternalSource.Types.LDAP:
+                case AlfaExternalSource.Types.LDAP:
                     extSourceDesignHandler = new LDAPDesignHandler(extSrc);
                     break;
-                case TorlafenExternalSource.Types.SQLServer:
+                case AlfaExternalSource.Types.SQLServer:
                     extSourceDesignHandler = new SQLServerDesignHandler(extSrc);
                     break;
-                case TorlafenExternalSource.Types.Oracle:
+                case AlfaExternalSource.Types.Oracle:
                     extSourceDesignHandler = new OracleServerDesignHandler(extSrc);
                     break;
             }
@@ -54,7 +54,7 @@ namespace ZalsaLio.ExternalSource
             return extSourceDesignHandler;
         }
 
-        public TorlafenExternalSource Source
+        public AlfaExternalSource Source
         {
             get
             {
@@ -62,7 +62,7 @@ namespace ZalsaLio.ExternalSource
             }
         }
 
-        public TorlafenExternalSourceConnector Connecter
+        public AlfaExternalSourceConnector Connecter
         {
             get
             {
@@ -70,7 +70,7 @@ namespace ZalsaLio.ExternalSource
             }
         }
 
-        public TorlafenExternalSourceConnection? TestConnection
+        public AlfaExternalSourceConnection? TestConnection
         {
             get
             {
@@ -87,7 +87,7 @@ namespace ZalsaLio.ExternalSource
         /// Records the connection only after Open returns, so TestConnection stays unchanged when
         /// opening throws.
         /// </summary>
-        public virtual void OpenConnection(TorlafenExternalSourceConnection conn)
+        public virtual void OpenConnection(AlfaExternalSourceConnection conn)
         {
             this.connector.Open(conn);
             this.testConn = conn;
@@ -101,7 +101,7 @@ namespace ZalsaLio.ExternalSource
 
         public abstract void BuildRootNodes(TreeView aTree);
         public abstract void BuildSubNodes(TreeNode aNode);
-        public abstract TorlafenDataSet GetAttributeDataSet(TreeNode aNode);
-        public abstract TorlafenExternalAttributeArray CreateExternalAttributes(TorlafenDataSet ds, QuanoLix.TorlafenIntArray selected);
+        public abstract AlfaDataSet GetAttributeDataSet(TreeNode aNode);
+        public abstract AlfaExternalAttributeArray CreateExternalAttributes(AlfaDataSet ds, QuanoLix.AlfaIntArray selected);
     }
 }

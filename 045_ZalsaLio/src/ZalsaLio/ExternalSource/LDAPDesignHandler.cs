@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections;
 using System.DirectoryServices;
@@ -15,9 +15,9 @@ namespace ZalsaLio.ExternalSource
     /// </summary>
     public class LDAPDesignHandler : ExternalSourceDesignHandler
     {
-        private TorlafenExtLDAPConnector _connector;
+        private AlfaExtLDAPConnector _connector;
 
-        public LDAPDesignHandler(TorlafenExternalSource extSrc)
+        public LDAPDesignHandler(AlfaExternalSource extSrc)
         {
             this.extSrc = extSrc;
         }
@@ -28,13 +28,13 @@ namespace ZalsaLio.ExternalSource
         /// </summary>
         public override void BuildRootNodes(TreeView aTree)
         {
-            _connector = (connector as TorlafenExtLDAPConnector)!;
-            TorlafenExternalSourceManager.SetLastSucceedConnection(_connector.Source.SourceID, testConn);
+            _connector = (connector as AlfaExtLDAPConnector)!;
+            AlfaExternalSourceManager.SetLastSucceedConnection(_connector.Source.SourceID, testConn);
             aTree.Nodes.Clear();
             TreeNode node = aTree.Nodes.Add(_connector.CurrentHandler.Path);
             // The root tag's type follows the protocol version, and BuildSubNodes and
             // GetAttributeDataSet cast the tag on the same test, so the two must stay in step.
-            if (testConn.ProtocolVersion == TorlafenExtLDAPConnector.ProtocolVersions.v2)
+            if (testConn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.v2)
             {
                 node.Tag = ((LDAPConnector_V2)_connector.CurrentHandler).LdapEntry;
             }
@@ -53,7 +53,7 @@ namespace ZalsaLio.ExternalSource
         public override void BuildSubNodes(TreeNode parentNode)
         {
             IEnumerator enumerator;
-            if (testConn.ProtocolVersion == TorlafenExtLDAPConnector.ProtocolVersions.v2)
+            if (testConn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.v2)
             {
                 // LDAP v2
                 DirectoryEntries ldapEntries = ((DirectoryEntry)parentNode.Tag).Children;
@@ -86,14 +86,14 @@ namespace ZalsaLio.ExternalSource
 
                 // Without a "Person" mapping no search is run and the node keeps its current
                 // children.
-                TorlafenExternalObject contactClass = _connector.Source.Objects.FindFirstMapping("Person");
+                AlfaExternalObject contactClass = _connector.Source.Objects.FindFirstMapping("Person");
                 if (contactClass == null)
                 {
                     return;
                 }
 
                 _connector.ClassMapping = contactClass;
-                TorlafenExternalAttribute userIDAttr = contactClass.Attributes.FindByTorlafenProp("USER_NAME");
+                AlfaExternalAttribute userIDAttr = contactClass.Attributes.FindByAlfaProp("USER_NAME");
                 string[] attrNames = contactClass.GetMappingExternalNames().GetAsArray();
                 // The filter is built with an empty search value and then passed through the
                 // connector's special-character replacement before it is sent.
@@ -121,22 +121,22 @@ namespace ZalsaLio.ExternalSource
         /// Returns Name/Value rows for one node. The first row is always "DN"; under v2 a "Scheme
         /// Class" row follows it.
         /// </summary>
-        public override TorlafenDataSet GetAttributeDataSet(TreeNode aNode)
+        public override AlfaDataSet GetAttributeDataSet(TreeNode aNode)
         {
-            TorlafenDataSet ds = new TorlafenDataSet(string.Empty, string.Empty);
-            ds.AddColumn("Name", TorlafenValueType.aTorlafenVString);
-            ds.AddColumn("Value", TorlafenValueType.aTorlafenVString);
+            AlfaDataSet ds = new AlfaDataSet(string.Empty, string.Empty);
+            ds.AddColumn("Name", AlfaValueType.aAlfaVString);
+            ds.AddColumn("Value", AlfaValueType.aAlfaVString);
 
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));
             ds.Info.CreateColInfo(Tr.Translate("Value"), ds.GetColIndex("Value"));
 
-            if (testConn.ProtocolVersion == TorlafenExtLDAPConnector.ProtocolVersions.v2)
+            if (testConn.ProtocolVersion == AlfaExtLDAPConnector.ProtocolVersions.v2)
             {
                 // LDAP v2
                 DirectoryEntry entry = (DirectoryEntry)aNode.Tag;
                 IEnumerator enumerator = entry.Properties.GetEnumerator();
-                TorlafenDataSetRow row = ds.AddEmptyRow();
+                AlfaDataSetRow row = ds.AddEmptyRow();
                 row.Values[ds.GetColIndex("Name")].Set("DN");
                 row.Values[ds.GetColIndex("Value")].Set(entry.Path);
 
@@ -190,19 +190,19 @@ namespace ZalsaLio.ExternalSource
                 // The root node's tag is only the base DN string, so it has no attributes to list.
                 if (entry == null)
                 {
-                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                    AlfaDataSetRow row = ds.AddEmptyRow();
                     row.Values[ds.GetColIndex("Name")].Set("DN");
                     row.Values[ds.GetColIndex("Value")].Set(aNode.Tag as string);
                     return ds;
                 }
 
-                TorlafenDataSetRow row2 = ds.AddEmptyRow();
+                AlfaDataSetRow row2 = ds.AddEmptyRow();
                 row2.Values[ds.GetColIndex("Name")].Set("DN");
                 row2.Values[ds.GetColIndex("Value")].Set(entry.DistinguishedName);
                 foreach (DirectoryAttribute ldapAttr in entry.Attributes.Values)
                 {
                     string? ldapAttrValue = _connector.CurrentHandler!.GetDirectoryAttributeValue(ldapAttr, string.Empty);
-                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                    AlfaDataSetRow row = ds.AddEmptyRow();
                     row.Values[ds.GetColIndex("Name")].Set(ldapAttr.Name);
                     row.Values[ds.GetColIndex("Value")].Set(ldapAttrValue);
                 }
@@ -215,12 +215,12 @@ namespace ZalsaLio.ExternalSource
         /// Makes one attribute per selected row index, named from the Name column; the Value column
         /// is ignored.
         /// </summary>
-        public override TorlafenExternalAttributeArray CreateExternalAttributes(TorlafenDataSet ds, QuanoLix.TorlafenIntArray selected)
+        public override AlfaExternalAttributeArray CreateExternalAttributes(AlfaDataSet ds, QuanoLix.AlfaIntArray selected)
         {
-            TorlafenExternalAttributeArray attrs = new TorlafenExternalAttributeArray();
+            AlfaExternalAttributeArray attrs = new AlfaExternalAttributeArray();
             for (int i = 0; i < selected.Count; i++)
             {
-                TorlafenExternalAttribute att = new TorlafenExternalAttribute(ds[selected[i]].GetString(ds.GetColIndex("Name"), true));
+                AlfaExternalAttribute att = new AlfaExternalAttribute(ds[selected[i]].GetString(ds.GetColIndex("Name"), true));
                 attrs.Add(att);
             }
 

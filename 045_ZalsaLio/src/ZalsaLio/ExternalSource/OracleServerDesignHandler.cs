@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Collections;
 using System.Data;
@@ -14,9 +14,9 @@ namespace ZalsaLio.ExternalSource
     /// </summary>
     internal class OracleServerDesignHandler : ExternalSourceDesignHandler
     {
-        private TorlafenDatabase db;
+        private AlfaDatabase db;
 
-        public OracleServerDesignHandler(TorlafenExternalSource extSrc)
+        public OracleServerDesignHandler(AlfaExternalSource extSrc)
         {
             this.extSrc = extSrc;
         }
@@ -24,7 +24,7 @@ namespace ZalsaLio.ExternalSource
         public override void BuildRootNodes(TreeView aTree)
         {
             // The database is kept so the column queries can run later without the tree node.
-            TorlafenDatabase? conn = (connector as TorlafenExtDBConnector)!.DB;
+            AlfaDatabase? conn = (connector as AlfaExtDBConnector)!.DB;
             db = conn;
             aTree.Nodes.Clear();
             var node = (aTree.Nodes.Add(conn.Connection!.ConnectionString));
@@ -38,10 +38,10 @@ namespace ZalsaLio.ExternalSource
         /// </summary>
         public override void BuildSubNodes(TreeNode aNode)
         {
-            if (aNode.Tag is TorlafenDatabase)
+            if (aNode.Tag is AlfaDatabase)
             {
                 aNode.Nodes.Clear();
-                var list = ((TorlafenDatabase)aNode.Tag).GetAllTableNames();
+                var list = ((AlfaDatabase)aNode.Tag).GetAllTableNames();
                 for (int i = 0; i < list.GetCount(); i++)
                 {
                     var node = aNode.Nodes.Add(list[i]);
@@ -51,13 +51,13 @@ namespace ZalsaLio.ExternalSource
             }
         }
 
-        public override TorlafenDataSet GetAttributeDataSet(TreeNode aNode)
+        public override AlfaDataSet GetAttributeDataSet(TreeNode aNode)
         {
-            TorlafenDataSet ds = new TorlafenDataSet(string.Empty, string.Empty);
-            ds.AddColumn("Name", TorlafenValueType.aTorlafenVString);
-            ds.AddColumn("Type", TorlafenValueType.aTorlafenVString);
+            AlfaDataSet ds = new AlfaDataSet(string.Empty, string.Empty);
+            ds.AddColumn("Name", AlfaValueType.aAlfaVString);
+            ds.AddColumn("Type", AlfaValueType.aAlfaVString);
 
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));
             ds.Info.CreateColInfo(Tr.Translate("Type"), ds.GetColIndex("Type"));
 
@@ -67,7 +67,7 @@ namespace ZalsaLio.ExternalSource
             {
                 foreach (DictionaryEntry item in (ColumnDescriptionCollection)aNode.Tag)
                 {
-                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                    AlfaDataSetRow row = ds.AddEmptyRow();
                     row.Values[ds.GetColIndex("Name")].Set(item.Key);
                     row.Values[ds.GetColIndex("Type")].Set(item.Value);
                 }
@@ -76,13 +76,13 @@ namespace ZalsaLio.ExternalSource
             return ds;
         }
 
-        public override TorlafenExternalAttributeArray CreateExternalAttributes(TorlafenDataSet ds, QuanoLix.TorlafenIntArray selected)
+        public override AlfaExternalAttributeArray CreateExternalAttributes(AlfaDataSet ds, QuanoLix.AlfaIntArray selected)
         {
-            TorlafenExternalAttributeArray attrs = new TorlafenExternalAttributeArray();
+            AlfaExternalAttributeArray attrs = new AlfaExternalAttributeArray();
             for (int i = 0; i < selected.Count; i++)
             {
                 // data set contains attributes
-                TorlafenExternalAttribute att = new TorlafenExternalAttribute(ds[selected[i]].GetString(ds.GetColIndex("Name"), true));
+                AlfaExternalAttribute att = new AlfaExternalAttribute(ds[selected[i]].GetString(ds.GetColIndex("Name"), true));
                 attrs.Add(att);
             }
 
@@ -116,9 +116,9 @@ namespace ZalsaLio.ExternalSource
             return description;
         }
 
-        public TorlafenStrArray GetColumnDescription(string TableName)
+        public AlfaStrArray GetColumnDescription(string TableName)
         {
-            TorlafenStrArray list = new TorlafenStrArray();
+            AlfaStrArray list = new AlfaStrArray();
             var desc = GetOracleColumnDescriptionInternal(TableName);
             foreach (DictionaryEntry item in desc)
             {

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using Microsoft.Data.SqlClient;
 using System;
 using System.Collections;
@@ -17,17 +17,17 @@ namespace ZalsaLio.ExternalSource
     {
         private SqlConnection conn;
 
-        public SQLServerDesignHandler(TorlafenExternalSource extSrc)
+        public SQLServerDesignHandler(AlfaExternalSource extSrc)
         {
             this.extSrc = extSrc;
         }
 
         public override void BuildRootNodes(TreeView aTree)
         {
-            var db = (connector as TorlafenExtDBConnector)!.DB;
+            var db = (connector as AlfaExtDBConnector)!.DB;
             // The cast assumes the DB connector wraps a SqlConnection; any other connection type
             // throws here.
-            conn = (SqlConnection)(connector as TorlafenExtDBConnector)!.DB.Connection;
+            conn = (SqlConnection)(connector as AlfaExtDBConnector)!.DB.Connection;
             aTree.Nodes.Clear();
             var node = (aTree.Nodes.Add(db.Connection.Database));
             node.Tag = db;
@@ -36,7 +36,7 @@ namespace ZalsaLio.ExternalSource
 
         public override void BuildSubNodes(TreeNode aNode)
         {
-            if (aNode.Tag is TorlafenDatabase)
+            if (aNode.Tag is AlfaDatabase)
             {
                 aNode.Nodes.Clear();
                 var list = ReadAllDatabaseTables();
@@ -49,13 +49,13 @@ namespace ZalsaLio.ExternalSource
             }
         }
 
-        public override TorlafenDataSet GetAttributeDataSet(TreeNode aNode)
+        public override AlfaDataSet GetAttributeDataSet(TreeNode aNode)
         {
-            TorlafenDataSet ds = new TorlafenDataSet(string.Empty, string.Empty);
-            ds.AddColumn("Name", TorlafenValueType.aTorlafenVString);
-            ds.AddColumn("Type", TorlafenValueType.aTorlafenVString);
+            AlfaDataSet ds = new AlfaDataSet(string.Empty, string.Empty);
+            ds.AddColumn("Name", AlfaValueType.aAlfaVString);
+            ds.AddColumn("Type", AlfaValueType.aAlfaVString);
 
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo("Name", ds.GetColIndex("Name"));
             ds.Info.CreateColInfo("Type", ds.GetColIndex("Type"));
 
@@ -63,7 +63,7 @@ namespace ZalsaLio.ExternalSource
             {
                 foreach (DictionaryEntry item in (ColumnDescriptionCollection)aNode.Tag)
                 {
-                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                    AlfaDataSetRow row = ds.AddEmptyRow();
                     row.Values[ds.GetColIndex("Name")].Set(item.Key);
                     row.Values[ds.GetColIndex("Type")].Set(item.Value);
                 }
@@ -72,13 +72,13 @@ namespace ZalsaLio.ExternalSource
             return ds;
         }
 
-        public override TorlafenExternalAttributeArray CreateExternalAttributes(TorlafenDataSet ds, QuanoLix.TorlafenIntArray selected)
+        public override AlfaExternalAttributeArray CreateExternalAttributes(AlfaDataSet ds, QuanoLix.AlfaIntArray selected)
         {
-            TorlafenExternalAttributeArray attrs = new TorlafenExternalAttributeArray();
+            AlfaExternalAttributeArray attrs = new AlfaExternalAttributeArray();
             for (int i = 0; i < selected.Count; i++)
             {
                 // data set contains attributes
-                TorlafenExternalAttribute att = new TorlafenExternalAttribute(ds[selected[i]].GetString(ds.GetColIndex("Name"), true));
+                AlfaExternalAttribute att = new AlfaExternalAttribute(ds[selected[i]].GetString(ds.GetColIndex("Name"), true));
                 attrs.Add(att);
             }
 
@@ -123,9 +123,9 @@ namespace ZalsaLio.ExternalSource
             return description;
         }
 
-        public TorlafenStrArray GetColumnDescription(string TableName)
+        public AlfaStrArray GetColumnDescription(string TableName)
         {
-            TorlafenStrArray list = new TorlafenStrArray();
+            AlfaStrArray list = new AlfaStrArray();
             var desc = GetColumnDescriptionInternal(TableName);
             foreach (DictionaryEntry item in desc)
             {
@@ -139,9 +139,9 @@ namespace ZalsaLio.ExternalSource
         /// Lists the Tables schema collection in sorted order. When the connection is closed or
         /// missing, the result is an empty list.
         /// </summary>
-        public TorlafenStrArray ReadAllDatabaseTables()
+        public AlfaStrArray ReadAllDatabaseTables()
         {
-            TorlafenStrArray list = new TorlafenStrArray();
+            AlfaStrArray list = new AlfaStrArray();
             if (conn!=null && conn.State == ConnectionState.Open)
             {
                 DataTable dataTable = conn.GetSchema("Tables");

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen;
 using System;
 using System.ComponentModel;
@@ -11,50 +11,50 @@ namespace ZalsaLio.ExternalSourceDescriptors
     /// Property-grid template for a source pool. The descriptor refers to it by its
     /// assembly-qualified name string, so renaming or moving the class breaks that link.
     /// </summary>
-    [TorlafenClassAttribute("ZalsaLioTemplate")]
+    [AlfaClassAttribute("ZalsaLioTemplate")]
     public class PoolTemplate
     {
-        [TorlafenDMember("Name", "Name", EditInExpand = ExpandEditModes.aTorlafenOn, Description = "Enter a technical name for the external source pool.")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.aAlfaOn, Description = "Enter a technical name for the external source pool.")]
         public string? name;
     }
 
-    public class PoolDescriptor : TorlafenObjDescriptor
+    public class PoolDescriptor : AlfaObjDescriptor
     {
-        public PoolDescriptor(ITorlafenPropertyGrid aGrid, TorlafenExternalSourcePool anObj)
+        public PoolDescriptor(IAlfaPropertyGrid aGrid, AlfaExternalSourcePool anObj)
             : base(aGrid, anObj, "External Source Pool", "ZalsaLio.ExternalSourceDescriptors.PoolTemplate,ZalsaLio", true, null)
         {
         }
     }
 
-    [TorlafenClassAttribute("ZalsaLioTemplate")]
+    [AlfaClassAttribute("ZalsaLioTemplate")]
     public class SourceTemplate
     {
-        [TorlafenDMember("Name", "Name", EditInExpand = ExpandEditModes.aTorlafenOn, Description = "Enter a technical name for the external source.")]
+        [AlfaDMember("Name", "Name", EditInExpand = ExpandEditModes.aAlfaOn, Description = "Enter a technical name for the external source.")]
         public string? name;
 
-        [TorlafenDMember("Caption", "Caption", EditInExpand = ExpandEditModes.aTorlafenOn, Description = "")]
+        [AlfaDMember("Caption", "Caption", EditInExpand = ExpandEditModes.aAlfaOn, Description = "")]
         public string? caption;
 
 
         /// <summary>
         /// Read-only in the grid, because the source type decides which design handler is created.
         /// </summary>
-        [TorlafenDMember("Type", "Type", IsReadOnly = true, Description = "")]
-        public TorlafenExternalSource.Types type;
+        [AlfaDMember("Type", "Type", IsReadOnly = true, Description = "")]
+        public AlfaExternalSource.Types type;
 
-        [TorlafenDMember("Assembly Name", "AssemblyName", EditInExpand = ExpandEditModes.aTorlafenOn, Description = "")]
+        [AlfaDMember("Assembly Name", "AssemblyName", EditInExpand = ExpandEditModes.aAlfaOn, Description = "")]
         public string? assemblyName;
 
-        [TorlafenDMember("Assembly Class", "AssemblyClass", EditInExpand = ExpandEditModes.aTorlafenOn, Description = "")]
+        [AlfaDMember("Assembly Class", "AssemblyClass", EditInExpand = ExpandEditModes.aAlfaOn, Description = "")]
         public string? assemblyClass;
 
-        [TorlafenDMember("Records Max. Count", "RecordsMaxCount", EditInExpand = ExpandEditModes.aTorlafenOn, Description = "")]
+        [AlfaDMember("Records Max. Count", "RecordsMaxCount", EditInExpand = ExpandEditModes.aAlfaOn, Description = "")]
         public int recordsMaxCount;
 
-        [TorlafenDMember("Ignore Auto Wildcard", "IgnoreAutoWildCard", EditInExpand = ExpandEditModes.aTorlafenOn, Description = "")]
+        [AlfaDMember("Ignore Auto Wildcard", "IgnoreAutoWildCard", EditInExpand = ExpandEditModes.aAlfaOn, Description = "")]
         public bool bIgnoreAutoWildCard;
 
-        [TorlafenDMember("Active", "IsActive", EditInExpand = ExpandEditModes.aTorlafenOn, Description = "")]
+        [AlfaDMember("Active", "IsActive", EditInExpand = ExpandEditModes.aAlfaOn, Description = "")]
         public bool bActive;
     }
 
@@ -62,9 +62,9 @@ namespace ZalsaLio.ExternalSourceDescriptors
     /// Binds a source to SourceTemplate by its type name string. The namespace, class and assembly
     /// name must match exactly.
     /// </summary>
-    public class SourceDescriptor : TorlafenObjDescriptor
+    public class SourceDescriptor : AlfaObjDescriptor
     {
-        public SourceDescriptor(ITorlafenPropertyGrid aGrid, TorlafenExternalSource anObj)
+        public SourceDescriptor(IAlfaPropertyGrid aGrid, AlfaExternalSource anObj)
             : base(aGrid, anObj, "External Source", "ZalsaLio.ExternalSourceDescriptors.SourceTemplate,ZalsaLio", true, null)
         {
         }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using ZendeLin;
 using BellaTra;
 using System.Collections;
@@ -14,8 +14,8 @@ namespace ZalsaLio.MMMerge
     public class ObjectsTabPage : UserControl
     {
         string objType = "";
-        TorlafenGrid mainGrid;
-        TorlafenGrid attrGrid;
+        AlfaGrid mainGrid;
+        AlfaGrid attrGrid;
         IList leftArray;
         IList rightArray;
         Hashtable leftHash = new Hashtable();
@@ -35,20 +35,20 @@ namespace ZalsaLio.MMMerge
         {
             InitializeComponent();
 
-            mainGrid = new TorlafenGrid();
+            mainGrid = new AlfaGrid();
             mainGrid.Dock = DockStyle.Fill;
             mainPanel.Controls.Add(mainGrid);
             mainGrid.OnSelectRow += new DataSetSelectEventHandler(OnSelectObject);
             mainGrid.OnMasterMouseDblClick += new MasterDblClickEventHandler(OnDoubleClickRow);
 
-            attrGrid = new TorlafenGrid();
+            attrGrid = new AlfaGrid();
             attrGrid.Dock = DockStyle.Fill;
             attrPanel.Controls.Add(attrGrid);
-            TorlafenDataSet ds2 = new TorlafenDataSet();
-            ds2.AddColumn("Name", TorlafenValueType.avString, true);
-            ds2.AddColumn("LeftValue", TorlafenValueType.avString, true);
-            ds2.AddColumn("RightValue", TorlafenValueType.avString, true);
-            ds2.Info = new TorlafenDataSetInfo();
+            AlfaDataSet ds2 = new AlfaDataSet();
+            ds2.AddColumn("Name", AlfaValueType.avString, true);
+            ds2.AddColumn("LeftValue", AlfaValueType.avString, true);
+            ds2.AddColumn("RightValue", AlfaValueType.avString, true);
+            ds2.Info = new AlfaDataSetInfo();
             ds2.Info.CreateColInfo(Tr.Translate("Name"), ds2.GetColIndex("Name"));
             ds2.Info.CreateColInfo(Tr.Translate("Left Value"), ds2.GetColIndex("LeftValue"));
             ds2.Info.CreateColInfo(Tr.Translate("Right Value"), ds2.GetColIndex("RightValue"));
@@ -64,11 +64,11 @@ namespace ZalsaLio.MMMerge
             // A null list becomes an empty one, so the hash loops and Rescan need no null checks.
             if (this.leftArray == null)
             {
-                this.leftArray = new TorlafenObjectArray();
+                this.leftArray = new AlfaObjectArray();
             }
             if (this.rightArray == null)
             {
-                this.rightArray = new TorlafenObjectArray();
+                this.rightArray = new AlfaObjectArray();
             }
 
             // Only the first object with a given name goes into the hash. Rescan still gives every
@@ -100,13 +100,13 @@ namespace ZalsaLio.MMMerge
         /// </summary>
         public void Rescan()
         {
-            TorlafenDataSet ds = new TorlafenDataSet();
-            ds.AddColumn("Name", TorlafenValueType.avString, true);
-            ds.AddColumn("Result", TorlafenValueType.avString, true);
-            ds.AddColumn("LeftUpdate", TorlafenValueType.avDateTime, true);
-            ds.AddColumn("RightUpdate", TorlafenValueType.avDateTime, true);
+            AlfaDataSet ds = new AlfaDataSet();
+            ds.AddColumn("Name", AlfaValueType.avString, true);
+            ds.AddColumn("Result", AlfaValueType.avString, true);
+            ds.AddColumn("LeftUpdate", AlfaValueType.avDateTime, true);
+            ds.AddColumn("RightUpdate", AlfaValueType.avDateTime, true);
 
-            ds.Info = new TorlafenDataSetInfo();
+            ds.Info = new AlfaDataSetInfo();
             ds.Info.CreateColInfo(Tr.Translate("Name"), ds.GetColIndex("Name"));
             ds.Info.CreateColInfo(Tr.Translate("Comparison Result"), ds.GetColIndex("Result"));
             ds.Info.CreateColInfo(Tr.Translate("Left Last Update"), ds.GetColIndex("LeftUpdate"));
@@ -136,30 +136,30 @@ namespace ZalsaLio.MMMerge
             ds.SortByColumn("Name");
             mainGrid.SetDataSet(ds);
 
-            TorlafenResizeableForm.ForceResize(this);
+            AlfaResizeableForm.ForceResize(this);
         }
 
         /// <summary>
         /// Adds one row for the pair unless the state is hidden by the dialog's filters. The row's
         /// tag holds the changes info, and its colour reflects the state.
         /// </summary>
-        private void CreateRow(TorlafenDataSet ds, IDefAttributes leftObj, IDefAttributes rightObj)
+        private void CreateRow(AlfaDataSet ds, IDefAttributes leftObj, IDefAttributes rightObj)
         {
-            TorlafenMMObjectChangesInfo ci = null;
+            AlfaMMObjectChangesInfo ci = null;
             // Assembly infos are compared with the flag false, and two that compare identical
             // still count as Different when their LastModified values differ.
-            if ((leftObj is TorlafenMetaModelAssemblyInfo) || (rightObj is TorlafenMetaModelAssemblyInfo))
+            if ((leftObj is AlfaMetaModelAssemblyInfo) || (rightObj is AlfaMetaModelAssemblyInfo))
             {
-                ci = TorlafenMMObjectChangesInfo.Create(leftObj, rightObj, false);
-                if (ci.State == TorlafenMMObjectChangesInfo.States.Identical)
+                ci = AlfaMMObjectChangesInfo.Create(leftObj, rightObj, false);
+                if (ci.State == AlfaMMObjectChangesInfo.States.Identical)
                 {
                     // These casts assume that both sides are assembly infos whenever the state is
                     // Identical.
-                    TorlafenMetaModelAssemblyInfo lobj = (TorlafenMetaModelAssemblyInfo)leftObj;
-                    TorlafenMetaModelAssemblyInfo robj = (TorlafenMetaModelAssemblyInfo)rightObj;
+                    AlfaMetaModelAssemblyInfo lobj = (AlfaMetaModelAssemblyInfo)leftObj;
+                    AlfaMetaModelAssemblyInfo robj = (AlfaMetaModelAssemblyInfo)rightObj;
                     if (lobj.LastModified != robj.LastModified)
                     {
-                        ci.State = TorlafenMMObjectChangesInfo.States.Different;
+                        ci.State = AlfaMMObjectChangesInfo.States.Different;
                     }
                 }
             }
@@ -167,45 +167,45 @@ namespace ZalsaLio.MMMerge
             {
                 // Clearing POConfigurations keeps them out of the comparison, but it changes the
                 // shared objects, so the XML shown on selection also lacks them.
-                if (leftObj is TorlafenViewScheme)
+                if (leftObj is AlfaViewScheme)
                 {
-                    ((TorlafenViewScheme)leftObj).POConfigurations = null;
+                    ((AlfaViewScheme)leftObj).POConfigurations = null;
                 }
-                if (rightObj is TorlafenViewScheme)
+                if (rightObj is AlfaViewScheme)
                 {
-                    ((TorlafenViewScheme)rightObj).POConfigurations = null;
+                    ((AlfaViewScheme)rightObj).POConfigurations = null;
                 }
-                ci = TorlafenMMObjectChangesInfo.Create(leftObj, rightObj, true);
+                ci = AlfaMMObjectChangesInfo.Create(leftObj, rightObj, true);
             }
             // The hide flags are read only while rows are built, so changing them has no effect
             // until Rescan runs again.
-            if ((MMMergeDlg.HideLeftOnly) && (ci.State == TorlafenMMObjectChangesInfo.States.LeftOnly))
+            if ((MMMergeDlg.HideLeftOnly) && (ci.State == AlfaMMObjectChangesInfo.States.LeftOnly))
             {
                 return;
             }
-            if ((MMMergeDlg.HideRightOnly) && (ci.State == TorlafenMMObjectChangesInfo.States.RightOnly))
+            if ((MMMergeDlg.HideRightOnly) && (ci.State == AlfaMMObjectChangesInfo.States.RightOnly))
             {
                 return;
             }
-            if ((MMMergeDlg.HideIdentical) && (ci.State == TorlafenMMObjectChangesInfo.States.Identical))
+            if ((MMMergeDlg.HideIdentical) && (ci.State == AlfaMMObjectChangesInfo.States.Identical))
             {
                 return;
             }
 
-            TorlafenDataSetRow row = ds.AddEmptyRow();
+            AlfaDataSetRow row = ds.AddEmptyRow();
             row.Tag = ci;
             // Selection looks objects up by this caption, so it finds them only when the caption
             // equals the object's Name key.
             row.Values[ds.GetColIndex("Name")].Set(ci.Caption);
-            if (ci.ObjectType == typeof(TorlafenMetaModelAssemblyInfo))
+            if (ci.ObjectType == typeof(AlfaMetaModelAssemblyInfo))
             {
                 if (leftObj != null)
                 {
-                    row.Values[ds.GetColIndex("LeftUpdate")].Set(((TorlafenMetaModelAssemblyInfo)leftObj).LastModified);
+                    row.Values[ds.GetColIndex("LeftUpdate")].Set(((AlfaMetaModelAssemblyInfo)leftObj).LastModified);
                 }
                 if (rightObj != null)
                 {
-                    row.Values[ds.GetColIndex("RightUpdate")].Set(((TorlafenMetaModelAssemblyInfo)rightObj).LastModified);
+                    row.Values[ds.GetColIndex("RightUpdate")].Set(((AlfaMetaModelAssemblyInfo)rightObj).LastModified);
                 }
             }
             else
@@ -226,19 +226,19 @@ namespace ZalsaLio.MMMerge
             Color cr = Color.White;
             switch (ci.State)
             {
-                case TorlafenMMObjectChangesInfo.States.LeftOnly:
+                case AlfaMMObjectChangesInfo.States.LeftOnly:
                     cr = Color.Yellow;
                     txt = Tr.Translate("Left Only");
                     break;
-                case TorlafenMMObjectChangesInfo.States.RightOnly:
+                case AlfaMMObjectChangesInfo.States.RightOnly:
                     cr = Color.Yellow;
                     txt = Tr.Translate("Right Only");
                     break;
-                case TorlafenMMObjectChangesInfo.States.Identical:
+                case AlfaMMObjectChangesInfo.States.Identical:
                     cr = Color.LightGray;
                     txt = Tr.Translate("Identical");
                     break;
-                case TorlafenMMObjectChangesInfo.States.Different:
+                case AlfaMMObjectChangesInfo.States.Different:
                     cr = Color.Red;
                     txt = Tr.Translate("Different");
                     break;
@@ -246,18 +246,18 @@ namespace ZalsaLio.MMMerge
                     break;
             }
             row.Values[ds.GetColIndex("Result")].Set(txt);
-            row.RowInfo = new TorlafenDataSetRowInfo(Color.Black, cr);
+            row.RowInfo = new AlfaDataSetRowInfo(Color.Black, cr);
         }
 
         protected void OnSelectObject(int iRow, int iCol)
         {
-            TorlafenDataSet ds = mainGrid.DataSet;
-            TorlafenDataSetRow row = ds.Rows[iRow];
+            AlfaDataSet ds = mainGrid.DataSet;
+            AlfaDataSetRow row = ds.Rows[iRow];
             object key = row.Tag;
             // If the tag is not a changes info, the tag itself is used as the lookup key.
-            if (row.Tag is TorlafenMMObjectChangesInfo)
+            if (row.Tag is AlfaMMObjectChangesInfo)
             {
-                key = ((TorlafenMMObjectChangesInfo)row.Tag).Caption;
+                key = ((AlfaMMObjectChangesInfo)row.Tag).Caption;
             }
 
             // An absent key gives null, and that side's text box stays empty.
@@ -273,24 +273,24 @@ namespace ZalsaLio.MMMerge
             if (leftObj != null)
             {
                 // The object must implement ITorlafenXmlSerializable, or this cast throws.
-                this.leftTextBox.Text = XmlSerializableUtils.WriteXml((ITorlafenXmlSerializable)leftObj);
+                this.leftTextBox.Text = XmlSerializableUtils.WriteXml((IAlfaXmlSerializable)leftObj);
             }
             if (rightObj != null)
             {
-                this.rightTextBox.Text = XmlSerializableUtils.WriteXml((ITorlafenXmlSerializable)rightObj);
+                this.rightTextBox.Text = XmlSerializableUtils.WriteXml((IAlfaXmlSerializable)rightObj);
             }
-            TorlafenResizeableForm.ForceResize(this);
+            AlfaResizeableForm.ForceResize(this);
         }
 
         private void OnDoubleClickRow()
         {
-            TorlafenDataSet Adata = mainGrid.DataSet;
-            TorlafenIntArray indexes = Adata.SelectedIndexes;
+            AlfaDataSet Adata = mainGrid.DataSet;
+            AlfaIntArray indexes = Adata.SelectedIndexes;
             if (indexes.Count == 0)
             {
                 return;
             }
-            TorlafenDataSetRow row = Adata.Rows[indexes[0]];
+            AlfaDataSetRow row = Adata.Rows[indexes[0]];
             string aObjectName = Adata.GetString(indexes[0], "Name");
 
             // Only the "ViewSchemes" tab raises the event, and it passes the caption from the Name

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.UAT;
+using AlfaCore;
+using AlfaCore.UAT;
 using BellaTra;
 
 using System;
@@ -11,7 +11,7 @@ using System.Windows.Forms;
     
 namespace ZalsaLio.UAT
 {
-    public class ProfileAndFunEvaluation : TorlafenDataSetPanel
+    public class ProfileAndFunEvaluation : AlfaDataSetPanel
     {
         #region Generated
 
@@ -26,12 +26,12 @@ namespace ZalsaLio.UAT
         /// The search panel raises OnUpdate whenever its selection changes, and that rebuilds the
         /// whole data set.
         /// </summary>
-        public ProfileAndFunEvaluation(TorlafenMSAliasManager aManager)
+        public ProfileAndFunEvaluation(AlfaMSAliasManager aManager)
             : base(true)
         {
 
-            if (TorlafenRunTimeEnv.ModelSource == null)
-                TorlafenRunTimeEnv.ModelSource = new TorlafenModelSource(true);
+            if (AlfaRunTimeEnv.ModelSource == null)
+                AlfaRunTimeEnv.ModelSource = new AlfaModelSource(true);
 
             searchPanel = new ProfileAndFunEvalSearchPanel(aManager);
             searchPanel.OnUpdate += new EventHandler(OnUpdate);
@@ -57,11 +57,11 @@ namespace ZalsaLio.UAT
         {
             // Declared outside the try so the outer finally can delete every decompressed copy,
             // even after an error or an early return.
-            TorlafenStrArray tmpFiles = new TorlafenStrArray();
+            AlfaStrArray tmpFiles = new AlfaStrArray();
 
             try
             {
-                TorlafenMSAlias alias = searchPanel.SelectedAlias;
+                AlfaMSAlias alias = searchPanel.SelectedAlias;
 
                 // Without an alias or a model the grid is left as it was. The finally still runs,
                 // but nothing has been decompressed yet.
@@ -80,11 +80,11 @@ namespace ZalsaLio.UAT
 
                 // A fresh data set is built on every update, so earlier results are never merged
                 // in.
-                ds = new TorlafenDataSet();
-                ds.AddColumn("Name", TorlafenValueType.Str, true);
-                ds.AddColumn("UsageCount", TorlafenValueType.Int, true);
-                ds.AddColumn("OccasionalCount", TorlafenValueType.Int, true);
-                ds.Info = new TorlafenDataSetInfo();
+                ds = new AlfaDataSet();
+                ds.AddColumn("Name", AlfaValueType.Str, true);
+                ds.AddColumn("UsageCount", AlfaValueType.Int, true);
+                ds.AddColumn("OccasionalCount", AlfaValueType.Int, true);
+                ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo(Tr.Translate("Usage Type"), ds.GetColIndex("Name"));
                 ds.Info.CreateColInfo(Tr.Translate("Usage Count"), ds.GetColIndex("UsageCount"));
                 ds.Info.CreateColInfo(Tr.Translate("Occasional Usage Count (last 12 months max)"), ds.GetColIndex("OccasionalCount"));
@@ -107,8 +107,8 @@ namespace ZalsaLio.UAT
                 DateTime from = new DateTime(dateFrom.Year, dateFrom.Month, 1);
                 DateTime to = new DateTime(dateTo.Year, dateTo.Month, DateTime.DaysInMonth(dateTo.Year, dateTo.Month));
 
-                TorlafenStrArray files = new TorlafenStrArray();
-                TorlafenStrArray missingProfiles = new TorlafenStrArray();
+                AlfaStrArray files = new AlfaStrArray();
+                AlfaStrArray missingProfiles = new AlfaStrArray();
                 while (from <= to)
                 {
                     BinaryReader br = null;
@@ -275,17 +275,17 @@ namespace ZalsaLio.UAT
                 // use on reports and pivots. Action entries and types not listed add to no row.
                 if (model == LicenseModels.LicenseModelUsage)
                 {
-                    TorlafenDataSetRow viewerRow = ds.AddEmptyRow();
+                    AlfaDataSetRow viewerRow = ds.AddEmptyRow();
                     viewerRow.Values[colName].Set("Viewer");
                     viewerRow.Values[colUsageCount].Set(0);
                     viewerRow.Values[colFactCount].Set(0);
 
-                    TorlafenDataSetRow dataEntryRow = ds.AddEmptyRow();
+                    AlfaDataSetRow dataEntryRow = ds.AddEmptyRow();
                     dataEntryRow.Values[colName].Set("Data Entry User");
                     dataEntryRow.Values[colUsageCount].Set(0);
                     dataEntryRow.Values[colFactCount].Set(0);
 
-                    TorlafenDataSetRow functionalRow = ds.AddEmptyRow();
+                    AlfaDataSetRow functionalRow = ds.AddEmptyRow();
                     functionalRow.Values[colName].Set("Functional User");
                     functionalRow.Values[colUsageCount].Set(0);
                     functionalRow.Values[colFactCount].Set(0);
@@ -294,7 +294,7 @@ namespace ZalsaLio.UAT
                     {
                         Entry entry = pair.Value;
 
-                        TorlafenDataSetRow row = null;
+                        AlfaDataSetRow row = null;
 
                         switch (entry.Type)
                         {
@@ -333,12 +333,12 @@ namespace ZalsaLio.UAT
                 }
                 else if (model == LicenseModels.LicenseModelEnvironment_Combined)
                 {
-                    TorlafenDataSetRow functionalRow = ds.AddEmptyRow();
+                    AlfaDataSetRow functionalRow = ds.AddEmptyRow();
                     functionalRow.Values[colName].Set("Business Users");
                     functionalRow.Values[colUsageCount].Set(0);
                     functionalRow.Values[colFactCount].Set(0);
 
-                    TorlafenDataSetRow usageRow = ds.AddEmptyRow();
+                    AlfaDataSetRow usageRow = ds.AddEmptyRow();
                     usageRow.Values[colName].Set("Analysis Users");
                     usageRow.Values[colUsageCount].Set(0);
                     usageRow.Values[colFactCount].Set(0);
@@ -352,7 +352,7 @@ namespace ZalsaLio.UAT
                         if (entry.ObjectType != ObjectTypes.Other)
                             continue;
 
-                        TorlafenDataSetRow row = null;
+                        AlfaDataSetRow row = null;
 
                         switch (entry.Type)
                         {
@@ -392,17 +392,17 @@ namespace ZalsaLio.UAT
                 for (int i = 0; i < files.Count; ++i)
                 {
                     string text = "File " + files[i] + " not found";
-                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                    AlfaDataSetRow row = ds.AddEmptyRow();
                     row[0].Set(text);
-                    row.RowInfo = new TorlafenDataSetRowInfo(Color.Red);
+                    row.RowInfo = new AlfaDataSetRowInfo(Color.Red);
                 }
 
                 for (int i = 0; i < missingProfiles.Count; ++i)
                 {
                     string text = "User Profile " + missingProfiles[i] + " not found";
-                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                    AlfaDataSetRow row = ds.AddEmptyRow();
                     row[0].Set(text);
-                    row.RowInfo = new TorlafenDataSetRowInfo(Color.Red);
+                    row.RowInfo = new AlfaDataSetRowInfo(Color.Red);
                 }
 
                 // The rows are expanded before they are handed to the grid, so all category and
@@ -410,11 +410,11 @@ namespace ZalsaLio.UAT
                 ds.ExpandAllRows();
                 grid.SetDataSet(ds);
 
-                TorlafenResizeableForm.ForceResize(this);
+                AlfaResizeableForm.ForceResize(this);
             }
             catch (Exception e)
             {
-                TorlafenGui.ShowError(this, e);
+                AlfaGui.ShowError(this, e);
             }
             finally
             {

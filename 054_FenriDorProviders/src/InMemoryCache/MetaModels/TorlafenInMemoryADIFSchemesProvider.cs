@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Threading.Tasks;
 
@@ -8,18 +8,18 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
     /// Stores ADIF scheme definitions in the shared ADIF_SchemeArray. Every method first rejects
     /// any content category other than ADIF_Scheme.
     /// </summary>
-    public class TorlafenInMemoryADIFSchemesProvider : ProviderMMBase
+    public class AlfaInMemoryADIFSchemesProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryADIFSchemesProvider()
+        public AlfaInMemoryADIFSchemesProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.ADIF_Scheme)
+            if (content != AlfaMetaModelInfo.Contents.ADIF_Scheme)
             {
                 throw new InvalidOperationException();
             }
@@ -34,9 +34,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.ADIF_Scheme)
+            if (content != AlfaMetaModelInfo.Contents.ADIF_Scheme)
             {
                 throw new InvalidOperationException();
             }
@@ -49,9 +49,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (content != TorlafenMetaModelInfo.Contents.ADIF_Scheme)
+            if (content != AlfaMetaModelInfo.Contents.ADIF_Scheme)
             {
                 throw new InvalidOperationException();
             }
@@ -69,9 +69,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.FromResult(desingArray);
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.ADIF_Scheme)
+            if (content != AlfaMetaModelInfo.Contents.ADIF_Scheme)
             {
                 throw new InvalidOperationException();
             }

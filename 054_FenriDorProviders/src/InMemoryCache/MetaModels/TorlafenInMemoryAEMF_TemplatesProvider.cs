@@ -1,5 +1,5 @@
-using TorlafenCore;
-using TorlafenCore.Events;
+using AlfaCore;
+using AlfaCore.Events;
 using System;
 using System.Threading.Tasks;
 
@@ -9,18 +9,18 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
     /// Stores event templates in the shared EventTemplateArray under the AEMF_Template category.
     /// Calls made with any other category throw InvalidOperationException.
     /// </summary>
-    public class TorlafenInMemoryAEMF_TemplatesProvider : ProviderMMBase
+    public class AlfaInMemoryAEMF_TemplatesProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryAEMF_TemplatesProvider()
+        public AlfaInMemoryAEMF_TemplatesProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.AEMF_Template)
+            if (content != AlfaMetaModelInfo.Contents.AEMF_Template)
             {
                 throw new InvalidOperationException();
             }
@@ -35,9 +35,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.AEMF_Template)
+            if (content != AlfaMetaModelInfo.Contents.AEMF_Template)
             {
                 throw new InvalidOperationException();
             }
@@ -50,9 +50,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (content != TorlafenMetaModelInfo.Contents.AEMF_Template)
+            if (content != AlfaMetaModelInfo.Contents.AEMF_Template)
             {
                 throw new InvalidOperationException();
             }
@@ -69,9 +69,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.FromResult(desingArray);
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.AEMF_Template)
+            if (content != AlfaMetaModelInfo.Contents.AEMF_Template)
             {
                 throw new InvalidOperationException();
             }

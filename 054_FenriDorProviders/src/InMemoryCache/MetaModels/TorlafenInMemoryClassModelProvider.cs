@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Threading.Tasks;
 
@@ -9,35 +9,35 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
     /// the value on writes and by defType on reads. Nothing stops the same key from existing in
     /// more than one of them.
     /// </summary>
-    public class TorlafenInMemoryClassModelProvider : ProviderMMBase
+    public class AlfaInMemoryClassModelProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryClassModelProvider()
+        public AlfaInMemoryClassModelProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.ClassModel)
+            if (content != AlfaMetaModelInfo.Contents.ClassModel)
             {
                 throw new InvalidOperationException();
             }
             // The runtime type of value picks the target dictionary. Any other type, including
             // null, throws InvalidOperationException. Add throws ArgumentException if the key
             // already exists in the chosen dictionary.
-            if (value is TorlafenClassArray)
+            if (value is AlfaClassArray)
             {
-                _storage.ClassArray.Add(key, value as TorlafenClassArray);
+                _storage.ClassArray.Add(key, value as AlfaClassArray);
             }
-            else if (value is TorlafenEnumArray)
+            else if (value is AlfaEnumArray)
             {
-                _storage.EnumArray.Add(key, value as TorlafenEnumArray);
+                _storage.EnumArray.Add(key, value as AlfaEnumArray);
             }
-            else if (value is TorlafenPropertyGroupArray)
+            else if (value is AlfaPropertyGroupArray)
             {
-                _storage.PropertyGroupArray.Add(key, value as TorlafenPropertyGroupArray);
+                _storage.PropertyGroupArray.Add(key, value as AlfaPropertyGroupArray);
             }
             else
             {
@@ -47,9 +47,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.ClassModel)
+            if (content != AlfaMetaModelInfo.Contents.ClassModel)
             {
                 throw new InvalidOperationException();
             }
@@ -72,9 +72,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (content != TorlafenMetaModelInfo.Contents.ClassModel)
+            if (content != AlfaMetaModelInfo.Contents.ClassModel)
             {
                 throw new InvalidOperationException();
             }
@@ -96,25 +96,25 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.FromResult(cm);
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.ClassModel)
+            if (content != AlfaMetaModelInfo.Contents.ClassModel)
             {
                 throw new InvalidOperationException();
             }
             // Updates upsert into the dictionary matching the value's type. They never remove the
             // same key from the other two dictionaries.
-            if (value is TorlafenClassArray)
+            if (value is AlfaClassArray)
             {
-                _storage.ClassArray[key] = value as TorlafenClassArray;
+                _storage.ClassArray[key] = value as AlfaClassArray;
             }
-            else if (value is TorlafenEnumArray)
+            else if (value is AlfaEnumArray)
             {
-                _storage.EnumArray[key] = value as TorlafenEnumArray;
+                _storage.EnumArray[key] = value as AlfaEnumArray;
             }
-            else if (value is TorlafenPropertyGroupArray)
+            else if (value is AlfaPropertyGroupArray)
             {
-                _storage.PropertyGroupArray[key] = value as TorlafenPropertyGroupArray;
+                _storage.PropertyGroupArray[key] = value as AlfaPropertyGroupArray;
             }
             else
             {

@@ -1,5 +1,5 @@
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
 using System;
 using System.Threading.Tasks;
 
@@ -9,18 +9,18 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
     /// Stores data workbench definitions in the shared DataWorkbenchArray. Only the DataWorkbench
     /// category is accepted.
     /// </summary>
-    public class TorlafenInMemoryDataWorkbenchesProvider : ProviderMMBase
+    public class AlfaInMemoryDataWorkbenchesProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryDataWorkbenchesProvider()
+        public AlfaInMemoryDataWorkbenchesProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.DataWorkbench)
+            if (content != AlfaMetaModelInfo.Contents.DataWorkbench)
             {
                 throw new InvalidOperationException();
             }
@@ -35,9 +35,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.DataWorkbench)
+            if (content != AlfaMetaModelInfo.Contents.DataWorkbench)
             {
                 throw new InvalidOperationException();
             }
@@ -50,9 +50,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (content != TorlafenMetaModelInfo.Contents.DataWorkbench)
+            if (content != AlfaMetaModelInfo.Contents.DataWorkbench)
             {
                 throw new InvalidOperationException();
             }
@@ -69,9 +69,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.FromResult(desingArray);
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.DataWorkbench)
+            if (content != AlfaMetaModelInfo.Contents.DataWorkbench)
             {
                 throw new InvalidOperationException();
             }

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Threading.Tasks;
 
@@ -8,34 +8,34 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
     /// The DbExtension category maps only to database views in DbViewArray. Every method rejects
     /// other categories.
     /// </summary>
-    public class TorlafenInMemoryDbExtensionsProvider : ProviderMMBase
+    public class AlfaInMemoryDbExtensionsProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryDbExtensionsProvider()
+        public AlfaInMemoryDbExtensionsProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.DbExtension)
+            if (content != AlfaMetaModelInfo.Contents.DbExtension)
             {
                 throw new InvalidOperationException();
             }
-            if (!(value is TorlafenDbViewArray))
+            if (!(value is AlfaDbViewArray))
             {
                 throw new InvalidOperationException();
             }
             // Add throws ArgumentException on a duplicate key.
-            _storage.DbViewArray.Add(key, value as TorlafenDbViewArray);
+            _storage.DbViewArray.Add(key, value as AlfaDbViewArray);
 
             return Task.CompletedTask;
         }
 
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.DbExtension)
+            if (content != AlfaMetaModelInfo.Contents.DbExtension)
             {
                 throw new InvalidOperationException();
             }
@@ -48,9 +48,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (content != TorlafenMetaModelInfo.Contents.DbExtension)
+            if (content != AlfaMetaModelInfo.Contents.DbExtension)
             {
                 throw new InvalidOperationException();
             }
@@ -67,18 +67,18 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.FromResult(desingArray);
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.DbExtension)
+            if (content != AlfaMetaModelInfo.Contents.DbExtension)
             {
                 throw new InvalidOperationException();
             }
-            if (!(value is TorlafenDbViewArray))
+            if (!(value is AlfaDbViewArray))
             {
                 throw new InvalidOperationException();
             }
             // The indexer set upserts the entry.
-            _storage.DbViewArray[key] = value as TorlafenDbViewArray;
+            _storage.DbViewArray[key] = value as AlfaDbViewArray;
 
             return Task.CompletedTask;
         }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Threading.Tasks;
 
@@ -9,30 +9,30 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
     /// The Diagrams category covers two dictionaries: diagrams and diagram descriptions. On writes
     /// the value's runtime type picks the dictionary, and on reads defType picks it.
     /// </summary>
-    public class TorlafenInMemoryDiagramsProvider : ProviderMMBase
+    public class AlfaInMemoryDiagramsProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryDiagramsProvider()
+        public AlfaInMemoryDiagramsProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.Diagrams)
+            if (content != AlfaMetaModelInfo.Contents.Diagrams)
             {
                 throw new InvalidOperationException();
             }
             // Any other type, including null, throws InvalidOperationException. Add throws
             // ArgumentException for a key already in the chosen dictionary.
-            if (value is TorlafenDiagramArray)
+            if (value is AlfaDiagramArray)
             {
-                _storage.DiagramArray.Add(key, value as TorlafenDiagramArray);
+                _storage.DiagramArray.Add(key, value as AlfaDiagramArray);
             }
-            else if (value is TorlafenDiagramDescriptionArray)
+            else if (value is AlfaDiagramDescriptionArray)
             {
-                _storage.DiagramDefinitionArray.Add(key, value as TorlafenDiagramDescriptionArray);
+                _storage.DiagramDefinitionArray.Add(key, value as AlfaDiagramDescriptionArray);
             }
             else
             {
@@ -42,9 +42,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.Diagrams)
+            if (content != AlfaMetaModelInfo.Contents.Diagrams)
             {
                 throw new InvalidOperationException();
             }
@@ -62,9 +62,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (content != TorlafenMetaModelInfo.Contents.Diagrams)
+            if (content != AlfaMetaModelInfo.Contents.Diagrams)
             {
                 throw new InvalidOperationException();
             }
@@ -85,20 +85,20 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.FromResult(cm);
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.Diagrams)
+            if (content != AlfaMetaModelInfo.Contents.Diagrams)
             {
                 throw new InvalidOperationException();
             }
             // This upserts into the matching dictionary and leaves the other dictionary unchanged.
-            if (value is TorlafenDiagramArray)
+            if (value is AlfaDiagramArray)
             {
-                _storage.DiagramArray[key] = value as TorlafenDiagramArray;
+                _storage.DiagramArray[key] = value as AlfaDiagramArray;
             }
-            else if (value is TorlafenDiagramDescriptionArray)
+            else if (value is AlfaDiagramDescriptionArray)
             {
-                _storage.DiagramDefinitionArray[key] = value as TorlafenDiagramDescriptionArray;
+                _storage.DiagramDefinitionArray[key] = value as AlfaDiagramDescriptionArray;
             }
             else
             {

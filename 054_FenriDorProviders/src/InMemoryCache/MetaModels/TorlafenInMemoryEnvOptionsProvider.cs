@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Threading.Tasks;
 
@@ -8,24 +8,24 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
     /// Stores environment options directly in EnvOptions. Entries here are single option objects,
     /// not arrays. Only the EnvOptions category is accepted.
     /// </summary>
-    public class TorlafenInMemoryEnvOptionsProvider : ProviderMMBase
+    public class AlfaInMemoryEnvOptionsProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryEnvOptionsProvider()
+        public AlfaInMemoryEnvOptionsProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.EnvOptions)
+            if (content != AlfaMetaModelInfo.Contents.EnvOptions)
             {
                 throw new InvalidOperationException();
             }
             // The pattern match rejects null and other types, and binds the typed value used
             // below.
-            if (!(value is TorlafenEnvOptions option))
+            if (!(value is AlfaEnvOptions option))
             {
                 throw new InvalidOperationException();
             }
@@ -35,9 +35,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.EnvOptions)
+            if (content != AlfaMetaModelInfo.Contents.EnvOptions)
             {
                 throw new InvalidOperationException();
             }
@@ -50,9 +50,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (content != TorlafenMetaModelInfo.Contents.EnvOptions)
+            if (content != AlfaMetaModelInfo.Contents.EnvOptions)
             {
                 throw new InvalidOperationException();
             }
@@ -67,18 +67,18 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.FromResult(option);
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.EnvOptions)
+            if (content != AlfaMetaModelInfo.Contents.EnvOptions)
             {
                 throw new InvalidOperationException();
             }
-            if (!(value is TorlafenEnvOptions))
+            if (!(value is AlfaEnvOptions))
             {
                 throw new InvalidOperationException();
             }
             // This overwrites an existing entry or adds a new one.
-            _storage.EnvOptions[key] = value as TorlafenEnvOptions;
+            _storage.EnvOptions[key] = value as AlfaEnvOptions;
 
             return Task.CompletedTask;
         }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Threading.Tasks;
 
@@ -9,34 +9,34 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
     /// Stores icon arrays in the shared IconArray under the IconArray category. Unlike the other
     /// providers, _storage is public here.
     /// </summary>
-    public class TorlafenInMemoryIconsProvider : ProviderMMBase
+    public class AlfaInMemoryIconsProvider : ProviderMMBase
     {
-        public readonly TorlafenInMemoryStorage _storage;
+        public readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryIconsProvider()
+        public AlfaInMemoryIconsProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
-        public override Task CreateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.IconArray)
+            if (content != AlfaMetaModelInfo.Contents.IconArray)
             {
                 throw new InvalidOperationException();
             }
-            if (!(value is TorlafenIconArray))
+            if (!(value is AlfaIconArray))
             {
                 throw new InvalidOperationException();
             }
             // Add throws ArgumentException on a duplicate key.
-            _storage.IconArray.Add(key, value as TorlafenIconArray);
+            _storage.IconArray.Add(key, value as AlfaIconArray);
 
             return Task.CompletedTask;
         }
 
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.IconArray)
+            if (content != AlfaMetaModelInfo.Contents.IconArray)
             {
                 throw new InvalidOperationException();
             }
@@ -49,9 +49,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (content != TorlafenMetaModelInfo.Contents.IconArray)
+            if (content != AlfaMetaModelInfo.Contents.IconArray)
             {
                 throw new InvalidOperationException();
             }
@@ -68,19 +68,19 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             return Task.FromResult(iconArray);
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenMetaModelInfo.Contents.IconArray)
+            if (content != AlfaMetaModelInfo.Contents.IconArray)
             {
                 throw new InvalidOperationException();
             }
             // A null value passes this check and is stored as null under the key, so the entry
             // keeps existing. Every non-null value must be a TorlafenIconArray.
-            if (value != null && !(value is TorlafenIconArray))
+            if (value != null && !(value is AlfaIconArray))
             {
                 throw new InvalidOperationException();
             }
-            _storage.IconArray[key] = value as TorlafenIconArray;
+            _storage.IconArray[key] = value as AlfaIconArray;
 
             return Task.CompletedTask;
         }

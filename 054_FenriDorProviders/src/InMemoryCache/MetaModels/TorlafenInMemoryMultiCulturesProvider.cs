@@ -1,45 +1,45 @@
-using TorlafenCore;
+using AlfaCore;
 namespace FenriDor.Providers.InMemoryCache.MetaModels
 {
 
     /// <summary>
     /// Provides functionalities for managing multiple cultures in the application's in-memory storage.
     /// </summary>
-    public class TorlafenInMemoryMultiCulturesProvider : ProviderMMBase
+    public class AlfaInMemoryMultiCulturesProvider : ProviderMMBase
     {
         /// <summary>
         /// Holds the shared storage instance, so every provider reads and writes the same
         /// collections.
         /// </summary>
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="TorlafenInMemoryMultiCulturesProvider"/> class.
         /// This constructor sets up the instance by obtaining a reference to the singleton instance of
         /// <see cref="TorlafenInMemoryStorage"/> used to store multiple cultures managers.
         /// </summary>
-        public TorlafenInMemoryMultiCulturesProvider()
+        public AlfaInMemoryMultiCulturesProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
         /// <inheritdoc/>
-        public override Task CreateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
             // Both the plain and the API multi-culture content kinds share one collection, so
             // either one is accepted here.
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.MultiCultures != content
-                && TorlafenCore.TorlafenMetaModelInfo.Contents.ApiMultiCultures != content)
+            if (AlfaCore.AlfaMetaModelInfo.Contents.MultiCultures != content
+                && AlfaCore.AlfaMetaModelInfo.Contents.ApiMultiCultures != content)
             {
                 throw new InvalidOperationException();
             }
             // Only a TorlafenMultiCultureManager may be stored. Any other value type is rejected
             // before the storage is touched.
-            if (value is not TorlafenMultiCultureManager) { throw new InvalidOperationException(); }
+            if (value is not AlfaMultiCultureManager) { throw new InvalidOperationException(); }
 
             // Add is used rather than the indexer, so creating an existing key does not silently
             // replace its entry. Use UpdateAsync to replace one.
-            _storage.MultiCultureManager.Add(key, (value as TorlafenMultiCultureManager)!);
+            _storage.MultiCultureManager.Add(key, (value as AlfaMultiCultureManager)!);
 
             return Task.CompletedTask;
         }
@@ -59,10 +59,10 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         /// <exception cref="InvalidOperationException">
         /// Thrown if the content type is not supported for this operation.
         /// </exception>
-        public override Task DeleteAsync(TorlafenCore.TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaCore.AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.MultiCultures != content
-                && TorlafenCore.TorlafenMetaModelInfo.Contents.ApiMultiCultures != content)
+            if (AlfaCore.AlfaMetaModelInfo.Contents.MultiCultures != content
+                && AlfaCore.AlfaMetaModelInfo.Contents.ApiMultiCultures != content)
             {
                 throw new InvalidOperationException();
             }
@@ -74,10 +74,10 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task<T> RetrieveAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.MultiCultures != content
-                && TorlafenCore.TorlafenMetaModelInfo.Contents.ApiMultiCultures != content)
+            if (AlfaCore.AlfaMetaModelInfo.Contents.MultiCultures != content
+                && AlfaCore.AlfaMetaModelInfo.Contents.ApiMultiCultures != content)
             {
                 throw new InvalidOperationException();
             }
@@ -91,18 +91,18 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task UpdateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.MultiCultures != content
-                && TorlafenCore.TorlafenMetaModelInfo.Contents.ApiMultiCultures != content)
+            if (AlfaCore.AlfaMetaModelInfo.Contents.MultiCultures != content
+                && AlfaCore.AlfaMetaModelInfo.Contents.ApiMultiCultures != content)
             {
                 throw new InvalidOperationException();
             }
-            if (value is not TorlafenMultiCultureManager) { throw new InvalidOperationException(); }
+            if (value is not AlfaMultiCultureManager) { throw new InvalidOperationException(); }
 
             // The indexer both inserts and overwrites, so this update also creates an entry whose
             // key did not exist.
-            _storage.MultiCultureManager[key] = (value as TorlafenMultiCultureManager)!;
+            _storage.MultiCultureManager[key] = (value as AlfaMultiCultureManager)!;
 
             return Task.CompletedTask;
         }

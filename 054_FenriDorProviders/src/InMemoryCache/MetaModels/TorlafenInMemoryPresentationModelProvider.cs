@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Widgets;
-using static TorlafenCore.TorlafenMetaModelInfo;
+using static AlfaCore.AlfaMetaModelInfo;
 
 namespace FenriDor.Providers.InMemoryCache.MetaModels
 {
@@ -8,104 +8,104 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
     /// Provides functionalities for managing presentation models in the torlafen storage, specializing in various
     /// model types related to application layout and data representation.
     /// </summary>
-    public class TorlafenInMemoryPresentationModelProvider : ProviderMMBase
+    public class AlfaInMemoryPresentationModelProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="TorlafenInMemoryPresentationModelProvider"/> class.
         /// This constructor sets up the instance by obtaining a reference to the singleton instance of
         /// <see cref="TorlafenInMemoryStorage"/> used to store various presentation-related definitions.
         /// </summary>
-        public TorlafenInMemoryPresentationModelProvider()
+        public AlfaInMemoryPresentationModelProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
         /// <inheritdoc/>
-        public override Task CreateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
             // Every presentation definition kind shares this single content kind. The runtime type
             // of the value picks the collection.
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.PresentationMetaModelCultureData != content)
+            if (AlfaCore.AlfaMetaModelInfo.Contents.PresentationMetaModelCultureData != content)
             {
                 throw new InvalidOperationException();
             }
 
             // The type tests run in order and the first match wins. A value type that derives from
             // an earlier tested type would land in that earlier collection.
-            if (value is TorlafenAppDefArray)
+            if (value is AlfaAppDefArray)
             {
-                _storage.ApplicationArray.Add(key, (value as TorlafenAppDefArray)!);
+                _storage.ApplicationArray.Add(key, (value as AlfaAppDefArray)!);
             }
-            else if (value is TorlafenExplorerDefArray)
+            else if (value is AlfaExplorerDefArray)
             {
-                _storage.ExplorerArray.Add(key, (value as TorlafenExplorerDefArray)!);
+                _storage.ExplorerArray.Add(key, (value as AlfaExplorerDefArray)!);
             }
-            else if (value is TorlafenWorkSpaceDefArray)
+            else if (value is AlfaWorkSpaceDefArray)
             {
-                _storage.WorkSpaceArray.Add(key, (value as TorlafenWorkSpaceDefArray)!);
+                _storage.WorkSpaceArray.Add(key, (value as AlfaWorkSpaceDefArray)!);
             }
-            else if (value is TorlafenViewDefArray)
+            else if (value is AlfaViewDefArray)
             {
                 // View definitions share one type, so the key chooses the collection. "Views", and
                 // any key not listed here, go to ViewArray. "EditView" goes to EditViewArray and
                 // "CustomEditors" to CustomEditorArray. These keys must match UpdateAsync exactly.
                 if (string.Equals(key, "Views") == true)
-                { _storage.ViewArray.Add(key, (value as TorlafenViewDefArray)!); }
+                { _storage.ViewArray.Add(key, (value as AlfaViewDefArray)!); }
                 else if (string.Equals(key, "EditView") == true)
-                { _storage.EditViewArray.Add(key, (value as TorlafenViewDefArray)!); }
+                { _storage.EditViewArray.Add(key, (value as AlfaViewDefArray)!); }
                 else if (string.Equals(key, "CustomEditors") == true)
-                { _storage.CustomEditorArray.Add(key, (value as TorlafenViewDefArray)!); }
-                else { _storage.ViewArray.Add(key, (value as TorlafenViewDefArray)!); }
+                { _storage.CustomEditorArray.Add(key, (value as AlfaViewDefArray)!); }
+                else { _storage.ViewArray.Add(key, (value as AlfaViewDefArray)!); }
             }
-            else if (value is TorlafenClassSettingsArray)
+            else if (value is AlfaClassSettingsArray)
             {
-                _storage.ClassSettingsArray.Add(key, (value as TorlafenClassSettingsArray)!);
+                _storage.ClassSettingsArray.Add(key, (value as AlfaClassSettingsArray)!);
             }
-            else if (value is TorlafenPresentationDefArray)
+            else if (value is AlfaPresentationDefArray)
             {
-                _storage.PresentationArray.Add(key, (value as TorlafenPresentationDefArray)!);
+                _storage.PresentationArray.Add(key, (value as AlfaPresentationDefArray)!);
             }
-            else if (value is TorlafenStateMonitorDefArray)
+            else if (value is AlfaStateMonitorDefArray)
             {
-                _storage.MonitorArray.Add(key, (value as TorlafenStateMonitorDefArray)!);
+                _storage.MonitorArray.Add(key, (value as AlfaStateMonitorDefArray)!);
             }
-            else if (value is TorlafenXmlObjectArray)
+            else if (value is AlfaXmlObjectArray)
             {
-                _storage.XmlObjectArray.Add(key, (value as TorlafenXmlObjectArray)!);
+                _storage.XmlObjectArray.Add(key, (value as AlfaXmlObjectArray)!);
             }
-            else if (value is TorlafenBFunctionArray)
+            else if (value is AlfaBFunctionArray)
             {
-                _storage.BusinessFunctionArray.Add(key, (value as TorlafenBFunctionArray)!);
+                _storage.BusinessFunctionArray.Add(key, (value as AlfaBFunctionArray)!);
             }
-            else if (value is TorlafenObjectViewDefArray)
+            else if (value is AlfaObjectViewDefArray)
             {
-                _storage.ObjectViewArray.Add(key, (value as TorlafenObjectViewDefArray)!);
+                _storage.ObjectViewArray.Add(key, (value as AlfaObjectViewDefArray)!);
             }
-            else if (value is TorlafenTextTemplateArray)
+            else if (value is AlfaTextTemplateArray)
             {
-                _storage.TextTemplateArray.Add(key, (value as TorlafenTextTemplateArray)!);
+                _storage.TextTemplateArray.Add(key, (value as AlfaTextTemplateArray)!);
             }
-            else if (value is TorlafenIconGroupDefArray)
+            else if (value is AlfaIconGroupDefArray)
             {
-                _storage.IconGroupArray.Add(key, (value as TorlafenIconGroupDefArray)!);
+                _storage.IconGroupArray.Add(key, (value as AlfaIconGroupDefArray)!);
             }
-            else if (value is TorlafenWizardDefArray)
+            else if (value is AlfaWizardDefArray)
             {
-                _storage.WizardArray.Add(key, (value as TorlafenWizardDefArray)!);
+                _storage.WizardArray.Add(key, (value as AlfaWizardDefArray)!);
             }
-            else if (value is TorlafenViewSchemeArray)
+            else if (value is AlfaViewSchemeArray)
             {
-                _storage.ViewSchemeArray.Add(key, (value as TorlafenViewSchemeArray)!);
+                _storage.ViewSchemeArray.Add(key, (value as AlfaViewSchemeArray)!);
             }
-            else if (value is TorlafenSolutionManagerDefArray)
+            else if (value is AlfaSolutionManagerDefArray)
             {
-                _storage.SolutionManagerArray.Add(key, (value as TorlafenSolutionManagerDefArray)!);
+                _storage.SolutionManagerArray.Add(key, (value as AlfaSolutionManagerDefArray)!);
             }
-            else if (value is TorlafenSelectorDefArray)
+            else if (value is AlfaSelectorDefArray)
             {
-                _storage.SelectorArray.Add(key, (value as TorlafenSelectorDefArray)!);
+                _storage.SelectorArray.Add(key, (value as AlfaSelectorDefArray)!);
             }
             else if (value is DecisionTreeDefArray)
             {
@@ -115,17 +115,17 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             {
                 _storage.VisualizationItemArray.Add(key, (value as VisualizationItemArray)!);
             }
-            else if (value is TorlafenGuiSchemeArray)
+            else if (value is AlfaGuiSchemeArray)
             {
-                _storage.GuiSchemeArray.Add(key, (value as TorlafenGuiSchemeArray)!);
+                _storage.GuiSchemeArray.Add(key, (value as AlfaGuiSchemeArray)!);
             }
-            else if (value is TorlafenConditionDefArray)
+            else if (value is AlfaConditionDefArray)
             {
-                _storage.ConditionArray.Add(key, (value as TorlafenConditionDefArray)!);
+                _storage.ConditionArray.Add(key, (value as AlfaConditionDefArray)!);
             }
-            else if (value is TorlafenWidgetArray)
+            else if (value is AlfaWidgetArray)
             {
-                _storage.WidgetArray.Add(key, (value as TorlafenWidgetArray)!);
+                _storage.WidgetArray.Add(key, (value as AlfaWidgetArray)!);
             }
             else
             {
@@ -137,10 +137,10 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task DeleteAsync(TorlafenCore.TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaCore.AlfaMetaModelInfo.Contents content, string key)
         {
 
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.PresentationMetaModelCultureData != content)
+            if (AlfaCore.AlfaMetaModelInfo.Contents.PresentationMetaModelCultureData != content)
             {
                 throw new InvalidOperationException();
             }
@@ -176,10 +176,10 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task<T> RetrieveAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, string key, string defType)
         {
 
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.PresentationMetaModelCultureData != content)
+            if (AlfaCore.AlfaMetaModelInfo.Contents.PresentationMetaModelCultureData != content)
             {
                 throw new InvalidOperationException();
             }
@@ -217,9 +217,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task UpdateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (content != TorlafenCore.TorlafenMetaModelInfo.Contents.PresentationMetaModelCultureData)
+            if (content != AlfaCore.AlfaMetaModelInfo.Contents.PresentationMetaModelCultureData)
             {
                 throw new InvalidOperationException();
             }
@@ -227,78 +227,78 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             // This mirrors the type routing in CreateAsync, so an entry is written to the same
             // collection it would have been created in. Any change to one must be made in the
             // other.
-            if (value is TorlafenAppDefArray)
+            if (value is AlfaAppDefArray)
             {
-                _storage.ApplicationArray[key] = (value as TorlafenAppDefArray)!;
+                _storage.ApplicationArray[key] = (value as AlfaAppDefArray)!;
             }
-            else if (value is TorlafenExplorerDefArray)
+            else if (value is AlfaExplorerDefArray)
             {
-                _storage.ExplorerArray[key] = (value as TorlafenExplorerDefArray)!;
+                _storage.ExplorerArray[key] = (value as AlfaExplorerDefArray)!;
             }
-            else if (value is TorlafenWorkSpaceDefArray)
+            else if (value is AlfaWorkSpaceDefArray)
             {
-                _storage.WorkSpaceArray[key] = (value as TorlafenWorkSpaceDefArray)!;
+                _storage.WorkSpaceArray[key] = (value as AlfaWorkSpaceDefArray)!;
             }
-            else if (value is TorlafenViewDefArray)
+            else if (value is AlfaViewDefArray)
             {
                 // This uses the same key-based routing for view definitions as CreateAsync.
                 // "EditView" and "CustomEditors" get their own collections, and every other key
                 // goes to ViewArray.
                 if (string.Equals(key, "Views") == true)
-                { _storage.ViewArray[key] = (value as TorlafenViewDefArray)!; }
+                { _storage.ViewArray[key] = (value as AlfaViewDefArray)!; }
                 else if (string.Equals(key, "EditView") == true)
-                { _storage.EditViewArray[key] = (value as TorlafenViewDefArray)!; }
+                { _storage.EditViewArray[key] = (value as AlfaViewDefArray)!; }
                 else if (string.Equals(key, "CustomEditors") == true)
-                { _storage.CustomEditorArray[key] = (value as TorlafenViewDefArray)!; }
-                else { _storage.ViewArray[key] = (value as TorlafenViewDefArray)!; }
+                { _storage.CustomEditorArray[key] = (value as AlfaViewDefArray)!; }
+                else { _storage.ViewArray[key] = (value as AlfaViewDefArray)!; }
             }
-            else if (value is TorlafenClassSettingsArray)
+            else if (value is AlfaClassSettingsArray)
             {
-                _storage.ClassSettingsArray[key] = (value as TorlafenClassSettingsArray)!;
+                _storage.ClassSettingsArray[key] = (value as AlfaClassSettingsArray)!;
             }
-            else if (value is TorlafenPresentationDefArray)
+            else if (value is AlfaPresentationDefArray)
             {
-                _storage.PresentationArray[key] = (value as TorlafenPresentationDefArray)!;
+                _storage.PresentationArray[key] = (value as AlfaPresentationDefArray)!;
             }
-            else if (value is TorlafenStateMonitorDefArray)
+            else if (value is AlfaStateMonitorDefArray)
             {
-                _storage.MonitorArray[key] = (value as TorlafenStateMonitorDefArray)!;
+                _storage.MonitorArray[key] = (value as AlfaStateMonitorDefArray)!;
             }
-            else if (value is TorlafenXmlObjectArray)
+            else if (value is AlfaXmlObjectArray)
             {
-                _storage.XmlObjectArray[key] = (value as TorlafenXmlObjectArray)!;
+                _storage.XmlObjectArray[key] = (value as AlfaXmlObjectArray)!;
             }
-            else if (value is TorlafenBFunctionArray)
+            else if (value is AlfaBFunctionArray)
             {
-                _storage.BusinessFunctionArray[key] = (value as TorlafenBFunctionArray)!;
+                _storage.BusinessFunctionArray[key] = (value as AlfaBFunctionArray)!;
             }
-            else if (value is TorlafenObjectViewDefArray)
+            else if (value is AlfaObjectViewDefArray)
             {
-                _storage.ObjectViewArray[key] = (value as TorlafenObjectViewDefArray)!;
+                _storage.ObjectViewArray[key] = (value as AlfaObjectViewDefArray)!;
             }
-            else if (value is TorlafenTextTemplateArray)
+            else if (value is AlfaTextTemplateArray)
             {
-                _storage.TextTemplateArray[key] = (value as TorlafenTextTemplateArray)!;
+                _storage.TextTemplateArray[key] = (value as AlfaTextTemplateArray)!;
             }
-            else if (value is TorlafenIconGroupDefArray)
+            else if (value is AlfaIconGroupDefArray)
             {
-                _storage.IconGroupArray[key] = (value as TorlafenIconGroupDefArray)!;
+                _storage.IconGroupArray[key] = (value as AlfaIconGroupDefArray)!;
             }
-            else if (value is TorlafenWizardDefArray)
+            else if (value is AlfaWizardDefArray)
             {
-                _storage.WizardArray[key] = (value as TorlafenWizardDefArray)!;
+                _storage.WizardArray[key] = (value as AlfaWizardDefArray)!;
             }
-            else if (value is TorlafenViewSchemeArray)
+            else if (value is AlfaViewSchemeArray)
             {
-                _storage.ViewSchemeArray[key] = (value as TorlafenViewSchemeArray)!;
+                _storage.ViewSchemeArray[key] = (value as AlfaViewSchemeArray)!;
             }
-            else if (value is TorlafenSolutionManagerDefArray)
+            else if (value is AlfaSolutionManagerDefArray)
             {
-                _storage.SolutionManagerArray[key] = (value as TorlafenSolutionManagerDefArray)!;
+                _storage.SolutionManagerArray[key] = (value as AlfaSolutionManagerDefArray)!;
             }
-            else if (value is TorlafenSelectorDefArray)
+            else if (value is AlfaSelectorDefArray)
             {
-                _storage.SelectorArray[key] = (value as TorlafenSelectorDefArray)!;
+                _storage.SelectorArray[key] = (value as AlfaSelectorDefArray)!;
             }
             else if (value is DecisionTreeDefArray)
             {
@@ -308,17 +308,17 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
             {
                 _storage.VisualizationItemArray[key] = (value as VisualizationItemArray)!;
             }
-            else if (value is TorlafenGuiSchemeArray)
+            else if (value is AlfaGuiSchemeArray)
             {
-                _storage.GuiSchemeArray[key] = (value as TorlafenGuiSchemeArray)!;
+                _storage.GuiSchemeArray[key] = (value as AlfaGuiSchemeArray)!;
             }
-            else if (value is TorlafenConditionDefArray)
+            else if (value is AlfaConditionDefArray)
             {
-                _storage.ConditionArray[key] = (value as TorlafenConditionDefArray)!;
+                _storage.ConditionArray[key] = (value as AlfaConditionDefArray)!;
             }
-            else if (value is TorlafenWidgetArray)
+            else if (value is AlfaWidgetArray)
             {
-                _storage.WidgetArray[key] = (value as TorlafenWidgetArray)!;
+                _storage.WidgetArray[key] = (value as AlfaWidgetArray)!;
             }
             else
             {

@@ -1,31 +1,31 @@
-using TorlafenCore.ReferenceData;
-using static TorlafenCore.TorlafenMetaModelInfo;
+using AlfaCore.ReferenceData;
+using static AlfaCore.AlfaMetaModelInfo;
 
 namespace FenriDor.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Provides functionalities for managing reference data within the torlafen storage system.
     /// </summary>
-    public class TorlafenInMemoryReferenceDataProvider : ProviderMMBase
+    public class AlfaInMemoryReferenceDataProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="TorlafenInMemoryReferenceDataProvider"/> class.
         /// This constructor initializes the provider with access to the in-memory storage,
         /// which it uses to manage reference data objects.
         /// </summary>
-        public TorlafenInMemoryReferenceDataProvider()
+        public AlfaInMemoryReferenceDataProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
         /// <inheritdoc/>
-        public override Task CreateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
             // Only reference-data content is accepted, and the value must be a
             // ReferenceDataObjectArray.
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.ReferenceDataMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.ReferenceDataMetaModelCultureData != content) { throw new InvalidOperationException(); }
             if (value is not ReferenceDataObjectArray) { throw new InvalidOperationException(); }
 
             // Add is used here, so creating a key that already exists does not replace its entry.
@@ -35,9 +35,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task DeleteAsync(TorlafenCore.TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaCore.AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.ReferenceDataMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.ReferenceDataMetaModelCultureData != content) { throw new InvalidOperationException(); }
 
             // Deleting a key that is absent leaves the storage unchanged and does not throw.
             if (_storage.ReferenceDataObjectArray.ContainsKey(key)) { _storage.ReferenceDataObjectArray.Remove(key); }
@@ -46,9 +46,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task<T> RetrieveAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.ReferenceDataMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.ReferenceDataMetaModelCultureData != content) { throw new InvalidOperationException(); }
             // "ReferenceDataObject" is the only defType accepted. Any other name throws before the
             // lookup.
             if (!defType.Equals("ReferenceDataObject")) { throw new InvalidOperationException(); }
@@ -57,9 +57,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task UpdateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.ReferenceDataMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.ReferenceDataMetaModelCultureData != content) { throw new InvalidOperationException(); }
             if (value is not ReferenceDataObjectArray) { throw new InvalidOperationException(); }
 
             // The indexer upserts, so updating an unknown key creates it.

@@ -1,43 +1,43 @@
-using TorlafenCore;
-using static TorlafenCore.TorlafenMetaModelInfo;
+using AlfaCore;
+using static AlfaCore.AlfaMetaModelInfo;
 
 namespace FenriDor.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Provides functionalities for managing reports and report folders within an in-memory storage mechanism.
     /// </summary>
-    public class TorlafenInMemoryReportsProvider : ProviderMMBase
+    public class AlfaInMemoryReportsProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="TorlafenInMemoryReportsProvider"/> class.
         /// This constructor sets up the instance by obtaining a reference to the singleton instance of
         /// <see cref="TorlafenInMemoryStorage"/> used to manage reports and report folders.
         /// </summary>
-        public TorlafenInMemoryReportsProvider()
+        public AlfaInMemoryReportsProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
         /// <inheritdoc/>
-        public override Task CreateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.ReportsMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.ReportsMetaModelCultureData != content) { throw new InvalidOperationException(); }
 
             // The runtime type of the value chooses between the report collection and the report
             // folder collection. Any other type is rejected.
-            if (value is TorlafenReportArray) { _storage.ReportArray.Add(key, (value as TorlafenReportArray)!); }
-            else if (value is TorlafenReportFolderArray) { _storage.ReportFolderArray.Add(key, (value as TorlafenReportFolderArray)!); }
+            if (value is AlfaReportArray) { _storage.ReportArray.Add(key, (value as AlfaReportArray)!); }
+            else if (value is AlfaReportFolderArray) { _storage.ReportFolderArray.Add(key, (value as AlfaReportFolderArray)!); }
             else { throw new InvalidOperationException(); }
 
             return Task.CompletedTask;
         }
 
         /// <inheritdoc/>
-        public override Task DeleteAsync(TorlafenCore.TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaCore.AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.ReportsMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.ReportsMetaModelCultureData != content) { throw new InvalidOperationException(); }
 
             // Reports are searched before folders. If a key exists in both, only the report entry
             // is removed, and a second delete is needed to remove the folder.
@@ -48,9 +48,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task<T> RetrieveAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.ReportsMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.ReportsMetaModelCultureData != content) { throw new InvalidOperationException(); }
 
             // defType picks the collection: "Report" or "ReportFolder". Any other name throws.
             return defType switch
@@ -62,14 +62,14 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task UpdateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.ReportsMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.ReportsMetaModelCultureData != content) { throw new InvalidOperationException(); }
 
             // The indexer inserts or overwrites the entry in the collection that matches the value
             // type.
-            if (value is TorlafenReportArray) { _storage.ReportArray[key] = (value as TorlafenReportArray)!; }
-            else if (value is TorlafenReportFolderArray) { _storage.ReportFolderArray[key] = (value as TorlafenReportFolderArray)!; }
+            if (value is AlfaReportArray) { _storage.ReportArray[key] = (value as AlfaReportArray)!; }
+            else if (value is AlfaReportFolderArray) { _storage.ReportFolderArray[key] = (value as AlfaReportFolderArray)!; }
             else { throw new InvalidOperationException(); }
 
             return Task.CompletedTask;

@@ -1,5 +1,5 @@
-using TorlafenCore;
-using static TorlafenCore.TorlafenMetaModelInfo;
+using AlfaCore;
+using static AlfaCore.AlfaMetaModelInfo;
 
 namespace FenriDor.Providers.InMemoryCache.MetaModels
 {
@@ -7,39 +7,39 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
     /// Provides functionalities for managing vocabularies within the in-memory storage, including
     ///  operations to create, retrieve, update, and delete vocabulary entries.
     /// </summary>
-    public class TorlafenInMemoryVocabulariesProvider : ProviderMMBase
+    public class AlfaInMemoryVocabulariesProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="TorlafenInMemoryVocabulariesProvider"/> class.
         /// This constructor sets up the instance by obtaining a reference to the singleton instance of
         /// <see cref="TorlafenInMemoryStorage"/>, which is used to manage vocabularies in memory.
         /// </summary>
-        public TorlafenInMemoryVocabulariesProvider()
+        public AlfaInMemoryVocabulariesProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
         /// <inheritdoc/>
-        public override Task CreateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
             // Three value types share the vocabulary content kind, and each one goes to its own
             // collection.
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.VocabulariesMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.VocabulariesMetaModelCultureData != content) { throw new InvalidOperationException(); }
 
-            if (value is TorlafenVocabularyArray) { _storage.VocabularyArray.Add(key, (value as TorlafenVocabularyArray)!); }
-            else if (value is TorlafenVocUpdateHistoryInfoArray) { _storage.VocUpdateHistoryInfoArray.Add(key, (value as TorlafenVocUpdateHistoryInfoArray)!); }
-            else if (value is TorlafenDesignTemplateOriginals) { _storage.DesignTemplateOriginals.Add(key, (value as TorlafenDesignTemplateOriginals)!); }
+            if (value is AlfaVocabularyArray) { _storage.VocabularyArray.Add(key, (value as AlfaVocabularyArray)!); }
+            else if (value is AlfaVocUpdateHistoryInfoArray) { _storage.VocUpdateHistoryInfoArray.Add(key, (value as AlfaVocUpdateHistoryInfoArray)!); }
+            else if (value is AlfaDesignTemplateOriginals) { _storage.DesignTemplateOriginals.Add(key, (value as AlfaDesignTemplateOriginals)!); }
             else { throw new InvalidOperationException(); }
 
             return Task.CompletedTask;
         }
 
         /// <inheritdoc/>
-        public override Task DeleteAsync(TorlafenCore.TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaCore.AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.VocabulariesMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.VocabulariesMetaModelCultureData != content) { throw new InvalidOperationException(); }
 
             // The collections are searched in this order and only the first match is removed. With
             // the same key in several collections, a single delete removes only the vocabulary
@@ -52,9 +52,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task<T> RetrieveAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.VocabulariesMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.VocabulariesMetaModelCultureData != content) { throw new InvalidOperationException(); }
 
             // defType names the collection to read. The strings must match exactly, including
             // "Vocabularie". Unknown names throw.
@@ -68,14 +68,14 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task UpdateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.VocabulariesMetaModelCultureData != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.VocabulariesMetaModelCultureData != content) { throw new InvalidOperationException(); }
 
             // The indexer inserts or overwrites, using the same type routing as CreateAsync.
-            if (value is TorlafenVocabularyArray) { _storage.VocabularyArray[key] = (value as TorlafenVocabularyArray)!; }
-            else if (value is TorlafenVocUpdateHistoryInfoArray) { _storage.VocUpdateHistoryInfoArray[key] = (value as TorlafenVocUpdateHistoryInfoArray)!; }
-            else if (value is TorlafenDesignTemplateOriginals) { _storage.DesignTemplateOriginals[key] = (value as TorlafenDesignTemplateOriginals)!; }
+            if (value is AlfaVocabularyArray) { _storage.VocabularyArray[key] = (value as AlfaVocabularyArray)!; }
+            else if (value is AlfaVocUpdateHistoryInfoArray) { _storage.VocUpdateHistoryInfoArray[key] = (value as AlfaVocUpdateHistoryInfoArray)!; }
+            else if (value is AlfaDesignTemplateOriginals) { _storage.DesignTemplateOriginals[key] = (value as AlfaDesignTemplateOriginals)!; }
             else { throw new InvalidOperationException(); }
 
             return Task.CompletedTask;

@@ -1,42 +1,42 @@
-using TorlafenCore;
-using static TorlafenCore.TorlafenMetaModelInfo;
+using AlfaCore;
+using static AlfaCore.AlfaMetaModelInfo;
 
 namespace FenriDor.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// TorlafenInMemoryWorkflowsProvider instances represent a mechanism for retrieving the "TorlafenInMemoryWorkflowsProvider" in the cached in memory.
     /// </summary>
-    public class TorlafenInMemoryWorkflowsProvider : ProviderMMBase
+    public class AlfaInMemoryWorkflowsProvider : ProviderMMBase
     {
-        private TorlafenInMemoryStorage _storage;
+        private AlfaInMemoryStorage _storage;
 
         /// <summary>
         /// TorlafenInMemoryWorkflowsProvider instances represent a mechanism for retrieving the "TorlafenInMemoryWorkflowsProvider" in the cached in memory.
         /// </summary>
-        public TorlafenInMemoryWorkflowsProvider()
+        public AlfaInMemoryWorkflowsProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
         /// <inheritdoc/>
-        public override Task CreateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
             // Only the Workflows content kind is served, and only TorlafenWorkflowTemplateArray
             // values are accepted.
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.Workflows != content) { throw new InvalidOperationException(); }
-            if (value is not TorlafenWorkflowTemplateArray) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.Workflows != content) { throw new InvalidOperationException(); }
+            if (value is not AlfaWorkflowTemplateArray) { throw new InvalidOperationException(); }
 
             // Add is used here, so a duplicate key is not overwritten. Use UpdateAsync to replace
             // an entry.
-            _storage.WorkflowArray.Add(key, (value as TorlafenWorkflowTemplateArray)!);
+            _storage.WorkflowArray.Add(key, (value as AlfaWorkflowTemplateArray)!);
 
             return Task.CompletedTask;
         }
 
         /// <inheritdoc/>
-        public override Task DeleteAsync(TorlafenCore.TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaCore.AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.Workflows != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.Workflows != content) { throw new InvalidOperationException(); }
 
             // Deleting a key that is absent does nothing.
             if (_storage.WorkflowArray.ContainsKey(key)) { _storage.WorkflowArray.Remove(key); }
@@ -45,9 +45,9 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task<T> RetrieveAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.Workflows != content) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.Workflows != content) { throw new InvalidOperationException(); }
             // "WorkflowTemplate" is the only defType accepted.
             if (!defType.Equals("WorkflowTemplate")) { throw new InvalidOperationException(); }
 
@@ -55,13 +55,13 @@ namespace FenriDor.Providers.InMemoryCache.MetaModels
         }
 
         /// <inheritdoc/>
-        public override Task UpdateAsync<T>(TorlafenCore.TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaCore.AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenCore.TorlafenMetaModelInfo.Contents.Workflows != content) { throw new InvalidOperationException(); }
-            if (value is not TorlafenWorkflowTemplateArray) { throw new InvalidOperationException(); }
+            if (AlfaCore.AlfaMetaModelInfo.Contents.Workflows != content) { throw new InvalidOperationException(); }
+            if (value is not AlfaWorkflowTemplateArray) { throw new InvalidOperationException(); }
 
             // The indexer writes the entry even when the key was never created.
-            _storage.WorkflowArray[key] = (value as TorlafenWorkflowTemplateArray)!;
+            _storage.WorkflowArray[key] = (value as AlfaWorkflowTemplateArray)!;
 
             return Task.CompletedTask;
         }

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Threading.Tasks;
 
@@ -9,11 +9,11 @@ namespace FenriDor.Providers.Redis.MetaModels
     /// that the request is for the EnvOptions content kind. Work is done synchronously on the
     /// shared storage, and a completed task is returned.
     /// </summary>
-    public class TorlafenRedisEnvOptionsProvider : ProviderMMBase
+    public class AlfaRedisEnvOptionsProvider : ProviderMMBase
     {
-        private readonly TorlafenRedisMMStorage _storage;
+        private readonly AlfaRedisMMStorage _storage;
 
-        public TorlafenRedisEnvOptionsProvider(TorlafenRedisMMStorage storage)
+        public AlfaRedisEnvOptionsProvider(AlfaRedisMMStorage storage)
         {
             _storage = storage;
         }
@@ -23,14 +23,14 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// fails the same way whatever value it carries. Storage is touched only after both checks
         /// pass.
         /// </summary>
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.EnvOptions != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.EnvOptions != content) throw new InvalidOperationException();
 
             // A null value fails this type test and throws, so null is never stored.
-            if (value is not TorlafenEnvOptions) throw new InvalidOperationException();
+            if (value is not AlfaEnvOptions) throw new InvalidOperationException();
 
-            _storage.EnvOptions.Add(key, value as TorlafenEnvOptions);
+            _storage.EnvOptions.Add(key, value as AlfaEnvOptions);
             return Task.CompletedTask;
 
         }
@@ -38,9 +38,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// <summary>
         /// Deleting a key that is not present does nothing and still completes normally.
         /// </summary>
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.EnvOptions != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.EnvOptions != content) throw new InvalidOperationException();
 
             if (_storage.EnvOptions.ContainsKey(key)) _storage.EnvOptions.Remove(key);
 
@@ -53,9 +53,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// case-sensitive. A null defType throws before the content check can help, because Equals
         /// is called on it.
         /// </summary>
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.EnvOptions != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.EnvOptions != content) throw new InvalidOperationException();
 
             // Both the content kind and the definition type must agree before the lookup runs.
             if (!defType.Equals("EnvOptions")) throw new InvalidOperationException();
@@ -67,13 +67,13 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// Update writes through the indexer, so it stores the value under the key whether or not
         /// that key already exists.
         /// </summary>
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.EnvOptions != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.EnvOptions != content) throw new InvalidOperationException();
 
-            if (value is not TorlafenEnvOptions) throw new InvalidOperationException();
+            if (value is not AlfaEnvOptions) throw new InvalidOperationException();
 
-            _storage.EnvOptions[key] = value as TorlafenEnvOptions;
+            _storage.EnvOptions[key] = value as AlfaEnvOptions;
             return Task.CompletedTask;
         }
     }

@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Threading.Tasks;
 
@@ -9,24 +9,24 @@ namespace FenriDor.Providers.Redis.MetaModels
     /// Provider for the icon section. Only Icons requests with TorlafenIconArray values are
     /// accepted.
     /// </summary>
-    public class TorlafenRedisIconsProvider : ProviderMMBase
+    public class AlfaRedisIconsProvider : ProviderMMBase
     {
-        public readonly TorlafenRedisMMStorage _storage;
+        public readonly AlfaRedisMMStorage _storage;
 
-        public TorlafenRedisIconsProvider(TorlafenRedisMMStorage storage)
+        public AlfaRedisIconsProvider(AlfaRedisMMStorage storage)
         {
             _storage = storage;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Icons != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Icons != content) throw new InvalidOperationException();
 
             // Null values and values of any other type are rejected here, before storage is
             // touched.
-            if (value is not TorlafenIconArray) throw new InvalidOperationException();
+            if (value is not AlfaIconArray) throw new InvalidOperationException();
 
-            _storage.IconArray.Add(key, value as TorlafenIconArray);
+            _storage.IconArray.Add(key, value as AlfaIconArray);
             return Task.CompletedTask;
 
         }
@@ -34,9 +34,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// <summary>
         /// A key that is absent is skipped without error.
         /// </summary>
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Icons != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Icons != content) throw new InvalidOperationException();
 
             if (_storage.IconArray.ContainsKey(key)) _storage.IconArray.Remove(key);
 
@@ -48,9 +48,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// The definition type for this section is "Icon", singular, not the collection name. The
         /// comparison is ordinal and case-sensitive.
         /// </summary>
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.Icons != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Icons != content) throw new InvalidOperationException();
 
             if (!defType.Equals("Icon")) throw new InvalidOperationException();
 
@@ -61,13 +61,13 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// This goes through the indexer rather than Add, so it stores the value under the key even
         /// if nothing was created there before.
         /// </summary>
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Icons != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Icons != content) throw new InvalidOperationException();
 
-            if (value is not TorlafenIconArray) throw new InvalidOperationException();
+            if (value is not AlfaIconArray) throw new InvalidOperationException();
 
-            _storage.IconArray[key] = value as TorlafenIconArray;
+            _storage.IconArray[key] = value as AlfaIconArray;
             return Task.CompletedTask;
 
         }

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Threading.Tasks;
 
@@ -8,23 +8,23 @@ namespace FenriDor.Providers.Redis.MetaModels
     /// Provider for cultures. Both the MultiCultures and MMCultures content kinds are served from
     /// the single MultiCultureManager collection.
     /// </summary>
-    public class TorlafenRedisMultiCulturesProvider : ProviderMMBase
+    public class AlfaRedisMultiCulturesProvider : ProviderMMBase
     {
-        private readonly TorlafenRedisMMStorage _storage;
+        private readonly AlfaRedisMMStorage _storage;
 
-        public TorlafenRedisMultiCulturesProvider(TorlafenRedisMMStorage storage)
+        public AlfaRedisMultiCulturesProvider(AlfaRedisMMStorage storage)
         {
             _storage = storage;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
             // Either of the two culture content kinds passes this check; any other kind throws.
-            if (TorlafenMetaModelInfo.Contents.MultiCultures != content && TorlafenMetaModelInfo.Contents.MMCultures != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.MultiCultures != content && AlfaMetaModelInfo.Contents.MMCultures != content) throw new InvalidOperationException();
 
-            if (value is not TorlafenMultiCultureManager) throw new InvalidOperationException();
+            if (value is not AlfaMultiCultureManager) throw new InvalidOperationException();
 
-            _storage.MultiCultureManager.Add(key, value as TorlafenMultiCultureManager);
+            _storage.MultiCultureManager.Add(key, value as AlfaMultiCultureManager);
             return Task.CompletedTask;
 
         }
@@ -33,9 +33,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// Both culture kinds delete from the same collection. Removing a key under one kind
         /// therefore removes it for the other as well.
         /// </summary>
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.MultiCultures != content && TorlafenMetaModelInfo.Contents.MMCultures != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.MultiCultures != content && AlfaMetaModelInfo.Contents.MMCultures != content) throw new InvalidOperationException();
 
 
             if (_storage.MultiCultureManager.ContainsKey(key)) _storage.MultiCultureManager.Remove(key);
@@ -49,9 +49,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// The defType does not have to match the content kind; for example, MMCultures with
         /// "APICulture" passes both checks.
         /// </summary>
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.MultiCultures != content && TorlafenMetaModelInfo.Contents.MMCultures != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.MultiCultures != content && AlfaMetaModelInfo.Contents.MMCultures != content) throw new InvalidOperationException();
 
             if (!defType.Equals("APICulture") && !defType.Equals("MMCulture")) throw new InvalidOperationException();
 
@@ -62,13 +62,13 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// The stored value replaces whatever was under the key, without regard to which culture
         /// kind created it.
         /// </summary>
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.MultiCultures != content && TorlafenMetaModelInfo.Contents.MMCultures != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.MultiCultures != content && AlfaMetaModelInfo.Contents.MMCultures != content) throw new InvalidOperationException();
 
-            if (value is not TorlafenMultiCultureManager) throw new InvalidOperationException();
+            if (value is not AlfaMultiCultureManager) throw new InvalidOperationException();
 
-            _storage.MultiCultureManager[key] = value as TorlafenMultiCultureManager;
+            _storage.MultiCultureManager[key] = value as AlfaMultiCultureManager;
             return Task.CompletedTask;
         }
     }

@@ -1,6 +1,6 @@
 using QuanoLix;
 using QuanoLix.Widgets;
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Threading.Tasks;
 
@@ -11,11 +11,11 @@ namespace FenriDor.Providers.Redis.MetaModels
     /// storage collections. The collection is chosen by the value's type on write and by the
     /// defType string on read.
     /// </summary>
-    public class TorlafenRedisPresentationModelProvider : ProviderMMBase
+    public class AlfaRedisPresentationModelProvider : ProviderMMBase
     {
-        private readonly TorlafenRedisMMStorage _storage;
+        private readonly AlfaRedisMMStorage _storage;
 
-        public TorlafenRedisPresentationModelProvider(TorlafenRedisMMStorage storage)
+        public AlfaRedisPresentationModelProvider(AlfaRedisMMStorage storage)
         {
             _storage = storage;
         }
@@ -24,76 +24,76 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// Types are tested in the order written, and the first match wins. Moving a branch matters
         /// only if one of these types derives from another.
         /// </summary>
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.PresentationModel != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.PresentationModel != content) throw new InvalidOperationException();
 
-            if (value is TorlafenAppDefArray)
+            if (value is AlfaAppDefArray)
             {
-                _storage.ApplicationArray.Add(key, value as TorlafenAppDefArray);
+                _storage.ApplicationArray.Add(key, value as AlfaAppDefArray);
             }
-            else if (value is TorlafenExplorerDefArray)
+            else if (value is AlfaExplorerDefArray)
             {
-                _storage.ExplorerArray.Add(key, value as TorlafenExplorerDefArray);
+                _storage.ExplorerArray.Add(key, value as AlfaExplorerDefArray);
             }
-            else if (value is TorlafenWorkSpaceDefArray)
+            else if (value is AlfaWorkSpaceDefArray)
             {
-                _storage.WorkSpaceArray.Add(key, value as TorlafenWorkSpaceDefArray);
+                _storage.WorkSpaceArray.Add(key, value as AlfaWorkSpaceDefArray);
             }
-            else if (value is TorlafenViewDefArray)
+            else if (value is AlfaViewDefArray)
             {
-                if (string.Equals(key, "Views")) _storage.ViewArray.Add(key, value as TorlafenViewDefArray);
-                else if (string.Equals(key, "EditView")) _storage.EditViewArray.Add(key, value as TorlafenViewDefArray);
-                else if (string.Equals(key, "CustomEditors")) _storage.CustomEditorArray.Add(key, value as TorlafenViewDefArray);
-                else _storage.ViewArray.Add(key, value as TorlafenViewDefArray);
+                if (string.Equals(key, "Views")) _storage.ViewArray.Add(key, value as AlfaViewDefArray);
+                else if (string.Equals(key, "EditView")) _storage.EditViewArray.Add(key, value as AlfaViewDefArray);
+                else if (string.Equals(key, "CustomEditors")) _storage.CustomEditorArray.Add(key, value as AlfaViewDefArray);
+                else _storage.ViewArray.Add(key, value as AlfaViewDefArray);
             }
-            else if (value is TorlafenClassSettingsArray)
+            else if (value is AlfaClassSettingsArray)
             {
-                _storage.ClassSettingsArray.Add(key, value as TorlafenClassSettingsArray);
+                _storage.ClassSettingsArray.Add(key, value as AlfaClassSettingsArray);
             }
-            else if (value is TorlafenPresentationDefArray)
+            else if (value is AlfaPresentationDefArray)
             {
-                _storage.PresentationArray.Add(key, value as TorlafenPresentationDefArray);
+                _storage.PresentationArray.Add(key, value as AlfaPresentationDefArray);
             }
-            else if (value is TorlafenStateMonitorDefArray)
+            else if (value is AlfaStateMonitorDefArray)
             {
-                _storage.MonitorArray.Add(key, value as TorlafenStateMonitorDefArray);
+                _storage.MonitorArray.Add(key, value as AlfaStateMonitorDefArray);
             }
-            else if (value is TorlafenXmlObjectArray)
+            else if (value is AlfaXmlObjectArray)
             {
-                _storage.XmlObjectArray.Add(key, value as TorlafenXmlObjectArray);
+                _storage.XmlObjectArray.Add(key, value as AlfaXmlObjectArray);
             }
-            else if (value is TorlafenBFunctionArray)
+            else if (value is AlfaBFunctionArray)
             {
-                _storage.BusinessFunctionArray.Add(key, value as TorlafenBFunctionArray);
+                _storage.BusinessFunctionArray.Add(key, value as AlfaBFunctionArray);
             }
-            else if (value is TorlafenObjectViewDefArray)
+            else if (value is AlfaObjectViewDefArray)
             {
-                _storage.ObjectViewArray.Add(key, value as TorlafenObjectViewDefArray);
+                _storage.ObjectViewArray.Add(key, value as AlfaObjectViewDefArray);
             }
-            else if (value is TorlafenTextTemplateArray)
+            else if (value is AlfaTextTemplateArray)
             {
-                _storage.TextTemplateArray.Add(key, value as TorlafenTextTemplateArray);
+                _storage.TextTemplateArray.Add(key, value as AlfaTextTemplateArray);
             }
-            else if (value is TorlafenIconGroupDefArray)
+            else if (value is AlfaIconGroupDefArray)
             {
-                _storage.IconGroupArray.Add(key, value as TorlafenIconGroupDefArray);
+                _storage.IconGroupArray.Add(key, value as AlfaIconGroupDefArray);
             }
-            else if (value is TorlafenWizardDefArray)
+            else if (value is AlfaWizardDefArray)
             {
-                _storage.WizardArray.Add(key, value as TorlafenWizardDefArray);
+                _storage.WizardArray.Add(key, value as AlfaWizardDefArray);
             }
-            else if (value is TorlafenViewSchemeArray)
+            else if (value is AlfaViewSchemeArray)
             {
-                _storage.ViewSchemeArray.Add(key, value as TorlafenViewSchemeArray);
+                _storage.ViewSchemeArray.Add(key, value as AlfaViewSchemeArray);
             }
-            else if (value is TorlafenSolutionManagerDefArray)
+            else if (value is AlfaSolutionManagerDefArray)
             {
-                _storage.SolutionManagerArray.Add(key, value as TorlafenSolutionManagerDefArray);
+                _storage.SolutionManagerArray.Add(key, value as AlfaSolutionManagerDefArray);
             }
-            else if (value is TorlafenSelectorDefArray)
+            else if (value is AlfaSelectorDefArray)
             {
-                _storage.SelectorArray.Add(key, value as TorlafenSelectorDefArray);
+                _storage.SelectorArray.Add(key, value as AlfaSelectorDefArray);
             }
             else if (value is DecisionTreeDefArray)
             {
@@ -103,17 +103,17 @@ namespace FenriDor.Providers.Redis.MetaModels
             {
                 _storage.VisualizationItemArray.Add(key, value as VisualizationItemArray);
             }
-            else if (value is TorlafenGuiSchemeArray)
+            else if (value is AlfaGuiSchemeArray)
             {
-                _storage.GuiSchemeArray.Add(key, value as TorlafenGuiSchemeArray);
+                _storage.GuiSchemeArray.Add(key, value as AlfaGuiSchemeArray);
             }
-            else if (value is TorlafenConditionDefArray)
+            else if (value is AlfaConditionDefArray)
             {
-                _storage.ConditionArray.Add(key, value as TorlafenConditionDefArray);
+                _storage.ConditionArray.Add(key, value as AlfaConditionDefArray);
             }
-            else if (value is TorlafenWidgetArray)
+            else if (value is AlfaWidgetArray)
             {
-                _storage.WidgetArray.Add(key, value as TorlafenWidgetArray);
+                _storage.WidgetArray.Add(key, value as AlfaWidgetArray);
             }
             else throw new InvalidOperationException();
 
@@ -127,9 +127,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// in, say, both ApplicationArray and ViewArray, one call removes just the ApplicationArray
         /// entry, and a second call is needed for the other.
         /// </summary>
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.PresentationModel != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.PresentationModel != content) throw new InvalidOperationException();
 
 
             // The search order here differs from the order used in Create: WidgetArray is checked
@@ -166,9 +166,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// The defType string alone picks the collection to read; the key is only looked up inside
         /// that collection. A null defType falls through to default and throws.
         /// </summary>
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.PresentationModel != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.PresentationModel != content) throw new InvalidOperationException();
 
             // Every case either assigns the result or the default throws, so the result is always
             // set when the method reaches the return.
@@ -262,76 +262,76 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// Update follows the same type order and key routing as Create, but it writes through the
         /// indexer. It therefore stores the value whether or not an entry already exists.
         /// </summary>
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.PresentationModel != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.PresentationModel != content) throw new InvalidOperationException();
 
-            if (value is TorlafenAppDefArray)
+            if (value is AlfaAppDefArray)
             {
-                _storage.ApplicationArray[key] = value as TorlafenAppDefArray;
+                _storage.ApplicationArray[key] = value as AlfaAppDefArray;
             }
-            else if (value is TorlafenExplorerDefArray)
+            else if (value is AlfaExplorerDefArray)
             {
-                _storage.ExplorerArray[key] = value as TorlafenExplorerDefArray;
+                _storage.ExplorerArray[key] = value as AlfaExplorerDefArray;
             }
-            else if (value is TorlafenWorkSpaceDefArray)
+            else if (value is AlfaWorkSpaceDefArray)
             {
-                _storage.WorkSpaceArray[key] = value as TorlafenWorkSpaceDefArray;
+                _storage.WorkSpaceArray[key] = value as AlfaWorkSpaceDefArray;
             }
-            else if (value is TorlafenViewDefArray)
+            else if (value is AlfaViewDefArray)
             {
-                if (string.Equals(key, "Views")) _storage.ViewArray[key] = value as TorlafenViewDefArray;
-                else if (string.Equals(key, "EditView")) _storage.EditViewArray[key] = value as TorlafenViewDefArray;
-                else if (string.Equals(key, "CustomEditors")) _storage.CustomEditorArray[key] = value as TorlafenViewDefArray;
-                else _storage.ViewArray[key] = value as TorlafenViewDefArray;
+                if (string.Equals(key, "Views")) _storage.ViewArray[key] = value as AlfaViewDefArray;
+                else if (string.Equals(key, "EditView")) _storage.EditViewArray[key] = value as AlfaViewDefArray;
+                else if (string.Equals(key, "CustomEditors")) _storage.CustomEditorArray[key] = value as AlfaViewDefArray;
+                else _storage.ViewArray[key] = value as AlfaViewDefArray;
             }
-            else if (value is TorlafenClassSettingsArray)
+            else if (value is AlfaClassSettingsArray)
             {
-                _storage.ClassSettingsArray[key] = value as TorlafenClassSettingsArray;
+                _storage.ClassSettingsArray[key] = value as AlfaClassSettingsArray;
             }
-            else if (value is TorlafenPresentationDefArray)
+            else if (value is AlfaPresentationDefArray)
             {
-                _storage.PresentationArray[key] = value as TorlafenPresentationDefArray;
+                _storage.PresentationArray[key] = value as AlfaPresentationDefArray;
             }
-            else if (value is TorlafenStateMonitorDefArray)
+            else if (value is AlfaStateMonitorDefArray)
             {
-                _storage.MonitorArray[key] = value as TorlafenStateMonitorDefArray;
+                _storage.MonitorArray[key] = value as AlfaStateMonitorDefArray;
             }
-            else if (value is TorlafenXmlObjectArray)
+            else if (value is AlfaXmlObjectArray)
             {
-                _storage.XmlObjectArray[key] = value as TorlafenXmlObjectArray;
+                _storage.XmlObjectArray[key] = value as AlfaXmlObjectArray;
             }
-            else if (value is TorlafenBFunctionArray)
+            else if (value is AlfaBFunctionArray)
             {
-                _storage.BusinessFunctionArray[key] = value as TorlafenBFunctionArray;
+                _storage.BusinessFunctionArray[key] = value as AlfaBFunctionArray;
             }
-            else if (value is TorlafenObjectViewDefArray)
+            else if (value is AlfaObjectViewDefArray)
             {
-                _storage.ObjectViewArray[key] = value as TorlafenObjectViewDefArray;
+                _storage.ObjectViewArray[key] = value as AlfaObjectViewDefArray;
             }
-            else if (value is TorlafenTextTemplateArray)
+            else if (value is AlfaTextTemplateArray)
             {
-                _storage.TextTemplateArray[key] = value as TorlafenTextTemplateArray;
+                _storage.TextTemplateArray[key] = value as AlfaTextTemplateArray;
             }
-            else if (value is TorlafenIconGroupDefArray)
+            else if (value is AlfaIconGroupDefArray)
             {
-                _storage.IconGroupArray[key] = value as TorlafenIconGroupDefArray;
+                _storage.IconGroupArray[key] = value as AlfaIconGroupDefArray;
             }
-            else if (value is TorlafenWizardDefArray)
+            else if (value is AlfaWizardDefArray)
             {
-                _storage.WizardArray[key] = value as TorlafenWizardDefArray;
+                _storage.WizardArray[key] = value as AlfaWizardDefArray;
             }
-            else if (value is TorlafenViewSchemeArray)
+            else if (value is AlfaViewSchemeArray)
             {
-                _storage.ViewSchemeArray[key] = value as TorlafenViewSchemeArray;
+                _storage.ViewSchemeArray[key] = value as AlfaViewSchemeArray;
             }
-            else if (value is TorlafenSolutionManagerDefArray)
+            else if (value is AlfaSolutionManagerDefArray)
             {
-                _storage.SolutionManagerArray[key] = value as TorlafenSolutionManagerDefArray;
+                _storage.SolutionManagerArray[key] = value as AlfaSolutionManagerDefArray;
             }
-            else if (value is TorlafenSelectorDefArray)
+            else if (value is AlfaSelectorDefArray)
             {
-                _storage.SelectorArray[key] = value as TorlafenSelectorDefArray;
+                _storage.SelectorArray[key] = value as AlfaSelectorDefArray;
             }
             else if (value is DecisionTreeDefArray)
             {
@@ -341,17 +341,17 @@ namespace FenriDor.Providers.Redis.MetaModels
             {
                 _storage.VisualizationItemArray[key] = value as VisualizationItemArray;
             }
-            else if (value is TorlafenGuiSchemeArray)
+            else if (value is AlfaGuiSchemeArray)
             {
-                _storage.GuiSchemeArray[key] = value as TorlafenGuiSchemeArray;
+                _storage.GuiSchemeArray[key] = value as AlfaGuiSchemeArray;
             }
-            else if (value is TorlafenConditionDefArray)
+            else if (value is AlfaConditionDefArray)
             {
-                _storage.ConditionArray[key] = value as TorlafenConditionDefArray;
+                _storage.ConditionArray[key] = value as AlfaConditionDefArray;
             }
-            else if (value is TorlafenWidgetArray)
+            else if (value is AlfaWidgetArray)
             {
-                _storage.WidgetArray[key] = value as TorlafenWidgetArray;
+                _storage.WidgetArray[key] = value as AlfaWidgetArray;
             }
             else throw new InvalidOperationException();
 

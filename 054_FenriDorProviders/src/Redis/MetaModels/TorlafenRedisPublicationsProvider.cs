@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Threading.Tasks;
 
@@ -8,24 +8,24 @@ namespace FenriDor.Providers.Redis.MetaModels
     /// Provider for publications. It accepts only the Publication content kind with
     /// TorlafenPublicationDefArray values.
     /// </summary>
-    public class TorlafenRedisPublicationsProvider : ProviderMMBase
+    public class AlfaRedisPublicationsProvider : ProviderMMBase
     {
-        private readonly TorlafenRedisMMStorage _storage;
+        private readonly AlfaRedisMMStorage _storage;
 
-        public TorlafenRedisPublicationsProvider(TorlafenRedisMMStorage storage)
+        public AlfaRedisPublicationsProvider(AlfaRedisMMStorage storage)
         {
             _storage = storage;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Publication != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Publication != content) throw new InvalidOperationException();
 
             // The value type is checked after the content kind. Null and any other type throw
             // before storage is touched.
-            if (value is not TorlafenPublicationDefArray) throw new InvalidOperationException();
+            if (value is not AlfaPublicationDefArray) throw new InvalidOperationException();
 
-            _storage.PublicationArray.Add(key, value as TorlafenPublicationDefArray);
+            _storage.PublicationArray.Add(key, value as AlfaPublicationDefArray);
             return Task.CompletedTask;
 
         }
@@ -33,9 +33,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// <summary>
         /// Deleting a key that is absent does nothing and still completes normally.
         /// </summary>
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Publication != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Publication != content) throw new InvalidOperationException();
 
 
             if (_storage.PublicationArray.ContainsKey(key)) _storage.PublicationArray.Remove(key);
@@ -48,9 +48,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// The defType must be exactly "Publication" in an ordinal, case-sensitive comparison. A
         /// null defType throws from the Equals call.
         /// </summary>
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.Publication != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Publication != content) throw new InvalidOperationException();
 
             if (!defType.Equals("Publication")) throw new InvalidOperationException();
 
@@ -61,13 +61,13 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// Update goes through the indexer, so it stores the value under the key regardless of
         /// earlier Create calls.
         /// </summary>
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Publication != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Publication != content) throw new InvalidOperationException();
 
-            if (value is not TorlafenPublicationDefArray) throw new InvalidOperationException();
+            if (value is not AlfaPublicationDefArray) throw new InvalidOperationException();
 
-            _storage.PublicationArray[key] = value as TorlafenPublicationDefArray;
+            _storage.PublicationArray[key] = value as AlfaPublicationDefArray;
             return Task.CompletedTask;
         }
     }

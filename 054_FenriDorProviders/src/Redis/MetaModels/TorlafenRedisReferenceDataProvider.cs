@@ -1,5 +1,5 @@
-using TorlafenCore;
-using TorlafenCore.ReferenceData;
+using AlfaCore;
+using AlfaCore.ReferenceData;
 using System;
 using System.Threading.Tasks;
 
@@ -9,18 +9,18 @@ namespace FenriDor.Providers.Redis.MetaModels
     /// Provider for reference data. It accepts only the ReferenceData content kind with
     /// ReferenceDataObjectArray values.
     /// </summary>
-    public class TorlafenRedisReferenceDataProvider : ProviderMMBase
+    public class AlfaRedisReferenceDataProvider : ProviderMMBase
     {
-        private readonly TorlafenRedisMMStorage _storage;
+        private readonly AlfaRedisMMStorage _storage;
 
-        public TorlafenRedisReferenceDataProvider(TorlafenRedisMMStorage storage)
+        public AlfaRedisReferenceDataProvider(AlfaRedisMMStorage storage)
         {
             _storage = storage;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.ReferenceData != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.ReferenceData != content) throw new InvalidOperationException();
 
             // Null and values of any other type throw before storage is touched.
             if (value is not ReferenceDataObjectArray) throw new InvalidOperationException();
@@ -33,9 +33,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// <summary>
         /// A key that is not present is ignored, and the returned task still completes.
         /// </summary>
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.ReferenceData != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.ReferenceData != content) throw new InvalidOperationException();
 
             if (_storage.ReferenceDataObjectArray.ContainsKey(key)) _storage.ReferenceDataObjectArray.Remove(key);
 
@@ -47,9 +47,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// The defType must be exactly "ReferenceDataObject", compared ordinally and
         /// case-sensitively. A null defType throws from the Equals call.
         /// </summary>
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.ReferenceData != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.ReferenceData != content) throw new InvalidOperationException();
 
             if (!defType.Equals("ReferenceDataObject")) throw new InvalidOperationException();
 
@@ -60,9 +60,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// Update writes through the indexer, so it stores the value under the key whether or not
         /// it was created first.
         /// </summary>
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.ReferenceData != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.ReferenceData != content) throw new InvalidOperationException();
 
             if (value is not ReferenceDataObjectArray) throw new InvalidOperationException();
 

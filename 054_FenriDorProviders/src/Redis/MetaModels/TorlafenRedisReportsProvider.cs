@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using System;
 using System.Threading.Tasks;
 
@@ -8,23 +8,23 @@ namespace FenriDor.Providers.Redis.MetaModels
     /// Provider for reports. It keeps reports and report folders in two separate collections under
     /// the single Report content kind.
     /// </summary>
-    public class TorlafenRedisReportsProvider : ProviderMMBase
+    public class AlfaRedisReportsProvider : ProviderMMBase
     {
-        private readonly TorlafenRedisMMStorage _storage;
+        private readonly AlfaRedisMMStorage _storage;
 
-        public TorlafenRedisReportsProvider(TorlafenRedisMMStorage storage)
+        public AlfaRedisReportsProvider(AlfaRedisMMStorage storage)
         {
             _storage = storage;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
 
             // The value's type picks the collection. Anything other than the two report array
             // types, including null, throws.
-            if (value is TorlafenReportArray) _storage.ReportArray.Add(key, value as TorlafenReportArray);
-            else if (value is TorlafenReportFolderArray) _storage.ReportFolderArray.Add(key, value as TorlafenReportFolderArray);
+            if (value is AlfaReportArray) _storage.ReportArray.Add(key, value as AlfaReportArray);
+            else if (value is AlfaReportFolderArray) _storage.ReportFolderArray.Add(key, value as AlfaReportFolderArray);
             else throw new InvalidOperationException();
 
             return Task.CompletedTask;
@@ -35,9 +35,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// Delete checks ReportArray first. If a key exists in both collections, one call removes
         /// only the report entry and leaves the folder entry in place.
         /// </summary>
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
 
 
             if (_storage.ReportArray.ContainsKey(key)) _storage.ReportArray.Remove(key);
@@ -51,9 +51,9 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// The defType string picks the collection: "Report" reads reports and "ReportFolder" reads
         /// folders. Any other value, or null, throws.
         /// </summary>
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
 
             T result;
             switch (defType)
@@ -75,12 +75,12 @@ namespace FenriDor.Providers.Redis.MetaModels
         /// The value's type picks the collection, and the indexer stores the value whether or not
         /// the key already exists.
         /// </summary>
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Report != content) throw new InvalidOperationException();
 
-            if (value is TorlafenReportArray) _storage.ReportArray[key] = value as TorlafenReportArray;
-            else if (value is TorlafenReportFolderArray) _storage.ReportFolderArray[key] = value as TorlafenReportFolderArray;
+            if (value is AlfaReportArray) _storage.ReportArray[key] = value as AlfaReportArray;
+            else if (value is AlfaReportFolderArray) _storage.ReportFolderArray[key] = value as AlfaReportFolderArray;
             else throw new InvalidOperationException();
             return Task.CompletedTask;
 

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using TorlafenApplicationServerInterface;
+using AlfaApplicationServerInterface;
 
 using QuanoLix;
 using static QuanoLix.QuanoLixProject;
 
-using TorlafenCore;
-using static TorlafenCore.TorlafenMetaModelInfo;
+using AlfaCore;
+using static AlfaCore.AlfaMetaModelInfo;
 
 namespace FenriDor.Providers.Redis.MetaModels
 {
@@ -16,11 +16,11 @@ namespace FenriDor.Providers.Redis.MetaModels
     /// Handles only the Vocabularies content, which spans three value kinds, each kept in its own
     /// store in the shared storage object.
     /// </summary>
-    public class TorlafenRedisVocabulariesProvider : ProviderMMBase
+    public class AlfaRedisVocabulariesProvider : ProviderMMBase
     {
-        private readonly TorlafenRedisMMStorage _storage;
+        private readonly AlfaRedisMMStorage _storage;
 
-        public TorlafenRedisVocabulariesProvider(TorlafenRedisMMStorage storage)
+        public AlfaRedisVocabulariesProvider(AlfaRedisMMStorage storage)
         {
             _storage = storage;
         }
@@ -38,19 +38,19 @@ namespace FenriDor.Providers.Redis.MetaModels
 
             // The order of these type tests decides which store receives a value that matches more
             // than one type.
-            if(value is TorlafenVocabularyArray)
+            if(value is AlfaVocabularyArray)
             {
                 // Create goes through Add while Update goes through the indexer, so the two can
                 // differ when the key already exists.
-                _storage.VocabularyArray.Add(key, value as TorlafenVocabularyArray);
+                _storage.VocabularyArray.Add(key, value as AlfaVocabularyArray);
             }
-            else if (value is TorlafenVocUpdateHistoryInfoArray)
+            else if (value is AlfaVocUpdateHistoryInfoArray)
             {
-                _storage.VocUpdateHistoryInfoArray.Add(key, value as TorlafenVocUpdateHistoryInfoArray);
+                _storage.VocUpdateHistoryInfoArray.Add(key, value as AlfaVocUpdateHistoryInfoArray);
             }
-            else if (value is TorlafenDesignTemplateOriginals)
+            else if (value is AlfaDesignTemplateOriginals)
             {
-                _storage.DesignTemplateOriginals.Add(key, value as TorlafenDesignTemplateOriginals);
+                _storage.DesignTemplateOriginals.Add(key, value as AlfaDesignTemplateOriginals);
             }
             else
             {
@@ -137,17 +137,17 @@ namespace FenriDor.Providers.Redis.MetaModels
                 throw new InvalidOperationException();
             }
 
-            if (value is TorlafenVocabularyArray)
+            if (value is AlfaVocabularyArray)
             {
-                _storage.VocabularyArray[key] = value as TorlafenVocabularyArray;
+                _storage.VocabularyArray[key] = value as AlfaVocabularyArray;
             }
-            else if (value is TorlafenVocUpdateHistoryInfoArray)
+            else if (value is AlfaVocUpdateHistoryInfoArray)
             {
-                _storage.VocUpdateHistoryInfoArray[key] = value as TorlafenVocUpdateHistoryInfoArray;
+                _storage.VocUpdateHistoryInfoArray[key] = value as AlfaVocUpdateHistoryInfoArray;
             }
-            else if(value is TorlafenDesignTemplateOriginals)
+            else if(value is AlfaDesignTemplateOriginals)
             {
-                _storage.DesignTemplateOriginals[key] = value as TorlafenDesignTemplateOriginals;
+                _storage.DesignTemplateOriginals[key] = value as AlfaDesignTemplateOriginals;
             }
             else
             {

@@ -2,13 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using TorlafenApplicationServerInterface;
+using AlfaApplicationServerInterface;
 
 using QuanoLix;
 using static QuanoLix.QuanoLixProject;
 
-using TorlafenCore;
-using static TorlafenCore.TorlafenMetaModelInfo;
+using AlfaCore;
+using static AlfaCore.AlfaMetaModelInfo;
 
 
 namespace FenriDor.Providers.Redis.MetaModels
@@ -17,11 +17,11 @@ namespace FenriDor.Providers.Redis.MetaModels
     /// Handles only the Workflows content and keeps a single kind of value, workflow template
     /// arrays.
     /// </summary>
-    public class TorlafenRedisWorkflowsProvider : ProviderMMBase
+    public class AlfaRedisWorkflowsProvider : ProviderMMBase
     {
-        private TorlafenRedisMMStorage _storage;
+        private AlfaRedisMMStorage _storage;
 
-        public TorlafenRedisWorkflowsProvider(TorlafenRedisMMStorage storage)
+        public AlfaRedisWorkflowsProvider(AlfaRedisMMStorage storage)
         {
             _storage = storage;
         }
@@ -38,12 +38,12 @@ namespace FenriDor.Providers.Redis.MetaModels
             }
 
             // value 타입이 일치하지 않는 경우 예외 처리
-            if (!(value is TorlafenWorkflowTemplateArray))
+            if (!(value is AlfaWorkflowTemplateArray))
             {
                 throw new InvalidOperationException();
             }
 
-            _storage.WorkflowArray.Add(key, value as TorlafenWorkflowTemplateArray);
+            _storage.WorkflowArray.Add(key, value as AlfaWorkflowTemplateArray);
 
             return Task.CompletedTask;
         }
@@ -94,13 +94,13 @@ namespace FenriDor.Providers.Redis.MetaModels
                 throw new InvalidOperationException();
             }
 
-            if (!(value is TorlafenWorkflowTemplateArray))
+            if (!(value is AlfaWorkflowTemplateArray))
             {
                 throw new InvalidOperationException();
             }
 
             // Update writes through the indexer, unlike Create, which uses Add.
-            _storage.WorkflowArray[key] = value as TorlafenWorkflowTemplateArray;
+            _storage.WorkflowArray[key] = value as AlfaWorkflowTemplateArray;
 
             return Task.CompletedTask;
         }

@@ -1,4 +1,4 @@
-using TorlafenCore.Infrastructure;
+using AlfaCore.Infrastructure;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -10,10 +10,10 @@ namespace PrideRen.Infrastructure.ResourceService
         {
             // The core services are registered first, so that the registrations below are added
             // after them.
-            new TorlafenCoreConfigurator().Build(services, configuration);
+            new AlfaCoreConfigurator().Build(services, configuration);
             
             services.AddSingleton<ISharedModelSourceAccessor, DefaultSharedModelSourceAccessor>();
-            services.AddSingleton<ITorlafenMSAliasProvider, FileStorageTorlafenMSAliasProvider>();
+            services.AddSingleton<IAlfaMSAliasProvider, FileStorageAlfaMSAliasProvider>();
         }
     }
 }

@@ -1,23 +1,23 @@
 using System;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using PrideRen.Model;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
-using MibeNor.Model.Response.TorlafenControlModels.Chart;
+using MibeNor.Model.Response.AlfaControlModels;
+using MibeNor.Model.Response.AlfaControlModels.Chart;
 
 namespace PrideRen.NextGen.PresentationModelFactories;
 
-internal class BusinessGraphicsFusionChartsChartModelFactory : TorlafenPresObjectModelFactory
+internal class BusinessGraphicsFusionChartsChartModelFactory : AlfaPresObjectModelFactory
 {
-    public BusinessGraphicsFusionChartsChartModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor,
+    public BusinessGraphicsFusionChartsChartModelFactory(IAlfaPresentationManagerAccessor aPmAccessor,
         PresentationObjectToolbarModelFactory toolbarFactory,
         PresentationObjectCaptionbarModelFactory captionbarFactory) : base(aPmAccessor, toolbarFactory, captionbarFactory)
     { }
 
-    public override ResponseModelPart Create(TorlafenControl aControl)
+    public override ResponseModelPart Create(AlfaControl aControl)
     {
-        var chart = (aControl.PresentationObject as TorlafenPresentationBusinessGraphics)?.GraphicObject as TorlafenFusionChartsBusinessGraphicBase;
+        var chart = (aControl.PresentationObject as AlfaPresentationBusinessGraphics)?.GraphicObject as AlfaFusionChartsBusinessGraphicBase;
         // A null chart means either the presentation object is not business graphics or its
         // graphic is not a FusionCharts type; either case, or another web client vendor, throws.
         if (chart == null || chart.WebClientVendor != SolutionOptions.ChartWebClientVendor.FusionCharts) throw new InvalidOperationException("BusinessGraphicsFusionChartsChartModelFactory called with incorrect graphic object.");

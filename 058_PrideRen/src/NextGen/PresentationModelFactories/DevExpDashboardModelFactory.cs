@@ -4,20 +4,20 @@ using PrideRen.Infrastructure;
 using PrideRen.Model;
 using PrideRen.NextGen;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.DevExpDashboard;
-using static PrideRen.TorlafenDevExpDashboardPresentationObject;
+using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.DevExpDashboard;
+using static PrideRen.AlfaDevExpDashboardPresentationObject;
 
 namespace PrideRen.NextGen.PresentationModelFactories
 {
-	public class DevExpDashboardModelFactory : TorlafenPresObjectModelFactory
+	public class DevExpDashboardModelFactory : AlfaPresObjectModelFactory
 	{
-		public DevExpDashboardModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, PresentationObjectToolbarModelFactory toolbarFactory, PresentationObjectCaptionbarModelFactory captionbarFactory)
+		public DevExpDashboardModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, PresentationObjectToolbarModelFactory toolbarFactory, PresentationObjectCaptionbarModelFactory captionbarFactory)
 			: base(aPmAccessor, toolbarFactory, captionbarFactory)
 		{
 		}
-		public override ResponseModelPart Create(TorlafenControl aControl)
+		public override ResponseModelPart Create(AlfaControl aControl)
 		{
-			var aPresentationObject = aControl.PresentationObject as TorlafenDevExpDashboardPresentationObject;
+			var aPresentationObject = aControl.PresentationObject as AlfaDevExpDashboardPresentationObject;
 			// A missing presentation object, or one of another type, is rejected instead of
 			// building a partial model.
 			if (aPresentationObject == null)
@@ -42,7 +42,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 		/// Iterator method: nothing runs, not even reading ctrl.PresentationObject, until the
 		/// result is enumerated, and each enumeration builds fresh models.
 		/// </summary>
-		public IEnumerable<ResponseModelPart> CreateUpdateModel(TorlafenControl ctrl, string dashboardCommand)
+		public IEnumerable<ResponseModelPart> CreateUpdateModel(AlfaControl ctrl, string dashboardCommand)
 		{
 			var po = ctrl.PresentationObject;
 			

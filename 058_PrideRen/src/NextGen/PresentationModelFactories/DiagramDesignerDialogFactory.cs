@@ -7,16 +7,16 @@ using Microsoft.Extensions.Options;
 using MibeNor.Model.Configuration;
 using System.Data.Common;
 using PrideRen.Infrastructure;
-using TorlafenCore.Infrastructure;
+using AlfaCore.Infrastructure;
 using System.Drawing.Imaging;
 using Microsoft.Extensions.Logging;
 using MibeNor.Model.Request;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 using MibeNor.Model.Messages;
 using MibeNor.Process;
-using PrideRen.NextGen.PresentationModelFactories.TorlafenControlFactories;
-using static QuanoLix.TorlafenDiagramOpenInfo;
-using MibeNor.Model.Response.TorlafenControlModels.Diagram;
+using PrideRen.NextGen.PresentationModelFactories.AlfaControlFactories;
+using static QuanoLix.AlfaDiagramOpenInfo;
+using MibeNor.Model.Response.AlfaControlModels.Diagram;
 
 namespace PrideRen.NextGen.PresentationModelFactories
 {
@@ -26,13 +26,13 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
         private const int footerHeight = 62;
 
-        private readonly ITorlafenPresentationManagerAccessor _pmAccessor;
+        private readonly IAlfaPresentationManagerAccessor _pmAccessor;
 
         private readonly IRuntimePathManager _runtimePathManager;
 
         private readonly BriritorRuntimeOptions _runtimeOptions;
 
-        public DiagramDesignerDialogFactory(ITorlafenPresentationManagerAccessor pmAccessor, 
+        public DiagramDesignerDialogFactory(IAlfaPresentationManagerAccessor pmAccessor, 
             IRuntimePathManager runtimePathManager, 
             IOptions<BriritorRuntimeOptions> rtOptions) : base(pmAccessor)
         {
@@ -41,7 +41,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             _runtimeOptions = rtOptions.Value;
         }
 
-        public ResponseModelPart Create(QuanoLix.TorlafenDiagram aDiagram, OpenMode aMode)
+        public ResponseModelPart Create(QuanoLix.AlfaDiagram aDiagram, OpenMode aMode)
         {
             var designerModel = pm.GetModelFactory<DiagramDesignerModelFactory>().Create(aDiagram, aMode);
 
@@ -50,7 +50,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             return new DiagramDesignerDialogModel()
             {
                 Id = String.Join('_', new string[] { "ddForm_", QuanoLix.Cryptography.Base36Utility.CreateBase36Guid() }),
-                DialogCaption = TorlafenCore.Tr.Translate("Diagram Designer"),
+                DialogCaption = AlfaCore.Tr.Translate("Diagram Designer"),
                 DesignerModel = designerModel,
                 Buttons = CreateButtons(),
                 CrossClickEventName = PresentationEventType.Diagram_Close.ToString()
@@ -65,8 +65,8 @@ namespace PrideRen.NextGen.PresentationModelFactories
         {
             return
             [
-                new DialogButtonElementModel { Result = "cancel", Text = TorlafenCore.Tr.Translate("Cancel"), IsDefault = false },
-                new DialogButtonElementModel { Result = "save", Text = TorlafenCore.Tr.Translate("Save Changes"), IsDefault = true },
+                new DialogButtonElementModel { Result = "cancel", Text = AlfaCore.Tr.Translate("Cancel"), IsDefault = false },
+                new DialogButtonElementModel { Result = "save", Text = AlfaCore.Tr.Translate("Save Changes"), IsDefault = true },
             ];
         }
     }

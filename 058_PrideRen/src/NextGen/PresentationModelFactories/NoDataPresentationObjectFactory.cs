@@ -3,10 +3,10 @@ namespace PrideRen.NextGen.PresentationModelFactories
 #nullable enable
     using System.Linq.Expressions;
     using QuanoLix.Context;
-    using TorlafenCore;
-    using TorlafenCore.ApplicationLevelGlobalMessage;
-    using TorlafenCore.Context;
-    using TorlafenCore.CoreComponents;
+    using AlfaCore;
+    using AlfaCore.ApplicationLevelGlobalMessage;
+    using AlfaCore.Context;
+    using AlfaCore.CoreComponents;
     using PrideRen.Infrastructure;
     using PrideRen.Interface;
     using PrideRen.Model;
@@ -17,20 +17,20 @@ namespace PrideRen.NextGen.PresentationModelFactories
     using MibeNor.Util;
     using PrideRen.Resource;
 
-    public class NoDataPresentationObjectFactory : TorlafenPresObjectModelFactory
+    public class NoDataPresentationObjectFactory : AlfaPresObjectModelFactory
     {
-        public NoDataPresentationObjectFactory(ITorlafenPresentationManagerAccessor aPmAccessor, PresentationObjectToolbarModelFactory toolbarFactory, PresentationObjectCaptionbarModelFactory captionbarFactory)
+        public NoDataPresentationObjectFactory(IAlfaPresentationManagerAccessor aPmAccessor, PresentationObjectToolbarModelFactory toolbarFactory, PresentationObjectCaptionbarModelFactory captionbarFactory)
         : base(aPmAccessor, toolbarFactory, captionbarFactory)
         {
         }
 
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             // The model carries only the view's no-data message and no content, so the interface
             // shows an empty-state notice for this control.
             var presObjModel = new NoDataPresentationControlModel()
             {
-                NoDataText = TorlafenView.GetNoDataToDisplayText(aControl.View),
+                NoDataText = AlfaView.GetNoDataToDisplayText(aControl.View),
             };
             // Applies the display settings shared by every presentation object, so the empty
             // element keeps the control's common look.

@@ -6,8 +6,8 @@ using System.Globalization;
 using System.Xml;
 using QuanoLix;
 using QuanoLix.Utilities;
-using TorlafenPortfolios;
-using TorlafenCore;
+using AlfaPortfolios;
+using AlfaCore;
 using PrideRen.Html;
 using MibeNor.Model.Response;
 using PrideRen.NextGen.PresentationObjectUtilities;
@@ -19,7 +19,7 @@ using System.Linq;
 
 namespace PrideRen.NextGen.PresentationModelFactories
 {
-    public class PortfolioGraphicsModelFactory : TorlafenPresObjectModelFactory
+    public class PortfolioGraphicsModelFactory : AlfaPresObjectModelFactory
     {
         private readonly NoDataPresentationObjectFactory _noDataFactory;
         private readonly BusinessGraphicsLabelsPlacementHelper _bgLabelsPlacementHelper;
@@ -44,9 +44,9 @@ namespace PrideRen.NextGen.PresentationModelFactories
         private Size _fittedSize = Size.Empty;
 
 
-        private TorlafenPresentationBusinessGraphics bg;
-        private TorlafenPortfolioGraphics portfolio;
-        private TorlafenPresentationObject presObj;
+        private AlfaPresentationBusinessGraphics bg;
+        private AlfaPortfolioGraphics portfolio;
+        private AlfaPresentationObject presObj;
 
         private PortfolioTrendLinesSvg trendLinesSvg;
 
@@ -60,7 +60,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
         private bool bFixedSize = false;
 
         public PortfolioGraphicsModelFactory(
-            ITorlafenPresentationManagerAccessor aPmAccessor,
+            IAlfaPresentationManagerAccessor aPmAccessor,
             PresentationObjectToolbarModelFactory toolbarFactory,
             PresentationObjectCaptionbarModelFactory captionbarFactory,
             NoDataPresentationObjectFactory noDataFactory,
@@ -71,17 +71,17 @@ namespace PrideRen.NextGen.PresentationModelFactories
             _bgLabelsPlacementHelper = bgLabelsPlacementHelper;
         }
 
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             this.presObj = aControl.PresentationObject;
             if (presObj == null)
                 throw new InvalidOperationException("Presentation object is null.");
 
-            this.bg = presObj as TorlafenPresentationBusinessGraphics;
+            this.bg = presObj as AlfaPresentationBusinessGraphics;
             if (bg == null)
                 throw new InvalidOperationException("Incorrect type of Presentation object.");
 
-            this.portfolio = bg.GraphicObject as TorlafenPortfolioGraphics;
+            this.portfolio = bg.GraphicObject as AlfaPortfolioGraphics;
             if (portfolio == null)
                 throw new InvalidOperationException("Incorrect type of Graphics object.");
 
@@ -180,7 +180,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                     PoId = bg.Id,
                     FixedSize = bFixedSize,
                     MainDiv = this.mainDiv,
-                    SelectionOutlineColor = portfolio.SelectionOutlineColor != Color.Empty ? TorlafenCore.TorlafenColorTranslator.ToHtml(portfolio.SelectionOutlineColor) : string.Empty,
+                    SelectionOutlineColor = portfolio.SelectionOutlineColor != Color.Empty ? AlfaCore.AlfaColorTranslator.ToHtml(portfolio.SelectionOutlineColor) : string.Empty,
                     SelectionOutlineWidth = portfolio.SelectionOutlineWidth,
                     IsWebExport = presObj.RenderForWebExport.HasFlag(WebExportRenderingOptions.DisableAdjustingSize),
                     IsAnimationEnabled = presObj.IsAnimationEnabled && presObj.RenderForWebExport == WebExportRenderingOptions.None,
@@ -262,7 +262,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                 var prop = Math.Min(portfolio.Width, portfolio.Height) / 1000d;
 
                 if (bg.Legend != null)
-                    foreach (TorlafenPOLegendArcItemDescr it in bg.Legend.Groups.SelectMany(g => g.Items).Where(it => it.Type == TorlafenPOLegendItemType.ArcImage).Select(it => it.ArcItemDescr))
+                    foreach (AlfaPOLegendArcItemDescr it in bg.Legend.Groups.SelectMany(g => g.Items).Where(it => it.Type == AlfaPOLegendItemType.ArcImage).Select(it => it.ArcItemDescr))
                         it.Width = Math.Max(1, (int)(it.Width * prop));
 
                 if (portfolio.Header.HasContent())
@@ -493,8 +493,8 @@ namespace PrideRen.NextGen.PresentationModelFactories
                     span.InnerText = portfolio.PowerAxisName.CleanInvalidXmlChars() + " :";
                 }
 
-                TorlafenStrArray captions = new TorlafenStrArray();
-                TorlafenStrArray bubblesizes = new TorlafenStrArray();
+                AlfaStrArray captions = new AlfaStrArray();
+                AlfaStrArray bubblesizes = new AlfaStrArray();
                 GetBubbleCaptions(portfolio.BubbleSizeLegendText, captions, bubblesizes);
 
                 for (int i = 0; i < captions.Count; i++)
@@ -515,30 +515,30 @@ namespace PrideRen.NextGen.PresentationModelFactories
         /// kept as they are. With more than five, the first three and the last two are kept with
         /// five sizes. Callers only reach this with at least one text.
         /// </summary>
-        private void GetBubbleCaptions(TorlafenStrArray original, TorlafenStrArray captions, TorlafenStrArray bubbleSizes)
+        private void GetBubbleCaptions(AlfaStrArray original, AlfaStrArray captions, AlfaStrArray bubbleSizes)
         {
 
             switch (original.Count)
             {
                 case 1:
                     captions.Add(original);
-                    bubbleSizes.Add(new TorlafenStrArray("11", ','));
+                    bubbleSizes.Add(new AlfaStrArray("11", ','));
                     return;
                 case 2:
                     captions.Add(original);
-                    bubbleSizes.Add(new TorlafenStrArray("5,17", ','));
+                    bubbleSizes.Add(new AlfaStrArray("5,17", ','));
                     return;
                 case 3:
                     captions.Add(original);
-                    bubbleSizes.Add(new TorlafenStrArray("5,11,17", ','));
+                    bubbleSizes.Add(new AlfaStrArray("5,11,17", ','));
                     return;
                 case 4:
                     captions.Add(original);
-                    bubbleSizes.Add(new TorlafenStrArray("5,9,13,17", ','));
+                    bubbleSizes.Add(new AlfaStrArray("5,9,13,17", ','));
                     return;
                 case 5:
                     captions.Add(original);
-                    bubbleSizes.Add(new TorlafenStrArray("5,9,11,13,17", ','));
+                    bubbleSizes.Add(new AlfaStrArray("5,9,11,13,17", ','));
                     return;
                 default:
                     captions.Add(original[0]);
@@ -546,7 +546,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                     captions.Add(original[2]);
                     captions.Add(original[original.Count - 2]);
                     captions.Add(original[original.Count - 1]);
-                    bubbleSizes.Add(new TorlafenStrArray("5,9,11,13,17", ','));
+                    bubbleSizes.Add(new AlfaStrArray("5,9,11,13,17", ','));
                     return;
             }
         }
@@ -753,7 +753,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             backRect.Attributes["width"] = contentWidth.ToString();
             backRect.Attributes["height"] = contentHeight.ToString();
             if (portfolio.DefaultBackColor != Color.Empty)
-                backRect.Attributes["fill"] = TorlafenCore.TorlafenColorTranslator.ToHtml(portfolio.DefaultBackColor);
+                backRect.Attributes["fill"] = AlfaCore.AlfaColorTranslator.ToHtml(portfolio.DefaultBackColor);
             else
                 backRect.AddClass("pf-svg-back");
 
@@ -782,7 +782,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                     {
                         Color[] rowColors = portfolio.ZoneColors[i];
                         if (rowColors != null && j >= 0 && j < rowColors.Length)
-                            zoneColor = TorlafenCore.TorlafenColorTranslator.ToHtml(rowColors[j]);
+                            zoneColor = AlfaCore.AlfaColorTranslator.ToHtml(rowColors[j]);
                     }
 
                     // Zones without their own colour are drawn only when (i + j) is even, which
@@ -860,18 +860,18 @@ namespace PrideRen.NextGen.PresentationModelFactories
                 // The quarter circle is split evenly among the range's colours, e.g. 3 colours
                 // give 30 degrees each.
                 double colorStep = 90d / (colorCount);
-                TorlafenDRect rect = TorlafenDRect.Empty;
-                TorlafenDPoint pt = TorlafenDPoint.Empty;
+                AlfaDRect rect = AlfaDRect.Empty;
+                AlfaDPoint pt = AlfaDPoint.Empty;
                 double radius = 0;
                 double angle = 90;
                 string arcFlags = "";
-                TorlafenDPoint connPoint = TorlafenDPoint.Empty;
+                AlfaDPoint connPoint = AlfaDPoint.Empty;
                 // Left2Right anchors the shape at the bottom-left corner. Right2Left anchors it at
                 // the top-right corner and starts at 270 degrees.
                 if (bgInfo.Orientation == BackgroundPortfolioOrientation.Left2Right)
                 {
-                    rect = new TorlafenDRect(0, realY, realX, realX);
-                    pt = new TorlafenDPoint(0, contentHeight);
+                    rect = new AlfaDRect(0, realY, realX, realX);
+                    pt = new AlfaDPoint(0, contentHeight);
                     radius = realX;
                     angle = 90;
                     arcFlags = "0,1";
@@ -879,8 +879,8 @@ namespace PrideRen.NextGen.PresentationModelFactories
                 }
                 if (bgInfo.Orientation == BackgroundPortfolioOrientation.Right2Left)
                 {
-                    rect = new TorlafenDRect(realX, 0, contentWidth - realX, contentWidth - realX);
-                    pt = new TorlafenDPoint(contentWidth, 0);
+                    rect = new AlfaDRect(realX, 0, contentWidth - realX, contentWidth - realX);
+                    pt = new AlfaDPoint(contentWidth, 0);
                     radius = contentWidth - realX;
                     angle = 270;
                     arcFlags = "0,0";
@@ -896,13 +896,13 @@ namespace PrideRen.NextGen.PresentationModelFactories
                     switch (bgInfo.Type)
                     {
                         case BackgroundPortfolioType.Wave:
-                            TorlafenDPoint p1 = pt.GetLinePoint(startAngle, radius);
-                            TorlafenDPoint p2 = pt.GetLinePoint(endAngle, radius);
+                            AlfaDPoint p1 = pt.GetLinePoint(startAngle, radius);
+                            AlfaDPoint p2 = pt.GetLinePoint(endAngle, radius);
                             // For Right2Left the arc endpoints are swapped, so the path keeps the
                             // sweep direction set by its arc flags.
                             if (bgInfo.Orientation == BackgroundPortfolioOrientation.Right2Left)
                             {
-                                TorlafenDPoint t = p1;
+                                AlfaDPoint t = p1;
                                 p1 = p2;
                                 p2 = t;
                             }
@@ -912,8 +912,8 @@ namespace PrideRen.NextGen.PresentationModelFactories
                             d += " Z";
                             break;
                         case BackgroundPortfolioType.NestedSquare:
-                            TorlafenDPoint p3 = GetConnectionPoint(startAngle, rect, bgInfo.Orientation);
-                            TorlafenDPoint p4 = GetConnectionPoint(endAngle, rect, bgInfo.Orientation);
+                            AlfaDPoint p3 = GetConnectionPoint(startAngle, rect, bgInfo.Orientation);
+                            AlfaDPoint p4 = GetConnectionPoint(endAngle, rect, bgInfo.Orientation);
                             d = "M " + pt.ToXmlString();
                             d += " L " + p3.ToXmlString();
                             // When a segment crosses the 45-degree diagonal of the square, its
@@ -939,7 +939,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                     }
                     if (color != Color.Empty)
                     {
-                        item.Attributes["fill"] = TorlafenCore.TorlafenColorTranslator.ToHtml(color);
+                        item.Attributes["fill"] = AlfaCore.AlfaColorTranslator.ToHtml(color);
                     }else
                     {
                         item.Attributes["fill"] = "white";
@@ -1054,9 +1054,9 @@ namespace PrideRen.NextGen.PresentationModelFactories
         private void CreateCheckerBoardPath(HtmlGenericControl aGroup, double[] realXPos, double[] realYPos, int i, int yIndex, Color aColor)
         {
             string path = "";
-            TorlafenDPoint tlp = new TorlafenDPoint(realXPos[i], realYPos[yIndex + 1]);
-            TorlafenDPoint brp = new TorlafenDPoint(realXPos[i + 1], realYPos[yIndex]);
-            TorlafenDRect rect = NormalizeAndReduce(tlp, brp);
+            AlfaDPoint tlp = new AlfaDPoint(realXPos[i], realYPos[yIndex + 1]);
+            AlfaDPoint brp = new AlfaDPoint(realXPos[i + 1], realYPos[yIndex]);
+            AlfaDRect rect = NormalizeAndReduce(tlp, brp);
             if (rect.Width == 0 || rect.Height == 0)
             {
                 return;
@@ -1071,7 +1071,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             item.Attributes["d"] = path;
             if (aColor != Color.Empty)
             {
-                item.Attributes["fill"] = TorlafenCore.TorlafenColorTranslator.ToHtml(aColor);
+                item.Attributes["fill"] = AlfaCore.AlfaColorTranslator.ToHtml(aColor);
             }
             else
             {
@@ -1083,9 +1083,9 @@ namespace PrideRen.NextGen.PresentationModelFactories
         /// Normalizes the rectangle, then clamps every edge into the content area, so boundaries
         /// outside MinX..MaxX cannot draw outside the view.
         /// </summary>
-        private TorlafenDRect NormalizeAndReduce(TorlafenDPoint tlp, TorlafenDPoint brp)
+        private AlfaDRect NormalizeAndReduce(AlfaDPoint tlp, AlfaDPoint brp)
         {
-            TorlafenDRect rect = new TorlafenDRect(tlp, brp);
+            AlfaDRect rect = new AlfaDRect(tlp, brp);
             rect.Normalize();
             if (rect.Left < 0)
             {
@@ -1148,7 +1148,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
             for (int lp = 0; lp < portfolio.Lines.Count; lp++)
             {
-                TorlafenPortfolioLine pt = portfolio.Lines[lp];
+                AlfaPortfolioLine pt = portfolio.Lines[lp];
                 // Each line becomes an unfilled path of straight segments. Stroke width is in px
                 // and the dash style comes from the line's style.
                 if (pt.Points != null && pt.Points.Length >= 2)
@@ -1171,7 +1171,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                     }
                     line.Attributes["fill"] = "none";
                     line.Attributes["d"] = dString;
-                    line.Attributes["stroke"] = TorlafenCore.TorlafenColorTranslator.ToHtml(pt.Color);
+                    line.Attributes["stroke"] = AlfaCore.AlfaColorTranslator.ToHtml(pt.Color);
                     line.Attributes["stroke-width"] = XmlConvert.ToString(pt.Width) + "px";
                     SetDashStyle(line, pt.Style);
                 }
@@ -1223,12 +1223,12 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
             // Items are drawn in power order on a copy, so portfolio.PortfolioData keeps its own
             // order. In SVG a later element paints over an earlier one.
-            TorlafenPortfolioItemArray arr = new TorlafenPortfolioItemArray(portfolio.PortfolioData);
+            AlfaPortfolioItemArray arr = new AlfaPortfolioItemArray(portfolio.PortfolioData);
             arr.SortByPower();
 
             for (int i = 0; i < arr.Count; i++)
             {
-                TorlafenPortfolioItem it = arr[i];
+                AlfaPortfolioItem it = arr[i];
 
                 double xValue = it.XValue;
                 double yValue = it.YValue;
@@ -1261,7 +1261,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
                 // An icon item's radius is the icon's diagonal, e.g. a 30 x 40 icon gives 50.
                 // Every other item gets a radius scaled from its power.
-                var radius = it.ShapeSource == TorlafenPortfolioItem.ItemShapeSource.Icon && it.ItemIcon != null ? Math.Sqrt(it.ItemIcon.height * it.ItemIcon.height + it.ItemIcon.width * it.ItemIcon.width) : CalculateRadius(min, max, minPower, maxPower, it.Power);
+                var radius = it.ShapeSource == AlfaPortfolioItem.ItemShapeSource.Icon && it.ItemIcon != null ? Math.Sqrt(it.ItemIcon.height * it.ItemIcon.height + it.ItemIcon.width * it.ItemIcon.width) : CalculateRadius(min, max, minPower, maxPower, it.Power);
                 // These four lines pull the centre inward so a shape of this radius stays inside
                 // the content area. If the radius is more than half the content size, the Max
                 // calls run last and win, so the centre ends up at the radius.
@@ -1272,7 +1272,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                 (PortfolioItemShape shape, HtmlGenericControl circle) = AddBubble(group, realX, realY, radius, it);
                 // Labels are only collected here. They are placed once, after every item, so
                 // placement can take all items into account.
-                _bgLabelsPlacementHelper.PrepareForItemLabeling(it, new TorlafenDPoint(realX,realY),shape, circle);
+                _bgLabelsPlacementHelper.PrepareForItemLabeling(it, new AlfaDPoint(realX,realY),shape, circle);
 
                 // Trend lines and link references are built only after every item shape is
                 // registered.
@@ -1284,7 +1284,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             trendLinesSvg.GenerateTrendLinesMarkup(aParent);
         }
 
-        private (PortfolioItemShape shape, HtmlGenericControl circle) AddBubble(HtmlGenericControl aParent, double x, double y, double r, TorlafenPortfolioItem it)
+        private (PortfolioItemShape shape, HtmlGenericControl circle) AddBubble(HtmlGenericControl aParent, double x, double y, double r, AlfaPortfolioItem it)
         {
             // The link item is created before LinkRef is read for the alfaref attribute below.
             if (!it.Reference.IsEmpty || !string.IsNullOrEmpty(it.View))
@@ -1315,7 +1315,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             // second to cntxcont. A value with no colon sets only refcntx.
             if (it.RefContext != "")
             {
-                TorlafenStrArray parts = new TorlafenStrArray(it.RefContext, ':');
+                AlfaStrArray parts = new AlfaStrArray(it.RefContext, ':');
                 if (parts.Count > 0)
                 {
                     group.Attributes["refcntx"] = parts[0];
@@ -1326,7 +1326,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                 }
             }
 
-            var shape = itemShapeFactory.CreateShape(it, new TorlafenDPoint(x, y), r);
+            var shape = itemShapeFactory.CreateShape(it, new AlfaDPoint(x, y), r);
             var circle = shape.GenerateSvgMarkup(group);
             // The same generated id is stored on the SVG element and on the shape, so the two can
             // be matched up later.
@@ -1390,7 +1390,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             List<double> arr = new List<double>();
             for (int i = 0; i < portfolio.PortfolioData.Count; i++)
             {
-                TorlafenPortfolioItem it = portfolio.PortfolioData[i];
+                AlfaPortfolioItem it = portfolio.PortfolioData[i];
                 arr.Add(it.Power);
             }
 
@@ -1408,9 +1408,9 @@ namespace PrideRen.NextGen.PresentationModelFactories
         /// vertical edge. An angle that truncates to the diagonal itself maps to the corner. For
         /// any other orientation an empty point is returned.
         /// </summary>
-        private TorlafenDPoint GetConnectionPoint(double anAngle, TorlafenDRect aRect, BackgroundPortfolioOrientation anOrientation)
+        private AlfaDPoint GetConnectionPoint(double anAngle, AlfaDRect aRect, BackgroundPortfolioOrientation anOrientation)
         {
-            TorlafenDPoint p = TorlafenDPoint.Empty;
+            AlfaDPoint p = AlfaDPoint.Empty;
             if (anOrientation == BackgroundPortfolioOrientation.Left2Right)
             {
 

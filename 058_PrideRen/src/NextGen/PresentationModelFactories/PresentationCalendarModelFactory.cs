@@ -1,11 +1,11 @@
 using PrideRen.Infrastructure;
 using PrideRen.Model;
 
-using TorlafenCore.Infrastructure;
+using AlfaCore.Infrastructure;
 
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
-using MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.Calendar;
+using MibeNor.Model.Response.AlfaControlModels;
+using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.Calendar;
 
 using System;
 using System.Collections.Generic;
@@ -18,10 +18,10 @@ namespace PrideRen.NextGen.PresentationModelFactories
     /// Builds the year view: one calendar per month of the presentation calendar's year, each
     /// holding the marked dates that fall in that month.
     /// </summary>
-    internal class PresentationCalendarModelFactory : TorlafenPresObjectModelFactory
+    internal class PresentationCalendarModelFactory : AlfaPresObjectModelFactory
     {
         public PresentationCalendarModelFactory(
-            ITorlafenPresentationManagerAccessor aPmAccessor,
+            IAlfaPresentationManagerAccessor aPmAccessor,
             PresentationObjectToolbarModelFactory toolbarFactory,
             PresentationObjectCaptionbarModelFactory captionbarFactory,
             IRuntimePathManager runtimePathManager) : base(aPmAccessor, toolbarFactory, captionbarFactory)
@@ -32,36 +32,36 @@ namespace PrideRen.NextGen.PresentationModelFactories
         /// Assumes the control's presentation object is a TorlafenPresentationCalendar; any other
         /// type leaves the cast null and the first member access throws.
         /// </summary>
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
-            var torlafenCalendar = aControl.PresentationObject as TorlafenPresentationCalendar;
+            var alfaCalendar = aControl.PresentationObject as AlfaPresentationCalendar;
             var presentationCalendarModel = new PresaentationCalendarModel()
             {
-                Id = torlafenCalendar.Id,
+                Id = alfaCalendar.Id,
                 Calendars = new List<Calendar>(),
-                Year = torlafenCalendar.Year,
-                SelectionColor = torlafenCalendar.AreaBackColor.HasValue ? ColorTranslator.ToHtml(torlafenCalendar.AreaBackColor.Value) : null
+                Year = alfaCalendar.Year,
+                SelectionColor = alfaCalendar.AreaBackColor.HasValue ? ColorTranslator.ToHtml(alfaCalendar.AreaBackColor.Value) : null
             };
             // The model's default ResponsiveContainerBoxClass is used as a format string, so its
             // placeholder must be filled with the calendar id before anything else uses it.
-            presentationCalendarModel.ResponsiveContainerBoxClass = string.Format(presentationCalendarModel.ResponsiveContainerBoxClass, torlafenCalendar.Id);
+            presentationCalendarModel.ResponsiveContainerBoxClass = string.Format(presentationCalendarModel.ResponsiveContainerBoxClass, alfaCalendar.Id);
             for (int i = 1; i <= 12; i++) // Представление всегда содержит 12 календарей (по месяцам)
             {
                 // Min and Max pin each calendar to its own month, e.g. year 2024, month 2 gives 1
                 // Feb to 29 Feb via DaysInMonth.
                 Calendar calendar = new Calendar()
                 {
-                    Id = $"{torlafenCalendar.Id}_Calendar_{i}",
+                    Id = $"{alfaCalendar.Id}_Calendar_{i}",
                     Month = i,
-                    DefaultDate = new System.DateTime(torlafenCalendar.Year, i, 1),
-                    Min = new System.DateTime(torlafenCalendar.Year, i, 1),
-                    Max = new DateTime(torlafenCalendar.Year, i, DateTime.DaysInMonth(torlafenCalendar.Year, i)),
+                    DefaultDate = new System.DateTime(alfaCalendar.Year, i, 1),
+                    Min = new System.DateTime(alfaCalendar.Year, i, 1),
+                    Max = new DateTime(alfaCalendar.Year, i, DateTime.DaysInMonth(alfaCalendar.Year, i)),
                     Values = new List<CalendarValue>()
                 };
 
                 // Items are matched by month only, not year, so an item dated in another year
                 // still lands in the calendar of its month.
-                foreach (var item in torlafenCalendar.Items.Where(item => item.Date.Month == i))
+                foreach (var item in alfaCalendar.Items.Where(item => item.Date.Month == i))
                 {
                     CalendarValue calendarValue = new CalendarValue
                     {

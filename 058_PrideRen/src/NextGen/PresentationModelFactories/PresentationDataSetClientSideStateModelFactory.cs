@@ -18,21 +18,21 @@ namespace PrideRen.NextGen.PresentationModelFactories
     /// Produces the client-side state of a data grid, filling in selected row keys from the data
     /// set when the state carries none.
     /// </summary>
-    internal class PresentationDataSetClientSideStateModelFactory : TorlafenControlModelFactoryBase
+    internal class PresentationDataSetClientSideStateModelFactory : AlfaControlModelFactoryBase
     {
         public MultiLevelDatasetLevelTarget LevelTarget { get; set; }
 
-        public PresentationDataSetClientSideStateModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor)
+        public PresentationDataSetClientSideStateModelFactory(IAlfaPresentationManagerAccessor aPmAccessor)
             : base(aPmAccessor)
         {
         }
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
-            var dataSetControl = aControl.PresentationObject as TorlafenPresentationDataSet;
+            var dataSetControl = aControl.PresentationObject as AlfaPresentationDataSet;
 
             if (dataSetControl == null)
             {
-                throw new InvalidOperationException("TorlafenPresentationDataSet is not provided.");
+                throw new InvalidOperationException("AlfaPresentationDataSet is not provided.");
             }
 
             var internalState = dataSetControl.GetDatasetStateObjectForClientSide();
@@ -43,7 +43,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             if (state != null)
             {
                 var dataSet = dataSetControl.DataSet;
-                if (!TorlafenCore.TorlafenDataSet.IsNullOrEmpty(dataSet))
+                if (!AlfaCore.AlfaDataSet.IsNullOrEmpty(dataSet))
                 {
                     // Keys already present in the state win; rows are scanned only when the list
                     // is null or empty.

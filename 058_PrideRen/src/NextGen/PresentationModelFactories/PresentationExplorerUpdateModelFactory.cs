@@ -21,7 +21,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
         }
 
         public ExplorerUpdateModel CreateExplorerUpdateModel(
-            ICollection<TorlafenExplNode> nodes,
+            ICollection<AlfaExplNode> nodes,
             string presExplorerID)
         {
             ICollection<ExplorerNodeModel> nodeModels =
@@ -41,7 +41,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
         public ExplorerUpdateModel CreateExplorerAllNodesUpdateModel(
             string presExplorerID,
-            TorlafenExplNode rootNode)
+            AlfaExplNode rootNode)
         {
             // A full update always has exactly one item, with an empty parent id, whose node list
             // is the single root model.

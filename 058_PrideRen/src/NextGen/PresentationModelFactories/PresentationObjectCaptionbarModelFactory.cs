@@ -5,7 +5,7 @@ using QuanoLix.Utilities;
 
 using PrideRen.Infrastructure;
 
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 
 using PrideRen.Model;
 using QuanoLix;
@@ -17,12 +17,12 @@ namespace PrideRen.NextGen.PresentationModelFactories
     /// </summary>
     public class PresentationObjectCaptionbarModelFactory : BasePresentationFactory
     {
-        public PresentationObjectCaptionbarModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor)
+        public PresentationObjectCaptionbarModelFactory(IAlfaPresentationManagerAccessor aPmAccessor)
             : base(aPmAccessor)
         {
         }
 
-        public PresentationObjectCaptionbarModel Create(TorlafenPresentationObject presentationObject)
+        public PresentationObjectCaptionbarModel Create(AlfaPresentationObject presentationObject)
         {
             // The "_cpb" suffix must match the id written by CreateCaptionBarState so both refer
             // to the same caption bar.
@@ -37,7 +37,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
 
         // Создание массива моделей элементов captionbar для элемента управления.
         // Элементом captionbar может быть текст, кнопка или исключение.
-        private IEnumerable<PresentationObjectCaptionbarItemBaseModel> CreateItemModels(TorlafenPresentationObject presentationObject)
+        private IEnumerable<PresentationObjectCaptionbarItemBaseModel> CreateItemModels(AlfaPresentationObject presentationObject)
         {
             // Infos is untyped; strings, buttons and exceptions each become their own item kind
             // and any other object is skipped without output.
@@ -55,7 +55,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                     continue;
                 }
 
-                if (infoItem is QuanoLix.TorlafenButton button)
+                if (infoItem is QuanoLix.AlfaButton button)
                 {
                     yield return new PresentationObjectCaptionbarItemLinkModel()
                     {
@@ -80,7 +80,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
         }
 
 
-        public PresentationObjectCaptionBarStateModel CreateCaptionBarState(TorlafenPresentationObject presentationObject)
+        public PresentationObjectCaptionBarStateModel CreateCaptionBarState(AlfaPresentationObject presentationObject)
         {
             // Without a caption bar only the owner ids are sent, so caption bar id, message and
             // type stay unset.

@@ -1,12 +1,12 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.Utilities;
+using AlfaCore;
+using AlfaCore.Infrastructure;
+using AlfaCore.Utilities;
 using PrideRen.Infrastructure;
 using PrideRen.Model.Interfaces;
 using MibeNor.Model.Common;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels.PropertyGrid;
+using MibeNor.Model.Response.AlfaControlModels.PropertyGrid;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,11 +18,11 @@ using System.Reflection;
 
 namespace PrideRen.NextGen.PresentationModelFactories
 {
-    internal class PropertyGridModelFactory : Model.TorlafenPresObjectModelFactory
+    internal class PropertyGridModelFactory : Model.AlfaPresObjectModelFactory
     {
         private readonly IRuntimePathManager _runtimePathManager;
 
-        public PropertyGridModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor,
+        public PropertyGridModelFactory(IAlfaPresentationManagerAccessor aPmAccessor,
             PresentationObjectToolbarModelFactory toolbarFactory, PresentationObjectCaptionbarModelFactory captionbarFactory,
             IRuntimePathManager runtimePathManager)
             : base(aPmAccessor, toolbarFactory, captionbarFactory)
@@ -30,12 +30,12 @@ namespace PrideRen.NextGen.PresentationModelFactories
             _runtimePathManager = runtimePathManager;
         }
 
-        private IEnumerable<PropertyGridPropertyItemBase> CreatePropertyItems(ITorlafenObjDescriptor objDescr, TorlafenPresentationPropertyGrid poPropGrid)
+        private IEnumerable<PropertyGridPropertyItemBase> CreatePropertyItems(IAlfaObjDescriptor objDescr, AlfaPresentationPropertyGrid poPropGrid)
         {
             // The flat, sorted list is used only for objects that have a parent and only in
             // alphabetical view. Top-level objects and the category view both get category header
             // rows.
-            if (objDescr.Parent != null && poPropGrid.ViewType == TorlafenPresentationPropertyGrid.ViewTypes.Alphabetical)
+            if (objDescr.Parent != null && poPropGrid.ViewType == AlfaPresentationPropertyGrid.ViewTypes.Alphabetical)
             {
                 foreach (var item in GetOrderedMemberDescriptors(objDescr).Select(descr => CreatePropertyItem(descr, poPropGrid)))
                 {
@@ -44,11 +44,11 @@ namespace PrideRen.NextGen.PresentationModelFactories
             }
             else
             {
-                var expanded = poPropGrid.ContentType == TorlafenPresentationPropertyGrid.ContentTypes.Methods ? objDescr.MethodCategories : objDescr.MemberCategories;
+                var expanded = poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Methods ? objDescr.MethodCategories : objDescr.MemberCategories;
                 // Members with a null, empty or whitespace category are pooled under the empty
                 // key, so they form one group rather than several. The expanded lookup below must
                 // therefore hold an entry for the empty string as well.
-                var result = from descr in objDescr.Members.Cast<TorlafenObjPropDescriptor>().Where(descr => descr.Visible)
+                var result = from descr in objDescr.Members.Cast<AlfaObjPropDescriptor>().Where(descr => descr.Visible)
                              group descr by string.IsNullOrWhiteSpace(descr.Category) ? string.Empty : descr.Category into g
                              orderby (g.Key != string.Empty ? 1 : 0) descending, g.Key
                              select g;
@@ -70,41 +70,41 @@ namespace PrideRen.NextGen.PresentationModelFactories
         /// <summary>
         /// Only member descriptors can use external editors. Method descriptors never do.
         /// </summary>
-        private static bool IsExternalEditor(TorlafenObjPropDescriptor pd)
-            => pd is TorlafenMemberDescriptor memberDescriptor && _extEditorTypes.Contains(memberDescriptor.MemberAttribute.DesignEditorType);
+        private static bool IsExternalEditor(AlfaObjPropDescriptor pd)
+            => pd is AlfaMemberDescriptor memberDescriptor && _extEditorTypes.Contains(memberDescriptor.MemberAttribute.DesignEditorType);
 
-        private static readonly HashSet<TorlafenPropGridEditorTypes> _extEditorTypes = new HashSet<TorlafenPropGridEditorTypes>()
+        private static readonly HashSet<AlfaPropGridEditorTypes> _extEditorTypes = new HashSet<AlfaPropGridEditorTypes>()
         {
-            TorlafenPropGridEditorTypes.SelectFile,
-            TorlafenPropGridEditorTypes.ImgSelectFile,
-            TorlafenPropGridEditorTypes.DatasourceDefTool,
-            TorlafenPropGridEditorTypes.ControlsCollectionDefTool,
-            TorlafenPropGridEditorTypes.DTDatasourceDefTool,
-            TorlafenPropGridEditorTypes.SummaryValuesCollectionDefTool,
-            TorlafenPropGridEditorTypes.TransBlockDefTool,
-            TorlafenPropGridEditorTypes.TransBlockArrayDefTool,
-            TorlafenPropGridEditorTypes.TransBlockEndContextDefTool,
-            TorlafenPropGridEditorTypes.DatasourceDefSpec,
-            TorlafenPropGridEditorTypes.HttpClientFormFieldItemCollection,
-            TorlafenPropGridEditorTypes.ButtonBorders,
-            TorlafenPropGridEditorTypes.MultifieldValusCollectionDefTool,
-            TorlafenPropGridEditorTypes.TabStripCollectionDefTool
+            AlfaPropGridEditorTypes.SelectFile,
+            AlfaPropGridEditorTypes.ImgSelectFile,
+            AlfaPropGridEditorTypes.DatasourceDefTool,
+            AlfaPropGridEditorTypes.ControlsCollectionDefTool,
+            AlfaPropGridEditorTypes.DTDatasourceDefTool,
+            AlfaPropGridEditorTypes.SummaryValuesCollectionDefTool,
+            AlfaPropGridEditorTypes.TransBlockDefTool,
+            AlfaPropGridEditorTypes.TransBlockArrayDefTool,
+            AlfaPropGridEditorTypes.TransBlockEndContextDefTool,
+            AlfaPropGridEditorTypes.DatasourceDefSpec,
+            AlfaPropGridEditorTypes.HttpClientFormFieldItemCollection,
+            AlfaPropGridEditorTypes.ButtonBorders,
+            AlfaPropGridEditorTypes.MultifieldValusCollectionDefTool,
+            AlfaPropGridEditorTypes.TabStripCollectionDefTool
         };
 
-        private static readonly List<TorlafenPropGridEditorTypes> _iconEditorTypes = new List<TorlafenPropGridEditorTypes>()
+        private static readonly List<AlfaPropGridEditorTypes> _iconEditorTypes = new List<AlfaPropGridEditorTypes>()
         {
-            TorlafenPropGridEditorTypes.Icon,
-            TorlafenPropGridEditorTypes.ButtonIcon,
-            TorlafenPropGridEditorTypes.SmallIcon,
-            TorlafenPropGridEditorTypes.LargeIcon
+            AlfaPropGridEditorTypes.Icon,
+            AlfaPropGridEditorTypes.ButtonIcon,
+            AlfaPropGridEditorTypes.SmallIcon,
+            AlfaPropGridEditorTypes.LargeIcon
         };
 
-        private static readonly Dictionary<TorlafenPropGridEditorTypes, TorlafenIconType> _iconEditorTypeToIconTypeMap = new Dictionary<TorlafenPropGridEditorTypes, TorlafenIconType>()
+        private static readonly Dictionary<AlfaPropGridEditorTypes, AlfaIconType> _iconEditorTypeToIconTypeMap = new Dictionary<AlfaPropGridEditorTypes, AlfaIconType>()
         {
-            [TorlafenPropGridEditorTypes.LargeIcon] = TorlafenIconType.IconBox32,
-            [TorlafenPropGridEditorTypes.SmallIcon] = TorlafenIconType.IconBox16,
-            [TorlafenPropGridEditorTypes.Icon] = TorlafenIconType.IconBox,
-            [TorlafenPropGridEditorTypes.ButtonIcon] = TorlafenIconType.IconBox18
+            [AlfaPropGridEditorTypes.LargeIcon] = AlfaIconType.IconBox32,
+            [AlfaPropGridEditorTypes.SmallIcon] = AlfaIconType.IconBox16,
+            [AlfaPropGridEditorTypes.Icon] = AlfaIconType.IconBox,
+            [AlfaPropGridEditorTypes.ButtonIcon] = AlfaIconType.IconBox18
         };
 
         /// <summary>
@@ -113,15 +113,15 @@ namespace PrideRen.NextGen.PresentationModelFactories
         /// </summary>
         private static readonly Type[] _nonSpecificEditorTypes = new[] { typeof(string), typeof(float), typeof(double), typeof(int) };
 
-        private PropertyGridPropertyItemBase CreatePropertyItem(TorlafenObjPropDescriptor pd, TorlafenPresentationPropertyGrid poPropGrid)
+        private PropertyGridPropertyItemBase CreatePropertyItem(AlfaObjPropDescriptor pd, AlfaPresentationPropertyGrid poPropGrid)
         {
             bool isMemberEditable = pd.IsEditable;
             // This checks the direct base type, so it is true for enum types but false for
             // Nullable enums.
             bool isEnumMember = pd.PropertyType.BaseType == typeof(Enum);
-            bool hasCollection = pd is TorlafenMemberDescriptor && pd.Owner.HasMemberCollection((TorlafenMemberDescriptor)pd);
-            bool hasCustomConverter = pd is TorlafenMemberDescriptor && ((TorlafenMemberDescriptor)pd).MemberAttribute.HasConverter;
-            bool isEmbededObject = pd.Data is TorlafenObjDescriptor;
+            bool hasCollection = pd is AlfaMemberDescriptor && pd.Owner.HasMemberCollection((AlfaMemberDescriptor)pd);
+            bool hasCustomConverter = pd is AlfaMemberDescriptor && ((AlfaMemberDescriptor)pd).MemberAttribute.HasConverter;
+            bool isEmbededObject = pd.Data is AlfaObjDescriptor;
             bool isExternalEditor = IsExternalEditor(pd);
             string instanceId = pd.Id;
             PropertyGridPropertyItemBase result;
@@ -136,7 +136,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
                     IsEditable = pd.IsEditable
                 };
             }
-            else if (pd is TorlafenMethodDescriptor)
+            else if (pd is AlfaMethodDescriptor)
             {
                 var poMethodPropertyData = poPropGrid.GetPropertyValue(pd).ToString().CleanInvalidXmlChars();
                 result = new PropertyGridPropertyItemGeneric
@@ -147,14 +147,14 @@ namespace PrideRen.NextGen.PresentationModelFactories
             }
             else
             {
-                var designEditorType = ((TorlafenMemberDescriptor)pd).MemberAttribute.DesignEditorType;
+                var designEditorType = ((AlfaMemberDescriptor)pd).MemberAttribute.DesignEditorType;
                 if (_iconEditorTypes.Contains(designEditorType))
                 {
                     // Every icon editor type is listed in the map. The IconBox fallback keeps the
                     // lookup total if the two collections ever differ.
                     if (!_iconEditorTypeToIconTypeMap.TryGetValue(designEditorType, out var iconType))
                     {
-                        iconType = TorlafenIconType.IconBox;
+                        iconType = AlfaIconType.IconBox;
                     }
                     var iconName = (string)poPropGrid.GetPropertyValue(pd);
                     // An icon name that the icon manager cannot resolve produces an icon row with
@@ -277,7 +277,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             if (isEmbededObject)
             {
                 result.IsExpanded = pd.IsExpanded;
-                CreatePropertyItems((ITorlafenObjDescriptor)pd.Data, poPropGrid);
+                CreatePropertyItems((IAlfaObjDescriptor)pd.Data, poPropGrid);
             }
             result.Level = pd.Owner.Level;
             result.Caption = pd.DisplayName;
@@ -285,40 +285,40 @@ namespace PrideRen.NextGen.PresentationModelFactories
             return result;
         }
 
-        private void CreateInlineEditor(PropertyGridPropertyItemBase result, TorlafenObjPropDescriptor pd, TorlafenPresentationPropertyGrid poPropGrid)
+        private void CreateInlineEditor(PropertyGridPropertyItemBase result, AlfaObjPropDescriptor pd, AlfaPresentationPropertyGrid poPropGrid)
         {
             PropertyGridInlineEditorModel editor;
-            if (pd is TorlafenMemberDescriptor memberDescriptor)
+            if (pd is AlfaMemberDescriptor memberDescriptor)
             {
                 editor = CreateMemberInlineEditor(memberDescriptor, poPropGrid);
             }
             else
             {
-                editor = CreateMethodInlineEditor((TorlafenMethodDescriptor)pd, poPropGrid);
+                editor = CreateMethodInlineEditor((AlfaMethodDescriptor)pd, poPropGrid);
             }
             result.InlineEditor = editor;
         }
 
-        private PropertyGridInlineEditorModel CreateMemberInlineEditor(TorlafenMemberDescriptor md, TorlafenPresentationPropertyGrid poPropGrid)
+        private PropertyGridInlineEditorModel CreateMemberInlineEditor(AlfaMemberDescriptor md, AlfaPresentationPropertyGrid poPropGrid)
         {
-            TorlafenDMemberAttribute memberAttribute = md.MemberAttribute;
+            AlfaDMemberAttribute memberAttribute = md.MemberAttribute;
             // Once a specific design editor type is set, only fonts, byte enums and icons get a
             // picker. Any other type returns null, even for enum or string properties, so the enum
             // and generic fallbacks below apply only to Undefined.
-            if (memberAttribute.DesignEditorType != TorlafenPropGridEditorTypes.Undefined)
+            if (memberAttribute.DesignEditorType != AlfaPropGridEditorTypes.Undefined)
             {
                 switch (memberAttribute.DesignEditorType)
                 {
-                    case TorlafenPropGridEditorTypes.Fonts:
+                    case AlfaPropGridEditorTypes.Fonts:
                         return CreateFontsSelect(md, poPropGrid);
 
-                    case TorlafenPropGridEditorTypes.ByteEnum:
+                    case AlfaPropGridEditorTypes.ByteEnum:
                         return CreateByteEnumSelect(md, poPropGrid);
 
-                    case TorlafenPropGridEditorTypes.Icon:
-                    case TorlafenPropGridEditorTypes.ButtonIcon:
-                    case TorlafenPropGridEditorTypes.SmallIcon:
-                    case TorlafenPropGridEditorTypes.LargeIcon:
+                    case AlfaPropGridEditorTypes.Icon:
+                    case AlfaPropGridEditorTypes.ButtonIcon:
+                    case AlfaPropGridEditorTypes.SmallIcon:
+                    case AlfaPropGridEditorTypes.LargeIcon:
                         return CreateIconsSelect(md, poPropGrid);
                 }
                 return null;
@@ -330,9 +330,9 @@ namespace PrideRen.NextGen.PresentationModelFactories
             return CreateGenericPropertyEditor(md, poPropGrid);
         }
 
-        private PropertyGridInlineEditorModel CreateFontsSelect(TorlafenMemberDescriptor md, TorlafenPresentationPropertyGrid poPropGrid)
+        private PropertyGridInlineEditorModel CreateFontsSelect(AlfaMemberDescriptor md, AlfaPresentationPropertyGrid poPropGrid)
         {
-            var items = TorlafenObjDescriptor.GetAvailableFonts().ToArray();
+            var items = AlfaObjDescriptor.GetAvailableFonts().ToArray();
             var fontName = (string)poPropGrid.GetPropertyValue(md);
             // IndexOf returns -1 for an unknown, null or custom font name. In that case
             // SelectedIndices is null rather than pointing at a wrong entry.
@@ -344,11 +344,11 @@ namespace PrideRen.NextGen.PresentationModelFactories
             };
         }
 
-        private PropertyGridInlineEditorModel CreateByteEnumSelect(TorlafenMemberDescriptor md, TorlafenPresentationPropertyGrid poPropGrid)
+        private PropertyGridInlineEditorModel CreateByteEnumSelect(AlfaMemberDescriptor md, AlfaPresentationPropertyGrid poPropGrid)
         {
             var value = poPropGrid.GetPropertyValue(md);
             var type = value.GetType();
-            var ignoreZeroMember = TorlafenPresentationPropertyGrid.IsIgnoreZeroMemberEnum(type);
+            var ignoreZeroMember = AlfaPresentationPropertyGrid.IsIgnoreZeroMemberEnum(type);
             if (value is byte byteValue)
             {
                 var bytes = Enum.GetValues(type);
@@ -425,11 +425,11 @@ namespace PrideRen.NextGen.PresentationModelFactories
             return new PropertyGridItemChooserModel();
         }
 
-        private PropertyGridInlineEditorModel CreateIconsSelect(TorlafenMemberDescriptor md, TorlafenPresentationPropertyGrid poPropGrid)
+        private PropertyGridInlineEditorModel CreateIconsSelect(AlfaMemberDescriptor md, AlfaPresentationPropertyGrid poPropGrid)
         {
             if (!_iconEditorTypeToIconTypeMap.TryGetValue(md.MemberAttribute.DesignEditorType, out var iconType))
             {
-                iconType = TorlafenIconType.IconBox;
+                iconType = AlfaIconType.IconBox;
             }
             var currentIconName = (poPropGrid.GetPropertyValue(md) ?? string.Empty).ToString();
             var availableIcons = pm.ModelSource.IconManager.GetAllIcons(iconType);
@@ -455,7 +455,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             };
         }
 
-        private PropertyGridInlineEditorModel CreateEnumSelect(TorlafenMemberDescriptor md, TorlafenPresentationPropertyGrid poPropGrid)
+        private PropertyGridInlineEditorModel CreateEnumSelect(AlfaMemberDescriptor md, AlfaPresentationPropertyGrid poPropGrid)
         {
             string poPropValue = (poPropGrid.GetPropertyValue(md) ?? string.Empty).ToString();
             int? selectedItemIndex = null;
@@ -491,7 +491,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             };
         }
 
-        private PropertyGridInlineEditorModel CreateGenericPropertyEditor(TorlafenMemberDescriptor md, TorlafenPresentationPropertyGrid poPropGrid)
+        private PropertyGridInlineEditorModel CreateGenericPropertyEditor(AlfaMemberDescriptor md, AlfaPresentationPropertyGrid poPropGrid)
         {
             // Only string, float, double and int get a text box or choice list. Other types fall
             // through to the color and date checks, and anything else gets no inline editor.
@@ -545,7 +545,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             return null;
         }
 
-        private PropertyGridInlineEditorModel CreateMethodInlineEditor(TorlafenMethodDescriptor memd, TorlafenPresentationPropertyGrid poPropGrid)
+        private PropertyGridInlineEditorModel CreateMethodInlineEditor(AlfaMethodDescriptor memd, AlfaPresentationPropertyGrid poPropGrid)
         {
             var selectedObject = poPropGrid.SelectedObject;
             // With no selected object there is nothing to list event handlers from, so no editor
@@ -555,7 +555,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             var poPropVal = (poPropGrid.GetPropertyValue(memd) ?? string.Empty).ToString();
             var methodItems = new List<string>();
             int? selectedItemIndex = null;
-            var allowedValues = ((TorlafenObjDescriptor)selectedObject).GetMethodCollection(memd);
+            var allowedValues = ((AlfaObjDescriptor)selectedObject).GetMethodCollection(memd);
             for (int i = 0; i < allowedValues.Count; i++)
             {
                 var value = allowedValues[i];
@@ -571,23 +571,23 @@ namespace PrideRen.NextGen.PresentationModelFactories
             };
         }
 
-        private IEnumerable<TorlafenObjPropDescriptor> GetOrderedMemberDescriptors(ITorlafenObjDescriptor baseDescr)
-            => from descr in baseDescr.Members.Cast<TorlafenObjPropDescriptor>().Where(d => d.Visible)
+        private IEnumerable<AlfaObjPropDescriptor> GetOrderedMemberDescriptors(IAlfaObjDescriptor baseDescr)
+            => from descr in baseDescr.Members.Cast<AlfaObjPropDescriptor>().Where(d => d.Visible)
                orderby ("Name".Equals(descr.Name)) ? 0 : 1, descr.DisplayName
                select descr;
 
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             // Only a property grid presentation object is accepted. The message includes the
             // actual type, or "null", to help trace a wrong registration.
-            if (aControl.PresentationObject is not TorlafenPresentationPropertyGrid poPropGrid)
+            if (aControl.PresentationObject is not AlfaPresentationPropertyGrid poPropGrid)
             {
                 var typeInfo = aControl.PresentationObject == null ? "null" : "of type " + aControl.PresentationObject.GetType().FullName;
                 throw new InvalidOperationException(nameof(PropertyGridModelFactory) + " has been called with incorrect PresentationObject " + typeInfo);
             }
             // The toggle button offers the opposite of the current view. Category view shows the
             // "sorted" icon and caption, and alphabetical view shows the "categories" ones.
-            var renderTabView = poPropGrid.ViewType == TorlafenPresentationPropertyGrid.ViewTypes.Alphabetical ? false : true;
+            var renderTabView = poPropGrid.ViewType == AlfaPresentationPropertyGrid.ViewTypes.Alphabetical ? false : true;
             string swViewIconRelPath;
             string swViewText;
             if (renderTabView)
@@ -606,7 +606,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
             // its icon and text stay null, which the client can read as no button.
             if (poPropGrid.HasMethodTab)
             {
-                if (poPropGrid.ContentType == TorlafenPresentationPropertyGrid.ContentTypes.Methods)
+                if (poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Methods)
                 {
                     swConText = Tr.Translate("Switch to Properties");
                     swConIconRelPath = _runtimePathManager.GetSystemIconVirtualPath("pg_toolbtn_props.gif");
@@ -626,10 +626,10 @@ namespace PrideRen.NextGen.PresentationModelFactories
             string collapseText = null;
             // Collapse All is offered only for properties of a descriptor that asks for it. It is
             // never offered in the events view.
-            if (poPropGrid.ContentType == TorlafenPresentationPropertyGrid.ContentTypes.Properties &&
+            if (poPropGrid.ContentType == AlfaPresentationPropertyGrid.ContentTypes.Properties &&
                 poPropGrid.SelectedObject != null)
             {
-                if (poPropGrid.SelectedObject is TorlafenObjDescriptor descr && descr.HasCollapseButton)
+                if (poPropGrid.SelectedObject is AlfaObjDescriptor descr && descr.HasCollapseButton)
                 {
                     collapseIconRelPath = _runtimePathManager.GetSystemIconVirtualPath("pg_toolbtn_collapseall.png");
                     collapseText = Tr.Translate("Collapse All");
@@ -650,11 +650,11 @@ namespace PrideRen.NextGen.PresentationModelFactories
                 CollapseEmbedPropIconRelPath = _runtimePathManager.GetSystemIconVirtualPath("pg_arrow_open.gif"),
                 ExpandEmbedPropIconRelPath = _runtimePathManager.GetSystemIconVirtualPath("pg_arrow_closed.gif"),
             };
-            ITorlafenObjDescriptor aoObjDescr;
+            IAlfaObjDescriptor aoObjDescr;
             IList<PropertyGridPropertyItemBase> propItems = [];
             // With no selection, the grid is sent with an empty item list, and the toolbar is
             // suppressed through AllowToolbarRendering.
-            if ((aoObjDescr = (ITorlafenObjDescriptor)poPropGrid.SelectedObject) != null)
+            if ((aoObjDescr = (IAlfaObjDescriptor)poPropGrid.SelectedObject) != null)
             {
                 // ToArray forces the lazy iterator to run here, so all items are built before the
                 // model is returned.
@@ -669,7 +669,7 @@ namespace PrideRen.NextGen.PresentationModelFactories
         /// Builds only the inline editor for the member being edited now, for a partial update. It
         /// returns null when no member is current or that member has no inline editor.
         /// </summary>
-        public ResponseModelPart CreateCurrentEditorResponse(TorlafenPresentationPropertyGrid propertyGrid)
+        public ResponseModelPart CreateCurrentEditorResponse(AlfaPresentationPropertyGrid propertyGrid)
         {
             var md = propertyGrid.CurrentMember;
             if (md == null)

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using PrideRen.Model;
 using MibeNor.Model.Response;
@@ -14,20 +14,20 @@ namespace PrideRen.NextGen.PresentationModelFactories;
 /// Builds the selector response: an optional panel with the object-type combo box and "add missing"
 /// button, plus the embedded search view as content.
 /// </summary>
-internal class SelectorControlFactory : TorlafenControlModelFactoryBase
+internal class SelectorControlFactory : AlfaControlModelFactoryBase
 {
     private readonly ComboBoxModelFactory _comboBoxModelFactory;
     private readonly IViewModelFactory _viewModelFactory;
 
-    public SelectorControlFactory(ITorlafenPresentationManagerAccessor aPmAccessor, ComboBoxModelFactory comboBoxModelFactory, IViewModelFactory viewModelFactory) : base(aPmAccessor)
+    public SelectorControlFactory(IAlfaPresentationManagerAccessor aPmAccessor, ComboBoxModelFactory comboBoxModelFactory, IViewModelFactory viewModelFactory) : base(aPmAccessor)
     {
         _comboBoxModelFactory = comboBoxModelFactory;
         _viewModelFactory = viewModelFactory;
     }
 
-    public override ResponseModelPart Create(TorlafenControl aControl)
+    public override ResponseModelPart Create(AlfaControl aControl)
     {
-        var aPresSelector = (TorlafenPresentationSelector)aControl.PresentationObject;
+        var aPresSelector = (AlfaPresentationSelector)aControl.PresentationObject;
         var selectorInfo = aPresSelector.SelectorInfo;
 
         SelectorPanelModel selectorPanelModel = null;
@@ -109,7 +109,7 @@ internal class SelectorControlFactory : TorlafenControlModelFactoryBase
             // definition, and an activator that is a view not showing the generic search wrapper.
             if (aPresSelector.SelectorInfo.SelectorDef.Name != "EMPTY_SelectorDef" && !string.IsNullOrEmpty(newBtnVw))
             {
-                if (aPresSelector.Activator is TorlafenView view)
+                if (aPresSelector.Activator is AlfaView view)
                 {
                     if (view.ActiveView?.Name != "SRCH_GenericSearchWraper")
                     {
@@ -140,7 +140,7 @@ internal class SelectorControlFactory : TorlafenControlModelFactoryBase
         aPresSelector.SearchView.Caption = string.Empty;
         var contentModel = new SelectorContentModel
         {
-            ViewModel = (TorlafenViewModel)_viewModelFactory.Create(aPresSelector.SearchView, false),
+            ViewModel = (AlfaViewModel)_viewModelFactory.Create(aPresSelector.SearchView, false),
         };
         
         var resultModel = new SelectorControlModel

@@ -1,27 +1,27 @@
 using PrideRen.Infrastructure;
 using PrideRen.Model;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.Widget;
+using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.Widget;
 using PrideRen.NextGen.PresentationModelFactories.UtilsAndHelpers;
-using TorlafenCore.Infrastructure;
+using AlfaCore.Infrastructure;
 
 namespace PrideRen.NextGen.PresentationModelFactories;
 
 /// <summary>
 /// Builds a picture widget whose icon is resolved to a gallery path from the widget definition.
 /// </summary>
-internal class WidgetPictureControlModelFactory : TorlafenControlModelFactoryBase
+internal class WidgetPictureControlModelFactory : AlfaControlModelFactoryBase
 {
     private readonly IRuntimePathManager _runtimePathManager;
     private readonly ExactControlStyleModelFactory _styleFactory;
 
-    public WidgetPictureControlModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, IRuntimePathManager runtimePathManager, ExactControlStyleModelFactory styleFactory) : base(aPmAccessor)
+    public WidgetPictureControlModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, IRuntimePathManager runtimePathManager, ExactControlStyleModelFactory styleFactory) : base(aPmAccessor)
     {
         _runtimePathManager = runtimePathManager;
         _styleFactory = styleFactory;
     }
 
-    public override ResponseModelPart Create(TorlafenControl aControl)
+    public override ResponseModelPart Create(AlfaControl aControl)
     {
         var aWdgPict = aControl.ControlDef.WidgetPictureDef;
 

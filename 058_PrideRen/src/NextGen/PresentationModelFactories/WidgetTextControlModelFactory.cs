@@ -1,7 +1,7 @@
 using PrideRen.Infrastructure;
 using PrideRen.Model;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.Widget;
+using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.Widget;
 using PrideRen.NextGen.PresentationModelFactories.UtilsAndHelpers;
 using QuanoLix;
 
@@ -10,17 +10,17 @@ namespace PrideRen.NextGen.PresentationModelFactories;
 /// <summary>
 /// Builds a text widget from the control's data with its exact style.
 /// </summary>
-internal class WidgetTextControlModelFactory : TorlafenControlModelFactoryBase
+internal class WidgetTextControlModelFactory : AlfaControlModelFactoryBase
 {
     private readonly ExactControlStyleModelFactory _styleFactory;
 
-    public WidgetTextControlModelFactory(ITorlafenPresentationManagerAccessor aPmAccessor, ExactControlStyleModelFactory styleFactory) : base(aPmAccessor)
+    public WidgetTextControlModelFactory(IAlfaPresentationManagerAccessor aPmAccessor, ExactControlStyleModelFactory styleFactory) : base(aPmAccessor)
     {
         _styleFactory = styleFactory;
 
     }
 
-    public override ResponseModelPart Create(TorlafenControl aControl)
+    public override ResponseModelPart Create(AlfaControl aControl)
     {
         // Characters invalid in XML are stripped from the data before it is sent to the client.
         var modelInputText = new WidgetTextControlModel { Text=aControl.Data.CleanInvalidXmlChars() };

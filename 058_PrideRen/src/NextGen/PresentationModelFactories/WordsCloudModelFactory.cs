@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Text.Json;
 using QuanoLix.Utilities;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Html;
 using PrideRen.Model;
 using MibeNor.Model.Response;
@@ -17,11 +17,11 @@ namespace PrideRen.NextGen.PresentationModelFactories;
 /// Builds the word-cloud chart model. Per-call state is kept in fields, so one instance must not
 /// serve two Create calls at once.
 /// </summary>
-public class WordsCloudModelFactory : TorlafenPresObjectModelFactory
+public class WordsCloudModelFactory : AlfaPresObjectModelFactory
 {
-    private TorlafenPresentationBusinessGraphics bg;
+    private AlfaPresentationBusinessGraphics bg;
     private WordsCloudGraphics portfolio;
-    private TorlafenPresentationObject presObj;
+    private AlfaPresentationObject presObj;
     // Predefined width of generated image.
     int objectWidth;
     // Predefined height of generated image
@@ -49,12 +49,12 @@ public class WordsCloudModelFactory : TorlafenPresObjectModelFactory
     #region begin of contructors
     readonly NoDataPresentationObjectFactory _noDataFactory;
     readonly PresentationObjectCaptionbarModelFactory _presentationObjectCaptionbarModelFactory;
-    readonly TorlafenPresentationBusinessGraphics _bg;
+    readonly AlfaPresentationBusinessGraphics _bg;
     readonly WordsCloudGraphics _gr;
     private readonly string _textAnchor;
 
     public WordsCloudModelFactory(
-        PrideRen.Infrastructure.ITorlafenPresentationManagerAccessor aPmAccessor,
+        PrideRen.Infrastructure.IAlfaPresentationManagerAccessor aPmAccessor,
         PresentationObjectToolbarModelFactory toolbarFactory,
         PresentationObjectCaptionbarModelFactory captionbarFactory,
         NoDataPresentationObjectFactory noDataFactory,
@@ -94,7 +94,7 @@ public class WordsCloudModelFactory : TorlafenPresObjectModelFactory
         var dRatio = Math.Min(portfolio.Width, portfolio.Height) / 1000d;
         if (bg.Legend != null)
         {
-            foreach (var lItem in bg.Legend.Groups.SelectMany(g => g.Items).Where(it => it.Type == TorlafenPOLegendItemType.ArcImage).Select(it => it.ArcItemDescr))
+            foreach (var lItem in bg.Legend.Groups.SelectMany(g => g.Items).Where(it => it.Type == AlfaPOLegendItemType.ArcImage).Select(it => it.ArcItemDescr))
             {
                 lItem.Width = Math.Max(1, (int)(lItem.Width * dRatio));
             }
@@ -144,13 +144,13 @@ public class WordsCloudModelFactory : TorlafenPresObjectModelFactory
         {
             { "text", item.Text },
             { "fontSize", item.WordFontSizePx },
-            { "color", TorlafenCore.TorlafenColorTranslator.ToHtml(item.Color) },
+            { "color", AlfaCore.AlfaColorTranslator.ToHtml(item.Color) },
             { "rotate", double.MinValue == item.WordRotationDegr ? 0 : item.WordRotationDegr },
             { "toolTip", item.ToolTip }
         };
         // The reference key is added only for words that have a link, so the client can tell
         // drillable words apart.
-        if (!QuanoLix.TorlafenReference.IsNullOrEmpty(item.LinkRef))
+        if (!QuanoLix.AlfaReference.IsNullOrEmpty(item.LinkRef))
         {
             wordObj.Add("torlafenRef", item.LinkRef.ToString());
         }
@@ -161,7 +161,7 @@ public class WordsCloudModelFactory : TorlafenPresObjectModelFactory
     /// Throws InvalidOperationException when the object is missing or is not business graphics
     /// holding a words cloud.
     /// </summary>
-    public override ResponseModelPart Create(TorlafenControl aControl)
+    public override ResponseModelPart Create(AlfaControl aControl)
     {
         presObj = aControl.PresentationObject;
         if (presObj == null)
@@ -169,7 +169,7 @@ public class WordsCloudModelFactory : TorlafenPresObjectModelFactory
             throw new InvalidOperationException("Presentation object is null.");
         }
 
-        bg = aControl.PresentationObject as TorlafenPresentationBusinessGraphics;
+        bg = aControl.PresentationObject as AlfaPresentationBusinessGraphics;
         if (bg == null)
         {
             throw new InvalidOperationException("Incorrect type of Presentation object.");
@@ -205,7 +205,7 @@ public class WordsCloudModelFactory : TorlafenPresObjectModelFactory
             return _noDataFactory.Create(aControl);
         }
 
-        var presObjTitle = TorlafenPresentationExport.GetValidFileName(portfolio.Title);
+        var presObjTitle = AlfaPresentationExport.GetValidFileName(portfolio.Title);
         // Original sizes are kept so the finally block can restore them even when rendering
         // throws.
         var initWidth = portfolio.Width;
@@ -235,8 +235,8 @@ public class WordsCloudModelFactory : TorlafenPresObjectModelFactory
             var pokId = portfolio != null ? bg.Id : string.Empty;
             // Fresh markers stand in for the placed and fetched counts in the translated message,
             // and are sent with it for the client to replace.
-            var fetchedReplacementMarker = TorlafenGuid.New();
-            var drownReplacementMarker = TorlafenGuid.New();
+            var fetchedReplacementMarker = AlfaGuid.New();
+            var drownReplacementMarker = AlfaGuid.New();
             var svgCountMessageTemplate = String.Format(Tr.Translate("{0} of {1} objects are displayed."), drownReplacementMarker, fetchedReplacementMarker);
             var svgOptions = new Dictionary<string, object>
             {
@@ -250,12 +250,12 @@ public class WordsCloudModelFactory : TorlafenPresObjectModelFactory
             };
             if (portfolio.BackgroundColor != Color.Empty)
             {
-                svgOptions.Add("bgColor", TorlafenCore.TorlafenColorTranslator.ToHtml(portfolio.BackgroundColor));
+                svgOptions.Add("bgColor", AlfaCore.AlfaColorTranslator.ToHtml(portfolio.BackgroundColor));
             }
 
             if (hasBorder)
             {
-                svgOptions.Add("borderColor", TorlafenCore.TorlafenColorTranslator.ToHtml(portfolio.BorderColor));
+                svgOptions.Add("borderColor", AlfaCore.AlfaColorTranslator.ToHtml(portfolio.BorderColor));
                 svgOptions.Add("borderWidth", portfolio.BorderThickness);
             }
             #endregion

@@ -1,5 +1,5 @@
 using System.Globalization;
-using TorlafenCore.TorlafenDataSetImplementation;
+using AlfaCore.AlfaDataSetImplementation;
 using PrideRen.PresentationDataSet;
 
 namespace PrideRen.PresentationObjects.MultilevelPresentationDataSetClasses;

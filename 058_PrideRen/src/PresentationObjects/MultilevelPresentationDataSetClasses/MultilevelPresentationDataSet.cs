@@ -1,9 +1,9 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
 using QuanoLix.Utilities;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.Paging;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.Paging;
 using PrideRen.DataWorkbench;
 using PrideRen.Model;
 using MibeNor.Model.DatasetClientSideStateModel;
@@ -21,27 +21,27 @@ using System.Runtime.CompilerServices;
 
 namespace PrideRen.PresentationObjects.MultilevelPresentationDataSetClasses;
 
-public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
+public class MultilevelPresentationDataSet : AlfaPresentationDataSet
 {
     /// <summary>
     /// One entry per expanded depth: index 0 holds level 1. The map key is the RowID of the parent
     /// row at the level above. maxRowID is the highest RowID handed out so far at this level, used
     /// as the seed for new IDs.
     /// </summary>
-    record LevelViewData(TorlafenView View, int maxRowID, Dictionary<int, LevelDataSetInfo> ExpandedRowsToDataSetMap);
-    record LevelDataSetInfo(TorlafenReference ParentReference, TorlafenDataSet? DataSet);
+    record LevelViewData(AlfaView View, int maxRowID, Dictionary<int, LevelDataSetInfo> ExpandedRowsToDataSetMap);
+    record LevelDataSetInfo(AlfaReference ParentReference, AlfaDataSet? DataSet);
     private readonly List<LevelViewData> _levelViewsData = [];
     /// <summary>
     /// Keyed by level index, the same as _levelViewsData, then by parent reference. It holds the
     /// references currently selected in each expanded child data set.
     /// </summary>
-    private readonly Dictionary<int, Dictionary<TorlafenReference, HashSet<TorlafenReference>>> _levelsWithSelectedRowsMap = [];
+    private readonly Dictionary<int, Dictionary<AlfaReference, HashSet<AlfaReference>>> _levelsWithSelectedRowsMap = [];
 
     // *************************************
     // Public methods:
     // *************************************
 
-    internal MultilevelPresentationDataSet(TorlafenView view, TorlafenControl control) : base(view, control)
+    internal MultilevelPresentationDataSet(AlfaView view, AlfaControl control) : base(view, control)
     {
     }
 
@@ -49,19 +49,19 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
     // Internal methods:
     // *************************************
 
-    public static bool DoesDatasetHaveChildLevel(TorlafenView view)
+    public static bool DoesDatasetHaveChildLevel(AlfaView view)
     {
         return view.ViewDef is MultilevelDataWorkbenchViewDef mdwbDef
             ? mdwbDef.DoesViewHaveChildLevel
             : view.ViewDef.OwnerTag is LevelDataWorkbench { HasChildLevel: true };
     }
 
-    private TorlafenPresentationDataSet GetDataSetPresentationObjectFromView(TorlafenView view)
+    private AlfaPresentationDataSet GetDataSetPresentationObjectFromView(AlfaView view)
     {
-        TorlafenPresentationDataSet? pods = view.TraverseControls().Where(ctrl => ctrl.Type == "Presentation"
-            && ctrl.SubType == "DataSet").Select(ctrl => ctrl.PresentationObject as TorlafenPresentationDataSet).FirstOrDefault();
+        AlfaPresentationDataSet? pods = view.TraverseControls().Where(ctrl => ctrl.Type == "Presentation"
+            && ctrl.SubType == "DataSet").Select(ctrl => ctrl.PresentationObject as AlfaPresentationDataSet).FirstOrDefault();
         return pods == null
-            ? throw new InvalidOperationException("MultilevelPresentationDataSet: no TorlafenPresentationDataSet found in the level view.")
+            ? throw new InvalidOperationException("MultilevelPresentationDataSet: no AlfaPresentationDataSet found in the level view.")
             : pods;
     }
 
@@ -69,7 +69,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
     /// Level 1 parents are root rows. Deeper parents are searched across every data set of the
     /// level above, which relies on RowIDs being unique within a level.
     /// </summary>
-    private TorlafenDataSetRow? FindParentRow(int level, int parentRowID)
+    private AlfaDataSetRow? FindParentRow(int level, int parentRowID)
     {
         return level != 1
             ? _levelViewsData[level - 2].ExpandedRowsToDataSetMap.Values
@@ -79,7 +79,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
     }
 
 
-    internal TorlafenPresentationDataSet GetCorrectSender(PresentationEvent ev)
+    internal AlfaPresentationDataSet GetCorrectSender(PresentationEvent ev)
     {
         return ev.Type switch
         {
@@ -95,7 +95,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
     /// target or level 0 means the root. Because one presentation object serves all parents of a
     /// level, its DataSet is switched to the requested parent's data set before it is returned.
     /// </summary>
-    internal TorlafenPresentationDataSet DetectActualEventSenderPresentationObject(PresentationEvent ev)
+    internal AlfaPresentationDataSet DetectActualEventSenderPresentationObject(PresentationEvent ev)
     {
         MultiLevelDatasetLevelTarget? levelTarget = GetLevelTargetFromEvent(ev);
         if (levelTarget == null)
@@ -126,13 +126,13 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
             throw new InvalidOperationException($"{nameof(GetCorrectSender)} called for datatset level {level} while maximum expanded level is {_levelViewsData.Count}.");
         }
 
-        (TorlafenView view, int _, Dictionary<int, LevelDataSetInfo> expandedRowsToDataSetMap) = _levelViewsData[levelViewsIndex];
+        (AlfaView view, int _, Dictionary<int, LevelDataSetInfo> expandedRowsToDataSetMap) = _levelViewsData[levelViewsIndex];
         if (!expandedRowsToDataSetMap.TryGetValue(parentRowId, out LevelDataSetInfo? levelDataSetInfo))
         {
             throw new InvalidOperationException($"{nameof(GetCorrectSender)} data set not found for datatset level {level}, row ID {parentRowId}.");
         }
 
-        TorlafenPresentationDataSet pods = GetDataSetPresentationObjectFromView(view);
+        AlfaPresentationDataSet pods = GetDataSetPresentationObjectFromView(view);
         pods.DataSet = levelDataSetInfo.DataSet;
         return pods;
     }
@@ -174,7 +174,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
             throw new InvalidOperationException($"{nameof(HandleExpandRow)} incorrect {nameof(MultiLevelDatasetLevelTarget.ParentRowId)} ({levelTarget.ParentRowId}).");
         }
 
-        TorlafenDataSetRow? row = FindParentRow(level, parentRowId);
+        AlfaDataSetRow? row = FindParentRow(level, parentRowId);
         if (row == null)
         {
             throw new InvalidOperationException($"{nameof(HandleExpandRow)}: row ID {parentRowId} was not found at the level {level}.");
@@ -218,7 +218,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
             return;
         }
 
-        TorlafenDataSetRow? row;
+        AlfaDataSetRow? row;
         if (level == 0)
         {
             row = DataSet.FindRowByRowID(collapsingRowID);
@@ -247,7 +247,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
 
     private string GetRootLevelClassName()
     {
-        TorlafenDataWorkbench dwb = (TorlafenDataWorkbench)view.ViewDef.OwnerTag!;
+        AlfaDataWorkbench dwb = (AlfaDataWorkbench)view.ViewDef.OwnerTag!;
         return dwb.Def.ClassName;
     }
 
@@ -263,7 +263,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
         // name. idx + 1 converts the index to the level number.
         for (int idx = 0; idx < _levelViewsData.Count; ++idx)
         {
-            foreach (TorlafenDataSet? ds in _levelViewsData[idx].ExpandedRowsToDataSetMap.Values.Select(ldsInfo => ldsInfo.DataSet).WhereNotNull())
+            foreach (AlfaDataSet? ds in _levelViewsData[idx].ExpandedRowsToDataSetMap.Values.Select(ldsInfo => ldsInfo.DataSet).WhereNotNull())
             {
                 if (ds.GetFirstSelectedRow() != null)
                 {
@@ -274,39 +274,39 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
         return GetRootLevelClassName();
     }
 
-    private void CreateResponseForNextLevelView(TorlafenDataSetRow row, PresentationDatasetModelFactory modelFactory, PresentationEvent ev)
+    private void CreateResponseForNextLevelView(AlfaDataSetRow row, PresentationDatasetModelFactory modelFactory, PresentationEvent ev)
     {
         MultilevelDataWorkbenchViewDef mdwbDef = GetOwnerViewViewDef();
         // Count + 1 is only correct because HandleExpandRow sends new-level expansions here when
         // levelViewsIndex == Count.
         int levelInQuestion = _levelViewsData.Count + 1; // next level
         DataWorkbenchDef dwbDef = mdwbDef.GetDataworkbenchLevelDefinition(levelInQuestion);
-        TorlafenView view = new(ModelSource, this.view.Id);
+        AlfaView view = new(ModelSource, this.view.Id);
         LevelDataWorkbench? dwb = null;
-        TorlafenDataWorkbench? rootDwb = mdwbDef.OwnerTag as TorlafenDataWorkbench;
+        AlfaDataWorkbench? rootDwb = mdwbDef.OwnerTag as AlfaDataWorkbench;
         if (rootDwb == null)
         {
-            throw new InvalidOperationException($"{nameof(HandleExpandRow)} called for the view without {nameof(TorlafenDataWorkbench)}.");
+            throw new InvalidOperationException($"{nameof(HandleExpandRow)} called for the view without {nameof(AlfaDataWorkbench)}.");
         }
 
         // The temporary instance cache is on only while the level view is built. finally turns it
         // off even when building throws.
         ModelSource.CacheInstancesTmp = true;
-        TorlafenPresentationDataSet pods;
+        AlfaPresentationDataSet pods;
         Dictionary<int, LevelDataSetInfo> expandedRowsToDataSetMap;
-        TorlafenDataSet? rootParentDataSet;
+        AlfaDataSet? rootParentDataSet;
         int maxRowID;
         try
         {
-            string levelViewLink = TorlafenObjectDef.CreateViewLink(TorlafenViewType.Show, dwbDef.Name);
+            string levelViewLink = AlfaObjectDef.CreateViewLink(AlfaViewType.Show, dwbDef.Name);
             view.PrepareViewFromViewLink(levelViewLink);
             bool levelHasChildLevel = mdwbDef.DoesLevelHaveChildLevel(levelInQuestion);
             int numberOfLevels = mdwbDef.GetNumberOfLevels();
             IDatasetClientSideSettingsManager clientStateManager = new ChildLevelPresentationDatasetClientSideStateManager(rootDwb.ClientSideSettingsManager!, levelInQuestion, numberOfLevels);
 
-            TorlafenViewDef viewDef = view.PrepareDataWorkbenchViewDef(dwbDef.Name,
+            AlfaViewDef viewDef = view.PrepareDataWorkbenchViewDef(dwbDef.Name,
                 (string name) => dwbDef,
-                (TorlafenModelSource ms, DataWorkbenchDef def, bool bEmbedded, string? perspectiveName) =>
+                (AlfaModelSource ms, DataWorkbenchDef def, bool bEmbedded, string? perspectiveName) =>
                 {
                     LevelDataWorkbench res = new(ms,
                         def,
@@ -326,7 +326,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
                 throw new InvalidOperationException($"{nameof(HandleExpandRow)}: level {levelInQuestion} {nameof(LevelDataWorkbench)} was not created.");
             }
 
-            view.SetupViewByViewDef(viewDef, TorlafenViewType.Show, false);
+            view.SetupViewByViewDef(viewDef, AlfaViewType.Show, false);
             pods = GetDataSetPresentationObjectFromView(view);
             // Shares this object's Id and makes this object the owner of the child level's
             // buttons, so the client and toolbar treat the level as part of this grid.
@@ -334,7 +334,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
             pods.NotifySelectionChanges += HandleNotifySelectionChanges;
 
             //--- transfer parent button delegation:
-            foreach (TorlafenButton button in pods.RootButton.TraverseButtons())
+            foreach (AlfaButton button in pods.RootButton.TraverseButtons())
             {
                 button.DelegatingOwner = this;
             }
@@ -357,14 +357,14 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
         ev.ResponseParts.Add(modelFactory.CreateExpandRowResponseModel(pods.Control, []));
     }
 
-    private void HandleNotifySelectionChanges(object? sender, TorlafenPresentationDataSet.SelectionChangedEventArgs e)
+    private void HandleNotifySelectionChanges(object? sender, AlfaPresentationDataSet.SelectionChangedEventArgs e)
     {
-        if (sender is not TorlafenPresentationDataSet pds)
+        if (sender is not AlfaPresentationDataSet pds)
         {
             return;
         }
 
-        TorlafenDataSet? ds = pds.DataSet;
+        AlfaDataSet? ds = pds.DataSet;
         if (ds == null)
         {
             return;
@@ -377,18 +377,18 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
             LevelDataSetInfo? ldivel = _levelViewsData[idx].ExpandedRowsToDataSetMap.Values.FirstOrDefault(ldival => ldival.DataSet == ds);
             if (ldivel != null)
             {
-                TorlafenReference parentRef = ldivel.ParentReference;
+                AlfaReference parentRef = ldivel.ParentReference;
                 bool newSelectedRowsFound = e.SelectedReferences.Any();
                 // Once a level has an entry, an empty selection is stored as an empty set rather
                 // than removed. Other code checks Count > 0 for this reason.
-                if (_levelsWithSelectedRowsMap.TryGetValue(idx, out Dictionary<TorlafenReference, HashSet<TorlafenReference>>? selectionInfo))
+                if (_levelsWithSelectedRowsMap.TryGetValue(idx, out Dictionary<AlfaReference, HashSet<AlfaReference>>? selectionInfo))
                 {
                     selectionInfo[parentRef] = e.SelectedReferences.ToHashSet();
                     break;
                 }
                 else if (newSelectedRowsFound)
                 {
-                    Dictionary<TorlafenReference, HashSet<TorlafenReference>> newdic = [];
+                    Dictionary<AlfaReference, HashSet<AlfaReference>> newdic = [];
                     newdic.Add(parentRef, e.SelectedReferences.ToHashSet());
                     _levelsWithSelectedRowsMap.Add(idx, newdic);
                     break;
@@ -401,18 +401,18 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
         }
     }
 
-    private LevelDataWorkbench GetLevelDataWorkbenchFromLevelView(TorlafenView levelView)
+    private LevelDataWorkbench GetLevelDataWorkbenchFromLevelView(AlfaView levelView)
     {
         return levelView.ViewDef.OwnerTag is not LevelDataWorkbench levelDwb
             ? throw new InvalidOperationException($"{nameof(HandleExpandRow)}: view does not have the OwnerTag set as {nameof(LevelDataWorkbench)}.")
             : levelDwb;
     }
 
-    private void CreateResponseForExistingLevelView(int level, TorlafenDataSetRow row, PresentationDatasetModelFactory modelFactory, PresentationEvent ev)
+    private void CreateResponseForExistingLevelView(int level, AlfaDataSetRow row, PresentationDatasetModelFactory modelFactory, PresentationEvent ev)
     {
         //--- existing level view:
-        (TorlafenView view, int maxRowID, Dictionary<int, LevelDataSetInfo> expandedRowsToDataSetMap) = _levelViewsData[level - 1];
-        TorlafenPresentationDataSet pods = GetDataSetPresentationObjectFromView(view);
+        (AlfaView view, int maxRowID, Dictionary<int, LevelDataSetInfo> expandedRowsToDataSetMap) = _levelViewsData[level - 1];
+        AlfaPresentationDataSet pods = GetDataSetPresentationObjectFromView(view);
 
         //--- check whether the data set already exists:
         int parentRowID = row.RowID;
@@ -430,7 +430,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
             pods.RescanObject();
 
             //--- generate unique IDs for new rows, retaining the ordering of the original rows at the parent level:
-            TorlafenDataSet? ds = pods.DataSet;
+            AlfaDataSet? ds = pods.DataSet;
             if (ds != null && ds.Count > 0)
             {
                 // A fresh query numbers rows from its own start, so they are renumbered above the
@@ -445,7 +445,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
         ev.ResponseParts.Add(modelFactory.CreateExpandRowResponseModel(pods.Control, GetExpandedRowIDsAtLevel(level, parentRowID)));
     }
 
-    private void CreateResponseForCollapseLevelView(int level, TorlafenDataSetRow row, PresentationDatasetModelFactory modelFactory, PresentationEvent ev)
+    private void CreateResponseForCollapseLevelView(int level, AlfaDataSetRow row, PresentationDatasetModelFactory modelFactory, PresentationEvent ev)
     {
     }
 
@@ -475,7 +475,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
         return _levelViewsData[level].ExpandedRowsToDataSetMap.Keys.Intersect(levelDsInfo.DataSet.Rows.Select(row => row.RowID)).ToArray();
     }
 
-    private TorlafenDataSetRow? GetCollapsedRow(int level, int expandingRowID)
+    private AlfaDataSetRow? GetCollapsedRow(int level, int expandingRowID)
     {
         ArgumentOutOfRangeException.ThrowIfLessThanOrEqual(level, 0);
         if (_levelViewsData.Count <= level)
@@ -491,8 +491,8 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
 
         foreach (KeyValuePair<int, LevelDataSetInfo> pair in _levelViewsData[level - 1].ExpandedRowsToDataSetMap)
         {
-            TorlafenDataSet? ds = pair.Value?.DataSet;
-            TorlafenDataSetRow? row = ds?.FindRowByRowID(expandingRowID);
+            AlfaDataSet? ds = pair.Value?.DataSet;
+            AlfaDataSetRow? row = ds?.FindRowByRowID(expandingRowID);
             if (row != null)
             {
                 return row;
@@ -519,13 +519,13 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
         }
     }
 
-    public override TorlafenRefArray GetSelectionForEnablingToolbarButtons()
+    public override AlfaRefArray GetSelectionForEnablingToolbarButtons()
     {
-        TorlafenRefArray res = GetSelection();
+        AlfaRefArray res = GetSelection();
         // Child-level selections are appended to the root selection. The cast assumes
         // TorlafenRefArray derives from ArrayList.
         var selectionItems = _levelsWithSelectedRowsMap.SelectMany(lm => lm.Value.Values);
-        foreach (HashSet<TorlafenReference> levelSelection in selectionItems)
+        foreach (HashSet<AlfaReference> levelSelection in selectionItems)
         {
             ((ArrayList)res).AddRange(levelSelection.ToArray());
         }
@@ -544,14 +544,14 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
         return res;
     }
 
-    public override TorlafenRefArray GetOperationObjects(TorlafenActionInfo? anInfo)
+    public override AlfaRefArray GetOperationObjects(AlfaActionInfo? anInfo)
     {
         if (anInfo!.Button?.ApplyTo != "Selection" &&
             anInfo.Button?.ApplyTo != "SingleSelection")
         {
             return base.GetOperationObjects(anInfo);
         }
-        TorlafenRefArray rootSelection = GetSelection();
+        AlfaRefArray rootSelection = GetSelection();
         // A root selection takes priority. Child selections are looked at only when the root has
         // none.
         if (((ArrayList)rootSelection).Count > 0 || dataSet == null)
@@ -562,12 +562,12 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
         /**
          * Searching the selection, iterating through the data set levels from the root level:
          */
-        List<TorlafenDataSet> parentDataSetsList = [DataSet];
+        List<AlfaDataSet> parentDataSetsList = [DataSet];
         (int idx, int id) valToOrderBy(int parentRowId)
         {
             for (int idx = 0; idx < parentDataSetsList.Count; ++idx)
             {
-                TorlafenDataSetRowArray? rows = parentDataSetsList[idx]?.Rows;
+                AlfaDataSetRowArray? rows = parentDataSetsList[idx]?.Rows;
                 if (rows != null && rows.Count > 0 && parentRowId >= rows[0].RowID && parentRowId <= rows[^1].RowID)
                 {
                     return (idx, parentRowId);
@@ -581,12 +581,12 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
         {
             // Orders this level's data sets to match the order of their parents, so the first
             // selection found follows the order on screen.
-            List<TorlafenDataSet> levelDataSetsList = (from el in _levelViewsData[level].ExpandedRowsToDataSetMap
+            List<AlfaDataSet> levelDataSetsList = (from el in _levelViewsData[level].ExpandedRowsToDataSetMap
                                                    where el.Value.DataSet is not null
                                                    select new { dataset = el.Value.DataSet!, orderiInfo = valToOrderBy(el.Key) } into val
                                                    orderby val.orderiInfo.idx, val.orderiInfo.id
                                                    select val.dataset).ToList();
-            if (_levelsWithSelectedRowsMap.TryGetValue(level, out Dictionary<TorlafenReference, HashSet<TorlafenReference>>? val))
+            if (_levelsWithSelectedRowsMap.TryGetValue(level, out Dictionary<AlfaReference, HashSet<AlfaReference>>? val))
             {
                 if (val.Values.Any(hs => hs.Count > 0))
                 {
@@ -610,7 +610,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
 
     private void RescanRootDataSet()
     {
-        TorlafenDataSet? rootDataSet = DataSet;
+        AlfaDataSet? rootDataSet = DataSet;
         // With an empty root there is nothing for children to hang from, so all level views are
         // disposed before the plain rescan.
         if (rootDataSet == null || rootDataSet.Count == 0)
@@ -661,7 +661,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
     private void RescanExsitingLevelDataSets(int level)
     {
         LevelViewData viewData = _levelViewsData[level - 1];
-        TorlafenPresentationDataSet pods = GetDataSetPresentationObjectFromView(viewData.View);
+        AlfaPresentationDataSet pods = GetDataSetPresentationObjectFromView(viewData.View);
         Dictionary<int, LevelDataSetInfo> expandedRowsToDataSetMap = viewData.ExpandedRowsToDataSetMap;
         int missingRowIDsSeed = viewData.maxRowID;
 
@@ -669,7 +669,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
         foreach (int parentRowID in expandedRowsToDataSetMap.Keys)
         {
             LevelDataSetInfo levelDsInfo = expandedRowsToDataSetMap[parentRowID];
-            TorlafenDataSet? dataset = levelDsInfo.DataSet;
+            AlfaDataSet? dataset = levelDsInfo.DataSet;
             pods.DataSet = dataset;
             GetLevelDataWorkbenchFromLevelView(viewData.View)
                 .SetQueryReferenceRange(levelDsInfo.ParentReference.ToEnumerable());
@@ -722,12 +722,12 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
     /// 41 and 42, and the seed ends at 42. The result is the old RowIDs whose references are gone,
     /// so the caller can drop their child data.
     /// </summary>
-    private int[] RescanPresentationDataSetKeepingRowIDs(TorlafenPresentationDataSet pods, ref int missingRowIDsSeed, Action rescanAction)
+    private int[] RescanPresentationDataSetKeepingRowIDs(AlfaPresentationDataSet pods, ref int missingRowIDsSeed, Action rescanAction)
     {
-        TorlafenDataSet? dataset = pods.DataSet;
+        AlfaDataSet? dataset = pods.DataSet;
         // The reference-to-ID map must be taken before the rescan, since the rescan may replace
         // pods.DataSet. ToDictionary throws if two rows share a reference.
-        Dictionary<TorlafenReference, int> referenceToIDMap = dataset!.Rows
+        Dictionary<AlfaReference, int> referenceToIDMap = dataset!.Rows
             .ToDictionary(row => row.Reference, row => row.RowID);
 
         //--- do the rescan (expanded dataset keeping parent obids, might have new changes):
@@ -735,8 +735,8 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
 
         //--- do the ID assignment magic:
         dataset = pods!.DataSet;
-        HashSet<TorlafenReference> presentRowRefsAccumulator = [];
-        foreach (TorlafenDataSetRow row in dataset!.Rows)
+        HashSet<AlfaReference> presentRowRefsAccumulator = [];
+        foreach (AlfaDataSetRow row in dataset!.Rows)
         {
             if (referenceToIDMap.TryGetValue(row.Reference, out int prevRowID))
             {
@@ -790,7 +790,7 @@ public class MultilevelPresentationDataSet : TorlafenPresentationDataSet
     /// </summary>
     private void DisposeLevelViewData()
     {
-        foreach (TorlafenView view in _levelViewsData.Select(cur => cur.View))
+        foreach (AlfaView view in _levelViewsData.Select(cur => cur.View))
         {
             GetDataSetPresentationObjectFromView(view).NotifySelectionChanges -= HandleNotifySelectionChanges;
             view.Dispose();

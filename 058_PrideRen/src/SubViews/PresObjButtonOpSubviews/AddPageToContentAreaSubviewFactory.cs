@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.ContentArea;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews
@@ -25,34 +25,34 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// Crea un subview de añadir página a un área de contenidos.
         /// </summary>
         /// <param name="presentationObject"> Objeto de presentación que define el subview. En concreto la vista asociada al mismo. </param>
-        public SubView Create(TorlafenPresentationObject presentationObject)
+        public SubView Create(AlfaPresentationObject presentationObject)
         {
-            TorlafenViewDef view = new TorlafenViewDef();
+            AlfaViewDef view = new AlfaViewDef();
             view.Name = "AddPage";
-            view.Type = TorlafenViewDef.Types.Structure;
+            view.Type = AlfaViewDef.Types.Structure;
             // The handler is bound by assembly name and full type name; renaming
             // AddPageToContentAreaSubviewHandler breaks this binding.
             view.AssemblyName = typeof(AddPageToContentAreaSubviewHandler).Assembly.GetName().Name;
             view.AssemblyClass = typeof(AddPageToContentAreaSubviewHandler).FullName;
-            view.Methods.Add(new TorlafenMethod("OnEnterView", TorlafenPresentationDef.OnEnterViewMethodName));
+            view.Methods.Add(new AlfaMethod("OnEnterView", AlfaPresentationDef.OnEnterViewMethodName));
             CreateControls(view);
 
             // The view instance name is the definition name plus a suffix, giving
             // "AddPage_AddPage".
-            TorlafenView avw = new TorlafenView(_msAccessor.UserModelSource, view, view.Name + "_AddPage");
+            AlfaView avw = new AlfaView(_msAccessor.UserModelSource, view, view.Name + "_AddPage");
             avw.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey] = presentationObject;
             avw.Globals[AddPageToContentAreaSubview.POObjectDef] = presentationObject.ObjectDef;
 
             return _svHelper.InitializeViewAndCreateSubview(avw,
                 vw => new AddPageToContentAreaSubview(vw, _presentationHelper, presentationObject),
-                Tr.Translate(TorlafenUIControlTexts.AddPageToContentArea));
+                Tr.Translate(AlfaUIControlTexts.AddPageToContentArea));
         }
 
         /// <summary>
         /// Tab indexes start at 0 and are threaded by ref through the overload, so the caption edit
         /// gets 0 and the button 1.
         /// </summary>
-        private void CreateControls(TorlafenViewDef aView)
+        private void CreateControls(AlfaViewDef aView)
         {
             int tabIndex = 0;
 
@@ -62,7 +62,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             aView.PropagateDesignLightInfo();
         }
 
-        private void CreateControls(TorlafenViewDef aViewDef, ref int tabIndex)
+        private void CreateControls(AlfaViewDef aViewDef, ref int tabIndex)
         {
             //
             // 1. Panel global: nos sirve para forzar el tamaño de la ventana (pero la ventana también tendrá un tamaño mínimo fijo)
@@ -80,23 +80,23 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             //
             // Caption de la nueva página
             //
-            TorlafenControlDef txtNewDistributionCaption = new TorlafenControlDef();
+            AlfaControlDef txtNewDistributionCaption = new AlfaControlDef();
             panel.Controls.Add(txtNewDistributionCaption);
             txtNewDistributionCaption.Type = "Edit";
-            txtNewDistributionCaption.ValueType = TorlafenValueType.Any;
+            txtNewDistributionCaption.ValueType = AlfaValueType.Any;
             // The control name is the key the subview uses to read the typed page caption.
             txtNewDistributionCaption.Name = AddPageToContentAreaSubview.PageCaption;
             txtNewDistributionCaption.Height = 22;
             txtNewDistributionCaption.TabIndex = tabIndex++;
             txtNewDistributionCaption.Left = 10;
             txtNewDistributionCaption.Top = 10;
-            txtNewDistributionCaption.Caption = Tr.Translate(TorlafenUIControlTexts.ContentAreaPageCaption);
+            txtNewDistributionCaption.Caption = Tr.Translate(AlfaUIControlTexts.ContentAreaPageCaption);
             txtNewDistributionCaption.AutoSize = true;
 
             //
             // 2. Boton para añadirlo
             //
-            TorlafenControlDef buttonExtern = new TorlafenControlDef();
+            AlfaControlDef buttonExtern = new AlfaControlDef();
             panel.Controls.Add(buttonExtern);
             buttonExtern.Type = "Button";
             buttonExtern.Name = "btn";
@@ -105,9 +105,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             buttonExtern.Left = 0;
             buttonExtern.Height = 20;
             buttonExtern.AutoSize = true;
-            buttonExtern.Caption = Tr.Translate(TorlafenUIControlTexts.SUBMIT);
+            buttonExtern.Caption = Tr.Translate(AlfaUIControlTexts.SUBMIT);
             buttonExtern.TabIndex = tabIndex++;
-            TorlafenMethod method1 = new TorlafenMethod("OnSubmit", TorlafenControlHandler.OnButtonClickMethodName);
+            AlfaMethod method1 = new AlfaMethod("OnSubmit", AlfaControlHandler.OnButtonClickMethodName);
             buttonExtern.Methods.Add(method1);
         }
     }

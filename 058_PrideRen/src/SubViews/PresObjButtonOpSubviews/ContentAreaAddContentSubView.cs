@@ -1,9 +1,9 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.ContentArea;
 using MibeNor.Model.Request;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels;
+using MibeNor.Model.Response.AlfaControlModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,7 +34,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         public static string ObjConfInst = "ObjConfInst";
         public static string ItemsAddedFlag = "ItemsAddedFlag";
         private readonly ContentAreaPresentationHelper _presentationHelper;
-        private readonly TorlafenPresentationObject _masterPresentationObject;
+        private readonly AlfaPresentationObject _masterPresentationObject;
         public override bool SplitOffViewFilters { get; protected set; }
         public override bool StackedViewLayout { get; protected set; }
 
@@ -42,7 +42,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// Constructor de la clase 
         /// </summary>
         /// <param name="aView"></param>
-        internal ContentAreaAddContentSubView(TorlafenView aView, TorlafenPresentationObject masterPresentationObject, ContentAreaPresentationHelper presentationHelper)
+        internal ContentAreaAddContentSubView(AlfaView aView, AlfaPresentationObject masterPresentationObject, ContentAreaPresentationHelper presentationHelper)
             : base(aView)
         {
             SplitOffViewFilters = false;
@@ -56,9 +56,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// </summary>
         /// <param name="e"></param>
         /// <param name="pm"></param>
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
-            TorlafenControl selected = View.FindControlById(e.ButtonId);
+            AlfaControl selected = View.FindControlById(e.ButtonId);
             // Combo submits, such as a filter change, return early without rebuilding the master
             // content area.
             if (selected != null && selected.Type == "ComboBox")
@@ -72,8 +72,8 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 ViewHostingLocation hostinglocation = default(ViewHostingLocation);
                 if (_masterPresentationObject != null)
                 {
-                    TorlafenView masterPresentationView = _masterPresentationObject.View;
-                    TorlafenObjectView objVwMaster = masterPresentationView.ObjectViewForContenArea;
+                    AlfaView masterPresentationView = _masterPresentationObject.View;
+                    AlfaObjectView objVwMaster = masterPresentationView.ObjectViewForContenArea;
                     hostinglocation = ViewHostingLocation.ContentArea;
                     if (masterPresentationView.Explorer != null)
                         hostinglocation = ViewHostingLocation.Explorer;
@@ -87,7 +87,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     view.Globals.Remove(ItemsAddedFlag);
                     objVwMaster.ItemsAdded = itemsAdded;
 
-                    TorlafenButtonArray btnArray = objVwMaster.TabRoot.MenuItems;
+                    AlfaButtonArray btnArray = objVwMaster.TabRoot.MenuItems;
                     // When no tab is selected, the first one is opened so the refreshed area shows
                     // a page. This is skipped when there are no tabs.
                     if (!btnArray.Where(b => b.Selected).Any() && btnArray.Count > 0)

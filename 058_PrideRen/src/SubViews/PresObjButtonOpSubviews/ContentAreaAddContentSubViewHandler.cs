@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-using TorlafenCore;
+using AlfaCore;
 using QuanoLix;
 using System.Web;
 using Newtonsoft.Json;
@@ -11,8 +11,8 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews
 {
-    [TorlafenClassAttribute("ViewHandler")]
-    public class ContentAreaAddContentSubViewHandler : TorlafenExecutable
+    [AlfaClassAttribute("ViewHandler")]
+    public class ContentAreaAddContentSubViewHandler : AlfaExecutable
     {
         #region Constants
 
@@ -113,9 +113,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
         #region private members
 
-        TorlafenControl cboControl = null;
+        AlfaControl cboControl = null;
 
-        TorlafenCore.ContentAreaRepository.ViewConfigurationTable ct;
+        AlfaCore.ContentAreaRepository.ViewConfigurationTable ct;
         List<ContRepoViewEntry> configEntries = new List<ContRepoViewEntry>();
         List<ContRepoViewEntry> mainDwbEntries;
         List<ContRepoViewEntry> dwPrototypes;
@@ -126,11 +126,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         List<NamedTObject<EvaluationType>> allEvaluationTypes;
         List<string> allContentRepoSections = new List<string>();
 
-        TorlafenCore.TorlafenDataSet initialDataSet = null;
+        AlfaCore.AlfaDataSet initialDataSet = null;
 
-        private TorlafenPresentationObject mainPo;
-        private TorlafenObjectView mainOv;
-        private TorlafenCore.EvaluationManager em;
+        private AlfaPresentationObject mainPo;
+        private AlfaObjectView mainOv;
+        private AlfaCore.EvaluationManager em;
 
         int contentRepoEntryWidth = 6;
         int contentRepoEntryHeight = 6;
@@ -144,7 +144,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// Returns true for repository items, for system repository items, and for any entry that
         /// has a non-empty ConfigName, whatever its type. A null entry returns false.
         /// </summary>
-        public bool FromContentRepository(TorlafenViewEntry entry)
+        public bool FromContentRepository(AlfaViewEntry entry)
         {
             if (entry == null)
             {
@@ -158,7 +158,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             {
                 return true;
             }
-            if (entry.Type == TorlafenViewEntry.Types.DataWorkbench && !string.IsNullOrEmpty(entry.ConfigName))
+            if (entry.Type == AlfaViewEntry.Types.DataWorkbench && !string.IsNullOrEmpty(entry.ConfigName))
             {
                 return true;
             }
@@ -175,28 +175,28 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// <summary>
         /// Submit the Cockpit Controls selected to the Cockpit.
         /// </summary>
-        public void SubmitCockpitControls(ITorlafenView aView, TorlafenCore.TorlafenDataSet ds, ITorlafenControl aControl, TorlafenObjectCockpitDef cockpitDefEntry)
+        public void SubmitCockpitControls(IAlfaView aView, AlfaCore.AlfaDataSet ds, IAlfaControl aControl, AlfaObjectCockpitDef cockpitDefEntry)
         {
             try
             {
-                TorlafenObjectViewDef caDef = mainPo.View.ObjectView.ObjectViewDef;
+                AlfaObjectViewDef caDef = mainPo.View.ObjectView.ObjectViewDef;
                 CA_CustomizationManager custManager = Cntx.ModelSource.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
 
                 // Only presentation controls of subtype View are candidates for removal. They are
                 // matched to list rows by control name.
-                TorlafenControlDef[] currentControls = cockpitDefEntry.ViewDef.GetAllControls().Cast<TorlafenControlDef>().Where(c => c.Type == "Presentation" && c.SubType == "View").ToArray();
+                AlfaControlDef[] currentControls = cockpitDefEntry.ViewDef.GetAllControls().Cast<AlfaControlDef>().Where(c => c.Type == "Presentation" && c.SubType == "View").ToArray();
 
                 _ = Cntx.ModelSource.ViewManager.ObjectViews.FindByName(caDef.Name).Cockpits.Find(c => c.Name == cockpitDefEntry.Name);
 
                 for (int i = 0; i < ds.Count; i++)
                 {
                     bool isSelected = ds.GetBool(i, ColNames.Selected);
-                    TorlafenControlDef ctrlDef = ds[i].Tag as TorlafenControlDef;
+                    AlfaControlDef ctrlDef = ds[i].Tag as AlfaControlDef;
 
                     if (ctrlDef != null)
                     {
                         int existingCockpitCtrlDef = currentControls.ToList().FindIndex(c => c.Name == ctrlDef.Name);
-                        TorlafenControlDef currentCockpitCtlrDef = null;
+                        AlfaControlDef currentCockpitCtlrDef = null;
                         if (existingCockpitCtrlDef >= 0)
                         {
                             currentCockpitCtlrDef = currentControls[existingCockpitCtrlDef];
@@ -221,25 +221,25 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
         #region Adapt Content Area Layout
 
-        void AdaptLayout(TorlafenObjectViewDef caDef, TorlafenViewEntry page, TorlafenViewEntry entry, bool bIsAdd, QuanoLix.CALayout layout)
+        void AdaptLayout(AlfaObjectViewDef caDef, AlfaViewEntry page, AlfaViewEntry entry, bool bIsAdd, QuanoLix.CALayout layout)
         {
-            TorlafenCore.ContentAreaRepository.CA_ExpandCustomizationManager.AdaptCaLayout(layout, caDef, page, entry, bIsAdd);
+            AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.AdaptCaLayout(layout, caDef, page, entry, bIsAdd);
         }
         #endregion Adapt Content Area Layout
 
         /// <summary>
         /// Submit the Controls selected to the Content Area.
         /// </summary>
-        public void SubmitControls(ITorlafenView aView, TorlafenCore.TorlafenDataSet ds, ITorlafenControl aControl)
+        public void SubmitControls(IAlfaView aView, AlfaCore.AlfaDataSet ds, IAlfaControl aControl)
         {
             try
             {
-                TorlafenObjectViewDef caDef = mainPo.View.ObjectView.ObjectViewDef;
+                AlfaObjectViewDef caDef = mainPo.View.ObjectView.ObjectViewDef;
 
-                TorlafenViewEntry page = null;
-                TorlafenObjectCockpitDef caCockpitDef = null;
+                AlfaViewEntry page = null;
+                AlfaObjectCockpitDef caCockpitDef = null;
 
-                TorlafenButton selButton = mainPo.View.ObjectView.GetSelectedTabButton();
+                AlfaButton selButton = mainPo.View.ObjectView.GetSelectedTabButton();
                 if (selButton != null)
                 {
                     ObjectViewRuntimeTagOptions rtOptions = selButton.OvRuntimeOptions();
@@ -265,11 +265,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     return;
                 }
 
-                QuanoLix.TorlafenViewEntryArray ctList = new QuanoLix.TorlafenViewEntryArray();
+                QuanoLix.AlfaViewEntryArray ctList = new QuanoLix.AlfaViewEntryArray();
 
                 #region add to all items in the CL 
 
-                bool bIsTestMode = mainPo.View.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
+                bool bIsTestMode = mainPo.View.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
                 CA_CustomizationManager custManager = Cntx.ModelSource.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
                 (string customStr, string layoutStr) = custManager.GetCstmzStrings(caDef.Reference, bIsTestMode);
 
@@ -279,7 +279,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 QuanoLix.CALayout layout = JsonConvert.DeserializeObject<QuanoLix.CALayout>(layoutStr);
       
 
-                TorlafenViewEntryArray entries = page.SubEntries;
+                AlfaViewEntryArray entries = page.SubEntries;
 
                 bool hasChange = false;
                 for (int i = 0; i < ds.Count; i++)
@@ -288,7 +288,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                     NamedTObject<IndicatorType> indicator = null;
                     NamedTObject<EvaluationType> evType = null;
-                    TorlafenViewEntry availableEntry = ds[i].Tag as TorlafenViewEntry;
+                    AlfaViewEntry availableEntry = ds[i].Tag as AlfaViewEntry;
                     if (availableEntry == null)
                     {
                         indicator = ds[i].Tag as NamedTObject<IndicatorType>;
@@ -343,7 +343,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                 bool cardCockpit = false;
                                 if (newEntry.IsContentRepositoryItem)
                                 {
-                                    if (newEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+                                    if (newEntry.Type == AlfaViewEntry.Types.DataWorkbench)
                                     {
                                         // A repository view is instantiated only when the user has
                                         // no existing instantiated config for this entry.
@@ -352,7 +352,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                         {
                                             ct.InstantiateRepositoryView(newEntry);
                                         }
-                                        cardCockpit = TorlafenCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(newEntry.PresObjConfig) == TorlafenCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card;
+                                        cardCockpit = AlfaCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(newEntry.PresObjConfig) == AlfaCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card;
                                     }
                                     else if (contUserItemConfig == null)
                                     {
@@ -389,31 +389,31 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         }
                         else if (indicator != null)
                         {
-                            TorlafenViewEntry torlafenViewEntry = new TorlafenViewEntryArray().AddIndicator(indicator.Object.NameInvariant);
-                            entries.Add(torlafenViewEntry);
-                            torlafenViewEntry.Width = contentRepoEntryWidth;
-                            torlafenViewEntry.Parameter = indicator.Object.EvaluationType.NameInvariant;
-                            torlafenViewEntry.IsContentRepositoryItem = true;
-                            AdaptLayout(caDef, page, torlafenViewEntry, true, layout);
+                            AlfaViewEntry alfaViewEntry = new AlfaViewEntryArray().AddIndicator(indicator.Object.NameInvariant);
+                            entries.Add(alfaViewEntry);
+                            alfaViewEntry.Width = contentRepoEntryWidth;
+                            alfaViewEntry.Parameter = indicator.Object.EvaluationType.NameInvariant;
+                            alfaViewEntry.IsContentRepositoryItem = true;
+                            AdaptLayout(caDef, page, alfaViewEntry, true, layout);
 
                             hasChange = true;
-                            torlafenViewEntry.ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Undefined;
-                            var itemKey = TorlafenCore.ContentAreaRepository.CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(caDef, page, torlafenViewEntry, "", false);
+                            alfaViewEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Undefined;
+                            var itemKey = AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(caDef, page, alfaViewEntry, "", false);
                             // The persistent key is removed from the user-hidden list so that a
                             // re-added indicator is not suppressed by an earlier hide.
                             caDef.UserHiddenEntries.RemoveAll(itemKey);
                         }
                         else if (evType != null)
                         {
-                            TorlafenViewEntry torlafenViewEntry = new TorlafenViewEntryArray().AddEvaluation(evType.Object.NameInvariant);
-                            entries.Add(torlafenViewEntry);
-                            torlafenViewEntry.Width = contentRepoEntryWidth;
-                            torlafenViewEntry.IsContentRepositoryItem = true;
-                            AdaptLayout(caDef, page, torlafenViewEntry, true, layout);
+                            AlfaViewEntry alfaViewEntry = new AlfaViewEntryArray().AddEvaluation(evType.Object.NameInvariant);
+                            entries.Add(alfaViewEntry);
+                            alfaViewEntry.Width = contentRepoEntryWidth;
+                            alfaViewEntry.IsContentRepositoryItem = true;
+                            AdaptLayout(caDef, page, alfaViewEntry, true, layout);
 
                             hasChange = true;
-                            torlafenViewEntry.ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Undefined;
-                            var itemKey = TorlafenCore.ContentAreaRepository.CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(caDef, page, torlafenViewEntry, "", false);
+                            alfaViewEntry.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Undefined;
+                            var itemKey = AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(caDef, page, alfaViewEntry, "", false);
                             caDef.UserHiddenEntries.RemoveAll(itemKey);
                         }
                     }
@@ -423,16 +423,16 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         {
                             // The entry is recorded as user-hidden before it is removed from the
                             // page. This happens even when no matching page entry exists.
-                            TorlafenCore.ContentAreaRepository.CA_ExpandCustomizationManager.AddUserHiddenEntry(Cntx.ModelSource, caDef, page, availableEntry);
+                            AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.AddUserHiddenEntry(Cntx.ModelSource, caDef, page, availableEntry);
 
                             // The count is taken first so that the layout is adapted only when a
                             // removal actually happened.
                             int entryCount = entries.Count;
-                            List<TorlafenViewEntry> entriesToRemove = null;
+                            List<AlfaViewEntry> entriesToRemove = null;
                             // Indicators and evaluations are matched by Parameter; all other types
                             // are matched by ConfigName. Both also require the same repository and
                             // system flags.
-                            if (availableEntry.Type == TorlafenViewEntry.Types.Indicator || availableEntry.Type == TorlafenViewEntry.Types.Evaluation)
+                            if (availableEntry.Type == AlfaViewEntry.Types.Indicator || availableEntry.Type == AlfaViewEntry.Types.Evaluation)
                             {
                                 entriesToRemove = entries.FindAll(e =>
                                 {
@@ -474,29 +474,29 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                             // Unticking a data workbench or a categorized visual item also deletes
                             // its subitem usage, keyed by ConfigName.
-                            if (availableEntry.Type == QuanoLix.TorlafenViewEntry.Types.DataWorkbench)
+                            if (availableEntry.Type == QuanoLix.AlfaViewEntry.Types.DataWorkbench)
                             {
                                 string dwName = availableEntry.ConfigName;
-                                TorlafenCore.ContentAreaRepository.ViewConfigurationTable.DeleteDWBSubitemUsage(Cntx.ModelSource, new QuanoLix.TorlafenStrArray(dwName));
+                                AlfaCore.ContentAreaRepository.ViewConfigurationTable.DeleteDWBSubitemUsage(Cntx.ModelSource, new QuanoLix.AlfaStrArray(dwName));
                             }
-                            else if (availableEntry.Type == QuanoLix.TorlafenViewEntry.Types.CategorizedVisualItem)
+                            else if (availableEntry.Type == QuanoLix.AlfaViewEntry.Types.CategorizedVisualItem)
                             {
                                 string cvName = availableEntry.ConfigName;
-                                TorlafenCore.ContentAreaRepository.ViewConfigurationTable.DeleteCVISubitemUsage(Cntx.ModelSource, new QuanoLix.TorlafenStrArray(cvName));
+                                AlfaCore.ContentAreaRepository.ViewConfigurationTable.DeleteCVISubitemUsage(Cntx.ModelSource, new QuanoLix.AlfaStrArray(cvName));
                             }
                         }
                         else if (indicator != null)
                         {
                             // Indicators are located by name and evaluation type name. The entry
                             // is marked hidden only if it is actually found on the page.
-                            var (removeEntry, indEntryIdx) = entries.FindByNameAndParameter(TorlafenViewEntry.Types.Indicator, indicator.Object.Name, indicator.Object.EvaluationType.Name, false);
+                            var (removeEntry, indEntryIdx) = entries.FindByNameAndParameter(AlfaViewEntry.Types.Indicator, indicator.Object.Name, indicator.Object.EvaluationType.Name, false);
                             if (removeEntry != null && indEntryIdx > -1)
                             {
-                                TorlafenCore.ContentAreaRepository.CA_ExpandCustomizationManager.AddUserHiddenEntry(Cntx.ModelSource, caDef, page, removeEntry);
+                                AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.AddUserHiddenEntry(Cntx.ModelSource, caDef, page, removeEntry);
                             }
 
                             int entryCount = entries.Count;
-                            entries.RemoveByNameAndParameter(TorlafenViewEntry.Types.Indicator, indicator.Object.Name, indicator.Object.EvaluationType.Name, false);
+                            entries.RemoveByNameAndParameter(AlfaViewEntry.Types.Indicator, indicator.Object.Name, indicator.Object.EvaluationType.Name, false);
                             if (entryCount > entries.Count)
                             {
                                 AdaptLayout(caDef, page, removeEntry, false, layout);
@@ -505,14 +505,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         else if (evType != null)
                         {
                             // Evaluations are located by name with an empty parameter.
-                            var (removeEntry, indEntryIdx) = entries.FindByNameAndParameter(TorlafenViewEntry.Types.Evaluation, evType.Object.Name, "", false);
+                            var (removeEntry, indEntryIdx) = entries.FindByNameAndParameter(AlfaViewEntry.Types.Evaluation, evType.Object.Name, "", false);
                             if (removeEntry != null && indEntryIdx > -1)
                             {
-                                TorlafenCore.ContentAreaRepository.CA_ExpandCustomizationManager.AddUserHiddenEntry(Cntx.ModelSource, caDef, page, removeEntry);
+                                AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.AddUserHiddenEntry(Cntx.ModelSource, caDef, page, removeEntry);
                             }
 
                             int entryCount = entries.Count;
-                            entries.RemoveByNameAndParameter(TorlafenViewEntry.Types.Evaluation, evType.Object.Name, "", false);
+                            entries.RemoveByNameAndParameter(AlfaViewEntry.Types.Evaluation, evType.Object.Name, "", false);
                             if (entryCount > entries.Count)
                             {
                                 AdaptLayout(caDef, page, removeEntry, false, layout);
@@ -528,8 +528,8 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 {
                     for (int i = 0; i < ctList.Count; i++)
                     {
-                        ctList[i].ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Undefined;
-                        var itemKey = TorlafenCore.ContentAreaRepository.CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(caDef, page, ctList[i], "", false);
+                        ctList[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Undefined;
+                        var itemKey = AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.GeneratePersistentSubEntryKey(caDef, page, ctList[i], "", false);
                         caDef.UserHiddenEntries.RemoveAll(itemKey);
                     }
                     entries.AddRange(ctList);
@@ -544,7 +544,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                 page.SubEntries = entries;
 
-                TorlafenCore.ContentAreaRepository.CA_ExpandCustomizationManager.RegenerateLayout(caDef, layout);
+                AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.RegenerateLayout(caDef, layout);
 
                 // The version is bumped before the save so that the stored definition carries the
                 // new version.
@@ -559,19 +559,19 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             catch (Exception) { }
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetControlData")]
-        public void OnGetListData(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
+        public void OnGetListData(IAlfaView aView, IAlfaControl aCtrl)
         {
             aCtrl.DataSet = GetDataSet();
         }
 
         #region OnEnterView
 
-        [TorlafenMethod("ViewHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("ViewHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
-            em = new TorlafenCore.EvaluationManager(Cntx);
-            mainPo = (TorlafenPresentationObject)aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey];
+            em = new AlfaCore.EvaluationManager(Cntx);
+            mainPo = (AlfaPresentationObject)aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey];
 
             if (mainPo == null)
             {
@@ -581,7 +581,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             mainOv = mainPo.View.ObjectView;
             if (mainOv != null)
             {
-                TorlafenButton selectedBtn = mainOv.GetSelectedTabButton();
+                AlfaButton selectedBtn = mainOv.GetSelectedTabButton();
                 // The page name is the button name without the "ObjectViewName_" prefix. When the
                 // prefix is absent, pageName stays empty.
                 if (selectedBtn.Name.StartsWith(mainOv.Name + "_"))
@@ -597,7 +597,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 _ = aView.BaseReference;
                 if (mainPo.Globals[ContentAreaAddContentSubView.ObjConfInst] != null)
                 {
-                    _ = ((TorlafenInstance)mainPo.Globals[ContentAreaAddContentSubView.ObjConfInst]).Reference;
+                    _ = ((AlfaInstance)mainPo.Globals[ContentAreaAddContentSubView.ObjConfInst]).Reference;
                 }
             }
             catch (Exception e)
@@ -605,39 +605,39 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 aView.ErrorState.Set(e, AppError.ErrorLevels.UnrecoverableRuntime);
             }
 
-            cboControl = aView.FindControl(ContentAreaAddContentSubView.CboControlName) as TorlafenControl;
+            cboControl = aView.FindControl(ContentAreaAddContentSubView.CboControlName) as AlfaControl;
             if (cboControl != null)
             {
-                TorlafenCore.TorlafenDataSet cboDs = new TorlafenCore.TorlafenDataSet();
-                cboDs.AddColumn("Name", TorlafenValueType.String, true);
+                AlfaCore.AlfaDataSet cboDs = new AlfaCore.AlfaDataSet();
+                cboDs.AddColumn("Name", AlfaValueType.String, true);
                 cboDs.AddEmptyRow();
-                cboDs.PutValue(cboDs.Count - 1, "Name", new TorlafenCore.TorlafenStrValue(TorlafenUIControlTexts.RecentlyAdded.ToString(),
-                    Tr.Translate(TorlafenUIControlTexts.RecentlyAdded.GetDescription())));
+                cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(AlfaUIControlTexts.RecentlyAdded.ToString(),
+                    Tr.Translate(AlfaUIControlTexts.RecentlyAdded.GetDescription())));
 
                 // The first selected option
                 cboDs[cboDs.Count - 1].IsSelected = true;
 
                 cboDs.AddEmptyRow();
-                cboDs.PutValue(cboDs.Count - 1, "Name", new TorlafenCore.TorlafenStrValue(TorlafenViewEntry.Types.DataWorkbench.ToString(),
-                    Tr.Translate(TorlafenUIControlTexts.DataWorkbenchesSection.GetDescription())));
+                cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(AlfaViewEntry.Types.DataWorkbench.ToString(),
+                    Tr.Translate(AlfaUIControlTexts.DataWorkbenchesSection.GetDescription())));
                 cboDs.AddEmptyRow();
-                cboDs.PutValue(cboDs.Count - 1, "Name", new TorlafenCore.TorlafenStrValue(TorlafenViewEntry.Types.Indicator.ToString(),
-                    Tr.Translate(TorlafenUIControlTexts.IndicatorSection.GetDescription())));
+                cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(AlfaViewEntry.Types.Indicator.ToString(),
+                    Tr.Translate(AlfaUIControlTexts.IndicatorSection.GetDescription())));
                 cboDs.AddEmptyRow();
-                cboDs.PutValue(cboDs.Count - 1, "Name", new TorlafenCore.TorlafenStrValue(TorlafenViewEntry.Types.Report.ToString(),
-                    Tr.Translate(TorlafenUIControlTexts.ReportsSection.GetDescription())));
+                cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(AlfaViewEntry.Types.Report.ToString(),
+                    Tr.Translate(AlfaUIControlTexts.ReportsSection.GetDescription())));
                 cboDs.AddEmptyRow();
-                cboDs.PutValue(cboDs.Count - 1, "Name", new TorlafenCore.TorlafenStrValue(TorlafenViewEntry.Types.PropGroup.ToString(),
-                    Tr.Translate(TorlafenUIControlTexts.PropGroupSection.GetDescription())));
+                cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(AlfaViewEntry.Types.PropGroup.ToString(),
+                    Tr.Translate(AlfaUIControlTexts.PropGroupSection.GetDescription())));
                 cboDs.AddEmptyRow();
-                cboDs.PutValue(cboDs.Count - 1, "Name", new TorlafenCore.TorlafenStrValue(TorlafenViewEntry.Types.View.ToString(),
-                    Tr.Translate(TorlafenUIControlTexts.ContentAreaSection.GetDescription())));
+                cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(AlfaViewEntry.Types.View.ToString(),
+                    Tr.Translate(AlfaUIControlTexts.ContentAreaSection.GetDescription())));
                 cboDs.AddEmptyRow();
-                cboDs.PutValue(cboDs.Count - 1, "Name", new TorlafenCore.TorlafenStrValue(TorlafenViewEntry.Types.BusinessFunction.ToString(),
-                    Tr.Translate(TorlafenUIControlTexts.BusinessFunctionsSection.GetDescription())));
+                cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(AlfaViewEntry.Types.BusinessFunction.ToString(),
+                    Tr.Translate(AlfaUIControlTexts.BusinessFunctionsSection.GetDescription())));
                 cboDs.AddEmptyRow();
-                cboDs.PutValue(cboDs.Count - 1, "Name", new TorlafenCore.TorlafenStrValue(TorlafenViewEntry.Types.CategorizedVisualItem.ToString(),
-                    Tr.Translate(TorlafenUIControlTexts.CategorizedVisualItemsSection.GetDescription())));
+                cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(AlfaViewEntry.Types.CategorizedVisualItem.ToString(),
+                    Tr.Translate(AlfaUIControlTexts.CategorizedVisualItemsSection.GetDescription())));
 
                 // Repository sections are appended after the built-in categories. Their datum is
                 // the raw section name, which GetDataSet compares against allContentRepoSections.
@@ -648,7 +648,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     foreach (var section in allContentRepoSections)
                     {
                         cboDs.AddEmptyRow();
-                        cboDs.PutValue(cboDs.Count - 1, "Name", new TorlafenCore.TorlafenStrValue(section,
+                        cboDs.PutValue(cboDs.Count - 1, "Name", new AlfaCore.AlfaStrValue(section,
                             Tr.Translate(section)));
                     }
                 }
@@ -656,13 +656,13 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 cboControl.DataSet = cboDs;
             }
 
-            GenericListDef listDef = (aView.FindControl(ContentAreaAddContentSubView.ListControlName) as TorlafenControl).ControlDef as GenericListDef;
+            GenericListDef listDef = (aView.FindControl(ContentAreaAddContentSubView.ListControlName) as AlfaControl).ControlDef as GenericListDef;
             SetupListDef(listDef);
         }
 
-        private QuanoLix.TorlafenStrArray GetContentRepoSections()
+        private QuanoLix.AlfaStrArray GetContentRepoSections()
         {
-            QuanoLix.TorlafenStrArray catList = MMUseCaseManager.GetCategories(Cntx.ModelSource, MMUseCaseManager.UseCases.ContentRepository, MMUseCaseManager.Scopes.Selection);
+            QuanoLix.AlfaStrArray catList = MMUseCaseManager.GetCategories(Cntx.ModelSource, MMUseCaseManager.UseCases.ContentRepository, MMUseCaseManager.Scopes.Selection);
 
             return catList;
         }
@@ -723,7 +723,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             IEnumerable<NamedTObject<EvaluationType>> getElementsToAdd(IEnumerable<EvaluationType> source) => source.Select(evt => new NamedTObject<EvaluationType>(evt.Name, evt));
 
             EvaluationManager em = new(Cntx);
-            string stereotypeName = TorlafenClass.ParseClassName(ovClassName).Item2;
+            string stereotypeName = AlfaClass.ParseClassName(ovClassName).Item2;
             bool isGlobal = string.IsNullOrEmpty(ovClassName);
 
             // An evaluation is eligible only if it is flagged for the repository and has at least
@@ -758,14 +758,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             else
             {
-                TorlafenCore.TorlafenClass ovClass = Cntx.ModelSource.FindClassByName(ovClassName);
+                AlfaCore.AlfaClass ovClass = Cntx.ModelSource.FindClassByName(ovClassName);
                 if (ovClass == null)
                 {
-                    throw new TorlafenCore.TorlafenCoreException(string.Format(Tr.Translate(
+                    throw new AlfaCore.AlfaCoreException(string.Format(Tr.Translate(
                     "Class '{0}' does not exist."), ovClassName));
                 }
 
-                TorlafenStereotypeArray stereotypes = ovClass.Stereotypes;
+                AlfaStereotypeArray stereotypes = ovClass.Stereotypes;
                 if (stereotypes.Count == 0)
                 {
                     listToRetrun = getElementsToAdd(em.GetAvailableIndicatorTypeObjects(ovClassName, evt => isEligible(evt)));
@@ -774,7 +774,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 {
                     // For a class with stereotypes, each stereotype plus the empty name is
                     // queried, and duplicates are removed by reference.
-                    listToRetrun = getElementsToAdd(stereotypes.Cast<TorlafenCore.TorlafenStereotype>().Select(strt => strt.Name).Append(string.Empty)
+                    listToRetrun = getElementsToAdd(stereotypes.Cast<AlfaCore.AlfaStereotype>().Select(strt => strt.Name).Append(string.Empty)
                         .SelectMany(str => em.GetAvailableIndicatorTypeObjects(ovClassName, evt => isEligible(evt))).DistinctBy(el => el.Reference));
                 }
             }
@@ -785,9 +785,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// The grid visualization uses the default icon; every other visualization type is looked
         /// up by its enum name.
         /// </summary>
-        private string GetPictureFromCurrentPerspective(TorlafenCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes visualizationType)
+        private string GetPictureFromCurrentPerspective(AlfaCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes visualizationType)
         {
-            if (visualizationType == TorlafenCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Grid)
+            if (visualizationType == AlfaCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Grid)
             {
                 return GetIcon("");
             }
@@ -804,19 +804,19 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 return GetIcon("");
             }
 
-            return GetPictureFromCurrentPerspective(TorlafenCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(presObjConfig));
+            return GetPictureFromCurrentPerspective(AlfaCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(presObjConfig));
         }
 
-        public static List<QuanoLix.NamedTObject<IndicatorType>> GetIndicators(TorlafenCore.TorlafenModelSource ms, bool bIsClassBased, string className, TorlafenCore.EvaluationManager em)
+        public static List<QuanoLix.NamedTObject<IndicatorType>> GetIndicators(AlfaCore.AlfaModelSource ms, bool bIsClassBased, string className, AlfaCore.EvaluationManager em)
         {
             List<NamedTObject<IndicatorType>> indicators = new List<NamedTObject<IndicatorType>>();
 
             // A null result from the evaluation manager is treated as an empty set. Each indicator
             // is named "EvaluationTypeName/IndicatorName" and the list is sorted.
             var tmp = em.GetAvaliableIndicatorTypes(className, null);
-            TorlafenCore.TorlafenDataSet dsResult = tmp == null ? new TorlafenCore.TorlafenDataSet() : tmp;
+            AlfaCore.AlfaDataSet dsResult = tmp == null ? new AlfaCore.AlfaDataSet() : tmp;
 
-            foreach (TorlafenCore.TorlafenDataSetRow row in dsResult.Rows)
+            foreach (AlfaCore.AlfaDataSetRow row in dsResult.Rows)
             {
                 IndicatorType indicator = row.Tag as IndicatorType;
 
@@ -840,7 +840,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             ContRepoViewEntry dwUsage = null;
             if (bIsSystemRepoItem || string.IsNullOrEmpty(configName))
             {
-                TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(dwName);
+                AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(dwName);
                 if (dwDef != null)
                 {
                     dwUsage = GetMainDataWorkbenchUsageCurrentUser(dwDef.Name, configName);
@@ -848,7 +848,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             else
             {
-                dwUsage = contentPageEntries.Find(u => u.ConfigName == configName && u.Type == TorlafenViewEntry.Types.DataWorkbench);
+                dwUsage = contentPageEntries.Find(u => u.ConfigName == configName && u.Type == AlfaViewEntry.Types.DataWorkbench);
                 // An entry with this config prefix and no matching usage is never treated as a
                 // card.
                 if (dwUsage == null && configName.StartsWith("DataWorkbench_i_"))
@@ -859,7 +859,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
             if (dwUsage != null)
             {
-                if (TorlafenCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(dwUsage.PresObjConfig) == TorlafenCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card)
+                if (AlfaCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(dwUsage.PresObjConfig) == AlfaCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card)
                 {
                     return true;
                 }
@@ -868,22 +868,22 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             return false;
         }
 
-        private bool IsDWBCardVisualization(TorlafenViewEntry subEntry)
+        private bool IsDWBCardVisualization(AlfaViewEntry subEntry)
         {
             if (subEntry == null)
             {
                 return false;
             }
             ContRepoViewEntry dwUsage = null;
-            if (subEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+            if (subEntry.Type == AlfaViewEntry.Types.DataWorkbench)
             {
                 if (!string.IsNullOrEmpty(subEntry.ConfigName))
                 {
                     if (subEntry.IsSystemRepoItem)
                     {
-                        if (subEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+                        if (subEntry.Type == AlfaViewEntry.Types.DataWorkbench)
                         {
-                            TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
+                            AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
 
                             if (dwDef != null)
                             {
@@ -893,16 +893,16 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     }
                     else
                     {
-                        dwUsage = contentPageEntries.Find(u => u.ConfigName == subEntry.ConfigName && u.Type == TorlafenViewEntry.Types.DataWorkbench);
+                        dwUsage = contentPageEntries.Find(u => u.ConfigName == subEntry.ConfigName && u.Type == AlfaViewEntry.Types.DataWorkbench);
                         if (dwUsage == null && subEntry.ConfigName.StartsWith("DataWorkbench_i_"))
                         {
                             return false;
                         }
                     }
                 }
-                else if (subEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+                else if (subEntry.Type == AlfaViewEntry.Types.DataWorkbench)
                 {
-                    TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
+                    AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
 
                     if (dwDef != null)
                     {
@@ -912,7 +912,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                 if (dwUsage != null)
                 {
-                    if (TorlafenCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(dwUsage.PresObjConfig) == TorlafenCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card)
+                    if (AlfaCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(dwUsage.PresObjConfig) == AlfaCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card)
                     {
                         return true;
                     }
@@ -933,12 +933,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 return false;
             }
 
-            TorlafenCore.DataWorkbench.DataWorkbenchConfig dwbConfigObj = new TorlafenCore.DataWorkbench.DataWorkbenchConfig();
+            AlfaCore.DataWorkbench.DataWorkbenchConfig dwbConfigObj = new AlfaCore.DataWorkbench.DataWorkbenchConfig();
             dwbConfigObj.ReadXml(dwbConfig);
 
             if (dwbConfigObj != null && dwbConfigObj.Perspectives != null)
             {
-                if (dwbConfigObj.Perspectives.Find(p => p is TorlafenCore.DataWorkbench.DataWorkbenchCard.DataWorkbenchCardDef && p.IsCurrent) != null)
+                if (dwbConfigObj.Perspectives.Find(p => p is AlfaCore.DataWorkbench.DataWorkbenchCard.DataWorkbenchCardDef && p.IsCurrent) != null)
                 {
                     return true;
                 }
@@ -947,21 +947,21 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             return false;
         }
 
-        private bool VisualizeCurrentEntry(TorlafenViewEntry subEntry, List<TorlafenViewEntry.Types> supportedTypes, List<string> repoSections)
+        private bool VisualizeCurrentEntry(AlfaViewEntry subEntry, List<AlfaViewEntry.Types> supportedTypes, List<string> repoSections)
         {
-            TorlafenViewEntry.Types subType = subEntry.Type;
+            AlfaViewEntry.Types subType = subEntry.Type;
             // A data workbench whose current visualization is a card is filtered as an Evaluation,
             // so it shows under the indicator category and not under data workbenches.
             if (IsDWBCardVisualization(subEntry))
             {
-                subType = TorlafenViewEntry.Types.Evaluation;
+                subType = AlfaViewEntry.Types.Evaluation;
             }
 
             if (!supportedTypes.Contains(subType))
             {
                 // A categorized visual item passes even when its type was not selected, as long as
                 // its content repository section is among the selected sections.
-                if (subEntry.Type == TorlafenViewEntry.Types.CategorizedVisualItem)
+                if (subEntry.Type == AlfaViewEntry.Types.CategorizedVisualItem)
                 {
                     ViewDefManager vm = Cntx.ModelSource.ViewManager;
                     QuanoLix.CategorizedVisualItem cvi = vm.GetCateorizedVisualItem(subEntry.Name);
@@ -997,7 +997,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             return CheckMetaModelObjectExists(subEntry);
         }
 
-        private bool CheckVisibilityConditions(TorlafenViewEntry anEntry)
+        private bool CheckVisibilityConditions(AlfaViewEntry anEntry)
         {
             bool visibilityConditionVerified = false;
             string key = string.Empty;
@@ -1005,10 +1005,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             {
                 try
                 {
-                    TorlafenObjectView objectView = mainPo.View.ObjectView;
-                    TorlafenObjectViewDef caDef = objectView.ObjectViewDef;
+                    AlfaObjectView objectView = mainPo.View.ObjectView;
+                    AlfaObjectViewDef caDef = objectView.ObjectViewDef;
 
-                    key = TorlafenCore.ContentAreaRepository.CA_ExpandCustomizationManager.GenerateSubEntryKeyForSubView(caDef, anEntry);
+                    key = AlfaCore.ContentAreaRepository.CA_ExpandCustomizationManager.GenerateSubEntryKeyForSubView(caDef, anEntry);
                     // Results are cached per sub-entry key for the handler's lifetime. The finally
                     // block stores every computed result, but ContainsKey keeps it from
                     // overwriting a cached value on a cache-hit return.
@@ -1018,11 +1018,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         return visibilityConditionVerified;
                     }
 
-                    TorlafenViewScheme vs = mainPo.View.LocalViewScheme;
+                    AlfaViewScheme vs = mainPo.View.LocalViewScheme;
 
-                    TorlafenObjectViewCstm ovCstm = objectView.GetObjectViewCustomization(caDef.Name);
+                    AlfaObjectViewCstm ovCstm = objectView.GetObjectViewCustomization(caDef.Name);
 
-                    if (anEntry.Type == TorlafenViewEntry.Types.GraphicView)
+                    if (anEntry.Type == AlfaViewEntry.Types.GraphicView)
                     {
                         if (vs != null)
                         {
@@ -1047,7 +1047,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         return visibilityConditionVerified; ;
                     }
 
-                    TorlafenViewEntryCstm viewEntryCstm = null;
+                    AlfaViewEntryCstm viewEntryCstm = null;
                     if (ovCstm != null)
                     {
                         viewEntryCstm = ovCstm.Entries.Find(anEntry);
@@ -1079,7 +1079,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// Types without a case here, and any exception, count as existing. Indicators and
         /// evaluations are checked against the lists loaded in GetDataSet.
         /// </summary>
-        public bool CheckMetaModelObjectExists(TorlafenViewEntry subEntry)
+        public bool CheckMetaModelObjectExists(AlfaViewEntry subEntry)
         {
             if (subEntry == null)
             {
@@ -1088,12 +1088,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
             try
             {
-                TorlafenViewEntry.Types type = subEntry.Type;
+                AlfaViewEntry.Types type = subEntry.Type;
                 switch (type)
                 {
-                    case TorlafenViewEntry.Types.DataWorkbench:
+                    case AlfaViewEntry.Types.DataWorkbench:
                         {
-                            TorlafenCore.DataWorkbench.DataWorkbenchDef dataWorkbench = Cntx.ModelSource.DataWorkbenchManager.GetDataWorkbench(subEntry.Name);
+                            AlfaCore.DataWorkbench.DataWorkbenchDef dataWorkbench = Cntx.ModelSource.DataWorkbenchManager.GetDataWorkbench(subEntry.Name);
 
                             if (dataWorkbench == null)
                             {
@@ -1108,9 +1108,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                             break;
                         }
-                    case TorlafenViewEntry.Types.Report:
+                    case AlfaViewEntry.Types.Report:
                         {
-                            TorlafenCore.TorlafenReport report = Cntx.ModelSource.ReportManager.GetReport(subEntry.Name);
+                            AlfaCore.AlfaReport report = Cntx.ModelSource.ReportManager.GetReport(subEntry.Name);
 
                             if (report == null)
                             {
@@ -1125,9 +1125,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             break;
                         }
 
-                    case TorlafenViewEntry.Types.GraphicView:
+                    case AlfaViewEntry.Types.GraphicView:
                         {
-                            TorlafenViewDef graphicViewDef = Cntx.ModelSource.ViewManager.GetGraphicViewDef(subEntry.Name);
+                            AlfaViewDef graphicViewDef = Cntx.ModelSource.ViewManager.GetGraphicViewDef(subEntry.Name);
 
                             if (graphicViewDef == null)
                             {
@@ -1142,9 +1142,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             break;
                         }
 
-                    case TorlafenViewEntry.Types.View:
+                    case AlfaViewEntry.Types.View:
                         {
-                            TorlafenObjectViewDef objectViewDef = Cntx.ModelSource.ViewManager.GetObjectViewDef(subEntry.Name);
+                            AlfaObjectViewDef objectViewDef = Cntx.ModelSource.ViewManager.GetObjectViewDef(subEntry.Name);
 
                             if (objectViewDef == null)
                             {
@@ -1159,9 +1159,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             break;
                         }
 
-                    case TorlafenViewEntry.Types.BusinessFunction:
+                    case AlfaViewEntry.Types.BusinessFunction:
                         {
-                            TorlafenBFunction bFunctionDef = Cntx.ModelSource.ViewManager.GetBusinessFunctionDef(subEntry.Name);
+                            AlfaBFunction bFunctionDef = Cntx.ModelSource.ViewManager.GetBusinessFunctionDef(subEntry.Name);
 
                             if (bFunctionDef == null)
                             {
@@ -1192,8 +1192,8 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                 try
                                 {
                                     var item = bFunctionDef.Items[i];
-                                    var viewLink = TorlafenObjectDef.ParseViewLink(ref item);
-                                    if (viewLink == TorlafenViewType.GraphicView)
+                                    var viewLink = AlfaObjectDef.ParseViewLink(ref item);
+                                    if (viewLink == AlfaViewType.GraphicView)
                                     {
                                         var reportName = item.Replace(viewLink.ToString() + ":", "");
                                         var reportDef = Cntx.ModelSource.ViewManager.Views.FindByName(reportName);
@@ -1217,23 +1217,23 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                             break;
                         }
-                    case TorlafenViewEntry.Types.Indicator:
+                    case AlfaViewEntry.Types.Indicator:
                         NamedTObject<IndicatorType> indicator = allIndicators.Find(i => i.Object.NameInvariant == subEntry.Name && i.Object.EvaluationType.NameInvariant == subEntry.Parameter);
                         if (indicator == null)
                         {
                             return false;
                         }
                         break;
-                    case TorlafenViewEntry.Types.Evaluation:
+                    case AlfaViewEntry.Types.Evaluation:
                         NamedTObject<EvaluationType> evaluation = allEvaluationTypes.Find(i => i.Object.NameInvariant == subEntry.Name);
                         if (evaluation == null)
                         {
                             return false;
                         }
                         break;
-                    case TorlafenViewEntry.Types.PropGroup:
+                    case AlfaViewEntry.Types.PropGroup:
                         {
-                            TorlafenPropertyGroup propGroup = Cntx.ModelSource.ClassModelManager.PropertyGroups.Find(p => p.Name == subEntry.Name);
+                            AlfaPropertyGroup propGroup = Cntx.ModelSource.ClassModelManager.PropertyGroups.Find(p => p.Name == subEntry.Name);
 
                             if (propGroup == null)
                             {
@@ -1261,15 +1261,15 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             return true;
         }
 
-        private bool VisualizeCurrentCockpitEntry(object cockpitDefObject, TorlafenViewEntry.Types aCockpitType, List<TorlafenViewEntry.Types> supportedTypes, bool bIsSystemRepoItem)
+        private bool VisualizeCurrentCockpitEntry(object cockpitDefObject, AlfaViewEntry.Types aCockpitType, List<AlfaViewEntry.Types> supportedTypes, bool bIsSystemRepoItem)
         {
-            TorlafenViewEntry.Types subType = aCockpitType;
-            TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = cockpitDefObject as TorlafenCore.DataWorkbench.DataWorkbenchDef;
-            if (dwDef != null && aCockpitType == TorlafenViewEntry.Types.DataWorkbench)
+            AlfaViewEntry.Types subType = aCockpitType;
+            AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = cockpitDefObject as AlfaCore.DataWorkbench.DataWorkbenchDef;
+            if (dwDef != null && aCockpitType == AlfaViewEntry.Types.DataWorkbench)
             {
                 if (IsDWBCardVisualization(dwDef.Name, "", bIsSystemRepoItem))
                 {
-                    subType = TorlafenViewEntry.Types.Evaluation;
+                    subType = AlfaViewEntry.Types.Evaluation;
                 }
             }
 
@@ -1289,7 +1289,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             List<ContRepoViewEntry> dwbEntries = new List<ContRepoViewEntry>();
             for (int i = 0; i < this.contentPageEntries.Count; i++)
             {
-                if (this.contentPageEntries[i].Type == TorlafenViewEntry.Types.DataWorkbench)
+                if (this.contentPageEntries[i].Type == AlfaViewEntry.Types.DataWorkbench)
                 {
                     if (bPrototypes && contentPageEntries[i].IsParentRepItem)
                     {
@@ -1311,7 +1311,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// </summary>
         public ContRepoViewEntry GetMainDataWorkbenchUsageCurrentUser(string dwName, string configName)
         {
-            ContRepoViewEntry dwUsage = contentPageEntries.Find(e => e.Type == TorlafenViewEntry.Types.DataWorkbench && e.ConfigName == configName && e.Name == dwName && e.CurrentUser == Cntx.ModelSource.User.Reference.ToString());
+            ContRepoViewEntry dwUsage = contentPageEntries.Find(e => e.Type == AlfaViewEntry.Types.DataWorkbench && e.ConfigName == configName && e.Name == dwName && e.CurrentUser == Cntx.ModelSource.User.Reference.ToString());
             if (dwUsage == null)
             {
                 dwUsage = ct.GetMainDataWorkbenchUsageCurrentUser(dwName, configName);
@@ -1320,14 +1320,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         }
         public ContRepoViewEntry GetDwbUsageForBaseDwb(string dwName)
         {
-            return mainDwbEntries.Find(e => e.Type == TorlafenViewEntry.Types.DataWorkbench && e.Name == dwName && e.CurrentUser == Cntx.ModelSource.User.Reference.ToString());
+            return mainDwbEntries.Find(e => e.Type == AlfaViewEntry.Types.DataWorkbench && e.Name == dwName && e.CurrentUser == Cntx.ModelSource.User.Reference.ToString());
         }
 
-        private bool EntryDefinedInObjectViewDef(TorlafenViewEntry entry, string caName, string pageName)
+        private bool EntryDefinedInObjectViewDef(AlfaViewEntry entry, string caName, string pageName)
         {
             try
             {
-                TorlafenObjectViewDef objDef = Cntx.ModelSource.ViewManager.ObjectViews.FindByName(caName);
+                AlfaObjectViewDef objDef = Cntx.ModelSource.ViewManager.ObjectViews.FindByName(caName);
                 if (objDef != null)
                 {
                     // The tab prefix "CaName_" is stripped before the page is looked up. Lookup
@@ -1350,50 +1350,50 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             return false;
         }
-        public TorlafenCore.TorlafenDataSet GetDataSet()
+        public AlfaCore.AlfaDataSet GetDataSet()
         {
-            List<TorlafenViewEntry.Types> typesToAdd = new List<TorlafenViewEntry.Types>();
+            List<AlfaViewEntry.Types> typesToAdd = new List<AlfaViewEntry.Types>();
             List<string> sectionsToAddTo = new List<string>();
             if (cboControl != null && cboControl.DataSet != null && cboControl.DataSet.SelectedIndexes.Count > 0)
             {
                 // The combo stores the type or section name as the datum. A datum that matches no
                 // branch, such as the recently-added option, leaves both lists empty, and that
                 // leads to the full list below.
-                var selCategory = cboControl.DataSet[cboControl.DataSet.SelectedIndexes[0]].Values[0] as TorlafenCore.TorlafenStrValue;
+                var selCategory = cboControl.DataSet[cboControl.DataSet.SelectedIndexes[0]].Values[0] as AlfaCore.AlfaStrValue;
 
                 if (selCategory != null && selCategory.Defined())
                 {
-                    if (selCategory.Datum == TorlafenViewEntry.Types.DataWorkbench.ToString())
+                    if (selCategory.Datum == AlfaViewEntry.Types.DataWorkbench.ToString())
                     {
-                        typesToAdd.Add(TorlafenViewEntry.Types.DataWorkbench);
+                        typesToAdd.Add(AlfaViewEntry.Types.DataWorkbench);
                     }
-                    else if (selCategory.Datum == TorlafenViewEntry.Types.Indicator.ToString())
+                    else if (selCategory.Datum == AlfaViewEntry.Types.Indicator.ToString())
                     {
                         // The indicator category covers both indicators and evaluations, and
                         // through the card mapping also card data workbenches.
-                        typesToAdd.Add(TorlafenViewEntry.Types.Indicator);
-                        typesToAdd.Add(TorlafenViewEntry.Types.Evaluation);
+                        typesToAdd.Add(AlfaViewEntry.Types.Indicator);
+                        typesToAdd.Add(AlfaViewEntry.Types.Evaluation);
                     }
-                    else if (selCategory.Datum == TorlafenViewEntry.Types.Report.ToString())
+                    else if (selCategory.Datum == AlfaViewEntry.Types.Report.ToString())
                     {
-                        typesToAdd.Add(TorlafenViewEntry.Types.Report);
-                        typesToAdd.Add(TorlafenViewEntry.Types.GraphicView);
+                        typesToAdd.Add(AlfaViewEntry.Types.Report);
+                        typesToAdd.Add(AlfaViewEntry.Types.GraphicView);
                     }
-                    else if (selCategory.Datum == TorlafenViewEntry.Types.PropGroup.ToString())
+                    else if (selCategory.Datum == AlfaViewEntry.Types.PropGroup.ToString())
                     {
-                        typesToAdd.Add(TorlafenViewEntry.Types.PropGroup);
+                        typesToAdd.Add(AlfaViewEntry.Types.PropGroup);
                     }
-                    else if (selCategory.Datum == TorlafenViewEntry.Types.View.ToString())
+                    else if (selCategory.Datum == AlfaViewEntry.Types.View.ToString())
                     {
-                        typesToAdd.Add(TorlafenViewEntry.Types.View);
+                        typesToAdd.Add(AlfaViewEntry.Types.View);
                     }
-                    else if (selCategory.Datum == TorlafenViewEntry.Types.BusinessFunction.ToString())
+                    else if (selCategory.Datum == AlfaViewEntry.Types.BusinessFunction.ToString())
                     {
-                        typesToAdd.Add(TorlafenViewEntry.Types.BusinessFunction);
+                        typesToAdd.Add(AlfaViewEntry.Types.BusinessFunction);
                     }
-                    else if (selCategory.Datum == TorlafenViewEntry.Types.CategorizedVisualItem.ToString())
+                    else if (selCategory.Datum == AlfaViewEntry.Types.CategorizedVisualItem.ToString())
                     {
-                        typesToAdd.Add(TorlafenViewEntry.Types.CategorizedVisualItem);
+                        typesToAdd.Add(AlfaViewEntry.Types.CategorizedVisualItem);
                     }
                     else if(allContentRepoSections.Contains(selCategory.Datum))
                     {
@@ -1406,33 +1406,33 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // repository section is included.
             if (typesToAdd.Count == 0 && sectionsToAddTo.Count == 0)
             {
-                typesToAdd.Add(TorlafenViewEntry.Types.DataWorkbench);
-                typesToAdd.Add(TorlafenViewEntry.Types.Report);
-                typesToAdd.Add(TorlafenViewEntry.Types.Indicator);
-                typesToAdd.Add(TorlafenViewEntry.Types.Evaluation);
-                typesToAdd.Add(TorlafenViewEntry.Types.GraphicView);
-                typesToAdd.Add(TorlafenViewEntry.Types.PropGroup);
-                typesToAdd.Add(TorlafenViewEntry.Types.View);
-                typesToAdd.Add(TorlafenViewEntry.Types.BusinessFunction);
-                typesToAdd.Add(TorlafenViewEntry.Types.CategorizedVisualItem);
+                typesToAdd.Add(AlfaViewEntry.Types.DataWorkbench);
+                typesToAdd.Add(AlfaViewEntry.Types.Report);
+                typesToAdd.Add(AlfaViewEntry.Types.Indicator);
+                typesToAdd.Add(AlfaViewEntry.Types.Evaluation);
+                typesToAdd.Add(AlfaViewEntry.Types.GraphicView);
+                typesToAdd.Add(AlfaViewEntry.Types.PropGroup);
+                typesToAdd.Add(AlfaViewEntry.Types.View);
+                typesToAdd.Add(AlfaViewEntry.Types.BusinessFunction);
+                typesToAdd.Add(AlfaViewEntry.Types.CategorizedVisualItem);
 
                 sectionsToAddTo.AddRange(allContentRepoSections);
             }
-            var ds = new TorlafenCore.TorlafenDataSet();
+            var ds = new AlfaCore.AlfaDataSet();
             ds = Cntx.CreateDataSet("", "");
 
-            ds.AddColumn(ColNames.Picture, TorlafenValueType.String, false);
-            ds.AddColumn(ColNames.Selected, TorlafenValueType.Bool, false);
-            ds.AddColumn(ColNames.ItemName, TorlafenValueType.String, true);
-            ds.AddColumn(ColNames.ItemType, TorlafenValueType.String, false);
-            ds.AddColumn(ColNames.Hint, TorlafenValueType.String, false);
+            ds.AddColumn(ColNames.Picture, AlfaValueType.String, false);
+            ds.AddColumn(ColNames.Selected, AlfaValueType.Bool, false);
+            ds.AddColumn(ColNames.ItemName, AlfaValueType.String, true);
+            ds.AddColumn(ColNames.ItemType, AlfaValueType.String, false);
+            ds.AddColumn(ColNames.Hint, AlfaValueType.String, false);
 
             int nameCol = ds.GetColIndex(ColNames.ItemName);
             int selectedCol = ds.GetColIndex(ColNames.Selected);
             int hintCol = ds.GetColIndex(ColNames.Hint);
             int pictureCol = ds.GetColIndex(ColNames.Picture);
 
-            ds.Info = new TorlafenCore.TorlafenDataSetInfo();
+            ds.Info = new AlfaCore.AlfaDataSetInfo();
             ds.Info.ShowRowNumbers = false;
             ds.Info.ShowSelectRowColumn = false;
             ds.Info.PersistClientSideState = false;
@@ -1441,11 +1441,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             ds.Info.CreateColInfo(Tr.TranslateMM("Hint"), hintCol);
             ds.Info.CreateColInfo(Tr.TranslateMM("Visible"), selectedCol).BooleanStyle = QuanoLix.CheckBoxStyle.OnfOnMarkedError;
 
-            TorlafenObjectViewDef ovDef = mainPo.View.ObjectView.ObjectViewDef;
-            TorlafenViewEntry ovViewEntry = null;
-            TorlafenObjectCockpitDef caCockpitDef = null;
+            AlfaObjectViewDef ovDef = mainPo.View.ObjectView.ObjectViewDef;
+            AlfaViewEntry ovViewEntry = null;
+            AlfaObjectCockpitDef caCockpitDef = null;
 
-            TorlafenButton selButton = mainPo.View.ObjectView.GetSelectedTabButton();
+            AlfaButton selButton = mainPo.View.ObjectView.GetSelectedTabButton();
             if (selButton != null)
             {
                 ObjectViewRuntimeTagOptions rtOptions = selButton.OvRuntimeOptions();
@@ -1460,7 +1460,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 return ds; // Empty dataset
             }
 
-            TorlafenObjectViewDef caDef = Cntx.ModelSource.ViewManager.ObjectViews.FindByName(ovDef.Name);
+            AlfaObjectViewDef caDef = Cntx.ModelSource.ViewManager.ObjectViews.FindByName(ovDef.Name);
             string selectedPageName = selButton.Name;
             if (selectedPageName.StartsWith(ovDef.Name + "_"))
             {
@@ -1468,12 +1468,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             // Tab button names are prefixed with the object view name and an underscore. For a
             // view "CA" and a button "CA_Overview", the page looked up is "Overview".
-            var entry = caDef.Entries.Find(TorlafenViewEntry.Types.Page, selectedPageName);
-            TorlafenObjectCockpitDef cockpitDef = caDef.Cockpits.Find(c => c.Name == selButton.Name);
+            var entry = caDef.Entries.Find(AlfaViewEntry.Types.Page, selectedPageName);
+            AlfaObjectCockpitDef cockpitDef = caDef.Cockpits.Find(c => c.Name == selButton.Name);
 
             int entryRowCount = 0;
 
-            ct = new TorlafenCore.ContentAreaRepository.ViewConfigurationTable(Cntx.ModelSource);
+            ct = new AlfaCore.ContentAreaRepository.ViewConfigurationTable(Cntx.ModelSource);
 
             // Instantiated and repository items are read again on every call. Together they form
             // contentPageEntries, which the prototype and usage lookups filter.
@@ -1489,7 +1489,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // names on the page at that moment. Later calls reuse this list.
             if (userContentRepoItemsInExpand == null && entry != null)
             {
-                QuanoLix.TorlafenStrArray dwbConfigs = new QuanoLix.TorlafenStrArray();
+                QuanoLix.AlfaStrArray dwbConfigs = new QuanoLix.AlfaStrArray();
                 for (int i = 0; i < entry.SubEntries.Count; i++)
                 {
                     if (!string.IsNullOrEmpty(entry.SubEntries[i].ConfigName))
@@ -1507,19 +1507,19 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 mainDwbEntries = ct.GetMainDataWorkbenchUsagesCurrentUser("", "");
             }
 
-            TorlafenObjectView objectView = mainPo.View.ObjectView;
+            AlfaObjectView objectView = mainPo.View.ObjectView;
             bool bHasBaseObject = !string.IsNullOrEmpty(objectView.ObjectViewDef.ClassName);
             string className = objectView.ObjectViewDef.ClassName;
             var underlyingClassNames = Array.Empty<string>();
             if (bHasBaseObject)
             {
-                TorlafenReference baseReference = objectView.BaseReference;
+                AlfaReference baseReference = objectView.BaseReference;
                 className = Cntx.GetClassAndStereotypeName(baseReference);
 
-                TorlafenCore.TorlafenClass cl = Cntx.FindClassById(baseReference.ClassId);
+                AlfaCore.AlfaClass cl = Cntx.FindClassById(baseReference.ClassId);
                 if (cl != null)
                 {
-                    TorlafenClassArray parents = new();
+                    AlfaClassArray parents = new();
                     cl.GetAllParents(parents);
                     if (parents.Any())
                     {
@@ -1533,12 +1533,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // The indicator and evaluation lists are loaded lazily, only when their type is
             // selected, and are then kept. The checks below that use them run only for those
             // types.
-            if (typesToAdd.Contains(TorlafenViewEntry.Types.Indicator) && allIndicators == null)
+            if (typesToAdd.Contains(AlfaViewEntry.Types.Indicator) && allIndicators == null)
             {
                 allIndicators = GetIndicators(Cntx.ModelSource, bHasBaseObject, className, em);
             }
 
-            if (typesToAdd.Contains(TorlafenViewEntry.Types.Evaluation) && allEvaluationTypes == null)
+            if (typesToAdd.Contains(AlfaViewEntry.Types.Evaluation) && allEvaluationTypes == null)
             {
                 allEvaluationTypes = EvaluationsToAdd(className);
             }
@@ -1573,14 +1573,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 string checkKey = "";
                 string addedCaKey = "";
 
-                if (subEntry.Type == TorlafenViewEntry.Types.Indicator)
+                if (subEntry.Type == AlfaViewEntry.Types.Indicator)
                 {
                     entryName = subEntry.Parameter + "/" + entryName;
                 }
 
                 ContRepoViewEntry dwUsage = null;
                 bool dwNameReplacedWithSystemItem = false;
-                if (subEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+                if (subEntry.Type == AlfaViewEntry.Types.DataWorkbench)
                 {
                     if (!string.IsNullOrEmpty(subEntry.ConfigName))
                     {
@@ -1588,9 +1588,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         {
                             entryName = subEntry.Name;
 
-                            if (subEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+                            if (subEntry.Type == AlfaViewEntry.Types.DataWorkbench)
                             {
-                                TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
+                                AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
 
                                 if (dwDef != null)
                                 {
@@ -1607,7 +1607,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                 // An instantiated workbench must have a user usage; without one,
                                 // the row is skipped. When the usage has a prototype, the
                                 // prototype's name and caption are shown in its place.
-                                dwUsage = userContentRepoItemsInExpand?.Find(u => u.ConfigName == subEntry.ConfigName && u.Type == TorlafenViewEntry.Types.DataWorkbench);
+                                dwUsage = userContentRepoItemsInExpand?.Find(u => u.ConfigName == subEntry.ConfigName && u.Type == AlfaViewEntry.Types.DataWorkbench);
                                 if (dwUsage == null)
                                 {
                                     continue;
@@ -1639,9 +1639,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             }
                         }
                     }
-                    else if (subEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+                    else if (subEntry.Type == AlfaViewEntry.Types.DataWorkbench)
                     {
-                        TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
+                        AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
 
                         if (dwDef != null)
                         {
@@ -1650,7 +1650,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         }
                     }
                 }
-                else if (subEntry.Type == TorlafenViewEntry.Types.Report || subEntry.Type == TorlafenViewEntry.Types.GraphicView)
+                else if (subEntry.Type == AlfaViewEntry.Types.Report || subEntry.Type == AlfaViewEntry.Types.GraphicView)
                 {
                     if (!string.IsNullOrEmpty(subEntry.ConfigName) && !subEntry.IsSystemRepoItem)
                     {
@@ -1697,7 +1697,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     entryCaption = GetEntryCaption(subEntry, dwUsage);
                 }
 
-                if (subEntry.Type == TorlafenViewEntry.Types.Indicator && subEntry.IsContentRepositoryItem)
+                if (subEntry.Type == AlfaViewEntry.Types.Indicator && subEntry.IsContentRepositoryItem)
                 {
                     NamedTObject<IndicatorType> indicator = allIndicators.Find(i => i.Object.Name == subEntry.Name && i.Object.EvaluationType.Name == subEntry.Parameter);
                     if (!CanAddIndicator(indicator, bHasBaseObject, true))
@@ -1706,7 +1706,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     }
                 }
 
-                if (subEntry.Type == TorlafenViewEntry.Types.Evaluation && subEntry.IsContentRepositoryItem)
+                if (subEntry.Type == AlfaViewEntry.Types.Evaluation && subEntry.IsContentRepositoryItem)
                 {
                     NamedTObject<EvaluationType> evtype = allEvaluationTypes.Find(i => i.Object.NameInvariant == subEntry.Name);
                     if (evtype == null)
@@ -1760,7 +1760,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     ds.PutValue(ds.Count - 1, ColNames.Hint, hint);
                     // entryRowCount runs across all sections, so each row gets a distinct
                     // reference index.
-                    ds[ds.Count - 1].Reference = new QuanoLix.TorlafenReference(1, entryRowCount++, 0);
+                    ds[ds.Count - 1].Reference = new QuanoLix.AlfaReference(1, entryRowCount++, 0);
                     ds[ds.Count - 1].Tag = subEntry;
 
                 }
@@ -1773,10 +1773,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
             if (cockpitDef != null)
             {
-                Dictionary<string, TorlafenControlDef> staticAnchors = new Dictionary<string, TorlafenControlDef>();
+                Dictionary<string, AlfaControlDef> staticAnchors = new Dictionary<string, AlfaControlDef>();
                 // A static anchor's caption overrides the caption of the presentation control
                 // whose Source it shares.
-                foreach (var staticAnchor in cockpitDef?.ViewDef.GetAllControls().Cast<TorlafenControlDef>().Where(c => c.Type == "StaticText" && c.SubType == "Anchor"))
+                foreach (var staticAnchor in cockpitDef?.ViewDef.GetAllControls().Cast<AlfaControlDef>().Where(c => c.Type == "StaticText" && c.SubType == "Anchor"))
                 {
                     if (!string.IsNullOrEmpty(staticAnchor.Source))
                     {
@@ -1784,77 +1784,77 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     }
                 }
 
-                var allControlDefs = cockpitDef?.ViewDef.GetAllControls().Cast<TorlafenControlDef>().Where(c => c.Type == "Presentation" && c.SubType == "View").ToArray();
-                foreach (TorlafenControlDef cockpitCtrlDef in allControlDefs)
+                var allControlDefs = cockpitDef?.ViewDef.GetAllControls().Cast<AlfaControlDef>().Where(c => c.Type == "Presentation" && c.SubType == "View").ToArray();
+                foreach (AlfaControlDef cockpitCtrlDef in allControlDefs)
                 {
                     string ref1 = cockpitCtrlDef.Source;
-                    TorlafenControlDef anchor = (staticAnchors.ContainsKey(cockpitCtrlDef.Source)) ? staticAnchors[cockpitCtrlDef.Source] : null;
+                    AlfaControlDef anchor = (staticAnchors.ContainsKey(cockpitCtrlDef.Source)) ? staticAnchors[cockpitCtrlDef.Source] : null;
                     string entryCaption = (anchor != null) ? anchor.Caption : cockpitCtrlDef.Caption;
-                    TorlafenViewDef presObjViewDef = null;
-                    TorlafenViewEntry.Types entryType = TorlafenViewEntry.Types.Page;
+                    AlfaViewDef presObjViewDef = null;
+                    AlfaViewEntry.Types entryType = AlfaViewEntry.Types.Page;
                     object entryCockpitDef = null;
 
                     string picture = GetIcon("");
 
-                    TorlafenViewType embeddedViewType = TorlafenObjectDef.ParseViewLink(ref ref1);
+                    AlfaViewType embeddedViewType = AlfaObjectDef.ParseViewLink(ref ref1);
                     switch (embeddedViewType)
                     {
-                        case TorlafenViewType.GraphicView:
+                        case AlfaViewType.GraphicView:
                             presObjViewDef = Cntx.ModelSource.ViewManager.GetGraphicViewDef(ref1);
                             entryCockpitDef = presObjViewDef;
-                            entryType = TorlafenViewEntry.Types.GraphicView;
-                            picture = GetIcon(TorlafenViewType.GraphicView.ToString());
+                            entryType = AlfaViewEntry.Types.GraphicView;
+                            picture = GetIcon(AlfaViewType.GraphicView.ToString());
                             break;
-                        case TorlafenViewType.WidgetView:
-                            QuanoLix.Widgets.TorlafenWidget widgetDef = Cntx.ModelSource.ViewManager.GetWidgetDef(ref1);
+                        case AlfaViewType.WidgetView:
+                            QuanoLix.Widgets.AlfaWidget widgetDef = Cntx.ModelSource.ViewManager.GetWidgetDef(ref1);
                             if (widgetDef != null && widgetDef.ViewDef != null)
                             {
                                 // presObjViewDef stays null for widgets, so widget controls are
                                 // never listed.
                                 entryCockpitDef = presObjViewDef;
-                                entryType = TorlafenViewEntry.Types.Page;
+                                entryType = AlfaViewEntry.Types.Page;
                             }
                             break;
-                        case TorlafenViewType.Report:
-                            TorlafenCore.TorlafenReport reportDef = Cntx.ModelSource.ReportManager.GetReport(ref1);
+                        case AlfaViewType.Report:
+                            AlfaCore.AlfaReport reportDef = Cntx.ModelSource.ReportManager.GetReport(ref1);
                             // Broken, offline or missing reports are listed with a placeholder
                             // error view definition, so they can still be unticked.
-                            if (reportDef == null || reportDef.State != TorlafenCore.TorlafenReport.States.Ok || reportDef.ExecuteOffline)
+                            if (reportDef == null || reportDef.State != AlfaCore.AlfaReport.States.Ok || reportDef.ExecuteOffline)
                             {
                                 if (string.IsNullOrEmpty(entryCaption))
                                 {
                                     entryCaption = reportDef != null && !string.IsNullOrEmpty(reportDef.Caption) ? reportDef.Caption : Tr.Translate("Report Error");
                                 }
-                                presObjViewDef = new TorlafenViewDef();
+                                presObjViewDef = new AlfaViewDef();
                                 presObjViewDef.Name = "error_view_def";
                                 presObjViewDef.Caption = Tr.Translate("Report Error");
 
-                                var staticTxt = new TorlafenControlDef();
+                                var staticTxt = new AlfaControlDef();
                                 presObjViewDef.Controls.Add(staticTxt);
                                 staticTxt.Type = "StaticText";
                                 staticTxt.Left = 20;
                                 staticTxt.Top = 20;
-                                staticTxt.Caption = TorlafenCore.TorlafenReport.GetReportErrorText(reportDef, false);
+                                staticTxt.Caption = AlfaCore.AlfaReport.GetReportErrorText(reportDef, false);
                             }
                             else
                             {
                                 presObjViewDef = reportDef.CreateTmpView(Cntx.ModelSource);
                                 entryCockpitDef = reportDef;
                             }
-                            entryType = TorlafenViewEntry.Types.Report;
-                            picture = GetIcon(TorlafenViewType.Report.ToString());
+                            entryType = AlfaViewEntry.Types.Report;
+                            picture = GetIcon(AlfaViewType.Report.ToString());
                             break;
-                        case TorlafenViewType.DataWorkbench:
-                            TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.GetDataWorkbench(ref1);
-                            object embeddedTorlafenContext = new PrideRen.DataWorkbench.TorlafenDataWorkbench(Cntx.ModelSource, dwDef, true).CreateViewDef();
-                            presObjViewDef = embeddedTorlafenContext as TorlafenViewDef;
+                        case AlfaViewType.DataWorkbench:
+                            AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.GetDataWorkbench(ref1);
+                            object embeddedAlfaContext = new PrideRen.DataWorkbench.AlfaDataWorkbench(Cntx.ModelSource, dwDef, true).CreateViewDef();
+                            presObjViewDef = embeddedAlfaContext as AlfaViewDef;
                             entryCockpitDef = dwDef;
-                            entryType = TorlafenViewEntry.Types.DataWorkbench;
-                            picture = GetIcon(TorlafenViewType.DataWorkbench.ToString());
+                            entryType = AlfaViewEntry.Types.DataWorkbench;
+                            picture = GetIcon(AlfaViewType.DataWorkbench.ToString());
                             break;
-                        case TorlafenViewType.GraphicalActivityChart: // link
+                        case AlfaViewType.GraphicalActivityChart: // link
                             break;
-                        case TorlafenViewType.SourceCodeView:
+                        case AlfaViewType.SourceCodeView:
                             break;
                     }
 
@@ -1884,7 +1884,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             ds.PutValue(ds.Count - 1, ColNames.ItemName, entryIcon);
                             ds.PutValue(ds.Count - 1, ColNames.Selected, true);
                             ds.PutValue(ds.Count - 1, ColNames.Hint, hint);
-                            ds[ds.Count - 1].Reference = new QuanoLix.TorlafenReference(1, entryRowCount++, 0);
+                            ds[ds.Count - 1].Reference = new QuanoLix.AlfaReference(1, entryRowCount++, 0);
                             ds[ds.Count - 1].Tag = cockpitCtrlDef;
                         }
                     }
@@ -1895,14 +1895,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // their own and appended after the rows already on the page.
             if (!bIsCockpit)
             {
-                TorlafenCore.TorlafenDataSet itemsDs1 = new TorlafenCore.TorlafenDataSet();
+                AlfaCore.AlfaDataSet itemsDs1 = new AlfaCore.AlfaDataSet();
                 itemsDs1.CopyFrom(ds);
                 itemsDs1.Rows.Clear();
                 if (entry != null)
                 {
-                    TorlafenObjectViewCstm ovCstm = objectView.GetObjectViewCustomization(objectView.ObjectViewDef.Name);
+                    AlfaObjectViewCstm ovCstm = objectView.GetObjectViewCustomization(objectView.ObjectViewDef.Name);
 
-                    TorlafenViewEntryCstm viewEntryCstm = null;
+                    AlfaViewEntryCstm viewEntryCstm = null;
                     if (ovCstm != null)
                     {
                         viewEntryCstm = ovCstm.Entries.Find(entry);
@@ -1932,14 +1932,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         string checkKey = "";
                         string addedCaKey = "";
 
-                        if (subEntry.Type == TorlafenViewEntry.Types.Indicator)
+                        if (subEntry.Type == AlfaViewEntry.Types.Indicator)
                         {
                             entryName = subEntry.Parameter + "/" + entryName;
                         }
 
                         ContRepoViewEntry dwUsage = null;
                         bool dwNameReplacedWithSystemItem = false;
-                        if (subEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+                        if (subEntry.Type == AlfaViewEntry.Types.DataWorkbench)
                         {
                             if (!string.IsNullOrEmpty(subEntry.ConfigName))
                             {
@@ -1947,9 +1947,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                 {
                                     entryName = subEntry.Name;
 
-                                    if (subEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+                                    if (subEntry.Type == AlfaViewEntry.Types.DataWorkbench)
                                     {
-                                        TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
+                                        AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
 
                                         if (dwDef != null)
                                         {
@@ -1962,7 +1962,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                     entryName = subEntry.ConfigName;
                                     if (existedInObjectViewDef)
                                     {
-                                        var dwUsageTmp = userContentRepoItemsInExpand?.Find(u => u.ConfigName == subEntry.ConfigName && u.Type == TorlafenViewEntry.Types.DataWorkbench);
+                                        var dwUsageTmp = userContentRepoItemsInExpand?.Find(u => u.ConfigName == subEntry.ConfigName && u.Type == AlfaViewEntry.Types.DataWorkbench);
                                         dwUsage = dwUsageTmp;
                                         if (dwUsage == null)
                                         {
@@ -1994,9 +1994,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                     }
                                 }
                             }
-                            else if (subEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+                            else if (subEntry.Type == AlfaViewEntry.Types.DataWorkbench)
                             {
-                                TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
+                                AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
 
                                 if (dwDef != null)
                                 {
@@ -2004,7 +2004,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                 }
                             }
                         }
-                        else if (subEntry.Type == TorlafenViewEntry.Types.Report || subEntry.Type == TorlafenViewEntry.Types.GraphicView)
+                        else if (subEntry.Type == AlfaViewEntry.Types.Report || subEntry.Type == AlfaViewEntry.Types.GraphicView)
                         {
                             if (!string.IsNullOrEmpty(subEntry.ConfigName) && !subEntry.IsSystemRepoItem)
                             {
@@ -2043,7 +2043,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             entryCaption = GetEntryCaption(subEntry, dwUsage);
                         }
 
-                        if (subEntry.Type == TorlafenViewEntry.Types.Indicator && subEntry.IsContentRepositoryItem)
+                        if (subEntry.Type == AlfaViewEntry.Types.Indicator && subEntry.IsContentRepositoryItem)
                         {
                             NamedTObject<IndicatorType> indicator = allIndicators.Find(i => i.Object.Name == subEntry.Name && i.Object.EvaluationType.Name == subEntry.Parameter);
                             if (!CanAddIndicator(indicator, bHasBaseObject, true))
@@ -2052,7 +2052,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             }
                         }
 
-                        if (subEntry.Type == TorlafenViewEntry.Types.Evaluation && subEntry.IsContentRepositoryItem)
+                        if (subEntry.Type == AlfaViewEntry.Types.Evaluation && subEntry.IsContentRepositoryItem)
                         {
                             NamedTObject<EvaluationType> evtype = allEvaluationTypes.Find(i => i.Object.NameInvariant == subEntry.Name);
                             if (evtype == null)
@@ -2074,8 +2074,8 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             tmp.Add(addedCaKey);
                         }
 
-                        TorlafenViewEntry currEntryCst = null;
-                        if (subEntry.Type == TorlafenViewEntry.Types.Indicator || subEntry.Type == TorlafenViewEntry.Types.Evaluation)
+                        AlfaViewEntry currEntryCst = null;
+                        if (subEntry.Type == AlfaViewEntry.Types.Indicator || subEntry.Type == AlfaViewEntry.Types.Evaluation)
                         {
                             currEntryCst = ovViewEntry.SubEntries.FindByNameAndParameter(subEntry.Type, subEntry.Name, subEntry.Parameter, subEntry.IsContentRepositoryItem, subEntry.IsSystemRepoItem).Item1;
                         }
@@ -2110,12 +2110,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.ItemName, entryCaption);
                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.Selected, false);
                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.Hint, hint);
-                        itemsDs1[itemsDs1.Count - 1].Reference = new QuanoLix.TorlafenReference(1, entryRowCount++, 0);
+                        itemsDs1[itemsDs1.Count - 1].Reference = new QuanoLix.AlfaReference(1, entryRowCount++, 0);
                         itemsDs1[itemsDs1.Count - 1].Tag = subEntry;
                     }
                 }
 
-                if (typesToAdd.Contains(TorlafenViewEntry.Types.Indicator))
+                if (typesToAdd.Contains(AlfaViewEntry.Types.Indicator))
                 {
                     for (int i = 0; i < allIndicators.Count; i++)
                     {
@@ -2124,46 +2124,46 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         {
                             continue;
                         }
-                        if (tmp.Contains(indicator.Name + TorlafenViewEntry.Types.Indicator.ToString()))
+                        if (tmp.Contains(indicator.Name + AlfaViewEntry.Types.Indicator.ToString()))
                         {
                             continue;
                         }
-                        tmp.Add(indicator.Name + TorlafenViewEntry.Types.Indicator.ToString());
+                        tmp.Add(indicator.Name + AlfaViewEntry.Types.Indicator.ToString());
                         itemsDs1.AddEmptyRow();
                         string name = indicator.Name;
-                        string picture = GetIcon(TorlafenViewEntry.Types.Indicator.ToString());
+                        string picture = GetIcon(AlfaViewEntry.Types.Indicator.ToString());
                         string hint = indicator.Object.Comments;
                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.Picture, QuanoLix.GenericListDef.ListOptionsDef.CreateImageDefinitionString(picture, "", ""));
                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.ItemName, name);
                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.Hint, hint);
                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.Selected, false);
-                        itemsDs1[itemsDs1.Count - 1].Reference = new QuanoLix.TorlafenReference(-1, entryRowCount++, 0);
+                        itemsDs1[itemsDs1.Count - 1].Reference = new QuanoLix.AlfaReference(-1, entryRowCount++, 0);
                         itemsDs1[itemsDs1.Count - 1].Tag = indicator;
                     }
                 }
 
-                if (typesToAdd.Contains(TorlafenViewEntry.Types.Evaluation))
+                if (typesToAdd.Contains(AlfaViewEntry.Types.Evaluation))
                 {
                     for (int i = 0; i < allEvaluationTypes.Count; i++)
                     {
                         NamedTObject<EvaluationType> evType = allEvaluationTypes[i];
                         if (evType != null)
                         {
-                            if (tmp.Contains(evType.Name + TorlafenViewEntry.Types.Evaluation.ToString()))
+                            if (tmp.Contains(evType.Name + AlfaViewEntry.Types.Evaluation.ToString()))
                             {
                                 continue;
                             }
-                            tmp.Add(evType.Name + TorlafenViewEntry.Types.Evaluation.ToString());
+                            tmp.Add(evType.Name + AlfaViewEntry.Types.Evaluation.ToString());
                             itemsDs1.AddEmptyRow();
                             string name = evType.Name;
-                            string picture = GetIcon(TorlafenViewEntry.Types.Evaluation.ToString());
+                            string picture = GetIcon(AlfaViewEntry.Types.Evaluation.ToString());
                             string hint = evType.Object.Comments;
 
                             itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.Picture, QuanoLix.GenericListDef.ListOptionsDef.CreateImageDefinitionString(picture, "", ""));
                             itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.ItemName, name);
                             itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.Hint, hint);
                             itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.Selected, false);
-                            itemsDs1[itemsDs1.Count - 1].Reference = new QuanoLix.TorlafenReference(-1, entryRowCount++, 0);
+                            itemsDs1[itemsDs1.Count - 1].Reference = new QuanoLix.AlfaReference(-1, entryRowCount++, 0);
                             itemsDs1[itemsDs1.Count - 1].Tag = evType;
                         }
                     }
@@ -2171,10 +2171,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                 #region DWB
 
-                if (typesToAdd.Contains(TorlafenViewEntry.Types.DataWorkbench) || typesToAdd.Contains(TorlafenViewEntry.Types.Evaluation))
+                if (typesToAdd.Contains(AlfaViewEntry.Types.DataWorkbench) || typesToAdd.Contains(AlfaViewEntry.Types.Evaluation))
                 {
-                    bool addDwbCards = typesToAdd.Contains(TorlafenViewEntry.Types.Evaluation);
-                    bool addAllDwbs = typesToAdd.Contains(TorlafenViewEntry.Types.DataWorkbench);
+                    bool addDwbCards = typesToAdd.Contains(AlfaViewEntry.Types.Evaluation);
+                    bool addAllDwbs = typesToAdd.Contains(AlfaViewEntry.Types.DataWorkbench);
 
                     for (int i = 0; i < dwPrototypes.Count; i++)
                     {
@@ -2184,7 +2184,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             continue;
                         }
 
-                        TorlafenViewEntry.Types astype = TorlafenViewEntry.Types.DataWorkbench;
+                        AlfaViewEntry.Types astype = AlfaViewEntry.Types.DataWorkbench;
                         var (lbaseObjDWB, baseObjMatch) = isBaseObjectDWB(dwUsage);
                         // Without a base object, base-bound workbenches whose class does not match
                         // are dropped, and a plain workbench already on the page without a config
@@ -2202,7 +2202,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                 {
                                     Cntx.ModelSource.DataWorkbenchManager.ReadFromDatabase();
                                 }
-                                TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(dwUsage.Name);
+                                AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(dwUsage.Name);
 
                                 if (dwDef != null && string.IsNullOrEmpty(dwUsage.ConfigName) && ovViewEntry.SubEntries.Find(e => e.Type == astype && e.Name == dwDef.Name) != null)
                                 {
@@ -2218,11 +2218,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         // Card data workbenches belong to the indicator/evaluation category and
                         // plain ones to the data workbench category. These two checks keep each
                         // prototype in exactly one of those selections.
-                        if (!addDwbCards && TorlafenCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(dwUsage.PresObjConfig) == TorlafenCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card)
+                        if (!addDwbCards && AlfaCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(dwUsage.PresObjConfig) == AlfaCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card)
                         {
                             continue;
                         }
-                        if (!addAllDwbs && TorlafenCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(dwUsage.PresObjConfig) != TorlafenCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card)
+                        if (!addAllDwbs && AlfaCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(dwUsage.PresObjConfig) != AlfaCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card)
                         {
                             continue;
                         }
@@ -2239,7 +2239,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.ItemName, dwUsage.Caption);
                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.Hint, dwUsage.Description);
                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.Selected, false);
-                        itemsDs1[itemsDs1.Count - 1].Reference = new QuanoLix.TorlafenReference(-1, entryRowCount++, 0);
+                        itemsDs1[itemsDs1.Count - 1].Reference = new QuanoLix.AlfaReference(-1, entryRowCount++, 0);
                         itemsDs1[itemsDs1.Count - 1].Tag = dwUsage;
                     }
                 }
@@ -2248,29 +2248,29 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                 #region Rest
 
-                if (typesToAdd.Contains(TorlafenViewEntry.Types.BusinessFunction) ||
-                    typesToAdd.Contains(TorlafenViewEntry.Types.View) ||
-                    typesToAdd.Contains(TorlafenViewEntry.Types.PropGroup) ||
-                    typesToAdd.Contains(TorlafenViewEntry.Types.DataWorkbench) ||
-                    typesToAdd.Contains(TorlafenViewEntry.Types.Evaluation) ||
-                    typesToAdd.Contains(TorlafenViewEntry.Types.Report) ||
-                    typesToAdd.Contains(TorlafenViewEntry.Types.GraphicView) ||
-                    typesToAdd.Contains(TorlafenViewEntry.Types.CategorizedVisualItem) ||
+                if (typesToAdd.Contains(AlfaViewEntry.Types.BusinessFunction) ||
+                    typesToAdd.Contains(AlfaViewEntry.Types.View) ||
+                    typesToAdd.Contains(AlfaViewEntry.Types.PropGroup) ||
+                    typesToAdd.Contains(AlfaViewEntry.Types.DataWorkbench) ||
+                    typesToAdd.Contains(AlfaViewEntry.Types.Evaluation) ||
+                    typesToAdd.Contains(AlfaViewEntry.Types.Report) ||
+                    typesToAdd.Contains(AlfaViewEntry.Types.GraphicView) ||
+                    typesToAdd.Contains(AlfaViewEntry.Types.CategorizedVisualItem) ||
                     sectionsToAddTo.Count > 0)
                 {
-                    bool hasCardsInSelection = typesToAdd.Contains(TorlafenViewEntry.Types.Evaluation);
-                    bool onlyCardsInSelection = hasCardsInSelection && !typesToAdd.Contains(TorlafenViewEntry.Types.DataWorkbench) && !typesToAdd.Contains(TorlafenViewEntry.Types.Report) && !typesToAdd.Contains(TorlafenViewEntry.Types.GraphicView);
+                    bool hasCardsInSelection = typesToAdd.Contains(AlfaViewEntry.Types.Evaluation);
+                    bool onlyCardsInSelection = hasCardsInSelection && !typesToAdd.Contains(AlfaViewEntry.Types.DataWorkbench) && !typesToAdd.Contains(AlfaViewEntry.Types.Report) && !typesToAdd.Contains(AlfaViewEntry.Types.GraphicView);
                     string objClassName = ovDef.ClassName;
                     if (!bHasBaseObject)
                     {
                         // Without a base object, the global class settings name is used to look up
                         // system repository items.
-                        objClassName = "TORLAFEN_GLOBAL_CLASS_SETTINGS";
+                        objClassName = "ALFA_GLOBAL_CLASS_SETTINGS";
                     }
                     else
                     {
-                        TorlafenReference baseReference = mainOv.BaseReference;
-                        if (!TorlafenReference.IsNullOrEmpty(baseReference))
+                        AlfaReference baseReference = mainOv.BaseReference;
+                        if (!AlfaReference.IsNullOrEmpty(baseReference))
                         {
                             objClassName = Cntx.GetClassAndStereotypeName(baseReference);
                         }
@@ -2278,7 +2278,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                     foreach (ContRepoViewEntry contentItemConfig in configEntries)
                     {
-                        if (contentItemConfig.Type == TorlafenViewEntry.Types.DataWorkbench) continue;
+                        if (contentItemConfig.Type == AlfaViewEntry.Types.DataWorkbench) continue;
 
                         if (!VisualizeCurrentEntry(contentItemConfig, typesToAdd, sectionsToAddTo))
                         {
@@ -2312,15 +2312,15 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         itemsDs1.PutValue(addedRowRowIndex, ColNames.ItemName, caption);
                         itemsDs1.PutValue(addedRowRowIndex, ColNames.Hint, hint);
                         itemsDs1.PutValue(addedRowRowIndex, ColNames.Selected, false);
-                        itemsDs1[addedRowRowIndex].Reference = new QuanoLix.TorlafenReference(1, entryRowCount++, 0);
+                        itemsDs1[addedRowRowIndex].Reference = new QuanoLix.AlfaReference(1, entryRowCount++, 0);
                         itemsDs1[addedRowRowIndex].Tag = contentItemConfig;
                     }
-                    TorlafenClassSettings classSettings = Cntx.GetClassSettings(objClassName);
+                    AlfaClassSettings classSettings = Cntx.GetClassSettings(objClassName);
                     if (classSettings != null)
                     {
                         for (int i = 0; i < classSettings.SystemContentRepoItems.Count; i++)
                         {
-                            TorlafenViewEntry subEntry = classSettings.SystemContentRepoItems[i];
+                            AlfaViewEntry subEntry = classSettings.SystemContentRepoItems[i];
                             // A system item limited to a content area, and optionally to a page,
                             // is offered only on that area and page.
                             if (!string.IsNullOrEmpty(subEntry.TargetContentArea))
@@ -2356,9 +2356,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                 subEntry.CopyTo(subEntryRepoViewEntry);
                             }
 
-                            if (subEntryRepoViewEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+                            if (subEntryRepoViewEntry.Type == AlfaViewEntry.Types.DataWorkbench)
                             {
-                                TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntryRepoViewEntry.Name);
+                                AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(subEntryRepoViewEntry.Name);
 
                                 if (dwDef != null)
                                 {
@@ -2378,9 +2378,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             // A card-visualized data workbench is listed only when evaluations,
                             // and so cards, are part of the selection. When only cards are
                             // selected, non-card entries and entries without a usage are dropped.
-                            if (hasCardsInSelection || dwUsage == null || TorlafenCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(dwUsage.PresObjConfig) != TorlafenCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card)
+                            if (hasCardsInSelection || dwUsage == null || AlfaCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(dwUsage.PresObjConfig) != AlfaCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card)
                             {
-                                if (!onlyCardsInSelection || (dwUsage != null && TorlafenCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(dwUsage.PresObjConfig) == TorlafenCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card))
+                                if (!onlyCardsInSelection || (dwUsage != null && AlfaCore.DataWorkbench.DataWorkbenchConfig.GetCurrentVisualizationType(dwUsage.PresObjConfig) == AlfaCore.DataWorkbench.DataWorkbenchConfig.DataWorkbenchVisualizationTypes.Card))
                                 {
                                     string checkKey = subEntryRepoViewEntry.Name + subEntryRepoViewEntry.Type.ToString();
                                     if (!tmp.Contains(checkKey))
@@ -2388,7 +2388,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                         tmp.Add(checkKey);
                                         itemsDs1.AddEmptyRow();
 
-                                        TorlafenViewEntry subEntryForCap = new TorlafenViewEntry();
+                                        AlfaViewEntry subEntryForCap = new AlfaViewEntry();
                                         subEntryForCap.Type = subEntryRepoViewEntry.Type;
                                         subEntryForCap.Name = subEntryRepoViewEntry.Name;
                                         subEntryForCap.Caption = subEntryRepoViewEntry.Caption;
@@ -2402,7 +2402,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.ItemName, caption);
                                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.Hint, hint);
                                         itemsDs1.PutValue(itemsDs1.Count - 1, ColNames.Selected, false);
-                                        itemsDs1[itemsDs1.Count - 1].Reference = new QuanoLix.TorlafenReference(1, entryRowCount++, 0);
+                                        itemsDs1[itemsDs1.Count - 1].Reference = new QuanoLix.AlfaReference(1, entryRowCount++, 0);
                                         itemsDs1[itemsDs1.Count - 1].Tag = subEntryRepoViewEntry;
 
                                     }
@@ -2426,7 +2426,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // submit; category switches do not replace it.
             if (initialDataSet == null)
             {
-                initialDataSet = new TorlafenCore.TorlafenDataSet();
+                initialDataSet = new AlfaCore.AlfaDataSet();
                 initialDataSet.CopyFrom(ds);
             }
             return ds;
@@ -2440,9 +2440,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                 // The base class comes from the usage's PresObjConfig and is compared with the
                 // class and stereotype name of the current base reference.
-                string baseClass = TorlafenCore.DataWorkbench.DataWorkbenchConfig.GetBaseClass(dwUsage.PresObjConfig);
+                string baseClass = AlfaCore.DataWorkbench.DataWorkbenchConfig.GetBaseClass(dwUsage.PresObjConfig);
 
-                if (!TorlafenReference.IsNullOrEmpty(mainPo.View.BaseReference))
+                if (!AlfaReference.IsNullOrEmpty(mainPo.View.BaseReference))
                 {
                     string currCaClassName = Cntx.GetClassAndStereotypeName(mainPo.View.BaseReference);
                     if (currCaClassName == baseClass && !string.IsNullOrEmpty(currCaClassName))
@@ -2463,15 +2463,15 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     Cntx.ModelSource.DataWorkbenchManager.ReadFromDatabase();
                 }
 
-                TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(dwUsage.Name);
+                AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = Cntx.ModelSource.DataWorkbenchManager.DataWorkbenches.FindByName(dwUsage.Name);
                 if (dwDef != null)
                 {
-                    if (dwDef.QueryType == TorlafenCore.DataWorkbench.DataWorkbenchDef.QueryTypes.PostgreSql)
+                    if (dwDef.QueryType == AlfaCore.DataWorkbench.DataWorkbenchDef.QueryTypes.PostgreSql)
                     {
-                        TorlafenCore.TorlafenNativeSql nativeSql = new TorlafenCore.TorlafenNativeSql(dwDef.Query);
-                        TorlafenCore.NativeSqlParser item = new TorlafenCore.NativeSqlParser(Cntx.ModelSource);
+                        AlfaCore.AlfaNativeSql nativeSql = new AlfaCore.AlfaNativeSql(dwDef.Query);
+                        AlfaCore.NativeSqlParser item = new AlfaCore.NativeSqlParser(Cntx.ModelSource);
                         item.Parse(nativeSql.Statement, false);
-                        TorlafenCore.NativeSqlParamArray nativeSqlParams = item.GetParams();
+                        AlfaCore.NativeSqlParamArray nativeSqlParams = item.GetParams();
                         // A workbench counts as base-bound when its query declares a BASE
                         // parameter in either @ or : form. Any exception leaves both flags at the
                         // values they had reached.
@@ -2479,7 +2479,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     }
                     else
                     {
-                        QuanoLix.TorlafenStrArray sqlParamentNames = TorlafenCore.TorlafenSqlParser.GetParser(dwDef.Query, Cntx.ModelSource).CreateQuery(dwDef.Query).GetParameters().GetParamNames();
+                        QuanoLix.AlfaStrArray sqlParamentNames = AlfaCore.AlfaSqlParser.GetParser(dwDef.Query, Cntx.ModelSource).CreateQuery(dwDef.Query).GetParameters().GetParamNames();
                         baseObjDWB = sqlParamentNames.Contains(":BASE") || sqlParamentNames.Contains("@BASE");
                     }
 
@@ -2493,11 +2493,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             return (baseObjDWB, baseObjMatch);
         }
 
-        private bool CanShowEntry(TorlafenViewEntry.Types aType, string aName, IList<string> contentAreaClassNames, string additionalConfiguration)
+        private bool CanShowEntry(AlfaViewEntry.Types aType, string aName, IList<string> contentAreaClassNames, string additionalConfiguration)
         {
             #region local functions 
 
-            bool IsApplicableToClasses(QuanoLix.TorlafenStrArray baseClasses)
+            bool IsApplicableToClasses(QuanoLix.AlfaStrArray baseClasses)
             {
                 if (!string.IsNullOrEmpty(additionalConfiguration))
                 {
@@ -2506,7 +2506,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     {
                         // The base class list is copied before the applicable class is joined in,
                         // so the report's or view's own list is not changed.
-                        baseClasses = new QuanoLix.TorlafenStrArray(baseClasses);
+                        baseClasses = new QuanoLix.AlfaStrArray(baseClasses);
                         baseClasses.Adjoin(applicableToClass);
                     }
                 }
@@ -2521,16 +2521,16 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
             #endregion local functions 
 
-            if (aType == TorlafenViewEntry.Types.Report)
+            if (aType == AlfaViewEntry.Types.Report)
             {
-                TorlafenCore.TorlafenReport r = Cntx.ModelSource.ReportManager.GetReport(aName);
+                AlfaCore.AlfaReport r = Cntx.ModelSource.ReportManager.GetReport(aName);
                 if (r != null)
                 {
-                    if (TorlafenView.IsViewProfileRestricted(Cntx.ModelSource, r.IsRestrictedToAdminProfiles))
+                    if (AlfaView.IsViewProfileRestricted(Cntx.ModelSource, r.IsRestrictedToAdminProfiles))
                     {
                         return false;
                     }
-                    TorlafenViewDef rv = r.ViewDef;
+                    AlfaViewDef rv = r.ViewDef;
                     if (rv != null)
                     {
                         if (Cntx.ModelSource.Solution.IsViewExcluded(rv))
@@ -2547,12 +2547,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     }
                 }
             }
-            else if (aType == TorlafenViewEntry.Types.GraphicView)
+            else if (aType == AlfaViewEntry.Types.GraphicView)
             {
-                TorlafenViewDef v = Cntx.ModelSource.ViewManager.Views.Find((TorlafenViewDef v) => v.Name == aName);
+                AlfaViewDef v = Cntx.ModelSource.ViewManager.Views.Find((AlfaViewDef v) => v.Name == aName);
                 if (v != null)
                 {
-                    if (TorlafenView.IsViewProfileRestricted(Cntx.ModelSource, v))
+                    if (AlfaView.IsViewProfileRestricted(Cntx.ModelSource, v))
                     {
                         return false;
                     }
@@ -2563,12 +2563,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     return IsApplicableToClasses(v.BaseClasses);
                 }
             }
-            else if (aType == TorlafenViewEntry.Types.BusinessFunction)
+            else if (aType == AlfaViewEntry.Types.BusinessFunction)
             {
-                TorlafenBFunction b = Cntx.ModelSource.ViewManager.BusinessFunctions.Find(v => v.Name == aName);
+                AlfaBFunction b = Cntx.ModelSource.ViewManager.BusinessFunctions.Find(v => v.Name == aName);
                 if (b != null)
                 {
-                    TorlafenBFunction bFunctionDef = Cntx.ModelSource.ViewManager.GetBusinessFunctionDef(b.Name);
+                    AlfaBFunction bFunctionDef = Cntx.ModelSource.ViewManager.GetBusinessFunctionDef(b.Name);
 
                     if (bFunctionDef == null)
                     {
@@ -2595,14 +2595,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         try
                         {
                             var item = bFunctionDef.Items[i];
-                            var viewLink = TorlafenObjectDef.ParseViewLink(ref item);
-                            if (viewLink == TorlafenViewType.GraphicView)
+                            var viewLink = AlfaObjectDef.ParseViewLink(ref item);
+                            if (viewLink == AlfaViewType.GraphicView)
                             {
                                 var reportName = item.Replace(viewLink.ToString() + ":", "");
                                 var reportDef = Cntx.ModelSource.ViewManager.Views.FindByName(reportName);
                                 if (reportDef != null)
                                 {
-                                    if (TorlafenView.IsViewProfileRestricted(Cntx.ModelSource, reportDef))
+                                    if (AlfaView.IsViewProfileRestricted(Cntx.ModelSource, reportDef))
                                     {
                                         return false;
                                     }
@@ -2632,11 +2632,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             return true;
         }
 
-        private bool CanShowEntry(TorlafenViewEntry.Types aType, TorlafenReference aRef)
+        private bool CanShowEntry(AlfaViewEntry.Types aType, AlfaReference aRef)
         {
             try
             {
-                if (aType == TorlafenViewEntry.Types.Report)
+                if (aType == AlfaViewEntry.Types.Report)
                 {
                     var r = Cntx.ModelSource.ReportManager.GetReport(aRef);
                     if (r == null)
@@ -2645,7 +2645,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         // allowed, and so is any case that throws.
                         return true;
                     }
-                    if (TorlafenView.IsViewProfileRestricted(Cntx.ModelSource, r.IsRestrictedToAdminProfiles))
+                    if (AlfaView.IsViewProfileRestricted(Cntx.ModelSource, r.IsRestrictedToAdminProfiles))
                     {
                         return false;
                     }
@@ -2659,12 +2659,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         return false;
                     }
                 }
-                else if (aType == TorlafenViewEntry.Types.GraphicView)
+                else if (aType == AlfaViewEntry.Types.GraphicView)
                 {
                     var v = Cntx.ModelSource.ViewManager.Views.Find(v => v.Reference == aRef);
                     if (v != null)
                     {
-                        if (TorlafenView.IsViewProfileRestricted(Cntx.ModelSource, v))
+                        if (AlfaView.IsViewProfileRestricted(Cntx.ModelSource, v))
                         {
                             return false;
                         }
@@ -2683,10 +2683,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             return true;
         }
 
-        public string GetEntryCaption(TorlafenViewEntry subEntry, TorlafenViewEntry aUsage)
+        public string GetEntryCaption(AlfaViewEntry subEntry, AlfaViewEntry aUsage)
         {
             ContRepoViewEntry dwUsage = new ContRepoViewEntry(aUsage);
-            TorlafenCore.TorlafenModelSource ms = Cntx.ModelSource;
+            AlfaCore.AlfaModelSource ms = Cntx.ModelSource;
 
             // The caption comes first from the class content settings for this page, then from the
             // entry's own caption, then from the type's definition, and finally from the
@@ -2704,9 +2704,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 return Tr.TranslateMM(caption);
             }
 
-            if (subEntry.Type == TorlafenViewEntry.Types.Report)
+            if (subEntry.Type == AlfaViewEntry.Types.Report)
             {
-                TorlafenCore.TorlafenReport reportDef = ms.ReportManager.GetReport(subEntry.Name);
+                AlfaCore.AlfaReport reportDef = ms.ReportManager.GetReport(subEntry.Name);
                 if (reportDef != null)
                 {
                     if (!string.IsNullOrEmpty(reportDef.Caption))
@@ -2719,13 +2719,13 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     }
                 }
             }
-            else if (subEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+            else if (subEntry.Type == AlfaViewEntry.Types.DataWorkbench)
             {
                 string dataWorkbenchName = "";
                 if (subEntry.IsSystemRepoItem || string.IsNullOrEmpty(subEntry.ConfigName))
                 {
                     dataWorkbenchName = subEntry.Name;
-                    TorlafenCore.DataWorkbench.DataWorkbenchDef dataWorkbenchDef = ms.DataWorkbenchManager.DataWorkbenches.FindByName(dataWorkbenchName);
+                    AlfaCore.DataWorkbench.DataWorkbenchDef dataWorkbenchDef = ms.DataWorkbenchManager.DataWorkbenches.FindByName(dataWorkbenchName);
                     if (dataWorkbenchDef != null)
                     {
                         if (!string.IsNullOrEmpty(dataWorkbenchDef.Caption))
@@ -2755,7 +2755,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     }
                     else
                     {
-                        TorlafenCore.DataWorkbench.DataWorkbenchDef dataWorkbenchDef = ms.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
+                        AlfaCore.DataWorkbench.DataWorkbenchDef dataWorkbenchDef = ms.DataWorkbenchManager.DataWorkbenches.FindByName(subEntry.Name);
                         if (dataWorkbenchDef != null)
                         {
                             if (!string.IsNullOrEmpty(dataWorkbenchDef.Caption))
@@ -2770,15 +2770,15 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     }
                 }
             }
-            else if (subEntry.Type == TorlafenViewEntry.Types.Indicator)
+            else if (subEntry.Type == AlfaViewEntry.Types.Indicator)
             {
                 // The indicator caption is returned untranslated as "Parameter/Name", the same
                 // form used for indicator list names.
                 return subEntry.Parameter + "/" + subEntry.Name;
             }
-            else if (subEntry.Type == TorlafenViewEntry.Types.PropGroup)
+            else if (subEntry.Type == AlfaViewEntry.Types.PropGroup)
             {
-                TorlafenCore.TorlafenPropertyGroup propGr = ms.ClassModelManager.PropertyGroups.Find(p => p.Name == subEntry.Name);
+                AlfaCore.AlfaPropertyGroup propGr = ms.ClassModelManager.PropertyGroups.Find(p => p.Name == subEntry.Name);
 
                 string entryCaption = subEntry.Name;
                 if (!string.IsNullOrEmpty(subEntry.Caption))
@@ -2795,9 +2795,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                 return Tr.TranslateMM(entryCaption);
             }
-            else if (subEntry.Type == TorlafenViewEntry.Types.View)
+            else if (subEntry.Type == AlfaViewEntry.Types.View)
             {
-                TorlafenObjectViewDef ovDef = ms.ViewManager.ObjectViews.FindByName(subEntry.Name);
+                AlfaObjectViewDef ovDef = ms.ViewManager.ObjectViews.FindByName(subEntry.Name);
                 if (ovDef != null)
                 {
                     if (!string.IsNullOrEmpty(ovDef.Caption))
@@ -2810,9 +2810,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     }
                 }
             }
-            else if (subEntry.Type == TorlafenViewEntry.Types.BusinessFunction)
+            else if (subEntry.Type == AlfaViewEntry.Types.BusinessFunction)
             {
-                TorlafenBFunction bFunc = ms.ViewManager.BusinessFunctions.FindByName(subEntry.Name);
+                AlfaBFunction bFunc = ms.ViewManager.BusinessFunctions.FindByName(subEntry.Name);
                 if (bFunc != null)
                 {
                     if (!string.IsNullOrEmpty(bFunc.Caption))
@@ -2825,9 +2825,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     }
                 }
             }
-            else if (subEntry.Type == TorlafenViewEntry.Types.GraphicView)
+            else if (subEntry.Type == AlfaViewEntry.Types.GraphicView)
             {
-                TorlafenViewDef gvDef = ms.ViewManager.Views.FindByName(subEntry.Name);
+                AlfaViewDef gvDef = ms.ViewManager.Views.FindByName(subEntry.Name);
                 if (gvDef != null)
                 {
                     if (!string.IsNullOrEmpty(gvDef.Caption))
@@ -2840,7 +2840,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     }
                 }
             }
-            else if (subEntry.Type == TorlafenViewEntry.Types.CategorizedVisualItem)
+            else if (subEntry.Type == AlfaViewEntry.Types.CategorizedVisualItem)
             {
                 ViewDefManager vm = Cntx.ModelSource.ViewManager;
                 QuanoLix.CategorizedVisualItem cvi = vm.CategorizedVisualItems[subEntry.Name];
@@ -2861,7 +2861,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
         public string GetReportEntryIcon(string aName)
         {
-            string picture = GetIcon(TorlafenViewEntry.Types.Report.ToString());
+            string picture = GetIcon(AlfaViewEntry.Types.Report.ToString());
 
             var report = Cntx.ModelSource.ReportManager.Reports.Find(aName, false);
             if (report != null)
@@ -2872,23 +2872,23 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     // The chart type is found by a substring search over the report XML, and the
                     // first listed name that occurs wins. The order of these checks decides the
                     // icon when several names appear.
-                    if (sReportDef.Contains(TorlafenUIControlTexts.BarChartType.ToString()))
+                    if (sReportDef.Contains(AlfaUIControlTexts.BarChartType.ToString()))
                     {
                         picture = GetIcon(ListIconTypes.BarChart.ToString());
                     }
-                    else if (sReportDef.Contains(TorlafenUIControlTexts.LineChartType.ToString()))
+                    else if (sReportDef.Contains(AlfaUIControlTexts.LineChartType.ToString()))
                     {
                         picture = GetIcon(ListIconTypes.LineChart.ToString());
                     }
-                    else if (sReportDef.Contains(TorlafenUIControlTexts.PieChartType.ToString()))
+                    else if (sReportDef.Contains(AlfaUIControlTexts.PieChartType.ToString()))
                     {
                         picture = GetIcon(ListIconTypes.PieChart.ToString());
                     }
-                    else if (sReportDef.Contains(TorlafenUIControlTexts.RadarChartType.ToString()))
+                    else if (sReportDef.Contains(AlfaUIControlTexts.RadarChartType.ToString()))
                     {
                         picture = GetIcon(ListIconTypes.RadarChart.ToString());
                     }
-                    else if (sReportDef.Contains(TorlafenUIControlTexts.DoughnutChartType.ToString()))
+                    else if (sReportDef.Contains(AlfaUIControlTexts.DoughnutChartType.ToString()))
                     {
                         picture = GetIcon(ListIconTypes.DoughnutChart.ToString());
                     }
@@ -2904,7 +2904,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     {
                         picture = GetIcon(ListIconTypes.SplineChart.ToString());
                     }
-                    else if (sReportDef.Contains(TorlafenUIControlTexts.AreaChartType.ToString()))
+                    else if (sReportDef.Contains(AlfaUIControlTexts.AreaChartType.ToString()))
                     {
                         picture = GetIcon(ListIconTypes.AreaChart.ToString());
                     }
@@ -2921,14 +2921,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             return picture;
         }
 
-        public string GetEntryIcon(TorlafenViewEntry aEntry, string presObjConfig)
+        public string GetEntryIcon(AlfaViewEntry aEntry, string presObjConfig)
         {
             string picture = GetIcon("");
-            if (aEntry.Type == TorlafenViewEntry.Types.Report)
+            if (aEntry.Type == AlfaViewEntry.Types.Report)
             {
                 picture = GetReportEntryIcon(aEntry.Name);
             }
-            else if (aEntry.Type == TorlafenViewEntry.Types.DataWorkbench)
+            else if (aEntry.Type == AlfaViewEntry.Types.DataWorkbench)
             {
                 picture = GetConfigVisualizationPicture(presObjConfig);
             }
@@ -2944,7 +2944,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// The entry's own description takes precedence over the type-specific one. Failures are
         /// logged, and the hint then stays empty.
         /// </summary>
-        public static string GetHintFromSystemContentRepoItem(TorlafenCore.TorlafenModelSource ms, TorlafenViewEntry entry, List<NamedTObject<IndicatorType>> allIndicators)
+        public static string GetHintFromSystemContentRepoItem(AlfaCore.AlfaModelSource ms, AlfaViewEntry entry, List<NamedTObject<IndicatorType>> allIndicators)
         {
             string hint = "";
 
@@ -2954,31 +2954,31 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 {
                     hint = Tr.TranslateMM(entry.Description);
                 }
-                else if (entry.Type == TorlafenViewEntry.Types.Report)
+                else if (entry.Type == AlfaViewEntry.Types.Report)
                 {
-                    TorlafenCore.TorlafenReport report = ms.ReportManager.GetReport(entry.Name);
+                    AlfaCore.AlfaReport report = ms.ReportManager.GetReport(entry.Name);
                     if (report != null)
                     {
                         hint = Tr.TranslateMM(report.Description);
                     }
                 }
-                else if (entry.Type == TorlafenViewEntry.Types.DataWorkbench)
+                else if (entry.Type == AlfaViewEntry.Types.DataWorkbench)
                 {
-                    TorlafenCore.DataWorkbench.DataWorkbenchDef dwDef = ms.DataWorkbenchManager.GetDataWorkbench(entry.Name);
+                    AlfaCore.DataWorkbench.DataWorkbenchDef dwDef = ms.DataWorkbenchManager.GetDataWorkbench(entry.Name);
                     if (dwDef != null)
                     {
                         hint = Tr.TranslateMM(dwDef.Description);
                     }
                 }
-                else if (entry.Type == TorlafenViewEntry.Types.GraphicView)
+                else if (entry.Type == AlfaViewEntry.Types.GraphicView)
                 {
-                    TorlafenViewDef viewDef = ms.ViewManager.GetGraphicViewDef(entry.Name);
+                    AlfaViewDef viewDef = ms.ViewManager.GetGraphicViewDef(entry.Name);
                     if (viewDef != null)
                     {
                         hint = Tr.TranslateMM(viewDef.Comment);
                     }
                 }
-                else if (entry.Type == TorlafenViewEntry.Types.Indicator)
+                else if (entry.Type == AlfaViewEntry.Types.Indicator)
                 {
                     NamedTObject<IndicatorType> indicator = allIndicators.Find(i => i.Object.NameInvariant == entry.Name && i.Object.EvaluationType.NameInvariant == entry.Parameter);
                     if (indicator != null)
@@ -3001,12 +3001,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// Updates content area with the selected content repository items.
         /// Closes the dialog.
         /// </summary>
-        [TorlafenMethod("ViewHandler", "OnButtonClick")]
-        public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl)
+        [AlfaMethod("ViewHandler", "OnButtonClick")]
+        public void OnSubmit(IAlfaView aView, IAlfaControl aControl)
         {
             // The list's current data set, with the user's ticks, is what SubmitControls compares
             // against the page.
-            TorlafenCore.TorlafenDataSet ds = (aView.FindControl(ContentAreaAddContentSubView.ListControlName) as TorlafenControl).DataSet;
+            AlfaCore.AlfaDataSet ds = (aView.FindControl(ContentAreaAddContentSubView.ListControlName) as AlfaControl).DataSet;
 
             SubmitControls(aView, ds, aControl);
         }

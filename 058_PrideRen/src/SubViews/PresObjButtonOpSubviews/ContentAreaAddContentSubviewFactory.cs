@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen;
 using PrideRen.ContentArea;
 
@@ -24,25 +24,25 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// Builds a pop-up entry form whose events go to ContentAreaAddContentSubViewHandler, found
         /// by assembly name and full type name.
         /// </summary>
-        public SubView Create(TorlafenPresentationObject presentationObject)
+        public SubView Create(AlfaPresentationObject presentationObject)
         {
-             TorlafenModelSource ms = _msAccessor.UserModelSource;
+             AlfaModelSource ms = _msAccessor.UserModelSource;
 
-            TorlafenViewDef viewDef = new TorlafenViewDef
+            AlfaViewDef viewDef = new AlfaViewDef
             {
                 Name = ContentAreaAddContentSubView.AreaAddContentRepositoryItem,
-                Type = TorlafenViewDef.Types.EntryForm,
+                Type = AlfaViewDef.Types.EntryForm,
                 AssemblyName = typeof(ContentAreaAddContentSubViewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(ContentAreaAddContentSubViewHandler).FullName
             };
 
-            viewDef.Methods.Add(new TorlafenMethod("OnEnterView", "OnEnterView"));
+            viewDef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
             
             CreateControls(viewDef);
 
             // The view id joins the definition name with the same constant, giving the name twice
             // separated by an underscore.
-            TorlafenView view = new TorlafenView(ms, viewDef, $"{viewDef.Name}_{ContentAreaAddContentSubView.AreaAddContentRepositoryItem}");
+            AlfaView view = new AlfaView(ms, viewDef, $"{viewDef.Name}_{ContentAreaAddContentSubView.AreaAddContentRepositoryItem}");
             
             // Both globals are set before the helper initializes the view, so the handler can read
             // the presentation object and its definition from its first event.
@@ -52,11 +52,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             return _svHelper.InitializeViewAndCreateSubview(
                 view,
                 vw => new ContentAreaAddContentSubView(vw, presentationObject, _presentationHelper) { CssClass = "customize-columns-popup" }, 
-                Tr.Translate(TorlafenUIControlTexts.ContentArea_Buttons_AddContent_Dialog_Title)
+                Tr.Translate(AlfaUIControlTexts.ContentArea_Buttons_AddContent_Dialog_Title)
             );
         }
 
-        private void CreateControls(TorlafenViewDef aView)
+        private void CreateControls(AlfaViewDef aView)
         {
             int tabIndex = 0;
             // The panel is added before the list, so the panel holds tab index 0 and 1 and the
@@ -66,7 +66,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             aView.PropagateDesignLightInfo();
         }
 
-        private void CreateButtonPanel(TorlafenViewDef aViewDef, ref int tabIndex)
+        private void CreateButtonPanel(AlfaViewDef aViewDef, ref int tabIndex)
         {
             var panel = new PanelDef();
             aViewDef.Controls.Add(panel);
@@ -78,7 +78,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // Only this second assignment takes effect; the height ends at 120.
             panel.Height = 120;
 
-            var btn = new TorlafenControlDef();
+            var btn = new AlfaControlDef();
             panel.Controls.Add(btn);
             btn.Type = "Button";
             btn.Name = "btn";
@@ -89,13 +89,13 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             btn.AutoSize = true;
             btn.Caption = Tr.Translate("Update");
             btn.TabIndex = tabIndex++;
-            var m = new TorlafenMethod("OnSubmit", "OnButtonClick");
+            var m = new AlfaMethod("OnSubmit", "OnButtonClick");
             btn.Methods.Add(m);
             // The button keeps its own place at the top of the panel instead of the default submit
             // position.
             btn.DefaultSubmitButtonPosition = false;
 
-            var cbo = new TorlafenControlDef();
+            var cbo = new AlfaControlDef();
             panel.Controls.Add(cbo);
             cbo.Type = "ComboBox";
             cbo.Name = ContentAreaAddContentSubView.CboControlName;
@@ -109,7 +109,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             cbo.TabIndex = tabIndex++;
         }
 
-        private void CreateList(TorlafenViewDef aViewDef, ref int tabIndex)
+        private void CreateList(AlfaViewDef aViewDef, ref int tabIndex)
         {
             var list = new GenericListDef();
             aViewDef.Controls.Add(list);
@@ -123,7 +123,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
 
             // List rows are supplied on request by the handler's OnGetControlData.
-            var method = new TorlafenMethod("OnGetListData", "OnGetControlData");
+            var method = new AlfaMethod("OnGetListData", "OnGetControlData");
 
             list.Methods.Add(method);
         }

@@ -1,8 +1,8 @@
 using QuanoLix;
 using System;
 using PrideRen.ContentArea;
-using TorlafenCore;
-using MibeNor.Model.Response.TorlafenControlModels;
+using AlfaCore;
+using MibeNor.Model.Response.AlfaControlModels;
 using MibeNor.Model.Response;
 using System.Linq;
 
@@ -24,10 +24,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         public override bool StackedViewLayout { get; protected set; }
 
         private readonly ContentAreaPresentationHelper _presentationHelper;
-        private readonly TorlafenPresentationObject _masterPresentationObject;
+        private readonly AlfaPresentationObject _masterPresentationObject;
 
-        internal ContentAreaShowHidePageSubView(TorlafenView aView, 
-            TorlafenPresentationObject masterPresentationObject, ContentAreaPresentationHelper presentationHelper) 
+        internal ContentAreaShowHidePageSubView(AlfaView aView, 
+            AlfaPresentationObject masterPresentationObject, ContentAreaPresentationHelper presentationHelper) 
             : base(aView)
         {
             SplitOffViewFilters = false;
@@ -35,9 +35,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             _presentationHelper = presentationHelper;
         }
 
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
-            TorlafenControl c = View.FindControlById(e.ButtonId);
+            AlfaControl c = View.FindControlById(e.ButtonId);
             if(c != null && c.Type == "ComboBox")
             {
                 // When filtering by content type, we do not want to do what we do here
@@ -52,15 +52,15 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 // Without a master presentation object nothing is refreshed.
                 if (_masterPresentationObject != null)
                 {
-                    TorlafenView masterPresentationView = _masterPresentationObject.View;
-                    TorlafenObjectView masterObjectView = masterPresentationView.ObjectViewForContenArea;
+                    AlfaView masterPresentationView = _masterPresentationObject.View;
+                    AlfaObjectView masterObjectView = masterPresentationView.ObjectViewForContenArea;
 
                     // The object view is rebuilt first, so the menu read below reflects the shown
                     // and hidden pages.
                     masterObjectView.View.RecreateObjectView();
 
                     //Menu selects the first item if user have not selected already.
-                    TorlafenButtonArray buttons = masterObjectView.TabRoot.MenuItems;
+                    AlfaButtonArray buttons = masterObjectView.TabRoot.MenuItems;
                     // If no menu item is selected after the rebuild, the first one is opened; an
                     // empty menu is left as it is.
                     bool hasSelectedItem = buttons.Where(b => b.Selected).Any();

@@ -1,18 +1,18 @@
 using Microsoft.Extensions.DependencyInjection;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.SubViews.ContentAreaAddContentSubViews;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews
 {
-    [TorlafenClass("ViewHandler")]
-    public class ContentAreaShowHidePageSubViewHandler : TorlafenExecutable
+    [AlfaClass("ViewHandler")]
+    public class ContentAreaShowHidePageSubViewHandler : AlfaExecutable
     {
-        private TorlafenControl cboControl;
-        private TorlafenPresentationObject mainPo;
-        private TorlafenDataSet initialDataSet = null;
+        private AlfaControl cboControl;
+        private AlfaPresentationObject mainPo;
+        private AlfaDataSet initialDataSet = null;
         private bool bCanReorder = true;
-        List<TorlafenViewEntry.Types> supportedTypes = new List<TorlafenViewEntry.Types>();
+        List<AlfaViewEntry.Types> supportedTypes = new List<AlfaViewEntry.Types>();
         internal enum PageSource
         {
             None = 0,
@@ -25,25 +25,25 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             ContRepo = 3,
             Mine = 4
         }
-        public void SubmitControls(ITorlafenView aView, TorlafenDataSet ds, ITorlafenControl aControl)
+        public void SubmitControls(IAlfaView aView, AlfaDataSet ds, IAlfaControl aControl)
         {
             try
             {
-                TorlafenObjectView objView = mainPo.View.ObjectView;
-                TorlafenObjectViewDef objViewDef = objView.ObjectViewDef;
-                TorlafenModelSource mS = Cntx.ModelSource;
+                AlfaObjectView objView = mainPo.View.ObjectView;
+                AlfaObjectViewDef objViewDef = objView.ObjectViewDef;
+                AlfaModelSource mS = Cntx.ModelSource;
                 var cm = mS.ServiceProvider.GetRequiredService<CA_CustomizationManager>();
                 var repoTable = new ContentAreaRepository.ViewConfigurationTable(mS);
 
-                TorlafenViewEntryArray expandEntries = objViewDef.Entries;
+                AlfaViewEntryArray expandEntries = objViewDef.Entries;
 
-                List<TorlafenViewEntry> expandVisible = expandEntries.Where(p => p.Visibility == Visibility.Visible && p.DefaultVisibility == Visibility.Visible).ToList();
-                List<TorlafenViewEntry> savedSelected = new List<TorlafenViewEntry>(), savedNotSelected = new List<TorlafenViewEntry>();
+                List<AlfaViewEntry> expandVisible = expandEntries.Where(p => p.Visibility == Visibility.Visible && p.DefaultVisibility == Visibility.Visible).ToList();
+                List<AlfaViewEntry> savedSelected = new List<AlfaViewEntry>(), savedNotSelected = new List<AlfaViewEntry>();
                 for (int i = 0; i < ds.Count; i++)
                 {
                     bool selected = ds.GetBool(i, "Selected");
 
-                    TorlafenViewEntry selectedPage = ds[i].Tag as TorlafenViewEntry;
+                    AlfaViewEntry selectedPage = ds[i].Tag as AlfaViewEntry;
 
                     if (selected)
                         savedSelected.Add(selectedPage);
@@ -52,7 +52,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 }
 
                 // entries selected, hence to be SHOWN
-                List<TorlafenViewEntry> newEntries = new List<TorlafenViewEntry>();
+                List<AlfaViewEntry> newEntries = new List<AlfaViewEntry>();
                 foreach (var aPage in savedSelected)
                 {
                     aPage.DefaultVisibility = Visibility.Visible;
@@ -67,7 +67,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     // repo entry entries are not in Expand, add them from the repo and add to entries
                     else if (aPage is ContRepoViewEntry)
                     { 
-                        TorlafenViewEntry newPage = new TorlafenViewEntry();
+                        AlfaViewEntry newPage = new AlfaViewEntry();
                         XmlSerializableUtils.CopyTo(aPage, newPage);
 
                         newPage.Name = CA_CustomizationManagerDef.GetNewCustomPageName();
@@ -93,15 +93,15 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 // save is refused with error 8006.
                 if (newEntries.Count == 0)
                 {
-                    throw new TorlafenCoreException(Tr.Translate(((TorlafenError)8006).GetDescription()));
+                    throw new AlfaCoreException(Tr.Translate(((AlfaError)8006).GetDescription()));
                 }
 
                 // The visible pages have to be read before new entries are merged in, because the
                 // removal loop below relies on this snapshot of the definition.
-                List<TorlafenViewEntry> pagesInExpandParents = GetVisiblePages(objViewDef, true);
+                List<AlfaViewEntry> pagesInExpandParents = GetVisiblePages(objViewDef, true);
 
                 // Remove all the parents in which child pages are mentioned
-                foreach (var parent in objViewDef.Entries.FindAll(item => item.Type == TorlafenViewEntry.Types.ContentAreaShowPageView))
+                foreach (var parent in objViewDef.Entries.FindAll(item => item.Type == AlfaViewEntry.Types.ContentAreaShowPageView))
                 {
                     if (pagesInExpandParents.Contains(parent))
                     {
@@ -110,7 +110,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 }
 
                 // Add new entries
-                TorlafenViewEntryArray sharedEntries = new TorlafenViewEntryArray();
+                AlfaViewEntryArray sharedEntries = new AlfaViewEntryArray();
 
                 for (int i = 0; i < newEntries.Count; i++)
                 {
@@ -142,7 +142,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         // no entry with the same type and name that is visible by default.
                         if (oldOV == null || oldOV.Entries.Find(e => e.Type == aPage.Type && e.Name == aPage.Name && e.DefaultVisibility == Visibility.Visible) == null)
                         {
-                            aPage.ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Added;
+                            aPage.ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Added;
                         }
 
                         // The key is generated with null, "" and false, false for every shown
@@ -179,7 +179,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                 // Default visibility is only checked while the application runs in
                 // CustomizeObjectView test mode.
-                bool bCheckDefaultVisibility = mainPo.View.Application.TestMode == TorlafenViewTestMode.CustomizeObjectView;
+                bool bCheckDefaultVisibility = mainPo.View.Application.TestMode == AlfaViewTestMode.CustomizeObjectView;
 
                 
                 var layoutAndDefStrings = cm.GetCstmzStrings(objViewDef.Reference, bCheckDefaultVisibility);
@@ -220,13 +220,13 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// marked Added, and differs in name, type, config name or parameter at the same index is
         /// marked Reordered; otherwise its status is cleared.
         /// </summary>
-        private void SetReorderedPageFlagInUserEntries(TorlafenObjectViewDef expandDef, TorlafenObjectViewDef objViewDef)
+        private void SetReorderedPageFlagInUserEntries(AlfaObjectViewDef expandDef, AlfaObjectViewDef objViewDef)
         {
 
             for (int i = 0; i < expandDef.Entries.Count; i++)
             {
-                TorlafenViewEntry expandPage = expandDef.Entries[i];
-                if (objViewDef.Entries.Count > i && objViewDef.Entries[i].ContentAreaItemWebStatus != TorlafenViewEntry.ContentAreaItemWebStatusTypes.Added && objViewDef.Entries[i].Visibility != Visibility.Hidden)
+                AlfaViewEntry expandPage = expandDef.Entries[i];
+                if (objViewDef.Entries.Count > i && objViewDef.Entries[i].ContentAreaItemWebStatus != AlfaViewEntry.ContentAreaItemWebStatusTypes.Added && objViewDef.Entries[i].Visibility != Visibility.Hidden)
                 {
                     bool bChanged = false;
                     if (objViewDef.Entries[i].Name != expandPage.Name || objViewDef.Entries[i].Type != expandPage.Type || objViewDef.Entries[i].ConfigName != expandPage.ConfigName || objViewDef.Entries[i].Parameter != expandPage.Parameter)
@@ -236,11 +236,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                     if (bChanged)
                     {
-                        objViewDef.Entries[i].ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Reordered;
+                        objViewDef.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Reordered;
                     }
                     else
                     {
-                        objViewDef.Entries[i].ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.None;
+                        objViewDef.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.None;
                     }
                 }
             }
@@ -248,25 +248,25 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // NEW CREATED PAGES HANDLING
             for (int i = expandDef.Entries.Count; i < objViewDef.Entries.Count; i++)
             {
-                if (objViewDef.Entries[i].ContentAreaItemWebStatus != TorlafenViewEntry.ContentAreaItemWebStatusTypes.Added && objViewDef.Entries[i].Visibility != Visibility.Hidden)
+                if (objViewDef.Entries[i].ContentAreaItemWebStatus != AlfaViewEntry.ContentAreaItemWebStatusTypes.Added && objViewDef.Entries[i].Visibility != Visibility.Hidden)
                 {
-                    objViewDef.Entries[i].ContentAreaItemWebStatus = TorlafenViewEntry.ContentAreaItemWebStatusTypes.Reordered;
+                    objViewDef.Entries[i].ContentAreaItemWebStatus = AlfaViewEntry.ContentAreaItemWebStatusTypes.Reordered;
                 }
             }
         }
 
-        [TorlafenMethod("ViewHandler", "OnGetControlData")]
-        public void OnGetListData(ITorlafenView aView, ITorlafenControl aCtrl)
+        [AlfaMethod("ViewHandler", "OnGetControlData")]
+        public void OnGetListData(IAlfaView aView, IAlfaControl aCtrl)
         {
             aCtrl.DataSet = GetDataSet();
         }
 
-        [TorlafenMethod("ViewHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("ViewHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
             // Without the presentation object from the view globals there is nothing to customize,
             // so no list setup is done.
-            mainPo = (TorlafenPresentationObject)aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey];
+            mainPo = (AlfaPresentationObject)aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey];
             if (mainPo == null) return;
 
             try
@@ -274,7 +274,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 var z = aView.BaseReference;
                 if (mainPo.Globals[ContentAreaAddContentSubView.ObjConfInst] != null)
                 {
-                    var zi = ((TorlafenInstance)mainPo.Globals[ContentAreaAddContentSubView.ObjConfInst]).Reference;
+                    var zi = ((AlfaInstance)mainPo.Globals[ContentAreaAddContentSubView.ObjConfInst]).Reference;
                 }
             }
             catch (Exception ex)
@@ -282,7 +282,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 aView.ErrorState.Set(ex);
             }
 
-            GenericListDef listDef = (((TorlafenControl)aView.FindControl(ContentAreaAddContentSubView.ListControlName))).ControlDef as GenericListDef;
+            GenericListDef listDef = (((AlfaControl)aView.FindControl(ContentAreaAddContentSubView.ListControlName))).ControlDef as GenericListDef;
             SetupListDef(listDef);
         }
 
@@ -307,14 +307,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// workspace, and are not excluded by the view customization. A customized caption is
         /// written into the entry itself.
         /// </summary>
-        public List<TorlafenViewEntry> GetVisiblePages(TorlafenObjectViewDef objViewDef, bool bCheckDefaultVisibility = true)
+        public List<AlfaViewEntry> GetVisiblePages(AlfaObjectViewDef objViewDef, bool bCheckDefaultVisibility = true)
         {
 
-            List<TorlafenViewEntry> visibleEntries = new List<TorlafenViewEntry>();
-            TorlafenObjectView expand = mainPo.View.ObjectView;
-            TorlafenObjectViewCstm expandCstm = expand.GetObjectViewCustomization(objViewDef.Name);
+            List<AlfaViewEntry> visibleEntries = new List<AlfaViewEntry>();
+            AlfaObjectView expand = mainPo.View.ObjectView;
+            AlfaObjectViewCstm expandCstm = expand.GetObjectViewCustomization(objViewDef.Name);
 
-            foreach (var entry in objViewDef.Entries.Cast<TorlafenViewEntry>().Where(en => { return en.Type == TorlafenViewEntry.Types.ContentAreaShowPageView; }).ToList())
+            foreach (var entry in objViewDef.Entries.Cast<AlfaViewEntry>().Where(en => { return en.Type == AlfaViewEntry.Types.ContentAreaShowPageView; }).ToList())
             {
                 if (entry.Visibility != Visibility.Hidden)
                 {
@@ -332,7 +332,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             continue;
 
 
-                        TorlafenViewEntryCstm entryCC = null;
+                        AlfaViewEntryCstm entryCC = null;
                         if (expandCstm != null)
                         {
                             entryCC = expandCstm.Entries.Find(entry);
@@ -353,31 +353,31 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             return visibleEntries;
         }
-        public TorlafenDataSet GetDataSet()
+        public AlfaDataSet GetDataSet()
         {
             // The list is rebuilt on every call, so the Count check is always true and the list
             // ends up holding the show-page type only.
-            supportedTypes = new List<TorlafenViewEntry.Types>();
+            supportedTypes = new List<AlfaViewEntry.Types>();
             if (supportedTypes.Count == 0)
             {
-                supportedTypes.Add(TorlafenViewEntry.Types.ContentAreaShowPageView);
+                supportedTypes.Add(AlfaViewEntry.Types.ContentAreaShowPageView);
             }
 
-            TorlafenDataSet dataSet = new TorlafenDataSet(); ; ;
+            AlfaDataSet dataSet = new AlfaDataSet(); ; ;
 
             dataSet = Cntx.CreateDataSet("", "");
 
-            dataSet.AddColumn(ColNames.Picture, TorlafenValueType.String, false);
-            dataSet.AddColumn(ColNames.Selected, TorlafenValueType.Bool, false);
-            dataSet.AddColumn(ColNames.ItemName, TorlafenValueType.String, true);
-            dataSet.AddColumn(ColNames.ItemType, TorlafenValueType.String, false);
-            dataSet.AddColumn(ColNames.Hint, TorlafenValueType.String, false);
+            dataSet.AddColumn(ColNames.Picture, AlfaValueType.String, false);
+            dataSet.AddColumn(ColNames.Selected, AlfaValueType.Bool, false);
+            dataSet.AddColumn(ColNames.ItemName, AlfaValueType.String, true);
+            dataSet.AddColumn(ColNames.ItemType, AlfaValueType.String, false);
+            dataSet.AddColumn(ColNames.Hint, AlfaValueType.String, false);
 
             int colName = dataSet.GetColIndex(ColNames.ItemName);
             int colSelected = dataSet.GetColIndex(ColNames.Selected);
             int colHint = dataSet.GetColIndex(ColNames.Hint);
 
-            dataSet.Info = new TorlafenDataSetInfo();
+            dataSet.Info = new AlfaDataSetInfo();
             dataSet.Info.ShowRowNumbers = false;
             dataSet.Info.ShowSelectRowColumn = false;
             dataSet.Info.PersistClientSideState = false;
@@ -389,8 +389,8 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
             // Pages in Expand
             CA_CustomizationManager cm = Cntx.ModelSource.ServiceProvider.GetService<CA_CustomizationManager>();
-            TorlafenObjectViewDef originalOV = mainPo.View.ObjectView.ObjectViewDef;
-            TorlafenObjectViewDef customizedOV = cm.GetObjectDefinition(mainPo.View.ObjectView, originalOV).Item1;
+            AlfaObjectViewDef originalOV = mainPo.View.ObjectView.ObjectViewDef;
+            AlfaObjectViewDef customizedOV = cm.GetObjectDefinition(mainPo.View.ObjectView, originalOV).Item1;
             // The customized definition is read without the default-visibility check, so pages the
             // user hid earlier still show up and can be switched back on.
             var expandPages = GetVisiblePages(customizedOV, false);
@@ -399,12 +399,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 return dataSet;
             }
 
-            List<TorlafenViewEntry> currentPages = GetVisiblePages(originalOV);
+            List<AlfaViewEntry> currentPages = GetVisiblePages(originalOV);
 
             // Pages added from repository
             var repoTable = new ContentAreaRepository.ViewConfigurationTable(Cntx.ModelSource);
             // Only repository items whose parent content area is this view are listed.
-            var repoPages = repoTable.ReadPageRepositorytems(Cntx.ModelSource.User.Reference).Where(p => ((TorlafenViewEntry)p).ParentCA == originalOV.Name).ToList();
+            var repoPages = repoTable.ReadPageRepositorytems(Cntx.ModelSource.User.Reference).Where(p => ((AlfaViewEntry)p).ParentCA == originalOV.Name).ToList();
 
             // Repository pages the current user created are left out when a current page has the
             // same config name, because they are already in the list.
@@ -419,7 +419,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // repository rows are added to newDs, sorted, and then appended after them.
             AddEntriesToDataset(dataSet, currentPages, addedEntries, repoPages, ref counter, PageSource.Mine, customizedOV.Name);
 
-            TorlafenDataSet newDs = new TorlafenDataSet();
+            AlfaDataSet newDs = new AlfaDataSet();
             newDs.CopyFrom(dataSet);
             newDs.Rows.Clear();
 
@@ -432,7 +432,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
 
             // Repo ones
-            AddEntriesToDataset(newDs, repoPagesFiltered.Select(e => (TorlafenViewEntry)e).ToList(), addedEntries, repoPages, ref counter, PageSource.ContRepo, customizedOV.Name);
+            AddEntriesToDataset(newDs, repoPagesFiltered.Select(e => (AlfaViewEntry)e).ToList(), addedEntries, repoPages, ref counter, PageSource.ContRepo, customizedOV.Name);
 
             newDs.Sort();
             // fill dataset
@@ -444,14 +444,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // The first loaded set is kept as a snapshot until a submit clears it.
             if (initialDataSet == null)
             {
-                initialDataSet = new TorlafenDataSet();
+                initialDataSet = new AlfaDataSet();
                 initialDataSet.CopyFrom(dataSet);
             }
 
             return dataSet;
         }
 
-        private void AddEntriesToDataset(TorlafenDataSet ds, List<TorlafenViewEntry> entries, List<string> addedEntries, List<ContRepoViewEntry> repoPages, ref int counter, PageSource ps, string caName)
+        private void AddEntriesToDataset(AlfaDataSet ds, List<AlfaViewEntry> entries, List<string> addedEntries, List<ContRepoViewEntry> repoPages, ref int counter, PageSource ps, string caName)
         {
             // Added to current Content Area
             var onlyAdded = new List<ContRepoViewEntry>();
@@ -461,7 +461,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             {
                 for (int i = 0; i < entries.Count; i++)
                 {
-                    TorlafenViewEntry subEntry = entries[i];
+                    AlfaViewEntry subEntry = entries[i];
                     if (ps != PageSource.ContRepo)
                     {
                         if (ps == PageSource.Mine)
@@ -469,7 +469,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             // Finds entries that came from the repo and added to the CA or added from the CA
                             if (CA_CustomizationManagerDef.IsCustomPageName(subEntry.Name, caName))
                             {
-                                var foundItem = repoPages.Find(p => ((TorlafenViewEntry)p).Caption == subEntry.Caption && p.CreatorRef == Cntx.ModelSource.User.Reference);
+                                var foundItem = repoPages.Find(p => ((AlfaViewEntry)p).Caption == subEntry.Caption && p.CreatorRef == Cntx.ModelSource.User.Reference);
                                 if (foundItem != null)
                                     onlyAdded.Add(foundItem);
                             }
@@ -491,13 +491,13 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             for (int i = 0; i < entries.Count; i++)
             {
 
-                TorlafenViewEntry subEntry = entries[i];
+                AlfaViewEntry subEntry = entries[i];
                 string name = Tr.TranslateMM(!string.IsNullOrEmpty(subEntry.Caption) ? subEntry.Caption : subEntry.Name);
 
                 // Repository show pages are keyed by config name, because their Name is only set
                 // when they are instantiated; other pages are keyed by name. For example a config
                 // "Sales" gives "Sales_ContentAreaShowPageView".
-                string id = ps == PageSource.ContRepo && subEntry.Type == TorlafenViewEntry.Types.ContentAreaShowPageView ?
+                string id = ps == PageSource.ContRepo && subEntry.Type == AlfaViewEntry.Types.ContentAreaShowPageView ?
                     $"{subEntry.ConfigName}_{subEntry.Type}" :
                     $"{subEntry.Name}_{subEntry.Type}";
 
@@ -520,7 +520,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             innerPs = PageSource.Mine;
                             if (innerPs == PageSource.Mine)
                             {
-                                var foundPage = repoPages.Find(p => ((TorlafenViewEntry)p).Caption == subEntry.Caption && p.CreatorRef == Cntx.ModelSource.User.Reference);
+                                var foundPage = repoPages.Find(p => ((AlfaViewEntry)p).Caption == subEntry.Caption && p.CreatorRef == Cntx.ModelSource.User.Reference);
                                 if (foundPage != null)
                                     subEntry = foundPage;
                             }
@@ -542,7 +542,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                     // Row references are numbered in order across all three sources through the
                     // shared counter.
-                    ds[ds.Count - 1].Reference = new TorlafenReference(1, counter++);
+                    ds[ds.Count - 1].Reference = new AlfaReference(1, counter++);
                     // The tag holds the entry that SubmitControls reads back for each row.
                     ds[ds.Count - 1].Tag = subEntry;
                 }
@@ -551,7 +551,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
         private void GetRepoPagesSharingModes(List<ContRepoViewEntry> entries)
         {
-            var refs = new TorlafenRefArray(entries.Select(p => p.ViewConfigRef).ToList());
+            var refs = new AlfaRefArray(entries.Select(p => p.ViewConfigRef).ToList());
 
             var modes = new ContentAreaRepository.ViewConfigurationTable(Cntx.ModelSource).
                 GetContRepoItemsSharingModes(refs, Cntx.ModelSource.User.Reference, 
@@ -565,7 +565,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
         }
 
-        private string GetItemPicture(PageSource ps, TorlafenViewEntry anEntry)
+        private string GetItemPicture(PageSource ps, AlfaViewEntry anEntry)
         {
             Dictionary<ContRepoViewEntry.EntrySharingMode, string> icoMap = new Dictionary<ContRepoViewEntry.EntrySharingMode, string>()
             {
@@ -598,13 +598,13 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         break;
                     }
             }
-            return GenericListDef.ListOptionsDef.CreateImageDefinitionString(iconName, TorlafenIconType.Image.ToString());
+            return GenericListDef.ListOptionsDef.CreateImageDefinitionString(iconName, AlfaIconType.Image.ToString());
         }
 
-        [TorlafenMethod("ViewHandler", "OnButtonClick")]
-        public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl)
+        [AlfaMethod("ViewHandler", "OnButtonClick")]
+        public void OnSubmit(IAlfaView aView, IAlfaControl aControl)
         {
-            TorlafenDataSet ds = ((TorlafenControl)aView.FindControl(ContentAreaAddContentSubView.ListControlName)).DataSet;
+            AlfaDataSet ds = ((AlfaControl)aView.FindControl(ContentAreaAddContentSubView.ListControlName)).DataSet;
             SubmitControls(aView, ds, aControl);
         }
 

@@ -1,6 +1,6 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenKernel;
+using AlfaCore;
+using AlfaKernel;
 using ObdaLix;
 using MibeNor;
 using MibeNor.Utils;
@@ -13,8 +13,8 @@ using static QuanoLix.GenericListDef.ListOptionsDef;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews
 {
-    [TorlafenClass("ViewHandler")]
-    public class DataSetCustomizeColumnsSubViewHandler : TorlafenExecutable
+    [AlfaClass("ViewHandler")]
+    public class DataSetCustomizeColumnsSubViewHandler : AlfaExecutable
     {
         #region Columns
         internal static class ColNames
@@ -40,20 +40,20 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             #endregion internal constants class
 
             #region Fields
-            protected TorlafenDataSetConfigManager mngr;
+            protected AlfaDataSetConfigManager mngr;
             protected string poName = "";
             protected ObjectDataSetDef baseDef;
             protected ObjectDataSetDef confDef;
-            protected TorlafenViewScheme viewScheme;
-            protected TorlafenDataSet ds; // dataset to be used by the ConfigurationView
+            protected AlfaViewScheme viewScheme;
+            protected AlfaDataSet ds; // dataset to be used by the ConfigurationView
             protected bool bUserSpecific;
-            protected ITorlafenContext cntx;
-            protected TorlafenReference baseReference = TorlafenReference.Empty;
+            protected IAlfaContext cntx;
+            protected AlfaReference baseReference = AlfaReference.Empty;
 
             #endregion Fields
 
             #region Properties
-            public TorlafenDataSet Dataset
+            public AlfaDataSet Dataset
             {
                 get { return ds; }
                 set { ds = value; }
@@ -68,11 +68,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             #endregion Properties
 
             #region Constructors
-            public Configurator(ITorlafenContext aContext, TorlafenReference aBaseReference)
+            public Configurator(IAlfaContext aContext, AlfaReference aBaseReference)
             {
                 cntx = aContext;
                 baseReference = aBaseReference;
-                mngr = new TorlafenDataSetConfigManager(aContext);
+                mngr = new AlfaDataSetConfigManager(aContext);
             }
 
             #endregion Constructors
@@ -82,9 +82,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             /// Returns a list with the selected columns (visible)
             /// </summary>
             /// <returns></returns>
-            public TorlafenStrArray VisibleColNames()
+            public AlfaStrArray VisibleColNames()
             {
-                TorlafenStrArray usedProperties = new TorlafenStrArray();
+                AlfaStrArray usedProperties = new AlfaStrArray();
 
                 if (ds != null)
                 {
@@ -118,7 +118,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 return false;
             }
 
-            public void Init(TorlafenGlobalVars globals, bool bCreateConfiguratorData, TorlafenPresentationObject mainPo)
+            public void Init(AlfaGlobalVars globals, bool bCreateConfiguratorData, AlfaPresentationObject mainPo)
             {
                 // Init throws when there is no view scheme, because both storage paths are tied to
                 // it. It returns early, leaving baseDef or confDef null, when no presentation
@@ -126,18 +126,18 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 viewScheme = cntx.ModelSource.Solution.CurrentViewScheme;
                 if (viewScheme == null)
                 {
-                    throw new TorlafenSolutionException(Tr.Translate("The configuration cannot be performed for a user profile which has not been assigned a view scheme."));
+                    throw new AlfaSolutionException(Tr.Translate("The configuration cannot be performed for a user profile which has not been assigned a view scheme."));
                 }
                 poName = cntx.GetStrValue(baseReference, "OBJECTNAME");
 
-                TorlafenPresentationDef def = cntx.ModelSource.ViewManager.GetPresentationDef(poName);
+                AlfaPresentationDef def = cntx.ModelSource.ViewManager.GetPresentationDef(poName);
                 if (def == null && mainPo != null)
                 {
                     // A definition passed through globals takes priority over the main object's
                     // own definition.
                     object objDef = globals[DataSetCustomizeColumnsSubView.POObjectDef];
-                    if (objDef is TorlafenPresentationDef)
-                        def = (TorlafenPresentationDef)objDef;
+                    if (objDef is AlfaPresentationDef)
+                        def = (AlfaPresentationDef)objDef;
                     else
                     {
                         def = mainPo.ObjectDef;
@@ -196,13 +196,13 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 // CONF_CLASSES is a comma list whose items ParseClassName splits into a class name
                 // and an ID. Names that the context cannot resolve are dropped, so
                 // configClassnames and classIDs stay index-aligned.
-                TorlafenStrArray configuratorClasses = new TorlafenStrArray(cntx.GetStrValue(baseReference, "CONF_CLASSES"), ",");
-                TorlafenStrArray configClassnames = new TorlafenStrArray();
-                TorlafenStrArray classIDs = new TorlafenStrArray();
+                AlfaStrArray configuratorClasses = new AlfaStrArray(cntx.GetStrValue(baseReference, "CONF_CLASSES"), ",");
+                AlfaStrArray configClassnames = new AlfaStrArray();
+                AlfaStrArray classIDs = new AlfaStrArray();
                 for (int i = 0; i < configuratorClasses.Count; i++)
                 {
                     string classID = "";
-                    string sConfigClassname = TorlafenClass.ParseClassName(configuratorClasses[i], ref classID);
+                    string sConfigClassname = AlfaClass.ParseClassName(configuratorClasses[i], ref classID);
                     if (cntx.FindClassByName(sConfigClassname) == null)
                     {
                         continue;
@@ -211,16 +211,16 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     classIDs.Add(classID);
                 }
                 ds = cntx.CreateDataSet("", "");
-                ds.AddColumn("Class", TorlafenValueType.Str);
-                ds.AddColumn(ColNames.Selected, TorlafenValueType.Bool);
-                ds.AddColumn("Property", TorlafenValueType.Str);
-                ds.AddColumn(ColNames.PropertyName, TorlafenValueType.Str);
-                ds.AddColumn(ColNames.Hint, TorlafenValueType.Str);
+                ds.AddColumn("Class", AlfaValueType.Str);
+                ds.AddColumn(ColNames.Selected, AlfaValueType.Bool);
+                ds.AddColumn("Property", AlfaValueType.Str);
+                ds.AddColumn(ColNames.PropertyName, AlfaValueType.Str);
+                ds.AddColumn(ColNames.Hint, AlfaValueType.Str);
 
                 int iProp = ds.GetColIndex(ColNames.PropertyName);
                 int iSelected = ds.GetColIndex(ColNames.Selected);
                 int iHint = ds.GetColIndex(ColNames.Hint);
-                ds.Info = new TorlafenDataSetInfo();
+                ds.Info = new AlfaDataSetInfo();
                 ds.Info.ShowRowNumbers = false;
                 ds.Info.ShowSelectRowColumn = false;
                 ds.Info.PersistClientSideState = false;
@@ -243,22 +243,22 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 string orderedShowProps = confDef.OrderedShowProps;
                 if (!string.IsNullOrEmpty(orderedShowProps))
                 {
-                    TorlafenStrArray usedProps = new TorlafenStrArray(orderedShowProps, ",");
+                    AlfaStrArray usedProps = new AlfaStrArray(orderedShowProps, ",");
                     for (int i = 0; i < usedProps.Count; i++)
                     {
-                        TorlafenStrArray prop = new TorlafenStrArray(usedProps[i], ".");
+                        AlfaStrArray prop = new AlfaStrArray(usedProps[i], ".");
                         // Only "Class.Property" items are used. Items with no dot or with extra
                         // dots are skipped.
                         if (prop.Count == 2)
                         {
                             string className = prop[0];
                             string propName = prop[1];
-                            TorlafenClassEntry confEntry = confDef.Entries.Find(className);
+                            AlfaClassEntry confEntry = confDef.Entries.Find(className);
 
                             // Find on the conf entry and then on the base entry assumes both
                             // contain the class named in OrderedShowProps. A name that is missing
                             // from either makes the next member access throw.
-                            TorlafenClassEntry baseEntry = baseDef.Entries.Find(confEntry.ClassName);
+                            AlfaClassEntry baseEntry = baseDef.Entries.Find(confEntry.ClassName);
                             // An empty CONF_CLASSES list means every class is configurable.
                             // Otherwise only the listed classes get rows.
                             if (configClassnames.Count == 0 || configClassnames.Contains(baseEntry.ClassName))
@@ -266,11 +266,11 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
 
                                 string classID = "";
-                                string sConfigClassname = TorlafenClass.ParseClassName(baseEntry.ClassName, ref classID);
+                                string sConfigClassname = AlfaClass.ParseClassName(baseEntry.ClassName, ref classID);
 
-                                TorlafenClass cls = cntx.FindClassByName(sConfigClassname);
+                                AlfaClass cls = cntx.FindClassByName(sConfigClassname);
 
-                                TorlafenClass entryClass = cntx.FindClassByName(baseEntry.ClassName);
+                                AlfaClass entryClass = cntx.FindClassByName(baseEntry.ClassName);
                                 if (entryClass == null)
                                 {
                                     continue;
@@ -282,7 +282,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                 // The property named in OrderedShowProps is still filtered by the
                                 // class's excluded properties. An excluded one produces no row
                                 // even though it was saved as visible.
-                                TorlafenStrArray baseProps = new TorlafenStrArray(propName);
+                                AlfaStrArray baseProps = new AlfaStrArray(propName);
                                 int indexConfigurable = configClassnames.IndexOf(baseEntry.ClassName);
                                 if (indexConfigurable != -1)
                                 {
@@ -290,7 +290,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                     if (classID != "")
                                     {
                                         string propertyKey = configClassnames[indexConfigurable] + ":" + classID;
-                                        TorlafenStrArray excludedProps = cntx.ModelSource.Solution.GetClassExcludedProperties(propertyKey);
+                                        AlfaStrArray excludedProps = cntx.ModelSource.Solution.GetClassExcludedProperties(propertyKey);
                                         baseProps = baseProps.Difference(excludedProps);
 
                                     }
@@ -300,7 +300,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                 {
                                     string propertyName = baseProps[j];
 
-                                    TorlafenDataSetRow row = ds.AddEmptyRow();
+                                    AlfaDataSetRow row = ds.AddEmptyRow();
                                     ds.SetValue(row, "Class", baseEntry.ClassName);
                                     row.Tag = confEntry;
 
@@ -311,7 +311,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                     ds.CreateCellInfo(ds.Count - 1, 1); //Configure style for the Selected column
                                     ds.SetValue(ds.Count - 1, "Property", propertyName);
 
-                                    TorlafenProperty prop2 = cls.GetProperty(propertyName);
+                                    AlfaProperty prop2 = cls.GetProperty(propertyName);
                                     string caption = propertyName;
                                     if (prop2 != null)
                                     {
@@ -342,22 +342,22 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
                 for (int i = 0; i < confDef.Entries.Count; i++)
                 {
-                    TorlafenClassEntry confEntry = confDef.Entries[i];
+                    AlfaClassEntry confEntry = confDef.Entries[i];
 
-                    TorlafenClassEntry baseEntry = baseDef.Entries.Find(confEntry.ClassName);
+                    AlfaClassEntry baseEntry = baseDef.Entries.Find(confEntry.ClassName);
                     if (configClassnames.Count == 0 || configClassnames.Contains(baseEntry.ClassName))
                     {
 
 
                         string classID = "";
-                        string sConfigClassname = TorlafenClass.ParseClassName(baseEntry.ClassName, ref classID);
+                        string sConfigClassname = AlfaClass.ParseClassName(baseEntry.ClassName, ref classID);
 
-                        TorlafenClass cls = cntx.FindClassByName(sConfigClassname);
+                        AlfaClass cls = cntx.FindClassByName(sConfigClassname);
 
-                        TorlafenStrArray configShowProps = new TorlafenStrArray(confEntry.ShowProps, ',');
-                        TorlafenStrArray optionalShowProps = new TorlafenStrArray(confEntry.OptionalShowProps, ',');
+                        AlfaStrArray configShowProps = new AlfaStrArray(confEntry.ShowProps, ',');
+                        AlfaStrArray optionalShowProps = new AlfaStrArray(confEntry.OptionalShowProps, ',');
 
-                        TorlafenClass entryClass = cntx.FindClassByName(baseEntry.ClassName);
+                        AlfaClass entryClass = cntx.FindClassByName(baseEntry.ClassName);
                         if (entryClass == null)
                         {
                             continue;
@@ -366,7 +366,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         if (String.IsNullOrEmpty(className))
                             className = entryClass.Name;
 
-                        TorlafenStrArray baseProps = new TorlafenStrArray(configShowProps);
+                        AlfaStrArray baseProps = new AlfaStrArray(configShowProps);
                         baseProps.Adjoin(optionalShowProps);
                         int indexConfigurable = configClassnames.IndexOf(baseEntry.ClassName);
                         if (indexConfigurable != -1)
@@ -375,7 +375,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             if (classID != "")
                             {
                                 string propertyKey = configClassnames[indexConfigurable] + ":" + classID;
-                                TorlafenStrArray excludedProps = cntx.ModelSource.Solution.GetClassExcludedProperties(propertyKey);
+                                AlfaStrArray excludedProps = cntx.ModelSource.Solution.GetClassExcludedProperties(propertyKey);
                                 baseProps = baseProps.Difference(excludedProps);
 
                             }
@@ -393,7 +393,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                 // Only properties in ShowProps start checked. Optional properties
                                 // are listed but start unchecked.
                                 bool select = configShowProps.Contains(propertyName);
-                                TorlafenDataSetRow row = ds.AddEmptyRow();
+                                AlfaDataSetRow row = ds.AddEmptyRow();
                                 ds.SetValue(row, "Class", baseEntry.ClassName);
                                 row.Tag = confEntry;
 
@@ -408,7 +408,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                                 ds.CreateCellInfo(ds.Count - 1, 1); //Configure style for the Selected column
                                 ds.SetValue(ds.Count - 1, "Property", propertyName);
 
-                                TorlafenProperty prop = cls.GetProperty(propertyName);
+                                AlfaProperty prop = cls.GetProperty(propertyName);
                                 string caption = propertyName;
                                 if (prop != null)
                                 {
@@ -468,14 +468,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 confDef.OrderedShowProps = "";
                 for (int i = 0; i < (ds.Count); i++)
                 {
-                    TorlafenStrArray visibleCols = new TorlafenStrArray();
-                    TorlafenClassEntry confEntry = (TorlafenClassEntry)ds[i].Tag;
+                    AlfaStrArray visibleCols = new AlfaStrArray();
+                    AlfaClassEntry confEntry = (AlfaClassEntry)ds[i].Tag;
                     // Several rows share one class entry through row.Tag, so the visible list
                     // gathered so far for that entry is reloaded here and extended. Without it
                     // each row would overwrite ShowProps with only its own property.
                     if (tblConfigEntries.ContainsKey(confEntry))
                     {
-                        visibleCols = new TorlafenStrArray((string)tblConfigEntries[confEntry], ",");
+                        visibleCols = new AlfaStrArray((string)tblConfigEntries[confEntry], ",");
                     }
                     else
                     {
@@ -504,7 +504,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 // are no longer listed anywhere in the entry.
                 for (int i = 0; i < (confDef.Entries).Count; i++)
                 {
-                    TorlafenClassEntry confEntry = confDef.Entries[i];
+                    AlfaClassEntry confEntry = confDef.Entries[i];
                     confEntry.OptionalShowProps = "";
                     confEntry.SortProps = "";
                 }
@@ -520,26 +520,26 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
         protected bool bInit = true;
         protected Configurator configurator;
-        protected TorlafenStrArray dsColumns;
-        protected TorlafenStrArray reorderedColumns;
-        protected TorlafenStrArray visibleColumns;
-        protected TorlafenDataSetInfo dsInfo;
+        protected AlfaStrArray dsColumns;
+        protected AlfaStrArray reorderedColumns;
+        protected AlfaStrArray visibleColumns;
+        protected AlfaDataSetInfo dsInfo;
         protected EditableClassView_ConfigurationData editableClassViewConfiguration;
-        private TorlafenPresentationObject mainPo;
+        private AlfaPresentationObject mainPo;
         private bool bIsReport; // is this configuration for a report
         private bool bIsStructureButtonOperation; // configuration of a report from a structure button
 
         #endregion Attributes
 
         #region Events
-        public void SaveNewDSClientState(ITorlafenView aView)
+        public void SaveNewDSClientState(IAlfaView aView)
         {
-            var DATASET = (TorlafenPresentationDataSet)mainPo;
+            var DATASET = (AlfaPresentationDataSet)mainPo;
             var control = aView.FindControl(DataSetCustomizeColumnsSubView.ListControlName);
         
             var NewDatasetClientSideState = DATASET.GetDatasetStateObjectForClientSide();
             //Set default values for DS client state
-            NewDatasetClientSideState.Columns = new TorlafenCore.TorlafenDataSetImplementation.DatasetColumnClientSideStateInternal[0];
+            NewDatasetClientSideState.Columns = new AlfaCore.AlfaDataSetImplementation.DatasetColumnClientSideStateInternal[0];
             NewDatasetClientSideState.FilterValue = null;
             NewDatasetClientSideState.FilterPanel= null;
             NewDatasetClientSideState.FilterValue = null;
@@ -557,7 +557,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // that GetReportDataSet rebuilds from.
             visibleColumns.Clear();
             reorderedColumns.Clear();
-            TorlafenDataSet ds = configurator.Dataset;
+            AlfaDataSet ds = configurator.Dataset;
             for (int i = 0; i < ds.Count; i++)
             {
                 bool select = ds.GetBool(i, ColNames.Selected);
@@ -588,10 +588,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
         private void SaveStructureButtonReportConfiguration()
         {
-            TorlafenDataSet dsConfig = new TorlafenDataSet();
+            AlfaDataSet dsConfig = new AlfaDataSet();
             dsConfig.CopyFrom(editableClassViewConfiguration.PropertiesDs);
             dsConfig.Rows.Clear();
-            TorlafenDataSet dsOrigin = configurator.Dataset;
+            AlfaDataSet dsOrigin = configurator.Dataset;
             for (int i = 0; i < dsOrigin.Count; i++)
             {
                 dsConfig.AddEmptyRow();
@@ -612,7 +612,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             editableClassViewConfiguration.ConfigurationManager.SaveUserConfiguration(mainPo.View, editableClassViewConfiguration, editableClassViewConfiguration.ReportDef.ClassName);
         }
 
-        public void SubmitControls(ITorlafenView aView, TorlafenDataSet ds)
+        public void SubmitControls(IAlfaView aView, AlfaDataSet ds)
         {
 
             try
@@ -638,7 +638,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 // order shown matches the stored order.
                 configurator.Init(aView.Globals, true, mainPo);
                 //RE-Set DS with new configuration
-                var ctr = aView.FindControl(DataSetCustomizeColumnsSubView.ListControlName) as TorlafenControl;
+                var ctr = aView.FindControl(DataSetCustomizeColumnsSubView.ListControlName) as AlfaControl;
                 ctr.DataSet = GetDataSet();
                 mainPo.AddLocalVar("StructureColumns", "true");
                 mainPo.RescanObject();
@@ -652,7 +652,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
         private static string FilterColNamePrefix = "c_";
 
-        private void CheckObjectSettingsFinalColumns(TorlafenCore.TorlafenDataSetImplementation.DatasetClientSideStateInternal clientState, TorlafenPresentationDataSet presentationDataSet, String removedCol)
+        private void CheckObjectSettingsFinalColumns(AlfaCore.AlfaDataSetImplementation.DatasetClientSideStateInternal clientState, AlfaPresentationDataSet presentationDataSet, String removedCol)
         {
             try
             {
@@ -720,7 +720,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     }
                 }
 
-                clientState.Columns = new TorlafenCore.TorlafenDataSetImplementation.DatasetColumnClientSideStateInternal[listColumns.Count];
+                clientState.Columns = new AlfaCore.AlfaDataSetImplementation.DatasetColumnClientSideStateInternal[listColumns.Count];
                 clientState.Columns = listColumns.ToArray();
 
                 presentationDataSet.ClientSideSettingsManager.SaveClientSideState(clientState);
@@ -735,10 +735,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
 
         #region DataSetView
-        [TorlafenMethod("ViewHandler", "OnEnterView")]
-        public void OnEnterView(ITorlafenView aView)
+        [AlfaMethod("ViewHandler", "OnEnterView")]
+        public void OnEnterView(IAlfaView aView)
         {
-            mainPo = (TorlafenPresentationObject)aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey];
+            mainPo = (AlfaPresentationObject)aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey];
             if (mainPo == null)
             {
                 return;
@@ -751,14 +751,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             bIsStructureButtonOperation = operation == "ButtonStructureReportConfiguration";
 
 
-            TorlafenReference objectConfDefRef = aView.BaseReference;
+            AlfaReference objectConfDefRef = aView.BaseReference;
             try
             {
                 // A configuration instance in globals replaces the view's base reference as the
                 // source of OBJECTNAME and CONF_CLASSES.
                 if (mainPo.Globals[DataSetCustomizeColumnsSubView.ObjConfInst] != null)
                 {
-                    objectConfDefRef = ((TorlafenInstance)mainPo.Globals[DataSetCustomizeColumnsSubView.ObjConfInst]).Reference;
+                    objectConfDefRef = ((AlfaInstance)mainPo.Globals[DataSetCustomizeColumnsSubView.ObjConfInst]).Reference;
                 }
 
                 configurator = new Configurator(Cntx, objectConfDefRef);
@@ -773,7 +773,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 // list control is bound.
                 aView.ErrorState.Set(eGeneric, AppError.FatalAppError);
             }
-            var ctr = aView.FindControl(DataSetCustomizeColumnsSubView.ListControlName) as TorlafenControl;
+            var ctr = aView.FindControl(DataSetCustomizeColumnsSubView.ListControlName) as AlfaControl;
             var listDef = ctr.ControlDef as GenericListDef;
             SetupListDef(listDef);
             ctr.DataSet = GetDataSet();
@@ -792,9 +792,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             listDef.ListOptions.CanDragRowColName = DataSetCustomizeColumnsSubViewHandler.ColNames.Selected;
         }       
 
-        public TorlafenDataSet GetDataSet()
+        public AlfaDataSet GetDataSet()
         {
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
             if (!bIsReport)
             {
                 ds = configurator.Dataset;
@@ -803,29 +803,29 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
             if (!bIsStructureButtonOperation)
             {
-                dsColumns = (TorlafenStrArray)mainPo.Globals["DataSetColumns"];
-                visibleColumns = (TorlafenStrArray)mainPo.Globals["VisibleColumns"];
-                reorderedColumns = (TorlafenStrArray)mainPo.Globals["ReorderedColumns"];
-                dsInfo = (TorlafenDataSetInfo)mainPo.Globals["DataSetInfo"];
-                ds = GetReportDataSet((TorlafenPresentationDataSet)mainPo);
+                dsColumns = (AlfaStrArray)mainPo.Globals["DataSetColumns"];
+                visibleColumns = (AlfaStrArray)mainPo.Globals["VisibleColumns"];
+                reorderedColumns = (AlfaStrArray)mainPo.Globals["ReorderedColumns"];
+                dsInfo = (AlfaDataSetInfo)mainPo.Globals["DataSetInfo"];
+                ds = GetReportDataSet((AlfaPresentationDataSet)mainPo);
                 ds.GenerateRowID();
                 configurator.Dataset = ds;
             }
             else 
             {
                 editableClassViewConfiguration = (EditableClassView_ConfigurationData)mainPo.Globals["EditableClassView_ConfigurationData"];
-                ds = GetEditableClassViewReportDataSet((TorlafenPresentationDataSet)mainPo);
+                ds = GetEditableClassViewReportDataSet((AlfaPresentationDataSet)mainPo);
                 configurator.Dataset = ds;
                 ds.GenerateRowID();
             }
 
             return ds;
         }
-        public TorlafenDataSet GetReportDataSet(TorlafenPresentationDataSet anObject)
+        public AlfaDataSet GetReportDataSet(AlfaPresentationDataSet anObject)
         {
 
 
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
             
             try
             {
@@ -837,12 +837,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 }
                 ds = Cntx.CreateDataSet();
 
-                ds.AddColumn(ColNames.PropertyName, TorlafenValueType.Str);
-                ds.AddColumn(ColNames.Selected, TorlafenValueType.Bool);
-                ds.AddColumn("Property", TorlafenValueType.Str);
-                ds.AddColumn(ColNames.Hint, TorlafenValueType.Str);
+                ds.AddColumn(ColNames.PropertyName, AlfaValueType.Str);
+                ds.AddColumn(ColNames.Selected, AlfaValueType.Bool);
+                ds.AddColumn("Property", AlfaValueType.Str);
+                ds.AddColumn(ColNames.Hint, AlfaValueType.Str);
 
-                ds.Info = new TorlafenDataSetInfo();
+                ds.Info = new AlfaDataSetInfo();
                 ds.Info.CreateColInfo(Tr.TranslateMM("Column Name"), ds.GetColIndex(ColNames.PropertyName), 80);
                 ds.Info.CreateColInfo(Tr.TranslateMM("Visible"), ds.GetColIndex(ColNames.Selected), 20).ReadOnly = false;
 
@@ -855,7 +855,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                     string caption;
                     if (dsInfo != null && nIndex > -1)
                     {
-                        TorlafenDataSetColInfo colInfo = dsInfo.GetColInfo(nIndex);
+                        AlfaDataSetColInfo colInfo = dsInfo.GetColInfo(nIndex);
                         if (colInfo != null)
                         {
                             // When dsInfo has a ShowName, both PropertyName and Property show that
@@ -898,24 +898,24 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             return ds;
         }
 
-        public TorlafenDataSet GetEditableClassViewReportDataSet(TorlafenPresentationDataSet anObject)
+        public AlfaDataSet GetEditableClassViewReportDataSet(AlfaPresentationDataSet anObject)
         {
 
 
-            TorlafenDataSet ds = null;
+            AlfaDataSet ds = null;
 
             try
             {
-                ds = new TorlafenDataSet();
-                TorlafenDataSet originalDS = editableClassViewConfiguration.PropertiesDs;
+                ds = new AlfaDataSet();
+                AlfaDataSet originalDS = editableClassViewConfiguration.PropertiesDs;
                 ds = Cntx.CreateDataSet();
 
-                ds.AddColumn(ColNames.PropertyName, TorlafenValueType.Str);
-                ds.AddColumn(ColNames.Selected, TorlafenValueType.Bool);
-                ds.AddColumn("Property", TorlafenValueType.Str);
-                ds.AddColumn(ColNames.Hint, TorlafenValueType.Str);
-                ds.AddColumn("Type", TorlafenValueType.Str);
-                ds.AddColumn("IsComputed", TorlafenValueType.Bool);
+                ds.AddColumn(ColNames.PropertyName, AlfaValueType.Str);
+                ds.AddColumn(ColNames.Selected, AlfaValueType.Bool);
+                ds.AddColumn("Property", AlfaValueType.Str);
+                ds.AddColumn(ColNames.Hint, AlfaValueType.Str);
+                ds.AddColumn("Type", AlfaValueType.Str);
+                ds.AddColumn("IsComputed", AlfaValueType.Bool);
                 //First add all selected properties, then all unselected ones
                 for (int c = 0; c < 2; c++)
                 {
@@ -942,7 +942,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 
                     // Column infos are created after the rows, using indexes taken from the
                     // AddColumn order above.
-                    ds.Info = new TorlafenDataSetInfo();
+                    ds.Info = new AlfaDataSetInfo();
                     ds.Info.CreateColInfo(Tr.TranslateMM("Column Name"), ds.GetColIndex(ColNames.PropertyName), 80);
                     ds.Info.CreateColInfo(Tr.TranslateMM("Visible"), ds.GetColIndex(ColNames.Selected), 20).ReadOnly = false;
                 
@@ -959,10 +959,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         #endregion DataSetView
 
         #region ControlsEvents
-        [TorlafenMethod("ViewHandler", "OnButtonClick")]
-        public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl)
+        [AlfaMethod("ViewHandler", "OnButtonClick")]
+        public void OnSubmit(IAlfaView aView, IAlfaControl aControl)
         {
-            var ctr = aView.FindControl(DataSetCustomizeColumnsSubView.ListControlName) as TorlafenControl;
+            var ctr = aView.FindControl(DataSetCustomizeColumnsSubView.ListControlName) as AlfaControl;
             var ds = ctr.DataSet;
             SubmitControls(aView, ds);
         }

@@ -1,17 +1,17 @@
-using TorlafenClient.JsonControlSource;
+using AlfaClient.JsonControlSource;
 using QuanoLix;
-using QuanoLix.TorlafenUserDefinitionKeys;
-using TorlafenCore;
-using TorlafenCore.TorlafenReportEngine;
-using TorlafenCore.CommonClassModule;
-using TorlafenCore.ModelSource.ModelSourceServices;
-using TorlafenCore.SerializableServices;
+using QuanoLix.AlfaUserDefinitionKeys;
+using AlfaCore;
+using AlfaCore.AlfaReportEngine;
+using AlfaCore.CommonClassModule;
+using AlfaCore.ModelSource.ModelSourceServices;
+using AlfaCore.SerializableServices;
 using PrideRen.Infrastructure;
 using PrideRen.Subviews;
 using MibeNor.Model.PresentationEvent;
 using MibeNor.Model.Response;
 using yWorks.Layout;
-using static QuanoLix.TorlafenUserDefinitionKeys.TorlafenPresentationObjectConst_UserDefinitionKeys;
+using static QuanoLix.AlfaUserDefinitionKeys.AlfaPresentationObjectConst_UserDefinitionKeys;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews;
 
@@ -32,25 +32,25 @@ internal class DataSetCustomizeColumnsSubviewFactory : IPresentationObjectButton
         _viewModelFactory = viewModelFactory;
     }
 
-    public SubView Create(TorlafenPresentationObject presentationObject)
+    public SubView Create(AlfaPresentationObject presentationObject)
     {
-        TorlafenViewDef popupDef = new TorlafenViewDef()
+        AlfaViewDef popupDef = new AlfaViewDef()
         {
             Name = DataSetCustomizeColumnsSubView.CustomizeDataSetColumns,
-            Type = TorlafenViewDef.Types.Editor,
+            Type = AlfaViewDef.Types.Editor,
             AssemblyName = typeof(DataSetCustomizeColumnsSubViewHandler).Assembly.GetName().Name!,
             AssemblyClass = typeof(DataSetCustomizeColumnsSubViewHandler).FullName!,
         };
 
         // Routes the view's enter event to the handler class named above, so the handler can fill
         // the list when the pop-up opens.
-        popupDef.Methods.Add(new TorlafenMethod(nameof(ISerializableViewHandler.OnEnterView), nameof(IViewHandler.OnEnterView)));
+        popupDef.Methods.Add(new AlfaMethod(nameof(ISerializableViewHandler.OnEnterView), nameof(IViewHandler.OnEnterView)));
 
         CreateControls(popupDef);
 
         // The "dsccols" suffix keeps this pop-up's ID distinct from other pop-ups opened from the
         // same presentation object.
-        TorlafenView popupView = new TorlafenView(_msAccessor.UserModelSource, popupDef, _svHelper.CreateSubviewID(presentationObject.Id, "dsccols"));
+        AlfaView popupView = new AlfaView(_msAccessor.UserModelSource, popupDef, _svHelper.CreateSubviewID(presentationObject.Id, "dsccols"));
         // Both globals must be set before InitializeViewAndCreateSubview, which may run the enter
         // handler that reads them.
         popupView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey] = presentationObject;
@@ -59,16 +59,16 @@ internal class DataSetCustomizeColumnsSubviewFactory : IPresentationObjectButton
         var subview = _svHelper.InitializeViewAndCreateSubview(
             popupView,
             vw => new DataSetCustomizeColumnsSubView(vw, presentationObject, _viewModelFactory) { CssClass = "customize-columns-popup" },
-            Tr.Translate(TorlafenUIControlTexts.CustomizeColums));
+            Tr.Translate(AlfaUIControlTexts.CustomizeColums));
 
         // Set after initialization; setting it earlier could be overwritten when the view is
         // initialized.
-        popupView.SubCaption = Tr.Translate(TorlafenUIControlTexts.SelectedColumnsAndOrder.GetDescription());
+        popupView.SubCaption = Tr.Translate(AlfaUIControlTexts.SelectedColumnsAndOrder.GetDescription());
 
         return subview;
     }
 
-    private void CreateControls(TorlafenViewDef aView)
+    private void CreateControls(AlfaViewDef aView)
     {
         // Shared counter so tab order follows creation order: the Update button gets 0, the list
         // gets 1.
@@ -82,22 +82,22 @@ internal class DataSetCustomizeColumnsSubviewFactory : IPresentationObjectButton
         aView.PropagateDesignLightInfo();
     }
 
-    private void CreateButtonPanel(TorlafenViewDef aViewDef, ref int tabIndex)
+    private void CreateButtonPanel(AlfaViewDef aViewDef, ref int tabIndex)
     {
         PanelDef panel1 = new PanelDef();
         // Docked to the top with a fixed height of 60; the list docked Fill below takes the
         // remaining space.
         aViewDef.Controls.Add(panel1);
         panel1.StackedLayout = true;
-        panel1.Type = nameof(TorlafenControlDef.ControlTypes.Panel);
+        panel1.Type = nameof(AlfaControlDef.ControlTypes.Panel);
         panel1.Name = "pan";
-        panel1.Dock = nameof(TorlafenControlDef.DockStyle.Top);
+        panel1.Dock = nameof(AlfaControlDef.DockStyle.Top);
         panel1.Height = 60;
 
-        TorlafenControlDef btn = new TorlafenControlDef();
+        AlfaControlDef btn = new AlfaControlDef();
         panel1.Controls.Add(btn);
 
-        btn.Type = nameof(TorlafenControlDef.ControlTypes.Button);
+        btn.Type = nameof(AlfaControlDef.ControlTypes.Button);
         btn.Name = "btn";
         // Submitting is what triggers the refresh of the list and of the underlying display.
         btn.Submit = true;
@@ -108,16 +108,16 @@ internal class DataSetCustomizeColumnsSubviewFactory : IPresentationObjectButton
         btn.Caption = Tr.Translate("Update");
         btn.TabIndex = tabIndex++;
 
-        TorlafenMethod buttonClickMethod = new TorlafenMethod(nameof(IDef.OnSubmit), nameof(Control.OnButtonClick));
+        AlfaMethod buttonClickMethod = new AlfaMethod(nameof(IDef.OnSubmit), nameof(Control.OnButtonClick));
         btn.Methods.Add(buttonClickMethod);
     }
 
-    private void CreateList(TorlafenViewDef aViewDef, ref int tabIndex)
+    private void CreateList(AlfaViewDef aViewDef, ref int tabIndex)
     {
-        TorlafenControlDef list = new GenericListDef();
+        AlfaControlDef list = new GenericListDef();
         aViewDef.Controls.Add(list);
         list.Name = DataSetCustomizeColumnsSubView.ListControlName;
-        list.Dock = nameof(TorlafenControlDef.DockStyle.Fill);
+        list.Dock = nameof(AlfaControlDef.DockStyle.Fill);
         // Rebuilds the list after each submit so the shown selection and order match the stored
         // result.
         list.RefreshOnSubmit = true;

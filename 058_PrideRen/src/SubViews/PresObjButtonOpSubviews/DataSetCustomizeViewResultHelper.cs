@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using TorlafenCore;
+using AlfaCore;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews;
 
@@ -13,9 +13,9 @@ internal class DataSetCustomizeViewResultHelper
     /// Two properties count as equal only when type, name, class name and class alias all match
     /// ordinally, so the same column reached through another alias is a different column.
     /// </summary>
-    private class QueryPropertyComparerByTypeNameClassNameAndAlias : IEqualityComparer<TorlafenQueryProperty>
+    private class QueryPropertyComparerByTypeNameClassNameAndAlias : IEqualityComparer<AlfaQueryProperty>
     {
-        public bool Equals(TorlafenQueryProperty? x, TorlafenQueryProperty? y)
+        public bool Equals(AlfaQueryProperty? x, AlfaQueryProperty? y)
         {
             if (x is null && y is null)
             {
@@ -39,17 +39,17 @@ internal class DataSetCustomizeViewResultHelper
         /// Hashes the same four fields used by Equals, keeping the comparer consistent for hashing
         /// collections.
         /// </summary>
-        public int GetHashCode([DisallowNull] TorlafenQueryProperty obj)
+        public int GetHashCode([DisallowNull] AlfaQueryProperty obj)
         {
             return HashCode.Combine(obj.Type, obj.Name, obj.ClassName, obj.ClassAlias);
         }
     }
 
 
-    private readonly Dictionary<string, TorlafenQueryProperty[]> customizedVisibleColumnsByClass = new();
-    private readonly IEqualityComparer<TorlafenQueryProperty> comparer = new QueryPropertyComparerByTypeNameClassNameAndAlias();
+    private readonly Dictionary<string, AlfaQueryProperty[]> customizedVisibleColumnsByClass = new();
+    private readonly IEqualityComparer<AlfaQueryProperty> comparer = new QueryPropertyComparerByTypeNameClassNameAndAlias();
 
-    internal (bool isModified, TorlafenQueryProperty[] newVisibleProperties) GetCustomizationResult(string qualifiedClassName, IEnumerable<TorlafenQueryProperty> originalConfiguredVisibleColumns, TorlafenDataSet propertiesDataSet)
+    internal (bool isModified, AlfaQueryProperty[] newVisibleProperties) GetCustomizationResult(string qualifiedClassName, IEnumerable<AlfaQueryProperty> originalConfiguredVisibleColumns, AlfaDataSet propertiesDataSet)
     {
         // A cached list for the class takes precedence; otherwise the selection is read from the
         // dataset rows.
@@ -60,7 +60,7 @@ internal class DataSetCustomizeViewResultHelper
             // modified. No selected rows gives an empty array.
             newList = propertiesDataSet.Rows
                 .Where(row => row.GetBool(selectedColIndex))
-                .Select(row => (TorlafenQueryProperty)row.Tag)
+                .Select(row => (AlfaQueryProperty)row.Tag)
                 .ToArray();
         }
 

@@ -1,10 +1,10 @@
-using QuanoLix.TorlafenUserDefinitionKeys;
-using TorlafenCore;
-using TorlafenCore.TorlafenReportEngine;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.SerializableServices;
-using TorlafenCore.ServerSideHtmlServices;
-using TorlafenCore.ServerSideHtmlServices.TorlafenControlDefs;
+using QuanoLix.AlfaUserDefinitionKeys;
+using AlfaCore;
+using AlfaCore.AlfaReportEngine;
+using AlfaCore.DataWorkbench;
+using AlfaCore.SerializableServices;
+using AlfaCore.ServerSideHtmlServices;
+using AlfaCore.ServerSideHtmlServices.AlfaControlDefs;
 using PrideRen.Infrastructure;
 using MibeNor.Model.PresentationEvent;
 using MibeNor.Model.Response;
@@ -20,10 +20,10 @@ internal class DataWorkbenchBusinessChartSettingsSubView : SubView
 	public override bool SplitOffViewFilters { get; protected set; }
 	public override bool StackedViewLayout { get; protected set; }
 
-	private readonly TorlafenPresentationObject? _masterPresentationObject;
+	private readonly AlfaPresentationObject? _masterPresentationObject;
 	private readonly IViewModelFactory _viewModelFactory;
 
-	public DataWorkbenchBusinessChartSettingsSubView(TorlafenView aView, TorlafenPresentationObject masterPresentationObject, IViewModelFactory viewModelFactory)
+	public DataWorkbenchBusinessChartSettingsSubView(AlfaView aView, AlfaPresentationObject masterPresentationObject, IViewModelFactory viewModelFactory)
 		: base(aView)
 	{
 		// Filters stay inside this view rather than being split off into a separate area.
@@ -33,7 +33,7 @@ internal class DataWorkbenchBusinessChartSettingsSubView : SubView
 
 	}
 
-	public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+	public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
 	{
 		// Without a master object there is no chart to refresh, so the response gets no extra
 		// part.
@@ -48,7 +48,7 @@ internal class DataWorkbenchBusinessChartSettingsSubView : SubView
 	/// Tells the caller which content area to refresh on submit; null when no master object is
 	/// present.
 	/// </summary>
-	public override TorlafenView? ContentArealItemToUpdateOnSubmit()
+	public override AlfaView? ContentArealItemToUpdateOnSubmit()
 	{
 		return _masterPresentationObject?.View;
 	}

@@ -1,11 +1,11 @@
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.SerializableServices;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.SerializableServices;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.DataWorkbench;
-using TorlafenCore.ServerSideHtmlServices.TorlafenControlDefs;
-using TorlafenCore.DataWorkbench;
+using AlfaCore.ServerSideHtmlServices.AlfaControlDefs;
+using AlfaCore.DataWorkbench;
 using PrideRen.Infrastructure;
 using PrideRen.Subviews;
 
@@ -31,13 +31,13 @@ internal class DataWorkbenchBusinessChartSettingsSubviewFactory : IPresentationO
         _viewModelFactory = viewModelFactory;
     }
 
-    public SubView Create(TorlafenPresentationObject presentationObject)
+    public SubView Create(AlfaPresentationObject presentationObject)
     {
         // The presentation definition's owner tag is expected to be a data workbench; any other
         // owner makes this cast throw.
-        TorlafenDataWorkbench dw = (TorlafenDataWorkbench)((TorlafenPresentationDef)presentationObject.View.ViewDef).OwnerTag;
+        AlfaDataWorkbench dw = (AlfaDataWorkbench)((AlfaPresentationDef)presentationObject.View.ViewDef).OwnerTag;
 
-        TorlafenViewDef viewDef = _msAccessor.UserModelSource.ViewManager.GetEditViewDef("BusinessChartDataWorkbench_ReportDesignerWeb_SubView");
+        AlfaViewDef viewDef = _msAccessor.UserModelSource.ViewManager.GetEditViewDef("BusinessChartDataWorkbench_ReportDesignerWeb_SubView");
         // Only a chart perspective changes the layout; other perspectives use the default
         // definition unchanged.
         if (dw.CurrentPerspective is DataWorkbenchBusinessChartDef chartDef)
@@ -48,7 +48,7 @@ internal class DataWorkbenchBusinessChartSettingsSubviewFactory : IPresentationO
             }
             // Looked up after the definition is chosen, because either definition may or may not
             // contain this list.
-            TorlafenControlDef? xListControlDef = viewDef.GetAllControls().FindByName("lbxSeriesColumns");
+            AlfaControlDef? xListControlDef = viewDef.GetAllControls().FindByName("lbxSeriesColumns");
             if (xListControlDef is not null)
             {
                 // Radar charts have no series-column choice, so the list is removed; other types
@@ -64,7 +64,7 @@ internal class DataWorkbenchBusinessChartSettingsSubviewFactory : IPresentationO
             }
         }
 
-        TorlafenView view = new TorlafenView(_msAccessor.UserModelSource, viewDef, _svHelper.CreateSubviewID(presentationObject.Id, "bcs"));
+        AlfaView view = new AlfaView(_msAccessor.UserModelSource, viewDef, _svHelper.CreateSubviewID(presentationObject.Id, "bcs"));
 
         view.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey] = presentationObject;
 

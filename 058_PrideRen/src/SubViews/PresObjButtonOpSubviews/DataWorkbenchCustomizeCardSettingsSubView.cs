@@ -1,7 +1,7 @@
 using PrideRen.Infrastructure;
 using MibeNor.Model.PresentationEvent;
 using MibeNor.Model.Response;
-using static QuanoLix.TorlafenUserDefinitionKeys.TorlafenPresentationObjectConst_UserDefinitionKeys;
+using static QuanoLix.AlfaUserDefinitionKeys.AlfaPresentationObjectConst_UserDefinitionKeys;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews
 {
@@ -37,12 +37,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
         public override bool SplitOffViewFilters { get; protected set; }
 
-        private readonly TorlafenPresentationObject? _masterPresentationObject;
+        private readonly AlfaPresentationObject? _masterPresentationObject;
         private readonly IViewModelFactory _viewModelFactory;
 
         public override bool StackedViewLayout { get; protected set; }
 
-        public DataWorkbenchCustomizeCardSettingsSubView(TorlafenView aView, TorlafenPresentationObject masterPresentationObject, IViewModelFactory viewModelFactory) : base(aView)
+        public DataWorkbenchCustomizeCardSettingsSubView(AlfaView aView, AlfaPresentationObject masterPresentationObject, IViewModelFactory viewModelFactory) : base(aView)
         {
             // Filters stay within this view rather than being split off.
             SplitOffViewFilters = false;
@@ -50,7 +50,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             _viewModelFactory = viewModelFactory;
         }
 
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
             // Re-renders the card after submit; without a master object nothing is added to the
             // response.

@@ -5,20 +5,20 @@ using System.Linq;
 using QuanoLix;
 using QuanoLix.UIStyles;
 using QuanoLix.Widgets;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.DataWorkbench.DataWorkbenchCard;
-using TorlafenCore.UIThemes;
-using TorlafenCore.UIThemes.Models;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.DataWorkbench.DataWorkbenchCard;
+using AlfaCore.UIThemes;
+using AlfaCore.UIThemes.Models;
 
 /// <summary>
 /// View handler behind the customize-card dialog; its state is filled in OnEnterView from the view
 /// globals, so every other handler assumes OnEnterView ran first.
 /// </summary>
-[TorlafenClass("ViewHandler")]
-public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutable {
-    PrideRen.TorlafenPresentationObject mainPo;
-    PrideRen.DataWorkbench.TorlafenDataWorkbench dw;
+[AlfaClass("ViewHandler")]
+public class DataWorkbenchCustomizeCardSettingsSubViewHandler : AlfaExecutable {
+    PrideRen.AlfaPresentationObject mainPo;
+    PrideRen.DataWorkbench.AlfaDataWorkbench dw;
     DataWorkbenchCardDef? currentPerspective;
 
     /// <summary>
@@ -26,14 +26,14 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
     /// usage and refreshes the owning screen; a control that is absent leaves its property
     /// unchanged.
     /// </summary>
-    public void SubmitControls(ITorlafenView aView) {
+    public void SubmitControls(IAlfaView aView) {
         // Without a card definition there is nothing to write to, so nothing is saved and the
         // screen is not refreshed.
         if (currentPerspective == null) {
             return;
         }
 
-        ITorlafenControl? ctrl = aView.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardTitleControlName);
+        IAlfaControl? ctrl = aView.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardTitleControlName);
         if (ctrl != null) {
             var val = ctrl.Data;
             currentPerspective.Caption = val;
@@ -45,7 +45,7 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
                 var selectedIndexes = ctrl.DataSet.SelectedIndexes;
                 if (selectedIndexes.Count > 0) {
                     int row = selectedIndexes[0];
-                    var val = ctrl.DataSet.GetValue(row, "Name") as TorlafenStrValue;
+                    var val = ctrl.DataSet.GetValue(row, "Name") as AlfaStrValue;
                     if (val != null && val.Defined()) {
                         currentPerspective.CardTemplate = val.Datum;
                     }
@@ -69,11 +69,11 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
 
         ctrl = aView.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardUnitControlName);
         if (ctrl != null) {
-            var selectedRow = ((TorlafenControl)ctrl).DataSet.GetFirstSelectedRow();
+            var selectedRow = ((AlfaControl)ctrl).DataSet.GetFirstSelectedRow();
             // An empty reference is stored when no unit row is selected, which clears any
             // previously chosen unit.
             var val = selectedRow == null
-                ? new TorlafenReference()
+                ? new AlfaReference()
                 : selectedRow.Reference;
             currentPerspective.Unit = val;
         }
@@ -97,7 +97,7 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
                 var selectedIndexes = ctrl.DataSet.SelectedIndexes;
                 if (selectedIndexes.Count > 0) {
                     int row = selectedIndexes[0];
-                    var val = ctrl.DataSet.GetValue(row, "Name") as TorlafenStrValue;
+                    var val = ctrl.DataSet.GetValue(row, "Name") as AlfaStrValue;
                     if (val != null && val.Defined()) {
                         DataWorkbenchCardDef.GroupingOperation aux;
                         // Names that do not parse as a GroupingOperation are ignored and the
@@ -116,7 +116,7 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
                 var selectedIndexes = ctrl.DataSet.SelectedIndexes;
                 if (selectedIndexes.Count > 0) {
                     int row = selectedIndexes[0];
-                    var val = ctrl.DataSet.GetValue(row, "Name") as TorlafenStrValue;
+                    var val = ctrl.DataSet.GetValue(row, "Name") as AlfaStrValue;
                     if (val != null && val.Defined()) {
                         currentPerspective.PropertyNameForOperation = val.Datum;
                         // The column type is stored alongside the name only when a visible
@@ -132,7 +132,7 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
 
         ctrl = aView.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardGroupingFilter);
         if (ctrl != null) {
-            var lista = new TorlafenStrArray();
+            var lista = new AlfaStrArray();
             if (ctrl.DataSet != null && ctrl.DataSet.SelectedIndexes != null) {
                 var selectedIndexes = ctrl.DataSet.SelectedIndexes;
                 // The filter is multi-select, so every selected row is collected, not just the
@@ -140,7 +140,7 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
                 for (int i = 0; i < selectedIndexes.Count; i++) {
                     int row = selectedIndexes[i];
                     var value = ctrl.DataSet.GetValue(row, "Name");
-                    var val = value as TorlafenStrValue;
+                    var val = value as AlfaStrValue;
                     if (val != null && val.Defined()) {
                         lista.Add(Convert.ToString(value.Datum));
                     }
@@ -177,16 +177,16 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
     /// Fills the template combo with card widgets, selecting the one matching the current template;
     /// when there are no card widgets the control's dataset is left untouched.
     /// </summary>
-    [TorlafenMethod("ViewHandler", "OnGetControlData")]
-    public void OnGetCardTemplates(ITorlafenView aView, ITorlafenControl aCtrl) {
+    [AlfaMethod("ViewHandler", "OnGetControlData")]
+    public void OnGetCardTemplates(IAlfaView aView, IAlfaControl aCtrl) {
         try {
-            var widgets = Cntx.ModelSource.ViewManager.GetWidgetsOfType(TorlafenWidget.Types.Card, true);
+            var widgets = Cntx.ModelSource.ViewManager.GetWidgetsOfType(AlfaWidget.Types.Card, true);
             if (widgets.Any()) {
-                TorlafenDataSet data = new TorlafenDataSet();
-                data.AddColumn("Name", TorlafenValueType.String, true);
+                AlfaDataSet data = new AlfaDataSet();
+                data.AddColumn("Name", AlfaValueType.String, true);
                 foreach (var widget in widgets) {
                     var newrow = data.AddEmptyRow();
-                    TorlafenStrValue field = new TorlafenStrValue();
+                    AlfaStrValue field = new AlfaStrValue();
                     field.Datum = widget.Name;
                     // Falls back to the widget name when it has no caption, so the label is never
                     // empty.
@@ -207,8 +207,8 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
     /// Fills the colour theme combo with UI items from groups related to presentation objects and
     /// selects the card's current item.
     /// </summary>
-    [TorlafenMethod("ViewHandler", "OnGetControlData")]
-    public void OnGetControlData(ITorlafenView aView, ITorlafenControl aCtrl) {
+    [AlfaMethod("ViewHandler", "OnGetControlData")]
+    public void OnGetControlData(IAlfaView aView, IAlfaControl aCtrl) {
         try {
             var data = UIThemeUtility.CreateOrderedUIItemsQualifiedNamesDataSet(Cntx.ModelSource, (UIStyleGroup gr) => gr.Type == UIStyleGroupType.RelatedToPresentationObjects, true);
             // Both item and group are needed to rebuild the qualified name; if either is missing
@@ -225,16 +225,16 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
         }
     }
 
-    [TorlafenMethod("ViewHandler", "OnGetControlData")]
-    public void OnGetCardGroupingOperation(ITorlafenView aView, ITorlafenControl aCtrl) {
+    [AlfaMethod("ViewHandler", "OnGetControlData")]
+    public void OnGetCardGroupingOperation(IAlfaView aView, IAlfaControl aCtrl) {
         try {
             var data = Cntx.CreateDataSet("", "");
-            data.AddColumn("Name", TorlafenValueType.String, true);
+            data.AddColumn("Name", AlfaValueType.String, true);
             // One row per enum member; the stored Datum is the member name so SubmitControls can
             // parse it back with Enum.TryParse.
             foreach (var type in Enum.GetValues(typeof(DataWorkbenchCardDef.GroupingOperation))) {
                 var quinta = data.AddRow("");
-                TorlafenStrValue field = new TorlafenStrValue(type.ToString(), Tr.Translate((Enum)type));
+                AlfaStrValue field = new AlfaStrValue(type.ToString(), Tr.Translate((Enum)type));
                 quinta.Values[data.GetColIndex("Name")].Set(field);
             }
 
@@ -246,8 +246,8 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
         }
     }
 
-    [TorlafenMethod("ViewHandler", "OnGetControlData")]
-    public void OnGetCardGroupingCols(ITorlafenView aView, ITorlafenControl aCtrl) {
+    [AlfaMethod("ViewHandler", "OnGetControlData")]
+    public void OnGetCardGroupingCols(IAlfaView aView, IAlfaControl aCtrl) {
         try {
             bool isCount = false;
             // Reads the operation combo's live selection, so the column list follows the user's
@@ -258,14 +258,14 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
             }
 
             var data = Cntx.CreateDataSet("", "");
-            data.AddColumn("Name", TorlafenValueType.String, true);
+            data.AddColumn("Name", AlfaValueType.String, true);
             // A leading blank row lets the column be left unselected.
             var quinta = data.AddRow("");
             foreach (var prop in dw.GetColsForGroupingCard(isCount)) {
                 var key = prop.Key;
                 var value = prop.Value;
                 var row = data.AddRow("");
-                TorlafenStrValue field = new TorlafenStrValue(key, value);
+                AlfaStrValue field = new AlfaStrValue(key, value);
                 row.Values[data.GetColIndex("Name")].Set(field);
             }
 
@@ -283,8 +283,8 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
     /// The value filter is shown only for Count on a column backed by an enum; any other
     /// combination empties the list.
     /// </summary>
-    [TorlafenMethod("ViewHandler", "OnGetControlData")]
-    public void OnGetCardGroupingFilter(ITorlafenView aView, ITorlafenControl aCtrl) {
+    [AlfaMethod("ViewHandler", "OnGetControlData")]
+    public void OnGetCardGroupingFilter(IAlfaView aView, IAlfaControl aCtrl) {
         var have = GetControlValue(DataWorkbenchCustomizeCardSettingsSubView.CardGroupingOperation, aView);
         var value = GetControlValue(DataWorkbenchCustomizeCardSettingsSubView.CardGroupingCols, aView);
         if (have != null && value != null) {
@@ -312,8 +312,8 @@ public class DataWorkbenchCustomizeCardSettingsSubViewHandler : TorlafenExecutab
         }
     }
 
-    [TorlafenMethod("ViewHandler", "OnGetControlData")]
-    public void OnGetCardUnit(ITorlafenView aView, ITorlafenControl aCtrl) {
+    [AlfaMethod("ViewHandler", "OnGetControlData")]
+    public void OnGetCardUnit(IAlfaView aView, IAlfaControl aCtrl) {
         var unitDefaultCurrencyCtrl = aView.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardUseDefaultCurrencyAsUnitControlName);
         // With the default-currency box ticked the unit combo is disabled and its data is not
         // reloaded.
@@ -329,12 +329,12 @@ UNION
 SELECT REFSTR, NAME FROM MEASUREMENTUNIT";
             var unitsSqlDs = Cntx.ModelSource.GetDataSetSql(sql);
             var unitAux = currentPerspective.Unit;
-            var unitsDs = new TorlafenDataSet("Name");
+            var unitsDs = new AlfaDataSet("Name");
             for (int i = 0; i < unitsSqlDs.Rows.Count; ++i) {
                 var unitSqlRow = unitsSqlDs.Rows[i];
-                var unitRow = new TorlafenDataSetRow();
-                unitRow.Reference = new TorlafenReference(unitSqlRow.GetString(0, true));
-                unitRow.Values.Add(TorlafenValue.MakeValue(unitSqlRow.GetString(1, true)));
+                var unitRow = new AlfaDataSetRow();
+                unitRow.Reference = new AlfaReference(unitSqlRow.GetString(0, true));
+                unitRow.Values.Add(AlfaValue.MakeValue(unitSqlRow.GetString(1, true)));
                 unitsDs.Rows.Add(unitRow);
                 // Selection uses the SQL row index i, which still matches the row position because
                 // the blank row is inserted only after the loop.
@@ -343,7 +343,7 @@ SELECT REFSTR, NAME FROM MEASUREMENTUNIT";
                 }
             }
 
-            var dataRowEmpty = new TorlafenDataSetRow();
+            var dataRowEmpty = new AlfaDataSetRow();
             // Blank first row lets the user pick no unit; SubmitControls then stores an empty
             // reference.
             unitsDs.Rows.Insert(0, dataRowEmpty);
@@ -352,18 +352,18 @@ SELECT REFSTR, NAME FROM MEASUREMENTUNIT";
         }
     }
 
-    [TorlafenMethod("ViewHandler", "OnEnterView")]
-    public void OnEnterView(ITorlafenView aView) {
+    [AlfaMethod("ViewHandler", "OnEnterView")]
+    public void OnEnterView(IAlfaView aView) {
         // The presentation object is placed in the view globals by the subview factory.
-        mainPo = (TorlafenPresentationObject)aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey];
+        mainPo = (AlfaPresentationObject)aView.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey];
         if (mainPo != null) {
             try {
-                dw = mainPo.View.ViewDef.OwnerTag as PrideRen.DataWorkbench.TorlafenDataWorkbench;
+                dw = mainPo.View.ViewDef.OwnerTag as PrideRen.DataWorkbench.AlfaDataWorkbench;
                 // Null when the current perspective is not a card; SubmitControls then does
                 // nothing.
                 currentPerspective = dw.CurrentPerspective as DataWorkbenchCardDef;
 
-                ITorlafenControl? ctrl = aView.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardTitleControlName);
+                IAlfaControl? ctrl = aView.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardTitleControlName);
                 if (ctrl != null) {
                     ctrl.Data = currentPerspective.Caption;
                 }
@@ -383,16 +383,16 @@ SELECT REFSTR, NAME FROM MEASUREMENTUNIT";
         }
     }
 
-    [TorlafenMethod("ViewHandler", "OnButtonClick")]
-    public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl) {
+    [AlfaMethod("ViewHandler", "OnButtonClick")]
+    public void OnSubmit(IAlfaView aView, IAlfaControl aControl) {
         SubmitControls(aView);
     }
 
     /// <summary>
     /// Returns column 0 of the first selected row, or null when nothing is selected.
     /// </summary>
-    private string GetControlValue(string controlName, ITorlafenView aView) {
-        var ctrl = (TorlafenControl)aView.FindControl(controlName);
+    private string GetControlValue(string controlName, IAlfaView aView) {
+        var ctrl = (AlfaControl)aView.FindControl(controlName);
         var sqlIDSRow = ctrl.DataSet.GetFirstSelectedRow();
         string sqlQueryID = sqlIDSRow?.GetString(0, false);
         return sqlQueryID;

@@ -1,8 +1,8 @@
 namespace PrideRen.SubViews.PresObjButtonOpSubviews;
 
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.Infrastructure;
 
 /// <summary>
@@ -21,32 +21,32 @@ internal class DataWorkbenchCustomizeCardSettingsSubviewFactory : IPresentationO
         _viewModelFactory = viewModelFactory;
     }
 
-    public SubView Create(TorlafenPresentationObject presentationObject) {
-        var viewdef = new TorlafenViewDef() {
+    public SubView Create(AlfaPresentationObject presentationObject) {
+        var viewdef = new AlfaViewDef() {
             Name = DataWorkbenchCustomizeCardSettingsSubView.CustomizeCard,
-            Type = TorlafenViewDef.Types.Form,
+            Type = AlfaViewDef.Types.Form,
             AssemblyName = typeof(DataWorkbenchCustomizeCardSettingsSubViewHandler).Assembly.GetName().Name,
             AssemblyClass = typeof(DataWorkbenchCustomizeCardSettingsSubViewHandler).FullName
         };
         // OnEnterView must be registered, because it sets the fields every other handler method
         // relies on.
-        viewdef.Methods.Add(new TorlafenMethod("OnEnterView", "OnEnterView"));
+        viewdef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
         CreateControls(viewdef);
 
-        var vw = new TorlafenView(_msAccessor.UserModelSource, viewdef, _svHelper.CreateSubviewID(presentationObject.Id, "ccard"));
+        var vw = new AlfaView(_msAccessor.UserModelSource, viewdef, _svHelper.CreateSubviewID(presentationObject.Id, "ccard"));
         // The handler reads the presentation object back from this key in OnEnterView.
         vw.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey] = presentationObject;
         vw.Globals[DataWorkbenchCustomizeCardSettingsSubView.POObjectDef] = presentationObject.ObjectDef;
         return _svHelper.InitializeViewAndCreateSubview(vw,
             sw => { return new DataWorkbenchCustomizeCardSettingsSubView(sw, presentationObject, _viewModelFactory) { CssClass = "customize-card-popup" }; },
-            Tr.Translate(TorlafenUIControlTexts.UICRCARD_POPUPTITLE));
+            Tr.Translate(AlfaUIControlTexts.UICRCARD_POPUPTITLE));
 
     }
 
     /// <summary>
     /// Tab order starts at zero and follows the order controls are added below.
     /// </summary>
-    private void CreateControls(TorlafenViewDef aView) {
+    private void CreateControls(AlfaViewDef aView) {
         int tabIndex = 0;
         CreateControls(aView, ref tabIndex);
         // Called after all controls exist so the setting reaches every one of them.
@@ -54,7 +54,7 @@ internal class DataWorkbenchCustomizeCardSettingsSubviewFactory : IPresentationO
     }
 
 
-    private void CreateControls(TorlafenViewDef aViewDef, ref int tabIndex) {
+    private void CreateControls(AlfaViewDef aViewDef, ref int tabIndex) {
 
         var pan = new PanelDef();
         aViewDef.Controls.Add(pan);
@@ -64,64 +64,64 @@ internal class DataWorkbenchCustomizeCardSettingsSubviewFactory : IPresentationO
         pan.Dock = "Top";
         pan.Height = 60;
 
-        var ctrlDef = new TorlafenControlDef();
+        var ctrlDef = new AlfaControlDef();
         pan.Controls.Add(ctrlDef);
         ctrlDef.Type = "ComboBox";
-        ctrlDef.ValueType = TorlafenValueType.String;
+        ctrlDef.ValueType = AlfaValueType.String;
         ctrlDef.Name = DataWorkbenchCustomizeCardSettingsSubView.CardTemplateControlName;
         ctrlDef.Height = 22;
         ctrlDef.TabIndex = tabIndex++;
         ctrlDef.Left = 10;
         ctrlDef.Top = 10;
-        ctrlDef.Caption = Tr.Translate(TorlafenUIControlTexts.DW_POPUP_CARDTEMPLATE);
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.DW_POPUP_CARDTEMPLATE);
         ctrlDef.AutoSize = true;
-        var prop = new TorlafenMethod("OnGetCardTemplates", "OnGetControlData");
+        var prop = new AlfaMethod("OnGetCardTemplates", "OnGetControlData");
         ctrlDef.Methods.Add(prop);
 
-        ctrlDef = new TorlafenControlDef();
+        ctrlDef = new AlfaControlDef();
         pan.Controls.Add(ctrlDef);
         ctrlDef.Type = "Edit";
-        ctrlDef.ValueType = TorlafenValueType.String;
+        ctrlDef.ValueType = AlfaValueType.String;
         ctrlDef.Name = DataWorkbenchCustomizeCardSettingsSubView.CardTitleControlName;
         ctrlDef.Height = 22;
         ctrlDef.TabIndex = tabIndex++;
         ctrlDef.Left = 10;
         ctrlDef.Top = 40;
-        ctrlDef.Caption = Tr.Translate(TorlafenUIControlTexts.TITLE);
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.TITLE);
         ctrlDef.AutoSize = true;
 
-        ctrlDef = new TorlafenControlDef();
+        ctrlDef = new AlfaControlDef();
         pan.Controls.Add(ctrlDef);
         ctrlDef.Type = "Memo";
         ctrlDef.Name = DataWorkbenchCustomizeCardSettingsSubView.CardDescriptionControlName;
         ctrlDef.Height = 80;
-        ctrlDef.ValueType = TorlafenValueType.Text;
+        ctrlDef.ValueType = AlfaValueType.Text;
         ctrlDef.TabIndex = tabIndex++;
         ctrlDef.Left = 10;
         ctrlDef.Top = 70;
-        ctrlDef.Caption = Tr.Translate(TorlafenUIControlTexts.DESCRIPTION);
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.DESCRIPTION);
         ctrlDef.AutoSize = false;
 
         // Card Colors - Theme
 
-        ctrlDef = new TorlafenControlDef();
+        ctrlDef = new AlfaControlDef();
         pan.Controls.Add(ctrlDef);
         ctrlDef.Type = "ComboBox";
         ctrlDef.Name = DataWorkbenchCustomizeCardSettingsSubView.CardUIItem;
         ctrlDef.Height = 22;
-        ctrlDef.ValueType = TorlafenValueType.String;
+        ctrlDef.ValueType = AlfaValueType.String;
         ctrlDef.TabIndex = tabIndex++;
         ctrlDef.Left = 10;
         ctrlDef.Top = 180;
-        ctrlDef.Caption = Tr.Translate(TorlafenUIControlTexts.COLOR);
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.COLOR);
         ctrlDef.AutoSize = true;
         // The method name must match a handler method; this one loads the colour themes.
-        prop = new TorlafenMethod("OnGetControlData", "OnGetControlData");
+        prop = new AlfaMethod("OnGetControlData", "OnGetControlData");
         ctrlDef.Methods.Add(prop);
 
         // Card Grouping Operation
 
-        ctrlDef = new TorlafenControlDef();
+        ctrlDef = new AlfaControlDef();
         pan.Controls.Add(ctrlDef);
         ctrlDef.Type = "ComboBox";
         ctrlDef.Name = DataWorkbenchCustomizeCardSettingsSubView.CardGroupingOperation;
@@ -129,15 +129,15 @@ internal class DataWorkbenchCustomizeCardSettingsSubviewFactory : IPresentationO
         ctrlDef.TabIndex = tabIndex++;
         ctrlDef.Left = 10;
         ctrlDef.Top = 230;
-        ctrlDef.Caption = Tr.Translate(TorlafenUIControlTexts.DW_POPUP_CARDGROUPINGOPERATION);
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.DW_POPUP_CARDGROUPINGOPERATION);
         ctrlDef.AutoSize = true;
         // Submit makes a change to the operation post back, so dependent controls reload against
         // it.
         ctrlDef.Submit = true;
-        prop = new TorlafenMethod("OnGetCardGroupingOperation", "OnGetControlData");
+        prop = new AlfaMethod("OnGetCardGroupingOperation", "OnGetControlData");
         ctrlDef.Methods.Add(prop);
 
-        ctrlDef = new TorlafenControlDef();
+        ctrlDef = new AlfaControlDef();
         pan.Controls.Add(ctrlDef);
         ctrlDef.Type = "ComboBox";
         ctrlDef.Name = DataWorkbenchCustomizeCardSettingsSubView.CardGroupingCols;
@@ -145,16 +145,16 @@ internal class DataWorkbenchCustomizeCardSettingsSubviewFactory : IPresentationO
         ctrlDef.TabIndex = tabIndex++;
         ctrlDef.Left = 10;
         ctrlDef.Top = 260;
-        ctrlDef.Caption = Tr.Translate(TorlafenUIControlTexts.PROPERTIES);
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.PROPERTIES);
         ctrlDef.AutoSize = true;
         ctrlDef.Submit = true;
-        prop = new TorlafenMethod("OnGetCardGroupingCols", "OnGetControlData");
+        prop = new AlfaMethod("OnGetCardGroupingCols", "OnGetControlData");
         ctrlDef.Methods.Add(prop);
         // Master link: the column list is rebuilt when the operation changes, since Count offers a
         // different set of columns.
-        ctrlDef.MasterNames = new TorlafenStrArray(DataWorkbenchCustomizeCardSettingsSubView.CardGroupingOperation);
+        ctrlDef.MasterNames = new AlfaStrArray(DataWorkbenchCustomizeCardSettingsSubView.CardGroupingOperation);
 
-        ctrlDef = new TorlafenControlDef();
+        ctrlDef = new AlfaControlDef();
         pan.Controls.Add(ctrlDef);
         ctrlDef.Type = "CheckedComboBox";
         ctrlDef.Name = DataWorkbenchCustomizeCardSettingsSubView.CardGroupingFilter;
@@ -162,45 +162,45 @@ internal class DataWorkbenchCustomizeCardSettingsSubviewFactory : IPresentationO
         ctrlDef.TabIndex = tabIndex++;
         ctrlDef.Left = 10;
         ctrlDef.Top = 270;
-        ctrlDef.Caption = Tr.Translate(TorlafenUIControlTexts.DW_POPUP_CARDGROUPINGFILTER);
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.DW_POPUP_CARDGROUPINGFILTER);
         ctrlDef.AutoSize = true;
-        prop = new TorlafenMethod("OnGetCardGroupingFilter", "OnGetControlData");
+        prop = new AlfaMethod("OnGetCardGroupingFilter", "OnGetControlData");
         ctrlDef.Methods.Add(prop);
         // Rebuilt when the column changes, because the enum values listed depend on the chosen
         // column.
-        ctrlDef.MasterNames = new TorlafenStrArray(DataWorkbenchCustomizeCardSettingsSubView.CardGroupingCols);
+        ctrlDef.MasterNames = new AlfaStrArray(DataWorkbenchCustomizeCardSettingsSubView.CardGroupingCols);
 
         // Card Unit
-        ctrlDef = new TorlafenControlDef();
+        ctrlDef = new AlfaControlDef();
         pan.Controls.Add(ctrlDef);
         ctrlDef.Type = "CheckBox";
         ctrlDef.Name = DataWorkbenchCustomizeCardSettingsSubView.CardUseDefaultCurrencyAsUnitControlName;
         ctrlDef.Height = 22;
-        ctrlDef.ValueType = TorlafenValueType.Boolean;
+        ctrlDef.ValueType = AlfaValueType.Boolean;
         ctrlDef.TabIndex = tabIndex++;
         ctrlDef.Left = 10;
         ctrlDef.Top = 290;
         // Submits on toggle so the unit combo below can enable or disable itself.
         ctrlDef.Submit = true;
-        ctrlDef.Caption = Tr.Translate(TorlafenUIControlTexts.DW_POPUP_USEDEFAULTCURRENCYASMEASUREMENTUNIT);
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.DW_POPUP_USEDEFAULTCURRENCYASMEASUREMENTUNIT);
 
-        ctrlDef = new TorlafenControlDef();
+        ctrlDef = new AlfaControlDef();
         pan.Controls.Add(ctrlDef);
         ctrlDef.Type = "ComboBox";
         ctrlDef.Name = DataWorkbenchCustomizeCardSettingsSubView.CardUnitControlName;
         ctrlDef.Height = 22;
-        ctrlDef.ValueType = TorlafenValueType.Reference;
+        ctrlDef.ValueType = AlfaValueType.Reference;
         ctrlDef.TabIndex = tabIndex++;
         ctrlDef.Left = 10;
         ctrlDef.Top = 310;
         // Reloads on submit so OnGetCardUnit re-reads the checkbox state.
         ctrlDef.RefreshOnSubmit = true;
-        ctrlDef.Caption = Tr.Translate(TorlafenUIControlTexts.UNIT);
-        prop = new TorlafenMethod("OnGetCardUnit", "OnGetControlData");
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.UNIT);
+        prop = new AlfaMethod("OnGetCardUnit", "OnGetControlData");
         ctrlDef.Methods.Add(prop);
         ctrlDef.AutoSize = false;
 
-        ctrlDef = new TorlafenControlDef();
+        ctrlDef = new AlfaControlDef();
         pan.Controls.Add(ctrlDef);
         ctrlDef.Type = "Button";
         ctrlDef.Name = "btn";
@@ -209,10 +209,10 @@ internal class DataWorkbenchCustomizeCardSettingsSubviewFactory : IPresentationO
         ctrlDef.Left = 0;
         ctrlDef.Height = 20;
         ctrlDef.AutoSize = true;
-        ctrlDef.Caption = Tr.Translate(TorlafenUIControlTexts.ACCEPT);
+        ctrlDef.Caption = Tr.Translate(AlfaUIControlTexts.ACCEPT);
         ctrlDef.TabIndex = tabIndex++;
         // Accept routes to OnSubmit, which writes every field back onto the card definition.
-        TorlafenMethod ctrlMethod = new TorlafenMethod("OnSubmit", "OnButtonClick");
+        AlfaMethod ctrlMethod = new AlfaMethod("OnSubmit", "OnButtonClick");
         ctrlDef.Methods.Add(ctrlMethod);
     }
 }

@@ -1,16 +1,16 @@
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.ModelSource.ModelSourceServices;
-using TorlafenCore.SerializableServices;
+using AlfaCore;
+using AlfaCore.DataWorkbench;
+using AlfaCore.ModelSource.ModelSourceServices;
+using AlfaCore.SerializableServices;
 using MibeNor.Model.PresentationEvent;
 using ObdaLix;
 using PrideRen.Infrastructure;
-using TorlafenCore.DataWorkbench.Extensions;
-using TorlafenCore.ReportClasses;
-using TorlafenCore.TorlafenReportEngine;
+using AlfaCore.DataWorkbench.Extensions;
+using AlfaCore.ReportClasses;
+using AlfaCore.AlfaReportEngine;
 using PrideRen.DataWorkbench;
-using TorlafenCore.TorlafenBaseInstance;
+using AlfaCore.AlfaBaseInstance;
 using static PrideRen.Infrastructure.ClassStructure.CustomizeWidgetStructure;
 using Newtonsoft.Json;
 using PrideRen.Infrastructure.ClassStructure;
@@ -36,19 +36,19 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             _viewModelFactory = viewModelFactory;
         }
 
-        public SubView Create(TorlafenPresentationObject presentationObject)
+        public SubView Create(AlfaPresentationObject presentationObject)
         {
-            TorlafenDataWorkbench dw = (TorlafenDataWorkbench)((TorlafenPresentationDef)presentationObject.View.ViewDef).OwnerTag;
+            AlfaDataWorkbench dw = (AlfaDataWorkbench)((AlfaPresentationDef)presentationObject.View.ViewDef).OwnerTag;
 
-            TorlafenViewDef viewDef = _msAccessor.UserModelSource.ViewManager.GetEditViewDef("DataWorkbenchCustomizeCardSettings_ReportDesignerWeb_SubView");
+            AlfaViewDef viewDef = _msAccessor.UserModelSource.ViewManager.GetEditViewDef("DataWorkbenchCustomizeCardSettings_ReportDesignerWeb_SubView");
 
-            TorlafenControlDef? splitContainerLayoutMainControlDef = viewDef.FindControl("SplitContainerLayoutMain");
+            AlfaControlDef? splitContainerLayoutMainControlDef = viewDef.FindControl("SplitContainerLayoutMain");
 
             // Only card instances change the layout; for any other owner tag the definition's own
             // defaults stay.
-            if (((TorlafenObjectDef)presentationObject.ObjectDef).OwnerTag is DataWorkbenchCardInstanceDef.Key cardInstanceKey)
+            if (((AlfaObjectDef)presentationObject.ObjectDef).OwnerTag is DataWorkbenchCardInstanceDef.Key cardInstanceKey)
             {
-                TorlafenControlDef? cardTemplateConrolDef = splitContainerLayoutMainControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardTemplateControlName);
+                AlfaControlDef? cardTemplateConrolDef = splitContainerLayoutMainControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardTemplateControlName);
                 if (cardTemplateConrolDef is not null)
                 {
                     cardTemplateConrolDef.Presence = PropPresence.Visible;
@@ -58,7 +58,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 // and a stretched third row.
                 if (cardInstanceKey.Template != "INFORMATION")
                 {
-                    TorlafenControlDef? titleControlDef = splitContainerLayoutMainControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardTitleControlName);
+                    AlfaControlDef? titleControlDef = splitContainerLayoutMainControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardTitleControlName);
                     if (titleControlDef is not null)
                     {
                         titleControlDef.Presence = PropPresence.Visible;
@@ -66,7 +66,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 }
                 else
                 {
-                    TorlafenControlDef? tableLayoutPanelMainControlDef = viewDef.FindControl("TableLayoutPanelMain");
+                    AlfaControlDef? tableLayoutPanelMainControlDef = viewDef.FindControl("TableLayoutPanelMain");
                     if (tableLayoutPanelMainControlDef is not null)
                     {
                         // Row 2 is sized to its content and row 3 takes all remaining space; the
@@ -81,26 +81,26 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                         };
                     }
 
-                    TorlafenControlDef? unitTableLayoutPanelControlDef = splitContainerLayoutMainControlDef?.FindControl("UnitTableLayoutPanel");
+                    AlfaControlDef? unitTableLayoutPanelControlDef = splitContainerLayoutMainControlDef?.FindControl("UnitTableLayoutPanel");
                     if (unitTableLayoutPanelControlDef is not null)
                     {
                         // The panel takes the card's own width.
                         unitTableLayoutPanelControlDef.Width = cardInstanceKey.Width;
 
-                        TorlafenControlDef? descriptionControlDef = unitTableLayoutPanelControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardDescriptionControlName);
+                        AlfaControlDef? descriptionControlDef = unitTableLayoutPanelControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardDescriptionControlName);
                         if (descriptionControlDef is not null)
                         {
                             descriptionControlDef.Presence = PropPresence.Visible;
                         }
 
-                        TorlafenControlDef? unitControlDef = unitTableLayoutPanelControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardUnitControlName);
+                        AlfaControlDef? unitControlDef = unitTableLayoutPanelControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardUnitControlName);
                         if (unitControlDef is not null)
                         {
                             unitControlDef.Presence = PropPresence.Visible;
                         }
                         // Searched inside the unit control, so it is not found if the unit control
                         // is missing.
-                        TorlafenControlDef? useDefaultCurrencyAsUnitControlDef = unitControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardUseDefaultCurrencyAsUnitControlName);
+                        AlfaControlDef? useDefaultCurrencyAsUnitControlDef = unitControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardUseDefaultCurrencyAsUnitControlName);
                         if (useDefaultCurrencyAsUnitControlDef is not null)
                         {
                             // Only the CARD_TEXT_AND_NUM_C template offers the default currency as
@@ -108,7 +108,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                             useDefaultCurrencyAsUnitControlDef.Presence = cardInstanceKey.Template == "CARD_TEXT_AND_NUM_C" ? PropPresence.Visible : PropPresence.Invisible;
                         }
 
-                        TorlafenControlDef? findCardUIItemControlDef = splitContainerLayoutMainControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardUIItem);
+                        AlfaControlDef? findCardUIItemControlDef = splitContainerLayoutMainControlDef?.FindControl(DataWorkbenchCustomizeCardSettingsSubView.CardUIItem);
                         if (findCardUIItemControlDef is not null)
                         {
                             // The UI item control applies only to the two percent templates.
@@ -119,7 +119,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
 
             // The "ccs" suffix keeps this pop-up's ID apart from others on the same object.
-            TorlafenView view = new TorlafenView(_msAccessor.UserModelSource, viewDef, _svHelper.CreateSubviewID(presentationObject.Id, "ccs"));
+            AlfaView view = new AlfaView(_msAccessor.UserModelSource, viewDef, _svHelper.CreateSubviewID(presentationObject.Id, "ccs"));
 
             view.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey] = presentationObject;
             view.Globals[DataWorkbenchCustomizeCardSettingsSubView.POObjectDef] = presentationObject.ObjectDef;

@@ -1,7 +1,7 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.DataWorkbench;
 using PrideRen.Infrastructure;
 using System.Linq;
@@ -28,14 +28,14 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             _viewModelFactory = viewModelFactory;
         }
 
-        public SubView Create(TorlafenPresentationObject presentationObject)
+        public SubView Create(AlfaPresentationObject presentationObject)
         {
             // The view definition type picks both the layout and the subview class, so the two
             // branches below must stay in step.
             var isMultiLevel = presentationObject.View.ViewDef is MultilevelDataWorkbenchViewDef;
             var viewDef = isMultiLevel ? CreateViewDefForMultiLevelDataWorkbench() : CreateViewDefForOneLevelDataWorkbench();
 
-            var customizeColumnsView = new TorlafenView(_msAccessor.UserModelSource, viewDef, _svHelper.CreateSubviewID(presentationObject.Id, "dwbccols"));
+            var customizeColumnsView = new AlfaView(_msAccessor.UserModelSource, viewDef, _svHelper.CreateSubviewID(presentationObject.Id, "dwbccols"));
 
             // The below methods from the response model replacements
             // are called with the reference of the customize view as a target.
@@ -49,7 +49,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // ViewGet
             // UserFormGet
 
-            EventHandler<TorlafenPresentationObject.CodeExecutorInitializedEventArgs> onCodeExecutorInitialized = (sender, e) =>
+            EventHandler<AlfaPresentationObject.CodeExecutorInitializedEventArgs> onCodeExecutorInitialized = (sender, e) =>
             {
                 if (e.CodeExecutor?.Executable is IPresentationObjectInsertable insertable)
                 {
@@ -88,17 +88,17 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             }
         }
 
-        private TorlafenViewDef CreateViewDefForOneLevelDataWorkbench()
+        private AlfaViewDef CreateViewDefForOneLevelDataWorkbench()
         {
-            var viewDef = new TorlafenViewDef
+            var viewDef = new AlfaViewDef
             {
                 Name = VIEWDEF_NAME,
-                Type = TorlafenViewDef.Types.POEdit,
+                Type = AlfaViewDef.Types.POEdit,
                 AssemblyName = typeof(DataWorkbenchCustomizeColumnsSubViewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(DataWorkbenchCustomizeColumnsSubViewHandler).FullName
             };
 
-            viewDef.Methods.Add(new TorlafenMethod("OnEnterView", "OnEnterView"));
+            viewDef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
 
             // Tab order follows creation order: submit button 0, then list 1 in the one-level
             // layout.
@@ -120,17 +120,17 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             return viewDef;
         }
 
-        private TorlafenViewDef CreateViewDefForMultiLevelDataWorkbench()
+        private AlfaViewDef CreateViewDefForMultiLevelDataWorkbench()
         {
-            var viewDef = new TorlafenViewDef
+            var viewDef = new AlfaViewDef
             {
                 Name = VIEWDEF_NAME,
-                Type = TorlafenViewDef.Types.POEdit,
+                Type = AlfaViewDef.Types.POEdit,
                 AssemblyName = typeof(MultillevelDataWorkbenchCustomizeColumnsSubViewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(MultillevelDataWorkbenchCustomizeColumnsSubViewHandler).FullName
             };
 
-            viewDef.Methods.Add(new TorlafenMethod("OnEnterView", "OnEnterView"));
+            viewDef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
 
             var tabIndex = 0;
 
@@ -158,10 +158,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             return viewDef;
         }
 
-        private TorlafenControlDef CreateClassSelectorDef()
+        private AlfaControlDef CreateClassSelectorDef()
         {
             // Submit is set so that changing the asset type posts back and the list is reloaded.
-            var def = new TorlafenControlDef
+            var def = new AlfaControlDef
             {
                 Type = "ComboBox",
                 Name = DataWorkbenchCustomizeColumnsSubView.ComboControlName,
@@ -172,7 +172,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 AutoSize = true,
                 Caption = Tr.Translate("Asset Type")
             };
-            def.Methods.Add(new TorlafenMethod("OnGetClassStereotype", "OnGetControlData"));
+            def.Methods.Add(new AlfaMethod("OnGetClassStereotype", "OnGetControlData"));
 
             return def;
         }
@@ -180,7 +180,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// <summary>
         /// Builds the same controls as the one-level layout on an existing definition.
         /// </summary>
-        private void CreateControls(TorlafenViewDef viewDef)
+        private void CreateControls(AlfaViewDef viewDef)
         {
             var tabIndex = 0;
 
@@ -211,9 +211,9 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             };
         }
 
-        private TorlafenControlDef CreateSubmitButtonDef()
+        private AlfaControlDef CreateSubmitButtonDef()
         {
-            var def = new TorlafenControlDef
+            var def = new AlfaControlDef
             {
                 Type = "Button",
                 Name = UPDATE_BUTTON_NAME,
@@ -225,12 +225,12 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 Caption = Tr.Translate("Update"),
                 DefaultSubmitButtonPosition = false
             };
-            def.Methods.Add(new TorlafenMethod("OnSubmit", "OnButtonClick"));
+            def.Methods.Add(new AlfaMethod("OnSubmit", "OnButtonClick"));
 
             return def;
         }
 
-        private TorlafenControlDef CreateList()
+        private AlfaControlDef CreateList()
         {
             var def = new GenericListDef
             {
@@ -238,7 +238,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
                 Dock = "Fill",
                 RefreshOnSubmit = true
             };
-            def.Methods.Add(new TorlafenMethod("OnRefreshListAfterClassChanged", "OnGetControlData"));
+            def.Methods.Add(new AlfaMethod("OnRefreshListAfterClassChanged", "OnGetControlData"));
 
             var list = def.ListOptions;
             list.CanToggleAllSelection = true;
@@ -270,7 +270,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// </summary>
         internal interface IPresentationObjectInsertable
         {
-            TorlafenPresentationObject PresentationObject { set; }
+            AlfaPresentationObject PresentationObject { set; }
         }
     }
 }

@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.DataWorkbench;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Request;
@@ -12,15 +12,15 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
     /// </summary>
     internal class DataWorkbenchDataQualitySettingsSubView : GenericSettingsSubview
     {
-        private readonly TorlafenPresentationObject _businessGraphicsPresentationObject;
+        private readonly AlfaPresentationObject _businessGraphicsPresentationObject;
 
-        public DataWorkbenchDataQualitySettingsSubView(TorlafenView aView, TorlafenPresentationObject masterPresentationObject, IViewModelFactory viewModelFactory, TorlafenPresentationObject businessGraphicsPresentationObject)
+        public DataWorkbenchDataQualitySettingsSubView(AlfaView aView, AlfaPresentationObject masterPresentationObject, IViewModelFactory viewModelFactory, AlfaPresentationObject businessGraphicsPresentationObject)
             : base(aView, masterPresentationObject, viewModelFactory)
         {
             _businessGraphicsPresentationObject = businessGraphicsPresentationObject;
         }
 
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
             base.OnAfterSubmitView(e, pm);
 

@@ -1,5 +1,5 @@
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.DataWorkbench;
 using PrideRen.Infrastructure;
 
@@ -21,16 +21,16 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             _viewModelFactory = viewModelFactory;
         }
 
-        public SubView Create(TorlafenPresentationObject presentationObject)
+        public SubView Create(AlfaPresentationObject presentationObject)
         {
-            TorlafenModelSource ms = _msAccessor.UserModelSource;
+            AlfaModelSource ms = _msAccessor.UserModelSource;
             var viewDef = ms.ViewManager.GetEditViewDef("DataWorkbenchDataQuality_DesignerWeb");
-            var parameters = new TorlafenView(ms, viewDef, _svHelper.CreateSubviewID(presentationObject.Id, "dqs"));
+            var parameters = new AlfaView(ms, viewDef, _svHelper.CreateSubviewID(presentationObject.Id, "dqs"));
 
             // The view's code reads the workbench presentation object from its globals under this
             // key.
             parameters.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey] = presentationObject;
-           TorlafenPresentationObject businessGraphicsPresentationObject = presentationObject.View.GetFirstBusinessGraphicsPresentationObject();
+           AlfaPresentationObject businessGraphicsPresentationObject = presentationObject.View.GetFirstBusinessGraphicsPresentationObject();
             // The business graphics key is set only when one exists, so readers must allow it to
             // be absent.
             if (businessGraphicsPresentationObject != null)

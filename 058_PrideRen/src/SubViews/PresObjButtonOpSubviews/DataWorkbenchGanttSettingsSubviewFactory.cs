@@ -1,5 +1,5 @@
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.DataWorkbench;
 using PrideRen.Infrastructure;
 
@@ -21,10 +21,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             _viewModelFactory = viewModelFactory;
         }
 
-        public SubView Create(TorlafenPresentationObject presentationObject)
+        public SubView Create(AlfaPresentationObject presentationObject)
         {
             var viewDef = _msAccessor.UserModelSource.ViewManager.GetEditViewDef("DataWorkbenchGanttReport_DesignerWeb_SubView");
-            var parameters = new TorlafenView(_msAccessor.UserModelSource, viewDef, _svHelper.CreateSubviewID(presentationObject.Id, "gs"));
+            var parameters = new AlfaView(_msAccessor.UserModelSource, viewDef, _svHelper.CreateSubviewID(presentationObject.Id, "gs"));
 
             // The view's code reads the workbench from this global.
             parameters.Globals[PresentationObjectButtonOperationSubviewsDefinitions.GlobalVarsObjectKey] = presentationObject;

@@ -1,7 +1,7 @@
 using System.Linq;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.ModelSource.ModelSourceServices;
+using AlfaCore;
+using AlfaCore.ModelSource.ModelSourceServices;
 using PrideRen.ContentArea;
 using PrideRen.Tabs;
 
@@ -23,25 +23,25 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             _presentationHelper = presentationHelper;
         }
 
-        public SubView Create(TorlafenPresentationObject presentationObject)
+        public SubView Create(AlfaPresentationObject presentationObject)
         {
-            var viewDef = new TorlafenViewDef
+            var viewDef = new AlfaViewDef
             {
                 Name = "EditPage",
-                Type = TorlafenViewDef.Types.POEdit,
+                Type = AlfaViewDef.Types.POEdit,
                 AssemblyName = typeof(EditPageOfContentAreaSubviewHandler).Assembly.GetName().Name,
                 AssemblyClass = typeof(EditPageOfContentAreaSubviewHandler).FullName
             };
 
-            viewDef.Methods.Add(new TorlafenMethod("OnEnterView", "OnEnterView"));
+            viewDef.Methods.Add(new AlfaMethod("OnEnterView", "OnEnterView"));
 
             CreateControls(viewDef);
 
             // The ID is fixed and not derived from the presentation object, so every instance gets
             // "EditPage_EditPage".
-            var parameters = new TorlafenView(_msAccessor.UserModelSource, viewDef, viewDef.Name + "_EditPage");
+            var parameters = new AlfaView(_msAccessor.UserModelSource, viewDef, viewDef.Name + "_EditPage");
 
-            if (presentationObject is TorlafenPresentationProfile objProfile)
+            if (presentationObject is AlfaPresentationProfile objProfile)
             {
                 var objectView = objProfile.ObjectView;
                 // For a new page, marked by a non-null is_page_new global, the field starts empty;
@@ -58,10 +58,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             // through the presentation object.
             parameters.Globals[EditPageOfContentAreaSubview.POObjectDef] = presentationObject.ObjectDef;
 
-            return _svHelper.InitializeViewAndCreateSubview(parameters, vw => new EditPageOfContentAreaSubview(vw, _presentationHelper, presentationObject), Tr.Translate(TorlafenUIControlTexts.PageCaption));
+            return _svHelper.InitializeViewAndCreateSubview(parameters, vw => new EditPageOfContentAreaSubview(vw, _presentationHelper, presentationObject), Tr.Translate(AlfaUIControlTexts.PageCaption));
         }
         
-        private void CreateControls(TorlafenViewDef aView)
+        private void CreateControls(AlfaViewDef aView)
         {
             var tabIndex = 0;
             CreateControls(aView, ref tabIndex);
@@ -72,7 +72,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// <summary>
         /// The tabIndex is passed by ref so callers can keep numbering after these controls.
         /// </summary>
-        private void CreateControls(TorlafenViewDef aViewDef, ref int tabIndex)
+        private void CreateControls(AlfaViewDef aViewDef, ref int tabIndex)
         {
             var defPanel = new PanelDef();
             aViewDef.Controls.Add(defPanel);
@@ -83,20 +83,20 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             defPanel.Dock = "Top";
             defPanel.Height = 60;
 
-            var defEdit = new TorlafenControlDef();
+            var defEdit = new AlfaControlDef();
             defPanel.Controls.Add(defEdit);
 
             defEdit.Type = "Edit";
-            defEdit.ValueType = TorlafenValueType.cString;
+            defEdit.ValueType = AlfaValueType.cString;
             defEdit.Name = EditPageOfContentAreaSubview.PageCaption;
             defEdit.Height = 22;
             defEdit.TabIndex = tabIndex++;
             defEdit.Left = 10;
             defEdit.Top = 10;
-            defEdit.Caption = Tr.Translate(TorlafenUIControlTexts.PageName);
+            defEdit.Caption = Tr.Translate(AlfaUIControlTexts.PageName);
             defEdit.AutoSize = true;
 
-            var defBtn = new TorlafenControlDef();
+            var defBtn = new AlfaControlDef();
             defPanel.Controls.Add(defBtn);
 
             defBtn.Type = "Button";
@@ -108,10 +108,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             defBtn.Left = 0;
             defBtn.Height = 20;
             defBtn.AutoSize = true;
-            defBtn.Caption = Tr.Translate(TorlafenUIControlTexts.Edit);
+            defBtn.Caption = Tr.Translate(AlfaUIControlTexts.Edit);
             defBtn.TabIndex = tabIndex++;
 
-            var methodDef = new TorlafenMethod("OnSubmit", "OnButtonClick");
+            var methodDef = new AlfaMethod("OnSubmit", "OnButtonClick");
             defBtn.Methods.Add(methodDef);
         }
     }

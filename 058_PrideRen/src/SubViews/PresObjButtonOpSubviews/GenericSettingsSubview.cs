@@ -1,5 +1,5 @@
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Request;
 using MibeNor.Model.Response;
@@ -12,7 +12,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
     /// </summary>
     public class GenericSettingsSubview : SubView
     {
-        private readonly TorlafenPresentationObject _masterPresentationObject;
+        private readonly AlfaPresentationObject _masterPresentationObject;
 
         protected IViewModelFactory _viewModelFactory;
 
@@ -20,7 +20,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
         public override bool StackedViewLayout { get; protected set; }
 
-        public GenericSettingsSubview(TorlafenView aView, TorlafenPresentationObject masterPresentationObject, IViewModelFactory viewModelFactory)
+        public GenericSettingsSubview(AlfaView aView, AlfaPresentationObject masterPresentationObject, IViewModelFactory viewModelFactory)
             : base(aView)
         {
             SplitOffViewFilters = false;
@@ -28,7 +28,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
             _viewModelFactory = viewModelFactory;
         }
 
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
             // With no master object, no refresh part is added.
             if (_masterPresentationObject != null)
@@ -42,7 +42,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
         /// Names the master's view as the content area item to update on submit, or null if there
         /// is no master.
         /// </summary>
-        public override TorlafenView ContentArealItemToUpdateOnSubmit()
+        public override AlfaView ContentArealItemToUpdateOnSubmit()
         {
             return _masterPresentationObject?.View;
         }

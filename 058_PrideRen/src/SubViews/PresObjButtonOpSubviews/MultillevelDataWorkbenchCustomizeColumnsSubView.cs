@@ -1,4 +1,4 @@
-using TorlafenCore;
+using AlfaCore;
 using PrideRen.Infrastructure;
 using MibeNor.Model.Response;
 using ServicesCore;
@@ -12,7 +12,7 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
     {
         private readonly string _buttonNameToRefreshDataWorkbench;
 
-        public MultillevelDataWorkbenchCustomizeColumnsSubView(TorlafenView aView, TorlafenPresentationObject dataWorkbenchPresentationObject, IViewModelFactory viewModelFactory, string buttonNameToRefreshDataWorkbench)
+        public MultillevelDataWorkbenchCustomizeColumnsSubView(AlfaView aView, AlfaPresentationObject dataWorkbenchPresentationObject, IViewModelFactory viewModelFactory, string buttonNameToRefreshDataWorkbench)
             : base(aView, dataWorkbenchPresentationObject, viewModelFactory)
         {
             _buttonNameToRefreshDataWorkbench = buttonNameToRefreshDataWorkbench;
@@ -22,10 +22,10 @@ namespace PrideRen.SubViews.PresObjButtonOpSubviews
 
         public override bool StackedViewLayout { get; protected set; }
 
-        public override void OnAfterSubmitView(PresentationEvent e, TorlafenPresentationManager pm)
+        public override void OnAfterSubmitView(PresentationEvent e, AlfaPresentationManager pm)
         {
             // If the button cannot be found, the refresh still runs.
-            TorlafenControl button = view.FindControlById(e.ButtonId);
+            AlfaControl button = view.FindControlById(e.ButtonId);
             // Selector submits only reload the column list, so the workbench refresh is skipped.
             if (button != null && button.Name != _buttonNameToRefreshDataWorkbench)
             {

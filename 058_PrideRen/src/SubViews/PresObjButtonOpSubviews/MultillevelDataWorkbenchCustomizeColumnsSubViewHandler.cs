@@ -1,33 +1,33 @@
 using System.Diagnostics.CodeAnalysis;
 using QuanoLix;
-using TorlafenCore;
-using TorlafenCore.TorlafenDataSetImplementation;
-using TorlafenCore.DataWorkbench;
-using TorlafenCore.DataWorkbench.QueryProperty;
+using AlfaCore;
+using AlfaCore.AlfaDataSetImplementation;
+using AlfaCore.DataWorkbench;
+using AlfaCore.DataWorkbench.QueryProperty;
 using PrideRen.DataWorkbench;
 using PrideRen.PresentationObjects.MultilevelPresentationDataSetClasses;
 
 namespace PrideRen.SubViews.PresObjButtonOpSubviews;
 
-[TorlafenClass("ViewHandler")]
-internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : TorlafenExecutable, DataWorkbenchCustomizeColumnsSubviewFactory.IPresentationObjectInsertable
+[AlfaClass("ViewHandler")]
+internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : AlfaExecutable, DataWorkbenchCustomizeColumnsSubviewFactory.IPresentationObjectInsertable
 {
   private const string CLASS_SELECTOR_SHOW_COLUMN_NAME = "Name";
 
-  private TorlafenDataSet? _classSelectorDataSet;
-  private Dictionary<string, TorlafenDataSet> _propertiesDataSetsMap;
+  private AlfaDataSet? _classSelectorDataSet;
+  private Dictionary<string, AlfaDataSet> _propertiesDataSetsMap;
 
   private MultillevelDataWorkbenchCustomizeColumnsSubViewHandler.ColumnsCustomizationData[] _columnsData;
   
-  public TorlafenPresentationObject? PresentationObject { private get; set; }
+  public AlfaPresentationObject? PresentationObject { private get; set; }
 
   private MultilevelPresentationDataSet? _multilevelDsPo => PresentationObject as MultilevelPresentationDataSet;
 
   
 
   /// <exception cref="InvalidOperationException">Presentation Object was not specified</exception>
-  [TorlafenMethod("ViewHandler", "OnEnterView")]
-  public void OnEnterView(ITorlafenView? aView)
+  [AlfaMethod("ViewHandler", "OnEnterView")]
+  public void OnEnterView(IAlfaView? aView)
   {
     // The handler cannot build its lists without a multilevel presentation dataset, so any other
     // presentation object fails here.
@@ -37,18 +37,18 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : 
     
     var classNameToSelect = ownerMultilevelPresentationDataSet.GetQualifiedClassNameForTopmostSelectedRow();
 
-    var root = (TorlafenDataWorkbench)((TorlafenPresentationDef)ownerMultilevelPresentationDataSet.View.ViewDef).OwnerTag;
+    var root = (AlfaDataWorkbench)((AlfaPresentationDef)ownerMultilevelPresentationDataSet.View.ViewDef).OwnerTag;
     
     var addedClassNames = new HashSet<string>();
     var ms= Cntx.ModelSource;
 
-    var propertiesDataSetsMap = new Dictionary<string, TorlafenDataSet>();
+    var propertiesDataSetsMap = new Dictionary<string, AlfaDataSet>();
     
     var classSelectorDataSet = Cntx.CreateDataSet();
-    classSelectorDataSet.AddColumn(CLASS_SELECTOR_SHOW_COLUMN_NAME, TorlafenValueType.ImageString);
+    classSelectorDataSet.AddColumn(CLASS_SELECTOR_SHOW_COLUMN_NAME, AlfaValueType.ImageString);
     var showColIndex = classSelectorDataSet.GetColIndex(CLASS_SELECTOR_SHOW_COLUMN_NAME);
 
-    TorlafenReference userReference = ms.User.Reference;
+    AlfaReference userReference = ms.User.Reference;
     
     DataWorkbenchDef rootDef = root.Def;
     DataWorkbenchConfig? cnfg = ms.RuntimeDataWorkbenchManager
@@ -56,11 +56,11 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : 
 
     // Adds one selector row and one properties dataset per distinct class name; the map key is the
     // full qualified name while the caption uses only the part after the first ":" when present.
-    var CreatePropertiesDataSetAndMapInfo = (DataWorkbenchDef wbd, TorlafenQueryPropArray visibleColumns) =>
+    var CreatePropertiesDataSetAndMapInfo = (DataWorkbenchDef wbd, AlfaQueryPropArray visibleColumns) =>
     {
       var ownerClassName = wbd.ClassName;
       addedClassNames.Add(ownerClassName);
-      var s = new TorlafenStrArray(ownerClassName, ":");
+      var s = new AlfaStrArray(ownerClassName, ":");
       var ownerClassDisplayName = "";
       if (s.Count < 2)
       {
@@ -72,7 +72,7 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : 
       }
         
       var row = classSelectorDataSet.AddEmptyRow();
-      row.Values[showColIndex] = new TorlafenStrValue(ownerClassName, ownerClassDisplayName);
+      row.Values[showColIndex] = new AlfaStrValue(ownerClassName, ownerClassDisplayName);
       // Preselects the class of the topmost selected grid row so the properties list opens on it.
       row.IsSelected = ownerClassName == classNameToSelect;
 
@@ -100,14 +100,14 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : 
     _classSelectorDataSet = classSelectorDataSet;
   }
 
-  [TorlafenMethod("ViewHandler", "OnGetControlData")]
-  public void OnGetClassStereotype(TorlafenView? view, TorlafenControl? control)
+  [AlfaMethod("ViewHandler", "OnGetControlData")]
+  public void OnGetClassStereotype(AlfaView? view, AlfaControl? control)
   {
     control.DataSet = _classSelectorDataSet;
   }
   
-  [TorlafenMethod("ViewHandler", "OnGetControlData")]
-  public void OnRefreshListAfterClassChanged(TorlafenView? view, TorlafenControl? control)
+  [AlfaMethod("ViewHandler", "OnGetControlData")]
+  public void OnRefreshListAfterClassChanged(AlfaView? view, AlfaControl? control)
   {
     control.DataSet = null;
     // With no class selected the properties control is left empty.
@@ -121,8 +121,8 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : 
     var selectedClassName = selectedClassRow.GetString(_classSelectorDataSet.GetColIndex(CLASS_SELECTOR_SHOW_COLUMN_NAME));
     if (!string.IsNullOrEmpty(selectedClassName))
     {
-      var root = ( (TorlafenDataWorkbench)((TorlafenPresentationDef)_multilevelDsPo.View.ViewDef).OwnerTag);
-      TorlafenQueryPropArray visibleProperties = new TorlafenQueryPropArray();
+      var root = ( (AlfaDataWorkbench)((AlfaPresentationDef)_multilevelDsPo.View.ViewDef).OwnerTag);
+      AlfaQueryPropArray visibleProperties = new AlfaQueryPropArray();
       if (root.Def.ClassName == selectedClassName)
       {
         visibleProperties = root.GetVisibleColumnsByPerspective();
@@ -145,14 +145,14 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : 
     
   }
   
-  [TorlafenMethod("ViewHandler", "OnButtonClick")]
-  public void OnSubmit(ITorlafenView aView, ITorlafenControl aControl)
+  [AlfaMethod("ViewHandler", "OnButtonClick")]
+  public void OnSubmit(IAlfaView aView, IAlfaControl aControl)
   {
     var ownerMultilevelPresentationDataSet = _multilevelDsPo;
     var ms = Cntx.ModelSource;
     var userReference = ms.User.Reference;
 
-    var root = (TorlafenDataWorkbench)((TorlafenPresentationDef)ownerMultilevelPresentationDataSet.View.ViewDef).OwnerTag;
+    var root = (AlfaDataWorkbench)((AlfaPresentationDef)ownerMultilevelPresentationDataSet.View.ViewDef).OwnerTag;
     var rootDef = root.Def;
     var rootConfigCopy = root.Cnfg;
 
@@ -179,7 +179,7 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : 
       }
 
       classNamesWithChangedColumns.Add(rootDef.ClassName);
-      root.SaveVisibleColumns(rootDef.ClassName, new TorlafenQueryPropArray(rootChangedColumnsList.ToList()));
+      root.SaveVisibleColumns(rootDef.ClassName, new AlfaQueryPropArray(rootChangedColumnsList.ToList()));
     }
 
 
@@ -203,7 +203,7 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : 
       {
         if (originalChildLevelsClientSideStates != null)
         {
-          TorlafenDataSet childLevelDataSet = null;
+          AlfaDataSet childLevelDataSet = null;
             
           foreach (int levelIndex in levelArrayIndices)
           {
@@ -239,7 +239,7 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : 
         }
 
         classNamesWithChangedColumns.Add(className);
-        root.SaveVisibleColumns(className, new TorlafenQueryPropArray(newColumnsList.ToList()));
+        root.SaveVisibleColumns(className, new AlfaQueryPropArray(newColumnsList.ToList()));
       } 
     }
 
@@ -265,24 +265,24 @@ internal partial class MultillevelDataWorkbenchCustomizeColumnsSubViewHandler : 
     }
   }
 
-  private static void AddColumnsCustomizationDataSetRow(TorlafenQueryProperty qp, bool isVisible,
-    ref TorlafenDataSet ds,  
+  private static void AddColumnsCustomizationDataSetRow(AlfaQueryProperty qp, bool isVisible,
+    ref AlfaDataSet ds,  
     ref DataWorkbenchConfigurationHelper dwbHelper,
     int propertyNameColIndex, int selectedColIndex, int hintColIndex
   ) {
-    TorlafenDataSetRow newRow = ds.AddEmptyRow();
+    AlfaDataSetRow newRow = ds.AddEmptyRow();
     newRow.Tag = qp;
     string display = qp.Type == "GenericAttribute"
-      ? dwbHelper.GetGenericAttributeName(((TorlafenDataWorkbencConfigProperty)qp).GenericAttributeName)
+      ? dwbHelper.GetGenericAttributeName(((AlfaDataWorkbencConfigProperty)qp).GenericAttributeName)
       : qp.ShowName + qp.MeasurmentUnitDisplay;
 
-    newRow[propertyNameColIndex] = new TorlafenStrValue(qp.Name, display);
-    newRow[selectedColIndex] = new TorlafenBoolValue(isVisible);
+    newRow[propertyNameColIndex] = new AlfaStrValue(qp.Name, display);
+    newRow[selectedColIndex] = new AlfaBoolValue(isVisible);
     newRow[hintColIndex].Set(dwbHelper.GetQueryPropertyHint(qp));
   }
   
   /// <summary>
   /// Pairs a query property with its visibility and its position in the list.
   /// </summary>
-  record ColumnsCustomizationData(TorlafenQueryProperty QueryProperty, bool Visible, int SequentialNumber);
+  record ColumnsCustomizationData(AlfaQueryProperty QueryProperty, bool Visible, int SequentialNumber);
 }

@@ -15,11 +15,11 @@ internal class PresentationObjectButtonOperationSubviewCreator
   /// Resolves the factory keyed by the button operation and builds the subview for the presentation
   /// object.
   /// </summary>
-  public SubView Create(TorlafenPresentationObject presentationObject, ButtonOperation buttonOperation)
+  public SubView Create(AlfaPresentationObject presentationObject, ButtonOperation buttonOperation)
     => GetFactory(presentationObject, buttonOperation).Create(presentationObject);
 
   private IPresentationObjectButtonOperationSubviewFactory GetFactory(
-    TorlafenPresentationObject presentationObject, ButtonOperation buttonOperation)
+    AlfaPresentationObject presentationObject, ButtonOperation buttonOperation)
   {
     var factory =
       _serviceProvider.GetKeyedService<IPresentationObjectButtonOperationSubviewFactory>(buttonOperation);

@@ -7,6 +7,6 @@ namespace MibeNor.ServiceProviders
 		/// <summary>
 		/// The result is typed as object, so callers must know the concrete image type.
 		/// </summary>
-		object GetImage(TorlafenControlModelBase poModel);
+		object GetImage(AlfaControlModelBase poModel);
 	}
 }

@@ -2,7 +2,7 @@ using MibeNor.Model.Response.DataQualityFindings;
 
 namespace MibeNor.Model.Response.DataQualityFindings
 {
-    public class DataQualityFindingItemModel : TorlafenControlModelBase
+    public class DataQualityFindingItemModel : AlfaControlModelBase
     {
         public DataQualityFindingItemModel()
         {

@@ -3,7 +3,7 @@ using MibeNor.Model.Response.DataQualityFindings;
 
 namespace MibeNor.Model.Response.DataQualityFindings
 {
-    public class DataQualityFindingsControlModel : TorlafenControlModelBase
+    public class DataQualityFindingsControlModel : AlfaControlModelBase
     {
         public DataQualityFindingsControlModel()
         {

@@ -5,7 +5,7 @@ namespace MibeNor.Model.Response.EventNotifications
     /// <summary>
     /// Wraps one EventNotificationItemModel, a close icon and the event name raised on close.
     /// </summary>
-    public class EventNotificationBanner : TorlafenControlModelBase
+    public class EventNotificationBanner : AlfaControlModelBase
     {
         public EventNotificationItemModel Notification { set;  get; }
 

@@ -1,9 +1,9 @@
 using System.Collections.Generic;
-using MibeNor.Model.Response.TorlafenControlModels.ControlToolbar;
+using MibeNor.Model.Response.AlfaControlModels.ControlToolbar;
 
 namespace MibeNor.Model.Response.EventNotifications
 {
-    public class EventNotificationCenterViewModel : TorlafenControlModelBase
+    public class EventNotificationCenterViewModel : AlfaControlModelBase
     {
         public EventNotificationCenterViewModel()
         {

@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 
 namespace MibeNor.Model.Response.EventNotifications
 {
-    public class EventNotificationItemModel : TorlafenControlModelBase
+    public class EventNotificationItemModel : AlfaControlModelBase
     {
         public EventNotificationItemModel()
         {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace MibeNor.Model.Response.EventNotifications
 {
-    public class EventNotificationsBoxModel : TorlafenControlModelBase
+    public class EventNotificationsBoxModel : AlfaControlModelBase
     {
         public IList<EventNotificationGroupModel> Groups { get; set; } = new List<EventNotificationGroupModel>();
 

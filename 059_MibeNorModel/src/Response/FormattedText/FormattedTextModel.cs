@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace MibeNor.Model.Response.FormattedText
 {
-    public class FormattedTextModel : TorlafenControlModelBase
+    public class FormattedTextModel : AlfaControlModelBase
     {
         /// <summary>
         /// Text is split into segments, and each segment has its own set of formats.

@@ -1,6 +1,6 @@
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
-    public class ClearFloatingModel : TorlafenControlModelBase
+    public class ClearFloatingModel : AlfaControlModelBase
     {
         /// <summary>
         /// Carries no data of its own. Only the type name is sent.

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
     /// <summary>
     /// Abstract with no members, so it is usable only through derived types.

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
     /// <summary>
     /// Summary description for ControlSize

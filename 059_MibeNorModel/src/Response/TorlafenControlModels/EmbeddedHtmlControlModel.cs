@@ -1,6 +1,6 @@
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
-    public class EmbeddedHtmlControlModel : TorlafenControlModelBase
+    public class EmbeddedHtmlControlModel : AlfaControlModelBase
     {
         public EmbeddedHtmlControlModel()
         {

@@ -1,6 +1,6 @@
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
-    public class FilePickerModel : TorlafenControlModelBase
+    public class FilePickerModel : AlfaControlModelBase
     {
         public const string DefaultUploaderElementClassName = "file-uploader-element";
 

@@ -1,13 +1,13 @@
 using System.Collections;
 using System.Collections.Generic;
 
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
     /// <summary>
     /// Filter builder control; the constructor tags it with the "FilterBuilder" type string. Fields
     /// starts as an empty list, so fields can be added without a null check.
     /// </summary>
-    public class FilterBuilderControlModel : TorlafenControlModelBase
+    public class FilterBuilderControlModel : AlfaControlModelBase
     {
         public IList<FilterBuilderFieldModel> Fields { get; set; } = new List<FilterBuilderFieldModel>();
 

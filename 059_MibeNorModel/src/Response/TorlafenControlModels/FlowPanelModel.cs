@@ -1,6 +1,6 @@
-using MibeNor.Model.Response.TorlafenControlModels.Attributes;
+using MibeNor.Model.Response.AlfaControlModels.Attributes;
 
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
     /// <summary>
     /// Container control marked only by its "FlowPanel" type string.

@@ -1,9 +1,9 @@
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
     /// <summary>
     /// Has no properties of its own; only the "LineSeparator" tag sets it apart.
     /// </summary>
-    public class LineSeparatorModel : TorlafenControlModelBase
+    public class LineSeparatorModel : AlfaControlModelBase
     {
         public LineSeparatorModel()
         {

@@ -1,6 +1,6 @@
-using MibeNor.Model.Response.TorlafenControlModels.Toast;
+using MibeNor.Model.Response.AlfaControlModels.Toast;
 
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
     /// <summary>
     /// State update for one caption bar, located by its view, presentation object and caption bar

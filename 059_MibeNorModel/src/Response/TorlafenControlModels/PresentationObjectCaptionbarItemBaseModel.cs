@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
     /// <summary>
     /// Base for every caption bar item; each carries at least display text.

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
     /// <summary>
     /// Caption bar item that adds a title and an identifier to its text.

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
     /// <summary>
     /// Adds no members; the type alone marks a plain text item.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using MibeNor.Model.Response.TorlafenControlModels.TreeDiagram;
+using MibeNor.Model.Response.AlfaControlModels.TreeDiagram;
 
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
     public class PresentationObjectCaptionbarModel : ResponseModelPart
     {

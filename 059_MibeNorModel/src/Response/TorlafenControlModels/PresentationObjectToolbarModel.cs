@@ -1,6 +1,6 @@
-using MibeNor.Model.Response.TorlafenControlModels.Attributes;
+using MibeNor.Model.Response.AlfaControlModels.Attributes;
 
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
     public class PresentationObjectToolbarModel : ResponseModelPart
     {

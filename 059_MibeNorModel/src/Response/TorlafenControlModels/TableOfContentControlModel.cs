@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
     public class TableOfContentControlItemModel
     {
@@ -17,7 +17,7 @@ namespace MibeNor.Model.Response.TorlafenControlModels
         public string DataQualityRuleErrorColor { get; set; }
         public string DataQualityRuleWarningColor { get; set; }
     }
-    public class TableOfContentControlModel : TorlafenControlModelBase
+    public class TableOfContentControlModel : AlfaControlModelBase
     {
         /// <summary>
         /// Sets no controlModelType, unlike the other controls here, so the base class value stays.

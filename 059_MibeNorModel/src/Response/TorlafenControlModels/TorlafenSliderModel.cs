@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-namespace MibeNor.Model.Response.TorlafenControlModels
+namespace MibeNor.Model.Response.AlfaControlModels
 {
-    public class TorlafenSliderItemModel
+    public class AlfaSliderItemModel
     {
         public const string Prefix = "Slider";
         public string Id { get; set; }
@@ -26,9 +26,9 @@ namespace MibeNor.Model.Response.TorlafenControlModels
         public bool IsLocked { get; set; }    
     }
 
-    public class TorlafenSliderModel: TorlafenControlModelBase
+    public class AlfaSliderModel: AlfaControlModelBase
     {
-        public TorlafenSliderModel()
+        public AlfaSliderModel()
         {
             controlModelType = "Slider";
         }
@@ -36,7 +36,7 @@ namespace MibeNor.Model.Response.TorlafenControlModels
         public const string DefaultLockIcon = "lock";
         public const string DefaultUnLockIcon = "unlock";
 
-        public IList<TorlafenSliderItemModel> Items { get; set; }
+        public IList<AlfaSliderItemModel> Items { get; set; }
 
         public string SliderMode { get; set; }
 

@@ -12,7 +12,7 @@ namespace ElleVik.Configuration
 
         public Webserver WebServer { get; set; }
 
-        public Alfaserver TorlafenServer { get; set; }
+        public Alfaserver AlfaServer { get; set; }
     }
 
     public class Database

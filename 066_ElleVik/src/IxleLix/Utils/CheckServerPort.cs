@@ -1,6 +1,6 @@
 using System;
 using QuanoLix;
-using TorlafenCore;
+using AlfaCore;
 
 #pragma warning disable 1591
 
@@ -13,7 +13,7 @@ namespace IxleLix.Utils
     /// </summary>
     public class CheckServerPort
     {
-        private TorlafenServerMonitor torlafenServerMon = null;
+        private AlfaServerMonitor alfaServerMon = null;
 
         /// <summary>
         /// Blank or whitespace values are ignored, so the previous host stays in place.
@@ -65,7 +65,7 @@ namespace IxleLix.Utils
         /// </summary>
         public CheckServerPort()
         {
-            torlafenServerMon = new TorlafenServerMonitor();
+            alfaServerMon = new AlfaServerMonitor();
         }
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace IxleLix.Utils
             Host = aHost;
             Port = aPort;
             ConnectionPoint = aConnectionPoint;
-            torlafenServerMon = new TorlafenServerMonitor();
+            alfaServerMon = new AlfaServerMonitor();
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace IxleLix.Utils
         {
             get
             {
-                if (torlafenServerMon != null)
+                if (alfaServerMon != null)
                 {
                     return true;
                 }
@@ -107,9 +107,9 @@ namespace IxleLix.Utils
         {
             get
             {
-                if (torlafenServerMon != null)
+                if (alfaServerMon != null)
                 {
-                    return torlafenServerMon.GetDBConnectionsCount();
+                    return alfaServerMon.GetDBConnectionsCount();
                 }
                 else
                 {
@@ -123,11 +123,11 @@ namespace IxleLix.Utils
         /// </summary>
         public bool CheckIsDbOk()
         {
-            if (torlafenServerMon is TorlafenServerMonitor)
+            if (alfaServerMon is AlfaServerMonitor)
             {
                 try
                 {
-                    torlafenServerMon.TryDBConnection();
+                    alfaServerMon.TryDBConnection();
                     return true;
                 }
                 catch
@@ -143,9 +143,9 @@ namespace IxleLix.Utils
         {
             get
             {
-                if (torlafenServerMon != null)
+                if (alfaServerMon != null)
                 {
-                    return torlafenServerMon.GetFreeDBConnectionsCount();
+                    return alfaServerMon.GetFreeDBConnectionsCount();
                 }
                 else
                 {
@@ -161,11 +161,11 @@ namespace IxleLix.Utils
         public bool Ping()
         {
             var ret = true;
-            if (torlafenServerMon != null)
+            if (alfaServerMon != null)
             {
                 try
                 {
-                    torlafenServerMon.Ping();
+                    alfaServerMon.Ping();
                     ret = true;
                 }
                 catch (Exception err)
@@ -188,14 +188,14 @@ namespace IxleLix.Utils
         public bool TryConnect()
         {
             var ret = true;
-            if (torlafenServerMon != null)
+            if (alfaServerMon != null)
             {
                 try
                 {
                     if (!string.IsNullOrWhiteSpace(host))
                     {
                         string aServiceUrl = @"tcp://" + host + ":" + port + @"/" + connectionPoint;
-                        torlafenServerMon.Connect("tcp", aServiceUrl, host, port, connectionPoint);
+                        alfaServerMon.Connect("tcp", aServiceUrl, host, port, connectionPoint);
                     }
                     ret = true;
                 }
@@ -203,7 +203,7 @@ namespace IxleLix.Utils
                 {
                     LogHelper.WriteDebug(LogSubjects.Admin, err.Message, err);
                     ret = false;
-                    torlafenServerMon = null;
+                    alfaServerMon = null;
                 }
             }
             else
@@ -219,28 +219,28 @@ namespace IxleLix.Utils
         /// </summary>
         public string TryDisconnect()
         {
-            if (torlafenServerMon != null)
+            if (alfaServerMon != null)
             {
                 try
                 {
-                    torlafenServerMon.Disconnect();
+                    alfaServerMon.Disconnect();
                 }
                 catch (Exception err)
                 {
                     LogHelper.WriteDebug(LogSubjects.Admin, err.Message, err);
-                    var msg = torlafenServerMon.Message.message;
-                    torlafenServerMon = null;
+                    var msg = alfaServerMon.Message.message;
+                    alfaServerMon = null;
                     return msg;
                 }
 
-                return torlafenServerMon.Message.message;
+                return alfaServerMon.Message.message;
 
             }
             else
             {
                 try
                 {
-                    torlafenServerMon.TryDBConnection();
+                    alfaServerMon.TryDBConnection();
                 }
                 catch (Exception err)
                 {

@@ -1,18 +1,18 @@
 using QuanoLix.Utilities;
-using TordaFen.DatabaseTableUsageModel;
+using AlfaCore.DatabaseTableUsageModel;
 
-namespace TordaFen.ADIF.ADIF_SchemeAnalysis;
+namespace AlfaCore.ADIF.ADIF_SchemeAnalysis;
 
 public class ADIF_Scheme_Aql_TableUsageAnalyzer
 {
-    private readonly TorlafenModelSource _ms;
-    public ADIF_Scheme_Aql_TableUsageAnalyzer(TorlafenModelSource aMs)
+    private readonly AlfaModelSource _ms;
+    public ADIF_Scheme_Aql_TableUsageAnalyzer(AlfaModelSource aMs)
     {
         _ms = aMs;
     }
-    public void VisitTableUsagesInQuery(TorlafenSqlQuery aqlQuery, Action<DatabaseTableUsageEntry> aOnTableUsage)
+    public void VisitTableUsagesInQuery(AlfaSqlQuery aqlQuery, Action<DatabaseTableUsageEntry> aOnTableUsage)
     {
-        void searchTables(TorlafenSqlItem anItem)
+        void searchTables(AlfaSqlItem anItem)
         {
             // Both the class and the right-hand class of an item count as reads; an AQL query
             // never yields a write entry here.
@@ -24,7 +24,7 @@ public class ADIF_Scheme_Aql_TableUsageAnalyzer
                 aOnTableUsage(new() { TableName = tableName, UsageMode = DatabaseTableUsageEntry.TableUsageMode.Read });
             // Recursion reaches every nested item, so a table used several times is reported once
             // per occurrence.
-            foreach (TorlafenSqlItem child in anItem.Children)
+            foreach (AlfaSqlItem child in anItem.Children)
                 searchTables(child);
         };
         var searchRoot = aqlQuery.SearchRoot;
@@ -33,7 +33,7 @@ public class ADIF_Scheme_Aql_TableUsageAnalyzer
 
     public void VisitAllTableUsages(string aSqlText, Action<DatabaseTableUsageEntry> aOnTableUsage)
     {
-        var aqlQuery = TorlafenSqlParser.GetParser(aSqlText, _ms).CreateQuery(aSqlText);
+        var aqlQuery = AlfaSqlParser.GetParser(aSqlText, _ms).CreateQuery(aSqlText);
         var rootSearchItem = aqlQuery.SearchRoot;
         // A query without a search root has no tables to report.
         if (rootSearchItem is null)

@@ -1,7 +1,7 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TordaFen.DatabaseTableUsageModel;
-using TordaFen.Utilities;
+using AlfaCore.DatabaseTableUsageModel;
+using AlfaCore.Utilities;
 using gudusoft.gsqlparser;
 using gudusoft.gsqlparser.nodes;
 using gudusoft.gsqlparser.stmt;
@@ -11,11 +11,11 @@ using System.Data;
 using System.Data.Common;
 using System.Linq;
 
-namespace TordaFen.ADIF.ADIF_SchemeAnalysis;
+namespace AlfaCore.ADIF.ADIF_SchemeAnalysis;
 
 public class ADIF_Scheme_NativeSql_TableUsageAnalyzer
 {
-    private readonly TorlafenModelSource _ms;
+    private readonly AlfaModelSource _ms;
     /// <summary>
     /// Only statements of these types are turned into usage entries; nested statements of other
     /// types are still walked so their children are reached.
@@ -64,7 +64,7 @@ public class ADIF_Scheme_NativeSql_TableUsageAnalyzer
                     ESqlStatementType.sstmssqlrestore,
                     ESqlStatementType.sstmssqlconstraint };
 
-    public ADIF_Scheme_NativeSql_TableUsageAnalyzer(TorlafenModelSource aMs)
+    public ADIF_Scheme_NativeSql_TableUsageAnalyzer(AlfaModelSource aMs)
     {
         _ms = aMs;
     }
@@ -73,7 +73,7 @@ public class ADIF_Scheme_NativeSql_TableUsageAnalyzer
     {
         // Only the statement part is analysed; any instructions attached to the text are dropped
         // first.
-        var nativeSql = new TorlafenNativeSql(TorlafenNativeSql.DeconstructStatementAndInstructions(aQueryText).Item1);
+        var nativeSql = new AlfaNativeSql(AlfaNativeSql.DeconstructStatementAndInstructions(aQueryText).Item1);
 
         var sqlparser = new NativeSqlParser(_ms);
         sqlparser.Parse(nativeSql.Statement, false);

@@ -1,7 +1,7 @@
 using QuanoLix;
 using QuanoLix.Utilities;
-using TordaFen.DatabaseTableUsageModel;
-using TordaFen.ADIF.ADIF_SchemeAnalysis;
+using AlfaCore.DatabaseTableUsageModel;
+using AlfaCore.ADIF.ADIF_SchemeAnalysis;
 using gudusoft.gsqlparser;
 using gudusoft.gsqlparser.nodes;
 using gudusoft.gsqlparser.stmt;
@@ -9,13 +9,13 @@ using gudusoft.gsqlparser.stmt.mssql;
 using System.Data;
 using System.Security.Cryptography;
 
-namespace TordaFen.ADIF.ADIF_SchemeAnalysis;
+namespace AlfaCore.ADIF.ADIF_SchemeAnalysis;
 
 public class ADIF_Scheme_TableUsageAnalyzer
 {
 	private readonly ADIF_Scheme_NativeSql_TableUsageAnalyzer _nativeAnalyzer;
 	private readonly ADIF_Scheme_Aql_TableUsageAnalyzer _aqlAnalyzer;
-	private readonly TorlafenModelSource _ms;
+	private readonly AlfaModelSource _ms;
 	/// <summary>
 	/// One shared instance is used by every call; HashAlgorithm is not thread-safe, hence the lock
 	/// below.
@@ -23,7 +23,7 @@ public class ADIF_Scheme_TableUsageAnalyzer
 	private readonly HashAlgorithm hashCalculator = HashAlgorithm.Create("SHA256")!;
 
 
-	public ADIF_Scheme_TableUsageAnalyzer(TorlafenModelSource aMs)
+	public ADIF_Scheme_TableUsageAnalyzer(AlfaModelSource aMs)
 	{
 		_ms = aMs;
 		_aqlAnalyzer = new(_ms);
@@ -70,7 +70,7 @@ public class ADIF_Scheme_TableUsageAnalyzer
 		// Automatic entries are rebuilt from scratch; manual entries stay as they are.
 		usage.RemoveAutomaticEntries();
 
-		void addUsageToEntity(TorlafenClass? aClass, bool bUsedToWrite)
+		void addUsageToEntity(AlfaClass? aClass, bool bUsedToWrite)
 		{
 			// Classes without a table of their own use no database table.
 			if (aClass == null || !aClass.HasTable)
@@ -92,7 +92,7 @@ public class ADIF_Scheme_TableUsageAnalyzer
 					// does not stop the rest of the scheme.
 					try
 					{
-						if (TorlafenSqlParser.IsAQL(sqlStatement))
+						if (AlfaSqlParser.IsAQL(sqlStatement))
 							_aqlAnalyzer.VisitAllTableUsages(sqlStatement, usage.Add);
 						else
 							_nativeAnalyzer.VisitAllTableUsages(sqlStatement, usage.Add);

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen.DataWorkbench.DataWorkbenchCard
+namespace AlfaCore.DataWorkbench.DataWorkbenchCard
 {
     /// <summary>
     /// Summary card perspective, stored as an XML element with the tag DataWorkbenchCardDef.
@@ -20,7 +20,7 @@ namespace TordaFen.DataWorkbench.DataWorkbenchCard
 
         public bool UseDefaultCurrencyAsMeasurementUnit { get; set; }
 
-        public TorlafenReference Unit { get; set; } = new TorlafenReference();
+        public AlfaReference Unit { get; set; } = new AlfaReference();
 
         public DataWorkbenchCardDef.GroupingOperation Operation { get; set; }
 
@@ -32,7 +32,7 @@ namespace TordaFen.DataWorkbench.DataWorkbenchCard
 
         public string UIGroup { get; set; } = string.Empty;
 
-        public TorlafenStrArray GroupFilter { get; set; } = new TorlafenStrArray();
+        public AlfaStrArray GroupFilter { get; set; } = new AlfaStrArray();
 
         public string CardTemplate { get; set; } = string.Empty;
 
@@ -55,13 +55,13 @@ namespace TordaFen.DataWorkbench.DataWorkbenchCard
             ColumnTypeForOperation = XmlSerializableUtils.GetString(xmlReader, "ColumnTypeForOperation");
             UIItem = XmlSerializableUtils.GetString(xmlReader, "UIItem");
             UIGroup = XmlSerializableUtils.GetString(xmlReader, "UIGroup");
-            Unit = new TorlafenReference(XmlSerializableUtils.GetString(xmlReader, "Unit"));
+            Unit = new AlfaReference(XmlSerializableUtils.GetString(xmlReader, "Unit"));
             UseDefaultCurrencyAsMeasurementUnit = XmlSerializableUtils.GetBoolean(xmlReader, "UseDefaultCurrencyAsMeasurementUnit", false);
             CardTemplate = XmlSerializableUtils.GetString(xmlReader, "CardTemplate");
             GroupFilter = XmlSerializableUtils.GetStrArray(xmlReader, "GroupFilter");
         }
 
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             // Unit is written as its ref string, which is the form ReadXml passes back to the
             // TorlafenReference constructor.
@@ -101,7 +101,7 @@ namespace TordaFen.DataWorkbench.DataWorkbenchCard
         /// or failing that the first widget flagged IsWorkbenchCard. If neither exists the template
         /// stays empty.
         /// </summary>
-        public void SetDefaultCardTemplate(TorlafenModelSource ms)
+        public void SetDefaultCardTemplate(AlfaModelSource ms)
         {
             if (!String.IsNullOrEmpty(CardTemplate))
                 return;
@@ -112,7 +112,7 @@ namespace TordaFen.DataWorkbench.DataWorkbenchCard
                 return;
             }
 
-            List<QuanoLix.Widgets.TorlafenWidget> wCards = ms.ViewManager.Widgets.FindAll(w=> w.IsWorkbenchCard);
+            List<QuanoLix.Widgets.AlfaWidget> wCards = ms.ViewManager.Widgets.FindAll(w=> w.IsWorkbenchCard);
             foreach (var wCard in wCards)
             {
                 CardTemplate = wCard.Name;

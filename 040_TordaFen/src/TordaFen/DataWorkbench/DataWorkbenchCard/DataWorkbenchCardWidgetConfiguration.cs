@@ -2,12 +2,12 @@ using QuanoLix;
 using System.Text;
 using System.Xml;
 
-namespace TordaFen.DataWorkbench.DataWorkbenchCard
+namespace AlfaCore.DataWorkbench.DataWorkbenchCard
 {
     /// <summary>
     /// Card settings saved as one XML element whose only stored value is WidgetName.
     /// </summary>
-    public class DataWorkbenchCardWidgetConfiguration : ITorlafenXmlSerializable
+    public class DataWorkbenchCardWidgetConfiguration : IAlfaXmlSerializable
     {
         public const string XmlObjectName = "DataWorkbenchCardWidgetConfiguration";
         public static class SupportedPropertyNames
@@ -42,7 +42,7 @@ namespace TordaFen.DataWorkbench.DataWorkbenchCard
             }
         }
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XmlElementTag);
             XmlSerializableUtils.WriteString(xmlWriter, "WidgetName", WidgetName);

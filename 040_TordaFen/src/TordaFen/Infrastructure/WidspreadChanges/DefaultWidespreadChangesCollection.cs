@@ -1,6 +1,6 @@
 using System.Collections.Concurrent;
 
-namespace TordaFen.Infrastructure.WidspreadChanges;
+namespace AlfaCore.Infrastructure.WidspreadChanges;
 /// <summary>
 /// Thread-safe queue of changes; a ConcurrentBag gives no FIFO order, so consumers must not rely on
 /// the order in which changes are taken.

@@ -1,7 +1,7 @@
 using QuanoLix;
 
 
-namespace TordaFen.Infrastructure.WidspreadChanges;
+namespace AlfaCore.Infrastructure.WidspreadChanges;
 /// <summary>
 /// Change that marks UI themes as altered for a session; it carries no data of its own.
 /// </summary>

@@ -1,16 +1,16 @@
 using QuanoLix;
 
 
-namespace TordaFen.Infrastructure.WidspreadChanges;
+namespace AlfaCore.Infrastructure.WidspreadChanges;
 /// <summary>
 /// Change that carries the content area view definition it affects.
 /// </summary>
 public class WidespreadChangeContentArea : WidspreadChangeBase
 {
-    public WidespreadChangeContentArea(string sessionID, TorlafenObjectViewDef aDef) : base(sessionID)
+    public WidespreadChangeContentArea(string sessionID, AlfaObjectViewDef aDef) : base(sessionID)
     {
         this.ContentAreaDef = aDef;
     }
 
-    public TorlafenObjectViewDef ContentAreaDef { get; set; }
+    public AlfaObjectViewDef ContentAreaDef { get; set; }
 }

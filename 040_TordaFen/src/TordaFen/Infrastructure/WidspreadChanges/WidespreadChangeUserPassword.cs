@@ -1,4 +1,4 @@
-namespace TordaFen.Infrastructure.WidspreadChanges;
+namespace AlfaCore.Infrastructure.WidspreadChanges;
 
 /// <summary>
 /// Change that records a password change for one user name.

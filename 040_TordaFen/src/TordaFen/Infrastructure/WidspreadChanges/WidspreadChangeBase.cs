@@ -1,4 +1,4 @@
-namespace TordaFen.Infrastructure.WidspreadChanges;
+namespace AlfaCore.Infrastructure.WidspreadChanges;
 
 /// <summary>
 /// Base of all widespread changes; each change keeps the ID of the session that produced it.

@@ -4,10 +4,10 @@ using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using QuanoLix;
-using TordaFen.SPI;
+using AlfaCore.SPI;
 
 
-namespace TordaFen.Licensing.V0
+namespace AlfaCore.Licensing.V0
 {
     /// <summary>
     /// Serialized as a data contract, so every DataMember property below is part of the stored
@@ -15,18 +15,18 @@ namespace TordaFen.Licensing.V0
     /// </summary>
     [DataContract]
     [Obfuscation(Exclude = true, ApplyToMembers = true)]
-    public class TorlafenLicense : ITorlafenLicense
+    public class AlfaLicense : IAlfaLicense
     {
-        public TorlafenLicense()
+        public AlfaLicense()
         {
         }
         /// <summary>
         /// Each read builds a new instance, so callers can change the result without affecting
         /// anyone else.
         /// </summary>
-        public static TorlafenLicense Empty
+        public static AlfaLicense Empty
         {
-            get { return new TorlafenLicense(); }
+            get { return new AlfaLicense(); }
         }
 
         #region Properties
@@ -43,7 +43,7 @@ namespace TordaFen.Licensing.V0
         public bool ExpandEnabled { get; set; }
 
         [DataMember]
-        public TorlafenLicenseOptions ExpandLicense { get; set; } = new TorlafenLicenseOptions();
+        public AlfaLicenseOptions ExpandLicense { get; set; } = new AlfaLicenseOptions();
 
         [DataMember]
         public int UserCount { get; set; }
@@ -117,40 +117,40 @@ namespace TordaFen.Licensing.V0
         /// Reachable only through ITorlafenLicense. ADIFDesigner and AEMFDesigner share the
         /// ADIF_Designer flag, and types not listed return false.
         /// </summary>
-        bool ITorlafenLicense.HasExpandModule(TorlafenExpandModule.Types aType)
+        bool IAlfaLicense.HasExpandModule(AlfaExpandModule.Types aType)
         {
             switch (aType)
             {
-                case TorlafenExpandModule.Types.ADIFDesigner:
-                case TorlafenExpandModule.Types.AEMFDesigner:
+                case AlfaExpandModule.Types.ADIFDesigner:
+                case AlfaExpandModule.Types.AEMFDesigner:
                     return ExpandLicense.ADIF_Designer;
-                case TorlafenExpandModule.Types.AdminDesigner:
+                case AlfaExpandModule.Types.AdminDesigner:
                     return ExpandLicense.AdminDesigner;
-                case TorlafenExpandModule.Types.ClassDesigner:
+                case AlfaExpandModule.Types.ClassDesigner:
                     return ExpandLicense.ClassDesigner;
-                case TorlafenExpandModule.Types.DiagramDesigner:
+                case AlfaExpandModule.Types.DiagramDesigner:
                     return ExpandLicense.DiagramDesgner;
-                case TorlafenExpandModule.Types.FunctionDesinger:
+                case AlfaExpandModule.Types.FunctionDesinger:
                     return ExpandLicense.FunctionDesinger;
-                case TorlafenExpandModule.Types.GPDesigner:
+                case AlfaExpandModule.Types.GPDesigner:
                     return ExpandLicense.GuidePageDesigner;
-                case TorlafenExpandModule.Types.IconDesigner:
+                case AlfaExpandModule.Types.IconDesigner:
                     return ExpandLicense.IconDesigner;
-                case TorlafenExpandModule.Types.PMDesigner:
+                case AlfaExpandModule.Types.PMDesigner:
                     return ExpandLicense.PresentationModelDesigner;
-                case TorlafenExpandModule.Types.PublicationDesigner:
+                case AlfaExpandModule.Types.PublicationDesigner:
                     return ExpandLicense.PublicationDesigner;
-                case TorlafenExpandModule.Types.ReportDesigner:
+                case AlfaExpandModule.Types.ReportDesigner:
                     return ExpandLicense.ReportDesigner;
-                case TorlafenExpandModule.Types.SRVDesigner:
+                case AlfaExpandModule.Types.SRVDesigner:
                     return ExpandLicense.SurveysDesigner;
-                case TorlafenExpandModule.Types.UtilDesigner:
+                case AlfaExpandModule.Types.UtilDesigner:
                     return ExpandLicense.UtilDesigner;
-                case TorlafenExpandModule.Types.WFDesigner:
+                case AlfaExpandModule.Types.WFDesigner:
                     return ExpandLicense.WorkflowDesigner;
-                case TorlafenExpandModule.Types.SystemAdministrator:
+                case AlfaExpandModule.Types.SystemAdministrator:
                     return ExpandLicense.SystemAdministrator;
-                case TorlafenExpandModule.Types.DataWorkbenchDesigner:
+                case AlfaExpandModule.Types.DataWorkbenchDesigner:
                     return ExpandLicense.DataWorkbenchDesigner;
                 default:
                     return false;
@@ -201,7 +201,7 @@ namespace TordaFen.Licensing.V0
             else if ((object)this == obj)
                 return true;
 
-            var lic = obj as TorlafenLicense;
+            var lic = obj as AlfaLicense;
 
             // Do not throw ArgumentException since not critical and someone may pass
             // non License object.
@@ -231,7 +231,7 @@ namespace TordaFen.Licensing.V0
         /// Calls Equals on this instance's members, so LicenseVersion, ApplicationVersion,
         /// Customer, Environment, CustomerNumber and OrderNumber must be non-null on this side.
         /// </summary>
-        public bool Equals(TorlafenLicense lic)
+        public bool Equals(AlfaLicense lic)
         {
             if (lic == null)
                 return false;
@@ -302,7 +302,7 @@ namespace TordaFen.Licensing.V0
         /// This license model sets no class, instance or concurrency limits, so these members
         /// return true or Int32.MaxValue.
         /// </summary>
-        public bool HasClasses(TorlafenStrArray classes)
+        public bool HasClasses(AlfaStrArray classes)
         {
             return true;
         }

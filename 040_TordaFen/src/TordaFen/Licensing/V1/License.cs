@@ -2,26 +2,26 @@ using System;
 using System.Collections.Generic;
 using QuanoLix;
 using System.Linq;
-using TordaFen.SPI;
+using AlfaCore.SPI;
 
 
-namespace TordaFen.Licensing.V1
+namespace AlfaCore.Licensing.V1
 {
     /// <summary>
     /// Component-based license. Module and developer checks look up entries in
     /// FenlaNex.Components.
     /// </summary>
-    public class License : ITorlafenLicense
+    public class License : IAlfaLicense
     {
         public License()
         {
             // Valid() compares against this exact string, so a default instance counts as valid.
             ApplicationVersion = "ALF 9.12";
             Customer = "";
-            FenlaNex = new TorlafenLicense();
+            FenlaNex = new AlfaLicense();
         }
 
-        public bool HasClasses(TorlafenStrArray classes)
+        public bool HasClasses(AlfaStrArray classes)
         {
             return true;
         }
@@ -30,7 +30,7 @@ namespace TordaFen.Licensing.V1
 
         public string Customer { get; set; }
 
-        public TorlafenLicense FenlaNex { get; set; }
+        public AlfaLicense FenlaNex { get; set; }
         public bool IsPartner { get; set; }
 
         /// <summary>
@@ -59,11 +59,11 @@ namespace TordaFen.Licensing.V1
 
             }
         }
-        public bool HasExpandModule(TorlafenExpandModule.Types aType)
+        public bool HasExpandModule(AlfaExpandModule.Types aType)
         {
             // The enum member name serves as the component key, so ClassDesigner matches
             // "classdesigner". Undefined enum values give a null name and return false.
-            string name = Enum.GetName(typeof(TorlafenExpandModule.Types), aType);
+            string name = Enum.GetName(typeof(AlfaExpandModule.Types), aType);
             if (name != null)
             {
                 Component moduleComponent = FenlaNex.Components.SingleOrDefault(c => c.ComponentKey.ToLowerInvariant().Equals(name.ToLowerInvariant()));
@@ -99,13 +99,13 @@ namespace TordaFen.Licensing.V1
         }
     }
     //Overall License
-    public class TorlafenLicense
+    public class AlfaLicense
     {
         /// <summary>
         /// Defaults are valid from now (UTC) for Int32.MaxValue days, with empty collections so
         /// callers can enumerate them without null checks.
         /// </summary>
-        public TorlafenLicense()
+        public AlfaLicense()
         {
             Id = 0;
             IsPartner = false;

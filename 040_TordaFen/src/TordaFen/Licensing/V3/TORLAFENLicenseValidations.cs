@@ -1,19 +1,19 @@
 using System;
 using QuanoLix;
 
-namespace TordaFen.Licensing.V3
+namespace AlfaCore.Licensing.V3
 {
     /// <summary>
     /// Checks run against one model source given at construction; every method reads it, so it must
     /// not be null.
     /// </summary>
-    public class TorlafenLicenseValidations
+    public class AlfaLicenseValidations
     {
-        protected TorlafenModelSource _localTorlafenMS;
+        protected AlfaModelSource _localAlfaMS;
 
-        public TorlafenLicenseValidations(TorlafenModelSource oTorlafenMS)
+        public AlfaLicenseValidations(AlfaModelSource oAlfaMS)
         {
-            _localTorlafenMS = oTorlafenMS;
+            _localAlfaMS = oAlfaMS;
         }
 
         /// <summary>
@@ -23,10 +23,10 @@ namespace TordaFen.Licensing.V3
         {
             // The login audit counts as enabled only when the login detail class exists and has
             // Audit set; a missing class gives false.
-            TorlafenClass torlafenClass = _localTorlafenMS.FindClassByName(TorlafenUserManager.CLASS_USERLOGIN_DETAIL);
-            if (torlafenClass != null)
+            AlfaClass alfaClass = _localAlfaMS.FindClassByName(AlfaUserManager.CLASS_USERLOGIN_DETAIL);
+            if (alfaClass != null)
             {
-                if (torlafenClass.Audit)
+                if (alfaClass.Audit)
                     return true;
             }
             return false;
@@ -37,46 +37,46 @@ namespace TordaFen.Licensing.V3
         /// </summary>
         public bool MSAliasAuditEnabled()
         {
-            return _localTorlafenMS.Alias.Audit;
+            return _localAlfaMS.Alias.Audit;
         }
 
         /// <summary>
         /// Validate license file content values and environment id match. 
         /// </summary>
-        public string ValidateLicenseContent(TorlafenLicenseItems oTorlafenLicenseItems, string sEncryptLic, string sEnvID)
+        public string ValidateLicenseContent(AlfaLicenseItems oAlfaLicenseItems, string sEncryptLic, string sEnvID)
         {
             // An empty string means every check passed; any other value is the message of the
             // first check that failed.
             string sState = string.Empty;
-            if (oTorlafenLicenseItems == null)
+            if (oAlfaLicenseItems == null)
             {
-                sState = TorlafenLicenseConstants.ALFALIC_MSG_EMPTYFILEUPLOAD;
+                sState = AlfaLicenseConstants.ALFALIC_MSG_EMPTYFILEUPLOAD;
                 return sState;
             }
             // Verify that the ENV_ID in the License matches the Deployment ID.
-            if (string.IsNullOrWhiteSpace(oTorlafenLicenseItems.CustomerDataBaseId))
+            if (string.IsNullOrWhiteSpace(oAlfaLicenseItems.CustomerDataBaseId))
             {
-                sState = TorlafenLicenseConstants.ALFALIC_MSG_EMPTYUNIQUEIDLOAD;
+                sState = AlfaLicenseConstants.ALFALIC_MSG_EMPTYUNIQUEIDLOAD;
                 return sState;
             }
 
             // Evaluation and Developer licences skip the environment match. For the rest, the ids
             // match when either contains the other, so a licence id of "ABC" is accepted for an
             // installation id of "XABCY".
-            if (oTorlafenLicenseItems.LicenseCategory != LicenseMode.Evaluation &&
-                oTorlafenLicenseItems.LicenseCategory != LicenseMode.Developer &&
-                !sEnvID.Contains(oTorlafenLicenseItems.CustomerDataBaseId) &&
-                !oTorlafenLicenseItems.CustomerDataBaseId.Contains(sEnvID) &&
-                !string.Equals(sEnvID, oTorlafenLicenseItems.CustomerDataBaseId))
+            if (oAlfaLicenseItems.LicenseCategory != LicenseMode.Evaluation &&
+                oAlfaLicenseItems.LicenseCategory != LicenseMode.Developer &&
+                !sEnvID.Contains(oAlfaLicenseItems.CustomerDataBaseId) &&
+                !oAlfaLicenseItems.CustomerDataBaseId.Contains(sEnvID) &&
+                !string.Equals(sEnvID, oAlfaLicenseItems.CustomerDataBaseId))
             {
-                sState = TorlafenLicenseConstants.ALFALIC_MSG_EMPTYUNIQUEIDNOMATCHLOAD;
+                sState = AlfaLicenseConstants.ALFALIC_MSG_EMPTYUNIQUEIDNOMATCHLOAD;
                 return sState;
             }
 
             // If the license does contain the right deployment ID only then check for the presence of Active Base License
-            if (!CheckForValidBaseLinePresence(oTorlafenLicenseItems))
+            if (!CheckForValidBaseLinePresence(oAlfaLicenseItems))
             {
-                sState = TorlafenLicenseConstants.ALFALIC_MSG_NOACTIVEBASELINEDLICENSEAVAILABLE;
+                sState = AlfaLicenseConstants.ALFALIC_MSG_NOACTIVEBASELINEDLICENSEAVAILABLE;
                 return sState;
             }
             LogHelper.WriteInfo(LogSubjects.Lic, "ValidateLicenseContent - " + sState);
@@ -86,17 +86,17 @@ namespace TordaFen.Licensing.V3
         /// <summary>
         /// Check Active Baseline License Presence
         /// </summary>
-        public bool CheckForValidBaseLinePresence(TorlafenLicenseItems oTorlafenLicItems)
+        public bool CheckForValidBaseLinePresence(AlfaLicenseItems oAlfaLicItems)
         {
             // Only amendments need a base licence; every other licence type passes this check.
-            if (oTorlafenLicItems.LicenseType != LicenseType.Amendment)
+            if (oAlfaLicItems.LicenseType != LicenseType.Amendment)
             {
                 return true;
             }
             // Rows come sorted by REFSTR ascending, so the last row is taken as the latest stored
             // licence.
-            TorlafenSql sql = new TorlafenSql("TORLAFEN_LICENSE", "ENV_TYPE", "REFSTR") { SortOrder = SqlSortOrder.Ascending };
-            TorlafenDataSet licData = _localTorlafenMS.GetDataSet(sql);
+            AlfaSql sql = new AlfaSql("ALFA_LICENSE", "ENV_TYPE", "REFSTR") { SortOrder = SqlSortOrder.Ascending };
+            AlfaDataSet licData = _localAlfaMS.GetDataSet(sql);
             if (licData == null || licData.Rows.Count <= 0)
                 return false;
             string envType = licData.GetString(licData.Rows.Count - 1, "ENV_TYPE");
@@ -117,8 +117,8 @@ namespace TordaFen.Licensing.V3
             {
                 return true;
             }
-            TorlafenClass torlafenClass = _localTorlafenMS.FindClassByName("TORLAFEN_LICENSE");
-            TorlafenSql sql= new TorlafenSql(torlafenClass.DBTableName, LicenseCommon.GetLicProps(true, true, false), string.Empty);
+            AlfaClass alfaClass = _localAlfaMS.FindClassByName("ALFA_LICENSE");
+            AlfaSql sql= new AlfaSql(alfaClass.DBTableName, LicenseCommon.GetLicProps(true, true, false), string.Empty);
 
             // Evaluation entries are matched on type alone; other modes also need the environment
             // id. Quotes in the id are doubled so they stay inside the SQL string literal.
@@ -129,9 +129,9 @@ namespace TordaFen.Licensing.V3
                 string.Format("({0} = '{1}')",
                 "ENV_TYPE", currMode);
 
-            LogHelper.WriteDebug(LogSubjects.Lic, "Lic Init validating file entries with query - Select * from TORLAFEN_LICENSE Where " + sql.Where);
+            LogHelper.WriteDebug(LogSubjects.Lic, "Lic Init validating file entries with query - Select * from ALFA_LICENSE Where " + sql.Where);
 
-            TorlafenDataSet dsLicFileEntry = _localTorlafenMS.GetDataSet(sql);
+            AlfaDataSet dsLicFileEntry = _localAlfaMS.GetDataSet(sql);
             // No stored entry for this mode and environment fails validation.
             if (dsLicFileEntry.Count == 0)
             {
@@ -156,31 +156,31 @@ namespace TordaFen.Licensing.V3
         /// <summary>
         /// Validate Content By Source Signature
         /// </summary>
-        public void ValidateContent(string sSrcSignature, TorlafenLicenseItems oTorlafenLicenseItemsInit)
+        public void ValidateContent(string sSrcSignature, AlfaLicenseItems oAlfaLicenseItemsInit)
         {
             // Here a mismatch is only logged as tampering; nothing is returned and the caller is
             // not stopped.
-            string sCalcSignature = TorlafenRunTimeEnv.LicenseManager?.GetEncryptedLicenseContent(oTorlafenLicenseItemsInit);
+            string sCalcSignature = AlfaRunTimeEnv.LicenseManager?.GetEncryptedLicenseContent(oAlfaLicenseItemsInit);
             if (!string.Equals(sSrcSignature, sCalcSignature))
             {
-                LogHelper.WriteWarning(LogSubjects.Lic, TorlafenLicenseConstants.ALFALIC_MSG_TAMPEREDLICENSEFILE);
+                LogHelper.WriteWarning(LogSubjects.Lic, AlfaLicenseConstants.ALFALIC_MSG_TAMPEREDLICENSEFILE);
             }
         }
 
         /// <summary>
         /// Local content validation - Validate Content
         /// </summary>
-        private bool ValidateContent(TorlafenDataSet dsLicFileEntry)
+        private bool ValidateContent(AlfaDataSet dsLicFileEntry)
         {
             // One row whose decrypted signature differs from its licence text fails the whole set.
             for (int iCnt = 0; iCnt < dsLicFileEntry.Count; iCnt++)
             {
                 string encSign = dsLicFileEntry.GetString(iCnt, "LICENSE_SIGNATURE");
                 string sLicFileContent = dsLicFileEntry.GetString(iCnt, "LICENSE");
-                encSign = TorlafenSymmetricCryptographyManager.DecryptDataFromString(encSign, string.Empty);
+                encSign = AlfaSymmetricCryptographyManager.DecryptDataFromString(encSign, string.Empty);
                 if (!string.Equals(sLicFileContent, encSign))
                 {
-                    LogHelper.WriteWarning(LogSubjects.Lic, TorlafenLicenseConstants.ALFALIC_MSG_TAMPEREDLICENSEFILE);
+                    LogHelper.WriteWarning(LogSubjects.Lic, AlfaLicenseConstants.ALFALIC_MSG_TAMPEREDLICENSEFILE);
                     return false;
                 }
             }
@@ -191,7 +191,7 @@ namespace TordaFen.Licensing.V3
         /// <summary>
         /// Date Validation
         /// </summary>
-        private bool ValidateDate(TorlafenDataSet dsLicFileEntry)
+        private bool ValidateDate(AlfaDataSet dsLicFileEntry)
         {
             int iRowCount = dsLicFileEntry.GetRowsCount();
             
@@ -200,10 +200,10 @@ namespace TordaFen.Licensing.V3
             // Dates come from the last row only, the latest entry in the order the query returned.
             string sLicFileContent = dsLicFileEntry.Rows[iRowCount - 1].GetString(iLicColIndex, true);
 
-            TorlafenLicenseItems oTorlafenLicenseItemsGen = TorlafenRunTimeEnv.LicenseManager?.ReadLicenseInfo<TorlafenLicenseItems>(sLicFileContent);
+            AlfaLicenseItems oAlfaLicenseItemsGen = AlfaRunTimeEnv.LicenseManager?.ReadLicenseInfo<AlfaLicenseItems>(sLicFileContent);
             // If the licence text cannot be read into items, the date check passes. Both ValidFrom
             // and ValidTo are inclusive.
-            if (oTorlafenLicenseItemsGen != null && (DateTime.Now < oTorlafenLicenseItemsGen.ValidFrom || oTorlafenLicenseItemsGen.ValidTo < DateTime.Now))
+            if (oAlfaLicenseItemsGen != null && (DateTime.Now < oAlfaLicenseItemsGen.ValidFrom || oAlfaLicenseItemsGen.ValidTo < DateTime.Now))
                 return false;
             return true;
         }

@@ -1,191 +1,191 @@
-namespace TordaFen.Licensing.V3
+namespace AlfaCore.Licensing.V3
 {
     /// <summary>
     /// Each licence type class below applies the same three policies. A null result means the
     /// policy list has no active item, which is not a failure.
     /// </summary>
-    public class CUSTLicense : TorlafenLicense, ITorlafenLicensePolicy
+    public class CUSTLicense : AlfaLicense, IAlfaLicensePolicy
     {
-        public CUSTLicense(TorlafenLicenseManager olicMan, TorlafenLicenseItems oMasterTorlafenLicenseItems)
+        public CUSTLicense(AlfaLicenseManager olicMan, AlfaLicenseItems oMasterAlfaLicenseItems)
         {
             _licMan = olicMan;
-            masterTorlafenLicenseItems = oMasterTorlafenLicenseItems;
+            masterAlfaLicenseItems = oMasterAlfaLicenseItems;
         }
 
         /// <summary>
         /// iCount is how many records are about to be created of the class named by oAlfaclassName.
         /// </summary>
-        public TorlafenLicenseValidationState ApplyObjectCreationPolicy(TorlafenLicObjectCreationPolicies oTorlafenObjCreationPolicies, string oAlfaclassName, int iCount)
+        public AlfaLicenseValidationState ApplyObjectCreationPolicy(AlfaLicObjectCreationPolicies oAlfaObjCreationPolicies, string oAlfaclassName, int iCount)
         {
-            if (!HasActivePolicy(oTorlafenObjCreationPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaObjCreationPolicies.lstAlfaLicenseItems))
                 return null;
             LicObjectCreationPolicy oLicObjCreationPolicy = new LicObjectCreationPolicy();
-            return oLicObjCreationPolicy.CanCreateObject(oTorlafenObjCreationPolicies, oAlfaclassName, _licMan, iCount);
+            return oLicObjCreationPolicy.CanCreateObject(oAlfaObjCreationPolicies, oAlfaclassName, _licMan, iCount);
         }
 
         /// <summary>
         /// sType is not read; access is decided from the policies and the user alone.
         /// </summary>
-        public TorlafenLicenseValidationState ApplyCommodityAccessPolicy(TorlafenLicUserAccessPolicies oTorlafenAccessPolicies, TorlafenUser torlafenUserCurrent, string sType)
+        public AlfaLicenseValidationState ApplyCommodityAccessPolicy(AlfaLicUserAccessPolicies oAlfaAccessPolicies, AlfaUser alfaUserCurrent, string sType)
         {
-            if (!HasActivePolicy(oTorlafenAccessPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaAccessPolicies.lstAlfaLicenseItems))
                 return null;
             LicAccessPolicy oLicAccessPolicy = new LicAccessPolicy();
-            return oLicAccessPolicy.CheckCommodityAccessibility(_licMan, oTorlafenAccessPolicies, torlafenUserCurrent);
+            return oLicAccessPolicy.CheckCommodityAccessibility(_licMan, oAlfaAccessPolicies, alfaUserCurrent);
         }
 
-        public TorlafenLicenseValidationState ApplyUserLoginPolicy(TorlafenLicUserLoginPolicies oTorlafenUserLoginPolicies, TorlafenUser torlafenUserCurrent)
+        public AlfaLicenseValidationState ApplyUserLoginPolicy(AlfaLicUserLoginPolicies oAlfaUserLoginPolicies, AlfaUser alfaUserCurrent)
         {
-            if (!HasActivePolicy(oTorlafenUserLoginPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaUserLoginPolicies.lstAlfaLicenseItems))
                 return null;
             LicUserLoginPolicy oLicUserAccessPolicy = new LicUserLoginPolicy();
-            return oLicUserAccessPolicy.CanAllowUserLogin(_licMan, oTorlafenUserLoginPolicies, torlafenUserCurrent);
+            return oLicUserAccessPolicy.CanAllowUserLogin(_licMan, oAlfaUserLoginPolicies, alfaUserCurrent);
         }
     }
 
     /// <summary>
     /// Same policy handling as the other licence types; only the type it stands for differs.
     /// </summary>
-    public class DEVLicense : TorlafenLicense, ITorlafenLicensePolicy
+    public class DEVLicense : AlfaLicense, IAlfaLicensePolicy
     {
-        public DEVLicense(TorlafenLicenseManager olicMan, TorlafenLicenseItems oMasterTorlafenLicenseItems)
+        public DEVLicense(AlfaLicenseManager olicMan, AlfaLicenseItems oMasterAlfaLicenseItems)
         {
             _licMan = olicMan;
-            masterTorlafenLicenseItems = oMasterTorlafenLicenseItems;
+            masterAlfaLicenseItems = oMasterAlfaLicenseItems;
         }
 
-        public TorlafenLicenseValidationState ApplyObjectCreationPolicy(TorlafenLicObjectCreationPolicies oTorlafenObjCreationPolicies, string oAlfaclassName, int iCount)
+        public AlfaLicenseValidationState ApplyObjectCreationPolicy(AlfaLicObjectCreationPolicies oAlfaObjCreationPolicies, string oAlfaclassName, int iCount)
         {
-            if (!HasActivePolicy(oTorlafenObjCreationPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaObjCreationPolicies.lstAlfaLicenseItems))
                 return null;
             LicObjectCreationPolicy oLicObjCreationPolicy = new LicObjectCreationPolicy();
-            return oLicObjCreationPolicy.CanCreateObject(oTorlafenObjCreationPolicies, oAlfaclassName, _licMan, iCount);
+            return oLicObjCreationPolicy.CanCreateObject(oAlfaObjCreationPolicies, oAlfaclassName, _licMan, iCount);
         }
 
-        public TorlafenLicenseValidationState ApplyUserLoginPolicy(TorlafenLicUserLoginPolicies oTorlafenUserLoginPolicies, TorlafenUser torlafenUserCurrent)
+        public AlfaLicenseValidationState ApplyUserLoginPolicy(AlfaLicUserLoginPolicies oAlfaUserLoginPolicies, AlfaUser alfaUserCurrent)
         {
-            if (!HasActivePolicy(oTorlafenUserLoginPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaUserLoginPolicies.lstAlfaLicenseItems))
                 return null;
             LicUserLoginPolicy oLicUserAccessPolicy = new LicUserLoginPolicy();
-            return oLicUserAccessPolicy.CanAllowUserLogin(_licMan, oTorlafenUserLoginPolicies, torlafenUserCurrent);
+            return oLicUserAccessPolicy.CanAllowUserLogin(_licMan, oAlfaUserLoginPolicies, alfaUserCurrent);
         }
 
-        public TorlafenLicenseValidationState ApplyCommodityAccessPolicy(TorlafenLicUserAccessPolicies oTorlafenAccessPolicies, TorlafenUser torlafenUserCurrent, string sType)
+        public AlfaLicenseValidationState ApplyCommodityAccessPolicy(AlfaLicUserAccessPolicies oAlfaAccessPolicies, AlfaUser alfaUserCurrent, string sType)
         {
-            if (!HasActivePolicy(oTorlafenAccessPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaAccessPolicies.lstAlfaLicenseItems))
                 return null;
             LicAccessPolicy oLicAccessPolicy = new LicAccessPolicy();
-            return oLicAccessPolicy.CheckCommodityAccessibility(_licMan, oTorlafenAccessPolicies, torlafenUserCurrent);
+            return oLicAccessPolicy.CheckCommodityAccessibility(_licMan, oAlfaAccessPolicies, alfaUserCurrent);
         }
     }
 
     /// <summary>
     /// Same policy handling as the other licence types; only the type it stands for differs.
     /// </summary>
-    public class PLMLicense : TorlafenLicense, ITorlafenLicensePolicy
+    public class PLMLicense : AlfaLicense, IAlfaLicensePolicy
     {
-        public PLMLicense(TorlafenLicenseManager olicMan, TorlafenLicenseItems oMasterTorlafenLicenseItems)
+        public PLMLicense(AlfaLicenseManager olicMan, AlfaLicenseItems oMasterAlfaLicenseItems)
         {
             _licMan = olicMan;
-            masterTorlafenLicenseItems = oMasterTorlafenLicenseItems;
+            masterAlfaLicenseItems = oMasterAlfaLicenseItems;
         }
 
-        public TorlafenLicenseValidationState ApplyObjectCreationPolicy(TorlafenLicObjectCreationPolicies oTorlafenObjCreationPolicies, string oAlfaclassName, int iCount)
+        public AlfaLicenseValidationState ApplyObjectCreationPolicy(AlfaLicObjectCreationPolicies oAlfaObjCreationPolicies, string oAlfaclassName, int iCount)
         {
-            if (!HasActivePolicy(oTorlafenObjCreationPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaObjCreationPolicies.lstAlfaLicenseItems))
                 return null;
             LicObjectCreationPolicy oLicObjCreationPolicy = new LicObjectCreationPolicy();
-            return oLicObjCreationPolicy.CanCreateObject(oTorlafenObjCreationPolicies, oAlfaclassName, _licMan, iCount);
+            return oLicObjCreationPolicy.CanCreateObject(oAlfaObjCreationPolicies, oAlfaclassName, _licMan, iCount);
         }
 
-        public TorlafenLicenseValidationState ApplyUserLoginPolicy(TorlafenLicUserLoginPolicies oTorlafenUserLoginPolicies, TorlafenUser torlafenUserCurrent)
+        public AlfaLicenseValidationState ApplyUserLoginPolicy(AlfaLicUserLoginPolicies oAlfaUserLoginPolicies, AlfaUser alfaUserCurrent)
         {
-            if (!HasActivePolicy(oTorlafenUserLoginPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaUserLoginPolicies.lstAlfaLicenseItems))
                 return null;
             LicUserLoginPolicy oLicUserAccessPolicy = new LicUserLoginPolicy();
-            return oLicUserAccessPolicy.CanAllowUserLogin(_licMan, oTorlafenUserLoginPolicies, torlafenUserCurrent);
+            return oLicUserAccessPolicy.CanAllowUserLogin(_licMan, oAlfaUserLoginPolicies, alfaUserCurrent);
         }
 
-        public TorlafenLicenseValidationState ApplyCommodityAccessPolicy(TorlafenLicUserAccessPolicies oTorlafenAccessPolicies, TorlafenUser torlafenUserCurrent, string sType)
+        public AlfaLicenseValidationState ApplyCommodityAccessPolicy(AlfaLicUserAccessPolicies oAlfaAccessPolicies, AlfaUser alfaUserCurrent, string sType)
         {
-            if (!HasActivePolicy(oTorlafenAccessPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaAccessPolicies.lstAlfaLicenseItems))
                 return null;
             LicAccessPolicy oLicAccessPolicy = new LicAccessPolicy();
-            return oLicAccessPolicy.CheckCommodityAccessibility(_licMan, oTorlafenAccessPolicies, torlafenUserCurrent);
+            return oLicAccessPolicy.CheckCommodityAccessibility(_licMan, oAlfaAccessPolicies, alfaUserCurrent);
         }
     }
 
     /// <summary>
     /// Same policy handling as the other licence types; only the type it stands for differs.
     /// </summary>
-    public class QALicense : TorlafenLicense, ITorlafenLicensePolicy
+    public class QALicense : AlfaLicense, IAlfaLicensePolicy
     {
-        public QALicense(TorlafenLicenseManager olicMng, TorlafenLicenseItems oMasterTorlafenLicenseItems)
+        public QALicense(AlfaLicenseManager olicMng, AlfaLicenseItems oMasterAlfaLicenseItems)
         {
             _licMan = olicMng;
-            masterTorlafenLicenseItems = oMasterTorlafenLicenseItems;
+            masterAlfaLicenseItems = oMasterAlfaLicenseItems;
         }
 
-        public TorlafenLicenseValidationState ApplyObjectCreationPolicy(TorlafenLicObjectCreationPolicies oTorlafenObjCreationPolicies, string oAlfaclassName, int iCount)
+        public AlfaLicenseValidationState ApplyObjectCreationPolicy(AlfaLicObjectCreationPolicies oAlfaObjCreationPolicies, string oAlfaclassName, int iCount)
         {
-            if (!HasActivePolicy(oTorlafenObjCreationPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaObjCreationPolicies.lstAlfaLicenseItems))
                 return null;
             LicObjectCreationPolicy oLicObjCreationPolicy = new LicObjectCreationPolicy();
-            return oLicObjCreationPolicy.CanCreateObject(oTorlafenObjCreationPolicies, oAlfaclassName, _licMan, iCount);
+            return oLicObjCreationPolicy.CanCreateObject(oAlfaObjCreationPolicies, oAlfaclassName, _licMan, iCount);
         }
 
-        public TorlafenLicenseValidationState ApplyUserLoginPolicy(TorlafenLicUserLoginPolicies oTorlafenUserLoginPolicies, TorlafenUser torlafenUserCurrent)
+        public AlfaLicenseValidationState ApplyUserLoginPolicy(AlfaLicUserLoginPolicies oAlfaUserLoginPolicies, AlfaUser alfaUserCurrent)
         {
-            if (!HasActivePolicy(oTorlafenUserLoginPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaUserLoginPolicies.lstAlfaLicenseItems))
                 return null;
             LicUserLoginPolicy oLicUserAccessPolicy = new LicUserLoginPolicy();
-            return oLicUserAccessPolicy.CanAllowUserLogin(_licMan, oTorlafenUserLoginPolicies, torlafenUserCurrent);
+            return oLicUserAccessPolicy.CanAllowUserLogin(_licMan, oAlfaUserLoginPolicies, alfaUserCurrent);
         }
 
-        public TorlafenLicenseValidationState ApplyCommodityAccessPolicy(TorlafenLicUserAccessPolicies oTorlafenAccessPolicies, TorlafenUser torlafenUserCurrent, string sType)
+        public AlfaLicenseValidationState ApplyCommodityAccessPolicy(AlfaLicUserAccessPolicies oAlfaAccessPolicies, AlfaUser alfaUserCurrent, string sType)
         {
-            if (!HasActivePolicy(oTorlafenAccessPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaAccessPolicies.lstAlfaLicenseItems))
                 return null;
 
             LicAccessPolicy oLicAccessPolicy = new LicAccessPolicy();
-            return oLicAccessPolicy.CheckCommodityAccessibility(_licMan, oTorlafenAccessPolicies, torlafenUserCurrent);
+            return oLicAccessPolicy.CheckCommodityAccessibility(_licMan, oAlfaAccessPolicies, alfaUserCurrent);
         }
     }
 
     /// <summary>
     /// Same policy handling as the other licence types; only the type it stands for differs.
     /// </summary>
-    public class SUPLicense : TorlafenLicense, ITorlafenLicensePolicy
+    public class SUPLicense : AlfaLicense, IAlfaLicensePolicy
     {
-        public SUPLicense(TorlafenLicenseManager olicMng, TorlafenLicenseItems oMasterTorlafenLicenseItems)
+        public SUPLicense(AlfaLicenseManager olicMng, AlfaLicenseItems oMasterAlfaLicenseItems)
         {
             _licMan = olicMng;
-            masterTorlafenLicenseItems = oMasterTorlafenLicenseItems;
+            masterAlfaLicenseItems = oMasterAlfaLicenseItems;
         }
 
-        public TorlafenLicenseValidationState ApplyObjectCreationPolicy(TorlafenLicObjectCreationPolicies oTorlafenObjCreationPolicies, string oAlfaclassName, int iCount)
+        public AlfaLicenseValidationState ApplyObjectCreationPolicy(AlfaLicObjectCreationPolicies oAlfaObjCreationPolicies, string oAlfaclassName, int iCount)
         {
-            if (!HasActivePolicy(oTorlafenObjCreationPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaObjCreationPolicies.lstAlfaLicenseItems))
                 return null;
             LicObjectCreationPolicy oLicObjCreationPolicy = new LicObjectCreationPolicy();
-            return oLicObjCreationPolicy.CanCreateObject(oTorlafenObjCreationPolicies, oAlfaclassName, _licMan, iCount);
+            return oLicObjCreationPolicy.CanCreateObject(oAlfaObjCreationPolicies, oAlfaclassName, _licMan, iCount);
         }
 
-        public TorlafenLicenseValidationState ApplyUserLoginPolicy(TorlafenLicUserLoginPolicies oTorlafenUserLoginPolicies, TorlafenUser torlafenUserCurrent)
+        public AlfaLicenseValidationState ApplyUserLoginPolicy(AlfaLicUserLoginPolicies oAlfaUserLoginPolicies, AlfaUser alfaUserCurrent)
         {
-            if (!HasActivePolicy(oTorlafenUserLoginPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaUserLoginPolicies.lstAlfaLicenseItems))
                 return null;
             LicUserLoginPolicy oLicUserAccessPolicy = new LicUserLoginPolicy();
-            return oLicUserAccessPolicy.CanAllowUserLogin(_licMan, oTorlafenUserLoginPolicies, torlafenUserCurrent);
+            return oLicUserAccessPolicy.CanAllowUserLogin(_licMan, oAlfaUserLoginPolicies, alfaUserCurrent);
         }
 
-        public TorlafenLicenseValidationState ApplyCommodityAccessPolicy(TorlafenLicUserAccessPolicies oTorlafenAccessPolicies, TorlafenUser torlafenUserCurrent, string sType)
+        public AlfaLicenseValidationState ApplyCommodityAccessPolicy(AlfaLicUserAccessPolicies oAlfaAccessPolicies, AlfaUser alfaUserCurrent, string sType)
         {
-            if (!HasActivePolicy(oTorlafenAccessPolicies.lstTorlafenLicenseItems))
+            if (!HasActivePolicy(oAlfaAccessPolicies.lstAlfaLicenseItems))
                 return null;
 
             LicAccessPolicy oLicAccessPolicy = new LicAccessPolicy();
-            return oLicAccessPolicy.CheckCommodityAccessibility(_licMan, oTorlafenAccessPolicies, torlafenUserCurrent);
+            return oLicAccessPolicy.CheckCommodityAccessibility(_licMan, oAlfaAccessPolicies, alfaUserCurrent);
         }
     }
 

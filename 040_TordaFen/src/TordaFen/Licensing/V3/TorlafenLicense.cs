@@ -1,12 +1,12 @@
 using QuanoLix;
-using TorlafenLicence.V4;
+using AlfaLicence.V4;
 using System;
 using System.Collections.Generic;
 
-namespace TordaFen.Licensing.V3
+namespace AlfaCore.Licensing.V3
 {
     [System.Xml.Serialization.XmlRoot(ElementName = "License")]
-    public class TorlafenLicense : ITorlafenLicense
+    public class AlfaLicense : IAlfaLicense
     {
         public string EnvID { get; set; } = "";
         public DateTime ActivationDate { get; set; } = DateTime.MinValue;
@@ -14,20 +14,20 @@ namespace TordaFen.Licensing.V3
         public string EnvName { get; set; } = "";
         public DateTime NextLicReportDate { get; set; } = DateTime.MinValue;
 
-        protected TorlafenLicenseManager _licMan;
-        protected TorlafenLicenseItems? masterTorlafenLicenseItems = new TorlafenLicenseItems();
+        protected AlfaLicenseManager _licMan;
+        protected AlfaLicenseItems? masterAlfaLicenseItems = new AlfaLicenseItems();
 
         public KeyVersion LicVersion => KeyVersion.V3;
 
-        public List<TorlafenExpandModule.Types> LicensedExpandModules = new List<TorlafenExpandModule.Types>();
-        public TorlafenReference ExpandModuleLicPolicy = TorlafenReference.Empty;
+        public List<AlfaExpandModule.Types> LicensedExpandModules = new List<AlfaExpandModule.Types>();
+        public AlfaReference ExpandModuleLicPolicy = AlfaReference.Empty;
         /// <summary>
         /// Reads the environment id and policies, then returns a new mode-specific subclass
         /// instance carrying them; this instance itself is not returned. Returns null when the
         /// manager or the id is missing, the licence file entries fail validation, or the mode has
         /// no case below.
         /// </summary>
-        public TorlafenLicense? Init(TorlafenLicenseManager? olicMgr, LicenseMode licMode)
+        public AlfaLicense? Init(AlfaLicenseManager? olicMgr, LicenseMode licMode)
         {
             _licMan = olicMgr;
             if (_licMan == null)
@@ -43,35 +43,35 @@ namespace TordaFen.Licensing.V3
             }
             ActivationDate = DateTime.MinValue;
             EnvType = licMode;
-            TorlafenLicenseValidations oValidation = new TorlafenLicenseValidations(_licMan.ModelSource);
+            AlfaLicenseValidations oValidation = new AlfaLicenseValidations(_licMan.ModelSource);
             if (!oValidation.ValidateLicenseFileEntries(_licMan._CurrentLicMode, EnvID))
             {
-                LogHelper.WriteInfo(LogSubjects.AllSubject, TorlafenLicenseConstants.ALFALIC_MSG_INVALIDLICCONTENT);
+                LogHelper.WriteInfo(LogSubjects.AllSubject, AlfaLicenseConstants.ALFALIC_MSG_INVALIDLICCONTENT);
                 return null;
             }           
-            masterTorlafenLicenseItems = ReadLicenseItems();
+            masterAlfaLicenseItems = ReadLicenseItems();
             LogHelper.WriteInfo(LogSubjects.AllSubject, string.Format($"Lic Init reading based on Mode {licMode}"));
-            TorlafenLicense? ret = null;
+            AlfaLicense? ret = null;
             switch (licMode)
             {
                 case LicenseMode.Developer:
-                    ret = new DEVLicense(_licMan, masterTorlafenLicenseItems);
+                    ret = new DEVLicense(_licMan, masterAlfaLicenseItems);
                     break;
                 case LicenseMode.PLM:
-                    ret = new PLMLicense(_licMan, masterTorlafenLicenseItems);
+                    ret = new PLMLicense(_licMan, masterAlfaLicenseItems);
                     break;
                 case LicenseMode.QA:
-                    ret = new QALicense(_licMan, masterTorlafenLicenseItems);
+                    ret = new QALicense(_licMan, masterAlfaLicenseItems);
                     break;
                 case LicenseMode.Support:
-                    ret = new SUPLicense(_licMan, masterTorlafenLicenseItems);
+                    ret = new SUPLicense(_licMan, masterAlfaLicenseItems);
                     break;
                 case LicenseMode.Custom:
-                    ret = new CUSTLicense(_licMan, masterTorlafenLicenseItems);
+                    ret = new CUSTLicense(_licMan, masterAlfaLicenseItems);
                     break;
                 case LicenseMode.Evaluation:
                     // Evaluation uses the same rule class as Custom.
-                    ret = new CUSTLicense(_licMan, masterTorlafenLicenseItems);
+                    ret = new CUSTLicense(_licMan, masterAlfaLicenseItems);
                     break;
             }
             if (ret != null)
@@ -89,7 +89,7 @@ namespace TordaFen.Licensing.V3
             {
                 // With no expand policy reference, the alias licence decides; otherwise this is
                 // true.
-                if (TorlafenReference.IsNullOrEmpty(ExpandModuleLicPolicy) && _licMan.AliasLicenseInfo != null) return _licMan.AliasLicenseInfo.HasExpand;
+                if (AlfaReference.IsNullOrEmpty(ExpandModuleLicPolicy) && _licMan.AliasLicenseInfo != null) return _licMan.AliasLicenseInfo.HasExpand;
 
                 return true;
             }
@@ -99,18 +99,18 @@ namespace TordaFen.Licensing.V3
         {
             get
             {
-                if (TorlafenReference.IsNullOrEmpty(ExpandModuleLicPolicy) && _licMan.AliasLicenseInfo != null) return _licMan.AliasLicenseInfo.HasDeveloper;
+                if (AlfaReference.IsNullOrEmpty(ExpandModuleLicPolicy) && _licMan.AliasLicenseInfo != null) return _licMan.AliasLicenseInfo.HasDeveloper;
 
                 return false;
             }
         }
 
-        public bool HasExpandModule(TorlafenExpandModule.Types aType)
+        public bool HasExpandModule(AlfaExpandModule.Types aType)
         {
             // The alias licence is consulted only when running as a web service.
-            if (TorlafenReference.IsNullOrEmpty(ExpandModuleLicPolicy) && _licMan.AliasLicenseInfo!=null && TorlafenRunTimeEnv.TorlafenMode == TorlafenMode.WebService) return _licMan.AliasLicenseInfo.HasExpandModule(aType);      
+            if (AlfaReference.IsNullOrEmpty(ExpandModuleLicPolicy) && _licMan.AliasLicenseInfo!=null && AlfaRunTimeEnv.AlfaMode == AlfaMode.WebService) return _licMan.AliasLicenseInfo.HasExpandModule(aType);      
             // In developer mode an empty module list means every module is allowed.
-            if (LicensedExpandModules.Count <= 0 && TorlafenRunTimeEnv.LicenseManager._CurrentLicMode == LicenseMode.Developer) return true;
+            if (LicensedExpandModules.Count <= 0 && AlfaRunTimeEnv.LicenseManager._CurrentLicMode == LicenseMode.Developer) return true;
             
             return LicensedExpandModules.Contains(aType);
         }
@@ -119,7 +119,7 @@ namespace TordaFen.Licensing.V3
         {
         }
 
-        public bool HasClasses(TorlafenStrArray classes)
+        public bool HasClasses(AlfaStrArray classes)
         { 
             return true;
         }
@@ -140,24 +140,24 @@ namespace TordaFen.Licensing.V3
         /// </summary>
         public bool HasActiveLicense(bool bConsiderAccessPolicies = true)
         {
-            if (masterTorlafenLicenseItems == null) return false;
+            if (masterAlfaLicenseItems == null) return false;
 
             // The null-conditional chain yields null rather than 0 when a collection is missing,
             // so this shortcut applies only when all three exist and are empty.
-            if (masterTorlafenLicenseItems?.UserLoginPolicies?.lstTorlafenLicenseItems.Count == 0 && 
-                masterTorlafenLicenseItems?.ObjectCreationPolicies?.lstTorlafenLicenseItems.Count == 0 &&
-                masterTorlafenLicenseItems?.UserAccessPolicies?.lstTorlafenLicenseItems.Count == 0) return false;
+            if (masterAlfaLicenseItems?.UserLoginPolicies?.lstAlfaLicenseItems.Count == 0 && 
+                masterAlfaLicenseItems?.ObjectCreationPolicies?.lstAlfaLicenseItems.Count == 0 &&
+                masterAlfaLicenseItems?.UserAccessPolicies?.lstAlfaLicenseItems.Count == 0) return false;
 
-            if (HasActiveLicense(masterTorlafenLicenseItems?.UserLoginPolicies?.lstTorlafenLicenseItems) == true) return true;
-            if (HasActiveLicense(masterTorlafenLicenseItems?.ObjectCreationPolicies?.lstTorlafenLicenseItems) == true) return true;
-            if (bConsiderAccessPolicies && HasActiveLicense(masterTorlafenLicenseItems?.UserAccessPolicies?.lstTorlafenLicenseItems) == true) return true;
+            if (HasActiveLicense(masterAlfaLicenseItems?.UserLoginPolicies?.lstAlfaLicenseItems) == true) return true;
+            if (HasActiveLicense(masterAlfaLicenseItems?.ObjectCreationPolicies?.lstAlfaLicenseItems) == true) return true;
+            if (bConsiderAccessPolicies && HasActiveLicense(masterAlfaLicenseItems?.UserAccessPolicies?.lstAlfaLicenseItems) == true) return true;
 
             return false;
         }
 
         public bool HasValidUserLoginPolicy()
         {
-            if (masterTorlafenLicenseItems?.UserLoginPolicies == null || masterTorlafenLicenseItems.UserLoginPolicies.Active == false) return false;
+            if (masterAlfaLicenseItems?.UserLoginPolicies == null || masterAlfaLicenseItems.UserLoginPolicies.Active == false) return false;
 
             return true;
         }
@@ -167,22 +167,22 @@ namespace TordaFen.Licensing.V3
         /// these types matches none and yields null. Exceptions are logged and also yield null, as
         /// does a null currentRules.
         /// </summary>
-        public TorlafenLicenseValidationState? CheckUserLogin(TorlafenUser? aUser, TorlafenLicense? currentRules)
+        public AlfaLicenseValidationState? CheckUserLogin(AlfaUser? aUser, AlfaLicense? currentRules)
         {  
-            TorlafenLicenseValidationState? retVal = null;
+            AlfaLicenseValidationState? retVal = null;
             try
             {
                 if (currentRules == null) return null;
 
-                if (currentRules.GetType() == typeof(DEVLicense)) retVal = ((DEVLicense)currentRules).ApplyUserLoginPolicy(currentRules.masterTorlafenLicenseItems.UserLoginPolicies, aUser);
+                if (currentRules.GetType() == typeof(DEVLicense)) retVal = ((DEVLicense)currentRules).ApplyUserLoginPolicy(currentRules.masterAlfaLicenseItems.UserLoginPolicies, aUser);
 
-                if (currentRules.GetType() == typeof(PLMLicense)) retVal = ((PLMLicense)currentRules).ApplyUserLoginPolicy(currentRules.masterTorlafenLicenseItems.UserLoginPolicies, aUser);
+                if (currentRules.GetType() == typeof(PLMLicense)) retVal = ((PLMLicense)currentRules).ApplyUserLoginPolicy(currentRules.masterAlfaLicenseItems.UserLoginPolicies, aUser);
 
-                if (currentRules.GetType() == typeof(QALicense)) retVal = ((QALicense)currentRules).ApplyUserLoginPolicy(currentRules.masterTorlafenLicenseItems.UserLoginPolicies, aUser);
+                if (currentRules.GetType() == typeof(QALicense)) retVal = ((QALicense)currentRules).ApplyUserLoginPolicy(currentRules.masterAlfaLicenseItems.UserLoginPolicies, aUser);
 
-                if (currentRules.GetType() == typeof(SUPLicense)) retVal = ((SUPLicense)currentRules).ApplyUserLoginPolicy(currentRules.masterTorlafenLicenseItems.UserLoginPolicies, aUser);
+                if (currentRules.GetType() == typeof(SUPLicense)) retVal = ((SUPLicense)currentRules).ApplyUserLoginPolicy(currentRules.masterAlfaLicenseItems.UserLoginPolicies, aUser);
 
-                if (currentRules.GetType() == typeof(CUSTLicense)) retVal = ((CUSTLicense)currentRules).ApplyUserLoginPolicy(currentRules.masterTorlafenLicenseItems.UserLoginPolicies, aUser);
+                if (currentRules.GetType() == typeof(CUSTLicense)) retVal = ((CUSTLicense)currentRules).ApplyUserLoginPolicy(currentRules.masterAlfaLicenseItems.UserLoginPolicies, aUser);
 
                 LogHelper.WriteInfo(LogSubjects.AllSubject, string.Format($"Applied login - current rule type {currentRules.GetType()}"));
             }
@@ -197,22 +197,22 @@ namespace TordaFen.Licensing.V3
         /// Same dispatch as CheckUserLogin using the object creation policies; iCount is passed
         /// through unchanged.
         /// </summary>
-        public TorlafenLicenseValidationState? CheckObjectCreation(string aClassName, TorlafenLicense? currentRules, int iCount)
+        public AlfaLicenseValidationState? CheckObjectCreation(string aClassName, AlfaLicense? currentRules, int iCount)
         {
-            TorlafenLicenseValidationState? retVal = null;
+            AlfaLicenseValidationState? retVal = null;
             try
             {
                 if (currentRules == null) return null;
 
-                if (currentRules.GetType() == typeof(DEVLicense)) retVal = ((DEVLicense)currentRules).ApplyObjectCreationPolicy(currentRules.masterTorlafenLicenseItems.ObjectCreationPolicies, aClassName, iCount);
+                if (currentRules.GetType() == typeof(DEVLicense)) retVal = ((DEVLicense)currentRules).ApplyObjectCreationPolicy(currentRules.masterAlfaLicenseItems.ObjectCreationPolicies, aClassName, iCount);
 
-                if (currentRules.GetType() == typeof(PLMLicense)) retVal = ((PLMLicense)currentRules).ApplyObjectCreationPolicy(currentRules.masterTorlafenLicenseItems.ObjectCreationPolicies, aClassName, iCount);
+                if (currentRules.GetType() == typeof(PLMLicense)) retVal = ((PLMLicense)currentRules).ApplyObjectCreationPolicy(currentRules.masterAlfaLicenseItems.ObjectCreationPolicies, aClassName, iCount);
 
-                if (currentRules.GetType() == typeof(QALicense)) retVal = ((QALicense)currentRules).ApplyObjectCreationPolicy(currentRules.masterTorlafenLicenseItems.ObjectCreationPolicies, aClassName, iCount);
+                if (currentRules.GetType() == typeof(QALicense)) retVal = ((QALicense)currentRules).ApplyObjectCreationPolicy(currentRules.masterAlfaLicenseItems.ObjectCreationPolicies, aClassName, iCount);
 
-                if (currentRules.GetType() == typeof(SUPLicense)) retVal = ((SUPLicense)currentRules).ApplyObjectCreationPolicy(currentRules.masterTorlafenLicenseItems.ObjectCreationPolicies, aClassName, iCount);
+                if (currentRules.GetType() == typeof(SUPLicense)) retVal = ((SUPLicense)currentRules).ApplyObjectCreationPolicy(currentRules.masterAlfaLicenseItems.ObjectCreationPolicies, aClassName, iCount);
 
-                if (currentRules.GetType() == typeof(CUSTLicense)) retVal = ((CUSTLicense)currentRules).ApplyObjectCreationPolicy(currentRules.masterTorlafenLicenseItems.ObjectCreationPolicies, aClassName, iCount);
+                if (currentRules.GetType() == typeof(CUSTLicense)) retVal = ((CUSTLicense)currentRules).ApplyObjectCreationPolicy(currentRules.masterAlfaLicenseItems.ObjectCreationPolicies, aClassName, iCount);
 
                 LogHelper.WriteInfo(LogSubjects.AllSubject, string.Format($"Applied Objcreation - currentrule type {currentRules.GetType()}"));
             }
@@ -227,22 +227,22 @@ namespace TordaFen.Licensing.V3
         /// Same dispatch as CheckUserLogin using the user access policies for the given type
         /// string.
         /// </summary>
-        public TorlafenLicenseValidationState? CheckCommodityAccessibility(TorlafenLicense? currentRules, TorlafenUser? aUser, string sType)
+        public AlfaLicenseValidationState? CheckCommodityAccessibility(AlfaLicense? currentRules, AlfaUser? aUser, string sType)
         {
-            TorlafenLicenseValidationState? retVal = null;
+            AlfaLicenseValidationState? retVal = null;
             try
             {
                 if (currentRules == null) return null;
 
-                if (currentRules.GetType() == typeof(DEVLicense)) retVal = ((DEVLicense)currentRules).ApplyCommodityAccessPolicy(currentRules.masterTorlafenLicenseItems.UserAccessPolicies, aUser, sType);
+                if (currentRules.GetType() == typeof(DEVLicense)) retVal = ((DEVLicense)currentRules).ApplyCommodityAccessPolicy(currentRules.masterAlfaLicenseItems.UserAccessPolicies, aUser, sType);
 
-                if (currentRules.GetType() == typeof(PLMLicense)) retVal = ((PLMLicense)currentRules).ApplyCommodityAccessPolicy(currentRules.masterTorlafenLicenseItems.UserAccessPolicies, aUser, sType);
+                if (currentRules.GetType() == typeof(PLMLicense)) retVal = ((PLMLicense)currentRules).ApplyCommodityAccessPolicy(currentRules.masterAlfaLicenseItems.UserAccessPolicies, aUser, sType);
 
-                if (currentRules.GetType() == typeof(QALicense)) retVal = ((QALicense)currentRules).ApplyCommodityAccessPolicy(currentRules.masterTorlafenLicenseItems.UserAccessPolicies, aUser, sType);
+                if (currentRules.GetType() == typeof(QALicense)) retVal = ((QALicense)currentRules).ApplyCommodityAccessPolicy(currentRules.masterAlfaLicenseItems.UserAccessPolicies, aUser, sType);
 
-                if (currentRules.GetType() == typeof(SUPLicense)) retVal = ((SUPLicense)currentRules).ApplyCommodityAccessPolicy(currentRules.masterTorlafenLicenseItems.UserAccessPolicies, aUser, sType);
+                if (currentRules.GetType() == typeof(SUPLicense)) retVal = ((SUPLicense)currentRules).ApplyCommodityAccessPolicy(currentRules.masterAlfaLicenseItems.UserAccessPolicies, aUser, sType);
 
-                if (currentRules.GetType() == typeof(CUSTLicense)) retVal = ((CUSTLicense)currentRules).ApplyCommodityAccessPolicy(currentRules.masterTorlafenLicenseItems.UserAccessPolicies, aUser, sType);
+                if (currentRules.GetType() == typeof(CUSTLicense)) retVal = ((CUSTLicense)currentRules).ApplyCommodityAccessPolicy(currentRules.masterAlfaLicenseItems.UserAccessPolicies, aUser, sType);
 
                 LogHelper.WriteInfo(LogSubjects.AllSubject, string.Format($"Applied Access - currentrule type {currentRules.GetType()}"));
             }
@@ -253,17 +253,17 @@ namespace TordaFen.Licensing.V3
             return retVal;
         }
 
-        public TorlafenLicUserLoginPolicies? GetUserLoginPolicies()
+        public AlfaLicUserLoginPolicies? GetUserLoginPolicies()
         {
-            if (masterTorlafenLicenseItems == null) return null;
-            var x = masterTorlafenLicenseItems.UserLoginPolicies;
+            if (masterAlfaLicenseItems == null) return null;
+            var x = masterAlfaLicenseItems.UserLoginPolicies;
             return x;
         }
 
-        public TorlafenLicObjectCreationPolicies? GetObjectCreationPolicies()
+        public AlfaLicObjectCreationPolicies? GetObjectCreationPolicies()
         {
-            if (masterTorlafenLicenseItems == null) return null;
-            var x = masterTorlafenLicenseItems.ObjectCreationPolicies;
+            if (masterAlfaLicenseItems == null) return null;
+            var x = masterAlfaLicenseItems.ObjectCreationPolicies;
             return x;
         }       
 
@@ -275,13 +275,13 @@ namespace TordaFen.Licensing.V3
         public int GetValidityDays(DateTime dtNextLicenseReportDate)
         {
             int iValidFor = -1;
-            if (masterTorlafenLicenseItems.UserLoginPolicies?.lstTorlafenLicenseItems.Count == 0 &&
-                masterTorlafenLicenseItems.ObjectCreationPolicies?.lstTorlafenLicenseItems.Count == 0 &&
-                masterTorlafenLicenseItems.UserAccessPolicies?.lstTorlafenLicenseItems.Count ==0) return iValidFor;
+            if (masterAlfaLicenseItems.UserLoginPolicies?.lstAlfaLicenseItems.Count == 0 &&
+                masterAlfaLicenseItems.ObjectCreationPolicies?.lstAlfaLicenseItems.Count == 0 &&
+                masterAlfaLicenseItems.UserAccessPolicies?.lstAlfaLicenseItems.Count ==0) return iValidFor;
 
             // Uses the database server's clock, not the local machine's, so the count matches the
             // dates stored with the policies.
-            DateTime dtCurrentDate = TorlafenSql.GetCurrentDbDateTime_AsDateTime(_licMan.ModelSource);
+            DateTime dtCurrentDate = AlfaSql.GetCurrentDbDateTime_AsDateTime(_licMan.ModelSource);
 
             if (LicenseCommon.IsDateValid(dtNextLicenseReportDate))
             {
@@ -293,19 +293,19 @@ namespace TordaFen.Licensing.V3
             }
             // Walks login, creation and access items in turn; Validate keeps the earliest ValidTo
             // across all of them, including inactive items.
-            masterTorlafenLicenseItems.UserLoginPolicies?.lstTorlafenLicenseItems.ForEach(item =>
+            masterAlfaLicenseItems.UserLoginPolicies?.lstAlfaLicenseItems.ForEach(item =>
             {
                 int iNewValue = (item.ValidTo - dtCurrentDate).Days;               
                 iValidFor = Validate(iValidFor, iNewValue);
             });
 
-            masterTorlafenLicenseItems.ObjectCreationPolicies?.lstTorlafenLicenseItems.ForEach(item =>
+            masterAlfaLicenseItems.ObjectCreationPolicies?.lstAlfaLicenseItems.ForEach(item =>
             {
                 int iNewValue = (item.ValidTo - dtCurrentDate).Days;
                 iValidFor = Validate(iValidFor, iNewValue);
             });
 
-            masterTorlafenLicenseItems.UserAccessPolicies?.lstTorlafenLicenseItems.ForEach(item =>
+            masterAlfaLicenseItems.UserAccessPolicies?.lstAlfaLicenseItems.ForEach(item =>
             {
                 int iNewValue = (item.ValidTo - dtCurrentDate).Days;
                 iValidFor = Validate(iValidFor, iNewValue);
@@ -314,20 +314,20 @@ namespace TordaFen.Licensing.V3
             return iValidFor;
         }        
 
-        private TorlafenLicenseItems? ReadLicenseItems()
+        private AlfaLicenseItems? ReadLicenseItems()
         {
-            TorlafenLicenseItems retVal = new TorlafenLicenseItems();
-            TorlafenClass? classInfo = _licMan.ModelSource.FindClassByName("TORLAFEN_LICENSE_DETAILS");
+            AlfaLicenseItems retVal = new AlfaLicenseItems();
+            AlfaClass? classInfo = _licMan.ModelSource.FindClassByName("ALFA_LICENSE_DETAILS");
             // With no licence details class the result is an empty item set whose policy
             // collections are never created; callers that reach into them without null checks will
             // fail.
             if (classInfo == null) return retVal;
-            string strTrue = TorlafenSymmetricCryptographyManager.EncryptDataToString(true.ToString());
+            string strTrue = AlfaSymmetricCryptographyManager.EncryptDataToString(true.ToString());
             string activeRuleStr = "ACTIVERULE";
 
             // On Oracle the column is wrapped in TO_CHAR so the comparison with the string literal
             // works for its column type.
-            if (_licMan.ModelSource.Alias.DatabaseDriver == TorlafenDbDriverType.Oracle)
+            if (_licMan.ModelSource.Alias.DatabaseDriver == AlfaDbDriverType.Oracle)
             {
                 activeRuleStr = "TO_CHAR(ACTIVERULE)";
             }
@@ -335,38 +335,38 @@ namespace TordaFen.Licensing.V3
             // "True". This only matches if EncryptDataToString gives the same output for the same
             // input each time.
             string sSql = "Select * from " + classInfo.DBTableName + " Where " + activeRuleStr + " in ('" + strTrue + "')";
-            TorlafenDataSet oDs = _licMan.ModelSource.GetDataSetSql(sSql);
+            AlfaDataSet oDs = _licMan.ModelSource.GetDataSetSql(sSql);
             // All three collections are created before the row loop so each exists, possibly
             // empty, even when no rows match.
-            retVal.ObjectCreationPolicies = new TorlafenLicObjectCreationPolicies() { lstTorlafenLicenseItems = new List<TorlafenLicenseItemContent>() };
-            retVal.UserLoginPolicies = new TorlafenLicUserLoginPolicies() { lstTorlafenLicenseItems = new List<TorlafenLicenseItemContent>() };
-            retVal.UserAccessPolicies = new TorlafenLicUserAccessPolicies() { lstTorlafenLicenseItems = new List<TorlafenLicenseItemContent>() };
+            retVal.ObjectCreationPolicies = new AlfaLicObjectCreationPolicies() { lstAlfaLicenseItems = new List<AlfaLicenseItemContent>() };
+            retVal.UserLoginPolicies = new AlfaLicUserLoginPolicies() { lstAlfaLicenseItems = new List<AlfaLicenseItemContent>() };
+            retVal.UserAccessPolicies = new AlfaLicUserAccessPolicies() { lstAlfaLicenseItems = new List<AlfaLicenseItemContent>() };
 
             for (int i = 0; i < oDs.Rows.Count; i++)
             {
                 // Enum.Parse throws on a POLICY_TYPE value the enum does not define, which aborts
                 // reading all remaining rows.
-                TorlafenLicensePolicyTypes currPolicyType = (TorlafenLicensePolicyTypes)Enum.Parse(typeof(TorlafenLicensePolicyTypes), oDs.GetString(i, "POLICY_TYPE"));
-                TorlafenLicenseItemContent currItem = (TorlafenLicenseItemContent)TorlafenRunTimeEnv.LicenseManager.ReadLicenseInfo(oDs, i);
+                AlfaLicensePolicyTypes currPolicyType = (AlfaLicensePolicyTypes)Enum.Parse(typeof(AlfaLicensePolicyTypes), oDs.GetString(i, "POLICY_TYPE"));
+                AlfaLicenseItemContent currItem = (AlfaLicenseItemContent)AlfaRunTimeEnv.LicenseManager.ReadLicenseInfo(oDs, i);
                 currItem.PolicyReference = oDs.GetReference(i, "REFSTR").ToString();
-                currItem.ParentReference = oDs.GetReference(i, "TORLAFEN_LICENSE_REF");
+                currItem.ParentReference = oDs.GetReference(i, "ALFA_LICENSE_REF");
                 LogHelper.WriteDebug(LogSubjects.AllSubject, "Reading license policy item : " + currItem.PolicyReference.ToString() + " of parent : " + currItem.ParentReference.ToString());
                 switch (currPolicyType)
                 {
-                    case TorlafenLicensePolicyTypes.ObjectCreationPolicy:
-                        retVal.ObjectCreationPolicies.lstTorlafenLicenseItems.Add(currItem);
+                    case AlfaLicensePolicyTypes.ObjectCreationPolicy:
+                        retVal.ObjectCreationPolicies.lstAlfaLicenseItems.Add(currItem);
                         // A collection is Active as soon as one of its items is active; it never
                         // goes back to false.
                         if (currItem.IsActive) retVal.ObjectCreationPolicies.Active = true;
                         break;
 
-                    case TorlafenLicensePolicyTypes.UserLoginPolicy:
-                        retVal.UserLoginPolicies.lstTorlafenLicenseItems.Add(currItem);
+                    case AlfaLicensePolicyTypes.UserLoginPolicy:
+                        retVal.UserLoginPolicies.lstAlfaLicenseItems.Add(currItem);
                         if (currItem.IsActive) retVal.UserLoginPolicies.Active = true;
                         break;
 
-                    case TorlafenLicensePolicyTypes.UserAccessPolicy:
-                        retVal.UserAccessPolicies.lstTorlafenLicenseItems.Add(currItem);
+                    case AlfaLicensePolicyTypes.UserAccessPolicy:
+                        retVal.UserAccessPolicies.lstAlfaLicenseItems.Add(currItem);
                         if (currItem.IsActive) retVal.UserAccessPolicies.Active = true;
                         break;
                 }
@@ -374,13 +374,13 @@ namespace TordaFen.Licensing.V3
             return retVal;
         }
 
-        public bool HasActivePolicy(List<TorlafenLicenseItemContent> lstTorlafenLicItems)
+        public bool HasActivePolicy(List<AlfaLicenseItemContent> lstAlfaLicItems)
         {
             bool bRetVal = false;
             // A null list makes the comparison false, so it falls through to the null-safe ForEach
             // and returns false.
-            if (lstTorlafenLicItems?.Count <= 0) return false;
-            lstTorlafenLicItems?.ForEach(item =>
+            if (lstAlfaLicItems?.Count <= 0) return false;
+            lstAlfaLicItems?.ForEach(item =>
             {
                 if (item.IsActive == false) return;
                 // Only checks that both dates are valid values, not that today falls between them.
@@ -391,7 +391,7 @@ namespace TordaFen.Licensing.V3
             return bRetVal;
         }
 
-        private bool HasActiveLicense(List<TorlafenLicenseItemContent>? lstLicItems)
+        private bool HasActiveLicense(List<AlfaLicenseItemContent>? lstLicItems)
         {
             if (lstLicItems == null || lstLicItems.Count <= 0) return false;
             bool bRet = false; List<string> lstReference = new List<string>();

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 using QuanoLix;
 
-namespace TordaFen.Licensing.V3
+namespace AlfaCore.Licensing.V3
 {
     /// <summary>
     /// Decides which feature modules a user may open. The first active, current and applicable
@@ -12,19 +12,19 @@ namespace TordaFen.Licensing.V3
     /// </summary>
     public class LicAccessPolicy
     {
-        public TorlafenLicenseValidationState CheckCommodityAccessibility(TorlafenLicenseManager licMan, TorlafenLicUserAccessPolicies oTorlafenUserAccessPolicies, TorlafenUser anUser)
+        public AlfaLicenseValidationState CheckCommodityAccessibility(AlfaLicenseManager licMan, AlfaLicUserAccessPolicies oAlfaUserAccessPolicies, AlfaUser anUser)
         {
             LogHelper.WriteInfo(LogSubjects.Lic, "Lic CheckCommodityAccessibility execution start.");
 
-            TorlafenLicenseValidationState anLicValidationState = new TorlafenLicenseValidationState { Result = TorlafenLicenseValidationState.Results.None };
+            AlfaLicenseValidationState anLicValidationState = new AlfaLicenseValidationState { Result = AlfaLicenseValidationState.Results.None };
 
             // anProfile stays null here, so applicability is judged on the user alone.
-            TorlafenUserProfile anProfile = null;
+            AlfaUserProfile anProfile = null;
             string sFunctionalities = string.Empty;
 
             // ForEach cannot break, so each early return skips one policy; the checks after a
             // match make the rest do nothing.
-            oTorlafenUserAccessPolicies.lstTorlafenLicenseItems.ForEach(iLicPolicy =>
+            oAlfaUserAccessPolicies.lstAlfaLicenseItems.ForEach(iLicPolicy =>
             {
                 if (!iLicPolicy.IsActive)
                     return;
@@ -32,7 +32,7 @@ namespace TordaFen.Licensing.V3
                 if (!string.IsNullOrWhiteSpace(sFunctionalities))
                     return;
 
-                if (anLicValidationState.Result == TorlafenLicenseValidationState.Results.OK)
+                if (anLicValidationState.Result == AlfaLicenseValidationState.Results.OK)
                     return;
 
                 if (!LicenseCommon.CheckUserApplicability(licMan.ModelSource, anUser, anProfile, iLicPolicy))
@@ -44,31 +44,31 @@ namespace TordaFen.Licensing.V3
                 if (curDate < iLicPolicy.ValidFrom || curDate > iLicPolicy.ValidTo)
                     return;
 
-                if (!LicenseCommon.CheckForLoginSource(licMan.ModelSource.TorlafenProduct, iLicPolicy.Type))
+                if (!LicenseCommon.CheckForLoginSource(licMan.ModelSource.AlfaProduct, iLicPolicy.Type))
                     return;
 
-                sFunctionalities = ProcessSubLicItems(licMan.ModelSource, iLicPolicy.TorlafenSubLicenseItems, anUser);
+                sFunctionalities = ProcessSubLicItems(licMan.ModelSource, iLicPolicy.AlfaSubLicenseItems, anUser);
 
                 if (!string.IsNullOrWhiteSpace(sFunctionalities))
                 {
-                    anLicValidationState = new TorlafenLicenseValidationState
+                    anLicValidationState = new AlfaLicenseValidationState
                     {
-                        Result = TorlafenLicenseValidationState.Results.OK,
-                        PolicyReference = new TorlafenReference(iLicPolicy.PolicyReference)
+                        Result = AlfaLicenseValidationState.Results.OK,
+                        PolicyReference = new AlfaReference(iLicPolicy.PolicyReference)
                     };
                 }
             });
 
             // Functionality names are split on commas and trimmed. A name that does not parse as a
             // module type is dropped without error, so an OK result can still list no modules.
-            if (anLicValidationState.Result == TorlafenLicenseValidationState.Results.OK && !string.IsNullOrWhiteSpace(sFunctionalities))
+            if (anLicValidationState.Result == AlfaLicenseValidationState.Results.OK && !string.IsNullOrWhiteSpace(sFunctionalities))
             {
                 List<string> lstFunctionalities = sFunctionalities.Split(',').ToList();
-                anLicValidationState.LicensedCommodity = new TorlafenLicensedCommodity();
-                anLicValidationState.LicensedCommodity.ExpandModules = new List<TorlafenExpandModule.Types>();
+                anLicValidationState.LicensedCommodity = new AlfaLicensedCommodity();
+                anLicValidationState.LicensedCommodity.ExpandModules = new List<AlfaExpandModule.Types>();
                 lstFunctionalities.ForEach(item =>
                 {
-                    if (Enum.TryParse(item.Trim(), out TorlafenExpandModule.Types parsedModuleType))
+                    if (Enum.TryParse(item.Trim(), out AlfaExpandModule.Types parsedModuleType))
                     {
                         anLicValidationState.LicensedCommodity.ExpandModules.Add(parsedModuleType);
                     }
@@ -84,16 +84,16 @@ namespace TordaFen.Licensing.V3
         /// Returns the Functionalities of the first sub item the user passes, or an empty string
         /// when none qualifies.
         /// </summary>
-        private string ProcessSubLicItems(TorlafenModelSource oTorlafenModelSource, TorlafenSubLicenseItem[] arryTorlafenSubLicenseItems, TorlafenUser anUser)
+        private string ProcessSubLicItems(AlfaModelSource oAlfaModelSource, AlfaSubLicenseItem[] arryAlfaSubLicenseItems, AlfaUser anUser)
         {
             string sFunctionalities = string.Empty;
 
-            if (arryTorlafenSubLicenseItems == null || arryTorlafenSubLicenseItems.Length == 0)
+            if (arryAlfaSubLicenseItems == null || arryAlfaSubLicenseItems.Length == 0)
                 return sFunctionalities;
 
             string sCurUserRef = anUser.Reference.ToString();
 
-            arryTorlafenSubLicenseItems.ToList().ForEach(itemSub =>
+            arryAlfaSubLicenseItems.ToList().ForEach(itemSub =>
             {
                 string sQueryResult = string.Empty;
 
@@ -102,7 +102,7 @@ namespace TordaFen.Licensing.V3
 
                 if (!string.IsNullOrWhiteSpace(itemSub.sQuery))
                 {
-                    sQueryResult = LicenseCommon.GetDataSetReference(itemSub.sQuery, oTorlafenModelSource);
+                    sQueryResult = LicenseCommon.GetDataSetReference(itemSub.sQuery, oAlfaModelSource);
 
                     // A query that returns nothing does not exclude the user. When it does return
                     // references, the current user's reference must appear in the text; this is a
@@ -113,7 +113,7 @@ namespace TordaFen.Licensing.V3
 
                 if (!string.IsNullOrWhiteSpace(itemSub.sUserQuery))
                 {
-                    sQueryResult = LicenseCommon.GetDataSetReference(itemSub.sUserQuery, oTorlafenModelSource);
+                    sQueryResult = LicenseCommon.GetDataSetReference(itemSub.sUserQuery, oAlfaModelSource);
 
                     if (!string.IsNullOrWhiteSpace(sQueryResult) && sQueryResult.IndexOf(sCurUserRef) < 0)
                         return;
@@ -135,22 +135,22 @@ namespace TordaFen.Licensing.V3
     /// </summary>
     public class LicObjectCreationPolicy
     {
-        public TorlafenLicenseValidationState CanCreateObject(TorlafenLicObjectCreationPolicies oTorlafenObjCreationPolicies, string oAlfaclassName, TorlafenLicenseManager licMan, int iCount)
+        public AlfaLicenseValidationState CanCreateObject(AlfaLicObjectCreationPolicies oAlfaObjCreationPolicies, string oAlfaclassName, AlfaLicenseManager licMan, int iCount)
         {
             LogHelper.WriteInfo(LogSubjects.Lic, "Lic CanCreateObject execution start.");
 
-            TorlafenLicenseValidationState anLicValidationState = new TorlafenLicenseValidationState { Result = TorlafenLicenseValidationState.Results.None };
+            AlfaLicenseValidationState anLicValidationState = new AlfaLicenseValidationState { Result = AlfaLicenseValidationState.Results.None };
 
             // An inactive or empty policy set gives Results.None, which allows the creation.
-            if (!oTorlafenObjCreationPolicies.Active)
+            if (!oAlfaObjCreationPolicies.Active)
                 return anLicValidationState;
 
-            if (!(oTorlafenObjCreationPolicies.lstTorlafenLicenseItems != null && oTorlafenObjCreationPolicies.lstTorlafenLicenseItems.Count > 0))
+            if (!(oAlfaObjCreationPolicies.lstAlfaLicenseItems != null && oAlfaObjCreationPolicies.lstAlfaLicenseItems.Count > 0))
                 return anLicValidationState;
 
-            TorlafenLicenseValidationState anTempLicValidationState = new TorlafenLicenseValidationState();
+            AlfaLicenseValidationState anTempLicValidationState = new AlfaLicenseValidationState();
 
-            oTorlafenObjCreationPolicies.lstTorlafenLicenseItems.ForEach(item =>
+            oAlfaObjCreationPolicies.lstAlfaLicenseItems.ForEach(item =>
             {
                 if (!item.IsActive)
                     return;
@@ -161,7 +161,7 @@ namespace TordaFen.Licensing.V3
                 if (!classNamesList.Contains(oAlfaclassName))
                     return;
 
-                if (anLicValidationState.Result == TorlafenLicenseValidationState.Results.OK)
+                if (anLicValidationState.Result == AlfaLicenseValidationState.Results.OK)
                     return;
 
                 if (!LicenseCommon.CheckUserApplicability(licMan.ModelSource, licMan.ModelSource.User, licMan.ModelSource.User.CurrentProfile, item))
@@ -174,7 +174,7 @@ namespace TordaFen.Licensing.V3
 
                 string sDatesQueryConstraint = GetDateQueryString(item, licMan.ModelSource);
 
-                int iSubItemCount = ProcessSubLicItems(licMan.ModelSource, item.TorlafenSubLicenseItems, sDatesQueryConstraint);
+                int iSubItemCount = ProcessSubLicItems(licMan.ModelSource, item.AlfaSubLicenseItems, sDatesQueryConstraint);
 
                 int curInstanceCount = CalculateCurrentInstanceCount(licMan.ModelSource, oAlfaclassName, item);
 
@@ -189,15 +189,15 @@ namespace TordaFen.Licensing.V3
 
                 if (iProspectiveCount <= item.MaxCount)
                 {
-                    anLicValidationState.Result = TorlafenLicenseValidationState.Results.OK;
-                    anLicValidationState.PolicyReference = new TorlafenReference(item.PolicyReference);
+                    anLicValidationState.Result = AlfaLicenseValidationState.Results.OK;
+                    anLicValidationState.PolicyReference = new AlfaReference(item.PolicyReference);
                     anLicValidationState.InstanceCount = iCount;
                 }
                 else if (instanceCount + 1 <= item.MaxCount)
                 {
                     bIsWarningForBulkAccount = true;
-                    anLicValidationState.Result = TorlafenLicenseValidationState.Results.Warning;
-                    anLicValidationState.PolicyReference = new TorlafenReference(item.PolicyReference);
+                    anLicValidationState.Result = AlfaLicenseValidationState.Results.Warning;
+                    anLicValidationState.PolicyReference = new AlfaReference(item.PolicyReference);
                     anLicValidationState.InstanceCount = iCount;
                 }
 
@@ -205,32 +205,32 @@ namespace TordaFen.Licensing.V3
                 // policy sets the message.
                 if (iProspectiveCount > item.MaxCount)
                 {
-                    anTempLicValidationState = new TorlafenLicenseValidationState
+                    anTempLicValidationState = new AlfaLicenseValidationState
                     {
-                        Result = (item.EnforcementLevel == EnforcementLevel.Strict ? TorlafenLicenseValidationState.Results.Error : TorlafenLicenseValidationState.Results.Warning),
-                        PolicyReference = new TorlafenReference(item.PolicyReference),
+                        Result = (item.EnforcementLevel == EnforcementLevel.Strict ? AlfaLicenseValidationState.Results.Error : AlfaLicenseValidationState.Results.Warning),
+                        PolicyReference = new AlfaReference(item.PolicyReference),
                         InstanceCount = iCount
                     };
                     if (bIsWarningForBulkAccount)
                     {
-                        anTempLicValidationState.Message = string.Format(TorlafenLicenseConstants.ALFALIC_MSG_OBJECTCREATIONWARNING_BULK, oAlfaclassName, item.Name);
-                        anTempLicValidationState.Result = TorlafenLicenseValidationState.Results.Warning;
+                        anTempLicValidationState.Message = string.Format(AlfaLicenseConstants.ALFALIC_MSG_OBJECTCREATIONWARNING_BULK, oAlfaclassName, item.Name);
+                        anTempLicValidationState.Result = AlfaLicenseValidationState.Results.Warning;
                     }
-                    else if (anTempLicValidationState.Result == TorlafenLicenseValidationState.Results.Error)
+                    else if (anTempLicValidationState.Result == AlfaLicenseValidationState.Results.Error)
                     {
-                        anTempLicValidationState.Message = string.Format(TorlafenLicenseConstants.ALFALIC_MSG_OBJECTCREATIONERROR, oAlfaclassName, item.Name);
+                        anTempLicValidationState.Message = string.Format(AlfaLicenseConstants.ALFALIC_MSG_OBJECTCREATIONERROR, oAlfaclassName, item.Name);
                     }
-                    else if (anTempLicValidationState.Result == TorlafenLicenseValidationState.Results.Warning)
+                    else if (anTempLicValidationState.Result == AlfaLicenseValidationState.Results.Warning)
                     {
-                        anTempLicValidationState.Message = string.Format(TorlafenLicenseConstants.ALFALIC_MSG_OBJECTCREATIONWARNING, oAlfaclassName, item.Name);
+                        anTempLicValidationState.Message = string.Format(AlfaLicenseConstants.ALFALIC_MSG_OBJECTCREATIONWARNING, oAlfaclassName, item.Name);
                     }
                 }
             });
 
-            if ((anTempLicValidationState.Result == TorlafenLicenseValidationState.Results.Error || anTempLicValidationState.Result == TorlafenLicenseValidationState.Results.Warning)
-                        && anLicValidationState.Result != TorlafenLicenseValidationState.Results.OK) // Note - Other policy may have allowed the flow, so always take OK over Error or Warning
+            if ((anTempLicValidationState.Result == AlfaLicenseValidationState.Results.Error || anTempLicValidationState.Result == AlfaLicenseValidationState.Results.Warning)
+                        && anLicValidationState.Result != AlfaLicenseValidationState.Results.OK) // Note - Other policy may have allowed the flow, so always take OK over Error or Warning
             {
-                anLicValidationState = new TorlafenLicenseValidationState(anTempLicValidationState);
+                anLicValidationState = new AlfaLicenseValidationState(anTempLicValidationState);
             }
 
             LogHelper.WriteInfo(LogSubjects.Lic, "Lic CanCreateObject execution completed " + XmlSerializableUtils.SerializeToXml(anLicValidationState, Encoding.UTF8) + ".");
@@ -242,18 +242,18 @@ namespace TordaFen.Licensing.V3
         /// <summary>
         /// Calculate Current Count
         /// </summary>
-        private int CalculateCurrentInstanceCount(TorlafenModelSource oTorlafenModelSource, string sClassName, TorlafenLicenseItemContent itmLicContent)
+        private int CalculateCurrentInstanceCount(AlfaModelSource oAlfaModelSource, string sClassName, AlfaLicenseItemContent itmLicContent)
         {
             // An unknown class counts as zero existing records.
             int iCount = 0;
-            TorlafenClass torlafenClass = oTorlafenModelSource.FindClassByName(sClassName);
+            AlfaClass alfaClass = oAlfaModelSource.FindClassByName(sClassName);
 
-            if (torlafenClass == null)
+            if (alfaClass == null)
                 return iCount;
             // Base Query
 
             StringBuilder sqlStatement = new StringBuilder();
-            sqlStatement.Append($"Select Count(*) from {torlafenClass.DBTableName}");
+            sqlStatement.Append($"Select Count(*) from {alfaClass.DBTableName}");
 
             // Constraint 1
             string sRefs = LicenseCommon.GetReferenceArrayAsString(itmLicContent);
@@ -262,11 +262,11 @@ namespace TordaFen.Licensing.V3
                 // The count covers only records tagged with this policy's references. With no
                 // references the filter is left out, and the AND added next then follows the table
                 // name directly.
-                sqlStatement.Append($" Where TORLAFEN_LICENSE_POLICY in {sRefs}");
+                sqlStatement.Append($" Where ALFA_LICENSE_POLICY in {sRefs}");
             }
 
             // Constraint 2
-            string sDataQueryConstraint = GetDateQueryString(itmLicContent, oTorlafenModelSource);
+            string sDataQueryConstraint = GetDateQueryString(itmLicContent, oAlfaModelSource);
             if (!string.IsNullOrWhiteSpace(sDataQueryConstraint))
             {
                 sqlStatement.Append($" AND {sDataQueryConstraint}");
@@ -274,7 +274,7 @@ namespace TordaFen.Licensing.V3
 
             LogHelper.WriteInfo(LogSubjects.Lic, "Lic CalculateCurrentInstanceCount SQL " + sqlStatement.ToString() + ".");
 
-            TorlafenDataSet dsCnt = oTorlafenModelSource.GetDataSetSql(sqlStatement.ToString());
+            AlfaDataSet dsCnt = oAlfaModelSource.GetDataSetSql(sqlStatement.ToString());
 
             if (dsCnt == null || dsCnt.Rows.Count == 0)
                 return iCount;
@@ -288,16 +288,16 @@ namespace TordaFen.Licensing.V3
         /// <summary>
         /// Sub Item Query Count
         /// </summary>
-        private int ProcessSubLicItems(TorlafenModelSource oTorlafenModelSource, TorlafenSubLicenseItem[] arryTorlafenSubLicenseItems, string sDateQueryConstraints)
+        private int ProcessSubLicItems(AlfaModelSource oAlfaModelSource, AlfaSubLicenseItem[] arryAlfaSubLicenseItems, string sDateQueryConstraints)
         {
             int iSubItemCount = 0;
-            if (arryTorlafenSubLicenseItems == null || arryTorlafenSubLicenseItems.Length == 0) return iSubItemCount;
+            if (arryAlfaSubLicenseItems == null || arryAlfaSubLicenseItems.Length == 0) return iSubItemCount;
 
-            arryTorlafenSubLicenseItems.ToList().ForEach(itemSub =>
+            arryAlfaSubLicenseItems.ToList().ForEach(itemSub =>
             {
                 // A weight of zero or less is treated as 1.
                 int iWeight = itemSub.Weight <= 0 ? 1 : itemSub.Weight;
-                int iCount = GetCountFromSubQuery(itemSub, oTorlafenModelSource, sDateQueryConstraints, iWeight);
+                int iCount = GetCountFromSubQuery(itemSub, oAlfaModelSource, sDateQueryConstraints, iWeight);
                 iSubItemCount += iCount;
             });
             return iSubItemCount;
@@ -306,24 +306,24 @@ namespace TordaFen.Licensing.V3
         /// <summary>
         /// Get Query String
         /// </summary>
-        private int GetCountFromSubQuery(TorlafenSubLicenseItem itmSubLic, TorlafenModelSource oTorlafenModelSource, string sDateQueryConstraints, int iWeight)
+        private int GetCountFromSubQuery(AlfaSubLicenseItem itmSubLic, AlfaModelSource oAlfaModelSource, string sDateQueryConstraints, int iWeight)
         {
             string className = itmSubLic.ClassName;
-            TorlafenClass torlafenClass = oTorlafenModelSource.FindClassByName(className);
+            AlfaClass alfaClass = oAlfaModelSource.FindClassByName(className);
 
-            if (torlafenClass == null)
+            if (alfaClass == null)
                 return 0;
 
             StringBuilder sqlStatement = new StringBuilder();
 
             // Base Query
-            sqlStatement.Append($"Select Count(*) from {torlafenClass.DBTableName} Where ");
+            sqlStatement.Append($"Select Count(*) from {alfaClass.DBTableName} Where ");
 
             // Reference Constraint
             string sValue;
             if (!string.IsNullOrWhiteSpace(itmSubLic.sQuery))
             {
-                sValue = LicenseCommon.GetDataSetReference(itmSubLic.sQuery, oTorlafenModelSource);
+                sValue = LicenseCommon.GetDataSetReference(itmSubLic.sQuery, oAlfaModelSource);
                 if (!string.IsNullOrWhiteSpace(sValue))
                     sqlStatement.Append($" REFSTR in ({sValue}) AND ");
             }
@@ -331,7 +331,7 @@ namespace TordaFen.Licensing.V3
             // UserRefs Constraint
             if (!string.IsNullOrWhiteSpace(itmSubLic.sUserQuery))
             {
-                sValue = LicenseCommon.GetDataSetReference(itmSubLic.sUserQuery, oTorlafenModelSource);
+                sValue = LicenseCommon.GetDataSetReference(itmSubLic.sUserQuery, oAlfaModelSource);
                 if (!string.IsNullOrWhiteSpace(sValue))
                     sqlStatement.Append($" CREATION_USER_REF in ({sValue}) AND ");
             }
@@ -345,7 +345,7 @@ namespace TordaFen.Licensing.V3
             }
 
             // Get Count
-            int iSubItemCount = LicenseCommon.GetDataSetCount(torlafenClass.Name, sqlStatement.ToString(), oTorlafenModelSource);
+            int iSubItemCount = LicenseCommon.GetDataSetCount(alfaClass.Name, sqlStatement.ToString(), oAlfaModelSource);
             int iTotalCount = LicenseCommon.GetWeightageCount(iSubItemCount, iWeight);
 
             return iTotalCount;
@@ -354,7 +354,7 @@ namespace TordaFen.Licensing.V3
         /// <summary>
         /// Creation date constraint - later of start date and renewal days
         /// </summary>
-        private string GetDateQueryString(TorlafenLicenseItemContent itmLicContent, TorlafenModelSource oTorlafenMs)
+        private string GetDateQueryString(AlfaLicenseItemContent itmLicContent, AlfaModelSource oAlfaMs)
         {
             string sDateQuery = string.Empty;
 
@@ -363,7 +363,7 @@ namespace TordaFen.Licensing.V3
             if (itmLicContent.RenewalDays > 0)
                 iRenewalDays = itmLicContent.RenewalDays;
             DateTime evalDate = LicenseCommon.GetMaxDate(itmLicContent.ValidFrom, DateTime.Today.Subtract(TimeSpan.FromDays(iRenewalDays)));
-            string sEvalDate = TorlafenSql.GetDateSql(evalDate, oTorlafenMs.DatabaseDriver);
+            string sEvalDate = AlfaSql.GetDateSql(evalDate, oAlfaMs.DatabaseDriver);
             sDateQuery = $"{sDateQuery} CREATION_DATE > {sEvalDate}";
 
             LogHelper.WriteInfo(LogSubjects.Lic, "Lic GetDateQueryString " + sDateQuery + ".");

@@ -6,31 +6,31 @@ using System.Globalization;
 using System.Linq;
 using System.Xml;
 using QuanoLix;
-namespace TordaFen.Licensing.V3
+namespace AlfaCore.Licensing.V3
 {
 	/// <summary>
 	/// Keeps the licence templates of one model source in memory. It reads them from the database,
 	/// tracks the nodes removed since the last save, and writes changed templates back in one
 	/// in-memory transaction.
 	/// </summary>
-	public class TorlafenLicenseTemplateManager : ITorlafenXmlSerializable
+	public class AlfaLicenseTemplateManager : IAlfaXmlSerializable
 	{
 
 		#region define variables;
-		private TorlafenModelSource ms;
-		private List<TorlafenLicenseTemplate> torlafenLicenseTemplates ;
+		private AlfaModelSource ms;
+		private List<AlfaLicenseTemplate> alfaLicenseTemplates ;
 		/// <summary>
 		/// References queued by RemoveLicenseNode. SaveIntoDatabase cascade-deletes them, and Clear
 		/// drops them without deleting anything.
 		/// </summary>
-		private TorlafenRefArray removedObjects = new TorlafenRefArray();
+		private AlfaRefArray removedObjects = new AlfaRefArray();
 		#endregion
 		#region Define Properties
-		public List<TorlafenLicenseTemplate> AnLicenseTemplates
+		public List<AlfaLicenseTemplate> AnLicenseTemplates
 		{
-			get { return torlafenLicenseTemplates; }
+			get { return alfaLicenseTemplates; }
 		}
-		public TorlafenModelSource ModelSource
+		public AlfaModelSource ModelSource
 		{
 			get { return ms; }
 		}
@@ -38,24 +38,24 @@ namespace TordaFen.Licensing.V3
 		#endregion
 
 		#region Define Methods
-		public TorlafenLicenseTemplateManager(TorlafenModelSource aModelSource)
+		public AlfaLicenseTemplateManager(AlfaModelSource aModelSource)
 		{
 			ms = aModelSource;
-			torlafenLicenseTemplates = new List<TorlafenLicenseTemplate>();
+			alfaLicenseTemplates = new List<AlfaLicenseTemplate>();
 		}
 		#region Create Template
-		public TorlafenLicenseTemplate CreateLicenseTemplate(string aNewName)
+		public AlfaLicenseTemplate CreateLicenseTemplate(string aNewName)
 		{
 			// The name is made unique against the templates already held, and the empty reference
 			// marks the template as not yet stored. SaveIntoDatabase always writes a template with
 			// an empty reference, whatever its Changed flag says.
-			TorlafenLicenseTemplate  torlafenLicenseTemplate = new TorlafenLicenseTemplate
+			AlfaLicenseTemplate  alfaLicenseTemplate = new AlfaLicenseTemplate
 				                                          {
-					                                          Name = GetTemplateUniqueName(aNewName), Reference = TorlafenReference.Empty, Active = true,
+					                                          Name = GetTemplateUniqueName(aNewName), Reference = AlfaReference.Empty, Active = true,
 					                                          TechInfo = new IxviDexInfo(false, true)
 				                                          };
-			torlafenLicenseTemplates.Add(torlafenLicenseTemplate);
-			return torlafenLicenseTemplate;
+			alfaLicenseTemplates.Add(alfaLicenseTemplate);
+			return alfaLicenseTemplate;
 		}
 
 		/// <summary>
@@ -63,12 +63,12 @@ namespace TordaFen.Licensing.V3
 		/// </summary>
 		/// <param name="sTemplateName"> Template Name </param>
 		/// <returns> returns created template  </returns>
-		public TorlafenLicenseTemplate CreateLicenseItemTemplate(string sTemplateName) {
+		public AlfaLicenseTemplate CreateLicenseItemTemplate(string sTemplateName) {
 			// The lookup ignores case, so "Basic" finds a template named "BASIC". When nothing
 			// matches, null is returned and nothing is created.
-			TorlafenLicenseTemplate template = torlafenLicenseTemplates.Find(item => string.Equals(sTemplateName, item.Name, StringComparison.OrdinalIgnoreCase));
+			AlfaLicenseTemplate template = alfaLicenseTemplates.Find(item => string.Equals(sTemplateName, item.Name, StringComparison.OrdinalIgnoreCase));
 			if (template != null)
-				template.TorlafenLicenseDetail = new TorlafenLicenseItems(TorlafenReference.Empty, sTemplateName);
+				template.AlfaLicenseDetail = new AlfaLicenseItems(AlfaReference.Empty, sTemplateName);
 			return template;
 		}
 
@@ -79,7 +79,7 @@ namespace TordaFen.Licensing.V3
 		/// <param name="anPolicyType"> Policy Type </param>
 		/// <param name="aNewName"> New Template Name</param>
 		/// <returns> returns the source template  </returns>
-		public TorlafenLicenseItems CreatePolicyTemplate(TorlafenLicenseItems anSrcTemplate, TorlafenLicensePolicyTypes anPolicyType, string aNewName)
+		public AlfaLicenseItems CreatePolicyTemplate(AlfaLicenseItems anSrcTemplate, AlfaLicensePolicyTypes anPolicyType, string aNewName)
 		{
 			if (anSrcTemplate == null)
 				return null;
@@ -88,14 +88,14 @@ namespace TordaFen.Licensing.V3
 			// Its items are dropped from memory only; the stored group is not queued for deletion.
 			switch (anPolicyType)
 			{
-				case TorlafenLicensePolicyTypes.UserLoginPolicy:
-					anSrcTemplate.UserLoginPolicies = new TorlafenLicUserLoginPolicies(TorlafenReference.Empty, true);
+				case AlfaLicensePolicyTypes.UserLoginPolicy:
+					anSrcTemplate.UserLoginPolicies = new AlfaLicUserLoginPolicies(AlfaReference.Empty, true);
 					break;
-				case TorlafenLicensePolicyTypes.ObjectCreationPolicy:
-					anSrcTemplate.ObjectCreationPolicies = new TorlafenLicObjectCreationPolicies(TorlafenReference.Empty, true);
+				case AlfaLicensePolicyTypes.ObjectCreationPolicy:
+					anSrcTemplate.ObjectCreationPolicies = new AlfaLicObjectCreationPolicies(AlfaReference.Empty, true);
 					break;
-				case TorlafenLicensePolicyTypes.UserAccessPolicy:
-					anSrcTemplate.UserAccessPolicies = new TorlafenLicUserAccessPolicies(TorlafenReference.Empty, true);
+				case AlfaLicensePolicyTypes.UserAccessPolicy:
+					anSrcTemplate.UserAccessPolicies = new AlfaLicUserAccessPolicies(AlfaReference.Empty, true);
 					break;
 			}
 			return anSrcTemplate;
@@ -107,11 +107,11 @@ namespace TordaFen.Licensing.V3
 		/// <param name="aNewName">New Name</param>
 		/// <param name="anTemplateParent">Parent Template</param>
 		/// <returns> returns created policy </returns>
-		public TorlafenLicenseItem CreateLicensePolicyItemTemplate(string aNewName, TorlafenLicenseItems anTemplateParent)
+		public AlfaLicenseItem CreateLicensePolicyItemTemplate(string aNewName, AlfaLicenseItems anTemplateParent)
 		{
 			// The name is unique only among the policy items of this parent's three groups. The
 			// new item is not added to any group.
-			return new TorlafenLicenseItem { Name = GetPolicyItemTemplateUniqueName(aNewName, anTemplateParent), Reference = TorlafenReference.Empty };
+			return new AlfaLicenseItem { Name = GetPolicyItemTemplateUniqueName(aNewName, anTemplateParent), Reference = AlfaReference.Empty };
 		}
 
 		/// <summary>
@@ -120,11 +120,11 @@ namespace TordaFen.Licensing.V3
 		/// <param name="sNewName">New Name</param>
 		/// <param name="torlafenLicenseItems">License Items</param>
 		/// <returns> returns created Policy </returns>
-		public TorlafenSubLicenseItem CreateLicensePolicySubItemTemplate(string sNewName, TorlafenLicenseItems torlafenLicenseItems)
+		public AlfaSubLicenseItem CreateLicensePolicySubItemTemplate(string sNewName, AlfaLicenseItems alfaLicenseItems)
 		{
 			// The name is unique among the sub-items of every item in the three groups. The new
 			// sub-item is not attached to any item.
-			return new TorlafenSubLicenseItem { Name = GetPolicySubItemTemplateUniqueName(sNewName, torlafenLicenseItems), Reference = TorlafenReference.Empty };
+			return new AlfaSubLicenseItem { Name = GetPolicySubItemTemplateUniqueName(sNewName, alfaLicenseItems), Reference = AlfaReference.Empty };
 		}
 		#endregion
 		#region Read / Write Methods
@@ -134,79 +134,79 @@ namespace TordaFen.Licensing.V3
 		/// extended, so that template loads whatever its TemplateXML holds, and only its linked
 		/// records are read.
 		/// </summary>
-		public void ReadFromDatabase(TorlafenReference anTemplateReference) 
+		public void ReadFromDatabase(AlfaReference anTemplateReference) 
 		 {
 			 Clear();
-			torlafenLicenseTemplates = new List<TorlafenLicenseTemplate>();
-			 string attributes = TorlafenLicenseTemplate.GetClassProperties(ms);
+			alfaLicenseTemplates = new List<AlfaLicenseTemplate>();
+			 string attributes = AlfaLicenseTemplate.GetClassProperties(ms);
 			 // The class has no readable attributes, so the list is left empty.
 			 if (string.IsNullOrWhiteSpace(attributes))
 				 return;
-			 TorlafenSql sql = new TorlafenSql("TORLAFEN_LICENSE_TEMPLATE", attributes, "") {Where = $" TemplateXML IS NULL",};
-			if (!TorlafenReference.IsNullOrEmpty(anTemplateReference))
+			 AlfaSql sql = new AlfaSql("ALFA_LICENSE_TEMPLATE", attributes, "") {Where = $" TemplateXML IS NULL",};
+			if (!AlfaReference.IsNullOrEmpty(anTemplateReference))
 				sql.Where = " REFSTR = "+ anTemplateReference.ToSqlString();
 
-			TorlafenDataSet aDataSet = ms.GetDataSet(sql);
+			AlfaDataSet aDataSet = ms.GetDataSet(sql);
 			 for (int i = 0; i < aDataSet.Count; i++)
 			 {
-				 TorlafenLicenseTemplate torlafenLicenseTemplate = new TorlafenLicenseTemplate();
-				 torlafenLicenseTemplate.ReadFromDataSet(aDataSet, i);
-				 torlafenLicenseTemplate.ParametersList = new TorlafenLicenseTemplateParameters();
-				 torlafenLicenseTemplate.ParametersList.ReadFromDB(ms, torlafenLicenseTemplate.Reference);
-				 torlafenLicenseTemplate.TorlafenLicenseDetail = ReadLicenseTemplateDetails(torlafenLicenseTemplate.Reference);
+				 AlfaLicenseTemplate alfaLicenseTemplate = new AlfaLicenseTemplate();
+				 alfaLicenseTemplate.ReadFromDataSet(aDataSet, i);
+				 alfaLicenseTemplate.ParametersList = new AlfaLicenseTemplateParameters();
+				 alfaLicenseTemplate.ParametersList.ReadFromDB(ms, alfaLicenseTemplate.Reference);
+				 alfaLicenseTemplate.AlfaLicenseDetail = ReadLicenseTemplateDetails(alfaLicenseTemplate.Reference);
 				 // The detail tree takes the template's Active flag, which overrides the value
 				 // read with the details.
-				 if (torlafenLicenseTemplate.TorlafenLicenseDetail != null)
-					 torlafenLicenseTemplate.TorlafenLicenseDetail.Active = torlafenLicenseTemplate.Active;
-				 torlafenLicenseTemplates.Add(torlafenLicenseTemplate);
+				 if (alfaLicenseTemplate.AlfaLicenseDetail != null)
+					 alfaLicenseTemplate.AlfaLicenseDetail.Active = alfaLicenseTemplate.Active;
+				 alfaLicenseTemplates.Add(alfaLicenseTemplate);
 			 }
 		 }
 
 		public void ReadFromDatabase(string sTemplateName)
 		{
 			Clear();
-			torlafenLicenseTemplates = new List<TorlafenLicenseTemplate>();
-			TorlafenClass licenseTemplateClass = ms.FindClassByName("TORLAFEN_LICENSE_TEMPLATE");
+			alfaLicenseTemplates = new List<AlfaLicenseTemplate>();
+			AlfaClass licenseTemplateClass = ms.FindClassByName("ALFA_LICENSE_TEMPLATE");
 			// Single quotes in the name are doubled so it stays one SQL string literal. For
 			// example, O'Brien becomes 'O''Brien'. A null name yields ''.
-			TorlafenNativeSql nativeSql = new TorlafenNativeSql("SELECT * FROM " + licenseTemplateClass.DBTableName + $" where {"NAME"}='{sTemplateName?.Replace("'", "''")}'");
-			TorlafenDataSet aDataSet = ms.GetDataSetSql(nativeSql);
+			AlfaNativeSql nativeSql = new AlfaNativeSql("SELECT * FROM " + licenseTemplateClass.DBTableName + $" where {"NAME"}='{sTemplateName?.Replace("'", "''")}'");
+			AlfaDataSet aDataSet = ms.GetDataSetSql(nativeSql);
 			// A missing data set or one with no rows leaves the template list empty.
 			if (aDataSet?.Rows == null) return;
 			if (aDataSet.Rows?.Count <= 0) return;
 			for (int i = 0; i < aDataSet.Rows.Count; i++)
 			{
-				TorlafenLicenseTemplate torlafenLicenseTemplate = new TorlafenLicenseTemplate();
-				torlafenLicenseTemplate.ReadFromDataSet(aDataSet, i);
+				AlfaLicenseTemplate alfaLicenseTemplate = new AlfaLicenseTemplate();
+				alfaLicenseTemplate.ReadFromDataSet(aDataSet, i);
 
 				// Reading License template & parameters from new xml field
 				string licenseTemplateXml = aDataSet.GetString(i, "TemplateXML");
 				string parametersXml = aDataSet.GetString(i, "PARAMETERS");
 
 				// Handle parameters - either from XML or DB
-				torlafenLicenseTemplate.ParametersList = new TorlafenLicenseTemplateParameters();
+				alfaLicenseTemplate.ParametersList = new AlfaLicenseTemplateParameters();
 				// The PARAMETERS XML column wins whenever it holds text. Only when it is blank are
 				// the parameters read from the linked records.
 				if (string.IsNullOrWhiteSpace(parametersXml))
 				{
-					torlafenLicenseTemplate.ParametersList.ReadFromDB(ms, torlafenLicenseTemplate.Reference);
+					alfaLicenseTemplate.ParametersList.ReadFromDB(ms, alfaLicenseTemplate.Reference);
 				}
 				else
 				{
-					torlafenLicenseTemplate.ParametersList = XmlSerializableUtils.DeserializeFromXml<TorlafenLicenseTemplateParameters>(parametersXml);
+					alfaLicenseTemplate.ParametersList = XmlSerializableUtils.DeserializeFromXml<AlfaLicenseTemplateParameters>(parametersXml);
 				}
 				// Handle license details - either from XML or DB
 				if (string.IsNullOrWhiteSpace(licenseTemplateXml))
 				{
-					torlafenLicenseTemplate.TorlafenLicenseDetail = ReadLicenseTemplateDetails(torlafenLicenseTemplate.Reference);
+					alfaLicenseTemplate.AlfaLicenseDetail = ReadLicenseTemplateDetails(alfaLicenseTemplate.Reference);
 				}
 				else
 				{
-					torlafenLicenseTemplate.TorlafenLicenseDetail = XmlSerializableUtils.DeserializeFromXml<TorlafenLicenseItems>(licenseTemplateXml);
+					alfaLicenseTemplate.AlfaLicenseDetail = XmlSerializableUtils.DeserializeFromXml<AlfaLicenseItems>(licenseTemplateXml);
 				}
-				if (torlafenLicenseTemplate.TorlafenLicenseDetail != null)
-					torlafenLicenseTemplate.TorlafenLicenseDetail.Active = torlafenLicenseTemplate.Active;
-				torlafenLicenseTemplates.Add(torlafenLicenseTemplate);
+				if (alfaLicenseTemplate.AlfaLicenseDetail != null)
+					alfaLicenseTemplate.AlfaLicenseDetail.Active = alfaLicenseTemplate.Active;
+				alfaLicenseTemplates.Add(alfaLicenseTemplate);
 
 			}
 		}
@@ -233,53 +233,53 @@ namespace TordaFen.Licensing.V3
 
 					
 					// Save License Template in old way
-					TorlafenInstance instForDB = LicenseCommon.GetInstanceForDB(ms, "TORLAFEN_LICENSE_TEMPLATE", anLicTemplate.Reference);
+					AlfaInstance instForDB = LicenseCommon.GetInstanceForDB(ms, "ALFA_LICENSE_TEMPLATE", anLicTemplate.Reference);
 					anLicTemplate.SaveIntoInstance(instForDB);
 					anLicTemplate.ParametersList?.SaveIntoInstance(ms, anLicTemplate.Reference);
 
 					// A template without details is saved with its parameters only.
-					if (anLicTemplate.TorlafenLicenseDetail == null) return;
-					TorlafenInstance  torlafenLicenseDetails = LicenseCommon.GetInstanceForDB(ms, "TORLAFEN_LICTEMPLATE_POLICYBASE", anLicTemplate.TorlafenLicenseDetail?.Reference);
+					if (anLicTemplate.AlfaLicenseDetail == null) return;
+					AlfaInstance  alfaLicenseDetails = LicenseCommon.GetInstanceForDB(ms, "ALFA_LICTEMPLATE_POLICYBASE", anLicTemplate.AlfaLicenseDetail?.Reference);
 					// The detail record is parented to the template instance's reference, which is
 					// read after the template has been saved into it. This lets a new template
 					// pass its fresh reference down.
-					anLicTemplate.TorlafenLicenseDetail.ParentReference = instForDB.Reference;
-					anLicTemplate.TorlafenLicenseDetail?.SaveIntoInstanceForTemplate(torlafenLicenseDetails);
+					anLicTemplate.AlfaLicenseDetail.ParentReference = instForDB.Reference;
+					anLicTemplate.AlfaLicenseDetail?.SaveIntoInstanceForTemplate(alfaLicenseDetails);
 					
 					// Legacy save to instance
-					if (anLicTemplate.TorlafenLicenseDetail?.UserLoginPolicies != null)
+					if (anLicTemplate.AlfaLicenseDetail?.UserLoginPolicies != null)
 					{
 						// Each group is parented to the detail instance, and its items to the
 						// group instance. Saving top-down gives every child a valid parent
 						// reference.
-						anLicTemplate.TorlafenLicenseDetail.UserLoginPolicies.ParentReference = torlafenLicenseDetails.Reference;
-						TorlafenInstance userLoginPolicies = LicenseCommon.GetInstanceForDB(ms, "TORLAFEN_LICTEMPLATE_POLICYGROUP", anLicTemplate.TorlafenLicenseDetail.UserLoginPolicies.Reference);
-						anLicTemplate.TorlafenLicenseDetail.UserLoginPolicies.SaveIntoInstance(userLoginPolicies);
-						List<TorlafenLicenseItem> lstUserLoginPolicies = anLicTemplate.TorlafenLicenseDetail.UserLoginPolicies.TorlafenLicenseItems?.ToList();
+						anLicTemplate.AlfaLicenseDetail.UserLoginPolicies.ParentReference = alfaLicenseDetails.Reference;
+						AlfaInstance userLoginPolicies = LicenseCommon.GetInstanceForDB(ms, "ALFA_LICTEMPLATE_POLICYGROUP", anLicTemplate.AlfaLicenseDetail.UserLoginPolicies.Reference);
+						anLicTemplate.AlfaLicenseDetail.UserLoginPolicies.SaveIntoInstance(userLoginPolicies);
+						List<AlfaLicenseItem> lstUserLoginPolicies = anLicTemplate.AlfaLicenseDetail.UserLoginPolicies.AlfaLicenseItems?.ToList();
 						SaveLicenseItems(lstUserLoginPolicies, userLoginPolicies.Reference);
 					}
 
-					if (anLicTemplate.TorlafenLicenseDetail?.ObjectCreationPolicies != null)
+					if (anLicTemplate.AlfaLicenseDetail?.ObjectCreationPolicies != null)
 					{
-						anLicTemplate.TorlafenLicenseDetail.ObjectCreationPolicies.ParentReference = torlafenLicenseDetails.Reference;
-						TorlafenInstance objCreationPolicies = LicenseCommon.GetInstanceForDB(ms, "TORLAFEN_LICTEMPLATE_POLICYGROUP", anLicTemplate.TorlafenLicenseDetail.ObjectCreationPolicies.Reference);
-						anLicTemplate.TorlafenLicenseDetail.ObjectCreationPolicies.SaveIntoInstance(objCreationPolicies);
-						List<TorlafenLicenseItem> lstObjCreationPolicies = anLicTemplate.TorlafenLicenseDetail.ObjectCreationPolicies.TorlafenLicenseItems?.ToList();
+						anLicTemplate.AlfaLicenseDetail.ObjectCreationPolicies.ParentReference = alfaLicenseDetails.Reference;
+						AlfaInstance objCreationPolicies = LicenseCommon.GetInstanceForDB(ms, "ALFA_LICTEMPLATE_POLICYGROUP", anLicTemplate.AlfaLicenseDetail.ObjectCreationPolicies.Reference);
+						anLicTemplate.AlfaLicenseDetail.ObjectCreationPolicies.SaveIntoInstance(objCreationPolicies);
+						List<AlfaLicenseItem> lstObjCreationPolicies = anLicTemplate.AlfaLicenseDetail.ObjectCreationPolicies.AlfaLicenseItems?.ToList();
 						SaveLicenseItems(lstObjCreationPolicies, objCreationPolicies.Reference);
 					}
 
-					if (anLicTemplate.TorlafenLicenseDetail?.UserAccessPolicies != null)
+					if (anLicTemplate.AlfaLicenseDetail?.UserAccessPolicies != null)
 					{
-						anLicTemplate.TorlafenLicenseDetail.UserAccessPolicies.ParentReference = torlafenLicenseDetails.Reference;
-						TorlafenInstance userAccessPolicies = LicenseCommon.GetInstanceForDB(ms, "TORLAFEN_LICTEMPLATE_POLICYGROUP", anLicTemplate.TorlafenLicenseDetail.UserAccessPolicies.Reference);
-						anLicTemplate.TorlafenLicenseDetail.UserAccessPolicies.SaveIntoInstance(userAccessPolicies);
-						List<TorlafenLicenseItem> lstUserAccessPolicies = anLicTemplate.TorlafenLicenseDetail.UserAccessPolicies.TorlafenLicenseItems?.ToList();
+						anLicTemplate.AlfaLicenseDetail.UserAccessPolicies.ParentReference = alfaLicenseDetails.Reference;
+						AlfaInstance userAccessPolicies = LicenseCommon.GetInstanceForDB(ms, "ALFA_LICTEMPLATE_POLICYGROUP", anLicTemplate.AlfaLicenseDetail.UserAccessPolicies.Reference);
+						anLicTemplate.AlfaLicenseDetail.UserAccessPolicies.SaveIntoInstance(userAccessPolicies);
+						List<AlfaLicenseItem> lstUserAccessPolicies = anLicTemplate.AlfaLicenseDetail.UserAccessPolicies.AlfaLicenseItems?.ToList();
 						SaveLicenseItems(lstUserAccessPolicies, userAccessPolicies.Reference);
 					}
 				});
 				// remove old nodes
 				for (int i = 0; i < removedObjects.Count; i++)
-                ms.DeleteInstanceCascade(new TorlafenInstRef(removedObjects[i]));
+                ms.DeleteInstanceCascade(new AlfaInstRef(removedObjects[i]));
                 removedObjects.Clear();
 				
 				success = true;
@@ -302,7 +302,7 @@ namespace TordaFen.Licensing.V3
 			// If "Basic" exists, the result is "Basic_1", or "Basic_2" when "Basic_1" is also
 			// taken. The loop always ends, because the set of names is finite.
 			Hashtable aHash = new Hashtable();
-			torlafenLicenseTemplates.ForEach(item => aHash[item.Name] = item);
+			alfaLicenseTemplates.ForEach(item => aHash[item.Name] = item);
 			if (aHash[aPrefix] == null) return aPrefix;
 			int iCount = 1;
 			while (true)
@@ -317,15 +317,15 @@ namespace TordaFen.Licensing.V3
 		/*
 		 * Method to get Policy Item Unique Name
 		 */
-		public string GetPolicyItemTemplateUniqueName(string aPrefix, TorlafenLicenseItems anTemplateParent)
+		public string GetPolicyItemTemplateUniqueName(string aPrefix, AlfaLicenseItems anTemplateParent)
 		{
 			Hashtable aHash = new Hashtable();
 
 			// One hashtable collects the item names of all three groups, so an item name is unique
 			// across the whole template rather than per group.
-			aHash = UpdateHastTable(anTemplateParent?.UserLoginPolicies?.TorlafenLicenseItems?.ToList(), aHash);
-			aHash = UpdateHastTable(anTemplateParent?.ObjectCreationPolicies?.TorlafenLicenseItems?.ToList(), aHash);
-			aHash = UpdateHastTable(anTemplateParent?.UserAccessPolicies?.TorlafenLicenseItems?.ToList(), aHash);
+			aHash = UpdateHastTable(anTemplateParent?.UserLoginPolicies?.AlfaLicenseItems?.ToList(), aHash);
+			aHash = UpdateHastTable(anTemplateParent?.ObjectCreationPolicies?.AlfaLicenseItems?.ToList(), aHash);
+			aHash = UpdateHastTable(anTemplateParent?.UserAccessPolicies?.AlfaLicenseItems?.ToList(), aHash);
 
 			if (aHash[aPrefix] == null) return aPrefix;
 			int iCount = 1;
@@ -342,15 +342,15 @@ namespace TordaFen.Licensing.V3
 		/*
 		 * Method to get Policy SubItem Unique Name
 		 */
-		public string GetPolicySubItemTemplateUniqueName(string aPrefix, TorlafenLicenseItems anTemplateParent)
+		public string GetPolicySubItemTemplateUniqueName(string aPrefix, AlfaLicenseItems anTemplateParent)
 		{
 			Hashtable aHash = new Hashtable();
 
 			// Sub-item names are gathered from every item of every group, so the suffix is chosen
 			// against all sub-items in the template.
-			aHash = UpdateSubItemHastTable(anTemplateParent?.UserLoginPolicies?.TorlafenLicenseItems?.ToList(), aHash);
-			aHash = UpdateSubItemHastTable(anTemplateParent?.ObjectCreationPolicies?.TorlafenLicenseItems?.ToList(), aHash);
-			aHash = UpdateSubItemHastTable(anTemplateParent?.UserAccessPolicies?.TorlafenLicenseItems?.ToList(), aHash);
+			aHash = UpdateSubItemHastTable(anTemplateParent?.UserLoginPolicies?.AlfaLicenseItems?.ToList(), aHash);
+			aHash = UpdateSubItemHastTable(anTemplateParent?.ObjectCreationPolicies?.AlfaLicenseItems?.ToList(), aHash);
+			aHash = UpdateSubItemHastTable(anTemplateParent?.UserAccessPolicies?.AlfaLicenseItems?.ToList(), aHash);
 			
 			if (aHash[aPrefix] == null) return aPrefix;
 			int iCount = 1;
@@ -372,33 +372,33 @@ namespace TordaFen.Licensing.V3
 		{
 			// The type checks do not stop at the first match. If an object matched more than one
 			// type, the last matching check would set the reference and name.
-			TorlafenReference anReference = TorlafenReference.Empty;
+			AlfaReference anReference = AlfaReference.Empty;
 			string sName = string.Empty;
-			if (objSelected is TorlafenLicenseTemplate template)
+			if (objSelected is AlfaLicenseTemplate template)
 			{
 				anReference = template.Reference;
 				sName = template.Name;
 			}
 
-			if (objSelected is TorlafenLicenseItems item)
+			if (objSelected is AlfaLicenseItems item)
 			{
 				anReference = item.Reference;
 				sName = item.sName;
 			}
 
-			if (objSelected is TorlafenLicenseItemPolicies torlafenLicenseItemPolicies)
+			if (objSelected is AlfaLicenseItemPolicies alfaLicenseItemPolicies)
 			{
-				anReference = torlafenLicenseItemPolicies.Reference;
-				sName = torlafenLicenseItemPolicies.PolicyType.ToString();
+				anReference = alfaLicenseItemPolicies.Reference;
+				sName = alfaLicenseItemPolicies.PolicyType.ToString();
 			}
 
-			if (objSelected is TorlafenLicenseItem torlafenLicenseItem)
+			if (objSelected is AlfaLicenseItem alfaLicenseItem)
 			{
-				anReference = torlafenLicenseItem.Reference;
-				sName = torlafenLicenseItem.Name;
+				anReference = alfaLicenseItem.Reference;
+				sName = alfaLicenseItem.Name;
 			}
 
-			if (objSelected is TorlafenSubLicenseItem policyItem)
+			if (objSelected is AlfaSubLicenseItem policyItem)
 			{
 				anReference = policyItem.Reference;
 				sName = policyItem.Name;
@@ -407,17 +407,17 @@ namespace TordaFen.Licensing.V3
 			// The template list is rebuilt. A template whose name and reference match is left out.
 			// A template whose detail node matches is also left out, so the whole template is
 			// removed. Templates without details are always kept.
-			List<TorlafenLicenseTemplate> lstNewTorlafenLicTemplates = new List<TorlafenLicenseTemplate>();
-			torlafenLicenseTemplates.ForEach(item =>
+			List<AlfaLicenseTemplate> lstNewAlfaLicTemplates = new List<AlfaLicenseTemplate>();
+			alfaLicenseTemplates.ForEach(item =>
 			{
 				if (string.Equals(item.Name, sName, StringComparison.OrdinalIgnoreCase) && item.Reference.Equals(anReference))
 				{
 					if (RemoveLicenseNode(anReference))
 						 item.Changed = true;
 				}
-				else if (item.TorlafenLicenseDetail != null)
+				else if (item.AlfaLicenseDetail != null)
 				{
-					if (string.Equals(item.TorlafenLicenseDetail.sName, sName, StringComparison.OrdinalIgnoreCase) && item.TorlafenLicenseDetail.Reference.Equals(anReference))
+					if (string.Equals(item.AlfaLicenseDetail.sName, sName, StringComparison.OrdinalIgnoreCase) && item.AlfaLicenseDetail.Reference.Equals(anReference))
 					{
 						if (RemoveLicenseNode(anReference))
 							 item.Changed = true;
@@ -427,31 +427,31 @@ namespace TordaFen.Licensing.V3
 						// Deeper nodes are removed from within the detail tree. The template stays
 						// in the list and is marked Changed only when something was actually
 						// removed.
-						if (item.TorlafenLicenseDetail.Remove(sName, anReference))
+						if (item.AlfaLicenseDetail.Remove(sName, anReference))
 						{
 							RemoveLicenseNode(anReference);
 							item.Changed = true;
 						}
-						lstNewTorlafenLicTemplates.Add(item);
+						lstNewAlfaLicTemplates.Add(item);
 					}
 				}
 				else
 				{
-					lstNewTorlafenLicTemplates.Add(item);
+					lstNewAlfaLicTemplates.Add(item);
 				}
 			});
-			torlafenLicenseTemplates = lstNewTorlafenLicTemplates;
+			alfaLicenseTemplates = lstNewAlfaLicTemplates;
 		}
 
 		/// <summary>
 		/// Only references that are not empty and whose class is known are queued for deletion. A
 		/// node that was never stored needs no database delete, and false is returned.
 		/// </summary>
-		public bool RemoveLicenseNode(TorlafenReference anRemoveRef)
+		public bool RemoveLicenseNode(AlfaReference anRemoveRef)
 		{
 			// The class lookup runs before the empty check, so it is also called for empty
 			// references.
-			TorlafenClass cls = ms.Context.FindClassById(anRemoveRef.ClassId);
+			AlfaClass cls = ms.Context.FindClassById(anRemoveRef.ClassId);
 			if (!anRemoveRef.IsEmpty && cls != null)
 			{
 				removedObjects.Add(anRemoveRef);
@@ -468,23 +468,23 @@ namespace TordaFen.Licensing.V3
 		/// <param name="anSrcObj">Source Object </param>
 		/// <param name="anLicTemplate">Template </param>
 
-		public void PasteLicenseNode(TorlafenLicenseTemplate anSrcObj, TorlafenLicenseTemplate anLicTemplate)
+		public void PasteLicenseNode(AlfaLicenseTemplate anSrcObj, AlfaLicenseTemplate anLicTemplate)
 		{
 			// The template that matches both name and reference is swapped for the pasted one at
 			// the same position in the list. The parameters are re-pointed to the pasted
 			// template's reference first.
-			List<TorlafenLicenseTemplate> lstNewTorlafenLicTemplates = new List<TorlafenLicenseTemplate>();
-			torlafenLicenseTemplates.ForEach(item =>
+			List<AlfaLicenseTemplate> lstNewAlfaLicTemplates = new List<AlfaLicenseTemplate>();
+			alfaLicenseTemplates.ForEach(item =>
 			{
 				if (string.Equals(item.Name, anLicTemplate.Name, StringComparison.OrdinalIgnoreCase) && item.Reference.Equals(anLicTemplate.Reference))
 				{
 					anSrcObj.ParametersList?.ParameterList?.ToList()?.ForEach(iParams => iParams.ParentRef = anSrcObj.Reference);
-					lstNewTorlafenLicTemplates.Add(anSrcObj);
+					lstNewAlfaLicTemplates.Add(anSrcObj);
 				}
 				else
-					lstNewTorlafenLicTemplates.Add(item);
+					lstNewAlfaLicTemplates.Add(item);
 			});
-			torlafenLicenseTemplates = lstNewTorlafenLicTemplates;
+			alfaLicenseTemplates = lstNewAlfaLicTemplates;
 		}
 
 		/// <summary>
@@ -493,22 +493,22 @@ namespace TordaFen.Licensing.V3
 		/// <param name="anSrcObj">Source Object </param>
 		/// <param name="anLicTemplate">Template </param>
 
-		public void PasteLicenseNode(TorlafenLicenseItems anSrcObj, TorlafenLicenseTemplate anLicTemplate)
+		public void PasteLicenseNode(AlfaLicenseItems anSrcObj, AlfaLicenseTemplate anLicTemplate)
 		{
-			List<TorlafenLicenseTemplate> lstNewTorlafenLicTemplates = new List<TorlafenLicenseTemplate>();
-			torlafenLicenseTemplates.ForEach(item =>
+			List<AlfaLicenseTemplate> lstNewAlfaLicTemplates = new List<AlfaLicenseTemplate>();
+			alfaLicenseTemplates.ForEach(item =>
 			{
 				// This matches on the detail's name together with the template's reference. The
 				// whole detail tree is replaced by the source.
-				if (item.TorlafenLicenseDetail != null && string.Equals(item.TorlafenLicenseDetail.sName, anLicTemplate.Name, StringComparison.OrdinalIgnoreCase) && item.Reference.Equals(anLicTemplate.Reference))
+				if (item.AlfaLicenseDetail != null && string.Equals(item.AlfaLicenseDetail.sName, anLicTemplate.Name, StringComparison.OrdinalIgnoreCase) && item.Reference.Equals(anLicTemplate.Reference))
 				{
-					item.TorlafenLicenseDetail = anSrcObj;
-					lstNewTorlafenLicTemplates.Add(item);
+					item.AlfaLicenseDetail = anSrcObj;
+					lstNewAlfaLicTemplates.Add(item);
 				}
 				else
-					lstNewTorlafenLicTemplates.Add(item);
+					lstNewAlfaLicTemplates.Add(item);
 			});
-			torlafenLicenseTemplates = lstNewTorlafenLicTemplates;
+			alfaLicenseTemplates = lstNewAlfaLicTemplates;
 		}
 
 		/// <summary>
@@ -516,28 +516,28 @@ namespace TordaFen.Licensing.V3
 		/// </summary>
 		/// <param name="anSrcObj">Source Object </param>
 		/// <param name="anLicTemplate">Template </param>
-		public void PasteLicenseNode(TorlafenLicenseItem anSrcObj, TorlafenLicenseTemplate anLicTemplate)
+		public void PasteLicenseNode(AlfaLicenseItem anSrcObj, AlfaLicenseTemplate anLicTemplate)
 		{
-			List<TorlafenLicenseTemplate> lstNewTorlafenLicTemplates = new List<TorlafenLicenseTemplate>();
-			torlafenLicenseTemplates.ForEach(item =>
+			List<AlfaLicenseTemplate> lstNewAlfaLicTemplates = new List<AlfaLicenseTemplate>();
+			alfaLicenseTemplates.ForEach(item =>
 			{
 				// The pasted item replaces the item with the same name and reference in whichever
 				// group holds it. Because UpdatePolicyItem rebuilds each array, groups without a
 				// match get copies with the same contents.
 				if (string.Equals(anLicTemplate.Name, item.Name, StringComparison.OrdinalIgnoreCase) && anLicTemplate.Reference.Equals(item.Reference))
 				{
-					if (item.TorlafenLicenseDetail.UserLoginPolicies != null)
-						item.TorlafenLicenseDetail.UserLoginPolicies.TorlafenLicenseItems = UpdatePolicyItem(item.TorlafenLicenseDetail.UserLoginPolicies.TorlafenLicenseItems, anSrcObj);
-					if (item.TorlafenLicenseDetail.ObjectCreationPolicies != null)
-						item.TorlafenLicenseDetail.ObjectCreationPolicies.TorlafenLicenseItems = UpdatePolicyItem(item.TorlafenLicenseDetail.ObjectCreationPolicies.TorlafenLicenseItems, anSrcObj);
-					if (item.TorlafenLicenseDetail.UserAccessPolicies != null)
-						item.TorlafenLicenseDetail.UserAccessPolicies.TorlafenLicenseItems = UpdatePolicyItem(item.TorlafenLicenseDetail.UserAccessPolicies.TorlafenLicenseItems, anSrcObj);
-					lstNewTorlafenLicTemplates.Add(item);
+					if (item.AlfaLicenseDetail.UserLoginPolicies != null)
+						item.AlfaLicenseDetail.UserLoginPolicies.AlfaLicenseItems = UpdatePolicyItem(item.AlfaLicenseDetail.UserLoginPolicies.AlfaLicenseItems, anSrcObj);
+					if (item.AlfaLicenseDetail.ObjectCreationPolicies != null)
+						item.AlfaLicenseDetail.ObjectCreationPolicies.AlfaLicenseItems = UpdatePolicyItem(item.AlfaLicenseDetail.ObjectCreationPolicies.AlfaLicenseItems, anSrcObj);
+					if (item.AlfaLicenseDetail.UserAccessPolicies != null)
+						item.AlfaLicenseDetail.UserAccessPolicies.AlfaLicenseItems = UpdatePolicyItem(item.AlfaLicenseDetail.UserAccessPolicies.AlfaLicenseItems, anSrcObj);
+					lstNewAlfaLicTemplates.Add(item);
 				}
 				else
-					lstNewTorlafenLicTemplates.Add(item);
+					lstNewAlfaLicTemplates.Add(item);
 			});
-			torlafenLicenseTemplates = lstNewTorlafenLicTemplates;
+			alfaLicenseTemplates = lstNewAlfaLicTemplates;
 		}
 
 		/// <summary>
@@ -546,30 +546,30 @@ namespace TordaFen.Licensing.V3
 		/// <param name="anSrcObj">Source Object </param>
 		/// <param name="anLicTemplate">Template </param>
 
-		public void PasteLicenseNode(TorlafenSubLicenseItem anSrcObj, TorlafenLicenseTemplate anLicTemplate)
+		public void PasteLicenseNode(AlfaSubLicenseItem anSrcObj, AlfaLicenseTemplate anLicTemplate)
 		{
-			List<TorlafenLicenseTemplate> lstNewTorlafenLicTemplates = new List<TorlafenLicenseTemplate>();
-			torlafenLicenseTemplates.ForEach(item =>
+			List<AlfaLicenseTemplate> lstNewAlfaLicTemplates = new List<AlfaLicenseTemplate>();
+			alfaLicenseTemplates.ForEach(item =>
 			{
 				// Templates without details are kept unchanged before any name comparison.
-				if (item.TorlafenLicenseDetail == null)
+				if (item.AlfaLicenseDetail == null)
 				{
-					lstNewTorlafenLicTemplates.Add(item);
+					lstNewAlfaLicTemplates.Add(item);
 					return;
 				}
 				if (string.Equals(anLicTemplate.Name, item.Name, StringComparison.OrdinalIgnoreCase) && anLicTemplate.Reference.Equals(item.Reference))
 				{
 					// The sub-item is replaced under every policy item of all three groups
 					// wherever its name and reference match.
-					item.TorlafenLicenseDetail?.UserLoginPolicies?.TorlafenLicenseItems?.ToList()?.ForEach(iPolItem => iPolItem.TorlafenSubLicenseItems = UpdatePolicyItem(iPolItem.TorlafenSubLicenseItems, anSrcObj));
-					item.TorlafenLicenseDetail?.ObjectCreationPolicies?.TorlafenLicenseItems?.ToList()?.ForEach(iPolItem => iPolItem.TorlafenSubLicenseItems = UpdatePolicyItem(iPolItem.TorlafenSubLicenseItems, anSrcObj));
-					item.TorlafenLicenseDetail?.UserAccessPolicies?.TorlafenLicenseItems?.ToList()?.ForEach(iPolItem => iPolItem.TorlafenSubLicenseItems = UpdatePolicyItem(iPolItem.TorlafenSubLicenseItems, anSrcObj));
-					lstNewTorlafenLicTemplates.Add(item);
+					item.AlfaLicenseDetail?.UserLoginPolicies?.AlfaLicenseItems?.ToList()?.ForEach(iPolItem => iPolItem.AlfaSubLicenseItems = UpdatePolicyItem(iPolItem.AlfaSubLicenseItems, anSrcObj));
+					item.AlfaLicenseDetail?.ObjectCreationPolicies?.AlfaLicenseItems?.ToList()?.ForEach(iPolItem => iPolItem.AlfaSubLicenseItems = UpdatePolicyItem(iPolItem.AlfaSubLicenseItems, anSrcObj));
+					item.AlfaLicenseDetail?.UserAccessPolicies?.AlfaLicenseItems?.ToList()?.ForEach(iPolItem => iPolItem.AlfaSubLicenseItems = UpdatePolicyItem(iPolItem.AlfaSubLicenseItems, anSrcObj));
+					lstNewAlfaLicTemplates.Add(item);
 				}
 				else
-					lstNewTorlafenLicTemplates.Add(item);
+					lstNewAlfaLicTemplates.Add(item);
 			});
-			torlafenLicenseTemplates = lstNewTorlafenLicTemplates;
+			alfaLicenseTemplates = lstNewAlfaLicTemplates;
 		}
 
 		/// <summary>
@@ -577,27 +577,27 @@ namespace TordaFen.Licensing.V3
 		/// </summary>
 		/// <param name="anSrcObj">Source Object </param>
 		/// <param name="anLicTemplate">Template </param>
-		public void PasteLicenseNode(TorlafenLicenseItemPolicies anSrcObj, TorlafenLicenseTemplate anLicTemplate)
+		public void PasteLicenseNode(AlfaLicenseItemPolicies anSrcObj, AlfaLicenseTemplate anLicTemplate)
 		{
-			List<TorlafenLicenseTemplate> lstNewTorlafenLicTemplates  = new List<TorlafenLicenseTemplate>();
-			torlafenLicenseTemplates.ForEach(item =>
+			List<AlfaLicenseTemplate> lstNewAlfaLicTemplates  = new List<AlfaLicenseTemplate>();
+			alfaLicenseTemplates.ForEach(item =>
 			{
 				if (string.Equals(anLicTemplate.Name, item.Name, StringComparison.OrdinalIgnoreCase) && anLicTemplate.Reference.Equals(item.Reference))
 				{
 					// A group is replaced only when its type and reference both match the source.
 					// The cast relies on the source being the concrete group class for its
 					// PolicyType.
-					if (item.TorlafenLicenseDetail.UserLoginPolicies != null && anSrcObj.PolicyType == TorlafenLicensePolicyTypes.UserLoginPolicy && item.TorlafenLicenseDetail.UserLoginPolicies.Reference.Equals(anSrcObj.Reference))
-						item.TorlafenLicenseDetail.UserLoginPolicies = (TorlafenLicUserLoginPolicies)anSrcObj;
-					if (item.TorlafenLicenseDetail.ObjectCreationPolicies != null && anSrcObj.PolicyType == TorlafenLicensePolicyTypes.ObjectCreationPolicy && item.TorlafenLicenseDetail.ObjectCreationPolicies.Reference.Equals(anSrcObj.Reference))
-						item.TorlafenLicenseDetail.ObjectCreationPolicies = (TorlafenLicObjectCreationPolicies)anSrcObj;
-					if (item.TorlafenLicenseDetail.UserAccessPolicies != null && anSrcObj.PolicyType == TorlafenLicensePolicyTypes.UserAccessPolicy && item.TorlafenLicenseDetail.UserAccessPolicies.Reference.Equals(anSrcObj.Reference))
-						item.TorlafenLicenseDetail.UserAccessPolicies = (TorlafenLicUserAccessPolicies)anSrcObj;
+					if (item.AlfaLicenseDetail.UserLoginPolicies != null && anSrcObj.PolicyType == AlfaLicensePolicyTypes.UserLoginPolicy && item.AlfaLicenseDetail.UserLoginPolicies.Reference.Equals(anSrcObj.Reference))
+						item.AlfaLicenseDetail.UserLoginPolicies = (AlfaLicUserLoginPolicies)anSrcObj;
+					if (item.AlfaLicenseDetail.ObjectCreationPolicies != null && anSrcObj.PolicyType == AlfaLicensePolicyTypes.ObjectCreationPolicy && item.AlfaLicenseDetail.ObjectCreationPolicies.Reference.Equals(anSrcObj.Reference))
+						item.AlfaLicenseDetail.ObjectCreationPolicies = (AlfaLicObjectCreationPolicies)anSrcObj;
+					if (item.AlfaLicenseDetail.UserAccessPolicies != null && anSrcObj.PolicyType == AlfaLicensePolicyTypes.UserAccessPolicy && item.AlfaLicenseDetail.UserAccessPolicies.Reference.Equals(anSrcObj.Reference))
+						item.AlfaLicenseDetail.UserAccessPolicies = (AlfaLicUserAccessPolicies)anSrcObj;
 				
 				}
-				lstNewTorlafenLicTemplates.Add(item);
+				lstNewAlfaLicTemplates.Add(item);
 			});
-			torlafenLicenseTemplates = lstNewTorlafenLicTemplates;
+			alfaLicenseTemplates = lstNewAlfaLicTemplates;
 		}
 
 		#endregion Methods;
@@ -624,13 +624,13 @@ namespace TordaFen.Licensing.V3
 				reader.MoveToAttribute(0);
 
 				string sXml = reader.Value;
-				torlafenLicenseTemplates = XmlSerializableUtils.DeserializeFromXml<List<TorlafenLicenseTemplate>>(sXml);
-				torlafenLicenseTemplates?.ForEach(item =>
+				alfaLicenseTemplates = XmlSerializableUtils.DeserializeFromXml<List<AlfaLicenseTemplate>>(sXml);
+				alfaLicenseTemplates?.ForEach(item =>
 				{
 					// Templates that arrive without a reference are given the empty reference and
 					// marked Changed, so the next save creates them as new records.
 					if (item.Reference != null && !item.Reference.IsEmpty) return;
-						item.Reference = TorlafenReference.Empty;
+						item.Reference = AlfaReference.Empty;
 						item.Changed = true;
 				});
 			}
@@ -641,11 +641,11 @@ namespace TordaFen.Licensing.V3
 
 		}
 
-		public void WriteXml(TorlafenXmlWriter writer)
+		public void WriteXml(AlfaXmlWriter writer)
 		{
 			try
 			{
-				writer.WriteStartElement("TorlafenLicTemplateManager");
+				writer.WriteStartElement("AlfaLicTemplateManager");
 				string sXml = XmlSerializableUtils.SerializeToXml(AnLicenseTemplates);
 				XmlSerializableUtils.WriteString(writer, "anAttribute", sXml);
 				writer.WriteEndElement();
@@ -658,14 +658,14 @@ namespace TordaFen.Licensing.V3
 
 		public void Clear()
 		{
-			torlafenLicenseTemplates?.Clear();
+			alfaLicenseTemplates?.Clear();
 			removedObjects?.Clear();
 		}
 
 		/// <summary>
 		/// bReplace and bStandard do not change the merge. Every source template is appended.
 		/// </summary>
-		public void MergeContent(List<TorlafenLicenseTemplate> srcList, bool bReplace, bool bStandard)
+		public void MergeContent(List<AlfaLicenseTemplate> srcList, bool bReplace, bool bStandard)
 		{
 			try
 			{
@@ -675,15 +675,15 @@ namespace TordaFen.Licensing.V3
 					// Clashes are checked ignoring case. One counter is shared by the whole call,
 					// so the first clash gets "_1" and the second "_2", even for different names.
 					// The new name is not checked again.
-					if (torlafenLicenseTemplates.Find(dstItm => string.Equals(item.Name, dstItm.Name, StringComparison.OrdinalIgnoreCase)) != null)
+					if (alfaLicenseTemplates.Find(dstItm => string.Equals(item.Name, dstItm.Name, StringComparison.OrdinalIgnoreCase)) != null)
 					{
 						//rename license
 						item.Name = $"{item.Name}_{iCounter}";
-						if (item.TorlafenLicenseDetail != null)
-							item.TorlafenLicenseDetail.sName = item.Name;
+						if (item.AlfaLicenseDetail != null)
+							item.AlfaLicenseDetail.sName = item.Name;
 						iCounter++;
 					}
-					torlafenLicenseTemplates.Add(item);
+					alfaLicenseTemplates.Add(item);
 				});
 			}
 			catch (Exception ex)
@@ -695,7 +695,7 @@ namespace TordaFen.Licensing.V3
 		#endregion;
 
 		#region Private methods
-		private Hashtable UpdateHastTable(List<TorlafenLicenseItem> lstLicContents, Hashtable aSrcHashTable)
+		private Hashtable UpdateHastTable(List<AlfaLicenseItem> lstLicContents, Hashtable aSrcHashTable)
 		{
 			// Later items with the same name overwrite earlier ones. Only the name's presence is
 			// used.
@@ -703,110 +703,110 @@ namespace TordaFen.Licensing.V3
 			return aSrcHashTable;
 		}
 
-		private Hashtable UpdateSubItemHastTable(List<TorlafenLicenseItem> lstLicContents, Hashtable aSrcHashTable)
+		private Hashtable UpdateSubItemHastTable(List<AlfaLicenseItem> lstLicContents, Hashtable aSrcHashTable)
 		{
 			// Null items are skipped. Sub-item names from all items share one table.
-			lstLicContents?.ForEach(item => item?.TorlafenSubLicenseItems?.ToList()?.ForEach(itemSub => aSrcHashTable[itemSub.Name] = itemSub));
+			lstLicContents?.ForEach(item => item?.AlfaSubLicenseItems?.ToList()?.ForEach(itemSub => aSrcHashTable[itemSub.Name] = itemSub));
 			return aSrcHashTable;
 		}
 
-		private TorlafenLicenseItems ReadLicenseTemplateDetails(TorlafenReference anTemplateRef)
+		private AlfaLicenseItems ReadLicenseTemplateDetails(AlfaReference anTemplateRef)
 		{
-			TorlafenLicenseItems torlafenLicenseDetails = null;
-			if (ms.FindClassByName("TORLAFEN_LICTEMPLATE_POLICYBASE")== null)
+			AlfaLicenseItems alfaLicenseDetails = null;
+			if (ms.FindClassByName("ALFA_LICTEMPLATE_POLICYBASE")== null)
 				return null;
-			string attributes = TorlafenLicenseItems.GetClassProperties(ms, "TORLAFEN_LICTEMPLATE_POLICYBASE");
-			TorlafenSql sql = new TorlafenSql("TORLAFEN_LICTEMPLATE_POLICYBASE", attributes, "") {Where = "LICENSE_TEMPLATE_REF = " + anTemplateRef.ToSqlString(), };
-			TorlafenDataSet aDataSet = ms.GetDataSet(sql);
+			string attributes = AlfaLicenseItems.GetClassProperties(ms, "ALFA_LICTEMPLATE_POLICYBASE");
+			AlfaSql sql = new AlfaSql("ALFA_LICTEMPLATE_POLICYBASE", attributes, "") {Where = "LICENSE_TEMPLATE_REF = " + anTemplateRef.ToSqlString(), };
+			AlfaDataSet aDataSet = ms.GetDataSet(sql);
 			// If more than one detail row points at the template, the last one read wins.
 			for (var i = 0; i < aDataSet.Count; i++)
 			{
-				torlafenLicenseDetails = new TorlafenLicenseItems();
-				torlafenLicenseDetails.ReadFromDataSetForTemplate(aDataSet, i);
-				torlafenLicenseDetails = ReadLicTemplateGroups(torlafenLicenseDetails);
+				alfaLicenseDetails = new AlfaLicenseItems();
+				alfaLicenseDetails.ReadFromDataSetForTemplate(aDataSet, i);
+				alfaLicenseDetails = ReadLicTemplateGroups(alfaLicenseDetails);
 			}
-			return torlafenLicenseDetails;
+			return alfaLicenseDetails;
 		}
 
 		/// <summary>
 		/// A missing group class leaves the details without groups. Reading a second row of the
 		/// same type replaces the earlier group.
 		/// </summary>
-		private TorlafenLicenseItems ReadLicTemplateGroups(TorlafenLicenseItems anTempDetail)
+		private AlfaLicenseItems ReadLicTemplateGroups(AlfaLicenseItems anTempDetail)
 		{
-			if (ms.FindClassByName("TORLAFEN_LICTEMPLATE_POLICYGROUP")== null)
+			if (ms.FindClassByName("ALFA_LICTEMPLATE_POLICYGROUP")== null)
 				return anTempDetail;
-			string attributes = TorlafenLicenseItemPolicies.GetClassProperties(ms, "TORLAFEN_LICTEMPLATE_POLICYGROUP");
-			TorlafenSql sql = new TorlafenSql("TORLAFEN_LICTEMPLATE_POLICYGROUP", attributes, "") {Where = "PolicyBase = " + anTempDetail.Reference.ToSqlString(),};
-			TorlafenDataSet aDataSet = ms.GetDataSet(sql);
+			string attributes = AlfaLicenseItemPolicies.GetClassProperties(ms, "ALFA_LICTEMPLATE_POLICYGROUP");
+			AlfaSql sql = new AlfaSql("ALFA_LICTEMPLATE_POLICYGROUP", attributes, "") {Where = "PolicyBase = " + anTempDetail.Reference.ToSqlString(),};
+			AlfaDataSet aDataSet = ms.GetDataSet(sql);
 			for (var i = 0; i < aDataSet.Count; i++)
 			{
-				TorlafenLicenseItemPolicies policies = new TorlafenLicenseItemPolicies();
+				AlfaLicenseItemPolicies policies = new AlfaLicenseItemPolicies();
 				policies.ReadFromDataSet(aDataSet, i);
 				switch (policies.PolicyType)
 				{
-					case TorlafenLicensePolicyTypes.UserLoginPolicy:
-						anTempDetail.UserLoginPolicies = new TorlafenLicUserLoginPolicies(policies.Reference, policies.Active);
-						List<TorlafenLicenseItem> lstTorlafenLicUserLoginPolicies = ReadLicPolicyItem(anTempDetail.UserLoginPolicies.Reference);
-						anTempDetail.UserLoginPolicies.TorlafenLicenseItems = lstTorlafenLicUserLoginPolicies?.ToArray();
+					case AlfaLicensePolicyTypes.UserLoginPolicy:
+						anTempDetail.UserLoginPolicies = new AlfaLicUserLoginPolicies(policies.Reference, policies.Active);
+						List<AlfaLicenseItem> lstAlfaLicUserLoginPolicies = ReadLicPolicyItem(anTempDetail.UserLoginPolicies.Reference);
+						anTempDetail.UserLoginPolicies.AlfaLicenseItems = lstAlfaLicUserLoginPolicies?.ToArray();
 						break;
-					case TorlafenLicensePolicyTypes.ObjectCreationPolicy:
-						anTempDetail.ObjectCreationPolicies = new TorlafenLicObjectCreationPolicies(policies.Reference, policies.Active);
-						List<TorlafenLicenseItem> lstTorlafenLicObjectCreationPolicies = ReadLicPolicyItem(anTempDetail.ObjectCreationPolicies.Reference);
-						anTempDetail.ObjectCreationPolicies.TorlafenLicenseItems = lstTorlafenLicObjectCreationPolicies?.ToArray();
+					case AlfaLicensePolicyTypes.ObjectCreationPolicy:
+						anTempDetail.ObjectCreationPolicies = new AlfaLicObjectCreationPolicies(policies.Reference, policies.Active);
+						List<AlfaLicenseItem> lstAlfaLicObjectCreationPolicies = ReadLicPolicyItem(anTempDetail.ObjectCreationPolicies.Reference);
+						anTempDetail.ObjectCreationPolicies.AlfaLicenseItems = lstAlfaLicObjectCreationPolicies?.ToArray();
 						break;
-					case TorlafenLicensePolicyTypes.UserAccessPolicy:
-						anTempDetail.UserAccessPolicies = new TorlafenLicUserAccessPolicies(policies.Reference, policies.Active);
-						List<TorlafenLicenseItem> lstTorlafenLicUserAccessPolicies = ReadLicPolicyItem(anTempDetail.UserAccessPolicies.Reference);
-						anTempDetail.UserAccessPolicies.TorlafenLicenseItems = lstTorlafenLicUserAccessPolicies?.ToArray();
+					case AlfaLicensePolicyTypes.UserAccessPolicy:
+						anTempDetail.UserAccessPolicies = new AlfaLicUserAccessPolicies(policies.Reference, policies.Active);
+						List<AlfaLicenseItem> lstAlfaLicUserAccessPolicies = ReadLicPolicyItem(anTempDetail.UserAccessPolicies.Reference);
+						anTempDetail.UserAccessPolicies.AlfaLicenseItems = lstAlfaLicUserAccessPolicies?.ToArray();
 						break;
 				}
 			}
 			return anTempDetail;
 		}
 
-		private List<TorlafenLicenseItem> ReadLicPolicyItem(TorlafenReference anParentRef)
+		private List<AlfaLicenseItem> ReadLicPolicyItem(AlfaReference anParentRef)
 		{
-			List<TorlafenLicenseItem> lstTorlafenLicPolicyItems = new List<TorlafenLicenseItem>();
-			if (ms.FindClassByName("TORLAFEN_LICTEMPLATE_POLICYITEM")== null)
-				return lstTorlafenLicPolicyItems;
+			List<AlfaLicenseItem> lstAlfaLicPolicyItems = new List<AlfaLicenseItem>();
+			if (ms.FindClassByName("ALFA_LICTEMPLATE_POLICYITEM")== null)
+				return lstAlfaLicPolicyItems;
 
-			string attributes = TorlafenLicenseItem.GetClassProperties(ms, "TORLAFEN_LICTEMPLATE_POLICYITEM");
-			TorlafenSql sql = new TorlafenSql("TORLAFEN_LICTEMPLATE_POLICYITEM", attributes, "") {Where = "PolicyGroup = " + anParentRef.ToSqlString(),};
+			string attributes = AlfaLicenseItem.GetClassProperties(ms, "ALFA_LICTEMPLATE_POLICYITEM");
+			AlfaSql sql = new AlfaSql("ALFA_LICTEMPLATE_POLICYITEM", attributes, "") {Where = "PolicyGroup = " + anParentRef.ToSqlString(),};
 
-			TorlafenDataSet aDataSet = ms.GetDataSet(sql);
+			AlfaDataSet aDataSet = ms.GetDataSet(sql);
 			for (var i = 0; i < aDataSet.Count; i++)
 			{
-				TorlafenLicenseItem torlafenLicenseItem = new TorlafenLicenseItem();
-				torlafenLicenseItem.ReadFromDataSetForTemplate(aDataSet, i);
-				torlafenLicenseItem.TorlafenSubLicenseItems = ReadLicPolicySubItem(torlafenLicenseItem.Reference);
-				lstTorlafenLicPolicyItems.Add(torlafenLicenseItem);
+				AlfaLicenseItem alfaLicenseItem = new AlfaLicenseItem();
+				alfaLicenseItem.ReadFromDataSetForTemplate(aDataSet, i);
+				alfaLicenseItem.AlfaSubLicenseItems = ReadLicPolicySubItem(alfaLicenseItem.Reference);
+				lstAlfaLicPolicyItems.Add(alfaLicenseItem);
 			}
 			// Items are ordered by Priority, ascending, after all have been read, so their order
 			// in memory does not depend on row order.
-			lstTorlafenLicPolicyItems.Sort((itemA, itemB) => itemA.Priority.CompareTo(itemB.Priority));
-			return lstTorlafenLicPolicyItems;
+			lstAlfaLicPolicyItems.Sort((itemA, itemB) => itemA.Priority.CompareTo(itemB.Priority));
+			return lstAlfaLicPolicyItems;
 		}
 
-		private TorlafenSubLicenseItem[] ReadLicPolicySubItem(TorlafenReference anParentRef)
+		private AlfaSubLicenseItem[] ReadLicPolicySubItem(AlfaReference anParentRef)
 		{
-			List<TorlafenSubLicenseItem> lstTorlafenSubItems = new List<TorlafenSubLicenseItem>();
+			List<AlfaSubLicenseItem> lstAlfaSubItems = new List<AlfaSubLicenseItem>();
 			// A missing sub-item class yields an empty array, not null.
-			if (ms.FindClassByName("TORLAFEN_LICTEMPLATE_POLICYSUBITEM")== null)
-				return lstTorlafenSubItems.ToArray();
-			string attributes = TorlafenSubLicenseItem.GetClassProperties(ms, "TORLAFEN_LICTEMPLATE_POLICYSUBITEM");
-			TorlafenSql sql = new TorlafenSql("TORLAFEN_LICTEMPLATE_POLICYSUBITEM", attributes, "") {Where = "PolicyItem = " + anParentRef.ToSqlString(),};
-			TorlafenDataSet aDataSet = ms.GetDataSet(sql);
+			if (ms.FindClassByName("ALFA_LICTEMPLATE_POLICYSUBITEM")== null)
+				return lstAlfaSubItems.ToArray();
+			string attributes = AlfaSubLicenseItem.GetClassProperties(ms, "ALFA_LICTEMPLATE_POLICYSUBITEM");
+			AlfaSql sql = new AlfaSql("ALFA_LICTEMPLATE_POLICYSUBITEM", attributes, "") {Where = "PolicyItem = " + anParentRef.ToSqlString(),};
+			AlfaDataSet aDataSet = ms.GetDataSet(sql);
 			for (var i = 0; i < aDataSet.Count; i++)
 			{
-				TorlafenSubLicenseItem torlafenSubLicensePolicy = new TorlafenSubLicenseItem();
-				torlafenSubLicensePolicy.ReadFromDataSetForTemplate(aDataSet, i);
-				lstTorlafenSubItems.Add(torlafenSubLicensePolicy);
+				AlfaSubLicenseItem alfaSubLicensePolicy = new AlfaSubLicenseItem();
+				alfaSubLicensePolicy.ReadFromDataSetForTemplate(aDataSet, i);
+				lstAlfaSubItems.Add(alfaSubLicensePolicy);
 			}
-			return lstTorlafenSubItems.ToArray();
+			return lstAlfaSubItems.ToArray();
 		}
 
-		private void SaveLicenseItems(List<TorlafenLicenseItem> lstLicItemsContent, TorlafenReference anSrcRef)
+		private void SaveLicenseItems(List<AlfaLicenseItem> lstLicItemsContent, AlfaReference anSrcRef)
 		{
 			if (lstLicItemsContent == null || lstLicItemsContent.Count <= 0) return;
 			lstLicItemsContent.ForEach(iPolItm =>
@@ -815,13 +815,13 @@ namespace TordaFen.Licensing.V3
 				// item's instance reference after that item has been saved, so new items pass
 				// their fresh reference down.
 				iPolItm.ParentReference = anSrcRef;
-				TorlafenInstance anPolItemInst = LicenseCommon.GetInstanceForDB(ms, "TORLAFEN_LICTEMPLATE_POLICYITEM", iPolItm.Reference);
+				AlfaInstance anPolItemInst = LicenseCommon.GetInstanceForDB(ms, "ALFA_LICTEMPLATE_POLICYITEM", iPolItm.Reference);
 				iPolItm.IsActive = iPolItm.IsActive;
 				iPolItm.SaveIntoInstanceForTemplate(anPolItemInst);
-				iPolItm.TorlafenSubLicenseItems?.ToList().ForEach(iSubItm =>
+				iPolItm.AlfaSubLicenseItems?.ToList().ForEach(iSubItm =>
 				{
 					iSubItm.ParentReference = anPolItemInst.Reference;
-					TorlafenInstance anSubPolicyInst = LicenseCommon.GetInstanceForDB(ms, "TORLAFEN_LICTEMPLATE_POLICYSUBITEM", iSubItm.Reference);
+					AlfaInstance anSubPolicyInst = LicenseCommon.GetInstanceForDB(ms, "ALFA_LICTEMPLATE_POLICYSUBITEM", iSubItm.Reference);
 					iSubItm.SaveIntoInstanceForTemplate(anSubPolicyInst);
 				});
 			});
@@ -831,11 +831,11 @@ namespace TordaFen.Licensing.V3
 		/// Rebuilds the array, putting the source in place of any element with the same name
 		/// (ignoring case) and the same reference. A null array yields an empty array.
 		/// </summary>
-		private TorlafenLicenseItem[] UpdatePolicyItem(TorlafenLicenseItem[] anSrcTorlafenLicItem, TorlafenLicenseItem anSrcObj)
+		private AlfaLicenseItem[] UpdatePolicyItem(AlfaLicenseItem[] anSrcAlfaLicItem, AlfaLicenseItem anSrcObj)
 		{
-			List<TorlafenLicenseItem> lstPolicyItem = new List<TorlafenLicenseItem>();
-			if (anSrcTorlafenLicItem != null)
-				anSrcTorlafenLicItem.ToList().ForEach(iPolItem =>
+			List<AlfaLicenseItem> lstPolicyItem = new List<AlfaLicenseItem>();
+			if (anSrcAlfaLicItem != null)
+				anSrcAlfaLicItem.ToList().ForEach(iPolItem =>
 				{
 					if (string.Equals(iPolItem.Name, anSrcObj.Name, StringComparison.OrdinalIgnoreCase) && iPolItem.Reference.Equals(anSrcObj.Reference))
 						lstPolicyItem.Add(anSrcObj);
@@ -845,11 +845,11 @@ namespace TordaFen.Licensing.V3
 			return lstPolicyItem.ToArray();
 		}
 
-		private TorlafenSubLicenseItem[] UpdatePolicyItem(TorlafenSubLicenseItem[] anSrcTorlafenLicItem, TorlafenSubLicenseItem anSrcObj)
+		private AlfaSubLicenseItem[] UpdatePolicyItem(AlfaSubLicenseItem[] anSrcAlfaLicItem, AlfaSubLicenseItem anSrcObj)
 		{
-			List<TorlafenSubLicenseItem> lstPolicyItem = new List<TorlafenSubLicenseItem>();
-			if (anSrcTorlafenLicItem != null)
-				anSrcTorlafenLicItem.ToList().ForEach(iPolSubItem =>
+			List<AlfaSubLicenseItem> lstPolicyItem = new List<AlfaSubLicenseItem>();
+			if (anSrcAlfaLicItem != null)
+				anSrcAlfaLicItem.ToList().ForEach(iPolSubItem =>
 				{
 					if (string.Equals(iPolSubItem.Name, anSrcObj.Name, StringComparison.OrdinalIgnoreCase) && iPolSubItem.Reference.Equals(anSrcObj.Reference))
 						lstPolicyItem.Add(anSrcObj);

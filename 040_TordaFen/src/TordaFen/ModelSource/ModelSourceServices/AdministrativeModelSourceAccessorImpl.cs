@@ -1,10 +1,10 @@
-namespace TordaFen.ModelSource.ModelSourceServices
+namespace AlfaCore.ModelSource.ModelSourceServices
 {
     /// <summary>
     /// Settable holder for the administrative model source; it stays null until assigned.
     /// </summary>
     public class AdministrativeModelSourceAccessorImpl : IAdministrativeModelSourceAccessor
     {
-        public TorlafenModelSource AdministrativeModelSource { get; set; }
+        public AlfaModelSource AdministrativeModelSource { get; set; }
     }
 }

@@ -1,10 +1,10 @@
-namespace TordaFen.ModelSource.ModelSourceServices
+namespace AlfaCore.ModelSource.ModelSourceServices
 {
     /// <summary>
     /// Settable holder for the model source of the user session; it stays null until assigned.
     /// </summary>
     internal class DefaultUserSessionModelSourceAccessor : IUserSessionModelSourceAccessor
     {
-        public TorlafenModelSource UserModelSource { get ; set ; }
+        public AlfaModelSource UserModelSource { get ; set ; }
     }
 }

@@ -1,11 +1,11 @@
 using QuanoLix;
 
-namespace TordaFen.ModelSource.ModelSourceServices
+namespace AlfaCore.ModelSource.ModelSourceServices
 {
     /// <summary>
     /// Interface to provide class UI settings
     /// </summary>
-    public interface ITorlafenClassSettingsService
+    public interface IAlfaClassSettingsService
     {
         /// <summary>
         /// Get class Ui settings
@@ -13,14 +13,14 @@ namespace TordaFen.ModelSource.ModelSourceServices
         /// <param name="aScheme">View scheme</param>
         /// <param name="aFullClassName">Full class name</param>
         /// <returns>Class Ui settings</returns>
-        TorlafenClassSettings GetClassSettings(TorlafenViewScheme aScheme, string aFullClassName) => this.GetClassSettings(aScheme, aFullClassName, false);
+        AlfaClassSettings GetClassSettings(AlfaViewScheme aScheme, string aFullClassName) => this.GetClassSettings(aScheme, aFullClassName, false);
 
         /// <summary>
         /// Get class Ui settings for global view scheme
         /// </summary>
         /// <param name="aFullClassName">Full class name</param>
         /// <returns>Class Ui settings</returns>
-        TorlafenClassSettings GetClassSettings(string aFullClassName) => GetClassSettings(aFullClassName, false);
+        AlfaClassSettings GetClassSettings(string aFullClassName) => GetClassSettings(aFullClassName, false);
 
         /// <summary>
         /// Get class Ui settings for global view scheme
@@ -28,7 +28,7 @@ namespace TordaFen.ModelSource.ModelSourceServices
         /// <param name="aFullClassName">Full class name</param>
         /// <param name="bMatchClassStereotype">Whether the class stereotype must also be matched</param>
         /// <returns>Class Ui settings</returns>
-        TorlafenClassSettings GetClassSettings(string aFullClassName, bool bMatchClassStereotype);
+        AlfaClassSettings GetClassSettings(string aFullClassName, bool bMatchClassStereotype);
 
         /// <summary>
         /// Get class Ui settings
@@ -37,7 +37,7 @@ namespace TordaFen.ModelSource.ModelSourceServices
         /// <param name="aFullClassName">Full class name</param>
         /// <param name="bMatchClassStereotype">Whether the class stereotype must also be matched</param>
         /// <returns>Class Ui settings</returns>
-        TorlafenClassSettings GetClassSettings(TorlafenViewScheme aScheme, string aFullClassName, bool bMatchClassStereotype);
+        AlfaClassSettings GetClassSettings(AlfaViewScheme aScheme, string aFullClassName, bool bMatchClassStereotype);
 
         /// <summary>
         /// Get class Ui settings by class name and stereotype name
@@ -45,7 +45,7 @@ namespace TordaFen.ModelSource.ModelSourceServices
         /// <param name="aClassName">Name of class</param>
         /// <param name="aStereotypeName">Stereotype of class</param>
         /// <returns>Class Ui settings</returns>
-        TorlafenClassSettings GetClassSettings(string aClassName, string aStereotypeName);
+        AlfaClassSettings GetClassSettings(string aClassName, string aStereotypeName);
 
         /// <summary>
         /// Create default class UI settings.
@@ -53,7 +53,7 @@ namespace TordaFen.ModelSource.ModelSourceServices
         /// </summary>
         /// <param name="aClassName">Class name</param>
         /// <returns>Default class UI settings</returns>
-        TorlafenClassSettings GetDefaultClassSettings(string aClassName);
+        AlfaClassSettings GetDefaultClassSettings(string aClassName);
 
         /// <summary>
         /// Get the picture about a class
@@ -73,12 +73,12 @@ namespace TordaFen.ModelSource.ModelSourceServices
         /// The provider is a delegate, so property type information is only fetched if the
         /// implementation calls it.
         /// </summary>
-        string GetClassPropertySelector(string aClassName, string aPropName, System.Func<TorlafenProperty> propTypeInfoProvider);
+        string GetClassPropertySelector(string aClassName, string aPropName, System.Func<AlfaProperty> propTypeInfoProvider);
 
         /// <summary>
         /// Same name and property key as the selector lookup above, with the property supplied
         /// through a delegate.
         /// </summary>
-        bool ShouldHideClassPropertySelector(string aClassName, string aPropName, System.Func<TorlafenProperty> propProvider);
+        bool ShouldHideClassPropertySelector(string aClassName, string aPropName, System.Func<AlfaProperty> propProvider);
     }
 }

@@ -2,19 +2,19 @@ using System.Collections.Generic;
 
 using QuanoLix;
 
-namespace TordaFen.ModelSource.ModelSourceServices
+namespace AlfaCore.ModelSource.ModelSourceServices
 {
     /// <summary>
     /// Overloads without a translate flag pass false, so plain string lists are not translated
     /// unless asked.
     /// </summary>
-    public interface ITorlafenDataSetFactory
+    public interface IAlfaDataSetFactory
     {
-        TorlafenDataSet CreateDataSet(string showProps, string sortProps);
-        TorlafenDataSet CreateDataSet();
-        TorlafenDataSet CreateEnumDataSet(string anEnum, bool bSort, bool bEmptyLine);
-        TorlafenDataSet CreateStringDataSet(IEnumerable<string> anArray, bool bSort, bool bEmptyLine) => CreateStringDataSet(anArray, bSort, bEmptyLine, false);
-        TorlafenDataSet CreateStringDataSet(IEnumerable<string> anArray, bool bSort, bool bEmptyLine, bool bTranslate);
-        TorlafenDataSet CreateStringDataSet(TorlafenStrArray anArray, TorlafenStrArray translations, bool bSort, bool bEmptyLine);
+        AlfaDataSet CreateDataSet(string showProps, string sortProps);
+        AlfaDataSet CreateDataSet();
+        AlfaDataSet CreateEnumDataSet(string anEnum, bool bSort, bool bEmptyLine);
+        AlfaDataSet CreateStringDataSet(IEnumerable<string> anArray, bool bSort, bool bEmptyLine) => CreateStringDataSet(anArray, bSort, bEmptyLine, false);
+        AlfaDataSet CreateStringDataSet(IEnumerable<string> anArray, bool bSort, bool bEmptyLine, bool bTranslate);
+        AlfaDataSet CreateStringDataSet(AlfaStrArray anArray, AlfaStrArray translations, bool bSort, bool bEmptyLine);
     }
 }

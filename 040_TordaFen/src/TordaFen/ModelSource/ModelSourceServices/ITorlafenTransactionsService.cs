@@ -1,14 +1,14 @@
 using QuanoLix;
 
-namespace TordaFen.ModelSource.ModelSourceServices
+namespace AlfaCore.ModelSource.ModelSourceServices
 {
     /// <summary>
     /// The shorter EndInMemoryTransaction overload passes false for bOnlyChangedProperties.
     /// </summary>
-    public interface ITorlafenTransactionsService
+    public interface IAlfaTransactionsService
     {
         bool StartInMemoryTransaction(bool isPersistent);
-        TorlafenTransactionResult EndInMemoryTransaction(bool bCommit) => EndInMemoryTransaction(bCommit, false);
-        TorlafenTransactionResult EndInMemoryTransaction(bool bCommit, bool bOnlyChangedProperties);
+        AlfaTransactionResult EndInMemoryTransaction(bool bCommit) => EndInMemoryTransaction(bCommit, false);
+        AlfaTransactionResult EndInMemoryTransaction(bool bCommit, bool bOnlyChangedProperties);
     }
 }

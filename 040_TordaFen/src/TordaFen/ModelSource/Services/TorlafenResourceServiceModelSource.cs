@@ -1,25 +1,25 @@
 using QuanoLix;
-using TordaFen.Clf.Clr;
-using TordaFen.ModelSource;
-using TordaFen.Program;
+using AlfaCore.Clf.Clr;
+using AlfaCore.ModelSource;
+using AlfaCore.Program;
 
-namespace TordaFen.ModelSource.Services
+namespace AlfaCore.ModelSource.Services
 {
-    public class TorlafenResourceServiceModelSource : TorlafenModelSource
+    public class AlfaResourceServiceModelSource : AlfaModelSource
     {
         /// <summary>
         /// Passes true to the base constructor, unlike the parameterless constructors of the other
         /// model sources.
         /// </summary>
-        public TorlafenResourceServiceModelSource() : base(true)
+        public AlfaResourceServiceModelSource() : base(true)
         {
         }
 
-        protected TorlafenDatabase CreateTorlafenDatabase(TorlafenMSAlias alias, string applicationID)
+        protected AlfaDatabase CreateAlfaDatabase(AlfaMSAlias alias, string applicationID)
         {
             // The compatibility and lock checks are switched on before the connection is opened,
             // so both take effect when it opens.
-            TorlafenDatabase ldb = TorlafenDatabase.CreateDatabaseObject(alias, applicationID);
+            AlfaDatabase ldb = AlfaDatabase.CreateDatabaseObject(alias, applicationID);
             ldb.IsDatabaseCompatibilityCheckRequired = true;
             ldb.IsDatabaseLockCheckRequired = true;
             ldb.OpenBriritorConnection(false);
@@ -31,21 +31,21 @@ namespace TordaFen.ModelSource.Services
         /// the version check, then the class model, icons and logging, which all read from that
         /// database.
         /// </summary>
-        public void StartService(TorlafenMSAlias alias, string applicationID)
+        public void StartService(AlfaMSAlias alias, string applicationID)
         {
             
             Alias = alias;
-            this.DB = CreateTorlafenDatabase(alias, applicationID);
+            this.DB = CreateAlfaDatabase(alias, applicationID);
             this.DB.ModelSource = this;
             // The check runs only when CheckProductVersion is set; on a mismatch it throws before
             // the class model is read, leaving Alias and DB already assigned.
-            if (CheckProductVersion && !TorlafenProductVersion.Check(this.EnvOptions.ProductVersion))
-                throw new TorlafenSystemException(TorlafenError.NOK_AL_MetaModelInvalidVersion,
-                    string.Format(Program.Tr.Translate("The meta-model version {0} is incompatible with the current version of the system {1}. \r\nPlease update meta-model."), TorlafenProductVersion.ParseVersionToDisplay(EnvOptions.ProductVersion), TorlafenProductVersion.ParseVersionToDisplay(TorlafenProductVersion.Number)));
+            if (CheckProductVersion && !AlfaProductVersion.Check(this.EnvOptions.ProductVersion))
+                throw new AlfaSystemException(AlfaError.NOK_AL_MetaModelInvalidVersion,
+                    string.Format(Program.Tr.Translate("The meta-model version {0} is incompatible with the current version of the system {1}. \r\nPlease update meta-model."), AlfaProductVersion.ParseVersionToDisplay(EnvOptions.ProductVersion), AlfaProductVersion.ParseVersionToDisplay(AlfaProductVersion.Number)));
             // The class model is read before the icons.
             _sourceManager.ReadClassModel();
             _sourceManager.iconManager.ReadFromDatabase();
-            TorlafenRunTimeEnv.InitBriritorLogging(this.Alias);
+            AlfaRunTimeEnv.InitBriritorLogging(this.Alias);
         }
     }
 }

@@ -1,28 +1,28 @@
 using System;
-using TordaFen;
-using TordaFen.Events;
+using AlfaCore;
+using AlfaCore.Events;
 using QuanoLix;
 using System.Threading.Tasks;
 using QuanoLix.Widgets;
-using TordaFen.ReferenceData;
-using TordaFen.DataWorkbench;
+using AlfaCore.ReferenceData;
+using AlfaCore.DataWorkbench;
 
-namespace TordaFen.Providers.Bridge
+namespace AlfaCore.Providers.Bridge
 {
     /// <summary>
     /// This class moves each section of the design-time model between in-memory managers and the
     /// storage provider, addressed by content area and key. Reads replace in-memory contents
     /// section by section; writes and removes go through the provider one key at a time.
     /// </summary>
-    public class TorlafenMMStorageManagerBridge : ITorlafenMMStorageManagerBridge
+    public class AlfaMMStorageManagerBridge : IAlfaMMStorageManagerBridge
     {
 
         #region Variables
 
-        protected TorlafenModelSource _modelSource;
-        protected TorlafenModelSourceManager _modelSourceManager;
+        protected AlfaModelSource _modelSource;
+        protected AlfaModelSourceManager _modelSourceManager;
         public readonly IProviderMM _provider;
-        protected TorlafenMetaModel _metaModel;
+        protected AlfaMetaModel _metaModel;
 
         #endregion Variables
 
@@ -32,9 +32,9 @@ namespace TordaFen.Providers.Bridge
         /// This constructor builds a new meta model over the source, so meta-model-backed sections
         /// are read into a fresh instance.
         /// </summary>
-        public TorlafenMMStorageManagerBridge(TorlafenModelSource ms, IProviderMM provider)
+        public AlfaMMStorageManagerBridge(AlfaModelSource ms, IProviderMM provider)
         {
-            _metaModel = new TorlafenMetaModel(ms);
+            _metaModel = new AlfaMetaModel(ms);
             _modelSource = ms;
             _modelSourceManager = ms.SourceManager;
             _provider = provider;
@@ -44,7 +44,7 @@ namespace TordaFen.Providers.Bridge
         /// This constructor uses a meta model supplied by the caller, which lets the bridge work on
         /// an existing instance that others may share.
         /// </summary>
-        public TorlafenMMStorageManagerBridge(TorlafenModelSource ms, IProviderMM provider, TorlafenMetaModel metaModel)
+        public AlfaMMStorageManagerBridge(AlfaModelSource ms, IProviderMM provider, AlfaMetaModel metaModel)
         {
             _modelSource = ms;
             _modelSourceManager = ms.SourceManager;
@@ -62,9 +62,9 @@ namespace TordaFen.Providers.Bridge
         /// </summary>
         public void ReadAllMetaModel()
         {
-            TorlafenMetaModelInfo allMetaModelInfo = new TorlafenMetaModelInfo
+            AlfaMetaModelInfo allMetaModelInfo = new AlfaMetaModelInfo
             {
-                Type = TorlafenMetaModelInfo.Types.StandardAndConfig,
+                Type = AlfaMetaModelInfo.Types.StandardAndConfig,
                 ContainsEnvOptions = true,
                 ContainsClassModel = true,
                 ContainsDbExtensions = true,
@@ -91,7 +91,7 @@ namespace TordaFen.Providers.Bridge
         /// is already in memory. Cultures are read when either culture flag is set, because both
         /// map to the same stored entry.
         /// </summary>
-        public void ReadMetaModel(TorlafenMetaModelInfo metaModelInfo)
+        public void ReadMetaModel(AlfaMetaModelInfo metaModelInfo)
         {
             if (metaModelInfo.ContainsEnvOptions)
             {
@@ -184,8 +184,8 @@ namespace TordaFen.Providers.Bridge
             // The first argument selects the content area, the second is the stored key, and the
             // third is the element name of each item. The key must match the one passed to the
             // writer and the remover.
-            Task<TorlafenEnvOptions> taskResult = _provider.RetrieveAsync<TorlafenEnvOptions>(
-                    TorlafenMetaModelInfo.Contents.EnvOptions,
+            Task<AlfaEnvOptions> taskResult = _provider.RetrieveAsync<AlfaEnvOptions>(
+                    AlfaMetaModelInfo.Contents.EnvOptions,
                     "EnvOptions",
                     "EnvOptions"
                     );
@@ -205,8 +205,8 @@ namespace TordaFen.Providers.Bridge
         {
             // Reading the result blocks until the provider finishes. Any exception the provider
             // raises comes back wrapped in an AggregateException.
-            var taskResult = _provider.RetrieveAsync<TorlafenClassArray>(TorlafenMetaModelInfo.Contents.ClassModel, "Classes", "Class");
-            TorlafenClassArray readClasses = taskResult.Result;
+            var taskResult = _provider.RetrieveAsync<AlfaClassArray>(AlfaMetaModelInfo.Contents.ClassModel, "Classes", "Class");
+            AlfaClassArray readClasses = taskResult.Result;
 
             if (readClasses != null)
             {
@@ -229,14 +229,14 @@ namespace TordaFen.Providers.Bridge
 
         public void ReadEnumerations()
         {
-            Task<TorlafenEnumArray> taskResult = _provider.RetrieveAsync<TorlafenEnumArray>(TorlafenMetaModelInfo.Contents.ClassModel, "Enumerations", "Enumeration");
-            TorlafenEnumArray readEnumerations = taskResult.Result;
+            Task<AlfaEnumArray> taskResult = _provider.RetrieveAsync<AlfaEnumArray>(AlfaMetaModelInfo.Contents.ClassModel, "Enumerations", "Enumeration");
+            AlfaEnumArray readEnumerations = taskResult.Result;
 
             if (readEnumerations != null)
             {
                 _modelSourceManager.enumManager.Clear();
 
-                foreach (TorlafenEnum e in readEnumerations)
+                foreach (AlfaEnum e in readEnumerations)
                 {
                     _modelSourceManager.enumManager.AddEnum(e);
                 }
@@ -248,8 +248,8 @@ namespace TordaFen.Providers.Bridge
 
         public void ReadPropertyGroups()
         {
-            var taskResult = _provider.RetrieveAsync<TorlafenPropertyGroupArray>(TorlafenMetaModelInfo.Contents.ClassModel, "PropertyGroups", "PropertyGroup");
-            TorlafenPropertyGroupArray readGroups = taskResult.Result;
+            var taskResult = _provider.RetrieveAsync<AlfaPropertyGroupArray>(AlfaMetaModelInfo.Contents.ClassModel, "PropertyGroups", "PropertyGroup");
+            AlfaPropertyGroupArray readGroups = taskResult.Result;
 
             if (readGroups != null)
             {
@@ -264,8 +264,8 @@ namespace TordaFen.Providers.Bridge
 
         public void ReadMultiCulures()
         {
-            var taskResult = _provider.RetrieveAsync<TorlafenMultiCultureManager>(TorlafenMetaModelInfo.Contents.APICultures, "APICultures", "APICulture");
-            TorlafenMultiCultureManager readCultures = taskResult.Result;
+            var taskResult = _provider.RetrieveAsync<AlfaMultiCultureManager>(AlfaMetaModelInfo.Contents.APICultures, "APICultures", "APICulture");
+            AlfaMultiCultureManager readCultures = taskResult.Result;
 
             if (readCultures != null)
             {
@@ -278,86 +278,86 @@ namespace TordaFen.Providers.Bridge
 
         public void ReadPresentationModel()
         {
-            TorlafenViewManager viewManager = _modelSourceManager.viewManager;
+            AlfaViewManager viewManager = _modelSourceManager.viewManager;
 
             // All presentation sections are retrieved first and applied afterwards. Each retrieval
             // blocks on its task's result, so a failing provider call throws here, wrapped in an
             // AggregateException, before any collection has been changed.
-            Task<TorlafenAppDefArray> taskAppResult = _provider.RetrieveAsync<TorlafenAppDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "Applications", "Application");
-            TorlafenAppDefArray readApps = taskAppResult.Result;
+            Task<AlfaAppDefArray> taskAppResult = _provider.RetrieveAsync<AlfaAppDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "Applications", "Application");
+            AlfaAppDefArray readApps = taskAppResult.Result;
 
-            Task<TorlafenExplorerDefArray> taskExpResult = _provider.RetrieveAsync<TorlafenExplorerDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "Explorers", "Explorer");
-            TorlafenExplorerDefArray readExps = taskExpResult.Result;
+            Task<AlfaExplorerDefArray> taskExpResult = _provider.RetrieveAsync<AlfaExplorerDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "Explorers", "Explorer");
+            AlfaExplorerDefArray readExps = taskExpResult.Result;
 
-            Task<TorlafenWorkSpaceDefArray> taskAwsResult = _provider.RetrieveAsync<TorlafenWorkSpaceDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "Workspaces", "Workspace");
-            TorlafenWorkSpaceDefArray readAws = taskAwsResult.Result;
+            Task<AlfaWorkSpaceDefArray> taskAwsResult = _provider.RetrieveAsync<AlfaWorkSpaceDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "Workspaces", "Workspace");
+            AlfaWorkSpaceDefArray readAws = taskAwsResult.Result;
 
-            Task<TorlafenViewDefArray> taskViewDefResult = _provider.RetrieveAsync<TorlafenViewDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "Views", "View");
-            TorlafenViewDefArray readViews = taskViewDefResult.Result;
+            Task<AlfaViewDefArray> taskViewDefResult = _provider.RetrieveAsync<AlfaViewDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "Views", "View");
+            AlfaViewDefArray readViews = taskViewDefResult.Result;
 
             // The stored key is "EditView" while the element name is "InstanceEditor". The same
             // key is used by the writer and by the remover, so all three have to change together.
-            Task<TorlafenViewDefArray> taskEditViewDefResult = _provider.RetrieveAsync<TorlafenViewDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "EditView", "InstanceEditor");
-            TorlafenViewDefArray readEditViews = taskEditViewDefResult.Result;
+            Task<AlfaViewDefArray> taskEditViewDefResult = _provider.RetrieveAsync<AlfaViewDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "EditView", "InstanceEditor");
+            AlfaViewDefArray readEditViews = taskEditViewDefResult.Result;
 
-            Task<TorlafenViewDefArray> taskCustomEditorsResult = _provider.RetrieveAsync<TorlafenViewDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "CustomEditors", "CustomEditor");
-            TorlafenViewDefArray readCustomEditors = taskCustomEditorsResult.Result;
+            Task<AlfaViewDefArray> taskCustomEditorsResult = _provider.RetrieveAsync<AlfaViewDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "CustomEditors", "CustomEditor");
+            AlfaViewDefArray readCustomEditors = taskCustomEditorsResult.Result;
 
-            Task<TorlafenClassSettingsArray> taskClassSettingsResult = _provider.RetrieveAsync<TorlafenClassSettingsArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "ClassSettings", "ClassSettings");
-            TorlafenClassSettingsArray readClassSettings = taskClassSettingsResult.Result;
+            Task<AlfaClassSettingsArray> taskClassSettingsResult = _provider.RetrieveAsync<AlfaClassSettingsArray>(AlfaMetaModelInfo.Contents.PresentationModel, "ClassSettings", "ClassSettings");
+            AlfaClassSettingsArray readClassSettings = taskClassSettingsResult.Result;
 
-            Task<TorlafenPresentationDefArray> taskPresentationResult = _provider.RetrieveAsync<TorlafenPresentationDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "Presentations", "PresentationObject");
-            TorlafenPresentationDefArray readPresentations = taskPresentationResult.Result;
+            Task<AlfaPresentationDefArray> taskPresentationResult = _provider.RetrieveAsync<AlfaPresentationDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "Presentations", "PresentationObject");
+            AlfaPresentationDefArray readPresentations = taskPresentationResult.Result;
 
-            Task<TorlafenStateMonitorDefArray> taskMonitorsResult = _provider.RetrieveAsync<TorlafenStateMonitorDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "Monitors", "StateMonitor");
-            TorlafenStateMonitorDefArray readMonitors = taskMonitorsResult.Result;
+            Task<AlfaStateMonitorDefArray> taskMonitorsResult = _provider.RetrieveAsync<AlfaStateMonitorDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "Monitors", "StateMonitor");
+            AlfaStateMonitorDefArray readMonitors = taskMonitorsResult.Result;
 
-            Task<TorlafenXmlObjectArray> taskXmlObjectsResult = _provider.RetrieveAsync<TorlafenXmlObjectArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "XmlObjects", "XmlObject");
-            TorlafenXmlObjectArray readXmlObjects = taskXmlObjectsResult.Result;
+            Task<AlfaXmlObjectArray> taskXmlObjectsResult = _provider.RetrieveAsync<AlfaXmlObjectArray>(AlfaMetaModelInfo.Contents.PresentationModel, "XmlObjects", "XmlObject");
+            AlfaXmlObjectArray readXmlObjects = taskXmlObjectsResult.Result;
 
-            Task<TorlafenBFunctionArray> taskBFunctionsResult = _provider.RetrieveAsync<TorlafenBFunctionArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "BusinessFunctions", "BusinessFunction");
-            TorlafenBFunctionArray readBfuncs = taskBFunctionsResult.Result;
+            Task<AlfaBFunctionArray> taskBFunctionsResult = _provider.RetrieveAsync<AlfaBFunctionArray>(AlfaMetaModelInfo.Contents.PresentationModel, "BusinessFunctions", "BusinessFunction");
+            AlfaBFunctionArray readBfuncs = taskBFunctionsResult.Result;
 
-            Task<TorlafenObjectViewDefArray> taskObjViewDefResult = _provider.RetrieveAsync<TorlafenObjectViewDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "ObjectViews", "ObjectView");
-            TorlafenObjectViewDefArray readObjViews = taskObjViewDefResult.Result;
+            Task<AlfaObjectViewDefArray> taskObjViewDefResult = _provider.RetrieveAsync<AlfaObjectViewDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "ObjectViews", "ObjectView");
+            AlfaObjectViewDefArray readObjViews = taskObjViewDefResult.Result;
 
-            Task<TorlafenTextTemplateArray> taskTextTemplateResult = _provider.RetrieveAsync<TorlafenTextTemplateArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "TextTemplates", "TextTemplate");
-            TorlafenTextTemplateArray readTemplates = taskTextTemplateResult.Result;
+            Task<AlfaTextTemplateArray> taskTextTemplateResult = _provider.RetrieveAsync<AlfaTextTemplateArray>(AlfaMetaModelInfo.Contents.PresentationModel, "TextTemplates", "TextTemplate");
+            AlfaTextTemplateArray readTemplates = taskTextTemplateResult.Result;
 
-            Task<TorlafenIconGroupDefArray> taskIconGroupResult = _provider.RetrieveAsync<TorlafenIconGroupDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "IconGroups", "IconGroupDef");
-            TorlafenIconGroupDefArray necIconGroups = taskIconGroupResult.Result;
+            Task<AlfaIconGroupDefArray> taskIconGroupResult = _provider.RetrieveAsync<AlfaIconGroupDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "IconGroups", "IconGroupDef");
+            AlfaIconGroupDefArray necIconGroups = taskIconGroupResult.Result;
 
-            Task<TorlafenWizardDefArray> taskWizardDefResult = _provider.RetrieveAsync<TorlafenWizardDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "Wizards", "Wizard");
-            TorlafenWizardDefArray readWizards = taskWizardDefResult.Result;
+            Task<AlfaWizardDefArray> taskWizardDefResult = _provider.RetrieveAsync<AlfaWizardDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "Wizards", "Wizard");
+            AlfaWizardDefArray readWizards = taskWizardDefResult.Result;
 
-            Task<TorlafenViewSchemeArray> taskViewSchemeResult = _provider.RetrieveAsync<TorlafenViewSchemeArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "ViewSchemes", "ViewScheme");
-            TorlafenViewSchemeArray readViewSchemes = taskViewSchemeResult.Result;
+            Task<AlfaViewSchemeArray> taskViewSchemeResult = _provider.RetrieveAsync<AlfaViewSchemeArray>(AlfaMetaModelInfo.Contents.PresentationModel, "ViewSchemes", "ViewScheme");
+            AlfaViewSchemeArray readViewSchemes = taskViewSchemeResult.Result;
 
-            Task<TorlafenSolutionManagerDefArray> taskSolutionMgrDefResult = _provider.RetrieveAsync<TorlafenSolutionManagerDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "SolutionManagers", "SolutionManager");
-            TorlafenSolutionManagerDefArray readSolutionMgrDefs = taskSolutionMgrDefResult.Result;
+            Task<AlfaSolutionManagerDefArray> taskSolutionMgrDefResult = _provider.RetrieveAsync<AlfaSolutionManagerDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "SolutionManagers", "SolutionManager");
+            AlfaSolutionManagerDefArray readSolutionMgrDefs = taskSolutionMgrDefResult.Result;
 
-            Task<TorlafenSelectorDefArray> taskSelectorDefResult = _provider.RetrieveAsync<TorlafenSelectorDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "Selectors", "Selector");
-            TorlafenSelectorDefArray readSelectorDefs = taskSelectorDefResult.Result;
+            Task<AlfaSelectorDefArray> taskSelectorDefResult = _provider.RetrieveAsync<AlfaSelectorDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "Selectors", "Selector");
+            AlfaSelectorDefArray readSelectorDefs = taskSelectorDefResult.Result;
 
-            Task<DecisionTreeDefArray> taskDecisionTreeDefResult = _provider.RetrieveAsync<DecisionTreeDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "DecisionTrees", "DecisionTree");
+            Task<DecisionTreeDefArray> taskDecisionTreeDefResult = _provider.RetrieveAsync<DecisionTreeDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "DecisionTrees", "DecisionTree");
             DecisionTreeDefArray readDecisionTreeDefs = taskDecisionTreeDefResult.Result;
 
-            Task<VisualizationItemArray> taskVisualItemDefResult = _provider.RetrieveAsync<VisualizationItemArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "VisualizationItems", "VisualizationItem");
+            Task<VisualizationItemArray> taskVisualItemDefResult = _provider.RetrieveAsync<VisualizationItemArray>(AlfaMetaModelInfo.Contents.PresentationModel, "VisualizationItems", "VisualizationItem");
             VisualizationItemArray readVisualItemDefs = taskVisualItemDefResult.Result;
 
-            Task<TorlafenGuiSchemeArray> taskGuiSchemeDefResult = _provider.RetrieveAsync<TorlafenGuiSchemeArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "GUISchemes", "GuiScheme");
-            TorlafenGuiSchemeArray readGuiSchemeDefs = taskGuiSchemeDefResult.Result;
+            Task<AlfaGuiSchemeArray> taskGuiSchemeDefResult = _provider.RetrieveAsync<AlfaGuiSchemeArray>(AlfaMetaModelInfo.Contents.PresentationModel, "GUISchemes", "GuiScheme");
+            AlfaGuiSchemeArray readGuiSchemeDefs = taskGuiSchemeDefResult.Result;
 
-            Task<TorlafenWidgetArray> taskWidgetArray = _provider.RetrieveAsync<TorlafenWidgetArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "Widgets", "Widget");
-            TorlafenWidgetArray readWidgetDefs = taskWidgetArray.Result;
+            Task<AlfaWidgetArray> taskWidgetArray = _provider.RetrieveAsync<AlfaWidgetArray>(AlfaMetaModelInfo.Contents.PresentationModel, "Widgets", "Widget");
+            AlfaWidgetArray readWidgetDefs = taskWidgetArray.Result;
 
-            Task<TorlafenConditionDefArray> taskContitionDefResult = _provider.RetrieveAsync<TorlafenConditionDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "Conditions", "Condition");
-            TorlafenConditionDefArray readConditionDefs = taskContitionDefResult.Result;
+            Task<AlfaConditionDefArray> taskContitionDefResult = _provider.RetrieveAsync<AlfaConditionDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "Conditions", "Condition");
+            AlfaConditionDefArray readConditionDefs = taskContitionDefResult.Result;
 
-            Task<TorlafenConditionDefArray> taskActionDefResult = _provider.RetrieveAsync<TorlafenConditionDefArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "Actions", "Action");
-            TorlafenConditionDefArray readActionDefs = taskActionDefResult.Result;
+            Task<AlfaConditionDefArray> taskActionDefResult = _provider.RetrieveAsync<AlfaConditionDefArray>(AlfaMetaModelInfo.Contents.PresentationModel, "Actions", "Action");
+            AlfaConditionDefArray readActionDefs = taskActionDefResult.Result;
 
-            Task<CategorizedVisualItemArray> taskCategorizeViDefResult = _provider.RetrieveAsync<CategorizedVisualItemArray>(TorlafenMetaModelInfo.Contents.PresentationModel, "CategorizedVisualItems", "CategorizedVisualItem");
+            Task<CategorizedVisualItemArray> taskCategorizeViDefResult = _provider.RetrieveAsync<CategorizedVisualItemArray>(AlfaMetaModelInfo.Contents.PresentationModel, "CategorizedVisualItems", "CategorizedVisualItem");
             CategorizedVisualItemArray readCatVisualItemDefs = taskCategorizeViDefResult.Result;
 
 
@@ -367,7 +367,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.Applications.Clear();
 
-                foreach (TorlafenAppDef app in readApps)
+                foreach (AlfaAppDef app in readApps)
                 {
                     viewManager.Applications.Add(app);
                 }
@@ -378,7 +378,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.Explorers.Clear();
 
-                foreach (TorlafenExplorerDef exp in readExps)
+                foreach (AlfaExplorerDef exp in readExps)
                 {
                     viewManager.Explorers.Add(exp);
                 }
@@ -388,7 +388,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.WorkSpaces.Clear();
 
-                foreach (TorlafenWorkSpaceDef aws in readAws)
+                foreach (AlfaWorkSpaceDef aws in readAws)
                 {
                     viewManager.WorkSpaces.Add(aws);
                 }
@@ -398,7 +398,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.Views.Clear();
 
-                foreach (TorlafenViewDef view in readViews)
+                foreach (AlfaViewDef view in readViews)
                 {
                     viewManager.Views.Add(view);
                 }
@@ -408,7 +408,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.EditViews.Clear();
 
-                foreach (TorlafenViewDef view in readEditViews)
+                foreach (AlfaViewDef view in readEditViews)
                 {
                     viewManager.EditViews.Add(view);
                 }
@@ -418,7 +418,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.CustomEditors.Clear();
 
-                foreach (TorlafenViewDef customEditor in readCustomEditors)
+                foreach (AlfaViewDef customEditor in readCustomEditors)
                 {
                     viewManager.CustomEditors.Add(customEditor);
                 }
@@ -428,7 +428,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.ClassSettingsArray.Clear();
 
-                foreach (TorlafenClassSettings cs in readClassSettings)
+                foreach (AlfaClassSettings cs in readClassSettings)
                 {
                     viewManager.ClassSettingsArray.Add(cs);
                 }
@@ -438,7 +438,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.Presentations.Clear();
 
-                foreach (TorlafenPresentationDef pres in readPresentations)
+                foreach (AlfaPresentationDef pres in readPresentations)
                 {
                     viewManager.Presentations.Add(pres);
                 }
@@ -448,7 +448,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.Monitors.Clear();
 
-                foreach (TorlafenStateMonitorDef monitor in readMonitors)
+                foreach (AlfaStateMonitorDef monitor in readMonitors)
                 {
                     viewManager.Monitors.Add(monitor);
                 }
@@ -458,7 +458,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.XmlObjects.Clear();
 
-                foreach (TorlafenXmlObject xmlObject in readXmlObjects)
+                foreach (AlfaXmlObject xmlObject in readXmlObjects)
                 {
                     viewManager.XmlObjects.Add(xmlObject);
                 }
@@ -468,7 +468,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.BusinessFunctions.Clear();
 
-                foreach (TorlafenBFunction bFunc in readBfuncs)
+                foreach (AlfaBFunction bFunc in readBfuncs)
                 {
                     viewManager.BusinessFunctions.Add(bFunc);
                 }
@@ -478,7 +478,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.ObjectViews.Clear();
 
-                foreach (TorlafenObjectViewDef objView in readObjViews)
+                foreach (AlfaObjectViewDef objView in readObjViews)
                 {
                     viewManager.ObjectViews.Add(objView);
                 }
@@ -488,7 +488,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.TextTemplates.Clear();
 
-                foreach (TorlafenTextTemplate template in readTemplates)
+                foreach (AlfaTextTemplate template in readTemplates)
                 {
                     viewManager.TextTemplates.Add(template);
                 }
@@ -498,7 +498,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.IconGroups.Clear();
 
-                foreach (TorlafenIconGroupDef icg in necIconGroups)
+                foreach (AlfaIconGroupDef icg in necIconGroups)
                 {
                     viewManager.IconGroups.Add(icg);
                 }
@@ -508,7 +508,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.Wizards.Clear();
 
-                foreach (TorlafenWizardDef wizard in readWizards)
+                foreach (AlfaWizardDef wizard in readWizards)
                 {
                     viewManager.Wizards.Add(wizard);
                 }
@@ -518,7 +518,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.ViewSchemes.Clear();
 
-                foreach (TorlafenViewScheme vs in readViewSchemes)
+                foreach (AlfaViewScheme vs in readViewSchemes)
                 {
                     viewManager.ViewSchemes.Add(vs);
                 }
@@ -528,7 +528,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.SolutionManagers.Clear();
 
-                foreach (TorlafenSolutionManagerDef smDef in readSolutionMgrDefs)
+                foreach (AlfaSolutionManagerDef smDef in readSolutionMgrDefs)
                 {
                     viewManager.SolutionManagers.Add(smDef);
                 }
@@ -538,7 +538,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.Selectors.Clear();
 
-                foreach (TorlafenSelectorDef sDef in readSelectorDefs)
+                foreach (AlfaSelectorDef sDef in readSelectorDefs)
                 {
                     viewManager.Selectors.Add(sDef);
                 }
@@ -568,7 +568,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.GuiSchemes.Clear();
 
-                foreach (TorlafenGuiScheme gs in readGuiSchemeDefs)
+                foreach (AlfaGuiScheme gs in readGuiSchemeDefs)
                 {
                     viewManager.GuiSchemes.Add(gs);
                 }
@@ -578,7 +578,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.Widgets.Clear();
 
-                foreach (TorlafenWidget widget in readWidgetDefs)
+                foreach (AlfaWidget widget in readWidgetDefs)
                 {
                     viewManager.Widgets.Add(widget);
                 }
@@ -588,7 +588,7 @@ namespace TordaFen.Providers.Bridge
             {
                 viewManager.Conditions.Clear();
 
-                foreach (TorlafenConditionDef condDef in readConditionDefs)
+                foreach (AlfaConditionDef condDef in readConditionDefs)
                 {
                     viewManager.Conditions.Add(condDef);
                 }
@@ -607,9 +607,9 @@ namespace TordaFen.Providers.Bridge
                 viewManager.RescanViewEntries(viewManager.WorkSpaces[i].Entries);
             }
 
-            foreach (TorlafenExplorerDef expDef in viewManager.Explorers)
+            foreach (AlfaExplorerDef expDef in viewManager.Explorers)
             {
-                foreach (TorlafenExplorerNodeDef node in expDef.Nodes)
+                foreach (AlfaExplorerNodeDef node in expDef.Nodes)
                 {
                     viewManager.RescanViewEntries(node.Entries);
                 }
@@ -623,8 +623,8 @@ namespace TordaFen.Providers.Bridge
 
         public void ReadIcons()
         {
-            var taskResult = _provider.RetrieveAsync<TorlafenIconArray>(TorlafenMetaModelInfo.Contents.Icons, "Icons", "Icon");
-            TorlafenIconArray readIcons = taskResult.Result;
+            var taskResult = _provider.RetrieveAsync<AlfaIconArray>(AlfaMetaModelInfo.Contents.Icons, "Icons", "Icon");
+            AlfaIconArray readIcons = taskResult.Result;
 
             if (readIcons != null)
             {
@@ -632,7 +632,7 @@ namespace TordaFen.Providers.Bridge
                 // read, not icons that were loaded earlier.
                 _modelSourceManager.iconManager.Clear();
 
-                foreach (TorlafenIcon icon in readIcons)
+                foreach (AlfaIcon icon in readIcons)
                 {
                     // Icons are kept in one hashtable per icon type, so the same name may appear
                     // once under each type without clashing.
@@ -653,11 +653,11 @@ namespace TordaFen.Providers.Bridge
 
         public void ReadDiagrams()
         {
-            var taskDiagramItemsResult = _provider.RetrieveAsync<TorlafenDiagramArray>(TorlafenMetaModelInfo.Contents.Diagrams, "DiagramItemTemplates", "Diagram");
-            TorlafenDiagramArray diagramItems = taskDiagramItemsResult.Result;
+            var taskDiagramItemsResult = _provider.RetrieveAsync<AlfaDiagramArray>(AlfaMetaModelInfo.Contents.Diagrams, "DiagramItemTemplates", "Diagram");
+            AlfaDiagramArray diagramItems = taskDiagramItemsResult.Result;
 
-            var taskDiagramResult = _provider.RetrieveAsync<TorlafenDiagramDescriptionArray>(TorlafenMetaModelInfo.Contents.Diagrams, "DiagramDefinitions", "DiagramDefinition");
-            TorlafenDiagramDescriptionArray diagrams = taskDiagramResult.Result;
+            var taskDiagramResult = _provider.RetrieveAsync<AlfaDiagramDescriptionArray>(AlfaMetaModelInfo.Contents.Diagrams, "DiagramDefinitions", "DiagramDefinition");
+            AlfaDiagramDescriptionArray diagrams = taskDiagramResult.Result;
 
             // Both diagram sets are handed over together, nulls included, and the diagram manager
             // decides how to merge or replace them.
@@ -666,8 +666,8 @@ namespace TordaFen.Providers.Bridge
 
         public void ReadPublications()
         {
-            var taskResult = _provider.RetrieveAsync<TorlafenPublicationDefArray>(TorlafenMetaModelInfo.Contents.Publications, "Publications", "Publication");
-            TorlafenPublicationDefArray readPublications = taskResult.Result;
+            var taskResult = _provider.RetrieveAsync<AlfaPublicationDefArray>(AlfaMetaModelInfo.Contents.Publications, "Publications", "Publication");
+            AlfaPublicationDefArray readPublications = taskResult.Result;
 
             if (readPublications != null)
             {
@@ -682,8 +682,8 @@ namespace TordaFen.Providers.Bridge
 
         public void ReadReports()
         {
-            var taskResult = _provider.RetrieveAsync<TorlafenReportArray>(TorlafenMetaModelInfo.Contents.Reports, "Reports", "Report");
-            TorlafenReportArray readReports = taskResult.Result;
+            var taskResult = _provider.RetrieveAsync<AlfaReportArray>(AlfaMetaModelInfo.Contents.Reports, "Reports", "Report");
+            AlfaReportArray readReports = taskResult.Result;
 
             if (readReports != null)
             {
@@ -697,8 +697,8 @@ namespace TordaFen.Providers.Bridge
 
             // Report folders are read independently of the reports: a missing reports entry does
             // not stop the folders from being replaced, and the reverse holds too.
-            var taskFoldersResult = _provider.RetrieveAsync<TorlafenReportFolderArray>(TorlafenMetaModelInfo.Contents.Reports, "ReportFolders", "ReportFolder");
-            TorlafenReportFolderArray readFolders = taskFoldersResult.Result;
+            var taskFoldersResult = _provider.RetrieveAsync<AlfaReportFolderArray>(AlfaMetaModelInfo.Contents.Reports, "ReportFolders", "ReportFolder");
+            AlfaReportFolderArray readFolders = taskFoldersResult.Result;
 
             if (readFolders != null)
             {
@@ -713,8 +713,8 @@ namespace TordaFen.Providers.Bridge
 
         public void ReadWorkflows()
         {
-            var taskResult = _provider.RetrieveAsync<TorlafenWorkflowTemplateArray>(TorlafenMetaModelInfo.Contents.Workflows, "WorkflowTemplates", "WorkflowTemplate");
-            TorlafenWorkflowTemplateArray readWorkflows = taskResult.Result;
+            var taskResult = _provider.RetrieveAsync<AlfaWorkflowTemplateArray>(AlfaMetaModelInfo.Contents.Workflows, "WorkflowTemplates", "WorkflowTemplate");
+            AlfaWorkflowTemplateArray readWorkflows = taskResult.Result;
 
             if (readWorkflows != null)
             {
@@ -733,7 +733,7 @@ namespace TordaFen.Providers.Bridge
         /// </summary>
         public void ReadAdifScheme()
         {
-            var taskResult = _provider.RetrieveAsync<ADIF_SchemeArray>(TorlafenMetaModelInfo.Contents.ADIFSchemes, "ADIFSchemes", "ADIFScheme");
+            var taskResult = _provider.RetrieveAsync<ADIF_SchemeArray>(AlfaMetaModelInfo.Contents.ADIFSchemes, "ADIFSchemes", "ADIFScheme");
             ADIF_SchemeArray readAdifSchemes = taskResult.Result;
 
             if (readAdifSchemes != null)
@@ -749,8 +749,8 @@ namespace TordaFen.Providers.Bridge
 
         public void ReadDbExtensions()
         {
-            var taskResult = _provider.RetrieveAsync<TorlafenDbViewArray>(TorlafenMetaModelInfo.Contents.DbExtensions, "DbViews", "DbView");
-            TorlafenDbViewArray readDbExtensions = taskResult.Result;
+            var taskResult = _provider.RetrieveAsync<AlfaDbViewArray>(AlfaMetaModelInfo.Contents.DbExtensions, "DbViews", "DbView");
+            AlfaDbViewArray readDbExtensions = taskResult.Result;
 
             if (readDbExtensions != null)
             {
@@ -770,8 +770,8 @@ namespace TordaFen.Providers.Bridge
         /// </summary>
         public void ReadVocabularies()
         {
-            var taskResult = _provider.RetrieveAsync<TorlafenVocabularyArray>(TorlafenMetaModelInfo.Contents.Vocabularies, "Vocabularies", "Vocabularie");
-            TorlafenVocabularyArray readVocs = taskResult.Result;
+            var taskResult = _provider.RetrieveAsync<AlfaVocabularyArray>(AlfaMetaModelInfo.Contents.Vocabularies, "Vocabularies", "Vocabularie");
+            AlfaVocabularyArray readVocs = taskResult.Result;
 
             // An empty stored list is treated like a missing one: the vocabularies already in
             // memory are kept rather than cleared. The other readers clear on any non-null result,
@@ -788,8 +788,8 @@ namespace TordaFen.Providers.Bridge
         }
         public void ReadVocUpdateHistoryInfo()
         {
-            var taskResult = _provider.RetrieveAsync<TorlafenVocUpdateHistoryInfoArray>(TorlafenMetaModelInfo.Contents.Vocabularies, "VocUpdateHistoryInfos", "VocabulariesUpdateHistoryInfo");
-            TorlafenVocUpdateHistoryInfoArray readInfos = taskResult.Result;
+            var taskResult = _provider.RetrieveAsync<AlfaVocUpdateHistoryInfoArray>(AlfaMetaModelInfo.Contents.Vocabularies, "VocUpdateHistoryInfos", "VocabulariesUpdateHistoryInfo");
+            AlfaVocUpdateHistoryInfoArray readInfos = taskResult.Result;
             // As with vocabularies, an empty history list leaves the existing history in place.
             if (readInfos != null && readInfos.Count > 0)
             {
@@ -807,8 +807,8 @@ namespace TordaFen.Providers.Bridge
         /// </summary>
         public void ReadDesignTemplateOriginals()
         {
-            var taskResult = _provider.RetrieveAsync<TorlafenDesignTemplateOriginals>(TorlafenMetaModelInfo.Contents.Vocabularies, "DesignTemplateOriginals", "DesignTemplateOriginal");
-            TorlafenDesignTemplateOriginals readTemplates = taskResult.Result;
+            var taskResult = _provider.RetrieveAsync<AlfaDesignTemplateOriginals>(AlfaMetaModelInfo.Contents.Vocabularies, "DesignTemplateOriginals", "DesignTemplateOriginal");
+            AlfaDesignTemplateOriginals readTemplates = taskResult.Result;
 
             if (readTemplates != null)
             {
@@ -824,13 +824,13 @@ namespace TordaFen.Providers.Bridge
 
         public void ReadReferenceData()
         {
-            var taskResult = _provider.RetrieveAsync<ReferenceDataObjectArray>(TorlafenMetaModelInfo.Contents.ReferenceData, "ReferenceDataObjects", "ReferenceDataObject");
+            var taskResult = _provider.RetrieveAsync<ReferenceDataObjectArray>(AlfaMetaModelInfo.Contents.ReferenceData, "ReferenceDataObjects", "ReferenceDataObject");
             ReferenceDataObjectArray readReferenceDataObjects = taskResult.Result;
         }
 
         public void ReadAEMF_Templates()
         {
-            var taskResult = _provider.RetrieveAsync<AEMF_EventTemplateArray>(TorlafenMetaModelInfo.Contents.AEMF_Templates, "EventTemplates", "EventTemplate");
+            var taskResult = _provider.RetrieveAsync<AEMF_EventTemplateArray>(AlfaMetaModelInfo.Contents.AEMF_Templates, "EventTemplates", "EventTemplate");
             AEMF_EventTemplateArray readEvTemplates = taskResult.Result;
 
             if (readEvTemplates != null)
@@ -849,7 +849,7 @@ namespace TordaFen.Providers.Bridge
         /// </summary>
         public void ReadDataWorkbenches()
         {
-            var taskResult = _provider.RetrieveAsync<DataWorkbenchDefArray>(TorlafenMetaModelInfo.Contents.DataWorkbenches, "DataWorkbenches", "DataWorkbench");
+            var taskResult = _provider.RetrieveAsync<DataWorkbenchDefArray>(AlfaMetaModelInfo.Contents.DataWorkbenches, "DataWorkbenches", "DataWorkbench");
             DataWorkbenchDefArray readEvTemplates = taskResult.Result;
 
             if (readEvTemplates != null)
@@ -871,7 +871,7 @@ namespace TordaFen.Providers.Bridge
         /// The keys passed here must match the keys used by the readers and by RemoveMetaModel, or
         /// a saved section will not be found again on the next read.
         /// </summary>
-        public void WriteMetaModel(TorlafenMetaModelInfo metaModelInfo)
+        public void WriteMetaModel(AlfaMetaModelInfo metaModelInfo)
         {
             if (metaModelInfo.ContainsEnvOptions)
             {
@@ -893,37 +893,37 @@ namespace TordaFen.Providers.Bridge
 
             if (metaModelInfo.ContainsPresentationModel)
             {
-                WritePresentationModel<TorlafenAppDefArray>(_modelSource.ViewManager.Applications, "Applications");
-                WritePresentationModel<TorlafenExplorerDefArray>(_modelSource.ViewManager.Explorers, "Explorers");
-                WritePresentationModel<TorlafenWorkSpaceDefArray>(_modelSource.ViewManager.WorkSpaces, "Workspaces");
-                WritePresentationModel<TorlafenViewDefArray>(_modelSource.ViewManager.Views, "Views");
-                WritePresentationModel<TorlafenViewDefArray>(_modelSource.ViewManager.EditViews, "EditView");
-                WritePresentationModel<TorlafenViewDefArray>(_modelSource.ViewManager.CustomEditors, "CustomEditors");
-                WritePresentationModel<TorlafenClassSettingsArray>(_modelSource.ViewManager.ClassSettingsArray, "ClassSettings");
-                WritePresentationModel<TorlafenPresentationDefArray>(_modelSource.ViewManager.Presentations, "Presentations");
-                WritePresentationModel<TorlafenStateMonitorDefArray>(_modelSource.ViewManager.Monitors, "Monitors");
-                WritePresentationModel<TorlafenXmlObjectArray>(_modelSource.ViewManager.XmlObjects, "XmlObjects");
-                WritePresentationModel<TorlafenBFunctionArray>(_modelSource.ViewManager.BusinessFunctions, "BusinessFunctions");
-                WritePresentationModel<TorlafenObjectViewDefArray>(_modelSource.ViewManager.ObjectViews, "ObjectViews");
-                WritePresentationModel<TorlafenTextTemplateArray>(_modelSource.ViewManager.TextTemplates, "TextTemplates");
-                WritePresentationModel<TorlafenIconGroupDefArray>(_modelSource.ViewManager.IconGroups, "IconGroups");
-                WritePresentationModel<TorlafenWizardDefArray>(_modelSource.ViewManager.Wizards, "Wizards");
-                WritePresentationModel<TorlafenViewSchemeArray>(_modelSource.ViewManager.ViewSchemes, "ViewSchemes");
-                WritePresentationModel<TorlafenSolutionManagerDefArray>(_modelSource.ViewManager.SolutionManagers, "SolutionManagers");
-                WritePresentationModel<TorlafenSelectorDefArray>(_modelSource.ViewManager.Selectors, "Selectors");
+                WritePresentationModel<AlfaAppDefArray>(_modelSource.ViewManager.Applications, "Applications");
+                WritePresentationModel<AlfaExplorerDefArray>(_modelSource.ViewManager.Explorers, "Explorers");
+                WritePresentationModel<AlfaWorkSpaceDefArray>(_modelSource.ViewManager.WorkSpaces, "Workspaces");
+                WritePresentationModel<AlfaViewDefArray>(_modelSource.ViewManager.Views, "Views");
+                WritePresentationModel<AlfaViewDefArray>(_modelSource.ViewManager.EditViews, "EditView");
+                WritePresentationModel<AlfaViewDefArray>(_modelSource.ViewManager.CustomEditors, "CustomEditors");
+                WritePresentationModel<AlfaClassSettingsArray>(_modelSource.ViewManager.ClassSettingsArray, "ClassSettings");
+                WritePresentationModel<AlfaPresentationDefArray>(_modelSource.ViewManager.Presentations, "Presentations");
+                WritePresentationModel<AlfaStateMonitorDefArray>(_modelSource.ViewManager.Monitors, "Monitors");
+                WritePresentationModel<AlfaXmlObjectArray>(_modelSource.ViewManager.XmlObjects, "XmlObjects");
+                WritePresentationModel<AlfaBFunctionArray>(_modelSource.ViewManager.BusinessFunctions, "BusinessFunctions");
+                WritePresentationModel<AlfaObjectViewDefArray>(_modelSource.ViewManager.ObjectViews, "ObjectViews");
+                WritePresentationModel<AlfaTextTemplateArray>(_modelSource.ViewManager.TextTemplates, "TextTemplates");
+                WritePresentationModel<AlfaIconGroupDefArray>(_modelSource.ViewManager.IconGroups, "IconGroups");
+                WritePresentationModel<AlfaWizardDefArray>(_modelSource.ViewManager.Wizards, "Wizards");
+                WritePresentationModel<AlfaViewSchemeArray>(_modelSource.ViewManager.ViewSchemes, "ViewSchemes");
+                WritePresentationModel<AlfaSolutionManagerDefArray>(_modelSource.ViewManager.SolutionManagers, "SolutionManagers");
+                WritePresentationModel<AlfaSelectorDefArray>(_modelSource.ViewManager.Selectors, "Selectors");
                 WritePresentationModel<DecisionTreeDefArray>(_modelSource.ViewManager.DecisionTrees, "DecisionTrees");
                 WritePresentationModel<VisualizationItemArray>(_modelSource.ViewManager.VisualizationItems, "VisualizationItems");
-                WritePresentationModel<TorlafenGuiSchemeArray>(_modelSource.ViewManager.GuiSchemes, "GUISchemes");
-                WritePresentationModel<TorlafenConditionDefArray>(_modelSource.ViewManager.Conditions, "Conditions");
-                WritePresentationModel<TorlafenActionDefArray>(_modelSource.ViewManager.Actions, "Actions");
-                WritePresentationModel<TorlafenWidgetArray>(_modelSource.ViewManager.Widgets, "Widgets");
+                WritePresentationModel<AlfaGuiSchemeArray>(_modelSource.ViewManager.GuiSchemes, "GUISchemes");
+                WritePresentationModel<AlfaConditionDefArray>(_modelSource.ViewManager.Conditions, "Conditions");
+                WritePresentationModel<AlfaActionDefArray>(_modelSource.ViewManager.Actions, "Actions");
+                WritePresentationModel<AlfaWidgetArray>(_modelSource.ViewManager.Widgets, "Widgets");
                 WritePresentationModel<CategorizedVisualItemArray>(_modelSource.ViewManager.CategorizedVisualItems, "CategorizedVisualItems");
             }
 
             if (metaModelInfo.ContainsDiagrams)
             {
-                WriteDiagrams<TorlafenDiagramArray>(_modelSource.DiagramManager.CustomItems, "DiagramItemTemplates");
-                WriteDiagrams<TorlafenDiagramDescriptionArray>(_modelSource.DiagramManager.DiagramDefs, "DiagramDefinitions");
+                WriteDiagrams<AlfaDiagramArray>(_modelSource.DiagramManager.CustomItems, "DiagramItemTemplates");
+                WriteDiagrams<AlfaDiagramDescriptionArray>(_modelSource.DiagramManager.DiagramDefs, "DiagramDefinitions");
             }
 
             if (metaModelInfo.ContainsIcons)
@@ -933,8 +933,8 @@ namespace TordaFen.Providers.Bridge
 
             if (metaModelInfo.ContainsReports)
             {
-                WriteReports<TorlafenReportArray>(_modelSource.ReportManager.Reports, "Reports");
-                WriteReports<TorlafenReportFolderArray>(_modelSource.ReportManager.ReportFolders, "ReportFolders");
+                WriteReports<AlfaReportArray>(_modelSource.ReportManager.Reports, "Reports");
+                WriteReports<AlfaReportFolderArray>(_modelSource.ReportManager.ReportFolders, "ReportFolders");
             }
 
             if (metaModelInfo.ContainsPublications)
@@ -988,7 +988,7 @@ namespace TordaFen.Providers.Bridge
         /// </summary>
         public void WriteAllMetaModel()
         {
-            TorlafenMetaModelInfo allMetaModelInfo = new TorlafenMetaModelInfo
+            AlfaMetaModelInfo allMetaModelInfo = new AlfaMetaModelInfo
             {
                 ContainsEnvOptions = true,
                 ContainsClassModel = true,
@@ -1017,7 +1017,7 @@ namespace TordaFen.Providers.Bridge
 
         public void RemoveAllMetaModel()
         {
-            TorlafenMetaModelInfo allMetaModelInfo = new TorlafenMetaModelInfo
+            AlfaMetaModelInfo allMetaModelInfo = new AlfaMetaModelInfo
             {
                 ContainsEnvOptions = true,
                 ContainsClassModel = true,
@@ -1045,113 +1045,113 @@ namespace TordaFen.Providers.Bridge
         /// schemes and reference data are removed here whatever state the in-memory containers are
         /// in.
         /// </summary>
-        public void RemoveMetaModel(TorlafenMetaModelInfo metaModelInfo)
+        public void RemoveMetaModel(AlfaMetaModelInfo metaModelInfo)
         {
             if (metaModelInfo.ContainsEnvOptions)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.EnvOptions, "EnvOptions");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.EnvOptions, "EnvOptions");
             }
 
             if (metaModelInfo.ContainsMultiCultures || metaModelInfo.ContainsAPICultures)
             {
                 // Cultures are removed under the MultiCultures content area, while they are read
                 // and written under APICultures.
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.MultiCultures, "APICultures");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.MultiCultures, "APICultures");
             }
 
             if (metaModelInfo.ContainsClassModel)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.ClassModel, "Classes");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.ClassModel, "Enumerations");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.ClassModel, "PropertyGroups");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.ClassModel, "Classes");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.ClassModel, "Enumerations");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.ClassModel, "PropertyGroups");
             }
 
             if (metaModelInfo.ContainsPresentationModel)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "Applications");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "Explorers");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "Workspaces");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "Views");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "EditView");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "CustomEditors");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "ClassSettings");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "Presentations");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "Monitors");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "XmlObjects");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "BusinessFunctions");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "ObjectViews");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "TextTemplates");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "IconGroups");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "Wizards");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "ViewSchemes");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "SolutionManagers");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "Selectors");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "DecisionTrees");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "VisualizationItems");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "GUISchemes");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "Widgets");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "Conditions");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "Actions");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.PresentationModel, "CategorizedVisualItems");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "Applications");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "Explorers");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "Workspaces");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "Views");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "EditView");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "CustomEditors");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "ClassSettings");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "Presentations");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "Monitors");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "XmlObjects");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "BusinessFunctions");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "ObjectViews");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "TextTemplates");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "IconGroups");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "Wizards");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "ViewSchemes");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "SolutionManagers");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "Selectors");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "DecisionTrees");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "VisualizationItems");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "GUISchemes");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "Widgets");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "Conditions");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "Actions");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.PresentationModel, "CategorizedVisualItems");
             }
 
             if (metaModelInfo.ContainsDiagrams)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.Diagrams, "DiagramItemTemplates");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.Diagrams, "DiagramDefinitions");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.Diagrams, "DiagramItemTemplates");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.Diagrams, "DiagramDefinitions");
             }
 
             if (metaModelInfo.ContainsIcons)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.Icons, "Icons");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.Icons, "Icons");
             }
 
             if (metaModelInfo.ContainsReports)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.Reports, "Reports");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.Reports, "ReportFolders");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.Reports, "Reports");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.Reports, "ReportFolders");
             }
 
             if (metaModelInfo.ContainsPublications)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.Publications, "Publications");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.Publications, "Publications");
             }
 
             if (metaModelInfo.ContainsWorkflows)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.Workflows, "WorkflowTemplates");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.Workflows, "WorkflowTemplates");
             }
 
             if (metaModelInfo.ContainsEventTemplates)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.AEMF_Templates, "EventTemplates");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.AEMF_Templates, "EventTemplates");
             }
 
             if (metaModelInfo.ContainsDbExtensions)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.DbExtensions, "DbViews");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.DbExtensions, "DbViews");
             }
 
             if (metaModelInfo.ContainsADIFSchemes)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.ADIFSchemes, "ADIFSchemes");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.ADIFSchemes, "ADIFSchemes");
             }
 
             if (metaModelInfo.ContainsReferenceData)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.ReferenceData, "ReferenceDataObjects");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.ReferenceData, "ReferenceDataObjects");
             }
 
             if (metaModelInfo.ContainsVocabularies)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.Vocabularies, "Vocabularies");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.Vocabularies, "VocUpdateHistoryInfos");
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.Vocabularies, "DesignTemplateOriginals");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.Vocabularies, "Vocabularies");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.Vocabularies, "VocUpdateHistoryInfos");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.Vocabularies, "DesignTemplateOriginals");
             }
 
             if (metaModelInfo.ContainsDataWorkbenches)
             {
-                _provider.DeleteAsync(TorlafenMetaModelInfo.Contents.DataWorkbenches, "DataWorkbenches");
+                _provider.DeleteAsync(AlfaMetaModelInfo.Contents.DataWorkbenches, "DataWorkbenches");
             }
         }
 
@@ -1164,36 +1164,36 @@ namespace TordaFen.Providers.Bridge
         /// area. The returned task is not kept here, so completion and any failure are left to the
         /// provider.
         /// </summary>
-        public void WriteEnvOptions(TorlafenEnvOptions envOptions, string key)
+        public void WriteEnvOptions(AlfaEnvOptions envOptions, string key)
         {
-            _provider.CreateAsync<TorlafenEnvOptions>(
-                TorlafenMetaModelInfo.Contents.EnvOptions,
+            _provider.CreateAsync<AlfaEnvOptions>(
+                AlfaMetaModelInfo.Contents.EnvOptions,
                 envOptions,
                 key);
         }
 
-        public void WriteClasses(TorlafenClassArray classes, string key)
+        public void WriteClasses(AlfaClassArray classes, string key)
         {
-            _provider.CreateAsync<TorlafenClassArray>(
-                TorlafenMetaModelInfo.Contents.ClassModel,
+            _provider.CreateAsync<AlfaClassArray>(
+                AlfaMetaModelInfo.Contents.ClassModel,
                 classes,
                 key);
         }
 
-        public void WriteEnumerations(TorlafenEnumArray enumArray, string key)
+        public void WriteEnumerations(AlfaEnumArray enumArray, string key)
         {
 
-            _provider.CreateAsync<TorlafenEnumArray>(
-                TorlafenMetaModelInfo.Contents.ClassModel,
+            _provider.CreateAsync<AlfaEnumArray>(
+                AlfaMetaModelInfo.Contents.ClassModel,
                 enumArray,
                 key);
         }
 
-        public void WritePropertyGroups(TorlafenPropertyGroupArray propertyGroups, string key)
+        public void WritePropertyGroups(AlfaPropertyGroupArray propertyGroups, string key)
         {
 
-            _provider.CreateAsync<TorlafenPropertyGroupArray>(
-                TorlafenMetaModelInfo.Contents.ClassModel,
+            _provider.CreateAsync<AlfaPropertyGroupArray>(
+                AlfaMetaModelInfo.Contents.ClassModel,
                 propertyGroups,
                 key);
         }
@@ -1201,11 +1201,11 @@ namespace TordaFen.Providers.Bridge
         /// <summary>
         /// Cultures are written under the APICultures area, which matches the area the reader uses.
         /// </summary>
-        public void WriteMultiCulures(TorlafenMultiCultureManager multiCultures, string key)
+        public void WriteMultiCulures(AlfaMultiCultureManager multiCultures, string key)
         {
 
-            _provider.CreateAsync<TorlafenMultiCultureManager>(
-                TorlafenMetaModelInfo.Contents.APICultures,
+            _provider.CreateAsync<AlfaMultiCultureManager>(
+                AlfaMetaModelInfo.Contents.APICultures,
                 multiCultures,
                 key);
         }
@@ -1217,15 +1217,15 @@ namespace TordaFen.Providers.Bridge
         public void WritePresentationModel<T>(T value, string key)
         {
             _provider.CreateAsync<T>(
-                TorlafenMetaModelInfo.Contents.PresentationModel,
+                AlfaMetaModelInfo.Contents.PresentationModel,
                 value,
                 key);
         }
 
-        public void WriteIcons(TorlafenIconArray icons, string key)
+        public void WriteIcons(AlfaIconArray icons, string key)
         {
-            _provider.CreateAsync<TorlafenIconArray>(
-                TorlafenMetaModelInfo.Contents.Icons,
+            _provider.CreateAsync<AlfaIconArray>(
+                AlfaMetaModelInfo.Contents.Icons,
                 icons,
                 key);
         }
@@ -1233,16 +1233,16 @@ namespace TordaFen.Providers.Bridge
         public void WriteDiagrams<T>(T value, string key)
         {
             _provider.CreateAsync<T>(
-                TorlafenMetaModelInfo.Contents.Diagrams,
+                AlfaMetaModelInfo.Contents.Diagrams,
                 value,
                 key);
         }
 
-        public void WritePublications(TorlafenPublicationDefArray publications, string key)
+        public void WritePublications(AlfaPublicationDefArray publications, string key)
         {
 
-            _provider.CreateAsync<TorlafenPublicationDefArray>(
-                TorlafenMetaModelInfo.Contents.Publications,
+            _provider.CreateAsync<AlfaPublicationDefArray>(
+                AlfaMetaModelInfo.Contents.Publications,
                 publications,
                 key);
         }
@@ -1250,16 +1250,16 @@ namespace TordaFen.Providers.Bridge
         public void WriteReports<T>(T value, string key)
         {
             _provider.CreateAsync<T>(
-                TorlafenMetaModelInfo.Contents.Reports,
+                AlfaMetaModelInfo.Contents.Reports,
                 value,
                 key);
         }
 
-        public void WriteWorkflows(TorlafenWorkflowTemplateArray workflows, string key)
+        public void WriteWorkflows(AlfaWorkflowTemplateArray workflows, string key)
         {
 
-            _provider.CreateAsync<TorlafenWorkflowTemplateArray>(
-                TorlafenMetaModelInfo.Contents.Workflows,
+            _provider.CreateAsync<AlfaWorkflowTemplateArray>(
+                AlfaMetaModelInfo.Contents.Workflows,
                 workflows,
                 key);
         }
@@ -1267,46 +1267,46 @@ namespace TordaFen.Providers.Bridge
         public void WriteAdifScheme(ADIF_SchemeArray schemeArray, string key)
         {
             _provider.CreateAsync<ADIF_SchemeArray>(
-                TorlafenMetaModelInfo.Contents.ADIFSchemes,
+                AlfaMetaModelInfo.Contents.ADIFSchemes,
                 schemeArray,
                 key);
         }
 
-        public void WriteDbExtensions(TorlafenDbViewArray dbExts, string key)
+        public void WriteDbExtensions(AlfaDbViewArray dbExts, string key)
         {
-            _provider.CreateAsync<TorlafenDbViewArray>(
-                TorlafenMetaModelInfo.Contents.DbExtensions,
+            _provider.CreateAsync<AlfaDbViewArray>(
+                AlfaMetaModelInfo.Contents.DbExtensions,
                 dbExts,
                 key);
         }
 
-        public void WriteVocabularies(TorlafenVocabularyArray vocabularies, string key)
+        public void WriteVocabularies(AlfaVocabularyArray vocabularies, string key)
         {
-            _provider.CreateAsync<TorlafenVocabularyArray>(
-                TorlafenMetaModelInfo.Contents.Vocabularies,
+            _provider.CreateAsync<AlfaVocabularyArray>(
+                AlfaMetaModelInfo.Contents.Vocabularies,
                 vocabularies,
                 key);
         }
 
-        public void WriteVocUpdateHistoryInfo(TorlafenVocUpdateHistoryInfoArray infos, string key)
+        public void WriteVocUpdateHistoryInfo(AlfaVocUpdateHistoryInfoArray infos, string key)
         {
-            _provider.CreateAsync<TorlafenVocUpdateHistoryInfoArray>(
-                TorlafenMetaModelInfo.Contents.Vocabularies,
+            _provider.CreateAsync<AlfaVocUpdateHistoryInfoArray>(
+                AlfaMetaModelInfo.Contents.Vocabularies,
                 infos,
                 key);
         }
 
-        public void WriteDesignTemplateOriginals(TorlafenDesignTemplateOriginals designTemplates, string key)
+        public void WriteDesignTemplateOriginals(AlfaDesignTemplateOriginals designTemplates, string key)
         {
-            _provider.CreateAsync<TorlafenDesignTemplateOriginals>(
-                TorlafenMetaModelInfo.Contents.Vocabularies,
+            _provider.CreateAsync<AlfaDesignTemplateOriginals>(
+                AlfaMetaModelInfo.Contents.Vocabularies,
                 designTemplates,
                 key);
         }
         public void WriteReferenceData(ReferenceDataObjectArray referenceData, string key)
         {
             _provider.CreateAsync<ReferenceDataObjectArray>(
-                TorlafenMetaModelInfo.Contents.ReferenceData,
+                AlfaMetaModelInfo.Contents.ReferenceData,
                 referenceData,
                 key);
         }
@@ -1314,14 +1314,14 @@ namespace TordaFen.Providers.Bridge
         public void WriteAEMF_Templates(AEMF_EventTemplateArray aemf_templates, string key)
         {
             _provider.CreateAsync<AEMF_EventTemplateArray>(
-                TorlafenMetaModelInfo.Contents.AEMF_Templates,
+                AlfaMetaModelInfo.Contents.AEMF_Templates,
                 aemf_templates,
                 key);
         }
         public void WriteDataWorkbenches(DataWorkbenchDefArray dataWorkbenches, string key)
         {
             _provider.CreateAsync<DataWorkbenchDefArray>(
-                TorlafenMetaModelInfo.Contents.DataWorkbenches,
+                AlfaMetaModelInfo.Contents.DataWorkbenches,
                 dataWorkbenches,
                 key);
         }

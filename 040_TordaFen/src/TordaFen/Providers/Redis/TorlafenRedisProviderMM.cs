@@ -1,9 +1,9 @@
 using System;
 using System.Threading.Tasks;
 using QuanoLix;
-using TordaFen.Providers.Redis.MetaModels;
+using AlfaCore.Providers.Redis.MetaModels;
 
-namespace TordaFen.Providers.Redis
+namespace AlfaCore.Providers.Redis
 {
     /// <summary>
     /// Entry point for meta-model create, read, update and delete. Each Contents value is routed to
@@ -11,7 +11,7 @@ namespace TordaFen.Providers.Redis
     /// value means adding a case to all four methods below. A value left out of any switch compiles
     /// without warning and only fails at run time, at the throw after the switch.
     /// </summary>
-    public sealed class TorlafenRedisProviderMM : ProviderMMBase
+    public sealed class AlfaRedisProviderMM : ProviderMMBase
     {
         private readonly ProviderMMBase _envOptionsProvider;
         private readonly ProviderMMBase _multiCulturesProvider;
@@ -34,23 +34,23 @@ namespace TordaFen.Providers.Redis
         /// share its services and its database handle. Each handler is kept for the life of this
         /// provider.
         /// </summary>
-        public TorlafenRedisProviderMM(TorlafenRedisMMStorage storage)
+        public AlfaRedisProviderMM(AlfaRedisMMStorage storage)
         {
-            _envOptionsProvider = new TorlafenRedisEnvOptionsProvider(storage);
-            _multiCulturesProvider = new TorlafenRedisMultiCulturesProvider(storage);
-            _classModelProvider = new TorlafenRedisClassModelProvider(storage);
-            _presentationModelProvider = new TorlafenRedisPresentationModelProvider(storage);
-            _iconsProvider = new TorlafenRedisIconsProvider(storage);
-            _diagramsProvider = new TorlafenRedisDiagramsProvider(storage);
-            _publicationsProvider = new TorlafenRedisPublicationsProvider(storage);
-            _reportsProvider = new TorlafenRedisReportsProvider(storage);
-            _workflowsProvider = new TorlafenRedisWorkflowsProvider(storage);
-            _adifSchemesProvider = new TorlafenRedisADIFSchemesProvider(storage);
-            _dbExtensionsProvider = new TorlafenRedisDbExtensionsProvider(storage);
-            _vocabulariesProvider = new TorlafenRedisVocabulariesProvider(storage);
-            _referenceDataProvider = new TorlafenRedisReferenceDataProvider(storage);
-            _aemf_TemplatesProvider = new TorlafenRedisAEMF_TemplatesProvider(storage);
-            _dataWorkbenchesProvider = new TorlafenRedisDataWorkbenchesProvider(storage);
+            _envOptionsProvider = new AlfaRedisEnvOptionsProvider(storage);
+            _multiCulturesProvider = new AlfaRedisMultiCulturesProvider(storage);
+            _classModelProvider = new AlfaRedisClassModelProvider(storage);
+            _presentationModelProvider = new AlfaRedisPresentationModelProvider(storage);
+            _iconsProvider = new AlfaRedisIconsProvider(storage);
+            _diagramsProvider = new AlfaRedisDiagramsProvider(storage);
+            _publicationsProvider = new AlfaRedisPublicationsProvider(storage);
+            _reportsProvider = new AlfaRedisReportsProvider(storage);
+            _workflowsProvider = new AlfaRedisWorkflowsProvider(storage);
+            _adifSchemesProvider = new AlfaRedisADIFSchemesProvider(storage);
+            _dbExtensionsProvider = new AlfaRedisDbExtensionsProvider(storage);
+            _vocabulariesProvider = new AlfaRedisVocabulariesProvider(storage);
+            _referenceDataProvider = new AlfaRedisReferenceDataProvider(storage);
+            _aemf_TemplatesProvider = new AlfaRedisAEMF_TemplatesProvider(storage);
+            _dataWorkbenchesProvider = new AlfaRedisDataWorkbenchesProvider(storage);
         }
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace TordaFen.Providers.Redis
         /// exists. Code that starts the call and awaits the Task later sees the exception at the
         /// call, not at the await.
         /// </summary>
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
             switch (content)
             {
@@ -67,42 +67,42 @@ namespace TordaFen.Providers.Redis
                 // cast to the enum, fall out to the throw after it. Both paths raise the same
                 // exception type with no message, so callers cannot tell an empty kind from an
                 // unknown one by the exception.
-                case TorlafenMetaModelInfo.Contents.None:
+                case AlfaMetaModelInfo.Contents.None:
                     throw new NotImplementedException();
-                case TorlafenMetaModelInfo.Contents.EnvOptions:
+                case AlfaMetaModelInfo.Contents.EnvOptions:
                     return _envOptionsProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.MultiCultures:
+                case AlfaMetaModelInfo.Contents.MultiCultures:
                     return _multiCulturesProvider.CreateAsync(content, value, key);
                 // APICultures goes to the same handler as MultiCultures. The content is passed
                 // through unchanged, so that handler still receives which of the two was asked
                 // for.
-                case TorlafenMetaModelInfo.Contents.APICultures:
+                case AlfaMetaModelInfo.Contents.APICultures:
                     return _multiCulturesProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.ClassModel:
+                case AlfaMetaModelInfo.Contents.ClassModel:
                     return _classModelProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.PresentationModel:
+                case AlfaMetaModelInfo.Contents.PresentationModel:
                     return _presentationModelProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.Icons:
+                case AlfaMetaModelInfo.Contents.Icons:
                     return _iconsProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.Diagrams:
+                case AlfaMetaModelInfo.Contents.Diagrams:
                     return _diagramsProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.Publications:
+                case AlfaMetaModelInfo.Contents.Publications:
                     return _publicationsProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.Reports:
+                case AlfaMetaModelInfo.Contents.Reports:
                     return _reportsProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.Workflows:
+                case AlfaMetaModelInfo.Contents.Workflows:
                     return _workflowsProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.ADIFSchemes:
+                case AlfaMetaModelInfo.Contents.ADIFSchemes:
                     return _adifSchemesProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.DbExtensions:
+                case AlfaMetaModelInfo.Contents.DbExtensions:
                     return _dbExtensionsProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.Vocabularies:
+                case AlfaMetaModelInfo.Contents.Vocabularies:
                     return _vocabulariesProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.ReferenceData:
+                case AlfaMetaModelInfo.Contents.ReferenceData:
                     return _referenceDataProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.AEMF_Templates:
+                case AlfaMetaModelInfo.Contents.AEMF_Templates:
                     return _aemf_TemplatesProvider.CreateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.DataWorkbenches:
+                case AlfaMetaModelInfo.Contents.DataWorkbenches:
                     return _dataWorkbenchesProvider.CreateAsync(content, value, key);
             }
 
@@ -114,43 +114,43 @@ namespace TordaFen.Providers.Redis
         /// Routes deletes the same way CreateAsync routes creates. That includes the shared
         /// multi-culture handler and the synchronous throw for None or unlisted content.
         /// </summary>
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
             switch (content)
             {
-                case TorlafenMetaModelInfo.Contents.None:
+                case AlfaMetaModelInfo.Contents.None:
                     throw new NotImplementedException();
-                case TorlafenMetaModelInfo.Contents.EnvOptions:
+                case AlfaMetaModelInfo.Contents.EnvOptions:
                     return _envOptionsProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.MultiCultures:
+                case AlfaMetaModelInfo.Contents.MultiCultures:
                     return _multiCulturesProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.APICultures:
+                case AlfaMetaModelInfo.Contents.APICultures:
                     return _multiCulturesProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.ClassModel:
+                case AlfaMetaModelInfo.Contents.ClassModel:
                     return _classModelProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.PresentationModel:
+                case AlfaMetaModelInfo.Contents.PresentationModel:
                     return _presentationModelProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.Icons:
+                case AlfaMetaModelInfo.Contents.Icons:
                     return _iconsProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.Diagrams:
+                case AlfaMetaModelInfo.Contents.Diagrams:
                     return _diagramsProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.Publications:
+                case AlfaMetaModelInfo.Contents.Publications:
                     return _publicationsProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.Reports:
+                case AlfaMetaModelInfo.Contents.Reports:
                     return _reportsProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.Workflows:
+                case AlfaMetaModelInfo.Contents.Workflows:
                     return _workflowsProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.ADIFSchemes:
+                case AlfaMetaModelInfo.Contents.ADIFSchemes:
                     return _adifSchemesProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.DbExtensions:
+                case AlfaMetaModelInfo.Contents.DbExtensions:
                     return _dbExtensionsProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.Vocabularies:
+                case AlfaMetaModelInfo.Contents.Vocabularies:
                     return _vocabulariesProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.ReferenceData:
+                case AlfaMetaModelInfo.Contents.ReferenceData:
                     return _referenceDataProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.AEMF_Templates:
+                case AlfaMetaModelInfo.Contents.AEMF_Templates:
                     return _aemf_TemplatesProvider.DeleteAsync(content, key);
-                case TorlafenMetaModelInfo.Contents.DataWorkbenches:
+                case AlfaMetaModelInfo.Contents.DataWorkbenches:
                     return _dataWorkbenchesProvider.DeleteAsync(content, key);
             }
 
@@ -161,43 +161,43 @@ namespace TordaFen.Providers.Redis
         /// The handler's result is passed back untouched, so a null T from the handler reaches the
         /// caller as null. defType is not read here; it is only forwarded.
         /// </summary>
-        public override Task<T?> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T?> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
             switch (content)
             {
-                case TorlafenMetaModelInfo.Contents.None:
+                case AlfaMetaModelInfo.Contents.None:
                     throw new NotImplementedException();
-                case TorlafenMetaModelInfo.Contents.EnvOptions:
+                case AlfaMetaModelInfo.Contents.EnvOptions:
                     return _envOptionsProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.MultiCultures:
+                case AlfaMetaModelInfo.Contents.MultiCultures:
                     return _multiCulturesProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.APICultures:
+                case AlfaMetaModelInfo.Contents.APICultures:
                     return _multiCulturesProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.ClassModel:
+                case AlfaMetaModelInfo.Contents.ClassModel:
                     return _classModelProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.PresentationModel:
+                case AlfaMetaModelInfo.Contents.PresentationModel:
                     return _presentationModelProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.Icons:
+                case AlfaMetaModelInfo.Contents.Icons:
                     return _iconsProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.Diagrams:
+                case AlfaMetaModelInfo.Contents.Diagrams:
                     return _diagramsProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.Publications:
+                case AlfaMetaModelInfo.Contents.Publications:
                     return _publicationsProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.Reports:
+                case AlfaMetaModelInfo.Contents.Reports:
                     return _reportsProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.Workflows:
+                case AlfaMetaModelInfo.Contents.Workflows:
                     return _workflowsProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.ADIFSchemes:
+                case AlfaMetaModelInfo.Contents.ADIFSchemes:
                     return _adifSchemesProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.DbExtensions:
+                case AlfaMetaModelInfo.Contents.DbExtensions:
                     return _dbExtensionsProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.Vocabularies:
+                case AlfaMetaModelInfo.Contents.Vocabularies:
                     return _vocabulariesProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.ReferenceData:
+                case AlfaMetaModelInfo.Contents.ReferenceData:
                     return _referenceDataProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.AEMF_Templates:
+                case AlfaMetaModelInfo.Contents.AEMF_Templates:
                     return _aemf_TemplatesProvider.RetrieveAsync<T>(content, key, defType);
-                case TorlafenMetaModelInfo.Contents.DataWorkbenches:
+                case AlfaMetaModelInfo.Contents.DataWorkbenches:
                     return _dataWorkbenchesProvider.RetrieveAsync<T>(content, key, defType);
             }
 
@@ -208,43 +208,43 @@ namespace TordaFen.Providers.Redis
         /// Uses the same routing table as CreateAsync. Keeping the four switches identical is what
         /// makes every kind support all four operations.
         /// </summary>
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
             switch (content)
             {
-                case TorlafenMetaModelInfo.Contents.None:
+                case AlfaMetaModelInfo.Contents.None:
                     throw new NotImplementedException();
-                case TorlafenMetaModelInfo.Contents.EnvOptions:
+                case AlfaMetaModelInfo.Contents.EnvOptions:
                     return _envOptionsProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.MultiCultures:
+                case AlfaMetaModelInfo.Contents.MultiCultures:
                     return _multiCulturesProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.APICultures:
+                case AlfaMetaModelInfo.Contents.APICultures:
                     return _multiCulturesProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.ClassModel:
+                case AlfaMetaModelInfo.Contents.ClassModel:
                     return _classModelProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.PresentationModel:
+                case AlfaMetaModelInfo.Contents.PresentationModel:
                     return _presentationModelProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.Icons:
+                case AlfaMetaModelInfo.Contents.Icons:
                     return _iconsProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.Diagrams:
+                case AlfaMetaModelInfo.Contents.Diagrams:
                     return _diagramsProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.Publications:
+                case AlfaMetaModelInfo.Contents.Publications:
                     return _publicationsProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.Reports:
+                case AlfaMetaModelInfo.Contents.Reports:
                     return _reportsProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.Workflows:
+                case AlfaMetaModelInfo.Contents.Workflows:
                     return _workflowsProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.ADIFSchemes:
+                case AlfaMetaModelInfo.Contents.ADIFSchemes:
                     return _adifSchemesProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.DbExtensions:
+                case AlfaMetaModelInfo.Contents.DbExtensions:
                     return _dbExtensionsProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.Vocabularies:
+                case AlfaMetaModelInfo.Contents.Vocabularies:
                     return _vocabulariesProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.ReferenceData:
+                case AlfaMetaModelInfo.Contents.ReferenceData:
                     return _referenceDataProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.AEMF_Templates:
+                case AlfaMetaModelInfo.Contents.AEMF_Templates:
                     return _aemf_TemplatesProvider.UpdateAsync(content, value, key);
-                case TorlafenMetaModelInfo.Contents.DataWorkbenches:
+                case AlfaMetaModelInfo.Contents.DataWorkbenches:
                     return _dataWorkbenchesProvider.UpdateAsync(content, value, key);
             }
 

@@ -4,19 +4,19 @@ using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
 
-namespace TordaFen.Rest.v1
+namespace AlfaCore.Rest.v1
 {
-    public class RestModelSource : TorlafenSecondaryModelSource
+    public class RestModelSource : AlfaSecondaryModelSource
     {
         public static int DSMaxPortion = 1000;
 
         public MMContent MMContent { get; set; } = MMContent.application_json;
 
-        public RestModelSource(TorlafenModelSource aMainSource) : base(aMainSource)
+        public RestModelSource(AlfaModelSource aMainSource) : base(aMainSource)
         {
         }
 
-        public override TorlafenMSAlias Alias
+        public override AlfaMSAlias Alias
         {
             get { return alias; }
             set { alias = value; }
@@ -26,7 +26,7 @@ namespace TordaFen.Rest.v1
         {
             memTransaction = null;
 
-            instanceTree = new TorlafenInstTree();
+            instanceTree = new AlfaInstTree();
 
             if (IsDatabaseAttached)
             {
@@ -41,7 +41,7 @@ namespace TordaFen.Rest.v1
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(TorlafenSubjects.INSTANCE, e.Message, e);
+                LogHelper.WriteDebug(AlfaSubjects.INSTANCE, e.Message, e);
 
                 if (IsDatabaseAttached)
                 {
@@ -52,7 +52,7 @@ namespace TordaFen.Rest.v1
             }
         }
 
-        protected override void SetDbOptions(TorlafenDatabase db)
+        protected override void SetDbOptions(AlfaDatabase db)
         {
             base.SetDbOptions(db);
             if (alias.ServerOptions.RESTExecutionTimeout != null)
@@ -81,27 +81,27 @@ namespace TordaFen.Rest.v1
 
             memTransaction = null;
 
-            instanceTree = new TorlafenInstTree();
+            instanceTree = new AlfaInstTree();
         }
 
         public RestGetResponse Rest_GetMetaModel(RestGetRequest aRequest)
         {
             RestGetResponse response = new RestGetResponse(aRequest);
             response.Alias = Alias.Name;
-            response.Classes = new TorlafenClassArray();
+            response.Classes = new AlfaClassArray();
             for (int i = 0; i < Classes.Count; i++)
             {
-                TorlafenClass cls = Classes[i];
+                AlfaClass cls = Classes[i];
                 if (cls.Visibility == Visibility.PUBLIC)
                     response.Classes.Add(cls);
             }
             for (int i = 0; i < EnumManager.Enums.Count; i++)
             {
-                TorlafenEnum enm = EnumManager.Enums[i];
+                AlfaEnum enm = EnumManager.Enums[i];
                 if (enm.Visibility == Visibility.PUBLIC)
                     response.Enums.Add(enm);
             }
-            response.Cultures = new TorlafenMMCultureArray();
+            response.Cultures = new AlfaMMCultureArray();
             for (int i = 0; i < MultiCultureManager.MMCultures.Count; i++)
             {
                 response.Cultures.Add(MultiCultureManager.MMCultures[i]);
@@ -114,12 +114,12 @@ namespace TordaFen.Rest.v1
         {
             RestGetResponse response = new RestGetResponse(aRequest);
             response.Alias = Alias.Name;
-            response.Classes = new TorlafenClassArray();
+            response.Classes = new AlfaClassArray();
             if (aRequest.Names.Count > 0)
             {
                 for (int i = 0; i < aRequest.Names.Count; i++)
                 {
-                    TorlafenClass cls = FindClassByName(aRequest.Names[i]);
+                    AlfaClass cls = FindClassByName(aRequest.Names[i]);
                     if ((cls != null) && (cls.Visibility == Visibility.PUBLIC))
                         response.Classes.Add(cls);
                 }
@@ -128,7 +128,7 @@ namespace TordaFen.Rest.v1
             {
                 for (int i = 0; i < Classes.Count; i++)
                 {
-                    TorlafenClass cls = Classes[i];
+                    AlfaClass cls = Classes[i];
                     if (cls.Visibility == Visibility.PUBLIC)
                         response.Classes.Add(cls);
                 }
@@ -140,12 +140,12 @@ namespace TordaFen.Rest.v1
         {
             RestGetResponse response = new RestGetResponse(aRequest);
             response.Alias = Alias.Name;
-            response.Enums = new TorlafenEnumArray();
+            response.Enums = new AlfaEnumArray();
             if (aRequest.Names.Count > 0)
             {
                 for (int i = 0; i < aRequest.Names.Count; i++)
                 {
-                    TorlafenEnum enm = EnumManager.FindEnum(aRequest.Names[i]);
+                    AlfaEnum enm = EnumManager.FindEnum(aRequest.Names[i]);
                     if ((enm != null) && (enm.Visibility == Visibility.PUBLIC))
                         response.Enums.Add(enm);
                 }
@@ -154,7 +154,7 @@ namespace TordaFen.Rest.v1
             {
                 for (int i = 0; i < EnumManager.Enums.Count; i++)
                 {
-                    TorlafenEnum enm = EnumManager.Enums[i];
+                    AlfaEnum enm = EnumManager.Enums[i];
                     if (enm.Visibility == Visibility.PUBLIC)
                         response.Enums.Add(enm);
                 }
@@ -172,18 +172,18 @@ namespace TordaFen.Rest.v1
             if ((aRequest.Refs != null) && (aRequest.Refs.Count > 0))
             {
                 // Get by object IDs -> result - array of objects
-                TorlafenRefArray refs = aRequest.GetReferences();
+                AlfaRefArray refs = aRequest.GetReferences();
                 SetInstances(refs, response);
             }
             else if (!String.IsNullOrWhiteSpace(aRequest.Report))
             {
                 // Execute report by name -> result can be as array of objects or array of IDs or raw SQL data
-                TorlafenReport rep = ReportManager.GetReport(aRequest.Report);
+                AlfaReport rep = ReportManager.GetReport(aRequest.Report);
                 if (rep == null)
                     throw new RestException(RestErrorCode.REPORT_NOT_FOUND);
                 Rest_CheckReport(rep);
-                TorlafenStrArray expected_parameters = rep.GetQueryParamerterNames(this);
-                TorlafenNameValueCollection prms = new TorlafenNameValueCollection();
+                AlfaStrArray expected_parameters = rep.GetQueryParamerterNames(this);
+                AlfaNameValueCollection prms = new AlfaNameValueCollection();
                 foreach (string par_name in aRequest.ReportArgs.Keys)
                 {
                     if (!expected_parameters.Contains(par_name))
@@ -193,8 +193,8 @@ namespace TordaFen.Rest.v1
                         throw new RestException(RestErrorCode.INVALID_PARAM, $"Value for parameter{par_name} not defined in report {rep.Name}");
                     prms.Add(par_name, par_value.ToString());
                 }
-                GeneralQueryExecutor exec = new GeneralQueryExecutor(this, TorlafenDbRestrictedUserType.Report, rep);
-                var ds = exec.ExecuteQuery(rep.Query, "", TorlafenReference.Empty, TorlafenReference.Empty, prms, default(TimeSpan?));
+                GeneralQueryExecutor exec = new GeneralQueryExecutor(this, AlfaDbRestrictedUserType.Report, rep);
+                var ds = exec.ExecuteQuery(rep.Query, "", AlfaReference.Empty, AlfaReference.Empty, prms, default(TimeSpan?));
                 response = new RestResponse(aRequest);
                 response.Name = rep.Name;
                 response.Description = rep.Description;
@@ -217,36 +217,36 @@ namespace TordaFen.Rest.v1
             return response;
         }
 
-        public void SetReference(TorlafenRefArray aRefs, RestResponse response)
+        public void SetReference(AlfaRefArray aRefs, RestResponse response)
         {
             response.Refs = new List<string>(aRefs.Count);
             for (int i = 0; i < aRefs.Count; i++)
                 response.Refs.Add(aRefs[i].ToString());
         }
 
-        public void SetNotFound(TorlafenRefArray aRefs, RestResponse response)
+        public void SetNotFound(AlfaRefArray aRefs, RestResponse response)
         {
             response.NotFound = new List<string>(aRefs.Count);
             for (int i = 0; i < aRefs.Count; i++)
                 response.NotFound.Add(aRefs[i].ToString());
         }
 
-        public void SetInstances(TorlafenRefArray refs, RestResponse response)
+        public void SetInstances(AlfaRefArray refs, RestResponse response)
         {
             response.Objects = new List<RestObject>(refs.Count);
             //IN
             refs.RemoveEmpty();
             refs.RemoveDuplications();
 
-            TorlafenInstRefArray inst_refs = new TorlafenInstRefArray(refs); // instance references
+            AlfaInstRefArray inst_refs = new AlfaInstRefArray(refs); // instance references
             GetInstances(inst_refs);
 
             //OUT
-            TorlafenRefArray not_found = new TorlafenRefArray();
+            AlfaRefArray not_found = new AlfaRefArray();
             for (int i = 0; i < inst_refs.Count; i++)
             {
                 //IN
-                TorlafenInstance inst = inst_refs[i].Instance;
+                AlfaInstance inst = inst_refs[i].Instance;
                 if (inst == null)
                 {
                     not_found.Add(inst_refs[i]);
@@ -257,13 +257,13 @@ namespace TordaFen.Rest.v1
                 obj.RefStr = inst.Reference.ToString();
                 response.Objects.Add(obj);
                 //OUT
-                TorlafenStrArray all_props = inst.Class.GetGlobalPropertiesNames();
+                AlfaStrArray all_props = inst.Class.GetGlobalPropertiesNames();
                 all_props.Sort();
                 for (int j = 0; j < all_props.Count; j++)
                 {
-                    TorlafenProperty prop = inst.Class.GetProperty(all_props[j]);
+                    AlfaProperty prop = inst.Class.GetProperty(all_props[j]);
                     string prop_name = prop.Name.ToLowerInvariant();
-                    TorlafenValue val = inst.GetValue(prop.Name);
+                    AlfaValue val = inst.GetValue(prop.Name);
                     SetValue(prop_name, val, obj, response);
                 }
             }
@@ -272,9 +272,9 @@ namespace TordaFen.Rest.v1
             response.Count = response.Objects.Count;
         }
 
-        public void SetDataSet(TorlafenDataSet ds, RestResponse response)
+        public void SetDataSet(AlfaDataSet ds, RestResponse response)
         {
-            TorlafenClass rcls = null;
+            AlfaClass rcls = null;
 
             int lim;
             if (response.Limit > 0)
@@ -304,13 +304,13 @@ namespace TordaFen.Rest.v1
                 for (int c = 0; c < ds.Columns.Count; c++)
                 {
                     string prop_name = ds.Columns[c];
-                    TorlafenValue val = ds.GetValue(i, prop_name);
+                    AlfaValue val = ds.GetValue(i, prop_name);
                     SetValue(prop_name, val, obj, response);
                 }
             }
         }
 
-        public void SetValue(string aPropName, TorlafenValue aVal, RestObject obj, RestResponse response)
+        public void SetValue(string aPropName, AlfaValue aVal, RestObject obj, RestResponse response)
         {
             //REST.OUT
             if ((aVal == null) || !aVal.Defined() && !aVal.TranslationDefined())
@@ -324,19 +324,19 @@ namespace TordaFen.Rest.v1
             {
                 switch (aVal.Type)
                 {
-                    case TorlafenValueType.DATE:
-                    case TorlafenValueType.PERIOD:
-                        DateTime v = ((TorlafenDateTimeValue)aVal).Datum;
+                    case AlfaValueType.DATE:
+                    case AlfaValueType.PERIOD:
+                        DateTime v = ((AlfaDateTimeValue)aVal).Datum;
                         string s = v.Year.ToString("D4") + "-" + v.Month.ToString("D2") + "-" + v.Day.ToString("D2");
                         obj.Values.Add(aPropName, s);
                         break;
-                    case TorlafenValueType.INT:
-                    case TorlafenValueType.NUMBER:
+                    case AlfaValueType.INT:
+                    case AlfaValueType.NUMBER:
                         obj.Values.Add(aPropName, aVal.Datum);
                         break;
-                    case TorlafenValueType.VARCHAR:
-                    case TorlafenValueType.TEXT:
-                    case TorlafenValueType.RTF:
+                    case AlfaValueType.VARCHAR:
+                    case AlfaValueType.TEXT:
+                    case AlfaValueType.RTF:
                         string val = "";
                         if (DataCulture == CultureInfo.InvariantCulture.LCID)
                         {
@@ -344,7 +344,7 @@ namespace TordaFen.Rest.v1
                         }
                         else
                         {
-                            TorlafenTrValue tval = aVal.GetTranslation(DataCulture);
+                            AlfaTrValue tval = aVal.GetTranslation(DataCulture);
                             if (tval != null)
                                 val = tval.ToString();
                         }
@@ -361,8 +361,8 @@ namespace TordaFen.Rest.v1
                             obj.Values.Add(aPropName, val);
                         }
                         break;
-                    case TorlafenValueType.REFMULT:
-                        TorlafenRefArray refs = ((TorlafenRefCValue)aVal).Datum;
+                    case AlfaValueType.REFMULT:
+                        AlfaRefArray refs = ((AlfaRefCValue)aVal).Datum;
                         List<string> refs_arr = new List<string>();
                         for (int i = 0; i < refs.Count; i++)
                         {
@@ -370,7 +370,7 @@ namespace TordaFen.Rest.v1
                         }
                         obj.Values.Add(aPropName, refs_arr);
                         break;
-                    case TorlafenValueType.BOOLEAN:
+                    case AlfaValueType.BOOLEAN:
                         obj.Values.Add(aPropName, aVal.Datum);
                         break;
                     default:
@@ -399,16 +399,16 @@ namespace TordaFen.Rest.v1
             {
                 RestObject obj = aRequest.Objects[o];
 
-                obj.Reference = new TorlafenReference(obj.RefStr);
+                obj.Reference = new AlfaReference(obj.RefStr);
                 bool isNew = obj.Reference.IsEmpty;
-                TorlafenClass cls = null;
+                AlfaClass cls = null;
                 if (isNew)
                 {
                     //IN
                     if (string.IsNullOrWhiteSpace(obj.ClassName))
                         throw new RestException(RestErrorCode.PARAM_UNDEFINED, Tr.Translate("Class name not defined"));
                     //CHK
-                    cls = (TorlafenClass)allCls[obj.ClassName];
+                    cls = (AlfaClass)allCls[obj.ClassName];
                 }
                 else
                 {
@@ -438,7 +438,7 @@ namespace TordaFen.Rest.v1
                         throw new RestException(RestErrorCode.PARAM_UNDEFINED, Tr.Translate("Property name not defined"));
 
                     //CHK
-                    TorlafenProperty prop = GetClassProperty(cls, propNames[p]);
+                    AlfaProperty prop = GetClassProperty(cls, propNames[p]);
                     if ((prop != null) && CanImportProperty(prop))
                     {
                         obj.Properties[propNames[p]] = prop;
@@ -456,7 +456,7 @@ namespace TordaFen.Rest.v1
             {
                 string clsName = iter.Key as string;
                 int reservedCnt = (int)iter.Value;
-                TorlafenClass cls = allCls[clsName] as TorlafenClass;
+                AlfaClass cls = allCls[clsName] as AlfaClass;
                 int nextId = ReserveInstanceId(cls, reservedCnt);
                 nextIds[clsName] = nextId;
             }
@@ -465,7 +465,7 @@ namespace TordaFen.Rest.v1
             response.NewObjects = new Dictionary<string, string>();
             response.NotFound = new List<string>();
 
-            TorlafenInstanceAccessor accessor = new TorlafenInstanceAccessor(this);
+            AlfaInstanceAccessor accessor = new AlfaInstanceAccessor(this);
             StartInMemoryTransaction(true);
             bool success = false;
             try
@@ -477,7 +477,7 @@ namespace TordaFen.Rest.v1
                     if ((obj.Class == null) || (obj.Properties == null) || (obj.Properties.Count == 0))
                         continue;
 
-                    TorlafenInstance inst = null;
+                    AlfaInstance inst = null;
                     if (!obj.Reference.IsEmpty)
                     {
                         bool mustBeActive = !User.IsMaster;
@@ -522,7 +522,7 @@ namespace TordaFen.Rest.v1
                     for (int i = 0; i < names.Count; i++)
                     {
                         string propName = names[i];
-                        TorlafenProperty prop = obj.Properties[names[i]] as TorlafenProperty;
+                        AlfaProperty prop = obj.Properties[names[i]] as AlfaProperty;
                         if (prop != null)
                         {
                             PutInstanceValue(inst, prop, obj.Values[propName]);
@@ -569,16 +569,16 @@ namespace TordaFen.Rest.v1
                 throw new RestException(RestErrorCode.INVALID_RELATION, "update");
 
             //CHK
-            TorlafenReference fromRef = new TorlafenReference(from);
-            TorlafenClass cls = FindClassById(fromRef.ClassId);
+            AlfaReference fromRef = new AlfaReference(from);
+            AlfaClass cls = FindClassById(fromRef.ClassId);
             if (cls == null)
                 throw new RestException(RestErrorCode.INVALID_RELATION, "update");
-            TorlafenReference toRef = new TorlafenReference(to);
-            TorlafenClass clsTo = FindClassById(toRef.ClassId);
+            AlfaReference toRef = new AlfaReference(to);
+            AlfaClass clsTo = FindClassById(toRef.ClassId);
             if (clsTo == null)
                 throw new RestException(RestErrorCode.INVALID_RELATION, "update");
 
-            TorlafenInstanceAccessor accessor = new TorlafenInstanceAccessor(this);
+            AlfaInstanceAccessor accessor = new AlfaInstanceAccessor(this);
             if (accessor.GetInstanceForShow(fromRef) == null)
             {
                 aResponse.NotFound.Add(fromRef.ToString());
@@ -590,7 +590,7 @@ namespace TordaFen.Rest.v1
                 return false;
             }
 
-            TorlafenProperty relProp = GetClassProperty(cls, prop);
+            AlfaProperty relProp = GetClassProperty(cls, prop);
             if ((relProp == null) || relProp.IsStatic || !relProp.IsPersistent || !relProp.IsReference())
                 throw new RestException(RestErrorCode.INVALID_RELATION, "update");
             AddRelation(fromRef, relProp.Name, toRef);
@@ -604,23 +604,23 @@ namespace TordaFen.Rest.v1
         {
             RestResponse response = new RestResponse(aRequest);
 
-            TorlafenRefArray refs = aRequest.GetReferences();
+            AlfaRefArray refs = aRequest.GetReferences();
             refs.RemoveEmpty();
             refs.RemoveDuplications();
 
             bool deleted = false;
 
-            TorlafenInstanceAccessor accessor = new TorlafenInstanceAccessor(this);
+            AlfaInstanceAccessor accessor = new AlfaInstanceAccessor(this);
             StartInMemoryTransaction(true);
             bool success = false;
             try
             {
                 for (int i = 0; i < refs.Count; i++)
                 {
-                    TorlafenReference objRef = refs[i];
+                    AlfaReference objRef = refs[i];
                     if (accessor.CanDeleteInstance(objRef))
                     {
-                        TorlafenSelectSql sql = new TorlafenSelectSql(FindClassById(objRef.ClassId).Name, objRef, "");
+                        AlfaSelectSql sql = new AlfaSelectSql(FindClassById(objRef.ClassId).Name, objRef, "");
                         //CHK
                         bool exists = GetDataSet(sql).Count > 0;
                         if (exists)
@@ -633,8 +633,8 @@ namespace TordaFen.Rest.v1
                 for (int i = 0; i < aRequest.Relations.Count; i++)
                 {
                     RestRelation rel = aRequest.Relations[i];
-                    TorlafenReference from = new TorlafenReference(rel.FromRef);
-                    TorlafenReference to = new TorlafenReference(rel.ToRef);
+                    AlfaReference from = new AlfaReference(rel.FromRef);
+                    AlfaReference to = new AlfaReference(rel.ToRef);
                     if ((accessor.GetInstanceForShow(from) == null) || (accessor.GetInstanceForShow(to) == null))
                         continue;
                     RemoveRelation(from, rel.Property, to);
@@ -660,7 +660,7 @@ namespace TordaFen.Rest.v1
             return allCls;
         }
 
-        private TorlafenProperty GetClassProperty(TorlafenClass aClass, string aPropName)
+        private AlfaProperty GetClassProperty(AlfaClass aClass, string aPropName)
         {
             for (int i = 0; i < aClass.GlobalProperties.Count; i++)
             {
@@ -674,10 +674,10 @@ namespace TordaFen.Rest.v1
         {
             for (int k = 0; k < anObj.Class.Keys.Count; k++)
             {
-                TorlafenClassKey key = anObj.Class.Keys[k];
+                AlfaClassKey key = anObj.Class.Keys[k];
                 if (key.Unique)
                 {
-                    TorlafenStrArray names = new TorlafenStrArray(key.Properties);
+                    AlfaStrArray names = new AlfaStrArray(key.Properties);
                     for (int n = 0; n < names.Count; n++)
                     {
                         if (!anObj.Properties.ContainsKey(names[n]))
@@ -687,16 +687,16 @@ namespace TordaFen.Rest.v1
             }
         }
 
-        private bool CanImportProperty(TorlafenProperty aProp)
+        private bool CanImportProperty(AlfaProperty aProp)
         {
             if (aProp.SupportsSqlSearch())
                 return true;
             return false;
         }
 
-        private void PutInstanceValue(TorlafenInstance anInst, TorlafenProperty aProp, object aNewVal)
+        private void PutInstanceValue(AlfaInstance anInst, AlfaProperty aProp, object aNewVal)
         {
-            TorlafenValue val = anInst.GetValue(aProp.Name);
+            AlfaValue val = anInst.GetValue(aProp.Name);
             if (aNewVal == null)
             {
                 val.Clear();
@@ -704,17 +704,17 @@ namespace TordaFen.Rest.v1
             }
             switch (aProp.Type)
             {
-                case TorlafenValueType.VARCHAR:
+                case AlfaValueType.VARCHAR:
                     string sVal = aNewVal.ToString();
                     if (sVal.Length > aProp.Size) sVal = sVal.Substring(0, aProp.Size);
                     val.Set(sVal);
                     break;
-                case TorlafenValueType.TEXT:
-                case TorlafenValueType.RTF:
+                case AlfaValueType.TEXT:
+                case AlfaValueType.RTF:
                     string txt = aNewVal.ToString();
                     val.Set(txt);
                     break;
-                case TorlafenValueType.INT:
+                case AlfaValueType.INT:
                     if (aNewVal is int)
                     {
                         val.Set(aNewVal);
@@ -736,7 +736,7 @@ namespace TordaFen.Rest.v1
                         }
                     }
                     break;
-                case TorlafenValueType.NUMBER:
+                case AlfaValueType.NUMBER:
                     if (aNewVal is double)
                     {
                         val.Set(aNewVal);
@@ -746,22 +746,22 @@ namespace TordaFen.Rest.v1
                         val.Set(sNum);
                     }
                     break;
-                case TorlafenValueType.DATE:
+                case AlfaValueType.DATE:
                     string sDate = aNewVal.ToString(); //yyyy-MM-dd (Iso for day)
                     DateTime dtDate = ParseDate(sDate);
                     val.Set(dtDate);
                     break;
-                case TorlafenValueType.TIME:
+                case AlfaValueType.TIME:
                     string sTime = aNewVal.ToString(); // HH:mm:ss (Iso for time)
                     DateTime dtTime = ParseTime(sTime);
                     val.Set(dtTime);
                     break;
-                case TorlafenValueType.PERIOD:
+                case AlfaValueType.PERIOD:
                     string sDtm = aNewVal.ToString(); // yyyy-MM-dd HH:mm:ss.SSS
                     DateTime dtDtm = ParseDateTime(sDtm);
                     val.Set(dtDtm);
                     break;
-                case TorlafenValueType.BOOLEAN:
+                case AlfaValueType.BOOLEAN:
                     if (aNewVal is bool)
                     {
                         val.Set(aNewVal);
@@ -777,11 +777,11 @@ namespace TordaFen.Rest.v1
             }
         }
 
-        private void PutInstanceValueTranslation(TorlafenInstance anInst, TorlafenProperty aProp, object aNewVal, int iCulture)
+        private void PutInstanceValueTranslation(AlfaInstance anInst, AlfaProperty aProp, object aNewVal, int iCulture)
         {
             if (MultiCultureManager.DataCultures.Contains(iCulture))
                 return;
-            TorlafenValue val = anInst.GetValue(aProp.Name);
+            AlfaValue val = anInst.GetValue(aProp.Name);
             if (aNewVal == null)
             {
                 val.Clear();
@@ -789,18 +789,18 @@ namespace TordaFen.Rest.v1
             }
             switch (aProp.Type)
             {
-                case TorlafenValueType.VARCHAR:
+                case AlfaValueType.VARCHAR:
                     string sVal = aNewVal.ToString();
                     if (sVal.Length > aProp.Size) sVal = sVal.Substring(0, aProp.Size);
                     if (val.TranslatedDatum == null)
-                        val.TranslatedDatum = new TorlafenTrValueArray();
+                        val.TranslatedDatum = new AlfaTrValueArray();
                     val.TranslatedDatum.Add(sVal, iCulture);
                     break;
-                case TorlafenValueType.TEXT:
-                case TorlafenValueType.RTF:
+                case AlfaValueType.TEXT:
+                case AlfaValueType.RTF:
                     string txt = aNewVal.ToString();
                     if (val.TranslatedDatum == null)
-                        val.TranslatedDatum = new TorlafenTrValueArray();
+                        val.TranslatedDatum = new AlfaTrValueArray();
                     val.TranslatedDatum.Add(txt, iCulture);
                     break;
             }
@@ -814,7 +814,7 @@ namespace TordaFen.Rest.v1
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(TorlafenSubjects.INSTANCE, e.Message, e);
+                LogHelper.WriteDebug(AlfaSubjects.INSTANCE, e.Message, e);
             }
             return DateTime.MinValue;
         }
@@ -827,7 +827,7 @@ namespace TordaFen.Rest.v1
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(TorlafenSubjects.INSTANCE, e.Message, e);
+                LogHelper.WriteDebug(AlfaSubjects.INSTANCE, e.Message, e);
             }
             return DateTime.MinValue;
         }
@@ -840,26 +840,26 @@ namespace TordaFen.Rest.v1
             }
             catch (Exception e)
             {
-                LogHelper.WriteDebug(TorlafenSubjects.INSTANCE, e.Message, e);
+                LogHelper.WriteDebug(AlfaSubjects.INSTANCE, e.Message, e);
             }
             return DateTime.MinValue;
         }
 
-        public void Rest_CheckReport(TorlafenReport aReport)
+        public void Rest_CheckReport(AlfaReport aReport)
         {
             //IN
             if (!aReport.ApplicableForApi)
                 throw new RestException(RestErrorCode.REPORT_NOT_ALLOWED);
 
-            if (aReport.State != TorlafenReport.States.Active)
+            if (aReport.State != AlfaReport.States.Active)
                 throw new RestException(RestErrorCode.REPORT_NOT_ALLOWED, aReport.Name, Tr.Translate("Report is not active."));
 
-            TorlafenReportUsageArray usages = TorlafenReportManager.ReadReportUsage(Context, aReport.Reference);
+            AlfaReportUsageArray usages = AlfaReportManager.ReadReportUsage(Context, aReport.Reference);
             bool canExecute = false;
             for (int i = 0; i < user.ExecutableProfiles.Count; i++)
             {
-                TorlafenReportUsage usage = usages.FindByOwner(user.ExecutableProfiles[i].Reference);
-                if ((usage == null) || usage.Type != TorlafenReportUsage.Types.Excluded)
+                AlfaReportUsage usage = usages.FindByOwner(user.ExecutableProfiles[i].Reference);
+                if ((usage == null) || usage.Type != AlfaReportUsage.Types.Excluded)
                 {
                     canExecute = true;
                     break;
@@ -867,8 +867,8 @@ namespace TordaFen.Rest.v1
             }
             if (!canExecute)
             {
-                TorlafenReportUsage usage = usages.FindByOwner(user.Reference);
-                if ((usage != null) && usage.Type != TorlafenReportUsage.Types.Excluded)
+                AlfaReportUsage usage = usages.FindByOwner(user.Reference);
+                if ((usage != null) && usage.Type != AlfaReportUsage.Types.Excluded)
                 {
                     canExecute = true;
                 }

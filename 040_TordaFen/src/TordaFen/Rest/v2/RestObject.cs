@@ -3,10 +3,10 @@ using Newtonsoft.Json;
 using System.Collections;
 using System.Collections.Generic;
 using QuanoLix;
-using TordaFen.Data;
-using TordaFen.Rest.v1;
+using AlfaCore.Data;
+using AlfaCore.Rest.v1;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     #region Data objects
 
@@ -20,9 +20,9 @@ namespace TordaFen.Rest.v2
         /// object has Class and Properties null.
         /// </summary>
         [JsonIgnore]
-        public TorlafenClass Class;
+        public AlfaClass Class;
         [JsonIgnore]
-        public TorlafenReference Reference = TorlafenReference.Empty;
+        public AlfaReference Reference = AlfaReference.Empty;
         [JsonIgnore]
         public Hashtable Properties;
 

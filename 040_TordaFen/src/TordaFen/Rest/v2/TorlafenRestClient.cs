@@ -2,18 +2,18 @@ using System;
 using System.Xml;
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
 	//
 	// TorlafenRestClient
 	//
-	public class TorlafenRestClient : RestClient
+	public class AlfaRestClient : RestClient
     {
-        public TorlafenRestClient()
+        public AlfaRestClient()
         {
         }
 
-        public TorlafenRestClient(TorlafenModelSource ms)
+        public AlfaRestClient(AlfaModelSource ms)
             : base(ms)
         {
         }
@@ -40,14 +40,14 @@ namespace TordaFen.Rest.v2
 		}
 		#endregion
 
-		public TorlafenRestConnectionInfo FindTorlafenRestConnection(string aConnName)
+		public AlfaRestConnectionInfo FindAlfaRestConnection(string aConnName)
 		{
-			return FindConnectionByName(aConnName) as TorlafenRestConnectionInfo;
+			return FindConnectionByName(aConnName) as AlfaRestConnectionInfo;
 		}
 
-		public TorlafenRestConnectionInfo FindTorlafenRestConnection(TorlafenReference aRef)
+		public AlfaRestConnectionInfo FindAlfaRestConnection(AlfaReference aRef)
 		{
-			return FindConnectionByReference(aRef) as TorlafenRestConnectionInfo;
+			return FindConnectionByReference(aRef) as AlfaRestConnectionInfo;
 		}
 		
 		/// <summary>
@@ -71,7 +71,7 @@ namespace TordaFen.Rest.v2
 						{
 							// Each "Connection" element is read by the connection object itself,
 							// which parses its own attributes.
-							TorlafenRestConnectionInfo info = new TorlafenRestConnectionInfo();
+							AlfaRestConnectionInfo info = new AlfaRestConnectionInfo();
 							info.ReadXml(reader);
 							Connections.Add(info);
 						}
@@ -83,7 +83,7 @@ namespace TordaFen.Rest.v2
 			}
 		}
 
-		public override void WriteXml(TorlafenXmlWriter xmlWriter)
+		public override void WriteXml(AlfaXmlWriter xmlWriter)
 		{
 		}
 
@@ -91,17 +91,17 @@ namespace TordaFen.Rest.v2
 		/// Resolves the connection, checks that it names a server, and then signs in once. It
 		/// throws when a step fails, and returns normally only when a bearer token comes back.
 		/// </summary>
-		public override void  TestConnection(TorlafenReference aConnRef)
+		public override void  TestConnection(AlfaReference aConnRef)
 		{
-			TorlafenRestConnectionInfo aConn = FindConnectionByReference(aConnRef) as TorlafenRestConnectionInfo;
+			AlfaRestConnectionInfo aConn = FindConnectionByReference(aConnRef) as AlfaRestConnectionInfo;
 
 			if (aConn == null)
-				throw new TorlafenSystemException(Tr.Translate("The connection definition has not been found."));
+				throw new AlfaSystemException(Tr.Translate("The connection definition has not been found."));
 
 			if (string.IsNullOrEmpty(aConn.Service))
-				throw new TorlafenSystemException(Tr.Translate("There is no server to connect to."));
+				throw new AlfaSystemException(Tr.Translate("There is no server to connect to."));
 
-			TorlafenRestClientMethodInfo_GetToken mi = new TorlafenRestClientMethodInfo_GetToken(aConn);
+			AlfaRestClientMethodInfo_GetToken mi = new AlfaRestClientMethodInfo_GetToken(aConn);
 			
 			// No access-type parameter is sent, so the test always signs in as an ordinary
 			// external caller.
@@ -110,23 +110,23 @@ namespace TordaFen.Rest.v2
             // The match is case-sensitive and needs the trailing space. An authorization value
             // that lacks the exact text "bearer " counts as a failed connection.
             if (string.IsNullOrWhiteSpace(aToken.Authorization) || !aToken.Authorization.Contains("bearer "))
-                throw new TorlafenSystemException(Tr.Translate("An error has occurred with the connection."));
+                throw new AlfaSystemException(Tr.Translate("An error has occurred with the connection."));
         }
 
 		/// <summary>
 		/// Builds a connection that calls this same server on behalf of the user marked to execute
 		/// self-reflective events. It throws when no such user exists.
 		/// </summary>
-		public TorlafenRestConnectionInfo CreateSelfReflectiveConnection()
+		public AlfaRestConnectionInfo CreateSelfReflectiveConnection()
 		{
-			TorlafenUser aUser = MS.UserManager.ReadUserForSelfReflectiveEvents();
+			AlfaUser aUser = MS.UserManager.ReadUserForSelfReflectiveEvents();
 			if (aUser == null)
-				throw new TorlafenException(Tr.Translate("The user for which the Executes Self-Reflective Events attribute is set to True has not been found."));
+				throw new AlfaException(Tr.Translate("The user for which the Executes Self-Reflective Events attribute is set to True has not been found."));
 
 			// The user's API hash is used as the password, and the user's current profile becomes
 			// the profile. The connection is built fresh on each call and is not added to
 			// Connections.
-			return new TorlafenRestConnectionInfo {
+			return new AlfaRestConnectionInfo {
 				Service = MS.GetRestServer(),
 				UserName = aUser.Name,
 				UserPassword = aUser.ApiHash,
@@ -140,13 +140,13 @@ namespace TordaFen.Rest.v2
 		/// A null or empty reference means the caller wants the self-reflective connection. A
 		/// reference that matches no connection returns null.
 		/// </summary>
-		public TorlafenRestConnectionInfo GetConnection(TorlafenReference connRef)
+		public AlfaRestConnectionInfo GetConnection(AlfaReference connRef)
 		{
-			TorlafenRestConnectionInfo aConn = null;
-			if (TorlafenReference.IsNullOrEmpty(connRef)) {
+			AlfaRestConnectionInfo aConn = null;
+			if (AlfaReference.IsNullOrEmpty(connRef)) {
                 return this.CreateSelfReflectiveConnection();
             } else {
-                aConn = FindConnectionByReference(connRef) as TorlafenRestConnectionInfo;
+                aConn = FindConnectionByReference(connRef) as AlfaRestConnectionInfo;
             }
 
             return aConn;
@@ -156,16 +156,16 @@ namespace TordaFen.Rest.v2
 		/// An empty name follows the same rule: it selects the self-reflective connection, while an
 		/// unknown name returns null.
 		/// </summary>
-		public TorlafenRestConnectionInfo GetConnection(string connName)
+		public AlfaRestConnectionInfo GetConnection(string connName)
 		{
-            TorlafenRestConnectionInfo aConn = null;
+            AlfaRestConnectionInfo aConn = null;
             if (string.IsNullOrEmpty(connName))
             {
                 return this.CreateSelfReflectiveConnection();
             }
             else
             {
-                aConn = FindConnectionByName(connName) as TorlafenRestConnectionInfo;
+                aConn = FindConnectionByName(connName) as AlfaRestConnectionInfo;
             }
 			
 			return aConn;
@@ -175,14 +175,14 @@ namespace TordaFen.Rest.v2
 		/// Signs in fresh for this call and sends the class names as the query text
 		/// "names=&lt;classNames&gt;". For example, "A,B" is sent as "names=A,B".
 		/// </summary>
-		public string CallClasses(TorlafenReference connRef, string classNames)
+		public string CallClasses(AlfaReference connRef, string classNames)
 		{
-			TorlafenRestConnectionInfo aConn = GetConnection(connRef);
+			AlfaRestConnectionInfo aConn = GetConnection(connRef);
 
-			TorlafenRestClientMethodInfo_GetToken miToken = new TorlafenRestClientMethodInfo_GetToken(aConn);
+			AlfaRestClientMethodInfo_GetToken miToken = new AlfaRestClientMethodInfo_GetToken(aConn);
 			
-			TorlafenRestClientMethodInfo_GetClasses mi = 
-				new TorlafenRestClientMethodInfo_GetClasses(GetToken(miToken, "", aConn.Proxy));
+			AlfaRestClientMethodInfo_GetClasses mi = 
+				new AlfaRestClientMethodInfo_GetClasses(GetToken(miToken, "", aConn.Proxy));
 
 			return MakeRequest(mi, "", "names=" + classNames, aConn.Proxy);
 		}
@@ -192,27 +192,27 @@ namespace TordaFen.Rest.v2
 		/// the method info from the token, then send the request. The method info is built from the
 		/// token, so the sign-in must come first.
 		/// </summary>
-		public RestWorkflowResponse CallWorkflow(TorlafenReference connRef, RestWorkflowRequest req, bool bInternalUse)
+		public RestWorkflowResponse CallWorkflow(AlfaReference connRef, RestWorkflowRequest req, bool bInternalUse)
 		{
 			string aPostData = JsonUtils.SerializeObject(req);
 
-			TorlafenRestConnectionInfo aConn	= GetConnection(connRef);
+			AlfaRestConnectionInfo aConn	= GetConnection(connRef);
 			// When bInternalUse is set, the same access-type suffix goes to both the token request
 			// and the main request.
 			string sAccessType				= bInternalUse ? PARAM_INTERNALUSAGE : "";
-            TorlafenRestClientMethodInfo_GetToken miToken = new TorlafenRestClientMethodInfo_GetToken(aConn);
+            AlfaRestClientMethodInfo_GetToken miToken = new AlfaRestClientMethodInfo_GetToken(aConn);
 
-            TorlafenRestClientMethodInfo_Workflow mi 
-				= new TorlafenRestClientMethodInfo_Workflow(GetToken(miToken, sAccessType, aConn.Proxy));
+            AlfaRestClientMethodInfo_Workflow mi 
+				= new AlfaRestClientMethodInfo_Workflow(GetToken(miToken, sAccessType, aConn.Proxy));
 			
 			string sResponse = MakeRequest(mi, aPostData, sAccessType, aConn.Proxy);
 			RestWorkflowResponse res	= JsonUtils.DeserializeObject<RestWorkflowResponse>(sResponse);
 			return res;
 		}
 
-		public RestAdifResponse CallAdifImport(TorlafenReference connRef, RestAdifImportRequest req, bool bInternalUse)
+		public RestAdifResponse CallAdifImport(AlfaReference connRef, RestAdifImportRequest req, bool bInternalUse)
 		{
-			TorlafenRestConnectionInfo conn = GetConnection(connRef);
+			AlfaRestConnectionInfo conn = GetConnection(connRef);
 			return CallAdifImport(conn, req, bInternalUse);
 		}
 
@@ -220,24 +220,24 @@ namespace TordaFen.Rest.v2
 		/// This overload takes a connection that has already been resolved, so it skips the
 		/// reference lookup.
 		/// </summary>
-		public RestAdifResponse CallAdifImport(TorlafenRestConnectionInfo conn, RestAdifImportRequest req, bool bInternalUse)
+		public RestAdifResponse CallAdifImport(AlfaRestConnectionInfo conn, RestAdifImportRequest req, bool bInternalUse)
 		{
 			string aPostData	= JsonUtils.SerializeObject(req);
 			string sAccessType	= bInternalUse? PARAM_INTERNALUSAGE: "";
 
-            TorlafenRestClientMethodInfo_GetToken miToken = new TorlafenRestClientMethodInfo_GetToken(conn);
+            AlfaRestClientMethodInfo_GetToken miToken = new AlfaRestClientMethodInfo_GetToken(conn);
 
-            TorlafenRestClientMethodInfo_AdifImport mi 
-				= new TorlafenRestClientMethodInfo_AdifImport(GetToken(miToken, sAccessType, conn.Proxy), req.UploadFiles);
+            AlfaRestClientMethodInfo_AdifImport mi 
+				= new AlfaRestClientMethodInfo_AdifImport(GetToken(miToken, sAccessType, conn.Proxy), req.UploadFiles);
 
 
 			return JsonUtils.DeserializeObject<RestAdifResponse>(MakeRequest(mi, aPostData, sAccessType, conn.Proxy));
 		}
 
-		public RestAdifExportResponse CallAdifExport(TorlafenReference connRef, RestAdifExportRequest req, bool bInternalUse)
+		public RestAdifExportResponse CallAdifExport(AlfaReference connRef, RestAdifExportRequest req, bool bInternalUse)
 		{
 			string aPostData		= JsonUtils.SerializeObject(req);
-			TorlafenRestConnectionInfo conn	= GetConnection(connRef);
+			AlfaRestConnectionInfo conn	= GetConnection(connRef);
 
 			return CallAdifExport(conn, aPostData, bInternalUse);
 		}
@@ -246,14 +246,14 @@ namespace TordaFen.Rest.v2
 		/// args must be JSON that is already serialized. The reference overload passes the
 		/// serialized request here.
 		/// </summary>
-		public RestAdifExportResponse CallAdifExport(TorlafenRestConnectionInfo conn, string args, bool bInternalUse)
+		public RestAdifExportResponse CallAdifExport(AlfaRestConnectionInfo conn, string args, bool bInternalUse)
 		{
 			string sAccessType = bInternalUse ? PARAM_INTERNALUSAGE : "";
 
-			TorlafenRestClientMethodInfo_GetToken miToken = new TorlafenRestClientMethodInfo_GetToken(conn);
+			AlfaRestClientMethodInfo_GetToken miToken = new AlfaRestClientMethodInfo_GetToken(conn);
 
-			TorlafenRestClientMethodInfo_AdifExport mi 
-				= new TorlafenRestClientMethodInfo_AdifExport(GetToken(miToken, sAccessType, conn.Proxy));
+			AlfaRestClientMethodInfo_AdifExport mi 
+				= new AlfaRestClientMethodInfo_AdifExport(GetToken(miToken, sAccessType, conn.Proxy));
 
 			// The response may come back as text or as raw bytes. Text is read as a JSON response,
 			// bytes are wrapped as ResultData, and any other result gives null.
@@ -266,71 +266,71 @@ namespace TordaFen.Rest.v2
 			return null;
 		}
 
-		public RestAdifSessionStatusResponse CallAdifSessionStatus(TorlafenReference connRef, RestAdifSessionStatusRequest req)
+		public RestAdifSessionStatusResponse CallAdifSessionStatus(AlfaReference connRef, RestAdifSessionStatusRequest req)
 		{
-			TorlafenRestConnectionInfo conn	= GetConnection(connRef);
+			AlfaRestConnectionInfo conn	= GetConnection(connRef);
 			string aPostData			= JsonUtils.SerializeObject(req);
 			
-            TorlafenRestClientMethodInfo_GetToken miToken = new TorlafenRestClientMethodInfo_GetToken(conn);
+            AlfaRestClientMethodInfo_GetToken miToken = new AlfaRestClientMethodInfo_GetToken(conn);
 
-            TorlafenRestClientMethodInfo_AdifSessionStatus mi 
-				= new TorlafenRestClientMethodInfo_AdifSessionStatus(GetToken(miToken, "", conn.Proxy));
+            AlfaRestClientMethodInfo_AdifSessionStatus mi 
+				= new AlfaRestClientMethodInfo_AdifSessionStatus(GetToken(miToken, "", conn.Proxy));
 			// Session status and log requests never send the internal access type, whatever the
 			// caller's context.
 			return JsonUtils.DeserializeObject<RestAdifSessionStatusResponse>(
 							MakeRequest(mi, aPostData, "", conn.Proxy));
 		}
 
-		public RestAdifLogResponse	CallAdifLog(TorlafenReference connRef, RestAdifLogRequest req)
+		public RestAdifLogResponse	CallAdifLog(AlfaReference connRef, RestAdifLogRequest req)
 		{
-			TorlafenRestConnectionInfo conn	= GetConnection(connRef);
+			AlfaRestConnectionInfo conn	= GetConnection(connRef);
 			string aPostData			= JsonUtils.SerializeObject(req);
 
-            TorlafenRestClientMethodInfo_GetToken miToken = new TorlafenRestClientMethodInfo_GetToken(conn);
-			TorlafenRestClientMethodInfo_AdifLog mi 
-				= new TorlafenRestClientMethodInfo_AdifLog(GetToken(miToken, "", conn.Proxy));
+            AlfaRestClientMethodInfo_GetToken miToken = new AlfaRestClientMethodInfo_GetToken(conn);
+			AlfaRestClientMethodInfo_AdifLog mi 
+				= new AlfaRestClientMethodInfo_AdifLog(GetToken(miToken, "", conn.Proxy));
 			return JsonUtils.DeserializeObject<RestAdifLogResponse>(
 							MakeRequest(mi, aPostData, "", conn.Proxy));
 		}
 
-		public RestIDocFileListResponse	CallIDocFileList(TorlafenReference connRef, RestIDocFileListRequest req, bool bInternalUse)
+		public RestIDocFileListResponse	CallIDocFileList(AlfaReference connRef, RestIDocFileListRequest req, bool bInternalUse)
 		{
-			TorlafenRestConnectionInfo conn	= GetConnection(connRef);
+			AlfaRestConnectionInfo conn	= GetConnection(connRef);
 			string aPostData			= JsonUtils.SerializeObject(req);
 			string sAccessType			= bInternalUse ? PARAM_INTERNALUSAGE : "";
 
-            TorlafenRestClientMethodInfo_GetToken miToken = new TorlafenRestClientMethodInfo_GetToken(conn);
+            AlfaRestClientMethodInfo_GetToken miToken = new AlfaRestClientMethodInfo_GetToken(conn);
 
-            TorlafenRestClientMethodInfo_IDocFileList mi 
-				= new TorlafenRestClientMethodInfo_IDocFileList(GetToken(miToken, sAccessType, conn.Proxy));
+            AlfaRestClientMethodInfo_IDocFileList mi 
+				= new AlfaRestClientMethodInfo_IDocFileList(GetToken(miToken, sAccessType, conn.Proxy));
 			return JsonUtils.DeserializeObject<RestIDocFileListResponse>(
 							MakeRequest(mi, aPostData, sAccessType, conn.Proxy));
 		}
 
-		public RestIDocUploadResponse CallIDocUpload(TorlafenReference connRef, RestIDocUploadRequest req, bool bInternalUse)
+		public RestIDocUploadResponse CallIDocUpload(AlfaReference connRef, RestIDocUploadRequest req, bool bInternalUse)
 		{
-			TorlafenRestConnectionInfo conn	= GetConnection(connRef);
+			AlfaRestConnectionInfo conn	= GetConnection(connRef);
 			string aPostData			= JsonUtils.SerializeObject(req);
 			string sAccessType			= bInternalUse ? PARAM_INTERNALUSAGE : "";
 
-            TorlafenRestClientMethodInfo_GetToken miToken = new TorlafenRestClientMethodInfo_GetToken(conn);
+            AlfaRestClientMethodInfo_GetToken miToken = new AlfaRestClientMethodInfo_GetToken(conn);
 
-            TorlafenRestClientMethodInfo_IDocUpload mi 
-				= new TorlafenRestClientMethodInfo_IDocUpload(GetToken(miToken, sAccessType, conn.Proxy), req.UploadFile);
+            AlfaRestClientMethodInfo_IDocUpload mi 
+				= new AlfaRestClientMethodInfo_IDocUpload(GetToken(miToken, sAccessType, conn.Proxy), req.UploadFile);
 			return JsonUtils.DeserializeObject<RestIDocUploadResponse>(
 							MakeRequest(mi, aPostData, sAccessType, conn.Proxy));
 		}
 
-		public RestIDocDownloadResponse CallIDocDownload(TorlafenReference connRef, RestIDocDownloadRequest req, bool bInternalUse)
+		public RestIDocDownloadResponse CallIDocDownload(AlfaReference connRef, RestIDocDownloadRequest req, bool bInternalUse)
 		{
-			TorlafenRestConnectionInfo conn	= GetConnection(connRef);
+			AlfaRestConnectionInfo conn	= GetConnection(connRef);
 			string aPostData			= JsonUtils.SerializeObject(req);
 			string sAccessType			= bInternalUse ? PARAM_INTERNALUSAGE : "";
 
-            TorlafenRestClientMethodInfo_GetToken miToken = new TorlafenRestClientMethodInfo_GetToken(conn);
+            AlfaRestClientMethodInfo_GetToken miToken = new AlfaRestClientMethodInfo_GetToken(conn);
 
-            TorlafenRestClientMethodInfo_IDocDownload mi 
-				= new TorlafenRestClientMethodInfo_IDocDownload(GetToken(miToken, sAccessType, conn.Proxy));
+            AlfaRestClientMethodInfo_IDocDownload mi 
+				= new AlfaRestClientMethodInfo_IDocDownload(GetToken(miToken, sAccessType, conn.Proxy));
 
 			// As with export, a text response is read as JSON and a byte response becomes
 			// ResultData. Anything else returns null.
@@ -348,46 +348,46 @@ namespace TordaFen.Rest.v2
 		/// Failures surface only through what MakeRequest throws.
 		/// </summary>
 		public void	CallEventCallback(
-			TorlafenRestConnectionInfo conn, 
+			AlfaRestConnectionInfo conn, 
 			RestEventCallbackRequest req, 
 			bool bInternalUse)
 		{
 			string aPostData	= JsonUtils.SerializeObject(req);
 			string sAccessType	= bInternalUse ? PARAM_INTERNALUSAGE : "";
 
-            TorlafenRestClientMethodInfo_GetToken miToken = new TorlafenRestClientMethodInfo_GetToken(conn);
+            AlfaRestClientMethodInfo_GetToken miToken = new AlfaRestClientMethodInfo_GetToken(conn);
 
-            TorlafenRestClientMethodInfo_EventCallback mi 
-				= new TorlafenRestClientMethodInfo_EventCallback(GetToken(miToken, sAccessType, conn.Proxy));
+            AlfaRestClientMethodInfo_EventCallback mi 
+				= new AlfaRestClientMethodInfo_EventCallback(GetToken(miToken, sAccessType, conn.Proxy));
 			
 			MakeRequest(mi, aPostData, sAccessType, conn.Proxy);
 		}
 		
-		public RestTaskEventResponse CallTaskEvent(TorlafenReference connRef, RestTaskEventRequest req, bool bInternalUse)
+		public RestTaskEventResponse CallTaskEvent(AlfaReference connRef, RestTaskEventRequest req, bool bInternalUse)
 		{
-			TorlafenRestConnectionInfo conn	= GetConnection(connRef);
+			AlfaRestConnectionInfo conn	= GetConnection(connRef);
 			string aPostData			= JsonUtils.SerializeObject(req);
 			string sAccessType			= bInternalUse ? PARAM_INTERNALUSAGE : "";
 
-            TorlafenRestClientMethodInfo_GetToken miToken = new TorlafenRestClientMethodInfo_GetToken(conn);
+            AlfaRestClientMethodInfo_GetToken miToken = new AlfaRestClientMethodInfo_GetToken(conn);
 
-            TorlafenRestClientMethodInfo_TaskEvent mi 
-				= new TorlafenRestClientMethodInfo_TaskEvent(GetToken(miToken, sAccessType));
+            AlfaRestClientMethodInfo_TaskEvent mi 
+				= new AlfaRestClientMethodInfo_TaskEvent(GetToken(miToken, sAccessType));
 			
 			string sRes = MakeRequest(mi, aPostData, sAccessType);
 			return JsonUtils.DeserializeObject<RestTaskEventResponse>(sRes);
 		}
 
-		public RestUpdateMMResponse CallUpdateMM(TorlafenReference connRef, RestUpdateMMRequest req, bool bInternalUse)
+		public RestUpdateMMResponse CallUpdateMM(AlfaReference connRef, RestUpdateMMRequest req, bool bInternalUse)
 		{
-			TorlafenRestConnectionInfo conn	= GetConnection(connRef);
+			AlfaRestConnectionInfo conn	= GetConnection(connRef);
 			string aPostData			= JsonUtils.SerializeObject(req);
 			string sAccessType			= bInternalUse ? PARAM_INTERNALUSAGE : "";
 
-            TorlafenRestClientMethodInfo_GetToken miToken = new TorlafenRestClientMethodInfo_GetToken(conn);
+            AlfaRestClientMethodInfo_GetToken miToken = new AlfaRestClientMethodInfo_GetToken(conn);
 
-            TorlafenRestClientMethodInfo_UpdateMM mi 
-				= new TorlafenRestClientMethodInfo_UpdateMM(GetToken(miToken, sAccessType, conn.Proxy), req.ConfigFile);
+            AlfaRestClientMethodInfo_UpdateMM mi 
+				= new AlfaRestClientMethodInfo_UpdateMM(GetToken(miToken, sAccessType, conn.Proxy), req.ConfigFile);
 			return JsonUtils.DeserializeObject<RestUpdateMMResponse>(
 							MakeRequest(mi, aPostData, sAccessType, conn.Proxy));
 		}

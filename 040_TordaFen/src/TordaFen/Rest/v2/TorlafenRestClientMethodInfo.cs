@@ -1,16 +1,16 @@
 using System.Net;
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo
     //
-    public abstract class TorlafenRestClientMethodInfo : RestClientMethodInfo
+    public abstract class AlfaRestClientMethodInfo : RestClientMethodInfo
     {
         private const string API = "/api";
 
-        public TorlafenRestClientMethodInfo(RestClientToken token, RestMethodTypes aMethodType, string aMethodPath)
+        public AlfaRestClientMethodInfo(RestClientToken token, RestMethodTypes aMethodType, string aMethodPath)
         {
             Authorization = token.Authorization;
             Service = token.Service;

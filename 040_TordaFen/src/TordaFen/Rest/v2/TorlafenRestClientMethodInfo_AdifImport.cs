@@ -1,18 +1,18 @@
 using QuanoLix;
 using System.Collections.Generic;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_AdifImport
     //
-    public class TorlafenRestClientMethodInfo_AdifImport : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_AdifImport : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// A null or empty list attaches nothing. Otherwise the file names are added in the order
         /// given.
         /// </summary>
-        public TorlafenRestClientMethodInfo_AdifImport(RestClientToken token, List<string> uploadFiles = null)
+        public AlfaRestClientMethodInfo_AdifImport(RestClientToken token, List<string> uploadFiles = null)
             : base(token, RestMethodTypes.POST, "/v2/adifimport/")
         {
             if (uploadFiles != null && uploadFiles.Count > 0)

@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_AdifLog
     //
-    public class TorlafenRestClientMethodInfo_AdifLog : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_AdifLog : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Sends POST to "&lt;Service&gt;/api/v2/adiflog/" with a JSON body.
         /// </summary>
-        public TorlafenRestClientMethodInfo_AdifLog(RestClientToken token)
+        public AlfaRestClientMethodInfo_AdifLog(RestClientToken token)
             : base(token, RestMethodTypes.POST, "/v2/adiflog/")
         {
         }

@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_AdifResult
     //
-    public class TorlafenRestClientMethodInfo_AdifResult : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_AdifResult : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Sends POST to "&lt;Service&gt;/api/v2/adifresult/" with a JSON body.
         /// </summary>
-        public TorlafenRestClientMethodInfo_AdifResult(RestClientToken token)
+        public AlfaRestClientMethodInfo_AdifResult(RestClientToken token)
             : base(token, RestMethodTypes.POST, "/v2/adifresult/")
         {
         }

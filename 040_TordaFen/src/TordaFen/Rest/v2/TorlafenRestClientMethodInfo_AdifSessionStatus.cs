@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_AdifSessionStatus
     //
-    public class TorlafenRestClientMethodInfo_AdifSessionStatus : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_AdifSessionStatus : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Sends POST to "&lt;Service&gt;/api/v2/adifsessionstatus/" with a JSON body.
         /// </summary>
-        public TorlafenRestClientMethodInfo_AdifSessionStatus(RestClientToken token)
+        public AlfaRestClientMethodInfo_AdifSessionStatus(RestClientToken token)
             : base(token, RestMethodTypes.POST, "/v2/adifsessionstatus/")
         {
         }

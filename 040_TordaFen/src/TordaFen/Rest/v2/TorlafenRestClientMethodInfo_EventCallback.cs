@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_EventCallback
     //
-    public class TorlafenRestClientMethodInfo_EventCallback : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_EventCallback : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Sends POST to "&lt;Service&gt;/api/v2/eventcallback/", and the caller ignores the reply.
         /// </summary>
-        public TorlafenRestClientMethodInfo_EventCallback(RestClientToken token)
+        public AlfaRestClientMethodInfo_EventCallback(RestClientToken token)
             : base(token, RestMethodTypes.POST, "/v2/eventcallback/")
         {
         }

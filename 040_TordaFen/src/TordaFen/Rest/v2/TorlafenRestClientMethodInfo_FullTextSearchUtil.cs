@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_FullTextSearchUtil
     //
-    public class TorlafenRestClientMethodInfo_FullTextSearchUtil : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_FullTextSearchUtil : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Sends POST to "&lt;Service&gt;/api/v2/fulltextsearchutil/" with a JSON body.
         /// </summary>
-        public TorlafenRestClientMethodInfo_FullTextSearchUtil(RestClientToken token)
+        public AlfaRestClientMethodInfo_FullTextSearchUtil(RestClientToken token)
             : base(token, RestMethodTypes.POST, "/v2/fulltextsearchutil/")
         {
         }

@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_GetClasses
     //
-    public class TorlafenRestClientMethodInfo_GetClasses : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_GetClasses : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Uses GET, so the class names travel in the query string.
         /// </summary>
-        public TorlafenRestClientMethodInfo_GetClasses(RestClientToken token)
+        public AlfaRestClientMethodInfo_GetClasses(RestClientToken token)
             : base(token, RestMethodTypes.GET, "/v2/classes/")
         {
         }

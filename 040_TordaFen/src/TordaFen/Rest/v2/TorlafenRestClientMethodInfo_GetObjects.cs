@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_GetObjects
     //
-    public class TorlafenRestClientMethodInfo_GetObjects : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_GetObjects : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Sends POST to "&lt;Service&gt;/api/v2/objects/".
         /// </summary>
-        public TorlafenRestClientMethodInfo_GetObjects(RestClientToken token)
+        public AlfaRestClientMethodInfo_GetObjects(RestClientToken token)
             : base(token, RestMethodTypes.POST, "/v2/objects/")
         {
         }

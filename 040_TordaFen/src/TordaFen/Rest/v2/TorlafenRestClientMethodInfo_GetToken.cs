@@ -1,16 +1,16 @@
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_GetToken
     //
-    public class TorlafenRestClientMethodInfo_GetToken : RestClientMethodInfo_GetToken
+    public class AlfaRestClientMethodInfo_GetToken : RestClientMethodInfo_GetToken
     {
         /// <summary>
         /// Signs in at "&lt;Service&gt;/api/token" with the form-style password grant. For example,
         /// user "u" with password "p" gives "grant_type=password&amp;username=u&amp;password=p".
         /// The values are concatenated as they are, without URL encoding.
         /// </summary>
-        public TorlafenRestClientMethodInfo_GetToken(TorlafenRestConnectionInfo conn) 
+        public AlfaRestClientMethodInfo_GetToken(AlfaRestConnectionInfo conn) 
             : base(conn.Service, RestMethodTypes.POST, conn.Service + "/api/token")
         {
             Authorization = "grant_type=password" + 

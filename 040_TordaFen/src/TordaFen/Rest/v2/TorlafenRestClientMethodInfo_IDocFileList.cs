@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_IDocFileList
     //
-    public class TorlafenRestClientMethodInfo_IDocFileList : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_IDocFileList : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Sends POST to "&lt;Service&gt;/api/v2/idocfilelist/" with a JSON body.
         /// </summary>
-        public TorlafenRestClientMethodInfo_IDocFileList(RestClientToken token)
+        public AlfaRestClientMethodInfo_IDocFileList(RestClientToken token)
             : base(token, RestMethodTypes.POST, "/v2/idocfilelist/")
         {
         }

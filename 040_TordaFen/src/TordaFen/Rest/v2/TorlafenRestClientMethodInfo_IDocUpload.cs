@@ -1,14 +1,14 @@
 using System;
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_IDocUpload
     //
-    public class TorlafenRestClientMethodInfo_IDocUpload : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_IDocUpload : AlfaRestClientMethodInfo
     {
-        public TorlafenRestClientMethodInfo_IDocUpload(RestClientToken token, string aFileName)
+        public AlfaRestClientMethodInfo_IDocUpload(RestClientToken token, string aFileName)
             : base(token, RestMethodTypes.POST, "/v2/idocupload/")
         {
             // Only a non-blank name is attached, so the upload carries at most one file.

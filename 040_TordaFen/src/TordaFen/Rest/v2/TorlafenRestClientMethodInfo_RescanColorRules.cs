@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_RescanColorRules
     //
-    public class TorlafenRestClientMethodInfo_RescanColorRules : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_RescanColorRules : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Sends POST to "&lt;Service&gt;/api/v2/rescancolorrules/" with a JSON body.
         /// </summary>
-        public TorlafenRestClientMethodInfo_RescanColorRules(RestClientToken token)
+        public AlfaRestClientMethodInfo_RescanColorRules(RestClientToken token)
             : base(token, RestMethodTypes.POST, "/v2/rescancolorrules/")
         {
         }

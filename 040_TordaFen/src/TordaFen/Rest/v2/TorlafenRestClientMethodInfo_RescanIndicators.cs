@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_RescanIndicators
     //
-    public class TorlafenRestClientMethodInfo_RescanIndicators : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_RescanIndicators : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Sends POST to "&lt;Service&gt;/api/v2/rescanindicators/" with a JSON body.
         /// </summary>
-        public TorlafenRestClientMethodInfo_RescanIndicators(RestClientToken token)
+        public AlfaRestClientMethodInfo_RescanIndicators(RestClientToken token)
             : base(token, RestMethodTypes.POST, "/v2/rescanindicators/")
         {
         }

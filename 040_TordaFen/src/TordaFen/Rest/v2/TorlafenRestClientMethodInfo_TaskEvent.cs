@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_TaskEvent
     //
-    public class TorlafenRestClientMethodInfo_TaskEvent : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_TaskEvent : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Sends POST to "&lt;Service&gt;/api/v2/taskevent/" with a JSON body.
         /// </summary>
-        public TorlafenRestClientMethodInfo_TaskEvent(RestClientToken token)
+        public AlfaRestClientMethodInfo_TaskEvent(RestClientToken token)
             : base(token, RestMethodTypes.POST, "/v2/taskevent/")
         {
         }

@@ -1,14 +1,14 @@
 using System;
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_UpdateMM
     //
-    public class TorlafenRestClientMethodInfo_UpdateMM : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_UpdateMM : AlfaRestClientMethodInfo
     {
-        public TorlafenRestClientMethodInfo_UpdateMM(RestClientToken token, string aFileName)
+        public AlfaRestClientMethodInfo_UpdateMM(RestClientToken token, string aFileName)
             : base(token, RestMethodTypes.POST, "/v2/updatemm/")
         {
             // A blank or whitespace name sends the request with no configuration file attached.

@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_UpdateObjects
     //
-    public class TorlafenRestClientMethodInfo_UpdateObjects : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_UpdateObjects : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Sends POST to "&lt;Service&gt;/api/v2/update/", which performs object updates.
         /// </summary>
-        public TorlafenRestClientMethodInfo_UpdateObjects(RestClientToken token)
+        public AlfaRestClientMethodInfo_UpdateObjects(RestClientToken token)
             : base(token, RestMethodTypes.POST, "/v2/update/")
         {
         }

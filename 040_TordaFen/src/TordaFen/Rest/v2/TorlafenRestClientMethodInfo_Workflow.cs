@@ -1,16 +1,16 @@
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestClientMethodInfo_Workflow
     //
-    public class TorlafenRestClientMethodInfo_Workflow : TorlafenRestClientMethodInfo
+    public class AlfaRestClientMethodInfo_Workflow : AlfaRestClientMethodInfo
     {
         /// <summary>
         /// Sends POST to "&lt;Service&gt;/api/v2/workflow/" with a JSON body.
         /// </summary>
-        public TorlafenRestClientMethodInfo_Workflow(RestClientToken token)
+        public AlfaRestClientMethodInfo_Workflow(RestClientToken token)
             : base(token, RestMethodTypes.POST, "/v2/workflow/")
         {
         }

@@ -1,12 +1,12 @@
 using System.Collections.Generic;
 using QuanoLix;
 
-namespace TordaFen.Rest.v2
+namespace AlfaCore.Rest.v2
 {
     //
     // TorlafenRestConnectionInfo
     //
-	public class TorlafenRestConnectionInfo : RestConnectionInfo
+	public class AlfaRestConnectionInfo : RestConnectionInfo
 	{
 		/// <summary>
 		/// These fields start as empty strings, so a connection built in code without them still
@@ -17,7 +17,7 @@ namespace TordaFen.Rest.v2
 		public string Profile			= "";
         
         // Extended Data
-        public List<TorlafenRestImplementedClass> ImplementedToClasses = new List<TorlafenRestImplementedClass>();
+        public List<AlfaRestImplementedClass> ImplementedToClasses = new List<AlfaRestImplementedClass>();
 
         /// <summary>
         /// The base attributes are read first. The "user", "psw" and "profile" attributes then fill
@@ -36,7 +36,7 @@ namespace TordaFen.Rest.v2
         /// Writes the same three attribute names that ReadXmlAttrs reads, so a saved connection can
         /// be read back. The password is written as it is stored.
         /// </summary>
-        protected override void WriteXmlAttrs(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlAttrs(AlfaXmlWriter xmlWriter)
         {
             base.WriteXmlAttrs(xmlWriter);
             xmlWriter.WriteAttributeString("user", this.UserName);
@@ -49,7 +49,7 @@ namespace TordaFen.Rest.v2
             base.ReadXmlElements(xmlReader);
         }
 
-        protected override void WriteXmlElements(TorlafenXmlWriter xmlWriter)
+        protected override void WriteXmlElements(AlfaXmlWriter xmlWriter)
         {
             base.WriteXmlElements(xmlWriter);
         }
@@ -58,9 +58,9 @@ namespace TordaFen.Rest.v2
     //
     // TorlafenRestImplementedClass
     //
-    public class TorlafenRestImplementedClass : ITorlafenXmlSerializable
+    public class AlfaRestImplementedClass : IAlfaXmlSerializable
     {
-        public string       XmlElementTag { get { return TorlafenRestImplementedClass.XMLTAG; } }
+        public string       XmlElementTag { get { return AlfaRestImplementedClass.XMLTAG; } }
         public const string XMLTAG = "ImplementedClass";
 
         public string Name
@@ -106,9 +106,9 @@ namespace TordaFen.Rest.v2
         /// Writes a self-contained "ImplementedClass" element whose attribute names match the ones
         /// ReadXml reads.
         /// </summary>
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
-            xmlWriter.WriteStartElement(TorlafenRestImplementedClass.XMLTAG);
+            xmlWriter.WriteStartElement(AlfaRestImplementedClass.XMLTAG);
 
             xmlWriter.WriteAttributeString("name", this.Name);
             xmlWriter.WriteAttributeString("parent", this.Parent);

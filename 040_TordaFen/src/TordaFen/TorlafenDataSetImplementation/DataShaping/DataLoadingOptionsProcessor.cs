@@ -8,7 +8,7 @@ using QuanoLix;
 using DevExtreme.AspNet.Data;
 using Newtonsoft.Json.Linq;
 
-namespace TordaFen.TorlafenDataSetImplementation.DataShaping;
+namespace AlfaCore.AlfaDataSetImplementation.DataShaping;
 
 /// <summary>
 /// Rewrites DevExtreme filter arrays, which are nested lists of binary conditions, "!" negations

@@ -9,11 +9,11 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DevExtreme.AspNet.Data;
 
-namespace TordaFen.TorlafenDataSetImplementation.DataShaping;
+namespace AlfaCore.AlfaDataSetImplementation.DataShaping;
 
 internal static class DataLoadingUtilities
 {
-    public static string GetObjectImagesAsString(TorlafenRefImageArray imgs)
+    public static string GetObjectImagesAsString(AlfaRefImageArray imgs)
     {
         // Joins non-empty image strings with CRLF; null entries are kept and join as empty text.
         return string.Join("\r\n", from img in imgs
@@ -27,7 +27,7 @@ internal static class DataLoadingUtilities
     /// The row is found again by RowID because its position in the dataset can differ; returns null
     /// when it is not found or the read throws.
     /// </summary>
-    public static TorlafenValue GetDataSetCellValue(TorlafenDataSetRow row, int columnIndex, TorlafenDataSet ds, TorlafenModelSource ms)
+    public static AlfaValue GetDataSetCellValue(AlfaDataSetRow row, int columnIndex, AlfaDataSet ds, AlfaModelSource ms)
     {
         try
         {

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace TordaFen.TorlafenDataSetImplementation.DataShaping;
+namespace AlfaCore.AlfaDataSetImplementation.DataShaping;
 
 /// <summary>
 /// Property names match the DevExtreme summary JSON keys.

@@ -1,4 +1,4 @@
-namespace TordaFen.TorlafenDataSetImplementation.DataShaping;
+namespace AlfaCore.AlfaDataSetImplementation.DataShaping;
 
 /// <summary>
 /// Optional text used for false and true when values are compared as booleans.

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace TordaFen.TorlafenDataSetImplementation.DataShaping;
+namespace AlfaCore.AlfaDataSetImplementation.DataShaping;
 
 /// <summary>
 /// The GroupBy column is read from JSON key "selector".

@@ -1,4 +1,4 @@
-namespace TordaFen.TorlafenDataSetImplementation.DataShaping;
+namespace AlfaCore.AlfaDataSetImplementation.DataShaping;
 
 /// <summary>
 /// Paging and count flags added on top of the shaping settings.

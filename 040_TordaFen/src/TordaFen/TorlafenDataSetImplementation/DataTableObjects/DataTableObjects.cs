@@ -1,8 +1,8 @@
 using System.Collections;
 using QuanoLix;
-using TordaFen.TorlafenDataSetImplementation.DataCalculation;
-using TordaFen.TorlafenDataSetImplementation.DataShaping;
-using TordaFen.DataWorkbench;
+using AlfaCore.AlfaDataSetImplementation.DataCalculation;
+using AlfaCore.AlfaDataSetImplementation.DataShaping;
+using AlfaCore.DataWorkbench;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
-namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
+namespace AlfaCore.AlfaDataSetImplementation.DataTableObjects
 {
     public class DataTableObjects
     {
@@ -33,29 +33,29 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
         public static string ASSIGNED_IT = "ASSIGNED_IT";
         public static string ASSIGNED_GA = "ASSIGNED_GA";
 
-        TorlafenClass dataTableObjectsClass;
-        TorlafenClass gaClass;
-        TorlafenClass itrClass;
-        TorlafenClass itClass;
-        TorlafenClass etClass;
-        TorlafenClass iClass;
-        TorlafenClass roleClass;
-        TorlafenClass roleTypeClass;
-        TorlafenModelSource ms;
+        AlfaClass dataTableObjectsClass;
+        AlfaClass gaClass;
+        AlfaClass itrClass;
+        AlfaClass itClass;
+        AlfaClass etClass;
+        AlfaClass iClass;
+        AlfaClass roleClass;
+        AlfaClass roleTypeClass;
+        AlfaModelSource ms;
 
-        TorlafenInstArray Updated = new TorlafenInstArray();
-        TorlafenInstArray Created = new TorlafenInstArray();
+        AlfaInstArray Updated = new AlfaInstArray();
+        AlfaInstArray Created = new AlfaInstArray();
 
-        Dictionary<string, TorlafenReference> refsByClass = new Dictionary<string, TorlafenReference>();
+        Dictionary<string, AlfaReference> refsByClass = new Dictionary<string, AlfaReference>();
 
-        Dictionary<TorlafenReference, TorlafenInstance> instsByClass = new Dictionary<TorlafenReference, TorlafenInstance>();
+        Dictionary<AlfaReference, AlfaInstance> instsByClass = new Dictionary<AlfaReference, AlfaInstance>();
 
-        Dictionary<string, TorlafenViewSchemeArray> viewSchemesPerClass = new Dictionary<string, TorlafenViewSchemeArray>();
+        Dictionary<string, AlfaViewSchemeArray> viewSchemesPerClass = new Dictionary<string, AlfaViewSchemeArray>();
         public bool bUseFunctions = true;
-        public DataTableObjects(TorlafenModelSource ms, bool bUseFunctions)
+        public DataTableObjects(AlfaModelSource ms, bool bUseFunctions)
         {
             this.ms = ms;
-            dataTableObjectsClass = ms.FindClassByName( "TORLAFEN_DATATABLE_OBJECTS");
+            dataTableObjectsClass = ms.FindClassByName( "ALFA_DATATABLE_OBJECTS");
             gaClass = ms.FindClassByName("GenericAttribute");
             roleClass = ms.FindClassByName("Role");
             iClass = ms.FindClassByName("Indicator");
@@ -68,13 +68,13 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
         }
 
-        private TorlafenInstance GetInstance(string aKey)
+        private AlfaInstance GetInstance(string aKey)
         {
 
 
-            TorlafenInstance result = null;
+            AlfaInstance result = null;
 
-            TorlafenReference foundRef;
+            AlfaReference foundRef;
             if (refsByClass.TryGetValue(aKey, out foundRef))
             { 
                 instsByClass.TryGetValue(foundRef, out result); 
@@ -100,9 +100,9 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             return result;
         }
 
-        public TorlafenStrArray CreateDataSetObjects()
+        public AlfaStrArray CreateDataSetObjects()
         {
-            TorlafenStrArray result = new TorlafenStrArray();
+            AlfaStrArray result = new AlfaStrArray();
 
             ReadDataTableObjectsFromDB();
 
@@ -122,8 +122,8 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
         private void  ReadDataTableObjectsFromDB()
         { 
             string paramStr = "Name";
-            TorlafenSql sql = new TorlafenSql(dataTableObjectsClass.Name, paramStr, paramStr);
-            TorlafenDataSet ds=ms.GetDataSet(sql);
+            AlfaSql sql = new AlfaSql(dataTableObjectsClass.Name, paramStr, paramStr);
+            AlfaDataSet ds=ms.GetDataSet(sql);
 
             for (int i = 0; i < ds.Count; i++)
             {
@@ -133,7 +133,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                     refsByClass.Add(key, ds[i].Reference);
                 }
             }
-            TorlafenInstRefArray arr=new TorlafenInstRefArray( ds.GetRowsReferences());
+            AlfaInstRefArray arr=new AlfaInstRefArray( ds.GetRowsReferences());
             ms.ReadInstancesFromDatabaseDirect(arr);
             for (int i = 0; i < arr.Count; i++)
             {
@@ -153,7 +153,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             bool bCommit = false;
             try
             {
-                TorlafenInstArray pages = new TorlafenInstArray();
+                AlfaInstArray pages = new AlfaInstArray();
                 for (int i = 0; i < Created.Count;)
                 {
                     var curr = Created[i++];
@@ -192,7 +192,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
         }
 
-        public void CreateDataTableGenericAttributeObjects(ref TorlafenStrArray errors)
+        public void CreateDataTableGenericAttributeObjects(ref AlfaStrArray errors)
         {
             foreach (var culture in ms.MultiCultureManager.MMCultures)
             {
@@ -200,7 +200,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
         }
 
-        public void CreateDataTableIndicatorTypeObjects(ref TorlafenStrArray errors)
+        public void CreateDataTableIndicatorTypeObjects(ref AlfaStrArray errors)
         {
             foreach (var culture in ms.MultiCultureManager.MMCultures)
             {
@@ -208,7 +208,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
         }
 
-        public void CreateDataTableRoleObjectsByViewScheme(ref TorlafenStrArray errors)
+        public void CreateDataTableRoleObjectsByViewScheme(ref AlfaStrArray errors)
         {
             foreach (var culture in ms.MultiCultureManager.MMCultures)
             {
@@ -216,7 +216,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
         }
 
-        public string GetFcName(string prefix, TorlafenMMCulture mmCulture)
+        public string GetFcName(string prefix, AlfaMMCulture mmCulture)
         {
             string cultureStr = "";
             if (!mmCulture.IsDefault)
@@ -226,7 +226,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             return $"{FN_PREFIX}{prefix}{cultureStr}";
 
         }
-        public static string GetViewName(string prefix, TorlafenMMCulture mmCulture, string config)
+        public static string GetViewName(string prefix, AlfaMMCulture mmCulture, string config)
         {
             string cultureStr = "";
             if (!mmCulture.IsDefault)
@@ -240,7 +240,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
             return $"\"{V_PREFIX}{prefix}{configStr}{cultureStr}\"";
         }
-        private bool ContainsTypeInfoProps(TorlafenClass aClass, TorlafenModelSource ms, TorlafenPropertyArray propsToInclude = null)
+        private bool ContainsTypeInfoProps(AlfaClass aClass, AlfaModelSource ms, AlfaPropertyArray propsToInclude = null)
         {
 
             if (propsToInclude == null)
@@ -248,7 +248,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                 propsToInclude = aClass.GlobalProperties;
             }
 
-            var refs = propsToInclude.FindAll(p => p != null && ( p.Type == TorlafenValueType.EXTERNALREFERENCE || p.Type == TorlafenValueType.EXTERNALREFERENCE_ARRAY ));
+            var refs = propsToInclude.FindAll(p => p != null && ( p.Type == AlfaValueType.EXTERNALREFERENCE || p.Type == AlfaValueType.EXTERNALREFERENCE_ARRAY ));
 
             foreach (var refProp in refs)
             {
@@ -256,7 +256,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                 {
                     if (!refProp.IsCalculated)
                     {
-                        TorlafenClass typeInfoClass = ms.FindClassByName(typeInfoProp);
+                        AlfaClass typeInfoClass = ms.FindClassByName(typeInfoProp);
                         if (typeInfoClass != null)
                         {
                             if (refProp.IsShadow)
@@ -266,7 +266,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                                 {
                                     foreach (string typeInfoProp1 in targetProp.TypeInfo)
                                     {
-                                        TorlafenClass typeInfoClass1 = ms.FindClassByName(typeInfoProp1);
+                                        AlfaClass typeInfoClass1 = ms.FindClassByName(typeInfoProp1);
                                       
                                         if (typeInfoClass1 != null)
                                         {
@@ -288,35 +288,35 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             return false;
         }
 
-        private string GetPropTypeInfoAlias(TorlafenProperty aProp, TorlafenClass aTypeInfoClass)
+        private string GetPropTypeInfoAlias(AlfaProperty aProp, AlfaClass aTypeInfoClass)
         {
             string aliasPrefix = aProp.TechName;
             string aliasPostfix = aTypeInfoClass.TechName;
             return aliasPrefix + "_" + aliasPostfix;
         }
 
-        private string GetPropAlias(TorlafenClass aClass, TorlafenProperty aProp)
+        private string GetPropAlias(AlfaClass aClass, AlfaProperty aProp)
         {
 
             return aProp.TechName==null?"":aProp.TechName;
         }
 
-        private string GetPropAlias(TorlafenClass aClass, string techName)
+        private string GetPropAlias(AlfaClass aClass, string techName)
         {
 
             return techName == null ? "" : techName;
         }
 
 
-        private string ConcatImageProps(string imageprops, TorlafenClass aClass, TorlafenMMCulture mmCulture, string classAlias = "")
+        private string ConcatImageProps(string imageprops, AlfaClass aClass, AlfaMMCulture mmCulture, string classAlias = "")
         {
             string result = "";
             if (string.IsNullOrEmpty(classAlias))
             {
                 classAlias = aClass.TechName;
             }
-            var props = new TorlafenStrArray(imageprops, ",");
-            TorlafenStrArray concatProps = new TorlafenStrArray();
+            var props = new AlfaStrArray(imageprops, ",");
+            AlfaStrArray concatProps = new AlfaStrArray();
             foreach (var prop in props)
             {
                 var metaProp = aClass.GlobalProperties.Find(p => p.Name == prop);
@@ -324,7 +324,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                 {
 
                     string col = classAlias + "." + metaProp.TechName;
-                    if (metaProp.Type == TorlafenValueType.STRING || metaProp.Type == TorlafenValueType.MULTILINESTRING)
+                    if (metaProp.Type == AlfaValueType.STRING || metaProp.Type == AlfaValueType.MULTILINESTRING)
                     {
                         if (mmCulture.IsInstTrans && aClass.EnableInstanceTranslation && metaProp.IsTranslatable)
                         {
@@ -349,12 +349,12 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             return result;
         }
 
-        public void CreateDataTableGenericAttributeObject(TorlafenMMCulture mmCulture, ref TorlafenStrArray errors, bool bCreateFunction = false)
+        public void CreateDataTableGenericAttributeObject(AlfaMMCulture mmCulture, ref AlfaStrArray errors, bool bCreateFunction = false)
         {
             try
             {
 
-                var aPropsToInclude= new TorlafenPropertyArray();
+                var aPropsToInclude= new AlfaPropertyArray();
                 aPropsToInclude.Add(gaClass.GlobalProperties.Find(p => p.Name == "Name"));
                 aPropsToInclude.Add(gaClass.GlobalProperties.Find(p => p.Name == "Range"));
 
@@ -398,19 +398,19 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.TordaFen, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.AlfaCore, ex.Message, ex);
                 if (errors != null)
                 {
                     errors.Add(string.Format("Create DB GenericAttribute Object :{0}", ex.Message));
                 }
             }
         }
-        public void CreateDataTableIndicatorTypeObject(TorlafenMMCulture mmCulture, ref TorlafenStrArray errors, bool bCreateFunction = false)
+        public void CreateDataTableIndicatorTypeObject(AlfaMMCulture mmCulture, ref AlfaStrArray errors, bool bCreateFunction = false)
         {
             try
             {
 
-                var aPropsToInclude = new TorlafenPropertyArray();
+                var aPropsToInclude = new AlfaPropertyArray();
                 aPropsToInclude.Add(iClass.GlobalProperties.Find(p => p.Name == "Name"));
 
                 var sqlSelect = GetSelectForIndicatorTypeView(iClass, mmCulture, aPropsToInclude);
@@ -449,7 +449,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.TordaFen, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.AlfaCore, ex.Message, ex);
                 if (errors != null)
                 {
                     errors.Add(string.Format("Create DB Indicator Object :{0}", ex.Message));
@@ -457,7 +457,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
         }
 
-        private string GetSelectForGenericAttributeObject(TorlafenClass aClass, TorlafenMMCulture mmCulture, TorlafenPropertyArray propsToInclude)
+        private string GetSelectForGenericAttributeObject(AlfaClass aClass, AlfaMMCulture mmCulture, AlfaPropertyArray propsToInclude)
         {
             string from = " FROM " + aClass.TechName + " C \r\n";
 
@@ -468,13 +468,13 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             {
                 if (prop.IsPersistent)
                 {
-                    if(prop.Type == TorlafenValueType.STRING || prop.Type == TorlafenValueType.MULTILINESTRING)
+                    if(prop.Type == AlfaValueType.STRING || prop.Type == AlfaValueType.MULTILINESTRING)
                     {
                         if (mmCulture.IsInstTrans && aClass.EnableInstanceTranslation && prop.IsTranslatable)
                         {
                             select += $", C.{prop.TechName}_{mmCulture.BaseCulture} AS {prop.TechName}{trColSuffix} \r\n";
                             select += $", C.{prop.TechName} AS {prop.TechName} \r\n";
-                            if(prop.Type == TorlafenValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                            if(prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
                             {
                                 select += $", C.{prop.TechName}{richTextColSuffix}{mmCulture.BaseCulture} AS {prop.TechName}{richTextColSuffix}{trColSuffix} \r\n";
                                 select += $", C.{prop.TechName}{richTextColSuffix} AS {prop.TechName}{richTextColSuffix} \r\n";
@@ -485,7 +485,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                     }
 
                     select  = select+", C." + prop.TechName + "\r\n";
-                    if (prop.Type == TorlafenValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                    if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
                     {
                         select = select + ", C." + prop.TechName + richTextColSuffix + "\r\n";
                     }
@@ -496,7 +496,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
         }
 
 
-        private string GetSelectForIndicatorTypeView(TorlafenClass aClass, TorlafenMMCulture mmCulture, TorlafenPropertyArray propsToInclude)
+        private string GetSelectForIndicatorTypeView(AlfaClass aClass, AlfaMMCulture mmCulture, AlfaPropertyArray propsToInclude)
         {
 
           
@@ -533,13 +533,13 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             {
                 if (prop.IsPersistent)
                 {
-                    if (prop.Type == TorlafenValueType.STRING || prop.Type == TorlafenValueType.MULTILINESTRING)
+                    if (prop.Type == AlfaValueType.STRING || prop.Type == AlfaValueType.MULTILINESTRING)
                     {
                         if (mmCulture.IsInstTrans && aClass.EnableInstanceTranslation && prop.IsTranslatable)
                         {
                             select += $", C.{prop.TechName}_{mmCulture.BaseCulture} AS {prop.TechName}{trColSuffix} \r\n";
                             select += $", C.{prop.TechName} AS {prop.TechName} \r\n";
-                            if (prop.Type == TorlafenValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                            if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
                             {
                                 select += $", C.{prop.TechName}{richTextColSuffix}{mmCulture.BaseCulture} AS {prop.TechName}{richTextColSuffix}{trColSuffix} \r\n";
                                 select += $", C.{prop.TechName}{richTextColSuffix} AS {prop.TechName}{richTextColSuffix} \r\n";
@@ -550,7 +550,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                     }
 
                     select = select + ", C." + prop.TechName + "\r\n";
-                    if (prop.Type == TorlafenValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                    if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
                     {
                         select = select + ", C." + prop.TechName + richTextColSuffix + "\r\n";
                     }
@@ -588,14 +588,14 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             });
         }
 
-        private (string dbPropTechName, bool isNumber, bool isDate, bool isProp, bool isI_Prop, bool isRole_prop, bool isGA_Prop) GetDBColName(string filterColName, TorlafenQueryPropArray qProps, bool bCounterSelect)
+        private (string dbPropTechName, bool isNumber, bool isDate, bool isProp, bool isI_Prop, bool isRole_prop, bool isGA_Prop) GetDBColName(string filterColName, AlfaQueryPropArray qProps, bool bCounterSelect)
         {
 
             if (filterColName == "c_object")
             {
                 return (dbPropTechName: "REFSTR", isNumber: false, isDate: false, isProp:false, isI_Prop: false, isRole_prop: false, isGA_Prop:false);
             }
-            var partsCol = new TorlafenStrArray(filterColName, "_");
+            var partsCol = new AlfaStrArray(filterColName, "_");
             if (partsCol.Count > 1)
             {
                 int iColIndex = 0;
@@ -612,8 +612,8 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                             if (dbProp != null)
                             {
                                 colProp = dbProp.TechName;
-                                bool bIsNumber = dbProp.Type == TorlafenValueType.FLOAT || dbProp.Type == TorlafenValueType.INTEGER;
-                                bool bIsDate = dbProp.Type == TorlafenValueType.DATE || dbProp.Type == TorlafenValueType.DATETIME;
+                                bool bIsNumber = dbProp.Type == AlfaValueType.FLOAT || dbProp.Type == AlfaValueType.INTEGER;
+                                bool bIsDate = dbProp.Type == AlfaValueType.DATE || dbProp.Type == AlfaValueType.DATETIME;
                                 return (dbPropTechName: colProp, isNumber: bIsNumber, isDate: bIsDate,isProp: true, isI_Prop: false, isRole_prop: false, isGA_Prop: false);
                             }
                         }
@@ -733,7 +733,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             return (dbOp: "", valFilter: "");
         }
 
-        private void ProcessFilter(ref string colFilter, ref string op, ref string valFilter, ref string valFilter2, ref string where, TorlafenQueryPropArray qPropArray, bool bCounterSelect)
+        private void ProcessFilter(ref string colFilter, ref string op, ref string valFilter, ref string valFilter2, ref string where, AlfaQueryPropArray qPropArray, bool bCounterSelect)
         {
 
             var (dbPropTechName, isNumber, isDate, isProp, isI_Prop, isRole_prop, isGA_Prop) = GetDBColName(colFilter, qPropArray, bCounterSelect);
@@ -786,8 +786,8 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
 
         }
-        public TorlafenDataSet GetDataSet(TorlafenClass aClass, string aFilterQuery,
-            TorlafenPropertyArray props,
+        public AlfaDataSet GetDataSet(AlfaClass aClass, string aFilterQuery,
+            AlfaPropertyArray props,
             DatasetDataDemandParameters shapingParameters,
             List<string> roleTypeNames,
             List<string> gaNames,
@@ -795,7 +795,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             bool bCount = false,
             bool bGetMainRefs = false,
             bool bUseFunctions = true,
-            TorlafenQueryPropArray qPropArray = null
+            AlfaQueryPropArray qPropArray = null
             )
         {
 
@@ -804,7 +804,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                 bool bHasRoles = roleTypeNames.Count > 0;
                 bool bHasGa = gaNames.Count > 0;
                 bool bHasIndicators = itNames.Count > 0;
-                TorlafenMMCulture mmCulture = ms.MultiCultureManager.DefaultCulture;
+                AlfaMMCulture mmCulture = ms.MultiCultureManager.DefaultCulture;
 
                 var mmCultureX = ms.MultiCultureManager.MMCultures.Find(c => c.BaseCulture == ms.DataCulture);
                 if (mmCultureX != null)
@@ -814,7 +814,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
                 string viewSchemeName = "";
 
-                TorlafenViewScheme viewScheme = ms.Solution.CurrentViewScheme;
+                AlfaViewScheme viewScheme = ms.Solution.CurrentViewScheme;
                 if (viewScheme != null)
                 {
 
@@ -1122,7 +1122,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                                 }
                                 catch (Exception ex)
                                 {
-                                    LogHelper.WriteDebug(LogSubjects.TordaFen, ex.Message, ex);
+                                    LogHelper.WriteDebug(LogSubjects.AlfaCore, ex.Message, ex);
                                 }
                                 continue;
                             }
@@ -1161,7 +1161,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                 }
                 else
                 {
-                    TorlafenStrArray aggGroup = new TorlafenStrArray();
+                    AlfaStrArray aggGroup = new AlfaStrArray();
                     string nameFieldGroup = "";
                     sql = "SELECT " + MAIN_DATA_RESULT_ALIAS + ".REFSTR" + refColSuffix + " \r\n";
                     aggGroup.Add("REFSTR" + refColSuffix);
@@ -1184,7 +1184,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                         aggGroup.Add(prop.TechName);
                         if (mmCulture.IsInstTrans)
                         {
-                            if ((prop.Type == TorlafenValueType.STRING && prop.Name == "Status"))
+                            if ((prop.Type == AlfaValueType.STRING && prop.Name == "Status"))
                             {
                                 sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + trColSuffix + "\r\n";
                                 aggGroup.Add(prop.TechName + trColSuffix);
@@ -1193,19 +1193,19 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                             {
                                 if (aClass.EnableInstanceTranslation && prop.IsTranslatable)
                                 {
-                                    if (prop.Type == TorlafenValueType.STRING || prop.Type == TorlafenValueType.MULTILINESTRING)
+                                    if (prop.Type == AlfaValueType.STRING || prop.Type == AlfaValueType.MULTILINESTRING)
                                     {
                                         sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + trColSuffix + "\r\n";
                                         aggGroup.Add(prop.TechName + trColSuffix);
 
-                                        if (prop.Type == TorlafenValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                                        if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
                                         {
                                             sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + richTextColSuffix + trColSuffix + "\r\n";
                                             aggGroup.Add(prop.TechName + richTextColSuffix + trColSuffix);
                                         }
                                     }
                                 }
-                                else if (prop.Type == TorlafenValueType.STRING && !string.IsNullOrEmpty(prop.EnumInfo))
+                                else if (prop.Type == AlfaValueType.STRING && !string.IsNullOrEmpty(prop.EnumInfo))
                                 {
                                     sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + trColSuffix + "\r\n";
                                     aggGroup.Add(prop.TechName + trColSuffix);
@@ -1215,12 +1215,12 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                         }
 
 
-                        if (prop.Type == TorlafenValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                        if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
                         {
                             sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + richTextColSuffix + "\r\n";
                             aggGroup.Add(prop.TechName + richTextColSuffix );
                         }
-                        else if(prop.Type == TorlafenValueType.EXTERNALREFERENCE ||  prop.Type == TorlafenValueType.EXTERNALREFERENCE_ARRAY)
+                        else if(prop.Type == AlfaValueType.EXTERNALREFERENCE ||  prop.Type == AlfaValueType.EXTERNALREFERENCE_ARRAY)
                         { 
                             sql = sql + ", " + MAIN_DATA_RESULT_ALIAS + "." + prop.TechName + refColSuffix + "\r\n";
                             aggGroup.Add(prop.TechName + refColSuffix);
@@ -1342,7 +1342,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             catch (Exception ex)
             {
 
-                LogHelper.WriteError(LogSubjects.TordaFen, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.AlfaCore, ex.Message, ex);
                 return null;
             }
 
@@ -1350,12 +1350,12 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
         }
 
-        public string GetNativeSqlQuery(TorlafenModelSource ms, string query)
+        public string GetNativeSqlQuery(AlfaModelSource ms, string query)
         {
             var result = query;
-            if (TorlafenSqlParser.IsAQL(query))
+            if (AlfaSqlParser.IsAQL(query))
             {
-                var sql = TorlafenSqlParser.GetParser(query, ms).CreateQuery(query);
+                var sql = AlfaSqlParser.GetParser(query, ms).CreateQuery(query);
 
                 sql.SortByDefault = false;
              
@@ -1374,15 +1374,15 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             return "";
 
         }
-        public void CreateDataTableMainObjectsByViewScheme(ref TorlafenStrArray errors)
+        public void CreateDataTableMainObjectsByViewScheme(ref AlfaStrArray errors)
         {
             bool bfunc = bUseFunctions;
             List<string> names = new List<string>();
             foreach (var dw in ms.DataWorkbenchManager.DataWorkbenches)
             {
-                var parts = new TorlafenStrArray(dw.ClassName, ":");
+                var parts = new AlfaStrArray(dw.ClassName, ":");
                 string name = parts[0];
-                TorlafenClass aClass = ms.FindClassByName(name);
+                AlfaClass aClass = ms.FindClassByName(name);
                 if (aClass != null)
                 {
                     if (!names.Contains(aClass.Name))
@@ -1397,21 +1397,21 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
         }
 
-        private void AddFunctionSelectFieldForRefByViewScheme(ref string selectProps, ref string from, TorlafenClass aClass, TorlafenProperty aProp, TorlafenMMCulture mmCulture, bool bIsMainRef = false, bool bRole = false)
+        private void AddFunctionSelectFieldForRefByViewScheme(ref string selectProps, ref string from, AlfaClass aClass, AlfaProperty aProp, AlfaMMCulture mmCulture, bool bIsMainRef = false, bool bRole = false)
         {
-            var aPropsToInclude = new TorlafenPropertyArray();
+            var aPropsToInclude = new AlfaPropertyArray();
             if (aProp != null)
             {
                 aPropsToInclude.Add(aProp);
             }
             else
             {
-                TorlafenProperty prop = new TorlafenProperty();
-                prop.Type = TorlafenValueType.EXTERNALREFERENCE;
-                prop.TypeInfo = new TorlafenStrArray(aClass.Name);
+                AlfaProperty prop = new AlfaProperty();
+                prop.Type = AlfaValueType.EXTERNALREFERENCE;
+                prop.TypeInfo = new AlfaStrArray(aClass.Name);
                 aPropsToInclude.Add(prop);
             }
-            TorlafenViewSchemeArray viewSchemes = GetViewSchemes(ms, aClass, aPropsToInclude);
+            AlfaViewSchemeArray viewSchemes = GetViewSchemes(ms, aClass, aPropsToInclude);
             if (!bIsMainRef)
             {
                 if (bRole)
@@ -1424,7 +1424,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                     selectProps = selectProps + $", C.{aProp.TechName} AS {aProp.TechName}{refColSuffix}\r\n";
                 }
             }
-            TorlafenStrArray typeInfos = new TorlafenStrArray();
+            AlfaStrArray typeInfos = new AlfaStrArray();
             if (aProp != null)
             {
                 typeInfos = aProp.TypeInfo;
@@ -1446,7 +1446,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             string concats = "";
             foreach (var typeInfoProp in typeInfos)
             {
-                TorlafenClass aTypeInfoClass = ms.FindClassByName(typeInfoProp);
+                AlfaClass aTypeInfoClass = ms.FindClassByName(typeInfoProp);
                 if (aTypeInfoClass != null)
                 {
                     string aliasPostfix = "";
@@ -1459,7 +1459,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                         aliasPostfix = GetPropTypeInfoAlias(aProp, aTypeInfoClass);
                     }
 
-                    Dictionary<string, TorlafenClassSettings> classStereotypeConfig = GetClassStereotypeConfig(viewSchemes, aTypeInfoClass);
+                    Dictionary<string, AlfaClassSettings> classStereotypeConfig = GetClassStereotypeConfig(viewSchemes, aTypeInfoClass);
 
 
                     foreach (var aKey in classStereotypeConfig.Keys)
@@ -1509,18 +1509,18 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
         }
 
-        private Dictionary<string, TorlafenClassSettings> GetClassStereotypeConfig(TorlafenViewSchemeArray viewSchemes, TorlafenClass aClass)
+        private Dictionary<string, AlfaClassSettings> GetClassStereotypeConfig(AlfaViewSchemeArray viewSchemes, AlfaClass aClass)
         {
-            Dictionary<string, TorlafenClassSettings> classStereotypeConfig = new Dictionary<string, TorlafenClassSettings>();
-            foreach (TorlafenViewScheme aViewScheme in viewSchemes)
+            Dictionary<string, AlfaClassSettings> classStereotypeConfig = new Dictionary<string, AlfaClassSettings>();
+            foreach (AlfaViewScheme aViewScheme in viewSchemes)
             {
-                TorlafenClassSettings classConfig = ms.Solution.GetClassSettings(aViewScheme, aClass.Name);
+                AlfaClassSettings classConfig = ms.Solution.GetClassSettings(aViewScheme, aClass.Name);
                 if (classConfig != null)
                 {
                     classStereotypeConfig[aClass.Name + "___" + aViewScheme.Name] = classConfig;
                 }
 
-                foreach (TorlafenStereotype aStereotype in aClass.Stereotypes)
+                foreach (AlfaStereotype aStereotype in aClass.Stereotypes)
                 {
                     string classAndStereotpeName = aClass.Name + ":" + aStereotype.Name + "___" + aViewScheme.Name;
                     classConfig = ms.Solution.GetClassSettings(aViewScheme, classAndStereotpeName);
@@ -1534,10 +1534,10 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             return classStereotypeConfig;
         }
 
-        private (string stereotypeString, string imageProps, string viewSchemeName) GetConfigFromClassStereotypeConfigDict(Dictionary<string, TorlafenClassSettings> classStereotypeConfig, string aKey)
+        private (string stereotypeString, string imageProps, string viewSchemeName) GetConfigFromClassStereotypeConfigDict(Dictionary<string, AlfaClassSettings> classStereotypeConfig, string aKey)
         {
             string stereotypeString = "";
-            TorlafenStrArray parts = new TorlafenStrArray(aKey, "___");
+            AlfaStrArray parts = new AlfaStrArray(aKey, "___");
             string classKeyName = parts[0];
             string viewSchemeNameName = "";
             if (parts.Count > 1)
@@ -1545,7 +1545,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                 viewSchemeNameName = parts[1];
             }
 
-            TorlafenStrArray parts1 = new TorlafenStrArray(classKeyName, ":");
+            AlfaStrArray parts1 = new AlfaStrArray(classKeyName, ":");
 
             if (parts1.Count > 1)
             {
@@ -1561,7 +1561,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             return (stereotypeString: stereotypeString, imageProps: imageProps, viewSchemeName: viewSchemeNameName);
         }
 
-        private void AddViewSelectFieldForRefArrayByViewScheme(ref string selectProps, TorlafenClass aClass, TorlafenProperty aProp, TorlafenMMCulture mmCulture, TorlafenViewScheme aViewScheme, string shadowPropTechName = "")
+        private void AddViewSelectFieldForRefArrayByViewScheme(ref string selectProps, AlfaClass aClass, AlfaProperty aProp, AlfaMMCulture mmCulture, AlfaViewScheme aViewScheme, string shadowPropTechName = "")
         {
 
             string aliasPrefix = aProp.TechName;
@@ -1572,18 +1572,18 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
             string concats = "";
             string concatsIds = "";
-            if (aProp.HasRefSupport && aProp.Type == TorlafenValueType.EXTERNALREFERENCE_ARRAY || aProp.Type == TorlafenValueType.EXTERNALREFERENCE)
+            if (aProp.HasRefSupport && aProp.Type == AlfaValueType.EXTERNALREFERENCE_ARRAY || aProp.Type == AlfaValueType.EXTERNALREFERENCE)
             {
                 foreach (string typeInfoProp in aProp.TypeInfo)
                 {
-                    TorlafenClass typeInfoClass = ms.FindClassByName(typeInfoProp);
+                    AlfaClass typeInfoClass = ms.FindClassByName(typeInfoProp);
                     if (typeInfoClass != null)
                     {
                         
 
-                       TorlafenViewSchemeArray viewSchemes = new TorlafenViewSchemeArray();
+                       AlfaViewSchemeArray viewSchemes = new AlfaViewSchemeArray();
                         viewSchemes.Add(aViewScheme);
-                        Dictionary<string, TorlafenClassSettings> classStereotypeConfig = GetClassStereotypeConfig(viewSchemes, typeInfoClass);
+                        Dictionary<string, AlfaClassSettings> classStereotypeConfig = GetClassStereotypeConfig(viewSchemes, typeInfoClass);
 
 
                         foreach (var aKey in classStereotypeConfig.Keys)
@@ -1609,7 +1609,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
                             }
 
-                            if (aProp.Type == TorlafenValueType.EXTERNALREFERENCE_ARRAY)
+                            if (aProp.Type == AlfaValueType.EXTERNALREFERENCE_ARRAY)
                             {
                                 concats = concats + $"SELECT {imageWhere} AS IMAGE \r\n" +
                                 $"\tFROM {typeInfoClass.TechName} INNER JOIN RELATIONS ON {typeInfoClass.TechName}.REFSTR = RELATIONS.TOREF \r\n" +
@@ -1668,18 +1668,18 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
         }
 
-        private void AddViewSelectFieldForRefByViewScheme(ref string selectProps, ref string from, TorlafenClass aClass, TorlafenProperty aProp, TorlafenMMCulture mmCulture, TorlafenViewScheme aViewScheme, bool bIsMainRef = false)
+        private void AddViewSelectFieldForRefByViewScheme(ref string selectProps, ref string from, AlfaClass aClass, AlfaProperty aProp, AlfaMMCulture mmCulture, AlfaViewScheme aViewScheme, bool bIsMainRef = false)
         {
-            var aPropsToInclude = new TorlafenPropertyArray();
+            var aPropsToInclude = new AlfaPropertyArray();
             if (aProp != null)
             {
                 aPropsToInclude.Add(aProp);
             }
             else
             {
-                TorlafenProperty prop = new TorlafenProperty();
-                prop.Type = TorlafenValueType.EXTERNALREFERENCE;
-                prop.TypeInfo = new TorlafenStrArray(aClass.Name);
+                AlfaProperty prop = new AlfaProperty();
+                prop.Type = AlfaValueType.EXTERNALREFERENCE;
+                prop.TypeInfo = new AlfaStrArray(aClass.Name);
                 aPropsToInclude.Add(prop);
             }
             if (!bIsMainRef)
@@ -1687,7 +1687,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                 selectProps = selectProps + $", C.{aProp.TechName} AS {aProp.TechName}{refColSuffix}\r\n";
             }
             
-            TorlafenStrArray typeInfos = new TorlafenStrArray();
+            AlfaStrArray typeInfos = new AlfaStrArray();
             if (aProp != null)
             {
                 typeInfos = aProp.TypeInfo;
@@ -1712,7 +1712,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             foreach (var typeInfoProp in typeInfos)
             {
                 
-                TorlafenClass aTypeInfoClass = ms.FindClassByName(typeInfoProp);
+                AlfaClass aTypeInfoClass = ms.FindClassByName(typeInfoProp);
                 if (aTypeInfoClass != null)
                 {
                     string aliasPostfix = "";
@@ -1726,9 +1726,9 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                     }
 
                     
-                    TorlafenViewSchemeArray viewSchemes = new TorlafenViewSchemeArray();
+                    AlfaViewSchemeArray viewSchemes = new AlfaViewSchemeArray();
                     viewSchemes.Add(aViewScheme);
-                    Dictionary<string, TorlafenClassSettings> classStereotypeConfig = GetClassStereotypeConfig(viewSchemes, aTypeInfoClass);
+                    Dictionary<string, AlfaClassSettings> classStereotypeConfig = GetClassStereotypeConfig(viewSchemes, aTypeInfoClass);
 
 
                     foreach (var aKey in classStereotypeConfig.Keys)
@@ -1772,16 +1772,16 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
         }
 
-        private void AddFunctionSelectFieldForRefArrayByViewScheme(ref string selectProps, TorlafenClass aClass, TorlafenProperty aProp, TorlafenMMCulture mmCulture, string shadowPropTechName = "")
+        private void AddFunctionSelectFieldForRefArrayByViewScheme(ref string selectProps, AlfaClass aClass, AlfaProperty aProp, AlfaMMCulture mmCulture, string shadowPropTechName = "")
         {
 
-            var aPropsToInclude = new TorlafenPropertyArray();
+            var aPropsToInclude = new AlfaPropertyArray();
             if (aProp != null)
             {
                 aPropsToInclude.Add(aProp);
             }
 
-            TorlafenViewSchemeArray viewSchemes = GetViewSchemes(ms, aClass, aPropsToInclude);
+            AlfaViewSchemeArray viewSchemes = GetViewSchemes(ms, aClass, aPropsToInclude);
             string aliasPrefix = aProp.TechName;
             if (!string.IsNullOrEmpty(shadowPropTechName))
             {
@@ -1790,15 +1790,15 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
             string concats = "";
             string concatsIds = "";
-            if (aProp.HasRefSupport && aProp.Type == TorlafenValueType.EXTERNALREFERENCE_ARRAY || aProp.Type == TorlafenValueType.EXTERNALREFERENCE)
+            if (aProp.HasRefSupport && aProp.Type == AlfaValueType.EXTERNALREFERENCE_ARRAY || aProp.Type == AlfaValueType.EXTERNALREFERENCE)
             {
                 foreach (string typeInfoProp in aProp.TypeInfo)
                 {
-                    TorlafenClass typeInfoClass = ms.FindClassByName(typeInfoProp);
+                    AlfaClass typeInfoClass = ms.FindClassByName(typeInfoProp);
                     if (typeInfoClass != null)
                     {
 
-                        Dictionary<string, TorlafenClassSettings> classStereotypeConfigFull = GetClassStereotypeConfig(viewSchemes, typeInfoClass);
+                        Dictionary<string, AlfaClassSettings> classStereotypeConfigFull = GetClassStereotypeConfig(viewSchemes, typeInfoClass);
 
 
                         foreach (var aKey in classStereotypeConfigFull.Keys)
@@ -1824,7 +1824,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
                             }
 
-                            if (aProp.Type == TorlafenValueType.EXTERNALREFERENCE_ARRAY)
+                            if (aProp.Type == AlfaValueType.EXTERNALREFERENCE_ARRAY)
                             {
                                 concats = concats + $"SELECT {imageWhere} AS IMAGE \r\n" +
                                 $"\tFROM {typeInfoClass.TechName} INNER JOIN RELATIONS ON {typeInfoClass.TechName}.REFSTR = RELATIONS.TOREF \r\n" +
@@ -1882,11 +1882,11 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
 
         }
-        private string GetFunctionSelectByViewScheme(TorlafenClass aClass, TorlafenMMCulture mmCulture, TorlafenPropertyArray propsToInclude = null)
+        private string GetFunctionSelectByViewScheme(AlfaClass aClass, AlfaMMCulture mmCulture, AlfaPropertyArray propsToInclude = null)
         {
             string from = " FROM " + aClass.TechName + " C \r\n";
 
-            string select = "SELECT C.REFSTR AS REFSTR"+refColSuffix+", C.MANDATEMASK, C.TORLAFEN_INSTID\r\n";
+            string select = "SELECT C.REFSTR AS REFSTR"+refColSuffix+", C.MANDATEMASK, C.ALFA_INSTID\r\n";
 
             AddFunctionSelectFieldForRefByViewScheme(ref select, ref from, aClass, null, mmCulture, true);
 
@@ -1901,12 +1901,12 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                 {
                     switch (prop.Type)
                     {
-                        case TorlafenValueType.EXTERNALREFERENCE:
+                        case AlfaValueType.EXTERNALREFERENCE:
                             {
                                 AddFunctionSelectFieldForRefByViewScheme(ref select, ref from, aClass, prop, mmCulture);
                                 continue;
                             }
-                        case TorlafenValueType.EXTERNALREFERENCE_ARRAY:
+                        case AlfaValueType.EXTERNALREFERENCE_ARRAY:
                             {
                                 if (prop.IsShadow)
                                 {
@@ -1914,7 +1914,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                                     {
                                         foreach (string typeInfoProp in prop.TypeInfo)
                                         {
-                                            TorlafenClass typeInfoClass = ms.FindClassByName(typeInfoProp);
+                                            AlfaClass typeInfoClass = ms.FindClassByName(typeInfoProp);
                                             if (typeInfoClass != null)
                                             {
                                                 var aProp = typeInfoClass.GlobalProperties.Find(prop.BackReference);
@@ -1948,13 +1948,13 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                             }
 
 
-                        case TorlafenValueType.STRING:
+                        case AlfaValueType.STRING:
                             {
                                 if (!string.IsNullOrEmpty(prop.EnumInfo) && mmCulture.IsInstTrans || (prop.Name == "Status" && mmCulture.IsInstTrans))
                                 {
                                     select = select + $", {prop.TechName}_VOC.TRANSLATION AS {prop.TechName}{trColSuffix}";
                                     select = select + ", C." + prop.TechName + " AS " + prop.TechName;
-                                    from = from + $"LEFT OUTER JOIN TORLAFEN_VOCABULARIES {prop.TechName}_VOC ON {prop.TechName}_VOC.ORIGINAL = C.{prop.TechName} COLLATE Latin1_General_CS_AS AND {prop.TechName}_VOC.SOURCE = 'METAMODEL' AND {prop.TechName}_VOC.CULTURE = {mmCulture.BaseCulture}\r\n";
+                                    from = from + $"LEFT OUTER JOIN ALFA_VOCABULARIES {prop.TechName}_VOC ON {prop.TechName}_VOC.ORIGINAL = C.{prop.TechName} COLLATE Latin1_General_CS_AS AND {prop.TechName}_VOC.SOURCE = 'METAMODEL' AND {prop.TechName}_VOC.CULTURE = {mmCulture.BaseCulture}\r\n";
 
                                     continue;
                                 }
@@ -1967,13 +1967,13 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                     }
                  
 
-                    if (prop.Type == TorlafenValueType.STRING || prop.Type == TorlafenValueType.MULTILINESTRING)
+                    if (prop.Type == AlfaValueType.STRING || prop.Type == AlfaValueType.MULTILINESTRING)
                     {
                         if (mmCulture.IsInstTrans && aClass.EnableInstanceTranslation && prop.IsTranslatable)
                         {
                             select += $", C.{prop.TechName}_{mmCulture.BaseCulture} AS {prop.TechName}{trColSuffix} \r\n";
                             select += $", C.{prop.TechName} AS {prop.TechName} \r\n";
-                            if (prop.Type == TorlafenValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                            if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
                             {
                                 select += $", C.{prop.TechName}{richTextColSuffix}{mmCulture.BaseCulture} AS {prop.TechName}{richTextColSuffix}{trColSuffix} \r\n";
                                 select += $", C.{prop.TechName}{richTextColSuffix} AS {prop.TechName}{richTextColSuffix} \r\n";
@@ -1984,7 +1984,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                     }
 
                     select = select + ", C." + prop.TechName + "\r\n";
-                    if (prop.Type == TorlafenValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                    if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
                     {
                         select = select + ", C." + prop.TechName + richTextColSuffix + "\r\n";
                     }
@@ -1993,7 +1993,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
             return select + from;
         }
-        public void CreateDataTableMainObjectByViewScheme(TorlafenClass aClass, TorlafenMMCulture mmCulture, ref TorlafenStrArray errors, bool bCreateAsFunction)
+        public void CreateDataTableMainObjectByViewScheme(AlfaClass aClass, AlfaMMCulture mmCulture, ref AlfaStrArray errors, bool bCreateAsFunction)
         {
 
             try
@@ -2050,7 +2050,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.TordaFen, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.AlfaCore, ex.Message, ex);
                 if (errors != null)
                 {
                     errors.Add(string.Format("Create Data Table Object by View Scheme for {0}:{1}", aClass.Name, ex.Message));
@@ -2059,11 +2059,11 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
         }
 
-        private string GetViewSelectByViewScheme(TorlafenClass aClass, TorlafenMMCulture mmCulture, TorlafenViewScheme aViewScheme)
+        private string GetViewSelectByViewScheme(AlfaClass aClass, AlfaMMCulture mmCulture, AlfaViewScheme aViewScheme)
         {
             string from = " FROM " + aClass.TechName + " C \r\n";
 
-            string select = "SELECT C.REFSTR AS REFSTR" + refColSuffix + ", C.MANDATEMASK, C.TORLAFEN_INSTID\r\n";
+            string select = "SELECT C.REFSTR AS REFSTR" + refColSuffix + ", C.MANDATEMASK, C.ALFA_INSTID\r\n";
 
             AddViewSelectFieldForRefByViewScheme(ref select, ref from, aClass, null, mmCulture, aViewScheme, true);
             foreach (var prop in aClass.GlobalProperties)
@@ -2072,13 +2072,13 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                 {
                     switch (prop.Type)
                     {
-                        case TorlafenValueType.EXTERNALREFERENCE:
+                        case AlfaValueType.EXTERNALREFERENCE:
                             {
                                 AddViewSelectFieldForRefByViewScheme(ref select, ref from, aClass, prop, mmCulture, aViewScheme);
 
                                 continue;
                             }
-                        case TorlafenValueType.EXTERNALREFERENCE_ARRAY:
+                        case AlfaValueType.EXTERNALREFERENCE_ARRAY:
                             {
                                 if (prop.IsShadow)
                                 {
@@ -2086,7 +2086,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                                     {
                                         foreach (string typeInfoProp in prop.TypeInfo)
                                         {
-                                            TorlafenClass typeInfoClass = ms.FindClassByName(typeInfoProp);
+                                            AlfaClass typeInfoClass = ms.FindClassByName(typeInfoProp);
                                             if (typeInfoClass != null)
                                             {
                                                 var aProp = typeInfoClass.GlobalProperties.Find(prop.BackReference);
@@ -2118,12 +2118,12 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                                 }
                                 continue;
                             }
-                        case TorlafenValueType.STRING:
+                        case AlfaValueType.STRING:
                             {
                                 if (!string.IsNullOrEmpty(prop.EnumInfo) && mmCulture.IsInstTrans || (prop.Name == "Status" && mmCulture.IsInstTrans))
                                 {
                                     select =select+ $",COALESCE({prop.TechName}_VOC.TRANSLATION, C.{prop.TechName}) AS {prop.TechName}";
-                                    from = from+ $"LEFT OUTER JOIN TORLAFEN_VOCABULARIES {prop.TechName}_VOC ON {prop.TechName}_VOC.ORIGINAL = C.{prop.TechName} COLLATE Latin1_General_CS_AS AND {prop.TechName}_VOC.SOURCE = 'METAMODEL' AND {prop.TechName}_VOC.CULTURE = {mmCulture.BaseCulture}\r\n";
+                                    from = from+ $"LEFT OUTER JOIN ALFA_VOCABULARIES {prop.TechName}_VOC ON {prop.TechName}_VOC.ORIGINAL = C.{prop.TechName} COLLATE Latin1_General_CS_AS AND {prop.TechName}_VOC.SOURCE = 'METAMODEL' AND {prop.TechName}_VOC.CULTURE = {mmCulture.BaseCulture}\r\n";
 
                                     continue;
                                 }
@@ -2135,7 +2135,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                             }
                     }
 
-                    if (prop.Type == TorlafenValueType.STRING || prop.Type == TorlafenValueType.MULTILINESTRING)
+                    if (prop.Type == AlfaValueType.STRING || prop.Type == AlfaValueType.MULTILINESTRING)
                     {
                         if (mmCulture.IsInstTrans && aClass.EnableInstanceTranslation && prop.IsTranslatable)
                         {
@@ -2151,7 +2151,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                         select = select + ", C." + prop.TechName + "\r\n";
                     }
              
-                    if (prop.Type == TorlafenValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
+                    if (prop.Type == AlfaValueType.MULTILINESTRING && aClass.GetEffectiveHasRichText(prop))
                     {
                         select = select + ", C." + prop.TechName + richTextColSuffix + "\r\n";
                     }
@@ -2161,7 +2161,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             return select + from;
         }
 
-        private TorlafenViewSchemeArray GetViewSchemes(TorlafenModelSource ms, TorlafenClass aClass, TorlafenPropertyArray propsToInclude = null)
+        private AlfaViewSchemeArray GetViewSchemes(AlfaModelSource ms, AlfaClass aClass, AlfaPropertyArray propsToInclude = null)
         {
 
             if (propsToInclude == null)
@@ -2173,7 +2173,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
             string hashKey = aClass.Name + selectPropsStr;
 
-            TorlafenViewSchemeArray res;
+            AlfaViewSchemeArray res;
             if (viewSchemesPerClass.TryGetValue(hashKey, out res))
             {
                 return res;
@@ -2181,7 +2181,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
 
             bool contains = ContainsTypeInfoProps(aClass, ms, propsToInclude);
 
-            res = new TorlafenViewSchemeArray();
+            res = new AlfaViewSchemeArray();
             if (contains)
             {
                 foreach (var viewScheme in this.ms.ViewManager.ViewSchemes)
@@ -2194,13 +2194,13 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             return res;
         }
 
-        public void CreateDataTableRoleObjectByViewScheme(TorlafenMMCulture mmCulture, ref TorlafenStrArray errors, bool bCreateAsFunction = false)
+        public void CreateDataTableRoleObjectByViewScheme(AlfaMMCulture mmCulture, ref AlfaStrArray errors, bool bCreateAsFunction = false)
         {
 
             try
             {
 
-                var aPropsToInclude = new TorlafenPropertyArray();
+                var aPropsToInclude = new AlfaPropertyArray();
                 aPropsToInclude.Add(roleClass.GlobalProperties.Find(p => p.Name == "Responsible"));
                 aPropsToInclude.Add(roleClass.GlobalProperties.Find(p => p.Name == "ProposedResponsible"));
 
@@ -2246,7 +2246,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
             catch (Exception ex)
             {
-                LogHelper.WriteError(LogSubjects.TordaFen, ex.Message, ex);
+                LogHelper.WriteError(LogSubjects.AlfaCore, ex.Message, ex);
                 if (errors != null)
                 {
                     errors.Add(string.Format("Create DB Role Object :{0}", ex.Message));
@@ -2254,7 +2254,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             }
         }
 
-        private string GetFunctionSelectForRoleByViewScheme(TorlafenClass aClass, TorlafenMMCulture mmCulture, TorlafenPropertyArray propsToInclude)
+        private string GetFunctionSelectForRoleByViewScheme(AlfaClass aClass, AlfaMMCulture mmCulture, AlfaPropertyArray propsToInclude)
         {
             string from = " FROM " + aClass.TechName + " C \r\n";
             from = from + "INNER JOIN ROLETYPE rt ON C.ROLETYPE = rt.REFSTR\r\n";
@@ -2272,7 +2272,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             return select + from+ groupByAdd;
         }
 
-        private string GetViewSelectForRoleByViewScheme(TorlafenClass aClass, TorlafenMMCulture mmCulture, TorlafenViewScheme aViewScheme, TorlafenPropertyArray propsToInclude)
+        private string GetViewSelectForRoleByViewScheme(AlfaClass aClass, AlfaMMCulture mmCulture, AlfaViewScheme aViewScheme, AlfaPropertyArray propsToInclude)
         {
             string from = " FROM " + aClass.TechName + " C \r\n";
             from = from + "INNER JOIN ROLETYPE rt ON C.ROLETYPE = rt.REFSTR\r\n";
@@ -2290,11 +2290,11 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
             return select + from+ groupByAdd;
         }
 
-        private void AddViewSelectFieldForRefRolePerViewScheme(ref string selectProps, ref string from, TorlafenClass aClass, TorlafenProperty aProp, TorlafenMMCulture mmCulture, TorlafenViewScheme aViewScheme)
+        private void AddViewSelectFieldForRefRolePerViewScheme(ref string selectProps, ref string from, AlfaClass aClass, AlfaProperty aProp, AlfaMMCulture mmCulture, AlfaViewScheme aViewScheme)
         {
             selectProps = selectProps + $", STRING_AGG(C.{aProp.TechName}, CHAR(13) + CHAR(10)) AS {aProp.TechName}{refColSuffix}\r\n";
 
-            TorlafenStrArray typeInfos = new TorlafenStrArray();
+            AlfaStrArray typeInfos = new AlfaStrArray();
             if (aProp != null)
             {
                 typeInfos = aProp.TypeInfo;
@@ -2311,8 +2311,8 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
            
             foreach (var typeInfoProp in typeInfos)
             {
-                TorlafenClass aTypeInfoClass = ms.FindClassByName(typeInfoProp);
-                Dictionary<string, TorlafenClassSettings> classStereotypeConfigFull = new Dictionary<string, TorlafenClassSettings>();
+                AlfaClass aTypeInfoClass = ms.FindClassByName(typeInfoProp);
+                Dictionary<string, AlfaClassSettings> classStereotypeConfigFull = new Dictionary<string, AlfaClassSettings>();
                 if (aTypeInfoClass != null)
                 {
                     var classConfig = ms.Solution.GetClassSettings(aViewScheme, aTypeInfoClass.Name);
@@ -2320,7 +2320,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                     {
                         classStereotypeConfigFull[aTypeInfoClass.Name] = classConfig;
                     }
-                    foreach (TorlafenStereotype aStereotype in aTypeInfoClass.Stereotypes)
+                    foreach (AlfaStereotype aStereotype in aTypeInfoClass.Stereotypes)
                     {
                         string classAndStereotpeName = aTypeInfoClass.Name + ":" + aStereotype.Name;
                         classConfig = ms.Solution.GetClassSettings(aViewScheme, classAndStereotpeName);
@@ -2335,7 +2335,7 @@ namespace TordaFen.TorlafenDataSetImplementation.DataTableObjects
                     foreach (var aKey in classStereotypeConfigFull.Keys)
                     {
                         string stereotypeString = "";
-                        TorlafenStrArray parts1 = new TorlafenStrArray(aKey, ":");
+                        AlfaStrArray parts1 = new AlfaStrArray(aKey, ":");
 
                         if (parts1.Count > 1)
                         {

@@ -1,12 +1,12 @@
 using QuanoLix;
 using System.Xml.Serialization;
 
-namespace TordaFen.UIThemes.Models
+namespace AlfaCore.UIThemes.Models
 {
     /// <summary>
     /// Common base for theme model items that write themselves to XML and read themselves back.
     /// </summary>
-    public abstract class UIModel : IDefAttributes, ITorlafenXmlSerializable
+    public abstract class UIModel : IDefAttributes, IAlfaXmlSerializable
     {
         #region PROPERTIES
 
@@ -17,7 +17,7 @@ namespace TordaFen.UIThemes.Models
         /// The reference is left out of XML, so after a read it keeps its default value.
         /// </summary>
         [XmlIgnore]
-        public TorlafenReference Reference { get; set; } = TorlafenReference.Empty;
+        public AlfaReference Reference { get; set; } = AlfaReference.Empty;
 
         public bool Changed { get; set; }
         public bool CachedDef { get; set; }
@@ -34,7 +34,7 @@ namespace TordaFen.UIThemes.Models
 
         public abstract void ReadXml(System.Xml.XmlReader xmlReader);
 
-        public abstract void WriteXml(TorlafenXmlWriter xmlWriter);
+        public abstract void WriteXml(AlfaXmlWriter xmlWriter);
 
         #endregion CONSTRUCTORS
     }

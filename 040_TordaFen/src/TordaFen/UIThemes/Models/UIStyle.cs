@@ -1,7 +1,7 @@
 using QuanoLix;
 using System.Xml.Serialization;
 
-namespace TordaFen.UIThemes.Models
+namespace AlfaCore.UIThemes.Models
 {
     public class UIStyle : UIModel
     {
@@ -14,7 +14,7 @@ namespace TordaFen.UIThemes.Models
         #endregion FIELDS
 
         [XmlIgnore]
-        public TorlafenReference StyleGroup { get; set; }
+        public AlfaReference StyleGroup { get; set; }
 
         #region CONSTRUCTORS
 
@@ -28,7 +28,7 @@ namespace TordaFen.UIThemes.Models
         /// The attributes are nested inside the style element, so a reader must consume them before
         /// the style's end tag.
         /// </summary>
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             XmlSerializableUtils.WriteString(xmlWriter, "Name", Name, false);

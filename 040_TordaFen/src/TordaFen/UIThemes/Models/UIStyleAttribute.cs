@@ -2,7 +2,7 @@ using QuanoLix;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace TordaFen.UIThemes.Models
+namespace AlfaCore.UIThemes.Models
 {
     /// <summary>
     /// One style setting, with a default Value and an optional nested value that overrides it.
@@ -12,7 +12,7 @@ namespace TordaFen.UIThemes.Models
         public const string XMLTAG = "UIStyleAttribute";
 
         [XmlIgnore]
-        public TorlafenReference Style { get; set; }
+        public AlfaReference Style { get; set; }
 
         public string Value { get; set; } = string.Empty;
         public string Description { get; set; } = string.Empty;
@@ -49,7 +49,7 @@ namespace TordaFen.UIThemes.Models
             return StyleAttributeValue?.Value ?? Value;
         }
 
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             XmlSerializableUtils.WriteString(xmlWriter, "Name", Name, false);

@@ -2,7 +2,7 @@ using QuanoLix;
 using System.Collections.Generic;
 using System.Xml;
 
-namespace TordaFen.UIThemes.Models
+namespace AlfaCore.UIThemes.Models
 {
     /// <summary>
     /// A list of attributes that merges XML into existing entries matched by Name, ignoring case.
@@ -23,7 +23,7 @@ namespace TordaFen.UIThemes.Models
 
         #endregion CONSTRUCTORS
 
-        public void WriteXml(TorlafenXmlWriter xmlWriter)
+        public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             ForEach(item =>

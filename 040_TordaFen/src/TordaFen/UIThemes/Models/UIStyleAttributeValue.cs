@@ -2,7 +2,7 @@ using QuanoLix;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace TordaFen.UIThemes.Models
+namespace AlfaCore.UIThemes.Models
 {
     /// <summary>
     /// The stored value of one style attribute for one theme. Only Value goes to XML.
@@ -20,10 +20,10 @@ namespace TordaFen.UIThemes.Models
         public string Value { get; set; }
 
         [XmlIgnore]
-        public TorlafenReference StyleAttribute { get; set; }
+        public AlfaReference StyleAttribute { get; set; }
 
         [XmlIgnore]
-        public TorlafenReference Theme { get; set; }
+        public AlfaReference Theme { get; set; }
 
         #endregion PROPERTIES
 
@@ -35,7 +35,7 @@ namespace TordaFen.UIThemes.Models
 
         public override string XmlElementTag => XMLTAG;
 
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             XmlSerializableUtils.WriteString(xmlWriter, "Value", Value, false);

@@ -6,14 +6,14 @@ using Newtonsoft.Json;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace TordaFen.UIThemes.Models
+namespace AlfaCore.UIThemes.Models
 {
     /// <summary>
     /// A style group inside a theme, serialized as a UIStyleGroup element holding its styles
     /// followed by its tech info.
     /// </summary>
     [Serializable]
-    public class UIStyleGroup : UIModel, ITorlafenDesignLightInfo, IIxviDexInfo 
+    public class UIStyleGroup : UIModel, IAlfaDesignLightInfo, IIxviDexInfo 
     {
         public new const string XMLTAG = "UIStyleGroup";
         /// <summary>
@@ -30,7 +30,7 @@ namespace TordaFen.UIThemes.Models
 
         public UIStyleGroupType Type { get; set; }
 
-        public TorlafenAccessibility Accessibility { get; set; }
+        public AlfaAccessibility Accessibility { get; set; }
 
         public Visibility Visibility { get; set; }
 
@@ -117,7 +117,7 @@ namespace TordaFen.UIThemes.Models
                 TechInfo.ReadXml(reader);
         }
 
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             XmlSerializableUtils.WriteString(xmlWriter, nameof(Name), Name, false);

@@ -5,7 +5,7 @@ using QuanoLix;
 using Newtonsoft.Json;
 using System.Xml;
 
-namespace TordaFen.UIThemes.Models
+namespace AlfaCore.UIThemes.Models
 {
     [Serializable]
     public class UIStyleGroupList : List<UIStyleGroup>
@@ -23,7 +23,7 @@ namespace TordaFen.UIThemes.Models
             return this.FirstOrDefault(g => g.Name.Equals(groupName))?.UIStyles;
         }
 
-		public void WriteXml(TorlafenXmlWriter xmlWriter)
+		public void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             this.ForEach(item => item.WriteXml(xmlWriter));

@@ -5,14 +5,14 @@ using Newtonsoft.Json;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace TordaFen.UIThemes.Models
+namespace AlfaCore.UIThemes.Models
 {
     /// <summary>
     /// A display theme: flags and enums are stored as attributes, followed by its style groups and
     /// then its tech info.
     /// </summary>
     [Serializable]
-    public class UITheme : UIModel, IIxviDexInfo ,ITorlafenDesignLightInfo
+    public class UITheme : UIModel, IIxviDexInfo ,IAlfaDesignLightInfo
     {
         public new const string XMLTAG = "UITheme";
 
@@ -26,7 +26,7 @@ namespace TordaFen.UIThemes.Models
 
         public UIThemeType Type { get; set; }
 
-        public TorlafenAccessibility Accessibility { get; set; }
+        public AlfaAccessibility Accessibility { get; set; }
 
         public Visibility Visibility { get; set; }
 
@@ -72,7 +72,7 @@ namespace TordaFen.UIThemes.Models
             Caption = XmlSerializableUtils.GetString(xmlReader, nameof(Caption));
             // Missing or unknown values fall back to the enum defaults; Type defaults to Light
             // instead.
-            Accessibility = XmlSerializableUtils.GetEnum(xmlReader, nameof(Accessibility), default(TorlafenAccessibility));
+            Accessibility = XmlSerializableUtils.GetEnum(xmlReader, nameof(Accessibility), default(AlfaAccessibility));
             Visibility = XmlSerializableUtils.GetEnum(xmlReader, nameof(Visibility), default(Visibility));
             IsActive = XmlSerializableUtils.GetBoolean(xmlReader, nameof(IsActive));
             IsDefault = XmlSerializableUtils.GetBoolean(xmlReader, nameof(IsDefault));
@@ -92,7 +92,7 @@ namespace TordaFen.UIThemes.Models
                 TechInfo.ReadXml(xmlReader);
         }
 
-        public override void WriteXml(TorlafenXmlWriter xmlWriter)
+        public override void WriteXml(AlfaXmlWriter xmlWriter)
         {
             xmlWriter.WriteStartElement(XMLTAG);
             XmlSerializableUtils.WriteString(xmlWriter, nameof(Name), Name, false);

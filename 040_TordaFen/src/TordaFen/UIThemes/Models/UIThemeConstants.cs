@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using QuanoLix;
 
-namespace TordaFen.UIThemes.Models
+namespace AlfaCore.UIThemes.Models
 {
 	public class UIThemeConstants
 	{

@@ -4,7 +4,7 @@ using System.Linq;
 using QuanoLix;
 using Newtonsoft.Json;
 
-namespace TordaFen.UIThemes.Models
+namespace AlfaCore.UIThemes.Models
 {
     [Serializable]
     public class UIThemeList : List<UITheme>
@@ -14,7 +14,7 @@ namespace TordaFen.UIThemes.Models
 		/// </summary>
 		/// <param name="groupRef">Reference of the group to look for.</param>
 		/// <returns>True if a group with such reference exists, false otherwise</returns>
-		public bool HasGroup(TorlafenReference groupRef)
+		public bool HasGroup(AlfaReference groupRef)
         {
             // Compares by Reference across every theme's groups; returns false for an empty list.
             foreach (var grp in this)

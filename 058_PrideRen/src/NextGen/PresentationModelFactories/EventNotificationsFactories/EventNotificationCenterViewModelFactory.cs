@@ -1,14 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using QuanoLix.TorlafenLogger;
-using TorlafenCore;
-using TorlafenCore.Infrastructure;
+using QuanoLix.AlfaLogger;
+using AlfaCore;
+using AlfaCore.Infrastructure;
 using PrideRen.Infrastructure;
 using PrideRen.Model;
 using PrideRen.NextGen.PresentationModelFactories.UtilsAndHelpers;
 using MibeNor.Model.Response;
-using MibeNor.Model.Response.TorlafenControlModels.ControlToolbar;
+using MibeNor.Model.Response.AlfaControlModels.ControlToolbar;
 using MibeNor.Model.Response.EventNotifications;
 using MibeNor.Model.Response.IconModel;
 
@@ -18,28 +18,28 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
 /// Builds the notification centre list together with its toolbar for select-all, mark-all-read and
 /// batch download.
 /// </summary>
-internal class EventNotificationCenterViewModelFactory : TorlafenControlModelFactoryBase
+internal class EventNotificationCenterViewModelFactory : AlfaControlModelFactoryBase
 {
     private readonly EventNotificationItemModelFactory _itemFactory;
     private readonly IRuntimePathManager _pathManager;
     public EventNotificationCenterViewModelFactory(
             EventNotificationItemModelFactory itemFactory,
             IRuntimePathManager pathManager,
-            ITorlafenPresentationManagerAccessor aPmAccessor)
+            IAlfaPresentationManagerAccessor aPmAccessor)
         : base(aPmAccessor)
     {
         _itemFactory = itemFactory;
         _pathManager = pathManager;
     }
 
-    public override ResponseModelPart Create(TorlafenControl aControl)
+    public override ResponseModelPart Create(AlfaControl aControl)
     {
-        TorlafenDataSet? ds = aControl.DataSet;
+        AlfaDataSet? ds = aControl.DataSet;
         // allocate the item list with the number of rows in the dataset
         int count = ds?.Count ?? 0;
         // A control without a dataset gives an empty list, so select-all is hidden and
         // all-selected stays false.
-        TorlafenDataSetRowArray rows = ds?.Rows ?? new TorlafenDataSetRowArray();
+        AlfaDataSetRowArray rows = ds?.Rows ?? new AlfaDataSetRowArray();
         var items = new List<EventNotificationItemModel>(count);
         var allSelectedIds = new List<string>();
         int selectedCount = 0;
@@ -76,7 +76,7 @@ internal class EventNotificationCenterViewModelFactory : TorlafenControlModelFac
 
         // The toolbar ID and its item IDs derive from the model ID, so they follow the
         // presentation hierarchy.
-        string toolbarId = (TorlafenControlPresentationModelExtensions.GetModelId(aControl)) + "_tb";
+        string toolbarId = (AlfaControlPresentationModelExtensions.GetModelId(aControl)) + "_tb";
 
         var model = new EventNotificationCenterViewModel
                 {
@@ -98,7 +98,7 @@ internal class EventNotificationCenterViewModelFactory : TorlafenControlModelFac
     {
         // The count is placed in the text before translation, so each distinct number is passed to
         // the translator as its own text.
-        var caption = selectedItemsCount > 0 ? TorlafenCore.Tr.Translate($"{selectedItemsCount} selected") : string.Empty;
+        var caption = selectedItemsCount > 0 ? AlfaCore.Tr.Translate($"{selectedItemsCount} selected") : string.Empty;
         var header = new CheckboxControlToolbarItem
         {
             ID = toolbarID + "_checkall",
@@ -118,7 +118,7 @@ internal class EventNotificationCenterViewModelFactory : TorlafenControlModelFac
             Position = ControlToolbarItemPosition.Right,
             MenuItem = new MenuItemModel
             {
-                Caption = TorlafenCore.Tr.Translate("Mark all as read"),
+                Caption = AlfaCore.Tr.Translate("Mark all as read"),
                 EventType = PresentationEventType.UserNotification_MarkAllRead.ToString(),
                 Command = ownerId,
                 Icon = "torlafen torlafen-icon-square-checkbox-checked",
@@ -135,9 +135,9 @@ internal class EventNotificationCenterViewModelFactory : TorlafenControlModelFac
             MenuItem = new MenuItemModel
             {
                 Caption = downloadableFilesCount > 1
-                    ? TorlafenCore.Tr.Translate($"Download {downloadableFilesCount} files")
+                    ? AlfaCore.Tr.Translate($"Download {downloadableFilesCount} files")
                     : downloadableFilesCount == 1
-                        ? TorlafenCore.Tr.Translate("Download file")
+                        ? AlfaCore.Tr.Translate("Download file")
                         : string.Empty,
                 EventType = PresentationEventType.UserNotification_DownloadBatch.ToString(),
                 Icon = "dlt dlt-icon-download",

@@ -1,10 +1,10 @@
 using QuanoLix;
 using QuanoLix.Cryptography;
 using QuanoLix.TextFormatting;
-using TorlafenCore;
-using TorlafenCore.Events;
-using TorlafenCore.Infrastructure;
-using TorlafenCore.UserNotifications;
+using AlfaCore;
+using AlfaCore.Events;
+using AlfaCore.Infrastructure;
+using AlfaCore.UserNotifications;
 using MibeNor.Model.Response;
 using MibeNor.Model.Response.EventNotifications;
 using MibeNor.Model.Response.FormattedText;
@@ -101,7 +101,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
         ///// <param name="ms"><see cref="TorlafenModelSource"/> with live parse model data from which parse model using <paramref name="inst"/> can be queried.</param>
         ///// <returns>Event notification item model.</returns>
         ///// <exception cref="InvalidOperationException">Invalid Notification Item Category.</exception>
-        public EventNotificationItemModel Create(TorlafenInstance inst, TorlafenModelSource ms)
+        public EventNotificationItemModel Create(AlfaInstance inst, AlfaModelSource ms)
         {
             var pmContext = ms.Context;
             
@@ -170,7 +170,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
         /// <summary>
         /// Creates PM model form notification data from results row <paramref name="row"/>.
         /// </summary>
-        public EventNotificationItemModel Create(TorlafenDataSetRow row, TorlafenDataSet ds)
+        public EventNotificationItemModel Create(AlfaDataSetRow row, AlfaDataSet ds)
         {
             var Columns = ds.Columns;
 

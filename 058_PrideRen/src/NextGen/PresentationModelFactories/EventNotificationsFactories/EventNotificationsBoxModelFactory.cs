@@ -1,5 +1,5 @@
-using TorlafenCore;
-using TorlafenCore.UserNotifications;
+using AlfaCore;
+using AlfaCore.UserNotifications;
 using PrideRen.Infrastructure;
 using PrideRen.Model;
 using PrideRen.ViewHandlers;
@@ -13,7 +13,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
     /// <summary>
     /// Factory class for providing presentation model for notifications box.
     /// </summary>
-    internal class EventNotificationsBoxModelFactory : TorlafenControlModelFactoryBase
+    internal class EventNotificationsBoxModelFactory : AlfaControlModelFactoryBase
     {
         #region Private fields
 
@@ -34,7 +34,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
         ///// <param name="userEventsNotificationManager">User events notification.</param>
         ///// <param name="eventTypesMapper">Mapper of event types.</param>
         ///// <param name="servicesProvider">General services provider.</param>
-        public EventNotificationsBoxModelFactory(EventNotificationItemModelFactory itemFactory, ITorlafenPresentationManagerAccessor aPmAccessor,
+        public EventNotificationsBoxModelFactory(EventNotificationItemModelFactory itemFactory, IAlfaPresentationManagerAccessor aPmAccessor,
             IUserEventsNotificationManager userEventsNotificationManager, NotificationEventTypesToNotificationCategoryMapper eventTypesMapper, IServiceProvider servicesProvider)
             : base(aPmAccessor)
         {
@@ -55,7 +55,7 @@ namespace PrideRen.NextGen.PresentationModelFactories.EventNotificationsFactorie
         ///// </summary>
         ///// <param name="aControl">The torlafen control.</param>
         ///// <returns>Presentation model.</returns>
-        public override ResponseModelPart Create(TorlafenControl aControl)
+        public override ResponseModelPart Create(AlfaControl aControl)
         {
             var ds = EventNotificationsViewHelper.GetNotificationsDataSet(aControl.View);
             var currParams = EventNotificationsViewHelper.GetCurrentParameters(aControl.View);

@@ -1,6 +1,6 @@
 using System.Drawing;
 using QuanoLix;
-using MibeNor.Model.Response.TorlafenControlModels.ExactStyle;
+using MibeNor.Model.Response.AlfaControlModels.ExactStyle;
 
 namespace PrideRen.NextGen.PresentationModelFactories.UtilsAndHelpers;
 
@@ -14,12 +14,12 @@ internal class ExactControlStyleModelFactory
     /// A control that does not use its style yields an empty model with no borders, colours or
     /// alignment set.
     /// </summary>
-    public ExactControlStyleModel Create(TorlafenControl torlafenControl)
+    public ExactControlStyleModel Create(AlfaControl alfaControl)
     {
         var result = new ExactControlStyleModel();
-        if (torlafenControl.UseStyle)
+        if (alfaControl.UseStyle)
         {
-            SetFullControlStyle(result, torlafenControl, torlafenControl.ControlDef.UseDesignFontSize);
+            SetFullControlStyle(result, alfaControl, alfaControl.ControlDef.UseDesignFontSize);
         }
         return result;
     }
@@ -27,7 +27,7 @@ internal class ExactControlStyleModelFactory
     /// <summary>
     /// A font size of zero is written when the design font size is not to be applied.
     /// </summary>
-    public void SetFullControlStyle(ExactControlStyleModel resultModel, ITorlafenStyle ctrlStyle, bool bSetFontSize)
+    public void SetFullControlStyle(ExactControlStyleModel resultModel, IAlfaStyle ctrlStyle, bool bSetFontSize)
     {
         SetBordersFromControl(resultModel, ctrlStyle);
 
@@ -42,7 +42,7 @@ internal class ExactControlStyleModelFactory
         SetPaddingFromControl(resultModel, ctrlStyle);
         SetMarginFromContol(resultModel, ctrlStyle);
 
-        TorlafenControlStyle inlineStyleFromControl = ctrlStyle.Style;
+        AlfaControlStyle inlineStyleFromControl = ctrlStyle.Style;
         // Radius and line height are set only when positive, so zero or negative values leave the
         // model's own defaults.
         if (inlineStyleFromControl.BorderRadius > 0)
@@ -57,14 +57,14 @@ internal class ExactControlStyleModelFactory
     /// In a right-to-left culture the control's left border is rendered on the right and vice
     /// versa; top and bottom are never swapped.
     /// </summary>
-    public void SetBordersFromControl(ExactControlStyleModel resultModel, ITorlafenStyle ctrlStyle)
+    public void SetBordersFromControl(ExactControlStyleModel resultModel, IAlfaStyle ctrlStyle)
     {
         bool isRtl = IsRtl();
 
-        TorlafenBorderStyle left = ctrlStyle.Style.BorderLeft;
+        AlfaBorderStyle left = ctrlStyle.Style.BorderLeft;
         BorderStyleModel leftBorder = new BorderStyleModel(left.Border, ColorTranslator.ToHtml(left.Color));
 
-        TorlafenBorderStyle right = ctrlStyle.Style.BorderRight;
+        AlfaBorderStyle right = ctrlStyle.Style.BorderRight;
         BorderStyleModel rightBorder = new BorderStyleModel(right.Border, ColorTranslator.ToHtml(right.Color));
 
         if (isRtl)
@@ -78,10 +78,10 @@ internal class ExactControlStyleModelFactory
             resultModel.BorderRight = rightBorder;
         }
 
-        TorlafenBorderStyle top = ctrlStyle.Style.BorderTop;
+        AlfaBorderStyle top = ctrlStyle.Style.BorderTop;
         resultModel.BorderTop = new BorderStyleModel(top.Border, ColorTranslator.ToHtml(top.Color));
 
-        TorlafenBorderStyle bottom = ctrlStyle.Style.BorderBottom;
+        AlfaBorderStyle bottom = ctrlStyle.Style.BorderBottom;
         resultModel.BorderBottom = new BorderStyleModel(bottom.Border, ColorTranslator.ToHtml(bottom.Color));
     }
 
@@ -89,7 +89,7 @@ internal class ExactControlStyleModelFactory
     /// An empty shadow leaves the model's shadow untouched. The horizontal offset is negated for
     /// right-to-left, so an offset of 4 becomes -4.
     /// </summary>
-    public void SetBoxShadowFromControl(ExactControlStyleModel resultModel, ITorlafenStyle ctrlStyle)
+    public void SetBoxShadowFromControl(ExactControlStyleModel resultModel, IAlfaStyle ctrlStyle)
     {
         BoxShadow boxShadow = ctrlStyle.Style.BoxShadow;
         if (boxShadow.IsEmpty) { return; }
@@ -104,7 +104,7 @@ internal class ExactControlStyleModelFactory
     /// Centre is kept as is; in right-to-left LEFT maps to Right, and any value other than LEFT or
     /// CENTER maps to Left.
     /// </summary>
-    public void SetTextAlignmentFromControl(ExactControlStyleModel resultModel, ITorlafenStyle ctrlStyle)
+    public void SetTextAlignmentFromControl(ExactControlStyleModel resultModel, IAlfaStyle ctrlStyle)
     {
         HorAlignment horAlign = ctrlStyle.Style.Font.HorAlign;
 
@@ -133,10 +133,10 @@ internal class ExactControlStyleModelFactory
     /// <summary>
     /// Top and bottom are copied unchanged; only left and right trade places for right-to-left.
     /// </summary>
-    public void SetPaddingFromControl(ExactControlStyleModel resultModel, ITorlafenStyle ctrlStyle)
+    public void SetPaddingFromControl(ExactControlStyleModel resultModel, IAlfaStyle ctrlStyle)
     {
         bool isRtl = IsRtl();
-        TorlafenPadding paddingFromControl = ctrlStyle.Style.Padding;
+        AlfaPadding paddingFromControl = ctrlStyle.Style.Padding;
 
         BoxPaddingStyleModel paddingModel = new BoxPaddingStyleModel(
                 left: isRtl ? paddingFromControl.Right : paddingFromControl.Left,
@@ -152,10 +152,10 @@ internal class ExactControlStyleModelFactory
     /// The mirrored margin is assigned to the model's Padding property, replacing any padding set
     /// earlier.
     /// </summary>
-    public void SetMarginFromContol(ExactControlStyleModel resultModel, ITorlafenStyle ctrlStyle)
+    public void SetMarginFromContol(ExactControlStyleModel resultModel, IAlfaStyle ctrlStyle)
     {
         bool isRtl = IsRtl();
-        TorlafenPadding marginFromControl = ctrlStyle.Style.Margin;
+        AlfaPadding marginFromControl = ctrlStyle.Style.Margin;
 
         BoxPaddingStyleModel marginModel = new BoxPaddingStyleModel(
                 left: isRtl ? marginFromControl.Right : marginFromControl.Left,

@@ -12,15 +12,15 @@ namespace PrideRen.NextGen.PresentationModelFactories.UtilsAndHelpers;
 /// </summary>
 public class InvalidDockingLayoutException : Exception
 {
-    public InvalidDockingLayoutException(string viewName, IEnumerable<TorlafenControl> docked, IEnumerable<TorlafenControl> undocked)
+    public InvalidDockingLayoutException(string viewName, IEnumerable<AlfaControl> docked, IEnumerable<AlfaControl> undocked)
         : base(string.Join(Environment.NewLine,
-            TorlafenCore.Tr.Translate("The view you have opened has an invalid layout caused by a problem in your configuration. Please provide the following information to your solution designer:")
+            AlfaCore.Tr.Translate("The view you have opened has an invalid layout caused by a problem in your configuration. Please provide the following information to your solution designer:")
                 .ToEnumerable()
-                .Append(string.Format(TorlafenCore.Tr.Translate("Name of view: {0}."), viewName))
-                .Append(TorlafenCore.Tr.Translate("Conflicting interface controls and their left and top positions:"))
-                .Append(TorlafenCore.Tr.Translate("Docked controls:"))
+                .Append(string.Format(AlfaCore.Tr.Translate("Name of view: {0}."), viewName))
+                .Append(AlfaCore.Tr.Translate("Conflicting interface controls and their left and top positions:"))
+                .Append(AlfaCore.Tr.Translate("Docked controls:"))
                 .Concat(docked.Select(ReportContol))
-                .Append(TorlafenCore.Tr.Translate("Undocked controls:"))
+                .Append(AlfaCore.Tr.Translate("Undocked controls:"))
                 .Concat(undocked.Select(ReportContol))
                 ))
     {
@@ -29,8 +29,8 @@ public class InvalidDockingLayoutException : Exception
     /// <summary>
     /// Produces one line per control with its name and its left and top positions.
     /// </summary>
-    private static string ReportContol(TorlafenControl ctrl)
+    private static string ReportContol(AlfaControl ctrl)
     {
-        return $"{TorlafenCore.Tr.Translate("Name")}: {ctrl.Name}, {TorlafenCore.Tr.Translate("Left")}{ctrl.Left.ToString(CultureInfo.InvariantCulture)}{TorlafenCore.Tr.Translate("Top")}: {ctrl.Top.ToString(CultureInfo.InvariantCulture)}";
+        return $"{AlfaCore.Tr.Translate("Name")}: {ctrl.Name}, {AlfaCore.Tr.Translate("Left")}{ctrl.Left.ToString(CultureInfo.InvariantCulture)}{AlfaCore.Tr.Translate("Top")}: {ctrl.Top.ToString(CultureInfo.InvariantCulture)}";
     }
 }

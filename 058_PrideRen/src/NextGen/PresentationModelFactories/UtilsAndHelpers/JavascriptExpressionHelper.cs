@@ -42,12 +42,12 @@ public static class JavascriptExpressionHelper
             // function name and at least empty parentheses
             if (pos == len || len - pos <= funclen)
             {
-                return new JavascriptFunctionArgumentsParsingResult(TorlafenCore.Tr.Translate("Incorrect syntax in the expression or is not a function call."));
+                return new JavascriptFunctionArgumentsParsingResult(AlfaCore.Tr.Translate("Incorrect syntax in the expression or is not a function call."));
             }
 
             if (source.Substring(pos, funclen) != funcName)
             {
-                return new JavascriptFunctionArgumentsParsingResult(TorlafenCore.Tr.Translate("Function name did not match."));
+                return new JavascriptFunctionArgumentsParsingResult(AlfaCore.Tr.Translate("Function name did not match."));
             }
 
             pos += funclen;
@@ -58,7 +58,7 @@ public static class JavascriptExpressionHelper
 
         if (start < 0)
         {
-            return new JavascriptFunctionArgumentsParsingResult(TorlafenCore.Tr.Translate("Incorrect syntax in the expression."));
+            return new JavascriptFunctionArgumentsParsingResult(AlfaCore.Tr.Translate("Incorrect syntax in the expression."));
         }
 
         // reverse search is needed to determine the body within parentheses
@@ -66,7 +66,7 @@ public static class JavascriptExpressionHelper
 
         if (end < 0 || end <= start)
         {
-            return new JavascriptFunctionArgumentsParsingResult(TorlafenCore.Tr.Translate("Incorrect syntax in the expression."));
+            return new JavascriptFunctionArgumentsParsingResult(AlfaCore.Tr.Translate("Incorrect syntax in the expression."));
         }
 
         var args = new List<string>();
@@ -94,7 +94,7 @@ public static class JavascriptExpressionHelper
                         if (c == ',')
                         {
                             // the first argument must not be empty
-                            return new JavascriptFunctionArgumentsParsingResult(TorlafenCore.Tr.Translate("Incorrect syntax in the expression."));
+                            return new JavascriptFunctionArgumentsParsingResult(AlfaCore.Tr.Translate("Incorrect syntax in the expression."));
                         }
                         // Either quote character opens a string, and only the same character
                         // closes it.
@@ -145,7 +145,7 @@ public static class JavascriptExpressionHelper
                         // i won't care about hex, unicode and special codes
                         if (state != ParserState.NextValCharInDelim)
                         {
-                            return new JavascriptFunctionArgumentsParsingResult(TorlafenCore.Tr.Translate("Incorrect syntax in the expression."));
+                            return new JavascriptFunctionArgumentsParsingResult(AlfaCore.Tr.Translate("Incorrect syntax in the expression."));
                         }
 
                         state = ParserState.Escape; // set the escape flag in case the next char should be interpreted differently.
@@ -171,7 +171,7 @@ public static class JavascriptExpressionHelper
                         }
                         else
                         {
-                            return new JavascriptFunctionArgumentsParsingResult(TorlafenCore.Tr.Translate("Incorrect syntax in the expression."));
+                            return new JavascriptFunctionArgumentsParsingResult(AlfaCore.Tr.Translate("Incorrect syntax in the expression."));
                         }
                     }
                     else
@@ -195,7 +195,7 @@ public static class JavascriptExpressionHelper
                         else
                         {
                             // non-whitespace char without preceding param value or comma is not allowed
-                            return new JavascriptFunctionArgumentsParsingResult(TorlafenCore.Tr.Translate("Incorrect syntax in the expression."));
+                            return new JavascriptFunctionArgumentsParsingResult(AlfaCore.Tr.Translate("Incorrect syntax in the expression."));
                         }
                     }
                     break;

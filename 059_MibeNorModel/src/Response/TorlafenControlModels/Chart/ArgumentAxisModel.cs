@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Chart
+namespace MibeNor.Model.Response.AlfaControlModels.Chart
 {
     /// <summary>
     /// Argument axis settings. Each string constant is a value the client compares as exact text.

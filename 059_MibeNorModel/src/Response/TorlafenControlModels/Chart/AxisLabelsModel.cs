@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Chart
+namespace MibeNor.Model.Response.AlfaControlModels.Chart
 {
     /// <summary>
     /// Axis label settings. DisplayMode and WordWrap take the string constants below.

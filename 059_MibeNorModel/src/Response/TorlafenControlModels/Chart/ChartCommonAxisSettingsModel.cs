@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Chart
+namespace MibeNor.Model.Response.AlfaControlModels.Chart
 {
     /// <summary>
     /// Axis settings shared by every axis; the division mode defaults to crossLabels.

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Chart
+namespace MibeNor.Model.Response.AlfaControlModels.Chart
 {
     /// <summary>
     /// Chart font. Size 12 and weight 400 are fixed defaults, so they are sent even when unset.

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Chart
+namespace MibeNor.Model.Response.AlfaControlModels.Chart
 {
     /// <summary>
     /// Non-nullable margins, so each is sent as 0 unless set.

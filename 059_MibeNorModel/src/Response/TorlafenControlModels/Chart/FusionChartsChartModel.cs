@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Chart
+namespace MibeNor.Model.Response.AlfaControlModels.Chart
 {
     public class FusionChartsChartModel : PresentationObjectModel
     {

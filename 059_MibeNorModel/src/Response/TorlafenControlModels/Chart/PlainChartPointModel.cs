@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Chart
+namespace MibeNor.Model.Response.AlfaControlModels.Chart
 {
     /// <summary>
     /// A dictionary so the point serializes as a flat JSON object: the typed properties and any

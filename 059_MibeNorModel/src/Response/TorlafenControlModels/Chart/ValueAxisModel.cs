@@ -1,6 +1,6 @@
 using System.Text.Json.Serialization;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Chart
+namespace MibeNor.Model.Response.AlfaControlModels.Chart
 {
     public class ValueAxisModel
     {

@@ -1,7 +1,7 @@
-using MibeNor.Model.Response.TorlafenControlModels.ExactStyle;
-using MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels;
+using MibeNor.Model.Response.AlfaControlModels.ExactStyle;
+using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Dataset
+namespace MibeNor.Model.Response.AlfaControlModels.Dataset
 {
     /// <summary>
     /// Dataset cell; the value itself comes from ValueFieldModelBase.

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
-using MibeNor.Model.Response.TorlafenControlModels.ExactStyle;
+using MibeNor.Model.Response.AlfaControlModels.ExactStyle;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Dataset
+namespace MibeNor.Model.Response.AlfaControlModels.Dataset
 {
     /// <summary>
     /// Column description. It can nest child columns to build grouped caption headers.

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Dataset
+namespace MibeNor.Model.Response.AlfaControlModels.Dataset
 {
     /// <summary>
     /// Saving result; ReloadAll selects between full reload and reloading only error information.

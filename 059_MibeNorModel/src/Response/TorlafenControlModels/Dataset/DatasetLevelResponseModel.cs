@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Dataset
+namespace MibeNor.Model.Response.AlfaControlModels.Dataset
 {
     /// <summary>
     /// Response carrying one dataset level for multi-level loading.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Dataset
+namespace MibeNor.Model.Response.AlfaControlModels.Dataset
 {
     /// <summary>
     /// One row. Cells are matched to columns by position, so their order must follow the column

@@ -2,9 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MibeNor.Model.Configuration.DataSetConfiguration;
-using MibeNor.Model.Response.TorlafenControlModels.ValueControl;
+using MibeNor.Model.Response.AlfaControlModels.ValueControl;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Dataset
+namespace MibeNor.Model.Response.AlfaControlModels.Dataset
 {
     /// <summary>
     /// Dataset grid model with column and row collections, selection, editing, hierarchy and server

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     public class DBasicStyle
     {

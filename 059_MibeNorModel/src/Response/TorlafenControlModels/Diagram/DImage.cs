@@ -1,6 +1,6 @@
 using System;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Image reference for node content. Either Url or Path can identify the source.

@@ -1,6 +1,6 @@
 using System;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Attribute value on object or connection

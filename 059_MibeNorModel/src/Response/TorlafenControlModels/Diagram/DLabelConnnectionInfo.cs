@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Position of a label along a connection. Every value is nullable, so the client fills in any

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Point in diagram or parent-local coordinates; both fields default to 0.

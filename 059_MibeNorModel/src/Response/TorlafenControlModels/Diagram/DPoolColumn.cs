@@ -1,5 +1,5 @@
 using System;
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// A single pool column; Width null lets the client pick the size.

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Connection port. Id is non-nullable and is 0 unless set.

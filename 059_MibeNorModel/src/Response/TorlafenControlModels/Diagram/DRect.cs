@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Rectangle with non-nullable fields; an unset rectangle is all zeros, not missing.

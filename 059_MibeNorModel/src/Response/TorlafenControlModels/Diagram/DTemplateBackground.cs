@@ -1,6 +1,6 @@
 using System;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Background part of a template; holds a color or a picture, while the content drawn over it

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Template item. It is item of template content.

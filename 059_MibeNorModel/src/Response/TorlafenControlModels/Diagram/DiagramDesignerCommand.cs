@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Type carries no Ignore setting; the other fields are dropped from the JSON when null.

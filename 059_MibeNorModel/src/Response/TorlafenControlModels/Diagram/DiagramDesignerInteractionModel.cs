@@ -1,6 +1,6 @@
 using System;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Response part the designer receives after an interaction; carries the event together with

@@ -1,6 +1,6 @@
 using System;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Full state needed to build the designer on the client: the diagram, the element ids it binds

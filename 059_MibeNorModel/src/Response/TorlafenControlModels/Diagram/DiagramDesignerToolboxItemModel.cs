@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// One toolbox entry. Separator entries use IsSeparator; their other fields can be left empty.

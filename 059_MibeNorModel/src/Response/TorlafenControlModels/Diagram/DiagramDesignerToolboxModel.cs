@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Items starts as an empty list, so callers can add without a null check; assigning null

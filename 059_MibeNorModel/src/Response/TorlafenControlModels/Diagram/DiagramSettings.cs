@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Diagram
+namespace MibeNor.Model.Response.AlfaControlModels.Diagram
 {
     /// <summary>
     /// Designer settings. Every member is nullable so that only set values reach the client and

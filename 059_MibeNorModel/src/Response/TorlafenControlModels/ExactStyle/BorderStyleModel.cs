@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.ExactStyle
+namespace MibeNor.Model.Response.AlfaControlModels.ExactStyle
 {
   /// <summary>
   /// Immutable record. The width is a float in pixels, so fractional widths are allowed.

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.ExactStyle
+namespace MibeNor.Model.Response.AlfaControlModels.ExactStyle
 {
   /// <summary>
   /// Parameter order is top, bottom, left, right, which is not the clockwise CSS order.

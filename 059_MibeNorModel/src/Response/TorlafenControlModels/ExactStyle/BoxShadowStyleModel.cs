@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.ExactStyle
+namespace MibeNor.Model.Response.AlfaControlModels.ExactStyle
 {
   /// <summary>
   /// Parameters follow the CSS box-shadow order: x offset, y offset, blur, spread, then colour.

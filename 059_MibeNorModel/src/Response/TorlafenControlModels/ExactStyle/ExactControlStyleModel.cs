@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.ExactStyle
+namespace MibeNor.Model.Response.AlfaControlModels.ExactStyle
 {
   /// <summary>
   /// Each border side has its own record. Margin reuses the padding record, so its values also run

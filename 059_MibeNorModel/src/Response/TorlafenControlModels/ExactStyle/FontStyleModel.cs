@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.ExactStyle
+namespace MibeNor.Model.Response.AlfaControlModels.ExactStyle
 {
   public class FontStyleModel
   {

@@ -1,6 +1,6 @@
 using System.Drawing;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.ExactStyle
+namespace MibeNor.Model.Response.AlfaControlModels.ExactStyle
 {
   /// <summary>
   /// Style is a mutable reference. Passing FontStyleModel.Default shares that instance.

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.InplaceEditing
+namespace MibeNor.Model.Response.AlfaControlModels.InplaceEditing
 {
     public class InplaceEditFieldChooserModel : InplaceEditFieldEditorModel
     {

@@ -1,6 +1,6 @@
 using MibeNor.Model.Response;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.InplaceEditing
+namespace MibeNor.Model.Response.AlfaControlModels.InplaceEditing
 {
     public class InplaceEditFieldEditorCommandResponseModel : ResponseModelPart
     {

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.InplaceEditing
+namespace MibeNor.Model.Response.AlfaControlModels.InplaceEditing
 {
     /// <summary>
     /// Each concrete editor supplies its own fixed EditorType string.

@@ -1,6 +1,6 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.LegendControl;
+namespace MibeNor.Model.Response.AlfaControlModels.LegendControl;
 
-public class LegendShapeControlModel : TorlafenControlModelBase
+public class LegendShapeControlModel : AlfaControlModelBase
 {
   public LegendShapeControlModel()
   {

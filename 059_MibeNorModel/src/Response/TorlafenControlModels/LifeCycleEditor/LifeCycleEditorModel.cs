@@ -1,10 +1,10 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.LifeCycleEditor
+namespace MibeNor.Model.Response.AlfaControlModels.LifeCycleEditor
 {
   /// <summary>
   /// View model for the life-cycle timeline editor. The constructor fixes ControlModelType to
   /// "LifeCycleEditor".
   /// </summary>
-  public class LifeCycleEditorModel : TorlafenControlModelBase
+  public class LifeCycleEditorModel : AlfaControlModelBase
   {
     #region constructor
 

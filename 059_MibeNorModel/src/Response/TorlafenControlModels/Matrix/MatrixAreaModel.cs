@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Matrix
+namespace MibeNor.Model.Response.AlfaControlModels.Matrix
 {
     public class MatrixAreaModel
     {

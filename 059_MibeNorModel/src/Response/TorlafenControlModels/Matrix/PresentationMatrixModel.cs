@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Matrix
+namespace MibeNor.Model.Response.AlfaControlModels.Matrix
 {
     public class PresentationMatrixModel : PresentationObjectModel
     {

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels
+namespace MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels
 {public class DataQualityFindingModel
   {
     public string FindingRef { get; set; }

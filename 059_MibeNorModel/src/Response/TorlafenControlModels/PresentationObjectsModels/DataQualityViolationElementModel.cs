@@ -1,6 +1,6 @@
 #nullable enable
 
-namespace MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels
+namespace MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels
 {
   public class DataQualityViolationElementModel
   {

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.PropertyGrid
+namespace MibeNor.Model.Response.AlfaControlModels.PropertyGrid
 {
     /// <summary>
     /// Positional record, so two values with equal fields compare equal.

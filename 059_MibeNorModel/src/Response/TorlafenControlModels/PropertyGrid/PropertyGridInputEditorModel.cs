@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.PropertyGrid
+namespace MibeNor.Model.Response.AlfaControlModels.PropertyGrid
 {
     public class PropertyGridInputEditorModel : PropertyGridInlineEditorModel
     {

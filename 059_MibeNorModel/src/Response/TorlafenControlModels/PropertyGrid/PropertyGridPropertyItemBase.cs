@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.PropertyGrid
+namespace MibeNor.Model.Response.AlfaControlModels.PropertyGrid
 {
     public class PropertyGridPropertyItemBase
     {

@@ -1,6 +1,6 @@
-using MibeNor.Model.Response.TorlafenControlModels.TreeDiagram;
+using MibeNor.Model.Response.AlfaControlModels.TreeDiagram;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Toast
+namespace MibeNor.Model.Response.AlfaControlModels.Toast
 {
     public class SystemMessageToastModel: ToastModel
     {

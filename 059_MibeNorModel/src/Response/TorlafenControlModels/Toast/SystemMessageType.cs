@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.Toast
+namespace MibeNor.Model.Response.AlfaControlModels.Toast
 {
 	public enum SystemMessageType
 	{

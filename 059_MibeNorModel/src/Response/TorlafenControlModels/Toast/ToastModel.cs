@@ -1,8 +1,8 @@
-using MibeNor.Model.Response.TorlafenControlModels.TreeDiagram;
+using MibeNor.Model.Response.AlfaControlModels.TreeDiagram;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.Toast
+namespace MibeNor.Model.Response.AlfaControlModels.Toast
 {
-    public abstract class ToastModel : TorlafenControlModelBase
+    public abstract class ToastModel : AlfaControlModelBase
     {
         /// <summary>
         /// Every toast subclass is tagged "Toast" here, since the class is abstract.

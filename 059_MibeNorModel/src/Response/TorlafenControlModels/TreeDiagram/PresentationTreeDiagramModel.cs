@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.TreeDiagram
+namespace MibeNor.Model.Response.AlfaControlModels.TreeDiagram
 {
     public class PresentationTreeDiagramModel : PresentationObjectModel
     {

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.ValueControl
+namespace MibeNor.Model.Response.AlfaControlModels.ValueControl
 {
     public class ValueFieldTextsModel
     {

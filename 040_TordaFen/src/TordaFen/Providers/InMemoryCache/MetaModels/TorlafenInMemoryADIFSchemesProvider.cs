@@ -1,25 +1,25 @@
 using System;
 using System.Threading.Tasks;
 
-namespace TordaFen.Providers.InMemoryCache.MetaModels
+namespace AlfaCore.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Handler for the ADIFSchemes content kind only, stored in the shared ADIF_SchemeArray
     /// dictionary.
     /// </summary>
-    public class TorlafenInMemoryADIFSchemesProvider : ProviderMMBase
+    public class AlfaInMemoryADIFSchemesProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
-        public TorlafenInMemoryADIFSchemesProvider()
+        private readonly AlfaInMemoryStorage _storage;
+        public AlfaInMemoryADIFSchemesProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
             // Rejects calls meant for another kind, so a wrong route in the dispatcher fails at
             // once instead of storing data in the wrong dictionary.
-            if (TorlafenMetaModelInfo.Contents.ADIFSchemes != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.ADIFSchemes != content) throw new InvalidOperationException();
             if (!(value is ADIF_SchemeArray)) throw new InvalidOperationException();
             // Dictionary.Add throws ArgumentException on a duplicate key and ArgumentNullException
             // on a null key, so create never overwrites; UpdateAsync is the path that replaces.
@@ -28,9 +28,9 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.ADIFSchemes != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.ADIFSchemes != content) throw new InvalidOperationException();
             // Deleting a key that is absent does nothing instead of failing.
             if (_storage.ADIF_SchemeArray.ContainsKey(key))
             {
@@ -40,9 +40,9 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.ADIFSchemes != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.ADIFSchemes != content) throw new InvalidOperationException();
             // A null defType throws NullReferenceException here, before the content lookup.
             if (!defType.Equals("ADIFScheme")) throw new InvalidOperationException();
             // The indexer throws KeyNotFoundException for an unknown key; nothing in this method
@@ -50,9 +50,9 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
             return Task.FromResult(CastType<T>(_storage.ADIF_SchemeArray[key]));
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.ADIFSchemes != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.ADIFSchemes != content) throw new InvalidOperationException();
             if (!(value is ADIF_SchemeArray)) throw new InvalidOperationException();
             _storage.ADIF_SchemeArray[key] = value as ADIF_SchemeArray;
 

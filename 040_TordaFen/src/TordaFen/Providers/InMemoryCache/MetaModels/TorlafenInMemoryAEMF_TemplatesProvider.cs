@@ -1,36 +1,36 @@
 using System;
 using System.Threading.Tasks;
 
-namespace TordaFen.Providers.InMemoryCache.MetaModels
+namespace AlfaCore.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Handler for the AEMF_Templates content kind, stored in the shared EventTemplateArray
     /// dictionary.
     /// </summary>
-    public class TorlafenInMemoryAEMF_TemplatesProvider : ProviderMMBase
+    public class AlfaInMemoryAEMF_TemplatesProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
-        public TorlafenInMemoryAEMF_TemplatesProvider()
+        private readonly AlfaInMemoryStorage _storage;
+        public AlfaInMemoryAEMF_TemplatesProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.AEMF_Templates != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.AEMF_Templates != content) throw new InvalidOperationException();
             // The is check fails for null as well as for a wrong type, so a null value is rejected
             // with InvalidOperationException.
-            if (!(value is TordaFen.Events.AEMF_EventTemplateArray)) throw new InvalidOperationException();
+            if (!(value is AlfaCore.Events.AEMF_EventTemplateArray)) throw new InvalidOperationException();
             // Add throws on a key that already exists, so a repeated create for the same key fails
             // instead of replacing the first item.
-            _storage.EventTemplateArray.Add(key, value as TordaFen.Events.AEMF_EventTemplateArray);
+            _storage.EventTemplateArray.Add(key, value as AlfaCore.Events.AEMF_EventTemplateArray);
 
             return Task.CompletedTask;
         }
 
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.AEMF_Templates != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.AEMF_Templates != content) throw new InvalidOperationException();
             if (_storage.EventTemplateArray.ContainsKey(key))
             {
                 _storage.EventTemplateArray.Remove(key);
@@ -39,9 +39,9 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.AEMF_Templates != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.AEMF_Templates != content) throw new InvalidOperationException();
             // The expected name here is "EventTemplate", not the content kind name AEMF_Templates;
             // callers must pass exactly this string, and the comparison is ordinal and
             // case-sensitive.
@@ -49,13 +49,13 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
             return Task.FromResult(CastType<T>(_storage.EventTemplateArray[key]));
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.AEMF_Templates != content) throw new InvalidOperationException();
-            if (!(value is TordaFen.Events.AEMF_EventTemplateArray)) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.AEMF_Templates != content) throw new InvalidOperationException();
+            if (!(value is AlfaCore.Events.AEMF_EventTemplateArray)) throw new InvalidOperationException();
             // The indexer adds the key if it is missing or replaces the value if it exists, so an
             // update never fails for an unknown key.
-            _storage.EventTemplateArray[key] = value as TordaFen.Events.AEMF_EventTemplateArray;
+            _storage.EventTemplateArray[key] = value as AlfaCore.Events.AEMF_EventTemplateArray;
 
             return Task.CompletedTask;
         }

@@ -1,48 +1,48 @@
 using QuanoLix;
 using System.Threading.Tasks;
 
-namespace TordaFen.Providers.InMemoryCache.MetaModels
+namespace AlfaCore.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Serves the ClassModel content kind from the shared in-memory storage, splitting it across
     /// three stores: classes, enumerations and property groups.
     /// </summary>
-    public class TorlafenInMemoryClassModelProvider : ProviderMMBase
+    public class AlfaInMemoryClassModelProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryClassModelProvider()
+        public AlfaInMemoryClassModelProvider()
         {
             // All providers take the same Instance, so what one provider writes is seen by every
             // other provider and every caller.
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }   
 
         public override Task CreateAsync<T>
-            (TorlafenMetaModelInfo.Contents content, T value, string key)
+            (AlfaMetaModelInfo.Contents content, T value, string key)
         {
             // Each method first rejects any content kind other than ClassModel, before the key or
             // value is looked at.
-            if (TorlafenMetaModelInfo.Contents.ClassModel != content)
+            if (AlfaMetaModelInfo.Contents.ClassModel != content)
             {
                 throw new System.InvalidOperationException();
             }
 
             // The runtime type of the value, not T, picks the store; a value of any other type,
             // null included, fails the checks and throws.
-            if (value is TorlafenClassArray)
+            if (value is AlfaClassArray)
             {
                 // Add throws if the key is already in this store, so creating twice needs a Delete
                 // or an Update in between.
-                _storage.ClassArray.Add(key, value as TorlafenClassArray);
+                _storage.ClassArray.Add(key, value as AlfaClassArray);
             }
-            else if (value is TorlafenEnumArray)
+            else if (value is AlfaEnumArray)
             {
-                _storage.EnumArray.Add(key, value as TorlafenEnumArray);
+                _storage.EnumArray.Add(key, value as AlfaEnumArray);
             }
-            else if (value is TorlafenPropertyGroupArray)
+            else if (value is AlfaPropertyGroupArray)
             {
-                _storage.PropertyGroupArray.Add(key, value as TorlafenPropertyGroupArray);
+                _storage.PropertyGroupArray.Add(key, value as AlfaPropertyGroupArray);
             }
             else
             {
@@ -57,9 +57,9 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         /// enumeration, property group. A key that is in no store is ignored.
         /// </summary>
         public override Task DeleteAsync(
-            TorlafenMetaModelInfo.Contents content, string key)
+            AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.ClassModel != content)
+            if (AlfaMetaModelInfo.Contents.ClassModel != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -83,10 +83,10 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task<T> RetrieveAsync<T>(
-            TorlafenMetaModelInfo.Contents content,
+            AlfaMetaModelInfo.Contents content,
             string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.ClassModel != content)
+            if (AlfaMetaModelInfo.Contents.ClassModel != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -115,26 +115,26 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task UpdateAsync<T>
-            (TorlafenMetaModelInfo.Contents content, T value, string key)
+            (AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.ClassModel != content)
+            if (AlfaMetaModelInfo.Contents.ClassModel != content)
             {
                 throw new System.InvalidOperationException();
             }
 
             // The indexer adds the key if it is absent and overwrites it otherwise, so an update
             // also creates a new entry.
-            if (value is TorlafenClassArray)
+            if (value is AlfaClassArray)
             {
-                _storage.ClassArray[key] = value as TorlafenClassArray;
+                _storage.ClassArray[key] = value as AlfaClassArray;
             }
-            else if (value is TorlafenEnumArray)
+            else if (value is AlfaEnumArray)
             {
-                _storage.EnumArray[key] = value as TorlafenEnumArray;
+                _storage.EnumArray[key] = value as AlfaEnumArray;
             }
-            else if (value is TorlafenPropertyGroupArray)
+            else if (value is AlfaPropertyGroupArray)
             {
-                _storage.PropertyGroupArray[key] = value as TorlafenPropertyGroupArray;
+                _storage.PropertyGroupArray[key] = value as AlfaPropertyGroupArray;
             }
             else
             {

@@ -1,26 +1,26 @@
-using TordaFen.DataWorkbench;
+using AlfaCore.DataWorkbench;
 using QuanoLix;
 using System.Threading.Tasks;
 
-namespace TordaFen.Providers.InMemoryCache.MetaModels
+namespace AlfaCore.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Serves the DataWorkbenches content kind from the shared DataWorkbenchArray store, for
     /// DataWorkbenchDefArray values only.
     /// </summary>
-    public class TorlafenInMemoryDataWorkbenchesProvider : ProviderMMBase
+    public class AlfaInMemoryDataWorkbenchesProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryDataWorkbenchesProvider()
+        public AlfaInMemoryDataWorkbenchesProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
         public override Task CreateAsync<T>(
-            TorlafenMetaModelInfo.Contents content, T value, string key)
+            AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.DataWorkbenches != content)
+            if (AlfaMetaModelInfo.Contents.DataWorkbenches != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -39,9 +39,9 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task DeleteAsync(
-            TorlafenMetaModelInfo.Contents content, string key)
+            AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.DataWorkbenches != content)
+            if (AlfaMetaModelInfo.Contents.DataWorkbenches != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -56,10 +56,10 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task<T> RetrieveAsync<T>(
-            TorlafenMetaModelInfo.Contents content,
+            AlfaMetaModelInfo.Contents content,
             string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.DataWorkbenches != content)
+            if (AlfaMetaModelInfo.Contents.DataWorkbenches != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -75,10 +75,10 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
                 CastType<T>(_storage.DataWorkbenchArray[key]));
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, 
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, 
             T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.DataWorkbenches != content)
+            if (AlfaMetaModelInfo.Contents.DataWorkbenches != content)
             {
                 throw new System.InvalidOperationException();
             }

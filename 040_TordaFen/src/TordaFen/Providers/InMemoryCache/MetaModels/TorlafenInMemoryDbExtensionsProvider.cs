@@ -1,45 +1,45 @@
 using QuanoLix;
 using System.Threading.Tasks;
 
-namespace TordaFen.Providers.InMemoryCache.MetaModels
+namespace AlfaCore.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Serves the DbExtensions content kind; only database views, held as TorlafenDbViewArray, are
     /// stored.
     /// </summary>
-    public class TorlafenInMemoryDbExtensionsProvider : ProviderMMBase
+    public class AlfaInMemoryDbExtensionsProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryDbExtensionsProvider()
+        public AlfaInMemoryDbExtensionsProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }   
 
         public override Task CreateAsync<T>
-            (TorlafenMetaModelInfo.Contents content, T value, string key)
+            (AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.DbExtensions != content)
+            if (AlfaMetaModelInfo.Contents.DbExtensions != content)
             {
                 throw new System.InvalidOperationException();
             }
 
             // A value of any other type, null included, throws before any write is made.
-            if (!(value is TorlafenDbViewArray))
+            if (!(value is AlfaDbViewArray))
             {
                 throw new System.InvalidOperationException();
             }
 
             // Throws if the key already exists; the earlier entry is kept.
-            _storage.DbViewArray.Add(key, value as TorlafenDbViewArray);
+            _storage.DbViewArray.Add(key, value as AlfaDbViewArray);
 
             return Task.CompletedTask;
         }
 
         public override Task DeleteAsync(
-            TorlafenMetaModelInfo.Contents content, string key)
+            AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.DbExtensions != content)
+            if (AlfaMetaModelInfo.Contents.DbExtensions != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -54,10 +54,10 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task<T> RetrieveAsync<T>(
-            TorlafenMetaModelInfo.Contents content,
+            AlfaMetaModelInfo.Contents content,
             string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.DbExtensions != content)
+            if (AlfaMetaModelInfo.Contents.DbExtensions != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -74,20 +74,20 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task UpdateAsync<T>
-            (TorlafenMetaModelInfo.Contents content, T value, string key)
+            (AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.DbExtensions != content)
+            if (AlfaMetaModelInfo.Contents.DbExtensions != content)
             {
                 throw new System.InvalidOperationException();
             }
 
-            if (!(value is TorlafenDbViewArray))
+            if (!(value is AlfaDbViewArray))
             {
                 throw new System.InvalidOperationException();
             }
 
             // Creates the entry if it is absent, otherwise replaces it.
-            _storage.DbViewArray[key] = value as TorlafenDbViewArray;
+            _storage.DbViewArray[key] = value as AlfaDbViewArray;
 
             return Task.CompletedTask;
         }

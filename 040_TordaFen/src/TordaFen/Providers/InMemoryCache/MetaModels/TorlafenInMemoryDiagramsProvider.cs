@@ -1,40 +1,40 @@
 using QuanoLix;
 using System.Threading.Tasks;
 
-namespace TordaFen.Providers.InMemoryCache.MetaModels
+namespace AlfaCore.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Serves the Diagrams content kind across two stores: diagrams and diagram descriptions.
     /// </summary>
-    public class TorlafenInMemoryDiagramsProvider : ProviderMMBase
+    public class AlfaInMemoryDiagramsProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryDiagramsProvider()
+        public AlfaInMemoryDiagramsProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }   
 
         public override Task CreateAsync<T>(
-            TorlafenMetaModelInfo.Contents content, T value, string key)
+            AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Diagrams != content)
+            if (AlfaMetaModelInfo.Contents.Diagrams != content)
             {
                 throw new System.InvalidOperationException();
             }
 
             // The value type picks the store: TorlafenDiagramArray goes to the diagram store, and
             // TorlafenDiagramDescriptionArray goes to the definition store.
-            if (value is TorlafenDiagramArray)
+            if (value is AlfaDiagramArray)
             {
-                _storage.DiagramArray.Add(key, value as TorlafenDiagramArray);
+                _storage.DiagramArray.Add(key, value as AlfaDiagramArray);
             }
-            else if (value is TorlafenDiagramDescriptionArray)
+            else if (value is AlfaDiagramDescriptionArray)
             {
                 // Add throws if the key is already in the definition store. The same key can still
                 // be in the diagram store.
                 _storage.DiagramDefinitionArray.Add(
-                    key, value as TorlafenDiagramDescriptionArray);
+                    key, value as AlfaDiagramDescriptionArray);
             }
             else
             {
@@ -45,9 +45,9 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task DeleteAsync(
-            TorlafenMetaModelInfo.Contents content, string key)
+            AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Diagrams != content)
+            if (AlfaMetaModelInfo.Contents.Diagrams != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -67,9 +67,9 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task<T> RetrieveAsync<T>(
-            TorlafenMetaModelInfo.Contents content, string key, string defType)
+            AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.Diagrams != content)
+            if (AlfaMetaModelInfo.Contents.Diagrams != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -93,23 +93,23 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task UpdateAsync<T>(
-            TorlafenMetaModelInfo.Contents content, T value, string key)
+            AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Diagrams != content)
+            if (AlfaMetaModelInfo.Contents.Diagrams != content)
             {
                 throw new System.InvalidOperationException();
             }
 
             // The update writes only to the store that matches the value type, and it adds the key
             // if it is absent.
-            if (value is TorlafenDiagramArray)
+            if (value is AlfaDiagramArray)
             {
-                _storage.DiagramArray[key] = value as TorlafenDiagramArray;
+                _storage.DiagramArray[key] = value as AlfaDiagramArray;
             }
-            else if (value is TorlafenDiagramDescriptionArray)
+            else if (value is AlfaDiagramDescriptionArray)
             {
                 _storage.DiagramDefinitionArray[key] =
-                    value as TorlafenDiagramDescriptionArray;
+                    value as AlfaDiagramDescriptionArray;
             }
             else
             {

@@ -1,44 +1,44 @@
 using QuanoLix;
 using System.Threading.Tasks;
 
-namespace TordaFen.Providers.InMemoryCache.MetaModels
+namespace AlfaCore.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Serves the EnvOptions content kind; each key holds a single TorlafenEnvOptions object.
     /// </summary>
-    public class TorlafenInMemoryEnvOptionsProvider : ProviderMMBase
+    public class AlfaInMemoryEnvOptionsProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryEnvOptionsProvider()
+        public AlfaInMemoryEnvOptionsProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
         
         public override Task CreateAsync<T>(
-            TorlafenMetaModelInfo.Contents content, T value, string key)
+            AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.EnvOptions != content)
+            if (AlfaMetaModelInfo.Contents.EnvOptions != content)
             {
                 throw new System.InvalidOperationException();
             }
 
             // Values that are not TorlafenEnvOptions, null included, throw.
-            if (!(value is TorlafenEnvOptions))
+            if (!(value is AlfaEnvOptions))
             {
                 throw new System.InvalidOperationException();
             }
 
             // Throws on a duplicate key.
-            _storage.EnvOptions.Add(key, value as TorlafenEnvOptions); 
+            _storage.EnvOptions.Add(key, value as AlfaEnvOptions); 
 
             return Task.CompletedTask;
         }
 
         public override Task DeleteAsync(
-            TorlafenMetaModelInfo.Contents content, string key)
+            AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.EnvOptions != content)
+            if (AlfaMetaModelInfo.Contents.EnvOptions != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -53,10 +53,10 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task<T> RetrieveAsync<T>(
-            TorlafenMetaModelInfo.Contents content,
+            AlfaMetaModelInfo.Contents content,
             string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.EnvOptions != content)
+            if (AlfaMetaModelInfo.Contents.EnvOptions != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -71,20 +71,20 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task UpdateAsync<T>(
-            TorlafenMetaModelInfo.Contents content, T value, string key)
+            AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.EnvOptions != content)
+            if (AlfaMetaModelInfo.Contents.EnvOptions != content)
             {
                 throw new System.InvalidOperationException();
             }
 
-            if (!(value is TorlafenEnvOptions))
+            if (!(value is AlfaEnvOptions))
             {
                 throw new System.InvalidOperationException();
             }
 
             // Adds the entry if it is absent, otherwise overwrites it.
-            _storage.EnvOptions[key] = value as TorlafenEnvOptions;
+            _storage.EnvOptions[key] = value as AlfaEnvOptions;
 
             return Task.CompletedTask;
         }

@@ -1,48 +1,48 @@
 using QuanoLix;
 using System.Threading.Tasks;
 
-namespace TordaFen.Providers.InMemoryCache.MetaModels
+namespace AlfaCore.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Serves the Icons content kind from the shared IconArray store.
     /// </summary>
-    public class TorlafenInMemoryIconsProvider : ProviderMMBase
+    public class AlfaInMemoryIconsProvider : ProviderMMBase
     {
         /// <summary>
         /// This field is public, so callers outside the class can reach the shared storage
         /// directly.
         /// </summary>
-        public readonly TorlafenInMemoryStorage _storage;
+        public readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryIconsProvider()
+        public AlfaInMemoryIconsProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }   
 
         public override Task CreateAsync<T>(
-            TorlafenMetaModelInfo.Contents content, T value, string key)
+            AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Icons != content)
+            if (AlfaMetaModelInfo.Contents.Icons != content)
             {
                 throw new System.InvalidOperationException();
             }
 
             // Values that are not TorlafenIconArray, null included, throw.
-            if (!(value is TorlafenIconArray))
+            if (!(value is AlfaIconArray))
             {
                 throw new System.InvalidOperationException();
             }
 
             // Throws if the key already exists.
-            _storage.IconArray.Add(key, value as TorlafenIconArray);
+            _storage.IconArray.Add(key, value as AlfaIconArray);
 
             return Task.CompletedTask;
         }
 
         public override Task DeleteAsync(
-            TorlafenMetaModelInfo.Contents content, string key)
+            AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Icons != content)
+            if (AlfaMetaModelInfo.Contents.Icons != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -57,10 +57,10 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task<T> RetrieveAsync<T>(
-            TorlafenMetaModelInfo.Contents content, 
+            AlfaMetaModelInfo.Contents content, 
             string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.Icons != content)
+            if (AlfaMetaModelInfo.Contents.Icons != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -75,20 +75,20 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task UpdateAsync<T>(
-            TorlafenMetaModelInfo.Contents content, T value, string key)
+            AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Icons != content)
+            if (AlfaMetaModelInfo.Contents.Icons != content)
             {
                 throw new System.InvalidOperationException();
             }
 
-            if (!(value is TorlafenIconArray))
+            if (!(value is AlfaIconArray))
             {
                 throw new System.InvalidOperationException();
             }
 
             // Creates the entry if it is absent, otherwise replaces it.
-            _storage.IconArray[key] = value as TorlafenIconArray;
+            _storage.IconArray[key] = value as AlfaIconArray;
 
             return Task.CompletedTask;
         }

@@ -1,32 +1,32 @@
 using QuanoLix;
 using System.Threading.Tasks;
 
-namespace TordaFen.Providers.InMemoryCache.MetaModels
+namespace AlfaCore.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Handles two content kinds, MultiCultures and APICultures, in a single store. The same key
     /// therefore names one entry whichever kind is passed.
     /// </summary>
-    public class TorlafenInMemoryMultiCulturesProvider : ProviderMMBase
+    public class AlfaInMemoryMultiCulturesProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryMultiCulturesProvider()
+        public AlfaInMemoryMultiCulturesProvider()
         {
-            _storage = TorlafenInMemoryStorage.Instance;
+            _storage = AlfaInMemoryStorage.Instance;
         }
 
         public override Task CreateAsync<T>(
-            TorlafenMetaModelInfo.Contents content, T value, string key)
+            AlfaMetaModelInfo.Contents content, T value, string key)
         {
             // Any content kind other than these two is rejected.
-            if (TorlafenMetaModelInfo.Contents.MultiCultures != content &&
-                TorlafenMetaModelInfo.Contents.APICultures != content)
+            if (AlfaMetaModelInfo.Contents.MultiCultures != content &&
+                AlfaMetaModelInfo.Contents.APICultures != content)
             {
                 throw new System.InvalidOperationException();
             }
 
-            if (!(value is TorlafenMultiCultureManager))
+            if (!(value is AlfaMultiCultureManager))
             {
                 throw new System.InvalidOperationException();
             }
@@ -34,16 +34,16 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
             // Throws if the key already exists, even when it was stored under the other culture
             // kind.
             _storage.MultiCultureManager.Add(key, 
-                value as TorlafenMultiCultureManager);
+                value as AlfaMultiCultureManager);
 
             return Task.CompletedTask;
         }
 
         public override Task DeleteAsync(
-            TorlafenMetaModelInfo.Contents content, string key)
+            AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.MultiCultures != content &&
-                TorlafenMetaModelInfo.Contents.APICultures != content)
+            if (AlfaMetaModelInfo.Contents.MultiCultures != content &&
+                AlfaMetaModelInfo.Contents.APICultures != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -58,11 +58,11 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task<T> RetrieveAsync<T>(
-            TorlafenMetaModelInfo.Contents content,
+            AlfaMetaModelInfo.Contents content,
             string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.MultiCultures != content &&
-                TorlafenMetaModelInfo.Contents.APICultures != content)
+            if (AlfaMetaModelInfo.Contents.MultiCultures != content &&
+                AlfaMetaModelInfo.Contents.APICultures != content)
             {
                 throw new System.InvalidOperationException();
             }
@@ -80,21 +80,21 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         }
 
         public override Task UpdateAsync<T>(
-            TorlafenMetaModelInfo.Contents content, T value, string key)
+            AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.MultiCultures != content &&
-                TorlafenMetaModelInfo.Contents.APICultures != content)
+            if (AlfaMetaModelInfo.Contents.MultiCultures != content &&
+                AlfaMetaModelInfo.Contents.APICultures != content)
             {
                 throw new System.InvalidOperationException();
             }
 
-            if (!(value is TorlafenMultiCultureManager))
+            if (!(value is AlfaMultiCultureManager))
             {
                 throw new System.InvalidOperationException();
             }
 
             // Adds the entry if it is absent, otherwise overwrites it.
-            _storage.MultiCultureManager[key] = value as TorlafenMultiCultureManager;
+            _storage.MultiCultureManager[key] = value as AlfaMultiCultureManager;
 
             return Task.CompletedTask;
         }

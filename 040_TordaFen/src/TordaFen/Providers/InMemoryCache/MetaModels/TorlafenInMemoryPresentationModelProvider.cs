@@ -1,114 +1,114 @@
 using System.Threading.Tasks;
 using QuanoLix;
 
-namespace TordaFen.Providers.InMemoryCache.MetaModels
+namespace AlfaCore.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Keeps the presentation-model definitions in the shared in-memory storage, one collection per
     /// definition kind, and serves only the PresentationModel content area.
     /// </summary>
-    public class TorlafenInMemoryPresentationModelProvider : ProviderMMBase
+    public class AlfaInMemoryPresentationModelProvider : ProviderMMBase
     {
         /// <summary>
         /// All providers take the same storage instance, so entries written here are visible
         /// through any other provider that reads the same collections.
         /// </summary>
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryPresentationModelProvider() => _storage = TorlafenInMemoryStorage.Instance;
+        public AlfaInMemoryPresentationModelProvider() => _storage = AlfaInMemoryStorage.Instance;
 
         /// <summary>
         /// Picks the target collection from the runtime type of the value, not from the key. The
         /// Add calls throw if the key already exists in that collection.
         /// </summary>
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
             // Any other content area is rejected before the storage is touched.
-            if (TorlafenMetaModelInfo.Contents.PresentationModel != content) throw new System.InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.PresentationModel != content) throw new System.InvalidOperationException();
 
             // The type tests run in this order and the first match wins, so a value that passes
             // more than one test is stored only under the earliest one.
-            if (value is TorlafenAppDefArray)
+            if (value is AlfaAppDefArray)
             {
-                _storage.ApplicationArray.Add(key, value as TorlafenAppDefArray);
+                _storage.ApplicationArray.Add(key, value as AlfaAppDefArray);
             }
-            else if (value is TorlafenExplorerDefArray)
+            else if (value is AlfaExplorerDefArray)
             {
-                _storage.ExplorerArray.Add(key, value as TorlafenExplorerDefArray);
+                _storage.ExplorerArray.Add(key, value as AlfaExplorerDefArray);
             }
-            else if (value is TorlafenWorkSpaceDefArray)
+            else if (value is AlfaWorkSpaceDefArray)
             {
-                _storage.WorkSpaceArray.Add(key, value as TorlafenWorkSpaceDefArray);
+                _storage.WorkSpaceArray.Add(key, value as AlfaWorkSpaceDefArray);
             }
-            else if (value is TorlafenViewDefArray)
+            else if (value is AlfaViewDefArray)
             {
                 // View definitions share a single type, so the key chooses the collection. For
                 // example, "EditView" goes to EditViewArray, "CustomEditors" goes to
                 // CustomEditorArray, and "Views" or any other key goes to ViewArray.
                 if (string.Equals(key, "Views"))
                 {
-                    _storage.ViewArray.Add(key, value as TorlafenViewDefArray);
+                    _storage.ViewArray.Add(key, value as AlfaViewDefArray);
                 }
                 else if (string.Equals(key, "EditView"))
                 {
-                    _storage.EditViewArray.Add(key, value as TorlafenViewDefArray);
+                    _storage.EditViewArray.Add(key, value as AlfaViewDefArray);
                 }
                 else if (string.Equals(key, "CustomEditors"))
                 {
-                    _storage.CustomEditorArray.Add(key, value as TorlafenViewDefArray);
+                    _storage.CustomEditorArray.Add(key, value as AlfaViewDefArray);
                 }
                 else
                 {
-                    _storage.ViewArray.Add(key, value as TorlafenViewDefArray);
+                    _storage.ViewArray.Add(key, value as AlfaViewDefArray);
                 }
             }
-            else if (value is TorlafenClassSettingsArray)
+            else if (value is AlfaClassSettingsArray)
             {
-                _storage.ClassSettingsArray.Add(key, value as TorlafenClassSettingsArray);
+                _storage.ClassSettingsArray.Add(key, value as AlfaClassSettingsArray);
             }
-            else if (value is TorlafenPresentationDefArray)
+            else if (value is AlfaPresentationDefArray)
             {
-                _storage.PresentationArray.Add(key, value as TorlafenPresentationDefArray);
+                _storage.PresentationArray.Add(key, value as AlfaPresentationDefArray);
             }
-            else if (value is TorlafenStateMonitorDefArray)
+            else if (value is AlfaStateMonitorDefArray)
             {
-                _storage.MonitorArray.Add(key, value as TorlafenStateMonitorDefArray);
+                _storage.MonitorArray.Add(key, value as AlfaStateMonitorDefArray);
             }
-            else if (value is TorlafenXmlObjectArray)
+            else if (value is AlfaXmlObjectArray)
             {
-                _storage.XmlObjectArray.Add(key, value as TorlafenXmlObjectArray);
+                _storage.XmlObjectArray.Add(key, value as AlfaXmlObjectArray);
             }
-            else if (value is TorlafenBFunctionArray)
+            else if (value is AlfaBFunctionArray)
             {
-                _storage.BusinessFunctionArray.Add(key, value as TorlafenBFunctionArray);
+                _storage.BusinessFunctionArray.Add(key, value as AlfaBFunctionArray);
             }
-            else if (value is TorlafenObjectViewDefArray)
+            else if (value is AlfaObjectViewDefArray)
             {
-                _storage.ObjectViewArray.Add(key, value as TorlafenObjectViewDefArray);
+                _storage.ObjectViewArray.Add(key, value as AlfaObjectViewDefArray);
             }
-            else if (value is TorlafenTextTemplateArray)
+            else if (value is AlfaTextTemplateArray)
             {
-                _storage.TextTemplateArray.Add(key, value as TorlafenTextTemplateArray);
+                _storage.TextTemplateArray.Add(key, value as AlfaTextTemplateArray);
             }
-            else if (value is TorlafenIconGroupDefArray)
+            else if (value is AlfaIconGroupDefArray)
             {
-                _storage.IconGroupArray.Add(key, value as TorlafenIconGroupDefArray);
+                _storage.IconGroupArray.Add(key, value as AlfaIconGroupDefArray);
             }
-            else if (value is TorlafenWizardDefArray)
+            else if (value is AlfaWizardDefArray)
             {
-                _storage.WizardArray.Add(key, value as TorlafenWizardDefArray);
+                _storage.WizardArray.Add(key, value as AlfaWizardDefArray);
             }
-            else if (value is TorlafenViewSchemeArray)
+            else if (value is AlfaViewSchemeArray)
             {
-                _storage.ViewSchemeArray.Add(key, value as TorlafenViewSchemeArray);
+                _storage.ViewSchemeArray.Add(key, value as AlfaViewSchemeArray);
             }
-            else if (value is TorlafenSolutionManagerDefArray)
+            else if (value is AlfaSolutionManagerDefArray)
             {
-                _storage.SolutionManagerArray.Add(key, value as TorlafenSolutionManagerDefArray);
+                _storage.SolutionManagerArray.Add(key, value as AlfaSolutionManagerDefArray);
             }
-            else if (value is TorlafenSelectorDefArray)
+            else if (value is AlfaSelectorDefArray)
             {
-                _storage.SelectorArray.Add(key, value as TorlafenSelectorDefArray);
+                _storage.SelectorArray.Add(key, value as AlfaSelectorDefArray);
             }
             else if (value is DecisionTreeDefArray)
             {
@@ -118,17 +118,17 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
             {
                 _storage.VisualizationItemArray.Add(key, value as VisualizationItemArray);
             }
-            else if (value is TorlafenGuiSchemeArray)
+            else if (value is AlfaGuiSchemeArray)
             {
-                _storage.GuiSchemeArray.Add(key, value as TorlafenGuiSchemeArray);
+                _storage.GuiSchemeArray.Add(key, value as AlfaGuiSchemeArray);
             }
-            else if (value is TorlafenConditionDefArray)
+            else if (value is AlfaConditionDefArray)
             {
-                _storage.ConditionArray.Add(key, value as TorlafenConditionDefArray);
+                _storage.ConditionArray.Add(key, value as AlfaConditionDefArray);
             }
-            else if (value is QuanoLix.Widgets.TorlafenWidgetArray)
+            else if (value is QuanoLix.Widgets.AlfaWidgetArray)
             {
-                _storage.WidgetArray.Add(key, value as QuanoLix.Widgets.TorlafenWidgetArray);
+                _storage.WidgetArray.Add(key, value as QuanoLix.Widgets.AlfaWidgetArray);
             }
             else
             {
@@ -144,9 +144,9 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         /// the same key exists in several collections, only the first is removed. An unknown key is
         /// ignored and does not throw.
         /// </summary>
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.PresentationModel != content) throw new System.InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.PresentationModel != content) throw new System.InvalidOperationException();
 
             // Each collection is checked with ContainsKey before Remove, so a missing key passes
             // through every branch without error.
@@ -233,9 +233,9 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         /// which the entry was stored. For example, an entry stored with key "EditView" is read
         /// back with defType "InstanceEditor".
         /// </summary>
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         { 
-            if (TorlafenMetaModelInfo.Contents.PresentationModel != content) throw new System.InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.PresentationModel != content) throw new System.InvalidOperationException();
 
             T obj;
 
@@ -328,89 +328,89 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
         /// Overwrites the entry, or inserts it if the key is absent, in the collection chosen by
         /// the same type and key rules as CreateAsync.
         /// </summary>
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.PresentationModel != content) throw new System.InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.PresentationModel != content) throw new System.InvalidOperationException();
 
-            if (value is TorlafenAppDefArray)
+            if (value is AlfaAppDefArray)
             {
-                _storage.ApplicationArray[key] = value as TorlafenAppDefArray;
+                _storage.ApplicationArray[key] = value as AlfaAppDefArray;
             }
-            else if (value is TorlafenExplorerDefArray)
+            else if (value is AlfaExplorerDefArray)
             {
-                _storage.ExplorerArray[key] = value as TorlafenExplorerDefArray;
+                _storage.ExplorerArray[key] = value as AlfaExplorerDefArray;
             }
-            else if (value is TorlafenWorkSpaceDefArray)
+            else if (value is AlfaWorkSpaceDefArray)
             {
-                _storage.WorkSpaceArray[key] = value as TorlafenWorkSpaceDefArray;
+                _storage.WorkSpaceArray[key] = value as AlfaWorkSpaceDefArray;
             }
-            else if (value is TorlafenViewDefArray)
+            else if (value is AlfaViewDefArray)
             {
                 // Uses the same key-to-collection routing as CreateAsync, so an entry updated here
                 // ends up where CreateAsync would have put it.
                 if(string.Equals(key, "Views"))
                 {
-                    _storage.ViewArray[key] = value as TorlafenViewDefArray;
+                    _storage.ViewArray[key] = value as AlfaViewDefArray;
                 }
                 else if(string.Equals(key, "EditView"))
                 {
-                    _storage.EditViewArray[key] = value as TorlafenViewDefArray;
+                    _storage.EditViewArray[key] = value as AlfaViewDefArray;
                  }
                 else if(string.Equals(key, "CustomEditors"))
                 {
-                    _storage.CustomEditorArray[key] = value as TorlafenViewDefArray;
+                    _storage.CustomEditorArray[key] = value as AlfaViewDefArray;
                 }
                 else
                 {
-                    _storage.ViewArray[key] = value as TorlafenViewDefArray;
+                    _storage.ViewArray[key] = value as AlfaViewDefArray;
                 }
             }
-            else if (value is TorlafenClassSettingsArray)
+            else if (value is AlfaClassSettingsArray)
             {
-                _storage.ClassSettingsArray[key] = value as TorlafenClassSettingsArray;
+                _storage.ClassSettingsArray[key] = value as AlfaClassSettingsArray;
             }
-            else if (value is TorlafenPresentationDefArray)
+            else if (value is AlfaPresentationDefArray)
             {
-                _storage.PresentationArray[key] = value as TorlafenPresentationDefArray;
+                _storage.PresentationArray[key] = value as AlfaPresentationDefArray;
             }
-            else if (value is TorlafenStateMonitorDefArray)
+            else if (value is AlfaStateMonitorDefArray)
             {
-                _storage.MonitorArray[key] = value as TorlafenStateMonitorDefArray;
+                _storage.MonitorArray[key] = value as AlfaStateMonitorDefArray;
             }
-            else if (value is TorlafenXmlObjectArray)
+            else if (value is AlfaXmlObjectArray)
             {
-                _storage.XmlObjectArray[key] = value as TorlafenXmlObjectArray;
+                _storage.XmlObjectArray[key] = value as AlfaXmlObjectArray;
             }
-            else if (value is TorlafenBFunctionArray)
+            else if (value is AlfaBFunctionArray)
             {
-                _storage.BusinessFunctionArray[key] = value as TorlafenBFunctionArray;
+                _storage.BusinessFunctionArray[key] = value as AlfaBFunctionArray;
             }
-            else if (value is TorlafenObjectViewDefArray)
+            else if (value is AlfaObjectViewDefArray)
             {
-                _storage.ObjectViewArray[key] = value as TorlafenObjectViewDefArray;
-            } else if (value is TorlafenTextTemplateArray)
+                _storage.ObjectViewArray[key] = value as AlfaObjectViewDefArray;
+            } else if (value is AlfaTextTemplateArray)
             {
-                _storage.TextTemplateArray[key] = value as TorlafenTextTemplateArray;
+                _storage.TextTemplateArray[key] = value as AlfaTextTemplateArray;
             }
-            else if (value is TorlafenIconGroupDefArray)
+            else if (value is AlfaIconGroupDefArray)
             {
-                _storage.IconGroupArray[key] = value as TorlafenIconGroupDefArray;
+                _storage.IconGroupArray[key] = value as AlfaIconGroupDefArray;
             }
-            else if (value is TorlafenWizardDefArray)
+            else if (value is AlfaWizardDefArray)
             {
-                _storage.WizardArray[key] = value as TorlafenWizardDefArray;
+                _storage.WizardArray[key] = value as AlfaWizardDefArray;
             }
-            else if (value is TorlafenViewSchemeArray)
+            else if (value is AlfaViewSchemeArray)
             {
-                _storage.ViewSchemeArray[key] = value as TorlafenViewSchemeArray;
+                _storage.ViewSchemeArray[key] = value as AlfaViewSchemeArray;
             }
-            else if (value is TorlafenSolutionManagerDefArray)
+            else if (value is AlfaSolutionManagerDefArray)
             {
-                _storage.SolutionManagerArray[key] = value as TorlafenSolutionManagerDefArray;
+                _storage.SolutionManagerArray[key] = value as AlfaSolutionManagerDefArray;
             }
-            else if (value is TorlafenSelectorDefArray)
+            else if (value is AlfaSelectorDefArray)
             {
-                _storage.SelectorArray[key] = value as TorlafenSelectorDefArray;
+                _storage.SelectorArray[key] = value as AlfaSelectorDefArray;
             }
             else if (value is DecisionTreeDefArray)
             {
@@ -420,17 +420,17 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
             {
                 _storage.VisualizationItemArray[key] = value as VisualizationItemArray;
             }
-            else if (value is TorlafenGuiSchemeArray)
+            else if (value is AlfaGuiSchemeArray)
             {
-                _storage.GuiSchemeArray[key] = value as TorlafenGuiSchemeArray;
+                _storage.GuiSchemeArray[key] = value as AlfaGuiSchemeArray;
             }
-            else if (value is TorlafenConditionDefArray)
+            else if (value is AlfaConditionDefArray)
             {
-                _storage.ConditionArray[key] = value as TorlafenConditionDefArray;
+                _storage.ConditionArray[key] = value as AlfaConditionDefArray;
             }
-            else if (value is QuanoLix.Widgets.TorlafenWidgetArray)
+            else if (value is QuanoLix.Widgets.AlfaWidgetArray)
             {
-                _storage.WidgetArray[key] = value as QuanoLix.Widgets.TorlafenWidgetArray;
+                _storage.WidgetArray[key] = value as QuanoLix.Widgets.AlfaWidgetArray;
             }
             else
             {

@@ -1,32 +1,32 @@
 using System;
 using System.Threading.Tasks;
 
-namespace TordaFen.Providers.InMemoryCache.MetaModels
+namespace AlfaCore.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Keeps reports and report folders in two separate collections and serves only the Reports
     /// content area.
     /// </summary>
-    public class TorlafenInMemoryReportsProvider : ProviderMMBase
+    public class AlfaInMemoryReportsProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryReportsProvider() => _storage = TorlafenInMemoryStorage.Instance;
+        public AlfaInMemoryReportsProvider() => _storage = AlfaInMemoryStorage.Instance;
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Reports != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Reports != content) throw new InvalidOperationException();
             // The value type picks the collection. Add throws if that collection already holds the
             // key.
-            if (value is TorlafenReportArray) _storage.ReportArray.Add(key, value as TorlafenReportArray);
-            else if (value is TorlafenReportFolderArray) _storage.ReportFolderArray.Add(key, value as TorlafenReportFolderArray);
+            if (value is AlfaReportArray) _storage.ReportArray.Add(key, value as AlfaReportArray);
+            else if (value is AlfaReportFolderArray) _storage.ReportFolderArray.Add(key, value as AlfaReportFolderArray);
             else throw new InvalidOperationException();
             return Task.CompletedTask;
         }
 
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Reports != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Reports != content) throw new InvalidOperationException();
             // Reports are checked first. If a key exists as both a report and a folder, only the
             // report is removed.
             if (_storage.ReportArray.ContainsKey(key)) _storage.ReportArray.Remove(key);
@@ -34,9 +34,9 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.Reports != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Reports != content) throw new InvalidOperationException();
 
             T obj;
 
@@ -57,12 +57,12 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
             return Task.FromResult(obj);
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Reports != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Reports != content) throw new InvalidOperationException();
             // The indexer inserts or overwrites in the collection matching the value type.
-            if (value is TorlafenReportArray) _storage.ReportArray[key] = value as TorlafenReportArray;
-            else if (value is TorlafenReportFolderArray) _storage.ReportFolderArray[key] = value as TorlafenReportFolderArray;
+            if (value is AlfaReportArray) _storage.ReportArray[key] = value as AlfaReportArray;
+            else if (value is AlfaReportFolderArray) _storage.ReportFolderArray[key] = value as AlfaReportFolderArray;
             else throw new InvalidOperationException();
             return Task.CompletedTask;
         }

@@ -1,34 +1,34 @@
 using System;
 using System.Threading.Tasks;
 
-namespace TordaFen.Providers.InMemoryCache.MetaModels
+namespace AlfaCore.Providers.InMemoryCache.MetaModels
 {
     /// <summary>
     /// Keeps vocabularies, vocabulary update history and design template originals in three
     /// collections, and serves only the Vocabularies content area.
     /// </summary>
-    public class TorlafenInMemoryVocabulariesProvider : ProviderMMBase
+    public class AlfaInMemoryVocabulariesProvider : ProviderMMBase
     {
-        private readonly TorlafenInMemoryStorage _storage;
+        private readonly AlfaInMemoryStorage _storage;
 
-        public TorlafenInMemoryVocabulariesProvider() => _storage = TorlafenInMemoryStorage.Instance;
+        public AlfaInMemoryVocabulariesProvider() => _storage = AlfaInMemoryStorage.Instance;
 
-        public override Task CreateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task CreateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Vocabularies != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Vocabularies != content) throw new InvalidOperationException();
             // The value type picks the collection. Add throws if that collection already holds the
             // key.
-            if (value is TorlafenVocabularyArray) _storage.VocabularyArray.Add(key, value as TorlafenVocabularyArray);
-            else if (value is TorlafenVocUpdateHistoryInfoArray) _storage.VocUpdateHistoryInfoArray.Add(key, value as TorlafenVocUpdateHistoryInfoArray);
-            else if (value is TorlafenDesignTemplateOriginals) _storage.DesignTemplateOriginals.Add(key, value as TorlafenDesignTemplateOriginals);
+            if (value is AlfaVocabularyArray) _storage.VocabularyArray.Add(key, value as AlfaVocabularyArray);
+            else if (value is AlfaVocUpdateHistoryInfoArray) _storage.VocUpdateHistoryInfoArray.Add(key, value as AlfaVocUpdateHistoryInfoArray);
+            else if (value is AlfaDesignTemplateOriginals) _storage.DesignTemplateOriginals.Add(key, value as AlfaDesignTemplateOriginals);
             else throw new InvalidOperationException();
 
             return Task.CompletedTask;
         }
 
-        public override Task DeleteAsync(TorlafenMetaModelInfo.Contents content, string key)
+        public override Task DeleteAsync(AlfaMetaModelInfo.Contents content, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Vocabularies != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Vocabularies != content) throw new InvalidOperationException();
             // Collections are checked in this order and only the first one holding the key is
             // cleared. An unknown key is ignored.
             if (_storage.VocabularyArray.ContainsKey(key)) _storage.VocabularyArray.Remove(key);
@@ -38,9 +38,9 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
             return Task.CompletedTask;
         }
 
-        public override Task<T> RetrieveAsync<T>(TorlafenMetaModelInfo.Contents content, string key, string defType)
+        public override Task<T> RetrieveAsync<T>(AlfaMetaModelInfo.Contents content, string key, string defType)
         {
-            if (TorlafenMetaModelInfo.Contents.Vocabularies != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Vocabularies != content) throw new InvalidOperationException();
 
             T obj;
 
@@ -65,13 +65,13 @@ namespace TordaFen.Providers.InMemoryCache.MetaModels
             return Task.FromResult(obj);
         }
 
-        public override Task UpdateAsync<T>(TorlafenMetaModelInfo.Contents content, T value, string key)
+        public override Task UpdateAsync<T>(AlfaMetaModelInfo.Contents content, T value, string key)
         {
-            if (TorlafenMetaModelInfo.Contents.Vocabularies != content) throw new InvalidOperationException();
+            if (AlfaMetaModelInfo.Contents.Vocabularies != content) throw new InvalidOperationException();
             // The indexer inserts or overwrites in the collection matching the value type.
-            if (value is TorlafenVocabularyArray) _storage.VocabularyArray[key] = value as TorlafenVocabularyArray;
-            else if (value is TorlafenVocUpdateHistoryInfoArray) _storage.VocUpdateHistoryInfoArray[key] = value as TorlafenVocUpdateHistoryInfoArray;
-            else if (value is TorlafenDesignTemplateOriginals) _storage.DesignTemplateOriginals[key] = value as TorlafenDesignTemplateOriginals;
+            if (value is AlfaVocabularyArray) _storage.VocabularyArray[key] = value as AlfaVocabularyArray;
+            else if (value is AlfaVocUpdateHistoryInfoArray) _storage.VocUpdateHistoryInfoArray[key] = value as AlfaVocUpdateHistoryInfoArray;
+            else if (value is AlfaDesignTemplateOriginals) _storage.DesignTemplateOriginals[key] = value as AlfaDesignTemplateOriginals;
             else throw new InvalidOperationException();
 
             return Task.CompletedTask;

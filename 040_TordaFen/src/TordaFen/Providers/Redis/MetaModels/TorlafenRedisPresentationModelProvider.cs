@@ -1,10 +1,10 @@
 using System;
 using System.Threading.Tasks;
-using static TorlafenMetaModelInfo;
+using static AlfaMetaModelInfo;
 using QuanoLix;
 using QuanoLix.Widgets;
 
-namespace TordaFen.Providers.Redis.MetaModels
+namespace AlfaCore.Providers.Redis.MetaModels
 {
 
 	/// <summary>
@@ -13,10 +13,10 @@ namespace TordaFen.Providers.Redis.MetaModels
 	/// value's type or by which collection holds the key, while retrieve chooses it by the defType
 	/// string.
 	/// </summary>
-	public class TorlafenRedisPresentationModelProvider : ProviderMMBase
+	public class AlfaRedisPresentationModelProvider : ProviderMMBase
 	{
-		private readonly TorlafenRedisMMStorage _storage;
-		public TorlafenRedisPresentationModelProvider(TorlafenRedisMMStorage storage)
+		private readonly AlfaRedisMMStorage _storage;
+		public AlfaRedisPresentationModelProvider(AlfaRedisMMStorage storage)
 		{
 			_storage = storage;
 		}
@@ -29,37 +29,37 @@ namespace TordaFen.Providers.Redis.MetaModels
 		public override Task CreateAsync<T>(Contents content, T value, string key)
 		{
 			if(content!=Contents.PresentationModel) throw new InvalidOperationException();
-			if (value is TorlafenAppDefArray) _storage.ApplicationArray.Add(key, value as TorlafenAppDefArray);
-			else if (value is TorlafenExplorerDefArray) _storage.ExplorerArray.Add(key, value as TorlafenExplorerDefArray);
-			else if (value is TorlafenWorkSpaceDefArray) _storage.WorkSpaceArray.Add(key, value as TorlafenWorkSpaceDefArray);
-			else if (value is TorlafenViewDefArray)
+			if (value is AlfaAppDefArray) _storage.ApplicationArray.Add(key, value as AlfaAppDefArray);
+			else if (value is AlfaExplorerDefArray) _storage.ExplorerArray.Add(key, value as AlfaExplorerDefArray);
+			else if (value is AlfaWorkSpaceDefArray) _storage.WorkSpaceArray.Add(key, value as AlfaWorkSpaceDefArray);
+			else if (value is AlfaViewDefArray)
             {
 				// View definitions share one type, so the key decides the collection: "EditView"
 				// goes to the edit views, "CustomEditors" goes to the custom editors, and "Views"
 				// or any other key goes to the plain views. The comparison is ordinal and
 				// case-sensitive, so "editview" lands in the plain views.
-				if (string.Equals(key, "Views")) _storage.ViewArray.Add(key, value as TorlafenViewDefArray);
-				else if (string.Equals(key, "EditView")) _storage.EditViewArray.Add(key, value as TorlafenViewDefArray);
-				else if (string.Equals(key, "CustomEditors")) _storage.CustomEditorArray.Add(key, value as TorlafenViewDefArray);
-				else _storage.ViewArray.Add(key, value as TorlafenViewDefArray);
+				if (string.Equals(key, "Views")) _storage.ViewArray.Add(key, value as AlfaViewDefArray);
+				else if (string.Equals(key, "EditView")) _storage.EditViewArray.Add(key, value as AlfaViewDefArray);
+				else if (string.Equals(key, "CustomEditors")) _storage.CustomEditorArray.Add(key, value as AlfaViewDefArray);
+				else _storage.ViewArray.Add(key, value as AlfaViewDefArray);
 			}
-			else if (value is TorlafenClassSettingsArray) _storage.ClassSettingsArray.Add(key, value as TorlafenClassSettingsArray);
-			else if (value is TorlafenPresentationDefArray) _storage.PresentationArray.Add(key, value as TorlafenPresentationDefArray);
-			else if (value is TorlafenStateMonitorDefArray) _storage.MonitorArray.Add(key, value as TorlafenStateMonitorDefArray);
-			else if (value is TorlafenXmlObjectArray) _storage.XmlObjectArray.Add(key, value as TorlafenXmlObjectArray);
-			else if (value is TorlafenBFunctionArray) _storage.BusinessFunctionArray.Add(key, value as TorlafenBFunctionArray);
-			else if (value is TorlafenObjectViewDefArray) _storage.ObjectViewArray.Add(key, value as TorlafenObjectViewDefArray);
-			else if(value is TorlafenTextTemplateArray) _storage.TextTemplateArray.Add(key, value as TorlafenTextTemplateArray);
-			else if(value is TorlafenIconGroupDefArray) _storage.IconGroupArray.Add(key, value as TorlafenIconGroupDefArray);
-			else if (value is TorlafenWizardDefArray) _storage.WizardArray.Add(key, value as TorlafenWizardDefArray);
-			else if (value is TorlafenViewSchemeArray) _storage.ViewSchemeArray.Add(key, value as TorlafenViewSchemeArray);
-			else if (value is TorlafenSolutionManagerDefArray) _storage.SolutionManagerArray.Add(key, value as TorlafenSolutionManagerDefArray);
-			else if (value is TorlafenSelectorDefArray) _storage.SelectorArray.Add(key, value as TorlafenSelectorDefArray);
+			else if (value is AlfaClassSettingsArray) _storage.ClassSettingsArray.Add(key, value as AlfaClassSettingsArray);
+			else if (value is AlfaPresentationDefArray) _storage.PresentationArray.Add(key, value as AlfaPresentationDefArray);
+			else if (value is AlfaStateMonitorDefArray) _storage.MonitorArray.Add(key, value as AlfaStateMonitorDefArray);
+			else if (value is AlfaXmlObjectArray) _storage.XmlObjectArray.Add(key, value as AlfaXmlObjectArray);
+			else if (value is AlfaBFunctionArray) _storage.BusinessFunctionArray.Add(key, value as AlfaBFunctionArray);
+			else if (value is AlfaObjectViewDefArray) _storage.ObjectViewArray.Add(key, value as AlfaObjectViewDefArray);
+			else if(value is AlfaTextTemplateArray) _storage.TextTemplateArray.Add(key, value as AlfaTextTemplateArray);
+			else if(value is AlfaIconGroupDefArray) _storage.IconGroupArray.Add(key, value as AlfaIconGroupDefArray);
+			else if (value is AlfaWizardDefArray) _storage.WizardArray.Add(key, value as AlfaWizardDefArray);
+			else if (value is AlfaViewSchemeArray) _storage.ViewSchemeArray.Add(key, value as AlfaViewSchemeArray);
+			else if (value is AlfaSolutionManagerDefArray) _storage.SolutionManagerArray.Add(key, value as AlfaSolutionManagerDefArray);
+			else if (value is AlfaSelectorDefArray) _storage.SelectorArray.Add(key, value as AlfaSelectorDefArray);
 			else if (value is DecisionTreeDefArray) _storage.DecisionTreeArray.Add(key, value as DecisionTreeDefArray);
 			else if (value is VisualizationItemArray) _storage.VisualizationItemArray.Add(key, value as VisualizationItemArray);
-			else if (value is TorlafenGuiSchemeArray) _storage.GuiSchemeArray.Add(key, value as TorlafenGuiSchemeArray);
-			else if (value is TorlafenConditionDefArray) _storage.ConditionArray.Add(key, value as TorlafenConditionDefArray);
-			else if (value is TorlafenWidgetArray) _storage.WidgetArray.Add(key, value as TorlafenWidgetArray);
+			else if (value is AlfaGuiSchemeArray) _storage.GuiSchemeArray.Add(key, value as AlfaGuiSchemeArray);
+			else if (value is AlfaConditionDefArray) _storage.ConditionArray.Add(key, value as AlfaConditionDefArray);
+			else if (value is AlfaWidgetArray) _storage.WidgetArray.Add(key, value as AlfaWidgetArray);
 			else throw new InvalidOperationException();
 			// Every store operation here runs synchronously, so the method hands back a completed
 			// task instead of awaiting anything.
@@ -203,33 +203,33 @@ namespace TordaFen.Providers.Redis.MetaModels
 		public override Task UpdateAsync<T>(Contents content, T value, string key)
 		{
 			if (content != Contents.PresentationModel) throw new InvalidOperationException();
-			if (value is TorlafenAppDefArray) _storage.ApplicationArray[key] = value as TorlafenAppDefArray;
-			else if (value is TorlafenExplorerDefArray) _storage.ExplorerArray[key] = value as TorlafenExplorerDefArray;
-			else if (value is TorlafenWorkSpaceDefArray) _storage.WorkSpaceArray[key] = value as TorlafenWorkSpaceDefArray;
-			else if (value is TorlafenViewDefArray)
+			if (value is AlfaAppDefArray) _storage.ApplicationArray[key] = value as AlfaAppDefArray;
+			else if (value is AlfaExplorerDefArray) _storage.ExplorerArray[key] = value as AlfaExplorerDefArray;
+			else if (value is AlfaWorkSpaceDefArray) _storage.WorkSpaceArray[key] = value as AlfaWorkSpaceDefArray;
+			else if (value is AlfaViewDefArray)
             {
-				if (string.Equals(key, "Views")) _storage.ViewArray[key] = value as TorlafenViewDefArray;
-				else if (string.Equals(key, "EditView")) _storage.EditViewArray[key] = value as TorlafenViewDefArray;
-				else if (string.Equals(key, "CustomEditors")) _storage.CustomEditorArray[key] = value as TorlafenViewDefArray;
-				else _storage.ViewArray[key] = value as TorlafenViewDefArray;
+				if (string.Equals(key, "Views")) _storage.ViewArray[key] = value as AlfaViewDefArray;
+				else if (string.Equals(key, "EditView")) _storage.EditViewArray[key] = value as AlfaViewDefArray;
+				else if (string.Equals(key, "CustomEditors")) _storage.CustomEditorArray[key] = value as AlfaViewDefArray;
+				else _storage.ViewArray[key] = value as AlfaViewDefArray;
 			}
-			else if (value is TorlafenClassSettingsArray) _storage.ClassSettingsArray[key] = value as TorlafenClassSettingsArray;
-			else if (value is TorlafenPresentationDefArray) _storage.PresentationArray[key] = value as TorlafenPresentationDefArray;
-			else if (value is TorlafenStateMonitorDefArray) _storage.MonitorArray[key] = value as TorlafenStateMonitorDefArray;
-			else if (value is TorlafenXmlObjectArray) _storage.XmlObjectArray[key] = value as TorlafenXmlObjectArray;
-			else if (value is TorlafenBFunctionArray) _storage.BusinessFunctionArray[key] = value as TorlafenBFunctionArray;
-			else if (value is TorlafenObjectViewDefArray) _storage.ObjectViewArray[key] = value as TorlafenObjectViewDefArray;
-			else if (value is TorlafenTextTemplateArray) _storage.TextTemplateArray[key] = value as TorlafenTextTemplateArray;
-			else if(value is TorlafenIconGroupDefArray) _storage.IconGroupArray[key] = value as TorlafenIconGroupDefArray;
-			else if(value is TorlafenWizardDefArray) _storage.WizardArray[key] = value as TorlafenWizardDefArray;
-			else if(value is TorlafenViewSchemeArray) _storage.ViewSchemeArray[key] = value as TorlafenViewSchemeArray;
-			else if (value is TorlafenSolutionManagerDefArray) _storage.SolutionManagerArray[key] = value as TorlafenSolutionManagerDefArray;
-			else if (value is TorlafenSelectorDefArray) _storage.SelectorArray[key] = value as TorlafenSelectorDefArray;
+			else if (value is AlfaClassSettingsArray) _storage.ClassSettingsArray[key] = value as AlfaClassSettingsArray;
+			else if (value is AlfaPresentationDefArray) _storage.PresentationArray[key] = value as AlfaPresentationDefArray;
+			else if (value is AlfaStateMonitorDefArray) _storage.MonitorArray[key] = value as AlfaStateMonitorDefArray;
+			else if (value is AlfaXmlObjectArray) _storage.XmlObjectArray[key] = value as AlfaXmlObjectArray;
+			else if (value is AlfaBFunctionArray) _storage.BusinessFunctionArray[key] = value as AlfaBFunctionArray;
+			else if (value is AlfaObjectViewDefArray) _storage.ObjectViewArray[key] = value as AlfaObjectViewDefArray;
+			else if (value is AlfaTextTemplateArray) _storage.TextTemplateArray[key] = value as AlfaTextTemplateArray;
+			else if(value is AlfaIconGroupDefArray) _storage.IconGroupArray[key] = value as AlfaIconGroupDefArray;
+			else if(value is AlfaWizardDefArray) _storage.WizardArray[key] = value as AlfaWizardDefArray;
+			else if(value is AlfaViewSchemeArray) _storage.ViewSchemeArray[key] = value as AlfaViewSchemeArray;
+			else if (value is AlfaSolutionManagerDefArray) _storage.SolutionManagerArray[key] = value as AlfaSolutionManagerDefArray;
+			else if (value is AlfaSelectorDefArray) _storage.SelectorArray[key] = value as AlfaSelectorDefArray;
 			else if (value is DecisionTreeDefArray) _storage.DecisionTreeArray[key] = value as DecisionTreeDefArray;
 			else if (value is VisualizationItemArray) _storage.VisualizationItemArray[key] = value as VisualizationItemArray;
-			else if (value is TorlafenGuiSchemeArray) _storage.GuiSchemeArray[key] = value as TorlafenGuiSchemeArray;
-			else if (value is TorlafenConditionDefArray) _storage.ConditionArray[key] = value as TorlafenConditionDefArray;
-			else if (value is TorlafenWidgetArray) _storage.WidgetArray[key] = value as TorlafenWidgetArray;
+			else if (value is AlfaGuiSchemeArray) _storage.GuiSchemeArray[key] = value as AlfaGuiSchemeArray;
+			else if (value is AlfaConditionDefArray) _storage.ConditionArray[key] = value as AlfaConditionDefArray;
+			else if (value is AlfaWidgetArray) _storage.WidgetArray[key] = value as AlfaWidgetArray;
 			else throw new InvalidOperationException();
 			return Task.CompletedTask;
 		}

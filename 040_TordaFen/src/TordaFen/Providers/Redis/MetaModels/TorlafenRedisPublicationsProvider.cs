@@ -1,18 +1,18 @@
 using System;
 using System.Threading.Tasks;
-using static TorlafenMetaModelInfo;
+using static AlfaMetaModelInfo;
 
-namespace TordaFen.Providers.Redis.MetaModels
+namespace AlfaCore.Providers.Redis.MetaModels
 {
 
 	/// <summary>
 	/// Stores publication definitions in a single collection and accepts only the Publications
 	/// content area and the publication array type.
 	/// </summary>
-	public class TorlafenRedisPublicationsProvider : ProviderMMBase
+	public class AlfaRedisPublicationsProvider : ProviderMMBase
 	{
-		private readonly TorlafenRedisMMStorage _storage;
-		public TorlafenRedisPublicationsProvider(TorlafenRedisMMStorage storage)
+		private readonly AlfaRedisMMStorage _storage;
+		public AlfaRedisPublicationsProvider(AlfaRedisMMStorage storage)
 		{
 			_storage = storage;
 		}
@@ -22,8 +22,8 @@ namespace TordaFen.Providers.Redis.MetaModels
 			if(content!=Contents.Publications) throw new InvalidOperationException();
 			// This type check happens before the store is touched, so an unsupported value leaves
 			// the collection unchanged.
-			if(value is not TorlafenPublicationDefArray) throw new InvalidOperationException();
-			_storage.PublicationArray.Add(key, value as TorlafenPublicationDefArray);
+			if(value is not AlfaPublicationDefArray) throw new InvalidOperationException();
+			_storage.PublicationArray.Add(key, value as AlfaPublicationDefArray);
 			return Task.CompletedTask;
 		}
 
@@ -47,8 +47,8 @@ namespace TordaFen.Providers.Redis.MetaModels
 		public override Task UpdateAsync<T>(Contents content, T value, string key)
 		{
 			if (content != Contents.Publications) throw new InvalidOperationException();
-			if (value is not TorlafenPublicationDefArray) throw new InvalidOperationException();
-			_storage.PublicationArray[key] = value as TorlafenPublicationDefArray;
+			if (value is not AlfaPublicationDefArray) throw new InvalidOperationException();
+			_storage.PublicationArray[key] = value as AlfaPublicationDefArray;
 			return Task.CompletedTask;
 		}
 	}

@@ -1,17 +1,17 @@
 using System;
 using System.Threading.Tasks;
-using static TorlafenMetaModelInfo;
+using static AlfaMetaModelInfo;
 
-namespace TordaFen.Providers.Redis.MetaModels
+namespace AlfaCore.Providers.Redis.MetaModels
 {
 	/// <summary>
 	/// Stores reference data objects in a single collection, limited to the ReferenceData content
 	/// area and the reference data object array type.
 	/// </summary>
-	public class TorlafenRedisReferenceDataProvider : ProviderMMBase
+	public class AlfaRedisReferenceDataProvider : ProviderMMBase
 	{
-		private readonly TorlafenRedisMMStorage _storage;
-		public TorlafenRedisReferenceDataProvider(TorlafenRedisMMStorage storage)
+		private readonly AlfaRedisMMStorage _storage;
+		public AlfaRedisReferenceDataProvider(AlfaRedisMMStorage storage)
 		{
 			_storage = storage;
 		}

@@ -1,17 +1,17 @@
 using System;
 using System.Threading.Tasks;
-using static TorlafenMetaModelInfo;
+using static AlfaMetaModelInfo;
 
-namespace TordaFen.Providers.Redis.MetaModels
+namespace AlfaCore.Providers.Redis.MetaModels
 {
 	/// <summary>
 	/// Stores reports and report folders in two collections under the Reports content area. The
 	/// value type, or for reads the defType, selects the collection.
 	/// </summary>
-	public class TorlafenRedisReportsProvider : ProviderMMBase
+	public class AlfaRedisReportsProvider : ProviderMMBase
 	{
-		private readonly TorlafenRedisMMStorage _storage;
-		public TorlafenRedisReportsProvider(TorlafenRedisMMStorage storage)
+		private readonly AlfaRedisMMStorage _storage;
+		public AlfaRedisReportsProvider(AlfaRedisMMStorage storage)
 		{
 			_storage = storage;
 		}
@@ -21,8 +21,8 @@ namespace TordaFen.Providers.Redis.MetaModels
 			if(content!=Contents.Reports) throw new InvalidOperationException();
 			// Reports and folders are kept in separate collections, so the same key can exist in
 			// both.
-			if (value is TorlafenReportArray) _storage.ReportArray.Add(key, value as TorlafenReportArray);
-			else if(value is TorlafenReportFolderArray) _storage.ReportFolderArray.Add(key, value as TorlafenReportFolderArray);
+			if (value is AlfaReportArray) _storage.ReportArray.Add(key, value as AlfaReportArray);
+			else if(value is AlfaReportFolderArray) _storage.ReportFolderArray.Add(key, value as AlfaReportFolderArray);
 			else throw new InvalidOperationException();
 			return Task.CompletedTask;
 		}
@@ -59,8 +59,8 @@ namespace TordaFen.Providers.Redis.MetaModels
 		public override Task UpdateAsync<T>(Contents content, T value, string key)
 		{
 			if (content != Contents.Reports) throw new InvalidOperationException();
-			if (value is TorlafenReportArray) _storage.ReportArray[key] = value as TorlafenReportArray;
-			else if (value is TorlafenReportFolderArray) _storage.ReportFolderArray[key] = value as TorlafenReportFolderArray;
+			if (value is AlfaReportArray) _storage.ReportArray[key] = value as AlfaReportArray;
+			else if (value is AlfaReportFolderArray) _storage.ReportFolderArray[key] = value as AlfaReportFolderArray;
 			else throw new InvalidOperationException();
 			return Task.CompletedTask;
 		}

@@ -1,18 +1,18 @@
 using System;
 using System.Threading.Tasks;
-using static TorlafenMetaModelInfo;
+using static AlfaMetaModelInfo;
 
-namespace TordaFen.Providers.Redis.MetaModels
+namespace AlfaCore.Providers.Redis.MetaModels
 {
 
 	/// <summary>
 	/// Stores vocabularies, their update-history records and original design templates in three
 	/// collections under the Vocabularies content area.
 	/// </summary>
-	public class TorlafenRedisVocabulariesProvider : ProviderMMBase
+	public class AlfaRedisVocabulariesProvider : ProviderMMBase
 	{
-		private readonly TorlafenRedisMMStorage _storage;
-		public TorlafenRedisVocabulariesProvider(TorlafenRedisMMStorage storage)
+		private readonly AlfaRedisMMStorage _storage;
+		public AlfaRedisVocabulariesProvider(AlfaRedisMMStorage storage)
 		{
 			_storage = storage;
 		}
@@ -22,9 +22,9 @@ namespace TordaFen.Providers.Redis.MetaModels
 			if(content != Contents.Vocabularies) throw new InvalidOperationException();
 			// Each accepted value type maps to exactly one collection, and any other type throws
 			// InvalidOperationException.
-			if (value is TorlafenVocabularyArray) _storage.VocabularyArray.Add(key, value as TorlafenVocabularyArray);
-			else if (value is TorlafenVocUpdateHistoryInfoArray) _storage.VocUpdateHistoryInfoArray.Add(key, value as TorlafenVocUpdateHistoryInfoArray);
-			else if (value is TorlafenDesignTemplateOriginals) _storage.DesignTemplateOriginals.Add(key, value as TorlafenDesignTemplateOriginals);
+			if (value is AlfaVocabularyArray) _storage.VocabularyArray.Add(key, value as AlfaVocabularyArray);
+			else if (value is AlfaVocUpdateHistoryInfoArray) _storage.VocUpdateHistoryInfoArray.Add(key, value as AlfaVocUpdateHistoryInfoArray);
+			else if (value is AlfaDesignTemplateOriginals) _storage.DesignTemplateOriginals.Add(key, value as AlfaDesignTemplateOriginals);
 			else throw new InvalidOperationException();
 			return Task.CompletedTask;
 		}
@@ -69,9 +69,9 @@ namespace TordaFen.Providers.Redis.MetaModels
 			if (content != Contents.Vocabularies) throw new InvalidOperationException();
 			// Update replaces an existing entry or adds a new one, so it can stand in for Create
 			// when the key may already exist.
-			if (value is TorlafenVocabularyArray) _storage.VocabularyArray[key] = value as TorlafenVocabularyArray;
-			else if (value is TorlafenVocUpdateHistoryInfoArray) _storage.VocUpdateHistoryInfoArray[key] = value as TorlafenVocUpdateHistoryInfoArray;
-			else if (value is TorlafenDesignTemplateOriginals) _storage.DesignTemplateOriginals[key] = value as TorlafenDesignTemplateOriginals;
+			if (value is AlfaVocabularyArray) _storage.VocabularyArray[key] = value as AlfaVocabularyArray;
+			else if (value is AlfaVocUpdateHistoryInfoArray) _storage.VocUpdateHistoryInfoArray[key] = value as AlfaVocUpdateHistoryInfoArray;
+			else if (value is AlfaDesignTemplateOriginals) _storage.DesignTemplateOriginals[key] = value as AlfaDesignTemplateOriginals;
 			else throw new InvalidOperationException();
 			return Task.CompletedTask;
 		}

@@ -1,16 +1,16 @@
 using System;
 using System.Threading.Tasks;
-using static TorlafenMetaModelInfo;
+using static AlfaMetaModelInfo;
 
-namespace TordaFen.Providers.Redis.MetaModels
+namespace AlfaCore.Providers.Redis.MetaModels
 {
 	/// <summary>
 	/// Stores workflow templates in one collection under the Workflows content area.
 	/// </summary>
-	public class TorlafenRedisWorkflowsProvider : ProviderMMBase
+	public class AlfaRedisWorkflowsProvider : ProviderMMBase
 	{
-		private TorlafenRedisMMStorage _storage;
-		public TorlafenRedisWorkflowsProvider(TorlafenRedisMMStorage storage)
+		private AlfaRedisMMStorage _storage;
+		public AlfaRedisWorkflowsProvider(AlfaRedisMMStorage storage)
 		{
 			_storage = storage;
 		}
@@ -18,10 +18,10 @@ namespace TordaFen.Providers.Redis.MetaModels
 		public override Task CreateAsync<T>(Contents content, T value, string key)
 		{
 			if (content != Contents.Workflows) throw new InvalidOperationException();
-			if (value is not TorlafenWorkflowTemplateArray) throw new InvalidOperationException();
+			if (value is not AlfaWorkflowTemplateArray) throw new InvalidOperationException();
 			// Casting through object lets the generic T convert to the concrete type. The is-not
 			// check above guarantees the cast succeeds.
-			_storage.WorkflowArray.Add(key, (TorlafenWorkflowTemplateArray)(object)value);
+			_storage.WorkflowArray.Add(key, (AlfaWorkflowTemplateArray)(object)value);
 			return Task.CompletedTask;
 		}
 
@@ -44,9 +44,9 @@ namespace TordaFen.Providers.Redis.MetaModels
 		public override Task UpdateAsync<T>(Contents content, T value, string key)
 		{
 			if (content != Contents.Workflows) throw new InvalidOperationException();
-			if (value is not TorlafenWorkflowTemplateArray) throw new InvalidOperationException();
+			if (value is not AlfaWorkflowTemplateArray) throw new InvalidOperationException();
 			// Update adds the entry when the key is absent and replaces it when present.
-			_storage.WorkflowArray[key] = (TorlafenWorkflowTemplateArray)(object)value;
+			_storage.WorkflowArray[key] = (AlfaWorkflowTemplateArray)(object)value;
 			return Task.CompletedTask;
 		}
 	}

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.DevExpDashboard
+namespace MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.DevExpDashboard
 {
   public class DevExpDashboardModel : PresentationObjectModel
   {

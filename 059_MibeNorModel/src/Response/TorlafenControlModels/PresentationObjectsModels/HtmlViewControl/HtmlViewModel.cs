@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.HtmlViewControl
+namespace MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.HtmlViewControl
 {
   public class HtmlViewControlModel : PresentationObjectModel
   {

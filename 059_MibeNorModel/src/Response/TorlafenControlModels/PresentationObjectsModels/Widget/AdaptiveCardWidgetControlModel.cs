@@ -1,6 +1,6 @@
-using MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels;
+using MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.Widget
+namespace MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.Widget
 {
   public class AdaptiveCardWidgetControlModel : PresentationObjectModel
   {

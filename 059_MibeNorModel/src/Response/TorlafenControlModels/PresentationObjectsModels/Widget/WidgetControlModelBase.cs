@@ -1,11 +1,11 @@
-using MibeNor.Model.Response.TorlafenControlModels.ExactStyle;
+using MibeNor.Model.Response.AlfaControlModels.ExactStyle;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.Widget;
+namespace MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.Widget;
 
 /// <summary>
 /// This base class sets no ControlModelType. Each derived widget sets its own in its constructor.
 /// </summary>
-public abstract class WidgetControlModelBase : TorlafenControlModelBase
+public abstract class WidgetControlModelBase : AlfaControlModelBase
 {
   #region properties
 

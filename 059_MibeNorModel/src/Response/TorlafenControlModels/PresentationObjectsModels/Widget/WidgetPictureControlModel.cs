@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.Widget
+namespace MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.Widget
 {
   /// <summary>
   /// A widget to display an icon. A container for a presentation with a widget style CAN be used to add a tooltip

@@ -1,9 +1,9 @@
 using System.Drawing;
 
-namespace MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.Widget;
+namespace MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.Widget;
 
 using System.Collections.Generic;
-using MibeNor.Model.Response.TorlafenControlModels.ExactStyle;
+using MibeNor.Model.Response.AlfaControlModels.ExactStyle;
 
 /// <summary>
 /// A container designed to hold a presentation with a widget style. The container should be styled
@@ -17,7 +17,7 @@ using MibeNor.Model.Response.TorlafenControlModels.ExactStyle;
 /// the tooltip.
 /// </summary>
 /// <seealso cref="PresentationStyle.WidgetStyle"/>
-public class WidgetPresentationControlModel : TorlafenControlModelBase
+public class WidgetPresentationControlModel : AlfaControlModelBase
 {
 
   #region constructor
@@ -42,7 +42,7 @@ public class WidgetPresentationControlModel : TorlafenControlModelBase
   /// <summary>
   /// Null until assigned. The constructor creates no list.
   /// </summary>
-  public IList<TorlafenControlModelBase> Controls { get; set; }
+  public IList<AlfaControlModelBase> Controls { get; set; }
 
   /// <summary>
   /// The marker values are get-only and backed by constants, so every instance reports size 8, the

@@ -1,4 +1,4 @@
-namespace MibeNor.Model.Response.TorlafenControlModels.PresentationObjectsModels.Widget
+namespace MibeNor.Model.Response.AlfaControlModels.PresentationObjectsModels.Widget
 {
   /// <summary>
   /// A widget to display a run of text. A container for a presentation with a widget style CAN be used to add a tooltip
